@@ -1,0 +1,208 @@
+using System;
+using Cyrotor;
+using Cyrotor.Extensions;
+using Cyrotor.Unity.Gui;
+using UnityEngine;
+using UnityEngine.Serialization;
+
+[Serializable]
+public class AgeGuiTechnique3DCamera : AgeGuiTechnique
+{
+    private AgeGuiTechnique3DCamera.Settings settings;
+    
+    public AgeGuiTechnique3DCamera(AgeScreen screen, AgeGuiTechnique3DCamera.Settings settings) : base(screen, settings)
+    {
+        this.settings = settings;
+    }
+    
+    public Vector3 Offset3D
+    {
+        get
+        {
+            return this.settings.Offset3D;
+        }
+        set
+        {
+            // Setters mark the matrix dirty only on a real change, which avoids a rebuild on every
+            // assignment of the same value.
+            if (settings.Offset3D != value)
+            {
+                settings.Offset3D = value;
+                DirtyMatrix = true;
+            }
+        }
+    }
+
+    public Quaternion Rotation3D
+    {
+        get
+        {
+            return this.settings.Rotation3D;
+        }
+        set
+        {
+            if (settings.Rotation3D != value)
+            {
+                settings.Rotation3D = value;
+                DirtyMatrix = true;
+            }
+        }
+    }
+
+    public float PixelRatio
+    {
+        get
+        {
+            return this.settings.PixelRatio;
+        }
+        set
+        {
+            if (settings.PixelRatio != value)
+            {
+                settings.PixelRatio = value;
+                DirtyMatrix = true;
+            }
+        }
+    }
+
+    public bool DontUseCenteringMatrix
+    {
+        get
+        {
+            return this.settings.DontUseCenteringMatrix;
+        }
+        set
+        {
+            if (settings.DontUseCenteringMatrix != value)
+            {
+                settings.DontUseCenteringMatrix = value;
+                DirtyMatrix = true;
+            }
+        }
+    }
+    
+    public Matrix4x4 LocalToWorldMatrix
+    {
+        get
+        {
+            // Unit scale keeps this rigid, so its inverse gives WorldToLocalMatrix exactly.
+            Matrix4x4 product = Matrix4x4.TRS(this.Offset3D, this.Rotation3D, Vector3.one);
+            return product;
+        }
+    }
+
+    public Matrix4x4 WorldToLocalMatrix
+    {
+        get
+        {
+            return this.LocalToWorldMatrix.inverse;
+        }
+    }
+    
+    public override Matrix4x4 PixelToUniformMatrix
+    {
+        get
+        {
+            Rect pixelViewport = Screen.Camera.PixelViewport;
+            float num = 1f / Mathf.Tan(Screen.Camera.FieldOfView * 0.017453292f * 0.5f);
+            float num2 = 2f * num / (pixelViewport.width * Screen.Camera.ProjectionMatrix[0, 0]);
+            float num3 = (-2f) * num / (pixelViewport.height * Screen.Camera.ProjectionMatrix[1, 1]);
+            Matrix4x4 identity = Matrix4x4.identity;
+            identity[0, 0] = num2;
+            identity[1, 1] = num3;
+            return identity;
+        }
+    }
+
+    public override Matrix4x4 ComputeGuiMatrix()
+    {
+        Rect pixelViewport = this.Screen.Camera.PixelViewport;
+        float num = 1f / Mathf.Tan(this.Screen.Camera.FieldOfView * 0.017453292f * 0.5f);
+        float width = pixelViewport.width;
+        float height = pixelViewport.height;
+        float num2 = this.Screen.Camera.ProjectionMatrix[0, 0];
+        float num3 = this.Screen.Camera.ProjectionMatrix[1, 1];
+        Matrix4x4 identity = Matrix4x4.identity;
+        identity[0, 0] = 2f * num / (width * num2);
+        identity[1, 1] = (-2f * num) / (height * num3);
+     
+        Matrix4x4 identity2 = Matrix4x4.identity;
+        identity2[0, 3] = (-num) / num2;
+        identity2[1, 3] = num / num3;
+        identity2[2, 3] = -num;
+        // Order matters: pixels are scaled first, then offset and rotated, then moved to the
+        // centring depth, so the rotation pivots around the top-left of the plane.
+        return identity2 * this.LocalToWorldMatrix * identity;
+    }
+
+    public override Vector2 CameraToLocalPoint(Vector2 cameraPoint)
+    {
+        Rect pixelViewport = Screen.Camera.PixelViewport;
+        float num = 1f / Mathf.Tan(this.Screen.Camera.FieldOfView * 0.017453292f * 0.5f);
+        float width = pixelViewport.width;
+        float height = pixelViewport.height;
+        float num2 = this.Screen.Camera.ProjectionMatrix[0, 0];
+        float num3 = this.Screen.Camera.ProjectionMatrix[1, 1];
+        Matrix4x4 worldToLocalMatrix = this.Screen.Camera.WorldToLocalMatrix;
+        // Flips y from top-down interface pixels to the bottom-up screen space that
+        // ScreenPointToRay expects.
+        cameraPoint.y = height - cameraPoint.y;
+        Ray ray = this.Screen.Camera.ScreenPointToRay(cameraPoint);
+        // The ray is taken into camera space, the same space as the plane matrix.
+        Ray ray2 = new Ray(worldToLocalMatrix.MultiplyPoint(ray.origin), worldToLocalMatrix.MultiplyVector(ray.direction));
+        Matrix4x4 identity2 = Matrix4x4.identity;
+        identity2[0, 3] = (-num) / num2;
+        identity2[1, 3] = num / num3;
+        identity2[2, 3] = -num;
+        Matrix4x4 matrix4x = identity2 * this.LocalToWorldMatrix;
+        Matrix4x4 inverse = matrix4x.inverse;
+        // Column 2 is the plane normal and column 3 a point on it; normalized because the dot
+        // products below assume a unit normal.
+        Vector3 vector = matrix4x.GetColumn(2);
+        Vector3 vector2 = matrix4x.GetColumn(3);
+        vector.Normalize();
+        // Ray parameter of the plane hit; a ray parallel to the plane makes the divisor zero.
+        float d = Vector3.Dot(vector2 - ray2.origin, vector) / Vector3.Dot(ray2.direction, vector);
+        Vector3 vector3 = d * ray2.direction + ray2.origin;
+        Vector3 a = inverse * vector3.XYZ1();
+        // Inverts the pixel scaling of ComputeGuiMatrix, turning uniform units back into pixels.
+        a.x = 0.5f * width * (a.x * num2 / num);
+        a.y = 0.5f * height * (-a.y * num3 / num);
+        return a;
+    }
+
+    public override Vector2 LocalToCameraPoint(Vector2 localPoint)
+    {
+        Rect pixelViewport = Screen.Camera.PixelViewport;
+        float width = pixelViewport.width;
+        float height = pixelViewport.height;
+        Vector4 vector = this.GuiMatrix * new Vector4(localPoint.x, localPoint.y, 0f, 1f);
+        vector = Screen.Camera.ProjectionMatrix * vector;
+        // Perspective divide gives normalized device coordinates in -1..1.
+        vector /= vector.w;
+        Vector2 a = 0.5f * new Vector2(vector.x + 1f, vector.y + 1f);
+        // Flips back to top-down pixels to match CameraToLocalPoint.
+        a.y = 1f - a.y;
+        return new Vector2(width * a.x, height * a.y);
+    }
+
+    [Serializable]
+    public class Settings : AgeGuiTechnique.Settings
+    {
+        [FormerlySerializedAs("dontUseCenteringMatrix")]
+        [SerializeField]
+        public bool DontUseCenteringMatrix;
+
+        [FormerlySerializedAs("offset3D")]
+        [SerializeField]
+        public Vector3 Offset3D;
+        
+        [FormerlySerializedAs("rotation3D")]
+        [SerializeField]
+        public Quaternion Rotation3D;
+
+        [FormerlySerializedAs("pixelRatio")]
+        [SerializeField]
+        public float PixelRatio = 1f;
+    }
+}

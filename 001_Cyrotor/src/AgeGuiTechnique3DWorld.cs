@@ -1,0 +1,159 @@
+using System;
+using Cyrotor;
+using Cyrotor.Unity.Gui;
+using UnityEngine;
+using UnityEngine.Serialization;
+
+[Serializable]
+public class AgeGuiTechnique3DWorld : AgeGuiTechnique
+{
+    private AgeGuiTechnique3DWorld.Settings settings;
+    
+    public AgeGuiTechnique3DWorld(AgeScreen screen, AgeGuiTechnique3DWorld.Settings settings) : base(screen, settings)
+    {
+        this.settings = settings;
+    }
+
+    public Transform Transform
+    {
+        get
+        {
+            return this.settings.Transform;
+        }
+        set
+        {
+            if (settings.Transform != value)
+            {
+                settings.Transform = value;
+                DirtyMatrix = true;
+            }
+        }
+    }
+    public Vector2 WorldSize
+    {
+        get
+        {
+            return this.settings.WorldSize;
+        }
+        set
+        {
+            if (settings.WorldSize != value)
+            {
+                settings.WorldSize = value;
+                DirtyMatrix = true;
+            }
+        }
+    }
+
+    public override Matrix4x4 PixelToUniformMatrix
+    {
+        get
+        {
+            Matrix4x4 matrix = Matrix4x4.identity;
+            Rect pixelViewport = Screen.Camera.PixelViewport;
+            if (settings.UniformPixelRatio)
+            {
+                // Uniform ratio takes the scale from width alone, so height in world units follows
+                // the viewport aspect and WorldSize.y is not used here.
+                float num = this.WorldSize.x / pixelViewport.width;
+                matrix.m00 = num;
+                matrix.m11 = -num;
+            }
+            else
+            {
+                matrix.m00 = this.WorldSize.x / pixelViewport.width;
+                matrix.m11 = -this.WorldSize.y / pixelViewport.height;
+            }
+            return matrix;
+        }
+    }
+
+    public override Matrix4x4 ComputeGuiMatrix()
+    {
+        Matrix4x4 matrix = Matrix4x4.identity;
+        Rect pixelViewport = Screen.Camera.PixelViewport;
+        if (settings.UniformPixelRatio)
+        {
+            float num = this.WorldSize.x / pixelViewport.width;
+            matrix.m00 = num;
+            matrix.m11 = -num;
+        }
+        else
+        {
+            matrix.m00 = this.WorldSize.x / pixelViewport.width;
+            matrix.m11 = -this.WorldSize.y / pixelViewport.height;
+        }
+        // Pixels are scaled to world units, placed by the Transform, then moved into camera space,
+        // the space ProjectionMatrix expects.
+        return Screen.Camera.WorldToLocalMatrix * this.Transform.localToWorldMatrix * matrix;
+    }
+
+    public override Vector2 CameraToLocalPoint(Vector2 cameraPoint)
+    {
+        Rect pixelViewport = Screen.Camera.PixelViewport;
+        Matrix4x4 worldToLocalMatrix = Screen.Camera.WorldToLocalMatrix;
+        // Top-down interface y becomes bottom-up screen y for ScreenPointToRay.
+        cameraPoint.y = pixelViewport.height - cameraPoint.y;
+        Ray ray = Screen.Camera.ScreenPointToRay(cameraPoint);
+        Ray ray2 = new Ray(worldToLocalMatrix.MultiplyPoint(ray.origin), worldToLocalMatrix.MultiplyVector(ray.direction));
+        Matrix4x4 localToWorldMatrix = this.Transform.localToWorldMatrix;
+        Matrix4x4 worldToLocalMatrix2 = this.Transform.worldToLocalMatrix;
+        Vector3 vector = localToWorldMatrix.GetColumn(2);
+        Vector3 vector2 = localToWorldMatrix.GetColumn(3);
+        // Hits the Transform's local z plane; column 2 is not normalized here, and its length
+        // cancels out between numerator and denominator.
+        float d = Vector3.Dot(vector2 - ray2.origin, vector) / Vector3.Dot(ray2.direction, vector);
+        Vector3 vector3 = d * ray2.direction + ray2.origin;
+        Vector4 vector4 = worldToLocalMatrix2 * new Vector4(vector3.x, vector3.y, vector3.z, 1f);
+        Vector2 result = vector4;
+        result.x *= pixelViewport.width / this.WorldSize.x;
+        // Always uses WorldSize.y, even when UniformPixelRatio scaled by width alone in
+        // ComputeGuiMatrix.
+        result.y *= pixelViewport.height / this.WorldSize.y;
+        return result;
+    }
+
+    public override Vector2 LocalToCameraPoint(Vector2 localPoint)
+    {
+        Vector4 vector = this.GuiMatrix * new Vector4(localPoint.x, localPoint.y, 0f, 1f);
+        vector = this.Screen.Camera.ProjectionMatrix * vector;
+        vector /= vector.w;
+        Vector2 a = 0.5f * new Vector2(vector.x + 1f, vector.y + 1f);
+        a.y = 1f - a.y;
+        Rect pixelViewport = this.Screen.Camera.PixelViewport;
+        return new Vector2(pixelViewport.width * a.x, pixelViewport.height * a.y);
+    }
+
+    public override void DrawGizmos()
+    {
+        // With no Transform there is no plane to draw.
+        if (this.Transform == null)
+        {
+            return;
+        }
+        Gizmos.color = Color.green;
+        Gizmos.DrawSphere(this.Transform.position, 0.3f);
+        Vector3 position = this.Transform.position;
+        Vector3 b = this.WorldSize.x * this.Transform.right;
+        Vector3 b2 = this.WorldSize.y * this.Transform.up;
+        Gizmos.DrawLine(position, position + b);
+        Gizmos.DrawLine(position, position + b2);
+        Gizmos.DrawLine(position + b, position + b + b2);
+        Gizmos.DrawLine(position + b + b2, position + b2);
+    }
+
+    [Serializable]
+    public class Settings : AgeGuiTechnique.Settings
+    {
+        [FormerlySerializedAs("transform")]
+        [SerializeField]
+        public Transform Transform;
+
+        [FormerlySerializedAs("worldSize")]
+        [SerializeField]
+        public Vector2 WorldSize = new Vector2(1f, 1f);
+
+        [SerializeField]
+        public bool UniformPixelRatio = true;
+    }
+}

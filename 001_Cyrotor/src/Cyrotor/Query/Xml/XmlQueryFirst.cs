@@ -1,0 +1,32 @@
+namespace Cyrotor.Query.Xml
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Xml.Serialization;
+
+    public class XmlQueryFirst : IQuery
+    {
+        [XmlElement("From", typeof(XmlQuery))]
+        public XmlQuery Query { get; set; }
+
+        public virtual List<object> Execute(Engine engine)
+        {
+            if (this.Query != null)
+            {
+                List<object> results = this.Query.Execute(engine);
+                if (results.Count > 1)
+                {
+                    results.RemoveRange(1, results.Count - 1);
+                    results.TrimExcess();
+                }
+                return results;
+            }
+            return new List<object>();
+        }
+
+        public override string ToString()
+        {
+            return base.ToString().Replace("SELECT *", "SELECT first");
+        }
+    }
+}

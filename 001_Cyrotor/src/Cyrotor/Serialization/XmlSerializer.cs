@@ -1,0 +1,619 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Xml;
+
+namespace Cyrotor.Serialization
+{
+	public class XmlSerializer : Serializer
+	{
+		public class Settings : Serializer.Settings
+		{
+			public string RootName;
+
+			public bool LightMode;
+
+			public Settings(string rootName, bool lightMode = false, bool autorizeInstantiationOfObjectsWithoutDefaultConstructor = false)
+				: base(autorizeInstantiationOfObjectsWithoutDefaultConstructor)
+			{
+				RootName = rootName;
+				LightMode = lightMode;
+			}
+		}
+
+		private XmlReader xmlReader;
+
+		private XmlWriter xmlWriter;
+
+		private static string[] reservedAttributeNames = new string[2] { "Type", "Null" };
+
+		public XmlSerializer(Stream stream, SerializationMode mode, Settings settings)
+			: base(stream, mode, settings)
+		{
+			if (stream == null)
+			{
+				throw new ArgumentNullException("stream");
+			}
+			if (string.IsNullOrEmpty(settings.RootName))
+			{
+				throw new ArgumentNullException("rootName");
+			}
+			switch (base.Mode)
+			{
+			case SerializationMode.Read:
+			{
+				XmlReaderSettings xmlReaderSettings = new XmlReaderSettings();
+				xmlReaderSettings.IgnoreComments = true;
+				xmlReaderSettings.IgnoreWhitespace = true;
+				xmlReader = XmlReader.Create(stream, xmlReaderSettings);
+				xmlReader.ReadToDescendant(settings.RootName);
+				xmlReader.ReadStartElement(settings.RootName);
+				break;
+			}
+			case SerializationMode.Write:
+			{
+				XmlWriterSettings xmlWriterSettings = new XmlWriterSettings();
+				xmlWriterSettings.Encoding = Encoding.UTF8;
+				xmlWriterSettings.Indent = true;
+				xmlWriterSettings.IndentChars = "    ";
+				xmlWriterSettings.NewLineChars = "\r\n";
+				xmlWriterSettings.NewLineHandling = NewLineHandling.Replace;
+				xmlWriterSettings.OmitXmlDeclaration = false;
+				xmlWriterSettings.CloseOutput = false;
+				if (settings.LightMode)
+				{
+					xmlWriterSettings.Indent = false;
+					xmlWriterSettings.NewLineChars = string.Empty;
+					xmlWriterSettings.NewLineHandling = NewLineHandling.None;
+					xmlWriterSettings.CheckCharacters = false;
+				}
+				xmlWriter = XmlWriter.Create(stream, xmlWriterSettings);
+				xmlWriter.WriteStartDocument();
+				xmlWriter.WriteStartElement(settings.RootName);
+				break;
+			}
+			default:
+				throw new ArgumentException("Unsuported serialization mode.", "mode");
+			}
+		}
+
+		public override T SerializeAttribute<T>(string attributeName, T value)
+		{
+			if (string.IsNullOrEmpty(attributeName))
+			{
+				throw new ArgumentNullException("attributeName");
+			}
+			return SerializeAttribute_NoCheck(attributeName, value);
+		}
+
+		public T SerializeAttribute_NoCheck<T>(string attributeName, T value)
+		{
+			switch (base.Mode)
+			{
+			case SerializationMode.Read:
+			{
+				string text = xmlReader.GetAttribute(attributeName);
+				value = FromString<T>(text);
+				break;
+			}
+			case SerializationMode.Write:
+				xmlWriter.WriteAttributeString(attributeName, ToString(value));
+				break;
+			}
+			return value;
+		}
+
+		public override T SerializeElement<T>(string elementName, T value, SerializationOption serializationOptions)
+		{
+			try
+			{
+				switch (base.Mode)
+				{
+				case SerializationMode.Read:
+				{
+					bool flag = SerializeAttribute_NoCheck("Null", value: false);
+					if (!flag && value == null && typeof(T) != typeof(string))
+					{
+						if ((serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
+						{
+							xmlReader.Skip();
+							return value;
+						}
+						string baseType = SerializeAttribute_NoCheck("Type", string.Empty);
+						try
+						{
+							value = CreateInstance<T>(baseType);
+						}
+						catch (Exception originalException)
+						{
+							if ((serializationOptions & SerializationOption.IgnoreWhenInstantiationFail) != SerializationOption.IgnoreWhenInstantiationFail)
+							{
+								Diagnostics.LogError("Can't instantiate element of type {0}.", string.IsNullOrEmpty(baseType) ? typeof(T).FullName : baseType);
+								Diagnostics.LogException(Diagnostics.Flags.Framework, originalException);
+							}
+							xmlReader.Skip();
+							return default(T);
+						}
+					}
+					if (flag)
+					{
+						ReadStartElement(elementName);
+						value = default(T);
+					}
+					else
+					{
+						VersionProvider versionProvider = null;
+						ISerializable serializable = value as ISerializable;
+						if (serializable != null)
+						{
+							versionProvider = GetVersionProvider(serializable);
+							versionProvider = SerializeVersionAttribute(versionProvider);
+							serializable.SerializeAttributes(this, versionProvider);
+						}
+						ReadStartElement(elementName);
+						if (serializable != null)
+						{
+							serializable.SerializeElements(this, versionProvider);
+							value = (T)serializable;
+						}
+						else
+						{
+							string value2 = xmlReader.ReadString();
+							value = FromString<T>(value2);
+						}
+						ReadEndElement(elementName);
+						ReleaseVersionProvider(versionProvider);
+					}
+					break;
+				}
+				case SerializationMode.Write:
+					xmlWriter.WriteStartElement(elementName);
+					if (value == null)
+					{
+						SerializeAttribute_NoCheck("Null", value: true);
+					}
+					else
+					{
+						if ((serializationOptions & SerializationOption.SerializeTypeName) != 0)
+						{
+							SerializeAttribute_NoCheck("Type", GetAssemblyTypeName(value.GetType()));
+						}
+						ISerializable serializable2 = value as ISerializable;
+						if (serializable2 != null)
+						{
+							VersionProvider versionProvider2 = GetVersionProvider(serializable2);
+							versionProvider2 = SerializeVersionAttribute(versionProvider2);
+							serializable2.SerializeAttributes(this, versionProvider2);
+							serializable2.SerializeElements(this, versionProvider2);
+							ReleaseVersionProvider(versionProvider2);
+						}
+						else if ((serializationOptions & SerializationOption.CData) != 0)
+						{
+							xmlWriter.WriteCData(ToString(value));
+						}
+						else
+						{
+							xmlWriter.WriteString(ToString(value));
+						}
+					}
+					xmlWriter.WriteEndElement();
+					break;
+				}
+				return value;
+			}
+			catch (Exception innerException)
+			{
+				string text = ((base.Mode != SerializationMode.Read) ? "serialization" : "deserialization");
+				if (value != null)
+				{
+					throw new Exception(string.Format("An exception has been thrown during the {0} of an element of type {1} (serialization type: {2})", text, value.GetType().Name, typeof(T).Name), innerException);
+				}
+				throw new Exception(string.Format("An exception has been thrown during the {0} of an element (serialization type: {1})", text, typeof(T).Name), innerException);
+			}
+		}
+
+		public override T[] SerializeElement<T>(string elementName, T[] array, string subElementName, SerializationOption serializationOptions)
+		{
+			if ((serializationOptions & SerializationOption.AppendContent) == SerializationOption.AppendContent && (serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
+			{
+				throw new Diagnostics.Exception("Incompatible serialization options. AppendContent and DontInstantiateElements can't be activated together.");
+			}
+			switch (base.Mode)
+			{
+			case SerializationMode.Read:
+			{
+				int num = 0;
+				bool flag = SerializeAttribute_NoCheck("Null", value: false);
+				int num2 = SerializeAttribute_NoCheck("Count", 0);
+				if (flag)
+				{
+					array = null;
+				}
+				else if ((serializationOptions & SerializationOption.AppendContent) == SerializationOption.AppendContent)
+				{
+					int num3 = ((array != null) ? array.Length : 0);
+					int newSize = num3 + num2;
+					Array.Resize(ref array, newSize);
+					num = num3;
+				}
+				else if ((serializationOptions & SerializationOption.DontInstantiateElements) != SerializationOption.DontInstantiateElements && (array == null || array.Length != num2))
+				{
+					array = new T[num2];
+				}
+				ReadStartElement(elementName);
+				if (array != null)
+				{
+					subElementName = subElementName ?? $"{elementName}Item";
+					int num4 = num;
+					for (int i = 0; i < num2; i++)
+					{
+						if ((serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
+						{
+							string text = SerializeAttribute_NoCheck("Type", string.Empty);
+							if (string.IsNullOrEmpty(text))
+							{
+								text = GetAssemblyTypeName(typeof(T));
+							}
+							for (num4 = num; num4 < array.Length && (array[num4] == null || GetAssemblyTypeName(array[num4].GetType()) != text); num4++)
+							{
+							}
+						}
+						if (num4 < array.Length)
+						{
+							array[num4] = SerializeSubElement(subElementName, array[num4], serializationOptions);
+						}
+						else
+						{
+							xmlReader.Skip();
+						}
+						num4++;
+					}
+				}
+				ReadEndElement(elementName);
+				break;
+			}
+			case SerializationMode.Write:
+			{
+				xmlWriter.WriteStartElement(elementName);
+				if (array == null)
+				{
+					SerializeAttribute_NoCheck("Null", value: true);
+				}
+				else
+				{
+					int num5 = 0;
+					for (int k = 0; k < array.Length; k++)
+					{
+						if (!(array[k] is ISerializationFilter serializationFilter) || !serializationFilter.SkipSerialization)
+						{
+							num5++;
+						}
+					}
+					SerializeAttribute_NoCheck("Count", num5);
+					subElementName = subElementName ?? $"{elementName}Item";
+					for (int l = 0; l < array.Length && num5 > 0; l++)
+					{
+						T val = array[l];
+						if (val is ISerializationFilter serializationFilter2 && serializationFilter2.SkipSerialization)
+						{
+							continue;
+						}
+						SerializeSubElement(subElementName, val, serializationOptions);
+						num5--;
+					}
+				}
+				xmlWriter.WriteEndElement();
+				break;
+			}
+			}
+			return array;
+		}
+
+		public override List<T> SerializeElement<T>(string elementName, List<T> list, string subElementName, SerializationOption serializationOptions)
+		{
+			if ((serializationOptions & SerializationOption.AppendContent) == SerializationOption.AppendContent && (serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
+			{
+				throw new Diagnostics.Exception("Incompatible serialization options. AppendContent and DontInstantiateElements can't be activated together.");
+			}
+			switch (base.Mode)
+			{
+			case SerializationMode.Read:
+			{
+				bool flag = SerializeAttribute_NoCheck("Null", value: false);
+				int capacity = SerializeAttribute_NoCheck("Count", 0);
+				if (flag)
+				{
+					list = null;
+				}
+				else
+				{
+					if (list == null)
+					{
+						list = new List<T>(capacity);
+					}
+					if ((serializationOptions & SerializationOption.AppendContent) != SerializationOption.AppendContent && (serializationOptions & SerializationOption.DontInstantiateElements) != SerializationOption.DontInstantiateElements)
+					{
+						list.Clear();
+					}
+				}
+				ReadStartElement(elementName);
+				if (list != null)
+				{
+					subElementName = subElementName ?? $"{elementName}Item";
+					for (int i = 0; i < capacity; i++)
+					{
+						if ((serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
+						{
+							string text = SerializeAttribute_NoCheck("Type", string.Empty);
+							if (string.IsNullOrEmpty(text))
+							{
+								text = GetAssemblyTypeName(typeof(T));
+							}
+							int num = 0;
+							while (num < list.Count && (list[num] == null || GetAssemblyTypeName(list[num].GetType()) != text))
+							{
+								num++;
+							}
+							if (num < list.Count)
+							{
+								list[num] = SerializeSubElement(subElementName, list[num], serializationOptions);
+							}
+							else
+							{
+								xmlReader.Skip();
+							}
+						}
+						else
+						{
+							list.Add(SerializeSubElement(subElementName, default(T), serializationOptions));
+						}
+					}
+				}
+				ReadEndElement(elementName);
+				break;
+			}
+			case SerializationMode.Write:
+			{
+				xmlWriter.WriteStartElement(elementName);
+				if (list == null)
+				{
+					SerializeAttribute_NoCheck("Null", value: true);
+				}
+				else
+				{
+					int num2 = 0;
+					for (int j = 0; j < list.Count; j++)
+					{
+						if (!(list[j] is ISerializationFilter serializationFilter) || !serializationFilter.SkipSerialization)
+						{
+							num2++;
+						}
+					}
+					SerializeAttribute_NoCheck("Count", num2);
+					subElementName = subElementName ?? $"{elementName}Item";
+					for (int k = 0; k < list.Count && num2 > 0; k++)
+					{
+						T val = list[k];
+						if (val is ISerializationFilter serializationFilter2 && serializationFilter2.SkipSerialization)
+						{
+							continue;
+						}
+						SerializeSubElement(subElementName, val, serializationOptions);
+						num2--;
+					}
+				}
+				xmlWriter.WriteEndElement();
+				break;
+			}
+			}
+			return list;
+		}
+
+		public override Dictionary<TKey, TValue> SerializeElement<TKey, TValue>(string elementName, Dictionary<TKey, TValue> dictionary, SerializationOption serializationOptions)
+		{
+			if ((serializationOptions & SerializationOption.AppendContent) == SerializationOption.AppendContent && (serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
+			{
+				throw new Diagnostics.Exception("Incompatible serialization options. AppendContent and DontInstantiateElements can't be activated together.");
+			}
+			if ((serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
+			{
+				throw new NotImplementedException();
+			}
+			switch (base.Mode)
+			{
+			case SerializationMode.Read:
+			{
+				bool flag = SerializeAttribute_NoCheck("Null", value: false);
+				int capacity = SerializeAttribute_NoCheck("Count", 0);
+				if (flag)
+				{
+					dictionary = null;
+				}
+				else
+				{
+					if (dictionary == null)
+					{
+						dictionary = new Dictionary<TKey, TValue>(capacity);
+					}
+					if ((serializationOptions & SerializationOption.AppendContent) == 0)
+					{
+						dictionary.Clear();
+					}
+				}
+				ReadStartElement(elementName);
+				if (dictionary != null)
+				{
+					bool flag2 = CanSerializeTypeAsAttribute(typeof(TKey));
+					bool flag3 = flag2 && CanSerializeTypeAsAttribute(typeof(TValue));
+					for (int i = 0; i < capacity; i++)
+					{
+						TKey key = default(TKey);
+						TValue val = default(TValue);
+						if (flag2)
+						{
+							key = SerializeAttribute_NoCheck("Key", key);
+						}
+						if (flag3)
+						{
+							if (!dictionary.TryGetValue(key, out val))
+							{
+								val = default(TValue);
+							}
+							val = SerializeAttribute_NoCheck("Value", val);
+						}
+						ReadStartElement("KeyValuePair");
+						if (!flag2)
+						{
+							key = SerializeSubElement("Key", key, serializationOptions);
+						}
+						if (!flag3)
+						{
+							if (!dictionary.TryGetValue(key, out val))
+							{
+								val = default(TValue);
+							}
+							val = SerializeSubElement("Value", val, serializationOptions);
+						}
+						if (key == null)
+						{
+							throw new Exception("Dictionary key should not be null.");
+						}
+						if (dictionary.ContainsKey(key))
+						{
+							dictionary[key] = val;
+						}
+						else
+						{
+							dictionary.Add(key, val);
+						}
+						ReadEndElement("KeyValuePair");
+					}
+				}
+				ReadEndElement(elementName);
+				break;
+			}
+			case SerializationMode.Write:
+			{
+				xmlWriter.WriteStartElement(elementName);
+				if (dictionary == null)
+				{
+					SerializeAttribute_NoCheck("Null", value: true);
+				}
+				else
+				{
+					SerializeAttribute_NoCheck("Count", dictionary.Count);
+					bool flag4 = CanSerializeTypeAsAttribute(typeof(TKey));
+					bool flag5 = flag4 && CanSerializeTypeAsAttribute(typeof(TValue));
+					foreach (KeyValuePair<TKey, TValue> item in dictionary)
+					{
+						xmlWriter.WriteStartElement("KeyValuePair");
+						if (flag4)
+						{
+							SerializeAttribute_NoCheck("Key", item.Key);
+						}
+						else
+						{
+							SerializeSubElement("Key", item.Key, serializationOptions);
+						}
+						if (flag5)
+						{
+							SerializeAttribute_NoCheck("Value", item.Value);
+						}
+						else
+						{
+							SerializeSubElement("Value", item.Value, serializationOptions);
+						}
+						xmlWriter.WriteEndElement();
+					}
+				}
+				xmlWriter.WriteEndElement();
+				break;
+			}
+			}
+			return dictionary;
+		}
+
+		public override void Skip(string elementName)
+		{
+			switch (base.Mode)
+			{
+			default:
+				if (xmlReader.IsStartElement(elementName))
+				{
+					xmlReader.Skip();
+				}
+				break;
+			case SerializationMode.Write:
+				break;
+			}
+		}
+
+		[Test.UnitTestMethod("Framework/Serialization", Test.TestMethodAttribute.Scope.Global)]
+		public static void UnitTest_XmlSerializer()
+		{
+			Serializer.TestData testData = GetTestDataInstance();
+			string text = Cyrotor.Unity.Framework.Path.CleanPath(Cyrotor.Unity.Framework.Path.GetFullPath("test.xml"), true);
+			using (FileStream stream = new FileStream(text, FileMode.Create, FileAccess.Write))
+			{
+				using XmlSerializer xmlSerializer = new XmlSerializer(stream, SerializationMode.Write, new Settings("Test"));
+				testData = xmlSerializer.SerializeElement("Data", testData);
+			}
+			Serializer.TestData testData2 = null;
+			using (FileStream stream2 = new FileStream(text, FileMode.Open, FileAccess.Read))
+			{
+				using XmlSerializer xmlSerializer2 = new XmlSerializer(stream2, SerializationMode.Read, new Settings("Test"));
+				testData2 = xmlSerializer2.SerializeElement("Data", testData2);
+			}
+			File.Delete(text);
+			Test.Assert.AreEqual(testData, testData2);
+		}
+
+		public override void CheckStreamIntegrityAfterSerialization()
+		{
+			if (base.Mode == SerializationMode.Read)
+			{
+				Settings settings = SerializerSettings as Settings;
+				ReadEndElement(settings.RootName);
+			}
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			base.Dispose(disposing);
+			if (disposing)
+			{
+				if (xmlWriter != null)
+				{
+					xmlWriter.WriteEndElement();
+					xmlWriter.Flush();
+					xmlWriter.Close();
+				}
+				if (xmlReader != null)
+				{
+					xmlReader.Close();
+				}
+			}
+			xmlWriter = null;
+			xmlReader = null;
+		}
+
+		protected override string GetVersionAttributeNameFromVersionID(string versionID)
+		{
+			return base.GetVersionAttributeNameFromVersionID(versionID).Replace('+', '-');
+		}
+
+		private void ReadEndElement(string name)
+		{
+			if (xmlReader.Name == name && xmlReader.NodeType == XmlNodeType.EndElement)
+			{
+				xmlReader.ReadEndElement();
+			}
+		}
+
+		private void ReadStartElement(string name)
+		{
+			xmlReader.ReadStartElement(name);
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace Cyrotor.Unity.Audio
+{
+	public enum PlayMode : int
+	{
+		/// <summary>
+		/// Queue is the zero value, but PlayMusic defaults to Insert (1).
+		/// </summary>
+		Queue = 0,
+		Insert = 1,
+		Force = 2,
+		Discard = 3,
+	}
+}

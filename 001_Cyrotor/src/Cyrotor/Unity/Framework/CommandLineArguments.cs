@@ -1,0 +1,9 @@
+namespace Cyrotor.Unity.Framework
+{
+    /// <summary>
+    /// Has no members.
+    /// </summary>
+    public class CommandLineArguments
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Cyrotor.Unity.Steam
+{
+    public class SteamShutdownEventArgs : EventArgs
+    {
+    }
+}

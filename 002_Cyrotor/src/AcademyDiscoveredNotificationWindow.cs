@@ -1,0 +1,10 @@
+using UnityEngine;
+using Cyrotor;
+using Cyrotor.Gui;
+
+/// <summary>
+/// Adds nothing to the base class; it exists only as its own window type.
+/// </summary>
+public class AcademyDiscoveredNotificationWindow : SimpleDescriptionNotificationWindow
+{
+}

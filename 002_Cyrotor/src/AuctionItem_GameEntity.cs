@@ -1,0 +1,34 @@
+using System;
+
+public class AuctionItem_GameEntity : IAuctionItem
+	{
+		public IGameEntity GameEntity { get; set; }
+		public GameEntityGUID ItemGuid
+		{
+			get
+			{
+				return this.GameEntity.GUID;
+			}
+		}
+		public float Score { get; set; }
+
+		public AuctionItem_GameEntity(IGameEntity gameEntity, float score)
+		{
+			this.GameEntity = gameEntity;
+			this.Score = score;
+		}
+
+		/// <summary>
+		/// Equal scores break ties by entity GUID, so the order does not depend on gathering order.
+		/// Items of another kind stay tied.
+		/// </summary>
+		public int CompareTo(IAuctionItem item)
+		{
+			int num = this.Score.CompareTo(item.Score);
+			if (num == 0 && item is AuctionItem_GameEntity)
+			{
+				num = this.ItemGuid.CompareTo((item as AuctionItem_GameEntity).ItemGuid);
+			}
+			return num;
+		}
+	}

@@ -1,0 +1,9 @@
+using Cyrotor;
+using UnityEngine;
+
+/// <summary>
+/// Adds no behaviour of its own to GroundBattleVFX.
+/// </summary>
+public class BombardmentTarget : GroundBattleVFX
+{
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Cancelled is 0, so an unassigned action reads as Cancelled.
+/// </summary>
+public enum ConstructionChangeEventAction
+{
+	Cancelled, 
+	Completed, 
+	Started, 
+	Buyout
+}

@@ -1,0 +1,14 @@
+using System.Xml.Serialization;
+
+/// <summary>
+/// Base for conditions bounded by MaximumDelay, a turn count read from XML.
+/// </summary>
+public abstract class ContextualDiplomaticTermConditionTimer : ContextualDiplomaticTermCondition
+{
+	[XmlAttribute]
+	public int MaximumDelay { get; private set; }
+
+	protected ContextualDiplomaticTermConditionTimer()
+	{
+	}
+}

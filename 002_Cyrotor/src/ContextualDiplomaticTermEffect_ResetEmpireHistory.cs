@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Serialization;
+using Cyrotor.Unity.Framework;
+
+/// <summary>
+/// Clears the turns recorded for the choosing empire's last fleet attack and/or last neighbour
+/// colonization, as selected by the XML flags. It adds no description.
+/// </summary>
+public class ContextualDiplomaticTermEffect_ResetEmpireHistory : ContextualDiplomaticTermEffect
+{
+	[DefaultValue(false)]
+	[XmlAttribute]
+	public bool ResetAttack
+	{
+		get;
+		private set;
+	}
+
+	[DefaultValue(false)]
+	[XmlAttribute]
+	public bool ResetColonization
+	{
+		get;
+		private set;
+	}
+
+	public override void FillEffectDescriptions(ContextualDiplomaticExchange exchange, ContextualDiplomaticTermChoice choice, Empire empireWithChoice, Empire otherEmpire, IGameEntity context, List<string> effectDescriptions)
+	{
+	}
+
+	public override void ApplyEffect(ContextualDiplomaticExchange exchange, Empire empireWithChoice, Empire otherEmpire, IGameEntity context)
+	{
+		IContextualDiplomacyService service = Services.GetService<IContextualDiplomacyService>();
+		Game.AssertNotNull(service);
+		if (ResetAttack)
+		{
+			// The other empire is passed first in both reset calls.
+			service.ResetTurnOfLastFleetAttack(otherEmpire, empireWithChoice);
+		}
+		if (ResetColonization)
+		{
+			service.ResetTurnOfLastNeighbourColonization(otherEmpire, empireWithChoice);
+		}
+	}
+
+	public override void PostDeserialization(ContextualDiplomaticTermDefinition definition)
+	{
+		base.PostDeserialization(definition);
+		// With both flags false, the effect would change nothing, so this is reported at load.
+		if (!ResetAttack && !ResetColonization)
+		{
+			Data.LogError("{0} {1} has a {2} with no effects.", new object[] {
+				definition.GetType(),
+				definition.Name,
+				base.GetType()
+			});
+		}
+	}
+}

@@ -1,0 +1,79 @@
+using Cyrotor;
+using System;
+using System.Xml.Serialization;
+using Cyrotor.Unity.Framework;
+using UnityEngine;
+
+/// <summary>
+/// Template for a prefilled contract. It holds the prerequisites both empires must meet and the
+/// terms each option starts with.
+/// </summary>
+public class ContractStubDefinition : DatatableElement
+{
+	public static class Names
+	{
+		public static readonly StaticString Negotiation = "Negotiation";
+
+		public static readonly StaticString AllianceUltimatum = "AllianceUltimatum";
+
+		public static readonly StaticString TeamDeclaration = "TeamDeclaration";
+	}
+
+	/// <summary>
+	/// Terms is null when an option lists no Term elements, and the initializer skips such options.
+	/// </summary>
+	public class Option
+	{
+		[XmlAttribute("Index")]
+		public int Index { get; private set; }
+
+		[XmlElement("Term", typeof(Term))]
+		public Term[] Terms { get; private set; }
+	}
+
+	public class Term
+	{
+		/// <summary>
+		/// Which empire gives the term: Initiator is the proposing empire, Receiver the receiving
+		/// one.
+		/// </summary>
+		public enum Provider
+		{
+			Initiator = 0,
+			Receiver = 1
+		}
+
+		[XmlAttribute("Provider", typeof(Provider))]
+		public Provider ProviderType { get; private set; }
+
+		/// <summary>
+		/// String form used by the XML serializer. It reads and writes TermName.
+		/// </summary>
+		[XmlAttribute("Name")]
+		public string XmlSerializableTermName
+		{
+			get
+			{
+				return TermName;
+			}
+			private set
+			{
+				TermName = value;
+			}
+		}
+
+		[XmlIgnore]
+		public StaticString TermName { get; private set; }
+	}
+
+	/// <summary>
+	/// Each element name maps to its prerequisite type. All of them must pass for the stub to be
+	/// used.
+	/// </summary>
+	[XmlElement(ElementName = "DiplomaticRelationStatePrerequisite", Type = typeof(DiplomaticRelationStatePrerequisite))]
+	[XmlElement(ElementName = "DiplomaticPressurePrerequisite", Type = typeof(DiplomaticPressurePrerequisite))]
+	public IDiplomaticContractStubPrerequisite[] DiplomaticPrerequisites { get; private set; }
+
+	[XmlElement("Option", typeof(Option))]
+	public Option[] Options { get; private set; }
+}

@@ -1,0 +1,463 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Runtime.CompilerServices;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Runtime;
+
+namespace Cyrotor.Unity.Game
+{
+public partial class GameServer : GameInterface, IServerEncounterRepositoryService, IGameServer, IService, IRepositoryService<ServerEncounter>, IEnumerable<ServerEncounter>, System.Collections.IEnumerable, IGameInterface, IDisposable {
+	/// <summary>
+	/// Runs the same checks as CreateEncounterPreprocessor, but only registers an encounter with no
+	/// contenders. Joining is left to later orders.
+	/// </summary>
+	private bool CreateAndInitEncounterPreprocessor(OrderCreateAndInitEncounter order) {
+		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		
+		if (service == null)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The game entity repository cannot be found", new object[0]);
+			
+			return false;
+		}
+		
+		if (!order.AttackerGUID.IsValid)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The attacker GUID is not valid", new object[0]);
+			
+			return false;
+		}
+		
+		if (!order.DefenderGUID.IsValid)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The defender GUID is not valid", new object[0]);
+			
+			return false;
+		}
+		
+		if (!order.OrbitGUID.IsValid)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The orbit GUID is not valid", new object[0]);
+			
+			return false;
+		}
+		
+		IGameEntity item = null;
+		if (!service.TryGetValue(order.AttackerGUID, out item))
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The attacking game entity with GUID {0} is not registered", new object[] { order.AttackerGUID });
+			
+			return false;
+		}
+		
+		IGameEntity item2 = null;
+		if (!service.TryGetValue(order.DefenderGUID, out item2))
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The defending game entity with GUID {0} is not registered", new object[] { order.DefenderGUID });
+			
+			return false;
+		}
+		
+		IGameEntity item3 = null;
+		if (!service.TryGetValue(order.OrbitGUID, out item3))
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The orbit game entity with GUID {0} is not registered", new object[] { order.OrbitGUID });
+			
+			return false;
+		}
+		
+		// The attacker may be any garrison. The destroyed check below applies only when it is a
+		// fleet, while the defender must always be a fleet.
+		if (!(item is Garrison))
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The attacking game entity is not a garrison ({0})", new object[] { item.GetType() });
+			
+			return false;
+		}
+		
+		if (!(item2 is Fleet))
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The defending game entity is not a Fleet ({0})", new object[] { item2.GetType() });
+			
+			return false;
+		}
+		
+		Garrison garrison = item as Garrison;
+		if (garrison is Fleet && ((Fleet)garrison).Destroyed)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The attacking garrison is destroyed", new object[0]);
+			
+			return false;
+		}
+		
+		Fleet garrison2 = item2 as Fleet;
+		if (garrison2.Destroyed)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The defending garrison is destroyed", new object[0]);
+			
+			return false;
+		}
+		
+		if (garrison.IsEmpty)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The attacking garrison is empty", new object[0]);
+			
+			return false;
+		}
+		
+		if (garrison2.IsEmpty)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The defending garrison is empty", new object[0]);
+			
+			return false;
+		}
+		
+		// A GUID is generated only when the order carries none. A supplied GUID is kept, but it is
+		// rejected if an encounter already uses it.
+		if (!order.EncounterGUID.IsValid)
+		{
+			order.EncounterGUID = service.GenerateGUID();
+		}
+		
+		ServerEncounter serverEncounter = null;
+		if (TryGetValue(order.EncounterGUID, out serverEncounter))
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags) 128, "A server encounter with the GUID {0} is already registered", new object[] { order.EncounterGUID });
+			
+			return false;
+		}
+		
+		GameNode orbit = item3 as GameNode;
+		EncounterArenaDefinition encounterArenaDefinition = default(EncounterArenaDefinition);
+		
+		encounterArenaDefinition = SelectArena(orbit);
+		
+		if (encounterArenaDefinition == null)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags) 128, "There is no valid arena for the given orbit.", new object[0]);
+			
+			return false;
+		}
+		
+		// The chosen arena is written back by name so that the order carries it when it is
+		// executed.
+		order.EncounterArenaDefinitionName = encounterArenaDefinition.Name;
+		
+		serverEncounter = new ServerEncounter(order.EncounterGUID);
+		
+		Register(serverEncounter);
+		
+		return true;
+	}
+
+	private bool CreateCoordinationRequestPreprocessor(OrderCreateCoordinationRequest order)
+	{
+		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		global::Game.AssertNotNull(service);
+		// Any GUID already on the order is always replaced.
+		order.CoordinationRequestGUID = service.GenerateGUID();
+		if (!order.CoordinationRequestGUID.IsValid)
+		{
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not generate valid GUID", new object[]
+			{
+				base.GetType(),
+				order.GetType()
+			});
+			return false;
+		}
+		return true;
+	}
+
+	private bool CreateDiplomaticContractPreprocessor(OrderCreateDiplomaticContract order)
+	{
+		// Both indices are range-checked before the Empires array is indexed.
+		if (order.EmpireWhichInitiatedIndex < 0 || order.EmpireWhichInitiatedIndex >= this.Game.Empires.Length || order.EmpireWhichReceivesIndex < 0 || order.EmpireWhichReceivesIndex >= this.Game.Empires.Length)
+		{
+			Diagnostics.LogError("Invalid empires index.");
+			return false;
+		}
+		Empire empire = this.Game.Empires[order.EmpireWhichInitiatedIndex];
+		Empire empire2 = this.Game.Empires[order.EmpireWhichReceivesIndex];
+		if (empire.HasBeenEliminated || empire2.HasBeenEliminated)
+		{
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: One of the empires has been eliminated.", new object[]
+			{
+				base.GetType(),
+				order.GetType()
+			});
+			return false;
+		}
+		IDiplomaticContractRepositoryService service = Services.GetService<IDiplomaticContractRepositoryService>();
+		global::Game.AssertNotNull(service);
+		DiplomaticContract diplomaticContract;
+		// Only one active contract is allowed for this pair of empires. A new one is refused while
+		// an active one exists.
+		if (service.TryGetActiveDiplomaticContract(empire, empire2, out diplomaticContract))
+		{
+			Diagnostics.LogWarning("Can't create a new contract between {0} and {1} because an active contract already exist.", new object[]
+			{
+				empire,
+				empire2
+			});
+			return false;
+		}
+		IGameEntityRepositoryService service2 = Services.GetService<IGameEntityRepositoryService>();
+		// The contract GUID is assigned only after every check has passed, so a rejected order
+		// leaves it untouched.
+		order.ContractGUID = service2.GenerateGUID();
+		return true;
+	}
+
+	private bool CreateEncounterPreprocessor(OrderCreateEncounter order)
+	{
+		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		if (service == null)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags)128, "The game entity repository cannot be found", new object[0]);
+			return false;
+		}
+		if (!order.AttackerGUID.IsValid)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags)128, "The attacker GUID is not valid", new object[0]);
+			return false;
+		}
+		if (!order.DefenderGUID.IsValid)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags)128, "The defender GUID is not valid", new object[0]);
+			return false;
+		}
+		if (!order.OrbitGUID.IsValid)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags)128, "The orbit GUID is not valid", new object[0]);
+			return false;
+		}
+		IGameEntity gameEntity = null;
+		if (!service.TryGetValue(order.AttackerGUID, out gameEntity))
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags)128, "The attacking game entity with GUID {0} is not registered", new object[]
+			{
+				order.AttackerGUID
+			});
+			return false;
+		}
+		IGameEntity gameEntity2 = null;
+		if (!service.TryGetValue(order.DefenderGUID, out gameEntity2))
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags)128, "The defending game entity with GUID {0} is not registered", new object[]
+			{
+				order.DefenderGUID
+			});
+			return false;
+		}
+		IGameEntity gameEntity3 = null;
+		if (!service.TryGetValue(order.OrbitGUID, out gameEntity3))
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags)128, "The orbit game entity with GUID {0} is not registered", new object[]
+			{
+				order.OrbitGUID
+			});
+			return false;
+		}
+		if (!(gameEntity is Garrison))
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags)128, "The attacking game entity is not a garrison ({0})", new object[]
+			{
+				gameEntity.GetType()
+			});
+			return false;
+		}
+		if (!(gameEntity2 is Fleet))
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags)128, "The defending game entity is not a Fleet ({0})", new object[]
+			{
+				gameEntity2.GetType()
+			});
+			return false;
+		}
+		Garrison garrison = gameEntity as Garrison;
+		if (garrison is Fleet && ((Fleet)garrison).Destroyed)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags)128, "The attacking garrison is destroyed", new object[0]);
+			return false;
+		}
+		Fleet fleet = gameEntity2 as Fleet;
+		if (fleet.Destroyed)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags)128, "The defending garrison is destroyed", new object[0]);
+			return false;
+		}
+		if (garrison.IsEmpty)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags)128, "The attacking garrison is empty", new object[0]);
+			return false;
+		}
+		if (fleet.IsEmpty)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags)128, "The defending garrison is empty", new object[0]);
+			return false;
+		}
+		// Same rule as in CreateAndInitEncounterPreprocessor: an existing GUID is kept and checked
+		// against the registered encounters.
+		if (!order.EncounterGUID.IsValid)
+		{
+			order.EncounterGUID = service.GenerateGUID();
+		}
+		ServerEncounter serverEncounter = null;
+		if (this.TryGetValue(order.EncounterGUID, out serverEncounter))
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags)128, "A server encounter with the GUID {0} is already registered", new object[]
+			{
+				order.EncounterGUID
+			});
+			return false;
+		}
+		GameNode gameNode = gameEntity3 as GameNode;
+		EncounterArenaDefinition encounterArenaDefinition = this.SelectArena(gameNode);
+		if (encounterArenaDefinition == null)
+		{
+			Diagnostics.LogWarning((Diagnostics.Flags)128, "There is no valid arena for the given orbit.", new object[0]);
+			return false;
+		}
+		order.EncounterArenaDefinitionName = encounterArenaDefinition.Name;
+		serverEncounter = new ServerEncounter(order.EncounterGUID);
+		EncounterContenderSetup encounterContenderSetup = new EncounterContenderSetup(garrison.Empire.Index, EncounterGroupRole.Attacker);
+		EncounterContenderSetup encounterContenderSetup2 = new EncounterContenderSetup(fleet.Empire.Index, EncounterGroupRole.Defender);
+		encounterContenderSetup.MainGarrisonGUID = garrison.GUID;
+		// Starts as Zero so that the first docked fleet found in the defender list becomes the
+		// defender's main garrison.
+		encounterContenderSetup2.MainGarrisonGUID = GameEntityGUID.Zero;
+		if (gameEntity3 is IDock<Fleet>)
+		{
+			IDock<Fleet> dock = gameEntity3 as IDock<Fleet>;
+			ReadOnlyCollection<Fleet> dockedEntities = dock.DockedEntities;
+			int num = 0;
+			int num2 = 0;
+			List<Fleet> list = new List<Fleet>();
+			// When the orbit is not a GameNode the list stays empty and the encounter is refused
+			// below.
+			if (gameNode != null)
+			{
+				gameNode.FillDefenderFleets(fleet, list);
+			}
+			if (list == null || list.Count == 0)
+			{
+				Diagnostics.LogWarning((Diagnostics.Flags)128, "There is no valid fleet to attack on the defending side. The encounter can not be instanciated.", new object[0]);
+				// Nothing has been registered yet, so these objects are disposed here rather than
+				// being left without an owner.
+				serverEncounter.Dispose();
+				encounterContenderSetup.Dispose();
+				encounterContenderSetup2.Dispose();
+				return false;
+			}
+			// Only fleets of the two contending empires take part. Destroyed and automated fleets,
+			// and fleets of any third empire, are skipped.
+			for (int i = 0; i < dockedEntities.Count; i++)
+			{
+				Fleet fleet2 = dockedEntities[i];
+				if (!fleet2.Destroyed && !fleet2.IsAutomated)
+				{
+					if (fleet2.Empire == garrison.Empire)
+					{
+						// The ordering fleet is the attacker's only main fleet. Its other docked
+						// fleets are numbered from 0 in dock order.
+						bool flag = fleet2.GUID == garrison.GUID;
+						int squadronIndex = 0;
+						if (!flag)
+						{
+							squadronIndex = num++;
+						}
+						encounterContenderSetup.AddGarrison(fleet2, flag, flag, squadronIndex);
+					}
+					else if (fleet2.Empire == fleet.Empire)
+					{
+						// Fleets chosen by FillDefenderFleets are flagged as main. The rest of the
+						// defender's docked fleets get squadron numbers from 0 in dock order.
+						bool flag2 = list.Contains(fleet2);
+						int squadronIndex2 = 0;
+						if (!flag2)
+						{
+							squadronIndex2 = num2++;
+						}
+						else if (!encounterContenderSetup2.MainGarrisonGUID.IsValid)
+						{
+							encounterContenderSetup2.MainGarrisonGUID = fleet2.GUID;
+						}
+						encounterContenderSetup2.AddGarrison(fleet2, flag2, flag2, squadronIndex2);
+					}
+				}
+			}
+		}
+		else
+		{
+			// With no dock, each side has exactly one garrison, flagged as main, in squadron 0.
+			encounterContenderSetup.AddGarrison(garrison, true, true, 0);
+			encounterContenderSetup2.AddGarrison(fleet, true, true, 0);
+		}
+		List<OrderJoinEncounter.EncounterContenderJoinData> list2 = new List<OrderJoinEncounter.EncounterContenderJoinData>(2);
+		// The attacker is contender 0 and the defender is contender 1, and both join as group
+		// leaders already ready for battle.
+		list2.Add(new OrderJoinEncounter.EncounterContenderJoinData(garrison.Empire.Index, 0, EncounterContenderRole.GroupLeader, EncounterContenderState.ReadyForBattle, encounterContenderSetup, garrison.DisplayedEmpire.Index));
+		list2.Add(new OrderJoinEncounter.EncounterContenderJoinData(fleet.Empire.Index, 1, EncounterContenderRole.GroupLeader, EncounterContenderState.ReadyForBattle, encounterContenderSetup2, fleet.DisplayedEmpire.Index));
+		// The encounter must be registered before the join order is posted, so that later lookups
+		// by this GUID find it.
+		this.Register(serverEncounter);
+		OrderJoinEncounter order2 = new OrderJoinEncounter(order.EncounterGUID, list2);
+		serverEncounter.PostOrder(order2, true);
+		return true;
+	}
+
+	private EncounterArenaDefinition SelectArena(GameNode orbit)
+	{
+		EncounterArenaDefinition encounterArenaDefinition = null;
+		// An arena set on the orbit itself takes precedence, and prerequisites are not checked for
+		// it.
+		if (orbit.EncounterArenaDefinition != null)
+		{
+			return orbit.EncounterArenaDefinition;
+		}
+		IDatabase<EncounterArenaDefinition> database = Databases.GetDatabase<EncounterArenaDefinition>(false);
+		if (database == null)
+		{
+			Diagnostics.LogError((Diagnostics.Flags)128, "The database of EncounterArenaDefinition cannot be found.");
+			return null;
+		}
+		EncounterArenaDefinition[] values = database.GetValues();
+		List<EncounterArenaDefinition> list = new List<EncounterArenaDefinition>();
+		for (int i = 0; i < values.Length; i++)
+		{
+			if (PrerequisiteHelper.CheckPrerequisites(orbit.EncounterArenaSelectionPrerequisiteContext, values[i]))
+			{
+				list.Add(values[i]);
+			}
+		}
+		if (list.Count > 0)
+		{
+			// Seeding with the node index makes the pick repeatable: the same orbit with the same
+			// candidate list in the same order always gets the same arena, whichever server call
+			// makes the choice.
+			Random random = new Random((int)orbit.NodePosition.NodeIndex);
+			int index = random.Next(list.Count);
+			encounterArenaDefinition = list[index];
+			list.Clear();
+		}
+		else
+		{
+			// Used only when no arena meets the orbit's prerequisites. A missing registry name or
+			// database entry makes arena selection fail for the whole encounter.
+			string value = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<string>("Gameplay/Encounter/ArenaName");
+			if (!database.TryGetValue(value, out encounterArenaDefinition))
+			{
+				Diagnostics.LogError((Diagnostics.Flags)128, "The database of EncounterArenaDefinition does not contain the arena '{0}'", new object[]
+				{
+					value
+				});
+				return null;
+			}
+		}
+		return encounterArenaDefinition;
+	}
+}
+}

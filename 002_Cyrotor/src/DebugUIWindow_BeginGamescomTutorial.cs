@@ -1,0 +1,63 @@
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Session;
+
+/// <summary>
+/// One-shot window. On show it hides itself, adds DescriptorName to the player empire and triggers
+/// the tutorial QuestName.
+/// </summary>
+public class DebugUIWindow_BeginGamescomTutorial : DebugUIWindow_Draggable
+{
+	public string QuestName;
+
+	public string DescriptorName;
+
+	public override bool BuildContext()
+	{
+		if (!base.BuildContext())
+		{
+			return false;
+		}
+		// Requires a player empire, because both the descriptor and the tutorial target it.
+		if (Gui.PlayerEmpire == null)
+		{
+			return false;
+		}
+		return true;
+	}
+
+	protected override void OnShow()
+	{
+		base.OnShow();
+		base.Setvisible(false, null);
+		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
+		Game.AssertNotNull(database);
+		SimulationDescriptor descriptor;
+		// A missing entry is only logged, and execution continues.
+		if (!database.TryGetValue(this.DescriptorName, out descriptor))
+		{
+			Game.LogError("Could not retrieve Descriptor '{0}'", new object[]
+			{
+				this.DescriptorName
+			});
+		}
+		((SimulationObjectWrapper)Gui.PlayerEmpire).AddDescriptor(descriptor, false);
+		IQuestManagementService service = Services.GetService<IQuestManagementService>();
+		Gui.AssertNotNull(service);
+		IDatabase<TutorialDefinition> database2 = Databases.GetDatabase<TutorialDefinition>(false);
+		Game.AssertNotNull(database2);
+		TutorialDefinition tutorialDefinition;
+		if (!database2.TryGetValue(this.QuestName, out tutorialDefinition))
+		{
+			Game.LogError("Could not retrieve Tutorial '{0}'", new object[]
+			{
+				this.QuestName
+			});
+		}
+		service.TryTriggerTutorial(tutorialDefinition, null, null, Gui.PlayerEmpire, true);
+	}
+
+	protected override void RenderWindowBody()
+	{
+	}
+}

@@ -1,0 +1,599 @@
+using Cyrotor;
+using Cyrotor.Serialization;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Simulation;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+
+[OrderProcessor(typeof(OrderBindPlayToDeckSlot), "BindPlayToDeckSlot"), SerializationVersion(4), OrderProcessor(typeof(OrderBlockManpowerEmptyEvents), "BlockManpowerEmptyEvents"), OrderProcessor(typeof(OrderCreateAndApplyShipDesign), "CreateAndApplyShipDesign"), OrderProcessor(typeof(OrderCreateFleet), "CreateFleet"), OrderProcessor(typeof(OrderCreateFleetsFromGarrison), "CreateFleetsFromGarrison"), OrderProcessor(typeof(OrderCreateFleetFromHero), "CreateFleetFromHero"), OrderProcessor(typeof(OrderCreateFleetFromShipDesignName), "CreateFleetFromShipDesignName"), OrderProcessor(typeof(OrderCreateShip), "CreateShip"), OrderProcessor(typeof(OrderCreateShipDesign), "CreateShipDesign"), OrderProcessor(typeof(OrderDeleteShipDesign), "DeleteShipDesign"), OrderProcessor(typeof(OrderDisbandShips), "DisbandShips"), OrderProcessor(typeof(OrderManageManpower), "ManageManpower"), OrderProcessor(typeof(OrderMergeFleets), "MergeFleets"), OrderProcessor(typeof(OrderRenameFleet), "RenameFleet"), OrderProcessor(typeof(OrderRenameShip), "RenameShip"), OrderProcessor(typeof(OrderRepairShips), "RepairShips"), OrderProcessor(typeof(OrderRetrofitMinorFleet), "RetrofitMinorFleet"), OrderProcessor(typeof(OrderRetrofitShips), "RetrofitShips"), OrderProcessor(typeof(OrderScrapShips), "ScrapShips"), OrderProcessor(typeof(OrderSendAutomatedShip), "SendAutomatedShip"), OrderProcessor(typeof(OrderTransferShips), "TransferShips"), OrderProcessor(typeof(OrderUnbindPlayFromDeckSlot), "UnbindPlayFromDeckSlot"), OrderProcessor(typeof(OrderUnlockShipDesign), "UnlockShipDesign"), OrderProcessor(typeof(OrderUpdatePlayDeck), "UpdatePlayDeck"), OrderProcessor(typeof(OrderUpgradeStartingShips), "UpgradeStartingShips"), OrderProcessor(typeof(OrderWreckMothership), "WreckMothership")]
+public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameStateUpdatable<GameClientState_Turn_Finished>, IGameStateUpdatable<GameClientState_Turn_Main>
+{
+	public enum ShipDesignState
+	{
+		Available,
+		Outdated
+	}
+
+	// Wraps either a ship or a colonized system together with the name of its own refill-rate
+	// property. The caller sets ManpowerRefillRate and then writes it back.
+	private class ManpowerRefillableEntity
+	{
+		private StaticString refillRatePropertyName;
+
+		private SimulationObjectWrapper entity;
+
+		public float ManpowerRefillRate { get; set; }
+
+		public float MaximumManpowerRefillRate { get; private set; }
+
+		public ManpowerRefillableEntity(Ship ship)
+		{
+			entity = ship;
+			refillRatePropertyName = SimulationProperties.Ship.ShipManpowerRefillRate;
+			float propertyValue = ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
+			float propertyValue2 = ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
+			float propertyValue3 = ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpowerRefillRate);
+			// Clamped to what is still missing and floored at zero. For example, stock 80, maximum
+			// 100 and maximum rate 30 give min(30, 20) = 20, and a stock above the maximum gives
+			// 0.
+			MaximumManpowerRefillRate = Math.Max(0f, Math.Min(propertyValue3, propertyValue2 - propertyValue));
+		}
+
+		public ManpowerRefillableEntity(ColonizedStarSystem colonizedStarSystem)
+		{
+			entity = colonizedStarSystem;
+			refillRatePropertyName = SimulationProperties.StarSystem.SystemManpowerRefillRate;
+			float propertyValue = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
+			float propertyValue2 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpower);
+			float propertyValue3 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpowerRefillRate);
+			MaximumManpowerRefillRate = Math.Max(0f, Math.Min(propertyValue3, propertyValue2 - propertyValue));
+		}
+
+		public void ApplyLocalManpowerRefillRate()
+		{
+			// The refresh is not recursive, so only this entity's values are recomputed after the
+			// new base value.
+			entity.SetPropertyBaseValue(refillRatePropertyName, ManpowerRefillRate);
+			entity.Refresh(recursive: false);
+		}
+	}
+
+    // Tracks how often a play was chosen and when it was chosen last.
+    public struct PlaySelectionCounter : ISerializable, IComparable<PlaySelectionCounter>
+	{
+		public StaticString PlayName;
+
+		public int SelectionsCount;
+
+		public double LastSelectionTime;
+
+		public PlaySelectionCounter(StaticString playName, int selectionCount)
+		{
+			PlayName = playName;
+			SelectionsCount = selectionCount;
+			// Seconds since DateTime.MinValue in local time, stored as a double.
+			LastSelectionTime = (DateTime.Now - DateTime.MinValue).TotalSeconds;
+		}
+
+		public PlaySelectionCounter(StaticString playName)
+			: this(playName, 1)
+		{
+		}
+
+		public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+		{
+			// PlayName is stored as a plain string.
+			PlayName = serializer.SerializeAttribute<string>("PlayName", PlayName);
+			SelectionsCount = serializer.SerializeAttribute("SelectionsCount", SelectionsCount);
+			LastSelectionTime = serializer.SerializeAttribute("LastSelectionTime", LastSelectionTime);
+		}
+
+		public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+		{
+		}
+
+		public int CompareTo(PlaySelectionCounter other)
+		{
+			// Compares other against this, so sorting puts the most recently selected play first.
+			return other.LastSelectionTime.CompareTo(LastSelectionTime);
+		}
+	}
+
+	public static readonly float TroopTypeMinimalWeight = 0f;
+	public static readonly float TroopTypeMaximalWeight = float.MaxValue;
+	public static readonly float TroopTypeMinimalTotalWeight = 1f;
+	private static readonly string CostFormulaPath = "Gameplay/Empire/Agencies/DepartmentOfDefense/{0}WeightCost";
+    private static readonly string UpgradeNameFormat = "ManpowerUpgrade{0}{1}";
+    private static readonly StaticString LowManpowerRelativeThresholdPath = new StaticString("Gameplay/Empire/Agencies/DepartmentOfDefense/LowManpowerRelativeThreshold");
+	private static readonly StaticString LowManpowerRelativeHisteresisPath = new StaticString("Gameplay/Empire/Agencies/DepartmentOfDefense/LowManpowerRelativeHisteresis");
+	private static readonly StaticString EmpireVarName = new StaticString("Empire");
+    private static StaticString phantomGarrisonName = new StaticString("PhantomGarrison");
+    private static StaticString phantomGarrisonClass = new StaticString("ClassPhantomGarrison");
+    public static readonly StaticString MilitaryGameplayUnlockDescriptorName = new StaticString("TechnologyMilitaryGameplay");
+    private static readonly StaticString HasMothershipsTag = new StaticString("AffinityVampirilis");
+    private static List<StaticString> battleActionsSerializationList = new List<StaticString>();
+
+	private void RemoveAndDestroyFleet(Fleet fleet, bool notify)
+	{
+		// Fleets of other empires, or with no owner, are ignored.
+		if (fleet == null || fleet.Empire == null || fleet.Empire != empire)
+		{
+			return;
+		}
+		fleet.MarkAsDestroyed();
+		GameNode orbit = fleet.Position.GetOrbit();
+		if (orbit != null)
+		{
+			orbit.UndockEntity(fleet);
+		}
+		if (gameEntityRepositoryService.IsAlive)
+		{
+			gameEntityRepositoryService.Target.Unregister(fleet);
+		}
+		// Walks backwards over the ships. Only the last call, for index 0, passes false as the
+		// final argument.
+		for (int num = fleet.Ships.Count - 1; num >= 0; num--)
+		{
+			Ship ship = fleet.Ships[num];
+			bool isFirstShip = num == 0;
+			DestroyShip(ship, true, false, false, -1, !isFirstShip);
+        }
+		if (fleet.AssignedHero != null)
+		{
+			fleet.AssignedHero.SetRole(null, false);
+		}
+		// Destroy handling and the collection notification run only if the fleet was still in the
+		// list.
+		if (fleets.Remove(fleet))
+		{
+			fleet.OnDestroyed();
+			OnFleetsCollectionChange(CollectionChangeAction.Remove, fleet);
+			empire.RemoveChild(fleet);
+			empire.Refresh(recursive: false);
+		}
+		if (notify)
+		{
+			IEventService service = Services.GetService<IEventService>();
+			service.Notify(new EventFleetDestroyed(base.Empire as Empire, fleet));
+		}
+		// With Empire cleared, a repeated call returns at the ownership guard.
+		fleet.Empire = null;
+        fleet.Dispose();
+    }
+
+	private void DestroyAllShipsButMothership(Fleet fleet)
+	{
+		// Index of the first ship that is not a mothership, or -1 if every ship is one.
+		int num = -1;
+		for (int i = 0; i < fleet.Ships.Count; i++)
+		{
+			Ship ship = fleet.Ships[i];
+			if (!(ship is Mothership))
+			{
+				num = i;
+				break;
+			}
+		}
+		for (int num2 = fleet.Ships.Count - 1; num2 >= 0; num2--)
+		{
+			Ship ship2 = fleet.Ships[num2];
+			if (!(ship2 is Mothership))
+			{
+				// The lowest-index escort is destroyed last and is the only one passing false as
+				// the final argument.
+				bool isFirstEscort = num2 == num;
+				DestroyShip(ship2, true, false, false, -1, !isFirstEscort);
+			}
+		}
+	}
+
+	private void ServerWreckAllMotherships()
+	{
+		for (int num = fleets.Count - 1; num >= 0; num--)
+		{
+			Fleet fleet = fleets[num];
+			if (fleet.IsInEncounter)
+			{
+				continue;
+			}
+			if (Mothership.FleetContainsMothership(fleet))
+			{
+				for (int i = 0; i < fleet.Ships.Count; i++)
+				{
+					Mothership mothership = fleet.Ships[i] as Mothership;
+					if (mothership != null)
+					{
+						mothership.Wreck(-1);
+					}
+				}
+			}
+		}
+	}
+
+	private void ServerAutoUpgradeUnlockableShipDesigns()
+	{
+		Game.AssertNotNull(empire.PlayerControllers.Server);
+		if (empire.HasBeenEliminated)
+		{
+			return;
+		}
+		for (int i = 0; i < AvailableShipDesigns.Count; i++)
+		{
+			ShipDesign shipDesign = AvailableShipDesigns[i];
+			if (!shipDesign.HasUnlockPrerequisites)
+			{
+				continue;
+			}
+			if (autoUpgradedUnlockableShipDesigns.Contains(shipDesign.GUID))
+			{
+				continue;
+			}
+			bool flag = false;
+			for (int j = 0; j < shipDesign.UnlockPrerequisites.Length; j++)
+			{
+				Cyrotor.Unity.Framework.Prerequisite prerequisite = shipDesign.UnlockPrerequisites[j];
+				if (!PrerequisiteHelper.CheckPrerequisite((empire as SimulationObjectWrapper).SimulationObject, prerequisite))
+				{
+					// Any unmet prerequisite skips the design without recording it, so a later
+					// call can still upgrade it.
+					flag = true;
+					break;
+				}
+			}
+			if (flag)
+			{
+				continue;
+			}
+			// The GUID is recorded before the upgrade check, so each design is handled at most
+			// once. A design that cannot auto-upgrade at that point is not tried again.
+			autoUpgradedUnlockableShipDesigns.Add(shipDesign.GUID);
+			if (shipDesign.CanAutoUpgradeShipDesign())
+			{
+				shipDesign.AutoUpgradeShipDesign(empire.PlayerControllers.Server, false);
+			}
+		}
+	}
+
+	private void ClientDestroyAllEntitiesButMotherships()
+	{
+		RemoveAndDestroyAllFleets(removingFromEmpire: false);
+		for (int num = Probes.Count - 1; num >= 0; num--)
+		{
+			DestroyProbe(Probes[num]);
+		}
+	}
+
+	private void ApplyShipConditionalConstructionEffects(Ship newShip, ColonizedStarSystem colonizedStarSystem)
+	{
+		// Every definition whose prerequisites pass on the system adds all of its descriptors, so
+		// one ship can receive several.
+		for (int i = 0; i < shipBonusEffectDefinitions.Count; i++)
+		{
+			ShipConditionalConstructionEffectDefinition shipConditionalConstructionEffectDefinition = shipBonusEffectDefinitions[i];
+			if (!PrerequisiteHelper.CheckPrerequisites(colonizedStarSystem, shipConditionalConstructionEffectDefinition))
+			{
+				continue;
+			}
+			SimulationDescriptor[] descriptors = shipConditionalConstructionEffectDefinition.GetDescriptors();
+			for (int j = 0; j < descriptors.Length; j++)
+			{
+				SimulationDescriptor item = descriptors[j];
+				newShip.AddDescriptor(item, false);
+			}
+		}
+	}
+
+	private void TransferExcessManpowerToEmpire(ILocalManpowerHolder manpowerHolder)
+	{
+		float num = manpowerHolder.GetLocalManpowerStock();
+		float maximumLocalManpower = manpowerHolder.GetMaximumLocalManpower();
+		float num2 = num - maximumLocalManpower;
+		// Only an excess above 0.01 counts. Stock 105 against a maximum of 100 moves 5 to the
+		// empire pool and sets the local stock to 100.
+		if (!(num2 <= 0.01f))
+		{
+			DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
+			Game.AssertNotNull(agency);
+			agency.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireManpower, num2);
+			manpowerHolder.SetLocalManpowerStock(maximumLocalManpower);
+		}
+	}
+
+	private Garrison GetGarrisonToTeleportDestroyedShip()
+	{
+		if (departmentOfTheInterior == null)
+		{
+			return null;
+		}
+		if (departmentOfTheInterior.ColonizedStarSystems.Count == 0)
+		{
+			return null;
+		}
+		// Returns the hangar of the first colonized system, in list order, that has one. Returns
+		// null when none does.
+		for (int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
+		{
+			GameEntityGUID gUID = departmentOfTheInterior.ColonizedStarSystems[i].GUID;
+			Hangar value;
+			if (HangarsByGameEntityGUID.TryGetValue(gUID, out value))
+			{
+				return value;
+			}
+		}
+		return null;
+	}
+
+	private void NotifyGameplayUnlocked()
+	{
+		IEventService service = Services.GetService<IEventService>();
+		Game.AssertNotNull(service);
+		service.Notify(new EventGameplayUnlockedMilitary(empire as Empire));
+	}
+
+	private void DepartmentOfDefense_ShipDesignConstructionchange(object sender, ConstructionChangeEventArgs e)
+	{
+		Game.AssertNotNull(e.Construction.ConstructibleElement);
+		Game.Assert(e.Construction.ConstructibleElement.Category == ShipDesign.ReadOnlyCategory);
+		Game.Assert(e.Context is ColonizedStarSystem);
+		ColonizedStarSystem colonizedStarSystem = (ColonizedStarSystem)(e.Context);
+		// Only completed constructions are handled; every other action is ignored.
+		switch (e.Action)
+		{
+		case ConstructionChangeEventAction.Completed:
+			{
+				ShipDesign shipDesign = e.Construction.ConstructibleElement as ShipDesign;
+				Game.Assert(shipDesign != null, "IConstructible is not a ShipDesign.");
+				Ship ship;
+				Hangar hangar = GetHangar(colonizedStarSystem);
+				Game.AssertNotNull(hangar);
+				// A mothership design needs two GUIDs, [0] for a new fleet at the system's
+				// position and [1] for the ship. It also gains the hangar's creation experience.
+				if (shipDesign.IsMothershipDesign)
+				{
+					Game.Assert(e.Construction.AdditionalGUIDs.Length >= 2, "Insufficient AdditionalGUIDs");
+					Fleet fleet = CreateFleet(e.Construction.AdditionalGUIDs[0], colonizedStarSystem.NodePosition, false, null);
+					ship = CreateShipInGarrison(e.Construction.AdditionalGUIDs[1], shipDesign, fleet, false);
+					BoardPopulationOnShip(ship, fleet);
+					ship.AddExperience(hangar.ExperienceAtShipCreation);
+				}
+				else
+				{
+					// Other designs need one GUID and go into the system's hangar.
+					Game.Assert(e.Construction.AdditionalGUIDs.Length >= 1, "Insufficient AdditionalGUIDs");
+					ship = CreateShipInGarrison(e.Construction.AdditionalGUIDs[0], shipDesign, hangar, false);
+					BoardPopulationOnShip(ship, hangar);
+				}
+				IEventService service = Services.GetService<IEventService>();
+				service.Notify(new EventShipConstructed(base.Empire as Empire, ship));
+				break;
+			}
+		}
+	}
+
+	private void DepartmentOfScience_TechnologyUnlocked(object sender, ConstructibleElement technology)
+	{
+		CheckManpowerUpgradeAutoUnlock();
+		CheckPlayUnlockedByTechnology(technology as ScienceConstructibleElement);
+		// The private flag makes the unlock event fire only once.
+		if (MilitaryScreenGameplayUnlocked && !privateMilitaryScreenGameplayUnlocked)
+		{
+			privateMilitaryScreenGameplayUnlocked = true;
+			NotifyGameplayUnlocked();
+		}
+		if (empire.PlayerControllers.Server != null)
+		{
+			IEndTurnService service = Services.GetService<IEndTurnService>();
+			Game.AssertNotNull(service);
+			IEndTurnControl endTurnControl = service as IEndTurnControl;
+			Game.AssertNotNull(endTurnControl);
+			// Auto-upgrade runs only on the server and not while the last client state is the end
+			// of a turn.
+			if (!(endTurnControl.LastGameClientState is GameClientState_Turn_End))
+			{
+				ServerAutoUpgradeUnlockableShipDesigns();
+			}
+		}
+	}
+
+	private void DepartmentOfTheInterior_ColonizedStarSystemCollectionChange(object sender, CollectionChangeEventArgs e)
+	{
+		ManpowerRefillDirty = true;
+	}
+
+	private void MinigamesManagementService_MinigamesUpdated(object sender, MinigameUpdatedEventArgs e)
+	{
+		if (!e.Minigame.IsFinished)
+		{
+			MinigameTeam team = e.Minigame.GetTeam(empire);
+			for (int i = 0; i < Fleets.Count; i++)
+			{
+				Fleets[i].OnMinigameUpdated(e.Minigame, team);
+			}
+		}
+		else
+		{
+			for (int j = 0; j < Fleets.Count; j++)
+			{
+				Fleets[j].OnMinigameTerminated(e.Minigame);
+			}
+		}
+	}
+
+	private void EncounterPlayDeck_UnlockedSlotCountsChanged(object sender, EncounterPlayDeckUnlockedSlotsCountChangedEventArgs e)
+	{
+		// Only a rise of exactly one slot notifies. Larger jumps and decreases stay silent.
+		if (e.NewCount - e.OldCount == 1)
+		{
+			IEventService service = Services.GetService<IEventService>();
+			service.Notify(new EventPlayDeckNewSlot(base.Empire as Empire));
+		}
+	}
+
+	private IEnumerator GameClientState_Turn_Finished_RefuseEncountersReplay(string context, string name)
+	{
+		IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
+		foreach (Encounter item in service)
+		{
+			// Refuses replay for each reported, replayable encounter this empire contended in. The
+			// coroutine finishes in a single step.
+			if (item.CanBeReplayed && item.State == EncounterState.Report && item.GetContenderByEmpireIndex(base.Empire.Index) != null)
+			{
+				item.OnReplayRefusedBy(empire);
+			}
+		}
+		yield break;
+	}
+
+	private sealed class CreateFleetFromShipDesignNameIterator : IEnumerator, IDisposable, IEnumerator<object>
+	{
+		internal OrderCreateFleetFromShipDesignName order;
+
+		internal DepartmentOfDefense department;
+
+		internal object current;
+
+		internal bool disposed;
+
+		internal int state;
+
+		object IEnumerator<object>.Current
+		{
+			[DebuggerHidden]
+			get
+			{
+				return current;
+			}
+		}
+
+		object IEnumerator.Current => current;
+
+		[DebuggerHidden]
+		public CreateFleetFromShipDesignNameIterator()
+		{ }
+
+		/// <summary>
+		/// The state is set to -1 before any work, so all work happens in the first call and any
+		/// later call returns false. It never yields a value.
+		/// </summary>
+		public bool MoveNext()
+		{
+			int currentState = state;
+			state = -1;
+			if (currentState != 0)
+			{
+				return false;
+			}
+			Game.AssertNotNull(order);
+			order.Log();
+			if (!order.FleetGUID.IsValid)
+			{
+				Game.LogWarning("The fleet GUID is not valid");
+				return false;
+			}
+			Fleet fleet = department.CreateFleet(order.FleetGUID, order.Position, false, null);
+			fleet.EmpireStateAtCreation = order.FleetMinorStateAtCreation;
+			SimulationDescriptor simulationDescriptor = null;
+			int num = 0;
+			// ShipDesigns, ShipDesignGUIDs and ShipDesignModels are read in parallel by i, while
+			// ShipGUIDs is read by the running count num across all designs. Amounts 2 and 3 need
+			// five ShipGUIDs: 0-1 for the first design and 2-4 for the second.
+			for (int i = 0; i < order.ShipDesigns.Length; i++)
+			{
+				OrderCreateFleetFromShipDesignName.NameAndAmount nameAndAmount = order.ShipDesigns[i];
+				ShipDesign shipDesign = null;
+				GameEntityGUID gameEntityGUID = order.ShipDesignGUIDs[i];
+				uint num2 = order.ShipDesignModels[i];
+				// An invalid GUID means reuse an already available design found by name. A valid
+				// GUID creates, registers and adds a new design.
+				if (!gameEntityGUID.IsValid)
+				{
+					shipDesign = GetShipDesignByDefinitionName(department.AvailableShipDesigns, nameAndAmount.Name);
+				}
+				else
+				{
+					shipDesign = department.CreateShipDesignFromDefinitionName(gameEntityGUID, num2, 0u, nameAndAmount.Name);
+					department.RegisterShipDesign(shipDesign);
+					department.AddShipDesign(shipDesign);
+				}
+				if (shipDesign == null)
+				{
+					Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Invalid ShipDesign.", department.empire, order.GetType());
+					return false;
+				}
+				for (int j = 0; j < nameAndAmount.Amount; j++)
+				{
+					// True only for the very last ship of the whole order, which is the only call
+					// passing false as the last argument.
+					bool flag = i == order.ShipDesigns.Length - 1 && j == nameAndAmount.Amount - 1;
+					Ship ship = department.CreateShipInGarrison(order.ShipGUIDs[num], shipDesign, fleet, !flag);
+					if (order.LockShipsInTheFleet)
+					{
+						// The descriptor is resolved once and then shared by every ship in this
+						// order.
+						if (simulationDescriptor == null)
+						{
+							SimulationDescriptorReference reference = new SimulationDescriptorReference("AlwaysInSameFleet");
+							simulationDescriptor = SimulationDescriptorReference.GetSimulationDescriptorFromXmlReference(reference, ref simulationDescriptor);
+						}
+						ship.AddDescriptor(simulationDescriptor, false);
+					}
+					department.BoardPopulationOnShip(ship, fleet);
+					num++;
+				}
+			}
+			if (!StaticString.IsNullOrEmpty(order.FleetName))
+			{
+				fleet.LocalizedName = Gui.Localize(order.FleetName);
+			}
+			if (!StaticString.IsNullOrEmpty(order.HeroDefinitionName))
+			{
+				DepartmentOfEducation agency = department.empire.GetAgency<DepartmentOfEducation>();
+				Game.AssertNotNull(agency);
+				IDatabase<HeroDefinition> database = Databases.GetDatabase<HeroDefinition>(false);
+				Game.AssertNotNull(database);
+				if (!database.TryGetValue(order.HeroDefinitionName, out HeroDefinition value))
+				{
+					Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve HeroDefinition {2}", department.empire, order.GetType(), order.HeroDefinitionName);
+					return false;
+				}
+				Hero hero = agency.CreateHero(value, order.HeroGUID, order.HeroShipGUID, order.HeroShipDesignGUID, order.HeroShipModel, 1);
+				agency.RecruitHero(hero, -1);
+				hero.SetRole(new HeroRole(fleet), false);
+			}
+			if (order.MinigameGUID.IsValid)
+			{
+				if (!department.gameEntityRepositoryService.Target.TryGetValue(order.MinigameGUID, out Minigame value2))
+				{
+					Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity #{2}", department.GetType(), order.GetType(), order.MinigameGUID);
+					return false;
+				}
+				MinigameTeam team = value2.GetTeam(order.MinigameTeamName);
+				if (team == null)
+				{
+					Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: {2} has no team '{3}'", department.GetType(), order.GetType(), value2, order.MinigameTeamName);
+					return false;
+				}
+				fleet.SetMinigameTeam(order.MinigameGUID, team);
+			}
+			department.empire.Refresh(recursive: false);
+			return false;
+		}
+
+		[DebuggerHidden]
+		public void Dispose()
+		{
+		}
+
+		[DebuggerHidden]
+		public void Reset()
+		{
+			throw new NotSupportedException();
+		}
+	}
+}

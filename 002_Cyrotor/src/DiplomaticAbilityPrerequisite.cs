@@ -1,0 +1,61 @@
+using System.Xml.Serialization;
+using Cyrotor;
+using Cyrotor.Diagnostics;
+
+/// <summary>
+/// Checks whether the relation, seen from the provider's or the receiver's side, holds the named
+/// ability.
+/// </summary>
+public class DiplomaticAbilityPrerequisite : DiplomaticPrerequisite, IDiplomaticRelationPrerequisite, ISimpleDiplomaticPrerequisite
+{
+	[XmlIgnore]
+	public virtual StaticString DiplomaticAbilityName { get; protected set; }
+
+	[XmlText]
+	public override string XmlText
+	{
+		get
+		{
+			return DiplomaticAbilityName;
+		}
+		set
+		{
+			DiplomaticAbilityName = value;
+		}
+	}
+
+	[XmlAttribute("TargetRelation")]
+	public PrerequisiteTargetRelation TargetRelation { get; set; }
+
+	public DiplomaticAbilityPrerequisite()
+	{
+		// Without the attribute, the provider's relation toward the receiver is checked.
+		TargetRelation = PrerequisiteTargetRelation.ProviderToReceiver;
+	}
+
+	public bool Check(Empire empireWhichProvides, Empire empireWhichReceives)
+	{
+		if (TargetRelation == PrerequisiteTargetRelation.ProviderToReceiver)
+		{
+			DepartmentOfForeignAffairs agency = empireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
+			DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(empireWhichReceives);
+			// Inverted flips the result: with Inverted set, a missing ability passes.
+			return base.Inverted ^ diplomaticRelation.HasAbility(DiplomaticAbilityName);
+		}
+		if (TargetRelation == PrerequisiteTargetRelation.ReceiverToProvider)
+		{
+			DepartmentOfForeignAffairs agency2 = empireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
+			DiplomaticRelation diplomaticRelation2 = agency2.GetDiplomaticRelation(empireWhichProvides);
+			return base.Inverted ^ diplomaticRelation2.HasAbility(DiplomaticAbilityName);
+		}
+		// Any other direction fails even when Inverted is set.
+		Diagnostics.LogError("Invalid RelationTarget.");
+		return false;
+	}
+
+	public override bool Check(IDiplomaticContract diplomaticContract, IDiplomaticOption diplomaticOption, Empire empireWhichProvides, Empire empireWhichReceives)
+	{
+		// The contract and the option play no part in this check.
+		return Check(empireWhichProvides, empireWhichReceives);
+	}
+}

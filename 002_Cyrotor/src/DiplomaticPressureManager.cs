@@ -1,0 +1,168 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Simulation;
+
+/// <summary>
+/// Computes influence and border-friction values between pairs of major empires and runs the
+/// end-of-turn pressure refresh.
+/// </summary>
+public class DiplomaticPressureManager : GameAncillary, IDiplomaticPressureService, IService
+  {
+    private DepartmentOfForeignAffairs[] departmentsOfForeignAffairs;
+    private DepartmentOfTheInterior[] departmentsOfTheInterior;
+    private IInfluenceService influenceService;
+    private IColonizedStarSystemRepositoryService systemsService;
+	
+	public DiplomaticPressureManager()
+	{
+    }
+    /// <summary>
+    /// Each pair with index1 &lt; index2 is visited once. Both sides are written with opposite
+    /// signs, so empire2's values are always the negation of empire1's.
+    /// </summary>
+    void IDiplomaticPressureService.RefreshSystemsValues()
+    {
+      List<ColonizedStarSystem> colonizedStarSystemList = new List<ColonizedStarSystem>();
+      for (int index1 = 0; index1 < this.departmentsOfTheInterior.Length - 1; ++index1)
+      {
+        Empire empire1 = this.Game.Empires[index1];
+        DepartmentOfTheInterior departmentOfTheInterior1 = this.departmentsOfTheInterior[index1];
+        DepartmentOfForeignAffairs foreignAffairs1 = this.departmentsOfForeignAffairs[index1];
+        for (int index2 = index1 + 1; index2 < this.departmentsOfTheInterior.Length; ++index2)
+        {
+          Empire empire2 = this.Game.Empires[index2];
+          DepartmentOfTheInterior departmentOfTheInterior2 = this.departmentsOfTheInterior[index2];
+          DepartmentOfForeignAffairs foreignAffairs2 = this.departmentsOfForeignAffairs[index2];
+          // Net count of influenced systems: +1 for each of empire2's systems influenced by
+          // empire1, and -1 for each of empire1's systems influenced by empire2. Example: 3 and 1
+          // give 2 for empire1 and -2 for empire2.
+          int num1 = 0;
+          float num2 = 0.0f;
+          // Holds empire1's systems that are not under empire2's influence. Only these count
+          // toward friction.
+          colonizedStarSystemList.Clear();
+          for (int index3 = 0; index3 < departmentOfTheInterior1.ColonizedStarSystems.Count; ++index3)
+          {
+            ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior1.ColonizedStarSystems[index3];
+            if (colonizedStarSystem.SystemWhichInfluences != null && (object) colonizedStarSystem.SystemWhichInfluences.Empire == (object) empire2)
+              --num1;
+            else
+              colonizedStarSystemList.Add(colonizedStarSystem);
+          }
+          for (int index3 = 0; index3 < departmentOfTheInterior2.ColonizedStarSystems.Count; ++index3)
+          {
+            ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior2.ColonizedStarSystems[index3];
+            if (colonizedStarSystem.SystemWhichInfluences != null && (object) colonizedStarSystem.SystemWhichInfluences.Empire == (object) empire1)
+            {
+              ++num1;
+            }
+            else
+            {
+              float propertyValue1 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemInfluenceRadius);
+              float? nullable1 = new float?();
+              for (int index4 = 0; index4 < colonizedStarSystemList.Count; ++index4)
+              {
+                ColonizedStarSystem colonizedStarSystem2 = colonizedStarSystemList[index4];
+                float num3 = (colonizedStarSystem2.GalaxyPosition - colonizedStarSystem.GalaxyPosition).Magnitude;
+                float propertyValue2 = colonizedStarSystem2.GetPropertyValue(SimulationProperties.StarSystem.SystemInfluenceRadius);
+                // Two systems touch when their distance is less than the sum of their radii. Each
+                // touching pair adds empire1's system points minus empire2's. Example: radii 3 and
+                // 4 at distance 6 touch; points 10 and 7 add 3.
+                if ((double) num3 < (double) propertyValue2 + (double) propertyValue1)
+                {
+                  float? nullable2 = nullable1;
+                  float? nullable3;
+                  if (nullable2.HasValue)
+                  {
+                    nullable3 = nullable1;
+                  }
+                  else
+                  {
+                    // Empire2's system points are read on the first touching system and reused for
+                    // the rest.
+                    nullable1 = new float?(colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemEmpirePoint));
+                    nullable3 = nullable1;
+                  }
+                  float num4 = nullable3.Value;
+                  num2 += colonizedStarSystem2.GetPropertyValue(SimulationProperties.StarSystem.NetSystemEmpirePoint) - num4;
+                }
+              }
+            }
+          }
+          SimulationObjectWrapper diplomaticEmpireSimulationObject1 = foreignAffairs1.GetDiplomaticEmpireSimulationObject(foreignAffairs2.Empire.Index);
+          global::Game.AssertNotNull(diplomaticEmpireSimulationObject1);
+          diplomaticEmpireSimulationObject1.SetPropertyBaseValue(SimulationProperties.Diplomacy.SystemsUnderInfluence, (float) num1);
+          diplomaticEmpireSimulationObject1.SetPropertyBaseValue(SimulationProperties.Diplomacy.SystemsBorderFrictionValue, num2);
+          SimulationObjectWrapper diplomaticEmpireSimulationObject2 = foreignAffairs2.GetDiplomaticEmpireSimulationObject(foreignAffairs1.Empire.Index);
+          global::Game.AssertNotNull(diplomaticEmpireSimulationObject2);
+          diplomaticEmpireSimulationObject2.SetPropertyBaseValue(SimulationProperties.Diplomacy.SystemsUnderInfluence, (float) -num1);
+          diplomaticEmpireSimulationObject2.SetPropertyBaseValue(SimulationProperties.Diplomacy.SystemsBorderFrictionValue, -num2);
+        }
+      }
+      for (int index = 0; index < this.departmentsOfForeignAffairs.Length - 1; ++index)
+      {
+        DepartmentOfForeignAffairs foreignAffairs = this.departmentsOfForeignAffairs[index];
+        foreignAffairs.DiplomacySimulationObject.Refresh(false);
+      }
+    }
+    /// <summary>
+    /// Each pass runs for every empire before the next begins. Pressure is computed only after all
+    /// base pressures are refreshed and all sync states are checked.
+    /// </summary>
+    void IDiplomaticPressureService.ClientEndTurn()
+    {
+      for (int index = 0; index < this.departmentsOfForeignAffairs.Length; ++index)
+        this.departmentsOfForeignAffairs[index].RefreshBasePressureOnOtherEmpires();
+      for (int index = 0; index < this.departmentsOfForeignAffairs.Length; ++index)
+        this.departmentsOfForeignAffairs[index].CheckPressureSynchronizationState();
+      for (int index = 0; index < this.departmentsOfForeignAffairs.Length; ++index)
+        this.departmentsOfForeignAffairs[index].ComputePressure();
+    }
+    public override IEnumerator BindServices(IServiceContainer serviceContainer)
+    {
+      yield return (object) base.BindServices(serviceContainer);
+
+      // The subscription made here is removed in UnbindServices.
+      yield return (object) this.BindService<IInfluenceService>((Action<IInfluenceService>) (service => this.influenceService = service));
+      global::Game.AssertNotNull(this.influenceService);
+      this.influenceService.InfluenceUpdated += new EventHandler(this.InfluenceService_InfluenceUpdated);
+      serviceContainer.AddService<IDiplomaticPressureService>((IDiplomaticPressureService) this);
+    }
+    public override void UnbindServices(IServiceContainer serviceContainer)
+    {
+      base.UnbindServices(serviceContainer);
+      if (this.influenceService != null)
+      {
+        this.influenceService.InfluenceUpdated -= new EventHandler(this.InfluenceService_InfluenceUpdated);
+        this.influenceService = (IInfluenceService) null;
+      }
+      serviceContainer.RemoveService<IDiplomaticPressureService>();
+    }
+    public override IEnumerator LoadGame(Game game)
+    {
+      yield return (object) base.LoadGame(game);
+
+      // Only the first MajorEmpiresCount empires are covered. Both arrays line up by index with
+      // Game.Empires.
+      this.departmentsOfForeignAffairs = new DepartmentOfForeignAffairs[game.MajorEmpiresCount];
+      this.departmentsOfTheInterior = new DepartmentOfTheInterior[this.departmentsOfForeignAffairs.Length];
+      for (int index = 0; index < this.departmentsOfForeignAffairs.Length; ++index)
+      {
+        this.departmentsOfForeignAffairs[index] = game.Empires[index].GetAgency<DepartmentOfForeignAffairs>();
+        this.departmentsOfTheInterior[index] = game.Empires[index].GetAgency<DepartmentOfTheInterior>();
+      }
+    }
+    protected override void Releasing()
+    {
+      this.departmentsOfForeignAffairs = (DepartmentOfForeignAffairs[]) null;
+      this.departmentsOfTheInterior = (DepartmentOfTheInterior[]) null;
+      base.Releasing();
+    }
+    private void InfluenceService_InfluenceUpdated(object sender, EventArgs e)
+    {
+    }
+}

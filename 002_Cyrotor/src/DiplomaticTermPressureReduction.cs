@@ -1,0 +1,33 @@
+using Cyrotor.Serialization;
+
+/// <summary>
+/// Term that resets pressure in both directions between provider and receiver.
+/// </summary>
+public class DiplomaticTermPressureReduction : DiplomaticTerm, IDiplomaticTermManagement
+{
+  public DiplomaticTermPressureReduction(DiplomaticTermPressureReductionDefinition definition, Empire empireWhichProposes, Empire empireWhichProvides, Empire empireWhichReceives) : base(definition, empireWhichProposes, empireWhichProvides, empireWhichReceives)
+  { }
+
+  protected DiplomaticTermPressureReduction()
+  { }
+
+  /// <summary>
+  /// Compares exact runtime types, so an instance of a subclass does not count as equal.
+  /// </summary>
+  public override bool Equals(DiplomaticTerm other)
+  {
+    return this.GetType() == other.GetType();
+  }
+
+	/// <summary>
+	/// Both directions are reset, so neither empire keeps any pressure toward the other.
+	/// </summary>
+	void IDiplomaticTermManagement.ApplyEffects(IDiplomaticContract diplomaticContract, IDiplomaticOption diplomaticOption)
+  {
+		DepartmentOfForeignAffairs agency = this.EmpireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
+		DepartmentOfForeignAffairs agency2 = this.EmpireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
+		Game.Assert(agency2 != null && agency != null);
+		agency.ResetDiplomaticPressureValueTowardEmpire(this.EmpireWhichReceives);
+		agency2.ResetDiplomaticPressureValueTowardEmpire(this.EmpireWhichProvides);
+  }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// This is the base type for an election's side effects. It declares no members.
+/// </summary>
+public abstract class ElectionCollateralEffect
+{
+}

@@ -1,0 +1,32 @@
+using System.Xml.Serialization;
+
+/// <summary>
+/// Diplomatic action that builds an EmpireDiplomacyGiveResourcesAction. ResourceRewards elements
+/// are read as CustomConstructionCost. Prerequisites and cost checks come from the base definition.
+/// </summary>
+[XmlRoot("EmpireDiplomacyGiveResourcesAction")]
+[XmlType("EmpireDiplomacyGiveResourcesAction")]
+public class EmpireDiplomacyGiveResourcesActionDefinition : EmpireDiplomaticActionDefinition
+{
+    [XmlAttribute("PopulationToDestroyCount")]
+    public int PopulationToDestroyCount { get; set; }
+
+    [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "ResourceReward")]
+    public ICost[] ResourceRewards { get; protected set; }
+
+    public override EntityAction BuildEntityAction(ulong entityActionID, IEntityActionInitiator initiator, EntityActionContext context)
+    {
+        if (!(initiator is Empire))
+        {
+            Game.LogWarning("The EntityAction could not be created because the initiator is not a Empire");
+            return null;
+        }
+        if (!(context is EntityActionContext_EmpireWithRelation))
+        {
+            Game.LogWarning("The EntityAction could not be created because the initiator is not a Empire");
+            return null;
+        }
+        EmpireDiplomacyGiveResourcesAction action = new EmpireDiplomacyGiveResourcesAction(entityActionID, this, initiator as Empire, context as EntityActionContext_EmpireWithRelation);
+        return action;
+    }
+}

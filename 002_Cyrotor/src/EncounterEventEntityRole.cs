@@ -1,0 +1,8 @@
+/// <summary>
+/// Initiator is 0, the default for an unassigned role.
+/// </summary>
+public enum EncounterEventEntityRole
+{
+	Initiator, 
+	Target
+}

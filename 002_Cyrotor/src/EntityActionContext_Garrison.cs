@@ -1,0 +1,103 @@
+using System;
+using Cyrotor.Unity.Framework;
+
+public class EntityActionContext_Garrison : EntityActionContext_IGameEntity, ILocalEntityActionContext
+{
+	public EntityActionContext_Garrison()
+	{
+	}
+
+	public EntityActionContext_Garrison(Garrison garrison) : base(garrison)
+	{
+	}
+
+	public Garrison Garrison
+	{
+		get
+		{
+			return base.IGameEntity as Garrison;
+		}
+	}
+
+	/// <summary>
+	/// Returns null for a garrison without a valid node position, so callers must handle having no
+	/// node.
+	/// </summary>
+	public GameNode GetGameNode()
+	{
+		if (this.Garrison.NodePosition == NodePosition.Invalid)
+		{
+			return null;
+		}
+		IPositioningService service = Services.GetService<IPositioningService>();
+		return service.GetGameNode(this.Garrison.NodePosition);
+	}
+
+	/// <summary>
+	/// Fails for a fleet that is already destroyed or has no empire. Other garrisons pass once the
+	/// entity resolves.
+	/// </summary>
+	public override bool Load()
+	{
+		if (!base.Load())
+		{
+			return false;
+		}
+		Fleet fleet = this.Garrison as Fleet;
+		if (fleet != null)
+		{
+			if (fleet.Destroyed || fleet.Empire == null)
+			{
+				return false;
+			}
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Battle order: non-fleets sort last, automated fleets after manual ones, system-attached
+	/// fleets after free ones, then stronger fleets first. Example: power 10 sorts before power 4.
+	/// </summary>
+	public int CompareForBattleTo(EntityActionContext_Garrison other)
+	{
+		Fleet fleet = this.Garrison as Fleet;
+		if (fleet == null)
+		{
+			return 1;
+		}
+		Fleet fleet2 = other.Garrison as Fleet;
+		if (fleet2 == null)
+		{
+			return -1;
+		}
+		bool isAutomated = fleet.IsAutomated;
+		bool isAutomated2 = fleet2.IsAutomated;
+		if (isAutomated != isAutomated2)
+		{
+			if (isAutomated)
+			{
+				return 1;
+			}
+			return -1;
+		}
+		else
+		{
+			bool isAttachedToSystem = fleet.IsAttachedToSystem;
+			bool isAttachedToSystem2 = fleet2.IsAttachedToSystem;
+			if (isAttachedToSystem != isAttachedToSystem2)
+			{
+				if (isAttachedToSystem)
+				{
+					return 1;
+				}
+				return -1;
+			}
+			else
+			{
+				float num = fleet2.MilitaryPower(SimulationProperties.Ship.MilitaryPower);
+				float num2 = fleet.MilitaryPower(SimulationProperties.Ship.MilitaryPower);
+				return num.CompareTo(num2);
+			}
+		}
+	}
+}

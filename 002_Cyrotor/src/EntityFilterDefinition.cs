@@ -1,0 +1,80 @@
+using System;
+using System.ComponentModel;
+using System.Xml.Serialization;
+using Cyrotor.Unity.Framework;
+
+public class EntityFilterDefinition : DatatableElement, IPrerequisiteProvider
+{
+	public EntityFilterDefinition()
+	{
+
+	}
+	
+	/// <summary>
+	/// XML elements named SimulationAlteration deserialize as SimulationEntityAlterationDefinition,
+	/// although the array is typed as the base class.
+	/// </summary>
+	[XmlElement(Type = typeof(SimulationEntityAlterationDefinition), ElementName = "SimulationAlteration")]
+	public EntityAlterationDefinition[] AlterationDefinitions { get; protected set; }
+	
+	[DefaultValue(EntityFilterFlags.None)]
+	[XmlAttribute]
+	public EntityFilterFlags Filter { get; protected set; }
+	
+	[XmlAttribute]
+	public EntityLocationType Location { get; protected set; }
+	
+	public Prerequisite[] Prerequisites
+	{
+		get
+		{
+			return this.XmlSerializablePrerequisites;
+		}
+	}
+	
+	[XmlElement(Type = typeof(PathPrerequisite),       ElementName = "PathPrerequisite")]
+	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
+	public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+	
+	/// <summary>
+	/// Set flags are combined with OR, so any matching flag accepts the entity, and None accepts
+	/// everything. Example: Me|OtherEmpire accepts the base entity or any entity of another empire.
+	/// Empire flags match only when both entities provide an empire. Location and Prerequisites are
+	/// not checked here.
+	/// </summary>
+	public bool IsEntityValid(IGameEntity baseEntity, IGameEntity gameEntity)
+	{
+		if (this.Filter == EntityFilterFlags.None)
+		{
+			return true;
+		}
+		bool flag = false;
+		if (gameEntity == baseEntity)
+		{
+			flag = true;
+		}
+		if ((this.Filter & EntityFilterFlags.Me) == EntityFilterFlags.Me && flag)
+		{
+			return true;
+		}
+		if ((this.Filter & EntityFilterFlags.Other) == EntityFilterFlags.Other && !flag)
+		{
+			return true;
+		}
+		IEmpireProvider empireProvider = baseEntity as IEmpireProvider;
+		IEmpireProvider empireProvider2 = gameEntity as IEmpireProvider;
+		if (empireProvider != null && empireProvider2 != null)
+		{
+			bool flag2 = empireProvider2.Empire == empireProvider.Empire;
+			if ((this.Filter & EntityFilterFlags.SameEmpire) == EntityFilterFlags.SameEmpire && flag2)
+			{
+				return true;
+			}
+			if ((this.Filter & EntityFilterFlags.OtherEmpire) == EntityFilterFlags.OtherEmpire && !flag2)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+}

@@ -1,0 +1,90 @@
+using Cyrotor;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
+
+
+public class EventFleetHasAttackedAnEnemy : EventOnFleet, IScoreProviderEvent, IPopulationEventProvider, IPopulationEventDefinitionProvider
+{
+	#region Static Fields
+	/// <summary>
+	/// This name is looked up in the PopulationEventDefinition database, so a rename must match the
+	/// data.
+	/// </summary>
+	private static readonly StaticString ReadOnlyPopulationEventDefinitionName = "PopulationPoliticalEventFleetHasAttackedAnEnemy";
+	#endregion
+
+	#region Constructors and Destructor
+
+	/// <summary>
+	/// The attacking empire fills all three context slots. The attacked empire and the privateer
+	/// flag are only stored.
+	/// </summary>
+	public EventFleetHasAttackedAnEnemy(Empire empire, Fleet fleet, Empire attackedEmpire, bool involvesPrivateers)
+		: base(empire, fleet)
+	{
+		this.PopulationEventRaisingContext = new PopulationEventRaisingContext(empire, empire, empire);
+		this.AttackedEmpire = attackedEmpire;
+		this.InvolvesPrivateers = involvesPrivateers;
+	}
+	#endregion
+
+	#region Public Properties
+
+	public Empire AttackedEmpire { get; private set; }
+
+	public bool InvolvesPrivateers { get; private set; }
+	#endregion
+
+	#region IScoreProviderEvent Members
+
+	public StaticString ScoreProviderReferenceName
+	{
+		get
+		{
+			return ScoreProviderEvent.FleetHasAttackedAnEnemy;
+		}
+	}
+
+	Cyrotor.Unity.Game.Empire IScoreProviderEvent.Empire
+	{
+		get
+		{
+			return this.Empire;
+		}
+	}
+
+	Cyrotor.Unity.Game.Empire IScoreProviderEvent.Instigator
+	{
+		get
+		{
+			return this.Instigator;
+		}
+	}
+	#endregion
+
+	#region IPopulationEventProvider Members
+
+	public PopulationEventRaisingContext PopulationEventRaisingContext { get; private set; }
+
+	#endregion
+
+	#region IPopulationEventDefinitionProvider Members
+
+	public System.Collections.Generic.IEnumerable<PopulationEventDefinition> PopulationEventDefinitions
+	{
+		get
+		{
+			// Iterator body: the lookup runs on every enumeration, not at construction.
+			IDatabase<PopulationEventDefinition> eventDatabase = Databases.GetDatabase<PopulationEventDefinition>(false);
+			PopulationEventDefinition eventDefinition = null;
+			bool result = eventDatabase.TryGetValue(EventFleetHasAttackedAnEnemy.ReadOnlyPopulationEventDefinitionName, out eventDefinition);
+			// Exactly one item is yielded. After a failed lookup that item is null, unless the
+			// assert stops execution first.
+			Game.Assert(result, "Could not find PopulationEventDefinition '{0}'", new object[] { EventFleetHasAttackedAnEnemy.ReadOnlyPopulationEventDefinitionName });
+			yield return eventDefinition;
+		}
+	}
+	#endregion
+}

@@ -1,0 +1,15 @@
+public class EventLawAbrogated : EventOnPolitics
+{
+	public EventLawAbrogated(Empire empire, LawDefinition lawDefinition) : base(empire, lawDefinition.Politics)
+	{
+		this.LawDefinition = lawDefinition;
+	}
+
+	public LawDefinition LawDefinition { get; private set; }
+
+	public override string ToString()
+	{
+		// Shows the law's GUI title rather than its raw name.
+		return string.Format("Law '{0}' abrogated by player.", Gui.GetTitle(this.LawDefinition.Name));
+	}
+}

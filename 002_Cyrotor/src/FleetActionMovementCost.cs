@@ -1,0 +1,222 @@
+using Cyrotor.Unity.Framework;
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+/// <summary>
+/// Movement point cost of a fleet action, from a formula evaluated per ship. It can add resource
+/// costs on the ship that carries the action.
+/// </summary>
+public class FleetActionMovementCost
+{
+	private string privateSpentMovementPointsFormula;
+
+	private InterpreterContext context = new InterpreterContext();
+
+	[XmlIgnore]
+	public object[] MovementPointsCostFormulaTokens { get; private set; }
+
+	[XmlElement("Formula")]
+	public string SpentMovementPointsFormula
+	{
+		get
+		{
+			return this.privateSpentMovementPointsFormula;
+		}
+		protected set
+		{
+			// Setting the formula always re-tokenizes it to reverse Polish notation, including
+			// when the XML serializer sets it, so the tokens match the text.
+			this.privateSpentMovementPointsFormula = value;
+			this.MovementPointsCostFormulaTokens = Interpreter.TokenizeToReversePolishNotation(value);
+		}
+	}
+
+	[XmlIgnore]
+	public virtual ICost[] CostsOnShipWithLowestMovementImpact
+	{
+		get
+		{
+			return this.XmlSerializableCostsOnShipWithLowestMovementImpact;
+		}
+	}
+
+	[XmlAttribute("Flags")]
+	public string MovementPointsCostFailureFlag { get; private set; }
+
+	[XmlElement(Type = typeof(ConstructionCost), ElementName = "CostOnShipWithLowestMovementImpact")]
+	[XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCostOnShipWithLowestMovementImpact")]
+	public ICost[] XmlSerializableCostsOnShipWithLowestMovementImpact { get; protected set; }
+
+	public float GetMovementCostForShip(Ship ship)
+	{
+		// One interpreter context serves every call, so the lock keeps one ship registered while
+		// the formula runs.
+		lock (context)
+		{
+			context.Register(InterpreterContext.ContextName, ship.SimulationObject);
+			try
+			{
+				return (float)Interpreter.Execute(MovementPointsCostFormulaTokens, context);
+			}
+			catch (Exception exc)
+			{
+				// A formula that throws is logged and counts as cost 0. Callers skip a ship with
+				// cost 0.
+				Game.LogException(exc);
+			}
+		}
+		return 0f;
+	}
+
+	/// <summary>
+	/// Returns the cost for the first ship with a nonzero cost that can afford the resource costs.
+	/// The cost is capped at that ship's movement, so a cost of 3 with 2 movement gives 2. Returns
+	/// 0 when no ship qualifies.
+	/// </summary>
+	public float GetMovementCost(Fleet fleet, ICostProvider costProvider)
+	{
+		DepartmentOfTheTreasury agency = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(agency);
+		foreach (Ship current in fleet.ShipsIncludingHero)
+		{
+			float movementCostForShip = this.GetMovementCostForShip(current);
+			if (movementCostForShip == 0f)
+			{
+				continue;
+			}
+			if (this.CostsOnShipWithLowestMovementImpact != null)
+			{
+				bool flag = true;
+				ICostResolutionContext costResolutionContext = current;
+				for (int i = 0; i < this.CostsOnShipWithLowestMovementImpact.Length; i++)
+				{
+					ICost cost = this.CostsOnShipWithLowestMovementImpact[i];
+					float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, costProvider, cost, null);
+					float num = -productionCostWithBonus;
+					if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref num))
+					{
+						flag = false;
+						break;
+					}
+				}
+				if (!flag)
+				{
+					continue;
+				}
+			}
+			return Math.Min(current.Movement, movementCostForShip);
+		}
+		return 0f;
+	}
+
+	/// <summary>
+	/// Picks the qualifying ship left with the most movement after paying. A ship with 5 movement
+	/// and cost 2 (3 left) beats one with 8 and cost 6 (2 left). On a tie the earlier ship stays
+	/// because the comparison is strict.
+	/// </summary>
+	public bool ComputeShipCost(Fleet fleet, ICostProvider costProvider, out FleetActionShipComputedCosts computedCost)
+	{
+		computedCost = null;
+		DepartmentOfTheTreasury agency = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(agency);
+		GameEntityGUID ship = GameEntityGUID.Zero;
+		// Starting at float.MinValue lets a ship be chosen even when its cost exceeds its
+		// movement.
+		float num = float.MinValue;
+		float movementPointsCost = 0f;
+		EntityActionComputedCost[] computedCosts = null;
+		List<EntityActionComputedCost> list = new List<EntityActionComputedCost>();
+		foreach (Ship current in fleet.ShipsIncludingHero)
+		{
+			float movementCostForShip = this.GetMovementCostForShip(current);
+			if (movementCostForShip == 0f)
+			{
+				continue;
+			}
+			if (this.CostsOnShipWithLowestMovementImpact != null)
+			{
+				bool flag = true;
+				list.Clear();
+				ICostResolutionContext costResolutionContext = current;
+				for (int i = 0; i < this.CostsOnShipWithLowestMovementImpact.Length; i++)
+				{
+					ICost cost = this.CostsOnShipWithLowestMovementImpact[i];
+					float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, costProvider, cost, null);
+					float num2 = -productionCostWithBonus;
+					if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref num2))
+					{
+						flag = false;
+						break;
+					}
+					list.Add(new EntityActionComputedCost(cost.ResourceName, productionCostWithBonus));
+				}
+				if (!flag)
+				{
+					continue;
+				}
+			}
+			float num3 = current.Movement - movementCostForShip;
+			if (num3 > num)
+			{
+				movementPointsCost = movementCostForShip;
+				num = num3;
+				ship = current.GUID;
+				// Copied because the list is reused for the next ship. The array is empty when
+				// there are no resource costs.
+				computedCosts = list.ToArray();
+			}
+		}
+		if (!ship.IsValid)
+		{
+			// No ship qualified, so computedCost stays null.
+			return false;
+		}
+		computedCost = new FleetActionShipComputedCosts(ship, computedCosts, movementPointsCost);
+		return true;
+	}
+
+	/// <summary>
+	/// Succeeds as soon as one ship qualifies, clearing failures recorded for earlier ships.
+	/// Otherwise failures are added with 1 for a zero cost and 2 for unaffordable costs, then
+	/// sorted descending.
+	/// </summary>
+	public bool CheckInitiator(Fleet fleet, ICostProvider costProvider, List<FailureInfo> failureInfos = null)
+	{
+		DepartmentOfTheTreasury agency = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(agency);
+		foreach (Ship current in fleet.ShipsIncludingHero)
+		{
+			if (this.GetMovementCostForShip(current) == 0f)
+			{
+				FailureInfo.Add(1, (Cyrotor.StaticString)this.MovementPointsCostFailureFlag, failureInfos);
+				continue;
+			}
+			if (this.CostsOnShipWithLowestMovementImpact != null)
+			{
+				bool flag = true;
+				ICostResolutionContext costResolutionContext = current;
+				for (int i = 0; i < this.CostsOnShipWithLowestMovementImpact.Length; i++)
+				{
+					ICost cost = this.CostsOnShipWithLowestMovementImpact[i];
+					float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, costProvider, cost, null);
+					float num = -productionCostWithBonus;
+					if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref num))
+					{
+						flag = false;
+						break;
+					}
+				}
+				if (!flag)
+				{
+					FailureInfo.Add(2, FailureFlags.CannotAfford, this.CostsOnShipWithLowestMovementImpact, costResolutionContext, failureInfos);
+					continue;
+				}
+			}
+			FailureInfo.Clear(failureInfos);
+			return true;
+		}
+		FailureInfo.SortDescending(failureInfos);
+		return false;
+	}
+}

@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class FleetActionToggleSleep : FleetActionToggle
+{
+	public FleetActionToggleSleep()
+	{
+	}
+
+	/// <summary>
+	/// Plays this toggle's sound after the base toggle has started the action.
+	/// </summary>
+	protected override void StartEntityAction()
+	{
+		base.StartEntityAction();
+		Gui.PlaySound(2766522839u);
+	}
+}

@@ -1,0 +1,338 @@
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.View;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class GalaxyCursor : Cyrotor.Unity.View.Cursor
+{
+    public static StaticString LayerName = "GalaxyOverviewCursorTarget";
+
+    public static StaticString ScanLayerName = "ScanGalaxyOverviewCursorTarget";
+
+    private StaticString worldCursorTypeAsStaticStringForCursorKey;
+
+    private List<StaticString> addedMouseCursorKeys = new List<StaticString>();
+
+    private WeakReference<ICursorService> privateCursorServiceWeakRef;
+
+    private WeakReference<ICursorTargetService> privateCursorTargetService;
+
+    private WeakReference<IMouseCursorService> privateMouseCursorService;
+
+    protected ICursorService CursorService
+    {
+        get
+        {
+            // The service is looked up again whenever the weak reference is missing, dead or null,
+            // so a replaced service is picked up on next access.
+            if (privateCursorServiceWeakRef == null || !privateCursorServiceWeakRef.IsAlive || privateCursorServiceWeakRef.Target == null)
+            {
+                privateCursorServiceWeakRef = Services.GetServiceWeakRef<ICursorService>();
+                View.AssertNotNull(privateCursorServiceWeakRef);
+                View.AssertNotNull(privateCursorServiceWeakRef.Target);
+            }
+            return privateCursorServiceWeakRef.Target;
+        }
+    }
+
+    protected ICursorTargetService CursorTargetService
+    {
+        get
+        {
+            if (privateCursorTargetService == null || !privateCursorTargetService.IsAlive || privateCursorTargetService.Target == null)
+            {
+                privateCursorTargetService = Services.GetServiceWeakRef<ICursorTargetService>();
+                View.AssertNotNull(privateCursorTargetService);
+                View.AssertNotNull(privateCursorTargetService.Target);
+            }
+            return privateCursorTargetService.Target;
+        }
+    }
+
+    protected IMouseCursorService MouseCursorService
+    {
+        get
+        {
+            if (privateMouseCursorService == null || !privateMouseCursorService.IsAlive || privateMouseCursorService.Target == null)
+            {
+                privateMouseCursorService = Services.GetServiceWeakRef<IMouseCursorService>();
+                View.AssertNotNull(privateMouseCursorService);
+                View.AssertNotNull(privateMouseCursorService.Target);
+            }
+            return privateMouseCursorService.Target;
+        }
+    }
+
+    public GalaxyCursor()
+    {
+        // Targets on either of the two overview layers are hit-tested, and TraverseAll lets a
+        // click report every stacked target, not just the topmost.
+        base.LayerMask = (1 << UnityEngine.LayerMask.NameToLayer(GalaxyCursor.LayerName) | 1 << UnityEngine.LayerMask.NameToLayer(GalaxyCursor.ScanLayerName));
+        base.TraverseAll = true;
+        // GetType gives the runtime type, so each subclass gets its own cursor key rather than
+        // this class's name.
+        this.worldCursorTypeAsStaticStringForCursorKey = base.GetType().ToString();
+    }
+
+    /// <summary>
+    /// Only fleets are checked: a fleet is refused if any already selected target that provides an
+    /// empire belongs to another empire. Other target kinds, and an empty selection, always pass.
+    /// </summary>
+    public override bool ValidateSimultaneousSelection(CursorTarget cursorTarget, List<CursorTarget> alreadySelectedCursorTargets)
+    {
+        GalaxyFleetCursorTarget galaxyFleetCursorTarget = cursorTarget as GalaxyFleetCursorTarget;
+        if (galaxyFleetCursorTarget != null)
+        {
+            for (int i = 0; i < alreadySelectedCursorTargets.Count; i++)
+            {
+                IEmpireProvider empireProvider = alreadySelectedCursorTargets[i] as IEmpireProvider;
+                if (empireProvider != null && empireProvider.Empire != galaxyFleetCursorTarget.Empire)
+                {
+                    return false;
+                }
+            }
+        }
+        return true;
+    }
+
+    public override void ChangeCursorForTarget(CursorTarget cursorTarget)
+    {
+        GalaxyGarrisonCursorTarget galaxyGarrisonCursorTarget = cursorTarget as GalaxyGarrisonCursorTarget;
+        if (galaxyGarrisonCursorTarget != null)
+        {
+            // A garrison that is not a fleet still switches cursor, passing a null fleet.
+            // Automated fleets keep the current cursor.
+            GalaxyFleet galaxyFleet = galaxyGarrisonCursorTarget.GalaxyGarrison as GalaxyFleet;
+            if (galaxyFleet != null && galaxyFleet.Fleet.IsAutomated)
+            {
+                return;
+            }
+            this.CursorService.ChangeCursor(typeof(GalaxyGarrisonCursor), new object[]
+            {
+                galaxyFleet
+            });
+        }
+    }
+
+    protected override void OnCursorActivate(bool activate, params object[] parameters)
+    {
+        base.OnCursorActivate(activate, parameters);
+        if (activate)
+        {
+            this.AddMouseCursorKey(this.worldCursorTypeAsStaticStringForCursorKey);
+            return;
+        }
+        // Deactivation drops every key this cursor added, including keys added by subclasses.
+        this.ClearMouseCursorKey();
+    }
+
+    protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    {
+        base.OnCursorClick(mouseButton, cursorTargets);
+        // The forced-zoom restore runs before the selection-button check, so it applies to any
+        // right-click.
+        if (mouseButton == MouseButton.Right)
+        {
+            IViewService service = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+            if (service != null)
+            {
+                GalaxyView galaxyView = service.CurrentView as GalaxyView;
+                if (galaxyView != null)
+                {
+                    GalaxyViewLevel_GalaxyOverview galaxyViewLevel_GalaxyOverview = galaxyView.GalaxyViewLevelCurrent as GalaxyViewLevel_GalaxyOverview;
+                    if (galaxyViewLevel_GalaxyOverview != null && galaxyViewLevel_GalaxyOverview.HasZoomBeenForced)
+                    {
+                        galaxyViewLevel_GalaxyOverview.RestoreZoom();
+                    }
+                }
+            }
+        }
+        if (mouseButton != base.SelectionButton)
+        {
+            return;
+        }
+        // Target kinds are tried in a fixed priority, not in hover order. A star system wins over
+        // a special node even if the node is listed first.
+        GalaxyStarSystemCursorTarget firstHoveredCursorTarget = this.GetFirstHoveredCursorTarget<GalaxyStarSystemCursorTarget>(cursorTargets);
+        if (firstHoveredCursorTarget != null)
+        {
+            IPlayerControllerRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
+            View.AssertNotNull(service);
+            // Exploration is indexed by the active player's empire. Unexplored systems fall
+            // through to the next target kind instead of being selected.
+            if (firstHoveredCursorTarget.GalaxyStarSystem.Node.Exploration[service.ActivePlayerController.Empire.Index] >= ExplorationState.Explored)
+            {
+                IViewService service2 = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+                if (service2 != null)
+                {
+                    GalaxyView galaxyView2 = service2.CurrentView as GalaxyView;
+                    if (galaxyView2 != null)
+                    {
+                        galaxyView2.SelectGameNode(firstHoveredCursorTarget.GalaxyStarSystem);
+                        return;
+                    }
+                }
+            }
+        }
+        GalaxySpecialNodeCursorTarget firstHoveredCursorTarget2 = this.GetFirstHoveredCursorTarget<GalaxySpecialNodeCursorTarget>(cursorTargets);
+        if (firstHoveredCursorTarget2 != null)
+        {
+            IPlayerControllerRepositoryService service3 = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
+            View.AssertNotNull(service3);
+            if (firstHoveredCursorTarget2.GalaxySpecialNode.Node.Exploration[service3.ActivePlayerController.Empire.Index] >= ExplorationState.Explored)
+            {
+                IViewService service4 = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+                if (service4 != null)
+                {
+                    GalaxyView galaxyView3 = service4.CurrentView as GalaxyView;
+                    if (galaxyView3 != null)
+                    {
+                        galaxyView3.SelectGameNode(firstHoveredCursorTarget2.GalaxySpecialNode);
+                        return;
+                    }
+                }
+            }
+        }
+        WreckedMothershipCursorTarget firstHoveredCursorTarget3 = this.GetFirstHoveredCursorTarget<WreckedMothershipCursorTarget>(cursorTargets);
+        if (firstHoveredCursorTarget3 != null)
+        {
+            IViewService service5 = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+            if (service5 != null)
+            {
+                GalaxyView galaxyView4 = service5.CurrentView as GalaxyView;
+                if (galaxyView4 != null)
+                {
+                    galaxyView4.ZoomInOnNode(firstHoveredCursorTarget3.GalaxyNode);
+                    return;
+                }
+            }
+        }
+        GalaxyGarrisonCursorTarget firstHoveredCursorTarget4 = this.GetFirstHoveredCursorTarget<GalaxyGarrisonCursorTarget>(cursorTargets);
+        if (firstHoveredCursorTarget4 != null)
+        {
+            this.ChangeCursorForTarget(firstHoveredCursorTarget4);
+            return;
+        }
+        // A hovered docking slot ends handling here, so a probe bay under the same click is never
+        // reached.
+        DockingSlotCursorTarget firstHoveredCursorTarget5 = this.GetFirstHoveredCursorTarget<DockingSlotCursorTarget>(cursorTargets);
+        if (firstHoveredCursorTarget5 != null)
+        {
+            return;
+        }
+        ProbeBayCursorTarget firstHoveredCursorTarget6 = this.GetFirstHoveredCursorTarget<ProbeBayCursorTarget>(cursorTargets);
+        if (firstHoveredCursorTarget6 != null)
+        {
+            this.ChangeCursorForTarget(firstHoveredCursorTarget6);
+            return;
+        }
+    }
+
+    protected GalaxyStarSystem GetFirstHoveredGalaxyStarSystem(CursorTarget[] cursorTargets)
+    {
+        for (int i = 0; i < cursorTargets.Length; i++)
+        {
+            if (cursorTargets[i] is GalaxyStarSystemCursorTarget)
+            {
+                return (cursorTargets[i] as GalaxyStarSystemCursorTarget).GalaxyStarSystem;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Unlike the click handler, this returns whichever star system or special node comes first in
+    /// the array.
+    /// </summary>
+    protected GalaxyNode GetFirstHoveredGalaxyNode(CursorTarget[] cursorTargets)
+    {
+        for (int i = 0; i < cursorTargets.Length; i++)
+        {
+            if (cursorTargets[i] is GalaxyStarSystemCursorTarget)
+            {
+                return (cursorTargets[i] as GalaxyStarSystemCursorTarget).GalaxyStarSystem;
+            }
+            if (cursorTargets[i] is GalaxySpecialNodeCursorTarget)
+            {
+                return (cursorTargets[i] as GalaxySpecialNodeCursorTarget).GalaxySpecialNode;
+            }
+        }
+        return null;
+    }
+
+    protected T GetFirstHoveredCursorTarget<T>(CursorTarget[] cursorTargets) where T : CursorTarget
+    {
+        for (int i = 0; i < cursorTargets.Length; i++)
+        {
+            if (cursorTargets[i] is T)
+            {
+                return cursorTargets[i] as T;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// No duplicate check: a key added twice is stored twice and needs two removals.
+    /// </summary>
+    protected void AddMouseCursorKey(StaticString key)
+    {
+        this.addedMouseCursorKeys.Add(key);
+        this.MouseCursorService.AddKey(key);
+    }
+
+    /// <summary>
+    /// Removes one stored occurrence, and tells the service only when this cursor had added the
+    /// key.
+    /// </summary>
+    protected void RemoveMouseCursorKeyIFN(StaticString key)
+    {
+        int num = this.addedMouseCursorKeys.IndexOf(key);
+        if (num >= 0)
+        {
+            this.addedMouseCursorKeys.RemoveAt(num);
+            this.MouseCursorService.RemoveKey(key);
+        }
+    }
+
+    /// <summary>
+    /// Acts only when the wanted state differs from the stored one, so repeated calls with the same
+    /// value add nothing.
+    /// </summary>
+    protected void SetMouseCursorKeyStatus(StaticString key, bool added)
+    {
+        bool flag = this.addedMouseCursorKeys.IndexOf(key) >= 0;
+        if (added != flag)
+        {
+            if (added)
+            {
+                this.AddMouseCursorKey(key);
+                return;
+            }
+            this.RemoveMouseCursorKeyIFN(key);
+        }
+    }
+
+    protected bool ContainsCursorKey(StaticString key)
+    {
+        return this.addedMouseCursorKeys.IndexOf(key) >= 0;
+    }
+
+    /// <summary>
+    /// Every stored entry, duplicates included, is removed from the service before the list is
+    /// emptied.
+    /// </summary>
+    protected void ClearMouseCursorKey()
+    {
+        if (this.addedMouseCursorKeys.Count > 0)
+        {
+            for (int i = 0; i < this.addedMouseCursorKeys.Count; i++)
+            {
+                this.MouseCursorService.RemoveKey(this.addedMouseCursorKeys[i]);
+            }
+            this.addedMouseCursorKeys.Clear();
+        }
+    }
+}

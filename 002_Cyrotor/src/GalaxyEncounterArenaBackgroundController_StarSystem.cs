@@ -1,0 +1,229 @@
+using System;
+using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Extensions;
+using Cyrotor.Unity.Framework;
+using UnityEngine;
+
+/// <summary>
+/// Star system background: sun, as many planets as there are planet anchors (most important first),
+/// their anomaly models and at most one pirate lair.
+/// </summary>
+public class GalaxyEncounterArenaBackgroundController_StarSystem : GalaxyEncounterArenaBackgroundController
+{
+    [SerializeField]
+    private Anchor sunAnchor;
+
+    [SerializeField]
+    private Anchor[] planetAnchors;
+
+    [SerializeField]
+    private Anchor pirateLairsAnchor;
+
+    private static readonly StaticString planetAnomalyWonderId = "PlanetAnomalyWonder";
+
+    /// <summary>
+    /// Layer set on every anomaly object and all of its children.
+    /// </summary>
+    private static int battleBackgroundLayer = 10;
+
+    public override void InitBackgroundFromOrbit(GameNode orbit)
+    {
+        base.InitBackgroundFromOrbit(orbit);
+        IGalaxyEntityMappingService galaxyEntityMappingService = Services.GetService<IGalaxyEntityMappingService>();
+        if (galaxyEntityMappingService == null || orbit == null)
+        {
+            return;
+        }
+
+        // context is overwritten by each planet below, so the pirate lair lookup uses the context
+        // of the last resolved planet, if any.
+        orbit.TryResolve(out var context);
+        GameObject gameObject = null;
+        if (sunAnchor != null)
+        {
+            GameObject gameObject2 = galaxyEntityMappingService.Instantiate("EncounterArenaBackground.Star", null, context);
+            if (gameObject2 != null)
+            {
+                sunAnchor.Attach(gameObject2);
+                SunRenderer[] componentsInChildren = gameObject2.GetComponentsInChildren<SunRenderer>(includeInactive: true);
+                if (componentsInChildren != null && componentsInChildren.Length > 0)
+                {
+                    // The first SunRenderer, inactive ones included, lights the planets. If there
+                    // is none, planets and anomalies keep their own Sun.
+                    gameObject = componentsInChildren[0].gameObject;
+                }
+            }
+        }
+
+        if (planetAnchors != null)
+        {
+            // A non-star-system orbit stops here, which also skips the pirate lair.
+            if (!(orbit is StarSystemNode star))
+            {
+                return;
+            }
+
+            Planet[] array = star.Planets.ToArray();
+            // Sorted most important first, so when anchors run out it is the lowest-ranked planets
+            // that are dropped.
+            Array.Sort(array, PlanetComparer);
+            for (int i = 0; i < array.Length; i++)
+            {
+                Planet planet = array[i];
+                // Planets without a mapping override get no visual and take no anchor.
+                if (!(planet is IGalaxyEntityMappingOverride galaxyEntityMappingOverride))
+                {
+                    continue;
+                }
+
+                Anchor freePlanetAnchor = GetFreePlanetAnchor();
+                if (freePlanetAnchor == null)
+                {
+                    break;
+                }
+
+                galaxyEntityMappingOverride.TryResolve(out context);
+                GameObject gameObject3 = galaxyEntityMappingService.Instantiate("EncounterArenaBackground.Planet", null, context);
+                if (gameObject3 != null)
+                {
+                    PlanetoidRenderer componentInChildren = gameObject3.GetComponentInChildren<PlanetoidRenderer>();
+                    GalaxyEncounterArenaPlanetConfiguration componentInChildren2 = gameObject3.GetComponentInChildren<GalaxyEncounterArenaPlanetConfiguration>();
+                    if (componentInChildren != null && componentInChildren2 != null)
+                    {
+                        // Radius depends only on the star's position hash, so every planet in one
+                        // system gets the same size. Example: hash 1000 gives 1000 % 256 = 232 and
+                        // t = 232/255 ≈ 0.91, so with defaults the radius is about 270 + 8188 ≈
+                        // 8459. Abs makes -1000 give the same result.
+                        int num = star.GalaxyPosition.GetHashCode();
+                        float t = (float)Mathf.Abs(num % 256) / 255f;
+                        float radius = componentInChildren2.MinPlanetRadius * (1f - t) + componentInChildren2.MaxPlanetRadius * t;
+                        componentInChildren.Radius = radius;
+                    }
+
+                    if (componentInChildren != null && gameObject != null)
+                    {
+                        componentInChildren.Sun = gameObject;
+                    }
+
+                    List<StaticString> list = new List<StaticString>();
+                    planet.FillDescriptorNameListFromType(GalaxyPlanet.PlanetAnomalyDescriptorType, ref list);
+                    for (int j = 0; j < list.Count; j++)
+                    {
+                        // Empty descriptor names are skipped.
+                        if (list[j] == StaticString.Empty)
+                        {
+                            continue;
+                        }
+
+                        // The anomaly name is registered in the shared context before its battle
+                        // prefab is looked up.
+                        context.Register("PlanetAnomaly", list[j]);
+                        GameObject prefab = galaxyEntityMappingService.GetPrefab(planet, "ClassPlanet.Anomaly.Battle", context);
+                        if (prefab != null)
+                        {
+                            // Parented to the planet renderer with its local pose kept, so it
+                            // moves with the planet.
+                            GameObject gameObject4 = UnityEngine.Object.Instantiate(prefab, componentInChildren.transform, worldPositionStays: false);
+                            gameObject4.name = list[j];
+                            gameObject4.SetLayerRecursively(battleBackgroundLayer);
+                            PlanetoidRenderer[] componentsInChildren2 = gameObject4.GetComponentsInChildren<PlanetoidRenderer>();
+                            int num2 = ((componentsInChildren2 != null) ? componentsInChildren2.Length : 0);
+                            for (int k = 0; k < num2; k++)
+                            {
+                                if (!(gameObject == null))
+                                {
+                                    componentsInChildren2[k].Sun = gameObject;
+                                }
+                            }
+
+                            gameObject4.SetActive(value: true);
+                        }
+                    }
+
+                    // Attached only after the anomalies are added. An anchor is claimed only when
+                    // the planet object exists; a failed instantiate leaves the anchor free for
+                    // the next planet.
+                    freePlanetAnchor.Attach(gameObject3);
+                }
+            }
+        }
+
+        if (pirateLairsAnchor == null || !(orbit is StarSystemNode star2))
+        {
+            return;
+        }
+
+        IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
+        foreach (ColonizedStarSystem item in service.GetValues(star2.NodePosition))
+        {
+            // Only the first pirate lair at this node is shown.
+            if (item is PirateLair)
+            {
+                GameObject gameObject5 = galaxyEntityMappingService.Instantiate("PirateLair", null, context);
+                if (gameObject5 != null)
+                {
+                    pirateLairsAnchor.Attach(gameObject5);
+                }
+
+                break;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Own anchors are released first, then the skybox in the base class.
+    /// </summary>
+    public override void Release()
+    {
+        if (sunAnchor != null)
+        {
+            sunAnchor.Release();
+        }
+
+        if (planetAnchors != null)
+        {
+            for (int i = 0; i < planetAnchors.Length; i++)
+            {
+                planetAnchors[i].Release();
+            }
+        }
+
+        if (pirateLairsAnchor != null)
+        {
+            pirateLairsAnchor.Release();
+        }
+
+        base.Release();
+    }
+
+    /// <summary>
+    /// Sorts by descending score: 1, or 101 if unique; +10 with the wonder tag; +1 per anomaly.
+    /// Example: a unique planet with 2 anomalies scores 103 and comes before a non-unique wonder
+    /// with 5, which scores 16.
+    /// </summary>
+    private static int PlanetComparer(Planet left, Planet right)
+    {
+        bool flag = left.SimulationObject.Tags.Contains(planetAnomalyWonderId);
+        bool flag2 = right.SimulationObject.Tags.Contains(planetAnomalyWonderId);
+        int num = ((!left.IsUnique) ? 1 : 101) + (flag ? 10 : 0) + left.Anomalies.Count;
+        int value = ((!right.IsUnique) ? 1 : 101) + (flag2 ? 10 : 0) + right.Anomalies.Count;
+        return value.CompareTo(num);
+    }
+
+    /// <summary>
+    /// Returns the first free anchor in serialized order, or null when all are used.
+    /// </summary>
+    private Anchor GetFreePlanetAnchor()
+    {
+        for (int i = 0; i < planetAnchors.Length; i++)
+        {
+            if (!planetAnchors[i].IsUsed)
+            {
+                return planetAnchors[i];
+            }
+        }
+
+        return null;
+    }
+}

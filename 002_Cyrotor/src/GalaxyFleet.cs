@@ -1,0 +1,1492 @@
+#pragma warning disable 0162
+
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Collections;
+using Cyrotor.Math;
+using Cyrotor.Serialization;
+using Cyrotor.Unity;
+using Cyrotor.Unity.Audio;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Gui.Tooltip;
+using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Graphics;
+using Cyrotor.Unity.Runtime;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Steam;
+using Cyrotor.Unity.View;
+using UnityEngine;
+using Services = Cyrotor.Unity.Framework.Services;
+
+public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
+{
+    public static readonly float BezierPathPrecision = 0.005f;
+
+    public static readonly float UTurnMaxAngle = 20f;
+
+    public static readonly float UTurnRadius = 0.3f;
+
+    private static readonly float TransitionTimeMargin = 0.2f;
+
+    private static readonly float MovePrecision = 0.005f;
+
+    private static readonly float AngleMinPrecision = 0.5f;
+
+    private static readonly float MinTransitionSpeed = 0.1f;
+
+    private static readonly string EncodedInfoColorPropertyName = "_EncodeInfo";
+
+    private static readonly StaticString MinSmoothingFactorRegistryKey = new StaticString("View/Galaxy/GalaxyFleet/MinSmoothingFactor");
+
+    private static readonly StaticString MaxSmoothingFactorRegistryKey = new StaticString("View/Galaxy/GalaxyFleet/MaxSmoothingFactor");
+
+    private static readonly StaticString MinSpeedMultiplierInfluencingSmoothRegistryKey = new StaticString("View/Galaxy/GalaxyFleet/MinSpeedMultiplierInfluencingSmooth");
+
+    private static readonly StaticString MaxSpeedMultiplierInfluencingSmoothRegistryKey = new StaticString("View/Galaxy/GalaxyFleet/MaxSpeedMultiplierInfluencingSmooth");
+
+    private static readonly string EngineStartAnimationObjectName = "FX_Warp";
+
+    private static readonly string MoveAnimationObjectName = "FX_Reactor_On_Lane";
+
+    private static readonly string ModuleMovementCurveXName = "MovementTowardsTarget";
+
+    private static readonly string ModuleMovementCurveYName = "MovementUpwards";
+
+    private static readonly string ModuleMovementCurveZName = "MovementTowardsCamera";
+
+    private static int encodedInfoColorMaterialPropertyId = -1;
+
+    private GalaxyFleet.MoveData moveData;
+
+    private GalaxyFleet.TransitionState transitionState;
+
+    private GalaxyFleet.MoveTransitionData moveTransitionData;
+
+    private float minSmoothFactor;
+
+    private float maxSmoothFactor;
+
+    private float minSpeedMultiplierForSmooth;
+
+    private float maxSpeedMultiplierForSmooth;
+
+    [SerializeField]
+    private HxFxEvolverMaterial openDeparturePortalFxMaterial;
+
+    [SerializeField]
+    private HxFxEvolverMaterial useDeparturePortalFxMaterial;
+
+    [SerializeField]
+    private HxFxEvolverMaterial openArrivalPortalFxMaterial;
+
+    [SerializeField]
+    private HxFxEvolverMaterial useArrivalPortalFxMaterial;
+
+    [SerializeField]
+    private AudioMaterial fleetStartMovementAudioMaterial;
+
+    [SerializeField]
+    private AudioMaterial teleportFleetDeparture;
+
+    private Fleet privateFleet;
+
+    private DiskRenderer diskRenderer;
+
+    private IPlayerControllerRepositoryService playerControllerRepositoryService;
+
+    private GalaxyFleet.ViewTypeEnum viewType;
+
+    private IGPUColorEvolutionService colorEvolutionService;
+
+    [SerializeField]
+    private float fadeInSpeed = 0.05f;
+
+    [SerializeField]
+    private float fadeOutSpeed = 0.05f;
+
+    private int statusColorIndex = -1;
+
+    private GameObject visualObject;
+
+    private GameObject visualPrefab;
+
+    private GameObject meshObject;
+
+    private GameObject startEngineAnimationObject;
+
+    private GameObject moveAnimationObject;
+
+    public event EventHandler OnVisibilityChanged;
+
+    public event EventHandler OnUsedPortal;
+
+    public static int EncodedInfoColorMaterialPropertyId
+    {
+        get
+        {
+            // The property ID is looked up once and cached; -1 marks it as not yet fetched.
+            if (GalaxyFleet.encodedInfoColorMaterialPropertyId == -1)
+            {
+                GalaxyFleet.encodedInfoColorMaterialPropertyId = Shader.PropertyToID(GalaxyFleet.EncodedInfoColorPropertyName);
+            }
+            return GalaxyFleet.encodedInfoColorMaterialPropertyId;
+        }
+    }
+
+    public Fleet Fleet
+    {
+        get
+        {
+            return this.privateFleet;
+        }
+        private set
+        {
+            // Old handlers are detached before new ones are attached, so swapping or clearing the
+            // fleet leaves no handler firing twice or on a stale fleet.
+            if (this.privateFleet != null)
+            {
+                this.privateFleet.Refreshed -= new SimulationObjectWrapper.PropertiesRefreshedEventHandler(this.Fleet_Refreshed);
+                this.privateFleet.EmpireChanged -= new EventHandler<EventArgs>(this.Fleet_EmpireChanged);
+                this.privateFleet.CuriosityExplored -= new EventHandler<CuriosityExploredByFleetEventArgs>(this.Fleet_CuriosityExplored);
+                this.privateFleet.MothershipReclaimStarted -= new EventHandler<MothershipReclaimStartedEventArgs>(this.Fleet_MothershipReclaimStarted);
+                this.privateFleet.PlanetColonized -= new EventHandler<PlanetColonizedByFleetEventArgs>(this.Fleet_PlanetColonized);
+                this.privateFleet.OnMoveToStarted -= new EventHandler<FleetMoveToStartedEventArgs>(this.Fleet_OnMoveToStarted);
+                this.privateFleet.OnMoveToFinished -= new EventHandler(this.Fleet_OnMoveToFinished);
+                this.privateFleet.OnPortalPrepare -= new EventHandler<FleetUsedPortalEventArgs>(this.Fleet_OnPortalPrepare);
+                this.privateFleet.OnPortalUsed -= new EventHandler<FleetUsedPortalEventArgs>(this.Fleet_OnPortalUsed);
+                this.privateFleet.Visibility.OnLayerChanged -= new EventHandler<EntityVisibilityLayerChangedEventArgs>(this.EntityVisibility_OnLayerChanged);
+                this.privateFleet.VisualChanged -= new EventHandler(this.Fleet_VisualChanged);
+                this.privateFleet.CompositionChanged -= new EventHandler(this.Fleet_CompositionChanged);
+				this.privateFleet.Teleported -= new EventHandler(this.Fleet_Teleported);
+			}
+            this.privateFleet = value;
+            if (this.privateFleet != null)
+            {
+                this.privateFleet.Refreshed += new SimulationObjectWrapper.PropertiesRefreshedEventHandler(this.Fleet_Refreshed);
+                this.privateFleet.EmpireChanged += new EventHandler<EventArgs>(this.Fleet_EmpireChanged);
+                this.privateFleet.CuriosityExplored += new EventHandler<CuriosityExploredByFleetEventArgs>(this.Fleet_CuriosityExplored);
+                this.privateFleet.MothershipReclaimStarted += new EventHandler<MothershipReclaimStartedEventArgs>(this.Fleet_MothershipReclaimStarted);
+                this.privateFleet.PlanetColonized += new EventHandler<PlanetColonizedByFleetEventArgs>(this.Fleet_PlanetColonized);
+                this.privateFleet.OnMoveToStarted += new EventHandler<FleetMoveToStartedEventArgs>(this.Fleet_OnMoveToStarted);
+                this.privateFleet.OnMoveToFinished += new EventHandler(this.Fleet_OnMoveToFinished);
+                this.privateFleet.OnPortalPrepare += new EventHandler<FleetUsedPortalEventArgs>(this.Fleet_OnPortalPrepare);
+                this.privateFleet.OnPortalUsed += new EventHandler<FleetUsedPortalEventArgs>(this.Fleet_OnPortalUsed);
+                this.privateFleet.Visibility.OnLayerChanged += new EventHandler<EntityVisibilityLayerChangedEventArgs>(this.EntityVisibility_OnLayerChanged);
+                this.privateFleet.VisualChanged += new EventHandler(this.Fleet_VisualChanged);
+                this.privateFleet.CompositionChanged += new EventHandler(this.Fleet_CompositionChanged);
+				this.privateFleet.Teleported += new EventHandler(this.Fleet_Teleported);
+			}
+        }
+    }
+
+    public bool IsLabelVisible { get; private set; }
+
+    public bool IsMeshVisible
+    {
+        get
+        {
+            return this.gameObject.activeSelf;
+        }
+        set
+        {
+            this.gameObject.SetActive(value);
+        }
+    }
+
+    public bool IsPlayingTransition
+    {
+        get
+        {
+            return this.moveTransitionData != null;
+        }
+    }
+
+    public bool IsTransitionFinished
+    {
+        get
+        {
+            return this.transitionState == GalaxyFleet.TransitionState.TransitionFinished;
+        }
+    }
+
+    public bool IsVisuallyDocked
+    {
+        get
+        {
+            // A finished lane-start transition still counts as a playing transition, so the fleet
+            // is not treated as docked.
+            return this.Fleet.Position.IsInOrbit && !this.IsPlayingTransition;
+        }
+    }
+
+    public GalaxyFleet.ViewTypeEnum ViewType
+    {
+        get
+        {
+            return this.viewType;
+        }
+        set
+        {
+            // The status colour is changed only on an actual change of view type.
+            if (this.viewType != value)
+            {
+                this.viewType = value;
+                this.UpdateShipStatus(this.viewType);
+            }
+        }
+    }
+
+    public override IEnumerator Ignite(IGameEntity gameEntity)
+    {
+        yield return base.Ignite(gameEntity);
+        this.Fleet = (gameEntity as Fleet);
+        if (this.Fleet == null)
+        {
+            // The exception is raised after base ignition, so the garrison part is already set up.
+            throw new InvalidOperationException("The game entity is not a Fleet.");
+        }
+        this.Transform.position = this.Fleet.GalaxyPosition;
+        this.transitionState = GalaxyFleet.TransitionState.NotInTransition;
+        this.RetrieveMovementRegistryValues();
+        this.diskRenderer = this.Transform.GetComponentInChildren<DiskRenderer>();
+        this.playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+        Game.AssertNotNull(this.playerControllerRepositoryService);
+        this.playerControllerRepositoryService.ActivePlayerControllerChange += new EventHandler<ActivePlayerControllerChangeEventArgs>(this.IPlayerControllerRepositoryService_ActivePlayerControllerChange);
+        this.diskRenderer.transform.name = "Fleet(" + this.Fleet.GUID + ") Vision";
+        // The vision disk is reparented beside the fleet, so deactivating the fleet's GameObject
+        // to hide the mesh does not take the disk with it. RefreshVisibility toggles the disk
+        // separately.
+        this.diskRenderer.transform.parent = base.transform.parent;
+        this.diskRenderer.transform.position = this.Fleet.Position.GalaxyPosition;
+        this.colorEvolutionService = Cyrotor.Unity.Graphics.Services.GetService<IGPUColorEvolutionService>(5);
+        // A GPU colour slot starts white. Its index is encoded into the ship materials, and
+        // UpdateShipStatus animates it.
+        this.statusColorIndex = this.colorEvolutionService.RegisterColorSlot(new Color32(255, 255, 255, 255));
+        // A fleet that starts in orbit registers with that node's docking controller.
+        GameNode node = this.Fleet.Position.GetOrbit();
+        if (node != null)
+        {
+            IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
+            View.AssertNotNull(service);
+            GameObject gameObject = null;
+            if (service.TryGetValue(node.GUID, out gameObject))
+            {
+                GalaxyNode component = gameObject.GetComponent<GalaxyNode>();
+                if (component != null)
+                {
+                    component.FleetDockingController.DockGalaxyEntity(this);
+                }
+            }
+        }
+        // The visual is built before visibility is refreshed, because RefreshVisibility shows or
+        // hides the result.
+        this.UpdateVisual();
+        this.RefreshVisibility();
+    }
+
+    public override void Release(GalaxyEntity.UnbindType unbindType)
+    {
+        // Setting null detaches every fleet event handler.
+        this.Fleet = null;
+        if (this.playerControllerRepositoryService != null && this.playerControllerRepositoryService != null)
+        {
+            this.playerControllerRepositoryService.ActivePlayerControllerChange -= new EventHandler<ActivePlayerControllerChangeEventArgs>(this.IPlayerControllerRepositoryService_ActivePlayerControllerChange);
+        }
+        if (this.colorEvolutionService != null)
+        {
+            // The slot is freed and the index reset to -1 so it is not reused after release.
+            this.colorEvolutionService.FreeColorSlot(this.statusColorIndex);
+            this.statusColorIndex = -1;
+        }
+        this.colorEvolutionService = null;
+        if (this.CursorTarget != null)
+        {
+            this.CursorTarget.Release();
+        }
+        if (this.diskRenderer != null)
+        {
+            // The disk is destroyed explicitly because it lives outside this object's hierarchy
+            // and would otherwise outlive it.
+            this.diskRenderer.Release();
+            DestroyImmediate(this.diskRenderer.gameObject);
+            this.diskRenderer = null;
+        }
+        base.Release(unbindType);
+    }
+
+    public void UpdateVisual()
+    {
+        IGalaxyEntityMappingService service = Services.GetService<IGalaxyEntityMappingService>();
+        Game.AssertNotNull(service);
+
+        IGalaxyEntityMappingOverride mappingOverride = this.Fleet;
+        InterpreterContext interpreterContext = null;
+        mappingOverride.TryResolve(out interpreterContext);
+
+        GameObject prefab = service.GetPrefab(this.Fleet, "ClassGarrisonFleet.Body", interpreterContext);
+
+        // An unchanged prefab returns early without reapplying colours. Callers that need the
+        // colours refreshed set visualPrefab to null first.
+        if (prefab == this.visualPrefab)
+        {
+            return;
+        }
+        if (this.visualObject != null)
+        {
+            DestroyImmediate(this.visualObject);
+            this.visualObject = null;
+            this.startEngineAnimationObject = null;
+            this.moveAnimationObject = null;
+        }
+        this.visualPrefab = prefab;
+
+        if (this.visualPrefab != null)
+        {
+            this.visualObject = UnityEngine.Object.Instantiate<GameObject>(this.visualPrefab);
+            this.visualObject.name = service.LastInstanciedObjectAssetName;
+            Transform transform = this.visualObject.transform;
+            transform.parent = this.Transform;
+            transform.localPosition = Vector3.zero;
+            transform.localRotation = Quaternion.identity;
+            transform.localScale = Vector3.one * this.Fleet.GetPropertyValue(SimulationProperties.Fleet.ScaleMultiplier);
+        }
+        IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
+        View.AssertNotNull(service2);
+        Empire playerEmpire = service2.ActivePlayerController.Empire as Empire;
+        Empire empire = (this.Fleet.Empire == playerEmpire) ? playerEmpire : this.Fleet.DisplayedEmpire;
+        Color empireColor = (empire != null) ? empire.Color : Color.white;
+        int lowBits = 255;
+        int highBits = 65280;
+        // The colour-slot index is split into two bytes, low byte in red and high byte in green,
+        // for the shader to decode. Index 300 becomes R=44, G=1. Only indices 0 to 65535 fit.
+        Color32 encodedInfoColor = new Color32((byte)(this.statusColorIndex & lowBits), (byte)((this.statusColorIndex & highBits) >> 8), 0, 0);
+        DashedMeshRenderer[] componentsInChildren = this.visualObject.GetComponentsInChildren<DashedMeshRenderer>(true);
+        if (componentsInChildren.Length > 0)
+        {
+            // The first dashed renderer's object is taken as the mesh. Its local offset places the
+            // ship in docking slots.
+            this.meshObject = componentsInChildren[0].gameObject;
+        }
+        for (int i = 0; i < componentsInChildren.Length; i++)
+        {
+            componentsInChildren[i].MaterialPropertyBlock.SetColor(GalaxyFleet.EncodedInfoColorMaterialPropertyId, encodedInfoColor);
+            componentsInChildren[i].MaterialPropertyBlock.SetColor(DashedMeshRenderer.GlowColorMaterialPropertyId, empireColor);
+        }
+        Transform transform2 = this.visualObject.transform.FindChild(GalaxyFleet.EngineStartAnimationObjectName);
+        if (transform2 != null)
+        {
+            this.startEngineAnimationObject = transform2.gameObject;
+        }
+        Transform transform3 = this.visualObject.transform.FindChild(GalaxyFleet.MoveAnimationObjectName);
+        if (transform3 != null)
+        {
+            this.moveAnimationObject = transform3.gameObject;
+        }
+    }
+
+    public void AbortTransition()
+    {
+        if (this.transitionState == GalaxyFleet.TransitionState.InTransition)
+        {
+            this.ResetPosition();
+            this.RefreshVisibility();
+        }
+    }
+
+    public void OnUndockFromController()
+    {
+        this.RefreshVisibility();
+        this.SetToDockPositionIfNecessary();
+    }
+
+    public void OnDockToController()
+    {
+        this.diskRenderer.transform.position = this.Fleet.Position.GetOrbit().GalaxyPosition;
+    }
+
+    public PathfindingRendererData GeneratePathfindingRendererData()
+    {
+        PathfindingRendererData result = null;
+        if (this.IsVisuallyDocked)
+        {
+            if (this.moveData != null)
+            {
+                result = new PathfindingRendererData(this.Fleet.GeneratePathfindingData(), this.moveData.Destination, this.moveData.MovementPointsAtStart);
+            }
+            else
+            {
+                // When docked with no planned move, the path is drawn from the docking slot, or
+                // from no start point if the slot is missing.
+                DockingSlotCursorTarget dockingSlot = this.GetDockingSlot(this.Fleet.GetGameNode());
+                if (dockingSlot != null)
+                {
+                    Vector3 start;
+                    Quaternion quaternion;
+                    this.GetDockingSlotPositionAndOrientation(dockingSlot, out start, out quaternion);
+                    result = new PathfindingRendererData(this.Fleet.GeneratePathfindingData(), start, -1f);
+                }
+                else
+                {
+                    result = new PathfindingRendererData(this.Fleet.GeneratePathfindingData(), null, -1f);
+                }
+            }
+        }
+        else if (this.IsPlayingTransition && this.moveTransitionData.Type == GalaxyFleet.TransitionType.TransitionToLaneStart && this.transitionState == GalaxyFleet.TransitionState.InTransition)
+        {
+            result = new PathfindingRendererData(this.Fleet.GeneratePathfindingData(), this.moveTransitionData.StartPositionForPathRendering, -1f);
+        }
+        else if (this.moveData != null)
+        {
+            result = new PathfindingRendererData(this.Fleet.GeneratePathfindingData(), null, this.moveData.MovementPointsAtStart);
+        }
+        else
+        {
+            result = new PathfindingRendererData(this.Fleet.GeneratePathfindingData(), null, -1f);
+        }
+        return result;
+    }
+
+    private void UpdateMove()
+    {
+        switch (this.transitionState)
+        {
+            case GalaxyFleet.TransitionState.InTransition:
+                {
+                    double num = Game.Time - this.moveTransitionData.TransitionStartTime;
+                    double num2 = this.moveTransitionData.TransitionEndTime - this.moveTransitionData.TransitionStartTime;
+                    // A zero or negative duration finishes the transition on this step. Before the
+                    // start time (elapsed ≤ 0), the ship is left where it is.
+                    bool flag = num2 <= 0.0;
+                    if (!(flag || num <= 0.0))
+                    {
+                        float curveLength = this.moveTransitionData.Path.CurveLength;
+                        // Target arc length grows in proportion to elapsed time. With a 2 s
+                        // transition, 0.5 s elapsed and a curve 4 units long, the target is 1.0.
+                        float num3 = (float)(num * curveLength / num2);
+                        num3 = Mathf.Clamp(num3, 0f, curveLength);
+                        // Move toward the time-based target by only a fraction of the remaining
+                        // gap, so the ship eases along the curve. With a gap of 1.0 and a
+                        // smoothing factor of 0.09, it advances 0.09 this step. The lower clamp
+                        // bound, MinTransitionSpeed times the fixed step (0.1 × 0.02 = 0.002 at a
+                        // 50 Hz step), keeps it creeping forward when the smoothed step would be
+                        // tiny.
+                        float num4 = num3 - this.moveTransitionData.PathPosition;
+                        float num5 = num4 * this.GetMoveSmoothingFactor();
+                        num5 = Mathf.Clamp(num5, GalaxyFleet.MinTransitionSpeed * Time.fixedDeltaTime, num4);
+                        float num6 = this.moveTransitionData.PathPosition + num5;
+                        this.moveTransitionData.PathPosition = num6;
+                        // Within MovePrecision of the end, the ship is snapped to the last control
+                        // point and final rotation.
+                        if (curveLength - num6 < GalaxyFleet.MovePrecision)
+                        {
+                            flag = true;
+                        }
+                        else if (num6 < 0f)
+                        {
+                            Vector3 vector = this.moveTransitionData.Path.ControlPoints[0];
+                            Vector3 fleetPositionAtTransitionStart = this.moveTransitionData.FleetPositionAtTransitionStart;
+                            Vector3 normalized = (vector - fleetPositionAtTransitionStart).normalized;
+                            this.Transform.position = vector + normalized * num6;
+                            this.Transform.rotation = Quaternion.LookRotation(normalized, Vector3.up);
+                        }
+                        else
+                        {
+                            Vector3 position = default(Vector3);
+                            Quaternion rotation = default(Quaternion);
+                            this.moveTransitionData.Path.GetCurvePositionAndRotation(num6, ref position, ref rotation);
+                            this.Transform.position = position;
+                            this.Transform.rotation = rotation;
+                        }
+                    }
+                    if (flag)
+                    {
+                        this.Transform.position = this.moveTransitionData.Path.ControlPoints[this.moveTransitionData.Path.ControlPoints.Count - 1];
+                        this.Transform.rotation = this.moveTransitionData.Path.FinalRotation;
+                        this.transitionState = GalaxyFleet.TransitionState.TransitionFinished;
+                        // Only a docking transition is cleared here. A finished lane-start
+                        // transition keeps its data, so IsPlayingTransition stays true and
+                        // OnPrepareMove can reuse it or pull its end earlier.
+                        if (this.moveTransitionData.Type == GalaxyFleet.TransitionType.TransitionToDockingSlot)
+                        {
+                            this.StopTransition();
+                            this.RefreshVisibility();
+                        }
+                    }
+                    break;
+                }
+            // With no transition, the ship follows the simulated lane position with exponential
+            // smoothing and snaps once within MovePrecision.
+            case GalaxyFleet.TransitionState.TransitionFinished:
+            case GalaxyFleet.TransitionState.NotInTransition:
+                {
+                    Movement movement = this.Fleet.Position.Movement;
+                    View.AssertNotNull(movement);
+                    if (movement.IsValid)
+                    {
+                        Vector3 vector2 = this.Fleet.Position.GalaxyPosition;
+                        Vector3 position2 = this.Transform.position;
+                        Vector3 a = vector2 - position2;
+                        if (a.sqrMagnitude > GalaxyFleet.MovePrecision * GalaxyFleet.MovePrecision)
+                        {
+                            this.Transform.position = position2 + a * this.GetMoveSmoothingFactor();
+                        }
+                        else
+                        {
+                            this.Transform.position = this.Fleet.Position.GalaxyPosition;
+                        }
+                        IPositioningService service = Services.GetService<IPositioningService>();
+                        GalaxyPosition position3 = service.Get3DPosition(movement.Start);
+                        GalaxyPosition position4 = service.Get3DPosition(movement.Goal);
+                        Vector2 vector3 = position4 - position3;
+                        // Atan2 gives radians, converted to degrees. Unity's yaw runs clockwise
+                        // from forward, hence 90 minus the angle: a lane vector of (1, 0) gives 0°
+                        // and a yaw of 90°.
+                        float num7 = Mathf.Atan2(vector3.y, vector3.x) * 57.29578f;
+                        this.Transform.eulerAngles = new Vector3(0f, 90f - num7, 0f);
+                        // The vision disk follows the ship while it moves along a lane.
+                        this.diskRenderer.transform.position = this.Transform.position;
+                    }
+                    break;
+                }
+        }
+    }
+
+    private void OnPrepareMove(Fleet fleet, double estimatedTimeOfDeparture, NodePosition start, NodePosition goal, float arrivalProgress)
+    {
+        View.AssertNotNull(fleet);
+        View.Assert(fleet == this.Fleet);
+        IPositioningService service = Services.GetService<IPositioningService>();
+        Game.AssertNotNull(service);
+        FleetPosition position = fleet.Position;
+        Vector3 vector = service.Get3DPosition(start);
+        Vector3 vector2 = service.GetMovementStartPosition(start, goal);
+        Vector3 vector3 = service.GetMovementStartPosition(goal, start);
+        Vector3 position2 = this.Transform.position;
+        Vector3 currentPositionForPath = vector2;
+        Quaternion rotation = this.Transform.rotation;
+        Quaternion endOrientationForPath = Quaternion.LookRotation(vector3 - vector2, Vector3.up);
+        // The planned stop lies along the lane by arrivalProgress. At 0.5, it is halfway between
+        // the two lane starts.
+        Vector3 destination = vector2 + (vector3 - vector2) * arrivalProgress;
+        this.moveData = new GalaxyFleet.MoveData
+        {
+            Destination = destination,
+            MovementPointsAtStart = this.Fleet.CurrentMovementPoints
+        };
+        // The arc to the lane start is built only for a movement that has not begun. A movement
+        // already under way cancels any transition.
+        if (!position.Movement.IsValid || position.Movement.Progress == 0f)
+        {
+            float num = GoToFleetAction.FleetStartDelay;
+            if (this.IsMeshVisible)
+            {
+                // Engine effects and sound are scheduled a start delay ahead of departure, and
+                // only when the mesh is visible at scheduling time.
+                double playAnimTime = estimatedTimeOfDeparture - (double)num;
+                this.StartCoroutine(this.PlayFXOnObjectAtTime(this.startEngineAnimationObject, playAnimTime), null);
+                this.StartCoroutine(this.PlayFXOnObjectAtTime(this.moveAnimationObject, playAnimTime), null);
+                this.StartCoroutine(this.PlayStartMovementSoundAtTime(estimatedTimeOfDeparture), null);
+            }
+            double time = Game.Time;
+            // The arc to the lane start must end TransitionTimeMargin plus the start delay before
+            // departure. With departure at 10.0 and a delay of 0.5, it ends at 9.3.
+            double num2 = estimatedTimeOfDeparture - (double)GalaxyFleet.TransitionTimeMargin - (double)num;
+            bool flag = false;
+            // If a transition is already heading to this lane start, it is kept and only its end
+            // is brought forward. If it ends elsewhere, a new one replaces it as an override,
+            // which drops its path-rendering start.
+            if (this.IsPlayingTransition)
+            {
+                Vector3 vector4 = this.moveTransitionData.Path.ControlPoints[this.moveTransitionData.Path.ControlPoints.Count - 1];
+                if (vector4 != currentPositionForPath)
+                {
+                    flag = true;
+                }
+                else if (num2 < this.moveTransitionData.TransitionEndTime)
+                {
+                    this.moveTransitionData.TransitionEndTime = num2;
+                }
+            }
+            if (!this.IsPlayingTransition || flag)
+            {
+                // An end time in the past is raised to now. The resulting zero duration makes
+                // UpdateMove finish the arc on its next step.
+                if (num2 < time)
+                {
+                    num2 = time;
+                }
+                IFleetTrajectoryComputingService service2 = Services.GetService<IFleetTrajectoryComputingService>();
+                Game.AssertNotNull(service2);
+                List<Vector3> list = service2.ComputeControlPointsForArcAroundNode(vector, position2, currentPositionForPath, rotation, endOrientationForPath, GalaxyFleet.UTurnMaxAngle, GalaxyFleet.UTurnRadius, GalaxyFleet.AngleMinPrecision);
+                // Current and start position are the same here, so the path position starts at 0
+                // with no run-up.
+                this.StartTransition(GalaxyFleet.TransitionType.TransitionToLaneStart, time, num2, position2, position2, rotation, currentPositionForPath, endOrientationForPath, list, flag);
+            }
+            else if (this.IsTransitionFinished)
+            {
+                this.StopTransition();
+            }
+        }
+        else
+        {
+            this.StopTransition();
+        }
+    }
+
+    private void OnAfterMove(Fleet fleet)
+    {
+        Game.AssertNotNull(fleet);
+        Game.Assert(fleet == this.Fleet);
+        Vector3 position = this.Transform.position;
+        // The return arc is built only when the fleet has stopped on a node; the moving effect
+        // stops here too.
+        if (!fleet.Position.IsInMovement)
+        {
+            this.StopFXOnObject(this.moveAnimationObject);
+            Vector3 galaxyPosition = this.Fleet.Position.GetOrbit().GalaxyPosition;
+            double startTime = Game.Time;
+            // The base transition time shrinks with the game speed multiplier; 2 s at 4× gives 0.5
+            // s. A non-positive multiplier leaves the base time unchanged.
+            float value = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<float>(GoToFleetAction.FleetBaseTransitionTimeRegistryKey);
+            float fleetSpeedMultiplier = FleetAction.FleetSpeedMultiplier;
+            if (fleetSpeedMultiplier > 0f)
+            {
+                value /= fleetSpeedMultiplier;
+            }
+            double endTime = Game.Time + (double)value;
+            // The arc starts from the planned lane destination rather than the current transform.
+            // StartTransition still receives the current position, so any gap between the two
+            // becomes a straight run-up.
+            Vector3 vector = (this.moveData != null) ? this.moveData.Destination : this.Transform.position;
+            Quaternion quaternion = this.Transform.rotation;
+            Vector3 endPositionForPath;
+            Quaternion endOrientationForPath;
+            GalaxyFleet.TransitionType type;
+            float transitionCost = float.PositiveInfinity;
+            // Find the first path node that differs from the current one. If none exists, the cost
+            // stays infinite and the fleet docks.
+            if (fleet.Path != null && fleet.Path.PathPositions != null)
+            {
+                NodePosition next = NodePosition.Invalid;
+                for (int i = 0; i < fleet.Path.PathPositions.Length; i++)
+                {
+                    NodePosition nodePosition = fleet.Path.PathPositions[i];
+                    if (nodePosition != fleet.NodePosition)
+                    {
+                        next = nodePosition;
+                        break;
+                    }
+                }
+                if (next != NodePosition.Invalid)
+                {
+                    IPathfindingService service = Services.GetService<IPathfindingService>();
+                    View.AssertNotNull(service);
+                    transitionCost = service.GetTransitionCost(fleet.GeneratePathfindingData(), fleet.NodePosition, next, fleet.Path.Settings).Cost;
+                }
+            }
+            // The fleet docks when it was intercepted, has no path, has arrived, has no movement
+            // points, or cannot pay for the next step. Otherwise it heads to the start of the next
+            // lane.
+            if (fleet.HasBeenIntercepted || fleet.Path == null || fleet.Path.Destination == fleet.NodePosition || this.Fleet.CurrentMovementPoints <= 0f || float.IsInfinity(transitionCost))
+            {
+                GameNode node = this.Fleet.Position.GetOrbit();
+                DockingSlotCursorTarget dockingSlot = this.GetDockingSlot(node);
+                View.AssertNotNull(dockingSlot);
+                this.GetDockingSlotPositionAndOrientation(dockingSlot, out endPositionForPath, out endOrientationForPath);
+                // The arc's end orientation is the slot's rotation turned half a turn about the
+                // vertical axis.
+                endOrientationForPath = endOrientationForPath * Quaternion.AngleAxis(180f, Vector3.up);
+                type = GalaxyFleet.TransitionType.TransitionToDockingSlot;
+            }
+            else
+            {
+                IPositioningService service2 = Services.GetService<IPositioningService>();
+                View.AssertNotNull(service2);
+                NodePosition nodePosition2 = fleet.Position.NodePosition;
+                NodePosition nodePosition3;
+                // With no next node on the path, the destination is used as the lane's far end.
+                if (fleet.Path.Next == NodePosition.Invalid)
+                {
+                    nodePosition3 = fleet.Path.Destination;
+                }
+                else
+                {
+                    nodePosition3 = fleet.Path.Next;
+                }
+                endPositionForPath = service2.GetMovementStartPosition(nodePosition2, nodePosition3);
+                Vector3 movementStartPosition = service2.GetMovementStartPosition(nodePosition3, nodePosition2);
+                endOrientationForPath = Quaternion.LookRotation(movementStartPosition - endPositionForPath, Vector3.up);
+                type = GalaxyFleet.TransitionType.TransitionToLaneStart;
+            }
+            IFleetTrajectoryComputingService service3 = Services.GetService<IFleetTrajectoryComputingService>();
+            Game.AssertNotNull(service3);
+            List<Vector3> additionalControlPoints = service3.ComputeControlPointsForArcAroundNode(galaxyPosition, vector, endPositionForPath, quaternion, endOrientationForPath, GalaxyFleet.UTurnMaxAngle, GalaxyFleet.UTurnRadius, GalaxyFleet.AngleMinPrecision);
+            this.StartTransition(type, startTime, endTime, position, vector, quaternion, endPositionForPath, endOrientationForPath, additionalControlPoints, false);
+        }
+        // Planned move data is dropped on every move end, including while the fleet is still
+        // moving.
+        this.moveData = null;
+    }
+
+    private void ResetPosition()
+    {
+        Fleet fleet = this.Fleet;
+        Game.AssertNotNull(fleet);
+        // Clears any transition and planned move, then snaps the ship to the simulated state with
+        // no animation.
+        this.StopTransition();
+        this.moveData = null;
+        this.Transform.position = this.Fleet.GalaxyPosition;
+        if (fleet.Position.IsInOrbit)
+        {
+            DockingSlotCursorTarget dockingSlot = this.GetDockingSlot(this.Fleet.Position.GetOrbit());
+            View.AssertNotNull(dockingSlot);
+            Vector3 vector;
+            Quaternion quaternion;
+            this.GetDockingSlotPositionAndOrientation(dockingSlot, out vector, out quaternion);
+            this.Transform.position = vector;
+            this.Transform.rotation = quaternion;
+            this.diskRenderer.transform.position = fleet.Position.GetOrbit().GalaxyPosition;
+        }
+        else
+        {
+            Movement movement = fleet.Position.Movement;
+            View.AssertNotNull(movement);
+            View.Assert(movement.IsValid);
+            IPositioningService service = Services.GetService<IPositioningService>();
+            GalaxyPosition position = service.Get3DPosition(movement.Start);
+            GalaxyPosition position2 = service.Get3DPosition(movement.Goal);
+            Vector2 vector2 = position2 - position;
+            float num = Mathf.Atan2(vector2.y, vector2.x) * 57.29578f;
+            this.Transform.eulerAngles = new Vector3(0f, 90f - num, 0f);
+            this.Transform.position = fleet.GalaxyPosition;
+            this.diskRenderer.transform.position = this.Transform.position;
+        }
+    }
+
+    private void StartTransition(GalaxyFleet.TransitionType transitionType, double startTime, double endTime, Vector3 currentPosition, Vector3 startPosition, Quaternion startOrientation, Vector3 endPosition, Quaternion endOrientation, List<Vector3> additionalControlPoints = null, bool overrideOldTransition = false)
+    {
+        IPositioningService service = Services.GetService<IPositioningService>();
+        Game.AssertNotNull(service);
+        // Control points are ordered start, then the computed arc points, then end.
+        List<SerializableVector3> list = new List<SerializableVector3>();
+        list.Add(new SerializableVector3(startPosition));
+        if (additionalControlPoints != null)
+        {
+            for (int i = 0; i < additionalControlPoints.Count; i++)
+            {
+                list.Add(new SerializableVector3(additionalControlPoints[i]));
+            }
+        }
+        list.Add(new SerializableVector3(endPosition));
+        BezierPathDetailedInterpolation bezierPathDetailedInterpolation = new BezierPathDetailedInterpolation();
+        bezierPathDetailedInterpolation.SetConstructionParameters(list, GalaxyFleet.BezierPathPrecision, startOrientation, endOrientation);
+        View.Assert(bezierPathDetailedInterpolation.AreConstructionParametersValid);
+        bezierPathDetailedInterpolation.BuildCurve();
+        // A run-up shorter than MovePrecision is ignored, so the ship starts straight on the
+        // curve.
+        float num = (startPosition - currentPosition).magnitude;
+        if (num < GalaxyFleet.MovePrecision)
+        {
+            num = 0f;
+        }
+        GalaxyPosition? startPositionForPathRendering = null;
+        // An overriding transition gives no start position for path rendering.
+        if (!overrideOldTransition)
+        {
+            startPositionForPathRendering = new GalaxyPosition?(startPosition);
+        }
+        this.moveTransitionData = new GalaxyFleet.MoveTransitionData
+        {
+            Type = transitionType,
+            Path = bezierPathDetailedInterpolation,
+            PathPosition = -num,
+            FleetPositionAtTransitionStart = currentPosition,
+            TransitionStartTime = startTime,
+            TransitionEndTime = endTime,
+            StartPositionForPathRendering = startPositionForPathRendering
+        };
+        this.transitionState = GalaxyFleet.TransitionState.InTransition;
+    }
+
+    private void StopTransition()
+    {
+        this.moveTransitionData = null;
+        this.transitionState = GalaxyFleet.TransitionState.NotInTransition;
+    }
+
+    private void RetrieveMovementRegistryValues()
+    {
+        this.minSmoothFactor = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<float>(GalaxyFleet.MinSmoothingFactorRegistryKey, 0.09f);
+        this.maxSmoothFactor = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<float>(GalaxyFleet.MaxSmoothingFactorRegistryKey, 0.5f);
+        this.minSpeedMultiplierForSmooth = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<float>(GalaxyFleet.MinSpeedMultiplierInfluencingSmoothRegistryKey, 1f);
+        this.maxSpeedMultiplierForSmooth = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<float>(GalaxyFleet.MaxSpeedMultiplierInfluencingSmoothRegistryKey, 5f);
+    }
+
+    private float GetMoveSmoothingFactor()
+    {
+        float num = FleetAction.FleetSpeedMultiplier;
+        // Multipliers at or below 1 count as 1, which with the default range gives the minimum
+        // factor.
+        if (num <= 1f)
+        {
+            num = 1f;
+        }
+        // The speed multiplier is normalised into the configured range and squared, so smoothing
+        // rises slowly at low speeds. With the defaults and a 3× multiplier: (3−1)/(5−1) = 0.5,
+        // squared 0.25, and Lerp(0.09, 0.5, 0.25) = 0.1925.
+        float num2 = Mathf.Clamp((num - this.minSpeedMultiplierForSmooth) / (this.maxSpeedMultiplierForSmooth - this.minSpeedMultiplierForSmooth), 0f, 1f);
+        num2 *= num2;
+        float result = Mathf.Lerp(this.minSmoothFactor, this.maxSmoothFactor, num2);
+        return result;
+    }
+
+    private DockingSlotCursorTarget GetDockingSlot(GameNode node)
+    {
+        DockingSlotCursorTarget result = null;
+        if (node != null)
+        {
+            IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
+            View.AssertNotNull(service);
+            GameObject gameObject = null;
+            service.TryGetValue(node.GUID, out gameObject);
+            View.AssertNotNull(gameObject);
+            GalaxyNode component = gameObject.GetComponent<GalaxyNode>();
+            View.AssertNotNull(component);
+            result = component.FleetDockingController.GetDockingSlotForFleet(this.Fleet, true);
+        }
+        return result;
+    }
+
+    private void GetDockingSlotPositionAndOrientation(DockingSlotCursorTarget dockingSlot, out Vector3 position, out Quaternion orientation)
+    {
+        Game.AssertNotNull(dockingSlot);
+        position = Vector3.zero;
+        orientation = Quaternion.identity;
+        if (this.meshObject != null)
+        {
+            // The mesh's local offset is negated and taken into slot space, so the mesh, not the
+            // root, sits on the slot.
+            Vector3 vector = -this.meshObject.transform.localPosition;
+            vector = dockingSlot.transform.TransformVector(vector);
+            position = dockingSlot.transform.position + vector;
+            orientation = dockingSlot.transform.rotation;
+        }
+        else
+        {
+            View.LogError("No mesh object defined for galaxy fleet, cannot retrieve docking position", new object[0]);
+        }
+    }
+
+    private IEnumerator PlayFXOnObjectAtTime(GameObject gameObject, double playAnimTime)
+    {
+        if (gameObject != null)
+        {
+            while (Game.Time < playAnimTime)
+            {
+                yield return null;
+            }
+            if (this.IsMeshVisible)
+            {
+                // Particles are fast-forwarded by how late the coroutine woke, so the effect looks
+                // as if it began on time. Visibility is checked at play time, not at scheduling
+                // time.
+                float time = (float)(Game.Time - playAnimTime);
+                ParticleSystem[] componentsInChildren = gameObject.GetComponentsInChildren<ParticleSystem>();
+                if (componentsInChildren != null)
+                {
+                    for (int i = 0; i < componentsInChildren.Length; i++)
+                    {
+                        componentsInChildren[i].Simulate(time);
+                        componentsInChildren[i].Play();
+                    }
+                }
+            }
+        }
+        yield break;
+    }
+
+    private IEnumerator PlayHXFXAtTime(HxFxEvolverMaterial hxFxMaterial, Vector3 position, Vector3 direction, double playAnimTime)
+    {
+        if (base.gameObject != null)
+        {
+            while (Game.Time < playAnimTime)
+            {
+                yield return null;
+            }
+            IHxFxSystem hxFxSystem = Cyrotor.Unity.Graphics.Services.GetService<IHxFxSystem>(0);
+            HxFxSystemComponentShurikenNewParticle particleAdder = hxFxSystem.GetHxFxSystemComponent<HxFxSystemComponentShurikenNewParticle>();
+            HxShurikenNewParticle startPortalParticle = HxShurikenNewParticle.CreateDefaultHxShurikenNewParticle();
+            startPortalParticle.EvolverMaterialIndex = hxFxMaterial.Index;
+            startPortalParticle.UniqueId = particleAdder.GetNewParticleUniqueId();
+            startPortalParticle.Pos = position;
+            startPortalParticle.Direction = direction;
+            startPortalParticle.Up = Vector3.up;
+            particleAdder.AddParticle(startPortalParticle, 0f, hxFxMaterial.Evolver);
+        }
+        yield break;
+    }
+
+    private IEnumerator PlayStartMovementSoundAtTime(double playTime)
+    {
+        AudioEmitter emitter = base.GetComponent<AudioEmitter>();
+        if (emitter != null && this.fleetStartMovementAudioMaterial != null)
+        {
+            while (Game.Time < playTime)
+            {
+                yield return null;
+            }
+            if (emitter.Initialized)
+            {
+                IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
+                // The sound plays only for the active player's own fleets.
+                if (service != null && service.ActivePlayerController != null && service.ActivePlayerController.Empire == this.Fleet.Empire)
+                {
+                    emitter.PostEvent<AudioMaterial>(this.fleetStartMovementAudioMaterial);
+                }
+            }
+        }
+        yield break;
+    }
+
+    private IEnumerator PlayTeleportDeparture(double playTeleportTime)
+    {
+        AudioEmitter emitter = base.GetComponent<AudioEmitter>();
+        if (emitter != null && this.teleportFleetDeparture != null)
+        {
+            while (Game.Time < playTeleportTime)
+            {
+                yield return null;
+            }
+            if (emitter.Initialized)
+            {
+                IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
+                if (service != null && service.ActivePlayerController != null && service.ActivePlayerController.Empire == this.Fleet.Empire)
+                {
+                    emitter.PostEvent<AudioMaterial>(this.teleportFleetDeparture);
+                }
+            }
+        }
+        yield break;
+    }
+
+    private void StopFXOnObject(GameObject gameObject)
+    {
+        if (gameObject != null && this.IsMeshVisible)
+        {
+            ParticleSystem[] componentsInChildren = gameObject.GetComponentsInChildren<ParticleSystem>();
+            if (componentsInChildren != null)
+            {
+                for (int i = 0; i < componentsInChildren.Length; i++)
+                {
+                    componentsInChildren[i].Stop();
+                }
+            }
+        }
+    }
+
+    private void Fleet_OnMoveToStarted(object sender, FleetMoveToStartedEventArgs e)
+    {
+        Fleet fleet = e.Fleet;
+        View.AssertNotNull(fleet);
+        View.Assert(fleet == this.Fleet);
+        View.Assert(fleet.Position.Movement.IsValid);
+        FleetPosition position = fleet.Position;
+        this.OnPrepareMove(fleet, e.EstimatedTimeOfDeparture, position.Movement.Start, position.Movement.Goal, e.MovementProgressAtArrival);
+    }
+
+    private void Fleet_OnMoveToFinished(object sender, EventArgs e)
+    {
+        Fleet fleet = sender as Fleet;
+        View.AssertNotNull(fleet);
+        View.Assert(fleet == this.Fleet);
+        this.OnAfterMove(fleet);
+    }
+
+    private void Fleet_OnPortalUsed(object sender, FleetUsedPortalEventArgs e)
+    {
+        Fleet fleet = e.Fleet;
+        View.AssertNotNull(fleet);
+        View.Assert(fleet == this.Fleet);
+        IPositioningService service = Services.GetService<IPositioningService>();
+        Game.AssertNotNull(service);
+        FleetPosition position = fleet.Position;
+        Vector3 position2 = service.GetMovementStartPosition(e.Start, e.Goal);
+        Vector3 vector = service.GetMovementStartPosition(e.Goal, e.Start);
+        GalaxyPosition position3 = service.Get3DPosition(e.Start);
+        GalaxyPosition position4 = service.Get3DPosition(e.Goal);
+        Vector2 vector2 = position4 - position3;
+        float num = Mathf.Atan2(vector2.y, vector2.x) * 57.29578f;
+        // The ship is placed at the arrival end's lane start, facing along the jump.
+        this.Transform.position = vector;
+        this.Transform.eulerAngles = new Vector3(0f, 90f - num, 0f);
+        // Trails are cleared so no streak is drawn across the map from the departure side.
+        TrailRenderer[] componentsInChildren = base.GetComponentsInChildren<TrailRenderer>();
+        for (int i = 0; i < componentsInChildren.Length; i++)
+        {
+            componentsInChildren[i].Clear();
+        }
+        this.diskRenderer.transform.position = this.Transform.position;
+        this.diskRenderer.ForceDiskPosition();
+        // The arrival is handled as a normal move end, which docks the ship or sends it on.
+        this.OnAfterMove(fleet);
+        if (this.OnUsedPortal != null)
+        {
+            this.OnUsedPortal(this, new EventArgs());
+        }
+    }
+
+    private void Fleet_OnPortalPrepare(object sender, FleetUsedPortalEventArgs e)
+    {
+        Fleet fleet = e.Fleet;
+        View.AssertNotNull(fleet);
+        View.Assert(fleet == this.Fleet);
+        // The ship is snapped to its dock before the jump is prepared with full progress.
+        this.SetToDockPositionIfNecessary();
+        this.OnPrepareMove(fleet, e.Time, e.Start, e.Goal, 1f);
+        this.RefreshVisibility();
+        if (this.IsMeshVisible)
+        {
+            IPositioningService service = Services.GetService<IPositioningService>();
+            Game.AssertNotNull(service);
+            Vector3 value = service.Get3DPosition(e.Start);
+            Vector3 value2 = service.Get3DPosition(e.Goal);
+            Vector3 vector = service.GetMovementStartPosition(e.Start, e.Goal);
+            Vector3 vector2 = service.GetMovementStartPosition(e.Goal, e.Start);
+            Vector3 direction = (vector2 - vector).normalized;
+            Vector3 direction2 = (vector - vector2).normalized;
+            // Portal opening effects play now; the use effects and departure sound wait for the
+            // jump time.
+            this.StartCoroutine(this.PlayHXFXAtTime(this.openDeparturePortalFxMaterial, vector, direction, Game.Time), null);
+            this.StartCoroutine(this.PlayHXFXAtTime(this.openArrivalPortalFxMaterial, vector2, direction2, Game.Time), null);
+            this.StartCoroutine(this.PlayHXFXAtTime(this.useDeparturePortalFxMaterial, vector, direction, e.Time), null);
+            this.StartCoroutine(this.PlayHXFXAtTime(this.useArrivalPortalFxMaterial, vector2, direction2, e.Time), null);
+            this.StartCoroutine(this.PlayTeleportDeparture(e.Time), null);
+        }
+    }
+
+    private void SetToDockPositionIfNecessary()
+    {
+        // A playing transition is left alone so it is not cut off mid-curve.
+        if (!this.IsPlayingTransition)
+        {
+            IPositioningService service = Services.GetService<IPositioningService>();
+            View.AssertNotNull(service);
+            GameNode node;
+            // While moving, the dock used is the movement's start node; otherwise it is the orbit
+            // node.
+            if (this.Fleet.Position.Movement.IsValid)
+            {
+                node = service.GetGameNode(this.Fleet.Position.Movement.Start);
+            }
+            else
+            {
+                node = this.Fleet.Position.GetOrbit();
+            }
+            View.AssertNotNull(node);
+            DockingSlotCursorTarget dockingSlot = this.GetDockingSlot(node);
+            Vector3 vector;
+            Quaternion quaternion;
+            this.GetDockingSlotPositionAndOrientation(dockingSlot, out vector, out quaternion);
+            this.Transform.position = vector;
+            this.Transform.rotation = quaternion;
+        }
+    }
+
+    private void Fleet_Refreshed(object sender)
+    {
+        this.UpdateVisionRange();
+    }
+
+    private void Fleet_EmpireChanged(object sender, EventArgs e)
+    {
+        if (this.Fleet.Empire != null)
+        {
+            // Clearing the prefab forces a rebuild so colours follow the new empire.
+            this.visualPrefab = null;
+            this.UpdateVisual();
+        }
+    }
+
+    private void Fleet_PlanetColonized(object sender, PlanetColonizedByFleetEventArgs e)
+    {
+        // Module flights are shown only when the player can see the fleet.
+        if (this.Fleet.Visibility[Gui.PlayerEmpire] < EntityVisibility.Layer.Visible)
+        {
+            return;
+        }
+        View.Assert(this.Fleet.Position.IsInOrbit, "{0} cannot show the colonization feedback as it is not docked.", new object[0]);
+        GalaxyEntity galaxyEntity = GalaxyEntity.GetGalaxyEntity(e.Planet);
+        if (!galaxyEntity.gameObject.activeInHierarchy)
+        {
+            return;
+        }
+        galaxyEntity.StartCoroutine(this.FlyModuleToEntity("ColonizationModule", galaxyEntity.transform, e.StartTime, e.EndTime), null);
+    }
+
+    private void Fleet_CuriosityExplored(object sender, CuriosityExploredByFleetEventArgs e)
+    {
+        if (this.Fleet.Visibility[Gui.PlayerEmpire] < EntityVisibility.Layer.Visible)
+        {
+            return;
+        }
+        if (!this.Fleet.Position.IsInOrbit)
+        {
+            View.LogWarning("{0} cannot show the colonization feedback as it is not docked.", new object[]
+            {
+                this.Fleet
+            });
+            return;
+        }
+        GalaxyEntity galaxyEntity = GalaxyEntity.GetGalaxyEntity(e.Curiosity.CuriosityController);
+        if (!galaxyEntity.gameObject.activeInHierarchy)
+        {
+            return;
+        }
+        Transform targetTransform = galaxyEntity.transform;
+        galaxyEntity.StartCoroutine(this.FlyModuleToEntity("ExpeditionProbe", targetTransform, e.StartTime, e.EndTime), null);
+    }
+
+    private void Fleet_MothershipReclaimStarted(object sender, MothershipReclaimStartedEventArgs e)
+    {
+        if (this.Fleet.Visibility[Gui.PlayerEmpire] < EntityVisibility.Layer.Visible)
+        {
+            return;
+        }
+        View.Assert(this.Fleet.Position.IsInOrbit, "{0} cannot show the colonization feedback as it is not docked.", new object[0]);
+        GalaxyNode galaxyNode = GalaxyEntity.GetGalaxyEntity(e.WreckedMothership.GameNode) as GalaxyNode;
+        // A WreckedMothershipCursorTarget is required, since the probe flies to its feedback
+        // target.
+        if (!galaxyNode.gameObject.activeInHierarchy || !galaxyNode.WreckedMothershipCursorTarget)
+        {
+            return;
+        }
+        Transform transform = galaxyNode.WreckedMothershipCursorTarget.FeedbackTarget;
+        galaxyNode.StartCoroutine(this.FlyModuleToEntity("MothershipProbe", transform, e.StartTime, e.EndTime), null);
+    }
+
+    private void Fleet_VisualChanged(object sender, EventArgs e)
+    {
+        this.UpdateVisual();
+    }
+
+    private void Fleet_CompositionChanged(object sender, EventArgs e)
+    {
+        this.UpdateVisual();
+    }
+
+	private void Fleet_Teleported(object sender, EventArgs e)
+	{
+		if (this.diskRenderer != null)
+		{
+			this.diskRenderer.ForceDiskPosition();
+		}
+		// The disk is forced to its position first, then the ship snaps with no animation.
+		this.ResetPosition();
+		this.RefreshVisibility();
+	}
+
+	private void IPlayerControllerRepositoryService_ActivePlayerControllerChange(object sender, ActivePlayerControllerChangeEventArgs e)
+    {
+        bool isLabelVisible = this.IsLabelVisible;
+        this.RefreshVisibility();
+        // A fleet that just became labelled snaps to its true position instead of sliding in from
+        // a stale one.
+        if (this.IsLabelVisible && !isLabelVisible)
+        {
+            this.ResetPosition();
+        }
+        // A privateering fleet's displayed empire depends on the viewer, so the visual is rebuilt.
+        if (this.Fleet != null && this.Fleet.IsPrivateering)
+        {
+            this.visualPrefab = null;
+            this.UpdateVisual();
+        }
+    }
+
+    private void EntityVisibility_OnLayerChanged(object sender, EntityVisibilityLayerChangedEventArgs e)
+    {
+        MajorEmpire majorEmpire = this.playerControllerRepositoryService.ActivePlayerController.Empire as MajorEmpire;
+        // Becoming marked while unlabelled snaps the position, as on a player change.
+        if (this.Fleet.Visibility[majorEmpire] >= EntityVisibility.Layer.Marked && !this.IsLabelVisible)
+        {
+            this.ResetPosition();
+        }
+        this.RefreshVisibility();
+    }
+
+    private void RefreshVisibility()
+    {
+        MajorEmpire majorEmpire = this.playerControllerRepositoryService.ActivePlayerController.Empire as MajorEmpire;
+        // The label shows when the fleet is off the dock and at least Marked. The mesh shows only
+        // at Visible. Registration happens once per change.
+        if (!this.IsVisuallyDocked && this.Fleet.Visibility[majorEmpire] >= EntityVisibility.Layer.Marked)
+        {
+            if (!this.IsLabelVisible)
+            {
+                this.IsLabelVisible = true;
+                IVisibleGalaxyFleetRepositoryService service = Services.GetService<IVisibleGalaxyFleetRepositoryService>();
+                View.AssertNotNull(service);
+                service.Register(this);
+                this.NotifyVisibilityChanged();
+            }
+            this.IsMeshVisible = (this.Fleet.Visibility[majorEmpire] >= EntityVisibility.Layer.Visible);
+        }
+        else
+        {
+            if (this.IsLabelVisible)
+            {
+                this.IsLabelVisible = false;
+                IVisibleGalaxyFleetRepositoryService service2 = Services.GetService<IVisibleGalaxyFleetRepositoryService>();
+                View.AssertNotNull(service2);
+                service2.Unregister(this);
+                this.NotifyVisibilityChanged();
+            }
+            this.IsMeshVisible = false;
+        }
+        // The disk is shown exactly when the mesh is.
+        this.diskRenderer.gameObject.SetActive(this.IsMeshVisible);
+        this.UpdateVisionRange();
+    }
+
+    private IEnumerator FlyModuleToEntity(string moduleName, Transform targetTransform, double startTime, double endTime)
+    {
+        // The target position and scale are captured before the wait and used even if the target
+        // moves.
+        Vector3 endPosition = targetTransform.position;
+        float targetLocalScaleX = targetTransform.localScale.x;
+        while (Game.Time < startTime)
+        {
+            yield return null;
+        }
+        // Visibility is checked again after the wait, since it may have changed.
+        if (this.Fleet.Visibility[Gui.PlayerEmpire] < EntityVisibility.Layer.Visible)
+        {
+            yield break;
+        }
+        double duration = endTime - startTime;
+        ICameraService cameraService = Services.GetService<ICameraService>();
+        View.AssertNotNull(cameraService);
+        Vector3 cameraDirection = -cameraService.Camera.transform.forward;
+        Vector3 startPosition;
+        if (this.IsVisuallyDocked)
+        {
+            DockingSlotCursorTarget dockingSlot = this.GetDockingSlot(this.Fleet.Position.GetOrbit());
+            Game.AssertNotNull(dockingSlot);
+            startPosition = dockingSlot.transform.position;
+        }
+        else
+        {
+            startPosition = this.Transform.position;
+        }
+        Vector3 movement = endPosition - startPosition;
+        IDatabase<Cyrotor.Unity.Framework.AnimationCurve> curvesDatabase = Databases.GetDatabase<Cyrotor.Unity.Framework.AnimationCurve>(false);
+        View.AssertNotNull(curvesDatabase);
+        Cyrotor.Unity.Framework.AnimationCurve animationCurveX;
+        bool result = curvesDatabase.TryGetValue(moduleName + GalaxyFleet.ModuleMovementCurveXName, out animationCurveX);
+        Game.Assert(result, "Could not retrieve AnimationCurve '{0}", new object[]
+        {
+            moduleName + GalaxyFleet.ModuleMovementCurveXName
+        });
+        Cyrotor.Unity.Framework.AnimationCurve animationCurveY;
+        result = curvesDatabase.TryGetValue(moduleName + GalaxyFleet.ModuleMovementCurveYName, out animationCurveY);
+        Game.Assert(result, "Could not retrieve AnimationCurve '{0}", new object[]
+        {
+            moduleName + GalaxyFleet.ModuleMovementCurveYName
+        });
+        Cyrotor.Unity.Framework.AnimationCurve animationCurveZ;
+        result = curvesDatabase.TryGetValue(moduleName + GalaxyFleet.ModuleMovementCurveZName, out animationCurveZ);
+        Game.Assert(result, "Could not retrieve AnimationCurve '{0}", new object[]
+        {
+            moduleName + GalaxyFleet.ModuleMovementCurveZName
+        });
+        IGalaxyEntityMappingService mappingService = Services.GetService<IGalaxyEntityMappingService>();
+        View.AssertNotNull(mappingService);
+        // Fleets of other empires use the Enemy variant of the module prefab.
+        if (this.Fleet.Empire != Gui.PlayerEmpire)
+        {
+            moduleName = "Enemy" + moduleName;
+        }
+        GameObject moduleObject = mappingService.Instantiate("Class" + moduleName);
+        moduleObject.name = mappingService.LastInstanciedObjectAssetName;
+        Transform moduleTransform = moduleObject.transform;
+        moduleTransform.parent = base.transform.parent;
+        moduleTransform.position = startPosition;
+        IPlayerControllerRepositoryService playerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+        View.AssertNotNull(playerRepositoryService);
+        Empire playerEmpire = playerRepositoryService.ActivePlayerController.Empire as Empire;
+        Empire empire = (this.Fleet.Empire == playerEmpire) ? playerEmpire : this.Fleet.DisplayedEmpire;
+        Color empireColor = Color.white;
+        if (empire != null)
+        {
+            empireColor = empire.Color;
+        }
+        int lowBits = 255;
+        int highBits = 65280;
+        Color32 encodedInfoColor = new Color32((byte)(this.statusColorIndex & lowBits), (byte)((this.statusColorIndex & highBits) >> 8), 0, 0);
+        DashedMeshRenderer[] dashedMeshRenderers = moduleObject.GetComponentsInChildren<DashedMeshRenderer>(true);
+        for (int num = 0; num < dashedMeshRenderers.Length; num++)
+        {
+            dashedMeshRenderers[num].MaterialPropertyBlock.SetColor(GalaxyFleet.EncodedInfoColorMaterialPropertyId, encodedInfoColor);
+            dashedMeshRenderers[num].MaterialPropertyBlock.SetColor(DashedMeshRenderer.GlowColorMaterialPropertyId, empireColor);
+        }
+        while (Game.Time < endTime)
+        {
+            // X follows the fleet-to-target vector, Y rises, and Z moves toward the camera, each
+            // curve scaled by the time ratio.
+            float ratio = (float)((Game.Time - startTime) / duration);
+            SerializableVector3 serializableVector = new SerializableVector3(startPosition);
+            serializableVector += movement * animationCurveX.Evaluate(ratio);
+            serializableVector += Vector3.up * animationCurveY.Evaluate(ratio);
+            serializableVector += cameraDirection * animationCurveZ.Evaluate(ratio);
+            // Forward is set before moving, so the module faces this step's direction of travel.
+            moduleTransform.forward = serializableVector - moduleTransform.position;
+            moduleTransform.position = serializableVector;
+            yield return null;
+        }
+        moduleTransform.position = endPosition;
+        GalaxyFleetActionModule galaxyFleetActionModule = moduleTransform.GetComponent<GalaxyFleetActionModule>();
+        View.AssertNotNull(galaxyFleetActionModule);
+        galaxyFleetActionModule.FeedbackGroup.gameObject.SetActive(true);
+        // The feedback offset is scaled by the target's x scale so it fits the target's size.
+        galaxyFleetActionModule.FeedbackGroup.localPosition *= targetLocalScaleX;
+        float disappearanceDuration = 0.5f;
+        Vector3 initialScale = galaxyFleetActionModule.MeshGroup.localScale;
+        while (Game.Time < endTime + (double)disappearanceDuration)
+        {
+            float ratio = (float)((Game.Time - endTime) / (double)disappearanceDuration);
+            galaxyFleetActionModule.MeshGroup.localScale = initialScale * (1f - ratio);
+            yield return null;
+        }
+        galaxyFleetActionModule.MeshGroup.localScale = Vector3.zero;
+        // After a 0.5 s shrink, the object is destroyed 3.5 s later, 4 s after arrival in total.
+        UnityEngine.Object.Destroy(moduleObject, 4f - disappearanceDuration);
+        yield break;
+    }
+
+    private void OnDrawGizmos()
+    {
+        // The vision sphere is drawn only for the default camera.
+        if (UnityEngine.Camera.current.name == "Default Camera" && this.Fleet.VisionActive)
+        {
+            Gizmos.DrawWireSphere(this.Transform.position, this.Fleet.VisionRange);
+        }
+    }
+
+    private void NotifyVisibilityChanged()
+    {
+        if (this.OnVisibilityChanged != null)
+        {
+            this.OnVisibilityChanged(this, new EventArgs());
+        }
+    }
+
+    private void FixedUpdate()
+    {
+        // Movement runs on the fixed step; UpdateMove's minimum step uses fixedDeltaTime.
+        this.UpdateMove();
+    }
+
+    private void UpdateShipStatus(GalaxyFleet.ViewTypeEnum viewType)
+    {
+        if (viewType == GalaxyFleet.ViewTypeEnum.defaultView)
+        {
+            // The default view fades the status slot back to white; any other view fades it to
+            // cyan.
+            this.colorEvolutionService.ChangeColorSlot(this.statusColorIndex, new Color32(255, 255, 255, 255), 0f, this.fadeInSpeed);
+        }
+        else
+        {
+            this.colorEvolutionService.ChangeColorSlot(this.statusColorIndex, new Color32(0, 255, 255, 255), 0f, this.fadeOutSpeed);
+        }
+    }
+
+    private void UpdateVisionRange()
+    {
+        if (this.diskRenderer == null)
+        {
+            return;
+        }
+        if (this.playerControllerRepositoryService == null || this.playerControllerRepositoryService.ActivePlayerController == null)
+        {
+            return;
+        }
+        Empire empire = this.playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
+        View.AssertNotNull(empire);
+        // The disk needs the fleet visible to the player and its empire sharing vision with the
+        // player.
+        if (this.Fleet != null && this.Fleet.VisionActive && this.Fleet.Visibility[empire] >= EntityVisibility.Layer.Visible && (empire.VisionSharingBits & this.Fleet.Empire.Bits) != 0L)
+        {
+            float radius = this.Fleet.VisionRange;
+            // The disk is redrawn only when the radius changes or it was hidden.
+            if (this.diskRenderer.Radius != radius || this.diskRenderer.Hidden)
+            {
+                this.diskRenderer.Radius = radius;
+                this.diskRenderer.Hidden = false;
+                this.diskRenderer.Draw();
+            }
+            if (!this.diskRenderer.enabled)
+            {
+                this.diskRenderer.enabled = true;
+            }
+        }
+        else
+        {
+            this.diskRenderer.Hidden = true;
+        }
+    }
+
+    private class MoveTransitionData
+    {
+        public GalaxyFleet.TransitionType Type;
+
+        public BezierPathDetailedInterpolation Path;
+
+        /// <summary>
+        /// Negative values are the straight run-up before the curve's first control point.
+        /// </summary>
+        public float PathPosition;
+
+        public Vector3 FleetPositionAtTransitionStart;
+
+        /// <summary>
+        /// Null when the transition replaced another.
+        /// </summary>
+        public GalaxyPosition? StartPositionForPathRendering;
+
+        public double TransitionStartTime;
+
+        public double TransitionEndTime;
+    }
+
+    private class MoveData
+    {
+        public Vector3 Destination;
+
+        public float MovementPointsAtStart;
+    }
+
+    private enum TransitionState
+    {
+        NotInTransition,
+        InTransition,
+        TransitionFinished
+    }
+
+    private enum TransitionType
+    {
+        TransitionToDockingSlot,
+        TransitionToLaneStart
+    }
+
+    public enum ViewTypeEnum
+    {
+        defaultView,
+        Overview
+    }
+}

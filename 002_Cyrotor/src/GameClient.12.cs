@@ -1,0 +1,443 @@
+using Cyrotor;
+using Cyrotor.Interop.Steamworks;
+using Cyrotor.Unity.AI;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Messaging;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+public partial class GameClient : GameInterface, Cyrotor.Unity.Game.IGameClient, Cyrotor.Unity.Game.IGameInterface, IDisposable
+{
+	Cyrotor.WeakReference<Cyrotor.Unity.Game.Orders.IOrderPolicyService> OrderPolicyService
+	{
+		get;
+		set;
+	}
+
+	private Cyrotor.WeakReference<IPlayerRepositoryService> PayerRepository
+	{
+		get
+		{
+			// Re-resolves the service whenever the weak reference has been collected, so callers
+			// always get a live reference or an assert.
+			if (this.playerRepository == null || !this.playerRepository.IsAlive)
+			{
+				this.playerRepository = Cyrotor.Unity.Framework.Services.GetServiceWeakRef<IPlayerRepositoryService>();
+				base.Assert(this.playerRepository.IsAlive && this.playerRepository.Target != null);
+			}
+			return this.playerRepository;
+		}
+		set
+		{
+			this.playerRepository = value;
+		}
+	}
+
+	public SteamID SteamIDServer
+	{
+		get;
+		private set;
+	}
+
+	public GlobalClientGameTimer GlobalGameTimer
+	{
+		get;
+		private set;
+	}
+
+	public EndTurnClientGameTimer EndTurnTimer
+	{
+		get;
+		private set;
+	}
+
+	public bool HasPendingOrders
+	{
+		get
+		{
+			return this.orderQueue.Count > 0;
+		}
+	}
+
+	public bool Disconnecting
+	{
+		get;
+		private set;
+	}
+
+	public GameClientConnectionState GameClientConnectionState
+	{
+		get
+		{
+			return this.connectionState;
+		}
+		protected set
+		{
+			// The change event is raised only on a real change, so setting the same state twice
+			// notifies nobody.
+			if (this.connectionState != value)
+			{
+				this.connectionState = value;
+				this.OnGameClientConnectionStateChange(new GameClientConnectionStateChangeEventArgs(this.connectionState));
+			}
+		}
+	}
+
+	public ReadOnlyCollection<Order> ReadOnlyOrderHistory
+	{
+		get;
+		private set;
+	}
+
+	public event GameClient.ProcessingOrderEventHandler OnProcessingOrder;
+
+	public event GameClient.SendingMessageToServerEventHandler OnSendingMessageToServer;
+
+	public event EventHandler<GameClientConnectionStateChangeEventArgs> GameClientConnectionStateChange;
+
+	public void OnSteamGameServerReady()
+	{
+		this.steamNetworkingProxy = new Cyrotor.Unity.Steam.SteamNetworkingProxy(SteamAPI.SteamNetworking, false);
+		this.MessageBox = new Cyrotor.Unity.Messaging.MessageBox(this.steamNetworkingProxy);
+		this.clientService = Cyrotor.Unity.Framework.Services.GetServiceWeakRef<Cyrotor.Unity.Steam.ISteamClientService>();
+		base.Assert(this.clientService.IsAlive && this.clientService.Target != null);
+		this.clientService.Target.ClientP2PSessionRequest += new EventHandler<Cyrotor.Unity.Steam.P2PSessionRequestEventArgs>(this.ISteamClientService_P2PSessionRequest);
+		this.clientService.Target.ClientP2PSessionConnectFail += new EventHandler<Cyrotor.Unity.Steam.P2PSessionConnectFailEventArgs>(this.ISteamClientService_P2PSessionConnectFail);
+	}
+
+	public void Disconnect(GameDisconnectionReason reason = GameDisconnectionReason.Default, int errorCode = 0, GameSaveDescriptor gameSaveDescriptor = null, SteamID sessionToJoin = null)
+	{
+		this.Disconnecting = true;
+		if (reason == GameDisconnectionReason.HostLeft && this.Session.IsHosting)
+		{
+			this.Session.SetLobbyData(Cyrotor.Unity.Session.LobbyData.GameIsMigrating, true);
+		}
+		// Single mode has no P2P session or auth ticket, so it goes straight to the disconnected
+		// state.
+		if (this.Session.SessionMode == Cyrotor.Unity.Session.SessionMode.Single)
+		{
+			this.GameClientConnectionState = GameClientConnectionState.DisconnectedFromServer;
+			base.PostStateChange(typeof(GameClientState_DisconnectedFromServer), new object[] { this.GameClientConnectionState, reason, errorCode, gameSaveDescriptor, sessionToJoin });
+			return;
+		}
+		// A repeated call returns here once disconnected, unless the reason is TimedOut, which
+		// still runs the full sequence.
+		if (this.GameClientConnectionState == GameClientConnectionState.DisconnectedFromServer && reason != GameDisconnectionReason.TimedOut)
+		{
+			return;
+		}
+		this.Log("Disconnecting...", new object[0]);
+		// Cancelling the auth ticket steps the state back to ConnectedToServer and zeroes the
+		// handle, so a second Disconnect call cannot cancel the same ticket twice.
+		if ((this.GameClientConnectionState == GameClientConnectionState.AuthenticatingToServer || this.GameClientConnectionState == GameClientConnectionState.AuthenticatedToServer) && this.authTicketHandle != (ulong)0)
+		{
+			this.Log("[Auth] Cancelling auth ticket #{0}...", new object[] { this.authTicketHandle });
+			SteamUser steamUser = SteamAPI.SteamUser;
+			steamUser.CancelAuthTicket(this.authTicketHandle);
+			this.authTicketHandle = 0u;
+			this.GameClientConnectionState = GameClientConnectionState.ConnectedToServer;
+		}
+		// The P2P session is closed, and the state set to DisconnectedFromServer, only from these
+		// three states; any other state reaches the state change below unchanged.
+		if (this.GameClientConnectionState == GameClientConnectionState.NotConnectedToServer || this.GameClientConnectionState == GameClientConnectionState.ConnectingToServer || this.GameClientConnectionState == GameClientConnectionState.AuthenticationHasFailed)
+		{
+			if (this.SteamIDServer != null && this.SteamIDServer.IsValid)
+			{
+				this.Log("Closing P2PSession with server...", new object[0]);
+				// The leave message has to go out before CloseP2PSessionWithUser, while the
+				// session is still open, and only when the client chose to leave.
+				if (reason == GameDisconnectionReason.ClientLeft)
+				{
+					Message message = new GameClientLeaveMessage();
+					this.MessageBox.SendMessage(ref message, new SteamID[0]);
+				}
+				this.steamNetworkingProxy.CloseP2PSessionWithUser(this.SteamIDServer);
+			}
+			this.GameClientConnectionState = GameClientConnectionState.DisconnectedFromServer;
+		}
+		// Any known server ID is handed to the session here, even when the P2P session was not
+		// closed above.
+		if (this.SteamIDServer != null)
+		{
+			Cyrotor.Unity.Session.Session.IgnoreP2PSessionConnectFail = this.SteamIDServer;
+		}
+		this.Log("Disconnected!", new object[0]);
+		base.PostStateChange(typeof(GameClientState_DisconnectedFromServer), new object[] { this.GameClientConnectionState, reason, errorCode, gameSaveDescriptor, sessionToJoin });
+	}
+
+	public void ClearOrderHistory()
+	{
+		this.ordersHistory.Clear();
+		this.Log("Order history flushed.", new object[0]);
+	}
+
+	public override void SendMessageToServer(ref Message message)
+	{
+		// Only ID 2101 passes through the order policy, and the code treats it as a
+		// GameClientPostOrderMessage.
+		if (message.ID == 2101)
+		{
+			GameClientPostOrderMessage gameClientPostOrderMessage = message as GameClientPostOrderMessage;
+			switch (this.Session.SessionMode)
+			{
+				case Cyrotor.Unity.Session.SessionMode.GGPOnlineMatchmaking:
+				case Cyrotor.Unity.Session.SessionMode.GGPOnlinePrivate:
+				case Cyrotor.Unity.Session.SessionMode.GGPAdhoc:
+				case Cyrotor.Unity.Session.SessionMode.Single:
+				{
+					GameClientState currentState = FiniteStateMachine.CurrentState as GameClientState;
+					OrderPolicy orderPolicy = 0;
+					// If the policy service is gone or no policy resolves, the order is sent
+					// without any check.
+					if (this.OrderPolicyService.IsAlive && this.OrderPolicyService.Target.TryResolveOrderPolicy(gameClientPostOrderMessage.Order, currentState.GetType().ToString(), OrderPolicyChainType.Client, ref orderPolicy))
+					{
+						switch (orderPolicy)
+						{
+							case OrderPolicy.Pass:
+							{
+								break;
+							}
+							case OrderPolicy.Log:
+							{
+								Diagnostics.Log("[OrderPolicy.Log] Send '{0}' @ '{1}'.", new object[] { gameClientPostOrderMessage.Order.GetType(), currentState.GetType().ToString() });
+								break;
+							}
+							case OrderPolicy.Reject:
+							{
+								Diagnostics.LogWarning("OrderPolicy.Reject for order '{0}' @ '{1}'.", new object[] { gameClientPostOrderMessage.Order.GetType(), currentState.GetType().ToString() });
+								// Reject raises the order's ticket with OrderPolicyRejected so the
+								// caller gets an answer; Drop below returns with no ticket at all.
+								base.OnTicketRaised(gameClientPostOrderMessage.Order.TicketNumber, PostOrderResponse.OrderPolicyRejected, gameClientPostOrderMessage.Order);
+								return;
+							}
+							case OrderPolicy.Drop:
+							{
+								Diagnostics.LogWarning("OrderPolicy.Drop for order '{0}' @ '{1}'.", new object[] { gameClientPostOrderMessage.Order.GetType(), currentState.GetType().ToString() });
+								return;
+							}
+							case OrderPolicy.Queue:
+							{
+								throw new NotImplementedException("OrderPolicy.Queue");
+							}
+							// Unset is logged as an error, but the order is still sent.
+							case OrderPolicy.Unset:
+							{
+								Diagnostics.LogError("OrderPolicy.Unset for order '{0}' @ '{1}'.", new object[] { gameClientPostOrderMessage.Order.GetType(), currentState.GetType().ToString() });
+								break;
+							}
+							default:
+							{
+								throw new ArgumentOutOfRangeException();
+							}
+						}
+					}
+					break;
+				}
+				// An unknown session mode throws before anything is sent.
+				default:
+				{
+					throw new ArgumentOutOfRangeException();
+				}
+			}
+		}
+		// With no server ID or before OnSteamGameServerReady has built the MessageBox, the message
+		// is discarded without notice.
+		if (this.SteamIDServer != null && this.MessageBox != null)
+		{
+			this.MessageBox.SendMessage(ref message, new SteamID[] { this.SteamIDServer });
+		}
+	}
+
+	public override void UpdateMessageBoxAndProcessOrders()
+	{
+		base.UpdateMessageBoxAndProcessOrders();
+		// This caps ProcessOrders calls per frame; with a cap of 3 and more pending, the rest wait
+		// for the next frame.
+		int num = MaxOrderProcessingTicksPerFrame;
+		while (this.HasPendingOrders && num-- > 0)
+		{
+			this.ProcessOrders();
+		}
+	}
+
+	private IEnumerator UpdateQuestsProcessor(OrderUpdateQuests order)
+	{
+		order.Log();
+		// Holds each quest's step state and participant flag from before the instructions run, so
+		// the second pass can compare before and after. A GUID listed twice makes Add throw.
+		Dictionary<GameEntityGUID, Cyrotor.Collections.Pair<QuestStepState, bool>> enumerator = new Dictionary<GameEntityGUID, Cyrotor.Collections.Pair<QuestStepState, bool>>();
+		IQuestRepositoryService questRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IQuestRepositoryService>();
+		if (questRepositoryService != null)
+		{
+			for (int i = 0; i < order.QuestGUIDs.Length; i++)
+			{
+				GameEntityGUID questGUID = order.QuestGUIDs[i];
+				if (questGUID.IsValid)
+				{
+					Quest quest = null;
+					if (questRepositoryService != null && questRepositoryService.TryGetValue(questGUID, out quest))
+					{
+						QuestStepState currentStep = quest.GetCurrentStep().StepState;
+						bool questStepState = quest.IsParticipantActive;
+						enumerator.Add(questGUID, new Cyrotor.Collections.Pair<QuestStepState, bool>(currentStep, questStepState));
+						for (int j = 0; j < order.QuestInstructions.Length; j++)
+						{
+							QuestInstruction questInstruction = order.QuestInstructions[j];
+							// An instruction applies only to quests whose empire is in its
+							// EmpireIndexes.
+							if (!Array.Exists<int>(questInstruction.EmpireIndexes, (int empireIndex) => empireIndex == quest.EmpireIndex))
+							{
+								continue;
+							}
+							questInstruction.Execute(quest);
+						}
+					}
+				}
+				else
+				{
+					Diagnostics.LogError("The quest entity guid should be valid.");
+				}
+			}
+			Cyrotor.Unity.Event.IEventService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Event.IEventService>();
+			IGuiNotificationService guiNotificationService = Cyrotor.Unity.Framework.Services.GetService<IGuiNotificationService>();
+			if (service != null)
+			{
+				for (int k = 0; k < order.QuestGUIDs.Length; k++)
+				{
+					GameEntityGUID gameEntityGUID = order.QuestGUIDs[k];
+					Quest quest1 = null;
+					if (gameEntityGUID.IsValid && questRepositoryService != null && questRepositoryService.TryGetValue(gameEntityGUID, out quest1))
+					{
+						QuestStepState first = enumerator[gameEntityGUID].First;
+						bool second = enumerator[gameEntityGUID].Second;
+						QuestStepState currentStep1 = quest1.GetCurrentStep().StepState;
+						bool questStepState1 = quest1.IsParticipantActive;
+						Empire item = this.Game.Empires[quest1.EmpireIndex];
+						service.Notify(new EventQuestUpdated(item, quest1));
+						quest1.NotifyQuestUpdated();
+						// Participant activation takes precedence: a quest that just became active
+						// gets no choice-ended event in the same order. Narrative events get
+						// neither.
+						if (!second && questStepState1 && quest1.Category != QuestDefinition.CategoryNarrativeEvent)
+						{
+							service.Notify(new EventQuestParticipantActivated(item, quest1, quest1.GetCurrentStep()));
+						}
+						else if ((currentStep1 == QuestStepState.ExecutingObjectives || currentStep1 == QuestStepState.Finished) && (first == QuestStepState.WaitingForChoice || first == QuestStepState.ChoiceValidated) && guiNotificationService != null)
+						{
+							bool flag = false;
+							List<GuiNotification> playerEmpireGuiNotifications = guiNotificationService.GetPlayerEmpireGuiNotifications();
+							int num = 0;
+							while (num < playerEmpireGuiNotifications.Count && !flag)
+							{
+								NotificationQuestBegun notificationQuestBegun = playerEmpireGuiNotifications[num] as NotificationQuestBegun;
+								if (notificationQuestBegun != null && notificationQuestBegun.Quest == quest1)
+								{
+									flag = true;
+								}
+								num++;
+							}
+							if (!flag && quest1.Category != QuestDefinition.CategoryNarrativeEvent)
+							{
+								service.Notify(new EventQuestChoiceEnded(item, quest1, quest1.GetCurrentStep()));
+							}
+						}
+					}
+				}
+			}
+		}
+		yield break;
+	}
+
+	private IEnumerator UpdateVisibilityProcessor(OrderUpdateVisibility order)
+	{
+		if (order == null)
+		{
+			throw new ArgumentNullException("order");
+		}
+		order.Log();
+		// A null or empty operation list returns before any service lookup.
+		if (order.Operations == null || order.Operations.Count == 0)
+		{
+			yield break;
+		}
+		IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+		if (service == null)
+		{
+			this.LogError("UpdateVisibilityProcessor failed because the IGameEntityRepositoryService is null.", new object[0]);
+			yield break;
+		}
+		for (int i = 0; i < order.Operations.Count; i++)
+		{
+			OrderUpdateVisibility.VisibilityOperation operation = order.Operations[i];
+			IGameEntity gameEntity = null;
+			// Unknown GUIDs and entities without visibility are skipped without logging.
+			if (!service.TryGetValue(operation.GUID, out gameEntity))
+			{
+				continue;
+			}
+			IVisibleEntity visibleEntity = gameEntity as IVisibleEntity;
+			if (visibleEntity == null)
+			{
+				continue;
+			}
+			visibleEntity.Visibility.SetLayer(operation.EmpireIndex, operation.Layer, false);
+		}
+	}
+
+	private IEnumerator WarnQuestCompetitorsProcessor(OrderWarnQuestCompetitors order)
+	{
+		IQuestManagementService service = Cyrotor.Unity.Framework.Services.GetService<IQuestManagementService>();
+		if (service != null)
+		{
+			Cyrotor.Unity.Event.IEventService service1 = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Event.IEventService>();
+			if (service1 == null)
+			{
+				global::Game.LogError("Order processor failed because there are no empire indexes", new object[0]);
+			}
+			else if (order.EmpireIndexes == null || order.EmpireIndexes.Length == 0)
+			{
+				global::Game.LogError("Order processor failed because there are no empire indexes", new object[0]);
+			}
+			else
+			{
+				Cyrotor.Unity.Game.IGameService service2 = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+				if (service2 == null)
+				{
+					global::Game.LogError("Order processor failed because the game service is not available", new object[0]);
+				}
+				else
+				{
+					global::Game game = service2.Game as global::Game;
+					global::Game.AssertNotNull(game);
+					// Every index is checked before any warning is sent, so a single bad index
+					// means no empire is warned.
+					for (int i = 0; i < order.EmpireIndexes.Length; i++)
+					{
+						if (order.EmpireIndexes[i] >= 0 && order.EmpireIndexes[i] < game.EmpiresCount)
+						{
+							continue;
+						}
+						global::Game.LogError("Order processor failed because an empire index is invalid", new object[0]);
+						yield break;
+					}
+					for (int j = 0; j < order.EmpireIndexes.Length; j++)
+					{
+						Empire item = game.Empires[order.EmpireIndexes[j]];
+						Quest questByInstanceIdAndEmpire = service.GetQuestByInstanceIdAndEmpire(order.QuestInstanceId, item.Index);
+						service1.Notify(new EventCompetitiveQuestWarning(item, questByInstanceIdAndEmpire, order.RemainingTurns));
+					}
+				}
+			}
+		}
+		else
+		{
+			global::Game.LogError("Order processor failed because the IQuestManagementService is not accessible.", new object[0]);
+		}
+		yield break;
+	}
+}

@@ -1,0 +1,385 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Empires;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.Network;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Simulation.Orders;
+using Cyrotor.Unity.View;
+using UnityEngine;
+
+public partial class GameClient : GameInterface, IGameClient, IGameInterface, IDisposable {
+	private System.Collections.IEnumerator RemoveQuestEffectProcessor(OrderRemoveQuestEffect order) {
+		IQuestManagementService questManagementService;
+		QuestEffect questEffect;
+		if (order.GUID.IsValid) {
+			questManagementService = Services.GetService<IQuestManagementService>();
+			global::Game.AssertNotNull(questManagementService);
+			questEffect = questManagementService.GetEffect(order.GUID);
+			// A valid GUID with no matching effect is logged and nothing is removed.
+			if (questEffect == null) {
+				Diagnostics.LogError("Cannot remove effect #{0}, it does not exist", new object[]
+				{
+					order.GUID
+				});
+				yield break;
+			}
+			questManagementService.RemoveEffect(order.GUID);
+			yield break;
+		}
+		Diagnostics.LogError("The GUID is not valid");
+		yield break;
+	}
+
+	private System.Collections.IEnumerator RemoveQuestMarkersProcessor(OrderRemoveQuestMarkers order) {
+		IQuestManagementService questManagementService;
+		IGameEntityRepositoryService gameEntityRepositoryService;
+		QuestMarker item;
+		if (order.GUIDs != null) {
+			questManagementService = Services.GetService<IQuestManagementService>();
+			global::Game.AssertNotNull(questManagementService);
+			gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+			global::Game.AssertNotNull(gameEntityRepositoryService);
+			for (int i = 0; i < order.GUIDs.Length; i++) {
+				// An invalid GUID stops the whole order; markers for earlier GUIDs stay
+				// unregistered.
+				if (!order.GUIDs[i].IsValid) {
+					Diagnostics.LogError("The GUID is not valid");
+					yield break;
+				}
+				// GUIDs that resolve to no quest marker are skipped without an error.
+				if (gameEntityRepositoryService.TryGetValue<QuestMarker>(order.GUIDs[i], out item)) {
+					questManagementService.Unregister(item);
+				}
+			}
+			yield break;
+		}
+		Diagnostics.LogError("The GUID is not valid");
+		yield break;
+	}
+
+	private System.Collections.IEnumerator RemoveQuestMarkersProcessor(OrderRemoveQuestMarkersByTarget order) {
+		IQuestManagementService questManagementService;
+		IEnumerable<QuestMarker> markers;
+		if (order.TargetGUIDs != null) {
+			for (int i = 0; i < order.TargetGUIDs.Length; i++) {
+				// An invalid target GUID stops the remaining targets; markers of earlier targets
+				// stay unregistered.
+				if (!order.TargetGUIDs[i].IsValid) {
+					Diagnostics.LogError("The GUID is not valid");
+					yield break;
+				}
+				questManagementService = Services.GetService<IQuestManagementService>();
+				global::Game.AssertNotNull(questManagementService);
+				markers = questManagementService.GetMarkers(order.TargetGUIDs[i]);
+                foreach (QuestMarker item in markers)
+                {
+                    questManagementService.Unregister(item);
+                }
+			}
+			yield break;
+		}
+		Diagnostics.LogError("The GUID is not valid");
+		yield break;
+	}
+
+	private System.Collections.IEnumerator RenounceAllianceProcessor(OrderRenounceAlliance order) {
+		global::Game.AssertNotNull(order);
+		// Exactly one empire index is accepted; none or several both abort the order.
+		if (order.EmpireIndices == null || order.EmpireIndices.Length != 1) {
+			LogError("Order processor failed because no empire index have been passed through the order.", new object[0]);
+			yield break;
+		}
+		IAllianceRepositoryService allianceRepositoryService = Services.GetService<IAllianceRepositoryService>();
+		global::Game.AssertNotNull(allianceRepositoryService);
+		Alliance baseAlliance = null;
+		Empire empire = null;
+		// An empire index outside the game's empire list is caught here and aborts the order.
+		try {
+			empire = this.Game.Empires[order.EmpireIndices[0]];
+		} catch {
+			LogError("Order processor failed because the empire could not be retrieved.", new object[0]);
+			yield break;
+		}
+		baseAlliance = allianceRepositoryService.FindAllianceOf(empire);
+		if (baseAlliance != null) {
+			// The alliance is left and that processor runs to completion before the renounce
+			// handler is told the new relation state.
+			yield return this.LeaveAllianceProcessor(order);
+		}
+		DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
+		agency.OnAllianceRenounce(order.NewRelationStateName);
+		yield break;
+	}
+
+	private System.Collections.IEnumerator ReplayGroundBattleProcessor(OrderReplayGroundBattle order) {
+		if (!order.GroundBattleGUID.IsValid) {
+			yield break;
+		}
+		IGroundBattleRepositoryService groundBattleRepositoryService = Services.GetService<IGroundBattleRepositoryService>();
+		global::Game.AssertNotNull(groundBattleRepositoryService);
+		GroundBattle groundBattle;
+		// The lookup result is ignored; a missing battle is caught only by the assertion after it.
+		groundBattleRepositoryService.TryGetValue(order.GroundBattleGUID, out groundBattle);
+		global::Game.AssertNotNull(groundBattle);
+		if (order.IsReplayRefused) {
+			groundBattle.OnReplayRefused();
+			yield break;
+		}
+		groundBattle.OnReplayAccepted();
+		yield break;
+	}
+
+	private System.Collections.IEnumerator ReportEncounterProcessor(OrderReportEncounter order) {
+		IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+		if (encounterRepositoryService == null) {
+			yield break;
+		}
+		if (!order.EncounterGUID.IsValid) {
+			yield break;
+		}
+		Encounter encounter = null;
+		if (!encounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter)) {
+			yield break;
+		}
+		encounter.SetState(EncounterState.Report);
+		IEnumerable<EncounterContender> contenders = encounter.GetContenders();
+		// Encounters that cannot be replayed mark every contender as having acknowledged the
+		// report at once.
+		if (!encounter.CanBeReplayed) {
+			foreach (EncounterContender encounterContender in contenders) {
+				encounterContender.SetState(EncounterContenderState.ReportAknowledged);
+			}
+		}
+		IEventService service = Services.GetService<IEventService>();
+		global::Game.AssertNotNull(service);
+		foreach (EncounterContender encounterContender2 in contenders)
+		{
+			Empire empire = encounterContender2.Empire;
+			Empire empire2 = encounterContender2.Group.GetOpponentLeader().Empire;
+			EventBattleReport gameEvent = new EventBattleReport(encounterContender2.Empire, encounter);
+			service.Notify(gameEvent);
+		}
+		yield break;
+	}
+
+	private System.Collections.IEnumerator ReportValidatedEncounterProcessor(OrderReportValidatedEncounter order) {
+		IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+		if (encounterRepositoryService == null) {
+			yield break;
+		}
+		if (!order.EncounterGUID.IsValid) {
+			yield break;
+		}
+		Encounter encounter = null;
+		if (!encounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter)) {
+			yield break;
+		}
+		bool flag = false;
+		// Simulation changes and medals go to every ship before the report is validated, and
+		// before any capture or destruction below.
+		for (int i = 0; i < encounter.Groups.Length; i++) {
+			EncounterGroup encounterGroup = encounter.Groups[i];
+			foreach (EncounterShip encounterShip in encounterGroup.GetEncounterShips()) {
+				encounterShip.ApplySimulationChanges(encounterShip.Ship);
+				encounterShip.ApplyMedals(encounterShip.Ship.ShipDesign);
+			}
+			flag |= encounterGroup.HasRetreated();
+		}
+		encounter.SetState(EncounterState.ReportValidated);
+		foreach (IEncounterEmpireRewardHolder encounterEmpireRewardHolder in encounter.GetEmpireRewardHolders()) {
+			encounterEmpireRewardHolder.ClientApplyRewards(encounter);
+		}
+		List<Ship> list = new List<Ship>();
+		Dictionary<GameEntityGUID, int> dictionary = new Dictionary<GameEntityGUID, int>();
+		Dictionary<int, List<Fleet>> dictionary2 = new Dictionary<int, List<Fleet>>();
+		if (order.FleetsToCreate != null) {
+			for (int j = 0; j < order.FleetsToCreate.Count; j++) {
+				OrderReportValidatedEncounter.GroupFleetsGUID groupFleetsGUID = order.FleetsToCreate[j];
+				EncounterGroup encounterGroup2 = encounter.Groups[groupFleetsGUID.GroupIndex];
+				Empire empire = encounterGroup2.Leader.Empire;
+				if (empire == null) {
+					continue;
+				}
+				DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
+				if (agency == null) {
+					continue;
+				}
+				List<Fleet> list2 = null;
+				// Fleets are grouped by group index, so a group listed more than once adds to the
+				// same list. Each fleet is created at the encounter's orbit node.
+				if (!dictionary2.TryGetValue(groupFleetsGUID.GroupIndex, out list2)) {
+					list2 = new List<Fleet>(groupFleetsGUID.FleetGUIDs.Count);
+					dictionary2.Add(groupFleetsGUID.GroupIndex, list2);
+				}
+				for (int k = 0; k < groupFleetsGUID.FleetGUIDs.Count; k++) {
+					Fleet item = agency.CreateFleet(groupFleetsGUID.FleetGUIDs[k], encounter.Orbit.NodePosition, false, null);
+					list2.Add(item);
+				}
+			}
+		}
+		IEventService service = Services.GetService<IEventService>();
+		global::Game.AssertNotNull(service);
+		for (int l = 0; l < encounter.Groups.Length; l++) {
+			EncounterGroup encounterGroup3 = encounter.Groups[l];
+			DepartmentOfDefense agency = encounterGroup3.Leader.Empire.GetAgency<DepartmentOfDefense>();
+			EncounterContender opponentLeader = encounterGroup3.GetOpponentLeader();
+			EncounterGroup enemyGroup = encounter.GetEnemyGroup(encounterGroup3.Index);
+			// Simple encounters skip play selection validation, as do groups without a defense
+			// agency or opposing leader.
+			if (agency != null && opponentLeader != null && !encounter.IsSimpleEncounter) {
+				agency.ValidatePlaySelectionAgainstEmpire(encounterGroup3.PlayDefinition.Name, opponentLeader.Empire.Index);
+			}
+			bool flag2 = false;
+			foreach (EncounterShip encounterShip2 in encounterGroup3.GetNonHeroEncounterShips()) {
+				if (encounterShip2.Status == EncounterEntityStatus.Destroyed) {
+					if (encounterShip2.Ship == null || encounterShip2.Empire == null) {
+						continue;
+					}
+					list.Add(encounterShip2.Ship);
+					if (!dictionary.ContainsKey(encounterShip2.Ship.Garrison.GUID)) {
+						dictionary.Add(encounterShip2.Ship.Garrison.GUID, 0);
+					}
+					dictionary[encounterShip2.Ship.Garrison.GUID]++;
+				} else if (encounterShip2.Status == EncounterEntityStatus.Deactivated) {
+					if (encounterShip2.Ship == null) {
+						continue;
+					}
+					if (!encounterShip2.Ship.CanBeCapturedAfterEncounter) {
+						continue;
+					}
+					if (enemyGroup != null) {
+						List<Fleet> list3 = null;
+						Fleet fleet = null;
+						// A captured ship goes to a fleet created for the enemy group by this
+						// order; without one the ship stays where it is and only a warning is
+						// logged.
+						if (dictionary2.TryGetValue(enemyGroup.Index, out list3)) {
+							fleet = this.GetFleetForShip(list3, encounterShip2.Ship);
+						}
+						if (fleet == null) {
+							Encounter.LogWarning("There is no fleet to put captured ships", new object[0]);
+							continue;
+						}
+						// The ship's current garrison is read before removal, because once removed
+						// the ship no longer points to it and an emptied fleet could not be
+						// reported.
+						Fleet fleet2 = encounterShip2.Ship.Garrison as Fleet;
+						encounterShip2.Ship.Garrison.RemoveShip(encounterShip2.Ship, true, false);
+						if (fleet2 != null && fleet2.IsEmpty) {
+							DepartmentOfDefense agency2 = fleet2.Empire.GetAgency<DepartmentOfDefense>();
+							if (agency2 != null) {
+								agency2.OnFleetEmptied(fleet2);
+							}
+						}
+						fleet.AddShip(encounterShip2.Ship, false);
+						// The capturing fleet's empire gets a transfer of the negated action point
+						// stock; a stock of 2 is transferred as -2. Nothing is transferred for a
+						// zero or negative stock.
+						float propertyValue = encounterShip2.Ship.GetPropertyValue("ActionPointStock");
+						if (propertyValue > 0f) {
+							DepartmentOfTheTreasury agency3 = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
+							if (agency3 != null) {
+								agency3.TryTransferResources(encounterShip2.Ship.StockLocationSimulationObject, DepartmentOfTheTreasury.Resources.ActionPoint, -propertyValue);
+							}
+						}
+						flag2 = true;
+					}
+				} else {
+					encounterShip2.Ship.UpdateLevel();
+					encounterShip2.SetPropertyBaseValue<int>(SimulationProperties.Ship.Experience, encounterShip2.Ship.Experience);
+					encounterShip2.SetPropertyBaseValue<int>(SimulationProperties.Ship.NextLevelRequestedExperience, encounterShip2.Ship.NextLevelRequestedExperience);
+					encounterShip2.Refresh(false);
+				}
+			}
+			if (flag2) {
+				service.Notify(new EventShipsCaptured(enemyGroup.Leader.Empire, encounterGroup3.Leader.Empire));
+			}
+			// A garrison's count drops once per destroyed ship, so only its last destroyed ship
+			// reaches zero and gets false as the final argument. For example, three destroyed
+			// ships in one fleet give counts 2, 1, 0 and pass true, true, false.
+			for (int m = 0; m < list.Count; m++) {
+				Ship ship = list[m];
+				dictionary[ship.Garrison.GUID]--;
+				DepartmentOfDefense agency4 = ship.Empire.GetAgency<DepartmentOfDefense>();
+				bool removeShip = dictionary[ship.Garrison.GUID] == 0;
+				agency4.DestroyShip(ship, true, true, true, opponentLeader.Empire.Index, !removeShip);
+			}
+			// Both collections are cleared after each group, so destroyed ships are counted and
+			// destroyed group by group.
+			list.Clear();
+			dictionary.Clear();
+			foreach (EncounterShip encounterShip3 in encounterGroup3.GetHeroEncounterShips()) {
+				// A hero is injured only if resurrected while its garrison has no healthy regular
+				// ships; its role is cleared first. Other heroes keep their ship and get refreshed
+				// experience.
+				if (encounterShip3.Status == EncounterEntityStatus.Resurrected && encounterShip3.Ship.Garrison != null && encounterShip3.Ship.Garrison.ContainsNoHealthyRegularShips) {
+					HeroShip heroShip = encounterShip3.Ship as HeroShip;
+					global::Game.AssertNotNull(heroShip);
+					heroShip.Hero.SetRole(null, false);
+					heroShip.Hero.Injure();
+				} else {
+					encounterShip3.Ship.UpdateLevel();
+					encounterShip3.SetPropertyBaseValue<int>(SimulationProperties.Ship.Experience, encounterShip3.Ship.Experience);
+					encounterShip3.SetPropertyBaseValue<int>(SimulationProperties.Ship.NextLevelRequestedExperience, encounterShip3.Ship.NextLevelRequestedExperience);
+					encounterShip3.Refresh(false);
+				}
+			}
+		}
+		IEnumerable<EncounterContender> contenders = encounter.GetContenders();
+		foreach (EncounterContender encounterContender in contenders) {
+			encounterContender.SetState(EncounterContenderState.ReportValidated);
+		}
+		encounter.Orbit.OnEncounterReported(this.Game.Turn);
+		IDiplomaticWarRepositoryService service2 = Services.GetService<IDiplomaticWarRepositoryService>();
+		global::Game.AssertNotNull(service2);
+		WarInstance warInstance = null;
+		// The attacker's war points trend is subtracted before the battle events and added back
+		// after them, so num2 ends as the change those events caused. For example, a trend of 5
+		// before and 8 after gives 3.
+		float num2 = 0f;
+		if (service2.TryGetWarInstanceOpposingEmpires(encounter.GetFirstGroupByRole(EncounterGroupRole.Attacker).Leader.Empire, encounter.GetFirstGroupByRole(EncounterGroupRole.Defender).Leader.Empire, out warInstance)) {
+			num2 -= warInstance.GetWarPointsTrend(WarGroup.Role.Attacker);
+		}
+		foreach (EncounterContender encounterContender2 in contenders)
+		{
+			global::Game.AssertNotNull(encounterContender2.Group);
+			// A victory level of zero sends neither a win nor a loss event; every contender still
+			// gets an ended event.
+			int victoryLevel = encounterContender2.Group.VictoryLevel;
+			if (victoryLevel > 0) {
+				service.Notify(new EventBattleWon(encounterContender2.Empire, encounter));
+			} else if (victoryLevel < 0) {
+				service.Notify(new EventBattleLost(encounterContender2.Empire, encounter));
+			}
+		}
+		foreach (EncounterContender encounterContender3 in contenders) {
+			Empire empire = encounterContender3.Empire;
+			Empire empire2 = encounterContender3.Group.GetOpponentLeader().Empire;
+			EventBattleEnded gameEvent = new EventBattleEnded(encounterContender3.Empire, encounter);
+			service.Notify(gameEvent);
+		}
+		if (warInstance != null) {
+			num2 += warInstance.GetWarPointsTrend(WarGroup.Role.Attacker);
+			encounter.SetWarExhaustTrendDifference(num2);
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// Always returns the first fleet, whatever the ship; returns null when the list is empty.
+	/// </summary>
+	private Fleet GetFleetForShip(List<Fleet> fleets, Ship ship) {
+		if (fleets.Count > 0) {
+			return fleets[0];
+		}
+		return null;
+	}
+}

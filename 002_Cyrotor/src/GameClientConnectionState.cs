@@ -1,0 +1,11 @@
+public enum GameClientConnectionState
+{
+	ConnectingToServer,
+	ConnectedToServer,
+	ConnectionToServerHasFailed,
+	ConnectionToServerHasTimedOut,
+	AuthenticatingToServer,
+	AuthenticatedToServer,
+	AuthenticationHasFailed,
+	DisconnectedFromServer,
+}

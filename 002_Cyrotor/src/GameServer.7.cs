@@ -1,0 +1,479 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+using Cyrotor;
+using Cyrotor.Unity.AsyncJob;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.UnityEx;
+using UnityEngine;
+using UnityEngine.Profiling;
+
+public partial class GameServer : GameInterface, IServerEncounterRepositoryService, IGameServer, IService, IRepositoryService<ServerEncounter>, IEnumerable<ServerEncounter>, IEnumerable, IGameInterface, IDisposable
+{
+	// ==================================================================================================
+	// Orders
+	// ==================================================================================================
+
+	private bool RenounceAlliancePreprocessor(OrderRenounceAlliance order)
+	{
+		global::Game.AssertNotNull(order);
+		// Exactly one empire index is accepted, so a null, empty or multi-index order is rejected.
+		if (order.EmpireIndices == null || order.EmpireIndices.Length != 1)
+		{
+			base.LogWarning("Order preprocessor failed because no empire index have been passed through the order.");
+			return false;
+		}
+		IAllianceRepositoryService allianceRepository = Services.GetService<IAllianceRepositoryService>();
+		global::Game.AssertNotNull(allianceRepository);
+		Alliance alliance = null;
+		Empire empire = null;
+		// The catch turns a bad empire index into a rejected order instead of an exception.
+		try
+		{
+			empire = this.Game.Empires[order.EmpireIndices[0]];
+		}
+		catch
+		{
+			base.LogWarning("Order preprocessor failed because the empire could not be retrieved.");
+			return false;
+		}
+		alliance = allianceRepository.FindAllianceOf(empire);
+		// An empire outside any alliance passes without further checks, and only alliance members
+		// go through the leave-alliance checks.
+		if (alliance != null && !this.LeaveAlliancePreprocessor(order))
+		{
+			return false;
+		}
+		return true;
+	}
+
+	private bool ReplayEncounterPreprocessor(OrderReplayEncounter order)
+	{
+		IServerEncounterRepositoryService serverEncounterRepositoryService = Services.GetService<IServerEncounterRepositoryService>();
+		if (serverEncounterRepositoryService == null)
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The server encounter repository cannot be found");
+			return false;
+		}
+		if (!order.EncounterGUID.IsValid)
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The encounter GUID is not valid");
+			return false;
+		}
+		ServerEncounter serverEncounter = null;
+		if (!serverEncounterRepositoryService.TryGetValue(order.EncounterGUID, out serverEncounter))
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The server encounter with GUID {0} is not registered", new object[]
+			{
+				order.EncounterGUID
+			});
+			return false;
+		}
+		Encounter encounter = serverEncounter.GetEncounter();
+		if (encounter == null)
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The encounter with GUID {0} cannot be found", new object[]
+			{
+				order.EncounterGUID
+			});
+			return false;
+		}
+		if (!encounter.CanBeReplayed)
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The encounter with GUID {0} cannot be replayed", new object[]
+			{
+				order.EncounterGUID
+			});
+			return false;
+		}
+		EncounterGroup firstGroupByRole = encounter.GetFirstGroupByRole(EncounterGroupRole.Attacker);
+		if (firstGroupByRole == null)
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The encounter with GUID {0} does not define any attacking group", new object[]
+			{
+				order.EncounterGUID
+			});
+			return false;
+		}
+		Garrison existingGarrison = firstGroupByRole.GetMainGarrison().Garrison;
+		EncounterGroup firstGroupByRole2 = encounter.GetFirstGroupByRole(EncounterGroupRole.Defender);
+		if (firstGroupByRole2 == null)
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The encounter with GUID {0} does not define any defending group", new object[]
+			{
+				order.EncounterGUID
+			});
+			return false;
+		}
+		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		if (service == null)
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The game entity repository cannot be found");
+			return false;
+		}
+		// This GUID identifies the replayed encounter, and an invalid value means generation
+		// failed.
+		GameEntityGUID gameEntityGUID = service.GenerateGUID();
+		if (!gameEntityGUID.IsValid)
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "Encounter GUID is invalid");
+			return false;
+		}
+		Garrison existingGarrison2 = firstGroupByRole2.GetMainGarrison().Garrison;
+		List<OrderJoinEncounter.EncounterContenderJoinData> list = new List<OrderJoinEncounter.EncounterContenderJoinData>();
+		// Attacker join data is added first and defender data after it, so the list keeps that
+		// order.
+		for (int i = 0; i < firstGroupByRole.Contenders.Count; i++)
+		{
+			list.Add(firstGroupByRole.Contenders[i].ContenderJoinData);
+		}
+		for (int j = 0; j < firstGroupByRole2.Contenders.Count; j++)
+		{
+			list.Add(firstGroupByRole2.Contenders[j].ContenderJoinData);
+		}
+		// The new encounter gets the fresh GUID, and the replayed encounter's GUID is passed as a
+		// ulong. Both groups keep their FinalSetup from the original fight.
+		OrderCreateAndInitEncounter order2 = new OrderCreateAndInitEncounter(existingGarrison, existingGarrison2, encounter.Orbit, gameEntityGUID, list, firstGroupByRole.FinalSetup, firstGroupByRole2.FinalSetup, false, (ulong)order.EncounterGUID);
+		// The create order is posted before the state change, so the new encounter exists by the
+		// time the original is set to Replay.
+		serverEncounter.PostOrder(order2, true);
+		OrderSetEncounterState order3 = new OrderSetEncounterState(order.EncounterGUID, EncounterState.Replay);
+		serverEncounter.PostOrder(order3, true);
+		return true;
+	}
+
+	private bool ReplayGroundBattlePreprocessor(OrderReplayGroundBattle order)
+	{
+		if (!order.GroundBattleGUID.IsValid)
+		{
+			return false;
+		}
+		IServerGroundBattleRepositoryService service = Services.GetService<IServerGroundBattleRepositoryService>();
+		global::Game.AssertNotNull(service);
+		ServerGroundBattle serverGroundBattle;
+		service.TryGetValue(order.GroundBattleGUID, out serverGroundBattle);
+		global::Game.AssertNotNull(serverGroundBattle);
+		// InitiatorEmpireIndex is used only when the replay is accepted.
+		if (order.IsReplayRefused)
+		{
+			serverGroundBattle.OnReplayRefused();
+		}
+		else
+		{
+			serverGroundBattle.OnReplayAccepted(order.InitiatorEmpireIndex);
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// This only confirms that the encounter exists and leaves game state unchanged.
+	/// </summary>
+	private bool ReportEncounterPreprocessor(OrderReportEncounter order)
+	{
+		IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+		if (encounterRepositoryService == null)
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The game entity repository cannot be found");
+			return false;
+		}
+		if (!order.EncounterGUID.IsValid)
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The encounter GUID is not valid");
+			return false;
+		}
+		Encounter encounter = null;
+		if (!encounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter))
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The encounter with GUID {0} is not registered", new object[]
+			{
+				order.EncounterGUID
+			});
+			return false;
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Beyond validating the encounter, this applies rewards and records which enemy groups receive
+	/// a captured-ship fleet.
+	/// </summary>
+	private bool ReportValidatedEncounterPreprocessor(OrderReportValidatedEncounter order)
+	{
+		IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+		if (encounterRepositoryService == null)
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The game entity repository cannot be found");
+			return false;
+		}
+		if (!order.EncounterGUID.IsValid)
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The encounter GUID is not valid");
+			return false;
+		}
+		Encounter encounter = null;
+		if (!encounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter))
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The encounter with GUID {0} is not registered", new object[]
+			{
+				order.EncounterGUID
+			});
+			return false;
+		}
+		// Rewards are applied to every empire before any capture fleet is registered.
+		foreach (IEncounterEmpireRewardHolder encounterEmpireRewardHolder in encounter.GetEmpireRewardHolders())
+		{
+			encounterEmpireRewardHolder.ServerApplyRewards(encounter);
+		}
+		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		Encounter.AssertNotNull(service);
+		for (int i = 0; i < encounter.Groups.Length; i++)
+		{
+			EncounterGroup encounterGroup = encounter.Groups[i];
+			foreach (EncounterShip encounterShip in encounterGroup.GetNonHeroEncounterShips())
+			{
+				// The loop breaks after the first deactivated, capturable non-hero ship. Each
+				// group therefore registers at most one fleet, and that fleet goes to the enemy
+				// group's index, not this group's.
+				if (encounterShip.Status == EncounterEntityStatus.Deactivated && encounterShip.Ship.CanBeCapturedAfterEncounter)
+				{
+					EncounterGroup enemyGroup = encounter.GetEnemyGroup(i);
+					if (enemyGroup != null)
+					{
+						// The fleet GUID is generated here and stored on the order, so applying
+						// the order uses this identifier.
+						order.RegisterFleetToCreateForGroup(enemyGroup.Index, service.GenerateGUID());
+					}
+					else
+					{
+						Encounter.LogError("We were not able to find an enemy group for {0} led by {1}", new object[]
+						{
+							encounterGroup.Index,
+							encounterGroup.Leader.Empire.Index
+						});
+					}
+					break;
+				}
+			}
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// As with reporting, this only checks that the encounter is registered.
+	/// </summary>
+	private bool ResolveEncounterPlayStatusesPreprocessor(OrderResolveEncounterPlayStatuses order)
+	{
+		IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+		if (encounterRepositoryService == null)
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The game entity repository cannot be found");
+			return false;
+		}
+		if (!order.EncounterGUID.IsValid)
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The encounter GUID is not valid");
+			return false;
+		}
+		Encounter encounter = null;
+		if (!encounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter))
+		{
+			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The encounter with GUID {0} is not registered", new object[]
+			{
+				order.EncounterGUID
+			});
+			return false;
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// This validates an answer to a contextual exchange against its current term, the choice's
+	/// prerequisites and the active empire's ability to pay, then fills in order.Costs.
+	/// </summary>
+	private bool RespondToContextualDiplomaticExchangePreprocessor(OrderRespondToContextualDiplomaticExchange order)
+	{
+		global::Game.AssertNotNull(order);
+		IContextualDiplomacyService service = Services.GetService<IContextualDiplomacyService>();
+		global::Game.AssertNotNull(service);
+		ContextualDiplomaticExchange exchangeByGUID = service.GetExchangeByGUID(order.GUID);
+		if (exchangeByGUID == null)
+		{
+			global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve ContextualDiplomaticExchange {2}", new object[]
+			{
+				base.GetType(),
+				order.GetType(),
+				order.GUID
+			});
+			return false;
+		}
+		// A null current term means the exchange has ended.
+		if (exchangeByGUID.CurrentTermDefinition == null)
+		{
+			global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: ContextualDiplomaticExchange {2} is already over.", new object[]
+			{
+				base.GetType(),
+				order.GetType(),
+				order.GUID
+			});
+			return false;
+		}
+		// This rejects an answer aimed at a term the exchange has already moved past.
+		if (exchangeByGUID.CurrentTermName != order.CurrentTermName)
+		{
+			global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: ContextualDiplomaticExchange {2} is no longer on term {3}.", new object[]
+			{
+				base.GetType(),
+				order.GetType(),
+				order.GUID,
+				order.CurrentTermName
+			});
+			return false;
+		}
+		ContextualDiplomaticTermChoice choice = exchangeByGUID.CurrentTermDefinition.GetChoice(order.ChoiceName);
+		if (choice == null)
+		{
+			global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: ContextualDiplomaticExchange {2} does not have a choice '{3}'.", new object[]
+			{
+				base.GetType(),
+				order.GetType(),
+				order.GUID,
+				order.ChoiceName
+			});
+			return false;
+		}
+		// The active empire is the one answering, and the other empire is passed as the opposing
+		// side.
+		Empire empire = exchangeByGUID.FirstEmpireIsActive ? exchangeByGUID.FirstEmpire : exchangeByGUID.SecondEmpire;
+		Empire opposingEmpire = exchangeByGUID.FirstEmpireIsActive ? exchangeByGUID.SecondEmpire : exchangeByGUID.FirstEmpire;
+		IGameEntity context = exchangeByGUID.GetContext();
+		PrerequisiteContext prerequisiteContext = new PrerequisiteContext(empire.SimulationObject);
+		// The active empire's simulation object is registered both as the default context and as
+		// "StockLocation", so stock prerequisites read the responding empire's stock.
+		prerequisiteContext.InterpreterContext.Register(InterpreterContext.ContextName, empire.SimulationObject);
+		prerequisiteContext.InterpreterContext.Register("StockLocation", empire.SimulationObject);
+		List<FailureInfo> list = new List<FailureInfo>();
+		if (!choice.IsAvailable(exchangeByGUID, empire, opposingEmpire, context, prerequisiteContext, list))
+		{
+			global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2}", new object[]
+			{
+				base.GetType(),
+				order.GetType(),
+				Gui.FormatFailureInfos(string.Empty, list)
+			});
+			return false;
+		}
+		// The costs are charged to the active empire, the same one whose choice availability was
+		// checked above.
+		Empire empire2 = exchangeByGUID.FirstEmpireIsActive ? exchangeByGUID.FirstEmpire : exchangeByGUID.SecondEmpire;
+		order.Costs = choice.GetCostsAsResourceStocks(empire2);
+		DepartmentOfTheTreasury agency = empire2.GetAgency<DepartmentOfTheTreasury>();
+		global::Game.AssertNotNull(agency);
+		for (int i = 0; i < order.Costs.Length; i++)
+		{
+			StaticString resourceName = order.Costs[i].ResourceName;
+			float num = order.Costs[i].Stock;
+			// num is passed by ref and the call may rewrite it, which is why the warning logs -num
+			// rather than the original cost.
+			if (!agency.IsTransferOfResourcePossible(empire2.SimulationObject, resourceName, ref num))
+			{
+				global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} {3}.", new object[]
+				{
+					base.GetType(),
+					order.GetType(),
+					-num,
+					resourceName
+				});
+				return false;
+			}
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// This fills the order with spawn data, a mission GUID and one GUID per resulting ship. It
+	/// fails if the fleet is unknown or any GUID generation fails.
+	/// </summary>
+	private bool RetrofitPirateFleetPreprocessor(OrderRetrofitPirateFleet order)
+	{
+		global::Game.AssertNotNull(order);
+		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		global::Game.AssertNotNull(service);
+		Fleet fleet;
+		if (!service.TryGetValue<Fleet>(order.FleetGUID, out fleet))
+		{
+			global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[]
+			{
+				base.GetType(),
+				order.GetType(),
+				order.FleetGUID
+			});
+			return false;
+		}
+		IPiratesManagementService service2 = Services.GetService<IPiratesManagementService>();
+		global::Game.AssertNotNull(service2);
+		Dictionary<StaticString, int> shipAmountsByName;
+		StaticString[] descriptorNames;
+		int num;
+		// num is the total ship count of the estimated spawn, and it sizes ShipGUIDs below.
+		if (!service2.TryGetEstimatedSpawn(order.ReinforcementsStock, out shipAmountsByName, out descriptorNames, out num))
+		{
+			global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Failed to generate spawn data", new object[]
+			{
+				base.GetType(),
+				order.GetType()
+			});
+			return false;
+		}
+		// The spawn estimate, mission name and GUIDs are stored on the order, so applying it does
+		// not recompute them.
+		order.ShipAmountsByName = shipAmountsByName;
+		order.DescriptorNames = descriptorNames;
+		global::Game.AssertNotNull(service2.SelectedPowerLevelDefinition);
+		global::Game.AssertNotNull(service2.SelectedPowerLevelDefinition.FleetMissionDefinition);
+		order.MissionName = service2.SelectedPowerLevelDefinition.FleetMissionDefinition.Name;
+		order.MissionGUID = service.GenerateGUID();
+		if (!order.MissionGUID.IsValid)
+		{
+			global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: GUID generation failed", new object[]
+			{
+				base.GetType(),
+				order.GetType()
+			});
+			return false;
+		}
+		// Slots below fleet.Ships.Count keep the GUIDs of the fleet's current ships, and only the
+		// remaining slots get fresh GUIDs. With 3 ships and num 5, slots 0 to 2 reuse the existing
+		// GUIDs and slots 3 and 4 are new. When num is below the ship count, the extra ships get
+		// no slot in this array.
+		order.ShipGUIDs = new GameEntityGUID[num];
+		for (int i = 0; i < num; i++)
+		{
+			if (i < fleet.Ships.Count)
+			{
+				order.ShipGUIDs[i] = fleet.Ships[i].GUID;
+			}
+			else
+			{
+				// A failed generation aborts the whole order, even if some GUIDs were already
+				// assigned.
+				order.ShipGUIDs[i] = service.GenerateGUID();
+				if (!order.ShipGUIDs[i].IsValid)
+				{
+					global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: GUID generation failed", new object[]
+					{
+						base.GetType(),
+						order.GetType()
+					});
+					return false;
+				}
+			}
+		}
+		return true;
+	}
+}

@@ -1,0 +1,7 @@
+using Cyrotor.Unity.Messaging;
+ 
+public class GameServerLeaveMessage : GameServerMessage
+{
+    public GameServerLeaveMessage() : base(GameServerMessageID.LeaveGame)
+    { }
+}

@@ -1,0 +1,86 @@
+using Cyrotor.Unity.Gui;
+using UnityEngine;
+
+/// <summary>
+/// Draws a bar from the anchor to the future value, plus a second bar over the part that changes.
+/// SetBoundaries must be called before RefreshContent.
+/// </summary>
+public class GaugeWithDiff : GuiBehaviour
+{
+	public GaugeWithDiff()
+	{
+	}
+
+	public AgePrimitiveImage CurrentGauge;
+
+	public AgePrimitiveImage FutureDiffGauge;
+
+	private float minValue;
+
+	private float maxValue;
+
+	private float anchorValue;
+
+	public void SetBoundaries(float minValue, float maxValue, float anchorValue)
+	{
+		this.minValue = minValue;
+		this.maxValue = maxValue;
+		this.anchorValue = anchorValue;
+	}
+
+	public void RefreshContent(float currentValue, float diffValue)
+	{
+		// Both values are clamped and the diff is recomputed from them, so neither bar leaves the
+		// range. Range -10..10, current 8, diff 5: future 10, diff 2.
+		float num = Mathf.Clamp(currentValue + diffValue, this.minValue, this.maxValue);
+		currentValue = Mathf.Clamp(currentValue, this.minValue, this.maxValue);
+		diffValue = num - currentValue;
+		this.FutureDiffGauge.AgeTransform.Visible = (diffValue != 0f);
+		// A non-negative future value draws the bar from the anchor rightward; a negative one
+		// draws it from the future value up to the anchor.
+		if (num >= 0f)
+		{
+			this.CurrentGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(this.anchorValue);
+			this.CurrentGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(num);
+			if (diffValue > 0f)
+			{
+				this.FutureDiffGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(currentValue);
+				this.FutureDiffGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(num);
+			}
+			else if (diffValue < 0f)
+			{
+				this.FutureDiffGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(num);
+				this.FutureDiffGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(currentValue);
+			}
+		}
+		else
+		{
+			this.CurrentGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(this.anchorValue);
+			this.CurrentGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(num);
+			if (diffValue > 0f)
+			{
+				this.FutureDiffGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(currentValue);
+				this.FutureDiffGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(num);
+			}
+			else if (diffValue < 0f)
+			{
+				this.FutureDiffGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(num);
+				this.FutureDiffGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(currentValue);
+			}
+		}
+	}
+
+	private float ToOffsetLeft(float value)
+	{
+		// Maps a value to a fraction of the width. Range 0..100, width 200: value 25 gives left 50
+		// and right 150.
+		float d = (value - this.minValue) / (this.maxValue - this.minValue);
+		return base.AgeTransform.Width * d;
+	}
+
+	private float ToOffsetRight(float value)
+	{
+		float d = (value - this.minValue) / (this.maxValue - this.minValue);
+		return base.AgeTransform.Width * (1f - d);
+	}
+}

@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using Cyrotor;
+using Cyrotor.Extensions;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Gui;
+using UnityEngine;
+
+public class GeneManagementShortcutPanel : GuiPanel
+{
+	public AgePrimitiveLabel AssimilationStatusLabel;
+
+	public AgePrimitiveImage ReadyIcon;
+
+	private DepartmentOfTheInterior departmentOfTheInterior;
+
+	public Empire InspectedEmpire { get; private set; }
+
+	/// <summary>
+	/// Must be paired with Unbind. Unbind casts InspectedEmpire and detaches from it, so it needs a
+	/// bound empire. Refresh needs the department set here.
+	/// </summary>
+	public void Bind(Empire inspectedEmpire)
+	{
+		this.InspectedEmpire = inspectedEmpire;
+		((SimulationObjectWrapper)this.InspectedEmpire).Refreshed += this.InspectedEmpire_Refreshed;
+		this.departmentOfTheInterior = this.InspectedEmpire.GetAgency<DepartmentOfTheInterior>();
+	}
+
+	public void Unbind()
+	{
+		this.departmentOfTheInterior = null;
+		((SimulationObjectWrapper)this.InspectedEmpire).Refreshed -= this.InspectedEmpire_Refreshed;
+		this.InspectedEmpire = null;
+	}
+
+	protected override void Refresh()
+	{
+		base.Refresh();
+		int num = 0;
+		GuiPopulation guiPopulation = null;
+		List<IGuiPopulation> list = GuiPopulation.EnumerateGuiPopulations(this.InspectedEmpire, false, null);
+		// The candidate is the largest non-major population the empire can assimilate. Its count
+		// must be above 0, and on a tie the first one found is kept.
+		foreach (IGuiPopulation item in list)
+		{
+			GuiPopulation guiPopulation2 = item as GuiPopulation;
+			bool flag = guiPopulation2 != null;
+			bool flag2 = flag && guiPopulation2.Population.IsMajorPopulation;
+			bool flag3 = this.departmentOfTheInterior.CanAssimilatePopulation(item.AffinityName);
+			if (flag && !flag2 && flag3)
+			{
+				int count = item.GetCount();
+				if (count > num)
+				{
+					num = item.GetCount();
+					guiPopulation = guiPopulation2;
+				}
+			}
+		}
+		// Rounded up away from zero, e.g. 2.1 becomes 3 and -2.1 becomes -3.
+		int num2 = (int)this.departmentOfTheInterior.AssimilationPopulationThreshold.CeilAwayFromZero();
+		int num3 = (int)this.departmentOfTheInterior.AssimilationPopulationNextThreshold.CeilAwayFromZero();
+		this.ReadyIcon.Visible = false;
+		this.AssimilationStatusLabel.Visible = true;
+		// With no candidate, the label shows a count of 0 against the threshold.
+		if (guiPopulation == null)
+		{
+			this.AssimilationStatusLabel.Text = Gui.Localize("%AssimilationStatusAssimilationNotReadyTitle", string.Empty, 0, num2.ToString());
+			this.AssimilationStatusLabel.AgeTransform.AgeTooltip.Content = "%AssimilationStatusNoCandidateDescription";
+		}
+		else if (this.departmentOfTheInterior.HasEnoughPopulationForAssimilation(guiPopulation.AffinityName))
+		{
+			this.ReadyIcon.AgeTransform.AgeTooltip.Content = Gui.Localize("%AssimilationStatusAssimilationReadyDescription", guiPopulation.GetFullTitle(true, false), num3);
+			this.AssimilationStatusLabel.Visible = false;
+		}
+		else
+		{
+			this.AssimilationStatusLabel.Text = Gui.Localize("%AssimilationStatusAssimilationNotReadyTitle", guiPopulation.SymbolString, guiPopulation.GetCount().ToString(), num2.ToString());
+			this.AssimilationStatusLabel.AgeTransform.AgeTooltip.Content = Gui.Localize("%AssimilationStatusAssimilationNotReadyDescription", new object[4]
+			{
+				guiPopulation.GetFullTitle(true, false),
+				guiPopulation.GetCount().ToString(),
+				num2.ToString(),
+				num3.ToString()
+			});
+			this.AssimilationStatusLabel.AgeTransform.Alpha = 1f;
+		}
+		// Exactly one of the icon and the label is visible.
+		this.ReadyIcon.Visible = !this.AssimilationStatusLabel.Visible;
+	}
+
+	private void OnPopulationButtonClicked(GameObject sender = null)
+	{
+		((Cyrotor.Unity.Gui.IGuiService)Gui.GuiService).ShowWindow<PopulationModalWindow>(false);
+	}
+
+	private void InspectedEmpire_Refreshed(object sender)
+	{
+		base.Dirty = true;
+	}
+}

@@ -1,0 +1,347 @@
+using UnityEngine;
+using Cyrotor.Unity.Game;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Audio;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.View;
+using Cyrotor.Unity.Simulation;
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor.Unity.Session;
+using Cyrotor.Unity.Steam;
+using Cyrotor.Xml.Serialization;
+#if ENABLE_DIAGNOSTICS
+using Debug = UnityEngine.Debug;
+#endif
+#pragma warning disable 618
+
+public class GodGalaxyCursor : GalaxyCursor
+{
+	private static Dictionary<StaticString, int> defaultShipDesignsToCreate;
+
+	private static readonly StaticString DistanceLocalizationKey = "%FailureDebugDistanceDescription";
+
+	private GalaxyPosition measuringStartPosition;
+
+	public static ShipDesign[] ShipDesignsToCreate = null;
+
+	public static int SelectedEmpireForFleetCreation = 0;
+
+	public static bool IsGuiInGodMode()
+	{
+		return (Cyrotor.Unity.Framework.Application.Version.Accessibility <= AccessibilityType.Minimal || Cyrotor.Unity.Framework.Application.Preferences.EnableModdingTools) && Gui.GetCursor() is GodGalaxyCursor;
+	}
+
+	protected override void OnCursorActivate(bool activate, params object[] parameters)
+	{
+		if (!activate)
+		{
+			Gui.GuiService.ClearFailureInfos();
+		}
+		base.OnCursorActivate(activate, parameters);
+	}
+
+	public override bool ValidateSelection(CursorTarget cursorTarget)
+	{
+		return false;
+	}
+
+	public override void LateUpdate()
+	{
+		base.LateUpdate();
+		if (Input.GetMouseButtonDown(2))
+		{
+			IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
+			Empire empire = service.ActivePlayerController.Empire as Empire;
+			View.AssertNotNull(empire);
+			ICameraService service2 = Services.GetService<ICameraService>();
+			View.AssertNotNull(service2);
+			GalaxyViewCameraController galaxyViewCameraController = service2.CameraController as GalaxyViewCameraController;
+			View.AssertNotNull(galaxyViewCameraController);
+			Vector3 vector = galaxyViewCameraController.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
+			GalaxyPosition position = new GalaxyPosition(vector);
+			OrderRevealAround order = new OrderRevealAround(empire.Index, position, 5f);
+			Gui.GetActivePlayerController().PostOrder(order);
+		}
+		if (Input.GetKeyDown(KeyCode.LeftShift))
+		{
+			ICameraService service3 = Services.GetService<ICameraService>();
+			View.AssertNotNull(service3);
+			GalaxyViewCameraController galaxyViewCameraController2 = service3.CameraController as GalaxyViewCameraController;
+			View.AssertNotNull(galaxyViewCameraController2);
+			Vector3 vector2 = galaxyViewCameraController2.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
+			this.measuringStartPosition = new GalaxyPosition(vector2);
+		}
+		if (Input.GetKey(KeyCode.LeftShift))
+		{
+			ICameraService service4 = Services.GetService<ICameraService>();
+			View.AssertNotNull(service4);
+			GalaxyViewCameraController galaxyViewCameraController3 = service4.CameraController as GalaxyViewCameraController;
+			View.AssertNotNull(galaxyViewCameraController3);
+			Vector3 vector3 = galaxyViewCameraController3.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
+			GalaxyPosition galaxyPosition = new GalaxyPosition(vector3);
+			float num = GalaxyPosition.Distance(this.measuringStartPosition, galaxyPosition);
+			string info = string.Format("Distance: {0}", num.ToString("00.0"));
+			Gui.GuiService.SetFailureInfos(info, null);
+		}
+		if (Input.GetKeyUp(KeyCode.LeftShift))
+		{
+			Gui.GuiService.ClearFailureInfos();
+		}
+	}
+
+	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	{
+		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
+		bool key = Input.GetKey(KeyCode.LeftControl);
+		if (mouseButton == MouseButton.Left)
+		{
+			GalaxyNode firstHoveredGalaxyNode = this.GetFirstHoveredGalaxyNode(cursorTargets);
+			if (firstHoveredGalaxyNode != null)
+			{
+				if (GodGalaxyCursor.ShipDesignsToCreate == null || GodGalaxyCursor.ShipDesignsToCreate.Length == 0)
+				{
+					if (GodGalaxyCursor.defaultShipDesignsToCreate == null)
+					{
+						GodGalaxyCursor.defaultShipDesignsToCreate = GodGalaxyCursor.GetDefaultShipDesignsToCreateFromRegistry();
+					}
+					Order order = new OrderCreateFleetFromShipDesignName(this.GetTargetEmpire().Index, firstHoveredGalaxyNode.Node.NodePosition, GodGalaxyCursor.defaultShipDesignsToCreate);
+					service.ActivePlayerController.PostOrder(order, out Ticket _, new System.EventHandler<TicketRaisedEventArgs>(this.OnGodFleetCreated));
+				}
+				else
+				{
+					OrderCreateFleet order2 = new OrderCreateFleet(GodGalaxyCursor.SelectedEmpireForFleetCreation, firstHoveredGalaxyNode.Node.NodePosition, GodGalaxyCursor.ShipDesignsToCreate);
+					service.ActivePlayerController.PostOrder(order2, out Ticket _, new System.EventHandler<TicketRaisedEventArgs>(this.OnGodFleetCreated));
+				}
+			}
+		}
+		else if (mouseButton == MouseButton.Middle)
+		{
+			ColonizedStarSystem starSystem = this.GetStarSystem(cursorTargets);
+			if (starSystem != null)
+			{
+				float propertyBaseValue = starSystem.SimulationObject.GetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock);
+				int num = key ? -1 : 1;
+				propertyBaseValue += propertyBaseValue * (float)num * 0.5f;
+				starSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock, propertyBaseValue);
+				starSystem.Refresh(notify: false);
+			}
+		}
+		else if (mouseButton == MouseButton.Right)
+		{
+			Empire empire = this.GetTargetEmpire();
+			Gui.AssertNotNull(empire);
+			DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
+			Gui.AssertNotNull(agency);
+			bool canRootSystems = empire.CanRootSystems;
+			GalaxyNode firstHoveredGalaxyNode2 = this.GetFirstHoveredGalaxyNode(cursorTargets);
+			if (firstHoveredGalaxyNode2 != null && canRootSystems)
+			{
+				SpaceRoots roots = firstHoveredGalaxyNode2.Node.Roots;
+				if (!key && roots.Owner != empire)
+				{
+					roots.BindAndComplete(empire);
+					return;
+				}
+				if (key)
+				{
+					firstHoveredGalaxyNode2.Node.Roots.Unbind();
+				}
+			}
+			GalaxyStarSystem firstHoveredGalaxyStarSystem = this.GetFirstHoveredGalaxyStarSystem(cursorTargets);
+			if (!(firstHoveredGalaxyStarSystem != null))
+			{
+				return;
+			}
+			IColonizedStarSystemRepositoryService service2 = Services.GetService<IColonizedStarSystemRepositoryService>();
+			service2.TryGetValue(empire, firstHoveredGalaxyStarSystem.StarSystemNode.NodePosition, out ColonizedStarSystem value);
+			if (value != null && value.State != StarSystemState.Lost)
+			{
+				if (value.PopulationCount == 0 || value.State == StarSystemState.Colony)
+				{
+					if (value.PopulationCount == value.MaximumPopulationCount)
+					{
+						this.ColonizePlanet(empire, firstHoveredGalaxyStarSystem.StarSystemNode, service);
+					}
+					Order order2 = new OrderTransferPopulationOnSystem(empire.Index, value.GUID, (StaticString)empire.Faction.MajorPopulationAffinity.Affinity, 1);
+					service.ActivePlayerController.PostOrder(order2);
+				}
+				if (value.State == StarSystemState.Outpost)
+				{
+					foreach (ColonizedStarSystem value2 in service2.GetValues(firstHoveredGalaxyStarSystem.StarSystemNode.NodePosition))
+					{
+						if (value2.Empire.Index != empire.Index && value2.State == StarSystemState.Outpost)
+						{
+							Order order3 = new OrderSwapColonizedStarSystemOwner(value2.Empire.Index, value2, empire, empire, false, false, false, false);
+							service.ActivePlayerController.PostOrder(order3);
+						}
+					}
+					Order order4 = new OrderChangeStarSystemState(empire.Index, value.GUID, StarSystemState.Colony);
+					service.ActivePlayerController.PostOrder(order4);
+					Order order5 = new OrderClearConstructionQueue(empire.Index, value);
+					service.ActivePlayerController.PostOrder(order5);
+				}
+			}
+			else if (service2.CanSettleOutpost(empire, firstHoveredGalaxyStarSystem.StarSystemNode.NodePosition))
+			{
+				this.ColonizePlanet(empire, firstHoveredGalaxyStarSystem.StarSystemNode, service);
+			}
+			else
+			{
+				foreach (ColonizedStarSystem value3 in service2.GetValues(firstHoveredGalaxyStarSystem.StarSystemNode.NodePosition))
+				{
+					if (value3.Empire != empire && value3.State != StarSystemState.Lost)
+					{
+						Order order6 = new OrderSwapColonizedStarSystemOwner(value3.Empire.Index, value3, empire, empire, true, false, false, false);
+						service.ActivePlayerController.PostOrder(order6);
+						break;
+					}
+				}
+			}
+		}
+	}
+
+	private static Dictionary<StaticString, int> GetDefaultShipDesignsToCreateFromRegistry()
+	{
+		Dictionary<StaticString, int> dictionary = new Dictionary<StaticString, int>();
+		string[] arrayValue = Cyrotor.Unity.Runtime.Runtime.Registry.GetArrayValue<string>("Miscellaneous/DebugShipDesigns", "ShipDesignAttack01Sophons");
+		for (int i = 0; i < arrayValue.Length; i++)
+		{
+			if (dictionary.ContainsKey(arrayValue[i]))
+			{
+				dictionary[arrayValue[i]]++;
+			}
+			else
+			{
+				dictionary[arrayValue[i]] = 1;
+			}
+		}
+		return dictionary;
+	}
+
+	private void ColonizePlanet(Empire empire, StarSystemNode node, IPlayerControllerRepositoryService playerControllerRepositoryService)
+	{
+		Planet planet = node.Planets.FirstOrDefault((Planet p) => p.IsColonizable(empire));
+		if (planet == null)
+		{
+			planet = node.Planets.FirstOrDefault((Planet p) => p.ColonizedPlanet == null);
+		}
+		if (planet != null)
+		{
+			OrderColonize orderColonize = new OrderColonize(empire.Index, planet.GUID);
+			orderColonize.Context = ColonizationContext.Quest;
+			playerControllerRepositoryService.ActivePlayerController.PostOrder(orderColonize);
+		}
+	}
+
+	private List<Garrison> GetGarrison(CursorTarget[] cursorTargets)
+	{
+		List<Garrison> list = new List<Garrison>();
+		for (int i = 0; i < cursorTargets.Length; i++)
+		{
+			if (cursorTargets[i] is IGalaxyGarrisonContainer galaxyGarrisonContainer)
+			{
+				foreach (GalaxyGarrison galaxyGarrison in galaxyGarrisonContainer.GalaxyGarrisons)
+				{
+					list.Add(galaxyGarrison.Garrison);
+				}
+			}
+		}
+		return list;
+	}
+
+	private List<Ship> GetShips(CursorTarget[] cursorTargets)
+	{
+		List<Ship> list = new List<Ship>();
+		for (int i = 0; i < cursorTargets.Length; i++)
+		{
+			if (cursorTargets[i] is IGalaxyGarrisonContainer galaxyGarrisonContainer)
+			{
+				foreach (GalaxyGarrison galaxyGarrison in galaxyGarrisonContainer.GalaxyGarrisons)
+				{
+					list.AddRange(galaxyGarrison.Garrison.Ships);
+					if (galaxyGarrison.Garrison.HeroShip != null)
+					{
+						list.Add(galaxyGarrison.Garrison.HeroShip);
+					}
+				}
+			}
+		}
+		return list;
+	}
+
+	private ColonizedStarSystem GetStarSystem(CursorTarget[] cursorTargets)
+	{
+		GalaxyStarSystem firstHoveredGalaxyStarSystem = this.GetFirstHoveredGalaxyStarSystem(cursorTargets);
+		if (firstHoveredGalaxyStarSystem != null)
+		{
+			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
+			if (service.TryGetValue(Gui.PlayerEmpire, firstHoveredGalaxyStarSystem.StarSystemNode.NodePosition, out ColonizedStarSystem value) && value.State != StarSystemState.Lost)
+			{
+				return value;
+			}
+		}
+		return null;
+	}
+
+	private void OnGodFleetCreated(object sender, TicketRaisedEventArgs args)
+	{
+		if (args.Result != PostOrderResponse.Processed)
+		{
+			return;
+		}
+		GameEntityGUID gameEntityGUID = GameEntityGUID.Zero;
+		OrderCreateFleet orderCreateFleet = args.Order as OrderCreateFleet;
+		if (orderCreateFleet != null)
+		{
+			gameEntityGUID = orderCreateFleet.FleetGUID;
+		}
+		else
+		{
+			OrderCreateFleetFromShipDesignName orderCreateFleetFromShipDesignName = args.Order as OrderCreateFleetFromShipDesignName;
+			if (orderCreateFleetFromShipDesignName != null)
+			{
+				gameEntityGUID = orderCreateFleetFromShipDesignName.FleetGUID;
+			}
+		}
+		if (!gameEntityGUID.IsValid)
+		{
+			return;
+		}
+		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		if (service.TryGetValue(gameEntityGUID, out Fleet value))
+		{
+			for (int i = 0; i < value.ShipsCount; i++)
+			{
+				Ship ship = value.Ships[i];
+				ship.SetPropertyBaseValue(SimulationProperties.Ship.ShipManpowerStock, ship.SimulationObject.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower));
+				ship.Refresh(notify: false);
+			}
+		}
+	}
+
+	private Empire GetTargetEmpire()
+	{
+		for (int i = (int)KeyCode.Keypad0; i <= (int)KeyCode.Keypad9; i++)
+		{
+			int num = i - (int)KeyCode.Keypad0;
+			if (Input.GetKey((KeyCode)i))
+			{
+				IGameService service = Services.GetService<IGameService>();
+				Gui.AssertNotNull(service);
+				Game game = service.Game as Game;
+				Gui.AssertNotNull(game);
+				if (num < game.EmpiresCount)
+				{
+					return game.Empires[num];
+				}
+				return Gui.PlayerEmpire;
+			}
+		}
+		return Gui.PlayerEmpire;
+	}
+}

@@ -1,0 +1,66 @@
+using Cyrotor;
+using UnityEngine;
+
+/// <summary>
+/// Connector from the middle of start's right edge to the middle of end's left edge. Its look
+/// follows start's state only.
+/// </summary>
+public class GroundTroopUpgradeLink : GroundTroopParametrer
+{
+    #region Method
+    public void Bind(GroundTroopUpgrade start, GroundTroopUpgrade end)
+    {
+        this.start = start;
+        this.end = end;
+        this.start.UpgradeStateChanged += this.GroundTroopUpgrade_UpgradeSelectionChanged;
+        // Both ends are watched so the line also refreshes when end's state changes.
+        this.end.UpgradeStateChanged += this.GroundTroopUpgrade_UpgradeSelectionChanged;
+        this.Refresh();
+    }
+
+    public void Unbind()
+    {
+        if (this.start != null)
+        {
+            this.start.UpgradeStateChanged -= this.GroundTroopUpgrade_UpgradeSelectionChanged;
+            this.start = null;
+        }
+        if (this.end != null)
+        {
+            this.end.UpgradeStateChanged -= this.GroundTroopUpgrade_UpgradeSelectionChanged;
+            this.end = null;
+        }
+    }
+
+    public void Refresh()
+    {
+        // Start at X 10, width 100, Y 0, height 40 gives origin (110, 20). End at X 150, Y 60,
+        // height 40 gives width 40 and height 60. Height is negative when end sits higher.
+        float num = this.start.AgeTransform.X + this.start.AgeTransform.Width;
+        float num2 = this.start.AgeTransform.Y + this.start.AgeTransform.Height * 0.5f;
+        float delta = this.end.AgeTransform.X;
+        float delta2 = this.end.AgeTransform.Y + this.end.AgeTransform.Height * 0.5f;
+        base.AgeTransform.X = num;
+        base.AgeTransform.Y = num2;
+        base.AgeTransform.Width = delta - num;
+        base.AgeTransform.Height = delta2 - num2;
+        // Disabled while start is locked. It turns green only when start is truly unlocked, and
+        // tentative picks keep AvailableColor.
+        base.AgeTransform.Enable = (this.start.CurrentState != GroundTroopUpgrade.State.Locked);
+        this.Line.TintColor = ((this.start.CurrentState != GroundTroopUpgrade.State.Unlocked) ? this.AvailableColor : this.UnlockedColor);
+    }
+
+    private void GroundTroopUpgrade_UpgradeSelectionChanged(StaticString upgradeName, GroundTroopUpgrade.State state)
+    {
+        this.Refresh();
+    }
+    #endregion
+
+    #region Fields
+    public AgePrimitiveLine Line;
+    public Color AvailableColor = Color.white;
+    public Color UnlockedColor = Color.green;
+    private GroundTroopUpgrade start;
+    private GroundTroopUpgrade end;
+    #endregion
+}

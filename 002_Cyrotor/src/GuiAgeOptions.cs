@@ -1,0 +1,16 @@
+using Cyrotor;
+using Cyrotor.Reflection;
+using Cyrotor.Serialization;
+using Cyrotor.Unity;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Serialization;
+using Cyrotor.Unity.Platform;
+using UnityEngine;
+
+/// <summary>
+/// Project-level subclass of AgeDefaultOptions; it adds nothing to the base.
+/// </summary>
+public class GuiAgeOptions : AgeDefaultOptions
+{
+}

@@ -1,0 +1,74 @@
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+
+public class GuiElectionAction : GuiWrapper
+{
+    public ElectionActionDefinition ElectionActionDefinition
+    {
+        get;
+        private set;
+    }
+
+    /// <summary>
+    /// If any single cost is unaffordable for the player empire, a cannot-afford failure line with
+    /// the formatted costs is appended. Actions with costs also get a system-count dependency line.
+    /// A null cost list counts as affordable.
+    /// </summary>
+    public override string Description
+    {
+        get
+        {
+            bool flag = true;
+            ICost[] costs = ElectionActionDefinition.Costs;
+            if (costs != null)
+            {
+                ICost[] array = costs;
+                foreach (ICost cost in array)
+                {
+                    if (!DepartmentOfTheTreasury.CanAffordCost(GuiWrapper.Gui.PlayerEmpire, ElectionActionDefinition, cost))
+                    {
+                        flag = false;
+                        break;
+                    }
+                }
+            }
+            string text = GuiWrapper.Gui.FormatCosts(ElectionActionDefinition, GuiWrapper.Gui.PlayerEmpire);
+            string text2;
+            if (ElectionActionDefinition.Costs != null)
+            {
+                text2 = GuiWrapper.Gui.Localize(guiElement.Description) + "\n" + GuiWrapper.Gui.Localize("%ElementActionCostSystemCountDependencyTitle");
+            }
+            else
+            {
+                text2 = GuiWrapper.Gui.Localize(guiElement.Description);
+            }
+            if (flag)
+            {
+                return text2;
+            }
+            return text2 + "\n#E73C3C#" + GuiWrapper.Gui.Localize("%Failure" + (string)FailureFlags.CannotAfford + "Description", text);
+        }
+    }
+
+    public override string Category
+    {
+        get
+        {
+            return "CategoryElectionAction";
+        }
+    }
+
+    public override string TooltipClass
+    {
+        get
+        {
+            return "ElectionAction";
+        }
+    }
+
+    public GuiElectionAction(ElectionActionDefinition electionActionDefinition)
+        : base((string)electionActionDefinition.Name)
+    {
+        ElectionActionDefinition = electionActionDefinition;
+    }
+}

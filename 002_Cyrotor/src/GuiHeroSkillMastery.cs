@@ -1,0 +1,26 @@
+using UnityEngine;
+using Cyrotor;
+using Cyrotor.Unity.Gui.Tooltips;
+
+/// <summary>
+/// Only overrides category and tooltip class; everything else comes from the base wrapper.
+/// </summary>
+public class GuiHeroSkillMastery : GuiWrapper
+{
+    public GuiHeroSkillMastery(StaticString masteryName) : base(masteryName)
+    {
+    }
+
+    public override string Category
+    {
+        get { return "CategoryHeroSkillMastery"; }
+    }
+
+    public override string TooltipClass
+    {
+        get
+        {
+            return "HeroSkillMastery";
+        }
+    }
+}

@@ -1,0 +1,58 @@
+using Cyrotor;
+using UnityEngine;
+
+
+public class GuiHighlightProjectedCurveTarget : GuiHighlightProjectedBaseTarget
+{
+	protected override void InitializeCurve(AgePrimitiveCurve highlightCurve)
+	{
+		highlightCurve.Loop = Curve.Loop;
+		highlightCurve.Type = Curve.Type;
+		highlightCurve.Thickness = Curve.Thickness;
+		HarmonizePointsNumber(Curve, highlightCurve);
+	}
+
+	protected override void UpdateCurve(AgePrimitiveCurve highlightCurve)
+	{
+		// Points are rebuilt only when the highlight curve reports dirty points.
+		if (highlightCurve.DirtyPoints)
+		{
+			HarmonizePointsNumber(Curve, highlightCurve);
+			Rect rect = Curve.AgeTransform.GetGlobalPosition();
+			Vector2 vector = new Vector2(rect.xMin, rect.yMin);
+			for (int i = 0; i < Curve.PointCount; i++)
+			{
+				// Model points are local to the curve's AgeTransform; adding its global top-left
+				// gives screen coordinates.
+				Vector2 p = vector + Curve.GetPointAt(i).Position;
+				p = ScreenToCameraPoint(p);
+				highlightCurve.SetPointPositionAt(i, p);
+			}
+		}
+	}
+
+	private void HarmonizePointsNumber(AgePrimitiveCurve modelCurve, AgePrimitiveCurve copycat)
+	{
+		int num = modelCurve.PointCount - copycat.PointCount;
+		if (num != 0)
+		{
+			if (num > 0)
+			{
+				for (int i = 0; i < num; i++)
+				{
+					copycat.AddPoint(default(AgePrimitiveCurve.CurvePoint));
+				}
+			}
+			else
+			{
+				num *= -1;
+				// Surplus points are removed from the front; every position is rewritten on the
+				// next dirty update.
+				copycat.RemovePointRange(0, num);
+			}
+			Gui.Assert(modelCurve.PointCount == copycat.PointCount);
+		}
+	}
+
+	public AgePrimitiveCurve Curve;
+}

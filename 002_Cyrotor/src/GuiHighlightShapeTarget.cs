@@ -1,0 +1,66 @@
+using UnityEngine;
+
+
+public class GuiHighlightShapeTarget : GuiHighlightBaseTarget
+{
+	public enum Shape
+	{
+		Rectangular,
+		Circular,
+		CircularThin,
+		NONE
+	}
+
+	/// <summary>
+	/// Indexed by the Shape value. NONE (3) has no entry, so FindPrefab asserts for it.
+	/// </summary>
+	public static readonly string[] PrefabFilesTable = new string[3] { "RectangularHighlight", "CircularHighlight", "CircularThinHighlight" };
+
+	/// <summary>
+	/// Filled on first use and shared by all instances.
+	/// </summary>
+	private static GameObject[] prefabsTable = new GameObject[3];
+
+	public GuiHighlightShapeTarget.Shape HighlightShape;
+
+	protected override AgeTransform DoCreateHighlight(AgeTransform frame)
+	{
+		return frame.InstantiateChild(FindPrefab(), ((IGuiHighlightTarget)this).TargetKey);
+	}
+
+	protected override void UpdateHighlight(AgeTransform highlight)
+	{
+		AgeTransform ageTransform = base.AgeTransform;
+		Vector2 vector = Vector2.zero;
+		// With a frame override, the override's global top-left is added to the element's global
+		// position.
+		if (FrameOverride != null)
+		{
+			Rect rect = FrameOverride.GetGlobalPosition();
+			vector = new Vector2(rect.xMin, rect.yMin);
+		}
+		Rect rect2 = ageTransform.GetGlobalPosition();
+		highlight.X = rect2.xMin + vector.x;
+		highlight.Y = rect2.yMin + vector.y;
+		highlight.Height = ageTransform.Height;
+		highlight.Width = ageTransform.Width;
+	}
+
+	protected override void OnResetHighlight()
+	{
+	}
+
+	private GameObject FindPrefab()
+	{
+		GameObject gameObject = null;
+		int num = (int)HighlightShape;
+		Gui.Assert(num < prefabsTable.Length, "[Tutorial_Highlight] Unknown HighlightShape: {0}", new object[1] { HighlightShape });
+		gameObject = prefabsTable[num];
+		if (null == gameObject)
+		{
+			gameObject = LoadPrefab(PrefabFilesTable[num]);
+			prefabsTable[num] = gameObject;
+		}
+		return gameObject;
+	}
+}

@@ -1,0 +1,68 @@
+using System.Xml.Serialization;
+using Cyrotor;
+
+/// <summary>
+/// The tree's totals are sums over its Stages. Specializations is not included in any of these
+/// sums.
+/// </summary>
+public class HeroSkillTreeDefinition : DatatableElement
+{
+	
+	public HeroSkillTreeDefinition()
+	{
+	}
+
+	
+	public int GetMaximumMasteryLevel(StaticString masteryName)
+	{
+		int num = 0;
+		if (this.Stages != null)
+		{
+			for (int i = 0; i < this.Stages.Length; i++)
+			{
+				num += this.Stages[i].GetMaximumMasteryLevel(masteryName);
+			}
+		}
+		return num;
+	}
+
+	
+	/// <summary>
+	/// The sum of each stage's skill level counts. For example, stages holding skills with 3 and 2
+	/// levels give 5.
+	/// </summary>
+	public int GetMaximumLevel()
+	{
+		int num = 0;
+		if (this.Stages != null)
+		{
+			for (int i = 0; i < this.Stages.Length; i++)
+			{
+				num += this.Stages[i].GetMaximumLevel();
+			}
+		}
+		return num;
+	}
+
+	
+	public int GetHeroLevelInTree(Hero hero)
+	{
+		int num = 0;
+		if (this.Stages != null)
+		{
+			for (int i = 0; i < this.Stages.Length; i++)
+			{
+				num += this.Stages[i].GetHeroLevelInStage(hero);
+			}
+		}
+		return num;
+	}
+
+	
+	[XmlElement("Stage")]
+	public HeroSkillTreeStage[] Stages;
+
+	
+	[XmlElement("Specializations")]
+	public HeroSkillTreeStage Specializations;
+}

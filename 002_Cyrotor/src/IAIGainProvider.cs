@@ -1,0 +1,7 @@
+/// <summary>
+/// Exposes the AI gains as an AIGain array.
+/// </summary>
+public interface IAIGainProvider
+{
+	AIGain[] AIGains { get; }
+}

@@ -1,0 +1,10 @@
+using Cyrotor;
+/// <summary>
+/// Category and SubCategory are StaticString names.
+/// </summary>
+public interface ICategoryProvider
+{
+	StaticString Category { get; }
+
+	StaticString SubCategory { get; }
+}

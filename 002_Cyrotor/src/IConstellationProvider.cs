@@ -1,0 +1,7 @@
+/// <summary>
+/// Gives the constellation of the implementing object.
+/// </summary>
+public interface IConstellationProvider
+{
+	Constellation Constellation { get; }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Exposes one diplomatic pressure effect definition.
+/// </summary>
+public interface IDiplomaticPressureEffectProvider
+{
+	DiplomaticPressureEffectDefinition DiplomaticPressureEffectDefinition { get; }
+}

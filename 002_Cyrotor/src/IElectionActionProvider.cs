@@ -1,0 +1,7 @@
+/// <summary>
+/// Exposes election action info.
+/// </summary>
+public interface IElectionActionProvider
+{
+	ElectionActionInfo ElectionActionInfo { get; }
+}

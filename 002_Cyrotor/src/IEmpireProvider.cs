@@ -1,0 +1,7 @@
+/// <summary>
+/// Exposes an empire.
+/// </summary>
+public interface IEmpireProvider
+{
+	Empire Empire { get; }
+}

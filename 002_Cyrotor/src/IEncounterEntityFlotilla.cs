@@ -1,0 +1,7 @@
+/// <summary>
+/// Flotilla-level encounter GUID.
+/// </summary>
+public interface IEncounterEntityFlotilla : IEncounterEntityGroup
+{
+	GameEntityGUID FlotillaEncounterGUID { get; }
+}

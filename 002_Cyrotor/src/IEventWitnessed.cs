@@ -1,0 +1,7 @@
+public interface IEventWitnessed
+{
+    /// <summary>
+    /// The entity with vision through which the event was witnessed.
+    /// </summary>
+    IGameEntityWithVision Witness { get; }
+}

@@ -1,0 +1,7 @@
+public interface IGroundBattleInfoProvider
+{
+    /// <summary>
+    /// The ground battle view data for display.
+    /// </summary>
+    GuiGroundBattle GuiGroundBattle { get; }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Read-only flag. This contract gives no way to set it.
+/// </summary>
+public interface ILawForcedProvider
+{
+	bool IsForced { get; }
+}

@@ -1,0 +1,7 @@
+public interface IMaxElectionCandidateProvider
+{
+	/// <summary>
+	/// Read-only int cap used for election candidates.
+	/// </summary>
+	int MaxCandidates { get; }
+}

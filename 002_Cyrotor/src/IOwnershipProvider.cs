@@ -1,0 +1,11 @@
+public interface IOwnershipProvider
+{
+	/// <summary>
+	/// Owner is a method returning a string, not a property.
+	/// </summary>
+	string Owner();
+
+	float GetOwnership();
+
+	float GetOwnershipPerTurn();
+}

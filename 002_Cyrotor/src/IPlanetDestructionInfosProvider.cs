@@ -1,0 +1,7 @@
+public interface IPlanetDestructionInfosProvider
+{
+	/// <summary>
+	/// Whole turns only, as an int.
+	/// </summary>
+	int RemainingChargeTurns { get; }
+}

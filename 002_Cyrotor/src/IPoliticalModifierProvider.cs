@@ -1,0 +1,4 @@
+public interface IPoliticalModifierProvider
+{
+	string PoliticalModifier { get; }
+}

@@ -1,0 +1,7 @@
+public interface IPoliticalOpinionProvider
+{
+	/// <summary>
+	/// The array type is nested in PopulationDefinition.
+	/// </summary>
+	PopulationDefinition.PopulationPoliticsDefinition[] PopulationPoliticsDefinitions { get; }
+}

@@ -1,0 +1,6 @@
+public interface IQuestObjectiveHintProvider
+{
+	string ObjectiveLore { get; }
+
+	string ObjectiveGameplay { get; }
+}

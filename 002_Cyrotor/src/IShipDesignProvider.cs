@@ -1,0 +1,10 @@
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game.Objective;
+using Cyrotor.Unity.Gui;
+public interface IShipDesignProvider
+{
+  /// <summary>
+  /// Exposes a single design, read-only through this contract.
+  /// </summary>
+  ShipDesign ShipDesign { get; }
+}

@@ -1,0 +1,7 @@
+using System.Xml.Serialization;
+
+/// <summary>
+/// XML serializable part of <see cref="Improvement"/>.
+/// </summary>
+public class ImprovementDefinition
+{ }

@@ -1,0 +1,6 @@
+/// <summary>
+/// Behaves exactly as SimpleDescriptionNotificationWindow; only the type differs.
+/// </summary>
+public class InformationNotificationWindow : SimpleDescriptionNotificationWindow
+{
+}

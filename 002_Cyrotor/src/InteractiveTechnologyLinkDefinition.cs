@@ -1,0 +1,37 @@
+#region
+using System;
+using System.Xml.Serialization;
+#endregion
+
+/// <summary>
+/// Only Costs is backed by data. Reading the other ICostProvider members throws
+/// NotImplementedException.
+/// </summary>
+public class InteractiveTechnologyLinkDefinition : TechnologyLinkDefinition, ICostProvider
+{
+    public InteractiveTechnologyLinkDefinition()
+        : base()
+    { }
+
+    /// <summary>
+    /// Cost and CustomCost elements both fill this one array.
+    /// </summary>
+    [XmlElement(ElementName = "Cost", Type = typeof(ConstructionCost))]
+    [XmlElement(ElementName = "CustomCost", Type = typeof(CustomConstructionCost))]
+    public ICost[] Costs { get; protected set; }
+
+    public IStock[] CurrentStocks
+    {
+        get { throw new NotImplementedException("CurrentStocks"); }
+    }
+
+    public CostReduction[] CostReductions
+    {
+        get { throw new NotImplementedException("CostReductions"); }
+    }
+
+    public float BuyoutCostModifier
+    {
+        get { throw new NotImplementedException("BuyoutCostModifier"); }
+    }
+}

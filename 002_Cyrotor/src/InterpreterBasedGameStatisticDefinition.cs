@@ -1,0 +1,42 @@
+using Cyrotor.Unity.Framework;
+using System;
+using System.Xml.Serialization;
+
+public class InterpreterBasedGameStatisticDefinition : GameStatisticDefinition
+{
+    private object[] compiledExpression;
+    private string expression = string.Empty;
+
+    public InterpreterBasedGameStatisticDefinition()
+    {
+    }
+
+    [XmlAttribute("Expression")]
+    public string XmlSerializableInterperterExpression
+    {
+        get { return expression; }
+        set
+        {
+            expression = value;
+            // Tokenized once at load. A null expression becomes an empty token list.
+            compiledExpression = (value != null) ? Interpreter.TokenizeToReversePolishNotation(value) : new object[0];
+        }
+    }
+
+    public override bool TryGetValue(InterpreterContext context, out float value)
+    {
+        if (context != null)
+        {
+            object value2 = Interpreter.Execute(compiledExpression, context);
+            // Only float results count. Any other type, or a null context, gives false with value
+            // 0.
+            if (value2 is float)
+            {
+                value = (float)Convert.ChangeType(value2, typeof(float));
+                return true;
+            }
+        }
+        value = 0f;
+        return false;
+    }
+}

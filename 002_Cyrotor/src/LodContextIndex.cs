@@ -1,0 +1,16 @@
+/// <summary>
+/// Implicit values from zero; reordering changes the integer each name maps to.
+/// </summary>
+public enum LodContextIndex : int
+{
+	Default,
+	SmallAsteroid,
+	MediumAsteroid,
+	LargeAsteroid,
+	SmallLessVisibleTurret,
+	SmallTurret,
+	SmallVeryVisibleTurret,
+	MediumLessVisibleTurret,
+	MediumTurret,
+	MediumVeryVisibleTurret
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Collections;
+
+using UnityEngine;
+
+using Cyrotor;
+using Cyrotor.Unity.Attributes;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.View;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.Sequences;
+using Cyrotor.Unity.DataTransferObject;
+using UnityEngine.UI;
+
+/// <summary>
+/// Adds and configures a LogDebugClient only when the loaded NetworkDebug client settings are
+/// valid.
+/// </summary>
+public class LogDebugClientSpawner : Cyrotor.Unity.Framework.Behaviour
+{
+	protected override IEnumerator Start()
+	{
+		if (NetworkDebug.Instance.LogDebugClient.IsValid)
+		{
+			LogDebugClient logDebugClient = base.gameObject.AddComponent<LogDebugClient>();
+			if (logDebugClient == null)
+			{
+				yield break;
+			}
+			NetworkDebug.LogDebugClientConfig logDebugClient2 = NetworkDebug.Instance.LogDebugClient;
+			logDebugClient.RemoteHost = logDebugClient2.Host;
+			logDebugClient.RemotePort = logDebugClient2.Port;
+			logDebugClient.AnonymousMode = logDebugClient2.Anonymous;
+			logDebugClient.AllowError = logDebugClient2.AllowErrors;
+			logDebugClient.AllowWarning = logDebugClient2.AllowWarnings;
+			logDebugClient.AllowLog = logDebugClient2.AllowLogs;
+			// StackLevel must exactly match None, Error, Warning or All; Enum.Parse throws on any
+			// other value and on null.
+			logDebugClient.StackLevel = (LogDebugClient.StackMode)Enum.Parse(typeof(LogDebugClient.StackMode), logDebugClient2.StackLevel);
+			// Fields are set right after AddComponent, before the client's own Start connects and
+			// splits these joined flags again.
+			logDebugClient.Flags = string.Join(",", logDebugClient2.Flags);
+		}
+		yield break;
+	}
+}

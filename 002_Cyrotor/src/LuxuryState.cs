@@ -1,0 +1,9 @@
+public enum LuxuryState : int
+{
+	/// <summary>
+	/// Set to -1 so that Unknown is zero, the default of a fresh field.
+	/// </summary>
+	Inexistent = -1,
+	Unknown,
+	Known
+}

@@ -1,0 +1,10 @@
+public enum MinorEmpireOwnershipType : int
+{
+	/// <summary>
+	/// Self is zero, the default of an unset field.
+	/// </summary>
+	Self,
+	Suzerainty,
+	Slavery,
+	Integration
+}

@@ -1,0 +1,19 @@
+using Cyrotor;
+
+public class NotificationHeroRecruited : NotificationHeroUpdate
+{
+	public NotificationHeroRecruited()
+	{
+	}
+
+	/// <summary>
+	/// Fills {0} with the hero title; no other values are passed.
+	/// </summary>
+	public override string GetDescription()
+	{
+		return Gui.Localize(base.GetDescription(), new object[]
+		{
+			this.GuiHero.Title
+		});
+	}
+}

@@ -1,0 +1,46 @@
+using System.Diagnostics.CodeAnalysis;
+
+using Cyrotor;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Gui;
+
+/// <summary>
+/// Subsidiary counterpart of the headquarters-lost notification. It carries no company name.
+/// </summary>
+public class NotificationTradingSubsidiaryLost : NotificationTradingStructureUpdate
+{
+    public NotificationTradingSubsidiaryLost()
+    {
+        this.NotificationWindow = ((IGuiService)Gui.GuiService).GetWindow<TradingNotificationWindow>(true);
+        Gui.AssertNotNull(this.NotificationWindow);
+    }
+
+    public override bool Bind(GameEvent gameEvent)
+    {
+        if (!base.Bind(gameEvent))
+        {
+            return false;
+        }
+
+        EventTradingSubsidiaryLost tradingSubsidiaryLost = gameEvent as EventTradingSubsidiaryLost;
+        // The type is only asserted; base Bind has already required an
+        // EventTradingStructureUpdate.
+        Game.AssertNotNull(tradingSubsidiaryLost);
+
+        return true;
+    }
+
+    public override string GetTitle()
+    {
+        return Gui.Localize(base.GetTitle(), this.StructureNode.LocalizedName);
+    }
+
+    public override string GetDescription()
+    {
+        // Format arguments in order: node name, turns before destruction, colorized income.
+        return Gui.Localize(base.GetDescription(),
+                            this.StructureNode.LocalizedName,
+                            this.Structure.TurnsBeforeDestruction,
+                            this.Structure.ResourceIncome.ToColorizedString());
+    }
+}

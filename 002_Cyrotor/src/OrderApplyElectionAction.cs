@@ -1,0 +1,53 @@
+using Cyrotor;
+using Cyrotor.Unity.Game.Orders;
+using System.IO;
+
+public class OrderApplyElectionAction : Order
+{
+    
+    public static StaticString AuthenticationPath = "DepartmentOfDomesticAffairs/OrderApplyElectionAction";
+
+    
+    public override StaticString Path
+    {
+        get { return AuthenticationPath; }
+    }
+
+    [Flow(Control.Local)]
+    public StaticString ElectionActionName { get; private set; }
+
+    [Flow(Control.Local)]
+    public StaticString PoliticsName { get; private set; }
+
+    public OrderApplyElectionAction(int empireIndex, StaticString electionActionName, StaticString politicsName)
+        : base(empireIndex)
+    {
+        this.ElectionActionName = electionActionName;
+        this.PoliticsName = politicsName;
+    }
+
+    private OrderApplyElectionAction(int empireIndex, string electionActionName, string politicsName)
+        : this(empireIndex, (StaticString)electionActionName, (StaticString)politicsName)
+    {
+        // Empty.
+    }
+
+    public override void Pack(BinaryWriter writer)
+    {
+        base.Pack(writer);
+        writer.Write(this.ElectionActionName);
+        writer.Write(this.PoliticsName);
+    }
+
+    public override void Unpack(BinaryReader reader)
+    {
+        base.Unpack(reader);
+        this.ElectionActionName = reader.ReadString();
+        this.PoliticsName = reader.ReadString();
+    }
+
+    public override string ToString()
+    {
+        return string.Format("{0} ElectionActionName: {1}, PoliticsName: {2}", this.GetType().ToString(), this.ElectionActionName, this.PoliticsName);
+    }
+}

@@ -1,0 +1,258 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Simulation;
+
+/// <summary>
+/// Applies TargetDescriptors to other outposts at the same node position. SelfDescriptors go on
+/// this system either once, or once for each current target.
+/// </summary>
+public class OutpostActionWithTargets : OutpostAction
+{
+    public OutpostActionWithTargetsDefinition OutpostActionWithTargetsDefinition
+    {
+        get
+        {
+            return this.Definition as OutpostActionWithTargetsDefinition;
+        }
+    }
+
+    /// <summary>
+    /// Systems that currently hold TargetDescriptors. After the first refresh this is never null.
+    /// </summary>
+    public ColonizedStarSystem[] Targets { get; private set; }
+
+    public OutpostActionWithTargets(ulong entityActionID, OutpostActionWithTargetsDefinition definition, ColonizedStarSystem initiator, EntityActionContext context)
+        : base(entityActionID, definition, initiator, context)
+    {
+    }
+
+    protected OutpostActionWithTargets()
+        : base()
+    {
+    }
+
+    public override bool Load()
+    {
+        if (!base.Load())
+        {
+            return false;
+        }
+        IColonizedStarSystemRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
+        Game.AssertNotNull(service);
+        service.OnColonizedStarSystemCollectionChanged += this.ColonizedStarSystemRepositoryService_OnColonizedStarSystemCollectionChanged;
+        // Targets are refreshed before the once-only self descriptors are added. In
+        // once-per-target mode, RefreshTargets adds the self descriptors instead.
+        this.RefreshTargets();
+        if (this.OutpostActionWithTargetsDefinition.SelfDescriptors != null && !this.OutpostActionWithTargetsDefinition.ApplySelfDescriptorsOncePerTarget)
+        {
+            for (int i = 0; i < this.OutpostActionWithTargetsDefinition.SelfDescriptors.Length; i++)
+            {
+                this.ColonizedStarSystem.AddDescriptor(this.OutpostActionWithTargetsDefinition.SelfDescriptors[i], false);
+            }
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Mirrors Load: it unsubscribes, strips every target, then removes the once-only self
+    /// descriptors.
+    /// </summary>
+    protected override void ClientFinalize()
+    {
+        IColonizedStarSystemRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
+        Game.AssertNotNull(service);
+        service.OnColonizedStarSystemCollectionChanged -= this.ColonizedStarSystemRepositoryService_OnColonizedStarSystemCollectionChanged;
+        this.ClearTargets();
+        if (this.OutpostActionWithTargetsDefinition.SelfDescriptors != null && !this.OutpostActionWithTargetsDefinition.ApplySelfDescriptorsOncePerTarget)
+        {
+            for (int i = 0; i < this.OutpostActionWithTargetsDefinition.SelfDescriptors.Length; i++)
+            {
+                this.ColonizedStarSystem.RemoveDescriptor(this.OutpostActionWithTargetsDefinition.SelfDescriptors[i]);
+            }
+        }
+        base.ClientFinalize();
+    }
+
+    private void ClearTargets()
+    {
+        if (this.Targets != null)
+        {
+            for (int i = 0; i < this.Targets.Length; i++)
+            {
+                ColonizedStarSystem colonizedStarSystem = this.Targets[i];
+                colonizedStarSystem.OnStarSystemStateChanged -= this.ColonizedStarSystem_OnStarSystemStateChanged;
+                for (int j = 0; j < this.OutpostActionWithTargetsDefinition.TargetDescriptors.Length; j++)
+                {
+                    colonizedStarSystem.RemoveDescriptor(this.OutpostActionWithTargetsDefinition.TargetDescriptors[j]);
+                }
+                colonizedStarSystem.Refresh(false);
+                // In once-per-target mode, one set of self descriptors is removed per target,
+                // matching how many were added.
+                if (this.OutpostActionWithTargetsDefinition.SelfDescriptors != null && this.OutpostActionWithTargetsDefinition.ApplySelfDescriptorsOncePerTarget)
+                {
+                    for (int k = 0; k < this.OutpostActionWithTargetsDefinition.SelfDescriptors.Length; k++)
+                    {
+                        this.ColonizedStarSystem.RemoveDescriptor(this.OutpostActionWithTargetsDefinition.SelfDescriptors[k]);
+                    }
+                }
+            }
+            this.ColonizedStarSystem.Refresh(false);
+        }
+    }
+
+    private void RefreshTargets()
+    {
+        if (this.Targets == null)
+        {
+            // Starting from an empty array makes the first diff treat every chosen system as new.
+            this.Targets = new ColonizedStarSystem[0];
+        }
+        IColonizedStarSystemRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
+        Game.AssertNotNull(service);
+        List<ColonizedStarSystem> list = new List<ColonizedStarSystem>();
+        foreach (ColonizedStarSystem value in service.GetValues(this.ColonizedStarSystem.NodePosition)) 
+        {
+            // Only other systems that are currently outposts can be targets.
+            if (value == this.ColonizedStarSystem || value.State != StarSystemState.Outpost)
+            {
+                continue;
+            }
+            list.Add(value);
+        }
+        ColonizedStarSystem[] array = null;
+        switch (this.OutpostActionWithTargetsDefinition.Target)
+        {
+        case OutpostActionWithTargetsDefinition.TargetType.AllOutposts:
+            array = list.ToArray();
+            break;
+        case OutpostActionWithTargetsDefinition.TargetType.MostAdvancedOutpost:
+            {
+                // The score is turns left to reach the upper growth limit, or the net growth
+                // itself when that is 0 or less. Example: limit 100, stock 40, growth 20 gives 3.
+                // The highest score wins, and ties keep the earlier system. A score of -1 or lower
+                // is never picked.
+                float num = -1f;
+                ColonizedStarSystem colonizedStarSystem = null;
+                for (int i = 0; i < list.Count; i++)
+                {
+                    ColonizedStarSystem colonizedStarSystem2 = list[i];
+                    float count = 0f;
+                    float count2 = 0f;
+                    float num2 = 0f;
+                    colonizedStarSystem2.GetGrowthLimits(out count, out count2);
+                    float netSystemGrowth = colonizedStarSystem2.NetSystemGrowth;
+                    float systemGrowthStock = colonizedStarSystem2.SystemGrowthStock;
+                    if (netSystemGrowth <= 0f)
+                    {
+                        num2 = netSystemGrowth;
+                    }
+                    else
+                    {
+                        float num3 = count2 - systemGrowthStock;
+                        num2 = num3 / netSystemGrowth;
+                    }
+                    if (num < num2)
+                    {
+                        num = num2;
+                        colonizedStarSystem = colonizedStarSystem2;
+                    }
+                }
+                // While a target is held, a different best outpost yields no target. The old
+                // target is dropped now, and the new one is taken on the next refresh.
+                if (colonizedStarSystem != null && (this.Targets.Length == 0 || this.Targets[0] == colonizedStarSystem))
+                {
+                    array = new ColonizedStarSystem[]
+					{
+						colonizedStarSystem
+					};
+                }
+                else
+                {
+                    array = new ColonizedStarSystem[0];
+                }
+                break;
+            }
+        default:
+            // Any other target type throws.
+            throw new NotImplementedException();
+        }
+        for (int j = 0; j < this.Targets.Length; j++)
+        {
+            ColonizedStarSystem oldTarget = this.Targets[j];
+            // Destroyed old targets are skipped without unsubscribing or removing descriptors.
+            if (oldTarget.Destroyed)
+            {
+                continue;
+            }
+            if (Array.Exists<ColonizedStarSystem>(array, delegate (ColonizedStarSystem target)
+            {
+                return target == oldTarget;
+            }))
+            {
+                continue;
+            }
+            oldTarget.OnStarSystemStateChanged -= this.ColonizedStarSystem_OnStarSystemStateChanged;
+            for (int k = 0; k < this.OutpostActionWithTargetsDefinition.TargetDescriptors.Length; k++)
+            {
+                oldTarget.RemoveDescriptor(this.OutpostActionWithTargetsDefinition.TargetDescriptors[k]);
+            }
+            oldTarget.Refresh(false);
+            // In once-per-target mode, one set of self descriptors is removed per dropped target,
+            // unless this system is destroyed.
+            if (this.OutpostActionWithTargetsDefinition.SelfDescriptors != null && this.OutpostActionWithTargetsDefinition.ApplySelfDescriptorsOncePerTarget && !this.ColonizedStarSystem.Destroyed)
+            {
+                for (int l = 0; l < this.OutpostActionWithTargetsDefinition.SelfDescriptors.Length; l++)
+                {
+                    this.ColonizedStarSystem.RemoveDescriptor(this.OutpostActionWithTargetsDefinition.SelfDescriptors[l]);
+                }
+            }
+        }
+        for (int m = 0; m < array.Length; m++)
+        {
+            ColonizedStarSystem newTarget = array[m];
+            if (newTarget.Destroyed)
+            {
+                continue;
+            }
+            // Systems already targeted keep their descriptors. Only newly chosen systems receive
+            // them.
+            if (Array.Exists<ColonizedStarSystem>(this.Targets, delegate (ColonizedStarSystem target)
+            {
+                return target == newTarget;
+            }))
+            {
+                continue;
+            }
+            newTarget.OnStarSystemStateChanged += this.ColonizedStarSystem_OnStarSystemStateChanged;
+            for (int n = 0; n < this.OutpostActionWithTargetsDefinition.TargetDescriptors.Length; n++)
+            {
+                newTarget.AddDescriptor(this.OutpostActionWithTargetsDefinition.TargetDescriptors[n], false);
+            }
+            newTarget.Refresh(false);
+            if (this.OutpostActionWithTargetsDefinition.SelfDescriptors != null && this.OutpostActionWithTargetsDefinition.ApplySelfDescriptorsOncePerTarget && !this.ColonizedStarSystem.Destroyed)
+            {
+                for (int num4 = 0; num4 < this.OutpostActionWithTargetsDefinition.SelfDescriptors.Length; num4++)
+                {
+                    this.ColonizedStarSystem.AddDescriptor(this.OutpostActionWithTargetsDefinition.SelfDescriptors[num4], false);
+                }
+            }
+        }
+        this.ColonizedStarSystem.Refresh(false);
+        // Assigned last, because both diff loops compare against the previous array.
+        this.Targets = array;
+    }
+
+    private void ColonizedStarSystem_OnStarSystemStateChanged(object sender, StarSystemStateChangedEventArgs e)
+    {
+        this.RefreshTargets();
+    }
+
+    private void ColonizedStarSystemRepositoryService_OnColonizedStarSystemCollectionChanged(object sender, CollectionChangeEventArgs e)
+    {
+        this.RefreshTargets();
+    }
+}

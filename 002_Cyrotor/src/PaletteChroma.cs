@@ -1,0 +1,6 @@
+/// <summary>
+/// A separate type that adds nothing to Palette.
+/// </summary>
+public class PaletteChroma : Palette
+{
+}

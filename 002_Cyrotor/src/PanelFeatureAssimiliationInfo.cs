@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class PanelFeatureAssimiliationInfo : GuiPanelFeature
+{
+	public AgePrimitiveLabel InfoLabel;
+
+	public override void Bind(string content, object target, object context)
+	{
+		base.Bind(content, target, context);
+		if (target == null)
+		{
+			this.FailAndHide("Target is null.", new object[0]);
+			return;
+		}
+		IAssimilationInfoProvider assimilationInfoProvider = this.target as IAssimilationInfoProvider;
+		if (assimilationInfoProvider == null)
+		{
+			this.FailAndHide("Target '{0}' is not a IAssimilationInfoProvider.", new object[]
+			{
+				this.target
+			});
+			return;
+		}
+		string value = string.Empty;
+		// Trait providers are counted per faction name, so a repeated faction appears once with
+		// its count.
+		Dictionary<string, int> dictionary = new Dictionary<string, int>();
+		for (int i = 0; i < assimilationInfoProvider.TraitProviders.Length; i++)
+		{
+			string localizedName = assimilationInfoProvider.TraitProviders[i].Faction.LocalizedName;
+			if (!dictionary.ContainsKey(localizedName))
+			{
+				dictionary.Add(localizedName, 1);
+			}
+			else
+			{
+				dictionary[localizedName]++;
+			}
+		}
+		int num2 = 0;
+		// For providers from factions A, A, B this gives "A (2), B". The order is the dictionary's
+		// enumeration order.
+		foreach (KeyValuePair<string, int> current in dictionary)
+		{
+			value += current.Key;
+			if (current.Value > 1)
+			{
+				string text = value;
+				value = string.Concat(new object[]
+				{
+					text,
+					" (",
+					current.Value,
+					")"
+				});
+			}
+			// The separator goes only between entries, never after the last.
+			if (num2 < dictionary.Count - 1)
+			{
+				value += ", ";
+			}
+			num2++;
+		}
+		// No trait providers means empty text, and the section hides.
+		if (string.IsNullOrEmpty(value))
+		{
+			base.AgeTransform.Visible = false;
+			return;
+		}
+		this.InfoLabel.Text = value;
+		base.AgeTransform.FitToLastVisibleChildVertically();
+		base.AgeTransform.Height = Mathf.Max(base.AgeTransform.Height, minimumHeight);
+	}
+}

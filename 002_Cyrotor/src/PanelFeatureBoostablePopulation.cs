@@ -1,0 +1,53 @@
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+
+public class PanelFeatureBoostablePopulation : GuiPanelFeature
+{
+	public AgePrimitiveLabel PopulationListLabel;
+
+	public override void Bind(string content, object target, object context)
+	{
+		base.Bind(content, target, context);
+		// A null target fails this cast too and simply hides the section.
+		IBoosterProvider boosterProvider = target as IBoosterProvider;
+		if (boosterProvider == null || StaticString.IsNullOrEmpty(boosterProvider.BoosterName))
+		{
+			base.AgeTransform.Visible = false;
+			return;
+		}
+		IPopulationsManagementService service = Services.GetService<IPopulationsManagementService>();
+		if (service == null)
+		{
+			base.AgeTransform.Visible = false;
+			return;
+		}
+		this.PopulationListLabel.Text = string.Empty;
+		// The player empire must be a MajorEmpire here.
+		MajorEmpire majorEmpire = Gui.PlayerEmpire as MajorEmpire;
+		DepartmentOfTheInterior agency = majorEmpire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull<DepartmentOfTheInterior>(agency);
+		// Luxuries below the Valuale state list no populations.
+		if (majorEmpire.GetLuxuryState(boosterProvider.BoosterName) < DepartmentOfTheTreasury.ResourceLuxuryStateEnum.Valuale)
+		{
+			base.AgeTransform.Visible = false;
+			return;
+		}
+		StaticString[] array = service.FindPopulationFromLuxury(boosterProvider.BoosterName);
+		StaticString[] array2 = array;
+		for (int i = 0; i < array2.Length; i++)
+		{
+			StaticString populationAffinity = array2[i];
+			Population populationByAffinity = agency.GetPopulationByAffinity(populationAffinity);
+			// A symbol is added only for a population the empire has for that affinity and that
+			// can be boosted. Each symbol is preceded by a space.
+			if (populationByAffinity != null && populationByAffinity.CanBeBoosted)
+			{
+				GuiPopulationDefinition guiPopulationDefinition = Gui.GuiWrapperProviderService.GetGuiPopulationDefinition(populationAffinity);
+				AgePrimitiveLabel populationListLabel = this.PopulationListLabel;
+				populationListLabel.Text = populationListLabel.Text + " " + guiPopulationDefinition.SymbolString;
+			}
+		}
+		// The section hides when no population qualifies.
+		base.AgeTransform.Visible = !string.IsNullOrEmpty(this.PopulationListLabel.Text);
+	}
+}

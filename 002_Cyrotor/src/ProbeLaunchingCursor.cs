@@ -1,0 +1,219 @@
+using System;
+using Cyrotor;
+using Cyrotor.Unity.Audio;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.View;
+using UnityEngine;
+
+/// <summary>
+/// Previews a probe launch from a docked fleet and posts the launch action on left click.
+/// </summary>
+public class ProbeLaunchingCursor : GalaxyCursor
+{
+	private Cyrotor.WeakReference<ICameraService> cameraService;
+
+	private Cyrotor.WeakReference<ProbeLaunchingRenderer> probeLaunchingRenderer;
+
+	private Vector3 originPosition;
+
+	private int originStatusColorIndex;
+
+	private ProbeLaunchingRenderer.ProbeLaunchingInstance probeLaunchingInstance;
+
+	private GalaxyViewCameraController cameraController;
+
+	public Fleet ProbeOriginFleet
+	{
+		get;
+		private set;
+	}
+
+	public override void LateUpdate()
+	{
+		base.LateUpdate();
+		// Range, speed and lifetime are read again every frame so the preview follows changes to
+		// the empire's values.
+		if (probeLaunchingInstance != null && cameraService.Target.CameraController is GalaxyViewCameraController)
+		{
+			float propertyValue = ProbeOriginFleet.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.ProbeVisionRange);
+			float propertyValue2 = ProbeOriginFleet.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.ProbeSpeed);
+			float propertyValue3 = ProbeOriginFleet.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.ProbeBaseLifetime);
+			Vector3 endPos = (cameraService.Target.CameraController as GalaxyViewCameraController).InterpolateMousePositionOnWorldPlane(Input.mousePosition);
+			probeLaunchingInstance.EndPos = endPos;
+			probeLaunchingInstance.Radius = propertyValue;
+			probeLaunchingInstance.LifeTime = propertyValue3;
+			probeLaunchingInstance.Speed = propertyValue2;
+		}
+	}
+
+	public override bool ValidateHighlight(CursorTarget cursorTarget)
+	{
+		return false;
+	}
+
+	public override bool ValidateSelection(CursorTarget cursorTarget)
+	{
+		return false;
+	}
+
+	public void SwitchToGalaxyCursor()
+	{
+		// Selecting the docking slot that holds the fleet goes back to that fleet; a destroyed
+		// fleet, or one with no visible slot, falls back to the galaxy cursor.
+		if (ProbeOriginFleet != null && !ProbeOriginFleet.Destroyed)
+		{
+			IVisibleDockingSlotRepositoryService service = Services.GetService<IVisibleDockingSlotRepositoryService>();
+			Gui.AssertNotNull(service);
+			DockingSlotCursorTarget dockingSlotWithFleet = service.GetDockingSlotWithFleet(ProbeOriginFleet);
+			if (dockingSlotWithFleet != null)
+			{
+				ICursorService service2 = Services.GetService<ICursorService>();
+				View.AssertNotNull(service2);
+				service2.Select(dockingSlotWithFleet);
+				return;
+			}
+		}
+		CursorService.ChangeCursor(typeof(GalaxyCursor), this);
+	}
+
+	protected override void OnCursorActivate(bool activate, params object[] parameters)
+	{
+		base.OnCursorActivate(activate, parameters);
+		if (activate)
+		{
+			if (parameters.Length >= 1 && parameters[0] is Fleet)
+			{
+				ProbeOriginFleet = (parameters[0] as Fleet);
+				// This handler is removed on deactivation, which also clears the fleet.
+				ProbeOriginFleet.Teleported += Fleet_Teleported;
+			}
+			cameraService = Services.GetServiceWeakRef<ICameraService>();
+			Gui.Assert(cameraService.Target != null && cameraService.IsAlive);
+			cameraController = (cameraService.Target.CameraController as GalaxyViewCameraController);
+			if (cameraController == null)
+			{
+				CursorService.ChangeCursor(typeof(GalaxyCursor), this);
+				return;
+			}
+			probeLaunchingRenderer = Services.GetServiceWeakRef<ProbeLaunchingRenderer>();
+			Gui.Assert(probeLaunchingRenderer.Target != null && probeLaunchingRenderer.IsAlive);
+			IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
+			// Probes launch only from orbit; without one, no preview is made.
+			if (!ProbeOriginFleet.Position.IsInOrbit)
+			{
+				Gui.LogError("Fleet has to be docked to launch a probe.");
+				return;
+			}
+			GameObject value;
+			GameNode orbit = ProbeOriginFleet.Position.GetOrbit();
+			if (!service.TryGetValue(orbit.GUID, out value))
+			{
+				Gui.LogError("GalaxyEntity(Star system) #{0} Not Found.", orbit.GUID);
+				return;
+			}
+			GalaxyNode component = value.GetComponent<GalaxyNode>();
+			View.AssertNotNull(component);
+			// The preview starts at the orbited system's node, not at the fleet, and uses that
+			// node's status colour.
+			originPosition = component.Position;
+			originStatusColorIndex = component.StatusColorIndex;
+			float propertyValue = ProbeOriginFleet.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.ProbeVisionRange);
+			Vector3 endPos = cameraController.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
+			probeLaunchingInstance = probeLaunchingRenderer.Target.CreateProbeLaunchingInstance(originPosition, endPos, propertyValue, originStatusColorIndex, Color.grey);
+		}
+		else
+		{
+			if (probeLaunchingInstance != null)
+			{
+				probeLaunchingRenderer.Target.ReleaseProbeLaunchingInstance(probeLaunchingInstance, Color.black);
+			}
+			if (ProbeOriginFleet != null)
+			{
+				ProbeOriginFleet.Teleported -= Fleet_Teleported;
+				ProbeOriginFleet = null;
+			}
+			probeLaunchingInstance = null;
+			cameraService = null;
+		}
+	}
+
+	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	{
+		bool flag = false;
+		if (mouseButton == MouseButton.Left)
+		{
+			if (!(cameraService.Target.CameraController is GalaxyViewCameraController))
+			{
+				return;
+			}
+			Vector3 vector = cameraController.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
+			// Only the direction is sent; how far the probe travels comes from the empire's probe
+			// properties.
+			Vector3 normalized = (vector - ProbeOriginFleet.GalaxyPosition).normalized;
+			EntityActionDefinition entityActionDefinition = EntityActionDefinition.GetEntityActionDefinition(LaunchProbeFleetAction.ActionDefinitionReference);
+			View.AssertNotNull(entityActionDefinition);
+			EntityActionContext entityActionContext = entityActionDefinition.BuildEntityActionContext(ProbeOriginFleet, new object[1] { normalized });
+			if (entityActionContext != null && entityActionDefinition.CanBeExecuted(ProbeOriginFleet, entityActionContext))
+			{
+				IAudioService service = Services.GetService<IAudioService>();
+				View.AssertNotNull(service);
+				service.Post2DEvent(1988358484u);
+				IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
+				View.AssertNotNull(service2);
+				Order order = new OrderEntityAction(ProbeOriginFleet.Empire.Index, entityActionDefinition, ProbeOriginFleet, entityActionContext);
+				service2.ActivePlayerController.PostOrder(order);
+			}
+			DepartmentOfTheTreasury agency = ProbeOriginFleet.Empire.GetAgency<DepartmentOfTheTreasury>();
+			View.AssertNotNull(agency);
+			float num = 0f;
+			foreach (Ship shipsIncludingHero in ProbeOriginFleet.ShipsIncludingHero)
+			{
+				if (agency.TryGetResourceStockValue(shipsIncludingHero, DepartmentOfTheTreasury.Resources.ShipProbe, out var value))
+				{
+					num += Mathf.Floor(value);
+				}
+			}
+			// Probe stock is floored per ship, hero included, then summed; at 1 or less the cursor
+			// closes. Example: stocks 0.6 and 1.7 give 0 + 1 = 1, so it closes.
+			flag = (Math.Abs(num) <= 1f);
+			if (probeLaunchingInstance != null)
+			{
+				// The old preview is released before a new one is made, so at most one exists at a
+				// time.
+				probeLaunchingRenderer.Target.ReleaseProbeLaunchingInstance(probeLaunchingInstance, Color.white);
+				probeLaunchingInstance = null;
+				if (!flag)
+				{
+					InstanciateProbLaunchingInstance();
+				}
+			}
+		}
+		else if (mouseButton == MouseButton.Right)
+		{
+			// Right click always leaves the cursor.
+			flag = true;
+		}
+		if (flag)
+		{
+			SwitchToGalaxyCursor();
+		}
+	}
+
+	private void InstanciateProbLaunchingInstance()
+	{
+		float propertyValue = ProbeOriginFleet.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.ProbeVisionRange);
+		Vector3 endPos = (cameraService.Target.CameraController as GalaxyViewCameraController).InterpolateMousePositionOnWorldPlane(Input.mousePosition);
+		probeLaunchingInstance = probeLaunchingRenderer.Target.CreateProbeLaunchingInstance(originPosition, endPos, propertyValue, originStatusColorIndex, Color.grey);
+	}
+
+	/// <summary>
+	/// After a teleport the preview origin no longer matches the fleet, so the cursor exits.
+	/// </summary>
+	private void Fleet_Teleported(object sender, EventArgs e)
+	{
+		SwitchToGalaxyCursor();
+	}
+}

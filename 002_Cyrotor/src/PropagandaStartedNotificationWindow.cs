@@ -1,0 +1,8 @@
+using Cyrotor;
+
+/// <summary>
+/// Adds no members; it behaves exactly like SimpleDescriptionNotificationWindow.
+/// </summary>
+public class PropagandaStartedNotificationWindow : SimpleDescriptionNotificationWindow
+{
+}

@@ -1,0 +1,12 @@
+public enum QuestAIHintResources : int
+{
+	/// <summary>
+	/// Dust is zero and is therefore the default.
+	/// </summary>
+	Dust,
+	Science,
+	Food,
+	Industry,
+	EmpirePoint,
+	Approval
+}

@@ -1,0 +1,141 @@
+using System.Collections.Generic;
+using System.IO;
+using Cyrotor;
+using Cyrotor.Serialization;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Gui.SimulationEffect;
+using Cyrotor.Unity.Localization;
+
+/// <summary>
+/// Logged or previewed description of a technology unlock for one empire. It names the technology
+/// itself, or a constructible when ConstructibleName is set.
+/// </summary>
+public class QuestActionDescription_UnlockTechnology : QuestActionDescription
+{
+	public int EmpireIndex { get; private set; }
+
+	public StaticString TechnologyDefinitionName { get; private set; }
+
+	public StaticString ConstructibleName { get; private set; }
+
+	public QuestActionDescription_UnlockTechnology()
+	{
+	}
+
+	public QuestActionDescription_UnlockTechnology(bool isPreview, string localizationKey, string contextLocalizationKey, int empireIndex, string technologyDefinitionName, string constructibleName) : base(isPreview, localizationKey, contextLocalizationKey)
+	{
+		// The technology name is required, while the constructible name may be empty.
+		Game.Assert(!StaticString.IsNullOrEmpty(technologyDefinitionName));
+		this.TechnologyDefinitionName = technologyDefinitionName;
+		this.ConstructibleName = constructibleName;
+		this.EmpireIndex = empireIndex;
+	}
+
+	public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		this.TechnologyDefinitionName = serializer.SerializeElement<StaticString>("TechnologyDefinitionName", this.TechnologyDefinitionName);
+		this.ConstructibleName = serializer.SerializeElement<StaticString>("ConstructibleName", this.ConstructibleName);
+		this.EmpireIndex = serializer.SerializeElement<int>("EmpireIndex", this.EmpireIndex);
+	}
+
+	public override string BuildContextString()
+	{
+		string text = base.BuildContextString();
+		// Falls back to the empire title only when the base class produced no context text.
+		if (string.IsNullOrEmpty(text))
+		{
+			IGameService service = Services.GetService<IGameService>();
+			Game.AssertNotNull(service);
+			Game game = service.Game as Game;
+			Game.AssertNotNull(service);
+			// An out-of-range index, negative included, is logged and the base text is returned
+			// unchanged.
+			if (this.EmpireIndex >= 0 && this.EmpireIndex < game.Empires.Length)
+			{
+				Empire empire = game.Empires[this.EmpireIndex];
+				text = Gui.Localize("%ClassEmpireTitle") + " " + empire.LocalizedName;
+			}
+			else
+			{
+				Game.LogError("Action_UnlockTechnology : the empire index is invalid ({0})", new object[]
+				{
+					this.EmpireIndex
+				});
+			}
+		}
+		return text;
+	}
+
+	public override List<EffectDescription> BuildEffectDescriptions()
+	{
+		List<EffectDescription> list = new List<EffectDescription>();
+		// An empty ConstructibleName means the entry names the technology. Otherwise it names the
+		// constructible. A failed database lookup is logged and leaves the list empty, never null.
+		if (StaticString.IsNullOrEmpty(this.ConstructibleName))
+		{
+			IDatabase<ConstructibleElement> database = Databases.GetDatabase<ConstructibleElement>(false);
+			Game.AssertNotNull(database);
+			ConstructibleElement constructibleElement = null;
+			if (database.TryGetValue(this.TechnologyDefinitionName, out constructibleElement))
+			{
+				string text = Gui.Localize(Gui.GetTitle(this.TechnologyDefinitionName));
+				list.Add(new EffectDescription(Gui.Localize("%QuestActionDescriptionUnlockTechnologyTitle", new object[]
+				{
+					text
+				})));
+			}
+			else
+			{
+				Quest.LogError("[Quests] Action_UnlockTechnology description : the technology definition named {0} is not in the database", new object[]
+				{
+					this.TechnologyDefinitionName
+				});
+			}
+		}
+		else
+		{
+			IDatabase<ConstructibleElement> database2 = Databases.GetDatabase<ConstructibleElement>(false);
+			Game.AssertNotNull(database2);
+			ConstructibleElement constructibleElement2 = null;
+			if (database2.TryGetValue(this.TechnologyDefinitionName, out constructibleElement2))
+			{
+				string text2 = Gui.Localize(Gui.GetTitle(this.ConstructibleName));
+				list.Add(new EffectDescription(Gui.Localize("%QuestActionDescriptionUnlockConstructibleTitle", new object[]
+				{
+					text2
+				})));
+			}
+			else
+			{
+				Quest.LogError("[Quests] Action_UnlockTechnology description : the constructible element named {0} is not in the database", new object[]
+				{
+					this.ConstructibleName
+				});
+			}
+		}
+		return list;
+	}
+
+	/// <summary>
+	/// Field order must match Unpack exactly: base fields, then EmpireIndex,
+	/// TechnologyDefinitionName, ConstructibleName. Reordering either side misreads the stream.
+	/// </summary>
+	public override void Pack(BinaryWriter writer)
+	{
+		base.Pack(writer);
+		writer.Write(this.EmpireIndex);
+		writer.Write(this.TechnologyDefinitionName);
+		writer.Write(this.ConstructibleName);
+	}
+
+	public override void Unpack(BinaryReader reader)
+	{
+		base.Unpack(reader);
+		this.EmpireIndex = reader.ReadInt32();
+		this.TechnologyDefinitionName = reader.ReadString();
+		this.ConstructibleName = reader.ReadString();
+	}
+}

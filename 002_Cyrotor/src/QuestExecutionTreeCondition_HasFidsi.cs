@@ -1,0 +1,307 @@
+using System;
+using System.ComponentModel;
+using System.Xml.Serialization;
+using Cyrotor;
+using Cyrotor.Serialization;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.QuestManager;
+using Cyrotor.Unity.Runtime;
+using Cyrotor.Unity.Session;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Unity.Utilities.Asserts;
+using UnityEngine;
+
+/// <summary>
+/// Succeeds only when the location yields at least each requested amount of food, industry, dust,
+/// science and influence; amounts left unset are not checked. Which properties are read depends on
+/// the location type: net empire or system values, a colonized planet's values, or a plain planet's
+/// raw values.
+/// </summary>
+public class QuestExecutionTreeCondition_HasFidsi : QuestExecutionTreeCondition
+{
+	public override void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+		base.SerializeAttributes(serializer, versionProvider);
+	}
+
+	public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		this.Location = serializer.SerializeElement<QuestInputArgument>("Location", this.Location);
+		this.Food = serializer.SerializeElement<QuestInputArgument>("Food", this.Food);
+		this.Industry = serializer.SerializeElement<QuestInputArgument>("Industry", this.Industry);
+		this.Dust = serializer.SerializeElement<QuestInputArgument>("Dust", this.Dust);
+		this.Science = serializer.SerializeElement<QuestInputArgument>("Science", this.Science);
+		this.Influence = serializer.SerializeElement<QuestInputArgument>("Influence", this.Influence);
+	}
+
+	[XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Location")]
+	public QuestInputArgument Location { get; set; }
+
+	[XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Food")]
+	[DefaultValue(null)]
+	public QuestInputArgument Food { get; set; }
+
+	[XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Industry")]
+	[DefaultValue(null)]
+	public QuestInputArgument Industry { get; set; }
+
+	[XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Dust")]
+	[DefaultValue(null)]
+	public QuestInputArgument Dust { get; set; }
+
+	[XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Science")]
+	[DefaultValue(null)]
+	public QuestInputArgument Science { get; set; }
+
+	[XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Influence")]
+	[DefaultValue(null)]
+	public QuestInputArgument Influence { get; set; }
+
+	/// <summary>
+	/// Location is required and is dereferenced without a null check, while the five amounts are
+	/// optional and are resolved only when present.
+	/// </summary>
+	public override bool Initialize(IQuestInitializationContext context)
+	{
+		if (!base.Initialize(context))
+		{
+			return false;
+		}
+		// Each argument is replaced by one bound to the quest variable of the same name; the
+		// serialized argument carries only the name.
+		this.Location = new QuestInputArgument(this.Location.VarName, context.RetrieveQuestVariableByName(this.Location.VarName));
+		// An amount that is given but whose variable does not resolve fails initialization rather
+		// than being ignored.
+		if (this.Food != null)
+		{
+			this.Food = new QuestInputArgument(this.Food.VarName, context.RetrieveQuestVariableByName(this.Food.VarName));
+			bool flag = !this.Food.IsValid;
+			if (flag)
+			{
+				return false;
+			}
+		}
+		if (this.Industry != null)
+		{
+			this.Industry = new QuestInputArgument(this.Industry.VarName, context.RetrieveQuestVariableByName(this.Industry.VarName));
+			bool flag2 = !this.Industry.IsValid;
+			if (flag2)
+			{
+				return false;
+			}
+		}
+		if (this.Dust != null)
+		{
+			this.Dust = new QuestInputArgument(this.Dust.VarName, context.RetrieveQuestVariableByName(this.Dust.VarName));
+			bool flag3 = !this.Dust.IsValid;
+			if (flag3)
+			{
+				return false;
+			}
+		}
+		if (this.Science != null)
+		{
+			this.Science = new QuestInputArgument(this.Science.VarName, context.RetrieveQuestVariableByName(this.Science.VarName));
+			bool flag4 = !this.Science.IsValid;
+			if (flag4)
+			{
+				return false;
+			}
+		}
+		if (this.Influence != null)
+		{
+			this.Influence = new QuestInputArgument(this.Influence.VarName, context.RetrieveQuestVariableByName(this.Influence.VarName));
+			bool flag5 = !this.Influence.IsValid;
+			if (flag5)
+			{
+				return false;
+			}
+		}
+		return this.Location.IsValid;
+	}
+
+	/// <summary>
+	/// The first resource that falls short returns Failure, so later resources are not read.
+	/// </summary>
+	public override QuestExecutionState Execute(IQuestExecutionContext context, GameEvent e)
+	{
+		Empire empire;
+		bool flag = this.Location.TryGetValue<Empire>(out empire);
+		if (flag)
+		{
+			bool flag2 = !this.CheckResourceAmount(context, this.Food, empire, SimulationProperties.Empire.NetEmpireGrowth);
+			if (flag2)
+			{
+				return QuestExecutionState.Failure;
+			}
+			bool flag3 = !this.CheckResourceAmount(context, this.Industry, empire, SimulationProperties.Empire.NetEmpireProduction);
+			if (flag3)
+			{
+				return QuestExecutionState.Failure;
+			}
+			bool flag4 = !this.CheckResourceAmount(context, this.Dust, empire, SimulationProperties.Empire.NetEmpireMoney);
+			if (flag4)
+			{
+				return QuestExecutionState.Failure;
+			}
+			bool flag5 = !this.CheckResourceAmount(context, this.Science, empire, SimulationProperties.Empire.NetEmpireResearch);
+			if (flag5)
+			{
+				return QuestExecutionState.Failure;
+			}
+			bool flag6 = !this.CheckResourceAmount(context, this.Influence, empire, SimulationProperties.Empire.NetEmpireEmpirePoint);
+			if (flag6)
+			{
+				return QuestExecutionState.Failure;
+			}
+		}
+		else
+		{
+			ColonizedStarSystem colonizedStarSystem;
+			bool flag7 = this.Location.TryGetValue<ColonizedStarSystem>(out colonizedStarSystem);
+			if (flag7)
+			{
+				bool flag8 = !this.CheckResourceAmount(context, this.Food, colonizedStarSystem, SimulationProperties.StarSystem.NetSystemGrowth);
+				if (flag8)
+				{
+					return QuestExecutionState.Failure;
+				}
+				bool flag9 = !this.CheckResourceAmount(context, this.Industry, colonizedStarSystem, SimulationProperties.StarSystem.NetSystemProduction);
+				if (flag9)
+				{
+					return QuestExecutionState.Failure;
+				}
+				bool flag10 = !this.CheckResourceAmount(context, this.Dust, colonizedStarSystem, SimulationProperties.StarSystem.NetSystemMoney);
+				if (flag10)
+				{
+					return QuestExecutionState.Failure;
+				}
+				bool flag11 = !this.CheckResourceAmount(context, this.Science, colonizedStarSystem, SimulationProperties.StarSystem.NetSystemResearch);
+				if (flag11)
+				{
+					return QuestExecutionState.Failure;
+				}
+				bool flag12 = !this.CheckResourceAmount(context, this.Influence, colonizedStarSystem, SimulationProperties.StarSystem.NetSystemEmpirePoint);
+				if (flag12)
+				{
+					return QuestExecutionState.Failure;
+				}
+			}
+			else
+			{
+				// ColonizedPlanet is tried before Planet so a value that is a colonized planet is
+				// measured by its own output rather than its raw yield.
+				ColonizedPlanet colonizedPlanet;
+				bool flag13 = this.Location.TryGetValue<ColonizedPlanet>(out colonizedPlanet);
+				if (flag13)
+				{
+					bool flag14 = !this.CheckResourceAmount(context, this.Food, colonizedPlanet, SimulationProperties.Planet.PlanetFood);
+					if (flag14)
+					{
+						return QuestExecutionState.Failure;
+					}
+					bool flag15 = !this.CheckResourceAmount(context, this.Industry, colonizedPlanet, SimulationProperties.Planet.PlanetIndustry);
+					if (flag15)
+					{
+						return QuestExecutionState.Failure;
+					}
+					bool flag16 = !this.CheckResourceAmount(context, this.Dust, colonizedPlanet, SimulationProperties.Planet.PlanetDust);
+					if (flag16)
+					{
+						return QuestExecutionState.Failure;
+					}
+					bool flag17 = !this.CheckResourceAmount(context, this.Science, colonizedPlanet, SimulationProperties.Planet.PlanetScience);
+					if (flag17)
+					{
+						return QuestExecutionState.Failure;
+					}
+					bool flag18 = !this.CheckResourceAmount(context, this.Influence, colonizedPlanet, SimulationProperties.Planet.PlanetPrestige);
+					if (flag18)
+					{
+						return QuestExecutionState.Failure;
+					}
+				}
+				else
+				{
+					Planet planet;
+					bool flag19 = this.Location.TryGetValue<Planet>(out planet);
+					if (flag19)
+					{
+						bool flag20 = !this.CheckResourceAmount(context, this.Food, planet, SimulationProperties.Planet.PlanetRawFood);
+						if (flag20)
+						{
+							return QuestExecutionState.Failure;
+						}
+						bool flag21 = !this.CheckResourceAmount(context, this.Industry, planet, SimulationProperties.Planet.PlanetRawIndustry);
+						if (flag21)
+						{
+							return QuestExecutionState.Failure;
+						}
+						bool flag22 = !this.CheckResourceAmount(context, this.Dust, planet, SimulationProperties.Planet.PlanetRawDust);
+						if (flag22)
+						{
+							return QuestExecutionState.Failure;
+						}
+						bool flag23 = !this.CheckResourceAmount(context, this.Science, planet, SimulationProperties.Planet.PlanetRawScience);
+						if (flag23)
+						{
+							return QuestExecutionState.Failure;
+						}
+						bool flag24 = !this.CheckResourceAmount(context, this.Influence, planet, SimulationProperties.Planet.PlanetRawPrestige);
+						if (flag24)
+						{
+							return QuestExecutionState.Failure;
+						}
+					}
+					else
+					{
+						Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid location. Location can be an empire, a colonized system, a colonized planet, or a planet.", new object[]
+						{
+							context.QuestDefinition.Name,
+							base.GetType().ToString()
+						});
+					}
+				}
+			}
+		}
+		return QuestExecutionState.Success;
+	}
+
+	/// <summary>
+	/// Returns true when no amount was requested for this resource.
+	/// </summary>
+	private bool CheckResourceAmount(IQuestExecutionContext context, QuestInputArgument amountVariable, SimulationObject simObject, StaticString resourcePropertyName)
+	{
+		bool flag = amountVariable != null;
+		if (flag)
+		{
+			int num;
+			bool flag2 = !amountVariable.TryGetValue<int>(out num);
+			if (flag2)
+			{
+				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid {2} amount !", new object[]
+				{
+					context.QuestDefinition.Name,
+					base.GetType().ToString(),
+					resourcePropertyName
+				});
+			}
+			else
+			{
+				// The integer amount is widened to float to compare with the simulation property.
+				// The check is inclusive: an amount of 10 passes against 10.0 and fails against
+				// 9.5.
+				bool flag3 = (float)num > simObject.GetPropertyValue(resourcePropertyName);
+				if (flag3)
+				{
+					return false;
+				}
+			}
+		}
+		return true;
+	}
+}

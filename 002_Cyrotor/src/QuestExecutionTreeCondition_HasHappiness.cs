@@ -1,0 +1,154 @@
+using System;
+using System.ComponentModel;
+using System.Xml.Serialization;
+using Cyrotor;
+using Cyrotor.Serialization;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.QuestManager;
+using Cyrotor.Unity.Runtime;
+using Cyrotor.Unity.Session;
+using Cyrotor.Unity.Simulation;
+using UnityEngine;
+
+/// <summary>
+/// Succeeds when happiness reaches MinimumAmount. It reads the empire's colonized system at the
+/// given node when System is set, and otherwise the empire as a whole.
+/// </summary>
+public class QuestExecutionTreeCondition_HasHappiness : QuestExecutionTreeCondition
+{
+	public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		base.SerializeElements(serializer, versionProvider);
+		this.Empire = serializer.SerializeElement<QuestInputArgument>("Empire", this.Empire);
+		this.System = serializer.SerializeElement<QuestInputArgument>("System", this.System);
+		this.MinimumAmount = serializer.SerializeElement<QuestInputArgument>("MinimumAmount", this.MinimumAmount);
+	}
+
+	[XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Empire")]
+	public QuestInputArgument Empire { get; set; }
+
+	[XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_System")]
+	[DefaultValue(null)]
+	public QuestInputArgument System { get; set; }
+
+	[XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_MinimumAmount")]
+	public QuestInputArgument MinimumAmount { get; set; }
+
+	public override bool Initialize(IQuestInitializationContext context)
+	{
+		bool flag = !base.Initialize(context);
+		bool result;
+		if (flag)
+		{
+			result = false;
+		}
+		else
+		{
+			bool flag2 = this.System != null;
+			if (flag2)
+			{
+				this.System = new QuestInputArgument(this.System.VarName, context.RetrieveQuestVariableByName(this.System.VarName));
+				bool flag3 = !this.System.IsValid;
+				if (flag3)
+				{
+					return false;
+				}
+			}
+			this.Empire = new QuestInputArgument(this.Empire.VarName, context.RetrieveQuestVariableByName(this.Empire.VarName));
+			this.MinimumAmount = new QuestInputArgument(this.MinimumAmount.VarName, context.RetrieveQuestVariableByName(this.MinimumAmount.VarName));
+			result = (this.Empire.IsValid && this.MinimumAmount.IsValid);
+		}
+		return result;
+	}
+
+	public override QuestExecutionState Execute(IQuestExecutionContext context, GameEvent e)
+	{
+		Empire empire = null;
+		bool flag = !this.Empire.TryGetValue<Empire>(out empire);
+		if (flag)
+		{
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid empire !", new object[]
+			{
+				context.QuestDefinition.Name,
+				base.GetType().ToString()
+			});
+		}
+		bool flag2 = empire != null;
+		if (flag2)
+		{
+			StarSystemNode node = null;
+			// System is optional; node stays null when it is not set.
+			bool flag3 = this.System != null && !this.System.TryGetValue<StarSystemNode>(out node);
+			if (flag3)
+			{
+				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid system !", new object[]
+				{
+					context.QuestDefinition.Name,
+					base.GetType().ToString()
+				});
+			}
+			DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
+			bool flag4 = agency != null;
+			if (flag4)
+			{
+				IHappinessProvider happinessProvider = null;
+				bool flag5 = node != null;
+				if (flag5)
+				{
+					// A null result from this lookup leads to Failure below.
+					happinessProvider = agency.GetStarSystem(node.NodePosition, false);
+				}
+				else
+				{
+					// Only a MajorEmpire provides empire-wide happiness; any other empire type
+					// yields null and fails.
+					happinessProvider = (empire as MajorEmpire);
+				}
+				bool flag6 = happinessProvider != null;
+				if (flag6)
+				{
+					float happinessValue = happinessProvider.HappinessValue;
+					int num;
+					// The minimum is read as an int first, and as a float only when that fails.
+					// Both comparisons are inclusive: happiness 49.5 fails a minimum of 50, and
+					// 50.0 passes.
+					bool flag7 = this.MinimumAmount.TryGetValue<int>(out num);
+					if (flag7)
+					{
+						bool flag8 = happinessValue >= (float)num;
+						if (flag8)
+						{
+							return QuestExecutionState.Success;
+						}
+					}
+					else
+					{
+						float num2;
+						bool flag9 = this.MinimumAmount.TryGetValue<float>(out num2);
+						if (flag9)
+						{
+							bool flag10 = happinessValue >= num2;
+							if (flag10)
+							{
+								return QuestExecutionState.Success;
+							}
+						}
+						else
+						{
+							Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid minimum amount !", new object[]
+							{
+								context.QuestDefinition.Name,
+								base.GetType().ToString()
+							});
+						}
+					}
+				}
+			}
+		}
+		// Every path that does not reach a passing comparison ends here as Failure.
+		return QuestExecutionState.Failure;
+	}
+}

@@ -1,0 +1,25 @@
+using Cyrotor.Xml;
+using Cyrotor.Xml.Serialization;
+using Cyrotor.Xml.Template;
+using UnityEngine;
+using Cyrotor;
+using Cyrotor.Serialization;
+using Cyrotor.UI.Encyclopedia;
+using Cyrotor.UI;
+using System.Xml.Serialization;
+
+/// <summary>
+/// Has no conditions of its own. Any transfer event passed to Execute succeeds at once.
+/// </summary>
+public class QuestExecutionTreeDecorator_PopulationTransferredToSpaceport : QuestExecutionTreeDecorator_EmpireEvent<EventPopulationTransferredToSpaceport>
+{
+	public QuestExecutionTreeDecorator_PopulationTransferredToSpaceport()
+		: base()
+	{
+	}
+
+	protected override QuestExecutionState Execute(IQuestExecutionContext context, EventPopulationTransferredToSpaceport e)
+	{
+		return QuestExecutionState.Success;
+	}
+}

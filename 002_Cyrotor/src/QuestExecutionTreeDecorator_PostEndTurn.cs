@@ -1,0 +1,25 @@
+using Cyrotor.Xml;
+using Cyrotor.Xml.Serialization;
+using Cyrotor.Xml.Template;
+using UnityEngine;
+using Cyrotor;
+using Cyrotor.Serialization;
+using Cyrotor.UI.Encyclopedia;
+using Cyrotor.UI;
+using System.Xml.Serialization;
+
+/// <summary>
+/// Has no conditions or outputs. The first post-end-turn event passed to Execute succeeds.
+/// </summary>
+public class QuestExecutionTreeDecorator_PostEndTurn : QuestExecutionTreeDecorator<EventPostEndTurn>
+{
+	public QuestExecutionTreeDecorator_PostEndTurn()
+		: base()
+	{
+	}
+
+	protected override QuestExecutionState Execute(IQuestExecutionContext context, EventPostEndTurn e)
+	{
+		return QuestExecutionState.Success;
+	}
+}

@@ -1,0 +1,8 @@
+public enum QuestObjectiveComposition : int
+{
+	/// <summary>
+	/// Any is zero and is therefore the default.
+	/// </summary>
+	Any,
+	All
+}

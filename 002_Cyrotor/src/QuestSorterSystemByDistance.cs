@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Xml.Serialization;
+using Cyrotor.Serialization;
+using Cyrotor.Unity.Framework;
+
+public class QuestSorterSystemByDistance
+{
+	public enum SortingType
+	{
+		Nearest,
+		Farthest
+	}
+
+	public class NearestNodeComparer : IComparer<PathfindingEvaluatedNode>
+	{
+		public int Compare(PathfindingEvaluatedNode node1, PathfindingEvaluatedNode node2)
+		{
+			return Math.Sign(node1.Distance - node2.Distance);
+		}
+	}
+
+	[XmlAttribute("OriginVarName")]
+	public string OriginVarName { get; set; }
+
+	[XmlAttribute("SortBy")]
+	[DefaultValue(SortingType.Nearest)]
+	public SortingType SortBy { get; set; }
+
+	[XmlAttribute("MinimumDistance")]
+	[DefaultValue(-1f)]
+	public float MinimumDistance { get; set; }
+
+	[XmlAttribute("MaximumDistance")]
+	[DefaultValue(3.40282347E+38f)]
+	public float MaximumDistance { get; set; }
+
+	[XmlAttribute("MinimumCandidateCount")]
+	[DefaultValue(0)]
+	public int MinimumCandidateCount { get; set; }
+
+	[XmlAttribute("ConsiderFreeMovement")]
+	[DefaultValue(false)]
+	public bool ConsiderFreeMovement { get; set; }
+
+	public QuestSorterSystemByDistance()
+	{
+		OriginVarName = string.Empty;
+		SortBy = SortingType.Nearest;
+		MinimumDistance = -1f;
+		MaximumDistance = float.MaxValue;
+		MinimumCandidateCount = 0;
+	}
+
+	/// <summary>
+	/// Drops the origin from the candidates, keeps only systems the exploration reached, sorts them
+	/// by path distance and trims both ends by the distance limits. The trimming never takes the
+	/// count to or below MinimumCandidateCount while more than that remain. Example: distances
+	/// 1,2,3,4,5 with MinimumDistance 3 and MinimumCandidateCount 4 drop only the first system.
+	/// </summary>
+	public IEnumerable<StarSystemNode> Check(IEnumerable<StarSystemNode> systems, GameNode origin, IPositioningService positioningService)
+	{
+		List<StarSystemNode> list = new List<StarSystemNode>(systems);
+		if (list.Contains(origin as StarSystemNode))
+		{
+			list.Remove(origin as StarSystemNode);
+		}
+		IPathfindingService service = Services.GetService<IPathfindingService>();
+		Game.AssertNotNull(service);
+		float moveCostSystem = 1f;
+		float moveCostStargate = 1f;
+		float maxCost = float.MaxValue;
+		float moveCostEmpty;
+		if (ConsiderFreeMovement)
+		{
+			// With ConsiderFreeMovement off, empty nodes cost nothing to cross. With it on, each
+			// costs 0.25.
+			moveCostEmpty = 0.25f;
+		}
+		else
+		{
+			moveCostEmpty = 0f;
+		}
+		PathfindingData pathfindingData = new PathfindingData(10f, 10f, moveCostSystem, moveCostEmpty, moveCostStargate, maxCost, -1, NodePosition.Invalid, NodePosition.Invalid);
+		PathfindingEvaluatedNode[] array = service.Explore(pathfindingData, origin.NodePosition, float.PositiveInfinity, MinimumCandidateCount + 1, new PathfindingRequestSettings(PathfindingFlags.IgnoreAll));
+		List<PathfindingEvaluatedNode> list2 = new List<PathfindingEvaluatedNode>();
+		List<StarSystemNode> list3 = new List<StarSystemNode>();
+		for (int i = 0; i < array.Length; i++)
+		{
+			StarSystemNode starSystemNode = list.Find((StarSystemNode system) => array[i].Position == system.NodePosition);
+			PathfindingEvaluatedNode item = array[i];
+			if (starSystemNode != null)
+			{
+				list2.Add(item);
+				list3.Add(starSystemNode);
+			}
+		}
+		StarSystemNode[] array2 = list3.ToArray();
+		PathfindingEvaluatedNode[] array3 = list2.ToArray();
+		// Sorting keys and items together keeps each system aligned with its evaluated node.
+		Array.Sort(array3, array2, new NearestNodeComparer());
+		int i2 = 0;
+		// Skips leading systems closer than MinimumDistance, but stops once only
+		// MinimumCandidateCount would remain.
+		for (; i2 < array2.Length && !(array3[i2].Distance >= MinimumDistance) && array2.Length - i2 > MinimumCandidateCount; i2++)
+		{
+		}
+		int num = array2.Length - 1;
+		// Drops trailing systems at or beyond MaximumDistance, with the same floor on the
+		// remaining count.
+		while (num >= i2 && !(array3[num].Distance < MaximumDistance) && num + 1 - i2 > MinimumCandidateCount)
+		{
+			num--;
+		}
+		int num2 = num + 1 - i2;
+		StarSystemNode[] array4 = new StarSystemNode[num2];
+		if (num2 > 0)
+		{
+			if (SortBy == SortingType.Nearest)
+			{
+				Array.Copy(array2, i2, array4, 0, num2);
+			}
+			else
+			{
+				// Farthest returns the kept range in reverse, from largest distance down.
+				for (int j = 0; j < num2; j++)
+				{
+					array4[j] = array2[num - j];
+				}
+			}
+		}
+		return array4;
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Empty base class, so trigger kinds such as QuestStepTrigger share one type.
+/// </summary>
+public class QuestTrigger
+{
+}

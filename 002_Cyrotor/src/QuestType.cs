@@ -1,0 +1,10 @@
+public enum QuestType : int
+{
+	Solo,
+	Competitive,
+	Cooperative,
+	/// <summary>
+	/// Has no counterpart in QuestGlobalityType.
+	/// </summary>
+	Coopetitive
+}

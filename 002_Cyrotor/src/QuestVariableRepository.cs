@@ -1,0 +1,140 @@
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor;
+using Cyrotor.Serialization;
+using Cyrotor.Unity.Framework;
+
+/// <summary>
+/// Entity-valued variables are saved as GUID lists. On read they are held back until Load can
+/// resolve them to entities.
+/// </summary>
+public class QuestVariableRepository : ISerializable
+{
+	private Dictionary<string, List<GameEntityGUID>> variableGUIDsToLoad;
+
+	public List<QuestVariable> QuestVariables { get; internal set; }
+
+	public virtual IEnumerable<QuestVariable> AllQuestVariables
+	{
+		get
+		{
+			return QuestVariables;
+		}
+	}
+
+	public QuestVariableRepository()
+	{
+		variableGUIDsToLoad = new Dictionary<string, List<GameEntityGUID>>();
+		QuestVariables = new List<QuestVariable>();
+	}
+
+	public virtual void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+	{
+	}
+
+	public virtual void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+	{
+		IQuestManagementService service = Services.GetService<IQuestManagementService>();
+		if (serializer.Mode == Serializer.SerializationMode.Write)
+		{
+			serializer.SerializeElement("CountQuestVariables", QuestVariables.Count);
+			foreach (QuestVariable questVariable in QuestVariables)
+			{
+				questVariable.Name = serializer.SerializeElement("VarName", questVariable.Name);
+				// A single entity is saved as a one-element GUID list. Null entries in an
+				// enumerable are skipped.
+				if (questVariable.TryGetValue<IGameEntity>(out var value) && value != null)
+				{
+					List<GameEntityGUID> list = new List<GameEntityGUID>();
+					if (questVariable.TryGetEnumerableValue<IGameEntity>(out var enumerableValue))
+					{
+						foreach (IGameEntity item in enumerableValue)
+						{
+							if (item != null)
+							{
+								list.Add(item.GUID);
+							}
+						}
+					}
+					else
+					{
+						list.Add(value.GUID);
+					}
+					service.SerializeVariable(serializer, versionProvider, list);
+				}
+				else
+				{
+					service.SerializeVariable(serializer, versionProvider, questVariable.Object);
+				}
+			}
+			return;
+		}
+		int num = 0;
+		num = serializer.SerializeElement("CountQuestVariables", num);
+		for (int i = 0; i < num; i++)
+		{
+			QuestVariable questVariable2 = new QuestVariable();
+			questVariable2.Name = serializer.SerializeElement("VarName", questVariable2.Name);
+			questVariable2.Object = service.SerializeVariable(serializer, versionProvider, questVariable2.Object);
+			// Any value readable as GUIDs is deferred, so it is absent from QuestVariables until
+			// Load runs.
+			if (questVariable2.TryGetEnumerableValue<GameEntityGUID>(out var enumerableValue2))
+			{
+				variableGUIDsToLoad[questVariable2.Name] = enumerableValue2.ToList();
+			}
+			else
+			{
+				QuestVariables.Add(questVariable2);
+			}
+		}
+	}
+
+	public virtual QuestVariable GetVariableByName(string variableName)
+	{
+		for (int i = 0; i < QuestVariables.Count; i++)
+		{
+			QuestVariable questVariable = QuestVariables[i];
+			// The first variable with the name wins.
+			if (questVariable.Name.Equals(variableName))
+			{
+				return questVariable;
+			}
+		}
+		return null;
+	}
+
+	public virtual void Load()
+	{
+		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		Game.AssertNotNull(service);
+		foreach (KeyValuePair<string, List<GameEntityGUID>> item in variableGUIDsToLoad)
+		{
+			List<object> list = new List<object>();
+			List<GameEntityGUID> value = item.Value;
+			for (int i = 0; i < value.Count; i++)
+			{
+				// Entities that no longer exist are dropped, so a variable may come back shorter
+				// than saved, or empty.
+				if (service.TryGetValue(value[i], out var value2))
+				{
+					list.Add(value2);
+				}
+				else if (GameManager.Preferences.QuestVerboseMode)
+				{
+					Quest.Log("[Quests] Quest variable {0} references entity GUID {1} which does not exist anymore", item.Key, value[i]);
+				}
+			}
+			// The value is always rebuilt as a list, even when a single entity was saved.
+			QuestVariable item2 = new QuestVariable(item.Key, list);
+			QuestVariables.Add(item2);
+		}
+		// Cleared so a second Load adds no duplicate variables.
+		variableGUIDsToLoad.Clear();
+	}
+
+	public virtual void Release()
+	{
+		QuestVariables.Clear();
+		variableGUIDsToLoad.Clear();
+	}
+}

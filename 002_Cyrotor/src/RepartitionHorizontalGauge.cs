@@ -1,0 +1,34 @@
+using UnityEngine;
+
+public class RepartitionHorizontalGauge : GuiBehaviour
+{
+    public AgeTransform LeftGauge;
+    public AgeTransform RightGauge;
+    public float MinimumAlpha = 0.5f;
+    public float MaximumAlpha = 1f;
+
+    public virtual void Refresh(float maximumValue, float leftValue, float rightValue)
+    {
+        if (maximumValue <= 0f || leftValue < 0f || rightValue < 0f)
+        {
+            LeftGauge.Visible = false;
+            RightGauge.Visible = false;
+            return;
+        }
+        LeftGauge.Visible = true;
+        RightGauge.Visible = true;
+        // Both bars grow outward from the 50% centre line. For example, with max 200 and left 50,
+        // num is 0.25, the bar spans 37.5 to 50, and alpha is 0.625 with the default limits. A
+        // zero value hides its bar.
+        float num = leftValue / maximumValue;
+        LeftGauge.PercentRight = 50f;
+        LeftGauge.PercentLeft = 50f - 50f * num;
+        LeftGauge.Alpha = MinimumAlpha + num * (MaximumAlpha - MinimumAlpha);
+        LeftGauge.Visible = LeftGauge.PercentLeft != LeftGauge.PercentRight;
+        float num2 = rightValue / maximumValue;
+        RightGauge.PercentLeft = 50f;
+        RightGauge.PercentRight = 50f + 50f * num2;
+        RightGauge.Alpha = MinimumAlpha + num2 * (MaximumAlpha - MinimumAlpha);
+        RightGauge.Visible = RightGauge.PercentLeft != RightGauge.PercentRight;
+    }
+}

@@ -1,0 +1,109 @@
+using System;
+using System.Xml.Serialization;
+using Cyrotor;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Simulation;
+
+/// <summary>
+/// A paid action against a senator. CreateOrder builds the order, PreProcess stores any random
+/// outcome on it, and Process applies the order and pays the costs.
+/// </summary>
+public abstract class SenatorInteractionDefinition : DatatableElement, IPrerequisiteProvider, ICostProvider
+{
+    public static class Tags
+    {
+        public static readonly StaticString FailureCost = new StaticString("Cost");
+    }
+
+    /// <summary>
+    /// One context is shared by all interactions. The lock in TryTransferResources keeps concurrent
+    /// cost evaluations from mixing their registered variables.
+    /// </summary>
+    private static readonly InterpreterContext InteractionCostInterpretercontext = new InterpreterContext();
+
+    private ICost[] costs;
+
+    public abstract Order CreateOrder(Empire empire, Senator targetedSenator);
+
+    public abstract bool PreProcess(Empire empire, Senator targetedSenator, ref Order order);
+
+    public abstract bool Process(Empire empire, Senator targetedSenator, Order order);
+
+    protected SenatorInteractionDefinition()
+    {
+    }
+
+    [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
+    [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
+    public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+
+    [XmlIgnore]
+    public virtual Prerequisite[] Prerequisites { get { return this.XmlSerializablePrerequisites; } }
+
+    [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
+    [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
+    public ICost[] XmlSerializableCosts { get; protected set; }
+
+    [XmlIgnore]
+    public virtual ICost[] Costs { get { return this.costs ?? (this.costs = this.XmlSerializableCosts); } }
+
+    public IStock[] CurrentStocks { get { return null; } }
+
+    public CostReduction[] CostReductions { get { throw new NotImplementedException(); } }
+
+    [XmlIgnore]
+    public virtual float BuyoutCostModifier { get; set; }
+
+
+    /// <summary>
+    /// Each cost is evaluated with the target, the prime senator, and both factions' shares of the
+    /// empire's total population. Example: 30 of 120 people back the target, giving 0.25; 60 back
+    /// the prime senator, giving 0.5.
+    /// </summary>
+    protected bool TryTransferResources(Empire empire, Senator targetedSenator)
+    {
+        DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
+        DepartmentOfTheInterior agency2 = empire.GetAgency<DepartmentOfTheInterior>();
+        DepartmentOfDomesticAffairs agency3 = empire.GetAgency<DepartmentOfDomesticAffairs>();
+        Senate senate = agency3.Senate;
+        int num = 0;
+        int num2 = 0;
+        int num3 = 0;
+        for (int i = 0; i < agency2.ColonizedStarSystems.Count; i++)
+        {
+            ColonizedStarSystem colonizedStarSystem = agency2.ColonizedStarSystems[i];
+            num += colonizedStarSystem.GetPopulationCountByPolitics(targetedSenator.Politics);
+            num2 += colonizedStarSystem.GetPopulationCountByPolitics(senate.PrimeSenator.Politics);
+            num3 += colonizedStarSystem.PopulationCount;
+        }
+        float senatorPopulationPoliticsSupport = (float)num / (float)num3;
+        float primeSenatorPopulationPoliticsSupport = (float)num2 / (float)num3;
+        lock (SenatorInteractionDefinition.InteractionCostInterpretercontext)
+        {
+            SenatorInteractionDefinition.InteractionCostInterpretercontext.Clear();
+            SenatorInteractionDefinition.InteractionCostInterpretercontext.Register("Senator", targetedSenator.SimulationObject);
+            SenatorInteractionDefinition.InteractionCostInterpretercontext.Register("PrimeSenator", senate.PrimeSenator.SimulationObject);
+            SenatorInteractionDefinition.InteractionCostInterpretercontext.Register("SenatorPopulationPoliticsSupport", senatorPopulationPoliticsSupport);
+            SenatorInteractionDefinition.InteractionCostInterpretercontext.Register("PrimeSenatorPopulationPoliticsSupport", primeSenatorPopulationPoliticsSupport);
+            // Costs are transferred in order as negative amounts. The first transfer that fails is
+            // logged and returns false.
+            for (int j = 0; j < this.Costs.Length; j++)
+            {
+                float value = this.Costs[j].GetValue(SenatorInteractionDefinition.InteractionCostInterpretercontext);
+                float num4 = -value;
+                if (!agency.TryTransferResources(empire, this.Costs[j].ResourceName, num4))
+                {
+                    Diagnostics.LogError("Senator interaction failed: Cannot transfer {0} {1}.", new object[]{
+                        value,
+                        this.Costs[j].ResourceName
+                    });
+                    return false;
+                }
+            }
+        }
+        return true;
+    }
+
+
+}

@@ -1,0 +1,10 @@
+public enum ShipDesignRepositoryChangeAction : int
+{
+	/// <summary>
+	/// Undefined is last (3), so a default value reads as Add.
+	/// </summary>
+	Add,
+	Remove,
+	Clear,
+	Undefined
+}

@@ -1,0 +1,10 @@
+public enum StarSystemState : int
+{
+	/// <summary>
+	/// None is zero and is therefore the default state.
+	/// </summary>
+	None,
+	Colony,
+	Outpost,
+	Lost
+}

@@ -1,0 +1,222 @@
+using Cyrotor;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Simulation;
+using Cyrotor.Xml;
+using System;
+
+public class SuperColonizeFleetAction : ColonizeFleetAction
+{
+	public static readonly StaticString ActionDefinitionReference = "SuperColonizeFleetAction";
+
+	private static readonly StaticString MajorHomeSystemTag = "MajorHomeSystem";
+
+	private static readonly StaticString HomeSystemTag = "HomeSystem";
+
+	public SuperColonizeFleetAction(ulong entityActionID, SuperColonizeFleetActionDefinition definition, Fleet initiator, EntityActionContext_Planet context)
+		: base(entityActionID, definition, initiator, context)
+	{
+	}
+
+	protected SuperColonizeFleetAction()
+	{
+	}
+
+	protected override void ClientInitialize()
+	{
+		// Every other planet in the system is marked for this empire. The targeted planet is left
+		// to the base class.
+		Planet planet = Context_Planet.Planet;
+		StarSystemNode starSystemNode = planet.StarSystemNode;
+		for (int i = 0; i < starSystemNode.Planets.Count; i++)
+		{
+			Planet planet2 = starSystemNode.Planets[i];
+			if (planet2 != planet)
+			{
+				planet2.MarkAsBeingColonized(Fleet.Empire);
+			}
+		}
+		base.ClientInitialize();
+	}
+
+	protected override void ClientTerminate()
+	{
+		// Clears the marks set in ClientInitialize for the same set of planets.
+		Planet planet = Context_Planet.Planet;
+		StarSystemNode starSystemNode = planet.StarSystemNode;
+		for (int i = 0; i < starSystemNode.Planets.Count; i++)
+		{
+			Planet planet2 = starSystemNode.Planets[i];
+			if (planet2 != planet)
+			{
+				planet2.MarkAsBeingColonized(null);
+			}
+		}
+		base.ClientTerminate();
+	}
+
+	protected override bool ColonizePlanet(Planet planet)
+	{
+		int num = 0;
+		SuperColonizeFleetActionDefinition superColonizeFleetActionDefinition = Definition as SuperColonizeFleetActionDefinition;
+		Game.AssertNotNull(superColonizeFleetActionDefinition);
+		SuperColonizeFleetActionDefinition.ColonizationTemporaryEffectReference colonizationTemporaryEffect = superColonizeFleetActionDefinition.ColonizationTemporaryEffect;
+		if (colonizationTemporaryEffect != null)
+		{
+			// The empire property is floored to whole turns, for example 3.7 becomes 3. It stays 0
+			// when the definition has no temporary effect.
+			num = (int)Math.Floor(Fleet.Empire.GetPropertyValue(colonizationTemporaryEffect.DurationProperty));
+		}
+		DepartmentOfTheInterior agency = Fleet.Empire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(agency);
+		DepartmentOfDefense agency2 = Fleet.Empire.GetAgency<DepartmentOfDefense>();
+		Game.AssertNotNull(agency2);
+		// An empire without a home system settles this one as its home. Otherwise it becomes a
+		// regular colony.
+		if (agency.HomeSystemNode == null)
+		{
+			if (!ColonizeHome(planet, num))
+			{
+				return false;
+			}
+		}
+		else if (!Colonize(planet, num))
+		{
+			return false;
+		}
+		if (!StaticString.IsNullOrEmpty(superColonizeFleetActionDefinition.PropertyToReset))
+		{
+			// The property is zeroed only after colonization succeeded. Refresh recomputes the
+			// values that depend on it.
+			Fleet.Empire.SetPropertyBaseValue(superColonizeFleetActionDefinition.PropertyToReset, 0f);
+			Fleet.Empire.Refresh(false);
+		}
+		Garrison entity = null;
+		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		if (service != null)
+		{
+			Ship ship = null;
+			for (int i = 0; i < Fleet.Ships.Count; i++)
+			{
+				Ship ship2 = Fleet.Ships[i];
+				// Only the first super-colonizer in the fleet moves into the new hangar garrison.
+				if (ship2.IsSuperColonizer)
+				{
+					ship = ship2;
+					break;
+				}
+			}
+			if (ship != null && service.TryGetValue(HangarGUID, out entity))
+			{
+				Fleet.RemoveShip(ship, true, false);
+				entity.AddShip(ship, false);
+				// A fleet left with no ships after the transfer is reported to defense.
+				if (Fleet.IsEmpty)
+				{
+					agency2.OnFleetEmptied(Fleet);
+				}
+				// The lock-in order is posted only where a server controller exists.
+				if (ship.Empire.PlayerControllers.Server != null)
+				{
+					OrderForceEntityAction order = new OrderForceEntityAction(ship.Empire.Index, LockInGarrisonShipAction.LockInGarrisonAfterColonizationActionName, ship, new EntityActionContext_Garrison(entity));
+					ship.Empire.PlayerControllers.Server.PostOrder(order);
+				}
+			}
+		}
+		return true;
+	}
+
+	private bool ColonizeHome(Planet planet, int temporaryEffectDuration)
+	{
+		// Both descriptors are looked up before anything is changed, so a missing one aborts with
+		// no side effects.
+		if (!Databases.GetDatabase<SimulationDescriptor>(false).TryGetValue(MajorHomeSystemTag, out var value))
+		{
+			Data.LogError("Could not retrieve SimulationDescriptor '{0}'", MajorHomeSystemTag);
+			return false;
+		}
+		if (!Databases.GetDatabase<SimulationDescriptor>(false).TryGetValue(HomeSystemTag, out var value2))
+		{
+			Data.LogError("Could not retrieve SimulationDescriptor '{0}'", HomeSystemTag);
+			return false;
+		}
+		StarSystemNode starSystemNode = planet.StarSystemNode;
+		starSystemNode.SimulationObject.AddDescriptor(value);
+		starSystemNode.SimulationObject.AddDescriptor(value2);
+		DepartmentOfTheInterior agency = Fleet.Empire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(agency);
+		if (!agency.ColonizeHome(planet, ColonizedStarSystemGUID, ColonizedPlanetGUID, HangarGUID, ColonizationContext.ManualHome))
+		{
+			return false;
+		}
+		Game.AssertNotNull(agency.HomeSystem);
+		StartTemporaryEffect(agency.HomeSystem, temporaryEffectDuration);
+		IEventService service = Services.GetService<IEventService>();
+		service.Notify(new EventColonyEstablished(Fleet.Empire, agency.HomeSystem));
+		DepartmentOfDefense agency2 = Fleet.Empire.GetAgency<DepartmentOfDefense>();
+		Game.AssertNotNull(agency2);
+		// Manpower-empty events stay blocked until the unblocking order posted below is processed.
+		agency2.BlockManpowerEmptyEvents = true;
+		if (Fleet.Empire.PlayerControllers.Server != null)
+		{
+			OrderBlockManpowerEmptyEvents order = new OrderBlockManpowerEmptyEvents(Fleet.Empire.Index, blocked: false);
+			Fleet.Empire.PlayerControllers.Server.PostOrder(order);
+		}
+		return true;
+	}
+
+	private bool Colonize(Planet planet, int temporaryEffectDuration)
+	{
+		DepartmentOfTheInterior agency = Fleet.Empire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(agency);
+		// The colony starts with one population unit of the faction's major affinity.
+		TransitingPopulation[] transitingPopulations = new TransitingPopulation[1]
+		{
+			new TransitingPopulation(Fleet.Empire.Faction.MajorPopulationAffinity.Affinity, 1, false)
+		};
+		if (!agency.ColonizePlanetAndStarSystem(planet, ColonizedStarSystemGUID, ColonizedPlanetGUID, HangarGUID, transitingPopulations, StarSystemState.Colony, null, ColonizationContext.ColonizationByFleet, false))
+		{
+			return false;
+		}
+		ColonizedStarSystem starSystem = agency.GetStarSystem(planet.StarSystemNode.NodePosition, false);
+		Game.AssertNotNull(starSystem);
+		starSystem.SetFullOwnership(isVisuallyOwned: false);
+		StartTemporaryEffect(starSystem, temporaryEffectDuration);
+		return true;
+	}
+
+	private void StartTemporaryEffect(ColonizedStarSystem colonizedStarSystem, int temporaryEffectDuration)
+	{
+		// A duration of zero or less starts no effect at all.
+		if (temporaryEffectDuration <= 0)
+		{
+			return;
+		}
+		SuperColonizeFleetActionDefinition superColonizeFleetActionDefinition = Definition as SuperColonizeFleetActionDefinition;
+		Game.AssertNotNull(superColonizeFleetActionDefinition);
+		SuperColonizeFleetActionDefinition.ColonizationTemporaryEffectReference colonizationTemporaryEffect = superColonizeFleetActionDefinition.ColonizationTemporaryEffect;
+		if (colonizationTemporaryEffect != null)
+		{
+			DepartmentOfDevelopment agency = Fleet.Empire.GetAgency<DepartmentOfDevelopment>();
+			Game.AssertNotNull(agency);
+			float propertyValue = Fleet.Empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+			IDatabase<TemporaryEffectDefinition> database = Databases.GetDatabase<TemporaryEffectDefinition>(false);
+			Game.AssertNotNull(database);
+			if (!database.TryGetValue(colonizationTemporaryEffect.Name, out var value))
+			{
+				Data.LogError("Could not retrieve TemporaryEffectDefinition '{0}", colonizationTemporaryEffect.Name);
+				return;
+			}
+			// The game speed multiplier scales the effect. The remaining turns are then replaced
+			// by the duration read from the empire.
+			TemporaryEffect temporaryEffect = value.CreateTemporaryEffect(colonizedStarSystem, propertyValue);
+			if (temporaryEffectDuration > 0)
+			{
+				temporaryEffect.OverrideRemainingTurns(temporaryEffectDuration);
+			}
+			agency.StartTemporaryEffect(temporaryEffect);
+		}
+	}
+}

@@ -1,0 +1,8 @@
+public enum TradingCompanyStructureType : int
+{
+	/// <summary>
+	/// Headquarters is zero and is therefore the default.
+	/// </summary>
+	Headquarters,
+	Subsidiary
+}
