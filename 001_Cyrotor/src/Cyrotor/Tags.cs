@@ -284,7 +284,7 @@ namespace Cyrotor
             // When reading, the serializer returns the list it read. When writing, only this list
             // is saved, so tags added through AddTag_NonSerializable are not persisted.
             serializableTagsList = serializer.SerializeElement<StaticString>("TagsList", serializableTagsList, "Tag");
-            if (serializer.Mode == SerializerMode.Reading)
+            if (serializer.Mode == Serializer.SerializationMode.Read)
             {
                 // The lookup list is rebuilt from the loaded list so that it stays sorted and
                 // matches it.

@@ -1,0 +1,357 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace Cyrotor.Serialization
+{
+	/// <summary>
+	/// Base of the framework's serializers (XmlSerializer, BinarySerializer). One instance either
+	/// writes or reads a stream (Mode); ISerializable objects describe themselves once through
+	/// SerializeAttributes/SerializeElements, and the same calls serve both directions.
+	/// </summary>
+	public abstract class Serializer : IAttributesSerializer, IElementsSerializer, IDisposable
+	{
+		/// <summary>
+		/// Read and Write are the two modes; the other names are the ones some callers use for them.
+		/// </summary>
+		public enum SerializationMode
+		{
+			Read = 0,
+			Write = 1,
+			Reading = Read,
+			Load = Read,
+			Deserialize = Read,
+			Create = Read,
+			AttributesAndElementsRead = Read,
+			AttributesAndElementsWrite = Write,
+		}
+
+		public class Settings
+		{
+			/// <summary>
+			/// When set, a class without a parameterless constructor is created uninitialized on read.
+			/// </summary>
+			public bool AutorizeInstantiationOfObjectsWithoutDefaultConstructor;
+
+			public Settings(bool autorizeInstantiationOfObjectsWithoutDefaultConstructor = false)
+			{
+				AutorizeInstantiationOfObjectsWithoutDefaultConstructor = autorizeInstantiationOfObjectsWithoutDefaultConstructor;
+			}
+		}
+
+		/// <summary>
+		/// The version of one serialized object: the number of the nearest [SerializationVersion] of
+		/// its type, replaced on read by the number the data holds.
+		/// </summary>
+		protected class VersionProvider : IVersionProvider
+		{
+			public string VersionID;
+
+			public uint VersionNumber;
+
+			public uint GetVersionNumber()
+			{
+				return VersionNumber;
+			}
+		}
+
+		private readonly Stack<VersionProvider> versionProviderPool = new Stack<VersionProvider>();
+
+		protected Serializer(Stream stream, SerializationMode mode, Settings settings)
+		{
+			Stream = stream;
+			Mode = mode;
+			SerializerSettings = settings ?? new Settings();
+		}
+
+		public SerializationMode Mode { get; private set; }
+
+		protected Stream Stream { get; private set; }
+
+		protected Settings SerializerSettings { get; private set; }
+
+		public abstract T SerializeAttribute<T>(string attributeName, T value);
+
+		public abstract T SerializeElement<T>(string elementName, T value, SerializationOption serializationOptions);
+
+		public abstract T[] SerializeElement<T>(string elementName, T[] array, string subElementName, SerializationOption serializationOptions);
+
+		public abstract List<T> SerializeElement<T>(string elementName, List<T> list, string subElementName, SerializationOption serializationOptions);
+
+		public abstract Dictionary<TKey, TValue> SerializeElement<TKey, TValue>(string elementName, Dictionary<TKey, TValue> dictionary, SerializationOption serializationOptions);
+
+		public T SerializeElement<T>(string elementName, T value)
+		{
+			return SerializeElement(elementName, value, SerializationOption.Default);
+		}
+
+		public T[] SerializeElement<T>(string elementName, T[] array)
+		{
+			return SerializeElement(elementName, array, null, SerializationOption.Default);
+		}
+
+		public T[] SerializeElement<T>(string elementName, T[] array, string subElementName)
+		{
+			return SerializeElement(elementName, array, subElementName, SerializationOption.Default);
+		}
+
+		public T[] SerializeElement<T>(string elementName, T[] array, SerializationOption serializationOptions)
+		{
+			return SerializeElement(elementName, array, null, serializationOptions);
+		}
+
+		public List<T> SerializeElement<T>(string elementName, List<T> list)
+		{
+			return SerializeElement(elementName, list, null, SerializationOption.Default);
+		}
+
+		public List<T> SerializeElement<T>(string elementName, List<T> list, string subElementName)
+		{
+			return SerializeElement(elementName, list, subElementName, SerializationOption.Default);
+		}
+
+		public List<T> SerializeElement<T>(string elementName, List<T> list, SerializationOption serializationOptions)
+		{
+			return SerializeElement(elementName, list, null, serializationOptions);
+		}
+
+		public Dictionary<TKey, TValue> SerializeElement<TKey, TValue>(string elementName, Dictionary<TKey, TValue> dictionary)
+		{
+			return SerializeElement(elementName, dictionary, SerializationOption.Default);
+		}
+
+		public abstract void Skip(string elementName);
+
+		/// <summary>
+		/// Called once the root element has been serialized; a reader checks that it ends there.
+		/// </summary>
+		public virtual void CheckStreamIntegrityAfterSerialization()
+		{
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		protected virtual void Dispose(bool disposing)
+		{
+		}
+
+		protected T SerializeSubElement<T>(string elementName, T value, SerializationOption serializationOptions)
+		{
+			return SerializeElement(elementName, value, serializationOptions);
+		}
+
+		protected VersionProvider GetVersionProvider(ISerializable serializable)
+		{
+			VersionProvider versionProvider = versionProviderPool.Count > 0 ? versionProviderPool.Pop() : new VersionProvider();
+			versionProvider.VersionID = null;
+			versionProvider.VersionNumber = 0u;
+			for (Type type = serializable.GetType(); type != null; type = type.BaseType)
+			{
+				SerializationVersionAttribute attribute = (SerializationVersionAttribute)Attribute.GetCustomAttribute(type, typeof(SerializationVersionAttribute), false);
+				if (attribute != null)
+				{
+					versionProvider.VersionID = type.FullName;
+					versionProvider.VersionNumber = attribute.Version;
+					break;
+				}
+			}
+			return versionProvider;
+		}
+
+		/// <summary>
+		/// Writes the version of a versioned type, or reads the version the data was written with
+		/// (0 when the data holds none).
+		/// </summary>
+		protected VersionProvider SerializeVersionAttribute(VersionProvider versionProvider)
+		{
+			if (versionProvider != null && versionProvider.VersionID != null)
+			{
+				versionProvider.VersionNumber = SerializeAttribute(GetVersionAttributeNameFromVersionID(versionProvider.VersionID), versionProvider.VersionNumber);
+			}
+			return versionProvider;
+		}
+
+		protected void ReleaseVersionProvider(VersionProvider versionProvider)
+		{
+			if (versionProvider != null)
+			{
+				versionProviderPool.Push(versionProvider);
+			}
+		}
+
+		protected virtual string GetVersionAttributeNameFromVersionID(string versionID)
+		{
+			return "Version." + versionID;
+		}
+
+		protected static string GetAssemblyTypeName(Type type)
+		{
+			return type.FullName + ", " + type.Assembly.GetName().Name;
+		}
+
+		/// <summary>
+		/// Creates the object to read into: of the written type when one was written, else of T.
+		/// A value that is not ISerializable is read from its text, so none is created for it.
+		/// </summary>
+		protected T CreateInstance<T>(string typeName)
+		{
+			Type type = typeof(T);
+			if (!string.IsNullOrEmpty(typeName))
+			{
+				type = Type.GetType(typeName, true);
+				if (!typeof(T).IsAssignableFrom(type))
+				{
+					throw new InvalidCastException(string.Format("Type {0} is not a {1}.", type.FullName, typeof(T).FullName));
+				}
+			}
+			if (!typeof(ISerializable).IsAssignableFrom(type))
+			{
+				return default(T);
+			}
+			if (type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+			{
+				return (T)Activator.CreateInstance(type, true);
+			}
+			if (SerializerSettings.AutorizeInstantiationOfObjectsWithoutDefaultConstructor)
+			{
+				return (T)RuntimeHelpers.GetUninitializedObject(type);
+			}
+			throw new MissingMethodException(string.Format("Type {0} has no parameterless constructor.", type.FullName));
+		}
+
+		protected static bool CanSerializeTypeAsAttribute(Type type)
+		{
+			type = Nullable.GetUnderlyingType(type) ?? type;
+			return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(Type)
+				|| IsStringConvertible(type);
+		}
+
+		protected static string ToString<T>(T value)
+		{
+			object obj = value;
+			switch (obj)
+			{
+			case null:
+				return null;
+			case string text:
+				return text;
+			case Type type:
+				return GetAssemblyTypeName(type);
+			case bool boolean:
+				return boolean ? "true" : "false";
+			case IFormattable formattable:
+				return formattable.ToString(null, CultureInfo.InvariantCulture);
+			}
+			Type valueType = obj.GetType();
+			if (IsStringConvertible(valueType))
+			{
+				return (string)valueType.GetMethod("ConvertToString", Type.EmptyTypes).Invoke(obj, null);
+			}
+			TypeConverter converter = TypeDescriptor.GetConverter(valueType);
+			if (converter.CanConvertTo(typeof(string)))
+			{
+				return converter.ConvertToInvariantString(obj);
+			}
+			return obj.ToString();
+		}
+
+		protected static T FromString<T>(string text)
+		{
+			if (text == null)
+			{
+				return default(T);
+			}
+			Type type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+			if (type == typeof(string) || type == typeof(object))
+			{
+				return (T)(object)text;
+			}
+			if (IsStringConvertible(type))
+			{
+				object receiver = type.IsValueType ? Activator.CreateInstance(type) : Activator.CreateInstance(type, true);
+				return (T)type.GetMethod("ConvertFromString", new Type[] { typeof(string) }).Invoke(receiver, new object[] { text });
+			}
+			if (type.IsEnum)
+			{
+				return (T)Enum.Parse(type, text);
+			}
+			if (type == typeof(Type))
+			{
+				return (T)(object)Type.GetType(text, true);
+			}
+			if (type.IsPrimitive || type == typeof(decimal))
+			{
+				return (T)Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+			}
+			return (T)TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
+		}
+
+		/// <summary>
+		/// What the serializers' own unit tests (UnitTest_XmlSerializer) write and read back.
+		/// </summary>
+		[SerializationVersion(1)]
+		public class TestData : ISerializable
+		{
+			public int Number;
+
+			public string Text;
+
+			public List<float> Values;
+
+			public Dictionary<string, int> Counts;
+
+			public TestData Child;
+
+			public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+			{
+				Number = serializer.SerializeAttribute("Number", Number);
+				Text = serializer.SerializeAttribute("Text", Text);
+			}
+
+			public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+			{
+				Values = serializer.SerializeElement("Values", Values);
+				Counts = serializer.SerializeElement("Counts", Counts);
+				Child = serializer.SerializeElement("Child", Child);
+			}
+
+			public override bool Equals(object obj)
+			{
+				TestData other = obj as TestData;
+				return other != null && Number == other.Number && Text == other.Text && Equals(Child, other.Child)
+					&& (Values == null ? other.Values == null : other.Values != null && System.Linq.Enumerable.SequenceEqual(Values, other.Values))
+					&& (Counts == null ? other.Counts == null : other.Counts != null && Counts.Count == other.Counts.Count && System.Linq.Enumerable.All(Counts, pair => other.Counts.TryGetValue(pair.Key, out int count) && count == pair.Value));
+			}
+
+			public override int GetHashCode()
+			{
+				return Number;
+			}
+		}
+
+		protected static TestData GetTestDataInstance()
+		{
+			return new TestData
+			{
+				Number = 42,
+				Text = "Text & <markup>",
+				Values = new List<float> { 0.1f, -2.5f, float.MaxValue },
+				Counts = new Dictionary<string, int> { { "A", 1 }, { "B", 2 } },
+				Child = new TestData { Number = -1 },
+			};
+		}
+
+		private static bool IsStringConvertible(Type type)
+		{
+			return typeof(IStringConvertible<>).MakeGenericType(type).IsAssignableFrom(type);
+		}
+	}
+}

@@ -1,0 +1,160 @@
+using System.Collections.Generic;
+using System.IO;
+using Cyrotor.IO;
+using Cyrotor.Serialization;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// The framework's serializers as the saves use them: the binary format, the save archive's named
+	// entries, and the version rule that lets a newer class read data written by an older one.
+	public class SerializationTests
+	{
+		private static MemoryStream Write<T>(string name, T value)
+		{
+			MemoryStream stream = new MemoryStream();
+			using (Serializer serializer = new BinarySerializer(stream, Serializer.SerializationMode.Write, new BinarySerializer.Settings(false)))
+			{
+				serializer.SerializeElement(name, value);
+			}
+			stream.Position = 0;
+			return stream;
+		}
+
+		private static T Read<T>(Stream stream, string name) where T : class
+		{
+			using (Serializer serializer = new BinarySerializer(stream, Serializer.SerializationMode.Read, new BinarySerializer.Settings(false)))
+			{
+				T value = null;
+				return serializer.SerializeElement(name, value);
+			}
+		}
+
+		[Fact]
+		public void BinaryRoundTripGivesBackAttributesElementsAndCollections()
+		{
+			Dictionary<StaticString, MarketplaceAdvertisement> advertisements = new Dictionary<StaticString, MarketplaceAdvertisement>
+			{
+				{ new StaticString("Luxury"), new MarketplaceAdvertisement(2, new StaticString("Luxury"), 5, true, false) },
+			};
+			List<TradableTransaction> transactions = new List<TradableTransaction>
+			{
+				new TradableTransaction(TradableTransactionType.Sellout, 1, 12, "Hull", 3f, 0.25f, "Dust"),
+				null,
+			};
+			GroundBattleBattleReportUnitCounts counts = new GroundBattleBattleReportUnitCounts { Array = new[] { 4, 0, -1 } };
+			MemoryStream stream = new MemoryStream();
+			using (Serializer serializer = new BinarySerializer(stream, Serializer.SerializationMode.Write, new BinarySerializer.Settings(false)))
+			{
+				serializer.SerializeElement("Advertisements", advertisements);
+				serializer.SerializeElement("Transactions", transactions, "Transaction");
+				serializer.SerializeElement("Counts", counts);
+			}
+
+			stream.Position = 0;
+			using (Serializer serializer = new BinarySerializer(stream, Serializer.SerializationMode.Read, new BinarySerializer.Settings(false)))
+			{
+				Dictionary<StaticString, MarketplaceAdvertisement> readAdvertisements = serializer.SerializeElement<StaticString, MarketplaceAdvertisement>("Advertisements", null);
+				List<TradableTransaction> readTransactions = serializer.SerializeElement<TradableTransaction>("Transactions", (List<TradableTransaction>)null, "Transaction");
+				GroundBattleBattleReportUnitCounts readCounts = serializer.SerializeElement("Counts", default(GroundBattleBattleReportUnitCounts));
+
+				MarketplaceAdvertisement advertisement = Assert.Single(readAdvertisements).Value;
+				Assert.Equal(new[] { 2, 5 }, new[] { advertisement.EmpireIndex, advertisement.RemainingLifetime });
+				Assert.Equal("Luxury", advertisement.ItemName.ToString());
+				Assert.True(advertisement.IsAnonymous);
+				Assert.Equal(2, readTransactions.Count);
+				Assert.Null(readTransactions[1]);
+				TradableTransaction transaction = readTransactions[0];
+				Assert.Equal((TradableTransactionType.Sellout, 1, 12, "Hull", 3f, 0.25f, "Dust"),
+					(transaction.TradableTransactionType, transaction.EmpireIndex, transaction.Turn, transaction.ReferenceName, transaction.Quantity, transaction.Price, transaction.CurrencyName));
+				Assert.Equal(new[] { 4, 0, -1 }, readCounts.Array);
+				stream.Position = 0;
+				Assert.Throws<InvalidDataException>(() => serializer.SerializeElement<int>("Transactions", 0));
+			}
+		}
+
+		[Fact]
+		public void ArchiveGivesBackEachEntryByItsName()
+		{
+			string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
+			try
+			{
+				using (Archive archive = Archive.Open(path, ArchiveMode.Create))
+				{
+					MemoryStream stream = Write("Transaction", new TradableTransaction(TradableTransactionType.Buyout, 0, 3, "Food", 10f, 2f, "Dust"));
+					stream.Position = stream.Length;
+					archive.Add("Game.bin", stream, Cyrotor.IO.CompressionMethod.Deflate);
+					archive.Add("Empty.txt", new MemoryStream(), Cyrotor.IO.CompressionMethod.Store);
+				}
+
+				using (Archive archive = Archive.Open(path, ArchiveMode.ReadOnly))
+				{
+					Assert.True(archive.TryGet("Game.bin", out MemoryStream game));
+					Assert.Equal("Food", Read<TradableTransaction>(game, "Transaction").ReferenceName);
+					Assert.True(archive.TryGet("Empty.txt", out MemoryStream empty));
+					Assert.Equal(0, empty.Length);
+					Assert.False(archive.TryGet("Galaxy.bin", out MemoryStream _));
+				}
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		// The same class before and after its version 1, as a save written by an older build meets
+		// the newer class: version 1 dropped the "Old" element and added "Added".
+		private class ItemBeforeVersion1 : ISerializable
+		{
+			public int Kept;
+
+			public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+			{
+			}
+
+			public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+			{
+				serializer.SerializeElement("Old", "dropped");
+				Kept = serializer.SerializeElement("Kept", Kept);
+			}
+		}
+
+		[SerializationVersion(1)]
+		private class Item : ISerializable
+		{
+			public int Kept;
+
+			public string Added = "default";
+
+			public uint ReadVersion;
+
+			public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
+			{
+			}
+
+			public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
+			{
+				ReadVersion = versionProvider.GetVersionNumber();
+				if (ReadVersion < 1u)
+				{
+					serializer.Skip("Old");
+				}
+				Kept = serializer.SerializeElement("Kept", Kept);
+				if (ReadVersion >= 1u)
+				{
+					Added = serializer.SerializeElement("Added", Added);
+				}
+			}
+		}
+
+		[Fact]
+		public void OlderVersionReadsWithItsOwnNumberAndKeepsWhatItLacks()
+		{
+			Item fromOldData = Read<Item>(Write("Item", new ItemBeforeVersion1 { Kept = 7 }), "Item");
+			Item fromNewData = Read<Item>(Write("Item", new Item { Kept = 8, Added = "written" }), "Item");
+
+			Assert.Equal((0u, 7, "default"), (fromOldData.ReadVersion, fromOldData.Kept, fromOldData.Added));
+			Assert.Equal((1u, 8, "written"), (fromNewData.ReadVersion, fromNewData.Kept, fromNewData.Added));
+		}
+	}
+}
