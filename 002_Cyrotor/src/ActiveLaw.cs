@@ -19,7 +19,6 @@ using Cyrotor.Unity.Communication;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.AI.Amas.Brain.Behaviours;
 using Cyrotor.Unity.AI.Amas;
-using Cyrotor.Xml.Serialization.Converters;
 using Cyrotor.Unity.Session;
 
 using Diagnostics = Cyrotor.Diagnostics;

@@ -10,7 +10,6 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Utils.Serialization;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.View;
 using Cyrotor.Xml;
-using Cyrotor.Xml.Template;
 using System;
 using System.IO;
 

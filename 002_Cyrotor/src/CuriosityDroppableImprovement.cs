@@ -6,7 +6,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Xml;
 using Cyrotor.Xml;
-using Cyrotor.Xml.Template;
 using System;
 using Cyrotor.Serialization;
 using UnityEngine;

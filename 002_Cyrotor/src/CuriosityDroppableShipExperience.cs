@@ -5,7 +5,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Xml;
 using Cyrotor.Xml;
-using Cyrotor.Xml.Template;
 using Cyrotor.Serialization;
 using System.IO;
 using System.Xml.Serialization;

@@ -3,11 +3,9 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Template;
 using System.Xml.Serialization;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Xml.Sequential;
 
 
 /// <summary>

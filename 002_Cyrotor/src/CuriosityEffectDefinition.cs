@@ -2,11 +2,9 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Xml;
-using Cyrotor.Xml.Template;
 using Cyrotor.Serialization;
 using System.Xml.Serialization;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Xml.Sequential;
 
 
 /// <summary>

@@ -1,8 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Xml;
-using Cyrotor.Xml.Sequential;
-using Cyrotor.Xml.Template;
 using System;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Xml;

@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Xml.Template;
 using System;
 using System.Xml.Serialization;
 

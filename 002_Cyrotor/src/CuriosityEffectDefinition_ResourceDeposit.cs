@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Xml.Template;
 using System;
 using System.Xml.Serialization;
 

@@ -6,7 +6,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Visibility;
 using Cyrotor.Xml;
-using Cyrotor.Xml.Template;
 using System.Collections.Generic;
 
 

@@ -30,7 +30,6 @@ using Cyrotor.Unity.View;
 using Cyrotor.Unity.View.Presentation;
 using Cyrotor.Unity.View.UserControllers.PointerControllers;
 using Cyrotor.Xml;
-using Cyrotor.Xml.Activator;
 using Cyrotor.Xml.Serialization;
 using Cyrotor.Unity.View.UserControllers;
 

@@ -12,7 +12,6 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.View;
 using Cyrotor.Xml;
-using Cyrotor.Xml.Template;
 using Cyrotor.Xml.Serialization;
 using System;
 using System.Collections;

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;

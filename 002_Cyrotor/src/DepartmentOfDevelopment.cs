@@ -18,8 +18,6 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Serialization.Parsers;
-using Cyrotor.Xml.Template;
 using UnityEngine;
 using System;
 using System.IO;

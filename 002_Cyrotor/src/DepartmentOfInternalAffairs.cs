@@ -14,7 +14,6 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Template;
 using UnityEngine;
 
 /// <summary>

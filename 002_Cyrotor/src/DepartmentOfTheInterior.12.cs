@@ -20,15 +20,10 @@ using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.Unity.Xml.Data;
 using Cyrotor.Utility.Math;
 using Cyrotor.VFX;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Serialization.Converters;
-using Cyrotor.Xml.Serialization.Parsers;
-using Cyrotor.Xml.Template;
-using Cyrotor.Xml.Unity;
 using UnityEngine;
 using Cyrotor.Unity.Runtime.Performance;
 

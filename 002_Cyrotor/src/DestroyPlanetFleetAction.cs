@@ -4,7 +4,6 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
-using Cyrotor.Xml.Template;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

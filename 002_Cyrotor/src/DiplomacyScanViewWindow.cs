@@ -8,7 +8,6 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.View;
 using Cyrotor.Xml;
-using Cyrotor.Xml.Template;
 using System;
 using System.Collections;
 using System.Collections.Generic;

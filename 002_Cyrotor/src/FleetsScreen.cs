@@ -13,7 +13,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Input;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.View;
-using Cyrotor.Unity.Xml.Template;
 using UnityEngine;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;

@@ -29,7 +29,6 @@ using Cyrotor.Unity.Serialization;
 using Cyrotor.Unity.Localization.DataSources;
 using Propellant;
 using Cyrotor.Graphics.Tools;
-using Cyrotor.Xml.Diff;
 using Cyrotor.Graphics.Rendering;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;

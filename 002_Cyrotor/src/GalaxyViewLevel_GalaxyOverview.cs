@@ -9,7 +9,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.View;
-using Cyrotor.Unity.Xml.Utils;
 using UnityEngine;
 
 #endregion

@@ -10,7 +10,6 @@ using Cyrotor.IO.Zipping;
 using Cyrotor.Raydorn;
 using Cyrotor.Reflection;
 using Cyrotor.Serialization;
-using Cyrotor.Serialization.Json;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Xml.Serialize;
 
 /// <summary>
 /// Set of resource properties, each optionally inverted.

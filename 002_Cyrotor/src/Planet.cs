@@ -11,7 +11,6 @@ using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.View;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Template;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

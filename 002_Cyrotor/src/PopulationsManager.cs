@@ -10,7 +10,6 @@ using System.Text;
 using Cyrotor.Unity.Xml;
 using Cyrotor.Xml.Serialization;
 using Cyrotor.Serialization;
-using Cyrotor.Xml.Serialization.Converters;
 using Cyrotor.Unity.Event;
 using System.Linq;
 using System.Collections;

@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.AI.Common.IO;
-using Cyrotor.Json;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Prism;

@@ -1,7 +1,6 @@
 using System.Collections;
 
 using Cyrotor;
-using Cyrotor.Json;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;

@@ -14,7 +14,6 @@ using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Unity.Xml.Serialization;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using UnityEngine;

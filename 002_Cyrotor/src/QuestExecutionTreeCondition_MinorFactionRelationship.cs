@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
+using System.Xml.Serialization;
 using System.ComponentModel;
 using Cyrotor;
 using Cyrotor.Serialization;
@@ -12,7 +13,6 @@ using Cyrotor.Unity.Game.Quest;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Serialization.Parsers;
 using UnityEngine;
 
 /// <summary>

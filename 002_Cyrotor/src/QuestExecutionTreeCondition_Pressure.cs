@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Xml;
+using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
@@ -10,7 +11,6 @@ using Cyrotor.Unity.Game.Quest;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Serialization.Parsers;
 using UnityEngine;
 using System.Collections.Generic;
 using System.ComponentModel;

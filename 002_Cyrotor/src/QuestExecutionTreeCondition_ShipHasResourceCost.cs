@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
@@ -9,7 +10,6 @@ using Cyrotor.Unity.Game.Quest;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Serialization.Parsers;
 using UnityEngine;
 
 /// <summary>

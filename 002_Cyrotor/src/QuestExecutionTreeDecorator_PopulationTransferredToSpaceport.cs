@@ -1,6 +1,5 @@
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Template;
 using UnityEngine;
 using Cyrotor;
 using Cyrotor.Serialization;

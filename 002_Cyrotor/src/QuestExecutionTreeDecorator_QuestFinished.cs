@@ -3,7 +3,6 @@ using System.Linq;
 using System.ComponentModel;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Template;
 using UnityEngine;
 using Cyrotor;
 using Cyrotor.Serialization;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Template;
 using UnityEngine;
 using Cyrotor;
 using Cyrotor.Serialization;

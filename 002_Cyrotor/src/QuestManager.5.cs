@@ -10,7 +10,6 @@ using Cyrotor.Interop;
 using Cyrotor.IO.Storage;
 using Cyrotor.Lod;
 using Cyrotor.Path;
-using Cyrotor.PropertySerializer;
 using Cyrotor.Query;
 using Cyrotor.Serialization;
 using Cyrotor.Test;

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Xml.Serialization.Converters;
 
 /// <summary>
 /// Data-table entry for an encounter event; properties are filled from XML attributes and elements

@@ -9,7 +9,6 @@ using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Scene;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Session;
-using Cyrotor.Unity.Xml.Serialize;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using UnityEngine;

@@ -4,7 +4,6 @@ using Cyrotor;
 using Cyrotor.Reflection;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Xml.Serialize;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using UnityEngine;

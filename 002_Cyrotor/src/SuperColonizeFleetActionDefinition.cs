@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Xml.Serialize;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using UnityEngine;

@@ -6,7 +6,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Xml.Serialize;
 using Cyrotor.Xml.Serialization;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml;
-using Cyrotor.Unity.Xml.Serialization;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Game.Serializer;
 
 namespace Cyrotor.Unity.Game.Orders
 {
