@@ -84,10 +84,7 @@ public class QuestQuestTrigger : QuestTrigger, ISerializable, ICloneable
 		this.Tags = serializer.SerializeElement<Tags>("Tags", this.Tags);
 		// Polymorphic keeps the concrete solo or multi type when these contexts are saved and
 		// loaded.
-		this.XmlSerializableContexts = serializer.SerializeElement<QuestTriggeringContextSolo>("XmlSerializableContexts", this.XmlSerializableContexts, new SerializationOption[]
-		{
-			SerializationOption.Polymorphic
-		});
+		this.XmlSerializableContexts = serializer.SerializeElement<QuestTriggeringContextSolo>("XmlSerializableContexts", this.XmlSerializableContexts, SerializationOption.Polymorphic);
 	}
 
 	/// <summary>

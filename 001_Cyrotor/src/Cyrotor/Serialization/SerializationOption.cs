@@ -19,6 +19,7 @@ namespace Cyrotor.Serialization
 		// Other names the callers use. Their elements are mostly of abstract types or interfaces, so
 		// each writes the element's type name, and an element reads back as the type it was written.
 		Polymorphic = SerializeTypeName,
+		DoNotSerializeIfNull = SerializeTypeName,
 		Polymorphism = SerializeTypeName,
 		AllowDynamicType = SerializeTypeName,
 		Dynamic = SerializeTypeName,

@@ -155,11 +155,13 @@ namespace Cyrotor.Serialization
 			versionProvider.VersionNumber = 0u;
 			for (Type type = serializable.GetType(); type != null; type = type.BaseType)
 			{
-				SerializationVersionAttribute attribute = (SerializationVersionAttribute)Attribute.GetCustomAttribute(type, typeof(SerializationVersionAttribute), false);
-				if (attribute != null)
+				foreach (SerializationVersionAttribute attribute in Attribute.GetCustomAttributes(type, typeof(SerializationVersionAttribute), false))
 				{
 					versionProvider.VersionID = type.FullName;
-					versionProvider.VersionNumber = attribute.Version;
+					versionProvider.VersionNumber = System.Math.Max(versionProvider.VersionNumber, attribute.Version);
+				}
+				if (versionProvider.VersionID != null)
+				{
 					break;
 				}
 			}
@@ -345,7 +347,7 @@ namespace Cyrotor.Serialization
 				Text = "Text & <markup>",
 				Values = new List<float> { 0.1f, -2.5f, float.MaxValue },
 				Counts = new Dictionary<string, int> { { "A", 1 }, { "B", 2 } },
-				Child = new TestData { Number = -1 },
+				Child = new TestData { Number = -1, Text = string.Empty },
 			};
 		}
 
