@@ -6,7 +6,6 @@ using Cyrotor;
 using Cyrotor.Data;
 using Cyrotor.Extensions;
 using Cyrotor.Interpreters;
-using Cyrotor.IO.Zipping;
 using Cyrotor.Raydorn;
 using Cyrotor.Reflection;
 using Cyrotor.Serialization;

@@ -59,6 +59,8 @@ namespace Cyrotor.Serialization
 			}
 		}
 
+		private static readonly Dictionary<Type, KeyValuePair<string, uint>> versionsByType = new Dictionary<Type, KeyValuePair<string, uint>>();
+
 		private readonly Stack<VersionProvider> versionProviderPool = new Stack<VersionProvider>();
 
 		protected Serializer(Stream stream, SerializationMode mode, Settings settings)
@@ -151,20 +153,24 @@ namespace Cyrotor.Serialization
 		protected VersionProvider GetVersionProvider(ISerializable serializable)
 		{
 			VersionProvider versionProvider = versionProviderPool.Count > 0 ? versionProviderPool.Pop() : new VersionProvider();
-			versionProvider.VersionID = null;
-			versionProvider.VersionNumber = 0u;
-			for (Type type = serializable.GetType(); type != null; type = type.BaseType)
+			KeyValuePair<string, uint> version;
+			lock (versionsByType)
 			{
-				foreach (SerializationVersionAttribute attribute in Attribute.GetCustomAttributes(type, typeof(SerializationVersionAttribute), false))
+				if (!versionsByType.TryGetValue(serializable.GetType(), out version))
 				{
-					versionProvider.VersionID = type.FullName;
-					versionProvider.VersionNumber = System.Math.Max(versionProvider.VersionNumber, attribute.Version);
-				}
-				if (versionProvider.VersionID != null)
-				{
-					break;
+					version = new KeyValuePair<string, uint>(null, 0u);
+					for (Type type = serializable.GetType(); type != null && version.Key == null; type = type.BaseType)
+					{
+						foreach (SerializationVersionAttribute attribute in Attribute.GetCustomAttributes(type, typeof(SerializationVersionAttribute), false))
+						{
+							version = new KeyValuePair<string, uint>(type.FullName, System.Math.Max(version.Value, attribute.Version));
+						}
+					}
+					versionsByType.Add(serializable.GetType(), version);
 				}
 			}
+			versionProvider.VersionID = version.Key;
+			versionProvider.VersionNumber = version.Value;
 			return versionProvider;
 		}
 
@@ -276,10 +282,9 @@ namespace Cyrotor.Serialization
 			{
 				return (T)(object)text;
 			}
-			if (IsStringConvertible(type))
+			if (type.IsPrimitive || type == typeof(decimal))
 			{
-				object receiver = type.IsValueType ? Activator.CreateInstance(type) : Activator.CreateInstance(type, true);
-				return (T)type.GetMethod("ConvertFromString", new Type[] { typeof(string) }).Invoke(receiver, new object[] { text });
+				return (T)Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 			}
 			if (type.IsEnum)
 			{
@@ -289,9 +294,10 @@ namespace Cyrotor.Serialization
 			{
 				return (T)(object)Type.GetType(text, true);
 			}
-			if (type.IsPrimitive || type == typeof(decimal))
+			if (IsStringConvertible(type))
 			{
-				return (T)Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+				object receiver = type.IsValueType ? Activator.CreateInstance(type) : Activator.CreateInstance(type, true);
+				return (T)type.GetMethod("ConvertFromString", new Type[] { typeof(string) }).Invoke(receiver, new object[] { text });
 			}
 			return (T)TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
 		}

@@ -467,7 +467,7 @@ namespace Cyrotor.Unity.Framework
 			// are not saved; RefreshScore is not called here.
 			this.modifiers = serializer.SerializeElement("Modifiers", this.modifiers);
 
-			if (serializer.Mode == SerializationMode.Reading)
+			if (serializer.Mode == Serializer.SerializationMode.Reading)
 			{
 				int modifiersCount = this.modifiers.Count;
 				for (int index = 0; index < modifiersCount; index++)
