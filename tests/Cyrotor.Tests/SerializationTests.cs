@@ -7,7 +7,8 @@ using Xunit;
 namespace Cyrotor.Tests
 {
 	// The framework's serializers as the saves use them: the binary format, the save archive's named
-	// entries, and the version rule that lets a newer class read data written by an older one.
+	// entries, and the version rule that lets a newer class read data written by an older one; and
+	// a network message through the messaging streams.
 	public class SerializationTests
 	{
 		private static MemoryStream Write<T>(string name, T value)
@@ -43,12 +44,14 @@ namespace Cyrotor.Tests
 				null,
 			};
 			GroundBattleBattleReportUnitCounts counts = new GroundBattleBattleReportUnitCounts { Array = new[] { 4, 0, -1 } };
+			FleetActionShipComputedCosts costs = new FleetActionShipComputedCosts(new GameEntityGUID(ulong.MaxValue), new[] { new EntityActionComputedCost(new StaticString("Dust"), 7.5f) }, 2f);
 			MemoryStream stream = new MemoryStream();
 			using (Serializer serializer = new BinarySerializer(stream, Serializer.SerializationMode.Write, new BinarySerializer.Settings(false)))
 			{
 				serializer.SerializeElement("Advertisements", advertisements);
 				serializer.SerializeElement("Transactions", transactions, "Transaction");
 				serializer.SerializeElement("Counts", counts);
+				serializer.SerializeElement("Costs", costs);
 			}
 
 			stream.Position = 0;
@@ -57,6 +60,7 @@ namespace Cyrotor.Tests
 				Dictionary<StaticString, MarketplaceAdvertisement> readAdvertisements = serializer.SerializeElement<StaticString, MarketplaceAdvertisement>("Advertisements", null);
 				List<TradableTransaction> readTransactions = serializer.SerializeElement<TradableTransaction>("Transactions", (List<TradableTransaction>)null, "Transaction");
 				GroundBattleBattleReportUnitCounts readCounts = serializer.SerializeElement("Counts", default(GroundBattleBattleReportUnitCounts));
+				FleetActionShipComputedCosts readCosts = serializer.SerializeElement("Costs", (FleetActionShipComputedCosts)null);
 
 				MarketplaceAdvertisement advertisement = Assert.Single(readAdvertisements).Value;
 				Assert.Equal(new[] { 2, 5 }, new[] { advertisement.EmpireIndex, advertisement.RemainingLifetime });
@@ -68,9 +72,27 @@ namespace Cyrotor.Tests
 				Assert.Equal((TradableTransactionType.Sellout, 1, 12, "Hull", 3f, 0.25f, "Dust"),
 					(transaction.TradableTransactionType, transaction.EmpireIndex, transaction.Turn, transaction.ReferenceName, transaction.Quantity, transaction.Price, transaction.CurrencyName));
 				Assert.Equal(new[] { 4, 0, -1 }, readCounts.Array);
+				Assert.Equal((ulong.MaxValue, 2f), ((ulong)readCosts.ShipGUID, readCosts.MovementPointsCost));
+				Assert.Equal(("Dust", 7.5f), (readCosts.ComputedCosts[0].ResourceName.ToString(), Assert.Single(readCosts.ComputedCosts).Value));
 				stream.Position = 0;
 				Assert.Throws<InvalidDataException>(() => serializer.SerializeElement<int>("Transactions", 0));
 			}
+		}
+
+		[Fact]
+		public void NetworkMessageReadsBackWhatTheMessagingWriterWrote()
+		{
+			FleetActionShipComputedCosts sent = new FleetActionShipComputedCosts(new GameEntityGUID(0x0102030405060708UL), new[] { new EntityActionComputedCost(new StaticString("Énergie"), -1.25f) }, 3.5f);
+			MemoryStream stream = new MemoryStream();
+			FleetActionShipComputedCosts.Serialize(new Cyrotor.Unity.Messaging.BinaryWriter(stream), sent);
+			stream.Position = 0;
+
+			FleetActionShipComputedCosts received = FleetActionShipComputedCosts.Deserialize(new Cyrotor.Unity.Messaging.BinaryReader(stream));
+
+			Assert.Equal(stream.Length, stream.Position);
+			Assert.Equal((0x0102030405060708UL, 3.5f), ((ulong)received.ShipGUID, received.MovementPointsCost));
+			EntityActionComputedCost cost = Assert.Single(received.ComputedCosts);
+			Assert.Equal(("Énergie", -1.25f), (cost.ResourceName.ToString(), cost.Value));
 		}
 
 		[Fact]
