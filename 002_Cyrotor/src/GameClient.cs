@@ -32,7 +32,6 @@ using Cyrotor.Unity.Steam;
 using Cyrotor.Unity.Time;
 using Cyrotor.Unity.Xml;
 using Cyrotor.Unity.Xml.Data;
-using Steamworks;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -3,7 +3,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Message;
 using Cyrotor.Unity.Runtime;
-using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
 

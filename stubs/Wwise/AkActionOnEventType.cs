@@ -11,5 +11,8 @@ namespace Cyrotor.Interop.Wwise
 		Resume = 2,
 		Break = 3,
 		ReleaseEnvelope = 4,
+
+		// The game names this action two ways.
+		AkActionOnEventType_Stop = Stop,
 	}
 }
