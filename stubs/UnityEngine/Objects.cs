@@ -1,0 +1,609 @@
+// Stand-in for the Unity engine: the object model (Object, GameObject, Component, Transform, MonoBehaviour) over a registry of live objects.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    [Flags]
+    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+
+    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+
+    public enum Space { World, Self }
+
+    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+
+    public class Object
+    {
+        static int nextInstanceId;
+        // Every object alive, in creation order: FindObject(s)OfType reads it.
+        internal static readonly List<Object> Live = new List<Object>();
+        int instanceId;
+        string objectName;
+        internal bool destroyed;
+        internal bool dontDestroyOnLoad;
+
+        public Object()
+        {
+            instanceId = ++nextInstanceId;
+            lock (Live) Live.Add(this);
+        }
+
+        public string name { get => GetName(); set => SetName(value); }
+        internal virtual string GetName() => objectName;
+        internal virtual void SetName(string value) => objectName = value;
+        public HideFlags hideFlags { get; set; }
+        public int GetInstanceID() => instanceId;
+        public override int GetHashCode() => instanceId;
+        public override bool Equals(object other) => other is Object o ? this == o : other == null && !IsAlive(this);
+        public override string ToString() => (name ?? "") + " (" + GetType().FullName + ")";
+
+        static bool IsAlive(Object o) => (object)o != null && !o.destroyed;
+        public static implicit operator bool(Object exists) => IsAlive(exists);
+        public static bool operator ==(Object x, Object y)
+        {
+            if ((object)x == null || (object)y == null) return !IsAlive(x) && !IsAlive(y);
+            return ReferenceEquals(x, y);
+        }
+        public static bool operator !=(Object x, Object y) => !(x == y);
+
+        internal virtual void DestroyNow()
+        {
+            destroyed = true;
+            lock (Live) Live.Remove(this);
+        }
+
+        public static void Destroy(Object obj) { if (IsAlive(obj)) obj.DestroyNow(); }
+        public static void Destroy(Object obj, float t) => Destroy(obj);
+        public static void DestroyImmediate(Object obj) => Destroy(obj);
+        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Destroy(obj);
+        public static void DestroyObject(Object obj) => Destroy(obj);
+        public static void DestroyObject(Object obj, float t) => Destroy(obj);
+
+        public static void DontDestroyOnLoad(Object target)
+        {
+            if (!IsAlive(target)) return;
+            var go = target as GameObject ?? (target as Component)?.gameObject;
+            if (go != null) target = go.transform.root.gameObject;
+            target.dontDestroyOnLoad = true;
+        }
+
+        public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
+        public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
+        public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+
+        // Live objects of the type; components and game objects only where active, as in Unity.
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            lock (Live)
+                return Live.Where(o => !o.destroyed && type.IsInstanceOfType(o) && IsActiveObject(o)).ToArray();
+        }
+
+        static bool IsActiveObject(Object o) => o switch
+        {
+            GameObject g => g.activeInHierarchy,
+            Behaviour b => b.gameObject != null && b.gameObject.activeInHierarchy && b.enabled,
+            Component c => c.gameObject != null && c.gameObject.activeInHierarchy,
+            _ => true
+        };
+
+        internal static Object[] AllOfType(Type type) { lock (Live) return Live.Where(o => !o.destroyed && type.IsInstanceOfType(o)).ToArray(); }
+
+        public static Object Instantiate(Object original) => Clone(original, null, false, null);
+        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null);
+        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Clone(original, parent, instantiateInWorldSpace, null);
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, true, (position, rotation));
+        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Clone(original, parent, true, (position, rotation));
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, null);
+        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clone(original, parent, worldPositionStays, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, true, (position, rotation));
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, true, (position, rotation));
+
+        // A copy of the object; a game object or component brings its whole object tree with the components' fields.
+        static Object Clone(Object original, Transform parent, bool worldPositionStays, (Vector3, Quaternion)? pose)
+        {
+            if (!IsAlive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+            var component = original as Component;
+            var go = original as GameObject ?? component?.gameObject;
+            if (go == null)
+            {
+                var copy = (Object)original.MemberwiseClone();
+                copy.Register(original.name + "(Clone)");
+                return copy;
+            }
+            var map = new Dictionary<Object, Object>();
+            var clone = go.CloneTree(map);
+            clone.name = go.name + "(Clone)";
+            if (parent != null) clone.transform.SetParent(parent, worldPositionStays && pose == null);
+            if (pose != null) { clone.transform.position = pose.Value.Item1; clone.transform.rotation = pose.Value.Item2; }
+            return component != null ? map[component] : clone;
+        }
+
+        internal void Register(string newName)
+        {
+            instanceId = ++nextInstanceId;
+            destroyed = false; dontDestroyOnLoad = false; name = newName;
+            lock (Live) Live.Add(this);
+        }
+    }
+
+    public sealed class GameObject : Object
+    {
+        internal List<Component> components = new List<Component>();
+        bool isActive = true;
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name) { this.name = name; AddComponent(typeof(Transform)); }
+        public GameObject(string name, params Type[] components) : this(name) { foreach (var t in components) AddComponent(t); }
+
+        public Transform transform => (Transform)components[0];
+        public GameObject gameObject => this;
+        public string tag { get; set; } = "Untagged";
+        public int layer { get; set; }
+        public bool isStatic { get; set; }
+        public bool activeSelf => isActive;
+        public bool activeInHierarchy => isActive && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        public bool active { get => activeInHierarchy; set => SetActive(value); }
+        public void SetActive(bool value) => isActive = value;
+        public bool CompareTag(string tag) => this.tag == tag;
+        public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
+
+        public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+        public Component AddComponent(Type componentType)
+        {
+            foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                    if (t != null && GetComponent(t) == null) AddComponent(t);
+            var c = (Component)Activator.CreateInstance(componentType, true);
+            c.Attach(this);
+            components.Add(c);
+            return c;
+        }
+
+        public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
+        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+        public Component GetComponent(string type) => components.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type);
+        public Component[] GetComponents(Type type) => components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
+        public T[] GetComponents<T>() => components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
+        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
+
+        internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
+        {
+            if (!includeInactive && !activeInHierarchy) yield break;
+            yield return this;
+            foreach (var child in transform.children.ToArray())
+                foreach (var g in child.gameObject.SelfAndDescendants(includeInactive)) yield return g;
+        }
+
+        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
+        public Component GetComponentInChildren(Type type, bool includeInactive) => SelfAndDescendants(includeInactive).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
+        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
+        public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
+        public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive) => SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
+        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
+
+        internal IEnumerable<GameObject> SelfAndAncestors() { for (var t = transform; t != null; t = t.parent) yield return t.gameObject; }
+        public Component GetComponentInParent(Type type) => SelfAndAncestors().Where(g => g.activeInHierarchy).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
+        public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
+        public Component[] GetComponentsInParent(Type type, bool includeInactive = false) => SelfAndAncestors().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents(type)).ToArray();
+        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
+        public T[] GetComponentsInParent<T>(bool includeInactive) => SelfAndAncestors().Where(g => includeInactive || g.activeInHierarchy).SelectMany(g => g.GetComponents<T>()).ToArray();
+
+        // Calls the named method on every MonoBehaviour of this object.
+        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            var received = false;
+            foreach (var c in components.OfType<MonoBehaviour>().ToArray())
+                received |= c.Receive(methodName, value);
+            if (!received && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+        {
+            foreach (var g in SelfAndAncestors().ToArray()) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
+        }
+        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+        {
+            foreach (var g in SelfAndDescendants(false).ToArray()) g.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
+        }
+
+        public static GameObject Find(string name)
+        {
+            if (name.Contains('/'))
+            {
+                var parts = name.TrimStart('/').Split(new[] { '/' }, 2);
+                foreach (var g in FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null && g.name == parts[0]))
+                { var t = parts.Length > 1 ? g.transform.Find(parts[1]) : g.transform; if (t != null) return t.gameObject; }
+                return null;
+            }
+            return FindObjectsOfType<GameObject>().FirstOrDefault(g => g.name == name);
+        }
+        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
+        public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
+        public static GameObject[] FindGameObjectsWithTag(string tag) => FindObjectsOfType<GameObject>().Where(g => g.tag == tag).ToArray();
+
+        // A primitive: its mesh stays empty (nothing is drawn).
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var g = new GameObject(type.ToString());
+            g.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString() };
+            g.AddComponent<MeshRenderer>();
+            g.AddComponent(type == PrimitiveType.Sphere ? typeof(SphereCollider) : type == PrimitiveType.Capsule ? typeof(CapsuleCollider) : type == PrimitiveType.Cube ? typeof(BoxCollider) : typeof(MeshCollider));
+            return g;
+        }
+
+        internal override void DestroyNow()
+        {
+            foreach (var child in transform.children.ToArray()) child.gameObject.DestroyNow();
+            foreach (var c in components.ToArray()) c.DestroyNow();
+            transform.SetParent(null, false);
+            base.DestroyNow();
+        }
+
+        internal GameObject CloneTree(Dictionary<Object, Object> map)
+        {
+            var copy = (GameObject)MemberwiseClone();
+            map[this] = copy;
+            copy.Register(name);
+            copy.components = new List<Component>();
+            foreach (var c in components)
+            {
+                var cc = c.CloneFor(copy);
+                map[c] = cc;
+                copy.components.Add(cc);
+            }
+            foreach (var child in transform.children.ToArray())
+                child.gameObject.CloneTree(map).transform.SetParent(copy.transform, false);
+            return copy;
+        }
+    }
+
+    public class Component : Object
+    {
+        GameObject owner;
+        internal void Attach(GameObject go) { owner = go; }
+        public GameObject gameObject => owner;
+        public Transform transform => owner?.transform;
+        internal override string GetName() => owner != null ? owner.name : base.GetName();
+        internal override void SetName(string value) { if (owner != null) owner.name = value; else base.SetName(value); }
+        public string tag { get => owner.tag; set => owner.tag = value; }
+        public bool CompareTag(string tag) => owner.CompareTag(tag);
+        public Component GetComponent(Type type) => owner.GetComponent(type);
+        public T GetComponent<T>() => owner.GetComponent<T>();
+        public Component GetComponent(string type) => owner.GetComponent(type);
+        public Component[] GetComponents(Type type) => owner.GetComponents(type);
+        public T[] GetComponents<T>() => owner.GetComponents<T>();
+        public void GetComponents<T>(List<T> results) => owner.GetComponents(results);
+        public Component GetComponentInChildren(Type t) => owner.GetComponentInChildren(t);
+        public T GetComponentInChildren<T>() => owner.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>(bool includeInactive) => owner.GetComponentInChildren<T>(includeInactive);
+        public Component[] GetComponentsInChildren(Type t) => owner.GetComponentsInChildren(t);
+        public Component[] GetComponentsInChildren(Type t, bool includeInactive) => owner.GetComponentsInChildren(t, includeInactive);
+        public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
+        public void GetComponentsInChildren<T>(List<T> results) => owner.GetComponentsInChildren(results);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) => owner.GetComponentsInChildren(includeInactive, result);
+        public Component GetComponentInParent(Type t) => owner.GetComponentInParent(t);
+        public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
+        public T[] GetComponentsInParent<T>() => owner.GetComponentsInParent<T>();
+        public T[] GetComponentsInParent<T>(bool includeInactive) => owner.GetComponentsInParent<T>(includeInactive);
+        public void SendMessage(string methodName) => owner.SendMessage(methodName);
+        public void SendMessage(string methodName, object value) => owner.SendMessage(methodName, value);
+        public void SendMessage(string methodName, SendMessageOptions options) => owner.SendMessage(methodName, options);
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => owner.SendMessage(methodName, value, options);
+        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => owner.SendMessageUpwards(methodName, value, options);
+        public void BroadcastMessage(string methodName) => owner.BroadcastMessage(methodName);
+        public void BroadcastMessage(string methodName, object parameter) => owner.BroadcastMessage(methodName, parameter);
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => owner.BroadcastMessage(methodName, parameter, options);
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => owner.BroadcastMessage(methodName, options);
+
+        internal override void DestroyNow()
+        {
+            if (owner != null && !owner.destroyed && this is Transform) return; // a transform goes with its game object
+            owner?.components.Remove(this);
+            base.DestroyNow();
+        }
+
+        internal virtual Component CloneFor(GameObject go)
+        {
+            var copy = (Component)MemberwiseClone();
+            copy.Register(go.name);
+            copy.owner = go;
+            return copy;
+        }
+    }
+
+    public class Behaviour : Component
+    {
+        public bool enabled { get; set; } = true;
+        public bool isActiveAndEnabled => enabled && gameObject != null && gameObject.activeInHierarchy;
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        // Coroutines started and not yet finished or stopped; the frame loop steps them.
+        internal readonly List<Coroutine> coroutines = new List<Coroutine>();
+        // Invoke calls waiting: method name, time due, repeat rate (0: once).
+        internal readonly List<(string method, float due, float repeat)> invokes = new List<(string, float, float)>();
+
+        public bool useGUILayout { get; set; } = true;
+        public static void print(object message) => Debug.Log(message);
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null) throw new NullReferenceException("routine is null");
+            var c = new Coroutine(this, routine, null);
+            coroutines.Add(c);
+            return c;
+        }
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            var m = FindMethod(methodName);
+            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
+            var c = new Coroutine(this, (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }), methodName);
+            coroutines.Add(c);
+            return c;
+        }
+        public void StopCoroutine(IEnumerator routine) => coroutines.RemoveAll(c => c.routine == routine);
+        public void StopCoroutine(Coroutine routine) => coroutines.Remove(routine);
+        public void StopCoroutine(string methodName) => coroutines.RemoveAll(c => c.methodName == methodName);
+        public void StopAllCoroutines() => coroutines.Clear();
+
+        public void Invoke(string methodName, float time) => invokes.Add((methodName, Time.time + time, 0f));
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => invokes.Add((methodName, Time.time + time, repeatRate));
+        public void CancelInvoke() => invokes.Clear();
+        public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.method == methodName);
+        public bool IsInvoking() => invokes.Count > 0;
+        public bool IsInvoking(string methodName) => invokes.Any(i => i.method == methodName);
+
+        internal MethodInfo FindMethod(string methodName)
+        {
+            for (var t = GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                var m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                    .Where(x => x.Name == methodName && x.GetParameters().Length <= 1).OrderBy(x => x.GetParameters().Length).FirstOrDefault();
+                if (m != null) return m;
+            }
+            return null;
+        }
+
+        // SendMessage: calls the method with the value where it takes one.
+        internal bool Receive(string methodName, object value)
+        {
+            var m = FindMethod(methodName);
+            if (m == null) return false;
+            m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
+            return true;
+        }
+    }
+
+    public class ScriptableObject : Object
+    {
+        public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
+        public static ScriptableObject CreateInstance(string className) => CreateInstance(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).First(t => t != null));
+        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
+    }
+
+    public class Transform : Component, IEnumerable
+    {
+        Vector3 localPos;
+        Quaternion localRot = Quaternion.identity;
+        Vector3 localScl = Vector3.one;
+        Transform parentTransform;
+        internal List<Transform> children = new List<Transform>();
+
+        public Vector3 localPosition { get => localPos; set { localPos = value; hasChanged = true; } }
+        public Quaternion localRotation { get => localRot; set { localRot = value; hasChanged = true; } }
+        public Vector3 localScale { get => localScl; set { localScl = value; hasChanged = true; } }
+        public Vector3 localEulerAngles { get => localRot.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+        public bool hasChanged { get; set; }
+
+        public Matrix4x4 localToWorldMatrix => parentTransform == null ? Matrix4x4.TRS(localPos, localRot, localScl) : parentTransform.localToWorldMatrix * Matrix4x4.TRS(localPos, localRot, localScl);
+        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+
+        public Vector3 position
+        {
+            get => parentTransform == null ? localPos : parentTransform.TransformPoint(localPos);
+            set => localPosition = parentTransform == null ? value : parentTransform.InverseTransformPoint(value);
+        }
+        public Quaternion rotation
+        {
+            get => parentTransform == null ? localRot : parentTransform.rotation * localRot;
+            set => localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value;
+        }
+        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        public Vector3 lossyScale => parentTransform == null ? localScl : Vector3.Scale(parentTransform.lossyScale, localScl);
+        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
+        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
+        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
+
+        public Vector3 TransformPoint(Vector3 p) => localToWorldMatrix.MultiplyPoint3x4(p);
+        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
+        public Vector3 InverseTransformPoint(Vector3 p) => worldToLocalMatrix.MultiplyPoint3x4(p);
+        public Vector3 TransformDirection(Vector3 d) => rotation * d;
+        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
+        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
+        public Vector3 TransformVector(Vector3 v) => localToWorldMatrix.MultiplyVector(v);
+        public Vector3 InverseTransformVector(Vector3 v) => worldToLocalMatrix.MultiplyVector(v);
+
+        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
+        public void Translate(Vector3 translation, Space relativeTo) => position += relativeTo == Space.World ? translation : TransformDirection(translation);
+        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
+        public void Translate(Vector3 translation, Transform relativeTo) => position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
+        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
+        public void Rotate(Vector3 eulers, Space relativeTo)
+        {
+            var q = Quaternion.Euler(eulers);
+            if (relativeTo == Space.Self) localRotation = localRot * q; else rotation = q * rotation;
+        }
+        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
+        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
+        public void Rotate(Vector3 axis, float angle, Space relativeTo)
+        {
+            if (relativeTo == Space.Self) localRotation = localRot * Quaternion.AngleAxis(angle, axis);
+            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+        }
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            var q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
+        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
+        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp) { var d = worldPosition - position; if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d, worldUp); }
+
+        public Transform parent { get => parentTransform; set => SetParent(value, true); }
+        public void SetParent(Transform parent) => SetParent(parent, true);
+        public void SetParent(Transform newParent, bool worldPositionStays)
+        {
+            if (newParent == parentTransform) return;
+            var pos = position; var rot = rotation; var scl = lossyScale;
+            parentTransform?.children.Remove(this);
+            parentTransform = newParent;
+            parentTransform?.children.Add(this);
+            if (worldPositionStays)
+            {
+                position = pos; rotation = rot;
+                var ps = parentTransform == null ? Vector3.one : parentTransform.lossyScale;
+                localScl = new Vector3(ps.x != 0f ? scl.x / ps.x : scl.x, ps.y != 0f ? scl.y / ps.y : scl.y, ps.z != 0f ? scl.z / ps.z : scl.z);
+            }
+            hasChanged = true;
+        }
+        public Transform root { get { var t = this; while (t.parentTransform != null) t = t.parentTransform; return t; } }
+        public int childCount => children.Count;
+        public Transform GetChild(int index) => children[index];
+        public int GetSiblingIndex() => parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
+        public void SetSiblingIndex(int index) { if (parentTransform == null) return; var l = parentTransform.children; l.Remove(this); l.Insert(Mathf.Clamp(index, 0, l.Count), this); }
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
+        public bool IsChildOf(Transform parent) { for (var t = this; t != null; t = t.parentTransform) if (t == parent) return true; return false; }
+
+        // A child by name, or by a path of names separated by '/'.
+        public Transform Find(string name)
+        {
+            var t = this;
+            foreach (var part in name.Split('/'))
+            {
+                t = part == ".." ? t.parentTransform : t.children.FirstOrDefault(c => c.name == part);
+                if (t == null) return null;
+            }
+            return t;
+        }
+        public Transform FindChild(string name) => Find(name);
+        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
+
+        internal override Component CloneFor(GameObject go)
+        {
+            var copy = (Transform)base.CloneFor(go);
+            copy.parentTransform = null;
+            copy.children = new List<Transform>();
+            return copy;
+        }
+    }
+
+    public class YieldInstruction { }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal readonly MonoBehaviour owner;
+        internal readonly IEnumerator routine;
+        internal readonly string methodName;
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName) { this.owner = owner; this.routine = routine; this.methodName = methodName; }
+    }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float seconds;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+    public sealed class WaitForFixedUpdate : YieldInstruction { }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current => null;
+        public bool MoveNext() => keepWaiting;
+        public virtual void Reset() { }
+    }
+
+    public class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        readonly float until;
+        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
+        public override bool keepWaiting => Time.realtimeSinceStartup < until;
+    }
+
+    public sealed class WaitUntil : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting => !predicate();
+    }
+
+    public sealed class WaitWhile : CustomYieldInstruction
+    {
+        readonly Func<bool> predicate;
+        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
+        public override bool keepWaiting => predicate();
+    }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        public bool isDone { get; internal set; } = true;
+        public float progress => isDone ? 1f : 0f;
+        public int priority { get; set; }
+        public bool allowSceneActivation { get; set; } = true;
+        public event Action<AsyncOperation> completed;
+        internal void Complete() { isDone = true; completed?.Invoke(this); }
+    }
+
+    public class ResourceRequest : AsyncOperation
+    {
+        public Object asset { get; internal set; }
+    }
+
+    public class MissingComponentException : Exception
+    {
+        public MissingComponentException() { }
+        public MissingComponentException(string message) : base(message) { }
+    }
+
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException() { }
+        public MissingReferenceException(string message) : base(message) { }
+    }
+
+    public class UnassignedReferenceException : Exception
+    {
+        public UnassignedReferenceException() { }
+        public UnassignedReferenceException(string message) : base(message) { }
+    }
+
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+        void OnAfterDeserialize();
+    }
+}
