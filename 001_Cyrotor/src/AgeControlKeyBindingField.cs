@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Cyrotor.Unity.Input;
 using Cyrotor.Unity.Localization;
 using UnityEngine;
+using Input = UnityEngine.Input;
 
 /// <summary>
 /// Records a key combination while focused; a new combination starts from an empty press list on

@@ -2,6 +2,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using System.Collections;
 using UnityEngine;
+using Behaviour = Cyrotor.Unity.Framework.Behaviour;
 
 /// <summary>
 /// Root of the debug overlay. Other code drives it through the static RequestShow/RequestHide

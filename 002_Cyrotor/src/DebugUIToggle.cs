@@ -1,6 +1,8 @@
 using Cyrotor.Unity.Framework;
 using System;
 using UnityEngine;
+using Behaviour = Cyrotor.Unity.Framework.Behaviour;
+using Input = Cyrotor.Unity.Input.Input;
 
 public class DebugUIToggle : Behaviour
 {

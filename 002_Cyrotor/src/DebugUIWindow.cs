@@ -1,5 +1,6 @@
 using Cyrotor.Unity.Framework;
 using UnityEngine;
+using Behaviour = Cyrotor.Unity.Framework.Behaviour;
 using UnityEngine.Serialization;
 
 public abstract class DebugUIWindow : Behaviour

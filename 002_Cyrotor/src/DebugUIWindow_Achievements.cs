@@ -7,6 +7,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.UI;
 using UnityEngine;
+using GUILayout = UnityEngine.GUILayout;
 
 /// <summary>
 /// Lists every achievement and statistic definition with controls to lock, unlock, edit or reset

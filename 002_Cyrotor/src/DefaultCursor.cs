@@ -3,6 +3,7 @@
 using Cyrotor;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using Cursor = Cyrotor.Unity.View.Cursor;
 
 #endregion
 

@@ -11,6 +11,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Time = UnityEngine.Time;
 
 public class ElectionLocalPanel : ElectionPanel
 {

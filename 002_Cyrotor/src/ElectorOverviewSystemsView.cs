@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using AnimationCurve = UnityEngine.AnimationCurve;
 
 public class ElectorOverviewSystemsView : MonoBehaviour
 {

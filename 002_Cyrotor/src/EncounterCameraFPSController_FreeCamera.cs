@@ -1,5 +1,7 @@
 using System;
 using UnityEngine;
+using Input = UnityEngine.Input;
+using AnimationCurve = UnityEngine.AnimationCurve;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Input;
 

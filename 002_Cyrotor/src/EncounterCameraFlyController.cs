@@ -3,6 +3,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Input;
 using UnityEngine;
+using AnimationCurve = UnityEngine.AnimationCurve;
 
 /// <summary>
 /// Drives every arena camera from keyboard and mouse input. It can anchor onto a collider it hits

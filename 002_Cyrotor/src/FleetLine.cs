@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using UnityEngine;
+using Input = Cyrotor.Unity.Input.Input;
 
 /// <summary>
 /// One row in the fleet list, for either a fleet or a hangar, with health, movement, command points

@@ -12,6 +12,7 @@ using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using Behaviour = Cyrotor.Unity.Framework.Behaviour;
 
 /// <summary>
 /// Keeps the camera at an anchor offset from the bound fleet. A left-drag pans within DragRadius of

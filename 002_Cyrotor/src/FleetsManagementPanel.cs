@@ -3,6 +3,7 @@ using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
+using Input = Cyrotor.Unity.Input.Input;
 
 /// <summary>
 /// Lists the garrisons held by the fleets screen, one line each. Shows the action banner (select

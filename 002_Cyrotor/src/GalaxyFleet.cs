@@ -21,6 +21,7 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Steam;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using Time = UnityEngine.Time;
 using Services = Cyrotor.Unity.Framework.Services;
 
 public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider

@@ -7,6 +7,7 @@ using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using System;
 using UnityEngine;
+using Behaviour = Cyrotor.Unity.Framework.Behaviour;
 
 /// <summary>
 /// Probe launch slot shown under a colonised system.

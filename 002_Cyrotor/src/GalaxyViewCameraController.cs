@@ -9,6 +9,9 @@ using Cyrotor.Unity.View;
 using Gui;
 using Gui.Dialogs;
 using UnityEngine;
+using Input = UnityEngine.Input;
+using Behaviour = Cyrotor.Unity.Framework.Behaviour;
+using AnimationCurve = UnityEngine.AnimationCurve;
 
 public partial class GalaxyViewCameraController : Behaviour, IGalaxyViewCameraController, IInputHandler, ICameraController
 {

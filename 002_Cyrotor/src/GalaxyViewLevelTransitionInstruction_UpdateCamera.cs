@@ -2,6 +2,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.View;
 using System.Linq;
 using UnityEngine;
+using AnimationCurve = UnityEngine.AnimationCurve;
 
 /// <summary>
 /// Updates the camera position, rotation and field of view using animation curves.

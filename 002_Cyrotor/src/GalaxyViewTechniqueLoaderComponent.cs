@@ -5,6 +5,7 @@ using Cyrotor;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
+using Time = UnityEngine.Time;
 
 /// <summary>
 /// Instantiates the technique prefab under this object, then ignites and loads it. Loaded turns

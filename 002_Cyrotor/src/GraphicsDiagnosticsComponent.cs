@@ -1,4 +1,5 @@
 using UnityEngine;
+using Time = UnityEngine.Time;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Graphics;
 using System.Collections.Generic;

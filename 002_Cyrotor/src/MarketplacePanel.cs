@@ -4,6 +4,7 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
+using Input = Cyrotor.Unity.Input.Input;
 
 /// <summary>
 /// Hosts the salable, taxes, exchange and buyable panels and keeps them bound to the player's

@@ -8,6 +8,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Input;
 using UnityEngine;
+using Input = Cyrotor.Unity.Input.Input;
 
 /// <summary>
 /// The player's notifications. Right-click dismisses the one under the cursor, and the list

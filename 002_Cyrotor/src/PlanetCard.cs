@@ -17,6 +17,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using UnityEngine;
+using Input = Cyrotor.Unity.Input.Input;
 
 public class PlanetCard : GuiBehaviour
 {

@@ -6,6 +6,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Input = Cyrotor.Unity.Input.Input;
 
 /// <summary>
 /// System-management variant. Its labels accept population drops, open the constructible panel for

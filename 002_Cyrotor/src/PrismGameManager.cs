@@ -10,6 +10,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Prism;
 using Cyrotor.Unity.Session;
 using UnityEngine;
+using Time = UnityEngine.Time;
 
 /// <summary>
 /// Turns game, client-state and log events into Prism analytics events for the local player.

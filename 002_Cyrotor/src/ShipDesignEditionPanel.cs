@@ -12,6 +12,7 @@ using Cyrotor.Unity.Prism;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.SimulationModifierDescriptors;
 using UnityEngine;
+using Input = Cyrotor.Unity.Input.Input;
 
 public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 {

@@ -5,6 +5,7 @@ using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using UnityEngine;
+using Input = Cyrotor.Unity.Input.Input;
 
 #endregion
 

@@ -12,6 +12,7 @@ using Cyrotor.Unity.Runtime.Text;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using Input = Cyrotor.Unity.Input.Input;
 
 public partial class ShipsManagementPanel : GuiPanel
 {

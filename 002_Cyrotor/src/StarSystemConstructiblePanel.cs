@@ -8,6 +8,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using UnityEngine;
+using Input = Cyrotor.Unity.Input.Input;
 
 /// <summary>
 /// Lists what the bound star system can build, filtered by the selected filter name and sorted by

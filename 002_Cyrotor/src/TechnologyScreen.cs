@@ -12,6 +12,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Input = Cyrotor.Unity.Input.Input;
 
 public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnologyItemClient, IGameplayLockedScreen
 {

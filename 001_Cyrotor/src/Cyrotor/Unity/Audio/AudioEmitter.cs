@@ -9,6 +9,7 @@ using Cyrotor.Unity.Debug;
 
 namespace Cyrotor.Unity.Audio
 {
+    using Time = UnityEngine.Time;
     /// <summary>
     /// Registers a positioned sound entity and each frame feeds its position, speed, acceleration,
     /// azimuth, Doppler and obstruction values to the audio management service.

@@ -1,9 +1,11 @@
 using Cyrotor.Unity.Framework;
 using System.Collections;
 using UnityEngine;
+using Behaviour = Cyrotor.Unity.Framework.Behaviour;
 
 namespace Cyrotor.Unity.Audio
 {
+	using Time = UnityEngine.Time;
 	/// <summary>
 	/// Publishes this object's transform to the audio service as a listener once the service exists
 	/// and registration succeeds.

@@ -7,6 +7,7 @@ using UnityEngine;
 
 namespace Cyrotor.Unity.Audio
 {
+	using Time = UnityEngine.Time;
 	/// <summary>
 	/// Plays tracks one after another: Play posts the next track, its end starts a random silence,
 	/// then Play resumes. With Repeat the source list refills an empty playlist, optionally

@@ -8,6 +8,7 @@ namespace Cyrotor.Unity.Game
     using Cyrotor.Unity.Simulation;
 
     using UnityEngine;
+    using Behaviour = Cyrotor.Unity.Framework.Behaviour;
 
     /// <summary>
     /// Root of a running game. It ignites the Ancillary components found among its children and

@@ -5,6 +5,7 @@ using UnityEngine.Rendering;
 
 namespace Cyrotor.Unity.Graphics
 {
+	using Time = UnityEngine.Time;
 	[Serializable]
 	public abstract class GenericPolyLineRenderer<TApex> where TApex : struct
 	{

@@ -4,6 +4,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using System;
 using UnityEngine;
+using Behaviour = Cyrotor.Unity.Framework.Behaviour;
 
 namespace Cyrotor.Unity.Gui
 {

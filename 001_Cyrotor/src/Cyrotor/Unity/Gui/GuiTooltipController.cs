@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace Cyrotor.Unity.Gui
 {
+	using Time = UnityEngine.Time;
 	/// <summary>
 	/// Per-frame tooltip driver. While the pointer stays over one AgeTransform that has an
 	/// AgeTooltip, it counts down the configured delay. It then resolves the tooltip class to a
