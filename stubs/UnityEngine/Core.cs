@@ -9,38 +9,22 @@ using System.Xml.Linq;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, LinuxEditor = 16 }
-
-    public enum SystemLanguage { Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Icelandic = 19, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian = 18 }
-
-    public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
-
     public static class Application
     {
         // The host sets the game's install folder; dataPath is its data folder, as in a player build.
         public static string dataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Data");
         public static string persistentDataPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Cyrotor");
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        public static string temporaryCachePath => Path.Combine(Path.GetTempPath(), "Cyrotor");
         public static bool isPlaying { get; set; } = true;
         public static bool isEditor => false;
         public static bool isMobilePlatform => false;
-        public static bool isBatchMode => true;
-        public static bool isFocused => true;
-        public static bool runInBackground { get; set; }
         public static bool genuine => true;
         public static bool genuineCheckAvailable => false;
         public static int targetFrameRate { get; set; } = -1;
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
         public static string unityVersion => "5.6.0f3";
         public static string version { get; set; } = "1.0";
         public static string productName { get; set; } = "Cyrotor";
-        public static string companyName { get; set; } = "";
-        public static RuntimePlatform platform => Environment.OSVersion.Platform == PlatformID.Win32NT ? RuntimePlatform.WindowsPlayer : RuntimePlatform.LinuxPlayer;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static bool isQuitting { get; private set; }
-        public static int loadedLevel => SceneManagement.SceneManager.GetActiveScene().buildIndex;
-        public static string loadedLevelName => SceneManagement.SceneManager.GetActiveScene().name;
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
@@ -50,8 +34,6 @@ namespace UnityEngine
             logMessageReceived?.Invoke(condition, stackTrace, type);
             logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
         }
-        [Obsolete] public static void RegisterLogCallback(LogCallback handler) => logMessageReceived += handler;
-        [Obsolete] public static void RegisterLogCallbackThreaded(LogCallback handler) => logMessageReceivedThreaded += handler;
 
         // Quit is asked: the frame loop stops after this frame.
         public static void Quit() => isQuitting = true;
@@ -66,14 +48,10 @@ namespace UnityEngine
         // Set by the frame loop at each frame.
         public static float time { get; set; }
         public static float deltaTime { get; set; } = 1f / 60f;
-        public static float unscaledTime { get; set; }
-        public static float unscaledDeltaTime { get; set; } = 1f / 60f;
         public static float smoothDeltaTime { get; set; } = 1f / 60f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get; set; }
         public static float timeScale { get; set; } = 1f;
         public static float timeSinceLevelLoad { get; set; }
-        public static float maximumDeltaTime { get; set; } = 1f / 3f;
         public static int frameCount { get; set; }
         public static int renderedFrameCount { get; set; }
         public static int captureFramerate { get; set; }
@@ -82,17 +60,8 @@ namespace UnityEngine
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
 
-    public interface ILogHandler
-    {
-        void LogFormat(LogType logType, Object context, string format, params object[] args);
-        void LogException(Exception exception, Object context);
-    }
-
     public static class Debug
     {
-        public static bool isDebugBuild => true;
-        public static bool developerConsoleVisible { get; set; }
-
         static void Write(LogType type, object message)
         {
             var text = message?.ToString() ?? "Null";
@@ -119,9 +88,7 @@ namespace UnityEngine
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
         public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message); }
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) Write(LogType.Assert, string.Format(format, args)); }
         public static void Break() { }
-        public static void ClearDeveloperConsole() { }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
@@ -185,9 +152,6 @@ namespace UnityEngine
         public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
-
-    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
 
     // A fixed screen: 1920 x 1080 windowed, resolution changes are recorded.
     public static class Screen
@@ -195,19 +159,16 @@ namespace UnityEngine
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; }
-        public static float dpi => 96f;
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
         public static Resolution[] resolutions => new[] { new Resolution { width = 1280, height = 720, refreshRate = 60 }, new Resolution { width = 1920, height = 1080, refreshRate = 60 } };
         public static bool showCursor { get; set; } = true;
         public static bool lockCursor { get; set; }
-        public static int sleepTimeout { get; set; }
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Landscape;
         public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) => SetResolution(width, height, fullscreen);
     }
 
     public enum CursorLockMode { None, Locked, Confined }
-    public enum CursorMode { Auto, ForceSoftware }
+    public enum CursorMode { Auto = 0 }
 
     public static class Cursor
     {
@@ -228,21 +189,12 @@ namespace UnityEngine
         public static Rendering.GraphicsDeviceType graphicsDeviceType => Rendering.GraphicsDeviceType.Null;
         public static bool graphicsMultiThreaded => false;
         public static bool supportsComputeShaders => false;
-        public static bool supportsImageEffects => false;
-        public static bool supportsRenderTextures => false;
-        public static bool supportsInstancing => false;
-        public static int supportedRenderTargetCount => 1;
-        public static int maxTextureSize => 8192;
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
-        public static int processorCount => Environment.ProcessorCount;
-        public static int processorFrequency => 0;
         public static string processorType => "Unknown";
         public static string operatingSystem => Environment.OSVersion.ToString();
         public static string deviceUniqueIdentifier => Environment.MachineName;
         public static string deviceName => Environment.MachineName;
         public static string deviceModel => "PC";
-        public static bool SupportsRenderTextureFormat(RenderTextureFormat format) => false;
-        public static bool SupportsTextureFormat(TextureFormat format) => false;
     }
 
     public static class QualitySettings
@@ -254,41 +206,22 @@ namespace UnityEngine
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = index;
         public static int vSyncCount { get; set; }
         public static int antiAliasing { get; set; }
-        public static int maxQueuedFrames { get; set; } = 2;
-        public static float shadowDistance { get; set; }
-        public static int masterTextureLimit { get; set; }
-        public static AnisotropicFiltering anisotropicFiltering { get; set; }
-        public static ColorSpace activeColorSpace => ColorSpace.Gamma;
-        public static float lodBias { get; set; } = 1f;
     }
 
-    public enum AnisotropicFiltering { Disable, Enable, ForceEnable }
-    public enum ColorSpace { Uninitialized = -1, Gamma = 0, Linear = 1 }
-
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
-        public TouchPhase phase { get; set; }
     }
 
     // No device: no key or button is ever down, the mouse stays where it is, no text is typed.
     public static class Input
     {
         public static Vector3 mousePosition { get; set; }
-        public static Vector2 mouseScrollDelta => Vector2.zero;
-        public static bool anyKey => false;
         public static bool anyKeyDown => false;
         public static string inputString => "";
         public static int touchCount => 0;
-        public static bool mousePresent => true;
-        public static bool multiTouchEnabled { get; set; }
-        public static string compositionString => "";
-        public static Vector2 compositionCursorPos { get; set; }
-        public static IMECompositionMode imeCompositionMode { get; set; }
         public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
         public static bool GetKey(KeyCode key) => false;
         public static bool GetKey(string name) => false;
@@ -299,34 +232,20 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => false;
         public static bool GetMouseButtonDown(int button) => false;
         public static bool GetMouseButtonUp(int button) => false;
-        public static bool GetButton(string buttonName) => false;
-        public static bool GetButtonDown(string buttonName) => false;
-        public static bool GetButtonUp(string buttonName) => false;
         public static float GetAxis(string axisName) => 0f;
         public static float GetAxisRaw(string axisName) => 0f;
-        public static string[] GetJoystickNames() => new string[0];
-        public static void ResetInputAxes() { }
     }
-
-    public enum IMECompositionMode { Auto, On, Off }
 
     public enum KeyCode
     {
-        None = 0, Backspace = 8, Delete = 127, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32,
-        Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
-        KeypadPeriod = 266, KeypadDivide, KeypadMultiply, KeypadMinus, KeypadPlus, KeypadEnter, KeypadEquals,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, F13, F14, F15,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        Exclaim = 33, DoubleQuote, Hash, Dollar, Ampersand = 38, Quote, LeftParen, RightParen, Asterisk, Plus, Comma, Minus, Period, Slash,
-        Colon = 58, Semicolon, Less, Equals, Greater, Question, At,
-        LeftBracket = 91, Backslash, RightBracket, Caret, Underscore, BackQuote,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Numlock = 300, CapsLock, ScrollLock, RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        RightCommand = 309, RightApple = 309, LeftCommand = 310, LeftApple = 310, LeftWindows = 311, RightWindows = 312, AltGr = 313,
-        Help = 315, Print, SysReq, Break, Menu,
-        Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
-        JoystickButton0 = 330, JoystickButton1, JoystickButton2, JoystickButton3,
-        Joystick1Button0 = 350, Joystick1Button1, Joystick1Button2, Joystick1Button3
+        None = 0, Backspace = 8, Delete = 127, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32, Keypad0 = 256, Keypad1 = 257, Keypad2 = 258,
+        Keypad3 = 259, Keypad4 = 260, Keypad5 = 261, Keypad6 = 262, Keypad7 = 263, Keypad8 = 264, Keypad9 = 265, KeypadPeriod = 266, KeypadDivide = 267, KeypadMultiply = 268, KeypadMinus = 269, KeypadPlus = 270,
+        KeypadEnter = 271, UpArrow = 273, DownArrow = 274, RightArrow = 275, LeftArrow = 276, Insert = 277, Home = 278, End = 279, PageUp = 280, PageDown = 281, F1 = 282, F2 = 283,
+        F3 = 284, F4 = 285, F5 = 286, F6 = 287, F7 = 288, F8 = 289, F9 = 290, F10 = 291, F11 = 292, F12 = 293, Alpha0 = 48, Alpha1 = 49,
+        Alpha2 = 50, Alpha3 = 51, Alpha4 = 52, Alpha5 = 53, Alpha6 = 54, Alpha7 = 55, Alpha8 = 56, Alpha9 = 57, Hash = 35, Plus = 43, Minus = 45, Equals = 61,
+        Greater = 62, A = 97, B = 98, C = 99, D = 100, E = 101, F = 102, G = 103, H = 104, I = 105, J = 106, K = 107,
+        L = 108, M = 109, N = 110, O = 111, P = 112, Q = 113, R = 114, S = 115, T = 116, U = 117, V = 118, W = 119,
+        X = 120, Y = 121, Z = 122, Numlock = 300, CapsLock = 301, ScrollLock = 302, RightShift = 303, LeftShift = 304, RightControl = 305, LeftControl = 306, RightAlt = 307, LeftAlt = 308,
+        RightCommand = 309, RightApple = 309, LeftCommand = 310, LeftApple = 310, LeftWindows = 311, AltGr = 313, Help = 315, Print = 316, Break = 318, Menu = 319, Mouse0 = 323, Joystick1Button0 = 350
     }
 }

@@ -6,43 +6,32 @@ namespace UnityEngine
 {
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public enum TextAlignment { Left, Center, Right }
-    public enum TextClipping { Overflow, Clip }
-    public enum ImagePosition { ImageLeft, ImageAbove, ImageOnly, TextOnly }
-    public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
-    public enum FocusType { Native, Keyboard, Passive }
 
     public enum EventType
     {
-        MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8,
-        DragUpdated = 9, DragPerform = 10, Ignore = 11, Used = 12, ValidateCommand = 13, ExecuteCommand = 14, DragExited = 15, ContextClick = 16,
-        MouseEnterWindow = 20, MouseLeaveWindow = 21,
-        [Obsolete] mouseDown = 0, [Obsolete] mouseUp = 1, [Obsolete] mouseMove = 2, [Obsolete] mouseDrag = 3, [Obsolete] keyDown = 4, [Obsolete] keyUp = 5, [Obsolete] repaint = 7
+        MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Ignore = 11, Used = 12, ExecuteCommand = 14, [Obsolete] mouseDown = 0, [Obsolete] mouseDrag = 3,
+        [Obsolete] keyDown = 4
     }
 
     [Flags]
-    public enum EventModifiers { None = 0, Shift = 1, Control = 2, Alt = 4, Command = 8, Numeric = 16, CapsLock = 32, FunctionKey = 64 }
+    public enum EventModifiers { None = 0, Shift = 1, Control = 2, Alt = 4, Command = 8, CapsLock = 32 }
 
     public sealed class Event
     {
         public static Event current { get; set; } = new Event { type = EventType.Layout };
         public EventType type { get; set; }
-        public EventType rawType => type;
         public Vector2 mousePosition { get; set; }
         public Vector2 delta { get; set; }
         public int button { get; set; }
-        public int clickCount { get; set; }
         public KeyCode keyCode { get; set; }
         public char character { get; set; }
         public EventModifiers modifiers { get; set; }
         public bool shift => (modifiers & EventModifiers.Shift) != 0;
         public bool control => (modifiers & EventModifiers.Control) != 0;
-        public bool alt => (modifiers & EventModifiers.Alt) != 0;
         public bool command => (modifiers & EventModifiers.Command) != 0;
         public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
         public bool isMouse => type >= EventType.MouseDown && type <= EventType.MouseDrag;
         public string commandName { get; set; } = "";
-        public void Use() => type = EventType.Used;
-        public static Event KeyboardEvent(string key) => new Event { type = EventType.KeyDown };
     }
 
     public sealed class GUIStyleState
@@ -72,7 +61,7 @@ namespace UnityEngine
         {
             if (other == null) return;
             name = other.name; font = other.font; fontSize = other.fontSize; fontStyle = other.fontStyle; alignment = other.alignment; wordWrap = other.wordWrap;
-            richText = other.richText; clipping = other.clipping; fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight; stretchWidth = other.stretchWidth; stretchHeight = other.stretchHeight;
+            richText = other.richText; fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight; stretchWidth = other.stretchWidth; stretchHeight = other.stretchHeight;
             normal = new GUIStyleState { background = other.normal.background, textColor = other.normal.textColor };
             hover = new GUIStyleState { background = other.hover.background, textColor = other.hover.textColor };
             active = new GUIStyleState { background = other.active.background, textColor = other.active.textColor };
@@ -88,9 +77,6 @@ namespace UnityEngine
         public TextAnchor alignment { get; set; }
         public bool wordWrap { get; set; }
         public bool richText { get; set; } = true;
-        public TextClipping clipping { get; set; }
-        public ImagePosition imagePosition { get; set; }
-        public Vector2 contentOffset { get; set; }
         public float fixedWidth { get; set; }
         public float fixedHeight { get; set; }
         public bool stretchWidth { get; set; } = true;
@@ -100,28 +86,11 @@ namespace UnityEngine
         public GUIStyleState hover { get; set; } = new GUIStyleState();
         public GUIStyleState active { get; set; } = new GUIStyleState();
         public GUIStyleState focused { get; set; } = new GUIStyleState();
-        public GUIStyleState onNormal { get; set; } = new GUIStyleState();
         public GUIStyleState onHover { get; set; } = new GUIStyleState();
-        public GUIStyleState onActive { get; set; } = new GUIStyleState();
-        public GUIStyleState onFocused { get; set; } = new GUIStyleState();
         public RectOffset padding { get; set; } = new RectOffset();
         public RectOffset margin { get; set; } = new RectOffset();
         public RectOffset border { get; set; } = new RectOffset();
         public RectOffset overflow { get; set; } = new RectOffset();
-        // Text measured at a fixed width per character, since no font is rendered.
-        public Vector2 CalcSize(GUIContent content)
-        {
-            var lines = (content?.text ?? "").Split('\n');
-            var w = 0; foreach (var l in lines) w = Math.Max(w, l.Length);
-            return new Vector2(w * lineHeight * 0.5f + padding.horizontal, lines.Length * lineHeight + padding.vertical);
-        }
-        public float CalcHeight(GUIContent content, float width)
-        {
-            var size = CalcSize(content);
-            var perLine = Math.Max(1f, width - padding.horizontal);
-            return wordWrap ? Mathf.Ceil(Math.Max(1f, (size.x - padding.horizontal) / perLine)) * lineHeight + padding.vertical : size.y;
-        }
-        public void CalcMinMaxWidth(GUIContent content, out float minWidth, out float maxWidth) { minWidth = maxWidth = CalcSize(content).x; }
         public void Draw(Rect position, GUIContent content, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) { }
         public void Draw(Rect position, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) { }
         public void Draw(Rect position, string text, bool isHover, bool isActive, bool on, bool hasKeyboardFocus) { }
@@ -130,9 +99,6 @@ namespace UnityEngine
 
     public sealed class GUISettings
     {
-        public bool doubleClickSelectsWord { get; set; } = true;
-        public Color cursorColor { get; set; } = Color.white;
-        public Color selectionColor { get; set; } = Color.cyan;
     }
 
     public sealed class GUISkin : ScriptableObject
@@ -190,19 +156,7 @@ namespace UnityEngine
 
     public static class GUIUtility
     {
-        static int nextControlId;
-        public static int hotControl { get; set; }
-        public static int keyboardControl { get; set; }
         public static string systemCopyBuffer { get; set; } = "";
-        public static bool hasModalWindow => false;
-        public static int GetControlID(FocusType focus) => ++nextControlId;
-        public static int GetControlID(int hint, FocusType focus) => ++nextControlId;
-        public static int GetControlID(FocusType focus, Rect position) => ++nextControlId;
-        public static Vector2 GUIToScreenPoint(Vector2 guiPoint) => guiPoint;
-        public static Vector2 ScreenToGUIPoint(Vector2 screenPoint) => screenPoint;
-        public static void ExitGUI() { }
-        public static void ScaleAroundPivot(Vector2 scale, Vector2 pivotPoint) => GUI.matrix = Matrix4x4.TRS(pivotPoint, Quaternion.identity, new Vector3(scale.x, scale.y, 1f)) * Matrix4x4.TRS(-pivotPoint, Quaternion.identity, Vector3.one) * GUI.matrix;
-        public static void RotateAroundPivot(float angle, Vector2 pivotPoint) => GUI.matrix = Matrix4x4.TRS(pivotPoint, Quaternion.Euler(0f, 0f, angle), Vector3.one) * Matrix4x4.TRS(-pivotPoint, Quaternion.identity, Vector3.one) * GUI.matrix;
     }
 
     public class TextEditor
@@ -214,9 +168,7 @@ namespace UnityEngine
         public bool hasSelection => cursorIndex != selectIndex;
         public string SelectedText => text.Substring(Math.Min(cursorIndex, selectIndex), Math.Abs(cursorIndex - selectIndex));
         public void SelectAll() { selectIndex = 0; cursorIndex = text.Length; }
-        public void SelectNone() => selectIndex = cursorIndex;
         public void Copy() => GUIUtility.systemCopyBuffer = hasSelection ? SelectedText : text;
-        public bool Paste() { var s = GUIUtility.systemCopyBuffer; if (string.IsNullOrEmpty(s)) return false; text = text.Insert(cursorIndex, s); cursorIndex += s.Length; selectIndex = cursorIndex; return true; }
     }
 
     // Controls answer as if the user did nothing: buttons unclicked, values unchanged.
@@ -278,11 +230,7 @@ namespace UnityEngine
         public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue) => value;
         public static float VerticalSlider(Rect position, float value, float topValue, float bottomValue, GUIStyle slider, GUIStyle thumb) => value;
         public static float HorizontalScrollbar(Rect position, float value, float size, float leftValue, float rightValue) => value;
-        public static float VerticalScrollbar(Rect position, float value, float size, float topValue, float bottomValue) => value;
         public static void DrawTexture(Rect position, Texture image) { }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
-        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect) { }
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords, bool alphaBlend) { }
         public static void BeginGroup(Rect position) { }
@@ -291,26 +239,18 @@ namespace UnityEngine
         public static void BeginGroup(Rect position, string text, GUIStyle style) { }
         public static void BeginGroup(Rect position, GUIContent content, GUIStyle style) { }
         public static void EndGroup() { }
-        public static void BeginClip(Rect position) { }
-        public static void EndClip() { }
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) { scrolls.Push(scrollPosition); return scrollPosition; }
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical) => BeginScrollView(position, scrollPosition, viewRect);
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, GUIStyle horizontalScrollbar, GUIStyle verticalScrollbar) => BeginScrollView(position, scrollPosition, viewRect);
         public static void EndScrollView() { if (scrolls.Count > 0) scrolls.Pop(); }
         public static void EndScrollView(bool handleScrollWheel) => EndScrollView();
-        public static void ScrollTo(Rect position) { }
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) => clientRect;
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text, GUIStyle style) => clientRect;
         public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) => clientRect;
         public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent title, GUIStyle style) => clientRect;
-        public static Rect ModalWindow(int id, Rect clientRect, WindowFunction func, string text) => clientRect;
         public static void DragWindow() { }
         public static void DragWindow(Rect position) { }
-        public static void BringWindowToFront(int windowID) { }
-        public static void FocusWindow(int windowID) { }
-        public static void UnfocusWindow() { }
         public static void SetNextControlName(string name) => nextName = name ?? "";
-        public static string GetNameOfFocusedControl() => focused;
         public static void FocusControl(string name) => focused = name ?? "";
     }
 
@@ -397,13 +337,5 @@ namespace UnityEngine
         public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, params GUILayoutOption[] options) => screenRect;
         public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, string text, GUIStyle style, params GUILayoutOption[] options) => screenRect;
         public static Rect Window(int id, Rect screenRect, GUI.WindowFunction func, GUIContent content, params GUILayoutOption[] options) => screenRect;
-    }
-
-    public static class GUILayoutUtility
-    {
-        public static Rect GetLastRect() => new Rect(0f, 0f, 1f, 1f);
-        public static Rect GetRect(float width, float height) => new Rect(0f, 0f, width, height);
-        public static Rect GetRect(float width, float height, params GUILayoutOption[] options) => new Rect(0f, 0f, width, height);
-        public static Rect GetRect(GUIContent content, GUIStyle style, params GUILayoutOption[] options) { var s = style.CalcSize(content); return new Rect(0f, 0f, s.x, s.y); }
     }
 }

@@ -27,23 +27,11 @@ namespace UnityEngine
         public bool isDone => true;
         public float progress => 1f;
         public int bytesDownloaded => bytes.Length;
-        public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
         public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
         public MovieTexture movie => new MovieTexture();
         public AudioClip audioClip => null;
         public AssetBundle assetBundle => AssetBundle.LoadFromMemory(bytes);
         public override bool keepWaiting => false;
-        public static string EscapeURL(string s) => Uri.EscapeDataString(s);
-        public static string UnEscapeURL(string s) => Uri.UnescapeDataString(s);
         public void Dispose() { }
-    }
-
-    public class WWWForm
-    {
-        readonly Dictionary<string, string> fields = new Dictionary<string, string>();
-        public void AddField(string fieldName, string value) => fields[fieldName] = value;
-        public void AddField(string fieldName, int i) => fields[fieldName] = i.ToString();
-        public Dictionary<string, string> headers { get; } = new Dictionary<string, string>();
-        public byte[] data => System.Text.Encoding.UTF8.GetBytes(string.Join("&", System.Linq.Enumerable.Select(fields, kv => Uri.EscapeDataString(kv.Key) + "=" + Uri.EscapeDataString(kv.Value))));
     }
 }

@@ -6,21 +6,17 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20 }
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7, ARGB2101010 = 8, DefaultHDR = 9, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16, ARGBInt = 17, RGInt = 18, RInt = 19 }
+    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, RHalf = 15, RGHalf = 16, RFloat = 18, RGFloat = 19 }
+    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, RGB565 = 4, ARGB4444 = 5, Default = 7, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16 }
     public enum RenderTextureReadWrite { Default, Linear, sRGB }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum MeshTopology { Triangles = 0, Quads = 2, Lines = 3, LineStrip = 4, Points = 5 }
+    public enum FilterMode { Point = 0, Bilinear = 1 }
+    public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
+    public enum MeshTopology { Triangles = 0, Lines = 3, Points = 5 }
     public enum CubemapFace { Unknown = -1, PositiveX, NegativeX, PositiveY, NegativeY, PositiveZ, NegativeZ }
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
-    public enum RenderingPath { UsePlayerSettings = -1, VertexLit, Forward, DeferredLighting, DeferredShading }
-    public enum LightType { Spot, Directional, Point, Area }
-    public enum LightShadows { None, Hard, Soft }
-    public enum ComputeBufferType { Default = 0, Raw = 1, Append = 2, Counter = 4, IndirectArguments = 256 }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum SpriteMeshType { FullRect, Tight }
+    public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2 }
+    public enum ComputeBufferType { Default = 0, Append = 2, Counter = 4 }
+    public enum FontStyle { Normal = 0, Bold = 1 }
 
     public class Texture : Object
     {
@@ -28,10 +24,6 @@ namespace UnityEngine
         public virtual int height { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public Vector2 texelSize => new Vector2(width > 0 ? 1f / width : 0f, height > 0 ? 1f / height : 0f);
-        public IntPtr GetNativeTexturePtr() => IntPtr.Zero;
     }
 
     // Keeps its pixels; nothing is uploaded anywhere.
@@ -53,12 +45,6 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y) => pixels.Length == 0 ? Color.clear : pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color; }
-        public Color GetPixelBilinear(float u, float v)
-        {
-            var x = u * width - 0.5f; var y = v * height - 0.5f;
-            int x0 = Mathf.FloorToInt(x), y0 = Mathf.FloorToInt(y); float fx = x - x0, fy = y - y0;
-            return Color.Lerp(Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), fx), Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), fx), fy);
-        }
         public Color[] GetPixels() => (Color[])pixels.Clone();
         public Color[] GetPixels(int miplevel) => GetPixels();
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
@@ -77,7 +63,6 @@ namespace UnityEngine
         public Color32[] GetPixels32(int miplevel) => GetPixels32();
         public void SetPixels32(Color32[] colors) => SetPixels(colors.Select(c => (Color)c).ToArray());
         public void SetPixels32(Color32[] colors, int miplevel) => SetPixels32(colors);
-        public byte[] GetRawTextureData() => pixels.SelectMany(c => { Color32 k = c; return new[] { k.r, k.g, k.b, k.a }; }).ToArray();
         public void LoadRawTextureData(byte[] data)
         {
             for (var i = 0; i + 3 < data.Length && i / 4 < pixels.Length; i += 4) pixels[i / 4] = new Color32(data[i], data[i + 1], data[i + 2], data[i + 3]);
@@ -93,7 +78,6 @@ namespace UnityEngine
         public bool LoadImage(byte[] data) => false;
         public bool LoadImage(byte[] data, bool markNonReadable) => false;
         public byte[] EncodeToPNG() => new byte[0];
-        public byte[] EncodeToJPG() => new byte[0];
         public void Compress(bool highQuality) { }
 
         // Packs the textures in rows into this one (at most maximumAtlasSize wide), returning each one's UV rect.
@@ -152,11 +136,6 @@ namespace UnityEngine
         public int depth { get; set; }
         public RenderTextureFormat format { get; set; }
         public bool useMipMap { get; set; }
-        public bool autoGenerateMips { get; set; } = true;
-        public bool enableRandomWrite { get; set; }
-        public bool isCubemap { get; set; }
-        public bool isVolume { get; set; }
-        public int volumeDepth { get; set; }
         public int antiAliasing { get; set; } = 1;
         public bool sRGB => false;
         public RenderBuffer colorBuffer => new RenderBuffer();
@@ -165,9 +144,6 @@ namespace UnityEngine
         public bool Create() => created = true;
         public bool IsCreated() => created;
         public void Release() => created = false;
-        public void DiscardContents() { }
-        public void MarkRestoreExpected() { }
-        public void GenerateMips() { }
         public static RenderTexture GetTemporary(int width, int height) => GetTemporary(width, height, 0, RenderTextureFormat.Default);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => GetTemporary(width, height, depthBuffer, format, RenderTextureReadWrite.Default);
@@ -186,7 +162,6 @@ namespace UnityEngine
 
     public struct RenderBuffer
     {
-        public IntPtr GetNativeRenderBufferPtr() => IntPtr.Zero;
     }
 
     public class MovieTexture : Texture
@@ -206,8 +181,6 @@ namespace UnityEngine
         static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         static readonly Dictionary<int, object> globals = new Dictionary<int, object>();
         static readonly HashSet<string> keywords = new HashSet<string>();
-        public static int globalMaximumLOD { get; set; }
-        public int maximumLOD { get; set; }
         public bool isSupported => true;
         public int renderQueue => 2000;
 
@@ -244,7 +217,6 @@ namespace UnityEngine
         public static void EnableKeyword(string keyword) { lock (keywords) keywords.Add(keyword); }
         public static void DisableKeyword(string keyword) { lock (keywords) keywords.Remove(keyword); }
         public static bool IsKeywordEnabled(string keyword) { lock (keywords) return keywords.Contains(keyword); }
-        public static void WarmupAllShaders() { }
     }
 
     // Property values by id: what Material and MaterialPropertyBlock hold.
@@ -272,12 +244,9 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = 2000;
         public int passCount => 1;
-        public bool enableInstancing { get; set; }
         public string[] shaderKeywords { get => keywords.ToArray(); set { keywords.Clear(); keywords.UnionWith(value ?? new string[0]); } }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
 
         public bool HasProperty(string name) => store.Has(Shader.PropertyToID(name));
         public bool HasProperty(int nameID) => store.Has(nameID);
@@ -307,10 +276,6 @@ namespace UnityEngine
         public void SetColorArray(int nameID, Color[] values) => store.Put(nameID, values);
         public void SetMatrixArray(string name, Matrix4x4[] values) => store.Put(Shader.PropertyToID(name), values);
         public void SetMatrixArray(int nameID, Matrix4x4[] values) => store.Put(nameID, values);
-        public void SetTextureOffset(string name, Vector2 value) => store.Put(Shader.PropertyToID(name + "_ST_Offset"), value);
-        public void SetTextureScale(string name, Vector2 value) => store.Put(Shader.PropertyToID(name + "_ST_Scale"), value);
-        public Vector2 GetTextureOffset(string name) => store.Take<Vector2>(Shader.PropertyToID(name + "_ST_Offset"));
-        public Vector2 GetTextureScale(string name) => store.Has(Shader.PropertyToID(name + "_ST_Scale")) ? store.Take<Vector2>(Shader.PropertyToID(name + "_ST_Scale")) : Vector2.one;
         public float GetFloat(string name) => store.Take<float>(Shader.PropertyToID(name));
         public float GetFloat(int nameID) => store.Take<float>(nameID);
         public int GetInt(string name) => (int)GetFloat(name);
@@ -336,7 +301,6 @@ namespace UnityEngine
     public sealed class MaterialPropertyBlock
     {
         readonly PropertyStore store = new PropertyStore();
-        public bool isEmpty => store.values.Count == 0;
         public void Clear() => store.values.Clear();
         public void SetFloat(string name, float value) => store.Put(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => store.Put(nameID, value);
@@ -383,12 +347,8 @@ namespace UnityEngine
         public Vector2[] uv4 { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
         public Color32[] colors32 { get; set; } = new Color32[0];
-        public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
-        public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
         public Bounds bounds { get; set; }
         public int vertexCount => m_Vertices.Length;
-        public bool isReadable => true;
-        public Rendering.IndexFormat indexFormat { get; set; }
         public int subMeshCount
         {
             get => subMeshes.Count;
@@ -398,7 +358,6 @@ namespace UnityEngine
         public int[] GetTriangles(int submesh) => (int[])subMeshes[submesh].Clone();
         public int[] GetIndices(int submesh) => (int[])subMeshes[submesh].Clone();
         public MeshTopology GetTopology(int submesh) => topologies[submesh];
-        public uint GetIndexCount(int submesh) => (uint)subMeshes[submesh].Length;
         public void SetTriangles(int[] triangles, int submesh) => SetIndices(triangles, MeshTopology.Triangles, submesh);
         public void SetTriangles(int[] triangles, int submesh, bool calculateBounds) => SetTriangles(triangles, submesh);
         public void SetTriangles(List<int> triangles, int submesh) => SetTriangles(triangles.ToArray(), submesh);
@@ -410,16 +369,11 @@ namespace UnityEngine
         }
         public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds) => SetIndices(indices, topology, submesh);
         public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-        public void GetVertices(List<Vector3> vertices) { vertices.Clear(); vertices.AddRange(m_Vertices); }
-        public void SetNormals(List<Vector3> inNormals) => normals = inNormals.ToArray();
-        public void GetNormals(List<Vector3> normals) { normals.Clear(); normals.AddRange(this.normals); }
-        public void SetTangents(List<Vector4> inTangents) => tangents = inTangents.ToArray();
         public void SetColors(List<Color> inColors) => colors = inColors.ToArray();
         public void SetColors(List<Color32> inColors) => colors32 = inColors.ToArray();
         public void SetUVs(int channel, List<Vector2> uvs) { var a = uvs.ToArray(); switch (channel) { case 0: uv = a; break; case 1: uv2 = a; break; case 2: uv3 = a; break; default: uv4 = a; break; } }
         public void SetUVs(int channel, List<Vector3> uvs) => SetUVs(channel, uvs.Select(v => (Vector2)v).ToList());
         public void SetUVs(int channel, List<Vector4> uvs) => SetUVs(channel, uvs.Select(v => (Vector2)v).ToList());
-        public void GetUVs(int channel, List<Vector2> uvs) { uvs.Clear(); uvs.AddRange(channel switch { 0 => uv, 1 => uv2, 2 => uv3, _ => uv4 }); }
         public void Clear() => Clear(true);
         public void Clear(bool keepVertexLayout)
         {
@@ -433,25 +387,7 @@ namespace UnityEngine
             foreach (var v in m_Vertices) { min = Vector3.Min(min, v); max = Vector3.Max(max, v); }
             var b = new Bounds(); b.SetMinMax(min, max); bounds = b;
         }
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[m_Vertices.Length];
-            for (var s = 0; s < subMeshes.Count; s++)
-            {
-                if (topologies[s] != MeshTopology.Triangles) continue;
-                var t = subMeshes[s];
-                for (var i = 0; i + 2 < t.Length; i += 3)
-                {
-                    var f = Vector3.Cross(m_Vertices[t[i + 1]] - m_Vertices[t[i]], m_Vertices[t[i + 2]] - m_Vertices[t[i]]);
-                    n[t[i]] += f; n[t[i + 1]] += f; n[t[i + 2]] += f;
-                }
-            }
-            normals = n.Select(v => v.normalized).ToArray();
-        }
-        public void RecalculateTangents() => tangents = new Vector4[m_Vertices.Length];
         public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-        public void Optimize() { }
         public void CombineMeshes(CombineInstance[] combine) => CombineMeshes(combine, true, true);
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes) => CombineMeshes(combine, mergeSubMeshes, true);
         public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes, bool useMatrices)
@@ -477,33 +413,14 @@ namespace UnityEngine
         public Matrix4x4 transform { get; set; }
     }
 
-    public struct BoneWeight
-    {
-        public int boneIndex0 { get; set; }
-        public int boneIndex1 { get; set; }
-        public int boneIndex2 { get; set; }
-        public int boneIndex3 { get; set; }
-        public float weight0 { get; set; }
-        public float weight1 { get; set; }
-        public float weight2 { get; set; }
-        public float weight3 { get; set; }
-    }
-
     public class Renderer : Component
     {
         Material[] m_Materials = new Material[0];
         MaterialPropertyBlock block;
         public bool enabled { get; set; } = true;
         public bool isVisible => false;
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
         public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int lightmapIndex { get; set; } = -1;
-        public bool useLightProbes { get; set; }
-        public ReflectionProbeUsage reflectionProbeUsage { get; set; }
-        public LightProbeUsage lightProbeUsage { get; set; }
         public virtual Bounds bounds => transform != null ? new Bounds(transform.position, Vector3.zero) : default;
         public Matrix4x4 localToWorldMatrix => transform.localToWorldMatrix;
         public Material sharedMaterial { get => m_Materials.Length > 0 ? m_Materials[0] : null; set { if (m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; } }
@@ -522,12 +439,10 @@ namespace UnityEngine
         readonly HashSet<Material> owned = new HashSet<Material>();
         public void SetPropertyBlock(MaterialPropertyBlock properties) => block = properties;
         public void GetPropertyBlock(MaterialPropertyBlock dest) { }
-        public bool HasPropertyBlock() => block != null;
     }
 
     public class MeshRenderer : Renderer
     {
-        public Mesh additionalVertexStreams { get; set; }
         public override Bounds bounds
         {
             get
@@ -545,13 +460,8 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
         public Bounds localBounds { get; set; }
-        public bool updateWhenOffscreen { get; set; }
         public void BakeMesh(Mesh mesh) { if (sharedMesh != null) { mesh.vertices = sharedMesh.vertices; mesh.triangles = sharedMesh.triangles; } }
-        public float GetBlendShapeWeight(int index) => 0f;
-        public void SetBlendShapeWeight(int index, float value) { }
     }
 
     public sealed class MeshFilter : Component
@@ -576,13 +486,11 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect => rect;
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f));
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit };
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) => Create(texture, rect, pivot, pixelsPerUnit);
     }
 
     public sealed class SpriteRenderer : Renderer
@@ -590,30 +498,17 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
 
     public sealed class Light : Behaviour
     {
-        public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
-        public float spotAngle { get; set; } = 30f;
-        public float bounceIntensity { get; set; } = 1f;
-        public LightShadows shadows { get; set; }
-        public float shadowStrength { get; set; } = 1f;
-        public float shadowBias { get; set; }
         public int cullingMask { get; set; } = -1;
-        public LightRenderMode renderMode { get; set; }
         public Texture cookie { get; set; }
-        public Flare flare { get; set; }
-        public void AddCommandBuffer(LightEvent evt, CommandBuffer buffer) { }
-        public void RemoveCommandBuffer(LightEvent evt, CommandBuffer buffer) { }
     }
 
-    public enum LightRenderMode { Auto, ForcePixel, ForceVertex }
-    public sealed class Flare : Object { }
 
     public sealed class TrailRenderer : Renderer
     {
@@ -622,8 +517,6 @@ namespace UnityEngine
         public float endWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public bool autodestruct { get; set; }
-        public bool emitting { get; set; } = true;
         public void Clear() { }
     }
 
@@ -634,16 +527,10 @@ namespace UnityEngine
         public float endWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
         public bool loop { get; set; }
-        public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
-        public int numPositions { get => positionCount; set => positionCount = value; }
-        public void SetVertexCount(int count) => positionCount = count;
         public void SetPosition(int index, Vector3 position) => points[index] = position;
         public Vector3 GetPosition(int index) => points[index];
-        public void SetPositions(Vector3[] positions) => points = (Vector3[])positions.Clone();
         public int GetPositions(Vector3[] positions) { Array.Copy(points, positions, Math.Min(points.Length, positions.Length)); return points.Length; }
-        public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
         public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
     }
 
@@ -654,11 +541,6 @@ namespace UnityEngine
         public Material material { get; set; }
         public int fontSize => 16;
         public int lineHeight => 16;
-        public bool dynamic => true;
-        public string[] fontNames { get; set; } = new string[0];
-        public static string[] GetOSInstalledFontNames() => new string[0];
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname);
-        public bool HasCharacter(char c) => true;
         public void RequestCharactersInTexture(string characters) { }
         public void RequestCharactersInTexture(string characters, int size) { }
         public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
@@ -677,9 +559,6 @@ namespace UnityEngine
         public void SetData(Array data, int managedBufferStartIndex, int computeBufferStartIndex, int count) { if (this.data == null) this.data = Array.CreateInstance(data.GetType().GetElementType(), this.count); Array.Copy(data, managedBufferStartIndex, this.data, computeBufferStartIndex, count); }
         public void GetData(Array data) { if (this.data != null) Array.Copy(this.data, data, Math.Min(data.Length, this.data.Length)); }
         public void GetData(Array data, int managedBufferStartIndex, int computeBufferStartIndex, int count) { if (this.data != null) Array.Copy(this.data, computeBufferStartIndex, data, managedBufferStartIndex, count); }
-        public void SetCounterValue(uint counterValue) { }
-        public IntPtr GetNativeBufferPtr() => IntPtr.Zero;
-        public static void CopyCount(ComputeBuffer src, ComputeBuffer dst, int dstOffsetBytes) { }
         public void Release() => data = null;
         public void Dispose() => Release();
     }
@@ -689,8 +568,6 @@ namespace UnityEngine
     {
         readonly List<string> kernels = new List<string>();
         public int FindKernel(string name) { var i = kernels.IndexOf(name); if (i < 0) { kernels.Add(name); i = kernels.Count - 1; } return i; }
-        public bool HasKernel(string name) => true;
-        public void GetKernelThreadGroupSizes(int kernelIndex, out uint x, out uint y, out uint z) { x = 1; y = 1; z = 1; }
         public void SetFloat(string name, float val) { }
         public void SetFloat(int nameID, float val) { }
         public void SetInt(string name, int val) { }
@@ -702,30 +579,23 @@ namespace UnityEngine
         public void SetMatrix(int nameID, Matrix4x4 val) { }
         public void SetFloats(string name, params float[] values) { }
         public void SetFloats(int nameID, params float[] values) { }
-        public void SetInts(string name, params int[] values) { }
         public void SetVectorArray(string name, Vector4[] values) { }
         public void SetMatrixArray(string name, Matrix4x4[] values) { }
         public void SetTexture(int kernelIndex, string name, Texture texture) { }
         public void SetTexture(int kernelIndex, int nameID, Texture texture) { }
-        public void SetTextureFromGlobal(int kernelIndex, string name, string globalTextureName) { }
         public void SetBuffer(int kernelIndex, string name, ComputeBuffer buffer) { }
         public void SetBuffer(int kernelIndex, int nameID, ComputeBuffer buffer) { }
         public void Dispatch(int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ) { }
-        public void DispatchIndirect(int kernelIndex, ComputeBuffer argsBuffer, uint argsOffset) { }
     }
-
-    public enum CameraType { Game = 1, SceneView = 2, Preview = 4 }
 
     public class Camera : Behaviour
     {
         public delegate void CameraCallback(Camera cam);
         public static CameraCallback onPreCull;
-        public static CameraCallback onPreRender;
         public static CameraCallback onPostRender;
         public static Camera current { get; internal set; }
         public static Camera main => allCameras.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? allCameras.FirstOrDefault();
         public static Camera[] allCameras => FindObjectsOfType<Camera>().OrderBy(c => c.depth).ToArray();
-        public static int allCamerasCount => allCameras.Length;
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
@@ -734,21 +604,10 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
-        public int eventMask { get; set; } = -1;
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture { get; set; }
         public DepthTextureMode depthTextureMode { get; set; }
-        public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
-        public RenderingPath actualRenderingPath => RenderingPath.Forward;
-        public bool hdr { get; set; }
-        public bool allowHDR { get; set; }
-        public bool allowMSAA { get; set; }
-        public bool useOcclusionCulling { get; set; } = true;
-        public CameraType cameraType { get; set; } = CameraType.Game;
-        public OpaqueSortMode opaqueSortMode { get; set; }
-        public float[] layerCullDistances { get; set; } = new float[32];
-        public bool layerCullSpherical { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public Rect pixelRect { get => new Rect(rect.x * TargetWidth, rect.y * TargetHeight, rect.width * TargetWidth, rect.height * TargetHeight); set => rect = new Rect(value.x / TargetWidth, value.y / TargetHeight, value.width / TargetWidth, value.height / TargetHeight); }
         int TargetWidth => targetTexture != null ? targetTexture.width : Screen.width;
@@ -764,11 +623,9 @@ namespace UnityEngine
             get => m_Projection ?? (orthographic ? Matrix4x4.Ortho(-orthographicSize * aspect, orthographicSize * aspect, -orthographicSize, orthographicSize, nearClipPlane, farClipPlane) : Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane));
             set => m_Projection = value;
         }
-        public void ResetProjectionMatrix() => m_Projection = null;
         Matrix4x4? m_WorldToCamera;
         // Camera space looks down -z, as in Unity.
         public Matrix4x4 worldToCameraMatrix { get => m_WorldToCamera ?? Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * transform.worldToLocalMatrix; set => m_WorldToCamera = value; }
-        public void ResetWorldToCameraMatrix() => m_WorldToCamera = null;
         public Matrix4x4 cameraToWorldMatrix => worldToCameraMatrix.inverse;
         public Vector3 velocity => Vector3.zero;
 
@@ -791,7 +648,6 @@ namespace UnityEngine
             return pn + dir * t;
         }
         public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
         public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(pixelRect.x + position.x * pixelRect.width, pixelRect.y + position.y * pixelRect.height, position.z);
         public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3((position.x - pixelRect.x) / pixelRect.width, (position.y - pixelRect.y) / pixelRect.height, position.z);
         public Ray ViewportPointToRay(Vector3 position)
@@ -803,13 +659,9 @@ namespace UnityEngine
         public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
 
         public void Render() { }
-        public void RenderWithShader(Shader shader, string replacementTag) { }
         public bool RenderToCubemap(Cubemap cubemap) => false;
         public bool RenderToCubemap(RenderTexture cubemap) => false;
         public bool RenderToCubemap(RenderTexture cubemap, int faceMask) => false;
-        public void SetReplacementShader(Shader shader, string replacementTag) { }
-        public void ResetReplacementShader() { }
-        public void SetTargetBuffers(RenderBuffer colorBuffer, RenderBuffer depthBuffer) { }
         public void CopyFrom(Camera other)
         {
             fieldOfView = other.fieldOfView; nearClipPlane = other.nearClipPlane; farClipPlane = other.farClipPlane; orthographic = other.orthographic;
@@ -820,28 +672,11 @@ namespace UnityEngine
         readonly Dictionary<CameraEvent, List<CommandBuffer>> buffers = new Dictionary<CameraEvent, List<CommandBuffer>>();
         public void AddCommandBuffer(CameraEvent evt, CommandBuffer buffer) { if (!buffers.TryGetValue(evt, out var l)) buffers[evt] = l = new List<CommandBuffer>(); l.Add(buffer); }
         public void RemoveCommandBuffer(CameraEvent evt, CommandBuffer buffer) { if (buffers.TryGetValue(evt, out var l)) l.Remove(buffer); }
-        public void RemoveCommandBuffers(CameraEvent evt) => buffers.Remove(evt);
-        public void RemoveAllCommandBuffers() => buffers.Clear();
-        public CommandBuffer[] GetCommandBuffers(CameraEvent evt) => buffers.TryGetValue(evt, out var l) ? l.ToArray() : new CommandBuffer[0];
-        public int commandBufferCount => buffers.Values.Sum(l => l.Count);
-        public void CalculateFrustumCorners(Rect viewport, float z, MonoOrStereoscopicEye eye, Vector3[] outCorners)
-        {
-            var h = orthographic ? orthographicSize : Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad) * z; var w = h * aspect;
-            outCorners[0] = new Vector3(-w + 2f * w * viewport.x, -h + 2f * h * viewport.y, z);
-            outCorners[1] = new Vector3(-w + 2f * w * viewport.x, -h + 2f * h * viewport.yMax, z);
-            outCorners[2] = new Vector3(-w + 2f * w * viewport.xMax, -h + 2f * h * viewport.yMax, z);
-            outCorners[3] = new Vector3(-w + 2f * w * viewport.xMax, -h + 2f * h * viewport.y, z);
-        }
-        public enum MonoOrStereoscopicEye { Left, Right, Mono }
     }
-
-    public enum OpaqueSortMode { Default, FrontToBack, NoDistanceSort }
 
     // Immediate drawing: nothing is drawn.
     public static class Graphics
     {
-        public static RenderBuffer activeColorBuffer => new RenderBuffer();
-        public static RenderBuffer activeDepthBuffer => new RenderBuffer();
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer) { }
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer, Camera camera) { }
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation, Material material, int layer, Camera camera, int submeshIndex) { }
@@ -857,7 +692,6 @@ namespace UnityEngine
         public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices) { }
         public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices, int count) { }
         public static void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, Matrix4x4[] matrices, int count, MaterialPropertyBlock properties) { }
-        public static void DrawMeshInstancedIndirect(Mesh mesh, int submeshIndex, Material material, Bounds bounds, ComputeBuffer bufferWithArgs) { }
         public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation) { }
         public static void DrawMeshNow(Mesh mesh, Vector3 position, Quaternion rotation, int materialIndex) { }
         public static void DrawMeshNow(Mesh mesh, Matrix4x4 matrix) { }
@@ -896,35 +730,25 @@ namespace UnityEngine
         public static Matrix4x4 modelview { get; set; } = Matrix4x4.identity;
         static Matrix4x4 projection = Matrix4x4.identity;
         public static bool invertCulling { get; set; }
-        public static bool wireframe { get; set; }
-        public static bool sRGBWrite { get; set; }
         public static void PushMatrix() => stack.Push((modelview, projection));
         public static void PopMatrix() { if (stack.Count > 0) (modelview, projection) = stack.Pop(); }
         public static void LoadIdentity() => modelview = Matrix4x4.identity;
-        public static void LoadOrtho() { modelview = Matrix4x4.identity; projection = Matrix4x4.Ortho(0f, 1f, 0f, 1f, -1f, 100f); }
         public static void LoadPixelMatrix() { modelview = Matrix4x4.identity; projection = Matrix4x4.Ortho(0f, Screen.width, 0f, Screen.height, -1f, 100f); }
         public static void LoadPixelMatrix(float left, float right, float bottom, float top) { modelview = Matrix4x4.identity; projection = Matrix4x4.Ortho(left, right, bottom, top, -1f, 100f); }
         public static void LoadProjectionMatrix(Matrix4x4 mat) => projection = mat;
         public static void MultMatrix(Matrix4x4 m) => modelview = modelview * m;
-        public static Matrix4x4 GetGPUProjectionMatrix(Matrix4x4 proj, bool renderIntoTexture) => proj;
         public static void Begin(int mode) { }
         public static void End() { }
         public static void Vertex(Vector3 v) { }
         public static void Vertex3(float x, float y, float z) { }
         public static void TexCoord(Vector3 v) { }
-        public static void TexCoord2(float x, float y) { }
-        public static void TexCoord3(float x, float y, float z) { }
-        public static void MultiTexCoord(int unit, Vector3 v) { }
-        public static void MultiTexCoord2(int unit, float x, float y) { }
         public static void Color(Color c) { }
         public static void Normal(Vector3 v) { }
         public static void Viewport(Rect pixelRect) { }
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth) { }
-        public static void ClearWithSkybox(bool clearDepth, Camera camera) { }
         public static void Flush() { }
         public static void IssuePluginEvent(IntPtr callback, int eventID) { }
-        public static void InvalidateState() { }
     }
 
     // Gizmos are drawn in the editor only: colour and matrix are kept, nothing is drawn.
@@ -937,14 +761,10 @@ namespace UnityEngine
         public static void DrawRay(Ray r) { }
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
         public static void DrawMesh(Mesh mesh, Vector3 position, Quaternion rotation) { }
-        public static void DrawWireMesh(Mesh mesh, Vector3 position, Quaternion rotation) { }
         public static void DrawIcon(Vector3 center, string name) { }
         public static void DrawIcon(Vector3 center, string name, bool allowScaling) { }
-        public static void DrawFrustum(Vector3 center, float fov, float maxRange, float minRange, float aspect) { }
-        public static void DrawGUITexture(Rect screenRect, Texture texture) { }
     }
 
     public struct CullingGroupEvent
@@ -952,10 +772,6 @@ namespace UnityEngine
         public int index { get; internal set; }
         public bool isVisible { get; internal set; }
         public bool wasVisible { get; internal set; }
-        public bool hasBecomeVisible => isVisible && !wasVisible;
-        public bool hasBecomeInvisible => !isVisible && wasVisible;
-        public int currentDistance { get; internal set; }
-        public int previousDistance { get; internal set; }
     }
 
     // No rendering, so nothing is ever culled: every sphere counts as visible at distance band 0.
@@ -967,16 +783,12 @@ namespace UnityEngine
         public Camera targetCamera { get; set; }
         BoundingSphere[] spheres = new BoundingSphere[0];
         int count;
-        float[] distances = new float[0];
         public void SetBoundingSpheres(BoundingSphere[] array) => spheres = array ?? new BoundingSphere[0];
         public void SetBoundingSphereCount(int count) => this.count = count;
-        public void EraseSwapBack(int index) { if (index < count) { spheres[index] = spheres[count - 1]; count--; } }
-        public void SetBoundingDistances(float[] distances) => this.distances = distances;
         public void SetDistanceReferencePoint(Vector3 point) { }
         public void SetDistanceReferencePoint(Transform transform) { }
         public bool IsVisible(int index) => index >= 0 && index < count;
         public int GetDistance(int index) => 0;
-        public int QueryIndices(bool visible, int[] result, int firstIndex) { var n = 0; if (visible) for (var i = firstIndex; i < count && n < result.Length; i++) result[n++] = i; return n; }
         public void Dispose() { spheres = new BoundingSphere[0]; count = 0; }
     }
 
@@ -992,9 +804,7 @@ namespace UnityEngine
     {
         public static AssetBundle LoadFromFile(string path) => null;
         public static AssetBundleCreateRequest LoadFromFileAsync(string path) => new AssetBundleCreateRequest();
-        public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) => new AssetBundleCreateRequest();
         public static AssetBundle LoadFromMemory(byte[] binary) => null;
-        public Object mainAsset => null;
         public bool Contains(string name) => false;
         public Object LoadAsset(string name) => null;
         public Object LoadAsset(string name, Type type) => null;
@@ -1002,14 +812,12 @@ namespace UnityEngine
         public AssetBundleRequest LoadAssetAsync(string name) => new AssetBundleRequest();
         public AssetBundleRequest LoadAssetAsync(string name, Type type) => new AssetBundleRequest();
         public AssetBundleRequest LoadAssetAsync<T>(string name) => new AssetBundleRequest();
-        public Object[] LoadAllAssets() => new Object[0];
         public string[] GetAllAssetNames() => new string[0];
-        public string[] GetAllScenePaths() => new string[0];
         public void Unload(bool unloadAllLoadedObjects) => Destroy(this);
     }
 
     public class AssetBundleCreateRequest : AsyncOperation { public AssetBundle assetBundle => null; }
-    public class AssetBundleRequest : AsyncOperation { public Object asset => null; public Object[] allAssets => new Object[0]; }
+    public class AssetBundleRequest : AsyncOperation { public Object asset => null; }
 
     // Assets: the game ships none, so a load finds nothing (null, as in Unity for a missing asset).
     public static class Resources
@@ -1032,31 +840,17 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-    public enum ReflectionProbeUsage { Off, BlendProbes, BlendProbesAndSkybox, Simple }
-    public enum LightProbeUsage { Off, BlendProbes, UseProxyVolume = 2 }
-    public enum GraphicsDeviceType { OpenGL2 = 0, Direct3D9 = 1, Direct3D11 = 2, Null = 4, OpenGLES2 = 8, OpenGLES3 = 11, Metal = 16, OpenGLCore = 17, Direct3D12 = 18, Vulkan = 21 }
-    public enum IndexFormat { UInt16, UInt32 }
-    public enum LightEvent { BeforeShadowMap, AfterShadowMap, BeforeScreenspaceMask, AfterScreenspaceMask }
-    public enum BuiltinRenderTextureType { CurrentActive = 1, CameraTarget = 2, Depth = 3, DepthNormals = 4, None = 0 }
-    public enum BlendMode { Zero, One, DstColor, SrcColor, OneMinusDstColor, SrcAlpha, OneMinusSrcColor, DstAlpha, OneMinusDstAlpha, SrcAlphaSaturate, OneMinusSrcAlpha }
-    public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
-    public enum CullMode { Off, Front, Back }
+    public enum ShadowCastingMode { Off = 0, On = 1 }
+    public enum GraphicsDeviceType { Null = 4, OpenGLCore = 17 }
     public enum CameraEvent
-    {
-        BeforeDepthTexture, AfterDepthTexture, BeforeDepthNormalsTexture, AfterDepthNormalsTexture, BeforeGBuffer, AfterGBuffer, BeforeLighting, AfterLighting,
-        BeforeFinalPass, AfterFinalPass, BeforeForwardOpaque, AfterForwardOpaque, BeforeImageEffectsOpaque, AfterImageEffectsOpaque, BeforeSkybox, AfterSkybox,
-        BeforeForwardAlpha, AfterForwardAlpha, BeforeImageEffects, AfterImageEffects, AfterEverything, BeforeReflections, AfterReflections
-    }
+    { AfterDepthNormalsTexture = 3, AfterForwardOpaque = 11, AfterForwardAlpha = 17 }
 
     public struct RenderTargetIdentifier
     {
-        readonly int nameID; readonly BuiltinRenderTextureType type; readonly Texture texture;
-        public RenderTargetIdentifier(BuiltinRenderTextureType type) { this.type = type; nameID = -1; texture = null; }
+        readonly int nameID; readonly Texture texture;
         public RenderTargetIdentifier(string name) : this(Shader.PropertyToID(name)) { }
-        public RenderTargetIdentifier(int nameID) { this.nameID = nameID; type = BuiltinRenderTextureType.None; texture = null; }
-        public RenderTargetIdentifier(Texture tex) { texture = tex; nameID = -1; type = BuiltinRenderTextureType.None; }
-        public static implicit operator RenderTargetIdentifier(BuiltinRenderTextureType type) => new RenderTargetIdentifier(type);
+        public RenderTargetIdentifier(int nameID) { this.nameID = nameID; texture = null; }
+        public RenderTargetIdentifier(Texture tex) { texture = tex; nameID = -1; }
         public static implicit operator RenderTargetIdentifier(string name) => new RenderTargetIdentifier(name);
         public static implicit operator RenderTargetIdentifier(int nameID) => new RenderTargetIdentifier(nameID);
         public static implicit operator RenderTargetIdentifier(Texture tex) => new RenderTargetIdentifier(tex);
@@ -1105,7 +899,6 @@ namespace UnityEngine.Rendering
         public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter, RenderTextureFormat format) => Add();
         public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter, RenderTextureFormat format, RenderTextureReadWrite readWrite) => Add();
         public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing) => Add();
-        public void ReleaseTemporaryRT(int nameID) => Add();
         public void SetGlobalFloat(string name, float value) => Add();
         public void SetGlobalFloat(int nameID, float value) => Add();
         public void SetGlobalVector(string name, Vector4 value) => Add();
@@ -1120,20 +913,9 @@ namespace UnityEngine.Rendering
         public void SetGlobalBuffer(int nameID, ComputeBuffer value) => Add();
         public void SetGlobalFloatArray(int nameID, float[] values) => Add();
         public void SetGlobalVectorArray(int nameID, Vector4[] values) => Add();
-        public void SetViewport(Rect pixelRect) => Add();
-        public void SetViewProjectionMatrices(Matrix4x4 view, Matrix4x4 proj) => Add();
-        public void SetProjectionMatrix(Matrix4x4 proj) => Add();
-        public void SetViewMatrix(Matrix4x4 view) => Add();
-        public void EnableShaderKeyword(string keyword) => Add();
-        public void DisableShaderKeyword(string keyword) => Add();
         public void IssuePluginEvent(IntPtr callback, int eventID) => Add();
         public void SetComputeBufferParam(ComputeShader computeShader, int kernelIndex, string name, ComputeBuffer buffer) => Add();
         public void SetComputeBufferParam(ComputeShader computeShader, int kernelIndex, int nameID, ComputeBuffer buffer) => Add();
-        public void SetComputeFloatParam(ComputeShader computeShader, string name, float val) => Add();
-        public void SetComputeIntParam(ComputeShader computeShader, string name, int val) => Add();
-        public void SetComputeVectorParam(ComputeShader computeShader, string name, Vector4 val) => Add();
-        public void SetComputeTextureParam(ComputeShader computeShader, int kernelIndex, string name, RenderTargetIdentifier rt) => Add();
-        public void DispatchCompute(ComputeShader computeShader, int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ) => Add();
         public void CopyTexture(RenderTargetIdentifier src, RenderTargetIdentifier dst) => Add();
     }
 }

@@ -4,36 +4,25 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
-
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Vector2 textureCoord { get; set; }
         public int triangleIndex { get; set; }
         public Collider collider { get; set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     // Physics scene: the stand-in has no colliders in a physics world, so a ray hits nothing.
     public static class Physics
     {
-        public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
-        public const int IgnoreRaycastLayer = 4;
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
-        public static bool queriesHitTriggers { get; set; } = true;
         public static bool Raycast(Ray ray) => false;
         public static bool Raycast(Ray ray, float maxDistance) => false;
         public static bool Raycast(Ray ray, float maxDistance, int layerMask) => false;
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = default; return false; }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction) { hitInfo = default; return false; }
         public static bool Raycast(Vector3 origin, Vector3 direction) => false;
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance) => false;
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => false;
@@ -43,27 +32,21 @@ namespace UnityEngine
         public static RaycastHit[] RaycastAll(Ray ray) => new RaycastHit[0];
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance) => new RaycastHit[0];
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) => new RaycastHit[0];
-        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction) => new RaycastHit[0];
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask) => new RaycastHit[0];
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results) => 0;
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance) => 0;
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask) => 0;
         public static Collider[] OverlapSphere(Vector3 position, float radius) => new Collider[0];
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask) => new Collider[0];
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
         public static bool Linecast(Vector3 start, Vector3 end) => false;
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo) { hitInfo = default; return false; }
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore) { }
     }
 
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public Material sharedMaterial { get; set; }
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
 
         // A ray against the collider's bounds: enough for the callers that pick with a single collider.
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
@@ -101,7 +84,6 @@ namespace UnityEngine
     public class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
         public override Bounds bounds
         {
             get
@@ -115,38 +97,12 @@ namespace UnityEngine
         }
     }
 
-    public class Rigidbody : Component
-    {
-        public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1f;
-        public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public void MovePosition(Vector3 position) => transform.position = position;
-        public void MoveRotation(Quaternion rot) => transform.rotation = rot;
-        public void AddForce(Vector3 force) { }
-        public void AddForce(Vector3 force, ForceMode mode) { }
-        public void AddTorque(Vector3 torque) { }
-        public void Sleep() { }
-        public void WakeUp() { }
-    }
-
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
-    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
-
     public sealed class AudioClip : Object
     {
         public float length => samples > 0 && frequency > 0 ? (float)samples / frequency : 0f;
         public int samples { get; private set; }
         public int channels { get; private set; } = 1;
         public int frequency { get; private set; } = 44100;
-        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
-        public bool LoadAudioData() => true;
-        public bool UnloadAudioData() => true;
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
         public bool GetData(float[] data, int offsetSamples) => false;
         public bool SetData(float[] data, int offsetSamples) => true;
@@ -158,26 +114,19 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
-        public float panStereo { get; set; }
-        public float spatialBlend { get; set; }
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public int priority { get; set; } = 128;
         public float time { get; set; }
         public float minDistance { get; set; } = 1f;
         public float maxDistance { get; set; } = 500f;
-        public AudioRolloffMode rolloffMode { get; set; }
         public bool isPlaying => false;
         public void Play() { }
         public void Play(ulong delay) { }
-        public void PlayDelayed(float delay) { }
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public void Pause() { }
-        public void UnPause() { }
         public void Stop() { }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
     }
 
     public sealed class AudioListener : Behaviour
@@ -188,16 +137,12 @@ namespace UnityEngine
 
     public class RuntimeAnimatorController : Object
     {
-        public AnimationClip[] animationClips { get; protected set; } = new AnimationClip[0];
     }
 
     public sealed class AnimationClip : Object
     {
         public float length { get; set; }
-        public float frameRate { get; set; } = 60f;
-        public bool legacy { get; set; }
         public WrapMode wrapMode { get; set; }
-        public void SampleAnimation(GameObject go, float time) { }
     }
 
     public class AnimatorOverrideController : RuntimeAnimatorController
@@ -218,13 +163,7 @@ namespace UnityEngine
         public float length { get; internal set; }
         public float speed { get; internal set; }
         public bool loop { get; internal set; }
-        public int tagHash { get; internal set; }
-        public bool IsName(string name) => Animator.StringToHash(name) == fullPathHash || Animator.StringToHash(name) == shortNameHash;
-        public bool IsTag(string tag) => Animator.StringToHash(tag) == tagHash;
     }
-
-    public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
-    public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
 
     // Holds its parameters and the state asked for; nothing is animated.
     public class Animator : Behaviour
@@ -233,13 +172,8 @@ namespace UnityEngine
         int state;
         float stateTime;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public Avatar avatar { get; set; }
         public float speed { get; set; } = 1f;
-        public bool applyRootMotion { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
         public bool isInitialized => runtimeAnimatorController != null;
-        public bool hasBoundPlayables => false;
         public int layerCount => 1;
 
         // Java-style string hash, the same value for the same name.
@@ -271,22 +205,11 @@ namespace UnityEngine
         public void CrossFade(string stateName, float transitionDuration, int layer) => Play(stateName, layer);
         public void CrossFade(int stateHashName, float transitionDuration, int layer) => Play(stateHashName, layer);
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { fullPathHash = state, shortNameHash = state, normalizedTime = stateTime, speed = speed };
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
-        public bool IsInTransition(int layerIndex) => false;
-        public float GetLayerWeight(int layerIndex) => layerIndex == 0 ? 1f : 0f;
-        public void SetLayerWeight(int layerIndex, float weight) { }
         public void Update(float deltaTime) => stateTime += deltaTime * speed;
-        public void Rebind() { parameters.Clear(); state = 0; stateTime = 0f; }
-        public void StopPlayback() { }
         [Obsolete] public void Stop() { }
-        public Transform GetBoneTransform(HumanBodyBones humanBoneId) => null;
     }
+    public sealed class Avatar : Object { public bool isValid => false; }
 
-    public enum HumanBodyBones { Hips, LeftUpperLeg, RightUpperLeg, Head = 10 }
-    public sealed class Avatar : Object { public bool isValid => false; public bool isHuman => false; }
-
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
 
     public struct ParticleSystemMinMaxCurve
     {
@@ -309,9 +232,7 @@ namespace UnityEngine
     {
         bool playing;
         public bool isPlaying => playing;
-        public bool isStopped => !playing;
         public bool isPaused { get; private set; }
-        public bool isEmitting => playing;
         public int particleCount => 0;
         public float time { get; set; }
         public MainModule main => new MainModule(this);
@@ -320,12 +241,10 @@ namespace UnityEngine
         internal bool loop = true, emissionEnabled = true, playOnAwake = true;
         internal Color startColor = Color.white;
         internal int maxParticles = 1000;
-        internal ParticleSystemSimulationSpace simulationSpace;
         public void Play() => Play(true);
         public void Play(bool withChildren) { playing = true; isPaused = false; if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>()) if (p != this) p.Play(false); }
         public void Stop() => Stop(true);
         public void Stop(bool withChildren) { playing = false; if (withChildren) foreach (var p in GetComponentsInChildren<ParticleSystem>()) if (p != this) p.Stop(false); }
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) => Stop(withChildren);
         public void Pause() => Pause(true);
         public void Pause(bool withChildren) { playing = false; isPaused = true; }
         public void Clear() { }
@@ -351,7 +270,6 @@ namespace UnityEngine
             public ParticleSystemMinMaxGradient startColor { get => s.startColor; set => s.startColor = value.color; }
             public float simulationSpeed { get => s.simulationSpeed; set => s.simulationSpeed = value; }
             public int maxParticles { get => s.maxParticles; set => s.maxParticles = value; }
-            public ParticleSystemSimulationSpace simulationSpace { get => s.simulationSpace; set => s.simulationSpace = value; }
         }
 
         public struct EmissionModule
@@ -359,11 +277,8 @@ namespace UnityEngine
             readonly ParticleSystem s;
             internal EmissionModule(ParticleSystem s) { this.s = s; }
             public bool enabled { get => s.emissionEnabled; set => s.emissionEnabled = value; }
-            public ParticleSystemMinMaxCurve rateOverTime { get => s.emissionRate; set => s.emissionRate = value.constant; }
         }
     }
-
-    public sealed class ParticleSystemRenderer : Renderer { }
 }
 
 namespace UnityEngine.SceneManagement
@@ -378,7 +293,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex { get; internal set; }
         public bool isLoaded { get; internal set; }
         public bool IsValid() => handle != 0;
-        public int rootCount => GetRootGameObjects().Length;
         public GameObject[] GetRootGameObjects() => Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null).ToArray();
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
@@ -397,11 +311,8 @@ namespace UnityEngine.SceneManagement
         public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityEngine.Events.UnityAction<Scene> sceneUnloaded;
         public static event UnityEngine.Events.UnityAction<Scene, Scene> activeSceneChanged;
-        public static int sceneCount => loaded.Count;
-        public static int sceneCountInBuildSettings => loaded.Count;
         public static Scene GetActiveScene() => active;
         public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; var old = active; active = scene; activeSceneChanged?.Invoke(old, scene); return true; }
-        public static Scene GetSceneAt(int index) => loaded[index];
         public static Scene GetSceneByName(string name) => loaded.FirstOrDefault(s => s.name == name);
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
@@ -421,12 +332,6 @@ namespace UnityEngine.SceneManagement
         }
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { LoadScene(sceneName, mode); return new AsyncOperation(); }
-        public static AsyncOperation UnloadSceneAsync(string sceneName)
-        {
-            var s = GetSceneByName(sceneName);
-            if (s.IsValid()) { loaded.Remove(s); sceneUnloaded?.Invoke(s); }
-            return new AsyncOperation();
-        }
     }
 }
 
@@ -466,24 +371,11 @@ namespace UnityEngine.Profiling
     {
         static int depth;
         public static bool enabled { get; set; }
-        public static bool supported => false;
         public static string logFile { get; set; } = "";
         public static bool enableBinaryLog { get; set; }
-        public static int maxNumberOfSamplesPerFrame { get; set; }
         public static void BeginSample(string name) => depth++;
         public static void BeginSample(string name, Object targetObject) => depth++;
         public static void EndSample() { if (depth > 0) depth--; }
-        public static void AddFramesFromFile(string file) { }
-        public static long GetMonoHeapSizeLong() => GC.GetTotalMemory(false);
-        public static long GetMonoUsedSizeLong() => GC.GetTotalMemory(false);
-        public static uint GetMonoHeapSize() => (uint)GC.GetTotalMemory(false);
-        public static uint GetMonoUsedSize() => (uint)GC.GetTotalMemory(false);
-        public static long GetTotalAllocatedMemoryLong() => GC.GetTotalMemory(false);
-        public static uint GetTotalAllocatedMemory() => (uint)GC.GetTotalMemory(false);
-        public static long GetTotalReservedMemoryLong() => GC.GetTotalMemory(false);
-        public static uint GetTotalReservedMemory() => (uint)GC.GetTotalMemory(false);
-        public static long GetRuntimeMemorySizeLong(Object o) => 0;
-        public static int GetRuntimeMemorySize(Object o) => 0;
     }
 }
 
