@@ -152,7 +152,6 @@ namespace UnityEngine
         public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
     }
 
-
     // A fixed screen: 1920 x 1080 windowed, resolution changes are recorded.
     public static class Screen
     {

@@ -245,10 +245,10 @@ namespace UnityEngine
 
         internal override void DestroyNow()
         {
-            foreach (var child in transform.children.ToArray()) child.gameObject.DestroyNow();
-            foreach (var c in components.ToArray()) c.DestroyNow();
             transform.SetParent(null, false);
             base.DestroyNow();
+            foreach (var child in transform.children.ToArray()) child.gameObject.DestroyNow();
+            foreach (var c in components.ToArray()) c.DestroyNow();
         }
 
         internal GameObject CloneTree(Dictionary<Object, Object> map)
@@ -318,8 +318,9 @@ namespace UnityEngine
         internal virtual Component CloneFor(GameObject go)
         {
             var copy = (Component)MemberwiseClone();
-            copy.Register(go.name);
             copy.owner = go;
+            copy.Register(go.name);
+            if (copy is MonoBehaviour m) { m.coroutines = new List<Coroutine>(); m.invokes = new List<(string, float)>(); }
             return copy;
         }
     }
@@ -333,9 +334,9 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         // Coroutines started and not yet finished or stopped; the frame loop steps them.
-        internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-        // Invoke calls waiting: method name, time due, repeat rate (0: once).
-        internal readonly List<(string method, float due, float repeat)> invokes = new List<(string, float, float)>();
+        internal List<Coroutine> coroutines = new List<Coroutine>();
+        // Invoke calls waiting: method name and time due; the frame loop makes them.
+        internal List<(string method, float due)> invokes = new List<(string, float)>();
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -358,7 +359,7 @@ namespace UnityEngine
         public void StopCoroutine(string methodName) => coroutines.RemoveAll(c => c.methodName == methodName);
         public void StopAllCoroutines() => coroutines.Clear();
 
-        public void Invoke(string methodName, float time) => invokes.Add((methodName, Time.time + time, 0f));
+        public void Invoke(string methodName, float time) => invokes.Add((methodName, Time.time + time));
         public void CancelInvoke() => invokes.Clear();
         public void CancelInvoke(string methodName) => invokes.RemoveAll(i => i.method == methodName);
         public bool IsInvoking() => invokes.Count > 0;

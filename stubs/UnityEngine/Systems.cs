@@ -293,7 +293,7 @@ namespace UnityEngine.SceneManagement
         public int buildIndex { get; internal set; }
         public bool isLoaded { get; internal set; }
         public bool IsValid() => handle != 0;
-        public GameObject[] GetRootGameObjects() => Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null).ToArray();
+        public GameObject[] GetRootGameObjects() => Object.AllOfType(typeof(GameObject)).Cast<GameObject>().Where(g => g.transform.parent == null).ToArray();
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
         public override bool Equals(object other) => other is Scene s && s == this;
@@ -321,7 +321,7 @@ namespace UnityEngine.SceneManagement
             var scene = new Scene { handle = nextHandle++, name = sceneName, path = sceneName, buildIndex = loaded.Count, isLoaded = true };
             if (mode == LoadSceneMode.Single)
             {
-                foreach (var g in Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null && !g.dontDestroyOnLoad)) Object.Destroy(g);
+                foreach (var g in Object.AllOfType(typeof(GameObject)).Cast<GameObject>().Where(g => g.transform.parent == null && !g.dontDestroyOnLoad)) Object.Destroy(g);
                 foreach (var s in loaded) sceneUnloaded?.Invoke(s);
                 loaded.Clear();
             }
