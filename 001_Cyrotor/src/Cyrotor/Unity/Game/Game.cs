@@ -76,6 +76,16 @@ namespace Cyrotor.Unity.Game
             Services.RemoveService(typeof(T));
         }
 
+        IService Cyrotor.Unity.Framework.IServiceProvider.GetService(System.Type type)
+        {
+            return Services.GetService(type);
+        }
+
+        T Cyrotor.Unity.Framework.IServiceProvider.GetService<T>()
+        {
+            return Services.GetService<T>();
+        }
+
         #endregion
 
         #region Destructor

@@ -1,0 +1,233 @@
+using System;
+using System.Diagnostics;
+
+namespace Cyrotor
+{
+	/// <summary>
+	/// The framework's log, asserts and loading progress. Every message carries the flags of the
+	/// subsystem that wrote it.
+	/// The engine's side (LogInternal with Unity's LogType, the LogMessage record and the
+	/// MessageLogged event that the tests and the debug windows follow) needs the engine stand-in
+	/// and is not written yet: until then the messages are written to the console, where the
+	/// engine's Debug.Log writes as well.
+	/// </summary>
+	public partial class Diagnostics
+	{
+		protected Diagnostics()
+		{
+		}
+
+		[System.Flags]
+		public enum Flags : ulong
+		{
+			None = 0,
+			Audio = 1UL << 0,
+			Game = 1UL << 1,
+			Gameplay = 1UL << 2,
+			Services = 1UL << 3,
+			AI = 1UL << 4,
+			BehaviourTrees = 1UL << 5,
+			gameClient = 1UL << 6,
+			Orders = 1UL << 7,
+			Network = 1UL << 8,
+			Lobby = 1UL << 9,
+			Simulation = 1UL << 10,
+			Games = 1UL << 11,
+			GUI = 1UL << 12,
+			Networking = 1UL << 13,
+			Data = 1UL << 14,
+			Framework = 1UL << 15,
+			View = 1UL << 16,
+			GameLog = 1UL << 17,
+			Steam = 1UL << 18,
+			ServerGame = 1UL << 19,
+			RuntimeAI = 1UL << 20,
+			InputServices = 1UL << 21,
+			Input = 1UL << 22,
+			GameCore = 1UL << 23,
+			Unlock = 1UL << 24,
+			Resources = 1UL << 25,
+			Graphics = 1UL << 26,
+			Editor = 1UL << 27,
+			Message = 1UL << 28,
+			GameEntityService = 1UL << 29,
+			FlagMultiplayer = 1UL << 30,
+			Exceptions = 1UL << 31,
+			Xml = 1UL << 32,
+			Jenkins = 1UL << 33,
+			Gui = 1UL << 34,
+			Galaxy = 1UL << 35,
+			EventManager = 1UL << 36,
+			Diplomacy = 1UL << 37,
+			DepartmentOfTheTreasury = 1UL << 38,
+			Datatable = 1UL << 39,
+			_Gui = 1UL << 40,
+			Wwise = 1UL << 41,
+			Session = 1UL << 42,
+			RuntimeLogs = 1UL << 43,
+			Presentation = 1UL << 44,
+			Order = 1UL << 45,
+			Levers = 1UL << 46,
+			Important = 1UL << 47,
+			HxFx = 1UL << 48,
+			GuiEvent = 1UL << 49,
+			General = 1UL << 50,
+			Event = 1UL << 51,
+			ErrorDatabase = 1UL << 52,
+			Encounter = 1UL << 53,
+			Descriptor = 1UL << 54,
+			Debug = 1UL << 55,
+			Database = 1UL << 56,
+			ContentProblemSimulation = 1UL << 57,
+			Authority = 1UL << 58,
+			Action = 1UL << 59,
+			AGE = 1UL << 60,
+			Default = 1UL << 61,
+			All = ulong.MaxValue,
+		}
+
+		public static void Log(string format, params object[] args)
+		{
+			Diagnostics.Write(Console.Out, "Log", Flags.Default, format, args);
+		}
+
+		public static void Log(Flags flags, string format, params object[] args)
+		{
+			Diagnostics.Write(Console.Out, "Log", flags, format, args);
+		}
+
+		public static void LogWarning(string format, params object[] args)
+		{
+			Diagnostics.Write(Console.Out, "Warning", Flags.Default, format, args);
+		}
+
+		public static void LogWarning(Flags flags, string format, params object[] args)
+		{
+			Diagnostics.Write(Console.Out, "Warning", flags, format, args);
+		}
+
+		public static void LogError(string format, params object[] args)
+		{
+			Diagnostics.Write(Console.Error, "Error", Flags.Default, format, args);
+		}
+
+		public static void LogError(Flags flags, string format, params object[] args)
+		{
+			Diagnostics.Write(Console.Error, "Error", flags, format, args);
+		}
+
+		public static void LogException(System.Exception exception)
+		{
+			Diagnostics.LogException(Flags.Exceptions, exception);
+		}
+
+		public static void LogException(Flags flags, System.Exception exception)
+		{
+			Diagnostics.Write(Console.Error, "Exception", flags, "{0}", exception);
+		}
+
+		/// <summary>
+		/// A failed assert is logged as such, with the stack of its caller; execution goes on.
+		/// </summary>
+		public static void Assert(bool condition)
+		{
+			if (!condition)
+			{
+				Diagnostics.Write(Console.Error, "Assert", Flags.Default, "Assertion failed.\n{0}", new StackTrace(1, true));
+			}
+		}
+
+		public static void Assert(bool condition, string format, params object[] args)
+		{
+			if (!condition)
+			{
+				Diagnostics.Write(Console.Error, "Assert", Flags.Default, "Assertion failed: {0}\n{1}", Diagnostics.Format(format, args), new StackTrace(1, true));
+			}
+		}
+
+		public static void AssertNotNull(object objectReference)
+		{
+			if (objectReference == null)
+			{
+				Diagnostics.Write(Console.Error, "Assert", Flags.Default, "Assertion failed: the reference is null.\n{0}", new StackTrace(1, true));
+			}
+		}
+
+		/// <summary>
+		/// A message without arguments is written as it is, so braces in it need no escaping.
+		/// </summary>
+		private static string Format(string format, object[] args)
+		{
+			if (args == null || args.Length == 0)
+			{
+				return format;
+			}
+
+			return string.Format(format, args);
+		}
+
+		private static void Write(System.IO.TextWriter writer, string type, Flags flags, string format, params object[] args)
+		{
+			writer.WriteLine("[{0}] ({1}) {2}", type, flags, Diagnostics.Format(format, args));
+		}
+
+		/// <summary>
+		/// An exception whose message is formatted like a log message.
+		/// </summary>
+		public class Exception : System.Exception
+		{
+			public Exception(string format, params object[] args)
+				: base(Diagnostics.Format(format, args))
+			{
+			}
+		}
+
+		/// <summary>
+		/// The progress of the current loading step (0 to 1), with its message and caption, shown by
+		/// the loading screens.
+		/// </summary>
+		public static class Progress
+		{
+			public static event EventHandler ProgressChange;
+
+			public static float Current { get; private set; }
+
+			public static string Message { get; private set; }
+
+			public static string Caption { get; private set; }
+
+			public static bool IsProgressing { get; private set; }
+
+			public static void SetProgress(float value)
+			{
+				Progress.SetProgress(value, Progress.Message, Progress.Caption);
+			}
+
+			public static void SetProgress(float value, string message, string caption)
+			{
+				Progress.Current = System.Math.Min(System.Math.Max(value, 0f), 1f);
+				Progress.Message = message;
+				Progress.Caption = caption;
+				Progress.IsProgressing = true;
+				Progress.OnProgressChange();
+			}
+
+			public static void Clear()
+			{
+				Progress.Current = 0f;
+				Progress.Message = null;
+				Progress.Caption = null;
+				Progress.IsProgressing = false;
+				Progress.OnProgressChange();
+			}
+
+			private static void OnProgressChange()
+			{
+				if (Progress.ProgressChange != null)
+				{
+					Progress.ProgressChange(null, EventArgs.Empty);
+				}
+			}
+		}
+	}
+}
