@@ -2045,7 +2045,7 @@ public static class AgeProfiler
     private static GUIStyle consoleStyle = null;
     private static Texture2D consoleBackgroundTex = null;
 
-    static String[] countersNameList;
+    static string[] countersNameList;
 
     private static Material profilerMaterial = null;
     private static ComputeBuffer counterComputeBuffer;

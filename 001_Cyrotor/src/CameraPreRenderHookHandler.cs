@@ -263,7 +263,7 @@ public class CameraPreRenderHookHandler
 				this.worldCamera.depthTextureMode = DepthTextureMode.Depth;
 			}
 
-			this.profileTitle = String.Format("{0}.Precull context = {1}",
+			this.profileTitle = string.Format("{0}.Precull context = {1}",
 				this.GetType(), RendererContext.ToString(RendererContextIndex));
 
 			this.loaded = true;
@@ -283,7 +283,7 @@ public class CameraPreRenderHookHandler
 		if (this.loaded == true)
 		{
 			this.worldCamera = null;
-			this.profileTitle = String.Empty;
+			this.profileTitle = string.Empty;
 			this.loaded = false;
 		}
 

@@ -65,7 +65,7 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 
     private AI currentAI;
     private int aiCount;
-    private List<String>[] assembliesPathsByConfiguration;
+    private List<string>[] assembliesPathsByConfiguration;
     private IGameService gameService;
     private ISessionService sessionService;
     private IRuntimeService runtimeService;
@@ -244,7 +244,7 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
             // passed to AI.Load.
             global::System.Collections.Generic.List<string> assemblyPaths = this.assembliesPathsByConfiguration[(int)aiConfiguration];
             // Names run AI0, AI1, ... aiCount is only incremented after a successful load.
-            AI ai = new AI(String.Format("AI{0}", this.aiCount));
+            AI ai = new AI(string.Format("AI{0}", this.aiCount));
             ai.Load(assemblyPaths.ToArray(), gameServer, game);
             this.currentAI = ai;
 
@@ -285,7 +285,7 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 
         // AI.Release runs off the calling thread. Releasing and ReloadAIAsync detect the end of it
         // by polling currentAI for null.
-        Cyrotor.Threading.Thread thread = new Cyrotor.Threading.Thread(String.Format("{0} Releasing", this.currentAI.Name), this.ReleaseAIAsync);
+        Cyrotor.Threading.Thread thread = new Cyrotor.Threading.Thread(string.Format("{0} Releasing", this.currentAI.Name), this.ReleaseAIAsync);
         thread.Start();
     }
 
@@ -417,7 +417,7 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 
     public bool RegisterAIAssemblyPath(Configuration configuration, string assemblyPath)
     {
-        if (String.IsNullOrEmpty(assemblyPath))
+        if (string.IsNullOrEmpty(assemblyPath))
         {
             Diagnostics.LogError("Invalid empty assembly path {0}.", assemblyPath);
             return false;

@@ -11,7 +11,6 @@ using Cyrotor.Unity.Framework.Message;
 using Cyrotor.Unity.Gui.Tooltip;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
-using Task = Cyrotor.Unity.Framework.Task;
 
 /// <summary>
 /// Adds a random local-space drift to the entity position after Arrival, easing towards a new

@@ -11,7 +11,6 @@ using Cyrotor.Unity.Framework.Message;
 using Cyrotor.Unity.Gui.Tooltip;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
-using Task = Cyrotor.Unity.Framework.Task;
 
 /// <summary>
 /// Rolls the entity around its forward axis in proportion to its sideways movement since the

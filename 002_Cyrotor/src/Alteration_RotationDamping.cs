@@ -11,7 +11,6 @@ using Cyrotor.Unity.Framework.Message;
 using Cyrotor.Unity.Gui.Tooltip;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
-using Task = Cyrotor.Unity.Framework.Task;
 
 /// <summary>
 /// After StartRotationDamping, the entity's facing lags behind the rotation set for it, easing over

@@ -13,7 +13,6 @@ using Cyrotor.Unity.Gui.Tooltip;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
-using Task = Cyrotor.Unity.Framework.Task;
 
 /// <summary>
 /// Turns CreateSalvo and PrepareAttack instructions into timed shoot orders for the turrets of one

@@ -10,7 +10,6 @@ using Cyrotor.Unity.Challenge;
 using Cyrotor.Unity.Framework.Message;
 using Cyrotor.Unity.Gui.Tooltip;
 using Cyrotor.Unity.Session;
-using Task = Cyrotor.Unity.Framework.Task;
 
 
 /// <summary>

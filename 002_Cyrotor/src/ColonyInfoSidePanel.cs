@@ -273,7 +273,7 @@ public class ColonyInfoSidePanel : SidePanel
 
         this.ResourcesBanner.Show();
 
-        if (String.IsNullOrEmpty(this.systemStateTutorialKey))
+        if (string.IsNullOrEmpty(this.systemStateTutorialKey))
         {
             ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
             Gui.AssertNotNull(tutorialManagementService);
@@ -281,7 +281,7 @@ public class ColonyInfoSidePanel : SidePanel
             // The key combines the panel type and the system state, for example
             // "ColonyInfoSidePanel_Colony". It is set only once per show and is removed in
             // OnEndHide. A system must be bound before the panel is shown.
-            this.systemStateTutorialKey = String.Format("{0}_{1}", this.GetType(), this.ColonizedStarSystem.State);
+            this.systemStateTutorialKey = string.Format("{0}_{1}", this.GetType(), this.ColonizedStarSystem.State);
             tutorialManagementService.AddKey(this.systemStateTutorialKey);
         }
     }
@@ -295,7 +295,7 @@ public class ColonyInfoSidePanel : SidePanel
     {
         this.ResourcesBanner.Hide();
 
-        if (!String.IsNullOrEmpty(this.systemStateTutorialKey))
+        if (!string.IsNullOrEmpty(this.systemStateTutorialKey))
         {
             ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
             Gui.AssertNotNull(tutorialManagementService);
@@ -304,7 +304,7 @@ public class ColonyInfoSidePanel : SidePanel
             this.systemStateTutorialKey = null;
         }
 
-        if (!String.IsNullOrEmpty(this.militaryStatusTutorialKey))
+        if (!string.IsNullOrEmpty(this.militaryStatusTutorialKey))
         {
             ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
             Gui.AssertNotNull(tutorialManagementService);
@@ -427,7 +427,7 @@ public class ColonyInfoSidePanel : SidePanel
             this.SystemMilitaryStatusLabel.Text = Gui.GetTitle(ColonyInfoSidePanel.TimeBubbleFreezeTime);
             this.SystemMilitaryStatusIcon.Image = Gui.GetTexture(ColonyInfoSidePanel.TimeBubbleFreezeTime, Gui.ImageSize.Small); ;
             this.SystemMilitaryStatusGroup.AgeTooltip.Target = new GuiDescriptorEffect(ColonyInfoSidePanel.TimeBubbleFreezeTime, StarSystemLabel.FrozenColonizedStarSystem, "ClassStarSystem");
-            trackedTag = String.Format("StarSystemManagementStatus_{0}", ColonyInfoSidePanel.TimeBubbleFreezeTime);
+            trackedTag = string.Format("StarSystemManagementStatus_{0}", ColonyInfoSidePanel.TimeBubbleFreezeTime);
         }
         else if (this.ColonizedStarSystem.IsBeingInvaded)
         {
@@ -435,7 +435,7 @@ public class ColonyInfoSidePanel : SidePanel
             this.SystemMilitaryStatusLabel.Text = Gui.GetTitle(ColonyInfoSidePanel.InvadedStarSystem);
             this.SystemMilitaryStatusIcon.Image = Gui.GetTexture(ColonyInfoSidePanel.InvadedStarSystem, Gui.ImageSize.Small); ;
             this.SystemMilitaryStatusGroup.AgeTooltip.Target = new GuiDescriptorEffect(ColonyInfoSidePanel.InvadedStarSystem, StarSystemLabel.GroundBattleInProgressTag, "ClassStarSystem");
-            trackedTag = String.Format("StarSystemManagementStatus_{0}", ColonyInfoSidePanel.InvadedStarSystem);
+            trackedTag = string.Format("StarSystemManagementStatus_{0}", ColonyInfoSidePanel.InvadedStarSystem);
         }
         else if (this.ColonizedStarSystem.IsBeingConverted)
         {
@@ -443,7 +443,7 @@ public class ColonyInfoSidePanel : SidePanel
             this.SystemMilitaryStatusLabel.Text = Gui.GetTitle(ColonyInfoSidePanel.ConvertedStarSystem);
             this.SystemMilitaryStatusIcon.Image = Gui.GetTexture(ColonyInfoSidePanel.ConvertedStarSystem, Gui.ImageSize.Small); ;
             this.SystemMilitaryStatusGroup.AgeTooltip.Target = new GuiDescriptorEffect(ColonyInfoSidePanel.ConvertedStarSystem, string.Empty, "ClassStarSystem");
-            trackedTag = String.Format("StarSystemManagementStatus_{0}", ColonyInfoSidePanel.ConvertedStarSystem);
+            trackedTag = string.Format("StarSystemManagementStatus_{0}", ColonyInfoSidePanel.ConvertedStarSystem);
         }
         else if (this.ColonizedStarSystem.IsUnderSiege)
         {
@@ -451,7 +451,7 @@ public class ColonyInfoSidePanel : SidePanel
             this.SystemMilitaryStatusLabel.Text = Gui.GetTitle(ColonyInfoSidePanel.BesiegedStarSystem);
             this.SystemMilitaryStatusIcon.Image = Gui.GetTexture(ColonyInfoSidePanel.BesiegedStarSystem, Gui.ImageSize.Small); ;
             this.SystemMilitaryStatusGroup.AgeTooltip.Target = new GuiDescriptorEffect(ColonyInfoSidePanel.BesiegedStarSystem, SiegeStarSystemActionDefinition.BesiegedSystemTag, "ClassStarSystem");
-            trackedTag = String.Format("StarSystemManagementStatus_{0}", ColonyInfoSidePanel.BesiegedStarSystem);
+            trackedTag = string.Format("StarSystemManagementStatus_{0}", ColonyInfoSidePanel.BesiegedStarSystem);
         }
         else if (this.ColonizedStarSystem.IsBeingBlockaded)
         {
@@ -459,7 +459,7 @@ public class ColonyInfoSidePanel : SidePanel
             this.SystemMilitaryStatusLabel.Text = Gui.GetTitle(ColonyInfoSidePanel.BlockadedStarSystem);
             this.SystemMilitaryStatusIcon.Image = Gui.GetTexture(ColonyInfoSidePanel.BlockadedStarSystem, Gui.ImageSize.Small); ;
             this.SystemMilitaryStatusGroup.AgeTooltip.Target = new GuiDescriptorEffect(ColonyInfoSidePanel.BlockadedStarSystem, StarSystemLabel.BlockadedColonizedStarSystem, "ClassStarSystem");
-            trackedTag = String.Format("StarSystemManagementStatus_{0}", ColonyInfoSidePanel.BlockadedStarSystem);
+            trackedTag = string.Format("StarSystemManagementStatus_{0}", ColonyInfoSidePanel.BlockadedStarSystem);
         }
         else
         {
@@ -472,7 +472,7 @@ public class ColonyInfoSidePanel : SidePanel
         // OnEndHide clears whichever key is still set.
         if (trackedTag != this.militaryStatusTutorialKey)
         {
-            if (!String.IsNullOrEmpty(this.militaryStatusTutorialKey))
+            if (!string.IsNullOrEmpty(this.militaryStatusTutorialKey))
             {
                 ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
                 Gui.AssertNotNull(tutorialManagementService);
@@ -481,7 +481,7 @@ public class ColonyInfoSidePanel : SidePanel
                 this.militaryStatusTutorialKey = null;
             }
             this.militaryStatusTutorialKey = trackedTag;
-            if (!String.IsNullOrEmpty(this.militaryStatusTutorialKey))
+            if (!string.IsNullOrEmpty(this.militaryStatusTutorialKey))
             {
                 ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
                 Gui.AssertNotNull(tutorialManagementService);

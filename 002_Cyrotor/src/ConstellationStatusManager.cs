@@ -18,9 +18,9 @@ public class ConstellationStatusManager : GameAncillary, IConstellationOwnership
 	private static readonly StaticString MinimalColoniesCountKey = "Gameplay/ConstellationOwnership/MinimalColonyCount";
 
 	private ConstellationOwnershipStatus[] constellationStatuses;
-	private WeakReference<IEventService> weakEventService;
-	private WeakReference<IColonizedStarSystemRepositoryService> weakColonizedStarSystemRepository;
-	private WeakReference<IAllianceRepositoryService> weakAllianceRepository;
+	private Cyrotor.WeakReference<IEventService> weakEventService;
+	private Cyrotor.WeakReference<IColonizedStarSystemRepositoryService> weakColonizedStarSystemRepository;
+	private Cyrotor.WeakReference<IAllianceRepositoryService> weakAllianceRepository;
 
 	private Galaxy galaxy;
 	private IDatabase<ConstellationOwnershipBonusDefinition> constellationBonusDb;
@@ -127,11 +127,11 @@ public class ConstellationStatusManager : GameAncillary, IConstellationOwnership
 		yield return base.BindServices();
 
 		yield return base.BindService<IColonizedStarSystemRepositoryService>(
-			delegate(WeakReference<IColonizedStarSystemRepositoryService> weakRef)
+			delegate(Cyrotor.WeakReference<IColonizedStarSystemRepositoryService> weakRef)
 				{
 					this.weakColonizedStarSystemRepository = weakRef;
 				});
-		yield return base.BindService<IEventService>(delegate(WeakReference<IEventService> weakRef)
+		yield return base.BindService<IEventService>(delegate(Cyrotor.WeakReference<IEventService> weakRef)
 			{
 				this.weakEventService = weakRef;
 			});

@@ -15,7 +15,7 @@ public class ConstructibleRepository : GameAncillary, IConstructibleRepositorySe
 {
 	private Dictionary<StaticString, IConstructible> constructibles;
 
-	private WeakReference<IShipDesignRepositoryService> shipDesignRepositoryService;
+	private Cyrotor.WeakReference<IShipDesignRepositoryService> shipDesignRepositoryService;
 
 	public event CollectionChangeEventHandler ConstructibleRepositoryChange;
 

@@ -19,13 +19,13 @@ public class CoordinationRequestLabelsWindow : GuiWindow
 
 	public UnityEngine.Transform RequestLabelPrefab;
 
-	private WeakReference<ICameraService> cameraService;
+	private Cyrotor.WeakReference<ICameraService> cameraService;
 
-	private WeakReference<IGalaxyEntityCullingService> galaxyEntityCullingService;
+	private Cyrotor.WeakReference<IGalaxyEntityCullingService> galaxyEntityCullingService;
 
-	private WeakReference<IGameEntityRepositoryService> privateGameEntityRepositoryService;
+	private Cyrotor.WeakReference<IGameEntityRepositoryService> privateGameEntityRepositoryService;
 
-	private WeakReference<ILayerService> privateLayerService;
+	private Cyrotor.WeakReference<ILayerService> privateLayerService;
 
 	private ICoordinationRequestRepositoryService requestService;
 
@@ -93,7 +93,7 @@ public class CoordinationRequestLabelsWindow : GuiWindow
 		}
 	}
 
-	protected WeakReference<ILayerService> LayerService
+	protected Cyrotor.WeakReference<ILayerService> LayerService
 	{
 		get
 		{
@@ -115,7 +115,7 @@ public class CoordinationRequestLabelsWindow : GuiWindow
 		}
 	}
 
-	private WeakReference<IGameEntityRepositoryService> GameEntityRepositoryService
+	private Cyrotor.WeakReference<IGameEntityRepositoryService> GameEntityRepositoryService
 	{
 		get
 		{
@@ -148,7 +148,7 @@ public class CoordinationRequestLabelsWindow : GuiWindow
 		yield return base.Load();
 		// SpecificUpdate and the position pass read this camera's Target without a null check, so
 		// they rely on it being assigned here first.
-		yield return Gui.WaitForServiceThenAssignWeakRef<ICameraService>(delegate(WeakReference<ICameraService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<ICameraService>(delegate(Cyrotor.WeakReference<ICameraService> serviceWeakRef)
 		{
 			this.cameraService = serviceWeakRef;
 		});
@@ -164,15 +164,15 @@ public class CoordinationRequestLabelsWindow : GuiWindow
 	protected override IEnumerator OnGameCreated()
 	{
 		yield return base.OnGameCreated();
-		yield return Gui.WaitForServiceThenAssignWeakRef<IGalaxyEntityCullingService>(delegate(WeakReference<IGalaxyEntityCullingService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IGalaxyEntityCullingService>(delegate(Cyrotor.WeakReference<IGalaxyEntityCullingService> serviceWeakRef)
 		{
 			this.galaxyEntityCullingService = serviceWeakRef;
 		});
-		yield return Gui.WaitForServiceThenAssignWeakRef<IGameEntityRepositoryService>(delegate(WeakReference<IGameEntityRepositoryService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IGameEntityRepositoryService>(delegate(Cyrotor.WeakReference<IGameEntityRepositoryService> serviceWeakRef)
 		{
 			this.GameEntityRepositoryService = serviceWeakRef;
 		});
-		yield return Gui.WaitForServiceThenAssignWeakRef<ILayerService>(delegate(WeakReference<ILayerService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<ILayerService>(delegate(Cyrotor.WeakReference<ILayerService> serviceWeakRef)
 		{
 			this.LayerService = serviceWeakRef;
 		});

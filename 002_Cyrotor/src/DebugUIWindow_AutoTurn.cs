@@ -39,7 +39,7 @@ public class DebugUIWindow_AutoTurn : DebugUIWindow_Draggable
 
 	private Game game;
 
-	private WeakReference<ISynchronizationService> synchronizationService;
+	private Cyrotor.WeakReference<ISynchronizationService> synchronizationService;
 
 	private bool initialized;
 

@@ -35,8 +35,8 @@ public class DepartmentOfAutomation : Agency
     /// MinimumStress so UpdateCurrentState can scan upward.
     /// </summary>
     static List<MinorStateDefinition> possibleStatesSortedByMinimumStress;
-    WeakReference<IEventService> eventService;
-    WeakReference<IEndTurnService> endTurnService;
+    Cyrotor.WeakReference<IEventService> eventService;
+    Cyrotor.WeakReference<IEndTurnService> endTurnService;
 
     public DepartmentOfAutomation(Empire owner) : base(owner) { }
 

@@ -49,7 +49,7 @@ using System.Collections;
         /// </summary>
         private readonly List<PopulationEventModifier> populationEventModifiers = new List<PopulationEventModifier>();
         private readonly Dictionary<StaticString, Dictionary<StaticString, StaticString>> politicsMultiplierPropertyNames = new Dictionary<StaticString, Dictionary<StaticString, StaticString>>();
-        private WeakReference<IEventService> eventService;
+        private Cyrotor.WeakReference<IEventService> eventService;
         /// <summary>
         /// Keyed by the owner's GUID, with at most one council per owner.
         /// </summary>
@@ -127,7 +127,7 @@ using System.Collections;
             }
         }
 
-        private WeakReference<IGameEntityRepositoryService> GameEntityRepository { get; set; }
+        private Cyrotor.WeakReference<IGameEntityRepositoryService> GameEntityRepository { get; set; }
 
         private IDatabase<LawDefinition> LawDefinitionDatabase { get; set; }
 

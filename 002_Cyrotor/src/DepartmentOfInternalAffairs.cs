@@ -26,11 +26,11 @@ using UnityEngine;
 [SerializationVersion(1u)]
 public class DepartmentOfInternalAffairs : Agency
 {
-    private WeakReference<IPlayerControllerRepositoryService> playerControllerRepository;
+    private Cyrotor.WeakReference<IPlayerControllerRepositoryService> playerControllerRepository;
 
-    private WeakReference<IEndTurnService> endTurnService;
+    private Cyrotor.WeakReference<IEndTurnService> endTurnService;
 
-    private WeakReference<IEventService> eventService;
+    private Cyrotor.WeakReference<IEventService> eventService;
 
     /// <summary>
     /// This is saved with the attributes, so that the unlock narration is not repeated after a

@@ -25,7 +25,7 @@ public class DiplomacyScanViewWindow : GuiLayeredScanViewWindow
 		yield return base.Load();
 		// The camera is held through a weak reference. SpecificUpdate and label positioning
 		// dereference its Target, so they rely on this wait having completed.
-		yield return Gui.WaitForServiceThenAssignWeakRef<ICameraService>((WeakReference<ICameraService> serviceWeakRef) =>
+		yield return Gui.WaitForServiceThenAssignWeakRef<ICameraService>((Cyrotor.WeakReference<ICameraService> serviceWeakRef) =>
 		{
 			this.cameraService = serviceWeakRef;
 		});
@@ -54,11 +54,11 @@ public class DiplomacyScanViewWindow : GuiLayeredScanViewWindow
 			this.scanViewDiplomacyLabels[i].BindGameNode(gameNode);
 			this.scanViewDiplomacyLabels[i].Hide();
 		}
-		yield return Gui.WaitForServiceThenAssignWeakRef<IEncounterRepositoryService>((WeakReference<IEncounterRepositoryService> serviceWeakRef) =>
+		yield return Gui.WaitForServiceThenAssignWeakRef<IEncounterRepositoryService>((Cyrotor.WeakReference<IEncounterRepositoryService> serviceWeakRef) =>
 		{
 			this.EncounterRepositoryService = serviceWeakRef;
 		});
-		yield return Gui.WaitForServiceThenAssignWeakRef<ILayerService>((WeakReference<ILayerService> serviceWeakRef) =>
+		yield return Gui.WaitForServiceThenAssignWeakRef<ILayerService>((Cyrotor.WeakReference<ILayerService> serviceWeakRef) =>
 		{
 			this.LayerService = serviceWeakRef;
 		});
@@ -254,7 +254,7 @@ public class DiplomacyScanViewWindow : GuiLayeredScanViewWindow
 		}
 	}
 
-	public WeakReference<IEncounterRepositoryService> EncounterRepositoryService
+	public Cyrotor.WeakReference<IEncounterRepositoryService> EncounterRepositoryService
 	{
 		get
 		{
@@ -308,9 +308,9 @@ public class DiplomacyScanViewWindow : GuiLayeredScanViewWindow
 
 	private DepartmentOfForeignAffairs privateDepartmentOfForeignAffairs;
 
-	private WeakReference<ICameraService> cameraService;
+	private Cyrotor.WeakReference<ICameraService> cameraService;
 
-	private WeakReference<IEncounterRepositoryService> privateEncounterRepositoryService;
+	private Cyrotor.WeakReference<IEncounterRepositoryService> privateEncounterRepositoryService;
 
 	private GameNode[] privateGameNodes;
 }

@@ -12,13 +12,13 @@ using Cyrotor.Unity.View;
 /// </summary>
 public class DockLabelsWindow : BaseGarrisonsLabelsWindow<DockLabel>
 {
-	private WeakReference<IVisibleDockingSlotRepositoryService> privateVisibleDockingSlotRepository;
+	private Cyrotor.WeakReference<IVisibleDockingSlotRepositoryService> privateVisibleDockingSlotRepository;
 
-	private WeakReference<IEndTurnService> privateEndTurnService;
+	private Cyrotor.WeakReference<IEndTurnService> privateEndTurnService;
 
 	public event DockLabelsWindow.OnDockLabelClickedDelegate DockLabelClicked;
 
-	private WeakReference<IVisibleDockingSlotRepositoryService> VisibleDockingSlotRepository
+	private Cyrotor.WeakReference<IVisibleDockingSlotRepositoryService> VisibleDockingSlotRepository
 	{
 		get
 		{
@@ -40,7 +40,7 @@ public class DockLabelsWindow : BaseGarrisonsLabelsWindow<DockLabel>
 		}
 	}
 
-	private WeakReference<IEndTurnService> EndTurnService
+	private Cyrotor.WeakReference<IEndTurnService> EndTurnService
 	{
 		get
 		{
@@ -65,7 +65,7 @@ public class DockLabelsWindow : BaseGarrisonsLabelsWindow<DockLabel>
 		yield return base.Load();
 		// The end-turn service is bound at Load and released at Unload, so it spans games. The
 		// slot repository is bound per game.
-		yield return Gui.WaitForServiceThenAssignWeakRef<IEndTurnService>(delegate(WeakReference<IEndTurnService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IEndTurnService>(delegate(Cyrotor.WeakReference<IEndTurnService> serviceWeakRef)
 		{
 			this.EndTurnService = serviceWeakRef;
 		});
@@ -81,7 +81,7 @@ public class DockLabelsWindow : BaseGarrisonsLabelsWindow<DockLabel>
 	protected override IEnumerator OnGameCreated()
 	{
 		yield return base.OnGameCreated();
-		yield return Gui.WaitForServiceThenAssignWeakRef<IVisibleDockingSlotRepositoryService>(delegate(WeakReference<IVisibleDockingSlotRepositoryService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IVisibleDockingSlotRepositoryService>(delegate(Cyrotor.WeakReference<IVisibleDockingSlotRepositoryService> serviceWeakRef)
 		{
 			this.VisibleDockingSlotRepository = serviceWeakRef;
 		});

@@ -136,7 +136,7 @@ public class DownloadableContent9 : DownloadableContent {
 	/// This returns "DLC Vaulters" with a space, while ReadOnlyName is "DLCVaulters" without one.
 	/// The two are separate strings, so code that matches on one will not match the other.
 	/// </summary>
-	public override String Description {
+	public override string Description {
 		get {
 			return "DLC Vaulters";
 		}

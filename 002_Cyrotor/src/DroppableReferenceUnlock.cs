@@ -14,7 +14,6 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 
 using CyrotorLocalization = Cyrotor.Unity.Localization.Localization;
-using CyrotorEnumerable = Cyrotor.Unity.Framework.Enumerable;
 
 #endregion
 

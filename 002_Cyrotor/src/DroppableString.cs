@@ -7,7 +7,6 @@ using Cyrotor;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Localization;
 
-using CyrotorEnumerable = Cyrotor.Unity.Framework.Enumerable;
 
 #endregion
 

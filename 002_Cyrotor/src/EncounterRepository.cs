@@ -23,7 +23,7 @@ public class EncounterRepository : GameAncillary, IEncounterRepositoryService, I
 	/// <summary>
 	/// This is held weakly, so every use checks IsAlive first.
 	/// </summary>
-	private WeakReference<IGameEntityRepositoryService> gameEntityRepositoryService;
+	private Cyrotor.WeakReference<IGameEntityRepositoryService> gameEntityRepositoryService;
 
 	private Dictionary<GameEntityGUID, Encounter> encountersByGUID = new Dictionary<GameEntityGUID, Encounter>();
 

@@ -110,21 +110,21 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 
 	private Empire privatePlayerEmpire;
 
-	private WeakReference<IEndTurnService> privateEndTurnService;
+	private Cyrotor.WeakReference<IEndTurnService> privateEndTurnService;
 
-	private WeakReference<ISynchronizationService> privateSynchronizationService;
+	private Cyrotor.WeakReference<ISynchronizationService> privateSynchronizationService;
 
-	private WeakReference<IPlayerRepositoryService> privatePlayerRepositoryService;
+	private Cyrotor.WeakReference<IPlayerRepositoryService> privatePlayerRepositoryService;
 
-	private WeakReference<IAIClientService> privateAIService;
+	private Cyrotor.WeakReference<IAIClientService> privateAIService;
 
-	private WeakReference<Cyrotor.Unity.Session.ISessionService> privateSessionService;
+	private Cyrotor.WeakReference<Cyrotor.Unity.Session.ISessionService> privateSessionService;
 
-	private WeakReference<Cyrotor.Unity.Event.IEventService> privateEventService;
+	private Cyrotor.WeakReference<Cyrotor.Unity.Event.IEventService> privateEventService;
 
-	private WeakReference<IEncounterRepositoryService> privateEncounterRepositoryService;
+	private Cyrotor.WeakReference<IEncounterRepositoryService> privateEncounterRepositoryService;
 
-	private WeakReference<IGuiGameWindowService> privateGuiGameWindowService;
+	private Cyrotor.WeakReference<IGuiGameWindowService> privateGuiGameWindowService;
 
 	private static Color greenColor = Gui.ColorFrom255Based(82, 206, 143, 255);
 
@@ -294,7 +294,7 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 	/// Service setters follow one pattern: detach from the previous target, store the new
 	/// reference, then attach. A null reference or a collected target skips the corresponding step.
 	/// </summary>
-	public WeakReference<IEndTurnService> EndTurnService
+	public Cyrotor.WeakReference<IEndTurnService> EndTurnService
 	{
 		get
 		{
@@ -316,7 +316,7 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		}
 	}
 
-	public WeakReference<ISynchronizationService> SynchronizationService
+	public Cyrotor.WeakReference<ISynchronizationService> SynchronizationService
 	{
 		get
 		{
@@ -336,7 +336,7 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		}
 	}
 
-	public WeakReference<IPlayerRepositoryService> PlayerRepositoryService
+	public Cyrotor.WeakReference<IPlayerRepositoryService> PlayerRepositoryService
 	{
 		get
 		{
@@ -356,7 +356,7 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		}
 	}
 
-	public WeakReference<IAIClientService> AIService
+	public Cyrotor.WeakReference<IAIClientService> AIService
 	{
 		get
 		{
@@ -376,7 +376,7 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		}
 	}
 
-	public WeakReference<Cyrotor.Unity.Event.IEventService> EventService
+	public Cyrotor.WeakReference<Cyrotor.Unity.Event.IEventService> EventService
 	{
 		get
 		{
@@ -396,7 +396,7 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		}
 	}
 
-	public WeakReference<Cyrotor.Unity.Session.ISessionService> SessionService
+	public Cyrotor.WeakReference<Cyrotor.Unity.Session.ISessionService> SessionService
 	{
 		get
 		{
@@ -416,7 +416,7 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		}
 	}
 
-	public WeakReference<IEncounterRepositoryService> EncounterRepositoryService
+	public Cyrotor.WeakReference<IEncounterRepositoryService> EncounterRepositoryService
 	{
 		get
 		{
@@ -436,7 +436,7 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		}
 	}
 
-	public WeakReference<IGuiGameWindowService> GuiGameWindowService
+	public Cyrotor.WeakReference<IGuiGameWindowService> GuiGameWindowService
 	{
 		get
 		{
@@ -574,11 +574,11 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		yield return base.OnGameCreated();
 		// The order of these waits matters. The session service must be assigned before the
 		// session is read below.
-		yield return Gui.WaitForServiceThenAssignWeakRef<IEndTurnService>(delegate (WeakReference<IEndTurnService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IEndTurnService>(delegate (Cyrotor.WeakReference<IEndTurnService> serviceWeakRef)
 		{
 			this.EndTurnService = serviceWeakRef;
 		});
-		yield return Gui.WaitForServiceThenAssignWeakRef<Cyrotor.Unity.Session.ISessionService>(delegate (WeakReference<Cyrotor.Unity.Session.ISessionService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<Cyrotor.Unity.Session.ISessionService>(delegate (Cyrotor.WeakReference<Cyrotor.Unity.Session.ISessionService> serviceWeakRef)
 		{
 			this.SessionService = serviceWeakRef;
 		});
@@ -589,28 +589,28 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		// SynchronizationService stays null.
 		if (this.session.SessionMode != Cyrotor.Unity.Game.SessionMode.Single)
 		{
-			yield return Gui.WaitForServiceThenAssignWeakRef<ISynchronizationService>(delegate (WeakReference<ISynchronizationService> serviceWeakRef)
+			yield return Gui.WaitForServiceThenAssignWeakRef<ISynchronizationService>(delegate (Cyrotor.WeakReference<ISynchronizationService> serviceWeakRef)
 			{
 				this.SynchronizationService = serviceWeakRef;
 			});
 		}
-		yield return Gui.WaitForServiceThenAssignWeakRef<IPlayerRepositoryService>(delegate (WeakReference<IPlayerRepositoryService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IPlayerRepositoryService>(delegate (Cyrotor.WeakReference<IPlayerRepositoryService> serviceWeakRef)
 		{
 			this.PlayerRepositoryService = serviceWeakRef;
 		});
-		yield return Gui.WaitForServiceThenAssignWeakRef<IAIClientService>(delegate (WeakReference<IAIClientService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IAIClientService>(delegate (Cyrotor.WeakReference<IAIClientService> serviceWeakRef)
 		{
 			this.AIService = serviceWeakRef;
 		});
-		yield return Gui.WaitForServiceThenAssignWeakRef<Cyrotor.Unity.Event.IEventService>(delegate (WeakReference<Cyrotor.Unity.Event.IEventService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<Cyrotor.Unity.Event.IEventService>(delegate (Cyrotor.WeakReference<Cyrotor.Unity.Event.IEventService> serviceWeakRef)
 		{
 			this.EventService = serviceWeakRef;
 		});
-		yield return Gui.WaitForServiceThenAssignWeakRef<IEncounterRepositoryService>(delegate (WeakReference<IEncounterRepositoryService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IEncounterRepositoryService>(delegate (Cyrotor.WeakReference<IEncounterRepositoryService> serviceWeakRef)
 		{
 			this.EncounterRepositoryService = serviceWeakRef;
 		});
-		yield return Gui.WaitForServiceThenAssignWeakRef<IGuiGameWindowService>(delegate (WeakReference<IGuiGameWindowService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IGuiGameWindowService>(delegate (Cyrotor.WeakReference<IGuiGameWindowService> serviceWeakRef)
 		{
 			this.GuiGameWindowService = serviceWeakRef;
 		});

@@ -382,7 +382,7 @@ public class FactionChoiceModalWindow : GuiModalWindow
         {
             // The fallback removes every occurrence of "Faction" from the name. A faction named
             // "FactionFoo" gives "UniquePlanetFoo".
-            uniqueStarFileName = "UniquePlanet" + this.SelectedGuiFaction.Faction.Name.ConvertToString().Replace("Faction", String.Empty);
+            uniqueStarFileName = "UniquePlanet" + this.SelectedGuiFaction.Faction.Name.ConvertToString().Replace("Faction", string.Empty);
         }
 
         GuiPlanetDefinition guiPlanetDefinition = new GuiPlanetDefinition(uniqueStarFileName);

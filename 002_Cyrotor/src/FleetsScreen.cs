@@ -51,8 +51,8 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
 	private float heroAndShipsPanelWidthWide;
 	private bool listOfGarrisonsDirty;
 
-	private WeakReference<ICursorService> privateCursorService;
-	private WeakReference<IGuiSelectedGarrisonsRepositoryService> guiSelectedGarrisonsRepositoryService;
+	private Cyrotor.WeakReference<ICursorService> privateCursorService;
+	private Cyrotor.WeakReference<IGuiSelectedGarrisonsRepositoryService> guiSelectedGarrisonsRepositoryService;
 	private GalaxyGarrisonCursor privateCurrentGalaxyGarrisonCursor;
 	private DepartmentOfDefense privateDepartmentOfDefense;
 	private DepartmentOfTheTreasury privateDepartmentOfTheTreasury;
@@ -152,7 +152,7 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
 	}
 
 	// Properties
-	private WeakReference<ICursorService> CursorService
+	private Cyrotor.WeakReference<ICursorService> CursorService
 	{
 		get
 		{
@@ -175,7 +175,7 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
 	}
 
 	// Properties
-	private WeakReference<IGuiService> GuiService { get; set; }
+	private Cyrotor.WeakReference<IGuiService> GuiService { get; set; }
 
 	// Properties
 	private ITimeBubbleRepositoryService TimeBubbleRepositoryService

@@ -210,7 +210,7 @@ public class GPUColorEvolutionManager : GalaxyViewTechniqueAncillary, IGPUColorE
 			}
 		}
 
-		this.colorEvolutionTextureHandler = new LookupTextureHandler(String.Empty, wpot * InputEncodedColorPixelCount, hpot, TextureWrapMode.Repeat, FilterMode.Point);
+		this.colorEvolutionTextureHandler = new LookupTextureHandler(string.Empty, wpot * InputEncodedColorPixelCount, hpot, TextureWrapMode.Repeat, FilterMode.Point);
 		
 		if (this.evolveMaterial != null)
 		{

@@ -44,17 +44,17 @@ public class GalaxyEntityFactory : GalaxyViewTechniqueAncillary, IGalaxyEntityFa
 		yield return base.BindServices(serviceContainer);
 		base.SetLastError(0, "Waiting for dependencies.");
 
-		yield return base.BindService<IGameEntityRepositoryService>(delegate(WeakReference<IGameEntityRepositoryService> service)
+		yield return base.BindService<IGameEntityRepositoryService>(delegate(Cyrotor.WeakReference<IGameEntityRepositoryService> service)
 		{
 			this.gameEntityRepository = service;
 		});
 
-		yield return base.BindService<IGalaxyEntityMappingService>(delegate(WeakReference<IGalaxyEntityMappingService> service)
+		yield return base.BindService<IGalaxyEntityMappingService>(delegate(Cyrotor.WeakReference<IGalaxyEntityMappingService> service)
 		{
 			this.galaxyEntityMapping = service;
 		});
 
-		yield return base.BindService<IGalaxyEntityCullingService>(delegate(WeakReference<IGalaxyEntityCullingService> service)
+		yield return base.BindService<IGalaxyEntityCullingService>(delegate(Cyrotor.WeakReference<IGalaxyEntityCullingService> service)
 		{
 			this.galaxyEntityCulling = service;
 		});

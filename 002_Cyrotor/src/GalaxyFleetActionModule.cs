@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Stopwatch = Cyrotor.Unity.Framework.Stopwatch;
 using MeshData = PrimitiveMeshFactory.MeshData;
 
 using UnityEngine;

@@ -66,7 +66,7 @@ public class GalaxyHangar : GalaxyGarrison
 		}
 
 		// Subscribe to the event chain that controls the garrison display.
-		WeakReference<IPlayerControllerRepositoryService> playerControllerRepository = Services.GetServiceWeakRef<IPlayerControllerRepositoryService>();
+		Cyrotor.WeakReference<IPlayerControllerRepositoryService> playerControllerRepository = Services.GetServiceWeakRef<IPlayerControllerRepositoryService>();
 		Game.Assert(playerControllerRepository != null && playerControllerRepository.IsAlive);
 		playerControllerRepository.Target.ActivePlayerControllerChange += new EventHandler<ActivePlayerControllerChangeEventArgs>(this.IPlayerControllerRepositoryService_ActivePlayerControllerChange);
 		this.Node.OnDockedEntitiesCollectionChanged += new CollectionChangeEventHandler(this.GameNode_OnDockedEntitiesCollectionChanged);
@@ -99,7 +99,7 @@ public class GalaxyHangar : GalaxyGarrison
 			this.Hangar = null;
 		}
 
-		WeakReference<IPlayerControllerRepositoryService> playerControllerRepository = Services.GetServiceWeakRef<IPlayerControllerRepositoryService>();
+		Cyrotor.WeakReference<IPlayerControllerRepositoryService> playerControllerRepository = Services.GetServiceWeakRef<IPlayerControllerRepositoryService>();
 		// The weak reference is checked because the repository may no longer be alive at this
 		// point.
 		if (playerControllerRepository != null && playerControllerRepository.IsAlive)

@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Stopwatch = Cyrotor.Unity.Framework.Stopwatch;
 using MeshData = PrimitiveMeshFactory.MeshData;
 using Services = Cyrotor.Unity.Framework.Services;
 
@@ -30,8 +29,8 @@ public class GalaxyLink : GalaxyEntity, ILineToRenderPickUtility
 	ILineRendererService lineRendererService;
 	LineToRender lineToRender;
 
-	WeakReference<IPlayerControllerRepositoryService> playerControllerRepository;
-	WeakReference<IVisibilityService> visibilityService;
+	Cyrotor.WeakReference<IPlayerControllerRepositoryService> playerControllerRepository;
+	Cyrotor.WeakReference<IVisibilityService> visibilityService;
 
 	/// <summary>
 	/// isBlinking is true while a blink coroutine runs. canBlink is false while either end is

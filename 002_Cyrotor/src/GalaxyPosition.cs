@@ -155,14 +155,14 @@ public struct GalaxyPosition : IStringConvertible<GalaxyPosition>, ISerializable
         return string.Format("({0},{1})", X.ToString(decimals, false, false), Y.ToString(decimals, false, false));
     }
 
-    public String ConvertToString()
+    public string ConvertToString()
     {
         // "R" formatting lets ConvertFromString read back exactly the same floats, e.g.
         // "(1.5,-2)".
         return string.Format("({0},{1})", this.X.ToString("R"), this.Y.ToString("R"));
     }
 
-    public GalaxyPosition ConvertFromString(String value)
+    public GalaxyPosition ConvertFromString(string value)
     {
         // Expects "(x,y)": strips the first and last characters, then splits on the comma.
         value = value.Substring(1, value.Length - 2);

@@ -17,7 +17,7 @@ public class GalaxyProbe : GalaxyEntity, IGalaxyEntityWithCulling, IComparable, 
 {
 	private DiskRenderer diskRenderer;
 
-	private WeakReference<IPlayerControllerRepositoryService> playerControllerRepository;
+	private Cyrotor.WeakReference<IPlayerControllerRepositoryService> playerControllerRepository;
 
 	private bool firstUpdateDone;
 

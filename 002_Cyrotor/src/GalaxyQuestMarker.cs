@@ -17,7 +17,7 @@ public class GalaxyQuestMarker : GalaxyEntity, IGalaxyEntityWithCulling
 	[SerializeField]
 	private float animationSpeed = 0.2f;
 
-	private WeakReference<IPlayerControllerRepositoryService> playerControllerRepository;
+	private Cyrotor.WeakReference<IPlayerControllerRepositoryService> playerControllerRepository;
 
 	private IGPUColorEvolutionService colorEvolutionService;
 

@@ -112,7 +112,7 @@ public abstract class GameInterface : IGameInterface, IDisposable
         private set;
     }
 
-    protected WeakReference<IGameService> GameService
+    protected Cyrotor.WeakReference<IGameService> GameService
     {
         get;
         private set;

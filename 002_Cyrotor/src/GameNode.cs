@@ -64,7 +64,7 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
     private List<Fleet> dockedFleets = new List<Fleet>();
     private ReadOnlyCollection<Fleet> dockedFleetsReadOnly;
     private int guardingEmpireIndex, empirePlanningEncounterIndex;
-    private WeakReference<IPlayerControllerRepositoryService> playerControllerRepository;
+    private Cyrotor.WeakReference<IPlayerControllerRepositoryService> playerControllerRepository;
     private List<PastEncounter> pastEncounters = new List<PastEncounter>();
     private StaticString lastNameUsedForLocalization = StaticString.Empty;
     private string localizedName = string.Empty;

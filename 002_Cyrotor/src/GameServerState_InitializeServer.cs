@@ -11,7 +11,7 @@ using System;
 /// </summary>
 public class GameServerState_InitializeServer : GameServerState
 {
-	private WeakReference<ISteamServerService> serverService;
+	private Cyrotor.WeakReference<ISteamServerService> serverService;
 
 	private SteamGameServer steamGameServer;
 

@@ -13,7 +13,7 @@ public class GameServerState_Turn_AI_Begin : GameServerState<GameServerState_Tur
 {
 	private Coroutine coroutine;
 
-	private WeakReference<IAIService> aiService;
+	private Cyrotor.WeakReference<IAIService> aiService;
 
 	public GameServerState_Turn_AI_Begin(GameServer gameServer) : base(gameServer)
 	{

@@ -13,10 +13,10 @@ public class GameServerState_Turn_AI_PrepareSync : GameServerState<GameServerSta
 	private Coroutine coroutine;
 
 	[Ancillary]
-	private WeakReference<IServerEncounterRepositoryService> ServerEncounterRepositoryService { get; set; }
+	private Cyrotor.WeakReference<IServerEncounterRepositoryService> ServerEncounterRepositoryService { get; set; }
 
 	[Ancillary]
-	private WeakReference<IServerGroundBattleRepositoryService> ServerGroundBattleRepositoryService { get; set; }
+	private Cyrotor.WeakReference<IServerGroundBattleRepositoryService> ServerGroundBattleRepositoryService { get; set; }
 
 	public GameServerState_Turn_AI_PrepareSync(GameServer gameServer) : base(gameServer)
 	{

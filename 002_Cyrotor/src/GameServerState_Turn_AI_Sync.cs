@@ -5,7 +5,7 @@ using System;
 
 public class GameServerState_Turn_AI_Sync : GameServerState<GameServerState_Turn_AI_Sync>
 {
-	private WeakReference<IAIService> aiService;
+	private Cyrotor.WeakReference<IAIService> aiService;
 
 	public GameServerState_Turn_AI_Sync(GameServer gameServer) : base(gameServer)
 	{

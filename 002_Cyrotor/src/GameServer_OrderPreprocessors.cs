@@ -242,7 +242,7 @@ partial class GameServer
         }
 
         // Only null or empty names are rejected. A name of spaces passes.
-        if (String.IsNullOrEmpty(order.LocalizedName))
+        if (string.IsNullOrEmpty(order.LocalizedName))
         {
             Game.LogError("Order preprocessor failed because the localized name is null or empty.");
             return false;

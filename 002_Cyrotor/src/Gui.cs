@@ -1512,7 +1512,7 @@ public static class Gui
     {
         if (!string.IsNullOrEmpty(symbolString) && symbolString[0] == '[' && symbolString[symbolString.Length - 1] == ']')
         {
-            return String.Concat(symbolString.Substring(0, symbolString.Length - 1), "Center]");
+            return string.Concat(symbolString.Substring(0, symbolString.Length - 1), "Center]");
         }
         return symbolString;
     }

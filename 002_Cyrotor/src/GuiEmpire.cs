@@ -237,7 +237,7 @@ public class GuiEmpire : GuiWrapper
         // The key is "%EmpireAttitude" plus the suffix. A null or empty suffix falls back to
         // "%EmpireAttitudeUnset".
         string attitudeLocalizationKeySuffix = diplomaticRelation.GetAttitudeLocalizationKeySuffix();
-        if (String.IsNullOrEmpty(attitudeLocalizationKeySuffix))
+        if (string.IsNullOrEmpty(attitudeLocalizationKeySuffix))
         {
             return Gui.Localize("%EmpireAttitudeUnset");
         }
@@ -258,7 +258,7 @@ public class GuiEmpire : GuiWrapper
         {
             for (int i = 0; i < annotationKeySuffixes.Length; i++)
             {
-                if (!String.IsNullOrEmpty(annotationKeySuffixes[i]))
+                if (!string.IsNullOrEmpty(annotationKeySuffixes[i]))
                 {
                     localizedAnnotations.Add(Gui.Localize("%EmpireAttitudeAnnotations" + annotationKeySuffixes[i]));
                 }

@@ -143,7 +143,7 @@ public class GuiEndGameSummary : GuiWrapper
                     // line reads "symbol name (faction)" in the empire's colour.
                     string symbol = offlineEmpire.Faction != null ? offlineEmpire.Faction.GetSymbolString(false) : Gui.GetSymbolString(GuiEndGameSummary.FactionUnknown, false, false);
                     string factionName = offlineEmpire.Faction != null ? offlineEmpire.Faction.LocalizedName : Gui.GetLocalizedTitle(GuiEndGameSummary.FactionUnknown);
-                    winnerList.Add(Gui.ColorizeText(String.Format("{0} {1} ({2})", symbol, offlineEmpire.LocalizedName, factionName), offlineEmpire.Color));
+                    winnerList.Add(Gui.ColorizeText(string.Format("{0} {1} ({2})", symbol, offlineEmpire.LocalizedName, factionName), offlineEmpire.Color));
                 }
 
                 // Separate keys for one winner and for several winners; several winners are listed
@@ -154,11 +154,11 @@ public class GuiEndGameSummary : GuiWrapper
                 }
                 else if (winnerList.Count > 1)
                 {
-                    this.privateWinnerEmpiresDescription = Gui.Localize("%EndGameSummaryWinnersDescription", new object[] { String.Join("\n", winnerList.ToArray()) });
+                    this.privateWinnerEmpiresDescription = Gui.Localize("%EndGameSummaryWinnersDescription", new object[] { string.Join("\n", winnerList.ToArray()) });
                 }
                 else
                 {
-                    this.privateWinnerEmpiresDescription = String.Empty;
+                    this.privateWinnerEmpiresDescription = string.Empty;
                 }
             }
 

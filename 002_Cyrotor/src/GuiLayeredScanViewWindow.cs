@@ -26,7 +26,7 @@ public abstract class GuiLayeredScanViewWindow : GuiScanViewWindow
 	protected override IEnumerator OnGameCreated()
 	{
 		yield return base.OnGameCreated();
-		yield return Gui.WaitForServiceThenAssignWeakRef<ILayerService>((WeakReference<ILayerService> serviceWeakRef) =>
+		yield return Gui.WaitForServiceThenAssignWeakRef<ILayerService>((Cyrotor.WeakReference<ILayerService> serviceWeakRef) =>
 		{
 			this.LayerService = serviceWeakRef;
 		});
@@ -57,7 +57,7 @@ public abstract class GuiLayeredScanViewWindow : GuiScanViewWindow
 
 	public StaticString CurrentLayerDescriptor { get; protected set; }
 
-	protected WeakReference<ILayerService> LayerService
+	protected Cyrotor.WeakReference<ILayerService> LayerService
 	{
 		get
 		{
@@ -79,7 +79,7 @@ public abstract class GuiLayeredScanViewWindow : GuiScanViewWindow
 		}
 	}
 
-	private WeakReference<ILayerService> privateLayerService;
+	private Cyrotor.WeakReference<ILayerService> privateLayerService;
 
 	private LabelMetaModifier[] metaModifiers;
 }

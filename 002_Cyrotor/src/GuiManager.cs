@@ -135,11 +135,11 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	private bool privateDirty;
 
-	private WeakReference<ICursorService> privateCursorService;
+	private Cyrotor.WeakReference<ICursorService> privateCursorService;
 
-	private WeakReference<IViewService> privateViewService;
+	private Cyrotor.WeakReference<IViewService> privateViewService;
 
-	private WeakReference<IEndTurnService> privateEndTurnService;
+	private Cyrotor.WeakReference<IEndTurnService> privateEndTurnService;
 
 	private GameNode focusedGameNode;
 
@@ -162,7 +162,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	private List<GuiPlayerEmpireChangeNotifier> guiPlayerEmpireNotifiers = new List<GuiPlayerEmpireChangeNotifier>();
 
-	private WeakReference<IPlayerControllerRepositoryService> privatePlayerControllerRepository;
+	private Cyrotor.WeakReference<IPlayerControllerRepositoryService> privatePlayerControllerRepository;
 
 	private string userInterfaceSize = "Adaptive";
 
@@ -708,7 +708,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		keyboardKeyDictionary.Add(KeyCode.Menu, Key.RightMenu);
 	}
 
-	private WeakReference<ICursorService> CursorService
+	private Cyrotor.WeakReference<ICursorService> CursorService
 	{
 		get
 		{
@@ -730,7 +730,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		}
 	}
 
-	private WeakReference<IViewService> ViewService
+	private Cyrotor.WeakReference<IViewService> ViewService
 	{
 		get
 		{
@@ -751,7 +751,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		}
 	}
 
-	private WeakReference<IEndTurnService> EndTurnService
+	private Cyrotor.WeakReference<IEndTurnService> EndTurnService
 	{
 		get
 		{
@@ -1259,11 +1259,11 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	public IEnumerator BindServices_IGuiGamePanelService()
 	{
-		yield return Gui.WaitForServiceThenAssignWeakRef<ICursorService>(delegate(WeakReference<ICursorService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<ICursorService>(delegate(Cyrotor.WeakReference<ICursorService> serviceWeakRef)
 		{
 			CursorService = serviceWeakRef;
 		});
-		yield return Gui.WaitForServiceThenAssignWeakRef<IViewService>(delegate(WeakReference<IViewService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IViewService>(delegate(Cyrotor.WeakReference<IViewService> serviceWeakRef)
 		{
 			ViewService = serviceWeakRef;
 		});
@@ -1380,7 +1380,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	protected IEnumerator OnGameCreated_IGuiGamePanelService()
 	{
-		yield return Gui.WaitForServiceThenAssignWeakRef<IEndTurnService>(delegate(WeakReference<IEndTurnService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IEndTurnService>(delegate(Cyrotor.WeakReference<IEndTurnService> serviceWeakRef)
 		{
 			EndTurnService = serviceWeakRef;
 		});
@@ -1715,7 +1715,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		UpdateGuiScreenVisibility();
 	}
 
-	private WeakReference<IPlayerControllerRepositoryService> PlayerControllerRepository
+	private Cyrotor.WeakReference<IPlayerControllerRepositoryService> PlayerControllerRepository
 	{
 		get
 		{
@@ -1783,7 +1783,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	protected IEnumerator OnGameCreated_IGuiPlayerEmpireChangeNotifierRepositoryService()
 	{
-		yield return Gui.WaitForServiceThenAssignWeakRef<IPlayerControllerRepositoryService>(delegate(WeakReference<IPlayerControllerRepositoryService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IPlayerControllerRepositoryService>(delegate(Cyrotor.WeakReference<IPlayerControllerRepositoryService> serviceWeakRef)
 		{
 			PlayerControllerRepository = serviceWeakRef;
 		});
@@ -2459,7 +2459,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	public void SendMessageToChat(string message)
 	{
-		WeakReference<IChatClientService> serviceWeakRef = Services.GetServiceWeakRef<IChatClientService>();
+		Cyrotor.WeakReference<IChatClientService> serviceWeakRef = Services.GetServiceWeakRef<IChatClientService>();
 		ChatMessage message2 = new ChatMessage(message, ChatMessageOption.TypeSystem | ChatMessageOption.ScopeLocal);
 		serviceWeakRef.Target.PostMessage(message2);
 	}

@@ -95,7 +95,7 @@ public class GuiModSlot : GuiWrapper
 			{
 				return Gui.Localize("%ModDownloadingTitle");
 			}
-			return String.Empty;
+			return string.Empty;
 		}
 	}
 
@@ -114,7 +114,7 @@ public class GuiModSlot : GuiWrapper
 			{
 				return Gui.Localize("%ModDownloadingDescription");
 			}
-			return String.Empty;
+			return string.Empty;
 		}
 	}
 

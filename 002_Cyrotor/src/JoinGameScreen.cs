@@ -51,11 +51,11 @@ public class JoinGameScreen : GuiWindow, IInputHandler
 
 	private TableGuiElement tableGuiElement;
 
-	private WeakReference<ISteamMatchMakingService> matchMakingService;
+	private Cyrotor.WeakReference<ISteamMatchMakingService> matchMakingService;
 
-	private WeakReference<IRuntimeService> runtimeService;
+	private Cyrotor.WeakReference<IRuntimeService> runtimeService;
 
-	private WeakReference<ISessionService> sessionService;
+	private Cyrotor.WeakReference<ISessionService> sessionService;
 
 	private GameObject gameLogo;
 
@@ -203,15 +203,15 @@ public class JoinGameScreen : GuiWindow, IInputHandler
 	protected override IEnumerator Load()
 	{
 		yield return base.Load();
-		yield return Gui.WaitForServiceThenAssignWeakRef<ISteamMatchMakingService>(delegate(WeakReference<ISteamMatchMakingService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<ISteamMatchMakingService>(delegate(Cyrotor.WeakReference<ISteamMatchMakingService> serviceWeakRef)
 		{
 			this.matchMakingService = serviceWeakRef;
 		});
-		yield return Gui.WaitForServiceThenAssignWeakRef<IRuntimeService>(delegate(WeakReference<IRuntimeService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IRuntimeService>(delegate(Cyrotor.WeakReference<IRuntimeService> serviceWeakRef)
 		{
 			this.runtimeService = serviceWeakRef;
 		});
-		yield return Gui.WaitForServiceThenAssignWeakRef<ISessionService>(delegate(WeakReference<ISessionService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<ISessionService>(delegate(Cyrotor.WeakReference<ISessionService> serviceWeakRef)
 		{
 			this.sessionService = serviceWeakRef;
 		});

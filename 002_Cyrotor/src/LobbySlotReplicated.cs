@@ -32,10 +32,10 @@ public class LobbySlotReplicationManager : Manager, ILobbySlotReplicationService
 
 	#region Variables
 
-	WeakReference<ISteamService> steamService;
-	WeakReference<ISteamNetworkingService> steamNetworkingService;
-	WeakReference<ISteamClientService> steamClientService;
-	WeakReference<ISessionService> sessionService;
+	Cyrotor.WeakReference<ISteamService> steamService;
+	Cyrotor.WeakReference<ISteamNetworkingService> steamNetworkingService;
+	Cyrotor.WeakReference<ISteamClientService> steamClientService;
+	Cyrotor.WeakReference<ISessionService> sessionService;
 	SteamNetworkingProxy steamNetworkingProxy;
 	bool bondOnMessageReceived;
 	List<SteamID> connectedPeers = new List<SteamID>();
@@ -52,13 +52,13 @@ public class LobbySlotReplicationManager : Manager, ILobbySlotReplicationService
 
 		yield return base.BindService<ISteamService>(
 
-			(WeakReference<ISteamService> service) => this.steamService = service
+			(Cyrotor.WeakReference<ISteamService> service) => this.steamService = service
 
 		);
 
 		yield return base.BindService<ISessionService>(
 
-			(WeakReference<ISessionService> service) => this.sessionService = service
+			(Cyrotor.WeakReference<ISessionService> service) => this.sessionService = service
 
 		);
 
@@ -70,13 +70,13 @@ public class LobbySlotReplicationManager : Manager, ILobbySlotReplicationService
 		{
 			yield return base.BindService<ISteamNetworkingService>(
 
-				(WeakReference<ISteamNetworkingService> service) => this.steamNetworkingService = service
+				(Cyrotor.WeakReference<ISteamNetworkingService> service) => this.steamNetworkingService = service
 
 			);
 
 			yield return base.BindService<ISteamClientService>(
 
-				(WeakReference<ISteamClientService> service) => this.steamClientService = service
+				(Cyrotor.WeakReference<ISteamClientService> service) => this.steamClientService = service
 
 			);
 

@@ -21,7 +21,7 @@ public class MinigamesManager : GameAncillary, IMinigamesManagementService, ISer
 
 	private ReadOnlyCollection<Minigame> readOnlyActiveMinigames;
 
-	private WeakReference<IGameEntityRepositoryService> gameEntityRepository;
+	private Cyrotor.WeakReference<IGameEntityRepositoryService> gameEntityRepository;
 
 	public ReadOnlyCollection<Minigame> ActiveMinigames
 	{
@@ -48,7 +48,7 @@ public class MinigamesManager : GameAncillary, IMinigamesManagementService, ISer
 	{
         yield return base.BindServices(serviceContainer);
 
-        yield return base.BindService<IGameEntityRepositoryService>(delegate (WeakReference<IGameEntityRepositoryService> service)
+        yield return base.BindService<IGameEntityRepositoryService>(delegate (Cyrotor.WeakReference<IGameEntityRepositoryService> service)
         {
             this.gameEntityRepository = service;
         });

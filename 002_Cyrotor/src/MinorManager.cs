@@ -68,9 +68,9 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
 
     private bool isHosting;
 
-    private WeakReference<IMinorManagementService> minorManagementService;
+    private Cyrotor.WeakReference<IMinorManagementService> minorManagementService;
 
-    private WeakReference<IFleetMissionRepositoryService> fleetMissionRepositoryService;
+    private Cyrotor.WeakReference<IFleetMissionRepositoryService> fleetMissionRepositoryService;
 
     private List<MinorEmpire.FleetPendingTransfer> fleetsPendingTransfer = new List<MinorEmpire.FleetPendingTransfer>();
 
@@ -934,7 +934,7 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
     {
         yield return base.BindServices(serviceContainer);
         // Kept as a weak reference; Target is read when needed.
-        yield return base.BindService<IFleetMissionRepositoryService>(delegate (WeakReference<IFleetMissionRepositoryService> service)
+        yield return base.BindService<IFleetMissionRepositoryService>(delegate (Cyrotor.WeakReference<IFleetMissionRepositoryService> service)
         {
             this.fleetMissionRepositoryService = service;
         });

@@ -241,8 +241,8 @@ public class NegotiationModalWindow : GuiModalWindow
         }
     }
 
-    private WeakReference<IDiplomaticContractRepositoryService> DiplomaticContractRepositoryService { get; set; }
-    private WeakReference<IDiplomaticWarRepositoryService> DiplomaticWarRepositoryService { get; set; }
+    private Cyrotor.WeakReference<IDiplomaticContractRepositoryService> DiplomaticContractRepositoryService { get; set; }
+    private Cyrotor.WeakReference<IDiplomaticWarRepositoryService> DiplomaticWarRepositoryService { get; set; }
     private IEndTurnService EndTurnService
     {
         get

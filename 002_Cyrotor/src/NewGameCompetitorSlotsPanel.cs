@@ -26,7 +26,7 @@ public class NewGameCompetitorSlotsPanel : GuiPanel, INewGameCustomPanel
 
 	private NewGameScreen newGameScreen;
 
-	private WeakReference<Session> privateSessionWeakRef;
+	private Cyrotor.WeakReference<Session> privateSessionWeakRef;
 
 	private List<LobbySlot> otherLobbySlots = new List<LobbySlot>();
 
@@ -54,7 +54,7 @@ public class NewGameCompetitorSlotsPanel : GuiPanel, INewGameCustomPanel
 			this.privateSessionWeakRef = null;
 			if (value != null)
 			{
-				this.privateSessionWeakRef = new WeakReference<Session>(value);
+				this.privateSessionWeakRef = new Cyrotor.WeakReference<Session>(value);
 			}
 			if (this.privateSessionWeakRef != null && this.privateSessionWeakRef.Target != null)
 			{

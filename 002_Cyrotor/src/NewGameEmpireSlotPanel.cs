@@ -18,7 +18,7 @@ public class NewGameEmpireSlotPanel : GuiPanel, INewGameCustomPanel
 
 	private NewGameScreen newGameScreen;
 
-	private WeakReference<Session> privateSessionWeakRef;
+	private Cyrotor.WeakReference<Session> privateSessionWeakRef;
 
 	private StaticString previousFactionNameOfAnimatedPortrait;
 
@@ -42,7 +42,7 @@ public class NewGameEmpireSlotPanel : GuiPanel, INewGameCustomPanel
 			this.privateSessionWeakRef = null;
 			if (value != null)
 			{
-				this.privateSessionWeakRef = new WeakReference<Session>(value);
+				this.privateSessionWeakRef = new Cyrotor.WeakReference<Session>(value);
 			}
 			if (this.privateSessionWeakRef != null && this.privateSessionWeakRef.Target != null)
 			{

@@ -32,8 +32,8 @@ public class NewGameScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler, ISett
 	private List<Cyrotor.Unity.Input.IInputHandler> childInputHandlers = new List<Cyrotor.Unity.Input.IInputHandler>();
 	private GameObject gameLogo;
 
-	WeakReference<Session> privateSessionWeakRef;
-	WeakReference<ISessionService> privateSessionServiceWeakRef;
+	Cyrotor.WeakReference<Session> privateSessionWeakRef;
+	Cyrotor.WeakReference<ISessionService> privateSessionServiceWeakRef;
     GuiBlurBackground[] blurComponents;
 
 	public NewGameScreen()
@@ -89,7 +89,7 @@ public class NewGameScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler, ISett
 			privateSessionWeakRef = null;
 			if (value != null)
 			{
-				privateSessionWeakRef = new WeakReference<Session>(value);
+				privateSessionWeakRef = new Cyrotor.WeakReference<Session>(value);
 			}
 
 			if (privateSessionWeakRef != null && privateSessionWeakRef.Target != null)
@@ -115,7 +115,7 @@ public class NewGameScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler, ISett
 				privateSessionServiceWeakRef.Target.SessionChange -= SessionService_SessionChange;
 			}
 			
-			privateSessionServiceWeakRef = new WeakReference<ISessionService>(value);
+			privateSessionServiceWeakRef = new Cyrotor.WeakReference<ISessionService>(value);
 			
 			if (privateSessionServiceWeakRef != null && privateSessionServiceWeakRef.Target != null)
 			{

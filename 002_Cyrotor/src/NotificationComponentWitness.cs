@@ -84,7 +84,7 @@ public class NotificationComponentWitness : GuiNotificationComponent
     /// </summary>
     public string BuildWitnessTypeSuffixe(out string witnessLocalizedName)
 	{
-		witnessLocalizedName = String.Empty;
+		witnessLocalizedName = string.Empty;
 
 		var witness = this.Witness;
 

@@ -21,7 +21,7 @@ public class NotificationItemsWindow : GuiWindow, IInputHandler
 	/// The setter moves the collection-changed handler from the old service to the new one. Null
 	/// only unsubscribes.
 	/// </summary>
-	private WeakReference<IGuiNotificationService> GuiNotificationService
+	private Cyrotor.WeakReference<IGuiNotificationService> GuiNotificationService
 	{
 		get
 		{
@@ -44,7 +44,7 @@ public class NotificationItemsWindow : GuiWindow, IInputHandler
 	/// <summary>
 	/// Same pattern for the client state change handler.
 	/// </summary>
-	private WeakReference<IEndTurnService> EndTurnService
+	private Cyrotor.WeakReference<IEndTurnService> EndTurnService
 	{
 		get
 		{
@@ -126,11 +126,11 @@ public class NotificationItemsWindow : GuiWindow, IInputHandler
 		this.Frame.Alpha = 0f;
 		this.Background.Alpha = this.Frame.Alpha;
 		// The services are awaited one after the other. Their setters hook up the events.
-		yield return Gui.WaitForServiceThenAssignWeakRef<IGuiNotificationService>(delegate (WeakReference<IGuiNotificationService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IGuiNotificationService>(delegate (Cyrotor.WeakReference<IGuiNotificationService> serviceWeakRef)
 		{
 			this.GuiNotificationService = serviceWeakRef;
 		});
-		yield return Gui.WaitForServiceThenAssignWeakRef<IEndTurnService>(delegate (WeakReference<IEndTurnService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IEndTurnService>(delegate (Cyrotor.WeakReference<IEndTurnService> serviceWeakRef)
 		{
 			this.EndTurnService = serviceWeakRef;
 		});
@@ -253,6 +253,6 @@ public class NotificationItemsWindow : GuiWindow, IInputHandler
 	public AgeTransform Background;
 	private Type currentGameClientStateType;
 	private bool refreshAsSoonAsPossible;
-	private WeakReference<IGuiNotificationService> privateGuiNotificationService;
-	private WeakReference<IEndTurnService> privateEndTurnService;
+	private Cyrotor.WeakReference<IGuiNotificationService> privateGuiNotificationService;
+	private Cyrotor.WeakReference<IEndTurnService> privateEndTurnService;
 }

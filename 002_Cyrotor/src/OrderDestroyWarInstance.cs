@@ -31,7 +31,7 @@ public class OrderDestroyWarInstance : Cyrotor.Unity.Game.Orders.Order
         this.WarInstanceGUID = (GameEntityGUID)reader.ReadUInt64();
     }
 
-    public override String ToString()
+    public override string ToString()
     {
         return string.Format("{0}: WarInstance#{1}", base.ToString(), this.WarInstanceGUID);
     }

@@ -69,9 +69,9 @@ public class OrderDisbandShips : Order
         }
     }
 
-    public override String ToString()
+    public override string ToString()
     {
-        String guids = String.Empty;
+        string guids = string.Empty;
         for (int pi = 0; pi < this.ShipsGUID.Length; ++pi)
         {
             guids = guids + ((pi == 0 ? "" : ",") + this.ShipsGUID[pi]);

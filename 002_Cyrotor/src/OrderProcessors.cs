@@ -20,7 +20,7 @@ public class OrderProcessors
     /// A weak reference, so this processor does not keep the game alive. The converters read Target
     /// without a null check, so they assume the game still exists.
     /// </summary>
-    private WeakReference<Game> game = null;
+    private Cyrotor.WeakReference<Game> game = null;
     private Dictionary<string, Type> orderTypesByAuthenticationPath = new Dictionary<string, Type>();
     private Dictionary<Type, Func<Cyrotor.AI.Common.IO.Messages.BaseOrderMessage, Cyrotor.Unity.Game.Orders.Order>> specificOrderConverterPerMessageType = new Dictionary<Type, Func<Cyrotor.AI.Common.IO.Messages.BaseOrderMessage, Cyrotor.Unity.Game.Orders.Order>>();
 
@@ -33,7 +33,7 @@ public class OrderProcessors
     /// </summary>
     public void Initialize(Game game)
     {
-        this.game = new WeakReference<Game>(game);
+        this.game = new Cyrotor.WeakReference<Game>(game);
 
         Type typeofOrder = typeof(Order);
         Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();

@@ -853,7 +853,7 @@ private void RefreshCountBySize (AgeTransform item, string shipSize, Int32 index
         
 #endregion
 }
-private String FormatTroops (Single manpower) {
+private string FormatTroops (Single manpower) {
 #region ORIGINAL
         // The builder is a field shared by every call, so it is emptied first; otherwise the
         // previous call's troop text would be prepended.

@@ -18,10 +18,10 @@ public class ProbeLabelsWindow : GuiWindow
 	/// <summary>
 	/// Services are held weakly, so every use goes through Target.
 	/// </summary>
-	private WeakReference<ICameraService> cameraService;
-	private WeakReference<IGalaxyEntityCullingService> galaxyEntityCullingService;
-	private WeakReference<IGameEntityRepositoryService> privateGameEntityRepositoryService;
-	private WeakReference<ILayerService> privateLayerService;
+	private Cyrotor.WeakReference<ICameraService> cameraService;
+	private Cyrotor.WeakReference<IGalaxyEntityCullingService> galaxyEntityCullingService;
+	private Cyrotor.WeakReference<IGameEntityRepositoryService> privateGameEntityRepositoryService;
+	private Cyrotor.WeakReference<ILayerService> privateLayerService;
 	private LabelMetaModifier[] metaModifiers;
 	private List<ProbeLabel> probeLabels = new List<ProbeLabel>();
 	private Vector3 previousCameraPosition = Vector3.zero;
@@ -38,7 +38,7 @@ public class ProbeLabelsWindow : GuiWindow
 
 	#region Protected Properties
 
-	protected WeakReference<ILayerService> LayerService
+	protected Cyrotor.WeakReference<ILayerService> LayerService
 	{
 		get
 		{
@@ -60,7 +60,7 @@ public class ProbeLabelsWindow : GuiWindow
 		}
 	}
 
-	private WeakReference<IGameEntityRepositoryService> GameEntityRepositoryService
+	private Cyrotor.WeakReference<IGameEntityRepositoryService> GameEntityRepositoryService
 	{
 		get
 		{
@@ -93,7 +93,7 @@ public class ProbeLabelsWindow : GuiWindow
 	protected override IEnumerator Load()
 	{
 		yield return base.Load();
-		yield return Gui.WaitForServiceThenAssignWeakRef<ICameraService>(delegate(WeakReference<ICameraService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<ICameraService>(delegate(Cyrotor.WeakReference<ICameraService> serviceWeakRef)
 																				 {
 																					 this.cameraService = serviceWeakRef;
 																				 });
@@ -108,11 +108,11 @@ public class ProbeLabelsWindow : GuiWindow
 	protected override IEnumerator OnGameCreated()
 	{
 		yield return base.OnGameCreated();
-		yield return Gui.WaitForServiceThenAssignWeakRef<IGalaxyEntityCullingService>(delegate(WeakReference<IGalaxyEntityCullingService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IGalaxyEntityCullingService>(delegate(Cyrotor.WeakReference<IGalaxyEntityCullingService> serviceWeakRef)
 																						   {
 																							   this.galaxyEntityCullingService = serviceWeakRef;
 																						   });
-		yield return Gui.WaitForServiceThenAssignWeakRef<IGameEntityRepositoryService>(delegate(WeakReference<IGameEntityRepositoryService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IGameEntityRepositoryService>(delegate(Cyrotor.WeakReference<IGameEntityRepositoryService> serviceWeakRef)
 																							{
 																								this.GameEntityRepositoryService = serviceWeakRef;
 																							});
@@ -122,7 +122,7 @@ public class ProbeLabelsWindow : GuiWindow
 		{
 			this.CreateProbeLabelIfNeeded(gameEntity);
 		}
-		yield return Gui.WaitForServiceThenAssignWeakRef<ILayerService>(delegate(WeakReference<ILayerService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<ILayerService>(delegate(Cyrotor.WeakReference<ILayerService> serviceWeakRef)
 		{
 			this.LayerService = serviceWeakRef;
 		});

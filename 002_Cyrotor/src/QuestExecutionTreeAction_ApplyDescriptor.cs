@@ -114,7 +114,7 @@ public class QuestExecutionTreeAction_ApplyDescriptor : QuestExecutionTreeAction
     public override QuestExecutionState ApplyAction(IQuestExecutionContext context, GameEvent e)
     {
         string descriptorName = null;
-        if (this.DescriptorName.TryGetValue(out descriptorName) == false || String.IsNullOrEmpty(descriptorName))
+        if (this.DescriptorName.TryGetValue(out descriptorName) == false || string.IsNullOrEmpty(descriptorName))
         {
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid descriptor name !", context.QuestDefinition.Name, this.GetType().ToString());
         }
@@ -149,7 +149,7 @@ public class QuestExecutionTreeAction_ApplyDescriptor : QuestExecutionTreeAction
         if (questActionDescription == null)
         {
             string descriptorName = null;
-            if (this.DescriptorName.TryGetValue(out descriptorName) == false || String.IsNullOrEmpty(descriptorName))
+            if (this.DescriptorName.TryGetValue(out descriptorName) == false || string.IsNullOrEmpty(descriptorName))
             {
                 Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid descriptor name !", context.QuestDefinition.Name, this.GetType().ToString());
                 return null;

@@ -57,7 +57,7 @@ public class QuestExecutionTreeAction_ApplyStarSystemDefinition : QuestExecution
     {
         // Retrieve the star system definition name
         string definitionName = null;
-        if (this.DefinitionName.TryGetValue<string>(out definitionName) == false || String.IsNullOrEmpty(definitionName))
+        if (this.DefinitionName.TryGetValue<string>(out definitionName) == false || string.IsNullOrEmpty(definitionName))
         {
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_DefinitionName !", context.QuestDefinition.Name, this.GetType().ToString());
             return QuestExecutionState.Failure;

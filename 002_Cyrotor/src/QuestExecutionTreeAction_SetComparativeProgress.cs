@@ -104,7 +104,7 @@ public class QuestExecutionTreeAction_SetComparativeProgress : QuestExecutionTre
     public override QuestExecutionState ApplyAction(IQuestExecutionContext context, GameEvent e)
     {
         IEnumerable<Empire> empires = null;
-        String expression = null;
+        string expression = null;
         // Ascending objectives treat higher values as better. Any other progression type treats
         // lower values as better.
         bool ascendingValueIsBetter = context.CurrentObjective.Progression.ProgressionType == QuestProgressionType.Ascending;

@@ -104,7 +104,7 @@ public class QuestExecutionTreeCondition_HasSpecialNodes : QuestExecutionTreeCon
 		// count.
 		int minAmount = Int32.MinValue;
 		int maxAmount = Int32.MaxValue;
-		string nodeName = String.Empty;
+		string nodeName = string.Empty;
 
 		// Unlike the population conditions, any unreadable input ends the check at once with
 		// Failure.

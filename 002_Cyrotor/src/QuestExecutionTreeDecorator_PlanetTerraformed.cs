@@ -122,7 +122,7 @@ public class QuestExecutionTreeDecorator_PlanetTerraformed : QuestExecutionTreeD
 		// dedicated field.
 		if (this.PlanetType != null)
 		{
-			String PlanetTypeString;
+			string PlanetTypeString;
 			if (!this.PlanetType.TryGetValue(out PlanetTypeString))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_PlanetType !", new object[2]
@@ -138,7 +138,7 @@ public class QuestExecutionTreeDecorator_PlanetTerraformed : QuestExecutionTreeD
 		}
 		if (this.PlanetGameplayType != null)
 		{
-			String PlanetGameplayTypeString;
+			string PlanetGameplayTypeString;
 			if (!this.PlanetGameplayType.TryGetValue(out PlanetGameplayTypeString))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_PlanetGameplayType !", new object[2]

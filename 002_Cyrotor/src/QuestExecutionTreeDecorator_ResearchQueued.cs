@@ -78,7 +78,7 @@ public class QuestExecutionTreeDecorator_ResearchQueued : QuestExecutionTreeDeco
 		Game.AssertNotNull(researchedTechnology);
 		if (this.ResearchName != null)
 		{
-			String researchNameArgument = null;
+			string researchNameArgument = null;
 			if (!this.ResearchName.TryGetValue(out researchNameArgument))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid target research name !", new object[2]
@@ -89,7 +89,7 @@ public class QuestExecutionTreeDecorator_ResearchQueued : QuestExecutionTreeDeco
 				return QuestExecutionState.Running;
 			}
 			// Needs a non-empty string because the next check reads its first character.
-			if (String.IsNullOrEmpty(researchNameArgument))
+			if (string.IsNullOrEmpty(researchNameArgument))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an empty target research name !", new object[2]
 				{

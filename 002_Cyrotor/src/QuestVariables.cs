@@ -342,7 +342,7 @@ public class QuestInterpretedVariableDefinition : QuestVariableDefinition
 
     #region XmlSerialized Public Properties (2) 
 
-    [XmlElement(Type = typeof(String), ElementName = "Expression")]
+    [XmlElement(Type = typeof(string), ElementName = "Expression")]
     public string Expression { get; set; }
 
     /// <summary>

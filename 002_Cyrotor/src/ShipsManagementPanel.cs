@@ -140,7 +140,7 @@ public partial class ShipsManagementPanel : GuiPanel
 		}
 		else
 		{
-			text = Gui.Localize("%FleetRepairDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, wordSeparator: false, wordWrap: false));
+			text = Gui.Localize("%FleetRepairDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false));
 		}
 		((AgeControl)button).AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(text, list);
 	}
@@ -632,19 +632,19 @@ public partial class ShipsManagementPanel : GuiPanel
 			if (!DepartmentOfDefense.CanScrapShip(selectedShips[j], out FailureInfo failureReason))
 			{
 				((AgeControl)ScrapButton).Enable = false;
-				((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = string.Format(Gui.FormatFailureInfo("%FleetScrapDescription", failureReason), Cyrotor.Extensions.FloatExtensions.ToString(num, 0, wordSeparator: false, wordWrap: false));
+				((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = string.Format(Gui.FormatFailureInfo("%FleetScrapDescription", failureReason), Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false));
 				return;
 			}
 		}
 		if (selectedShips.Count > 0)
 		{
 			((AgeControl)ScrapButton).Enable = true;
-			((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetScrapDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, wordSeparator: false, wordWrap: false));
+			((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetScrapDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false));
 		}
 		else
 		{
 			((AgeControl)ScrapButton).Enable = false;
-			((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetScrapDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, wordSeparator: false, wordWrap: false)), (string)FailureFlags.NoShipsSelected, (string[])null, (object[])null, (GameEntityGUID[])null);
+			((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetScrapDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false)), (string)FailureFlags.NoShipsSelected, (string[])null, (object[])null, (GameEntityGUID[])null);
 		}
 	}
 
@@ -668,19 +668,19 @@ public partial class ShipsManagementPanel : GuiPanel
 			if (!DepartmentOfDefense.CanScrapShip(selectedShips[j], out FailureInfo failureReason))
 			{
 				((AgeControl)SellButton).Enable = false;
-				((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = string.Format(Gui.FormatFailureInfo("%FleetSellDescription", failureReason), Cyrotor.Extensions.FloatExtensions.ToString(num, 0, wordSeparator: false, wordWrap: false));
+				((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = string.Format(Gui.FormatFailureInfo("%FleetSellDescription", failureReason), Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false));
 				return;
 			}
 		}
 		if (selectedShips.Count > 0)
 		{
 			((AgeControl)SellButton).Enable = true;
-			((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetSellDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, wordSeparator: false, wordWrap: false));
+			((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetSellDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false));
 		}
 		else
 		{
 			((AgeControl)SellButton).Enable = false;
-			((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetSellDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, wordSeparator: false, wordWrap: false)), (string)FailureFlags.NoShipsSelected, (string[])null, (object[])null, (GameEntityGUID[])null);
+			((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetSellDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false)), (string)FailureFlags.NoShipsSelected, (string[])null, (object[])null, (GameEntityGUID[])null);
 		}
 	}
 

@@ -254,8 +254,8 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		{
 			return;
 		}
-		String name = synchronizationShipLayoutMessage.ShipHull;
-		String name2 = synchronizationShipLayoutMessage.ShipRole;
+		string name = synchronizationShipLayoutMessage.ShipHull;
+		string name2 = synchronizationShipLayoutMessage.ShipRole;
 		var database = Databases.GetDatabase<HullDefinition>(false);
 		if (database == null)
 		{
@@ -485,7 +485,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 			foreach (object current in RestSegmentMethods.GetElements(syncPrerequisite.ElementType))
 			{
 				var constructibleElement = current as IConstructible;
-				String text = "unknown";
+				string text = "unknown";
 				if (constructibleElement != null)
 				{
 					text = constructibleElement.Name;
@@ -739,7 +739,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 						continue;
 					}
 					entityActionContext_EmpireWithRelation.SetValues(majorEmpire, minorEmpire);
-					String actionTypeFromDefinition = null;
+					string actionTypeFromDefinition = null;
 					if (!empireDiplomaticActionDefinition.CanBeExecuted(majorEmpire, entityActionContext_EmpireWithRelation, null))
 					{
 						continue;
@@ -1108,7 +1108,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 			foreach (object current in RestSegmentMethods.GetElements(message.ElementType))
 			{
 				var datatableElement = current as IDatatableElement;
-				String nameToTest;
+				string nameToTest;
 				if (datatableElement != null)
 				{
 					nameToTest = datatableElement.Name;
@@ -1271,7 +1271,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 			{
 				continue;
 			}		
-			String outpostActionType;
+			string outpostActionType;
 			// Actions with targets are reported as "Steal", and all others as "Boost".
 			if (current is OutpostActionWithTargetsDefinition)
 			{

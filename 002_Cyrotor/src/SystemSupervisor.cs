@@ -301,9 +301,9 @@ public class SystemSupervisor : Cyrotor.Serialization.ISerializable
     /// <summary>
     /// Stores the end turn service
     /// </summary>
-    private WeakReference<IEndTurnService> endTurnService;
+    private Cyrotor.WeakReference<IEndTurnService> endTurnService;
 
-    private WeakReference<IColonizedStarSystemRepositoryService> colonizedStarSystemRepositoryService;
+    private Cyrotor.WeakReference<IColonizedStarSystemRepositoryService> colonizedStarSystemRepositoryService;
 
     private Galaxy galaxy;
 

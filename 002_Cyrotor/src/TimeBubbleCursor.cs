@@ -22,7 +22,7 @@ public class TimeBubbleCursor : GalaxyCursor
     private readonly List<FailureInfo> failureInfos = new List<FailureInfo>();
 
     private GalaxyViewCameraController cameraController;
-    private WeakReference<ICameraService> cameraService;
+    private Cyrotor.WeakReference<ICameraService> cameraService;
 
     #endregion
 

@@ -30,7 +30,7 @@ public class TradingCompany : SimulationObjectWrapper, ICostResolutionContext, I
     /// its GUID is read here. Index stays -1 until Initialize assigns a slot.
     /// </summary>
     public TradingCompany(int ownedByEmpireIndex, GameEntityGUID tradingCompanyGUID, TradingCompanyDefinition tradingCompanyDefinition, TradingCompanyStructure headquarters)
-        : base(new StaticString(String.Format("TradingCompany#{0}", tradingCompanyGUID)))
+        : base(new StaticString(string.Format("TradingCompany#{0}", tradingCompanyGUID)))
     {
         this.ownedByEmpireIndex = ownedByEmpireIndex;
         this.GUID = tradingCompanyGUID;

@@ -43,7 +43,7 @@ public class TutorialManager : GameAncillary, ITutorialGuiDisabler, ITutorialNot
 
     private HashSet<StaticString> disabledGuiKeys = new HashSet<StaticString>();
 
-    private Dictionary<StaticString, List<WeakReference<IGuiTutorialDisablerTarget>>> targetsByKey = new Dictionary<StaticString, List<WeakReference<IGuiTutorialDisablerTarget>>>();
+    private Dictionary<StaticString, List<Cyrotor.WeakReference<IGuiTutorialDisablerTarget>>> targetsByKey = new Dictionary<StaticString, List<Cyrotor.WeakReference<IGuiTutorialDisablerTarget>>>();
 
     private HashSet<StaticString> silencedNotificationTypes = new HashSet<StaticString>();
 
@@ -274,14 +274,14 @@ public class TutorialManager : GameAncillary, ITutorialGuiDisabler, ITutorialNot
     /// </summary>
     void ITutorialGuiDisabler.RegisterTarget(IGuiTutorialDisablerTarget target)
     {
-        List<WeakReference<IGuiTutorialDisablerTarget>> targets = null;
+        List<Cyrotor.WeakReference<IGuiTutorialDisablerTarget>> targets = null;
         if (!this.targetsByKey.TryGetValue(target.TargetKey, out targets))
         {
-            targets = new List<WeakReference<IGuiTutorialDisablerTarget>>();
+            targets = new List<Cyrotor.WeakReference<IGuiTutorialDisablerTarget>>();
             this.targetsByKey.Add(target.TargetKey, targets);
         }
 
-        targets.Add(new WeakReference<IGuiTutorialDisablerTarget>(target));
+        targets.Add(new Cyrotor.WeakReference<IGuiTutorialDisablerTarget>(target));
 
         if (((ITutorialGuiDisabler)this).IsKeyDisabled(target.TargetKey))
         {
@@ -291,14 +291,14 @@ public class TutorialManager : GameAncillary, ITutorialGuiDisabler, ITutorialNot
 
     void ITutorialGuiDisabler.UnregisterTarget(IGuiTutorialDisablerTarget target)
     {
-        List<WeakReference<IGuiTutorialDisablerTarget>> targets = null;
+        List<Cyrotor.WeakReference<IGuiTutorialDisablerTarget>> targets = null;
         if (this.targetsByKey.TryGetValue(target.TargetKey, out targets))
         {
             // Walks backwards so RemoveAt keeps the remaining indices valid, and prunes dead
             // references along the way. An emptied list drops its key.
             for (int i = targets.Count - 1; i >= 0; i--)
             {
-                WeakReference<IGuiTutorialDisablerTarget> weakReference = targets[i];
+                Cyrotor.WeakReference<IGuiTutorialDisablerTarget> weakReference = targets[i];
                 if (!weakReference.IsAlive || weakReference == null || weakReference.Target == target)
                 {
                     targets.RemoveAt(i);
@@ -363,7 +363,7 @@ public class TutorialManager : GameAncillary, ITutorialGuiDisabler, ITutorialNot
     /// </summary>
     private void UnregisterAllDisablerTargets()
     {
-        foreach (KeyValuePair<StaticString, List<WeakReference<IGuiTutorialDisablerTarget>>> kvp in this.targetsByKey)
+        foreach (KeyValuePair<StaticString, List<Cyrotor.WeakReference<IGuiTutorialDisablerTarget>>> kvp in this.targetsByKey)
         {
             var targetsForKey = kvp.Value;
             for (int i = 0; i < targetsForKey.Count; i++)
@@ -381,12 +381,12 @@ public class TutorialManager : GameAncillary, ITutorialGuiDisabler, ITutorialNot
 
     private void Refresh(StaticString key)
     {
-        List<WeakReference<IGuiTutorialDisablerTarget>> targets = null;
+        List<Cyrotor.WeakReference<IGuiTutorialDisablerTarget>> targets = null;
         if (this.targetsByKey.TryGetValue(key, out targets))
         {
             for (int i = 0; i < targets.Count; i++)
             {
-                WeakReference<IGuiTutorialDisablerTarget> weakReference = targets[i];
+                Cyrotor.WeakReference<IGuiTutorialDisablerTarget> weakReference = targets[i];
                 if (weakReference.IsAlive && weakReference.Target != null)
                 {
                     weakReference.Target.Refresh();

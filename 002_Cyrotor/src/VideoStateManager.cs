@@ -105,7 +105,7 @@ public class VideoStateManager : MonoBehaviour, IVideoStateService, IService
 		// warning is logged.
 		if (Input.GetKeyUp(KeyCode.F11))
 		{
-			String text = string.Format("{0}/screenshots", Cyrotor.Unity.Framework.Application.GameDirectory);
+			string text = string.Format("{0}/screenshots", Cyrotor.Unity.Framework.Application.GameDirectory);
 			Boolean flag2 = true;
 			if (!Directory.Exists(text))
 			{
@@ -127,7 +127,7 @@ public class VideoStateManager : MonoBehaviour, IVideoStateService, IService
 			{
 				// Names resolve to the second, so two captures within one second share one file
 				// name.
-				String text2 = string.Format("{0}/{1}.png", text, DateTime.Now.ToString("yyyy-MM-dd--HHmm-ss"));
+				string text2 = string.Format("{0}/{1}.png", text, DateTime.Now.ToString("yyyy-MM-dd--HHmm-ss"));
 				View.Log("Saving screen shot at {0}", new object[]
 				{
 					text2

@@ -47,7 +47,7 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, IViewService, IInputH
 
     #region Fields
 
-    private WeakReference<IGuiGameWindowService> gameWindowService;
+    private Cyrotor.WeakReference<IGuiGameWindowService> gameWindowService;
 
     #endregion
 

@@ -35,15 +35,15 @@ namespace Cyrotor.Extensions
 				{
 					// An attribute step sets an empty attribute on the current node, which must be
 					// an element.
-					if (!String.IsNullOrEmpty(attributeOnlyName))
+					if (!string.IsNullOrEmpty(attributeOnlyName))
 					{
-						((XmlElement)root).SetAttribute(attributeOnlyName, String.Empty);
+						((XmlElement)root).SetAttribute(attributeOnlyName, string.Empty);
 						child = xmlDocument.SelectSingleNode(internalXpath);
 					}
-					else if (!String.IsNullOrEmpty(name))
+					else if (!string.IsNullOrEmpty(name))
 					{
 						XmlElement e = xmlDocument.CreateElement(name);
-						if (!String.IsNullOrEmpty(attributeName))
+						if (!string.IsNullOrEmpty(attributeName))
 						{
 							e.SetAttribute(attributeName, attributeValue);
 						}

@@ -43,7 +43,7 @@ namespace Cyrotor.Xml
                 settings.CheckCharacters = true;
                 #else
                 settings.Indent = false;
-                settings.NewLineChars = String.Empty;
+                settings.NewLineChars = string.Empty;
                 settings.NewLineHandling = NewLineHandling.None;
                 settings.CheckCharacters = false;
                 #endif

@@ -87,26 +87,26 @@ namespace Cyrotor.Unity.Framework
 		/// The registry itself keeps a strong reference, so the target lives while it stays
 		/// registered.
 		/// </summary>
-		public static WeakReference<IService> GetServiceWeakRef(Type type)
+		public static Cyrotor.WeakReference<IService> GetServiceWeakRef(Type type)
 		{
 			IService iService = null;
 			if (Services.services.TryGetValue(type, out iService))
 			{
-				return new WeakReference<IService>(iService);
+				return new Cyrotor.WeakReference<IService>(iService);
 			}
 
-			return new WeakReference<IService>(null);
+			return new Cyrotor.WeakReference<IService>(null);
 		}
 
-		public static WeakReference<T> GetServiceWeakRef<T>() where T : class, IService
+		public static Cyrotor.WeakReference<T> GetServiceWeakRef<T>() where T : class, IService
 		{
 			IService iService = null;
 			if (Services.services.TryGetValue(typeof(T), out iService))
 			{
-				return new WeakReference<T>(iService as T);
+				return new Cyrotor.WeakReference<T>(iService as T);
 			}
 
-			return new WeakReference<T>(null);
+			return new Cyrotor.WeakReference<T>(null);
 		}
 
 		/// <summary>

@@ -124,7 +124,7 @@ namespace Cyrotor.Unity.Graphics
 					this.assetTypeNameUsed = this.AssetTypeName;
 
 					if (this.assetType == null)
-						Diagnostics.LogError(String.Format("Unable to find type [{0}] in property {1}. If you are using a type in an assembly like [UnityEngine.Mesh] use [UnityEngine.Mesh,UnityEngine] instead.", this.AssetTypeName, this.Name));
+						Diagnostics.LogError(string.Format("Unable to find type [{0}] in property {1}. If you are using a type in an assembly like [UnityEngine.Mesh] use [UnityEngine.Mesh,UnityEngine] instead.", this.AssetTypeName, this.Name));
 				}
 				return this.assetType;
 			}
@@ -311,14 +311,14 @@ namespace Cyrotor.Unity.Graphics
 
 				if (this.cpuParticleType == null)
 				{
-					Diagnostics.LogError(String.Format("Unable to find cpu particle type {0} in object {1}", this.cpuParticleTypeName, this.name));
+					Diagnostics.LogError(string.Format("Unable to find cpu particle type {0} in object {1}", this.cpuParticleTypeName, this.name));
 					this.valid = false;
 				}
 				else if (this.cpuParticleType.IsClass)
 				{
 					// A class type is rejected because the CPU particle data must be a value type;
 					// the type is cleared so callers never see a rejected type.
-					Diagnostics.LogError(String.Format("Cpu particle of type {0} can't be a class it must be a struct.", this.cpuParticleTypeName));
+					Diagnostics.LogError(string.Format("Cpu particle of type {0} can't be a class it must be a struct.", this.cpuParticleTypeName));
 					this.cpuParticleType = null;
 					this.valid = false;
 				}

@@ -9,7 +9,7 @@ namespace Cyrotor.Unity.Input
 
     public class Input
     {
-        private static WeakReference<IInputService> inputServiceWeakRef = null;
+        private static Cyrotor.WeakReference<IInputService> inputServiceWeakRef = null;
 
         private const Diagnostics.Flags DiagnosticsFlags = Diagnostics.Flags.Input;
 
