@@ -3,7 +3,6 @@ using Cyrotor;
 using Cyrotor.AI.Common.IO;
 using Cyrotor.AI.Common.IO.Messages;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Diagnostics;
 
 /// <summary>
 /// Opens a negotiation contract stub for each create-contract message. The message waits in

@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.AI.Common.IO;
 using Cyrotor.AI.Common.IO.Messages;
 using Cyrotor.AI.Common.Pooling;
-using Cyrotor.Diagnostics;
 using Cyrotor.IO;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

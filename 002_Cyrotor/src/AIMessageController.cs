@@ -2,7 +2,6 @@ using System;
 using Cyrotor.AI;
 using Cyrotor.AI.Common.IO;
 using Cyrotor.AI.Common.IO.Messages;
-using Cyrotor.Diagnostics;
 using Cyrotor.Gameplay.AI.IO;
 
 /// <summary>

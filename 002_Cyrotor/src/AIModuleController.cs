@@ -6,7 +6,6 @@ using System.Threading;
 using Cyrotor.AI.Common;
 using Cyrotor.AI.Common.IO;
 using Cyrotor.AI.Loader;
-using Cyrotor.Diagnostics;
 
 /// <summary>
 /// Loads the AI plugin assemblies, wraps each Module in a ModuleProxy, and wires the proxies to

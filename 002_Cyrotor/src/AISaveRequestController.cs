@@ -4,7 +4,6 @@ using System.IO;
 using Cyrotor;
 using Cyrotor.AI.Common.IO;
 using Cyrotor.AI.Common.IO.Messages;
-using Cyrotor.Diagnostics;
 
 /// <summary>
 /// Asks each plugin that accepts save requests for its data. It writes the returned streams into

@@ -17,7 +17,6 @@ using UnityEngine;
 using EventService = Cyrotor.Unity.Event.IEventService;
 using EventHandler = Cyrotor.Unity.Event.EventHandler;
 using IGameService = Cyrotor.Unity.Framework.IGameService;
-using Diagnostics = Cyrotor.Unity.Framework.Diagnostics;
 
 public class AdvancedEncounterPlayModalWindow : GuiModalWindow, ISelectedEncounterPlayProvider
 {

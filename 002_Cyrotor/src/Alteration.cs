@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using Cyrotor;
-using Cyrotor.Diagnostics;
 
 /// <summary>
 /// Base class for behaviours attached to an encounter entity. They react to named events in their

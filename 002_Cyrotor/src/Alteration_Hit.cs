@@ -1,6 +1,5 @@
 using System.Collections;
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,5 @@
 using Cyrotor;
-using Cyrotor.Diagnostics;
+using static Cyrotor.Diagnostics;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;

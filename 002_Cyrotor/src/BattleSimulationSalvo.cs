@@ -1,6 +1,5 @@
 using System;
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.Math.BezierPathDetailed;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;

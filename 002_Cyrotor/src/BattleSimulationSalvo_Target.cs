@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.Math.BezierPathDetailed;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;

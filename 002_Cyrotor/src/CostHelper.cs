@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Unity.Diagnostics;
-using Cyrotor.Unity.Framework.Diagnostics;
 using System;
 using System.Collections.Generic;
 

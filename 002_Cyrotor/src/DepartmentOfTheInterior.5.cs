@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.Collections;
-using Cyrotor.Diagnostics;
 using Cyrotor.Extensions;
 using Cyrotor.Graphics;
 using Cyrotor.Graphics.Orders;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Xml;
 using System.Xml.Serialization;
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Diplomacy;

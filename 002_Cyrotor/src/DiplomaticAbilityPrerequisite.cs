@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using Cyrotor;
-using Cyrotor.Diagnostics;
 
 /// <summary>
 /// Checks whether the relation, seen from the provider's or the receiver's side, holds the named

@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;

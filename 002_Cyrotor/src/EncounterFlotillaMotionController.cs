@@ -1,7 +1,6 @@
 using System;
 
 using Cyrotor.Math;
-using Cyrotor.Diagnostics;
 
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Cyrotor.Diagnostics;
 using System.IO;
 
 

@@ -13,7 +13,6 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Diagnostics;
 
 /// <summary>
 /// A timed report step that may hold nested sub-instructions. Packing and unpacking recurse through

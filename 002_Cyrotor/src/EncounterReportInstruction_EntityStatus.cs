@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using System;
 using System.IO;
 

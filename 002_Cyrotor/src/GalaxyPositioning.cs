@@ -1,6 +1,6 @@
 using System.Collections;
 using Cyrotor;
-using Cyrotor.Diagnostics;
+using static Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 

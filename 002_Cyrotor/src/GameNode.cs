@@ -19,7 +19,6 @@ using System.Linq;
 using Cyrotor.Unity.Game.Objective;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Framework.Analytics;
-using Cyrotor.Unity.Framework.Diagnostics;
 using UnityEngine;
 using Cyrotor.Unity.Runtime;
 

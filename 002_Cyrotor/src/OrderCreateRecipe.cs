@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.IO;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;

@@ -1,6 +1,5 @@
 using System;
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.IO;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;

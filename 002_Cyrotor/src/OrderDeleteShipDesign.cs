@@ -1,6 +1,5 @@
 using System;
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;

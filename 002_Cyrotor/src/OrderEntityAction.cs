@@ -3,7 +3,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.UI;
-using Cyrotor.Diagnostics;
 using Cyrotor.Unity.Gui;
 using Newtonsoft.Json;
 using System;

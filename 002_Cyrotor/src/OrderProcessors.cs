@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.AI.Common;
 using Cyrotor.AI.Common.IO.Messages;
-using Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;

@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.Graphics;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;

@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Runtime;

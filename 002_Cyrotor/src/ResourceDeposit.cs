@@ -1,7 +1,6 @@
 using System;
 
 using Cyrotor;
-using Cyrotor.Diagnostics;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;

@@ -1,6 +1,6 @@
 using System;
 
-using Cyrotor.Diagnostics;
+using static Cyrotor.Diagnostics;
 
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System;
-using Cyrotor.Diagnostics;
 using UnityEngine;
 
 /// <summary>

@@ -23,14 +23,14 @@ namespace Cyrotor.Collections
             this.buffer[this.index] = element;
             // index is the next write slot. count stops growing at Capacity.
             this.index = (this.index + 1) % this.Capacity;
-            this.count = Math.Min(this.count + 1, this.Capacity);
+            this.count = System.Math.Min(this.count + 1, this.Capacity);
         }
 
         public void Add(ref T element)
         {
             this.buffer[this.index] = element;
             this.index = (this.index + 1) % this.Capacity;
-            this.count = Math.Min(this.count + 1, this.Capacity);
+            this.count = System.Math.Min(this.count + 1, this.Capacity);
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace Cyrotor.Test
         {
             // The tolerance is inclusive: AreEqual(1.0f, 1.05f, 0.1f) passes. A NaN on either side
             // always fails, because the comparison is false.
-            InternalAssert(Math.Abs(actual - expected) <= precision, "Assert equals failed! Expected result {0}, actual result {1}.", expected, actual);
+            InternalAssert(System.Math.Abs(actual - expected) <= precision, "Assert equals failed! Expected result {0}, actual result {1}.", expected, actual);
         }
 
         public static void AreEqual(string expected, string actual, StringComparison comparisonType)

@@ -117,11 +117,11 @@ namespace Cyrotor.Interop {
 		protected override System.Collections.IEnumerator Start() {
 			// OEM code page of the current thread's culture.
 			int defaultCodePage = System.Threading.Thread.CurrentThread.CurrentCulture.TextInfo.OEMCodePage;
-			Debug.Log(string.Format("Default codepage number is {0}.", defaultCodePage));
+			UnityEngine.Debug.Log(string.Format("Default codepage number is {0}.", defaultCodePage));
 			// A code page of 1 is replaced with 850 before SharpZipLib reads or writes any entry
 			// names.
 			if (defaultCodePage == 1) {
-				Debug.LogWarning(
+				UnityEngine.Debug.LogWarning(
 						string.Format(
 								"Default codepage number was {0} for current thread, zip constant changed to 850.",
 								defaultCodePage));
@@ -135,7 +135,7 @@ namespace Cyrotor.Interop {
 		}
 
 		private void CheckFreetypeLibrary() {
-			Debug.Log("Bootload CheckFreetypeLibrary");
+			UnityEngine.Debug.Log("Bootload CheckFreetypeLibrary");
 			try {
 				IntPtr library;
 				// The library is initialised and released at once only to see whether it loads.
@@ -143,9 +143,9 @@ namespace Cyrotor.Interop {
 				FreeType.FT_Init_FreeType(out library);
 				FreeType.FT_Done_FreeType(library);
 			} catch (Exception ex) {
-				Debug.Log(ex.Message);
+				UnityEngine.Debug.Log(ex.Message);
 				if (ex.InnerException != null) {
-					Debug.Log(ex.InnerException.Message);
+					UnityEngine.Debug.Log(ex.InnerException.Message);
 				}
 
 				string text =
@@ -165,7 +165,7 @@ namespace Cyrotor.Interop {
 			// Only the OpenGL Core renderer is checked, and other graphics APIs skip the test.
 			if (SystemInfo.graphicsDeviceType == UnityEngine.Rendering.GraphicsDeviceType.OpenGLCore) {
 				string graphicDeviceVersion = SystemInfo.graphicsDeviceVersion;
-				Debug.LogFormat("Checking OpenGL version : GraphicDeviceVersion [{0}]", graphicDeviceVersion);
+				UnityEngine.Debug.LogFormat("Checking OpenGL version : GraphicDeviceVersion [{0}]", graphicDeviceVersion);
 				var regex = new System.Text.RegularExpressions.Regex(OpenGLRegex);
 				// Starts true, so an unmatched string, unparseable numbers or an exception all let
 				// the game continue.
@@ -185,7 +185,7 @@ namespace Cyrotor.Interop {
 							// non-negative numbers.
 							if (major < OpenGLMajorMin) {
 								version_fit = false;
-								Debug.LogFormat(
+								UnityEngine.Debug.LogFormat(
 										"OpenGL is too old Major [{0}.{1}] is below min [{2}.{3}]",
 										major,
 										minor,
@@ -193,7 +193,7 @@ namespace Cyrotor.Interop {
 										OpenGLMinorMin);
 							} else if (major == OpenGLMajorMin && minor < OpenGLMinorMin) {
 								version_fit = false;
-								Debug.LogFormat(
+								UnityEngine.Debug.LogFormat(
 										"OpenGL is too old Major [{0}.{1}] is below min [{2}.{3}]",
 										major,
 										minor,
@@ -202,10 +202,10 @@ namespace Cyrotor.Interop {
 							}
 						}
 					} else {
-						Debug.LogFormat("Unable to understand graphicDeviceVersion we let user continue. regex doesn't match");
+						UnityEngine.Debug.LogFormat("Unable to understand graphicDeviceVersion we let user continue. regex doesn't match");
 					}
 				} catch (Exception e) {
-					Debug.LogFormat("Unable to understand graphicDeviceVersion we let user continue. Exeption raised [{0}]", e.Message);
+					UnityEngine.Debug.LogFormat("Unable to understand graphicDeviceVersion we let user continue. Exeption raised [{0}]", e.Message);
 				}
 
 				if (!version_fit) {

@@ -81,10 +81,10 @@ namespace Cyrotor.Query.Xml {
                     }
                     if (this.Clamp)
                     {
-                        min = Math.Max(min, 0);
-                        min = Math.Min(min, results.Count - 1);
-                        max = Math.Max(max, 0);
-                        max = Math.Min(max, results.Count - 1);
+                        min = System.Math.Max(min, 0);
+                        min = System.Math.Min(min, results.Count - 1);
+                        max = System.Math.Max(max, 0);
+                        max = System.Math.Min(max, results.Count - 1);
                     }
                     else if (min < 0 || min > results.Count - 1 || max < 0 || max > results.Count - 1)
                     {

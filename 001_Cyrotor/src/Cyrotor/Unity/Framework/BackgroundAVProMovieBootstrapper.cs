@@ -86,7 +86,7 @@ namespace Cyrotor.Unity.Framework
 
             if (noVideo)
             {
-                Debug.Log(
+                UnityEngine.Debug.Log(
                     "Either the '-nologo' or '-novideo' command line argument was found, skipping logo videos...");
                 yield break;
             }

@@ -36,7 +36,7 @@ namespace Cyrotor.Unity.Framework
                 if (this.asyncOperation == null)
                 {
                     string logMessage = string.Format("Failed to start the loading of the scene (name: {0}), please check it has been added to the build settings.", SceneName);
-                    Debug.LogError(logMessage);
+                    UnityEngine.Debug.LogError(logMessage);
                 }
                 else if (!this.asyncOperation.isDone)
                 {

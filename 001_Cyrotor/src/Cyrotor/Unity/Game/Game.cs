@@ -181,7 +181,7 @@ namespace Cyrotor.Unity.Game
             {
                 if (this.Verbose)
                 {
-                    Debug.Log(string.Format("Disposing({0})...", disposing.ToString()));
+                    UnityEngine.Debug.Log(string.Format("Disposing({0})...", disposing.ToString()));
                 }
 
                 this.disposing = disposing;

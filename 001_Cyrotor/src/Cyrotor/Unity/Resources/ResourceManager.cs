@@ -50,7 +50,7 @@ namespace Cyrotor.Unity.Resources
             {
 				foreach(var name in listing.Names)
                 {
-					Debug.Log("-- " + name);
+					UnityEngine.Debug.Log("-- " + name);
                 }
             }
 

@@ -12,7 +12,7 @@ namespace Cyrotor.Unity.Simulation
     using Cyrotor.Xml;
 	using Cyrotor.Xml.Serialization;
 	using Cyrotor.Unity.Simulation.Advanced;
-    using Diagnostics = Cyrotor.Unity.Framework.Diagnostics;
+    using Diagnostics = Cyrotor.Diagnostics;
 
     public class SimulationObject : IDumpable, ISerializable, IXmlSerializable, IPathCompliant<SimulationObject>, IDisposable
     {

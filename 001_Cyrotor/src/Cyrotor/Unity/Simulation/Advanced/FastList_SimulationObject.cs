@@ -2,7 +2,6 @@ namespace Cyrotor.Unity.Simulation.Advanced
 {
     using System;
     using Cyrotor.Collections;
-    using Cyrotor.Diagnostics;
     using Cyrotor.Unity.Framework;
 
     /// <summary>Defines a <see cref="FastList{T}"/> of <see cref="SimulationObject"/>.</summary>

@@ -1,5 +1,4 @@
 using Cyrotor.Collections;
-using Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Session;
 namespace Cyrotor.Unity.Simulation.Advanced

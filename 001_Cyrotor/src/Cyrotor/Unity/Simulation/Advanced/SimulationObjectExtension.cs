@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Cyrotor.Collections;
-using Cyrotor.Diagnostics;
 using Cyrotor.Unity.Framework;
 
 namespace Cyrotor.Unity.Simulation.Advanced

@@ -1,0 +1,75 @@
+namespace Cyrotor.Unity.Framework
+{
+    using System;
+
+    /// <summary>
+    /// The version of the application. Two versions are equal when their numbers are (the label and
+    /// the access level aside); ToLong packs the numbers into one long (for the lobby data) and the
+    /// long constructor unpacks them.
+    /// </summary>
+    public class Version
+    {
+        public Version()
+        {
+        }
+
+        public Version(long value)
+        {
+            this.Major = (int)((value >> 56) & 0xFF);
+            this.Minor = (int)((value >> 48) & 0xFF);
+            this.Build = (int)((value >> 40) & 0xFF);
+            this.Revision = (int)((value >> 8) & 0xFFFFFFFF);
+            this.Serial = (int)(value & 0xFF);
+        }
+
+        public int Major { get; set; }
+
+        public int Minor { get; set; }
+
+        public int Build { get; set; }
+
+        public int Revision { get; set; }
+
+        public int Serial { get; set; }
+
+        public string Label { get; set; }
+
+        public Accessibility Accessibility { get; set; }
+
+        public static bool operator ==(Version left, Version right)
+        {
+            if (object.ReferenceEquals(left, null) || object.ReferenceEquals(right, null))
+            {
+                return object.ReferenceEquals(left, right);
+            }
+
+            return left.ToLong() == right.ToLong();
+        }
+
+        public static bool operator !=(Version left, Version right)
+        {
+            return !(left == right);
+        }
+
+        public long ToLong()
+        {
+            return ((long)(this.Major & 0xFF) << 56) | ((long)(this.Minor & 0xFF) << 48) | ((long)(this.Build & 0xFF) << 40) | ((this.Revision & 0xFFFFFFFFL) << 8) | (long)(this.Serial & 0xFF);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return this == (obj as Version);
+        }
+
+        public override int GetHashCode()
+        {
+            return this.ToLong().GetHashCode();
+        }
+
+        public override string ToString()
+        {
+            string text = string.Format("{0}.{1}.{2}.{3}.{4}", this.Major, this.Minor, this.Build, this.Revision, this.Serial);
+            return string.IsNullOrEmpty(this.Label) ? text : text + " " + this.Label;
+        }
+    }
+}
