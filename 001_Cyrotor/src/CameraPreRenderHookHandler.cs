@@ -159,7 +159,7 @@ public class CameraPreRenderHookHandler
 	public static CameraPreRenderHookHandler GetCameraPreRenderHookHandler(int rendererContextIndex)
 	{
 		// Returns the handler Load registered under this context index.
-		return Services.GetService<CameraPreRenderHookHandler>(rendererContextIndex);
+		return Cyrotor.Unity.Graphics.Services.GetService<CameraPreRenderHookHandler>(rendererContextIndex);
 	}
 
 	#endregion
@@ -272,7 +272,7 @@ public class CameraPreRenderHookHandler
 		if (this.serviceBinded == false)
 		{
 			// attaches to the renderer context
-			Services.AddService<CameraPreRenderHookHandler>(this.rendererContextIndex, this);
+			Cyrotor.Unity.Graphics.Services.AddService<CameraPreRenderHookHandler>(this.rendererContextIndex, this);
 			this.serviceBinded = true;
 		}
 	}
@@ -290,7 +290,7 @@ public class CameraPreRenderHookHandler
 		if (this.serviceBinded == true)
 		{
 			// removes from the renderer context
-			Services.RemoveService<CameraPreRenderHookHandler>(
+			Cyrotor.Unity.Graphics.Services.RemoveService<CameraPreRenderHookHandler>(
 				this.rendererContextIndex, this);
 			this.serviceBinded = false;
 		}

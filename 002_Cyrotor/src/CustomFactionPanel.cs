@@ -347,13 +347,13 @@ public class CustomFactionPanel : GuiPanel, ICustomFactionCreator
         if (string.IsNullOrEmpty(customizableElement.FileName))
         {
             customizableElement.FileName = customizableElement.LocalizedName;
-            char[] invalidFileNameChars = Path.GetInvalidFileNameChars();
+            char[] invalidFileNameChars = System.IO.Path.GetInvalidFileNameChars();
             foreach (char invalidChar in invalidFileNameChars)
             {
                 customizableElement.FileName = customizableElement.FileName.Replace(invalidChar, '@');
             }
-            customizableElement.FileName = Path.Combine(directoryInfo.FullName, customizableElement.FileName);
-            customizableElement.FileName = Path.ChangeExtension(customizableElement.FileName, ".xml");
+            customizableElement.FileName = System.IO.Path.Combine(directoryInfo.FullName, customizableElement.FileName);
+            customizableElement.FileName = System.IO.Path.ChangeExtension(customizableElement.FileName, ".xml");
         }
         Gui.Assert(!string.IsNullOrEmpty(customizableElement.FileName), "No FileName found for {0}", new object[]
         {
@@ -416,13 +416,13 @@ public class CustomFactionPanel : GuiPanel, ICustomFactionCreator
         if (string.IsNullOrEmpty(faction.FileName))
         {
             faction.FileName = faction.LocalizedName;
-            char[] invalidFileNameChars = Path.GetInvalidFileNameChars();
+            char[] invalidFileNameChars = System.IO.Path.GetInvalidFileNameChars();
             foreach (char invalidChar in invalidFileNameChars)
             {
                 faction.FileName = faction.FileName.Replace(invalidChar, '@');
             }
-            faction.FileName = Path.Combine(directoryInfo.FullName, faction.FileName);
-            faction.FileName = Path.ChangeExtension(faction.FileName, ".xml");
+            faction.FileName = System.IO.Path.Combine(directoryInfo.FullName, faction.FileName);
+            faction.FileName = System.IO.Path.ChangeExtension(faction.FileName, ".xml");
         }
         Gui.Assert(!string.IsNullOrEmpty(faction.FileName), "No FileName found for {0}", new object[]
         {

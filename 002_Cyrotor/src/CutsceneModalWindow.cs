@@ -229,13 +229,13 @@ public class CutsceneModalWindow : GuiModalWindow
 				language = localizationService.CurrentLanguage;
 			}
 			string fileExtension = string.Format(".Subtitles-{0}.xml", language);
-			string subtitlesPath = Path.ChangeExtension(moviePath, fileExtension);
+			string subtitlesPath = System.IO.Path.ChangeExtension(moviePath, fileExtension);
 			if (!string.IsNullOrEmpty(subtitlesSpecifier))
 			{
 				// For "Movies/Intro.mp4" in english this gives
 				// "Movies/Intro.Subtitles-english.xml". With specifier "alt" it gives
 				// "Movies/Intro.alt.Subtitles-english.xml".
-				subtitlesPath = Path.ChangeExtension(moviePath, subtitlesSpecifier) + fileExtension;
+				subtitlesPath = System.IO.Path.ChangeExtension(moviePath, subtitlesSpecifier) + fileExtension;
 			}
 			if (File.Exists(subtitlesPath))
 			{

@@ -49,7 +49,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				}
 				if (extendedGuiElement.Movies != null)
 				{
-					string path = Path.Combine(UnityEngine.Application.streamingAssetsPath, extendedGuiElement.Movies[Gui.MovieType.Default]);
+					string path = System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, extendedGuiElement.Movies[Gui.MovieType.Default]);
 					ColonizationCutsceneModalWindow window = Gui.GuiService.GetWindow<ColonizationCutsceneModalWindow>(true);
 					// A missing movie file ends the method without any log.
 					if (null != window && File.Exists(path))

@@ -268,13 +268,13 @@ public class DockingSlotCursorTarget : CursorTarget, IGalaxyGarrisonContainer, I
         this.RefreshVisual();
         if (!statusChange && labelVisible)
         {
-            IVisibleDockingSlotRepositoryService visibleDockingSlotRepositoryService = Services.GetService<IVisibleDockingSlotRepositoryService>();
+            IVisibleDockingSlotRepositoryService visibleDockingSlotRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IVisibleDockingSlotRepositoryService>();
             Gui.AssertNotNull(visibleDockingSlotRepositoryService);
             visibleDockingSlotRepositoryService.Register(this);
         }
         else if (statusChange && !labelVisible)
         {
-            IVisibleDockingSlotRepositoryService visibleDockingSlotRepositoryService = Services.GetService<IVisibleDockingSlotRepositoryService>();
+            IVisibleDockingSlotRepositoryService visibleDockingSlotRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IVisibleDockingSlotRepositoryService>();
             Gui.AssertNotNull(visibleDockingSlotRepositoryService);
             visibleDockingSlotRepositoryService.Unregister(this);
         }
@@ -624,7 +624,7 @@ public class DockingSlotCursorTarget : CursorTarget, IGalaxyGarrisonContainer, I
             Hangar hangar = departmentOfDefense.GetHangar(this.GameNode.NodePosition);
             if (hangar != null)
             {
-                IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
+                IGalaxyEntityFactoryService galaxyEntityFactoryService = Cyrotor.Unity.Framework.Services.GetService<IGalaxyEntityFactoryService>();
                 GameObject galaxyHangarGameObject;
                 if (galaxyEntityFactoryService.TryGetValue(hangar.GUID, out galaxyHangarGameObject))
                 {

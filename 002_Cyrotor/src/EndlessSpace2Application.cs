@@ -91,7 +91,7 @@ public class EndlessSpace2Application : Application
 	{
 		get
 		{
-			return Path.Combine(Application.GameDirectory, "Dump Files");
+			return System.IO.Path.Combine(Application.GameDirectory, "Dump Files");
 		}
 	}
 
@@ -121,7 +121,7 @@ public class EndlessSpace2Application : Application
 			// The cloud folder is nested inside the local save folder, for example
 			// <GameSaveDirectory>/Cloud. A recursive scan of the local folder therefore also
 			// reaches cloud saves.
-			return Path.Combine(Application.GameSaveDirectory, "Cloud");
+			return System.IO.Path.Combine(Application.GameSaveDirectory, "Cloud");
 		}
 	}
 
@@ -137,7 +137,7 @@ public class EndlessSpace2Application : Application
 	{
 		get
 		{
-			return Path.Combine(Application.GameDirectory, "End Game Summaries");
+			return System.IO.Path.Combine(Application.GameDirectory, "End Game Summaries");
 		}
 	}
 	#endregion

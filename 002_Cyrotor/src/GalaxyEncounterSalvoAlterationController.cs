@@ -122,7 +122,7 @@ public class GalaxyEncounterSalvoAlterationController :
 		// Baseline for the first PreEvolve time window.
 		previousTime = hxFxSystemTimeParameter.CurrentTime;
 
-		Services.AddService<IGalaxyEncounterSalvoAlterationService>(this);
+		Cyrotor.Unity.Framework.Services.AddService<IGalaxyEncounterSalvoAlterationService>(this);
 	}
 	
 	/// <summary>
@@ -207,7 +207,7 @@ public class GalaxyEncounterSalvoAlterationController :
 	{
 		// Deregistered first so no caller reaches the service while its arrays are being reset and
 		// released.
-		Services.RemoveService<IGalaxyEncounterSalvoAlterationService>();
+		Cyrotor.Unity.Framework.Services.RemoveService<IGalaxyEncounterSalvoAlterationService>();
 
 		Clear();
 		FreeContent();

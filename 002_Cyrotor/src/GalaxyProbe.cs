@@ -71,7 +71,7 @@ public class GalaxyProbe : GalaxyEntity, IGalaxyEntityWithCulling, IComparable, 
 		}
 		this.Transform = base.transform;
 		this.Transform.position = this.Probe.GalaxyPosition;
-		this.playerControllerRepository = Services.GetServiceWeakRef<IPlayerControllerRepositoryService>();
+		this.playerControllerRepository = Cyrotor.Unity.Framework.Services.GetServiceWeakRef<IPlayerControllerRepositoryService>();
 		Game.Assert(this.playerControllerRepository != null && this.playerControllerRepository.IsAlive);
 		this.Probe.Visibility.OnLayerChanged += new EventHandler<EntityVisibilityLayerChangedEventArgs>(this.EntityVisibility_OnLayerChanged);
 		this.playerControllerRepository.Target.ActivePlayerControllerChange += new EventHandler<ActivePlayerControllerChangeEventArgs>(this.IPlayerControllerRepositoryService_ActivePlayerControllerChange);

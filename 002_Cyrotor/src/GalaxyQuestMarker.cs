@@ -76,7 +76,7 @@ public class GalaxyQuestMarker : GalaxyEntity, IGalaxyEntityWithCulling
 		View.AssertNotNull(marker);
 		this.Marker = marker;
 		base.transform.position = this.Marker.GalaxyPosition;
-		this.playerControllerRepository = Services.GetServiceWeakRef<IPlayerControllerRepositoryService>();
+		this.playerControllerRepository = Cyrotor.Unity.Framework.Services.GetServiceWeakRef<IPlayerControllerRepositoryService>();
 		Game.Assert(this.playerControllerRepository != null && this.playerControllerRepository.IsAlive);
 		this.playerControllerRepository.Target.ActivePlayerControllerChange += new EventHandler<ActivePlayerControllerChangeEventArgs>(this.IPlayerControllerRepositoryService_ActivePlayerControllerChange);
 		this.colorEvolutionService = null;

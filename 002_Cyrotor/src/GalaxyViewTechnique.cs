@@ -33,32 +33,32 @@ public class GalaxyViewTechnique : Cyrotor.Unity.Framework.Behaviour, IDisposabl
 
 	public void AddService(Type type, IService service)
 	{
-		Services.AddService(type, service);
+		Cyrotor.Unity.Framework.Services.AddService(type, service);
 	}
 
 	void IServiceContainer.AddService<T>(T service)
 	{
-		Services.AddService(typeof(T), service);
+		Cyrotor.Unity.Framework.Services.AddService(typeof(T), service);
 	}
 
 	void IServiceContainer.RemoveService(Type type)
 	{
-		Services.RemoveService(type);
+		Cyrotor.Unity.Framework.Services.RemoveService(type);
 	}
 
 	void IServiceContainer.RemoveService<T>()
 	{
-		Services.RemoveService(typeof(T));
+		Cyrotor.Unity.Framework.Services.RemoveService(typeof(T));
 	}
 
 	public IService GetService(Type type)
 	{
-		return Services.GetService(type);
+		return Cyrotor.Unity.Framework.Services.GetService(type);
 	}
 
 	public T GetService<T>() where T : class, IService
 	{
-		return Services.GetService<T>();
+		return Cyrotor.Unity.Framework.Services.GetService<T>();
 	}
 
 	#endregion

@@ -180,7 +180,7 @@ public partial class GameClient : GameInterface, IGameClient
                             // The file name can come from the server's title, so the combined path
                             // is checked before writing; on failure the break leaves the switch
                             // without writing or updating the save descriptor.
-                            var path = Path.Combine(directoryName, fileName) + extension;
+                            var path = System.IO.Path.Combine(directoryName, fileName) + extension;
                             if (!IsPathInsideDirectory(path, directoryName))
                             {
                                 LogWarning("Game save path '{0}' does not lie within '{1}'. Ignoring...", path, directoryName);
@@ -370,12 +370,12 @@ public partial class GameClient : GameInterface, IGameClient
     /// </summary>
     private static bool IsPathInsideDirectory(string path, string directory)
     {
-        var root = Path.GetFullPath(string.IsNullOrEmpty(directory) ? "." : directory);
-        if (!root.EndsWith(Path.DirectorySeparatorChar.ToString()) && !root.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
+        var root = System.IO.Path.GetFullPath(string.IsNullOrEmpty(directory) ? "." : directory);
+        if (!root.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()) && !root.EndsWith(System.IO.Path.AltDirectorySeparatorChar.ToString()))
         {
-            root += Path.DirectorySeparatorChar;
+            root += System.IO.Path.DirectorySeparatorChar;
         }
-        var fullPath = Path.GetFullPath(path);
+        var fullPath = System.IO.Path.GetFullPath(path);
         return fullPath.StartsWith(root, StringComparison.OrdinalIgnoreCase);
     }
 
@@ -400,7 +400,7 @@ public partial class GameClient : GameInterface, IGameClient
                 throw new FileNotFoundException();
             }
 
-            var name = Path.GetFileName(dumpEndTurnFile);
+            var name = System.IO.Path.GetFileName(dumpEndTurnFile);
 
             var rawBytes = File.ReadAllBytes(dumpEndTurnFile);
             var memoryStream = new MemoryStream();

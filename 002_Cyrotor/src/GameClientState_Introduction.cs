@@ -206,7 +206,7 @@ public class GameClientState_Introduction : GameClientState
 				AffinityGuiElement affinityGuiElement = guiFaction.AffinityVisualGuiElement;
 				if (affinityGuiElement.Movies != null)
 				{
-					string movie = Path.Combine(UnityEngine.Application.streamingAssetsPath, affinityGuiElement.Movies[Gui.MovieType.Intro]);
+					string movie = System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, affinityGuiElement.Movies[Gui.MovieType.Intro]);
 					Cyrotor.Diagnostics.Log("Playing introduction video '{0}'...", movie);
 					IGuiService guiService = Services.GetService<IGuiService>();
 					if (guiService != null)

@@ -229,7 +229,7 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
     /// <returns>A collection of the orbiting entities.</returns>
     public virtual IEnumerable<IGameEntity> GetOrbitEntities()
     {
-        var colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+        var colonizedStarSystemRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
         var colonizedStarSystems = colonizedStarSystemRepositoryService.GetValues(this.NodePosition);
         if (colonizedStarSystems != null)
         {
@@ -597,7 +597,7 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
     /// <param name="wreckedMothership">The wrecked mothership.</param>
     public void AddWreckedMothership(WreckedMothership wreckedMothership)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+        IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
         // Wrecks are registered in the entity repository before joining the list and before
         // listeners are told, so handlers can look them up.
         service.Register(wreckedMothership);
@@ -611,7 +611,7 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
     /// <param name="wreckedMothership">The wrecked mothership.</param>
     public void RemoveWreckedMothership(WreckedMothership wreckedMothership)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+        IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
         // Unregisters even when the wreck is not in this node's list.
         service.Unregister(wreckedMothership);
         this.wreckedMotherships.Remove(wreckedMothership);
@@ -1172,7 +1172,7 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
 
         // Held weakly, so the node does not keep the repository alive. Load asserts that it is
         // present.
-        this.playerControllerRepository = Services.GetServiceWeakRef<IPlayerControllerRepositoryService>();
+        this.playerControllerRepository = Cyrotor.Unity.Framework.Services.GetServiceWeakRef<IPlayerControllerRepositoryService>();
         Game.Assert(this.playerControllerRepository != null && this.playerControllerRepository.IsAlive);
 
         // Removed in Release. Exploration must already exist, set by Initialize or by
@@ -1183,7 +1183,7 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
         // serialized it stays null and no fleets are restored.
         if (this.serializeFleetsGuids != null)
         {
-            IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+            IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
             for (int i = 0; i < this.serializeFleetsGuids.Count; i++)
             {
                 GameEntityGUID gameEntityGUID = this.serializeFleetsGuids[i];
@@ -1259,7 +1259,7 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
 
         if (this.wreckedMotherships.Count > 0)
         {
-            IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+            IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
             for (int i = 0; i < this.wreckedMotherships.Count; i++)
             {
                 // Each wreck is loaded before it is registered in the entity repository, matching
@@ -1463,7 +1463,7 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
         // a lower state. Every other change only notifies the interior department.
         if (e.State >= EntityExploration.State.Explored && e.PreviousState < EntityExploration.State.Explored)
         {
-            var gameService = Services.GetService<IGameService>();
+            var gameService = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
             Game.AssertNotNull(gameService);
 
             // Hero experience is skipped when no game is running. The area around the node is
@@ -1471,7 +1471,7 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
             if (gameService.Game != null)
                 NotifyDiscovery(e.Empire, e.PreviousState);
 
-            var visibilityService = Services.GetService<IVisibilityService>();
+            var visibilityService = Cyrotor.Unity.Framework.Services.GetService<IVisibilityService>();
             Game.AssertNotNull(visibilityService);
             // The reveal radius comes from the registry at the moment of discovery, centred on the
             // node's galaxy position.
@@ -1546,7 +1546,7 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
     /// </summary>
     private float[] GetAlliedMilitaryPower()
     {
-        var gameService = Services.GetService<IGameService>();
+        var gameService = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
         Game.AssertNotNull(gameService);
         var empires = (gameService.Game as Game).Empires;
         float[] militaryPowers = new float[empires.Length];
@@ -1579,8 +1579,8 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
         if (fireEvents == false)
             return;
 
-        var eventService = Services.GetService<IEventService>();
-        var gameService = Services.GetService<IGameService>();
+        var eventService = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+        var gameService = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
         var game = gameService.Game as Game;
         Game.Assert(game != null);
 

@@ -296,7 +296,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         SendMessage(ref downloadDumpRequest, new SteamID[] { SteamIDUser });
         // The container directory for the game
         dumpGuid = Guid.NewGuid();
-        var containderDir = Path.Combine(EndlessSpace2Application.DumpFilesDirectory, $"DesyncReport.{Game.Turn:D3}.{dumpGuid.ToString()}");
+        var containderDir = System.IO.Path.Combine(EndlessSpace2Application.DumpFilesDirectory, $"DesyncReport.{Game.Turn:D3}.{dumpGuid.ToString()}");
         Directory.CreateDirectory(containderDir);
         if (NetworkDebug.Instance.OpenDesyncReport) {
             Process.Start(containderDir);
@@ -370,9 +370,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
     /// </summary>
     private void SaveUserDump(string filename, long uncompressedLength, byte[] buffer) {
         try {
-            var containderDir = Path.Combine(EndlessSpace2Application.DumpFilesDirectory, $"DesyncReport.{Game.Turn:D3}.{dumpGuid.ToString()}");
-            var containerFullPath = Path.GetFullPath(containderDir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            var fullpath = Path.GetFullPath(Path.Combine(containderDir, filename));
+            var containderDir = System.IO.Path.Combine(EndlessSpace2Application.DumpFilesDirectory, $"DesyncReport.{Game.Turn:D3}.{dumpGuid.ToString()}");
+            var containerFullPath = System.IO.Path.GetFullPath(containderDir).TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar;
+            var fullpath = System.IO.Path.GetFullPath(System.IO.Path.Combine(containderDir, filename));
             if (!fullpath.StartsWith(containerFullPath, StringComparison.Ordinal)) {
                 throw new ArgumentException("Dump file name does not resolve inside the report directory.", nameof(filename));
             }
@@ -400,7 +400,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
     private void OnUserDumpSaved(string path = null) {
         if (path == null) {
-            path = Path.Combine(EndlessSpace2Application.DumpFilesDirectory, $"DesyncReport.{Game.Turn:D3}.{dumpGuid.ToString()}");
+            path = System.IO.Path.Combine(EndlessSpace2Application.DumpFilesDirectory, $"DesyncReport.{Game.Turn:D3}.{dumpGuid.ToString()}");
         }
         string[] dumpFiles = Directory.GetFiles(path);
         if (dumpFiles.Length == 2) {

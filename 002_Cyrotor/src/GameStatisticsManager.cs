@@ -118,8 +118,8 @@ public class GameStatisticsManager : Manager, IGameStatisticsManagementService, 
         }
         // ChangeExtension replaces the text after the last dot, so the name "Run.3" is stored as
         // "Run.bin". FileMode.Create overwrites an existing file.
-        string filePath = Path.Combine(endGameSummaryDirectory, endGameSummary.Name);
-        filePath = Path.ChangeExtension(filePath, ".bin");
+        string filePath = System.IO.Path.Combine(endGameSummaryDirectory, endGameSummary.Name);
+        filePath = System.IO.Path.ChangeExtension(filePath, ".bin");
         using (FileStream stream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
         {
             using (Serializer serializer = new BinarySerializer(stream, Serializer.SerializationMode.Write, new BinarySerializer.Settings(false)))
@@ -135,8 +135,8 @@ public class GameStatisticsManager : Manager, IGameStatisticsManagementService, 
     {
         string endGameSummaryDirectory = EndlessSpace2Application.CloudEndGameSummaryDirectory;
         // Must build the same path as SaveEndGameSummary, or the file is left on disk.
-        string filePath = Path.Combine(endGameSummaryDirectory, endGameSummary.Name);
-        filePath = Path.ChangeExtension(filePath, ".bin");
+        string filePath = System.IO.Path.Combine(endGameSummaryDirectory, endGameSummary.Name);
+        filePath = System.IO.Path.ChangeExtension(filePath, ".bin");
         // File.Delete does not throw when the file is already gone.
         File.Delete(filePath);
         Gui.GuiWrapperProviderService.RemoveGuiEndGameSummary(endGameSummary);

@@ -2436,12 +2436,12 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		}
 		// Looks for a movie beside the icon: an icon path ending in .png is requested as the same
 		// path ending in .ogv under StreamingAssets.
-		text = Path.ChangeExtension(text, ".ogv");
+		text = System.IO.Path.ChangeExtension(text, ".ogv");
 		// One request is made per movie path. Later callers reuse it and only wait for its
 		// texture.
 		if (!backgroundMovieTextures.TryGetValue(text, out var value))
 		{
-			string path = Path.Combine(UnityEngine.Application.streamingAssetsPath, text);
+			string path = System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, text);
 			string url = "file:///" + path;
 			value = new BackgroundMovieTextureRequest
 			{
@@ -3018,10 +3018,10 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 			{
 				continue;
 			}
-			string path2 = Path.Combine(runtimeModule.ResourcesFolder.FullName, path);
+			string path2 = System.IO.Path.Combine(runtimeModule.ResourcesFolder.FullName, path);
 			// The requested extension is replaced with png. "Gui/Icons/Fleet.dds" is read as
 			// "Gui/Icons/Fleet.png" under a module's resources folder and named "FLEET".
-			string text = Path.ChangeExtension(path2, "png");
+			string text = System.IO.Path.ChangeExtension(path2, "png");
 			if (!File.Exists(text))
 			{
 				continue;
@@ -3036,7 +3036,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 			if ((bool)wWW.texture)
 			{
 				texture = wWW.texture;
-				texture.name = Path.GetFileNameWithoutExtension(path).ToUpper();
+				texture.name = System.IO.Path.GetFileNameWithoutExtension(path).ToUpper();
 				dynamicTexturesFromRuntimeModules.Add(path, texture);
 				base.AgeManager.RegisterDynamicTexture(texture);
 				return true;

@@ -344,7 +344,7 @@ public class GuiMod : GuiWrapper
 		// check repeats on every call.
 		if (this.Mod != null && this.Mod.DirectoryName != null && this.Mod.PreviewImageFile != null && this.privatePortrait == null)
 		{
-			string path = Path.Combine(this.Mod.DirectoryName, this.Mod.PreviewImageFile);
+			string path = System.IO.Path.Combine(this.Mod.DirectoryName, this.Mod.PreviewImageFile);
 			if (File.Exists(path))
 			{
 				byte[] data = File.ReadAllBytes(path);

@@ -140,7 +140,7 @@ public class HxFxCollider : HxFxBehaviour, IHxFxCollider
                 mesh = value;
                 if (fxParameter != null)
                 {
-                    IHxFxSystem hxFxSystemManager = Services.GetService<IHxFxSystem>(rendererContextIndex);
+                    IHxFxSystem hxFxSystemManager = Cyrotor.Unity.Graphics.Services.GetService<IHxFxSystem>(rendererContextIndex);
                     if (hxFxSystemManager != null)
                     {
                         RegisterMeshIFN(hxFxSystemManager);
@@ -235,7 +235,7 @@ public class HxFxCollider : HxFxBehaviour, IHxFxCollider
         // service is missing.
         if (!loaded)
         {
-            IHxFxSystem hxFxSystemManager = Services.GetService<IHxFxSystem>(rendererContextIndex);
+            IHxFxSystem hxFxSystemManager = Cyrotor.Unity.Graphics.Services.GetService<IHxFxSystem>(rendererContextIndex);
             if (hxFxSystemManager != null)
             {
                 loadCalled = true;
@@ -307,7 +307,7 @@ public class HxFxCollider : HxFxBehaviour, IHxFxCollider
         // may then be null, hence the check after the loop.
         while (fxSystem == null &&  !loaded )
         {
-            fxSystem = Services.GetService<IHxFxSystem>(rendererContextIndex);
+            fxSystem = Cyrotor.Unity.Graphics.Services.GetService<IHxFxSystem>(rendererContextIndex);
             if (fxSystem == null)
             {
                 warnIndex++;

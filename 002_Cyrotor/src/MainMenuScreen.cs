@@ -279,7 +279,7 @@ public class MainMenuScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
 
 			try
 			{
-				string directoryName = Path.GetDirectoryName(savedFilename);
+				string directoryName = System.IO.Path.GetDirectoryName(savedFilename);
 				if (!Directory.Exists(directoryName))
 				{
 					Directory.CreateDirectory(directoryName);

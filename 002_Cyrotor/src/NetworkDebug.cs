@@ -236,7 +236,7 @@ public class NetworkDebug
 		{
 			return false;
 		}
-		string text = Path.Combine(Application.GameDirectory, "netd.json");
+		string text = System.IO.Path.Combine(Application.GameDirectory, "netd.json");
 		if (!File.Exists(text))
 		{
 			return false;
@@ -248,13 +248,13 @@ public class NetworkDebug
 		{
 			for (int i = 0; i < this.Includes.Length; i++)
 			{
-				if (Path.IsPathRooted(this.Includes[i]))
+				if (System.IO.Path.IsPathRooted(this.Includes[i]))
 				{
 					this.LoadConfigFile(this.Includes[i]);
 				}
 				else
 				{
-					this.LoadConfigFile(Path.Combine(Application.GameDirectory, this.Includes[i]));
+					this.LoadConfigFile(System.IO.Path.Combine(Application.GameDirectory, this.Includes[i]));
 				}
 			}
 		}

@@ -139,7 +139,7 @@ public class ResourceExportPanel : GuiPanel, IJob
     public override void Load()
     {
         base.Load();
-        destinationDirectory = Path.Combine(Cyrotor.Unity.Framework.Application.GameDirectory, "Resources Export");
+        destinationDirectory = System.IO.Path.Combine(Cyrotor.Unity.Framework.Application.GameDirectory, "Resources Export");
         DirectoryInfo directoryInfo = new DirectoryInfo(destinationDirectory);
         if (!directoryInfo.Exists)
         {
@@ -293,7 +293,7 @@ public class ResourceExportPanel : GuiPanel, IJob
     private void OnExportAllCb(GameObject obj = null)
     {
         mode = ExportMode.ExportPrefabTexturesAndMesh;
-        string path = Path.Combine(destinationDirectory, selectedResourceName);
+        string path = System.IO.Path.Combine(destinationDirectory, selectedResourceName);
         if (!alwaysOverwriteFiles && Directory.Exists(path))
         {
             Gui.GuiService.ShowMessage("%ResourceExportOverwriteFilesConfirmation", MessageBoxType.IMPORTANT, OnConfirmExportOverwrite, "%MessageBoxConfirmationTitle", "%MessageBoxValidateTitle", "%MessageBoxCancelTitle", "%ResourceExportOverwriteFilesAlways");
@@ -309,7 +309,7 @@ public class ResourceExportPanel : GuiPanel, IJob
         // Prefabs get their remapping XML and textures under Resources/Textures. Materials get a
         // planet remapping file with the textures beside it.
         mode = ((!(selectedResource is GameObject)) ? ExportMode.ExportMaterialTexture : ExportMode.ExportPrefabTextures);
-        string path = Path.Combine(destinationDirectory, selectedResourceName);
+        string path = System.IO.Path.Combine(destinationDirectory, selectedResourceName);
         if (!alwaysOverwriteFiles && Directory.Exists(path))
         {
             Gui.GuiService.ShowMessage("%ResourceExportOverwriteFilesConfirmation", MessageBoxType.IMPORTANT, OnConfirmExportOverwrite, "%MessageBoxConfirmationTitle", "%MessageBoxValidateTitle", "%MessageBoxCancelTitle", "%ResourceExportOverwriteFilesAlways");
@@ -391,8 +391,8 @@ public class ResourceExportPanel : GuiPanel, IJob
         // Also writes Remapping.xml next to the .dae. Its success message is replaced by the
         // messages below.
         ExportRemappingXML(prefab);
-        string path = Path.Combine(lastExportDirectory, selectedResourceName);
-        path = Path.ChangeExtension(path, ".dae");
+        string path = System.IO.Path.Combine(lastExportDirectory, selectedResourceName);
+        path = System.IO.Path.ChangeExtension(path, ".dae");
         using Stream stream = File.Create(path);
         XmlWriterSettings settings = new XmlWriterSettings
         {
@@ -434,8 +434,8 @@ public class ResourceExportPanel : GuiPanel, IJob
                     // Resources/Textures below it, so this relative path depends on
                     // BuildExportPathsAndDirectories. Textures are written again here, even if
                     // ExportTextures ran earlier.
-                    string path3 = Path.Combine("Textures", path2);
-                    path3 = Path.Combine("Resources", path3);
+                    string path3 = System.IO.Path.Combine("Textures", path2);
+                    path3 = System.IO.Path.Combine("Resources", path3);
                     xmlWriter.WriteStartElement("image");
                     // The image id is the texture name. The effects below point their surface
                     // init_from at the main texture name, so the two must keep matching.
@@ -787,7 +787,7 @@ public class ResourceExportPanel : GuiPanel, IJob
             xmlWriter.WriteEndElement();
             xmlWriter.WriteEndDocument();
         }
-        string fileName = Path.GetFileName(path);
+        string fileName = System.IO.Path.GetFileName(path);
         lastMessage = Gui.Localize("%ResourcesExportSuccessfulDescription", fileName);
         displayOpenButton = true;
         Dirty = true;
@@ -923,8 +923,8 @@ public class ResourceExportPanel : GuiPanel, IJob
             Dirty = true;
             return;
         }
-        string path = Path.Combine(lastExportDirectory, "Remapping");
-        path = Path.ChangeExtension(path, ".xml");
+        string path = System.IO.Path.Combine(lastExportDirectory, "Remapping");
+        path = System.IO.Path.ChangeExtension(path, ".xml");
         lastMessage = Gui.Localize("%ResourcesExportGeneratingXmlFile", path);
         Dirty = true;
         using Stream stream = File.Create(path);
@@ -977,10 +977,10 @@ public class ResourceExportPanel : GuiPanel, IJob
                     }
                     xmlWriter.WriteStartElement("MaterialProperty");
                     xmlWriter.WriteAttributeString("Name", key);
-                    string text4 = Path.Combine("Textures", value2);
+                    string text4 = System.IO.Path.Combine("Textures", value2);
                     // ChangeExtension replaces everything after the last dot, so a texture named
                     // Hull.v2 is written as Hull.png.
-                    text4 = Path.ChangeExtension(text4, ".png");
+                    text4 = System.IO.Path.ChangeExtension(text4, ".png");
                     xmlWriter.WriteString(text4);
                     xmlWriter.WriteEndElement();
                 }
@@ -989,7 +989,7 @@ public class ResourceExportPanel : GuiPanel, IJob
         }
         xmlWriter.WriteEndElement();
         xmlWriter.WriteEndDocument();
-        string fileName = Path.GetFileName(path);
+        string fileName = System.IO.Path.GetFileName(path);
         lastMessage = Gui.Localize("%ResourcesExportSuccessfulDescription", fileName);
         displayOpenButton = true;
         Dirty = true;
@@ -1002,8 +1002,8 @@ public class ResourceExportPanel : GuiPanel, IJob
     /// </summary>
     private void ExportPlanetRemappingXML(Material material)
     {
-        string path = Path.Combine(lastExportDirectory, "PlanetRemapping");
-        path = Path.ChangeExtension(path, ".xml");
+        string path = System.IO.Path.Combine(lastExportDirectory, "PlanetRemapping");
+        path = System.IO.Path.ChangeExtension(path, ".xml");
         lastMessage = Gui.Localize("%ResourcesExportGeneratingXmlFile", path);
         Dirty = true;
         using Stream stream = File.Create(path);
@@ -1078,7 +1078,7 @@ public class ResourceExportPanel : GuiPanel, IJob
                 }
                 xmlWriter.WriteStartElement("TextureReplacement");
                 xmlWriter.WriteAttributeString("TextureName", text);
-                xmlWriter.WriteAttributeString("ReplacementTextureFilePath", Path.Combine("Textures", Path.ChangeExtension(text, ".png")));
+                xmlWriter.WriteAttributeString("ReplacementTextureFilePath", System.IO.Path.Combine("Textures", System.IO.Path.ChangeExtension(text, ".png")));
                 xmlWriter.WriteEndElement();
                 // The first listed size found anywhere in the name, as a plain substring, is taken
                 // as the texture's size. Names for every size listed after it are derived by
@@ -1101,7 +1101,7 @@ public class ResourceExportPanel : GuiPanel, IJob
                         string text3 = text.Replace(text2, planetTextureSizes[l]);
                         xmlWriter.WriteStartElement("TextureReplacement");
                         xmlWriter.WriteAttributeString("TextureName", text3);
-                        xmlWriter.WriteAttributeString("ReplacementTextureFilePath", Path.Combine("Textures", Path.ChangeExtension(text3, ".png")));
+                        xmlWriter.WriteAttributeString("ReplacementTextureFilePath", System.IO.Path.Combine("Textures", System.IO.Path.ChangeExtension(text3, ".png")));
                         xmlWriter.WriteEndElement();
                     }
                 }
@@ -1110,7 +1110,7 @@ public class ResourceExportPanel : GuiPanel, IJob
             xmlWriter.WriteEndElement();
         }
         xmlWriter.WriteEndDocument();
-        string fileName = Path.GetFileName(path);
+        string fileName = System.IO.Path.GetFileName(path);
         lastMessage = Gui.Localize("%ResourcesExportSuccessfulDescription", fileName);
         displayOpenButton = true;
         Dirty = true;
@@ -1123,7 +1123,7 @@ public class ResourceExportPanel : GuiPanel, IJob
     /// </summary>
     private void BuildExportPathsAndDirectories()
     {
-        lastExportDirectory = Path.Combine(destinationDirectory, selectedResourceName);
+        lastExportDirectory = System.IO.Path.Combine(destinationDirectory, selectedResourceName);
         if (!Directory.Exists(lastExportDirectory))
         {
             Directory.CreateDirectory(lastExportDirectory);
@@ -1131,12 +1131,12 @@ public class ResourceExportPanel : GuiPanel, IJob
         GameObject gameObject = selectedResource as GameObject;
         if (gameObject != null)
         {
-            lastTexturesExportDirectory = Path.Combine(lastExportDirectory, "Resources");
+            lastTexturesExportDirectory = System.IO.Path.Combine(lastExportDirectory, "Resources");
             if (!Directory.Exists(lastTexturesExportDirectory))
             {
                 Directory.CreateDirectory(lastTexturesExportDirectory);
             }
-            lastTexturesExportDirectory = Path.Combine(lastTexturesExportDirectory, "Textures");
+            lastTexturesExportDirectory = System.IO.Path.Combine(lastTexturesExportDirectory, "Textures");
             if (!Directory.Exists(lastTexturesExportDirectory))
             {
                 Directory.CreateDirectory(lastTexturesExportDirectory);
@@ -1342,7 +1342,7 @@ public class ResourceExportPanel : GuiPanel, IJob
             {
                 yield break;
             }
-            outputTextureFileName = Path.ChangeExtension(Texture.name, ".png");
+            outputTextureFileName = System.IO.Path.ChangeExtension(Texture.name, ".png");
             encodedBytes = null;
             int width = Texture.width;
             int height = Texture.height;
@@ -1377,9 +1377,9 @@ public class ResourceExportPanel : GuiPanel, IJob
         /// </summary>
         public string Export(string destinationDirectory)
         {
-            string path = Path.Combine(destinationDirectory, outputTextureFileName);
+            string path = System.IO.Path.Combine(destinationDirectory, outputTextureFileName);
             File.WriteAllBytes(path, encodedBytes);
-            return Path.GetFileName(path);
+            return System.IO.Path.GetFileName(path);
         }
 
         public void Release()

@@ -47,7 +47,7 @@ public class ResourceManager : Manager, IAsyncResourceManagementService
         public AssetBundleManifest(string path, AssetBundleCreateRequest assetBundleCreateRequest)
         {
             this.AssetBundle = assetBundleCreateRequest.assetBundle;
-            this.AssetBundleName = Path.GetFileName(path);
+            this.AssetBundleName = System.IO.Path.GetFileName(path);
         }
         public AssetBundle AssetBundle { get; private set; }
         public string AssetBundleName { get; private set; }
@@ -67,7 +67,7 @@ public class ResourceManager : Manager, IAsyncResourceManagementService
     {
         yield return base.BindServices();
 
-        string streamingAssetsAssetBundlePath = Path.Combine(Application.streamingAssetsPath, "AssetBundles");
+        string streamingAssetsAssetBundlePath = System.IO.Path.Combine(Application.streamingAssetsPath, "AssetBundles");
         if (Directory.Exists(streamingAssetsAssetBundlePath))
         {
             string[] filePaths = Directory.GetFiles(streamingAssetsAssetBundlePath);
@@ -79,7 +79,7 @@ public class ResourceManager : Manager, IAsyncResourceManagementService
                     continue;
                 }
 
-                string assetbundleName = Path.GetFileName(filePath);
+                string assetbundleName = System.IO.Path.GetFileName(filePath);
                 // The file named "Assetbundles" is skipped and never registered as a content
                 // bundle.
                 if (assetbundleName == "Assetbundles")
@@ -228,7 +228,7 @@ public class ResourceManager : Manager, IAsyncResourceManagementService
                 assetPath = assetPath.Substring(this.assetbundleRootFolder.Length);
             }
 
-            string extension = Path.GetExtension(assetPath);
+            string extension = System.IO.Path.GetExtension(assetPath);
             string assetName = assetPath.Substring(0, assetPath.Length - extension.Length);
 
             // Dictionary.Add throws on a repeated key, so asset keys must be unique across all
@@ -238,7 +238,7 @@ public class ResourceManager : Manager, IAsyncResourceManagementService
             this.assetNames.Add(assetName, assetBundleManifest);
 
 
-            string folder = Path.GetDirectoryName(assetPath);
+            string folder = System.IO.Path.GetDirectoryName(assetPath);
             if (!this.assetsByFolder.ContainsKey(folder))
             {
                 this.assetsByFolder[folder] = new List<string>();

@@ -30,13 +30,13 @@ public class VideoManager : global::Cyrotor.Unity.Video.VideoManager, IVideoOpti
 	{
 		yield return base.BindVideoOptionsService();
 
-		Services.AddService<IVideoOptionsService>(this);
+		Cyrotor.Unity.Framework.Services.AddService<IVideoOptionsService>(this);
 		yield return null;
 	}
 
 	protected override OptionTypeConstrainedResult CheckResolution()
 	{
-		var guiService = Services.GetService<IGuiService>();
+		var guiService = Cyrotor.Unity.Framework.Services.GetService<IGuiService>();
 		if (guiService != null)
 		{
 			var optionsModalWindow = guiService.GetWindow<OptionsModalWindow>();
