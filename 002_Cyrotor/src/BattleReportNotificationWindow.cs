@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Unity.Diagnostics;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;

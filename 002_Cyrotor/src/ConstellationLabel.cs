@@ -8,7 +8,6 @@ using Cyrotor.Unity.View;
 using UnityEngine;
 using Event = Cyrotor.Unity.Event.Event;
 
-using DebugUtility = Cyrotor.Unity.Diagnostics.DebugUtility;
 
 /// <summary>
 /// One screen-space name label per constellation. It is bound to a constellation, and optionally to

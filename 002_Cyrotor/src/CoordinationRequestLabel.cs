@@ -12,7 +12,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 
 #if ENABLE_DIAGNOSTICS
-using Cyrotor.Unity.Diagnostics;
 #endif
 
 public class CoordinationRequestLabel : GuiPanel, IDragDropClient

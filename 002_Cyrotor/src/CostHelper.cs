@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Unity.Diagnostics;
 using System;
 using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ using Cyrotor;
 
 using Cyrotor;
 
-using Cyrotor.Unity.Diagnostic;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;

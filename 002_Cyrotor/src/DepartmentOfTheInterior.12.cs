@@ -21,7 +21,6 @@ using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.Xml.Data;
-using Cyrotor.Utility.Math;
 using Cyrotor.VFX;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Cyrotor;
-using Cyrotor.Unity.Diagnostics;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 

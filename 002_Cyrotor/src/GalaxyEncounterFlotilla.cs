@@ -5,7 +5,6 @@ using UnityEngine;
 
 using Cyrotor;
 using Cyrotor.Math;
-using Cyrotor.Unity.Diagnostics;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 

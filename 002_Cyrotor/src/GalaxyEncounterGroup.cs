@@ -7,7 +7,6 @@ using UnityEngine;
 using Cyrotor;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Diagnostics;
 /// <summary>
 /// The <see cref="GalaxyEncounterGroup"/> is a part of a set of classes <see cref="IGalaxyObject"/> that are used to represent a <see cref="GalaxyEncounter"/> in the 3d world.
 /// They are created/released and managed by a <see cref="GalaxyEncounterDirector"/> .

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Cyrotor;
-using Cyrotor.Unity.Diagnostics;
 
 /// <summary>
 /// The <see cref="GalaxyEncounterModule"/> is a part of a set of classes <see cref="IGalaxyObject"/> that are used to represent a <see cref="GalaxyEncounter"/> in the 3d world.

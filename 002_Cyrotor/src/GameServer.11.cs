@@ -9,7 +9,6 @@ using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Steam;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Utilities;
 using Cyrotor.Unity.SimulationEntities;
 using Cyrotor.Unity.Game.Messages;
 

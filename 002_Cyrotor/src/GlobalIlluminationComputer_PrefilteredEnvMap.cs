@@ -22,7 +22,7 @@ public partial class GlobalIlluminationComputer : GlobalIlluminationHolder
 
 	private Camera renderCamera;
 
-	private HighPerformanceCounter updatePerformanceCounter;
+	private Cyrotor.Debug.HighPerformanceCounter updatePerformanceCounter;
 
 	// Light probe computation
 	[SerializeField]
@@ -203,7 +203,7 @@ public partial class GlobalIlluminationComputer : GlobalIlluminationHolder
 
 	protected void StartPerfCounter()
 	{
-		HighPerformanceCounter.InitFreq();
+		Cyrotor.Debug.HighPerformanceCounter.InitFreq();
 		updatePerformanceCounter.Clear();
 		updatePerformanceCounter.Start();
 	}

@@ -16,7 +16,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using UnityEngine;
 #if ENABLE_DIAGNOSTICS
-using Cyrotor.Unity.Diagnostics;
 #endif
 
 public class HeroInspectionModalWindow : GuiModalWindow

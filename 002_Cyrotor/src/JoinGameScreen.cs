@@ -16,7 +16,6 @@ using Cyrotor.Unity.Gui.Style;
 using UnityEngine;
 using Cyrotor.Unity.Automation;
 using Cyrotor.Unity.Steam;
-using Cyrotor.Unity.Diagnostic.Interop;
 
 
 /// <summary>

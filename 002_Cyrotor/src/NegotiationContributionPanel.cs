@@ -3,7 +3,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Runtime;
-using Cyrotor.Unity.Utilities;
 using UnityEngine;
 
 /// <summary>

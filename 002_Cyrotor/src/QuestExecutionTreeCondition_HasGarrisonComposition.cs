@@ -13,7 +13,6 @@ using Cyrotor.Unity.QuestManager;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Utilities.Asserts;
 using UnityEngine;
 
 /// <summary>

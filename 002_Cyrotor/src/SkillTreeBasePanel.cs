@@ -4,7 +4,6 @@ using System.ComponentModel;
 using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Diagnostics;
 using Cyrotor.Unity.Localization;
 using UnityEngine;
 

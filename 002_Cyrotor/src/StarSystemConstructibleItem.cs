@@ -5,7 +5,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
-using ProfilerCategory = Cyrotor.Unity.Diagnostics.ProfilerCategory;
 
 /// <summary>
 /// Build-queue entry for one constructible. Bind and Unbind attach it to a constructible and its

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Cyrotor;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.Diagnostics;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

@@ -19,7 +19,7 @@ using UnityEngine;
 /// </summary>
 public static class TestAutomationCatalog
 {
-    private static HighPerformanceCounter counter;
+    private static Cyrotor.Debug.HighPerformanceCounter counter;
 
     /// <summary>
     /// Shortest run: four random empires, one auto-played turn with the opening cutscene skipped.

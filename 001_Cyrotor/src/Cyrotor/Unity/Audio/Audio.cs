@@ -74,24 +74,24 @@ namespace Cyrotor.Unity.Audio
             var stackTrace = new Diag.StackTrace(1, true);
             // The message goes through string.Format, so a malformed format string throws
             // FormatException here.
-            Cyrotor.Unity.Diagnostics.LogInternal(UnityEngine.LogType.Log, Diagnostics.Flags.Audio, string.Format(format, args), stackTrace.GetFrames(), false, null, 0);
+            Cyrotor.Diagnostics.LogInternal(UnityEngine.LogType.Log, Diagnostics.Flags.Audio, string.Format(format, args), stackTrace.GetFrames(), false, null, 0);
         }
 
         public static void LogError(string format, params object[] args)
         {
             var stackTrace = new Diag.StackTrace(1, true);
-            Cyrotor.Unity.Diagnostics.LogInternal(UnityEngine.LogType.Error, Diagnostics.Flags.Audio, string.Format(format, args), stackTrace.GetFrames(), false, null, 0);
+            Cyrotor.Diagnostics.LogInternal(UnityEngine.LogType.Error, Diagnostics.Flags.Audio, string.Format(format, args), stackTrace.GetFrames(), false, null, 0);
         }
 
         public static void LogException(System.Exception exception)
         {
-            Cyrotor.Unity.Diagnostics.LogException(Diagnostics.Flags.Audio, exception);
+            Cyrotor.Diagnostics.LogException(Diagnostics.Flags.Audio, exception);
         }
 
         public static void LogWarning(string format, params object[] args)
         {
             var stackTrace = new Diag.StackTrace(1, true);
-            Cyrotor.Unity.Diagnostics.LogInternal(UnityEngine.LogType.Warning, Diagnostics.Flags.Audio, string.Format(format, args), stackTrace.GetFrames(), false, null, 0);
+            Cyrotor.Diagnostics.LogInternal(UnityEngine.LogType.Warning, Diagnostics.Flags.Audio, string.Format(format, args), stackTrace.GetFrames(), false, null, 0);
         }
     }
 }

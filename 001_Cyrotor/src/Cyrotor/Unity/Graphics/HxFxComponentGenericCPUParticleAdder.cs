@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Diagnostics = Cyrotor.Unity.Diagnostics;
+using Diagnostics = Cyrotor.Diagnostics;
 
 namespace Cyrotor.Unity.Graphics
 {

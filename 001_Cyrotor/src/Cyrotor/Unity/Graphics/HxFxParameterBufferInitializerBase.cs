@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Diagnostics = Cyrotor.Unity.Diagnostics;
+using Diagnostics = Cyrotor.Diagnostics;
 
 
 namespace Cyrotor.Unity.Graphics

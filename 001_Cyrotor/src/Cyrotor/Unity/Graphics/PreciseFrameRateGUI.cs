@@ -12,7 +12,7 @@ namespace Cyrotor.Unity.Graphics
 	{
 		private double lastFrameTimeInms;
 		private double lastFrameSmoothedTimeInms;
-		private HighPerformanceCounter highPerfCounter;
+		private Cyrotor.Debug.HighPerformanceCounter highPerfCounter;
 		protected void OnGUI()
 		{
 			GUILayout.Label(string.Format("{0} / {1}", this.lastFrameTimeInms.ToString("000.000"), this.lastFrameSmoothedTimeInms.ToString("000.000")), new GUILayoutOption[0]);
@@ -43,7 +43,7 @@ namespace Cyrotor.Unity.Graphics
 		private void Load()
 		{
 			this.loaded = true;
-			HighPerformanceCounter.InitFreq();
+			Cyrotor.Debug.HighPerformanceCounter.InitFreq();
 		}
 	}
 }

@@ -8,7 +8,7 @@ namespace Cyrotor.Unity.Options
     using System.Collections.Generic;
     using System.Reflection;
 #if ENABLE_DIAGNOSTICS
-    using Diagnostics = Cyrotor.Unity.Diagnostics.Diagnostics;
+    using Diagnostics = Cyrotor.Diagnostics;
 #endif
     using Cyrotor.Unity.Framework;
     

@@ -3,7 +3,6 @@ namespace Cyrotor.Unity.Prism
     using System.Security.Cryptography;
     using UnityEngine;
     using Cyrotor.Unity.Framework;
-    using Cyrotor.Unity.Diagnostics;
     using Cyrotor.Unity.Gui;
     using Cyrotor.Serialization;
 

@@ -6,7 +6,6 @@ namespace Cyrotor.Unity.Prism
     
     using UnityEngine;
     using Cyrotor.Unity.Framework;
-    using Cyrotor.Unity.Diagnostics;
     using Cyrotor.Serialization;
 
     using Cyrotor.Unity.Gui;
