@@ -38,12 +38,12 @@ public abstract class EntityActionDefinition : UnlockDatatableElement, ICostProv
 	{
 		// Unknown names are logged and give null.
 		IDatabase<EntityActionDefinition> entityActionDatabase = Databases.GetDatabase<EntityActionDefinition>(false);
-		Cyrotor.Diagnostics.Game.AssertNotNull(entityActionDatabase);
+		Game.AssertNotNull(entityActionDatabase);
 
 		EntityActionDefinition entityActionDefinition;
 		if (!entityActionDatabase.TryGetValue(actionDefinitionName, out entityActionDefinition))
 		{
-			Cyrotor.Diagnostics.Game.LogError("Could not retrieve EntityAction '{0}'", new object[] { actionDefinitionName });
+			Game.LogError("Could not retrieve EntityAction '{0}'", new object[] { actionDefinitionName });
 			return null;
 		}
 
@@ -58,7 +58,7 @@ public abstract class EntityActionDefinition : UnlockDatatableElement, ICostProv
 	{
 		EntityActionDefinition entityActionDefinition = GetEntityActionDefinition(actionDefinitionName);
 
-		Cyrotor.Diagnostics.Game.AssertNotNull(entityActionDefinition);
+		Game.AssertNotNull(entityActionDefinition);
 
 		return entityActionDefinition.CanBeExecuted(initiator);
 	}
@@ -256,7 +256,7 @@ public abstract class EntityActionDefinition : UnlockDatatableElement, ICostProv
 			for (int index = 0; index < this.EntityFilters.Length; index++)
 			{
 				EntityFilterDefinition entityFilterDefinition = this.EntityFilters[index];
-				Cyrotor.Diagnostics.Game.AssertNotNull(entityFilterDefinition);
+				Game.AssertNotNull(entityFilterDefinition);
 				if (entityFilterDefinition.Prerequisites != null && entityFilterDefinition.Prerequisites.Length > 0)
 				{
 					foreach (IGameEntity gameEntity in this.GetEntitiesFromFilter(initiator, entityFilterDefinition))

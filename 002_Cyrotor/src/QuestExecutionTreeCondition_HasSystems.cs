@@ -138,31 +138,31 @@ public class QuestExecutionTreeCondition_HasSystems : QuestExecutionTreeConditio
 
 		if (this.Empires.TryGetEnumerableValue<Empire>(out empires) == false)
 		{
-			Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid empire !", context.QuestDefinition.Name, this.GetType().ToString());
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid empire !", context.QuestDefinition.Name, this.GetType().ToString());
 			return QuestExecutionState.Failure;
 		}
 
 		if (this.MinimumAmount != null && this.MinimumAmount.TryGetValue<int>(out minimumAmount) == false)
 		{
-			Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid minimum amount !", context.QuestDefinition.Name, this.GetType().ToString());
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid minimum amount !", context.QuestDefinition.Name, this.GetType().ToString());
 			return QuestExecutionState.Failure;
 		}
 
 		if (this.SystemType != null && this.SystemType.TryGetValue<string>(out systemType) == false)
 		{
-			Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid system type !", context.QuestDefinition.Name, this.GetType().ToString());
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid system type !", context.QuestDefinition.Name, this.GetType().ToString());
 			return QuestExecutionState.Failure;
 		}
 
 		if (this.MinimumLevel != null && this.MinimumLevel.TryGetValue<int>(out minimumLevel) == false)
 		{
-			Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid minimum level !", context.QuestDefinition.Name, this.GetType().ToString());
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid minimum level !", context.QuestDefinition.Name, this.GetType().ToString());
 			return QuestExecutionState.Failure;
 		}
 
 		if (this.MaximumAmount != null && this.MaximumAmount.TryGetValue<int>(out maximumAmount) == false)
 		{
-			Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid maximum amount !", context.QuestDefinition.Name, this.GetType().ToString());
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid maximum amount !", context.QuestDefinition.Name, this.GetType().ToString());
 			return QuestExecutionState.Failure;
 		}
 
@@ -174,7 +174,7 @@ public class QuestExecutionTreeCondition_HasSystems : QuestExecutionTreeConditio
 			IEnumerable<GameNode> systems = null;
 			if (this.Systems.TryGetEnumerableValue<GameNode>(out systems) == false)
 			{
-				Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Systems variable !", context.QuestDefinition.Name, this.GetType().ToString());
+				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Systems variable !", context.QuestDefinition.Name, this.GetType().ToString());
 				return QuestExecutionState.Failure;
 			}
 

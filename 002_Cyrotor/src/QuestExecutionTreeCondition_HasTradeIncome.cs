@@ -67,19 +67,19 @@ public class QuestExecutionTreeCondition_HasTradeIncome : QuestExecutionTreeCond
 		Empire empire = null;
 		if (this.Empire.TryGetValue<Empire>(out empire) == false)
 		{
-			Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_Empire !", context.QuestDefinition.Name, this.GetType().ToString());
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_Empire !", context.QuestDefinition.Name, this.GetType().ToString());
 			return QuestExecutionState.Failure;
 		}
 		string text = null;
 		if (this.ResourceName.TryGetValue<string>(out text) == false)
 		{
-			Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_ResourceName !", context.QuestDefinition.Name, this.GetType().ToString());
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_ResourceName !", context.QuestDefinition.Name, this.GetType().ToString());
 			return QuestExecutionState.Failure;
 		}
 		int num = 0;
 		if (this.MinimumAmount.TryGetValue<int>(out num) == false)
 		{
-			Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_MinimumAmount !", context.QuestDefinition.Name, this.GetType().ToString());
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_MinimumAmount !", context.QuestDefinition.Name, this.GetType().ToString());
 			return QuestExecutionState.Failure;
 		}
 		var DepartmentOfCommerce = empire.GetAgency<DepartmentOfCommerce>();

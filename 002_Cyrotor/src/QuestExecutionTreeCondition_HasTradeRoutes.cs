@@ -68,19 +68,19 @@ public class QuestExecutionTreeCondition_HasTradeRoutes : QuestExecutionTreeCond
 
 		if (this.Empire.TryGetValue<Empire>(out empire) == false)
 		{
-			Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_Empire !", context.QuestDefinition.Name, this.GetType().ToString());
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_Empire !", context.QuestDefinition.Name, this.GetType().ToString());
 			return QuestExecutionState.Failure;
 		}
 
 		if (this.TradeRouteAmount != null && this.TradeRouteAmount.TryGetValue<int>(out tradeRouteAmount) == false)
 		{
-			Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_TradeRouteAmount !", context.QuestDefinition.Name, this.GetType().ToString());
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_TradeRouteAmount !", context.QuestDefinition.Name, this.GetType().ToString());
 			return QuestExecutionState.Failure;
 		}
 
 		if (this.ExternalSubsidiariesAmount != null && this.ExternalSubsidiariesAmount.TryGetValue<int>(out externalSubsidiariesAmount) == false)
 		{
-			Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_ExternalSubsidiariesAmount !", context.QuestDefinition.Name, this.GetType().ToString());
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_ExternalSubsidiariesAmount !", context.QuestDefinition.Name, this.GetType().ToString());
 			return QuestExecutionState.Failure;
 		}
 

@@ -77,20 +77,20 @@ public class QuestExecutionTreeCondition_IsFleetDockedOnNode : QuestExecutionTre
 		IEnumerable<GameNode> systems = null;
 		if (this.Systems.TryGetEnumerableValue<GameNode>(out systems) == false)
 		{
-			Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Node !", context.QuestDefinition.Name, this.GetType().ToString());
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Node !", context.QuestDefinition.Name, this.GetType().ToString());
 			return QuestExecutionState.Failure;
 		}
 
 		ulong fleetGUID = 0UL;
 		if (this.FleetGUID != null && this.FleetGUID.TryGetValue<ulong>(out fleetGUID) == false)
 		{
-			Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid FleetGUID !", context.QuestDefinition.Name, this.GetType().ToString());
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid FleetGUID !", context.QuestDefinition.Name, this.GetType().ToString());
 		}
 
 		Empire empire = null;
 		if (this.Empire != null && this.Empire.TryGetValue<Empire>(out empire) == false)
 		{
-			Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Empire !", context.QuestDefinition.Name, this.GetType().ToString());
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Empire !", context.QuestDefinition.Name, this.GetType().ToString());
 		}
 
 		foreach (GameNode system in systems)

@@ -74,7 +74,7 @@ public class QuestExecutionTreeCondition_IsProgressionComplete : QuestExecutionT
 			string s = null;
 			if (this.Expression.TryGetValue<string>(out s) == false)
 			{
-				Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_Expression !", context.QuestDefinition.Name, this.GetType().ToString());
+				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_Expression !", context.QuestDefinition.Name, this.GetType().ToString());
 			}
 
 			SimulationObject simulationObject = null;
@@ -103,14 +103,14 @@ public class QuestExecutionTreeCondition_IsProgressionComplete : QuestExecutionT
 				}
 				else
 				{
-					Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_Context !", context.QuestDefinition.Name, this.GetType().ToString());
+					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_Context !", context.QuestDefinition.Name, this.GetType().ToString());
 					return QuestExecutionState.Failure;
 				}
 			}
 
 			if (this.EmpireWhoseProgressToUpdate != null && this.EmpireWhoseProgressToUpdate.TryGetValue<MajorEmpire>(out majorEmpire) == false)
 			{
-				Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_EmpireWhoseProgressToUpdate !", context.QuestDefinition.Name, this.GetType().ToString());
+				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_EmpireWhoseProgressToUpdate !", context.QuestDefinition.Name, this.GetType().ToString());
 			}
 
 			InterpreterContext interpreterContext = context.BuildInterpreterContext(simulationObject);
@@ -127,13 +127,13 @@ public class QuestExecutionTreeCondition_IsProgressionComplete : QuestExecutionT
 			}
 			catch (Exception ex)
 			{
-				Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node failed to evaluate its expression variable {2}!\n{3}", context.QuestDefinition.Name, this.GetType().ToString(), this.Expression.VarName, ex.ToString());
+				Quest.LogError("[Quests] in quest {0}, a {1} node failed to evaluate its expression variable {2}!\n{3}", context.QuestDefinition.Name, this.GetType().ToString(), this.Expression.VarName, ex.ToString());
 				return QuestExecutionState.Failure;
 			}
 
 			if (GameManager.Preferences.QuestVerboseMode == true)
 			{
-				Diagnostics.Quest.Log("[Quests] in quest {0}, a {1} node's expression {2} returned {3}", context.QuestDefinition.Name, this.GetType().ToString(), s, result.ToString());
+				Quest.Log("[Quests] in quest {0}, a {1} node's expression {2} returned {3}", context.QuestDefinition.Name, this.GetType().ToString(), s, result.ToString());
 			}
 
 			int num;
@@ -149,7 +149,7 @@ public class QuestExecutionTreeCondition_IsProgressionComplete : QuestExecutionT
 			}
 			else
 			{
-				Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node's expression was evaluated to an invalid type! (Type : {2})", context.QuestDefinition.Name, this.GetType().ToString(), result.GetType().ToString());
+				Quest.LogError("[Quests] in quest {0}, a {1} node's expression was evaluated to an invalid type! (Type : {2})", context.QuestDefinition.Name, this.GetType().ToString(), result.GetType().ToString());
 				return QuestExecutionState.Failure;
 			}
 

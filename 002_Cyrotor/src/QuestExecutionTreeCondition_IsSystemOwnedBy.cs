@@ -43,13 +43,13 @@ public class QuestExecutionTreeCondition_IsSystemOwnedBy : QuestExecutionTreeCon
 		Empire targetEmpire;
 		if (this.Empire.TryGetValue<Empire>(out targetEmpire) == false)
 		{
-			Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid empire !", context.QuestDefinition.Name, this.GetType().ToString());
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid empire !", context.QuestDefinition.Name, this.GetType().ToString());
 		}
 
 		StarSystemNode node;
 		if (this.System.TryGetValue<StarSystemNode>(out node) == false)
 		{
-			Diagnostics.Quest.LogError("[Quests] in quest {0}, a {1} node has an star system!", context.QuestDefinition.Name, this.GetType().ToString());
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an star system!", context.QuestDefinition.Name, this.GetType().ToString());
 		}
 
 		// A null empire, a null node or a missing DepartmentOfTheInterior all give Failure.

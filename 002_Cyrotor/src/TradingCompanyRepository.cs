@@ -1,4 +1,5 @@
 using Cyrotor;
+using Cyrotor.Extensions;
 using Cyrotor.IO;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;

@@ -58,6 +58,17 @@ namespace Cyrotor
 			}
 		}
 
+		/// <summary>
+		/// Yields for the given number of steps (frames, when the engine runs it).
+		/// </summary>
+		public static IEnumerator WaitForNumberOfFrames(uint frames)
+		{
+			for (uint i = 0; i < frames; i++)
+			{
+				yield return null;
+			}
+		}
+
 		public void Run()
 		{
 			if (this.IsFinished || this.LastException != null)

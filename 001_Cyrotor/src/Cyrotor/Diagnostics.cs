@@ -116,6 +116,15 @@ namespace Cyrotor
 			Diagnostics.Write(Console.Error, "Error", flags, format, args);
 		}
 
+		/// <summary>
+		/// An error that must not stop what is running (an automated run or a test that stops on
+		/// errors): written as an error, reported to no one as one.
+		/// </summary>
+		public static void LogErrorNonBlocking(Flags flags, string format, params object[] args)
+		{
+			Diagnostics.Write(Console.Error, "Error", flags, format, args);
+		}
+
 		public static void LogException(System.Exception exception)
 		{
 			Diagnostics.LogException(Flags.Exceptions, exception);
@@ -151,6 +160,25 @@ namespace Cyrotor
 			{
 				Diagnostics.Write(Console.Error, "Assert", Flags.Default, "Assertion failed: the reference is null.\n{0}", new StackTrace(1, true));
 			}
+		}
+
+		/// <summary>
+		/// A failed assert reported by a subsystem's own assert helper, with the stack it took.
+		/// </summary>
+		public static void OnAssertReached(Flags flags, StackFrame[] stackFrames)
+		{
+			Diagnostics.AssertInternal(flags, "Assertion failed.", stackFrames, false, null, 0);
+		}
+
+		/// <summary>
+		/// A failed assert with its message and stack; one relayed from another thread (external)
+		/// carries that thread's name and the indentation its sender gave it.
+		/// </summary>
+		public static void AssertInternal(Flags flags, string message, StackFrame[] stackFrames, bool external, string threadName, int indentLevel)
+		{
+			string stack = stackFrames != null ? string.Concat(Array.ConvertAll(stackFrames, frame => frame.ToString())) : string.Empty;
+			string prefix = (external && !string.IsNullOrEmpty(threadName) ? "[" + threadName + "] " : string.Empty) + new string(' ', 2 * System.Math.Max(indentLevel, 0));
+			Diagnostics.Write(Console.Error, "Assert", flags, "{0}{1}\n{2}", prefix, message, stack);
 		}
 
 		/// <summary>

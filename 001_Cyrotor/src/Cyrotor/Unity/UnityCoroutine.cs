@@ -4,7 +4,7 @@ namespace Cyrotor.Unity
     using System.Collections;
     using UnityEngine;
 
-    public class UnityCoroutine : Coroutine
+    public class UnityCoroutine : Cyrotor.Coroutine
     {
         public UnityCoroutine(IEnumerator enumerator, EventHandler<CoroutineExceptionEventArgs> exceptionHandler = null) : base(enumerator, exceptionHandler)
         {

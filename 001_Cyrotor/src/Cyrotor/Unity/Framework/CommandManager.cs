@@ -56,7 +56,7 @@ namespace Cyrotor.Unity.Framework
 			this.parser = new Regex(@"\""[^\""]*\""|\S+");
 			// The service is exposed only after the parser exists, because Execute(string) depends
 			// on it.
-			this.Services.AddService<ICommandService>(this);
+			Services.AddService<ICommandService>(this);
 		}
 
 		public bool Execute(string commandLine)

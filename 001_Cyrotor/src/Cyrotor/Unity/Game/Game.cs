@@ -13,7 +13,7 @@ namespace Cyrotor.Unity.Game
     /// Root of a running game. It ignites the Ancillary components found among its children and
     /// tears them down in two phases.
     /// </summary>
-    public class Game : Behaviour, ISerializable, IServiceContainer, IGame
+    public class Game : Cyrotor.Unity.Framework.Behaviour, ISerializable, IServiceContainer, IGame
     {
         #region Public Fields
 

@@ -1,0 +1,78 @@
+namespace Cyrotor.Extensions
+{
+    using System;
+    using System.Collections.Generic;
+
+    public static class ListExtension
+    {
+        /// <summary>
+        /// Shuffles the list in place (Fisher-Yates), with the given random source, or a new one.
+        /// </summary>
+        public static void Shuffle<T>(this IList<T> list, Cyrotor.Utilities.Random random = null)
+        {
+            if (random == null)
+            {
+                random = new Cyrotor.Utilities.Random();
+            }
+
+            for (int i = list.Count - 1; i > 0; i--)
+            {
+                int j = random.Next(i + 1);
+                T item = list[i];
+                list[i] = list[j];
+                list[j] = item;
+            }
+        }
+
+        /// <summary>
+        /// The elements in a new random order; the source is left as it is.
+        /// </summary>
+        public static IEnumerable<T> Shuffle<T>(this IEnumerable<T> source)
+        {
+            List<T> list = new List<T>(source);
+            ListExtension.Shuffle<T>(list, null);
+            return list;
+        }
+
+        /// <summary>
+        /// The element with the lowest value, among those the filter accepts (all without a filter);
+        /// the first of equal ones; the default when there is none.
+        /// </summary>
+        public static T FindLowest<T>(this IEnumerable<T> source, Func<T, float> value, Func<T, bool> filter = null)
+        {
+            return ListExtension.Find(source, value, filter, -1);
+        }
+
+        /// <summary>
+        /// The element with the highest value, as FindLowest.
+        /// </summary>
+        public static T FindHighest<T>(this IEnumerable<T> source, Func<T, float> value, Func<T, bool> filter = null)
+        {
+            return ListExtension.Find(source, value, filter, 1);
+        }
+
+        private static T Find<T>(IEnumerable<T> source, Func<T, float> value, Func<T, bool> filter, int sign)
+        {
+            T best = default(T);
+            float bestValue = 0f;
+            bool found = false;
+            foreach (T item in source)
+            {
+                if (filter != null && !filter(item))
+                {
+                    continue;
+                }
+
+                float itemValue = value(item);
+                if (!found || sign * itemValue > sign * bestValue)
+                {
+                    best = item;
+                    bestValue = itemValue;
+                    found = true;
+                }
+            }
+
+            return best;
+        }
+    }
+}
