@@ -6,7 +6,6 @@ using System.Xml;
 using System.Xml.Serialization;
 using UnityEngine;
 using Cyrotor;
-using Cyrotor.Plugins;
 using Cyrotor.Unity;
 using Cyrotor.Extensions;
 

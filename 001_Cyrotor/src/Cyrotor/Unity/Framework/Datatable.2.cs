@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Unity.Framework.View;
 using UnityEngine;
 
 namespace Cyrotor.Unity.Framework
