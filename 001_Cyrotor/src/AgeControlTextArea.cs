@@ -80,7 +80,7 @@ public class AgeControlTextArea : AgeControl {
 	private string newText;
 
     // Coroutine
-    private Coroutine navigationCoroutine;
+    private UnityEngine.Coroutine navigationCoroutine;
     /// <summary>
     /// Space and carriage return are the only word breaks for Ctrl navigation and deletion; tab and
     /// line feed are not.

@@ -91,7 +91,7 @@ public class AdvancedEncounterPlayModalWindow : GuiModalWindow, ISelectedEncount
 
 	#region Timers
 
-	private Coroutine timerCoroutine;
+	private UnityEngine.Coroutine timerCoroutine;
 
 	#endregion
 

@@ -522,7 +522,7 @@ public class BattleReportNotificationWindow : global::BattleCommonNotificationWi
 
 	public AgePrimitiveImage WarExhaustIcon;
 
-	private Coroutine timerCoroutine;
+	private UnityEngine.Coroutine timerCoroutine;
 
 	private BattlePlayCard hoveredBattlePlayCard;
 }

@@ -7,6 +7,7 @@ using Cyrotor.Unity.Graphics;
 using System.Collections;
 using UnityEngine;
 using SBehaviour = Cyrotor.Unity.Framework.Behaviour;
+using Diagnostics = Cyrotor.Diagnostics;
 
 #endregion Imports
 

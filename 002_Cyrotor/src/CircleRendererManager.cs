@@ -7,6 +7,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Diagnostics = Cyrotor.Diagnostics;
 
 
 public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRendererService, IGraphicsService

@@ -458,7 +458,7 @@ public class ContributionTermLine : TermLine
                     Debug.Log("OnChangeTermLineQuantity");
                 }
             }
-            yield return Coroutine.WaitForSeconds(0.1f);
+            yield return Cyrotor.Coroutine.WaitForSeconds(0.1f);
         }
     }
 }

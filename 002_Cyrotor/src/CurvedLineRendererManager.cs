@@ -13,6 +13,7 @@ using Cyrotor.Unity.View;
 using Cyrotor.Graphics;
 using Cyrotor.Graphics.Profiling;
 using Cyrotor.Unity.Presentation;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// Exposes the curved line service and forwards every call to the renderer built in Load. Calls

@@ -7,7 +7,7 @@ using UnityEngine;
 /// Root of the debug overlay. Other code drives it through the static RequestShow/RequestHide
 /// flags, which Update applies on the next frame, so callers need no reference to this object.
 /// </summary>
-public class DebugUIController : Behaviour, IDebugUIWindowManager
+public class DebugUIController : Cyrotor.Unity.Framework.Behaviour, IDebugUIWindowManager
 {
 	public static IDebugUIWindowManager WindowManager { get; private set; }
 

@@ -2,7 +2,7 @@ using Cyrotor.Unity.Framework;
 using System;
 using UnityEngine;
 
-public class DebugUIToggle : Behaviour
+public class DebugUIToggle : Cyrotor.Unity.Framework.Behaviour
 {
 	public DebugUIController Controller;
 

@@ -2,7 +2,7 @@ using Cyrotor.Unity.Framework;
 using UnityEngine;
 using UnityEngine.Serialization;
 
-public abstract class DebugUIWindow : Behaviour
+public abstract class DebugUIWindow : Cyrotor.Unity.Framework.Behaviour
 {
 	public Vector2 Anchor { get; set; }
 

@@ -4,6 +4,7 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
 using Services = Cyrotor.Unity.Framework.Services;
+using Diagnostics = Cyrotor.Diagnostics;
 
 public class DiscoveryRenderer : HxFxBehaviour, IDiscoveryRendererService, IService
 {

@@ -1,6 +1,5 @@
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Framework.Entities;
-using Cyrotor.Unity.Framework.Services;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Entities;

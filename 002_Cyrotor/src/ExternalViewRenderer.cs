@@ -8,6 +8,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Localization;
 using UnityEngine;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// Off-screen or on-screen renderer for a secondary 3D view. Main, background and reflection

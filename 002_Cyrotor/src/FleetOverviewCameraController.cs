@@ -17,7 +17,7 @@ using UnityEngine;
 /// Keeps the camera at an anchor offset from the bound fleet. A left-drag pans within DragRadius of
 /// that anchor, and releasing the drag eases the camera back.
 /// </summary>
-public class FleetOverviewCameraController : Behaviour, ICameraController
+public class FleetOverviewCameraController : Cyrotor.Unity.Framework.Behaviour, ICameraController
 {
 	private bool isCameraBinded;
 	public float DragSpeedFactor = 0.1f;

@@ -6,6 +6,7 @@ using Cyrotor.Unity.Graphics;
 using System;
 using System.Collections;
 using UnityEngine;
+using Diagnostics = Cyrotor.Diagnostics;
 
 public class GPUColorEvolutionManager : GalaxyViewTechniqueAncillary, IGPUColorEvolutionService
 {

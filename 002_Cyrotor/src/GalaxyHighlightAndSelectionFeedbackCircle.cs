@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// Ring whose colour fades through a GPU colour slot between default, highlighted, selected, and

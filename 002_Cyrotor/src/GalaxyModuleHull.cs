@@ -6,6 +6,7 @@ using Cyrotor;
 using Cyrotor.Unity.Graphics;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using Diagnostics = Cyrotor.Diagnostics;
 
 #endregion
 

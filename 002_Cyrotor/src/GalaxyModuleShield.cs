@@ -4,6 +4,7 @@ using Cyrotor;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Graphics;
 using UnityEngine;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// It is an asset that creates a collision sphere for the given ships but that is also responsible to launch FX effect

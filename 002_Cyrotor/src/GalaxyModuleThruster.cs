@@ -3,6 +3,7 @@ using System.Collections;
 using Cyrotor;
 using Cyrotor.Unity.Graphics;
 using UnityEngine;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// Clase destined to hold updating the HxFx fx system world.

@@ -5,6 +5,7 @@ using Cyrotor;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Graphics;
 using UnityEngine;
+using Diagnostics = Cyrotor.Diagnostics;
 
 public class GalaxyModuleTurret : GalaxyModule, IGalaxyModuleTurret
 {

@@ -6,6 +6,7 @@ using UnityEngine;
 using Cyrotor;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Graphics;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// Modle sur lequel l'artiste s'est bas pour faire les tourelles et les mat, chainer les noms de méthodes avec celui là

@@ -6,6 +6,7 @@ using Cyrotor.Unity.Message;
 using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// This script is part of the prefab of the moons used in the map.

@@ -7,11 +7,12 @@ using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using System;
 using UnityEngine;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// Probe launch slot shown under a colonised system.
 /// </summary>
-public class GalaxyProbeBay : Behaviour
+public class GalaxyProbeBay : Cyrotor.Unity.Framework.Behaviour
 {
 	private static readonly StaticString ProbeSlotPrefabPath = "Prefabs/Game/Probe/ProbeSlot";
 

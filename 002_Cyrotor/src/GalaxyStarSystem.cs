@@ -16,6 +16,7 @@ using System.Linq;
 using UnityEngine;
 using Cyrotor.Unity.Event;
 using Services = Cyrotor.Unity.Framework.Services;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// Galaxy-map view of one star system. It keeps the sun, planets, range disks, feedback markers,

@@ -10,7 +10,7 @@ using Gui;
 using Gui.Dialogs;
 using UnityEngine;
 
-public partial class GalaxyViewCameraController : Behaviour, IGalaxyViewCameraController, IInputHandler, ICameraController
+public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behaviour, IGalaxyViewCameraController, IInputHandler, ICameraController
 {
 	public Camera Camera { get; set; }
 

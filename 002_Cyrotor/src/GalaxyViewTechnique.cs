@@ -9,6 +9,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.View;
 using Cyrotor.Xml;
 using UnityEngine;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// Rendering technique of the galaxy view. It collects the Ancillary components below it, ignites

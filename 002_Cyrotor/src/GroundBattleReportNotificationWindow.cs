@@ -61,7 +61,7 @@ public class GroundBattleReportNotificationWindow : GroundBattleNotificationWind
 
 	public AgePrimitiveSector ReplayTimerSector;
 
-	private Coroutine timerCoroutine;
+	private UnityEngine.Coroutine timerCoroutine;
 
 	private Cyrotor.WeakReference<IConstructibleRepositoryService> constructibleRepository;
 

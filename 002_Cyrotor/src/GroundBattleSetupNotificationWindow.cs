@@ -36,7 +36,7 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 
 	private NotificationGroundBattleSetup notificationGroundBattleSetup;
 
-	private Coroutine timerCoroutine;
+	private UnityEngine.Coroutine timerCoroutine;
 
 	private GroundBattlePlayCard selectedPlayCard;
 

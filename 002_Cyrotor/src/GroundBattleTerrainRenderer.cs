@@ -7,6 +7,7 @@ using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
 using UnityEngine;
+using Diagnostics = Cyrotor.Diagnostics;
 
 public class GroundBattleTerrainRenderer : MonoBehaviour
 {

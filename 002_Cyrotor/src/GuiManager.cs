@@ -117,7 +117,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		Key.NumMultiply
 	};
 
-	private Coroutine endTurnCyclingAnimationCoroutine;
+	private UnityEngine.Coroutine endTurnCyclingAnimationCoroutine;
 
 	private readonly Dictionary<KeyCode, Key> keyboardKeyDictionary = new Dictionary<KeyCode, Key>();
 

@@ -35,7 +35,7 @@ public class GuiTooltipWindow : GuiWindow, IGuiTooltipWindow
 
     private bool temporaryCompactMode;
 
-    private Coroutine defferedDetailCoroutine;
+    private UnityEngine.Coroutine defferedDetailCoroutine;
 
     private GuiTooltipDescription TooltipDescription { get; set; }
 

@@ -1,6 +1,7 @@
 using Cyrotor;
 using Cyrotor.Unity.Graphics;
 using UnityEngine;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// Passes the quad size to the hologram material and can add a blurred reflection of the portrait.

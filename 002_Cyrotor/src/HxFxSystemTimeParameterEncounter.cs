@@ -1,6 +1,7 @@
 using Cyrotor;
 using Cyrotor.Unity.Graphics;
 using UnityEngine;
+using Diagnostics = Cyrotor.Diagnostics;
 
 public class HxFxSystemTimeParameterEncounter : HxFxSystemAbstractTimeParameter
 {

@@ -48,7 +48,7 @@ public class InGameChatPanel : ChatPanel
 
 	private IAllianceRepositoryService allianceService;
 
-	private Coroutine hideNewMessageNotificationCoroutine;
+	private UnityEngine.Coroutine hideNewMessageNotificationCoroutine;
 
 	public void OnGameCreated()
 	{

@@ -6,6 +6,7 @@ using Cyrotor;
 using Cyrotor.Unity.Video;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
+using Diagnostics = Cyrotor.Diagnostics;
 
 
 /// <summary>

@@ -6,6 +6,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
 using UnityEngine;
 using UnityEngine.Rendering;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// Draws every shown line on each cull, either one DrawMesh per line or in batches read from

@@ -4,6 +4,7 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.View;
+using Diagnostics = Cyrotor.Diagnostics;
 
 [ExecuteInEditMode()]
 public class MainMenuBackgroundPlane : Cyrotor.Unity.Framework.Behaviour

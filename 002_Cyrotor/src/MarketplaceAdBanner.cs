@@ -25,7 +25,7 @@ public class MarketplaceAdBanner : GuiPanel
 
 	private Queue<AdItem> disposedItems = new Queue<AdItem>();
 
-	private Coroutine nextAdCoroutine;
+	private UnityEngine.Coroutine nextAdCoroutine;
 
 	private int lastAdIndex = -1;
 

@@ -6,6 +6,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
 using UnityEngine;
 using UnityEngine.Rendering;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// Draws one procedural point per past encounter through a command buffer attached to the world

@@ -11,6 +11,7 @@ using Cyrotor.Unity.Message;
 using UnityEngine;
 using Cyrotor.Unity.Graphics;
 using Services = Cyrotor.Unity.Framework.Services;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// Draws the queued route preview. RenderPath and DisplayMovement only append PathDataToDisplay

@@ -3,6 +3,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
 using System;
 using UnityEngine;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// Preset of shader values that override a planet's material. Parameter ids are not stored in the

@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Diagnostics.Notifications.Internals;
 using Cyrotor.Extensions;
 using Cyrotor.Graphics;
 using Cyrotor.Graphics.Map;

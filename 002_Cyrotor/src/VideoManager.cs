@@ -13,6 +13,7 @@ using Cyrotor.Unity.Video;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 using UnityEngine.Rendering;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// Also registers itself as IVideoOptionsService and pushes the inverted quality level to shaders

@@ -26,7 +26,7 @@ public class WinnerSenatorCard : SenatorBaseCard
     public AgePrimitiveLineRadial AdditionalPoliticsLine;
     public Transform AdditionalPoliticsPrefab;
     public AgeTransform AdditionalPoliticsContainer;
-    private Coroutine animationCoroutine;
+    private UnityEngine.Coroutine animationCoroutine;
 
     public float GaugeAnimationDuration = 1.2f;
     public float RadiusIconAwayFromGauge = 2f;

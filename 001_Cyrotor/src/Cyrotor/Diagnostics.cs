@@ -200,6 +200,20 @@ namespace Cyrotor
 		}
 
 		/// <summary>
+		/// Names the subsystem under which a class's messages are filed.
+		/// </summary>
+		[AttributeUsage(AttributeTargets.Class, AllowMultiple = false)]
+		public class TagAttribute : Attribute
+		{
+			public TagAttribute(string name)
+			{
+				this.Name = name;
+			}
+
+			public string Name { get; private set; }
+		}
+
+		/// <summary>
 		/// An exception whose message is formatted like a log message.
 		/// </summary>
 		public class Exception : System.Exception

@@ -9,7 +9,7 @@ namespace Cyrotor.Unity.Audio
 	/// and registration succeeds.
 	/// </summary>
 	[AddComponentMenu("Cyrotor/AudioReceiver")]
-	public class AudioReceiver : Behaviour
+	public class AudioReceiver : Cyrotor.Unity.Framework.Behaviour
 	{
 		[SerializeField]
 		private Listeners listenerFlag = Listeners.Listener0;

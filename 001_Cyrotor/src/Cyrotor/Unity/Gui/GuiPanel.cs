@@ -11,7 +11,7 @@ namespace Cyrotor.Unity.Gui
     /// Base for a shown/hidden UI element with optional alpha or modifier-set transitions. Only one
     /// of the two animators is used, and the alpha modifier takes precedence.
     /// </summary>
-    public class GuiPanel : Behaviour
+    public class GuiPanel : Cyrotor.Unity.Framework.Behaviour
     {
         protected bool protectedDirty;
 
