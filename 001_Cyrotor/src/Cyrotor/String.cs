@@ -127,7 +127,7 @@ namespace Cyrotor
 			return true;
 		}
 
-		public static string RemoveSeparators(string expression, bool extendedSeparators = true)
+		public static string RemoveSeparators(this string expression, bool extendedSeparators = true)
 		{
 			string separator = string.Empty;
 			var splittedStrings = expression.Split(String.ExtendedSeparators);

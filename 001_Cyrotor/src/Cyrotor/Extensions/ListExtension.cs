@@ -6,6 +6,37 @@ namespace Cyrotor.Extensions
     public static class ListExtension
     {
         /// <summary>
+        /// Adds the item unless the list already holds it.
+        /// </summary>
+        public static void AddOnce<T>(this IList<T> list, T item)
+        {
+            if (!list.Contains(item))
+            {
+                list.Add(item);
+            }
+        }
+
+        /// <summary>
+        /// Moves the item at the given index to the front, the items before it moving up one.
+        /// </summary>
+        public static void MoveItemAtIndexToFront<T>(this IList<T> list, int index)
+        {
+            T item = list[index];
+            list.RemoveAt(index);
+            list.Insert(0, item);
+        }
+
+        /// <summary>
+        /// The elements in a new list, in a random order drawn from the given source (or a new one).
+        /// </summary>
+        public static List<T> Randomize<T>(this IEnumerable<T> source, Cyrotor.Utilities.Random random)
+        {
+            List<T> list = new List<T>(source);
+            ListExtension.Shuffle<T>(list, random);
+            return list;
+        }
+
+        /// <summary>
         /// Shuffles the list in place (Fisher-Yates), with the given random source, or a new one.
         /// </summary>
         public static void Shuffle<T>(this IList<T> list, Cyrotor.Utilities.Random random = null)
