@@ -464,7 +464,7 @@ namespace Cyrotor.Unity.Audio
 
                         // Obstruction attenuation is sent only when the rays disagree, meaning the
                         // sound is partly blocked; in SingleRay mode it is always zero.
-                        if (Math.Abs(soundOcclusion - soundObstruction) > float.Epsilon)
+                        if (System.Math.Abs(soundOcclusion - soundObstruction) > float.Epsilon)
                         {
                             // Example with full distance 50: at distance 75 the factor is 1 - 0.5
                             // = 0.5; at 50 or closer it is 1, and at 100 or farther it is 0.

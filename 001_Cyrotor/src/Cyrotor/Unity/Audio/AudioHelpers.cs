@@ -104,8 +104,8 @@ namespace Cyrotor.Unity.Audio
 
             // Only the upper end is capped, so that velocity times factor never exceeds the speed
             // of sound and neither term goes negative. With a zero factor the side is ignored.
-            receiverVelocity = cameraDopplerFactor > 0.0f ? Math.Min(receiverVelocity, SpeedOfSound / cameraDopplerFactor) : 0;
-            emitterVelocity = emitterDopplerFactor > 0.0f ? Math.Min(emitterVelocity, SpeedOfSound / emitterDopplerFactor) : 0;
+            receiverVelocity = cameraDopplerFactor > 0.0f ? System.Math.Min(receiverVelocity, SpeedOfSound / cameraDopplerFactor) : 0;
+            emitterVelocity = emitterDopplerFactor > 0.0f ? System.Math.Min(emitterVelocity, SpeedOfSound / emitterDopplerFactor) : 0;
 
             // With factors 1, a still receiver and an emitter approaching at 34.33, the pitch is
             // 343.3 / 308.97 ≈ 1.11. If the emitter is at the cap, the denominator is zero and the
@@ -126,8 +126,8 @@ namespace Cyrotor.Unity.Audio
         public static float ComputeAzimuth(Vector3 emitterPosition, Vector3 receiverPosition, Vector3 receiverForward)
         {
             var emitteToListener = emitterPosition - receiverPosition;
-            var azimuth = (float)Math.Atan2(-emitteToListener.z, +emitteToListener.x);
-            var forwardAzimuth = (float)Math.Atan2(-receiverForward.z, +receiverForward.x);
+            var azimuth = (float)System.Math.Atan2(-emitteToListener.z, +emitteToListener.x);
+            var forwardAzimuth = (float)System.Math.Atan2(-receiverForward.z, +receiverForward.x);
             var deltaAzimuthDegree = (azimuth - forwardAzimuth) * Mathf.Rad2Deg;
 
             // The difference of two atan2 angles lies in (-360, 360), so a single wrap is enough.

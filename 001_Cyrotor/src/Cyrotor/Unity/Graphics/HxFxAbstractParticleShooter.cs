@@ -359,7 +359,7 @@ namespace Cyrotor.Unity.Graphics
 				}
 
 				// make sure the particle doesn't live too short
-				estimatedDuration = Math.Max(0.001, estimatedDuration);
+				estimatedDuration = System.Math.Max(0.001, estimatedDuration);
 
 				// the elapsed time
 				// (caution: full duration => <= 0)
@@ -515,9 +515,9 @@ namespace Cyrotor.Unity.Graphics
 					Vector3.forward).normalized;
 				Vector3 transformedRight = localToWorldMatrix.MultiplyVector(Vector3.right).normalized;
 
-				float alignmentUp = Math.Abs(Vector3.Dot(transformedUp, tangentAxe));
-				float alignmentFront = Math.Abs(Vector3.Dot(transformedFront, tangentAxe));
-				float alignmentRight = Math.Abs(Vector3.Dot(transformedRight, tangentAxe));
+				float alignmentUp = System.Math.Abs(Vector3.Dot(transformedUp, tangentAxe));
+				float alignmentFront = System.Math.Abs(Vector3.Dot(transformedFront, tangentAxe));
+				float alignmentRight = System.Math.Abs(Vector3.Dot(transformedRight, tangentAxe));
 
 				bool upIsClosestToDirection = alignmentUp >= alignmentFront && alignmentUp >= alignmentRight;
 				bool frontIsClosestToDirection = alignmentFront >= alignmentUp && alignmentFront >= alignmentRight;

@@ -155,7 +155,7 @@ namespace Cyrotor.Unity.Graphics
 				// The field holds at most 2^BitLength - 1, e.g. 3 bits give 7; a nonzero MaxValue
 				// can only lower that, so MaxValue 5 with 3 bits gives 5.
 				int maxValue = (1 << (int)this.BitLength) - 1;
-				return this.MaxValue > 0 ? Math.Min(maxValue, (int)this.MaxValue) : maxValue;
+				return this.MaxValue > 0 ? System.Math.Min(maxValue, (int)this.MaxValue) : maxValue;
 			}
 		}
 

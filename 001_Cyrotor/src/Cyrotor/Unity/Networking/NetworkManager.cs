@@ -290,7 +290,7 @@ namespace Cyrotor.Unity.Networking
 								// Spread is taken around the median, not the mean. Count is at
 								// least 5 here, so the divisor is never zero.
 								SD /= (this.timeSynchronizationSamples.Count - 1);
-								SD = Math.Sqrt(SD);
+								SD = System.Math.Sqrt(SD);
 
 								// discard samples with latency greater than (median + standard deviation)
 								deltaTime = 0.0d;

@@ -83,17 +83,17 @@ namespace Cyrotor.Unity.Profiling
 
 			stringBuilder.Append(prefix);
 
-			if (Math.Abs(gigabytes) > 1.0f)
+			if (System.Math.Abs(gigabytes) > 1.0f)
 			{
 				AppendFloatNoAlloc(stringBuilder, gigabytes);
 				stringBuilder.Append(" gB");
 			}
-			else if (Math.Abs(megabytes) > 1.0f)
+			else if (System.Math.Abs(megabytes) > 1.0f)
             {
 				AppendFloatNoAlloc(stringBuilder, megabytes);
 				stringBuilder.Append(" mB");
             }
-			else if (Math.Abs(kilobytes) > 1.0f)
+			else if (System.Math.Abs(kilobytes) > 1.0f)
 			{
 				AppendFloatNoAlloc(stringBuilder, kilobytes);
 				stringBuilder.Append(" kB");

@@ -97,7 +97,7 @@ namespace Cyrotor.Unity.Simulation
 		{
 			get
 			{
-				if (Math.Abs(this.MaxValue - float.MaxValue) < float.Epsilon)
+				if (System.Math.Abs(this.MaxValue - float.MaxValue) < float.Epsilon)
 				{
 					return string.Empty;
 				}

@@ -51,7 +51,7 @@ namespace Cyrotor.Unity.Simulation
 				{
 					if (firstEmpty >= propertyContextStackByRequest.Length)
 					{
-						int newSize = Math.Max(propertyContextStackByRequest.Length * 2, 1);
+						int newSize = System.Math.Max(propertyContextStackByRequest.Length * 2, 1);
 						Array.Resize(ref propertyContextStackByRequest, newSize);
 					}
 					requestId = firstEmpty++;
@@ -164,11 +164,11 @@ namespace Cyrotor.Unity.Simulation
 							}
 							else if (composition == SimulationPropertyComposition.Minimum)
 							{
-								this.InternalCurrentValue = Math.Min(this.InternalCurrentValue, childValue);
+								this.InternalCurrentValue = System.Math.Min(this.InternalCurrentValue, childValue);
 							}
 							else if (composition == SimulationPropertyComposition.Maximum)
 							{
-								this.InternalCurrentValue = Math.Max(this.InternalCurrentValue, childValue);
+								this.InternalCurrentValue = System.Math.Max(this.InternalCurrentValue, childValue);
 							}
 						}
 					}
@@ -316,11 +316,11 @@ namespace Cyrotor.Unity.Simulation
 							}
 							else if (composition == SimulationPropertyComposition.Minimum)
 							{
-								this.InternalCurrentValue = Math.Min(this.InternalCurrentValue, childValue);
+								this.InternalCurrentValue = System.Math.Min(this.InternalCurrentValue, childValue);
 							}
 							else if (composition == SimulationPropertyComposition.Maximum)
 							{
-								this.InternalCurrentValue = Math.Max(this.InternalCurrentValue, childValue);
+								this.InternalCurrentValue = System.Math.Max(this.InternalCurrentValue, childValue);
 							}
 							else
 							{
@@ -454,11 +454,11 @@ namespace Cyrotor.Unity.Simulation
 							}
 							else if (composition == SimulationPropertyComposition.Minimum)
 							{
-								this.InternalCurrentValue = Math.Min(this.InternalCurrentValue, childValue);
+								this.InternalCurrentValue = System.Math.Min(this.InternalCurrentValue, childValue);
 							}
 							else if (composition == SimulationPropertyComposition.Maximum)
 							{
-								this.InternalCurrentValue = Math.Max(this.InternalCurrentValue, childValue);
+								this.InternalCurrentValue = System.Math.Max(this.InternalCurrentValue, childValue);
 							}
 							else
 							{

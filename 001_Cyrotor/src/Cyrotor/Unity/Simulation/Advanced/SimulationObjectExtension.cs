@@ -87,7 +87,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
                         SimulationProperty simulationProperty = simulationObjectModel.properties.Data[i];
                         float propertyBaseValue = simulationObjectModel.Unsafe_GetPropertyBaseValue(simulationProperty.InternalPropertyNameHandle);
                         float property = simulationObject.Unsafe_GetPropertyBaseValue(simulationProperty.InternalPropertyNameHandle);
-                        float dif = Math.Abs(propertyBaseValue - property);
+                        float dif = System.Math.Abs(propertyBaseValue - property);
                         // Only base values that differ by more than Epsilon are written.
                         if (dif > Epsilon) {
                             simulationObject.Unsafe_SetPropertyBaseValue(simulationProperty.InternalPropertyNameHandle, propertyBaseValue);
@@ -242,7 +242,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
                                     float localValue = simulationObject.properties.Data[index].ComputedValue;
                                     // A property whose value already matches within Epsilon is
                                     // left untouched.
-                                    if (Math.Abs(modelValue - localValue) < Epsilon) {
+                                    if (System.Math.Abs(modelValue - localValue) < Epsilon) {
                                         continue;
                                     }
                                     // The base value is zeroed and the object refreshed, so the
@@ -256,7 +256,7 @@ namespace Cyrotor.Unity.Simulation.Advanced
                                     float localDifference = modelValue - localValue;
                                     // A write marks another pass, because the refresh at the end
                                     // of the pass can change computed values again.
-                                    if (Math.Abs(localDifference) > Epsilon) {
+                                    if (System.Math.Abs(localDifference) > Epsilon) {
                                         simulationObject.Unsafe_SetPropertyBaseValue(modelProperty.InternalPropertyNameHandle, localDifference);
                                         pass = true;
                                     }
@@ -322,14 +322,14 @@ namespace Cyrotor.Unity.Simulation.Advanced
                                 else {
                                     float modelValue = modelProperty.Value;
                                     float localValue = simulationObject.properties.Data[index].ComputedValue;
-                                    if (Math.Abs(modelValue - localValue) < Epsilon) {
+                                    if (System.Math.Abs(modelValue - localValue) < Epsilon) {
                                         continue;
                                     }
                                     simulationObject.Unsafe_SetPropertyBaseValue(modelProperty.InternalPropertyNameHandle, 0f);
                                     simulationObject.Unsafe_Refresh();
                                     localValue = simulationObject.properties.Data[index].ComputedValue;
                                     float localDifference = modelValue - localValue;
-                                    if (Math.Abs(localDifference) > Epsilon) {
+                                    if (System.Math.Abs(localDifference) > Epsilon) {
                                         simulationObject.Unsafe_SetPropertyBaseValue(modelProperty.InternalPropertyNameHandle, localDifference);
                                         pass = true;
                                     }
