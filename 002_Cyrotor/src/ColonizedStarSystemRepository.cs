@@ -17,6 +17,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using Cyrotor.Collections;
 
 /// <summary>
 /// Stores settled star systems per node; several empires can hold systems on one node. It decides

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Collections;
 /// <summary>
 /// Backed by a MultiMap, so one NodePosition can hold several colonized systems. Lookups narrow the
 /// result by empire.
