@@ -159,7 +159,7 @@ public class CameraPreRenderHookHandler
 	public static CameraPreRenderHookHandler GetCameraPreRenderHookHandler(int rendererContextIndex)
 	{
 		// Returns the handler Load registered under this context index.
-		return Services.GetService<CameraPreRenderHookHandler>(rendererContextIndex);
+		return Cyrotor.Unity.Graphics.Services.GetService<CameraPreRenderHookHandler>(rendererContextIndex);
 	}
 
 	#endregion
@@ -263,7 +263,7 @@ public class CameraPreRenderHookHandler
 				this.worldCamera.depthTextureMode = DepthTextureMode.Depth;
 			}
 
-			this.profileTitle = String.Format("{0}.Precull context = {1}",
+			this.profileTitle = string.Format("{0}.Precull context = {1}",
 				this.GetType(), RendererContext.ToString(RendererContextIndex));
 
 			this.loaded = true;
@@ -272,7 +272,7 @@ public class CameraPreRenderHookHandler
 		if (this.serviceBinded == false)
 		{
 			// attaches to the renderer context
-			Services.AddService<CameraPreRenderHookHandler>(this.rendererContextIndex, this);
+			Cyrotor.Unity.Graphics.Services.AddService<CameraPreRenderHookHandler>(this.rendererContextIndex, this);
 			this.serviceBinded = true;
 		}
 	}
@@ -283,14 +283,14 @@ public class CameraPreRenderHookHandler
 		if (this.loaded == true)
 		{
 			this.worldCamera = null;
-			this.profileTitle = String.Empty;
+			this.profileTitle = string.Empty;
 			this.loaded = false;
 		}
 
 		if (this.serviceBinded == true)
 		{
 			// removes from the renderer context
-			Services.RemoveService<CameraPreRenderHookHandler>(
+			Cyrotor.Unity.Graphics.Services.RemoveService<CameraPreRenderHookHandler>(
 				this.rendererContextIndex, this);
 			this.serviceBinded = false;
 		}

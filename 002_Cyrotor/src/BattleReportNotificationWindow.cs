@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Unity.Diagnostics;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
@@ -523,7 +522,7 @@ public class BattleReportNotificationWindow : global::BattleCommonNotificationWi
 
 	public AgePrimitiveImage WarExhaustIcon;
 
-	private Coroutine timerCoroutine;
+	private UnityEngine.Coroutine timerCoroutine;
 
 	private BattlePlayCard hoveredBattlePlayCard;
 }

@@ -4,7 +4,7 @@ using UnityEngine;
 using Behaviour = Cyrotor.Unity.Framework.Behaviour;
 using Input = Cyrotor.Unity.Input.Input;
 
-public class DebugUIToggle : Behaviour
+public class DebugUIToggle : Cyrotor.Unity.Framework.Behaviour
 {
 	public DebugUIController Controller;
 

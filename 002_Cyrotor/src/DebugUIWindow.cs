@@ -3,7 +3,7 @@ using UnityEngine;
 using Behaviour = Cyrotor.Unity.Framework.Behaviour;
 using UnityEngine.Serialization;
 
-public abstract class DebugUIWindow : Behaviour
+public abstract class DebugUIWindow : Cyrotor.Unity.Framework.Behaviour
 {
 	public Vector2 Anchor { get; set; }
 

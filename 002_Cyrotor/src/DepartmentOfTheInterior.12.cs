@@ -20,7 +20,6 @@ using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.Utility.Math;
 using Cyrotor.VFX;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;

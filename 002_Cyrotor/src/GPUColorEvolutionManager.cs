@@ -6,6 +6,7 @@ using Cyrotor.Unity.Graphics;
 using System;
 using System.Collections;
 using UnityEngine;
+using Diagnostics = Cyrotor.Diagnostics;
 
 public class GPUColorEvolutionManager : GalaxyViewTechniqueAncillary, IGPUColorEvolutionService
 {
@@ -210,7 +211,7 @@ public class GPUColorEvolutionManager : GalaxyViewTechniqueAncillary, IGPUColorE
 			}
 		}
 
-		this.colorEvolutionTextureHandler = new LookupTextureHandler(String.Empty, wpot * InputEncodedColorPixelCount, hpot, TextureWrapMode.Repeat, FilterMode.Point);
+		this.colorEvolutionTextureHandler = new LookupTextureHandler(string.Empty, wpot * InputEncodedColorPixelCount, hpot, TextureWrapMode.Repeat, FilterMode.Point);
 		
 		if (this.evolveMaterial != null)
 		{

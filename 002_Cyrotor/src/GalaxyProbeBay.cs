@@ -8,11 +8,12 @@ using Cyrotor.Unity.Session;
 using System;
 using UnityEngine;
 using Behaviour = Cyrotor.Unity.Framework.Behaviour;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// Probe launch slot shown under a colonised system.
 /// </summary>
-public class GalaxyProbeBay : Behaviour
+public class GalaxyProbeBay : Cyrotor.Unity.Framework.Behaviour
 {
 	private static readonly StaticString ProbeSlotPrefabPath = "Prefabs/Game/Probe/ProbeSlot";
 

@@ -13,7 +13,7 @@ using Input = UnityEngine.Input;
 using Behaviour = Cyrotor.Unity.Framework.Behaviour;
 using AnimationCurve = UnityEngine.AnimationCurve;
 
-public partial class GalaxyViewCameraController : Behaviour, IGalaxyViewCameraController, IInputHandler, ICameraController
+public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behaviour, IGalaxyViewCameraController, IInputHandler, ICameraController
 {
 	public Camera Camera { get; set; }
 

@@ -117,7 +117,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		Key.NumMultiply
 	};
 
-	private Coroutine endTurnCyclingAnimationCoroutine;
+	private UnityEngine.Coroutine endTurnCyclingAnimationCoroutine;
 
 	private readonly Dictionary<KeyCode, Key> keyboardKeyDictionary = new Dictionary<KeyCode, Key>();
 
@@ -135,11 +135,11 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	private bool privateDirty;
 
-	private WeakReference<ICursorService> privateCursorService;
+	private Cyrotor.WeakReference<ICursorService> privateCursorService;
 
-	private WeakReference<IViewService> privateViewService;
+	private Cyrotor.WeakReference<IViewService> privateViewService;
 
-	private WeakReference<IEndTurnService> privateEndTurnService;
+	private Cyrotor.WeakReference<IEndTurnService> privateEndTurnService;
 
 	private GameNode focusedGameNode;
 
@@ -162,7 +162,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	private List<GuiPlayerEmpireChangeNotifier> guiPlayerEmpireNotifiers = new List<GuiPlayerEmpireChangeNotifier>();
 
-	private WeakReference<IPlayerControllerRepositoryService> privatePlayerControllerRepository;
+	private Cyrotor.WeakReference<IPlayerControllerRepositoryService> privatePlayerControllerRepository;
 
 	private string userInterfaceSize = "Adaptive";
 
@@ -708,7 +708,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		keyboardKeyDictionary.Add(KeyCode.Menu, Key.RightMenu);
 	}
 
-	private WeakReference<ICursorService> CursorService
+	private Cyrotor.WeakReference<ICursorService> CursorService
 	{
 		get
 		{
@@ -730,7 +730,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		}
 	}
 
-	private WeakReference<IViewService> ViewService
+	private Cyrotor.WeakReference<IViewService> ViewService
 	{
 		get
 		{
@@ -751,7 +751,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		}
 	}
 
-	private WeakReference<IEndTurnService> EndTurnService
+	private Cyrotor.WeakReference<IEndTurnService> EndTurnService
 	{
 		get
 		{
@@ -1259,11 +1259,11 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	public IEnumerator BindServices_IGuiGamePanelService()
 	{
-		yield return Gui.WaitForServiceThenAssignWeakRef<ICursorService>(delegate(WeakReference<ICursorService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<ICursorService>(delegate(Cyrotor.WeakReference<ICursorService> serviceWeakRef)
 		{
 			CursorService = serviceWeakRef;
 		});
-		yield return Gui.WaitForServiceThenAssignWeakRef<IViewService>(delegate(WeakReference<IViewService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IViewService>(delegate(Cyrotor.WeakReference<IViewService> serviceWeakRef)
 		{
 			ViewService = serviceWeakRef;
 		});
@@ -1380,7 +1380,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	protected IEnumerator OnGameCreated_IGuiGamePanelService()
 	{
-		yield return Gui.WaitForServiceThenAssignWeakRef<IEndTurnService>(delegate(WeakReference<IEndTurnService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IEndTurnService>(delegate(Cyrotor.WeakReference<IEndTurnService> serviceWeakRef)
 		{
 			EndTurnService = serviceWeakRef;
 		});
@@ -1715,7 +1715,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		UpdateGuiScreenVisibility();
 	}
 
-	private WeakReference<IPlayerControllerRepositoryService> PlayerControllerRepository
+	private Cyrotor.WeakReference<IPlayerControllerRepositoryService> PlayerControllerRepository
 	{
 		get
 		{
@@ -1783,7 +1783,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	protected IEnumerator OnGameCreated_IGuiPlayerEmpireChangeNotifierRepositoryService()
 	{
-		yield return Gui.WaitForServiceThenAssignWeakRef<IPlayerControllerRepositoryService>(delegate(WeakReference<IPlayerControllerRepositoryService> serviceWeakRef)
+		yield return Gui.WaitForServiceThenAssignWeakRef<IPlayerControllerRepositoryService>(delegate(Cyrotor.WeakReference<IPlayerControllerRepositoryService> serviceWeakRef)
 		{
 			PlayerControllerRepository = serviceWeakRef;
 		});
@@ -2436,12 +2436,12 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		}
 		// Looks for a movie beside the icon: an icon path ending in .png is requested as the same
 		// path ending in .ogv under StreamingAssets.
-		text = Path.ChangeExtension(text, ".ogv");
+		text = System.IO.Path.ChangeExtension(text, ".ogv");
 		// One request is made per movie path. Later callers reuse it and only wait for its
 		// texture.
 		if (!backgroundMovieTextures.TryGetValue(text, out var value))
 		{
-			string path = Path.Combine(UnityEngine.Application.streamingAssetsPath, text);
+			string path = System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, text);
 			string url = "file:///" + path;
 			value = new BackgroundMovieTextureRequest
 			{
@@ -2459,7 +2459,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	public void SendMessageToChat(string message)
 	{
-		WeakReference<IChatClientService> serviceWeakRef = Services.GetServiceWeakRef<IChatClientService>();
+		Cyrotor.WeakReference<IChatClientService> serviceWeakRef = Services.GetServiceWeakRef<IChatClientService>();
 		ChatMessage message2 = new ChatMessage(message, ChatMessageOption.TypeSystem | ChatMessageOption.ScopeLocal);
 		serviceWeakRef.Target.PostMessage(message2);
 	}
@@ -3018,10 +3018,10 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 			{
 				continue;
 			}
-			string path2 = Path.Combine(runtimeModule.ResourcesFolder.FullName, path);
+			string path2 = System.IO.Path.Combine(runtimeModule.ResourcesFolder.FullName, path);
 			// The requested extension is replaced with png. "Gui/Icons/Fleet.dds" is read as
 			// "Gui/Icons/Fleet.png" under a module's resources folder and named "FLEET".
-			string text = Path.ChangeExtension(path2, "png");
+			string text = System.IO.Path.ChangeExtension(path2, "png");
 			if (!File.Exists(text))
 			{
 				continue;
@@ -3036,7 +3036,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 			if ((bool)wWW.texture)
 			{
 				texture = wWW.texture;
-				texture.name = Path.GetFileNameWithoutExtension(path).ToUpper();
+				texture.name = System.IO.Path.GetFileNameWithoutExtension(path).ToUpper();
 				dynamicTexturesFromRuntimeModules.Add(path, texture);
 				base.AgeManager.RegisterDynamicTexture(texture);
 				return true;

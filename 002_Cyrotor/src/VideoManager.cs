@@ -13,6 +13,7 @@ using Cyrotor.Unity.Video;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 using UnityEngine.Rendering;
+using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
 /// Also registers itself as IVideoOptionsService and pushes the inverted quality level to shaders
@@ -30,13 +31,13 @@ public class VideoManager : global::Cyrotor.Unity.Video.VideoManager, IVideoOpti
 	{
 		yield return base.BindVideoOptionsService();
 
-		Services.AddService<IVideoOptionsService>(this);
+		Cyrotor.Unity.Framework.Services.AddService<IVideoOptionsService>(this);
 		yield return null;
 	}
 
 	protected override OptionTypeConstrainedResult CheckResolution()
 	{
-		var guiService = Services.GetService<IGuiService>();
+		var guiService = Cyrotor.Unity.Framework.Services.GetService<IGuiService>();
 		if (guiService != null)
 		{
 			var optionsModalWindow = guiService.GetWindow<OptionsModalWindow>();

@@ -14,7 +14,7 @@ namespace Cyrotor.Unity.Game
     /// Root of a running game. It ignites the Ancillary components found among its children and
     /// tears them down in two phases.
     /// </summary>
-    public class Game : Behaviour, ISerializable, IServiceContainer, IGame
+    public class Game : Cyrotor.Unity.Framework.Behaviour, ISerializable, IServiceContainer, IGame
     {
         #region Public Fields
 
@@ -75,6 +75,16 @@ namespace Cyrotor.Unity.Game
         void IServiceContainer.RemoveService<T>()
         {
             Services.RemoveService(typeof(T));
+        }
+
+        IService Cyrotor.Unity.Framework.IServiceProvider.GetService(System.Type type)
+        {
+            return Services.GetService(type);
+        }
+
+        T Cyrotor.Unity.Framework.IServiceProvider.GetService<T>()
+        {
+            return Services.GetService<T>();
         }
 
         #endregion
@@ -172,7 +182,7 @@ namespace Cyrotor.Unity.Game
             {
                 if (this.Verbose)
                 {
-                    Debug.Log(string.Format("Disposing({0})...", disposing.ToString()));
+                    UnityEngine.Debug.Log(string.Format("Disposing({0})...", disposing.ToString()));
                 }
 
                 this.disposing = disposing;
