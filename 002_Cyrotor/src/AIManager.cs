@@ -315,7 +315,7 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
         }
 
         // IRuntimeService is not bound at this point.
-        yield return this.BindService<IRuntimeService>(service => { this.runtimeService = service; });
+        yield return this.BindService<IRuntimeService>((IRuntimeService service) => { this.runtimeService = service; });
         this.runtimeService.RuntimeChange += this.RuntimeService_RuntimeChange;
 
         // The loader service is registered before base.BindServices and before the game and
@@ -335,8 +335,8 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
             }
         }
 
-        yield return this.BindService<IGameService>(service => { this.gameService = service; });
-        yield return this.BindService<ISessionService>(service => { this.sessionService = service; });
+        yield return this.BindService<IGameService>((IGameService service) => { this.gameService = service; });
+        yield return this.BindService<ISessionService>((ISessionService service) => { this.sessionService = service; });
         yield return this.BindService<IUriService>();
 
         // A game Add event triggers LoadAI. Replace and Remove do not touch the AI.

@@ -14,7 +14,7 @@ public class CameraManager : global::Cyrotor.Unity.View.CameraManager, IInputHan
 		yield return base.BindServices();
 
 
-		yield return BindService<global::Cyrotor.Unity.Video.IVideoOptionsService>(service =>
+		yield return BindService<global::Cyrotor.Unity.Video.IVideoOptionsService>((global::Cyrotor.Unity.Video.IVideoOptionsService service) =>
 			{
 				videoSettingsService = service;		
 			}
@@ -24,7 +24,7 @@ public class CameraManager : global::Cyrotor.Unity.View.CameraManager, IInputHan
 
 
 		IInputService inputService = null;
-		yield return BindService<IInputService>(service => inputService = service);
+		yield return BindService<IInputService>((IInputService service) => inputService = service);
 		// Input is always accepted and passed on to CameraController.
 		inputService.RegisterInputHandler(this, 2);
 	}

@@ -9,7 +9,7 @@ public class CommandManager : Cyrotor.Unity.Framework.CommandManager {
 	public override IEnumerator BindServices() {
 		yield return base.BindServices();
 		ILocalizationService localizationService = null;
-		yield return base.BindService<ILocalizationService>((service) => {
+		yield return base.BindService<ILocalizationService>((ILocalizationService service) => {
 			localizationService = service;
 		});
 	}

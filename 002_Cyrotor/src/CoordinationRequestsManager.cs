@@ -410,9 +410,9 @@ public class CoordinationRequestsManager : GameAncillary, ICoordinationRequestRe
     public override IEnumerator BindServices(IServiceContainer serviceContainer)
     {
         yield return base.BindServices(serviceContainer);
-        yield return base.BindService<IGameEntityRepositoryService>(service => gameEntityRepository = service);
-        yield return base.BindService<IAllianceRepositoryService>(service => AllianceService = service);
-        yield return base.BindService<IPlayerControllerRepositoryService>(service => PlayerService = service);
+        yield return base.BindService<IGameEntityRepositoryService>((IGameEntityRepositoryService service) => gameEntityRepository = service);
+        yield return base.BindService<IAllianceRepositoryService>((IAllianceRepositoryService service) => AllianceService = service);
+        yield return base.BindService<IPlayerControllerRepositoryService>((IPlayerControllerRepositoryService service) => PlayerService = service);
 
         // Registers itself only after its own services are bound.
         serviceContainer.AddService<ICoordinationRequestRepositoryService>(this);

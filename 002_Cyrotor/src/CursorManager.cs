@@ -60,7 +60,7 @@ public class CursorManager : CursorManagerBase, IMouseCursorService
     {
         // NOTE: Call the base method first. The instance initialize itself after that, assuming all services are loaded.
         yield return base.BindServices();
-        yield return this.BindService<IGameService>((service) =>
+        yield return this.BindService<IGameService>((IGameService service) =>
         {
             this.gameService = service;
         });
@@ -68,8 +68,7 @@ public class CursorManager : CursorManagerBase, IMouseCursorService
         // Releasing.
         this.gameService.GameChange += this.GameService_GameChange;
 
-        yield return this.BindService<IGuiService>(
-        (service) =>
+        yield return this.BindService<IGuiService>((IGuiService service) =>
         {
             this.guiService = service;
         });
@@ -78,7 +77,7 @@ public class CursorManager : CursorManagerBase, IMouseCursorService
         Services.AddService<IMouseCursorService>(this);
 
         IViewService viewService = null;
-        yield return this.BindService<IViewService>((service) =>
+        yield return this.BindService<IViewService>((IViewService service) =>
         {
             viewService = service;
         });

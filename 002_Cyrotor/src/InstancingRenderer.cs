@@ -77,7 +77,7 @@ public class InstancingRenderer : GalaxyViewTechniqueAncillary, IInstancingRende
             if (this.cameraPreRenderHookHandler == null)
                 yield return null;
         }
-        yield return BindService<IVideoStateService>(service => this.videoStateService = service);
+        yield return BindService<IVideoStateService>((IVideoStateService service) => this.videoStateService = service);
 
 
         // This renderer is published only after both dependencies are found, so anyone who gets it

@@ -1564,7 +1564,7 @@ public class Marketplace : GameAncillary, ISerializable, ITradingManagementServi
 
         serviceContainer.AddService<ITradingManagementService>(this);
 
-        yield return this.BindService<IColonizedStarSystemRepositoryService>(service => this.colonizedStarSystemRepositoryService = service);
+        yield return this.BindService<IColonizedStarSystemRepositoryService>((IColonizedStarSystemRepositoryService service) => this.colonizedStarSystemRepositoryService = service);
 
         this.TradableCategoryDatabase = Databases.GetDatabase<TradableCategoryDefinition>(false);
         Game.AssertNotNull(this.TradableCategoryDatabase);

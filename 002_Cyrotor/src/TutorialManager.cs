@@ -434,13 +434,13 @@ public class TutorialManager : GameAncillary, ITutorialGuiDisabler, ITutorialNot
     {
         yield return base.BindServices();
 
-        yield return this.BindService<IPlayerControllerRepositoryService>(service => this.playerControllerRepositoryService = service);
+        yield return this.BindService<IPlayerControllerRepositoryService>((IPlayerControllerRepositoryService service) => this.playerControllerRepositoryService = service);
         Game.AssertNotNull(this.playerControllerRepositoryService);
 
-        yield return this.BindService<IEventService>(service => this.eventService = service);
+        yield return this.BindService<IEventService>((IEventService service) => this.eventService = service);
         Game.AssertNotNull(this.eventService);
 
-        yield return this.BindService<IViewService>(service => this.viewService = service);
+        yield return this.BindService<IViewService>((IViewService service) => this.viewService = service);
 
         Game.AssertNotNull(this.viewService);
         this.viewService.ScanViewSwitched += ViewService_ScanViewSwitched;

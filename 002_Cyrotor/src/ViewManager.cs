@@ -128,7 +128,7 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, IViewService, IInputH
         Services.AddService<IViewService>(this);
 
         IInputService inputService = null;
-        yield return base.BindService<IInputService>(service =>
+        yield return base.BindService<IInputService>((IInputService service) =>
                                                          {
                                                              inputService = service;
                                                          });

@@ -32,16 +32,16 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 	public override IEnumerator BindServices(IServiceContainer serviceContainer)
 	{
 		yield return base.BindServices(serviceContainer);
-		yield return this.BindService<ISessionService>(service =>
+		yield return this.BindService<ISessionService>((ISessionService service) =>
 		{
 			// The hosting role is read once at bind time.
 			this.isHosting = service.Session.IsHosting;
 		});
-		yield return this.BindService<IGameEntityRepositoryService>(service =>
+		yield return this.BindService<IGameEntityRepositoryService>((IGameEntityRepositoryService service) =>
 		{
 			this.gameEntityRepositoryService = service;
 		});
-		yield return this.BindService<IPlayerControllerRepositoryService>(service =>
+		yield return this.BindService<IPlayerControllerRepositoryService>((IPlayerControllerRepositoryService service) =>
 		{
 			this.playerControllerRepositoryService = service;
 		});

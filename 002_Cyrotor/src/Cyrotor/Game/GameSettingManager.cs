@@ -37,14 +37,14 @@ namespace Cyrotor.Game
         {
             yield return base.BindServices();
             yield return base.BindService<IRuntimeService>();
-            yield return base.BindService<IRuntimeService>(service =>
+            yield return base.BindService<IRuntimeService>((IRuntimeService service) =>
             {
                 this.runtimeService = service;
             });
             // runtimeService is assigned by the bind above, so this subscription must follow it.
             // On Reset the databases are reloaded; on Unload they are dropped.
             this.runtimeService.RuntimeChange += new EventHandler<RuntimeChangeEventArgs>(this.RuntimeService_RuntimeChange);
-            yield return base.BindService<ISessionService>(service =>
+            yield return base.BindService<ISessionService>((ISessionService service) =>
             {
                 this.sessionService = service;
             });

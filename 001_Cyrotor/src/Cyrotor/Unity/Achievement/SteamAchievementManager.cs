@@ -116,7 +116,7 @@ namespace Cyrotor.Unity.Achievement
 
             this.SetLastError(0, "Waiting for service dependencies...");
 
-            yield return this.BindService<ISteamService>(service => this.steamService = service);
+            yield return this.BindService<ISteamService>((ISteamService service) => this.steamService = service);
             yield return this.InitializeSteam();
             yield return this.InitializeSteamCallbacks();
 

@@ -133,8 +133,8 @@ namespace Cyrotor.Unity.Networking
 			{
 				this.SetLastError(0, "Waiting for service dependencies...");
 
-				yield return this.BindService<Cyrotor.Unity.Session.ISessionService>(service => this.SessionService = service);
-				yield return this.BindService<ISteamNetworkingService>(service => this.SteamNetworkingService = service);
+				yield return this.BindService<Cyrotor.Unity.Session.ISessionService>((Cyrotor.Unity.Session.ISessionService service) => this.SessionService = service);
+				yield return this.BindService<ISteamNetworkingService>((ISteamNetworkingService service) => this.SteamNetworkingService = service);
 
 				this.SteamNetworkingService.RegisterMessageClass<TimeSynchronizationRequestMessage>();
 				this.SteamNetworkingService.RegisterMessageClass<TimeSynchronizationResponseMessage>();

@@ -42,9 +42,9 @@ namespace Cyrotor.Unity.Steam
             yield return base.BindServices();
 
             this.SetLastError(0, "Waiting for service dependencies...");
-            yield return BindService<ISteamService>(service => this.SteamService = service);
+            yield return BindService<ISteamService>((ISteamService service) => this.SteamService = service);
 
-            yield return this.BindService<ISteamServerService>(service => this.SteamServerService = service);
+            yield return this.BindService<ISteamServerService>((ISteamServerService service) => this.SteamServerService = service);
 
             this.SteamNetworking = SteamAPI.SteamNetworking;
             this.SteamGameServerNetworking = SteamAPI.SteamGameServerNetworking;

@@ -25,7 +25,7 @@ namespace Cyrotor.Unity.Audio
 		public override IEnumerator BindServices()
 		{
 			yield return base.BindServices();
-			yield return this.BindService<global::IAudioDialogueService>((service) => this.audioDialogueService = service);
+			yield return this.BindService<global::IAudioDialogueService>((global::IAudioDialogueService service) => this.audioDialogueService = service);
 			this.audioDialogueService.OnDynamicDialogueCallback += this.AudioService_OnDynamicDialogueCallback;
 
 			for (int i = 0; i < this.audioMaterials.Length; i++)
