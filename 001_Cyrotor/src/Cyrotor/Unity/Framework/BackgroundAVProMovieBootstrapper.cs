@@ -116,12 +116,12 @@ namespace Cyrotor.Unity.Framework
                     {
                         // This checks the held button, not the press, so a click still held from
                         // before skips the movie at once.
-                        if (Input.GetMouseButton(0))
+                        if (UnityEngine.Input.GetMouseButton(0))
                         {
                             break;
                         }
 
-                        if (Input.anyKeyDown)
+                        if (UnityEngine.Input.anyKeyDown)
                         {
                             break;
                         }

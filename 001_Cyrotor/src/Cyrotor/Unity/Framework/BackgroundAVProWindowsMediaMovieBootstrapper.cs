@@ -104,25 +104,25 @@ namespace Cyrotor.Unity.Framework
                     var managerGameObject = new GameObject("[AVProWindowsMedia]");
                     movieManager = managerGameObject.AddComponent<AVProWindowsMediaManager>();
                     movieManager._shaderBGRA32 =
-                        Resources.Load("Shaders/AVProWindowsMedia/AVProWindowsMedia_RAW_BGRA2RGBA", typeof(Shader)) as
+                        UnityEngine.Resources.Load("Shaders/AVProWindowsMedia/AVProWindowsMedia_RAW_BGRA2RGBA", typeof(Shader)) as
                             Shader;
                     movieManager._shaderHDYC =
-                        Resources.Load("Shaders/AVProWindowsMedia/AVProWindowsMedia_YUV_HDYC2RGBA", typeof(Shader)) as
+                        UnityEngine.Resources.Load("Shaders/AVProWindowsMedia/AVProWindowsMedia_YUV_HDYC2RGBA", typeof(Shader)) as
                             Shader;
                     movieManager._shaderNV12 =
-                        Resources.Load("Shaders/AVProWindowsMedia/AVProWindowsMedia_YUV_NV12_709", typeof(Shader)) as
+                        UnityEngine.Resources.Load("Shaders/AVProWindowsMedia/AVProWindowsMedia_YUV_NV12_709", typeof(Shader)) as
                             Shader;
                     movieManager._shaderUYVY =
-                        Resources.Load("Shaders/AVProWindowsMedia/AVProWindowsMedia_YUV_UYVY2RGBA", typeof(Shader)) as
+                        UnityEngine.Resources.Load("Shaders/AVProWindowsMedia/AVProWindowsMedia_YUV_UYVY2RGBA", typeof(Shader)) as
                             Shader;
                     movieManager._shaderYUY2 =
-                        Resources.Load("Shaders/AVProWindowsMedia/AVProWindowsMedia_YUV_YUY22RGBA", typeof(Shader)) as
+                        UnityEngine.Resources.Load("Shaders/AVProWindowsMedia/AVProWindowsMedia_YUV_YUY22RGBA", typeof(Shader)) as
                             Shader;
                     movieManager._shaderYUY2_709 =
-                        Resources.Load("Shaders/AVProWindowsMedia/AVProWindowsMedia_YUV_YUY27092RGBA", typeof(Shader)) as
+                        UnityEngine.Resources.Load("Shaders/AVProWindowsMedia/AVProWindowsMedia_YUV_YUY27092RGBA", typeof(Shader)) as
                             Shader;
                     movieManager._shaderYVYU =
-                        Resources.Load("Shaders/AVProWindowsMedia/AVProWindowsMedia_YUV_YVYU2RGBA", typeof(Shader)) as
+                        UnityEngine.Resources.Load("Shaders/AVProWindowsMedia/AVProWindowsMedia_YUV_YVYU2RGBA", typeof(Shader)) as
                             Shader;
 
                     // Waits for the new manager to finish its own set-up before any movie is
@@ -143,7 +143,7 @@ namespace Cyrotor.Unity.Framework
                 }
 
                 // Paths are taken relative to the streaming assets folder.
-                var moviePath = Path.Combine(Application.streamingAssetsPath, movieName);
+                var moviePath = System.IO.Path.Combine(Application.streamingAssetsPath, movieName);
                 if (moviePlayer == null)
                 {
                     moviePlayer = new AVProWindowsMedia();
@@ -158,12 +158,12 @@ namespace Cyrotor.Unity.Framework
                     PlayMovie();
                     while (!MoviePlaybackComplete)
                     {
-                        if (Input.GetMouseButton(0))
+                        if (UnityEngine.Input.GetMouseButton(0))
                         {
                             break;
                         }
 
-                        if (Input.anyKeyDown)
+                        if (UnityEngine.Input.anyKeyDown)
                         {
                             break;
                         }

@@ -38,7 +38,7 @@ namespace Cyrotor.Unity.Framework
             // the drawing.
             if (BackgroundMaterial != null)
             {
-                Graphics.DrawTexture(fullscreenRect, BackgroundTexture, BackgroundMaterial);
+                UnityEngine.Graphics.DrawTexture(fullscreenRect, BackgroundTexture, BackgroundMaterial);
             }
             else
             {

@@ -95,7 +95,7 @@ namespace Cyrotor.Unity.Framework
                     movieName = System.IO.Path.ChangeExtension(movieName, ".ogv");
                 }
 
-                var moviePath = Path.Combine(Application.streamingAssetsPath, movieName);
+                var moviePath = System.IO.Path.Combine(Application.streamingAssetsPath, movieName);
                 // WWW needs a URL, so the local path is given the file scheme.
                 var url = "file:///" + moviePath;
 
@@ -137,12 +137,12 @@ namespace Cyrotor.Unity.Framework
                     {
                         // Unlike the AVPro versions, this checks for a new press, so a click that
                         // was already held does not skip.
-                        if (Input.GetMouseButtonDown(0))
+                        if (UnityEngine.Input.GetMouseButtonDown(0))
                         {
                             break;
                         }
 
-                        if (Input.anyKeyDown)
+                        if (UnityEngine.Input.anyKeyDown)
                         {
                             break;
                         }

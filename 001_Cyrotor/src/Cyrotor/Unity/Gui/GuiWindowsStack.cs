@@ -150,7 +150,7 @@ namespace Cyrotor.Unity.Gui
         private GuiWindow InstantiatePrefab(string prefabPath)
         {
             Gui.LogDebug("Loading prefab {0} under window stack {1}", prefabPath, base.name);
-            UnityEngine.Object prefab = Resources.Load(prefabPath);
+            UnityEngine.Object prefab = UnityEngine.Resources.Load(prefabPath);
             if (prefab == null)
             {
                 Gui.LogError("Could not find GuiWindow prefab at '{0}'.", prefabPath);

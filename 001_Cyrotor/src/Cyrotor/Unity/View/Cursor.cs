@@ -170,7 +170,7 @@ namespace Cyrotor.Unity.View
             {
                 // The mouse position is sampled when the event is raised, not when the button
                 // changed.
-                this.Click(this, new CursorTargetMouseEventArgs(cursorTargets, CursorAction.Click, mouseButton, Input.mousePosition));
+                this.Click(this, new CursorTargetMouseEventArgs(cursorTargets, CursorAction.Click, mouseButton, UnityEngine.Input.mousePosition));
             }
         }
 
@@ -178,7 +178,7 @@ namespace Cyrotor.Unity.View
         {
             if (this.Down != null)
             {
-                this.Down(this, new CursorTargetMouseEventArgs(cursorTargets, CursorAction.Down, mouseButton, Input.mousePosition));
+                this.Down(this, new CursorTargetMouseEventArgs(cursorTargets, CursorAction.Down, mouseButton, UnityEngine.Input.mousePosition));
             }
         }
 
@@ -186,7 +186,7 @@ namespace Cyrotor.Unity.View
         {
             if (this.Drag != null)
             {
-                this.Drag(this, new CursorTargetMouseEventArgs(cursorTargets, CursorAction.Drag, mouseButton, Input.mousePosition));
+                this.Drag(this, new CursorTargetMouseEventArgs(cursorTargets, CursorAction.Drag, mouseButton, UnityEngine.Input.mousePosition));
             }
         }
 
@@ -210,7 +210,7 @@ namespace Cyrotor.Unity.View
         {
             if (this.Up != null)
             {
-                this.Up(this, new CursorTargetMouseEventArgs(cursorTargets, CursorAction.Up, mouseButton, Input.mousePosition));
+                this.Up(this, new CursorTargetMouseEventArgs(cursorTargets, CursorAction.Up, mouseButton, UnityEngine.Input.mousePosition));
             }
         }
 

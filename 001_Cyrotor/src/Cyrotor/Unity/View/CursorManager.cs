@@ -390,7 +390,7 @@ namespace Cyrotor.Unity.View
 				{
 					return;
 				}
-				float num = Vector3.Distance(Input.mousePosition, this.cursorInfos[(int)mouseButton].MousePositionOnDown);
+				float num = Vector3.Distance(UnityEngine.Input.mousePosition, this.cursorInfos[(int)mouseButton].MousePositionOnDown);
 				if (num > DragDelta)
 				{
 					this.cursorInfos[(int)mouseButton].HasDrag = true;
@@ -443,7 +443,7 @@ namespace Cyrotor.Unity.View
 			(this.CurrentCursor as ICursor).OnCursorClick(mouseButton, cursorTargets);
 			if (this.CursorTargetClick != null)
 			{
-				this.CursorTargetClick(this, new CursorTargetMouseEventArgs(cursorTargets, CursorAction.Click, mouseButton, Input.mousePosition));
+				this.CursorTargetClick(this, new CursorTargetMouseEventArgs(cursorTargets, CursorAction.Click, mouseButton, UnityEngine.Input.mousePosition));
 			}
 		}
 
@@ -462,10 +462,10 @@ namespace Cyrotor.Unity.View
 			(this.CurrentCursor as ICursor).OnCursorDown(mouseButton, cursorTargets);
 			this.cursorInfos[(int)mouseButton].HighlightedTargetsOnDown.Clear();
 			this.cursorInfos[(int)mouseButton].HighlightedTargetsOnDown.AddRange(cursorTargets);
-			this.cursorInfos[(int)mouseButton].MousePositionOnDown = Input.mousePosition;
+			this.cursorInfos[(int)mouseButton].MousePositionOnDown = UnityEngine.Input.mousePosition;
 			if (this.CursorTargetDown != null)
 			{
-				this.CursorTargetDown(this, new CursorTargetMouseEventArgs(cursorTargets, CursorAction.Down, mouseButton, Input.mousePosition));
+				this.CursorTargetDown(this, new CursorTargetMouseEventArgs(cursorTargets, CursorAction.Down, mouseButton, UnityEngine.Input.mousePosition));
 			}
 		}
 
@@ -478,7 +478,7 @@ namespace Cyrotor.Unity.View
 			(this.CurrentCursor as ICursor).OnCursorDrag(mouseButton, cursorTargets);
 			if (this.CursorTargetDrag != null)
 			{
-				this.CursorTargetDrag(this, new CursorTargetMouseEventArgs(cursorTargets, CursorAction.Drag, mouseButton, Input.mousePosition));
+				this.CursorTargetDrag(this, new CursorTargetMouseEventArgs(cursorTargets, CursorAction.Drag, mouseButton, UnityEngine.Input.mousePosition));
 			}
 		}
 
@@ -568,7 +568,7 @@ namespace Cyrotor.Unity.View
 			this.cursorInfos[(int)mouseButton].HighlightedTargetsOnDown.Clear();
 			if (this.CursorTargetUp != null)
 			{
-				this.CursorTargetUp(this, new CursorTargetMouseEventArgs(cursorTargets, CursorAction.Up, mouseButton, Input.mousePosition));
+				this.CursorTargetUp(this, new CursorTargetMouseEventArgs(cursorTargets, CursorAction.Up, mouseButton, UnityEngine.Input.mousePosition));
 			}
 		}
 
@@ -614,7 +614,7 @@ namespace Cyrotor.Unity.View
 				this.selectedChangedTargets.Clear();
 				this.exitedTargets.Clear();
 				this.enteredTargets.Clear();
-				this.FillHits(this.cameraService.Camera, Input.mousePosition, this.lastRaycastHit);
+				this.FillHits(this.cameraService.Camera, UnityEngine.Input.mousePosition, this.lastRaycastHit);
 				for (int i = 0; i < this.HoveredCursorTargets.Count; i++)
 				{
 					CursorTarget cursorTarget = this.HoveredCursorTargets[i];
@@ -675,40 +675,40 @@ namespace Cyrotor.Unity.View
 						}
 					}
 				}
-				if (Input.GetMouseButtonDown(0))
+				if (UnityEngine.Input.GetMouseButtonDown(0))
 				{
 					this.OnCursorDown(MouseButton.Left, this.HoveredCursorTargets.ToArray());
 				}
-				else if (Input.GetMouseButtonUp(0))
+				else if (UnityEngine.Input.GetMouseButtonUp(0))
 				{
 					this.OnCursorUp(MouseButton.Left, this.HoveredCursorTargets.ToArray());
 				}
-				if (Input.GetMouseButtonDown(1))
+				if (UnityEngine.Input.GetMouseButtonDown(1))
 				{
 					this.OnCursorDown(MouseButton.Right, this.HoveredCursorTargets.ToArray());
 				}
-				else if (Input.GetMouseButtonUp(1))
+				else if (UnityEngine.Input.GetMouseButtonUp(1))
 				{
 					this.OnCursorUp(MouseButton.Right, this.HoveredCursorTargets.ToArray());
 				}
-				if (Input.GetMouseButtonDown(2))
+				if (UnityEngine.Input.GetMouseButtonDown(2))
 				{
 					this.OnCursorDown(MouseButton.Middle, this.HoveredCursorTargets.ToArray());
 				}
-				else if (Input.GetMouseButtonUp(2))
+				else if (UnityEngine.Input.GetMouseButtonUp(2))
 				{
 					this.OnCursorUp(MouseButton.Middle, this.HoveredCursorTargets.ToArray());
 				}
 				// Only one drag is tracked per frame. Left wins over right, and right over middle.
-				if (Input.GetMouseButton(0))
+				if (UnityEngine.Input.GetMouseButton(0))
 				{
 					this.CursorDrag(MouseButton.Left);
 				}
-				else if (Input.GetMouseButton(1))
+				else if (UnityEngine.Input.GetMouseButton(1))
 				{
 					this.CursorDrag(MouseButton.Right);
 				}
-				else if (Input.GetMouseButton(2))
+				else if (UnityEngine.Input.GetMouseButton(2))
 				{
 					this.CursorDrag(MouseButton.Middle);
 				}

@@ -93,7 +93,7 @@ namespace Cyrotor.Unity.View
 				this.Click(this, new CursorTargetMouseEventArgs(new CursorTarget[]
 				{
 					this
-				}, CursorAction.Click, mouseButton, Input.mousePosition));
+				}, CursorAction.Click, mouseButton, UnityEngine.Input.mousePosition));
 			}
 		}
 
@@ -104,7 +104,7 @@ namespace Cyrotor.Unity.View
 				this.Down(this, new CursorTargetMouseEventArgs(new CursorTarget[]
 				{
 					this
-				}, CursorAction.Down, mouseButton, Input.mousePosition));
+				}, CursorAction.Down, mouseButton, UnityEngine.Input.mousePosition));
 			}
 		}
 
@@ -115,7 +115,7 @@ namespace Cyrotor.Unity.View
 				this.Drag(this, new CursorTargetMouseEventArgs(new CursorTarget[]
 				{
 					this
-				}, CursorAction.Drag, mouseButton, Input.mousePosition));
+				}, CursorAction.Drag, mouseButton, UnityEngine.Input.mousePosition));
 			}
 		}
 
@@ -153,7 +153,7 @@ namespace Cyrotor.Unity.View
 				this.Up(this, new CursorTargetMouseEventArgs(new CursorTarget[]
 				{
 					this
-				}, CursorAction.Up, mouseButton, Input.mousePosition));
+				}, CursorAction.Up, mouseButton, UnityEngine.Input.mousePosition));
 			}
 		}
 

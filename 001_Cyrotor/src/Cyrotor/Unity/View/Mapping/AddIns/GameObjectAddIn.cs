@@ -127,7 +127,7 @@ namespace Cyrotor.Unity.View.Mapping.AddIns
                         }
                         else
                         {
-                            UnityEngine.Object assetPrefab = Resources.Load(path);
+                            UnityEngine.Object assetPrefab = UnityEngine.Resources.Load(path);
 
                             if (assetPrefab != null)
                             {
