@@ -11,7 +11,7 @@ namespace UnityEngine
 {
     public static class Application
     {
-        // The host sets the game's install folder; dataPath is its data folder, as in a player build.
+        // The host sets it to the data folder inside the game's folder, as in a player build: dataPath + "/.." is the game's folder.
         public static string dataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Data");
         public static string persistentDataPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Cyrotor");
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
@@ -24,7 +24,7 @@ namespace UnityEngine
         public static string unityVersion => "5.6.0f3";
         public static string version { get; set; } = "1.0";
         public static string productName { get; set; } = "Cyrotor";
-        public static bool isQuitting { get; private set; }
+        internal static bool quitRequested;
 
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
@@ -35,8 +35,8 @@ namespace UnityEngine
             logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
         }
 
-        // Quit is asked: the frame loop stops after this frame.
-        public static void Quit() => isQuitting = true;
+        // Quit is asked: the frame loop ends the frame, sends OnApplicationQuit and stops.
+        public static void Quit() => quitRequested = true;
         public static void OpenURL(string url) => Console.WriteLine("OpenURL: " + url);
         public static void CaptureScreenshot(string filename) { }
         public static void CaptureScreenshot(string filename, int superSize) { }
@@ -45,15 +45,16 @@ namespace UnityEngine
     public static class Time
     {
         static readonly Stopwatch clock = Stopwatch.StartNew();
-        // Set by the frame loop at each frame.
-        public static float time { get; set; }
-        public static float deltaTime { get; set; } = 1f / 60f;
-        public static float smoothDeltaTime { get; set; } = 1f / 60f;
+        // Advanced by the frame loop at each frame.
+        public static float time { get; internal set; }
+        public static float deltaTime { get; internal set; } = 1f / 60f;
+        public static float smoothDeltaTime { get; internal set; } = 1f / 60f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
-        public static float timeSinceLevelLoad { get; set; }
-        public static int frameCount { get; set; }
-        public static int renderedFrameCount { get; set; }
+        public static float timeSinceLevelLoad { get; internal set; }
+        public static int frameCount { get; internal set; }
+        public static int renderedFrameCount { get; internal set; }
+        // Above 0, each frame advances time by 1 / captureFramerate whatever the real time taken.
         public static int captureFramerate { get; set; }
         public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
     }
@@ -135,6 +136,9 @@ namespace UnityEngine
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) => Values.Remove(key);
         public static void DeleteAll() => Values.Clear();
+
+        // At quit, as Unity does.
+        internal static void SaveIfUsed() { if (values != null) Save(); }
 
         public static void Save()
         {

@@ -24,7 +24,7 @@ namespace UnityEngine
         int instanceId;
         string objectName;
         internal bool destroyed;
-        internal bool dontDestroyOnLoad;
+        bool destroying;
 
         public Object()
         {
@@ -50,32 +50,43 @@ namespace UnityEngine
         }
         public static bool operator !=(Object x, Object y) => !(x == y);
 
-        internal virtual void DestroyNow()
+        // Destroys the object at once: a behaviour gets OnDisable and OnDestroy first, a game object takes its components and children with it.
+        internal void DestroyNow()
         {
+            if (destroyed || destroying) return;
+            destroying = true;
+            OnDestroyNow();
             destroyed = true;
             lock (Live) Live.Remove(this);
         }
+        internal virtual void OnDestroyNow() { }
 
-        public static void Destroy(Object obj) { if (IsAlive(obj)) obj.DestroyNow(); }
-        public static void Destroy(Object obj, float t) => Destroy(obj);
-        public static void DestroyImmediate(Object obj) => Destroy(obj);
-        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Destroy(obj);
+        // Destroy waits for the end of the frame (or t seconds more), as in Unity; DestroyImmediate does it at once.
+        public static void Destroy(Object obj) => Destroy(obj, 0f);
+        public static void Destroy(Object obj, float t) { if (CanDestroy(obj)) PlayerLoop.DestroyLater(obj, t); }
+        public static void DestroyImmediate(Object obj) { if (CanDestroy(obj)) obj.DestroyNow(); }
+        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
         public static void DestroyObject(Object obj) => Destroy(obj);
-        public static void DestroyObject(Object obj, float t) => Destroy(obj);
+        public static void DestroyObject(Object obj, float t) => Destroy(obj, t);
 
+        static bool CanDestroy(Object obj)
+        {
+            if (obj is Transform) { Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead."); return false; }
+            return IsAlive(obj);
+        }
+
+        // The object's root leaves its scene for the one that scene loads never unload.
         public static void DontDestroyOnLoad(Object target)
         {
-            if (!IsAlive(target)) return;
             var go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) target = go.transform.root.gameObject;
-            target.dontDestroyOnLoad = true;
+            if (IsAlive(go)) go.transform.root.gameObject.sceneHandle = SceneManagement.SceneManager.DontDestroyOnLoadHandle;
         }
 
         public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
 
-        // Live objects of the type; components and game objects only where active, as in Unity.
+        // Live objects of the type; components and game objects only where active in a scene, as in Unity.
         public static Object[] FindObjectsOfType(Type type)
         {
             lock (Live)
@@ -84,9 +95,9 @@ namespace UnityEngine
 
         static bool IsActiveObject(Object o) => o switch
         {
-            GameObject g => g.activeInHierarchy,
-            Behaviour b => b.gameObject != null && b.gameObject.activeInHierarchy && b.enabled,
-            Component c => c.gameObject != null && c.gameObject.activeInHierarchy,
+            GameObject g => g.inWorld,
+            Behaviour b => b.gameObject != null && b.gameObject.inWorld && b.enabled,
+            Component c => c.gameObject != null && c.gameObject.inWorld,
             _ => true
         };
 
@@ -103,7 +114,8 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, true, (position, rotation));
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, true, (position, rotation));
 
-        // A copy of the object; a game object or component brings its whole object tree with the components' fields.
+        // A copy of the object; a game object or component brings its whole object tree, the components' fields copied as Unity
+        // serializes them, references into the tree pointing at the copies. The clones get Awake and OnEnable once all is built.
         static Object Clone(Object original, Transform parent, bool worldPositionStays, (Vector3, Quaternion)? pose)
         {
             if (!IsAlive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
@@ -116,17 +128,28 @@ namespace UnityEngine
                 return copy;
             }
             var map = new Dictionary<Object, Object>();
-            var clone = go.CloneTree(map);
-            clone.name = go.name + "(Clone)";
-            if (parent != null) clone.transform.SetParent(parent, worldPositionStays && pose == null);
-            if (pose != null) { clone.transform.position = pose.Value.Item1; clone.transform.rotation = pose.Value.Item2; }
+            GameObject clone;
+            PlayerLoop.BeginBuild();
+            try
+            {
+                clone = go.CloneTree(map);
+                foreach (var pair in map) if (pair.Key is Component c) Fields.Copy(c, pair.Value, map);
+                clone.name = go.name + "(Clone)";
+                var t = clone.transform;
+                t.parentTransform = null;
+                if (pose == null && (parent == null || worldPositionStays)) { t.localPosition = go.transform.position; t.localRotation = go.transform.rotation; }
+                t.SetParent(parent, pose == null && worldPositionStays);
+                if (pose != null) { t.position = pose.Value.Item1; t.rotation = pose.Value.Item2; }
+            }
+            finally { PlayerLoop.EndBuild(); }
+            PlayerLoop.SyncTree(clone);
             return component != null ? map[component] : clone;
         }
 
         internal void Register(string newName)
         {
             instanceId = ++nextInstanceId;
-            destroyed = false; dontDestroyOnLoad = false; name = newName;
+            destroyed = false; destroying = false; name = newName;
             lock (Live) Live.Add(this);
         }
     }
@@ -135,6 +158,8 @@ namespace UnityEngine
     {
         internal List<Component> components = new List<Component>();
         bool isActive = true;
+        // The scene of a root object (its children are in the root's): the scene being built or the active one at creation.
+        internal int sceneHandle = SceneManagement.SceneManager.CreationHandle;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) { this.name = name; AddComponent(typeof(Transform)); }
@@ -148,9 +173,16 @@ namespace UnityEngine
         public bool activeSelf => isActive;
         public bool activeInHierarchy => isActive && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public bool active { get => activeInHierarchy; set => SetActive(value); }
-        public void SetActive(bool value) => isActive = value;
+        // In a scene and active there: an asset (a registered resource) never is, so it gets no message and no search finds it.
+        internal bool inWorld => activeInHierarchy && transform.root.gameObject.sceneHandle != SceneManagement.SceneManager.AssetHandle;
+        public void SetActive(bool value)
+        {
+            if (isActive == value) return;
+            isActive = value;
+            PlayerLoop.SyncTree(this);
+        }
         public bool CompareTag(string tag) => this.tag == tag;
-        public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
+        public SceneManagement.Scene scene => SceneManagement.SceneManager.Of(transform.root.gameObject.sceneHandle);
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type componentType)
@@ -161,6 +193,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.Attach(this);
             components.Add(c);
+            (c as MonoBehaviour)?.Sync();
             return c;
         }
 
@@ -243,28 +276,31 @@ namespace UnityEngine
             return g;
         }
 
-        internal override void DestroyNow()
+        internal override void OnDestroyNow()
         {
-            transform.SetParent(null, false);
-            base.DestroyNow();
+            foreach (var c in components.ToArray()) if (!(c is Transform)) c.DestroyNow();
             foreach (var child in transform.children.ToArray()) child.gameObject.DestroyNow();
-            foreach (var c in components.ToArray()) c.DestroyNow();
+            transform.parentTransform?.children.Remove(transform);
+            transform.parentTransform = null;
+            transform.DestroyNow();
         }
 
+        // The objects of the tree and their components, new and empty: Object.Clone copies the fields, which bring the hierarchy.
         internal GameObject CloneTree(Dictionary<Object, Object> map)
         {
             var copy = (GameObject)MemberwiseClone();
             map[this] = copy;
             copy.Register(name);
+            copy.sceneHandle = SceneManagement.SceneManager.CreationHandle;
             copy.components = new List<Component>();
             foreach (var c in components)
             {
-                var cc = c.CloneFor(copy);
-                map[c] = cc;
+                var cc = (Component)Activator.CreateInstance(c.GetType(), true);
+                cc.Attach(copy);
                 copy.components.Add(cc);
+                map[c] = cc;
             }
-            foreach (var child in transform.children.ToArray())
-                child.gameObject.CloneTree(map).transform.SetParent(copy.transform, false);
+            foreach (var child in transform.children) child.gameObject.CloneTree(map);
             return copy;
         }
     }
@@ -272,7 +308,11 @@ namespace UnityEngine
     public class Component : Object
     {
         GameObject owner;
-        internal void Attach(GameObject go) { owner = go; }
+        internal void Attach(GameObject go)
+        {
+            owner = go;
+            if (this is MonoBehaviour m) { m.messages = Messages.Of(GetType()); MonoBehaviour.All.Add(m); }
+        }
         public GameObject gameObject => owner;
         public Transform transform => owner?.transform;
         internal override string GetName() => owner != null ? owner.name : base.GetName();
@@ -308,56 +348,98 @@ namespace UnityEngine
         public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => owner.BroadcastMessage(methodName, parameter, options);
         public void BroadcastMessage(string methodName, SendMessageOptions options) => owner.BroadcastMessage(methodName, options);
 
-        internal override void DestroyNow()
-        {
-            if (owner != null && !owner.destroyed && this is Transform) return; // a transform goes with its game object
-            owner?.components.Remove(this);
-            base.DestroyNow();
-        }
-
-        internal virtual Component CloneFor(GameObject go)
-        {
-            var copy = (Component)MemberwiseClone();
-            copy.owner = go;
-            copy.Register(go.name);
-            if (copy is MonoBehaviour m) { m.coroutines = new List<Coroutine>(); m.invokes = new List<(string, float)>(); }
-            return copy;
-        }
+        // A destroyed game object keeps its transform, so that what still holds it can read it.
+        internal override void OnDestroyNow() { if (!(this is Transform)) owner?.components.Remove(this); }
     }
 
     public class Behaviour : Component
     {
-        public bool enabled { get; set; } = true;
+        bool isEnabled = true;
+        // Enabling or disabling a behaviour of an active object sends it OnEnable or OnDisable.
+        public bool enabled
+        {
+            get => isEnabled;
+            set { if (isEnabled == value) return; isEnabled = value; (this as MonoBehaviour)?.Sync(); }
+        }
         public bool isActiveAndEnabled => enabled && gameObject != null && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
     {
+        // Every behaviour on a game object, in the order they were added: the frame loop sends them their messages.
+        internal static readonly List<MonoBehaviour> All = new List<MonoBehaviour>();
+        internal Messages messages;
+        // Awake sent; OnEnable sent and OnDisable not since; Start sent.
+        internal bool awoken, enabledState, started;
         // Coroutines started and not yet finished or stopped; the frame loop steps them.
         internal List<Coroutine> coroutines = new List<Coroutine>();
         // Invoke calls waiting: method name and time due; the frame loop makes them.
         internal List<(string method, float due)> invokes = new List<(string, float)>();
 
-        public Coroutine StartCoroutine(IEnumerator routine)
+        // Brings the messages sent up to the behaviour's state, as Unity does when it is added, enabled, disabled or its object
+        // (de)activated: Awake once its object is active, OnEnable/OnDisable as it is active and enabled or stops being so.
+        // A deactivated object's coroutines stop. While objects are being built, this waits until they are.
+        internal void Sync()
         {
-            if (routine == null) throw new NullReferenceException("routine is null");
-            var c = new Coroutine(this, routine, null);
-            coroutines.Add(c);
-            return c;
+            if (destroyed) return;
+            if (PlayerLoop.Building) { PlayerLoop.Waiting.Add(this); return; }
+            if (gameObject == null || !gameObject.inWorld)
+            {
+                if (enabledState) { enabledState = false; Send(messages.OnDisable); }
+                if (gameObject == null || !gameObject.activeInHierarchy) StopAllCoroutines();
+                return;
+            }
+            if (!awoken) { awoken = true; Send(messages.Awake); }
+            var active = !destroyed && enabled && gameObject.inWorld;
+            if (active == enabledState) return;
+            enabledState = active;
+            Send(active ? messages.OnEnable : messages.OnDisable);
         }
+
+        internal override void OnDestroyNow()
+        {
+            if (enabledState) { enabledState = false; Send(messages.OnDisable); }
+            if (awoken) Send(messages.OnDestroy);
+            StopAllCoroutines();
+            invokes.Clear();
+            All.Remove(this);
+            base.OnDestroyNow();
+        }
+
+        // Calls a message or a method found by name; what it throws is logged, as Unity does, and the caller goes on.
+        internal object Send(MethodInfo method, object argument = null)
+        {
+            if (method == null) return null;
+            try { return method.Invoke(this, method.GetParameters().Length == 0 ? null : new[] { argument }); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return null; }
+        }
+
+        // The coroutine runs at once up to its first yield, then from the frame loop.
+        public Coroutine StartCoroutine(IEnumerator routine) => Begin(routine, null);
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
         public Coroutine StartCoroutine(string methodName, object value)
         {
-            var m = FindMethod(methodName);
+            var m = Messages.Find(GetType(), methodName, true);
             if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            var c = new Coroutine(this, (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }), methodName);
+            return Begin(m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value }) as IEnumerator, methodName);
+        }
+        Coroutine Begin(IEnumerator routine, string methodName)
+        {
+            if (routine == null) throw new NullReferenceException("routine is null");
+            if (gameObject == null || !gameObject.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+                return null;
+            }
+            var c = new Coroutine(this, routine, methodName);
             coroutines.Add(c);
+            c.Resume();
             return c;
         }
-        public void StopCoroutine(IEnumerator routine) => coroutines.RemoveAll(c => c.routine == routine);
-        public void StopCoroutine(Coroutine routine) => coroutines.Remove(routine);
-        public void StopCoroutine(string methodName) => coroutines.RemoveAll(c => c.methodName == methodName);
-        public void StopAllCoroutines() => coroutines.Clear();
+        public void StopCoroutine(IEnumerator routine) { foreach (var c in coroutines.Where(c => c.routine == routine).ToArray()) c.Stop(); }
+        public void StopCoroutine(Coroutine routine) => routine?.Stop();
+        public void StopCoroutine(string methodName) { foreach (var c in coroutines.Where(c => c.methodName == methodName).ToArray()) c.Stop(); }
+        public void StopAllCoroutines() { foreach (var c in coroutines.ToArray()) c.Stop(); }
 
         public void Invoke(string methodName, float time) => invokes.Add((methodName, Time.time + time));
         public void CancelInvoke() => invokes.Clear();
@@ -365,23 +447,12 @@ namespace UnityEngine
         public bool IsInvoking() => invokes.Count > 0;
         public bool IsInvoking(string methodName) => invokes.Any(i => i.method == methodName);
 
-        internal MethodInfo FindMethod(string methodName)
-        {
-            for (var t = GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            {
-                var m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .Where(x => x.Name == methodName && x.GetParameters().Length <= 1).OrderBy(x => x.GetParameters().Length).FirstOrDefault();
-                if (m != null) return m;
-            }
-            return null;
-        }
-
         // SendMessage: calls the method with the value where it takes one.
         internal bool Receive(string methodName, object value)
         {
-            var m = FindMethod(methodName);
+            var m = Messages.Find(GetType(), methodName, true);
             if (m == null) return false;
-            m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
+            Send(m, value);
             return true;
         }
     }
@@ -398,7 +469,7 @@ namespace UnityEngine
         Vector3 localPos;
         Quaternion localRot = Quaternion.identity;
         Vector3 localScl = Vector3.one;
-        Transform parentTransform;
+        internal Transform parentTransform;
         internal List<Transform> children = new List<Transform>();
 
         public Vector3 localPosition { get => localPos; set { localPos = value; hasChanged = true; } }
@@ -460,6 +531,8 @@ namespace UnityEngine
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             if (newParent == parentTransform) return;
+            var wasActive = gameObject.activeInHierarchy;
+            var scene = root.gameObject.sceneHandle;
             var pos = position; var rot = rotation; var scl = lossyScale;
             parentTransform?.children.Remove(this);
             parentTransform = newParent;
@@ -471,6 +544,9 @@ namespace UnityEngine
                 localScl = new Vector3(ps.x != 0f ? scl.x / ps.x : scl.x, ps.y != 0f ? scl.y / ps.y : scl.y, ps.z != 0f ? scl.z / ps.z : scl.z);
             }
             hasChanged = true;
+            // A child is in its parent's scene; taken out, it stays in the one it was in. Its behaviours follow its new activity.
+            if (parentTransform == null) gameObject.sceneHandle = scene;
+            if (gameObject.activeInHierarchy != wasActive) PlayerLoop.SyncTree(gameObject);
         }
         public Transform root { get { var t = this; while (t.parentTransform != null) t = t.parentTransform; return t; } }
         public int childCount => children.Count;
@@ -495,24 +571,69 @@ namespace UnityEngine
         }
         public Transform FindChild(string name) => Find(name);
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
-
-        internal override Component CloneFor(GameObject go)
-        {
-            var copy = (Transform)base.CloneFor(go);
-            copy.parentTransform = null;
-            copy.children = new List<Transform>();
-            return copy;
-        }
     }
 
     public class YieldInstruction { }
 
+    // A running routine: a yielded IEnumerator (a CustomYieldInstruction too) runs nested, its caller going on when it ends;
+    // anything else yielded is waited for (WaitForSeconds, WaitForEndOfFrame, a Coroutine, an AsyncOperation) or is one frame.
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour owner;
         internal readonly IEnumerator routine;
         internal readonly string methodName;
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName) { this.owner = owner; this.routine = routine; this.methodName = methodName; }
+        readonly Stack<IEnumerator> routines = new Stack<IEnumerator>();
+        object waitingFor;
+        float resumeTime;
+        int lastFrame;
+        internal bool done;
+
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        {
+            this.owner = owner; this.routine = routine; this.methodName = methodName;
+            routines.Push(routine);
+        }
+
+        // Whether the frame loop resumes it now: WaitForEndOfFrame at the end of a frame, anything else after the Update of a
+        // later frame than the one it yielded in.
+        internal bool Ready(bool endOfFrame)
+        {
+            if (waitingFor is WaitForEndOfFrame) return endOfFrame;
+            if (endOfFrame || Time.frameCount <= lastFrame) return false;
+            return waitingFor switch
+            {
+                WaitForSeconds _ => Time.time >= resumeTime,
+                Coroutine c => c.done,
+                AsyncOperation a => a.isDone,
+                _ => true
+            };
+        }
+
+        internal void Resume()
+        {
+            lastFrame = Time.frameCount;
+            while (!done && routines.Count > 0)
+            {
+                var top = routines.Peek();
+                bool more;
+                try { more = top.MoveNext(); }
+                catch (Exception e) { Debug.LogException(e); break; }
+                if (done) return;
+                if (!more) { routines.Pop(); continue; }
+                waitingFor = top.Current;
+                if (waitingFor is IEnumerator nested) { routines.Push(nested); continue; }
+                if (waitingFor is WaitForSeconds w) resumeTime = Time.time + w.seconds;
+                return;
+            }
+            Stop();
+        }
+
+        internal void Stop()
+        {
+            done = true;
+            routines.Clear();
+            owner.coroutines.Remove(this);
+        }
     }
 
     public sealed class WaitForSeconds : YieldInstruction
@@ -540,8 +661,9 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
+        internal float progressValue = 1f;
         public bool isDone { get; internal set; } = true;
-        public float progress => isDone ? 1f : 0f;
+        public float progress => isDone ? 1f : progressValue;
         public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;

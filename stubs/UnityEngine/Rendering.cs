@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: rendering types as plain holders (textures keep their pixels, meshes their data; drawing draws nothing).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine.Rendering;
 
@@ -819,15 +820,61 @@ namespace UnityEngine
     public class AssetBundleCreateRequest : AsyncOperation { public AssetBundle assetBundle => null; }
     public class AssetBundleRequest : AsyncOperation { public Object asset => null; }
 
-    // Assets: the game ships none, so a load finds nothing (null, as in Unity for a missing asset).
+    // Assets by path: those the host registers (built once, when first loaded: a game object built so is a prefab, in no scene,
+    // awake only in its clones), else a text file of the game's Resources folder (dataPath/../Resources); a missing asset is null.
     public static class Resources
     {
+        static readonly Dictionary<string, Func<Object>> builders = new Dictionary<string, Func<Object>>(StringComparer.OrdinalIgnoreCase);
+        static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+        static string Folder => Path.Combine(Application.dataPath, "..", "Resources");
+        static string Key(string path) => (path ?? "").Replace('\\', '/').Trim('/');
+
+        // Set by the host: what loading that path gives.
+        public static void Register(string path, Func<Object> build) { builders[Key(path)] = build; assets.Remove(Key(path)); }
+
         public static Object Load(string path) => Load(path, typeof(Object));
-        public static Object Load(string path, Type systemTypeInstance) => null;
+        public static Object Load(string path, Type systemTypeInstance) => OfType(Asset(Key(path)), systemTypeInstance);
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object[] LoadAll(string path) => new Object[0];
-        public static Object[] LoadAll(string path, Type systemTypeInstance) => new Object[0];
-        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
+        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
+        public static Object[] LoadAll(string path, Type systemTypeInstance)
+        {
+            var folder = Key(path);
+            var files = Directory.Exists(Path.Combine(Folder, folder))
+                ? Directory.GetFiles(Path.Combine(Folder, folder), "*", SearchOption.AllDirectories).Select(f => Key(Path.ChangeExtension(Path.GetRelativePath(Folder, f), null)))
+                : Enumerable.Empty<string>();
+            return builders.Keys.Where(k => folder == "" || k.Equals(folder, StringComparison.OrdinalIgnoreCase) || k.StartsWith(folder + "/", StringComparison.OrdinalIgnoreCase))
+                .Concat(files).Distinct(StringComparer.OrdinalIgnoreCase).Select(k => OfType(Asset(k), systemTypeInstance)).Where(a => a != null).ToArray();
+        }
+        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
+
+        static Object Asset(string key)
+        {
+            if (assets.TryGetValue(key, out var asset)) return asset;
+            if (builders.TryGetValue(key, out var build))
+            {
+                PlayerLoop.BeginBuild();
+                try
+                {
+                    asset = build();
+                    if (asset is GameObject g) g.transform.root.gameObject.sceneHandle = SceneManagement.SceneManager.AssetHandle;
+                }
+                finally { PlayerLoop.EndBuild(); }
+            }
+            else
+            {
+                var file = Path.Combine(Folder, key);
+                var folder = Path.GetDirectoryName(file);
+                file = Directory.Exists(folder) ? Directory.GetFiles(folder, Path.GetFileName(file) + ".*").FirstOrDefault() : null;
+                if (file == null) return null;
+                asset = new TextAsset(File.ReadAllText(file)) { name = Path.GetFileNameWithoutExtension(file) };
+            }
+            return assets[key] = asset;
+        }
+
+        // A prefab also gives its components by type, as in Unity.
+        static Object OfType(Object asset, Type type) =>
+            asset == null ? null : type.IsInstanceOfType(asset) ? asset : asset is GameObject g && typeof(Component).IsAssignableFrom(type) ? g.GetComponent(type) : null;
+
         public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
         public static ResourceRequest LoadAsync(string path, Type type) => new ResourceRequest { asset = Load(path, type) };
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));

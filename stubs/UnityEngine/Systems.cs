@@ -291,22 +291,30 @@ namespace UnityEngine.SceneManagement
         public string name { get; internal set; }
         public string path { get; internal set; }
         public int buildIndex { get; internal set; }
-        public bool isLoaded { get; internal set; }
+        public bool isLoaded => SceneManager.IsLoaded(handle);
         public bool IsValid() => handle != 0;
-        public GameObject[] GetRootGameObjects() => Object.AllOfType(typeof(GameObject)).Cast<GameObject>().Where(g => g.transform.parent == null).ToArray();
+        public GameObject[] GetRootGameObjects() => SceneManager.Roots(handle);
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
         public override bool Equals(object other) => other is Scene s && s == this;
         public override int GetHashCode() => handle;
     }
 
-    // Scenes by name; loading one asks the host for what it holds (SceneLoader), which is set by the host.
+    // Scenes by name. A load waits for the frame loop (LoadScene: the next frame; LoadSceneAsync: read over one frame, then built
+    // when its activation is allowed); building a scene asks the host for what it holds (SceneLoader).
     public static class SceneManager
     {
-        static Scene active = new Scene { handle = 1, name = "", buildIndex = 0, isLoaded = true };
+        // The scene of the objects that no scene load destroys, and that of assets (registered resources), which is none.
+        internal const int DontDestroyOnLoadHandle = -1, AssetHandle = 0;
+        static Scene active = new Scene { handle = 1, name = "", path = "", buildIndex = 0 };
+        static readonly Scene dontDestroyOnLoad = new Scene { handle = DontDestroyOnLoadHandle, name = "DontDestroyOnLoad", path = "", buildIndex = -1 };
         static readonly System.Collections.Generic.List<Scene> loaded = new System.Collections.Generic.List<Scene> { active };
+        static readonly System.Collections.Generic.Queue<(AsyncOperation operation, string name, LoadSceneMode mode, bool now)> loads = new System.Collections.Generic.Queue<(AsyncOperation, string, LoadSceneMode, bool)>();
         static int nextHandle = 2;
-        // What the host does to create the objects of a scene, given its name.
+        static int? building;
+
+        // Set by the host: creates the objects of the scene of that name (its game objects, components and their serialized
+        // fields). Awake and OnEnable wait until it returns, as in a scene that Unity loads.
         public static Action<string> SceneLoader { get; set; }
         public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityEngine.Events.UnityAction<Scene> sceneUnloaded;
@@ -315,23 +323,64 @@ namespace UnityEngine.SceneManagement
         public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; var old = active; active = scene; activeSceneChanged?.Invoke(old, scene); return true; }
         public static Scene GetSceneByName(string name) => loaded.FirstOrDefault(s => s.name == name);
 
+        internal static int CreationHandle => building ?? active.handle;
+        internal static bool IsLoaded(int handle) => handle == DontDestroyOnLoadHandle || loaded.Any(s => s.handle == handle);
+        internal static Scene Of(int handle) => handle == DontDestroyOnLoadHandle ? dontDestroyOnLoad : loaded.FirstOrDefault(s => s.handle == handle);
+        internal static GameObject[] Roots(int handle) => Object.AllOfType(typeof(GameObject)).Cast<GameObject>().Where(g => g.transform.parent == null && g.sceneHandle == handle).ToArray();
+
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode, true);
+        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Queue(sceneName, mode, false);
+
+        static AsyncOperation Queue(string sceneName, LoadSceneMode mode, bool now)
         {
-            var scene = new Scene { handle = nextHandle++, name = sceneName, path = sceneName, buildIndex = loaded.Count, isLoaded = true };
+            var operation = new AsyncOperation { isDone = false, progressValue = 0f };
+            loads.Enqueue((operation, sceneName, mode, now));
+            return operation;
+        }
+
+        // The frame loop's step: the loads in line, one after another; an asynchronous one stays at 0.9 until its activation
+        // is allowed, and holds those behind it.
+        internal static void Step()
+        {
+            while (loads.Count > 0)
+            {
+                var (operation, sceneName, mode, now) = loads.Peek();
+                if (operation.progressValue < 0.9f) { operation.progressValue = 0.9f; if (!now) return; }
+                if (!operation.allowSceneActivation) return;
+                loads.Dequeue();
+                Build(sceneName, mode);
+                operation.Complete();
+            }
+        }
+
+        // Single unloads the loaded scenes first, destroying their objects, and makes the new scene the active one.
+        static void Build(string sceneName, LoadSceneMode mode)
+        {
             if (mode == LoadSceneMode.Single)
             {
-                foreach (var g in Object.AllOfType(typeof(GameObject)).Cast<GameObject>().Where(g => g.transform.parent == null && !g.dontDestroyOnLoad)) Object.Destroy(g);
-                foreach (var s in loaded) sceneUnloaded?.Invoke(s);
+                var unloaded = loaded.ToArray();
+                foreach (var s in unloaded) foreach (var g in Roots(s.handle)) g.DestroyNow();
                 loaded.Clear();
+                foreach (var s in unloaded) sceneUnloaded?.Invoke(s);
             }
+            var scene = new Scene { handle = nextHandle++, name = sceneName, path = sceneName, buildIndex = loaded.Count };
             loaded.Add(scene);
-            SceneLoader?.Invoke(sceneName);
-            if (mode == LoadSceneMode.Single) SetActiveScene(scene);
+            if (mode == LoadSceneMode.Single) { SetActiveScene(scene); Time.timeSinceLevelLoad = 0f; }
+            building = scene.handle;
+            PlayerLoop.BeginBuild();
+            try { SceneLoader?.Invoke(sceneName); }
+            finally { building = null; PlayerLoop.EndBuild(); }
             sceneLoaded?.Invoke(scene, mode);
         }
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) { LoadScene(sceneName, mode); return new AsyncOperation(); }
+
+        // At quit: every object of the scenes, DontDestroyOnLoad ones too, is destroyed.
+        internal static void UnloadAll()
+        {
+            foreach (var handle in loaded.Select(s => s.handle).Append(DontDestroyOnLoadHandle).ToArray())
+                foreach (var g in Roots(handle)) g.DestroyNow();
+        }
     }
 }
 
