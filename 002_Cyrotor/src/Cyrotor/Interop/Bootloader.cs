@@ -1,4 +1,5 @@
 namespace Cyrotor.Interop {
+	using Debug = UnityEngine.Debug;
 	using System;
 	using Cyrotor.Unity;
 	using Cyrotor.Unity.Framework;

@@ -5,6 +5,7 @@ using UnityEngine.Serialization;
 
 namespace Cyrotor.Unity.Framework
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Plays the logo movies through an AVPro Video player created from PlayerPrefab, then hands
     /// over to the base start-up chain.

@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace Cyrotor.Unity.Framework
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Plays the logo movies through AVPro Windows Media, using a shared manager component that it
     /// creates if the scene has none.

@@ -4,6 +4,7 @@ using UnityEngine;
 
 namespace Cyrotor.Unity.Framework
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Plays the listed movies as a MovieTexture before the scene loads; subclasses override the
     /// playback hooks.

@@ -4,6 +4,7 @@ using UnityEngine.SceneManagement;
 
 namespace Cyrotor.Unity.Framework
 {
+    using Debug = UnityEngine.Debug;
     /// <summary>
     /// Root class from which all MonoBehaviour bootstraped object inherit.
     /// </summary>

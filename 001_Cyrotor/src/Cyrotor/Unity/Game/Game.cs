@@ -1,5 +1,6 @@
 namespace Cyrotor.Unity.Game
 {
+    using Debug = UnityEngine.Debug;
     using System;
     using System.Collections;
 

@@ -6,6 +6,7 @@ using UnityEngine;
 
 namespace Cyrotor.Unity.Resources
 {
+	using Debug = UnityEngine.Debug;
 	public class ResourceManager : Manager, IResourceManagementService
 	{
 		public string AssetBundlesFolder = "Public/AssetBundles";
