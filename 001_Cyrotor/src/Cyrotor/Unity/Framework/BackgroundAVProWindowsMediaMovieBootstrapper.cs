@@ -5,6 +5,7 @@ using UnityEngine;
 namespace Cyrotor.Unity.Framework
 {
     using Debug = UnityEngine.Debug;
+    using Resources = UnityEngine.Resources;
     /// <summary>
     /// Plays the logo movies through AVPro Windows Media, using a shared manager component that it
     /// creates if the scene has none.

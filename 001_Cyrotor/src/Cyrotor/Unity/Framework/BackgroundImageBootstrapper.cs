@@ -2,6 +2,7 @@ using UnityEngine;
 
 namespace Cyrotor.Unity.Framework
 {
+    using Graphics = UnityEngine.Graphics;
     /// <summary>
     /// Draws one background texture over the whole screen while the scene loads.
     /// </summary>

@@ -7,6 +7,7 @@ using UnityEngine;
 
 namespace Cyrotor.Unity.Gui
 {
+    using Resources = UnityEngine.Resources;
     /// <summary>
     /// Holds the windows created from a GuiWindowsStackDefinition in definition order. Index 0 is
     /// the back, as GetWindowsFromBackToFront reads it.

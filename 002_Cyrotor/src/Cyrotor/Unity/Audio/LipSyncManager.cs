@@ -6,6 +6,7 @@ using Cyrotor.Unity.Framework;
 
 namespace Cyrotor.Unity.Audio
 {
+	using Resources = UnityEngine.Resources;
 	public class LipSyncManager : Cyrotor.Unity.Framework.Manager, ILipSyncService
 	{
 		public event Action<uint, bool> OnLipsyncStopped;

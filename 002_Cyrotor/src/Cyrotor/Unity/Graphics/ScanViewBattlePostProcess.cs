@@ -3,6 +3,7 @@ namespace Cyrotor.Unity.Graphics
     using System;
     using UnityEngine;
     using Cyrotor.Graphics.Profile;
+    using Graphics = UnityEngine.Graphics;
 
 
     /// <summary>

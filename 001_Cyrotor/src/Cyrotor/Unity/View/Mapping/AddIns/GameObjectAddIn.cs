@@ -5,6 +5,7 @@ using UnityEngine;
 
 namespace Cyrotor.Unity.View.Mapping.AddIns
 {
+    using Resources = UnityEngine.Resources;
     /// <summary>
     /// Loads or instantiates the prefab of a game object node and makes the result the visited item
     /// for child nodes; OnLeave restores the previous item.
