@@ -21,7 +21,6 @@ using Cyrotor.Unity.Game.Serenity.Rumor;
 using Cyrotor.Unity.Game.Serenity.Discussion;
 using Cyrotor.Unity.Game.Serenity.Votes;
 using Cyrotor.IO;
-using Cyrotor.IO.Storages;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Gui.Cinematic;
 using Cyrotor.Unity.Localization;

@@ -6,7 +6,6 @@ using Cyrotor.Graphics.Model;
 using Cyrotor.Graphics.Presentation;
 using Cyrotor.Graphics.Profiling;
 using Cyrotor.Interop;
-using Cyrotor.IO.Storage;
 using Cyrotor.Lod;
 using Cyrotor.Path;
 using Cyrotor.Query;

@@ -6,15 +6,20 @@ using Xunit;
 
 namespace Cyrotor.Tests
 {
-	// The framework's serializers as the saves use them: the binary format, the save archive's named
-	// entries, and the version rule that lets a newer class read data written by an older one; and
-	// a network message through the messaging streams.
+	// The framework's serializers as the saves use them: the binary and XML formats, the save archive's
+	// named entries, and the version rule that lets a newer class read data written by an older one; a
+	// datatable's vector element; and a network message through the messaging streams.
 	public class SerializationTests
 	{
-		private static MemoryStream Write<T>(string name, T value)
+		private static Serializer Create(Stream stream, Serializer.SerializationMode mode, bool xml)
+		{
+			return xml ? new XmlSerializer(stream, mode, new XmlSerializer.Settings("Root")) : new BinarySerializer(stream, mode, new BinarySerializer.Settings(false));
+		}
+
+		private static MemoryStream Write<T>(string name, T value, bool xml = false)
 		{
 			MemoryStream stream = new MemoryStream();
-			using (Serializer serializer = new BinarySerializer(stream, Serializer.SerializationMode.Write, new BinarySerializer.Settings(false)))
+			using (Serializer serializer = Create(stream, Serializer.SerializationMode.Write, xml))
 			{
 				serializer.SerializeElement(name, value);
 			}
@@ -22,9 +27,9 @@ namespace Cyrotor.Tests
 			return stream;
 		}
 
-		private static T Read<T>(Stream stream, string name) where T : class
+		private static T Read<T>(Stream stream, string name, bool xml = false) where T : class
 		{
-			using (Serializer serializer = new BinarySerializer(stream, Serializer.SerializationMode.Read, new BinarySerializer.Settings(false)))
+			using (Serializer serializer = Create(stream, Serializer.SerializationMode.Read, xml))
 			{
 				T value = null;
 				return serializer.SerializeElement(name, value);
@@ -77,6 +82,56 @@ namespace Cyrotor.Tests
 				stream.Position = 0;
 				Assert.Throws<InvalidDataException>(() => serializer.SerializeElement<int>("Transactions", 0));
 			}
+		}
+
+		[Fact]
+		public void XmlRoundTripGivesBackAttributesElementsAndCollections()
+		{
+			Dictionary<StaticString, MarketplaceAdvertisement> advertisements = new Dictionary<StaticString, MarketplaceAdvertisement>
+			{
+				{ new StaticString("Luxury"), new MarketplaceAdvertisement(2, new StaticString("Luxury"), 5, true, false) },
+			};
+			List<TradableTransaction> transactions = new List<TradableTransaction>
+			{
+				new TradableTransaction(TradableTransactionType.Sellout, 1, 12, "Hull <&>", 3f, 0.25f, "Dust"),
+				null,
+			};
+			MemoryStream stream = new MemoryStream();
+			using (Serializer serializer = Create(stream, Serializer.SerializationMode.Write, true))
+			{
+				serializer.SerializeElement("Advertisements", advertisements);
+				serializer.SerializeElement("Transactions", transactions, "Transaction");
+				serializer.SerializeElement<SerializableVector3>("BoundsMin", new UnityEngine.Vector3(-1.5f, 0f, 1e-7f));
+			}
+
+			stream.Position = 0;
+			using (Serializer serializer = Create(stream, Serializer.SerializationMode.Read, true))
+			{
+				Dictionary<StaticString, MarketplaceAdvertisement> readAdvertisements = serializer.SerializeElement<StaticString, MarketplaceAdvertisement>("Advertisements", null);
+				List<TradableTransaction> readTransactions = serializer.SerializeElement<TradableTransaction>("Transactions", (List<TradableTransaction>)null, "Transaction");
+				UnityEngine.Vector3 boundsMin = serializer.SerializeElement("BoundsMin", default(SerializableVector3));
+				serializer.CheckStreamIntegrityAfterSerialization();
+
+				MarketplaceAdvertisement advertisement = Assert.Single(readAdvertisements).Value;
+				Assert.Equal((2, 5, "Luxury", true), (advertisement.EmpireIndex, advertisement.RemainingLifetime, advertisement.ItemName.ToString(), advertisement.IsAnonymous));
+				Assert.Equal(2, readTransactions.Count);
+				Assert.Null(readTransactions[1]);
+				TradableTransaction transaction = readTransactions[0];
+				Assert.Equal((TradableTransactionType.Sellout, 1, 12, "Hull <&>", 3f, 0.25f, "Dust"),
+					(transaction.TradableTransactionType, transaction.EmpireIndex, transaction.Turn, transaction.ReferenceName, transaction.Quantity, transaction.Price, transaction.CurrencyName));
+				Assert.Equal((-1.5f, 0f, 1e-7f), (boundsMin.x, boundsMin.y, boundsMin.z));
+			}
+		}
+
+		[Fact]
+		public void DatatableVectorElementReadsItsAttributes()
+		{
+			string xml = "<EncounterObstacleDefinition Radius=\"2.5\"><Position X=\"1\" Y=\"-2\" Z=\"0.5\" /></EncounterObstacleDefinition>";
+			System.Xml.Serialization.XmlSerializer reader = new System.Xml.Serialization.XmlSerializer(typeof(EncounterObstacleDefinition));
+
+			EncounterObstacleDefinition definition = (EncounterObstacleDefinition)reader.Deserialize(new StringReader(xml));
+
+			Assert.Equal((2.5f, 1f, -2f, 0.5f), (definition.Radius, definition.Position.x, definition.Position.y, definition.Position.z));
 		}
 
 		[Fact]
@@ -169,11 +224,13 @@ namespace Cyrotor.Tests
 			}
 		}
 
-		[Fact]
-		public void OlderVersionReadsWithItsOwnNumberAndKeepsWhatItLacks()
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void OlderVersionReadsWithItsOwnNumberAndKeepsWhatItLacks(bool xml)
 		{
-			Item fromOldData = Read<Item>(Write("Item", new ItemBeforeVersion1 { Kept = 7 }), "Item");
-			Item fromNewData = Read<Item>(Write("Item", new Item { Kept = 8, Added = "written" }), "Item");
+			Item fromOldData = Read<Item>(Write("Item", new ItemBeforeVersion1 { Kept = 7 }, xml), "Item", xml);
+			Item fromNewData = Read<Item>(Write("Item", new Item { Kept = 8, Added = "written" }, xml), "Item", xml);
 
 			Assert.Equal((0u, 7, "default"), (fromOldData.ReadVersion, fromOldData.Kept, fromOldData.Added));
 			Assert.Equal((1u, 8, "written"), (fromNewData.ReadVersion, fromNewData.Kept, fromNewData.Added));
