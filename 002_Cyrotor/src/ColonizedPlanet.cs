@@ -903,7 +903,7 @@ public class ColonizedPlanet : SimulationObjectWrapper, IConstructibleContext, I
         base.SerializeElements(serializer, versionProvider);
         // FillExisting reads into the dictionary this object already owns, which is readonly and
         // cannot be replaced.
-        serializer.SerializeElement<StaticString, Population>("PopulationsByAffinity", this.PopulationsByAffinity, SerializationOption.FillExisting);
+        serializer.SerializeElement<StaticString, Population>("PopulationsByAffinity", this.PopulationsByAffinity, SerializationOption.SerializeTypeName | SerializationOption.FillExisting);
         // "StarSystemImprovement" is the element name used for each improvement in the saved data,
         // and it must match for loading to work.
         this.planetImprovements = serializer.SerializeElement<PlanetImprovement>("PlanetImprovements", this.planetImprovements, "StarSystemImprovement");

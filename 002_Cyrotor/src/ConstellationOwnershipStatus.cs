@@ -88,12 +88,12 @@ public class ConstellationOwnershipStatus : ISerializable, IConstellationOwnersh
                 }
             }
 
-            serializer.SerializeElement<ConstellationOwnershipContestant>("Contestants", lalaland.ToArray(), SerializationOption.Compress);
+            serializer.SerializeElement<ConstellationOwnershipContestant>("Contestants", lalaland.ToArray(), SerializationOption.SerializeTypeName | SerializationOption.Compress);
         }
         else
         {
             ConstellationOwnershipContestant[] dudes = null;
-            dudes = serializer.SerializeElement<ConstellationOwnershipContestant>("Contestants", dudes, SerializationOption.Compress);
+            dudes = serializer.SerializeElement<ConstellationOwnershipContestant>("Contestants", dudes, SerializationOption.SerializeTypeName | SerializationOption.Compress);
             if (dudes != null)
             {
                 int biggestEmpireIndex = -1;

@@ -52,7 +52,7 @@ public class ConstructionQueue : ISerializable
   /// </summary>
   public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
   {
-    this.pendingConstructions = serializer.SerializeElement<Construction>("PendingConstructions", this.pendingConstructions, "Construction", SerializationOption.Optional);
+    this.pendingConstructions = serializer.SerializeElement<Construction>("PendingConstructions", this.pendingConstructions, "Construction", SerializationOption.SerializeTypeName | SerializationOption.Optional);
     // Registration happens only when entities are being created; other modes stop after the
     // element pass.
     if (serializer.Mode != Serializer.SerializationMode.Create)

@@ -986,9 +986,9 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
     public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
     {
         base.SerializeElements(serializer, versionProvider);
-        this.diplomaticRelations = serializer.SerializeElement<DiplomaticRelation>("DiplomaticRelationWithOtherMajorEmpires", this.diplomaticRelations, "DiplomaticRelation", SerializationOption.Mandatory);
+        this.diplomaticRelations = serializer.SerializeElement<DiplomaticRelation>("DiplomaticRelationWithOtherMajorEmpires", this.diplomaticRelations, "DiplomaticRelation", SerializationOption.SerializeTypeName | SerializationOption.Mandatory);
         this.privateMinorFactionsGameplayUnlocked = serializer.SerializeElement<bool>("CanInteractWithMinors", this.privateMinorFactionsGameplayUnlocked);
-        this.diplomaticPressureEffects = serializer.SerializeElement<DiplomaticPressureEffect>("DiplomaticPressureEffects", this.diplomaticPressureEffects, "DiplomaticPressureEffect", SerializationOption.Mandatory);
+        this.diplomaticPressureEffects = serializer.SerializeElement<DiplomaticPressureEffect>("DiplomaticPressureEffects", this.diplomaticPressureEffects, "DiplomaticPressureEffect", SerializationOption.SerializeTypeName | SerializationOption.Mandatory);
         this.diplomacySimulationObject = serializer.SerializeElement<SimulationObjectWrapper>("DiplomacySimulationObject", this.diplomacySimulationObject);
         this.diplomaticEmpireSimulationObjects = serializer.SerializeElement<SimulationObjectWrapper>("DiplomaticEmpireSimulationObjects", this.diplomaticEmpireSimulationObjects, "DiplomaticEmpireSimulationObject");
         uint versionNumber = versionProvider.GetVersionNumber();

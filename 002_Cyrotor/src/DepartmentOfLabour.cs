@@ -150,7 +150,7 @@ public class DepartmentOfLabour : Agency, IGameStateUpdatable<GameServerState_Tu
     public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
     {
         base.SerializeElements(serializer, versionProvider);
-        serializer.SerializeElement<EntityAction>("EntityActions", this.entityActions, "EntityAction", SerializationOption.StopOnFailure);
+        serializer.SerializeElement<EntityAction>("EntityActions", this.entityActions, "EntityAction", SerializationOption.SerializeTypeName | SerializationOption.StopOnFailure);
     }
 
     /// <summary>

@@ -271,7 +271,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		this.starSystemGuids = serializer.SerializeElement<GameEntityGUID>("StarSystems", this.starSystemGuids, "GUID");
 		this.starSystemsLostGuids = this.starSystemsLost.ConvertAll<GameEntityGUID>((ColonizedStarSystem match) => match.GUID);
 		this.starSystemsLostGuids = serializer.SerializeElement<GameEntityGUID>("StarSystemsLost", this.starSystemsLostGuids, "GUID");
-		serializer.SerializeElement<StaticString, Population>("Population", this.populationsByAffinity, SerializationOption.SerializeValueAsReferences);
+		serializer.SerializeElement<StaticString, Population>("Population", this.populationsByAffinity, SerializationOption.SerializeTypeName | SerializationOption.SerializeValueAsReferences);
 		if (this.versionNumber >= 2u)
 		{
 			this.AssimilatedPopulationAffinities = serializer.SerializeElement<StaticString>("AssimilatedPopulationAffinities", this.AssimilatedPopulationAffinities);
@@ -312,7 +312,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				}
 			}
 			this.timeBubbleStockByName = serializer.SerializeElement<string, int>("TimeBubbleStock", this.timeBubbleStockByName, SerializationOption.SerializeValueAsReferences);
-			this.timeBubbles = serializer.SerializeElement<TimeBubble>("TimeBubbles", this.timeBubbles, SerializationOption.SerializeValueAsReferences);
+			this.timeBubbles = serializer.SerializeElement<TimeBubble>("TimeBubbles", this.timeBubbles, SerializationOption.SerializeTypeName | SerializationOption.SerializeValueAsReferences);
 		}
 		if (this.versionNumber >= 6u)
 		{

@@ -195,7 +195,7 @@ public class DiplomaticOption : IDiplomaticOptionManagement, Cyrotor.Serializati
 
 	public void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
 	{
-		this.terms = serializer.SerializeElement<DiplomaticTerm>("DiplomaticTerms", this.terms, "DiplomaticTerm", Cyrotor.Serialization.SerializationOption.Required); //NON NLS
+		this.terms = serializer.SerializeElement<DiplomaticTerm>("DiplomaticTerms", this.terms, "DiplomaticTerm", Cyrotor.Serialization.SerializationOption.SerializeTypeName | Cyrotor.Serialization.SerializationOption.Required); //NON NLS
 	}
 
 	public int Index { get; private set;}

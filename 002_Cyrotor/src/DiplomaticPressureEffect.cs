@@ -79,7 +79,7 @@ public abstract class DiplomaticPressureEffect : IDisposable, ISerializable
     {
         var definitionSerializer = new DatabaseElementSerializer<DiplomaticPressureEffectDefinition>(this.Definition, Databases.GetDatabase<DiplomaticPressureEffectDefinition>(false));
 		this.Definition = serializer.SerializeElement<DatabaseElementSerializer<DiplomaticPressureEffectDefinition>>("Definition", definitionSerializer);
-        this.Context = serializer.SerializeElement<DiplomaticPressureEffectContext>("Context", this.Context, SerializationOption.IgnoreWriteContent);
+        this.Context = serializer.SerializeElement<DiplomaticPressureEffectContext>("Context", this.Context, SerializationOption.SerializeTypeName | SerializationOption.IgnoreWriteContent);
     }
 
     /// <summary>

@@ -713,7 +713,7 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 		uint versionNumber = versionProvider.GetVersionNumber();
 		// The faction is required. InitialFactionName falls back to its name when the attribute
 		// was empty.
-		this.Faction = serializer.SerializeElement<Faction>("Faction", this.Faction, SerializationOption.Required);
+		this.Faction = serializer.SerializeElement<Faction>("Faction", this.Faction, SerializationOption.SerializeTypeName | SerializationOption.Required);
 		if (this.Faction != null && StaticString.IsNullOrEmpty(this.InitialFactionName))
 		{
 			this.InitialFactionName = this.Faction.Name;

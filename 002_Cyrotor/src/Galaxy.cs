@@ -28,8 +28,8 @@ public class Galaxy : ISerializable
 	{
 		// GameNodes and Links must be present when reading. Constellations and home systems are
 		// optional.
-		this.GameNodes = serializer.SerializeElement<GameNode>("GameNodes", this.GameNodes, "Node", SerializationOption.Mandatory);
-		this.Links = serializer.SerializeElement<Link>("Links", this.Links, "Link", SerializationOption.Mandatory);
+		this.GameNodes = serializer.SerializeElement<GameNode>("GameNodes", this.GameNodes, "Node", SerializationOption.SerializeTypeName | SerializationOption.Mandatory);
+		this.Links = serializer.SerializeElement<Link>("Links", this.Links, "Link", SerializationOption.SerializeTypeName | SerializationOption.Mandatory);
 		this.Constellations = serializer.SerializeElement<Constellation>("Constellations", this.Constellations, "Constellation");
 		this.StartingPositions = serializer.SerializeElement<int>("HomeSystems", this.StartingPositions, "HomeSystem");
 		this.Size = serializer.SerializeElement<SerializableVector3>("Size", new SerializableVector3(this.Size));

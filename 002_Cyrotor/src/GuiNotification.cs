@@ -399,7 +399,7 @@ public abstract class GuiNotification : ISerializable, ISerializationFilter
         if (versionProvider.GetVersionNumber() >= 1u)
         {
             // On load this replaces the dictionary with the deserialized one.
-            this.components = serializer.SerializeElement("Components", this.components, SerializationOption.Collapse);
+            this.components = serializer.SerializeElement("Components", this.components, SerializationOption.SerializeTypeName | SerializationOption.Collapse);
 
             if (serializer.Mode == Serializer.SerializationMode.Load)
             {

@@ -43,7 +43,7 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 		// and keeps the saved notifications instead of creating empty lists.
 		base.SerializeElements(serializer, versionProvider);
 		// Notifications by empire.
-		this.guiNotificationsByEmpireIndex = serializer.SerializeElement<List<GuiNotification>>("GuiNotificationsByEmpireIndex", this.guiNotificationsByEmpireIndex, "GuiNotifications", SerializationOption.DoNotSerializeIfNull);
+		this.guiNotificationsByEmpireIndex = serializer.SerializeElement<List<GuiNotification>>("GuiNotificationsByEmpireIndex", this.guiNotificationsByEmpireIndex, "GuiNotifications", SerializationOption.SerializeTypeName | SerializationOption.DoNotSerializeIfNull);
 	}
 	#endregion
 

@@ -56,7 +56,7 @@ public class Minigame : ISerializable, IGameEntity
                 this.MinigameDefinition,
                 Databases.GetDatabase<MinigameDefinition>(false)));
         this.Teams = serializer.SerializeElement("Teams", this.Teams);
-        this.Objectives = serializer.SerializeElement("Objectives", this.Objectives, SerializationOption.IsReference);
+        this.Objectives = serializer.SerializeElement("Objectives", this.Objectives, SerializationOption.SerializeTypeName | SerializationOption.IsReference);
     }
 
     /// <summary>

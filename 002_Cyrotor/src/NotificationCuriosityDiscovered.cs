@@ -256,7 +256,7 @@ public class NotificationCuriosityDiscovered : GuiNotification
 		}
 		if (version >= 2)
 		{
-			this.CuriositiesEffectInfos = serializer.SerializeElement<CuriosityEffectInfo>("CuriositiesEffectInfos", this.CuriositiesEffectInfos, SerializationOption.Aggregate);
+			this.CuriositiesEffectInfos = serializer.SerializeElement<CuriosityEffectInfo>("CuriositiesEffectInfos", this.CuriositiesEffectInfos, SerializationOption.SerializeTypeName | SerializationOption.Aggregate);
 		}
 	}
 	#endregion

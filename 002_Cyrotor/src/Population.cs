@@ -108,7 +108,7 @@ public abstract class Population : SimulationObjectWrapper, IPopulation
         this.ActiveAspirations = serializer.SerializeElement("ActiveAspirations", this.ActiveAspirations);
         // Null entries are allowed on save. Load later discards modifiers whose definition is
         // missing.
-        this.activePopulationEventModifiers = serializer.SerializeElement("ActivePopulationEventModifiers", this.activePopulationEventModifiers, "PopulationEventModifier", SerializationOption.NullElement);
+        this.activePopulationEventModifiers = serializer.SerializeElement("ActivePopulationEventModifiers", this.activePopulationEventModifiers, "PopulationEventModifier", SerializationOption.SerializeTypeName | SerializationOption.NullElement);
     }
 
     #endregion

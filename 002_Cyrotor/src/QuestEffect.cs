@@ -55,7 +55,7 @@ public class QuestEffect : ISerializable, IDurationProvider, IGameEntity
 
     public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
     {
-        this.Context = serializer.SerializeElement<QuestEffectContext>("Context", this.Context, SerializationOption.NotNullable);
+        this.Context = serializer.SerializeElement<QuestEffectContext>("Context", this.Context, SerializationOption.SerializeTypeName | SerializationOption.NotNullable);
         // The definition is saved as a reference into the QuestEffectDefinition database and
         // looked up again on load.
         this.EffectDefinition = (QuestEffectDefinition)serializer.SerializeElement("EffectDefinition", new DatabaseElementSerializer<QuestEffectDefinition>(this.EffectDefinition, Databases.GetDatabase<QuestEffectDefinition>(false)));

@@ -40,7 +40,7 @@ public class QuestExecutionTreeController : QuestExecutionTreeNode
 
 		// AllowNull lets a controller with no children be saved and loaded with a null Children
 		// array. Every method below checks for that null before looping.
-		Children = serializer.SerializeElement<QuestExecutionTreeNode>("Children", this.Children, SerializationOption.AllowNull);
+		Children = serializer.SerializeElement<QuestExecutionTreeNode>("Children", this.Children, SerializationOption.SerializeTypeName | SerializationOption.AllowNull);
 	}
 
 	#endregion

@@ -32,7 +32,7 @@ public abstract class QuestExecutionTreeDecorator<T> : QuestExecutionTreeNode wh
 	public override void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
 	{
 		base.SerializeElements(serializer, versionProvider);
-		Conditions = serializer.SerializeElement<QuestExecutionTreeCondition>("Conditions", Conditions, SerializationOption.ArrayOfAggregate);
+		Conditions = serializer.SerializeElement<QuestExecutionTreeCondition>("Conditions", Conditions, SerializationOption.SerializeTypeName | SerializationOption.ArrayOfAggregate);
 	}
 
 	[XmlAttribute("Initiator")]

@@ -192,7 +192,7 @@ public class QuestInstruction_LogAction : QuestInstruction
 		base.SerializeElements(serializer, versionProvider);
 		this.StepName = serializer.SerializeElement("StepName", this.StepName);
 		this.ObjectiveSetIndex = serializer.SerializeElement("ObjectiveSetIndex", this.ObjectiveSetIndex);
-		this.Description = serializer.SerializeElement("Description", this.Description, SerializationOption.Serializable);
+		this.Description = serializer.SerializeElement("Description", this.Description, SerializationOption.SerializeTypeName | SerializationOption.Serializable);
 	}
 }
 

@@ -640,12 +640,12 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             // Global quest variables live in the shared State and are restored there, not on this
             // instance.
             State.GlobalQuestVariables = serializer.SerializeElement<int, QuestVariableRepository>("GlobalQuestVariables", State.GlobalQuestVariables);
-            this.droppedUniqueItems = serializer.SerializeElement<IDroppable>("DroppedUniqueItems", this.droppedUniqueItems, SerializationOption.REF);
+            this.droppedUniqueItems = serializer.SerializeElement<IDroppable>("DroppedUniqueItems", this.droppedUniqueItems, SerializationOption.SerializeTypeName | SerializationOption.REF);
             this.pendingQuestTriggers = serializer.SerializeElement<QuestQuestTrigger>("PendingQuestTriggers", this.pendingQuestTriggers);
             this.questsPendingExecution = serializer.SerializeElement<ulong>("QuestsPendingExecution", this.questsPendingExecution);
             this.subCategoryTriggeringProbabilities = serializer.SerializeElement<StaticString, float[]>("SubCategoryTriggeringProbabilities", this.subCategoryTriggeringProbabilities);
             this.randomRequestId = serializer.SerializeElement<int>("RandomRequestId", this.randomRequestId);
-            this.lockedQuestTargets = serializer.SerializeElement<IQuestTarget>("LockedQuestTargets", this.lockedQuestTargets, SerializationOption.REF);
+            this.lockedQuestTargets = serializer.SerializeElement<IQuestTarget>("LockedQuestTargets", this.lockedQuestTargets, SerializationOption.SerializeTypeName | SerializationOption.REF);
             if (versionNumber >= 1u)
             {
                 this.questDescriptorsByTarget = serializer.SerializeElement<ulong, List<StaticString>>("questDescriptorsByTarget", this.questDescriptorsByTarget);

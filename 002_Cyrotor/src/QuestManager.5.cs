@@ -1020,7 +1020,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
     private object SerializeSerializable(IElementsSerializer serializer, IVersionProvider provider, object source)
     {
         // SerializationOption.Required is passed for this element, unlike the other helpers.
-        source = serializer.SerializeElement<ISerializable>("Value", source as ISerializable, SerializationOption.Required);
+        source = serializer.SerializeElement<ISerializable>("Value", source as ISerializable, SerializationOption.SerializeTypeName | SerializationOption.Required);
 
         return source;
     }

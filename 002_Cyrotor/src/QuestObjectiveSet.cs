@@ -109,7 +109,7 @@ public class QuestObjectiveSet : ISerializable
 		this.Objectives = serializer.SerializeElement<QuestObjective>("Objectives", this.Objectives);
 		this.Rewards = serializer.SerializeElement<QuestReward>("Rewards", this.Rewards);
 		// Optional, so saves that lack this element still load.
-		this.StartActionsPreview = serializer.SerializeElement<QuestActionDescription>("StartActionsPreview", this.StartActionsPreview, SerializationOption.Optional);
+		this.StartActionsPreview = serializer.SerializeElement<QuestActionDescription>("StartActionsPreview", this.StartActionsPreview, SerializationOption.SerializeTypeName | SerializationOption.Optional);
 	}
 
 	public QuestObjective GetObjectiveByName(StaticString objectiveName)

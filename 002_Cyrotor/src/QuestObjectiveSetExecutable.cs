@@ -155,7 +155,7 @@ public class QuestObjectiveSetExecutable : ISerializable
 	{
 		// Only the team's name is saved; Load resolves Team from it through the context.
 		this.TeamName = serializer.SerializeElement<StaticString>("TeamName", this.TeamName);
-		this.StartActions = serializer.SerializeElement<QuestExecutionTreeAction>("StartActions", this.StartActions, SerializationOption.Optional);
+		this.StartActions = serializer.SerializeElement<QuestExecutionTreeAction>("StartActions", this.StartActions, SerializationOption.SerializeTypeName | SerializationOption.Optional);
 		this.objectives = serializer.SerializeElement<QuestObjectiveExecutable>("Objectives", this.objectives);
 		this.QuestVariableRepository = serializer.SerializeElement<QuestVariableRepositoryExtended>("QuestVariableRepository", this.QuestVariableRepository);
 	}

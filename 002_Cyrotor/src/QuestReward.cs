@@ -142,7 +142,7 @@ public class QuestReward : Cyrotor.Serialization.ISerializable
 
 	public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
 	{
-		this.Droppables = serializer.SerializeElement<IDroppable>("Droppables", this.Droppables, SerializationOption.Optional);
+		this.Droppables = serializer.SerializeElement<IDroppable>("Droppables", this.Droppables, SerializationOption.SerializeTypeName | SerializationOption.Optional);
 	}
 
 	/// <summary>

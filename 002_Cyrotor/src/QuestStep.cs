@@ -91,9 +91,9 @@ public class QuestStep : ISerializable
 	{
 		Rewards = serializer.SerializeElement("Rewards", Rewards);
 		ChoicesAvailability = serializer.SerializeElement("ChoicesAvailability", ChoicesAvailability);
-		ActionLog = serializer.SerializeElement("ActionLog", ActionLog, SerializationOption.StoreOnlyOnSessionSaving);
+		ActionLog = serializer.SerializeElement("ActionLog", ActionLog, SerializationOption.SerializeTypeName | SerializationOption.StoreOnlyOnSessionSaving);
 		ObjectiveSets = serializer.SerializeElement("ObjectiveSets", ObjectiveSets);
-		StartActionsPreview = serializer.SerializeElement("StartActionsPreview", StartActionsPreview, SerializationOption.StoreOnlyOnSessionSaving);
+		StartActionsPreview = serializer.SerializeElement("StartActionsPreview", StartActionsPreview, SerializationOption.SerializeTypeName | SerializationOption.StoreOnlyOnSessionSaving);
 		// Saves older than version 1 lack AvailableChoiceCount. It is rebuilt from the length of
 		// ChoicesAvailability, which counts every slot as available.
 		if (versionProvider.GetVersionNumber() >= 1)

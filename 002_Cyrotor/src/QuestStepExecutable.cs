@@ -155,7 +155,7 @@ public class QuestStepExecutable : ISerializable
 	public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
 	{
 		// Start actions are written only when a session is saved.
-		StartActions = serializer.SerializeElement("StartActions", StartActions, SerializationOption.StoreOnlyOnSessionSaving);
+		StartActions = serializer.SerializeElement("StartActions", StartActions, SerializationOption.SerializeTypeName | SerializationOption.StoreOnlyOnSessionSaving);
 		objectiveSets = serializer.SerializeElement("ObjectiveSets", objectiveSets);
 		ChoiceData = serializer.SerializeElement("ChoiceData", ChoiceData);
 		QuestVariableRepository = serializer.SerializeElement("QuestVariableRepository", QuestVariableRepository);

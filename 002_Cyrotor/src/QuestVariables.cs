@@ -517,7 +517,7 @@ public class QuestVariable : ISerializable, ICloneable
             if (getObjectDirectly)
             {
                 // Assigning through Object fires ValueChanged and the verbose log while reading.
-                this.Object = serializer.SerializeElement<object>("Object", this.Object, SerializationOption.Weak);
+                this.Object = serializer.SerializeElement<object>("Object", this.Object, SerializationOption.SerializeTypeName | SerializationOption.Weak);
             }
             else
             {
@@ -559,7 +559,7 @@ public class QuestVariable : ISerializable, ICloneable
             else
             {
                 serializer.SerializeElement<bool>("GetObjectDirectly", true);
-                this.Object = serializer.SerializeElement<object>("Object", this.Object, SerializationOption.Weak);
+                this.Object = serializer.SerializeElement<object>("Object", this.Object, SerializationOption.SerializeTypeName | SerializationOption.Weak);
             }
         }
     }

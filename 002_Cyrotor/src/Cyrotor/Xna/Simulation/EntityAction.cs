@@ -335,7 +335,7 @@ namespace Cyrotor.Xna.Simulation
       this.initiatorGUID = serializer.SerializeElement<GameEntityGUID>("GameEntityGUID", this.initiatorGUID);
       this.computedCosts = serializer.SerializeElement<EntityActionComputedCost>("Costs", this.computedCosts);
       // Optional, because actions whose definitions need no context may have none.
-      this.Context = serializer.SerializeElement<EntityActionContext>("Context", this.Context, SerializationOption.Optional);
+      this.Context = serializer.SerializeElement<EntityActionContext>("Context", this.Context, SerializationOption.SerializeTypeName | SerializationOption.Optional);
     }
 
     public EntityActionDefinition Definition { get; private set; }
