@@ -102,6 +102,7 @@ namespace Cyrotor.Tests
 				serializer.SerializeElement("Advertisements", advertisements);
 				serializer.SerializeElement("Transactions", transactions, "Transaction");
 				serializer.SerializeElement<SerializableVector3>("BoundsMin", new UnityEngine.Vector3(-1.5f, 0f, 1e-7f));
+				serializer.SerializeElement("WinnersAndVictories", new Dictionary<int, List<StaticString>> { { 3, new List<StaticString> { new StaticString("Economic"), new StaticString("Score") } } });
 			}
 
 			stream.Position = 0;
@@ -110,6 +111,7 @@ namespace Cyrotor.Tests
 				Dictionary<StaticString, MarketplaceAdvertisement> readAdvertisements = serializer.SerializeElement<StaticString, MarketplaceAdvertisement>("Advertisements", null);
 				List<TradableTransaction> readTransactions = serializer.SerializeElement<TradableTransaction>("Transactions", (List<TradableTransaction>)null, "Transaction");
 				UnityEngine.Vector3 boundsMin = serializer.SerializeElement("BoundsMin", default(SerializableVector3));
+				Dictionary<int, List<StaticString>> winners = serializer.SerializeElement<int, List<StaticString>>("WinnersAndVictories", null);
 				serializer.CheckStreamIntegrityAfterSerialization();
 
 				MarketplaceAdvertisement advertisement = Assert.Single(readAdvertisements).Value;
@@ -120,6 +122,7 @@ namespace Cyrotor.Tests
 				Assert.Equal((TradableTransactionType.Sellout, 1, 12, "Hull <&>", 3f, 0.25f, "Dust"),
 					(transaction.TradableTransactionType, transaction.EmpireIndex, transaction.Turn, transaction.ReferenceName, transaction.Quantity, transaction.Price, transaction.CurrencyName));
 				Assert.Equal((-1.5f, 0f, 1e-7f), (boundsMin.x, boundsMin.y, boundsMin.z));
+				Assert.Equal(new[] { "Economic", "Score" }, Assert.Single(winners, pair => pair.Key == 3).Value.ConvertAll(name => name.ToString()));
 			}
 		}
 

@@ -88,7 +88,12 @@ namespace Cyrotor.Serialization
 
 		public T SerializeElement<T>(string elementName, T value)
 		{
-			return SerializeElement(elementName, value, SerializationOption.Default);
+			return SerializeSubElement(elementName, value, SerializationOption.Default);
+		}
+
+		T IElementsSerializer.SerializeElement<T>(string elementName, T value, SerializationOption serializationOptions)
+		{
+			return SerializeSubElement(elementName, value, serializationOptions);
 		}
 
 		public T[] SerializeElement<T>(string elementName, T[] array)
@@ -145,9 +150,65 @@ namespace Cyrotor.Serialization
 		{
 		}
 
+		/// <summary>
+		/// An element whose type is an array, a List or a Dictionary (as a dictionary's value or a list's
+		/// item can be) goes as that collection; any other as a single element.
+		/// </summary>
 		protected T SerializeSubElement<T>(string elementName, T value, SerializationOption serializationOptions)
 		{
+			if (CollectionElement<T>.Serialize != null)
+			{
+				return CollectionElement<T>.Serialize(this, elementName, value, serializationOptions);
+			}
 			return SerializeElement(elementName, value, serializationOptions);
+		}
+
+		private static TItem[] SerializeArrayElement<TItem>(Serializer serializer, string elementName, TItem[] array, SerializationOption serializationOptions)
+		{
+			return serializer.SerializeElement(elementName, array, null, serializationOptions);
+		}
+
+		private static List<TItem> SerializeListElement<TItem>(Serializer serializer, string elementName, List<TItem> list, SerializationOption serializationOptions)
+		{
+			return serializer.SerializeElement(elementName, list, null, serializationOptions);
+		}
+
+		private static Dictionary<TKey, TValue> SerializeDictionaryElement<TKey, TValue>(Serializer serializer, string elementName, Dictionary<TKey, TValue> dictionary, SerializationOption serializationOptions)
+		{
+			return serializer.SerializeElement(elementName, dictionary, serializationOptions);
+		}
+
+		private static class CollectionElement<T>
+		{
+			public static readonly Func<Serializer, string, T, SerializationOption, T> Serialize = Create();
+
+			private static Func<Serializer, string, T, SerializationOption, T> Create()
+			{
+				Type type = typeof(T);
+				string methodName = null;
+				Type[] arguments = null;
+				if (type.IsArray && type.GetArrayRank() == 1)
+				{
+					methodName = nameof(SerializeArrayElement);
+					arguments = new Type[] { type.GetElementType() };
+				}
+				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+				{
+					methodName = nameof(SerializeListElement);
+					arguments = type.GetGenericArguments();
+				}
+				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+				{
+					methodName = nameof(SerializeDictionaryElement);
+					arguments = type.GetGenericArguments();
+				}
+				if (methodName == null)
+				{
+					return null;
+				}
+				MethodInfo method = typeof(Serializer).GetMethod(methodName, BindingFlags.Static | BindingFlags.NonPublic).MakeGenericMethod(arguments);
+				return (Func<Serializer, string, T, SerializationOption, T>)method.CreateDelegate(typeof(Func<Serializer, string, T, SerializationOption, T>));
+			}
 		}
 
 		protected VersionProvider GetVersionProvider(ISerializable serializable)
