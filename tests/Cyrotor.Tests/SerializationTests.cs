@@ -103,6 +103,7 @@ namespace Cyrotor.Tests
 				serializer.SerializeElement("Transactions", transactions, "Transaction");
 				serializer.SerializeElement<SerializableVector3>("BoundsMin", new UnityEngine.Vector3(-1.5f, 0f, 1e-7f));
 				serializer.SerializeElement("WinnersAndVictories", new Dictionary<int, List<StaticString>> { { 3, new List<StaticString> { new StaticString("Economic"), new StaticString("Score") } } });
+				serializer.SerializeElement<object>("Object", 0.75f, SerializationOption.SerializeTypeName | SerializationOption.Weak);
 			}
 
 			stream.Position = 0;
@@ -112,6 +113,7 @@ namespace Cyrotor.Tests
 				List<TradableTransaction> readTransactions = serializer.SerializeElement<TradableTransaction>("Transactions", (List<TradableTransaction>)null, "Transaction");
 				UnityEngine.Vector3 boundsMin = serializer.SerializeElement("BoundsMin", default(SerializableVector3));
 				Dictionary<int, List<StaticString>> winners = serializer.SerializeElement<int, List<StaticString>>("WinnersAndVictories", null);
+				object variable = serializer.SerializeElement<object>("Object", (object)null, SerializationOption.SerializeTypeName | SerializationOption.Weak);
 				serializer.CheckStreamIntegrityAfterSerialization();
 
 				MarketplaceAdvertisement advertisement = Assert.Single(readAdvertisements).Value;
@@ -123,6 +125,7 @@ namespace Cyrotor.Tests
 					(transaction.TradableTransactionType, transaction.EmpireIndex, transaction.Turn, transaction.ReferenceName, transaction.Quantity, transaction.Price, transaction.CurrencyName));
 				Assert.Equal((-1.5f, 0f, 1e-7f), (boundsMin.x, boundsMin.y, boundsMin.z));
 				Assert.Equal(new[] { "Economic", "Score" }, Assert.Single(winners, pair => pair.Key == 3).Value.ConvertAll(name => name.ToString()));
+				Assert.Equal(0.75f, variable);
 			}
 		}
 

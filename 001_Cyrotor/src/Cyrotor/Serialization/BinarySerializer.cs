@@ -342,7 +342,7 @@ namespace Cyrotor.Serialization
 			{
 				return (T)(object)reader.ReadDouble();
 			}
-			return FromString<T>(reader.ReadBoolean() ? reader.ReadString() : null);
+			return FromString(reader.ReadBoolean() ? reader.ReadString() : null, value);
 		}
 
 		private long BeginWriteElement(string elementName)

@@ -283,7 +283,14 @@ namespace Cyrotor.Serialization
 			}
 			if (!typeof(ISerializable).IsAssignableFrom(type))
 			{
-				return default(T);
+				// A value read from its text: when another type was written (into an object), an empty
+				// value of that type tells FromString what to parse.
+				bool parsed = CanSerializeTypeAsAttribute(type) || TypeDescriptor.GetConverter(type).CanConvertFrom(typeof(string));
+				if (type == typeof(T) || !parsed || (!type.IsValueType && type != typeof(string) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null))
+				{
+					return default(T);
+				}
+				return type == typeof(string) ? (T)(object)string.Empty : (T)Activator.CreateInstance(type, true);
 			}
 			if (type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
 			{
@@ -332,35 +339,49 @@ namespace Cyrotor.Serialization
 			return obj.ToString();
 		}
 
-		protected static T FromString<T>(string text)
+		/// <summary>
+		/// Parses the text as T, or into an object as the type of the value it replaces (the type that
+		/// CreateInstance made from the written type name).
+		/// </summary>
+		protected static T FromString<T>(string text, T current)
 		{
 			if (text == null)
 			{
 				return default(T);
 			}
-			Type type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+			return (T)FromString(text, typeof(T) == typeof(object) && current != null ? current.GetType() : typeof(T));
+		}
+
+		protected static T FromString<T>(string text)
+		{
+			return text == null ? default(T) : (T)FromString(text, typeof(T));
+		}
+
+		private static object FromString(string text, Type type)
+		{
+			type = Nullable.GetUnderlyingType(type) ?? type;
 			if (type == typeof(string) || type == typeof(object))
 			{
-				return (T)(object)text;
+				return text;
 			}
 			if (type.IsPrimitive || type == typeof(decimal))
 			{
-				return (T)Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+				return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 			}
 			if (type.IsEnum)
 			{
-				return (T)Enum.Parse(type, text);
+				return Enum.Parse(type, text);
 			}
 			if (type == typeof(Type))
 			{
-				return (T)(object)Type.GetType(text, true);
+				return Type.GetType(text, true);
 			}
 			if (IsStringConvertible(type))
 			{
 				object receiver = type.IsValueType ? Activator.CreateInstance(type) : Activator.CreateInstance(type, true);
-				return (T)type.GetMethod("ConvertFromString", new Type[] { typeof(string) }).Invoke(receiver, new object[] { text });
+				return type.GetMethod("ConvertFromString", new Type[] { typeof(string) }).Invoke(receiver, new object[] { text });
 			}
-			return (T)TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
+			return TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
 		}
 
 		/// <summary>

@@ -160,7 +160,7 @@ namespace Cyrotor.Serialization
 						else
 						{
 							string value2 = xmlReader.ReadString();
-							value = FromString<T>(value2);
+							value = FromString(value2, value);
 						}
 						ReadEndElement(elementName);
 						ReleaseVersionProvider(versionProvider);
