@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Xml;
 using System.Xml.Serialization;
+using XmlSerializer = System.Xml.Serialization.XmlSerializer;
 using UnityEngine;
 using Cyrotor;
 using Cyrotor.Unity;

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
+using XmlSerializer = System.Xml.Serialization.XmlSerializer;
 using UnityEngine;
 
 /// <summary>
