@@ -45,7 +45,7 @@ public class AnomalyReductionDefinition : ConstructibleElement
             return;
         }
         AnomalyDefinition anomalyDefinition = null;
-        XmlNamedReference.GetInstanceFromXmlReference<AnomalyDefinition>(this.ResultAnomalyReference, out anomalyDefinition);
+        XmlNamedReference.GetInstanceFromXmlReference<AnomalyDefinition>(this.ResultAnomalyReference, ref anomalyDefinition);
         if (anomalyDefinition == null)
         {
             Game.LogError("Could not retrieve AnomalyDefinition '{0}'", this.ResultAnomalyReference, null, null);

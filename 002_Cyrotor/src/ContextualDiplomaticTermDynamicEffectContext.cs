@@ -12,7 +12,7 @@ using UnityEngine;
 /// chooses, and its parameter. The parameter may be null, a GUID, a DiplomaticTerm or a tribute
 /// list.
 /// </summary>
-public class ContextualDiplomaticTermDynamicEffectContext : ISerializable
+public class ContextualDiplomaticTermDynamicEffectContext : Cyrotor.Serialization.ISerializable
 {
 	public ContextualDiplomaticTermDynamicEffectContext(StaticString name, int effectIndex, object parameter, bool firstEmpireHasChoice)
 	{

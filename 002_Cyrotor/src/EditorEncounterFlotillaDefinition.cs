@@ -18,7 +18,7 @@ public class EditorEncounterFlotillaDefinition : DatatableElement
 		if (this.FormationReference != null)
 		{
 			EncounterFormationDefinition result = null;
-			XmlNamedReference.GetInstanceFromXmlReference<EncounterFormationDefinition>(this.FormationReference, out result);
+			XmlNamedReference.GetInstanceFromXmlReference<EncounterFormationDefinition>(this.FormationReference, ref result);
 			return result;
 		}
 		return null;

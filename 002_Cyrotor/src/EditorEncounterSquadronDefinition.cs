@@ -20,7 +20,7 @@ public class EditorEncounterSquadronDefinition : DatatableElement
 		if (this.FormationReference != null)
 		{
 			SquadronFormationDefinition result = null;
-			XmlNamedReference.GetInstanceFromXmlReference<SquadronFormationDefinition>(this.FormationReference, out result);
+			XmlNamedReference.GetInstanceFromXmlReference<SquadronFormationDefinition>(this.FormationReference, ref result);
 			return result;
 		}
 		return null;

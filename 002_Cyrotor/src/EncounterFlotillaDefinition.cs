@@ -216,7 +216,7 @@ public class EncounterFlotillaDefinition : IPrerequisiteProvider, IDescriptorEff
 		if (this.FormationReference != null)
 		{
 			EncounterFormationDefinition result = null;
-			XmlNamedReference.GetInstanceFromXmlReference<EncounterFormationDefinition>(this.FormationReference, out result);
+			XmlNamedReference.GetInstanceFromXmlReference<EncounterFormationDefinition>(this.FormationReference, ref result);
 			return result;
 		}
 		return null;

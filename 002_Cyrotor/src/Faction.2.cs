@@ -251,7 +251,7 @@ public class MinorFaction : Faction, ICostResourceNameProvider
 			{
 				MinorFactionPersonalityDefinition personalityDefinition = null;
 
-				if (XmlNamedReference.GetInstanceFromXmlReference(this.PersonalityDefinitionReference, out personalityDefinition) != null)
+				if (XmlNamedReference.GetInstanceFromXmlReference(this.PersonalityDefinitionReference, ref personalityDefinition) != null)
 				{
 					this.personalityDefinition = personalityDefinition;
 				}
@@ -466,7 +466,7 @@ public class MinorFactionPersonalityDefinition : DatatableElement
 			{
 				FactionTrait majorTrait = null;
 
-				if (XmlNamedReference.GetInstanceFromXmlReference(this.XmlSerializableMajorTrait, out majorTrait) != null)
+				if (XmlNamedReference.GetInstanceFromXmlReference(this.XmlSerializableMajorTrait, ref majorTrait) != null)
 				{
 					this.majorTrait = majorTrait;
 				}
@@ -577,8 +577,8 @@ public class MinorFactionPersonalityDefinition : DatatableElement
 				// A null result is not cached, so resolution is retried on the next access.
 				if (this.trait == null)
 				{
-					FactionTrait abstractTrait;
-					XmlNamedReference.GetInstanceFromXmlReference(this.TraitReference, out abstractTrait);
+					FactionTrait abstractTrait = null;
+					XmlNamedReference.GetInstanceFromXmlReference(this.TraitReference, ref abstractTrait);
 					this.trait = abstractTrait;
 				}
 

@@ -111,8 +111,8 @@ public class PopulationTrait : DatatableElement
 	{
 		get
 		{
-			// Resolves the references on every read and stores the result in the subtraits field.
-			return XmlNamedReference.GetInstancesFromXmlReferences<PopulationTrait>(this.XmlSerializableSubtraits, out this.subtraits);
+			// Resolves the references on first read and caches the result in the subtraits field.
+			return XmlNamedReference.GetInstancesFromXmlReferences<PopulationTrait>(this.XmlSerializableSubtraits, ref this.subtraits);
 		}
 	}
 

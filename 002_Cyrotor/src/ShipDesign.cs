@@ -1321,7 +1321,7 @@ public class ShipDesign : IConstructible, ISerializable, IMedalHolder, IGameEnti
         if (this.Hull != null)
         {
 			LevelUpRuleDefinition result = null;
-			if (XmlNamedReference.GetInstanceFromXmlReference(this.Hull.LevelUpRuleReference, ref result))
+			if (XmlNamedReference.GetInstanceFromXmlReference(this.Hull.LevelUpRuleReference, ref result) != null)
 			{
 				return result;
 			}

@@ -67,8 +67,8 @@ public class SpecialNodeDefinition : NodeVisibilityConditionsDefinition, IDescri
 	{
 		get
 		{
-			// Resolved again on every read, unlike the two descriptor arrays.
-			XmlNamedReference.GetInstancesFromXmlReferences(XmlSerializableEncounterEntityReferences, out encounterEntities);
+			// Resolved on first read and cached in the field, as the descriptor arrays are.
+			XmlNamedReference.GetInstancesFromXmlReferences(XmlSerializableEncounterEntityReferences, ref encounterEntities);
 			return encounterEntities;
 		}
 	}
