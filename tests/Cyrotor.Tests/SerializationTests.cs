@@ -186,7 +186,8 @@ namespace Cyrotor.Tests
 		}
 
 		// The same class before and after its version 1, as a save written by an older build meets
-		// the newer class: version 1 dropped the "Old" element and added "Added".
+		// the newer class: version 1 dropped the "Old" element and added "Added", and the Optional
+		// "Note" that an older save lacks.
 		private class ItemBeforeVersion1 : ISerializable
 		{
 			public int Kept;
@@ -211,6 +212,8 @@ namespace Cyrotor.Tests
 
 			public uint ReadVersion;
 
+			public List<string> Note = new List<string> { "default" };
+
 			public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
 			{
 			}
@@ -227,6 +230,7 @@ namespace Cyrotor.Tests
 				{
 					Added = serializer.SerializeElement("Added", Added);
 				}
+				Note = serializer.SerializeElement("Note", Note, SerializationOption.Optional);
 			}
 		}
 
@@ -236,10 +240,11 @@ namespace Cyrotor.Tests
 		public void OlderVersionReadsWithItsOwnNumberAndKeepsWhatItLacks(bool xml)
 		{
 			Item fromOldData = Read<Item>(Write("Item", new ItemBeforeVersion1 { Kept = 7 }, xml), "Item", xml);
-			Item fromNewData = Read<Item>(Write("Item", new Item { Kept = 8, Added = "written" }, xml), "Item", xml);
+			Item fromNewData = Read<Item>(Write("Item", new Item { Kept = 8, Added = "written", Note = new List<string> { "noted" } }, xml), "Item", xml);
 
 			Assert.Equal((0u, 7, "default"), (fromOldData.ReadVersion, fromOldData.Kept, fromOldData.Added));
 			Assert.Equal((1u, 8, "written"), (fromNewData.ReadVersion, fromNewData.Kept, fromNewData.Added));
+			Assert.Equal(("default", "noted"), (Assert.Single(fromOldData.Note), Assert.Single(fromNewData.Note)));
 		}
 	}
 }

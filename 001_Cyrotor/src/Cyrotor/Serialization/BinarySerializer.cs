@@ -57,6 +57,10 @@ namespace Cyrotor.Serialization
 
 		public override T SerializeElement<T>(string elementName, T value, SerializationOption serializationOptions)
 		{
+			if (IsMissingOptionalElement(elementName, serializationOptions))
+			{
+				return value;
+			}
 			if (Mode == SerializationMode.Write)
 			{
 				long start = BeginWriteElement(elementName);
@@ -102,6 +106,10 @@ namespace Cyrotor.Serialization
 
 		public override T[] SerializeElement<T>(string elementName, T[] array, string subElementName, SerializationOption serializationOptions)
 		{
+			if (IsMissingOptionalElement(elementName, serializationOptions))
+			{
+				return array;
+			}
 			List<T> list = array != null ? new List<T>(array) : null;
 			list = SerializeElement(elementName, list, subElementName, serializationOptions & ~SerializationOption.AppendContent);
 			if (Mode == SerializationMode.Write || list == null)
@@ -117,6 +125,10 @@ namespace Cyrotor.Serialization
 
 		public override List<T> SerializeElement<T>(string elementName, List<T> list, string subElementName, SerializationOption serializationOptions)
 		{
+			if (IsMissingOptionalElement(elementName, serializationOptions))
+			{
+				return list;
+			}
 			subElementName = subElementName ?? elementName + "Item";
 			if (Mode == SerializationMode.Write)
 			{
@@ -172,6 +184,10 @@ namespace Cyrotor.Serialization
 
 		public override Dictionary<TKey, TValue> SerializeElement<TKey, TValue>(string elementName, Dictionary<TKey, TValue> dictionary, SerializationOption serializationOptions)
 		{
+			if (IsMissingOptionalElement(elementName, serializationOptions))
+			{
+				return dictionary;
+			}
 			if (Mode == SerializationMode.Write)
 			{
 				long start = BeginWriteElement(elementName);
@@ -221,20 +237,24 @@ namespace Cyrotor.Serialization
 
 		public override void Skip(string elementName)
 		{
-			if (Mode != SerializationMode.Read || Stream.Position >= (elementEnds.Count > 0 ? elementEnds.Peek() : Stream.Length))
+			if (Mode == SerializationMode.Read && IsStartOfElement(elementName))
 			{
-				return;
-			}
-			long position = Stream.Position;
-			if (reader.ReadString() == elementName)
-			{
+				reader.ReadString();
 				int length = reader.ReadInt32();
 				Stream.Position += length;
 			}
-			else
+		}
+
+		protected override bool IsStartOfElement(string elementName)
+		{
+			if (Stream.Position >= (elementEnds.Count > 0 ? elementEnds.Peek() : Stream.Length))
 			{
-				Stream.Position = position;
+				return false;
 			}
+			long position = Stream.Position;
+			bool found = reader.ReadString() == elementName;
+			Stream.Position = position;
+			return found;
 		}
 
 		protected override void Dispose(bool disposing)

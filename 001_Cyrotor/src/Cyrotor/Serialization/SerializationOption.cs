@@ -29,12 +29,13 @@ namespace Cyrotor.Serialization
 		FillExisting = AppendContent,
 		Auto = Default,
 
-		// Flags of their own that the serializers leave to the caller: every element is read as
-		// mandatory and a null one is written as such, elements are written whole (not as references,
-		// collapsed or compressed), and a failure stops the serialization.
+		// An Optional element that the data lacks leaves the value as it is on read. The other flags
+		// are left to the caller: every other element is read as mandatory and a null one is written
+		// as such, elements are written whole (not as references, collapsed or compressed), and a
+		// failure stops the serialization.
+		Optional = 64,
 		Mandatory = 32,
 		Required = Mandatory,
-		Optional = 64,
 		NotNull = 128,
 		NotNullable = NotNull,
 		AllowNull = 256,

@@ -134,6 +134,20 @@ namespace Cyrotor.Serialization
 		public abstract void Skip(string elementName);
 
 		/// <summary>
+		/// Whether the next element to read has this name.
+		/// </summary>
+		protected abstract bool IsStartOfElement(string elementName);
+
+		/// <summary>
+		/// An Optional element that the data lacks (a save written before it existed) leaves the value as
+		/// it is on read.
+		/// </summary>
+		protected bool IsMissingOptionalElement(string elementName, SerializationOption serializationOptions)
+		{
+			return Mode == SerializationMode.Read && (serializationOptions & SerializationOption.Optional) != 0 && !IsStartOfElement(elementName);
+		}
+
+		/// <summary>
 		/// Called once the root element has been serialized; a reader checks that it ends there.
 		/// </summary>
 		public virtual void CheckStreamIntegrityAfterSerialization()

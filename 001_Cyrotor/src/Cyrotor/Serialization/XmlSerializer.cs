@@ -106,6 +106,10 @@ namespace Cyrotor.Serialization
 
 		public override T SerializeElement<T>(string elementName, T value, SerializationOption serializationOptions)
 		{
+			if (IsMissingOptionalElement(elementName, serializationOptions))
+			{
+				return value;
+			}
 			try
 			{
 				switch (base.Mode)
@@ -215,6 +219,10 @@ namespace Cyrotor.Serialization
 
 		public override T[] SerializeElement<T>(string elementName, T[] array, string subElementName, SerializationOption serializationOptions)
 		{
+			if (IsMissingOptionalElement(elementName, serializationOptions))
+			{
+				return array;
+			}
 			if ((serializationOptions & SerializationOption.AppendContent) == SerializationOption.AppendContent && (serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
 			{
 				throw new Diagnostics.Exception("Incompatible serialization options. AppendContent and DontInstantiateElements can't be activated together.");
@@ -312,6 +320,10 @@ namespace Cyrotor.Serialization
 
 		public override List<T> SerializeElement<T>(string elementName, List<T> list, string subElementName, SerializationOption serializationOptions)
 		{
+			if (IsMissingOptionalElement(elementName, serializationOptions))
+			{
+				return list;
+			}
 			if ((serializationOptions & SerializationOption.AppendContent) == SerializationOption.AppendContent && (serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
 			{
 				throw new Diagnostics.Exception("Incompatible serialization options. AppendContent and DontInstantiateElements can't be activated together.");
@@ -412,6 +424,10 @@ namespace Cyrotor.Serialization
 
 		public override Dictionary<TKey, TValue> SerializeElement<TKey, TValue>(string elementName, Dictionary<TKey, TValue> dictionary, SerializationOption serializationOptions)
 		{
+			if (IsMissingOptionalElement(elementName, serializationOptions))
+			{
+				return dictionary;
+			}
 			if ((serializationOptions & SerializationOption.AppendContent) == SerializationOption.AppendContent && (serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
 			{
 				throw new Diagnostics.Exception("Incompatible serialization options. AppendContent and DontInstantiateElements can't be activated together.");
@@ -567,6 +583,11 @@ namespace Cyrotor.Serialization
 			}
 			File.Delete(text);
 			Test.Assert.AreEqual(testData, testData2);
+		}
+
+		protected override bool IsStartOfElement(string elementName)
+		{
+			return xmlReader.IsStartElement(elementName);
 		}
 
 		public override void CheckStreamIntegrityAfterSerialization()
