@@ -88,7 +88,12 @@ namespace Cyrotor.Serialization
 
 		public T SerializeElement<T>(string elementName, T value)
 		{
-			return SerializeElement(elementName, value, SerializationOption.Default);
+			return SerializeSubElement(elementName, value, SerializationOption.Default);
+		}
+
+		T IElementsSerializer.SerializeElement<T>(string elementName, T value, SerializationOption serializationOptions)
+		{
+			return SerializeSubElement(elementName, value, serializationOptions);
 		}
 
 		public T[] SerializeElement<T>(string elementName, T[] array)
@@ -129,6 +134,20 @@ namespace Cyrotor.Serialization
 		public abstract void Skip(string elementName);
 
 		/// <summary>
+		/// Whether the next element to read has this name.
+		/// </summary>
+		protected abstract bool IsStartOfElement(string elementName);
+
+		/// <summary>
+		/// An Optional element that the data lacks (a save written before it existed) leaves the value as
+		/// it is on read.
+		/// </summary>
+		protected bool IsMissingOptionalElement(string elementName, SerializationOption serializationOptions)
+		{
+			return Mode == SerializationMode.Read && (serializationOptions & SerializationOption.Optional) != 0 && !IsStartOfElement(elementName);
+		}
+
+		/// <summary>
 		/// Called once the root element has been serialized; a reader checks that it ends there.
 		/// </summary>
 		public virtual void CheckStreamIntegrityAfterSerialization()
@@ -145,9 +164,65 @@ namespace Cyrotor.Serialization
 		{
 		}
 
+		/// <summary>
+		/// An element whose type is an array, a List or a Dictionary (as a dictionary's value or a list's
+		/// item can be) goes as that collection; any other as a single element.
+		/// </summary>
 		protected T SerializeSubElement<T>(string elementName, T value, SerializationOption serializationOptions)
 		{
+			if (CollectionElement<T>.Serialize != null)
+			{
+				return CollectionElement<T>.Serialize(this, elementName, value, serializationOptions);
+			}
 			return SerializeElement(elementName, value, serializationOptions);
+		}
+
+		private static TItem[] SerializeArrayElement<TItem>(Serializer serializer, string elementName, TItem[] array, SerializationOption serializationOptions)
+		{
+			return serializer.SerializeElement(elementName, array, null, serializationOptions);
+		}
+
+		private static List<TItem> SerializeListElement<TItem>(Serializer serializer, string elementName, List<TItem> list, SerializationOption serializationOptions)
+		{
+			return serializer.SerializeElement(elementName, list, null, serializationOptions);
+		}
+
+		private static Dictionary<TKey, TValue> SerializeDictionaryElement<TKey, TValue>(Serializer serializer, string elementName, Dictionary<TKey, TValue> dictionary, SerializationOption serializationOptions)
+		{
+			return serializer.SerializeElement(elementName, dictionary, serializationOptions);
+		}
+
+		private static class CollectionElement<T>
+		{
+			public static readonly Func<Serializer, string, T, SerializationOption, T> Serialize = Create();
+
+			private static Func<Serializer, string, T, SerializationOption, T> Create()
+			{
+				Type type = typeof(T);
+				string methodName = null;
+				Type[] arguments = null;
+				if (type.IsArray && type.GetArrayRank() == 1)
+				{
+					methodName = nameof(SerializeArrayElement);
+					arguments = new Type[] { type.GetElementType() };
+				}
+				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+				{
+					methodName = nameof(SerializeListElement);
+					arguments = type.GetGenericArguments();
+				}
+				else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>))
+				{
+					methodName = nameof(SerializeDictionaryElement);
+					arguments = type.GetGenericArguments();
+				}
+				if (methodName == null)
+				{
+					return null;
+				}
+				MethodInfo method = typeof(Serializer).GetMethod(methodName, BindingFlags.Static | BindingFlags.NonPublic).MakeGenericMethod(arguments);
+				return (Func<Serializer, string, T, SerializationOption, T>)method.CreateDelegate(typeof(Func<Serializer, string, T, SerializationOption, T>));
+			}
 		}
 
 		protected VersionProvider GetVersionProvider(ISerializable serializable)
@@ -222,7 +297,14 @@ namespace Cyrotor.Serialization
 			}
 			if (!typeof(ISerializable).IsAssignableFrom(type))
 			{
-				return default(T);
+				// A value read from its text: when another type was written (into an object), an empty
+				// value of that type tells FromString what to parse.
+				bool parsed = CanSerializeTypeAsAttribute(type) || TypeDescriptor.GetConverter(type).CanConvertFrom(typeof(string));
+				if (type == typeof(T) || !parsed || (!type.IsValueType && type != typeof(string) && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null))
+				{
+					return default(T);
+				}
+				return type == typeof(string) ? (T)(object)string.Empty : (T)Activator.CreateInstance(type, true);
 			}
 			if (type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
 			{
@@ -271,35 +353,49 @@ namespace Cyrotor.Serialization
 			return obj.ToString();
 		}
 
-		protected static T FromString<T>(string text)
+		/// <summary>
+		/// Parses the text as T, or into an object as the type of the value it replaces (the type that
+		/// CreateInstance made from the written type name).
+		/// </summary>
+		protected static T FromString<T>(string text, T current)
 		{
 			if (text == null)
 			{
 				return default(T);
 			}
-			Type type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+			return (T)FromString(text, typeof(T) == typeof(object) && current != null ? current.GetType() : typeof(T));
+		}
+
+		protected static T FromString<T>(string text)
+		{
+			return text == null ? default(T) : (T)FromString(text, typeof(T));
+		}
+
+		private static object FromString(string text, Type type)
+		{
+			type = Nullable.GetUnderlyingType(type) ?? type;
 			if (type == typeof(string) || type == typeof(object))
 			{
-				return (T)(object)text;
+				return text;
 			}
 			if (type.IsPrimitive || type == typeof(decimal))
 			{
-				return (T)Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+				return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 			}
 			if (type.IsEnum)
 			{
-				return (T)Enum.Parse(type, text);
+				return Enum.Parse(type, text);
 			}
 			if (type == typeof(Type))
 			{
-				return (T)(object)Type.GetType(text, true);
+				return Type.GetType(text, true);
 			}
 			if (IsStringConvertible(type))
 			{
 				object receiver = type.IsValueType ? Activator.CreateInstance(type) : Activator.CreateInstance(type, true);
-				return (T)type.GetMethod("ConvertFromString", new Type[] { typeof(string) }).Invoke(receiver, new object[] { text });
+				return type.GetMethod("ConvertFromString", new Type[] { typeof(string) }).Invoke(receiver, new object[] { text });
 			}
-			return (T)TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
+			return TypeDescriptor.GetConverter(type).ConvertFromInvariantString(text);
 		}
 
 		/// <summary>
