@@ -3,8 +3,6 @@ using System;
 
 using System.Text;
 
-using Cyrotor.Mpi;
-
 using System.Collections.Generic;
 
 namespace Cyrotor.Path

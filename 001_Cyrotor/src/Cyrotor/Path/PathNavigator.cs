@@ -1,7 +1,6 @@
 #define ENABLE_DIAGNOSTICS
 
 using System;
-using Cyrotor.AI.Common;
 
 namespace Cyrotor.Path
 {

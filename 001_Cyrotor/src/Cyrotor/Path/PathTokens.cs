@@ -1,6 +1,5 @@
 #define ENABLE_DIAGNOSTICS
 
-using Cyrotor.AI.Common;
 using System.Text;
 using UnityEngine;
 
