@@ -13,6 +13,7 @@ namespace Cyrotor.Unity.Simulation
 	using Cyrotor.Xml.Serialization;
 	using Cyrotor.Unity.Simulation.Advanced;
     using Diagnostics = Cyrotor.Diagnostics;
+    using PropertyComposition = Cyrotor.Unity.Simulation.SimulationPropertyComposition;
 
     public class SimulationObject : IDumpable, ISerializable, IXmlSerializable, IPathCompliant<SimulationObject>, IDisposable
     {

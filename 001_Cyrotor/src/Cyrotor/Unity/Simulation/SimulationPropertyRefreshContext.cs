@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor.Unity.Simulation.Advanced;
+using SimulationModifierOperation = Cyrotor.Unity.Simulation.SimulationModifierDescriptor.ModifierOperation;
 
 namespace Cyrotor.Unity.Simulation
 {
