@@ -30,7 +30,7 @@ public class NodeEffectDefinition : DatatableElement, IDescriptorEffectProvider
 			// DescriptorReferences are not picked up.
 			if (descriptors == null)
 			{
-				SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(DescriptorReferences, out descriptors);
+				SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(DescriptorReferences, ref descriptors);
 			}
 			return descriptors;
 		}

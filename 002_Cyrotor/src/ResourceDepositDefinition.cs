@@ -71,7 +71,7 @@ public class ResourceDepositDefinition : DatatableElement, ICategoryProvider, ID
 		{
 			// Resolved from the XML references on first read. The out argument fills the
 			// descriptors field, so later reads return the cached array.
-			return this.descriptors ?? SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.XmlSerializableSimulationDescriptorReferences, out this.descriptors);
+			return this.descriptors ?? SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.XmlSerializableSimulationDescriptorReferences, ref this.descriptors);
 		}
 	}
 

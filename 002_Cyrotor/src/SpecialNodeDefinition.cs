@@ -52,7 +52,7 @@ public class SpecialNodeDefinition : NodeVisibilityConditionsDefinition, IDescri
 		{
 			// Resolved on first read and cached in the field. The resolve call's own result is
 			// what that first read returns.
-			return simulationDescriptors ?? SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(XmlSerializableSimulationDescriptorReferences, out simulationDescriptors);
+			return simulationDescriptors ?? SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(XmlSerializableSimulationDescriptorReferences, ref simulationDescriptors);
 		}
 	}
 
@@ -81,7 +81,7 @@ public class SpecialNodeDefinition : NodeVisibilityConditionsDefinition, IDescri
 	{
 		get
 		{
-			return encounterGlobalEffectDescriptors ?? SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(XmlSerializableEncounterGlobalEffectDescriptorReferences, out encounterGlobalEffectDescriptors);
+			return encounterGlobalEffectDescriptors ?? SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(XmlSerializableEncounterGlobalEffectDescriptorReferences, ref encounterGlobalEffectDescriptors);
 		}
 	}
 

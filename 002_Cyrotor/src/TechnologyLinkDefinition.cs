@@ -115,7 +115,7 @@ public class TechnologyLinkDefinition : DatatableElement, ICategoryProvider, IPr
 			// attempted again on every access.
 			if (this.descriptors == null)
 			{
-				SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.XmlSerializableSimulationDescriptorReferences, out this.descriptors);
+				SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.XmlSerializableSimulationDescriptorReferences, ref this.descriptors);
 			}
 			return this.descriptors;
 		}

@@ -108,7 +108,7 @@ public class TemporaryEffectDefinition : DatatableElement, ICategoryProvider, ID
       // Descriptors are resolved from the XML references on first access and cached through the
       // out parameter.
       if (this.descriptors == null)
-        return SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.XmlSerializableSimulationDescriptorReferences, out this.descriptors);
+        return SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.XmlSerializableSimulationDescriptorReferences, ref this.descriptors);
       return this.descriptors;
     }
   }
