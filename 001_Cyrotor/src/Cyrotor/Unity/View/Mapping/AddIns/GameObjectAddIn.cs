@@ -102,7 +102,7 @@ namespace Cyrotor.Unity.View.Mapping.AddIns
                         {
                             // Nothing is instantiated here; the pending request itself becomes the
                             // visited item for child nodes.
-                            resourceRequest = Resources.LoadAsync(path);
+                            resourceRequest = UnityEngine.Resources.LoadAsync(path);
                             
                             // Post-hook are called
                             if (PostHook != null)
@@ -127,7 +127,7 @@ namespace Cyrotor.Unity.View.Mapping.AddIns
                         }
                         else
                         {
-                            UnityEngine.Object assetPrefab = Resources.Load(path);
+                            UnityEngine.Object assetPrefab = UnityEngine.Resources.Load(path);
 
                             if (assetPrefab != null)
                             {
