@@ -9,7 +9,6 @@ using Cyrotor.Serialization;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Interpreter;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;

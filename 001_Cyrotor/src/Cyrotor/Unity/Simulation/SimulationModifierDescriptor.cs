@@ -14,7 +14,8 @@ namespace Cyrotor.Unity.Simulation
 	{
 		private static int modifierCount;
 
-		internal StaticString TargetPropertyName;
+		[XmlIgnore]
+		public StaticString TargetPropertyName { get; internal set; }
 
 		internal ModifierOperation InternalOperation;
 

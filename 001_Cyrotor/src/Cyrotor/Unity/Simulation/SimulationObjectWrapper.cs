@@ -47,7 +47,7 @@ namespace Cyrotor.Unity.Simulation
 		/// </summary>
 		public event PropertiesRefreshedEventHandler Refreshed;
 
-		public StaticString Name
+		public virtual StaticString Name
 		{
 			get { return this.SimulationObject != null ? this.SimulationObject.Name : StaticString.Empty; }
 		}
@@ -115,13 +115,23 @@ namespace Cyrotor.Unity.Simulation
 			return this.SimulationObject.GetPropertyValue(propertyName);
 		}
 
-		public IEnumerable<SimulationDescriptor> GetSimulationDescriptors()
+		/// <summary>
+		/// The value converted to T (a number type).
+		/// </summary>
+		public T GetPropertyValue<T>(StaticString propertyName)
+		{
+			return (T)Convert.ChangeType(this.GetPropertyValue(propertyName), typeof(T));
+		}
+
+		public SimulationDescriptor[] GetSimulationDescriptors()
 		{
 			List<SimulationDescriptorHolder> descriptorHolders = this.SimulationObject.DescriptorHolders;
-			for (int i = 0; i < descriptorHolders.Count; i++)
+			SimulationDescriptor[] descriptors = new SimulationDescriptor[descriptorHolders.Count];
+			for (int i = 0; i < descriptors.Length; i++)
 			{
-				yield return descriptorHolders[i].Descriptor;
+				descriptors[i] = descriptorHolders[i].Descriptor;
 			}
+			return descriptors;
 		}
 
 		public Tags GetTags()
@@ -204,6 +214,14 @@ namespace Cyrotor.Unity.Simulation
 		public virtual void SetPropertyBaseValue(StaticString propertyName, float value)
 		{
 			this.SimulationObject.SetPropertyBaseValue(propertyName, value);
+		}
+
+		/// <summary>
+		/// Sets a base value given in another number type.
+		/// </summary>
+		public void SetPropertyBaseValue<T>(StaticString propertyName, T value)
+		{
+			this.SetPropertyBaseValue(propertyName, Convert.ToSingle(value));
 		}
 
 		/// <summary>

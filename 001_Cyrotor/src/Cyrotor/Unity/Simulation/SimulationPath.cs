@@ -15,5 +15,18 @@ namespace Cyrotor.Unity.Simulation
 			: base(path)
 		{
 		}
+
+		/// <summary>
+		/// Compares the path as written (see ToString) with a text.
+		/// </summary>
+		public static bool operator ==(SimulationPath path, string text)
+		{
+			return ReferenceEquals(path, null) ? text == null : path.ToString() == text;
+		}
+
+		public static bool operator !=(SimulationPath path, string text)
+		{
+			return !(path == text);
+		}
 	}
 }

@@ -13,6 +13,11 @@ namespace Cyrotor.Unity.Simulation.Advanced
             : base(-1)
         {
         }
+
+        public new SimulationProperty this[int index]
+        {
+            get { return this.Data[index]; }
+        }
         /// <summary>
         /// The StaticString and int overloads return the same result for the same handle.
         /// </summary>
