@@ -8,7 +8,12 @@ namespace Cyrotor.Unity.Simulation
 	/// <summary>
 	/// An element of the SimulationDescriptor datatable: the properties that it gives an object and
 	/// the modifiers that it applies through the paths of its modifiers. Added to an object, its name
-	/// becomes a tag of the object.
+	/// becomes a tag of the object. In a datatable:
+	/// &lt;SimulationDescriptor Name="ClassPlanet" Type="Class"&gt;
+	///   &lt;SimulationPropertyDescriptors&gt;&lt;SimulationPropertyDescriptor Name="Food" BaseValue="1"/&gt;&lt;/SimulationPropertyDescriptors&gt;
+	///   &lt;SimulationModifierDescriptors&gt;&lt;SingleSimulationModifierDescriptor TargetProperty="Production"
+	///     Operation="Addition" Value="$(Food)" Path="../ClassEmpire"/&gt;&lt;/SimulationModifierDescriptors&gt;
+	/// &lt;/SimulationDescriptor&gt;
 	/// </summary>
 	public class SimulationDescriptor : IDatatableElement
 	{
@@ -35,7 +40,7 @@ namespace Cyrotor.Unity.Simulation
 		}
 
 		[XmlArray("SimulationModifierDescriptors")]
-		[XmlArrayItem("SimulationModifierDescriptor", typeof(SingleSimulationModifierDescriptor))]
+		[XmlArrayItem("SingleSimulationModifierDescriptor", typeof(SingleSimulationModifierDescriptor))]
 		[XmlArrayItem("BinarySimulationModifierDescriptor", typeof(BinarySimulationModifierDescriptor))]
 		[XmlArrayItem("CountSimulationModifierDescriptor", typeof(CountSimulationModifierDescriptor))]
 		public SimulationModifierDescriptor[] SimulationModifierDescriptors { get; set; }
