@@ -103,7 +103,7 @@ namespace Cyrotor.Unity.View.Mapping.AddIns
                         {
                             // Nothing is instantiated here; the pending request itself becomes the
                             // visited item for child nodes.
-                            resourceRequest = Resources.LoadAsync(path);
+                            resourceRequest = UnityEngine.Resources.LoadAsync(path);
                             
                             // Post-hook are called
                             if (PostHook != null)
