@@ -4,8 +4,8 @@ namespace Cyrotor.Unity.Framework
 
 	/// <summary>
 	/// The elements of one type, looked up by name. A database holds one datatable per revision of
-	/// <see cref="Databases"/>: a name is found in the latest revision that holds it, and the changes
-	/// (Add, Touch, Remove) go to the current revision, so that a rollback undoes them.
+	/// <see cref="Databases"/>: a name is found in the latest revision that holds it, and loads, Add and
+	/// Touch go to the current revision, so that a rollback undoes them.
 	/// </summary>
 	public interface IDatabase<T> : IEnumerable<T> where T : IDatatableElement
 	{
@@ -14,6 +14,8 @@ namespace Cyrotor.Unity.Framework
 		bool ContainsKey(StaticString name);
 
 		T GetValue(StaticString name);
+
+		T GetValue(StaticString name, T defaultValue);
 
 		T[] GetValues();
 
