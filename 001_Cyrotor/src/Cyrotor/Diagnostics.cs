@@ -1,15 +1,13 @@
 using System;
 using System.Diagnostics;
+using UnityEngine;
 
 namespace Cyrotor
 {
 	/// <summary>
 	/// The framework's log, asserts and loading progress. Every message carries the flags of the
-	/// subsystem that wrote it.
-	/// The engine's side (LogInternal with Unity's LogType, the LogMessage record and the
-	/// MessageLogged event that the tests and the debug windows follow) needs the engine stand-in
-	/// and is not written yet: until then the messages are written to the console, where the
-	/// engine's Debug.Log writes as well.
+	/// subsystem that wrote it and the stack of its caller; it is written to the engine's log and
+	/// handed to the MessageLogged listeners (the functional tests, the debug windows and clients).
 	/// </summary>
 	public partial class Diagnostics
 	{
@@ -86,43 +84,47 @@ namespace Cyrotor
 			All = ulong.MaxValue,
 		}
 
+		public delegate void MessageLoggedEventHandler(LogMessage message);
+
+		public static event MessageLoggedEventHandler MessageLogged;
+
 		public static void Log(string format, params object[] args)
 		{
-			Diagnostics.Write(Console.Out, "Log", Flags.Default, format, args);
+			Diagnostics.LogInternal(LogType.Log, Flags.Default, Diagnostics.Format(format, args), new StackTrace(1, true).GetFrames());
 		}
 
 		public static void Log(Flags flags, string format, params object[] args)
 		{
-			Diagnostics.Write(Console.Out, "Log", flags, format, args);
+			Diagnostics.LogInternal(LogType.Log, flags, Diagnostics.Format(format, args), new StackTrace(1, true).GetFrames());
 		}
 
 		public static void LogWarning(string format, params object[] args)
 		{
-			Diagnostics.Write(Console.Out, "Warning", Flags.Default, format, args);
+			Diagnostics.LogInternal(LogType.Warning, Flags.Default, Diagnostics.Format(format, args), new StackTrace(1, true).GetFrames());
 		}
 
 		public static void LogWarning(Flags flags, string format, params object[] args)
 		{
-			Diagnostics.Write(Console.Out, "Warning", flags, format, args);
+			Diagnostics.LogInternal(LogType.Warning, flags, Diagnostics.Format(format, args), new StackTrace(1, true).GetFrames());
 		}
 
 		public static void LogError(string format, params object[] args)
 		{
-			Diagnostics.Write(Console.Error, "Error", Flags.Default, format, args);
+			Diagnostics.LogInternal(LogType.Error, Flags.Default, Diagnostics.Format(format, args), new StackTrace(1, true).GetFrames());
 		}
 
 		public static void LogError(Flags flags, string format, params object[] args)
 		{
-			Diagnostics.Write(Console.Error, "Error", flags, format, args);
+			Diagnostics.LogInternal(LogType.Error, flags, Diagnostics.Format(format, args), new StackTrace(1, true).GetFrames());
 		}
 
 		/// <summary>
 		/// An error that must not stop what is running (an automated run or a test that stops on
-		/// errors): written as an error, reported to no one as one.
+		/// errors): written to the engine's log as an error, handed to the listeners as a warning.
 		/// </summary>
 		public static void LogErrorNonBlocking(Flags flags, string format, params object[] args)
 		{
-			Diagnostics.Write(Console.Error, "Error", flags, format, args);
+			Diagnostics.Write(LogType.Error, new LogMessage(LogType.Warning, flags, Diagnostics.Format(format, args), new StackTrace(1, true).GetFrames(), false, null, 0));
 		}
 
 		public static void LogException(System.Exception exception)
@@ -132,7 +134,7 @@ namespace Cyrotor
 
 		public static void LogException(Flags flags, System.Exception exception)
 		{
-			Diagnostics.Write(Console.Error, "Exception", flags, "{0}", exception);
+			Diagnostics.LogInternal(LogType.Exception, flags, exception.ToString(), new StackTrace(exception, true).GetFrames());
 		}
 
 		/// <summary>
@@ -142,7 +144,7 @@ namespace Cyrotor
 		{
 			if (!condition)
 			{
-				Diagnostics.Write(Console.Error, "Assert", Flags.Default, "Assertion failed.\n{0}", new StackTrace(1, true));
+				Diagnostics.LogInternal(LogType.Assert, Flags.Default, "Assertion failed.", new StackTrace(1, true).GetFrames());
 			}
 		}
 
@@ -150,7 +152,7 @@ namespace Cyrotor
 		{
 			if (!condition)
 			{
-				Diagnostics.Write(Console.Error, "Assert", Flags.Default, "Assertion failed: {0}\n{1}", Diagnostics.Format(format, args), new StackTrace(1, true));
+				Diagnostics.LogInternal(LogType.Assert, Flags.Default, "Assertion failed: " + Diagnostics.Format(format, args), new StackTrace(1, true).GetFrames());
 			}
 		}
 
@@ -158,7 +160,7 @@ namespace Cyrotor
 		{
 			if (objectReference == null)
 			{
-				Diagnostics.Write(Console.Error, "Assert", Flags.Default, "Assertion failed: the reference is null.\n{0}", new StackTrace(1, true));
+				Diagnostics.LogInternal(LogType.Assert, Flags.Default, "Assertion failed: the reference is null.", new StackTrace(1, true).GetFrames());
 			}
 		}
 
@@ -176,9 +178,16 @@ namespace Cyrotor
 		/// </summary>
 		public static void AssertInternal(Flags flags, string message, StackFrame[] stackFrames, bool external, string threadName, int indentLevel)
 		{
-			string stack = stackFrames != null ? string.Concat(Array.ConvertAll(stackFrames, frame => frame.ToString())) : string.Empty;
-			string prefix = (external && !string.IsNullOrEmpty(threadName) ? "[" + threadName + "] " : string.Empty) + new string(' ', 2 * System.Math.Max(indentLevel, 0));
-			Diagnostics.Write(Console.Error, "Assert", flags, "{0}{1}\n{2}", prefix, message, stack);
+			Diagnostics.LogInternal(LogType.Assert, flags, message, stackFrames, external, threadName, indentLevel);
+		}
+
+		/// <summary>
+		/// Every message goes through here: the subsystems' own log helpers call it with the stack
+		/// they took, and the AI relays the messages of its threads (external).
+		/// </summary>
+		public static void LogInternal(LogType logType, Flags flags, string message, StackFrame[] stackFrames, bool external = false, string threadName = null, int indentLevel = 0)
+		{
+			Diagnostics.Write(logType, new LogMessage(logType, flags, message, stackFrames, external, threadName, indentLevel));
 		}
 
 		/// <summary>
@@ -194,11 +203,76 @@ namespace Cyrotor
 			return string.Format(format, args);
 		}
 
-		private static void Write(System.IO.TextWriter writer, string type, Flags flags, string format, params object[] args)
+		/// <summary>
+		/// Writes the message to the engine's log under the given type (an assert with its stack),
+		/// then hands it to the listeners.
+		/// </summary>
+		private static void Write(LogType engineLogType, LogMessage message)
 		{
-			writer.WriteLine("[{0}] ({1}) {2}", type, flags, Diagnostics.Format(format, args));
+			string prefix = (message.External && !string.IsNullOrEmpty(message.ThreadName) ? "[" + message.ThreadName + "] " : string.Empty) + new string(' ', 2 * System.Math.Max(message.IndentLevel, 0));
+			string text = string.Format("({0}) {1}{2}", message.Flags, prefix, message.Message);
+			switch (engineLogType)
+			{
+			case LogType.Log:
+				UnityEngine.Debug.Log(text);
+				break;
+			case LogType.Warning:
+				UnityEngine.Debug.LogWarning(text);
+				break;
+			case LogType.Assert:
+				UnityEngine.Debug.LogAssertion(text + "\n" + message.ComputeStackTrace());
+				break;
+			default:
+				UnityEngine.Debug.LogError(text);
+				break;
+			}
+
+			if (Diagnostics.MessageLogged != null)
+			{
+				Diagnostics.MessageLogged(message);
+			}
 		}
 
+		/// <summary>
+		/// One message as it was logged: its type, the flags of its subsystem, its text and stack.
+		/// </summary>
+		public class LogMessage
+		{
+			public LogMessage(LogType logType, Flags flags, string message, StackFrame[] stackFrames, bool external, string threadName, int indentLevel)
+			{
+				this.LogType = logType;
+				this.Flags = flags;
+				this.Message = message;
+				this.StackFrames = stackFrames ?? new StackFrame[0];
+				this.External = external;
+				this.ThreadName = threadName;
+				this.IndentLevel = indentLevel;
+			}
+
+			public LogType LogType { get; private set; }
+
+			public Flags Flags { get; private set; }
+
+			public string Message { get; private set; }
+
+			public StackFrame[] StackFrames { get; private set; }
+
+			public bool External { get; private set; }
+
+			public string ThreadName { get; private set; }
+
+			public int IndentLevel { get; private set; }
+
+			/// <summary>
+			/// The stack as text, a frame a line.
+			/// </summary>
+			public string ComputeStackTrace()
+			{
+				return string.Concat(Array.ConvertAll(this.StackFrames, frame => frame.ToString()));
+			}
+		}
+
+		/// <summary>
 		/// <summary>
 		/// Names the subsystem under which a class's messages are filed.
 		/// </summary>
@@ -269,6 +343,60 @@ namespace Cyrotor
 				{
 					Progress.ProgressChange(null, EventArgs.Empty);
 				}
+			}
+		}
+
+		/// <summary>
+		/// How far each player of a multiplayer game has come in loading it, by empire index: the
+		/// client records the step each player reports, and the loading screen lists them.
+		/// </summary>
+		public static class MultiplayerProgress
+		{
+			private static readonly System.Collections.Generic.SortedDictionary<int, UserProgress> userProgresses = new System.Collections.Generic.SortedDictionary<int, UserProgress>();
+
+			public static event Action<Cyrotor.Interop.Steamworks.SteamID, int, string> ProgressChange;
+
+			/// <summary>
+			/// One entry a player, in the order of the empires.
+			/// </summary>
+			public static UserProgress[] UserProgresses
+			{
+				get
+				{
+					UserProgress[] progresses = new UserProgress[MultiplayerProgress.userProgresses.Count];
+					MultiplayerProgress.userProgresses.Values.CopyTo(progresses, 0);
+					return progresses;
+				}
+			}
+
+			public static void SetProgress(Cyrotor.Interop.Steamworks.SteamID steamIDUser, int empireIndex, string status)
+			{
+				MultiplayerProgress.userProgresses[empireIndex] = new UserProgress(steamIDUser, empireIndex, status);
+				if (MultiplayerProgress.ProgressChange != null)
+				{
+					MultiplayerProgress.ProgressChange(steamIDUser, empireIndex, status);
+				}
+			}
+
+			public static void Clear()
+			{
+				MultiplayerProgress.userProgresses.Clear();
+			}
+
+			public class UserProgress
+			{
+				public UserProgress(Cyrotor.Interop.Steamworks.SteamID steamIDUser, int empireIndex, string status)
+				{
+					this.SteamIDUser = steamIDUser;
+					this.EmpireIndex = empireIndex;
+					this.Status = status;
+				}
+
+				public Cyrotor.Interop.Steamworks.SteamID SteamIDUser { get; private set; }
+
+				public int EmpireIndex { get; private set; }
+
+				public string Status { get; private set; }
 			}
 		}
 	}

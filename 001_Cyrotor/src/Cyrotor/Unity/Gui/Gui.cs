@@ -69,13 +69,13 @@ namespace Cyrotor.Unity.Gui
 			// Skipping one frame makes the reported stack start at the caller rather than at this
 			// helper.
 			StackTrace stackTrace = new StackTrace(1, true);
-			Diagnostics.LogInternal(LogType.Log, Diagnostics.Flags.GUI, string.Format(format, args), stackTrace.GetFrames(), false, (string[])null, 0);
+			Diagnostics.LogInternal(LogType.Log, Diagnostics.Flags.GUI, string.Format(format, args), stackTrace.GetFrames(), false, null, 0);
 		}
 		[Conditional("ENABLE_DIAGNOSTICS"), Conditional("UNITY_EDITOR")]
 		public static void LogError(string format, params object[] args)
 		{
 			StackTrace stackTrace = new StackTrace(1, true);
-			Diagnostics.LogInternal(LogType.Error, Diagnostics.Flags.GUI, string.Format(format, args), stackTrace.GetFrames(), false, (string[])null, 0);
+			Diagnostics.LogInternal(LogType.Error, Diagnostics.Flags.GUI, string.Format(format, args), stackTrace.GetFrames(), false, null, 0);
 		}
 		[Conditional("ENABLE_DIAGNOSTICS"), Conditional("UNITY_EDITOR")]
 		public static void LogException(Exception exception)
@@ -86,7 +86,7 @@ namespace Cyrotor.Unity.Gui
 		public static void LogWarning(string format, params object[] args)
 		{
 			StackTrace stackTrace = new StackTrace(1, true);
-			Diagnostics.LogInternal(LogType.Warning, Diagnostics.Flags.GUI, string.Format(format, args), stackTrace.GetFrames(), false, (string[])null, 0);
+			Diagnostics.LogInternal(LogType.Warning, Diagnostics.Flags.GUI, string.Format(format, args), stackTrace.GetFrames(), false, null, 0);
 		}
 		[Conditional("ENABLE_DIAGNOSTICS"), Conditional("UNITY_EDITOR")]
 		public static void LogDebug(string format, params object[] args)
@@ -96,7 +96,7 @@ namespace Cyrotor.Unity.Gui
 			if (service != null && service.DebugMode)
 			{
 				StackTrace stackTrace = new StackTrace(1, true);
-				Diagnostics.LogInternal(LogType.Log, Diagnostics.Flags.GUI, "[Debug] " + string.Format(format, args), stackTrace.GetFrames(), false, (string[])null, 0);
+				Diagnostics.LogInternal(LogType.Log, Diagnostics.Flags.GUI, "[Debug] " + string.Format(format, args), stackTrace.GetFrames(), false, null, 0);
 			}
 		}
 		[Conditional("ENABLE_DIAGNOSTICS"), Conditional("UNITY_EDITOR")]
@@ -106,7 +106,7 @@ namespace Cyrotor.Unity.Gui
 			if (service != null && service.DebugMode)
 			{
 				StackTrace stackTrace = new StackTrace(1, true);
-				Diagnostics.LogInternal(LogType.Log, Diagnostics.Flags.GUI, "[Profiling] " + string.Format(format, args), stackTrace.GetFrames(), false, (string[])null, 0);
+				Diagnostics.LogInternal(LogType.Log, Diagnostics.Flags.GUI, "[Profiling] " + string.Format(format, args), stackTrace.GetFrames(), false, null, 0);
 			}
 		}
 		/// <summary>
