@@ -157,12 +157,12 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
     public Configuration Configuration
     {
         // Release is used when forced by preferences or when the database accessibility is above
-        // Restrained; otherwise Debug is used. This picks which registered assembly list LoadAI
+        // Protected; otherwise Debug is used. This picks which registered assembly list LoadAI
         // uses.
         get
         {
             // In the AIManager, Application refers to the Cyrotor engine.
-            return ((Cyrotor.Unity.Framework.Application.Preferences.ForceAIReleaseMode || Cyrotor.Unity.Framework.Application.Version.Accessibility > DatabaseAccessibility.Restrained)
+            return ((Cyrotor.Unity.Framework.Application.Preferences.ForceAIReleaseMode || Cyrotor.Unity.Framework.Application.Version.Accessibility > Cyrotor.Accessibility.Protected)
                    ? Configuration.Release
                    : Configuration.Debug);
         }

@@ -92,7 +92,7 @@ public class ChatManager : Manager, IChatClientService, IChatControllerService, 
 		this.RegisterHook(new ChatDefaultOptionHook());
 		this.RegisterHook(new ChatVisibilityHook(this));
 
-		if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= Cyrotor.Accessibility.DEV || Cyrotor.Unity.Framework.Application.Preferences.EnableModdingTools)
+		if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= Cyrotor.Accessibility.Protected || Cyrotor.Unity.Framework.Application.Preferences.EnableModdingTools)
 		{
 			this.RegisterHook(new ChatCheatsHook());
 		}

@@ -293,9 +293,9 @@ public abstract class GalaxyViewLevel : Cyrotor.Unity.Framework.Behaviour, IView
                 // Cheat for galaxy view
                 if (Input.GetKeyUp(KeyCode.G))
                 {
-                    // The toggle works only up to the StartupPopupEnabled accessibility level, or
+                    // The toggle works only up to the Protected accessibility level, or
                     // when modding tools are enabled.
-                    if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= (Version.AccesibilityLevel.StartupPopupEnabled)
+                    if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= (Cyrotor.Accessibility.Protected)
                         || (Cyrotor.Unity.Framework.Application.Preferences.EnableModdingTools))
                     {
                         // Pressing the key again swaps back between the god cursor and the regular

@@ -33,7 +33,7 @@ public class GodGalaxyCursor : GalaxyCursor
 
 	public static bool IsGuiInGodMode()
 	{
-		return (Cyrotor.Unity.Framework.Application.Version.Accessibility <= AccessibilityType.Minimal || Cyrotor.Unity.Framework.Application.Preferences.EnableModdingTools) && Gui.GetCursor() is GodGalaxyCursor;
+		return (Cyrotor.Unity.Framework.Application.Version.Accessibility <= Cyrotor.Accessibility.Protected || Cyrotor.Unity.Framework.Application.Preferences.EnableModdingTools) && Gui.GetCursor() is GodGalaxyCursor;
 	}
 
 	protected override void OnCursorActivate(bool activate, params object[] parameters)

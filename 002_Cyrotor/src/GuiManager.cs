@@ -2195,7 +2195,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 				return true;
 			}
 		}
-		if (Application.Version.Accessibility <= ApplicationVersion.AccessibilityType.SoftRelease)
+		if (Application.Version.Accessibility <= Cyrotor.Accessibility.Protected)
 		{
 			if (inputAction == InputAction.DebugUserAction)
 			{
@@ -2276,9 +2276,9 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 				}
 			}
 		}
-		// Debug commands are available in builds up to SoftRelease, or when modding tools are
+		// Debug commands are available in builds up to Protected, or when modding tools are
 		// enabled.
-		if (Application.Version.Accessibility <= ApplicationVersion.AccessibilityType.SoftRelease || Application.Preferences.EnableModdingTools)
+		if (Application.Version.Accessibility <= Cyrotor.Accessibility.Protected || Application.Preferences.EnableModdingTools)
 		{
 			if (inputAction == InputAction.DebugGiveResources)
 			{
@@ -2902,8 +2902,8 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		case LogType.Error:
 		case LogType.Exception:
 		case LogType.Assert:
-			// Error windows appear only in builds below Release.
-			if (Application.Version.Accessibility < ApplicationVersion.AccessibilityType.Release)
+			// Error windows appear only in builds below Public.
+			if (Application.Version.Accessibility < Cyrotor.Accessibility.Public)
 			{
 				ShowError(message.Flags.ToString(), message.Message, message.ComputeStackTrace().Replace('\\', '/'), message.LogType);
 			}

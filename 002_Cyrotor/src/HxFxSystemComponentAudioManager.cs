@@ -142,7 +142,7 @@ public class HxFxSystemComponentAudioManager : HxFxSystemComponentAbstractSoundM
                     var evolverIndex2 = particle.EvolverMaterialIndex;
 
                     var isAccessibilityEnabled = true;
-                    isAccessibilityEnabled = Application.Version.Accessibility <= ApplicationVersion.AccessibilityLevel.CorrectGraphicsLocIssueAndDisableWarning;
+                    isAccessibilityEnabled = Application.Version.Accessibility <= Cyrotor.Accessibility.Protected;
 
                     if (isAccessibilityEnabled)
                     {

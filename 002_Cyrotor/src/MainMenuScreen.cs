@@ -115,9 +115,9 @@ public class MainMenuScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
 		if (inputAction == InputAction.ToggleScanView) { }
 		else if (inputAction == InputAction.StartChatting)
 		{
-			// At Beginner accessibility or below, the chat key replays the menu entrance by
+			// At Protected accessibility or below, the chat key replays the menu entrance by
 			// reshowing the window, and the key is consumed.
-			if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= AccessibilityLevel.Beginner)
+			if (Cyrotor.Unity.Framework.Application.Version.Accessibility <= Cyrotor.Accessibility.Protected)
 			{
 				Gui.GuiService.HideWindow(this);
 				ShowAnimation = true;
@@ -454,9 +454,9 @@ public class MainMenuScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
 
 		if (Cyrotor.Unity.Framework.Application.Version.Label.StartsWith("ALPHA"))
 		{
-			// Pre-release disclaimers apply only above Expert accessibility, and only until the
+			// Pre-release disclaimers apply only above Automation accessibility, and only until the
 			// matching register is set.
-			if (Cyrotor.Unity.Framework.Application.Version.Accessibility > AccessibilityLevel.Expert)
+			if (Cyrotor.Unity.Framework.Application.Version.Accessibility > Cyrotor.Accessibility.Automation)
 			{
 				bool alphaDisclimerAgknowledged = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(EndlessSpace2Application.Registers.AlphaDisclaimerAcknowledged);
 				if (!alphaDisclimerAgknowledged)
@@ -470,7 +470,7 @@ public class MainMenuScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
 
 		if (Cyrotor.Unity.Framework.Application.Version.Label.StartsWith("BETA"))
 		{
-			if (Cyrotor.Unity.Framework.Application.Version.Accessibility > AccessibilityLevel.Expert)
+			if (Cyrotor.Unity.Framework.Application.Version.Accessibility > Cyrotor.Accessibility.Automation)
 			{
 				bool betaDisclimerAgknowledged = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(EndlessSpace2Application.Registers.BetaDisclaimerAcknowledged);
 				if (!betaDisclimerAgknowledged)

@@ -610,7 +610,7 @@ public class StarSystemLabel : GuiPanel
 		}
 		// The rooting handler is hooked only at this accessibility level. UnbindStarSystemNode
 		// unhooks it under the same test.
-		if (this.StarSystemNode != null && this.StarSystemNode.Roots != null && Cyrotor.Unity.Framework.Application.Version.Accessibility <= Accessibility.ColorBlind)
+		if (this.StarSystemNode != null && this.StarSystemNode.Roots != null && Cyrotor.Unity.Framework.Application.Version.Accessibility <= Cyrotor.Accessibility.Protected)
 		{
 			this.StarSystemNode.Roots.OnRootingChanged += this.OnIsDirty;
 		}
@@ -639,7 +639,7 @@ public class StarSystemLabel : GuiPanel
 		this.labeledGarrisons.Clear();
 		this.fightingEmpires.Clear();
 		// Must run before GameNode is cleared, because StarSystemNode reads GameNode.
-		if (this.StarSystemNode != null && this.StarSystemNode.Roots != null && Cyrotor.Unity.Framework.Application.Version.Accessibility <= Accessibility.ColorBlind)
+		if (this.StarSystemNode != null && this.StarSystemNode.Roots != null && Cyrotor.Unity.Framework.Application.Version.Accessibility <= Cyrotor.Accessibility.Protected)
 		{
 			this.StarSystemNode.Roots.OnRootingChanged -= this.OnIsDirty;
 		}

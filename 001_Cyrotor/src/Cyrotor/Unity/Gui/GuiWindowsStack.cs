@@ -32,8 +32,8 @@ namespace Cyrotor.Unity.Gui
             foreach (GuiWindowsStackDefinition.Window window in this.GuiWindowsStackDefinition.Windows)
             {
                 // Debug windows are skipped only when the build's accessibility level is above
-                // Release; other windows are always created.
-                bool activateWindow = !window.DebugWindow || !(Cyrotor.Unity.Framework.Application.Version.Accessibility > Version.VersionAccessibility.Release);
+                // Public; other windows are always created.
+                bool activateWindow = !window.DebugWindow || !(Cyrotor.Unity.Framework.Application.Version.Accessibility > Cyrotor.Accessibility.Public);
                 if (activateWindow)
                 {
                     GuiWindow guiWindow = this.InstantiatePrefab(window.PrefabPath);
