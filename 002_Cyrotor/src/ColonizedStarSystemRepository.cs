@@ -10,7 +10,6 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.Unity.Simulation.Error;
 using Cyrotor.Xml;
 using System;
 using System.Collections;

@@ -9,7 +9,6 @@ using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Quest;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 

@@ -5,7 +5,6 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Quest;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 using System.Xml.Serialization;

@@ -4,7 +4,6 @@ using Cyrotor;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Quest;
 
 /// <summary>
 /// Reads the property named by ResourceName from each of the empire's trading companies and

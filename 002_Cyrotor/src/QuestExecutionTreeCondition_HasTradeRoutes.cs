@@ -5,7 +5,6 @@ using Cyrotor;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Quest;
 
 /// <summary>
 /// Succeeds when two counts both reach their thresholds: the empire's trade routes, summed over its

@@ -7,7 +7,6 @@ using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Quest;
 
 /// <summary>
 /// Version 1 added the Empire element. Data at version 0 skip it and leave Empire null, which means

@@ -5,7 +5,6 @@ using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Quest;
 
 /// <summary>
 /// Succeeds when the empire's ColonizedStarSystems contain an entry whose Node equals the given

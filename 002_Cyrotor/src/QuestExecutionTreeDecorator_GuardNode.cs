@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Messaging;
-using Cyrotor.Unity.Quest;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml.Serialization;
 

@@ -3,7 +3,6 @@ using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Messaging;
-using Cyrotor.Unity.Quest;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml.Serialization;
 using System;

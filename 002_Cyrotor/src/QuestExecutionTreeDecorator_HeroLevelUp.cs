@@ -3,7 +3,6 @@ using Cyrotor.Serialization;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Messaging;
-using Cyrotor.Unity.Quest;
 using Cyrotor.Xml.Serialization;
 using System;
 using System.ComponentModel;

@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Messaging;
-using Cyrotor.Unity.Quest;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml.Serialization;
 using System;

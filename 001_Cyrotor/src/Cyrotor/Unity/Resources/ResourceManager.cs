@@ -60,7 +60,7 @@ namespace Cyrotor.Unity.Resources
 
 		IEnumerator LoadAssetBundles()
 		{
-			string applicationPath = Path.GetFullPath(this.AssetBundlesFolder);
+			string applicationPath = Cyrotor.Unity.Framework.Path.GetFullPath(this.AssetBundlesFolder);
 			string[] files = null;
 			try
 			{

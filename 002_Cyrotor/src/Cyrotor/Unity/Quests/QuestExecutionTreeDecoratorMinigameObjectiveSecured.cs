@@ -7,6 +7,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Utilities.Maps;
 namespace Cyrotor.Unity.Quests
 {
+	using Game = global::Game;
 	/// <summary>
 	/// Quest condition that waits for an objective of one minigame to be secured, optionally by a
 	/// given team, and can output the objective's game node.

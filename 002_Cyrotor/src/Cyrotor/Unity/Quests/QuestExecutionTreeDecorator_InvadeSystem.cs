@@ -8,6 +8,7 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Utilities.Maps;
 namespace Cyrotor.Unity.Quests
 {
+	using Game = global::Game;
 	/// <summary>
 	/// Version 1 added the system GUID and attacker empire inputs to the saved elements.
 	/// </summary>

@@ -8,6 +8,7 @@ using Cyrotor.Utilities.Maps;
 
 namespace Cyrotor.Unity.Quests
 {
+	using Game = global::Game;
 	/// <summary>
 	/// Quest condition that succeeds when the empire abrogates a law. With no law name set, any
 	/// abrogated law completes it.

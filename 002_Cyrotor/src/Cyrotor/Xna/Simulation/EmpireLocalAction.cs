@@ -7,6 +7,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 namespace Cyrotor.Xna.Simulation
 {
+  using Game = global::Game;
   public abstract class EmpireLocalAction : EmpireAction, ISerializable
   {
     /// <summary>

@@ -9,6 +9,7 @@ using System.ComponentModel;
 using System.IO;
 namespace Cyrotor.Xna.Simulation
 {
+  using Game = global::Game;
   /// <summary>
   /// Lifecycle: WaitingForInitialization, Initialized, then Main or Terminated (or Cancelled), then
   /// WaitingForFinalization, then Finalized. Costs are computed on the server, debited in
