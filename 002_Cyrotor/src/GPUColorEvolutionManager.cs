@@ -247,22 +247,22 @@ public class GPUColorEvolutionManager : GalaxyViewTechniqueAncillary, IGPUColorE
 
 		{
 			int colorIndexBlackTransparent = RegisterColorSlot(new Color(0f, 0f, 0f, 0f));
-			Cyrotor.View.Assert(colorIndexBlackTransparent == 1);
+			global::View.Assert(colorIndexBlackTransparent == 1);
 		}
 		
 		{
 			int colorIndexBlackOpaque = RegisterColorSlot(new Color(0f, 0f, 0f, 1f));
-			Cyrotor.View.Assert(colorIndexBlackOpaque == 2);
+			global::View.Assert(colorIndexBlackOpaque == 2);
 		}
 		
 		{
 			int colorIndexWhiteTransparent = RegisterColorSlot(new Color(1f, 1f, 1f, 0f));
-			Cyrotor.View.Assert(colorIndexWhiteTransparent == 3);
+			global::View.Assert(colorIndexWhiteTransparent == 3);
 		}
 		
 		{
 			int colorIndexWhiteOpaque = RegisterColorSlot(new Color(1f, 1f, 1f, 1f));
-			Cyrotor.View.Assert(colorIndexWhiteOpaque == 4);
+			global::View.Assert(colorIndexWhiteOpaque == 4);
 		}
 
 		Cyrotor.Unity.Graphics.Services.AddService<IGPUColorEvolutionService>(this.RendererContextIndex, this);

@@ -112,7 +112,7 @@ public class QuestExecutionTreeDecorator_TimeBubbleCreated : QuestExecutionTreeD
 	protected override QuestExecutionState Execute(IQuestExecutionContext context, EventTimeBubbleCreated e)
 	{
 		GameNode timeBubbleNode = e.GameNode;
-		Cyrotor.Game.AssertNotNull(timeBubbleNode);
+		global::Game.AssertNotNull(timeBubbleNode);
 
 		if (TargetEmpire != null)
 		{
@@ -128,7 +128,7 @@ public class QuestExecutionTreeDecorator_TimeBubbleCreated : QuestExecutionTreeD
 				return QuestExecutionState.Running;
 			}
 			IColonizedStarSystemRepositoryService colonizedStarSystemRepository = Services.GetService<IColonizedStarSystemRepositoryService>();
-			Cyrotor.Game.AssertNotNull(colonizedStarSystemRepository);
+			global::Game.AssertNotNull(colonizedStarSystemRepository);
 
 			// The target empire must own a colonized system at the bubble's position, and that
 			// system must not be in the Lost state.

@@ -52,7 +52,7 @@ public class QuestExecutionTreeDecorator_Tutorial_DisplayedTutorialChanged : Que
 	{
 		// The event must carry a non-empty quest name.
 		StaticString name = e.Quest.Name;
-		Cyrotor.Game.Assert(!StaticString.IsNullOrEmpty(name));
+		global::Game.Assert(!StaticString.IsNullOrEmpty(name));
 
 		if (TutorialName != null)
 		{

@@ -51,7 +51,7 @@ public class QuestExecutionTreeDecorator_Tutorial_SimpleActionExecuted : QuestEx
 	{
 		// The event must carry a non-empty action name.
 		StaticString actionName = e.ActionName;
-		Cyrotor.Game.Assert(!StaticString.IsNullOrEmpty(actionName));
+		global::Game.Assert(!StaticString.IsNullOrEmpty(actionName));
 
 		if (ActionName != null)
 		{

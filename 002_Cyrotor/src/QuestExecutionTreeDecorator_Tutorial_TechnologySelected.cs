@@ -52,7 +52,7 @@ public class QuestExecutionTreeDecorator_Tutorial_TechnologySelected : QuestExec
 	{
 		// The event must carry a non-empty technology name.
 		StaticString technologyName = e.TechnologyName;
-		Cyrotor.Game.Assert(!StaticString.IsNullOrEmpty(technologyName));
+		global::Game.Assert(!StaticString.IsNullOrEmpty(technologyName));
 
 		if (TechnologyName != null)
 		{

@@ -16,8 +16,8 @@ public class QuestFilterByStringValue
 	/// </summary>
 	public bool Check(string string1, string string2)
 	{
-		Cyrotor.Game.AssertNotNull(string1);
-		Cyrotor.Game.AssertNotNull(string2);
+		global::Game.AssertNotNull(string1);
+		global::Game.AssertNotNull(string2);
 		return (string1 == string2);
 	}
 }

@@ -12,14 +12,14 @@ namespace Cyrotor.Unity
             Diagnostics.Log("Waiting for {0}", new object[] { keycode });
             this.keycode = keycode;
             // A key already held at creation must not count as the press being waited for.
-            this.keyboardKeyWasDown = Input.GetKey(keycode);
+            this.keyboardKeyWasDown = UnityEngine.Input.GetKey(keycode);
         }
 
         public override bool keepWaiting
         {
             get
             {
-                bool keyDown = Input.GetKeyDown(this.keycode);
+                bool keyDown = UnityEngine.Input.GetKeyDown(this.keycode);
                 // When the key was held at creation, this check only records whether it went down
                 // this frame and keeps waiting. Later checks end the wait on the frame the key
                 // goes down.

@@ -1,6 +1,7 @@
 #pragma warning disable 108
 namespace Cyrotor.Unity.Framework
 {
+    using Gui = global::Gui;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;

@@ -1,5 +1,6 @@
 namespace Cyrotor.Unity.Framework
 {
+    using Gui = global::Gui;
     using Cyrotor.Unity.Gui;
     using UnityEngine;
 

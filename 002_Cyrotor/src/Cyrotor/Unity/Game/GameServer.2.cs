@@ -1,5 +1,6 @@
 namespace Cyrotor.Unity.Game
 {
+    using Gui = global::Gui;
     using Cyrotor;
     using Cyrotor.AI;
     using Cyrotor.AI.Common;
