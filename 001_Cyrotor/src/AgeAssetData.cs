@@ -1,3 +1,5 @@
+#define ENABLE_DIAGNOSTICS
+
 using System;
 using System.Collections;
 using System.Collections.Generic;

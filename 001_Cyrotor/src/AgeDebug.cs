@@ -3,14 +3,6 @@ using UnityEngine;
 using System.Diagnostics;
 
 /// <summary>
-/// Implementers write their own state into the dump, usually through Add and nested Push/Pop calls.
-/// </summary>
-public interface IAgeDebugObject
-{
-	void Dump(AgeDebug.Dump dump);
-}
-
-/// <summary>
 /// Errors and contexts are static, so reports from every caller pile up until Clear is called.
 /// </summary>
 public class AgeDebug

@@ -43,6 +43,12 @@ public			Matrix4x4												PixelToUniformMatrix								{ get { return Matrix4
 public			bool													ScreenSortingDirty							{ get { return screenSortingIsDirty; } set { if (value == true) { screenSortingIsDirty = true; } } }
 
 
+/// <summary>
+/// The dispatch screen draws nothing itself, so its local space is the camera's.
+/// </summary>
+public Vector2											CameraToLocalPoint(Vector2 cameraPoint)		{ return cameraPoint; }
+public Vector2											LocalToCameraPoint(Vector2 position)		{ return position; }
+
 public IAgeScreen										GetScreenAt(int index)						{ return dispatchedScreens[index]; }
 
 /// <summary>

@@ -56,6 +56,18 @@ public class AgeDistanceFieldGlyphRenderer : IAgeGlyphRenderer
         return Vector2.zero;
     }
 
+    /// <summary>
+    /// The glyph is measured at the requested size, as it is drawn; only its slot is scaled.
+    /// </summary>
+    public void GlyphPositioning(uint charUnicode, AgeFont font, uint fontSize, out Vector2 bearing, out Vector2 widthHeight, out float advance)
+    {
+        FreeTypeFont.GlyphPositioningInformation glyph;
+        font.FreeTypeFont.GetGlyphPositioningInformation(charUnicode, fontSize, out glyph);
+        bearing = new Vector2(glyph.BearingX, glyph.BearingY);
+        widthHeight = new Vector2(glyph.Width, glyph.Height);
+        advance = glyph.Advance;
+    }
+
     public void RenderGlyphs(List<AgeGlyphRenderInfo> glyphs, RenderTexture texture)
     {
 

@@ -135,7 +135,7 @@ public class AgeModifierTypewriter : AgeModifier
 			UpdateTiming();
 
 			// Only for animations that will advance from the start (typewriter animation)
-			if ( needToSkipFirstChars && AnimationMode == AgeAnimationMode.Forward ) {
+			if ( needToSkipFirstChars && IsForward ) {
 				needToSkipFirstChars = false;
 				// Jumps time to the start fraction. With startingCharPosition 20, totalChars 100
 				// and Duration 2, CurrentTime becomes 0.4.

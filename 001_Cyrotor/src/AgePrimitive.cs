@@ -27,6 +27,11 @@ public class AgePrimitive : AgeComponent
         /// Wrap the texture within the given UV. Max coordonates are (1.0, 1.0).
         /// </summary>
         Explicit,
+
+        /// <summary>
+        /// Wrap the texture within the given region, without repeating it.
+        /// </summary>
+        RegionNoRepeat,
     }
     #endregion
 

@@ -40,7 +40,8 @@ public class AgePrimitiveCurve : AgePrimitive
     public enum CurveType
     {
         Polyline,
-        Curve
+        Curve,
+        Line = Polyline,
     }
 
 	//-------------------------------------------------------------------------

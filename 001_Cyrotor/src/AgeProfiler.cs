@@ -679,7 +679,7 @@ public static class AgeProfiler
                 AgeDebug.PushContext(gameObject);
                 // throwException true lets the first failed check abort the walk; the exception
                 // reaches the ExecuteCommand catch.
-                ageComponents[i].CheckInternalState(throwException: true);
+                ageComponents[i].CheckInternalState(true);
                 AgeDebug.PopContext();
             }
         }

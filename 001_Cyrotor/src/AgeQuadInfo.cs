@@ -40,6 +40,11 @@ public struct AgeQuadInfo
         None = 0,
         FlipHorizontal = 1,
         FlipVertical = 2,
+        Horizontal = FlipHorizontal,
+        Vertical = FlipVertical,
+        FlipUVHorizontal = FlipHorizontal,
+        FlipUVVertical = FlipVertical,
+        VertFlip = FlipVertical,
     }
 
     public Vector3 Position;
@@ -208,6 +213,7 @@ public struct AgeQuadInfo
         switch (mappingMode)
         {
             case AgePrimitive.TextureMappingMode.Explicit: UVMode = QuadUVMode.MappingExplicitUV; break;
+            case AgePrimitive.TextureMappingMode.RegionNoRepeat: UVMode = QuadUVMode.MappingExplicitUV; break;
             case AgePrimitive.TextureMappingMode.FullImage: UVMode = QuadUVMode.StretchBidirectional; break;
             case AgePrimitive.TextureMappingMode.ScreenPosition: UVMode = QuadUVMode.MappingScreenPosition; break;
             default: Age.LogError("Unsupported TextureMappingMode {0}", mappingMode); break;

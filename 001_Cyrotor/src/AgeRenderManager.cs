@@ -195,19 +195,19 @@ public class AgeRenderManager : AgeComponent
 	/// <summary>
 	/// The age atlas identifier.
 	/// </summary>
-	AgeAssetDataId ageAtlasId = null;
+	AgeAssetDataId ageAtlasId = AgeAssetDataId.Invalid;
 
 	/// <summary>
 	/// The default rendering context identifiers.
 	/// </summary>
-	AgeRenderDataId defaultClippingContextId = null;
-	AgeRenderDataId defaultColorContextId = null;
-	AgeRenderDataId defaultMatrixContextId = null;
-	AgeRenderDataId defaultDepthContextId = null;
-	AgeRenderDataId defaultRenderAreaContextId = null;
-	AgeRenderDataId defaultPropertyContextId = null;
-	AgeRenderDataId defaultPassMaterialContextId = null;
-	AgeRenderDataId defaultCompositionContextId = null;
+	AgeRenderDataId defaultClippingContextId = AgeRenderDataId.Invalid;
+	AgeRenderDataId defaultColorContextId = AgeRenderDataId.Invalid;
+	AgeRenderDataId defaultMatrixContextId = AgeRenderDataId.Invalid;
+	AgeRenderDataId defaultDepthContextId = AgeRenderDataId.Invalid;
+	AgeRenderDataId defaultRenderAreaContextId = AgeRenderDataId.Invalid;
+	AgeRenderDataId defaultPropertyContextId = AgeRenderDataId.Invalid;
+	AgeRenderDataId defaultPassMaterialContextId = AgeRenderDataId.Invalid;
+	AgeRenderDataId defaultCompositionContextId = AgeRenderDataId.Invalid;
 #endregion
 
 	//=========================================================================

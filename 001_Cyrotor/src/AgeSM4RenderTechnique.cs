@@ -2,7 +2,6 @@
 using System;
 using System.Runtime.InteropServices;
 using UnityEngine;
-using Debug = Age.Debug;
 
 public class AgeSM4RenderTechnique : AgeRenderTechnique
 {

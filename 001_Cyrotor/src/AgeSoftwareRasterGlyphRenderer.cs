@@ -1,4 +1,4 @@
-using Cyrotor.Unity.Graphics.FreeTypeFont;
+using static Cyrotor.Unity.Graphics.FreeTypeFont;
 using System;
 using System.Collections.Generic;
 
@@ -47,6 +47,15 @@ public class AgeSoftwareRasterGlyphRenderer : IAgeGlyphRenderer
         font.FreeTypeFont.GetGlyphPositioningInformation(charUnicode, fontSize, out position);
 
         return new Vector2(position.Width, position.Height);
+    }
+
+    public void GlyphPositioning(uint charUnicode, AgeFont font, uint fontSize, out Vector2 bearing, out Vector2 widthHeight, out float advance)
+    {
+        GlyphPositioningInformation position;
+        font.FreeTypeFont.GetGlyphPositioningInformation(charUnicode, fontSize, out position);
+        bearing = new Vector2(position.BearingX, position.BearingY);
+        widthHeight = new Vector2(position.Width, position.Height);
+        advance = position.Advance;
     }
 
     /// <summary>

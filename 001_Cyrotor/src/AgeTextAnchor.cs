@@ -17,5 +17,10 @@ public enum AgeTextAnchor
 	MiddleRight,
 	LowerLeft,
 	LowerCenter,
-	LowerRight
+	LowerRight,
+	MIDDLE_LEFT = MiddleLeft,
+	CENTER_LEFT = MiddleLeft,
+	MIDDLE_CENTER = MiddleCenter,
+	CENTER_RIGHT = MiddleRight,
+	TOP_CENTER = UpperCenter,
 }

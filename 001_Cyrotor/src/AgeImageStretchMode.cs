@@ -1,0 +1,7 @@
+public enum AgeImageStretchMode
+{
+	NONE,
+	STRETCH_BIDIRECTIONAL,
+	STRETCH_BORDER,
+	PRESERVE_RATIO,
+}

@@ -1,0 +1,6 @@
+public enum AgeScrollbarDisplay
+{
+	OFF,
+	ON,
+	AS_NEEDED,
+}

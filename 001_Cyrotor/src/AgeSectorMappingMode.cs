@@ -1,0 +1,5 @@
+public enum AgeSectorMappingMode
+{
+	GLOBAL_BOX,
+	TEXTURE_CORNER,
+}

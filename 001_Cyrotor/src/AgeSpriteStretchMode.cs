@@ -1,0 +1,5 @@
+public enum AgeSpriteStretchMode
+{
+	NONE,
+	STRETCH,
+}

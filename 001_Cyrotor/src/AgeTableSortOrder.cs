@@ -1,0 +1,5 @@
+public enum AgeTableSortOrder
+{
+	Ascending,
+	Descending,
+}

@@ -1,0 +1,5 @@
+public enum AgeTechniqueLogContext
+{
+	Command,
+	Step,
+}

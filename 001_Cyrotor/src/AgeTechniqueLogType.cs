@@ -1,0 +1,6 @@
+public enum AgeTechniqueLogType
+{
+	Info,
+	Warning,
+	Error,
+}
