@@ -56,6 +56,8 @@ public class AgeControl : AgeComponent
         }
     }
 
+    public bool Enable { get { return this.AgeTransform.Enable; } set { this.AgeTransform.Enable = value; } }
+
     public virtual bool IsKeyExclusive { get { return false; } }
     public virtual bool StandardCancel { get { return true; } }
 

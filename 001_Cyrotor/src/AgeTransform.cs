@@ -277,6 +277,18 @@ public class AgeTransform : AgeComponent
         enable = value;
     }
 
+    public bool IsChildOf(AgeTransform ancestor)
+    {
+        for (AgeTransform t = Parent; t != null; t = t.Parent)
+        {
+            if (t == ancestor)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
     public bool IsVisibleInHierarchy()
     {
         for (AgeTransform t = this; t != null; t = t.Parent)
@@ -1021,7 +1033,7 @@ public class AgeTransform : AgeComponent
     #endregion
 
     #region Modifiers
-    public void StartAllModifiers(bool forward, bool recursive = true)
+    public void StartAllModifiers(bool forward = true, bool recursive = true)
     {
         foreach (AgeModifier modifier in AgeModifiers)
         {
@@ -1047,7 +1059,7 @@ public class AgeTransform : AgeComponent
         }
     }
 
-    public void ResetAllModifiers(bool toStart, bool recursive = true, bool applyValue = false)
+    public void ResetAllModifiers(bool toStart = true, bool recursive = true, bool applyValue = false)
     {
         foreach (AgeModifier modifier in AgeModifiers)
         {

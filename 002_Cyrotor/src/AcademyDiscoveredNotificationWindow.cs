@@ -1,6 +1,5 @@
 using UnityEngine;
 using Cyrotor;
-using Cyrotor.Gui;
 
 /// <summary>
 /// Adds nothing to the base class; it exists only as its own window type.

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Tooltip;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Runtime;

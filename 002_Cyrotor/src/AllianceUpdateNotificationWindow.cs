@@ -1,6 +1,5 @@
 using System;
 using Cyrotor;
-using Cyrotor.Gui;
 using UnityEngine;
 
 public class AllianceUpdateNotificationWindow : SimpleDescriptionNotificationWindow

@@ -9,7 +9,6 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Challenge;
 using Cyrotor.Unity.Framework.Message;
-using Cyrotor.Unity.Gui.Tooltip;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;

@@ -8,7 +8,6 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Challenge;
 using Cyrotor.Unity.Framework.Message;
-using Cyrotor.Unity.Gui.Tooltip;
 using Cyrotor.Unity.Session;
 using Task = Cyrotor.Unity.Framework.Task;
 

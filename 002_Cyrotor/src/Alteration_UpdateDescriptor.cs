@@ -1,6 +1,4 @@
 using Cyrotor;
-using Cyrotor.UI;
-using Cyrotor.UI.Effects;
 using System;
 
 /// <summary>

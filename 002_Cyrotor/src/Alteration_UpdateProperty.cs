@@ -1,6 +1,4 @@
 using Cyrotor;
-using Cyrotor.UI;
-using Cyrotor.UI.Effects;
 
 /// <summary>
 /// Hands every property change to the entity. Health and Shield changes are also re-raised as their

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Gui;
 using UnityEngine;
 
 public class BailiffReportNotificationWindow : NotificationWindow

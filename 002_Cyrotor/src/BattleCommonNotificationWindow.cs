@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Gui;
 using UnityEngine;
 
 /// <summary>

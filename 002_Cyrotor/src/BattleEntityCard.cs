@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor;
-using Cyrotor.Gui;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,7 +3,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 using Cyrotor.Unity.Framework.Allocation;
-using Cyrotor.Unity.Gui.Tutorial;
 using Cyrotor.Xml.Serialization;
 
 public class ChatCheatsHook : IChatMessageHook

@@ -7,7 +7,6 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Gui.Tooltip;
 using Cyrotor.Unity.Runtime;
 
 /// <summary>

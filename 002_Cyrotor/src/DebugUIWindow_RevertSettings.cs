@@ -8,7 +8,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Gui.Tutorial;
 
 
 using Cyrotor;

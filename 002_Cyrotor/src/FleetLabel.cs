@@ -4,7 +4,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Framework; 
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.View;
-using Cyrotor.Unity.Gui.Tooltip;
 using System.Collections.Generic;
 
 /// <summary>

@@ -12,7 +12,6 @@ using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Tooltip;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Graphics;

@@ -13,7 +13,6 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Interop;
-using Cyrotor.Unity.Gui.Tooltips;
 using Cyrotor.Unity.Session;
 
 #endregion

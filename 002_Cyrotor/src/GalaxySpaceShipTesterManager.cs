@@ -2,7 +2,6 @@ using System;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using UnityEngine;
-using Cyrotor.Unity.Gui.Tutorial;
 
 public class GalaxySpaceShipTesterManager : MonoBehaviour, IService
 {

@@ -4,7 +4,6 @@ using UnityEngine;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor;
-using Cyrotor.Unity.Gui.Tooltips;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Extensions;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Cyrotor;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Tooltips;
 
 /// <summary>
 /// Levels are read through the parent skill tree panel, so this wrapper needs that panel for its

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Cyrotor;
-using Cyrotor.Unity.Gui.Tooltips;
 
 /// <summary>
 /// Only overrides category and tooltip class; everything else comes from the base wrapper.

@@ -3,7 +3,6 @@ using UnityEngine;
 using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Tooltips;
 using Cyrotor.Unity.Simulation;
 
 /// <summary>

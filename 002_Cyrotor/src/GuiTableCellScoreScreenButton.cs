@@ -1,7 +1,6 @@
 using System;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Tooltips;
 using UnityEngine;
 
 /// <summary>

@@ -4,7 +4,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.View;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Gui.Tooltip;
 
 /// <summary>
 /// Label for a galaxy hangar. It is shown while the hangar holds ships and hidden when it empties.

@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.View;
-using Cyrotor.Unity.Gui.Tooltip;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Audio;
 using UnityEngine;

@@ -5,7 +5,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Tutorial;
 using System;
 using System.Collections;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Tutorial;
 using UnityEngine;
 
 /// <summary>

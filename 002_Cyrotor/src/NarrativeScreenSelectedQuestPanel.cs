@@ -1,6 +1,5 @@
 using UnityEngine;
 using Cyrotor;
-using Cyrotor.Gui;
 
 public class NarrativeScreenSelectedQuestPanel : GuiPanel
 {

@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Tutorial;
 using Cyrotor.Unity.Input;
 using System.Collections;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Tutorial;
 
 /// <summary>
 /// Window shown when an outpost becomes a colony; Manage minimizes it, then opens management of

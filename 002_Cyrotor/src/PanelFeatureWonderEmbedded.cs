@@ -1,5 +1,4 @@
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Gui.Tooltips;
 
 /// <summary>
 /// Embeds the wonder's tooltip as a sub-panel. It is hidden when the target carries no wonder.

@@ -6,8 +6,6 @@ using Cyrotor.Xml.Serialization;
 using UnityEngine;
 using Cyrotor;
 using Cyrotor.Serialization;
-using Cyrotor.UI.Encyclopedia;
-using Cyrotor.UI;
 using System.Xml.Serialization;
 using System.ComponentModel;
 

@@ -3,8 +3,6 @@ using Cyrotor.Xml.Serialization;
 using UnityEngine;
 using Cyrotor;
 using Cyrotor.Serialization;
-using Cyrotor.UI.Encyclopedia;
-using Cyrotor.UI;
 using System.Xml.Serialization;
 
 /// <summary>

@@ -22,7 +22,6 @@ using Cyrotor.Unity.Framework.Hotkey;
 using Cyrotor.Unity.Framework.Mode;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Tooltip;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;

@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Session;
-using Cyrotor.UI;
 
 /// <summary>
 /// Provides some basic functions to a host or a client that has successfully joined an MP lobby

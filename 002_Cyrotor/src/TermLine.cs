@@ -3,7 +3,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Gui.Tooltip;
 using UnityEngine;
 
 

@@ -6,7 +6,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.View;
 using UnityEngine;
-using Cyrotor.Unity.Gui.Tooltip;
 
 
 /// <summary>
