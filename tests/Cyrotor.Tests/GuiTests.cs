@@ -1,0 +1,125 @@
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// The GUI engine as the game's windows use it: a screen under the GUI root, laid out and hit-tested
+	// each frame by the AgeManager, with a button whose click reaches its handler by message.
+	public class GuiTests
+	{
+		private class ClickHandler : MonoBehaviour
+		{
+			public int Clicks;
+
+			private void OnClick(GameObject button)
+			{
+				this.Clicks++;
+			}
+		}
+
+		private static AgeTransform Create(string name, Transform parent, params System.Type[] components)
+		{
+			GameObject gameObject = new GameObject(name);
+			if (parent != null)
+			{
+				gameObject.transform.SetParent(parent);
+			}
+			AgeTransform ageTransform = gameObject.AddComponent<AgeTransform>();
+			foreach (System.Type component in components)
+			{
+				gameObject.AddComponent(component);
+			}
+			gameObject.SendMessage("Awake", SendMessageOptions.DontRequireReceiver);
+			return ageTransform;
+		}
+
+		// A screen with a button at (100, 200), 80 by 30 pixels, and the GUI root initialised.
+		private static AgeManager CreateGui(out AgeControlButton button, out ClickHandler handler)
+		{
+			AgeTransform root = Create("Screen", null, typeof(AgeScreen));
+			AgeTransform buttonTransform = Create("Button", root.transform, typeof(AgeControlButton));
+			buttonTransform.X = 100f;
+			buttonTransform.Y = 200f;
+			buttonTransform.Width = 80f;
+			buttonTransform.Height = 30f;
+			handler = new GameObject("Handler").AddComponent<ClickHandler>();
+			button = buttonTransform.GetComponent<AgeControlButton>();
+			button.OnActivateObject = handler.gameObject;
+			button.OnActivateMethod = "OnClick";
+			AgeManager manager = new GameObject("AgeManager").AddComponent<AgeManager>();
+			manager.Init();
+			return manager;
+		}
+
+		// One frame of the GUI with the cursor at the given point, origin at the top left.
+		private static void Frame(AgeManager manager, float x, float y)
+		{
+			Input.mousePosition = new Vector3(x, Screen.height - y, 0f);
+			manager.gameObject.SendMessage("Update");
+		}
+
+		private static void Click(AgeManager manager)
+		{
+			AgeMouseEventData mouseEventData = new AgeMouseEventData { MouseButtonIndex = 0, Cursor = manager.Cursor };
+			manager.ActiveControl.MouseDown(mouseEventData);
+			manager.ActiveControl.MouseUp(mouseEventData);
+		}
+
+		[Fact]
+		public void ButtonClickReachesItsHandler()
+		{
+			AgeControlButton button;
+			ClickHandler handler;
+			AgeManager manager = CreateGui(out button, out handler);
+
+			Frame(manager, 120f, 210f);
+			Assert.Same(button, manager.ActiveControl);
+			Click(manager);
+
+			Assert.Equal(1, handler.Clicks);
+			Object.Destroy(manager.gameObject);
+		}
+
+		[Fact]
+		public void DisabledOrHiddenTransformTakesNoInput()
+		{
+			AgeControlButton button;
+			ClickHandler handler;
+			AgeManager manager = CreateGui(out button, out handler);
+
+			button.AgeTransform.Enable = false;
+			Frame(manager, 120f, 210f);
+			Assert.Null(manager.ActiveControl);
+
+			button.AgeTransform.Enable = true;
+			button.AgeTransform.Parent.Visible = false;
+			Frame(manager, 120f, 210f);
+			Assert.Null(manager.ActiveControl);
+			Object.Destroy(manager.gameObject);
+		}
+
+		[Fact]
+		public void ChildFollowsItsParentsAnchors()
+		{
+			AgeTransform root = Create("Root", null);
+			AgeTransform panel = Create("Panel", root.transform);
+			panel.AttachLeft = true;
+			panel.AttachRight = true;
+			panel.PercentLeft = 10f;
+			panel.PercentRight = 90f;
+			AgeTransform item = Create("Item", panel.transform);
+			item.Width = 50f;
+			item.AttachRight = true;
+			item.PixelMarginRight = 10f;
+
+			root.UpdateHierarchy(new Rect(0f, 0f, 1000f, 500f));
+			Assert.Equal(800f, panel.Width);
+			Assert.Equal(740f, item.X);
+
+			root.UpdateHierarchy(new Rect(0f, 0f, 2000f, 500f));
+			Assert.Equal(1600f, panel.Width);
+			Assert.Equal(1540f, item.X);
+			Assert.Equal(1740f, item.GetGlobalPosition().x);
+		}
+	}
+}
