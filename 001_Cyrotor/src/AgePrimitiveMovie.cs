@@ -3,15 +3,15 @@ using UnityEngine;
 
 /// <summary>
 /// Base of the primitives that show a movie: a player plug-in (a subclass) loads the movie and
-/// hands its texture, which is drawn as the quad. PlayMovie starts the movie set on the primitive.
+/// hands its texture, which is drawn as the quad. PlayMovie starts the movie named on the primitive.
 /// </summary>
 public abstract class AgePrimitiveMovie : AgePrimitiveQuad
 {
-    [SerializeField] private string moviePath = string.Empty;
+    [SerializeField] private string movieName = string.Empty;
     [SerializeField] private bool looping = true;
     [SerializeField] private bool flipVertical;
 
-    public string MoviePath { get { return moviePath; } set { moviePath = value; } }
+    public string MovieName { get { return movieName; } set { movieName = value; } }
 
     public bool Looping { get { return looping; } set { looping = value; } }
 
@@ -39,9 +39,9 @@ public abstract class AgePrimitiveMovie : AgePrimitiveQuad
 
     protected void PlayMovie()
     {
-        if (!string.IsNullOrEmpty(moviePath))
+        if (!string.IsNullOrEmpty(movieName))
         {
-            StartCoroutine(LoadMovie(moviePath, false, looping, false));
+            StartCoroutine(LoadMovie(movieName, false, looping, false));
         }
     }
 
