@@ -197,10 +197,6 @@ public class AgeTransform : AgeComponent
             {
                 dirtyPosition = true;
                 positionComputed = false;
-                if (propagateDirty && Parent != null && !Parent.dirtyPosition)
-                {
-                    Parent.DirtyPosition = true;
-                }
             }
             else
             {
@@ -210,7 +206,8 @@ public class AgeTransform : AgeComponent
     }
 
     /// <summary>
-    /// When false, marking this transform dirty leaves its parent as it is.
+    /// When false, a new layout of this transform leaves its children as they are: they are laid
+    /// out again only when they are dirty themselves.
     /// </summary>
     public bool PropagateDirty { get { return propagateDirty; } set { propagateDirty = value; } }
     #endregion
@@ -275,18 +272,6 @@ public class AgeTransform : AgeComponent
     public void SetEnableUnsafe(bool value)
     {
         enable = value;
-    }
-
-    public bool IsChildOf(AgeTransform ancestor)
-    {
-        for (AgeTransform t = Parent; t != null; t = t.Parent)
-        {
-            if (t == ancestor)
-            {
-                return true;
-            }
-        }
-        return false;
     }
 
     public bool IsVisibleInHierarchy()
@@ -427,6 +412,18 @@ public class AgeTransform : AgeComponent
     public bool Initialized { get { return initialized; } }
 
     public IComparer<AgeTransform> ChildrenComparer { get; set; }
+
+    public bool IsChildOf(AgeTransform ancestor)
+    {
+        for (AgeTransform t = Parent; t != null; t = t.Parent)
+        {
+            if (t == ancestor)
+            {
+                return true;
+            }
+        }
+        return false;
+    }
 
     public void RebuildInternalChildrenList()
     {
@@ -930,8 +927,9 @@ public class AgeTransform : AgeComponent
 
     #region Frame update
     /// <summary>
-    /// Runs the modifiers of the visible subtree and lays it out again where it is dirty. A root
-    /// with no parent transform takes the size of the render area unless it is fixed size.
+    /// Runs the modifiers of the visible subtree and lays it out again where it is dirty, with the
+    /// children of every transform laid out again when it propagates. A root with no parent
+    /// transform takes the size of the render area unless it is fixed size.
     /// </summary>
     public void UpdateHierarchy(Rect renderArea, bool forceUpdate = false)
     {
@@ -978,7 +976,7 @@ public class AgeTransform : AgeComponent
         {
             if (Children[i] != null)
             {
-                Children[i].UpdateHierarchyRecursive(forceUpdate || recompute);
+                Children[i].UpdateHierarchyRecursive(forceUpdate || (recompute && propagateDirty));
             }
         }
     }
