@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Gui.TargetWidget;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;

@@ -7,7 +7,6 @@ using Cyrotor.Unity.Simulation;
 using UnityEngine;
 using Cyrotor.Unity.Framework;
 using Cyrotor;
-using Cyrotor.Unity.Gui.Serialization;
 
 /// <summary>
 /// Debug window for the active player's empire with three tabs: technologies, technology links and

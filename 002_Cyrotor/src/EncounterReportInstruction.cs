@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Reflection;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Gui.VideoPlayback;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;

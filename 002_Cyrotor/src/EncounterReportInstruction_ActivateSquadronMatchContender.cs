@@ -1,7 +1,6 @@
 using System.IO;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Gui.VideoPlayback;
 
 /// <summary>
 /// Records that a contender was activated in a squadron match. Only the match and contender GUIDs

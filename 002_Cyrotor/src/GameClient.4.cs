@@ -11,7 +11,6 @@ using Cyrotor.Unity.Game.Encounter;
 using Cyrotor.Unity.Game.GroundCombat;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Entities;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Runtime;

@@ -22,7 +22,6 @@ using Cyrotor.Unity.Game.Encounter;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Geometry;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.RemoteProcedureCall;
 using Cyrotor.Unity.Network;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;

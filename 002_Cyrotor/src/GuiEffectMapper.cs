@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Effect;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;

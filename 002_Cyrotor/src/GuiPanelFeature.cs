@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Effect;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Framework;
 using UnityEngine;

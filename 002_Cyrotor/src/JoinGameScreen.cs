@@ -12,7 +12,6 @@ using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Gui.Style;
 using UnityEngine;
 using Cyrotor.Unity.Automation;
 using Cyrotor.Unity.Steam;

@@ -2,7 +2,6 @@ using System;
 using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Style;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using UnityEngine;

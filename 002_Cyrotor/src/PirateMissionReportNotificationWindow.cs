@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Notification;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 using Object = UnityEngine.Object;

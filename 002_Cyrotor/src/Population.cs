@@ -6,7 +6,6 @@ using Cyrotor.Serialization;
 using Cyrotor.Unity.Assets.Audio;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Reference;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;

@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Gui.Features;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.View;
 using System;

@@ -9,7 +9,6 @@ using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.Unity.Gui.Advanced;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 using UnityEngine;

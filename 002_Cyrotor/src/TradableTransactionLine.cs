@@ -19,13 +19,13 @@ public class TradableTransactionLine : GuiBehaviour
         if (this.GuiTradableTransaction.TradableTransactions.Count > 0)
         {
             MessageLabel.ForceCaps = false;
-            MessageLabel.Alignement = Cyrotor.Unity.Gui.Text.AgeTextAnchor.MiddleLeft;
+            MessageLabel.Alignement = AgeTextAnchor.MiddleLeft;
             MessageLabel.Text = GuiTradableTransaction.Message;
         }
         else
         {
             MessageLabel.ForceCaps = true;
-            MessageLabel.Alignement = Cyrotor.Unity.Gui.Text.AgeTextAnchor.MiddleCenter;
+            MessageLabel.Alignement = AgeTextAnchor.MiddleCenter;
             MessageLabel.Text = "[turn] " + GuiTradableTransaction.Turn;
         }
     }
