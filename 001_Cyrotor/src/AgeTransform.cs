@@ -1221,8 +1221,16 @@ public class AgeTransform : AgeComponent
     }
     #endregion
 
+    /// <summary>
+    /// A new instance (a clone of a prefab or of a template included) starts with no runtime state:
+    /// it lists its own children and components, and is laid out and initialised on its own.
+    /// </summary>
     protected virtual void Awake()
     {
+        children = null;
+        initialized = false;
+        positionComputed = false;
+        dirtyPosition = true;
         RefreshComponents();
     }
 }
