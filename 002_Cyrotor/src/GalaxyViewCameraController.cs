@@ -7,7 +7,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Input;
 using Cyrotor.Unity.View;
 using Gui;
-using Gui.Dialogs;
 using UnityEngine;
 using Input = UnityEngine.Input;
 using Behaviour = Cyrotor.Unity.Framework.Behaviour;
