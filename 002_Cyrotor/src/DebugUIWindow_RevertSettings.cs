@@ -7,7 +7,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Gui.Tutorial;
 
 
 using Cyrotor;
@@ -15,14 +14,12 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Gui.Serialization;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Game.Serenity.Rumor;
 using Cyrotor.Unity.Game.Serenity.Discussion;
 using Cyrotor.Unity.Game.Serenity.Votes;
 using Cyrotor.IO;
 using Cyrotor.Unity.Event;
-using Cyrotor.Unity.Gui.Cinematic;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.View;
 using Cyrotor.Unity.View.Presentation;
