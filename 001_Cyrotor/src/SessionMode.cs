@@ -8,5 +8,7 @@ public enum SessionMode
 	Single,
 	Private,
 	Protected,
-	Public
+	Public,
+	Friend,
+	Local
 }
