@@ -5,6 +5,7 @@ using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using Application = UnityEngine.Application;
 using UnityEngine.Serialization;
 
 public partial class AnimatedPortraitRenderer : MonoBehaviour

@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Application = UnityEngine.Application;
 
 /// <summary>
 /// Diplomacy portrait. The voice event comes from the watched empire's faction affinity, the event

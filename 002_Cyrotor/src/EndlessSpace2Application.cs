@@ -11,7 +11,6 @@ using Cyrotor;
 using Cyrotor.Interop;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Game.EndlessSpace2;
 
 using Application = Cyrotor.Unity.Framework.Application;
 

@@ -3,6 +3,7 @@ using System;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
+using Application = UnityEngine.Application;
 using UnityEngine.Rendering;
 
 /// <summary>

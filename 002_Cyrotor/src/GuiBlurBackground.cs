@@ -3,6 +3,7 @@ using System;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
+using Application = UnityEngine.Application;
 
 /// <summary>
 /// Quad that shows the part of the shared blur texture lying under its own rectangle.

@@ -14,6 +14,7 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Gui.Style;
 using UnityEngine;
+using Application = Cyrotor.Unity.Framework.Application;
 using Cyrotor.Unity.Automation;
 using Cyrotor.Unity.Steam;
 

@@ -14,6 +14,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Session;
 using Cyrotor.Utilities;
 using UnityEngine;
+using Application = Cyrotor.Unity.Framework.Application;
 using Time = UnityEngine.Time;
 using Random = Cyrotor.Utilities.Random;
 

@@ -1,5 +1,6 @@
 using Cyrotor.Unity.Framework;
 using UnityEngine;
+using Application = UnityEngine.Application;
 
 /// <summary>
 /// Moves this object so that a sphere of world radius `radius` around it covers a screen circle

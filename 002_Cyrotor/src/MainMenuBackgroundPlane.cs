@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using Application = UnityEngine.Application;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;

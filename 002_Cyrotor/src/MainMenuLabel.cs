@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using UnityEngine;
+using Application = UnityEngine.Application;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 

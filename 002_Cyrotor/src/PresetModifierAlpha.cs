@@ -1,6 +1,7 @@
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
 using UnityEngine;
+using Application = UnityEngine.Application;
 
 public class PresetModifierAlpha : AgeModifierAlpha
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Application = UnityEngine.Application;
 
 using Cyrotor.Unity.Framework;
 public class PresetModifierColorSwitch : AgeModifierColorSwitch

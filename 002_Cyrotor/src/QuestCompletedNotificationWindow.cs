@@ -4,6 +4,7 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using UnityEngine;
+using Application = UnityEngine.Application;
 
 #endregion
 

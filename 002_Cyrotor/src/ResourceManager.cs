@@ -4,6 +4,7 @@ using System.IO;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.View.Mapping.AddIns;
 using UnityEngine;
+using Application = UnityEngine.Application;
 
 /// <summary>
 /// Serves assets from asset bundles in StreamingAssets/AssetBundles and falls back to Resources for

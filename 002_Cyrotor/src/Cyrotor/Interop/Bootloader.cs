@@ -4,7 +4,6 @@ namespace Cyrotor.Interop {
 	using Cyrotor.Unity;
 	using Cyrotor.Unity.Framework;
 	using Cyrotor.Unity.Video;
-	using Cyrotor.Unity.Interop;
 	using UnityEngine;
 
 	/// <summary>
@@ -126,7 +125,7 @@ namespace Cyrotor.Interop {
 						string.Format(
 								"Default codepage number was {0} for current thread, zip constant changed to 850.",
 								defaultCodePage));
-				ICSharpCode.SharpZipLib.Zip.ZipConstants.DefaultCodePage = 850;
+				ICSharpCode.SharpZipLib.Zip.ZipStrings.CodePage = 850;
 			}
 
 			// Both checks run before the framework's start coroutine.

@@ -145,7 +145,7 @@ namespace Cyrotor.Unity.Framework
                 }
 
                 // Paths are taken relative to the streaming assets folder.
-                var moviePath = System.IO.Path.Combine(Application.streamingAssetsPath, movieName);
+                var moviePath = System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, movieName);
                 if (moviePlayer == null)
                 {
                     moviePlayer = new AVProWindowsMedia();

@@ -96,7 +96,7 @@ namespace Cyrotor.Unity.Framework
                     movieName = System.IO.Path.ChangeExtension(movieName, ".ogv");
                 }
 
-                var moviePath = System.IO.Path.Combine(Application.streamingAssetsPath, movieName);
+                var moviePath = System.IO.Path.Combine(UnityEngine.Application.streamingAssetsPath, movieName);
                 // WWW needs a URL, so the local path is given the file scheme.
                 var url = "file:///" + moviePath;
 

@@ -9,6 +9,7 @@ namespace Cyrotor.Unity.Prism
 
     using UnityEngine;
     using Cyrotor.Unity.Framework;
+    using Application = UnityEngine.Application;
     using Cyrotor.Serialization;
 
     using Cyrotor.Unity.Gui;

@@ -6,5 +6,6 @@ namespace Cyrotor.Unity.Runtime
 	/// </summary>
 	public enum RuntimeModuleDatabaseUpdateAction
 	{
+		Added,
 	}
 }

@@ -45,7 +45,7 @@ namespace Cyrotor.Unity.Runtime.Plugins
 			// against the full path.
 			for (int iAssemblyPath = 0; iAssemblyPath < this.AssembliesPaths.Length; ++iAssemblyPath)
 			{
-				string path = Path.GetFullPath(this.AssembliesPaths[iAssemblyPath]);
+				string path = Cyrotor.Unity.Framework.Path.GetFullPath(this.AssembliesPaths[iAssemblyPath]);
 				if (string.IsNullOrEmpty(runtimeModule.DirectoryName) == false)
 				{
 					path = System.IO.Path.Combine(runtimeModule.DirectoryName, this.AssembliesPaths[iAssemblyPath]);

@@ -32,7 +32,7 @@ namespace Cyrotor.Unity.Runtime.Plugins
 
 			for (int iFilePath = 0; iFilePath < this.FilePaths.Length; ++iFilePath)
 			{
-				string path = Path.GetFullPath(this.FilePaths[iFilePath]);
+				string path = Cyrotor.Unity.Framework.Path.GetFullPath(this.FilePaths[iFilePath]);
 				if (!string.IsNullOrEmpty(runtimeModule.DirectoryName))
 				{
 					path = System.IO.Path.Combine(runtimeModule.DirectoryName, this.FilePaths[iFilePath]);

@@ -1,0 +1,122 @@
+// The engine's part of the start: what the game's scenes hold, built as Unity builds a scene that loads: the game objects,
+// the game's scripts on them (named by type, as a scene names its scripts: a script that is not in the build is reported
+// missing and left out, as Unity does), and the values of their serialized fields. Scene assets (art) are not written.
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Host
+{
+    public static class Scenes
+    {
+        public const string Boot = "Bootloader";
+        public const string Loading = "Loading";
+        public const string Main = "Main";
+
+        // The managers that the code expects on the application object, most derived type of each.
+        static readonly string[] Managers =
+        {
+            "SteamManager", "SteamNetworkingManager", "Cyrotor.Unity.Steam.SteamUGCManager", "AchievementManager",
+            "Cyrotor.Unity.Runtime.RuntimeManager", "SerializationManager", "LocalizationManager", "Cyrotor.Unity.Audio.AudioManager",
+            "VideoManager", "VideoStateManager", "InputManager", "CameraManager", "CursorManager", "EventManager", "CommandManager",
+            "JobSchedulerManager", "ResourceManager", "GameObjectPoolManager", "Cyrotor.Unity.Networking.NetworkManager",
+            "Cyrotor.Unity.Session.SessionManager", "Cyrotor.Unity.Game.GameManager", "Cyrotor.Game.GameSettingManager",
+            "Cyrotor.Unity.Game.Orders.OrderPolicyManager", "GameStatisticsManager", "LobbySlotReplicationManager", "ChatManager",
+            "AIManager", "AITermFeedbackRepository", "GameplayOptionsManager", "GuiNotificationOptionsManager", "GuiWrapperProvider",
+            "GuiBlurManager", "AnimatedPortraitManager", "Cyrotor.Unity.Audio.LipSyncManager", "GalaxyViewTechniqueLoaderManager",
+            "G2GFeedManager", "GamesightManager", "PrismGameManager", "UriManager", "TestAutomationManager",
+        };
+
+        // The game folder: 002_Cyrotor/ of the source tree that holds this program.
+        public static string GameFolder
+        {
+            get
+            {
+                for (var directory = new DirectoryInfo(AppContext.BaseDirectory); directory != null; directory = directory.Parent)
+                    if (Directory.Exists(Path.Combine(directory.FullName, "002_Cyrotor", "Public")))
+                        return Path.Combine(directory.FullName, "002_Cyrotor");
+                throw new DirectoryNotFoundException("The game folder 002_Cyrotor/ was not found above " + AppContext.BaseDirectory);
+            }
+        }
+
+        public static void Install()
+        {
+            UnityEngine.Application.dataPath = Path.Combine(GameFolder, "Data");
+            SceneManager.SceneLoader = Build;
+        }
+
+        public static void Build(string sceneName)
+        {
+            switch (sceneName)
+            {
+                case Boot:
+                    Script(new GameObject("Bootloader"), "Cyrotor.Interop.Bootloader", ("SceneName", Loading));
+                    break;
+                case Loading:
+                    Script(new GameObject("Bootstrapper"), "BackgroundImageBootstrapper", ("SceneName", Main), ("LoadLevelAdditive", true), ("DestroyUponCompletion", false));
+                    break;
+                case Main:
+                    BuildMain();
+                    break;
+                default:
+                    Debug.LogError("The scene '" + sceneName + "' is not in the build.");
+                    break;
+            }
+        }
+
+        // The application object (the game's subclass of the framework Application) with the managers below it, the GUI root
+        // and the views.
+        static void BuildMain()
+        {
+            var application = new GameObject("Application");
+            Type framework = FindScript("Cyrotor.Unity.Framework.Application");
+            Type game = framework == null ? null : Assembly.Load("Cyrotor.Game").GetTypes().FirstOrDefault(type => type.IsSubclassOf(framework));
+            Script(application, game?.FullName ?? "Cyrotor.Unity.Framework.Application");
+            foreach (var manager in Managers)
+                Script(Child(application, manager.Split('.').Last()), manager);
+            var gui = Child(application, "GuiManager");
+            Script(gui, "GuiManager");
+            Script(Child(gui, "AgeManager"), "AgeManager");
+            var view = Child(application, "ViewManager");
+            Script(view, "ViewManager");
+            Script(Child(view, "OutGameView"), "OutGameView");
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            var child = new GameObject(name);
+            child.transform.SetParent(parent.transform);
+            return child;
+        }
+
+        static Component Script(GameObject gameObject, string scriptName, params (string Field, object Value)[] fields)
+        {
+            Type type = FindScript(scriptName);
+            if (type == null)
+            {
+                Debug.LogWarning("The referenced script (" + scriptName + ") on this Behaviour (" + gameObject.name + ") is missing!");
+                return null;
+            }
+            var component = gameObject.AddComponent(type);
+            foreach (var (field, value) in fields)
+                Field(type, field).SetValue(component, value);
+            return component;
+        }
+
+        static Type FindScript(string name) => Type.GetType(name + ", Cyrotor.Game") ?? Type.GetType(name + ", Cyrotor");
+
+        // A serialized field, public or private, of the type or of a base type.
+        static FieldInfo Field(Type type, string name)
+        {
+            for (; type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (field != null) return field;
+            }
+            throw new MissingFieldException(name);
+        }
+    }
+}
