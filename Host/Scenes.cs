@@ -103,7 +103,26 @@ namespace Host
             var component = gameObject.AddComponent(type);
             foreach (var (field, value) in fields)
                 Field(type, field).SetValue(component, value);
+            Deserialize(component);
             return component;
+        }
+
+        // As Unity deserializes a scene: a serialized field (public, or marked SerializeField) that holds no array, list or
+        // string holds an empty one.
+        static void Deserialize(Component component)
+        {
+            for (var type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsNotSerialized || !(field.IsPublic || field.IsDefined(typeof(SerializeField))) || field.GetValue(component) != null)
+                        continue;
+                    if (field.FieldType.IsArray)
+                        field.SetValue(component, Array.CreateInstance(field.FieldType.GetElementType(), 0));
+                    else if (field.FieldType == typeof(string))
+                        field.SetValue(component, string.Empty);
+                    else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
+                        field.SetValue(component, Activator.CreateInstance(field.FieldType));
+                }
         }
 
         static Type FindScript(string name) => Type.GetType(name + ", Cyrotor.Game") ?? Type.GetType(name + ", Cyrotor");
