@@ -20,7 +20,7 @@ namespace Host
         static readonly string[] Managers =
         {
             "SteamManager", "SteamNetworkingManager", "Cyrotor.Unity.Steam.SteamUGCManager", "AchievementManager",
-            "Cyrotor.Unity.Runtime.RuntimeManager", "SerializationManager", "LocalizationManager", "Cyrotor.Unity.Audio.AudioManager",
+            "Cyrotor.Unity.Runtime.RuntimeManager", "SerializationManager", "GameDiagnosticsManager", "LocalizationManager", "Cyrotor.Unity.Audio.AudioManager",
             "VideoManager", "VideoStateManager", "InputManager", "CameraManager", "CursorManager", "EventManager", "CommandManager",
             "JobSchedulerManager", "ResourceManager", "GameObjectPoolManager", "Cyrotor.Unity.Networking.NetworkManager",
             "Cyrotor.Unity.Session.SessionManager", "Cyrotor.Unity.Game.GameManager", "Cyrotor.Game.GameSettingManager",
