@@ -1,5 +1,6 @@
 using System;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Steam;
 using Host;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -37,6 +38,9 @@ namespace Cyrotor.Tests
 			PlayerLoop.Run(() => (runtime() != null && runtime().HasBeenLoaded) || ++frames > MaximumFrames);
 			Assert.True(runtime().HasBeenLoaded);
 			Assert.Equal("Cyrotor", runtime().RuntimeModules[0].Name.ToString());
+			// The project's Steam services were there for the managers that wait on them, and answer that Steam is not running.
+			Assert.False(Services.GetService<ISteamService>().IsSteamRunning);
+			Assert.Null(Services.GetService<ISteamMatchMakingService>().SteamMatchMaking);
 
 			PlayerLoop.Run(() => runtime().FiniteStateMachine.CurrentState?.GetType().Name == "RuntimeState_OutGame" || ++frames > MaximumFrames);
 			Assert.Equal("RuntimeState_OutGame", runtime().FiniteStateMachine.CurrentState.GetType().Name);
