@@ -25,9 +25,9 @@ public class GameDiagnosticsManager : Manager, IGameDiagnosticsService
 
 	public void ClearDumpFiles()
 	{
-		if (Directory.Exists(EndlessSpace2Application.DumpFilesDirectory))
+		if (Directory.Exists(GameDiagnosticsManager.DumpFilesDirectory))
 		{
-			foreach (string file in Directory.GetFiles(EndlessSpace2Application.DumpFilesDirectory))
+			foreach (string file in Directory.GetFiles(GameDiagnosticsManager.DumpFilesDirectory))
 			{
 				File.Delete(file);
 			}
@@ -46,8 +46,8 @@ public class GameDiagnosticsManager : Manager, IGameDiagnosticsService
 		StringBuilder content = new StringBuilder();
 		game.DumpAsText(content, string.Empty);
 
-		string path = System.IO.Path.Combine(EndlessSpace2Application.DumpFilesDirectory, string.Format("{0:D3}{1}", game.Turn, tag));
-		Directory.CreateDirectory(EndlessSpace2Application.DumpFilesDirectory);
+		string path = System.IO.Path.Combine(GameDiagnosticsManager.DumpFilesDirectory, string.Format("{0:D3}{1}", game.Turn, tag));
+		Directory.CreateDirectory(GameDiagnosticsManager.DumpFilesDirectory);
 		File.WriteAllBytes(path + ".bin", bytes);
 		File.WriteAllText(path + ".txt", content.ToString());
 		return GameDiagnosticsManager.Checksum(bytes);
@@ -55,8 +55,19 @@ public class GameDiagnosticsManager : Manager, IGameDiagnosticsService
 
 	public string RetrieveDumpPath(string name)
 	{
-		string path = System.IO.Path.Combine(EndlessSpace2Application.DumpFilesDirectory, name + ".bin");
+		string path = System.IO.Path.Combine(GameDiagnosticsManager.DumpFilesDirectory, name + ".bin");
 		return File.Exists(path) ? path : null;
+	}
+
+	/// <summary>
+	/// The game's dump files folder, where the desynchronisation reports go too.
+	/// </summary>
+	private static string DumpFilesDirectory
+	{
+		get
+		{
+			return System.IO.Path.Combine(Cyrotor.Unity.Framework.Application.GameDirectory, "Dump Files");
+		}
 	}
 
 	private Game Game
