@@ -83,6 +83,7 @@ namespace Host
             var view = Child(application, "ViewManager");
             Script(view, "ViewManager");
             Script(Child(view, "OutGameView"), "OutGameView");
+            Script(Child(view, "GalaxyView"), "GalaxyView");
         }
 
         static GameObject Child(GameObject parent, string name)
