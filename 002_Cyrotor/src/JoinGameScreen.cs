@@ -13,6 +13,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Localization;
 using UnityEngine;
+using Application = Cyrotor.Unity.Framework.Application;
 using Cyrotor.Unity.Automation;
 using Cyrotor.Unity.Steam;
 
