@@ -110,6 +110,10 @@ namespace Generator
 
         protected virtual void OnDestroy() {
 
+            // Another manager may be made once this one is gone.
+            if (instance == this)
+                instance = null;
+
             // Destroys the viewer when the manager goes, because generation disabled it.
             CuriosityViewer = GameObject.FindObjectOfType<CuriosityViewer>();
             if (null != CuriosityViewer)

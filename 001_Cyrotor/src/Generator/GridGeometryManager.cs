@@ -6,8 +6,6 @@ using Geometry2D;
 using CoreUtils;
 using Hexagon;
 
-using Generator.Instructions;
-using Generator.Actions.Validation;
 using Generator.Definitions;
 using Generator.Items;
 
@@ -457,8 +455,8 @@ namespace Generator
 
         private float DistanceToLink(Vector2 pos, Link link)
         {
-            var segment = new Segment((Vector2)link.Tail.GalacticPosition, (Vector2)link.Tip.GalacticPosition);
-            return (float)segment.Distance(pos);
+            var segment = new Segment((Point)(Vector2)link.Tail.GalacticPosition, (Point)(Vector2)link.Tip.GalacticPosition);
+            return (float)segment.Distance((Point)pos);
         }
         #endregion
     }

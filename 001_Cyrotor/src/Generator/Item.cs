@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Cyrotor.Poetry.UIs;
-using ParserUtils.Attribs;
 
 using UnityEngine;
 using CoreUtils;

@@ -4,7 +4,8 @@ using System.Linq;
 
 using Triangulator;
 using Triangulator.Geometry;
-using Triangulator.Delauney;
+using Point = Geometry2D.Point;
+using Triangle = Triangulator.Delauney.Triangle;
 
 using Geometry2D;
 using Generator;

@@ -1,5 +1,3 @@
-using Cyrotor.Poetry.UIs;
-using ParserUtils.Attribs;
 
 using UnityEngine;
 using CoreUtils;

@@ -4,7 +4,6 @@ namespace Generator.Shapes
   using System.Collections.Generic;
   using System.Linq;
 
-  using Generator.Playfield;
   using Geometry2D;
   using CoreUtils;
 

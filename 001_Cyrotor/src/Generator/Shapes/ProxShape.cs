@@ -3,7 +3,6 @@ namespace Generator.Shapes
   using UnityEngine;
   using CoreUtils;
   using Geometry2D;
-  using Patterns;
   using System.Collections.Generic;
   using System.Linq;
 

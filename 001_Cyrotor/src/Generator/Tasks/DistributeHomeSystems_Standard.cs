@@ -7,7 +7,6 @@ using UnityEngine;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 
-using Generator.Interfaces;
 using Generator.Items;
 using Generator.Tasks;
 
