@@ -185,11 +185,19 @@ namespace UnityEngine
         public SceneManagement.Scene scene => SceneManagement.SceneManager.Of(transform.root.gameObject.sceneHandle);
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
+        // The components being added, whose requirements are being added first: two components that require each other
+        // are added once each.
+        [ThreadStatic] static List<(GameObject, Type)> adding;
         public Component AddComponent(Type componentType)
         {
-            foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                    if (t != null && GetComponent(t) == null) AddComponent(t);
+            (adding ??= new List<(GameObject, Type)>()).Add((this, componentType));
+            try
+            {
+                foreach (RequireComponent r in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+                    foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                        if (t != null && GetComponent(t) == null && !adding.Exists(a => a.Item1 == this && t.IsAssignableFrom(a.Item2))) AddComponent(t);
+            }
+            finally { adding.RemoveAt(adding.Count - 1); }
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.Attach(this);
             components.Add(c);
