@@ -86,6 +86,16 @@ namespace Cyrotor.Tests
 			var empires = context.GetItems<EmpireItem>().OrderBy(e => e.Empire.Id).ToList();
 			Assert.All(empires, e => Assert.True(e.StartingNode.HasTag(GeneratorTags.HomeSystem)));
 			Assert.Equal(empires.Count, empires.Select(e => e.StartingNode).Distinct().Count());
+			var reached = new HashSet<int> { nodes[0].Id };
+			for (var front = new Queue<Node>(nodes.Take(1)); front.Count > 0;)
+			{
+				foreach (Node neighbour in front.Dequeue().GetNeighbours().Where(n => reached.Add(n.Id)))
+				{
+					front.Enqueue(neighbour);
+				}
+			}
+
+			Assert.Equal(nodes.Count, reached.Count);
 			var description = string.Join("\n", nodes.Select(n => $"{n.Id} {n.GalacticPosition} {string.Join(",", n.tags.OrderBy(t => t))}")
 				.Concat(context.GetItems<Link>().Select(l => $"{l.Tail.Id}-{l.Tip.Id}").OrderBy(l => l))
 				.Concat(empires.Select(e => $"{e.Empire.FactionName} {e.StartingNode.Id}")));
