@@ -4,6 +4,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using MouseButton = Cyrotor.Unity.Input.Input.MouseButton;
 
 
 /// <summary>

@@ -4,6 +4,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.View;
 using System.Collections.Generic;
 using UnityEngine;
+using MouseButton = Cyrotor.Unity.Input.Input.MouseButton;
 
 public class GalaxyCursor : Cyrotor.Unity.View.Cursor
 {

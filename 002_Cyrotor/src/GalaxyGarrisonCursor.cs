@@ -8,6 +8,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Orders;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using MouseButton = Cyrotor.Unity.Input.Input.MouseButton;
 using Input = Cyrotor.Unity.Framework.Input;
 
 

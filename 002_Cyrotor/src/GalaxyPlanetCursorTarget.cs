@@ -3,6 +3,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using MouseButton = Cyrotor.Unity.Input.Input.MouseButton;
 
 
 public class GalaxyPlanetCursorTarget : GalaxyEntityCursorTarget<AbstractGalaxyPlanet>

@@ -1,4 +1,5 @@
 using UnityEngine;
+using MouseButton = Cyrotor.Unity.Input.Input.MouseButton;
 using Cyrotor.Unity.Game;
 using Cyrotor;
 using Cyrotor.Unity.Framework;

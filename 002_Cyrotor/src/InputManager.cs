@@ -13,7 +13,7 @@ using UnityEngine;
 /// getter returns the current binding or a built-in default. Its setter applies the binding and,
 /// except for debug actions, saves it to the registry under the property's name.
 /// </summary>
-public class InputManager : Cyrotor.Unity.Input.InputManager, IInputOptionsService, IInputService, Cyrotor.Unity.Input.IInputHandler, Cyrotor.Unity.Framework.IService, Cyrotor.Unity.Input.IInputService
+public class InputManager : Cyrotor.Unity.Input.InputManager, IInputOptionsService, IInputService, Cyrotor.Unity.Input.IInputHandler, Cyrotor.Unity.Framework.IService
 {
 	/// <summary>
 	/// Default text has the form "Action:primary,secondary". Modifiers join with '+', as in
@@ -1219,10 +1219,8 @@ public class InputManager : Cyrotor.Unity.Input.InputManager, IInputOptionsServi
 
 	public override IEnumerator BindServices()
 	{
-		// The base services finish binding before IInputService is registered, and the saved
-		// bindings are applied last.
+		// The base registers IInputService; the saved bindings are applied last.
 		yield return base.BindServices();
-		Cyrotor.Unity.Framework.Services.AddService<IInputService>(this);
 		yield return BindServices_IInputOptionsService();
 	}
 

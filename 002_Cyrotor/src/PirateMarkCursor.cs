@@ -11,6 +11,7 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Steam;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using MouseButton = Cyrotor.Unity.Input.Input.MouseButton;
 
 public class PirateMarkCursor : GalaxyCursor
 {

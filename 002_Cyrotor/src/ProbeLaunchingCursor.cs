@@ -7,6 +7,7 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using MouseButton = Cyrotor.Unity.Input.Input.MouseButton;
 
 /// <summary>
 /// Previews a probe launch from a docked fleet and posts the launch action on left click.

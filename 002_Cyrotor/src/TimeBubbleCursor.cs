@@ -7,6 +7,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using MouseButton = Cyrotor.Unity.Input.Input.MouseButton;
 using Cursor = Cyrotor.Unity.View.Cursor;
 
 #endregion

@@ -16,7 +16,7 @@ using UnityEngine.Rendering;
 using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>
-/// Also registers itself as IVideoOptionsService and pushes the inverted quality level to shaders
+/// Registered as IVideoOptionsService by its base; pushes the inverted quality level to shaders
 /// every frame.
 /// </summary>
 public class VideoManager : global::Cyrotor.Unity.Video.VideoManager, IVideoOptionsService
@@ -29,9 +29,8 @@ public class VideoManager : global::Cyrotor.Unity.Video.VideoManager, IVideoOpti
 
 	protected override IEnumerator BindVideoOptionsService()
 	{
+		// The base registers IVideoOptionsService.
 		yield return base.BindVideoOptionsService();
-
-		Cyrotor.Unity.Framework.Services.AddService<IVideoOptionsService>(this);
 		yield return null;
 	}
 

@@ -10,6 +10,20 @@ namespace Cyrotor.Unity.Audio
     /// </summary>
     public abstract class AudioBaseComponent : Cyrotor.Unity.Framework.Behaviour
     {
+        /// <summary>
+        /// The lifecycle moments that can trigger an audio component; a component keeps a set of
+        /// them.
+        /// </summary>
+        [System.Flags]
+        public enum TriggerType
+        {
+            None = 0,
+            Start = 1,
+            Enable = 2,
+            Disable = 4,
+            Destroy = 8,
+        }
+
         private TriggerType missedTriggers = TriggerType.None;
 
         /// <summary>

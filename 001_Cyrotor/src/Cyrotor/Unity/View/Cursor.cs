@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using MouseButton = Cyrotor.Unity.Input.Input.MouseButton;
 
 namespace Cyrotor.Unity.View
 {

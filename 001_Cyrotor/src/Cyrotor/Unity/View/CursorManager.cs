@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
+using MouseButton = Cyrotor.Unity.Input.Input.MouseButton;
 
 namespace Cyrotor.Unity.View
 {

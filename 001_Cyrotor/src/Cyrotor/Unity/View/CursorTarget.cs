@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using MouseButton = Cyrotor.Unity.Input.Input.MouseButton;
 
 namespace Cyrotor.Unity.View
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using MouseButton = Cyrotor.Unity.Input.Input.MouseButton;
 
 namespace Cyrotor.Unity.View
 {

@@ -1,0 +1,11 @@
+namespace Cyrotor.Unity.Prism
+{
+	using Cyrotor.Unity.Framework;
+
+	/// <summary>
+	/// The analytics service.
+	/// </summary>
+	public interface IPrismService : IService
+	{
+	}
+}
