@@ -15,7 +15,6 @@ using Cyrotor.Unity.Simulation.Advanced;
 
 using UnityEngine;
 using EventService = Cyrotor.Unity.Event.IEventService;
-using EventHandler = Cyrotor.Unity.Event.EventHandler;
 using IGameService = Cyrotor.Unity.Framework.IGameService;
 
 public class AdvancedEncounterPlayModalWindow : GuiModalWindow, ISelectedEncounterPlayProvider

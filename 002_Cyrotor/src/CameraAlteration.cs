@@ -10,7 +10,9 @@ public abstract class CameraAlteration : System.IDisposable, System.IComparable<
     {
         Running,
         Ending,
-        Finished
+        Finished,
+        // The damping, shake and controller code name the running state so.
+        Initializing = Running,
     };
 
     protected bool disposed = false;

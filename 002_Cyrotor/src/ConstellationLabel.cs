@@ -6,7 +6,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.View;
 
 using UnityEngine;
-using Event = Cyrotor.Unity.Event.Event;
 
 
 /// <summary>

@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using MeshData = PrimitiveMeshFactory.MeshData;
 using Services = Cyrotor.Unity.Framework.Services;
 
 using UnityEngine;
