@@ -1,0 +1,88 @@
+namespace Cyrotor.Unity.Graphics
+{
+	using UnityEngine;
+
+	/// <summary>
+	/// A typed HxFx buffer. Its content lives in Buffer; SetData writes it there and marks it
+	/// dirty, and the next render-facing access uploads it to the engine's compute buffer (or to
+	/// the texture that holds it, with UseIntTextureToHoldContent). A double buffer keeps a back
+	/// compute buffer that Switch swaps with the front one.
+	/// </summary>
+	public class HxFxRWBuffer<T> : HxFxAbstractRWBuffer where T : struct
+	{
+		public HxFxRWBuffer(string name, int size, T defaultValue, HxFxRwBufferOption options, int textureWidth = 64)
+			: base(name, size, typeof(T), options, textureWidth)
+		{
+			this.Buffer = new T[size];
+			for (int index = 0; index < size; index++)
+			{
+				this.Buffer[index] = defaultValue;
+			}
+		}
+
+		public T[] Buffer { get; private set; }
+
+		/// <summary>
+		/// Creates the engine-side storage; with apply, the content is uploaded at once.
+		/// </summary>
+		public void Create(bool apply)
+		{
+			this.Release();
+			if ((this.options & HxFxRwBufferOption.UseIntTextureToHoldContent) != 0)
+			{
+				this.frontCBTexture = new Texture2D(this.frontCBTextureWidth, this.frontCBTextureHeight);
+			}
+
+			this.frontCB = new ComputeBuffer(this.size, this.strideOfT);
+			if ((this.options & HxFxRwBufferOption.DoubleBuffer) != 0)
+			{
+				this.backCB = new ComputeBuffer(this.size, this.strideOfT);
+			}
+
+			this.temporaryDirtyFlag = true;
+			if (apply)
+			{
+				this.SynchroniseBufferCPPToRenderBuffer();
+				this.temporaryDirtyFlag = false;
+			}
+		}
+
+		public void SetData(T[] data)
+		{
+			System.Array.Copy(data, this.Buffer, System.Math.Min(data.Length, this.Buffer.Length));
+			this.temporaryDirtyFlag = true;
+		}
+
+		public void Switch()
+		{
+			ComputeBuffer front = this.frontCB;
+			this.frontCB = this.backCB;
+			this.backCB = front;
+		}
+
+		public void Release()
+		{
+			if (this.frontCB != null)
+			{
+				this.frontCB.Release();
+				this.frontCB = null;
+			}
+
+			if (this.backCB != null)
+			{
+				this.backCB.Release();
+				this.backCB = null;
+			}
+
+			this.frontCBTexture = null;
+		}
+
+		public override void SynchroniseBufferCPPToRenderBuffer()
+		{
+			if (this.frontCB != null)
+			{
+				this.frontCB.SetData(this.Buffer);
+			}
+		}
+	}
+}
