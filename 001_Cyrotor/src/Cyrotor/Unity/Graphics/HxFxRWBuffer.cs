@@ -3,24 +3,66 @@ namespace Cyrotor.Unity.Graphics
 	using UnityEngine;
 
 	/// <summary>
-	/// A typed HxFx buffer. Its content lives in Buffer; SetData writes it there and marks it
-	/// dirty, and the next render-facing access uploads it to the engine's compute buffer (or to
-	/// the texture that holds it, with UseIntTextureToHoldContent). A double buffer keeps a back
-	/// compute buffer that Switch swaps with the front one.
+	/// A typed HxFx buffer. Its content lives in managed memory: WriteContent and SetData mark it
+	/// dirty, and Apply or the next render-facing access uploads it to the engine's compute buffer;
+	/// ReadData reads the compute buffer back into it. A double buffer keeps a back compute buffer
+	/// that Switch swaps with the front one.
 	/// </summary>
 	public class HxFxRWBuffer<T> : HxFxAbstractRWBuffer where T : struct
 	{
 		public HxFxRWBuffer(string name, int size, T defaultValue, HxFxRwBufferOption options, int textureWidth = 64)
 			: base(name, size, typeof(T), options, textureWidth)
 		{
-			this.Buffer = new T[size];
+			this.content = new T[size];
 			for (int index = 0; index < size; index++)
 			{
-				this.Buffer[index] = defaultValue;
+				this.content[index] = defaultValue;
 			}
 		}
 
-		public T[] Buffer { get; private set; }
+		private readonly T[] content;
+
+		/// <summary>
+		/// The content, to be written: the buffer is uploaded at the next Apply or render access.
+		/// </summary>
+		public T[] WriteContent
+		{
+			get
+			{
+				this.temporaryDirtyFlag = true;
+				return this.content;
+			}
+		}
+
+		public T[] ReadContent
+		{
+			get
+			{
+				return this.content;
+			}
+		}
+
+		public T[] ReadContentForDrawIndirect
+		{
+			get
+			{
+				return this.content;
+			}
+		}
+
+		public void Apply()
+		{
+			this.SynchroniseBufferCPPToRenderBuffer();
+			this.temporaryDirtyFlag = false;
+		}
+
+		public void ReadData()
+		{
+			if (this.frontCB != null)
+			{
+				this.frontCB.GetData(this.content);
+			}
+		}
 
 		/// <summary>
 		/// Creates the engine-side storage; with apply, the content is uploaded at once.
@@ -49,7 +91,7 @@ namespace Cyrotor.Unity.Graphics
 
 		public void SetData(T[] data)
 		{
-			System.Array.Copy(data, this.Buffer, System.Math.Min(data.Length, this.Buffer.Length));
+			System.Array.Copy(data, this.content, System.Math.Min(data.Length, this.content.Length));
 			this.temporaryDirtyFlag = true;
 		}
 
@@ -81,7 +123,7 @@ namespace Cyrotor.Unity.Graphics
 		{
 			if (this.frontCB != null)
 			{
-				this.frontCB.SetData(this.Buffer);
+				this.frontCB.SetData(this.content);
 			}
 		}
 	}
