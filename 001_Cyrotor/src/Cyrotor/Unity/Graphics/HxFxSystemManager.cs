@@ -6,9 +6,10 @@ namespace Cyrotor.Unity.Graphics
 	using UnityEngine;
 
 	/// <summary>
-	/// An HxFx effect system: it loads the system components on its object and, once a frame,
-	/// lets them prepare the frame with the shared global index and float values, which it keeps
-	/// in its global buffers. The compute passes (EvolvePart) bind their parameters and dispatch
+	/// An HxFx effect system: when it loads, it loads the system components on its object and
+	/// registers as the IHxFxSystem of its renderer context, where the effects look it up; once a
+	/// frame it lets the components prepare the frame with the shared global index and float
+	/// values, which it keeps in its global buffers. The compute passes (EvolvePart) bind their parameters and dispatch
 	/// to the engine, which runs no GPU work here.
 	/// </summary>
 	public class HxFxSystemManager : HxFxBehaviour, IHxFxSystem
@@ -25,6 +26,9 @@ namespace Cyrotor.Unity.Graphics
 
 		[SerializeField]
 		private int globalBufferSize = 64;
+
+		[SerializeField]
+		private int rendererContextIndex;
 
 		[NonSerialized]
 		private HxFxSystemComponent[] components = new HxFxSystemComponent[0];
@@ -106,6 +110,7 @@ namespace Cyrotor.Unity.Graphics
 				this.components[index].Load(this);
 			}
 
+			Services.AddService<IHxFxSystem>(this.rendererContextIndex, this);
 			this.loaded = true;
 		}
 
@@ -116,6 +121,7 @@ namespace Cyrotor.Unity.Graphics
 				return;
 			}
 
+			Services.RemoveService<IHxFxSystem>(this.rendererContextIndex, this);
 			for (int index = this.components.Length - 1; index >= 0; index--)
 			{
 				this.components[index].Unload();
