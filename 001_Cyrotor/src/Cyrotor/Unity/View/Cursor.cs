@@ -5,6 +5,9 @@ using MouseButton = Cyrotor.Unity.Input.Input.MouseButton;
 
 namespace Cyrotor.Unity.View
 {
+    // Inside this namespace 'Input' would name Cyrotor.Unity.Input; the pointer is the engine's.
+    using Input = UnityEngine.Input;
+
     /// <summary>
     /// Base cursor that turns raw pointer input from ICursor into events; subclasses override the
     /// virtual hooks to change behaviour.

@@ -7,6 +7,9 @@ using MouseButton = Cyrotor.Unity.Input.Input.MouseButton;
 
 namespace Cyrotor.Unity.View
 {
+	// Inside this namespace 'Input' would name Cyrotor.Unity.Input; the pointer is the engine's.
+	using Input = UnityEngine.Input;
+
 	/// <summary>
 	/// Routes mouse input to CursorTarget components under the pointer and keeps the hovered,
 	/// highlighted and selected lists. The active Cursor decides what may be highlighted or

@@ -4,6 +4,9 @@ using MouseButton = Cyrotor.Unity.Input.Input.MouseButton;
 
 namespace Cyrotor.Unity.View
 {
+	// Inside this namespace 'Input' would name Cyrotor.Unity.Input; the pointer is the engine's.
+	using Input = UnityEngine.Input;
+
 	/// <summary>
 	/// Component that makes a collider's object respond to the CursorManager. Flags change only
 	/// through the OnHighlightChanged and OnSelectionChanged callbacks.
