@@ -1,8 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
-using Cyrotor.Unity.Graphics.Rendering;
-using Cyrotor.Unity.Scene;
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor.Serialization;

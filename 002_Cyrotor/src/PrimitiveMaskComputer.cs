@@ -7,7 +7,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Cyrotor.Unity.Graphics.Rendering;
 
 /// <summary>
 /// Manages the primitive filters based on GalaxyLayerController.

@@ -12,7 +12,6 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Scene;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.State;
 using Cyrotor.Unity.View;
