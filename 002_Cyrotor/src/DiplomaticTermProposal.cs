@@ -10,7 +10,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Utilities.Maps;
 
 /// <summary>
 /// A term whose content is another treaty, which the providing empire would sign with a third

@@ -8,7 +8,6 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Utilities.Statistics;
 using UnityEngine;
 using Random = Cyrotor.Utilities.Random;
 

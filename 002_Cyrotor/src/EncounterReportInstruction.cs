@@ -6,7 +6,6 @@ using System.Text;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using Cyrotor;
-using Cyrotor.Reflection;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;

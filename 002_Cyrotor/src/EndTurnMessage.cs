@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Cyrotor;
-using Cyrotor.Reflection;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

@@ -3,7 +3,6 @@ using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Graphics;
-using Cyrotor.Utilities.Maths;
 using UnityEngine;
 
 /// <summary>

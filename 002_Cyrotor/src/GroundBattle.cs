@@ -7,7 +7,6 @@ using Cyrotor.Data;
 using Cyrotor.Extensions;
 using Cyrotor.Interpreters;
 using Cyrotor.Raydorn;
-using Cyrotor.Reflection;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;

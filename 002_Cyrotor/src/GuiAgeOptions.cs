@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Reflection;
 using Cyrotor.Serialization;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Framework;

@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Path;
-using Cyrotor.Reflection;
 using Cyrotor.Serialization;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Framework;

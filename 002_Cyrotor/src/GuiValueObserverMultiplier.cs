@@ -1,5 +1,4 @@
 using Cyrotor.Extensions;
-using Cyrotor.Reflection;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using UnityEngine;

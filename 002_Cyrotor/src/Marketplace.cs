@@ -9,7 +9,6 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.Utilities.Maps;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -10,7 +10,6 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.Utilities.Maps;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Runtime;
-using Cyrotor.Utilities.Maps;
 using System;
 using System.Collections.Generic;
 using System.Text;

@@ -25,7 +25,6 @@ using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.UnityEditor;
-using Cyrotor.Utilities.Profiling;
 using Cyrotor.Visibility;
 using System;
 using System.Collections;

@@ -38,9 +38,7 @@ using Cyrotor.Unity.Simulation;
 
 using Cyrotor.Unity.Steam;
 
-using Cyrotor.Utilities.Commands;
 
-using Cyrotor.Utilities.Encoding;
 
 using AssemblyValidator;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using Cyrotor;
-using Cyrotor.Reflection;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;

@@ -12,7 +12,6 @@ using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
-using Cyrotor.Utilities.Maps;
 using UnityEngine;
 using System.Xml.Serialization;
 

@@ -6,7 +6,7 @@ namespace Generator.Items
 	/// <summary>
 	/// A star system or special node of the generated galaxy, linked to other nodes by their Ids.
 	/// </summary>
-	public class Node : Item
+	public class Node : Item, Graphs.INode<Node>
 	{
 		private List<Node> neighbours = new List<Node>();
 

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Utilities.Maps;
 namespace Cyrotor.Unity.Quests
 {
 	/// <summary>

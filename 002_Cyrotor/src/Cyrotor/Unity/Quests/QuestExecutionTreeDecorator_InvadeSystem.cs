@@ -5,7 +5,6 @@ using Cyrotor;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Utilities.Maps;
 namespace Cyrotor.Unity.Quests
 {
 	using Game = global::Game;
