@@ -15,6 +15,15 @@ namespace Cyrotor
 		{
 		}
 
+		/// <summary>
+		/// The form of the log that a functional test asks for; Text is the one a test configuration sets.
+		/// </summary>
+		public enum LogFormat
+		{
+			Default,
+			Text
+		}
+
 		[System.Flags]
 		public enum Flags : ulong
 		{
