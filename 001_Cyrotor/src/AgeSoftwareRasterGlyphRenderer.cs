@@ -1,4 +1,4 @@
-using Cyrotor.Unity.Graphics.FreeTypeFont;
+using static Cyrotor.Unity.Graphics.FreeTypeFont;
 using System;
 using System.Collections.Generic;
 

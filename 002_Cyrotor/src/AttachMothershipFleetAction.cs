@@ -1,6 +1,5 @@
 using System;
 using Cyrotor;
-using Cyrotor.Graphics.Camera.Modifiers;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

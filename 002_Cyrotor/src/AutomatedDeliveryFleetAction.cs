@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Graphics.Presentation;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

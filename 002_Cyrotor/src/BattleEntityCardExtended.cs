@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using Cyrotor;
 
-using Cyrotor.Graphics.Sector;
-using Cyrotor.Graphics.Overlay;
 
 /// <summary>
 /// Battle card that adds shield, defense, attack, crew and boarding-pod gauges to the base card.

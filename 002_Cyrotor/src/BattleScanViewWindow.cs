@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Graphics.Text;
 using Cyrotor.Math;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;

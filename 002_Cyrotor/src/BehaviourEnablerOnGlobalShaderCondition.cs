@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Graphics;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Game;

@@ -7,11 +7,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Graphics;
-using Cyrotor.Unity.Graphics.Camera;
-using Cyrotor.Unity.Graphics.Render;
 using Cyrotor.Unity.View;
-using Cyrotor.Graphics;
-using Cyrotor.Graphics.Profiling;
 using Cyrotor.Unity.Presentation;
 using Diagnostics = Cyrotor.Diagnostics;
 

@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Graphics;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;

@@ -1,8 +1,5 @@
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Graphics;
-using Cyrotor.Graphics.Camera;
-using Cyrotor.Graphics.Input;
 using Cyrotor.Path;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.AI.Diplomacy.Navigator;

@@ -5,8 +5,6 @@ using System.Linq;
 using Cyrotor;
 using Cyrotor.Collections;
 using Cyrotor.Extensions;
-using Cyrotor.Graphics;
-using Cyrotor.Graphics.Orders;
 using Cyrotor.IO;
 using Cyrotor.Math.Simple;
 using Cyrotor.Serialization;

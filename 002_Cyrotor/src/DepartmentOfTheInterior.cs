@@ -1,9 +1,4 @@
 using Cyrotor;
-using Cyrotor.Graphics;
-using Cyrotor.Graphics.Cinematics;
-using Cyrotor.Graphics.Presentation;
-using Cyrotor.Graphics.Rendering;
-using Cyrotor.Graphics.Scenes;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
-using Cyrotor.Unity.Graphics.RendererContext;
+using static Cyrotor.Unity.Graphics.RendererContext;
 using UnityEngine;
 
 /// <summary>

@@ -6,9 +6,6 @@ using System.Linq;
 
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
-using Cyrotor.Unity.Graphics.Modules;
-using Cyrotor.Unity.Graphics.Modules.ModuleAttributes;
-using Cyrotor.Unity.Graphics.Utilities;
 
 using UnityEngine;
 

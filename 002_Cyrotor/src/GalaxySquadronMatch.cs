@@ -28,8 +28,6 @@ using Cyrotor.IO;
 using Cyrotor.Unity.Serialization;
 using Cyrotor.Unity.Localization.DataSources;
 using Propellant;
-using Cyrotor.Graphics.Tools;
-using Cyrotor.Graphics.Rendering;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 

@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Graphics.Compositor;
 using Cyrotor.Interpolation;
 using Cyrotor.IO;
 using Cyrotor.Serialization;

@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Text;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Graphics.Map;
 using Cyrotor.Networking;
 using Cyrotor.Path;
 using Cyrotor.Serialization;

@@ -1,8 +1,6 @@
 using System;
-using Cyrotor.Graphics.Settings;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Graphics;
-using Cyrotor.Unity.Graphics.Profiling;
 using UnityEngine;
 
 public class GameGraphicSettings

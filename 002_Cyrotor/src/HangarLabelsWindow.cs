@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 
 using Cyrotor;
-using Cyrotor.Graphics.Text;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 

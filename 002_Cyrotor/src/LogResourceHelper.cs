@@ -1,6 +1,5 @@
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
-using Cyrotor.Unity.Graphics.Batching;
 using Cyrotor.Unity.Gui;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@
 using System;
 using System.Diagnostics;
 using Cyrotor.Extensions;
-using Cyrotor.Graphics.Profiling;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;

@@ -1,10 +1,5 @@
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Graphics;
-using Cyrotor.Graphics.Map;
-using Cyrotor.Graphics.Model;
-using Cyrotor.Graphics.Presentation;
-using Cyrotor.Graphics.Profiling;
 using Cyrotor.Interop;
 using Cyrotor.IO.Storage;
 using Cyrotor.Lod;

@@ -6,7 +6,6 @@ using Cyrotor.AI.Common.Context;
 
 using Cyrotor.AI.Common.Strategy;
 
-using Cyrotor.Graphics.Scenes;
 
 using Cyrotor.Query;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
-using Cyrotor.Graphics.Profiler;
 using Cyrotor.Math;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

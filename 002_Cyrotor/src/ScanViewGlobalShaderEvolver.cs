@@ -1,4 +1,3 @@
-using Cyrotor.Graphics.Presentation;
 using Cyrotor.Unity.Framework;
 using System.Collections;
 

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using Cyrotor;
-using Cyrotor.Graphics.Profiling;
 using Cyrotor.Path;
 using Cyrotor.Serialization;
 using Cyrotor.Test;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Graphics.Text;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;

@@ -1,4 +1,3 @@
-using Cyrotor.Graphics.Trajectory;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor;
-using Cyrotor.Graphics.Modifiers;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Content;
 using Cyrotor.Unity.Framework;

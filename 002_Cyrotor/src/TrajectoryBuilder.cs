@@ -1,7 +1,6 @@
 using System;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Graphics.Maps;
 using Cyrotor.Math;
 using Cyrotor.Math.Geometry;
 using UnityEngine;

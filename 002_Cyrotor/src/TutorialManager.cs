@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 
 using Cyrotor;
-using Cyrotor.Graphics.Rendering;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Cyrotor;
-using Cyrotor.Graphics.Profiles;
 using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Input;

@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Graphics.Maps;
-using Cyrotor.Graphics.Text;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;

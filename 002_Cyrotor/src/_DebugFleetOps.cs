@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Graphics.Maps;
-using Cyrotor.Graphics.Text;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Framework.Networking;
 using Cyrotor.Unity.Game;

@@ -1,7 +1,7 @@
 namespace Cyrotor.Unity.Graphics
 {
     using UnityEngine;
-    using Cyrotor.Unity.Graphics.RendererContext;
+    using static Cyrotor.Unity.Graphics.RendererContext;
     using System.Collections;
 
     /// <summary>

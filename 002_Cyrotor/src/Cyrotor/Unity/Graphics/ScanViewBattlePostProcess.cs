@@ -2,7 +2,6 @@ namespace Cyrotor.Unity.Graphics
 {
     using System;
     using UnityEngine;
-    using Cyrotor.Graphics.Profile;
 
 
     /// <summary>
