@@ -8,22 +8,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
 
 /// <summary>
-/// Service for pooled curved lines. A line from CreateLine is drawn only after ShowLine.
-/// ReleaseLine hides it and returns it to the pool for reuse.
-/// </summary>
-public interface ICurvedLineRendererService : IService
-{
-	CurvedLineToRender CreateLine(Vector3 position0, Vector3 handle0, Vector3 position1, Vector3 handle1, float width, Color32 color0, Color32 color1, int materialType);
-	CurvedLineToRender CreateLine(Vector3 position0, float abscissa0, Vector3 handle0, Vector3 position1, float abscissa1, Vector3 handle1, float width, Color32 color0, Color32 color1, int materialType);
-	void ReleaseLine(CurvedLineToRender lineToRender);
-
-	void ShowLine(CurvedLineToRender lineToRender);
-	void HideLine(CurvedLineToRender lineToRender);
-
-	int GetMaterialIndex(Material material);
-}
-
-/// <summary>
 /// Visible lines sit in lineToRenders, with each line's slot kept in its InternalIndex. Released
 /// lines wait in unusedLineToRenders until CreateLine takes them again.
 /// </summary>

@@ -8,5 +8,11 @@ public enum RendererContextIndex : int
 	BattleBackground,
 	ShipDesignReflection,
 	GalaxyScanView,
-	AllwaysActivatedCamera
+	AllwaysActivatedCamera,
+	// The galaxy view's own context, which the files also call the galaxy scene, the world or the
+	// gameplay context, is the default one.
+	Galaxy = Default,
+	GalaxyScene = Default,
+	World = Default,
+	Gameplay = Default,
 }
