@@ -3,7 +3,6 @@ using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.View;

@@ -5,7 +5,6 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.View;
 using Cyrotor.Xml;
 using System;

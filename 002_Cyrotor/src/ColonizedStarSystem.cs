@@ -15,7 +15,6 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Messaging;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;

@@ -8,7 +8,6 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.View;
-using Cyrotor.Unity.Presentation;
 using Diagnostics = Cyrotor.Diagnostics;
 
 /// <summary>

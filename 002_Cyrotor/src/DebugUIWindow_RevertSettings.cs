@@ -26,7 +26,6 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Gui.Cinematic;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.View;
-using Cyrotor.Unity.View.Presentation;
 using Cyrotor.Unity.View.UserControllers.PointerControllers;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;

@@ -3,7 +3,6 @@ using Cyrotor.Extensions;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Sound;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using System;

@@ -6,7 +6,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Overlay;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;

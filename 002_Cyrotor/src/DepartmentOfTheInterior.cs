@@ -5,7 +5,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Multiplayer;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;

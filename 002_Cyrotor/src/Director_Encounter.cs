@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Intelligence.Director;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Session;
 using System;
 using System.Collections.Generic;

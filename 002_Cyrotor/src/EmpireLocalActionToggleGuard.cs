@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Presentation;
 
 public class EmpireLocalActionToggleGuard : EmpireLocalActionToggle
 {

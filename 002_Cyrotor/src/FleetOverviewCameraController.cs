@@ -8,7 +8,6 @@ using Cyrotor.Unity.Game.Interface;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Localization.Symbols;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
 using UnityEngine;

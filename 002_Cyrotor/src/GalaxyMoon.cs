@@ -3,7 +3,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Message;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 using Diagnostics = Cyrotor.Diagnostics;

@@ -6,7 +6,6 @@ using System.Collections;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Game;
 using UnityEngine;
 using Cyrotor.Unity.Event;

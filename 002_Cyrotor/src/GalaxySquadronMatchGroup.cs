@@ -26,7 +26,6 @@ using Corale.Colore.Core;
 using Corale.Colore.Razer.Keypad;
 using Cyrotor.IO;
 using Cyrotor.Unity.Serialization;
-using Cyrotor.Unity.Localization.DataSources;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 

@@ -6,10 +6,8 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Demo;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
-using Cyrotor.Unity.View.Presentation;
 using UnityEngine;
 using Cyrotor.Unity.Audio;
 

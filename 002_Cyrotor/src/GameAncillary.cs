@@ -3,7 +3,6 @@ using Cyrotor.Interpolation;
 using Cyrotor.IO;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Sound;
 
 public class GameAncillary : Ancillary
 {

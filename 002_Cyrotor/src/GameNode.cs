@@ -8,7 +8,6 @@ using Cyrotor.Unity.Interop;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.Presentation;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Cyrotor;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Input;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.View;
 using UnityEngine;
 

@@ -6,7 +6,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
-using Cyrotor.Unity.Presentation;
 using System.Collections.ObjectModel;
 
 /// <summary>

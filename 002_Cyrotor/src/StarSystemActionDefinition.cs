@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using UnityEngine;

@@ -8,11 +8,9 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Input;
 using Cyrotor.Unity.Interop;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
-using Cyrotor.Unity.View.Presentation;
 using UnityEngine;
 
 /// <summary>

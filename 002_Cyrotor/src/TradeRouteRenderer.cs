@@ -3,7 +3,6 @@ using Cyrotor.Unity.AssetDatabase;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.View;
 using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Simulation;

@@ -6,7 +6,6 @@ using System.Xml.Serialization;
 using Cyrotor.Interop;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Options;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Xml.Serialization;
 
 using UnityEngine;
