@@ -1,12 +1,10 @@
 using Cyrotor;
-using Cyrotor.Graphics;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.View;
 using Cyrotor.Xml;
 using System;

@@ -22,7 +22,6 @@ using Cyrotor.IO;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.View;
-using Cyrotor.Unity.View.Presentation;
 using Cyrotor.Unity.View.UserControllers.PointerControllers;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;

@@ -1,16 +1,10 @@
 using Cyrotor;
-using Cyrotor.Graphics;
-using Cyrotor.Graphics.Cinematics;
-using Cyrotor.Graphics.Presentation;
-using Cyrotor.Graphics.Rendering;
-using Cyrotor.Graphics.Scenes;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Multiplayer;
-using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;

@@ -21,10 +21,7 @@ using Corale.Colore.Core;
 using Corale.Colore.Razer.Keypad;
 using Cyrotor.IO;
 using Cyrotor.Unity.Serialization;
-using Cyrotor.Unity.Localization.DataSources;
 using Propellant;
-using Cyrotor.Graphics.Tools;
-using Cyrotor.Graphics.Rendering;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 

@@ -1,10 +1,8 @@
 using Cyrotor;
-using Cyrotor.Graphics.Compositor;
 using Cyrotor.Interpolation;
 using Cyrotor.IO;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Sound;
 
 public class GameAncillary : Ancillary
 {
