@@ -5,7 +5,6 @@ using Cyrotor.AI.Common.IO.Messages;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
-using Cyrotor.AI.Helpers;
 using Cyrotor.Unity.Game;
 
 /// <summary>

@@ -63,7 +63,7 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 
     #region Fields
 
-    private AI currentAI;
+    private Cyrotor.Unity.AI.AI currentAI;
     private int aiCount;
     private List<string>[] assembliesPathsByConfiguration;
     private IGameService gameService;
@@ -149,7 +149,7 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
     public AIState CurrentState
     {
         // Reports None while the AI is being released, even though currentAI is still set.
-        get { return this.currentAI != null && !this.releasing ? this.currentAI.CurrentState : global::Cyrotor.AI.Common.AIState.None; }
+        get { return this.currentAI != null && !this.releasing ? this.currentAI.CurrentState : (AIState)global::Cyrotor.AI.Common.AIState.None; }
     }
 
     public AIClientState CurrentClientState { get { return this.currentClientState; } }
@@ -244,7 +244,7 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
             // passed to AI.Load.
             global::System.Collections.Generic.List<string> assemblyPaths = this.assembliesPathsByConfiguration[(int)aiConfiguration];
             // Names run AI0, AI1, ... aiCount is only incremented after a successful load.
-            AI ai = new AI(string.Format("AI{0}", this.aiCount));
+            Cyrotor.Unity.AI.AI ai = new Cyrotor.Unity.AI.AI(string.Format("AI{0}", this.aiCount));
             ai.Load(assemblyPaths.ToArray(), gameServer, game);
             this.currentAI = ai;
 

@@ -2,7 +2,7 @@ using System;
 using Cyrotor.AI;
 using Cyrotor.AI.Common.IO;
 using Cyrotor.AI.Common.IO.Messages;
-using Cyrotor.Gameplay.AI.IO;
+using static Cyrotor.Diagnostics;
 
 /// <summary>
 /// Routes each message from an AI plugin to the repository for its kind, and starts each
@@ -12,7 +12,7 @@ public class AIMessageController
 {
     #region Selectors
 
-    public AI AI { get; set; }
+    public Cyrotor.Unity.AI.AI AI { get; set; }
 
     public Cyrotor.WeakReference<Game> Game { get; private set; }
 

@@ -14,7 +14,7 @@ public abstract class AIMessageRepository<T> : IJob where T : Message
     {
     }
 
-    public AI AI { get; set; }
+    public Cyrotor.Unity.AI.AI AI { get; set; }
 
     public Cyrotor.WeakReference<Game> Game { get; set; }
 

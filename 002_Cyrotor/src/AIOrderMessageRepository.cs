@@ -1,7 +1,6 @@
 using Cyrotor.AI.Common.IO;
 using Cyrotor.AI.Common.IO.Messages;
 using Cyrotor.AI.Common.Threading;
-using Cyrotor.AI.MatchAI.Main.IO;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 using System;

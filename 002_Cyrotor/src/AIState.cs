@@ -1,5 +1,6 @@
 /// <summary>
-/// None is 0; the other values follow declaration order.
+/// None is 0; the other values follow declaration order. Disabled (no AI) is None, and Release
+/// (releasing or released, compared with >=) is Releasing, as the users name them.
 /// </summary>
 public enum AIState
 {
@@ -9,5 +10,7 @@ public enum AIState
 	Running, 
 	WaitingForEndTurn, 
 	Releasing, 
-	Released
+	Released,
+	Disabled = None,
+	Release = Releasing
 }

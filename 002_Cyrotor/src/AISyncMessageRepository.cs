@@ -1,6 +1,5 @@
 using Cyrotor.AI.Common.IO;
 using Cyrotor.AI.Common.IO.Messages;
-using Cyrotor.AI.MatchAI.Main.Threading;
 using Cyrotor.Unity.Event;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using Cyrotor.AI.Common.IO;
-using Cyrotor.AI.MatchAI.Main.Threading;
 
 public class AISynchronizationMessageRepository : AIMessageJobPoolRepository<SynchronizationJob, GameStateSyncMessage>
 {

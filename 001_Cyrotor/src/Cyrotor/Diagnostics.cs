@@ -88,6 +88,13 @@ namespace Cyrotor
 
 		public static event MessageLoggedEventHandler MessageLogged;
 
+		public delegate void PrismMessageEventHandler(Cyrotor.AI.Common.IO.PrismPerformanceEntry prismPerformanceEntry);
+
+		/// <summary>
+		/// The AI's performance entries, which the AI relays through PrismMessageSendInternal.
+		/// </summary>
+		public static event PrismMessageEventHandler PrismMessageSended;
+
 		public static void Log(string format, params object[] args)
 		{
 			Diagnostics.LogInternal(LogType.Log, Flags.Default, Diagnostics.Format(format, args), new StackTrace(1, true).GetFrames());
@@ -188,6 +195,14 @@ namespace Cyrotor
 		public static void LogInternal(LogType logType, Flags flags, string message, StackFrame[] stackFrames, bool external = false, string threadName = null, int indentLevel = 0)
 		{
 			Diagnostics.Write(logType, new LogMessage(logType, flags, message, stackFrames, external, threadName, indentLevel));
+		}
+
+		public static void PrismMessageSendInternal(Cyrotor.AI.Common.IO.PrismPerformanceEntry prismPerformanceEntry)
+		{
+			if (Diagnostics.PrismMessageSended != null)
+			{
+				Diagnostics.PrismMessageSended(prismPerformanceEntry);
+			}
 		}
 
 		/// <summary>

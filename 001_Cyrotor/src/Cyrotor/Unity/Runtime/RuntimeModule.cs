@@ -4,7 +4,6 @@ namespace Cyrotor.Unity.Runtime
     using System.IO;
     using System.Xml.Serialization;
     using Cyrotor.Unity.Framework;
-    using Cyrotor.Unity.AI.Common;
     using Cyrotor.Unity.Localization;
     using Cyrotor.Unity.Runtime.Plugins;
 
