@@ -15,21 +15,15 @@ using Cyrotor.Collections;
 using Cyrotor.IO;
 using Cyrotor.Path;
 using Cyrotor.Unity.AI;
-using Cyrotor.Unity.AI.CastleBattle;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Message;
-using Cyrotor.Unity.Native.Windows;
-using Cyrotor.Unity.Persistence;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.SimulationModifierDescriptors;
 using Cyrotor.Unity.Steam;
 using Cyrotor.Unity.UI;
-using Cyrotor.Unity.Visibility;
-using Cyrotor.WholeGameAnalytics;
 
 #endregion
 

@@ -2,7 +2,7 @@ using System;
 using Cyrotor.AI;
 using Cyrotor.AI.Common.IO;
 using Cyrotor.AI.Common.IO.Messages;
-using static Cyrotor.Diagnostics;
+using Flags = Cyrotor.Diagnostics.Flags;
 
 /// <summary>
 /// Routes each message from an AI plugin to the repository for its kind, and starts each

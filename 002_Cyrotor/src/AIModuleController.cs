@@ -6,7 +6,7 @@ using System.Threading;
 using Cyrotor.AI.Common;
 using Cyrotor.AI.Common.IO;
 using Cyrotor.AI.Loader;
-using static Cyrotor.Diagnostics;
+using Flags = Cyrotor.Diagnostics.Flags;
 
 /// <summary>
 /// Loads the AI plugin assemblies, wraps each Module in a ModuleProxy, and wires the proxies to

@@ -4,7 +4,7 @@ using System.Linq;
 using Cyrotor.AI.Common.IO.Contract;
 using Cyrotor.AI.Common.IO.Messages;
 using Cyrotor.AI.Common.IO.Sync;
-using static Cyrotor.Diagnostics;
+using Flags = Cyrotor.Diagnostics.Flags;
 
 /// <summary>
 /// Maps a game object's runtime type to one SyncContract. Ids start at 0 with no gaps, so an id is

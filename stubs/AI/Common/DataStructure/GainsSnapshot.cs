@@ -33,6 +33,14 @@ namespace Cyrotor.AI.Common.DataStructure
             return this.Gains.Exists(gain => gain.Category == category && Array.IndexOf(gain.Tags, tag) >= 0);
         }
 
+        /// <summary>
+        /// A capability is a gain of the "Capability" category, named by its tag.
+        /// </summary>
+        public bool HasCapability(string capability)
+        {
+            return this.HasGain("Capability", capability);
+        }
+
         public class Gain
         {
             public Gain(string category, bool inverted, string[] tags, bool computed)
