@@ -124,7 +124,7 @@ public class AIDiplomaticContractTermsCollectionChangeRequestMessageRepository :
         }
 
         ChangeDiplomaticContractTermsCollectionMessage message = messageholder.Message;
-        message.Response = eventArgs.Result;
+        message.Response = (OrderResponse)eventArgs.Result;
 
         messageholder.Message.Processed();
         messageholder.Sender.OnMessageProcessed(messageholder.Message);

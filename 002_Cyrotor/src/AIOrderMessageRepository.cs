@@ -193,7 +193,7 @@ public class AIOrderMessageRepository : AIMessageJobPoolRepository<OrderJob, Act
         }
 
         BaseOrderMessage realMessage = message.Message;
-        realMessage.Response = eventArgs.Result;
+        realMessage.Response = (OrderResponse)eventArgs.Result;
 
         // Handle GUID identification when requested.
         OrderWithGuidAnswerMessage anwserMessage = realMessage as OrderWithGuidAnswerMessage;

@@ -1,6 +1,4 @@
 using Cyrotor;
-using Cyrotor.AI.Controller;
-using Cyrotor.AI.Core.Game.Diplomacy;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Core;
 using Cyrotor.Unity.Diplomacy;

@@ -10,8 +10,9 @@ using Cyrotor.AI.Common.IO.Sync;
 namespace Cyrotor.AI.Common.IO.Messages
 {
     /// <summary>
-    /// The answer to an order the AI asked for: the game's own order responses, then the two the AI
-    /// link gives itself (Failed when no order could be made, Executed when it was applied at once).
+    /// The answer to an order the AI asked for: the game's own order responses (PostOrderResponse,
+    /// value for value, which the game casts), then the two the AI link gives itself (Failed when no
+    /// order could be made, Executed when it was applied at once).
     /// </summary>
     public enum OrderResponse
     {
@@ -42,6 +43,23 @@ namespace Cyrotor.AI.Common.IO.Messages
         public AIState Signal { get; set; }
 
         public bool Acknowledge { get; set; }
+    }
+
+    /// <summary>
+    /// The game tells the AI whether a human plays the empire at EmpireIndex (false hands it to the
+    /// AI); the AI marks it done once its execution mode follows.
+    /// </summary>
+    public class ChangePlayerStateMessage : Message
+    {
+        public ChangePlayerStateMessage(int empireIndex, bool isHuman)
+        {
+            this.EmpireIndex = empireIndex;
+            this.IsHuman = isHuman;
+        }
+
+        public int EmpireIndex { get; private set; }
+
+        public bool IsHuman { get; private set; }
     }
 
     public class AIPlayerExecutionModeChangeMessage : Message
