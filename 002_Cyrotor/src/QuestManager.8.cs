@@ -2,6 +2,10 @@ using Cyrotor;
 
 using Cyrotor.AI.Common;
 
+using Cyrotor.AI.Common.Context;
+
+using Cyrotor.AI.Common.Strategy;
+
 using Cyrotor.Graphics.Scenes;
 
 using Cyrotor.Query;

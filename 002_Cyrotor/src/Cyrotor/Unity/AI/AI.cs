@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Cyrotor.AI.Common;
 using Cyrotor.AI.Common.IO;
 using Cyrotor.AI.Common.IO.Messages;
-using Cyrotor.AI.Common.Json;
 using Cyrotor.AI.Common.Threading;
 
 namespace Cyrotor.Unity.AI
@@ -76,6 +75,7 @@ namespace Cyrotor.Unity.AI
             this.JobScheduler = new JobScheduler();
             this.JobScheduler.Initialize();
             this.JsonController = new JsonController();
+            this.JsonController.Initialize();
             this.StreamHolderController = new AIStreamHolderController();
             this.StreamHolderController.Initialize();
             this.SyncContractController = new AISyncContractController();
@@ -109,6 +109,7 @@ namespace Cyrotor.Unity.AI
             this.saveRequestController.Release();
             this.SyncContractController.Release();
             this.StreamHolderController.Release();
+            this.JsonController.Release();
             this.JobScheduler.Release();
             this.CurrentState = AIState.Released;
         }

@@ -1,25 +1,11 @@
-// Stand-in for the AI module's JSON side (namespace Cyrotor.AI.Common.Json): the serializer the game writes
-// REST answers with, and the answer and error bodies (Newtonsoft.Json does the writing).
+// Stand-in for the AI module's JSON helper (namespace Cyrotor.AI.Common.Json): the answer and error bodies
+// of the REST requests, written with the game's JSON serializer (Newtonsoft.Json).
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
 
 namespace Cyrotor.AI.Common.Json
 {
-    public class JsonController
-    {
-        public JsonController()
-        {
-            this.JsonSerializer = JsonSerializer.Create(new JsonSerializerSettings
-            {
-                ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
-                NullValueHandling = NullValueHandling.Ignore,
-            });
-        }
-
-        public JsonSerializer JsonSerializer { get; private set; }
-    }
-
     public static class Helper
     {
         /// <summary>
