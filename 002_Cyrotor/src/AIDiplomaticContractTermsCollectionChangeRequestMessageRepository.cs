@@ -5,7 +5,6 @@ using Cyrotor.AI.Common.IO.Messages;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
-using Cyrotor.AI.Helpers;
 using Cyrotor.Unity.Game;
 
 /// <summary>
@@ -125,7 +124,7 @@ public class AIDiplomaticContractTermsCollectionChangeRequestMessageRepository :
         }
 
         ChangeDiplomaticContractTermsCollectionMessage message = messageholder.Message;
-        message.Response = eventArgs.Result;
+        message.Response = (OrderResponse)eventArgs.Result;
 
         messageholder.Message.Processed();
         messageholder.Sender.OnMessageProcessed(messageholder.Message);

@@ -15,21 +15,15 @@ using Cyrotor.Collections;
 using Cyrotor.IO;
 using Cyrotor.Path;
 using Cyrotor.Unity.AI;
-using Cyrotor.Unity.AI.CastleBattle;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Message;
-using Cyrotor.Unity.Native.Windows;
-using Cyrotor.Unity.Persistence;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.SimulationModifierDescriptors;
 using Cyrotor.Unity.Steam;
 using Cyrotor.Unity.UI;
-using Cyrotor.Unity.Visibility;
-using Cyrotor.WholeGameAnalytics;
 
 #endregion
 
@@ -63,7 +57,7 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 
     #region Fields
 
-    private AI currentAI;
+    private Cyrotor.Unity.AI.AI currentAI;
     private int aiCount;
     private List<string>[] assembliesPathsByConfiguration;
     private IGameService gameService;
@@ -149,7 +143,7 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
     public AIState CurrentState
     {
         // Reports None while the AI is being released, even though currentAI is still set.
-        get { return this.currentAI != null && !this.releasing ? this.currentAI.CurrentState : global::Cyrotor.AI.Common.AIState.None; }
+        get { return this.currentAI != null && !this.releasing ? this.currentAI.CurrentState : (AIState)global::Cyrotor.AI.Common.AIState.None; }
     }
 
     public AIClientState CurrentClientState { get { return this.currentClientState; } }
@@ -244,7 +238,7 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
             // passed to AI.Load.
             global::System.Collections.Generic.List<string> assemblyPaths = this.assembliesPathsByConfiguration[(int)aiConfiguration];
             // Names run AI0, AI1, ... aiCount is only incremented after a successful load.
-            AI ai = new AI(string.Format("AI{0}", this.aiCount));
+            Cyrotor.Unity.AI.AI ai = new Cyrotor.Unity.AI.AI(string.Format("AI{0}", this.aiCount));
             ai.Load(assemblyPaths.ToArray(), gameServer, game);
             this.currentAI = ai;
 

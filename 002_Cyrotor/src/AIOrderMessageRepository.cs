@@ -1,7 +1,6 @@
 using Cyrotor.AI.Common.IO;
 using Cyrotor.AI.Common.IO.Messages;
 using Cyrotor.AI.Common.Threading;
-using Cyrotor.AI.MatchAI.Main.IO;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 using System;
@@ -194,7 +193,7 @@ public class AIOrderMessageRepository : AIMessageJobPoolRepository<OrderJob, Act
         }
 
         BaseOrderMessage realMessage = message.Message;
-        realMessage.Response = eventArgs.Result;
+        realMessage.Response = (OrderResponse)eventArgs.Result;
 
         // Handle GUID identification when requested.
         OrderWithGuidAnswerMessage anwserMessage = realMessage as OrderWithGuidAnswerMessage;
