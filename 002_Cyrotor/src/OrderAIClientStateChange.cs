@@ -5,7 +5,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Order reporting a change of AI client state.
 /// </summary>
-public class OrderAIClientStateChange : Order
+public class OrderAIClientStateChange : Cyrotor.Unity.Game.Orders.Order
 {
 	public OrderAIClientStateChange(AIClientState aiClientState)
 	{

@@ -6,7 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Order declaring victories. Entry i of VictoryTypes goes with entry i of EmpireIndexes.
 /// </summary>
-public class OrderAchieveVictory : Order
+public class OrderAchieveVictory : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = (StaticString)"GameServer/OrderAchieveVictory";
 

@@ -5,7 +5,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Order granting an experience amount to a set of fleets, with a flag for the hero ship.
 /// </summary>
-public class OrderAddExperienceToFleets : Order
+public class OrderAddExperienceToFleets : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = (StaticString)"GameServer/OrderAddExperienceToFleets";
 

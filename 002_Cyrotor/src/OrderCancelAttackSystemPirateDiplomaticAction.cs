@@ -5,7 +5,7 @@ using System.IO;
 /// Asks to cancel a pirate diplomatic action, identified by the empire that launched it and the
 /// action's id.
 /// </summary>
-public class OrderCancelAttackSystemPirateDiplomaticAction : Order
+public class OrderCancelAttackSystemPirateDiplomaticAction : Cyrotor.Unity.Game.Orders.Order
 {
     public static StaticString AuthenticationPath = "GameClient/OrderCancelAttackSystemPirateDiplomaticAction";
 

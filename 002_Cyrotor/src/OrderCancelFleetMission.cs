@@ -3,7 +3,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using System.IO;
 
-public class OrderCancelFleetMission : Order
+public class OrderCancelFleetMission : Cyrotor.Unity.Game.Orders.Order
 {
     public static StaticString AuthenticationPath = "GameServer/OrderCancelFleetMission";
 

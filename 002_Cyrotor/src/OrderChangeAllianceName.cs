@@ -6,7 +6,7 @@ using System.IO;
 /// <summary>
 /// Renames an alliance. It takes no empire index.
 /// </summary>
-public class OrderChangeAllianceName : Order
+public class OrderChangeAllianceName : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameClient/OrderChangeAllianceName";
 

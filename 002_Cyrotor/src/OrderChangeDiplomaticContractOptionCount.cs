@@ -7,7 +7,7 @@ using System.IO;
 /// <summary>
 /// Sets how many options a diplomatic contract has.
 /// </summary>
-public class OrderChangeDiplomaticContractOptionCount : Order
+public class OrderChangeDiplomaticContractOptionCount : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameClient/OrderChangeDiplomaticContractOptionCount";
 

@@ -8,7 +8,7 @@ using System.IO;
 /// Moves a diplomatic contract to a new state, optionally at an option index. It also carries the
 /// empire point cost for each side.
 /// </summary>
-public class OrderChangeDiplomaticContractState : Order
+public class OrderChangeDiplomaticContractState : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameClient/OrderChangeDiplomaticContractState";
 

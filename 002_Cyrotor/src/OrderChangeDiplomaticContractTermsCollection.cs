@@ -8,7 +8,7 @@ using System.IO;
 /// <summary>
 /// Applies a list of term changes to a diplomatic contract.
 /// </summary>
-public class OrderChangeDiplomaticContractTermsCollection : Order
+public class OrderChangeDiplomaticContractTermsCollection : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameClient/OrderChangeDiplomaticContractTermsCollection";
 

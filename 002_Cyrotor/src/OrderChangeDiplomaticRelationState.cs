@@ -7,7 +7,7 @@ using System.IO;
 /// Sets the diplomatic relation between an initiator and a target empire, using the relation
 /// state's name.
 /// </summary>
-public class OrderChangeDiplomaticRelationState : Order
+public class OrderChangeDiplomaticRelationState : Cyrotor.Unity.Game.Orders.Order
 {
     public static StaticString AuthenticationPath = "GameClient/OrderChangeDiplomaticRelationState";
 

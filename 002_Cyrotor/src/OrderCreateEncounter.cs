@@ -6,7 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 /// Wire layout after the base fields: four 8-byte GUIDs, a 1-byte flag, the parent GUID, then the
 /// length-prefixed arena name. With no name that is 32 + 1 + 8 + 1 = 42 bytes.
 /// </summary>
-public class OrderCreateEncounter : Order
+public class OrderCreateEncounter : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderCreateEncounter";
 

@@ -5,7 +5,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Order creating a ground battle between a colonized star system and an attacking fleet.
 /// </summary>
-public class OrderCreateGroundBattle : Order
+public class OrderCreateGroundBattle : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = (StaticString)"GameServer/OrderCreateGroundBattle";
 

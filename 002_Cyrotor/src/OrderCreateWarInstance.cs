@@ -5,7 +5,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
 
-public class OrderCreateWarInstance : Order
+public class OrderCreateWarInstance : Cyrotor.Unity.Game.Orders.Order
 {
 	/// <summary>
 	/// OverrideDuration defaults to -1. The truce cooldown overrides are left at 0 and the

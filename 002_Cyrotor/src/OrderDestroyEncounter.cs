@@ -2,7 +2,7 @@ using System.IO;
 using Cyrotor;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderDestroyEncounter : Order
+public class OrderDestroyEncounter : Cyrotor.Unity.Game.Orders.Order
 {
     public static StaticString AuthenticationPath = "GameServer/OrderDestroyEncounter";
 

@@ -2,7 +2,7 @@ using System.IO;
 using Cyrotor;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderFinalizeEncounter : Order
+public class OrderFinalizeEncounter : Cyrotor.Unity.Game.Orders.Order
 {
     public static StaticString AuthenticationPath = "GameServer/OrderFinalizeEncounter";
 

@@ -5,7 +5,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Order ending a ground battle with a final state.
 /// </summary>
-public class OrderFinishGroundBattle : Order
+public class OrderFinishGroundBattle : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = (StaticString)"GameServer/OrderFinishGroundBattle";
 

@@ -1,7 +1,7 @@
 using Cyrotor.Unity.Game.Orders;
 using System.IO;
 
-public class OrderForceQuestCompletion : Order
+public class OrderForceQuestCompletion : Cyrotor.Unity.Game.Orders.Order
 {
     public static Cyrotor.StaticString AuthenticationPath = "GameServer/OrderForceQuestCompletion";
 

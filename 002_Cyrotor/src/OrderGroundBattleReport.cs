@@ -5,7 +5,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Order carrying the report of one ground battle.
 /// </summary>
-public class OrderGroundBattleReport : Order
+public class OrderGroundBattleReport : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = (StaticString)"GameServer/OrderGroundBattleReport";
 

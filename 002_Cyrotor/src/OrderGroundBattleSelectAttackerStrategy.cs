@@ -5,7 +5,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Order naming the attacker's chosen strategy for a ground battle.
 /// </summary>
-public class OrderGroundBattleSelectAttackerStrategy : Order
+public class OrderGroundBattleSelectAttackerStrategy : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = (StaticString)"GameClient/OrderGroundBattleSelectAttackerStrategy";
 

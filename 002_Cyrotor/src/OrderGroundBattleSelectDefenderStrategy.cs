@@ -5,7 +5,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Order naming the defender's chosen strategy for a ground battle.
 /// </summary>
-public class OrderGroundBattleSelectDefenderStrategy : Order
+public class OrderGroundBattleSelectDefenderStrategy : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = (StaticString)"GameClient/OrderGroundBattleSelectDefenderStrategy";
 

@@ -5,7 +5,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Order carrying the spawn report and time limit that set up a ground battle.
 /// </summary>
-public class OrderGroundBattleSetup : Order
+public class OrderGroundBattleSetup : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = (StaticString)"GameServer/OrderGroundBattleSetup";
 

@@ -6,7 +6,7 @@ using System.IO;
 
 #endregion
 
-public class OrderHealFleets : Order
+public class OrderHealFleets : Cyrotor.Unity.Game.Orders.Order
 {
     #region Constants and Fields
 

@@ -5,7 +5,7 @@ using System.IO;
 
 #endregion
 
-public class OrderInformEmpires : Order
+public class OrderInformEmpires : Cyrotor.Unity.Game.Orders.Order
 {
     #region Constants and Fields
 

@@ -6,7 +6,7 @@ using System.IO;
 
 #endregion
 
-public class OrderJoinAlliance : Order
+public class OrderJoinAlliance : Cyrotor.Unity.Game.Orders.Order
 {
     #region Constants and Fields
 

@@ -3,7 +3,7 @@ using System.IO;
 using Cyrotor;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderJoinEncounter : Order
+public class OrderJoinEncounter : Cyrotor.Unity.Game.Orders.Order
 {
 	/// <summary>
 	/// Per-contender record. Wire layout: EmpireIndex, GroupIndex, Role and DefaultState as 4-byte

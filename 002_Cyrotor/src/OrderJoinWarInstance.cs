@@ -6,7 +6,7 @@ using System.IO;
 
 #endregion
 
-public class OrderJoinWarInstance : Order
+public class OrderJoinWarInstance : Cyrotor.Unity.Game.Orders.Order
 {
     #region Constants and Fields
 

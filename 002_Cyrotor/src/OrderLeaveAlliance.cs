@@ -5,7 +5,7 @@ using System.IO;
 
 #endregion
 
-public class OrderLeaveAlliance : Order
+public class OrderLeaveAlliance : Cyrotor.Unity.Game.Orders.Order
 {
     #region Constants and Fields
 

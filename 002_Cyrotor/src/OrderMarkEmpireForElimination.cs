@@ -6,7 +6,7 @@ using System.Net;
 
 #endregion
 
-public class OrderMarkEmpireForElimination : Order
+public class OrderMarkEmpireForElimination : Cyrotor.Unity.Game.Orders.Order
 {
     #region Constants and Fields
 

@@ -6,7 +6,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderProposeForceTruce : Order
+public class OrderProposeForceTruce : Cyrotor.Unity.Game.Orders.Order
 {
 	/// <summary>
 	/// This constructor does not pass an empire index to the base Order.

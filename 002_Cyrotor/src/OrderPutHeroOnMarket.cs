@@ -4,7 +4,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderPutHeroOnMarket : Order
+public class OrderPutHeroOnMarket : Cyrotor.Unity.Game.Orders.Order
 {
 	/// <summary>
 	/// The definition must not be null. Only its name goes into the stream.

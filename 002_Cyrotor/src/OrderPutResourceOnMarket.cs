@@ -7,7 +7,7 @@ using Cyrotor.Unity.Game.Orders;
 /// Only ResourceName is set by the constructor. Quantity and UID are assigned afterwards and packed
 /// whatever they hold.
 /// </summary>
-public class OrderPutResourceOnMarket : Order
+public class OrderPutResourceOnMarket : Cyrotor.Unity.Game.Orders.Order
 {
 	public OrderPutResourceOnMarket(StaticString resourceName)
 	{

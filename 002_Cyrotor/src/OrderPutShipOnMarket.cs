@@ -6,7 +6,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderPutShipOnMarket : Order
+public class OrderPutShipOnMarket : Cyrotor.Unity.Game.Orders.Order
 {
 	public OrderPutShipOnMarket(int empireIndex, ShipDesign shipDesign, int level, int count)
 	{

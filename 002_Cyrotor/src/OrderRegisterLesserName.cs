@@ -3,7 +3,7 @@ using System.IO;
 using Cyrotor;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderRegisterLesserName : Order
+public class OrderRegisterLesserName : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderRegisterLesserName";
 

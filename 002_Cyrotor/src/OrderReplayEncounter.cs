@@ -2,7 +2,7 @@ using System.IO;
 using Cyrotor;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderReplayEncounter : Order
+public class OrderReplayEncounter : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameClient/OrderReplayEncounter";
 

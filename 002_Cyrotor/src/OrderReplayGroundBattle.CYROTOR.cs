@@ -4,7 +4,7 @@ using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderReplayGroundBattle : Order
+public class OrderReplayGroundBattle : Cyrotor.Unity.Game.Orders.Order
 {
   public static StaticString AuthenticationPath = (StaticString)"GameServer/OrderReplayGroundBattle";
   public override StaticString Path

@@ -3,7 +3,7 @@ using System.IO;
 using Cyrotor;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderReportValidatedEncounter : Order
+public class OrderReportValidatedEncounter : Cyrotor.Unity.Game.Orders.Order
 {
 	/// <summary>
 	/// Fleet GUIDs to create for one group. Layout: 4-byte group index, 4-byte count, then 8 bytes

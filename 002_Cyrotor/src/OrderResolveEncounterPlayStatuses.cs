@@ -2,7 +2,7 @@ using System.IO;
 using Cyrotor;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderResolveEncounterPlayStatuses : Order
+public class OrderResolveEncounterPlayStatuses : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameClient/OrderResolveEncounterPlayStatuses";
 

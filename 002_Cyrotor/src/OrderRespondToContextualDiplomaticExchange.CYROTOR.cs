@@ -4,7 +4,7 @@ using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderRespondToContextualDiplomaticExchange : Order
+public class OrderRespondToContextualDiplomaticExchange : Cyrotor.Unity.Game.Orders.Order
 {
   public static StaticString AuthenticationPath = (StaticString)"GameClient/OrderRespondToContextualDiplomaticExchange";
   public override StaticString Path

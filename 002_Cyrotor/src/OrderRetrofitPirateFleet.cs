@@ -6,7 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// The five repercussion fields travel together behind a single presence flag.
 /// </summary>
-public class OrderRetrofitPirateFleet : Order
+public class OrderRetrofitPirateFleet : Cyrotor.Unity.Game.Orders.Order
 {
   public OrderRetrofitPirateFleet(GameEntityGUID fleetGUID, float reinforcementsStock)
   {

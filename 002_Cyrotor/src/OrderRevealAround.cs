@@ -5,7 +5,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Newtonsoft.Json;
 
-public class OrderRevealAround : Order
+public class OrderRevealAround : Cyrotor.Unity.Game.Orders.Order
 {
   public OrderRevealAround(int empireIndex, GalaxyPosition position, float range)
   {

@@ -3,7 +3,7 @@ using Cyrotor;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Game;
 
-public class OrderRevealEntities : Order
+public class OrderRevealEntities : Cyrotor.Unity.Game.Orders.Order
 {
   public OrderRevealEntities(int[] empireIndexes, EntityExploration.State explorationState, GameEntityGUID[] targets)
   {

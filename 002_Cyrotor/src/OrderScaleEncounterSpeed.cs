@@ -3,7 +3,7 @@ using System.IO;
 using Cyrotor;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderScaleEncounterSpeed : Order
+public class OrderScaleEncounterSpeed : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameClient/OrderScaleEncounterSpeed";
 

@@ -3,7 +3,7 @@ using System.IO;
 using Cyrotor;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderSendEncounterPhaseReport : Order
+public class OrderSendEncounterPhaseReport : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderSendEncounterPhaseReport";
 

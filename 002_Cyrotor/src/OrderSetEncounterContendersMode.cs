@@ -8,7 +8,7 @@ using Cyrotor.Unity.Game.Orders;
 /// 4-byte int, 4-byte count, then 8 bytes per contender. Two contenders take 8 + 4 + 4 + 16 = 32
 /// bytes.
 /// </summary>
-public class OrderSetEncounterContendersMode : Order
+public class OrderSetEncounterContendersMode : Cyrotor.Unity.Game.Orders.Order
 {
 	public class EncounterContenderData
 	{

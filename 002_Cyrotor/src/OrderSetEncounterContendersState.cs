@@ -6,7 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Order carrying one contender state to apply to a list of (empire, group) pairs in one encounter.
 /// </summary>
-public class OrderSetEncounterContendersState : Order
+public class OrderSetEncounterContendersState : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = (StaticString)"GameClient/OrderSetEncounterContenderState";
 

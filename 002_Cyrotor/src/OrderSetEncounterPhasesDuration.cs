@@ -6,7 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Order carrying per-phase durations and the overall battle timing for one encounter.
 /// </summary>
-public class OrderSetEncounterPhasesDuration : Order
+public class OrderSetEncounterPhasesDuration : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = (StaticString)"GameServer/OrderSetEncounterPhasesDuration";
 

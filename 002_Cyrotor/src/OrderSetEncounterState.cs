@@ -5,7 +5,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Order setting the state of one encounter.
 /// </summary>
-public class OrderSetEncounterState : Order
+public class OrderSetEncounterState : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = (StaticString)"GameServer/OrderSetEncounterState";
 

@@ -5,7 +5,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Order recording one empire's replay status for a ground battle.
 /// </summary>
-public class OrderSetGroundBattleReplayStatus : Order
+public class OrderSetGroundBattleReplayStatus : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = (StaticString)"GameClient/OrderSetGroundBattleReplayStatus";
 

@@ -7,7 +7,7 @@ using Cyrotor.Unity.Game.Orders;
 /// After the base fields, this order writes the empire index, action id and node position, then an
 /// optional spawn block behind a flag.
 /// </summary>
-public class OrderSpawnPirateFleetForAttack : Order
+public class OrderSpawnPirateFleetForAttack : Cyrotor.Unity.Game.Orders.Order
 {
 	public override StaticString Path
 	{

@@ -8,7 +8,7 @@ using Cyrotor.Unity.Game.Orders;
 /// then the lair, fleet, mission and ship GUID lists, then descriptor names, mission name, next
 /// power level name and next spawn index.
 /// </summary>
-public class OrderSpawnPirateFleets : Order
+public class OrderSpawnPirateFleets : Cyrotor.Unity.Game.Orders.Order
 {
 	public override StaticString Path
 	{

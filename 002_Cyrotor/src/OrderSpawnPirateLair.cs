@@ -6,7 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 /// Only the target empire and node come from the constructor. LairGUID and HangarGUID are packed as
 /// zero until they are assigned.
 /// </summary>
-public class OrderSpawnPirateLair : Order
+public class OrderSpawnPirateLair : Cyrotor.Unity.Game.Orders.Order
 {
 	public override StaticString Path
 	{

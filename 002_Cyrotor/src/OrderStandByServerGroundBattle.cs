@@ -5,7 +5,7 @@ using Cyrotor.Unity.Game.Orders;
 /// <summary>
 /// Order naming a server-side ground battle by GUID.
 /// </summary>
-public class OrderStandByServerGroundBattle : Order
+public class OrderStandByServerGroundBattle : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = (StaticString)"GameClient/OrderDestroyServerGroundBattle";
 

@@ -6,7 +6,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderStartContextualDiplomaticExchange : Order
+public class OrderStartContextualDiplomaticExchange : Cyrotor.Unity.Game.Orders.Order
 {
 	public override StaticString Path
 	{

@@ -2,7 +2,7 @@ using System.IO;
 using Cyrotor;
 using Cyrotor.Unity.Game.Orders;
 
-public class OrderStartMarketplaceEvent : Order
+public class OrderStartMarketplaceEvent : Cyrotor.Unity.Game.Orders.Order
 {
 	public override StaticString Path
 	{

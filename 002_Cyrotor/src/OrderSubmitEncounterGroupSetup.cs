@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 /// <summary>
 /// Order submitting one group's setup for an encounter. GroupSetup may be null.
 /// </summary>
-public class OrderSubmitEncounterGroupSetup : Order
+public class OrderSubmitEncounterGroupSetup : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = (StaticString)"GameClient/OrderSubmitEncounterGroupSetup";
 

@@ -6,7 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 /// Carries the empire index as its own field, written after the base data, instead of passing it to
 /// the base constructor.
 /// </summary>
-public class OrderSwitchFaction : Order
+public class OrderSwitchFaction : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderSwitchFaction";
 

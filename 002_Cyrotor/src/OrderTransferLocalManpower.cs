@@ -6,7 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 /// Carries one local manpower value for a list of entity GUIDs. No empire index is passed to the
 /// base constructor.
 /// </summary>
-public class OrderTransferLocalManpower : Order
+public class OrderTransferLocalManpower : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderTransferLocalManpower";
 

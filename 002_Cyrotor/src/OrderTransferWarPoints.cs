@@ -6,7 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 /// Carries a war-point amount for one empire in one war instance, labelled by Source. The empire
 /// index is its own field and is not passed to the base constructor.
 /// </summary>
-public class OrderTransferWarPoints : Order
+public class OrderTransferWarPoints : Cyrotor.Unity.Game.Orders.Order
 {
 	public static StaticString AuthenticationPath = "GameServer/OrderTransferWarPoints";
 

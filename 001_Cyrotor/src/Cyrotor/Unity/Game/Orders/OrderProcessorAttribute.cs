@@ -3,10 +3,10 @@ using System;
 namespace Cyrotor.Unity.Game.Orders
 {
 	/// <summary>
-	/// Several of these may sit on one method, so a single method can be tied to more than one
-	/// order type.
+	/// Several of these may sit on one agency class (Empire reads them from it) or method, each
+	/// tying one order type to its handlers.
 	/// </summary>
-	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
+	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Method, AllowMultiple = true)]
 	public class OrderProcessorAttribute : Attribute
 	{
 		public OrderProcessorAttribute(Type orderType)

@@ -2,8 +2,6 @@ namespace Base.Simulation.Game.Orders.DepartmentOfEducation
 {
 	using System.IO;
 	using Cyrotor;
-	using Base.Orders;
-	using Base.Simulation.Entities;
 
 	/// <summary>
 	/// Order that overwrites a hero's experience, assignment cooldown and health.

@@ -3,7 +3,6 @@ namespace Base.Simulation.Game.Orders.DepartmentOfForeignAffairs
 	using System;
 	using System.IO;
 	using Cyrotor;
-	using Base.Orders;
 
 	/// <summary>
 	/// Order that changes an empire's ownership of a minor empire, together with the relation state

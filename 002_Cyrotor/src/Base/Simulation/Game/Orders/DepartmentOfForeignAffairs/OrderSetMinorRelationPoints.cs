@@ -2,8 +2,6 @@ namespace Base.Simulation.Game.Orders.DepartmentOfForeignAffairs
 {
 	using System.IO;
 	using Cyrotor;
-	using Base.Orders;
-	using Base.Simulation.Game.Diplomacy;
 
 	/// <summary>
 	/// Order that sets the relation points an empire holds with a minor empire.

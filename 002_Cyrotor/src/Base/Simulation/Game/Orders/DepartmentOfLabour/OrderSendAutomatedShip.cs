@@ -3,12 +3,6 @@ namespace Base.Simulation.Game.Orders.DepartmentOfLabour
 	using System;
 	using System.IO;
 	using Cyrotor;
-	using Base.Entities.Empire;
-	using Base.Entities.Galaxy;
-	using Base.Entities.StarSystem;
-	using Base.Orders;
-	using Base.Simulation.Entities;
-	using Base.Simulation.Entities.Empire;
 	using UnityEngine;
 
 	/// <summary>

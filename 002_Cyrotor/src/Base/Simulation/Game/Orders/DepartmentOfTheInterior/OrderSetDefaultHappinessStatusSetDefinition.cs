@@ -2,7 +2,6 @@ namespace Base.Simulation.Game.Orders.DepartmentOfTheInterior
 {
 	using System.IO;
 	using Cyrotor;
-	using Base.Orders;
 
 	/// <summary>
 	/// Order that sets an empire's default happiness status set by definition name.

@@ -3,9 +3,6 @@ namespace Base.Simulation.Game.Orders.DepartmentOfTheInterior
 	using System;
 	using System.IO;
 	using Cyrotor;
-	using Base.Entities.Galaxy;
-	using Base.Orders;
-	using Base.Simulation.Entities;
 
 	/// <summary>
 	/// Order that assigns a supervisor definition to a star system.

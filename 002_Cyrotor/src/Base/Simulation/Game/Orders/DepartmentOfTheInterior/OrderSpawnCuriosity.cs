@@ -2,8 +2,6 @@ namespace Base.Simulation.Game.Orders.DepartmentOfTheInterior
 {
 	using System.IO;
 	using Cyrotor;
-	using Base.Orders;
-	using Base.Simulation.Entities;
 
 	/// <summary>
 	/// Order that spawns a curiosity of a named definition through a curiosity controller. It can

@@ -2,8 +2,6 @@ namespace Base.Simulation.Game.Orders.GameClient
 {
 	using System.IO;
 	using Cyrotor;
-	using Base.Orders;
-	using Base.Simulation.Entities;
 
 	/// <summary>
 	/// Takes no empire index through a base constructor, so EmpireIndex is its own packed field.

@@ -2,7 +2,6 @@ namespace Base.Simulation.Game.Orders.GameClient
 {
 	using System.IO;
 	using Cyrotor;
-	using Base.Orders;
 
 	/// <summary>
 	/// Order that names the empire owning the marketplace. The empire index is its own packed

@@ -2,7 +2,6 @@ namespace Base.Simulation.Game.Orders.GameClient
 {
 	using System.IO;
 	using Cyrotor;
-	using Base.Orders;
 
 	/// <summary>
 	/// Order that sets the marketplace tax rate for an empire.

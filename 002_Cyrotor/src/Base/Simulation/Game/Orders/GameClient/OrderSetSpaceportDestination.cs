@@ -3,8 +3,6 @@ namespace Base.Simulation.Game.Orders.GameClient
 	using System;
 	using System.IO;
 	using Cyrotor;
-	using Base.Orders;
-	using Base.Simulation.Entities;
 
 	/// <summary>
 	/// Order that sets the destination star system for a star system's spaceport.

@@ -2,8 +2,6 @@ namespace Base.Simulation.Game.Orders.GameServer
 {
 	using System.IO;
 	using Cyrotor;
-	using Base.Orders;
-	using Base.Simulation.Entities;
 
 	/// <summary>
 	/// Order that assigns a fleet to a named team in a minigame. All fields flow through the

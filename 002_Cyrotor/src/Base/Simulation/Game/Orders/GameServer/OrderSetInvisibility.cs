@@ -2,8 +2,6 @@ namespace Base.Simulation.Game.Orders.GameServer
 {
 	using System.IO;
 	using Cyrotor;
-	using Base.Orders;
-	using Base.Simulation.Entities;
 
 	/// <summary>
 	/// Order that makes a set of target entities invisible or visible to a set of empires.

@@ -2,8 +2,6 @@ namespace Base.Simulation.Game.Orders.GameServer
 {
 	using System.IO;
 	using Cyrotor;
-	using Base.Orders;
-	using Base.Simulation.Entities;
 
 	/// <summary>
 	/// Order that spawns an anomaly of the named definition on each target entity.
