@@ -9,7 +9,7 @@ public class TimeSynchronizationRequestMessage : Message
 	#region Constructors
 
 	public TimeSynchronizationRequestMessage(double sendTime)
-		: base((short)MessageType.TimeSynchronizationRequest)
+		: base((short)MessageID.TimeSynchronizationRequest)
 	{
 		this.SendTime = sendTime;
 	}
@@ -22,7 +22,7 @@ public class TimeSynchronizationRequestMessage : Message
 	/// Parameterless so TranslateMessage can create it; Unpack then sets SendTime.
 	/// </summary>
 	public TimeSynchronizationRequestMessage()
-		: base((short)MessageType.TimeSynchronizationRequest)
+		: base((short)MessageID.TimeSynchronizationRequest)
 	{
 
 	}
@@ -66,7 +66,7 @@ public class TimeSynchronizationResponseMessage : Message
 	#region Constructors
 
 	public TimeSynchronizationResponseMessage(double sendTime, double replyTime)
-		: base((short)MessageType.TimeSynchronizationResponse)
+		: base((short)MessageID.TimeSynchronizationResponse)
 	{
 		this.SendTime = sendTime;
 		this.ReplyTime = replyTime;
@@ -77,7 +77,7 @@ public class TimeSynchronizationResponseMessage : Message
 	#region Private Constructors
 
 	public TimeSynchronizationResponseMessage()
-		: base((short)MessageType.TimeSynchronizationResponse)
+		: base((short)MessageID.TimeSynchronizationResponse)
 	{
 
 	}

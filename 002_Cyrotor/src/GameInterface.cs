@@ -212,7 +212,7 @@ public abstract class GameInterface : IGameInterface, IDisposable
         SteamID steamIDRemote = default(SteamID);
         // The message box is checked on every pass because a handler may clear it. All pending
         // messages are drained before orders are processed.
-        while (this.MessageBox != null && this.MessageBox.TryReceiveMessage(ref messageBoxMessage, ref steamIDRemote))
+        while (this.MessageBox != null && this.MessageBox.TryReceiveMessage(out messageBoxMessage, out steamIDRemote))
         {
             this.ProcessMessage(ref messageBoxMessage, ref steamIDRemote);
         }
@@ -223,7 +223,7 @@ public abstract class GameInterface : IGameInterface, IDisposable
     {
         IMessage messageBoxMessage = null;
         SteamID steamIDRemote = default(SteamID);
-        while (this.MessageBox != null && this.MessageBox.TryReceiveMessage(ref messageBoxMessage, ref steamIDRemote))
+        while (this.MessageBox != null && this.MessageBox.TryReceiveMessage(out messageBoxMessage, out steamIDRemote))
         {
             this.ProcessMessage(ref messageBoxMessage, ref steamIDRemote);
         }

@@ -1,4 +1,5 @@
 using Cyrotor.Interop.Steamworks;
+using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Messaging;
 
 public class GameServerPlayerUpdateMessage : GameServerMessage

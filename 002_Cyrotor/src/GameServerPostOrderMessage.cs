@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Messaging;
 
 public class GameServerPostOrderMessage : GameServerMessage

@@ -1,4 +1,5 @@
 using System;
+using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Messaging;
 
 public class GameServerPostStateChangeMessage : GameServerMessage

@@ -1,3 +1,4 @@
+using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Messaging;
 
 public class GameServerUpdateEndTurnTimerMessage : GameServerMessage

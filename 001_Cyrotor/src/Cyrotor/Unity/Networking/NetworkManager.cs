@@ -223,7 +223,7 @@ namespace Cyrotor.Unity.Networking
 		{
 			switch (e.Message.ID)
 			{
-				case (short)MessageType.TimeSynchronizationRequest:
+				case (short)MessageID.TimeSynchronizationRequest:
 					{
 						var request = e.Message as TimeSynchronizationRequestMessage;
 						if (request != null)
@@ -238,7 +238,7 @@ namespace Cyrotor.Unity.Networking
 						}
 						break;
 					}
-				case (short)MessageType.TimeSynchronizationResponse:
+				case (short)MessageID.TimeSynchronizationResponse:
 					{
 						var response = e.Message as TimeSynchronizationResponseMessage;
 						if (response != null)
