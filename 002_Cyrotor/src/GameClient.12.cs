@@ -11,14 +11,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
-public partial class GameClient : GameInterface, Cyrotor.Unity.Game.IGameClient, Cyrotor.Unity.Game.IGameInterface, IDisposable
+public partial class GameClient : GameInterface, IGameClient, IGameInterface, IDisposable
 {
-	Cyrotor.WeakReference<Cyrotor.Unity.Game.Orders.IOrderPolicyService> OrderPolicyService
-	{
-		get;
-		set;
-	}
-
 	private Cyrotor.WeakReference<IPlayerRepositoryService> PayerRepository
 	{
 		get
@@ -144,7 +138,7 @@ public partial class GameClient : GameInterface, Cyrotor.Unity.Game.IGameClient,
 		}
 		// The P2P session is closed, and the state set to DisconnectedFromServer, only from these
 		// three states; any other state reaches the state change below unchanged.
-		if (this.GameClientConnectionState == GameClientConnectionState.NotConnectedToServer || this.GameClientConnectionState == GameClientConnectionState.ConnectingToServer || this.GameClientConnectionState == GameClientConnectionState.AuthenticationHasFailed)
+		if (this.GameClientConnectionState == GameClientConnectionState.ConnectedToServer || this.GameClientConnectionState == GameClientConnectionState.ConnectingToServer || this.GameClientConnectionState == GameClientConnectionState.AuthenticationHasFailed)
 		{
 			if (this.SteamIDServer != null && this.SteamIDServer.IsValid)
 			{
@@ -194,7 +188,7 @@ public partial class GameClient : GameInterface, Cyrotor.Unity.Game.IGameClient,
 					OrderPolicy orderPolicy = 0;
 					// If the policy service is gone or no policy resolves, the order is sent
 					// without any check.
-					if (this.OrderPolicyService.IsAlive && this.OrderPolicyService.Target.TryResolveOrderPolicy(gameClientPostOrderMessage.Order, currentState.GetType().ToString(), OrderPolicyChainType.Client, ref orderPolicy))
+					if (this.OrderPolicyService.IsAlive && this.OrderPolicyService.Target.TryResolveOrderPolicy(gameClientPostOrderMessage.Order, currentState.GetType().ToString(), OrderPolicyChainType.Client, out orderPolicy))
 					{
 						switch (orderPolicy)
 						{

@@ -163,7 +163,7 @@ public partial class GameClient : GameInterface, IGameClient
                 OrderPolicy policy = OrderPolicy.Unset;
                 // If the policy service is gone or cannot resolve a policy, the order has already
                 // been dequeued and is dropped without a ticket.
-                if (this.OrderPolicyService.IsAlive && this.OrderPolicyService.Target.TryResolveOrderPolicy(order, state.GetType().ToString(), OrderPolicyChainType.Client, ref policy))
+                if (this.OrderPolicyService.IsAlive && this.OrderPolicyService.Target.TryResolveOrderPolicy(order, state.GetType().ToString(), OrderPolicyChainType.Client, out policy))
                 {
                     switch (policy)
                     {

@@ -213,8 +213,11 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		}
 
 		// These message classes are registered once, in the constructor, before any connection
-		// state can exchange messages with the host.
+		// state can exchange messages with the host. A local session runs without the Steam
+		// networking service: its messages go by pipes.
 		ISteamNetworkingService service = Services.GetService<ISteamNetworkingService>();
+		if (service != null)
+		{
 		service.RegisterMessageClass<GameServerInitiateConnectionResponseMessage>();
 		service.RegisterMessageClass<GameServerAuthTicketResponseMessage>();
 		service.RegisterMessageClass<GameServerLeaveMessage>();
@@ -225,6 +228,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		service.RegisterMessageClass<GameServerAIExecutionModeMessage>();
 		service.RegisterMessageClass<GameServerUpdateGlobalTimerMessage>();
 		service.RegisterMessageClass<GameServerUpdateEndTurnTimerMessage>();
+		}
 		this.ordersHistory = new System.Collections.Generic.List<Cyrotor.Unity.Game.Orders.Order>();
 		// AsReadOnly wraps the same list rather than copying it, so orders added to ordersHistory
 		// later show up through ReadOnlyOrderHistory.

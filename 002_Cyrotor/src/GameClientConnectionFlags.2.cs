@@ -6,6 +6,7 @@ using System;
 public enum GameClientConnectionFlags
 {
 	Zero = 0,
+	None = Zero,
 	PendingConnection = 1,
 	DownloadGameRequestReceived = 16,
 	DownloadGameRequestAcknowledged = 32,

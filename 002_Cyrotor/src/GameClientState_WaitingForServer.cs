@@ -25,8 +25,8 @@ public class GameClientState_WaitingForServer : GameClientState
 		base.Begin(parameters);
 		base.AddMouseCursorKey("Loading");
 		Diagnostics.Progress.SetProgress(0.1f, "%GameClientStateWaitingForServer", "NETWORKING");
-		// Single player skips the lobby lookup and connects straight away.
-		if (this.GameClient.Session.SessionMode == SessionMode.Single)
+		// Single player and local sessions skip the lobby lookup and connect straight away.
+		if (this.GameClient.Session.SessionMode == SessionMode.Single || this.GameClient.Session.SessionMode == SessionMode.Local)
 		{
 			this.GameClient.OnSteamGameServerReady();
 			this.GameClient.PostStateChange(typeof(GameClientState_ConnectingToServer), new object[0]);

@@ -37,7 +37,7 @@ public class GameSaveDescriptor : ISerializable
 
     public bool EnableModdingTools { get; set; }
 
-    public GameSaveSessionDescriptor GameSaveSessionDescriptor { get; set; }
+    public SessionSaveDescriptor GameSaveSessionDescriptor { get; set; }
 
     public Guid GUID { get; set; }
 
@@ -196,7 +196,7 @@ public class GameSaveDescriptor : ISerializable
     {
         // A new descriptor starts with a session descriptor, so Content, SessionMode and
         // FactionName can read it before any load.
-        this.GameSaveSessionDescriptor = new GameSaveSessionDescriptor();
+        this.GameSaveSessionDescriptor = new SessionSaveDescriptor();
         this.Source = null;
         this.SourceFileName = string.Empty;
     }
@@ -214,7 +214,7 @@ public class GameSaveDescriptor : ISerializable
     public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
     {
         this.DateTime = serializer.SerializeElement<DateTime>("DateTime", this.DateTime);
-        this.GameSaveSessionDescriptor = serializer.SerializeElement<GameSaveSessionDescriptor>("GameSaveSessionDescriptor", this.GameSaveSessionDescriptor);
+        this.GameSaveSessionDescriptor = serializer.SerializeElement<SessionSaveDescriptor>("GameSaveSessionDescriptor", this.GameSaveSessionDescriptor);
         this.GUID = serializer.SerializeElement<Guid>("GUID", this.GUID);
         this.Reloads = serializer.SerializeElement<int>("Reloads", this.Reloads);
         this.RuntimeModules = serializer.SerializeElement<string>("RuntimeModules", this.RuntimeModules);

@@ -265,7 +265,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				PostOrderResponse postOrderResponse = PostOrderResponse.Processed;
 				GameServerState gameServerState = base.FiniteStateMachine.CurrentState as GameServerState;
 				OrderPolicy orderPolicy = OrderPolicy.Unset;
-				if (this.OrderPolicyService.IsAlive && this.OrderPolicyService.Target.TryResolveOrderPolicy(order, gameServerState.GetType().ToString(), OrderPolicyChainType.Executing, ref orderPolicy))
+				if (this.OrderPolicyService.IsAlive && this.OrderPolicyService.Target.TryResolveOrderPolicy(order, gameServerState.GetType().ToString(), OrderPolicyChainType.Executing, out orderPolicy))
 				{
 					switch (orderPolicy)
 					{

@@ -18,8 +18,6 @@ using System.Runtime.CompilerServices;
 
 public partial class GameServer : GameInterface, IServerEncounterRepositoryService, IGameServer, IService, IRepositoryService<ServerEncounter>, IEnumerable<ServerEncounter>, IEnumerable, IGameInterface, IDisposable
 {
-    private const Diagnostics.Flags PreprocessorLogFlags = (Diagnostics.Flags)128;
-
     private bool CreateFleetMissionPreprocessor(OrderCreateFleetMission order)
     {
         IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();

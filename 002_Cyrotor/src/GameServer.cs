@@ -204,7 +204,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             FiniteStateMachine.PostStateChange(FiniteStateMachine.InitialStateType, new object[0]);
         }
 
+        // A local session runs without the Steam networking service: its messages go by pipes.
         ISteamNetworkingService service = Services.GetService<ISteamNetworkingService>();
+        if (service != null) {
         service.RegisterMessageClass<GameClientInitiateConnectionMessage>();
         service.RegisterMessageClass<GameClientDownloadGameMessage>();
         service.RegisterMessageClass<GameClientAuthTicketMessage>();
@@ -212,6 +214,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         service.RegisterMessageClass<GameClientDiagnosticsInfoMessage>();
         service.RegisterMessageClass<GameClientDownloadDumpResponseMessage>();
         service.RegisterMessageClass<GameClientDownloadDumpFailureMessage>();
+        }
 
         GameClientConnections = new Dictionary<ulong, GameClientConnection>();
         saveGameCoroutineQueue = new Queue<Cyrotor.Coroutine>();

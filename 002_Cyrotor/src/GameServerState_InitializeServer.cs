@@ -31,8 +31,9 @@ public class GameServerState_InitializeServer : GameServerState
 	{
 		base.Begin(parameters);
 		this.connected = false;
-		// Local sessions have no Steam server, so the game server counts as created right away.
-		if (this.GameServer.Session.SessionMode == SessionMode.Local)
+		// Local and single-player sessions have no Steam server, so the game server counts as
+		// created right away.
+		if (this.GameServer.Session.SessionMode == SessionMode.Local || this.GameServer.Session.SessionMode == SessionMode.Single)
 		{
 			this.GameServer.OnSteamGameServerCreated();
 			this.GameServer.PostStateChange(typeof(GameServerState_LaunchGame), new object[0]);

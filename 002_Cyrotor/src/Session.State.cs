@@ -206,12 +206,14 @@ public class SessionState_Opened : SessionState
 		switch (Session.SessionMode)
 		{
 			case SessionMode.Single:
+			case SessionMode.Local:
 				this.BeginSingle();
 				break;
 
-			case SessionMode.Multi:
-			case SessionMode.Coop:
-			case SessionMode.Ranked:
+			case SessionMode.Private:
+			case SessionMode.Protected:
+			case SessionMode.Public:
+			case SessionMode.Friend:
 				this.BeginMulti();
 				break;
 
@@ -308,12 +310,14 @@ public class SessionState_OpenedAndCounting : SessionState
 		switch (Session.SessionMode)
 		{
 			case SessionMode.Single:
+			case SessionMode.Local:
 				Session.PostStateChange(typeof(SessionState_OpenedAndLaunching));
 				break;
 
-			case SessionMode.Multi:
-			case SessionMode.Coop:
-			case SessionMode.Ranked:
+			case SessionMode.Private:
+			case SessionMode.Protected:
+			case SessionMode.Public:
+			case SessionMode.Friend:
 				// Only the host sets Launching, once per entry, when synchronized time passes
 				// launchTime. Every peer, the host included, then leaves through the Launching
 				// handler below.
@@ -596,7 +600,7 @@ public class SessionState_OpenedAndReady : SessionState
 			this.Session.PostStateChange(typeof(SessionState_OpenAndWait));
 			return;
 		}
-		if (this.Session.SessionMode != SessionMode.Single)
+		if (this.Session.SessionMode != SessionMode.Single && this.Session.SessionMode != SessionMode.Local)
 		{
 			if (this.Session.IsHosting)
 			{
@@ -628,12 +632,14 @@ public class SessionState_OpenedAndReady : SessionState
 			// In single mode Counting moves straight on to Launching, so being ready launches
 			// within two ticks.
 			case SessionMode.Single:
+			case SessionMode.Local:
 				Session.PostStateChange(typeof(SessionState_OpenedAndCounting));
 				break;
 
-			case SessionMode.Multi:
-			case SessionMode.Coop:
-			case SessionMode.Ranked:
+			case SessionMode.Private:
+			case SessionMode.Protected:
+			case SessionMode.Public:
+			case SessionMode.Friend:
 				if (!this.Session.LocalPlayerReady)
 				{
 					this.Session.PostStateChange(typeof(SessionState_Opened));

@@ -43,8 +43,12 @@ namespace Cyrotor.Unity.Messaging
 			this.SteamNetworkingSendMode = SteamNetworking.EP2PSend.k_EP2PSendReliableWithBuffering;
 			this.steamNetworkingService = Cyrotor.Unity.Framework.Services.GetService<ISteamNetworkingService>();
 			// Role picks which Steam event feeds the queue. Dispose reads Role again to
-			// unsubscribe from the same one.
-			if (steamNetworkingProxy.Role == true)
+			// unsubscribe from the same one. A local session runs without the Steam networking
+			// service: its boxes are joined by pipes alone.
+			if (this.steamNetworkingService == null)
+			{
+			}
+			else if (steamNetworkingProxy.Role == true)
 			{
 				this.steamNetworkingService.GameServerMessageReceived += this.SteamNetworkingService_MessageReceived;
 			}
@@ -183,7 +187,10 @@ namespace Cyrotor.Unity.Messaging
 		protected virtual void Dispose(bool disposing)
 		{
 			// Runs on every call, repeated or not; disposed guards only the clearing below.
-			if (this.SteamNetworkingProxy.Role == true)
+			if (this.steamNetworkingService == null)
+			{
+			}
+			else if (this.SteamNetworkingProxy.Role == true)
 			{
 				this.steamNetworkingService.GameServerMessageReceived -= this.SteamNetworkingService_MessageReceived;
 			}

@@ -1,5 +1,3 @@
-namespace Cyrotor.Unity.Game
-{
     using Gui = global::Gui;
     using Cyrotor;
     using Cyrotor.AI;
@@ -288,4 +286,3 @@ namespace Cyrotor.Unity.Game
             public bool IgnorePendingConnection;
         }
     }
-}

@@ -7,8 +7,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Runtime;
 
-namespace Cyrotor.Unity.Game
-{
 public partial class GameServer : GameInterface, IServerEncounterRepositoryService, IGameServer, IService, IRepositoryService<ServerEncounter>, IEnumerable<ServerEncounter>, System.Collections.IEnumerable, IGameInterface, IDisposable {
 	/// <summary>
 	/// Runs the same checks as CreateEncounterPreprocessor, but only registers an encounter with no
@@ -459,5 +457,4 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		return encounterArenaDefinition;
 	}
-}
 }
