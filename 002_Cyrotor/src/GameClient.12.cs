@@ -22,7 +22,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			if (this.playerRepository == null || !this.playerRepository.IsAlive)
 			{
 				this.playerRepository = Cyrotor.Unity.Framework.Services.GetServiceWeakRef<IPlayerRepositoryService>();
-				base.Assert(this.playerRepository.IsAlive && this.playerRepository.Target != null);
+				GameClient.Assert(this.playerRepository.IsAlive && this.playerRepository.Target != null);
 			}
 			return this.playerRepository;
 		}
@@ -99,7 +99,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		this.steamNetworkingProxy = new Cyrotor.Unity.Steam.SteamNetworkingProxy(SteamAPI.SteamNetworking, false);
 		this.MessageBox = new Cyrotor.Unity.Messaging.MessageBox(this.steamNetworkingProxy);
 		this.clientService = Cyrotor.Unity.Framework.Services.GetServiceWeakRef<Cyrotor.Unity.Steam.ISteamClientService>();
-		base.Assert(this.clientService.IsAlive && this.clientService.Target != null);
+		GameClient.Assert(this.clientService.IsAlive && this.clientService.Target != null);
 		this.clientService.Target.ClientP2PSessionRequest += new EventHandler<Cyrotor.Unity.Steam.P2PSessionRequestEventArgs>(this.ISteamClientService_P2PSessionRequest);
 		this.clientService.Target.ClientP2PSessionConnectFail += new EventHandler<Cyrotor.Unity.Steam.P2PSessionConnectFailEventArgs>(this.ISteamClientService_P2PSessionConnectFail);
 	}
@@ -113,7 +113,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		}
 		// Single mode has no P2P session or auth ticket, so it goes straight to the disconnected
 		// state.
-		if (this.Session.SessionMode == Cyrotor.Unity.Session.SessionMode.Single)
+		if (this.Session.SessionMode == SessionMode.Single)
 		{
 			this.GameClientConnectionState = GameClientConnectionState.DisconnectedFromServer;
 			base.PostStateChange(typeof(GameClientState_DisconnectedFromServer), new object[] { this.GameClientConnectionState, reason, errorCode, gameSaveDescriptor, sessionToJoin });
@@ -125,12 +125,12 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		{
 			return;
 		}
-		this.Log("Disconnecting...", new object[0]);
+		GameClient.Log("Disconnecting...", new object[0]);
 		// Cancelling the auth ticket steps the state back to ConnectedToServer and zeroes the
 		// handle, so a second Disconnect call cannot cancel the same ticket twice.
 		if ((this.GameClientConnectionState == GameClientConnectionState.AuthenticatingToServer || this.GameClientConnectionState == GameClientConnectionState.AuthenticatedToServer) && this.authTicketHandle != (ulong)0)
 		{
-			this.Log("[Auth] Cancelling auth ticket #{0}...", new object[] { this.authTicketHandle });
+			GameClient.Log("[Auth] Cancelling auth ticket #{0}...", new object[] { this.authTicketHandle });
 			SteamUser steamUser = SteamAPI.SteamUser;
 			steamUser.CancelAuthTicket(this.authTicketHandle);
 			this.authTicketHandle = 0u;
@@ -142,7 +142,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		{
 			if (this.SteamIDServer != null && this.SteamIDServer.IsValid)
 			{
-				this.Log("Closing P2PSession with server...", new object[0]);
+				GameClient.Log("Closing P2PSession with server...", new object[0]);
 				// The leave message has to go out before CloseP2PSessionWithUser, while the
 				// session is still open, and only when the client chose to leave.
 				if (reason == GameDisconnectionReason.ClientLeft)
@@ -160,14 +160,14 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		{
 			Cyrotor.Unity.Session.Session.IgnoreP2PSessionConnectFail = this.SteamIDServer;
 		}
-		this.Log("Disconnected!", new object[0]);
+		GameClient.Log("Disconnected!", new object[0]);
 		base.PostStateChange(typeof(GameClientState_DisconnectedFromServer), new object[] { this.GameClientConnectionState, reason, errorCode, gameSaveDescriptor, sessionToJoin });
 	}
 
 	public void ClearOrderHistory()
 	{
 		this.ordersHistory.Clear();
-		this.Log("Order history flushed.", new object[0]);
+		GameClient.Log("Order history flushed.", new object[0]);
 	}
 
 	public override void SendMessageToServer(ref Message message)
@@ -179,10 +179,12 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			GameClientPostOrderMessage gameClientPostOrderMessage = message as GameClientPostOrderMessage;
 			switch (this.Session.SessionMode)
 			{
-				case Cyrotor.Unity.Session.SessionMode.GGPOnlineMatchmaking:
-				case Cyrotor.Unity.Session.SessionMode.GGPOnlinePrivate:
-				case Cyrotor.Unity.Session.SessionMode.GGPAdhoc:
-				case Cyrotor.Unity.Session.SessionMode.Single:
+				case SessionMode.Private:
+				case SessionMode.Protected:
+				case SessionMode.Public:
+				case SessionMode.Friend:
+				case SessionMode.Local:
+				case SessionMode.Single:
 				{
 					GameClientState currentState = FiniteStateMachine.CurrentState as GameClientState;
 					OrderPolicy orderPolicy = 0;
@@ -362,7 +364,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
 		if (service == null)
 		{
-			this.LogError("UpdateVisibilityProcessor failed because the IGameEntityRepositoryService is null.", new object[0]);
+			GameClient.LogError("UpdateVisibilityProcessor failed because the IGameEntityRepositoryService is null.", new object[0]);
 			yield break;
 		}
 		for (int i = 0; i < order.Operations.Count; i++)

@@ -153,7 +153,7 @@ public partial class GameClient : GameInterface, IGameClient
         {
             if (this.orderQueue.Count > 0)
             {
-                Order order = this.orderQueue.Dequeue();
+                Cyrotor.Unity.Game.Orders.Order order = this.orderQueue.Dequeue();
                 Game.AssertNotNull(order);
                 Game.AssertNotNull(this);
                 // This is recorded before the policy is resolved, so discarded, ignored and

@@ -336,7 +336,7 @@ public partial class GameClient : GameInterface, IGameClient
     /// </summary>
     private IEnumerator ProcessOrder(Cyrotor.Unity.Game.Orders.Order order)
     {
-        if (Session.SessionMode != SessionMode.SinglePlayer)
+        if (Session.SessionMode != SessionMode.Single)
         {
             ordersHistory.Add(order);
         }

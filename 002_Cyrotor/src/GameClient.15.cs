@@ -10,7 +10,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.AchievementSystem;
 using Cyrotor.Unity.Game.Diplomacy;
-using Cyrotor.Unity.Game.Empire;
+using static Cyrotor.Unity.Game.Empire;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Messaging;
@@ -73,8 +73,8 @@ public partial class GameClient : GameInterface, IGameClient
 			{
 				this.Disconnect(GameDisconnectionReason.Desync, 0);
 			}
-			this.Log("SynchronizationState = {0}", gameSyncState);
-			this.Log("PlayerInTransition = {0}", playerInTransition);
+			GameClient.Log("SynchronizationState = {0}", gameSyncState);
+			GameClient.Log("PlayerInTransition = {0}", playerInTransition);
 			var service = Services.GetService<ISynchronizationService>();
 			service.NotifySynchronizationStateChanged(this, new SynchronizationStateChangedArgs(gameSyncState, 0, playerInTransition));
 		}

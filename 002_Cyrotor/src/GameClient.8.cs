@@ -9,7 +9,7 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Diplomacy;
-using Cyrotor.Unity.Game.Empire;
+using static Cyrotor.Unity.Game.Empire;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Session;
 using UnityEngine;

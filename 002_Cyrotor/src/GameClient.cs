@@ -28,7 +28,7 @@ using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.Steam;
-using Cyrotor.Unity.Time;
+using static Cyrotor.Unity.Time;
 using Cyrotor.Unity.Xml;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -172,8 +172,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 	// the Steam networking service, and hooks into the end-turn service and lobby data changes.
 	public GameClient(Session session) : base(session)
 	{
-		base.GlobalGameTimer = new GlobalClientGameTimer();
-		base.EndTurnTimer = new EndTurnClientGameTimer();
+		this.GlobalGameTimer = new GlobalClientGameTimer();
+		this.EndTurnTimer = new EndTurnClientGameTimer();
 		// The initial state is registered first, so InitialStateType is set by the time the check
 		// after the registrations reads it.
 		this.FiniteStateMachine.RegisterInitialState(new GameClientState_WaitingForServer(this));

@@ -46,7 +46,7 @@ public class GameClientState_Introduction : GameClientState
 		}
 
 		// Sessions other than single player never play the video, whatever the command line says.
-		if (this.GameClient.Session.SessionMode != SessionMode.Singleplayer)
+		if (this.GameClient.Session.SessionMode != SessionMode.Single)
 		{
 			noVideoArgument = true;
 		}

@@ -32,7 +32,7 @@ public class GameClientState_Turn_Dump : GameClientState
 
 	private void Dump()
 	{
-		if (this.GameClient.Session.SessionMode != SessionMode.Singleplayer)
+		if (this.GameClient.Session.SessionMode != SessionMode.Single)
 		{
 			IGameDiagnosticsService gameDiagnosticService = Services.GetService<IGameDiagnosticsService>();
 			string checksum = string.Empty;

@@ -229,7 +229,7 @@ public abstract class GameInterface : IGameInterface, IDisposable
         }
     }
 
-    public void Trace(Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> eventHandler)
+    public void Trace(Cyrotor.Unity.Game.Orders.Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> eventHandler)
     {
         // A null order throws here, before any ticket is created or registered.
         if (order == null)
@@ -264,7 +264,7 @@ public abstract class GameInterface : IGameInterface, IDisposable
     /// Every ticket waiting on the number receives the same order and action, and then the entry is
     /// removed, so a ticket is raised at most once. An unknown number does nothing.
     /// </summary>
-    protected void OnTicketRaised(ulong ticketNumber, PostOrderResponse action, Order order)
+    protected void OnTicketRaised(ulong ticketNumber, PostOrderResponse action, Cyrotor.Unity.Game.Orders.Order order)
     {
         List<Ticket> tickets = null;
         lock (this.ticketsByOrderID)

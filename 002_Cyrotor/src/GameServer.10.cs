@@ -45,7 +45,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         get
         {
             // Protected sessions count as public here, alongside Public ones.
-            return (base.Session.SessionMode == Cyrotor.Unity.Session.SessionMode.Public ? true : base.Session.SessionMode == Cyrotor.Unity.Session.SessionMode.Protected);
+            return (base.Session.SessionMode == SessionMode.Public ? true : base.Session.SessionMode == SessionMode.Protected);
         }
     }
 
@@ -76,7 +76,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         set;
     }
 
-    private Order PendingOrder
+    private Cyrotor.Unity.Game.Orders.Order PendingOrder
     {
         get;
         set;
@@ -340,7 +340,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         {
             case GameChangeAction.GameCreated:
                 // Lobby data changes are followed only in sessions other than Single.
-                if (base.Session.SessionMode != Cyrotor.Unity.Session.SessionMode.Single)
+                if (base.Session.SessionMode != SessionMode.Single)
                 {
                     base.Session.LobbyDataChange += new EventHandler<LobbyDataChangeEventArgs>(this.Session_LobbyDataChange);
                 }

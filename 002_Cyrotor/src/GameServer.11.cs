@@ -18,20 +18,20 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	{
 		if (message == null)
 		{
-			base.LogError("GameServer.ProcessMessage(): message is null. Trying to ignore it.", new object[0]);
+			GameServer.LogError("GameServer.ProcessMessage(): message is null. Trying to ignore it.", new object[0]);
 			return;
 		}
 		switch (message.ID)
 		{
-		case 2001u:
+		case 2001:
 		{
-			base.Log("Initiate connection to server with steamIDRemote: 0x{0:x}, steamIDUser: 0x{1:x}.", new object[]
+			GameServer.Log("Initiate connection to server with steamIDRemote: 0x{0:x}, steamIDUser: 0x{1:x}.", new object[]
 			{
 				(ulong)steamIDRemote,
 				(ulong)base.SteamIDUser
 			});
 			GameClientConnection gameClientConnection;
-			if (!base.GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection))
+			if (!this.GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection))
 			{
 				gameClientConnection = new GameClientConnection
 				{
@@ -40,13 +40,13 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 					GameClientState = string.Empty,
 					SteamIDRemote = steamIDRemote
 				};
-				base.GameClientConnections.Add((ulong)steamIDRemote, gameClientConnection);
+				this.GameClientConnections.Add((ulong)steamIDRemote, gameClientConnection);
 				if (steamIDRemote == base.SteamIDUser)
 				{
 					GameClient gameClient = base.Session.GameClient as GameClient;
 					if (gameClient == null)
 					{
-						base.LogError("The game client is null.", new object[0]);
+						GameServer.LogError("The game client is null.", new object[0]);
 						break;
 					}
 					base.MessageBox.Connect(steamIDRemote, gameClient.MessageBox.MessagePipe);
@@ -62,7 +62,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			}
 			if (this.GameInProgress)
 			{
-				base.Log("Client 0x{0:x} is flagged as PendingConnection.", new object[]
+				GameServer.Log("Client 0x{0:x} is flagged as PendingConnection.", new object[]
 				{
 					steamIDRemote.AccountID
 				});
@@ -84,18 +84,18 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			{
 				steamIDRemote
 			});
-			foreach (GameClientConnection gameClientConnection2 in base.GameClientConnections.Values)
+			foreach (GameClientConnection gameClientConnection2 in this.GameClientConnections.Values)
 			{
-				Message message4 = new GameServerPlayerUpdateMessage(gameClientConnection2.SteamIDRemote, gameClientConnection2.GameClientState, GameServerPlayerUpdateMessage.PlayerAction.Join);
+				Message message4 = new GameServerPlayerUpdateMessage(gameClientConnection2.SteamIDRemote, gameClientConnection2.GameClientState, GameServerPlayerUpdateMessage.PlayerAction.Joined);
 				this.SendMessageToClients(ref message4);
 			}
 			break;
 		}
-		case 2010u:
+		case 2010:
 		{
 			GameClientAuthTicketMessage gameClientAuthTicketMessage = message as GameClientAuthTicketMessage;
 			Assert(gameClientAuthTicketMessage != null, "Invalid message type. Expected GameClientAuthTicketMessage.", new object[0]);
-			base.Log("[Auth] Received auth ticket from 0x{0:x}, with length: {1}.", new object[]
+			GameServer.Log("[Auth] Received auth ticket from 0x{0:x}, with length: {1}.", new object[]
 			{
 				(ulong)steamIDRemote,
 				gameClientAuthTicketMessage.Length
@@ -105,7 +105,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			switch (eBeginAuthSessionResult)
 			{
 			case EBeginAuthSessionResult.k_EBeginAuthSessionResultOK:
-				base.Log("[Auth] BeginAuthSession succeeded for member 0x{0:x}.", new object[]
+				GameServer.Log("[Auth] BeginAuthSession succeeded for member 0x{0:x}.", new object[]
 				{
 					(ulong)steamIDRemote
 				});
@@ -115,7 +115,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			case EBeginAuthSessionResult.k_EBeginAuthSessionResultInvalidVersion:
 			case EBeginAuthSessionResult.k_EBeginAuthSessionResultGameMismatch:
 			case EBeginAuthSessionResult.k_EBeginAuthSessionResultExpiredTicket:
-				base.LogError("[Auth]  BeginAuthSession failed with error: 0x{0:x4}, for member 0x{1:x}.", new object[]
+				GameServer.LogError("[Auth]  BeginAuthSession failed with error: 0x{0:x4}, for member 0x{1:x}.", new object[]
 				{
 					(int)eBeginAuthSessionResult,
 					(ulong)steamIDRemote
@@ -126,10 +126,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			}
 			break;
 		}
-		case 2101u:
+		case 2101:
 			this.PendingOrders.Enqueue(message as GameClientPostOrderMessage);
 			break;
-		case 2102u:
+		case 2102:
 		{
 			if (steamIDRemote == base.SteamIDUser)
 			{
@@ -137,16 +137,16 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				this.PendingOrder = null;
 			}
 			GameClientConnection gameClientConnection3;
-			if (base.GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection3))
+			if (this.GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection3))
 			{
 				GameClientPostOrderResponseMessage gameClientPostOrderResponseMessage = message as GameClientPostOrderResponseMessage;
 				gameClientConnection3.LastAcknowledgedOrderSerial = gameClientPostOrderResponseMessage.OrderSerial;
 			}
 			break;
 		}
-		case 2301u:
+		case 2301:
 		{
-			base.Log("Download game request received from 0x{0:x}.", new object[]
+			GameServer.Log("Download game request received from 0x{0:x}.", new object[]
 			{
 				(ulong)steamIDRemote
 			});
@@ -171,7 +171,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				else
 				{
 					GameClientConnection gameClientConnection4;
-					if (base.GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection4))
+					if (this.GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection4))
 					{
 						gameClientConnection4.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestReceived;
 						gameClientConnection4.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestAcknowledged;
@@ -180,7 +180,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 						{
 							steamIDRemote
 						});
-						base.Log("Download game request received from 0x{0:x}, and acknowledged.", new object[]
+						GameServer.Log("Download game request received from 0x{0:x}, and acknowledged.", new object[]
 						{
 							(ulong)steamIDRemote
 						});
@@ -189,10 +189,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			}
 			break;
 		}
-		case 2901u:
+		case 2901:
 			this.ProcessClientDiagnosticsInfoMessage(message as GameClientDiagnosticsInfoMessage, steamIDRemote);
 			break;
-		case 2902u:
+		case 2902:
 		{
 			GameClientDownloadDumpResponseMessage gameClientDownloadDumpResponseMessage = message as GameClientDownloadDumpResponseMessage;
 			if (gameClientDownloadDumpResponseMessage != null)
@@ -205,7 +205,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			}
 			break;
 		}
-		case 2903u:
+		case 2903:
 		{
 			GameClientDownloadDumpFailureMessage gameClientDownloadDumpFailureMessage = message as GameClientDownloadDumpFailureMessage;
 			if (gameClientDownloadDumpFailureMessage != null)
@@ -219,15 +219,15 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			}
 			break;
 		}
-		case 2103u:
+		case 2103:
 		{
 			GameClientConnection gameClientConnection5;
-			if (base.GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection5))
+			if (this.GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection5))
 			{
 				string text2 = ((GameClientStateMessage)message).AssemblyQualifiedName;
 				Assert(!string.IsNullOrEmpty(text2));
 				gameClientConnection5.GameClientState = text2;
-				Message message6 = new GameServerPlayerUpdateMessage(steamIDRemote, text2, GameServerPlayerUpdateMessage.PlayerAction.Join);
+				Message message6 = new GameServerPlayerUpdateMessage(steamIDRemote, text2, GameServerPlayerUpdateMessage.PlayerAction.StateUpdate);
 				this.SendMessageToClients(ref message6);
 				if (this.OnGameClientStateChange != null)
 				{
@@ -236,8 +236,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			}
 			break;
 		}
-		case 2002u:
-			base.Log("User '{0}' has left the game.", new object[]
+		case 2002:
+			GameServer.Log("User '{0}' has left the game.", new object[]
 			{
 				steamIDRemote.ToString()
 			});
@@ -338,7 +338,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			if (disposing)
 			{
 				this.ClearServerEncounters();
-				base.Disconnect();
+				this.Disconnect();
 				if (this.EndTurnGameTimer != null)
 				{
 					this.EndTurnGameTimer.Release();
@@ -374,7 +374,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				}
 				this.PendingOrders.Clear();
 				this.PendingOrder = null;
-				base.UnregisterAncillaries();
+				this.UnregisterAncillaries();
 			}
 			this.disposed = true;
 		}

@@ -425,7 +425,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		StaticString allianceGuiElement = service.GetAllianceGuiElement();
 		if (StaticString.IsNullOrEmpty(allianceGuiElement))
 		{
-			base.LogError("Could not generate a name for alliance.", new object[0]);
+			GameServer.LogError("Could not generate a name for alliance.", new object[0]);
 			return false;
 		}
 		order.AllianceGuiElementName = allianceGuiElement;
@@ -434,7 +434,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		Queue<Order> queue = new Queue<Order>();
 		if (!WarInstanceHelper.GenerateMergeWarsOrders(order.EmpireIndices, queue))
 		{
-			base.LogError("Order preprocessor failed because it could not merge wars properly", new object[0]);
+			GameServer.LogError("Order preprocessor failed because it could not merge wars properly", new object[0]);
 			return false;
 		}
 		IPlayerControllerRepositoryControl playerControllerRepositoryControl = (IPlayerControllerRepositoryControl)Services.GetService<IPlayerControllerRepositoryService>();

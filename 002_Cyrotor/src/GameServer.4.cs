@@ -168,7 +168,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         StaticString allianceGuiElement = allianceRepositoryService.GetAllianceGuiElement();
         if (StaticString.IsNullOrEmpty(allianceGuiElement))
         {
-            this.LogError("Could not generate a name for alliance.");
+            GameServer.LogError("Could not generate a name for alliance.");
             return false;
         }
         order.AllianceGuiElementName = allianceGuiElement;
@@ -285,7 +285,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         Empire empire = this.Game.Empires[order.EmpireIndex];
         if (empire.HasBeenEliminated)
         {
-            this.LogWarning("[GameClient] {0} preprocessor failed: {1} is already eliminated.", new object[] { order.GetType(), empire });
+            GameServer.LogWarning("[GameClient] {0} preprocessor failed: {1} is already eliminated.", new object[] { order.GetType(), empire });
             return false;
         }
         // The flag is set before the other empires are notified, so their handlers already see

@@ -26,7 +26,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// Exactly one empire index is accepted, so a null, empty or multi-index order is rejected.
 		if (order.EmpireIndices == null || order.EmpireIndices.Length != 1)
 		{
-			base.LogWarning("Order preprocessor failed because no empire index have been passed through the order.");
+			GameServer.LogWarning("Order preprocessor failed because no empire index have been passed through the order.");
 			return false;
 		}
 		IAllianceRepositoryService allianceRepository = Services.GetService<IAllianceRepositoryService>();
@@ -40,7 +40,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		catch
 		{
-			base.LogWarning("Order preprocessor failed because the empire could not be retrieved.");
+			GameServer.LogWarning("Order preprocessor failed because the empire could not be retrieved.");
 			return false;
 		}
 		alliance = allianceRepository.FindAllianceOf(empire);

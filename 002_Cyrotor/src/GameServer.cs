@@ -312,16 +312,18 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
     internal void RefreshSynchronizationState() {
         switch (Session.SessionMode) {
-            case SessionMode.Singleplayer:
+            case SessionMode.Single:
+            case SessionMode.Local:
                 LastSyncState = SynchronizationState.Synchronized;
                 SyncState = SynchronizationState.Synchronized;
                 if (this.synchronizationService != null) {
                     this.synchronizationService.Target.NotifySynchronizationStateChanged(this, new SynchronizationStateChangedArgs(SyncState, 0));
                 }
                 break;
-            case SessionMode.Host:
-            case SessionMode.Multiplayer:
-            case SessionMode.GameServer:
+            case SessionMode.Private:
+            case SessionMode.Protected:
+            case SessionMode.Public:
+            case SessionMode.Friend:
                 GameDiagnosticsInfo serverDiagnostics = playerRepositoryService.Target.GetPlayerBySteamID(SteamIDUser).GameDiagnosticsInfo;
                 var graphicalPlayers = from Player p in playerRepositoryService.Target where p.Type == PlayerType.Graphical select p;
                 foreach (var player in graphicalPlayers) {

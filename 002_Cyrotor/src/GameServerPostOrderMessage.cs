@@ -6,7 +6,7 @@ using Cyrotor.Unity.Messaging;
 
 public class GameServerPostOrderMessage : GameServerMessage
 {
-    public Order Order
+    public Cyrotor.Unity.Game.Orders.Order Order
     {
         get;
         private set;
@@ -16,7 +16,7 @@ public class GameServerPostOrderMessage : GameServerMessage
     {
     }
 
-    public GameServerPostOrderMessage(Order order) : base(GameServerMessageID.PostOrder)
+    public GameServerPostOrderMessage(Cyrotor.Unity.Game.Orders.Order order) : base(GameServerMessageID.PostOrder)
     {
         if (order == null)
         {
@@ -40,11 +40,11 @@ public class GameServerPostOrderMessage : GameServerMessage
         try
         {
             Type type = Type.GetType(text);
-            if (type == null || !typeof(Order).IsAssignableFrom(type))
+            if (type == null || !typeof(Cyrotor.Unity.Game.Orders.Order).IsAssignableFrom(type))
             {
                 throw new InvalidOperationException("The type is not an order type.");
             }
-            this.Order = (FormatterServices.GetUninitializedObject(type) as Order);
+            this.Order = (FormatterServices.GetUninitializedObject(type) as Cyrotor.Unity.Game.Orders.Order);
             this.Order.Unpack(reader);
         }
         catch (Exception ex)

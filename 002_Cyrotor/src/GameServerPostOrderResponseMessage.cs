@@ -6,7 +6,7 @@ using Cyrotor.Unity.Messaging;
 
 public class GameServerPostOrderResponseMessage : GameServerMessage
 {
-    public Order Order
+    public Cyrotor.Unity.Game.Orders.Order Order
     {
         get;
         private set;
@@ -22,7 +22,7 @@ public class GameServerPostOrderResponseMessage : GameServerMessage
     {
     }
 
-    public GameServerPostOrderResponseMessage(Order order, PostOrderResponse result) : base(GameServerMessageID.PostOrderResponse)
+    public GameServerPostOrderResponseMessage(Cyrotor.Unity.Game.Orders.Order order, PostOrderResponse result) : base(GameServerMessageID.PostOrderResponse)
     {
         this.Order = order;
         this.Response = result;
@@ -56,9 +56,9 @@ public class GameServerPostOrderResponseMessage : GameServerMessage
             try
             {
                 Type type = Type.GetType(text);
-                if (type != null && typeof(Order).IsAssignableFrom(type))
+                if (type != null && typeof(Cyrotor.Unity.Game.Orders.Order).IsAssignableFrom(type))
                 {
-                    this.Order = (FormatterServices.GetUninitializedObject(type) as Order);
+                    this.Order = (FormatterServices.GetUninitializedObject(type) as Cyrotor.Unity.Game.Orders.Order);
                     if (this.Order != null)
                     {
                         this.Order.Unpack(reader);

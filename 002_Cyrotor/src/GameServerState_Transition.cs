@@ -124,7 +124,7 @@ public class GameServerState_Transition : GameServerState
 		MajorEmpire majorEmpire = this.GameServer.Game.Empires[bySteamID.Index] as MajorEmpire;
 		GameServer.AssertNotNull(majorEmpire);
 		GameServer.LogWarning("PlayerTransition: Need to change the AI state here!", new object[0]);
-		Message message = new GameServerPlayerUpdateMessage(gameClientConnection.SteamIDRemote, GameServerPlayerUpdateMessage.PlayerAction.RejoinTransition)
+		Message message = new GameServerPlayerUpdateMessage(gameClientConnection.SteamIDRemote, GameServerPlayerUpdateMessage.PlayerAction.Joined)
 		{
 			EmpireIndex = majorEmpire.Index,
 			Name = bySteamID.Username

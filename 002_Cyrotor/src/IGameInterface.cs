@@ -22,5 +22,5 @@ public interface IGameInterface
     /// Trace returns a Ticket for the order; eventHandler defaults to null when no callback is
     /// needed.
     /// </summary>
-    void Trace(Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> eventHandler = null);
+    void Trace(Cyrotor.Unity.Game.Orders.Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> eventHandler = null);
 }

@@ -80,7 +80,7 @@ public class LobbySlotReplicationManager : Manager, ILobbySlotReplicationService
 
 			);
 
-			this.steamNetworkingProxy = new SteamNetworkingProxy(SteamAPI.SteamNetworking, anonymous: false);
+			this.steamNetworkingProxy = new SteamNetworkingProxy(SteamAPI.SteamNetworking, role: false);
 
 			this.steamClientService.Target.ClientP2PSessionRequest += ISteamClientService_ClientP2PSessionRequest;
 			
@@ -127,9 +127,10 @@ public class LobbySlotReplicationManager : Manager, ILobbySlotReplicationService
 
 					#endregion
 
-					case SessionMode.SkirmishLobby:
-					case SessionMode.MultiplayerLobby:
-					case SessionMode.Multiplayer:
+					case SessionMode.Private:
+					case SessionMode.Protected:
+					case SessionMode.Public:
+					case SessionMode.Friend:
 					#region SessionMode.SkirmishLobby + SessionMode.Multiplayer + SessionMode.MultiplayerLobby
 
 						if (!this.bondOnMessageReceived)
@@ -165,9 +166,10 @@ public class LobbySlotReplicationManager : Manager, ILobbySlotReplicationService
 
 					#endregion
 
-					case SessionMode.SkirmishLobby:
-					case SessionMode.MultiplayerLobby:
-					case SessionMode.Multiplayer:
+					case SessionMode.Private:
+					case SessionMode.Protected:
+					case SessionMode.Public:
+					case SessionMode.Friend:
 					#region SessionMode.SkirmishLobby + SessionMode.Multiplayer + SessionMode.MultiplayerLobby
 
 						if (this.bondOnMessageReceived)

@@ -14,9 +14,9 @@ public class Ticket
 
 	private EventHandler<TicketRaisedEventArgs> EventHandler { get; set; }
 
-	public Order Order { get; set; }
+	public Cyrotor.Unity.Game.Orders.Order Order { get; set; }
 
-	public Ticket(Order order)
+	public Ticket(Cyrotor.Unity.Game.Orders.Order order)
 	{
 		this.Order = order;
 		lock (Ticket.token)
@@ -29,7 +29,7 @@ public class Ticket
 		this.PostOrderResponse = PostOrderResponse.Success;
 	}
 
-	public Ticket(Order order, EventHandler<TicketRaisedEventArgs> eventHandler) : this(order)
+	public Ticket(Cyrotor.Unity.Game.Orders.Order order, EventHandler<TicketRaisedEventArgs> eventHandler) : this(order)
 	{
 		this.EventHandler = eventHandler;
 	}

@@ -6,11 +6,11 @@ using Cyrotor.Unity.Game.Orders;
 /// </summary>
 public class TicketRaisedEventArgs : EventArgs
 {
-	public Order Order { get; private set; }
+	public Cyrotor.Unity.Game.Orders.Order Order { get; private set; }
 
 	public PostOrderResponse Result { get; private set; }
 
-	public TicketRaisedEventArgs(Order order, PostOrderResponse result)
+	public TicketRaisedEventArgs(Cyrotor.Unity.Game.Orders.Order order, PostOrderResponse result)
 	{
 		this.Order = order;
 		this.Result = result;

@@ -101,7 +101,7 @@
 
             if (GameClientConnections.TryGetValue((ulong)steamIDUser, out gcc) == false)
             {
-                this.LogWarning("Cannot remove user 0x{0:x} from server. It has no connection.", steamIDUser);
+                GameServer.LogWarning("Cannot remove user 0x{0:x} from server. It has no connection.", steamIDUser);
                 return;
             }
 
@@ -110,7 +110,7 @@
                 return;
             }
 
-            this.Log("Removing user 0x{0:x} from server (reason={1})...", steamIDUser, reason);
+            GameServer.Log("Removing user 0x{0:x} from server (reason={1})...", steamIDUser, reason);
 
             // The auth session is ended only in these two states. Callers that must skip it set
             // another state before calling, as the ticket-cancel and auth-failure paths do.
@@ -140,7 +140,7 @@
             if (this.Game != null && this.Game.HasBeenInitialized == true)
             {
                 Message message = new GameServerPlayerUpdateMessage(steamIDUser, typeof(GameClientState_DisconnectedFromServer).AssemblyQualifiedName,
-                    GameServerPlayerUpdateMessage.PlayerAction.RemovedFromServer);
+                    GameServerPlayerUpdateMessage.PlayerAction.Left);
                 this.SendMessageToClients(ref message);
                 Player player = this.playerRepositoryService.Target.GetPlayerBySteamID(steamIDUser);
 
@@ -158,14 +158,14 @@
         /// Every incoming P2P session request is accepted here. Authentication is handled
         /// separately through the ticket response.
         /// </summary>
-        void ISteamServersService_P2PSessionRequest(object sender, Steam.P2PSessionRequestEventArgs e)
+        void ISteamServersService_P2PSessionRequest(object sender, Cyrotor.Unity.Steam.P2PSessionRequestEventArgs e)
         {
             Log("Accepting P2P session request from 0x{0:x}.", e.Message.m_steamIDRemote);
 
             SteamAPI.SteamGameServerNetworking.AcceptP2PSessionWithUser(e.Message.m_steamIDRemote);
         }
 
-        void ISteamServersService_P2PSessionConnectFail(object sender, Steam.P2PSessionConnectFailEventArgs e)
+        void ISteamServersService_P2PSessionConnectFail(object sender, Cyrotor.Unity.Steam.P2PSessionConnectFailEventArgs e)
         {
             LogWarning("P2P connection failure to 0x{0:x} (error=0x{1:x4}).", e.Message.m_steamIDRemote, e.Message.m_eP2PSessionError);
 
@@ -186,7 +186,7 @@
             RemoveUserFromServer(e.Message.m_steamIDRemote, GameDisconnectionReason.P2PFailure);
         }
 
-        void ISteamServersService_SteamServerConnectFailure(object sender, Steam.SteamServerConnectFailureEventArgs e)
+        void ISteamServersService_SteamServerConnectFailure(object sender, Cyrotor.Unity.Steam.SteamServerConnectFailureEventArgs e)
         {
             // The local client is disconnected first, with the Steam result code, and then the
             // server shuts itself down.
@@ -201,7 +201,7 @@
         /// Updates the connection state from the ticket result, removes users whose ticket was
         /// canceled or rejected, and then reports the result to that user.
         /// </summary>
-        void ISteamServersService_ValidateAuthTicketResponse(object sender, Steam.ValidateAuthTicketResponseEventArgs e)
+        void ISteamServersService_ValidateAuthTicketResponse(object sender, Cyrotor.Unity.Steam.ValidateAuthTicketResponseEventArgs e)
         {
             GameClientConnection gcc;
 
