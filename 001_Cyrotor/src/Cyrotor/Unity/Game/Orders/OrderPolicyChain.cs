@@ -16,14 +16,14 @@ namespace Cyrotor.Unity.Game.Orders
         public OrderPolicyRule[] Rules
         {
             get;
-            private set;
+            set;
         }
         
         [XmlAttribute]
         public OrderPolicyChainType Type
         {
             get;
-            private set;
+            set;
         }
 
         #endregion

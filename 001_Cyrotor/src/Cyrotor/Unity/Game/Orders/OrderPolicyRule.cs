@@ -11,12 +11,14 @@ namespace Cyrotor.Unity.Game.Orders
         #region Properties
 
         [XmlAttribute]
-        public OrderPolicy Policy { get; protected set; }
+        public OrderPolicy Policy { get; set; }
 
         /// <summary>
-        /// The base rule has no text content, and an assigned value is discarded.
+        /// The base rule has no text content, and an assigned value is discarded. Only the rules
+        /// that read a path map it to their element's text: a base type with text content could
+        /// not be extended by them.
         /// </summary>
-        [XmlText]
+        [XmlIgnore]
         public virtual string XmlSerializableContent
         {
             get

@@ -38,7 +38,7 @@ namespace Cyrotor.Unity.Game.Orders
         }
 
         [XmlElement("Chain")]
-        public OrderPolicyChain[] Chains { get; private set; }
+        public OrderPolicyChain[] Chains { get; set; }
 
         #endregion Properties
 

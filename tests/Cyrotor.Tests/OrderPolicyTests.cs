@@ -1,0 +1,47 @@
+using System.IO;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game.Orders;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// The order policies that the game server and clients resolve for each order, by the state they
+	// are in, from the OrderPolicySetup datatable.
+	public class OrderPolicyTests
+	{
+		[Fact]
+		public void AStateDeniesTheOrdersItsRulesMatchAndAnUnknownStateFallsBack()
+		{
+			string path = System.IO.Path.Combine(Directory.CreateTempSubdirectory().FullName, "OrderPolicySetup.xml");
+			File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<Datatable>"
+				+ "<Setup Name=\"GameServerState_Turn_Ended\"><Chain Type=\"Executing\"><PathRule Policy=\"Deny\">GameServer/OrderEliminateEmpire</PathRule><Rule Policy=\"Allowed\" /></Chain></Setup>"
+				+ "<Setup Name=\"Fallback\"><Chain Type=\"Executing\"><RegexRule Policy=\"Log\">^GameClient/</RegexRule></Chain></Setup>"
+				+ "</Datatable>");
+			int revision = Databases.CurrentRevision;
+			try
+			{
+				Assert.True(Databases.LoadDatabase(typeof(OrderPolicySetup), path, null, null));
+				Databases.Commit();
+				OrderPolicyManager manager = new GameObject("OrderPolicyManager").AddComponent<OrderPolicyManager>();
+				Cyrotor.Unity.Game.Orders.Order eliminateEmpire = new OrderEliminateEmpire(1);
+				Cyrotor.Unity.Game.Orders.Order marketplaceEvent = new OrderStartMarketplaceEvent("Boom");
+
+				Assert.Equal(OrderPolicy.Deny, manager.ResolveOrderPolicy(eliminateEmpire, "GameServerState_Turn_Ended", OrderPolicyChainType.Executing));
+				Assert.Equal(OrderPolicy.Allowed, manager.ResolveOrderPolicy(marketplaceEvent, "GameServerState_Turn_Ended", OrderPolicyChainType.Executing));
+				Assert.Equal(OrderPolicy.Log, manager.ResolveOrderPolicy(marketplaceEvent, "GameServerState_Turn_Main", OrderPolicyChainType.Executing));
+
+				// No rule of the fallback matches, and the setup has no Client chain: the policy stays unset.
+				OrderPolicy policy;
+				Assert.False(manager.TryResolveOrderPolicy(eliminateEmpire, "GameServerState_Turn_Main", OrderPolicyChainType.Executing, out policy));
+				Assert.Equal(OrderPolicy.Unset, policy);
+				Assert.False(manager.TryResolveOrderPolicy(marketplaceEvent, "GameServerState_Turn_Ended", OrderPolicyChainType.Client, out policy));
+				Assert.Equal(OrderPolicy.Unset, policy);
+			}
+			finally
+			{
+				Databases.RollbackTo(revision);
+			}
+		}
+	}
+}
