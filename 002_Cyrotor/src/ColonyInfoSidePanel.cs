@@ -14,6 +14,7 @@ using Cyrotor.Unity.Text;
 
 using UnityEngine;
 using UnityEngine.UI;
+using Base.Simulation.Game.Orders.DepartmentOfTheInterior;
 
 public class ColonyInfoSidePanel : SidePanel
 {

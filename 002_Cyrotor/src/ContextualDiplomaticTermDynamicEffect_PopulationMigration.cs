@@ -8,6 +8,7 @@ using Cyrotor.Unity.Game.Agent;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
+using Base.Simulation.Game.Orders.DepartmentOfLabour;
 
 /// <summary>
 /// Sub-effect that ships PopulationCount movable population from the chooser's colonies to the

@@ -10,6 +10,7 @@ using Cyrotor.Serialization;
 using System.IO;
 using UnityEngine;
 using System.Xml.Serialization;
+using Base.Simulation.Game.Orders.DepartmentOfLabour;
 
 
 /// <summary>

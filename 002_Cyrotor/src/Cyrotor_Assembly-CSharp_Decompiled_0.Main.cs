@@ -1,4 +1,5 @@
 #define ENABLE_DIAGNOSTICS
+using Base.Simulation.Game.Orders.DepartmentOfLabour;
 
 public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Population>, IRebellionProvider, IRepositoryService<SpaceRoots>, IGameStateUpdatable<GameServerState_Turn_Finished>, IGameStateUpdatable<GameServerState_Turn_Main>, IGameStateUpdatable<GameClientState_Turn_Main>, IGameStateUpdatable<GameClientState_Turn_Finished>, System.Collections.Generic.IEnumerable<SpaceRoots>, System.Collections.IEnumerable {
     private void RetrieveManpowerFormulasTokensIFN() {

@@ -7,6 +7,7 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
+using Base.Simulation.Game.Orders.DepartmentOfLabour;
 
 public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameStateUpdatable<GameClientState_Turn_Finished>, IGameStateUpdatable<GameClientState_Turn_Main>
 {

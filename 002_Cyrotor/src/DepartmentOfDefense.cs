@@ -13,6 +13,7 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml.Serialization;
+using Base.Simulation.Game.Orders.DepartmentOfLabour;
 
 [Cyrotor.Serialization.SerializationVersion(4u)]
 [OrderProcessor(typeof(OrderBindPlayToDeckSlot), "BindPlayToDeckSlot")]

@@ -19,6 +19,7 @@ using Cyrotor.Unity.Math;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 using UnityEngine.Assertions;
+using Base.Simulation.Game.Orders.DepartmentOfEducation;
 
 [OrderProcessor(typeof(OrderAddHeroUnlockGaugeClassPoints), "AddHeroUnlockGaugeClassPoints")]
 [OrderProcessor(typeof(OrderAssignHero), "AssignHero")]

@@ -14,6 +14,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using UnityEngine;
+using Base.Simulation.Game.Orders.DepartmentOfForeignAffairs;
 
 /// <summary>
 /// Diplomacy agency attached to one empire. It keeps one DiplomaticRelation per empire index. For

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
+using Base.Simulation.Game.Orders.DepartmentOfTheInterior;
+using Base.Simulation.Game.Orders.GameClient;
 
 [SerializationVersion(9u)]
 [OrderProcessor(typeof(OrderAddRepresentatives), "AddRepresentatives")]

@@ -21,6 +21,8 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using UnityEngine;
+using Base.Simulation.Game.Orders.DepartmentOfTheInterior;
+using Base.Simulation.Game.Orders.GameClient;
 
 // Handles the listed orders for one empire's colonies and populations. Owned systems and lost
 // systems are kept in separate lists.

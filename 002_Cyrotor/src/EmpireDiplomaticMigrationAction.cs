@@ -7,6 +7,7 @@ using Cyrotor.Unity.Simulation.Entities;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Base.Simulation.Game.Orders.DepartmentOfLabour;
 
 /// <summary>
 /// Sends the minor's population on an automated ship to the nearest eligible colonized system of

@@ -9,6 +9,7 @@ using Cyrotor.Unity.View;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using UnityEngine;
+using Base.Simulation.Game.Orders.DepartmentOfTheInterior;
 
 /// <summary>
 /// Level that plays the one-time discovery sequence of a surveyed star system. On activation it

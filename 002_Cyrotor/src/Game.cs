@@ -24,6 +24,7 @@ using Cyrotor.Unity.Xml;
 using Cyrotor.Utilities;
 using JetBrains.Annotations;
 using UnityEngine.UI;
+using Base.Simulation.Game.Orders.DepartmentOfTheInterior;
 
 /// <summary>
 /// The version number gates the optional elements in SerializeElements. Raise it whenever an

@@ -5,6 +5,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
+using Base.Simulation.Game.Orders.GameClient;
 
 public partial class GameClient : GameInterface, IGameClient
 {

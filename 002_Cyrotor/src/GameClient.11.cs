@@ -25,6 +25,8 @@ using Chaos;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using UnityEngine;
+using Base.Simulation.Game.Orders.GameClient;
+using Base.Simulation.Game.Orders.GameServer;
 
 public partial class GameClient : GameInterface, IGameClient, IGameInterface, IDisposable
 {

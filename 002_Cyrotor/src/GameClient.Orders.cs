@@ -306,7 +306,7 @@ public partial class GameClient :
             yield break;
         }
 
-        IDatabase<PopulationEventDefinition> populationEventDatabase = Databases.GetDatabase<PopulationEventDefinition>(throwOnError: false);
+        IDatabase<PopulationEventDefinition> populationEventDatabase = Databases.GetDatabase<PopulationEventDefinition>(false);
         if (populationEventDatabase == null)
         {
             Diagnostics.LogError(Order.LogFlags, "The population event database cannot be found");

@@ -32,6 +32,8 @@ using static Cyrotor.Unity.Time;
 using Cyrotor.Unity.Xml;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using Base.Simulation.Game.Orders.GameClient;
+using Base.Simulation.Game.Orders.GameServer;
 
 // Each string names the processor method for that order type. Every processor shown here is named
 // with that string followed by "Processor", as in AchieveVictory and AchieveVictoryProcessor.

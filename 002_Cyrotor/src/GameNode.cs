@@ -21,6 +21,7 @@ using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Framework.Analytics;
 using UnityEngine;
 using Cyrotor.Unity.Runtime;
+using Base.Simulation.Game.Orders.DepartmentOfEducation;
 
 /// <summary>
 /// This class represents a node in the galaxy graph.

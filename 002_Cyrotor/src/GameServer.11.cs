@@ -101,7 +101,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				gameClientAuthTicketMessage.Length
 			});
 			byte[] ticket = gameClientAuthTicketMessage.Ticket;
-			EBeginAuthSessionResult eBeginAuthSessionResult = SteamAPI.SteamGameServer.BeginAuthSession(ref ticket, gameClientAuthTicketMessage.Length, (ulong)steamIDRemote);
+			EBeginAuthSessionResult eBeginAuthSessionResult = SteamAPI.SteamGameServer.BeginAuthSession(ref ticket, (int)gameClientAuthTicketMessage.Length, (ulong)steamIDRemote);
 			switch (eBeginAuthSessionResult)
 			{
 			case EBeginAuthSessionResult.k_EBeginAuthSessionResultOK:

@@ -8,6 +8,8 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
+using Base.Simulation.Game.Orders.GameClient;
+using Base.Simulation.Game.Orders.GameServer;
 
 #endregion
 

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
+using Base.Simulation.Game.Orders.GameClient;
+using Base.Simulation.Game.Orders.GameServer;
 
 public partial class GameServer : GameInterface, IServerEncounterRepositoryService, IGameServer, IService, IRepositoryService<ServerEncounter>, IEnumerable<ServerEncounter>, IEnumerable, IGameInterface, IDisposable
 {

@@ -27,6 +27,8 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.Serialization;
+using Base.Simulation.Game.Orders.GameClient;
+using Base.Simulation.Game.Orders.GameServer;
 
 [OrderProcessor(typeof(OrderAIClientStateChange), "AIClientStateChange")]
 [OrderProcessor(typeof(OrderAchieveVictory), "AchieveVictory")]

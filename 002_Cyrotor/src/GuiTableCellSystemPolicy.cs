@@ -9,6 +9,7 @@ using UnityEngine;
 using Order = Cyrotor.Unity.Game.Orders.Order;
 using PostOrderResponse = Cyrotor.Unity.Simulation.PostOrderResponse;
 using Ticket = Cyrotor.Unity.Simulation.Ticket;
+using Base.Simulation.Game.Orders.DepartmentOfTheInterior;
 
 /// <summary>
 /// Drop-down cell that picks the system's supervisor policy. A selection posts an

@@ -9,6 +9,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Runtime;
 using UnityEngine;
+using Base.Simulation.Game.Orders.DepartmentOfEducation;
 /// <summary>
 /// Card for one hero. Each Display flag turns a section on or off, and tooltip contents are only
 /// written when HasTooltips is set.

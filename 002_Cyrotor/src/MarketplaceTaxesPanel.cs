@@ -6,6 +6,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
+using Base.Simulation.Game.Orders.GameClient;
 
 /// <summary>
 /// Shows the marketplace's owner, location and tax rate. For the owning player it edits a pending

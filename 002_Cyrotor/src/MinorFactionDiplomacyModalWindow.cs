@@ -12,6 +12,7 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
+using Base.Simulation.Game.Orders.DepartmentOfForeignAffairs;
 
 public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 {

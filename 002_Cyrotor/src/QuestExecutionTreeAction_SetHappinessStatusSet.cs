@@ -3,6 +3,7 @@ using Cyrotor;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
+using Base.Simulation.Game.Orders.DepartmentOfTheInterior;
 
 /// <summary>
 /// Quest action that asks the server to make a named happiness status set the empire's default.

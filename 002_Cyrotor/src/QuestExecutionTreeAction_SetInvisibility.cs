@@ -7,6 +7,7 @@ using Cyrotor.Unity.Game.Orders;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
+using Base.Simulation.Game.Orders.GameServer;
 
 /// <summary>
 /// Quest action that sets whether entities are invisible to a set of empires, through one server

@@ -5,6 +5,7 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
+using Base.Simulation.Game.Orders.DepartmentOfForeignAffairs;
 
 /// <summary>
 /// Quest action that asks the server to set an empire's relation points with a minor empire.

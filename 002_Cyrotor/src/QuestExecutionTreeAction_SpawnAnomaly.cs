@@ -8,6 +8,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
+using Base.Simulation.Game.Orders.GameServer;
 
 /// <summary>
 /// From version 1, Count and OutputPlanets are also serialised; older data leaves them null.

@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using Cyrotor.Serialization;
+using Base.Simulation.Game.Orders.DepartmentOfTheInterior;
 
 /// <summary>
 /// From version 1, Count is also serialised; older data spawns a single curiosity.

@@ -1098,7 +1098,7 @@ public class RuntimeState_Lobby : RuntimeState
 					text
 				});
 				Gui.PlaySound(2151087825u);
-                using (List<LobbySlot>.Enumerator enumerator = lobbySlotController.GetEnumerator())
+                using (IEnumerator<LobbySlot> enumerator = lobbySlotController.GetEnumerator())
                 {
                     while (enumerator.MoveNext())
                     {

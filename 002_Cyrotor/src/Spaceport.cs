@@ -5,6 +5,7 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
+using Base.Simulation.Game.Orders.DepartmentOfLabour;
 
 /// <summary>
 /// Holds colonist populations keyed by affinity, capped by MaxPopulation, and ships all of them by

@@ -6,6 +6,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
+using Base.Simulation.Game.Orders.GameClient;
 
 /// <summary>
 /// Side panel for one spaceport. It shows the population slots, which can be dragged onto planet

@@ -5,6 +5,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Session;
 using UnityEngine;
+using Base.Simulation.Game.Orders.GameClient;
 
 /// <summary>
 /// Lists one card per distinct empire among the garrison targets, MaxCardNumber at a time with
