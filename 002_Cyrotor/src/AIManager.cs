@@ -19,7 +19,7 @@ using Cyrotor.Unity.AI.CastleBattle;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Message;
+using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Native.Windows;
 using Cyrotor.Unity.Persistence;
 using Cyrotor.Unity.Runtime;

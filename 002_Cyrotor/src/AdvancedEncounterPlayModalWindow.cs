@@ -9,7 +9,7 @@ using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Message;
+using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 

@@ -7,7 +7,7 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Challenge;
-using Cyrotor.Unity.Framework.Message;
+using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Session;
 
 /// <summary>

@@ -15,7 +15,7 @@ using Cyrotor.Unity.Game.UnmanagedMemory;
 using Cyrotor.Unity.Gfx;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Message;
+using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;

@@ -7,7 +7,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Message;
+using Cyrotor.Unity.Messaging;
 
 /// <summary>
 /// Founder pack that puts the "Prime" look on the Cravers fleet. All 53 restrictions below use the

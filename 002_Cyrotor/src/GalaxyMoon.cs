@@ -2,7 +2,7 @@ using System;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
-using Cyrotor.Unity.Message;
+using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Presentation;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;

@@ -10,7 +10,6 @@ using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Steam;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.SimulationEntities;
-using Cyrotor.Unity.Game.Messages;
 
 public partial class GameServer : GameInterface, IServerEncounterRepositoryService, IGameServer
 {

@@ -11,7 +11,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Profiling;
 using Cyrotor.Unity.Network;
 using Cyrotor.Unity.Networking;
-using Cyrotor.Unity.Networking.Message;
+using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Networking.Service;
 using Cyrotor.Unity.Persistence; 
 

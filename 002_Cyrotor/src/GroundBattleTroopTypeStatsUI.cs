@@ -1,7 +1,7 @@
 using Cyrotor;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Message;
+using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Runtime;
 using UnityEngine;
 using UnityEngine.UI;

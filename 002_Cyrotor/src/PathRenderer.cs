@@ -7,7 +7,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics.LineRenderer;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Message;
+using Cyrotor.Unity.Messaging;
 using UnityEngine;
 using Cyrotor.Unity.Graphics;
 using Services = Cyrotor.Unity.Framework.Services;
