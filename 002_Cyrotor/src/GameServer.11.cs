@@ -66,7 +66,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 					steamIDRemote.AccountID
 				});
 				gameClientConnection.GameClientConnectionFlags |= GameClientConnectionFlags.PendingConnection;
-				base.Session.SetLobbyData(Cyrotor.Unity.Session.LobbyData.PlayerInTransition, true);
+				base.Session.SetLobbyData(LobbyData.PlayerInTransition, true);
 				string text = string.Empty;
 				if (SteamAPI.IsSteamRunning)
 				{

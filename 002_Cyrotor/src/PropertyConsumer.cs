@@ -152,14 +152,16 @@ public class GameClientState_ConnectedToServer : GameClientState {
    public GameClientState_ConnectedToServer(GameClient gameClient) : base (gameClient){ 
    } 
    public override void Begin(params object[] parameters) { 
-      // A single-player session has no remote server to authenticate with, so it goes straight to
-      // launch.
+      // A single-player or local session has no remote server to authenticate with, so it goes
+      // straight to launch.
       base.Begin(parameters);       switch (this.GameClient.Session.SessionMode) {          case SessionMode.Single: 
+         case SessionMode.Local: 
             this.GameClient.PostStateChange(typeof(global::GameClientState_LaunchGame)); 
             break; 
          case SessionMode.Private: 
          case SessionMode.Protected: 
          case SessionMode.Public: 
+         case SessionMode.Friend: 
             this.GameClient.PostStateChange(typeof(global::GameClientState_Authentication)); 
             break; 
          default: 

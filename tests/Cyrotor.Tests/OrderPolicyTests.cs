@@ -43,5 +43,32 @@ namespace Cyrotor.Tests
 				Databases.RollbackTo(revision);
 			}
 		}
+
+		[Fact]
+		public void TheShippedSetupLetsTheServerRunAndTheClientsSendAndProcessAnOrderInAnyState()
+		{
+			string root = System.AppContext.BaseDirectory;
+			while (!File.Exists(System.IO.Path.Combine(root, "Cyrotor.slnx")))
+			{
+				root = Directory.GetParent(root).FullName;
+			}
+
+			int revision = Databases.CurrentRevision;
+			try
+			{
+				Assert.True(Databases.LoadDatabase(typeof(OrderPolicySetup), System.IO.Path.Combine(root, "002_Cyrotor/Public/Orders/OrderPolicySetup.xml"), null, null));
+				Databases.Commit();
+				OrderPolicyManager manager = new GameObject("OrderPolicyManager").AddComponent<OrderPolicyManager>();
+				Cyrotor.Unity.Game.Orders.Order order = new OrderEliminateEmpire(1);
+
+				// A client reads the same answer as Pass when it sends the order and as Process when it runs it.
+				Assert.Equal(OrderPolicy.Process, manager.ResolveOrderPolicy(order, "GameClientState_Turn_Main", OrderPolicyChainType.Client));
+				Assert.Equal(OrderPolicy.Allowed, manager.ResolveOrderPolicy(order, "GameServerState_Turn_Main", OrderPolicyChainType.Executing));
+			}
+			finally
+			{
+				Databases.RollbackTo(revision);
+			}
+		}
 	}
 }
