@@ -18,6 +18,7 @@ using Cyrotor.Unity.AI;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;

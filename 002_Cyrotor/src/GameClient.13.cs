@@ -153,7 +153,7 @@ public partial class GameClient : GameInterface, IGameClient
         {
             if (this.orderQueue.Count > 0)
             {
-                Order order = this.orderQueue.Dequeue();
+                Cyrotor.Unity.Game.Orders.Order order = this.orderQueue.Dequeue();
                 Game.AssertNotNull(order);
                 Game.AssertNotNull(this);
                 // This is recorded before the policy is resolved, so discarded, ignored and
@@ -163,7 +163,7 @@ public partial class GameClient : GameInterface, IGameClient
                 OrderPolicy policy = OrderPolicy.Unset;
                 // If the policy service is gone or cannot resolve a policy, the order has already
                 // been dequeued and is dropped without a ticket.
-                if (this.OrderPolicyService.IsAlive && this.OrderPolicyService.Target.TryResolveOrderPolicy(order, state.GetType().ToString(), OrderPolicyChainType.Client, ref policy))
+                if (this.OrderPolicyService.IsAlive && this.OrderPolicyService.Target.TryResolveOrderPolicy(order, state.GetType().ToString(), OrderPolicyChainType.Client, out policy))
                 {
                     switch (policy)
                     {

@@ -27,10 +27,12 @@ using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.Steam;
-using Cyrotor.Unity.Time;
+using static Cyrotor.Unity.Time;
 using Cyrotor.Unity.Xml;
 using UnityEngine;
 using Object = UnityEngine.Object;
+using Base.Simulation.Game.Orders.GameClient;
+using Base.Simulation.Game.Orders.GameServer;
 
 // Each string names the processor method for that order type. Every processor shown here is named
 // with that string followed by "Processor", as in AchieveVictory and AchieveVictoryProcessor.
@@ -171,8 +173,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 	// the Steam networking service, and hooks into the end-turn service and lobby data changes.
 	public GameClient(Session session) : base(session)
 	{
-		base.GlobalGameTimer = new GlobalClientGameTimer();
-		base.EndTurnTimer = new EndTurnClientGameTimer();
+		this.GlobalGameTimer = new GlobalClientGameTimer();
+		this.EndTurnTimer = new EndTurnClientGameTimer();
 		// The initial state is registered first, so InitialStateType is set by the time the check
 		// after the registrations reads it.
 		this.FiniteStateMachine.RegisterInitialState(new GameClientState_WaitingForServer(this));
@@ -212,8 +214,11 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		}
 
 		// These message classes are registered once, in the constructor, before any connection
-		// state can exchange messages with the host.
+		// state can exchange messages with the host. A local session runs without the Steam
+		// networking service: its messages go by pipes.
 		ISteamNetworkingService service = Services.GetService<ISteamNetworkingService>();
+		if (service != null)
+		{
 		service.RegisterMessageClass<GameServerInitiateConnectionResponseMessage>();
 		service.RegisterMessageClass<GameServerAuthTicketResponseMessage>();
 		service.RegisterMessageClass<GameServerLeaveMessage>();
@@ -224,6 +229,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		service.RegisterMessageClass<GameServerAIExecutionModeMessage>();
 		service.RegisterMessageClass<GameServerUpdateGlobalTimerMessage>();
 		service.RegisterMessageClass<GameServerUpdateEndTurnTimerMessage>();
+		}
 		this.ordersHistory = new System.Collections.Generic.List<Cyrotor.Unity.Game.Orders.Order>();
 		// AsReadOnly wraps the same list rather than copying it, so orders added to ordersHistory
 		// later show up through ReadOnlyOrderHistory.

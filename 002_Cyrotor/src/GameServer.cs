@@ -27,6 +27,8 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using UnityEngine;
 using UnityEngine.Serialization;
+using Base.Simulation.Game.Orders.GameClient;
+using Base.Simulation.Game.Orders.GameServer;
 
 [OrderProcessor(typeof(OrderAIClientStateChange), "AIClientStateChange")]
 [OrderProcessor(typeof(OrderAchieveVictory), "AchieveVictory")]
@@ -204,7 +206,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             FiniteStateMachine.PostStateChange(FiniteStateMachine.InitialStateType, new object[0]);
         }
 
+        // A local session runs without the Steam networking service: its messages go by pipes.
         ISteamNetworkingService service = Services.GetService<ISteamNetworkingService>();
+        if (service != null) {
         service.RegisterMessageClass<GameClientInitiateConnectionMessage>();
         service.RegisterMessageClass<GameClientDownloadGameMessage>();
         service.RegisterMessageClass<GameClientAuthTicketMessage>();
@@ -212,6 +216,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         service.RegisterMessageClass<GameClientDiagnosticsInfoMessage>();
         service.RegisterMessageClass<GameClientDownloadDumpResponseMessage>();
         service.RegisterMessageClass<GameClientDownloadDumpFailureMessage>();
+        }
 
         GameClientConnections = new Dictionary<ulong, GameClientConnection>();
         saveGameCoroutineQueue = new Queue<Cyrotor.Coroutine>();
@@ -309,16 +314,18 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
     internal void RefreshSynchronizationState() {
         switch (Session.SessionMode) {
-            case SessionMode.Singleplayer:
+            case SessionMode.Single:
+            case SessionMode.Local:
                 LastSyncState = SynchronizationState.Synchronized;
                 SyncState = SynchronizationState.Synchronized;
                 if (this.synchronizationService != null) {
                     this.synchronizationService.Target.NotifySynchronizationStateChanged(this, new SynchronizationStateChangedArgs(SyncState, 0));
                 }
                 break;
-            case SessionMode.Host:
-            case SessionMode.Multiplayer:
-            case SessionMode.GameServer:
+            case SessionMode.Private:
+            case SessionMode.Protected:
+            case SessionMode.Public:
+            case SessionMode.Friend:
                 GameDiagnosticsInfo serverDiagnostics = playerRepositoryService.Target.GetPlayerBySteamID(SteamIDUser).GameDiagnosticsInfo;
                 var graphicalPlayers = from Player p in playerRepositoryService.Target where p.Type == PlayerType.Graphical select p;
                 foreach (var player in graphicalPlayers) {

@@ -1,7 +1,7 @@
 namespace Cyrotor.Unity.Messaging
 {
 	/// <summary>
-	/// A network message, known by its identifier.
+	/// A network message as the message box hands it on: its identifier tells its class.
 	/// </summary>
 	public interface IMessage
 	{
