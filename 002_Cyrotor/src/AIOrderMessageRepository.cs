@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Turns order messages into game orders, posts them through the empire's AI controller, and

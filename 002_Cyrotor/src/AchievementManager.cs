@@ -9,6 +9,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
+using AI;
 
 /// <summary>
 /// Feeds platform achievements and statistics from game events for the single locally controlled

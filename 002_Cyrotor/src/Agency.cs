@@ -1,6 +1,4 @@
 using Cyrotor;
-using Cyrotor.Unity.AI.BehaviourTree.GOAP;
-using Cyrotor.Unity.AI.BehaviourTree.GOAP.Advanced;
 using Cyrotor.Unity.Game;
 using UnityEngine;
 

@@ -4,6 +4,7 @@ using Cyrotor.Unity.Simulation;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 [XmlRoot("AskForMinorQuestEmpireActionDefinition"), XmlType("AskForMinorQuestEmpireActionDefinition")]
 public class AskForMinorQuestEmpireActionDefinition : EmpireDiplomaticActionDefinition

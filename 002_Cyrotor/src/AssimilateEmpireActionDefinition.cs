@@ -3,6 +3,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 [XmlRoot("AssimilateEmpireAction"), XmlType("AssimilateEmpireAction")]
 public class AssimilateEmpireActionDefinition : EmpireDiplomaticActionDefinition

@@ -7,6 +7,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Keeps the fleet's mothership attached to a star system for as long as the action lives;

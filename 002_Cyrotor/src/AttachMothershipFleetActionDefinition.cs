@@ -8,6 +8,7 @@ using Cyrotor.Xml.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Attaches a fleet's mothership to the star system it orbits. The target is passed as a

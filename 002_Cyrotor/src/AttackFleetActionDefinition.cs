@@ -6,6 +6,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Lets a fleet attack another fleet docked in the same orbit. The target is wrapped as an

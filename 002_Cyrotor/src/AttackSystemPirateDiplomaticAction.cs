@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
+using AI;
 
 /// <summary>
 /// Version 1 added LeechedResources; version 2 added RawLeechedResources and the damaged and

@@ -6,6 +6,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Sends a fleet toward the nearest node that ValidateContextPredicate accepts. Contexts are built

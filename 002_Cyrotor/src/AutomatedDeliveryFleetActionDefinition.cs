@@ -6,6 +6,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Routes an automated fleet to a given colonized star system. The context carries both the system

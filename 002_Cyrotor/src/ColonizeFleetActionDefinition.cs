@@ -6,6 +6,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Colonizes a planet in the orbited star system, using a ship that carries the ShipRoleName tag.

@@ -14,6 +14,7 @@ using Cyrotor.Unity.Text;
 
 using UnityEngine;
 using UnityEngine.UI;
+using Cyrotor.Xna.Simulation;
 
 public class ColonyInfoSidePanel : SidePanel
 {

@@ -12,6 +12,7 @@ using Cyrotor.Unity.Localization.Event;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Steam;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 [SerializationVersion(3U)]
 public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacyService, ISerializable, IService
 {

@@ -6,6 +6,7 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Localization;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Moves the choosing empire's fleets out of systems influenced by the other empire. Automated and

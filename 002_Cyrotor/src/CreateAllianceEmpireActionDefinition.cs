@@ -2,6 +2,7 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using System.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Adds no eligibility rules of its own. Whether an alliance can be proposed is decided entirely by

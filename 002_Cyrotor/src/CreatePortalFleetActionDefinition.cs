@@ -7,6 +7,7 @@ using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Opening a portal needs no target because the fleet acts where it stands, so no context is built

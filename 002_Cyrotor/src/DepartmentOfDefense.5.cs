@@ -9,6 +9,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameStateUpdatable<GameClientState_Turn_Finished>, IGameStateUpdatable<GameClientState_Turn_Main>
 {

@@ -12,7 +12,7 @@ using System.ComponentModel;
 using System.Linq;
 using UnityEngine;
 
-public partial class DepartmentOfDefense : Cyrotor.Unity.Game.Agency, IBattleActionProvider, IGameStateUpdatable<GameClientState_Turn_Finished>, IGameStateUpdatable<GameClientState_Turn_Main>
+public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameStateUpdatable<GameClientState_Turn_Finished>, IGameStateUpdatable<GameClientState_Turn_Main>
 {
     /// <summary>
     /// Returns the first counter matching the play. Returns 0 when the opponent or the play has no

@@ -43,67 +43,6 @@ using Cyrotor.Xml.Serialization;
 [OrderProcessor(typeof(OrderWreckMothership), "WreckMothership")]
 public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameStateUpdatable<GameClientState_Turn_Finished>, IGameStateUpdatable<GameClientState_Turn_Main>
 {
-    // Stored as XML attributes Name and Counter, grouped per empire index in
-    // playSelectionsCountByEmpireIndex.
-    private class PlaySelectionCounter
-    {
-        [XmlAttribute("Name")]
-        public StaticString Name { get; set; }
-
-        [XmlAttribute("Counter")]
-        public int Counter { get; set; }
-    }
-
-    // Built fresh for each refill pass from a ship or star system wrapper and dropped afterwards.
-    // Only MaximumManpowerRefillRate is read back from the simulation.
-    private class ManpowerRefillableEntity // This is not a serializable class
-    {
-        private SimulationObjectWrapper wrapper;
-
-        private float maximumManpowerRefillRate; // this is an amount of manpower
-
-        private float manpowerRefillRate; // this is an amount of manpower
-
-        private float localManpowerRefillRate;
-
-        public ManpowerRefillableEntity(SimulationObjectWrapper wrapper)
-        {
-            this.wrapper = wrapper;
-            this.localManpowerRefillRate = wrapper.GetPropertyValue(SimulationProperties.LocalManpowerRefillRate);
-            this.maximumManpowerRefillRate = wrapper.GetPropertyValue(SimulationProperties.MaximumManpowerRefillRate);
-        }
-
-        public float ManpowerRefillRate
-        {
-            get
-            {
-                return this.manpowerRefillRate;
-            }
-            set
-            {
-                this.manpowerRefillRate = value;
-            }
-        }
-
-        public float MaximumManpowerRefillRate
-        {
-            get
-            {
-                return this.maximumManpowerRefillRate;
-            }
-        }
-
-        /// <summary>
-        /// Writes the rate this pass computed as the new base LocalManpowerRefillRate, then
-        /// refreshes that one object.
-        /// </summary>
-        public void ApplyLocalManpowerRefillRate()
-        {
-            this.wrapper.SetPropertyBaseValue(SimulationProperties.LocalManpowerRefillRate, this.manpowerRefillRate);
-            this.wrapper.Refresh(false);
-        }
-    }
-
     private List<BattleActionDefinition> battleActions = new List<BattleActionDefinition>();
     // Scratch list used only inside RefreshManpowerRefill.
     private List<DepartmentOfDefense.ManpowerRefillableEntity> entitiesWithManpower = new List<DepartmentOfDefense.ManpowerRefillableEntity>();

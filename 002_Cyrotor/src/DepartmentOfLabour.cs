@@ -11,6 +11,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Serialization;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Each order type is paired with a name. The private methods below follow the pattern name +

@@ -21,6 +21,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using UnityEngine;
+using AI;
 
 // Handles the listed orders for one empire's colonies and populations. Owned systems and lost
 // systems are kept in separate lists.

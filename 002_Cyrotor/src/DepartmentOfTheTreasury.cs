@@ -237,6 +237,8 @@ public class DepartmentOfTheTreasury : Agency
 	/// stock location and any extra variables, then applies production or research reductions
 	/// outside the lock.
 	/// </summary>
+	// A bare null for the last argument means no extra variables: this overload, not the one over a context.
+	[System.Runtime.CompilerServices.OverloadResolutionPriority(1)]
 	public static float GetProductionCostWithBonus(ICostResolutionContext context, ICostProvider costProvider, ICost initialCost, KeyValuePair<StaticString, object>[] interpreterContextVariables = null)
 	{
 		if (context == null)

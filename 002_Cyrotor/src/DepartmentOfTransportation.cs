@@ -13,6 +13,7 @@ using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.Session;
 using UnityEngine;
 using UnityEngine.Assertions;
+using Cyrotor.Xna.Simulation;
 /// <summary>
 /// Per-empire agency that drives fleet go-to movement and probe movement across the turn passes,
 /// and processes MoveIdleFleets orders.

@@ -7,6 +7,7 @@ using Cyrotor.Unity.View;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 public class DestroyPlanetFleetAction : FleetAction
 {

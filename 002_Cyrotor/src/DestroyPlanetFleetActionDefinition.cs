@@ -12,6 +12,7 @@ using Cyrotor.Unity.Game.Objects;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml.Serialization;
 using Cyrotor.Xml;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Flags a Planet context as needed and findable, so CanBeExecuted searches the fleet's orbit for a

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 
 /// <summary>

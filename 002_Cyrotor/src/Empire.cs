@@ -12,6 +12,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 [SerializationVersion(1u)]
 public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionContext, IDumpable, ISerializable, IEntityActionInitiator, ILocalizedNameProvider, IGameEntity

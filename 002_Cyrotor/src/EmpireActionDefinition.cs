@@ -6,6 +6,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Empire;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// To declare an EntityActionDefinition. An EntityActionDefinition is a static datas/rules definition that shows how EntityAction works.

@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Diplomatic action that builds an EmpireDiplomacyGiveResourcesAction. ResourceRewards elements

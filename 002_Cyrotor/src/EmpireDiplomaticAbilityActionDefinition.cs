@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Diplomatic action that runs over several turns, naming its ability through

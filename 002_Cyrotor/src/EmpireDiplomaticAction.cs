@@ -7,6 +7,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 using Cyrotor.Unity.Simulation.Entities;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Base for actions between a major empire and a minor faction; on start it applies temporary

@@ -5,6 +5,7 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Definition of a one-shot action from a major empire toward a minor empire. It cannot list its

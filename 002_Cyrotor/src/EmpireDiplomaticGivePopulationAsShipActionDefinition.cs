@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 [XmlRoot("EmpireDiplomaticGivePopulationAsShipAction")]
 [XmlType("EmpireDiplomaticGivePopulationAsShipAction")]

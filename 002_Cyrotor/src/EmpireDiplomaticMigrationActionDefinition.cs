@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Xna.Simulation;
 
 [XmlRoot("EmpireDiplomaticMigrationAction")]
 [XmlType("EmpireDiplomaticMigrationAction")]

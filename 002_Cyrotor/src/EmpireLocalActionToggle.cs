@@ -7,6 +7,7 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 #endregion
 

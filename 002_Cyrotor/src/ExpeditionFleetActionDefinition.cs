@@ -2,6 +2,7 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 [XmlRoot("ExpeditionFleetAction")]
 [XmlType("ExpeditionFleetAction")]

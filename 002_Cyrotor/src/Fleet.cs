@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// A player's fleet. It holds the hero, position, movement, influence, vision, minigame teams and

@@ -6,6 +6,7 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 using System;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Base for fleet-initiated actions. Extra costs are priced once on the server and paid when the

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Base for fleet action controls. Load runs once per definition, Bind runs per fleet, and Refresh

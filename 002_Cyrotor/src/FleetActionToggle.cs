@@ -1,5 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Toggle variant. It shows a toggle instead of a button, and the toggle is on while an entity

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Xna.Simulation;
 
 public class FleetActionToggleAttachMothership : FleetActionToggle
 {

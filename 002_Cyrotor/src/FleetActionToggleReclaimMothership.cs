@@ -3,6 +3,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 public class FleetActionToggleReclaimMothership : FleetActionToggle
 {

@@ -4,6 +4,7 @@ using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
+using AI;
 
 /// <summary>
 /// Star system background: sun, as many planets as there are planet anchors (most important first),

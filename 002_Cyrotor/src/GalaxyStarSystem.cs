@@ -17,6 +17,7 @@ using UnityEngine;
 using Cyrotor.Unity.Event;
 using Services = Cyrotor.Unity.Framework.Services;
 using Diagnostics = Cyrotor.Diagnostics;
+using AI;
 
 /// <summary>
 /// Galaxy-map view of one star system. It keeps the sun, planets, range disks, feedback markers,

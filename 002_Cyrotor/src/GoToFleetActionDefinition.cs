@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Moves a fleet along a galaxy path; the context is always an EntityActionContext_GalaxyPath.

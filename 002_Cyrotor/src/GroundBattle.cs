@@ -16,6 +16,7 @@ using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Profiling;
 using Cyrotor.Unity.Simulation;
+using AI;
 
 #endregion
 

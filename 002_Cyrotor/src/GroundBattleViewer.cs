@@ -1,4 +1,5 @@
 using Cyrotor;
+using Cyrotor.Game.Presentation;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;

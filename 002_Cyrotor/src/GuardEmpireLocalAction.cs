@@ -9,6 +9,7 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
+using Cyrotor.Xna.Simulation;
 
 #endregion
 

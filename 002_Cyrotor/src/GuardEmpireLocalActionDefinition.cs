@@ -5,6 +5,7 @@ using Cyrotor.Unity.Simulation;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Empire-level action that guards or blockades a game node. It is started from a fleet, and the

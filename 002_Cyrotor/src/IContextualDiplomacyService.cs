@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Xna.Simulation;
 /// <summary>
 /// Contextual exchanges between two empires, with per-pair cooldowns, turn counters and newly
 /// available terms.

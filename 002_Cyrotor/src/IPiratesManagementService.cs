@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
+using AI;
 
 /// <summary>
 /// Turn hooks split by side: the server gets begin, end and turn-ended with its controller, and

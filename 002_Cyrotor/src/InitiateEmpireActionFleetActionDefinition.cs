@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Fleet action that triggers the empire local action named in XML. It resolves in a single step,

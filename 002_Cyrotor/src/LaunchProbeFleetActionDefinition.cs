@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Fleet action that launches a probe in a horizontal direction from an orbiting fleet, resolved in

@@ -3,6 +3,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using System;
 using System.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Ship action that locks a ship into a garrison over several turns. The target garrison is always

@@ -8,6 +8,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Version 2 adds the OwnerEmpireIndex and OwnershipType attributes. Version 1 saves also carry a

@@ -13,6 +13,7 @@ using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Serialization;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Host-side turn automation for minor empires. Per-empire state sits in minorDatas, matched by

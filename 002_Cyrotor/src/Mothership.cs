@@ -16,6 +16,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, IPopulationOwner<Population>, ISimulationObjectProvider
 {

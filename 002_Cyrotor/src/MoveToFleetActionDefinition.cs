@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cyrotor;
+using Cyrotor.Xna.Simulation;
 
 [XmlRoot("MoveToFleetAction")]
 [XmlType("MoveToFleetAction")]

@@ -1,6 +1,7 @@
 using System.Xml.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Session;
+using Cyrotor.Xna.Simulation;
 
 [XmlRoot("MoveToProbeAction")]
 [XmlType("MoveToProbeAction")]

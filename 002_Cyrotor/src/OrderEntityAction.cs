@@ -9,6 +9,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
+using Cyrotor.Xna.Simulation;
 
 public class OrderEntityAction : Order
 {

@@ -7,6 +7,7 @@ using Cyrotor.Unity.Game.Orders;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Turns AI order messages into engine orders. A converter keyed by the message's exact runtime

@@ -1,4 +1,5 @@
 using System.Xml.Serialization;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Outpost action carrying a GrowthMultiplier. It is built with a null context, so it needs only a

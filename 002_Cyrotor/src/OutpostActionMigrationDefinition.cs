@@ -9,6 +9,7 @@ using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using Cyrotor.Unity.Simulation.Advanced;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 #pragma warning disable 108 // new keyword hiding
 #pragma warning disable 114 // new keyword hiding

@@ -9,6 +9,7 @@ using Cyrotor.Unity.Simulation;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using AI;
 
 public class PirateDiplomacyModalWindow : GuiModalWindow
 {

@@ -4,6 +4,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using System.IO;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Base for diplomatic actions between a major empire and the pirate empire. The relation point

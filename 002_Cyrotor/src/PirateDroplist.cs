@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Utilities;
+using AI;
 #endregion
 
 // ReSharper disable once CheckNamespace

@@ -3,6 +3,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using UnityEngine;
+using AI;
 
 /// <summary>
 /// Shows the pirate empire, its power level with progress to the next threshold, and the fleet

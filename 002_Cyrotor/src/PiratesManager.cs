@@ -12,6 +12,7 @@ using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Utilities;
 using Cyrotor.Path;
+using AI;
 
 /// <summary>
 /// Version 1 adds the phantom garrison to saves and version 2 adds the per-fleet data.

@@ -16,6 +16,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using UnityEngine;
+using AI;
 
 [SerializationVersion(4)]
 public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleContext, ICuriosityController, ISerializable, IGameEntity, IGalaxyEntityMappingOverride, ILocalizedNameProvider, ICostResolutionContext

@@ -5,6 +5,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using UnityEngine;
+using AI;
 
 /// <summary>
 /// Panel shown when a planet is discovered. Its text lines type themselves out one after another,

@@ -3,6 +3,7 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Fleet action over time with no context. Beyond the base checks, the fleet only has to be in

@@ -6,6 +6,7 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Xml;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Star-system action over time that needs a construction-queue context. It cannot find contexts by

@@ -5,6 +5,7 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Fleet action over time on one wrecked mothership at the fleet's node. The fleet must be in

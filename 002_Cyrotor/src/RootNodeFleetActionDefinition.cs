@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Simulation;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Fleet action over time, with no context, that roots the node the fleet is on.

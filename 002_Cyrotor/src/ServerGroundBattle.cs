@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using AI;
 
 /// <summary>
 /// Version 1 added population and total manpower, and version 2 added the displayed attacker GUID.

@@ -3,6 +3,7 @@
 using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
+using Cyrotor.Xna.Simulation;
 
 #endregion
 

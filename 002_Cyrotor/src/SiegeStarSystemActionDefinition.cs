@@ -12,6 +12,7 @@ using Cyrotor.Unity.Session;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Action started by the defending colonized system itself. It runs over time and takes no context.

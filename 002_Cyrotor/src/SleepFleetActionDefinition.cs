@@ -5,6 +5,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Puts a fleet to sleep over time. It takes no context and is only allowed while the fleet is in

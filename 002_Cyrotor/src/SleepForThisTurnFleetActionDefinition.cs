@@ -4,6 +4,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Shares the orbit check and the no-context rules of SleepFleetActionDefinition. Only the built

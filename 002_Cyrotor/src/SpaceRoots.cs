@@ -6,6 +6,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// An empire's roots on one map node. While bound, they give the owner vision and fog-of-war reveal

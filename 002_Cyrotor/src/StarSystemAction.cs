@@ -1,5 +1,6 @@
 using Cyrotor;
 using Cyrotor.Xml;
+using Cyrotor.Xna.Simulation;
 
 public abstract class StarSystemAction : EntityAction
 {

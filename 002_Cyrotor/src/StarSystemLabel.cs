@@ -14,6 +14,7 @@ using Cyrotor.Unity.Services;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
 using UnityEngine;
+using AI;
 
 public class StarSystemLabel : GuiPanel
 {

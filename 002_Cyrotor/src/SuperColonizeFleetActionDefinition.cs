@@ -7,6 +7,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Colonize variant that uses its own ship role. It also requires the empire to have a super

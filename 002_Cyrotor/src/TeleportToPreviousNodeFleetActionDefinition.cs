@@ -5,6 +5,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Instantly moves a fleet back to its previous node. It takes no context.

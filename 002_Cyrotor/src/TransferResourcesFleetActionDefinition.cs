@@ -8,6 +8,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml.Serialization;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// A fleet drains resources from a foreign colonized system it orbits. The target context is found

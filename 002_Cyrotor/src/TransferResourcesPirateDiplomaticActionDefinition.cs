@@ -3,6 +3,7 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Xml;
+using Cyrotor.Xna.Simulation;
 
 
 /// <summary>

@@ -5,6 +5,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using UnityEngine;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Moves a fleet through a portal over time. The movement context must be supplied by the caller

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Game.Objects;
 using Cyrotor.Unity.Game.Orders;
+using Cyrotor.Xna.Simulation;
 
 /// <summary>
 /// Toggle for one wreck. It starts a reclaim with the given fleet, or asks to cancel the reclaim

@@ -1,0 +1,9 @@
+namespace Cyrotor.Unity.Framework
+{
+	/// <summary>
+	/// Something that keeps a score, as the score calculator does.
+	/// </summary>
+	public interface IScoreProvider
+	{
+	}
+}
