@@ -15,7 +15,7 @@ using Cyrotor.Unity;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Debug;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Network;
+using Cyrotor.Game;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
@@ -123,6 +123,18 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
         {
             StackTrace trace = new StackTrace(1, true);
         }
+    }
+
+    [ContractAnnotation("halt <= objectReference: null")]
+    public static void AssertNotNull<T>(T objectReference) where T : class
+    {
+        Game.AssertNotNull((object)objectReference);
+    }
+
+    [ContractAnnotation("halt <= objectReference: null")]
+    public static void AssertNotNull(object objectReference, string message)
+    {
+        Game.AssertNotNull(objectReference);
     }
 
     public static void Log(string format, params object[] args)
@@ -557,7 +569,7 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
                 MinorEmpire minorEmpire = this.Empires[i] as MinorEmpire;
                 // This relies on the Ownership enum's declared order. Every value before
                 // Integrated counts as not integrated.
-                if (minorEmpire != null && minorEmpire.OwnershipType < MinorEmpire.Ownership.Integrated)
+                if (minorEmpire != null && minorEmpire.OwnershipType < MinorEmpireOwnershipType.Integration)
                 {
                     yield return minorEmpire;
                 }
@@ -575,7 +587,7 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
             for (int i = 0; i < this.Empires.Length; ++i)
             {
                 MinorEmpire minorEmpire = this.Empires[i] as MinorEmpire;
-                if (minorEmpire != null && minorEmpire.OwnershipType < MinorEmpire.Ownership.Integrated)
+                if (minorEmpire != null && minorEmpire.OwnershipType < MinorEmpireOwnershipType.Integration)
                 {
                     ++num;
                 }
