@@ -9,7 +9,7 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Framework.Context;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Agency;
+using static Cyrotor.Unity.Game.Agency;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 
@@ -796,7 +796,7 @@ public partial class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClie
         }
 
         colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.TradingRoutesCumulatedLengthModifiers, cumulatedLengthModifier);
-        colonizedStarSystem.Refresh(refreshPropertyValues: true);
+        colonizedStarSystem.Refresh(true);
     }
 
     #endregion

@@ -147,16 +147,16 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 				departmentOfIndustry.RemoveQueueFrom(value);
 			}
 			IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
-			ColonizedStarSystem[] values = colonizedStarSystemRepositoryService.GetValues(value.NodePosition);
+			ColonizedStarSystem[] values = colonizedStarSystemRepositoryService.GetValues(value.NodePosition).ToArray();
 			// Native systems at this node lose their decay cause once the system is taken over.
 			for (int i = 0; i < values.Length; i++)
 			{
-				values[i].SetEmpireWhoCausedDecay(null, null, onlyIfNative: true);
+				values[i].SetEmpireWhoCausedDecay(null, null, true);
 			}
 			colonizedStarSystem.UpdateMaximumPopulationGrowthStock();
 			if (order.FromMinorFactionAssimilation)
 			{
-				colonizedStarSystem.SetFullOwnership(full: false);
+				colonizedStarSystem.SetFullOwnership(false);
 			}
 			colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock, propertyValue);
 		}
@@ -164,16 +164,16 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 		{
 			// Without a takeover, wonders are removed without being added to strategic resources.
 			// Decay is credited to the real and displayed new owners.
-			value.RemoveWonderImprovements(addWonderToStrategicResources: false);
-			value.SetEmpireWhoCausedDecay(newOwner, empire2, onlyIfNative: true);
+			value.RemoveWonderImprovements(false);
+			value.SetEmpireWhoCausedDecay(newOwner, empire2, true);
 			IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService2 = Services.GetService<IColonizedStarSystemRepositoryService>();
-			ColonizedStarSystem[] values2 = colonizedStarSystemRepositoryService2.GetValues(value.NodePosition);
+			ColonizedStarSystem[] values2 = colonizedStarSystemRepositoryService2.GetValues(value.NodePosition).ToArray();
 			for (int j = 0; j < values2.Length; j++)
 			{
 				ColonizedStarSystem colonizedStarSystem2 = values2[j];
 				if (colonizedStarSystem2.IsInDecay)
 				{
-					colonizedStarSystem2.SetEmpireWhoCausedDecay(newOwner, empire2, onlyIfNative: true);
+					colonizedStarSystem2.SetEmpireWhoCausedDecay(newOwner, empire2, true);
 				}
 			}
 		}
@@ -256,7 +256,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 				colonizedPlanet2.Planet.SetColonizedPlanet(null);
 			}
 			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-			ColonizedStarSystem[] values = service.GetValues(modelStarSystem.NodePosition);
+			ColonizedStarSystem[] values = service.GetValues(modelStarSystem.NodePosition).ToArray();
 			ColonizedStarSystem[] array = values;
 			// Planets of Lost, non-exploited systems at the same node are moved first. Their
 			// orbits win over the exploited system's planets on the same orbit.
@@ -298,7 +298,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			// are then destroyed.
 			foreach (Population value in mothership.PopulationsByAffinity.Values)
 			{
-				colonizedStarSystem.AddPopulation(value.Affinity, value.Count, null, relatedToNationality: true, mostRepresented: false);
+				colonizedStarSystem.AddPopulation(value.Affinity, value.Count, null, true, false);
 			}
 			mothership.DestroyAllPopulationsButOne();
 		}
@@ -310,7 +310,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			foreach (Population value2 in colonizedPlanet5.PopulationsByAffinity.Values)
 			{
 				CreatePopulation(value2.Affinity);
-				colonizedStarSystem.AddPopulation(value2.Affinity, 0, null, relatedToNationality: true, mostRepresented: false);
+				colonizedStarSystem.AddPopulation(value2.Affinity, 0, null, true, false);
 			}
 		}
 		// If no planet brought an affinity, the model system's affinities are registered instead,
@@ -320,7 +320,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			foreach (Population value3 in modelStarSystem.PopulationsByAffinity.Values)
 			{
 				CreatePopulation(value3.Affinity);
-				colonizedStarSystem.AddPopulation(value3.Affinity, 0, null, relatedToNationality: true, mostRepresented: false);
+				colonizedStarSystem.AddPopulation(value3.Affinity, 0, null, true, false);
 			}
 		}
 		colonizedStarSystem.RefreshPopulationsRelationToEmpire();
@@ -365,7 +365,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 		{
 			colonizedStarSystem.Node.NotifyOrbitEntitiesCollectionChanged(CollectionChangeAction.Add, colonizedStarSystem);
 		}
-		colonizedStarSystem.SetVisionActive(on: true, onlyIfClosed: true);
+		colonizedStarSystem.SetVisionActive(true, true);
 		colonizedStarSystem.SetVisionAndFogOfWarDirty();
 		return colonizedStarSystem;
 	}
@@ -540,7 +540,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			});
 			yield break;
 		}
-		TransferPopulationOnStarSystem(value, order.Affinity, order.Amount, sendToDefensiveArmy: false, value2);
+		TransferPopulationOnStarSystem(value, order.Affinity, order.Amount, false, value2);
 	}
 
 	private bool TransferSpaceportPopulationPreprocessor(OrderTransferSpaceportPopulation order)

@@ -130,7 +130,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         }
         List<FailureInfo> list = new List<FailureInfo>();
         List<RetrofitCost> list2;
-        if (!this.CanRetrofitShip(this.empire, ship, newShipDesign, out list2, list))
+        if (!DepartmentOfDefense.CanRetrofitShip(this.empire, ship, newShipDesign, out list2, list))
         {
             Game.LogError("{0} preprocessor failed: Impossible to retrofit {1}: '{2}'", new object[]
             {
@@ -203,7 +203,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                         // Retrofit feasibility and costs are computed again here, from the
                         // empire's state at processing time rather than the state the preprocessor
                         // saw.
-                        if (!this.CanRetrofitShip(this.empire, ship, newShipDesign, out costs, failureInfos))
+                        if (!DepartmentOfDefense.CanRetrofitShip(this.empire, ship, newShipDesign, out costs, failureInfos))
                         {
                             Game.LogWarning("{0} processor failed: Impossible to retrofit {1}: '{2}'", new object[]
                             {

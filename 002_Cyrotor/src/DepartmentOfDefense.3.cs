@@ -633,7 +633,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		List<FailureInfo> failures = new List<FailureInfo>();
 		float repairCost;
-		if (!this.CanRepairShips(this.empire, list, out repairCost, failures))
+		if (!DepartmentOfDefense.CanRepairShips(this.empire, list, out repairCost, failures))
 		{
 			string reason = (failures != null) ? failures[0].ToString() : "(no failures)";
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2}", new object[]
@@ -680,7 +680,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		List<FailureInfo> failures = new List<FailureInfo>();
 		float repairCost;
-		if (!this.CanRepairShips(this.empire, list, out repairCost, failures))
+		if (!DepartmentOfDefense.CanRepairShips(this.empire, list, out repairCost, failures))
 		{
 			string reason = (failures != null) ? failures[0].ToString() : "(no failures)";
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: {2}", new object[]

@@ -69,7 +69,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		for (int i = 0; i < refreshables.Count; i++)
 		{
 			refreshables[i].NotifyShipsShipDesignChanged();
-			refreshables[i].Refresh(recursive: false);
+			refreshables[i].Refresh(false);
 		}
 		if (ShipsRetrofitted != null)
 		{
@@ -177,7 +177,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			service.Notify(new EventShipScrapped(empire, scrappedShip));
 			// The last argument is true for every scrapped ship except the final one of its
 			// garrison.
-			DestroyShip(scrappedShip, destroyInRepository: true, sendScrappedLog: true, checkVictoryConditions: true, -1, !isLastShipOfGarrison);
+			DestroyShip(scrappedShip, true, true, true, -1, !isLastShipOfGarrison);
 		}
 		// Pays the amount fixed by the preprocessor, which is 0 when RefundDust was off.
 		if (order.RefundDust && order.DustAmount != 0f)

@@ -7,7 +7,7 @@ using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Agency;
+using static Cyrotor.Unity.Game.Agency;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Game.Visibility;
 using Cyrotor.Unity.Localization;

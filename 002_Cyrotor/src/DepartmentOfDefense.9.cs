@@ -59,7 +59,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			// The refresh is not recursive, so only this entity's values are recomputed after the
 			// new base value.
 			entity.SetPropertyBaseValue(refillRatePropertyName, ManpowerRefillRate);
-			entity.Refresh(recursive: false);
+			entity.Refresh(false);
 		}
 	}
 
@@ -154,7 +154,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			fleet.OnDestroyed();
 			OnFleetsCollectionChange(CollectionChangeAction.Remove, fleet);
 			empire.RemoveChild(fleet);
-			empire.Refresh(recursive: false);
+			empire.Refresh(false);
 		}
 		if (notify)
 		{
@@ -261,7 +261,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
 	private void ClientDestroyAllEntitiesButMotherships()
 	{
-		RemoveAndDestroyAllFleets(removingFromEmpire: false);
+		RemoveAndDestroyAllFleets(false);
 		for (int num = Probes.Count - 1; num >= 0; num--)
 		{
 			DestroyProbe(Probes[num]);
@@ -279,7 +279,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			{
 				continue;
 			}
-			SimulationDescriptor[] descriptors = shipConditionalConstructionEffectDefinition.GetDescriptors();
+			SimulationDescriptor[] descriptors = shipConditionalConstructionEffectDefinition.Descriptors;
 			for (int j = 0; j < descriptors.Length; j++)
 			{
 				SimulationDescriptor item = descriptors[j];
@@ -580,7 +580,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				}
 				fleet.SetMinigameTeam(order.MinigameGUID, team);
 			}
-			department.empire.Refresh(recursive: false);
+			department.empire.Refresh(false);
 			return false;
 		}
 

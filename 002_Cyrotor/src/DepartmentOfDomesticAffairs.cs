@@ -6,7 +6,7 @@ using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Agency;
+using static Cyrotor.Unity.Game.Agency;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Session;

@@ -1166,16 +1166,16 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             // Indexed by major index, which matches the creation order of the minor's wrappers.
             SimulationObjectWrapper simulationObjectWrapper = this.relationSimulationWrappers[majorEmpire.Index];
             float value = this.RefreshMinorRelationSimulation(simulationObjectWrapper, majorEmpire, diplomaticRelation);
-            if (minorEmpire.OwnershipType <= MinorEmpireOwnershipType.Suzerain && simulationObjectWrapper.GetPropertyValue(SimulationProperties.MinorRelation.HasSuzerain) > 0f && (value > keyValuePair.Value || (value == keyValuePair.Value && minorEmpire.Owner == majorEmpire)))
+            if (minorEmpire.OwnershipType <= MinorEmpireOwnershipType.Suzerainty && simulationObjectWrapper.GetPropertyValue(SimulationProperties.MinorRelation.HasSuzerain) > 0f && (value > keyValuePair.Value || (value == keyValuePair.Value && minorEmpire.Owner == majorEmpire)))
             {
                 keyValuePair = new KeyValuePair<Empire, float>(majorEmpire, value);
             }
         }
         // SetOwner is only called when the winner differs, so unchanged ownership sends no event.
-        if (minorEmpire.OwnershipType <= MinorEmpireOwnershipType.Suzerain && keyValuePair.Key != minorEmpire.Owner)
+        if (minorEmpire.OwnershipType <= MinorEmpireOwnershipType.Suzerainty && keyValuePair.Key != minorEmpire.Owner)
         {
             Empire owner = minorEmpire.Owner;
-            minorEmpire.SetOwner(keyValuePair.Key, (keyValuePair.Key != minorEmpire) ? MinorEmpireOwnershipType.Suzerain : MinorEmpireOwnershipType.Self);
+            minorEmpire.SetOwner(keyValuePair.Key, (keyValuePair.Key != minorEmpire) ? MinorEmpireOwnershipType.Suzerainty : MinorEmpireOwnershipType.Self);
             // The previous owner is told unless it was the minor itself. The new owner is told on
             // every change, including when it is the minor itself.
             if (owner != null && owner != minorEmpire)

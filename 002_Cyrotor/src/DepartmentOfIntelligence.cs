@@ -3,7 +3,7 @@ using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Agency;
+using static Cyrotor.Unity.Game.Agency;
 using Cyrotor.Unity.Simulation;
 using System;
 using System.Collections;

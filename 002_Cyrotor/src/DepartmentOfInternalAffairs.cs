@@ -551,7 +551,7 @@ public class DepartmentOfInternalAffairs : Agency
     /// Invalid tutorials are cancelled first. After that, the journal is rebuilt from the
     /// repository's quests for this empire.
     /// </summary>
-    protected override IEnumerator OnLoadGame(Game game)
+    protected override IEnumerator OnLoadGame(Cyrotor.Unity.Game.Game game)
     {
         yield return base.OnLoadGame(game);
         this.CancelInvalidTutorials();

@@ -10,7 +10,7 @@ using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Agency;
+using static Cyrotor.Unity.Game.Agency;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
@@ -284,7 +284,7 @@ public class DepartmentOfScience : Agency, ISerializable
 			for (int i = 0; i < this.ResearchQueue.PendingConstructions.Count; i++)
 			{
 				Construction construction = this.ResearchQueue.PendingConstructions[i];
-				construction.SetContext(base.Empire.SimulationObject, base.Empire);
+				construction.SetContext(this.empire.SimulationObject, this.empire);
 			}
 		}
 		serializer.SerializeElement<Construction>("ResearchesInProgress", this.researchesInProgress, "Research");
@@ -294,7 +294,7 @@ public class DepartmentOfScience : Agency, ISerializable
 			for (int j = 0; j < this.researchesInProgress.Count; j++)
 			{
 				Construction construction2 = this.researchesInProgress[j];
-				construction2.SetContext(base.Empire.SimulationObject, base.Empire);
+				construction2.SetContext(this.empire.SimulationObject, this.empire);
 				if (!service.Contains(construction2.GUID))
 				{
 					service.Register(construction2);
@@ -337,7 +337,7 @@ public class DepartmentOfScience : Agency, ISerializable
 				}
 			}
 		}
-		this.technologyHelperContext.Build(base.Empire);
+		this.technologyHelperContext.Build(this.empire);
 		InterpreterContext interpreterContext = new InterpreterContext();
 		for (int k = 0; k < list.Count; k++)
 		{
@@ -1460,7 +1460,7 @@ public class DepartmentOfScience : Agency, ISerializable
 			TechnologyDefinition technologyDefinition = construction.ConstructibleElement as TechnologyDefinition;
 			Game.AssertNotNull(technologyDefinition);
 			ScienceConstructibleElement.State technologyState = this.GetTechnologyState(technologyDefinition.TechnologyStageReference);
-			if (technologyState == ScienceConstructibleElement.State.Unknow || !PrerequisiteHelper.CheckPrerequisites(this.empire, construction.ConstructibleElement))
+			if (technologyState == ScienceConstructibleElement.State.NotAvailable || !PrerequisiteHelper.CheckPrerequisites(this.empire, construction.ConstructibleElement))
 			{
 				this.ResearchQueue.Remove(construction);
 				this.OnResearchQueueChanged(construction, ConstructionChangeEventAction.Cancelled);

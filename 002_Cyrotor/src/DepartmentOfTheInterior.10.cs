@@ -311,7 +311,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 
 #  region TimeBubbles
 
-    public event Action OnTimeBubbleStockOrCollectionChanged;
+    public event System.Action OnTimeBubbleStockOrCollectionChanged;
     public ReadOnlyCollection<TimeBubble> TimeBubbles
     {
         get

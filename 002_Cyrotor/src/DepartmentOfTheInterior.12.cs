@@ -119,17 +119,17 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         // These interpreter contexts are emptied but kept, unlike interpreterContext above, which
         // is also nulled.
-        if (this.influenceConversionGainInterpreterContext != null)
+        if (DepartmentOfTheInterior.influenceConversionGainInterpreterContext != null)
         {
-            this.influenceConversionGainInterpreterContext.Clear();
+            DepartmentOfTheInterior.influenceConversionGainInterpreterContext.Clear();
         }
-        if (this.growthInterpreterContext != null)
+        if (DepartmentOfTheInterior.growthInterpreterContext != null)
         {
-            this.growthInterpreterContext.Clear();
+            DepartmentOfTheInterior.growthInterpreterContext.Clear();
         }
-        if (this.planetScoreInterpreterContext != null)
+        if (DepartmentOfTheInterior.planetScoreInterpreterContext != null)
         {
-            this.planetScoreInterpreterContext.Clear();
+            DepartmentOfTheInterior.planetScoreInterpreterContext.Clear();
         }
     }
 
@@ -447,7 +447,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             return;
         }
         StarSystemDecolonizeImprovementDefinition starSystemDecolonizeImprovementDefinition = (StarSystemDecolonizeImprovementDefinition)e.Construction.ConstructibleElement;
-        Pair<StaticString, float>[] array = DepartmentOfTheInterior.ComputeResourceAmounts(starSystemDecolonizeImprovementDefinition, colonizedStarSystem);
+        Pair<StaticString, float>[] array = this.ComputeResourceAmounts(starSystemDecolonizeImprovementDefinition, colonizedStarSystem);
         // A null resource list still clears the queue and queues the decolonization.
         if (array != null)
         {

@@ -67,7 +67,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 								service3.AddKey("Video");
 							}
 							window.Bind(colonizedPlanet.Planet);
-							window.ShowWindow(path, new Action(CutsceneModalWindow.RemoveCursorKeyVideo), true, null, true, null);
+							window.ShowWindow(path, new System.Action(CutsceneModalWindow.RemoveCursorKeyVideo), true, null, true, null);
 						}
 					}
 					return;

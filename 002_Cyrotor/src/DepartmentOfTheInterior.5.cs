@@ -130,7 +130,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		}
 		if (empire.Faction.MajorPopulationAffinity != null)
 		{
-			result.AddPopulation(empire.Faction.MajorPopulationAffinity.Affinity, 0, null, populationOnly: true, useSpawnOverTime: false);
+			result.AddPopulation(empire.Faction.MajorPopulationAffinity.Affinity, 0, null, true, false);
 		}
 		// A zero cost skips the treasury call entirely.
 		if (order.MoneyCost != 0f)
@@ -508,7 +508,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				yield break;
 			}
 			string text = null;
-			IDatabase<FactionTrait> database = Databases.GetDatabase<FactionTrait>(throwException: true);
+			IDatabase<FactionTrait> database = Databases.GetDatabase<FactionTrait>(true);
 			// The faction affinity's default colonizer design takes precedence. The registry's
 			// generic design is used only when the affinity gives none.
 			if (database.TryGetValue(empire.Faction.Affinity, out var value))

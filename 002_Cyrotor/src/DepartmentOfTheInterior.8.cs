@@ -341,7 +341,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		}
 		// Both objects are refreshed because descriptors were changed on each.
 		colonizedPlanet.Refresh(false);
-		colonizedPlanet.Planet.Refresh(notify: false);
+		colonizedPlanet.Planet.Refresh(false);
 	}
 
 	/// <summary>
@@ -385,7 +385,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			}
 		}
 		// The empire is refreshed once, after every planet is updated.
-		base.Empire.Refresh(notify: false);
+		base.Empire.Refresh(false);
 		yield break;
 	}
 

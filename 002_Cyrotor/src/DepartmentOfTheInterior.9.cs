@@ -194,12 +194,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			PopulationDefinition populationDefinition = null;
 			if (database.TryGetValue(affinity, out populationDefinition))
 			{
-				populationEmpire = new global::PopulationEmpire(base.Empire, populationDefinition);
+				populationEmpire = new global::PopulationEmpire(this.empire, populationDefinition);
 				this.populationsByAffinity.Add(affinity, populationEmpire);
 				// Marked as the major population only when it matches the faction's major
 				// affinity.
 				populationEmpire.SetAsMajorPopulation((base.Empire.Faction.MajorPopulationAffinity != null && base.Empire.Faction.MajorPopulationAffinity.Affinity == populationEmpire.Affinity), base.Empire.Faction);
-				populationEmpire.RefreshAssimilation(base.Empire);
+				populationEmpire.RefreshAssimilation(this.empire);
 				populationEmpire.CheckForCustomAffinity();
 				if(populationEmpire.CanBeBoosted)
                 {
@@ -214,7 +214,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				{
 					IEventService service = Services.GetService<IEventService>();
 					Game.AssertNotNull(service);
-					service.Notify(new EventNewPopulationInEmpire(base.Empire, affinity));
+					service.Notify(new EventNewPopulationInEmpire(this.empire, affinity));
 				}
 			}
 			else
