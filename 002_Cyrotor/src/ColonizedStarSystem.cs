@@ -1193,7 +1193,7 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
         {
             if (this.rankPatternDefinitions[i].CheckPrerequisites(this.PrerequisiteContext))
             {
-                RankDefinition[] availableRanks = this.rankPatternDefinitions[i].GetAvailableRanks(this.Level);
+                RankDefinition[] availableRanks = this.rankPatternDefinitions[i].GetAvailableRanks(this.Level).ToArray();
                 for (int j = 0; j < availableRanks.Length; j++)
                 {
                     this.ApplyRank(availableRanks[j], false);

@@ -407,7 +407,7 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 		Diagnostics.AssertNotNull(agency);
 		AssignedHero = null;
 		base.HeroShip = null;
-		agency.BindShipToPhantomGarrison(hero.HeroShip, destroyed: false);
+		agency.BindShipToPhantomGarrison(hero.HeroShip, false);
 		hero.Empire.Refresh();
 		Refresh();
 		// The defense department is told when removing the hero leaves the fleet empty.
@@ -433,7 +433,7 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 	{
 		hero.Empire.AddChild(hero);
 		DepartmentOfDefense agency = base.Empire.GetAgency<DepartmentOfDefense>();
-		agency.BindShipToPhantomGarrison(hero.HeroShip, destroyed: false);
+		agency.BindShipToPhantomGarrison(hero.HeroShip, false);
 		hero.RemoveDescriptor(AssignedHeroDescriptor);
 		Refresh();
 		hero.Empire.Refresh();
@@ -505,7 +505,7 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 		{
 			Diagnostics.LogError("The influence service is not alive.");
 		}
-		else if (influenceServiceReference.Target.TryGetInfluence(GalaxyPosition, out var influence, notifyOutOfRadius: false))
+		else if (influenceServiceReference.Target.TryGetInfluence(GalaxyPosition, out var influence, false))
 		{
 			SetSystemWhichInfluences(influence);
 		}
@@ -1202,7 +1202,7 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 		if ((hero == null || !hero.CanBeAssignedOutOfTerritory) && InfluenceState != InfluenceStates.Friendly && InfluenceState != InfluenceStates.Owner)
 		{
 			DepartmentOfTheInterior agency = Empire.GetAgency<DepartmentOfTheInterior>();
-			if (agency == null || agency.GetStarSystem(Position.NextValidNodePosition, discoverRequired: false) == null)
+			if (agency == null || agency.GetStarSystem(Position.NextValidNodePosition, false) == null)
 			{
 				failureInfo = new FailureInfo(FailureFlags.FleetNotInFriendlyOrbit);
 				return false;

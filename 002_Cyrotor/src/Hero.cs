@@ -92,7 +92,7 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 			if (heroAssignationCoolingDownDescriptor == null)
 			{
 				SimulationDescriptor result = null;
-				IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(throwOnError: false);
+				IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
 				if (database.TryGetValue(HeroAssignationCoolingDownDescriptorName, out result))
 				{
 					heroAssignationCoolingDownDescriptor = result;
@@ -109,7 +109,7 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 			if (heroInjuredDescriptor == null)
 			{
 				SimulationDescriptor result = null;
-				IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(throwOnError: false);
+				IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
 				if (database.TryGetValue(HeroInjuredDescriptorName, out result))
 				{
 					heroInjuredDescriptor = result;
@@ -647,7 +647,7 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 		// stay dropped and no new ones are applied.
 		if (rankPatternDefinitions == null)
 		{
-			IDatabase<RankPatternDefinition> database = Databases.GetDatabase<RankPatternDefinition>(throwOnError: false);
+			IDatabase<RankPatternDefinition> database = Databases.GetDatabase<RankPatternDefinition>(false);
 			if (database == null)
 			{
 				return;
@@ -824,7 +824,7 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 		if (versionNumber < 3)
 		{
 			string definitionName = serializer.SerializeAttribute("Definition", string.Empty);
-			IDatabase<HeroDefinition> database = Databases.GetDatabase<HeroDefinition>(throwOnError: false);
+			IDatabase<HeroDefinition> database = Databases.GetDatabase<HeroDefinition>(false);
 			Game.AssertNotNull(database);
 			Definition = database.GetValue(definitionName);
 		}
@@ -855,7 +855,7 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 		}
 		if (versionNumber >= 3)
 		{
-			Definition = (HeroDefinition)serializer.SerializeElement("Definition", new DatabaseElementSerializer<HeroDefinition>(Definition, Databases.GetDatabase<HeroDefinition>(throwOnError: false)));
+			Definition = (HeroDefinition)serializer.SerializeElement("Definition", new DatabaseElementSerializer<HeroDefinition>(Definition, Databases.GetDatabase<HeroDefinition>(false)));
 		}
 		if (versionNumber >= 4)
 		{
@@ -874,7 +874,7 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 			if (serializer.Mode == Serializer.SerializationMode.Read)
 			{
 				unlockedEncounterPlayDefinitions.Clear();
-				IDatabase<EncounterPlayDefinition> database = Databases.GetDatabase<EncounterPlayDefinition>(throwOnError: false);
+				IDatabase<EncounterPlayDefinition> database = Databases.GetDatabase<EncounterPlayDefinition>(false);
 				EncounterPlayDefinition value = null;
 				for (int j = 0; j < unlockedPlayDefinitionsSerializationList.Count; j++)
 				{
@@ -1564,7 +1564,7 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 
 	private void BuildSimulationObject()
 	{
-		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(throwOnError: false);
+		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
 		// The class descriptor is optional. Affinity, class and politics are asserted present.
 		if (database.TryGetValue(ClassName, out SimulationDescriptor classDescriptor))
 		{

@@ -123,7 +123,7 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
                     // system.
                     if (!agency.ColonizedStarSystems[i].Destroyed)
                     {
-                        agency.ColonizedStarSystems[i].RefreshHappinessStatus(refreshMarket: false);
+                        agency.ColonizedStarSystems[i].RefreshHappinessStatus(false);
                     }
                 }
             }
@@ -144,7 +144,7 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
             {
                 value = defaultHappinessStatusSet;
             }
-            else if (!Databases.GetDatabase<HappinessStatusSetDefinition>(warnIfMissing: false).TryGetValue(DefaultDefaultHappinessStatusSet, out value))
+            else if (!Databases.GetDatabase<HappinessStatusSetDefinition>(false).TryGetValue(DefaultDefaultHappinessStatusSet, out value))
             {
                 Diagnostics.LogError((Diagnostics.Flags)8, "Could not find element '{0}'.", DefaultDefaultHappinessStatusSet);
                 return;
@@ -189,7 +189,7 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         }
         if (CurrentHappinessStatus != null)
         {
-            SimulationDescriptor[] descriptors = CurrentHappinessStatus.GetDescriptors();
+            SimulationDescriptor[] descriptors = CurrentHappinessStatus.Descriptors;
             foreach (SimulationDescriptor value in descriptors)
             {
                 RemoveDescriptor(value);
@@ -198,10 +198,10 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         CurrentHappinessStatus = newStatus;
         if (CurrentHappinessStatus != null)
         {
-            SimulationDescriptor[] descriptors = CurrentHappinessStatus.GetDescriptors();
+            SimulationDescriptor[] descriptors = CurrentHappinessStatus.Descriptors;
             foreach (SimulationDescriptor value2 in descriptors)
             {
-                AddDescriptor(value2, refresh: false);
+                AddDescriptor(value2, false);
             }
         }
         if (this.OnHappinessStatusChanged != null)
@@ -228,7 +228,7 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         // the database fallback applies.
         if (versionNumber >= 1)
         {
-            IDatabase<HappinessStatusSetDefinition> database = Databases.GetDatabase<HappinessStatusSetDefinition>(warnIfMissing: false);
+            IDatabase<HappinessStatusSetDefinition> database = Databases.GetDatabase<HappinessStatusSetDefinition>(false);
             defaultHappinessStatusSet = (HappinessStatusSetDefinition)serializer.SerializeElement("DefaultHappinessStatusSet", new DatabaseElementSerializer<HappinessStatusSetDefinition>(defaultHappinessStatusSet, database));
         }
     }

@@ -250,7 +250,7 @@ public class Ship : SimulationObjectWrapper, ICostResolutionContext, IRankHolder
         {
             foreach (SimulationDescriptor descriptor in this.LevelUpRule.GetDescriptors())
             {
-                AddDescriptor(descriptor, modifierOnlyDescriptor: false);
+                AddDescriptor(descriptor, false);
             }
         }
     }
@@ -327,7 +327,7 @@ public class Ship : SimulationObjectWrapper, ICostResolutionContext, IRankHolder
 
         if (this.rankPatternDefinitions == null)
         {
-            IDatabase<RankPatternDefinition> database = Databases.GetDatabase<RankPatternDefinition>(throwException: false);
+            IDatabase<RankPatternDefinition> database = Databases.GetDatabase<RankPatternDefinition>(false);
             if (database == null)
             {
                 // With no rank database, only the removal pass has happened and no final

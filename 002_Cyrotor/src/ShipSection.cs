@@ -369,7 +369,7 @@ public class ShipSection : SimulationObjectWrapper
         }
         else
         {
-            Diagnostics.LogError(context: Diagnostics.Flags.Simulation, message: "The descriptor '{0}' cannot be found in the database", arguments: sectionGenericSimulationClass);
+            Diagnostics.LogError(Diagnostics.Flags.Simulation, "The descriptor '{0}' cannot be found in the database", sectionGenericSimulationClass);
         }
 
         if (simulationDescriptorDatabase.TryGetValue(this.Definition.Name, out simulationDescriptor))

@@ -18,7 +18,7 @@ public class SlotDefinition : IPrerequisiteProvider
 
 	public SlotDefinition()
 	{
-		this.ModuleCostMultiplier = 1f;
+		this.ModuleCostMultiplier = 1;
 		this.EffectMultiplier = 1f;
 		this.LinesOfSight = new List<SlotDefinition.LineOfSight>();
 	}
@@ -61,11 +61,11 @@ public class SlotDefinition : IPrerequisiteProvider
 	public float PositionMarkerAngle { get; set; }
 
 	/// <summary>
-	/// Multiplies the cost of the module bound to the slot.
+	/// How many times the costs of the module bound to the slot count, times the hull's own.
 	/// </summary>
-	[DefaultValue(1f)]
+	[DefaultValue(1)]
 	[XmlAttribute("ModuleCostMultiplier")]
-	public float ModuleCostMultiplier { get; set; }
+	public int ModuleCostMultiplier { get; set; }
 
 	/// <summary>
 	/// Multiplies the effects of the module bound to the slot, as the editor shows them.

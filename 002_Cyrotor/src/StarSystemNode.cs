@@ -288,7 +288,7 @@ public class StarSystemNode : GameNode, IWarExhaustCompensationProvider, ISimula
 
         // The planet is decolonized and emptied while it is still attached to this system.
         planet.Decolonize();
-        planet.RemoveContent(includingColony: true);
+        planet.RemoveContent(true);
 
         // A planet missing from the list is only logged. Unregistering, detaching and disposing
         // still go ahead.
