@@ -601,7 +601,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             yield break;
         }
-        if (newDefinition.DefaultClass == Empire.SimulationObjectClass)
+        if (newDefinition.DefaultClass == global::Empire.SimulationObjectClass)
         {
             majorEmpire.DefaultHappinessStatusSet = newDefinition;
             if (order.OverrideCurrentStatus)

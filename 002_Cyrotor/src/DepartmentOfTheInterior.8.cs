@@ -336,8 +336,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		}
 		for (int k = 0; k < list.Count; k++)
 		{
-			colonizedPlanet.Planet.AddDescriptor(list[k], onlyOnce: false);
-			colonizedPlanet.AddDescriptor(list[k], onlyOnce: false);
+			colonizedPlanet.Planet.AddDescriptor(list[k], false);
+			colonizedPlanet.AddDescriptor(list[k], false);
 		}
 		// Both objects are refreshed because descriptors were changed on each.
 		colonizedPlanet.Refresh(false);

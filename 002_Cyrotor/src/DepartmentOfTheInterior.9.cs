@@ -198,7 +198,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				this.populationsByAffinity.Add(affinity, populationEmpire);
 				// Marked as the major population only when it matches the faction's major
 				// affinity.
-				populationEmpire.SetAsMajorPopulation((base.Empire.Faction.MajorPopulationAffinity != null && base.Empire.Faction.MajorPopulationAffinity.Affinity == populationEmpire.Affinity), base.Empire.Faction);
+				populationEmpire.SetAsMajorPopulation((this.empire.Faction.MajorPopulationAffinity != null && this.empire.Faction.MajorPopulationAffinity.Affinity == populationEmpire.Affinity), this.empire.Faction);
 				populationEmpire.RefreshAssimilation(this.empire);
 				populationEmpire.CheckForCustomAffinity();
 				if(populationEmpire.CanBeBoosted)
@@ -210,7 +210,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				}
 
 				// Starting populations of the faction do not raise the new-population event.
-				if (!base.Empire.Faction.IsOneOfStartingPopulation(affinity))
+				if (!this.empire.Faction.IsOneOfStartingPopulation(affinity))
 				{
 					IEventService service = Services.GetService<IEventService>();
 					Game.AssertNotNull(service);
@@ -397,7 +397,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				// Raises the growth stock by the growth-limit difference that addedCount extra
 				// pops make, so growth progress is not lost when the system gets bigger. Exploited
 				// systems skip this adjustment.
-				float growthStockDelta = this.ComputeGrowthLimit(starSystem.SimulationObject, previousPopulationCount + addedCount, null) - this.ComputeGrowthLimit(starSystem.SimulationObject, previousPopulationCount, null);
+				float growthStockDelta = DepartmentOfTheInterior.ComputeGrowthLimit(starSystem.SimulationObject, previousPopulationCount + addedCount, null) - DepartmentOfTheInterior.ComputeGrowthLimit(starSystem.SimulationObject, previousPopulationCount, null);
 				starSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, starSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemGrowthStock) + growthStockDelta);
 			}
 			starSystem.RefreshPoliticalOpposition(false);

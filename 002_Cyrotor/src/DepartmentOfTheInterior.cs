@@ -174,7 +174,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 
 	// Raised at the end of AssimilatePopulation, after the threshold is recomputed and the game
 	// event is sent.
-	public event Action PopulationAssimilated;
+	public event System.Action PopulationAssimilated;
 
 	public List<StaticString> AssimilatedPopulationAffinities
 	{
