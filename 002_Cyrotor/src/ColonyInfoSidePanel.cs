@@ -15,6 +15,7 @@ using Cyrotor.Unity.Text;
 using UnityEngine;
 using UnityEngine.UI;
 using Base.Simulation.Game.Orders.DepartmentOfTheInterior;
+using Cyrotor.Xna.Simulation;
 
 public class ColonyInfoSidePanel : SidePanel
 {

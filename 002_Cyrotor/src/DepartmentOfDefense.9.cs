@@ -12,7 +12,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using Base.Simulation.Game.Orders.DepartmentOfLabour;
 
-[OrderProcessor(typeof(OrderBindPlayToDeckSlot), "BindPlayToDeckSlot"), SerializationVersion(4), OrderProcessor(typeof(OrderBlockManpowerEmptyEvents), "BlockManpowerEmptyEvents"), OrderProcessor(typeof(OrderCreateAndApplyShipDesign), "CreateAndApplyShipDesign"), OrderProcessor(typeof(OrderCreateFleet), "CreateFleet"), OrderProcessor(typeof(OrderCreateFleetsFromGarrison), "CreateFleetsFromGarrison"), OrderProcessor(typeof(OrderCreateFleetFromHero), "CreateFleetFromHero"), OrderProcessor(typeof(OrderCreateFleetFromShipDesignName), "CreateFleetFromShipDesignName"), OrderProcessor(typeof(OrderCreateShip), "CreateShip"), OrderProcessor(typeof(OrderCreateShipDesign), "CreateShipDesign"), OrderProcessor(typeof(OrderDeleteShipDesign), "DeleteShipDesign"), OrderProcessor(typeof(OrderDisbandShips), "DisbandShips"), OrderProcessor(typeof(OrderManageManpower), "ManageManpower"), OrderProcessor(typeof(OrderMergeFleets), "MergeFleets"), OrderProcessor(typeof(OrderRenameFleet), "RenameFleet"), OrderProcessor(typeof(OrderRenameShip), "RenameShip"), OrderProcessor(typeof(OrderRepairShips), "RepairShips"), OrderProcessor(typeof(OrderRetrofitMinorFleet), "RetrofitMinorFleet"), OrderProcessor(typeof(OrderRetrofitShips), "RetrofitShips"), OrderProcessor(typeof(OrderScrapShips), "ScrapShips"), OrderProcessor(typeof(OrderSendAutomatedShip), "SendAutomatedShip"), OrderProcessor(typeof(OrderTransferShips), "TransferShips"), OrderProcessor(typeof(OrderUnbindPlayFromDeckSlot), "UnbindPlayFromDeckSlot"), OrderProcessor(typeof(OrderUnlockShipDesign), "UnlockShipDesign"), OrderProcessor(typeof(OrderUpdatePlayDeck), "UpdatePlayDeck"), OrderProcessor(typeof(OrderUpgradeStartingShips), "UpgradeStartingShips"), OrderProcessor(typeof(OrderWreckMothership), "WreckMothership")]
 public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameStateUpdatable<GameClientState_Turn_Finished>, IGameStateUpdatable<GameClientState_Turn_Main>
 {
 	public enum ShipDesignState
@@ -61,7 +60,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			// The refresh is not recursive, so only this entity's values are recomputed after the
 			// new base value.
 			entity.SetPropertyBaseValue(refillRatePropertyName, ManpowerRefillRate);
-			entity.Refresh(recursive: false);
+			entity.Refresh(false);
 		}
 	}
 
@@ -156,7 +155,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			fleet.OnDestroyed();
 			OnFleetsCollectionChange(CollectionChangeAction.Remove, fleet);
 			empire.RemoveChild(fleet);
-			empire.Refresh(recursive: false);
+			empire.Refresh(false);
 		}
 		if (notify)
 		{
@@ -263,7 +262,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
 	private void ClientDestroyAllEntitiesButMotherships()
 	{
-		RemoveAndDestroyAllFleets(removingFromEmpire: false);
+		RemoveAndDestroyAllFleets(false);
 		for (int num = Probes.Count - 1; num >= 0; num--)
 		{
 			DestroyProbe(Probes[num]);
@@ -281,7 +280,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			{
 				continue;
 			}
-			SimulationDescriptor[] descriptors = shipConditionalConstructionEffectDefinition.GetDescriptors();
+			SimulationDescriptor[] descriptors = shipConditionalConstructionEffectDefinition.Descriptors;
 			for (int j = 0; j < descriptors.Length; j++)
 			{
 				SimulationDescriptor item = descriptors[j];
@@ -582,7 +581,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				}
 				fleet.SetMinigameTeam(order.MinigameGUID, team);
 			}
-			department.empire.Refresh(recursive: false);
+			department.empire.Refresh(false);
 			return false;
 		}
 

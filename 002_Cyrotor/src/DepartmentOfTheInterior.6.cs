@@ -7,44 +7,6 @@ using Cyrotor.Unity.Game.Orders;
 using Base.Simulation.Game.Orders.DepartmentOfTheInterior;
 using Base.Simulation.Game.Orders.GameClient;
 
-[SerializationVersion(9u)]
-[OrderProcessor(typeof(OrderAddRepresentatives), "AddRepresentatives")]
-[OrderProcessor(typeof(OrderAddTimeBubbleStock), "AddTimeBubbleStock")]
-[OrderProcessor(typeof(OrderApplyPopulationBoost), "ApplyPopulationBoost")]
-[OrderProcessor(typeof(OrderApplyPopulationDesires), "ApplyPopulationDesires")]
-[OrderProcessor(typeof(OrderApplyRebellionSuppressionAction), "ApplyRebellionSuppressionAction")]
-[OrderProcessor(typeof(OrderAssimilatePopulation), "AssimilatePopulation")]
-[OrderProcessor(typeof(OrderBuyoutSystem), "BuyoutSystem")]
-[OrderProcessor(typeof(OrderCaptureStarSystemWithGroundBattle), "CaptureStarSystemWithGroundBattle")]
-[OrderProcessor(typeof(OrderCaptureStarSystemWithInfluence), "CaptureStarSystemWithInfluence")]
-[OrderProcessor(typeof(OrderChangeOutpostGrowthProvider), "ChangeOutpostGrowthProvider")]
-[OrderProcessor(typeof(OrderChangeStarSystemState), "ChangeStarSystemState")]
-[OrderProcessor(typeof(OrderColonize), "Colonize")]
-[OrderProcessor(typeof(OrderColonizeExploitedStarSystemPlanet), "ColonizeExploitedStarSystemPlanet")]
-[OrderProcessor(typeof(OrderColonizeWithDust), "ColonizeWithDust")]
-[OrderProcessor(typeof(OrderColonizeWithRoots), "ColonizeWithRoots")]
-[OrderProcessor(typeof(OrderCreateExploitedStarSystem), "CreateExploitedStarSystem")]
-[OrderProcessor(typeof(OrderCreateTimeBubble), "CreateTimeBubble")]
-[OrderProcessor(typeof(OrderDecolonize), "Decolonize")]
-[OrderProcessor(typeof(OrderDeliverPopulation), "DeliverPopulation")]
-[OrderProcessor(typeof(OrderDestroyTimeBubble), "DestroyTimeBubble")]
-[OrderProcessor(typeof(OrderEnroll), "Enroll")]
-[OrderProcessor(typeof(OrderExecuteCommandsWaitingForHomeSystem), "ExecuteCommandsWaitingForHomeSystem")]
-[OrderProcessor(typeof(OrderRenamePlanet), "RenamePlanet")]
-[OrderProcessor(typeof(OrderRenameStarSystem), "RenameStarSystem")]
-[OrderProcessor(typeof(OrderReorganizePopulationsOnSystem), "ReorganizePopulationsOnSystem")]
-[OrderProcessor(typeof(OrderSetDefaultHappinessStatusSetDefinition), "SetDefaultHappinessStatusSetDefinition")]
-[OrderProcessor(typeof(OrderSetGameNodeDiscoveryStatus), "SetGameNodeDiscoveryStatus")]
-[OrderProcessor(typeof(OrderSetPlanetDepletion), "SetPlanetDepletion")]
-[OrderProcessor(typeof(OrderSetSpaceportDestination), "SetSpaceportDestination")]
-[OrderProcessor(typeof(OrderSetSystemSupervisor), "SetSystemSupervisor")]
-[OrderProcessor(typeof(OrderSpawnCuriosity), "SpawnCuriosity")]
-[OrderProcessor(typeof(OrderSpawnImprovement), "SpawnImprovement")]
-[OrderProcessor(typeof(OrderSwapColonizedStarSystemOwner), "SwapColonizedStarSystemOwner")]
-[OrderProcessor(typeof(OrderTransferPopulationFromPlanetToPlanet), "TransferPopulationFromPlanetToPlanet")]
-[OrderProcessor(typeof(OrderTransferPopulationOnSystem), "TransferPopulationOnSystem")]
-[OrderProcessor(typeof(OrderTransferSpaceportPopulation), "TransferSpaceportPopulation")]
-[OrderProcessor(typeof(OrderTriggerStarSystemRebellion), "TriggerStarSystemRebellion")]
 public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Population>, IRebellionProvider, IRepositoryService<SpaceRoots>, IGameStateUpdatable<GameServerState_Turn_Finished>, IGameStateUpdatable<GameServerState_Turn_Main>, IGameStateUpdatable<GameClientState_Turn_Main>, IGameStateUpdatable<GameClientState_Turn_Finished>, IEnumerable<SpaceRoots>, IEnumerable
 {
     private bool DeliverPopulationPreprocessor(OrderDeliverPopulation order)
@@ -641,7 +603,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             yield break;
         }
-        if (newDefinition.DefaultClass == Empire.SimulationObjectClass)
+        if (newDefinition.DefaultClass == global::Empire.SimulationObjectClass)
         {
             majorEmpire.DefaultHappinessStatusSet = newDefinition;
             if (order.OverrideCurrentStatus)

@@ -336,12 +336,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		}
 		for (int k = 0; k < list.Count; k++)
 		{
-			colonizedPlanet.Planet.AddDescriptor(list[k], onlyOnce: false);
-			colonizedPlanet.AddDescriptor(list[k], onlyOnce: false);
+			colonizedPlanet.Planet.AddDescriptor(list[k], false);
+			colonizedPlanet.AddDescriptor(list[k], false);
 		}
 		// Both objects are refreshed because descriptors were changed on each.
 		colonizedPlanet.Refresh(false);
-		colonizedPlanet.Planet.Refresh(notify: false);
+		colonizedPlanet.Planet.Refresh(false);
 	}
 
 	/// <summary>
@@ -385,7 +385,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			}
 		}
 		// The empire is refreshed once, after every planet is updated.
-		base.Empire.Refresh(notify: false);
+		base.Empire.Refresh(false);
 		yield break;
 	}
 

@@ -17,6 +17,7 @@ using System.Linq;
 using UnityEngine;
 using Base.Simulation.Game.Orders.DepartmentOfTheInterior;
 using Base.Simulation.Game.Orders.GameClient;
+using AI;
 
 // Handles the listed orders for one empire's colonies and populations. Owned systems and lost
 // systems are kept in separate lists.
@@ -169,7 +170,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 
 	// Raised at the end of AssimilatePopulation, after the threshold is recomputed and the game
 	// event is sent.
-	public event Action PopulationAssimilated;
+	public event System.Action PopulationAssimilated;
 
 	public List<StaticString> AssimilatedPopulationAffinities
 	{

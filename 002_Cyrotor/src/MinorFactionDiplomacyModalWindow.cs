@@ -13,6 +13,7 @@ using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 using Base.Simulation.Game.Orders.DepartmentOfForeignAffairs;
+using Cyrotor.Xna.Simulation;
 
 public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 {
