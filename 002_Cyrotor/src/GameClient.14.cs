@@ -25,7 +25,7 @@ public partial class GameClient : GameInterface, IGameClient
     {
         switch ((int) message.ID)
         {
-            case (int) GameMessageSynchronizationType.InitiateConnectionResponse:
+            case (int) GameServerMessageID.InitiateConnectionResponse:
                 Log("Got initiate connection response from server.");
                 GameClientConnectionState = GameClientConnectionState.ConnectedToServer;
                 var initiateConnectionResponse = message as GameServerInitiateConnectionResponseMessage;
@@ -34,7 +34,7 @@ public partial class GameClient : GameInterface, IGameClient
                 }
                 break;
 
-            case (int) GameMessageAuthenticationType.AuthTicketResponse:
+            case (int) GameServerMessageID.AuthTicketResponse:
             {
                 var authTicketResponse = message as GameServerAuthTicketResponseMessage;
                 Assert(authTicketResponse != null, "[Auth] Invalid message type. Expected GameServerAuthTicketResponseMessage.");
@@ -72,7 +72,7 @@ public partial class GameClient : GameInterface, IGameClient
             }
             // Incoming orders are only queued here. They run later through ProcessOrder, which
             // acknowledges each one.
-            case (int) GameMessageSynchronizationType.PostOrder:
+            case (int) GameServerMessageID.PostOrder:
             {
                 var postOrderMessage = message as GameServerPostOrderMessage;
                 var order = postOrderMessage.Order;
@@ -80,14 +80,14 @@ public partial class GameClient : GameInterface, IGameClient
                 orderQueue.Enqueue(order);
                 break;
             }
-            case (int) GameMessageSynchronizationType.PostOrderResponse:
+            case (int) GameServerMessageID.PostOrderResponse:
             {
                 var postOrderResponseMessage = message as GameServerPostOrderResponseMessage;
                 OnTicketRaised(postOrderResponseMessage.Order.TicketNumber, postOrderResponseMessage.Response,
                     postOrderResponseMessage.Order);
                 break;
             }
-            case (int) GameMessageSynchronizationType.PostStateChange:
+            case (int) GameServerMessageID.PostStateChange:
             {
                 var postStateChangeMessage = message as GameServerPostStateChangeMessage;
                 try
@@ -107,7 +107,7 @@ public partial class GameClient : GameInterface, IGameClient
                 }
                 break;
             }
-            case (int) GameMessageSynchronizationType.DownloadGame:
+            case (int) GameServerMessageID.DownloadGameResponse:
                 // Only a client that is not hosting writes the downloaded binary.
                 if (Session.IsHosting)
                 {
@@ -195,17 +195,17 @@ public partial class GameClient : GameInterface, IGameClient
                     }
                 }
                 break;
-            case (int) GameMessageSynchronizationType.DownloadGameFailure:
+            case (int) GameServerMessageID.DownloadGameFailure:
                 Network.LogError("DownloadGameFailure");
                 break;
-            case (int) GameMessageSynchronizationType.DownloadDumpRequest:
+            case (int) GameServerMessageID.DownloadDumpRequest:
                 var dumpRequestMessage = message as GameServerDownloadDumpRequestMessage;
                 if (dumpRequestMessage != null)
                 {
                     SendDumpFileToServer(dumpRequestMessage.Turn, dumpRequestMessage.Tag);
                 }
                 break;
-            case (int) GameMessageSynchronizationType.PlayerUpdate:
+            case (int) GameServerMessageID.PlayerUpdate:
                 var gameServerUpdateMessage = message as GameServerPlayerUpdateMessage;
                 if (gameServerUpdateMessage != null)
                 {
@@ -239,7 +239,7 @@ public partial class GameClient : GameInterface, IGameClient
                     }
                 }
                 break;
-            case (int) GameMessageSynchronizationType.PlayerAIExecutionMode:
+            case (int) GameServerMessageID.AIExecutionMode:
                 var executionModeMessage = message as GameServerAIExecutionModeMessage;
                 AssertNotNull(executionModeMessage);
 
@@ -274,13 +274,13 @@ public partial class GameClient : GameInterface, IGameClient
                     }
                 }
                 break;
-            case (int) GameMessageSynchronizationType.GlobalTimerUpdate:
+            case (int) GameServerMessageID.UpdateGlobalTimer:
                 var message2 = message as GameServerUpdateGlobalTimerMessage;
                 AssertNotNull(message2);
 
                 GlobalGameTimer.ProcessUpdateMessage(message2);
                 break;
-            case (int) GameMessageSynchronizationType.EndTurnTimerUpdate:
+            case (int) GameServerMessageID.UpdateEndTurnTimer:
                 var message3 = message as GameServerUpdateEndTurnTimerMessage;
                 AssertNotNull(message3);
 

@@ -28,10 +28,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		this.Session.SetLobbyData(LobbyData.GameSyncState, e.SyncState.ToString());
 
 		// Reacts only when the state moves into ChecksumMismatch from Synchronized or
-		// NotCheckedYet, and at most once per turn. Without the turn guard, a player flipping in
+		// not checked yet (Unset), and at most once per turn. Without the turn guard, a player flipping in
 		// and out of mismatch would prompt the host repeatedly.
 		if (e.SyncState == SynchronizationState.ChecksumMismatch
-			&& (e.LastSyncState == SynchronizationState.Synchronized || e.LastSyncState == SynchronizationState.NotCheckedYet)
+			&& (e.LastSyncState == SynchronizationState.Synchronized || e.LastSyncState == SynchronizationState.Unset)
 			&& this.lastDesyncNotifTurn < this.Game.Turn)
 		{
 			// The turn is recorded before either branch runs, so a second mismatch later in the

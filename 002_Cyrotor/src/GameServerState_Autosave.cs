@@ -46,7 +46,7 @@ public class GameServerState_Autosave : GameServerState<GameServerState_Autosave
         }
         if (this.GameServer.Session.SessionMode != SessionMode.Single)
         {
-            Message message = new GameServerDownloadGameResponseMessage(filePath, GameClientDownloadGameMessage.SaveType.Autosave, string.Empty);
+            Message message = new GameServerDownloadGameResponseMessage(filePath, GameClientDownloadGameMessage.SaveType.LastAutoSave, string.Empty);
             this.GameServer.SendMessageToClients(ref message);
         }
         Gui.GuiGameWindowService.IsSaving = false;

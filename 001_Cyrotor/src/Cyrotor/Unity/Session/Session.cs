@@ -63,6 +63,12 @@ namespace Cyrotor.Unity.Session
 
         public static double TimeOffset { get; set; }
 
+        /// <summary>
+        /// Gets or sets the member whose failure to connect is expected: the server a client has
+        /// just left.
+        /// </summary>
+        public static SteamID IgnoreP2PSessionConnectFail { get; set; }
+
         public FiniteState CurrentState
         {
             get { return this.FiniteStateMachine.CurrentState; }

@@ -78,7 +78,7 @@
 
             // This is sent only after the save completes, so the descriptor reflects the file just
             // written.
-            Message response = new GameServerDownloadGameResponseMessage(gameSerializationService.GameSaveDescriptor, GameClientDownloadGameMessage.SaveType.QueuedModeSave, title);
+            Message response = new GameServerDownloadGameResponseMessage(gameSerializationService.GameSaveDescriptor, GameClientDownloadGameMessage.SaveType.OnUserRequest, title);
             SendMessage(ref response, steamIDUser);
             Diagnostics.Log("[Net] Download Game Request from {0} has been responded to (queued-mode).", steamIDUser);
         }
