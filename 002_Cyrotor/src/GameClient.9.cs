@@ -6,12 +6,9 @@ using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Empires;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Network;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Simulation.Orders;
 using Cyrotor.Unity.View;
 using UnityEngine;
 

@@ -4,12 +4,10 @@ using Cyrotor;
 using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.AI;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Game.States;
 using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Steam;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.SimulationEntities;
 
 public partial class GameServer : GameInterface, IServerEncounterRepositoryService, IGameServer
 {

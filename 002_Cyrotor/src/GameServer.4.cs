@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Cyrotor.Extensions;
 using Cyrotor;
-using Cyrotor.Unity.AssetDatabase;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;

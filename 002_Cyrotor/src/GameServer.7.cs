@@ -4,13 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using Cyrotor;
-using Cyrotor.Unity.AsyncJob;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.UnityEx;
 using UnityEngine;
 using UnityEngine.Profiling;
 

@@ -5,15 +5,10 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
-using Cyrotor.Unity.Journal;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Profiling;
-using Cyrotor.Unity.Network;
 using Cyrotor.Unity.Networking;
 using Cyrotor.Unity.Messaging;
-using Cyrotor.Unity.Networking.Service;
-using Cyrotor.Unity.Persistence; 
 
 public partial class GameServer : GameInterface, IServerEncounterRepositoryService, IGameServer, IService, IRepositoryService<ServerEncounter>, IEnumerable<ServerEncounter>, IEnumerable, IGameInterface, IDisposable
 {

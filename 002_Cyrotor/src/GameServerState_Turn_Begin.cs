@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Unity.Diplomacy;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Messaging;
 using System;

@@ -3,15 +3,8 @@
     using Cyrotor.AI;
     using Cyrotor.AI.Common;
     using Cyrotor.Interop.Steamworks;
-    using Cyrotor.Unity.AudioSimulation;
-    using Cyrotor.Unity.AudioSimulation.WWise;
-    using Cyrotor.Unity.Chat;
-    using Cyrotor.Unity.Common;
     using Cyrotor.Unity.Framework;
-    using Cyrotor.Unity.Game.Diplomacy;
-    using Cyrotor.Unity.Game.Encounter;
     using Cyrotor.Unity.Game.Orders;
-    using Cyrotor.Unity.Games;
     using Cyrotor.Unity.Gui;
     using Cyrotor.Unity.Localization;
     using Cyrotor.Unity.Messaging;
@@ -23,7 +16,6 @@
     using Cyrotor.Unity.View;
     using Cyrotor.Xml;
     using Cyrotor.Xml.Serialization;
-    using GameEndSimulation;
     using ICSharpCode.SharpZipLib.BZip2;
     using ICSharpCode.SharpZipLib.Zip;
     using System;
