@@ -82,7 +82,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		}
 	}
 
-	public ReadOnlyCollection<Order> ReadOnlyOrderHistory
+	public ReadOnlyCollection<Cyrotor.Unity.Game.Orders.Order> ReadOnlyOrderHistory
 	{
 		get;
 		private set;

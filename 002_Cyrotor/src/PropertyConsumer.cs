@@ -589,7 +589,7 @@ public class GameClientState_GameLaunched : GameClientState {
          lobbySlot = lobbySlotProvider.GetBySteamID(steamIDUser); 
       } else { 
          foreach (LobbySlot current in lobbySlotProvider) { 
-            if (current.Assignation == LobbySlot.AssignationType.Player) { 
+            if (current.Assignation == LobbySlot.AssignationType.Human) { 
                lobbySlot = current; 
                break; 
             } 
@@ -607,7 +607,7 @@ public class GameClientState_GameLaunched : GameClientState {
          // Every empire is flagged AI-controlled before binding; only major empires get a bound
          // player below.
          this.GameClient.Game.Empires[i].IsControlledByAI = true;          global::MajorEmpire majorEmpire =  this.GameClient.Game.Empires[i] as MajorEmpire;          if (majorEmpire != null) { 
-            LobbySlot lobbySlot2 =  lobbySlotProvider[i];             if (lobbySlot2.Assignation == LobbySlot.AssignationType.Player) { 
+            LobbySlot lobbySlot2 =  lobbySlotProvider[i];             if (lobbySlot2.Assignation == LobbySlot.AssignationType.Human) { 
                // A human slot gets a graphical player if it is ready, or always in single-player
                // mode. Location is Local only for this client's own SteamID.
                if (lobbySlot2.IsReady || this.GameClient.Session.SessionMode ==                   SessionMode.Single) { 
