@@ -111,9 +111,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		{
 			this.Session.SetLobbyData(Cyrotor.Unity.Session.LobbyData.GameIsMigrating, true);
 		}
-		// Single mode has no P2P session or auth ticket, so it goes straight to the disconnected
-		// state.
-		if (this.Session.SessionMode == SessionMode.Single)
+		// Single and local modes have no P2P session or auth ticket, so they go straight to the
+		// disconnected state.
+		if (this.Session.SessionMode == SessionMode.Single || this.Session.SessionMode == SessionMode.Local)
 		{
 			this.GameClientConnectionState = GameClientConnectionState.DisconnectedFromServer;
 			base.PostStateChange(typeof(GameClientState_DisconnectedFromServer), new object[] { this.GameClientConnectionState, reason, errorCode, gameSaveDescriptor, sessionToJoin });
