@@ -2,7 +2,6 @@ using System;
 using Cyrotor;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Context;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;

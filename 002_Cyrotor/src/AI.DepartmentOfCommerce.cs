@@ -7,7 +7,6 @@ using System.Text;
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Context;
 using Cyrotor.Unity.Game;
 using static Cyrotor.Unity.Game.Agency;
 using Cyrotor.Unity.Simulation;
@@ -1515,7 +1514,7 @@ public partial class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClie
         {
             // Neighbours this empire has not explored add nothing.
             // ColonizedStarSystem_TradeRouteSystemBaseIncomeChanged applies the same rule.
-            if (neighbour.Exploration.GetState(this.empire) < StarMapState.Explored)
+            if (neighbour.Exploration.GetState(this.empire) < EntityExploration.State.Explored)
             {
                 continue;
             }
@@ -2169,7 +2168,7 @@ public partial class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClie
         }
 
         // Systems this empire has not explored are ignored.
-        if (colonizedStarSystem.Node.Exploration.GetState(this.empire) < StarMapState.Explored)
+        if (colonizedStarSystem.Node.Exploration.GetState(this.empire) < EntityExploration.State.Explored)
         {
             // Can't see the system, it means its not relevant.
             return;

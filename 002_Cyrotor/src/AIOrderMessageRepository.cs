@@ -121,7 +121,7 @@ public class AIOrderMessageRepository : AIMessageJobPoolRepository<OrderJob, Act
 
                 // A null order, or a game that is gone, fails the message at once and reports it
                 // without posting anything.
-                Order dummy = this.OrderProcessor.GenerateOrderFromMessage(baseOrderMessage);
+                Cyrotor.Unity.Game.Orders.Order dummy = this.OrderProcessor.GenerateOrderFromMessage(baseOrderMessage);
                 if (dummy == null || this.Game == null || !this.Game.IsAlive)
                 {
                     baseOrderMessage.Response = OrderResponse.Failed;

@@ -758,7 +758,7 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
         // fires once per empire, when it first reaches BaseLocationDiscovered.
         if (this.Exploration[e.Empire.Index] < e.State)
         {
-            if (this.Exploration[e.Empire.Index] < EntityExplorationState.BaseLocationDiscovered && e.State >= EntityExplorationState.BaseLocationDiscovered)
+            if (this.Exploration[e.Empire.Index] < EntityExploration.State.BaseLocationDiscovered && e.State >= EntityExploration.State.BaseLocationDiscovered)
             {
                 IEventService service = Services.GetService<IEventService>();
                 IGameService service2 = Services.GetService<IGameService>();
@@ -844,7 +844,7 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
         {
             lock (prerequisiteContext)
             {
-                bool isAvailable = PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, item);
+                bool isAvailable = Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, item);
                 if (!isAvailable)
                 {
                     this.unavailableHeroes.Add(item.Name);

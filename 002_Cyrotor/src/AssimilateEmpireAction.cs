@@ -5,7 +5,6 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Simulation.Entities;
 
 /// <summary>
 /// Transfers a minor faction's home system to the major empire and then ends itself at once.

@@ -129,7 +129,7 @@ public class AutoExploreFleetActionDefinition : GoToFleetActionDefinition
 	{
 		GameNode gameNode = this.positioningService.GetGameNode(evaluatedPosition);
 		Game.AssertNotNull(gameNode);
-		if (gameNode.Exploration[pathfindingContext.EmpireIndex] >= Exploration.Type.Scanned)
+		if (gameNode.Exploration[pathfindingContext.EmpireIndex] >= EntityExploration.State.Scanned)
 		{
 			return false;
 		}
@@ -145,7 +145,7 @@ public class AutoExploreFleetActionDefinition : GoToFleetActionDefinition
 		// link the empire has explored, so exploration grows out from known ground.
 		if (gameNode.Links.Count == 0)
 		{
-			if (gameNode.Exploration[pathfindingContext.EmpireIndex] == Exploration.Type.Surveyed)
+			if (gameNode.Exploration[pathfindingContext.EmpireIndex] == EntityExploration.State.Surveyed)
 			{
 				return false;
 			}
@@ -155,7 +155,7 @@ public class AutoExploreFleetActionDefinition : GoToFleetActionDefinition
 			bool flag = false;
 			for (int i = 0; i < gameNode.Links.Count; i++)
 			{
-				if (gameNode.Links[i].Exploration[pathfindingContext.EmpireIndex] >= Exploration.Type.Explored)
+				if (gameNode.Links[i].Exploration[pathfindingContext.EmpireIndex] >= EntityExploration.State.Explored)
 				{
 					flag = true;
 					break;

@@ -131,7 +131,7 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
         {
             return false;
         }
-        if (State > State.InProgress)
+        if (State > EntityActionState.InProgress)
         {
             return false;
         }
@@ -354,7 +354,7 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
     private void DepartmentOfForeignAffairs_OnDiplomaticAbilityChanged(object sender, DiplomaticAbilityChangeEventArgs e)
     {
         // Retries stop once the action has moved past InProgress.
-        if (State > State.InProgress)
+        if (State > EntityActionState.InProgress)
         {
             return;
         }
@@ -363,7 +363,7 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
 
     private void GameNode_OnDockedEntitiesCollectionChanged(object sender, CollectionChangeEventArgs e)
     {
-        if (State > State.InProgress)
+        if (State > EntityActionState.InProgress)
         {
             return;
         }
@@ -389,7 +389,7 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
 
     private void DestinationSystem_Refreshed(object sender)
     {
-        if (State > State.InProgress)
+        if (State > EntityActionState.InProgress)
         {
             return;
         }

@@ -2,7 +2,6 @@ using System;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
-using Cyrotor.Unity.Framework.Allocation;
 using Cyrotor.Xml.Serialization;
 
 public class ChatCheatsHook : IChatMessageHook

@@ -1998,7 +1998,7 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
             MinorEmpire minorEmpire = this.Empire as MinorEmpire;
             if (minorEmpire != null)
             {
-                return minorEmpire.OwnershipType > MinorEmpireOwnershipType.Protectorate;
+                return minorEmpire.OwnershipType > MinorEmpireOwnershipType.Suzerainty;
             }
             return this.Empire is MajorEmpire;
         }
@@ -4654,7 +4654,7 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
         {
             return;
         }
-        if (e.Layer < VisibilityLayer.DiscoveryVision)
+        if (e.Layer < EntityVisibility.Layer.DiscoveryVision)
         {
             return;
         }
@@ -5111,7 +5111,7 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
         // Only the server posts the auto-improvement order, and never for a lost system.
         if (state != StarSystemState.Lost && this.Empire.PlayerControllers.Server != null)
         {
-            Order order = new OrderUpdateAutoImprovements(this.GUID);
+            Cyrotor.Unity.Game.Orders.Order order = new OrderUpdateAutoImprovements(this.GUID);
             this.Empire.PlayerControllers.Server.PostOrder(order);
         }
         bool isCouncil = this.empire is MajorEmpire;
@@ -5576,7 +5576,7 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
                 }
             }
             Empire empire = game.Empires[empireIndex];
-            if (this.Node.Visibility[empire] >= VisibilityLayer.Owner)
+            if (this.Node.Visibility[empire] >= EntityVisibility.Layer.Owner)
             {
                 DepartmentOfIntelligence doI = empire.GetAgency<DepartmentOfIntelligence>();
                 if (doI != null)

@@ -64,7 +64,7 @@ public class ConstellationOwnershipEmpireContestant : ConstellationOwnershipCont
 	{
 		if (constellation != null)
 		{
-			return constellation.Exploration.GetState(this.EmpireIndex) >= EntityExplorationState.Revealed;
+			return constellation.Exploration.GetState(this.EmpireIndex) >= EntityExploration.State.Revealed;
 		}
 
 		return false;

@@ -722,7 +722,7 @@ public class ConstellationOwnershipStatus : ISerializable, IConstellationOwnersh
 
     private void Constellation_OnExplorationChanged(object sender, EntityExplorationStateChangedEventArgs args)
     {
-        if (args.State >= EntityExplorationState.Revealed)
+        if (args.State >= EntityExploration.State.Revealed)
         {
             this.Update();
         }

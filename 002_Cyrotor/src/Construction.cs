@@ -583,7 +583,7 @@ public class Construction : ISerializable, IGameEntity, ICostProvider, IResource
     {
         // The prerequisites are checked with the Cancel flag. If they fail, the job is cancelled
         // whatever forceCancellation says.
-        if (!PrerequisiteHelper.CheckPrerequisites(this.ConstructionContext.SimulationObject, this.ConstructibleElement, ConstructionFlags.Cancel))
+        if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.ConstructionContext.SimulationObject, this.ConstructibleElement, ConstructionFlags.Cancel))
         {
             return true;
         }

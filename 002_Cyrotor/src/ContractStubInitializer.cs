@@ -188,7 +188,7 @@ public class ContractStubInitializer : IDisposable
 		// posted without a callback.
 		if (diplomaticContract.State == DiplomaticContractState.Signed)
 		{
-			Order order = new OrderChangeDiplomaticContractState(diplomaticContract, DiplomaticContractState.Negotiation);
+			Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractState(diplomaticContract, DiplomaticContractState.Negotiation);
 			empireWhichProposes.PlayerControllers.Client.PostOrder(order);
 		}
 		System.Collections.Generic.List<DiplomaticTermChange> list = new System.Collections.Generic.List<DiplomaticTermChange>();
@@ -205,7 +205,7 @@ public class ContractStubInitializer : IDisposable
 			SetContractOptionsCountAsync();
 			return;
 		}
-		Order order2 = new OrderChangeDiplomaticContractTermsCollection(diplomaticContract, list);
+		Cyrotor.Unity.Game.Orders.Order order2 = new OrderChangeDiplomaticContractTermsCollection(diplomaticContract, list);
 		Ticket ticket = new Ticket(order2);
 		empireWhichProposes.PlayerControllers.Client.PostOrder(order2, out ticket, OnContractTermsCleared);
 	}
@@ -276,7 +276,7 @@ public class ContractStubInitializer : IDisposable
 			Ready();
 			return;
 		}
-		Order order = new OrderChangeDiplomaticContractTermsCollection(diplomaticContract, list);
+		Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractTermsCollection(diplomaticContract, list);
 		Ticket ticket = new Ticket(order);
 		empireWhichProposes.PlayerControllers.Client.PostOrder(order, out ticket, OnTermsChanged);
 	}

@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Graphics;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Input;
 using System;

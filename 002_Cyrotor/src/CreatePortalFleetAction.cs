@@ -90,7 +90,7 @@ public class CreatePortalFleetAction : FleetAction
 
     private void Node_OnDockedEntitiesCollectionChanged(object sender, CollectionChangeEventArgs e)
     {
-        if (State > State.InProgress)
+        if (State > EntityActionState.InProgress)
         {
             return;
         }

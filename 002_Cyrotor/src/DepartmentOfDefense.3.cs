@@ -2,8 +2,6 @@ using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Cultures;
-using Cyrotor.Unity.Game.Heroes;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;

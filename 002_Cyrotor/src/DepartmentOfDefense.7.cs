@@ -5,7 +5,6 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Overlay;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;

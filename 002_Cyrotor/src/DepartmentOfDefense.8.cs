@@ -9,7 +9,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using static Cyrotor.Unity.Game.Agency;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Game.Visibility;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;

@@ -238,7 +238,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			for (int j = 0; j < shipDesign.UnlockPrerequisites.Length; j++)
 			{
 				Cyrotor.Unity.Framework.Prerequisite prerequisite = shipDesign.UnlockPrerequisites[j];
-				if (!PrerequisiteHelper.CheckPrerequisite((empire as SimulationObjectWrapper).SimulationObject, prerequisite))
+				if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite((empire as SimulationObjectWrapper).SimulationObject, prerequisite))
 				{
 					// Any unmet prerequisite skips the design without recording it, so a later
 					// call can still upgrade it.

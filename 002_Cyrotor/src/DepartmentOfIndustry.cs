@@ -2188,7 +2188,7 @@ public class DepartmentOfIndustry : Agency
                 else
                 {
                     lastFailureFlags.Clear();
-                    PrerequisiteHelper.CheckPrerequisites(context, industryConstructibleElement, ref lastFailureFlags, ConstructionFlags.Prerequisite);
+                    Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(context, industryConstructibleElement, ref lastFailureFlags, ConstructionFlags.Prerequisite);
                     if (lastFailureFlags.Contains(ConstructionFlags.Discard))
                     {
                         industryConstructibleElement = null;

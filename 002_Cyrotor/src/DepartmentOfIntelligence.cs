@@ -96,7 +96,7 @@ public class DepartmentOfIntelligence : Agency
 	public bool HasSeenNode(GameNode gameNode)
 	{
 		// KnownPath and every later ExplorationState count as seen.
-		return gameNode.Exploration[this.empire.Index] >= ExplorationState.KnownPath;
+		return gameNode.Exploration[this.empire.Index] >= EntityExploration.State.KnownPath;
 	}
 
 	public IEnumerable<GameNode> GetIdentifiedNodes()
@@ -109,7 +109,7 @@ public class DepartmentOfIntelligence : Agency
 		while (num < game.Galaxy.GameNodes.Length)
 		{
 			GameNode node = game.Galaxy.GameNodes[num];
-			if (node.Exploration[this.empire.Index] >= ExplorationState.KnownPath)
+			if (node.Exploration[this.empire.Index] >= EntityExploration.State.KnownPath)
 			{
 				yield return node;
 			}
@@ -125,7 +125,7 @@ public class DepartmentOfIntelligence : Agency
 		{
 			// Shrouded or better counts as known. The result still includes destroyed and
 			// non-colony systems, so callers must filter.
-			bool flag = starSystem.Node.Visibility[this.empire] >= VisibilityLayer.Shrouded;
+			bool flag = starSystem.Node.Visibility[this.empire] >= EntityVisibility.Layer.Shrouded;
 			if (flag)
 			{
 				yield return starSystem;
@@ -263,7 +263,7 @@ public class DepartmentOfIntelligence : Agency
 					{
 						// A rival colony counts only if this empire has explored its node or can
 						// currently see it. Unexplored, unseen colonies never reveal a position.
-						bool flag3 = colonizedStarSystem2.Node.Exploration[this.empire.Index] < ExplorationState.Explored && colonizedStarSystem2.Node.Visibility[this.empire] < VisibilityLayer.Visible;
+						bool flag3 = colonizedStarSystem2.Node.Exploration[this.empire.Index] < EntityExploration.State.Explored && colonizedStarSystem2.Node.Visibility[this.empire] < EntityVisibility.Layer.Visible;
 						if (!flag3)
 						{
 							// The home system wins outright and ends the search. Otherwise the
@@ -368,7 +368,7 @@ public class DepartmentOfIntelligence : Agency
 	{
 		ColonizedStarSystem colonizedStarSystem = e.Element as ColonizedStarSystem;
 		// Add and Remove both trigger a full recount rather than adjusting the count by one.
-		bool flag = colonizedStarSystem != null && colonizedStarSystem.State == StarSystemState.Colony && colonizedStarSystem.Node.Visibility[this.empire] >= VisibilityLayer.Shrouded;
+		bool flag = colonizedStarSystem != null && colonizedStarSystem.State == StarSystemState.Colony && colonizedStarSystem.Node.Visibility[this.empire] >= EntityVisibility.Layer.Shrouded;
 		if (flag)
 		{
 			switch (e.Action)
@@ -400,8 +400,8 @@ public class DepartmentOfIntelligence : Agency
 			StarSystemNode starSystemNode = (StarSystemNode)args.GameEntity;
 			// Only a crossing of the Shrouded threshold changes what is known. Shrouded to Visible
 			// is ignored because both sides are at least Shrouded.
-			bool flag2 = args.PreviousLayer >= VisibilityLayer.Shrouded;
-			bool flag3 = args.Layer >= VisibilityLayer.Shrouded;
+			bool flag2 = args.PreviousLayer >= EntityVisibility.Layer.Shrouded;
+			bool flag3 = args.Layer >= EntityVisibility.Layer.Shrouded;
 			bool flag4 = flag2 == flag3;
 			if (!flag4)
 			{
@@ -425,7 +425,7 @@ public class DepartmentOfIntelligence : Agency
 	private void ColonizedStarSystemRepository_OnStateChanged(object sender, StarSystemStateChangedEventArgs args)
 	{
 		ColonizedStarSystem colonizedStarSystem = args.ColonizedStarSystem;
-		bool flag = colonizedStarSystem.Node.Visibility[this.empire] >= VisibilityLayer.Shrouded;
+		bool flag = colonizedStarSystem.Node.Visibility[this.empire] >= EntityVisibility.Layer.Shrouded;
 		if (flag)
 		{
 			// Only moves into or out of the Colony state change the known count.

@@ -581,7 +581,7 @@ public class DepartmentOfScience : Agency, ISerializable
 			for (int i = 0; i < technologyDefinition.Prerequisites.Length; i++)
 			{
 				Prerequisite prerequisite = technologyDefinition.Prerequisites[i];
-				if (!PrerequisiteHelper.CheckPrerequisite(base.Empire, prerequisite, ConstructionFlags.Prerequisite))
+				if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(base.Empire, prerequisite, ConstructionFlags.Prerequisite))
 				{
 					TechnologyPrerequisite technologyPrerequisite = prerequisite as TechnologyPrerequisite;
 					if (technologyPrerequisite != null && technologyPrerequisite.Inverted)
@@ -1144,7 +1144,7 @@ public class DepartmentOfScience : Agency, ISerializable
 		{
 			return;
 		}
-		if (PrerequisiteHelper.CheckPrerequisites(this.empire, technology, ConstructionFlags.Prerequisite))
+		if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.empire, technology, ConstructionFlags.Prerequisite))
 		{
 			this.UnlockTechnology(technology, false, true, true, true, true, false);
 		}
@@ -1475,7 +1475,7 @@ public class DepartmentOfScience : Agency, ISerializable
 		{
 			Construction construction = this.ResearchQueue.Peek();
 			ConstructibleElement constructibleElement = construction.ConstructibleElement as ConstructibleElement;
-			if (!PrerequisiteHelper.CheckPrerequisites(base.Empire.SimulationObject, constructibleElement, ConstructionFlags.Prerequisite))
+			if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(base.Empire.SimulationObject, constructibleElement, ConstructionFlags.Prerequisite))
 			{
 				this.ResearchQueue.Remove(construction);
 				this.OnResearchQueueChanged(construction, ConstructionChangeEventAction.Cancelled);
@@ -1828,7 +1828,7 @@ public class DepartmentOfScience : Agency, ISerializable
 			Game.LogError("Order preprocessor failed because the definition is not of type InteractiveTechnologyLinkDefinition.", new object[0]);
 			return false;
 		}
-		if (!PrerequisiteHelper.CheckPrerequisites(this.empire, interactiveTechnologyLinkDefinition, ConstructionFlags.Prerequisite))
+		if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.empire, interactiveTechnologyLinkDefinition, ConstructionFlags.Prerequisite))
 		{
 			Game.LogError("Order preprocessor failed because prerequisites are not met.", new object[0]);
 			return false;

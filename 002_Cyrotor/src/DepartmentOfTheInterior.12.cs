@@ -4,15 +4,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.Collections;
-using Cyrotor.Eco;
 using Cyrotor.Extensions;
-using Cyrotor.Unity.AudioDesign;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Diplomacy;
-using Cyrotor.Unity.Game.UnmanagedMemory;
-using Cyrotor.Unity.Gfx;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Messaging;
@@ -20,11 +15,9 @@ using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.VFX;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using UnityEngine;
-using Cyrotor.Unity.Runtime.Performance;
 
 public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Population>, IRebellionProvider, IRepositoryService<SpaceRoots>, IGameStateUpdatable<GameServerState_Turn_Finished>, IGameStateUpdatable<GameServerState_Turn_Main>, IGameStateUpdatable<GameClientState_Turn_Main>, IGameStateUpdatable<GameClientState_Turn_Finished>, IEnumerable<SpaceRoots>, IEnumerable
 {

@@ -6,13 +6,11 @@ using Cyrotor;
 using Cyrotor.Collections;
 using Cyrotor.Extensions;
 using Cyrotor.IO;
-using Cyrotor.Math.Simple;
 using Cyrotor.Serialization;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Achievements;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Math;
@@ -346,7 +344,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			return false;
 		}
 		// The target node must be at least Visible to this empire.
-		if (result.Visibility[empire] < VisibilityLevel.Visible)
+		if (result.Visibility[empire] < EntityVisibility.Layer.Visible)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2}.Visibility = {3}", empire, order.GetType(), result.LocalizedName, result.Visibility[empire]);
 			return false;

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Cyrotor.Xna.Simulation;
+using StaticString = Cyrotor.StaticString;
 
 public class DestroyPlanetFleetAction : FleetAction
 {

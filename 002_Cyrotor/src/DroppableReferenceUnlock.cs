@@ -13,7 +13,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 
-using CyrotorLocalization = Cyrotor.Unity.Localization.Localization;
 
 #endregion
 
@@ -284,7 +283,7 @@ public class DroppableReferenceUnlock : DroppableReference<UnlockDatatableElemen
             // The shared static context must not be used by two checks at once.
             lock (prerequisiteContext)
             {
-                bool result = PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, this);
+                bool result = Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, this);
                 if (result == false)
                 {
                     return false;

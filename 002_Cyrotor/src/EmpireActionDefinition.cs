@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Empire;
+using static Cyrotor.Unity.Game.Empire;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml.Serialization;
 using Cyrotor.Xna.Simulation;

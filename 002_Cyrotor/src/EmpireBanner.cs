@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using UnityEngine;
+using StaticString = Cyrotor.StaticString;
 
 /// <summary>
 /// Top-bar panel bound to one empire. Department and empire events only mark it dirty, and Refresh

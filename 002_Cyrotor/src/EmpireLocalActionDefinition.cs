@@ -2,7 +2,7 @@ using System;
 using System.Xml.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Empire;
+using static Cyrotor.Unity.Game.Empire;
 using Cyrotor.Xml.Serialization;
 
 public abstract class EmpireLocalActionDefinition : EmpireActionDefinition

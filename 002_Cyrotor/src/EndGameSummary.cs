@@ -4,7 +4,6 @@ using Cyrotor;
 using Cyrotor.Collections;
 using Cyrotor.Extensions;
 using Cyrotor.Interop;
-using Cyrotor.Runtime;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Runtime;

@@ -280,7 +280,7 @@ public abstract class EntityActionDefinition : UnlockDatatableElement, ICostProv
 						for (int i = 0; i < entityFilterDefinition.Prerequisites.Length; i++)
 						{
 							Prerequisite prerequisite = entityFilterDefinition.Prerequisites[i];
-							if (!PrerequisiteHelper.CheckPrerequisite(context, prerequisite))
+							if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(context, prerequisite))
 							{
 								FailureInfo.Add(prerequisite, failureInfos);
 								return false;
@@ -339,7 +339,7 @@ public abstract class EntityActionDefinition : UnlockDatatableElement, ICostProv
 		for (int index = 0; index < prerequisites.Length; index++)
 		{
 			Prerequisite prerequisite = prerequisites[index];
-			if (!PrerequisiteHelper.CheckPrerequisite(context, prerequisite))
+			if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(context, prerequisite))
 			{
 				FailureInfo.Add(prerequisite, failureInfos);
 				return false;

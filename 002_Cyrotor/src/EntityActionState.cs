@@ -14,5 +14,7 @@ public enum EntityActionState : byte
 	Terminated, 
 	Cancelled, 
 	WaitingForFinalization, 
-	Finalized
+	Finalized,
+	// The name the fleet and empire actions give to the main state.
+	InProgress = Main
 }

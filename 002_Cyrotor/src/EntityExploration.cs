@@ -19,7 +19,25 @@ public class EntityExploration : ISerializable
 		Identified,
 		PartiallyRevealed,
 		Revealed,
-		Owned
+		Owned,
+		// The names other parts of the game give to the same states.
+		None = Unrevealed,
+		Unknown = Unrevealed,
+		Unexplored = Unrevealed,
+		Known = Localized,
+		KnownPath = Localized,
+		BaseLocationDiscovered = Localized,
+		Discovered = Localized,
+		Seen = Localized,
+		Uncharted = Localized,
+		Surveyed = Identified,
+		Scanned = PartiallyRevealed,
+		Mapped = PartiallyRevealed,
+		Explored = Revealed,
+		ExploredByMe = Revealed,
+		Visited = Revealed,
+		Visible = Revealed,
+		All = Owned
 	}
 
 	private IExplorableEntity gameEntity;

@@ -15,7 +15,26 @@ public class EntityVisibility : ISerializable
 		Known,
 		Marked,
 		Visible,
-		Exposed
+		Exposed,
+		// The names other parts of the game give to the same layers.
+		Revealed = Known,
+		Shrouded = Known,
+		Discovery = Known,
+		DiscoveryVision = Known,
+		Radar = Known,
+		Frontier = Known,
+		Partial = Marked,
+		Tagged = Marked,
+		Type = Marked,
+		Unit = Marked,
+		Structure = Marked,
+		Sighted = Visible,
+		Visibility = Visible,
+		OrderOfBattle = Visible,
+		Firewall = Visible,
+		Interactive = Exposed,
+		MajorEmpire = Exposed,
+		Owner = Exposed
 	}
 
 	private IVisibleEntity gameEntity;

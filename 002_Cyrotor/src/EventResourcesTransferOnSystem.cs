@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Text;
 using UnityEngine;
 
 /// <summary>

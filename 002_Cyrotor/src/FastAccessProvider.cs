@@ -4,7 +4,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Scheduler;
 
 public static class FastAccessProvider
 {

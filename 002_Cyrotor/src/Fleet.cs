@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.Core;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

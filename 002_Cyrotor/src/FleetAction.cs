@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Interfaces;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;

@@ -395,8 +395,8 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
                 View.AssertNotNull(gameNode);
 				// Discovery is enough to show the slot, and Visible or higher turns on the
 				// high-visibility display.
-				bool visible = gameNode.Visibility[majorEmpire] >= VisibilityLevel.Discovery;
-				bool highVisibility = gameNode.Visibility[majorEmpire] >= VisibilityLevel.Visible;
+				bool visible = gameNode.Visibility[majorEmpire] >= EntityVisibility.Layer.Discovery;
+				bool highVisibility = gameNode.Visibility[majorEmpire] >= EntityVisibility.Layer.Visible;
 				this.mothershipDockingSlot.SetVisible (visible && this.mothershipDockingSlot.HasAnyGalaxyFleetToDisplay (), highVisibility);
 			}
 			else if (this.mothershipDockingSlot != null)
@@ -513,8 +513,8 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 			GameNode gameNode = this.Dock as GameNode;
             View.AssertNotNull(gameNode);
             MajorEmpire majorEmpire = this.playerControllerRepositoryService.Target.ActivePlayerController.Empire as MajorEmpire;
-			bool visible = gameNode.Visibility[majorEmpire] >= VisibilityLevel.Discovery;
-			bool highVisibility = gameNode.Visibility[majorEmpire] >= VisibilityLevel.Visible;
+			bool visible = gameNode.Visibility[majorEmpire] >= EntityVisibility.Layer.Discovery;
+			bool highVisibility = gameNode.Visibility[majorEmpire] >= EntityVisibility.Layer.Visible;
 			for (int i = 0; i < this.activeDockingSlots.Count; i++)
 			{
 				DockingSlotCursorTarget dockingSlotCursorTarget = this.activeDockingSlots [i];

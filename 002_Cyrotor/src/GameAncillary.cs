@@ -1,5 +1,4 @@
 using Cyrotor;
-using Cyrotor.Interpolation;
 using Cyrotor.IO;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;

@@ -9,7 +9,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Messaging;
-using Cyrotor.Unity.Script;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Steam;
 using Cyrotor.Unity.Simulation;

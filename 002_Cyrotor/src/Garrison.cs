@@ -1,9 +1,7 @@
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Interpreters;
 using Cyrotor.Path;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.AssetBundle;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;

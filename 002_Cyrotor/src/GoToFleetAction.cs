@@ -1,12 +1,10 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Interfaces;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;
 using System;
-using Cyrotor.Unity.Framework.Logging;
 
 /// <summary>
 /// Moves a fleet along a galaxy path one hop at a time. Each hop is a MoveTo or UsePortal

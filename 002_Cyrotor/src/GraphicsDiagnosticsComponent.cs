@@ -8,7 +8,6 @@ using System.IO;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Framework;
 using Cyrotor;
-using Cyrotor.Reporting;
 
 /// <summary>
 /// Checks graphics compatibility once at startup. A lock.txt in the DxDiag directory is written on

@@ -246,7 +246,7 @@ public class GroundTroopUpgrade : GroundTroopParametrer
         for (int i = 0; i < technologyNamesByDescriptor.Count; i++)
         {
             GuiTechnology2 guiTechnology2 = Gui.GuiWrapperProviderService.GetGuiTechnology2(technologyNamesByDescriptor[i], false);
-            if (guiTechnology2 != null && PrerequisiteHelper.CheckPrerequisites(Gui.PlayerEmpire, guiTechnology2.TechnologyDefinition, ConstructionFlags.Discard))
+            if (guiTechnology2 != null && Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(Gui.PlayerEmpire, guiTechnology2.TechnologyDefinition, ConstructionFlags.Discard))
             {
                 guiTechnology = guiTechnology2;
                 break;

@@ -438,7 +438,7 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
         {
             ShipRoleDefinition shipRoleDefinition;
             if (ShipDesignLayoutDefinitions[index].ShipRoleReference != null &&
-                PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, ShipDesignLayoutDefinitions[index]) && 
+                Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, ShipDesignLayoutDefinitions[index]) && 
                 shipRoleDefinitionDatabase.TryGetValue(ShipDesignLayoutDefinitions[index].ShipRoleReference, out shipRoleDefinition))
             {
                 yield return shipRoleDefinition;

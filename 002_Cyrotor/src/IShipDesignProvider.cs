@@ -1,5 +1,4 @@
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Game.Objective;
 using Cyrotor.Unity.Gui;
 public interface IShipDesignProvider
 {

@@ -1,7 +1,6 @@
 using System;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.View;
-using Cyrotor.Unity.View.FogOfWar;
 using Cyrotor.Unity.Game;
 using UnityEngine;
 /// <summary>

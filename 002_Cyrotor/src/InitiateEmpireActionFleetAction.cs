@@ -1,8 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Entities;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Simulation.Entities;
 
 /// <summary>
 /// Fleet action that only posts an empire-level action as a separate order on behalf of the fleet's

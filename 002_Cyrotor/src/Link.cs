@@ -174,7 +174,7 @@ public abstract class Link : ISerializable, IGameEntity, IGalaxyEntityMappingOve
             this.SetExplorationState(empire, EntityExploration.State.Revealed);
             return;
         }
-        if (this.ExtremityNode1.Visibility[empire] >= VisibilityLayer.Partial || this.ExtremityNode2.Visibility[empire] >= VisibilityLayer.Partial)
+        if (this.ExtremityNode1.Visibility[empire] >= EntityVisibility.Layer.Partial || this.ExtremityNode2.Visibility[empire] >= EntityVisibility.Layer.Partial)
         {
             this.SetExplorationState(empire, EntityExploration.State.PartiallyRevealed);
         }

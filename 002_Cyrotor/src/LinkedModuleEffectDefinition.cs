@@ -46,7 +46,7 @@ public class LinkedModuleEffectDefinition : IPrerequisiteProvider
 		}
 		for (int i = 1; i < modules.Count; i++)
 		{
-			if (!PrerequisiteHelper.CheckPrerequisites(modules[i].PrerequisiteContext, this))
+			if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(modules[i].PrerequisiteContext, this))
 			{
 				return false;
 			}

@@ -5,5 +5,8 @@ public enum LuxuryState : int
 	/// </summary>
 	Inexistent = -1,
 	Unknown,
-	Known
+	Known,
+	Owned,
+	// An owned luxury is the one an empire can access.
+	Accessible = Owned
 }

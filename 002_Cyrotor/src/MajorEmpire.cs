@@ -324,7 +324,7 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
             {
                 // Skips nodes that are not star systems and systems this empire has not at least
                 // revealed.
-                if (galaxy.GameNodes[i] is not StarSystemNode starSystemNode || starSystemNode.Visibility[this] < Visibility.Revealed)
+                if (galaxy.GameNodes[i] is not StarSystemNode starSystemNode || starSystemNode.Visibility[this] < EntityVisibility.Layer.Revealed)
                 {
                     continue;
                 }

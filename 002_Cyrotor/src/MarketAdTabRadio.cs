@@ -1,4 +1,3 @@
-using Cyrotor.Unity.DataAccess;
 using Cyrotor.Unity.Gui;
 
 public class MarketAdTabRadio : GuiBehaviour

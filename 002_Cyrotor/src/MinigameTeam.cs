@@ -8,7 +8,6 @@ using System.Text;
 
 using Cyrotor;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.AI.Behaviours;
 using Cyrotor.Unity.AI.Decision;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;

@@ -274,7 +274,7 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                 bool flag = false;
                 foreach (MajorEmpire majorEmpire in this.Game.EnumerableMajorEmpires)
                 {
-                    if (fleet.Visibility.GetLayer(majorEmpire) >= VisibilityLayer.Structure)
+                    if (fleet.Visibility.GetLayer(majorEmpire) >= EntityVisibility.Layer.Structure)
                     {
                         flag = true;
                         break;

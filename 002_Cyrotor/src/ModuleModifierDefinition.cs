@@ -69,7 +69,7 @@ public class ModuleModifierDefinition : IDescriptorEffectProvider, IPrerequisite
 	public void ApplyModuleModifier(PrerequisiteContext prerequisiteContext, SimulationObjectWrapper moduleSimulationObject)
 	{
 		// If the prerequisites fail, nothing is added and the object is not refreshed.
-		if (PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, this))
+		if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, this))
 		{
 			SimulationDescriptor[] descriptors = this.Descriptors;
 			for (int i = 0; i < descriptors.Length; i++)

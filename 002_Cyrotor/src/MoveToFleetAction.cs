@@ -3,7 +3,6 @@ using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Diplomacy;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Session;
 using UnityEngine;

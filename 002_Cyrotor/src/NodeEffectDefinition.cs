@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml.Serialization;
+using Cyrotor;
 
 /// <summary>
 /// Data-table entry listing the descriptors a NodeEffect adds to docked fleets.

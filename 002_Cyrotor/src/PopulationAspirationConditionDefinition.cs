@@ -18,7 +18,7 @@ public class PopulationAspirationConditionDefinition : IPrerequisiteProvider
 
 	public virtual bool CheckCondition(PrerequisiteContext context)
 	{
-		return PrerequisiteHelper.CheckPrerequisites(context, this);
+		return Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(context, this);
 	}
 
 	public override string ToString()

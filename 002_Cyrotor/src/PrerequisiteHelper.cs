@@ -34,7 +34,7 @@ public static class PrerequisiteHelper
     {
         // The null binds to the string[] overload, which applies without params expansion; so
         // flags is null and no failures are collected.
-        return CheckPrerequisitesAndMetaPrerequisites(context, prerequisiteProvider, metaPrerequisiteProvider, null);
+        return CheckPrerequisitesAndMetaPrerequisites(context, prerequisiteProvider, metaPrerequisiteProvider, (string[])null);
     }
 
     /// <summary>

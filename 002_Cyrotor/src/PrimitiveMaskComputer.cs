@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
-using Cyrotor.Unity.Graphics.RenderPass;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -3,8 +3,6 @@ using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Prism;
 using Cyrotor.Unity.Session;
-using Cyrotor.UnityGameScript.GUI;
-using Cyrotor.UnityGameScript.GUI.Notification;
 using Newtonsoft.Json;
 using System;
 using System.Collections;

@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Prism;
-using Cyrotor.UnityGameScript.GUI.Notification;
 using Newtonsoft.Json;
 using System.Collections;
 using System.Collections.Generic;

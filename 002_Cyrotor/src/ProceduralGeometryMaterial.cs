@@ -1,7 +1,6 @@
 using System;
 using Cyrotor;
 using Cyrotor.Unity.Graphics;
-using Cyrotor.Unity.Graphics.RenderPass;
 using UnityEngine;
 using UnityEngine.Rendering;
 

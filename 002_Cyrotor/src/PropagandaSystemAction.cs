@@ -108,7 +108,7 @@ public class PropagandaSystemAction : StarSystemAction
     {
         get
         {
-            return !PrerequisiteHelper.CheckPrerequisites(this.ColonizedStarSystem, this.Definition, ConstructionFlags.Cancel);
+            return !Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.ColonizedStarSystem, this.Definition, ConstructionFlags.Cancel);
         }
     }
     #endregion

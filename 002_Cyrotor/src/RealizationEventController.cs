@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Cyrotor.Unity.Encounter;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Runtime;
@@ -9,10 +8,8 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View.Mapping;
 using Cyrotor.Unity.View.Mapping.Xml;
 using UnityEngine;
-using Cyrotor.Unity.Game.Orbit;
 using Cyrotor;
 using Cyrotor.Math;
-using Cyrotor.Unity.Simulation.Simple;
 
 /// <summary>
 /// Debug controller. On Start it loads the game databases. Its IMGUI panels then spawn flotillas,

@@ -5,8 +5,6 @@ using System.Runtime.InteropServices;
 
 using Cyrotor;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.AssetDatabase;
-using Cyrotor.Unity.DataBinding;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;

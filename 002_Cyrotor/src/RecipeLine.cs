@@ -9,6 +9,7 @@ using UnityEngine.UI;
 using GuiExtendedElement = Cyrotor.Unity.Gui.ExtendedGuiElement;
 
 using Cyrotor.Unity.Audio;
+using StaticString = Cyrotor.StaticString;
 
 /// <summary>
 /// One recipe slot: either an existing recipe with its ingredients, or an empty slot that may offer

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 
 using Cyrotor;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.AssetDatabase;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 

@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 
 using Cyrotor;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.AssetDatabase;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;

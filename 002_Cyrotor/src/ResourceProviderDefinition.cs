@@ -3,7 +3,6 @@ using Cyrotor.Collections;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Ray;
 using System.Xml.Serialization;
 
 /// <summary>

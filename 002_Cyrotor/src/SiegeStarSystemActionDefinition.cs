@@ -149,7 +149,7 @@ public class SiegeStarSystemActionDefinition : StarSystemActionDefinition
             for (int index = 0; index < this.PrerequisitesOnFleet.Length; index++)
             {
                 Prerequisite prerequisite = this.PrerequisitesOnFleet[index];
-                if (!PrerequisiteHelper.CheckPrerequisite(context, prerequisite, ref failureReasons))
+                if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(context, prerequisite, ref failureReasons))
                 {
                     FailureInfo.AddFlags(prerequisite.Flags, failureInfos, prerequisite.PrerequisiteContent);
                     return false;

@@ -146,7 +146,7 @@ public class SlotDefinition : IPrerequisiteProvider
 		{
 			return false;
 		}
-		return context == null || PrerequisiteHelper.CheckPrerequisites(context, this);
+		return context == null || Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(context, this);
 	}
 
 	/// <summary>
@@ -179,7 +179,7 @@ public class SlotDefinition : IPrerequisiteProvider
 		{
 			return;
 		}
-		if (context != null && !PrerequisiteHelper.CheckPrerequisites(context, this))
+		if (context != null && !Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(context, this))
 		{
 			return;
 		}

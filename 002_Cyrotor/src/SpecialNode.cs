@@ -6,6 +6,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
+using StaticString = Cyrotor.StaticString;
 
 /// <summary>
 /// Map node whose SpecialNodeDefinition adds descriptors to the system influencing it, extra

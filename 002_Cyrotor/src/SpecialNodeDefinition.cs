@@ -3,6 +3,7 @@ using System.Xml.Serialization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml;
 using Cyrotor.Xml.Serialization;
+using Cyrotor;
 
 /// <summary>
 /// Data-table entry for a special node. It holds its Category, the descriptors granted to the

@@ -6,5 +6,8 @@ public enum StarSystemState : int
 	None,
 	Colony,
 	Outpost,
-	Lost
+	Lost,
+	Uninhabited = None,
+	Colonized = Colony,
+	OutPost = Outpost
 }

@@ -10,5 +10,7 @@ public enum SynchronizationState : int
 	ChecksumMismatch,
 	TurnMismatch,
 	PlayerMismatch,
-	MethodMismatch
+	MethodMismatch,
+	None = Unset,
+	NotCheckedYet = Unset
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
-using Cyrotor.Debugging;
 using Cyrotor.IO;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;

@@ -5,5 +5,7 @@ public enum TechnologyDefinitionVisibility : byte
 {
 	Hidden,
 	Visible,
-	VisibleWhenUnlocked
+	VisibleWhenUnlocked,
+	// Shown in no technology page.
+	Pageless
 }

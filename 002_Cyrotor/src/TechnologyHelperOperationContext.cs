@@ -95,7 +95,7 @@ public class TechnologyHelperOperationContext
         {
             // Visible here means explored to at least Visited, by enum order. The neutral and
             // all-system lists use the Visibility test instead.
-            if (node.Exploration[empire] < StarSystemExplorationState.Visited)
+            if (node.Exploration[empire] < EntityExploration.State.Visited)
             { continue; }
 
             this.visibleSystemsSources.Add(node.SimulationObject);

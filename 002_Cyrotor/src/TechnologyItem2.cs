@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Content;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
@@ -454,7 +453,7 @@ public class TechnologyItem2 : GuiBehaviour
 		for (int i = 0; i < GuiTechnology.TechnologyUnlocks.Count; i++)
 		{
 			GuiUnlock guiUnlock = GuiTechnology.TechnologyUnlocks[i];
-			if (guiUnlock.Unlock is IPrerequisiteProvider prerequisiteProvider && !PrerequisiteHelper.CheckPrerequisites(DepartmentOfScience.Empire.SimulationObject, prerequisiteProvider, ConstructionFlags.UnlockAvailability))
+			if (guiUnlock.Unlock is IPrerequisiteProvider prerequisiteProvider && !Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(DepartmentOfScience.Empire.SimulationObject, prerequisiteProvider, ConstructionFlags.UnlockAvailability))
 			{
 				continue;
 			}
@@ -652,7 +651,7 @@ public class TechnologyItem2 : GuiBehaviour
 		VisibleByDefinition = true;
 		// A failed Discard prerequisite check hides the tile. A VisibleWhenUnlocked technology
 		// stays hidden until it is researched.
-		if (!PrerequisiteHelper.CheckPrerequisites(DepartmentOfScience.Empire, GuiTechnology.TechnologyDefinition, ConstructionFlags.Discard))
+		if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(DepartmentOfScience.Empire, GuiTechnology.TechnologyDefinition, ConstructionFlags.Discard))
 		{
 			VisibleByDefinition = false;
 		}

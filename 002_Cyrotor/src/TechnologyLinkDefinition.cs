@@ -183,14 +183,14 @@ public class TechnologyLinkDefinition : DatatableElement, ICategoryProvider, IPr
 	{
 		// The Prerequisite-flagged checks must pass whatever the resolution type is. Only
 		// TechnologyLinkAvailability checks are combined below.
-		if (!PrerequisiteHelper.CheckPrerequisites(empire, this, ConstructionFlags.Prerequisite))
+		if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(empire, this, ConstructionFlags.Prerequisite))
 		{
 			return false;
 		}
 		switch (this.PrerequisiteResolution)
 		{
 		case TechnologyLinkDefinition.PrerequisiteResolutionType.AND:
-			return PrerequisiteHelper.CheckPrerequisites(empire, this, ConstructionFlags.TechnologyLinkAvailability);
+			return Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(empire, this, ConstructionFlags.TechnologyLinkAvailability);
 		case TechnologyLinkDefinition.PrerequisiteResolutionType.OR:
 		{
 			// OR passes if any prerequisite passes, and an empty array gives false. Prerequisites
@@ -198,7 +198,7 @@ public class TechnologyLinkDefinition : DatatableElement, ICategoryProvider, IPr
 			bool flag = false;
 			for (int i = 0; i < this.Prerequisites.Length; i++)
 			{
-				flag |= PrerequisiteHelper.CheckPrerequisite(empire, this.Prerequisites[i], ConstructionFlags.TechnologyLinkAvailability);
+				flag |= Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(empire, this.Prerequisites[i], ConstructionFlags.TechnologyLinkAvailability);
 			}
 			return flag;
 		}
@@ -209,7 +209,7 @@ public class TechnologyLinkDefinition : DatatableElement, ICategoryProvider, IPr
 			bool flag2 = false;
 			for (int j = 0; j < this.Prerequisites.Length; j++)
 			{
-				flag2 ^= PrerequisiteHelper.CheckPrerequisite(empire, this.Prerequisites[j], ConstructionFlags.TechnologyLinkAvailability);
+				flag2 ^= Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(empire, this.Prerequisites[j], ConstructionFlags.TechnologyLinkAvailability);
 			}
 			return flag2;
 		}

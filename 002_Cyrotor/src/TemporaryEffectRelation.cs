@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Objects;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Serialization;
 using System;

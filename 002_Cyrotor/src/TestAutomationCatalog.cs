@@ -464,7 +464,7 @@ public static class TestAutomationCatalog
 
         // War is posted first and given one frame (the yield below) before the attack order is
         // posted.
-        Order orderDeclareWar = new OrderChangeDiplomaticRelationState(attackerIndex, defenderIndex, DiplomaticRelationState.Names.Major.War, false);
+        Cyrotor.Unity.Game.Orders.Order orderDeclareWar = new OrderChangeDiplomaticRelationState(attackerIndex, defenderIndex, DiplomaticRelationState.Names.Major.War, false);
         Ticket ticket;
         playerControllerRepositoryService.ActivePlayerController.PostOrder(orderDeclareWar, out ticket, null);
         yield return null;

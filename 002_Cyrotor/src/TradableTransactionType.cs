@@ -4,5 +4,6 @@
 public enum TradableTransactionType : byte
 {
 	Buyout,
-	Sellout
+	Sellout,
+	Buy = Buyout
 }

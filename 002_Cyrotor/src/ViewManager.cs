@@ -7,7 +7,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Input;
 using Cyrotor.Unity.View;
-using Cyrotor.Unity.View.UI;
 
 #endregion
 

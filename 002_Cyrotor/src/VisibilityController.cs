@@ -14,7 +14,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.UI;
-using Cyrotor.Unity.View.HUD;
 using Cyrotor.Unity.Session;
 
 using UnityEngine;
@@ -1022,7 +1021,7 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 						GameNode gameNode = fleet.GetGameNode();
 						Game.AssertNotNull(gameNode);
 						gameNode.Visibility.ServerSetLayer(majorEmpire, k, EntityVisibility.Layer.Marked);
-						if (gameNode.Exploration[majorEmpire] >= ExplorationState.Visible)
+						if (gameNode.Exploration[majorEmpire] >= EntityExploration.State.Visible)
 						{
 							visibility.ServerSetLayer(majorEmpire, k, EntityVisibility.Layer.Visible);
 							gameNode.Visibility.ServerSetLayer(majorEmpire, k, EntityVisibility.Layer.Visible);
@@ -1034,7 +1033,7 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 						Link link = galaxy.GetLink(position.Movement.Start, position.Movement.Goal);
 						// A fleet in transit becomes Visible when the link it travels is explored
 						// to Visible.
-						if (link != null && link.Exploration[majorEmpire] >= ExplorationState.Visible)
+						if (link != null && link.Exploration[majorEmpire] >= EntityExploration.State.Visible)
 						{
 							visibility.ServerSetLayer(majorEmpire, k, EntityVisibility.Layer.Visible);
 						}

@@ -9,5 +9,6 @@ namespace Cyrotor.Unity.Audio
 		Play = 1,
 		Pause = 2,
 		Silence = 3,
+		Stopped = Stop,
 	}
 }

@@ -9,5 +9,8 @@ namespace Cyrotor.Unity.Audio
 		Insert = 1,
 		Force = 2,
 		Discard = 3,
+		// The names the game's music module gives to a forced play.
+		Immediate = Force,
+		Replace = Force,
 	}
 }

@@ -8,5 +8,6 @@ namespace Cyrotor.Unity.Audio
 		NoAttenuation = 0,
 		SingleRay = 1,
 		MultipleRays = 2,
+		None = NoAttenuation,
 	}
 }

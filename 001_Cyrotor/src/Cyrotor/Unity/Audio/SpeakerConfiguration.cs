@@ -9,5 +9,6 @@ namespace Cyrotor.Unity.Audio
 		Mono = 0,
 		Stereo = 1,
 		FivePointOne = 2,
+		_5_1 = FivePointOne,
 	}
 }
