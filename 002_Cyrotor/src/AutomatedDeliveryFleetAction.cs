@@ -375,7 +375,7 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
         // Losing the destination system cancels the trip without notifying the player.
         if (e.Action == CollectionChangeAction.Remove && e.Element == DestinationSystem)
         {
-            CancelAction(notifyPlayer: false);
+            CancelAction();
         }
     }
 
@@ -383,7 +383,7 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
     {
         if (e.State == StarSystemState.Lost)
         {
-            CancelAction(notifyPlayer: false);
+            CancelAction();
         }
     }
 

@@ -188,7 +188,7 @@ public class ColonizeFleetAction : FleetActionWithFeedback
         // removals are ignored.
         if (e.Action == GameEntityRepositoryChangeAction.Remove && Context_Planet != null && (GameEntityGUID)e.GameEntityGuid == Context_Planet.GUID)
         {
-            CancelAction(notifyPlayer: false);
+            CancelAction();
         }
     }
 }

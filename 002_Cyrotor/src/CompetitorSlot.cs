@@ -7,6 +7,7 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Session;
 using UnityEngine;
 using Application = Cyrotor.Unity.Framework.Application;
+using Cyrotor.Game;
 
 /// <summary>
 /// Lobby row for one LobbySlot. It handles join, kick, lock, rename, faction and colour.

@@ -464,7 +464,7 @@ public class Construction : ISerializable, IGameEntity, ICostProvider, IResource
                 {
                     // The total uses the treasury's production cost for this context, which can
                     // differ from the raw cost value.
-                    total += DepartmentOfTheTreasury.GetProductionCost(this.ConstructionContext, cost, null);
+                    total += DepartmentOfTheTreasury.GetProductionCost(this.ConstructionContext, cost);
                     current += resourceStock.Stock;
                 }
             }

@@ -98,7 +98,7 @@ public class CreatePortalFleetAction : FleetAction
         // action.
         if (e.Action == CollectionChangeAction.Remove && e.Element == Fleet)
         {
-            CancelAction(notifyPlayer: false);
+            CancelAction();
         }
     }
 }

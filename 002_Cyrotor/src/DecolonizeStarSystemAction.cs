@@ -38,7 +38,7 @@ public class DecolonizeStarSystemAction : StarSystemAction
     public override void ClientEndTurn()
     {
         base.ClientEndTurn();
-        CancelAction(notifyPlayer: false);
+        CancelAction();
     }
 
     protected override void ClientInitialize()

@@ -399,7 +399,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not find SimulationDescriptor {2}", empire, order.GetType(), Fleet.AutomatedFleetDescriptorName);
 			yield break;
 		}
-		Fleet fleet = CreateFleet(order.FleetGUID, originPosition, shouldMoveTroughEvents: true, automatedFleetDescriptor);
+		Fleet fleet = CreateFleet(order.FleetGUID, originPosition, false, automatedFleetDescriptor);
 		IDatabase<FactionTrait> databaseFactionTraits = Databases.GetDatabase<FactionTrait>();
 		if (!databaseFactionTraits.TryGetValue(empire.Faction.Affinity, out var factionTrait))
 		{

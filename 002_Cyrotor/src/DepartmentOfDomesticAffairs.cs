@@ -1683,7 +1683,7 @@ using System.Collections;
                 // Interactive mode is used for a graphical player whose AI mode is NormalAi, or
                 // for any graphical player outside a single-player session. Every other case,
                 // including non-graphical players, runs headless with the AI controller.
-                if (majorEmpire.Player.Type == PlayerType.Graphical && (majorEmpire.Player.AiExecutionMode == PlayerAiExecutionMode.NormalAi || sessionService.Session.SessionMode != SessionMode.Single))
+                if (majorEmpire.Player.Type == PlayerType.Graphical && (majorEmpire.Player.AiExecutionMode == Cyrotor.AI.Common.AIPlayerExecutionMode.Main || sessionService.Session.SessionMode != SessionMode.Single))
                 {
                     this.Election.ChangeMode(Election.ElectionMode.Interactive);
                     this.Election.SetPlayerController(this.empire.PlayerControllers.Client);

@@ -214,7 +214,7 @@ public class EndGameSummary: ISerializable
         {
             if (this.privateAchievedVictory == null)
             {
-                var database = Databases.GetDatabase<VictoryConditionDefinition>(withoutLocalization: false);
+                var database = Databases.GetDatabase<VictoryConditionDefinition>();
                 if (database != null)
                 {
                     this.privateAchievedVictory = database.GetValue(this.achievedVictoryName);

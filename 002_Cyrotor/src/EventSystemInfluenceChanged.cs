@@ -36,7 +36,7 @@ public class EventSystemInfluenceChanged : EmpireEvent, IPopulationEventProvider
         get
         {
             // A system with no influence state raises no population reaction.
-            if (StarSystemInfluenceState.None == this.StarSystem.InfluenceState)
+            if (ColonizedStarSystem.ColonizedInfluenceState.None == this.StarSystem.InfluenceState)
             {
                 yield break;
             }

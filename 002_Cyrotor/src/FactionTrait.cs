@@ -146,7 +146,7 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 			// null is returned, and the lookup runs again on the next access.
 			if (traitCategory == null)
 			{
-				IDatabase<FactionTraitCategoryDefinition> database = Databases.GetDatabase<FactionTraitCategoryDefinition>(withoutDefaultValues: true);
+				IDatabase<FactionTraitCategoryDefinition> database = Databases.GetDatabase<FactionTraitCategoryDefinition>();
 				FactionTraitCategoryDefinition value = null;
 				if (database.TryGetValue(XmlSerializableTraitCategory, out value))
 				{

@@ -907,7 +907,7 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Simulation, "The descriptor '{0}' cannot be found in the database", fleetSimulationClass);
 		}
-		Refresh(forceImmediateManifestComputation: true);
+		Refresh();
 	}
 
 	protected override void OnRefreshed()

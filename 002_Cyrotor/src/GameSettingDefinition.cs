@@ -454,7 +454,7 @@ public class GameSettingDefinition : DatatableElement
 		ISessionService service = Services.GetService<ISessionService>();
 		Game.AssertNotNull(service);
 		Game.AssertNotNull(service.Session);
-		IDatabase<GameSettingDefinition> database = Databases.GetDatabase<GameSettingDefinition>(throwOnDatabaseMissing: false);
+		IDatabase<GameSettingDefinition> database = Databases.GetDatabase<GameSettingDefinition>();
 		Game.AssertNotNull(database);
 		foreach (GameSettingDefinition item in database)
 		{
@@ -474,7 +474,7 @@ public class GameSettingDefinition : DatatableElement
 				}
 			}
 		}
-		IDatabase<MajorFaction> database2 = Databases.GetDatabase<MajorFaction>(throwOnDatabaseMissing: false);
+		IDatabase<MajorFaction> database2 = Databases.GetDatabase<MajorFaction>();
 		MajorFaction element2;
 		if (database2.TryGetValue(RecommendedFaction, out element2))
 		{

@@ -19,7 +19,7 @@ public abstract class GameStatisticDefinition : DatatableElement
     public string XmlSerializableTags
     {
         get { return Tags.ToString(); }
-        set { Tags = value; }
+        set { Tags.XmlSerializableTags = value; }
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using System.Collections;
 using Cyrotor;
 using Cyrotor.Unity.Options;
+using Cyrotor.Game;
 
 /// <summary>
 /// Holds the gameplay options and writes every accepted change to the application registry under

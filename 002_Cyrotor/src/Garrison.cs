@@ -5,7 +5,6 @@ using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
-using AssemblyValidator;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

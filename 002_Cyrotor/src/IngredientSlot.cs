@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Extensions;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;

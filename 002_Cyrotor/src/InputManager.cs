@@ -1163,7 +1163,7 @@ public class InputManager : Cyrotor.Unity.Input.InputManager, IInputOptionsServi
 	public IEnumerator BindServices_IInputOptionsService()
 	{
 		Cyrotor.Unity.Framework.Services.AddService<IInputOptionsService>(this);
-		Cyrotor.Unity.Options.Option[] array = Cyrotor.Unity.Options.Option.GetOptions<IInputOptionsService>(isService: false);
+		Cyrotor.Unity.Options.Option[] array = Cyrotor.Unity.Options.Option.GetOptions<IInputOptionsService>();
 		foreach (Cyrotor.Unity.Options.Option option in array)
 		{
 			InputBinding fromRegistry = GetFromRegistry(option.OptionTypeAttribute.Name);
@@ -1194,7 +1194,7 @@ public class InputManager : Cyrotor.Unity.Input.InputManager, IInputOptionsServi
 	public void ResetToDefaultBindings()
 	{
 		inputBindings.Clear();
-		Cyrotor.Unity.Options.Option[] array = Cyrotor.Unity.Options.Option.GetOptions<IInputOptionsService>(isService: false);
+		Cyrotor.Unity.Options.Option[] array = Cyrotor.Unity.Options.Option.GetOptions<IInputOptionsService>();
 		foreach (Cyrotor.Unity.Options.Option option in array)
 		{
 			option.SetValue(option.GetValue());

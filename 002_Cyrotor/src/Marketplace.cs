@@ -96,7 +96,7 @@ public class Marketplace : GameAncillary, ISerializable, ITradingManagementServi
 
     public void LoadEvents()
     {
-        var marketplaceEventDefinitiondatabase = Databases.GetDatabase<MarketplaceEventDefinition>(withoutBuiltInDatabase: false);
+        var marketplaceEventDefinitiondatabase = Databases.GetDatabase<MarketplaceEventDefinition>();
 
         Game.AssertNotNull(marketplaceEventDefinitiondatabase);
 
@@ -487,7 +487,7 @@ public class Marketplace : GameAncillary, ISerializable, ITradingManagementServi
     {
         get
         {
-            var resourceDefinitionDatabase = Databases.GetDatabase<ResourceDefinition>(withoutBuiltInDatabase: false);
+            var resourceDefinitionDatabase = Databases.GetDatabase<ResourceDefinition>();
             Game.AssertNotNull(resourceDefinitionDatabase);
             foreach (var resourceDefinition in resourceDefinitionDatabase.GetValues())
             {

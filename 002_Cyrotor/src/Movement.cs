@@ -1,4 +1,3 @@
-using AssemblyValidator;
 using System;
 using System.IO;
 

@@ -47,7 +47,7 @@ public class OrderTransferPopulationFromPlanetToPlanet : Order
 	/// same GUID checks.
 	/// </summary>
 	public OrderTransferPopulationFromPlanetToPlanet(int empireIndex, GameEntityGUID sourcePlanetGUID, GameEntityGUID targetPlanetGUID, StaticString populationAffinityName, int populationToTransferCount, StaticString populationToRemoveFirst)
-		: this(empireIndex, sourcePlanetGUID, targetPlanetGUID, new TransitingPopulation(populationToTransferCount, populationAffinityName, isTransitingFilthyPopulation: false), populationToRemoveFirst)
+		: this(empireIndex, sourcePlanetGUID, targetPlanetGUID, new TransitingPopulation(populationToTransferCount, populationAffinityName), populationToRemoveFirst)
 	{
 	}
 

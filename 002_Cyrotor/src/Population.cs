@@ -612,7 +612,7 @@ public abstract class Population : SimulationObjectWrapper, IPopulation
         }
 
         // Only assimilable descriptors are copied, and ones marked incompatible are left out.
-        var set = assimilatedPopulation.PopulationDefinition.GetDescriptors(DefaultSimulationClass, assimilableOnly: true, excludeIncompatible: true);
+        var set = assimilatedPopulation.PopulationDefinition.GetDescriptors(DefaultSimulationClass, true);
         if (set == null)
         {
             return;
@@ -700,7 +700,7 @@ public abstract class Population : SimulationObjectWrapper, IPopulation
 
         this.SimulationObject.AddDescriptor(database.GetValue(populationGenericSimulationClass));
         this.SimulationObject.AddDescriptor(database.GetValue(this.DefaultSimulationClass));
-        IEnumerable<SimulationDescriptor> descriptors = populationDefinition.GetDescriptors(this.DefaultSimulationClass, assimilableOnly: false, excludeIncompatible: true);
+        IEnumerable<SimulationDescriptor> descriptors = populationDefinition.GetDescriptors(this.DefaultSimulationClass, false);
         foreach (var descriptor in descriptors)
         {
             this.SimulationObject.AddDescriptor(descriptor);

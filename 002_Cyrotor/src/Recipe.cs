@@ -359,7 +359,7 @@ public class Recipe : IConstructible, ISerializable, IGameEntity, ICategoryProvi
         {
             for (int index = 0; index < this.Costs.Length; index++)
             {
-                if (!DepartmentOfTheTreasury.CanAffordCost(Gui.PlayerEmpire, this, this.Costs[index], null))
+                if (!DepartmentOfTheTreasury.CanAffordCost(Gui.PlayerEmpire, this, this.Costs[index]))
                 {
                     return false;
                 }

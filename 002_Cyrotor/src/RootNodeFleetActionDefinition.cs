@@ -4,6 +4,7 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xna.Simulation;
+using Cyrotor.Unity.Framework;
 
 /// <summary>
 /// Fleet action over time, with no context, that roots the node the fleet is on.

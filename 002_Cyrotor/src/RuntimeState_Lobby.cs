@@ -271,7 +271,7 @@ public class RuntimeState_Lobby : RuntimeState
 			else
 			{
 				session.SetLobbyData(LobbyData.Turn, 0);
-                foreach (GameSettingDefinition gameSetting2 in Cyrotor.Unity.Framework.Databases.GetDatabase<GameSettingDefinition>(withoutDownloadableContent: true))
+                foreach (GameSettingDefinition gameSetting2 in Cyrotor.Unity.Framework.Databases.GetDatabase<GameSettingDefinition>())
 				{
 					string settingValue = gameSettingService.GetSettingValue(gameSetting2, false);
 					if (!string.IsNullOrEmpty(settingValue))

@@ -19,6 +19,6 @@ public class SleepForThisTurnFleetAction : SleepFleetAction
 		base.ClientEndTurn();
 		// Passing release: false cancels the action without releasing it, so the sleep lasts a
 		// single turn.
-		CancelAction(release: false);
+		CancelAction();
 	}
 }

@@ -161,7 +161,7 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 		agency2.BlockManpowerEmptyEvents = true;
 		if (Fleet.Empire.PlayerControllers.Server != null)
 		{
-			OrderBlockManpowerEmptyEvents order = new OrderBlockManpowerEmptyEvents(Fleet.Empire.Index, blocked: false);
+			OrderBlockManpowerEmptyEvents order = new OrderBlockManpowerEmptyEvents(Fleet.Empire.Index, false);
 			Fleet.Empire.PlayerControllers.Server.PostOrder(order);
 		}
 		return true;
@@ -182,7 +182,7 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 		}
 		ColonizedStarSystem starSystem = agency.GetStarSystem(planet.StarSystemNode.NodePosition, false);
 		Game.AssertNotNull(starSystem);
-		starSystem.SetFullOwnership(isVisuallyOwned: false);
+		starSystem.SetFullOwnership();
 		StartTemporaryEffect(starSystem, temporaryEffectDuration);
 		return true;
 	}

@@ -257,9 +257,9 @@ public class TechnologyItem2 : GuiBehaviour
 		Toggle.State = false;
 		Toggle.Enable = true;
 		Cyrotor.StaticString staticString = TechnologyStateBackgroundPrefix + TechnologyState;
-		MainDisk.TintColor = Gui.GetColor(staticString, fatalIfMissing: false);
+		MainDisk.TintColor = Gui.GetColor(staticString);
 		staticString = TechnologyStateIconPrefix + TechnologyState;
-		TechnologyImage.TintColor = Gui.GetColor(staticString, fatalIfMissing: false);
+		TechnologyImage.TintColor = Gui.GetColor(staticString);
 		TitleGroup.Visible = true;
 		OuterCircle.AgeTransform.Visible = true;
 		TechnologyUnlocksContainer.Visible = true;
@@ -290,7 +290,7 @@ public class TechnologyItem2 : GuiBehaviour
 			AffinityTooltip.Content = Gui.Localize("%TechnologyItemAffinityDescription", Gui.Localize(Gui.GetTitle(affinity)));
 		}
 		TitleLabel.Text = GuiTechnology.Title;
-		Gui.ForceRealTextureSize(TechnologyImage, adjustScale: true);
+		Gui.ForceRealTextureSize(TechnologyImage);
 	}
 
 	public void Unbind()
@@ -319,7 +319,7 @@ public class TechnologyItem2 : GuiBehaviour
 	/// </summary>
 	public void CommonUnbind()
 	{
-		foreach (UnlockableItem child in TechnologyUnlocksContainer.GetChildren<UnlockableItem>(forceUpdateChildren: true))
+		foreach (UnlockableItem child in TechnologyUnlocksContainer.GetChildren<UnlockableItem>())
 		{
 			child.Unbind();
 		}
@@ -513,9 +513,9 @@ public class TechnologyItem2 : GuiBehaviour
 		Toggle.Enable = TechnologyState == ScienceConstructibleElement.State.InProgress || TechnologyState == ScienceConstructibleElement.State.Queued || TechnologyState == ScienceConstructibleElement.State.Available;
 		Hover.AgeTransform.Visible = Toggle.Enable;
 		Cyrotor.StaticString staticString = TechnologyStateBackgroundPrefix + TechnologyState;
-		MainDisk.TintColor = Gui.GetColor(staticString, fatalIfMissing: false);
+		MainDisk.TintColor = Gui.GetColor(staticString);
 		staticString = TechnologyStateIconPrefix + TechnologyState;
-		TechnologyImage.TintColor = Gui.GetColor(staticString, fatalIfMissing: false);
+		TechnologyImage.TintColor = Gui.GetColor(staticString);
 		MinimalTechnologyImage.TintColor = TechnologyImage.TintColor;
 		TitleGroup.Visible = TechnologyState != ScienceConstructibleElement.State.Researched && TechnologyState != 0 && TechnologyState != ScienceConstructibleElement.State.Disabled;
 		OuterCircle.AgeTransform.Visible = TechnologyState == ScienceConstructibleElement.State.Available || TechnologyState == ScienceConstructibleElement.State.Queued || TechnologyState == ScienceConstructibleElement.State.InProgress;
@@ -627,15 +627,15 @@ public class TechnologyItem2 : GuiBehaviour
 		// the container has just been shown.
 		if (newlyResearched)
 		{
-			AnimatePulseCircle(PulseCircle1, Gui.GetColor(TechnologyStateIconPrefix + ScienceConstructibleElement.State.Researched, fatalIfMissing: false), TechnologyDiscoveredAudioMaterial);
-			AnimatePulseCircle(PulseCircle2, Gui.GetColor(TechnologyStateIconPrefix + ScienceConstructibleElement.State.Researched, fatalIfMissing: false), TechnologyDiscoveredAudioMaterial);
+			AnimatePulseCircle(PulseCircle1, Gui.GetColor(TechnologyStateIconPrefix + ScienceConstructibleElement.State.Researched), TechnologyDiscoveredAudioMaterial);
+			AnimatePulseCircle(PulseCircle2, Gui.GetColor(TechnologyStateIconPrefix + ScienceConstructibleElement.State.Researched), TechnologyDiscoveredAudioMaterial);
 		}
 		if (TechnologyState == ScienceConstructibleElement.State.InProgress)
 		{
 			if (ContainerNewlyShown)
 			{
-				AnimatePulseCircle(PulseCircle1, Gui.GetColor(TechnologyStateIconPrefix + ScienceConstructibleElement.State.InProgress, fatalIfMissing: false), null);
-				AnimatePulseCircle(PulseCircle2, Gui.GetColor(TechnologyStateIconPrefix + ScienceConstructibleElement.State.InProgress, fatalIfMissing: false), null);
+				AnimatePulseCircle(PulseCircle1, Gui.GetColor(TechnologyStateIconPrefix + ScienceConstructibleElement.State.InProgress), null);
+				AnimatePulseCircle(PulseCircle2, Gui.GetColor(TechnologyStateIconPrefix + ScienceConstructibleElement.State.InProgress), null);
 			}
 			FirstInQueueGroup.Visible = true;
 			FirstInQueueGroup.StartAllModifiers();
@@ -723,13 +723,13 @@ public class TechnologyItem2 : GuiBehaviour
 			{
 				Client.DequeueTechnology(GuiTechnology);
 			}
-			Cyrotor.Unity.Game.Orders.Order order = new OrderUnlockTechnology(DepartmentOfScience.Empire.Index, GuiTechnology.TechnologyDefinition.Name, unlock: false);
+			Cyrotor.Unity.Game.Orders.Order order = new OrderUnlockTechnology(DepartmentOfScience.Empire.Index, GuiTechnology.TechnologyDefinition.Name, false);
 			((Empire)(object)DepartmentOfScience.Empire).PlayerControllers.Client.PostOrder(order);
 			return;
 		}
 		if (Toggle.State)
 		{
-			AnimatePulseCircle(PulseCircle1, Gui.GetColor(TechnologyStateIconPrefix + ScienceConstructibleElement.State.Queued, fatalIfMissing: false), null);
+			AnimatePulseCircle(PulseCircle1, Gui.GetColor(TechnologyStateIconPrefix + ScienceConstructibleElement.State.Queued), null);
 		}
 		if (Client != null)
 		{
@@ -774,6 +774,6 @@ public class TechnologyItem2 : GuiBehaviour
 
 	private void OnApplyHighDefinition(float scale)
 	{
-		Gui.ForceRealTextureSize(TechnologyImage, adjustScale: true);
+		Gui.ForceRealTextureSize(TechnologyImage);
 	}
 }

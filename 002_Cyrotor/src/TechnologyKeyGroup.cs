@@ -19,7 +19,7 @@ public class TechnologyKeyGroup : GuiBehaviour
 	public void Bind(ScienceConstructibleElement.State state)
 	{
 		Cyrotor.StaticString staticString = TechnologyItem2.TechnologyStateBackgroundPrefix + state;
-		MainDisk.TintColor = Gui.GetColor(staticString, fatalIfMissing: false);
+		MainDisk.TintColor = Gui.GetColor(staticString);
 		staticString = TechnologyItem2.TechnologyStateIconPrefix + state;
 		Cyrotor.Unity.Gui.ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(staticString);
 		MinimalImage.TintColor = extendedGuiElement.Color;

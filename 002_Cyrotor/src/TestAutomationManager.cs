@@ -11,6 +11,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.IO;
+using Cyrotor.Game;
 
 public class TestAutomationManager : Cyrotor.Unity.Framework.Manager, ITestAutomationService
 {

@@ -728,7 +728,7 @@ public class VictoryManager : GameAncillary, IVictoryManagementService, Cyrotor.
 		this.simulationObject = new SimulationObject("VictoryManager");
 		this.InterpreterContext.Register("VictoryManager", this.simulationObject);
 			
-		var simulationDescriptors = Cyrotor.Unity.Framework.Databases.GetDatabase<SimulationDescriptor>(withService: false);
+		var simulationDescriptors = Cyrotor.Unity.Framework.Databases.GetDatabase<SimulationDescriptor>();
 		Game.AssertNotNull(simulationDescriptors);
 		SimulationDescriptor simulationDescriptor;
 		if (!simulationDescriptors.TryGetValue(VictoryManager.DefaultClass, out simulationDescriptor))

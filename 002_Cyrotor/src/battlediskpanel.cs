@@ -158,8 +158,8 @@ public class BattleDiskPanel : GuiPanel
 		base.Refresh();
 		if (Gui.GuiGameWindowService.IsInScanView)
 		{
-			LeftPowerGauge.TintColor = Gui.GetColor("ColorBattlePlayerSide", unique: false);
-			RightPowerGauge.TintColor = Gui.GetColor("ColorBattleEnemySide", unique: false);
+			LeftPowerGauge.TintColor = Gui.GetColor("ColorBattlePlayerSide");
+			RightPowerGauge.TintColor = Gui.GetColor("ColorBattleEnemySide");
 		}
 		else
 		{

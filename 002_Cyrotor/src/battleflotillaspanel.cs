@@ -37,7 +37,7 @@ public class BattleFlotillasPanel : GuiPanel
 
 	public void Unbind()
 	{
-		foreach (FlotillaLine item in FlotillaLinesTable.GetChildren<FlotillaLine>(immediateChildrenOnly: true))
+		foreach (FlotillaLine item in FlotillaLinesTable.GetChildren<FlotillaLine>())
 		{
 			item.Unbind();
 		}
@@ -72,7 +72,7 @@ public class BattleFlotillasPanel : GuiPanel
 		// Rows are reserved before binding so that every flotilla has a row to bind to.
 		FlotillaLinesTable.ReserveChildren(GuiFlotillas.Count, FlotillaLinePrefab, "FlotillaLine");
 		FlotillaLinesTable.RefreshChildrenIList(GuiFlotillas, BindFlotillaLine);
-		FlotillaLinesTable.ArrangeChildren(immediate: false);
+		FlotillaLinesTable.ArrangeChildren();
 		base.AgeTransform.FitToLastVisibleChildVertically();
 	}
 

@@ -50,7 +50,7 @@ public class BattleGarrisonPanel : GuiPanel
 
 	public virtual void Unbind()
 	{
-		foreach (BattleShipItem item in BattleShipItemsTable.GetChildren<BattleShipItem>(immediateChildrenOnly: true))
+		foreach (BattleShipItem item in BattleShipItemsTable.GetChildren<BattleShipItem>())
 		{
 			item.Unbind();
 		}
@@ -98,7 +98,7 @@ public class BattleGarrisonPanel : GuiPanel
 		// Rows are reserved for every collected ship before the table binds them by index.
 		BattleShipItemsTable.ReserveChildren(guiBattleShips.Count, BattleShipItemPrefab, "BattleShipItem");
 		BattleShipItemsTable.RefreshChildrenIList(guiBattleShips, BindBattleShipItem);
-		BattleShipItemsTable.ArrangeChildren(immediate: false);
+		BattleShipItemsTable.ArrangeChildren();
 		base.AgeTransform.FitToLastVisibleChildVertically();
 	}
 
@@ -113,7 +113,7 @@ public class BattleGarrisonPanel : GuiPanel
 
 	private void UnbindBattleShipItems()
 	{
-		foreach (BattleShipItem item in BattleShipItemsTable.GetChildren<BattleShipItem>(immediateChildrenOnly: true))
+		foreach (BattleShipItem item in BattleShipItemsTable.GetChildren<BattleShipItem>())
 		{
 			item.Unbind();
 		}

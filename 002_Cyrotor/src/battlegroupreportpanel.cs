@@ -149,7 +149,7 @@ public class BattleGroupReportPanel : GuiPanel
 		// The reinforcement title and table are hidden on every refresh.
 		InvolvedReinforcementTitleLabel.Visible = false;
 		ReinforcementGarrisonPanelsTable.Visible = false;
-		AllBattleGarrisonPanelsTable.ArrangeChildren(immediate: false);
+		AllBattleGarrisonPanelsTable.ArrangeChildren();
 		if (!EncounterGroup.HasRetreated())
 		{
 			RetreatFailedLabel.Visible = false;
@@ -161,7 +161,7 @@ public class BattleGroupReportPanel : GuiPanel
 		}
 		if (ContentTable != null)
 		{
-			ContentTable.ArrangeChildren(immediate: false);
+			ContentTable.ArrangeChildren();
 		}
 	}
 
@@ -199,7 +199,7 @@ public class BattleGroupReportPanel : GuiPanel
 
 	private void UnbindReinforcementGarrisonPanels()
 	{
-		foreach (BattleGarrisonPanel item in ReinforcementGarrisonPanelsTable.GetChildren<BattleGarrisonPanel>(immediateChildrenOnly: true))
+		foreach (BattleGarrisonPanel item in ReinforcementGarrisonPanelsTable.GetChildren<BattleGarrisonPanel>())
 		{
 			// Each panel is hidden before it is unbound.
 			item.Hide(instant: true);
@@ -210,8 +210,8 @@ public class BattleGroupReportPanel : GuiPanel
 	private void OnReinforcementGarrisonPanelExpanded(ReinforcementGarrisonReportPanel reinforcementGarrisonPanel)
 	{
 		// The inner table is arranged first so the outer table and scroll view use its new height.
-		ReinforcementGarrisonPanelsTable.ArrangeChildren(immediate: false);
-		AllBattleGarrisonPanelsTable.ArrangeChildren(immediate: false);
+		ReinforcementGarrisonPanelsTable.ArrangeChildren();
+		AllBattleGarrisonPanelsTable.ArrangeChildren();
 		AllBattleGarrisonPanelsScrollView.OnPositionRecomputed();
 	}
 }

@@ -1,4 +1,5 @@
 using Cyrotor.Unity.Framework;
+using Cyrotor.Extensions;
 using Cyrotor.Unity.Gui;
 using System;
 using System.Collections.Generic;
