@@ -131,7 +131,7 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
         {
             return false;
         }
-        if (State > State.InProgress)
+        if (State > EntityActionState.InProgress)
         {
             return false;
         }
@@ -354,7 +354,7 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
     private void DepartmentOfForeignAffairs_OnDiplomaticAbilityChanged(object sender, DiplomaticAbilityChangeEventArgs e)
     {
         // Retries stop once the action has moved past InProgress.
-        if (State > State.InProgress)
+        if (State > EntityActionState.InProgress)
         {
             return;
         }
@@ -363,7 +363,7 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
 
     private void GameNode_OnDockedEntitiesCollectionChanged(object sender, CollectionChangeEventArgs e)
     {
-        if (State > State.InProgress)
+        if (State > EntityActionState.InProgress)
         {
             return;
         }
@@ -375,7 +375,7 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
         // Losing the destination system cancels the trip without notifying the player.
         if (e.Action == CollectionChangeAction.Remove && e.Element == DestinationSystem)
         {
-            CancelAction(notifyPlayer: false);
+            CancelAction();
         }
     }
 
@@ -383,13 +383,13 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
     {
         if (e.State == StarSystemState.Lost)
         {
-            CancelAction(notifyPlayer: false);
+            CancelAction();
         }
     }
 
     private void DestinationSystem_Refreshed(object sender)
     {
-        if (State > State.InProgress)
+        if (State > EntityActionState.InProgress)
         {
             return;
         }

@@ -464,7 +464,7 @@ public class Construction : ISerializable, IGameEntity, ICostProvider, IResource
                 {
                     // The total uses the treasury's production cost for this context, which can
                     // differ from the raw cost value.
-                    total += DepartmentOfTheTreasury.GetProductionCost(this.ConstructionContext, cost, null);
+                    total += DepartmentOfTheTreasury.GetProductionCost(this.ConstructionContext, cost);
                     current += resourceStock.Stock;
                 }
             }
@@ -583,7 +583,7 @@ public class Construction : ISerializable, IGameEntity, ICostProvider, IResource
     {
         // The prerequisites are checked with the Cancel flag. If they fail, the job is cancelled
         // whatever forceCancellation says.
-        if (!PrerequisiteHelper.CheckPrerequisites(this.ConstructionContext.SimulationObject, this.ConstructibleElement, ConstructionFlags.Cancel))
+        if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.ConstructionContext.SimulationObject, this.ConstructibleElement, ConstructionFlags.Cancel))
         {
             return true;
         }

@@ -4,7 +4,6 @@ using Cyrotor;
 using Cyrotor.Collections;
 using Cyrotor.Extensions;
 using Cyrotor.Interop;
-using Cyrotor.Runtime;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Runtime;
@@ -215,7 +214,7 @@ public class EndGameSummary: ISerializable
         {
             if (this.privateAchievedVictory == null)
             {
-                var database = Databases.GetDatabase<VictoryConditionDefinition>(withoutLocalization: false);
+                var database = Databases.GetDatabase<VictoryConditionDefinition>();
                 if (database != null)
                 {
                     this.privateAchievedVictory = database.GetValue(this.achievedVictoryName);

@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.Core;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -908,7 +907,7 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Simulation, "The descriptor '{0}' cannot be found in the database", fleetSimulationClass);
 		}
-		Refresh(forceImmediateManifestComputation: true);
+		Refresh();
 	}
 
 	protected override void OnRefreshed()

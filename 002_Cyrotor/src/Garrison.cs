@@ -1,13 +1,10 @@
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Interpreters;
 using Cyrotor.Path;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.AssetBundle;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
-using AssemblyValidator;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Cyrotor;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.Assets.Audio;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
@@ -613,7 +612,7 @@ public abstract class Population : SimulationObjectWrapper, IPopulation
         }
 
         // Only assimilable descriptors are copied, and ones marked incompatible are left out.
-        var set = assimilatedPopulation.PopulationDefinition.GetDescriptors(DefaultSimulationClass, assimilableOnly: true, excludeIncompatible: true);
+        var set = assimilatedPopulation.PopulationDefinition.GetDescriptors(DefaultSimulationClass, true);
         if (set == null)
         {
             return;
@@ -701,7 +700,7 @@ public abstract class Population : SimulationObjectWrapper, IPopulation
 
         this.SimulationObject.AddDescriptor(database.GetValue(populationGenericSimulationClass));
         this.SimulationObject.AddDescriptor(database.GetValue(this.DefaultSimulationClass));
-        IEnumerable<SimulationDescriptor> descriptors = populationDefinition.GetDescriptors(this.DefaultSimulationClass, assimilableOnly: false, excludeIncompatible: true);
+        IEnumerable<SimulationDescriptor> descriptors = populationDefinition.GetDescriptors(this.DefaultSimulationClass, false);
         foreach (var descriptor in descriptors)
         {
             this.SimulationObject.AddDescriptor(descriptor);

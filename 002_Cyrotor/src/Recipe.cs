@@ -5,8 +5,6 @@ using System.Runtime.InteropServices;
 
 using Cyrotor;
 using Cyrotor.Serialization;
-using Cyrotor.Unity.AssetDatabase;
-using Cyrotor.Unity.DataBinding;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
@@ -361,7 +359,7 @@ public class Recipe : IConstructible, ISerializable, IGameEntity, ICategoryProvi
         {
             for (int index = 0; index < this.Costs.Length; index++)
             {
-                if (!DepartmentOfTheTreasury.CanAffordCost(Gui.PlayerEmpire, this, this.Costs[index], null))
+                if (!DepartmentOfTheTreasury.CanAffordCost(Gui.PlayerEmpire, this, this.Costs[index]))
                 {
                     return false;
                 }

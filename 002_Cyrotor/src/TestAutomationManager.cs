@@ -4,15 +4,14 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Networking;
-using Cyrotor.Unity.Platform;
 using Cyrotor.Unity.Session;
-using Cyrotor.Unity.Framework.Winnings;
 using UnityEngine;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using System;
 using System.IO;
+using Cyrotor.Game;
 
 public class TestAutomationManager : Cyrotor.Unity.Framework.Manager, ITestAutomationService
 {
