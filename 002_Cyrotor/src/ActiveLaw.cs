@@ -14,10 +14,7 @@ using UnityEngine;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 
-using Cyrotor.Unity.Framework.Networking;
-using Cyrotor.Unity.Communication;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.AI.Amas.Brain.Behaviours;
 using Cyrotor.Unity.AI.Amas;
 using Cyrotor.Unity.Session;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Unity.Events;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;

@@ -102,7 +102,7 @@ public class ElectionBeforePanel : ElectionPanel
         // an action appears only when its prerequisites pass against the current senate. A missing
         // database leaves the list empty, which keeps the actions group hidden in Refresh.
         visibleElectionActionDefinitions.Clear();
-        IDatabase<ElectionActionDefinition> database = Databases.GetDatabase<ElectionActionDefinition>(throwIfMissing: false);
+        IDatabase<ElectionActionDefinition> database = Databases.GetDatabase<ElectionActionDefinition>(false);
         if (database != null)
         {
             foreach (ElectionActionDefinition item in database)
@@ -160,7 +160,7 @@ public class ElectionBeforePanel : ElectionPanel
         base.Refresh();
         // Toggles are unbound and rebound on every refresh, so the binder resets each one before
         // the affordability pass below.
-        foreach (ElectionActionToggle item in ElectionActionTogglesTable.GetChildren<ElectionActionToggle>(includeInactive: true))
+        foreach (ElectionActionToggle item in ElectionActionTogglesTable.GetChildren<ElectionActionToggle>())
         {
             item.Unbind();
         }
@@ -173,7 +173,7 @@ public class ElectionBeforePanel : ElectionPanel
         // An action is enabled only if the empire can afford every one of its costs, and an action
         // with null costs is always enabled. The checked state is then restored from
         // SelectedElectionActionDefinition, because the binder cleared it.
-        foreach (ElectionActionToggle child in ElectionActionTogglesTable.GetChildren<ElectionActionToggle>(includeInactive: true))
+        foreach (ElectionActionToggle child in ElectionActionTogglesTable.GetChildren<ElectionActionToggle>())
         {
             bool state = true;
             if (child.ElectionActionDefinition.Costs != null)
@@ -198,9 +198,9 @@ public class ElectionBeforePanel : ElectionPanel
         ElectionActionTogglesHighlightContainer.PixelOffsetLeft = ElectionActionTogglesTable.PixelOffsetLeft;
         EmpireBanner.RefreshEmpireMoneyLabel(guiSimPropertyNetEmpireMoney, EmpireMoneyLabel, Gui.PlayerEmpire, false, true, false);
         EmpireMoneyLabel.Text += " [dustColored]";
-        EmpireBanner.RefreshEmpirePointLabel(guiSimPropertyNetEmpirePoint, EmpireInfluenceLabel, Gui.PlayerEmpire, turnBasedCount: true);
+        EmpireBanner.RefreshEmpirePointLabel(guiSimPropertyNetEmpirePoint, EmpireInfluenceLabel, Gui.PlayerEmpire, true);
         EmpireInfluenceLabel.Text += " [prestigeColored]";
-        EmpireResourcesGroup.ArrangeChildren(horizontal: true);
+        EmpireResourcesGroup.ArrangeChildren();
         EmpireResourcesGroup.CenterOnParentHorizontally();
     }
 
@@ -245,7 +245,7 @@ public class ElectionBeforePanel : ElectionPanel
     {
         float num = 0f;
         CandidateCard candidateCard = null;
-        foreach (CandidateCard child in CandidateCardsTable.GetChildren<CandidateCard>(includeInactive: true))
+        foreach (CandidateCard child in CandidateCardsTable.GetChildren<CandidateCard>())
         {
             float result = 0f;
             if (child.GuiPolitics.Senator != null)
@@ -264,13 +264,13 @@ public class ElectionBeforePanel : ElectionPanel
             }
         }
         SelectedCandidateCard = candidateCard;
-        foreach (CandidateCard child2 in CandidateCardsTable.GetChildren<CandidateCard>(includeInactive: true))
+        foreach (CandidateCard child2 in CandidateCardsTable.GetChildren<CandidateCard>())
         {
             child2.Toggle.State = child2 == SelectedCandidateCard;
         }
         // The campaign action always defaults to the no-action entry captured during RefreshNow.
         SelectedElectionActionDefinition = electionActionToggleNone.ElectionActionDefinition;
-        foreach (ElectionActionToggle child3 in ElectionActionTogglesTable.GetChildren<ElectionActionToggle>(includeInactive: true))
+        foreach (ElectionActionToggle child3 in ElectionActionTogglesTable.GetChildren<ElectionActionToggle>())
         {
             child3.Toggle.State = child3.ElectionActionDefinition == SelectedElectionActionDefinition;
         }
@@ -287,7 +287,7 @@ public class ElectionBeforePanel : ElectionPanel
     private void OnToggleCandidateCard(CandidateCard candidateCard)
     {
         SelectedCandidateCard = candidateCard;
-        foreach (CandidateCard child in CandidateCardsTable.GetChildren<CandidateCard>(includeInactive: true))
+        foreach (CandidateCard child in CandidateCardsTable.GetChildren<CandidateCard>())
         {
             child.Toggle.State = child == candidateCard;
         }
@@ -313,7 +313,7 @@ public class ElectionBeforePanel : ElectionPanel
         {
             SelectedElectionActionDefinition = electionActionToggle.ElectionActionDefinition;
         }
-        foreach (ElectionActionToggle child in ElectionActionTogglesTable.GetChildren<ElectionActionToggle>(includeInactive: true))
+        foreach (ElectionActionToggle child in ElectionActionTogglesTable.GetChildren<ElectionActionToggle>())
         {
             child.Toggle.State = child.ElectionActionDefinition == SelectedElectionActionDefinition;
         }
@@ -378,7 +378,7 @@ public class ElectionBeforePanel : ElectionPanel
         if (component != null)
         {
             // Law cards here are read-only, shown even when inactive, and never clickable.
-            component.Bind(guiLaw, senate, isReadOnly: true, hideIfInactive: false);
+            component.Bind(guiLaw, senate, true, false);
             component.AgeTransform.FadeOnDisable = false;
             component.Toggle.Enable = false;
         }

@@ -235,7 +235,7 @@ public class ElectionFinalPanel : ElectionPanel
         LawCard component = tableItem.GetComponent<LawCard>();
         if (component != null)
         {
-            component.Bind(Gui.GuiWrapperProviderService.GetGuiLaw(lawDefinition.Name), Senate, isReadOnly: true, hideIfInactive: false);
+            component.Bind(Gui.GuiWrapperProviderService.GetGuiLaw(lawDefinition.Name), Senate, true, false);
             component.AgeTransform.FadeOnDisable = false;
             component.Toggle.Enable = false;
         }

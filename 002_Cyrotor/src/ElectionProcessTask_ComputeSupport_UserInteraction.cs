@@ -52,4 +52,12 @@ public partial class ElectionProcessTask_ComputeSupport_UserInteraction : Electi
 		}
 	}
 	#endregion
+
+	/// <summary>
+	/// The window's callback: the player is done, so Execute stops waiting.
+	/// </summary>
+	private void OnGuiValidated(params object[] args)
+	{
+		this.validated = true;
+	}
 }

@@ -25,28 +25,28 @@ public class GuiElectionAction : GuiWrapper
                 ICost[] array = costs;
                 foreach (ICost cost in array)
                 {
-                    if (!DepartmentOfTheTreasury.CanAffordCost(GuiWrapper.Gui.PlayerEmpire, ElectionActionDefinition, cost))
+                    if (!DepartmentOfTheTreasury.CanAffordCost(Gui.PlayerEmpire, ElectionActionDefinition, cost))
                     {
                         flag = false;
                         break;
                     }
                 }
             }
-            string text = GuiWrapper.Gui.FormatCosts(ElectionActionDefinition, GuiWrapper.Gui.PlayerEmpire);
+            string text = Gui.FormatCosts(ElectionActionDefinition, Gui.PlayerEmpire);
             string text2;
             if (ElectionActionDefinition.Costs != null)
             {
-                text2 = GuiWrapper.Gui.Localize(guiElement.Description) + "\n" + GuiWrapper.Gui.Localize("%ElementActionCostSystemCountDependencyTitle");
+                text2 = Gui.Localize(guiElement.Description) + "\n" + Gui.Localize("%ElementActionCostSystemCountDependencyTitle");
             }
             else
             {
-                text2 = GuiWrapper.Gui.Localize(guiElement.Description);
+                text2 = Gui.Localize(guiElement.Description);
             }
             if (flag)
             {
                 return text2;
             }
-            return text2 + "\n#E73C3C#" + GuiWrapper.Gui.Localize("%Failure" + (string)FailureFlags.CannotAfford + "Description", text);
+            return text2 + "\n#E73C3C#" + Gui.Localize("%Failure" + (string)FailureFlags.CannotAfford + "Description", text);
         }
     }
 

@@ -26,7 +26,7 @@ public class LawBaseNotificationWindow : NotificationWindow
 		// current law and senate.
 		if (this.lawCard == null)
 		{
-			AgeTransform ageTransform = this.LawCardSlot.InstantiateChild(this.LawCardPrefab, "Child");
+			AgeTransform ageTransform = this.LawCardSlot.InstantiateChild(this.LawCardPrefab.transform, "Child");
 			Gui.AssertNotNull(ageTransform);
 			this.lawCard = ageTransform.GetComponent<LawCard>();
 			Gui.AssertNotNull(this.lawCard);

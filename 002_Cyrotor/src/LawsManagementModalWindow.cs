@@ -540,8 +540,8 @@ public class LawsManagementModalWindow : GuiModalWindow {
                 return comparison;
             }
 
-            int prestigeCost_x = x.GetPrestigeCost(this.interpreterContext);
-            int prestigeCost_y = y.GetPrestigeCost(this.interpreterContext);
+            float prestigeCost_x = x.GetPrestigeCost(this.interpreterContext);
+            float prestigeCost_y = y.GetPrestigeCost(this.interpreterContext);
             comparison = prestigeCost_x.CompareTo(prestigeCost_y);
             if (comparison != 0) {
                 return comparison;

@@ -11,7 +11,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
-using Cyrotor.Unity.View.UseCases;
 using UnityEngine;
 #endregion
 
