@@ -64,6 +64,8 @@ public partial class Senate : SimulationObjectWrapper, ISenatePasses, IRepresent
 
 	private int lastElectionTurn;
 
+	private bool readFromSave;
+
 	private DepartmentOfEducation departmentOfEducation;
 
 	public Senate(Empire empire) : base("Senate")
@@ -1243,15 +1245,23 @@ public partial class Senate : SimulationObjectWrapper, ISenatePasses, IRepresent
 
 	#region Load and release
 
+	/// <summary>
+	/// Senators and laws read from a save are linked to the senate and put back in the repository;
+	/// those seated in this session already are.
+	/// </summary>
 	public void OnLoad()
 	{
-		for (int i = 0; i < this.senators.Count; i++)
+		if (this.readFromSave)
 		{
-			this.senators[i].OnLoad(this);
-		}
-		for (int i = 0; i < this.activeLaws.Count; i++)
-		{
-			this.activeLaws[i].OnLoad(this);
+			this.readFromSave = false;
+			for (int i = 0; i < this.senators.Count; i++)
+			{
+				this.senators[i].OnLoad(this);
+			}
+			for (int i = 0; i < this.activeLaws.Count; i++)
+			{
+				this.activeLaws[i].OnLoad(this);
+			}
 		}
 		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		if (gameEntityRepositoryService != null)
@@ -1403,6 +1413,7 @@ public partial class Senate : SimulationObjectWrapper, ISenatePasses, IRepresent
 		{
 			return;
 		}
+		this.readFromSave = true;
 		Senate.Refill(this.senators, senatorList);
 		Senate.Refill(this.activeLaws, activeLawList);
 		Senate.Refill(this.availablePolitics, Senate.FindDefinitions<PoliticsDefinition>(availablePoliticsNames));
