@@ -10,5 +10,6 @@ public enum DiplomaticContractState
 	Refused, 
 	Ignored, 
 	AllianceReview, 
-	Acknowledged
+	Acknowledged,
+	Completed
 }
