@@ -19,7 +19,7 @@ public class AllianceUpdateNotificationWindow : SimpleDescriptionNotificationWin
 		Gui.Assert(this.NotificationAllianceUpdate != null);
 		base.OnBeginShow(instant);
 		// A None update is logged, and the window is hidden without setting any group.
-		if (this.NotificationAllianceUpdate.UpdateType == NotificationAllianceUpdate.UpdateTypes.None)
+		if (this.NotificationAllianceUpdate.UpdateType == NotificationAllianceUpdate.UpdateTypes.Unknown)
 		{
 			Gui.LogError("Unknown update type for the Alliance Update Notification");
 			base.Hide(true);
@@ -76,7 +76,7 @@ public class AllianceUpdateNotificationWindow : SimpleDescriptionNotificationWin
 		this.NotificationAllianceUpdate = (this.GuiNotification as NotificationAllianceUpdate);
 		Gui.Assert(this.NotificationAllianceUpdate != null);
 		base.Refresh();
-		if (this.NotificationAllianceUpdate.UpdateType == NotificationAllianceUpdate.UpdateTypes.None)
+		if (this.NotificationAllianceUpdate.UpdateType == NotificationAllianceUpdate.UpdateTypes.Unknown)
 		{
 			Gui.LogError("Unknown update type for the Alliance Update Notification");
 			base.Hide(true);

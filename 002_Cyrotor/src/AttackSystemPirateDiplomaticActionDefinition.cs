@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.AI.Amas;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Database;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
@@ -106,15 +105,15 @@ public partial class AttackSystemPirateDiplomaticActionDefinition : PirateDiplom
 			}
 			// The interpreter context is shared by all diplomatic action definitions, so
 			// registration and execution must happen together under its lock.
-			lock (DiplomaticActionDefinition.interpreterContext)
+			lock (this.interpreterContext)
 			{
 				// These four names are the only variables this method registers for the cancel
 				// cost formula.
-				AttackSystemPirateDiplomaticActionDefinition.interpreterContext.Register("MarkRemainingTurns", action.RemainingTurns);
-				AttackSystemPirateDiplomaticActionDefinition.interpreterContext.Register("PirateEmpire", ((SimulationObjectWrapper)action.PirateEmpire).SimulationObject);
-				AttackSystemPirateDiplomaticActionDefinition.interpreterContext.Register("EmpireWhoPlacedMark", ((SimulationObjectWrapper)action.Empire).SimulationObject);
-				AttackSystemPirateDiplomaticActionDefinition.interpreterContext.Register("TargetEmpire", ((SimulationObjectWrapper)targetColony.Empire).SimulationObject);
-				result = (float)Cyrotor.Unity.Framework.Interpreter.Execute(this.CancelCostTokens, AttackSystemPirateDiplomaticActionDefinition.interpreterContext);
+				this.interpreterContext.Register("MarkRemainingTurns", action.RemainingTurns);
+				this.interpreterContext.Register("PirateEmpire", ((SimulationObjectWrapper)action.PirateEmpire).SimulationObject);
+				this.interpreterContext.Register("EmpireWhoPlacedMark", ((SimulationObjectWrapper)action.Empire).SimulationObject);
+				this.interpreterContext.Register("TargetEmpire", ((SimulationObjectWrapper)targetColony.Empire).SimulationObject);
+				result = (float)Cyrotor.Unity.Framework.Interpreter.Execute(this.CancelCostTokens, this.interpreterContext);
 			}
 		}
 		catch (Exception e)
@@ -128,7 +127,7 @@ public partial class AttackSystemPirateDiplomaticActionDefinition : PirateDiplom
 		}
 		// Reached after evaluation or after a caught error, so the registered variables do not
 		// carry over to the next use of the shared context.
-		DiplomaticActionDefinition.interpreterContext.Clear();
+		this.interpreterContext.Clear();
 		return result;
 	}
 	/// <summary>

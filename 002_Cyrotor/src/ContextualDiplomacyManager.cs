@@ -2,13 +2,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
+using Cyrotor;
 using Cyrotor.Serialization;
 using Cyrotor.Unity;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Localization.Event;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Steam;
 using UnityEngine;
@@ -676,7 +676,7 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 			ContextualDiplomaticExchange contextualDiplomaticExchange = this.activeExchanges[i];
 			if (contextualDiplomaticExchange.CurrentTermDefinition != null)
 			{
-				if (contextualDiplomaticExchange.CurrentTermDefinition.CancelOnWarDeclaration != ContextualDiplomaticTermDefinition.WarDeclarationType.None)
+				if (contextualDiplomaticExchange.CurrentTermDefinition.CancelOnWarDeclaration != ContextualDiplomaticTermDefinition.WarDeclarationType.Disabled)
 				{
 					if (contextualDiplomaticExchange.FirstEmpire == attacker)
 					{

@@ -3,7 +3,6 @@ using System.Text;
 using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Agent;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml;
 

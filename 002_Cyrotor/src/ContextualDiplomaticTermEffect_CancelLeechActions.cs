@@ -5,7 +5,6 @@ using Cyrotor;
 
 
 using Cyrotor.Unity;
-using Cyrotor.Unity.Game.Agent;
 
 /// <summary>
 /// Cancels the chooser's resource-transfer fleet actions whose context system belongs to the other

@@ -47,4 +47,28 @@ public abstract class ContextualDiplomaticTermSubDynamicEffect : ContextualDiplo
 	}
 
 	public abstract string GetLocalizedTitle(Empire empireWithChoice, Empire otherEmpire, object parameter, IGameEntity context);
+
+	/// <summary>
+	/// Used as a plain effect, a sub effect takes the parameter the exchange chose under its name,
+	/// or none.
+	/// </summary>
+	public override void ApplyEffect(ContextualDiplomaticExchange exchange, Empire empireWithChoice, Empire otherEmpire, IGameEntity context)
+	{
+		this.ApplyEffect((exchange != null) ? exchange.FirstEmpire : empireWithChoice, empireWithChoice, otherEmpire, context, this.GetExchangeParameter(exchange));
+	}
+
+	public override void FillEffectDescriptions(ContextualDiplomaticExchange exchange, ContextualDiplomaticTermChoice choice, Empire empireWithChoice, Empire otherEmpire, IGameEntity context, List<string> effectDescriptions)
+	{
+		this.FillEffectDescriptions(empireWithChoice, otherEmpire, context, this.GetExchangeParameter(exchange), effectDescriptions);
+	}
+
+	private object GetExchangeParameter(ContextualDiplomaticExchange exchange)
+	{
+		ContextualDiplomaticTermDynamicEffectContext dynamicEffectContext;
+		if (exchange != null && exchange.TryGetDynamicEffectContext(this.Name, out dynamicEffectContext))
+		{
+			return dynamicEffectContext.Parameter;
+		}
+		return null;
+	}
 }

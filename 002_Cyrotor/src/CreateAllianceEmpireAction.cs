@@ -1,8 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Entities;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Simulation.Entities;
 
 /// <summary>
 /// When finalized, makes the minor faction owned by the major empire.

@@ -13,7 +13,8 @@ public class DiplomaticTerm : IDiplomaticTermManagement, Cyrotor.Serialization.I
 	{
 		ReceiverOnly,
 		ProviderOnly,
-		Symmetrical
+		Symmetrical,
+		ProviderToReceiver
 	}
 
 	public enum PropositionMethod

@@ -1,8 +1,6 @@
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Entities;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Simulation.Entities;
 using System;
 using System.Linq;
 using Cyrotor;

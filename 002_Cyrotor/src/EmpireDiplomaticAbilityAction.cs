@@ -1,9 +1,7 @@
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Entities;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Simulation.Entities;
 using System;
 
 /// <summary>

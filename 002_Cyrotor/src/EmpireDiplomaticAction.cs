@@ -6,7 +6,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
-using Cyrotor.Unity.Simulation.Entities;
 using Cyrotor.Xna.Simulation;
 
 /// <summary>

@@ -1,11 +1,9 @@
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Entities;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Simulation.Entities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

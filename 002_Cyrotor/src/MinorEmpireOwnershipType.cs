@@ -6,5 +6,6 @@ public enum MinorEmpireOwnershipType : int
 	Self,
 	Suzerainty,
 	Slavery,
-	Integration
+	Integration,
+	Private
 }

@@ -1743,7 +1743,7 @@ public class NegotiationModalWindow : GuiModalWindow
                 IDiplomaticWarRepositoryService diplomaticWarRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IDiplomaticWarRepositoryService>();
                 WarInstance warInstance;
                 diplomaticWarRepositoryService.TryGetWarInstanceOpposingEmpires(this.WatchingGuiEmpire.Empire, this.InspectedGuiEmpire.Empire, out warInstance);
-                warInstance.TransferWarExhaust(transferValue > 0 ? WarGroup.Role.Aggressor : WarGroup.Role.Defender, pressure);
+                warInstance.TransferWarExhaust(transferValue > 0 ? WarGroup.Role.Attacker : WarGroup.Role.Defender, pressure);
             }
             else
             {

@@ -3,7 +3,6 @@ using Cyrotor;
 using Cyrotor.AI.Common.DataStructure;
 using Cyrotor.Unity.Game.Orders;
 using System.IO;
-using Cyrotor.Unity.Diplomacy;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 

@@ -623,7 +623,7 @@ public class PirateDiplomacyModalWindow : GuiModalWindow
             // Dialogue plays only when the action's gui element names a dialogue type other than
             // Unset.
             EmpireActionGuiElement pirateAction = Gui.GetGuiElement(item.EntityActionDefinitionName) as EmpireActionGuiElement;
-            if (pirateAction != null && pirateAction.PirateDialogueType != PirateDialogueType.Unset)
+            if (pirateAction != null && pirateAction.PirateDialogueType != PirateDialogueType.None)
             {
                 this.piratePortraitLipSync.PlayDialogue(pirateAction.PirateDialogueType, true);
             }

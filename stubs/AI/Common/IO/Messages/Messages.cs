@@ -213,7 +213,7 @@ namespace Cyrotor.AI.Common.IO.Messages
 
         public bool IsDemand { get; set; }
 
-        public ulong TicketNumber { get; set; }
+        public uint TicketNumber { get; set; }
 
         public object CreationResult { get; set; }
 
