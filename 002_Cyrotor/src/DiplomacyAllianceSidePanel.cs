@@ -171,7 +171,7 @@ public class DiplomacyAllianceSidePanel : SidePanel
 			this.InspectedAlliance.LocalizedName,
 			text
 		});
-		List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription> list = new List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription>();
+		List<SimulationEffect.EffectDescription> list = new List<SimulationEffect.EffectDescription>();
 		SimulationEffectParser simulationEffectParser = new SimulationEffectParser();
 		foreach (AllianceEmpire allianceEmpire2 in this.InspectedAlliance)
 		{
