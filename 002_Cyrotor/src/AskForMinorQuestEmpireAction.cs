@@ -1,7 +1,5 @@
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Entities;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Simulation.Entities;
 
 /// <summary>
 /// Diplomatic action that asks the target minor faction for a quest; the quest service handles the

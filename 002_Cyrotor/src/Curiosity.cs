@@ -384,7 +384,7 @@ public class Curiosity : ISerializable, IGameEntity
 		}
 		for (int i = 0; i < empires.Length; i++)
 		{
-			this.Discover(empires[i], applicationSeed + (int)this.GUID, null);
+			this.Discover(empires[i], applicationSeed + (int)(ulong)this.GUID, null);
 		}
 		this.OnStateChanged();
 		this.CuriosityController.RemoveCuriosity(this);
@@ -401,7 +401,7 @@ public class Curiosity : ISerializable, IGameEntity
 			Game.LogWarning("Trying to discover a curiosity that has already been Released!", new object[0]);
 			return;
 		}
-		this.Discover(fleet.Empire, applicationSeed + (int)this.GUID, fleet);
+		this.Discover(fleet.Empire, applicationSeed + (int)(ulong)this.GUID, fleet);
 		this.OnStateChanged();
 		this.CuriosityController.RemoveCuriosity(this);
 	}

@@ -4,7 +4,6 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Visibility;
 using Cyrotor.Xml;
 using System.Collections.Generic;
 using System.IO;

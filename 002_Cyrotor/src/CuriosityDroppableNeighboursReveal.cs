@@ -3,7 +3,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Visibility;
 using Cyrotor.Xml;
 using System;
 using System.IO;

@@ -29,8 +29,8 @@ public class CuriosityEffectDefinition_ShipExperience : CuriosityEffectDefinitio
 			if (fleet.Empire == empire)
 			{
 				// Every fleet of this empire docked at the node gets the full Value, not a share
-				// of it, and the experience multiplier applies.
-				fleet.AddExperienceToShips(this.Value, useExperienceMultiplier: true);
+				// of it, its hero ship included, as the droppable gives it.
+				fleet.AddExperienceToShips(this.Value, true);
 				foundProcessableEffect = true;
 			}
 		}

@@ -370,7 +370,7 @@ public class DebugUIWindow_Quests : DebugUIWindow_Draggable
                     if (questDefinition is TutorialDefinition)
                         questManagementService.TryTriggerTutorial((TutorialDefinition)questDefinition, null, null, Gui.PlayerEmpire, true);
 
-                    else if (questDefinition.QuestTriggeringContext.Type == QuestTriggeringContextType.Empire)
+                    else if (questDefinition.QuestTriggeringContext.Type == QuestTriggeringContextType.Solo)
                         questManagementService.TryTriggerQuest(questDefinition.Name, new int[] { Gui.PlayerEmpire.Index }, -1, null, null, true);
                     else
                         questManagementService.TryTriggerQuest(questDefinition.Name, this.GetSelectedEmpiresIndexes(), -1, null, null, true);
@@ -379,7 +379,7 @@ public class DebugUIWindow_Quests : DebugUIWindow_Draggable
 
             GUI.color = (isStarted && !isInChoice ? this.enabledColor : this.disabledColor);
 
-            if (questDefinition.QuestTriggeringContext.Type == QuestTriggeringContextType.Empire)
+            if (questDefinition.QuestTriggeringContext.Type == QuestTriggeringContextType.Solo)
             {
                 QuestExecutable activeQuest = this.questManager.GetMostRecentQuestExecutable(questDefinition.Name, Gui.PlayerEmpire.Index);
                 if (GUILayout.Button("Fail", GUILayout.Width(48f)))

@@ -396,7 +396,7 @@ public class DeedItem2 : GuiBehaviour
         {
             // An in-progress deed lists the rewards still to obtain. Otherwise it lists the
             // rewards already obtained.
-            QuestReward.State expectedRewardState = deed.State == QuestState.InProgress ? QuestReward.State.NotObtained : QuestReward.State.Obtained;
+            QuestReward.State expectedRewardState = deed.State == QuestState.InProgress ? QuestReward.State.Preview : QuestReward.State.Owned;
 
             QuestStep currentStep = deed.GetCurrentStep();
             QuestObjectiveSet ownObjectiveSet = currentStep.GetOwnObjectiveSet();
@@ -526,7 +526,7 @@ public class DeedItem2 : GuiBehaviour
     /// </summary>
     private void QuestMgmtService_OnQuestRepositoryChanged(object sender, QuestRepositoryChangeEventArgs args)
     {
-        if (args.Action == QuestRepositoryChangeEventArgs.QuestAction.Added)
+        if (args.Action == QuestRepositoryChangeAction.Add)
         {
             if (!questGuids.Contains(args.QuestGUID))
             {

@@ -26,7 +26,7 @@ public class EventCuriosityDiscovered : EventOnCuriosity, IScoreProviderEvent, I
 			{
 				yield break;
 			}
-			PopulationEventDefinition[] populationEventDefinitions = base.Curiosity.CuriosityDefinition.PopulationEventDefinitions;
+			IEnumerable<PopulationEventDefinition> populationEventDefinitions = base.Curiosity.CuriosityDefinition.PopulationEventDefinitions;
 			// Yields the curiosity definition's reactions in stored order.
 			foreach (PopulationEventDefinition populationEventDefinition in populationEventDefinitions)
 			{

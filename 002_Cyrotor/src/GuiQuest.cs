@@ -339,7 +339,7 @@ public class GuiQuest : GuiWrapper, IQuestObjectiveProvider, IQuestOutcomeProvid
         this.rewardsCache.Clear();
     }
 
-    public void SetupObjectiveTitle(QuestObjectiveSet objectiveSet, AgePrimitiveImage objectiveIcon, AgePrimitiveLabel objectiveTitle, AgeTooltip objectiveTooltip, bool showEvenInChoice, bool showProgress)
+    public void SetupObjectiveTitle(QuestObjectiveSet objectiveSet, AgePrimitiveImage objectiveIcon, AgePrimitiveLabel objectiveTitle, AgeTooltip objectiveTooltip, bool showEvenInChoice = false, bool showProgress = false)
     {
         StringBuilder stringBuilder = new StringBuilder();
         Texture2D image = null;
@@ -399,7 +399,7 @@ public class GuiQuest : GuiWrapper, IQuestObjectiveProvider, IQuestOutcomeProvid
                             if (objectiveSet.Objectives.Length > 1 &&
                                 i < objectiveSet.Objectives.Length - 1)
                             {
-                                if (objectiveSet.ObjectiveComposition == Cyrotor.ObjectiveComposition.Or)
+                                if (objectiveSet.ObjectiveComposition == QuestObjectiveComposition.Any)
                                 {
                                     stringBuilder.Append(Gui.Localize("%QuestObjectiveCompositionOrTitle"));
                                     stringBuilder.Append(" ");
@@ -593,7 +593,7 @@ public class GuiQuest : GuiWrapper, IQuestObjectiveProvider, IQuestOutcomeProvid
     {
         QuestStep currentStep = this.Quest.GetCurrentStep();
         QuestObjectiveSet ownObjectiveSet = currentStep.GetOwnObjectiveSet();
-        QuestReward.State state = Quest.State == QuestState.InProgress ? QuestReward.State.IfSolved : QuestReward.State.IfFailed;
+        QuestReward.State state = Quest.State == QuestState.InProgress ? QuestReward.State.Preview : QuestReward.State.Owned;
         this.FindDroppables(result, ownObjectiveSet, state, Quest.GetRank());
     }
 

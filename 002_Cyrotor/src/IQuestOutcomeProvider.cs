@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Objective;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
 /// <summary>

@@ -34,24 +34,24 @@ public class NarrativeScreenSelectedQuestPanel : GuiPanel
 		QuestObjectiveSet objectiveSet = alreadyChosen ? null : currentStep.GetOwnObjectiveSet();
 		this.Title.Text = this.guiQuest.Title;
 		this.Image.Image = this.guiQuest.GetImage(Gui.ImageSize.Quest);
-		this.Lore.SetLore(this.guiQuest, objectiveSet, isOptionalQuest: false);
+		this.Lore.SetLore(this.guiQuest, objectiveSet, false);
 
 		if (!alreadyChosen)
 		{
-			this.Objective.Bind(this.guiQuest, objectiveSet, isGameplayTab: true);
+			this.Objective.Bind(this.guiQuest, objectiveSet, true);
 
 			// A completed or failed step shows its rewards as passed; any other state shows them
 			// as active.
-			QuestReward.State rewardState = (currentStep.State == QuestState.Completed || currentStep.State == QuestState.Failed) ? QuestReward.State.Passed : QuestReward.State.Active;
+			QuestReward.State rewardState = (currentStep.State == QuestState.Completed || currentStep.State == QuestState.Failed) ? QuestReward.State.Owned : QuestReward.State.Preview;
 			bool byPlayerOnly = (currentStep.State != QuestState.Completed && currentStep.State != QuestState.Failed);
 
 			switch (this.guiQuest.Quest.GetQuestType())
 			{
 				case QuestType.Solo:
-					this.Rewards.Bind(this.guiQuest, objectiveSet, rewardState, showAllLines: false, forceCollapsedList: false);
+					this.Rewards.Bind(this.guiQuest, objectiveSet, rewardState, false, false);
 					break;
 				case QuestType.Competitive:
-					this.Rewards.Bind(this.guiQuest, objectiveSet, rewardState, showAllLines: false, forceCollapsedList: false);
+					this.Rewards.Bind(this.guiQuest, objectiveSet, rewardState, false, false);
 					break;
 				case QuestType.Cooperative:
 				case QuestType.Coopetitive:
@@ -60,7 +60,7 @@ public class NarrativeScreenSelectedQuestPanel : GuiPanel
 					if (byPlayerOnly)
 						this.Podium.Bind(this.guiQuest, objectiveSet, byPlayerOnly, false);
 					else
-						this.Rewards.Bind(this.guiQuest, objectiveSet, rewardState, showAllLines: true, forceCollapsedList: false);
+						this.Rewards.Bind(this.guiQuest, objectiveSet, rewardState, true, false);
 					break;
 			}
 		}

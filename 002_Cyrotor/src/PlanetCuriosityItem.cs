@@ -137,7 +137,7 @@ public class PlanetCuriosityItem : GuiIconAndTitle
 				// fleet's position also blocks the fleet action.
 				if (colonizedStarSystem != null && this.IsCuriosityQueued(colonizedStarSystem))
 				{
-					this.Tooltip.Content = Gui.FormatFailure("%PlanetCuriosityInteractionSystemDescription", FailureFlags.ConstructionAlreadyQueued, null, null, default(string));
+					this.Tooltip.Content = Gui.FormatFailure("%PlanetCuriosityInteractionSystemDescription", FailureFlags.ConstructionAlreadyQueued, null, null);
 					base.AgeTransform.Enable = false;
 				}
 				else if (this.privateGuiCuriosity.Curiosity.CanBeSearched(fleet.Empire, fleet, this.failureInfos) && this.EntityActionDefinition.CanBeExecuted(fleet, this.failureInfos))
@@ -176,7 +176,7 @@ public class PlanetCuriosityItem : GuiIconAndTitle
 						bool flag = this.IsCuriosityQueued(colonizedStarSystem2);
 						if (flag)
 						{
-							this.Tooltip.Content = Gui.FormatFailure("%PlanetCuriosityInteractionSystemDescription", FailureFlags.ConstructionAlreadyQueued, null, null, default(string));
+							this.Tooltip.Content = Gui.FormatFailure("%PlanetCuriosityInteractionSystemDescription", FailureFlags.ConstructionAlreadyQueued, null, null);
 							base.AgeTransform.Enable = false;
 						}
 						else

@@ -147,13 +147,13 @@ public class QuestBegunNotificationWindow : QuestNotificationWindow
         var objectiveModifier = ObjectiveGroup.GetComponent<AgeModifierSet>();
         if (objectiveModifier != null)
         {
-            objectiveModifier.StartModifiers();
+            objectiveModifier.StartModifiers(true);
         }
 
         var choicePanelModifier = this.QuestChoicePanel.GetComponent<AgeModifierSet>();
         if (choicePanelModifier != null)
         {
-            choicePanelModifier.StartModifiers();
+            choicePanelModifier.StartModifiers(true);
         }
         #endregion 
 
@@ -223,13 +223,13 @@ public class QuestBegunNotificationWindow : QuestNotificationWindow
         var objectiveModifier = ObjectiveGroup.GetComponent<AgeModifierSet>();
         if (objectiveModifier != null)
         {
-            objectiveModifier.ResetModifiers();
+            objectiveModifier.ResetModifiers(true);
         }
 
         var choicePanelModifier = this.QuestChoicePanel.GetComponent<AgeModifierSet>();
         if (choicePanelModifier != null)
         {
-            choicePanelModifier.ResetModifiers();
+            choicePanelModifier.ResetModifiers(true);
         }
     }
 

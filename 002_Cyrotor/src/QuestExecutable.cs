@@ -815,7 +815,7 @@ public class QuestExecutable : ISerializable, IQuestExecutionContext, IQuestInit
                 {
                     // With several participants, each one is told whether its choice is already
                     // settled, meaning only one item is enabled, or still open.
-                    this.PushInstruction(new QuestInstruction_UpdateStep(participantIndexes, QuestState.InProgress, uncontroversialChoice ? QuestStepState.WaitingForProgression : QuestStepState.WaitingForInitialization, CurrentStepName));
+                    this.PushInstruction(new QuestInstruction_UpdateStep(participantIndexes, QuestState.InProgress, uncontroversialChoice ? QuestStepState.ChoiceValidated : QuestStepState.WaitingForChoice, CurrentStepName));
                 }
             }
         }
@@ -1341,7 +1341,7 @@ public class QuestExecutable : ISerializable, IQuestExecutionContext, IQuestInit
                             // choice arrives. In a multi context the choice is stored, and the
                             // step waits for the next begin-turn event so that every empire can
                             // choose.
-                            if (this.QuestDefinition.QuestTriggeringContext.Type == QuestTriggeringContextType.Uni)
+                            if (this.QuestDefinition.QuestTriggeringContext.Type == QuestTriggeringContextType.Solo)
                             {
                                 atLeastOneChoiceReceived = true;
                             }
@@ -1555,7 +1555,7 @@ public class QuestExecutable : ISerializable, IQuestExecutionContext, IQuestInit
             }
             else
             {
-                stepExecutable.StartActions[startActionIndex].Execute(this);
+                stepExecutable.StartActions[startActionIndex].Execute(this, null);
             }
         }
 
@@ -1619,7 +1619,7 @@ public class QuestExecutable : ISerializable, IQuestExecutionContext, IQuestInit
                     }
                     else
                     {
-                        objectiveSetExecutable.StartActions[startActionIndex].Execute(this);
+                        objectiveSetExecutable.StartActions[startActionIndex].Execute(this, null);
                     }
                 }
                 for (int objectiveIndex = 0; objectiveIndex < objectiveSetExecutable.Objectives.Count; objectiveIndex++)

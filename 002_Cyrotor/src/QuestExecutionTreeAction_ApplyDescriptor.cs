@@ -125,7 +125,7 @@ public class QuestExecutionTreeAction_ApplyDescriptor : QuestExecutionTreeAction
         {
             // The order is built only with a name and at least one target GUID. An empty target
             // enumeration therefore posts nothing.
-            Order order = new OrderApplyDescriptor((StaticString)descriptorName, targetGUIDs, this.Remove);
+            Cyrotor.Unity.Game.Orders.Order order = new OrderApplyDescriptor((StaticString)descriptorName, targetGUIDs, this.Remove);
             var playerControllerRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
             var playerControllerRepository = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
             Game.AssertNotNull(playerControllerRepository);

@@ -189,13 +189,13 @@ public class QuestExecutionTreeAction_ApplyNodeEffect : QuestExecutionTreeAction
 
         // Ask for a GUID
         var gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-        Cyrotor.Unity.Game.Game.AssertNotNull(gameEntityRepositoryService);
+        global::Game.AssertNotNull(gameEntityRepositoryService);
         // The GUID is made before the order so the order and the output variable carry the same
         // value.
         GameEntityGUID nodeEffectGUID = gameEntityRepositoryService.GenerateGUID();
 
         // Send the order
-        Order order = new OrderApplyNodeEffect(definitionName, targetGUIDs.ToArray(), nodeEffectGUID);
+        Cyrotor.Unity.Game.Orders.Order order = new OrderApplyNodeEffect(definitionName, targetGUIDs.ToArray(), nodeEffectGUID);
         var playerControllerRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
         var playerControllerRepository = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
         Game.AssertNotNull(playerControllerRepository);

@@ -122,7 +122,7 @@ public class QuestExecutionTreeAction_ApplyQuestEffect : QuestExecutionTreeActio
         }
 
         // Send the order
-        Order order = new OrderApplyQuestEffect(this.effectGUID, context.QuestInstanceID, effectName, effectContext);
+        Cyrotor.Unity.Game.Orders.Order order = new OrderApplyQuestEffect(this.effectGUID, context.QuestInstanceID, effectName, effectContext);
         var playerControllerRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
         var playerControllerRepository = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
         Game.AssertNotNull(playerControllerRepository);

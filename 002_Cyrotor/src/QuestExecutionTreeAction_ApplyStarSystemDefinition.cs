@@ -84,7 +84,7 @@ public class QuestExecutionTreeAction_ApplyStarSystemDefinition : QuestExecution
         }
 
         // Send the order
-        Order order = new OrderApplyStarSystemDefinition(starSystemGUIDs.ToArray(), definitionName);
+        Cyrotor.Unity.Game.Orders.Order order = new OrderApplyStarSystemDefinition(starSystemGUIDs.ToArray(), definitionName);
         var playerControllerRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
         var playerControllerRepository = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
         Game.AssertNotNull(playerControllerRepository);

@@ -168,7 +168,7 @@ public class QuestExecutionTreeAction_Colonize : QuestExecutionTreeAction
             armyGUID;
         // An outpost is made only when asked for and the empire cannot use roots. For example,
         // Outpost set to true with roots available still yields Colonized.
-        var starSystemState = Outpost && !agency.CanUseRoots() ? StarSystemState.OutPost : StarSystemState.Colonized;
+        var starSystemState = Outpost && !agency.CanUseRoots() ? StarSystemState.Outpost : StarSystemState.Colony;
         // The GUIDs are reserved before any order is posted, so the same values go into the order
         // and into the outputs. If they cannot be had, the action fails and nothing is posted.
         if (agency.GetOrGenerateGUIDsForColonization(planet, out starSystemGuid, out colonizedPlanetGUID, out supportingOutpostGUID, out armyGUID))

@@ -55,12 +55,12 @@ public class QuestExecutionTreeAction_EliminateEmpire : QuestExecutionTreeAction
 		// and the removal itself happens wherever that mark is processed.
 		if (empire is PirateEmpire)
 		{
-			Order order = new OrderEliminatePirateEmpire(empire.Index);
+			Cyrotor.Unity.Game.Orders.Order order = new OrderEliminatePirateEmpire(empire.Index);
 			empire.PlayerControllers.Server.PostOrder(order);
 		}
 		else
 		{
-			Order order2 = new OrderMarkEmpireForElimination(empire.Index);
+			Cyrotor.Unity.Game.Orders.Order order2 = new OrderMarkEmpireForElimination(empire.Index);
 			empire.PlayerControllers.Server.PostOrder(order2);
 		}
 		return QuestExecutionState.Success;

@@ -80,7 +80,7 @@ public class QuestExecutionTreeAction_HealFleets : QuestExecutionTreeAction
 		}
 		// One order covers every fleet. An empty fleet set still posts an order with no GUIDs.
 		GameEntityGUID[] guids = value.Select((Fleet fleet) => fleet.GUID).ToArray<GameEntityGUID>();
-		Order order = new OrderHealFleets(guids, num, this.IncludeHeroShip);
+		Cyrotor.Unity.Game.Orders.Order order = new OrderHealFleets(guids, num, this.IncludeHeroShip);
 		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
 		IPlayerControllerRepositoryControl playerControllerRepositoryControl = service as IPlayerControllerRepositoryControl;
 		Game.AssertNotNull(playerControllerRepositoryControl);

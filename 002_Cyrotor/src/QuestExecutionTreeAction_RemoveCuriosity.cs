@@ -51,7 +51,7 @@ public class QuestExecutionTreeAction_RemoveCuriosity : QuestExecutionTreeAction
             return QuestExecutionState.Failure;
         }
 
-        Order order = new OrderRemoveCuriosity(curiosityGUID);
+        Cyrotor.Unity.Game.Orders.Order order = new OrderRemoveCuriosity(curiosityGUID);
 
         IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
         IPlayerControllerRepositoryControl repositoryControl = service as IPlayerControllerRepositoryControl;

@@ -50,7 +50,7 @@ public class QuestExecutionTreeAction_RemoveNodeEffect : QuestExecutionTreeActio
             return QuestExecutionState.Failure;
         }
 
-        Order order = new OrderRemoveNodeEffect(effectGUID);
+        Cyrotor.Unity.Game.Orders.Order order = new OrderRemoveNodeEffect(effectGUID);
 
         IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
         IPlayerControllerRepositoryControl repositoryControl = service as IPlayerControllerRepositoryControl;

@@ -55,7 +55,7 @@ public class QuestExecutionTreeAction_RemoveQuestEffect : QuestExecutionTreeActi
             return QuestExecutionState.Failure;
         }
 
-        Order order = new OrderRemoveQuestEffect(GUID);
+        Cyrotor.Unity.Game.Orders.Order order = new OrderRemoveQuestEffect(GUID);
         IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
         IPlayerControllerRepositoryControl repositoryControl = service as IPlayerControllerRepositoryControl;
         Game.AssertNotNull(repositoryControl);

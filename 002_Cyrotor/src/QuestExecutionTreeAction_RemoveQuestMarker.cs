@@ -96,7 +96,7 @@ public class QuestExecutionTreeAction_RemoveQuestMarker : QuestExecutionTreeActi
 
             // No minimum count is checked for markers, so an empty list still posts an order with
             // no GUIDs.
-            Order order = new OrderRemoveQuestMarkers(target.ToArray());
+            Cyrotor.Unity.Game.Orders.Order order = new OrderRemoveQuestMarkers(target.ToArray());
 
             IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
             IPlayerControllerRepositoryControl repositoryControl = service as IPlayerControllerRepositoryControl;
@@ -151,7 +151,7 @@ public class QuestExecutionTreeAction_RemoveQuestMarker : QuestExecutionTreeActi
                 return QuestExecutionState.Failure;
             }
 
-            Order order = new OrderRemoveQuestMarkersByTarget(targets.ToArray());
+            Cyrotor.Unity.Game.Orders.Order order = new OrderRemoveQuestMarkersByTarget(targets.ToArray());
 
             IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
             IPlayerControllerRepositoryControl repositoryControl = service as IPlayerControllerRepositoryControl;

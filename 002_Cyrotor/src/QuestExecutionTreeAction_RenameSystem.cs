@@ -9,7 +9,6 @@ using Cyrotor.Unity.Localization;
 using Cyrotor.Xml;
 using System.Xml.Serialization;
 using System.ComponentModel;
-using Cyrotor.Unity.Game.Objects;
 
 /// <summary>
 /// Renames a star system for an empire. The system comes from Input_System, Input_GUID, or both.

@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Objects;
 using Cyrotor.Unity.Game.Orders;
 using System;
 using Cyrotor.Serialization;
@@ -88,7 +87,7 @@ public class QuestExecutionTreeAction_RevealEntities : QuestExecutionTreeAction
             // empires with indices 0 and 3 give {0, 3}.
             GameEntityGUID[] targets = targetSystems.Select(entity => entity.GUID).ToArray();
             int[] empiresToReveal = empires.Select(empire => empire.Index).ToArray();
-            Order order = new OrderRevealEntities(empiresToReveal, this.NewExplorationState, targets);
+            Cyrotor.Unity.Game.Orders.Order order = new OrderRevealEntities(empiresToReveal, this.NewExplorationState, targets);
 
             IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
             IPlayerControllerRepositoryControl repositoryControl = service as IPlayerControllerRepositoryControl;

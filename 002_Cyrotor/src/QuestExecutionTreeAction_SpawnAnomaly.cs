@@ -141,7 +141,7 @@ public class QuestExecutionTreeAction_SpawnAnomaly : QuestExecutionTreeAction
 
 			GameEntityGUID[] planetsGUID = outputPlanets.Select((Planet planet) => { return planet.GUID; }).ToArray();
 			// One order covers every target planet.
-			Order order = new OrderSpawnAnomaly((StaticString)anomalyDefinition, planetsGUID);
+			Cyrotor.Unity.Game.Orders.Order order = new OrderSpawnAnomaly((StaticString)anomalyDefinition, planetsGUID);
 
 			IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
 			IPlayerControllerRepositoryControl playerControllerRepositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;

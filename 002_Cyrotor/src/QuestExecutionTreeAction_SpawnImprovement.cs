@@ -1,3 +1,4 @@
+using Cyrotor;
 using System;
 using System.Xml.Serialization;
 using Cyrotor.Serialization;

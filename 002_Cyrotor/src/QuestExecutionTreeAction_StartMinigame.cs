@@ -110,7 +110,7 @@ public class QuestExecutionTreeAction_StartMinigame : QuestExecutionTreeAction
 			this.OutputMinigameGUID.OutputVariable.Object = (ulong)gameEntityGUID;
 		}
 		// The order carries no empire index and is posted through the "server" controller.
-		Order order = new OrderStartMinigame(gameEntityGUID, text, list.ToArray());
+		Cyrotor.Unity.Game.Orders.Order order = new OrderStartMinigame(gameEntityGUID, text, list.ToArray());
 		IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
 		IPlayerControllerRepositoryControl playerControllerRepositoryControl = service2 as IPlayerControllerRepositoryControl;
 		Diagnostics.AssertNotNull(playerControllerRepositoryControl);

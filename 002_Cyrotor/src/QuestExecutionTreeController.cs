@@ -10,6 +10,7 @@ using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.Quests;
 
 /// <summary>
 /// A node that owns an array of child nodes and passes initialization, reset, release and

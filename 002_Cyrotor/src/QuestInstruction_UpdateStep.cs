@@ -182,7 +182,7 @@ public class QuestInstruction_UpdateStep : QuestInstruction
                 objectiveProgress = 1f;
             }
 
-            if (objectiveSet.ObjectiveComposition == QuestDefinition.Composition.And)
+            if (objectiveSet.ObjectiveComposition == QuestObjectiveComposition.All)
             {
                 progress = Mathf.Max(progress, objectiveProgress);
             }

@@ -3,7 +3,6 @@ using Cyrotor.Extensions;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.GameAncillaries;
 using Cyrotor.Unity.Simulation;
 using System;
 using System.Collections;

@@ -6,11 +6,9 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Quests;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Security;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
@@ -125,7 +123,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         if (!force)
         {
             // A null tags or keys argument skips that check instead of failing it.
-            if (tags != null && !QuestManager.CheckTags(definition, tags))
+            if (tags != null && !this.CheckTags(definition, tags))
             {
                 if (GameManager.Preferences.QuestVerboseMode)
                 {
@@ -148,7 +146,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                 return false;
             }
         }
-        if (!force && !QuestManager.CheckRepetition(definition, empire))
+        if (!force && !this.CheckRepetition(definition, empire))
         {
             if (GameManager.Preferences.QuestVerboseMode)
             {
@@ -228,7 +226,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
     /// </summary>
     bool IQuestManagementService.TryCancelQuest(Empire empire, StaticString questName)
     {
-        if (!base.isHosting)
+        if (!this.isHosting)
         {
             Game.LogError("Server-only function", new object[0]);
             return false;
@@ -272,7 +270,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
     /// </summary>
     IEnumerator IQuestManagementService.UnlockExecution()
     {
-        if (base.isHosting)
+        if (this.isHosting)
         {
             List<GameEvent> eventsToHandle = new List<GameEvent>();
             DateTime start = DateTime.Now;
@@ -608,7 +606,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         this.questMarkersByTarget = serializer.SerializeElement<ulong, List<QuestMarker>>("QuestMarkers", this.questMarkersByTarget);
         this.questEffects = serializer.SerializeElement<ulong, QuestEffect>("QuestEffects", this.questEffects);
         uint versionNumber = versionProvider.GetVersionNumber();
-        if (serializer.Mode == Serializer.SerializationMode.Read && !base.isHosting)
+        if (serializer.Mode == Serializer.SerializationMode.Read && !this.isHosting)
         {
             serializer.Skip("QuestsCheckedThisTurn");
             serializer.Skip("QuestExecutables");

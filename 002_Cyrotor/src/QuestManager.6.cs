@@ -163,21 +163,21 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		// These decide how quest variables are written when saving. An empty variable is
 		// represented by QuestVariable.NullValue and needs its own entry like any other value
 		// type.
-		this.RegisterSerializer<QuestVariable.NullValue>(new QuestManager.VariableSerializer(QuestManager.SerializeNullValue));
-		this.RegisterSerializer<int>(new QuestManager.VariableSerializer(QuestManager.SerializeInt));
-		this.RegisterSerializer<float>(new QuestManager.VariableSerializer(QuestManager.SerializeFloat));
+		this.RegisterSerializer<QuestVariable.NullValue>(new QuestManager.VariableSerializer(this.SerializeNullValue));
+		this.RegisterSerializer<int>(new QuestManager.VariableSerializer(this.SerializeInt));
+		this.RegisterSerializer<float>(new QuestManager.VariableSerializer(this.SerializeFloat));
 		// String also implements IEnumerable, so a string value fits both this entry and the
 		// IEnumerable entry below.
-		this.RegisterSerializer<string>(new QuestManager.VariableSerializer(QuestManager.SerializeString));
-		this.RegisterSerializer<bool>(new QuestManager.VariableSerializer(QuestManager.SerializeBool));
-		this.RegisterSerializer<ulong>(new QuestManager.VariableSerializer(QuestManager.SerializeULong));
-		this.RegisterSerializer<StaticString>(new QuestManager.VariableSerializer(QuestManager.SerializeStaticString));
-		this.RegisterSerializer<IEnumerable>(new QuestManager.VariableSerializer(QuestManager.SerializeEnumerable));
+		this.RegisterSerializer<string>(new QuestManager.VariableSerializer(this.SerializeString));
+		this.RegisterSerializer<bool>(new QuestManager.VariableSerializer(this.SerializeBool));
+		this.RegisterSerializer<ulong>(new QuestManager.VariableSerializer(this.SerializeULong));
+		this.RegisterSerializer<StaticString>(new QuestManager.VariableSerializer(this.SerializeStaticString));
+		this.RegisterSerializer<IEnumerable>(new QuestManager.VariableSerializer(this.SerializeEnumerable));
 		// ISerializable lets any variable object that implements it be saved through its own
 		// serialization, alongside the concrete value types above.
-		this.RegisterSerializer<ISerializable>(new QuestManager.VariableSerializer(QuestManager.SerializeSerializable));
-		this.RegisterSerializer<GameEntityGUID>(new QuestManager.VariableSerializer(QuestManager.SerializeGUID));
-		this.RegisterSerializer<Galaxy>(new QuestManager.VariableSerializer(QuestManager.SerializeGalaxy));
+		this.RegisterSerializer<ISerializable>(new QuestManager.VariableSerializer(this.SerializeSerializable));
+		this.RegisterSerializer<GameEntityGUID>(new QuestManager.VariableSerializer(this.SerializeGUID));
+		this.RegisterSerializer<Galaxy>(new QuestManager.VariableSerializer(this.SerializeGalaxy));
 		ISessionService sessionService = Services.GetService<ISessionService>();
 		// The hosting flag is read once at bind time and kept in isHosting. Nothing here refreshes
 		// it if the session changes later.

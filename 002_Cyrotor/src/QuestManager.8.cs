@@ -2,14 +2,11 @@ using Cyrotor;
 
 using Cyrotor.AI.Common;
 
-using Cyrotor.AI.Common.Context;
 
-using Cyrotor.AI.Common.Strategy;
 
 
 using Cyrotor.Query;
 
-using Cyrotor.Reporting;
 
 using Cyrotor.Serialization;
 
@@ -21,13 +18,11 @@ using Cyrotor.Unity.Framework;
 
 using Cyrotor.Unity.Game;
 
-using Cyrotor.Unity.Game.Desktop;
 
 using Cyrotor.Unity.Gui;
 
 using Cyrotor.Unity.Localization;
 
-using Cyrotor.Unity.Multiplayer;
 
 using Cyrotor.Unity.Runtime;
 
@@ -39,11 +34,8 @@ using Cyrotor.Unity.Steam;
 
 
 
-using AssemblyValidator;
 
-using Common;
 
-using Common.Shaping;
 
 using ICSharpCode.SharpZipLib.Zip;
 

@@ -106,7 +106,7 @@ public partial class QuestManager : GameAncillary, IQuestManagementService, IQue
 		}
 	}
 
-	private void PostOrder(Order order)
+	private void PostOrder(Cyrotor.Unity.Game.Orders.Order order)
 	{
 		// A failed order only shows up as a log entry in OnOrderProcessed; the caller is not told.
 		this.PlayerController.PostOrder(order, out var ticket, OnOrderProcessed);

@@ -175,9 +175,9 @@ public class QuestStepExecutable : ISerializable
 			{
 				continue;
 			}
-			// throwOnError is true, so a failure may throw. A null description only logs a warning
-			// and pushes no instruction.
-			QuestActionDescription questActionDescription = questExecutionTreeAction.GenerateActionDescription(context, throwOnError: true);
+			// Described as a preview, as the objective sets do. A null description only logs a
+			// warning and pushes no instruction.
+			QuestActionDescription questActionDescription = questExecutionTreeAction.GenerateActionDescription(context, true);
 			if (questActionDescription != null)
 			{
 				// The log entry goes to every participant, not just one team.

@@ -1,5 +1,6 @@
 #define ENABLE_DIAGNOSTICS
 
+using Cyrotor.Game;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -97,7 +98,7 @@ public class TutorialManager : GameAncillary, ITutorialGuiDisabler, ITutorialNot
         ISessionService sessionService = Services.GetService<ISessionService>();
         // Only single-player sessions apply the mode, and the lobby data is left alone in every
         // other case.
-        if (sessionService == null || sessionService.Session == null || sessionService.Session.SessionMode != SessionMode.SinglePlayer)
+        if (sessionService == null || sessionService.Session == null || sessionService.Session.SessionMode != SessionMode.Single)
         {
             return;
         }

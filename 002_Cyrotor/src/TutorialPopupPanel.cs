@@ -1,3 +1,4 @@
+using Cyrotor.Game;
 using System;
 using System.Collections.Generic;
 using Cyrotor;
@@ -440,8 +441,8 @@ public class TutorialPopupPanel : GuiPanel
 	/// </summary>
 	private void UpdateHeight()
 	{
-		ContentGroup.ArrangeChildren(arrangeItems: false);
-		PanelContentGroup.ArrangeChildren(arrangeItems: false);
+		ContentGroup.ArrangeChildren();
+		PanelContentGroup.ArrangeChildren();
 		SetHeight(ActualHeight);
 		SetMinimized(minimizedTutorial.Contains(tutorial.Name), animate: false, forceApply: true);
 	}

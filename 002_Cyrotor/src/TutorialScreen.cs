@@ -336,7 +336,7 @@ public class PanelFeatureSupportPrerequisite : GuiPanelFeature
                         text += "\r\n";
                     }
                     string text2 = Gui.Localize(Gui.GetTitle(politicsSupportStatusDefinition.Name)) + " " + Gui.GetSymbolString(supportPrerequisite.PoliticsName, true, false);
-                    if (!PrerequisiteHelper.CheckPrerequisite(simulationObjectWrapper, supportPrerequisite))
+                    if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(simulationObjectWrapper, supportPrerequisite))
                     {
                         text += Gui.ColorizeText(text2, Gui.GetColor("FailedPrerequisite", false));
                     }
