@@ -2,6 +2,7 @@
 
 using System.Collections;
 using Cyrotor;
+using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 

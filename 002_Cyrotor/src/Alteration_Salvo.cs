@@ -7,7 +7,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Challenge;
 using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Runtime;
@@ -249,7 +248,7 @@ public class Alteration_Salvo : Alteration
                                 float turretsShootingDelayFactor = UnityEngine.Random.Range(turretsShootingDelayFactorMin, turretsShootingDelayFactorMax);
                                 float shootingDelay              = turretIndex * (float)this.Weapon.EncounterModule.GetPropertyValue(SimulationProperties.ShipModule_Weapon.ShootingDuration) * turretsShootingDelayFactor;
 
-                                TurretShootOrder turretShootOrder = new TurretShootOrder(encounterEntity, null, Weapon.GalaxyWeaponDefinition,
+                                TurretShootOrder turretShootOrder = new TurretShootOrder(encounterEntity, (IGalaxyModuleSection)null, Weapon.GalaxyWeaponDefinition,
                                                                                          startTime + shootingDelay, startTimeOffsetRange, 
                                                                                          hitTime + shootingDelay, startTimeEnd + shootingDelay, hitTimeOffsetRange, hitTimeEnd + shootingDelay,
                                                                                          projectilesCount, missTarget ? 1.0f : 0.0f, turretSalvoBehaviour, 
@@ -287,7 +286,7 @@ public class Alteration_Salvo : Alteration
 
                                 // AOE orders carry no miss value, no behaviour flags and turret
                                 // index 0.
-                                TurretShootOrder turretShootOrders = new TurretShootOrder(encounterEntity, null, this.Weapon.GalaxyWeaponDefinition,
+                                TurretShootOrder turretShootOrders = new TurretShootOrder(encounterEntity, (IGalaxyModuleSection)null, this.Weapon.GalaxyWeaponDefinition,
                                                                                           startTime + shootingDelay, startTimeOffsetRange, 
                                                                                           hitTime + shootingDelay, startTimeEnd + shootingDelay, hitTimeOffsetRange, hitTimeEnd + shootingDelay,
                                                                                           projectilesCount, 0.0f, 0, salvoAoEInflictorsCountPerTurret, turretGroupsCount, 0);

@@ -6,7 +6,6 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Challenge;
 using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Session;
 

@@ -463,6 +463,20 @@ public partial class AnimatedPortraitRenderer : MonoBehaviour
 	}
 
 	/// <summary>
+	/// screenPos is the quad's centre and size on screen, in screen fractions (0 to 1). portraitSize
+	/// is the part of the render texture that holds the portrait: each portrait has its own column,
+	/// so with 4 portraits portrait 2 starts at u 0.5 and is 0.25 wide.
+	/// </summary>
+	private void ComputeProperties(Rect screenRect, int index, out Vector4 screenPos, out Vector4 portraitSize)
+	{
+		float screenWidth = Mathf.Max(1, Screen.width);
+		float screenHeight = Mathf.Max(1, Screen.height);
+		screenPos = new Vector4(screenRect.center.x / screenWidth, screenRect.center.y / screenHeight, screenRect.width / screenWidth, screenRect.height / screenHeight);
+		float columnWidth = 1f / Mathf.Max(1, widthCount);
+		portraitSize = new Vector4((float)index * columnWidth, 0f, columnWidth, 1f / Mathf.Max(1, heightCount));
+	}
+
+	/// <summary>
 	/// Does nothing without a collection. The stored name changes only when a preset is found, so
 	/// the last valid name is kept.
 	/// </summary>

@@ -95,9 +95,9 @@ public class BattleSimulationArena : BattleSimulationEntity
             this.additionalEntities[i].PhaseEnd(simulation);
         }
 
-        // Once the arena has any status other than None, ignited is cleared and later phases no
+        // Once the arena has any status other than Unset, ignited is cleared and later phases no
         // longer reach the effect areas.
-        if (this.Status != EncounterEntityStatus.None)
+        if (this.Status != EncounterEntityStatus.Unset)
         {
             this.ignited = false;
         }

@@ -38,7 +38,7 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 	public void AddTarget(IBattleSimulationTarget target)
 	{
 		// Targets in any other status are not tracked, and no handler is attached to them.
-		if (target.Status == EncounterEntityStatus.Active || target.Status == EncounterEntityStatus.Inactive)
+		if (target.Status == EncounterEntityStatus.Alive || target.Status == EncounterEntityStatus.Inactive)
 		{
 			this.aliveTargets.Add(target);
 			target.StatusChanged += this.AliveTarget_StatusChanged;
@@ -93,7 +93,7 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 		}
 		// Only reactivation moves the target back to the alive list. Other changes just stop
 		// tracking it.
-		if (args.NewStatus == EncounterEntityStatus.Active)
+		if (args.NewStatus == EncounterEntityStatus.Alive)
 		{
 			this.aliveTargets.Add(battleSimulationTarget);
 			battleSimulationTarget.StatusChanged += this.AliveTarget_StatusChanged;
@@ -377,7 +377,7 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 		Vector3 vector = Vector3.zero;
 		for (int i = 0; i < this.Ships.Length; i++)
 		{
-			if (this.Ships[i].Status == EncounterEntityStatus.Active)
+			if (this.Ships[i].Status == EncounterEntityStatus.Alive)
 			{
 				Vector3 vector2;
 				Quaternion quaternion;
@@ -415,7 +415,7 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 		double num = 0.0;
 		for (int i = 0; i < this.Ships.Length; i++)
 		{
-			if (this.Ships[i].State == EncounterEntityState.Uninitialized)
+			if (this.Ships[i].State == BattleSimulationShip.ShipState.Inactive)
 			{
 				double num2 = (double)this.Ships[i].OrderOfAppearance * shipSpawnParameters.DelayBetweenShips;
 				double num3 = num2 + shipSpawnParameters.ShipArrivalDuration;
@@ -441,7 +441,7 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 		}
 		for (int i = 0; i < this.Ships.Length; i++)
 		{
-			if (this.Ships[i].State == EncounterEntityState.Uninitialized)
+			if (this.Ships[i].State == BattleSimulationShip.ShipState.Inactive)
 			{
 				double num3 = (double)this.Ships[i].OrderOfAppearance * shipSpawnParameters.DelayBetweenShips;
 				// The flotilla delay is added here but not in GetSpawningDuration.
@@ -594,7 +594,7 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 	/// </summary>
 	private void RefreshShipsPositionBarycenter()
 	{
-		if (this.Status != EncounterEntityStatus.Active)
+		if (this.Status != EncounterEntityStatus.Alive)
 		{
 			this.ShipsPositionBarycenter = this.Position;
 		}
@@ -602,7 +602,7 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 		this.ShipsPositionBarycenter = Vector3.zero;
 		for (int i = 0; i < this.Ships.Length; i++)
 		{
-			if (this.Ships[i].Status == EncounterEntityStatus.Active)
+			if (this.Ships[i].Status == EncounterEntityStatus.Alive)
 			{
 				this.ShipsPositionBarycenter += this.Ships[i].Position;
 				num++;

@@ -87,7 +87,7 @@ public class BattleSimulationGroup : BattleSimulationEntity
     this.PlayStatus = referenceGroup.PlayStatus;
 
     this.BattleActions = new List<BattleActionDefinition>();
-    List<BattleActionDefinition> battleActions = referenceGroup.GetBattleActions();
+    List<BattleActionDefinition> battleActions = new List<BattleActionDefinition>(referenceGroup.GetBattleActions());
     foreach (BattleActionDefinition battleAction in battleActions)
     {
       this.AddBattleAction(battleAction);
@@ -159,7 +159,7 @@ public class BattleSimulationGroup : BattleSimulationEntity
     }
 
     // Phase descriptors are added here and removed in PhaseEnd; the two lists must stay symmetric.
-    List<SimulationDescriptor> simulationDescriptors = simulation.CurrentPhaseDefinition.GetDescriptors();
+    List<SimulationDescriptor> simulationDescriptors = new List<SimulationDescriptor>(simulation.CurrentPhaseDefinition.GetDescriptors());
     for (int index = 0; index < simulationDescriptors.Count; index++)
     {
       ((SimulationObjectWrapper)this).AddDescriptor(simulationDescriptors[index], false);
@@ -217,7 +217,7 @@ public class BattleSimulationGroup : BattleSimulationEntity
       this.Flotillas[index].PhaseEnd(simulation);
     }
 
-    List<SimulationDescriptor> simulationDescriptors = simulation.CurrentPhaseDefinition.GetDescriptors();
+    List<SimulationDescriptor> simulationDescriptors = new List<SimulationDescriptor>(simulation.CurrentPhaseDefinition.GetDescriptors());
     for (int i = 0; i < simulationDescriptors.Count; i++)
     {
       this.RemoveDescriptor(simulationDescriptors[i]);
@@ -302,7 +302,7 @@ public class BattleSimulationGroup : BattleSimulationEntity
   {
     if (this.PlayDefinition != null)
     {
-      List<EncounterPlayStatusModifierDefinition> playModifiers = this.PlayDefinition.GetModifiersByStatus(this.PlayStatus);
+      List<EncounterPlayStatusModifierDefinition> playModifiers = new List<EncounterPlayStatusModifierDefinition>(this.PlayDefinition.GetModifiersByStatus(this.PlayStatus));
       for (int index = 0; index < playModifiers.Count; index++)
       {
         if (playModifiers[index].MustBeStartedAtPhase(phaseIndex) == false)
@@ -449,13 +449,13 @@ public class BattleSimulationGroup : BattleSimulationEntity
     EncounterReportInstruction_PlayStatusModifier playInstruction = new EncounterReportInstruction_PlayStatusModifier(simulation.CurrentTime, this, playModifier.StatusTags, EncounterReportInstruction_PlayStatusModifier.ModifierAction.Add);
     simulation.AddInstruction(playInstruction);
 
-    List<SimulationDescriptor> playModifierDescriptors = playModifier.GetDescriptors();
+    List<SimulationDescriptor> playModifierDescriptors = new List<SimulationDescriptor>(playModifier.GetDescriptors());
     for (int descriptorIndex = 0; descriptorIndex < playModifierDescriptors.Count; descriptorIndex++)
     {
       this.AddDescriptor(playModifierDescriptors[descriptorIndex], playInstruction);
     }
 
-    List<BattleActionDefinition> playModifierBattleActions = playModifier.GetBattleActions();
+    List<BattleActionDefinition> playModifierBattleActions = new List<BattleActionDefinition>(playModifier.GetBattleActions());
     for (int index = 0; index < playModifierBattleActions.Count; index++)
     {
       simulation.RegisterBattleActionForEntity(this, playModifierBattleActions[index]);
@@ -475,13 +475,13 @@ public class BattleSimulationGroup : BattleSimulationEntity
     EncounterReportInstruction_PlayStatusModifier playInstruction = new EncounterReportInstruction_PlayStatusModifier(simulation.CurrentTime, this, playModifier.StatusTags, EncounterReportInstruction_PlayStatusModifier.ModifierAction.Remove);
     simulation.AddInstruction(playInstruction);
 
-    List<SimulationDescriptor> playModifierDescriptors = playModifier.GetDescriptors();
+    List<SimulationDescriptor> playModifierDescriptors = new List<SimulationDescriptor>(playModifier.GetDescriptors());
     for (int descriptorIndex = 0; descriptorIndex < playModifierDescriptors.Count; descriptorIndex++)
     {
       this.RemoveDescriptor(playModifierDescriptors[descriptorIndex], playInstruction);
     }
 
-    List<BattleActionDefinition> playModifierBattleActions = playModifier.GetBattleActions();
+    List<BattleActionDefinition> playModifierBattleActions = new List<BattleActionDefinition>(playModifier.GetBattleActions());
     for (int index = 0; index < playModifierBattleActions.Count; index++)
     {
       simulation.UnregisterBattleActionForEntity(this, playModifierBattleActions[index]);

@@ -101,7 +101,7 @@ public class BattleSimulationModule : BattleSimulationEntity, IEncounterEntityMo
 
     this.BattleActions = new List<BattleActionDefinition>();
     // Battle actions come from the module definition, not from the encounter module.
-    List<BattleActionDefinition> battleActions = referenceModule.Module.Definition.GetBattleActions();
+    List<BattleActionDefinition> battleActions = new List<BattleActionDefinition>(referenceModule.Module.Definition.GetBattleActions());
     for (int index = 0; index < battleActions.Count; index++)
     {
       this.AddBattleAction(battleActions[index]);

@@ -190,7 +190,7 @@ public class BattleSimulationModule_Squadron : BattleSimulationModule, IBattleSi
 			currentMainMission = (BuildMissionFromDefinition(StanceDefinition.InitialMainMission, simulation, int.MaxValue, StanceDefinition.InitialMainMissionTaskIndex) as SquadronMainMission);
 			if (currentMainMission != null)
 			{
-				currentMainMission.Start(forceStart: true);
+				currentMainMission.Start(true);
 			}
 		}
 	}
@@ -222,7 +222,7 @@ public class BattleSimulationModule_Squadron : BattleSimulationModule, IBattleSi
 		// non-null here.
 		if (currentMissionChanged)
 		{
-			currentMainMission.Start(forceStart: false);
+			currentMainMission.Start(false);
 		}
 	}
 
@@ -248,7 +248,7 @@ public class BattleSimulationModule_Squadron : BattleSimulationModule, IBattleSi
 		// The targeter count is stored as a property base value. Refresh recomputes derived values
 		// after the change.
 		SetPropertyBaseValue(SimulationProperties.EncounterTarget.TargetersCount, GetPropertyValue(SimulationProperties.EncounterTarget.TargetersCount) + 1f);
-		Refresh(force: false);
+		Refresh(false);
 	}
 
 	public void RemoveTargeter()
@@ -256,14 +256,14 @@ public class BattleSimulationModule_Squadron : BattleSimulationModule, IBattleSi
 		if (base.SimulationObject != null)
 		{
 			SetPropertyBaseValue(SimulationProperties.EncounterTarget.TargetersCount, GetPropertyValue(SimulationProperties.EncounterTarget.TargetersCount) - 1f);
-			Refresh(force: false);
+			Refresh(false);
 		}
 	}
 
 	public void AddTargeters(int targetersCount)
 	{
 		SetPropertyBaseValue(SimulationProperties.EncounterTarget.TargetersCount, GetPropertyValue(SimulationProperties.EncounterTarget.TargetersCount) + (float)targetersCount);
-		Refresh(force: false);
+		Refresh(false);
 	}
 
 	public void RemoveTargeters(int targetersCount)
@@ -271,7 +271,7 @@ public class BattleSimulationModule_Squadron : BattleSimulationModule, IBattleSi
 		if (base.SimulationObject != null)
 		{
 			SetPropertyBaseValue(SimulationProperties.EncounterTarget.TargetersCount, GetPropertyValue(SimulationProperties.EncounterTarget.TargetersCount) - (float)targetersCount);
-			Refresh(force: false);
+			Refresh(false);
 		}
 	}
 
@@ -452,7 +452,7 @@ public class BattleSimulationModule_Squadron : BattleSimulationModule, IBattleSi
 			// only once it reports Finished.
 			if (!currentMission.IsStillValid(missionPrerequisiteContext, simulation.IsBattlePhase))
 			{
-				currentMission.Stop(disabled: false);
+				currentMission.Stop(false);
 			}
 			else if (currentMission.CanBeInterrupted && pendingMission != null)
 			{
@@ -494,7 +494,7 @@ public class BattleSimulationModule_Squadron : BattleSimulationModule, IBattleSi
 		base.UpdateStatus(instructionsContainer);
 		// Destruction by health applies only from the Default status and only when maximum health
 		// is above 1e-5. An entity with zero maximum health is never destroyed here.
-		if (Status == EncounterEntityStatus.Default && GetPropertyValue(SimulationProperties.ShipModule_Squadron.MaximumHealth) > 1E-05f && GetPropertyValue(SimulationProperties.ShipModule_Squadron.Health) <= 0f)
+		if (Status == EncounterEntityStatus.Alive && GetPropertyValue(SimulationProperties.ShipModule_Squadron.MaximumHealth) > 1E-05f && GetPropertyValue(SimulationProperties.ShipModule_Squadron.Health) <= 0f)
 		{
 			Destroy(instructionsContainer);
 		}
@@ -507,7 +507,7 @@ public class BattleSimulationModule_Squadron : BattleSimulationModule, IBattleSi
 		// updating it until it finishes.
 		if (status == EncounterEntityStatus.Destroyed && currentMainMission != null)
 		{
-			currentMainMission.Stop(disabled: true);
+			currentMainMission.Stop(true);
 		}
 	}
 

@@ -1,6 +1,6 @@
 using System;
 using Cyrotor;
-using Cyrotor.Math.BezierPathDetailed;
+using static Cyrotor.Math.BezierPathDetailed;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
@@ -117,7 +117,7 @@ public class BattleSimulationSalvo : BattleSimulationEntity, IEncounterEntityMod
 		}
 		// If the target was lost in flight, the salvo is dropped with Attack_TargetLost and
 		// neither hits nor misses.
-		if (this.Status == EncounterEntityStatus.Active && (this.Target == null || this.Target.Status != EncounterEntityStatus.Active))
+		if (this.Status == EncounterEntityStatus.Alive && (this.Target == null || this.Target.Status != EncounterEntityStatus.Alive))
 		{
 			simulation.RaiseBattleSimulationEvent(EncounterEventType.Attack_TargetLost, this, null, null, false, 0U);
 			this.Destroy(simulation);
@@ -180,7 +180,7 @@ public class BattleSimulationSalvo : BattleSimulationEntity, IEncounterEntityMod
 		base.UpdateStatus(instructionsContainer);
 		// Only salvos with a positive MaximumHealth can be shot down. A zero-health salvo ignores
 		// its Health value.
-		if (this.Status == EncounterEntityStatus.Active && this.GetPropertyValue(SimulationProperties.Salvo.MaximumHealth) > 1E-05f && this.GetPropertyValue(SimulationProperties.Salvo.Health) <= 0f)
+		if (this.Status == EncounterEntityStatus.Alive && this.GetPropertyValue(SimulationProperties.Salvo.MaximumHealth) > 1E-05f && this.GetPropertyValue(SimulationProperties.Salvo.Health) <= 0f)
 		{
 			this.Destroy(instructionsContainer);
 		}

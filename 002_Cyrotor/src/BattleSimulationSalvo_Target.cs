@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor;
-using Cyrotor.Math.BezierPathDetailed;
+using static Cyrotor.Math.BezierPathDetailed;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;

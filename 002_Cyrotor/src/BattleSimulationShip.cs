@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
-using Cyrotor.Math.BezierPathDetailed;
+using static Cyrotor.Math.BezierPathDetailed;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
@@ -333,7 +333,7 @@ public class BattleSimulationShip : BattleSimulationEntity, IEncounterEntityShip
 		{
 			simulation.RaiseBattleSimulationEvent(EncounterEventType.Spawned, this, null, null, false, 0U);
 			this.State = BattleSimulationShip.ShipState.Spawned;
-			this.Status = EncounterEntityStatus.Active;
+			this.Status = EncounterEntityStatus.Alive;
 			this.SpawnAllSquadrons();
 		}
 	}
@@ -343,7 +343,7 @@ public class BattleSimulationShip : BattleSimulationEntity, IEncounterEntityShip
 		// A preferred target is kept only while active. Otherwise the core section takes the hit.
 		if (preferredTarget != null)
 		{
-			if (preferredTarget.Status != EncounterEntityStatus.Active)
+			if (preferredTarget.Status != EncounterEntityStatus.Alive)
 			{
 				return this.GetCoreSection();
 			}
@@ -378,7 +378,7 @@ public class BattleSimulationShip : BattleSimulationEntity, IEncounterEntityShip
 			}
 			// Unmapped or inactive sections fall back to the core section, and if that is null, to
 			// the ship itself.
-			if (battleSimulationShipSection == null || battleSimulationShipSection.Status != EncounterEntityStatus.Active)
+			if (battleSimulationShipSection == null || battleSimulationShipSection.Status != EncounterEntityStatus.Alive)
 			{
 				battleSimulationShipSection = this.GetCoreSection();
 			}
@@ -469,7 +469,7 @@ public class BattleSimulationShip : BattleSimulationEntity, IEncounterEntityShip
 	{
 		base.UpdateStatus(instructionsContainer);
 		// A boarded ship with no manpower left is Deactivated rather than Destroyed.
-		if (this.Status == EncounterEntityStatus.Active && this.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) <= 0f && this.IsBeingBoarded)
+		if (this.Status == EncounterEntityStatus.Alive && this.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) <= 0f && this.IsBeingBoarded)
 		{
 			this.SetStatus(EncounterEntityStatus.Deactivated, instructionsContainer, true);
 		}

@@ -219,7 +219,7 @@ public class BattleSimulationShipSection : BattleSimulationEntity, IEncounterEnt
         base.UpdateStatus(instructionsContainer);
         // The maximum-health guard keeps a section whose maximum health is zero from being
         // destroyed for having zero health; only an intact section can be destroyed.
-        if (this.Status == EncounterEntityStatus.Intact && this.GetPropertyValue(SimulationProperties.ShipSection.MaximumHealth) > 0.00001f && this.GetPropertyValue(SimulationProperties.ShipSection.Health) <= 0f)
+        if (this.Status == EncounterEntityStatus.Alive && this.GetPropertyValue(SimulationProperties.ShipSection.MaximumHealth) > 0.00001f && this.GetPropertyValue(SimulationProperties.ShipSection.Health) <= 0f)
         {
             this.Destroy(instructionsContainer);
         }

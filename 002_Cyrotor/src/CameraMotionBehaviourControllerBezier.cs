@@ -121,7 +121,7 @@ public class CameraMotionBehaviourControllerBezier : CameraMotionBehaviourContro
 		this.currentDistanceTraveled += num2;
 		Vector3 a = Vector3.zero;
 		Quaternion quaternion = Quaternion.identity;
-		this.Path.GetCurvePositionAndRotation(this.currentDistanceTraveled, ref this.currentArc, ref a, ref quaternion);
+		this.Path.GetCurvePositionAndRotation(this.currentDistanceTraveled, ref this.currentArc, out a, out quaternion);
 		Vector3 a2 = base.CameraTarget.position;
 		// Clamped so the look-at offset and modifiers hold their end state once travel overshoots
 		// the curve.

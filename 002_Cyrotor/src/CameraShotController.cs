@@ -1,5 +1,6 @@
 using System;
 using Cyrotor;
+using Cyrotor.Unity.Cinematic;
 using UnityEngine;
 
 /// <summary>
@@ -1223,7 +1224,6 @@ public class CameraShotController : MonoBehaviour
 
 			CameraAlterationDefinition_Audio audioAlteration = this.selectedAlteration as CameraAlterationDefinition_Audio;
 			float indexTextFieldWidth = 20f;
-			float labelStartEndWidth = 40f;
 			float indexTextWidth = labelStartEndWidth;
 
 			// Start
@@ -1328,7 +1328,6 @@ public class CameraShotController : MonoBehaviour
 
 			CameraAlterationDefinition_Event eventAlteration = this.selectedAlteration as CameraAlterationDefinition_Event;
 			float indexTextFieldWidth = 20f;
-			float labelStartEndWidth = 40f;
 			float indexTextWidth = labelStartEndWidth;
 			// Names are looked up below by the stored int value, so this relies on the enum values
 			// being 0 to n-1 in declaration order.
@@ -1426,7 +1425,6 @@ public class CameraShotController : MonoBehaviour
 
 			CameraAlterationDefinition_PlanetDestruction pdAlteration = this.selectedAlteration as CameraAlterationDefinition_PlanetDestruction;
 			float indexTextFieldWidth = 20f;
-			float labelStartEndWidth = 40f;
 			float indexTextWidth = labelStartEndWidth;
 			CameraAlterationDefinition_PlanetDestruction.Type[] eventIndices = Enum.GetValues(typeof(CameraAlterationDefinition_PlanetDestruction.Type)) as CameraAlterationDefinition_PlanetDestruction.Type[];
 			int eventIndexCount = eventIndices == null ? 0 : eventIndices.Length;

@@ -1,4 +1,5 @@
 using System;
+using Cyrotor.Unity.Cinematic;
 using UnityEngine;
 
 /// <summary>

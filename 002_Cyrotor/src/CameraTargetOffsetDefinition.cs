@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Serialization;
+using Cyrotor.Unity.Cinematic;
 
 /// <summary>
 /// XML definition of a target filter plus a local-space offset.

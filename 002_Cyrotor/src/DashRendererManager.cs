@@ -10,7 +10,7 @@ using System.Collections;
 /// Builds 13 shared dash meshes holding 1, 2, 4 … 4096 dashes, and passes each camera's pre-cull
 /// call on to OnPreRenderHook subscribers.
 /// </summary>
-public class DashRendererManager : GalaxyViewTechniqueAncillary
+public class DashRendererManager : GalaxyViewTechniqueAncillary, IService
 {
 	[System.NonSerialized]
 	public int TestUnitaire;

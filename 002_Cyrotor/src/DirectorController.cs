@@ -10,6 +10,7 @@ using UnityEngine;
 using Cyrotor;
 using Cyrotor.Unity;
 using Cyrotor.Serialization;
+using Cyrotor.Unity.Cinematic;
 
 /// <summary>
 /// This owns the Director timeline and its shot controllers, and advances the cursor in Update. It

@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Intelligence.Director;
 using Cyrotor.Unity.Session;
 using System;
 using System.Collections.Generic;

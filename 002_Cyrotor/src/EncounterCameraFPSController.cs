@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Unity.Cinematic;
 using UnityEngine;
 
 /// <summary>

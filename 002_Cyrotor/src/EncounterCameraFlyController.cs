@@ -276,7 +276,7 @@ public class EncounterCameraFlyController : EncounterFreeCameraController
 		}
 		else
 		{
-			if ((keyCombination.Modifiers & Cyrotor.Unity.Input.Input.KeyModifier.Control) != Cyrotor.Unity.Input.Input.KeyModifier.Control)
+			if ((keyCombination.Modifiers & Cyrotor.Unity.Input.Input.KeyModifier.Ctrl) != Cyrotor.Unity.Input.Input.KeyModifier.Ctrl)
 			{
 				if (Cyrotor.Unity.Input.Input.IsControlKeyDown())
 				{
@@ -315,7 +315,7 @@ public class EncounterCameraFlyController : EncounterFreeCameraController
 				result = false;
 				return result;
 			}
-			if ((keyCombination.Modifiers & Cyrotor.Unity.Input.Input.KeyModifier.WindowsApple) != Cyrotor.Unity.Input.Input.KeyModifier.WindowsApple)
+			if ((keyCombination.Modifiers & Cyrotor.Unity.Input.Input.KeyModifier.WindowsOrApple) != Cyrotor.Unity.Input.Input.KeyModifier.WindowsOrApple)
 			{
 				if (Cyrotor.Unity.Input.Input.IsWindowsAppleKeyDown())
 				{

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Unity.Synchronization;
 
 
 	/// <summary>

@@ -202,7 +202,7 @@ public class EncounterEntityMotionController : IDisposable
 
             if (this.IsValid == true)
             {
-                this.LeaderPath.GetCurvePositionAndRotation(this.distanceTraveled, ref position, ref rotation);
+                this.LeaderPath.GetCurvePositionAndRotation(this.distanceTraveled, out position, out rotation);
             }
         }
 
@@ -542,7 +542,7 @@ public class EncounterEntityMotionController : IDisposable
                 return;
             }
             float distanceTraveled = this.GetDistanceTraveledAtTime(time);
-            this.path.GetCurvePositionAndRotation(distanceTraveled, ref position, ref rotation);
+            this.path.GetCurvePositionAndRotation(distanceTraveled, out position, out rotation);
         }
 
         public float GetDistanceTraveledAtTime(double time)

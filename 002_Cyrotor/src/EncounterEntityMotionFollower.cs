@@ -475,7 +475,7 @@ public class EncounterEntityMotionFollower : IDisposable
         {
             return;
         }
-        motionData.Path.GetCurvePositionAndRotation(distanceTraveled, ref position, ref rotation);
+        motionData.Path.GetCurvePositionAndRotation(distanceTraveled, out position, out rotation);
 
         positionOnPath = position;
 

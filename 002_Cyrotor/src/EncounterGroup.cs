@@ -39,7 +39,7 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 			// Before the encounter has a state, and while a non-initial execution is loading,
 			// readers get the initial setup. Otherwise they get the final setup, which stays null
 			// until SetFinalSetup is called.
-			if (this.Encounter.State == EncounterState.Undefined || (!this.Encounter.IsInitialExecution && this.Encounter.State == EncounterState.Loading))
+			if (this.Encounter.State == EncounterState.Setup || (!this.Encounter.IsInitialExecution && this.Encounter.State == EncounterState.Loading))
 			{
 				return this.initialSetup;
 			}
@@ -265,7 +265,7 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 			return;
 		}
 		this.Contenders.Add(contender);
-		if (contender.Role == EncounterContenderRole.Leader)
+		if (contender.Role == EncounterContenderRole.GroupLeader)
 		{
 			if (this.Leader != null)
 			{
@@ -313,7 +313,7 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		bool flag2 = false;
 		foreach (EncounterShip encounterShip in this.GetEncounterShips())
 		{
-			if (encounterShip.Status == EncounterEntityStatus.Engaged)
+			if (encounterShip.Status == EncounterEntityStatus.Alive)
 			{
 				// One engaged ship settles the result as false, so the scan stops.
 				flag = true;
@@ -940,7 +940,7 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 			int i = 0;
 			while (i < this.Contenders.Count)
 			{
-				if (this.Contenders[i].Role == EncounterContenderRole.Leader)
+				if (this.Contenders[i].Role == EncounterContenderRole.GroupLeader)
 				{
 					DepartmentOfDefense departmentOfDefense = this.Contenders[i].Empire.GetAgency<DepartmentOfDefense>();
 					if (departmentOfDefense != null)

@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Interop;
 using Cyrotor.Unity.Localization;
 using System.Collections.Generic;
 using UnityEngine;

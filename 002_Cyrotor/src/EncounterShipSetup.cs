@@ -104,7 +104,7 @@ public class EncounterShipSetup : IEncounterShipRequestedData, IDisposable
 
     public GameEntityGUID CamouflagedShipDesignGUID { get; private set; }
 
-    public Cyrotor.GameEntityGUID GarrisonGUID { get; private set; }
+    public GameEntityGUID GarrisonGUID { get; private set; }
 
     public bool InvolvedInEncounter { get; private set; }
 

@@ -52,7 +52,7 @@ public class EventBattleLost : EmpireEvent, IScoreProviderEvent, IPopulationEven
 	{
 		// If any attacking group's leader shows a displayed empire other than its real one, no war
 		// points are granted.
-		EncounterGroup[] groupsByRole = encounter.GetGroupsByRole(EncounterGroupRole.Attacker);
+		EncounterGroup[] groupsByRole = System.Linq.Enumerable.ToArray(encounter.GetGroupsByRole(EncounterGroupRole.Attacker));
 		foreach (EncounterGroup encounterGroup in groupsByRole)
 		{
 			if (encounterGroup.Leader.Empire != encounterGroup.Leader.DisplayedEmpire)

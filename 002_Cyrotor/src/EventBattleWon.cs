@@ -51,7 +51,7 @@ public class EventBattleWon : EmpireEvent, IScoreProviderEvent, IPopulationEvent
 	public bool TryApplyWarPointsGain()
 	{
 		// Any attacker shown under a displayed empire other than its real one cancels the gain.
-		EncounterGroup[] groupsByRole = encounter.GetGroupsByRole(EncounterGroupRole.Attacker);
+		EncounterGroup[] groupsByRole = System.Linq.Enumerable.ToArray(encounter.GetGroupsByRole(EncounterGroupRole.Attacker));
 		foreach (EncounterGroup encounterGroup in groupsByRole)
 		{
 			if (encounterGroup.Leader.Empire != encounterGroup.Leader.DisplayedEmpire)

@@ -7,7 +7,6 @@ using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Runtime;
 using UnityEngine;
 using UnityEngine.Rendering;
-using Logger = Cyrotor.Unity.Framework.Logger;
 
 /// <summary>
 /// A renderer for FIDSIs orbiting around the galaxy

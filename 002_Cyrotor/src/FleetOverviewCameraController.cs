@@ -1,13 +1,10 @@
 using System;
 using Cyrotor;
-using Cyrotor.Unity.AssetDatabase;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Interface;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Localization.Symbols;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Gameplay;
 using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Simulation.Advanced;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Runtime.InteropServices;
 using Cyrotor;
-using Cyrotor.Unity.AssetBundles;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Localization;

@@ -1,6 +1,5 @@
 using AI;
 using Cyrotor.Xml;
-using AssemblyValidator;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -20,7 +19,6 @@ using Corale.Colore.Core;
 using Corale.Colore.Razer.Keypad;
 using Cyrotor.IO;
 using Cyrotor.Unity.Serialization;
-using Propellant;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 

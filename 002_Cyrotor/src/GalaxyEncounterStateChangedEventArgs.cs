@@ -1,6 +1,5 @@
 using AI;
 using Cyrotor.Xml;
-using AssemblyValidator;
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -21,7 +20,6 @@ using Corale.Colore.Core;
 using Corale.Colore.Razer.Keypad;
 using Cyrotor.IO;
 using Cyrotor.Unity.Serialization;
-using Propellant;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 

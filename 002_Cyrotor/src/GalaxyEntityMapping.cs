@@ -4,7 +4,6 @@ using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.View.Mapping;
 using Cyrotor.Unity.View.Mapping.AddIns;
 using Cyrotor.Unity.View.Mapping.Xml;
-using Cyrotor.Unity.View.Mapping.Xml.Interpreters;
 using Cyrotor.Unity.Simulation;
 using System;
 using System.Collections;
@@ -15,8 +14,6 @@ using System.Threading;
 using UnityEngine;
 
 using UnityObject = UnityEngine.Object;
-using Cyrotor.Unity.AssetBundle;
-using Cyrotor.Unity.UX;
 
 /// <summary>
 /// Turns game entities into scene objects by walking the XML mapping named for them. It also

@@ -498,7 +498,7 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
                         {
                             Vector3 position = default(Vector3);
                             Quaternion rotation = default(Quaternion);
-                            this.moveTransitionData.Path.GetCurvePositionAndRotation(num6, ref position, ref rotation);
+                            this.moveTransitionData.Path.GetCurvePositionAndRotation(num6, out position, out rotation);
                             this.Transform.position = position;
                             this.Transform.rotation = rotation;
                         }

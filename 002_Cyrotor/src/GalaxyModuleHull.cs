@@ -803,8 +803,8 @@ public class GalaxyModuleHull : GalaxyModule {
     ScanViewBattleRenderer scanViewRenderer = Services.GetService<ScanViewBattleRenderer>(rendererContextIndex);
     // Both the FX system and the scan view renderer of this context must be available before
     // loading proceeds.
-    bool success = hxFxSystemLoader.TryGetService(ref fxSystem, rendererContextIndex, gameObject)
-      && scanViewRendererLoader.TryGetService(ref scanViewRenderer, rendererContextIndex, gameObject);
+    bool success = hxFxSystemLoader.TryGetService(out fxSystem, rendererContextIndex, gameObject)
+      && scanViewRendererLoader.TryGetService(out scanViewRenderer, rendererContextIndex, gameObject);
     if (success) {
       Load(fxSystem, scanViewRenderer);
       return true;

@@ -11,7 +11,6 @@ using UnityEngine;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Interop;
 using Cyrotor.Unity.Session;
 
 #endregion

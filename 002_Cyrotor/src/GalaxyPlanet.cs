@@ -922,7 +922,7 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
         {
             // The collider is flagged first, and the object is destroyed 0.5 s later so its
             // effects can wind down.
-            this.scanViewObjectCollider.AddFlags(HxColliderFlags.DieAtTheEndOfIteration);
+            this.scanViewObjectCollider.AddFlags(HxFxCollider.Flags.DieAtTheEndOfIteration);
             HxGlobalShaderState.SetGlobalTexture(this.scanViewPlanetMaskTexturePropertyId, Texture2D.blackTexture);
             GameObject.DestroyObject(this.scanViewObject, 0.5f);
             this.scanViewObject = null;

@@ -3,7 +3,6 @@ using Cyrotor.Unity.AI.Amas;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Scheduler;
 using Cyrotor.Unity.Session;
 using System;
 using System.Collections;

@@ -1034,8 +1034,8 @@ public class GalaxySpaceShipTester : HxFxBehaviour
 
     while (hxFxSystem == null || scanViewBattleRender == null)
     {
-      bool loadSuccess1 = hxFxSystemLoader.TryGetService(ref hxFxSystem, rendererContextIndex, this.gameObject);
-      bool loadSuccess2 = scanViewRendererLoader.TryGetService(ref scanViewBattleRender, rendererContextIndex, this.gameObject);
+      bool loadSuccess1 = hxFxSystemLoader.TryGetService(out hxFxSystem, rendererContextIndex, this.gameObject);
+      bool loadSuccess2 = scanViewRendererLoader.TryGetService(out scanViewBattleRender, rendererContextIndex, this.gameObject);
 
       // Yields a frame only when a lookup fails, and keeps looping until both services are found.
       if (!loadSuccess1 || !loadSuccess2)

@@ -1,12 +1,10 @@
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Stellar.View.Presentation;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Graphics;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Simulation.View;
 using Cyrotor.Unity.View;
 using System;
 using System.Collections;

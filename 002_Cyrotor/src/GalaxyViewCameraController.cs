@@ -6,7 +6,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Input;
 using Cyrotor.Unity.View;
-using Gui;
+using static Gui;
 using UnityEngine;
 using Input = UnityEngine.Input;
 using Behaviour = Cyrotor.Unity.Framework.Behaviour;

@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Input;
-using Cyrotor.Unity.Interop;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.View;
 using Cyrotor.Unity.Xml;

@@ -1,7 +1,6 @@
 using Cyrotor;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Scheduler;
 using Cyrotor.Unity.View;
 using System.Collections;
 using UnityEngine;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor;
+using Cyrotor.Extensions;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.View;

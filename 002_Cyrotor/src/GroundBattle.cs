@@ -3,10 +3,7 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor;
-using Cyrotor.Data;
 using Cyrotor.Extensions;
-using Cyrotor.Interpreters;
-using Cyrotor.Raydorn;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;

@@ -1,11 +1,8 @@
 using Cyrotor;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Audio.Emitter;
-using Cyrotor.Unity.Audio.Mixer;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Code.SerializableTypes;
 using UnityEngine;
 
 /// <summary>

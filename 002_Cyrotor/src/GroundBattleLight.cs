@@ -2,7 +2,6 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Localization.Translation;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,7 @@
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Runtime;
+using Cyrotor.Game.Presentation;
 using System.Collections;
 using UnityEngine;
 

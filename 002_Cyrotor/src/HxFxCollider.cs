@@ -107,6 +107,17 @@ public class HxFxCollider : HxFxBehaviour, IHxFxCollider
     {
         Hidden = 1 << 1,
         ShieldDown = 1 << 2,
+        Disabled = 1 << 3,
+        DieAtTheEndOfIteration = 1 << 4,
+    }
+
+    /// <summary>
+    /// The MaskEnum values as the int flags that AddFlags and RemoveFlags take.
+    /// </summary>
+    public static class Flags
+    {
+        public const int Disabled = (int)MaskEnum.Disabled;
+        public const int DieAtTheEndOfIteration = (int)MaskEnum.DieAtTheEndOfIteration;
     }
 
     [SerializeField]

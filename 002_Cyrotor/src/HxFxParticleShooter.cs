@@ -237,7 +237,7 @@ public class HxFxParticleShooter : HxFxAbstractParticleShooter
             // The fade material is emitted instead. The projectile's own material index moves into
             // TargetId, and TargetIdEncodeSubEvolver marks TargetId as holding a material index
             // rather than a collider.
-            if(particleType == ParticleType.SubEvolvedFadeIn)
+            if(particleType == ParticleType.fadeIn)
             {
                 projectileEvolver                   = fadeInMaterial.Evolver;
 
@@ -249,7 +249,7 @@ public class HxFxParticleShooter : HxFxAbstractParticleShooter
             }
 
             // Same encoding as the fade-in branch, but with the fade-out material index.
-            if (particleType == ParticleType.SubEvolvedFadeOut)
+            if (particleType == ParticleType.fadeOut)
             {
                 projectileEvolver                   = fadeInMaterial.Evolver;
 

@@ -5,5 +5,10 @@ public enum LuxuryState : int
 	/// </summary>
 	Inexistent = -1,
 	Unknown,
-	Known
+	Known,
+	/// <summary>
+	/// The empire can draw on the luxury, then owns a source of it: each state includes the ones before.
+	/// </summary>
+	Accessible,
+	Owned
 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Serialization;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Graphics.LineRenderer;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Messaging;

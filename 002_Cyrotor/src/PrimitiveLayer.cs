@@ -7,7 +7,7 @@ public static class PrimitiveLayer
 	/// <summary>
 	/// Must equal the number of Index members; the mesh pool sizes its per-layer array from it.
 	/// </summary>
-	public static readonly Int32 Count = 17;
+	public static readonly Int32 Count = 18;
 
 	/// <summary>
 	/// The shift is on a 32-bit int, so this holds for indices 0 to 30; QuestMarker (16) gives
@@ -37,6 +37,7 @@ public static class PrimitiveLayer
 		PastEncounter = 14, 
 		EconomicScanViewBackground = 15, 
 		QuestMarker = 16,
+		High = 17,
 	}
 
 	/// <summary>
@@ -62,5 +63,6 @@ public static class PrimitiveLayer
 		PastEncounter = 16384UL, 
 		EconomicScanViewBackground = 32768UL, 
 		QuestMarker = 65536UL,
+		High = 131072UL,
 	}
 }

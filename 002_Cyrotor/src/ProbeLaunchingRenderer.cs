@@ -9,7 +9,7 @@ using UnityEngine;
 /// with each instance's endpoints, size and colour slots passed as shader uniforms. Instances fade
 /// in on creation and are destroyed a fixed delay after release.
 /// </summary>
-public class ProbeLaunchingRenderer : GalaxyViewTechniqueAncillary
+public class ProbeLaunchingRenderer : GalaxyViewTechniqueAncillary, IService
 {
     #region Nested Types
     /// <summary>

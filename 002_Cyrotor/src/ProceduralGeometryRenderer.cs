@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Graphics;
-using Cyrotor.Unity.Graphics.RenderPass;
 using UnityEngine;
 using UnityEngine.Rendering;
 

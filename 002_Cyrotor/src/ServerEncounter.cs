@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Game.Encounter;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Runtime;
 
@@ -147,7 +146,7 @@ public class ServerEncounter : IDisposable
 		this.PostStateChange(typeof(ServerEncounterState_Finalize), new object[0]);
 	}
 
-	public void PostOrder(Order order, bool catchError = true)
+	public void PostOrder(Cyrotor.Unity.Game.Orders.Order order, bool catchError = true)
 	{
 		// Without catchError no ticket handler is attached, so a failed order does not abort the
 		// encounter.

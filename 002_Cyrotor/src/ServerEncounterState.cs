@@ -231,7 +231,7 @@ public class ServerEncounterState_LoadBattle : ServerEncounterState
 							this.ServerEncounter.RaiseError(string.Format("The group {0} is invalid: all its flotillas are empty", i));
 							yield break;
 						}
-						if (encounter.Groups[i].GroupStatus == EncounterGroupStatus.Pending)
+						if (encounter.Groups[i].GroupStatus == EncounterGroupStatus.Undefined)
 						{
 							groupsAreValid = false;
 							break;

@@ -880,7 +880,7 @@ public class ServerGroundBattle : ISerializable, IDisposable
 	/// Orders go through the "server" player controller. With catchError, a result other than
 	/// Processed is logged.
 	/// </summary>
-	public void PostOrder(Order order, bool catchError = true)
+	public void PostOrder(Cyrotor.Unity.Game.Orders.Order order, bool catchError = true)
 	{
 		IPlayerControllerRepositoryControl service = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
 		PlayerController playerControllerById = service.GetPlayerControllerById("server");

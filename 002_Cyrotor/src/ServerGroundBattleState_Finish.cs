@@ -25,7 +25,7 @@ public class ServerGroundBattleState_Finish : ServerGroundBattleState
 				break;
 		}
 
-		Order orderFinishGroundBattle = new OrderFinishGroundBattle(this.ServerGroundBattle.GUID, groundBattleState);
+		OrderFinishGroundBattle orderFinishGroundBattle = new OrderFinishGroundBattle(this.ServerGroundBattle.GUID, groundBattleState);
 		this.ServerGroundBattle.PostOrder(orderFinishGroundBattle, true);
 		// Finished overrides nothing, so the battle stays there.
 		this.ServerGroundBattle.PostStateChange(typeof(ServerGroundBattleState_Finished));

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Sim;
 using UnityEngine;
 
 
@@ -387,7 +386,7 @@ public abstract class SquadronMatch : IDisposable
             SquadronMatchGroup group = this.groups[i];
             for (int contenderIndex = 0; contenderIndex < group.InvolvedContenders.Count; contenderIndex++)
             {
-                if (group.InvolvedContenders[contenderIndex].Contender.Status != BattleSimulationEntityStatus.Undefined)
+                if (group.InvolvedContenders[contenderIndex].Contender.Status != EncounterEntityStatus.Alive)
                 {
                     group.SetContenderStatus(contenderIndex, SquadronMatchGroup.ContenderStatus.Escaping);
                 }

@@ -357,9 +357,9 @@ public class SquadronMatchGroup : IDisposable
 
     private void Contender_StatusChanged(object sender, BattleSimulationEntityStatusChangedEventArgs args)
     {
-        // Any non-Undefined entity status marks the contender Escaping. An entity not in this
+        // Any entity status other than Alive marks the contender Escaping. An entity not in this
         // group gives index -1 and is ignored.
-        if (args.NewStatus != BattleSimulationEntityStatus.Undefined)
+        if (args.NewStatus != EncounterEntityStatus.Alive)
         {
             int contenderIndex = this.GetContenderIndex(args.Entity as ISquadronMatchContender);
             this.SetContenderStatus(contenderIndex, ContenderStatus.Escaping);

@@ -66,7 +66,7 @@ public class SquadronTask_EscortTarget : SquadronTask
 
 	private void Target_StatusChanged(object sender, BattleSimulationEntityStatusChangedEventArgs args)
 	{
-		if(args.NewStatus != BattleSimulationEntityStatus.Alive)
+		if(args.NewStatus != EncounterEntityStatus.Alive)
 		{
 			this.Stop();
 		}

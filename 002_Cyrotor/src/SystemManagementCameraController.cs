@@ -6,7 +6,6 @@ using Cyrotor.Path;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Input;
-using Cyrotor.Unity.Interop;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Simulation;

@@ -16,5 +16,9 @@ namespace Cyrotor.Unity.Audio
 		Listener5 = 32,
 		Listener6 = 64,
 		Listener7 = 128,
+		/// <summary>
+		/// The listener of the battle view, which hears the encounter's effects.
+		/// </summary>
+		Battle = Listener1,
 	}
 }

@@ -141,6 +141,18 @@ namespace Cyrotor.Unity.Graphics
             base.Unload();
         }
 
+        /// <summary>
+        /// Particles queued and not uploaded yet are dropped.
+        /// </summary>
+        public override void Restart()
+        {
+            base.Restart();
+            if (this.particles != null)
+            {
+                this.particles.Clear();
+            }
+        }
+
         protected virtual bool ValidateParticle(TParticle particle)
         {
             return true;

@@ -56,6 +56,17 @@ namespace Cyrotor.Unity.Graphics
 			this.temporaryDirtyFlag = false;
 		}
 
+		/// <summary>
+		/// Uploads the content to the back compute buffer of a double buffer as well.
+		/// </summary>
+		public void ApplyToBack()
+		{
+			if (this.backCB != null)
+			{
+				this.backCB.SetData(this.content);
+			}
+		}
+
 		public void ReadData()
 		{
 			if (this.frontCB != null)
@@ -67,7 +78,7 @@ namespace Cyrotor.Unity.Graphics
 		/// <summary>
 		/// Creates the engine-side storage; with apply, the content is uploaded at once.
 		/// </summary>
-		public void Create(bool apply)
+		public void Create(bool apply = false)
 		{
 			this.Release();
 			if ((this.options & HxFxRwBufferOption.UseIntTextureToHoldContent) != 0)

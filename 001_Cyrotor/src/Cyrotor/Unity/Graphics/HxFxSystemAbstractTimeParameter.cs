@@ -11,10 +11,20 @@ namespace Cyrotor.Unity.Graphics
 	public abstract class HxFxSystemAbstractTimeParameter : HxFxSystemComponent
 	{
 		private readonly InplaceLinkedList<IHxFxTimeUpdatable> hooks = new InplaceLinkedList<IHxFxTimeUpdatable>();
-		private double currentTime;
+		protected double currentTime;
 		private float deltaTime;
 
 		public int FrameRenderedIndex { get; private set; }
+
+		public double CurrentTime
+		{
+			get { return this.currentTime; }
+		}
+
+		public float CurrentDeltaTime
+		{
+			get { return this.deltaTime; }
+		}
 
 		public void AddHook(IHxFxTimeUpdatable updatable)
 		{

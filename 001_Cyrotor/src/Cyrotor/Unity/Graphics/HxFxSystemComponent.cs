@@ -31,6 +31,24 @@ namespace Cyrotor.Unity.Graphics
 			this.loaded = false;
 		}
 
+		/// <summary>
+		/// Drops the particles the component holds, when its system kills all its particles.
+		/// </summary>
+		public virtual void Restart()
+		{
+		}
+
+		/// <summary>
+		/// A component destroyed while loaded unloads first.
+		/// </summary>
+		protected virtual void OnDestroy()
+		{
+			if (this.loaded)
+			{
+				this.Unload();
+			}
+		}
+
 		public virtual int ComputeNeededFlags()
 		{
 			return 0;

@@ -140,6 +140,10 @@ namespace Cyrotor.Unity.Graphics
 		/// </summary>
 		public void KillAllParticle()
 		{
+			for (int index = 0; index < this.components.Length; index++)
+			{
+				this.components[index].Restart();
+			}
 		}
 
 		protected virtual void Update()

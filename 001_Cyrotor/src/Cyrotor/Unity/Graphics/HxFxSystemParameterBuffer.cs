@@ -42,6 +42,28 @@ namespace Cyrotor.Unity.Graphics
 			}
 		}
 
+		/// <summary>
+		/// The buffer that holds the slots' data, as the shaders read it.
+		/// </summary>
+		public HxFxRWBuffer<T> DataComputeBuffer
+		{
+			get
+			{
+				return this.buffer;
+			}
+		}
+
+		/// <summary>
+		/// The number of slots, slot 0 included.
+		/// </summary>
+		public int Count
+		{
+			get
+			{
+				return this.parameters.Length;
+			}
+		}
+
 		public HxFxSystemParameter<T>[] RegisteredParameters
 		{
 			get

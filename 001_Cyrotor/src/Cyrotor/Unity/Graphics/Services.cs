@@ -20,7 +20,7 @@ namespace Cyrotor.Unity.Graphics
 
         #region Methods
 
-        public static T GetService<T>(int rendererContext) where T : class, IGraphicsService
+        public static T GetService<T>(int rendererContext = 0) where T : class, IGraphicsService
         {
             if (Services.serviceDicoArray == null)
             {
