@@ -170,7 +170,7 @@ public class BattleSimulation : IBattleSimulationEntityRepository, IBattleSimula
   public bool BattleHasToBeInterrupted { get { return this.battleHasToBeInterrupted; } }
 
   /// <summary>Gets the random number generator.</summary>
-  public System.Random Random { get; private set; }
+  public Cyrotor.Utilities.Random Random { get; private set; }
 
   /// <summary>
   /// Check if a ray collides with at least one obstacle.
@@ -713,7 +713,7 @@ public class BattleSimulation : IBattleSimulationEntityRepository, IBattleSimula
     this.BattleEffectController = new BattleEffectController(this);
     // Seeded by the encounter id before any sub-ignition, so the arena and the groups draw from
     // one repeatable sequence.
-    this.Random = new System.Random(serverEncounter.GetEncounterId());
+    this.Random = new Cyrotor.Utilities.Random(serverEncounter.GetEncounterId());
 
     this.Arena = new BattleSimulationArena();
     yield return this.Arena.Ignite(this, encounter.Arena);

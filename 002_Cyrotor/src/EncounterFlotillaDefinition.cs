@@ -176,7 +176,7 @@ public class EncounterFlotillaDefinition : IPrerequisiteProvider, IDescriptorEff
 			for (int i = 0; i < this.Prerequisites.Length; i++)
 			{
 				Prerequisite prerequisite = this.Prerequisites[i];
-				if (!PrerequisiteHelper.CheckPrerequisite(prerequisiteContext, prerequisite))
+				if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(prerequisiteContext, prerequisite))
 				{
 					FailureInfo.Add(prerequisite, failureInfos);
 					return false;

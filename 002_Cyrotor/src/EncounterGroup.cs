@@ -543,7 +543,7 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 				if (playDefinition != null)
 				{
 					// Without a prerequisite context, playbook plays are accepted unchecked.
-					if (this.playPrerequisiteContext == null || PrerequisiteHelper.CheckPrerequisites(this.playPrerequisiteContext, playDefinition, EncounterPlayDefinition.Tags.Discard))
+					if (this.playPrerequisiteContext == null || Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.playPrerequisiteContext, playDefinition, EncounterPlayDefinition.Tags.Discard))
 					{
 						if (!this.availablePlays.Contains(playDefinition))
 						{

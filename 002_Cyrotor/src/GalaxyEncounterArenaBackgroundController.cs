@@ -61,7 +61,7 @@ public class GalaxyEncounterArenaBackgroundController : Cyrotor.Unity.Framework.
             if (skyboxAnchor != null)
             {
                 // The skybox prefab is chosen through the context resolved from the orbit.
-                orbit.TryResolve(out var context);
+                orbit.TryResolve(out InterpreterContext context);
                 GameObject gameObject = galaxyEntityMappingService.Instantiate("EncounterArenaBackground.Skybox", null, context);
                 if (gameObject != null)
                 {

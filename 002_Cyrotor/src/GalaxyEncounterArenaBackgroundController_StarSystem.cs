@@ -39,7 +39,7 @@ public class GalaxyEncounterArenaBackgroundController_StarSystem : GalaxyEncount
 
         // context is overwritten by each planet below, so the pirate lair lookup uses the context
         // of the last resolved planet, if any.
-        orbit.TryResolve(out var context);
+        orbit.TryResolve(out InterpreterContext context);
         GameObject gameObject = null;
         if (sunAnchor != null)
         {

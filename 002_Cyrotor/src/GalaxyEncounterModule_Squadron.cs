@@ -91,7 +91,7 @@ public class GalaxyEncounterModule_Squadron : GalaxyEncounterModule, IMotionCont
         {
             SquadronFormationArrangementDefinition arrangement = currentMetaFormationToFollow.ArrangementInMetaFormation;
             offset = (Vector3)arrangement.Offset;
-            offset *= this.Encounter.BattleScale;
+            offset *= Encounter.BattleScale;
         }
 
 
@@ -278,7 +278,7 @@ public class GalaxyEncounterModule_Squadron : GalaxyEncounterModule, IMotionCont
         if (currentMetaFormationToFollow.IsValid && currentMetaFormationToFollow.MetaFormationLeader == target)
         {
             SquadronFormationArrangementDefinition arrangement = currentMetaFormationToFollow.ArrangementInMetaFormation;
-			result = (Vector3)arrangement.Offset * this.Encounter.BattleScale;
+			result = (Vector3)arrangement.Offset * Encounter.BattleScale;
         }
 
         return result;
@@ -319,7 +319,7 @@ public class GalaxyEncounterModule_Squadron : GalaxyEncounterModule, IMotionCont
         // previous slots.
         if (newFormationPatternDefinition.Slots.Length < squadronUnitsCount)
         {
-            this.Encounter.LogWarning("The formation {0} does not fit with the amount of unit in the squadron (count={1})", args.FormationDefinition.Name, squadronUnitsCount);
+            Encounter.LogWarning("The formation {0} does not fit with the amount of unit in the squadron (count={1})", args.FormationDefinition.Name, squadronUnitsCount);
             return;
         }
 
@@ -839,7 +839,7 @@ public class GalaxyEncounterModule_Squadron : GalaxyEncounterModule, IMotionCont
             // skipped with a warning.
             if (targetSection == null)
             {
-                Encounter.LogWarning("The squadron target {0} does not have any IGalaxyModuleSection", target.Name);
+                Encounter.LogWarning("The squadron target {0} does not have any IGalaxyModuleSection", ((IEncounterEntity)target).Name);
                 continue;
             }
 

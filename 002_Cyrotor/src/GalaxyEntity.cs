@@ -21,7 +21,7 @@ public class GalaxyEntity : Cyrotor.Unity.Framework.Behaviour
         IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
         // Returns null when the factory has no object for the entity's GUID, or when that object
         // has no GalaxyEntity.
-        if (!service.TryGetValue((GUID)entity.GUID, out gameObject))
+        if (!service.TryGetValue(entity.GUID, out gameObject))
         {
             return null;
         }

@@ -80,7 +80,7 @@ public class GalaxyEntityFactory : GalaxyViewTechniqueAncillary, IGalaxyEntityFa
 		{
 			// Existing entities are created one after another, each waiting for its Ignite. The
 			// change event is subscribed only after this pass.
-			foreach (KeyValuePair<ulong, IGameEntity> kvp in this.gameEntityRepository.Target)
+			foreach (KeyValuePair<ulong, IGameEntity> kvp in (IEnumerable<KeyValuePair<ulong, IGameEntity>>)this.gameEntityRepository.Target)
 			{
                 yield return InstanciateWorldEntity(kvp.Value);
 			}
@@ -253,7 +253,7 @@ public class GalaxyEntityFactory : GalaxyViewTechniqueAncillary, IGalaxyEntityFa
         {
             // Each added entity is created in its own coroutine, and its exceptions go to the
             // logging callback instead of escaping the event.
-            this.StartCoroutine(this.InstanciateWorldEntity(e.GameEntityGuid), new EventHandler<CoroutineExceptionEventArgs>(this.InstanciateWorldEntity_ExceptionCallback));
+            Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.InstanciateWorldEntity(e.GameEntityGuid), new EventHandler<CoroutineExceptionEventArgs>(this.InstanciateWorldEntity_ExceptionCallback));
         }
 		else if (e.Action == GameEntityRepositoryChangeAction.Remove)
         {

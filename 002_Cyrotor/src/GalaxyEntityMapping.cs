@@ -133,8 +133,8 @@ public class GalaxyEntityMapping : GalaxyViewTechniqueAncillary, IGalaxyEntityMa
 	public void FillAssetPath(IGameEntity gameEntity, string mappingName, InterpreterContext context, List<string> pathList) 
 	{
 		// GlobalPolicy is static and shared with every other caller. Each return path below must
-		// set it back to None, or later calls inherit these flags.
-		GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.Anathemize | GameObjectAddIn.Policy.Override;
+		// set it back to Instantiate, or later calls inherit this policy.
+		GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.OnlyGatherPathWithFallback;
 		SimulationObject simulationObject = null;
 		SimulationObjectWrapper simulationObjectWrapper = gameEntity as SimulationObjectWrapper;
 		if (simulationObjectWrapper != null)
@@ -145,7 +145,7 @@ public class GalaxyEntityMapping : GalaxyViewTechniqueAncillary, IGalaxyEntityMa
 				SimulationDescriptor descriptorFromType = simulationObjectWrapper.GetDescriptorFromType("Class");
 				if (descriptorFromType == null)
 				{
-					GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.None;
+					GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.Instantiate;
 					return;
 				}
 				mappingName = descriptorFromType.Name;
@@ -158,17 +158,17 @@ public class GalaxyEntityMapping : GalaxyViewTechniqueAncillary, IGalaxyEntityMa
 			this.traversal.SimulationObject = simulationObject;
 			this.traversal.Traverse(xmlMapping.Nodes, context, pathList, true);
 		}
-		GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.None;
+		GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.Instantiate;
 	}
 
     /// <summary>
-    /// Runs the mapping under the Anathemize policy and returns the traversal result only if it is
+    /// Runs the mapping under the AsyncLoadNoFallback policy and returns the traversal result only if it is
     /// a ResourceRequest; otherwise it returns null. This goes through the string overload, so
     /// instance remapping also applies.
     /// </summary>
     public UnityEngine.ResourceRequest GetAsyncPrefab(IGameEntity gameEntity, string mappingName, InterpreterContext context)
     {
-		GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.Anathemize;
+		GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.AsyncLoadNoFallback;
         SimulationObject simulationObject = null;
         SimulationObjectWrapper simulationObjectWrapper = gameEntity as SimulationObjectWrapper;
         if (simulationObjectWrapper != null)
@@ -179,7 +179,7 @@ public class GalaxyEntityMapping : GalaxyViewTechniqueAncillary, IGalaxyEntityMa
                 SimulationDescriptor descriptorFromType = simulationObjectWrapper.GetDescriptorFromType("Class");
                 if (descriptorFromType == null)
                 {
-					GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.None;
+					GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.Instantiate;
                     // Without a "Class" descriptor there is no mapping name to look up.
                     return null;
                 }
@@ -187,27 +187,27 @@ public class GalaxyEntityMapping : GalaxyViewTechniqueAncillary, IGalaxyEntityMa
             }
         }
         object obj = this.InstantiateOrGetObject(mappingName, simulationObject, context);
-		GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.None;
+		GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.Instantiate;
 		UnityEngine.ResourceRequest async = obj as UnityEngine.ResourceRequest;
         return async;
     }
 
     public GameObject Instantiate(IGameEntity gameEntity, string mappingName = null, InterpreterContext context = null)
     {
-		GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.None;
+		GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.Instantiate;
         return this.InstantiateOrGetObject(gameEntity, mappingName, context) as GameObject;
     }
 
     /// <summary>
-    /// Runs the mapping under the Override policy and returns the result only when it is a
+    /// Runs the mapping under the Prefab policy and returns the result only when it is a
     /// GameObject.
     /// </summary>
     public GameObject GetPrefab(IGameEntity gameEntity, string mappingName = null, InterpreterContext context = null)
     {
-		GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.Override;
+		GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.Prefab;
         object obj = this.InstantiateOrGetObject(gameEntity, mappingName, context);
         GameObject prefab = obj as GameObject;
-		GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.None;
+		GameObjectAddIn.GlobalPolicy = GameObjectAddIn.Policy.Instantiate;
         return prefab;
     }
 

@@ -588,9 +588,9 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
                 // Engine effects and sound are scheduled a start delay ahead of departure, and
                 // only when the mesh is visible at scheduling time.
                 double playAnimTime = estimatedTimeOfDeparture - (double)num;
-                this.StartCoroutine(this.PlayFXOnObjectAtTime(this.startEngineAnimationObject, playAnimTime), null);
-                this.StartCoroutine(this.PlayFXOnObjectAtTime(this.moveAnimationObject, playAnimTime), null);
-                this.StartCoroutine(this.PlayStartMovementSoundAtTime(estimatedTimeOfDeparture), null);
+                Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayFXOnObjectAtTime(this.startEngineAnimationObject, playAnimTime), null);
+                Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayFXOnObjectAtTime(this.moveAnimationObject, playAnimTime), null);
+                Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayStartMovementSoundAtTime(estimatedTimeOfDeparture), null);
             }
             double time = Game.Time;
             // The arc to the lane start must end TransitionTimeMargin plus the start delay before
@@ -947,7 +947,7 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
                 // The sound plays only for the active player's own fleets.
                 if (service != null && service.ActivePlayerController != null && service.ActivePlayerController.Empire == this.Fleet.Empire)
                 {
-                    emitter.PostEvent<AudioMaterial>(this.fleetStartMovementAudioMaterial);
+                    emitter.PostEvent(this.fleetStartMovementAudioMaterial);
                 }
             }
         }
@@ -968,7 +968,7 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
                 IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
                 if (service != null && service.ActivePlayerController != null && service.ActivePlayerController.Empire == this.Fleet.Empire)
                 {
-                    emitter.PostEvent<AudioMaterial>(this.teleportFleetDeparture);
+                    emitter.PostEvent(this.teleportFleetDeparture);
                 }
             }
         }
@@ -1062,11 +1062,11 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             Vector3 direction2 = (vector - vector2).normalized;
             // Portal opening effects play now; the use effects and departure sound wait for the
             // jump time.
-            this.StartCoroutine(this.PlayHXFXAtTime(this.openDeparturePortalFxMaterial, vector, direction, Game.Time), null);
-            this.StartCoroutine(this.PlayHXFXAtTime(this.openArrivalPortalFxMaterial, vector2, direction2, Game.Time), null);
-            this.StartCoroutine(this.PlayHXFXAtTime(this.useDeparturePortalFxMaterial, vector, direction, e.Time), null);
-            this.StartCoroutine(this.PlayHXFXAtTime(this.useArrivalPortalFxMaterial, vector2, direction2, e.Time), null);
-            this.StartCoroutine(this.PlayTeleportDeparture(e.Time), null);
+            Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayHXFXAtTime(this.openDeparturePortalFxMaterial, vector, direction, Game.Time), null);
+            Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayHXFXAtTime(this.openArrivalPortalFxMaterial, vector2, direction2, Game.Time), null);
+            Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayHXFXAtTime(this.useDeparturePortalFxMaterial, vector, direction, e.Time), null);
+            Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayHXFXAtTime(this.useArrivalPortalFxMaterial, vector2, direction2, e.Time), null);
+            Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayTeleportDeparture(e.Time), null);
         }
     }
 
@@ -1126,7 +1126,7 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         {
             return;
         }
-        galaxyEntity.StartCoroutine(this.FlyModuleToEntity("ColonizationModule", galaxyEntity.transform, e.StartTime, e.EndTime), null);
+        Cyrotor.Unity.UnityCoroutine.StartCoroutine(galaxyEntity, this.FlyModuleToEntity("ColonizationModule", galaxyEntity.transform, e.StartTime, e.EndTime), null);
     }
 
     private void Fleet_CuriosityExplored(object sender, CuriosityExploredByFleetEventArgs e)
@@ -1149,7 +1149,7 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             return;
         }
         Transform targetTransform = galaxyEntity.transform;
-        galaxyEntity.StartCoroutine(this.FlyModuleToEntity("ExpeditionProbe", targetTransform, e.StartTime, e.EndTime), null);
+        Cyrotor.Unity.UnityCoroutine.StartCoroutine(galaxyEntity, this.FlyModuleToEntity("ExpeditionProbe", targetTransform, e.StartTime, e.EndTime), null);
     }
 
     private void Fleet_MothershipReclaimStarted(object sender, MothershipReclaimStartedEventArgs e)
@@ -1167,7 +1167,7 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             return;
         }
         Transform transform = galaxyNode.WreckedMothershipCursorTarget.FeedbackTarget;
-        galaxyNode.StartCoroutine(this.FlyModuleToEntity("MothershipProbe", transform, e.StartTime, e.EndTime), null);
+        Cyrotor.Unity.UnityCoroutine.StartCoroutine(galaxyNode, this.FlyModuleToEntity("MothershipProbe", transform, e.StartTime, e.EndTime), null);
     }
 
     private void Fleet_VisualChanged(object sender, EventArgs e)

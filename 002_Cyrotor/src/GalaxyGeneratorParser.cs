@@ -164,7 +164,7 @@ public class GalaxyGeneratorParser : IDisposable
             }
         }
 
-        Slot[] generatorSlots = generatorGalaxy.GetComponentsInChildren<Generator.Items.Slot>();
+        Generator.Items.Slot[] generatorSlots = generatorGalaxy.GetComponentsInChildren<Generator.Items.Slot>();
 
         // Parse luxuries.
         galaxy.LuxuryInfos = new Dictionary<StaticString, LuxuryInfo>();
@@ -327,7 +327,7 @@ public class GalaxyGeneratorParser : IDisposable
 
         if (gameNode != null)
         {
-            Slot[] generatorSlots = generatorNode.GetComponentsInChildren<Slot>();
+            Generator.Items.Slot[] generatorSlots = generatorNode.GetComponentsInChildren<Generator.Items.Slot>();
             if (generatorSlots != null)
             {
                 for (int i = 0; i < generatorSlots.Length; i++)
@@ -500,7 +500,7 @@ public class GalaxyGeneratorParser : IDisposable
         // anomalies and curiosities. Several slot parsers refresh it again.
         planet.Refresh(false);
 
-        Slot[] generatorSlots = generatorOrbit.GetComponentsInChildren<Slot>();
+        Generator.Items.Slot[] generatorSlots = generatorOrbit.GetComponentsInChildren<Generator.Items.Slot>();
         if (generatorSlots != null)
         {
             for (int i = 0; i < generatorSlots.Length; i++)
@@ -672,7 +672,7 @@ public class GalaxyGeneratorParser : IDisposable
         float nodeRadius = 2f;
         Vector3 galaxyPosition = new Vector3(generatorNode.transform.position.x, 0f, generatorNode.transform.position.y);
 
-        SpecialNode specialNode = new SpecialNode(specialNodeGUID, nodePosition, galaxyPosition, nodeRadius, generatorNode.name, specialNodeDefinition, constellation);
+        SpecialNode specialNode = new SpecialNode(specialNodeGUID, nodePosition, galaxyPosition, nodeRadius, (StaticString)generatorNode.name, specialNodeDefinition, constellation);
 
         // A StartingNode tag is counted like HomeSystem, but no home empire index is set on
         // special nodes. Without an EmpireItem the node is counted but not listed.

@@ -260,12 +260,12 @@ public class GalaxyHangar : GalaxyGarrison
 
 	/// <summary>
 	/// Shown only for the local player's own hangar, when it has ships and the player's visibility
-	/// of the node is at least Scanned.
+	/// of the node is at least Visible.
 	/// </summary>
 	bool ShouldBeShown()
 	{
 		// Plain logic here.
-		bool explored = this.Node.Visibility[Gui.PlayerEmpire] >= PlanetaryInfrastructure.Visibility.Scanned;
+		bool explored = this.Node.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Visible;
 		bool ourHangar = this.Hangar != null && this.Hangar.Empire == Gui.PlayerEmpire;
 		bool thereAreShips = this.Hangar != null && this.Hangar.ShipsCount > 0;
 

@@ -131,7 +131,7 @@ public class GalaxyLifeRendererManager : Cyrotor.Unity.Graphics.HxFxBehaviour, C
 	private MaterialPropertyBlock materialPropertyBlock = null;
 	private AgeDynamicIndexAllocator anchorAllocator;
 	private GalaxyLifeShipAnchorRegistration[] anchorRegistrations;
-	private AgeDynamicIndexAllocator shipAllocator = null;
+	private AgeDynamicIndexAllocator shipAllocator;
 
 	public enum DrawProceduralMode {
 		PointToQuadUsingGeometryShader,

@@ -442,8 +442,8 @@ public class GalaxyLink : GalaxyEntity, ILineToRenderPickUtility
 		Camera camera = Camera.current;
 		if (camera.name == "Default Camera")
 		{
-			Vector3 startPosition = this.Link.ExtremityNode1.GalaxyPosition + Vector3.up * 0.5f;
-			Vector3 endPosition = this.Link.ExtremityNode2.GalaxyPosition + Vector3.up * 0.5f;
+			Vector3 startPosition = (Vector3)this.Link.ExtremityNode1.GalaxyPosition + Vector3.up * 0.5f;
+			Vector3 endPosition = (Vector3)this.Link.ExtremityNode2.GalaxyPosition + Vector3.up * 0.5f;
 			Gizmos.color = Color.green;
 
 			Gizmos.DrawLine(startPosition, endPosition);
@@ -521,7 +521,7 @@ public class GalaxyLink : GalaxyEntity, ILineToRenderPickUtility
 		GalaxyViewTechnique currentTechnique = currentView.CurrentGalaxyViewTechnique;
 
 		this.lineRendererService = currentTechnique.GetService<ILineRendererService>();
-		this.colorEvolutionService = Cyrotor.Unity.Graphics.Services.GetService<IGPUColorEvolutionService>((uint)RenderPassOrder.Gui);
+		this.colorEvolutionService = Cyrotor.Unity.Graphics.Services.GetService<IGPUColorEvolutionService>((int)RendererContextIndex.AllwaysActivatedCamera);
 	}
 
 	void Galaxy_OnPlanetColonization(object sender, PlanetColonizationEventArgs e)

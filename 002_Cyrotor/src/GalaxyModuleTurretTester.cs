@@ -164,7 +164,7 @@ public class GalaxyModuleTurretTester : HxFxBehaviour
 					{
 						// Uses the target's position now, not at hit time. Travel time is measured
 						// from this object's position, not from each turret.
-						Matrix4x4 predictedPosition = galaxyTarget.GetPredictedPositionInfo(this.CurrentTime());
+						Matrix4x4 predictedPosition = galaxyTarget.GetPredictedPositionInfo(this.CurrentTime(), 0f);
 						Vector3 targetLocalPosition = predictedPosition.MultiplyPoint(Vector3.zero);
 						
 						float approxDistance = (targetLocalPosition - this.transform.position).magnitude;

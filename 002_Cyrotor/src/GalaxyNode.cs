@@ -496,7 +496,7 @@ public class GalaxyNode : GalaxyEntity, IGalaxyEntityWithCulling ,IGalaxyEntityW
 		if (this.WreckedMothershipCursorTarget == null)
 		{
 			IGalaxyEntityMappingService galaxyEntityMappingService = Cyrotor.Unity.Framework.Services.GetService<IGalaxyEntityMappingService>();
-			Cyrotor.Unity.Game.Game.AssertNotNull(galaxyEntityMappingService);
+			Game.AssertNotNull(galaxyEntityMappingService);
 
 			GameObject go = galaxyEntityMappingService.Instantiate("ClassWreckedMothership", null, null);
 			go.name = galaxyEntityMappingService.LastInstanciedObjectAssetName;

@@ -17,7 +17,7 @@ public class GalaxySquadronMatch_Chase : GalaxySquadronMatch
 		{
 			return GuiBattleCardHolderDockingRole.Undefined;
 		}
-		if (entityGroup.Role == GalaxySquadronMatchGroup.GroupRole.Attackers)
+		if (entityGroup.Role == SquadronMatchGroup.GroupRole.Attacker)
 		{
 			return GuiBattleCardHolderDockingRole.Chaser;
 		}

@@ -961,7 +961,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         if (visible && this.playerControllerRepository != null)
         {
             Empire empire = this.playerControllerRepository.ActivePlayerController.Empire as Empire;
-            visible = (visible && this.Node.Exploration.GetState(empire) >= Cyrotor.Unity.Simulation.EntityExploration.State.Revealed);
+            visible = (visible && this.Node.Exploration.GetState(empire) >= EntityExploration.State.Revealed);
         }
 
         if (visible && this.victoryWonderFeedbackObject == null)
@@ -1088,7 +1088,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
     protected override Color32 GetStatusColor()
     {
         Color32 statusColor = base.GetStatusColor();
-        bool visible = this.Node.Visibility[Gui.PlayerEmpire] >= EntityVisibility.State.Visible;
+        bool visible = this.Node.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Visible;
         // Blue is 0 when the node is visible to the player and guarded, and 255 otherwise. The
         // other channels come from the base class.
         statusColor.b = (byte)((visible && this.Node.IsGuarded) ? 0 : 255);
@@ -1132,7 +1132,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         Color32 siegeFeedbackColor = Color.white;
         Color32 ownershipFeedbackColor = Color.white;
         bool slotsJustRegistered = false;
-        bool visible = this.Node.Visibility[Gui.PlayerEmpire] >= EntityVisibility.State.Visible;
+        bool visible = this.Node.Visibility[Gui.PlayerEmpire] >= EntityVisibility.Layer.Visible;
         if (visible)
         {
             // Each category keeps the last matching system. Partial ownership is only looked for
@@ -1770,7 +1770,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                 this.contentForDiplomaticScanViewForHomeSystem = null;
             }
 
-            if (nodeExplorationState < Cyrotor.Unity.Simulation.EntityExploration.State.Revealed)
+            if (nodeExplorationState < EntityExploration.State.Revealed)
             {
                 continue;
             }

@@ -818,6 +818,30 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 		return (float)this.zoomStepCurrent / (float)(this.ZoomStepsCount - 1);
 	}
 
+	/// <summary>
+	/// The camera target's rotation and the camera's offset from it at a zoom value: the camera
+	/// stands behind the target along its forward axis and looks at it. The target keeps the
+	/// reference's heading; with applyZoomAngle its pitch is the zoom angle, otherwise it keeps the
+	/// reference's pitch. Angle and distance go from their Min to their Max as ZoomAngleCurve and
+	/// ZoomDistanceCurve say for that zoom value.
+	/// </summary>
+	private void ComputeZoomTransformation(float zoomValue, Transform reference, out Quaternion rotation, out Vector3 offset, bool applyZoomAngle)
+	{
+		this.ComputeZoomTransformation(zoomValue, (reference != null) ? reference.rotation : Quaternion.identity, out rotation, out offset, applyZoomAngle);
+	}
+
+	private void ComputeZoomTransformation(float zoomValue, Quaternion reference, out Quaternion rotation, out Vector3 offset, bool applyZoomAngle)
+	{
+		Vector3 eulerAngles = reference.eulerAngles;
+		if (applyZoomAngle)
+		{
+			eulerAngles.x = Mathf.Lerp(this.ZoomAngleMin, this.ZoomAngleMax, (this.ZoomAngleCurve != null) ? this.ZoomAngleCurve.Evaluate(zoomValue) : zoomValue);
+		}
+		rotation = Quaternion.Euler(eulerAngles.x, eulerAngles.y, 0f);
+		float distance = Mathf.Lerp(this.ZoomDistanceMin, this.ZoomDistanceMax, (this.ZoomDistanceCurve != null) ? this.ZoomDistanceCurve.Evaluate(zoomValue) : zoomValue);
+		offset = Vector3.back * distance;
+	}
+
 	private void ResetZoom(int zoomStep)
 	{
 		this.SetZoomStep(zoomStep, false);

@@ -206,8 +206,8 @@ public class GalaxyViewLevel_SystemDiscovery : GalaxyViewLevel, IStarSystemGalax
 
 	/// <summary>
 	/// Opens only when cutscenes are enabled in gameplay options and not disabled in preferences,
-	/// outside scan view, and for a system the active major empire has surveyed and sees at
-	/// Frontier layer or higher. The system must also be undiscovered by that empire unless forced,
+	/// outside scan view, and for a system the active major empire has revealed and sees at
+	/// Visible layer or higher. The system must also be undiscovered by that empire unless forced,
 	/// and have at least one matching definition. A missing options service skips the options
 	/// check.
 	/// </summary>
@@ -236,7 +236,7 @@ public class GalaxyViewLevel_SystemDiscovery : GalaxyViewLevel, IStarSystemGalax
 				MajorEmpire majorEmpire = service3.ActivePlayerController.Empire as MajorEmpire;
 				EntityExploration.State state = galaxyStarSystem.StarSystemNode.Exploration.GetState(majorEmpire);
 				EntityVisibility.Layer layer = galaxyStarSystem.StarSystemNode.Visibility[majorEmpire];
-				flag = (state >= EntityExploration.State.Surveyed && layer >= EntityVisibility.Layer.Frontier);
+				flag = (state >= EntityExploration.State.Revealed && layer >= EntityVisibility.Layer.Visible);
 				if (!Cyrotor.Unity.Framework.Application.Preferences.ForceSystemDiscoverySequence)
 				{
 					flag &= !galaxyStarSystem.StarSystemNode.DiscoveryStatuses[service3.ActivePlayerController.Empire.Index];

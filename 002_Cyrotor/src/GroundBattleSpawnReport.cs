@@ -174,7 +174,7 @@ public class GroundBattleSpawnReport : ISerializable {
 			// the defender 1.
 			int opponent = (int)groundBattleStrategyDefinition.Opponent;
 			prerequisiteContext.SimulationObject = simulationObjects[opponent];
-			PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, groundBattleStrategyDefinition, ref failureFlags);
+			Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, groundBattleStrategyDefinition, ref failureFlags);
 			// A "Discard" flag drops the strategy from the list. Any other flags keep it listed
 			// but make IsEnabled false.
 			if (!failureFlags.Contains(new StaticString("Discard")))

@@ -350,7 +350,7 @@ public class GroundBattleStarSystemAction : StarSystemAction, ISerializable
     /// </summary>
     private void GroundBattleRepositoryService_GroundBattleRepositoryChange(object sender, GroundBattleRepositoryChangeEventArgs e)
     {
-        if (this.GroundBattle == null && e.Action == GameEntityRepositoryChangeAction.Add)
+        if (this.GroundBattle == null && e.Action == GroundBattleRepositoryChangeAction.Add)
         {
             this.TryRetrieveGroundBattle();
         }

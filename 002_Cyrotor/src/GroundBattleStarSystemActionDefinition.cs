@@ -106,7 +106,7 @@ public class GroundBattleStarSystemActionDefinition : StarSystemActionDefinition
         for (int i = 0; i < this.PrerequisitesOnFleet.Length; i++)
         {
             Cyrotor.Unity.Framework.Prerequisite p = this.PrerequisitesOnFleet[i];
-            if (!PrerequisiteHelper.CheckPrerequisite(prerequisiteContext, p))
+            if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(prerequisiteContext, p))
             {
                 FailureInfo.Add(p, failureInfos);
                 return false;

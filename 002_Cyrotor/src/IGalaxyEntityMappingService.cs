@@ -23,7 +23,7 @@ public interface IGalaxyEntityMappingService : IService
     /// Returns a Unity ResourceRequest; the prefab is available from its asset once the request is
     /// done.
     /// </summary>
-    ResourceRequest GetAsyncPrefab(IGameEntity gameEntity, string mappingName = null, InterpreterContext context = null);
+    UnityEngine.ResourceRequest GetAsyncPrefab(IGameEntity gameEntity, string mappingName = null, InterpreterContext context = null);
 
     GameObject Instantiate(IGameEntity gameEntity, string mappingName = null, InterpreterContext context = null);
 

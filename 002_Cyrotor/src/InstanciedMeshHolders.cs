@@ -173,7 +173,7 @@ public class InstanciedMeshHolders
     /// <summary>
     /// A block out of the pool, or a new one; it is not inserted until AddInstanciedMeshBlock.
     /// </summary>
-    public InstanciedMeshBlock GetOrCreateInstanciedMeshBlock(int matrixIndex, ulong layerMask, int pixelsPerInstance)
+    public InstanciedMeshBlock GetOrCreateInstanciedMeshBlock(int matrixIndex, PrimitiveLayer.Mask layerMask, int pixelsPerInstance)
     {
         InstanciedMeshBlock block;
         if (this.blockPool.Count > 0)
@@ -187,7 +187,7 @@ public class InstanciedMeshHolders
         }
 
         block.SetMatrixIndex(matrixIndex, this);
-        block.SetLayerMask(layerMask);
+        block.SetLayerMask((ulong)layerMask);
         return block;
     }
 

@@ -12,5 +12,9 @@ public enum LodContextIndex : int
 	SmallVeryVisibleTurret,
 	MediumLessVisibleTurret,
 	MediumTurret,
-	MediumVeryVisibleTurret
+	MediumVeryVisibleTurret,
+	/// <summary>
+	/// No context chosen: the turret computes its own from its type when it loads.
+	/// </summary>
+	Auto = -1
 }

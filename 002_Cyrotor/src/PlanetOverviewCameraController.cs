@@ -62,7 +62,7 @@ public class PlanetOverviewCameraController : Cyrotor.Unity.Framework.Behaviour,
 		if (this.colonizedStarSystemRepositoryService == null)
 		{
 			this.colonizedStarSystemRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
-			Cyrotor.Unity.View.View.AssertNotNull(this.colonizedStarSystemRepositoryService);
+			View.AssertNotNull(this.colonizedStarSystemRepositoryService);
 			this.colonizedStarSystemRepositoryService.OnColonizedStarSystemCollectionChanged += this.ColonizedStarSystemRepository_OnColonizedStarSystemCollectionChanged;
 		}
 	}

@@ -669,7 +669,7 @@ public class ScanViewBattleRenderer : GalaxyViewTechniqueAncillary, IGraphicsSer
 
             IGlyphManager glyphManager = Cyrotor.Unity.Framework.Services.GetService<IGlyphManager>();
 
-            Rect glyphCoordinates = glyphManager.GetOrCreateInAtlas(glyphChar, font, (uint)font.DefaultFontSize, bold: true);
+            Rect glyphCoordinates = glyphManager.GetOrCreateInAtlas(glyphChar, font, (uint)font.DefaultFontSize, true);
 
             // The atlas is read after GetOrCreateInAtlas, so the texture is the one that contains
             // the glyph just requested.
@@ -681,7 +681,7 @@ public class ScanViewBattleRenderer : GalaxyViewTechniqueAncillary, IGraphicsSer
             Vector2 screenExtents;
             Vector2 coordinatesNormalized;
             float offset;
-            glyphManager.GetGlyphPositioning(glyphChar, font, font.FreeTypeFont.EMSize(), bold: true, out coordinatesNormalized, out screenExtents, out offset);
+            glyphManager.GetGlyphPositioning(glyphChar, font, font.FreeTypeFont.EMSize(), true, out coordinatesNormalized, out screenExtents, out offset);
 
             Vector4 texCoord = new Vector4(glyphCoordinates.xMin, glyphCoordinates.yMin, glyphCoordinates.width, glyphCoordinates.height);
 
@@ -1127,7 +1127,7 @@ public class ScanViewBattleRenderer : GalaxyViewTechniqueAncillary, IGraphicsSer
 
         if (curvedLineRenderer != null)
         {
-            curvedLineRenderer.RefreshCommandBuffer(command: this.commandBuffer);
+            curvedLineRenderer.RefreshCommandBuffer(this.commandBuffer);
         }
 
         if (TrajectoryTipMaterial != null && trajectoryTipsDataBuffer != null)

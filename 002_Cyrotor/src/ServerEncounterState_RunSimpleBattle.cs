@@ -41,7 +41,7 @@ using UnityEngine;
 			}
 
 			// initialize PRNG to seed on encounter id so that all clients would share the same results.
-			this.random = new System.Random(this.ServerEncounter.GetEncounterId());
+			this.random = new Cyrotor.Utilities.Random(this.ServerEncounter.GetEncounterId());
 			// The generator must be seeded before this call, because the damage spread shuffles
 			// ships and draws from it.
 			RunSimplifiedEncounter(encounter);
@@ -333,5 +333,5 @@ using UnityEngine;
 		private static readonly StaticString MilitaryPowerCoefficientKey = "Gameplay/Encounter/SimpleEncounterMaximumMPCoefForRetreat";
 		private static float MilitaryPowerCoefficient = -1f;
 
-		private System.Random random;
+		private Cyrotor.Utilities.Random random;
 	}

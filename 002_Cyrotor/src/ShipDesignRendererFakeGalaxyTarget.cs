@@ -45,7 +45,7 @@ public class ShipDesignRendererFakeGalaxyTarget : MonoBehaviour, IGalaxyTarget
 				// Added only when the object has none. The context is set before the lookup below,
 				// which reads RendererContextIndex to pick the effect system.
 				hxFxCollider = gameObject.AddComponent<HxFxCollider> ();
-				hxFxCollider.SetRendererContextIndex (RendererContextIndex.Gameplay);
+				hxFxCollider.SetRendererContextIndex ((int)RendererContextIndex.Gameplay);
 			}
 			hxFxCollider.Load ();
 			var hxFxCollisionSystem = Cyrotor.Unity.Graphics.Services.GetService<IHxFxSystem> (hxFxCollider.RendererContextIndex);

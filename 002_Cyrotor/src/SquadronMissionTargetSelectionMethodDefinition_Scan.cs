@@ -132,7 +132,7 @@ public class SquadronMissionTargetSelectionMethodDefinition_Scan : SquadronMissi
 		{
 			if (this.TargetSortingCriteria[i].Name == criterionName)
 			{
-				return this.TargetSortingCriteria[i].GetModifierValue(scoreModifierName);
+				return this.TargetSortingCriteria[i].GetModifierValue(scoreModifierName, null);
 			}
 		}
 		return modifierValue;
