@@ -11,7 +11,6 @@ using UnityEngine;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Interop;
 using Cyrotor.Unity.Session;
 
 #endregion
@@ -497,7 +496,7 @@ public class GalaxyNode : GalaxyEntity, IGalaxyEntityWithCulling ,IGalaxyEntityW
 		if (this.WreckedMothershipCursorTarget == null)
 		{
 			IGalaxyEntityMappingService galaxyEntityMappingService = Cyrotor.Unity.Framework.Services.GetService<IGalaxyEntityMappingService>();
-			Cyrotor.Unity.Game.Game.AssertNotNull(galaxyEntityMappingService);
+			Game.AssertNotNull(galaxyEntityMappingService);
 
 			GameObject go = galaxyEntityMappingService.Instantiate("ClassWreckedMothership", null, null);
 			go.name = galaxyEntityMappingService.LastInstanciedObjectAssetName;
