@@ -526,6 +526,12 @@ public class AgeTransform : AgeComponent
         return InstantiateChild(prefab.transform, name);
     }
 
+    public AgeTransform InstantiateChild(UnityEngine.Object prefab, string name)
+    {
+        GameObject gameObject = prefab as GameObject;
+        return InstantiateChild(gameObject != null ? gameObject.transform : ((Component)prefab).transform, name);
+    }
+
     public T InstantiateChild<T>(Transform prefab, string name) where T : Component
     {
         AgeTransform child = InstantiateChild(prefab, name);

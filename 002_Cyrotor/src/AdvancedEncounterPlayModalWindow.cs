@@ -15,7 +15,7 @@ using Cyrotor.Unity.Simulation.Advanced;
 
 using UnityEngine;
 using EventService = Cyrotor.Unity.Event.IEventService;
-using IGameService = Cyrotor.Unity.Framework.IGameService;
+using IGameService = Cyrotor.Unity.Game.IGameService;
 
 public class AdvancedEncounterPlayModalWindow : GuiModalWindow, ISelectedEncounterPlayProvider
 {

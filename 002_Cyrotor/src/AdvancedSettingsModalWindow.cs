@@ -1,10 +1,10 @@
+using Cyrotor;
 using System.Collections;
 using System.Collections.Generic;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
-using MenuUI;
 using UnityEngine;
 
 /// <summary>
@@ -162,7 +162,7 @@ public class AdvancedSettingsModalWindow : GuiModalWindow
 		tableItem.name = "AdvancedSettingsGroup" + settingsGroup.Name;
 		AdvancedSettingsGroupItem component = tableItem.GetComponent<AdvancedSettingsGroupItem>();
 		component.Title.Text = Gui.GetTitle(settingsGroup.Name);
-		component.Banner.Image = Gui.GetTexture(settingsGroup.Name);
+		component.Banner.Image = Gui.GetTexture(settingsGroup.Name, Gui.ImageSize.Large);
 		if (settingsGroup.Entries != null && settingsGroup.Entries.Length > 0)
 		{
 			for (int i = 0; i < settingsGroup.Entries.Length; i++)

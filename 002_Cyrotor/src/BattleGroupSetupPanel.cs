@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Gui;
@@ -121,7 +122,7 @@ public class BattleGroupSetupPanel : GuiPanel
 
 	private void UnbindReinforcementGarrisonPanels()
 	{
-		BattleGarrisonPanel[] children = ReinforcementGarrisonPanelsTable.GetChildren<BattleGarrisonPanel>();
+		BattleGarrisonPanel[] children = ReinforcementGarrisonPanelsTable.GetChildren<BattleGarrisonPanel>().ToArray();
 		foreach (BattleGarrisonPanel battleGarrisonPanel in children)
 		{
 			// Each panel is hidden before it is unbound, so it never shows while it has no data.

@@ -1,3 +1,4 @@
+using System.Linq;
 using Cyrotor;
 using static Cyrotor.Diagnostics;
 using Cyrotor.Extensions;
@@ -368,7 +369,7 @@ public class BattleLoadingWindow : GuiWindow, ISelectedEncounterPlayProvider
 	private void RefreshFightersStanceRatio()
 	{
 		bool flag = false;
-		IEncounterShipRequestedData[] shipsData = this.PlayerEncounterGroup.Setup.GetShipsData();
+		IEncounterShipRequestedData[] shipsData = this.PlayerEncounterGroup.Setup.GetShipsData().ToArray();
 		IEncounterShipRequestedData[] array = shipsData;
 		for (int i = 0; i < array.Length; i++)
 		{
@@ -385,7 +386,7 @@ public class BattleLoadingWindow : GuiWindow, ISelectedEncounterPlayProvider
 			float num = 0f;
 			float num2 = 0f;
 			// Passing null estimates the modifiers without knowing the enemy's play.
-			SimulationDescriptor[] estimatedModifiersFromEnemyPlay = this.SelectedPlayerPlayDefinition.GetEstimatedModifiersFromEnemyPlay(null);
+			SimulationDescriptor[] estimatedModifiersFromEnemyPlay = this.SelectedPlayerPlayDefinition.GetEstimatedModifiersFromEnemyPlay(null).ToArray();
 			SimulationDescriptor[] array2 = estimatedModifiersFromEnemyPlay;
 			for (int j = 0; j < array2.Length; j++)
 			{

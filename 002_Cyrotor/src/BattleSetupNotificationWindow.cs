@@ -9,11 +9,9 @@ using System.Linq.Expressions;
 using System.Text;
 using Cyrotor;
 using Cyrotor.Unity;
-using Cyrotor.Unity.AI.Interactivity;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Scenarios;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 

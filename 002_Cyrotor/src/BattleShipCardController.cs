@@ -196,12 +196,12 @@ public class BattleShipCardController : MonoBehaviour, IDockHolderEntityCardProv
         this.DetailedBattleShipCard.AgeTransform.Init();
         this.DetailedBattleShipCard.Load();
         this.DetailedBattleShipCard.Bind(this.GuiBattleCardHolder, this.galaxyEncounter, visibilityObstacles);
-        this.DetailedBattleShipCard.Hide(forceHide: true);
+        this.DetailedBattleShipCard.Hide(true);
 
         this.SimplifiedBattleShipCard.AgeTransform.Init();
         this.SimplifiedBattleShipCard.Load();
         this.SimplifiedBattleShipCard.Bind(this.GuiBattleCardHolder, this.galaxyEncounter, visibilityObstacles);
-        this.SimplifiedBattleShipCard.Hide(forceHide: true);
+        this.SimplifiedBattleShipCard.Hide(true);
 
         // The camera transform is cached once per Bind, from the detailed card's galaxy screen.
         this.cameraTransform = this.DetailedBattleShipCard.GuiGalaxyScreen.Camera.CameraTransform;
@@ -218,14 +218,14 @@ public class BattleShipCardController : MonoBehaviour, IDockHolderEntityCardProv
         if (this.DetailedBattleShipCard != null)
         {
             // Each card is hidden before it is unbound and unloaded.
-            this.DetailedBattleShipCard.Hide(forceHide: true);
+            this.DetailedBattleShipCard.Hide(true);
             this.DetailedBattleShipCard.Unbind();
             this.DetailedBattleShipCard.Unload();
         }
 
         if (this.SimplifiedBattleShipCard != null)
         {
-            this.SimplifiedBattleShipCard.Hide(forceHide: true);
+            this.SimplifiedBattleShipCard.Hide(true);
             this.SimplifiedBattleShipCard.Unbind();
             this.SimplifiedBattleShipCard.Unload();
         }
@@ -268,7 +268,7 @@ public class BattleShipCardController : MonoBehaviour, IDockHolderEntityCardProv
         // Update decides.
         if (!this.IsActive && this.activeBattleShipCard != null)
         {
-            this.activeBattleShipCard.Hide(forceHide: true);
+            this.activeBattleShipCard.Hide(true);
         }
     }
 

@@ -169,8 +169,8 @@ public class BattleShipCardDetailed : BattleEntityCardExtended
 			return;
 		}
 
-		var guiBattleShip = new GuiBattleShip(guiGalaxyEncounterShip.EncounterShip, displayOnlyShipTitleOnly: false, displayOnlyLiveShipMeter: true);
-		string title = guiBattleShip.GetFullTitle(this.ShipTitleLabel, inline: false);
+		var guiBattleShip = new GuiBattleShip(guiGalaxyEncounterShip.EncounterShip, false, true);
+		string title = guiBattleShip.GetFullTitle(this.ShipTitleLabel, false);
 
 		this.ShipTitleLabel.Text = string.Format("{0} {1}", Gui.GetSymbolString(guiGalaxyEncounterShip.EncounterShip.RoleName), title);
 		// A holder from any empire other than the player's gets the enemy colour.

@@ -39,7 +39,7 @@ public class BattleShipCardPositionning : BattleEntityCardPositionning
 			{
 				isCardOnTop = true;
 				// hide the card,
-				this.battleEntityCard.Hide(forceHide: true);
+				this.battleEntityCard.Hide(true);
 				// Position and rotat the card,
 				this.DisplayCardOnTheTop();
 				//show the card.
@@ -105,7 +105,7 @@ public class BattleShipCardPositionning : BattleEntityCardPositionning
 		var currentPivotRightAxisSign = Mathf.Sign(dotProd);
 		if (isCardOnTop)
 		{
-			this.battleEntityCard.Hide(forceHide: true);
+			this.battleEntityCard.Hide(true);
 			pivotRightAxisSignCurrent = currentPivotRightAxisSign;
 			this.battleEntityCard.Show();
 		}
@@ -119,7 +119,7 @@ public class BattleShipCardPositionning : BattleEntityCardPositionning
 				if (currentPivotRightAxisSign > 0 && dotProd > TransitionDeadZone
 					|| currentPivotRightAxisSign < 0 && dotProd < -TransitionDeadZone)
 				{
-					this.battleEntityCard.Hide(forceHide: true);
+					this.battleEntityCard.Hide(true);
 					pivotRightAxisSignCurrent = currentPivotRightAxisSign;
 					this.battleEntityCard.Show();
 				}

@@ -113,7 +113,7 @@ public class BattleShipItem : GuiBehaviour
 	protected void Refresh()
 	{
 		// Refresh needs a bound GuiBattleShip.
-		this.Title.Text = this.GuiBattleShip.GetFullTitle(this.Title, inline: false);
+		this.Title.Text = this.GuiBattleShip.GetFullTitle(this.Title, false);
 
 		this.Icon.Image = this.GuiBattleShip.GetImage(Gui.ImageSize.Small);
 

@@ -8,9 +8,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Rendering;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Text;
 
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Interop.Steamworks;
-using Cyrotor.Unity.Config;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
@@ -188,10 +187,10 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
     // gameplayAffinities[i] or visualAffinities[i], which the selection getters rely on.
     this.GameplayAffinityDroplist.SetLabels((IEnumerable<string>)stringList1);
     this.GameplayAffinityDroplist.SetTooltipTargets((IEnumerable<AgeTooltipTarget>)ageTooltipTargetList1);
-    this.GameplayAffinityDroplist.SetEnables((IList<bool>)boolList1, true);
+    this.GameplayAffinityDroplist.SetEnables(boolList1, true);
     this.VisualAffinityDroplist.SetLabels((IEnumerable<string>)stringList2);
     this.VisualAffinityDroplist.SetTooltipTargets((IEnumerable<AgeTooltipTarget>)ageTooltipTargetList2);
-    this.VisualAffinityDroplist.SetEnables((IList<bool>)boolList2, true);
+    this.VisualAffinityDroplist.SetEnables(boolList2, true);
   }
 
   private void ResetAffinityCache() {
@@ -207,7 +206,7 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
     GameObject gameObject = affinityGuiElement.LoadModel();
     if ((UnityEngine.Object)gameObject != (UnityEngine.Object)null) {
       this.AnimatedPortrait.AgeTransform.Visible = true;
-      this.AnimatedPortrait.Bind(gameObject, (ITriggerRepositoryProvider)null, true, true, (string)null, (string)null, (string)null);
+      this.AnimatedPortrait.Bind(gameObject, null, true, true, null, null, null);
     } else
       this.AnimatedPortrait.AgeTransform.Visible = false;
     // The still image is shown only when no animated model could be loaded.

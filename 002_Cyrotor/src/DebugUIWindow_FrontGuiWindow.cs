@@ -41,7 +41,7 @@ public class DebugUIWindow_FrontGuiWindow : DebugUIWindow_Draggable
         GUI.skin = DebugUIController.ContentSkin;
         if (Gui.GuiServiceAvailable)
         {
-            GuiWindow firstVisibleGuiWindowFromFront = Gui.GuiService.GetFirstVisibleGuiWindowFromFront(this.ignoredTypes, this.ignoredStacks);
+            Cyrotor.Unity.Gui.GuiWindow firstVisibleGuiWindowFromFront = Gui.GuiService.GetFirstVisibleGuiWindowFromFront(this.ignoredTypes, this.ignoredStacks);
             // The second test is Unity's object truth check, which also rejects a destroyed
             // window. The button does nothing when clicked; it only shows the name.
             if (firstVisibleGuiWindowFromFront != null && firstVisibleGuiWindowFromFront && GUILayout.Button(firstVisibleGuiWindowFromFront.GetType().ToString(), new GUILayoutOption[0]))

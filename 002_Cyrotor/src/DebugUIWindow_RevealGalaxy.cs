@@ -14,10 +14,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Framework;
 
-using Cyrotor.Unity.Game.View;
 using Cyrotor.Unity.UI;
-using Cyrotor.Unity.View.UserControllers;
-using Cyrotor.Unity.View.UserControllers.PointerControllers;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 

@@ -15,17 +15,12 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Runtime;
-using Cyrotor.Unity.Game.Serenity.Rumor;
-using Cyrotor.Unity.Game.Serenity.Discussion;
-using Cyrotor.Unity.Game.Serenity.Votes;
 using Cyrotor.IO;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.View;
-using Cyrotor.Unity.View.UserControllers.PointerControllers;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
-using Cyrotor.Unity.View.UserControllers;
 
 using System.Runtime.CompilerServices;
 

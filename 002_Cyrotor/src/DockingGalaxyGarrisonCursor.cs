@@ -68,7 +68,7 @@ public class DockingGalaxyGarrisonCursor : GalaxyGarrisonCursor
         }
     }
     
-    protected override GalaxyPath TryToMoveFleet(Fleet fleet, CursorTarget[] cursorTargets)
+    protected override GalaxyPath TryToMoveFleet(Fleet fleet, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         GalaxyPath result = base.TryToMoveFleet(fleet, cursorTargets);
         if (result != null)

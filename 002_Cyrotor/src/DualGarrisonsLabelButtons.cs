@@ -157,7 +157,7 @@ public class DualGarrisonsLabelButtons : GuiBehaviour
 	private void ArrangeButtons()
 	{
 		this.ButtonsTable.IsTable = true;
-		this.ButtonsTable.ArrangeChildren(horizontal: false);
+		this.ButtonsTable.ArrangeChildren(false);
 		this.ButtonsTable.CenterOnParentHorizontally();
 		this.ButtonsTable.IsTable = false;
 	}

@@ -236,10 +236,10 @@ public class EconomyScreen : GuiScreen
 		}
 		// The notification is sent only if the service is registered. The tab name is appended, as
 		// in "EconomyScreenTabMarketplace".
-		global::Cyrotor.Unity.Framework.IPrismGameService service = global::Cyrotor.Unity.Framework.Services.GetService<global::Cyrotor.Unity.Framework.IPrismGameService>();
+		global::IPrismGameService service = global::Cyrotor.Unity.Framework.Services.GetService<global::IPrismGameService>();
 		if (service != null)
 		{
-			service.Notify(global::Cyrotor.PrismDataType.ScreenOpened, "EconomyScreenTab" + CurrentTabName, null);
+			service.Notify(global::PrismDataType.ScreenOpened, "EconomyScreenTab" + CurrentTabName, null);
 		}
 	}
 
@@ -250,17 +250,17 @@ public class EconomyScreen : GuiScreen
 		if (GodGalaxyCursor.IsGuiInGodMode() && !MarketplacePanel.IsAccessible(InspectedEmpire, out var _))
 		{
 			DepartmentOfScience agency = Gui.PlayerEmpire.GetAgency<DepartmentOfScience>();
-			agency.UnlockTechnology("TechnologyDefinitionEconomyAndTrade3", payTech: false, automaticResearch: false, force: false, silent: false, resistInquisition: true);
-			agency.UnlockTechnology("TechnologyDefinitionEconomyAndTrade6", payTech: false, automaticResearch: false, force: false, silent: false, resistInquisition: true);
+			agency.UnlockTechnology("TechnologyDefinitionEconomyAndTrade3", silent: false);
+			agency.UnlockTechnology("TechnologyDefinitionEconomyAndTrade6", silent: false);
 			base.Dirty = true;
 		}
 	}
 
 	private void OnToggleMarketplaceHintCb(GameObject gameObject = null)
 	{
-		if (global::Cyrotor.Unity.Gui.Gui.IsHintActive(MarketplaceTabToggle))
+		if (global::Gui.IsHintActive(MarketplaceTabToggle))
 		{
-			global::Cyrotor.Unity.Gui.Gui.ActivateHint(MarketplaceTabToggle);
+			global::Gui.ActivateHint(MarketplaceTabToggle);
 		}
 	}
 

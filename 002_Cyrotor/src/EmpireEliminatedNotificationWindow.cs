@@ -113,7 +113,7 @@ public class EmpireEliminatedNotificationWindow : SimpleDescriptionNotificationW
         Gui.GuiService.HideWindow(this);
         Gui.GuiNotificationService.DismissGuiNotification(this.GuiNotification);
         Gui.GuiService.ShowWindow<BlackCurtainWindow>();
-        Gui.GuiService.GetWindow<VictoryScreen>().Bind(this.endGameSummary);
+        Gui.GuiService.GetWindow<VictoryScreen>().Bind(this.endGameSummary, false);
         ISessionService sessionService = Cyrotor.Unity.Framework.Services.GetService<ISessionService>();
         GameClient gameClient = (GameClient)((Session)sessionService.Session).GameClient;
         gameClient.Disconnect(GameDisconnectionReason.GameHasEnded);

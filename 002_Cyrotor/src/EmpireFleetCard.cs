@@ -139,7 +139,7 @@ public class EmpireFleetCard : GuiBehaviour
 			// If one is defined, bind it to the animated portrait display
 			if (commanderModel != null)
 			{
-				this.EmpireAnimatedPortrait.Bind(commanderModel, onMouseDown: null, noRotationAnimation: true, noColor: true, onHide: null, onShow: null, onHover: null);
+				this.EmpireAnimatedPortrait.Bind(commanderModel, null, true, true, null, null, null);
 			}
 		}
 

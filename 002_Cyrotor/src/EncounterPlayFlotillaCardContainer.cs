@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Gui;
@@ -67,7 +68,7 @@ public class EncounterPlayFlotillaCardContainer : EncounterPlayShipCardContainer
 		// Unbinding on hide drops the 2D cards' ship list handlers and tutorial keys.
 		if (FlotillaCard2DContainer != null)
 		{
-			EncounterPlayFlotillaCard2D[] children = FlotillaCard2DContainer.GetChildren<EncounterPlayFlotillaCard2D>(recursive: true);
+			EncounterPlayFlotillaCard2D[] children = FlotillaCard2DContainer.GetChildren<EncounterPlayFlotillaCard2D>().ToArray();
 			foreach (EncounterPlayFlotillaCard2D encounterPlayFlotillaCard2D in children)
 			{
 				encounterPlayFlotillaCard2D.Unbind();

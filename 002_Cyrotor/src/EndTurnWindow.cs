@@ -1,3 +1,4 @@
+using Cyrotor.Unity.Input;
 using Cyrotor;
 using System;
 using System.Collections;
@@ -587,7 +588,7 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		this.gameClient = (GameClient)this.session.GameClient;
 		// The synchronization service is awaited only in multiplayer. In a single-player session
 		// SynchronizationService stays null.
-		if (this.session.SessionMode != Cyrotor.Unity.Game.SessionMode.Single)
+		if (this.session.SessionMode != SessionMode.Single)
 		{
 			yield return Gui.WaitForServiceThenAssignWeakRef<ISynchronizationService>(delegate (Cyrotor.WeakReference<ISynchronizationService> serviceWeakRef)
 			{
@@ -619,8 +620,8 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		this.coordinationRequestRepositeryService = Cyrotor.Unity.Framework.Services.GetService<ICoordinationRequestRepositoryService>();
 		// Pushes the initial toggle state, which is false at game start, to the repository.
 		this.coordinationRequestRepositeryService.SetRequestToggle(this.CanSeeRequest);
-		this.SyncGroup.Visible = (this.session.SessionMode != Cyrotor.Unity.Game.SessionMode.Single);
-		this.CompetitorsCircularTable.Visible = (this.session != null && this.session.SessionMode != Cyrotor.Unity.Game.SessionMode.Single);
+		this.SyncGroup.Visible = (this.session.SessionMode != SessionMode.Single);
+		this.CompetitorsCircularTable.Visible = (this.session != null && this.session.SessionMode != SessionMode.Single);
 		if (this.CompetitorsCircularTable.Visible)
 		{
 			this.BindCompetitorOrbitalSlots();

@@ -1,3 +1,4 @@
+using Cyrotor.Game;
 using System;
 using System.Collections;
 using System.Collections.Generic;

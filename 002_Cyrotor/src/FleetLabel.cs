@@ -148,7 +148,7 @@ public class FleetLabel : BaseLabelWithPole
 		// has an item to fill.
 		this.MinigameTeamsTable.ReserveChildren(this.Fleet.TeamByMinigameGUID.Count, this.MinigameTeamItemPrefab, "MinigameTeamItem");
 		this.MinigameTeamsTable.RefreshChildrenIDictionary(this.Fleet.TeamByMinigameGUID, this.RefreshFleetMinigameTeamItem);
-		this.MinigameTeamsTable.ArrangeChildren(horizontal: false);
+		this.MinigameTeamsTable.ArrangeChildren(false);
 	}
 
 	protected void RefreshPrivateersGroup(bool isPrivateers)

@@ -314,7 +314,7 @@ public class FleetLabelsWindow : BaseGarrisonsLabelsWindow<FleetLabel>
 		// Remove fails for a label already recycled, so it is never pushed to the pool twice.
 		if (this.mergedFleetLabels.Remove(label))
 		{
-			label.Hide(immediate: true);
+			label.Hide(true);
 			label.SubAnchorsMoved -= this.MergedFleetLabel_PositionAndSizeRefreshed;
 			label.Unbind();
 			this.poolMergedFleetLabels.Push(label);

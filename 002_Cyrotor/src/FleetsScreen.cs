@@ -1364,7 +1364,7 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
 		this.selectedGalaxyGarrisonContainers.Clear();
 	}
 
-	private void SelectContainers(CursorTarget[] targets)
+	private void SelectContainers(Cyrotor.Unity.View.CursorTarget[] targets)
 	{
 		for (int targetIndex = 0; targetIndex < targets.Length; targetIndex++)
 		{
@@ -1387,7 +1387,7 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
 		}
 	}
 
-	private void OnCursorTargetsClicked(CursorTarget[] targets)
+	private void OnCursorTargetsClicked(Cyrotor.Unity.View.CursorTarget[] targets)
 	{
 		if (this.SelectedGarrisons.Count > 0)
 		{
@@ -1640,7 +1640,7 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
 		if (dockLabel != null)
 		{
 			// A dock label click is handled like a cursor click on its docking slot.
-			this.OnCursorTargetsClicked(new CursorTarget[] { dockLabel.DockingSlot });
+			this.OnCursorTargetsClicked(new Cyrotor.Unity.View.CursorTarget[] { dockLabel.DockingSlot });
 		}
 	}
 

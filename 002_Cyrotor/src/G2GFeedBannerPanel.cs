@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Services.Feeds;
 using UnityEngine;
 
 /// <summary>

@@ -81,7 +81,7 @@ public class GalaxyCursor : Cyrotor.Unity.View.Cursor
     /// Only fleets are checked: a fleet is refused if any already selected target that provides an
     /// empire belongs to another empire. Other target kinds, and an empty selection, always pass.
     /// </summary>
-    public override bool ValidateSimultaneousSelection(CursorTarget cursorTarget, List<CursorTarget> alreadySelectedCursorTargets)
+    public override bool ValidateSimultaneousSelection(Cyrotor.Unity.View.CursorTarget cursorTarget, List<Cyrotor.Unity.View.CursorTarget> alreadySelectedCursorTargets)
     {
         GalaxyFleetCursorTarget galaxyFleetCursorTarget = cursorTarget as GalaxyFleetCursorTarget;
         if (galaxyFleetCursorTarget != null)
@@ -98,7 +98,7 @@ public class GalaxyCursor : Cyrotor.Unity.View.Cursor
         return true;
     }
 
-    public override void ChangeCursorForTarget(CursorTarget cursorTarget)
+    public override void ChangeCursorForTarget(Cyrotor.Unity.View.CursorTarget cursorTarget)
     {
         GalaxyGarrisonCursorTarget galaxyGarrisonCursorTarget = cursorTarget as GalaxyGarrisonCursorTarget;
         if (galaxyGarrisonCursorTarget != null)
@@ -129,7 +129,7 @@ public class GalaxyCursor : Cyrotor.Unity.View.Cursor
         this.ClearMouseCursorKey();
     }
 
-    protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorClick(mouseButton, cursorTargets);
         // The forced-zoom restore runs before the selection-button check, so it applies to any
@@ -231,7 +231,7 @@ public class GalaxyCursor : Cyrotor.Unity.View.Cursor
         }
     }
 
-    protected GalaxyStarSystem GetFirstHoveredGalaxyStarSystem(CursorTarget[] cursorTargets)
+    protected GalaxyStarSystem GetFirstHoveredGalaxyStarSystem(Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         for (int i = 0; i < cursorTargets.Length; i++)
         {
@@ -247,7 +247,7 @@ public class GalaxyCursor : Cyrotor.Unity.View.Cursor
     /// Unlike the click handler, this returns whichever star system or special node comes first in
     /// the array.
     /// </summary>
-    protected GalaxyNode GetFirstHoveredGalaxyNode(CursorTarget[] cursorTargets)
+    protected GalaxyNode GetFirstHoveredGalaxyNode(Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         for (int i = 0; i < cursorTargets.Length; i++)
         {
@@ -263,7 +263,7 @@ public class GalaxyCursor : Cyrotor.Unity.View.Cursor
         return null;
     }
 
-    protected T GetFirstHoveredCursorTarget<T>(CursorTarget[] cursorTargets) where T : CursorTarget
+    protected T GetFirstHoveredCursorTarget<T>(Cyrotor.Unity.View.CursorTarget[] cursorTargets) where T : CursorTarget
     {
         for (int i = 0; i < cursorTargets.Length; i++)
         {

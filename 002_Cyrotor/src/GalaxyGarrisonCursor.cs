@@ -5,11 +5,10 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Orders;
 using Cyrotor.Unity.View;
 using UnityEngine;
 using MouseButton = Cyrotor.Unity.Input.Input.MouseButton;
-using Input = Cyrotor.Unity.Framework.Input;
+using Input = Cyrotor.Unity.Input.Input;
 
 
 public class GalaxyGarrisonCursor : GalaxyCursor
@@ -31,7 +30,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 
 	private bool controlKeyPressed;
 
-	private CursorTarget[] hoveredCursorTargets;
+	private Cyrotor.Unity.View.CursorTarget[] hoveredCursorTargets;
 	private List<FailureInfo> movementPreviewFailureInfos = new List<FailureInfo>();
 
 	public GalaxyGarrisonCursor()
@@ -122,7 +121,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 
 	}
 
-	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorClick(mouseButton, cursorTargets);
 
@@ -136,7 +135,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 		}
 	}
 
-	protected override void OnCursorDown(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorDown(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorDown(mouseButton, cursorTargets);
 
@@ -161,7 +160,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 		}
 	}
 
-	protected override void OnCursorEnter(CursorTarget[] cursorTargets)
+	protected override void OnCursorEnter(Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorEnter(cursorTargets);
 
@@ -174,7 +173,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 		this.hoveredCursorTargets = cursorTargets;
 	}
 
-	protected override void OnCursorExit(CursorTarget[] cursorTargets)
+	protected override void OnCursorExit(Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorExit(cursorTargets);
 
@@ -191,7 +190,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 		this.hoveredCursorTargets = null;
 	}
 
-	protected override void OnCursorUp(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorUp(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorUp(mouseButton, cursorTargets);
 
@@ -233,7 +232,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 		}
 	}
 
-	protected virtual GalaxyPath TryToMoveFleet(Fleet fleet, CursorTarget[] cursorTargets)
+	protected virtual GalaxyPath TryToMoveFleet(Fleet fleet, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
 		// Only the active player's fleets get orders, unless debug full control is on.
@@ -294,7 +293,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 		return selectedFleet;
 	}
 
-	private bool ChooseFleetAndPrevisualizePath(CursorTarget[] cursorTargets)
+	private bool ChooseFleetAndPrevisualizePath(Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		var fleets = this.GetFleetsToMove();
 
@@ -444,7 +443,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 
 	#region Path Methods
 
-	private GalaxyPath GetGalaxyPathToTargets(Fleet fleet, CursorTarget[] cursorTargets, List<FailureInfo> failureInfos = null)
+	private GalaxyPath GetGalaxyPathToTargets(Fleet fleet, Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<FailureInfo> failureInfos = null)
 	{
 		// A hovered node takes priority over a hovered lane.
 		GalaxyNode firstHoveredGalaxyNode = this.GetFirstHoveredGalaxyNode(cursorTargets);

@@ -33,7 +33,7 @@ public class GameVersionInfoItem : GuiBehaviour
 		foreach (GuiDLC guiDLC in Gui.GuiWrapperProviderService.GuiDLCs)
 		{
 			// Only campaign-type expansions are listed.
-			if (guiDLC.Type == GuiDLCType.Campaign)
+			if (guiDLC.Type == DownloadableContentType.Addon)
 			{
 				this.filteredGuiDLCs.Add(guiDLC);
 			}

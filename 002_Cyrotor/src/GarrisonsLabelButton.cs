@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Cyrotor.Unity.Session;
-using Cyrotor.Unity.Modifier;
 using Cyrotor.Unity.Framework;
 
 /// <summary>
@@ -296,14 +295,14 @@ public class GarrisonsLabelButton : GuiBehaviour
 			// Checked first so the repeating pulse is not restarted on every refresh.
 			if (!this.PulseModifierSet.ModifiersRunning)
 			{
-				this.PulseModifierSet.StartModifiers(repeat: true);
+				this.PulseModifierSet.StartModifiers(true);
 			}
 		}
 		else
 		{
 			if (this.PulseModifierSet.ModifiersRunning)
 			{
-				this.PulseModifierSet.ResetModifiers(pauseModifiers: true, unitaryModifiers: false);
+				this.PulseModifierSet.ResetModifiers(true, false);
 			}
 		}
 	}

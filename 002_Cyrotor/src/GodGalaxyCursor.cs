@@ -46,7 +46,7 @@ public class GodGalaxyCursor : GalaxyCursor
 		base.OnCursorActivate(activate, parameters);
 	}
 
-	public override bool ValidateSelection(CursorTarget cursorTarget)
+	public override bool ValidateSelection(Cyrotor.Unity.View.CursorTarget cursorTarget)
 	{
 		return false;
 	}
@@ -95,7 +95,7 @@ public class GodGalaxyCursor : GalaxyCursor
 		}
 	}
 
-	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
 		bool key = Input.GetKey(KeyCode.LeftControl);
@@ -129,7 +129,7 @@ public class GodGalaxyCursor : GalaxyCursor
 				int num = key ? -1 : 1;
 				propertyBaseValue += propertyBaseValue * (float)num * 0.5f;
 				starSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock, propertyBaseValue);
-				starSystem.Refresh(notify: false);
+				starSystem.Refresh(true);
 			}
 		}
 		else if (mouseButton == MouseButton.Right)
@@ -239,7 +239,7 @@ public class GodGalaxyCursor : GalaxyCursor
 		}
 	}
 
-	private List<Garrison> GetGarrison(CursorTarget[] cursorTargets)
+	private List<Garrison> GetGarrison(Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		List<Garrison> list = new List<Garrison>();
 		for (int i = 0; i < cursorTargets.Length; i++)
@@ -255,7 +255,7 @@ public class GodGalaxyCursor : GalaxyCursor
 		return list;
 	}
 
-	private List<Ship> GetShips(CursorTarget[] cursorTargets)
+	private List<Ship> GetShips(Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		List<Ship> list = new List<Ship>();
 		for (int i = 0; i < cursorTargets.Length; i++)
@@ -275,7 +275,7 @@ public class GodGalaxyCursor : GalaxyCursor
 		return list;
 	}
 
-	private ColonizedStarSystem GetStarSystem(CursorTarget[] cursorTargets)
+	private ColonizedStarSystem GetStarSystem(Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		GalaxyStarSystem firstHoveredGalaxyStarSystem = this.GetFirstHoveredGalaxyStarSystem(cursorTargets);
 		if (firstHoveredGalaxyStarSystem != null)
@@ -320,7 +320,7 @@ public class GodGalaxyCursor : GalaxyCursor
 			{
 				Ship ship = value.Ships[i];
 				ship.SetPropertyBaseValue(SimulationProperties.Ship.ShipManpowerStock, ship.SimulationObject.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower));
-				ship.Refresh(notify: false);
+				ship.Refresh(true);
 			}
 		}
 	}

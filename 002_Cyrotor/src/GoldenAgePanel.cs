@@ -6,7 +6,6 @@ using UnityEngine;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Unity.AssetDatabase;
 using Cyrotor.Unity.Audio;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;

@@ -152,6 +152,14 @@ public partial class GroundBattleNotificationWindow : NotificationWindow
     }
 
     /// <summary>
+    /// Binds one troop line of a side's table. Like GroundBattle, it is the subclasses' to fill: the
+    /// setup shows the counts about to fight, the report those before and after the battle.
+    /// </summary>
+    protected virtual void BindTroopLine(AgeTransform tableItem, GuiTroop guiTroop, int index)
+    {
+    }
+
+    /// <summary>
     /// Without a defender node there is no location to show, and the notification is left as it is.
     /// </summary>
     protected override void OnShowLocationCb(GameObject obj = null)

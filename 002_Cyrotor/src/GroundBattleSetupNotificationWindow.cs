@@ -254,7 +254,7 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 	private IEnumerator UpdateTimer_Coroutine()
 	{
 		// The loop ends by itself once the panel is hidden.
-		while (((GuiPanel)this).Shown)
+		while (((Cyrotor.Unity.Gui.GuiPanel)this).Shown)
 		{
 			float remainingTimeRatio = NotificationGroundBattleSetup.GetTimeLeftRatio();
 			// The gauge closes from both sides toward the center. Ratio 1 spans 0 to 100, ratio

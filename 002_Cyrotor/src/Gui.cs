@@ -265,7 +265,7 @@ public static class Gui
     }
 
     [Conditional("ENABLE_DIAGNOSTICS"), Conditional("UNITY_EDITOR")]
-    public static void AssertNotNull(object objectReference)
+    public static void AssertNotNull<T>(T objectReference)
     {
         if (objectReference == null)
         {
@@ -1494,12 +1494,12 @@ public static class Gui
         }
     }
 
-    public static string GetSymbolString(StaticString extendedGuiElementName, bool colorized, bool returnAltTitleIfEmpty = false)
+    public static string GetSymbolString(StaticString extendedGuiElementName, bool colorized = true, bool returnAltTitleIfEmpty = false)
     {
         return Cyrotor.Unity.Gui.Gui.GetSymbolString(extendedGuiElementName, colorized, returnAltTitleIfEmpty);
     }
 
-    public static string GetSymbolString(ExtendedGuiElement extendedGuiElement, bool colorized)
+    public static string GetSymbolString(ExtendedGuiElement extendedGuiElement, bool colorized = true)
     {
         return Cyrotor.Unity.Gui.Gui.GetSymbolString(extendedGuiElement, colorized);
     }

@@ -4,7 +4,6 @@ using Cyrotor.Unity;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Serialization;
-using Cyrotor.Unity.Platform;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using AI;
 using Cyrotor.Xml;
-using AssemblyValidator;
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;

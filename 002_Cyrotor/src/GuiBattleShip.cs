@@ -540,7 +540,7 @@ public class GuiBattleShip : GuiWrapper, IShipInfoProvider, IShipResourceTransfe
 		}
 		else
 		{
-			AgeUtils.TruncateString(title, label, ref arg, '.');
+			AgeUtils.TruncateString(title, label, out arg, '.');
 		}
 		return arg;
 	}

@@ -11,8 +11,6 @@ using Cyrotor.Unity.Simulation;
 using UnityEngine;
 using UnityEngine.UI;
 
-using LocalizerCallback = Cyrotor.Localization.Localizations.LocalizerCallback;
-
 /// <summary>
 /// Project-level subclass of the framework GuiBehaviour; it adds no members.
 /// </summary>

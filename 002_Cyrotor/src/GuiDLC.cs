@@ -50,9 +50,8 @@ public class GuiDLC : GuiWrapper
 			{
 				return string.Empty;
 			}
-			// This depends on enum order: any value at or above RequiredDLCAndNoMods counts as
-			// activated.
-			bool flag = this.DownloadableContent.Accessibility >= DownloadableContentAccessibility.RequiredDLCAndNoMods;
+			// This depends on enum order: any value at or above Activated counts as activated.
+			bool flag = this.DownloadableContent.Accessibility >= DownloadableContentAccessibility.Activated;
 			return "SubCategoryDLC" + (flag ? "Activated" : "Deactivated");
 		}
 	}

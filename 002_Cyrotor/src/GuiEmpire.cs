@@ -6,7 +6,6 @@ using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Scenes;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml;
 using Cyrotor.Xml;

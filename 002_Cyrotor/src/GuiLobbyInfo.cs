@@ -1,7 +1,6 @@
 #region Using directives
 
 using Cyrotor;
-using Cyrotor.Unity.Framework.Entities;
 using Cyrotor.Unity.Steam;
 using UnityEngine;
 

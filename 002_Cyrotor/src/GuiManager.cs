@@ -7,21 +7,15 @@ using System.Threading;
 using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Chat;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
-using Cyrotor.Unity.Game.Battle;
-using Cyrotor.Unity.Game.Contracts;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Input;
-using Cyrotor.Unity.Interop;
 using Cyrotor.Unity.Math;
 using Cyrotor.Unity.Messaging;
 using Cyrotor.Unity.Options;
-using Cyrotor.Unity.Packaging;
-using Cyrotor.Unity.Persistence;
 using Cyrotor.Unity.Runtime;
 using Cyrotor.Unity.Session;
 using Cyrotor.Unity.Simulation;
@@ -31,7 +25,6 @@ using Corale.Colore.Core;
 using Corale.Colore.Razer.Keyboard;
 using Corale.Colore.Razer.Mouse.Effects;
 using Corale.Colore.Razer.Mousepad.Effects;
-using Modding;
 using UnityEngine;
 using Application = Cyrotor.Unity.Framework.Application;
 using Cursor = Cyrotor.Unity.View.Cursor;
@@ -833,9 +826,9 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		get
 		{
 			// True while any of the battle loading, loading or black curtain windows is visible.
-			if (!((GuiPanel)Gui.GuiService.GetWindow<BattleLoadingWindow>(true)).Visible && !((GuiPanel)Gui.GuiService.GetWindow<LoadingWindow>(true)).Visible)
+			if (!((Cyrotor.Unity.Gui.GuiPanel)Gui.GuiService.GetWindow<BattleLoadingWindow>(true)).Visible && !((Cyrotor.Unity.Gui.GuiPanel)Gui.GuiService.GetWindow<LoadingWindow>(true)).Visible)
 			{
-				return ((GuiPanel)Gui.GuiService.GetWindow<BlackCurtainWindow>(true)).Visible;
+				return ((Cyrotor.Unity.Gui.GuiPanel)Gui.GuiService.GetWindow<BlackCurtainWindow>(true)).Visible;
 			}
 			return true;
 		}
@@ -879,9 +872,9 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 			{
 				return false;
 			}
-			// An election counts only when it is active and its processing state is neither the
+			// An election counts only when it is interactive and its processing state is neither the
 			// zero value nor Acknowledged.
-			return agency.Election.Mode == Election.ElectionMode.Active && agency.Election.CurrentElectionProcessingState != 0 && agency.Election.CurrentElectionProcessingState != Election.ElectionProcessingState.Acknowledged;
+			return agency.Election.Mode == Election.ElectionMode.Interactive && agency.Election.CurrentElectionProcessingState != 0 && agency.Election.CurrentElectionProcessingState != Election.ElectionProcessingState.Acknowledged;
 		}
 	}
 
@@ -2716,7 +2709,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 				}
 				else
 				{
-					Cyrotor.Unity.Messaging.Message message = new GameClientDownloadGameMessage(GameClientDownloadGameMessage.SaveType.QuickSave, "%QuickSaveFileName");
+					Cyrotor.Unity.Messaging.Message message = new GameClientDownloadGameMessage(GameClientDownloadGameMessage.SaveType.OnUserRequest, "%QuickSaveFileName");
 					((IGameInterface)session.GameClient).SendMessageToServer(ref message);
 				}
 				lastQuickSaveTime = Time.time;
@@ -2749,7 +2742,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		Cyrotor.Unity.Gui.GuiWindow window = GetWindow((StaticString)"LoadSaveModalWindow");
 		Cyrotor.Unity.Gui.GuiWindow window2 = GetWindow((StaticString)"OutGameLoadModalWindow");
 		// Quick load is refused while either load window is open.
-		if ((window != null && ((GuiPanel)window).Visible) || (window2 != null && ((GuiPanel)window2).Visible))
+		if ((window != null && ((Cyrotor.Unity.Gui.GuiPanel)window).Visible) || (window2 != null && ((Cyrotor.Unity.Gui.GuiPanel)window2).Visible))
 		{
 			if (Services.GetService<ISessionService>() is ISessionService service && service.Session != null)
 			{
@@ -2822,7 +2815,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	private void DoToggleFullControl()
 	{
-		Gui.GuiService.DebugFullControlEnabled = !Gui.GuiService.DebugFullControlEnabled;
+		DebugFullControlEnabled = !DebugFullControlEnabled;
 		if (Services.GetService<ISessionService>() is ISessionService service && service.Session != null)
 		{
 			Gui.GuiService.SendMessageToChat("Full control is now " + (Gui.GuiService.DebugFullControlEnabled ? "ON" : "OFF"));
@@ -2979,7 +2972,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		// Reloads the interface when a runtime is added and unloads it when one is removed.
 		if (e.Action == RuntimeChangeAction.Added)
 		{
-			UnityCoroutine.StartCoroutine(this, Load(), Gui.CoroutineExceptionCb);
+			Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, Load(), Gui.CoroutineExceptionCb);
 		}
 		else if (e.Action == RuntimeChangeAction.Removed)
 		{

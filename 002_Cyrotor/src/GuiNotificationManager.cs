@@ -13,7 +13,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Session;
-using Cyrotor.Unity.Scheduler;
 using Cyrotor.Unity.Simulation;
 
 /// <summary>

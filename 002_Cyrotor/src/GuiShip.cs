@@ -232,7 +232,7 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 			// The per-turn regeneration is only shown while below maximum.
 			if (Health < MaximumHealth)
 			{
-				return string.Format("{0}/{1}  [blue-gray]{2}/[turn]" + "#REVERT#", Health.ToString(0), MaximumHealth.ToString(0), HealthRegenPercentage.ToString(0, displaySign: true, displayPercents: true));
+				return string.Format("{0}/{1}  [blue-gray]{2}/[turn]" + "#REVERT#", Health.ToString(0), MaximumHealth.ToString(0), HealthRegenPercentage.ToString(0, percent: true, signed: true));
 			}
 			return $"{Health.ToString(0)}/{MaximumHealth.ToString(0)}";
 		}
@@ -244,7 +244,7 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 		{
 			if (Manpower < MaximumManpower)
 			{
-				return string.Format("{0}/{1}  [blue-gray]{2}/[turn]" + "#REVERT#", Manpower.ToString(0), MaximumManpower.ToString(0), ManpowerRegenPercentage.ToString(0, displaySign: true, displayPercents: true));
+				return string.Format("{0}/{1}  [blue-gray]{2}/[turn]" + "#REVERT#", Manpower.ToString(0), MaximumManpower.ToString(0), ManpowerRegenPercentage.ToString(0, percent: true, signed: true));
 			}
 			return $"{Manpower.ToString(0)}/{MaximumManpower.ToString(0)}";
 		}
@@ -559,7 +559,7 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 		object value = GetType().GetProperty(statName + "Property").GetValue(this, null);
 		if (value is float && formatHighAmount)
 		{
-			return Gui.FormatAmount((float)value);
+			return Gui.FormatAmount((float)value, true, false, false);
 		}
 		return (string)value;
 	}

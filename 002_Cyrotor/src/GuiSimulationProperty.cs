@@ -1,3 +1,4 @@
+using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;

@@ -65,7 +65,7 @@ public class GuiTableCellDownloadableContent : GuiTableCell
 					
 					if ((dlcMask & flag) != 0)
 					{
-						if (guiDLC.DownloadableContent.Type == DownloadableContentType.Extension)
+						if (guiDLC.DownloadableContent.Type == DownloadableContentType.Addon)
 						{
 							this.filteredGuiDLCs.Add(guiDLC);
 						}

@@ -1,9 +1,7 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Player.Controller;
 using Cyrotor.Unity.Simulation;
-using Ticket = Cyrotor.Unity.Simulation.Ticket;
 
 /// <summary>
 /// Text cell showing the system's hangar. It redraws whenever the hangar composition changes.

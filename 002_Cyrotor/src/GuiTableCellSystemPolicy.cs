@@ -3,12 +3,8 @@ using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Player.Controller;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
-using Order = Cyrotor.Unity.Game.Orders.Order;
-using PostOrderResponse = Cyrotor.Unity.Simulation.PostOrderResponse;
-using Ticket = Cyrotor.Unity.Simulation.Ticket;
 using Base.Simulation.Game.Orders.DepartmentOfTheInterior;
 
 /// <summary>

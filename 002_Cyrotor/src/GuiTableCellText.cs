@@ -1,3 +1,4 @@
+using Cyrotor.Extensions;
 public class GuiTableCellText : GuiTableCell
 {
 	#region Exposed members

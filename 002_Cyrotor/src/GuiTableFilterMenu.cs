@@ -80,7 +80,7 @@ public class GuiTableFilterMenu : GuiPanel
         this.Show();
     }
 
-    public void Unbind(bool instant)
+    public void Unbind(bool instant = false)
     {
         this.columnInfo = null;
         this.client = null;

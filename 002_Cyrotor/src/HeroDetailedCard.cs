@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Unity.Animation;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;

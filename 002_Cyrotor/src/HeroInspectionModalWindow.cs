@@ -235,11 +235,11 @@ public class HeroInspectionModalWindow : GuiModalWindow
 
             set.ModifierItems[0].SetValue(0, this.HubPanelsTable.PixelOffsetLeft / AgeUtils.CurrentUpscaleFactor());
             set.ModifierItems[0].SetValue(1, (-(table.Width*0.5f) - table.X) / AgeUtils.CurrentUpscaleFactor());
-            set.StartModifiers();
+            set.StartModifiers(true);
         }
         else
         {
-            this.hubMap[this.CurrentHubMode].AgeTransform.AgeFirstModifierSet.ResetModifiers();
+            this.hubMap[this.CurrentHubMode].AgeTransform.AgeFirstModifierSet.ResetModifiers(true);
             AgeTransform child = this.hubMap[this.CurrentHubMode].AgeTransform;
             this.HubPanelsTable.PixelOffsetLeft = -(child.Width * 0.5f) - child.X;
         }

@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Unity.AssetDatabase;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;

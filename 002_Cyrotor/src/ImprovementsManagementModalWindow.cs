@@ -7,7 +7,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Session;
 using UnityEngine;
-using Cyrotor.Unity.Content;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Event;
 /// <summary>

@@ -14,7 +14,6 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Localization;
 using UnityEngine;
 using Application = Cyrotor.Unity.Framework.Application;
-using Cyrotor.Unity.Automation;
 using Cyrotor.Unity.Steam;
 
 

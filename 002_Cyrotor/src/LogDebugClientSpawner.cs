@@ -4,15 +4,12 @@ using System.Collections;
 using UnityEngine;
 
 using Cyrotor;
-using Cyrotor.Unity.Attributes;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.View;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.Sequences;
-using Cyrotor.Unity.DataTransferObject;
 using UnityEngine.UI;
 
 /// <summary>

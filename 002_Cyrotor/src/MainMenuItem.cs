@@ -3,7 +3,6 @@ using System.Collections;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity;
-using Cyrotor.Unity.DataAccess;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Runtime;

@@ -13,6 +13,7 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Runtime;
+using Cyrotor.Unity.Video;
 
 public class MainMenuScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
 {

@@ -251,7 +251,7 @@ public abstract class MarketplaceTradableItemsPanel : MarketplaceBasePanel {
 		// Keeps the current tab if its section is still valid for the player, otherwise takes the
 		// first valid one. If none is valid, or the index is out of range, it falls back to tab 0.
 		if (this.CurrentTabIndex >= 0 && this.CurrentTabIndex < this.availableGuiTradableSections.Count) {
-			var errors = new System.Collections.Generic.List<Cyrotor.FailureInfo>();
+			var errors = new System.Collections.Generic.List<FailureInfo>();
 			if (this.availableGuiTradableSections[this.CurrentTabIndex].IsValid(Gui.PlayerEmpire, errors)) {
 				tabIndex = this.CurrentTabIndex;
 			} else {

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Extensions.Framework;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
@@ -196,6 +195,30 @@ public partial class MilitaryScreen : GuiScreen, IGuiGarrisonsHandler, IGameplay
     #endregion
 
     #region Methods
+
+    /// <summary>
+    /// The fleets list is rebuilt from the department at each refresh and its selection goes through
+    /// the table (OnLineSelection), so the handler's garrison calls change nothing here.
+    /// </summary>
+    public void AddGarrison(Garrison garrison)
+    {
+    }
+
+    public void RemoveGarrison(Garrison garrison)
+    {
+    }
+
+    public void SelectGarrison(Garrison garrison)
+    {
+    }
+
+    public void UnselectGarrison(Garrison garrison)
+    {
+    }
+
+    public void SelectGarrisonRadioMode(Garrison garrison)
+    {
+    }
 
     public void CreateFleet(List<Ship> ships, Hero hero)
     {
@@ -754,7 +777,7 @@ public partial class MilitaryScreen : GuiScreen, IGuiGarrisonsHandler, IGameplay
         if (selectedShips.Count == 1)
         {
             this.ShipDesignOverviewPanel.Unbind();
-            this.ShipDesignOverviewPanel.BindShipDesign(new GuiShipDesign(selectedShips[0]), bindWeapons: true);
+            this.ShipDesignOverviewPanel.BindShipDesign(new GuiShipDesign(selectedShips[0]), true);
             this.ShipDesignOverviewPanel.Show();
             this.ShipDesignOverviewPanel.Dirty = true;
         }
@@ -778,7 +801,7 @@ public partial class MilitaryScreen : GuiScreen, IGuiGarrisonsHandler, IGameplay
         if (this.ShipDesignsPanel.SelectedGuiShipDesign != null)
         {
             this.ShipDesignOverviewPanel.Unbind();
-            this.ShipDesignOverviewPanel.BindShipDesign(this.ShipDesignsPanel.SelectedGuiShipDesign, bindWeapons: true);
+            this.ShipDesignOverviewPanel.BindShipDesign(this.ShipDesignsPanel.SelectedGuiShipDesign, true);
             this.ShipDesignOverviewPanel.Show();
             this.ShipDesignOverviewPanel.Dirty = true;
         }

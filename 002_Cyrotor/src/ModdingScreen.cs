@@ -546,8 +546,8 @@ public class ModdingScreen : GuiWindow, IInputHandler
 			array[i] = new RuntimeModuleConfiguration(ActivatedGuiMods[i].Name);
 		}
 		Cyrotor.Unity.Framework.Application.Registry.SetValue(EndlessSpace2Application.Registers.LastModConfigurationUrl, RuntimeService.GetModConfigurationUrl(array));
-		Gui.GuiService.HideWindow<MessageBoxWindow>(immediate: true);
-		Gui.GuiService.HideWindow(this, immediate: true);
+		Gui.GuiService.HideWindow<MessageBoxWindow>(true);
+		Gui.GuiService.HideWindow(this, true);
 		RuntimeService.ReloadRuntime(array);
 	}
 

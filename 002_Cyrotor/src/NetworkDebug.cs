@@ -4,14 +4,11 @@ using System.IO;
 using UnityEngine;
 
 using Cyrotor;
-using Cyrotor.Unity.Attributes;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.View;
-using Cyrotor.Unity.Sequences;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.DataTransferObject;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using UnityEngine.UI;

@@ -134,7 +134,7 @@ public class NewGameDownloadableContentPanel : GuiPanel, INewGameCustomPanel
         foreach (var downloadableContent in dlcService.EnumerableDownloadableContents)
         {
             // filter non-standard dlcs
-            if (downloadableContent.Type != DownloadableContentType.Standard)
+            if (downloadableContent.Type != DownloadableContentType.Addon)
             {
                 continue;
             }

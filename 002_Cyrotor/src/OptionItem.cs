@@ -26,8 +26,8 @@ public class OptionItem : GuiBehaviour
 		Option = option;
 		this.parent = parent;
 		this.tab = tab;
-		TitleLabel.Text = Gui.Localize("%Option" + base.Option.OptionTypeAttribute.Name + "Title");
-		Tooltip.Content = Gui.Localize("%Option" + base.Option.OptionTypeAttribute.Name + "Description");
+		TitleLabel.Text = Gui.Localize("%Option" + this.Option.OptionTypeAttribute.Name + "Title");
+		Tooltip.Content = Gui.Localize("%Option" + this.Option.OptionTypeAttribute.Name + "Description");
 		CheckConstraint();
 	}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Orders;
 using Cyrotor.Unity.Gui;
 using UnityEngine;
 

@@ -39,7 +39,7 @@ public class PanelFeatureAnomalyGameplay : GuiPanelFeature
 			// belongs to the active player's empire. An empty requirement keeps the label hidden.
 			if (planet != null && planet.ColonizedPlanet != null)
 			{
-				GuiPlayerController activePlayerController = Gui.GetActivePlayerController();
+				PlayerController activePlayerController = Gui.GetActivePlayerController();
 				if (planet.ColonizedPlanet.Empire == activePlayerController.Empire)
 				{
 					this.FailureLabel.Text = requiredTechProvider.GetTechRequirement(planet.ColonizedPlanet);

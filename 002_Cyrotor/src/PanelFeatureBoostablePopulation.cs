@@ -1,3 +1,4 @@
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 
@@ -32,7 +33,7 @@ public class PanelFeatureBoostablePopulation : GuiPanelFeature
 			base.AgeTransform.Visible = false;
 			return;
 		}
-		StaticString[] array = service.FindPopulationFromLuxury(boosterProvider.BoosterName);
+		StaticString[] array = service.FindPopulationFromLuxury(boosterProvider.BoosterName).ToArray();
 		StaticString[] array2 = array;
 		for (int i = 0; i < array2.Length; i++)
 		{

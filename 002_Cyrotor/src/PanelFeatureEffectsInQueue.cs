@@ -1,4 +1,5 @@
 #define ENABLE_DIAGNOSTICS
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -412,7 +413,7 @@ public override void Bind (string content, object target, object context) {
         else
         {
             this.BasePlanetOutputTitle.Visible = true;
-            this.FidsiEnumerator.LoadPlanet();
+            this.FidsiEnumerator.LoadPlanet(false, false);
             this.FidsiEnumerator.Refresh(targetAsSimulationObjectProvider.SimulationObject);
         }
 

@@ -810,7 +810,7 @@ public class PlanetCard : GuiBehaviour
 		global::Ticket ticket;
 		// With Alt held, the expedition is queued and then moved to the head of the queue, at
 		// index 0, by OnHeadConstructionQueued.
-		if (global::Input.IsAltKeyDown())
+		if (Input.IsAltKeyDown())
 		{
 			activePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnHeadConstructionQueued));
 			return;

@@ -44,7 +44,7 @@ public class PlanetDestroyedNotificationWindow : SimpleDescriptionNotificationWi
             if (service != null && service.TryGetValue(destroyedPlanet.GUID, out gameObject))
             {
                 var galaxyPlanet = gameObject.GetComponent<GalaxyPlanet>();
-                galaxyView.PlayPlanetDestruction(planet: galaxyPlanet, ship: shipWithPlanetKillerWeapon);
+                galaxyView.PlayPlanetDestruction(galaxyPlanet, shipWithPlanetKillerWeapon);
             }
         }
     }

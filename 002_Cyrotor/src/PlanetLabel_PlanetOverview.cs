@@ -134,12 +134,12 @@ public class PlanetLabel_PlanetOverview : PlanetLabel
 		// Content is filled before the show modifiers start, so the panel animates in with the
 		// current planet's data.
 		this.RefreshNow();
-		InfoGroup.StartAllModifiers(startShow: true);
+		InfoGroup.StartAllModifiers(true);
 	}
 
 	protected override void OnEndHide()
 	{
-		InfoGroup.StartAllModifiers(startShow: false);
+		InfoGroup.StartAllModifiers(false);
 		base.OnEndHide();
 	}
 
@@ -171,8 +171,8 @@ public class PlanetLabel_PlanetOverview : PlanetLabel
 
 		// Layout runs after every section has set its visibility. Hidden sections then take no
 		// space, and InfoGroup can fit to its last visible child before centring.
-		ContentTable.ArrangeChildren(arrangeSelf: false);
-		InfoGroup.ArrangeChildren(arrangeSelf: false);
+		ContentTable.ArrangeChildren(false);
+		InfoGroup.ArrangeChildren(false);
 		InfoGroup.FitToLastVisibleChildVertically();
 		InfoGroup.CenterOnParentVertically();
 	}

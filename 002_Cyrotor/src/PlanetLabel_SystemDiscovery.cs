@@ -1,3 +1,4 @@
+using Cyrotor;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -108,7 +109,7 @@ public class PlanetLabel_SystemDiscovery : GuiPanel
 		// increment back and adding the line's duration gives the moment typing ends. For example,
 		// with delay 1.2 and a last line typing for 0.8 s, delay becomes 1.2 + 0.8 − 0.2 = 1.8 s.
 		delay += (lastDuration - increment);
-		AgeTransform.StartAllModifiers(startShow: true, instantStart: true);
+		AgeTransform.StartAllModifiers(true, true);
 		// Started only after delay is final, because the coroutine reads it at once to time the
 		// stop sound.
 		StartCoroutine(PlayTypeWriterSound());
@@ -165,7 +166,7 @@ public class PlanetLabel_SystemDiscovery : GuiPanel
 		RefreshPlanetCuriosities();
 		RefreshFidsScores();
 
-		ContentTable.ArrangeChildren(arrangeSelf: false);
+		ContentTable.ArrangeChildren(false);
 
 		// Configured last, so the hostile-presence line types after everything else and its
 		// duration is the one OnBeginShow adds.

@@ -8,7 +8,6 @@ using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.UX;
 using Cyrotor.Xml;
 using System;
 using System.Collections;

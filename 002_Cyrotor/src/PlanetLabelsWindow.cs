@@ -138,11 +138,11 @@ public abstract class PlanetLabelsWindow : GuiWindow
   protected override void OnBeginShow(bool instant)
   {
     base.OnBeginShow(instant);
-    this.StarSystemNode = this.Gui.GuiGameWindowService.FocusedStarSystemNode;
+    this.StarSystemNode = Gui.GuiGameWindowService.FocusedStarSystemNode;
 
     // Labels appear only when the player's visibility of the system is at least 1. Below that, the
     // window opens with no labels.
-    if (this.StarSystemNode != null && (byte)this.StarSystemNode.Visibility[this.Gui.PlayerEmpire] >= 1)
+    if (this.StarSystemNode != null && (byte)this.StarSystemNode.Visibility[Gui.PlayerEmpire] >= 1)
     {
       for (int i = 0; i < this.StarSystemNode.Planets.Count; ++i)
       {

@@ -55,17 +55,17 @@ public class PlanetLabelsWindow_SystemDiscovery : GuiWindow
         {
           // Any other view level closes the window at once, skipping the jingle and the
           // notification block.
-          this.Gui.GuiService.HideWindow(this, true);
+          Gui.GuiService.HideWindow(this, true);
           return;
         }
       }
     }
 
-    ExtendedGuiElement jingleExtendedElement = this.Gui.GetExtendedGuiElement(SystemDiscoveryJingleElementName);
-    this.Gui.PlaySoundTag(this.Gui.GetSoundDefinition(jingleExtendedElement, SystemDiscoveryJingleStart));
+    ExtendedGuiElement jingleExtendedElement = Gui.GetExtendedGuiElement(SystemDiscoveryJingleElementName);
+    Gui.PlaySoundTag(Gui.GetSoundDefinition(jingleExtendedElement, SystemDiscoveryJingleStart));
 
     // Notifications stay blocked until OnEndHide re-enables them and shows the next unread one.
-    this.Gui.GuiNotificationService.CanShowNotifications = false;
+    Gui.GuiNotificationService.CanShowNotifications = false;
     this.PlanetLabel.Hide();
   }
 
@@ -86,12 +86,12 @@ public class PlanetLabelsWindow_SystemDiscovery : GuiWindow
       this.systemDiscoveryViewLevel = null;
     }
 
-    ExtendedGuiElement jingleExtendedElement = this.Gui.GetExtendedGuiElement(SystemDiscoveryJingleElementName);
-    this.Gui.PlaySoundTag(this.Gui.GetSoundDefinition(jingleExtendedElement, SystemDiscoveryJingleStop));
+    ExtendedGuiElement jingleExtendedElement = Gui.GetExtendedGuiElement(SystemDiscoveryJingleElementName);
+    Gui.PlaySoundTag(Gui.GetSoundDefinition(jingleExtendedElement, SystemDiscoveryJingleStop));
 
     this.focusedPlanet = null;
-    this.Gui.GuiNotificationService.CanShowNotifications = true;
-    this.Gui.GuiNotificationService.ShowNextUnreadGuiNotification();
+    Gui.GuiNotificationService.CanShowNotifications = true;
+    Gui.GuiNotificationService.ShowNextUnreadGuiNotification();
 
     base.OnEndHide();
   }

@@ -33,7 +33,7 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
       return;
     }
     
-    PlayerController playerController = this.Gui.GetActivePlayerController();
+    PlayerController playerController = Gui.GetActivePlayerController();
 
     PlanetLabel_SystemManagement planetSystemManagementLabel = dragDropTarget as PlanetLabel_SystemManagement;
     if (planetSystemManagementLabel != null)
@@ -41,14 +41,14 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
       // The drag source must be a ColonizedPlanet; the direct cast throws otherwise.
       Order order = new OrderTransferPopulationFromPlanetToPlanet(playerController.Empire.Index, ((ColonizedPlanet)PopulationEnumerator.DragInfo.SourcePopulationOwner).GUID, planetSystemManagementLabel.ColonizedPlanet.GUID, PopulationEnumerator.DragInfo.GuiPopulation.AffinityName, PopulationEnumerator.DragInfo.Quantity, PopulationEnumerator.DragInfo.ReplacedPopulationAffinity);
       playerController.PostOrder(order);
-      this.Gui.PlaySound(3995056779u);
+      Gui.PlaySound(3995056779u);
       return;
     }
     SpaceportSidePanel spaceportSidePanel = dragDropTarget as SpaceportSidePanel;
     if (spaceportSidePanel != null)
     {
       ColonizedPlanet colonizedPlanet = PopulationEnumerator.DragInfo.SourcePopulationOwner as ColonizedPlanet;
-      this.Gui.AssertNotNull(colonizedPlanet);
+      Gui.AssertNotNull(colonizedPlanet);
 
       // With no replaced affinity, a single order moves Quantity of the dragged affinity to the
       // spaceport.
@@ -67,7 +67,7 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
         OrderTransferSpaceportPopulation spaceport2 = new OrderTransferSpaceportPopulation(playerController.Empire.Index, PopulationEnumerator.DragInfo.GuiPopulation.AffinityName, PopulationEnumerator.DragInfo.Quantity, colonizedPlanet.GUID);
         playerController.PostOrder(spaceport2);
       }
-      this.Gui.PlaySound(3995056779u);
+      Gui.PlaySound(3995056779u);
     }
   }
 
@@ -118,7 +118,7 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
   protected override IEnumerator Load()
   {
     yield return base.Load();
-    this.dragDropWindow = this.Gui.GuiService.GetWindow<DragDropWindow>(true);
+    this.dragDropWindow = Gui.GuiService.GetWindow<DragDropWindow>(true);
     this.ConstructiblePanel.Client = base.gameObject;
   }
 
@@ -199,7 +199,7 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
       dragDropTargets.Add(current);
     }
 
-    StarSystemScreen window = this.Gui.GuiService.GetWindow<StarSystemScreen>(true);
+    StarSystemScreen window = Gui.GuiService.GetWindow<StarSystemScreen>(true);
     SpaceportSidePanel spaceportSidePanel = window.GetSpaceportSidePanel();
     if (spaceportSidePanel != null && spaceportSidePanel.Shown)
     {
@@ -208,9 +208,9 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
 
     this.HideConstructiblePanel(false);
     this.MouseCatchingBackground.Visible = true;
-    DragDropWindow window2 = this.Gui.GuiService.GetWindow<DragDropWindow>(true);
+    DragDropWindow window2 = Gui.GuiService.GetWindow<DragDropWindow>(true);
     window2.StartDragDrop(this, this.dragDropWindow.PopulationDraggedItem, dragDropTargets, null, false);
-    this.Gui.PlaySound(1470023274u);
+    Gui.PlaySound(1470023274u);
   }
 
   /// <summary>
@@ -224,7 +224,7 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
       this.HideConstructiblePanel(true);
     }
 
-    if (planetLabel.ColonizedPlanet == null || planetLabel.ColonizedPlanet.Empire != this.Gui.PlayerEmpire)
+    if (planetLabel.ColonizedPlanet == null || planetLabel.ColonizedPlanet.Empire != Gui.PlayerEmpire)
     {
       return;
     }
@@ -274,8 +274,8 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
   {
     if (planetLabel.ColonizeButton != null && planetLabel.ColonizationConstructible != null)
     {
-      StarSystemScreen starSystemScreen = this.Gui.GuiService.GetWindow<StarSystemScreen>(true);
-      starSystemScreen.AcknowledgeConstruction(planetLabel.ColonizeButton.AgeTransform, this.Gui.GetTexture(planetLabel.ColonizationConstructible.Name, Gui.ImageSize.Small, null));
+      StarSystemScreen starSystemScreen = Gui.GuiService.GetWindow<StarSystemScreen>(true);
+      starSystemScreen.AcknowledgeConstruction(planetLabel.ColonizeButton.AgeTransform, Gui.GetTexture(planetLabel.ColonizationConstructible.Name, Gui.ImageSize.Small, null));
     }
   }
 
@@ -315,25 +315,25 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
   {
     Curiosity curiosity = planetCuriosityItem.GuiCuriosity.Curiosity;
 
-    var empire = this.Gui.PlayerEmpire;
+    var empire = Gui.PlayerEmpire;
 
     var repo = Services.GetService<IColonizedStarSystemRepositoryService>();
-    this.Gui.AssertNotNull(repo);
-    ColonizedStarSystem colonizedStarSystem = repo.GetValue(this.Gui.PlayerEmpire, this.StarSystemNode.NodePosition);
+    Gui.AssertNotNull(repo);
+    ColonizedStarSystem colonizedStarSystem = repo.GetValue(Gui.PlayerEmpire, this.StarSystemNode.NodePosition);
     if (colonizedStarSystem == null)
     {
-      this.Gui.LogError("The empire has no ColonizedStarSystem on the planet's node.");
+      Gui.LogError("The empire has no ColonizedStarSystem on the planet's node.");
       return;
     }
 
     PlanetCuriosityExpeditionDefinition definition = curiosity.GetBestPlanetCuriosityExpeditionDefinition(empire);
     if (definition == null)
     {
-      this.Gui.LogError("There is no PlanetCuriosityExpeditionDefinition that meets the prerequisites for {0}", new object[] { empire });
+      Gui.LogError("There is no PlanetCuriosityExpeditionDefinition that meets the prerequisites for {0}", new object[] { empire });
       return;
     }
 
-    PlayerController playerController = this.Gui.GetActivePlayerController();
+    PlayerController playerController = Gui.GetActivePlayerController();
     Order order = new OrderQueuePlanetCuriosityExpedition(empire.Index, colonizedStarSystem, curiosity, definition);
     // With Alt held, a ticket callback moves the queued expedition to position 0 of the system's
     // construction queue once processed. Otherwise it is queued normally.
@@ -347,7 +347,7 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
       playerController.PostOrder(order);
     }
 
-    StarSystemScreen starSystemScreen = this.Gui.GuiService.GetWindow<StarSystemScreen>(true);
+    StarSystemScreen starSystemScreen = Gui.GuiService.GetWindow<StarSystemScreen>(true);
     starSystemScreen.AcknowledgeConstruction(planetCuriosityItem.AgeTransform, Gui.GetTexture(definition.Name, Gui.ImageSize.Small, null));
   }
 
@@ -359,12 +359,12 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
       return;
     }
 
-    PlayerController playerController = this.Gui.GetActivePlayerController();
+    PlayerController playerController = Gui.GetActivePlayerController();
     var repo = Services.GetService<IColonizedStarSystemRepositoryService>();
-    this.Gui.AssertNotNull(repo);
+    Gui.AssertNotNull(repo);
     // The system is looked up again when the ticket is raised, using the StarSystemNode current at
     // that moment.
-    ColonizedStarSystem colonizedStarSystem = repo.GetValue(this.Gui.PlayerEmpire, this.StarSystemNode.NodePosition);
+    ColonizedStarSystem colonizedStarSystem = repo.GetValue(Gui.PlayerEmpire, this.StarSystemNode.NodePosition);
     OrderQueuePlanetCuriosityExpedition orderconstructiblepanelqueueplanetcuriosity = args.Order as OrderQueuePlanetCuriosityExpedition;
     OrderMoveConstruction order = new OrderMoveConstruction(playerController.Empire.Index, colonizedStarSystem.GUID, orderconstructiblepanelqueueplanetcuriosity.ConstructionGameEntityGUID, 0);
     playerController.PostOrder(order);

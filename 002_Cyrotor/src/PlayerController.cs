@@ -16,7 +16,7 @@ public class PlayerController : Cyrotor.Unity.Game.PlayerController
 
     public IGameInterface GameInterface { get; private set; }
 
-    public void PostOrder(Order order)
+    public void PostOrder(Cyrotor.Unity.Game.Orders.Order order)
     {
         if (!string.IsNullOrEmpty(base.PlayerID))
         {
@@ -25,7 +25,7 @@ public class PlayerController : Cyrotor.Unity.Game.PlayerController
         }
     }
 
-    public void PostOrder(Order order, EventHandler<TicketRaisedEventArgs> eventHandler)
+    public void PostOrder(Cyrotor.Unity.Game.Orders.Order order, EventHandler<TicketRaisedEventArgs> eventHandler)
     {
         if (!string.IsNullOrEmpty(base.PlayerID))
         {
@@ -36,7 +36,7 @@ public class PlayerController : Cyrotor.Unity.Game.PlayerController
         }
     }
 
-    public void PostOrder(Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> eventHandler = null)
+    public void PostOrder(Cyrotor.Unity.Game.Orders.Order order, out Ticket ticket, EventHandler<TicketRaisedEventArgs> eventHandler = null)
     {
         ticket = null;
         if (!string.IsNullOrEmpty(base.PlayerID))

@@ -50,12 +50,12 @@ public class ProbeLaunchingCursor : GalaxyCursor
 		}
 	}
 
-	public override bool ValidateHighlight(CursorTarget cursorTarget)
+	public override bool ValidateHighlight(Cyrotor.Unity.View.CursorTarget cursorTarget)
 	{
 		return false;
 	}
 
-	public override bool ValidateSelection(CursorTarget cursorTarget)
+	public override bool ValidateSelection(Cyrotor.Unity.View.CursorTarget cursorTarget)
 	{
 		return false;
 	}
@@ -141,7 +141,7 @@ public class ProbeLaunchingCursor : GalaxyCursor
 		}
 	}
 
-	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		bool flag = false;
 		if (mouseButton == MouseButton.Left)

@@ -1,3 +1,4 @@
+using Cyrotor;
 using System;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
@@ -40,7 +41,7 @@ public class RebellionSuppressionActionItem : GuiBehaviour
          {
             // An unaffordable action gets an extra red line with the final cost. RevertString
             // closes the colour.
-            Tooltip.Content += "\n" + "#E73C3C#" + Gui.Localize("%FailureCannotAffordDescription", guiAction.GetFinalCostsString()) + Gui.RevertString;
+            Tooltip.Content += "\n" + "#E73C3C#" + Gui.Localize("%FailureCannotAffordDescription", guiAction.GetFinalCostsString(Gui.PlayerEmpire)) + Gui.RevertString;
          }
       }
    }

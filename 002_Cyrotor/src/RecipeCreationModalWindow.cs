@@ -1,15 +1,14 @@
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 using Cyrotor;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Unit;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 

@@ -1,3 +1,4 @@
+using System.Linq;
 using System;
 using System.Collections.Generic;
 using Cyrotor.Extensions;
@@ -82,7 +83,7 @@ public class RecipesPanel : GuiPanel
             }
 
             // Every existing line is unbound before the table is rebound.
-            RecipeLine[] array = this.RecipeLinesTable.GetChildren<RecipeLine>(true);
+            RecipeLine[] array = this.RecipeLinesTable.GetChildren<RecipeLine>(true).ToArray();
             for (int i = 0; i < array.Length; i++)
             {
                 array[i].Unbind();

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Cyrotor.Unity.Gui;
 
@@ -56,7 +57,7 @@ public class ReinforcementGarrisonReportPanel : BattleGarrisonPanel
 
         if (this.BattleShipItemsTable.Visible)
         {
-            BattleShipItem[] battleShipItems = this.BattleShipItemsTable.GetChildren<BattleShipItem>(true);
+            BattleShipItem[] battleShipItems = this.BattleShipItemsTable.GetChildren<BattleShipItem>(true).ToArray();
             foreach (BattleShipItem battleShipItem in battleShipItems)
             {
                 // Ships that are not really included are drawn at half alpha.

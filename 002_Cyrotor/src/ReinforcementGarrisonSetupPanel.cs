@@ -1,3 +1,4 @@
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Extensions;
 using UnityEngine;
@@ -73,7 +74,7 @@ public class ReinforcementGarrisonSetupPanel : BattleGarrisonPanel
             {
                 this.BattleShipItemsTable.Alpha = 1f;
 
-                BattleShipItem[] battleShipItems = this.BattleShipItemsTable.GetChildren<BattleShipItem>(true);
+                BattleShipItem[] battleShipItems = this.BattleShipItemsTable.GetChildren<BattleShipItem>(true).ToArray();
                 foreach (BattleShipItem battleShipItem in battleShipItems)
                 {
                     battleShipItem.AgeTransform.Alpha = battleShipItem.GuiBattleShip.IsReallyIncluded ? 1f : 0.5f;
@@ -90,7 +91,7 @@ public class ReinforcementGarrisonSetupPanel : BattleGarrisonPanel
             {
                 this.BattleShipItemsTable.Alpha = 0.5f;
 
-                BattleShipItem[] battleShipItems = this.BattleShipItemsTable.GetChildren<BattleShipItem>(true);
+                BattleShipItem[] battleShipItems = this.BattleShipItemsTable.GetChildren<BattleShipItem>(true).ToArray();
                 foreach (BattleShipItem battleShipItem in battleShipItems)
                 {
                     battleShipItem.AgeTransform.Alpha = 0.5f;

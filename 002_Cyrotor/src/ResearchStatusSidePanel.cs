@@ -1,3 +1,4 @@
+using Cyrotor.Extensions;
 using System;
 using System.Collections.Generic;
 using Cyrotor;

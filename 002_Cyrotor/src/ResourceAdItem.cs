@@ -1,3 +1,4 @@
+using Cyrotor;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 using UnityEngine.UI;

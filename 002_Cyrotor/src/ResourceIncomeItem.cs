@@ -78,6 +78,6 @@ public class ResourceIncomeItem : ISerializable
 
     public string ToColorizedString()
     {
-        return this.Amount.ToString(0, forceSigned: false, percentage: false) + Gui.ColorizeText(GuiElement.SymbolString, GuiElement.Color);
+        return this.Amount.ToString(0, false, false) + Gui.ColorizeText(GuiElement.SymbolString, GuiElement.Color);
     }
 }

@@ -138,7 +138,7 @@ public class ScanViewSystemOverviewFidsiLabel : BaseLabelWithPole
 
 			Gui.AssertNotNull(guiElement);
 
-			this.ValueLabel.Text = normalizedPopulation.ToString(0, forcePrint: true) + " " + Gui.ColorizeText(guiElement.SymbolString, guiElement.Color);
+			this.ValueLabel.Text = normalizedPopulation.ToString(0) + " " + Gui.ColorizeText(guiElement.SymbolString, guiElement.Color);
 
 			// Population sits inside the radius of a zero value, by HackyPopRadiusDelta.
 			radius = fidsiRenderer.GetFIDSIRadius(0) - this.HackyPopRadiusDelta;

@@ -72,7 +72,7 @@ public class ScanViewSystemOverviewFidsiLabelsPanel : GuiPanel, ILabelsWithPoleP
 
 	public void UnbindStarSystem()
 	{
-		Hide(isForward: true);
+		Hide(true);
 		HideAllLabels();
 		this.ColonizedStarSystem = null;
 	}

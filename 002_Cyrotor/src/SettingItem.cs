@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.GuiDebugging;
 using Cyrotor.Unity.Session;
 
 /// <summary>

@@ -423,7 +423,7 @@ public class ShipDesignBasePanel : GuiPanel
 
         this.ResizeShipDesignViewport();
 
-        this.shipDesignRendererService.Target.ChangeViewContent(this.currentViewIndex, shipDesign);
+        this.shipDesignRendererService.Target.ChangeViewContent(this.currentViewIndex, shipDesign, true);
         // This marks this panel's view as the animated one. HideShipView clears it to -1 whichever
         // view it was pointing to.
         this.shipDesignRendererService.Target.AnimatedViewIndex = this.currentViewIndex;
@@ -439,7 +439,7 @@ public class ShipDesignBasePanel : GuiPanel
         if (this.shipDesignRendererService != null && this.shipDesignRendererService.Target != null)
         {
             // Passing only the index clears what this view displays.
-            this.shipDesignRendererService.Target.ChangeViewContent(this.currentViewIndex);
+            this.shipDesignRendererService.Target.ChangeViewContent(this.currentViewIndex, null, false);
             this.shipDesignRendererService.Target.AnimatedViewIndex = -1;
         }
 

@@ -65,11 +65,11 @@ public class ShipDesignModalWindow : GuiModalWindow
 		{
 			if (this.shipDesignEditionPanel.IsDesignModified)
 			{
-				this.Gui.GuiService.ShowMessage("%ShipDesignConfirmLoseChangesDescription", MessageBoxType.INFORMATIVE, new MessageBoxResultEventArgs.EventHandler(this.OnConfirmLoseChanges), "%MessageBoxConfirmationTitle", "%MessageBoxValidateTitle", "%MessageBoxCancelTitle", null);
+				Gui.GuiService.ShowMessage("%ShipDesignConfirmLoseChangesDescription", MessageBoxType.INFORMATIVE, new MessageBoxResultEventArgs.EventHandler(this.OnConfirmLoseChanges), "%MessageBoxConfirmationTitle", "%MessageBoxValidateTitle", "%MessageBoxCancelTitle", null);
 			}
 			else
 			{
-				this.Gui.GuiService.HideWindow(this, false);
+				Gui.GuiService.HideWindow(this, false);
 			}
 			return true;
 		}
@@ -109,7 +109,7 @@ public class ShipDesignModalWindow : GuiModalWindow
 		this.shipDesignEditionPanel.OnDesignModified += this.ShipDesignEditionPanel_DesignModified;
 		// Fetched once at load; the overview hide/show helpers dereference it on every show and
 		// hide.
-		this.militaryScreen = this.Gui.GuiService.GetWindow<MilitaryScreen>(true);
+		this.militaryScreen = Gui.GuiService.GetWindow<MilitaryScreen>(true);
 	}
 
 	protected override void Unload()
@@ -181,7 +181,7 @@ public class ShipDesignModalWindow : GuiModalWindow
 			if (this.shipDesignEditionPanel.CurrentMode == ShipDesignEditionPanel.Mode.ReadOnly)
 			{
 				AgePrimitiveLabel titleLabel = this.TitleShipDesignName;
-				titleLabel.Text = titleLabel.Text + " (" + this.Gui.Localize((string)ReadOnlyLocalization) + ")";
+				titleLabel.Text = titleLabel.Text + " (" + Gui.Localize((string)ReadOnlyLocalization) + ")";
 			}
 		}
 		else
@@ -202,23 +202,23 @@ public class ShipDesignModalWindow : GuiModalWindow
 
 	private void OnPlayerEmpireChanged(Empire playerEmpire)
 	{
-		this.Gui.GuiService.HideWindow(this, false);
+		Gui.GuiService.HideWindow(this, false);
 	}
 
 	private void OnConfirmLoseChanges(object sender, MessageBoxResultEventArgs e)
 	{
 		if (e.Result == MessageBoxResult.Ok)
 		{
-			this.Gui.GuiService.HideWindow(this, false);
+			Gui.GuiService.HideWindow(this, false);
 		}
 	}
 
 	private void OnCreateDesignCb(GameObject obj = null)
 	{
-		PlayerController playerController = this.Gui.GetActivePlayerController();
+		PlayerController playerController = Gui.GetActivePlayerController();
 		// Posts the panel's current design, not the bound guiShipDesign, as a new design for the
 		// player empire.
-		OrderCreateShipDesign order = new OrderCreateShipDesign(this.Gui.PlayerEmpire.Index, this.shipDesignEditionPanel.GuiShipDesign.ShipDesign, true);
+		OrderCreateShipDesign order = new OrderCreateShipDesign(Gui.PlayerEmpire.Index, this.shipDesignEditionPanel.GuiShipDesign.ShipDesign, true);
 		Ticket ticket;
 		playerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnShipDesignOrderProcessed));
 	}
@@ -240,11 +240,11 @@ public class ShipDesignModalWindow : GuiModalWindow
 
 	private void OnEditLastestDesignCb(GameObject obj = null)
 	{
-		DepartmentOfDefense departmentOfDefense = this.Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>();
+		DepartmentOfDefense departmentOfDefense = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>();
 		// Requires a bound guiShipDesign. The panel is unbound, hidden and reshown instantly so it
 		// rebinds on the newest design of the same model.
 		ShipDesign latestShipDesign = departmentOfDefense.GetLatestShipDesignOfModel(this.guiShipDesign.Model);
-		this.Gui.AssertNotNull(latestShipDesign);
+		Gui.AssertNotNull(latestShipDesign);
 		this.Unbind();
 		this.shipDesignEditionPanel.Hide(true);
 		this.Bind(new GuiShipDesign(latestShipDesign), true);
@@ -261,8 +261,8 @@ public class ShipDesignModalWindow : GuiModalWindow
 	{
 		// Runs for any raised ticket on create or apply. A shown fleets screen is marked dirty so
 		// it picks up the change.
-		this.Gui.GuiService.HideWindow(this, false);
-		FleetsScreen fleetsScreen = this.Gui.GuiService.GetWindow<FleetsScreen>(true);
+		Gui.GuiService.HideWindow(this, false);
+		FleetsScreen fleetsScreen = Gui.GuiService.GetWindow<FleetsScreen>(true);
 		if (fleetsScreen.Shown)
 		{
 			fleetsScreen.Dirty = true;

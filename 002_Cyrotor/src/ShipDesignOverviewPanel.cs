@@ -56,7 +56,7 @@ public class ShipDesignOverviewPanel : ShipDesignBasePanel
 			return;
 		}
 		base.Refresh();
-		NameLabel.Text = GuiShipDesign.GetFullTitle(NameLabel, unabbreviated: false);
+		NameLabel.Text = GuiShipDesign.GetFullTitle(NameLabel, false);
 		HullLabel.Text = GuiShipDesign.GuiHull.Title;
 		HullTooltip.Content = GuiShipDesign.GuiHull.Description;
 		SizeLabel.Text = GuiShipDesign.ShipStatSizeProperty;

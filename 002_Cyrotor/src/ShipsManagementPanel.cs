@@ -7,7 +7,6 @@ using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Runtime.Text;
 using Cyrotor.Unity.Simulation;
 using UnityEngine;
 using Object = UnityEngine.Object;
@@ -406,7 +405,7 @@ public partial class ShipsManagementPanel : GuiPanel
 			component.Bind(garrison, base.gameObject);
 			component.Show();
 			List<Ship> list = selectedShipsPerGarrison[garrison];
-			foreach (ShipItem child in component.ShipTable.GetChildren<ShipItem>(includeInactives: true))
+			foreach (ShipItem child in component.ShipTable.GetChildren<ShipItem>())
 			{
 				child.AgeTransform.Enable = (child.GuiShip != null && child.GuiShip.Empire == Gui.PlayerEmpire);
 				child.SelectionToggle.State = ((child.GuiShip == null || child.GuiShip.Empire != Gui.PlayerEmpire) ? false : list.Contains(child.GuiShip.Ship));
@@ -416,7 +415,7 @@ public partial class ShipsManagementPanel : GuiPanel
 
 	private void UnbindGarrisonPanels()
 	{
-		foreach (GarrisonPanel child in GarrisonPanelsTable.GetChildren<GarrisonPanel>(includeInactives: true))
+		foreach (GarrisonPanel child in GarrisonPanelsTable.GetChildren<GarrisonPanel>())
 		{
 			child.Unbind();
 			child.Hide(instant: true);
@@ -460,7 +459,7 @@ public partial class ShipsManagementPanel : GuiPanel
 			garrison.OnShipCollectionChanged -= Garrison_OnShipCollectionChanged;
 			selectedShipsPerGarrison.Remove(garrison);
 		}
-		foreach (GarrisonPanel child in GarrisonPanelsTable.GetChildren<GarrisonPanel>(includeInactives: true))
+		foreach (GarrisonPanel child in GarrisonPanelsTable.GetChildren<GarrisonPanel>())
 		{
 			if (child.GuiGarrison != null && child.GuiGarrison.Garrison == garrison)
 			{
@@ -739,9 +738,9 @@ public partial class ShipsManagementPanel : GuiPanel
 	/// </summary>
 	private void OnDragStarted(ShipItem shipItemDragInitiator)
 	{
-		foreach (GarrisonPanel child in GarrisonPanelsTable.GetChildren<GarrisonPanel>(includeInactives: true))
+		foreach (GarrisonPanel child in GarrisonPanelsTable.GetChildren<GarrisonPanel>())
 		{
-			foreach (ShipItem shipItem in child.ShipTable.GetChildren<ShipItem>(includeInactives: true))
+			foreach (ShipItem shipItem in child.ShipTable.GetChildren<ShipItem>())
 			{
 				if (shipItem.SelectionToggle.State)
 				{
@@ -757,9 +756,9 @@ public partial class ShipsManagementPanel : GuiPanel
 
 	private void OnDragCompleted(ShipItem shipItemDragInitiator)
 	{
-		foreach (GarrisonPanel child in GarrisonPanelsTable.GetChildren<GarrisonPanel>(includeInactives: true))
+		foreach (GarrisonPanel child in GarrisonPanelsTable.GetChildren<GarrisonPanel>())
 		{
-			foreach (ShipItem shipItem in child.ShipTable.GetChildren<ShipItem>(includeInactives: true))
+			foreach (ShipItem shipItem in child.ShipTable.GetChildren<ShipItem>())
 			{
 				if (shipItem.SelectionToggle.State)
 				{

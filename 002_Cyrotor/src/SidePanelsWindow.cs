@@ -126,7 +126,7 @@ public class SidePanelsWindow : GuiWindow
 
     public SidePanel GetBottomMostSidePanel()
     {
-        SidePanel[] children = this.SidePanelsTable.GetChildren<SidePanel>(true);
+        SidePanel[] children = this.SidePanelsTable.GetChildren<SidePanel>(true).ToArray();
         // Returns the last child in the table's order, or null when there are none. After Refresh
         // has sorted the table, that is the most recently shown panel.
         return children.LastOrDefault();

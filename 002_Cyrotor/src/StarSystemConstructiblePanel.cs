@@ -460,7 +460,7 @@ public class StarSystemConstructiblePanel : GuiPanel
 		selectedItem = constructibleItem;
 		// With Alt held, the order carries a callback that moves the new construction to index 0
 		// once the queue order is processed.
-		if (Cyrotor.Unity.Framework.Input.IsAltKeyDown())
+		if (Cyrotor.Unity.Input.Input.IsAltKeyDown())
 		{
 			activePlayerController.PostOrder(order, out var _, OnHeadConstructionQueued);
 		}

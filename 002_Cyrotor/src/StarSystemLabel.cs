@@ -1,3 +1,4 @@
+using Cyrotor.Extensions;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +11,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Unity.Gui;
-using Cyrotor.Unity.Services;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.View;
 using UnityEngine;
@@ -2415,7 +2415,7 @@ public class StarSystemLabel : GuiPanel
 		if (e.Result == MessageBoxResult.Ok && this.StarSystemNode.ActivePirateMark != null)
 		{
 			PlayerController activePlayerController = Gui.GetActivePlayerController();
-			Order order = new OrderCancelAttackSystemPirateDiplomaticAction(activePlayerController.Empire.Index, this.StarSystemNode.ActivePirateMark.Empire.Index, this.StarSystemNode.ActivePirateMark.Id);
+			var order = new OrderCancelAttackSystemPirateDiplomaticAction(activePlayerController.Empire.Index, this.StarSystemNode.ActivePirateMark.Empire.Index, this.StarSystemNode.ActivePirateMark.Id);
 			Ticket ticket = new Ticket(order);
 			// Marks the label dirty when the order's ticket is raised, so the mark display follows
 			// the outcome.

@@ -82,7 +82,7 @@ public class StarSystemPopulationModalWindow : GuiModalWindow
 		// Neutral politics are left out. Toggle i is bound to guiPolitics[i], which
 		// OnPoliticsSwitchCb relies on.
 		this.guiPolitics = new List<GuiPolitics>();
-		ReadOnlyCollection<GuiPolitics> allGuiPolitics = this.Gui.GuiWrapperProviderService.GuiPolitics;
+		ReadOnlyCollection<GuiPolitics> allGuiPolitics = Gui.GuiWrapperProviderService.GuiPolitics;
 		foreach (GuiPolitics politics in allGuiPolitics)
 		{
 			if (!politics.PoliticsDefinition.IsNeutral)
@@ -203,7 +203,7 @@ public class StarSystemPopulationModalWindow : GuiModalWindow
 
 	private void BindInspectedEmpire(Empire empire)
 	{
-		this.Gui.AssertNotNull(empire);
+		Gui.AssertNotNull(empire);
 		this.InspectedEmpire = empire;
 		this.DepartmentOfTheInterior = this.InspectedEmpire.GetAgency<DepartmentOfTheInterior>();
 	}

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Linq;
 
 using Cyrotor;
-using Cyrotor.Unity.Core;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Input;

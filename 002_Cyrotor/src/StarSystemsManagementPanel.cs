@@ -181,7 +181,7 @@ public class StarSystemsManagementPanel : GuiPanel, IGuiGarrisonsHandler
 		if (guids.Length > 0)
 		{
 			PlayerController playerController = Gui.GetActivePlayerController();
-			Order order = new OrderScrapShips(playerController.Empire.Index, guids);
+			Order order = new OrderScrapShips(playerController.Empire.Index, guids, true, false);
 			playerController.PostOrder(order);
 		}
 	}

@@ -6,7 +6,6 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 #endregion
 

@@ -74,8 +74,8 @@ public class SystemSelectionModalWindow : GuiModalWindow
 	protected override IEnumerator Load()
 	{
 		yield return base.Load();
-		this.tableGuiElement = this.Gui.GetGuiElement((StaticString)"SystemListTable") as TableGuiElement;
-		this.Gui.AssertNotNull(this.tableGuiElement);
+		this.tableGuiElement = Gui.GetGuiElement((StaticString)"SystemListTable") as TableGuiElement;
+		Gui.AssertNotNull(this.tableGuiElement);
 		this.GuiTable.Bind(base.gameObject, this.tableGuiElement, true, true, false, false);
 	}
 
@@ -98,7 +98,7 @@ public class SystemSelectionModalWindow : GuiModalWindow
 		this.EndTurnService = Services.GetService<IEndTurnService>();
 		if (this.colonizedStarSystems == null)
 		{
-			this.Gui.GuiService.HideWindow(this, true);
+			Gui.GuiService.HideWindow(this, true);
 		}
 		this.GuiTable.BeginShow();
 		this.Dirty = true;
@@ -151,7 +151,7 @@ public class SystemSelectionModalWindow : GuiModalWindow
 		this.GuiTable.Refresh(entries);
 		this.RegisterHighlights();
 		// Validate needs both a selected line and a ready client state.
-		this.ValidateButton.AgeTransform.Enable = this.GuiTable.SelectedLine != null && this.Gui.GuiGameWindowService.IsCurrentClientStateReady();
+		this.ValidateButton.AgeTransform.Enable = this.GuiTable.SelectedLine != null && Gui.GuiGameWindowService.IsCurrentClientStateReady();
 	}
 
 	protected override void OnCancelCb(GameObject obj = null)
@@ -166,12 +166,12 @@ public class SystemSelectionModalWindow : GuiModalWindow
 	private void OnPlayerEmpireChanged(Empire empire)
 	{
 		this.PlayerEmpire = empire;
-		this.Gui.GuiService.HideWindow(this, false);
+		Gui.GuiService.HideWindow(this, false);
 	}
 
 	private void OnLineSelection(GuiTableLine line)
 	{
-		this.ValidateButton.AgeTransform.Enable = this.Gui.GuiGameWindowService.IsCurrentClientStateReady();
+		this.ValidateButton.AgeTransform.Enable = Gui.GuiGameWindowService.IsCurrentClientStateReady();
 	}
 
 	private void OnLineDoubleClick(GuiTableLine line)
@@ -180,7 +180,7 @@ public class SystemSelectionModalWindow : GuiModalWindow
 		{
 			// The delegate is called before hiding, since OnEndHide sets SelectDelegate to null.
 			this.SelectDelegate((this.GuiTable.SelectedLine.Data as GuiColonizedStarSystem).ColonizedStarSystem);
-			this.Gui.GuiService.HideWindow(this, false);
+			Gui.GuiService.HideWindow(this, false);
 		}
 	}
 
@@ -189,8 +189,8 @@ public class SystemSelectionModalWindow : GuiModalWindow
 		if (this.GuiTable.SelectedLine != null && this.GuiTable.SelectedLine.Data is GuiColonizedStarSystem)
 		{
 			this.SelectDelegate((this.GuiTable.SelectedLine.Data as GuiColonizedStarSystem).ColonizedStarSystem);
-			this.Gui.GuiService.HideWindow(this, false);
-			this.Gui.PlaySound(4186688846u);
+			Gui.GuiService.HideWindow(this, false);
+			Gui.PlaySound(4186688846u);
 		}
 	}
 
@@ -248,7 +248,7 @@ public class SystemSelectionModalWindow : GuiModalWindow
 			return;
 		}
 		ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
-		this.Gui.AssertNotNull(tutorialManagementService);
+		Gui.AssertNotNull(tutorialManagementService);
 		this.tutorialKey = string.Format("SystemSelectionModalWindow_{0}", this.Purpose);
 		tutorialManagementService.AddKey((StaticString)this.tutorialKey);
 	}
@@ -260,7 +260,7 @@ public class SystemSelectionModalWindow : GuiModalWindow
 			return;
 		}
 		ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
-		this.Gui.AssertNotNull(tutorialManagementService);
+		Gui.AssertNotNull(tutorialManagementService);
 		tutorialManagementService.RemoveKey((StaticString)this.tutorialKey);
 		this.tutorialKey = null;
 	}

@@ -2,7 +2,6 @@
 
 using System.Collections;
 using Cyrotor;
-using Cyrotor.Unity.App;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 

@@ -1,6 +1,5 @@
 using Cyrotor;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Gfx;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Input;
 using System;

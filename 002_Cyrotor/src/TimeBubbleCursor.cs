@@ -35,14 +35,14 @@ public class TimeBubbleCursor : GalaxyCursor
 
     #region Methods
 
-    public override bool ValidateHighlight(CursorTarget cursorTarget)
+    public override bool ValidateHighlight(Cyrotor.Unity.View.CursorTarget cursorTarget)
     {
         // Highlighting uses the same checks as placement, so a node lights up only where a click
         // would post an order.
         return GetValidTarget(new[] {cursorTarget}) != null;
     }
 
-    public override bool ValidateSelection(CursorTarget cursorTarget)
+    public override bool ValidateSelection(Cyrotor.Unity.View.CursorTarget cursorTarget)
     {
         // Selection is always refused. Placement goes through OnCursorClick instead.
         return false;
@@ -87,7 +87,7 @@ public class TimeBubbleCursor : GalaxyCursor
         }
     }
 
-    protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         if (mouseButton == MouseButton.Left)
         {
@@ -110,7 +110,7 @@ public class TimeBubbleCursor : GalaxyCursor
         }
     }
 
-    protected override void OnCursorEnter(CursorTarget[] cursorTargets)
+    protected override void OnCursorEnter(Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorEnter(cursorTargets);
 
@@ -124,7 +124,7 @@ public class TimeBubbleCursor : GalaxyCursor
         guiService.SetFailureInfos(this.failureInfos);
     }
 
-    protected override void OnCursorExit(CursorTarget[] cursorTargets)
+    protected override void OnCursorExit(Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         base.OnCursorExit(cursorTargets);
 
@@ -152,7 +152,7 @@ public class TimeBubbleCursor : GalaxyCursor
         return true;
     }
 
-    private GameNode GetValidTarget(CursorTarget[] cursorTargets, List<FailureInfo> failureInfos = null)
+    private GameNode GetValidTarget(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<FailureInfo> failureInfos = null)
     {
         GameNode gameNode = null;
 

@@ -353,7 +353,7 @@ public class TradingCompaniesGUILayoutDebugger
 		{
 			// The order goes through the active player controller, not through the empire itself.
 			OrderUnlockTechnology order = new OrderUnlockTechnology(empireIndex, this.technologyName);
-			IPlayerController playerController = Gui.GetActivePlayerController();
+			PlayerController playerController = Gui.GetActivePlayerController();
 			playerController.PostOrder(order);
 		}
 		GUI.color = Color.gray;

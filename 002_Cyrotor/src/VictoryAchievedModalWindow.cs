@@ -96,7 +96,7 @@ public class VictoryAchievedModalWindow : GuiModalWindow
 				}
 				GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(enumerableMajorEmpire.Index);
 				// Every winning empire is listed, whether or not it belongs to an alliance.
-				winnersAndVictories.Add(new Pair<string, List<StaticString>>(guiEmpire.GetLeaderName(), list));
+				winnersAndVictories.Add(new Pair<string, List<StaticString>>(guiEmpire.GetLeaderName(Gui.PlayerEmpire), list));
 			}
 		}
 		// Victory reflects the player's own empire only.

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using Cyrotor;
 using Cyrotor.Extensions;
@@ -96,7 +97,7 @@ public class VictoryScreenScoresPanel : VictoryScreenPanel
 		// indices used in OnEmpireSelectedCb.
 		this.BindEmpire(togglesTable.Children[0], base.EndGameSummary.PlayerEmpire);
 		int num = 1;
-		OfflineEmpire[] otherEmpires = base.EndGameSummary.OtherEmpires;
+		OfflineEmpire[] otherEmpires = base.EndGameSummary.OtherEmpires.ToArray();
 		for (int i = 0; i < otherEmpires.Length; i++)
 		{
 			OfflineEmpire empire = otherEmpires[i];

@@ -5,7 +5,6 @@ using Cyrotor.Unity.Gui;
 using UnityEngine;
 using System.Collections.Generic;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.Game.Objects;
 using Cyrotor.Unity.Game.Orders;
 using Cyrotor.Xna.Simulation;
 

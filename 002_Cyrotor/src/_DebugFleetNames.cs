@@ -2,7 +2,6 @@ using System.Text;
 using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Localization;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;

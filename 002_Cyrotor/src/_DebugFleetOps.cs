@@ -4,7 +4,6 @@ using System.Linq;
 using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Framework.Networking;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Cyrotor;
 using Cyrotor.Extensions;
-using Cyrotor.Unity.Camera;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Localization;

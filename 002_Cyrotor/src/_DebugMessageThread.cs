@@ -4,14 +4,11 @@ using UnityEngine;
 
 using Cyrotor;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Content;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Game.Orders;
-using Cyrotor.Unity.Game.Profile;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
-using Cyrotor.Unity.State;
 
 /// <summary>
 /// Posts orders and logs from several threads at once: NumberOfThreads workers run

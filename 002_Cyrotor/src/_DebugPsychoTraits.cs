@@ -7,13 +7,11 @@ using UnityEngine.UI;
 using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Content;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.State;
 using Cyrotor.Unity.View;
 
 

@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 
 using Cyrotor;
-using Cyrotor.Unity.Content;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Game;
 using Cyrotor.Unity.Gui;

@@ -3,13 +3,11 @@ using UnityEngine;
 using UnityEngine.UI;
 using Cyrotor;
 using Cyrotor.Unity.Audio;
-using Cyrotor.Unity.Content;
 using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Simulation;
-using Cyrotor.Unity.State;
 using Cyrotor.Unity.View;
 /// <summary>
 /// Event data for a galaxy view level transition; Action says whether it Started or Ended. Both

@@ -21,6 +21,14 @@ namespace Cyrotor.Extensions
         }
 
         /// <summary>
+        /// Rounds to the nearest integer value, as Mathf.Round does (a half goes to the even one).
+        /// </summary>
+        public static float Round(this float f)
+        {
+            return (float)System.Math.Round(f);
+        }
+
+        /// <summary>
         /// Rounds toward zero: 2.7 gives 2, -2.7 gives -2.
         /// </summary>
         public static float FloorTowardZero(this float f)

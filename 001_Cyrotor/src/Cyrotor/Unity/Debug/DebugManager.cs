@@ -1,5 +1,3 @@
-using Cyrotor.Geometry;
-using Cyrotor.Geometry.Mesh;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 

@@ -66,6 +66,14 @@ namespace Cyrotor.Unity.Framework
             return this.ToLong().GetHashCode();
         }
 
+        /// <summary>
+        /// Formats the version: {0} major, {1} minor, {2} build, {3} revision, {4} serial, {5} label.
+        /// </summary>
+        public string ToString(string format)
+        {
+            return string.Format(format, this.Major, this.Minor, this.Build, this.Revision, this.Serial, this.Label);
+        }
+
         public override string ToString()
         {
             string text = string.Format("{0}.{1}.{2}.{3}.{4}", this.Major, this.Minor, this.Build, this.Revision, this.Serial);
