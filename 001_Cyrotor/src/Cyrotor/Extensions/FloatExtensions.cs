@@ -44,14 +44,6 @@ namespace Cyrotor.Extensions
             return f >= 0f ? (float)System.Math.Ceiling(f) : (float)System.Math.Floor(f);
         }
 
-        /// <summary>
-        /// Rounds to the nearest whole value, as the engine's Mathf.Round does.
-        /// </summary>
-        public static float Round(this float f)
-        {
-            return (float)System.Math.Round(f);
-        }
-
         public static int ToInt(this float f)
         {
             return (int)f;
