@@ -14,6 +14,7 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Simulation.Advanced;
 
 using UnityEngine;
+using SimulationModifierDescriptors = Cyrotor.Unity.Simulation.SimulationModifierDescriptors;
 using EventService = Cyrotor.Unity.Event.IEventService;
 using IGameService = Cyrotor.Unity.Game.IGameService;
 
@@ -446,7 +447,7 @@ public class AdvancedEncounterPlayModalWindow : GuiModalWindow, ISelectedEncount
 		this.EncounterPlayScreen3D.Refresh();
 
 		// RefreshStrategySelection
-		if (PlayerEncounterGroup.Setup.CurrentDistributionMethod != EncounterGroupSetup.ShipsDistributionMethod.None)
+		if (PlayerEncounterGroup.Setup.CurrentDistributionMethod != EncounterGroupSetup.ShipsDistributionMethod.Undefined)
 		{
 			SelectedDistributionMethodIcon.Visible = true;
 

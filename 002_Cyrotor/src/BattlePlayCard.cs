@@ -132,7 +132,7 @@ public class BattlePlayCard : GuiBehaviour, IDragDropItem
 				this.Client.SendMessage("OnDeckChanged", new PlayCardDropInfo(this, component));
 			}
 		}
-		else if (status == DraggableItem.DragDropItemStatus.Sender && !success)
+		else if (status == DraggableItem.DragDropItemStatus.Provider && !success)
 		{
 			// A failed drag out of a filled deck slot is reported with a null target.
 			if (this.IsDeckSlot)

@@ -378,10 +378,7 @@ public class BattleReportNotificationWindow : global::BattleCommonNotificationWi
 		IPrismGameService service = Services.GetService<IPrismGameService>();
 		if (service != null)
 		{
-			service.Notify(PrismDataType.BattleUsedAdvancedReport, null, new object[]
-			{
-				this.Encounter
-			});
+			service.Notify(PrismDataType.BattleUsedAdvancedReport, null, this.Encounter);
 		}
 	}
 
@@ -402,10 +399,7 @@ public class BattleReportNotificationWindow : global::BattleCommonNotificationWi
 			IPrismGameService service2 = Services.GetService<IPrismGameService>();
 			if (service2 != null)
 			{
-				service2.Notify(PrismDataType.BattleRewatched, null, new object[]
-				{
-					this.Encounter
-				});
+				service2.Notify(PrismDataType.BattleRewatched, null, this.Encounter);
 			}
 		}
 		else

@@ -87,7 +87,7 @@ public class BattleStateShipItem : GuiBehaviour
 				FillingImage.TintColor = GuiBattleShip.Color;
 				SelectionCorners.TintColor = GuiBattleShip.Color;
 			}
-			if (GuiBattleShip.ShipData.Status == BattleState.ShipData.StatusValue.Alive)
+			if (GuiBattleShip.ShipData.Status == EncounterEntityStatus.Alive)
 			{
 				base.AgeTransform.Enable = true;
 				// Every refresh of a living ship clears its selection toggle.

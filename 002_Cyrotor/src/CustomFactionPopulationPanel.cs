@@ -147,7 +147,7 @@ public class CustomFactionPopulationPanel : CustomFactionSubPanel
     {
         // Cleared before the lookup fills it through ref.
         this.affinityMapping = null;
-        global::Game.GetInstanceFromXmlReference(this.InitialFaction.AffinityMapping, ref this.affinityMapping);
+        XmlNamedReference.GetInstanceFromXmlReference(this.InitialFaction.AffinityMapping, ref this.affinityMapping);
         this.ResetTraits();
         this.RefreshDroplists();
         // Lets Client_LocalizedNameChanged overwrite the field again until the player types a

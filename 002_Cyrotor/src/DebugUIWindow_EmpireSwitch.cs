@@ -53,7 +53,7 @@ public class DebugUIWindow_EmpireSwitch : DebugUIWindow_Draggable
         base.Awake();
         // A width of 36 holds the 32x32 buttons.
         this.size = new Vector2(36f, 680f);
-        this.SetAlign(DebugUIWindow.Align.Left);
+        this.SetAlign(0); // 0: the title on the left.
     }
 
     protected override void RenderWindowBody()

@@ -23,6 +23,7 @@ public class DebugUIWindow_Research : DebugUIWindow_Draggable
     private RenderMode renderDelegate;
     private RenderMode renderToolbarDelegate;
 
+    private Empire empire;
     private DepartmentOfScience departmentOfScience;
     private ScienceConstructibleElement[] scienceConstructibleElements;
     private TechnologyLinkDefinition[] linksDefinitions;
@@ -60,7 +61,7 @@ public class DebugUIWindow_Research : DebugUIWindow_Draggable
             return false;
         }
 
-        Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
+        empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
         if (empire == null)
         {
             return false;
@@ -222,10 +223,10 @@ public class DebugUIWindow_Research : DebugUIWindow_Draggable
         // One order is posted per science element, not only per TechnologyDefinition.
         if (GUILayout.Button("<color=#ff8000>Unlock All</color>", GUILayout.Width(100)))
         {
-            var playerController = this.departmentOfScience.Empire.PlayerControllers.Client;
+            var playerController = this.empire.PlayerControllers.Client;
             for (int i = 0; i < this.scienceConstructibleElements.Length; i++)
             {
-                Order order = new OrderUnlockTechnology(this.departmentOfScience.Empire.Index, this.scienceConstructibleElements[i].Name, false);
+                Order order = new OrderUnlockTechnology(this.empire.Index, this.scienceConstructibleElements[i].Name, false);
                 playerController.PostOrder(order);
             }
         }
@@ -328,8 +329,8 @@ public class DebugUIWindow_Research : DebugUIWindow_Draggable
 
         // Costs are formatted every frame, using the empire's simulation object as "Context".
         string costStr = Gui.FormatCosts_UnityGUI(scienceConstructibleElement,
-            this.departmentOfScience.Empire,
-            new KeyValuePair<StaticString, object>("Context", this.departmentOfScience.Empire.SimulationObject));
+            this.empire,
+            new[] { new KeyValuePair<StaticString, object>("Context", this.empire.SimulationObject) });
 
         string displayName = null;
         if (!string.IsNullOrEmpty(techLocalizedTitle))
@@ -374,8 +375,8 @@ public class DebugUIWindow_Research : DebugUIWindow_Draggable
                 case ScienceConstructibleElement.State.Available:
                     if (GUILayout.Button("Queue"))
                     {
-                        Order order = new OrderQueueResearch(this.departmentOfScience.Empire.Index, technologyDefinition, OrderQueueResearch.QueuePosition.Tail);
-                        this.departmentOfScience.Empire.PlayerControllers.Client.PostOrder(order);
+                        Order order = new OrderQueueResearch(this.empire.Index, technologyDefinition, OrderQueueResearch.QueuePosition.Tail);
+                        this.empire.PlayerControllers.Client.PostOrder(order);
                     }
 
                     break;
@@ -391,8 +392,8 @@ public class DebugUIWindow_Research : DebugUIWindow_Draggable
                         });
                         if (construction != null)
                         {
-                            Order order = new OrderCancelResearch(this.departmentOfScience.Empire.Index, construction.GUID);
-                            this.departmentOfScience.Empire.PlayerControllers.Client.PostOrder(order);
+                            Order order = new OrderCancelResearch(this.empire.Index, construction.GUID);
+                            this.empire.PlayerControllers.Client.PostOrder(order);
                         }
                     }
 
@@ -405,8 +406,8 @@ public class DebugUIWindow_Research : DebugUIWindow_Draggable
         GUI.enabled = technologyState != ScienceConstructibleElement.State.Researched;
         if (GUILayout.Button("Unlock"))
         {
-            Order order = new OrderUnlockTechnology(this.departmentOfScience.Empire.Index, scienceConstructibleElement.Name);
-            this.departmentOfScience.Empire.PlayerControllers.Client.PostOrder(order);
+            Order order = new OrderUnlockTechnology(this.empire.Index, scienceConstructibleElement.Name);
+            this.empire.PlayerControllers.Client.PostOrder(order);
         }
         GUI.enabled = true;
 
@@ -457,7 +458,7 @@ public class DebugUIWindow_Research : DebugUIWindow_Draggable
         InteractiveTechnologyLinkDefinition interactiveTechnologyLinkDefinition = linkDefinition as InteractiveTechnologyLinkDefinition;
         if (interactiveTechnologyLinkDefinition != null)
         {
-            costStr = "(" + Gui.FormatCosts_UnityGUI(interactiveTechnologyLinkDefinition, this.departmentOfScience.Empire) + ")";
+            costStr = "(" + Gui.FormatCosts_UnityGUI(interactiveTechnologyLinkDefinition, this.empire) + ")";
         }
 
         GUILayout.BeginHorizontal();
@@ -491,9 +492,9 @@ public class DebugUIWindow_Research : DebugUIWindow_Draggable
                 if (GUILayout.Button("Buy"))
                 {
                     Order order = new OrderInteractWithTechnologyLink(
-                        this.departmentOfScience.Empire.Index,
+                        this.empire.Index,
                         linkDefinition.Name);
-                    this.departmentOfScience.Empire.PlayerControllers.Client.PostOrder(order);
+                    this.empire.PlayerControllers.Client.PostOrder(order);
                 }
             }
         }

@@ -153,7 +153,7 @@ public class DebugUIWindow_Resources : DebugUIWindow_Draggable
             if (float.TryParse(resourceAmount, out val))
             {
                 Order order = new OrderTransferResource(this.departmentOfTheTreasury.Empire.Index, contextGuid, state.Values[state.SelectedIdx], val);
-                this.departmentOfTheTreasury.Empire.PlayerControllers.Client.PostOrder(order);
+                ((Empire)this.departmentOfTheTreasury.Empire).PlayerControllers.Client.PostOrder(order);
             }
         }
 
@@ -182,12 +182,12 @@ public class DebugUIWindow_Resources : DebugUIWindow_Draggable
         empireResourceComboBoxState.Values = new string[this.resourceDefinitions.Length];
         empireResourceComboBoxState.Values = this.resourceDefinitions.Where(r => 
             r.ResourceLocationDefinitions[0].LocationPath == "EmpireTypeMajor" ||
-            r.ResourceLocationDefinitions[0].LocationPath == "ClassEmpire").Select(r => r.Name).ToArray();
+            r.ResourceLocationDefinitions[0].LocationPath == "ClassEmpire").Select(r => (string)r.Name).ToArray();
 
         systemResourceComboBoxState.Values = new string[this.resourceDefinitions.Length];
         systemResourceComboBoxState.Values = this.resourceDefinitions.Where(r =>
             r.ResourceLocationDefinitions[0].LocationPath == "EmpireTypeMajor/ClassColonizedStarSystem" ||
-            r.ResourceLocationDefinitions[0].LocationPath == "ClassEmpire/ClassColonizedStarSystem").Select(r => r.Name).ToArray();
+            r.ResourceLocationDefinitions[0].LocationPath == "ClassEmpire/ClassColonizedStarSystem").Select(r => (string)r.Name).ToArray();
 
         return true;
     }

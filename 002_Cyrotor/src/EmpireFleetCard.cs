@@ -180,7 +180,7 @@ public class EmpireFleetCard : GuiBehaviour
 	/// </summary>
 	private void RefreshFleetLine(AgeTransform child, Garrison garrison, int index)
 	{
-		TargetFleetLine fleetLine = child.GetComponent<TargetFleetLine>();
+		Cyrotor.Unity.Framework.TargetFleetLine fleetLine = child.GetComponent<Cyrotor.Unity.Framework.TargetFleetLine>();
 		Gui.AssertNotNull(fleetLine);
 
 		fleetLine.Bind(new GuiGarrison(garrison));

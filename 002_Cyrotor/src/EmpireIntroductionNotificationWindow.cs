@@ -99,7 +99,7 @@ public class EmpireIntroductionNotificationWindow : NotificationWindow
     private void ConfigureModifier(AgePrimitiveLabel label)
     {
         var modifier = label.GetComponent<AgeModifierTypewriter>();
-        modifier.SetupModifier(label.Text, 0.0f, 50.0f);
+        modifier.SetupModifier(label.Text, 0, 50.0f);
         // Each configured label starts 0.2 s after the previous one.
         modifier.StartDelay = delay;
         delay += increment;

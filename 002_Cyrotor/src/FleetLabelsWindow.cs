@@ -122,7 +122,7 @@ public class FleetLabelsWindow : BaseGarrisonsLabelsWindow<FleetLabel>
 			for (int i = 0; i < this.VisibleGalaxyFleetRepository.Target.GalaxyFleets.Count; i++)
 			{
 				// Only fleets the player sees at Tagged level or above get a label.
-				if (this.VisibleGalaxyFleetRepository.Target.GalaxyFleets[i].Fleet.Visibility[Gui.PlayerEmpire as MajorEmpire] >= VisibilityLevel.Tagged)
+				if (this.VisibleGalaxyFleetRepository.Target.GalaxyFleets[i].Fleet.Visibility[Gui.PlayerEmpire as MajorEmpire] >= EntityVisibility.Layer.Tagged)
 				{
 					this.ShowLabel(this.VisibleGalaxyFleetRepository.Target.GalaxyFleets[i]);
 				}
@@ -338,7 +338,7 @@ public class FleetLabelsWindow : BaseGarrisonsLabelsWindow<FleetLabel>
 		{
 			if (e.Action == CollectionChangeAction.Add)
 			{
-				if (galaxyFleet.Fleet.Visibility[Gui.PlayerEmpire as MajorEmpire] >= VisibilityLevel.Tagged)
+				if (galaxyFleet.Fleet.Visibility[Gui.PlayerEmpire as MajorEmpire] >= EntityVisibility.Layer.Tagged)
 				{
 					this.ShowLabel(galaxyFleet);
 				}

@@ -823,7 +823,7 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
 		Gui.AssertNotNull(visibleDockingSlotRepository);
 
 		DockingSlotCursorTarget dockingSlotCursorTarget = visibleDockingSlotRepository.GetDockingSlotWithFleet(fleet);
-		Cyrotor.Unity.Game.Game.AssertNotNull(dockingSlotCursorTarget);
+		global::Game.AssertNotNull(dockingSlotCursorTarget);
 
 		ICursorService cursorService = Cyrotor.Unity.Framework.Services.GetService<ICursorService>();
 		Gui.AssertNotNull(cursorService);

@@ -163,7 +163,7 @@ public class GalaxyCursor : Cyrotor.Unity.View.Cursor
             View.AssertNotNull(service);
             // Exploration is indexed by the active player's empire. Unexplored systems fall
             // through to the next target kind instead of being selected.
-            if (firstHoveredCursorTarget.GalaxyStarSystem.Node.Exploration[service.ActivePlayerController.Empire.Index] >= ExplorationState.Explored)
+            if (firstHoveredCursorTarget.GalaxyStarSystem.Node.Exploration[service.ActivePlayerController.Empire.Index] >= EntityExploration.State.Explored)
             {
                 IViewService service2 = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
                 if (service2 != null)
@@ -182,7 +182,7 @@ public class GalaxyCursor : Cyrotor.Unity.View.Cursor
         {
             IPlayerControllerRepositoryService service3 = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
             View.AssertNotNull(service3);
-            if (firstHoveredCursorTarget2.GalaxySpecialNode.Node.Exploration[service3.ActivePlayerController.Empire.Index] >= ExplorationState.Explored)
+            if (firstHoveredCursorTarget2.GalaxySpecialNode.Node.Exploration[service3.ActivePlayerController.Empire.Index] >= EntityExploration.State.Explored)
             {
                 IViewService service4 = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
                 if (service4 != null)

@@ -37,7 +37,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 	{
 		this.isPrevisualizingPath = false;
 		// Adds the lane layer so lanes can be hovered as cursor targets.
-		this.LayerMask |= (1 << LayerMask.NameToLayer(CursorManager.LineLayerName));
+		this.LayerMask |= (1 << UnityEngine.LayerMask.NameToLayer(CursorManager.LineLayerName));
 	}
 
 	public List<GalaxyGarrison> GalaxyGarrisons { get; private set; }
@@ -473,7 +473,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 	private GalaxyPath GetGalaxyPathToLink(Fleet fleet, Link link, List<FailureInfo> failureInfos)
 	{
 		// A lane unknown to the fleet's empire gives no path and no failure info.
-		if (link.Exploration[fleet.Empire] == Exploration.Exploration.State.Unknown)
+		if (link.Exploration[fleet.Empire] == EntityExploration.State.Unknown)
 		{
 			// Don't compute the path.
 			return null;
@@ -515,7 +515,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 
 		// Uses the active player's empire, while the other exploration checks here use the fleet's
 		// empire.
-		bool playerKnowLinkDestination = (link.Exploration.GetState(playerEmpire) <= Exploration.Exploration.State.Explored);
+		bool playerKnowLinkDestination = (link.Exploration.GetState(playerEmpire) <= EntityExploration.State.Explored);
 		
 		if (linkIsAlreadyInOrbitalReach || linkIsIndirectlyReachable)
 		{
@@ -536,7 +536,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 		{
 			// If extremity 2 is unknown to the fleet's empire, the path starts at 1 and ends at 2;
 			// otherwise it goes 2 to 1.
-			if (link.ExtremityNode2.Exploration[fleet.Empire] == Exploration.Exploration.State.Unknown)
+			if (link.ExtremityNode2.Exploration[fleet.Empire] == EntityExploration.State.Unknown)
 			{
 				startOfNewPathPosition = link.ExtremityNode1.NodePosition;
 				endOfNewPathPosition = link.ExtremityNode2.NodePosition;
@@ -610,7 +610,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 		View.AssertNotNull(pathfindingService);
 
 		// Control held adds IgnoreSupply on top of the fleet's own flags.
-		var flags = Input.IsControlKeyDown() ? PathfindingFlags.IgnoreSupply : PathfindingFlags.None;
+		var flags = Input.IsControlKeyDown() ? PathfindingFlags.IgnoreSupply : PathfindingFlags.Default;
 		PathfindingRequestSettings pathfindingRequestSettings = new PathfindingRequestSettings(fleet.GetPathfindingFlags() | flags);
 		GalaxyPath galaxyPath = pathfindingService.FindPath(fleet, pathStartPosition, pathGoalPosition, pathfindingRequestSettings);
 		// Without a failure list, the diagnostic retries below never run.
@@ -626,7 +626,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 		View.AssertNotNull(fleetNextNode);
 
 		// Sub-case 2.1: unknown node.
-		if (pathGoalPosition != fleet.Position.NextValidNodePosition && fleet.Position.NodePosition == NodePosition.Invalid && fleetNextNode.Exploration[fleet.Empire] < Exploration.Exploration.State.Explored)
+		if (pathGoalPosition != fleet.Position.NextValidNodePosition && fleet.Position.NodePosition == NodePosition.Invalid && fleetNextNode.Exploration[fleet.Empire] < EntityExploration.State.Explored)
 		{
 			// Reported only for a fleet between nodes, heading to a next node it has not explored,
 			// when the goal is elsewhere.

@@ -209,9 +209,9 @@ public class GroundBattleScreen : GuiWindow
         this.IntroductionLeftStrategyNameLabel.Text = groundBattleStrategy1.Title;
         this.IntroductionRightStrategyNameLabel.Text = groundBattleStrategy2.Title;
         GuiEmpire guiEmpire1 = Gui.GuiWrapperProviderService.GetGuiEmpire(this.LeftEmpire);
-        this.IntroductionLeftEmpireNameLabel.Text = Gui.ColorizeText(guiEmpire1.GetLeaderName(this.GroundBattle.AttackerFleetGUID, (Empire)Gui.PlayerEmpire, false, false, true, "%EmpireYouTitle"), ((SimulationObjectWrapper)guiEmpire1.Empire).DefaultColor);
+        this.IntroductionLeftEmpireNameLabel.Text = Gui.ColorizeText(guiEmpire1.GetLeaderName(this.GroundBattle.AttackerFleetGUID, (Empire)Gui.PlayerEmpire, false, false, true, "%EmpireYouTitle"), guiEmpire1.Empire.DefaultColor);
         GuiEmpire guiEmpire2 = Gui.GuiWrapperProviderService.GetGuiEmpire(this.DisplayedRightEmpire);
-        this.IntroductionRightEmpireNameLabel.Text = Gui.ColorizeText(guiEmpire2.GetLeaderName(this.GroundBattle.DefenderColonizedStarSystemGUID, (Empire)Gui.PlayerEmpire, false, false, true, "%EmpireYouTitle"), ((SimulationObjectWrapper)guiEmpire2.Empire).DefaultColor);
+        this.IntroductionRightEmpireNameLabel.Text = Gui.ColorizeText(guiEmpire2.GetLeaderName(this.GroundBattle.DefenderColonizedStarSystemGUID, (Empire)Gui.PlayerEmpire, false, false, true, "%EmpireYouTitle"), guiEmpire2.Empire.DefaultColor);
         // Everything animated is hidden and its modifiers reset while the window is still
         // appearing. OnEndShow then reveals and starts them, so the introduction plays only once
         // the window is fully shown.

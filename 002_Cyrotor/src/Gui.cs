@@ -981,7 +981,7 @@ public static class Gui
                             GuiTechnology2 guiTechnology2 = GuiWrapperProviderService.GetGuiTechnology2(technologyNamesByDescriptor[j]);
                             // PlayerEmpire is cast to SimulationObject here, so a null player
                             // empire reaches the prerequisite check as null.
-                            if (PrerequisiteHelper.CheckPrerequisites((SimulationObject)PlayerEmpire, guiTechnology2.TechnologyDefinition, ConstructionFlags.Discard))
+                            if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites((SimulationObject)PlayerEmpire, guiTechnology2.TechnologyDefinition, ConstructionFlags.Discard))
                             {
                                 if (component != null)
                                 {
@@ -1028,7 +1028,7 @@ public static class Gui
                 for (int j = 0; j < technologyNamesByDescriptor.Count; j++)
                 {
                     GuiTechnology2 guiTechnology2 = GuiWrapperProviderService.GetGuiTechnology2(technologyNamesByDescriptor[j]);
-                    if (PrerequisiteHelper.CheckPrerequisites((SimulationObject)PlayerEmpire, guiTechnology2.TechnologyDefinition, ConstructionFlags.Discard))
+                    if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites((SimulationObject)PlayerEmpire, guiTechnology2.TechnologyDefinition, ConstructionFlags.Discard))
                     {
                         if (component != null)
                         {

@@ -125,7 +125,7 @@ public class GuiAnomaly : GuiWrapper, IDescriptorEffectProviderExtended, IRequir
 				for (int i = 0; i < anomalyReductionDefinition.Prerequisites.Length; i++)
 				{
 					Prerequisite prerequisite = anomalyReductionDefinition.Prerequisites[i];
-					if (!PrerequisiteHelper.CheckPrerequisite(context, prerequisite, ConstructionFlags.Discard))
+					if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(context, prerequisite, ConstructionFlags.Discard))
 					{
 						// Any failing affinity prerequisite suppresses the technology message
 						// entirely.

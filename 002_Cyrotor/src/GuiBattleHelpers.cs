@@ -227,7 +227,7 @@ public static class GuiBattleHelpers
         {
             foreach (var encounter in encounterRepository.Encounters)
             {
-                if (encounter.State == EncounterState.Current
+                if (encounter.State == EncounterState.Setup
                     || encounter.State == EncounterState.InProgress
                     || encounter.State == EncounterState.Loading)
                 {

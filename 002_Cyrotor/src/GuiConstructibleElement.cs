@@ -348,7 +348,7 @@ public class GuiConstructibleElement : GuiUnlock, IGuiConstructible, IPoliticalI
 			{
 				if (this.Constructible.Costs[i].ResourceName == DepartmentOfTheTreasury.Resources.SystemProduction)
 				{
-					num += DepartmentOfTheTreasury.GetProductionCost(context, this.Constructible.Costs[i], null);
+					num += DepartmentOfTheTreasury.GetProductionCost(context, this.Constructible.Costs[i]);
 				}
 			}
 		}

@@ -7,6 +7,7 @@ using Cyrotor.Unity.Simulation;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using SimulationModifierDescriptors = Cyrotor.Unity.Simulation.SimulationModifierDescriptors;
 
 /// <summary>
 /// Category and subcategory come from the hull definition, not fixed strings.

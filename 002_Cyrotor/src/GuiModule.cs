@@ -259,7 +259,7 @@ public class GuiModule : GuiUnlock, IModuleEffectsProvider, IFinalCostsProvider
 		for (int i = 0; i < this.ModuleDefinition.Prerequisites.Length; i++)
 		{
 			Prerequisite prerequisite = this.ModuleDefinition.Prerequisites[i];
-			if (PrerequisiteHelper.NeedToJumpBasedOnFlags(flag, prerequisite))
+			if (Cyrotor.Unity.Framework.PrerequisiteHelper.NeedToJumpBasedOnFlags(flag, prerequisite))
 			{
 				continue;
 			}

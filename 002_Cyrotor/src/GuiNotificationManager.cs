@@ -439,7 +439,7 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 			}
 			// Unlike HideGuiNotification, this plays no hide sound and does not check the window
 			// binding.
-			Gui.GuiService.HideWindow(guiNotifications[notificationIndex].NotificationWindow, true);
+			Gui.GuiService.HideWindow((GuiWindow)guiNotifications[notificationIndex].NotificationWindow, true);
 			this.CurrentGuiNotification = null;
 		}
 	}
@@ -513,7 +513,7 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 		{
 			guiNotification.NotificationWindow.GuiNotification = guiNotification;
 			guiNotification.NotificationWindow.FirstShow = !guiNotification.AlreadyRead;
-			Gui.GuiService.ShowWindow(guiNotification.NotificationWindow, false);
+			Gui.GuiService.ShowWindow((GuiWindow)guiNotification.NotificationWindow, false);
 		}
 		// This is the notification just assigned. It is marked read even when it has no window.
 		if (this.CurrentGuiNotification != null)
@@ -530,7 +530,7 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 		{
 			return;
 		}
-		Gui.GuiService.HideWindow(guiNotification.NotificationWindow, false);
+		Gui.GuiService.HideWindow((GuiWindow)guiNotification.NotificationWindow, false);
 		Gui.PlaySoundTag(Gui.GetSoundDefinition(guiNotification.GuiElement, GuiNotification.SoundTag.OnHide));
 		this.CurrentGuiNotification = null;
 	}

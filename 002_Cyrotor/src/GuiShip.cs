@@ -514,7 +514,7 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 		}
 		else
 		{
-			AgeUtils.TruncateString(title, label, ref truncString);
+			AgeUtils.TruncateString(title, label, out truncString);
 		}
 		return truncString;
 	}

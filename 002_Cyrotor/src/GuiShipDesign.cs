@@ -1095,7 +1095,7 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
             {
                 if (((ICostProvider)this.Constructible).Costs[i].ResourceName == DepartmentOfTheTreasury.Resources.SystemProduction)
                 {
-                    num += DepartmentOfTheTreasury.GetProductionCost(context, ((ICostProvider)this.Constructible).Costs[i], null);
+                    num += DepartmentOfTheTreasury.GetProductionCost(context, ((ICostProvider)this.Constructible).Costs[i]);
                 }
             }
         }

@@ -1,4 +1,5 @@
 using Cyrotor;
+using Cyrotor.Extensions;
 using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 

@@ -26,7 +26,7 @@ public class GuiTechnology2 : GuiWrapper, IFinalCostsProvider, IDescriptorEffect
 		{
 			// A hidden technology may have no tree element, so only non-hidden ones warn. Either
 			// way the position falls back to (0, 0).
-			if (technologyDefinition.Visibility != TechnologyVisibility.Hidden)
+			if (technologyDefinition.Visibility != TechnologyDefinitionVisibility.Hidden)
 			{
 				Gui.LogWarning("Missing TechnologyGuiElement for non-hidden technology '{0}'", new object[]
 				{

@@ -400,7 +400,7 @@ public class GuiValueField : GuiBehaviour
                 targetValue = value;
                 string text;
                 string text2;
-                if (ValueMode == ValueModeEnum.Default)
+                if (ValueMode == ValueModeEnum.Custom)
                 {
                     text = global::Cyrotor.Extensions.FloatExtensions.ToString(previousValue,
                         ValueDecimals, ValuePercent, valueSigned);
@@ -420,7 +420,7 @@ public class GuiValueField : GuiBehaviour
                 targetDelta = delta;
                 string text3;
                 string text4;
-                if (ValueMode == ValueModeEnum.Default)
+                if (ValueMode == ValueModeEnum.Custom)
                 {
                     text3 = global::Cyrotor.Extensions.FloatExtensions.ToString(previousDelta,
                         ValueDecimals, ValuePercent, valueSigned);
@@ -501,7 +501,7 @@ public class GuiValueField : GuiBehaviour
         }
         num2 = Mathf.Clamp(num2, 0f, 1f);
         float num3 = Mathf.Lerp(this.PreviousValue, this.TargetValue, num2);
-        if (this.ValueMode == ValueModeEnum.Default)
+        if (this.ValueMode == ValueModeEnum.Custom)
         {
             text = global::Cyrotor.Extensions.FloatExtensions.ToString(num3,
                 this.ValueDecimals, this.ValuePercent, this.valueSigned);
@@ -546,7 +546,7 @@ public class GuiValueField : GuiBehaviour
                     text2 += AgeUtils.ColorToHexaKey(Color.Lerp(flag2 ? this.positiveColor : this.negativeColor, this.deltaColor, num6));
                 }
             }
-            if (this.ValueMode == ValueModeEnum.Default)
+            if (this.ValueMode == ValueModeEnum.Custom)
             {
                 text2 += global::Cyrotor.Extensions.FloatExtensions.ToString(num5,
                     this.DeltaDecimals, this.DeltaPercent, true);

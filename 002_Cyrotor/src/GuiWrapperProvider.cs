@@ -976,7 +976,7 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
                 GuiTechnology2 guiTechnology2 = new GuiTechnology2(technologyDefinition);
                 // Technologies whose Visibility is Hidden go only to the hidden list and are never
                 // attached to a stage.
-                if (technologyDefinition.Visibility != DefinitionVisibility.Hidden)
+                if (technologyDefinition.Visibility != TechnologyDefinitionVisibility.Hidden)
                 {
                     this.guiTechnologies2.Add(guiTechnology2);
                     if (StaticString.IsNullOrEmpty(technologyDefinition.TechnologyStageReference) == false)

@@ -121,7 +121,7 @@ public class GuiWreckedMothership : GuiShip, IFinalCostsProvider, IDescriptorEff
 		string str = Gui.FormatCosts(list.ToArray(), costResolutionContext, null);
 		// Without a latest mothership design there is nothing to retrofit, so only the base and
 		// extra costs are shown.
-		ShipDesign latestMothershipShipDesign = base.Mothership.GetLatestMothershipShipDesign(costResolutionContext.Empire);
+		ShipDesign latestMothershipShipDesign = Mothership.GetLatestMothershipShipDesign(costResolutionContext.Empire);
 		if (latestMothershipShipDesign == null)
 		{
 			return str;

@@ -91,7 +91,7 @@ public class HeroUnlockGaugeItem : GuiBehaviour
 				this.GaugeStockPoints.Visible = false;
 				this.GaugeNetPoints.Visible = false;
 				this.PercentageLabel.Text = "%AcademySideRecruitmentLockedTitle";
-				FailureFlags failure = FailureFlags.HeroUnlockIsCurrentlyLocked;
+				StaticString failure = FailureFlags.HeroUnlockIsCurrentlyLocked;
 				this.GaugeTooltip.Content = Gui.FormatFailureInfo("%AcademySideRecruitmentLockedDescription", new FailureInfo(failure));
 			}
 			else if (!this.departmentOfEducation.HeroRecruitmentUnlocked)
@@ -109,7 +109,7 @@ public class HeroUnlockGaugeItem : GuiBehaviour
 				{
 					DepartmentOfScience agency = this.departmentOfEducation.Empire.GetAgency<DepartmentOfScience>();
 					Game.AssertNotNull(agency);
-					if (agency.GetTechnologyState(technologyNamesByDescriptor[0]) < DepartmentOfScience.ConstructibleElement.State.Researchable)
+					if (agency.GetTechnologyState(technologyNamesByDescriptor[0]) < ScienceConstructibleElement.State.Available)
 					{
 						failureInfo = new FailureInfo(FailureFlags.MustHaveTechnologyOrFindAcademy, DepartmentOfEducation.UnlockTechnologyDescriptor);
 					}

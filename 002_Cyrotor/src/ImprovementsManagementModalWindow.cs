@@ -160,7 +160,7 @@ public class ImprovementsManagementModalWindow : GuiModalWindow
 
   private void OnScrapCb(GameObject obj = null)
   {
-    Gui.GuiService.ShowMessage(Gui.Localize("%ImprovementsManagementConfirmScrapDescription"), MessageBoxType.IMPORTANT, new MessageBoxResultEventArgs.EventHandler(this.OnScrapImprovementConfirmation), "%MessageBoxConfirmationTitle", "%MessageBoxValidateTitle", "%MessageBoxCancelTitle", (UnityEngine.Object) null);
+    Gui.GuiService.ShowMessage(Gui.Localize("%ImprovementsManagementConfirmScrapDescription"), MessageBoxType.IMPORTANT, new MessageBoxResultEventArgs.EventHandler(this.OnScrapImprovementConfirmation), "%MessageBoxConfirmationTitle", "%MessageBoxValidateTitle", "%MessageBoxCancelTitle", null);
   }
 
   private void OnScrapImprovementConfirmation(object sender, MessageBoxResultEventArgs e)

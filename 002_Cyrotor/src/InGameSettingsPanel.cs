@@ -1,4 +1,5 @@
 using Cyrotor;
+using Cyrotor.Game;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
 using Cyrotor.Unity.Session;

@@ -393,7 +393,7 @@ public class LoadSaveModalWindow : GuiModalWindow
         ISessionService sessionService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Session.ISessionService>();
         if (sessionService != null)
         {
-            Cyrotor.Unity.Session.Session session = sessionService.Session as Cyrotor.Unity.Session.Session;
+            global::Session session = sessionService.Session as global::Session;
             if (session != null)
             {
                 GameClient gameClient = session.GameClient as GameClient;
@@ -444,7 +444,7 @@ public class LoadSaveModalWindow : GuiModalWindow
                 saveFilePath = gameSaveDescriptor.SourceFileName;
             }
             ISessionService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Session.ISessionService>();
-            Cyrotor.Unity.Session.Session session = service.Session as Cyrotor.Unity.Session.Session;
+            global::Session session = service.Session as global::Session;
             // A hosting session writes the file itself, with completion and error callbacks. Any
             // other client sends a download message carrying the title to the server.
             if (session.IsHosting)

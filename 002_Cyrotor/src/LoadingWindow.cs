@@ -96,7 +96,7 @@ public class LoadingWindow : GuiWindow
 				parent.Visible = false;
 			}
 		}
-		if (this.SessionService != null && this.SessionService.Session != null && this.SessionService.Session.SessionMode != SessionMode.SinglePlayer)
+		if (this.SessionService != null && this.SessionService.Session != null && this.SessionService.Session.SessionMode != SessionMode.Single)
 		{
 			this.PlayerLoadStatusGroup.Visible = true;
 			// OnEndHide removes this handler even when it was never added. Removing a delegate

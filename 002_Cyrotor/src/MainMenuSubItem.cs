@@ -41,7 +41,7 @@ public class MainMenuSubItem : GuiBehaviour
 				{
 					x = FailureFlags.RequiresModdingTools;
 				}
-				if (!Cyrotor.Unity.Framework.Application.Preferences.EnableMultiplayer && lastSave.GameSaveSessionDescriptor.SessionMode != SessionMode.Solo)
+				if (!Cyrotor.Unity.Framework.Application.Preferences.EnableMultiplayer && lastSave.GameSaveSessionDescriptor.SessionMode != SessionMode.Single)
 				{
 					x = FailureFlags.IncompatibleWithModdingTools;
 				}

@@ -10,6 +10,7 @@ public enum PathfindingFlags : int
 	FreeMovementOnly = 256,
 	NoPortals = 512,
 	Default = 0,
+	IgnoreSupply = 1,
 	/// <summary>
 	/// 240 = 16+32+64+128: the four Ignore flags, without FreeMovementOnly or NoPortals.
 	/// </summary>

@@ -28,6 +28,26 @@ public class PopulationPoliticalTraitDefinition : PopulationTrait
 	[XmlAttribute("Type")]
 	public TraitType Type { get; set; }
 
+	/// <summary>
+	/// The politics that a population with this trait starts with (a PoliticsDefinition name).
+	/// </summary>
+	[XmlIgnore]
+	public StaticString PoliticalType { get; private set; }
+
+	[XmlAttribute("PoliticalType")]
+	public string XmlSerializablePoliticalType
+	{
+		get
+		{
+			return this.PoliticalType;
+		}
+
+		private set
+		{
+			this.PoliticalType = value;
+		}
+	}
+
 	[XmlElement("SimulationDescriptorReference")]
 	public SimulationDescriptorReference XmlSerializableSimulationDescriptorReference { get; set; }
 

@@ -4,7 +4,8 @@ public enum QuestState : int
 	InProgress,
 	Completed,
 	/// <summary>
-	/// Failed is 4, not 3; value 3 has no name, so values are not consecutive.
+	/// No quest runs in this state; the GUI skips a quest in it.
 	/// </summary>
+	Invalid = 3,
 	Failed = 4
 }

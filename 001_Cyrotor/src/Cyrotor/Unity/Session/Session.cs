@@ -92,6 +92,11 @@ namespace Cyrotor.Unity.Session
 
         protected FiniteStateMachine FiniteStateMachine { get; private set; }
 
+        public static void Assert(bool condition)
+        {
+            Diagnostics.Assert(condition);
+        }
+
         public static void Assert(bool condition, string format, params object[] args)
         {
             Diagnostics.Assert(condition, format, args);
