@@ -1,3 +1,6 @@
+using System.IO;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Gui;
 using UnityEngine;
 using Xunit;
 
@@ -96,6 +99,59 @@ namespace Cyrotor.Tests
 			Frame(manager, 120f, 210f);
 			Assert.Null(manager.ActiveControl);
 			Object.Destroy(manager.gameObject);
+		}
+
+		// The GUI service as the game's screens go through it: when it loads, each stack that a GuiWindowsStackDefinition
+		// names creates the windows it lists from their prefabs; a window shows and hides only through the service, and
+		// showing a window of an exclusive stack hides the others.
+		[Fact]
+		public void TheGuiServiceShowsAndHidesTheWindowsThatItsStacksList()
+		{
+			string directory = Directory.CreateTempSubdirectory().FullName;
+			int revision = Databases.CurrentRevision;
+			GameObject gui = new GameObject("GuiManager");
+			try
+			{
+				string path = System.IO.Path.Combine(directory, "GuiWindowsStackDefinitions.xml");
+				File.WriteAllText(path, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<Datatable><GuiWindowsStackDefinition Name=\"Screens\">"
+					+ "<Window PrefabPath=\"Tests/Gui/FirstScreen\" OutGame=\"true\"/><Window PrefabPath=\"Tests/Gui/SecondScreen\" OutGame=\"true\"/>"
+					+ "</GuiWindowsStackDefinition></Datatable>");
+				Assert.True(Databases.LoadDatabase(typeof(GuiWindowsStackDefinition), path, null, null));
+				Databases.Commit();
+				UnityEngine.Resources.Register("Tests/Gui/FirstScreen", () => Create("FirstScreen", null, typeof(GuiWindow)).gameObject);
+				UnityEngine.Resources.Register("Tests/Gui/SecondScreen", () => Create("SecondScreen", null, typeof(GuiWindow)).gameObject);
+
+				Cyrotor.Unity.Gui.GuiManager manager = gui.AddComponent<Cyrotor.Unity.Gui.GuiManager>();
+				Create("AgeManager", gui.transform, typeof(AgeManager));
+				Create("Screens", gui.transform, typeof(AgeScreen), typeof(GuiWindowsStackExclusive));
+				Services.AddService<Cyrotor.Unity.Gui.IGuiService>(manager);
+				manager.StartCoroutine(manager.Load());
+				int frames = 0;
+				PlayerLoop.Run(() => manager.GuiWindowsLoaded || ++frames > 100);
+				Assert.True(manager.GuiWindowsLoaded);
+
+				GuiWindow first = manager.GetWindow("FirstScreen");
+				GuiWindow second = manager.GetWindow("SecondScreen");
+				Assert.False(first.Visible);
+				Assert.Throws<Cyrotor.Diagnostics.Exception>(() => first.Show(true));
+
+				manager.ShowWindow("FirstScreen", true);
+				Assert.True(first.Visible);
+				manager.ShowWindow("SecondScreen", true);
+				Assert.True(second.Visible);
+				Assert.False(first.Visible);
+
+				manager.HideWindow("SecondScreen", true);
+				Assert.False(second.Visible);
+			}
+			finally
+			{
+				Services.RemoveService<Cyrotor.Unity.Gui.IGuiService>();
+				Object.Destroy(gui);
+				AgeManager.AutoInit = true;
+				Databases.RollbackTo(revision);
+				Directory.Delete(directory, true);
+			}
 		}
 
 		[Fact]
