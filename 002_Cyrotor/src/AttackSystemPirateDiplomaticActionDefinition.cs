@@ -188,7 +188,7 @@ public partial class AttackSystemPirateDiplomaticActionDefinition : PirateDiplom
 		}
 		// Fails without adding a failure entry when the node is below Visible for the marking
 		// empire.
-		if (starSystemNode.Visibility[empire] < VisibilityLevel.Visible)
+		if (starSystemNode.Visibility[empire] < EntityVisibility.Layer.Visible)
 		{
 			return false;
 		}

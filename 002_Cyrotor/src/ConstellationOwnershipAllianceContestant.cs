@@ -125,7 +125,7 @@ public class ConstellationOwnershipAllianceContestant : ConstellationOwnershipCo
 		{
 			for (int i = 0; i < this.empiresIndices.Length; i++)
 			{
-				if (constellation.Exploration.GetState(this.empiresIndices[i]) >= EntityExplorationState.Revealed)
+				if (constellation.Exploration.GetState(this.empiresIndices[i]) >= EntityExploration.State.Revealed)
 				{
 					return true;
 				}

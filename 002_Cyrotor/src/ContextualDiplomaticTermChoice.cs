@@ -192,7 +192,7 @@ public class ContextualDiplomaticTermChoice : ICostProvider, IPrerequisiteProvid
 				interpreterContext.Register("StockLocation", empireWithChoice.SimulationObject);
 				for (int i = 0; i < Costs.Length; i++)
 				{
-					string text = Gui.FormatCost(Costs[i], empireWithChoice, interpreterContext, showNegativeValue: true);
+					string text = Gui.FormatCost(Costs[i], empireWithChoice, interpreterContext, true);
 					stringBuilder.Append(" ");
 					stringBuilder.Append(text);
 				}

@@ -74,7 +74,7 @@ public class ContextualDiplomaticTermDynamicEffect_PopulationMigration : Context
 
                 // Destinations must be at least partially visible and in Colony state. ApplyEffect
                 // filters destinations by the same two rules.
-                if (destinationSystem.Node.Visibility[empireWithPopulationForMitigation] < VisibilityType.Partial)
+                if (destinationSystem.Node.Visibility[empireWithPopulationForMitigation] < EntityVisibility.Layer.Partial)
                 {
                     continue;
                 }
@@ -211,7 +211,7 @@ public class ContextualDiplomaticTermDynamicEffect_PopulationMigration : Context
                 continue;
             }
 
-            if (system.Node.Visibility[empireWithPopulationToSend] < VisibilityType.Partial)
+            if (system.Node.Visibility[empireWithPopulationToSend] < EntityVisibility.Layer.Partial)
             {
                 continue;
             }

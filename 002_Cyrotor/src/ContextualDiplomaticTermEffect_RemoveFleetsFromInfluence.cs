@@ -108,7 +108,7 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 						}
 					}
 					if (!targetSystem.IsValid) {
-						// Breadth-first search from the fleet's node. Only visible nodes (InNebula
+						// Breadth-first search from the fleet's node. Only visible nodes (Known
 						// or better) that are still under the other empire's influence are
 						// expanded. The first one outside that influence becomes the target, which
 						// also ends the while loop.
@@ -120,7 +120,7 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 							IEnumerable<GameNode> neighbours = node.GetNeighbours(empireWithChoice);
 							foreach (GameNode gameNode2 in neighbours) {
 								if (!this.testedGameNodes.Contains(gameNode2.NodePosition) && !gameNode2.Visibility.IsInvisible(empireWithChoice)) {
-									if (gameNode2.Visibility[empireWithChoice] >= VisibilityValue.InNebula) {
+									if (gameNode2.Visibility[empireWithChoice] >= EntityVisibility.Layer.Known) {
 										if (gameNode2.SystemWhichInfluences == null || gameNode2.SystemWhichInfluences.Empire != otherEmpire) {
 											targetSystem = gameNode2.NodePosition;
 											break;

@@ -101,12 +101,12 @@ public class CoordinationRequestCursor : GalaxyCursor
         }
     }
 
-    public override bool ValidateHighlight(CursorTarget cursorTarget)
+    public override bool ValidateHighlight(Cyrotor.Unity.View.CursorTarget cursorTarget)
     {
         return false;
     }
 
-    public override bool ValidateSelection(CursorTarget cursorTarget)
+    public override bool ValidateSelection(Cyrotor.Unity.View.CursorTarget cursorTarget)
     {
         return false;
     }
@@ -167,7 +167,7 @@ public class CoordinationRequestCursor : GalaxyCursor
         }
     }
 
-    protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+    protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
     {
         bool resetToGalaxy = false;
 
@@ -208,7 +208,7 @@ public class CoordinationRequestCursor : GalaxyCursor
 
     void PrivateLayerService_LayerDescriptorChanged(object sender, LayerDescriptorChangedEventArgs e)
     {
-        CoordinationRequestLabelsWindow w = this.Gui.GuiService.GetWindow<CoordinationRequestLabelsWindow>(true);
+        CoordinationRequestLabelsWindow w = Gui.GuiService.GetWindow<CoordinationRequestLabelsWindow>(true);
         if (w != null)
         {
             if (!w.CanShowRequestsDependingOnLayer(e.TargetLayerDescriptor))

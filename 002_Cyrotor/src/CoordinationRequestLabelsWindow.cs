@@ -343,7 +343,7 @@ public class CoordinationRequestLabelsWindow : GuiWindow
 			for (int j = 0; j < visibleEntities.Count; j++)
 			{
 				GalaxyCoordinationRequest galaxyCoordinationRequest = visibleEntities[j] as GalaxyCoordinationRequest;
-				View.AssertNotNull<GalaxyCoordinationRequest>(galaxyCoordinationRequest);
+				View.AssertNotNull(galaxyCoordinationRequest);
 				if (coordinationRequestLabel.CoordinationRequest == galaxyCoordinationRequest.CoordinationRequest)
 				{
 					coordinationRequestLabel.CulledIn = true;
@@ -457,7 +457,7 @@ public class CoordinationRequestLabelsWindow : GuiWindow
 			// The lookup is only asserted. Anything that is not a CoordinationRequest is ignored
 			// by CreateCoordinationRequestLabelIfNeeded.
 			this.GameEntityRepositoryService.Target.TryGetValue(e.GameEntityGuid, out gameEntity);
-			View.AssertNotNull<IGameEntity>(gameEntity);
+			View.AssertNotNull(gameEntity);
 			this.CreateCoordinationRequestLabelIfNeeded(gameEntity);
 			return;
 		}

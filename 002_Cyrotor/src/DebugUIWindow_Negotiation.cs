@@ -421,7 +421,7 @@ public class DebugUIWindow_Negotiation : DebugUIWindow_Draggable
             GUILayout.BeginHorizontal();
             if (GUILayout.Button("Cancel"))
             {
-                Order order = new OrderChangeDiplomaticContractState(currentContract, DiplomaticContractState.Inactive);
+                Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractState(currentContract, DiplomaticContractState.Inactive);
                 Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
             }
 
@@ -431,7 +431,7 @@ public class DebugUIWindow_Negotiation : DebugUIWindow_Draggable
 
             if (GUILayout.Button("Send"))
             {
-                Order order = new OrderChangeDiplomaticContractState(currentContract, DiplomaticContractState.Proposed);
+                Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractState(currentContract, DiplomaticContractState.Proposed);
                 myEmpire.PlayerControllers.Client.PostOrder(order);
 
                 // Clearing the local reference sends this tab back to the empire picker right
@@ -481,7 +481,7 @@ public class DebugUIWindow_Negotiation : DebugUIWindow_Draggable
                             {
                                 DiplomaticTermChange.Add(term)
                             };
-                    Order order = new OrderChangeDiplomaticContractTermsCollection(currentContract, changes, false);
+                    Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractTermsCollection(currentContract, changes, false);
                     currentContract.EmpireWhichInitiated.PlayerControllers.Client.PostOrder(order);
                 }
 
@@ -533,7 +533,7 @@ public class DebugUIWindow_Negotiation : DebugUIWindow_Draggable
                         {
                             DiplomaticTermChange.Add(term)
                         };
-                    Order order = new OrderChangeDiplomaticContractTermsCollection(currentContract, changes, false);
+                    Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractTermsCollection(currentContract, changes, false);
                     // Orders from both columns are posted through the initiating empire's client.
                     currentContract.EmpireWhichInitiated.PlayerControllers.Client.PostOrder(order);
                 }
@@ -569,7 +569,7 @@ public class DebugUIWindow_Negotiation : DebugUIWindow_Draggable
                 {
                     DiplomaticTermChange.Remove(term.Index)
                 };
-                Order order = new OrderChangeDiplomaticContractTermsCollection(currentContract, changes, false);
+                Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractTermsCollection(currentContract, changes, false);
                 myEmpire.PlayerControllers.Client.PostOrder(order);
             }
         }
@@ -592,7 +592,7 @@ public class DebugUIWindow_Negotiation : DebugUIWindow_Draggable
                     {
                         DiplomaticTermChange.Remove(term.Index)
                     };
-                Order order = new OrderChangeDiplomaticContractTermsCollection(currentContract, changes, false);
+                Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractTermsCollection(currentContract, changes, false);
                 myEmpire.PlayerControllers.Client.PostOrder(order);
             }
         }
@@ -716,7 +716,7 @@ public class DebugUIWindow_Negotiation : DebugUIWindow_Draggable
             GUI.enabled = contract.Options[i].Terms.Count > 0;
             if (GUILayout.Button(string.Format("Sign#{0}", i)))
             {
-                Order order = new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Signed, i);
+                Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Signed, i);
                 Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
             }
             GUI.enabled = true;
@@ -730,7 +730,7 @@ public class DebugUIWindow_Negotiation : DebugUIWindow_Draggable
         if (GUILayout.Button("Ignore"))
         {
             // Ignore and Refuse always pass option index 0.
-            Order order = new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Ignored, 0);
+            Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Ignored, 0);
             Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
         }
 
@@ -738,7 +738,7 @@ public class DebugUIWindow_Negotiation : DebugUIWindow_Draggable
         GUI.enabled = contract.IsTransitionPossible(DiplomaticContractState.Refused);
         if (GUILayout.Button("Refuse"))
         {
-            Order order = new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Refused, 0);
+            Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Refused, 0);
             Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
         }
         GUI.enabled = true;

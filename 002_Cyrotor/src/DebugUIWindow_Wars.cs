@@ -75,7 +75,7 @@ public class DebugUIWindow_Wars : DebugUIWindow_Draggable
 				{
 					// The target is the first empire of the group that does not contain the
 					// player.
-					Order order = new OrderProposeForceTruce(warInstance, Gui.PlayerEmpire, warInstance.GetWarGroup(wg => !wg.Contains(Gui.PlayerEmpire)).FirstWarEmpire.Empire);
+					Cyrotor.Unity.Game.Orders.Order order = new OrderProposeForceTruce(warInstance, Gui.PlayerEmpire, warInstance.GetWarGroup(wg => !wg.Contains(Gui.PlayerEmpire)).FirstWarEmpire.Empire);
 					Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
 				}
 				GUI.enabled = true;
@@ -180,14 +180,14 @@ public class DebugUIWindow_Wars : DebugUIWindow_Draggable
 		{
 			if (GUILayout.Button("Y"))
 			{
-				Order order = new OrderAnswerForceTruce(forceTruce.WarInstance, ForceTruce.State.Accepted);
+				Cyrotor.Unity.Game.Orders.Order order = new OrderAnswerForceTruce(forceTruce.WarInstance, ForceTruce.State.Accepted);
 				Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
 			}
 			// "N" is disabled when the target cannot pay the refusal cost shown above.
 			GUI.enabled = DepartmentOfTheTreasury.CanAffordForceTruceRefusalCost(forceTruce.Target.Empire);
 			if (GUILayout.Button("N"))
 			{
-				Order order2 = new OrderAnswerForceTruce(forceTruce.WarInstance, ForceTruce.State.Refused);
+				Cyrotor.Unity.Game.Orders.Order order2 = new OrderAnswerForceTruce(forceTruce.WarInstance, ForceTruce.State.Refused);
 				Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order2);
 			}
 			GUI.enabled = true;

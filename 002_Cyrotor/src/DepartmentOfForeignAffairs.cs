@@ -118,7 +118,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             {
                 Empire empire2 = list[k];
                 IForeignAffairsManagement foreignAffairsManagement2 = empire2.GetAgency<DepartmentOfForeignAffairs>();
-                GameClient.AssertNotNull(foreignAffairsManagement2, null);
+                GameClient.AssertNotNull(foreignAffairsManagement2);
                 foreignAffairsManagement.SetDiplomaticRelationState(empire2, newRelationStateName, false, null);
                 // The mirrored call keeps both relation arrays on the same state name.
                 // CheckPressureSynchronizationState only compares pressure for pairs whose state
@@ -1970,7 +1970,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         }
         catch (Exception ex)
         {
-            Game.LogException(ex, true);
+            Game.LogException(ex);
             return;
         }
         if (diplomaticPressureEffect.HasValidContext)
@@ -2712,7 +2712,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 Game.Assert(this.allianceRepositoryService != null && this.allianceRepositoryService.IsAlive, null);
                 if (this.allianceRepositoryService.Target.FindAllianceOf(this.empire) != null)
                 {
-                    Order order = new OrderLeaveAlliance(true, new int[]
+                    Cyrotor.Unity.Game.Orders.Order order = new OrderLeaveAlliance(true, new int[]
                     {
                         base.Empire.Index
                     });

@@ -1,3 +1,4 @@
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
@@ -264,7 +265,7 @@ public class DiplomacyAllianceSidePanel : SidePanel
 			PlayerController activePlayerController = Gui.GetActivePlayerController();
 			// The order is posted for the active player's empire, not for the inspected one. It
 			// names cold war as the relation state.
-			Order order = new OrderLeaveAlliance(true, true, DiplomaticRelationState.Names.Major.ColdWar, new int[]
+			Cyrotor.Unity.Game.Orders.Order order = new OrderLeaveAlliance(true, true, DiplomaticRelationState.Names.Major.ColdWar, new int[]
 			{
 				activePlayerController.Empire.Index
 			});

@@ -271,7 +271,7 @@ public class DiplomaticAlliancesManager : GameAncillary, IAllianceRepositoryServ
         // A team with a single player forms no alliance.
         if (playerList.Count<Player>((Func<Player, bool>) (p => p.TeamIndex == teamIndex)) > 1)
         {
-          Order order = (Order) new OrderCreateTeam(playerList.Where<Player>((Func<Player, bool>) (p => p.TeamIndex == teamIndex)).Select<Player, int>((Func<Player, int>) (p => p.Empire.Index)).ToArray<int>());
+          Cyrotor.Unity.Game.Orders.Order order = (Cyrotor.Unity.Game.Orders.Order) new OrderCreateTeam(playerList.Where<Player>((Func<Player, bool>) (p => p.TeamIndex == teamIndex)).Select<Player, int>((Func<Player, int>) (p => p.Empire.Index)).ToArray<int>());
           playerControllerById.PostOrder(order);
         }
       }

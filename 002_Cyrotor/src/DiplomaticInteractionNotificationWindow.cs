@@ -243,7 +243,7 @@ public class DiplomaticInteractionNotificationWindow : NotificationWindow
 
 	private void PostContractStateAndDismiss(DiplomaticContractState state, int option)
 	{
-		Order order = new OrderChangeDiplomaticContractState(this.NotificationDiplomaticContractStateChange.DiplomaticContract, state, option);
+		Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractState(this.NotificationDiplomaticContractStateChange.DiplomaticContract, state, option);
 		Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
 		this.NotificationDiplomaticContractStateChange.CanForceDismiss = true;
 		this.OnDismissCb(null);

@@ -158,11 +158,11 @@ public class DiplomaticRelationChangeNotificationWindow : SimpleDescriptionNotif
         if (this.NotificationDiplomaticRelationChange.OtherEmpire is MajorEmpire)
         {
             // Setup previous relation icon and label.
-            this.PreviousRelationIcon.Image = Gui.GetTexture(this.NotificationDiplomaticRelationChange.PreviousStateName);
+            this.PreviousRelationIcon.Image = Gui.GetTexture(this.NotificationDiplomaticRelationChange.PreviousStateName, Gui.ImageSize.Medium);
             this.PreviousRelationLabel.Text = Gui.GetLocalizedTitle(this.NotificationDiplomaticRelationChange.PreviousStateName);
 
             // Setup new relation icon and label.
-            this.NewRelationIcon.Image = Gui.GetTexture(this.NotificationDiplomaticRelationChange.NewStateName);
+            this.NewRelationIcon.Image = Gui.GetTexture(this.NotificationDiplomaticRelationChange.NewStateName, Gui.ImageSize.Medium);
             this.NewRelationLabel.Text = Gui.GetLocalizedTitle(this.NotificationDiplomaticRelationChange.NewStateName);
 
             // Setup my alliance table.
@@ -200,11 +200,11 @@ public class DiplomaticRelationChangeNotificationWindow : SimpleDescriptionNotif
         else
         {
             // Setup previous relation icon and label.
-            this.PreviousRelationIconMinor.Image = Gui.GetTexture(this.NotificationDiplomaticRelationChange.PreviousStateName);
+            this.PreviousRelationIconMinor.Image = Gui.GetTexture(this.NotificationDiplomaticRelationChange.PreviousStateName, Gui.ImageSize.Medium);
             this.PreviousRelationLabelMinor.Text = Gui.GetLocalizedTitle(this.NotificationDiplomaticRelationChange.PreviousStateName);
 
             // Setup new relation icon and label.
-            this.NewRelationIconMinor.Image = Gui.GetTexture(this.NotificationDiplomaticRelationChange.NewStateName);
+            this.NewRelationIconMinor.Image = Gui.GetTexture(this.NotificationDiplomaticRelationChange.NewStateName, Gui.ImageSize.Medium);
             this.NewRelationLabelMinor.Text = Gui.GetLocalizedTitle(this.NotificationDiplomaticRelationChange.NewStateName);
         }
 

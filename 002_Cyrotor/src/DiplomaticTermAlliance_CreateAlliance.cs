@@ -56,7 +56,7 @@ public class DiplomaticTermAlliance_CreateAlliance : DiplomaticTermAlliance
         base.ApplyDiplomaticRelationStateChanges(null);
         if (EmpireWhichProposes.PlayerControllers.Server != null)
         {
-            Order order = new OrderCreateAlliance(new int[]
+            Cyrotor.Unity.Game.Orders.Order order = new OrderCreateAlliance(new int[]
             {
                 EmpireWhichProvides.Index,
                 EmpireWhichReceives.Index

@@ -61,7 +61,7 @@ public class DiplomaticTermAlliance_InviteToAlliance : DiplomaticTermAlliance
         base.ApplyDiplomaticRelationStateChanges(alliance);
         if (EmpireWhichProposes.PlayerControllers.Server != null)
         {
-            Order order = new OrderJoinAlliance(alliance.GUID, EmpireWhichReceives.Index);
+            Cyrotor.Unity.Game.Orders.Order order = new OrderJoinAlliance(alliance.GUID, EmpireWhichReceives.Index);
             EmpireWhichProposes.PlayerControllers.Server.PostOrder(order);
         }
     }

@@ -62,7 +62,7 @@ public class DiplomaticTermAlliance_JoinAlliance : DiplomaticTermAlliance
         base.ApplyDiplomaticRelationStateChanges(alliance);
         if (EmpireWhichProposes.PlayerControllers.Server != null)
         {
-            Order order = new OrderJoinAlliance(alliance.GUID, EmpireWhichProvides.Index);
+            Cyrotor.Unity.Game.Orders.Order order = new OrderJoinAlliance(alliance.GUID, EmpireWhichProvides.Index);
             EmpireWhichProposes.PlayerControllers.Server.PostOrder(order);
         }
     }

@@ -85,7 +85,7 @@ public class DiplomaticTermBreakAlliance_Generic : DiplomaticTermBreakAlliance
         // server controller, only the relations change.
         if (this.EmpireWhichProposes.PlayerControllers.Server != null)
         {
-            Order order = new OrderLeaveAlliance(true, new int[]
+            Cyrotor.Unity.Game.Orders.Order order = new OrderLeaveAlliance(true, new int[]
             {
                 this.EmpireThatLeavesTheAlliance.Index
             });

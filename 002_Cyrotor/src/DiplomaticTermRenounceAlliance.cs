@@ -37,7 +37,7 @@ public class DiplomaticTermRenounceAlliance : DiplomaticTerm, IDiplomaticTermMan
 		// nothing.
 		if (empireWhichProposes.PlayerControllers.Server != null)
 		{
-			Order order = new OrderRenounceAlliance(true, true, this.RenounceDefinition.DiplomaticRelationStateReference, empireWhichProposes.Index);
+			Cyrotor.Unity.Game.Orders.Order order = new OrderRenounceAlliance(true, true, this.RenounceDefinition.DiplomaticRelationStateReference, empireWhichProposes.Index);
 			empireWhichProposes.PlayerControllers.Server.PostOrder(order);
 		}
 	}

@@ -400,7 +400,7 @@ public class Election : IDisposable, IElectionActionProvider
         {
             if (electionActionDefinition2.Category != ElectionActionDefinition.ReadOnlyDefaultCategory)
             {
-                if (PrerequisiteHelper.CheckPrerequisites(this.Senate, electionActionDefinition2, ElectionActionDefinition.Tags.Prerequisite))
+                if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.Senate, electionActionDefinition2, ElectionActionDefinition.Tags.Prerequisite))
                 {
                     electionActionDefinition = electionActionDefinition2;
                     break;

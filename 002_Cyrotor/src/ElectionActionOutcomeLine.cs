@@ -1,3 +1,4 @@
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 using System;
 using System.Collections.Generic;
 using Cyrotor;

@@ -111,7 +111,7 @@ public class ElectionBeforePanel : ElectionPanel
                 {
                     continue;
                 }
-                if (!PrerequisiteHelper.CheckPrerequisites(senate, item, ReadOnlyPrerequisite))
+                if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(senate, item, ReadOnlyPrerequisite))
                 {
                     continue;
                 }

@@ -109,12 +109,12 @@ public class EmpireActionButtonMinorDiplomacy : GuiBehaviour
         }
 
         // Undoes modifiers started by OnClickCb so the button starts from its pivot state.
-        this.AgeTransform.ResetAllModifiers(recursive: true, finishModifiers: false, resetToPivot: true);
+        this.AgeTransform.ResetAllModifiers(true, true, false);
     }
 
     public void Unbind()
     {
-        this.AgeTransform.ResetAllModifiers(recursive: true, finishModifiers: false, resetToPivot: true);
+        this.AgeTransform.ResetAllModifiers(true, true, false);
         this.OtherEmpire = null;
         this.PlayerEmpire = null;
         this.forceDisable = false;
@@ -321,7 +321,7 @@ public class EmpireActionButtonMinorDiplomacy : GuiBehaviour
     /// </summary>
     private void OnClickCb(GameObject obj = null)
     {
-        this.AgeTransform.StartAllModifiers(recursive: true, finishModifiers: false);
+        this.AgeTransform.StartAllModifiers(true, true);
 
         var empireActionElement = Gui.GetGuiElement(this.EntityActionDefinitionName) as EmpireActionGuiElement;
         if (empireActionElement != null && string.IsNullOrEmpty(empireActionElement.ConfirmationMessage) == false)

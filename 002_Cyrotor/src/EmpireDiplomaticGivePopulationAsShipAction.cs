@@ -69,7 +69,7 @@ public class EmpireDiplomaticGivePopulationAsShipAction : EmpireDiplomaticAction
 
         // The new ships are tagged as mercenary ships through a separate order posted by the
         // "server" controller.
-        OrderApplyDescriptor order = new OrderApplyDescriptor(TradableShip.MercenaryShipTag, orderCreateFleetFromShipDesignName.ShipGUIDs);
+        OrderApplyDescriptor order = new OrderApplyDescriptor(TradableShip.MercenaryShipTag, orderCreateFleetFromShipDesignName.ShipGUIDs, false);
 
         PlayerController playerController = (Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl).GetPlayerControllerById("server");
         playerController.PostOrder(order);

@@ -9,5 +9,6 @@ public enum EncounterState
 	Report, 
 	ReportValidated, 
 	Replay, 
-	Finished
+	Finished,
+	None
 }

@@ -431,7 +431,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		order.AllianceGuiElementName = allianceGuiElement;
 		// The war merge orders are generated into a local queue first. Nothing is posted if
 		// generation fails.
-		Queue<Order> queue = new Queue<Order>();
+		Queue<Cyrotor.Unity.Game.Orders.Order> queue = new Queue<Cyrotor.Unity.Game.Orders.Order>();
 		if (!WarInstanceHelper.GenerateMergeWarsOrders(order.EmpireIndices, queue))
 		{
 			GameServer.LogError("Order preprocessor failed because it could not merge wars properly", new object[0]);

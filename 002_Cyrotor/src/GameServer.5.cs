@@ -314,7 +314,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		// Merge orders are collected first and posted only once generation succeeds, so a failed
 		// merge posts none of them.
-		Queue<Order> queue = new Queue<Order>();
+		Queue<Cyrotor.Unity.Game.Orders.Order> queue = new Queue<Cyrotor.Unity.Game.Orders.Order>();
 		if (!WarInstanceHelper.GenerateMergeWarsOrders(array, queue))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Wars failed to merge", new object[]
@@ -514,7 +514,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		int empireIndex = order.EmpireIndices[0];
-		Queue<Order> queue = new Queue<Order>();
+		Queue<Cyrotor.Unity.Game.Orders.Order> queue = new Queue<Cyrotor.Unity.Game.Orders.Order>();
 		// LeaveWars decides how the leaving empire's wars are split. If generation fails, no split
 		// orders are posted.
 		if (!WarInstanceHelper.GenerateSplitWarsOrders(empireIndex, queue, order.LeaveWars))

@@ -59,18 +59,18 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
                 if (TermGuiElement.ConcatenateEmpire && Term.GetType() == typeof(DiplomaticTermProposal))
                 {
                     Empire chosenEmpire = ((DiplomaticTermProposal)(Term as DiplomaticTerm)).ChosenEmpire;
-                    GuiEmpire guiEmpire = GuiWrapper.Gui.GuiWrapperProviderService.GetGuiEmpire(chosenEmpire);
-                    return GuiWrapper.Gui.Localize(TermGuiElement.Title, guiEmpire.GetLeaderName(GuiWrapper.Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle"));
+                    GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(chosenEmpire);
+                    return Gui.Localize(TermGuiElement.Title, guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle"));
                 }
-                return GuiWrapper.Gui.Localize(TermGuiElement.Title);
+                return Gui.Localize(TermGuiElement.Title);
             }
             if (Category == TermCategoryResource && ResourceGuiElement != null)
             {
-                return GuiWrapper.Gui.Localize(ResourceGuiElement.Title);
+                return Gui.Localize(ResourceGuiElement.Title);
             }
             if (Category == TermCategoryTechnology && TechnologyGuiElement != null)
             {
-                return GuiWrapper.Gui.Localize(TechnologyGuiElement.Title);
+                return Gui.Localize(TechnologyGuiElement.Title);
             }
             if (Category == TermCategoryStarSystem)
             {
@@ -88,7 +88,7 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
             }
             // Red placeholder text naming the term marks any term whose GUI element could not be
             // resolved, so gaps in the data stay visible on screen.
-            return GuiWrapper.Gui.ColorizeText("Missing GuiElement (" + (string)Term.Definition.Name + ")", Color.red);
+            return Gui.ColorizeText("Missing GuiElement (" + (string)Term.Definition.Name + ")", Color.red);
         }
     }
 
@@ -98,9 +98,9 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
         {
             if (TermGuiElement != null)
             {
-                return GuiWrapper.Gui.Localize(TermGuiElement.Description);
+                return Gui.Localize(TermGuiElement.Description);
             }
-            return GuiWrapper.Gui.ColorizeText("Missing GuiElement (" + (string)Term.Definition.Name + ")", Color.red);
+            return Gui.ColorizeText("Missing GuiElement (" + (string)Term.Definition.Name + ")", Color.red);
         }
     }
 
@@ -277,11 +277,11 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
             // wrapper. Other terms use this wrapper itself.
             if (Term is DiplomaticTermResourceExchange)
             {
-                return GuiWrapper.Gui.GuiWrapperProviderService.GetGuiResource(((DiplomaticTermResourceExchange)(Term as DiplomaticTerm)).ResourceName);
+                return Gui.GuiWrapperProviderService.GetGuiResource(((DiplomaticTermResourceExchange)(Term as DiplomaticTerm)).ResourceName);
             }
             if (Term is DiplomaticTermTechnologyExchange)
             {
-                return GuiWrapper.Gui.GuiWrapperProviderService.GetGuiTechnology2(((DiplomaticTermTechnologyExchange)(Term as DiplomaticTerm)).TechnologyDefinition.Name, true);
+                return Gui.GuiWrapperProviderService.GetGuiTechnology2(((DiplomaticTermTechnologyExchange)(Term as DiplomaticTerm)).TechnologyDefinition.Name, true);
             }
             return this;
         }
@@ -316,7 +316,7 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
             {
                 return TermGuiElement.QuoteFormat;
             }
-            return GuiWrapper.Gui.ColorizeText("Missing GuiElement (" + (string)Term.Definition.Name + ")", Color.red);
+            return Gui.ColorizeText("Missing GuiElement (" + (string)Term.Definition.Name + ")", Color.red);
         }
     }
 
@@ -328,7 +328,7 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
             {
                 return TermGuiElement.FallbackQuoteFormat;
             }
-            return GuiWrapper.Gui.ColorizeText("Missing GuiElement (" + (string)Term.Definition.Name + ")", Color.red);
+            return Gui.ColorizeText("Missing GuiElement (" + (string)Term.Definition.Name + ")", Color.red);
         }
     }
 
@@ -340,7 +340,7 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
             {
                 return TermGuiElement.GenericFormatName;
             }
-            return GuiWrapper.Gui.ColorizeText("Missing GuiElement (" + (string)Term.Definition.Name + ")", Color.red);
+            return Gui.ColorizeText("Missing GuiElement (" + (string)Term.Definition.Name + ")", Color.red);
         }
     }
 
@@ -382,7 +382,7 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
             // again on every access.
             if (termGuiElement == null)
             {
-                termGuiElement = GuiWrapper.Gui.GetExtendedGuiElement(Term.Definition.Name) as DiplomaticTermGuiElement;
+                termGuiElement = Gui.GetExtendedGuiElement(Term.Definition.Name) as DiplomaticTermGuiElement;
             }
             return termGuiElement;
         }
@@ -396,7 +396,7 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
             // null.
             if (resourceGuiElement == null && Term is DiplomaticTermResourceExchange diplomaticTermResourceExchange)
             {
-                resourceGuiElement = GuiWrapper.Gui.GetExtendedGuiElement(diplomaticTermResourceExchange.ResourceName);
+                resourceGuiElement = Gui.GetExtendedGuiElement(diplomaticTermResourceExchange.ResourceName);
             }
             return resourceGuiElement;
         }
@@ -408,7 +408,7 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
         {
             if (technologyGuiElement == null && Term is DiplomaticTermTechnologyExchange diplomaticTermTechnologyExchange)
             {
-                technologyGuiElement = (GuiWrapper.Gui.GetGuiElement(diplomaticTermTechnologyExchange.TechnologyDefinition.Name) as TechnologyGuiElement2);
+                technologyGuiElement = (Gui.GetGuiElement(diplomaticTermTechnologyExchange.TechnologyDefinition.Name) as TechnologyGuiElement2);
             }
             return technologyGuiElement;
         }
@@ -426,7 +426,7 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
         // The repository service must exist, because star system titles look up their systems
         // through it.
         Game.AssertNotNull(gameEntityRepositoryService);
-        FailureInfos = GuiWrapper.Gui.FormatFailureInfos(failureInfos);
+        FailureInfos = Gui.FormatFailureInfos(failureInfos);
     }
 
     public GuiDiplomaticTerm(DiplomaticTerm diplomaticTerm, GuiContextualDynamicTerm associateGuiContextuelDynamicTerm, List<FailureInfo> failureInfos = null) : base((string)diplomaticTerm.Definition.Name)
@@ -436,28 +436,28 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
         AssociateGuiContextualDynamicTerm = associateGuiContextuelDynamicTerm;
         gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
         Game.AssertNotNull(gameEntityRepositoryService);
-        FailureInfos = GuiWrapper.Gui.FormatFailureInfos(failureInfos);
+        FailureInfos = Gui.FormatFailureInfos(failureInfos);
     }
 
     public override Texture2D GetImage(StaticString size)
     {
         if (Category == TermCategoryTreaty && TermGuiElement != null)
         {
-            return GuiWrapper.Gui.GetTexture(TermGuiElement, size);
+            return Gui.GetTexture(TermGuiElement, size);
         }
         if (Category == TermCategoryResource && ResourceGuiElement != null)
         {
-            return GuiWrapper.Gui.GetTexture(ResourceGuiElement, size);
+            return Gui.GetTexture(ResourceGuiElement, size);
         }
         // Technology and star system terms use fixed category textures rather than per-item
         // images. Null is returned when no image applies.
         if (Category == TermCategoryTechnology)
         {
-            return GuiWrapper.Gui.GetTexture("CategoryTechnology", size);
+            return Gui.GetTexture("CategoryTechnology", size);
         }
         if (Category == TermCategoryStarSystem)
         {
-            return GuiWrapper.Gui.GetTexture("CategoryStarSystemImprovement", size);
+            return Gui.GetTexture("CategoryStarSystemImprovement", size);
         }
         return null;
     }
@@ -556,7 +556,7 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
                 return GuiDiplomaticTermType.ColonizedStarSystem;
             }
         }
-        GuiWrapper.Gui.LogWarning("The Diplomatic term {0} of category {1} has an unknown type.", Term.Definition.Name, Term.Definition.Category);
+        Gui.LogWarning("The Diplomatic term {0} of category {1} has an unknown type.", Term.Definition.Name, Term.Definition.Category);
         return GuiDiplomaticTermType.Unknown;
     }
 }

@@ -38,7 +38,7 @@ public interface IQuestContext
 
 	void PushInstruction(QuestInstruction questInstruction);
 
-	void PushOrder(Order order);
+	void PushOrder(Cyrotor.Unity.Game.Orders.Order order);
 
 	bool RefreshInterpretedVariable(QuestVariable variable);
 

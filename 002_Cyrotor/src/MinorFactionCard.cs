@@ -99,8 +99,8 @@ public class MinorFactionCard : GuiBehaviour
 		// The gauge and its cursor are filled from the same points and trend as the label.
 		MinorFactionDiplomacyModalWindow.RefreshMinorRelationGauge(minorDiplomaticRelation, minorRelationPoints, minorRelationTrend, this.RelationGauge, this.RelationGaugeCursor.AgeTransform);
 		// An ally is named only when the minor empire has an owner and an ownership type other
-		// than None.
-		if (minorEmpire.Owner != null && minorEmpire.OwnershipType != OwnershipType.None)
+		// than Self (an empire that owns itself).
+		if (minorEmpire.Owner != null && minorEmpire.OwnershipType != MinorEmpireOwnershipType.Self)
 		{
 			GuiEmpire guiEmpire2 = new GuiEmpire(minorEmpire.Owner);
 			this.AllyLabel.Text = guiEmpire2.GetLeaderAndFaction(minorEmpire.Owner, false, true);

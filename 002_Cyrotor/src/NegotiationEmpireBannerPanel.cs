@@ -49,7 +49,7 @@ public class NegotiationEmpireBannerPanel : GuiPanel
 		{
 			GradientBackground.TintColor = GuiEmpire.Color;
 		}
-		EmpireTitleLabel.Text = GuiEmpire.GetLeaderAndFaction(Gui.PlayerEmpire, withFactionIcon: true, formatted: false);
+		EmpireTitleLabel.Text = GuiEmpire.GetLeaderAndFaction(Gui.PlayerEmpire, false, false);
 		if (GuiEmpire.Alliance != null)
 		{
 			AllianceNameLabel.Visible = true;
@@ -62,7 +62,7 @@ public class NegotiationEmpireBannerPanel : GuiPanel
 		if (InfluenceStockLabel != null)
 		{
 			float propertyValue = GuiEmpire.Empire.GetPropertyValue(SimulationProperties.Empire.EmpireEmpirePointStock);
-			InfluenceStockLabel.Text = Gui.FormatAmount(propertyValue) + " " + Gui.GetSymbolString("EmpirePoint");
+			InfluenceStockLabel.Text = Gui.FormatAmount(propertyValue, true, false, false) + " " + Gui.GetSymbolString("EmpirePoint");
 		}
 		if (AttitudeLabel != null)
 		{

@@ -77,7 +77,7 @@ public class NegotiationEmpireInfoPanel : GuiPanel
 		Gui.AssertNotNull(WatchingGuiEmpire);
 		InspectedGuiEmpire = inspectedGuiEmpire;
 		Gui.AssertNotNull(InspectedGuiEmpire);
-		TitleLabel.Text = inspectedGuiEmpire.GetLeaderAndFaction(watchingGuiEmpire.Empire, withFactionIcon: false, formatted: true);
+		TitleLabel.Text = inspectedGuiEmpire.GetLeaderAndFaction(watchingGuiEmpire.Empire, false, true);
 		BindToInspectedEmpire();
 	}
 
@@ -89,7 +89,7 @@ public class NegotiationEmpireInfoPanel : GuiPanel
 	{
 		InspectedGuiEmpire = inspectedGuiEmpire;
 		Gui.AssertNotNull(InspectedGuiEmpire);
-		TitleLabel.Text = inspectedGuiEmpire.GetLeaderAndFaction(Gui.PlayerEmpire, withFactionIcon: false, formatted: true);
+		TitleLabel.Text = inspectedGuiEmpire.GetLeaderAndFaction(Gui.PlayerEmpire, false, true);
 		BindToInspectedEmpire();
 	}
 

@@ -716,7 +716,7 @@ public class NegotiationModalWindow : GuiModalWindow
                     affinity
             });
         }
-        this.FactionMoodImage.Image = Gui.GetTexture(InspectedGuiEmpire.GuiFaction.Faction.Affinity, Cyrotor.Unity.Gui.Gui.ImageSize.Mood, null);
+        this.FactionMoodImage.Image = Gui.GetTexture(InspectedGuiEmpire.GuiFaction.Faction.Affinity, Gui.ImageSize.Mood, null);
 
         // The portrait is set only when a model loads.
         GameObject model = InspectedGuiEmpire.GuiFaction.LoadModel(false);
@@ -765,7 +765,7 @@ public class NegotiationModalWindow : GuiModalWindow
             // window drops it. After an offer is sent, the contract keeps its proposed state.
             if (this.CurrentContract.State == DiplomaticContractState.Negotiation && this.signOrderSent == false)
             {
-                Order changeState = new OrderChangeDiplomaticContractState(this.CurrentContract, DiplomaticContractState.Inactive);
+                Cyrotor.Unity.Game.Orders.Order changeState = new OrderChangeDiplomaticContractState(this.CurrentContract, DiplomaticContractState.Inactive);
                 this.WatchingGuiEmpire.Empire.PlayerControllers.Client.PostOrder(changeState);
             }
         }
@@ -774,14 +774,14 @@ public class NegotiationModalWindow : GuiModalWindow
     }
     private void RefreshDiplomaticStatus()
     {
-        var diplomaticStatus = Cyrotor.Unity.Gui.Gui.ColorizeText(Cyrotor.Unity.Gui.Gui.GetLocalizedTitle(this.DiplomaticRelation.State.Name), Cyrotor.Unity.Gui.Gui.GetColor("ColorLabelVariable", false));
+        var diplomaticStatus = Cyrotor.Unity.Gui.Gui.ColorizeText(Gui.GetLocalizedTitle(this.DiplomaticRelation.State.Name), Cyrotor.Unity.Gui.Gui.GetColor("ColorLabelVariable", false));
 
-        this.DiplomaticStatusIcon.Image = Cyrotor.Unity.Gui.Gui.GetTexture(this.DiplomaticRelation.State.Name, Cyrotor.Unity.Gui.Gui.ImageSize.Medium, null);
-        this.DiplomaticStatusLabel.Text = Cyrotor.Unity.Gui.Gui.Localize("%NegotiationModalWindowDiplomaticStatusTitle", diplomaticStatus);
+        this.DiplomaticStatusIcon.Image = Cyrotor.Unity.Gui.Gui.GetTexture(this.DiplomaticRelation.State.Name, Gui.ImageSize.Medium, null);
+        this.DiplomaticStatusLabel.Text = Gui.Localize("%NegotiationModalWindowDiplomaticStatusTitle", diplomaticStatus);
 
         if (this.DiplomaticStatusIcon.AgeTransform.AgeTooltip != null)
         {
-            this.DiplomaticStatusIcon.AgeTransform.AgeTooltip.Content = Cyrotor.Unity.Gui.Gui.GetLocalizedDescription(this.DiplomaticRelation.State.Name);
+            this.DiplomaticStatusIcon.AgeTransform.AgeTooltip.Content = Gui.GetLocalizedDescription(this.DiplomaticRelation.State.Name);
         }
 
         ReadOnlyCollection<DiplomaticAbility> diplomaticAbilityCollection = this.WatchingGuiEmpire.GetDiplomaticAbilities(this.InspectedGuiEmpire.Empire, true);
@@ -961,11 +961,11 @@ public class NegotiationModalWindow : GuiModalWindow
         }
 
         string pressureGuiElementIcon = isWarState ? warExhaustGuiElement.SymbolString : pressureGuiElement.SymbolString;
-        string pressureGuiElementLabel = isWarState ? Cyrotor.Unity.Gui.Gui.Localize(warExhaustGuiElement.Title) : Cyrotor.Unity.Gui.Gui.Localize(pressureGuiElement.Title);
+        string pressureGuiElementLabel = isWarState ? Gui.Localize(warExhaustGuiElement.Title) : Gui.Localize(pressureGuiElement.Title);
         string pressureGrade = pressure != 0.0f ? Cyrotor.Extensions.FloatExtensions.ToString(pressure, 1, false, true) : "-";
         pressureGrade = Cyrotor.Unity.Gui.Gui.ColorizeText(pressureGrade, pressureColor);
         string pressureTooltip = string.Format("{0} {1} : {2} / [turn]", pressureGuiElementIcon, pressureGuiElementLabel, pressureGrade);
-        string pressureContent = string.Format("{0}{1}{2}", Cyrotor.Unity.Gui.Gui.Localize(localizationKey), "\n", pressureTooltip);
+        string pressureContent = string.Format("{0}{1}{2}", Gui.Localize(localizationKey), "\n", pressureTooltip);
 
         return pressureContent;
     }
@@ -1263,7 +1263,7 @@ public class NegotiationModalWindow : GuiModalWindow
         else if (incompleteDemand)
         {
             this.MakeOfferButton.Enable = false;
-            this.MakeOfferButton.AgeTooltip.Content = Cyrotor.Unity.Gui.Gui.FormatFailure("%NegotiationModalWindowMakeOfferButtonDescription", FailureFlags.DemandIncomplete);
+            this.MakeOfferButton.AgeTooltip.Content = Gui.FormatFailure("%NegotiationModalWindowMakeOfferButtonDescription", FailureFlags.DemandIncomplete);
         }
         else
         {
@@ -1378,7 +1378,7 @@ public class NegotiationModalWindow : GuiModalWindow
         // Selecting a term toggles it. A term that is already present is removed by its index, and
         // any other term is added.
         termChanges.Add(this.CurrentContract.Options[0].Terms.Contains(term) ? DiplomaticTermChange.Remove(term.Index) : DiplomaticTermChange.Add(term));
-        Order order = new OrderChangeDiplomaticContractTermsCollection(this.CurrentContract, termChanges);
+        Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractTermsCollection(this.CurrentContract, termChanges);
         this.CurrentContract.EmpireWhichInitiated.PlayerControllers.Client.PostOrder(order);
     }
     private void OnSelectTerm(IGuiDiplomaticTerm guiTerm)
@@ -1485,7 +1485,7 @@ public class NegotiationModalWindow : GuiModalWindow
         }
         else
         {
-            Order changeOrder = new OrderChangeDiplomaticContractState(this.CurrentContract, DiplomaticContractState.Proposed);
+            Cyrotor.Unity.Game.Orders.Order changeOrder = new OrderChangeDiplomaticContractState(this.CurrentContract, DiplomaticContractState.Proposed);
             Ticket ticket;
             this.WatchingGuiEmpire.Empire.PlayerControllers.Client.PostOrder(changeOrder,
                 out ticket, OnMakeOfferOrderEventHandler);
@@ -1517,7 +1517,7 @@ public class NegotiationModalWindow : GuiModalWindow
             DiplomaticContract contract;
             if (this.DiplomaticContractRepositoryService.Target.TryGetValue(changeDiplomaticState.ContractGUID, out contract))
             {
-                Order changeState = new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Inactive);
+                Cyrotor.Unity.Game.Orders.Order changeState = new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Inactive);
                 this.WatchingGuiEmpire.Empire.PlayerControllers.Client.PostOrder(changeState);
             }
         }

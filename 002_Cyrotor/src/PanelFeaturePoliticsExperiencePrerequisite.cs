@@ -63,7 +63,7 @@ public class PanelFeaturePoliticsExperiencePrerequisite : GuiPanelFeature
                 // amount. The politics symbol follows it.
                 string str = Gui.Localize(GuiPolitics.FindExperienceTitle(prerequisite.PoliticsExperienceRequired / experienceNeededForNextRank)) + " " + guiPolitics.SymbolString;
                 // An unmet prerequisite is shown in the "FailedPrerequisite" colour.
-                empty = !PrerequisiteHelper.CheckPrerequisite((SimulationObject) simulationObjectWrapper, (Prerequisite) prerequisite) ? empty + Gui.ColorizeText(str, Gui.GetColor((StaticString) "FailedPrerequisite", false)) : empty + str;
+                empty = !Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite((SimulationObject) simulationObjectWrapper, (Prerequisite) prerequisite) ? empty + Gui.ColorizeText(str, Gui.GetColor((StaticString) "FailedPrerequisite", false)) : empty + str;
                 Gui.Assert(experienceNeededForNextRank > 0.0f);
                 // Keeps the gauge divisions below from dividing by a zero next-rank amount.
                 if ((double) experienceNeededForNextRank > 0.0)

@@ -26,15 +26,15 @@ public class PirateMarkCursor : GalaxyCursor
 	/// <summary>
 	/// Highlights only star systems where the pirate attack could be executed right now.
 	/// </summary>
-	public override bool ValidateHighlight(CursorTarget cursorTarget)
+	public override bool ValidateHighlight(Cyrotor.Unity.View.CursorTarget cursorTarget)
 	{
-		return GetValidTarget(new CursorTarget[1] { cursorTarget }, null) != null;
+		return GetValidTarget(new Cyrotor.Unity.View.CursorTarget[1] { cursorTarget }, null) != null;
 	}
 
 	/// <summary>
 	/// This cursor only targets systems, so clicks never change the selection.
 	/// </summary>
-	public override bool ValidateSelection(CursorTarget cursorTarget)
+	public override bool ValidateSelection(Cyrotor.Unity.View.CursorTarget cursorTarget)
 	{
 		return false;
 	}
@@ -75,7 +75,7 @@ public class PirateMarkCursor : GalaxyCursor
 		Gui.PlaySound(3747960307u);
 	}
 
-	protected override void OnCursorClick(MouseButton mouseButton, CursorTarget[] cursorTargets)
+	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		// Right click cancels without posting anything.
 		if (mouseButton == MouseButton.Right)
@@ -109,7 +109,7 @@ public class PirateMarkCursor : GalaxyCursor
 		}
 	}
 
-	protected override void OnCursorEnter(CursorTarget[] cursorTargets)
+	protected override void OnCursorEnter(Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorEnter(cursorTargets);
 		IGuiService service = Services.GetService<IGuiService>();
@@ -121,7 +121,7 @@ public class PirateMarkCursor : GalaxyCursor
 		service.SetFailureInfos(failureInfos);
 	}
 
-	protected override void OnCursorExit(CursorTarget[] cursorTargets)
+	protected override void OnCursorExit(Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorExit(cursorTargets);
 		IPathRendererService service = Services.GetService<IPathRendererService>();
@@ -139,14 +139,14 @@ public class PirateMarkCursor : GalaxyCursor
 		Empire empire = service.ActivePlayerController.Empire as Empire;
 		View.AssertNotNull(empire);
 		// A system below Sighted visibility for the active empire counts as not visible.
-		if (gameNode.Visibility[empire] < Visibility.Sighted)
+		if (gameNode.Visibility[empire] < EntityVisibility.Layer.Sighted)
 		{
 			return false;
 		}
 		return true;
 	}
 
-	private StarSystemNode GetValidTarget(CursorTarget[] cursorTargets, List<FailureInfo> failureInfos = null)
+	private StarSystemNode GetValidTarget(Cyrotor.Unity.View.CursorTarget[] cursorTargets, List<FailureInfo> failureInfos = null)
 	{
 		// Only the first hovered star system counts; with none, or when the action cannot run, the
 		// result is null.

@@ -33,7 +33,7 @@ public class PirateMarkInventoryPanel : GuiPanel
 	{
 		base.Load();
 		this.cursorService = Services.GetService<ICursorService>();
-		Gui.ConfigureLabelAnimatedDots<string>(this.AnimatedTargetingSystemLabel, "%PirateMarkPanelTargetingSystemTitle", true);
+		Gui.ConfigureLabelAnimatedDots(this.AnimatedTargetingSystemLabel, "%PirateMarkPanelTargetingSystemTitle", true);
 	}
 
 	public override void Unload()

@@ -142,7 +142,7 @@ public class PirateMissionReportNotificationWindow : NotificationWindow
         {
             GuiLocatedResource resource = new GuiLocatedResource(kvp.Key, Gui.PlayerEmpire.SimulationObject,
                 Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>());
-            resourceItem.Bind(resource, kvp.Value);
+            resourceItem.Bind(resource, kvp.Value, false);
         }
     }
 

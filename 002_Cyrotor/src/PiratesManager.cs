@@ -419,7 +419,7 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
             {
                 Ship ship = this.PiratePhantomGarrison.Ships[shipIndex];
                 this.entityRepositoryService.Unregister(ship);
-                this.PiratePhantomGarrison.RemoveShip(ship);
+                this.PiratePhantomGarrison.RemoveShip(ship, true, false);
                 ship.Dispose();
             }
         }
@@ -429,7 +429,7 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
             for (int shipIndex = this.PiratePhantomGarrison.Ships.Count; shipIndex < shipGUIDs.Length; shipIndex++)
             {
                 Ship ship = this.departmentOfDefense.CreateEmptyShip(shipGUIDs[shipIndex]);
-                this.PiratePhantomGarrison.AddShip(ship);
+                this.PiratePhantomGarrison.AddShip(ship, false);
             }
         }
 
@@ -1112,7 +1112,7 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
         }
 
         // Even if we don't have a matching candidate, take a random on from the fallback ones
-        int deterministicSeed = ship.Garrison.GUID.ToInt32();
+        int deterministicSeed = ship.Garrison.GUID.ToInt32(null);
         if (this.camouflageCandidatesCache.Count > 0)
         {
             deterministicSeed %= this.camouflageCandidatesCache.Count;
@@ -1564,7 +1564,7 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
             for (int shipIndex = this.PiratePhantomGarrison.Ships.Count - 1; shipIndex >= 0; shipIndex--)
             {
                 Ship ship = this.PiratePhantomGarrison.Ships[shipIndex];
-                this.PiratePhantomGarrison.RemoveShip(ship);
+                this.PiratePhantomGarrison.RemoveShip(ship, true, false);
                 ship.Dispose();
             }
             this.PiratePhantomGarrison.Empire = null;
@@ -1899,7 +1899,7 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
                     break;
                 }
 
-                if (candidate.Visibility[majorEmpire] >= VisibilityService.VisibilityStates.Revealed)
+                if (candidate.Visibility[majorEmpire] >= EntityVisibility.Layer.Revealed)
                 {
                     isSeen = true;
                     break;

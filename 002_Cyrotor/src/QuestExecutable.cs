@@ -32,7 +32,7 @@ public class QuestExecutable : ISerializable, IQuestExecutionContext, IQuestInit
 
     private ReadOnlyCollection<QuestTeam> teamsReadOnly;
 
-    private List<Order> orders = new List<Order>();
+    private List<Cyrotor.Unity.Game.Orders.Order> orders = new List<Cyrotor.Unity.Game.Orders.Order>();
 
     private StaticString nextStepName;
 
@@ -498,7 +498,7 @@ public class QuestExecutable : ISerializable, IQuestExecutionContext, IQuestInit
         }
     }
 
-    public List<Order> Orders
+    public List<Cyrotor.Unity.Game.Orders.Order> Orders
     {
         get
         {
@@ -1018,7 +1018,7 @@ public class QuestExecutable : ISerializable, IQuestExecutionContext, IQuestInit
         }
     }
 
-    public void PushOrder(Order order)
+    public void PushOrder(Cyrotor.Unity.Game.Orders.Order order)
     {
         this.orders.Add(order);
     }

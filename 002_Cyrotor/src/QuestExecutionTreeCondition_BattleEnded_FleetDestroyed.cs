@@ -139,7 +139,7 @@ public class QuestExecutionTreeCondition_BattleEnded_FleetDestroyed : QuestExecu
                             bool shipsAreAllDead2 = true;
                             foreach (IEncounterShipRequestedData shipData2 in encounterGarrison.ShipsData)
                             {
-                                if (shipData2.Status == EncounterShipStatus.Alive)
+                                if (shipData2.Status == EncounterEntityStatus.Alive)
                                 {
                                     shipsAreAllDead2 = false;
                                     break;

@@ -642,7 +642,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		int count = executable.Orders.Count;
 		for (int i = 0; i < count; i++)
 		{
-			Order order = executable.Orders[i];
+			Cyrotor.Unity.Game.Orders.Order order = executable.Orders[i];
 
 			this.PostOrder(order);
 		}

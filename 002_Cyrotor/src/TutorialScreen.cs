@@ -1,3 +1,4 @@
+using SimulationEffect = Cyrotor.Unity.Gui.SimulationEffect;
 using System;
 using System.Collections.Generic;
 using Cyrotor;
@@ -755,7 +756,7 @@ public class PanelFeatureTechnologyUnlocks : GuiPanelFeatureContainer
             SimulationObjectWrapper simulationObjectWrapper = this.context as SimulationObjectWrapper;
             // Unlocks whose prerequisites fail the UnlockAvailability check are left out of the
             // list.
-            if (prerequisiteProvider != null && simulationObjectWrapper != null && !PrerequisiteHelper.CheckPrerequisites(simulationObjectWrapper.SimulationObject, prerequisiteProvider, ConstructionFlags.UnlockAvailability))
+            if (prerequisiteProvider != null && simulationObjectWrapper != null && !Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(simulationObjectWrapper.SimulationObject, prerequisiteProvider, ConstructionFlags.UnlockAvailability))
             {
                 continue;
             }

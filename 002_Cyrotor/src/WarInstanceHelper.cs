@@ -16,7 +16,7 @@ public static class WarInstanceHelper
 	/// instance. It clears orders first and always returns true. An empty index array yields no
 	/// orders.
 	/// </summary>
-	public static bool GenerateMergeWarsOrders(int[] empireIndices, Queue<Order> orders)
+	public static bool GenerateMergeWarsOrders(int[] empireIndices, Queue<Cyrotor.Unity.Game.Orders.Order> orders)
 	{
 		if (orders == null)
 		{
@@ -179,7 +179,7 @@ public static class WarInstanceHelper
 	/// empires get a new war against the same enemies. Unless leaveWars is set, the empire also
 	/// gets its own war against them. It clears orders first and always returns true.
 	/// </summary>
-	public static bool GenerateSplitWarsOrders(int empireIndex, Queue<Order> orders, bool leaveWars)
+	public static bool GenerateSplitWarsOrders(int empireIndex, Queue<Cyrotor.Unity.Game.Orders.Order> orders, bool leaveWars)
 	{
 		if (orders == null)
 		{

@@ -53,7 +53,7 @@ public static class _DebugSenate
 			foreach (LawDefinition current2 in current.Politics.LawDefinitions)
 			{
 				List<StaticString> list = new List<StaticString>();
-				PrerequisiteHelper.CheckPrerequisites(current, current2, ref list, LawDefinition.Tags.Prerequisite);
+				Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(current, current2, ref list, LawDefinition.Tags.Prerequisite);
 				// An empty list is treated as all prerequisites met.
 				if (list.Count == 0)
 				{
