@@ -455,7 +455,7 @@ public partial class MilitaryScreen : GuiScreen, IGuiGarrisonsHandler, IGameplay
 
         // The table receives GuiGarrison wrappers, and OnLineSelection casts line.Data back to
         // GuiGarrison.
-        this.FleetsTable.Refresh(anonymize);
+        this.FleetsTable.Refresh(anonymize, null);
 
         this.RefreshFleetButtons();
 

@@ -58,9 +58,9 @@ public class NewGameChatPanel : ChatPanel, INewGameCustomPanel
         // Other session actions leave the current chat state unchanged.
         if ((e.Action == SessionChangeAction.Created) || (e.Action == SessionChangeAction.StateChanged))
         {
-            // A null session or an Undefined mode disables chat and shows the single-player
+            // A null session or a Single mode disables chat and shows the single-player
             // message instead.
-            isSoftShown = e.Session != null && e.Session.SessionMode != SessionMode.Undefined;
+            isSoftShown = e.Session != null && e.Session.SessionMode != SessionMode.Single;
             if (isSoftShown)
             {
                 ChatLinesScrollView.AgeTransform.Visible = true;

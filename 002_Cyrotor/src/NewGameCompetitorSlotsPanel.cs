@@ -125,7 +125,7 @@ public class NewGameCompetitorSlotsPanel : GuiPanel, INewGameCustomPanel
 	protected override void Refresh()
 	{
 		base.Refresh();
-		this.InviteButton.Visible = (this.Session.SessionMode != SessionMode.None && this.Session.IsHosting);
+		this.InviteButton.Visible = (this.Session.SessionMode != SessionMode.Single && this.Session.IsHosting);
 		this.InviteButton.Enable = !this.newGameScreen.GuiLocked;
 		// With fewer than two slots, the existing bindings are kept because the early return comes
 		// before the unbind. The invite button above still updates.

@@ -19,7 +19,7 @@ public class NotificationAcademyDiscovered : NotificationOnGameNode
 	{
 		get
 		{
-			return this.WorldAcademy != null && this.WorldAcademy.Exploration[Gui.PlayerEmpire] >= VisibilityState.Seen;
+			return this.WorldAcademy != null && this.WorldAcademy.Exploration[Gui.PlayerEmpire] >= EntityExploration.State.Seen;
 		}
 	}
 
@@ -70,7 +70,7 @@ public class NotificationAcademyDiscovered : NotificationOnGameNode
 		// unknown) and has seen the academy. Otherwise the text names who found it.
 		if (this.instigatorIndex == -1 || this.instigatorIndex == Gui.PlayerEmpire.Index)
 		{
-			if (this.WorldAcademy != null && this.WorldAcademy.Exploration[Gui.PlayerEmpire] >= VisibilityState.Seen)
+			if (this.WorldAcademy != null && this.WorldAcademy.Exploration[Gui.PlayerEmpire] >= EntityExploration.State.Seen)
 			{
 				return Gui.Localize(this.GuiElement.Description, new object[]
 				{

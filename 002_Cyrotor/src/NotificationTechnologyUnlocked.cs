@@ -42,12 +42,12 @@ public class NotificationTechnologyUnlocked : GuiNotification
 			return false;
 		}
 		// Rejected when the event says not to show it, or when the technology's visibility is
-		// None.
+		// Hidden.
 		if (!eventTechnologyUnlocked.ShowNotification)
 		{
 			return false;
 		}
-		if (eventTechnologyUnlocked.TechnologyDefinition.Visibility == TechnologyDefinition.TechnologyVisibility.None)
+		if (eventTechnologyUnlocked.TechnologyDefinition.Visibility == TechnologyDefinitionVisibility.Hidden)
 		{
 			return false;
 		}

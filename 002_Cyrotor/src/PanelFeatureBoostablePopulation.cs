@@ -27,8 +27,8 @@ public class PanelFeatureBoostablePopulation : GuiPanelFeature
 		MajorEmpire majorEmpire = Gui.PlayerEmpire as MajorEmpire;
 		DepartmentOfTheInterior agency = majorEmpire.GetAgency<DepartmentOfTheInterior>();
 		Game.AssertNotNull<DepartmentOfTheInterior>(agency);
-		// Luxuries below the Valuale state list no populations.
-		if (majorEmpire.GetLuxuryState(boosterProvider.BoosterName) < DepartmentOfTheTreasury.ResourceLuxuryStateEnum.Valuale)
+		// Luxuries below the Known state list no populations.
+		if (majorEmpire.GetLuxuryState(boosterProvider.BoosterName) < LuxuryState.Known)
 		{
 			base.AgeTransform.Visible = false;
 			return;

@@ -85,7 +85,7 @@ public class PanelFeatureCosts : GuiPanelFeature
 			// fallback height is minimumHeight, not the scaled value.
 			if (this.CostLine.Height < PanelFeatureCosts.CostLineMinimalHeight * AgeUtils.CurrentUpscaleFactor())
 			{
-				this.CostLine.Height = GuiPanelFeature.minimumHeight;
+				this.CostLine.Height = this.minimumHeight;
 			}
 		}
 		base.AgeTransform.ArrangeChildren(false);

@@ -58,7 +58,7 @@ public class PanelFeatureGarrisonsList : GuiPanelFeatureContainer
           }
           // After this call, list is treated as the defender set. Any garrison not in it is shown
           // under reinforcements further down.
-          DepartmentOfDefense.FilterDefenderFleets((ICollection<Garrison>) null, (ICollection<Fleet>) list, garrisonsListProvider.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumCommandPoints));
+          DepartmentOfDefense.FilterDefenderFleets((Fleet) null, list, garrisonsListProvider.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumCommandPoints));
           int num = 0;
           // Section titles appear only when the first garrison has a game node.
           if (garrisonsListProvider.Garrisons[0].GetGameNode() != null)

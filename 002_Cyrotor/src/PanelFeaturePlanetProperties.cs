@@ -53,6 +53,6 @@ public class PanelFeaturePlanetProperties : GuiPanelFeature
     // Rows without a PlanetGameplayTypeItem are left as they are.
     if (!((UnityEngine.Object) component != (UnityEngine.Object) null))
       return;
-    component.Bind((string) planetGameplayTypeName, (object) null);
+    component.Bind((string) planetGameplayTypeName, (GuiValueController) null);
   }
 }

@@ -55,7 +55,7 @@ public class PlanetAnomalyItem : GuiIconAndTitle
 							Prerequisite prerequisite = anomalyReductionDefinition.Prerequisites[i];
 							// Every unmet prerequisite is added, so the hint can list all of them,
 							// not just the first.
-							if (!PrerequisiteHelper.CheckPrerequisite(planet.ColonizedPlanet.SimulationObject, prerequisite, ConstructionFlags.Discard))
+							if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(planet.ColonizedPlanet.SimulationObject, prerequisite, ConstructionFlags.Discard))
 							{
 								FailureInfo.Add(prerequisite, failureInfos);
 							}

@@ -325,7 +325,7 @@ public class PlanetLabel_PlanetOverview : PlanetLabel
 		PlanetAnomalyItem planetAnomalyItem = tableItem.GetComponent<PlanetAnomalyItem>();
 		if (planetAnomalyItem != null)
 		{
-			planetAnomalyItem.Bind(anomaly.AnomalyDefinition);
+			planetAnomalyItem.Bind(anomaly.AnomalyDefinition, this.Planet, Databases.GetDatabase<AnomalyReductionDefinition>(false), new List<FailureInfo>());
 		}
 	}
 

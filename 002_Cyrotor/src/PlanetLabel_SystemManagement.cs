@@ -671,10 +671,10 @@ public class PlanetLabel_SystemManagement : PlanetLabel, IDragDropTarget
             // inside it, and only while the constructible panel is not open on this same planet.
             bool isConstructiblePanelShownOnPlanet = this.ConstructiblePanel.Shown && this.ConstructiblePanel.Planet == this.Planet;
             bool overrolled = this.ColonizedPlanet.Empire.Index == Gui.PlayerEmpire.Index && this.globalPosition.Contains(AgeManager.Instance.Cursor) && !isConstructiblePanelShownOnPlanet;
-            ColonizedPlanet sourceColonizedPlanet = this.PopulationEnumerator.DragInfo.SourcePopulationOwner as ColonizedPlanet;
+            ColonizedPlanet sourceColonizedPlanet = PopulationEnumerator.DragInfo.SourcePopulationOwner as ColonizedPlanet;
             // Focus is also held while a population drag started from this planet, so the focused
             // enumerator does not collapse under the dragged item.
-            bool isDragDropSourcePlanet = this.PopulationEnumerator.DragInfo.DragInProgress && sourceColonizedPlanet != null && sourceColonizedPlanet.GUID == this.ColonizedPlanet.GUID;
+            bool isDragDropSourcePlanet = PopulationEnumerator.DragInfo.DragInProgress && sourceColonizedPlanet != null && sourceColonizedPlanet.GUID == this.ColonizedPlanet.GUID;
             // Exactly one of the two population enumerators is shown at a time; focused tracks
             // which one, and both branches swap them together.
             if (!focused && (overrolled || isDragDropSourcePlanet))
@@ -901,7 +901,7 @@ public class PlanetLabel_SystemManagement : PlanetLabel, IDragDropTarget
             for (int j = 0, jLength = prerequisites.Length; j < jLength; j++)
             {
                 Prerequisite prerequisite = prerequisites[j];
-                if (!PrerequisiteHelper.CheckPrerequisite(this.ColonizedPlanet.SimulationObject, prerequisite, ConstructionFlags.Discard))
+                if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(this.ColonizedPlanet.SimulationObject, prerequisite, ConstructionFlags.Discard))
                 {
                     FailureInfo.Add(prerequisite, failureInfos);
                     passedPrerequisite = false;

@@ -81,7 +81,7 @@ public class PopulationChangeNotificationLine : GuiBehaviour
 		SimulationProperty property = this.colonizedStarSystem.SimulationObject.GetProperty(SimulationProperties.StarSystem.SystemGrowthUpkeep);
 		SimulationPropertyRefreshContext context = SimulationPropertyRefreshContext.GetContext(-1);
 		SimulationModifierDescriptor simulationModifierDescriptor = null;
-		for (int i = 0; i < property.ModifierProviders.Length; i++)
+		for (int i = 0; i < property.ModifierProviders.Count; i++)
 		{
 			if (simulationModifierDescriptor == null)
 			{

@@ -94,8 +94,8 @@ public class ProbeLabel : GuiPanel
 	{
 		Diagnostics.Assert(this.Probe != null);
 
-		// The label shows only at Scouted coverage or better.
-		if (this.Probe.Visibility[lookingEmpire] >= VisibilityCoverage.Scouted)
+		// The label shows only at Visible coverage or better, as the probe itself does.
+		if (this.Probe.Visibility[lookingEmpire] >= EntityVisibility.Layer.Visible)
 		{
 			if (!this.Visible)
 			{

@@ -153,7 +153,7 @@ public class ProbeLaunchingCursor : GalaxyCursor
 			Vector3 vector = cameraController.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
 			// Only the direction is sent; how far the probe travels comes from the empire's probe
 			// properties.
-			Vector3 normalized = (vector - ProbeOriginFleet.GalaxyPosition).normalized;
+			Vector3 normalized = (vector - (Vector3)ProbeOriginFleet.GalaxyPosition).normalized;
 			EntityActionDefinition entityActionDefinition = EntityActionDefinition.GetEntityActionDefinition(LaunchProbeFleetAction.ActionDefinitionReference);
 			View.AssertNotNull(entityActionDefinition);
 			EntityActionContext entityActionContext = entityActionDefinition.BuildEntityActionContext(ProbeOriginFleet, new object[1] { normalized });

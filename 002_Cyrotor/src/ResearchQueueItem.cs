@@ -41,13 +41,13 @@ public class ResearchQueueItem : GuiBehaviour
       this.DragArea.OnDragStartedObject = dragClient;
       this.DragArea.OnDragStartedDataObject = this;
 
-      // Index 0 takes the Research state colours and later entries take Queued. Each key is the
+      // Index 0 takes the InProgress state colours and later entries take Queued. Each key is the
       // prefix plus the state name.
-      StaticString state = TechnologyItem2.TechnologyStateBackgroundPrefix + (index == 0 ? ScienceConstructibleElement.State.Research : ScienceConstructibleElement.State.Queued);
+      StaticString state = TechnologyItem2.TechnologyStateBackgroundPrefix + (index == 0 ? ScienceConstructibleElement.State.InProgress : ScienceConstructibleElement.State.Queued);
       MainDisk.TintColor = Gui.GetColor(state);
       TechnologyImage.Image = this.GuiTechnology.GetImage(Gui.ImageSize.Small);
       
-      state = TechnologyItem2.TechnologyStateIconPrefix + (index == 0 ? ScienceConstructibleElement.State.Research : ScienceConstructibleElement.State.Queued);
+      state = TechnologyItem2.TechnologyStateIconPrefix + (index == 0 ? ScienceConstructibleElement.State.InProgress : ScienceConstructibleElement.State.Queued);
       this.TechnologyImage.TintColor = Gui.GetColor(state);
       this.Tooltip.Class = this.GuiTechnology.TooltipClass;
       this.Tooltip.Content = this.GuiTechnology.Title;

@@ -60,7 +60,7 @@ public class NotificationBattleSetup : NotificationBattleSetupCommon
 	{
 		get
 		{
-			return this.WatchBattle ? EncounterMode.AUTO_RESOLVE : EncounterMode.INTERACTIVE;
+			return this.WatchBattle ? EncounterMode.Auto : EncounterMode.Manual;
 		}
 	}
 
@@ -251,10 +251,7 @@ public class NotificationBattleSetup : NotificationBattleSetupCommon
 					IPrismGameService service = Services.GetService<IPrismGameService>();
 					if (service != null)
 					{
-						service.Notify(PrismDataType.BattleWatched, null, new object[]
-						{
-							this.Encounter
-						});
+						service.Notify(PrismDataType.BattleWatched, null, this.Encounter);
 					}
 				}
 				return true;

@@ -376,7 +376,7 @@ public class ScanNodeLabelsWindow : GuiLayeredScanViewWindow, IStarLabelInfoProv
 
 			if (galaxyNode != null)
 			{
-				cullingSafeValid = galaxyNode.Visible;
+				cullingSafeValid = ((IGalaxyEntityWithCulling)galaxyNode).Visible;
 			}
 
 			label.CulledIn = cullingSafeValid;

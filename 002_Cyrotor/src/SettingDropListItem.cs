@@ -47,12 +47,12 @@ public class SettingDropListItem : SettingItem
 			return;
 		}
 
-		// With multiplayer turned off in preferences, SessionMode always shows Offline and is
+		// With multiplayer turned off in preferences, SessionMode always shows Single and is
 		// locked read-only, whatever the lobby holds. This runs after base.Refresh, so it
 		// overrides the read-only state set there.
 		if (this.SettingDefinition.Name == "SessionMode" && !Cyrotor.Unity.Framework.Application.Preferences.EnableMultiplayer)
 		{ // Special Case
-			value = SessionMode.Offline.ToString();
+			value = SessionMode.Single.ToString();
 			
 			this.ReadOnlyModifier.SetReadOnly(true);
 

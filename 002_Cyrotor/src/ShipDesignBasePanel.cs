@@ -273,7 +273,7 @@ public class ShipDesignBasePanel : GuiPanel
             GuiSlot guiSlot = this.GuiShipDesign.GuiSlots[i];
             // A slot is shown only if it is not hidden and its prerequisites pass in the design's
             // slot context.
-            if (!guiSlot.Slot.Definition.IsHidden && PrerequisiteHelper.CheckPrerequisites(this.GuiShipDesign.ShipDesign.SlotPrerequisitesContext, guiSlot.Slot.Definition, SlotDefinition.Tags.Discard))
+            if (!guiSlot.Slot.Definition.IsHidden && Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.GuiShipDesign.ShipDesign.SlotPrerequisitesContext, guiSlot.Slot.Definition, SlotDefinition.Tags.Discard))
             {
                 visibleSlots.Add(guiSlot);
             }

@@ -860,7 +860,7 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 		{
 			foreach (ShipRoleDefinition shipRoleDefinition in this.GuiShipDesign.ShipDesign.Hull.GetAvailableRoles(this.playerEmpirePrerequisiteContext))
 			{
-				bool flag = this.CurrentMode == ShipDesignEditionPanel.Mode.ReadOnly || PrerequisiteHelper.CheckPrerequisites(this.playerEmpirePrerequisiteContext, shipRoleDefinition, ShipDesignEditionPanel.FlagEdition);
+				bool flag = this.CurrentMode == ShipDesignEditionPanel.Mode.ReadOnly || Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.playerEmpirePrerequisiteContext, shipRoleDefinition, ShipDesignEditionPanel.FlagEdition);
 				if (flag)
 				{
 					this.shipRoleDefinitions.Add(shipRoleDefinition);
@@ -971,7 +971,7 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 		for (int i = 0; i < Gui.GuiWrapperProviderService.GuiHulls.Count; i++)
 		{
 			GuiHull guiHull = Gui.GuiWrapperProviderService.GuiHulls[i];
-			if (PrerequisiteHelper.CheckPrerequisites(this.playerEmpirePrerequisiteContext, guiHull.HullDefinition, ShipDesignEditionPanel.FlagEdition))
+			if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.playerEmpirePrerequisiteContext, guiHull.HullDefinition, ShipDesignEditionPanel.FlagEdition))
 			{
 				this.guiHulls.Add(guiHull);
 				this.hullNames.Add(guiHull.Title);
@@ -1138,7 +1138,7 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 		{
 			for (int i = 0; i < simulationDescriptor.SimulationModifierDescriptors.Length; i++)
 			{
-				SimulationModifierDescriptors.SingleSimulationModifierDescriptor singleSimulationModifierDescriptor = simulationDescriptor.SimulationModifierDescriptors[i] as SimulationModifierDescriptors.SingleSimulationModifierDescriptor;
+				SingleSimulationModifierDescriptor singleSimulationModifierDescriptor = simulationDescriptor.SimulationModifierDescriptors[i] as SingleSimulationModifierDescriptor;
 				if (singleSimulationModifierDescriptor != null)
 				{
 					float num;

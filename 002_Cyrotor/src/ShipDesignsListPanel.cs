@@ -141,7 +141,7 @@ public class ShipDesignsListPanel : GuiPanel
 		{
 			SelectedGuiShipDesign = null;
 		}
-		foreach (ShipDesignItem child in ShipDesignItemsTable.GetChildren<ShipDesignItem>(recursive: true))
+		foreach (ShipDesignItem child in ShipDesignItemsTable.GetChildren<ShipDesignItem>(true))
 		{
 			if (child != shipDesignItem)
 			{

@@ -643,7 +643,7 @@ public partial class ShipsManagementPanel : GuiPanel
 		else
 		{
 			((AgeControl)ScrapButton).Enable = false;
-			((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetScrapDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false)), (string)FailureFlags.NoShipsSelected, (string[])null, (object[])null, (GameEntityGUID[])null);
+			((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetScrapDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false)), (string)FailureFlags.NoShipsSelected);
 		}
 	}
 
@@ -679,7 +679,7 @@ public partial class ShipsManagementPanel : GuiPanel
 		else
 		{
 			((AgeControl)SellButton).Enable = false;
-			((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetSellDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false)), (string)FailureFlags.NoShipsSelected, (string[])null, (object[])null, (GameEntityGUID[])null);
+			((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetSellDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false)), (string)FailureFlags.NoShipsSelected);
 		}
 	}
 

@@ -188,7 +188,7 @@ public class StarSystemConstructibleItem : GuiBehaviour
                     continue;
                 // The first cost that cannot be afforded disables the entry and returns.
                 // Prerequisites are then not evaluated, so only the cost failure is recorded.
-                if (!DepartmentOfTheTreasury.CanAffordCost(this.costResolutionContext, this.GuiConstructible, cost, null))
+                if (!DepartmentOfTheTreasury.CanAffordCost(this.costResolutionContext, this.GuiConstructible, cost))
                 {
                     if (FailureInfosProvider != null)
                         FailureInfosProvider.FailureInfos.Add(new FailureInfo(FailureFlags.CannotAffordResourceCost));

@@ -183,7 +183,7 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 			return false;
 		}
 
-		if (colonizedStarSystem.Node.Exploration.GetState(Gui.PlayerEmpire) == ExplorationState.Unexplored)
+		if (colonizedStarSystem.Node.Exploration.GetState(Gui.PlayerEmpire) == EntityExploration.State.Unexplored)
 		{
 			return false;
 		}

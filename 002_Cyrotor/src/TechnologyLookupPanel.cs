@@ -60,7 +60,7 @@ public class TechnologyLookupPanel : GuiPanel
 
 		if (technology.GuiTechnology.TechnologyUnlocks != null && technology.GuiTechnology.TechnologyUnlocks.Count > 0)
 		{
-			foreach (GuiElement current in technology.GuiTechnology.TechnologyUnlocks)
+			foreach (GuiUnlock current in technology.GuiTechnology.TechnologyUnlocks)
 			{
 				GuiUnlock unlock = current as GuiUnlock;
 				// An unlock title may be a localization key or plain text; only keys are

@@ -467,7 +467,7 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 			{
 				continue;
 			}
-			if (!PrerequisiteHelper.CheckPrerequisites(this.prerequisiteContext, current2.GuiTechnologyLink.TechnologyLinkDefinition, ConstructionFlags.Discard))
+			if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.prerequisiteContext, current2.GuiTechnologyLink.TechnologyLinkDefinition, ConstructionFlags.Discard))
 			{
 				continue;
 			}

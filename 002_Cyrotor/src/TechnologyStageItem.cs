@@ -260,7 +260,7 @@ public class TechnologyStageItem : GuiBehaviour
         {
             GuiUnlock guiUnlockTechnology = this.GuiTechnologyStage.TechnologyUnlocks[i];
             IPrerequisiteProvider prerequisiteProvider = guiUnlockTechnology.Unlock as IPrerequisiteProvider;
-            if (prerequisiteProvider != null && !PrerequisiteHelper.CheckPrerequisites(empire.SimulationObject, prerequisiteProvider, ConstructionFlags.UnlockAvailability))
+            if (prerequisiteProvider != null && !Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(empire.SimulationObject, prerequisiteProvider, ConstructionFlags.UnlockAvailability))
             {
                 continue;
             }

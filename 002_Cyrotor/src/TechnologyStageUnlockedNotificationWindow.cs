@@ -96,7 +96,7 @@ public class TechnologyStageUnlockedNotificationWindow : NotificationWindow
                 IPrerequisiteProvider prerequisiteProvider = guiUnlock.Unlock as IPrerequisiteProvider;
                 // An unlock is kept when it has no prerequisite provider or there is no player
                 // empire. Only a failed check drops it.
-                if (prerequisiteProvider != null && Gui.PlayerEmpire != null && !PrerequisiteHelper.CheckPrerequisites(Gui.PlayerEmpire.SimulationObject, prerequisiteProvider, ConstructionFlags.UnlockAvailability))
+                if (prerequisiteProvider != null && Gui.PlayerEmpire != null && !Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(Gui.PlayerEmpire.SimulationObject, prerequisiteProvider, ConstructionFlags.UnlockAvailability))
                 {
                     continue;
                 }

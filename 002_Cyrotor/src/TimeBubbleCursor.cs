@@ -145,8 +145,8 @@ public class TimeBubbleCursor : GalaxyCursor
         var empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
         View.AssertNotNull(empire);
 
-        // The node is rejected unless the active empire has at least Scanned visibility on it.
-        if (gameNode.Visibility[empire] < VisibilityFlags.Scanned)
+        // The node is rejected unless the active empire has at least Marked (partial) visibility on it.
+        if (gameNode.Visibility[empire] < EntityVisibility.Layer.Marked)
             return false;
 
         return true;

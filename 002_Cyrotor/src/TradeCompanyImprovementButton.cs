@@ -33,7 +33,7 @@ public class TradeCompanyImprovementButton : TradeCompanyImprovementItem
         {
             for (int i = 0; i < this.improvement.Costs.Length; i++)
             {
-                if (!DepartmentOfTheTreasury.CanAffordCost(tradingCompany, this.improvement, this.improvement.Costs[i], null))
+                if (!DepartmentOfTheTreasury.CanAffordCost(tradingCompany, this.improvement, this.improvement.Costs[i]))
                 {
                     enabled = false;
                     break;

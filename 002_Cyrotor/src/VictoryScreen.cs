@@ -301,8 +301,8 @@ public class VictoryScreen : GuiScreen, IInputHandler
                 // Each successful start adds a cursor key video, which the matching finish
                 // callback removes.
                 CutsceneModalWindow.AddCursorKeyVideo();
-                // An Unknown metaplot state is passed on as LostNotBack.
-                Quest.MetaplotState metaplotState = (this.endGameSummary.MetaplotState != Quest.MetaplotState.Unknown) ? this.endGameSummary.MetaplotState : Quest.MetaplotState.LostNotBack;
+                // An Unfinished metaplot state is passed on as LostNotBack.
+                Quest.MetaplotState metaplotState = (this.endGameSummary.MetaplotState != Quest.MetaplotState.Unfinished) ? this.endGameSummary.MetaplotState : Quest.MetaplotState.LostNotBack;
                 this.cutsceneWindow.ShowWindow(path, new System.Action(this.OnFactionVideoFinished), true, null, true, metaplotState.ToString());
                 // The switch value depends only on whether the state is LostBack.
                 Gui.SetSwitch(310991863u, (uint)((metaplotState != Quest.MetaplotState.LostBack) ? 63837571 : -1590064874));

@@ -13,7 +13,7 @@ public class VictoryScreenGraphStep : GuiBehaviour, IGraphAxisMark
 	void IGraphAxisMark.Bind(float value, float minValue, float maxValue, float minPosition, float maxPosition)
 	{
 		this.Label.Text = value.ToString();
-		if (this.Orientation == GuiGraphAxis.Axis.Horizontal)
+		if (this.Orientation == GuiGraphAxis.Axis.X)
 		{
 			this.Label.AgeTransform.CenterOnParentHorizontally();
 			if (this.AgeTransform.X - this.Label.AgeTransform.Width * 0.5f < minPosition)

@@ -136,9 +136,9 @@ public class WreckedMothershipItem : GuiBehaviour
         foreach (EntityAction entityAction in agency.EntityActions)
         {
             ReclaimMothershipFleetAction reclaimMothershipFleetAction = entityAction as ReclaimMothershipFleetAction;
-            // Only actions at or before the Available state count as in progress. Later states are
+            // Only actions at or before the Main state count as in progress. Later states are
             // skipped.
-            if (reclaimMothershipFleetAction == null || reclaimMothershipFleetAction.State > EntityAction.States.Available)
+            if (reclaimMothershipFleetAction == null || reclaimMothershipFleetAction.State > EntityActionState.Main)
             {
                 continue;
             }

@@ -164,6 +164,22 @@ namespace Cyrotor.Unity.Session
             this.OnSessionChange(SessionChangeAction.Reopened);
         }
 
+        /// <summary>
+        /// Reopens the hosted session under the mode its lobby now holds; as with Open, a mode that
+        /// needs a Steam lobby fails while Steam is not running, and the session keeps its mode.
+        /// </summary>
+        public void Reopen(SessionMode sessionMode, int maximumNumberOfLobbyMembers)
+        {
+            if (sessionMode != SessionMode.Single && sessionMode != SessionMode.Local)
+            {
+                Session.LogError("A '{0}' session needs a Steam lobby, and Steam is not running.", sessionMode);
+                return;
+            }
+
+            this.SessionMode = sessionMode;
+            this.Reopen();
+        }
+
         public void Dispose()
         {
             this.Dispose(true);
