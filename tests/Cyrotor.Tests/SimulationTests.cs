@@ -98,6 +98,33 @@ namespace Cyrotor.Tests
 			Assert.Throws<InterpreterTokenizeException>(() => Interpreter.TokenizeToReversePolishNotation("$(Context):Production >= (15"));
 		}
 
+		// The tooltip lines that a descriptor's modifiers read as.
+		[Fact]
+		public void TooltipLinesSkipHiddenAndNeutralModifiersAndSignTheirValues()
+		{
+			SimulationModifierDescriptor hidden = Modifier("Food", "Addition", "3", 0f);
+			hidden.TooltipHidden = true;
+			SimulationDescriptor descriptor = Descriptor("Bonus", null,
+				Modifier("Production", "Addition", "5", 0f),
+				Modifier("Production", "Multiplication", "1", 0f),
+				Modifier("Science", "Percent", "0.25", 0f),
+				Modifier("Approval", "Addition", "-2", 0f),
+				hidden);
+			Cyrotor.Unity.Gui.SimulationEffect.SimulationEffectParser parser = new Cyrotor.Unity.Gui.SimulationEffect.SimulationEffectParser();
+			System.Collections.Generic.List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription> lines = null;
+			parser.ParseSimulationDescriptor(descriptor, ref lines, "ClassEmpire", null, false, null, true, false, 2, 1f);
+
+			// A multiplication by 1 changes nothing, and a hidden modifier is not read.
+			Assert.Equal(new[] { "+5", "+25%", "-2" }, lines.ConvertAll(line => line.Operator + line.Value).ToArray());
+			Assert.All(lines, line => Assert.Equal("2", line.TurnDuration));
+
+			Tags ignored = new Tags();
+			ignored.AddTag(Cyrotor.Unity.Gui.SimulationEffect.SimulationEffectParser.IgnoreTooltipHidden);
+			lines = null;
+			parser.ParseSimulationDescriptor(descriptor, ref lines, "ClassEmpire", ignored);
+			Assert.Equal("+3", lines[3].Operator + lines[3].Value);
+		}
+
 		private static SimulationObject Planet(SimulationObject empire, string name)
 		{
 			SimulationObject planet = new SimulationObject(name);
