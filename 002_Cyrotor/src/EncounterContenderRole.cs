@@ -4,5 +4,6 @@
 public enum EncounterContenderRole
 {
 	GroupLeader, 
-	Spectator
+	Spectator,
+	Encounterer
 }

@@ -31,6 +31,7 @@ public class EntityExploration : ISerializable
 		Seen = Localized,
 		Uncharted = Localized,
 		Surveyed = Identified,
+		Observed = Identified,
 		Scanned = PartiallyRevealed,
 		Mapped = PartiallyRevealed,
 		Explored = Revealed,

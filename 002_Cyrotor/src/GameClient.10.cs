@@ -292,7 +292,7 @@ public partial class GameClient : GameInterface, IGameClient
 
         // Any existing reinforcement descriptor is cleared before the order's descriptors are
         // applied.
-        fleet.RemoveDescriptorByType(PirateFleetReinforcement.DescriptorType);
+        fleet.RemoveDescriptorByType(AI.PirateFleetReinforcement.DescriptorType);
 
         IDatabase<SimulationDescriptor> descriptorDatabase = Databases.GetDatabase<SimulationDescriptor>(false);
         global::Game.AssertNotNull(descriptorDatabase);
@@ -348,7 +348,7 @@ public partial class GameClient : GameInterface, IGameClient
             {
                 continue;
             }
-            if (gameNode.Exploration.GetState(order.EmpireIndex) >= ExplorationState.Observed)
+            if (gameNode.Exploration.GetState(order.EmpireIndex) >= EntityExploration.State.Observed)
             {
                 continue;
             }
@@ -416,7 +416,7 @@ public partial class GameClient : GameInterface, IGameClient
                 IVisibleEntity visibleEntity = explorableEntity as IVisibleEntity;
                 // Only an explored state raises visibility. Setting Unexplored changes the
                 // exploration state alone.
-                if (order.ExplorationState > ExplorationState.Unexplored && visibleEntity != null)
+                if (order.ExplorationState > EntityExploration.State.Unexplored && visibleEntity != null)
                 {
                     // Visibility is raised to at least the Visibility layer, and the entity is
                     // marked dirty only when something changed.

@@ -392,8 +392,8 @@ public partial class GameClient : GameInterface, IGameClient
             Network.Assert(gameDiagnosticsService != null);
 
             // The dump is looked up by the current game turn padded to three digits followed by
-            // the DumpKind name, so turn 7 gives "007" then "TurnEnded".
-            var dumpEndTurnFile = gameDiagnosticsService.RetrieveDumpPath(string.Format("{0:D3}{1}", this.Game.Turn, DumpKind.TurnEnded));
+            // the dump's name, so turn 7 gives "007" then "TurnEnded".
+            var dumpEndTurnFile = gameDiagnosticsService.RetrieveDumpPath(string.Format("{0:D3}{1}", this.Game.Turn, "TurnEnded"));
             if (string.IsNullOrEmpty(dumpEndTurnFile))
             {
                 // Should not happen

@@ -207,10 +207,10 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
             // is still refreshed.
             if (simulationDescriptor != null)
             {
-                group.AddDescriptor(simulationDescriptor, generateTooltip: false);
+                group.AddDescriptor(simulationDescriptor, false);
             }
 
-            group.Refresh(updateTooltipData: false);
+            group.Refresh(false);
         }
     }
 

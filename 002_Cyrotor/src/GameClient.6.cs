@@ -136,7 +136,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		}
 		// Exhaust is transferred only for a non-zero value and a real group; negative values pass
 		// the check too, since the absolute value is tested.
-		if (Math.Abs(order.InitialWarExhaustValue) > float.Epsilon && order.InitialWarExhaustGroup != WarGroupType.None)
+		if (Math.Abs(order.InitialWarExhaustValue) > float.Epsilon && order.InitialWarExhaustGroup != WarGroup.Role.None)
 		{
 			warInstance.TransferWarExhaust(order.InitialWarExhaustGroup, order.InitialWarExhaustValue);
 		}

@@ -303,7 +303,7 @@ public partial class GameClient : GameInterface, IGameClient
 			}
 			else
 			{
-				if (order.Role == WarGroupRole.None)
+				if (order.Role == WarGroup.Role.None)
 				{
 					global::Game.LogError("Order processor failed because role is not set.", new object[0]);
 				}

@@ -177,7 +177,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			yield break;
 		}
 		// The integer quantity is stored as a float on the tradable.
-		Tradable newTradable = new TradableResource(order.UID, (float)order.Quantity, tradableDefinition, order.ResourceName);
+		Tradable newTradable = new TradableResource(order.UID, order.Quantity, tradableDefinition, order.ResourceName);
 		newTradable.InitializeValue();
 		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
 		Diagnostics.Assert(tradingManagementService != null);

@@ -291,8 +291,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					}
 				} else {
 					encounterShip2.Ship.UpdateLevel();
-					encounterShip2.SetPropertyBaseValue<int>(SimulationProperties.Ship.Experience, encounterShip2.Ship.Experience);
-					encounterShip2.SetPropertyBaseValue<int>(SimulationProperties.Ship.NextLevelRequestedExperience, encounterShip2.Ship.NextLevelRequestedExperience);
+					encounterShip2.SetPropertyBaseValue(SimulationProperties.Ship.Experience, encounterShip2.Ship.Experience);
+					encounterShip2.SetPropertyBaseValue(SimulationProperties.Ship.NextLevelRequestedExperience, encounterShip2.Ship.NextLevelRequestedExperience);
 					encounterShip2.Refresh(false);
 				}
 			}
@@ -324,8 +324,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					heroShip.Hero.Injure();
 				} else {
 					encounterShip3.Ship.UpdateLevel();
-					encounterShip3.SetPropertyBaseValue<int>(SimulationProperties.Ship.Experience, encounterShip3.Ship.Experience);
-					encounterShip3.SetPropertyBaseValue<int>(SimulationProperties.Ship.NextLevelRequestedExperience, encounterShip3.Ship.NextLevelRequestedExperience);
+					encounterShip3.SetPropertyBaseValue(SimulationProperties.Ship.Experience, encounterShip3.Ship.Experience);
+					encounterShip3.SetPropertyBaseValue(SimulationProperties.Ship.NextLevelRequestedExperience, encounterShip3.Ship.NextLevelRequestedExperience);
 					encounterShip3.Refresh(false);
 				}
 			}

@@ -360,7 +360,7 @@ public partial class GameClient :
         // warning, and the remaining removals still run.
         foreach (GameEntityGUID gameEntityGUID in order.StarSystemImprovementsGuidToRemove)
         {
-            if (!colonizedStarSystem.RemoveStarSystemImprovement(gameEntityGUID, fromSim: true))
+            if (!colonizedStarSystem.RemoveStarSystemImprovement(gameEntityGUID, true))
             {
                 Diagnostics.LogWarning(
                         Order.LogFlags,
@@ -409,7 +409,7 @@ public partial class GameClient :
                 continue;
             }
 
-            departmentOfTheInterior.AddStarSystemImprovement(colonizedStarSystem, starSystemImprovement, fromSim: true);
+            departmentOfTheInterior.AddStarSystemImprovement(colonizedStarSystem, starSystemImprovement, true);
         }
     }
 
@@ -459,9 +459,8 @@ public partial class GameClient :
             }
 
             empire.SetPropertyBaseValue(SimulationProperties.Empire.DustGlobalProduction, order.DustGlobalProduction);
-            // missingOnly is false, so the refresh is not limited to missing values after the base
-            // value changes.
-            empire.Refresh(missingOnly: false);
+            // The empire is refreshed (not silently) after the base value changes.
+            empire.Refresh(false);
         }
 
         yield break;

@@ -77,7 +77,7 @@ public class GameClientState_Release : GameClientState
 
 	private IEnumerator RunAsync()
 	{
-		while (aiService.CurrentState != IAIManagerState.Idle)
+		while (aiService.CurrentState != AIState.None)
 		{
 			yield return null;
 		}

@@ -93,13 +93,13 @@ public class GameClientState_Turn_Finished : GameClientState<GameClientState_Tur
 		int empireIndex = this.playerControllerRepositoryService.ActivePlayerController.Empire.Index;
 		foreach (Encounter encounter in this.encounterRepositoryService.Encounters)
 		{
-			// A setup is submitted only for encounters still processing where the local contender
+			// A setup is submitted only for encounters still in setup where the local contender
 			// is ready for battle but its group is neither ready nor given a status.
-			if (encounter != null && encounter.State == EncounterState.Processing)
+			if (encounter != null && encounter.State == EncounterState.Setup)
 			{
 				EncounterContender contenderByEmpireIndex = encounter.GetContenderByEmpireIndex(empireIndex);
 				EncounterGroup groupByEmpireIndex = encounter.GetGroupByEmpireIndex(empireIndex);
-				if (contenderByEmpireIndex != null && groupByEmpireIndex != null && contenderByEmpireIndex.State == EncounterContenderState.ReadyForBattle && !groupByEmpireIndex.IsReady && groupByEmpireIndex.GroupStatus == EncounterGroupStatus.None)
+				if (contenderByEmpireIndex != null && groupByEmpireIndex != null && contenderByEmpireIndex.State == EncounterContenderState.ReadyForBattle && !groupByEmpireIndex.IsReady && groupByEmpireIndex.GroupStatus == EncounterGroupStatus.Undefined)
 				{
 					OrderSubmitEncounterGroupSetup order = new OrderSubmitEncounterGroupSetup(encounter.GUID, groupByEmpireIndex.Index, groupByEmpireIndex.Setup, false);
 					this.playerControllerRepositoryService.ActivePlayerController.PostOrder(order);

@@ -371,7 +371,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				return false;
 			}
 			EncounterGroup encounterGroup = encounter.Groups[encounterContenderJoinData.GroupIndex];
-			if (encounterContenderJoinData.Role == ContenderRole.Leader && encounterGroup.Leader != null)
+			if (encounterContenderJoinData.Role == EncounterContenderRole.GroupLeader && encounterGroup.Leader != null)
 			{
 				Diagnostics.LogError(Diagnostics.Flags.Gameplay, "The group {0} has already a contender flagged as leader", new object[]
 				{
@@ -413,8 +413,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		// Undefined is rejected here, so it is never used to look up a war group.
-		if (order.Role == WarGroupRole.Undefined)
+		// A role left unset (None) is rejected here, so it is never used to look up a war group.
+		if (order.Role == WarGroup.Role.None)
 		{
 			global::Game.LogError("Order preprocessor failed because role is not set.");
 			return false;

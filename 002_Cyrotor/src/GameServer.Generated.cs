@@ -337,11 +337,11 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
     /// </summary>
     private bool SetGroundBattleReplayStatusPreprocessor(OrderSetGroundBattleReplayStatus order)
     {
-        // Only None is rejected; any other value cast from order.ReplayStatus is passed through
-        // unchecked. The status is tested before the service lookup, so a None order fails without
+        // Only Unset is rejected; any other value cast from order.ReplayStatus is passed through
+        // unchecked. The status is tested before the service lookup, so an Unset order fails without
         // touching the repository.
         GroundBattleReplayStatusType replayStatus = (GroundBattleReplayStatusType)order.ReplayStatus;
-        if (replayStatus == GroundBattleReplayStatusType.None)
+        if (replayStatus == GroundBattleReplayStatusType.Unset)
         {
             Diagnostics.LogWarning(PreprocessorLogFlags, "Order preprocessor failed because the status is invalid", new object[0]);
             return false;

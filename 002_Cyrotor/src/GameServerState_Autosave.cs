@@ -3,6 +3,7 @@ using System.Collections;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Messaging;
+using Cyrotor.Unity.Game;
 
 public class GameServerState_Autosave : GameServerState<GameServerState_Autosave>
 {

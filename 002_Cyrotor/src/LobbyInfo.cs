@@ -289,7 +289,7 @@ public class LobbyInfo
 		{
 			this.Flags |= LobbyFlag.VersionMismatch;
 		}
-		if (this.SessionMode == Cyrotor.Unity.Session.SessionMode.Private)
+		if (this.SessionMode == SessionMode.Private)
 		{
 			this.Flags |= LobbyFlag.FriendsOnly;
 		}

@@ -180,6 +180,14 @@ namespace Cyrotor.Interop.Steamworks
         public void SetLobbyGameServer(SteamID steamIDLobby, uint gameServerIP, ushort gameServerPort, SteamID steamIDGameServer)
         {
         }
+
+        public bool GetLobbyGameServer(SteamID steamIDLobby, out uint gameServerIP, out ushort gameServerPort, out SteamID steamIDGameServer)
+        {
+            gameServerIP = 0;
+            gameServerPort = 0;
+            steamIDGameServer = SteamID.Nil;
+            return false;
+        }
     }
 
     public class SteamNetworking

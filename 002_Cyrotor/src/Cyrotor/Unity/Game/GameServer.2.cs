@@ -1,4 +1,4 @@
-    using Gui = global::Gui;
+    using Cyrotor.Unity.Game;
     using Cyrotor;
     using Cyrotor.AI;
     using Cyrotor.AI.Common;

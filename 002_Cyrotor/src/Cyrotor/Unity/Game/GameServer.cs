@@ -426,7 +426,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		List<EncounterArenaDefinition> list = new List<EncounterArenaDefinition>();
 		for (int i = 0; i < values.Length; i++)
 		{
-			if (PrerequisiteHelper.CheckPrerequisites(orbit.EncounterArenaSelectionPrerequisiteContext, values[i]))
+			if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(orbit.EncounterArenaSelectionPrerequisiteContext, values[i]))
 			{
 				list.Add(values[i]);
 			}
