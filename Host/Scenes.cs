@@ -25,7 +25,7 @@ namespace Host
             "JobSchedulerManager", "ResourceManager", "GameObjectPoolManager", "Cyrotor.Unity.Networking.NetworkManager",
             "Cyrotor.Unity.Session.SessionManager", "Cyrotor.Unity.Game.GameManager", "Cyrotor.Game.GameSettingManager",
             "Cyrotor.Unity.Game.Orders.OrderPolicyManager", "GameStatisticsManager", "LobbySlotReplicationManager", "ChatManager",
-            "AIManager", "AITermFeedbackRepository", "GameplayOptionsManager", "GuiNotificationOptionsManager", "GuiWrapperProvider",
+            "AIManager", "EndTurnManager", "SynchronizationManager", "AITermFeedbackRepository", "GameplayOptionsManager", "GuiNotificationOptionsManager", "GuiWrapperProvider",
             "GuiBlurManager", "AnimatedPortraitManager", "Cyrotor.Unity.Audio.LipSyncManager", "GalaxyViewTechniqueLoaderManager",
             "G2GFeedManager", "GamesightManager", "PrismGameManager", "UriManager", "TestAutomationManager",
         };

@@ -17,7 +17,7 @@ namespace Cyrotor.Tests
 			manager.SessionChange += (sender, e) => actions.Add(e.Action);
 
 			manager.CreateSession();
-			Session session = manager.Session;
+			var session = manager.Session;
 			int lobbyDataChanges = 0;
 			session.LobbyDataChange += (sender, e) => lobbyDataChanges++;
 			session.Open(SessionMode.Single, 16);
