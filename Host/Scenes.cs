@@ -76,14 +76,35 @@ namespace Host
             Type game = framework == null ? null : Assembly.Load("Cyrotor.Game").GetTypes().FirstOrDefault(type => type.IsSubclassOf(framework));
             Script(application, game?.FullName ?? "Cyrotor.Unity.Framework.Application");
             foreach (var manager in Managers)
-                Script(Child(application, manager.Split('.').Last()), manager);
+                Script(Child(application, manager.Split('.').Last()), manager, ManagerFields(manager));
             var gui = Child(application, "GuiManager");
             Script(gui, "GuiManager");
-            Script(Child(gui, "AgeManager"), "AgeManager");
+            var age = Child(gui, "AgeManager");
+            Script(age, "AgeRenderManager");
+            Script(age, "AgeManager");
             var view = Child(application, "ViewManager");
             Script(view, "ViewManager");
             Script(Child(view, "OutGameView"), "OutGameView");
             Script(Child(view, "GalaxyView"), "GalaxyView");
+        }
+
+        // The serialized fields that the scene sets on a manager: the prefabs it instantiates.
+        static (string Field, object Value)[] ManagerFields(string manager) => manager switch
+        {
+            "GalaxyViewTechniqueLoaderManager" => new (string, object)[] { ("galaxyViewTechniquePrefab", Prefab("GalaxyViewTechnique", "GalaxyViewTechniqueDefault")) },
+            _ => new (string, object)[0],
+        };
+
+        // A prefab that a scene references: an asset out of the scene, holding its script.
+        static GameObject Prefab(string name, string scriptName)
+        {
+            Resources.Register(name, () =>
+            {
+                var prefab = new GameObject(name);
+                Script(prefab, scriptName);
+                return prefab;
+            });
+            return Resources.Load<GameObject>(name);
         }
 
         static GameObject Child(GameObject parent, string name)

@@ -11,12 +11,14 @@ namespace Cyrotor.Tests
 	// The start as the Host joins it. The frame loop, the scenes and the services are the engine's and the program's statics.
 	public class StartTests
 	{
-		// Skipped until the start's files are in the build: the bootloader waits on VideoManager (issue 9), the application
-		// and the runtime on Database<T> and Diagnostics.LogFormat (issue 5), the runtime's states on the view and GUI (8, 9).
-		const string WaitsOnParts = "the start's files wait on issues 5, 8 and 9";
+		// The application's ignition waits on every manager, and two wait on services that files still listed provide: CameraManager
+		// on IVideoOptionsService (the game's VideoManager) and LipSyncManager on IAudioDialogueService (the framework's AudioManager).
+		// Past them the runtime loads (the vanilla module), and its state machine is the game's Runtime with RuntimeState_Bootstrapper,
+		// RuntimeState_OutGame, OutGameView, GuiManager and MainMenuScreen, all listed in the knot.
+		const string WaitsOnTheKnot = "waits on the knot: VideoManager, AudioManager, the game's Runtime and its states, OutGameView, GuiManager, MainMenuScreen";
 		const int MaximumFrames = 3000;
 
-		[Fact(Skip = WaitsOnParts)]
+		[Fact]
 		public void TheProgramEndsAtTheSteamLaunchCheckAndQuits()
 		{
 			Assert.Equal(0, Program.Main(new string[0]));
@@ -26,8 +28,8 @@ namespace Cyrotor.Tests
 			Assert.False(SceneManager.GetSceneByName(Scenes.Loading).IsValid());
 		}
 
-		[Fact(Skip = WaitsOnParts)]
-		public void BehindTheLaunchCheckTheMainSceneLoadsTheRuntimeAndGoesOutGame()
+		[Fact(Skip = WaitsOnTheKnot)]
+		public void BehindTheLaunchCheckTheMainSceneLoadsTheRuntimeAndShowsTheMainMenu()
 		{
 			Scenes.Install();
 			SceneManager.LoadScene(Scenes.Main);
@@ -44,6 +46,13 @@ namespace Cyrotor.Tests
 
 			PlayerLoop.Run(() => runtime().FiniteStateMachine.CurrentState?.GetType().Name == "RuntimeState_OutGame" || ++frames > MaximumFrames);
 			Assert.Equal("RuntimeState_OutGame", runtime().FiniteStateMachine.CurrentState.GetType().Name);
+
+			// The out-game view shows the main menu.
+			dynamic gui = Services.GetService(Type.GetType("IGuiService, Cyrotor.Game", true));
+			Type mainMenuScreen = Type.GetType("MainMenuScreen, Cyrotor.Game", true);
+			Func<bool> mainMenuShown = () => gui.GetWindow(mainMenuScreen, false)?.Visible == true;
+			PlayerLoop.Run(() => mainMenuShown() || ++frames > MaximumFrames);
+			Assert.True(mainMenuShown());
 		}
 	}
 }

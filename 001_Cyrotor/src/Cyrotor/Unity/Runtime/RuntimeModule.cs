@@ -20,10 +20,10 @@ namespace Cyrotor.Unity.Runtime
         }
 
         [XmlElement]
-        public string Title { get; private set; }
+        public string Title { get; set; }
 
         [XmlElement]
-        public string Description { get; private set; }
+        public string Description { get; set; }
 
         [XmlElement("Author")]
         public string[] Authors { get; set; }
@@ -54,17 +54,17 @@ namespace Cyrotor.Unity.Runtime
         }
 
         [XmlElement(ElementName = "Thumbnail", Type = typeof(string))]
-        public string[] Thumbnails { get; private set; }
+        public string[] Thumbnails { get; set; }
 
         [XmlArray("Plugins")]
         [XmlArrayItem(ElementName = "AIPlugin", Type = typeof(AIPlugin))]
         [XmlArrayItem(ElementName = "DatabasePlugin", Type = typeof(DatabasePlugin))]
         [XmlArrayItem(ElementName = "LocalizationPlugin", Type = typeof(LocalizationPlugin))]
         [XmlArrayItem(ElementName = "RegistryPlugin", Type = typeof(RegistryPlugin))]
-        public RuntimePlugin[] Plugins { get; private set; }
+        public RuntimePlugin[] Plugins { get; set; }
 
         [XmlAttribute]
-        public RuntimeModuleType Type { get; private set; }
+        public RuntimeModuleType Type { get; set; }
 
         [System.ComponentModel.DefaultValue("1.0")]
         [XmlAttribute]

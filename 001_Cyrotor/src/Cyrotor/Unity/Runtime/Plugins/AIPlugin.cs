@@ -16,10 +16,10 @@ namespace Cyrotor.Unity.Runtime.Plugins
 
 		[XmlAttribute("Configuration")]
 		[System.ComponentModel.DefaultValue(Configuration.Release)]
-		public Configuration Configuration { get; private set; }
+		public Configuration Configuration { get; set; }
 
 		[XmlElement("AssemblyPath")]
-		public string[] AssembliesPaths { get; private set; }
+		public string[] AssembliesPaths { get; set; }
 
 		#endregion XmlSerialized
 

@@ -24,7 +24,7 @@ namespace Cyrotor.Unity.Runtime.Plugins
 
 
 		[XmlElement("FilePath")]
-		public string[] FilePaths { get; private set; }
+		public string[] FilePaths { get; set; }
 
 		[XmlArray("Overrides")]
 		[XmlArrayItem("Override", typeof(XmlAttributeOverride))]

@@ -16,7 +16,7 @@ namespace Cyrotor.Unity.Runtime.Plugins
 		// State
 
 		[XmlElement("Directory")]
-		public string[] Directories { get; private set; }
+		public string[] Directories { get; set; }
 
 		#endregion XmlSerialized
 
@@ -37,7 +37,7 @@ namespace Cyrotor.Unity.Runtime.Plugins
 				return this.DefaultLanguage;
 			}
 
-			private set
+			set
 			{
 				this.DefaultLanguage = value;
 			}

@@ -13,7 +13,7 @@ namespace Cyrotor.Unity.Runtime.Plugins
 		#region XmlSerialized
 
 		[XmlElement("FilePath")]
-		public string[] FilePaths { get; private set; }
+		public string[] FilePaths { get; set; }
 
 		#endregion XmlSerialized
 
