@@ -46,6 +46,15 @@ namespace Host
         {
             UnityEngine.Application.dataPath = Path.Combine(GameFolder, "Data");
             SceneManager.SceneLoader = Build;
+            // The GUI's layer asset: the invalid layer (index 0) and the first, default one.
+            Resources.Register(AgeLayerDescriptor.ProjectDesciptorAssetPathAndName, () =>
+            {
+                var layerDescriptor = ScriptableObject.CreateInstance<AgeLayerDescriptor>();
+                layerDescriptor.Layers = new[] { new AgeLayerDescriptor.LayerInfo(0, "Invalid", 0, 0), new AgeLayerDescriptor.LayerInfo(1, "Default", 1, 1) };
+                return layerDescriptor;
+            });
+            // The GUI windows that the window stacks of Public/Gui name by prefab path.
+            RegisterPrefab("Gui/MainMenuScreen", "MainMenuScreen");
         }
 
         public static void Build(string sceneName)
@@ -79,6 +88,7 @@ namespace Host
                 Script(Child(application, manager.Split('.').Last()), manager, ManagerFields(manager));
             var gui = Child(application, "GuiManager");
             Script(gui, "GuiManager");
+            Script(Child(gui, "OutGame"), "Cyrotor.Unity.Gui.GuiWindowsStack");
             var age = Child(gui, "AgeManager");
             Script(age, "AgeRenderManager");
             Script(age, "AgeManager");
@@ -96,16 +106,18 @@ namespace Host
         };
 
         // A prefab that a scene references: an asset out of the scene, holding its script.
-        static GameObject Prefab(string name, string scriptName)
+        static GameObject Prefab(string path, string scriptName)
         {
-            Resources.Register(name, () =>
-            {
-                var prefab = new GameObject(name);
-                Script(prefab, scriptName);
-                return prefab;
-            });
-            return Resources.Load<GameObject>(name);
+            RegisterPrefab(path, scriptName);
+            return Resources.Load<GameObject>(path);
         }
+
+        static void RegisterPrefab(string path, string scriptName) => Resources.Register(path, () =>
+        {
+            var prefab = new GameObject(Path.GetFileName(path));
+            Script(prefab, scriptName);
+            return prefab;
+        });
 
         static GameObject Child(GameObject parent, string name)
         {

@@ -64,7 +64,7 @@ namespace Cyrotor.Unity.Gui
         public Window[] Windows
         {
             get;
-            private set;
+            set;
         }
 
         public virtual void PostDeserialization()
