@@ -13,9 +13,10 @@ namespace Cyrotor.Tests
 	{
 		// The application's ignition waits on every manager, and two wait on services that files still listed provide: CameraManager
 		// on IVideoOptionsService (the game's VideoManager) and LipSyncManager on IAudioDialogueService (the framework's AudioManager).
-		// Past them the runtime loads (the vanilla module), and its state machine is the game's Runtime with RuntimeState_Bootstrapper,
-		// RuntimeState_OutGame, OutGameView, GuiManager and MainMenuScreen, all listed in the knot.
-		const string WaitsOnTheKnot = "waits on the knot: VideoManager, AudioManager, the game's Runtime and its states, OutGameView, GuiManager, MainMenuScreen";
+		// Past them the runtime loads the vanilla module, whose AIPlugin registers the AI module with AIManager (IAILoaderService); its
+		// state machine is the game's Runtime with RuntimeState_Bootstrapper, RuntimeState_OutGame, OutGameView, GuiManager and
+		// MainMenuScreen. All of these are listed in the knot.
+		const string WaitsOnTheKnot = "waits on the knot: VideoManager, AudioManager, AIManager, the game's Runtime and its states, OutGameView, GuiManager, MainMenuScreen";
 		const int MaximumFrames = 3000;
 
 		[Fact]
