@@ -46,6 +46,15 @@ namespace Host
         {
             UnityEngine.Application.dataPath = Path.Combine(GameFolder, "Data");
             SceneManager.SceneLoader = Build;
+            // The GUI's layer asset: the invalid layer (index 0) and the first, default one.
+            Resources.Register(AgeLayerDescriptor.ProjectDesciptorAssetPathAndName, () =>
+            {
+                var layerDescriptor = ScriptableObject.CreateInstance<AgeLayerDescriptor>();
+                layerDescriptor.Layers = new[] { new AgeLayerDescriptor.LayerInfo(0, "Invalid", 0, 0), new AgeLayerDescriptor.LayerInfo(1, "Default", 1, 1) };
+                return layerDescriptor;
+            });
+            // The GUI windows that the window stacks of Public/Gui name by prefab path.
+            RegisterPrefab("Gui/MainMenuScreen", "MainMenuScreen");
         }
 
         public static void Build(string sceneName)
@@ -76,15 +85,39 @@ namespace Host
             Type game = framework == null ? null : Assembly.Load("Cyrotor.Game").GetTypes().FirstOrDefault(type => type.IsSubclassOf(framework));
             Script(application, game?.FullName ?? "Cyrotor.Unity.Framework.Application");
             foreach (var manager in Managers)
-                Script(Child(application, manager.Split('.').Last()), manager);
+                Script(Child(application, manager.Split('.').Last()), manager, ManagerFields(manager));
             var gui = Child(application, "GuiManager");
             Script(gui, "GuiManager");
-            Script(Child(gui, "AgeManager"), "AgeManager");
+            Script(Child(gui, "OutGame"), "Cyrotor.Unity.Gui.GuiWindowsStack");
+            var age = Child(gui, "AgeManager");
+            Script(age, "AgeRenderManager");
+            Script(age, "AgeManager");
             var view = Child(application, "ViewManager");
             Script(view, "ViewManager");
             Script(Child(view, "OutGameView"), "OutGameView");
             Script(Child(view, "GalaxyView"), "GalaxyView");
         }
+
+        // The serialized fields that the scene sets on a manager: the prefabs it instantiates.
+        static (string Field, object Value)[] ManagerFields(string manager) => manager switch
+        {
+            "GalaxyViewTechniqueLoaderManager" => new (string, object)[] { ("galaxyViewTechniquePrefab", Prefab("GalaxyViewTechnique", "GalaxyViewTechniqueDefault")) },
+            _ => new (string, object)[0],
+        };
+
+        // A prefab that a scene references: an asset out of the scene, holding its script.
+        static GameObject Prefab(string path, string scriptName)
+        {
+            RegisterPrefab(path, scriptName);
+            return Resources.Load<GameObject>(path);
+        }
+
+        static void RegisterPrefab(string path, string scriptName) => Resources.Register(path, () =>
+        {
+            var prefab = new GameObject(Path.GetFileName(path));
+            Script(prefab, scriptName);
+            return prefab;
+        });
 
         static GameObject Child(GameObject parent, string name)
         {
