@@ -130,7 +130,7 @@ public class AIModuleController
             Cyrotor.Diagnostics.Log(Flags.AI, "Load AI plugin {0} v{1} from file {2}", aiModuleFileVersionInfo.FileDescription, aiModuleFileVersionInfo.ProductVersion, aiModuleFileVersionInfo.FileName);
         }
 
-        Module[] modules = null;
+        Cyrotor.AI.Common.IO.Module[] modules = null;
 
         // The isolated domain gets an empty permission set. If creating it or loading into it
         // throws, the assemblies are loaded into the current domain instead. When a domain already
@@ -143,13 +143,13 @@ public class AIModuleController
 
                 Cyrotor.Diagnostics.Log(Flags.AI, "AI app domain created");
                 this.domain = new Domain(this.Name, permissions);
-                modules = this.domain.LoadAssemblies<Module>(assembliesPaths);
+                modules = this.domain.LoadAssemblies<Cyrotor.AI.Common.IO.Module>(assembliesPaths);
             }
             catch (Exception exception)
             {
                 Cyrotor.Diagnostics.LogException(Flags.AI, exception);
                 Cyrotor.Diagnostics.LogWarning(Flags.AI, "The initialization of the application domain failed, fallback to normal mode.");
-                modules = Helpers.LoadAssemblies<Module>(assembliesPaths);
+                modules = Helpers.LoadAssemblies<Cyrotor.AI.Common.IO.Module>(assembliesPaths);
             }
         }
 

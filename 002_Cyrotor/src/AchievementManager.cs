@@ -674,7 +674,7 @@ public class AchievementManager : SteamAchievementManager
 		}
 
 		// Difficulty achievements are given only in single-player sessions.
-		if (this.sessionService.Session.SessionMode == SessionMode.Singleplayer)
+		if (this.sessionService.Session.SessionMode == SessionMode.Single)
 		{
 			int num = this.gameDifficulties.IndexOf(this.game.GameDifficulty);
 

@@ -110,8 +110,8 @@ public class Alteration_Stall : Alteration
 			// delta, such as a pause, would divide by zero.
 			if (num > 0f)
 			{
-				float d = Vector3.Distance(this.positionCurrent, this.Ship.Position);
-				this.speedCurrent = d / num;
+				float distance = Vector3.Distance(this.positionCurrent, this.Ship.Position);
+				this.speedCurrent = distance / num;
 			}
 			this.positionCurrent = this.Ship.Position;
 			return;

@@ -16,7 +16,7 @@ public class Alteration_UpdateDescriptor : Alteration
 				EncounterReportInstruction_Descriptor encounterReportInstruction_Descriptor = parameters[0] as EncounterReportInstruction_Descriptor;
 				if (encounterReportInstruction_Descriptor.DescriptorName == ShieldData.ShieldStatusDisabledDescriptorName)
 				{
-					if (encounterReportInstruction_Descriptor.Action == EncounterReportInstruction_Descriptor.ActionType.DescriptorAdd)
+					if (encounterReportInstruction_Descriptor.Action == EncounterReportInstruction_Descriptor.DescriptorAction.Add)
 					{
 						this.AlterationController.HandleEvent(AlterationController.Events.DeactivateShield, new object[0]);
 					}
@@ -29,7 +29,7 @@ public class Alteration_UpdateDescriptor : Alteration
 				}
 				else if (encounterReportInstruction_Descriptor.DescriptorName == GalaxyEncounterEntity.DisabledStatusDescriptorName)
 				{
-					if (encounterReportInstruction_Descriptor.Action == EncounterReportInstruction_Descriptor.ActionType.DescriptorAdd)
+					if (encounterReportInstruction_Descriptor.Action == EncounterReportInstruction_Descriptor.DescriptorAction.Add)
 					{
 						this.Entity.OnEntityEnabled(false);
 					}

@@ -27,7 +27,7 @@ public class AudioAzimuthController : Cyrotor.Unity.Framework.Behaviour
             yield break;
         }
 
-        this.SetAzimuthUpdateState(RTPCUpdateState.Listener);
+        this.SetAzimuthUpdateState(RTPCUpdateState.Compute);
 
         yield break;
 	}
@@ -41,11 +41,11 @@ public class AudioAzimuthController : Cyrotor.Unity.Framework.Behaviour
         bool inEncounter = this.IsInEncounter();
         if (inEncounter)
         {
-            this.SetAzimuthUpdateState(RTPCUpdateState.EncounterTarget);
+            this.SetAzimuthUpdateState(RTPCUpdateState.ForceZero);
         }
         else
         {
-            this.SetAzimuthUpdateState(RTPCUpdateState.Listener);
+            this.SetAzimuthUpdateState(RTPCUpdateState.Compute);
         }
     }
 

@@ -84,7 +84,7 @@ public class CompetitorSlot : GuiBehaviour
 		{
 			// In singleplayer any human slot counts as the host. This reads session and LobbySlot
 			// without null checks, so call it only while bound.
-			return (this.session.SessionMode == SessionMode.Singleplayer && this.LobbySlot.IsHuman) || this.LobbySlot.IsHost(this.session);
+			return (this.session.SessionMode == SessionMode.Single && this.LobbySlot.IsHuman) || this.LobbySlot.IsHost(this.session);
 		}
 	}
 
@@ -207,17 +207,17 @@ public class CompetitorSlot : GuiBehaviour
 
 	private void RefreshStates()
 	{
-		this.JoinButton.Visible = (this.LobbySlot.IsFree && this.session.SessionMode != SessionMode.Singleplayer && !this.newGameScreen.GuiLocked);
+		this.JoinButton.Visible = (this.LobbySlot.IsFree && this.session.SessionMode != SessionMode.Single && !this.newGameScreen.GuiLocked);
 		// On a locked free slot the Join button stays visible but disabled.
 		this.JoinButton.Enable = !this.LobbySlot.IsLocked;
 
-		this.KickButton.Visible = (this.session.SessionMode != SessionMode.Singleplayer && this.session.IsHosting && this.LobbySlot.IsHuman && !this.IsSlotOfHost);
+		this.KickButton.Visible = (this.session.SessionMode != SessionMode.Single && this.session.IsHosting && this.LobbySlot.IsHuman && !this.IsSlotOfHost);
 
 		this.ReadyIconGroup.Visible = (this.LobbySlot.IsHuman && this.LobbySlot.IsReady);
 		this.EliminatedGroup.Visible = this.LobbySlot.IsEliminated;
 		// The lock toggle appears only on free, non-eliminated multiplayer slots, and only the
 		// host can use it.
-		this.LockToggle.Visible = !this.LobbySlot.IsEliminated && this.session.SessionMode != SessionMode.Singleplayer && (this.LobbySlot.IsFree && !this.ReadyIconGroup.Visible && !this.newGameScreen.GuiLocked);
+		this.LockToggle.Visible = !this.LobbySlot.IsEliminated && this.session.SessionMode != SessionMode.Single && (this.LobbySlot.IsFree && !this.ReadyIconGroup.Visible && !this.newGameScreen.GuiLocked);
 		if (this.LockToggle.Visible)
 		{
 			this.LockToggle.Enable = this.session.IsHosting;

@@ -301,7 +301,7 @@ public class ConstellationStatusManager : GameAncillary, IConstellationOwnership
 			return result;
 		}
 		List<ConstellationOwnershipBonusDefinition> list = new List<ConstellationOwnershipBonusDefinition>();
-		System.Random random = new System.Random((int)this.Game.Galaxy.Seed);
+		Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)this.Game.Galaxy.Seed);
 		int num = 0;
 		int num2 = 0;
 		while (num < constellationCount && num2 < 10)

@@ -130,7 +130,7 @@ public class ContractStubInitializer : IDisposable
 		}
 		else
 		{
-			Order order = new OrderCreateDiplomaticContract(empireWhichProposes, empireWhichReceives, definition.Options.Length, empireWhichProposesEmpirePointInvestment, empireWhichReceivesEmpirePointInvestment);
+			Cyrotor.Unity.Game.Orders.Order order = new OrderCreateDiplomaticContract(empireWhichProposes, empireWhichReceives, definition.Options.Length, empireWhichProposesEmpirePointInvestment, empireWhichReceivesEmpirePointInvestment);
 			Ticket ticket = new Ticket(order);
 			empireWhichProposes.PlayerControllers.Client.PostOrder(order, out ticket, OnContractCreated);
 		}
@@ -165,7 +165,7 @@ public class ContractStubInitializer : IDisposable
 			FillContractWithTermsAsync();
 			return;
 		}
-		Order order = new OrderChangeDiplomaticContractOptionCount(diplomaticContract.GUID, definition.Options.Length);
+		Cyrotor.Unity.Game.Orders.Order order = new OrderChangeDiplomaticContractOptionCount(diplomaticContract.GUID, definition.Options.Length);
 		Ticket ticket = new Ticket(order);
 		empireWhichProposes.PlayerControllers.Client.PostOrder(order, out ticket, OnOptionsCountSet);
 	}

@@ -122,7 +122,7 @@ public class ContributionTermLine : TermLine
         {
             // Shows the stock left after the offer. For example, a stock of 50 with 20 offered
             // shows "(30)".
-            NameLabel.Text += string.Format(" ({0})", Gui.FormatAmount(GuiTerm.ResourceStockValue - CurrentQuantity, true, true));
+            NameLabel.Text += string.Format(" ({0})", Gui.FormatAmount(GuiTerm.ResourceStockValue - CurrentQuantity, true, true, false));
         }
     }
 

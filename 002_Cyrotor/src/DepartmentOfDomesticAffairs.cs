@@ -1636,7 +1636,7 @@ using System.Collections;
                 yield break;
             }
 
-            yield return SurveyElectionProcess.StartElectionProcess(null, Empire, empire, departmentOfTheInterior, Senate, Senate, Senate, Senate);
+            yield return SurveyElectionProcess.StartElectionProcess(null, Empire, empire, departmentOfTheInterior, Senate, Senate, Senate, Senate, null);
         }
 
         public IEnumerator ProcessElections()

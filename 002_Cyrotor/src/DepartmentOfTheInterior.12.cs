@@ -293,8 +293,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         // one gives 2. This empire's own systems count toward the minor total when they lie there.
         List<int> knownMinorEmpires = new List<int>();
         List<int> knownMajorEmpires = new List<int>();
-        ConstellationPositionData constellationPositionData = this.HomeSystemNode.Constellation;
-        List<StarSystemNode> starSystemNodes = constellationPositionData.StarSystemNodes;
+        Constellation constellationPositionData = this.HomeSystemNode.Constellation;
+        IEnumerable<StarSystemNode> starSystemNodes = constellationPositionData.StarSystemNodes;
         foreach (StarSystemNode starSystemNode in starSystemNodes)
         {
             foreach (ColonizedStarSystem colonizedStarSystem in this.colonizedStarSystemRepository.Target.GetValues(starSystemNode.NodePosition))

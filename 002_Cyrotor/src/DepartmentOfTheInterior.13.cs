@@ -138,7 +138,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				this.ColonizedStarSystems[i].Node.UpdateDockedEntitiesCount();
 			}
 		}
-		if (e.Action == DiplomaticAbilityChangeEventAction.Started && (e.DiplomaticAbilityDefinition.Name == DiplomaticAbilityDefinition.Names.SiegeInfluencedSystems || e.DiplomaticAbilityDefinition.Name == DiplomaticAbilityDefinition.Names.SiegeOwnedSystems))
+		if (e.Action == DiplomaticAbilityChangeEventArgs.ChangeAction.Add && (e.DiplomaticAbilityDefinition.Name == DiplomaticAbilityDefinition.Names.SiegeInfluencedSystems || e.DiplomaticAbilityDefinition.Name == DiplomaticAbilityDefinition.Names.SiegeOwnedSystems))
 		{
 			this.AllSystemsSiegeDirty = true;
 		}

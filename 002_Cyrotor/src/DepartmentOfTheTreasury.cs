@@ -3320,7 +3320,7 @@ public class DepartmentOfTheTreasury : Agency
 			else
 			{
 				SimulationObject pl = null;
-				if (locDefinition.LocationPath.IsDestinationValid(base.Empire, referenceLocation, ref pl))
+				if (locDefinition.LocationPath.IsDestinationValid(base.Empire, referenceLocation, out pl))
 				{
 					location = referenceLocation;
 					resourceLocationDefinition = locDefinition;

@@ -8,7 +8,7 @@ using Cyrotor;
 /// restriction asks for. It starts with no accessibility: nothing is owned until the
 /// downloadable content service grants it.
 /// </summary>
-public abstract class DownloadableContent
+public abstract partial class DownloadableContent
 {
 	protected DownloadableContent(uint number, StaticString name, uint steamAppId, DownloadableContentType type, bool isUnique, DownloadableContentSharing sharing)
 	{

@@ -622,14 +622,14 @@ public class EmpireBanner : GuiPanel
             {
                 // Rounded up so the shown cost is never below the real one. For example, 12.3
                 // shows as 13.
-                buyoutButton.CostLabel.Text = Gui.FormatAmount(Mathf.Ceil(buyoutCost));
+                buyoutButton.CostLabel.Text = Gui.FormatAmount(Mathf.Ceil(buyoutCost), true, false, false);
             }
         }
         else
         {
             buyoutButton.AgeTransform.Visible = true;
             buyoutButton.AgeTransform.Enable = true;
-            buyoutButton.CostLabel.Text = Gui.FormatAmount(Mathf.Ceil(buyoutCost));
+            buyoutButton.CostLabel.Text = Gui.FormatAmount(Mathf.Ceil(buyoutCost), true, false, false);
             if (resourceName == DepartmentOfTheTreasury.Resources.EmpireEmpirePoint)
             {
                 buyoutButton.Tooltip.Content = "%TechnologyEmpirePointBuyoutDescription";

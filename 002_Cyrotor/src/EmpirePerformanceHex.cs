@@ -77,9 +77,9 @@ public class EmpirePerformanceHex : GuiBehaviour
 		// Starts from the current text. An unknown type, or too few variables, keeps the previous
 		// value and never animates.
 		string value = this.ValueLabel.Text;
-		if (empirePerformance.Type == EmpirePerformanceTracker.PerformanceType.Literal && empirePerformance.Variables.Length > 0)
+		if (empirePerformance.Type == EmpirePerformanceTracker.PerformanceType.SingleValue && empirePerformance.Variables.Length > 0)
 		{
-			// Literal shows the first variable. MinMax shows the first and second variables, for
+			// SingleValue shows the first variable. MinMax shows the first and second variables, for
 			// example "3/10".
 			value = Gui.PlayerEmpire.GetPropertyValue(empirePerformance.Variables[0]).ToString(0, false, false);
 		}

@@ -428,11 +428,11 @@ public class EmpireSector : GuiBehaviour
 			DiplomaticRelation relation = departmentOfForeignAffairs.GetDiplomaticRelation(this.InspectedGuiEmpire.Empire);
 			if (relation.State.IsWarState)
 			{
-				this.WarInstance.TransferWarExhaust((far > 0 ? WarGroup.Role.First : WarGroup.Role.Second), exhaust);
+				this.WarInstance.TransferWarExhaust((far > 0 ? WarGroup.Role.Attacker : WarGroup.Role.Defender), exhaust);
 			}
 			else
 			{
-				IDiplomaticEmpireSimulationObject EmpireDSO = departmentOfForeignAffairs.GetDiplomaticEmpireSimulationObject(this.InspectedGuiEmpire.Index);
+				SimulationObjectWrapper EmpireDSO = departmentOfForeignAffairs.GetDiplomaticEmpireSimulationObject(this.InspectedGuiEmpire.Index);
 				float f = EmpireDSO.GetPropertyBaseValue(SimulationProperties.Diplomacy.PressureValue);
 				EmpireDSO.SetPropertyBaseValue(SimulationProperties.Diplomacy.PressureValue, f + exhaust * far);
 				EmpireDSO.Refresh();

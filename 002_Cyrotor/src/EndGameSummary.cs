@@ -30,7 +30,7 @@ public class EndGameSummary: ISerializable
     /// </summary>
     public EndGameSummary()
     {
-        this.GameSessionMode = SessionMode.Singleplayer.ToString();
+        this.GameSessionMode = SessionMode.Single.ToString();
     }
 
     /// <summary>

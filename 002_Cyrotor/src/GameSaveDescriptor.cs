@@ -138,9 +138,9 @@ public class GameSaveDescriptor : ISerializable
         get
         {
             LobbySlot.Descriptor descriptor = null;
-            // In Session_S mode the faction comes from slot 0. Otherwise it comes from the slot
+            // In Single mode the faction comes from slot 0. Otherwise it comes from the slot
             // reserved for the local Steam ID.
-            if (this.GameSaveSessionDescriptor.SessionMode == global::SessionMode.Session_S)
+            if (this.GameSaveSessionDescriptor.SessionMode == global::SessionMode.Single)
             {
                 descriptor = this.GameSaveSessionDescriptor.GetLobbySlotDescriptor(0);
             }

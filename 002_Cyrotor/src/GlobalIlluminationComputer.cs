@@ -142,6 +142,27 @@ public partial class GlobalIlluminationComputer : GlobalIlluminationHolder
     }
 
     /// <summary>
+    /// The axes of a face in the CubeFaceMaterialTexName order (Z+, Z-, X+, X-, Y+, Y-), seen from
+    /// the centre: w points at the face, u to the right of its texture and v up it. The sides keep
+    /// +Y up; the top face's lower edge and the bottom face's upper edge meet the Z+ face.
+    /// </summary>
+    private static void FillWorldUVWFromFaceIndex(int faceIndex, out Vector4 u, out Vector4 v, out Vector4 w)
+    {
+        Vector3[] axes =
+        {
+            Vector3.right, Vector3.up, Vector3.forward,
+            Vector3.left, Vector3.up, Vector3.back,
+            Vector3.back, Vector3.up, Vector3.right,
+            Vector3.forward, Vector3.up, Vector3.left,
+            Vector3.right, Vector3.back, Vector3.up,
+            Vector3.right, Vector3.forward, Vector3.down,
+        };
+        u = axes[3 * faceIndex];
+        v = axes[3 * faceIndex + 1];
+        w = axes[3 * faceIndex + 2];
+    }
+
+    /// <summary>
     /// Projects the environment onto SH on the GPU one face at a time and writes ShParameterCount
     /// floats into result. At faceSubdivision 32 there are 1024 cells per face, a 27,648-float
     /// parameter buffer and a 1024-float solid-angle buffer.

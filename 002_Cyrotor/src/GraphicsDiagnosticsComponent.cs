@@ -177,8 +177,8 @@ public class GraphicsDiagnosticsComponent : HxFxBehaviour
 			// o Run DX diag
 			var refreshPolicy =
 				  (gameCrashLastTime || ForceDataRefresh) ?
-					  GraphicsDiagnostics.RefreshPolicy.ForceRefresh :
-					  GraphicsDiagnostics.RefreshPolicy.RefreshIfFailedLastRunOrAlways;
+					  GraphicsDiagnostics.RefreshPolicy.Always :
+					  GraphicsDiagnostics.RefreshPolicy.IfMissingOrHasError;
 
 			graphicsDiagnostics = new GraphicsDiagnostics(Timeout, outputDirectory, refreshPolicy, Verbose);
 			// The diagnostics can already be finished when the constructor returns, so completion

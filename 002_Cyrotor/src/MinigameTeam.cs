@@ -256,7 +256,7 @@ public class MinigameTeam : ISerializable
 			foreach (ColonizedStarSystem colonizedStarSystem in doti.AllColonizedStarSystems)
 			{
 				potentialSpawnPositions.Add(colonizedStarSystem.Node);
-				foreach (GameNode neighbour in colonizedStarSystem.Node.GetNeighbours(true))
+				foreach (GameNode neighbour in colonizedStarSystem.Node.GetNeighbours(true, this.empires[empireIndex].Index))
 				{
 					potentialSpawnPositions.Add(neighbour);
 				}
@@ -274,7 +274,7 @@ public class MinigameTeam : ISerializable
 			{
 				GameNode gameNode = galaxy.GameNodes[nodeIndex];
 				Game.AssertNotNull(gameNode);
-				if (gameNode.Visibility.IsInvisible())
+				if (this.empires.Exists(empire => gameNode.Visibility.IsInvisible(empire)))
 				{
 					continue;
 				}

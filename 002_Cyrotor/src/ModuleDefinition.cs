@@ -240,6 +240,13 @@ public abstract class ModuleDefinition : UnlockDatatableElement, ICostProvider, 
     }
 
     /// <summary>
+    /// Spread factor applied to the buyout cost, as on a constructible element.
+    /// </summary>
+    [XmlElement]
+    [DefaultValue(0f)]
+    public float BuyoutCostModifier { get; protected set; }
+
+    /// <summary>
     /// Built once: the category reduction first, then each referenced one in order. Names not in
     /// the database are skipped, and an empty result is still cached.
     /// </summary>

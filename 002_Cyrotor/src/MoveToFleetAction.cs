@@ -137,7 +137,7 @@ public class MoveToFleetAction : FleetAction, ISerializable
 			Galaxy galaxy = game.Galaxy;
 			Game.AssertNotNull(galaxy);
 
-			Link link = galaxy.GetLink(base.Context_Movement.StartPosition, base.Context_Movement.GoalPosition);
+			Link link = galaxy.GetLink(this.Context_Movement.StartPosition, this.Context_Movement.GoalPosition);
 
 			IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
 			Game.AssertNotNull(eventService);

@@ -53,7 +53,7 @@ public class OrderJob : PoolableMessageJob<ActionMessage>
 				// rather than applied directly.
 				encounterGroup.Setup.SetShipDistributionMethod(EncounterGroupSetup.ShipsDistributionMethod.BestRanges);
 				encounterGroup.SetSetupPlay(changeEncounterPlayMessage.PlayDefinitionName);
-				OrderSetEncounterContendersMode order = new OrderSetEncounterContendersMode(encounter.GUID, encounterGroup.Index, encounterGroup.Leader.Empire.Index, changeEncounterPlayMessage.Retreat ? EncounterMode.Retreat : EncounterMode.Normal);
+				OrderSetEncounterContendersMode order = new OrderSetEncounterContendersMode(encounter.GUID, encounterGroup.Index, encounterGroup.Leader.Empire.Index, changeEncounterPlayMessage.Retreat ? EncounterMode.Retreat : EncounterMode.Auto);
 				encounterGroup.Leader.Empire.PlayerControllers.AI.PostOrder(order);
 			}
 			else

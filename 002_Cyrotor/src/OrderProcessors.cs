@@ -267,7 +267,7 @@ public class OrderProcessors
         if (shipRoleDefinitionDatabase.TryGetValue(shipRoleDefinitionName, out shipRoleDefintion) == false)
             return null;
 
-        ShipDesign shipDesign = department.CreateShipDesign((GameEntityGUID)1ul, orderCreateShipDesignMessage.ShipModelID);
+        ShipDesign shipDesign = department.CreateShipDesign((GameEntityGUID)1ul, orderCreateShipDesignMessage.ShipModelID, 0u);
         department.BindShipToPhantomGarrison(shipDesign.Ship);
 
         // Carries Tags, Hidden and Editable over from the latest design of the same model, so the

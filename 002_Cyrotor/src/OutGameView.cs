@@ -36,7 +36,7 @@ public class OutGameView : Cyrotor.Unity.View.View
 	private void ShowScreen(object[] parameters)
 	{
 		Type screenType = (parameters ?? new object[0]).OfType<Type>().FirstOrDefault() ?? typeof(MainMenuScreen);
-		GuiWindow window = Gui.GuiService.GetWindow(screenType, true);
+		Cyrotor.Unity.Gui.GuiWindow window = Gui.GuiService.GetWindow(screenType, true);
 		if (window != null)
 		{
 			Gui.GuiService.ShowWindow(window);

@@ -38,7 +38,7 @@ public class PlanetPopulationEnumerator : PopulationEnumerator
     protected override void Refresh()
     {
         // Nothing at all is refreshed for uncolonized planets while HideUncolonized is set.
-        if (this.ColonizedPlanet == null && PopulationEnumerator.HideUncolonized)
+        if (this.ColonizedPlanet == null && this.HideUncolonized)
         {
             return;
         }

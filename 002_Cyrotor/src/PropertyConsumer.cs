@@ -378,10 +378,10 @@ public class GameClientState_DisconnectedFromServer : GameClientState {
                   // A host that desyncs gets no box; clients that desync and everyone whose host
                   // left do.
                   if ((gameDisconnectionReason == GameDisconnectionReason.Desync && !service.Session.IsHosting) ||                   gameDisconnectionReason == GameDisconnectionReason.HostLeft) { 
-                     Gui.GuiService.ShowMessageNonBlocking                   (localizedMessage, MessageBoxType.IMPORTANT, new MessageBoxResultEventArgs.EventHandler(this.        DisconnectionNotified), new string[] { 
+                     Gui.GuiService.ShowMessageNonBlocking                   (localizedMessage, MessageBoxType.IMPORTANT, new MessageBoxResultEventArgs.EventHandler(this.        DisconnectionNotified), 
                         "%SessionMessageBoxWarningTitle", "%MessageBoxOkTitle", 
                         string.Empty 
-                     });                  } 
+                     );                  } 
                } 
             } 
             break; 
@@ -393,10 +393,10 @@ public class GameClientState_DisconnectedFromServer : GameClientState {
             this.guiRedirection = GameClientState_DisconnectedFromServer.GuiRedirection.           MainMenu; 
             this.acknowledged = true; 
             // Connection-level failures always show a warning box and return to the main menu.
-            Gui.GuiService.ShowMessageNonBlocking          (localizedMessage, MessageBoxType.WARNING, new MessageBoxResultEventArgs.EventHandler(this.        DisconnectionNotified), new string[] { 
+            Gui.GuiService.ShowMessageNonBlocking          (localizedMessage, MessageBoxType.WARNING, new MessageBoxResultEventArgs.EventHandler(this.        DisconnectionNotified), 
                "%SessionMessageBoxErrorTitle", "%MessageBoxOkTitle", 
                string.Empty 
-            }); 
+            ); 
             break; 
          case GameDisconnectionReason.GameHasEnded: 
             this.guiRedirection = GameClientState_DisconnectedFromServer.GuiRedirection.           EndGameMenu; 
@@ -639,14 +639,14 @@ public class GameClientState_GameLaunched : GameClientState {
       // under the empire's own PlayerID.
       for (int j = 0; j < this.GameClient.Game.Empires.Length; j++) { 
          Empire empire =  this.GameClient.Game.Empires[j];          playerController2 = new PlayerController(this.GameClient);          playerController2.PlayerID = empire.PlayerID;          playerController2.Empire = (Cyrotor.Unity.Game.Empire)empire;          playerController = playerController2;          this.PlayerControllerRepositoryService.Target.Register(playerController);         empire.PlayerControllers.Client = playerController; 
-      }       Cyrotor.Unity.Session.Ticket.ResetCounter(0uL);       Cyrotor.Unity.View.IViewService      service =  Cyrotor.Unity.Framework.Services.GetService          <Cyrotor.Unity.View.IViewService>();       GalaxyView galaxyView =          (GalaxyView)service.FindByType(typeof(GalaxyView));       if (galaxyView != null) { 
-         // The handler is attached before PostViewChange so the view's SetupDone is not missed. If
-         // no GalaxyView is found, this state is never left through SetupDone.
+      }       global::Ticket.ResetCounter(0uL);       Cyrotor.Unity.View.IViewService      service =  Cyrotor.Unity.Framework.Services.GetService          <Cyrotor.Unity.View.IViewService>();       GalaxyView galaxyView =          (GalaxyView)service.FindByType(typeof(GalaxyView));       if (galaxyView != null) { 
+         // The handler is attached before PostViewChange so the view's Loaded is not missed. If
+         // no GalaxyView is found, this state is never left through Loaded.
          galaxyView.GalaxyViewTechniqueChange += new EventHandler<             GalaxyViewTechniqueChangeEventArgs>(this.GalaxyView_GalaxyViewTechniqueChange);       } 
       service.PostViewChange(typeof(GalaxyView)); 
    } 
    /// <summary>
-   /// End also detaches the handler, for the case where SetupDone never arrived.
+   /// End also detaches the handler, for the case where Loaded never arrived.
    /// </summary>
    public override void End(bool abort) { 
       base.End(abort); 
@@ -659,10 +659,10 @@ public class GameClientState_GameLaunched : GameClientState {
       this.SessionService = null;       this.RemoveMouseCursorKey("Loading");  
    } 
    /// <summary>
-   /// Only SetupDone matters. The handler detaches itself first, so the ready state is posted once.
+   /// Only Loaded matters. The handler detaches itself first, so the ready state is posted once.
    /// </summary>
    private void GalaxyView_GalaxyViewTechniqueChange(       object sender,       GalaxyViewTechniqueChangeEventArgs e) {       GalaxyViewTechniqueChangeAction action =  e.Action; 
-      if (action != GalaxyViewTechniqueChangeAction.SetupDone) { 
+      if (action != GalaxyViewTechniqueChangeAction.Loaded) { 
          return; 
       }       ((GalaxyView)sender).GalaxyViewTechniqueChange -= new EventHandler<          GalaxyViewTechniqueChangeEventArgs>(this.       GalaxyView_GalaxyViewTechniqueChange); 
       this.GameClient.PostStateChange(typeof(global::GameClientState_GameLaunchedAndReady)); 

@@ -665,7 +665,7 @@ public class RealizationEventController : MonoBehaviour
 		}
 		else
 		{
-			str = this.realizationEvent.Initiator.Name;
+			str = ((IEncounterEntity)this.realizationEvent.Initiator).Name;
 		}
 		GUI.Label(new Rect(num + 60f, num2, width - 60f - 45f, 20f), str);
 		// The Set button is drawn only when the definition allows the selected entity's type in
@@ -682,7 +682,7 @@ public class RealizationEventController : MonoBehaviour
 		}
 		else
 		{
-			str = this.realizationEvent.Target.Name;
+			str = ((IEncounterEntity)this.realizationEvent.Target).Name;
 		}
 		GUI.Label(new Rect(num + 60f, num2, width - 60f - 45f, 20f), str);
 		if (this.selectedEntity != null && realizationEventDefinition.IsEntityTypeAvailableAsTarget(this.selectedEntity.Type) && GUI.Button(new Rect(width - 40f + num, num2, 40f, 20f), "Set"))

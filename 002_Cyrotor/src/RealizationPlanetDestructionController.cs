@@ -1,3 +1,4 @@
+using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Graphics;
 using System;

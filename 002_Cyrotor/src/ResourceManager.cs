@@ -173,12 +173,12 @@ public class ResourceManager : Manager, IAsyncResourceManagementService
     }
 
     /// <summary>
-    /// Returns true only when a bundle supplied the object. AllowInstantiation yields a fresh
+    /// Returns true only when a bundle supplied the object. Instantiate yields a fresh
     /// clone; any other enabled policy hands back the bundle asset itself.
     /// </summary>
     private bool GameObjectAddIn_Hook(string path, ref GameObject gameObject)
     {
-        if (GameObjectAddIn.GlobalPolicy == GameObjectAddIn.Policy.DisableAssetbundles)
+        if (GameObjectAddIn.GlobalPolicy == GameObjectAddIn.Policy.OnlyGatherPathWithFallback)
         {
             return false;
         }
@@ -197,7 +197,7 @@ public class ResourceManager : Manager, IAsyncResourceManagementService
 
             if (asset != null)
             {
-                if (GameObjectAddIn.GlobalPolicy == GameObjectAddIn.Policy.AllowInstantiation)
+                if (GameObjectAddIn.GlobalPolicy == GameObjectAddIn.Policy.Instantiate)
                 {
                     gameObject = Instantiate(asset) as GameObject;
                 }

@@ -1613,7 +1613,7 @@ public class ShipDesign : IConstructible, ISerializable, IMedalHolder, IGameEnti
 	/// all to memory, reads them back, reloads them, and compares identity, hull, role and the
 	/// layout slot by slot.
 	/// </summary>
-	[UnitTestMethod("Game/Serialization", TestMethodAttribute.Scope.Normal)]
+	[UnitTestMethod("Game/Serialization", TestMethodAttribute.Scope.Application)]
 	public static void UnitTest_ShipDesign()
 	{
 		var database = Databases.GetDatabase<ShipDesignDefinition>();

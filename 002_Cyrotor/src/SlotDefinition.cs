@@ -12,7 +12,7 @@ using UnityEngine;
 /// cost of its module and the descriptors it gives it, how the editor shows it, the slots that
 /// follow its edits, and the lines of sight along which a weapon on it fires.
 /// </summary>
-public class SlotDefinition : IPrerequisiteProvider
+public class SlotDefinition : IPrerequisiteProvider, ICostProvider
 {
 	private SimulationDescriptor[] descriptors;
 
@@ -79,6 +79,28 @@ public class SlotDefinition : IPrerequisiteProvider
 	/// </summary>
 	[XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
 	public ICost[] Costs { get; set; }
+
+	/// <summary>
+	/// A slot's costs are paid with its module: it keeps no stock, and no reduction or buyout
+	/// modifier of its own applies to them.
+	/// </summary>
+	[XmlIgnore]
+	public IStock[] CurrentStocks
+	{
+		get { return null; }
+	}
+
+	[XmlIgnore]
+	public CostReduction[] CostReductions
+	{
+		get { return null; }
+	}
+
+	[XmlIgnore]
+	public float BuyoutCostModifier
+	{
+		get { return 0f; }
+	}
 
 	/// <summary>
 	/// Only modules of these categories go in the slot; any module when there are none.

@@ -822,7 +822,7 @@ public class StarSystemNode : GameNode, IWarExhaustCompensationProvider, ISimula
                     {
                         for (var k = 0; k < planetDefinition.CuriosityDefinitions.Length; k++)
                         {
-                            var curiosity = planet.AddCuriosity(guids[currentGuidIndex], planetDefinition.CuriosityDefinitions[k], minimumMovementPoints: 24, externalInitializer: null);
+                            var curiosity = planet.AddCuriosity(guids[currentGuidIndex], planetDefinition.CuriosityDefinitions[k], 24, null);
                             gameEntityRepositoryService.Register(curiosity);
 
                             currentGuidIndex++;

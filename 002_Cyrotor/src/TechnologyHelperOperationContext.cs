@@ -188,7 +188,7 @@ public class TechnologyHelperOperationContext
                 this.prerequisiteContext.Register(InterpreterContext.ContextName, colonizedStarSystem.SimulationObject);
                 this.prerequisiteContext.Register("StockLocation", colonizedStarSystem.SimulationObject);
 
-                IConstructible[] availableConstructibles = departmentOfIndustry.GetConstructibles(colonizedStarSystem, ((IConstructibleContext)colonizedStarSystem).ConstructibleCategories, ConstructionFlags.EnqueuePrerequisites);
+                IConstructible[] availableConstructibles = new List<IConstructible>(departmentOfIndustry.GetConstructibles(colonizedStarSystem, ((IConstructibleContext)colonizedStarSystem).ConstructibleCategories, ConstructionFlags.EnqueuePrerequisites)).ToArray();
                 for (int j = 0; j < availableConstructibles.Length; j++)
                 {
                     IConstructible availableConstructible = availableConstructibles[j];

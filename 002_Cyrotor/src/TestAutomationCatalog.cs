@@ -497,7 +497,7 @@ public static class TestAutomationCatalog
         // it.
         foreach (Encounter encounter in encounterRepository.Encounters)
         {
-            if (encounter.State == Encounter.ContenderState.WaitPlayerResolution)
+            if (encounter.State == EncounterState.Setup)
             {
                 EncounterGroup encounterGroup = encounter.GetGroupByEmpireIndex(attackerEmpire.Index);
 

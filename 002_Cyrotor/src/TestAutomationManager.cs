@@ -575,7 +575,7 @@ public class TestAutomationManager : Cyrotor.Unity.Framework.Manager, ITestAutom
             catch (Exception ex)
             {
                 Cyrotor.Jenkins.Log("Can't deserialize test configuration. Quit the application.");
-                Cyrotor.Jenkins.SetVariable("TestResult", TestResult.TestState.Failure.ToString());
+                Cyrotor.Jenkins.SetVariable("TestResult", TestResult.TestState.Failed.ToString());
                 Cyrotor.Diagnostics.LogException(ex);
                 Cyrotor.Unity.Framework.Application.Quit();
             }
@@ -598,7 +598,7 @@ public class TestAutomationManager : Cyrotor.Unity.Framework.Manager, ITestAutom
             else
             {
                 Cyrotor.Jenkins.Log("Can't retrieve test method: {0}. Quit the application.", testConfiguration.MethodNameToExecute);
-                Cyrotor.Jenkins.SetVariable("TestResult", TestResult.TestState.Failure.ToString());
+                Cyrotor.Jenkins.SetVariable("TestResult", TestResult.TestState.Failed.ToString());
 
                 Cyrotor.Unity.Framework.Application.Quit();
             }

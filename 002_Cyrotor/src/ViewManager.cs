@@ -108,7 +108,7 @@ public class ViewManager : Cyrotor.Unity.View.ViewManager, IViewService, IInputH
             }
 
             BattleScreen battleScreen = Gui.GuiService.GetWindow<BattleScreen>(true);
-            if (battleScreen.IsInOverview)
+            if (battleScreen.GalaxyEncounter != null && battleScreen.GalaxyEncounter.IsInOverview)
             {
                 return false;
             }

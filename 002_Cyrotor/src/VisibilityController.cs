@@ -1279,7 +1279,7 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 		{
 			return;
 		}
-		if (e.Action == DiplomaticAbilityChangeAction.Add)
+		if (e.Action == DiplomaticAbilityChangeEventArgs.ChangeAction.Add)
 		{
 			e.Empire.VisionSharingBits |= e.EmpireWithWhichTheAbilityChanged.Bits;
 		}

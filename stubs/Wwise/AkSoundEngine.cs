@@ -67,6 +67,11 @@ namespace Cyrotor.Interop.Wwise
 			return AKRESULT.AK_Fail;
 		}
 
+		public static AKRESULT UnloadBank(uint bankID, IntPtr memoryBankPtr, AkCallbackManager.BankCallback callback, object cookie)
+		{
+			return AKRESULT.AK_Fail;
+		}
+
 		public static AKRESULT RenderAudio()
 		{
 			return AKRESULT.AK_Fail;

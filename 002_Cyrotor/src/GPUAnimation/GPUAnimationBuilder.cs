@@ -10,7 +10,7 @@ public class GPUAnimationBuilder
 {
     #region Fields
 
-    private Base action;
+    private GPUAnimation.Base action;
 
     #endregion
 
@@ -59,7 +59,7 @@ public class GPUAnimationBuilder
 
     #region Methods
 
-    private void Compound(Base anim)
+    private void Compound(GPUAnimation.Base anim)
     {
         if (action == null)
         {

@@ -82,6 +82,37 @@ namespace Cyrotor.Extensions
             return ListExtension.Find(source, value, filter, 1);
         }
 
+        /// <summary>
+        /// Searches a sorted list with a comparison of each element against the sought one (negative
+        /// when the element comes before it): the index found, or the complement of the index where
+        /// it would be inserted.
+        /// </summary>
+        public static int BinarySearch<T>(this List<T> list, Func<T, int> comparison)
+        {
+            int lower = 0;
+            int upper = list.Count - 1;
+            while (lower <= upper)
+            {
+                int middle = lower + ((upper - lower) >> 1);
+                int result = comparison(list[middle]);
+                if (result == 0)
+                {
+                    return middle;
+                }
+
+                if (result < 0)
+                {
+                    lower = middle + 1;
+                }
+                else
+                {
+                    upper = middle - 1;
+                }
+            }
+
+            return ~lower;
+        }
+
         private static T Find<T>(IEnumerable<T> source, Func<T, float> value, Func<T, bool> filter, int sign)
         {
             T best = default(T);

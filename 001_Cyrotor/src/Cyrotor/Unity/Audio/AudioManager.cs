@@ -1242,6 +1242,30 @@ namespace Cyrotor.Unity.Audio
                     this.bankID = 0;
                 }
             }
+
+            /// <summary>
+            /// The last reference unloads through the engine, which calls bankManagerCallback with
+            /// this handle as cookie; earlier callers are called back at once with AK_Success.
+            /// </summary>
+            public void UnloadBankAsync(AkCallbackManager.BankCallback bankManagerCallback, AudioManager.BankCallback callback = null)
+            {
+                this.referenceCount--;
+                if (this.referenceCount == 0)
+                {
+                    this.BankCallback = callback;
+                    AKRESULT akResult = AkSoundEngine.UnloadBank(this.bankID, IntPtr.Zero, bankManagerCallback, this);
+                    if (akResult != AKRESULT.AK_Success)
+                    {
+                        Diagnostics.LogWarning(Diagnostics.Flags.Audio, "Wwise: Fail to unload bank {0} ({1})", this.BankName, akResult.ToString());
+                    }
+
+                    this.bankID = 0;
+                }
+                else if (callback != null)
+                {
+                    callback(this.AudioBank, AKRESULT.AK_Success);
+                }
+            }
         }
 
         /// <summary>
@@ -1559,7 +1583,7 @@ namespace Cyrotor.Unity.Audio
         {
             if (callbackType == AkCallbackType.AK_EndOfDynamicSequenceItem)
             {
-                DialogueCallbackCookie playInfo = cookie as AudioManager.DialogueCallbackCookie;
+                DialogueCallbackCookie playInfo = cookie as DialogueCallbackCookie;
                 if (playInfo != null)
                 {
                     if (this.currentOpenedSequences.Contains(playInfo.SequenceId))
