@@ -308,18 +308,18 @@ public class SimulationEffectParser : Cyrotor.Unity.Gui.SimulationEffect.Simulat
             if (modifierDescriptor.Path.Length > 0 && !modifierDescriptor.Path.ValidateTagsAt(propertySource.Tags, pathIndex))
                 return;
 
-            if (modifierDescriptor is SimulationModifierDescriptors.SingleSimulationModifierDescriptor)
+            if (modifierDescriptor is Cyrotor.Unity.Simulation.SimulationModifierDescriptors.SingleSimulationModifierDescriptor)
             {
-                SimulationModifierDescriptors.SingleSimulationModifierDescriptor singleModifierDescriptor = modifierDescriptor as SimulationModifierDescriptors.SingleSimulationModifierDescriptor;
+                Cyrotor.Unity.Simulation.SimulationModifierDescriptors.SingleSimulationModifierDescriptor singleModifierDescriptor = modifierDescriptor as Cyrotor.Unity.Simulation.SimulationModifierDescriptors.SingleSimulationModifierDescriptor;
                 if (singleModifierDescriptor.IsValueFloat == false)
                 {
                     sourceClass = StaticString.GetStringFromHandle(singleModifierDescriptor.ValueAsStaticStringHandle);
                     sourceName = sourceClass;
                 }
             }
-            else if (modifierDescriptor is SimulationModifierDescriptors.BinarySimulationModifierDescriptor)
+            else if (modifierDescriptor is Cyrotor.Unity.Simulation.SimulationModifierDescriptors.BinarySimulationModifierDescriptor)
             {
-                SimulationModifierDescriptors.BinarySimulationModifierDescriptor binarySimulationModifierDescriptor = modifierDescriptor as SimulationModifierDescriptors.BinarySimulationModifierDescriptor;
+                Cyrotor.Unity.Simulation.SimulationModifierDescriptors.BinarySimulationModifierDescriptor binarySimulationModifierDescriptor = modifierDescriptor as Cyrotor.Unity.Simulation.SimulationModifierDescriptors.BinarySimulationModifierDescriptor;
                 if (binarySimulationModifierDescriptor.IsLeftValueFloat == false)
                 {
                     sourceClass = StaticString.GetStringFromHandle(binarySimulationModifierDescriptor.LeftValueAsStaticStringHandle);
