@@ -8,7 +8,7 @@ using UnityEngine;
 /// <summary>
 /// Keeps the galaxy views of the entities docked in a dock, synced through the dock's change event.
 /// </summary>
-public class DockingController<T, C> : Cyrotor.Unity.Framework.Behaviour, IDockingController<T, C> where T : class, IGameEntity where C : GalaxyEntity
+public class DockingController<T, C> : Cyrotor.Unity.Framework.Behaviour where T : class, IGameEntity where C : GalaxyEntity
 {
 	protected List<C> dockedGalaxyEntities = new List<C>();
 

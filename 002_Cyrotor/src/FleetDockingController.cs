@@ -11,7 +11,7 @@ using Cyrotor.Unity.View;
 using UnityEngine;
 
 
-public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFleetDockingController
+public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFleetDockingController, IDockingController<Fleet, GalaxyFleet>
 {
 		public override IEnumerator Ignite (IDock<Fleet> dock)
 		{
