@@ -45,7 +45,7 @@ namespace Cyrotor.Tests
 		private static (int systems, int empires, string description) Generate(int seed)
 		{
 			var galaxy = new GameObject("Galaxy");
-			galaxy.AddComponent<Galaxy>();
+			galaxy.AddComponent<Generator.Galaxy>();
 			var disk = new GameObject("Disk");
 			disk.transform.SetParent(galaxy.transform);
 			disk.AddComponent<MeshCollider>();
@@ -54,7 +54,7 @@ namespace Cyrotor.Tests
 			var nodePrefab = new GameObject("Node");
 			nodePrefab.AddComponent<Node>();
 			var linkPrefab = new GameObject("Link");
-			linkPrefab.AddComponent<Link>();
+			linkPrefab.AddComponent<Generator.Items.Link>();
 
 			var generator = new GameObject("Generator");
 			var manager = generator.AddComponent<GenerationManager>();
@@ -97,7 +97,7 @@ namespace Cyrotor.Tests
 
 			Assert.Equal(nodes.Count, reached.Count);
 			var description = string.Join("\n", nodes.Select(n => $"{n.Id} {n.GalacticPosition} {string.Join(",", n.tags.OrderBy(t => t))}")
-				.Concat(context.GetItems<Link>().Select(l => $"{l.Tail.Id}-{l.Tip.Id}").OrderBy(l => l))
+				.Concat(context.GetItems<Generator.Items.Link>().Select(l => $"{l.Tail.Id}-{l.Tip.Id}").OrderBy(l => l))
 				.Concat(empires.Select(e => $"{e.Empire.FactionName} {e.StartingNode.Id}")));
 
 			Object.Destroy(generator);

@@ -118,8 +118,8 @@ namespace Cyrotor.Tests
 					+ "</GuiWindowsStackDefinition></Datatable>");
 				Assert.True(Databases.LoadDatabase(typeof(GuiWindowsStackDefinition), path, null, null));
 				Databases.Commit();
-				UnityEngine.Resources.Register("Tests/Gui/FirstScreen", () => Create("FirstScreen", null, typeof(GuiWindow)).gameObject);
-				UnityEngine.Resources.Register("Tests/Gui/SecondScreen", () => Create("SecondScreen", null, typeof(GuiWindow)).gameObject);
+				UnityEngine.Resources.Register("Tests/Gui/FirstScreen", () => Create("FirstScreen", null, typeof(Cyrotor.Unity.Gui.GuiWindow)).gameObject);
+				UnityEngine.Resources.Register("Tests/Gui/SecondScreen", () => Create("SecondScreen", null, typeof(Cyrotor.Unity.Gui.GuiWindow)).gameObject);
 
 				Cyrotor.Unity.Gui.GuiManager manager = gui.AddComponent<Cyrotor.Unity.Gui.GuiManager>();
 				Create("AgeManager", gui.transform, typeof(AgeManager));
@@ -130,8 +130,8 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => manager.GuiWindowsLoaded || ++frames > 100);
 				Assert.True(manager.GuiWindowsLoaded);
 
-				GuiWindow first = manager.GetWindow("FirstScreen");
-				GuiWindow second = manager.GetWindow("SecondScreen");
+				Cyrotor.Unity.Gui.GuiWindow first = manager.GetWindow("FirstScreen");
+				Cyrotor.Unity.Gui.GuiWindow second = manager.GetWindow("SecondScreen");
 				Assert.False(first.Visible);
 				Assert.Throws<Cyrotor.Diagnostics.Exception>(() => first.Show(true));
 

@@ -17,7 +17,7 @@ namespace Cyrotor.Tests
 			Services.AddService<IEndTurnService>(new GameObject("EndTurn").AddComponent<EndTurnManager>());
 			try
 			{
-				ResourceLocationDefinition location = new ResourceLocationDefinition { LocationPath = new SimulationPath("ClassEmpire"), ResourceStockPropertyName = "EmpireMoneyStock", MinimumResourceStockPropertyName = "EmpireMoneyMinimumStock" };
+				ResourceLocationDefinition location = new ResourceLocationDefinition { LocationPath = new SimulationPath("ClassEmpire"), XmlSerializableName = "EmpireMoney" };
 				ResourceDefinition money = Assign(new ResourceDefinition { ResourceLocationDefinitions = new[] { location } }, "Name", "EmpireMoney");
 				Databases.GetDatabase<ResourceDefinition>(true).Add(money);
 				Databases.Commit();
@@ -25,7 +25,7 @@ namespace Cyrotor.Tests
 				TreasuryEmpire empire = new TreasuryEmpire();
 				Coroutine.StartCoroutine(empire.Initialize(0)).RunUntilIsFinished();
 				SimulationPropertyDescriptor stock = Assign(Assign(Assign(new SimulationPropertyDescriptor(), "Name", "EmpireMoneyStock"), "BaseValue", 10f), "IsSealed", true);
-				SimulationPropertyDescriptor minimum = Assign(Assign(new SimulationPropertyDescriptor(), "Name", "EmpireMoneyMinimumStock"), "BaseValue", 0f);
+				SimulationPropertyDescriptor minimum = Assign(Assign(new SimulationPropertyDescriptor(), "Name", "MinimumEmpireMoneyStock"), "BaseValue", 0f);
 				empire.AddDescriptor(Assign(new SimulationDescriptor { SimulationPropertyDescriptors = new[] { stock, minimum } }, "Name", "ClassEmpire"));
 				empire.Refresh(false);
 
