@@ -1,5 +1,9 @@
 using System.IO;
+using Cyrotor.Interop.Steamworks;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game;
+using Cyrotor.Unity.Messaging;
+using Cyrotor.Unity.Steam;
 using Cyrotor.Unity.Gui;
 using UnityEngine;
 using Xunit;
@@ -151,6 +155,56 @@ namespace Cyrotor.Tests
 				AgeManager.AutoInit = true;
 				Databases.RollbackTo(revision);
 				Directory.Delete(directory, true);
+			}
+		}
+
+		// A button of the game's GUI posts its order through the player's controller: the military screen's manpower side
+		// panel enrolls for its empire, and the order goes out of the game client's message box to the server.
+		[Fact]
+		public void TheEnrollButtonPostsAnEnrollOrderForTheInspectedEmpire()
+		{
+			SteamManager steam = new GameObject("Steam").AddComponent<SteamManager>();
+			Coroutine.StartCoroutine(steam.Ignite()).RunUntilIsFinished();
+			Services.AddService<IEndTurnService>(new GameObject("EndTurn").AddComponent<EndTurnManager>());
+			GameClient client = new GameClient(new global::Session());
+			try
+			{
+				MessageBox server = new MessageBox(new SteamNetworkingProxy(SteamAPI.SteamGameServerNetworking, true));
+				// The client's message box is joined to the server's by pipe once it is made, as a hosted game joins them.
+				((IGameInterface)client).StateChange += (sender, e) => client.MessageBox?.Connect(SteamID.Zero, server.MessagePipe);
+				client.Update();
+
+				MajorEmpire empire = new MajorEmpire((GameEntityGUID)1UL, "Empire", new MajorFaction(), 0) { Index = 2 };
+				global::PlayerController player = new global::PlayerController(client) { PlayerID = "Player", Empire = empire };
+				empire.PlayerControllers.Client = player;
+				AgeControlButton button;
+				ClickHandler handler;
+				AgeManager manager = CreateGui(out button, out handler);
+				MilitaryManPowerSidePanel panel = handler.gameObject.AddComponent<MilitaryManPowerSidePanel>();
+				panel.InspectedEmpire = empire;
+				button.OnActivateMethod = "OnEnrollButtonClickCb";
+				Frame(manager, 120f, 210f);
+				Click(manager);
+				Object.Destroy(manager.gameObject);
+				Object.Destroy(panel.gameObject);
+
+				IMessage message;
+				SteamID remote;
+				GameClientPostOrderMessage posted = null;
+				while (posted == null && server.TryReceiveMessage(out message, out remote))
+				{
+					posted = message as GameClientPostOrderMessage;
+				}
+				Assert.Equal(2, Assert.IsType<OrderEnroll>(posted.Order).EmpireIndex);
+			}
+			finally
+			{
+				client.Dispose();
+				Services.RemoveService<IEndTurnService>();
+				Services.RemoveService<ISteamService>();
+				Services.RemoveService<ISteamServerService>();
+				Services.RemoveService<ISteamClientService>();
+				Services.RemoveService<ISteamMatchMakingService>();
 			}
 		}
 
