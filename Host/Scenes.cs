@@ -23,7 +23,7 @@ namespace Host
             "Cyrotor.Unity.Runtime.RuntimeManager", "SerializationManager", "GameDiagnosticsManager", "LocalizationManager", "Cyrotor.Unity.Audio.AudioManager",
             "VideoManager", "VideoStateManager", "InputManager", "CameraManager", "CursorManager", "EventManager", "CommandManager",
             "JobSchedulerManager", "ResourceManager", "GameObjectPoolManager", "Cyrotor.Unity.Networking.NetworkManager",
-            "Cyrotor.Unity.Session.SessionManager", "Cyrotor.Unity.Game.GameManager", "Cyrotor.Game.GameSettingManager",
+            "SessionManager", "Cyrotor.Unity.Game.GameManager", "Cyrotor.Game.GameSettingManager",
             "Cyrotor.Unity.Game.Orders.OrderPolicyManager", "GameStatisticsManager", "LobbySlotReplicationManager", "ChatManager",
             "AIManager", "EndTurnManager", "SynchronizationManager", "AITermFeedbackRepository", "GameplayOptionsManager", "GuiNotificationOptionsManager", "GuiWrapperProvider",
             "GuiBlurManager", "AnimatedPortraitManager", "Cyrotor.Unity.Audio.LipSyncManager", "GalaxyViewTechniqueLoaderManager",

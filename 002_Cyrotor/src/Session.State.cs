@@ -296,9 +296,9 @@ public class SessionState_OpenedAndCounting : SessionState
 		this.notify = false;
 		this.lobbyGUILocked = false;
 		this.launchTime = Session.GetLobbyData<float>(LobbyData.ReadyTime, 0f);
-		this.countdownCoroutine = Coroutine.StartCoroutine(Countdown(), null);
 		this.chatClientService = Services.GetService<IChatClientService>();
 		this.timeSynchronizationService = Services.GetService<ITimeSynchronizationService>();
+		this.countdownCoroutine = Coroutine.StartCoroutine(Countdown(), null);
 		Session.LobbyDataChange += Session_LobbyDataChange;
 		Session.LobbyChatUpdate += Session_LobbyChatUpdate;
 		this.lobbySlotProvider.OnCollectionChange += ILobbySlotProvider_OnCollectionChange;

@@ -11,6 +11,7 @@ namespace Cyrotor.Tests
 {
 	// The orders of a single game, whose game server and game client live in the program's process: the player's order
 	// goes to the server, which checks it and hands it back to the client, which runs it.
+	[Collection("Unity frame loop")]
 	public class OrdersTests
 	{
 		const int MaximumFrames = 20000;
@@ -22,7 +23,7 @@ namespace Cyrotor.Tests
 			SceneManager.LoadScene(Scenes.Main);
 			int frames = 0;
 			Func<IRuntimeService> runtime = () => Services.GetService<IRuntimeService>();
-			PlayerLoop.Run(() => (runtime() != null && runtime().Runtime.FiniteStateMachine.CurrentState is RuntimeState_OutGame) || ++frames > MaximumFrames);
+			PlayerLoop.Run(() => runtime()?.Runtime?.FiniteStateMachine.CurrentState is RuntimeState_OutGame || ++frames > MaximumFrames);
 
 			// A new single game that starts at once, as the main menu opens it.
 			runtime().Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_Lobby), SessionMode.Single, true);
