@@ -185,6 +185,25 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		// A quest's progression range as an older save holds it (version 0: no version attribute, one progress per
+		// empire): version 1 reads each empire's start from the range's start; what it writes now keeps each empire's own.
+		[Fact]
+		public void QuestProgressionRangeFromAnOlderSaveTakesTheRangeStartForEachEmpire()
+		{
+			string save = "<Root><Range CurrentProgress=\"5\" ProgressStartValue=\"2\" ProgressEndValue=\"12\" ProgressionType=\"Ascending\">"
+				+ "<CurrentPersonalProgress Count=\"1\"><KeyValuePair Key=\"3\" Value=\"7\" /></CurrentPersonalProgress></Range></Root>";
+
+			QuestProgressionRange range = Read<QuestProgressionRange>(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(save)), "Range", true);
+			QuestProgressionRange.EmpireProgression progression = Assert.Single(range.CurrentProgressByEmpire, pair => pair.Key == 3).Value;
+			Assert.Equal((2, 7), (progression.ProgressStart, progression.Progress));
+			Assert.True(range.TryGetProgressRatio(3, out float ratio));
+			Assert.Equal(0.5f, ratio);
+
+			progression.ProgressStart = 4;
+			QuestProgressionRange readAgain = Read<QuestProgressionRange>(Write("Range", range, true), "Range", true);
+			Assert.Equal((4, 7), (readAgain.CurrentProgressByEmpire[3].ProgressStart, readAgain.CurrentProgressByEmpire[3].Progress));
+		}
+
 		// The same class before and after its version 1, as a save written by an older build meets
 		// the newer class: version 1 dropped the "Old" element and added "Added", and the Optional
 		// "Note" that an older save lacks.
