@@ -20,6 +20,7 @@ namespace Host
         static readonly string[] Managers =
         {
             "SteamManager", "SteamNetworkingManager", "Cyrotor.Unity.Steam.SteamUGCManager", "AchievementManager",
+            "DownloadableContentManager",
             "Cyrotor.Unity.Runtime.RuntimeManager", "SerializationManager", "GameDiagnosticsManager", "LocalizationManager", "Cyrotor.Unity.Audio.AudioManager",
             "VideoManager", "VideoStateManager", "InputManager", "CameraManager", "CursorManager", "EventManager", "CommandManager",
             "JobSchedulerManager", "ResourceManager", "GameObjectPoolManager", "Cyrotor.Unity.Networking.NetworkManager",

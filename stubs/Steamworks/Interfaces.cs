@@ -100,6 +100,17 @@ namespace Cyrotor.Interop.Steamworks
         {
             return string.Empty;
         }
+
+        // Steam's purchase checks of an app or a downloadable content: nothing is owned.
+        public bool BIsSubscribedApp(uint appId)
+        {
+            return false;
+        }
+
+        public bool BIsDlcInstalled(uint appId)
+        {
+            return false;
+        }
     }
 
     public class SteamMatchMaking
