@@ -1,0 +1,27 @@
+using System.Reflection;
+
+namespace Cyrotor.Tests
+{
+	internal static class Definitions
+	{
+		// Sets what a definition file gives (the loader's part): the property of that name or XML
+		// attribute name, on the type that declares it.
+		internal static T Assign<T>(T element, string name, object value)
+		{
+			for (System.Type type = element.GetType(); type != null; type = type.BaseType)
+			{
+				foreach (PropertyInfo property in type.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					System.Xml.Serialization.XmlAttributeAttribute attribute = property.GetCustomAttribute<System.Xml.Serialization.XmlAttributeAttribute>();
+					if ((property.Name == name || (attribute != null && attribute.AttributeName == name)) && property.SetMethod != null)
+					{
+						property.SetValue(element, value is string && property.PropertyType == typeof(Cyrotor.StaticString) ? (Cyrotor.StaticString)(string)value : value);
+						return element;
+					}
+				}
+			}
+
+			throw new System.ArgumentException(name);
+		}
+	}
+}
