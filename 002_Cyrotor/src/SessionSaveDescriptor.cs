@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Serialization;
 
@@ -16,6 +17,17 @@ public class SessionSaveDescriptor : ISerializable
 	private LobbySlot.Descriptor[] lobbySlotDescriptors = new LobbySlot.Descriptor[0];
 
 	public SessionMode SessionMode { get; set; }
+
+	/// <summary>
+	/// Takes the session's mode, lobby data and lobby slots, as a save keeps them.
+	/// </summary>
+	public void InitializeFrom(Session session)
+	{
+		this.SessionMode = session.SessionMode;
+		this.lobbyDataKeys = session.GetLobbyDataKeys().Select(key => (string)key).ToList();
+		this.lobbyDataValues = this.lobbyDataKeys.Select(key => session.GetLobbyData(key)).ToList();
+		this.lobbySlotDescriptors = Enumerable.Range(0, session.Count).Select(index => new LobbySlot.Descriptor(session[index])).ToArray();
+	}
 
 	public IEnumerable<string> GetLobbyDataKeys()
 	{

@@ -5,9 +5,9 @@ namespace Cyrotor.Unity.Framework
     /// <summary>
     /// The version of the application. Two versions are equal when their numbers are (the label and
     /// the access level aside); ToLong packs the numbers into one long (for the lobby data) and the
-    /// long constructor unpacks them.
+    /// long constructor unpacks them. A save keeps it as its text.
     /// </summary>
-    public class Version
+    public class Version : Cyrotor.Serialization.IStringConvertible<Version>
     {
         public Version()
         {
@@ -78,6 +78,21 @@ namespace Cyrotor.Unity.Framework
         {
             string text = string.Format("{0}.{1}.{2}.{3}.{4}", this.Major, this.Minor, this.Build, this.Revision, this.Serial);
             return string.IsNullOrEmpty(this.Label) ? text : text + " " + this.Label;
+        }
+
+        public string ConvertToString()
+        {
+            return this.ToString();
+        }
+
+        /// <summary>
+        /// Reads the text that ToString writes: five numbers, then the label after a space.
+        /// </summary>
+        public Version ConvertFromString(string value)
+        {
+            string[] parts = value.Split(new char[] { ' ' }, 2);
+            int[] numbers = Array.ConvertAll(parts[0].Split('.'), int.Parse);
+            return new Version { Major = numbers[0], Minor = numbers[1], Build = numbers[2], Revision = numbers[3], Serial = numbers[4], Label = parts.Length > 1 ? parts[1] : null };
         }
     }
 }
