@@ -19,7 +19,7 @@ public class AffinityGuiElement : ExtendedGuiElement
     /// </summary>
     [XmlAttribute("PreloadCount")]
     [DefaultValue(0)]
-    public int PreloadCount { get; private set; }
+    public int PreloadCount { get; set; }
 
     /// <summary>
     /// A preloaded model takes precedence; otherwise the model is loaded from ModelPath in

@@ -14,10 +14,10 @@ using System.Xml.Serialization;
 public class AnomalyDefinition : DatatableElement, IEncounterEntityProvider, IEncounterGlobalEffectProvider
 {
 	[XmlAttribute("Quality")]
-	public AnomalyDefinition.AnomalyQuality Quality { get; private set; }
+	public AnomalyDefinition.AnomalyQuality Quality { get; set; }
 	[XmlAttribute("Indestructible")]
 	[DefaultValue(false)]
-	public bool Indestructible { get; protected set; }
+	public bool Indestructible { get; set; }
 	[XmlIgnore]
 	public SimulationDescriptor[] Descriptors
 	{
@@ -30,7 +30,7 @@ public class AnomalyDefinition : DatatableElement, IEncounterEntityProvider, IEn
 	}
 
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
 	[XmlIgnore]
 	public SimulationDescriptor[] EncounterGlobalEffectDescriptors
@@ -42,7 +42,7 @@ public class AnomalyDefinition : DatatableElement, IEncounterEntityProvider, IEn
 	}
 
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "EncounterGlobalEffectDescriptorReference")]
-	public SimulationDescriptorReference[] XmlSerializableEncounterGlobalEffectDescriptorReferences { get; protected set; }
+	public SimulationDescriptorReference[] XmlSerializableEncounterGlobalEffectDescriptorReferences { get; set; }
 
 	[XmlIgnore]
 	public EncounterEntityDefinition[] EncounterEntities
@@ -56,14 +56,14 @@ public class AnomalyDefinition : DatatableElement, IEncounterEntityProvider, IEn
 	}
 
 	[XmlElement(Type = typeof(XmlNamedReference), ElementName = "EncounterEntityReference")]
-	public XmlNamedReference[] XmlSerializableEncounterEntityReferences { get; private set; }
+	public XmlNamedReference[] XmlSerializableEncounterEntityReferences { get; set; }
 
 	/// <summary>
 	/// Placement hints for map generation, such as whether random placement skips this anomaly and
 	/// which planets it must avoid.
 	/// </summary>
 	[XmlElement(Type = typeof(DummyGeneratorInfo), ElementName = "GeneratorInfo")]
-	public DummyGeneratorInfo[] DummyGeneratorInfos { get; private set; }
+	public DummyGeneratorInfo[] DummyGeneratorInfos { get; set; }
 
 	/// <summary>
 	/// Applies the same Descriptors array that RemoveDescriptors takes away, so the two calls stay
@@ -126,16 +126,16 @@ public class AnomalyDefinition : DatatableElement, IEncounterEntityProvider, IEn
 	{
 		[XmlAttribute("ExcludeFromRandomPlacement")]
 		[DefaultValue(false)]
-		public bool ExcludeFromRandomPlacement { get; private set; }
+		public bool ExcludeFromRandomPlacement { get; set; }
 
 		[XmlElement(ElementName = "PlanetFilterNot", Type = typeof(DummyGeneratorInfo.PlanetFilterNot))]
 		[DefaultValue(null)]
-		public DummyGeneratorInfo.PlanetFilterNot[] PlanetFilterNots { get; private set; }
+		public DummyGeneratorInfo.PlanetFilterNot[] PlanetFilterNots { get; set; }
 
 		public class PlanetFilterNot
 		{
 			[XmlText(Type = typeof(string))]
-			public string Content { get; private set; }
+			public string Content { get; set; }
 		}
 	}
 }

@@ -13,10 +13,10 @@ using System.Xml.Serialization;
 public class AnomalyReductionDefinition : ConstructibleElement
 {
     [XmlElement(ElementName = "BaseAnomaly", Type = typeof(XmlNamedReference))]
-    public XmlNamedReference SourceAnomalyReference { get; private set; }
+    public XmlNamedReference SourceAnomalyReference { get; set; }
 
     [XmlElement(ElementName = "ResultAnomaly", Type = typeof(XmlNamedReference))]
-    public XmlNamedReference ResultAnomalyReference { get; private set; }
+    public XmlNamedReference ResultAnomalyReference { get; set; }
 
     public AnomalyReductionDefinition()
     {

@@ -19,13 +19,13 @@ public class AttackFleetActionDefinition : FleetActionDefinition
 	/// Read from XML. When absent, no cost is checked for attacking ships.
 	/// </summary>
 	[XmlElement(ElementName = "AttackingShipCost", Type = typeof(ShipCostProvider))]
-	public ShipCostProvider AttackingShipCost { get; protected set; }
+	public ShipCostProvider AttackingShipCost { get; set; }
 	
 	/// <summary>
 	/// Read from XML. When absent, CheckDefendingShipCost always passes.
 	/// </summary>
 	[XmlElement(ElementName = "DefendingShipCost", Type = typeof(ShipCostProvider))]
-	public ShipCostProvider DefendingShipCost { get; protected set; }
+	public ShipCostProvider DefendingShipCost { get; set; }
 
 	public override bool IsAbleToFindAvailableContexts
 	{
@@ -347,6 +347,6 @@ public class AttackFleetActionDefinition : FleetActionDefinition
 		/// </summary>
 		[XmlElement(ElementName = "Cost", Type = typeof(ConstructionCost))]
 		[XmlElement(ElementName = "CustomCost", Type = typeof(CustomConstructionCost))]
-		public ICost[] XmlSerializableCosts { get; protected set; }
+		public ICost[] XmlSerializableCosts { get; set; }
 	}
 }

@@ -45,11 +45,11 @@ public partial class AttackSystemPirateDiplomaticActionDefinition : PirateDiplom
 		}
 	}
 	[System.Xml.Serialization.XmlAttribute]
-	public int Duration { get; private set; }
+	public int Duration { get; set; }
 	[System.Xml.Serialization.XmlElement("LeechedResource")]
-	public AttackSystemPirateDiplomaticActionDefinition.LeechedResource[] LeechedResources { get; private set; }
+	public AttackSystemPirateDiplomaticActionDefinition.LeechedResource[] LeechedResources { get; set; }
 	[System.Xml.Serialization.XmlElement]
-	public string CancelCostFormula { get; private set; }
+	public string CancelCostFormula { get; set; }
 	/// <summary>
 	/// Tokenizes the formula once and caches the result. If tokenizing throws, the exception is
 	/// logged and the cache stays null. The property then returns null, and the next access tries
@@ -345,7 +345,7 @@ public partial class AttackSystemPirateDiplomaticActionDefinition : PirateDiplom
 		}
 		[System.ComponentModel.DefaultValue(1f)]
 		[System.Xml.Serialization.XmlAttribute("Modifier")]
-		public float Modifier { get; private set; }
+		public float Modifier { get; set; }
 		#endregion
 		#region Methods
 		/// <summary>

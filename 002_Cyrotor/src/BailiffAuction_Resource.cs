@@ -10,10 +10,10 @@ using Cyrotor.Unity.Game.Orders;
 public class BailiffAuction_Resource : BailiffAuction<AuctionItem_Resource>
 {
 	[XmlAttribute]
-	public ResourceDefinition.Type Type { get; private set; }
+	public ResourceDefinition.Type Type { get; set; }
 
 	[XmlAttribute("MaxPercentage")]
-	public float MaximumPercentageOfStock { get; private set; }
+	public float MaximumPercentageOfStock { get; set; }
 
 	public BailiffAuction_Resource()
 	{

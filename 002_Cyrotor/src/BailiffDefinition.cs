@@ -10,19 +10,19 @@ public class BailiffDefinition : DatatableElement
 	public StaticString ResourceName { get; private set; }
 
 	[XmlElement(typeof(BailiffPass), ElementName = "Pass")]
-	public BailiffPass[] Passes { get; private set; }
+	public BailiffPass[] Passes { get; set; }
 
 	/// <summary>
 	/// The XML "Resource" attribute maps onto ResourceName through string conversion.
 	/// </summary>
-	[XmlAttribute(typeof(string), AttributeName = "Resource")]
+	[XmlAttribute(AttributeName = "Resource")]
 	public string XmlSerializableResourceName
 	{
 		get
 		{
 			return this.ResourceName;
 		}
-		private set
+		set
 		{
 			this.ResourceName = value;
 		}

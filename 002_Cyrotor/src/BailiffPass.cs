@@ -9,9 +9,9 @@ public class BailiffPass
 	/// A new auction class needs its own XmlElement entry here, or the XML cannot name it.
 	/// </summary>
 	[XmlElement(typeof(BailiffAuction_Hero), ElementName = "Auction_Hero"), XmlElement(typeof(BailiffAuction_Improvement), ElementName = "Auction_Improvement"), XmlElement(typeof(BailiffAuction_Law), ElementName = "Auction_Law"), XmlElement(typeof(BailiffAuction_Resource), ElementName = "Auction_Resource"), XmlElement(typeof(BailiffAuction_Ship), ElementName = "Auction_Ship"), XmlElement(typeof(BailiffAuction_TimeBubble), ElementName = "Auction_TimeBubble"), XmlElement(typeof(BailiffAuction_FactionPact), ElementName = "Auction_FactionPact")]
-	public IBailiffAuction[] Auctions { get; private set; }
+	public IBailiffAuction[] Auctions { get; set; }
 	[XmlAttribute()]
-	public bool Loop { get; private set; }
+	public bool Loop { get; set; }
 
 	public BailiffPass()
 	{

@@ -15,7 +15,7 @@ public class BasicFaction : Faction
     public XmlNamedReference AffinityMappingOverride
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>

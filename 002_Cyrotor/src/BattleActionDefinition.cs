@@ -14,7 +14,7 @@ public class BattleActionDefinition : DatatableElement, IPrerequisiteProvider
     }
 
     [XmlElement(typeof(EncounterEventPrerequisiteDefinition), ElementName = "EventPrerequisite")]
-    public EncounterEventPrerequisiteDefinition EventPrerequisite { get; private set; }
+    public EncounterEventPrerequisiteDefinition EventPrerequisite { get; set; }
 
     /// <summary>
     /// Both element names fill one array, so path and interpreter prerequisites may be mixed in any
@@ -22,8 +22,8 @@ public class BattleActionDefinition : DatatableElement, IPrerequisiteProvider
     /// </summary>
     [XmlElement(typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
     [XmlElement(typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-    public virtual Prerequisite[] Prerequisites { get; private set; }
+    public virtual Prerequisite[] Prerequisites { get; set; }
 
     [XmlElement(typeof(BattleEffectApplicationContextDefinition), ElementName = "BattleEffectApplicationContext")]
-    public BattleEffectApplicationContextDefinition[] EffectApplicationContexts { get; private set; }
+    public BattleEffectApplicationContextDefinition[] EffectApplicationContexts { get; set; }
 }

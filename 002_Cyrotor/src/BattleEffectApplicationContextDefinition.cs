@@ -15,10 +15,10 @@ public class BattleEffectApplicationContextDefinition : IPrerequisiteProvider
 
 	[XmlElement(typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 	[XmlElement(typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-	public virtual Prerequisite[] Prerequisites { get; private set; }
+	public virtual Prerequisite[] Prerequisites { get; set; }
 
 	[XmlElement(typeof(BattleEffectTargetFilterDefinition), ElementName = "TargetFilter")]
-	public BattleEffectTargetFilterDefinition TargetFilter { get; private set; }
+	public BattleEffectTargetFilterDefinition TargetFilter { get; set; }
 
 	[XmlIgnore]
 	public BattleEffectDefinition[] BattleEffects
@@ -32,7 +32,7 @@ public class BattleEffectApplicationContextDefinition : IPrerequisiteProvider
 	}
 
 	[XmlElement(typeof(XmlNamedReference), ElementName = "BattleEffectReference")]
-	public XmlNamedReference[] BattleEffectReferences { get; private set; }
+	public XmlNamedReference[] BattleEffectReferences { get; set; }
 
 	public IEnumerable<IBattleSimulationEntity> GetFilteredTargets(IBattleSimulationEntity actionOwner, BattleSimulationEvent activationContext)
 	{

@@ -47,7 +47,7 @@ public class BattleEffectDefinition : DatatableElement
 			}
 			return this.Duration.ToString();
 		}
-		private set
+		set
 		{
 			// Both values are cleared first, so an empty or unparsable attribute leaves a zero
 			// duration with no property name.
@@ -82,17 +82,17 @@ public class BattleEffectDefinition : DatatableElement
 
 	[XmlAttribute("Frequency")]
 	[DefaultValue(-1f)]
-	public float Frequency { get; private set; }
+	public float Frequency { get; set; }
 
 	[XmlAttribute("StackingBehaviour")]
 	[DefaultValue(BattleEffectDefinition.StackingBehaviourType.Ignore)]
-	public BattleEffectDefinition.StackingBehaviourType StackingBehaviour { get; private set; }
+	public BattleEffectDefinition.StackingBehaviourType StackingBehaviour { get; set; }
 
 	[XmlElement(typeof(EncounterEventPrerequisiteDefinition), ElementName = "CancellationEventPrerequisite")]
-	public EncounterEventPrerequisiteDefinition[] CancellationEventPrerequisites { get; private set; }
+	public EncounterEventPrerequisiteDefinition[] CancellationEventPrerequisites { get; set; }
 
 	[XmlElement(typeof(BattleEffectDefinition.RealizationEventByState), ElementName = "RealizationEvent")]
-	public BattleEffectDefinition.RealizationEventByState[] RealizationEvents { get; private set; }
+	public BattleEffectDefinition.RealizationEventByState[] RealizationEvents { get; set; }
 
 	[XmlIgnore]
 	public virtual bool HasToBeUnapplied
@@ -136,7 +136,7 @@ public class BattleEffectDefinition : DatatableElement
 		}
 
 		[XmlAttribute("State")]
-		public BattleEffectState State { get; private set; }
+		public BattleEffectState State { get; set; }
 
 		[XmlIgnore]
 		public StaticString Name { get; private set; }
@@ -148,7 +148,7 @@ public class BattleEffectDefinition : DatatableElement
 			{
 				return this.Name;
 			}
-			private set
+			set
 			{
 				this.Name = value;
 			}

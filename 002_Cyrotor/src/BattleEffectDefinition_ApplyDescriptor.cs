@@ -22,7 +22,7 @@ public class BattleEffectDefinition_ApplyDescriptor : BattleEffectDefinition, ID
 	}
 
 	[XmlElement(typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; private set; }
+	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
 	public IEnumerable<SimulationDescriptor> GetDescriptors()
 	{

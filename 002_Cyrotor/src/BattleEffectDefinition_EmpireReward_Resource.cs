@@ -22,7 +22,7 @@ public class BattleEffectDefinition_EmpireReward_Resource : BattleEffectDefiniti
 
     #region Properties
     [XmlAttribute("ResourceName")]
-    public string XmlSerializableResourceName { get { return (string)this.ResourceName; } private set { this.ResourceName = value; } }
+    public string XmlSerializableResourceName { get { return (string)this.ResourceName; } set { this.ResourceName = value; } }
 
     [XmlAttribute("InterpreterFormula")]
     public string InterpreterFormula
@@ -32,7 +32,7 @@ public class BattleEffectDefinition_EmpireReward_Resource : BattleEffectDefiniti
             return this.initialValue;
         }
 
-        protected set
+        set
         {
             this.initialValue = value;
             // The formula is tokenized here, when the XML is loaded, so ApplyEffect only executes

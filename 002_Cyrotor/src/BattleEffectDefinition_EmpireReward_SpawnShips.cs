@@ -18,7 +18,7 @@ public class BattleEffectDefinition_EmpireReward_SpawnShips : BattleEffectDefini
 
     #region Properties
     [XmlAttribute("ShipDesignName")]
-    public string XmlSerializableShipDesignName { get { return (string)this.ShipDesignName; } private set { this.ShipDesignName = value; } }
+    public string XmlSerializableShipDesignName { get { return (string)this.ShipDesignName; } set { this.ShipDesignName = value; } }
 
     [XmlAttribute("InterpreterFormula")]
     public string InterpreterFormula
@@ -28,7 +28,7 @@ public class BattleEffectDefinition_EmpireReward_SpawnShips : BattleEffectDefini
             return this.initialValue;
         }
 
-        protected set
+        set
         {
             this.initialValue = value;
             // The formula is tokenized here, when the XML is loaded, so ApplyEffect only executes

@@ -47,7 +47,7 @@ public class BattleEffectDefinition_SetPropertyValue : BattleEffectDefinition
     public string XmlSerializablePropertyName { get { return (string)this.PropertyName; } set { this.PropertyName = value; } }
 
     [XmlAttribute("Operation")]
-    public OperationType Operation { get; protected set; }
+    public OperationType Operation { get; set; }
 
     [XmlAttribute("InterpreterFormula")]
     public string InterpreterFormula
@@ -57,7 +57,7 @@ public class BattleEffectDefinition_SetPropertyValue : BattleEffectDefinition
             return this.initialValue;
         }
         
-        protected set
+        set
         {
             this.initialValue = value;
             this.interpreterTokens = Interpreter.TokenizeToReversePolishNotation(value);

@@ -7,7 +7,7 @@ public class BattleEffectDefinition_SetStatus : BattleEffectDefinition
 {
     #region Properties
     [XmlAttribute("Status")]
-    public EncounterEntityStatus Status { get; private set; }
+    public EncounterEntityStatus Status { get; set; }
     #endregion
 
     #region Methods

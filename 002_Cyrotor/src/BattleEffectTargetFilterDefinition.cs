@@ -11,7 +11,7 @@ public class BattleEffectTargetFilterDefinition
 {
     #region Properties
     [XmlElement(Type = typeof(EncounterEntityFilterDefinition_BattleActionRole), ElementName = "EntityFilter")]
-    public EncounterEntityFilterDefinition_BattleActionRole EntityFilter { get; private set; }
+    public EncounterEntityFilterDefinition_BattleActionRole EntityFilter { get; set; }
 
     [XmlElement(Type = typeof(EncounterEntityFilterDefinition), ElementName = "ParentEntityFilter")]
     [System.ComponentModel.DefaultValue(null)]
@@ -19,7 +19,7 @@ public class BattleEffectTargetFilterDefinition
 
     [XmlElement(Type = typeof(SubEntityFilterDefinition), ElementName = "SubEntityFilter")]
     [System.ComponentModel.DefaultValue(null)]
-    public SubEntityFilterDefinition SubEntityFilter { get; private set; }
+    public SubEntityFilterDefinition SubEntityFilter { get; set; }
     #endregion
 
     #region Methods
@@ -161,10 +161,10 @@ public class BattleEffectTargetFilterDefinition
     {
         #region Properties
         [XmlAttribute("SelectionMethod")]
-        public SubEntitySelectionMethod SelectionMethod { get; private set; }
+        public SubEntitySelectionMethod SelectionMethod { get; set; }
 
         [XmlElement(Type = typeof(EncounterEntityFilterDefinition), ElementName = "EntityFilter")]
-        public EncounterEntityFilterDefinition EntityFilter { get; private set; }
+        public EncounterEntityFilterDefinition EntityFilter { get; set; }
         #endregion
 
         #region Enumerations

@@ -57,7 +57,7 @@ public class CameraShotDefinition : DatatableElement
 	public List<CameraShotKeyDefinition> Keys
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlElement(Type = typeof(CameraAlterationDefinition_Shake), ElementName = "AlterationShake")]
@@ -69,7 +69,7 @@ public class CameraShotDefinition : DatatableElement
 	public List<CameraAlterationDefinition> Alterations
 	{
 		get;
-		private set;
+		set;
 	}
 
 	#endregion

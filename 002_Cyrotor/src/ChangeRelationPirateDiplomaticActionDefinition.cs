@@ -30,7 +30,7 @@ public partial class ChangeRelationPirateDiplomaticActionDefinition : PirateDipl
 		}
 	}
 	[System.Xml.Serialization.XmlAttribute]
-	public int Duration { get; private set; }
+	public int Duration { get; set; }
 	[System.Xml.Serialization.XmlIgnore]
 	public Cyrotor.StaticString RelationStateName { get; private set; }
 	[System.Xml.Serialization.XmlAttribute("RelationState")]
@@ -40,7 +40,7 @@ public partial class ChangeRelationPirateDiplomaticActionDefinition : PirateDipl
 		{
 			return this.RelationStateName;
 		}
-		private set
+		set
 		{
 			this.RelationStateName = value;
 		}

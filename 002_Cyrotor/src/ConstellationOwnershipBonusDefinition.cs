@@ -70,7 +70,7 @@ public class ConstellationOwnershipBonusDefinition : DatatableElement, ISerializ
 	}
 
 	[System.Xml.Serialization.XmlElement("ColonizedStarSystemDescriptors", typeof(SimulationDescriptorReference))]
-	public SimulationDescriptorReference[] XmlSerializableColonizedStarSystemDescriptors { get; private set; }
+	public SimulationDescriptorReference[] XmlSerializableColonizedStarSystemDescriptors { get; set; }
 
 	#endregion
 }

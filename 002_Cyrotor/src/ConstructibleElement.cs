@@ -30,13 +30,13 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     /// Specifies the AI gain for this constructible.
     /// </summary>
     [XmlElement("AIGain")]
-    public AIGain[] AIGains { get; private set; }
+    public AIGain[] AIGains { get; set; }
 
     /// <summary>
     /// Specifies the Supervisor Descriptors Gain for this constructible.
     /// </summary>
     [XmlElement("SupervisorGain")]
-    public SupervisorGain[] SupervisorGains { get; private set; }
+    public SupervisorGain[] SupervisorGains { get; set; }
 
     /// <summary>
     /// The context tags that this construction ignores.
@@ -240,7 +240,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public bool Stackable
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
@@ -326,7 +326,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public SimulationDescriptorReference[] XmlSerializableInProgressSimulationDescriptorReferences
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
@@ -336,7 +336,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public SimulationDescriptorReference[] XmlSerializableQueuedSimulationDescriptorReferences
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
@@ -346,7 +346,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public XmlNamedReference XmlSerializableConstructionQueueEntityActionDefinition
     {
         get;
-        private set;
+        set;
     }
 
     /// <summary>
@@ -356,7 +356,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public CostReductionReference[] XmlSerializableCostReductionReferences
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
@@ -368,7 +368,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public ICost[] XmlSerializableCosts
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
@@ -382,7 +382,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public Prerequisite[] XmlSerializablePrerequisites
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
@@ -392,7 +392,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public MetaPrerequisite[] MetaPrerequisites
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
@@ -402,7 +402,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
@@ -440,14 +440,14 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public virtual bool Hidden
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
     /// Defines the list of <see cref="PopulationEventDefinition" /> references of this element.
     /// </summary>
     [XmlElement("PopulationEvent")]
-    public XmlNamedReference[] XmlSerializablePopulationEventDefinitions { get; private set; }
+    public XmlNamedReference[] XmlSerializablePopulationEventDefinitions { get; set; }
 
     /// <summary>
     /// Gets the <see cref="PopulationEventDefinition" />s from the <see cref="XmlSerializablePopulationEventDefinitions" />.
@@ -469,7 +469,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public bool ConsumeResourceSurplus
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>

@@ -25,7 +25,7 @@ public class ContextualDiplomaticTermChoice : ICostProvider, IPrerequisiteProvid
 	private InterpreterContext interpreterContext = new InterpreterContext();
 
 	[XmlAttribute]
-	public bool IsPositive { get; private set; }
+	public bool IsPositive { get; set; }
 
 	[XmlIgnore]
 	public StaticString Name { get; private set; }
@@ -37,7 +37,7 @@ public class ContextualDiplomaticTermChoice : ICostProvider, IPrerequisiteProvid
 		{
 			return Name;
 		}
-		private set
+		set
 		{
 			Name = value;
 		}
@@ -46,18 +46,18 @@ public class ContextualDiplomaticTermChoice : ICostProvider, IPrerequisiteProvid
 	[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
 	[XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
-	public Prerequisite[] XmlSerializablePrerequisites { get; private set; }
+	public Prerequisite[] XmlSerializablePrerequisites { get; set; }
 
 	[XmlIgnore]
 	public virtual Prerequisite[] Prerequisites => XmlSerializablePrerequisites;
 
 	[XmlElement(ElementName = "MetaPrerequisite", Type = typeof(MetaPrerequisite))]
-	public MetaPrerequisite[] MetaPrerequisites { get; protected set; }
+	public MetaPrerequisite[] MetaPrerequisites { get; set; }
 
 	[XmlElement(Type = typeof(SimpleDiplomaticMetaPrerequisite), ElementName = "DiplomaticMetaPrerequisite")]
 	[XmlElement(Type = typeof(DiplomaticRelationStatePrerequisite), ElementName = "DiplomaticRelationStatePrerequisite")]
 	[XmlElement(Type = typeof(DiplomaticAbilityPrerequisite), ElementName = "DiplomaticAbilityPrerequisite")]
-	public ISimpleDiplomaticPrerequisite[] DiplomaticPrerequisites { get; private set; }
+	public ISimpleDiplomaticPrerequisite[] DiplomaticPrerequisites { get; set; }
 
 	[XmlElement(Type = typeof(ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect), ElementName = "Effect_ApplyDiplomaticEffect")]
 	[XmlElement(Type = typeof(ContextualDiplomaticTermEffect_ApplyTemporaryEffect), ElementName = "Effect_ApplyTemporaryEffect")]
@@ -73,23 +73,23 @@ public class ContextualDiplomaticTermChoice : ICostProvider, IPrerequisiteProvid
 	[XmlElement(Type = typeof(ContextualDiplomaticTermEffect_RestrictAttack), ElementName = "Effect_RestrictAttack")]
 	[XmlElement(Type = typeof(ContextualDiplomaticTermEffect_RestrictInteraction), ElementName = "Effect_RestrictInteraction")]
 	[XmlElement(Type = typeof(ContextualDiplomaticTermDynamicEffect), ElementName = "DynamicEffect")]
-	public ContextualDiplomaticTermEffect[] Effects { get; private set; }
+	public ContextualDiplomaticTermEffect[] Effects { get; set; }
 
 	[XmlElement("ResultingTermReference")]
-	public XmlNamedReference XmlSerializableResultingTermDefinition { get; private set; }
+	public XmlNamedReference XmlSerializableResultingTermDefinition { get; set; }
 
 	[XmlIgnore]
 	public IEnumerable<PopulationEventDefinition> PopulationEventDefinitions => XmlNamedReference.GetInstancesFromXmlReferences(XmlSerializablePopulationEventDefinitions, ref populationEventDefinitions);
 
 	[XmlElement("PopulationEvent")]
-	public XmlNamedReference[] XmlSerializablePopulationEventDefinitions { get; private set; }
+	public XmlNamedReference[] XmlSerializablePopulationEventDefinitions { get; set; }
 
 	[XmlIgnore]
 	public ContextualDiplomaticTermDefinition ResultingTermDefinition => XmlNamedReference.GetInstanceFromXmlReference(XmlSerializableResultingTermDefinition, ref resultingTermDefinition);
 
 	[XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
 	[XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-	public ICost[] XmlSerializableCosts { get; protected set; }
+	public ICost[] XmlSerializableCosts { get; set; }
 
 	/// <summary>
 	/// Cached from XmlSerializableCosts on first read. A choice with no cost entries keeps

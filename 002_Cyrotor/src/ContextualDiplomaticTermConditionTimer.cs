@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 public abstract class ContextualDiplomaticTermConditionTimer : ContextualDiplomaticTermCondition
 {
 	[XmlAttribute]
-	public int MaximumDelay { get; private set; }
+	public int MaximumDelay { get; set; }
 
 	protected ContextualDiplomaticTermConditionTimer()
 	{

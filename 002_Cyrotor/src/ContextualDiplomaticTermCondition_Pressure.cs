@@ -8,7 +8,7 @@ using Cyrotor.Unity.Framework;
 public class ContextualDiplomaticTermCondition_Pressure : ContextualDiplomaticTermCondition
 {
 	[XmlAttribute]
-	public float Minimum { get; private set; }
+	public float Minimum { get; set; }
 
 	public override bool Check(Empire firstEmpire, Empire secondEmpire, List<GameEntityGUID> availableContexts)
 	{

@@ -25,7 +25,7 @@ public class ContextualDiplomaticTermDefinition : DatatableElement, IPrerequisit
 	[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
 	[XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
-	public Prerequisite[] XmlSerializablePrerequisites { get; private set; }
+	public Prerequisite[] XmlSerializablePrerequisites { get; set; }
 
 	[XmlIgnore]
 	public virtual Prerequisite[] Prerequisites
@@ -37,12 +37,12 @@ public class ContextualDiplomaticTermDefinition : DatatableElement, IPrerequisit
 	}
 
 	[XmlElement(ElementName = "MetaPrerequisite", Type = typeof(MetaPrerequisite))]
-	public MetaPrerequisite[] MetaPrerequisites { get; protected set; }
+	public MetaPrerequisite[] MetaPrerequisites { get; set; }
 
 	[XmlElement(Type = typeof(SimpleDiplomaticMetaPrerequisite), ElementName = "DiplomaticMetaPrerequisite")]
 	[XmlElement(Type = typeof(DiplomaticRelationStatePrerequisite), ElementName = "DiplomaticRelationStatePrerequisite")]
 	[XmlElement(Type = typeof(DiplomaticAbilityPrerequisite), ElementName = "DiplomaticAbilityPrerequisite")]
-	public ISimpleDiplomaticPrerequisite[] DiplomaticPrerequisites { get; private set; }
+	public ISimpleDiplomaticPrerequisite[] DiplomaticPrerequisites { get; set; }
 
 	/// <summary>
 	/// Only the first condition is used; PostDeserialization logs an error when more than one is
@@ -70,13 +70,13 @@ public class ContextualDiplomaticTermDefinition : DatatableElement, IPrerequisit
 	[XmlElement(Type = typeof(ContextualDiplomaticTermConditionTimer_FleetsDestroyed), ElementName = "Condition_FleetsDestroyed")]
 	[XmlElement(Type = typeof(ContextualDiplomaticTermConditionTimer_NeighboursColonized), ElementName = "Condition_NeighboursColonized")]
 	[XmlElement(Type = typeof(ContextualDiplomaticTermConditionTimer_NeighboursExploited), ElementName = "Condition_NeighboursExploited")]
-	public ContextualDiplomaticTermCondition[] XmlSerializableConditions { get; private set; }
+	public ContextualDiplomaticTermCondition[] XmlSerializableConditions { get; set; }
 
 	[XmlElement(ElementName = "Choice")]
-	public ContextualDiplomaticTermChoice[] Choices { get; private set; }
+	public ContextualDiplomaticTermChoice[] Choices { get; set; }
 
 	[XmlAttribute(AttributeName = "IsSubterm")]
-	public bool IsSubterm { get; private set; }
+	public bool IsSubterm { get; set; }
 
 	[XmlIgnore]
 	public StaticString AutoSelectedProviderDynamicEffect { get; private set; }
@@ -89,7 +89,7 @@ public class ContextualDiplomaticTermDefinition : DatatableElement, IPrerequisit
 		{
 			return this.AutoSelectedProviderDynamicEffect;
 		}
-		private set
+		set
 		{
 			this.AutoSelectedProviderDynamicEffect = value;
 		}
@@ -106,7 +106,7 @@ public class ContextualDiplomaticTermDefinition : DatatableElement, IPrerequisit
 		{
 			return this.DefaultChoiceName;
 		}
-		private set
+		set
 		{
 			this.DefaultChoiceName = value;
 		}
@@ -114,14 +114,14 @@ public class ContextualDiplomaticTermDefinition : DatatableElement, IPrerequisit
 
 	[XmlAttribute(AttributeName = "Cooldown")]
 	[DefaultValue(0)]
-	public int Cooldown { get; private set; }
+	public int Cooldown { get; set; }
 
 	[XmlAttribute(AttributeName = "CancelOnWarDeclaration")]
 	[DefaultValue(ContextualDiplomaticTermDefinition.WarDeclarationType.Both)]
-	public ContextualDiplomaticTermDefinition.WarDeclarationType CancelOnWarDeclaration { get; private set; }
+	public ContextualDiplomaticTermDefinition.WarDeclarationType CancelOnWarDeclaration { get; set; }
 
 	[XmlElement(ElementName = "DiplomaticAbilityWhenActive")]
-	public ContextualDiplomaticTermDefinition.DiplomaticAbilityWhenActive[] DiplomaticAbilitiesWhenActive { get; private set; }
+	public ContextualDiplomaticTermDefinition.DiplomaticAbilityWhenActive[] DiplomaticAbilitiesWhenActive { get; set; }
 
 	/// <summary>
 	/// True if any choice holds a dynamic effect, directly or through its chain of follow-up terms.
@@ -507,14 +507,14 @@ public class ContextualDiplomaticTermDefinition : DatatableElement, IPrerequisit
 			{
 				return this.Name;
 			}
-			private set
+			set
 			{
 				this.Name = value;
 			}
 		}
 
 		[XmlAttribute]
-		public ContextualDiplomaticTermDefinition.DiplomaticAbilityWhenActive.ApplicationMode ApplyOn { get; private set; }
+		public ContextualDiplomaticTermDefinition.DiplomaticAbilityWhenActive.ApplicationMode ApplyOn { get; set; }
 	}
 
 	public enum WarDeclarationType

@@ -20,7 +20,7 @@ public class ContextualDiplomaticTermDynamicEffect : ContextualDiplomaticTermEff
 		{
 			return this.Name;
 		}
-		private set
+		set
 		{
 			this.Name = value;
 		}
@@ -33,10 +33,10 @@ public class ContextualDiplomaticTermDynamicEffect : ContextualDiplomaticTermEff
 	[XmlElement(ElementName = "Effect_MinorFactionTransfer", Type = typeof(ContextualDiplomaticTermDynamicEffect_MinorFactionTransfer))]
 	[XmlElement(ElementName = "Effect_PopulationMigration", Type = typeof(ContextualDiplomaticTermDynamicEffect_PopulationMigration))]
 	[XmlElement(ElementName = "Effect_TemporaryEffect", Type = typeof(ContextualDiplomaticTermEffect_ApplyTemporaryEffect))]
-	public ContextualDiplomaticTermSubDynamicEffect[] Effects { get; private set; }
+	public ContextualDiplomaticTermSubDynamicEffect[] Effects { get; set; }
 
 	[XmlAttribute(AttributeName = "ApplicationMethod")]
-	public DiplomaticTerm.ApplicationMethod ApplicationMethod { get; private set; }
+	public DiplomaticTerm.ApplicationMethod ApplicationMethod { get; set; }
 
 	/// <summary>
 	/// An out-of-range index is rejected here instead of throwing. The empire holding the choice

@@ -42,7 +42,7 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTerm : ContextualDi
 	}
 
 	[XmlElement("DiplomaticTermReference")]
-	public XmlNamedReference[] AvailableTermReferences { get; private set; }
+	public XmlNamedReference[] AvailableTermReferences { get; set; }
 
 	private DiplomaticTermDefinition RequiredTerm
 	{

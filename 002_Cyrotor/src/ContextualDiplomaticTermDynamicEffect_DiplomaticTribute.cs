@@ -20,10 +20,10 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 	private StaticString effectDescription = "%ContextualDiplomacyTributeDynamicEffectTitle";
 
 	[XmlElement("Tribute")]
-	public ContextualDiplomaticTermDynamicEffect_DiplomaticTribute.TributeDefinition[] Tributes { get; private set; }
+	public ContextualDiplomaticTermDynamicEffect_DiplomaticTribute.TributeDefinition[] Tributes { get; set; }
 
 	[XmlAttribute]
-	public int Duration { get; private set; }
+	public int Duration { get; set; }
 
 	public override bool CheckParameter(Empire empireWithChoice, Empire otherEmpire, object parameter)
 	{
@@ -165,7 +165,7 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 			{
 				return this.ResourceName;
 			}
-			private set
+			set
 			{
 				this.ResourceName = value;
 			}
@@ -175,7 +175,7 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 		public StaticString ResourceName { get; private set; }
 
 		[XmlAttribute]
-		public int Percentage { get; private set; }
+		public int Percentage { get; set; }
 	}
 
 	public class DiplomaticTributeList : ISerializable

@@ -14,7 +14,7 @@ public class ContextualDiplomaticTermDynamicEffect_HeroLock : ContextualDiplomat
 	private StaticString effectDescription = "%ContextualDiplomacyHeroLockDynamicEffectTitle";
 
 	[XmlAttribute]
-	public int Duration { get; private set; }
+	public int Duration { get; set; }
 
 	public override bool CheckParameter(Empire empireWithChoice, Empire otherEmpire, object parameter)
 	{

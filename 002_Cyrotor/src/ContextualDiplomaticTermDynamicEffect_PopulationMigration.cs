@@ -21,7 +21,7 @@ public class ContextualDiplomaticTermDynamicEffect_PopulationMigration : Context
 
     // Properties
     [XmlAttribute]
-    public int PopulationCount { get; private set; }
+    public int PopulationCount { get; set; }
 
     // Methods
     public override bool CheckParameter(Empire empireWithChoice, Empire otherEmpire, object parameter)

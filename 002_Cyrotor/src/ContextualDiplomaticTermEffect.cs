@@ -27,10 +27,10 @@ public abstract class ContextualDiplomaticTermEffect
     }
 
     [DefaultValue(false), XmlAttribute]
-    public bool Hidden { get; private set; }
+    public bool Hidden { get; set; }
 
     [DefaultValue("CategoryTreaty"), XmlAttribute]
-    public string GuiCategory { get; private set; }
+    public string GuiCategory { get; set; }
 
     // Methods
     public virtual void PostDeserialization(ContextualDiplomaticTermDefinition definition)

@@ -78,7 +78,7 @@ public class ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect : Cont
     }
 
     [XmlElement("DiplomaticPressureEffectReference")]
-    public XmlNamedReference XmlSerializableDiplomaticPressureEffectDefinition { get; private set; }
+    public XmlNamedReference XmlSerializableDiplomaticPressureEffectDefinition { get; set; }
 
     [XmlIgnore]
     public DiplomaticPressureEffectDefinition DiplomaticPressureEffectDefinition
@@ -91,7 +91,7 @@ public class ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect : Cont
     }
 
     [XmlAttribute]
-    public ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect.DiplomaticEffectTargetType Target { get; private set; }
+    public ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect.DiplomaticEffectTargetType Target { get; set; }
 
     [XmlIgnore]
     private StaticString DefaultClass

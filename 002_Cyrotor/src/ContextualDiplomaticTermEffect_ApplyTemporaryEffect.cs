@@ -117,7 +117,7 @@ public class ContextualDiplomaticTermEffect_ApplyTemporaryEffect : ContextualDip
     }
 
     [XmlAttribute]
-    public ContextualDiplomaticTermEffect_ApplyTemporaryEffect.TemporaryEffectTargetType Target { get; private set; }
+    public ContextualDiplomaticTermEffect_ApplyTemporaryEffect.TemporaryEffectTargetType Target { get; set; }
 
 
     /// <summary>

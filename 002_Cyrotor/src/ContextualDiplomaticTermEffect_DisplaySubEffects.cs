@@ -17,7 +17,7 @@ public class ContextualDiplomaticTermEffect_DisplaySubEffects : ContextualDiplom
     public string XmlSerializableDescription
     {
         get { return (string)this.Description; }
-        private set { this.Description = (StaticString)value; }
+        set { this.Description = (StaticString)value; }
     }
 
     // Methods

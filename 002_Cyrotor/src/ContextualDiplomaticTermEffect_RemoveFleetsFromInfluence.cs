@@ -21,7 +21,7 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 	public Prerequisite[] XmlSerializablePrerequisites
 	{
 		get;
-		private set;
+		set;
 	}
 
 	/// <summary>
@@ -41,7 +41,7 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 	public MetaPrerequisite[] MetaPrerequisites
 	{
 		get;
-		protected set;
+		set;
 	}
 
 	public override void FillEffectDescriptions(ContextualDiplomaticExchange exchange, ContextualDiplomaticTermChoice choice, Empire empireWithChoice, Empire otherEmpire, IGameEntity context, List<string> effectDescriptions)

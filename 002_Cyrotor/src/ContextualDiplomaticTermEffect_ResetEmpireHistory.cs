@@ -14,7 +14,7 @@ public class ContextualDiplomaticTermEffect_ResetEmpireHistory : ContextualDiplo
 	public bool ResetAttack
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[DefaultValue(false)]
@@ -22,7 +22,7 @@ public class ContextualDiplomaticTermEffect_ResetEmpireHistory : ContextualDiplo
 	public bool ResetColonization
 	{
 		get;
-		private set;
+		set;
 	}
 
 	public override void FillEffectDescriptions(ContextualDiplomaticExchange exchange, ContextualDiplomaticTermChoice choice, Empire empireWithChoice, Empire otherEmpire, IGameEntity context, List<string> effectDescriptions)

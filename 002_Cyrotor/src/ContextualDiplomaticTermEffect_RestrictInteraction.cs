@@ -16,7 +16,7 @@ public class ContextualDiplomaticTermEffect_RestrictInteraction : ContextualDipl
 	public int Duration
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlIgnore]
@@ -36,7 +36,7 @@ public class ContextualDiplomaticTermEffect_RestrictInteraction : ContextualDipl
 		{
 			return PropertyName;
 		}
-		private set
+		set
 		{
 			PropertyName = value;
 		}
@@ -56,7 +56,7 @@ public class ContextualDiplomaticTermEffect_RestrictInteraction : ContextualDipl
 		{
 			return Description;
 		}
-		private set
+		set
 		{
 			Description = value;
 		}

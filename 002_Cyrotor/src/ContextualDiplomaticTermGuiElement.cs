@@ -14,7 +14,7 @@ public class ContextualDiplomaticTermGuiElement : ExtendedGuiElement
     public string XmlSerializableTermTitle
     {
         get { return TermTitle; }
-        private set { TermTitle = value; }
+        set { TermTitle = value; }
     }
 
     [XmlElement("TermDescription")]
@@ -22,7 +22,7 @@ public class ContextualDiplomaticTermGuiElement : ExtendedGuiElement
     public string XmlSerializableTermDescription
     {
         get { return TermDescription; }
-        private set { TermDescription = value; }
+        set { TermDescription = value; }
     }
 
     [XmlIgnore]

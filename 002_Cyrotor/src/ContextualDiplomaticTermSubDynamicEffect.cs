@@ -23,7 +23,7 @@ public abstract class ContextualDiplomaticTermSubDynamicEffect : ContextualDiplo
 		{
 			return this.Name;
 		}
-		private set
+		set
 		{
 			this.Name = value;
 		}

@@ -25,10 +25,10 @@ public class ContractStubDefinition : DatatableElement
 	public class Option
 	{
 		[XmlAttribute("Index")]
-		public int Index { get; private set; }
+		public int Index { get; set; }
 
 		[XmlElement("Term", typeof(Term))]
-		public Term[] Terms { get; private set; }
+		public Term[] Terms { get; set; }
 	}
 
 	public class Term
@@ -43,8 +43,8 @@ public class ContractStubDefinition : DatatableElement
 			Receiver = 1
 		}
 
-		[XmlAttribute("Provider", typeof(Provider))]
-		public Provider ProviderType { get; private set; }
+		[XmlAttribute("Provider")]
+		public Provider ProviderType { get; set; }
 
 		/// <summary>
 		/// String form used by the XML serializer. It reads and writes TermName.
@@ -56,7 +56,7 @@ public class ContractStubDefinition : DatatableElement
 			{
 				return TermName;
 			}
-			private set
+			set
 			{
 				TermName = value;
 			}
@@ -72,8 +72,8 @@ public class ContractStubDefinition : DatatableElement
 	/// </summary>
 	[XmlElement(ElementName = "DiplomaticRelationStatePrerequisite", Type = typeof(DiplomaticRelationStatePrerequisite))]
 	[XmlElement(ElementName = "DiplomaticPressurePrerequisite", Type = typeof(DiplomaticPressurePrerequisite))]
-	public IDiplomaticContractStubPrerequisite[] DiplomaticPrerequisites { get; private set; }
+	public IDiplomaticContractStubPrerequisite[] DiplomaticPrerequisites { get; set; }
 
 	[XmlElement("Option", typeof(Option))]
-	public Option[] Options { get; private set; }
+	public Option[] Options { get; set; }
 }

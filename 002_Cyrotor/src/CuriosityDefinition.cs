@@ -39,42 +39,42 @@ public class CuriosityDefinition : DatatableElement, ICategoryProvider, IScorePr
 	/// <summary>
 	/// String wrapper so XML can set the StaticString DisplayedType.
 	/// </summary>
-	[XmlAttribute(Type = typeof(string), AttributeName = "DisplayedType")]
+	[XmlAttribute(AttributeName = "DisplayedType")]
 	public string XmlSerializableDisplayedType
 	{
 		get
 		{
 			return this.DisplayedType;
 		}
-		private set
+		set
 		{
 			this.DisplayedType = value;
 		}
 	}
 
-	[XmlAttribute(Type = typeof(string), AttributeName = "SubCategory")]
+	[XmlAttribute(AttributeName = "SubCategory")]
 	public string XmlSerializableSubCategory
 	{
 		get
 		{
 			return this.SubCategory;
 		}
-		private set
+		set
 		{
 			this.SubCategory = value;
 		}
 	}
 
 	[XmlAttribute]
-	public float Difficulty { get; private set; }
+	public float Difficulty { get; set; }
 
 	[DefaultValue(false)]
 	[XmlAttribute]
-	public bool DiscoverOnColonization { get; private set; }
+	public bool DiscoverOnColonization { get; set; }
 
 	[XmlAttribute("Indestructible")]
 	[DefaultValue(false)]
-	public bool Indestructible { get; protected set; }
+	public bool Indestructible { get; set; }
 
 	[XmlArray(ElementName = "VisibilityPrerequisites")]
 	[XmlArrayItem(ElementName = "InterpreterPrerequisite", Type = typeof(InterpreterPrerequisite))]
@@ -100,7 +100,7 @@ public class CuriosityDefinition : DatatableElement, ICategoryProvider, IScorePr
 	[XmlElement(Type = typeof(CuriosityEffectDefinition_RevealNeighbours), ElementName = "NeighboursRevealEffect")]
 	[XmlElement(Type = typeof(CuriosityEffectDefinition_RevealCuriosities), ElementName = "CuriositiesRevealEffect")]
 	[XmlElement(Type = typeof(CuriosityEffectDefinition_ShipExperience), ElementName = "ShipExperienceEffect")]
-	public CuriosityEffectDefinition[] EffectDefinitions { get; private set; }
+	public CuriosityEffectDefinition[] EffectDefinitions { get; set; }
 
 	[XmlIgnore]
 	public SimulationDescriptor[] Descriptors
@@ -113,10 +113,10 @@ public class CuriosityDefinition : DatatableElement, ICategoryProvider, IScorePr
 	}
 
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
 	[XmlElement("PopulationEvent")]
-	public XmlNamedReference[] XmlSerializablePopulationEventDefinitions { get; private set; }
+	public XmlNamedReference[] XmlSerializablePopulationEventDefinitions { get; set; }
 
 	[XmlIgnore]
 	public IEnumerable<PopulationEventDefinition> PopulationEventDefinitions

@@ -25,7 +25,7 @@ public class CuriosityDroplist : DatatableElement
 	public IDroppable[] Droppables { get; set; }
 
 	[XmlElement("Fallback")]
-	public XmlNamedReference XmlSerializableFallback { get; protected set; }
+	public XmlNamedReference XmlSerializableFallback { get; set; }
 
 	[XmlIgnore]
 	public CuriosityDroplist Fallback

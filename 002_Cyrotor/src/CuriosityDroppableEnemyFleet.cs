@@ -25,7 +25,7 @@ public class CuriosityDroppableEnemyFleet : DroppableFleet
 	}
 
 	[DefaultValue(null), XmlElement("Mission")]
-	public XmlNamedReference XmlSerializableMission { get; private set; }
+	public XmlNamedReference XmlSerializableMission { get; set; }
 	public FleetMissionDefinition Mission
 	{
 		// Resolved on first access and cached in the field.

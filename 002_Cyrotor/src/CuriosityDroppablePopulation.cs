@@ -27,12 +27,12 @@ public class CuriosityDroppablePopulation : Droppable, ICuriosityDroppable, IDro
 	public string XmlSerializableAffinity
 	{
 		get { return this.Affinity; }
-		private set { this.Affinity = value; }
+		set { this.Affinity = value; }
 	}
 	[XmlIgnore]
 	public StaticString Affinity { get; private set; }
 	[XmlAttribute]
-	public int Amount { get; private set; }
+	public int Amount { get; set; }
 	public override string Category
 	{
 		get { return "CategoryPopulation"; }

@@ -25,7 +25,7 @@ public class CuriosityDroppableShipExperience : Droppable, ICuriosityDroppable, 
 	}
 
 	[XmlAttribute]
-	public float Value { get; private set; }
+	public float Value { get; set; }
 
 	public CuriosityEffectInfo GetCuriosityEffectInfo(Empire empire, StarSystemNode starSystemNode)
 	{

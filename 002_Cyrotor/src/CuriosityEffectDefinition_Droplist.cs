@@ -19,7 +19,7 @@ public class CuriosityEffectDefinition_Droplist : CuriosityEffectDefinition
 	}
 
 	[XmlElement(ElementName = "Droplist", Type = typeof(XmlNamedReference))]
-	public XmlNamedReference[] DropListReferences { get; private set; }
+	public XmlNamedReference[] DropListReferences { get; set; }
 	[XmlIgnore]
 	public CuriosityDroplist[] Droplists
 	{

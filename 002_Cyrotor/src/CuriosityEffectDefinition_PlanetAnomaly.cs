@@ -24,7 +24,7 @@ public class CuriosityEffectDefinition_PlanetAnomaly : CuriosityEffectDefinition
 	}
 
 	[XmlElement("Anomaly")]
-	public XmlNamedReference[] XmlSerializableAnomalies { get; protected set; }
+	public XmlNamedReference[] XmlSerializableAnomalies { get; set; }
 
 	public override CuriosityEffectInfo Apply(Empire empire, Curiosity curiosity, int applicationSeed, int effectIndex)
 	{

@@ -20,7 +20,7 @@ public class CuriosityEffectDefinition_ResourceDeposit : CuriosityEffectDefiniti
 	}
 
 	[XmlElement(Type = typeof(XmlNamedReference), ElementName = "ResourceDepositReference")]
-	public XmlNamedReference[] ResourceDepositReferences { get; private set; }
+	public XmlNamedReference[] ResourceDepositReferences { get; set; }
 
 	public override CuriosityEffectInfo Apply(Empire empire, Curiosity curiosity, int applicationSeed, int effectIndex)
 	{

@@ -7,10 +7,10 @@ public class CuriosityEffectDefinition_ShipExperience : CuriosityEffectDefinitio
 	[XmlElement(ElementName = "DroplistEffectFallback", Type = typeof(CuriosityEffectDefinition_Droplist))]
 	[XmlElement(ElementName = "NeighboursRevealEffectFallback", Type = typeof(CuriosityEffectDefinition_RevealNeighbours))]
 	[XmlElement(ElementName = "CuriositiesRevealEffectFallback", Type = typeof(CuriosityEffectDefinition_RevealCuriosities))]
-	public CuriosityEffectDefinition[] Fallbacks { get; private set; }
+	public CuriosityEffectDefinition[] Fallbacks { get; set; }
 
 	[XmlAttribute("Value")]
-	public float Value { get; private set; }
+	public float Value { get; set; }
 
 	public CuriosityEffectDefinition_ShipExperience()
 	{

@@ -45,11 +45,11 @@ public class EncounterPhaseDefinition : IDescriptorEffectProvider
 	}
 
 	[XmlAttribute("Duration")]
-	public double Duration { get; private set; }
+	public double Duration { get; set; }
 
 	[XmlAttribute("IsBattlePhase")]
 	[DefaultValue(false)]
-	public bool IsBattlePhase { get; private set; }
+	public bool IsBattlePhase { get; set; }
 
 	[XmlIgnore]
 	public SimulationDescriptor[] Descriptors
@@ -88,5 +88,5 @@ public class EncounterSequenceDefinition : DatatableElement
 	}
 
 	[XmlElement(typeof(EncounterPhaseDefinition), ElementName = "Phase")]
-	public EncounterPhaseDefinition[] Phases { get; private set; }
+	public EncounterPhaseDefinition[] Phases { get; set; }
 }

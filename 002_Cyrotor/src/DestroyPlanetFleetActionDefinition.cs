@@ -34,7 +34,7 @@ public class DestroyPlanetFleetActionDefinition : FleetActionDefinition
 	#region Xml Serialization
 
 	[XmlElement(Type = typeof(SimulationDescriptorSet), ElementName = "DescriptorSet")]
-	public SimulationDescriptorSet[] DescriptorSets { get; private set; }
+	public SimulationDescriptorSet[] DescriptorSets { get; set; }
 
 	#endregion
 
@@ -382,10 +382,10 @@ public class DestroyPlanetFleetActionDefinition : FleetActionDefinition
 
 		[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 		[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-		public Prerequisite[] Prerequisites { get; protected set; }
+		public Prerequisite[] Prerequisites { get; set; }
 
 		[XmlAttribute, DefaultValue(false)]
-		public bool IgnorePlanetDestruction { get; private set; }
+		public bool IgnorePlanetDestruction { get; set; }
 
 		#endregion
 

@@ -50,20 +50,20 @@ public class DiplomaticAbilityDefinition : DatatableElement, IDiplomaticPressure
     /// False when the attribute is absent from the XML.
     /// </summary>
     [XmlAttribute("NotifyVisibilityHasChanged"), DefaultValue(false)]
-    public bool NotifyVisibilityHasChanged { get; private set; }
+    public bool NotifyVisibilityHasChanged { get; set; }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] SimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] SimulationDescriptorReferences { get; set; }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "DiplomaticEmpireSimulationDescriptorReference")]
-    public SimulationDescriptorReference[] DiplomaticEmpireSimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] DiplomaticEmpireSimulationDescriptorReferences { get; set; }
 
     /// <summary>
     /// The pressure effect is kept as a named reference in XML and resolved lazily through
     /// DiplomaticPressureEffectDefinition.
     /// </summary>
     [XmlElement("DiplomaticPressureEffectReference")]
-    public XmlNamedReference XmlSerializableDiplomaticPressureEffectDefinition { get; private set; }
+    public XmlNamedReference XmlSerializableDiplomaticPressureEffectDefinition { get; set; }
 
     /// <summary>
     /// Resolved from the named reference on first access and cached in

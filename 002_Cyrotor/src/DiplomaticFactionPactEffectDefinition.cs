@@ -20,7 +20,7 @@ public class DiplomaticFactionPactEffectDefinition : DatatableElement
     /// <summary>
     /// String bridge for XmlSerializer; PopulationAffinity holds the same value as a StaticString.
     /// </summary>
-    [XmlAttribute(AttributeName = "PopulationAffinity", Type = typeof(string))]
+    [XmlAttribute(AttributeName = "PopulationAffinity")]
     public string XmlSerializableSimulationPopulationAffinity
     {
         get { return (string)this.PopulationAffinity; }
@@ -36,5 +36,5 @@ public class DiplomaticFactionPactEffectDefinition : DatatableElement
     }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferencesOnTarget { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferencesOnTarget { get; set; }
 }

@@ -9,7 +9,7 @@ using System.Xml.Serialization;
 public class DiplomaticMetaPrerequisite : DiplomaticPrerequisite
 {
 	[XmlAttribute("Operator")]
-	public SimpleDiplomaticMetaPrerequisite.OperatorType Operator { get; private set; }
+	public SimpleDiplomaticMetaPrerequisite.OperatorType Operator { get; set; }
 
 	[XmlElement(ElementName = "DiplomaticRelationStateEmpirePrerequisite", Type = typeof(DiplomaticRelationStateEmpirePrerequisite))]
 	[XmlElement(ElementName = "DiplomaticRelationStatePrerequisite", Type = typeof(DiplomaticRelationStatePrerequisite))]
@@ -17,7 +17,7 @@ public class DiplomaticMetaPrerequisite : DiplomaticPrerequisite
 	[XmlElement(ElementName = "DiplomaticContractContainsTermPrerequisite", Type = typeof(DiplomaticContractContainsTermPrerequisite))]
 	[XmlElement(ElementName = "DiplomaticPressurePrerequisite", Type = typeof(DiplomaticPressurePrerequisite))]
 	[XmlElement(ElementName = "DiplomaticMetaPrerequisite", Type = typeof(DiplomaticMetaPrerequisite))]
-	public IDiplomaticPrerequisite[] Prerequisites { get; private set; }
+	public IDiplomaticPrerequisite[] Prerequisites { get; set; }
 
 	public override bool Check(IDiplomaticContract diplomaticContract, IDiplomaticOption diplomaticOption, Empire empireWhichProvides, Empire empireWhichReceives)
 	{

@@ -18,7 +18,7 @@ public abstract class DiplomaticPrerequisite : IDiplomaticPrerequisite
 
 	[System.ComponentModel.DefaultValue(false)]
 	[System.Xml.Serialization.XmlAttribute]
-	public bool Inverted { get; private set; }
+	public bool Inverted { get; set; }
 
 	[System.Xml.Serialization.XmlAttribute("Flags")]
 	public string XmlSerializableFlags

@@ -43,10 +43,10 @@ public abstract class DiplomaticPressureEffectDefinition : DatatableElement
     }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReferenceOnInitiator")]
-    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferencesOnInitiator { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferencesOnInitiator { get; set; }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReferenceOnTarget")]
-    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferencesOnTarget { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferencesOnTarget { get; set; }
 
     /// <summary>
     /// For each side, the first descriptor that is not None decides the result. A side stays None

@@ -38,10 +38,10 @@ public class DiplomaticPressureEffectDefinition_Systems : DiplomaticPressureEffe
     }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SystemDescriptor")]
-    public SimulationDescriptorReference[] XmlSerializableSystemDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableSystemDescriptorReferences { get; set; }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "FleetDescriptor")]
-    public SimulationDescriptorReference[] XmlSerializableFleetDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableFleetDescriptorReferences { get; set; }
 
     public override DiplomaticPressureEffect CreateDiplomaticPressureEffect(params object[] args)
     {

@@ -8,7 +8,7 @@ public class DiplomaticPressureEffectDefinition_Turns : DiplomaticPressureEffect
     }
 
     [XmlAttribute]
-    public int Duration { get; private set; }
+    public int Duration { get; set; }
 
     public override DiplomaticPressureEffect CreateDiplomaticPressureEffect(params object[] args)
     {

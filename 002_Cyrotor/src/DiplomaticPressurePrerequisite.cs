@@ -27,14 +27,14 @@ public class DiplomaticPressurePrerequisite : DiplomaticPrerequisite, IDiplomati
 	public RelationType Relation
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlAttribute("MinValue")]
 	public float MinValue
 	{
 		get;
-		private set;
+		set;
 	}
 
 	#region IDiplomaticContractStubPrerequisite implementation

@@ -21,12 +21,12 @@ public class DiplomaticRelationState : DatatableElement, IDiplomaticPressureEffe
     }
 
     [XmlElement(ElementName = "DiplomaticPressureEffectReference")]
-    public XmlNamedReference XmlSerializableDiplomaticPressureEffectDefinition { get; private set; }
+    public XmlNamedReference XmlSerializableDiplomaticPressureEffectDefinition { get; set; }
 
 
     [XmlAttribute(AttributeName = "StateEvaluation")]
     [DefaultValue(0f)]
-    public float StateEvaluation { get; protected set; }
+    public float StateEvaluation { get; set; }
 
 
     [XmlIgnore]
@@ -51,7 +51,7 @@ public class DiplomaticRelationState : DatatableElement, IDiplomaticPressureEffe
     /// </summary>
     [XmlElement(ElementName = "TurnTransition", Type = typeof(DiplomaticRelationStateTurnsTransition))]
     [XmlElement(ElementName = "PrerequisiteTransition", Type = typeof(DiplomaticRelationStatePrerequisiteTransition))]
-    public DiplomaticRelationStateTransition[] AutomaticTransitions { get; protected set; }
+    public DiplomaticRelationStateTransition[] AutomaticTransitions { get; set; }
 
 
     /// <summary>

@@ -75,7 +75,7 @@ public class DiplomaticRelationStateEmpirePrerequisite : IDiplomaticPrerequisite
     public bool Inverted
     {
         get;
-        private set;
+        set;
     }
 
 	[XmlAttribute("Responsible")]

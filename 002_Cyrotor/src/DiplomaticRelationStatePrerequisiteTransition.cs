@@ -34,7 +34,7 @@ public class DiplomaticRelationStatePrerequisiteTransition : DiplomaticRelationS
 
 
     [XmlElement(ElementName = "PathPrerequisite", Type = typeof(PathPrerequisite))]
-    public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+    public Prerequisite[] XmlSerializablePrerequisites { get; set; }
 
 
     public override bool IsApplicable(DiplomaticRelation diplomaticRelation)

@@ -17,7 +17,7 @@ public class DiplomaticRelationStateTurnsTransition : DiplomaticRelationStateTra
 
 
     [XmlAttribute(AttributeName = "Duration")]
-    public int TurnDurationPrerequisite { get; protected set; }
+    public int TurnDurationPrerequisite { get; set; }
 
 
     /// <summary>

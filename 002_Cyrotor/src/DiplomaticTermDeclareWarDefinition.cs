@@ -50,7 +50,7 @@ public class DiplomaticTermDeclareWarDefinition : DiplomaticTermDefinition
     /// Each PropertyToReset element adds one property name.
     /// </summary>
     [XmlElement("PropertyToReset")]
-    public string[] XmlSerializablePropertiesToReset { get; private set; }
+    public string[] XmlSerializablePropertiesToReset { get; set; }
 
     /// <summary>
     /// Always builds the same term; strict has no effect here.

@@ -24,7 +24,7 @@ public class DiplomaticTermPressureEffectDefinition : DiplomaticTermDefinition
 	}
 
 	[XmlElement]
-	public XmlNamedReference DiplomaticPressureEffectDefinitionReference { get; private set; }
+	public XmlNamedReference DiplomaticPressureEffectDefinitionReference { get; set; }
 
 	public override DiplomaticTerm InstantiateTerm(Empire empireWhichProposes, Empire empireWhichProvides, Empire empireWhichReceives, bool strict = true)
 	{

@@ -11,7 +11,7 @@ public class DiplomaticTermPressureIncreaseDefinition : DiplomaticTermDefinition
   { }
 
   [XmlAttribute]
-  public int Value { get; private set; }
+  public int Value { get; set; }
 
   public override DiplomaticTerm InstantiateTerm(Empire empireWhichProposes, Empire empireWhichProvides, Empire empireWhichReceives, bool strict = true)
   {

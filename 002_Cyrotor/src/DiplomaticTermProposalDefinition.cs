@@ -11,7 +11,7 @@ public class DiplomaticTermProposalDefinition : DiplomaticTermDefinition
 
 	[XmlArray("AllowedTreaties")]
 	[XmlArrayItem("AllowedTreaty")]
-	public XmlNamedReference[] AllowedTreaties { get; private set; }
+	public XmlNamedReference[] AllowedTreaties { get; set; }
 
 	/// <summary>
 	/// Yields one proposal per valid third empire. Each is a separate instance whose nested treaty

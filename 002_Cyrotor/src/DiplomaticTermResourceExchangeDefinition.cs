@@ -14,7 +14,7 @@ public class DiplomaticTermResourceExchangeDefinition : DiplomaticTermDefinition
 	}
 
 	[XmlElement("TradableResourceList")]
-	public DiplomaticTermResourceExchangeDefinition.TradableResourceList TradableResources { get; private set; }
+	public DiplomaticTermResourceExchangeDefinition.TradableResourceList TradableResources { get; set; }
 
 	/// <summary>
 	/// Yields one term per tradable resource that is in the database and of which the provider
@@ -75,6 +75,6 @@ public class DiplomaticTermResourceExchangeDefinition : DiplomaticTermDefinition
 		}
 
 		[XmlElement("TradableResourceReference")]
-		public XmlNamedReference[] TradableResourceReferences { get; private set; }
+		public XmlNamedReference[] TradableResourceReferences { get; set; }
 	}
 }

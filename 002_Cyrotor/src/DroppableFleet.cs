@@ -20,7 +20,7 @@ public class DroppableFleet : Droppable, ICuriosityDroppable, IDroppableWithRewa
 	public string XmlSerializableHeroDefinitionName
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlIgnore]
@@ -40,7 +40,7 @@ public class DroppableFleet : Droppable, ICuriosityDroppable, IDroppableWithRewa
 	public string[] ShipDesignNames
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlIgnore]

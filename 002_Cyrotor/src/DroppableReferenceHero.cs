@@ -14,7 +14,7 @@ public class DroppableReferenceHero : DroppableReference<HeroDefinition>, IDropp
 {
 	private GuiHero guiHero;
 
-	[XmlAttribute(AttributeName = "Spawn", Type = typeof(bool))]
+	[XmlAttribute(AttributeName = "Spawn")]
 	[DefaultValue(false)]
 	public bool Spawn
 	{
@@ -22,7 +22,7 @@ public class DroppableReferenceHero : DroppableReference<HeroDefinition>, IDropp
 		set;
 	}
 
-	[XmlAttribute(AttributeName = "Level", Type = typeof(int))]
+	[XmlAttribute(AttributeName = "Level")]
 	[DefaultValue(1)]
 	public int Level
 	{

@@ -15,7 +15,7 @@ public class DroppableReferenceLaw : DroppableReference<TechnologyDefinition>, I
 	public bool Constrained
 	{
 		get;
-		protected set;
+		set;
 	}
 
 	public override string Category

@@ -37,7 +37,7 @@ public class DroppableReferenceTechnology : DroppableReference<TechnologyDefinit
 
     [System.Xml.Serialization.XmlAttribute("Constrained")]
     [System.ComponentModel.DefaultValue(true)]
-    public bool Constrained { get; protected set; }
+    public bool Constrained { get; set; }
 
     [System.Xml.Serialization.XmlIgnore]
     public override string Category

@@ -135,7 +135,7 @@ public class DroppableReferenceUnlock : DroppableReference<UnlockDatatableElemen
 
     [XmlAttribute("ApplyOnEmpire")]
     [DefaultValue(false)]
-    public bool ApplyOnEmpire { get; private set; }
+    public bool ApplyOnEmpire { get; set; }
 
     public override string Category
     {
@@ -168,7 +168,7 @@ public class DroppableReferenceUnlock : DroppableReference<UnlockDatatableElemen
     [XmlElement(Type = typeof(DatePrerequisite), ElementName = "DatePrerequisite")]
     [XmlElement(Type = typeof(StatisticPrerequisite), ElementName = "StatisticPrerequisite")]
     [DefaultValue(null)]
-    public Prerequisite[] Prerequisites { get; private set; }
+    public Prerequisite[] Prerequisites { get; set; }
 
     #endregion
 

@@ -22,9 +22,9 @@ public class EconomyScreenGuiElement : WindowGuiElement
         public string CategoryName { get { return XmlSerializableCategoryName; } }
         
         [XmlAttribute("Name")]
-        public string XmlSerializableSectionName { get; private set; }
+        public string XmlSerializableSectionName { get; set; }
 
         [XmlAttribute("Category")]
-        public string XmlSerializableCategoryName { get; private set; }
+        public string XmlSerializableCategoryName { get; set; }
     }
 }

@@ -4,7 +4,7 @@ using Cyrotor.Unity.Xml;
 public class EditorEncounterFlotillaDefinition : DatatableElement
 {
 	[XmlElement(typeof(XmlNamedReference), ElementName = "FormationReference")]
-	public XmlNamedReference FormationReference { get; private set; }
+	public XmlNamedReference FormationReference { get; set; }
 
 	[XmlElement("ShipDesignName")]
 	public string[] ShipDesignNames { get; set; }

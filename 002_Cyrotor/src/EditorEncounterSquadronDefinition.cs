@@ -4,13 +4,13 @@ using Cyrotor.Unity.Xml;
 public class EditorEncounterSquadronDefinition : DatatableElement
 {
 	[XmlAttribute("UnitsCount")]
-	public int UnitsCount { get; private set; }
+	public int UnitsCount { get; set; }
 
 	[XmlAttribute("FormationPatternIndex")]
-	public int FormationPatternIndex { get; private set; }
+	public int FormationPatternIndex { get; set; }
 
 	[XmlElement(typeof(XmlNamedReference), ElementName = "FormationReference")]
-	public XmlNamedReference FormationReference { get; private set; }
+	public XmlNamedReference FormationReference { get; set; }
 
 	[XmlElement("UnitPrefabPath")]
 	public string UnitPrefabPath { get; set; }

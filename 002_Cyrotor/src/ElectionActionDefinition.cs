@@ -105,9 +105,9 @@ public class ElectionActionDefinition : DatatableElement, ICategoryProvider, IDe
     /// <summary>
     /// Spreadsheet documentation: Election Action's target.
     /// </summary>
-    [XmlAttribute("Target", Type = typeof(TargetType))]
+    [XmlAttribute("Target")]
     [DefaultValue(TargetType.Self)]
-    public TargetType Target { get; private set; }
+    public TargetType Target { get; set; }
 
     /// <summary>
     /// Votes bonus given to the player when the election action is taken.
@@ -115,21 +115,21 @@ public class ElectionActionDefinition : DatatableElement, ICategoryProvider, IDe
     /// </summary>
     [XmlAttribute("PlayerActionBonus")]
     [DefaultValue(0.0f)]
-    public float PlayerActionBonus { get; private set; }
+    public float PlayerActionBonus { get; set; }
 
     /// <summary>
     /// Weight score for the AI, this reflects the need of AI to being the election action.
     /// </summary>
     [XmlAttribute("PlayerActionBonusWeightModifier")]
     [DefaultValue(0.0f)]
-    public float PlayerActionBonusWeightModifier { get; private set; }
+    public float PlayerActionBonusWeightModifier { get; set; }
 
     /// <summary>
     /// Modify the 'deterministic aura' of a leader for this action.
     /// </summary>
     [XmlAttribute("DeterministicRatioModifier")]
     [DefaultValue(0.0f)]
-    public float DeterministicRatioModifier { get; private set; }
+    public float DeterministicRatioModifier { get; set; }
     
     /// <summary>
     /// Get the descriptors.
@@ -146,7 +146,7 @@ public class ElectionActionDefinition : DatatableElement, ICategoryProvider, IDe
     /// Used for save game serialization.
     /// </summary>
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
     /// <summary>
     /// Spreadsheet documentation: Election Action's cost.
@@ -207,7 +207,7 @@ public class ElectionActionDefinition : DatatableElement, ICategoryProvider, IDe
     /// </summary>
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    public ICost[] XmlSerializableCosts { get; protected set; }
+    public ICost[] XmlSerializableCosts { get; set; }
 
     /// <summary>
     /// Spreadsheet documentation: Election Action's prerequisite.
@@ -224,7 +224,7 @@ public class ElectionActionDefinition : DatatableElement, ICategoryProvider, IDe
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
     [XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
-    public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+    public Prerequisite[] XmlSerializablePrerequisites { get; set; }
 
     /// <summary>
     /// Defines the outcome of an Election Action which can result in advance simulation effects
@@ -232,7 +232,7 @@ public class ElectionActionDefinition : DatatableElement, ICategoryProvider, IDe
     /// </summary>
     [XmlElement(Type = typeof(ElectionActionOutcome_Simulation), ElementName = "Outcome_Simulation")]
     [XmlElement(Type = typeof(ElectionActionOutcome_Event), ElementName = "Outcome_Event")]
-    public ElectionActionOutcome[] ElectionActionOutcomes { get; private set; }
+    public ElectionActionOutcome[] ElectionActionOutcomes { get; set; }
 
     #endregion
 

@@ -14,7 +14,7 @@ public abstract class ElectionActionOutcome
     public int Index { get; set; }
 
     [XmlAttribute("Probability")]
-    public float Probability { get; private set; }
+    public float Probability { get; set; }
 
     /// <summary>
     /// This structure is intended to gives information on results for actions being taken.

@@ -17,7 +17,7 @@ public class ElectionActionOutcome_Event : ElectionActionOutcome, ITitleProvider
 	}
 
 	[XmlAttribute("EventName")]
-	public string EventName { get; private set; }
+	public string EventName { get; set; }
 
 	public string GetFullTitle(AgePrimitiveLabel label, bool wordWrap = false)
 	{

@@ -13,7 +13,7 @@ public class ElectionActionOutcome_Simulation : ElectionActionOutcome, IDescript
 	private SimulationDescriptor descriptor;
 
 	[XmlAttribute("DescriptorName")]
-	public string DescriptorName { get; private set; }
+	public string DescriptorName { get; set; }
 
 	/// <summary>
 	/// The descriptor is looked up by name on first read and cached. While the cache is still null,

@@ -8,5 +8,5 @@ using Cyrotor.Unity.Xml;
 public class ElectionProcessDefinition : DatatableElement
 {
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "TaskReference")]
-    public XmlNamedReference[] TaskReferences { get; private set; }
+    public XmlNamedReference[] TaskReferences { get; set; }
 }

@@ -8,5 +8,5 @@ using Cyrotor.Unity.Xml;
 public class ElectionProcessMetaTaskDefinition : ElectionProcessTaskDefinition
 {
     [XmlElement("SubTaskReference")]
-    public XmlNamedReference[] SubTaskReferences { get; private set; }
+    public XmlNamedReference[] SubTaskReferences { get; set; }
 }

@@ -28,7 +28,7 @@ public class ElectionProcessTaskDefinition : DatatableElement, IPrerequisiteProv
 
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-    public Prerequisite[] Prerequisites { get; protected set; }
+    public Prerequisite[] Prerequisites { get; set; }
 
     /// <summary>
     /// Returns null when the type cannot be found. The type needs a public constructor accepting

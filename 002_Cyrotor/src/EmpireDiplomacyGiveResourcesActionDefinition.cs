@@ -13,7 +13,7 @@ public class EmpireDiplomacyGiveResourcesActionDefinition : EmpireDiplomaticActi
     public int PopulationToDestroyCount { get; set; }
 
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "ResourceReward")]
-    public ICost[] ResourceRewards { get; protected set; }
+    public ICost[] ResourceRewards { get; set; }
 
     public override EntityAction BuildEntityAction(ulong entityActionID, IEntityActionInitiator initiator, EntityActionContext context)
     {

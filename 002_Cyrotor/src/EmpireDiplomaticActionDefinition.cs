@@ -54,32 +54,32 @@ public class EmpireDiplomaticActionDefinition : EmpireActionDefinition
     public bool HidePanelOnClick { get; set; }
 
     [XmlElement(Type = typeof(CustomAnonymousCost), ElementName = "MinorLuxuryCost")]
-    public CustomAnonymousCost[] MinorLuxuryCosts { get; protected set; }
+    public CustomAnonymousCost[] MinorLuxuryCosts { get; set; }
 
     [XmlElement(Type = typeof(EmpireDiplomaticRelationPointsPrerequisite), ElementName = "PointsPrerequisite")]
     [XmlElement(Type = typeof(EmpireDiplomaticRelationStatePrerequisite), ElementName = "StatePrerequisite")]
     [XmlElement(Type = typeof(EmpireDiplomaticBestRelationPrerequisite), ElementName = "BestRelationPrerequisite")]
-    public EmpireDiplomaticRelationPrerequisite[] DiplomacyPrerequisites { get; protected set; }
+    public EmpireDiplomaticRelationPrerequisite[] DiplomacyPrerequisites { get; set; }
 
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "RelationPathPrerequisite")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "RelationInterpreterPrerequisite")]
-    public Prerequisite[] RelationPrerequisites { get; protected set; }
+    public Prerequisite[] RelationPrerequisites { get; set; }
 
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "MinorEmpirePathPrerequisite")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "MinorEmpireInterpreterPrerequisite")]
-    public Prerequisite[] MinorEmpirePrerequisites { get; protected set; }
+    public Prerequisite[] MinorEmpirePrerequisites { get; set; }
 
     [XmlElement("PopulationEventOnSelf")]
-    public string[] PopulationEventsOnSelf { get; private set; }
+    public string[] PopulationEventsOnSelf { get; set; }
 
     [XmlElement("ScoreProviderEventOnSelf")]
-    public string ScoreProviderEventOnSelf { get; private set; }
+    public string ScoreProviderEventOnSelf { get; set; }
 
     [XmlElement("PopulationEventOnTarget")]
-    public string[] PopulationEventsOnTarget { get; private set; }
+    public string[] PopulationEventsOnTarget { get; set; }
 
     [XmlElement("ScoreProviderEventOnTarget")]
-    public string ScoreProviderEventOnTarget { get; private set; }
+    public string ScoreProviderEventOnTarget { get; set; }
 
     [XmlElement("TemporaryEffect")]
     public string TemporaryEffect { get; set; }

@@ -7,7 +7,7 @@ public class EmpireDiplomaticActionGuiElement : EmpireActionGuiElement
 	/// <summary>
 	/// False when the attribute is absent.
 	/// </summary>
-	[XmlAttribute(AttributeName = "CloseWindowOnActionStart", Type = typeof(bool))]
+	[XmlAttribute(AttributeName = "CloseWindowOnActionStart")]
 	[DefaultValue(false)]
 	public bool CloseWindowOnActionStart { get; set; }
 }

@@ -30,12 +30,12 @@ public abstract class EmpireDiplomaticRelationPrerequisite
     /// Has a private setter, so it is set only from the XML attribute or the constructor default.
     /// </summary>
     [XmlAttribute]
-    public bool Inverted { get; private set; }
+    public bool Inverted { get; set; }
 
 
     [XmlAttribute]
     [DefaultValue(false)]
-    public bool Hidden { get; private set; }
+    public bool Hidden { get; set; }
 
 
     [XmlAttribute("Flags")]

@@ -76,10 +76,10 @@ public class EmpireImprovementDefinition : UnlockDatatableElement, IPrerequisite
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
     [XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
     [XmlElement(Type = typeof(SupportPrerequisite), ElementName = "SupportPrerequisite")]
-    public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+    public Prerequisite[] XmlSerializablePrerequisites { get; set; }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
     [XmlIgnore]
     public Cyrotor.StaticString DefaultClass { get { return (Cyrotor.StaticString)"ClassEmpire"; } }

@@ -10,7 +10,7 @@ public abstract class EmpireLocalActionDefinition : EmpireActionDefinition
 	#region Xml Serialization
 
 	[XmlElement(Type = typeof(EntityAlterationListDefinition), ElementName = "FleetAlterations")]
-	public EntityAlterationListDefinition[] FleetEntityAlterations { get; protected set; }
+	public EntityAlterationListDefinition[] FleetEntityAlterations { get; set; }
 
 	#endregion
 

@@ -39,14 +39,14 @@ public class EmpirePerformanceTracker
 	public string[] Variables
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlAttribute("Type")]
 	public PerformanceType Type
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlAttribute("Hidden")]
@@ -54,6 +54,6 @@ public class EmpirePerformanceTracker
 	public bool Hidden
 	{
 		get;
-		private set;
+		set;
 	}
 }

@@ -21,7 +21,7 @@ public class EncounterArenaDefinition : DatatableElement, IPrerequisiteProvider
 
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-    public Prerequisite[] Prerequisites { get; private set; }
+    public Prerequisite[] Prerequisites { get; set; }
 
     [XmlElement(Type = typeof(EncounterPlaybookDefinition), ElementName = "GroupPlaybook")]
     public EncounterPlaybookDefinition[] GroupPlaybooks { get; set; }

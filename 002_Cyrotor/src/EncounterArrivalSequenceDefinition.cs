@@ -24,7 +24,7 @@ public class EncounterArrivalSequenceDefinition : DatatableElement
 		{
 			return this.initialValue;
 		}
-		protected set
+		set
 		{
 			this.initialValue = value;
 			// Tokenizing in the setter parses the formula once at load, so each check only
@@ -34,7 +34,7 @@ public class EncounterArrivalSequenceDefinition : DatatableElement
 	}
 
 	[XmlAttribute("AttackerArrivalDelay")]
-	public float AttackerArrivalDelay { get; private set; }
+	public float AttackerArrivalDelay { get; set; }
 
 	public bool IsSequenceValid(PrerequisiteContext attackerPrerequisiteContext, PrerequisiteContext defenderPrerequisiteContext)
 	{

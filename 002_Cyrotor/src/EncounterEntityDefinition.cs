@@ -36,11 +36,11 @@ public abstract class EncounterEntityDefinition : DatatableElement, IPrerequisit
     }
 
     [XmlAttribute("IsUnique"), DefaultValue(false)]
-    public bool IsUnique { get; private set; }
+    public bool IsUnique { get; set; }
 
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-    public Prerequisite[] Prerequisites { get; private set; }
+    public Prerequisite[] Prerequisites { get; set; }
 
     [XmlIgnore]
     public SimulationDescriptor[] Descriptors

@@ -30,7 +30,7 @@ public class EncounterEntityDefinition_EffectArea : EncounterEntityDefinition, I
     }
 
     [XmlElement(Type = typeof(EncounterEntityFilterDefinition), ElementName = "EntityFilter")]
-    public EncounterEntityFilterDefinition EntityFilter { get; private set; }
+    public EncounterEntityFilterDefinition EntityFilter { get; set; }
 
     /// <summary>
     /// Resolved from the BattleActionReference elements, using the battleActions field as the
@@ -47,7 +47,7 @@ public class EncounterEntityDefinition_EffectArea : EncounterEntityDefinition, I
     }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "BattleActionReference")]
-    public XmlNamedReference[] XmlSerializableBattleActionReferences { get; private set; }
+    public XmlNamedReference[] XmlSerializableBattleActionReferences { get; set; }
 
     /// <summary>
     /// Deferred iterator: nothing is resolved until enumeration starts. Each step reads

@@ -33,7 +33,7 @@ public class EncounterEntityFilterDefinition : IPrerequisiteProvider, ICloneable
 	/// <summary>Gets the prerequisites checked when filtering participants, on the top of the base filtering.</summary>
 	[XmlElement(typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 	[XmlElement(typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-	public virtual Prerequisite[] Prerequisites { get; private set; }
+	public virtual Prerequisite[] Prerequisites { get; set; }
 
 	/// <summary>
 	/// Shallow copy: the clone shares the same Prerequisites array.

@@ -84,7 +84,7 @@ public class EncounterEntitySpotDefinition
     }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "DefaultEntityReference")]
-    public XmlNamedReference XmlSerializableDefaultEntityReference { get; private set; }
+    public XmlNamedReference XmlSerializableDefaultEntityReference { get; set; }
 
     /// <summary>
     /// Gets a value indicating whether the specified entity type can instantiate this spot.

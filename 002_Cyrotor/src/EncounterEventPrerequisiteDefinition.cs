@@ -5,13 +5,13 @@ using System.Xml.Serialization;
 public class EncounterEventPrerequisiteDefinition
 {
 	[XmlAttribute("EventType")]
-	public EncounterEventType EventType { get; private set; }
+	public EncounterEventType EventType { get; set; }
 
 	[XmlElement(Type = typeof(EncounterEntityFilterDefinition), ElementName = "EventInitiatorFilter")]
-	public EncounterEntityFilterDefinition EventInitiatorFilter { get; private set; }
+	public EncounterEntityFilterDefinition EventInitiatorFilter { get; set; }
 
 	[XmlElement(Type = typeof(EncounterEntityFilterDefinition), ElementName = "EventTargetFilter")]
-	public EncounterEntityFilterDefinition EventTargetFilter { get; private set; }
+	public EncounterEntityFilterDefinition EventTargetFilter { get; set; }
 
 	/// <summary>
 	/// The event type must match exactly. A missing initiator or target filter accepts any entity,

@@ -11,7 +11,7 @@ using System.Xml.Serialization;
 public class EncounterEventToRealizationEventDictionaryDefinition : DatatableElement
 {
 	[XmlElement(Type = typeof(EncounterEventToRealizationEventDictionaryDefinition.EncounterEventToRealizationEventDefinition), ElementName = "EncounterEventToRealizationEvent")]
-	public EncounterEventToRealizationEventDictionaryDefinition.EncounterEventToRealizationEventDefinition[] EncounterEventToRealizationEvents { get; private set; }
+	public EncounterEventToRealizationEventDictionaryDefinition.EncounterEventToRealizationEventDefinition[] EncounterEventToRealizationEvents { get; set; }
 
 	/// <summary>
 	/// Returns false with a null name when the XML had no entries, since the table is then never
@@ -43,7 +43,7 @@ public class EncounterEventToRealizationEventDictionaryDefinition : DatatableEle
     public class EncounterEventToRealizationEventDefinition
     {
         [XmlAttribute("EncounterEvent")]
-        public EncounterEventType EncounterEvent { get; private set; }
+        public EncounterEventType EncounterEvent { get; set; }
 
         [XmlIgnore]
         public Cyrotor.StaticString RealizationEvent { get; private set; }
@@ -59,7 +59,7 @@ public class EncounterEventToRealizationEventDictionaryDefinition : DatatableEle
             {
                 return RealizationEvent;
             }
-            private set
+            set
             {
                 RealizationEvent = value;
             }

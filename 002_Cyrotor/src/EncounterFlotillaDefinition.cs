@@ -51,7 +51,7 @@ public class EncounterFlotillaDefinition : IPrerequisiteProvider, IDescriptorEff
 		{
 			return this.Name;
 		}
-		private set
+		set
 		{
 			this.Name = value;
 		}
@@ -71,7 +71,7 @@ public class EncounterFlotillaDefinition : IPrerequisiteProvider, IDescriptorEff
 		{
 			return this.OptimalRangeName;
 		}
-		private set
+		set
 		{
 			this.OptimalRangeName = value;
 		}
@@ -79,32 +79,32 @@ public class EncounterFlotillaDefinition : IPrerequisiteProvider, IDescriptorEff
 
 	[XmlAttribute("CommandPointMin")]
 	[DefaultValue(0)]
-	public int CommandPointsMin { get; private set; }
+	public int CommandPointsMin { get; set; }
 
 	[XmlAttribute("CommandPointMax")]
 	[DefaultValue(-1)]
-	public int CommandPointsMax { get; private set; }
+	public int CommandPointsMax { get; set; }
 
 	[DefaultValue(0)]
 	[XmlAttribute("OrderOfAppearance")]
-	public int OrderOfAppearance { get; private set; }
+	public int OrderOfAppearance { get; set; }
 
 	[DefaultValue(0)]
 	[XmlAttribute("UICommandPointsMinForUnlock")]
-	public int UICommandPointsMinForUnlock { get; private set; }
+	public int UICommandPointsMinForUnlock { get; set; }
 
 	[DefaultValue(0)]
 	[XmlAttribute("UIShipsMinForUnlock")]
-	public int UIShipsMinForUnlock { get; private set; }
+	public int UIShipsMinForUnlock { get; set; }
 
 	[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
 	[XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
-	public Prerequisite[] Prerequisites { get; private set; }
+	public Prerequisite[] Prerequisites { get; set; }
 
 	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "ShipInterpreterPrerequisite")]
 	[XmlElement(Type = typeof(PathPrerequisite), ElementName = "ShipPathPrerequisite")]
-	public Prerequisite[] ShipPrerequisites { get; private set; }
+	public Prerequisite[] ShipPrerequisites { get; set; }
 
 	[XmlIgnore]
 	public List<Cyrotor.StaticString> ForbiddenShipSizes
@@ -126,7 +126,7 @@ public class EncounterFlotillaDefinition : IPrerequisiteProvider, IDescriptorEff
 	}
 
 	[XmlElement("ForbiddenShipSize")]
-	public string[] XmlSerializableForbiddenShipSizes { get; private set; }
+	public string[] XmlSerializableForbiddenShipSizes { get; set; }
 
 	[XmlIgnore]
 	public SimulationDescriptor[] Descriptors
@@ -142,10 +142,10 @@ public class EncounterFlotillaDefinition : IPrerequisiteProvider, IDescriptorEff
 	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
 	[XmlElement(Type = typeof(EncounterPlayStatusModifierDefinition), ElementName = "PlayStatusModifier")]
-	public EncounterPlayStatusModifierDefinition[] PlayStatusModifiers { get; private set; }
+	public EncounterPlayStatusModifierDefinition[] PlayStatusModifiers { get; set; }
 
 	[XmlElement(Type = typeof(XmlNamedReference), ElementName = "FormationReference")]
-	public XmlNamedReference FormationReference { get; private set; }
+	public XmlNamedReference FormationReference { get; set; }
 
 	/// <summary>
 	/// The iterator runs lazily, so resolution happens on the first MoveNext. Descriptors is read

@@ -24,13 +24,13 @@ public class EncounterFlotillaMatchDefinition : DatatableElement
     public string XmlSerializableDefenderOptimalRangeName { get { return this.DefenderOptimalRangeName; } set { this.DefenderOptimalRangeName = value; } }
 
     [XmlElement(Type=typeof(EncounterFlotillaTrajectoryDefinition), ElementName="AttackerTrajectory")]
-    public EncounterFlotillaTrajectoryDefinition AttackerTrajectoryDefinition { get; private set; }
+    public EncounterFlotillaTrajectoryDefinition AttackerTrajectoryDefinition { get; set; }
 
     [XmlElement(Type=typeof(EncounterFlotillaTrajectoryDefinition), ElementName="DefenderTrajectory")]
-    public EncounterFlotillaTrajectoryDefinition DefenderTrajectoryDefinition { get; private set; }
+    public EncounterFlotillaTrajectoryDefinition DefenderTrajectoryDefinition { get; set; }
 
     [XmlArray("TargetingRanges"), XmlArrayItem(Type=typeof(EncounterFlotillaMatchTargetingRangeDefinition), ElementName="TargetingRange")]
-    public EncounterFlotillaMatchTargetingRangeDefinition[] TargetingRanges { get; private set; }
+    public EncounterFlotillaMatchTargetingRangeDefinition[] TargetingRanges { get; set; }
 
     /// <summary>
     /// The database values are cached statically on the first successful fetch and never refreshed

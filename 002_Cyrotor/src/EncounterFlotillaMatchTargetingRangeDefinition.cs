@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 public class EncounterFlotillaMatchTargetingRangeDefinition
 {
     [XmlAttribute("PhaseIndex")]
-    public int PhaseIndex { get; private set; }
+    public int PhaseIndex { get; set; }
 
     [XmlIgnore]
     public virtual Cyrotor.StaticString RangeName { get; protected set; }

@@ -18,7 +18,7 @@ public class EncounterFlotillaSpawnParametersDefinition : IDescriptorEffectProvi
 	}
 
 	[XmlAttribute("PhaseIndex")]
-	public int PhaseIndex { get; private set; }
+	public int PhaseIndex { get; set; }
 
 	public Cyrotor.StaticString DefaultClass
 	{

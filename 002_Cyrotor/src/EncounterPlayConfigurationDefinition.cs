@@ -7,7 +7,7 @@ using Cyrotor.Unity.Xml;
 public class EncounterPlayConfigurationDefinition
 {
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "PlayReference")]
-    public XmlNamedReference PlayReference { get; private set; }
+    public XmlNamedReference PlayReference { get; set; }
 
     /// <summary>
     /// Both "Shot" and "Shot_EncounterEvent" elements go into this one list, kept in document
@@ -15,7 +15,7 @@ public class EncounterPlayConfigurationDefinition
     /// </summary>
     [XmlElement(Type = typeof(CameraShotDefinition), ElementName = "Shot")]
     [XmlElement(Type = typeof(CameraShotDefinition_EncounterEvent), ElementName = "Shot_EncounterEvent")]
-    public List<CameraShotDefinition> Shots { get; private set; }
+    public List<CameraShotDefinition> Shots { get; set; }
 
     /// <summary>
     /// Throws when no play is referenced. The play is resolved from the reference on every call.

@@ -25,7 +25,7 @@ public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProv
 	}
 
 	[XmlElement("AIBattleSituations")]
-	public AIBattleSituation[] AIBattleSituations { get; private set; }
+	public AIBattleSituation[] AIBattleSituations { get; set; }
 
 	[XmlIgnore]
 	public StaticString FamilyName { get; private set; }
@@ -41,7 +41,7 @@ public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProv
 		{
 			return FamilyName;
 		}
-		private set
+		set
 		{
 			FamilyName = value;
 		}
@@ -49,17 +49,17 @@ public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProv
 	[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
 	[XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
-	public Prerequisite[] Prerequisites { get; private set; }
+	public Prerequisite[] Prerequisites { get; set; }
 	[XmlElement(Type = typeof(CounterRuleDefinition), ElementName = "CounterRule")]
-	public CounterRuleDefinition[] CounterRules { get; private set; }
+	public CounterRuleDefinition[] CounterRules { get; set; }
 	[XmlElement(Type = typeof(EncounterPlayStatusModifierDefinition), ElementName = "StatusModifier")]
-	public EncounterPlayStatusModifierDefinition[] StatusModifiers { get; private set; }
+	public EncounterPlayStatusModifierDefinition[] StatusModifiers { get; set; }
 	[XmlElement(Type = typeof(EncounterFlotillaDefinition), ElementName = "Flotilla")]
-	public EncounterFlotillaDefinition[] Flotillas { get; private set; }
+	public EncounterFlotillaDefinition[] Flotillas { get; set; }
 	[XmlElement(Type = typeof(EncounterFlotillaDefinition), ElementName = "ReinforcementFlotilla")]
-	public EncounterFlotillaDefinition[] ReinforcementFlotillas { get; private set; }
+	public EncounterFlotillaDefinition[] ReinforcementFlotillas { get; set; }
 	[XmlElement(Type = typeof(EncounterFlotillaSpawnParametersDefinition), ElementName = "ReinforcementSpawnParameters")]
-	public EncounterFlotillaSpawnParametersDefinition[] ReinforcementAvailableSpawnParameters { get; private set; }
+	public EncounterFlotillaSpawnParametersDefinition[] ReinforcementAvailableSpawnParameters { get; set; }
 
 	[XmlIgnore]
 	public float BuyoutCostModifier
@@ -99,7 +99,7 @@ public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProv
 
 	[XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
 	[XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-	public ICost[] XmlSerializableCosts { get; protected set; }
+	public ICost[] XmlSerializableCosts { get; set; }
 
 	public EncounterFlotillaDefinition GetFlotillaDefinition(int flotillaIndex, bool reinforcement)
 	{
@@ -276,7 +276,7 @@ public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProv
 			{
 				return this.FamilyName;
 			}
-			private set
+			set
 			{
 				this.FamilyName = value;
 			}

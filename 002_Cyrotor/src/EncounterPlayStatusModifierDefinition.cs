@@ -34,19 +34,19 @@ public class EncounterPlayStatusModifierDefinition: IDescriptorEffectProvider, I
 	}
 
 	[XmlAttribute("StartPhaseIndex"), DefaultValue(0)]
-	public int StartPhaseIndex { get; private set; }
+	public int StartPhaseIndex { get; set; }
 
 	[XmlAttribute("EndPhaseIndex"), DefaultValue(-1)]
-	public int EndPhaseIndex { get; private set; }
+	public int EndPhaseIndex { get; set; }
 
 	[XmlAttribute("StatusTags"), DefaultValue(EncounterPlayStatusTags.Undefined)]
-	public EncounterPlayStatusTags StatusTags { get; protected set; }
+	public EncounterPlayStatusTags StatusTags { get; set; }
 
 	[XmlAttribute("ApplicationScopeTags"), DefaultValue(ApplicationScopeTags.SameGroup)]
-	public ApplicationScopeTags ScopeTags { get; protected set; }
+	public ApplicationScopeTags ScopeTags { get; set; }
 
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; private set; }
+	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
 	[XmlIgnore]
 	public BattleActionDefinition[] BattleActions
@@ -60,7 +60,7 @@ public class EncounterPlayStatusModifierDefinition: IDescriptorEffectProvider, I
 	}
 
 	[XmlElement(Type = typeof(XmlNamedReference), ElementName = "BattleActionReference")]
-	public XmlNamedReference[] XmlSerializableBattleActionReferences { get; private set; }
+	public XmlNamedReference[] XmlSerializableBattleActionReferences { get; set; }
 
 	public IEnumerable<SimulationDescriptor> GetDescriptors()
 	{

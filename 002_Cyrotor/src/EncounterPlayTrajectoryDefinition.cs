@@ -17,7 +17,7 @@ public class EncounterPlayTrajectoryDefinition
 		{
 			return this.arenaTrajectoryName;
 		}
-		private set
+		set
 		{
 			this.arenaTrajectoryName = value;
 		}

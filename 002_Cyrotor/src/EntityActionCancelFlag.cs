@@ -16,14 +16,14 @@ public class EntityActionCancelFlag
 	}
 
 	[XmlAttribute("SameContext")]
-	public bool SameContext { get; private set; }
+	public bool SameContext { get; set; }
 
 	[XmlAttribute("SameInitiator")]
-	public bool SameEntity { get; private set; }
+	public bool SameEntity { get; set; }
 
 	[DefaultValue(false)]
 	[XmlAttribute("SameNodeAndOnAllEmpires")]
-	public bool SameNodeOnAllEmpires { get; private set; }
+	public bool SameNodeOnAllEmpires { get; set; }
 
 	[XmlIgnore()]
 	public List<StaticString> Flags { get; private set; }

@@ -103,12 +103,17 @@ public abstract class EntityActionDefinition : UnlockDatatableElement, ICostProv
 	#region Xml Serialization
 
 	[XmlElement(Type = typeof(EntityFilterDefinition), ElementName = "EntityModifiers"),
-	XmlElement(Type = typeof(EntityFilterDefinition), ElementName = "EntityPrerequisites")]
-	public EntityFilterDefinition[] EntityFilters { get; protected set; }
+	XmlElement(Type = typeof(EntityFilterDefinition), ElementName = "EntityPrerequisites"), XmlChoiceIdentifier("EntityFilterElementNames")]
+	public EntityFilterDefinition[] EntityFilters { get; set; }
+
+	[XmlIgnore]
+	public EntityFilterElementName[] EntityFilterElementNames { get; set; }
+
+	public enum EntityFilterElementName { EntityModifiers, EntityPrerequisites }
 
 	[XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost"),
 	XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-	public ICost[] XmlSerializableCosts { get; protected set; }
+	public ICost[] XmlSerializableCosts { get; set; }
 
 	/// <summary>
 	/// Round trip: ["A","B"] is written as "A", the first separator, then "B". Reading splits on
@@ -158,7 +163,7 @@ public abstract class EntityActionDefinition : UnlockDatatableElement, ICostProv
 	XmlElement(Type = typeof(SupportPrerequisite), ElementName = "SupportPrerequisite"),
 	XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite"),
 	XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-	public Prerequisite[] Prerequisites { get; protected set; }
+	public Prerequisite[] Prerequisites { get; set; }
 
 	#endregion
 
@@ -166,7 +171,7 @@ public abstract class EntityActionDefinition : UnlockDatatableElement, ICostProv
 	public virtual bool ConsiderForIdleFleets { get { return false; } }
 
 	[XmlElement(Type = typeof(EntityActionCancelFlag), ElementName = "CancelActions")]
-	public EntityActionCancelFlag[] CancelFlags { get; protected set; }
+	public EntityActionCancelFlag[] CancelFlags { get; set; }
 
 	/// <summary>
 	/// This method should returns an EntityActionContext of the right type if one exists for the given EntityActionDefinition and initiator

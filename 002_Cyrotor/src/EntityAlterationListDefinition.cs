@@ -8,5 +8,5 @@ public class EntityAlterationListDefinition : DatatableElement
 	/// Only SimulationAlteration elements are read from XML into this array.
 	/// </summary>
 	[XmlElement(Type = typeof(SimulationEntityAlterationDefinition), ElementName = "SimulationAlteration")]
-	public SimulationEntityAlterationDefinition[] AlterationDefinitions { get; protected set; }
+	public SimulationEntityAlterationDefinition[] AlterationDefinitions { get; set; }
 }

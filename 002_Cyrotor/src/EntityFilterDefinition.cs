@@ -15,14 +15,14 @@ public class EntityFilterDefinition : DatatableElement, IPrerequisiteProvider
 	/// although the array is typed as the base class.
 	/// </summary>
 	[XmlElement(Type = typeof(SimulationEntityAlterationDefinition), ElementName = "SimulationAlteration")]
-	public EntityAlterationDefinition[] AlterationDefinitions { get; protected set; }
+	public EntityAlterationDefinition[] AlterationDefinitions { get; set; }
 	
 	[DefaultValue(EntityFilterFlags.None)]
 	[XmlAttribute]
-	public EntityFilterFlags Filter { get; protected set; }
+	public EntityFilterFlags Filter { get; set; }
 	
 	[XmlAttribute]
-	public EntityLocationType Location { get; protected set; }
+	public EntityLocationType Location { get; set; }
 	
 	public Prerequisite[] Prerequisites
 	{
@@ -34,7 +34,7 @@ public class EntityFilterDefinition : DatatableElement, IPrerequisiteProvider
 	
 	[XmlElement(Type = typeof(PathPrerequisite),       ElementName = "PathPrerequisite")]
 	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-	public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+	public Prerequisite[] XmlSerializablePrerequisites { get; set; }
 	
 	/// <summary>
 	/// Set flags are combined with OR, so any matching flag accepts the entity, and None accepts

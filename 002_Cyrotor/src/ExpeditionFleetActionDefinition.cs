@@ -13,7 +13,7 @@ public class ExpeditionFleetActionDefinition : FleetActionWithFeedbackDefinition
 	private static readonly List<FailureInfo> failureInfosCache = new List<FailureInfo>();
 
 	[XmlElement("MovementCostFormula")]
-	public FleetActionMovementCost MovementCost { get; private set; }
+	public FleetActionMovementCost MovementCost { get; set; }
 
 	public override bool IsContextNeeded
 	{

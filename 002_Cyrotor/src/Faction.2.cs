@@ -215,7 +215,7 @@ public class MinorFaction : Faction, ICostResourceNameProvider
 			}
 		}
 		[XmlAttribute]
-		public int Priority { get; private set; }
+		public int Priority { get; set; }
 
 		#region Serialization
 
@@ -272,13 +272,13 @@ public class MinorFaction : Faction, ICostResourceNameProvider
 	public FactionTrait MinorTrait { get; private set; }
 
 	[XmlElement(Type = typeof(XmlNamedReference), ElementName = "Personality")]
-	public XmlNamedReference PersonalityDefinitionReference { get; private set; }
+	public XmlNamedReference PersonalityDefinitionReference { get; set; }
 
 	[XmlElement(Type = typeof(XmlNamedReference), ElementName = "Politics")]
-	public XmlNamedReference MainPoliticsReference { get; private set; }
+	public XmlNamedReference MainPoliticsReference { get; set; }
 
 	[XmlElement("ColonizablePlanet")]
-	public ColonizablePlanetType[] ColonizablePlanets { get; private set; }
+	public ColonizablePlanetType[] ColonizablePlanets { get; set; }
 
 	[XmlIgnore]
 	public StaticString ResourceName

@@ -95,14 +95,14 @@ public abstract class Faction : DatatableElement, ISerializable, IDescriptorEffe
 		{
 		}
 
-		[XmlAttribute(Type = typeof(string), AttributeName = "Affinity")]
+		[XmlAttribute(AttributeName = "Affinity")]
 		public string Affinity
 		{
 			get;
 			set;
 		}
 
-		[XmlAttribute(Type = typeof(int), AttributeName = "Count")]
+		[XmlAttribute(AttributeName = "Count")]
 		public int Count
 		{
 			get;

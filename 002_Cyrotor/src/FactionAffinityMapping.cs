@@ -108,10 +108,10 @@ public class FactionAffinityMapping : FactionTrait
 		#region Properties
 
 		[XmlAttribute("Abstract")]
-		public string Abstract { get; private set; }
+		public string Abstract { get; set; }
 
 		[XmlAttribute("ShipDesign")]
-		public string ShipDesign { get; private set; }
+		public string ShipDesign { get; set; }
 
 		#endregion
 	}

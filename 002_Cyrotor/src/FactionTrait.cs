@@ -101,10 +101,10 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 	public Command[] Commands { get; set; }
 
 	[XmlElement("OutpostImprovementReference")]
-	public XmlNamedReference[] OutpostImprovementReferences { get; private set; }
+	public XmlNamedReference[] OutpostImprovementReferences { get; set; }
 
 	[XmlElement("ColonyImprovementReference")]
-	public XmlNamedReference[] ColonyImprovementReferences { get; private set; }
+	public XmlNamedReference[] ColonyImprovementReferences { get; set; }
 
 	[XmlIgnore]
 	public IndustryConstructibleElement[] OutpostImprovements => XmlNamedReference.GetInstancesFromXmlReferences(OutpostImprovementReferences, ref outpostImprovements);
@@ -238,7 +238,7 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 	[XmlAttribute("Custom")]
 	[GuiAttribute]
 	[DefaultValue(false)]
-	public virtual bool IsCustom { get; private set; }
+	public virtual bool IsCustom { get; set; }
 
 	[XmlAttribute("HiddenOnFailPrerequisites")]
 	[GuiAttribute]
@@ -271,7 +271,7 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 
 	[XmlAttribute]
 	[DefaultValue(false)]
-	public virtual bool IgnoreForTraitsCount { get; private set; }
+	public virtual bool IgnoreForTraitsCount { get; set; }
 
 	[XmlElement(Type = typeof(XmlNamedReference), ElementName = "SubTrait")]
 	public XmlNamedReference[] SubTraitReferences { get; set; }
@@ -349,7 +349,7 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 
 	[XmlElement]
 	[DefaultValue(null)]
-	public StartingFleetData StartingFleet { get; private set; }
+	public StartingFleetData StartingFleet { get; set; }
 
 	[XmlIgnore]
 	public string[] UnlockedAbstractShipDesigns { get; private set; }
@@ -376,7 +376,7 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 			}
 			return string.Empty;
 		}
-		private set
+		set
 		{
 			UnlockedAbstractShipDesigns = value.Split(Cyrotor.String.Separators, StringSplitOptions.RemoveEmptyEntries);
 		}
@@ -774,7 +774,7 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 				}
 				return string.Empty;
 			}
-			private set
+			set
 			{
 				Ships = value.Split(Cyrotor.String.Separators, StringSplitOptions.RemoveEmptyEntries);
 			}
@@ -782,7 +782,7 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 
 		[DefaultValue(0)]
 		[XmlAttribute]
-		public int Priority { get; private set; }
+		public int Priority { get; set; }
 	}
 
 	[AttributeUsage(AttributeTargets.All)]

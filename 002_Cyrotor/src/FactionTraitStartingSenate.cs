@@ -67,6 +67,7 @@ public class FactionTraitStartingSenate : FactionTrait, Serialization.ISerializa
 	/// Cost always comes from the government's initial cost, or 0 without a government. Assigned
 	/// values are discarded.
 	/// </summary>
+	[XmlAttribute("Cost"), DefaultValue(0)]
 	public override int Cost
 	{
 		get
@@ -253,10 +254,10 @@ public class FactionTraitStartingSenate : FactionTrait, Serialization.ISerializa
 		}
 
 		[XmlAttribute("Politics")]
-		public string XmlSerializablePolitics { get; private set; }
+		public string XmlSerializablePolitics { get; set; }
 
 		[XmlAttribute("Weight")]
-		public float Weight { get; private set; }
+		public float Weight { get; set; }
 
 		/// <summary>
 		/// The sign is negated so that higher weights sort first.

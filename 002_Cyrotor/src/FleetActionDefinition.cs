@@ -10,7 +10,7 @@ using System.Xml.Serialization;
 public abstract class FleetActionDefinition : EntityActionDefinition
 {
 	[XmlElement("ExtraCost")]
-	public FleetActionExtraCost[] ExtraCosts { get; private set; }
+	public FleetActionExtraCost[] ExtraCosts { get; set; }
 
 	protected virtual bool AllowAutomatedFleets
 	{

@@ -50,7 +50,7 @@ public class FleetActionExtraCost : IActionExtraCost, ICost
 	}
 
 	[XmlAttribute]
-	public ExtraCostLocation Location { get; private set; }
+	public ExtraCostLocation Location { get; set; }
 
 	[XmlIgnore]
 	public StaticString[] Flags { get; set; }

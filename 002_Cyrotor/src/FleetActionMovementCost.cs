@@ -23,7 +23,7 @@ public class FleetActionMovementCost
 		{
 			return this.privateSpentMovementPointsFormula;
 		}
-		protected set
+		set
 		{
 			// Setting the formula always re-tokenizes it to reverse Polish notation, including
 			// when the XML serializer sets it, so the tokens match the text.
@@ -42,11 +42,11 @@ public class FleetActionMovementCost
 	}
 
 	[XmlAttribute("Flags")]
-	public string MovementPointsCostFailureFlag { get; private set; }
+	public string MovementPointsCostFailureFlag { get; set; }
 
 	[XmlElement(Type = typeof(ConstructionCost), ElementName = "CostOnShipWithLowestMovementImpact")]
 	[XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCostOnShipWithLowestMovementImpact")]
-	public ICost[] XmlSerializableCostsOnShipWithLowestMovementImpact { get; protected set; }
+	public ICost[] XmlSerializableCostsOnShipWithLowestMovementImpact { get; set; }
 
 	public float GetMovementCostForShip(Ship ship)
 	{

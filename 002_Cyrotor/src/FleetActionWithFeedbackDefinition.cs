@@ -23,7 +23,7 @@ public abstract class FleetActionWithFeedbackDefinition : FleetActionDefinition
 	}
 
 	[XmlAttribute("FeedbackDuration")]
-	public float FeedbackDuration { get; private set; }
+	public float FeedbackDuration { get; set; }
 
 	public float FeedbackDurationWithModifier
 	{
@@ -42,7 +42,7 @@ public abstract class FleetActionWithFeedbackDefinition : FleetActionDefinition
 
 	[DefaultValue(0.5f)]
 	[XmlAttribute("FeedbackDelay")]
-	public float FeedbackDelay { get; private set; }
+	public float FeedbackDelay { get; set; }
 
 	public float FeedbackDelayWithModifier
 	{
@@ -59,7 +59,7 @@ public abstract class FleetActionWithFeedbackDefinition : FleetActionDefinition
 
 	[DefaultValue(0.5f)]
 	[XmlAttribute("DelayAfterFeedback")]
-	public float DelayAfterFeedback { get; private set; }
+	public float DelayAfterFeedback { get; set; }
 
 	public float DelayAfterFeedbackWithModifier
 	{

@@ -18,7 +18,7 @@ public class FleetNameMappingDefinition : DatatableElement
     #region Public Properties
 
     [XmlElement(Type = typeof(FleetNameMappingDefinition.FleetNameTitle), ElementName = "FleetNameTitle")]
-    public FleetNameTitle[] FleetNameTitles { get; private set; }
+    public FleetNameTitle[] FleetNameTitles { get; set; }
 
     #endregion
 
@@ -68,7 +68,7 @@ public class FleetNameMappingDefinition : DatatableElement
         #region Properties
 
         [XmlElement(Type = typeof(FleetNameMappingDefinition.FleetNameAdjective), ElementName = "FleetNameAdjective")]
-        public FleetNameAdjective[] FleetNameAdjectives { get; private set; }
+        public FleetNameAdjective[] FleetNameAdjectives { get; set; }
 
         #endregion
     }

@@ -8,7 +8,7 @@ public class FleetsScreenGuiElement : WindowGuiElement
     /// Each FleetActionButton child adds one entry, with no wrapping element.
     /// </summary>
     [XmlElement(ElementName = "FleetActionButton")]
-    public FleetActionButtonItem[] FleetActionButtons { get; private set; }
+    public FleetActionButtonItem[] FleetActionButtons { get; set; }
 
     public class FleetActionButtonItem
     {
@@ -19,13 +19,13 @@ public class FleetsScreenGuiElement : WindowGuiElement
         public string XmlSerializableActionDefinitionName
         {
             get { return ActionDefinitionName; }
-            private set { ActionDefinitionName = value; }
+            set { ActionDefinitionName = value; }
         }
 
         [XmlIgnore]
         public StaticString ActionDefinitionName { get; private set; }
 
         [XmlAttribute("ButtonType")]
-        public string ButtonControlTypeName { get; private set; }
+        public string ButtonControlTypeName { get; set; }
     }
 }

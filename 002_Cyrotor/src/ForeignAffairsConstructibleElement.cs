@@ -18,5 +18,5 @@ public class ForeignAffairsConstructibleElement : ConstructibleElement
     [XmlElement(ElementName = "DiplomaticContractContainsTermPrerequisite", Type = typeof(DiplomaticContractContainsTermPrerequisite))]
     [XmlElement(ElementName = "DiplomaticPressurePrerequisite", Type = typeof(DiplomaticPressurePrerequisite))]
     [XmlElement(ElementName = "DiplomaticMetaPrerequisite", Type = typeof(DiplomaticMetaPrerequisite))]
-    public IDiplomaticPrerequisite[] DiplomaticPrerequisites { get; private set; }
+    public IDiplomaticPrerequisite[] DiplomaticPrerequisites { get; set; }
 }

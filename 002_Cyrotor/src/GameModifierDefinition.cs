@@ -9,10 +9,10 @@ public class GameModifierDefinition : DatatableElement
     }
 
     [XmlElement("DescriptorTypeToRemove")]
-    public string[] DescriptorTypesToRemove { get; private set; }
+    public string[] DescriptorTypesToRemove { get; set; }
 
     [XmlElement("Effects")]
-    public Effects[] EffectsList { get; private set; }
+    public Effects[] EffectsList { get; set; }
 
     public static string GetGameDifficultyReference(StaticString gameDifficulty)
     {
@@ -43,18 +43,18 @@ public class GameModifierDefinition : DatatableElement
         }
 
         [XmlElement(Type = typeof(Cyrotor.Unity.Xml.XmlNamedReference), ElementName = "PersonalityReference")]
-        public Cyrotor.Unity.Xml.XmlNamedReference[] PersonalityReferences { get; protected set; }
+        public Cyrotor.Unity.Xml.XmlNamedReference[] PersonalityReferences { get; set; }
 
         [XmlAttribute]
         [System.ComponentModel.DefaultValue(PlayerType.Unset)]
-        public PlayerType PlayerTypeFilter { get; protected set; }
+        public PlayerType PlayerTypeFilter { get; set; }
 
         [XmlElement(Type = typeof(Cyrotor.Unity.Framework.PathPrerequisite), ElementName = "PathPrerequisite")]
         [XmlElement(Type = typeof(Cyrotor.Unity.Framework.InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-        public Cyrotor.Unity.Framework.Prerequisite[] Prerequisites { get; protected set; }
+        public Cyrotor.Unity.Framework.Prerequisite[] Prerequisites { get; set; }
 
         [XmlElement(Type=typeof(Cyrotor.Unity.Simulation.SimulationDescriptorReference), ElementName="SimulationDescriptorReference")]
-        public Cyrotor.Unity.Simulation.SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+        public Cyrotor.Unity.Simulation.SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
         public Cyrotor.Unity.Simulation.SimulationDescriptor[] SimulationDescriptors
         {

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 public class GameStatisticsGuiElement : GuiElement
 {
     [XmlElement("Curve", typeof(CurveParameters))]
-    public float Curve { get; private set; }
+    public float Curve { get; set; }
 
     public class CurveParameters
     {
@@ -14,13 +14,13 @@ public class GameStatisticsGuiElement : GuiElement
         /// </summary>
         [XmlElement("MinValue")]
         [DefaultValue(float.MinValue)]
-        public float MinValue { get; private set; }
+        public float MinValue { get; set; }
 
         [XmlElement("MaxValue")]
         [DefaultValue(float.MaxValue)]
-        public float MaxValue { get; private set; }
+        public float MaxValue { get; set; }
 
         [XmlElement("Step")]
-        public float Step { get; private set; }
+        public float Step { get; set; }
     }
 }

@@ -20,7 +20,7 @@ public class GoToFleetActionDefinition : FleetActionDefinition
 
 	[DefaultValue(false)]
 	[XmlAttribute]
-	public bool ClearInterceptionStatus { get; private set; }
+	public bool ClearInterceptionStatus { get; set; }
 
 	public override bool IsContextNeeded
 	{

@@ -18,7 +18,7 @@ public class GovernmentAction_Notify : GovernmentAction
 	};
 
 	[XmlAttribute("Class")]
-	public string EventClass { get; private set; }
+	public string EventClass { get; set; }
 
 	public override void Execute(Senate senate, ActiveGovernment activeGovernment)
 	{

@@ -8,7 +8,7 @@ public class GovernmentAction_TriggerPoliticalPopulationEvent : GovernmentAction
 	private PopulationEventDefinition politicalEventDefinition;
 
 	[XmlAttribute("Name")]
-	public string PopulationEventDefinitionName { get; private set; }
+	public string PopulationEventDefinitionName { get; set; }
 
 	public override void Execute(Senate senate, ActiveGovernment activeGovernment)
 	{

@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 public class GovernmentAction_TriggerTemporaryEffect : GovernmentAction
 {
 	[XmlAttribute("Name")]
-	public string Name { get; private set; }
+	public string Name { get; set; }
 
 	public override void Execute(Senate senate, ActiveGovernment activeGovernment)
 	{

@@ -44,19 +44,19 @@ public class GovernmentDefinition : DatatableElement, IDescriptorEffectProvider,
 
 	[XmlAttribute("Fixed")]
 	[DefaultValue(false)]
-	public bool Fixed { get; private set; }
+	public bool Fixed { get; set; }
 
 	[XmlAttribute("Hidden")]
 	[DefaultValue(false)]
-	public bool Hidden { get; private set; }
+	public bool Hidden { get; set; }
 
 	[XmlAttribute("InitialRepresentativeCount")]
 	[DefaultValue(0)]
-	public int InitialRepresentativeCount { get; private set; }
+	public int InitialRepresentativeCount { get; set; }
 
 	[XmlAttribute("InitialGovernmentCost")]
 	[DefaultValue(0)]
-	public int InitialGovernmentCost { get; private set; }
+	public int InitialGovernmentCost { get; set; }
 
 	/// <summary>
 	/// Reading this never returns null. PostDeserialization appends tags derived from the start and
@@ -80,11 +80,11 @@ public class GovernmentDefinition : DatatableElement, IDescriptorEffectProvider,
 	}
 
 	[XmlAttribute("RequiredHappiness")]
-	public float RequiredHappiness { get; private set; }
+	public float RequiredHappiness { get; set; }
 
 	[XmlAttribute("ChangeGovernmentCooldown")]
 	[DefaultValue(0)]
-	public int ChangeGovernmentCooldown { get; private set; }
+	public int ChangeGovernmentCooldown { get; set; }
 
 	[DefaultValue("")]
 	[XmlElement("DurationFormula")]
@@ -96,7 +96,7 @@ public class GovernmentDefinition : DatatableElement, IDescriptorEffectProvider,
 		}
 		// Setting the formula also tokenizes it, so the tokens always match the formula.
 		// ComputeDuration evaluates only the tokens.
-		private set
+		set
 		{
 			this.additionalDurationFormula = value;
 			this.interpreterTokens = Interpreter.TokenizeToReversePolishNotation(value);
@@ -105,7 +105,7 @@ public class GovernmentDefinition : DatatableElement, IDescriptorEffectProvider,
 
 	[XmlAttribute("CancelNextForcedElection")]
 	[DefaultValue(false)]
-	public bool CancelNextForcedElection { get; private set; }
+	public bool CancelNextForcedElection { get; set; }
 
 	public StaticString DefaultClass
 	{
@@ -132,28 +132,28 @@ public class GovernmentDefinition : DatatableElement, IDescriptorEffectProvider,
 	}
 
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
 	/// <summary>
 	/// The data element is named RepresentativesElectionProcessReference but maps to
 	/// CouncilElectionProcessReference.
 	/// </summary>
 	[XmlElement("RepresentativesElectionProcessReference")]
-	public XmlNamedReference CouncilElectionProcessReference { get; private set; }
+	public XmlNamedReference CouncilElectionProcessReference { get; set; }
 
 	[XmlElement("SenateElectionProcessReference")]
-	public XmlNamedReference SenateElectionProcessReference { get; private set; }
+	public XmlNamedReference SenateElectionProcessReference { get; set; }
 
 	[XmlElement("SurveyElectionProcessReference")]
-	public XmlNamedReference SurveyElectionProcessReference { get; private set; }
+	public XmlNamedReference SurveyElectionProcessReference { get; set; }
 
 	[DefaultValue(0f)]
 	[XmlElement]
-	public float BuyoutCostModifier { get; private set; }
+	public float BuyoutCostModifier { get; set; }
 
 	[XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
 	[XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-	public ICost[] XmlSerializableCosts { get; protected set; }
+	public ICost[] XmlSerializableCosts { get; set; }
 
 	/// <summary>
 	/// The first read copies the XML costs into the cache. A null array stays null and is copied
@@ -193,11 +193,11 @@ public class GovernmentDefinition : DatatableElement, IDescriptorEffectProvider,
 
 	[XmlElement("NextGovernmentReference")]
 	[DefaultValue(null)]
-	public XmlNamedReference NextGovernmentReference { get; private set; }
+	public XmlNamedReference NextGovernmentReference { get; set; }
 
 	[XmlElement("AnarchyGovernmentReference")]
 	[DefaultValue(null)]
-	public XmlNamedReference AnarchyGovernmentReference { get; private set; }
+	public XmlNamedReference AnarchyGovernmentReference { get; set; }
 
 	/// <summary>
 	/// This and AnarchyGovernmentDefinition resolve their references lazily through a cached field.
@@ -222,7 +222,7 @@ public class GovernmentDefinition : DatatableElement, IDescriptorEffectProvider,
 
 	[XmlElement("PopulationEvent")]
 	[DefaultValue(null)]
-	public XmlNamedReference[] XmlSerializablePopulationEventDefinitions { get; private set; }
+	public XmlNamedReference[] XmlSerializablePopulationEventDefinitions { get; set; }
 
 	[XmlIgnore]
 	public IEnumerable<PopulationEventDefinition> PopulationEventDefinitions
@@ -246,7 +246,7 @@ public class GovernmentDefinition : DatatableElement, IDescriptorEffectProvider,
 	[XmlArrayItem(Type = typeof(GovernmentAction_TriggerTemporaryEffect), ElementName = "Action_TriggerTemporaryEffect")]
 	[XmlArray("OnStart")]
 	[DefaultValue(null)]
-	public GovernmentAction[] OnStartGovernmentActions { get; private set; }
+	public GovernmentAction[] OnStartGovernmentActions { get; set; }
 
 	[XmlArrayItem(Type = typeof(GovernmentAction_ClearLaws), ElementName = "Action_ClearLaws")]
 	[XmlArrayItem(Type = typeof(GovernmentAction_ClearSenators), ElementName = "Action_ClearSenators")]
@@ -257,7 +257,7 @@ public class GovernmentDefinition : DatatableElement, IDescriptorEffectProvider,
 	[XmlArrayItem(Type = typeof(GovernmentAction_TriggerTemporaryEffect), ElementName = "Action_TriggerTemporaryEffect")]
 	[XmlArray("OnEnd")]
 	[DefaultValue(null)]
-	public GovernmentAction[] OnEndGovernmentActions { get; private set; }
+	public GovernmentAction[] OnEndGovernmentActions { get; set; }
 
 	/// <summary>
 	/// ElectionOnStart and ElectionOnEnd equal the "Election" action tag plus the suffix added in

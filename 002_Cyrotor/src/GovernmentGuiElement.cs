@@ -7,11 +7,11 @@ using System.Xml.Serialization;
 public class GovernmentGuiElement : GuiElement
 {
     [XmlElement("LeaderFormat")]
-    public string LeaderFormat { get; private set; }
+    public string LeaderFormat { get; set; }
 
     [XmlElement("ElectionProcessDescription")]
-    public string ElectionProcessDescription { get; private set; }
+    public string ElectionProcessDescription { get; set; }
 
     [XmlElement("LawManagementDescription")]
-    public string LawManagementDescription { get; private set; }
+    public string LawManagementDescription { get; set; }
 }

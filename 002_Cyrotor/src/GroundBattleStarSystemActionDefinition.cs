@@ -64,7 +64,7 @@ public class GroundBattleStarSystemActionDefinition : StarSystemActionDefinition
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisiteOnInitiatorFleet")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisiteOnInitiatorFleet")]
     [XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisiteOnInitiatorFleet")]
-    public Cyrotor.Unity.Framework.Prerequisite[] XmlSerializablePrerequisitesOnFleet { get; protected set; }
+    public Cyrotor.Unity.Framework.Prerequisite[] XmlSerializablePrerequisitesOnFleet { get; set; }
 
     public override EntityAction BuildEntityAction(ulong entityActionID, IEntityActionInitiator initiator, EntityActionContext context)
     {

@@ -10,7 +10,7 @@ using Cyrotor.Unity.Simulation;
 /// </summary>
 public class GroundBattleStrategyDefinition : DatatableElement, IPrerequisiteProvider, IDescriptorEffectProvider
 {
-	[XmlAttribute(Type = typeof(GroundBattleOpponent), AttributeName = "Opponent")]
+	[XmlAttribute(AttributeName = "Opponent")]
 	public GroundBattleOpponent Opponent
 	{
 		get;
@@ -29,14 +29,14 @@ public class GroundBattleStrategyDefinition : DatatableElement, IPrerequisitePro
 	public SimulationDescriptorReference[] XmlSerializableEffectDescriptorReferences
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlElement(Type = typeof(InvasionEffect), ElementName = "InvasionEffect")]
 	public InvasionEffect[] InvasionEffects
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlIgnore]
@@ -101,7 +101,7 @@ public class GroundBattleStrategyDefinition : DatatableElement, IPrerequisitePro
 	/// </summary>
 	public class InvasionEffect
 	{
-		[XmlAttribute(Type = typeof(GroundBattleOpponent), AttributeName = "Opponent")]
+		[XmlAttribute(AttributeName = "Opponent")]
 		public GroundBattleOpponent Opponent
 		{
 			get;
@@ -112,7 +112,7 @@ public class GroundBattleStrategyDefinition : DatatableElement, IPrerequisitePro
 		public SimulationDescriptorReference[] XmlSerializableEffectDescriptorReferences
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlIgnore]

@@ -29,9 +29,9 @@ public class GuardEmpireLocalActionDefinition : EmpireLocalActionDefinition
 
     #region Properties
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "ProtectSimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableProtectSimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableProtectSimulationDescriptorReferences { get; set; }
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "BlockadeSimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableBlockadeSimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableBlockadeSimulationDescriptorReferences { get; set; }
 
     /// <summary>
     /// Both descriptor arrays are resolved from their XML references on first read and cached in

@@ -18,7 +18,7 @@ public class GuiHighlightDefinition : DatatableElement
     public UnityEngine.Color Color { get; private set; }
 
     [XmlAttribute("Persistent")]
-    public bool Persistent { get; private set; }
+    public bool Persistent { get; set; }
 
     /// <summary>
     /// Reads and writes Color through XmlColor, so the XML element and Color hold the same value.

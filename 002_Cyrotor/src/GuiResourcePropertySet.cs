@@ -10,7 +10,7 @@ using Cyrotor.Unity.Framework;
 public class GuiResourcePropertySet : DatatableElement
 {
 	[XmlElement("Property")]
-	public GuiResourcePropertySetItem[] Properties { get; private set; }
+	public GuiResourcePropertySetItem[] Properties { get; set; }
 
 	public override void PostDeserialization()
 	{
@@ -45,10 +45,10 @@ public class GuiResourcePropertySetItem
 	public string XmlSerializableName
 	{
 		get { return (StaticString)this.Name; }
-		private set { this.Name = value; }
+		set { this.Name = value; }
 	}
 
 	[DefaultValue(false)]
 	[XmlAttribute("Inverted")]
-	public bool Inverted { get; private set; }
+	public bool Inverted { get; set; }
 }

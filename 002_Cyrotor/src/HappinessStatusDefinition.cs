@@ -16,7 +16,7 @@ public class HappinessStatusDefinition : IDescriptorEffectProvider
 		{
 			return this.Name;
 		}
-		private set
+		set
 		{
 			this.Name = value;
 		}

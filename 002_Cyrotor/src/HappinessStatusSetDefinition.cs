@@ -17,7 +17,7 @@ public class HappinessStatusSetDefinition : DatatableElement
 	}
 
 	[global::System.Xml.Serialization.XmlElement("HappinessStatusDefinition")]
-	public HappinessStatusDefinition[] HappinessStatusDefinitions { get; protected set; }
+	public HappinessStatusDefinition[] HappinessStatusDefinitions { get; set; }
 
 	/// <summary>
 	/// Numbers the statuses in file order, so the first listed gets Index 0 and the third gets

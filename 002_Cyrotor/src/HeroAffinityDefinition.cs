@@ -14,10 +14,10 @@ public class HeroAffinityDefinition : HeroSkillProviderDefinition
     /// String form of Affinity for XmlSerializer; the StaticString property itself is marked
     /// XmlIgnore.
     /// </summary>
-    [XmlAttribute(Type = typeof(string), AttributeName = "Affinity")]
+    [XmlAttribute(AttributeName = "Affinity")]
     public string XmlSerializableAffinity
     {
         get { return Affinity; }
-        private set { Affinity = value; }
+        set { Affinity = value; }
     }
 }

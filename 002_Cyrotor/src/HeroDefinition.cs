@@ -26,7 +26,7 @@ public class HeroDefinition : HeroSkillProviderDefinition, IDescriptorEffectSetP
     [XmlAttribute]
     public bool Hidden
     {
-        get; private set;
+        get; set;
     }
 
     [XmlIgnore]
@@ -73,25 +73,25 @@ public class HeroDefinition : HeroSkillProviderDefinition, IDescriptorEffectSetP
     [XmlElement(Type = typeof(DownloadableContentPrerequisite), ElementName = "DownloadableContentPrerequisite")]
     [XmlElement(Type = typeof(DatePrerequisite), ElementName = "DatePrerequisite")]
     [XmlElement(Type = typeof(StatisticPrerequisite), ElementName = "StatisticPrerequisite")]
-    public Prerequisite[] Prerequisites { get; private set; }
+    public Prerequisite[] Prerequisites { get; set; }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "Affinity")]
-    public XmlNamedReference AffinityReference { get; private set; }  
+    public XmlNamedReference AffinityReference { get; set; }  
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "Class")]
-    public XmlNamedReference ClassReference { get; private set; }  
+    public XmlNamedReference ClassReference { get; set; }  
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "Politics")]
-    public XmlNamedReference PoliticsReference { get; private set; }
+    public XmlNamedReference PoliticsReference { get; set; }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "ShipDesign")]
-    public XmlNamedReference ShipDesignReference { get; private set; }
+    public XmlNamedReference ShipDesignReference { get; set; }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "SkillTree")]
-    public XmlNamedReference[] SkillTreesReferences { get; private set; }
+    public XmlNamedReference[] SkillTreesReferences { get; set; }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "LevelUpRuleReference")]
-    public XmlNamedReference LevelUpRuleReference { get; private set; }
+    public XmlNamedReference LevelUpRuleReference { get; set; }
 
     #endregion
 

@@ -15,10 +15,10 @@ public class HeroPoliticsDefinition : HeroSkillProviderDefinition
     /// String form of Politics for XmlSerializer; the StaticString property itself is marked
     /// XmlIgnore.
     /// </summary>
-    [XmlAttribute(Type = typeof(string), AttributeName = "Politics")]
+    [XmlAttribute(AttributeName = "Politics")]
     public string XmlSerializablePolitics
     {
         get { return Politics; }
-        private set { Politics = value; }
+        set { Politics = value; }
     }
 }

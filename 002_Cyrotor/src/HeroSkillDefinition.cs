@@ -34,7 +34,7 @@ public class HeroSkillDefinition : DatatableElement
 			}
 			return this.tags;
 		}
-		private set
+		set
 		{
 			this.tags = value;
 		}
@@ -219,23 +219,23 @@ public class HeroSkillDefinition : DatatableElement
 
 		
 		[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "HeroSimulationDescriptorReference")]
-		public SimulationDescriptorReference[] XmlSerializableHeroDescriptorReferences { get; protected set; }
+		public SimulationDescriptorReference[] XmlSerializableHeroDescriptorReferences { get; set; }
 
 		
 		[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SenateSimulationDescriptorReference")]
-		public SimulationDescriptorReference[] XmlSerializableSenateDescriptorReferences { get; protected set; }
+		public SimulationDescriptorReference[] XmlSerializableSenateDescriptorReferences { get; set; }
 
 		
 		[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "ShipSimulationDescriptorReference")]
-		public SimulationDescriptorReference[] XmlSerializableShipDescriptorReferences { get; protected set; }
+		public SimulationDescriptorReference[] XmlSerializableShipDescriptorReferences { get; set; }
 
 		
 		[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SystemSimulationDescriptorReference")]
-		public SimulationDescriptorReference[] XmlSerializableSystemDescriptorReferences { get; protected set; }
+		public SimulationDescriptorReference[] XmlSerializableSystemDescriptorReferences { get; set; }
 
 		
 		[XmlElement(Type = typeof(XmlNamedReference), ElementName = "EncounterPlayReference")]
-		public XmlNamedReference[] XmlSerializableEncounterPlayReferences { get; protected set; }
+		public XmlNamedReference[] XmlSerializableEncounterPlayReferences { get; set; }
 
 		
 		[XmlAttribute("Name")]
@@ -243,7 +243,7 @@ public class HeroSkillDefinition : DatatableElement
 
 		
 		[XmlElement("MasteryLevel")]
-		public HeroSkillDefinition.MasteryLevel[] MasteryLevels { get; private set; }
+		public HeroSkillDefinition.MasteryLevel[] MasteryLevels { get; set; }
 
 		
 		[XmlIgnore]
@@ -365,7 +365,7 @@ public class HeroSkillDefinition : DatatableElement
 			{
 				return this.MasteryName;
 			}
-			private set
+			set
 			{
 				this.MasteryName = value;
 			}
@@ -377,6 +377,6 @@ public class HeroSkillDefinition : DatatableElement
 
 		
 		[XmlAttribute("Levels")]
-		public int Levels { get; private set; }
+		public int Levels { get; set; }
 	}
 }

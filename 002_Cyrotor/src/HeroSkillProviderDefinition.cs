@@ -12,7 +12,7 @@ public class HeroSkillProviderDefinition : DatatableElement
 
 	
 	[XmlElement(Type = typeof(XmlNamedReference), ElementName = "Skill")]
-	public XmlNamedReference[] SkillDefinitionReferences { get; protected set; }
+	public XmlNamedReference[] SkillDefinitionReferences { get; set; }
 
 	
 	/// <summary>
@@ -49,7 +49,7 @@ public class HeroSkillProviderDefinition : DatatableElement
 
 	
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
 	
 	/// <summary>

@@ -37,7 +37,7 @@ public class HeroUnlockClassGaugeDefinition
     }
 
     [XmlElement(typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
     [XmlIgnore]
     public Cyrotor.StaticString GaugeClassPointsBaseStockPropertyName

@@ -133,7 +133,7 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
     }
     
     [XmlElement(Type = typeof(CostReductionReference), ElementName = "CostReductionReference")]
-    public CostReductionReference[] XmlSerializableCostReductionReferences { get; protected set; }
+    public CostReductionReference[] XmlSerializableCostReductionReferences { get; set; }
 
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
@@ -141,7 +141,7 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
     public ICost[] XmlSerializableCosts
     {
         get;
-        protected set;
+        set;
     }
 
     [XmlAttribute("Category")]
@@ -178,7 +178,7 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
 
     [XmlAttribute]
     [DefaultValue(1)]
-    public int ModuleCostMultiplier { get; private set; }
+    public int ModuleCostMultiplier { get; set; }
 
     [XmlIgnore]
     public string RepresentativeMapping
@@ -196,7 +196,7 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
     }
 
     [XmlAttribute]
-    public string RepresentativeMappingOverride { get; private set; }
+    public string RepresentativeMappingOverride { get; set; }
 
     private Tags tags;
     /// <summary>
@@ -239,7 +239,7 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
     public Prerequisite[] XmlSerializablePrerequisites
     {
         get;
-        protected set;
+        set;
     }
 
     private SimulationDescriptor[] descriptors;
@@ -261,7 +261,7 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
     public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
@@ -286,7 +286,7 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
 
     [XmlAttribute("IsMothership")]
     [DefaultValue(false)]
-    public bool IsMothershipHull { get; private set; }
+    public bool IsMothershipHull { get; set; }
 
     [XmlElement(Type = typeof(ShipDesignLayoutDefinition), ElementName = "ShipDesignLayout")]
     public ShipDesignLayoutDefinition[] ShipDesignLayoutDefinitions
@@ -309,10 +309,10 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
     }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "BattleActionReference")]
-    public XmlNamedReference[] XmlSerializableBattleActionReferences { get; private set; }
+    public XmlNamedReference[] XmlSerializableBattleActionReferences { get; set; }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "LevelUpRuleReference")]
-    public XmlNamedReference LevelUpRuleReference { get; private set; }
+    public XmlNamedReference LevelUpRuleReference { get; set; }
 
     [XmlIgnore]
     public StaticString Size

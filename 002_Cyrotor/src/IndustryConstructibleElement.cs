@@ -40,25 +40,25 @@ public class IndustryConstructibleElement : ConstructibleElement
     { }
 
     [XmlAttribute, DefaultValue(false)]
-    public bool IsUnique { get; protected set; }
+    public bool IsUnique { get; set; }
 
     /// <summary>
     /// Gets or sets a boolean indicating whether this colony building can only be built once.
     /// </summary>
     [XmlAttribute, DefaultValue(false)]
-    public bool BuiltOnce { get; protected set; }
+    public bool BuiltOnce { get; set; }
 
     /// <summary>
     /// Gets or sets a boolean indicating whether this colony building can only exist in one copy for the whole game.
     /// </summary>
     [XmlAttribute, DefaultValue(false)]
-    public bool OncePerWorld { get; protected set; }
+    public bool OncePerWorld { get; set; }
 
     /// <summary>
     /// Indicate if this special can have its constructible be refunded.
     /// </summary>
     [XmlAttribute, DefaultValue(false)]
-    public bool IsRefundable { get; protected set; }
+    public bool IsRefundable { get; set; }
 
     [XmlIgnore]
     public StaticString[] NextUpgradeName { get; private set; }

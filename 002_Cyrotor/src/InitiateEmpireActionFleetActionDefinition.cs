@@ -35,7 +35,7 @@ public class InitiateEmpireActionFleetActionDefinition : FleetActionDefinition
     public string XmlSerializableActionName
     {
         get { return this.EmpireLocalActionReference; }
-        private set { this.EmpireLocalActionReference = value; }
+        set { this.EmpireLocalActionReference = value; }
     }
 
     public override bool IsContextNeeded

@@ -18,7 +18,7 @@ public class InteractiveTechnologyLinkDefinition : TechnologyLinkDefinition, ICo
     /// </summary>
     [XmlElement(ElementName = "Cost", Type = typeof(ConstructionCost))]
     [XmlElement(ElementName = "CustomCost", Type = typeof(CustomConstructionCost))]
-    public ICost[] Costs { get; protected set; }
+    public ICost[] Costs { get; set; }
 
     public IStock[] CurrentStocks
     {

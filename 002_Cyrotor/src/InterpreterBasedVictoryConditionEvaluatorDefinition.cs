@@ -15,28 +15,28 @@ public class InterpreterBasedVictoryConditionEvaluatorDefinition : VictoryCondit
 	public VictoryDefinitionFormula ScoreFormula
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlElement("ProgressFormula")]
 	public VictoryDefinitionFormula ProgressFormula
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlElement("DiscreteProgressFormula")]
 	public VictoryDefinitionFormula DiscreteProgressFormula
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlElement("DiscreteObjectiveFormula")]
 	public VictoryDefinitionFormula DiscreteObjectiveFormula
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlElement("VictoryExpression")]

@@ -32,10 +32,10 @@ public class KingOfTheHillMinigameDefinition : MinigameDefinition
 	}
 
 	[XmlElement("FleetScoreFormula")]
-	public string Formula { get; private set; }
+	public string Formula { get; set; }
 
 	[XmlElement("GuiNumberOfTurns")]
-	public string GuiNumberOfTurns { get; private set; }
+	public string GuiNumberOfTurns { get; set; }
 
 	public KingOfTheHillMinigameDefinition()
 	{

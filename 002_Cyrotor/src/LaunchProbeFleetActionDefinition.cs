@@ -29,7 +29,7 @@ public class LaunchProbeFleetActionDefinition : FleetActionDefinition
     /// The movement cost formula read from XML also gates eligibility in CheckInitiator.
     /// </summary>
     [XmlElement("MovementCostFormula")]
-    public FleetActionMovementCost MovementCost { get; private set; }
+    public FleetActionMovementCost MovementCost { get; set; }
 
     public override bool IsContextNeeded
     {

@@ -50,7 +50,7 @@ public class LawDefinition : UnlockDatatableElement, ICategoryProvider, IPrerequ
     private BattleActionDefinition[] battleActions;
 
     [XmlElement("AIGain")]
-    public AIGain[] AIGains { get; private set; }
+    public AIGain[] AIGains { get; set; }
 
     public Cyrotor.Tags IgnoreContextTags
     {
@@ -62,11 +62,11 @@ public class LawDefinition : UnlockDatatableElement, ICategoryProvider, IPrerequ
 
     [DefaultValue(false)]
     [XmlAttribute("Forced")]
-    public bool IsForced { get; private set; }
+    public bool IsForced { get; set; }
 
     [DefaultValue(false)]
     [XmlAttribute("IsQuestRelated")]
-    public bool IsQuestRelated { get; private set; }
+    public bool IsQuestRelated { get; set; }
 
     /// <summary>
     /// Not read from XML; it is only set at runtime.
@@ -90,7 +90,7 @@ public class LawDefinition : UnlockDatatableElement, ICategoryProvider, IPrerequ
     }
 
     [XmlElement("Politics")]
-    public XmlNamedReference XmlSerializablePolitics { get; private set; }
+    public XmlNamedReference XmlSerializablePolitics { get; set; }
     [XmlIgnore]
     public PoliticsDefinition Politics 
     { 
@@ -143,7 +143,7 @@ public class LawDefinition : UnlockDatatableElement, ICategoryProvider, IPrerequ
     /// </summary>
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    public ICost[] Costs { get; protected set; }
+    public ICost[] Costs { get; set; }
 
     public IStock[] CurrentStocks
     {
@@ -169,27 +169,27 @@ public class LawDefinition : UnlockDatatableElement, ICategoryProvider, IPrerequ
     /// <summary>
     /// Gets the law duration.
     /// </summary>
-    [XmlAttribute(Type = typeof(int), AttributeName = "Duration")]
+    [XmlAttribute(AttributeName = "Duration")]
     [DefaultValue(0)]
-    public int Duration { get; private set; }
+    public int Duration { get; set; }
 
     /// <summary>
     /// A volatile law's descriptors are not bound when ActiveLaw.Apply runs.
     /// </summary>
-    [XmlAttribute(Type = typeof(bool), AttributeName = "IsVolatile")]
+    [XmlAttribute(AttributeName = "IsVolatile")]
     [DefaultValue(false)]
-    public bool IsVolatile { get; private set; }
+    public bool IsVolatile { get; set; }
 
     /// <summary>
     /// Gets the Law Effect associated with the law
     /// </summary>
     [XmlElement(Type = typeof(LawEffectSimulation), ElementName = "LawEffectSimulation")]
     [XmlElement(Type = typeof(LawEffectTransferResources), ElementName = "LawEffectTransferResources")]
-    public LawEffect[] LawEffects { get; private set; }
+    public LawEffect[] LawEffects { get; set; }
 
-    [XmlAttribute(Type = typeof(bool), AttributeName = "NoCancel")]
+    [XmlAttribute(AttributeName = "NoCancel")]
     [DefaultValue(false)]
-    public bool NoCancel { get; private set; }
+    public bool NoCancel { get; set; }
 
     /// <summary>
     /// Only the first PoliticsExperiencePrerequisite counts in FindPoliticsExperienceScoreRequired.
@@ -199,7 +199,7 @@ public class LawDefinition : UnlockDatatableElement, ICategoryProvider, IPrerequ
     [XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
     [XmlElement(Type = typeof(PoliticsExperiencePrerequisite), ElementName = "PoliticsExperiencePrerequisite")]
     [XmlElement(Type = typeof(SupportPrerequisite), ElementName = "SupportPrerequisite")]
-    public Prerequisite[] Prerequisites { get; protected set; }
+    public Prerequisite[] Prerequisites { get; set; }
 
     [XmlIgnore]
     public StaticString SubCategory { get; private set; }
@@ -219,12 +219,12 @@ public class LawDefinition : UnlockDatatableElement, ICategoryProvider, IPrerequ
     }
 
     [XmlElement(Type = typeof(CostReductionReference), ElementName = "CostReductionReference")]
-    public CostReductionReference[] XmlSerializableCostReductionReferences { get; protected set; }
+    public CostReductionReference[] XmlSerializableCostReductionReferences { get; set; }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
-    [XmlAttribute(Type = typeof(string), AttributeName = "SubCategory")]
+    [XmlAttribute(AttributeName = "SubCategory")]
     public string XmlSerializableSubCategory
     {
         get
@@ -232,7 +232,7 @@ public class LawDefinition : UnlockDatatableElement, ICategoryProvider, IPrerequ
             return this.SubCategory;
         }
 
-        private set
+        set
         {
             this.SubCategory = value;
         }
@@ -252,7 +252,7 @@ public class LawDefinition : UnlockDatatableElement, ICategoryProvider, IPrerequ
     }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "BattleActionReference")]
-    public XmlNamedReference[] XmlSerializableBattleActionReferences { get; private set; }
+    public XmlNamedReference[] XmlSerializableBattleActionReferences { get; set; }
 
     /// <summary>
     /// With autoUnbind, earlier descriptors of the default class are removed first, so rebinding

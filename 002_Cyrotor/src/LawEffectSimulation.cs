@@ -35,7 +35,7 @@ public class LawEffectSimulation : LawEffect, IDescriptorEffectProvider
     }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
     [XmlIgnore]
     public SimulationDescriptor[] Descriptors

@@ -26,7 +26,7 @@ public class LawEffectTransferResources : LawEffect
 
 
     [XmlElement(Type = typeof(TransferResource), ElementName = "TransferResource")]
-    public TransferResource[] TransferResources { get; private set; }
+    public TransferResource[] TransferResources { get; set; }
 
     protected override void OnApply(Senate senate, ActiveLaw activeLaw)
     {
@@ -63,7 +63,7 @@ public class LawEffectTransferResources : LawEffect
         /// <summary>
         /// Maps the XML "Name" attribute onto ResoureName.
         /// </summary>
-        [XmlAttribute(Type = typeof(string), AttributeName = "Name")]
+        [XmlAttribute(AttributeName = "Name")]
         public string XmlSerializableResourceName
         {
             get
@@ -80,7 +80,7 @@ public class LawEffectTransferResources : LawEffect
         /// <summary>
         /// Gets the amount to transfer.
         /// </summary>
-        [XmlAttribute(Type = typeof(float), AttributeName = "Amount")]
-        public float Amount { get; private set; }
+        [XmlAttribute(AttributeName = "Amount")]
+        public float Amount { get; set; }
     }
 }

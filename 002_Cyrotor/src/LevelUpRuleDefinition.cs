@@ -18,7 +18,7 @@ public class LevelUpRuleDefinition : DatatableElement, IDescriptorEffectProvider
 
 	
 	[XmlAttribute("LevelMax")]
-	public int LevelMax { get; private set; }
+	public int LevelMax { get; set; }
 
 	
 	public StaticString DefaultClass
@@ -31,7 +31,7 @@ public class LevelUpRuleDefinition : DatatableElement, IDescriptorEffectProvider
 
 	
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; private set; }
+	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
 	
 	public IEnumerable<SimulationDescriptor> GetDescriptors()

@@ -26,13 +26,13 @@ public class LockInGarrisonShipActionDefinition : ShipActionDefinition
     /// in this definition evaluates them.
     /// </summary>
     [XmlAttribute("RequestedTurnsCount")]
-    public int RequestedTurnsCount { get; private set; }
+    public int RequestedTurnsCount { get; set; }
 
     [XmlArray("EndingPrerequisites")]
     [XmlArrayItem(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
     [XmlArrayItem(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
     [XmlArrayItem(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-    public Prerequisite[] EndingPrerequisites { get; protected set; }
+    public Prerequisite[] EndingPrerequisites { get; set; }
 
     public override bool ActionOverTime
     {

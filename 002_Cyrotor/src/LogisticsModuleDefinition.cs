@@ -91,7 +91,7 @@ public class LogisticsModuleDefinition : SupportModuleDefinition
     }
 
     [XmlElement(ElementName = "Resource")]
-    public string[] XmlSerializableCollectibleResources { get; private set; }
+    public string[] XmlSerializableCollectibleResources { get; set; }
     #endregion
 
     /// <summary>

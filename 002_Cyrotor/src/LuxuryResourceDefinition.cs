@@ -10,5 +10,5 @@ public class LuxuryResourceDefinition : ResourceDefinition
     }
 
     [XmlAttribute("Level")]
-    public int Level { get; private set; }
+    public int Level { get; set; }
 }

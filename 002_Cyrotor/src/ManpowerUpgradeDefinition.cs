@@ -32,7 +32,7 @@ public class ManpowerUpgradeDefinition : DatatableElement, ICostProvider, IPrere
     [XmlElement(Type = typeof(Cyrotor.Unity.Framework.InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
     [XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
     [XmlElement(Type = typeof(ManpowerUpgradePrerequisite), ElementName = "ManpowerUpgradePrerequisite")]
-    public Prerequisite[] Prerequisites { get; private set; }
+    public Prerequisite[] Prerequisites { get; set; }
 
     [XmlIgnore]
     public SimulationDescriptor[] Descriptors
@@ -44,7 +44,7 @@ public class ManpowerUpgradeDefinition : DatatableElement, ICostProvider, IPrere
     }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
     [XmlIgnore]
     public ICost[] Costs
@@ -61,7 +61,7 @@ public class ManpowerUpgradeDefinition : DatatableElement, ICostProvider, IPrere
 
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    public ICost[] XmlSerializableCosts { get; protected set; }
+    public ICost[] XmlSerializableCosts { get; set; }
 
     [XmlIgnore]
     public IStock[] CurrentStocks

@@ -11,13 +11,13 @@ public class MarketplaceAdvertisementDefinition : DatatableElement
     }
 
     [XmlElement]
-    public CustomConstructionCost BaseCost { get; private set; }
+    public CustomConstructionCost BaseCost { get; set; }
 
     [XmlElement]
-    public CustomConstructionCost CostPerTurn { get; private set; }
+    public CustomConstructionCost CostPerTurn { get; set; }
 
     [XmlElement]
-    public CustomConstructionCost NotificationCost { get; private set; }
+    public CustomConstructionCost NotificationCost { get; set; }
 
     [XmlIgnore]
     public StaticString[] Items
@@ -41,7 +41,7 @@ public class MarketplaceAdvertisementDefinition : DatatableElement
     }
 
     [XmlElement("Item")]
-    public string[] XmlSerializableItems { get; private set; }
+    public string[] XmlSerializableItems { get; set; }
 
     /// <summary>
     /// Base cost plus per-turn cost times turns, plus the notification cost if requested. Example:

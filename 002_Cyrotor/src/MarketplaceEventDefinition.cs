@@ -18,21 +18,21 @@ public class MarketplaceEventDefinition : DatatableElement, IDescriptorEffectPro
     }
 
     [XmlAttribute]
-    public int MinimumDuration { get; private set; }
+    public int MinimumDuration { get; set; }
 
     [XmlAttribute]
-    public int MaximumDuration { get; private set; }
+    public int MaximumDuration { get; set; }
 
     /// <summary>
     /// Omitted attributes read as 0.
     /// </summary>
     [DefaultValue((int)0)]
     [XmlAttribute]
-    public int MinimumTurn { get; private set; }
+    public int MinimumTurn { get; set; }
 
     [DefaultValue((int)0)]
     [XmlAttribute]
-    public int PassIndex { get; private set; }
+    public int PassIndex { get; set; }
 
     /// <summary>
     /// Filled through XmlSerializableTarget. PostDeserialization replaces null with
@@ -45,7 +45,7 @@ public class MarketplaceEventDefinition : DatatableElement, IDescriptorEffectPro
     public string XmlSerializableTarget
     {
         get { return this.Target; }
-        private set { this.Target = (StaticString)value; }
+        set { this.Target = (StaticString)value; }
     }
 
     [XmlIgnore]
@@ -64,7 +64,7 @@ public class MarketplaceEventDefinition : DatatableElement, IDescriptorEffectPro
 
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-    public Prerequisite[] Prerequisites { get; private set; }
+    public Prerequisite[] Prerequisites { get; set; }
 
     [XmlElement("SimulationDescriptorReference")]
     public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }

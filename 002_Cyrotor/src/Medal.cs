@@ -73,7 +73,7 @@ public class MedalDefinition : DatatableElement, IPrerequisiteProvider
     #region Properties
 
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-    public virtual Prerequisite[] Prerequisites { get; private set; }
+    public virtual Prerequisite[] Prerequisites { get; set; }
     #endregion
 
     #region Methods

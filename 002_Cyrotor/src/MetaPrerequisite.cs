@@ -20,13 +20,13 @@ public class MetaPrerequisite
     }
 
     [XmlAttribute("Operator")]
-    public PrerequisiteOperator Operator { get; private set; }
+    public PrerequisiteOperator Operator { get; set; }
 
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite"),
      XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite"),
      XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite"),
      XmlElement(Type = typeof(SupportPrerequisite), ElementName = "SupportPrerequisite")]
-    public Prerequisite[] Prerequisites { get; private set; }
+    public Prerequisite[] Prerequisites { get; set; }
 
     public static bool CheckMetaPrerequisites(PrerequisiteContext context, MetaPrerequisite[] prerequisites, params string[] flags)
     {

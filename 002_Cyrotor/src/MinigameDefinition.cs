@@ -13,13 +13,13 @@ public abstract class MinigameDefinition : DatatableElement
     }
 
     [XmlElement("Team")]
-    public MinigameDefinition.Team[] Teams { get; private set; }
+    public MinigameDefinition.Team[] Teams { get; set; }
 
     [XmlIgnore]
     public StaticString FleetMissionName => this.XmlSerializableFleetMissionName;
 
     [XmlElement("FleetMissionName")]
-    public string XmlSerializableFleetMissionName { get; private set; }
+    public string XmlSerializableFleetMissionName { get; set; }
 
     /// <summary>
     /// Gets one node position per objective to create.
@@ -72,13 +72,13 @@ public abstract class MinigameDefinition : DatatableElement
         public StaticString Name => this.XmlSerializableName;
 
         [XmlAttribute("Name")]
-        public string XmlSerializableName { get; private set; }
+        public string XmlSerializableName { get; set; }
 
         [XmlElement("BalancingFleetCountFormula")]
-        public string BalancingFleetCountFormula { get; private set; }
+        public string BalancingFleetCountFormula { get; set; }
 
         [XmlElement("BalancingFleet")]
-        public DroppableFleet[] BalancingFleets { get; private set; }
+        public DroppableFleet[] BalancingFleets { get; set; }
 
         /// <summary>
         /// Checks stop at the first problem, so a team without a name never checks its balancing

@@ -12,7 +12,7 @@ public class MinorFactionDiplomacyModalWindowGuiElement : WindowGuiElement
 	public MinorFactionDiplomacyModalWindowGuiElement.MinorActionItem[] MinorActions
 	{
 		get;
-		private set;
+		set;
 	}
 
 	/// <summary>
@@ -32,7 +32,7 @@ public class MinorFactionDiplomacyModalWindowGuiElement : WindowGuiElement
 			{
 				return this.ActionDefinitionName;
 			}
-			private set
+			set
 			{
 				this.ActionDefinitionName = value;
 			}

@@ -20,13 +20,13 @@ public class MinorStateDefinition : DatatableElement, IDescriptorEffectProvider
     /// <summary>
     /// Sort key for state selection. List.Sort does not keep the order of states with equal values.
     /// </summary>
-    [XmlAttribute(typeof(float), AttributeName = "MinimumStress")]
-    public float MinimumStress { get; private set; }
+    [XmlAttribute(AttributeName = "MinimumStress")]
+    public float MinimumStress { get; set; }
 
     [XmlElement(typeof(Cyrotor.Unity.Framework.InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
     [XmlElement(typeof(Cyrotor.Unity.Framework.PathPrerequisite), ElementName = "PathPrerequisite")]
     [DefaultValue(null)]
-    public Cyrotor.Unity.Framework.Prerequisite[] Prerequisites { get; private set; }
+    public Cyrotor.Unity.Framework.Prerequisite[] Prerequisites { get; set; }
 
     [XmlIgnore]
     public Cyrotor.Unity.Simulation.SimulationDescriptor[] Descriptors
@@ -82,7 +82,7 @@ public class MinorStateDefinition : DatatableElement, IDescriptorEffectProvider
     }
 
     [XmlElement(typeof(Cyrotor.Unity.Simulation.SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public Cyrotor.Unity.Simulation.SimulationDescriptorReference[] XmlSerializableDescriptorReferences { get; private set; }
+    public Cyrotor.Unity.Simulation.SimulationDescriptorReference[] XmlSerializableDescriptorReferences { get; set; }
 
     public IEnumerable<SimulationDescriptor> GetDescriptors()
     {

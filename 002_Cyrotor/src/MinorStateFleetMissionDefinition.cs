@@ -17,7 +17,7 @@ public class MinorStateFleetMissionDefinition
         [XmlElement(typeof(Cyrotor.Unity.Framework.InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
         [XmlElement(typeof(Cyrotor.Unity.Framework.PathPrerequisite), ElementName = "PathPrerequisite")]
         [System.ComponentModel.DefaultValue(null)]
-        public Prerequisite[] Prerequisites { get; private set; }
+        public Prerequisite[] Prerequisites { get; set; }
 
         [XmlArray("NeededShips")]
         [XmlArrayItem("ShipDesign", typeof(XmlNamedReference))]
@@ -40,7 +40,7 @@ public class MinorStateFleetMissionDefinition
         ShipDesignDefinition[] cachedShipDesigns;
     }
 
-    [XmlAttribute(typeof(int), AttributeName = "Weight")]
+    [XmlAttribute(AttributeName = "Weight")]
     public int Weight { get; set; }
 
     [XmlElement(typeof(XmlNamedReference), ElementName = "FleetMissionReference")]

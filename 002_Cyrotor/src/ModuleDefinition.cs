@@ -192,7 +192,7 @@ public abstract class ModuleDefinition : UnlockDatatableElement, ICostProvider, 
     #region xml properties
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    public ICost[] XmlSerializableCosts { get; protected set; }
+    public ICost[] XmlSerializableCosts { get; set; }
 
     /// <summary>
     /// Caches the XML costs on first read. A null list stays uncached and is read again each time.
@@ -244,7 +244,7 @@ public abstract class ModuleDefinition : UnlockDatatableElement, ICostProvider, 
     /// </summary>
     [XmlElement]
     [DefaultValue(0f)]
-    public float BuyoutCostModifier { get; protected set; }
+    public float BuyoutCostModifier { get; set; }
 
     /// <summary>
     /// Built once: the category reduction first, then each referenced one in order. Names not in
@@ -283,12 +283,12 @@ public abstract class ModuleDefinition : UnlockDatatableElement, ICostProvider, 
     }
 
     [XmlElement("AIBattleSituations")]
-    public AIBattleSituation[] AIBattleSituations { get; private set; }
+    public AIBattleSituation[] AIBattleSituations { get; set; }
 
 
     [XmlAttribute("IsHidden")]
     [DefaultValue(false)]
-    public bool IsHidden { get; private set; }
+    public bool IsHidden { get; set; }
 
 
     [XmlIgnore]
@@ -297,13 +297,13 @@ public abstract class ModuleDefinition : UnlockDatatableElement, ICostProvider, 
     public string XmlSerializableFamily
     {
         get { return Family; }
-        protected set { Family = value; }
+        set { Family = value; }
     }
 
 
     [XmlAttribute("Level")]
     [DefaultValue(1)]
-    public int Level { get; private set; }
+    public int Level { get; set; }
 
     /// <summary>
     /// Returns the shared static SimulationDefaultClass, the same value the categorized groups
@@ -319,7 +319,7 @@ public abstract class ModuleDefinition : UnlockDatatableElement, ICostProvider, 
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
     [XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
     [XmlElement(Type = typeof(DownloadableContentPrerequisite), ElementName = "DownloadableContentPrerequisite")]
-    public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+    public Prerequisite[] XmlSerializablePrerequisites { get; set; }
 
     [XmlIgnore]
     public virtual Prerequisite[] Prerequisites
@@ -330,7 +330,7 @@ public abstract class ModuleDefinition : UnlockDatatableElement, ICostProvider, 
 
 
     [XmlElement(Type = typeof(LinkedModuleEffectDefinition), ElementName = "LinkEffect")]
-    public LinkedModuleEffectDefinition[] LinkEffects { get; private set; }
+    public LinkedModuleEffectDefinition[] LinkEffects { get; set; }
 
     /// <summary>
     /// Plain descriptors not tied to a category. GetDescriptors yields these before the categorized
@@ -350,7 +350,7 @@ public abstract class ModuleDefinition : UnlockDatatableElement, ICostProvider, 
 
 
     [XmlElement(Type = typeof(DescriptorEffectProviderWithCategory), ElementName = "CategorizedSimulationDescriptors")]
-    public DescriptorEffectProviderWithCategory[] CategorizedSimulationDescriptors { get; private set; }
+    public DescriptorEffectProviderWithCategory[] CategorizedSimulationDescriptors { get; set; }
 
     /// <summary>
     /// Built once and cached: the module's own categories first, then one group per slave module
@@ -408,10 +408,10 @@ public abstract class ModuleDefinition : UnlockDatatableElement, ICostProvider, 
     }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "BattleActionReference")]
-    public XmlNamedReference[] XmlSerializableBattleActionReferences { get; private set; }
+    public XmlNamedReference[] XmlSerializableBattleActionReferences { get; set; }
 
     [XmlElement(Type = typeof(SlaveModuleDefinition), ElementName = "SlaveModule")]
-    public SlaveModuleDefinition[] SlaveModuleDefinitions { get; private set; }
+    public SlaveModuleDefinition[] SlaveModuleDefinitions { get; set; }
     #endregion
 
     #region IAIBattleSituationProvider Members

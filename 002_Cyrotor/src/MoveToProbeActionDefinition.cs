@@ -13,7 +13,7 @@ public class MoveToProbeActionDefinition : EntityActionDefinition
     private ISessionService sessionService;
 
     [XmlElement]
-    public float DepartureDelayInSeconds { get; private set; }
+    public float DepartureDelayInSeconds { get; set; }
 
     /// <summary>
     /// The speed multiplier shortens the delay; for example, a 4 s delay at multiplier 2 gives 2 s.
@@ -32,7 +32,7 @@ public class MoveToProbeActionDefinition : EntityActionDefinition
     }
 
     [XmlElement]
-    public float DurationInSeconds { get; private set; }
+    public float DurationInSeconds { get; set; }
 
     /// <summary>
     /// For example, a 10 s duration at multiplier 2 gives 5 s.

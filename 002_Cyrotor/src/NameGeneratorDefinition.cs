@@ -27,10 +27,10 @@ public class NameGeneratorDefinition : DatatableElement, IPrerequisiteProvider
 
 	[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-	public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+	public Prerequisite[] XmlSerializablePrerequisites { get; set; }
 
 	[XmlElement(Type = typeof(NameGeneratorDefinition.FormatDefinition), ElementName = "Format")]
-	public NameGeneratorDefinition.FormatDefinition[] FormatDefinitions { get; protected set; }
+	public NameGeneratorDefinition.FormatDefinition[] FormatDefinitions { get; set; }
 
 	[XmlIgnore]
 	public virtual Prerequisite[] Prerequisites
@@ -129,13 +129,13 @@ public class NameGeneratorDefinition : DatatableElement, IPrerequisiteProvider
 		}
 
 		[XmlText(Type = typeof(string))]
-		public string Format { get; private set; }
+		public string Format { get; set; }
 
-		[XmlAttribute(Type = typeof(float), AttributeName = "Weight")]
-		public float Weight { get; protected set; }
+		[XmlAttribute(AttributeName = "Weight")]
+		public float Weight { get; set; }
 
-		[XmlAttribute(Type = typeof(string), AttributeName = "Tags")]
-		public string Tags { get; private set; }
+		[XmlAttribute(AttributeName = "Tags")]
+		public string Tags { get; set; }
 
 		[XmlIgnore]
 		public float CumulatedWeight { get; set; }

@@ -12,5 +12,5 @@ public class NameListDefinition : DatatableElement
 	}
 
 	[XmlElement(Type = typeof(string), ElementName = "NameFragment")]
-	public string[] NameFragments { get; protected set; }
+	public string[] NameFragments { get; set; }
 }

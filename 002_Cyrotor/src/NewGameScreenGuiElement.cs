@@ -136,7 +136,7 @@ public class NewGameScreenGuiElement : WindowGuiElement
 			public string PrefabPath
 			{
 				get;
-				private set;
+				set;
 			}
 
 			[System.Xml.Serialization.XmlElement(ElementName = "ExtraValue", Type = typeof(Category.NewGameEntry.ExtraValue))]

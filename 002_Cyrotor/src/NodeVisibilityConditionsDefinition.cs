@@ -10,10 +10,10 @@ public class NodeVisibilityConditionsDefinition : DatatableElement, IPrerequisit
 {
 	[DefaultValue(true)]
 	[XmlAttribute]
-	public bool StartInvisible { get; private set; }
+	public bool StartInvisible { get; set; }
 
 	[XmlAttribute]
-	public bool IgnoreForGalaxyDiscovery { get; private set; }
+	public bool IgnoreForGalaxyDiscovery { get; set; }
 
 	[XmlIgnore]
 	public virtual Prerequisite[] Prerequisites
@@ -28,7 +28,7 @@ public class NodeVisibilityConditionsDefinition : DatatableElement, IPrerequisit
 	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
 	[XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
 	[XmlElement(Type = typeof(SupportPrerequisite), ElementName = "SupportPrerequisite")]
-	public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+	public Prerequisite[] XmlSerializablePrerequisites { get; set; }
 
 	public NodeVisibilityConditionsDefinition()
 	{

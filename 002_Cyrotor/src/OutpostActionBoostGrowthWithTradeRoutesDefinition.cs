@@ -9,7 +9,7 @@ using Cyrotor.Xna.Simulation;
 [XmlType("OutpostActionBoostGrowthWithTradeRoutesDefinition")]
 public class OutpostActionBoostGrowthWithTradeRoutesDefinition : OutpostActionDefinition
 {
-    [XmlAttribute(AttributeName = "GrowthMultiplier", Type = typeof(float))]
+    [XmlAttribute(AttributeName = "GrowthMultiplier")]
     public float GrowthMultiplier { get; set; }
 
     public override EntityAction BuildEntityAction(ulong entityActionID, IEntityActionInitiator initiator, EntityActionContext context)

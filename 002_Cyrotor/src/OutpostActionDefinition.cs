@@ -44,7 +44,7 @@ public partial class OutpostActionDefinition : StarSystemActionDefinition, IDesc
 		}
 	}
 	[System.Xml.Serialization.XmlElementAttribute(Type = typeof(Cyrotor.Unity.Simulation.SimulationDescriptorReference), ElementName = "MigrationFluxSimulationDescriptorReference")]
-	public Cyrotor.Unity.Simulation.SimulationDescriptorReference[] MigrationFluxSimulationDescriptorReference { get; private set; }
+	public Cyrotor.Unity.Simulation.SimulationDescriptorReference[] MigrationFluxSimulationDescriptorReference { get; set; }
 	/// <summary>
 	/// The simulation class name shared by every instance; DefaultClass always returns this value.
 	/// </summary>
@@ -58,7 +58,7 @@ public partial class OutpostActionDefinition : StarSystemActionDefinition, IDesc
 	}
 	[System.ComponentModel.DefaultValue(false)]
 	[System.Xml.Serialization.XmlAttribute]
-	public bool RequiresMigrationFlux { get; private set; }
+	public bool RequiresMigrationFlux { get; set; }
 	/// <summary>
 	/// Outpost actions act on the initiating star system itself, so no context is built or searched
 	/// for.

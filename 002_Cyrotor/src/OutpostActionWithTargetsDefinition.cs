@@ -40,16 +40,16 @@ public partial class OutpostActionWithTargetsDefinition : OutpostActionDefinitio
 	#region Properties
 	[System.Xml.Serialization.XmlArray("TargetDescriptors")]
 	[System.Xml.Serialization.XmlArrayItem("SimulationDescriptorReference", typeof(Cyrotor.Unity.Simulation.SimulationDescriptorReference))]
-	public Cyrotor.Unity.Simulation.SimulationDescriptorReference[] XmlSerializableTargetDescriptorReferences { get; private set; }
+	public Cyrotor.Unity.Simulation.SimulationDescriptorReference[] XmlSerializableTargetDescriptorReferences { get; set; }
 	[System.Xml.Serialization.XmlArray("SelfDescriptors")]
 	[System.Xml.Serialization.XmlArrayItem("SimulationDescriptorReference", typeof(Cyrotor.Unity.Simulation.SimulationDescriptorReference))]
-	public Cyrotor.Unity.Simulation.SimulationDescriptorReference[] XmlSerializableSelfDescriptorReferences { get; private set; }
+	public Cyrotor.Unity.Simulation.SimulationDescriptorReference[] XmlSerializableSelfDescriptorReferences { get; set; }
 	/// <summary>
 	/// When true, the self descriptors are applied once for each target rather than once overall.
 	/// </summary>
-	[System.Xml.Serialization.XmlAttribute(AttributeName="ApplySelfDescriptorsOncePerTarget", Type=typeof(bool))]
+	[System.Xml.Serialization.XmlAttribute(AttributeName="ApplySelfDescriptorsOncePerTarget")]
 	public bool ApplySelfDescriptorsOncePerTarget { get; set; }
-	[System.Xml.Serialization.XmlAttribute(AttributeName = "Target", Type = typeof(OutpostActionWithTargetsDefinition.TargetType))]
+	[System.Xml.Serialization.XmlAttribute(AttributeName = "Target")]
 	public OutpostActionWithTargetsDefinition.TargetType Target { get; set; }
 	[System.Xml.Serialization.XmlIgnore]
 	public Cyrotor.Unity.Simulation.SimulationDescriptor[] TargetDescriptors

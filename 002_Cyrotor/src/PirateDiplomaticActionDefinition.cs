@@ -66,7 +66,7 @@ public class PirateDiplomaticActionDefinition : EmpireActionDefinition
 	public Prerequisite[] PiratePrerequisites
 	{
 		get;
-		protected set;
+		set;
 	}
 
 	[XmlElement(Type = typeof(SimpleDiplomaticMetaPrerequisite), ElementName = "DiplomaticMetaPrerequisite")]
@@ -75,28 +75,28 @@ public class PirateDiplomaticActionDefinition : EmpireActionDefinition
 	public ISimpleDiplomaticPrerequisite[] DiplomaticPrerequisites
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlElement("PopulationEvent")]
 	public XmlNamedReference[] PopulationEvents
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlElement]
 	public XmlNamedReference ScoreProvider
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlElement]
 	public string RelationPointsGainFormula
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlIgnore]
@@ -138,7 +138,7 @@ public class PirateDiplomaticActionDefinition : EmpireActionDefinition
 		{
 			return this.IncrementProperty;
 		}
-		private set
+		set
 		{
 			this.IncrementProperty = value;
 		}

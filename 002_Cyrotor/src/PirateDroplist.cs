@@ -21,14 +21,14 @@ public class PirateDroplist
 	public int Picks
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlElement("DroppableResource")]
 	public DroppableResource[] DroppableResources
 	{
 		get;
-		private set;
+		set;
 	}
 
 	/// <summary>

@@ -26,7 +26,7 @@ public class PlanetActionImprovementDefinition : PlanetImprovementDefinition
     }
 
     [XmlElement("EntityActionDefinitionReference")]
-    public XmlNamedReference EntityActionDefinitionReference { get; private set; }
+    public XmlNamedReference EntityActionDefinitionReference { get; set; }
 
     [XmlIgnore]
     public EntityActionDefinition EntityActionDefinition

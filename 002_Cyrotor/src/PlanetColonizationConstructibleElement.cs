@@ -48,7 +48,7 @@ public class PlanetColonizationConstructibleElement : IndustryConstructibleEleme
     public string XmlSerializablePlanetType
     {
         get { return this.PlanetType; }
-        private set { this.PlanetType = value; }
+        set { this.PlanetType = value; }
     }
 
     #endregion

@@ -38,14 +38,14 @@ public class PlanetCuriosityExpeditionDefinition : IndustryConstructibleElement
     public static readonly Tags ReadOnlyIgnoreContextTags = new Tags(new object[] { "ClassPlanet", "ClassColonizedPlanet" });
 
     [XmlAttribute]
-    public int Priority { get; private set; }
+    public int Priority { get; set; }
 
     [XmlAttribute]
-    public string TargetType { get; private set; }
+    public string TargetType { get; set; }
 
     /// <summary>
     /// Absent from XML, it stays false.
     /// </summary>
     [XmlAttribute, DefaultValue(false)]
-    public bool CanTargetUncolonizedPlanets { get; private set; }
+    public bool CanTargetUncolonizedPlanets { get; set; }
 }

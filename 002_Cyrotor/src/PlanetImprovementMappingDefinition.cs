@@ -12,6 +12,6 @@ public class PlanetImprovementMappingDefinition : DatatableElement
     {
     }
 
-    [XmlAttribute(Type = typeof (int), AttributeName = "ImprovementName")]
-    public string ImprovementName { get; private set; }
+    [XmlAttribute(AttributeName = "ImprovementName")]
+    public string ImprovementName { get; set; }
 }

@@ -259,14 +259,14 @@ public class PlanetRemappingDefinition : DatatableElement
 		public string PropertyName
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlElement("TextureReplacement")]
 		public PlanetRemappingDefinition.TextureReplacement[] TextureReplacements
 		{
 			get;
-			private set;
+			set;
 		}
 	}
 
@@ -276,14 +276,14 @@ public class PlanetRemappingDefinition : DatatableElement
 		public string TextureName
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlAttribute]
 		public string ReplacementTextureFilePath
 		{
 			get;
-			private set;
+			set;
 		}
 
 		/// <summary>
@@ -304,7 +304,7 @@ public class PlanetRemappingDefinition : DatatableElement
 		public string ColorName
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlIgnore]

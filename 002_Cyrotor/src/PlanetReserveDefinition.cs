@@ -50,7 +50,7 @@ public class PlanetReserveDefinition : DatatableElement
 			}
 			// Tokenizing on assignment makes a malformed condition throw while the datatable
 			// loads, not when it is first evaluated.
-			private set
+			set
 			{
 				this.condition = value;
 				try
@@ -65,7 +65,7 @@ public class PlanetReserveDefinition : DatatableElement
 		}
 
 		[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-		public SimulationDescriptorReference[] Descriptors { get; protected set; }
+		public SimulationDescriptorReference[] Descriptors { get; set; }
 
 		/// <summary>
 		/// Returns false when no condition is set. The context is static and shared by all levels,

@@ -22,7 +22,7 @@ public class PlanetTerraformationDefinition : IndustryConstructibleElement
 		}
 	}
 	[XmlElement("RemovedType")]
-	public string[] XmlSerializableRemovedTypes { get; private set; }
+	public string[] XmlSerializableRemovedTypes { get; set; }
 	[XmlIgnore]
 	public StaticString[] RemovedTypes
 	{

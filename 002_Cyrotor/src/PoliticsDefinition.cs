@@ -21,7 +21,7 @@ public class PoliticsDefinition : DatatableElement, IPrerequisiteProvider, IDesc
 
     [XmlAttribute("IsNeutral")]
     [DefaultValue(false)]
-    public bool IsNeutral { get; private set; }
+    public bool IsNeutral { get; set; }
 
     [XmlIgnore]
     public StaticString DefaultClass { get { return PoliticsDefinition.ReadOnlyDefaultClass; } }
@@ -32,13 +32,13 @@ public class PoliticsDefinition : DatatableElement, IPrerequisiteProvider, IDesc
     public LawDefinition[] LawDefinitions { get { return LawDefinitionReference.GetLawDefinitionsFromXmlReferences(this.XmlSerializableLawDefinitionReferences, ref this.lawDefinitions); } }
 
     [XmlElement("OpposedPolitics")]
-    public XmlNamedReference XmlSerializableOpposedPoliticsDefinition { get; private set; }
+    public XmlNamedReference XmlSerializableOpposedPoliticsDefinition { get; set; }
 
     [XmlElement("LeftPolitics")]
-    public XmlNamedReference XmlSerializableLeftPoliticsDefinition { get; private set; }
+    public XmlNamedReference XmlSerializableLeftPoliticsDefinition { get; set; }
 
     [XmlElement("RightPolitics")]
-    public XmlNamedReference XmlSerializableRightPoliticsDefinition { get; private set; }
+    public XmlNamedReference XmlSerializableRightPoliticsDefinition { get; set; }
 
     public PoliticsDefinition OpposedPoliticsDefinition
     {
@@ -68,7 +68,7 @@ public class PoliticsDefinition : DatatableElement, IPrerequisiteProvider, IDesc
     public PoliticsPopulationModifier PopulationModifier
     {
         get;
-        protected set;
+        set;
     }
 
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
@@ -76,14 +76,14 @@ public class PoliticsDefinition : DatatableElement, IPrerequisiteProvider, IDesc
     public Prerequisite[] Prerequisites
     {
         get;
-        protected set;
+        set;
     }
 
     [XmlElement(Type = typeof(LawDefinitionReference), ElementName = "LawDefinitionReference")]
-    public LawDefinitionReference[] XmlSerializableLawDefinitionReferences { get; private set; }
+    public LawDefinitionReference[] XmlSerializableLawDefinitionReferences { get; set; }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
     public StaticString ExperiencePropertyName
     {
@@ -215,7 +215,7 @@ public class PoliticsDefinition : DatatableElement, IPrerequisiteProvider, IDesc
             {
                 return (string)this.TrendPropertyName;
             }
-            private set
+            set
             {
                 this.TrendPropertyName = (StaticString)value;
             }

@@ -64,7 +64,7 @@ public class PoliticsExperiencePrerequisite : Prerequisite
             return this.PoliticsName;
         }
 
-        private set
+        set
         {
             this.PoliticsName = value;
             // Clears the cache so that PropertyName is rebuilt for the new politics name.

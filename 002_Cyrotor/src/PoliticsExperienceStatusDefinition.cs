@@ -18,11 +18,11 @@ public class PoliticsExperienceStatusDefinition : DatatableElement
 
     [XmlAttribute("MinValue")]
     [DefaultValue(float.MinValue)]
-    public float MinValue { get; private set; }
+    public float MinValue { get; set; }
 
     [XmlAttribute("MaxValue")]
     [DefaultValue(float.MaxValue)]
-    public float MaxValue { get; private set; }
+    public float MaxValue { get; set; }
 
     /// <summary>
     /// MinValue is inclusive and MaxValue exclusive, so [0,10) and [10,20) never both match; 10

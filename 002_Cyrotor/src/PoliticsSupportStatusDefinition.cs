@@ -14,10 +14,10 @@ using UnityEngine;
 public class PoliticsSupportStatusDefinition : DatatableElement, IDescriptorEffectProvider
 {
     [XmlAttribute("MinValue")]
-    public float MinValue { get; private set; }
+    public float MinValue { get; set; }
 
     [XmlAttribute("MaxValue")]
-    public float MaxValue { get; private set; }
+    public float MaxValue { get; set; }
 
     [XmlIgnore]
     public StaticString DefaultClass { get; private set; }
@@ -26,7 +26,7 @@ public class PoliticsSupportStatusDefinition : DatatableElement, IDescriptorEffe
     public SimulationDescriptor[] Descriptors { get { return SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.XmlSerializableSimulationDescriptorReferences, ref this.descriptors); } }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; private set; }
+    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
     public IEnumerable<SimulationDescriptor> GetDescriptors()
     {

@@ -10,7 +10,7 @@ public class PopulationAspirationConditionDefinition : IPrerequisiteProvider
 	/// </summary>
 	[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-	public Prerequisite[] Prerequisites { get; private set; }
+	public Prerequisite[] Prerequisites { get; set; }
 
 	public PopulationAspirationConditionDefinition()
 	{

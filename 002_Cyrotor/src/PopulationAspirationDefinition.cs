@@ -19,7 +19,7 @@ public class PopulationAspirationDefinition : DatatableElement
 	/// </summary>
 	[XmlArray("ActivationConditions")]
 	[XmlArrayItem(Type = typeof(PopulationAspirationConditionDefinition), ElementName = "Condition")]
-	public PopulationAspirationConditionDefinition[] ActivationConditions { get; protected set; }
+	public PopulationAspirationConditionDefinition[] ActivationConditions { get; set; }
 
 	/// <summary>
 	/// When true, failing activation conditions are meant to cancel the aspiration. It defaults to
@@ -27,28 +27,28 @@ public class PopulationAspirationDefinition : DatatableElement
 	/// </summary>
 	[XmlAttribute]
 	[DefaultValue(false)]
-	public bool CancelledByInvalidActivationConditions { get; protected set; }
+	public bool CancelledByInvalidActivationConditions { get; set; }
 
 	/// <summary>
 	/// Gets the conditions needed for the aspiration to be fulfilled.
 	/// </summary>
 	[XmlArray("FulfillmentConditions")]
 	[XmlArrayItem(Type = typeof(PopulationAspirationConditionDefinition), ElementName = "Condition")]
-	public PopulationAspirationConditionDefinition[] FulfillmentConditions { get; protected set; }
+	public PopulationAspirationConditionDefinition[] FulfillmentConditions { get; set; }
 
 	/// <summary>
 	/// Gets the effects of the aspiration when it is fulfilled.
 	/// </summary>
 	[XmlArray("FulfilledEffects")]
 	[XmlArrayItem(Type = typeof(PopulationAspirationEffectDefinition), ElementName = "Effect")]
-	public PopulationAspirationEffectDefinition[] FulfilledEffects { get; protected set; }
+	public PopulationAspirationEffectDefinition[] FulfilledEffects { get; set; }
 
 	[XmlAttribute("Type")]
-	public virtual AspirationType Type { get; protected set; }
+	public virtual AspirationType Type { get; set; }
 
 	[XmlArray("UnfulfilledEffects")]
 	[XmlArrayItem(Type = typeof(PopulationAspirationEffectDefinition), ElementName = "Effect")]
-	public PopulationAspirationEffectDefinition[] UnfulfilledEffects { get; protected set; }
+	public PopulationAspirationEffectDefinition[] UnfulfilledEffects { get; set; }
 
 	[XmlIgnore]
 	public StaticString SimulationClass { get; protected set; }

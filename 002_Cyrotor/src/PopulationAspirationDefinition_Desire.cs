@@ -5,14 +5,14 @@ using System.Xml.Serialization;
 public class PopulationAspirationDefinition_Desire : PopulationAspirationDefinition
 {
 	[XmlElement("PoliticsReference")]
-	public XmlNamedReference PoliticsReference { get; private set; }
+	public XmlNamedReference PoliticsReference { get; set; }
 
 	/// <summary>
 	/// For desires, Type and Class are not read from XML. The constructor always sets them to
 	/// Desire and "ClassPopulationEmpire".
 	/// </summary>
 	[XmlIgnore]
-	public override AspirationType Type { get; protected set; }
+	public override AspirationType Type { get; set; }
 
 	[XmlIgnore]
 	public override string XmlSerializableSimulationClass

@@ -43,7 +43,7 @@ public class PopulationCollectionBonusTrait : PopulationTrait
 	}
 
 	[XmlElement(ElementName = "CollectionBonus", Type = typeof(Item))]
-	public Item[] Items { get; private set; }
+	public Item[] Items { get; set; }
 
 	/// <summary>
 	/// After this runs, Items is never null: a missing element gives an empty array. Each item also
@@ -73,7 +73,7 @@ public class PopulationCollectionBonusTrait : PopulationTrait
 		}
 
 		[XmlAttribute("Threshold")]
-		public int Threshold { get; private set; }
+		public int Threshold { get; set; }
 
 		[XmlIgnore]
 		public StaticString DefaultClass { get; private set; }

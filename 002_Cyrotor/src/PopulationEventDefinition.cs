@@ -51,13 +51,13 @@ public abstract class PopulationEventDefinition : DatatableElement, ICategoryPro
     }
 
     [XmlAttribute("Scale")]
-    public PopulationEventScale Scale { get; protected set; }
+    public PopulationEventScale Scale { get; set; }
 
     /// <summary>
     /// A value of 0 means unlimited: the modifier then starts with int.MaxValue remaining turns.
     /// </summary>
     [XmlAttribute("Duration")]
-    public int Duration { get; protected set; }
+    public int Duration { get; set; }
 
     /// <summary>
     /// The XML element name selects the stopping-condition subtype. Each modifier clones and binds
@@ -72,7 +72,7 @@ public abstract class PopulationEventDefinition : DatatableElement, ICategoryPro
     [XmlElement("StoppingCondition_StarSystemImprovementCollectionChanged", typeof(PopulationEventModifierStoppingCondition_StarSystemImprovementCollectionChanged))]
     [XmlElement("StoppingCondition_HeroAssignationChanged", typeof(PopulationEventModifierStoppingCondition_HeroAssignationChanged))]
     [XmlElement("StoppingCondition_InfluenceStateChanged", typeof(PopulationEventModifierStoppingCondition_InfluenceStateChanged))]
-    public PopulationEventModifierStoppingCondition[] StoppingConditions { get; private set; }
+    public PopulationEventModifierStoppingCondition[] StoppingConditions { get; set; }
 
     [XmlIgnore]
     public bool IsContextBased

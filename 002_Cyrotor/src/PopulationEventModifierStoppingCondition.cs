@@ -15,7 +15,7 @@ public abstract class PopulationEventModifierStoppingCondition : ICloneable
 
 	[global::System.ComponentModel.DefaultValue(false)]
 	[global::System.Xml.Serialization.XmlAttribute("NoDecay")]
-	public bool NoDecay { get; protected set; }
+	public bool NoDecay { get; set; }
 
 	/// <summary>
 	/// Overrides call this first, because their own code reads context right after.

@@ -13,7 +13,7 @@ public class PopulationEventModifierStoppingCondition_DiplomaticAbilityChanged :
 	}
 
 	[global::System.Xml.Serialization.XmlAttribute("Action")]
-	public DiplomaticAbilityChangeEventArgs.ChangeAction Action { get; private set; }
+	public DiplomaticAbilityChangeEventArgs.ChangeAction Action { get; set; }
 
 	[global::System.Xml.Serialization.XmlAttribute("DiplomaticAbilityName")]
 	public string XmlSerializableDiplomaticAbilityName
@@ -22,7 +22,7 @@ public class PopulationEventModifierStoppingCondition_DiplomaticAbilityChanged :
 		{
 			return this.DiplomaticAbilityName;
 		}
-		private set
+		set
 		{
 			this.DiplomaticAbilityName = value;
 		}

@@ -15,7 +15,7 @@ public class PopulationEventModifierStoppingCondition_HeroAssignationChanged : P
 	}
 
 	[global::System.Xml.Serialization.XmlAttribute("Action")]
-	public PopulationEventModifierStoppingCondition_HeroAssignationChanged.HeroAssignationAction Action { get; private set; }
+	public PopulationEventModifierStoppingCondition_HeroAssignationChanged.HeroAssignationAction Action { get; set; }
 
 	public override void Bind(PopulationEventModifier populationEventModifier, PopulationEventRaisingContext populationEventRaisingContext)
 	{

@@ -12,7 +12,7 @@ public class PopulationEventModifierStoppingCondition_InfluenceStateChanged : Po
 	}
 
 	[global::System.Xml.Serialization.XmlAttribute("State")]
-	public ColonizedStarSystem.ColonizedInfluenceState State { get; private set; }
+	public ColonizedStarSystem.ColonizedInfluenceState State { get; set; }
 
 	public override void Bind(PopulationEventModifier populationEventModifier, PopulationEventRaisingContext populationEventRaisingContext)
 	{

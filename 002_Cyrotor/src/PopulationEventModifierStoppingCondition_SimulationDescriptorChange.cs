@@ -13,7 +13,7 @@ public class PopulationEventModifierStoppingCondition_SimulationDescriptorChange
 	}
 
 	[global::System.Xml.Serialization.XmlAttribute("Action")]
-	public global::System.ComponentModel.CollectionChangeAction Action { get; private set; }
+	public global::System.ComponentModel.CollectionChangeAction Action { get; set; }
 
 	[global::System.Xml.Serialization.XmlAttribute("DescriptorName")]
 	public string XmlSerializableDescriptorName
@@ -22,7 +22,7 @@ public class PopulationEventModifierStoppingCondition_SimulationDescriptorChange
 		{
 			return this.DescriptorName;
 		}
-		private set
+		set
 		{
 			this.DescriptorName = value;
 		}

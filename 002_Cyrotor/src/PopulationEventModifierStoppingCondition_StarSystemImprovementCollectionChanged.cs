@@ -13,7 +13,7 @@ public class PopulationEventModifierStoppingCondition_StarSystemImprovementColle
 	}
 
 	[global::System.Xml.Serialization.XmlAttribute("Action")]
-	public global::System.ComponentModel.CollectionChangeAction Action { get; private set; }
+	public global::System.ComponentModel.CollectionChangeAction Action { get; set; }
 
 	[global::System.Xml.Serialization.XmlAttribute("ImprovementName")]
 	public string XmlSerializableImprovementName
@@ -22,7 +22,7 @@ public class PopulationEventModifierStoppingCondition_StarSystemImprovementColle
 		{
 			return this.ImprovementName;
 		}
-		private set
+		set
 		{
 			this.ImprovementName = value;
 		}

@@ -29,7 +29,7 @@ public class PopulationModifierDefinition : IDescriptorEffectProvider
 
     [XmlAttribute]
 	[DefaultValue(false)]
-	public bool DisplayWhenBoostedOnly { get; private set; }
+	public bool DisplayWhenBoostedOnly { get; set; }
     
     [XmlIgnore]
     public SimulationDescriptor[] Descriptors

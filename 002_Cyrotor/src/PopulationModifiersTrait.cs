@@ -23,11 +23,11 @@ public class PopulationModifiersTrait : PopulationTrait
 
 	[XmlArrayItem("Modifier")]
 	[XmlArray("Modifiers")]
-	public PopulationModifierDefinition[] Modifiers { get; private set; }
+	public PopulationModifierDefinition[] Modifiers { get; set; }
 
 	[XmlArrayItem("Modifier")]
 	[XmlArray("AssimilatedModifiers")]
-	public PopulationModifierDefinition[] AssimilatedModifiers { get; private set; }
+	public PopulationModifierDefinition[] AssimilatedModifiers { get; set; }
 
 	public static readonly StaticString SubCategoryAffinity = "Affinity";
 

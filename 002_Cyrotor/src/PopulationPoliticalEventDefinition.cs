@@ -18,10 +18,10 @@ public class PopulationPoliticalEventDefinition : PopulationEventDefinition
     private PoliticsDefinition politicsDefinition;
 
     [XmlAttribute("Power")]
-    public float Power { get; private set; }
+    public float Power { get; set; }
 
     [DefaultValue(false), XmlAttribute("IsUnique")]
-    public bool IsUnique { get; private set; }
+    public bool IsUnique { get; set; }
 
     [XmlElement("Tags")]
     public Tags Tags
@@ -42,10 +42,10 @@ public class PopulationPoliticalEventDefinition : PopulationEventDefinition
     }
 
     [XmlAttribute("UseMainPoliticsDefinition"), DefaultValue(false)]
-    public bool UseMainPoliticsDefinition { get; private set; }
+    public bool UseMainPoliticsDefinition { get; set; }
 
     [XmlElement("Politics"), DefaultValue((string)null)]
-    public XmlNamedReference XmlSerializablePoliticsDefinition { get; private set; }
+    public XmlNamedReference XmlSerializablePoliticsDefinition { get; set; }
 
     [XmlIgnore]
     public PoliticsDefinition PoliticsDefinition

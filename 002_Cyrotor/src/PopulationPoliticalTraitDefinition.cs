@@ -42,7 +42,7 @@ public class PopulationPoliticalTraitDefinition : PopulationTrait
 			return this.PoliticalType;
 		}
 
-		private set
+		set
 		{
 			this.PoliticalType = value;
 		}

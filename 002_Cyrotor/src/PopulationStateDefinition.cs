@@ -5,7 +5,7 @@ using Cyrotor;
 public abstract class PopulationStateDefinition : DatatableElement
 {
     [XmlElement("EventName")]
-    public string EventName { get; private set; }
+    public string EventName { get; set; }
 
     public abstract void TryRaisePopulationEvent(Empire empire, IGameEntity context, Population population);
 

@@ -13,7 +13,7 @@ public class PopulationStateDefinition_HappinessStatus : PopulationStateDefiniti
     }
 
     [XmlAttribute("HappinessProviderLocation")]
-    public HappinessProviderLocation HappinessProvider { get; private set; }
+    public HappinessProviderLocation HappinessProvider { get; set; }
 
     public override void TryRaisePopulationEvent(Empire empire, IGameEntity context, Population population)
     {

@@ -30,7 +30,7 @@ public class PopulationTrait : DatatableElement
 			return this.Category;
 		}
 
-		private set
+		set
 		{
 			this.Category = value;
 		}
@@ -47,7 +47,7 @@ public class PopulationTrait : DatatableElement
 			return this.SubCategory;
 		}
 
-		private set
+		set
 		{
 			this.SubCategory = value;
 		}
@@ -55,11 +55,11 @@ public class PopulationTrait : DatatableElement
 
 	[DefaultValue(0)]
 	[XmlAttribute("Cost")]
-	public int Cost { get; private set; }
+	public int Cost { get; set; }
 
 	[DefaultValue(true)]
 	[XmlAttribute("ShowInCustom")]
-	public bool ShowInCustom { get; private set; }
+	public bool ShowInCustom { get; set; }
 
 	[XmlElement("Tags")]
 	public string XmlSerializableTags
@@ -72,7 +72,7 @@ public class PopulationTrait : DatatableElement
 		// Tags are a flat comma list read as key,value pairs: "a,b,c,d" gives (a,b) and (c,d). A
 		// trailing unpaired item such as "e" is dropped. Empty entries from ",," are removed
 		// before pairing, so they shift which items pair up.
-		private set
+		set
 		{
 			this.xmlSerializableTags = value;
 			// Cleared first so that a new assignment replaces the old tags instead of adding to
@@ -117,10 +117,10 @@ public class PopulationTrait : DatatableElement
 	}
 
 	[XmlElement("Subtrait")]
-	public XmlNamedReference[] XmlSerializableSubtraits { get; private set; }
+	public XmlNamedReference[] XmlSerializableSubtraits { get; set; }
 
 	[XmlElement("Command")]
-	public FactionTrait.Command[] Commands { get; private set; }
+	public FactionTrait.Command[] Commands { get; set; }
 
 	public override global::DownloadableContentRestrictionCategory DownloadableContentRestrictionCategory
 	{

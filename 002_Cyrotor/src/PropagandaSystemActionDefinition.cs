@@ -60,7 +60,7 @@ public class PropagandaSystemActionDefinition : StarSystemActionDefinition
 	public XmlNamedReference XmlSerializablePoliticsDefinition
 	{
 		get;
-		private set;
+		set;
 	}
 
 	public PoliticsDefinition PoliticsDefinition
@@ -82,7 +82,7 @@ public class PropagandaSystemActionDefinition : StarSystemActionDefinition
 	public string PoliticalScoreGainFormula
 	{
 		get;
-		private set;
+		set;
 	}
 
 	public override EntityAction BuildEntityAction(ulong entityActionID, IEntityActionInitiator initiator, EntityActionContext context)

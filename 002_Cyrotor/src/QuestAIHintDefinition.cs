@@ -11,7 +11,7 @@ public class QuestAIHintDefinition
     {
     }
 
-    [XmlAttribute(Type = typeof(QuestAIHintCategory), AttributeName = "Category")]
+    [XmlAttribute(AttributeName = "Category")]
     [DefaultValue(QuestAIHintCategory.Minimal)]
     public QuestAIHintCategory Category { get; set; }
 
@@ -19,20 +19,20 @@ public class QuestAIHintDefinition
     /// The XML attribute names differ from the property names: MinAutoResolutionTurn,
     /// MaxAutoResolutionTurn and AutoResolutionProbability. Data files use those names.
     /// </summary>
-    [XmlAttribute(Type = typeof(int), AttributeName = "MinAutoResolutionTurn")]
+    [XmlAttribute(AttributeName = "MinAutoResolutionTurn")]
     [DefaultValue(0)]
     public int MinResolutionTurn { get; set; }
 
     [DefaultValue(0)]
-    [XmlAttribute(Type = typeof(int), AttributeName = "MaxAutoResolutionTurn")]
+    [XmlAttribute(AttributeName = "MaxAutoResolutionTurn")]
     public int MaxResolutionTurn { get; set; }
 
     [DefaultValue(0f)]
-    [XmlAttribute(Type = typeof(float), AttributeName = "AutoResolutionProbability")]
+    [XmlAttribute(AttributeName = "AutoResolutionProbability")]
     public float ResolutionProbability { get; set; }
 
     [DefaultValue(0f)]
-    [XmlAttribute(Type = typeof(float), AttributeName = "Motivation")]
+    [XmlAttribute(AttributeName = "Motivation")]
     public float Motivation { get; set; }
 
     /// <summary>

@@ -57,7 +57,7 @@ public class QuestEffectAddDescriptorsDefinition : QuestEffectDefinition, IDescr
     public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences
     {
         get;
-        protected set;
+        set;
     }
     #endregion
 

@@ -27,7 +27,7 @@ public abstract class QuestEffectDefinition : DatatableElement
     public int Duration
     {
         get;
-        protected set;
+        set;
     }
     #endregion
 

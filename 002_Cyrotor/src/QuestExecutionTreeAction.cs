@@ -11,15 +11,15 @@ using Cyrotor.Unity.Event;
 /// </summary>
 public class QuestExecutionTreeAction : QuestExecutionTreeNode
 {
-	[XmlAttribute(AttributeName = "LogAction", Type = typeof(bool))]
+	[XmlAttribute(AttributeName = "LogAction")]
 	[DefaultValue(false)]
 	public bool LogAction { get; set; }
 
-	[XmlAttribute(AttributeName = "LocalizationKey", Type = typeof(string))]
+	[XmlAttribute(AttributeName = "LocalizationKey")]
 	[DefaultValue("")]
 	public string LocalizationKey { get; set; }
 
-	[XmlAttribute(AttributeName = "ContextLocalizationKey", Type = typeof(string))]
+	[XmlAttribute(AttributeName = "ContextLocalizationKey")]
 	[DefaultValue("")]
 	public string ContextLocalizationKey { get; set; }
 

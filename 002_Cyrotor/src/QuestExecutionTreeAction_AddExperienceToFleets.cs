@@ -19,7 +19,7 @@ public class QuestExecutionTreeAction_AddExperienceToFleets : QuestExecutionTree
 	[XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Amount")]
 	public QuestInputArgument Amount { get; set; }
 
-	[XmlAttribute(Type = typeof(bool), AttributeName = "IncludeHeroShip")]
+	[XmlAttribute(AttributeName = "IncludeHeroShip")]
 	[DefaultValue(false)]
 	public bool IncludeHeroShip { get; set; }
 

@@ -14,11 +14,11 @@ using Cyrotor.Unity.Framework;
 /// </summary>
 public class QuestExecutionTreeAction_AddQuestMarker : QuestExecutionTreeAction
 {
-	[XmlAttribute(AttributeName = "MarkerType", Type = typeof(string))]
+	[XmlAttribute(AttributeName = "MarkerType")]
 	[DefaultValue("Default")]
 	public string MarkerType { get; set; }
 
-	[XmlAttribute(AttributeName = "RevealsLocation", Type = typeof(bool))]
+	[XmlAttribute(AttributeName = "RevealsLocation")]
 	[DefaultValue(false)]
 	public bool RevealsLocation { get; set; }
 

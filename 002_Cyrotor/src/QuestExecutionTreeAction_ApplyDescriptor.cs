@@ -23,7 +23,7 @@ public class QuestExecutionTreeAction_ApplyDescriptor : QuestExecutionTreeAction
 {
     #region Properties
 
-    [XmlAttribute(typeof(bool), AttributeName = "Remove")]
+    [XmlAttribute(AttributeName = "Remove")]
     [DefaultValue(false)]
     public bool Remove { get; set; }
 

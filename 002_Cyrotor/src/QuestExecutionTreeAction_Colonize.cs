@@ -18,7 +18,7 @@ public class QuestExecutionTreeAction_Colonize : QuestExecutionTreeAction
 	{
 	}
 
-	[XmlAttribute(AttributeName = "Outpost", Type = typeof(bool))]
+	[XmlAttribute(AttributeName = "Outpost")]
 	[DefaultValue(false)]
 	public bool Outpost { get; set; }
 

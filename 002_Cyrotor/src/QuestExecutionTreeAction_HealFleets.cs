@@ -24,7 +24,7 @@ public class QuestExecutionTreeAction_HealFleets : QuestExecutionTreeAction
 	/// <summary>
 	/// Passed straight into the heal order; when false, hero ships are left out.
 	/// </summary>
-	[XmlAttribute(Type = typeof(bool), AttributeName = "IncludeHeroShip")]
+	[XmlAttribute(AttributeName = "IncludeHeroShip")]
 	[DefaultValue(false)]
 	public bool IncludeHeroShip { get; set; }
 

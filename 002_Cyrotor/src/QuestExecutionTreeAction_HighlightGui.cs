@@ -11,16 +11,16 @@ using Cyrotor.Unity.Gui;
 /// </summary>
 public class QuestExecutionTreeAction_HighlightGui : QuestExecutionTreeAction
 {
-	[XmlAttribute(Type = typeof(string), AttributeName = "Key")]
-	public string HighlightKey { get; private set; }
+	[XmlAttribute(AttributeName = "Key")]
+	public string HighlightKey { get; set; }
 
 	[DefaultValue(null)]
-	[XmlAttribute(Type = typeof(string), AttributeName = "Type")]
-	public string HighlightType { get; private set; }
+	[XmlAttribute(AttributeName = "Type")]
+	public string HighlightType { get; set; }
 
 	[DefaultValue(false)]
-	[XmlAttribute(Type = typeof(bool), AttributeName = "Highlighted")]
-	public bool Highlighted { get; private set; }
+	[XmlAttribute(AttributeName = "Highlighted")]
+	public bool Highlighted { get; set; }
 
 	public override void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
 	{

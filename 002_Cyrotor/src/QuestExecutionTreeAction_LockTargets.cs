@@ -9,7 +9,7 @@ using Cyrotor.Unity.Framework;
 /// </summary>
 public class QuestExecutionTreeAction_LockTargets : QuestExecutionTreeAction
 {
-	[XmlAttribute(AttributeName = "LockOption", Type = typeof(QuestExecutionTreeAction_LockTargets.QuestTargetLockOption))]
+	[XmlAttribute(AttributeName = "LockOption")]
 	public QuestExecutionTreeAction_LockTargets.QuestTargetLockOption LockOption { get; set; }
 
 	[XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Targets")]

@@ -17,7 +17,7 @@ public class QuestExecutionTreeAction_Message : QuestExecutionTreeAction
 	[XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Empires")]
 	public QuestInputArgument InputEmpires { get; set; }
 
-	[XmlAttribute(Type = typeof(string), AttributeName = "Message")]
+	[XmlAttribute(AttributeName = "Message")]
 	public string InputMessageReference { get; set; }
 
 	public override void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)

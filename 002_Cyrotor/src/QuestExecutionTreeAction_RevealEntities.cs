@@ -41,7 +41,7 @@ public class QuestExecutionTreeAction_RevealEntities : QuestExecutionTreeAction
     #endregion
 
     #region Properties
-    [XmlAttribute(Type = typeof(EntityExploration.State), AttributeName = "NewExplorationState")]
+    [XmlAttribute(AttributeName = "NewExplorationState")]
     public EntityExploration.State NewExplorationState { get; set; }
 
     [XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Empires")]

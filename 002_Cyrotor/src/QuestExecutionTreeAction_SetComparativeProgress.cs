@@ -62,13 +62,13 @@ public class QuestExecutionTreeAction_SetComparativeProgress : QuestExecutionTre
     #endregion
 
     #region Properties
-    [XmlAttribute(Type = typeof(bool), AttributeName = "SetProgressStart"), DefaultValue(false)]
+    [XmlAttribute(AttributeName = "SetProgressStart"), DefaultValue(false)]
     public bool SetProgressStart { get; set; }
 
-    [XmlAttribute(Type = typeof(bool), AttributeName = "SetProgressEndAsBestValue"), DefaultValue(false)]
+    [XmlAttribute(AttributeName = "SetProgressEndAsBestValue"), DefaultValue(false)]
     public bool SetProgressEndAsBestValue { get; set; }
 
-    [XmlAttribute(Type = typeof(ProgressCalculation), AttributeName = "ProgressCalculation"), DefaultValue(ProgressCalculation.Best)]
+    [XmlAttribute(AttributeName = "ProgressCalculation"), DefaultValue(ProgressCalculation.Best)]
     public ProgressCalculation ProgressCalculationType { get; set; }
     #endregion
 

@@ -33,7 +33,7 @@ public class QuestExecutionTreeAction_SetForceGuiDisable : QuestExecutionTreeAct
 	public StaticString Key                     { get { return key; } }
 	[System.Xml.Serialization.XmlAttribute("Key")]
 	[DefaultValue("")]
-	public string       XmlSerializableKey      { get { return key.ConvertToString();  } private set { key = (StaticString)value; } }
+	public string       XmlSerializableKey      { get { return key.ConvertToString();  } set { key = (StaticString)value; } }
 	[System.Xml.Serialization.XmlAttribute("ForceDisable")]
 	public bool			ForceDisable			{ get; set; }
 

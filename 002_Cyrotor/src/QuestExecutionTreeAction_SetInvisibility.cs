@@ -15,7 +15,7 @@ using Base.Simulation.Game.Orders.GameServer;
 /// </summary>
 public class QuestExecutionTreeAction_SetInvisibility : QuestExecutionTreeAction
 {
-	[XmlAttribute(Type = typeof(bool), AttributeName = "Invisible")]
+	[XmlAttribute(AttributeName = "Invisible")]
 	public bool Invisible { get; set; }
 
 	[XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Empires")]

@@ -31,7 +31,7 @@ public class QuestExecutionTreeAction_SetNotificationSilent : QuestExecutionTree
 	public StaticString Key                     { get { return key; } }
 	[System.Xml.Serialization.XmlAttribute("Key")]
 	[DefaultValue("")]
-	public string       XmlSerializableKey      { get { return key.ConvertToString();  } private set { key = (StaticString)value; } }
+	public string       XmlSerializableKey      { get { return key.ConvertToString();  } set { key = (StaticString)value; } }
 	[System.Xml.Serialization.XmlAttribute("Silent")]
 	public bool			Silent { get; set; }
 

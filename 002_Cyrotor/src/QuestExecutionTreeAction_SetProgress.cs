@@ -10,7 +10,7 @@ using Cyrotor.Unity.Framework;
 /// </summary>
 public class QuestExecutionTreeAction_SetProgress : QuestExecutionTreeAction
 {
-	[XmlAttribute(Type = typeof(bool), AttributeName = "IsIncrement")]
+	[XmlAttribute(AttributeName = "IsIncrement")]
 	[DefaultValue(false)]
 	public bool		IsIncrement			{ get; set; }
 

@@ -9,7 +9,7 @@ using Cyrotor.Unity.Event;
 public class QuestExecutionTreeAction_SetQuestVisibility : QuestExecutionTreeAction
 {
 	[XmlAttribute("Visible")]
-	public bool Visible { get; private set; }
+	public bool Visible { get; set; }
 
 	public override QuestExecutionState ApplyAction(IQuestExecutionContext context, GameEvent e)
 	{

@@ -29,7 +29,7 @@ public class QuestExecutionTreeAction_SwitchEmpireFaction : QuestExecutionTreeAc
         [XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Empire")]
         public QuestInputArgument Empire { get; set; }
 
-        [XmlAttribute(Type = typeof(string), AttributeName = "FactionName")]
+        [XmlAttribute(AttributeName = "FactionName")]
         public string FactionName { get; set; }
 
         public override bool Initialize(IQuestInitializationContext context) {

@@ -52,14 +52,14 @@ public class QuestExecutionTreeCondition_CheckPath : QuestExecutionTreeCondition
 		this.Path = serializer.SerializeElement<QuestInputArgument>("Path", this.Path);
 	}
 
-	[XmlAttribute(Type = typeof(CheckComposition), AttributeName = "Composition"), DefaultValue(CheckComposition.Any)]
+	[XmlAttribute(AttributeName = "Composition"), DefaultValue(CheckComposition.Any)]
 	public CheckComposition Composition
 	{
 		get;
 		set;
 	}
 
-	[DefaultValue(false), XmlAttribute(Type = typeof(bool), AttributeName = "AllowFailureIfNoSimObject")]
+	[DefaultValue(false), XmlAttribute(AttributeName = "AllowFailureIfNoSimObject")]
 	public bool AllowFailureIfNoSimObject
 	{
 		get;

@@ -42,7 +42,7 @@ public class QuestExecutionTreeCondition_CheckSenateComposition : QuestExecution
     /// Inverts both the Politics name filter and the representative count, so matching names are
     /// excluded instead of required.
     /// </summary>
-    [XmlAttribute(AttributeName = "InvertPoliticsCheck", Type = typeof(bool)), DefaultValue(false)]
+    [XmlAttribute(AttributeName = "InvertPoliticsCheck"), DefaultValue(false)]
     public bool InvertPoliticsCheck
     {
         get;

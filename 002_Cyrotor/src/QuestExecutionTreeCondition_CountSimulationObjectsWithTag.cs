@@ -61,14 +61,14 @@ public class QuestExecutionTreeCondition_CountSimulationObjectsWithTag : QuestEx
         this.Tag = serializer.SerializeElement<QuestInputArgument>("Tag", this.Tag);
     }
 
-    [XmlAttribute(Type = typeof(CountValidationType), AttributeName = "Composition"), DefaultValue(CountValidationType.Minimum)]
+    [XmlAttribute(AttributeName = "Composition"), DefaultValue(CountValidationType.Minimum)]
     public CountValidationType Composition
     {
 		get;
 		set;
 	}
 
-	[XmlAttribute(Type = typeof(CountValidationType), AttributeName = "SubComposition"), DefaultValue(CountValidationType.Minimum)]
+	[XmlAttribute(AttributeName = "SubComposition"), DefaultValue(CountValidationType.Minimum)]
 	public CountValidationType SubComposition
     {
 		get;

@@ -22,7 +22,7 @@ public class QuestExecutionTreeCondition_DiplomaticContracts : QuestExecutionTre
     {
     }
 
-    [XmlAttribute(AttributeName = "ContractState", Type = typeof(DiplomaticContractState))]
+    [XmlAttribute(AttributeName = "ContractState")]
     public DiplomaticContractState ContractState { get; set; }
 
     [XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Empire")]

@@ -29,7 +29,7 @@ public class QuestExecutionTreeCondition_ExplorationProgress : QuestExecutionTre
     [DefaultValue(null)]
     public QuestInputArgument InputPercentage { get; set; }
 
-    [XmlAttribute(Type = typeof(EntityExploration.State), AttributeName = "MinimumState")]
+    [XmlAttribute(AttributeName = "MinimumState")]
     [DefaultValue(EntityExploration.State.Revealed)]
     public EntityExploration.State MinimumState { get; set; }
 

@@ -23,7 +23,7 @@ public class QuestExecutionTreeCondition_HasDeposits : QuestExecutionTreeConditi
     this.MaximumAmount = serializer.SerializeElement<QuestInputArgument>("MaximumAmount", this.MaximumAmount);
   }
 
-  [System.Xml.Serialization.XmlAttribute(AttributeName = "Input_ResourceType", Type = typeof(QuestInputArgument))]
+  [System.Xml.Serialization.XmlAttribute(AttributeName = "Input_ResourceType")]
   public DepositResourceType ResourceType
   {
     get;

@@ -44,11 +44,11 @@ public class QuestExecutionTreeCondition_HasFleets : QuestExecutionTreeCondition
 		this.RoleName = serializer.SerializeElement<QuestInputArgument>("RoleName", this.RoleName);
 	}
 
-	[XmlAttribute(Type = typeof(int), AttributeName = "Minimum")]
+	[XmlAttribute(AttributeName = "Minimum")]
 	[DefaultValue(-2147483648)]
 	public int InputMinimum { get; set; }
 
-	[XmlAttribute(Type = typeof(int), AttributeName = "Maximum")]
+	[XmlAttribute(AttributeName = "Maximum")]
 	[DefaultValue(2147483647)]
 	public int InputMaximum { get; set; }
 

@@ -23,7 +23,7 @@ public class QuestExecutionTreeCondition_HasHeroes : QuestExecutionTreeCondition
         System
     }
 
-    [XmlAttribute(Type = typeof(HeroAssignationFilter), AttributeName = "HeroAssignationFilter"), DefaultValue(HeroAssignationFilter.DontCare)]
+    [XmlAttribute(AttributeName = "HeroAssignationFilter"), DefaultValue(HeroAssignationFilter.DontCare)]
     public HeroAssignationFilter AssignationFilter { get; set; }
 
     [XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Empire")]

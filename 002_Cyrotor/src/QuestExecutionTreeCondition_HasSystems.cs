@@ -23,10 +23,10 @@ public class QuestExecutionTreeCondition_HasSystems : QuestExecutionTreeConditio
 		this.IgnoreOutposts = false;
 	} // QuestExecutionTreeCondition_HasSystems()
 
-	[XmlAttribute(Type = typeof(bool), AttributeName = "InSameConstellation")]
+	[XmlAttribute(AttributeName = "InSameConstellation")]
 	[DefaultValue(false)]
 	public bool InSameConstellation { get; set; }
-	[XmlAttribute(Type = typeof(bool), AttributeName = "IgnoreOutposts")]
+	[XmlAttribute(AttributeName = "IgnoreOutposts")]
 	[DefaultValue(false)]
 	public bool IgnoreOutposts { get; set; }
 	[XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Empires")]
@@ -51,7 +51,7 @@ public class QuestExecutionTreeCondition_HasSystems : QuestExecutionTreeConditio
 	/// When set, an empire for which CanUseRoots() is true contributes only its home system, and
 	/// nothing when HomeSystem is null. This has no effect when Systems is given.
 	/// </summary>
-	[XmlAttribute(Type = typeof(bool), AttributeName = "OnlyHomeSystemForRootUsers")]
+	[XmlAttribute(AttributeName = "OnlyHomeSystemForRootUsers")]
 	[DefaultValue(false)]
 	public bool OnlyHomeSystemForRootUsers { get; set; }
 

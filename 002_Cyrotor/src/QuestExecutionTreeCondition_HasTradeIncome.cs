@@ -21,7 +21,7 @@ public class QuestExecutionTreeCondition_HasTradeIncome : QuestExecutionTreeCond
 	/// over all companies instead. Example: values 30 and 40 against a minimum of 50 fail unsummed
 	/// and pass summed (70).
 	/// </summary>
-	[XmlAttribute(Type = typeof(bool), AttributeName = "SummedAmount")]
+	[XmlAttribute(AttributeName = "SummedAmount")]
 	public bool SummedAmount { get; set; }
 
 	[XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Empire")]

@@ -49,7 +49,7 @@ using PropertyType = Cyrotor.StaticString;
 
         #region Properties
 
-        [XmlAttribute(Type = typeof(bool), AttributeName = "IncludeHeroShips")]
+        [XmlAttribute(AttributeName = "IncludeHeroShips")]
         [DefaultValue(false)]
         public bool IncludeHeroShips { get; set; }
 

@@ -33,7 +33,7 @@ public class QuestExecutionTreeDecorator_BattleEnded : QuestExecutionTreeDecorat
 		OutputNode = serializer.SerializeElement<QuestOutputArgument>("OutputNode", OutputNode);
 	}
 
-	[XmlAttribute(Type = typeof(BattleState), AttributeName = "Status")]
+	[XmlAttribute(AttributeName = "Status")]
 	[DefaultValue(BattleState.DontCare)]
 	public BattleState RequiredState { get; set; }
 

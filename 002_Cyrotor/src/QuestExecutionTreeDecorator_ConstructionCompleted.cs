@@ -51,7 +51,7 @@ public class QuestExecutionTreeDecorator_ConstructionCompleted : QuestExecutionT
 	/// <summary>
 	/// When true, a matching completion returns Failure instead of Success.
 	/// </summary>
-	[XmlAttribute(Type = typeof(bool), AttributeName="IsFailure")]
+	[XmlAttribute(AttributeName="IsFailure")]
 	[DefaultValue(false)]
 	public bool IsFailure { get; set; }
 

@@ -34,7 +34,7 @@ public class QuestExecutionTreeDecorator_CuriosityDiscovered : QuestExecutionTre
         this.OutputNode = serializer.SerializeElement<QuestOutputArgument>("OutputNode", this.OutputNode);
         this.OutputFleetGUID = serializer.SerializeElement<QuestOutputArgument>("OutputFleetGUID", this.OutputFleetGUID);
     }
-    [XmlAttribute(Type = typeof(bool), AttributeName = "OnlyAllowDiscoveryByFleet")]
+    [XmlAttribute(AttributeName = "OnlyAllowDiscoveryByFleet")]
     [DefaultValue(false)]
     public bool OnlyAllowDiscoveryByFleet
     {

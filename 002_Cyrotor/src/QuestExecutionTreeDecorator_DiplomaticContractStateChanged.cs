@@ -27,7 +27,7 @@ public class QuestExecutionTreeDecorator_DiplomaticContractStateChanged : QuestE
     /// There is no DefaultValue here, unlike the arguments, so the state is always serialized. An
     /// unset value keeps the enum's default.
     /// </summary>
-    [XmlAttribute(Type=typeof(DiplomaticContractState), AttributeName="ContractState")]
+    [XmlAttribute(AttributeName="ContractState")]
     public DiplomaticContractState ContractState
     {
         get;

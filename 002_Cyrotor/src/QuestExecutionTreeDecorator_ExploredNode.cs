@@ -49,9 +49,9 @@ public class QuestExecutionTreeDecorator_ExploredNode : QuestExecutionTreeDecora
             OutputPercentage = serializer.SerializeElement<QuestOutputArgument>("OutputPercentage", OutputPercentage);
         }
     }
-    [XmlAttribute(Type = typeof(EntityExploration.State), AttributeName = "MinimumState"), DefaultValue(EntityExploration.State.Revealed)]
+    [XmlAttribute(AttributeName = "MinimumState"), DefaultValue(EntityExploration.State.Revealed)]
     public EntityExploration.State MinimumState { get; set; }
-    [XmlAttribute(Type = typeof(EntityExploration.State), AttributeName = "MaximumPreviousState"), DefaultValue(EntityExploration.State.Owned)]
+    [XmlAttribute(AttributeName = "MaximumPreviousState"), DefaultValue(EntityExploration.State.Owned)]
     public EntityExploration.State MaximumPreviousState { get; set; }
 
 

@@ -71,7 +71,7 @@ public class QuestExecutionTreeDecorator_QuestFinished : QuestExecutionTreeDecor
 		set;
 	}
 
-	[XmlAttribute(Type = typeof(QuestExecutionTreeDecorator_QuestFinished.QuestCompletionStateCondition), AttributeName = "RequiredState")]
+	[XmlAttribute(AttributeName = "RequiredState")]
 	[DefaultValue(QuestExecutionTreeDecorator_QuestFinished.QuestCompletionStateCondition.Any)]
 	public QuestExecutionTreeDecorator_QuestFinished.QuestCompletionStateCondition RequiredState
 	{

@@ -32,7 +32,7 @@ public class QuestExecutionTreeDecorator_TutorialPageOpened : QuestExecutionTree
 		{
 			return Tutorial;
 		}
-		private set
+		set
 		{
 			Tutorial = value;
 		}

@@ -19,7 +19,7 @@ public class QuestExecutionTreeDecorator_Tutorial_BattleSetupElementSelected : Q
 		ElementName = serializer.SerializeElement<EventTutorial_AdvancedBattleSetupElementSelected.ElementName>("ElementName", ElementName);
 	}
 
-	[XmlAttribute(Type = typeof(EventTutorial_AdvancedBattleSetupElementSelected.ElementName), AttributeName = "ElementName")]
+	[XmlAttribute(AttributeName = "ElementName")]
 	[DefaultValue(EventTutorial_AdvancedBattleSetupElementSelected.ElementName.None)]
 	public EventTutorial_AdvancedBattleSetupElementSelected.ElementName ElementName { get; set; }
 

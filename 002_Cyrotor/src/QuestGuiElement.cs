@@ -136,15 +136,15 @@ public class QuestGuiElement : GuiElement
 	/// </summary>
 	public class ObjectiveSetGuiElement : GuiElement
 	{
-		[XmlAttribute(AttributeName = "Politics", Type = typeof(string))]
+		[XmlAttribute(AttributeName = "Politics")]
 		[System.ComponentModel.DefaultValue(null)]
 		public string PoliticsName { get; set; }
 
-		[XmlAttribute(AttributeName = "OnlyChoiceTooltipKey", Type = typeof(string))]
+		[XmlAttribute(AttributeName = "OnlyChoiceTooltipKey")]
 		[System.ComponentModel.DefaultValue(null)]
 		public string OnlyChoiceTooltipKey { get; set; }
 
-		[XmlAttribute(AttributeName = "Team", Type = typeof(string))]
+		[XmlAttribute(AttributeName = "Team")]
 		[System.ComponentModel.DefaultValue(null)]
 		public string TeamName { get; set; }
 

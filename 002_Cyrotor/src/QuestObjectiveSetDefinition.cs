@@ -23,7 +23,7 @@ public class QuestObjectiveSetDefinition
 		set;
 	}
 
-	[XmlAttribute(AttributeName = "TeamName", Type = typeof(string))]
+	[XmlAttribute(AttributeName = "TeamName")]
 	[DefaultValue(null)]
 	public string XmlSerializableTeamName
 	{
@@ -37,7 +37,7 @@ public class QuestObjectiveSetDefinition
 		}
 	}
 
-	[XmlAttribute(AttributeName = "DynamicRewardPreviewLocalizationKey", Type = typeof(string))]
+	[XmlAttribute(AttributeName = "DynamicRewardPreviewLocalizationKey")]
 	[DefaultValue(null)]
 	public string DynamicRewardPreviewLocalizationKey
 	{

@@ -40,7 +40,7 @@ public class QuestTeam : ISerializable, ICloneable
     [XmlIgnore]
     public StaticString Name { get; private set; }
 
-    [XmlAttribute(AttributeName = "Name", Type = typeof(string))]
+    [XmlAttribute(AttributeName = "Name")]
     public string XmlSerializableName
     {
         get 
@@ -53,7 +53,7 @@ public class QuestTeam : ISerializable, ICloneable
         }
     }
 
-	[XmlAttribute(AttributeName = "MembersVarName", Type = typeof(string))]
+	[XmlAttribute(AttributeName = "MembersVarName")]
 	public string MembersVarName { get; set; }
 
 	private Empire[] privateMembers;

@@ -26,7 +26,7 @@ public class QuestTriggeringContextMulti : QuestTriggeringContextSolo
       DistributionType = Teams == null ? Type.FreeForAll : Type.Teams;
     }
 
-    [XmlAttribute(AttributeName="Type", Type=typeof(EmpireDistribution.Type))]
+    [XmlAttribute(AttributeName="Type")]
     public EmpireDistribution.Type DistributionType { get; set; }
 
     [XmlElement(ElementName="Team",	Type=typeof(QuestTeam))]
@@ -60,7 +60,7 @@ public class QuestTriggeringContextMulti : QuestTriggeringContextSolo
   }
 
   [XmlElement(ElementName="Distribution", Type=typeof(EmpireDistribution))]
-  public EmpireDistribution Distribution { get; private set; }
+  public EmpireDistribution Distribution { get; set; }
 
   [XmlIgnore]
   public override QuestTriggeringContextType Type { get { return QuestTriggeringContextType.Multi; } }

@@ -141,7 +141,7 @@ public class QuestTriggeringProbabilityDefinition : DatatableElement
             #endregion
 
             #region XmlSerializable Members
-            [XmlAttribute("MinimumTechnologyCount", Type = typeof(int))]
+            [XmlAttribute("MinimumTechnologyCount")]
             public int MinimumTechnologyCount
             {
                 get;

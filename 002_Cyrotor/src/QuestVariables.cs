@@ -926,7 +926,7 @@ public class QuestVariableDefinition
 
     #region XmlSerialized Public Properties (8) 
 
-    [XmlAttribute(AttributeName = "VarName", Type = typeof(string))]
+    [XmlAttribute(AttributeName = "VarName")]
     public string VarName { get; set; }
 
     [XmlIgnore]
@@ -936,7 +936,7 @@ public class QuestVariableDefinition
     public string StringValue { get; set; }
 
     [DefaultValue(0)]
-    [XmlAttribute(AttributeName = "IntValue", Type = typeof(Int32))]
+    [XmlAttribute(AttributeName = "IntValue")]
     public int XmlSerializableIntValue
     {
         get
@@ -954,7 +954,7 @@ public class QuestVariableDefinition
     }
 
     [DefaultValue(null)]
-    [XmlAttribute(AttributeName = "StringValue", Type = typeof(string))]
+    [XmlAttribute(AttributeName = "StringValue")]
     public string XmlSerializableStringValue
     {
         get
@@ -970,23 +970,23 @@ public class QuestVariableDefinition
     }
 
     [DefaultValue(false)]
-    [XmlAttribute(AttributeName = "SendToClient", Type = typeof(bool))]
+    [XmlAttribute(AttributeName = "SendToClient")]
     public bool XmlSerializableSendToClient { get; set; }
 
     [DefaultValue(false)]
-    [XmlAttribute(AttributeName = "IsGlobal", Type = typeof(bool))]
+    [XmlAttribute(AttributeName = "IsGlobal")]
     public bool IsGlobal { get; set; }
 
     [DefaultValue(false)]
-    [XmlAttribute(AttributeName = "OverWriteGlobal", Type = typeof(bool))]
+    [XmlAttribute(AttributeName = "OverWriteGlobal")]
     public bool OverWriteGlobal { get; set; }
 
     [DefaultValue(false)]
-    [XmlAttribute(AttributeName = "AutoLockTargets", Type = typeof(bool))]
+    [XmlAttribute(AttributeName = "AutoLockTargets")]
     public bool AutoLockTargets { get; set;  }
 
     [DefaultValue(false)]
-    [XmlAttribute(AttributeName = "IgnoreLockedTargets", Type = typeof(bool))]
+    [XmlAttribute(AttributeName = "IgnoreLockedTargets")]
     public bool IgnoreLockedTargets { get; set; }
 
     /// <summary>

@@ -15,11 +15,11 @@ public class RankDefinition : DatatableElement, IDescriptorEffectProvider
 
 	
 	[XmlAttribute("LevelMin")]
-	public int LevelMin { get; private set; }
+	public int LevelMin { get; set; }
 
 	
 	[XmlAttribute("LevelMax")]
-	public int LevelMax { get; private set; }
+	public int LevelMax { get; set; }
 
 	
 	public StaticString DefaultClass
@@ -32,7 +32,7 @@ public class RankDefinition : DatatableElement, IDescriptorEffectProvider
 
 	
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; private set; }
+	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
 	
 	public IEnumerable<SimulationDescriptor> GetDescriptors()

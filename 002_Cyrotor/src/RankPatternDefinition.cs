@@ -11,13 +11,13 @@ public class RankPatternDefinition : DatatableElement, IPrerequisiteProvider
 
     [XmlElement(ElementName = "PathPrerequisite", Type = typeof(PathPrerequisite))]
     [XmlElement(ElementName = "InterpreterPrerequisite", Type = typeof(InterpreterPrerequisite))]
-    public virtual Prerequisite[] Prerequisites { get; private set; }
+    public virtual Prerequisite[] Prerequisites { get; set; }
 
     [XmlIgnore]
     public RankDefinition[] Ranks => XmlNamedReference.GetInstancesFromXmlReferences(RankReferences, ref rankDefinitions);
 
     [XmlElement(ElementName = "RankReference", Type = typeof(XmlNamedReference))]
-    public virtual XmlNamedReference[] RankReferences { get; private set; }
+    public virtual XmlNamedReference[] RankReferences { get; set; }
 
     /// <summary>
     /// With no prerequisites the pattern always passes, even with a null context. When it has

@@ -20,20 +20,20 @@ public class RealizationEventDefinition : DatatableElement
 
 	[XmlAttribute("DefaultWeight")]
 	[DefaultValue(0)]
-	public int DefaultWeight { get; private set; }
+	public int DefaultWeight { get; set; }
 
 	[XmlAttribute("IgnoredByDirector")]
 	[DefaultValue(false)]
-	public bool IgnoredByDirector { get; private set; }
+	public bool IgnoredByDirector { get; set; }
 
 	[XmlElement("AvailableInitiatorType")]
-	public EncounterEntityType[] AvailableInitiatorTypes { get; private set; }
+	public EncounterEntityType[] AvailableInitiatorTypes { get; set; }
 
 	[XmlElement("AvailableTargetType")]
-	public EncounterEntityType[] AvailableTargetTypes { get; private set; }
+	public EncounterEntityType[] AvailableTargetTypes { get; set; }
 
 	[XmlElement("RealizationEventWeightChange")]
-	public RealizationEventWeightChangeDefinition[] RealizationEventWeightChanges { get; private set; }
+	public RealizationEventWeightChangeDefinition[] RealizationEventWeightChanges { get; set; }
 
 	public bool IsEntityTypeAvailableAsInitiator(EncounterEntityType initiatorType)
 	{
@@ -81,13 +81,13 @@ public class RealizationEventDefinition : DatatableElement
 			{
 				return this.Name;
 			}
-			private set
+			set
 			{
 				this.Name = value;
 			}
 		}
 
 		[XmlAttribute("WeightChange")]
-		public int WeightChange { get; private set; }
+		public int WeightChange { get; set; }
 	}
 }

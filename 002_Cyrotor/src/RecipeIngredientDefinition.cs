@@ -27,10 +27,10 @@ public class RecipeIngredientDefinition : DatatableElement, IDescriptorEffectPro
     }
 
     [XmlElement("AIGain")]
-    public AIGain[] AIGains { get; private set; }
+    public AIGain[] AIGains { get; set; }
 
     [XmlElement("SupervisorGain")]
-    public SupervisorGain[] SupervisorGains { get; private set; }
+    public SupervisorGain[] SupervisorGains { get; set; }
 
     /// <summary>
     /// Returns the costs exactly as loaded. PostDeserialization turns a missing list into an empty
@@ -65,7 +65,7 @@ public class RecipeIngredientDefinition : DatatableElement, IDescriptorEffectPro
     public ResourceDefinition Resource { get { return this.resource ?? XmlNamedReference.GetInstanceFromXmlReference<ResourceDefinition>(this.XmlSerializableResourceReference, ref this.resource); } }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "ResourceReference")]
-    public XmlNamedReference XmlSerializableResourceReference { get; private set; }
+    public XmlNamedReference XmlSerializableResourceReference { get; set; }
 
     /// <summary>
     /// An entry may be a plain Cost or a RecipeCustomCost. Recipe copies the latter per slot to
@@ -73,10 +73,10 @@ public class RecipeIngredientDefinition : DatatableElement, IDescriptorEffectPro
     /// </summary>
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(RecipeIngredientCost), ElementName = "RecipeCustomCost")]
-    public ICost[] XmlSerializableCosts { get; private set; }
+    public ICost[] XmlSerializableCosts { get; set; }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableEffectDescriptorReferences { get; private set; }
+    public SimulationDescriptorReference[] XmlSerializableEffectDescriptorReferences { get; set; }
 
     [XmlIgnore()]
     public StaticString Category { get; private set; }

@@ -44,7 +44,7 @@ public class RecipeSlotDefinition : UnlockDatatableElement, IPrerequisiteProvide
 {
     private SimulationDescriptor[] effectDescriptors;
 
-    [XmlAttribute(AttributeName = "NumberOfIngredients", Type = typeof(int))]
+    [XmlAttribute(AttributeName = "NumberOfIngredients")]
     public int NumberOfIngredients { get; set; }
 
     /// <summary>
@@ -57,13 +57,13 @@ public class RecipeSlotDefinition : UnlockDatatableElement, IPrerequisiteProvide
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
     [XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
-    public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+    public Prerequisite[] XmlSerializablePrerequisites { get; set; }
 
     [XmlIgnore()]
     public SimulationDescriptor[] EffectDescriptors { get { return this.effectDescriptors ?? Cyrotor.Unity.Simulation.SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(this.XmlSerializableEffectDescriptorReferences, ref this.effectDescriptors); } }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableEffectDescriptorReferences { get; private set; }
+    public SimulationDescriptorReference[] XmlSerializableEffectDescriptorReferences { get; set; }
 
     /// <summary>
     /// A slot index is a position among all definitions sorted by Name; with "SlotA" and "SlotB",

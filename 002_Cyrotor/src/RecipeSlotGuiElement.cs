@@ -7,6 +7,6 @@ using Cyrotor.Unity.Gui;
 /// </summary>
 public class RecipeSlotGuiElement : GuiElement
 {
-	[XmlAttribute(AttributeName = "Level", Type = typeof(int))]
+	[XmlAttribute(AttributeName = "Level")]
 	public int Level { get; set; }
 }

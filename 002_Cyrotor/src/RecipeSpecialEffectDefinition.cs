@@ -39,7 +39,7 @@ public class RecipeSpecialEffectDefinition : DatatableElement, IDescriptorEffect
     /// </summary>
     [XmlAttribute("Hidden")]
     [DefaultValue(false)]
-    public bool Hidden { get; private set; }
+    public bool Hidden { get; set; }
 
     /// <summary>
     /// The referenced ingredient definitions are resolved on first read and cached.
@@ -56,10 +56,10 @@ public class RecipeSpecialEffectDefinition : DatatableElement, IDescriptorEffect
     }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "RecipeIngredientReference")]
-    public XmlNamedReference[] XmlSerializableRecipeIngredientReferences { get; private set; }
+    public XmlNamedReference[] XmlSerializableRecipeIngredientReferences { get; set; }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableEffectDescriptorReferences { get; private set; }
+    public SimulationDescriptorReference[] XmlSerializableEffectDescriptorReferences { get; set; }
 
     [XmlIgnore()]
     public StaticString Category { get; private set; }

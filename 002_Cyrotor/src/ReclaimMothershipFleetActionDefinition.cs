@@ -54,7 +54,7 @@ public class ReclaimMothershipFleetActionDefinition : FleetActionDefinition
 	public int Duration
 	{
 		get;
-		private set;
+		set;
 	}
 
 	/// <summary>

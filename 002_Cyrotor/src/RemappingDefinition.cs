@@ -156,14 +156,14 @@ public class RemappingDefinition : DatatableElement
 		public string MaterialName
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlElement("MaterialProperty")]
 		public RemappingDefinition.MaterialPropertyDefinition[] MaterialProperties
 		{
 			get;
-			private set;
+			set;
 		}
 	}
 
@@ -177,7 +177,7 @@ public class RemappingDefinition : DatatableElement
 		public string PropertyName
 		{
 			get;
-			private set;
+			set;
 		}
 
 		/// <summary>
@@ -187,7 +187,7 @@ public class RemappingDefinition : DatatableElement
 		public string TextureFileName
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlIgnore]

@@ -17,10 +17,10 @@ public class ResourceDefinition : DatatableElement
 	public ResourceLocationDefinition[] ResourceLocationDefinitions { get; set; }
 
 	[XmlAttribute("Type")]
-	public ResourceDefinition.Type ResourceType { get; private set; }
+	public ResourceDefinition.Type ResourceType { get; set; }
 
 	[XmlElement(Type = typeof(ResourceDefinition.ResourceConditionalDescriptorGroup), ElementName = "ConditionalDescriptorsGroup")]
-	public ResourceDefinition.ResourceConditionalDescriptorGroup[] ConditionalDescriptorsGroups { get; protected set; }
+	public ResourceDefinition.ResourceConditionalDescriptorGroup[] ConditionalDescriptorsGroups { get; set; }
 
 	/// <summary>
 	/// Logs an error and returns null when the database or the entry is missing, so callers must
@@ -77,7 +77,7 @@ public class ResourceDefinition : DatatableElement
 		[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 		[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
 		[XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
-		public Prerequisite[] Prerequisites { get; protected set; }
+		public Prerequisite[] Prerequisites { get; set; }
 
 		[XmlElement(Type = typeof(ResourceDefinition.ResourceConditionalDescriptorDefinition), ElementName = "ConditionalDescriptor")]
 		public ResourceDefinition.ResourceConditionalDescriptorDefinition[] ConditionalDescriptors { get; set; }
@@ -95,10 +95,10 @@ public class ResourceDefinition : DatatableElement
 		[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 		[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
 		[XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
-		public Prerequisite[] Prerequisites { get; protected set; }
+		public Prerequisite[] Prerequisites { get; set; }
 
 		[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-		public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+		public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 	}
 
 	public enum ResourceProperty

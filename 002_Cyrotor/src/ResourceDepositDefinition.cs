@@ -50,7 +50,7 @@ public class ResourceDepositDefinition : DatatableElement, ICategoryProvider, ID
 
 	[XmlAttribute("Indestructible")]
 	[DefaultValue(false)]
-	public bool Indestructible { get; protected set; }
+	public bool Indestructible { get; set; }
 
 	[XmlIgnore]
 	public StaticString DefaultClass
@@ -62,7 +62,7 @@ public class ResourceDepositDefinition : DatatableElement, ICategoryProvider, ID
 	}
 
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
 	[XmlIgnore]
 	public SimulationDescriptor[] Descriptors
@@ -76,14 +76,14 @@ public class ResourceDepositDefinition : DatatableElement, ICategoryProvider, ID
 	}
 
 	[XmlAttribute]
-	public ResourceDepositDefinition.ResourceRarity Rarity { get; private set; }
+	public ResourceDepositDefinition.ResourceRarity Rarity { get; set; }
 
 	/// <summary>
 	/// When the attribute is absent the property keeps None, the enum's first value.
 	/// </summary>
 	[XmlAttribute]
 	[DefaultValue(ResourceDepositDefinition.ResourceFamily.None)]
-	public ResourceDepositDefinition.ResourceFamily Family { get; private set; }
+	public ResourceDepositDefinition.ResourceFamily Family { get; set; }
 
 	[XmlIgnore]
 	public ResourceDefinition RelatedResourceDefinition
@@ -109,7 +109,7 @@ public class ResourceDepositDefinition : DatatableElement, ICategoryProvider, ID
 	}
 
 	[XmlAttribute("LinkedResource")]
-	public string XmlSerializableRelatedResourceDefinitionReference { get; private set; }
+	public string XmlSerializableRelatedResourceDefinitionReference { get; set; }
 
 	public IEnumerable<SimulationDescriptor> GetDescriptors()
 	{

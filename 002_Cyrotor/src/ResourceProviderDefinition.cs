@@ -37,7 +37,7 @@ public class ResourceProviderDefinition
             return this.Name;
         }
 
-        private set
+        set
         {
             this.Name = value;
         }
@@ -47,7 +47,7 @@ public class ResourceProviderDefinition
     /// Gets or sets the formula.
     /// </summary>
     [XmlText]
-    public string Formula { get; private set; }
+    public string Formula { get; set; }
 
     /// <summary>
     /// One (name, amount) pair per provider, in input order; a null array gives null and an empty

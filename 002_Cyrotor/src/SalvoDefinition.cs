@@ -16,7 +16,7 @@ public class SalvoDefinition : DatatableElement, IDescriptorEffectProvider
     public Cyrotor.StaticString DefaultClass { get { return defaultClass; } }
     [XmlAttribute("AvailableAsTarget")]
     [DefaultValue(false)]
-    public bool AvailableAsTarget { get; private set; }
+    public bool AvailableAsTarget { get; set; }
 
     /// <summary>
     /// Gets the descriptors.
@@ -32,10 +32,10 @@ public class SalvoDefinition : DatatableElement, IDescriptorEffectProvider
     public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
     [XmlElement(typeof(ProjectilePrefabSelection), ElementName = "ProjectilePrefab")]
-    public ProjectilePrefabSelection[] ProjectilePrefabs { get; protected set; }
+    public ProjectilePrefabSelection[] ProjectilePrefabs { get; set; }
 
     [XmlElement("ProjectilePrefabFallback")]
-    public string ProjectilePrefabFallback { get; protected set; }
+    public string ProjectilePrefabFallback { get; set; }
 
     // FIELDS
     private static Cyrotor.StaticString defaultClass = "ClassSalvo";
@@ -90,10 +90,10 @@ public class SalvoDefinition : DatatableElement, IDescriptorEffectProvider
         /// </summary>
         [XmlElement(typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
         [XmlElement(typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-        public Prerequisite[] Prerequisites { get; private set; }
+        public Prerequisite[] Prerequisites { get; set; }
 
         [XmlElement("PrefabName")]
-        public string PrefabName { get; protected set; }
+        public string PrefabName { get; set; }
 
         /// <summary>
         /// An entry with no prerequisites always passes, even with a null context. An entry that

@@ -85,10 +85,10 @@ public class ScienceConstructibleElement : ConstructibleElement
 
     [XmlAttribute("TechnologyFlags")]
     [DefaultValue(TechnologyFlag.None)]
-    public TechnologyFlag TechnologyFlags { get; protected set; }
+    public TechnologyFlag TechnologyFlags { get; set; }
     [XmlAttribute("AutoUnlock")]
     [DefaultValue(false)]
-    public bool AutoUnlock { get; private set; }
+    public bool AutoUnlock { get; set; }
 
     /// <summary>
     /// Returns null for a null or empty name or an unknown descriptor. Otherwise it returns the

@@ -49,22 +49,22 @@ public class SectionDefinition : IDescriptorEffectProvider
 		{
 			return Name;
 		}
-		protected set
+		set
 		{
 			Name = value;
 		}
 	}
 
 	[XmlElement("VisualSectionName")]
-	public string[] VisualSectionNames { get; private set; }
+	public string[] VisualSectionNames { get; set; }
 
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; private set; }
+	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
 	[XmlElement(Type = typeof(SlotDefinition), ElementName = "Slot")]
 	[XmlElement(Type = typeof(WeaponSlotDefinition), ElementName = "WeaponSlot")]
 	[XmlElement(Type = typeof(LevelRestrictedSlotDefinition), ElementName = "LevelRestrictedSlot")]
-	public SlotDefinition[] Slots { get; private set; }
+	public SlotDefinition[] Slots { get; set; }
 
 	public System.Collections.Generic.IEnumerable<SimulationDescriptor> GetDescriptors()
 	{

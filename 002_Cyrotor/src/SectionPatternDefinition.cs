@@ -11,7 +11,7 @@ using Cyrotor;
 public class SectionPatternDefinition
 {
 	[XmlElement(Type = typeof(SectionDefinition), ElementName = "CoreSection")]
-	public SectionDefinition CoreSection { get; private set; }
+	public SectionDefinition CoreSection { get; set; }
 
 	/// <summary>
 	/// Every angle maps to the core section.

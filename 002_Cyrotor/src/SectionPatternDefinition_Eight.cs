@@ -11,7 +11,7 @@ using Cyrotor;
 public class SectionPatternDefinition_Eight : SectionPatternDefinition
 {
 	[XmlElement(Type = typeof(SectionDefinition), ElementName = "Section")]
-	public SectionDefinition[] Sections { get; private set; }
+	public SectionDefinition[] Sections { get; set; }
 
 	public override SectionDefinition GetSectionFromAngle(float angle)
 	{

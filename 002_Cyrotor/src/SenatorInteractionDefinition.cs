@@ -36,14 +36,14 @@ public abstract class SenatorInteractionDefinition : DatatableElement, IPrerequi
 
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-    public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+    public Prerequisite[] XmlSerializablePrerequisites { get; set; }
 
     [XmlIgnore]
     public virtual Prerequisite[] Prerequisites { get { return this.XmlSerializablePrerequisites; } }
 
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    public ICost[] XmlSerializableCosts { get; protected set; }
+    public ICost[] XmlSerializableCosts { get; set; }
 
     [XmlIgnore]
     public virtual ICost[] Costs { get { return this.costs ?? (this.costs = this.XmlSerializableCosts); } }

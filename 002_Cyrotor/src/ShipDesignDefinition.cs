@@ -25,7 +25,7 @@ public class ShipDesignDefinition : DatatableElement
 
     [XmlAttribute("MustBePreloaded")]
     [DefaultValue(false)]
-    public bool MustBePreloaded { get; private set; }
+    public bool MustBePreloaded { get; set; }
 
     [XmlElement("Tags")]
     public Tags Tags
@@ -48,30 +48,30 @@ public class ShipDesignDefinition : DatatableElement
     }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "HullReference")]
-    public XmlNamedReference HullReference { get; private set; }
+    public XmlNamedReference HullReference { get; set; }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "ShipRoleReference")]
-    public XmlNamedReference ShipRoleReference { get; private set; }
+    public XmlNamedReference ShipRoleReference { get; set; }
 
     [XmlElement(Type = typeof(SlotBindingDefinition), ElementName = "SlotBinding")]
-    public SlotBindingDefinition[] SlotBindings { get; private set; }
+    public SlotBindingDefinition[] SlotBindings { get; set; }
 
-    [XmlAttribute(Type = typeof(bool), AttributeName = "Hidden")]
+    [XmlAttribute(AttributeName = "Hidden")]
     [DefaultValue(false)]
-    public bool Hidden { get; private set; }
+    public bool Hidden { get; set; }
 
-    [XmlAttribute(Type = typeof(bool), AttributeName = "Editable")]
+    [XmlAttribute(AttributeName = "Editable")]
     [DefaultValue(true)]
-    public bool Editable { get; private set; }
+    public bool Editable { get; set; }
 
-    [XmlAttribute(Type = typeof(bool), AttributeName = "InspectionBypass")]
+    [XmlAttribute(AttributeName = "InspectionBypass")]
     [DefaultValue(false)]
-    public bool InspectionBypass { get; private set; }
+    public bool InspectionBypass { get; set; }
 
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
     [XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
-    public Prerequisite[] UnlockPrerequisites { get; private set; }
+    public Prerequisite[] UnlockPrerequisites { get; set; }
 
     #endregion
 

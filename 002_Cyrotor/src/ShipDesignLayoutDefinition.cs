@@ -29,10 +29,10 @@ public class ShipDesignLayoutDefinition : IDescriptorEffectProvider, IPrerequisi
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
     [XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
-    public Prerequisite[] Prerequisites { get; protected set; }
+    public Prerequisite[] Prerequisites { get; set; }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "ShipRoleReference")]
-    public XmlNamedReference ShipRoleReference { get; private set; }
+    public XmlNamedReference ShipRoleReference { get; set; }
 
     /// <summary>
     /// Only the first pattern element is used, and any further ones are ignored. Returns null when
@@ -59,10 +59,10 @@ public class ShipDesignLayoutDefinition : IDescriptorEffectProvider, IPrerequisi
     [XmlElement(Type = typeof(SectionPatternDefinition), ElementName = "SectionPattern")]
     [XmlElement(Type = typeof(SectionPatternDefinition_Four), ElementName = "SectionPattern_Four")]
     [XmlElement(Type = typeof(SectionPatternDefinition_Eight), ElementName = "SectionPattern_Eight")]
-    public SectionPatternDefinition[] XmlSerializableSectionPattern { get; private set; }
+    public SectionPatternDefinition[] XmlSerializableSectionPattern { get; set; }
 
     [XmlElement(Type = typeof(SlotLinkDefinition), ElementName = "Link")]
-    public SlotLinkDefinition[] Links { get; private set; }
+    public SlotLinkDefinition[] Links { get; set; }
 
     [XmlIgnore]
     public SimulationDescriptor[] Descriptors

@@ -34,7 +34,7 @@ public class ShipRoleDefinition : DatatableElement, IDescriptorEffectProvider, I
     /// Each element is read as either a Cost or a CustomCost, kept in document order.
     /// </summary>
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost"), XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    public ICost[] XmlSerializableCosts { get; protected set; }
+    public ICost[] XmlSerializableCosts { get; set; }
 
     [XmlIgnore]
     public virtual ICost[] Costs
@@ -52,7 +52,7 @@ public class ShipRoleDefinition : DatatableElement, IDescriptorEffectProvider, I
     } // Costs
 
     [XmlElement("CostReductionReference")]
-    public XmlNamedReference[] XmlSerializableCostReductionReferences { get; protected set; }
+    public XmlNamedReference[] XmlSerializableCostReductionReferences { get; set; }
 
     [XmlIgnore]
     public CostReduction[] CostReductions
@@ -97,7 +97,7 @@ public class ShipRoleDefinition : DatatableElement, IDescriptorEffectProvider, I
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
     [XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
-    public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+    public Prerequisite[] XmlSerializablePrerequisites { get; set; }
 
     [XmlIgnore]
     public virtual Prerequisite[] Prerequisites
@@ -109,7 +109,7 @@ public class ShipRoleDefinition : DatatableElement, IDescriptorEffectProvider, I
     } // Prerequisites
 
     [XmlElement("PopulationEvent")]
-    public XmlNamedReference[] XmlSerializablePopulationEventDefinitions { get; private set; }
+    public XmlNamedReference[] XmlSerializablePopulationEventDefinitions { get; set; }
 
     [XmlIgnore]
     public IEnumerable<PopulationEventDefinition> PopulationEventDefinitions
@@ -125,10 +125,10 @@ public class ShipRoleDefinition : DatatableElement, IDescriptorEffectProvider, I
     /// </summary>
     [XmlElement(Type = typeof(WeaponTargetSortingCriterionDefinition), ElementName = "TargetSortingCriterionMultiplier")]
     [XmlElement(Type = typeof(WeaponTargetSortingCriterionDefinition_PropertyMultiplier), ElementName = "TargetSortingCriterionMultiplier_PropertyMultiplier")]
-    public WeaponTargetSortingCriterionDefinition[] TargetSortingCriterionMultipliers { get; private set; }
+    public WeaponTargetSortingCriterionDefinition[] TargetSortingCriterionMultipliers { get; set; }
 
     [XmlElement("TradableDefinition")]
-    public XmlNamedReference XmlSerializableTradableDefinitionName { get; private set; }
+    public XmlNamedReference XmlSerializableTradableDefinitionName { get; set; }
 
     #endregion
 

@@ -65,7 +65,7 @@ public class SiegeStarSystemActionDefinition : StarSystemActionDefinition
     [XmlElement(Type = typeof(Cyrotor.Unity.Framework.InterpreterPrerequisite), ElementName = "InterpreterPrerequisiteOnInitiatorFleet")]
     [XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisiteOnInitiatorFleet")]
     public Prerequisite[] XmlSerializablePrerequisitesOnFleet
-{ get; protected set; }
+{ get; set; }
     /// <summary>
     /// Logs a warning and returns null when the initiator is not a ColonizedStarSystem. No action
     /// is built in that case.

@@ -20,18 +20,18 @@ public class SimpleDiplomaticMetaPrerequisite : ISimpleDiplomaticPrerequisite
 	}
 
 	[XmlAttribute("Operator")]
-	public OperatorType Operator { get; private set; }
+	public OperatorType Operator { get; set; }
 
 	[XmlIgnore]
 	public string[] Flags { get; set; }
 
 	[XmlAttribute]
 	[DefaultValue(false)]
-	public bool Inverted { get; private set; }
+	public bool Inverted { get; set; }
 	
 	[XmlElement(ElementName = "DiplomaticRelationStatePrerequisite", Type = typeof(DiplomaticRelationStatePrerequisite))]
 	[XmlElement(ElementName = "DiplomaticAbilityPrerequisite", Type = typeof(DiplomaticAbilityPrerequisite))]
-	public ISimpleDiplomaticPrerequisite[] Prerequisites { get; private set; }
+	public ISimpleDiplomaticPrerequisite[] Prerequisites { get; set; }
 
     /// <summary>
     /// Flags are stored as one attribute joined by the first separator, so ["A","B"] becomes "A",

@@ -51,7 +51,7 @@ public class SimulationEntityAlterationDefinition : EntityAlterationDefinition
     public string XmlSerializableSimulationDescriptorReference
     {
         get { return this.SimulationDescriptorReference; }
-        protected set { this.SimulationDescriptorReference = value; }
+        set { this.SimulationDescriptorReference = value; }
     }
 
     public override void ApplyAlteration(IGameEntity gameEntity, bool refresh)

@@ -705,19 +705,19 @@ public class EncounterFormationDefinition : DatatableElement
 	/// The order of criteria is their precedence when comparing ships.
 	/// </summary>
 	[XmlElement(Type = typeof(DescriptorSortingCriterion), ElementName = "SortingCriterion")]
-	public DescriptorSortingCriterion[] SortingCriteria { get; private set; }
+	public DescriptorSortingCriterion[] SortingCriteria { get; set; }
 
 	/// <summary>
 	/// Gets the definition of the patterns that defines where the <see cref="EncounterFormationSlot"/> should be positioned relative to the origin of the formation.
 	/// </summary>
 	[XmlElement(Type = typeof(EncounterFormationPatternDefinition), ElementName = "Pattern")]
-	public EncounterFormationPatternDefinition[] Patterns { get; private set; }
+	public EncounterFormationPatternDefinition[] Patterns { get; set; }
 
 	/// <summary>
 	/// Gets the substitution patterns that will be used when several encounter have been setup with the same initial patterns. In this case the next formation patterns must be differents not to overlap the ships.
 	/// </summary>
 	[XmlElement(Type = typeof(EncounterFormationSlotSubstitutionDefinition), ElementName = "SlotSubstitution")]
-	public EncounterFormationSlotSubstitutionDefinition[] SlotSubstitutions { get; private set; }
+	public EncounterFormationSlotSubstitutionDefinition[] SlotSubstitutions { get; set; }
 
 	public int CompareSimulationObject(SimulationObject left, SimulationObject right)
 	{
@@ -854,7 +854,7 @@ public class EncounterFormationDefinition : DatatableElement
 		/// The position of each descriptor in this list becomes its sorting rank.
 		/// </summary>
 		[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "Descriptor")]
-		public SimulationDescriptorReference[] Descriptors { get; private set; }
+		public SimulationDescriptorReference[] Descriptors { get; set; }
 		#endregion
 
 		public void BuildDescriptorSortingScores()
@@ -958,13 +958,13 @@ public class EncounterFormationPatternDefinition
 	/// Gets the definition of the slots for this pattern.
 	/// </summary>
 	[XmlElement(Type = typeof(EncounterFormationSlotDefinition), ElementName = "Slot")]
-	public EncounterFormationSlotDefinition[] Slots { get; private set; }
+	public EncounterFormationSlotDefinition[] Slots { get; set; }
 
 	/// <summary>
 	/// This is optional, and null when the pattern has no NextPattern element.
 	/// </summary>
 	[XmlElement(Type = typeof(EncounterFormationPatternSpawnDefinition), ElementName = "NextPattern")]
-	public EncounterFormationPatternSpawnDefinition NextPattern { get; private set; }
+	public EncounterFormationPatternSpawnDefinition NextPattern { get; set; }
 }
 
 public class EncounterFormationPatternSpawnDefinition
@@ -1002,26 +1002,26 @@ public class EncounterFormationPatternSpawnDefinition
 	/// Gets the X component of the position of the slot.
 	/// </summary>
 	[XmlAttribute("X")]
-	public float OffsetX { get; private set; }
+	public float OffsetX { get; set; }
 
 	/// <summary>
 	/// Gets the Y component of the position of the slot.
 	/// </summary>
 	[XmlAttribute("Y")]
-	public float OffsetY { get; private set; }
+	public float OffsetY { get; set; }
 
 	/// <summary>
 	/// Gets the Z component of the position of the slot.
 	/// </summary>
 	[XmlAttribute("Z")]
-	public float OffsetZ { get; private set; }
+	public float OffsetZ { get; set; }
 
 	/// <summary>
 	/// XmlSerializer omits this attribute when writing if it equals the default value.
 	/// </summary>
 	[XmlAttribute("OrderOfAppearanceOffset")]
 	[DefaultValue(0)]
-	public int OrderOfAppearanceOffset { get; private set; }
+	public int OrderOfAppearanceOffset { get; set; }
 }
 
 /// <summary>
@@ -1074,27 +1074,27 @@ public class EncounterFormationSlotDefinition
 	/// Gets the X component of the position of the slot.
 	/// </summary>
 	[XmlAttribute("X")]
-	public float PositionX { get; private set; }
+	public float PositionX { get; set; }
 
 	/// <summary>
 	/// Gets the Y component of the position of the slot.
 	/// </summary>
 	[XmlAttribute("Y")]
-	public float PositionY { get; private set; }
+	public float PositionY { get; set; }
 
 	/// <summary>
 	/// Gets the Z component of the position of the slot.
 	/// </summary>
 	[XmlAttribute("Z")]
-	public float PositionZ { get; private set; }
+	public float PositionZ { get; set; }
 	
 	[XmlAttribute("OrderOfAppearance")]
 	[DefaultValue(0)]
-	public int OrderOfAppearance { get; private set; }
+	public int OrderOfAppearance { get; set; }
 
 	[XmlAttribute("ModuleOrderOfAppearanceOffset")]
 	[DefaultValue(0)]
-	public int ModuleOrderOfAppearanceOffset { get; private set; }
+	public int ModuleOrderOfAppearanceOffset { get; set; }
 }
 
 /// <summary>

@@ -8,7 +8,7 @@ using System.Xml.Serialization;
 public class SkinnedGuiElement : ExtendedGuiElement
 {
 	[XmlAttribute("SkinName")]
-	public virtual string SkinName { get; protected set; }
+	public virtual string SkinName { get; set; }
 
 	/// <summary>
 	/// Static and not readonly, so assigning it changes the value for every reader.

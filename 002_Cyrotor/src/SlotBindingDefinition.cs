@@ -44,5 +44,5 @@ public class SlotBindingDefinition
     } // XmlSerializableSlotName
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "ModuleReference")]
-    public XmlNamedReference ModuleReference { get; private set; }
+    public XmlNamedReference ModuleReference { get; set; }
 }

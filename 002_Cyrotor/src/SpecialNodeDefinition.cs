@@ -27,7 +27,7 @@ public class SpecialNodeDefinition : NodeVisibilityConditionsDefinition, IDescri
 		{
 			return Category;
 		}
-		private set
+		set
 		{
 			Category = value;
 		}
@@ -58,10 +58,10 @@ public class SpecialNodeDefinition : NodeVisibilityConditionsDefinition, IDescri
 	}
 
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
 	[XmlElement(Type = typeof(XmlNamedReference), ElementName = "EncounterEntityReference")]
-	public XmlNamedReference[] XmlSerializableEncounterEntityReferences { get; private set; }
+	public XmlNamedReference[] XmlSerializableEncounterEntityReferences { get; set; }
 
 	[XmlIgnore]
 	public EncounterEntityDefinition[] EncounterEntities
@@ -75,7 +75,7 @@ public class SpecialNodeDefinition : NodeVisibilityConditionsDefinition, IDescri
 	}
 
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "EncounterGlobalEffectDescriptorReference")]
-	public SimulationDescriptorReference[] XmlSerializableEncounterGlobalEffectDescriptorReferences { get; protected set; }
+	public SimulationDescriptorReference[] XmlSerializableEncounterGlobalEffectDescriptorReferences { get; set; }
 
 	[XmlIgnore]
 	public SimulationDescriptor[] EncounterGlobalEffectDescriptors

@@ -15,7 +15,7 @@ public class SquadronFormationArrangementDefinition
 	private SquadronFormationDefinition formationDefinition;
 
 	[XmlAttribute("Role")]
-	public SquadronMetaFormationRole Role { get; private set; }
+	public SquadronMetaFormationRole Role { get; set; }
 
 	[XmlIgnore]
 	public SquadronFormationDefinition FormationDefinition
@@ -31,8 +31,8 @@ public class SquadronFormationArrangementDefinition
 	}
 
 	[XmlElement("Offset")]
-	public SerializableVector3 Offset { get; private set; }
+	public SerializableVector3 Offset { get; set; }
 
 	[XmlElement(Type = typeof(XmlNamedReference), ElementName = "FormationReference")]
-	public XmlNamedReference FormationReference { get; private set; }
+	public XmlNamedReference FormationReference { get; set; }
 }

@@ -9,7 +9,7 @@ using Cyrotor.Xml.Serialization;
 public class SquadronFormationDefinition : DatatableElement
 {
 	[XmlElement(Type = typeof(SquadronFormationPatternDefinition), ElementName = "Pattern")]
-	public SquadronFormationPatternDefinition[] Patterns { get; private set; }
+	public SquadronFormationPatternDefinition[] Patterns { get; set; }
 
 	/// <summary>
 	/// Returns null when no pattern passes.

@@ -13,10 +13,10 @@ public class SquadronFormationPatternDefinition : IPrerequisiteProvider
 
 	[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-	public Prerequisite[] Prerequisites { get; private set; }
+	public Prerequisite[] Prerequisites { get; set; }
 
 	[XmlElement(Type = typeof(SquadronFormationSlotDefinition), ElementName = "Slot")]
-	public SquadronFormationSlotDefinition[] Slots { get; private set; }
+	public SquadronFormationSlotDefinition[] Slots { get; set; }
 
 	[XmlIgnore]
 	public int Index { get; private set; }

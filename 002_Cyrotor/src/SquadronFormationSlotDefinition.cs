@@ -12,5 +12,5 @@ public class SquadronFormationSlotDefinition
 
 
 	[XmlElement("Offset")]
-	public SerializableVector3 Offset { get; private set; }
+	public SerializableVector3 Offset { get; set; }
 }

@@ -36,11 +36,11 @@ public class SquadronMainMissionAffectationDefinition : SquadronMissionAffectati
 
     [XmlElement(ElementName = "SideMissionCancellationPathPrerequisite", Type = typeof(PathPrerequisite))]
     [XmlElement(ElementName = "SideMissionCancellationInterpreterPrerequisite", Type = typeof(InterpreterPrerequisite))]
-    public virtual Prerequisite[] SideMissionCancellationPrerequisites { get; private set; }
+    public virtual Prerequisite[] SideMissionCancellationPrerequisites { get; set; }
 
 
     [XmlElement(ElementName = "SideMission", Type = typeof(SquadronMissionAffectationDefinition))]
-    public List<SquadronMissionAffectationDefinition> SideMissions { get; private set; }
+    public List<SquadronMissionAffectationDefinition> SideMissions { get; set; }
 
     //
     // Methods

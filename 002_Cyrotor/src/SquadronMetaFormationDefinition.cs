@@ -16,10 +16,10 @@ public class SquadronMetaFormationDefinition : DatatableElement, IPrerequisitePr
 
 	[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-	public Prerequisite[] Prerequisites { get; private set; }
+	public Prerequisite[] Prerequisites { get; set; }
 
 	[XmlElement(Type = typeof(SquadronMetaFormationPatternDefinition), ElementName = "SubFormationPattern")]
-	public SquadronMetaFormationPatternDefinition[] SubFormationPatterns { get; private set; }
+	public SquadronMetaFormationPatternDefinition[] SubFormationPatterns { get; set; }
 
 	/// <summary>
 	/// Returns null when no pattern passes both its prerequisites and its per-role capacity.

@@ -21,10 +21,10 @@ public class SquadronMetaFormationPatternDefinition : IPrerequisiteProvider
 
 	[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-	public Prerequisite[] Prerequisites { get; private set; }
+	public Prerequisite[] Prerequisites { get; set; }
 
 	[XmlElement(Type = typeof(SquadronFormationArrangementDefinition), ElementName = "SubFormation")]
-	public SquadronFormationArrangementDefinition[] SubFormations { get; private set; }
+	public SquadronFormationArrangementDefinition[] SubFormations { get; set; }
 
 	public bool IsValid(PrerequisiteContext prerequisiteContext, SquadronMetaFormation.RoleFollowersCount[] roleFollowersCount)
 	{

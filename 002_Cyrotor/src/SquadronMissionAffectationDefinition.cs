@@ -22,7 +22,7 @@ public class SquadronMissionAffectationDefinition : IComparable<SquadronMissionA
 
 	// The bigger the more important.
 	[XmlAttribute("Priority")]
-	public int Priority { get; private set; }
+	public int Priority { get; set; }
 
 	/// <summary>
 	/// Side mission unless a subclass overrides it.
@@ -37,7 +37,7 @@ public class SquadronMissionAffectationDefinition : IComparable<SquadronMissionA
 	}
 
 	[XmlElement(ElementName = "MissionReference", Type = typeof(XmlNamedReference))]
-	public XmlNamedReference MissionReference { get; private set; }
+	public XmlNamedReference MissionReference { get; set; }
 
 	public SquadronMissionDefinition MissionDefinition
 	{

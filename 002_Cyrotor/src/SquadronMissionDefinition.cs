@@ -20,23 +20,23 @@ public class SquadronMissionDefinition : DatatableElement
 	/// </summary>
 	[XmlAttribute("AvailableDuringNonBattlePhase")]
 	[DefaultValue(false)]
-	public bool AvailableDuringNonBattlePhase { get; private set; }
+	public bool AvailableDuringNonBattlePhase { get; set; }
 
 	[XmlAttribute("AssociatedMatchType")]
 	[DefaultValue(SquadronMatch.MatchType.Undefined)]
-	public SquadronMatch.MatchType AssociatedMatchType { get; private set; }
+	public SquadronMatch.MatchType AssociatedMatchType { get; set; }
 
 	[XmlAttribute("ForbidInterruption")]
 	[DefaultValue(false)]
-	public bool ForbidInterruption { get; private set; }
+	public bool ForbidInterruption { get; set; }
 
 	[XmlAttribute("IncludeSquadronInTargetMetaFormation")]
 	[DefaultValue(false)]
-	public bool IncludeSquadronInTargetMetaFormation { get; private set; }
+	public bool IncludeSquadronInTargetMetaFormation { get; set; }
 
 	[XmlAttribute("RoleInTargetMetaFormation")]
 	[DefaultValue(SquadronMetaFormationRole.Undefined)]
-	public SquadronMetaFormationRole RoleInTargetMetaFormation { get; private set; }
+	public SquadronMetaFormationRole RoleInTargetMetaFormation { get; set; }
 
 	/// <summary>
 	/// True exactly when a target selection method was deserialized; missions without one get a
@@ -57,15 +57,15 @@ public class SquadronMissionDefinition : DatatableElement
 	/// </summary>
 	[XmlElement(ElementName="ActivationEventPrerequisite", Type=typeof(EncounterEventPrerequisiteDefinition))]
 	[DefaultValue(null)]
-	public EncounterEventPrerequisiteDefinition ActivationEventPrerequisite { get; private set; }
+	public EncounterEventPrerequisiteDefinition ActivationEventPrerequisite { get; set; }
 
 	[XmlElement(ElementName="ActivationPathPrerequisite", Type=typeof(PathPrerequisite))]
 	[XmlElement(ElementName="ActivationInterpreterPrerequisite", Type=typeof(InterpreterPrerequisite))]
-	public virtual Prerequisite[] ActivationPrerequisites { get; private set; }
+	public virtual Prerequisite[] ActivationPrerequisites { get; set; }
 
 	[XmlElement(ElementName="EndingPathPrerequisite", Type=typeof(PathPrerequisite))]
 	[XmlElement(ElementName="EndingInterpreterPrerequisite", Type=typeof(InterpreterPrerequisite))]
-	public virtual Prerequisite[] EndingPrerequisites { get; private set; }
+	public virtual Prerequisite[] EndingPrerequisites { get; set; }
 
 	[XmlIgnore]
 	public SquadronMissionTargetSelectionMethodDefinition TargetSelectionMethod
@@ -84,14 +84,14 @@ public class SquadronMissionDefinition : DatatableElement
 
 	[XmlElement(ElementName = "TargetSelectionMethod_Scan", Type = typeof(SquadronMissionTargetSelectionMethodDefinition_Scan))]
 	[XmlElement(ElementName = "TargetSelectionMethod_EventContext", Type = typeof(SquadronMissionTargetSelectionMethodDefinition_EventContext))]
-	public SquadronMissionTargetSelectionMethodDefinition[] XmlSerializableTargetSelectionMethod { get; private set; }
+	public SquadronMissionTargetSelectionMethodDefinition[] XmlSerializableTargetSelectionMethod { get; set; }
 
 	[XmlElement(ElementName="Task_ReachTarget", Type=typeof(SquadronTaskDefinition_ReachTarget))]
 	[XmlElement(ElementName="Task_EscortTarget", Type=typeof(SquadronTaskDefinition_EscortTarget))]
 	[XmlElement(ElementName="Task_ReachMatch", Type=typeof(SquadronTaskDefinition_ReachMatch))]
 	[XmlElement(ElementName="Task_TakePartInMatch", Type=typeof(SquadronTaskDefinition_TakePartInMatch))]
 	[XmlElement(ElementName="Task_Roaming", Type=typeof(SquadronTaskDefinition_Roaming))]
-	public SquadronTaskDefinition[] Tasks { get; private set; }
+	public SquadronTaskDefinition[] Tasks { get; set; }
 
 
 	/// <summary>

@@ -57,11 +57,11 @@ public abstract class SquadronMissionTargetSelectionMethodDefinition
 	/// </summary>
 	[XmlAttribute("TargetingAggroDistance")]
 	[DefaultValue(-1f)]
-	public float TargetingAggroDistance { get; private set; }
+	public float TargetingAggroDistance { get; set; }
 
 	[XmlAttribute("TargetTags")]
 	[DefaultValue(EncounterEntityTags.None)]
-	public EncounterEntityTags TargetTags { get; private set; }
+	public EncounterEntityTags TargetTags { get; set; }
 
 
 	public abstract IBattleSimulationTarget GetBestTarget(IBattleSimulationEntity squadron, ref List<TargetData> validTargetsBuffer, params object[] parameters);

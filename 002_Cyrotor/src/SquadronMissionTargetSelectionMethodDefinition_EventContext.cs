@@ -29,7 +29,7 @@ public class SquadronMissionTargetSelectionMethodDefinition_EventContext : Squad
 	}
 
 	[XmlAttribute("TargetRole")]
-	public TargetRoleInEvent TargetRole { get; private set; }
+	public TargetRoleInEvent TargetRole { get; set; }
 
 
 	public SquadronMissionTargetSelectionMethodDefinition_EventContext()

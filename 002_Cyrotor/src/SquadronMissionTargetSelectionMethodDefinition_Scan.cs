@@ -24,7 +24,7 @@ public class SquadronMissionTargetSelectionMethodDefinition_Scan : SquadronMissi
 
 	[XmlElement(ElementName="TargetSortingCriterion", Type=typeof (WeaponTargetSortingCriterionDefinition))]
 	[XmlElement(ElementName="TargetSortingCriterion_PropertyMultiplier", Type=typeof (WeaponTargetSortingCriterionDefinition_PropertyMultiplier))]
-	public WeaponTargetSortingCriterionDefinition[] TargetSortingCriteria { get; private set; }
+	public WeaponTargetSortingCriterionDefinition[] TargetSortingCriteria { get; set; }
 
 
 	public SquadronMissionTargetSelectionMethodDefinition_Scan()

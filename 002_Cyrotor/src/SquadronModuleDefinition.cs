@@ -36,10 +36,10 @@ public class SquadronModuleDefinition : ModuleDefinition
 
     #region xml properties
     [XmlAttribute("Type")]
-    public SquadronType Type { get; private set; }
+    public SquadronType Type { get; set; }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "StanceSelectorReference")]
-    public XmlNamedReference StanceSelectorReference { get; private set; }
+    public XmlNamedReference StanceSelectorReference { get; set; }
 
     /// <summary>
     /// Resolved lazily. While it stays null, resolution is tried again on each access.
@@ -58,7 +58,7 @@ public class SquadronModuleDefinition : ModuleDefinition
     }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "DefaultFormationReference")]
-    public XmlNamedReference DefaultFormationReference { get; private set; }
+    public XmlNamedReference DefaultFormationReference { get; set; }
 
     /// <summary>
     /// Same lazy resolution as StanceSelectorDefinition, using DefaultFormationReference.
@@ -77,10 +77,10 @@ public class SquadronModuleDefinition : ModuleDefinition
     }
 
     [XmlElement("ProjectilePrefabPath")]
-    public string ProjectilePrefabPath { get; protected set; }
+    public string ProjectilePrefabPath { get; set; }
 
     [XmlElement("FlakProjectilePrefabPath")]
-    public string FlakProjectilePrefabPath { get; protected set; }
+    public string FlakProjectilePrefabPath { get; set; }
     #endregion
 
     /// <summary>

@@ -13,7 +13,7 @@ public class SquadronMotionDurationDefinition_FixedDuration : SquadronMotionDura
 {
 	[XmlAttribute("Duration")]
 	[DefaultValue(-1f)]
-	public float Duration { get; private set; }
+	public float Duration { get; set; }
 
 
 	public SquadronMotionDurationDefinition_FixedDuration()

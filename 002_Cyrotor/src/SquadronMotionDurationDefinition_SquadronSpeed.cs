@@ -13,7 +13,7 @@ public class SquadronMotionDurationDefinition_SquadronSpeed : SquadronMotionDura
 {
 	[XmlAttribute("SpeedFactor")]
 	[DefaultValue(1f)]
-	public float SpeedFactor { get; private set; }
+	public float SpeedFactor { get; set; }
 
 
 	public SquadronMotionDurationDefinition_SquadronSpeed()

@@ -30,7 +30,7 @@ public class SquadronStanceDefinition : DatatableElement, IDescriptorEffectProvi
 
 	[XmlAttribute("StanceType")]
 	[DefaultValue(SquadronStanceDefinition.StanceType.Undefined)]
-	public SquadronStanceDefinition.StanceType Type { get; private set; }
+	public SquadronStanceDefinition.StanceType Type { get; set; }
 
 	/// <summary>
 	/// -1 means no initial main mission. Any out-of-range index also leaves InitialMainMission
@@ -38,7 +38,7 @@ public class SquadronStanceDefinition : DatatableElement, IDescriptorEffectProvi
 	/// </summary>
 	[XmlAttribute("InitialMainMissionIndex")]
 	[DefaultValue(-1)]
-	public int InitialMainMissionIndex { get; private set; }
+	public int InitialMainMissionIndex { get; set; }
 
 	[XmlIgnore]
 	public SquadronMissionAffectationDefinition InitialMainMission { get; private set; }
@@ -48,7 +48,7 @@ public class SquadronStanceDefinition : DatatableElement, IDescriptorEffectProvi
 	/// </summary>
 	[XmlAttribute("InitialMainMissionTaskIndex")]
 	[DefaultValue(0)]
-	public int InitialMainMissionTaskIndex { get; private set; }
+	public int InitialMainMissionTaskIndex { get; set; }
 
 	[XmlIgnore]
 	public SimulationDescriptor[] Descriptors
@@ -64,10 +64,10 @@ public class SquadronStanceDefinition : DatatableElement, IDescriptorEffectProvi
 	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
 	[XmlElement(Type = typeof(SquadronMainMissionAffectationDefinition), ElementName = "MainMission")]
-	public List<SquadronMissionAffectationDefinition> MainMissions { get; private set; }
+	public List<SquadronMissionAffectationDefinition> MainMissions { get; set; }
 
 	[XmlElement(Type = typeof(SquadronMissionAffectationDefinition), ElementName = "GlobalSideMission")]
-	public SquadronMissionAffectationDefinition[] GlobalSideMissions { get; private set; }
+	public SquadronMissionAffectationDefinition[] GlobalSideMissions { get; set; }
 
 	public SquadronStanceDefinition()
 	{

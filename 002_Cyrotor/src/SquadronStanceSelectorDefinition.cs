@@ -11,7 +11,7 @@ public class SquadronStanceSelectorDefinition : DatatableElement
 	private SquadronStanceDefinition[] stanceDefinitions;
 
 	[XmlElement(Type = typeof(XmlNamedReference), ElementName = "StanceReference")]
-	public XmlNamedReference[] StanceReferences { get; private set; }
+	public XmlNamedReference[] StanceReferences { get; set; }
 
 	[XmlIgnore]
 	public SquadronStanceDefinition[] StanceDefinitions

@@ -14,7 +14,7 @@ public abstract class SquadronTaskDefinition
 	[XmlElement(ElementName="MotionDuration_Unlimited", Type=typeof(SquadronMotionDurationDefinition_Unlimited))]
 	[XmlElement(ElementName="MotionDuration_FixedDuration", Type=typeof(SquadronMotionDurationDefinition_FixedDuration))]
 	[XmlElement(ElementName="MotionDuration_SquadronSpeed", Type=typeof(SquadronMotionDurationDefinition_SquadronSpeed))]
-	public SquadronMotionDurationDefinition[] XmlSerializableMotionDurationDefinitions { get; private set; }
+	public SquadronMotionDurationDefinition[] XmlSerializableMotionDurationDefinitions { get; set; }
 
 	public SquadronMotionDurationDefinition MotionDurationDefinition
 	{

@@ -12,7 +12,7 @@ public class StarSystemDecolonizeImprovementDefinition : StarSystemImprovementDe
 		this.DefaultClass = StarSystemDecolonizeImprovementDefinition.ReadOnlyDefaultClass;
 	}
 	[XmlElement("EntityActionDefinitionReference")]
-	public XmlNamedReference EntityActionDefinitionReference { get; private set; }
+	public XmlNamedReference EntityActionDefinitionReference { get; set; }
 	[XmlIgnore]
 	public EntityActionDefinition EntityActionDefinition
 	{
@@ -23,7 +23,7 @@ public class StarSystemDecolonizeImprovementDefinition : StarSystemImprovementDe
 		}
 	}
 	[XmlElement(Type = typeof(ResourceProviderDefinition), ElementName = "Resource")]
-	public ResourceProviderDefinition[] Resources { get; private set; }
+	public ResourceProviderDefinition[] Resources { get; set; }
 	/// <summary>
 	/// Overrides the base rule, so wonder status and costs are not consulted.
 	/// </summary>

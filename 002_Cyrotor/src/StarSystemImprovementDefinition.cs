@@ -89,7 +89,7 @@ public class StarSystemImprovementDefinition : IndustryConstructibleElement, IEn
 		}
 	}
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "EncounterGlobalEffectDescriptorReference")]
-	public SimulationDescriptorReference[] XmlSerializableEncounterGlobalEffectDescriptorReferences { get; protected set; }
+	public SimulationDescriptorReference[] XmlSerializableEncounterGlobalEffectDescriptorReferences { get; set; }
 	[XmlIgnore]
 	public EncounterEntityDefinition[] EncounterEntities
 	{
@@ -101,7 +101,7 @@ public class StarSystemImprovementDefinition : IndustryConstructibleElement, IEn
 		}
 	}
 	[XmlElement(Type = typeof(XmlNamedReference), ElementName = "EncounterEntityReference")]
-	public XmlNamedReference[] XmlSerializableEncounterEntityReferences { get; private set; }
+	public XmlNamedReference[] XmlSerializableEncounterEntityReferences { get; set; }
 	[XmlIgnore]
 	public SimulationDescriptor[] StarSystemDescriptors
 	{
@@ -114,7 +114,7 @@ public class StarSystemImprovementDefinition : IndustryConstructibleElement, IEn
 	[XmlArrayItem("SimulationDescriptorReference", typeof(SimulationDescriptorReference))]
 	public SimulationDescriptorReference[] XmlSerializableStarSystemDescriptors { get; set; }
 	[XmlElement(ElementName = "TemporaryEffect")]
-	public string[] TemporaryEffects { get; private set; }
+	public string[] TemporaryEffects { get; set; }
 	/// <summary>
 	/// Sums, over upkeep-type descriptors only, the base value of the first SystemMoneyUpkeep
 	/// property in each. Example: two upkeep descriptors with 2 and 3 give 5. Modifiers are not

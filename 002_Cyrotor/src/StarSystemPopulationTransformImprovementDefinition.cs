@@ -25,25 +25,25 @@ public class StarSystemPopulationTransformImprovementDefinition : StarSystemImpr
 	}
 	[DefaultValue(null)]
 	[XmlAttribute("PopulationSource")]
-	public string PopulationSource { get; private set; }
+	public string PopulationSource { get; set; }
 	[DefaultValue(StarSystemPopulationTransformImprovementDefinition.PopulationChangeHeuristic.LowestCount)]
 	[XmlAttribute("PopulationSourceHeuristic")]
-	public StarSystemPopulationTransformImprovementDefinition.PopulationChangeHeuristic PopulationSourceHeuristic { get; private set; }
+	public StarSystemPopulationTransformImprovementDefinition.PopulationChangeHeuristic PopulationSourceHeuristic { get; set; }
 	[DefaultValue(null)]
 	[XmlAttribute("PopulationDestination")]
-	public string PopulationDestination { get; private set; }
+	public string PopulationDestination { get; set; }
 	[DefaultValue(StarSystemPopulationTransformImprovementDefinition.PopulationChangeHeuristic.LowestCount)]
 	[XmlAttribute("PopulationDestinationHeuristic")]
-	public StarSystemPopulationTransformImprovementDefinition.PopulationChangeHeuristic PopulationDestinationHeuristic { get; private set; }
+	public StarSystemPopulationTransformImprovementDefinition.PopulationChangeHeuristic PopulationDestinationHeuristic { get; set; }
 	[DefaultValue(1)]
 	[XmlAttribute("PopulationToTransformCount")]
-	public int PopulationToTransformCount { get; private set; }
+	public int PopulationToTransformCount { get; set; }
 	[DefaultValue(false)]
 	[XmlAttribute("CreateIfNotAvailable")]
-	public bool CreateIfNotAvailable { get; private set; }
+	public bool CreateIfNotAvailable { get; set; }
 	[DefaultValue(false)]
 	[XmlAttribute("IgnoreInvinciblePopulation")]
-	public bool IgnoreInvinciblePopulation { get; private set; }
+	public bool IgnoreInvinciblePopulation { get; set; }
 	/// <summary>
 	/// Lazy iterator, so CreatePopulation only runs while the result is enumerated. "Major" means
 	/// the empire's major affinity. "Minor" means every other affinity the owner holds. A name

@@ -18,7 +18,7 @@ public class StarSystemResourceImprovementDefinition : StarSystemImprovementDefi
 		}
 	}
 	[XmlElement(Type = typeof(ResourceProviderDefinition), ElementName = "Resource")]
-	public ResourceProviderDefinition[] Resources { get; private set; }
+	public ResourceProviderDefinition[] Resources { get; set; }
 	/// <summary>
 	/// Logs when no Resource element was read. Loading continues with Resources null.
 	/// </summary>

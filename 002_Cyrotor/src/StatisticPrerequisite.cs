@@ -28,11 +28,11 @@ public class StatisticPrerequisite : Prerequisite
         this.MaximumValue = float.MaxValue;
     }
 
-    [XmlAttribute(AttributeName = "MinimumValue", Type = typeof(float)), DefaultValue(float.MinValue)]
-    public float MinimumValue { get; private set; }
+    [XmlAttribute(AttributeName = "MinimumValue"), DefaultValue(float.MinValue)]
+    public float MinimumValue { get; set; }
 
-    [XmlAttribute(AttributeName = "MaximumValue", Type = typeof(float)), DefaultValue(float.MaxValue)]
-    public float MaximumValue { get; private set; }
+    [XmlAttribute(AttributeName = "MaximumValue"), DefaultValue(float.MaxValue)]
+    public float MaximumValue { get; set; }
 
     [XmlText]
     public override string PrerequisiteContent

@@ -38,7 +38,7 @@ public class SuperColonizeFleetActionDefinition : ColonizeFleetActionDefinition
     /// </summary>
     [XmlElement(ElementName = "TemporaryEffect")]
     [DefaultValue(null)]
-    public ColonizationTemporaryEffectReference ColonizationTemporaryEffect { get; private set; }
+    public ColonizationTemporaryEffectReference ColonizationTemporaryEffect { get; set; }
 
     [XmlIgnore]
     public StaticString PropertyToReset { get; private set; }
@@ -47,7 +47,7 @@ public class SuperColonizeFleetActionDefinition : ColonizeFleetActionDefinition
     public string XmlSerializablePropertyToReset
     {
         get { return this.PropertyToReset; }
-        private set { this.PropertyToReset = value; }
+        set { this.PropertyToReset = value; }
     }
 
     public override EntityAction BuildEntityAction(ulong entityActionID, IEntityActionInitiator initiator, EntityActionContext context)
@@ -144,7 +144,7 @@ public class SuperColonizeFleetActionDefinition : ColonizeFleetActionDefinition
         public string XmlSerializableName
         {
             get { return this.Name; }
-            private set { this.Name = value; }
+            set { this.Name = value; }
         }
 
         [XmlIgnore]
@@ -154,7 +154,7 @@ public class SuperColonizeFleetActionDefinition : ColonizeFleetActionDefinition
         public string XmlSerializableDurationProperty
         {
             get { return this.DurationProperty; }
-            private set { this.DurationProperty = value; }
+            set { this.DurationProperty = value; }
         }
 
         [XmlIgnore]

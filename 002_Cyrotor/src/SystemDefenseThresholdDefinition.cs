@@ -19,14 +19,14 @@ public class SystemDefenseThresholdDefinition : DatatableElement
     public int ValueMin
     {
         get;
-        private set;
+        set;
     }
 
     [XmlAttribute("ValueMax")]
     public int ValueMax
     {
         get;
-        private set;
+        set;
     }
 
     public StaticString DefaultClass

@@ -30,14 +30,14 @@ public class SystemDiscoverySequenceDefinition : DatatableElement
 		public float Radius
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlAttribute("PlanetSize")]
 		public string PlanetSize
 		{
 			get;
-			private set;
+			set;
 		}
 
 		public PlanetoidRadiusFromPlanetSize()
@@ -57,14 +57,14 @@ public class SystemDiscoverySequenceDefinition : DatatableElement
 		public float OrbitDistance
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlElement(Type = typeof(SerializableVector3), ElementName = "RevolutionAngles")]
 		public SerializableVector3 RevolutionAngles
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlElement(Type = typeof(SerializableVector3), ElementName = "PositionAngles")]
@@ -189,22 +189,22 @@ public class SystemDiscoverySequenceDefinition : DatatableElement
 	public static readonly string CategoryGroundBattle = "GroundBattle";
 
 	[XmlElement("PlanetTransformation")]
-	public List<SystemDiscoverySequenceDefinition.PlanetTransformation> PlanetTransformations { get; private set; }
+	public List<SystemDiscoverySequenceDefinition.PlanetTransformation> PlanetTransformations { get; set; }
 
 	[XmlElement("GalaxyPlanetTransformation")]
-	public List<SystemDiscoverySequenceDefinition.PlanetTransformation> GalaxyPlanetTransformations { get; private set; }
+	public List<SystemDiscoverySequenceDefinition.PlanetTransformation> GalaxyPlanetTransformations { get; set; }
 
 	[XmlElement("ShipTransformation")]
-	public List<SystemDiscoverySequenceDefinition.ShipTransformation> ShipTransformations { get; private set; }
+	public List<SystemDiscoverySequenceDefinition.ShipTransformation> ShipTransformations { get; set; }
 
 	[XmlElement("Shot")]
-	public List<CameraShotDefinition> CameraShotDefinitions { get; private set; }
+	public List<CameraShotDefinition> CameraShotDefinitions { get; set; }
 
 	[XmlAttribute("Category")]
-	public string Category { get; private set; }
+	public string Category { get; set; }
 
 	[XmlElement("StarSystemTransform")]
-	public SystemDiscoverySequenceDefinition.StarSystemTransformation StarSystemTransform { get; private set; }
+	public SystemDiscoverySequenceDefinition.StarSystemTransformation StarSystemTransform { get; set; }
 
 	[XmlElement(Type = typeof(SerializableVector3), ElementName = "GalaxyCameraPosition")]
 	public SerializableVector3 GalaxyCameraPosition { get; set; }
@@ -213,7 +213,7 @@ public class SystemDiscoverySequenceDefinition : DatatableElement
 	public SerializableVector3 GalaxyCameraEulerAngles { get; set; }
 
 	[XmlElement("PlanetoidRadiusFromPlanetSize")]
-	public List<SystemDiscoverySequenceDefinition.PlanetoidRadiusFromPlanetSize> PlanetoidRadiusFromPlanetSizes { get; private set; }
+	public List<SystemDiscoverySequenceDefinition.PlanetoidRadiusFromPlanetSize> PlanetoidRadiusFromPlanetSizes { get; set; }
 
 	/// <summary>
 	/// A sequence fits only with one planet transformation per planet and a matching category:

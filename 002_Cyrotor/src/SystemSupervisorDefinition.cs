@@ -15,10 +15,10 @@ public class SystemSupervisorDefinition : DatatableElement
     public class SystemAutomatonPolicy
     {
         [XmlAttribute]
-        public bool CanQueueConstructions { get; private set; }
+        public bool CanQueueConstructions { get; set; }
 
         [XmlAttribute]
-        public bool CanMovePopulations { get; private set; }
+        public bool CanMovePopulations { get; set; }
     }
     private Dictionary<Cyrotor.StaticString, float> weightPerGainName;
 
@@ -27,11 +27,11 @@ public class SystemSupervisorDefinition : DatatableElement
     }
 
     [XmlElement]
-    public SystemAutomatonPolicy Policy { get; private set; }
+    public SystemAutomatonPolicy Policy { get; set; }
 
     [XmlArray("Gains")]
     [XmlArrayItem("Gain")]
-    public SupervisorGain[] Gains { get; private set; }
+    public SupervisorGain[] Gains { get; set; }
 
     /// <summary>
     /// Post deserialization method.

@@ -41,7 +41,7 @@ public class TechnologyDefinition : ScienceConstructibleElement
     public override bool Hidden
     {
         get { return this.Visibility != TechnologyDefinitionVisibility.Visible; }
-        protected set { }
+        set { }
     }
     [XmlIgnore]
     public override StaticString CostReductionCategory
@@ -84,10 +84,10 @@ public class TechnologyDefinition : ScienceConstructibleElement
     }
 
     [XmlAttribute("TechnologyStage")]
-    public string TechnologyStageReference { get; private set; }
+    public string TechnologyStageReference { get; set; }
 
     [XmlElement("HelperVariable")]
-    public XmlNamedReference[] RequiredTechnologyScoreVariablesReferences { get; private set; }
+    public XmlNamedReference[] RequiredTechnologyScoreVariablesReferences { get; set; }
 
     [XmlIgnore]
     public TechnologyHelperVariableDefinition[] RequiredTechnologyHelperVariables
@@ -99,7 +99,7 @@ public class TechnologyDefinition : ScienceConstructibleElement
     }
 
     [XmlElement("HelperFormula")]
-    public string TechnologyHelperScoreFormula { get; private set; }
+    public string TechnologyHelperScoreFormula { get; set; }
 
     /// <summary>
     /// Set only in PostDeserialization. It stays null when there is no formula or when tokenizing

@@ -28,10 +28,10 @@ public class TechnologyHelperOperation : TechnologyHelperOperationItem
     [XmlElement(ElementName = "Int", Type = typeof(TechnologyHelperOperationInt))]
     [XmlElement(ElementName = "Value", Type = typeof(TechnologyHelperOperationValue))]
     [XmlElement(ElementName = "RefinedProperty", Type = typeof(TechnologyHelperOperationRefinedProperty))]
-    public TechnologyHelperOperationItem[] Items { get; private set; }
+    public TechnologyHelperOperationItem[] Items { get; set; }
 
     [XmlAttribute]
-    public OperatorType Operator { get; private set; }
+    public OperatorType Operator { get; set; }
 
     /// <summary>
     /// Every operand is evaluated, in order, before the operator is applied, even when Division

@@ -14,7 +14,7 @@ public class TechnologyHelperOperationInt : TechnologyHelperOperationItem
     }
 
     [XmlAttribute]
-    public int Value { get; private set; }
+    public int Value { get; set; }
 
     public override float GetValue(TechnologyHelperOperationContext context)
     {

@@ -22,7 +22,7 @@ public class TechnologyHelperOperationRefinedProperty : TechnologyHelperOperatio
 	public TechnologyHelperOperationRefinedProperty.PropertyType Property
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlAttribute]
@@ -30,7 +30,7 @@ public class TechnologyHelperOperationRefinedProperty : TechnologyHelperOperatio
 	public int ResourceIndex
 	{
 		get;
-		private set;
+		set;
 	}
 
 	public override float GetValue(TechnologyHelperOperationContext context)

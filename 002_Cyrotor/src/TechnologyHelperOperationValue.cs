@@ -34,7 +34,7 @@ public class TechnologyHelperOperationValue : TechnologyHelperOperationItem
 	public TechnologyHelperOperationValue.SourceType Source
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[DefaultValue(null)]
@@ -45,7 +45,7 @@ public class TechnologyHelperOperationValue : TechnologyHelperOperationItem
 		{
 			return this.Path.ToString();
 		}
-		private set
+		set
 		{
 			this.Path = new SimulationPath(value);
 		}
@@ -63,7 +63,7 @@ public class TechnologyHelperOperationValue : TechnologyHelperOperationItem
 	public string PropertyName
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[DefaultValue(1f)]
@@ -71,7 +71,7 @@ public class TechnologyHelperOperationValue : TechnologyHelperOperationItem
 	public float Multiplier
 	{
 		get;
-		private set;
+		set;
 	}
 
 	public override float GetValue(TechnologyHelperOperationContext context)

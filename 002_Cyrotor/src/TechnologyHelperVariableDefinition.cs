@@ -10,7 +10,7 @@ public class TechnologyHelperVariableDefinition : DatatableElement
 	public TechnologyHelperOperationItem[] Items
 	{
 		get;
-		private set;
+		set;
 	}
 
 	/// <summary>

@@ -68,11 +68,11 @@ public class TechnologyLinkDefinition : DatatableElement, ICategoryProvider, IPr
 	}
 
 	[DefaultValue(TechnologyLinkDefinition.PrerequisiteResolutionType.AND)]
-	[XmlAttribute(Type = typeof(TechnologyLinkDefinition.PrerequisiteResolutionType), AttributeName = "PrerequisiteResolution")]
+	[XmlAttribute(AttributeName = "PrerequisiteResolution")]
 	public TechnologyLinkDefinition.PrerequisiteResolutionType PrerequisiteResolution
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlElement(ElementName = "PathPrerequisite", Type = typeof(PathPrerequisite))]
@@ -81,7 +81,7 @@ public class TechnologyLinkDefinition : DatatableElement, ICategoryProvider, IPr
 	public Prerequisite[] Prerequisites
 	{
 		get;
-		protected set;
+		set;
 	}
 
 	[XmlIgnore]
@@ -125,7 +125,7 @@ public class TechnologyLinkDefinition : DatatableElement, ICategoryProvider, IPr
 	public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences
 	{
 		get;
-		protected set;
+		set;
 	}
 
 	/// <summary>

@@ -25,7 +25,7 @@ public class TemporaryEffectDefinition : DatatableElement, ICategoryProvider, ID
   /// </summary>
   [XmlAttribute("Silent")]
   [DefaultValue(false)]
-  public bool Silent { get; private set; }
+  public bool Silent { get; set; }
 
   [XmlIgnore]
   public virtual StaticString Category { get; protected set; }
@@ -79,18 +79,18 @@ public class TemporaryEffectDefinition : DatatableElement, ICategoryProvider, ID
   /// Base length in turns, before the game speed multiplier is applied.
   /// </summary>
   [XmlAttribute("Duration")]
-  public int Duration { get; protected set; }
+  public int Duration { get; set; }
 
   [XmlAttribute("StopOnWar")]
   [DefaultValue(false)]
-  public bool StopOnWar { get; protected set; }
+  public bool StopOnWar { get; set; }
 
   /// <summary>
   /// Hidden effects are left out of GetVisibleTemporaryEffectsOnSimulationObject.
   /// </summary>
   [XmlAttribute("Hidden")]
   [DefaultValue(true)]
-  public bool Hidden { get; protected set; }
+  public bool Hidden { get; set; }
 
   public StaticString DefaultClass
   {
@@ -114,7 +114,7 @@ public class TemporaryEffectDefinition : DatatableElement, ICategoryProvider, ID
   }
 
   [XmlElement(ElementName = "SimulationDescriptorReference", Type = typeof (SimulationDescriptorReference))]
-  public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+  public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
   internal bool DisplayInDebugUI { get; set; }
 

@@ -9,10 +9,10 @@ public class TimeBubbleDefinition : DatatableElement
     }
 
     [XmlAttribute("Duration")]
-    public int Duration { get; protected set; }
+    public int Duration { get; set; }
 
     [XmlElement(ElementName = "SimulationDescriptorReference", Type = typeof(SimulationDescriptorReference))]
-    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
     [XmlIgnore]
     public SimulationDescriptor[] Descriptors

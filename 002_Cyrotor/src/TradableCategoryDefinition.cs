@@ -26,7 +26,7 @@ public class TradableCategoryDefinition : DatatableElement, IPrerequisiteProvide
     }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] SimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] SimulationDescriptorReferences { get; set; }
 
     /// <summary>
     /// Three prerequisite element kinds are accepted. A null array is not replaced here, so
@@ -35,7 +35,7 @@ public class TradableCategoryDefinition : DatatableElement, IPrerequisiteProvide
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
     [XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
-    public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+    public Prerequisite[] XmlSerializablePrerequisites { get; set; }
 
     [XmlIgnore]
     public virtual Prerequisite[] Prerequisites
@@ -47,10 +47,10 @@ public class TradableCategoryDefinition : DatatableElement, IPrerequisiteProvide
     }
 
     [XmlElement(ElementName = "MetaPrerequisite", Type = typeof(MetaPrerequisite))]
-    public MetaPrerequisite[] MetaPrerequisites { get; protected set; }
+    public MetaPrerequisite[] MetaPrerequisites { get; set; }
 
     [XmlElement("SubCategory")]
-    public XmlNamedReference[] SubCategoryReferences { get; private set; }
+    public XmlNamedReference[] SubCategoryReferences { get; set; }
 
     [XmlIgnore]
     public TradableSubCategoryDefinition[] SubCategories

@@ -38,7 +38,7 @@ public abstract class TradableDefinition : DatatableElement
 
         // The formula is tokenized on every set, so the tokens always match the text. They stay
         // null if the formula is never set.
-        protected set
+        set
         {
             this.privateBaseValueFormula = value;
             this.baseValueFormulaTokens = Cyrotor.Unity.Framework.Interpreter.TokenizeToReversePolishNotation(value);
@@ -94,13 +94,13 @@ public abstract class TradableDefinition : DatatableElement
     }
 
     [XmlAttribute("Category")]
-    public string XmlSerializableCategoryReference { get; private set; }
+    public string XmlSerializableCategoryReference { get; set; }
 
     [XmlAttribute("SubCategory")]
-    public string XmlSerializableSubCategoryReference { get; private set; }
+    public string XmlSerializableSubCategoryReference { get; set; }
 
     [XmlElement("SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] SimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] SimulationDescriptorReferences { get; set; }
 
     /// <summary>
     /// The parameter's meaning is left to each subclass.

@@ -22,7 +22,7 @@ public class TradableResourceDefinition : TradableDefinition
 		{
 			return this.startingQuantityFormula;
 		}
-		protected set
+		set
 		{
 			this.startingQuantityFormula = value;
 			this.startingQuantityFormulaTokens = Interpreter.TokenizeToReversePolishNotation(value);

@@ -20,7 +20,7 @@ public class TradableSubCategoryDefinition : DatatableElement
 	}
 
 	[XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-	public SimulationDescriptorReference[] SimulationDescriptorReferences { get; protected set; }
+	public SimulationDescriptorReference[] SimulationDescriptorReferences { get; set; }
 
 	/// <summary>
 	/// Converts the string read from the XML "Section" attribute.
@@ -35,7 +35,7 @@ public class TradableSubCategoryDefinition : DatatableElement
 	}
 
 	[XmlAttribute("Section")]
-	public string XmlSerializableSectionName { get; protected set; }
+	public string XmlSerializableSectionName { get; set; }
 
 	public TradableSubCategoryDefinition()
 	{

@@ -14,7 +14,7 @@ public class TradingCompanyDefinition : DatatableElement
     {
     }
     [XmlElement(Type =typeof(SimulationDescriptorReference), ElementName ="SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
     private SimulationDescriptor[] descriptors;
 

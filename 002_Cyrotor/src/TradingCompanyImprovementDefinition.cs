@@ -22,7 +22,7 @@ public class TradingCompanyImprovementDefinition : ConstructibleElement
         // The XML attribute carries the property name as a plain string and is converted to
         // StaticString.
         get { return this.PropertyName; }
-        private set { this.PropertyName = value; }
+        set { this.PropertyName = value; }
     }
 
 

@@ -26,19 +26,19 @@ public class TransferResourcesFleetActionDefinition : FleetActionDefinition
     /// </summary>
     [DefaultValue(null)]
     [XmlElement(Type = typeof(string), ElementName = "StartEventName")]
-    public string StartEventName { get; private set; }
+    public string StartEventName { get; set; }
 
     [DefaultValue(null)]
     [XmlElement(Type = typeof(string), ElementName = "StockEmptyEventName")]
-    public string StockEmptyEventName { get; private set; }
+    public string StockEmptyEventName { get; set; }
 
     [DefaultValue(null)]
     [XmlElement(Type = typeof(string), ElementName = "FleetPopulationEventName")]
-    public string FleetPopulationEventName { get; private set; }
+    public string FleetPopulationEventName { get; set; }
 
     [DefaultValue(null)]
     [XmlElement(Type = typeof(string), ElementName = "SystemPopulationEventName")]
-    public string SystemPopulationEventName { get; private set; }
+    public string SystemPopulationEventName { get; set; }
 
     public override bool IsContextNeeded
     {

@@ -25,7 +25,7 @@ public class TransferResourcesPirateDiplomaticActionDefinition : PirateDiplomati
 	public bool GiveToPirate
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlIgnore]
@@ -42,7 +42,7 @@ public class TransferResourcesPirateDiplomaticActionDefinition : PirateDiplomati
 		{
 			return this.ResourceName;
 		}
-		private set
+		set
 		{
 			this.ResourceName = value;
 		}
@@ -52,7 +52,7 @@ public class TransferResourcesPirateDiplomaticActionDefinition : PirateDiplomati
 	public string AmountFormula
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlIgnore]
@@ -81,7 +81,7 @@ public class TransferResourcesPirateDiplomaticActionDefinition : PirateDiplomati
 	public XmlNamedReference TemporaryEffectReference
 	{
 		get;
-		private set;
+		set;
 	}
 
 	/// <summary>

@@ -17,10 +17,10 @@ public class TutorialDefinition : QuestDefinition
 
 	[DefaultValue(true)]
 	[XmlAttribute]
-	public bool IsClosable { get; private set; }
+	public bool IsClosable { get; set; }
 
 	[XmlAttribute]
-	public TutorialLevel MinimumTutorialLevel { get; private set; }
+	public TutorialLevel MinimumTutorialLevel { get; set; }
 
 	public bool CheckStartKeys(StaticString[] keys)
 	{

@@ -27,7 +27,7 @@ public class TutorialGuiElement : QuestGuiElement
 	{
 		[System.Xml.Serialization.XmlAttribute]
 		[System.ComponentModel.DefaultValue(false)]
-		public bool HighlightLanes { get; private set; }
+		public bool HighlightLanes { get; set; }
 
 		/// <summary>
 		/// Each element name maps to a concrete Prerequisite subclass. A new prerequisite type
@@ -40,20 +40,20 @@ public class TutorialGuiElement : QuestGuiElement
 		[System.Xml.Serialization.XmlElement(Type = typeof(GameSettingPrerequisite), ElementName = "GameSettingPrerequisite")]
 		[System.Xml.Serialization.XmlElement(Type = typeof(TutorialLevelPrerequisite), ElementName = "TutorialLevelPrerequisite")]
 		[System.ComponentModel.DefaultValue((string)null)]
-		public Prerequisite[] Prerequisites { get; private set; }
+		public Prerequisite[] Prerequisites { get; set; }
 
 		[System.Xml.Serialization.XmlElement]
 		[System.ComponentModel.DefaultValue((string)null)]
-		public string Title { get; private set; }
+		public string Title { get; set; }
 
 		[System.Xml.Serialization.XmlElement]
-		public string Description { get; private set; }
+		public string Description { get; set; }
 
 		[System.Xml.Serialization.XmlElement("Highlight")]
-		public Highlight[] Highlights { get; private set; }
+		public Highlight[] Highlights { get; set; }
 
 		[System.Xml.Serialization.XmlElement("Disabler")]
-		public Disabler[] Disablers { get; private set; }
+		public Disabler[] Disablers { get; set; }
 	}
 
 	public class Highlight
@@ -102,7 +102,7 @@ public class TutorialGuiElement : QuestGuiElement
 
 		[System.Xml.Serialization.XmlAttribute("Persistent")]
 		[System.ComponentModel.DefaultValue((string)null)]
-		public string XmlSerializablePersistent { get; private set; }
+		public string XmlSerializablePersistent { get; set; }
 
 		/// <summary>
 		/// XmlSerializer needs a public parameterless constructor.
@@ -168,7 +168,7 @@ public class TutorialGuiElement : QuestGuiElement
 		}
 
 		[System.Xml.Serialization.XmlAttribute("Disable")]
-		public bool Disable { get; private set; }
+		public bool Disable { get; set; }
 	}
 
 	/// <summary>

@@ -34,15 +34,15 @@ public class TutorialKey : ISerializable
 	}
 
 	[XmlText]
-	public string XmlSerializableName { get; private set; }
+	public string XmlSerializableName { get; set; }
 
 	[DefaultValue(1)]
 	[XmlAttribute("Count")]
-	public int Count { get; private set; }
+	public int Count { get; set; }
 
 	[DefaultValue(false)]
 	[XmlAttribute("Inverted")]
-	public bool Inverted { get; private set; }
+	public bool Inverted { get; set; }
 
 	/// <summary>
 	/// True when each key in smaller has a same-named key in bigger with at least its Count.

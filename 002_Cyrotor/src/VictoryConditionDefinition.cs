@@ -53,17 +53,17 @@ public class VictoryConditionDefinition : DatatableElement
 
     [XmlAttribute("Hidden")]
     [DefaultValue(false)]
-    public bool Hidden { get; private set; }
+    public bool Hidden { get; set; }
 
     [XmlElement("PerformanceTracker")]
-    public EmpirePerformanceTracker[] EmpirePerformanceTrackers { get; private set; }
+    public EmpirePerformanceTracker[] EmpirePerformanceTrackers { get; set; }
 
     [XmlElement(ElementName = "SoloEvaluator", Type = typeof(InterpreterBasedVictoryConditionEvaluatorDefinition))]
-    public VictoryConditionEvaluatorDefinition SoloEvaluator { get; private set; }
+    public VictoryConditionEvaluatorDefinition SoloEvaluator { get; set; }
 
     [XmlElement(ElementName = "AllianceEvaluator", Type = typeof(InterpreterBasedVictoryConditionEvaluatorDefinition))]
     [DefaultValue(null)]
-    public VictoryConditionEvaluatorDefinition AllianceEvaluator { get; private set; }
+    public VictoryConditionEvaluatorDefinition AllianceEvaluator { get; set; }
 
     /// <summary>
     /// Alliance victory exists only for conditions that declare an AllianceEvaluator.

@@ -16,7 +16,7 @@ public class WarPointsRewardDefinition : DatatableElement
 	private static InterpreterContext formulaInterpreterContext;
 
 	[XmlElement("Formula")]
-	public string Formula { get; private set; }
+	public string Formula { get; set; }
 
 	/// <summary>
 	/// Variables are passed as name/value pairs, e.g. ("GroupFromWarPoints", 12f). They are used

@@ -54,7 +54,7 @@ public class WeaponModuleDefinition : ModuleDefinition, IWeaponTargetSortingCrit
 			{
 				return RangeName;
 			}
-			private set
+			set
 			{
 				RangeName = value;
 			}
@@ -62,7 +62,7 @@ public class WeaponModuleDefinition : ModuleDefinition, IWeaponTargetSortingCrit
 
 		[XmlAttribute("Penalty")]
 		[DefaultValue(0f)]
-		public float Penalty { get; private set; }
+		public float Penalty { get; set; }
 
 		[XmlIgnore]
 		public StaticString PenaltyPropertyName { get; private set; }
@@ -75,7 +75,7 @@ public class WeaponModuleDefinition : ModuleDefinition, IWeaponTargetSortingCrit
 			{
 				return PenaltyPropertyName;
 			}
-			private set
+			set
 			{
 				PenaltyPropertyName = value;
 			}
@@ -115,7 +115,7 @@ public class WeaponModuleDefinition : ModuleDefinition, IWeaponTargetSortingCrit
 	}
 
 	[XmlAttribute("Type")]
-	public WeaponType Type { get; private set; }
+	public WeaponType Type { get; set; }
 
 	/// <summary>
 	/// Folds weapon subtypes onto a base type: AOE and BoardingPod map to Missile, KineticRailgun
@@ -139,7 +139,7 @@ public class WeaponModuleDefinition : ModuleDefinition, IWeaponTargetSortingCrit
 
 	[DefaultValue(1)]
 	[XmlAttribute("Tier")]
-	public int Tier { get; private set; }
+	public int Tier { get; set; }
 
 	[XmlIgnore]
 	public bool OverridesLineOfSight
@@ -160,7 +160,7 @@ public class WeaponModuleDefinition : ModuleDefinition, IWeaponTargetSortingCrit
 		}
 		// The serializer only calls this setter when the XML attribute is present, so the
 		// attribute's presence turns the override on, even with a value of 0.
-		private set
+		set
 		{
 			this.lineOfSightOverridenAngle = value;
 			this.overridesLineOfSight = true;
@@ -179,17 +179,17 @@ public class WeaponModuleDefinition : ModuleDefinition, IWeaponTargetSortingCrit
 	[XmlElement(Type = typeof(PathPrerequisite), ElementName = "AttackPathPrerequisite")]
 	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "AttackInterpreterPrerequisite")]
 	[XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "AttackTechnologyPrerequisite")]
-	public Prerequisite[] AttackPrerequisites { get; private set; }
+	public Prerequisite[] AttackPrerequisites { get; set; }
 
 	[XmlElement(Type = typeof(XmlNamedReference), ElementName = "SalvoReference")]
-	public XmlNamedReference SalvoReference { get; private set; }
+	public XmlNamedReference SalvoReference { get; set; }
 
 	[XmlElement(Type = typeof(WeaponModuleDefinition.AvailableRange), ElementName = "AvailableRange")]
-	public List<WeaponModuleDefinition.AvailableRange> AvailableRanges { get; private set; }
+	public List<WeaponModuleDefinition.AvailableRange> AvailableRanges { get; set; }
 
 	[XmlElement(Type = typeof(WeaponTargetSortingCriterionDefinition), ElementName = "TargetSortingCriterion")]
 	[XmlElement(Type = typeof(WeaponTargetSortingCriterionDefinition_PropertyMultiplier), ElementName = "TargetSortingCriterion_PropertyMultiplier")]
-	public WeaponTargetSortingCriterionDefinition[] TargetSortingCriteria { get; private set; }
+	public WeaponTargetSortingCriterionDefinition[] TargetSortingCriteria { get; set; }
 
 	public WeaponModuleDefinition()
 	{

@@ -31,7 +31,7 @@ public class WeaponTargetSortingCriterionDefinition
 		}
 
 		[XmlText]
-		public float ScoreModifier { get; private set; }
+		public float ScoreModifier { get; set; }
 
 		public WeaponTargetingSortingCriterionScoreModifier()
 		{
@@ -63,14 +63,14 @@ public class WeaponTargetSortingCriterionDefinition
 
 	[XmlAttribute("ScoreModifiersDefaultValue")]
 	[DefaultValue(0f)]
-	public float ScoreModifiersDefaultValue { get; protected set; }
+	public float ScoreModifiersDefaultValue { get; set; }
 
 	[XmlAttribute("IgnoredWhenCheckingTargetValidity")]
 	[DefaultValue(false)]
-	public bool IgnoredWhenCheckingTargetValidity { get; protected set; }
+	public bool IgnoredWhenCheckingTargetValidity { get; set; }
 
 	[XmlElement("ScoreModifier")]
-	public WeaponTargetSortingCriterionDefinition.WeaponTargetingSortingCriterionScoreModifier[] ScoreModifiers { get; private set; }
+	public WeaponTargetSortingCriterionDefinition.WeaponTargetingSortingCriterionScoreModifier[] ScoreModifiers { get; set; }
 
 	public WeaponTargetSortingCriterionDefinition()
 	{

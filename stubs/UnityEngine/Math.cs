@@ -745,7 +745,7 @@ namespace UnityEngine
 
     public enum WrapMode { Loop = 2, PingPong = 4, Default = 0, Clamp = 1 }
 
-    [Serializable]
+    [Serializable, System.Xml.Serialization.XmlType("UnityAnimationCurve")]
     public class AnimationCurve
     {
         public Keyframe[] keys = new Keyframe[0];

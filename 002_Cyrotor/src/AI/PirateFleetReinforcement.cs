@@ -23,10 +23,10 @@ namespace AI
         }
 
         [XmlElement("ShipDesignReference")]
-        public XmlNamedReference[] ShipDesignReferences { get; private set; }
+        public XmlNamedReference[] ShipDesignReferences { get; set; }
 
         [XmlElement("SimulationDescriptorReference")]
-        public SimulationDescriptorReference[] SimulationDescriptorReferences { get; private set; }
+        public SimulationDescriptorReference[] SimulationDescriptorReferences { get; set; }
 
         [XmlIgnore]
         public ShipDesignDefinition[] ShipDesignDefinitions
@@ -52,7 +52,7 @@ namespace AI
         }
 
         [XmlAttribute]
-        public float Cost { get; private set; }
+        public float Cost { get; set; }
 
         [XmlIgnore]
         public StaticString DefaultClass

@@ -16,7 +16,7 @@ namespace AI
         }
 
         [XmlElement("ShipDesignReference")]
-        public XmlNamedReference[] ShipDesignReferences { get; private set; }
+        public XmlNamedReference[] ShipDesignReferences { get; set; }
 
         [XmlIgnore]
         public ShipDesignDefinition[] ShipDesignDefinitions
@@ -28,10 +28,10 @@ namespace AI
         }
 
         [XmlAttribute, DefaultValue(1)]
-        public int Weight { get; private set; }
+        public int Weight { get; set; }
 
         [XmlElement("Reinforcement")]
-        public PirateFleetReinforcement[] Reinforcements { get; private set; }
+        public PirateFleetReinforcement[] Reinforcements { get; set; }
 
         /// <summary>
         /// Called from the owning power level's PostDeserialization. Null arrays become empty so

@@ -30,7 +30,7 @@ namespace AI
         }
 
         [XmlAttribute]
-        public int PowerLevel { get; private set; }
+        public int PowerLevel { get; set; }
 
         /// <summary>
         /// XML-facing string for Difficulty. Both getter and setter convert to and from
@@ -44,7 +44,7 @@ namespace AI
                 return this.Difficulty;
             }
 
-            private set
+            set
             {
                 this.Difficulty = value;
             }
@@ -54,7 +54,7 @@ namespace AI
         public StaticString Difficulty { get; private set; }
 
         [XmlAttribute]
-        public float MinimumPowerPointsStock { get; private set; }
+        public float MinimumPowerPointsStock { get; set; }
 
         [XmlIgnore]
         public SimulationDescriptor[] Descriptors
@@ -67,7 +67,7 @@ namespace AI
         }
 
         [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-        public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+        public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
         [XmlIgnore]
         public Tags IgnoreContextTags
@@ -82,10 +82,10 @@ namespace AI
         }
 
         [XmlElement("FleetSpawn")]
-        public PirateFleetSpawn[] FleetSpawns { get; private set; }
+        public PirateFleetSpawn[] FleetSpawns { get; set; }
 
         [XmlElement]
-        public XmlNamedReference FleetMissionDefinitionReference { get; private set; }
+        public XmlNamedReference FleetMissionDefinitionReference { get; set; }
 
         [XmlIgnore]
         public FleetMissionDefinition FleetMissionDefinition
@@ -97,7 +97,7 @@ namespace AI
         }
 
         [XmlElement("Droplist"), DefaultValue(null)]
-        public PirateDroplist Droplist { get; private set; }
+        public PirateDroplist Droplist { get; set; }
 
         public IEnumerable<SimulationDescriptor> GetDescriptors()
         {

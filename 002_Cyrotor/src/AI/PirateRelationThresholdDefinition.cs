@@ -18,7 +18,7 @@ namespace AI
         }
 
         [XmlAttribute]
-        public int MinimumRelationPoints { get; private set; }
+        public int MinimumRelationPoints { get; set; }
 
         [XmlIgnore]
         public StaticString RelationStateName { get; private set; }
@@ -31,14 +31,14 @@ namespace AI
                 return this.RelationStateName;
             }
 
-            private set
+            set
             {
                 this.RelationStateName = value;
             }
         }
 
         [XmlAttribute, DefaultValue(false)]
-        public bool BestRelationOnly { get; private set; }
+        public bool BestRelationOnly { get; set; }
 
         public override void PostDeserialization()
         {

@@ -43,7 +43,7 @@ namespace Cyrotor.Math
         public List<SerializableVector3> ControlPoints
         {
             get;
-            protected set;
+            set;
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace Cyrotor.Math
         public ArcData PreviousPathLinkedArc
         {
             get;
-            protected set;
+            set;
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace Cyrotor.Math
         public TurnSpeedConstraint TurnConstraint
     {
       get;
-      protected set;
+      set;
     }
 
         /// <summary>
@@ -83,7 +83,7 @@ namespace Cyrotor.Math
         public SerializableQuaternion FinalRotation
         {
             get;
-            protected set;
+            set;
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace Cyrotor.Math
         public float PrecisionStep
         {
             get;
-            protected set;
+            set;
         }
         #endregion
 
@@ -1162,7 +1162,7 @@ namespace Cyrotor.Math
             public int Index
             {
                 get;
-                private set;
+                set;
             }
 
             /// <summary>
@@ -1182,7 +1182,7 @@ namespace Cyrotor.Math
             public float Length
             {
                 get;
-                private set;
+                set;
             }
 
             /// <summary>
@@ -1192,7 +1192,7 @@ namespace Cyrotor.Math
             public float AccumulatedLength
             {
                 get;
-                private set;
+                set;
             }
 
             /// <summary>
@@ -1281,7 +1281,7 @@ namespace Cyrotor.Math
             public float CriticalAngle
             {
                 get;
-                private set;
+                set;
             }
 
             /// <summary>
@@ -1291,7 +1291,7 @@ namespace Cyrotor.Math
             public float CriticalAngleSpeedFactor
             {
                 get;
-                private set;
+                set;
             }
 
             /// <summary>

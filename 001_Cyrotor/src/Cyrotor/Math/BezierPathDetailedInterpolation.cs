@@ -32,7 +32,7 @@ namespace Cyrotor.Math
 
 
 		[XmlAttribute(AttributeName = "RefinedControlPointsTangentScale")]
-		public float RefinedControlPointsTangentScale { get; private set; }
+		public float RefinedControlPointsTangentScale { get; set; }
 
 		[XmlIgnore]
 		public List<SerializableVector3> RefinedControlPoints { get; private set; }
@@ -41,7 +41,7 @@ namespace Cyrotor.Math
 		/// These are the calculated handles for the refined control points, used only for the interpolation.
 		/// </summary>
 		[XmlElement(Type = typeof(SerializableVector3), ElementName = "Handles")]
-		public List<SerializableVector3> Handles { get; private set; }
+		public List<SerializableVector3> Handles { get; set; }
 
 		[XmlIgnore]
 		public BezierPathDetailed[] SubCurves { get; private set; }

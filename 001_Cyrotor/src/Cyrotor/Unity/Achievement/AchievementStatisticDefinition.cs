@@ -23,7 +23,7 @@ namespace Cyrotor.Unity.Achievement
         /// The enum is read by member name, so the attribute must be "Int" or "Float".
         /// </summary>
         [XmlAttribute("StatisticType")]
-        public AchievementStatistic.StatisticType StatisticType { get; private set; }
+        public AchievementStatistic.StatisticType StatisticType { get; set; }
 
         public virtual void PostDeserialization()
         {

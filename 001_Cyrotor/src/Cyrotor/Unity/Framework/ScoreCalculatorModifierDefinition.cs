@@ -85,56 +85,56 @@ namespace Cyrotor.Unity.Framework
 		public XmlNamedReference CurveReference
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlElement]
 		public float MaximumCumulativeTrendValue
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlElement]
 		public float MaximumCumulativeValue
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlElement]
 		public float MinimumCumulativeTrendValue
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlElement]
 		public float MinimumCumulativeValue
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlElement]
 		public int MinimumTurnDuration
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlElement]
 		public float ScoreAxisMaximumValue
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlElement]
 		public float ScoreAxisMinimumValue
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlIgnore]

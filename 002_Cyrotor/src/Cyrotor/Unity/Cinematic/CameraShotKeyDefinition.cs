@@ -181,7 +181,7 @@ namespace Cyrotor.Unity.Cinematic
         public SerializableVector3 UpVector { get; set; }
 
         [XmlElement(Type = typeof(CameraShotKeyTransitionDefinition), ElementName = "Transition")]
-        public CameraShotKeyTransitionDefinition Transition { get; private set; }
+        public CameraShotKeyTransitionDefinition Transition { get; set; }
 
 
         public void SetTransition(CameraShotKeyTransitionDefinition transition)

@@ -65,7 +65,7 @@ namespace Cyrotor.Unity.Cinematic
 
 
         [XmlElement(Type = typeof(AnimationCurve), ElementName = "Curve")]
-        public AnimationCurve Curve { get; private set; }
+        public AnimationCurve Curve { get; set; }
 
 
         public override object Clone()

@@ -12,7 +12,7 @@ namespace Cyrotor.Unity.AI.Amas
     {
         #region Properties
         [XmlElement("CurveReference")]
-        public XmlNamedReference AnimationCurveReference { get; protected set; }
+        public XmlNamedReference AnimationCurveReference { get; set; }
 
         /// <summary>
         /// Gets the assembly qualified name of the type of the agent that'll be build with this definition. 

@@ -26,7 +26,7 @@ namespace Cyrotor.Unity.AI.Amas
                 return this.AgentReference;
             }
 
-            private set
+            set
             {
                 this.AgentReference = value;
             }
@@ -42,7 +42,7 @@ namespace Cyrotor.Unity.AI.Amas
 
             // Any text, even null or empty, produces a path object, so Path is never null once
             // this is set.
-            private set
+            set
             {
                 this.initialPath = value;
                 if (string.IsNullOrEmpty(value))

@@ -13,6 +13,6 @@ namespace Cyrotor.Unity.AI.Amas
         }
 
         [XmlAttribute]
-        public int IterationCount { get; private set; }
+        public int IterationCount { get; set; }
     }
 }

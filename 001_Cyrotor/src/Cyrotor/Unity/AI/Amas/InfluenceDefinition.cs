@@ -41,7 +41,7 @@ namespace Cyrotor.Unity.AI.Amas
             // Exposes the StaticString reference as a plain string so XmlSerializer can read and
             // write the attribute.
             get { return this.OriginAgentReference; }
-            private set { this.OriginAgentReference = value; }
+            set { this.OriginAgentReference = value; }
         }
     }
 }

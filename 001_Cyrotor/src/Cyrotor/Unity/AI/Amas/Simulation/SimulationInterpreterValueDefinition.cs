@@ -18,7 +18,7 @@ namespace Cyrotor.Unity.AI.Amas.Simulation
         }
 
         [XmlElement("AmasPath")]
-        public AgentGroupPathDefinition AgentGroupPathDefinition { get; private set; }
+        public AgentGroupPathDefinition AgentGroupPathDefinition { get; set; }
 
         [XmlIgnore]
         public object[] InterpreterTokensValue { get; private set; }
@@ -31,7 +31,7 @@ namespace Cyrotor.Unity.AI.Amas.Simulation
                 return this.initialValue;
             }
 
-            private set
+            set
             {
                 this.initialValue = value;
                 // Tokenized once when deserialized; an empty expression leaves the tokens null and
@@ -44,7 +44,7 @@ namespace Cyrotor.Unity.AI.Amas.Simulation
         public string SerializableSimulationPath
         {
             get { return this.initialSimulationPath; }
-            private set
+            set
             {
                 this.initialSimulationPath = value;
 

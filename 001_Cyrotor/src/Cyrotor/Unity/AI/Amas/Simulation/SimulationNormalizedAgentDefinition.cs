@@ -14,12 +14,12 @@ namespace Cyrotor.Unity.AI.Amas.Simulation
         // The result of the interpreter is raw values
 
         [XmlElement("MaximumValue")]
-        public SimulationInterpreterValueDefinition MaximumValue { get; private set; }
+        public SimulationInterpreterValueDefinition MaximumValue { get; set; }
 
         [XmlElement("MinimumValue")]
-        public SimulationInterpreterValueDefinition MinimumValue { get; private set; }
+        public SimulationInterpreterValueDefinition MinimumValue { get; set; }
 
         [XmlElement("ValueInit")]
-        public SimulationInterpreterValueDefinition ValueInit { get; private set; }
+        public SimulationInterpreterValueDefinition ValueInit { get; set; }
     }
 }

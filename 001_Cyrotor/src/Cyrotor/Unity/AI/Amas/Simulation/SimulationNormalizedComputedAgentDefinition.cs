@@ -13,6 +13,6 @@ namespace Cyrotor.Unity.AI.Amas.Simulation
 
         // The result of the interpreter is a value from simulation
         [XmlElement("Value")]
-        public SimulationInterpreterValueDefinition Value { get; private set; }
+        public SimulationInterpreterValueDefinition Value { get; set; }
     }
 }

@@ -13,9 +13,9 @@ namespace Cyrotor.Unity.AI.Amas.Simulation
         }
 
         [XmlElement("LinkedAgentReference")]
-        public XmlNamedReference[] LinkedAgentReferences { get; protected set; }
+        public XmlNamedReference[] LinkedAgentReferences { get; set; }
 
         [XmlElement("LinkedAgentValueSum")]
-        public SimulationInterpreterValueDefinition LinkedAgentValueSum { get; private set; }
+        public SimulationInterpreterValueDefinition LinkedAgentValueSum { get; set; }
     }
 }

@@ -37,7 +37,7 @@ namespace Cyrotor.Unity.View.Mapping.Xml
                 return this.Name;
             }
 
-            private set
+            set
             {
                 this.Name = value;
             }

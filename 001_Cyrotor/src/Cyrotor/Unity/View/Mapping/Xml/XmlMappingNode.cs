@@ -38,7 +38,7 @@ namespace Cyrotor.Unity.View.Mapping.Xml
                 return this.conditionInterpreterExpression;
             }
 
-            internal set
+            set
             {
                 this.conditionInterpreterExpression = value;
                 // An empty condition and a condition that fails to tokenize both leave the tokens
@@ -69,7 +69,7 @@ namespace Cyrotor.Unity.View.Mapping.Xml
             }
 
             // If tokenizing throws or yields nothing, the tokens become the raw Name string alone.
-            internal set
+            set
             {
                 this.nameInterpreterExpression = value;
                 try
@@ -98,7 +98,7 @@ namespace Cyrotor.Unity.View.Mapping.Xml
         public XmlMappingNode[] Nodes { get; set; }
 
         [XmlAttribute(AttributeName = "Type")]
-        public string Type { get; internal set; }
+        public string Type { get; set; }
 
         /// <summary>
         /// Returns true when there are no condition tokens. Returns false, and logs an error, when

@@ -33,7 +33,7 @@ namespace Cyrotor.Unity.View.Mapping.Xml.Advanced
 
             // If tokenizing throws or yields nothing, the tokens become a single entry holding the
             // raw Prefab string.
-            internal set
+            set
             {
                 this.prefabInterpreterExpression = value;
                 try

@@ -19,6 +19,6 @@ namespace Cyrotor.Unity.View.Mapping.Xml.Advanced
         }
 
         [XmlAttribute(AttributeName = "UniformScale")]
-        public float UniformScale { get; internal set; }
+        public float UniformScale { get; set; }
     }
 }

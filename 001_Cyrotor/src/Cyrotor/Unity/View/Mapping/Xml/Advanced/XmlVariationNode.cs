@@ -35,7 +35,7 @@ namespace Cyrotor.Unity.View.Mapping.Xml.Advanced
         {
             get { return this.xmlSerializableValues; }
 
-            private set
+            set
             {
                 this.xmlSerializableValues = value;
                 // An attribute that is present but empty gives an empty array, not null.
@@ -55,7 +55,7 @@ namespace Cyrotor.Unity.View.Mapping.Xml.Advanced
         {
             get { return this.xmlSerializableWeights; }
 
-            private set
+            set
             {
                 this.xmlSerializableWeights = value;
                 if (!string.IsNullOrEmpty(this.xmlSerializableWeights))
