@@ -1,6 +1,7 @@
 using System.IO;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Localization;
+using Cyrotor.Unity.Simulation;
 using Xunit;
 
 namespace Cyrotor.Tests
@@ -42,6 +43,33 @@ namespace Cyrotor.Tests
 				string broken = WriteDatatable(directory, "Broken.xml", "<LocalizationPair Name=\"%Title\">");
 				Assert.False(Databases.LoadDatabase(typeof(LocalizationDatatableElement), broken, null, null));
 				Assert.Equal("Stars", database.GetValue("%Title").Value.ToString());
+			}
+			finally
+			{
+				Databases.RollbackTo(revision);
+				Directory.Delete(directory, true);
+			}
+		}
+
+		[Fact]
+		public void ASimulationDescriptorLoadedFromXmlGivesAnObjectItsPropertyAndModifier()
+		{
+			string directory = Directory.CreateTempSubdirectory().FullName;
+			int revision = Databases.CurrentRevision;
+			try
+			{
+				string path = WriteDatatable(directory, "SimulationDescriptors.xml", "<SimulationDescriptor Name=\"ClassTestPlanet\" Type=\"Class\">" +
+					"<SimulationPropertyDescriptors><SimulationPropertyDescriptor Name=\"Food\" BaseValue=\"2\" MinValue=\"Negative\"/></SimulationPropertyDescriptors>" +
+					"<SimulationModifierDescriptors><SingleSimulationModifierDescriptor TargetProperty=\"Food\" Operation=\"Multiplication\" Value=\"3\"/></SimulationModifierDescriptors>" +
+					"</SimulationDescriptor>");
+				Assert.True(Databases.LoadDatabase(typeof(SimulationDescriptor), path, null, null));
+
+				SimulationDescriptor descriptor = Databases.GetDatabase<SimulationDescriptor>().GetValue("ClassTestPlanet");
+				Assert.Equal("Class", descriptor.Type.ToString());
+				SimulationObject planet = new SimulationObject("Planet");
+				planet.AddDescriptor(descriptor);
+				planet.Refresh();
+				Assert.Equal(6f, planet.GetPropertyValue("Food"));
 			}
 			finally
 			{
