@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cyrotor;
@@ -345,8 +346,11 @@ public class AttackFleetActionDefinition : FleetActionDefinition
 		/// <summary>
 		/// Cost and CustomCost elements both fill this one array, in document order.
 		/// </summary>
+		[XmlIgnore]
+		public ICost[] XmlSerializableCosts { get; set; }
+
 		[XmlElement(ElementName = "Cost", Type = typeof(ConstructionCost))]
 		[XmlElement(ElementName = "CustomCost", Type = typeof(CustomConstructionCost))]
-		public ICost[] XmlSerializableCosts { get; set; }
+		public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 	}
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Xml.Serialization;
 
 /// <summary>
@@ -8,8 +9,11 @@ public class BailiffPass
 	/// <summary>
 	/// A new auction class needs its own XmlElement entry here, or the XML cannot name it.
 	/// </summary>
-	[XmlElement(typeof(BailiffAuction_Hero), ElementName = "Auction_Hero"), XmlElement(typeof(BailiffAuction_Improvement), ElementName = "Auction_Improvement"), XmlElement(typeof(BailiffAuction_Law), ElementName = "Auction_Law"), XmlElement(typeof(BailiffAuction_Resource), ElementName = "Auction_Resource"), XmlElement(typeof(BailiffAuction_Ship), ElementName = "Auction_Ship"), XmlElement(typeof(BailiffAuction_TimeBubble), ElementName = "Auction_TimeBubble"), XmlElement(typeof(BailiffAuction_FactionPact), ElementName = "Auction_FactionPact")]
+	[XmlIgnore]
 	public IBailiffAuction[] Auctions { get; set; }
+
+	[XmlElement(typeof(BailiffAuction_Hero), ElementName = "Auction_Hero"), XmlElement(typeof(BailiffAuction_Improvement), ElementName = "Auction_Improvement"), XmlElement(typeof(BailiffAuction_Law), ElementName = "Auction_Law"), XmlElement(typeof(BailiffAuction_Resource), ElementName = "Auction_Resource"), XmlElement(typeof(BailiffAuction_Ship), ElementName = "Auction_Ship"), XmlElement(typeof(BailiffAuction_TimeBubble), ElementName = "Auction_TimeBubble"), XmlElement(typeof(BailiffAuction_FactionPact), ElementName = "Auction_FactionPact")]
+	public object[] XmlSerializableAuctionElements { get { return this.Auctions; } set { this.Auctions = value?.Cast<IBailiffAuction>().ToArray(); } }
 	[XmlAttribute()]
 	public bool Loop { get; set; }
 

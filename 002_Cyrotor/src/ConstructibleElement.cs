@@ -4,6 +4,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml; 
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
@@ -362,14 +363,17 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     /// <summary>
     /// Defines the list of production costs to build this element.
     /// </summary>
-    [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
-    [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    [XmlElement(Type = typeof(InfiniteCost), ElementName = "InfiniteCost")]
+    [XmlIgnore]
     public ICost[] XmlSerializableCosts
     {
         get;
         set;
     }
+
+    [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
+    [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
+    [XmlElement(Type = typeof(InfiniteCost), ElementName = "InfiniteCost")]
+    public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
     /// <summary>
     /// Defines the technology <see cref="Prerequisite" />s necessary to build this element.

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml.Serialization;
@@ -54,10 +55,13 @@ public class ContextualDiplomaticTermChoice : ICostProvider, IPrerequisiteProvid
 	[XmlElement(ElementName = "MetaPrerequisite", Type = typeof(MetaPrerequisite))]
 	public MetaPrerequisite[] MetaPrerequisites { get; set; }
 
+	[XmlIgnore]
+	public ISimpleDiplomaticPrerequisite[] DiplomaticPrerequisites { get; set; }
+
 	[XmlElement(Type = typeof(SimpleDiplomaticMetaPrerequisite), ElementName = "DiplomaticMetaPrerequisite")]
 	[XmlElement(Type = typeof(DiplomaticRelationStatePrerequisite), ElementName = "DiplomaticRelationStatePrerequisite")]
 	[XmlElement(Type = typeof(DiplomaticAbilityPrerequisite), ElementName = "DiplomaticAbilityPrerequisite")]
-	public ISimpleDiplomaticPrerequisite[] DiplomaticPrerequisites { get; set; }
+	public object[] XmlSerializableDiplomaticPrerequisiteElements { get { return this.DiplomaticPrerequisites; } set { this.DiplomaticPrerequisites = value?.Cast<ISimpleDiplomaticPrerequisite>().ToArray(); } }
 
 	[XmlElement(Type = typeof(ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect), ElementName = "Effect_ApplyDiplomaticEffect")]
 	[XmlElement(Type = typeof(ContextualDiplomaticTermEffect_ApplyTemporaryEffect), ElementName = "Effect_ApplyTemporaryEffect")]
@@ -87,9 +91,12 @@ public class ContextualDiplomaticTermChoice : ICostProvider, IPrerequisiteProvid
 	[XmlIgnore]
 	public ContextualDiplomaticTermDefinition ResultingTermDefinition => XmlNamedReference.GetInstanceFromXmlReference(XmlSerializableResultingTermDefinition, ref resultingTermDefinition);
 
+	[XmlIgnore]
+	public ICost[] XmlSerializableCosts { get; set; }
+
 	[XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
 	[XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-	public ICost[] XmlSerializableCosts { get; set; }
+	public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
 	/// <summary>
 	/// Cached from XmlSerializableCosts on first read. A choice with no cost entries keeps

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
@@ -39,10 +40,13 @@ public class ContextualDiplomaticTermDefinition : DatatableElement, IPrerequisit
 	[XmlElement(ElementName = "MetaPrerequisite", Type = typeof(MetaPrerequisite))]
 	public MetaPrerequisite[] MetaPrerequisites { get; set; }
 
+	[XmlIgnore]
+	public ISimpleDiplomaticPrerequisite[] DiplomaticPrerequisites { get; set; }
+
 	[XmlElement(Type = typeof(SimpleDiplomaticMetaPrerequisite), ElementName = "DiplomaticMetaPrerequisite")]
 	[XmlElement(Type = typeof(DiplomaticRelationStatePrerequisite), ElementName = "DiplomaticRelationStatePrerequisite")]
 	[XmlElement(Type = typeof(DiplomaticAbilityPrerequisite), ElementName = "DiplomaticAbilityPrerequisite")]
-	public ISimpleDiplomaticPrerequisite[] DiplomaticPrerequisites { get; set; }
+	public object[] XmlSerializableDiplomaticPrerequisiteElements { get { return this.DiplomaticPrerequisites; } set { this.DiplomaticPrerequisites = value?.Cast<ISimpleDiplomaticPrerequisite>().ToArray(); } }
 
 	/// <summary>
 	/// Only the first condition is used; PostDeserialization logs an error when more than one is

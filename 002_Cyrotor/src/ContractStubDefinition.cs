@@ -1,5 +1,6 @@
 using Cyrotor;
 using System;
+using System.Linq;
 using System.Xml.Serialization;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
@@ -70,9 +71,12 @@ public class ContractStubDefinition : DatatableElement
 	/// Each element name maps to its prerequisite type. All of them must pass for the stub to be
 	/// used.
 	/// </summary>
+	[XmlIgnore]
+	public IDiplomaticContractStubPrerequisite[] DiplomaticPrerequisites { get; set; }
+
 	[XmlElement(ElementName = "DiplomaticRelationStatePrerequisite", Type = typeof(DiplomaticRelationStatePrerequisite))]
 	[XmlElement(ElementName = "DiplomaticPressurePrerequisite", Type = typeof(DiplomaticPressurePrerequisite))]
-	public IDiplomaticContractStubPrerequisite[] DiplomaticPrerequisites { get; set; }
+	public object[] XmlSerializableDiplomaticPrerequisiteElements { get { return this.DiplomaticPrerequisites; } set { this.DiplomaticPrerequisites = value?.Cast<IDiplomaticContractStubPrerequisite>().ToArray(); } }
 
 	[XmlElement("Option", typeof(Option))]
 	public Option[] Options { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cyrotor;
@@ -8,6 +9,9 @@ using Cyrotor.Utilities;
 public class CuriosityDroplist : DatatableElement
 {
 	private CuriosityDroplist cachedFallback;
+
+	[XmlIgnore]
+	public IDroppable[] Droppables { get; set; }
 
 	[XmlElement("Resource", typeof(DroppableResource))]
 	[XmlElement("Fleet", typeof(DroppableFleet))]
@@ -22,7 +26,7 @@ public class CuriosityDroplist : DatatableElement
 	[XmlElement("NeighboursReveal", typeof(CuriosityDroppableNeighboursReveal))]
 	[XmlElement("CuriosityReveal", typeof(CuriosityDroppableCuriosityReveal))]
 	[XmlElement("ShipExperience", typeof(CuriosityDroppableShipExperience))]
-	public IDroppable[] Droppables { get; set; }
+	public object[] XmlSerializableDroppableElements { get { return this.Droppables; } set { this.Droppables = value?.Cast<IDroppable>().ToArray(); } }
 
 	[XmlElement("Fallback")]
 	public XmlNamedReference XmlSerializableFallback { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml.Serialization;
 
 /// <summary>
@@ -11,13 +12,16 @@ public class DiplomaticMetaPrerequisite : DiplomaticPrerequisite
 	[XmlAttribute("Operator")]
 	public SimpleDiplomaticMetaPrerequisite.OperatorType Operator { get; set; }
 
+	[XmlIgnore]
+	public IDiplomaticPrerequisite[] Prerequisites { get; set; }
+
 	[XmlElement(ElementName = "DiplomaticRelationStateEmpirePrerequisite", Type = typeof(DiplomaticRelationStateEmpirePrerequisite))]
 	[XmlElement(ElementName = "DiplomaticRelationStatePrerequisite", Type = typeof(DiplomaticRelationStatePrerequisite))]
 	[XmlElement(ElementName = "DiplomaticAbilityPrerequisite", Type = typeof(DiplomaticAbilityPrerequisite))]
 	[XmlElement(ElementName = "DiplomaticContractContainsTermPrerequisite", Type = typeof(DiplomaticContractContainsTermPrerequisite))]
 	[XmlElement(ElementName = "DiplomaticPressurePrerequisite", Type = typeof(DiplomaticPressurePrerequisite))]
 	[XmlElement(ElementName = "DiplomaticMetaPrerequisite", Type = typeof(DiplomaticMetaPrerequisite))]
-	public IDiplomaticPrerequisite[] Prerequisites { get; set; }
+	public object[] XmlSerializablePrerequisiteElements { get { return this.Prerequisites; } set { this.Prerequisites = value?.Cast<IDiplomaticPrerequisite>().ToArray(); } }
 
 	public override bool Check(IDiplomaticContract diplomaticContract, IDiplomaticOption diplomaticOption, Empire empireWhichProvides, Empire empireWhichReceives)
 	{

@@ -1,3 +1,4 @@
+using System.Linq;
 using Cyrotor;
 using Cyrotor.Unity.Xml;
 
@@ -31,9 +32,12 @@ public class DiplomaticTermDefinition : ForeignAffairsConstructibleElement
 	/// Both element names go into one array, so the XML can mix plain and custom costs in any
 	/// order.
 	/// </summary>
+  [XmlIgnore]
+  public IDiplomaticCost[] DiplomaticCosts { get; set; }
+
 	[XmlElement(typeof(DiplomaticCost), ElementName = "DiplomaticCost")]
   [XmlElement(typeof(DiplomaticCustomCost), ElementName = "DiplomaticCustomCost")]
-  public IDiplomaticCost[] DiplomaticCosts { get; set; }
+  public object[] XmlSerializableDiplomaticCostElements { get { return this.DiplomaticCosts; } set { this.DiplomaticCosts = value?.Cast<IDiplomaticCost>().ToArray(); } }
 
 	[XmlAttribute("PropositionMethod")]
 	public DiplomaticTerm.PropositionMethod PropositionMethod { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using System.ComponentModel;
@@ -46,6 +47,9 @@ public class Droplist : DatatableElement, ICategoryProvider
     /// Access the list of droppable objects. The collection determines what can be dropped/attained in this list.
     /// The list itself is a collection of the IDroppable object.
     /// </summary>
+    [XmlIgnore]
+    public IDroppable[] Droppables { get; set; } // Note IDroppable keyword. All Droppables need to implment this.
+
     [XmlElement("List", typeof(DroppableReferenceList))]
     [XmlElement("String", typeof(DroppableString))]
     [XmlElement("Integer", typeof(DroppableInteger))]
@@ -59,7 +63,7 @@ public class Droplist : DatatableElement, ICategoryProvider
     [XmlElement("Unlock", typeof(DroppableReferenceUnlock))]
     [XmlElement("Play", typeof(DroppableReferencePlay))]
     [XmlElement("Faction", typeof(DroppableFaction))]
-    public IDroppable[] Droppables { get; set; } // Note IDroppable keyword. All Droppables need to implment this.
+    public object[] XmlSerializableDroppableElements { get { return this.Droppables; } set { this.Droppables = value?.Cast<IDroppable>().ToArray(); } }
 
     /// <summary>
     /// Fallback is another Droplist that was called upon if the Droplist was empty.

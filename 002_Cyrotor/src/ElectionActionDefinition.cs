@@ -3,6 +3,7 @@ using Cyrotor.Extensions;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
@@ -205,9 +206,12 @@ public class ElectionActionDefinition : DatatableElement, ICategoryProvider, IDe
     /// <summary>
     /// Used for save game serialization.
     /// </summary>
+    [XmlIgnore]
+    public ICost[] XmlSerializableCosts { get; set; }
+
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    public ICost[] XmlSerializableCosts { get; set; }
+    public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
     /// <summary>
     /// Spreadsheet documentation: Election Action's prerequisite.

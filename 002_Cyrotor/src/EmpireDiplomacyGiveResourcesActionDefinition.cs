@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Xml.Serialization;
 using Cyrotor.Xna.Simulation;
 
@@ -12,8 +13,11 @@ public class EmpireDiplomacyGiveResourcesActionDefinition : EmpireDiplomaticActi
     [XmlAttribute("PopulationToDestroyCount")]
     public int PopulationToDestroyCount { get; set; }
 
-    [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "ResourceReward")]
+    [XmlIgnore]
     public ICost[] ResourceRewards { get; set; }
+
+    [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "ResourceReward")]
+    public object[] XmlSerializableResourceRewardElements { get { return this.ResourceRewards; } set { this.ResourceRewards = value?.Cast<ICost>().ToArray(); } }
 
     public override EntityAction BuildEntityAction(ulong entityActionID, IEntityActionInitiator initiator, EntityActionContext context)
     {

@@ -5,6 +5,7 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
@@ -97,9 +98,12 @@ public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProv
 		}
 	}
 
+	[XmlIgnore]
+	public ICost[] XmlSerializableCosts { get; set; }
+
 	[XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
 	[XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-	public ICost[] XmlSerializableCosts { get; set; }
+	public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
 	public EncounterFlotillaDefinition GetFlotillaDefinition(int flotillaIndex, bool reinforcement)
 	{

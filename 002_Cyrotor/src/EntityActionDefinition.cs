@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Text;
 using System.Xml.Serialization;
@@ -111,9 +112,12 @@ public abstract class EntityActionDefinition : UnlockDatatableElement, ICostProv
 
 	public enum EntityFilterElementName { EntityModifiers, EntityPrerequisites }
 
+	[XmlIgnore]
+	public ICost[] XmlSerializableCosts { get; set; }
+
 	[XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost"),
 	XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-	public ICost[] XmlSerializableCosts { get; set; }
+	public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
 	/// <summary>
 	/// Round trip: ["A","B"] is written as "A", the first separator, then "B". Reading splits on

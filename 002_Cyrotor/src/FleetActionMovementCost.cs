@@ -1,5 +1,6 @@
 using Cyrotor.Unity.Framework;
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
@@ -44,9 +45,12 @@ public class FleetActionMovementCost
 	[XmlAttribute("Flags")]
 	public string MovementPointsCostFailureFlag { get; set; }
 
+	[XmlIgnore]
+	public ICost[] XmlSerializableCostsOnShipWithLowestMovementImpact { get; set; }
+
 	[XmlElement(Type = typeof(ConstructionCost), ElementName = "CostOnShipWithLowestMovementImpact")]
 	[XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCostOnShipWithLowestMovementImpact")]
-	public ICost[] XmlSerializableCostsOnShipWithLowestMovementImpact { get; set; }
+	public object[] XmlSerializableCostElementsOnShipWithLowestMovementImpact { get { return this.XmlSerializableCostsOnShipWithLowestMovementImpact; } set { this.XmlSerializableCostsOnShipWithLowestMovementImpact = value?.Cast<ICost>().ToArray(); } }
 
 	public float GetMovementCostForShip(Ship ship)
 	{

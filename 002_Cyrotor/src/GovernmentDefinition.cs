@@ -4,6 +4,7 @@ using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml;
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
@@ -151,9 +152,12 @@ public class GovernmentDefinition : DatatableElement, IDescriptorEffectProvider,
 	[XmlElement]
 	public float BuyoutCostModifier { get; set; }
 
+	[XmlIgnore]
+	public ICost[] XmlSerializableCosts { get; set; }
+
 	[XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
 	[XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-	public ICost[] XmlSerializableCosts { get; set; }
+	public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
 	/// <summary>
 	/// The first read copies the XML costs into the cache. A null array stays null and is copied

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
@@ -135,14 +136,17 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
     [XmlElement(Type = typeof(CostReductionReference), ElementName = "CostReductionReference")]
     public CostReductionReference[] XmlSerializableCostReductionReferences { get; set; }
 
-    [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
-    [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    [XmlElement(Type = typeof(InfiniteCost), ElementName = "InfiniteCost")]
+    [XmlIgnore]
     public ICost[] XmlSerializableCosts
     {
         get;
         set;
     }
+
+    [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
+    [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
+    [XmlElement(Type = typeof(InfiniteCost), ElementName = "InfiniteCost")]
+    public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
     [XmlAttribute("Category")]
     public virtual string XmlSerializableCategory

@@ -1,5 +1,6 @@
 #region
 using System;
+using System.Linq;
 using System.Xml.Serialization;
 #endregion
 
@@ -16,9 +17,12 @@ public class InteractiveTechnologyLinkDefinition : TechnologyLinkDefinition, ICo
     /// <summary>
     /// Cost and CustomCost elements both fill this one array.
     /// </summary>
+    [XmlIgnore]
+    public ICost[] Costs { get; set; }
+
     [XmlElement(ElementName = "Cost", Type = typeof(ConstructionCost))]
     [XmlElement(ElementName = "CustomCost", Type = typeof(CustomConstructionCost))]
-    public ICost[] Costs { get; set; }
+    public object[] XmlSerializableCostElements { get { return this.Costs; } set { this.Costs = value?.Cast<ICost>().ToArray(); } }
 
     public IStock[] CurrentStocks
     {

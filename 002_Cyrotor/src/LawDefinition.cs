@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
@@ -141,9 +142,12 @@ public class LawDefinition : UnlockDatatableElement, ICategoryProvider, IPrerequ
     /// <summary>
     /// Gets the collection of costs attached to the law. 
     /// </summary>
+    [XmlIgnore]
+    public ICost[] Costs { get; set; }
+
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    public ICost[] Costs { get; set; }
+    public object[] XmlSerializableCostElements { get { return this.Costs; } set { this.Costs = value?.Cast<ICost>().ToArray(); } }
 
     public IStock[] CurrentStocks
     {

@@ -59,9 +59,12 @@ public class ManpowerUpgradeDefinition : DatatableElement, ICostProvider, IPrere
         }
     }
 
+    [XmlIgnore]
+    public ICost[] XmlSerializableCosts { get; set; }
+
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    public ICost[] XmlSerializableCosts { get; set; }
+    public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
     [XmlIgnore]
     public IStock[] CurrentStocks

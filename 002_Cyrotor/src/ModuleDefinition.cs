@@ -190,9 +190,12 @@ public abstract class ModuleDefinition : UnlockDatatableElement, ICostProvider, 
     public abstract ModuleCategory Category { get; }
 
     #region xml properties
+    [XmlIgnore]
+    public ICost[] XmlSerializableCosts { get; set; }
+
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    public ICost[] XmlSerializableCosts { get; set; }
+    public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
     /// <summary>
     /// Caches the XML costs on first read. A null list stays uncached and is read again each time.

@@ -1021,6 +1021,9 @@ public class QuestVariableDefinition
     /// <summary>
     /// The XML element name selects the query type that is created.
     /// </summary>
+    [XmlIgnore]
+    public IQuery[] XmlSerializableQueries { get; set; }
+
     [XmlElement(Type = typeof(XmlQueryAny), ElementName = "Any")]
     [XmlElement(Type = typeof(XmlQueryFirst), ElementName = "First")]
     [XmlElement(Type = typeof(XmlQuery), ElementName = "From")]
@@ -1028,7 +1031,7 @@ public class QuestVariableDefinition
     [XmlElement(Type = typeof(XmlQueryLimit), ElementName = "Limit")]
     [XmlElement(Type = typeof(XmlQueryCount), ElementName = "Count")]
     [XmlElement(Type = typeof(XmlQueryRandomize), ElementName = "Randomize")]
-    public IQuery[] XmlSerializableQueries { get; set; }
+    public object[] XmlSerializableQueryElements { get { return this.XmlSerializableQueries; } set { this.XmlSerializableQueries = value?.Cast<IQuery>().ToArray(); } }
 
     #endregion XmlSerialized Public Properties 
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
@@ -71,9 +72,12 @@ public class RecipeIngredientDefinition : DatatableElement, IDescriptorEffectPro
     /// An entry may be a plain Cost or a RecipeCustomCost. Recipe copies the latter per slot to
     /// fill "$(SlotIndex)".
     /// </summary>
+    [XmlIgnore]
+    public ICost[] XmlSerializableCosts { get; set; }
+
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(RecipeIngredientCost), ElementName = "RecipeCustomCost")]
-    public ICost[] XmlSerializableCosts { get; set; }
+    public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
     public SimulationDescriptorReference[] XmlSerializableEffectDescriptorReferences { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
@@ -41,9 +42,12 @@ public abstract class SenatorInteractionDefinition : DatatableElement, IPrerequi
     [XmlIgnore]
     public virtual Prerequisite[] Prerequisites { get { return this.XmlSerializablePrerequisites; } }
 
+    [XmlIgnore]
+    public ICost[] XmlSerializableCosts { get; set; }
+
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    public ICost[] XmlSerializableCosts { get; set; }
+    public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
     [XmlIgnore]
     public virtual ICost[] Costs { get { return this.costs ?? (this.costs = this.XmlSerializableCosts); } }

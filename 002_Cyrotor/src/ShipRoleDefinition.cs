@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cyrotor;
@@ -33,8 +34,11 @@ public class ShipRoleDefinition : DatatableElement, IDescriptorEffectProvider, I
     /// <summary>
     /// Each element is read as either a Cost or a CustomCost, kept in document order.
     /// </summary>
-    [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost"), XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
+    [XmlIgnore]
     public ICost[] XmlSerializableCosts { get; set; }
+
+    [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost"), XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
+    public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
     [XmlIgnore]
     public virtual ICost[] Costs

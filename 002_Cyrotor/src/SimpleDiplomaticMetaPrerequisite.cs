@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.ComponentModel;
 using System.Text;
 using System.Xml.Serialization;
@@ -29,9 +30,12 @@ public class SimpleDiplomaticMetaPrerequisite : ISimpleDiplomaticPrerequisite
 	[DefaultValue(false)]
 	public bool Inverted { get; set; }
 	
+	[XmlIgnore]
+	public ISimpleDiplomaticPrerequisite[] Prerequisites { get; set; }
+
 	[XmlElement(ElementName = "DiplomaticRelationStatePrerequisite", Type = typeof(DiplomaticRelationStatePrerequisite))]
 	[XmlElement(ElementName = "DiplomaticAbilityPrerequisite", Type = typeof(DiplomaticAbilityPrerequisite))]
-	public ISimpleDiplomaticPrerequisite[] Prerequisites { get; set; }
+	public object[] XmlSerializablePrerequisiteElements { get { return this.Prerequisites; } set { this.Prerequisites = value?.Cast<ISimpleDiplomaticPrerequisite>().ToArray(); } }
 
     /// <summary>
     /// Flags are stored as one attribute joined by the first separator, so ["A","B"] becomes "A",

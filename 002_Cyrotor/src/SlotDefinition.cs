@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
@@ -77,8 +78,11 @@ public class SlotDefinition : IPrerequisiteProvider, ICostProvider
 	/// <summary>
 	/// The costs the slot adds to the design when a module is bound to it.
 	/// </summary>
-	[XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
+	[XmlIgnore]
 	public ICost[] Costs { get; set; }
+
+	[XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
+	public object[] XmlSerializableCostElements { get { return this.Costs; } set { this.Costs = value?.Cast<ICost>().ToArray(); } }
 
 	/// <summary>
 	/// A slot's costs are paid with its module: it keeps no stock, and no reduction or buyout
