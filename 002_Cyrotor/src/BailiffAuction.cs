@@ -22,7 +22,7 @@ public abstract class BailiffAuction<T> : IBailiffAuction where T : IAuctionItem
 	}
 
 	[DefaultValue(2147483647), XmlAttribute]
-	public int MaximumNumberOfSales { get; private set; }
+	public int MaximumNumberOfSales { get; set; }
 
 	public BailiffAuction()
 	{

@@ -187,6 +187,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     }
 
     /// <inheritdoc/>
+    [XmlIgnore]
     public IStock[] CurrentStocks { get { return null; } }
 
     /// <summary>

@@ -56,7 +56,7 @@ public abstract class DiplomaticPrerequisite : IDiplomaticPrerequisite
 		}
 	}
 
-	[System.Xml.Serialization.XmlText]
+	[System.Xml.Serialization.XmlIgnore]
 	public virtual string XmlText { get; set; }
 }
 

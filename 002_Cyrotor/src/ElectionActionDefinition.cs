@@ -171,6 +171,7 @@ public class ElectionActionDefinition : DatatableElement, ICategoryProvider, IDe
     /// <summary>
     /// Required by <see cref="ICostProvider.CurrentStocks"/>.
     /// </summary>
+    [XmlIgnore]
     public IStock[] CurrentStocks
     {
         get

@@ -179,6 +179,7 @@ public class GovernmentDefinition : DatatableElement, IDescriptorEffectProvider,
 	/// <summary>
 	/// Always null for governments, as is CostReductions below.
 	/// </summary>
+	[XmlIgnore]
 	public IStock[] CurrentStocks
 	{
 		get

@@ -24,6 +24,7 @@ public class InteractiveTechnologyLinkDefinition : TechnologyLinkDefinition, ICo
     [XmlElement(ElementName = "CustomCost", Type = typeof(CustomConstructionCost))]
     public object[] XmlSerializableCostElements { get { return this.Costs; } set { this.Costs = value?.Cast<ICost>().ToArray(); } }
 
+    [XmlIgnore]
     public IStock[] CurrentStocks
     {
         get { throw new NotImplementedException("CurrentStocks"); }

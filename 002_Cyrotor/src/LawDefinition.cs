@@ -149,6 +149,7 @@ public class LawDefinition : UnlockDatatableElement, ICategoryProvider, IPrerequ
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
     public object[] XmlSerializableCostElements { get { return this.Costs; } set { this.Costs = value?.Cast<ICost>().ToArray(); } }
 
+    [XmlIgnore]
     public IStock[] CurrentStocks
     {
         // Laws hold no stock; this always returns null.

@@ -213,6 +213,7 @@ public abstract class ModuleDefinition : UnlockDatatableElement, ICostProvider, 
         }
     }
 
+    [XmlIgnore]
     public IStock[] CurrentStocks
     {
         get

@@ -28,7 +28,7 @@ public class PropagandaSystemActionDefinition : StarSystemActionDefinition
 	public object[] PoliticsScoreGainFormulaTokens
 	{
 		get;
-		private set;
+		set;
 	}
 
 	public override bool IsContextNeeded

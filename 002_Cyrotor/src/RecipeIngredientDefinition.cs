@@ -37,6 +37,7 @@ public class RecipeIngredientDefinition : DatatableElement, IDescriptorEffectPro
     /// Returns the costs exactly as loaded. PostDeserialization turns a missing list into an empty
     /// array, so this is not null once loading has finished.
     /// </summary>
+    [XmlIgnore]
     public ICost[] Costs
     {
         get
@@ -49,6 +50,7 @@ public class RecipeIngredientDefinition : DatatableElement, IDescriptorEffectPro
         }
     }
 
+    [XmlIgnore]
     public IStock[] CurrentStocks { get { return null; } }
     public CostReduction[] CostReductions { get { return null; } }
     public float BuyoutCostModifier { get { return 0f; } }

@@ -52,6 +52,7 @@ public abstract class SenatorInteractionDefinition : DatatableElement, IPrerequi
     [XmlIgnore]
     public virtual ICost[] Costs { get { return this.costs ?? (this.costs = this.XmlSerializableCosts); } }
 
+    [XmlIgnore]
     public IStock[] CurrentStocks { get { return null; } }
 
     public CostReduction[] CostReductions { get { throw new NotImplementedException(); } }

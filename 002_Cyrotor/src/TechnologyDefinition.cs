@@ -38,6 +38,7 @@ public class TechnologyDefinition : ScienceConstructibleElement
     /// Derived only from Visibility. The setter discards its value, so assignments from the base
     /// class have no effect.
     /// </summary>
+    [XmlAttribute("Hidden"), DefaultValue(false)]
     public override bool Hidden
     {
         get { return this.Visibility != TechnologyDefinitionVisibility.Visible; }

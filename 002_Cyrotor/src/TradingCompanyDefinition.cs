@@ -32,7 +32,7 @@ public class TradingCompanyDefinition : DatatableElement
     /// <summary>
     /// TradingCompany.LocalizedName uses the title of this GUI element as the default display name.
     /// </summary>
-    public XmlNamedReference GuiElementReference { get; protected set; }
+    public XmlNamedReference GuiElementReference { get; set; }
 
     public override string ToString()
     {
