@@ -27,7 +27,7 @@ public abstract class EmpireDiplomaticRelationPrerequisite
 
 
     /// <summary>
-    /// Has a private setter, so it is set only from the XML attribute or the constructor default.
+    /// Set from the XML attribute, or the constructor default.
     /// </summary>
     [XmlAttribute]
     public bool Inverted { get; set; }

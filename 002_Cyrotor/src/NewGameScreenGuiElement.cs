@@ -129,8 +129,7 @@ public class NewGameScreenGuiElement : WindowGuiElement
 			}
 
 			/// <summary>
-			/// Read from the Prefab attribute. The setter is private, so it is not assigned outside
-			/// this class.
+			/// Read from the Prefab attribute.
 			/// </summary>
 			[System.Xml.Serialization.XmlAttribute("Prefab")]
 			public string PrefabPath

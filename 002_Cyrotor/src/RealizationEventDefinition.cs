@@ -5,8 +5,7 @@ using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 
 /// <summary>
-/// Data-table entry for an encounter event; properties are filled from XML attributes and elements
-/// through the private setters.
+/// Data-table entry for an encounter event; properties are filled from XML attributes and elements.
 /// </summary>
 public class RealizationEventDefinition : DatatableElement
 {

@@ -2,8 +2,7 @@ using Cyrotor.Unity.Gui;
 using System.Xml.Serialization;
 
 /// <summary>
-/// SkinName has a protected setter, so only this type or its subclasses assign it outside
-/// deserialization.
+/// A GUI element with a skin, named by the SkinName attribute.
 /// </summary>
 public class SkinnedGuiElement : ExtendedGuiElement
 {
