@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cyrotor;
@@ -19,13 +20,13 @@ public class AttackFleetActionDefinition : FleetActionDefinition
 	/// Read from XML. When absent, no cost is checked for attacking ships.
 	/// </summary>
 	[XmlElement(ElementName = "AttackingShipCost", Type = typeof(ShipCostProvider))]
-	public ShipCostProvider AttackingShipCost { get; protected set; }
+	public ShipCostProvider AttackingShipCost { get; set; }
 	
 	/// <summary>
 	/// Read from XML. When absent, CheckDefendingShipCost always passes.
 	/// </summary>
 	[XmlElement(ElementName = "DefendingShipCost", Type = typeof(ShipCostProvider))]
-	public ShipCostProvider DefendingShipCost { get; protected set; }
+	public ShipCostProvider DefendingShipCost { get; set; }
 
 	public override bool IsAbleToFindAvailableContexts
 	{
@@ -345,8 +346,11 @@ public class AttackFleetActionDefinition : FleetActionDefinition
 		/// <summary>
 		/// Cost and CustomCost elements both fill this one array, in document order.
 		/// </summary>
+		[XmlIgnore]
+		public ICost[] XmlSerializableCosts { get; set; }
+
 		[XmlElement(ElementName = "Cost", Type = typeof(ConstructionCost))]
 		[XmlElement(ElementName = "CustomCost", Type = typeof(CustomConstructionCost))]
-		public ICost[] XmlSerializableCosts { get; protected set; }
+		public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 	}
 }

@@ -4,6 +4,7 @@ using Cyrotor.Unity.Gui;
 using Cyrotor.Unity.Simulation;
 using Cyrotor.Unity.Xml; 
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
@@ -30,13 +31,13 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     /// Specifies the AI gain for this constructible.
     /// </summary>
     [XmlElement("AIGain")]
-    public AIGain[] AIGains { get; private set; }
+    public AIGain[] AIGains { get; set; }
 
     /// <summary>
     /// Specifies the Supervisor Descriptors Gain for this constructible.
     /// </summary>
     [XmlElement("SupervisorGain")]
-    public SupervisorGain[] SupervisorGains { get; private set; }
+    public SupervisorGain[] SupervisorGains { get; set; }
 
     /// <summary>
     /// The context tags that this construction ignores.
@@ -186,6 +187,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     }
 
     /// <inheritdoc/>
+    [XmlIgnore]
     public IStock[] CurrentStocks { get { return null; } }
 
     /// <summary>
@@ -240,7 +242,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public bool Stackable
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
@@ -326,7 +328,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public SimulationDescriptorReference[] XmlSerializableInProgressSimulationDescriptorReferences
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
@@ -336,7 +338,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public SimulationDescriptorReference[] XmlSerializableQueuedSimulationDescriptorReferences
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
@@ -346,7 +348,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public XmlNamedReference XmlSerializableConstructionQueueEntityActionDefinition
     {
         get;
-        private set;
+        set;
     }
 
     /// <summary>
@@ -356,20 +358,23 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public CostReductionReference[] XmlSerializableCostReductionReferences
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
     /// Defines the list of production costs to build this element.
     /// </summary>
-    [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
-    [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    [XmlElement(Type = typeof(InfiniteCost), ElementName = "InfiniteCost")]
+    [XmlIgnore]
     public ICost[] XmlSerializableCosts
     {
         get;
-        protected set;
+        set;
     }
+
+    [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
+    [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
+    [XmlElement(Type = typeof(InfiniteCost), ElementName = "InfiniteCost")]
+    public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
     /// <summary>
     /// Defines the technology <see cref="Prerequisite" />s necessary to build this element.
@@ -382,7 +387,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public Prerequisite[] XmlSerializablePrerequisites
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
@@ -392,7 +397,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public MetaPrerequisite[] MetaPrerequisites
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
@@ -402,7 +407,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
@@ -440,14 +445,14 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public virtual bool Hidden
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
     /// Defines the list of <see cref="PopulationEventDefinition" /> references of this element.
     /// </summary>
     [XmlElement("PopulationEvent")]
-    public XmlNamedReference[] XmlSerializablePopulationEventDefinitions { get; private set; }
+    public XmlNamedReference[] XmlSerializablePopulationEventDefinitions { get; set; }
 
     /// <summary>
     /// Gets the <see cref="PopulationEventDefinition" />s from the <see cref="XmlSerializablePopulationEventDefinitions" />.
@@ -469,7 +474,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
     public bool ConsumeResourceSurplus
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>

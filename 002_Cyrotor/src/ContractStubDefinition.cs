@@ -1,5 +1,6 @@
 using Cyrotor;
 using System;
+using System.Linq;
 using System.Xml.Serialization;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
@@ -25,10 +26,10 @@ public class ContractStubDefinition : DatatableElement
 	public class Option
 	{
 		[XmlAttribute("Index")]
-		public int Index { get; private set; }
+		public int Index { get; set; }
 
 		[XmlElement("Term", typeof(Term))]
-		public Term[] Terms { get; private set; }
+		public Term[] Terms { get; set; }
 	}
 
 	public class Term
@@ -43,8 +44,8 @@ public class ContractStubDefinition : DatatableElement
 			Receiver = 1
 		}
 
-		[XmlAttribute("Provider", typeof(Provider))]
-		public Provider ProviderType { get; private set; }
+		[XmlAttribute("Provider")]
+		public Provider ProviderType { get; set; }
 
 		/// <summary>
 		/// String form used by the XML serializer. It reads and writes TermName.
@@ -56,7 +57,7 @@ public class ContractStubDefinition : DatatableElement
 			{
 				return TermName;
 			}
-			private set
+			set
 			{
 				TermName = value;
 			}
@@ -70,10 +71,13 @@ public class ContractStubDefinition : DatatableElement
 	/// Each element name maps to its prerequisite type. All of them must pass for the stub to be
 	/// used.
 	/// </summary>
+	[XmlIgnore]
+	public IDiplomaticContractStubPrerequisite[] DiplomaticPrerequisites { get; set; }
+
 	[XmlElement(ElementName = "DiplomaticRelationStatePrerequisite", Type = typeof(DiplomaticRelationStatePrerequisite))]
 	[XmlElement(ElementName = "DiplomaticPressurePrerequisite", Type = typeof(DiplomaticPressurePrerequisite))]
-	public IDiplomaticContractStubPrerequisite[] DiplomaticPrerequisites { get; private set; }
+	public object[] XmlSerializableDiplomaticPrerequisiteElements { get { return this.DiplomaticPrerequisites; } set { this.DiplomaticPrerequisites = value?.Cast<IDiplomaticContractStubPrerequisite>().ToArray(); } }
 
 	[XmlElement("Option", typeof(Option))]
-	public Option[] Options { get; private set; }
+	public Option[] Options { get; set; }
 }

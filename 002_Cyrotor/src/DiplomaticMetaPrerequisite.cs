@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml.Serialization;
 
 /// <summary>
@@ -9,7 +10,10 @@ using System.Xml.Serialization;
 public class DiplomaticMetaPrerequisite : DiplomaticPrerequisite
 {
 	[XmlAttribute("Operator")]
-	public SimpleDiplomaticMetaPrerequisite.OperatorType Operator { get; private set; }
+	public SimpleDiplomaticMetaPrerequisite.OperatorType Operator { get; set; }
+
+	[XmlIgnore]
+	public IDiplomaticPrerequisite[] Prerequisites { get; set; }
 
 	[XmlElement(ElementName = "DiplomaticRelationStateEmpirePrerequisite", Type = typeof(DiplomaticRelationStateEmpirePrerequisite))]
 	[XmlElement(ElementName = "DiplomaticRelationStatePrerequisite", Type = typeof(DiplomaticRelationStatePrerequisite))]
@@ -17,7 +21,7 @@ public class DiplomaticMetaPrerequisite : DiplomaticPrerequisite
 	[XmlElement(ElementName = "DiplomaticContractContainsTermPrerequisite", Type = typeof(DiplomaticContractContainsTermPrerequisite))]
 	[XmlElement(ElementName = "DiplomaticPressurePrerequisite", Type = typeof(DiplomaticPressurePrerequisite))]
 	[XmlElement(ElementName = "DiplomaticMetaPrerequisite", Type = typeof(DiplomaticMetaPrerequisite))]
-	public IDiplomaticPrerequisite[] Prerequisites { get; private set; }
+	public object[] XmlSerializablePrerequisiteElements { get { return this.Prerequisites; } set { this.Prerequisites = value?.Cast<IDiplomaticPrerequisite>().ToArray(); } }
 
 	public override bool Check(IDiplomaticContract diplomaticContract, IDiplomaticOption diplomaticOption, Empire empireWhichProvides, Empire empireWhichReceives)
 	{

@@ -5,6 +5,7 @@ using Cyrotor.Unity.Simulation;
 using Cyrotor.Xml;
 using Cyrotor.Xml.Serialization;
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
@@ -25,7 +26,7 @@ public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProv
 	}
 
 	[XmlElement("AIBattleSituations")]
-	public AIBattleSituation[] AIBattleSituations { get; private set; }
+	public AIBattleSituation[] AIBattleSituations { get; set; }
 
 	[XmlIgnore]
 	public StaticString FamilyName { get; private set; }
@@ -41,7 +42,7 @@ public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProv
 		{
 			return FamilyName;
 		}
-		private set
+		set
 		{
 			FamilyName = value;
 		}
@@ -49,17 +50,17 @@ public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProv
 	[XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
 	[XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
 	[XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
-	public Prerequisite[] Prerequisites { get; private set; }
+	public Prerequisite[] Prerequisites { get; set; }
 	[XmlElement(Type = typeof(CounterRuleDefinition), ElementName = "CounterRule")]
-	public CounterRuleDefinition[] CounterRules { get; private set; }
+	public CounterRuleDefinition[] CounterRules { get; set; }
 	[XmlElement(Type = typeof(EncounterPlayStatusModifierDefinition), ElementName = "StatusModifier")]
-	public EncounterPlayStatusModifierDefinition[] StatusModifiers { get; private set; }
+	public EncounterPlayStatusModifierDefinition[] StatusModifiers { get; set; }
 	[XmlElement(Type = typeof(EncounterFlotillaDefinition), ElementName = "Flotilla")]
-	public EncounterFlotillaDefinition[] Flotillas { get; private set; }
+	public EncounterFlotillaDefinition[] Flotillas { get; set; }
 	[XmlElement(Type = typeof(EncounterFlotillaDefinition), ElementName = "ReinforcementFlotilla")]
-	public EncounterFlotillaDefinition[] ReinforcementFlotillas { get; private set; }
+	public EncounterFlotillaDefinition[] ReinforcementFlotillas { get; set; }
 	[XmlElement(Type = typeof(EncounterFlotillaSpawnParametersDefinition), ElementName = "ReinforcementSpawnParameters")]
-	public EncounterFlotillaSpawnParametersDefinition[] ReinforcementAvailableSpawnParameters { get; private set; }
+	public EncounterFlotillaSpawnParametersDefinition[] ReinforcementAvailableSpawnParameters { get; set; }
 
 	[XmlIgnore]
 	public float BuyoutCostModifier
@@ -97,9 +98,12 @@ public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProv
 		}
 	}
 
+	[XmlIgnore]
+	public ICost[] XmlSerializableCosts { get; set; }
+
 	[XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
 	[XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-	public ICost[] XmlSerializableCosts { get; protected set; }
+	public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
 	public EncounterFlotillaDefinition GetFlotillaDefinition(int flotillaIndex, bool reinforcement)
 	{
@@ -276,7 +280,7 @@ public class EncounterPlayDefinition : UnlockDatatableElement, IPrerequisiteProv
 			{
 				return this.FamilyName;
 			}
-			private set
+			set
 			{
 				this.FamilyName = value;
 			}

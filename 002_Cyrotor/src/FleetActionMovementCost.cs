@@ -1,5 +1,6 @@
 using Cyrotor.Unity.Framework;
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
@@ -23,7 +24,7 @@ public class FleetActionMovementCost
 		{
 			return this.privateSpentMovementPointsFormula;
 		}
-		protected set
+		set
 		{
 			// Setting the formula always re-tokenizes it to reverse Polish notation, including
 			// when the XML serializer sets it, so the tokens match the text.
@@ -42,11 +43,14 @@ public class FleetActionMovementCost
 	}
 
 	[XmlAttribute("Flags")]
-	public string MovementPointsCostFailureFlag { get; private set; }
+	public string MovementPointsCostFailureFlag { get; set; }
+
+	[XmlIgnore]
+	public ICost[] XmlSerializableCostsOnShipWithLowestMovementImpact { get; set; }
 
 	[XmlElement(Type = typeof(ConstructionCost), ElementName = "CostOnShipWithLowestMovementImpact")]
 	[XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCostOnShipWithLowestMovementImpact")]
-	public ICost[] XmlSerializableCostsOnShipWithLowestMovementImpact { get; protected set; }
+	public object[] XmlSerializableCostElementsOnShipWithLowestMovementImpact { get { return this.XmlSerializableCostsOnShipWithLowestMovementImpact; } set { this.XmlSerializableCostsOnShipWithLowestMovementImpact = value?.Cast<ICost>().ToArray(); } }
 
 	public float GetMovementCostForShip(Ship ship)
 	{

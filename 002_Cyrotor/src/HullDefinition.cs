@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
@@ -133,16 +134,19 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
     }
     
     [XmlElement(Type = typeof(CostReductionReference), ElementName = "CostReductionReference")]
-    public CostReductionReference[] XmlSerializableCostReductionReferences { get; protected set; }
+    public CostReductionReference[] XmlSerializableCostReductionReferences { get; set; }
+
+    [XmlIgnore]
+    public ICost[] XmlSerializableCosts
+    {
+        get;
+        set;
+    }
 
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
     [XmlElement(Type = typeof(InfiniteCost), ElementName = "InfiniteCost")]
-    public ICost[] XmlSerializableCosts
-    {
-        get;
-        protected set;
-    }
+    public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
     [XmlAttribute("Category")]
     public virtual string XmlSerializableCategory
@@ -178,7 +182,7 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
 
     [XmlAttribute]
     [DefaultValue(1)]
-    public int ModuleCostMultiplier { get; private set; }
+    public int ModuleCostMultiplier { get; set; }
 
     [XmlIgnore]
     public string RepresentativeMapping
@@ -196,7 +200,7 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
     }
 
     [XmlAttribute]
-    public string RepresentativeMappingOverride { get; private set; }
+    public string RepresentativeMappingOverride { get; set; }
 
     private Tags tags;
     /// <summary>
@@ -239,7 +243,7 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
     public Prerequisite[] XmlSerializablePrerequisites
     {
         get;
-        protected set;
+        set;
     }
 
     private SimulationDescriptor[] descriptors;
@@ -261,7 +265,7 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
     public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences
     {
         get;
-        protected set;
+        set;
     }
 
     /// <summary>
@@ -286,7 +290,7 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
 
     [XmlAttribute("IsMothership")]
     [DefaultValue(false)]
-    public bool IsMothershipHull { get; private set; }
+    public bool IsMothershipHull { get; set; }
 
     [XmlElement(Type = typeof(ShipDesignLayoutDefinition), ElementName = "ShipDesignLayout")]
     public ShipDesignLayoutDefinition[] ShipDesignLayoutDefinitions
@@ -309,10 +313,10 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
     }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "BattleActionReference")]
-    public XmlNamedReference[] XmlSerializableBattleActionReferences { get; private set; }
+    public XmlNamedReference[] XmlSerializableBattleActionReferences { get; set; }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "LevelUpRuleReference")]
-    public XmlNamedReference LevelUpRuleReference { get; private set; }
+    public XmlNamedReference LevelUpRuleReference { get; set; }
 
     [XmlIgnore]
     public StaticString Size

@@ -32,7 +32,7 @@ public class ManpowerUpgradeDefinition : DatatableElement, ICostProvider, IPrere
     [XmlElement(Type = typeof(Cyrotor.Unity.Framework.InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
     [XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
     [XmlElement(Type = typeof(ManpowerUpgradePrerequisite), ElementName = "ManpowerUpgradePrerequisite")]
-    public Prerequisite[] Prerequisites { get; private set; }
+    public Prerequisite[] Prerequisites { get; set; }
 
     [XmlIgnore]
     public SimulationDescriptor[] Descriptors
@@ -44,7 +44,7 @@ public class ManpowerUpgradeDefinition : DatatableElement, ICostProvider, IPrere
     }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
     [XmlIgnore]
     public ICost[] Costs
@@ -59,9 +59,12 @@ public class ManpowerUpgradeDefinition : DatatableElement, ICostProvider, IPrere
         }
     }
 
+    [XmlIgnore]
+    public ICost[] XmlSerializableCosts { get; set; }
+
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    public ICost[] XmlSerializableCosts { get; protected set; }
+    public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
     [XmlIgnore]
     public IStock[] CurrentStocks

@@ -129,14 +129,13 @@ public class NewGameScreenGuiElement : WindowGuiElement
 			}
 
 			/// <summary>
-			/// Read from the Prefab attribute. The setter is private, so it is not assigned outside
-			/// this class.
+			/// Read from the Prefab attribute.
 			/// </summary>
 			[System.Xml.Serialization.XmlAttribute("Prefab")]
 			public string PrefabPath
 			{
 				get;
-				private set;
+				set;
 			}
 
 			[System.Xml.Serialization.XmlElement(ElementName = "ExtraValue", Type = typeof(Category.NewGameEntry.ExtraValue))]

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cyrotor;
@@ -66,37 +67,40 @@ public class PirateDiplomaticActionDefinition : EmpireActionDefinition
 	public Prerequisite[] PiratePrerequisites
 	{
 		get;
-		protected set;
+		set;
+	}
+
+	[XmlIgnore]
+	public ISimpleDiplomaticPrerequisite[] DiplomaticPrerequisites
+	{
+		get;
+		set;
 	}
 
 	[XmlElement(Type = typeof(SimpleDiplomaticMetaPrerequisite), ElementName = "DiplomaticMetaPrerequisite")]
 	[XmlElement(Type = typeof(DiplomaticRelationStatePrerequisite), ElementName = "DiplomaticRelationStatePrerequisite")]
 	[XmlElement(Type = typeof(DiplomaticAbilityPrerequisite), ElementName = "DiplomaticAbilityPrerequisite")]
-	public ISimpleDiplomaticPrerequisite[] DiplomaticPrerequisites
-	{
-		get;
-		private set;
-	}
+	public object[] XmlSerializableDiplomaticPrerequisiteElements { get { return this.DiplomaticPrerequisites; } set { this.DiplomaticPrerequisites = value?.Cast<ISimpleDiplomaticPrerequisite>().ToArray(); } }
 
 	[XmlElement("PopulationEvent")]
 	public XmlNamedReference[] PopulationEvents
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlElement]
 	public XmlNamedReference ScoreProvider
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlElement]
 	public string RelationPointsGainFormula
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlIgnore]
@@ -138,7 +142,7 @@ public class PirateDiplomaticActionDefinition : EmpireActionDefinition
 		{
 			return this.IncrementProperty;
 		}
-		private set
+		set
 		{
 			this.IncrementProperty = value;
 		}

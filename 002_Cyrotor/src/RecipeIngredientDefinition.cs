@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 
@@ -27,15 +28,16 @@ public class RecipeIngredientDefinition : DatatableElement, IDescriptorEffectPro
     }
 
     [XmlElement("AIGain")]
-    public AIGain[] AIGains { get; private set; }
+    public AIGain[] AIGains { get; set; }
 
     [XmlElement("SupervisorGain")]
-    public SupervisorGain[] SupervisorGains { get; private set; }
+    public SupervisorGain[] SupervisorGains { get; set; }
 
     /// <summary>
     /// Returns the costs exactly as loaded. PostDeserialization turns a missing list into an empty
     /// array, so this is not null once loading has finished.
     /// </summary>
+    [XmlIgnore]
     public ICost[] Costs
     {
         get
@@ -48,6 +50,7 @@ public class RecipeIngredientDefinition : DatatableElement, IDescriptorEffectPro
         }
     }
 
+    [XmlIgnore]
     public IStock[] CurrentStocks { get { return null; } }
     public CostReduction[] CostReductions { get { return null; } }
     public float BuyoutCostModifier { get { return 0f; } }
@@ -65,18 +68,21 @@ public class RecipeIngredientDefinition : DatatableElement, IDescriptorEffectPro
     public ResourceDefinition Resource { get { return this.resource ?? XmlNamedReference.GetInstanceFromXmlReference<ResourceDefinition>(this.XmlSerializableResourceReference, ref this.resource); } }
 
     [XmlElement(Type = typeof(XmlNamedReference), ElementName = "ResourceReference")]
-    public XmlNamedReference XmlSerializableResourceReference { get; private set; }
+    public XmlNamedReference XmlSerializableResourceReference { get; set; }
 
     /// <summary>
     /// An entry may be a plain Cost or a RecipeCustomCost. Recipe copies the latter per slot to
     /// fill "$(SlotIndex)".
     /// </summary>
+    [XmlIgnore]
+    public ICost[] XmlSerializableCosts { get; set; }
+
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(RecipeIngredientCost), ElementName = "RecipeCustomCost")]
-    public ICost[] XmlSerializableCosts { get; private set; }
+    public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
     [XmlElement(Type = typeof(SimulationDescriptorReference), ElementName = "SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableEffectDescriptorReferences { get; private set; }
+    public SimulationDescriptorReference[] XmlSerializableEffectDescriptorReferences { get; set; }
 
     [XmlIgnore()]
     public StaticString Category { get; private set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml.Serialization;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
@@ -36,18 +37,22 @@ public abstract class SenatorInteractionDefinition : DatatableElement, IPrerequi
 
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
-    public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+    public Prerequisite[] XmlSerializablePrerequisites { get; set; }
 
     [XmlIgnore]
     public virtual Prerequisite[] Prerequisites { get { return this.XmlSerializablePrerequisites; } }
 
+    [XmlIgnore]
+    public ICost[] XmlSerializableCosts { get; set; }
+
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost")]
     [XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    public ICost[] XmlSerializableCosts { get; protected set; }
+    public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
     [XmlIgnore]
     public virtual ICost[] Costs { get { return this.costs ?? (this.costs = this.XmlSerializableCosts); } }
 
+    [XmlIgnore]
     public IStock[] CurrentStocks { get { return null; } }
 
     public CostReduction[] CostReductions { get { throw new NotImplementedException(); } }

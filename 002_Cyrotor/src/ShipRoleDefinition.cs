@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Cyrotor;
@@ -33,8 +34,11 @@ public class ShipRoleDefinition : DatatableElement, IDescriptorEffectProvider, I
     /// <summary>
     /// Each element is read as either a Cost or a CustomCost, kept in document order.
     /// </summary>
+    [XmlIgnore]
+    public ICost[] XmlSerializableCosts { get; set; }
+
     [XmlElement(Type = typeof(ConstructionCost), ElementName = "Cost"), XmlElement(Type = typeof(CustomConstructionCost), ElementName = "CustomCost")]
-    public ICost[] XmlSerializableCosts { get; protected set; }
+    public object[] XmlSerializableCostElements { get { return this.XmlSerializableCosts; } set { this.XmlSerializableCosts = value?.Cast<ICost>().ToArray(); } }
 
     [XmlIgnore]
     public virtual ICost[] Costs
@@ -52,7 +56,7 @@ public class ShipRoleDefinition : DatatableElement, IDescriptorEffectProvider, I
     } // Costs
 
     [XmlElement("CostReductionReference")]
-    public XmlNamedReference[] XmlSerializableCostReductionReferences { get; protected set; }
+    public XmlNamedReference[] XmlSerializableCostReductionReferences { get; set; }
 
     [XmlIgnore]
     public CostReduction[] CostReductions
@@ -97,7 +101,7 @@ public class ShipRoleDefinition : DatatableElement, IDescriptorEffectProvider, I
     [XmlElement(Type = typeof(PathPrerequisite), ElementName = "PathPrerequisite")]
     [XmlElement(Type = typeof(InterpreterPrerequisite), ElementName = "InterpreterPrerequisite")]
     [XmlElement(Type = typeof(TechnologyPrerequisite), ElementName = "TechnologyPrerequisite")]
-    public Prerequisite[] XmlSerializablePrerequisites { get; protected set; }
+    public Prerequisite[] XmlSerializablePrerequisites { get; set; }
 
     [XmlIgnore]
     public virtual Prerequisite[] Prerequisites
@@ -109,7 +113,7 @@ public class ShipRoleDefinition : DatatableElement, IDescriptorEffectProvider, I
     } // Prerequisites
 
     [XmlElement("PopulationEvent")]
-    public XmlNamedReference[] XmlSerializablePopulationEventDefinitions { get; private set; }
+    public XmlNamedReference[] XmlSerializablePopulationEventDefinitions { get; set; }
 
     [XmlIgnore]
     public IEnumerable<PopulationEventDefinition> PopulationEventDefinitions
@@ -125,10 +129,10 @@ public class ShipRoleDefinition : DatatableElement, IDescriptorEffectProvider, I
     /// </summary>
     [XmlElement(Type = typeof(WeaponTargetSortingCriterionDefinition), ElementName = "TargetSortingCriterionMultiplier")]
     [XmlElement(Type = typeof(WeaponTargetSortingCriterionDefinition_PropertyMultiplier), ElementName = "TargetSortingCriterionMultiplier_PropertyMultiplier")]
-    public WeaponTargetSortingCriterionDefinition[] TargetSortingCriterionMultipliers { get; private set; }
+    public WeaponTargetSortingCriterionDefinition[] TargetSortingCriterionMultipliers { get; set; }
 
     [XmlElement("TradableDefinition")]
-    public XmlNamedReference XmlSerializableTradableDefinitionName { get; private set; }
+    public XmlNamedReference XmlSerializableTradableDefinitionName { get; set; }
 
     #endregion
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.ComponentModel;
 using System.Text;
 using System.Xml.Serialization;
@@ -20,18 +21,21 @@ public class SimpleDiplomaticMetaPrerequisite : ISimpleDiplomaticPrerequisite
 	}
 
 	[XmlAttribute("Operator")]
-	public OperatorType Operator { get; private set; }
+	public OperatorType Operator { get; set; }
 
 	[XmlIgnore]
 	public string[] Flags { get; set; }
 
 	[XmlAttribute]
 	[DefaultValue(false)]
-	public bool Inverted { get; private set; }
+	public bool Inverted { get; set; }
 	
+	[XmlIgnore]
+	public ISimpleDiplomaticPrerequisite[] Prerequisites { get; set; }
+
 	[XmlElement(ElementName = "DiplomaticRelationStatePrerequisite", Type = typeof(DiplomaticRelationStatePrerequisite))]
 	[XmlElement(ElementName = "DiplomaticAbilityPrerequisite", Type = typeof(DiplomaticAbilityPrerequisite))]
-	public ISimpleDiplomaticPrerequisite[] Prerequisites { get; private set; }
+	public object[] XmlSerializablePrerequisiteElements { get { return this.Prerequisites; } set { this.Prerequisites = value?.Cast<ISimpleDiplomaticPrerequisite>().ToArray(); } }
 
     /// <summary>
     /// Flags are stored as one attribute joined by the first separator, so ["A","B"] becomes "A",

@@ -2,13 +2,12 @@ using Cyrotor.Unity.Gui;
 using System.Xml.Serialization;
 
 /// <summary>
-/// SkinName has a protected setter, so only this type or its subclasses assign it outside
-/// deserialization.
+/// A GUI element with a skin, named by the SkinName attribute.
 /// </summary>
 public class SkinnedGuiElement : ExtendedGuiElement
 {
 	[XmlAttribute("SkinName")]
-	public virtual string SkinName { get; protected set; }
+	public virtual string SkinName { get; set; }
 
 	/// <summary>
 	/// Static and not readonly, so assigning it changes the value for every reader.

@@ -14,7 +14,7 @@ public class TradingCompanyDefinition : DatatableElement
     {
     }
     [XmlElement(Type =typeof(SimulationDescriptorReference), ElementName ="SimulationDescriptorReference")]
-    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; protected set; }
+    public SimulationDescriptorReference[] XmlSerializableSimulationDescriptorReferences { get; set; }
 
     private SimulationDescriptor[] descriptors;
 
@@ -32,7 +32,7 @@ public class TradingCompanyDefinition : DatatableElement
     /// <summary>
     /// TradingCompany.LocalizedName uses the title of this GUI element as the default display name.
     /// </summary>
-    public XmlNamedReference GuiElementReference { get; protected set; }
+    public XmlNamedReference GuiElementReference { get; set; }
 
     public override string ToString()
     {
