@@ -54,8 +54,12 @@ namespace Host
                 layerDescriptor.Layers = new[] { new AgeLayerDescriptor.LayerInfo(0, "Invalid", 0, 0), new AgeLayerDescriptor.LayerInfo(1, "Default", 1, 1) };
                 return layerDescriptor;
             });
-            // The GUI windows that the window stacks of Public/Gui name by prefab path.
-            RegisterPrefab("Gui/MainMenuScreen", "MainMenuScreen");
+            // The GUI windows that the window stacks of Public/Gui name by prefab path, with the parts their serialized fields name.
+            RegisterWindow("Gui/MainMenuScreen", "MainMenuScreen", ("Background", "AgePrimitiveImage"), ("ScreenModifierAlpha", "AgeModifierSet"),
+                ("MainMenuItemsContainer", "AgeTransform"), ("LineBackdropModifierPosition", "AgeModifierPosition"), ("LineBackdropModifierAlpha", "AgeModifierAlpha"),
+                ("GameVersionInfoItem", "GameVersionInfoItem"), ("FeedsBanner", "G2GFeedBannerPanel"), ("FeedsBanner/ContentGroup", "AgeTransform"),
+                ("FeedsBanner/NewsLabel", "AgePrimitiveLabel"), ("FeedsBanner/Travelator", "AgeTransform"), ("FeedsBanner/TravelatorModifierSet", "AgeModifierSet"),
+                ("FeedsBanner/UrlButton", "AgeControlButton"));
         }
 
         public static void Build(string sceneName)
@@ -119,6 +123,29 @@ namespace Host
             Script(prefab, scriptName);
             return prefab;
         });
+
+        // A GUI window's prefab: the window's script on its AgeTransform, and the parts that its serialized fields name, each a child
+        // (its path: the fields from the window down) holding its script on its own AgeTransform.
+        static void RegisterWindow(string path, string scriptName, params (string Path, string Script)[] parts) => Resources.Register(path, () =>
+        {
+            var window = new GameObject(Path.GetFileName(path));
+            var components = new System.Collections.Generic.Dictionary<string, Component> { [""] = Part(window, scriptName) };
+            foreach (var part in parts)
+            {
+                int slash = part.Path.LastIndexOf('/');
+                var owner = components[slash < 0 ? "" : part.Path.Substring(0, slash)];
+                string field = part.Path.Substring(slash + 1);
+                components[part.Path] = Part(Child(owner.gameObject, field), part.Script);
+                Field(owner.GetType(), field).SetValue(owner, components[part.Path]);
+            }
+            return window;
+        });
+
+        static Component Part(GameObject gameObject, string scriptName)
+        {
+            var ageTransform = Script(gameObject, "AgeTransform");
+            return scriptName == "AgeTransform" ? ageTransform : Script(gameObject, scriptName);
+        }
 
         static GameObject Child(GameObject parent, string name)
         {

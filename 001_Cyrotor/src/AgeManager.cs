@@ -388,6 +388,12 @@ public class AgeManager : AgeComponent, IAgeScreenContainer
     #endregion
 
     #region Frame
+    // The instance is known from the scene's load on: the GUI manager applies the resolution through it before its Load inits it.
+    protected virtual void Awake()
+    {
+        Instance = this;
+    }
+
     protected virtual void Update()
     {
         if (!Initialized)
