@@ -50,7 +50,7 @@ public class DatePrerequisite : Prerequisite
             return this.prerequisiteContent;
         }
 
-        protected set
+        set
         { 
             this.prerequisiteContent = value;
             this.StartDate = null;

@@ -23,7 +23,7 @@ public class DownloadableContentPrerequisite : Prerequisite
             return this.DownloadableContentName;
         }
 
-        protected set
+        set
         {
             this.DownloadableContentName = value;
         }

@@ -35,7 +35,7 @@ public class GameSettingPrerequisite : Prerequisite
             return this.prerequisiteContent;
         }
 
-        protected set
+        set
         {
             this.prerequisiteContent = value;
             this.GameSettingDefinitionName = null;

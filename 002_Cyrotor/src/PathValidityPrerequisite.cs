@@ -43,7 +43,7 @@ public abstract class PathValidityPrerequisite : Prerequisite
             return this.SimulationDescriptorReference.ToString();
         }
 
-        protected set
+        set
         {
             // The path is rebuilt on every assignment, so it is null only if content was never
             // set.

@@ -35,7 +35,7 @@ public class PersonalityPrerequisite : Prerequisite
         {
             return this.PersonalityName;
         }
-        protected set
+        set
         {
             this.PersonalityName = value;
         }

@@ -30,7 +30,7 @@ public class PoliticsExperiencePrerequisite : Prerequisite
         }
 
         // int.Parse throws on XML text that is not a whole number or is out of int range.
-        protected set
+        set
         {
             this.PoliticsExperienceRequired = int.Parse(value);
         }

@@ -26,14 +26,14 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 		public float BaseScore
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlAttribute("BaseTrend")]
 		public float BaseTrend
 		{
 			get;
-			private set;
+			set;
 		}
 
 		[XmlIgnore]
@@ -56,7 +56,7 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 			}
 			// Always creates a reference, even for an empty name. The getter returns an empty
 			// string only when the reference is null.
-			private set
+			set
 			{
 				PoliticsReference = new XmlNamedReference(value);
 			}
@@ -101,7 +101,7 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 		public string Formula
 		{
 			get;
-			private set;
+			set;
 		}
 
 		public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
@@ -166,7 +166,7 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 	public SupervisorGain[] SupervisorGains
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlArray("DefaultPolitics")]
@@ -301,7 +301,7 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 	public XmlNamedReference[] Desires
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlIgnore]
@@ -316,7 +316,7 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 	public XmlNamedReference[] Wills
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlArray("PlanetScoreFormulae")]
@@ -324,7 +324,7 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 	public PopulationPlanetScoreFormula[] PopulationPlanetScoreFormulae
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlElement(Type = typeof(XmlNamedReference), ElementName = "AffinityMapping")]

@@ -17,7 +17,7 @@ public class QuestStatePrerequisite : Prerequisite
             // step name gives two adjacent separators, as in "Q;Completed;;Completed".
             return this.QuestDefinitionName + ";" + this.QuestState + ";" + this.QuestStepName + ";" + this.QuestStepState;
         }
-        protected set 
+        set 
         {
             string[] arrayOfStrings = value.Split(new char[] { ';' });
             // With fewer than four fields the error is logged and every property keeps its

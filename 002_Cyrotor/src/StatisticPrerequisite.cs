@@ -42,7 +42,7 @@ public class StatisticPrerequisite : Prerequisite
             return this.prerequisiteContent;
         }
 
-        protected set
+        set
         {
             this.prerequisiteContent = value;
         }

@@ -38,7 +38,7 @@ public class SupervisorGain : ISerializable
 
     [DefaultValue(1f)]
     [XmlAttribute]
-    public float Weight { get; private set; }
+    public float Weight { get; set; }
 
     [DefaultValue(null)]
     [XmlElement]

@@ -29,7 +29,7 @@ public class SupportPrerequisite : Prerequisite
         }
 
         // int.Parse throws on XML text that is not a whole number or is out of int range.
-        protected set
+        set
         {
             this.SupportLevel = int.Parse(value);
         }
@@ -46,7 +46,7 @@ public class SupportPrerequisite : Prerequisite
             return this.PoliticsName;
         }
         
-        private set
+        set
         {
             this.PoliticsName = value;
         }

@@ -19,7 +19,7 @@ public class TechnologyPrerequisite : PathValidityPrerequisite
 	public bool UnlockHidden
 	{
 		get;
-		private set;
+		set;
 	}
 
 	[XmlIgnore]

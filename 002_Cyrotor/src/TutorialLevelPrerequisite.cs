@@ -19,7 +19,7 @@ public class TutorialLevelPrerequisite : Prerequisite
 		{
 			return this.prerequisiteContent;
 		}
-		protected set
+		set
 		{
 			this.prerequisiteContent = value;
 			// Parsing in the setter makes an unknown level name throw as soon as the XML text is

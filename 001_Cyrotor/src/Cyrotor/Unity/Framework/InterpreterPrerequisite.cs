@@ -47,7 +47,7 @@ namespace Cyrotor.Unity.Framework
         public override string PrerequisiteContent
         {
             get { return this.initialValue; }
-            protected set
+            set
             {
                 this.initialValue = value;
 

@@ -45,7 +45,7 @@ namespace Cyrotor.Unity.Framework
             }
             // Each set parses a new SimulationPath; the getter prints it back, so the text may
             // differ from the input.
-            protected set { this.simulationPath = new SimulationPath(value); }
+            set { this.simulationPath = new SimulationPath(value); }
         }
         #endregion
 

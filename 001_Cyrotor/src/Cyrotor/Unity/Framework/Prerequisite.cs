@@ -44,7 +44,7 @@ namespace Cyrotor.Unity.Framework
 
         [XmlAttribute]
         [System.ComponentModel.DefaultValue(false)]
-        public bool Inverted { get; private set; }
+        public bool Inverted { get; set; }
 
         /// <summary>
         /// Property for Xml serialization.
@@ -116,7 +116,7 @@ namespace Cyrotor.Unity.Framework
             return false;
         }
 
-        [XmlText]
-        public abstract string PrerequisiteContent { get; protected set; }
+        [XmlIgnore]
+        public abstract string PrerequisiteContent { get; set; }
     }
 }
