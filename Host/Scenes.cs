@@ -60,6 +60,8 @@ namespace Host
                 ("GameVersionInfoItem", "GameVersionInfoItem"), ("FeedsBanner", "G2GFeedBannerPanel"), ("FeedsBanner/ContentGroup", "AgeTransform"),
                 ("FeedsBanner/NewsLabel", "AgePrimitiveLabel"), ("FeedsBanner/Travelator", "AgeTransform"), ("FeedsBanner/TravelatorModifierSet", "AgeModifierSet"),
                 ("FeedsBanner/UrlButton", "AgeControlButton"));
+            RegisterWindow("Gui/LoadingWindow", "LoadingWindow", ("LoadingImage", "AgePrimitiveImage"), ("Caption", "AgePrimitiveLabel"), ("ProgressValue", "AgeTransform"),
+                ("ProgressItemTable", "AgeTransform"), ("TipLabel", "AgePrimitiveLabel"), ("PlayerLoadStatusGroup", "AgeTransform"), ("PlayerLoadStatusTable", "AgeTransform"));
         }
 
         public static void Build(string sceneName)
@@ -107,8 +109,35 @@ namespace Host
         static (string Field, object Value)[] ManagerFields(string manager) => manager switch
         {
             "GalaxyViewTechniqueLoaderManager" => new (string, object)[] { ("galaxyViewTechniquePrefab", Prefab("GalaxyViewTechnique", "GalaxyViewTechniqueDefault")) },
+            "Cyrotor.Unity.Game.GameManager" => new (string, object)[] { ("GamePrefab", GamePrefab()) },
             _ => new (string, object)[0],
         };
+
+        // The game's ancillaries, each on a child of the game prefab, which the game ignites.
+        static readonly string[] GameAncillaries =
+        {
+            "GameEntityRepository", "PlayerRepository", "PlayerControllerRepository", "PathfindingManager", "PositioningService", "VisibilityController",
+            "NodesVisibilityManager", "NodeEffectRepository", "ColonizedStarSystemRepository", "ConstellationStatusManager", "ConstructibleRepository",
+            "ShipDesignRepository", "PopulationsManager", "Marketplace", "TradingCompanyRepository", "EncounterRepository", "GroundBattleRepository",
+            "ServerGroundBattleRepository", "FleetMissionManager", "TimeBubbleRepository", "EternalImprovementManager", "MinorManager", "PiratesManager",
+            "GuardiansManager", "MinigamesManager", "DiplomacyManager", "DiplomaticContractsManager", "DiplomaticAlliancesManager", "DiplomaticWarsManager",
+            "DiplomaticPressureManager", "ContextualDiplomacyManager", "CoordinationRequestsManager", "QuestManager", "TutorialManager", "VictoryManager",
+            "GuiNotificationManager",
+        };
+
+        // The game prefab that the game manager instantiates: the game and its ancillaries.
+        static GameObject GamePrefab()
+        {
+            Resources.Register("Game", () =>
+            {
+                var game = new GameObject("Game");
+                Script(game, "Game");
+                foreach (var ancillary in GameAncillaries)
+                    Script(Child(game, ancillary), ancillary);
+                return game;
+            });
+            return Resources.Load<GameObject>("Game");
+        }
 
         // A prefab that a scene references: an asset out of the scene, holding its script.
         static GameObject Prefab(string path, string scriptName)

@@ -200,7 +200,7 @@ public class GameSettingDefinition : DatatableElement
 		public bool IsRecommended
 		{
 			get;
-			private set;
+			set;
 		}
 
 		public object GetValueAsObject(Type dataType)

@@ -14,8 +14,8 @@ public class ImprovementListDefinition : DatatableElement
     {
     }
 
-    [XmlAttribute(typeof(int), AttributeName = "Priority")]
-    public int Priority { get; private set; }
+    [XmlAttribute(AttributeName = "Priority")]
+    public int Priority { get; set; }
 
     /// <summary>
     /// Null when the XML has no Improvement element. The List constructor in ImprovementList throws
@@ -23,22 +23,22 @@ public class ImprovementListDefinition : DatatableElement
     /// </summary>
     [XmlElement(typeof(ImprovementListItem), ElementName = "Improvement")]
     [DefaultValue(null)]
-    public ImprovementListItem[] Items { get; private set; }
+    public ImprovementListItem[] Items { get; set; }
 
     /// <summary>
     /// A struct, so ImprovementList holds its own copies. Name and Weight are saved as attributes.
     /// </summary>
     public struct ImprovementListItem : ISerializable
     {
-        [XmlAttribute(typeof(int), AttributeName = "Name")]
-        public string Name { get; private set; }
+        [XmlAttribute(AttributeName = "Name")]
+        public string Name { get; set; }
 
         /// <summary>
         /// Relative to the other items in the same list. The chance of a draw is weight divided by
         /// the sum of weights.
         /// </summary>
-        [XmlAttribute(typeof(int), AttributeName = "Weight")]
-        public int Weight { get; private set; }
+        [XmlAttribute(AttributeName = "Weight")]
+        public int Weight { get; set; }
 
         public void SerializeAttributes(IAttributesSerializer serializer, global::Cyrotor.Serialization.IVersionProvider versionProvider)
         {

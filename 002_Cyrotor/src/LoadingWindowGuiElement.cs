@@ -7,5 +7,5 @@ public class LoadingWindowGuiElement : WindowGuiElement
     /// Each TexturePath child element adds one path, with no wrapping element.
     /// </summary>
     [XmlElement("TexturePath", typeof(string))]
-    public string[] TexturePaths { get; private set; }
+    public string[] TexturePaths { get; set; }
 }

@@ -59,7 +59,7 @@ public class QuestTriggeringContextSolo : ISerializable, ICloneable
 		}
 	}
 
-    [XmlAttribute(AttributeName = "ParticipantsVarName", Type = typeof(string))]
+    [XmlAttribute(AttributeName = "ParticipantsVarName")]
     public string ParticipantsVarName { get; set; }
 
     [XmlIgnore]

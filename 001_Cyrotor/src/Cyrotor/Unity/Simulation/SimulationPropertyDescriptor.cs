@@ -41,7 +41,7 @@ namespace Cyrotor.Unity.Simulation
 
 		[XmlAttribute]
 		[System.ComponentModel.DefaultValue(0f)]
-		public virtual float BaseValue { get; private set; }
+		public virtual float BaseValue { get; set; }
 
 		[XmlAttribute(AttributeName="Composition")]
 		[System.ComponentModel.DefaultValue(SimulationPropertyComposition.None)]
@@ -49,15 +49,15 @@ namespace Cyrotor.Unity.Simulation
 
 		[XmlAttribute(AttributeName="RoundingFunction")]
 		[System.ComponentModel.DefaultValue(SimulationPropertyRoundingFunction.None)]
-		public SimulationPropertyRoundingFunction RoundingFunction { get; private set; }
+		public SimulationPropertyRoundingFunction RoundingFunction { get; set; }
 
 		[XmlAttribute]
 		[System.ComponentModel.DefaultValue(false)]
-		public virtual bool IsSealed { get; private set; }
+		public virtual bool IsSealed { get; set; }
 
 		[XmlAttribute]
 		[System.ComponentModel.DefaultValue(false)]
-		public bool IsSerializable { get; private set; }
+		public bool IsSerializable { get; set; }
 
 		[XmlIgnore]
 		public virtual float MaxValue { get; private set; }
@@ -81,7 +81,7 @@ namespace Cyrotor.Unity.Simulation
 			{
 				return StaticString.GetStringFromHandle(this.InternalNameHandle);
 			}
-			private set
+			set
 			{
 				this.InternalName = (StaticString)value;
 				this.InternalNameHandle = this.InternalName.Handle;

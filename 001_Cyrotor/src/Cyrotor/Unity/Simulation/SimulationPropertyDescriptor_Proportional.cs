@@ -37,7 +37,7 @@ namespace Cyrotor.Unity.Simulation
 				}
 				return this.PrecomputedMaximum.ToString();
 			}
-			private set
+			set
 			{
 				this.PrecomputedMaximum = SimulationHelpers.Evaluate(value);
 			}
@@ -54,7 +54,7 @@ namespace Cyrotor.Unity.Simulation
 				}
 				return this.PrecomputedMinimum.ToString();
 			}
-			private set
+			set
 			{
 				this.PrecomputedMinimum = SimulationHelpers.Evaluate(value);
 			}

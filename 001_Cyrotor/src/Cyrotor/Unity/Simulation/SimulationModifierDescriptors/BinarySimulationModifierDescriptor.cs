@@ -45,7 +45,7 @@ namespace Cyrotor.Unity.Simulation.SimulationModifierDescriptors
 				}
 				return leftValue.ToString();
 			}
-			private set
+			set
 			{
 				SimulationHelpers.Evaluate(value, out leftValue, out leftPropertyNameHandle);
 			}
@@ -89,7 +89,7 @@ namespace Cyrotor.Unity.Simulation.SimulationModifierDescriptors
 				}
 				return rightValue.ToString();
 			}
-			private set
+			set
 			{
 				SimulationHelpers.Evaluate(value, out rightValue, out rightPropertyNameHandle);
 			}

@@ -66,7 +66,7 @@ namespace Cyrotor.Unity.Simulation.SimulationModifierDescriptors
 				}
 				return value.ToString();
 			}
-			private set
+			set
 			{
 				SimulationHelpers.Evaluate(value, out this.value, out valuePropertyNameHandle);
 			}
@@ -79,7 +79,7 @@ namespace Cyrotor.Unity.Simulation.SimulationModifierDescriptors
 			{
 				return CountPath.ToString();
 			}
-			private set
+			set
 			{
 				CountPath = new SimulationPath(value);
 			}

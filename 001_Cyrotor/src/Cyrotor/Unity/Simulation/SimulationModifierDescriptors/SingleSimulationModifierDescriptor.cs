@@ -50,7 +50,7 @@ namespace Cyrotor.Unity.Simulation.SimulationModifierDescriptors
 				}
 				return value.ToString();
 			}
-			private set
+			set
 			{
 				SimulationHelpers.Evaluate(value, out this.value, out valuePropertyNameHandle);
 			}
