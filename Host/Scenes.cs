@@ -54,12 +54,17 @@ namespace Host
                 layerDescriptor.Layers = new[] { new AgeLayerDescriptor.LayerInfo(0, "Invalid", 0, 0), new AgeLayerDescriptor.LayerInfo(1, "Default", 1, 1) };
                 return layerDescriptor;
             });
+            RegisterWindow("Gui/DLCItemMinimal", "DLCItemMinimal", ("IconImage", "AgePrimitiveImage"), ("Tooltip", "AgeTooltip"));
             // The GUI windows that the window stacks of Public/Gui name by prefab path, with the parts their serialized fields name.
             RegisterWindow("Gui/MainMenuScreen", "MainMenuScreen", ("Background", "AgePrimitiveImage"), ("ScreenModifierAlpha", "AgeModifierSet"),
                 ("MainMenuItemsContainer", "AgeTransform"), ("LineBackdropModifierPosition", "AgeModifierPosition"), ("LineBackdropModifierAlpha", "AgeModifierAlpha"),
                 ("GameVersionInfoItem", "GameVersionInfoItem"), ("FeedsBanner", "G2GFeedBannerPanel"), ("FeedsBanner/ContentGroup", "AgeTransform"),
+                ("GameVersionInfoItem/VersionAndDLCGroup", "AgeTransform"), ("GameVersionInfoItem/VersionLabel", "AgePrimitiveLabel"),
+                ("GameVersionInfoItem/DLCItemsTable", "AgeTransform"), ("GameVersionInfoItem/ModsLabel", "AgePrimitiveLabel"),
+                ("GameVersionInfoItem/DLCItemPrefab", "Gui/DLCItemMinimal"),
                 ("FeedsBanner/NewsLabel", "AgePrimitiveLabel"), ("FeedsBanner/Travelator", "AgeTransform"), ("FeedsBanner/TravelatorModifierSet", "AgeModifierSet"),
                 ("FeedsBanner/UrlButton", "AgeControlButton"));
+            RegisterWindow("Gui/BlackCurtainWindow", "BlackCurtainWindow");
         }
 
         public static void Build(string sceneName)
@@ -135,7 +140,9 @@ namespace Host
                 int slash = part.Path.LastIndexOf('/');
                 var owner = components[slash < 0 ? "" : part.Path.Substring(0, slash)];
                 string field = part.Path.Substring(slash + 1);
-                components[part.Path] = Part(Child(owner.gameObject, field), part.Script);
+                // A part named by a prefab path is that prefab, an asset out of the window (a table's item).
+                var prefab = part.Script.Contains('/') ? Resources.Load<GameObject>(part.Script) : null;
+                components[part.Path] = prefab != null ? prefab.transform : Part(Child(owner.gameObject, field), part.Script);
                 Field(owner.GetType(), field).SetValue(owner, components[part.Path]);
             }
             return window;
