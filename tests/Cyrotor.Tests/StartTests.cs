@@ -33,6 +33,9 @@ namespace Cyrotor.Tests
 			var services = (Dictionary<Type, IService>)typeof(Services).GetField("services", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 			var servicesBefore = services.Keys.ToList();
 			int revision = Databases.CurrentRevision;
+			var errors = new List<string>();
+			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+			UnityEngine.Application.logMessageReceived += listener;
 			try
 			{
 				Scenes.Install();
@@ -43,9 +46,12 @@ namespace Cyrotor.Tests
 
 				Assert.True(Services.GetService<IRuntimeService>().Runtime.HasBeenLoaded);
 				Assert.True(mainMenuShown());
+				// On the way only GamesightManager logs an error: the scene holds no API key for the ad service.
+				Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
 			}
 			finally
 			{
+				UnityEngine.Application.logMessageReceived -= listener;
 				// The player quits: the scenes unload; the services and databases that the start added go.
 				UnityEngine.Application.Quit();
 				PlayerLoop.RunFrame();
