@@ -24,7 +24,7 @@ namespace Host
             "Cyrotor.Unity.Runtime.RuntimeManager", "SerializationManager", "GameDiagnosticsManager", "LocalizationManager", "Cyrotor.Unity.Audio.AudioManager",
             "VideoManager", "VideoStateManager", "InputManager", "CameraManager", "CursorManager", "EventManager", "CommandManager",
             "JobSchedulerManager", "ResourceManager", "GameObjectPoolManager", "Cyrotor.Unity.Networking.NetworkManager",
-            "SessionManager", "Cyrotor.Unity.Game.GameManager", "Cyrotor.Game.GameSettingManager",
+            "SessionManager", "GameManager", "Cyrotor.Game.GameSettingManager",
             "Cyrotor.Unity.Game.Orders.OrderPolicyManager", "GameStatisticsManager", "LobbySlotReplicationManager", "ChatManager",
             "AIManager", "EndTurnManager", "SynchronizationManager", "AITermFeedbackRepository", "GameplayOptionsManager", "GuiNotificationOptionsManager", "GuiWrapperProvider",
             "GuiBlurManager", "AnimatedPortraitManager", "Cyrotor.Unity.Audio.LipSyncManager", "GalaxyViewTechniqueLoaderManager",
@@ -109,7 +109,7 @@ namespace Host
         static (string Field, object Value)[] ManagerFields(string manager) => manager switch
         {
             "GalaxyViewTechniqueLoaderManager" => new (string, object)[] { ("galaxyViewTechniquePrefab", Prefab("GalaxyViewTechnique", "GalaxyViewTechniqueDefault")) },
-            "Cyrotor.Unity.Game.GameManager" => new (string, object)[] { ("GamePrefab", GamePrefab()) },
+            "GameManager" => new (string, object)[] { ("GamePrefab", GamePrefab()) },
             _ => new (string, object)[0],
         };
 

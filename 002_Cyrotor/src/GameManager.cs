@@ -1,3 +1,5 @@
+using System.Collections;
+using Cyrotor.IO;
 using Cyrotor.Unity.Framework;
 
 /// <summary>
@@ -23,6 +25,19 @@ public class GameManager : Cyrotor.Unity.Game.GameManager
 		get
 		{
 			return Services.GetService<IGameplayOptionsService>();
+		}
+	}
+
+	/// <summary>
+	/// Once ignited, the game is launched before it counts as created: from the save the session loads, or as a new game.
+	/// </summary>
+	protected override IEnumerator OnCreateGameAsync()
+	{
+		yield return base.OnCreateGameAsync();
+		GameSaveDescriptor gameSaveDescriptor = Services.GetService<IGameSerializationService>().GameSaveDescriptor;
+		using (Archive archive = gameSaveDescriptor != null ? Archive.Open(gameSaveDescriptor.SourceFileName, ArchiveMode.ReadOnly) : null)
+		{
+			yield return ((global::Game)this.Game).Launch(archive);
 		}
 	}
 
