@@ -108,6 +108,40 @@ namespace Host
             Script(view, "ViewManager");
             Script(Child(view, "OutGameView"), "OutGameView");
             Script(Child(view, "GalaxyView"), "GalaxyView");
+            var generator = new GameObject("GalaxyGenerator").AddComponent<Generator.GeneratorObjectSetup>();
+            Resources.Register("Generator/Galaxy", GalaxyShapePrefab);
+            Resources.Register("Generator/Generator", GalaxyGeneratorPrefab);
+            generator.ShapePrefab = Resources.Load<GameObject>("Generator/Galaxy");
+            generator.GeneratorPrefab = Resources.Load<GameObject>("Generator/Generator");
+        }
+
+        // The galaxy's shape that a new game's galaxy is generated in: a disk.
+        static GameObject GalaxyShapePrefab()
+        {
+            var galaxy = new GameObject("Galaxy");
+            galaxy.AddComponent<Generator.Galaxy>();
+            var disk = Child(galaxy, "Disk");
+            disk.AddComponent<MeshCollider>();
+            disk.AddComponent<Generator.Shapes.DiskShape>().Radius = 150f;
+            disk.GetComponent<Generator.Shapes.DiskShape>().tags = new System.Collections.Generic.List<string> { Generator.Tags.GenerationShape };
+            return galaxy;
+        }
+
+        // The generator, started by the game manager: its managers with the node and link prefabs and the home systems task.
+        static GameObject GalaxyGeneratorPrefab()
+        {
+            var generator = new GameObject("Generator");
+            var manager = generator.AddComponent<Generator.GenerationManager>();
+            manager.AutoStart = false;
+            manager.InterTaskLapse = 0f;
+            manager.TasksCompletePause = 0f;
+            generator.GetComponent<Generator.GridGeometryManager>().NodePrefab = new GameObject("Node");
+            generator.GetComponent<Generator.GridGeometryManager>().NodePrefab.AddComponent<Generator.Items.Node>();
+            generator.GetComponent<Generator.GridGeometryManager>().LinkPrefab = new GameObject("Link");
+            generator.GetComponent<Generator.GridGeometryManager>().LinkPrefab.AddComponent<Generator.Items.Link>();
+            generator.AddComponent<Generator.ConfigurationManager>();
+            Child(generator, "DistributeHomeSystems").AddComponent<Generator.Tasks.DistributeHomeSystems_Standard>();
+            return generator;
         }
 
         // The serialized fields that the scene sets on a manager: the prefabs it instantiates.

@@ -1,6 +1,7 @@
 using System.Collections;
 using Cyrotor.IO;
 using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Session;
 
 /// <summary>
 /// The game's side of the framework game manager: the switches and settings that the game's rules
@@ -37,8 +38,54 @@ public class GameManager : Cyrotor.Unity.Game.GameManager
 		GameSaveDescriptor gameSaveDescriptor = Services.GetService<IGameSerializationService>().GameSaveDescriptor;
 		using (Archive archive = gameSaveDescriptor != null ? Archive.Open(gameSaveDescriptor.SourceFileName, ArchiveMode.ReadOnly) : null)
 		{
+			if (archive == null && ((global::Game)this.Game).Galaxy == null)
+			{
+				yield return this.GenerateGalaxy();
+			}
+
 			yield return ((global::Game)this.Game).Launch(archive);
 		}
+	}
+
+	/// <summary>
+	/// A new game's galaxy: the scene's generator runs from the lobby's game settings, seed and slots and the merge plans of its shape (each slot's faction a major empire),
+	/// then its objects go, as only one generation manager may exist.
+	/// </summary>
+	private IEnumerator GenerateGalaxy()
+	{
+		Session session = (Session)Services.GetService<ISessionService>().Session;
+		Generator.GenerationManager manager = UnityEngine.Object.FindObjectOfType<Generator.GenerationManager>();
+		Generator.ConfigurationData data = new Generator.ConfigurationData();
+		foreach (GameSettingDefinition setting in Databases.GetDatabase<GameSettingDefinition>(false))
+		{
+			data.Parameters.Add(setting.Name, new Generator.ConfigurationParameter { Name = setting.Name, Value = session.GetLobbyData(setting.LobbyDataName) });
+		}
+
+		ILobbySlotProvider slots = (ILobbySlotProvider)session;
+		for (int index = 0; index < slots.Count; index++)
+		{
+			Generator.FactionData faction = new Generator.FactionData { Name = slots[index].FactionName };
+			faction.Traits.Add(FactionTrait.MajorFactionTrait);
+			data.Factions[faction.Name] = faction;
+			data.Empires.Add(index, new Generator.EmpireData { Id = index, FactionName = faction.Name, Faction = faction });
+		}
+
+		manager.GetComponent<Generator.ConfigurationManager>().Data = data;
+		manager.GetComponent<Generator.ConnectivityManager>().MergePlans = Databases.GetDatabase<Generator.Definitions.GalaxyShapeMergePlans>(false).GetValue(manager.Context.Galaxy.transform.GetChild(0).name);
+		manager.Context.Seed = session.GetLobbyData<int>(LobbyData.WorldSettings.GalaxyGenerationSeed, 0);
+		manager.StartGeneration();
+		do
+		{
+			yield return null;
+		}
+		while (manager.IsRunning);
+
+		using (GalaxyGeneratorParser parser = new GalaxyGeneratorParser(manager))
+		{
+			((global::Game)this.Game).Galaxy = parser.ParseGalaxy(manager.Context.Galaxy.GetComponent<Generator.Galaxy>());
+		}
+
+		UnityEngine.Object.Destroy(manager.transform.parent.gameObject);
 	}
 
 	/// <summary>
