@@ -91,13 +91,13 @@ public class Session : Cyrotor.Unity.Session.Session, ILobbySlotController, IGam
 	}
 
 	/// <summary>
-	/// Adds empty slots or drops the last ones until the lobby holds count slots.
+	/// Adds empty slots, each with the game settings' competitor faction, or drops the last ones until the lobby holds count slots.
 	/// </summary>
 	public void RefreshLobbySlotCount(int count)
 	{
 		while (this.lobbySlots.Count < count)
 		{
-			this.lobbySlots.Add(new LobbySlot(this.lobbySlots.Count));
+			this.lobbySlots.Add(new LobbySlot(this.lobbySlots.Count) { FactionName = Cyrotor.Unity.Framework.Services.GetService<IGameSettingService>().GetCompetitorFactionName(this.lobbySlots.Count) });
 		}
 
 		if (this.lobbySlots.Count > count)
