@@ -23,5 +23,18 @@ namespace Cyrotor.Tests
 
 			throw new System.ArgumentException(name);
 		}
+
+		// An empire with the treasury alone, as the empires of a game add their departments.
+		internal class TreasuryEmpire : Empire
+		{
+			public TreasuryEmpire(int index = 0) : base((GameEntityGUID)(1UL + (ulong)index), "Empire" + index, new MajorFaction(), index)
+			{
+			}
+
+			protected override void CreateAgencies()
+			{
+				this.AddAgency(new DepartmentOfTheTreasury(this));
+			}
+		}
 	}
 }

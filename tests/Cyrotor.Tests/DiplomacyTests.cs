@@ -59,17 +59,5 @@ namespace Cyrotor.Tests
 			empire.Refresh(false);
 			return empire;
 		}
-
-		private class TreasuryEmpire : Empire
-		{
-			public TreasuryEmpire(int index) : base((GameEntityGUID)(1UL + (ulong)index), "Empire" + index, new MajorFaction(), index)
-			{
-			}
-
-			protected override void CreateAgencies()
-			{
-				this.AddAgency(new DepartmentOfTheTreasury(this));
-			}
-		}
 	}
 }

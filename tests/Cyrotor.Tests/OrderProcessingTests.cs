@@ -49,18 +49,5 @@ namespace Cyrotor.Tests
 				Databases.RollbackTo(revision);
 			}
 		}
-
-		// An empire with the treasury alone, as the empires of a game add their departments.
-		private class TreasuryEmpire : Empire
-		{
-			public TreasuryEmpire() : base((GameEntityGUID)1UL, "Empire", new MajorFaction(), 0)
-			{
-			}
-
-			protected override void CreateAgencies()
-			{
-				this.AddAgency(new DepartmentOfTheTreasury(this));
-			}
-		}
 	}
 }

@@ -91,17 +91,5 @@ namespace Cyrotor.Tests
 			empire.Refresh(false);
 			return empire;
 		}
-
-		private class TreasuryEmpire : Empire
-		{
-			public TreasuryEmpire() : base((GameEntityGUID)1UL, "Empire", new MajorFaction(), 0)
-			{
-			}
-
-			protected override void CreateAgencies()
-			{
-				this.AddAgency(new DepartmentOfTheTreasury(this));
-			}
-		}
 	}
 }
