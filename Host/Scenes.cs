@@ -107,7 +107,14 @@ namespace Host
             var view = Child(application, "ViewManager");
             Script(view, "ViewManager");
             Script(Child(view, "OutGameView"), "OutGameView");
-            Script(Child(view, "GalaxyView"), "GalaxyView");
+            // The galaxy view: its overview level (the default one, with its camera) and its techniques, the default one among them.
+            var galaxyView = Child(view, "GalaxyView");
+            var overview = Child(galaxyView, "GalaxyOverview");
+            Script(overview, "GalaxyViewCameraController");
+            // The galaxy that the view maps its game's galaxy to (ClassGalaxy, Public/View): missing art, a blank placeholder.
+            Resources.Register("Galaxy", () => new GameObject("Galaxy"));
+            Script(galaxyView, "GalaxyView", ("DefaultGalaxyViewLevel", Script(overview, "GalaxyViewLevel_GalaxyOverview")),
+                ("GalaxyViewTechniques", new[] { TechniquePrefab() }));
             var generator = new GameObject("GalaxyGenerator").AddComponent<Generator.GeneratorObjectSetup>();
             Resources.Register("Generator/Galaxy", GalaxyShapePrefab);
             Resources.Register("Generator/Generator", GalaxyGeneratorPrefab);
@@ -149,6 +156,7 @@ namespace Host
         {
             "GalaxyViewTechniqueLoaderManager" => new (string, object)[] { ("galaxyViewTechniquePrefab", Prefab("GalaxyViewTechnique", "GalaxyViewTechniqueDefault")) },
             "GameManager" => new (string, object)[] { ("GamePrefab", GamePrefab()) },
+            "CameraManager" => new (string, object)[] { ("DefaultCamera", WorldCamera()) },
             _ => new (string, object)[0],
         };
 
@@ -163,6 +171,31 @@ namespace Host
             "DiplomaticPressureManager", "ContextualDiplomacyManager", "CoordinationRequestsManager", "QuestManager", "TutorialManager", "VictoryManager",
             "GuiNotificationManager",
         };
+
+        // The camera that the galaxy is seen through, with the hook that serves it to the renderers.
+        static Camera WorldCamera()
+        {
+            var camera = new GameObject("Camera").AddComponent<Camera>();
+            Script(camera.gameObject, "CameraPreRenderHookHandler");
+            return camera;
+        }
+
+        // The galaxy view's ancillaries, each on a child of the technique prefab, which the technique ignites.
+        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "GalaxyEntityFactory" };
+
+        // The galaxy view's default technique, which the galaxy view instantiates once the runtime is loaded.
+        static GameObject TechniquePrefab()
+        {
+            Resources.Register("GalaxyViewTechniqueDefault", () =>
+            {
+                var technique = new GameObject("GalaxyViewTechnique");
+                Script(technique, "GalaxyViewTechniqueDefault", ("Name", "Default"));
+                foreach (var ancillary in TechniqueAncillaries)
+                    Script(Child(technique, ancillary), ancillary);
+                return technique;
+            });
+            return Resources.Load<GameObject>("GalaxyViewTechniqueDefault");
+        }
 
         // The game prefab that the game manager instantiates: the game and its ancillaries.
         static GameObject GamePrefab()
@@ -240,7 +273,7 @@ namespace Host
         }
 
         // As Unity deserializes a scene: a serialized field (public, or marked SerializeField) that holds no array, list or
-        // string holds an empty one.
+        // string holds an empty one, and one of a serializable class (an animation curve, the game's settings) a new one.
         static void Deserialize(Component component)
         {
             for (var type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
@@ -253,6 +286,9 @@ namespace Host
                     else if (field.FieldType == typeof(string))
                         field.SetValue(component, string.Empty);
                     else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
+                        field.SetValue(component, Activator.CreateInstance(field.FieldType));
+                    else if (field.FieldType.IsClass && field.FieldType.IsSerializable && !field.FieldType.IsAbstract && !field.FieldType.IsGenericType
+                        && !typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType) && field.FieldType.GetConstructor(Type.EmptyTypes) != null)
                         field.SetValue(component, Activator.CreateInstance(field.FieldType));
                 }
         }

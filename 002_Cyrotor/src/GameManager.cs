@@ -83,6 +83,7 @@ public class GameManager : Cyrotor.Unity.Game.GameManager
 		using (GalaxyGeneratorParser parser = new GalaxyGeneratorParser(manager))
 		{
 			((global::Game)this.Game).Galaxy = parser.ParseGalaxy(manager.Context.Galaxy.GetComponent<Generator.Galaxy>());
+			((global::Game)this.Game).Galaxy.Initialize();
 		}
 
 		UnityEngine.Object.Destroy(manager.transform.parent.gameObject);

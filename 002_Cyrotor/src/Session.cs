@@ -80,9 +80,12 @@ public class Session : Cyrotor.Unity.Session.Session, ILobbySlotController, IGam
 		get { return this.lobbySlots[index]; }
 	}
 
+	/// <summary>
+	/// The slot that the member holds: a free slot is held by no one.
+	/// </summary>
 	public LobbySlot GetBySteamID(SteamID steamID)
 	{
-		return this.lobbySlots.Find(slot => slot.SteamIDMember == steamID);
+		return this.lobbySlots.Find(slot => !slot.IsFree && slot.SteamIDMember == steamID);
 	}
 
 	public IEnumerator<LobbySlot> GetEnumerator()

@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using Cyrotor.Unity.Framework;
 
 namespace Cyrotor.Tests
 {
@@ -22,6 +26,32 @@ namespace Cyrotor.Tests
 			}
 
 			throw new System.ArgumentException(name);
+		}
+
+		// The program run from its main scene in the test's process, until the player quits: the scenes unload; the services,
+		// databases and GUI definition that the run set go.
+		internal sealed class ProgramRun : IDisposable
+		{
+			static readonly Dictionary<Type, IService> services = (Dictionary<Type, IService>)typeof(Services).GetField("services", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			readonly List<Type> servicesBefore = services.Keys.ToList();
+			readonly int revision = Databases.CurrentRevision;
+			readonly bool highDefinition = AgeUtils.HighDefinition;
+
+			internal ProgramRun()
+			{
+				Host.Scenes.Install();
+				UnityEngine.SceneManagement.SceneManager.LoadScene(Host.Scenes.Main);
+			}
+
+			public void Dispose()
+			{
+				UnityEngine.Application.Quit();
+				UnityEngine.PlayerLoop.RunFrame();
+				foreach (Type type in services.Keys.Except(this.servicesBefore).ToList())
+					Services.RemoveService(type);
+				Databases.RollbackTo(this.revision);
+				AgeUtils.HighDefinition = this.highDefinition;
+			}
 		}
 
 		// An empire with the treasury alone, as the empires of a game add their departments.

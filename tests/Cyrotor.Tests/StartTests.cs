@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Reflection;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Runtime;
 using Host;
@@ -30,34 +28,26 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void BehindTheLaunchCheckTheMainSceneLoadsTheRuntimeAndShowsTheMainMenu()
 		{
-			var services = (Dictionary<Type, IService>)typeof(Services).GetField("services", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-			var servicesBefore = services.Keys.ToList();
-			int revision = Databases.CurrentRevision;
 			var errors = new List<string>();
 			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
 			UnityEngine.Application.logMessageReceived += listener;
 			try
 			{
-				Scenes.Install();
-				SceneManager.LoadScene(Scenes.Main);
-				int frames = 0;
-				Func<bool> mainMenuShown = () => Services.GetService<Cyrotor.Unity.Gui.IGuiService>()?.GetWindow<MainMenuScreen>(false)?.Visible == true;
-				PlayerLoop.Run(() => mainMenuShown() || ++frames > MaximumFrames);
+				using (new Definitions.ProgramRun())
+				{
+					int frames = 0;
+					Func<bool> mainMenuShown = () => Services.GetService<Cyrotor.Unity.Gui.IGuiService>()?.GetWindow<MainMenuScreen>(false)?.Visible == true;
+					PlayerLoop.Run(() => mainMenuShown() || ++frames > MaximumFrames);
 
-				Assert.True(Services.GetService<IRuntimeService>().Runtime.HasBeenLoaded);
-				Assert.True(mainMenuShown());
-				// On the way only GamesightManager logs an error: the scene holds no API key for the ad service.
-				Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
+					Assert.True(Services.GetService<IRuntimeService>().Runtime.HasBeenLoaded);
+					Assert.True(mainMenuShown());
+					// On the way only GamesightManager logs an error: the scene holds no API key for the ad service.
+					Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
+				}
 			}
 			finally
 			{
 				UnityEngine.Application.logMessageReceived -= listener;
-				// The player quits: the scenes unload; the services and databases that the start added go.
-				UnityEngine.Application.Quit();
-				PlayerLoop.RunFrame();
-				foreach (var type in services.Keys.Except(servicesBefore).ToList())
-					Services.RemoveService(type);
-				Databases.RollbackTo(revision);
 			}
 		}
 	}
