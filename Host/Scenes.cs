@@ -107,13 +107,15 @@ namespace Host
             var view = Child(application, "ViewManager");
             Script(view, "ViewManager");
             Script(Child(view, "OutGameView"), "OutGameView");
-            // The galaxy view: its overview level (the default one, with its camera) and its techniques, the default one among them.
+            // The galaxy view: its overview level (the default one and the one a turn targets, with its camera) and its techniques, the
+            // default one among them.
             var galaxyView = Child(view, "GalaxyView");
             var overview = Child(galaxyView, "GalaxyOverview");
             Script(overview, "GalaxyViewCameraController");
+            var overviewLevel = Script(overview, "GalaxyViewLevel_GalaxyOverview");
             // The galaxy that the view maps its game's galaxy to (ClassGalaxy, Public/View): missing art, a blank placeholder.
             Resources.Register("Galaxy", () => new GameObject("Galaxy"));
-            Script(galaxyView, "GalaxyView", ("DefaultGalaxyViewLevel", Script(overview, "GalaxyViewLevel_GalaxyOverview")),
+            Script(galaxyView, "GalaxyView", ("DefaultGalaxyViewLevel", overviewLevel), ("TargetGalaxyViewLevel", overviewLevel),
                 ("GalaxyViewTechniques", new[] { TechniquePrefab() }));
             var generator = new GameObject("GalaxyGenerator").AddComponent<Generator.GeneratorObjectSetup>();
             Resources.Register("Generator/Galaxy", GalaxyShapePrefab);
