@@ -43,6 +43,18 @@ namespace Cyrotor.Tests
 				UnityEngine.SceneManagement.SceneManager.LoadScene(Host.Scenes.Main);
 			}
 
+			// A new single game that starts at once, as the main menu opens it, run to its first turn: its game client.
+			internal GameClient NewSingleGame(int maximumFrames)
+			{
+				int frames = 0;
+				Func<Cyrotor.Unity.Runtime.IRuntimeService> runtime = () => Services.GetService<Cyrotor.Unity.Runtime.IRuntimeService>();
+				UnityEngine.PlayerLoop.Run(() => runtime()?.Runtime?.FiniteStateMachine.CurrentState is RuntimeState_OutGame || ++frames > maximumFrames);
+				runtime().Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_Lobby), SessionMode.Single, true);
+				Func<GameClient> client = () => (Services.GetService<Cyrotor.Unity.Session.ISessionService>().Session as global::Session)?.GameClient as GameClient;
+				UnityEngine.PlayerLoop.Run(() => client()?.CurrentState is GameClientState_Turn_Main || ++frames > maximumFrames);
+				return client();
+			}
+
 			public void Dispose()
 			{
 				UnityEngine.Application.Quit();
