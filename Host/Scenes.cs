@@ -101,6 +101,7 @@ namespace Host
             var gui = Child(application, "GuiManager");
             Script(gui, "GuiManager");
             Script(Child(gui, "OutGame"), "Cyrotor.Unity.Gui.GuiWindowsStack");
+            Script(Child(gui, "InGame"), "Cyrotor.Unity.Gui.GuiWindowsStack");
             var age = Child(gui, "AgeManager");
             Script(age, "AgeRenderManager");
             Script(age, "AgeManager");
