@@ -67,6 +67,40 @@ namespace Host
             RegisterWindow("Gui/LoadingWindow", "LoadingWindow", ("LoadingImage", "AgePrimitiveImage"), ("Caption", "AgePrimitiveLabel"), ("ProgressValue", "AgeTransform"),
                 ("ProgressItemTable", "AgeTransform"), ("TipLabel", "AgePrimitiveLabel"), ("PlayerLoadStatusGroup", "AgeTransform"), ("PlayerLoadStatusTable", "AgeTransform"));
             RegisterWindow("Gui/BlackCurtainWindow", "BlackCurtainWindow");
+            RegisterWindow("Gui/GameMenuModalWindow", "GameMenuModalWindow+AgeModifierSet", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+                ("Title", "AgeTransform+AgeModifierSet"), ("Circle", "AgeTransform+AgeModifierSet"),
+                ("ShowGameSettingsPanelToggle", "AgeControlToggle"), ("GameSettingsPanel", "InGameSettingsPanel"),
+                ("GameSettingsPanel/InGameSettingCategoriesScrollView", "AgeControlScrollView"), ("GameSettingsPanel/InGameSettingCategoriesTable", "AgeTransform"),
+                ("ShowTimerSettingsPanelToggle", "AgeControlToggle"), ("TimerSettingsPanel", "InGameTimerSettingsPanel"),
+                ("TimerSettingsPanel/InGameSettingCategoriesScrollView", "AgeControlScrollView"), ("TimerSettingsPanel/InGameSettingCategoriesTable", "AgeTransform"),
+                ("TimerSettingsPanel/ChangesTakeEffectAtNextTurn", "AgePrimitiveLabel"),
+                ("GameVersionInfoItem", "GameVersionInfoItem"), ("GameVersionInfoItem/VersionAndDLCGroup", "AgeTransform"),
+                ("GameVersionInfoItem/VersionLabel", "AgePrimitiveLabel"), ("GameVersionInfoItem/DLCItemsTable", "AgeTransform"),
+                ("GameVersionInfoItem/ModsLabel", "AgePrimitiveLabel"), ("GameVersionInfoItem/DLCItemPrefab", "Gui/DLCItemMinimal"),
+                ("SaveGameButton", "AgeTransform+AgeTooltip"), ("LoadGameButton", "AgeTransform+AgeTooltip"), ("QuitGameButton", "AgeTransform+AgeTooltip"),
+                ("ExitToDesktopButton", "AgeTransform+AgeTooltip"));
+            // The windows whose visibility the game menu's save and load checks read (Gui.CanSave, Gui.CanLoad).
+            RegisterWindow("Gui/BattleLoadingWindow", "BattleLoadingWindow");
+            RegisterWindow("Gui/MessageBoxWindow", "MessageBoxWindow");
+            RegisterWindow("Gui/MessageBoxNonBlockingWindow", "MessageBoxNonBlockingWindow");
+            RegisterWindow("Gui/PinnedQuestWindow", "PinnedQuestWindow+GuiPlayerEmpireChangeNotifier", ("PinnedQuestPanel", "PinnedQuestPanel"));
+            RegisterWindow("Gui/TutorialWindow", "TutorialWindow+GuiPlayerEmpireChangeNotifier", ("TutorialPopupPanel", "TutorialPopupPanel+AgeModifierSet"),
+                ("TutorialPopupPanel/PageSelector", "Cyrotor.Unity.Framework.StepSelector"), ("TutorialPopupPanel/AnimatedPortrait", "AnimatedPortraitDisplay"),
+                ("HighlightManager", "GuiHighlightManager"), ("HighlightManager/HighlightGroup", "AgeTransform"));
+            RegisterWindow("Gui/EmpireIntroductionNotificationWindow", "EmpireIntroductionNotificationWindow", ("ModalButton", "AgeControlButton"),
+                ("TitleGroup", "AgeTransform"), ("MainContainer", "AgeTransform"), ("NextNotificationButton", "AgeControlButton"),
+                ("PreviousNotificationButton", "AgeControlButton"), ("NotificationIcon", "AgePrimitiveImage"), ("NotificationImage", "AgePrimitiveImage"),
+                ("NotificationTitle", "AgePrimitiveLabel"), ("NotificationDescription", "AgePrimitiveLabel+AgeModifierTypewriter"),
+                ("AutoPopupToggle", "AgeControlToggle"), ("MinimizeButton", "AgeControlButton"), ("DismissButton", "AgeControlButton"),
+                ("ShowLocationButton", "AgeControlButton"), ("DescriptionScrollView", "AgeControlScrollView"),
+                ("DescriptionScrollView/virtualArea", "AgeTransform"), ("DescriptionGroup", "AgeTransform"), ("PortraitDisplay", "AnimatedPortraitDisplay"),
+                ("EmpireInfoToggle", "AgeControlToggle"), ("EmpireInfoPanel", "NegotiationEmpireInfoPanel"), ("EmpireInfoPanel/TitleLabel", "AgePrimitiveLabel"),
+                ("EmpireInfoPanel/ContentScrollView", "AgeControlScrollView"), ("EmpireInfoPanel/ContentTable", "AgeTransform"),
+                ("EmpireInfoPanel/EmpireDescriptionLabel", "AgePrimitiveLabel"), ("EmpireInfoPanel/AffinityGroup", "AgeTransform"),
+                ("EmpireInfoPanel/AffinityNameLabel", "AgePrimitiveLabel"), ("EmpireInfoPanel/AffinityDescriptionLabel", "AgePrimitiveLabel"),
+                ("EmpireInfoPanel/TraitsGroupTable", "AgeTransform"), ("EmpireInfoPanel/TraitsTable", "AgeTransform"),
+                ("EmpireInfoPanel/PersonalitiesGroupSeparator", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesGroup", "AgeTransform"),
+                ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform"));
         }
 
         public static void Build(string sceneName)
@@ -242,15 +276,24 @@ namespace Host
                 // A part named by a prefab path is that prefab, an asset out of the window (a table's item).
                 var prefab = part.Script.Contains('/') ? Resources.Load<GameObject>(part.Script) : null;
                 components[part.Path] = prefab != null ? prefab.transform : Part(Child(owner.gameObject, field), part.Script);
-                Field(owner.GetType(), field).SetValue(owner, components[part.Path]);
+                // A part that a [GuiBound] property names is found by its name when the window loads (GuiBoundAttribute.BindAllProperties).
+                if (owner.GetType().GetProperty(field, BindingFlags.Instance | BindingFlags.NonPublic)?.IsDefined(typeof(GuiBoundAttribute), true) != true)
+                    Field(owner.GetType(), field).SetValue(owner, components[part.Path]);
             }
             return window;
         });
 
+        // "Script+Other...": the part's script (what its field holds), then the other scripts on the same object. A modifier set
+        // holds one modifier item: the animation whose timings the window's code sets (a still one: no art moves).
         static Component Part(GameObject gameObject, string scriptName)
         {
             var ageTransform = Script(gameObject, "AgeTransform");
-            return scriptName == "AgeTransform" ? ageTransform : Script(gameObject, scriptName);
+            var scripts = scriptName.Split('+');
+            var component = scripts[0] == "AgeTransform" ? ageTransform : Script(gameObject, scripts[0]);
+            foreach (var other in scripts.Skip(1))
+                if (Script(gameObject, other) is AgeModifierSet modifierSet)
+                    modifierSet.ModifierItems = new[] { new AgeModifierItem() };
+            return component;
         }
 
         static GameObject Child(GameObject parent, string name)
