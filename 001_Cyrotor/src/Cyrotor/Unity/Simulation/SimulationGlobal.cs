@@ -5,9 +5,10 @@ namespace Cyrotor.Unity.Simulation
 	/// <summary>
 	/// The simulation objects that have no parent (the roots) of the current context. A game pushes
 	/// its own context while it runs and releases it at its end; the roots registered while a game is
-	/// in progress are disposed with it.
+	/// in progress are disposed with it. A saved game holds it as an element of its own, empty: the
+	/// roots are the simulation objects of the game's entities, which each entity rebuilds as it loads.
 	/// </summary>
-	public class SimulationGlobal
+	public class SimulationGlobal : Cyrotor.Serialization.ISerializable
 	{
 		private static readonly Stack<SimulationGlobal> contexts = new Stack<SimulationGlobal>();
 
@@ -85,6 +86,14 @@ namespace Cyrotor.Unity.Simulation
 			{
 				gameRoots.Add(simulationObject);
 			}
+		}
+
+		public void SerializeAttributes(Cyrotor.Serialization.IAttributesSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+		{
+		}
+
+		public void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
+		{
 		}
 
 		internal void Unsafe_RemoveRoot(SimulationObject simulationObject)
