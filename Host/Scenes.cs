@@ -67,6 +67,17 @@ namespace Host
             RegisterWindow("Gui/LoadingWindow", "LoadingWindow", ("LoadingImage", "AgePrimitiveImage"), ("Caption", "AgePrimitiveLabel"), ("ProgressValue", "AgeTransform"),
                 ("ProgressItemTable", "AgeTransform"), ("TipLabel", "AgePrimitiveLabel"), ("PlayerLoadStatusGroup", "AgeTransform"), ("PlayerLoadStatusTable", "AgeTransform"));
             RegisterWindow("Gui/BlackCurtainWindow", "BlackCurtainWindow");
+            RegisterWindow("Gui/DockLabelsWindow", "DockLabelsWindow");
+            // A fleet action's item, whose duration label holds its tooltip beside it.
+            RegisterWindow("Gui/FleetActionItem", "FleetActionItem", item => Script(((FleetActionItem)item).DurationLabel.gameObject, "AgeTooltip"),
+                ("Toggle", "AgeControlToggle"), ("Button", "AgeControlButton"), ("IconImage", "AgePrimitiveImage"), ("OnGoingGroup", "AgeTooltip"),
+                ("ActionPointGroup", "AgeTooltip"), ("ExecutionStockGroup", "AgeTooltip"), ("DurationLabel", "AgePrimitiveLabel"));
+            // The hero panel's ship container slides by the first item of its modifier set, whose duration the panel reads.
+            RegisterWindow("Gui/FleetsScreen", "FleetsScreen", window => ((FleetsScreen)window).FleetHeroPanel.HeroShipContainer.GetComponent<AgeModifierSet>().ModifierItems = new[] { new AgeModifierItem() },
+                ("FleetActionsPanel", "FleetActionsPanel"), ("FleetActionsPanel/FleetActionsTable", "AgeTransform"),
+                ("FleetActionsPanel/FleetActionItemPrefab", "Gui/FleetActionItem"), ("FleetsManagementPanel", "FleetsManagementPanel"),
+                ("HeroAndShipsPanel", "GuiPanel"), ("FleetHeroPanel", "FleetHeroPanel"), ("FleetHeroPanel/HeroShipContainer", "AgeModifierSet"),
+                ("ShipsManagementPanel", "ShipsManagementPanel"), ("ShipItemDragged", "ShipItemDragged"));
         }
 
         public static void Build(string sceneName)
@@ -184,7 +195,7 @@ namespace Host
         }
 
         // The galaxy view's ancillaries, each on a child of the technique prefab, which the technique ignites.
-        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "GalaxyEntityFactory" };
+        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "GalaxyEntityFactory", "GalaxyLayerController", "VisibleDockingSlotRepository" };
 
         // The galaxy view's default technique, which the galaxy view instantiates once the runtime is loaded.
         static GameObject TechniquePrefab()
@@ -229,8 +240,11 @@ namespace Host
         });
 
         // A GUI window's prefab: the window's script on its AgeTransform, and the parts that its serialized fields name, each a child
-        // (its path: the fields from the window down) holding its script on its own AgeTransform.
-        static void RegisterWindow(string path, string scriptName, params (string Path, string Script)[] parts) => Resources.Register(path, () =>
+        // (its path: the fields from the window down) holding its script on its own AgeTransform, which a field of that type holds;
+        // then what the asset gives the window's parts beside their scripts.
+        static void RegisterWindow(string path, string scriptName, params (string Path, string Script)[] parts) => RegisterWindow(path, scriptName, null, parts);
+
+        static void RegisterWindow(string path, string scriptName, Action<Component> asset, params (string Path, string Script)[] parts) => Resources.Register(path, () =>
         {
             var window = new GameObject(Path.GetFileName(path));
             var components = new System.Collections.Generic.Dictionary<string, Component> { [""] = Part(window, scriptName) };
@@ -242,8 +256,10 @@ namespace Host
                 // A part named by a prefab path is that prefab, an asset out of the window (a table's item).
                 var prefab = part.Script.Contains('/') ? Resources.Load<GameObject>(part.Script) : null;
                 components[part.Path] = prefab != null ? prefab.transform : Part(Child(owner.gameObject, field), part.Script);
-                Field(owner.GetType(), field).SetValue(owner, components[part.Path]);
+                var target = Field(owner.GetType(), field);
+                target.SetValue(owner, target.FieldType == typeof(AgeTransform) ? components[part.Path].GetComponent<AgeTransform>() : components[part.Path]);
             }
+            asset?.Invoke(components[""]);
             return window;
         });
 

@@ -40,9 +40,9 @@ namespace UnityEngine
         }
         public TextureFormat format { get; private set; }
         public int mipmapCount { get; private set; }
-        public static Texture2D whiteTexture { get; } = Filled(Color.white);
-        public static Texture2D blackTexture { get; } = Filled(Color.black);
-        static Texture2D Filled(Color c) { var t = new Texture2D(4, 4); for (var i = 0; i < t.pixels.Length; i++) t.pixels[i] = c; return t; }
+        public static Texture2D whiteTexture { get; } = Filled(Color.white, "UnityWhite");
+        public static Texture2D blackTexture { get; } = Filled(Color.black, "UnityBlack");
+        static Texture2D Filled(Color c, string name) { var t = new Texture2D(4, 4) { name = name }; for (var i = 0; i < t.pixels.Length; i++) t.pixels[i] = c; return t; }
 
         public Color GetPixel(int x, int y) => pixels.Length == 0 ? Color.clear : pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color; }
