@@ -68,6 +68,8 @@ namespace Host
                 ("ProgressItemTable", "AgeTransform"), ("TipLabel", "AgePrimitiveLabel"), ("PlayerLoadStatusGroup", "AgeTransform"), ("PlayerLoadStatusTable", "AgeTransform"));
             RegisterWindow("Gui/BlackCurtainWindow", "BlackCurtainWindow");
             RegisterWindow("Gui/DockLabelsWindow", "DockLabelsWindow");
+            RegisterWindow("Gui/DragDropWindow", "DragDropWindow", ("PopulationDraggedItem", "PopulationDraggedItem"),
+                ("ShipDesignModuleDraggedItem", "ShipDesignModuleDraggedItem"), ("CoordinationRequestDraggedItem", "CoordinationRequestDraggedItem"));
             // A fleet action's item, whose duration label holds its tooltip beside it.
             RegisterWindow("Gui/FleetActionItem", "FleetActionItem", item => Script(((FleetActionItem)item).DurationLabel.gameObject, "AgeTooltip"),
                 ("Toggle", "AgeControlToggle"), ("Button", "AgeControlButton"), ("IconImage", "AgePrimitiveImage"), ("OnGoingGroup", "AgeTooltip"),
