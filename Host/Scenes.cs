@@ -67,15 +67,21 @@ namespace Host
             RegisterWindow("Gui/LoadingWindow", "LoadingWindow", ("LoadingImage", "AgePrimitiveImage"), ("Caption", "AgePrimitiveLabel"), ("ProgressValue", "AgeTransform"),
                 ("ProgressItemTable", "AgeTransform"), ("TipLabel", "AgePrimitiveLabel"), ("PlayerLoadStatusGroup", "AgeTransform"), ("PlayerLoadStatusTable", "AgeTransform"));
             RegisterWindow("Gui/BlackCurtainWindow", "BlackCurtainWindow");
-            RegisterWindow("Gui/DockLabelsWindow", "DockLabelsWindow");
+            // The labels follow the player's empire (its notifier on the window).
+            RegisterWindow("Gui/DockLabelsWindow", "DockLabelsWindow", window => Script(window.gameObject, "GuiPlayerEmpireChangeNotifier"));
             RegisterWindow("Gui/DragDropWindow", "DragDropWindow", ("PopulationDraggedItem", "PopulationDraggedItem"),
                 ("ShipDesignModuleDraggedItem", "ShipDesignModuleDraggedItem"), ("CoordinationRequestDraggedItem", "CoordinationRequestDraggedItem"));
             // A fleet action's item, whose duration label holds its tooltip beside it.
             RegisterWindow("Gui/FleetActionItem", "FleetActionItem", item => Script(((FleetActionItem)item).DurationLabel.gameObject, "AgeTooltip"),
                 ("Toggle", "AgeControlToggle"), ("Button", "AgeControlButton"), ("IconImage", "AgePrimitiveImage"), ("OnGoingGroup", "AgeTooltip"),
                 ("ActionPointGroup", "AgeTooltip"), ("ExecutionStockGroup", "AgeTooltip"), ("DurationLabel", "AgePrimitiveLabel"));
-            // The hero panel's ship container slides by the first item of its modifier set, whose duration the panel reads.
-            RegisterWindow("Gui/FleetsScreen", "FleetsScreen", window => ((FleetsScreen)window).FleetHeroPanel.HeroShipContainer.GetComponent<AgeModifierSet>().ModifierItems = new[] { new AgeModifierItem() },
+            // The screen follows the player's empire (its notifier on the window), and the hero panel's ship container slides by the first
+            // item of its modifier set, whose duration the panel reads.
+            RegisterWindow("Gui/FleetsScreen", "FleetsScreen", window =>
+                {
+                    Script(window.gameObject, "GuiPlayerEmpireChangeNotifier");
+                    ((FleetsScreen)window).FleetHeroPanel.HeroShipContainer.GetComponent<AgeModifierSet>().ModifierItems = new[] { new AgeModifierItem() };
+                },
                 ("FleetActionsPanel", "FleetActionsPanel"), ("FleetActionsPanel/FleetActionsTable", "AgeTransform"),
                 ("FleetActionsPanel/FleetActionItemPrefab", "Gui/FleetActionItem"), ("FleetsManagementPanel", "FleetsManagementPanel"),
                 ("HeroAndShipsPanel", "GuiPanel"), ("FleetHeroPanel", "FleetHeroPanel"), ("FleetHeroPanel/HeroShipContainer", "AgeModifierSet"),
