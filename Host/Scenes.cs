@@ -68,24 +68,39 @@ namespace Host
                 ("ProgressItemTable", "AgeTransform"), ("TipLabel", "AgePrimitiveLabel"), ("PlayerLoadStatusGroup", "AgeTransform"), ("PlayerLoadStatusTable", "AgeTransform"));
             RegisterWindow("Gui/BlackCurtainWindow", "BlackCurtainWindow");
             // The labels follow the player's empire (its notifier on the window).
-            RegisterWindow("Gui/DockLabelsWindow", "DockLabelsWindow", window => Script(window.gameObject, "GuiPlayerEmpireChangeNotifier"));
+            RegisterWindow("Gui/DockLabelsWindow", "DockLabelsWindow+GuiPlayerEmpireChangeNotifier");
             RegisterWindow("Gui/DragDropWindow", "DragDropWindow", ("PopulationDraggedItem", "PopulationDraggedItem"),
                 ("ShipDesignModuleDraggedItem", "ShipDesignModuleDraggedItem"), ("CoordinationRequestDraggedItem", "CoordinationRequestDraggedItem"));
-            // A fleet action's item, whose duration label holds its tooltip beside it.
-            RegisterWindow("Gui/FleetActionItem", "FleetActionItem", item => Script(((FleetActionItem)item).DurationLabel.gameObject, "AgeTooltip"),
-                ("Toggle", "AgeControlToggle"), ("Button", "AgeControlButton"), ("IconImage", "AgePrimitiveImage"), ("OnGoingGroup", "AgeTooltip"),
-                ("ActionPointGroup", "AgeTooltip"), ("ExecutionStockGroup", "AgeTooltip"), ("DurationLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/FleetActionItem", "FleetActionItem", ("Toggle", "AgeControlToggle"), ("Button", "AgeControlButton"), ("IconImage", "AgePrimitiveImage"),
+                ("OnGoingGroup", "AgeTransform+AgeTooltip"), ("ActionPointGroup", "AgeTransform+AgeTooltip"), ("ExecutionStockGroup", "AgeTransform+AgeTooltip"),
+                ("DurationGroup", "AgeTransform"), ("DurationLabel", "AgePrimitiveLabel+AgeTooltip"));
+            RegisterWindow("Gui/FleetLine", "FleetLine", ("SelectionToggle", "AgeControlToggle"), ("SystemIcon", "AgePrimitiveImage+AgeTooltip"),
+                ("SystemNameLabel", "AgePrimitiveLabel"), ("FleetIcon", "AgePrimitiveImage+AgeTooltip"), ("FleetNameLabel", "AgePrimitiveLabel"),
+                ("CommandPointsGroup", "AgeTransform"), ("CommandPointsIcon", "AgePrimitiveImage+AgeTooltip"), ("CommandPointsLabel", "AgePrimitiveLabel"),
+                ("EmptyMovementsGroup", "AgeTransform"), ("MovementPointsGroup", "AgeTransform"), ("MovementPointsLabel", "AgePrimitiveLabel"),
+                ("MovementPointsIcon", "AgePrimitiveImage+AgeTooltip"), ("HealthGaugeIcon", "AgePrimitiveImage+AgeTooltip"), ("HealthGaugeImage", "AgePrimitiveImage"),
+                ("ActionPointIcon", "AgePrimitiveImage+AgeTooltip"), ("FleetTooltip", "AgeTooltip"), ("BackgroundModifier", "AgeModifierSet"));
+            RegisterWindow("Gui/GarrisonPanel", "GarrisonPanel", ("ShipTable", "AgeTransform"));
             // The screen follows the player's empire (its notifier on the window), and the hero panel's ship container slides by the first
             // item of its modifier set, whose duration the panel reads.
-            RegisterWindow("Gui/FleetsScreen", "FleetsScreen", window =>
-                {
-                    Script(window.gameObject, "GuiPlayerEmpireChangeNotifier");
-                    ((FleetsScreen)window).FleetHeroPanel.HeroShipContainer.GetComponent<AgeModifierSet>().ModifierItems = new[] { new AgeModifierItem() };
-                },
+            RegisterWindow("Gui/FleetsScreen", "FleetsScreen+GuiPlayerEmpireChangeNotifier",
+                window => ((FleetsScreen)window).FleetHeroPanel.HeroShipContainer.GetComponent<AgeModifierSet>().ModifierItems = new[] { new AgeModifierItem() },
                 ("FleetActionsPanel", "FleetActionsPanel"), ("FleetActionsPanel/FleetActionsTable", "AgeTransform"),
                 ("FleetActionsPanel/FleetActionItemPrefab", "Gui/FleetActionItem"), ("FleetsManagementPanel", "FleetsManagementPanel"),
-                ("HeroAndShipsPanel", "GuiPanel"), ("FleetHeroPanel", "FleetHeroPanel"), ("FleetHeroPanel/HeroShipContainer", "AgeModifierSet"),
-                ("ShipsManagementPanel", "ShipsManagementPanel"), ("ShipItemDragged", "ShipItemDragged"));
+                ("FleetsManagementPanel/FleetLinePrefab", "Gui/FleetLine"), ("FleetsManagementPanel/FleetLinesTable", "AgeTransform"),
+                ("FleetsManagementPanel/FleetLinesScrollView", "AgeControlScrollView"), ("FleetsManagementPanel/ActionBanner", "AgeTransform"),
+                ("FleetsManagementPanel/SelectAllButton", "AgeControlButton+AgeTooltip"), ("FleetsManagementPanel/CreateButton", "AgeControlButton+AgeTooltip"),
+                ("FleetsManagementPanel/MergeButton", "AgeControlButton+AgeTooltip"), ("FleetsManagementPanel/DisbandButton", "AgeControlButton+AgeTooltip"),
+                ("FleetsManagementPanel/OtherEmpireBanner", "AgeTransform+AgeTooltip"), ("FleetsManagementPanel/OtherEmpireContent", "AgePrimitiveLabel"),
+                ("HeroAndShipsPanel", "GuiPanel"), ("FleetHeroPanel", "FleetHeroPanel"), ("FleetHeroPanel/HeroShipContainer", "AgeTransform+AgeModifierSet"),
+                ("ShipsManagementPanel", "ShipsManagementPanel"),
+                ("ShipsManagementPanel/GarrisonPanelPrefab", "Gui/GarrisonPanel"), ("ShipsManagementPanel/GarrisonPanelsTable", "AgeTransform"),
+                ("ShipsManagementPanel/GarrisonPanelsScrollView", "AgeControlScrollView"), ("ShipsManagementPanel/GarrisonPanelsScrollView/viewport", "AgeTransform"),
+                ("ShipsManagementPanel/ActionBanner", "AgeTransform"), ("ShipsManagementPanel/SelectAllButton", "AgeControlButton+AgeTooltip"),
+                ("ShipsManagementPanel/CreateButton", "AgeControlButton+AgeTooltip"), ("ShipsManagementPanel/RepairButton", "AgeControlButton+AgeTooltip"),
+                ("ShipsManagementPanel/RetrofitButton", "AgeControlButton+AgeTooltip"), ("ShipsManagementPanel/ScrapButton", "AgeControlButton+AgeTooltip"),
+                ("ShipsManagementPanel/SellButton", "AgeControlButton+AgeTooltip"), ("ShipsManagementPanel/OtherEmpireBanner", "AgeTransform+AgeTooltip"),
+                ("ShipsManagementPanel/OtherEmpireContent", "AgePrimitiveLabel"), ("ShipItemDragged", "ShipItemDragged"));
         }
 
         public static void Build(string sceneName)
@@ -248,8 +263,8 @@ namespace Host
         });
 
         // A GUI window's prefab: the window's script on its AgeTransform, and the parts that its serialized fields name, each a child
-        // (its path: the fields from the window down) holding its script on its own AgeTransform, which a field of that type holds;
-        // then what the asset gives the window's parts beside their scripts.
+        // (its path: the fields from the window down) holding its script on its own AgeTransform, and the scripts beside it that its
+        // name lists after a "+" (a control's tooltip); then what the asset gives the window's parts beyond their scripts.
         static void RegisterWindow(string path, string scriptName, params (string Path, string Script)[] parts) => RegisterWindow(path, scriptName, null, parts);
 
         static void RegisterWindow(string path, string scriptName, Action<Component> asset, params (string Path, string Script)[] parts) => Resources.Register(path, () =>
@@ -264,8 +279,7 @@ namespace Host
                 // A part named by a prefab path is that prefab, an asset out of the window (a table's item).
                 var prefab = part.Script.Contains('/') ? Resources.Load<GameObject>(part.Script) : null;
                 components[part.Path] = prefab != null ? prefab.transform : Part(Child(owner.gameObject, field), part.Script);
-                var target = Field(owner.GetType(), field);
-                target.SetValue(owner, target.FieldType == typeof(AgeTransform) ? components[part.Path].GetComponent<AgeTransform>() : components[part.Path]);
+                Field(owner.GetType(), field).SetValue(owner, components[part.Path]);
             }
             asset?.Invoke(components[""]);
             return window;
@@ -274,7 +288,11 @@ namespace Host
         static Component Part(GameObject gameObject, string scriptName)
         {
             var ageTransform = Script(gameObject, "AgeTransform");
-            return scriptName == "AgeTransform" ? ageTransform : Script(gameObject, scriptName);
+            var scripts = scriptName.Split('+');
+            var part = scripts[0] == "AgeTransform" ? ageTransform : Script(gameObject, scripts[0]);
+            foreach (var beside in scripts.Skip(1))
+                Script(gameObject, beside);
+            return part;
         }
 
         static GameObject Child(GameObject parent, string name)
