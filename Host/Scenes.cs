@@ -101,6 +101,39 @@ namespace Host
                 ("EmpireInfoPanel/TraitsGroupTable", "AgeTransform"), ("EmpireInfoPanel/TraitsTable", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesGroupSeparator", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesGroup", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform"));
+            // The labels follow the player's empire (its notifier on the window).
+            RegisterWindow("Gui/DockLabelsWindow", "DockLabelsWindow+GuiPlayerEmpireChangeNotifier");
+            RegisterWindow("Gui/DragDropWindow", "DragDropWindow", ("PopulationDraggedItem", "PopulationDraggedItem"),
+                ("ShipDesignModuleDraggedItem", "ShipDesignModuleDraggedItem"), ("CoordinationRequestDraggedItem", "CoordinationRequestDraggedItem"));
+            RegisterWindow("Gui/FleetActionItem", "FleetActionItem", ("Toggle", "AgeControlToggle"), ("Button", "AgeControlButton"), ("IconImage", "AgePrimitiveImage"),
+                ("OnGoingGroup", "AgeTransform+AgeTooltip"), ("ActionPointGroup", "AgeTransform+AgeTooltip"), ("ExecutionStockGroup", "AgeTransform+AgeTooltip"),
+                ("DurationGroup", "AgeTransform"), ("DurationLabel", "AgePrimitiveLabel+AgeTooltip"));
+            RegisterWindow("Gui/FleetLine", "FleetLine", ("SelectionToggle", "AgeControlToggle"), ("SystemIcon", "AgePrimitiveImage+AgeTooltip"),
+                ("SystemNameLabel", "AgePrimitiveLabel"), ("FleetIcon", "AgePrimitiveImage+AgeTooltip"), ("FleetNameLabel", "AgePrimitiveLabel"),
+                ("CommandPointsGroup", "AgeTransform"), ("CommandPointsIcon", "AgePrimitiveImage+AgeTooltip"), ("CommandPointsLabel", "AgePrimitiveLabel"),
+                ("EmptyMovementsGroup", "AgeTransform"), ("MovementPointsGroup", "AgeTransform"), ("MovementPointsLabel", "AgePrimitiveLabel"),
+                ("MovementPointsIcon", "AgePrimitiveImage+AgeTooltip"), ("HealthGaugeIcon", "AgePrimitiveImage+AgeTooltip"), ("HealthGaugeImage", "AgePrimitiveImage"),
+                ("ActionPointIcon", "AgePrimitiveImage+AgeTooltip"), ("FleetTooltip", "AgeTooltip"), ("BackgroundModifier", "AgeModifierSet"));
+            RegisterWindow("Gui/GarrisonPanel", "GarrisonPanel", ("ShipTable", "AgeTransform"));
+            // The screen follows the player's empire (its notifier on the window), and the hero panel's ship container slides by the first
+            // item of its modifier set, whose duration the panel reads.
+            RegisterWindow("Gui/FleetsScreen", "FleetsScreen+GuiPlayerEmpireChangeNotifier",
+                ("FleetActionsPanel", "FleetActionsPanel"), ("FleetActionsPanel/FleetActionsTable", "AgeTransform"),
+                ("FleetActionsPanel/FleetActionItemPrefab", "Gui/FleetActionItem"), ("FleetsManagementPanel", "FleetsManagementPanel"),
+                ("FleetsManagementPanel/FleetLinePrefab", "Gui/FleetLine"), ("FleetsManagementPanel/FleetLinesTable", "AgeTransform"),
+                ("FleetsManagementPanel/FleetLinesScrollView", "AgeControlScrollView"), ("FleetsManagementPanel/ActionBanner", "AgeTransform"),
+                ("FleetsManagementPanel/SelectAllButton", "AgeControlButton+AgeTooltip"), ("FleetsManagementPanel/CreateButton", "AgeControlButton+AgeTooltip"),
+                ("FleetsManagementPanel/MergeButton", "AgeControlButton+AgeTooltip"), ("FleetsManagementPanel/DisbandButton", "AgeControlButton+AgeTooltip"),
+                ("FleetsManagementPanel/OtherEmpireBanner", "AgeTransform+AgeTooltip"), ("FleetsManagementPanel/OtherEmpireContent", "AgePrimitiveLabel"),
+                ("HeroAndShipsPanel", "GuiPanel"), ("FleetHeroPanel", "FleetHeroPanel"), ("FleetHeroPanel/HeroShipContainer", "AgeTransform+AgeModifierSet"),
+                ("ShipsManagementPanel", "ShipsManagementPanel"),
+                ("ShipsManagementPanel/GarrisonPanelPrefab", "Gui/GarrisonPanel"), ("ShipsManagementPanel/GarrisonPanelsTable", "AgeTransform"),
+                ("ShipsManagementPanel/GarrisonPanelsScrollView", "AgeControlScrollView"), ("ShipsManagementPanel/GarrisonPanelsScrollView/viewport", "AgeTransform"),
+                ("ShipsManagementPanel/ActionBanner", "AgeTransform"), ("ShipsManagementPanel/SelectAllButton", "AgeControlButton+AgeTooltip"),
+                ("ShipsManagementPanel/CreateButton", "AgeControlButton+AgeTooltip"), ("ShipsManagementPanel/RepairButton", "AgeControlButton+AgeTooltip"),
+                ("ShipsManagementPanel/RetrofitButton", "AgeControlButton+AgeTooltip"), ("ShipsManagementPanel/ScrapButton", "AgeControlButton+AgeTooltip"),
+                ("ShipsManagementPanel/SellButton", "AgeControlButton+AgeTooltip"), ("ShipsManagementPanel/OtherEmpireBanner", "AgeTransform+AgeTooltip"),
+                ("ShipsManagementPanel/OtherEmpireContent", "AgePrimitiveLabel"), ("ShipItemDragged", "ShipItemDragged"));
         }
 
         public static void Build(string sceneName)
@@ -218,7 +251,7 @@ namespace Host
         }
 
         // The galaxy view's ancillaries, each on a child of the technique prefab, which the technique ignites.
-        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "GalaxyEntityFactory" };
+        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "GalaxyEntityFactory", "GalaxyLayerController", "VisibleDockingSlotRepository" };
 
         // The galaxy view's default technique, which the galaxy view instantiates once the runtime is loaded.
         static GameObject TechniquePrefab()
@@ -263,7 +296,8 @@ namespace Host
         });
 
         // A GUI window's prefab: the window's script on its AgeTransform, and the parts that its serialized fields name, each a child
-        // (its path: the fields from the window down) holding its script on its own AgeTransform.
+        // (its path: the fields from the window down) holding its script on its own AgeTransform, and the scripts beside it that its
+        // name lists after a "+" (a control's tooltip); then what the asset gives the window's parts beyond their scripts.
         static void RegisterWindow(string path, string scriptName, params (string Path, string Script)[] parts) => Resources.Register(path, () =>
         {
             var window = new GameObject(Path.GetFileName(path));
