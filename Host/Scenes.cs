@@ -67,6 +67,51 @@ namespace Host
             RegisterWindow("Gui/LoadingWindow", "LoadingWindow", ("LoadingImage", "AgePrimitiveImage"), ("Caption", "AgePrimitiveLabel"), ("ProgressValue", "AgeTransform"),
                 ("ProgressItemTable", "AgeTransform"), ("TipLabel", "AgePrimitiveLabel"), ("PlayerLoadStatusGroup", "AgeTransform"), ("PlayerLoadStatusTable", "AgeTransform"));
             RegisterWindow("Gui/BlackCurtainWindow", "BlackCurtainWindow");
+            // The GUI's style templates (Resources/GuiTemplates) that the windows look up by name.
+            foreach (var template in new[] { "IconPassive", "IconParasited" })
+                Resources.Register("GuiTemplates/" + template, () =>
+                {
+                    var modifierSetTemplate = ScriptableObject.CreateInstance<AgeModifierSetTemplate>();
+                    modifierSetTemplate.name = template;
+                    modifierSetTemplate.ModifierItems = new AgeModifierItem[0];
+                    return modifierSetTemplate;
+                });
+            RegisterWindow("Gui/StarSystemConstructiblePanel", "StarSystemConstructiblePanel", ("ExpandButton", "AgeControlButton"),
+                ("ConstructibleTable", "AgeTransform"), ("ConstructibleFiltersTable", "AgeTransform"));
+            RegisterWindow("Gui/StarSystemQueuePanel", "StarSystemQueuePanel", ("ExpandButton", "AgeControlButton"), ("ConstructionLinesTable", "AgeTransform"));
+            RegisterWindow("Gui/StarSystemHangarPanel", "StarSystemHangarPanel", ("ExpandButton", "AgeControlButton"), ("GarrisonPanelsTable", "AgeTransform"),
+                ("RetrofitButton", "AgeControlButton"));
+            RegisterWindow("Gui/ColonyInfoSidePanel", "ColonyInfoSidePanel", ("ContentGroup", "AgeTransform"), ("ResourcesBanner", "ResourcesPanel"),
+                ("PolicyDroplist", "AgeControlDropList"), ("PolicyDroplist/CurrentItem", "AgeTransform"), ("PolicyDroplist/PopupMenu", "AgeControlPopup"),
+                ("PolicyDroplist/PopupMenu/Table", "AgeTransform"), ("PolicyDroplist/PopupMenu/ItemTemplate", "AgeTransform"), ("MothershipsTooltip", "AgeTooltip"), ("FidsiEnumerator", "FidsiEnumerator"),
+                ("MothershipNameLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/OutpostInfoSidePanel", "OutpostInfoSidePanel", ("ContentGroup", "AgeTransform"));
+            RegisterWindow("Gui/ColonyPopulationSidePanel", "ColonyPopulationSidePanel", ("ContentGroup", "AgeTransform"));
+            RegisterWindow("Gui/ColonyHeroSidePanel", "ColonyHeroSidePanel", ("ContentGroup", "AgeTransform"));
+            RegisterWindow("Gui/RepresentativesStarSystemSidePanel", "RepresentativesStarSystemSidePanel", ("ContentGroup", "AgeTransform"),
+                ("PoliticsGaugesContainer", "AgeTransform"));
+            RegisterWindow("Gui/SpaceportSidePanel", "SpaceportSidePanel", ("ContentGroup", "AgeTransform"));
+            RegisterWindow("Gui/StarSystemScreen", "StarSystemScreen", ("StarSystemConstructiblePanelPrefab", "Gui/StarSystemConstructiblePanel"),
+                ("StarSystemQueuePanelPrefab", "Gui/StarSystemQueuePanel"), ("StarSystemHangarPanelPrefab", "Gui/StarSystemHangarPanel"),
+                ("ConstructiblePanelContainer", "AgeTransform"), ("QueuePanelContainer", "AgeTransform"), ("HangarPanelContainer", "AgeTransform"),
+                ("PreviousSystemButton", "AgeControlButton"), ("NextSystemButton", "AgeControlButton"),
+                ("ColonyInfoSidePanelPrefab", "Gui/ColonyInfoSidePanel"), ("OutpostInfoSidePanelPrefab", "Gui/OutpostInfoSidePanel"),
+                ("ColonyPopulationSidePanelPrefab", "Gui/ColonyPopulationSidePanel"), ("ColonyHeroSidePanelPrefab", "Gui/ColonyHeroSidePanel"),
+                ("RepresentativesStarSystemSidePanelPrefab", "Gui/RepresentativesStarSystemSidePanel"),
+                ("SpaceportStarSystemSidePanelPrefab", "Gui/SpaceportSidePanel"),
+                ("ConstructionFeedbackFrame", "AgeTransform"), ("ConstructionFeedbackImage", "AgePrimitiveImage"));
+            RegisterWindow("Gui/PlanetInfoSidePanel", "PlanetInfoSidePanel", ("ContentGroup", "AgeTransform"));
+            RegisterWindow("Gui/PlanetPopulationSidePanel", "PlanetPopulationSidePanel", ("ContentGroup", "AgeTransform"));
+            RegisterWindow("Gui/FidsScoreLine", "FidsScoreLine", ("Icon", "AgePrimitiveLabel"), ("ScoreCellsTable", "AgeTransform"), ("Caption", "AgePrimitiveLabel"),
+                ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/PlanetScreen", "PlanetScreen", ("PlanetInfoSidePanelPrefab", "Gui/PlanetInfoSidePanel"),
+                ("PlanetPopulationSidePanelPrefab", "Gui/PlanetPopulationSidePanel"), ("PlanetLabel", "PlanetLabel_PlanetOverview"),
+                ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
+                ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
+                ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"),
+                ("PlanetLabel/PlanetTooltipFrame", "AgeTooltip"));
+            RegisterWindow("Gui/DragDropWindow", "DragDropWindow", ("PopulationDraggedItem", "PopulationDraggedItem"),
+                ("ShipDesignModuleDraggedItem", "ShipDesignModuleDraggedItem"), ("CoordinationRequestDraggedItem", "CoordinationRequestDraggedItem"));
         }
 
         public static void Build(string sceneName)
