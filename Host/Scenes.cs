@@ -76,34 +76,31 @@ namespace Host
                     modifierSetTemplate.ModifierItems = new AgeModifierItem[0];
                     return modifierSetTemplate;
                 });
-            RegisterWindow("Gui/StarSystemConstructiblePanel", "StarSystemConstructiblePanel", ("ExpandButton", "AgeControlButton"),
-                ("ConstructibleTable", "AgeTransform"), ("ConstructibleFiltersTable", "AgeTransform"));
+            RegisterWindow("Gui/StarSystemConstructiblePanel", "StarSystemConstructiblePanel", ("ExpandButton", "AgeControlButton"), ("ConstructibleTable", "AgeTransform"));
             RegisterWindow("Gui/StarSystemQueuePanel", "StarSystemQueuePanel", ("ExpandButton", "AgeControlButton"), ("ConstructionLinesTable", "AgeTransform"));
-            RegisterWindow("Gui/StarSystemHangarPanel", "StarSystemHangarPanel", ("ExpandButton", "AgeControlButton"), ("GarrisonPanelsTable", "AgeTransform"),
-                ("RetrofitButton", "AgeControlButton"));
-            RegisterWindow("Gui/ColonyInfoSidePanel", "ColonyInfoSidePanel", ("ContentGroup", "AgeTransform"), ("ResourcesBanner", "ResourcesPanel"),
-                ("PolicyDroplist", "AgeControlDropList"), ("PolicyDroplist/CurrentItem", "AgeTransform"), ("PolicyDroplist/PopupMenu", "AgeControlPopup"),
-                ("PolicyDroplist/PopupMenu/Table", "AgeTransform"), ("PolicyDroplist/PopupMenu/ItemTemplate", "AgeTransform"), ("MothershipsTooltip", "AgeTooltip"), ("FidsiEnumerator", "FidsiEnumerator"),
-                ("MothershipNameLabel", "AgePrimitiveLabel"));
-            RegisterWindow("Gui/OutpostInfoSidePanel", "OutpostInfoSidePanel", ("ContentGroup", "AgeTransform"));
-            RegisterWindow("Gui/ColonyPopulationSidePanel", "ColonyPopulationSidePanel", ("ContentGroup", "AgeTransform"));
-            RegisterWindow("Gui/ColonyHeroSidePanel", "ColonyHeroSidePanel", ("ContentGroup", "AgeTransform"));
-            RegisterWindow("Gui/RepresentativesStarSystemSidePanel", "RepresentativesStarSystemSidePanel", ("ContentGroup", "AgeTransform"),
-                ("PoliticsGaugesContainer", "AgeTransform"));
-            RegisterWindow("Gui/SpaceportSidePanel", "SpaceportSidePanel", ("ContentGroup", "AgeTransform"));
+            RegisterWindow("Gui/StarSystemHangarPanel", "StarSystemHangarPanel", ("ExpandButton", "AgeControlButton"));
+            RegisterWindow("Gui/ColonyInfoSidePanel", "ColonyInfoSidePanel", ("ContentGroup", "AgeTransform"), ("MothershipNameLabel", "AgePrimitiveLabel"),
+                ("ResourcesBanner", "ResourcesPanel"), ("ResourcesBanner/ResourceItemsTable", "AgeTransform"), ("FidsiEnumerator", "FidsiEnumerator"),
+                ("FidsiEnumerator/FidsiGroup", "AgeTransform"), ("PolicyDroplist", "AgeControlDropList"), ("PolicyDroplist/CurrentItem", "AgeTransform"),
+                ("PolicyDroplist/PopupMenu", "AgeControlPopup"), ("PolicyDroplist/PopupMenu/Table", "AgeTransform"), ("PolicyDroplist/PopupMenu/ItemTemplate", "AgeTransform"));
+            RegisterWindow("Gui/OutpostInfoSidePanel", "OutpostInfoSidePanel");
+            RegisterWindow("Gui/ColonyPopulationSidePanel", "ColonyPopulationSidePanel",
+                ("StarSystemPopulationDetails", "Cyrotor.Unity.Framework.StarSystemPopulationDetails"), ("StarSystemPopulationDetails/PopulationCountsContainer", "AgeTransform"),
+                ("GrowthGaugeItem", "GrowthCircularGaugeItem"), ("GrowthGaugeItem/SystemGrowthTooltip", "AgeTooltip"));
+            RegisterWindow("Gui/ColonyHeroSidePanel", "ColonyHeroSidePanel", ("HeroTooltip", "AgeTooltip"), ("ClassTooltip", "AgeTooltip"), ("AffinityTooltip", "AgeTooltip"));
+            RegisterWindow("Gui/RepresentativesStarSystemSidePanel", "RepresentativesStarSystemSidePanel", ("PoliticsGaugesContainer", "AgeTransform"));
+            RegisterWindow("Gui/SpaceportSidePanel", "SpaceportSidePanel", ("SpaceportPopulationEnumerator", "PopulationEnumerator"));
             RegisterWindow("Gui/StarSystemScreen", "StarSystemScreen", ("StarSystemConstructiblePanelPrefab", "Gui/StarSystemConstructiblePanel"),
                 ("StarSystemQueuePanelPrefab", "Gui/StarSystemQueuePanel"), ("StarSystemHangarPanelPrefab", "Gui/StarSystemHangarPanel"),
                 ("ConstructiblePanelContainer", "AgeTransform"), ("QueuePanelContainer", "AgeTransform"), ("HangarPanelContainer", "AgeTransform"),
-                ("PreviousSystemButton", "AgeControlButton"), ("NextSystemButton", "AgeControlButton"),
                 ("ColonyInfoSidePanelPrefab", "Gui/ColonyInfoSidePanel"), ("OutpostInfoSidePanelPrefab", "Gui/OutpostInfoSidePanel"),
                 ("ColonyPopulationSidePanelPrefab", "Gui/ColonyPopulationSidePanel"), ("ColonyHeroSidePanelPrefab", "Gui/ColonyHeroSidePanel"),
-                ("RepresentativesStarSystemSidePanelPrefab", "Gui/RepresentativesStarSystemSidePanel"),
-                ("SpaceportStarSystemSidePanelPrefab", "Gui/SpaceportSidePanel"),
-                ("ConstructionFeedbackFrame", "AgeTransform"), ("ConstructionFeedbackImage", "AgePrimitiveImage"));
-            RegisterWindow("Gui/PlanetInfoSidePanel", "PlanetInfoSidePanel", ("ContentGroup", "AgeTransform"));
-            RegisterWindow("Gui/PlanetPopulationSidePanel", "PlanetPopulationSidePanel", ("ContentGroup", "AgeTransform"));
-            RegisterWindow("Gui/FidsScoreLine", "FidsScoreLine", ("Icon", "AgePrimitiveLabel"), ("ScoreCellsTable", "AgeTransform"), ("Caption", "AgePrimitiveLabel"),
-                ("Tooltip", "AgeTooltip"));
+                ("RepresentativesStarSystemSidePanelPrefab", "Gui/RepresentativesStarSystemSidePanel"), ("SpaceportStarSystemSidePanelPrefab", "Gui/SpaceportSidePanel"),
+                ("ConstructionFeedbackFrame", "AgeTransform"));
+            RegisterWindow("Gui/PlanetInfoSidePanel", "PlanetInfoSidePanel", ("ContentGroup", "AgeTransform"), ("FidsiEnumerator", "FidsiEnumerator"),
+                ("FidsiEnumerator/FidsiGroup", "AgeTransform"));
+            RegisterWindow("Gui/PlanetPopulationSidePanel", "PlanetPopulationSidePanel", ("PopulationsContainer", "AgeTransform"));
+            RegisterWindow("Gui/FidsScoreLine", "FidsScoreLine", ("Icon", "AgePrimitiveLabel"), ("ScoreCellsTable", "AgeTransform"), ("Caption", "AgePrimitiveLabel"));
             RegisterWindow("Gui/PlanetScreen", "PlanetScreen", ("PlanetInfoSidePanelPrefab", "Gui/PlanetInfoSidePanel"),
                 ("PlanetPopulationSidePanelPrefab", "Gui/PlanetPopulationSidePanel"), ("PlanetLabel", "PlanetLabel_PlanetOverview"),
                 ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
