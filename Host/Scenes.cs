@@ -134,6 +134,46 @@ namespace Host
                 ("ShipsManagementPanel/RetrofitButton", "AgeControlButton+AgeTooltip"), ("ShipsManagementPanel/ScrapButton", "AgeControlButton+AgeTooltip"),
                 ("ShipsManagementPanel/SellButton", "AgeControlButton+AgeTooltip"), ("ShipsManagementPanel/OtherEmpireBanner", "AgeTransform+AgeTooltip"),
                 ("ShipsManagementPanel/OtherEmpireContent", "AgePrimitiveLabel"), ("ShipItemDragged", "ShipItemDragged"));
+            // The GUI's style templates (Resources/GuiTemplates) that the windows look up by name.
+            foreach (var template in new[] { "IconPassive", "IconParasited" })
+                Resources.Register("GuiTemplates/" + template, () =>
+                {
+                    var modifierSetTemplate = ScriptableObject.CreateInstance<AgeModifierSetTemplate>();
+                    modifierSetTemplate.name = template;
+                    modifierSetTemplate.ModifierItems = new AgeModifierItem[0];
+                    return modifierSetTemplate;
+                });
+            RegisterWindow("Gui/StarSystemConstructiblePanel", "StarSystemConstructiblePanel", ("ExpandButton", "AgeControlButton"), ("ConstructibleTable", "AgeTransform"));
+            RegisterWindow("Gui/StarSystemQueuePanel", "StarSystemQueuePanel", ("ExpandButton", "AgeControlButton"), ("ConstructionLinesTable", "AgeTransform"));
+            RegisterWindow("Gui/StarSystemHangarPanel", "StarSystemHangarPanel", ("ExpandButton", "AgeControlButton"));
+            RegisterWindow("Gui/ColonyInfoSidePanel", "ColonyInfoSidePanel", ("ContentGroup", "AgeTransform"), ("MothershipNameLabel", "AgePrimitiveLabel"),
+                ("ResourcesBanner", "ResourcesPanel"), ("ResourcesBanner/ResourceItemsTable", "AgeTransform"), ("FidsiEnumerator", "FidsiEnumerator"),
+                ("FidsiEnumerator/FidsiGroup", "AgeTransform"), ("PolicyDroplist", "AgeControlDropList"), ("PolicyDroplist/CurrentItem", "AgeTransform"),
+                ("PolicyDroplist/PopupMenu", "AgeControlPopup"), ("PolicyDroplist/PopupMenu/Table", "AgeTransform"), ("PolicyDroplist/PopupMenu/ItemTemplate", "AgeTransform"));
+            RegisterWindow("Gui/OutpostInfoSidePanel", "OutpostInfoSidePanel");
+            RegisterWindow("Gui/ColonyPopulationSidePanel", "ColonyPopulationSidePanel",
+                ("StarSystemPopulationDetails", "Cyrotor.Unity.Framework.StarSystemPopulationDetails"), ("StarSystemPopulationDetails/PopulationCountsContainer", "AgeTransform"),
+                ("GrowthGaugeItem", "GrowthCircularGaugeItem"), ("GrowthGaugeItem/SystemGrowthTooltip", "AgeTooltip"));
+            RegisterWindow("Gui/ColonyHeroSidePanel", "ColonyHeroSidePanel", ("HeroTooltip", "AgeTooltip"), ("ClassTooltip", "AgeTooltip"), ("AffinityTooltip", "AgeTooltip"));
+            RegisterWindow("Gui/RepresentativesStarSystemSidePanel", "RepresentativesStarSystemSidePanel", ("PoliticsGaugesContainer", "AgeTransform"));
+            RegisterWindow("Gui/SpaceportSidePanel", "SpaceportSidePanel", ("SpaceportPopulationEnumerator", "PopulationEnumerator"));
+            RegisterWindow("Gui/StarSystemScreen", "StarSystemScreen", ("StarSystemConstructiblePanelPrefab", "Gui/StarSystemConstructiblePanel"),
+                ("StarSystemQueuePanelPrefab", "Gui/StarSystemQueuePanel"), ("StarSystemHangarPanelPrefab", "Gui/StarSystemHangarPanel"),
+                ("ConstructiblePanelContainer", "AgeTransform"), ("QueuePanelContainer", "AgeTransform"), ("HangarPanelContainer", "AgeTransform"),
+                ("ColonyInfoSidePanelPrefab", "Gui/ColonyInfoSidePanel"), ("OutpostInfoSidePanelPrefab", "Gui/OutpostInfoSidePanel"),
+                ("ColonyPopulationSidePanelPrefab", "Gui/ColonyPopulationSidePanel"), ("ColonyHeroSidePanelPrefab", "Gui/ColonyHeroSidePanel"),
+                ("RepresentativesStarSystemSidePanelPrefab", "Gui/RepresentativesStarSystemSidePanel"), ("SpaceportStarSystemSidePanelPrefab", "Gui/SpaceportSidePanel"),
+                ("ConstructionFeedbackFrame", "AgeTransform"));
+            RegisterWindow("Gui/PlanetInfoSidePanel", "PlanetInfoSidePanel", ("ContentGroup", "AgeTransform"), ("FidsiEnumerator", "FidsiEnumerator"),
+                ("FidsiEnumerator/FidsiGroup", "AgeTransform"));
+            RegisterWindow("Gui/PlanetPopulationSidePanel", "PlanetPopulationSidePanel", ("PopulationsContainer", "AgeTransform"));
+            RegisterWindow("Gui/FidsScoreLine", "FidsScoreLine", ("Icon", "AgePrimitiveLabel"), ("ScoreCellsTable", "AgeTransform"), ("Caption", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/PlanetScreen", "PlanetScreen", ("PlanetInfoSidePanelPrefab", "Gui/PlanetInfoSidePanel"),
+                ("PlanetPopulationSidePanelPrefab", "Gui/PlanetPopulationSidePanel"), ("PlanetLabel", "PlanetLabel_PlanetOverview"),
+                ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
+                ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
+                ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"),
+                ("PlanetLabel/PlanetTooltipFrame", "AgeTooltip"));
         }
 
         public static void Build(string sceneName)
