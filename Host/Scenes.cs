@@ -67,6 +67,23 @@ namespace Host
             RegisterWindow("Gui/LoadingWindow", "LoadingWindow", ("LoadingImage", "AgePrimitiveImage"), ("Caption", "AgePrimitiveLabel"), ("ProgressValue", "AgeTransform"),
                 ("ProgressItemTable", "AgeTransform"), ("TipLabel", "AgePrimitiveLabel"), ("PlayerLoadStatusGroup", "AgeTransform"), ("PlayerLoadStatusTable", "AgeTransform"));
             RegisterWindow("Gui/BlackCurtainWindow", "BlackCurtainWindow");
+            RegisterWindow("Gui/ControlBannerSeparator", "AgeTransform");
+            RegisterWindow("Gui/SidePanelsWindow", "SidePanelsWindow", ("SidePanelsTable", "AgeTransform"));
+            RegisterWindow("Gui/GameOverlayWindow", "GameOverlayWindow", ("TopLeftBannersGroup", "AgeTransform"), ("TertiaryGroup", "AgeTransform"),
+                ("ControlBanner", "ControlBanner"), ("ControlBanner/TogglesTable", "AgeTransform"), ("ControlBanner/SeparatorPrefab", "Gui/ControlBannerSeparator"),
+                ("EmpireBanner", "EmpireBanner"), ("EmpireBanner/MoneyLabel", "AgePrimitiveLabel"), ("EmpireBanner/ManpowerLabel", "AgePrimitiveLabel"),
+                ("EmpireBanner/EmpirePointLabel", "AgePrimitiveLabel"),
+                ("StrategicsBanner", "ResourcesPanel"), ("StrategicsBanner/ResourceItemsTable", "AgeTransform"),
+                ("LifeforceStatusPanel", "LifeforceStatusPanel"), ("LifeforceStatusPanel/LifeforceIcon", "AgePrimitiveImage"),
+                ("GeneManagementShortcutPanel", "GeneManagementShortcutPanel"),
+                ("TimeBubbleStockPanel", "TimeBubbleStockPanel"), ("TimeBubbleStockPanel/TimeBubbleTable", "AgeTransform"),
+                ("GoldenAgePanel", "GoldenAgePanel"),
+                ("PirateMarkPanel", "PirateMarkInventoryPanel"), ("PirateMarkPanel/AnimatedTargetingSystemLabel", "AgeModifierSet"),
+                ("TopTitlePanel", "TopTitlePanel"), ("TopTitlePanel/TitleGroup", "AgeTransform"), ("TopTitlePanel/TitleLabel", "AgePrimitiveLabel"),
+                ("TopTitlePanel/CloseButton", "AgeControlButton"), ("TopTitlePanel/CloseButtonLabel", "AgePrimitiveLabel"),
+                ("TopTitlePanel/ScanGroup", "AgeTransform"), ("TopTitlePanel/ScanLabel", "AgePrimitiveLabel"), ("TopTitlePanel/ScanButton", "AgeControlButton"),
+                ("UserIntructionGroup", "AgeTransform"), ("UserIntructionCaption", "AgePrimitiveLabel"),
+                ("GameOverlayTooltipPanel", "GameOverlayTooltipPanel"), ("GameOverlayTooltipPanel/Label", "AgePrimitiveLabel"));
         }
 
         public static void Build(string sceneName)
@@ -243,9 +260,34 @@ namespace Host
                 var prefab = part.Script.Contains('/') ? Resources.Load<GameObject>(part.Script) : null;
                 components[part.Path] = prefab != null ? prefab.transform : Part(Child(owner.gameObject, field), part.Script);
                 Field(owner.GetType(), field).SetValue(owner, components[part.Path]);
+                if (PartValues.TryGetValue(path + "/" + part.Path, out var values))
+                    values(components[part.Path]);
             }
             return window;
         });
+
+        // The serialized values that a window's prefab holds on some of its parts (its path and the part's path): a label's font
+        // (a blank placeholder) where the code measures text, the animation of a label's text where the code fills its values.
+        static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new()
+        {
+            ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
+            ["Gui/GameOverlayWindow/PirateMarkPanel/AnimatedTargetingSystemLabel"] = set =>
+            {
+                Script(set.gameObject, "AgePrimitiveLabel");
+                ((AgeModifierSet)set).ModifierItems = new[] { AnimatedText(4) };
+            },
+        };
+
+        // An animation of a label's text through an array of values (the animated dots of a label).
+        static AgeModifierItem AnimatedText(int values)
+        {
+            var item = new AgeModifierItem();
+            foreach (var (field, value) in new (string, object)[] { ("targetClassName", "AgePrimitiveLabel"), ("targetPropertyName", "Text"),
+                ("targetPropertyTypeName", typeof(string).AssemblyQualifiedName), ("modifierMode", AgeModifierMode.Array), ("numValues", values),
+                ("valuesString", new string[values]) })
+                Field(typeof(AgeModifierItem), field).SetValue(item, value);
+            return item;
+        }
 
         static Component Part(GameObject gameObject, string scriptName)
         {
