@@ -68,6 +68,7 @@ namespace Host
                 ("ProgressItemTable", "AgeTransform"), ("TipLabel", "AgePrimitiveLabel"), ("PlayerLoadStatusGroup", "AgeTransform"), ("PlayerLoadStatusTable", "AgeTransform"));
             RegisterWindow("Gui/BlackCurtainWindow", "BlackCurtainWindow");
             RegisterWindow("Gui/ControlBannerSeparator", "AgeTransform");
+            RegisterWindow("Gui/BattleLoadingWindow", "BattleLoadingWindow");
             RegisterWindow("Gui/SidePanelsWindow", "SidePanelsWindow", ("SidePanelsTable", "AgeTransform"));
             RegisterWindow("Gui/GameOverlayWindow", "GameOverlayWindow", ("TopLeftBannersGroup", "AgeTransform"), ("TertiaryGroup", "AgeTransform"),
                 ("ControlBanner", "ControlBanner"), ("ControlBanner/TogglesTable", "AgeTransform"), ("ControlBanner/SeparatorPrefab", "Gui/ControlBannerSeparator"),
@@ -267,10 +268,11 @@ namespace Host
         });
 
         // The serialized values that a window's prefab holds on some of its parts (its path and the part's path): a label's font
-        // (a blank placeholder) where the code measures text, the animation of a label's text where the code fills its values.
+        // (a blank placeholder) where the code measures text, a group's tooltip, the animation of a label's text where the code fills its values.
         static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new()
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
+            ["Gui/GameOverlayWindow/TopTitlePanel/ScanGroup"] = group => Script(group.gameObject, "AgeTooltip"),
             ["Gui/GameOverlayWindow/PirateMarkPanel/AnimatedTargetingSystemLabel"] = set =>
             {
                 Script(set.gameObject, "AgePrimitiveLabel");

@@ -16,6 +16,7 @@ public class AgeFont : ScriptableObject
     [SerializeField] private Material renderMaterial;
 
     private FreeTypeFont freeTypeFont;
+    private bool readable;
 
     public bool DistanceField { get { return distanceField; } set { distanceField = value; } }
     public int DefaultFontSize { get { return defaultFontSize; } set { defaultFontSize = value; } }
@@ -28,10 +29,7 @@ public class AgeFont : ScriptableObject
             if (freeTypeFont == null)
             {
                 freeTypeFont = new FreeTypeFont();
-                if (fontFile != null)
-                {
-                    freeTypeFont.LoadFontFromMemory(fontFile.bytes, name);
-                }
+                readable = fontFile != null && freeTypeFont.LoadFontFromMemory(fontFile.bytes, name);
             }
             return freeTypeFont;
         }
@@ -78,9 +76,9 @@ public class AgeFont : ScriptableObject
     public void GlobalMetrics(uint fontSize, out float ascender, out float capHeight, out float lineHeight, out float descender, out float underlineOffset)
     {
         FreeTypeFont.GlyphPositioningInformation glyph;
-        capHeight = FreeTypeFont.GetGlyphPositioningInformation('H', fontSize, out glyph) ? glyph.BearingY : 0f;
-        ascender = FreeTypeFont.GetGlyphPositioningInformation('d', fontSize, out glyph) ? Mathf.Max(capHeight, glyph.BearingY) : capHeight;
-        descender = FreeTypeFont.GetGlyphPositioningInformation('p', fontSize, out glyph) ? Mathf.Max(0f, glyph.Height - glyph.BearingY) : 0f;
+        capHeight = GetGlyph('H', fontSize, out glyph) ? glyph.BearingY : 0f;
+        ascender = GetGlyph('d', fontSize, out glyph) ? Mathf.Max(capHeight, glyph.BearingY) : capHeight;
+        descender = GetGlyph('p', fontSize, out glyph) ? Mathf.Max(0f, glyph.Height - glyph.BearingY) : 0f;
         lineHeight = ascender + descender;
         underlineOffset = 0.1f * fontSize;
     }
@@ -92,7 +90,7 @@ public class AgeFont : ScriptableObject
     public bool GetCharInfo(char c, char next, uint fontSize, out Vector2 size, out Vector2 offset, out Rect texCoords, out float advance)
     {
         FreeTypeFont.GlyphPositioningInformation glyph;
-        if (!FreeTypeFont.GetGlyphPositioningInformation(c, fontSize, out glyph))
+        if (!GetGlyph(c, fontSize, out glyph))
         {
             size = Vector2.zero;
             offset = Vector2.zero;
@@ -169,10 +167,18 @@ public class AgeFont : ScriptableObject
         return line.Length;
     }
 
+    // A font that can't be read has no glyph: FreeType is not asked for one.
+    private bool GetGlyph(char c, uint fontSize, out FreeTypeFont.GlyphPositioningInformation glyph)
+    {
+        FreeTypeFont font = FreeTypeFont;
+        glyph = new FreeTypeFont.GlyphPositioningInformation();
+        return readable && font.GetGlyphPositioningInformation(c, fontSize, out glyph);
+    }
+
     private float Advance(char c, char next, uint fontSize)
     {
         FreeTypeFont.GlyphPositioningInformation glyph;
-        if (!FreeTypeFont.GetGlyphPositioningInformation(c, fontSize, out glyph))
+        if (!GetGlyph(c, fontSize, out glyph))
         {
             return 0f;
         }
