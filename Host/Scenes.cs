@@ -67,6 +67,49 @@ namespace Host
             RegisterWindow("Gui/LoadingWindow", "LoadingWindow", ("LoadingImage", "AgePrimitiveImage"), ("Caption", "AgePrimitiveLabel"), ("ProgressValue", "AgeTransform"),
                 ("ProgressItemTable", "AgeTransform"), ("TipLabel", "AgePrimitiveLabel"), ("PlayerLoadStatusGroup", "AgeTransform"), ("PlayerLoadStatusTable", "AgeTransform"));
             RegisterWindow("Gui/BlackCurtainWindow", "BlackCurtainWindow");
+            // The technology screen's side panels: the research status (net research, queue) and the key to the technologies' states.
+            RegisterWindow("Gui/ResearchStatusSidePanel", "ResearchStatusSidePanel", ("ContentGroup", "AgeTransform"), ("ResearchQueue", "AgeTransform"));
+            RegisterWindow("Gui/ResearchKeySidePanel", "ResearchKeySidePanel", ("ContentGroup", "AgeTransform"), ("ZoomInToggle", "AgeControlToggle"),
+                ("DisplayUnlocksToggle", "AgeControlToggle"), ("DisplayKeyToggle", "AgeControlToggle"),
+                ("TechnologyNotAvailableGroup", "TechnologyKeyGroup"), ("TechnologyNotAvailableGroup/Tooltip", "AgeTooltip"), ("TechnologyNotAvailableGroup/MainDisk", "AgePrimitiveSector"),
+                ("TechnologyNotAvailableGroup/OuterCircle", "AgePrimitiveSector"), ("TechnologyNotAvailableGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyNotAvailableGroup/Key", "AgePrimitiveLabel"),
+                ("TechnologyDisabledGroup", "TechnologyKeyGroup"), ("TechnologyDisabledGroup/Tooltip", "AgeTooltip"), ("TechnologyDisabledGroup/MainDisk", "AgePrimitiveSector"),
+                ("TechnologyDisabledGroup/OuterCircle", "AgePrimitiveSector"), ("TechnologyDisabledGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyDisabledGroup/Key", "AgePrimitiveLabel"),
+                ("TechnologyAvailableGroup", "TechnologyKeyGroup"), ("TechnologyAvailableGroup/Tooltip", "AgeTooltip"), ("TechnologyAvailableGroup/MainDisk", "AgePrimitiveSector"),
+                ("TechnologyAvailableGroup/OuterCircle", "AgePrimitiveSector"), ("TechnologyAvailableGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyAvailableGroup/Key", "AgePrimitiveLabel"),
+                ("TechnologyQueuedGroup", "TechnologyKeyGroup"), ("TechnologyQueuedGroup/Tooltip", "AgeTooltip"), ("TechnologyQueuedGroup/MainDisk", "AgePrimitiveSector"),
+                ("TechnologyQueuedGroup/OuterCircle", "AgePrimitiveSector"), ("TechnologyQueuedGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyQueuedGroup/Key", "AgePrimitiveLabel"),
+                ("TechnologyInProgressGroup", "TechnologyKeyGroup"), ("TechnologyInProgressGroup/Tooltip", "AgeTooltip"), ("TechnologyInProgressGroup/MainDisk", "AgePrimitiveSector"),
+                ("TechnologyInProgressGroup/OuterCircle", "AgePrimitiveSector"), ("TechnologyInProgressGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyInProgressGroup/Key", "AgePrimitiveLabel"),
+                ("TechnologyResearchedGroup", "TechnologyKeyGroup"), ("TechnologyResearchedGroup/Tooltip", "AgeTooltip"), ("TechnologyResearchedGroup/MainDisk", "AgePrimitiveSector"),
+                ("TechnologyResearchedGroup/OuterCircle", "AgePrimitiveSector"), ("TechnologyResearchedGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyResearchedGroup/Key", "AgePrimitiveLabel"),
+                ("ExclusionLinkGroup", "AgeTransform+AgeTooltip"), ("ExclusionLinkArc1", "AgePrimitiveArc"), ("ExclusionLinkArc2", "AgePrimitiveArc"),
+                ("ExclusionLinkLine", "AgePrimitiveLineRadial"), ("ExclusionLinkKey", "AgePrimitiveLabel"),
+                ("CostReductionLinkGroup", "AgeTransform+AgeTooltip"), ("CostReductionLinkLine", "AgePrimitiveLineRectilinear"),
+                ("CostReductionLinkSpark", "AgePrimitiveImage"), ("CostReductionLinkKey", "AgePrimitiveLabel"),
+                ("DeedNotAvailableGroup", "DeedKeyGroup"), ("DeedNotAvailableGroup/Tooltip", "AgeTooltip"), ("DeedNotAvailableGroup/DeedBackground", "AgePrimitiveImage"),
+                ("DeedNotAvailableGroup/HighlightGroup", "AgeTransform"), ("DeedNotAvailableGroup/MinimalImage", "AgePrimitiveImage"), ("DeedNotAvailableGroup/Key", "AgePrimitiveLabel"),
+                ("DeedDisabledGroup", "DeedKeyGroup"), ("DeedDisabledGroup/Tooltip", "AgeTooltip"), ("DeedDisabledGroup/DeedBackground", "AgePrimitiveImage"),
+                ("DeedDisabledGroup/HighlightGroup", "AgeTransform"), ("DeedDisabledGroup/MinimalImage", "AgePrimitiveImage"), ("DeedDisabledGroup/Key", "AgePrimitiveLabel"),
+                ("DeedAvailableGroup", "DeedKeyGroup"), ("DeedAvailableGroup/Tooltip", "AgeTooltip"), ("DeedAvailableGroup/DeedBackground", "AgePrimitiveImage"),
+                ("DeedAvailableGroup/HighlightGroup", "AgeTransform"), ("DeedAvailableGroup/MinimalImage", "AgePrimitiveImage"), ("DeedAvailableGroup/Key", "AgePrimitiveLabel"),
+                ("DeedResearchedGroup", "DeedKeyGroup"), ("DeedResearchedGroup/Tooltip", "AgeTooltip"), ("DeedResearchedGroup/DeedBackground", "AgePrimitiveImage"),
+                ("DeedResearchedGroup/HighlightGroup", "AgeTransform"), ("DeedResearchedGroup/MinimalImage", "AgePrimitiveImage"), ("DeedResearchedGroup/Key", "AgePrimitiveLabel"));
+            // The technology wheel's quadrant and its icon, the tables' items.
+            RegisterWindow("Gui/TechnologyQuadrantItem", "TechnologyQuadrantItem", ("TechnologyStagesContainer", "AgeTransform"),
+                ("TransparencyController", "GuiValueController"), ("DeedBackground", "AgeTransform+GuiValueObserverMultiplier"),
+                ("BackgroundSector", "AgePrimitiveSector"), ("HighlightSector", "AgePrimitiveSector+GuiValueObserverMultiplier"),
+                ("CenterBackgroundDesaturated", "AgePrimitiveSector"), ("CenterBackground", "AgePrimitiveSector"),
+                ("CenterSelector", "AgePrimitiveSector+GuiValueObserverMultiplier"), ("QuadrantBackground", "AgePrimitiveLabel+GuiValueObserverMultiplier"),
+                ("QuadrantTitle", "AgePrimitiveLabel+AgeTooltip"), ("RadialSeparator", "AgePrimitiveLineRadial"));
+            RegisterWindow("Gui/TechnologyQuadrantIcon", "AgePrimitiveImage+AgeTooltip");
+            RegisterWindow("Gui/TechnologyScreen", "TechnologyScreen+GuiPlayerEmpireChangeNotifier",
+                ("ResearchStatusSidePanelPrefab", "Gui/ResearchStatusSidePanel"), ("ResearchKeySidePanelPrefab", "Gui/ResearchKeySidePanel"),
+                ("MainContainer", "AgeTransform"), ("Viewport", "AgeTransform+GuiValueController+GuiValueObserverMultiplier+AgeModifierSet"),
+                ("TechnologyQuadrantPrefab", "Gui/TechnologyQuadrantItem"), ("TechnologyQuadrantsContainer", "AgeTransform"), ("CenterWheel", "AgeTransform"),
+                ("TechnologyQuadrantIconPrefab", "Gui/TechnologyQuadrantIcon"), ("QuadrantIconsContainer", "AgeTransform"),
+                ("TechnologiesContainer", "AgeTransform"), ("TechnologyLinksContainer", "AgeTransform+GuiValueObserverBlender"),
+                ("TechnologyLookupPanel", "TechnologyLookupPanel"));
         }
 
         public static void Build(string sceneName)
@@ -247,10 +290,17 @@ namespace Host
             return window;
         });
 
+        // "Script+Other...": the part's script (what its field holds), then the other scripts on the same object. A modifier set
+        // holds one modifier item: the animation whose timings the window's code sets (a still one: no art moves).
         static Component Part(GameObject gameObject, string scriptName)
         {
             var ageTransform = Script(gameObject, "AgeTransform");
-            return scriptName == "AgeTransform" ? ageTransform : Script(gameObject, scriptName);
+            var scripts = scriptName.Split('+');
+            var component = scripts[0] == "AgeTransform" ? ageTransform : Script(gameObject, scripts[0]);
+            foreach (var other in scripts.Skip(1))
+                if (Script(gameObject, other) is AgeModifierSet modifierSet)
+                    modifierSet.ModifierItems = new[] { new AgeModifierItem() };
+            return component;
         }
 
         static GameObject Child(GameObject parent, string name)
