@@ -68,7 +68,10 @@ namespace Host
                 ("ProgressItemTable", "AgeTransform"), ("TipLabel", "AgePrimitiveLabel"), ("PlayerLoadStatusGroup", "AgeTransform"), ("PlayerLoadStatusTable", "AgeTransform"));
             RegisterWindow("Gui/BlackCurtainWindow", "BlackCurtainWindow");
             // The technology screen's side panels: the research status (net research, queue) and the key to the technologies' states.
-            RegisterWindow("Gui/ResearchStatusSidePanel", "ResearchStatusSidePanel", ("ContentGroup", "AgeTransform"), ("ResearchQueue", "AgeTransform"));
+            RegisterWindow("Gui/ResearchStatusSidePanel", "ResearchStatusSidePanel", ("ContentGroup", "AgeTransform"), ("ResearchQueue", "AgeTransform"),
+                ("NetScienceLabel", "AgePrimitiveLabel"), ("NetScienceTooltip", "AgeTooltip"), ("ScienceSurplusGroup", "AgeTransform+AgeTooltip"),
+                ("ScienceSurplusLabel", "AgePrimitiveLabel"), ("ResearchQueueSW", "AgeControlScrollView"), ("EmptyResearchQueueLabel", "AgePrimitiveLabel"),
+                ("InsertionMarker", "AgeTransform"), ("DragFrame", "AgeTransform"));
             RegisterWindow("Gui/ResearchKeySidePanel", "ResearchKeySidePanel", ("ContentGroup", "AgeTransform"), ("ZoomInToggle", "AgeControlToggle"),
                 ("DisplayUnlocksToggle", "AgeControlToggle"), ("DisplayKeyToggle", "AgeControlToggle"),
                 ("TechnologyNotAvailableGroup", "TechnologyKeyGroup"), ("TechnologyNotAvailableGroup/Tooltip", "AgeTooltip"), ("TechnologyNotAvailableGroup/MainDisk", "AgePrimitiveSector"),
@@ -105,11 +108,13 @@ namespace Host
             RegisterWindow("Gui/TechnologyQuadrantIcon", "AgePrimitiveImage+AgeTooltip");
             RegisterWindow("Gui/TechnologyScreen", "TechnologyScreen+GuiPlayerEmpireChangeNotifier",
                 ("ResearchStatusSidePanelPrefab", "Gui/ResearchStatusSidePanel"), ("ResearchKeySidePanelPrefab", "Gui/ResearchKeySidePanel"),
-                ("MainContainer", "AgeTransform"), ("Viewport", "AgeTransform+GuiValueController+GuiValueObserverMultiplier+AgeModifierSet"),
+                ("MainContainer", "AgeTransform"), ("Viewport", "AgeTransform+GuiValueController+GuiValueObserverMultiplier+AgeModifierSet+AgeControlDragArea"),
                 ("TechnologyQuadrantPrefab", "Gui/TechnologyQuadrantItem"), ("TechnologyQuadrantsContainer", "AgeTransform"), ("CenterWheel", "AgeTransform"),
                 ("TechnologyQuadrantIconPrefab", "Gui/TechnologyQuadrantIcon"), ("QuadrantIconsContainer", "AgeTransform"),
                 ("TechnologiesContainer", "AgeTransform"), ("TechnologyLinksContainer", "AgeTransform+GuiValueObserverBlender"),
-                ("TechnologyLookupPanel", "TechnologyLookupPanel"));
+                ("TechnologyLookupPanel", "TechnologyLookupPanel"), ("TechnologyLookupPanel/LookupTextField", "AgeControlTextField"),
+                ("TechnologyLookupPanel/LookupTextField/Label", "AgePrimitiveLabel"), ("TechnologyLookupPanel/MatchesGroup", "AgeTransform"),
+                ("TechnologyLookupPanel/MatchesCountField", "GuiValueField"));
         }
 
         public static void Build(string sceneName)
@@ -286,9 +291,30 @@ namespace Host
                 var prefab = part.Script.Contains('/') ? Resources.Load<GameObject>(part.Script) : null;
                 components[part.Path] = prefab != null ? prefab.transform : Part(Child(owner.gameObject, field), part.Script);
                 Field(owner.GetType(), field).SetValue(owner, components[part.Path]);
+                if (PartValues.TryGetValue(path + "/" + part.Path, out var values))
+                    values(components[part.Path]);
             }
             return window;
         });
+
+        // The serialized values that a window's prefab holds on some of its parts (its path and the part's path): the technology
+        // screen's viewport moves and zooms through its modifier set (its position, then its zoom controller's value).
+        static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new()
+        {
+            ["Gui/TechnologyScreen/Viewport"] = viewport => viewport.GetComponent<AgeModifierSet>().ModifierItems = new[]
+                { Interpolation("AgeTransform", "X"), Interpolation("AgeTransform", "Y"), Interpolation("GuiValueController, Cyrotor.Game", "CurrentValue") },
+        };
+
+        // An animation of a float property from one value to another.
+        static AgeModifierItem Interpolation(string className, string propertyName)
+        {
+            var item = new AgeModifierItem();
+            foreach (var (field, value) in new (string, object)[] { ("targetClassName", className), ("targetPropertyName", propertyName),
+                ("targetPropertyTypeName", typeof(float).AssemblyQualifiedName), ("modifierMode", AgeModifierMode.Interpolation), ("numValues", 2),
+                ("valuesFloat", new float[2]) })
+                Field(typeof(AgeModifierItem), field).SetValue(item, value);
+            return item;
+        }
 
         // "Script+Other...": the part's script (what its field holds), then the other scripts on the same object. A modifier set
         // holds one modifier item: the animation whose timings the window's code sets (a still one: no art moves).

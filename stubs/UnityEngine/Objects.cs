@@ -22,7 +22,7 @@ namespace UnityEngine
         // Every object alive, in creation order: FindObject(s)OfType reads it.
         internal static readonly List<Object> Live = new List<Object>();
         int instanceId;
-        string objectName;
+        string objectName = string.Empty;
         internal bool destroyed;
         bool destroying;
 
