@@ -191,6 +191,64 @@ namespace Host
                 ("TopTitlePanel/ScanGroup", "AgeTransform+AgeTooltip"), ("TopTitlePanel/ScanLabel", "AgePrimitiveLabel"), ("TopTitlePanel/ScanButton", "AgeControlButton"),
                 ("UserIntructionGroup", "AgeTransform"), ("UserIntructionCaption", "AgePrimitiveLabel"),
                 ("GameOverlayTooltipPanel", "GameOverlayTooltipPanel"), ("GameOverlayTooltipPanel/Label", "AgePrimitiveLabel"));
+            // The technology screen's side panels: the research status (net research, queue) and the key to the technologies' states.
+            RegisterWindow("Gui/ResearchStatusSidePanel", "ResearchStatusSidePanel", ("ContentGroup", "AgeTransform"), ("ResearchQueue", "AgeTransform"),
+                ("NetScienceLabel", "AgePrimitiveLabel"), ("NetScienceTooltip", "AgeTooltip"), ("ScienceSurplusGroup", "AgeTransform+AgeTooltip"),
+                ("ScienceSurplusLabel", "AgePrimitiveLabel"), ("ResearchQueueSW", "AgeControlScrollView"), ("EmptyResearchQueueLabel", "AgePrimitiveLabel"),
+                ("InsertionMarker", "AgeTransform"), ("DragFrame", "AgeTransform"));
+            RegisterWindow("Gui/ResearchKeySidePanel", "ResearchKeySidePanel", ("ContentGroup", "AgeTransform"), ("ZoomInToggle", "AgeControlToggle"),
+                ("DisplayUnlocksToggle", "AgeControlToggle"), ("DisplayKeyToggle", "AgeControlToggle"),
+                ("TechnologyNotAvailableGroup", "TechnologyKeyGroup"), ("TechnologyNotAvailableGroup/Tooltip", "AgeTooltip"),
+                ("TechnologyNotAvailableGroup/MainDisk", "AgePrimitiveSector"), ("TechnologyNotAvailableGroup/OuterCircle", "AgePrimitiveSector"),
+                ("TechnologyNotAvailableGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyNotAvailableGroup/Key", "AgePrimitiveLabel"),
+                ("TechnologyDisabledGroup", "TechnologyKeyGroup"), ("TechnologyDisabledGroup/Tooltip", "AgeTooltip"),
+                ("TechnologyDisabledGroup/MainDisk", "AgePrimitiveSector"), ("TechnologyDisabledGroup/OuterCircle", "AgePrimitiveSector"),
+                ("TechnologyDisabledGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyDisabledGroup/Key", "AgePrimitiveLabel"),
+                ("TechnologyAvailableGroup", "TechnologyKeyGroup"), ("TechnologyAvailableGroup/Tooltip", "AgeTooltip"),
+                ("TechnologyAvailableGroup/MainDisk", "AgePrimitiveSector"), ("TechnologyAvailableGroup/OuterCircle", "AgePrimitiveSector"),
+                ("TechnologyAvailableGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyAvailableGroup/Key", "AgePrimitiveLabel"),
+                ("TechnologyQueuedGroup", "TechnologyKeyGroup"), ("TechnologyQueuedGroup/Tooltip", "AgeTooltip"),
+                ("TechnologyQueuedGroup/MainDisk", "AgePrimitiveSector"), ("TechnologyQueuedGroup/OuterCircle", "AgePrimitiveSector"),
+                ("TechnologyQueuedGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyQueuedGroup/Key", "AgePrimitiveLabel"),
+                ("TechnologyInProgressGroup", "TechnologyKeyGroup"), ("TechnologyInProgressGroup/Tooltip", "AgeTooltip"),
+                ("TechnologyInProgressGroup/MainDisk", "AgePrimitiveSector"), ("TechnologyInProgressGroup/OuterCircle", "AgePrimitiveSector"),
+                ("TechnologyInProgressGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyInProgressGroup/Key", "AgePrimitiveLabel"),
+                ("TechnologyResearchedGroup", "TechnologyKeyGroup"), ("TechnologyResearchedGroup/Tooltip", "AgeTooltip"),
+                ("TechnologyResearchedGroup/MainDisk", "AgePrimitiveSector"), ("TechnologyResearchedGroup/OuterCircle", "AgePrimitiveSector"),
+                ("TechnologyResearchedGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyResearchedGroup/Key", "AgePrimitiveLabel"),
+                ("ExclusionLinkGroup", "AgeTransform+AgeTooltip"), ("ExclusionLinkArc1", "AgePrimitiveArc"), ("ExclusionLinkArc2", "AgePrimitiveArc"),
+                ("ExclusionLinkLine", "AgePrimitiveLineRadial"), ("ExclusionLinkKey", "AgePrimitiveLabel"),
+                ("CostReductionLinkGroup", "AgeTransform+AgeTooltip"), ("CostReductionLinkLine", "AgePrimitiveLineRectilinear"),
+                ("CostReductionLinkSpark", "AgePrimitiveImage"), ("CostReductionLinkKey", "AgePrimitiveLabel"),
+                ("DeedNotAvailableGroup", "DeedKeyGroup"), ("DeedNotAvailableGroup/Tooltip", "AgeTooltip"), ("DeedNotAvailableGroup/DeedBackground", "AgePrimitiveImage"),
+                ("DeedNotAvailableGroup/HighlightGroup", "AgeTransform"), ("DeedNotAvailableGroup/MinimalImage", "AgePrimitiveImage"),
+                ("DeedNotAvailableGroup/Key", "AgePrimitiveLabel"),
+                ("DeedDisabledGroup", "DeedKeyGroup"), ("DeedDisabledGroup/Tooltip", "AgeTooltip"), ("DeedDisabledGroup/DeedBackground", "AgePrimitiveImage"),
+                ("DeedDisabledGroup/HighlightGroup", "AgeTransform"), ("DeedDisabledGroup/MinimalImage", "AgePrimitiveImage"),
+                ("DeedDisabledGroup/Key", "AgePrimitiveLabel"),
+                ("DeedAvailableGroup", "DeedKeyGroup"), ("DeedAvailableGroup/Tooltip", "AgeTooltip"), ("DeedAvailableGroup/DeedBackground", "AgePrimitiveImage"),
+                ("DeedAvailableGroup/HighlightGroup", "AgeTransform"), ("DeedAvailableGroup/MinimalImage", "AgePrimitiveImage"),
+                ("DeedAvailableGroup/Key", "AgePrimitiveLabel"),
+                ("DeedResearchedGroup", "DeedKeyGroup"), ("DeedResearchedGroup/Tooltip", "AgeTooltip"), ("DeedResearchedGroup/DeedBackground", "AgePrimitiveImage"),
+                ("DeedResearchedGroup/HighlightGroup", "AgeTransform"), ("DeedResearchedGroup/MinimalImage", "AgePrimitiveImage"),
+                ("DeedResearchedGroup/Key", "AgePrimitiveLabel"));
+            // The technology wheel's quadrant and its icon, the tables' items.
+            RegisterWindow("Gui/TechnologyQuadrantItem", "TechnologyQuadrantItem", ("TechnologyStagesContainer", "AgeTransform"),
+                ("TransparencyController", "GuiValueController"), ("DeedBackground", "AgeTransform+GuiValueObserverMultiplier"),
+                ("BackgroundSector", "AgePrimitiveSector"), ("HighlightSector", "AgePrimitiveSector+GuiValueObserverMultiplier"),
+                ("CenterBackgroundDesaturated", "AgePrimitiveSector"), ("CenterBackground", "AgePrimitiveSector"),
+                ("CenterSelector", "AgePrimitiveSector+GuiValueObserverMultiplier"), ("QuadrantBackground", "AgePrimitiveLabel+GuiValueObserverMultiplier"),
+                ("QuadrantTitle", "AgePrimitiveLabel+AgeTooltip"), ("RadialSeparator", "AgePrimitiveLineRadial"));
+            RegisterWindow("Gui/TechnologyQuadrantIcon", "AgePrimitiveImage+AgeTooltip");
+            RegisterWindow("Gui/TechnologyScreen", "TechnologyScreen+GuiPlayerEmpireChangeNotifier",
+                ("ResearchStatusSidePanelPrefab", "Gui/ResearchStatusSidePanel"), ("ResearchKeySidePanelPrefab", "Gui/ResearchKeySidePanel"),
+                ("MainContainer", "AgeTransform"), ("Viewport", "AgeTransform+GuiValueController+GuiValueObserverMultiplier+AgeModifierSet+AgeControlDragArea"),
+                ("TechnologyQuadrantPrefab", "Gui/TechnologyQuadrantItem"), ("TechnologyQuadrantsContainer", "AgeTransform"), ("CenterWheel", "AgeTransform"),
+                ("TechnologyQuadrantIconPrefab", "Gui/TechnologyQuadrantIcon"), ("QuadrantIconsContainer", "AgeTransform"),
+                ("TechnologiesContainer", "AgeTransform"), ("TechnologyLinksContainer", "AgeTransform+GuiValueObserverBlender"),
+                ("TechnologyLookupPanel", "TechnologyLookupPanel"), ("TechnologyLookupPanel/LookupTextField", "AgeControlTextField"),
+                ("TechnologyLookupPanel/LookupTextField/Label", "AgePrimitiveLabel"), ("TechnologyLookupPanel/MatchesGroup", "AgeTransform"),
+                ("TechnologyLookupPanel/MatchesCountField", "GuiValueField"));
         }
 
         public static void Build(string sceneName)
@@ -377,24 +435,32 @@ namespace Host
         });
 
         // The serialized values that a window's prefab holds on some of its parts (its path and the part's path): a label's font
-        // (a blank placeholder) where the code measures text, the animation of a label's text where the code fills its values.
+        // (a blank placeholder) where the code measures text, the animation of a label's text where the code fills its values, the
+        // technology screen's viewport, which moves and zooms through its modifier set (its position, then its zoom controller's value).
         static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new()
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
             ["Gui/GameOverlayWindow/PirateMarkPanel/AnimatedTargetingSystemLabel"] = set =>
             {
                 Script(set.gameObject, "AgePrimitiveLabel");
-                ((AgeModifierSet)set).ModifierItems = new[] { AnimatedText(4) };
+                ((AgeModifierSet)set).ModifierItems = new[] { Animation("AgePrimitiveLabel", "Text", AgeModifierMode.Array, "valuesString", new string[4]) };
+            },
+            ["Gui/TechnologyScreen/Viewport"] = viewport => viewport.GetComponent<AgeModifierSet>().ModifierItems = new[]
+            {
+                Animation("AgeTransform", "X", AgeModifierMode.Interpolation, "valuesFloat", new float[2]),
+                Animation("AgeTransform", "Y", AgeModifierMode.Interpolation, "valuesFloat", new float[2]),
+                Animation("GuiValueController, Cyrotor.Game", "CurrentValue", AgeModifierMode.Interpolation, "valuesFloat", new float[2]),
             },
         };
 
-        // An animation of a label's text through an array of values (the animated dots of a label).
-        static AgeModifierItem AnimatedText(int values)
+        // An animation of a property through its values (the array's element type is the property's): from one to the other, or
+        // one after the other (the animated dots of a label).
+        static AgeModifierItem Animation(string className, string propertyName, AgeModifierMode mode, string valuesField, Array values)
         {
             var item = new AgeModifierItem();
-            foreach (var (field, value) in new (string, object)[] { ("targetClassName", "AgePrimitiveLabel"), ("targetPropertyName", "Text"),
-                ("targetPropertyTypeName", typeof(string).AssemblyQualifiedName), ("modifierMode", AgeModifierMode.Array), ("numValues", values),
-                ("valuesString", new string[values]) })
+            foreach (var (field, value) in new (string, object)[] { ("targetClassName", className), ("targetPropertyName", propertyName),
+                ("targetPropertyTypeName", values.GetType().GetElementType().AssemblyQualifiedName), ("modifierMode", mode), ("numValues", values.Length),
+                (valuesField, values) })
                 Field(typeof(AgeModifierItem), field).SetValue(item, value);
             return item;
         }
