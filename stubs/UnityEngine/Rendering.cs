@@ -40,8 +40,8 @@ namespace UnityEngine
         }
         public TextureFormat format { get; private set; }
         public int mipmapCount { get; private set; }
-        public static Texture2D whiteTexture { get; } = Filled(Color.white, "UnityWhite");
-        public static Texture2D blackTexture { get; } = Filled(Color.black, "UnityBlack");
+        public static Texture2D whiteTexture { get; } = Filled(Color.white, "White");
+        public static Texture2D blackTexture { get; } = Filled(Color.black, "Black");
         static Texture2D Filled(Color c, string name) { var t = new Texture2D(4, 4) { name = name }; for (var i = 0; i < t.pixels.Length; i++) t.pixels[i] = c; return t; }
 
         public Color GetPixel(int x, int y) => pixels.Length == 0 ? Color.clear : pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
