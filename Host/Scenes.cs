@@ -191,6 +191,30 @@ namespace Host
                 ("TopTitlePanel/ScanGroup", "AgeTransform+AgeTooltip"), ("TopTitlePanel/ScanLabel", "AgePrimitiveLabel"), ("TopTitlePanel/ScanButton", "AgeControlButton"),
                 ("UserIntructionGroup", "AgeTransform"), ("UserIntructionCaption", "AgePrimitiveLabel"),
                 ("GameOverlayTooltipPanel", "GameOverlayTooltipPanel"), ("GameOverlayTooltipPanel/Label", "AgePrimitiveLabel"));
+            // The end-turn button with its timers, the players' list and the coordination requests; the notifications' list (the table
+            // scrolls by its vertical bar's thumb); the icon shown while saving; the screens' background.
+            RegisterWindow("Gui/PlayerStatusLine", "PlayerStatusLine", ("FactionIcon", "AgePrimitiveLabel"), ("NameLabel", "AgePrimitiveLabel"),
+                ("ScoreLabel", "AgePrimitiveLabel"), ("DiplomacyIcon", "AgePrimitiveImage"), ("StatusLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/EndTurnWindow", "EndTurnWindow+GuiPlayerEmpireChangeNotifier", ("EndTurnButton", "AgeControlButton"),
+                ("EndTurnDisabler", "GuiTutorialDisablerTarget"), ("ApplyMovementsButton", "AgeControlButton"), ("NextIdleFleetButton", "AgeControlButton"),
+                ("NextIdleFleetBlinkingAnimation", "AgeModifierSet"), ("DesyncButton", "AgeControlButton"), ("RequestToggle", "AgeControlToggle+AgeTooltip"),
+                ("ToggleIconCrossed", "AgePrimitiveImage"), ("EndTurnTitle", "AgePrimitiveLabel+AgeModifierSet"), ("TurnLabel", "AgePrimitiveLabel"),
+                ("GlobalTimerLabel", "AgePrimitiveLabel"), ("CommonTimerArc", "AgePrimitiveArc+AgeModifierSet"), ("OvertimeTimerArc", "AgePrimitiveArc+AgeModifierSet"),
+                ("LastPlayerTimerArc", "AgePrimitiveArc+AgeModifierSet"), ("CommonTimerDot", "AgePrimitiveImage"), ("OvertimeTimerDot", "AgePrimitiveImage"),
+                ("LastPlayerTimerDot", "AgePrimitiveImage"), ("EndingTurnAnimation", "AgeTransform"), ("TurnEndedAnimation1", "AgeTransform"),
+                ("TurnEndedAnimation2", "AgeTransform"), ("ChampagneCap", "AgePrimitiveImage"), ("FourTriangles", "AgePrimitiveImage"),
+                ("IdleFleetsCountLabel", "AgePrimitiveLabel+AgeModifierSet"), ("CompetitorsCircularTable", "AgeTransform"),
+                ("PlayersListPanel", "PlayersListPanel+AgeModifierSet"), ("PlayersListPanel/PlayersTable", "AgeTransform"),
+                ("PlayersListPanel/PlayerStatusLinePrefab", "Gui/PlayerStatusLine"), ("RequestsListPanel", "RequestsListPanel"),
+                ("RequestsListPanel/AttackRequestToggle", "AgeTransform+AgeTooltip"), ("RequestsListPanel/DefendRequestToggle", "AgeTransform+AgeTooltip"),
+                ("SyncGroup", "AgeTransform"), ("SyncIcon", "AgePrimitiveImage"), ("SyncTooltip", "AgeTooltip"));
+            RegisterWindow("Gui/NotificationItem", "NotificationItem", ("Toggle", "AgeControlToggle"), ("IconImage", "AgePrimitiveImage"), ("Tootlip", "AgeTooltip"));
+            RegisterWindow("Gui/NotificationItemsWindow", "NotificationItemsWindow+GuiPlayerEmpireChangeNotifier", ("NotificationItemsSW", "AgeControlScrollView"),
+                ("NotificationItemsSW/verticalScrollBar", "AgeControlScrollBar"), ("NotificationItemsSW/verticalScrollBar/thumb", "AgeTransform+AgeControlDragArea"),
+                ("NotificationItemPrefab", "Gui/NotificationItem"), ("NotificationItemsTable", "AgeTransform"), ("Frame", "AgeTransform"), ("Background", "AgeTransform"));
+            RegisterWindow("Gui/AnimatedLoadingIconWindow", "AnimatedLoadingIconWindow");
+            RegisterWindow("Gui/GameScreenBackgroundWindow", "GameScreenBackgroundWindow", ("FallbackBackground", "AgePrimitiveImage"),
+                ("AVProMovie", "AgePrimitiveAVProMovie"));
             // The technology screen's side panels: the research status (net research, queue) and the key to the technologies' states.
             RegisterWindow("Gui/ResearchStatusSidePanel", "ResearchStatusSidePanel", ("ContentGroup", "AgeTransform"), ("ResearchQueue", "AgeTransform"),
                 ("NetScienceLabel", "AgePrimitiveLabel"), ("NetScienceTooltip", "AgeTooltip"), ("ScienceSurplusGroup", "AgeTransform+AgeTooltip"),
@@ -436,7 +460,8 @@ namespace Host
 
         // The serialized values that a window's prefab holds on some of its parts (its path and the part's path): a label's font
         // (a blank placeholder) where the code measures text, the animation of a label's text where the code fills its values, the
-        // technology screen's viewport, which moves and zooms through its modifier set (its position, then its zoom controller's value).
+        // technology screen's viewport, which moves and zooms through its modifier set (its position, then its zoom controller's value),
+        // the end-turn timers' arcs, whose end angle runs down with the time left, and the players' list, which fades in and out.
         static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new()
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
@@ -445,6 +470,14 @@ namespace Host
                 Script(set.gameObject, "AgePrimitiveLabel");
                 ((AgeModifierSet)set).ModifierItems = new[] { Animation("AgePrimitiveLabel", "Text", AgeModifierMode.Array, "valuesString", new string[4]) };
             },
+            ["Gui/EndTurnWindow/CommonTimerArc"] = arc => arc.GetComponent<AgeModifierSet>().ModifierItems =
+                new[] { Animation("AgePrimitiveArc", "MaxAngle", AgeModifierMode.Interpolation, "valuesFloat", new float[2]) },
+            ["Gui/EndTurnWindow/OvertimeTimerArc"] = arc => arc.GetComponent<AgeModifierSet>().ModifierItems =
+                new[] { Animation("AgePrimitiveArc", "MaxAngle", AgeModifierMode.Interpolation, "valuesFloat", new float[2]) },
+            ["Gui/EndTurnWindow/LastPlayerTimerArc"] = arc => arc.GetComponent<AgeModifierSet>().ModifierItems =
+                new[] { Animation("AgePrimitiveArc", "MaxAngle", AgeModifierMode.Interpolation, "valuesFloat", new float[2]) },
+            ["Gui/EndTurnWindow/PlayersListPanel"] = panel => panel.GetComponent<AgeModifierSet>().ModifierItems =
+                new[] { Animation("AgeTransform", "Alpha", AgeModifierMode.Interpolation, "valuesFloat", new float[2]) },
             ["Gui/TechnologyScreen/Viewport"] = viewport => viewport.GetComponent<AgeModifierSet>().ModifierItems = new[]
             {
                 Animation("AgeTransform", "X", AgeModifierMode.Interpolation, "valuesFloat", new float[2]),
