@@ -191,6 +191,29 @@ namespace Host
                 ("TopTitlePanel/ScanGroup", "AgeTransform+AgeTooltip"), ("TopTitlePanel/ScanLabel", "AgePrimitiveLabel"), ("TopTitlePanel/ScanButton", "AgeControlButton"),
                 ("UserIntructionGroup", "AgeTransform"), ("UserIntructionCaption", "AgePrimitiveLabel"),
                 ("GameOverlayTooltipPanel", "GameOverlayTooltipPanel"), ("GameOverlayTooltipPanel/Label", "AgePrimitiveLabel"));
+            // The scan views (shown in the scan view only), with the parts that their Load, a game's creation and its release touch, and
+            // their tables' items: a node's diplomacy label, a system's resource label, a trade or hero output's sector.
+            RegisterWindow("Gui/ScanViewDiplomacyLabel", "ScanViewDiplomacyLabel", ("StarPole", "AgeTransform"), ("MainLinesContainer", "AgeTransform"),
+                ("EmpireNameLine", "AgeTransform"), ("RelationGroup", "AgeTransform"), ("RelationIcon", "AgePrimitiveImage"), ("EmpireNameLabel", "AgePrimitiveLabel"),
+                ("BattleLine", "AgeTransform"), ("BattleOpponentLeftIcon", "AgePrimitiveImage"), ("BattleOpponentRightIcon", "AgePrimitiveImage"));
+            RegisterWindow("Gui/DiplomacyScanViewWindow", "DiplomacyScanViewWindow", ("ScanViewDiplomacyLabelPrefab", "Gui/ScanViewDiplomacyLabel"),
+                ("NodeLabelsContainer", "AgeTransform"));
+            RegisterWindow("Gui/TradeScanViewWindow", "TradeScanViewWindow");
+            RegisterWindow("Gui/EconomyScanViewWindow", "EconomyScanViewWindow");
+            RegisterWindow("Gui/ScanViewSystemOverviewFidsiLabel", "ScanViewSystemOverviewFidsiLabel", ("ValueLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/StarSystemOverviewScanViewWindow", "StarSystemOverviewScanViewWindow", ("InfoPanel", "ScanViewSystemOverviewInfoPanel"),
+                ("InfoPanel/FidsiLabelsPanel", "ScanViewSystemOverviewFidsiLabelsPanel"),
+                ("InfoPanel/FidsiLabelsPanel/FidsiLabelPrefab", "Gui/ScanViewSystemOverviewFidsiLabel"), ("InfoPanel/BarGraph", "ScanViewSystemEmpireRankBarGraph"),
+                ("InfoPanel/BarGraph/BarGraphTable", "AgeTransform"), ("InfoPanel/SystemNameLabel", "AgePrimitiveLabel"),
+                ("InfoPanel/NameUnderline", "AgePrimitiveCurve"));
+            RegisterWindow("Gui/StarSystemManagementScanViewFidsiSector", "StarSystemManagementScanViewFidsiSector", ("FillingSector", "AgePrimitiveSector"),
+                ("StartLine", "AgePrimitiveLineRadial"), ("StopLine", "AgePrimitiveLineRadial"), ("InnerArc", "AgePrimitiveArc"), ("OuterArc", "AgePrimitiveArc"));
+            RegisterWindow("Gui/StarSystemManagementScanViewWindow", "StarSystemManagementScanViewWindow", ("HeroPanel", "StarSystemManagementScanViewHeroPanel"),
+                ("HeroPanel/OutputSectorGroup", "AgeTransform"), ("HeroPanel/OuputPrefab", "Gui/StarSystemManagementScanViewFidsiSector"),
+                ("HeroPanel/HeroEfficiencyIcon", "AgePrimitiveImage"), ("OutputSectorGroup", "AgeTransform"),
+                ("OutputSectorPrefab", "Gui/StarSystemManagementScanViewFidsiSector"), ("TradeRating", "StarSystemManagementScanViewItemRating"));
+            RegisterWindow("Gui/PlanetScanViewWindow", "PlanetScanViewWindow");
+            RegisterWindow("Gui/BattleScanViewWindow", "BattleScanViewWindow");
             // The technology screen's side panels: the research status (net research, queue) and the key to the technologies' states.
             RegisterWindow("Gui/ResearchStatusSidePanel", "ResearchStatusSidePanel", ("ContentGroup", "AgeTransform"), ("ResearchQueue", "AgeTransform"),
                 ("NetScienceLabel", "AgePrimitiveLabel"), ("NetScienceTooltip", "AgeTooltip"), ("ScienceSurplusGroup", "AgeTransform+AgeTooltip"),
