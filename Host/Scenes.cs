@@ -191,6 +191,28 @@ namespace Host
                 ("TopTitlePanel/ScanGroup", "AgeTransform+AgeTooltip"), ("TopTitlePanel/ScanLabel", "AgePrimitiveLabel"), ("TopTitlePanel/ScanButton", "AgeControlButton"),
                 ("UserIntructionGroup", "AgeTransform"), ("UserIntructionCaption", "AgePrimitiveLabel"),
                 ("GameOverlayTooltipPanel", "GameOverlayTooltipPanel"), ("GameOverlayTooltipPanel/Label", "AgePrimitiveLabel"));
+            // The planet labels of the focused star system, in orbit, in its management and in its discovery, following the player's empire.
+            RegisterWindow("Gui/PlanetLabelsWindow_SystemOrbital", "PlanetLabelsWindow_SystemOrbital+GuiPlayerEmpireChangeNotifier");
+            RegisterWindow("Gui/PlanetLabelsWindow_SystemManagement", "PlanetLabelsWindow_SystemManagement+GuiPlayerEmpireChangeNotifier",
+                ("ConstructiblePanel", "PlanetConstructiblePanel"));
+            RegisterWindow("Gui/PlanetLabelsWindow_SystemDiscovery", "PlanetLabelsWindow_SystemDiscovery", ("PlanetLabel", "PlanetLabel_SystemDiscovery"),
+                ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
+                ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
+                ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"));
+            // The scan view's node labels, one a game node, sized by their name.
+            RegisterWindow("Gui/ScanNodeLabel", "ScanNodeLabel", ("NameLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/ScanNodeLabelsWindow", "ScanNodeLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ScanNodeLabelPrefab", "Gui/ScanNodeLabel"),
+                ("LabelsContainer", "AgeTransform"));
+            RegisterWindow("Gui/ElectionModalWindow", "ElectionModalWindow+GuiPlayerEmpireChangeNotifier");
+            // The chat, with its one tab (the global one).
+            RegisterWindow("Gui/InGameChatWindow", "InGameChatWindow", ("InGameChatPanel", "InGameChatPanel"),
+                ("InGameChatPanel/ChatLinesTable", "AgeTransform"), ("InGameChatPanel/ChatLinesScrollView", "AgeControlScrollView"),
+                ("InGameChatPanel/ChatLinesScrollView/verticalScrollBar", "AgeControlScrollBar"), ("InGameChatPanel/ChatTextField", "AgeControlTextField"),
+                ("InGameChatPanel/ChatTextField/Label", "AgePrimitiveLabel"), ("InGameChatPanel/LinesBackground", "GuiPanel"),
+                ("InGameChatPanel/ChatTabScrollView", "AgeTransform"), ("InGameChatPanel/ChatLinesScrollViewContainer", "AgeTransform"),
+                ("InGameChatPanel/TabsRadioGroup", "GuiRadioGroup"), ("InGameChatPanel/TabsRadioGroup/TogglesTable", "AgeTransform"),
+                ("InGameChatPanel/ChatTabs", "ChatTab"), ("InGameChatPanel/ChatTabs/NotificationImage", "AgePrimitiveImage"),
+                ("InGameChatPanel/ChatTabs/TabToggle", "AgeControlToggle"), ("InGameChatPanel/NotificationButton", "AgeControlButton"));
             // The technology screen's side panels: the research status (net research, queue) and the key to the technologies' states.
             RegisterWindow("Gui/ResearchStatusSidePanel", "ResearchStatusSidePanel", ("ContentGroup", "AgeTransform"), ("ResearchQueue", "AgeTransform"),
                 ("NetScienceLabel", "AgePrimitiveLabel"), ("NetScienceTooltip", "AgeTooltip"), ("ScienceSurplusGroup", "AgeTransform+AgeTooltip"),
@@ -427,12 +449,22 @@ namespace Host
                 components[part.Path] = prefab != null ? prefab.transform : Part(Child(owner.gameObject, field), part.Script);
                 // A part that a [GuiBound] property names is found by its name when the window loads (GuiBoundAttribute.BindAllProperties).
                 if (owner.GetType().GetProperty(field, BindingFlags.Instance | BindingFlags.NonPublic)?.IsDefined(typeof(GuiBoundAttribute), true) != true)
-                    Field(owner.GetType(), field).SetValue(owner, components[part.Path]);
+                    Field(owner.GetType(), field).SetValue(owner, Value(Field(owner.GetType(), field).FieldType, components[part.Path]));
                 if (PartValues.TryGetValue(path + "/" + part.Path, out var values))
                     values(components[part.Path]);
             }
             return window;
         });
+
+        // What a part's field holds: the part, or an array of it as its one item (the chat's one tab).
+        static object Value(Type fieldType, Component part)
+        {
+            if (!fieldType.IsArray)
+                return part;
+            var items = Array.CreateInstance(fieldType.GetElementType(), 1);
+            items.SetValue(part, 0);
+            return items;
+        }
 
         // The serialized values that a window's prefab holds on some of its parts (its path and the part's path): a label's font
         // (a blank placeholder) where the code measures text, the animation of a label's text where the code fills its values, the
@@ -445,6 +477,7 @@ namespace Host
                 Script(set.gameObject, "AgePrimitiveLabel");
                 ((AgeModifierSet)set).ModifierItems = new[] { Animation("AgePrimitiveLabel", "Text", AgeModifierMode.Array, "valuesString", new string[4]) };
             },
+            ["Gui/ScanNodeLabel/NameLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
             ["Gui/TechnologyScreen/Viewport"] = viewport => viewport.GetComponent<AgeModifierSet>().ModifierItems = new[]
             {
                 Animation("AgeTransform", "X", AgeModifierMode.Interpolation, "valuesFloat", new float[2]),
