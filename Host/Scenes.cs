@@ -191,6 +191,23 @@ namespace Host
                 ("TopTitlePanel/ScanGroup", "AgeTransform+AgeTooltip"), ("TopTitlePanel/ScanLabel", "AgePrimitiveLabel"), ("TopTitlePanel/ScanButton", "AgeControlButton"),
                 ("UserIntructionGroup", "AgeTransform"), ("UserIntructionCaption", "AgePrimitiveLabel"),
                 ("GameOverlayTooltipPanel", "GameOverlayTooltipPanel"), ("GameOverlayTooltipPanel/Label", "AgePrimitiveLabel"));
+            // The galaxy view's labels, which follow the player's empire (its notifier on each window): the constellations' and the star
+            // systems' labels, one a constellation and one a node, and the windows of the fleets', probes', requests', hangars' labels.
+            RegisterWindow("Gui/ConstellationLabel", "ConstellationLabel", ("ConstellationNameLabel", "AgePrimitiveLabel"), ("ConstellationTooltip", "AgeTooltip"),
+                ("OwnershipBonusGroup", "AgeTransform"), ("OwnershipBonus", "GuiEffectMapper"), ("OwnershipBonus/EffectLinesTable", "AgeTransform"));
+            RegisterWindow("Gui/ConstellationLabelsWindow", "ConstellationLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ConstellationLabelPrefab", "Gui/ConstellationLabel"));
+            RegisterWindow("Gui/StarSystemLabel", "StarSystemLabel", ("StarPole", "AgeTransform+LabelMetaModifier"), ("StarTooltip", "AgeTooltip"),
+                ("MainLinesContainer", "AgeTransform+LabelMetaModifier"), ("PlanetCirclesTable", "AgeTransform"), ("DepositsMainTable", "AgeTransform"),
+                ("DepositsSecondaryTable", "AgeTransform"), ("StarSystemNameGroup", "AgeTransform+LabelMetaModifier"),
+                ("StarSystemNameLabel", "AgePrimitiveLabel+AgeModifierAlpha+AgeTooltip"), ("PopulationCountGroup", "AgeTransform+AgeTooltip"),
+                ("PirateGroup", "PirateGroup"), ("PirateMarkIconColorModifier", "AgeModifierColor"), ("LeftContextualIconGroup", "AgeTransform"),
+                ("RightContextualIconGroup", "AgeTransform"), ("HighlightTarget", "GuiHighlightProjectedTarget"), ("DualGarrisonsButtons", "DualGarrisonsLabelButtons"));
+            RegisterWindow("Gui/StarSystemLabelsWindow", "StarSystemLabelsWindow+GuiPlayerEmpireChangeNotifier", ("StarSystemLabelPrefab", "Gui/StarSystemLabel"));
+            RegisterWindow("Gui/FleetLabelsWindow", "FleetLabelsWindow+GuiPlayerEmpireChangeNotifier");
+            RegisterWindow("Gui/ProbeLabelsWindow", "ProbeLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ProbeLabelsContainer", "AgeTransform"));
+            RegisterWindow("Gui/CoordinationRequestLabelsWindow", "CoordinationRequestLabelsWindow+GuiPlayerEmpireChangeNotifier", ("RequestLabelsContainer", "AgeTransform"));
+            RegisterWindow("Gui/HangarLabelsWindow", "HangarLabelsWindow+GuiPlayerEmpireChangeNotifier");
+            RegisterWindow("Gui/WreckedMothershipLabelWindow", "WreckedMothershipLabelWindow+GuiPlayerEmpireChangeNotifier");
             // The technology screen's side panels: the research status (net research, queue) and the key to the technologies' states.
             RegisterWindow("Gui/ResearchStatusSidePanel", "ResearchStatusSidePanel", ("ContentGroup", "AgeTransform"), ("ResearchQueue", "AgeTransform"),
                 ("NetScienceLabel", "AgePrimitiveLabel"), ("NetScienceTooltip", "AgeTooltip"), ("ScienceSurplusGroup", "AgeTransform+AgeTooltip"),
@@ -366,7 +383,8 @@ namespace Host
         }
 
         // The galaxy view's ancillaries, each on a child of the technique prefab, which the technique ignites.
-        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "GalaxyEntityFactory", "GalaxyLayerController", "VisibleDockingSlotRepository" };
+        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "GalaxyEntityFactory", "GalaxyLayerController", "VisibleDockingSlotRepository",
+            "VisibleGalaxyFleetRepository", "VisibleGalaxyHangarRepository" };
 
         // The galaxy view's default technique, which the galaxy view instantiates once the runtime is loaded.
         static GameObject TechniquePrefab()
@@ -440,6 +458,8 @@ namespace Host
         static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new()
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
+            ["Gui/ConstellationLabel/ConstellationNameLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
+            ["Gui/StarSystemLabel/StarSystemNameLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
             ["Gui/GameOverlayWindow/PirateMarkPanel/AnimatedTargetingSystemLabel"] = set =>
             {
                 Script(set.gameObject, "AgePrimitiveLabel");
