@@ -196,12 +196,42 @@ namespace Host
             RegisterWindow("Gui/ConstellationLabel", "ConstellationLabel", ("ConstellationNameLabel", "AgePrimitiveLabel"), ("ConstellationTooltip", "AgeTooltip"),
                 ("OwnershipBonusGroup", "AgeTransform"), ("OwnershipBonus", "GuiEffectMapper"), ("OwnershipBonus/EffectLinesTable", "AgeTransform"));
             RegisterWindow("Gui/ConstellationLabelsWindow", "ConstellationLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ConstellationLabelPrefab", "Gui/ConstellationLabel"));
-            RegisterWindow("Gui/StarSystemLabel", "StarSystemLabel", ("StarPole", "AgeTransform+LabelMetaModifier"), ("StarTooltip", "AgeTooltip"),
-                ("MainLinesContainer", "AgeTransform+LabelMetaModifier"), ("PlanetCirclesTable", "AgeTransform"), ("DepositsMainTable", "AgeTransform"),
-                ("DepositsSecondaryTable", "AgeTransform"), ("StarSystemNameGroup", "AgeTransform+LabelMetaModifier"),
-                ("StarSystemNameLabel", "AgePrimitiveLabel+AgeModifierAlpha+AgeTooltip"), ("PopulationCountGroup", "AgeTransform+AgeTooltip"),
-                ("PirateGroup", "PirateGroup"), ("PirateMarkIconColorModifier", "AgeModifierColor"), ("LeftContextualIconGroup", "AgeTransform"),
-                ("RightContextualIconGroup", "AgeTransform"), ("HighlightTarget", "GuiHighlightProjectedTarget"), ("DualGarrisonsButtons", "DualGarrisonsLabelButtons"));
+            RegisterWindow("Gui/StarSystemLabel", "StarSystemLabel",
+                ("StarPole", "AgeTransform+LabelMetaModifier"), ("StarTooltip", "AgeTooltip"),
+                ("MainLinesContainer", "AgeTransform+LabelMetaModifier"), ("HighlightTarget", "GuiHighlightProjectedTarget"),
+                ("PlanetsLine", "AgeTransform+LabelMetaModifier"), ("PlanetCirclesTable", "AgeTransform"), ("EmpireColoredBarsTable", "AgeTransform"),
+                ("StarSystemNameLine", "AgeTransform"), ("StarSystemNameGroup", "AgeTransform+LabelMetaModifier"),
+                ("StarSystemNameLabel", "AgePrimitiveLabel+AgeModifierAlpha+AgeTooltip"), ("StarSystemNameBackground", "AgePrimitiveImage"),
+                ("RequestManagementViewButton", "AgeTransform"), ("StarSystemNameLevelFrame", "AgePrimitiveImage"),
+                ("LeftContextualIconGroup", "AgeTransform"), ("ContextualIconBattle", "AgeTransform"), ("ContextualIconPortal", "AgeTransform"),
+                ("ContextualIconBlockedFleetPortal", "AgeTransform"), ("RightContextualIconGroup", "AgeTransform"),
+                ("PirateMarkGroup", "AgeTransform"), ("PirateMarkBuyoutButton", "AgeControlButton+AgeTooltip"),
+                ("PirateMarkBuyoutHoverArea", "AgeControlHoverArea"), ("PirateMarkIcon", "AgePrimitiveImage"),
+                ("PirateMarkIconColorModifier", "AgeModifierColor"), ("PacificConversionButton", "AgeControlButton+AgeTooltip"),
+                ("PacificConversionGauge", "AgePrimitiveImage"), ("ContextualIconInvasion", "AgeTransform+AgeTooltip"),
+                ("ContextualIconSiege", "AgeTransform+AgeTooltip"), ("PopulationAndQueueLine", "AgeTransform"),
+                ("PopulationAndQueueContainer", "AgeTransform"), ("PopulationCountGroup", "AgeTransform+AgeTooltip"),
+                ("PopulationCountLabel", "AgePrimitiveLabel"), ("QueuedConstructionGroup", "AgeTransform+AgeTooltip"),
+                ("SubConstructionGroup", "AgeTransform"), ("ConstructionImage", "AgePrimitiveImage"), ("ConstructionTurnsLabel", "AgePrimitiveLabel"),
+                ("NoConstructionCross", "AgePrimitiveImage"), ("RebellionGroup", "RebellionGroup"),
+                ("RebellionGroup/RebellionStatusGroup", "AgeTransform"), ("RebellionGroup/RebellionGauge", "ProgressCircularGauge"),
+                ("RebellionGroup/RebellionTimerLabel", "AgePrimitiveLabel"), ("RebellionGroup/RebellionSuppressionActionsTable", "AgeTransform"),
+                ("DepositsMainLine", "AgeTransform"), ("DepositsMainTable", "AgeTransform"), ("DepositsSecondaryLine", "AgeTransform"),
+                ("DepositsSecondaryTable", "AgeTransform"), ("HomeAndTradingLine", "AgeTransform"), ("HomeAndTradingTable", "AgeTransform"),
+                ("HomeSystemIconGroup", "AgeTransform"), ("HomeSystemIcon", "AgePrimitiveImage"),
+                ("MinorRelationPraiseGroup", "AgeTransform+AgeTooltip"), ("MinorRelationPraiseIcon", "AgeTransform"),
+                ("MinorRelationQuestStartedGroup", "AgeTransform"), ("GoldenAgeIconGroup", "AgeTransform+AgeTooltip"),
+                ("GoldenAgeIcon", "AgePrimitiveImage"), ("AcademyIconGroup", "AgeTransform"), ("AcademyIcon", "AgePrimitiveImage"),
+                ("MarketplaceIconGroup", "AgeTransform"), ("MarketplaceIcon", "AgePrimitiveImage"),
+                ("TradingCompanyIconGroup", "AgeTransform+AgeTooltip"), ("TradingCompanyIcon", "AgePrimitiveImage"),
+                ("DecayingSystemGroup", "AgeTransform+AgeTooltip"), ("DualGarrisonsButtons", "DualGarrisonsLabelButtons"),
+                ("DualGarrisonsButtons/ButtonsTable", "AgeTransform"), ("DiplomacyButton", "AgeTransform+LabelMetaModifier+AgeTooltip"),
+                ("DiplomacyArcModifierSet", "AgeModifierSet"), ("DiplomacyFactionIcon", "AgePrimitiveImage"),
+                ("MinorRelationGauge", "ProgressCircularDiffGauge"), ("PirateGroup", "PirateGroup+LabelMetaModifier+AgeTooltip"),
+                ("PirateGroup/PirateFleetTimerGroup", "AgeTransform"), ("PirateGroup/PiratePowerGroup", "AgeTransform"),
+                ("PirateGroup/PirateEmpireImage", "AgePrimitiveImage"), ("PirateGroup/PirateFleetTimerLabel", "AgePrimitiveLabel"),
+                ("PirateGroup/PiratePowerLabel", "AgePrimitiveLabel"), ("PirateGroup/PiratePowerGauge", "ProgressCircularGauge"),
+                ("ExplorationWinnerGroup", "AgeTransform"), ("KingOfTheHillTable", "AgeTransform"));
             RegisterWindow("Gui/StarSystemLabelsWindow", "StarSystemLabelsWindow+GuiPlayerEmpireChangeNotifier", ("StarSystemLabelPrefab", "Gui/StarSystemLabel"));
             RegisterWindow("Gui/FleetLabelsWindow", "FleetLabelsWindow+GuiPlayerEmpireChangeNotifier");
             RegisterWindow("Gui/ProbeLabelsWindow", "ProbeLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ProbeLabelsContainer", "AgeTransform"));
@@ -459,6 +489,13 @@ namespace Host
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
             ["Gui/ConstellationLabel/ConstellationNameLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
+            ["Gui/StarSystemLabel/StarSystemNameGroup"] = group =>
+            {
+                var layers = group.GetComponent<LabelMetaModifier>();
+                layers.LayerDescriptorNames = new System.Collections.Generic.List<string> { "InformativeGalaxyLayer", "ConstellationLayer" };
+                layers.TargetPositionsWidth = new System.Collections.Generic.List<float> { 0f, 0f };
+                layers.TargetAnchorsLeftOffset = new System.Collections.Generic.List<float> { 0f, 0f };
+            },
             ["Gui/StarSystemLabel/StarSystemNameLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
             ["Gui/GameOverlayWindow/PirateMarkPanel/AnimatedTargetingSystemLabel"] = set =>
             {
