@@ -196,7 +196,9 @@ namespace Host
             RegisterWindow("Gui/ConstellationLabel", "ConstellationLabel", ("ConstellationNameLabel", "AgePrimitiveLabel"), ("ConstellationTooltip", "AgeTooltip"),
                 ("OwnershipBonusGroup", "AgeTransform"), ("OwnershipBonus", "GuiEffectMapper"), ("OwnershipBonus/EffectLinesTable", "AgeTransform"));
             RegisterWindow("Gui/ConstellationLabelsWindow", "ConstellationLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ConstellationLabelPrefab", "Gui/ConstellationLabel"));
+            RegisterWindow("Gui/EmpireColoredBar", "AgePrimitiveImage");
             RegisterWindow("Gui/StarSystemLabel", "StarSystemLabel",
+                ("EmpireColoredBarPrefab", "Gui/EmpireColoredBar"),
                 ("StarPole", "AgeTransform+LabelMetaModifier"), ("StarTooltip", "AgeTooltip"),
                 ("MainLinesContainer", "AgeTransform+LabelMetaModifier"), ("HighlightTarget", "GuiHighlightProjectedTarget"),
                 ("PlanetsLine", "AgeTransform+LabelMetaModifier"), ("PlanetCirclesTable", "AgeTransform"), ("EmpireColoredBarsTable", "AgeTransform"),
