@@ -260,6 +260,55 @@ namespace Host
                 ("InGameChatPanel/TabsRadioGroup", "GuiRadioGroup"), ("InGameChatPanel/TabsRadioGroup/TogglesTable", "AgeTransform"),
                 ("InGameChatPanel/ChatTabs", "ChatTab"), ("InGameChatPanel/ChatTabs/NotificationImage", "AgePrimitiveImage"),
                 ("InGameChatPanel/ChatTabs/TabToggle", "AgeControlToggle"), ("InGameChatPanel/NotificationButton", "AgeControlButton"));
+            // The galaxy view's labels, which follow the player's empire (its notifier on each window): the constellations' and the star
+            // systems' labels, one a constellation and one a node, and the windows of the fleets', probes', requests', hangars' labels.
+            RegisterWindow("Gui/ConstellationLabel", "ConstellationLabel", ("ConstellationNameLabel", "AgePrimitiveLabel"), ("ConstellationTooltip", "AgeTooltip"),
+                ("OwnershipBonusGroup", "AgeTransform"), ("OwnershipBonus", "GuiEffectMapper"), ("OwnershipBonus/EffectLinesTable", "AgeTransform"));
+            RegisterWindow("Gui/ConstellationLabelsWindow", "ConstellationLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ConstellationLabelPrefab", "Gui/ConstellationLabel"));
+            RegisterWindow("Gui/EmpireColoredBar", "AgePrimitiveImage");
+            RegisterWindow("Gui/StarSystemLabel", "StarSystemLabel",
+                ("EmpireColoredBarPrefab", "Gui/EmpireColoredBar"),
+                ("StarPole", "AgeTransform+LabelMetaModifier"), ("StarTooltip", "AgeTooltip"),
+                ("MainLinesContainer", "AgeTransform+LabelMetaModifier"), ("HighlightTarget", "GuiHighlightProjectedTarget"),
+                ("PlanetsLine", "AgeTransform+LabelMetaModifier"), ("PlanetCirclesTable", "AgeTransform"), ("EmpireColoredBarsTable", "AgeTransform"),
+                ("StarSystemNameLine", "AgeTransform"), ("StarSystemNameGroup", "AgeTransform+LabelMetaModifier"),
+                ("StarSystemNameLabel", "AgePrimitiveLabel+AgeModifierAlpha+AgeTooltip"), ("StarSystemNameBackground", "AgePrimitiveImage"),
+                ("RequestManagementViewButton", "AgeTransform"), ("StarSystemNameLevelFrame", "AgePrimitiveImage"),
+                ("LeftContextualIconGroup", "AgeTransform"), ("ContextualIconBattle", "AgeTransform"), ("ContextualIconPortal", "AgeTransform"),
+                ("ContextualIconBlockedFleetPortal", "AgeTransform"), ("RightContextualIconGroup", "AgeTransform"),
+                ("PirateMarkGroup", "AgeTransform"), ("PirateMarkBuyoutButton", "AgeControlButton+AgeTooltip"),
+                ("PirateMarkBuyoutHoverArea", "AgeControlHoverArea"), ("PirateMarkIcon", "AgePrimitiveImage"),
+                ("PirateMarkIconColorModifier", "AgeModifierColor"), ("PacificConversionButton", "AgeControlButton+AgeTooltip"),
+                ("PacificConversionGauge", "AgePrimitiveImage"), ("ContextualIconInvasion", "AgeTransform+AgeTooltip"),
+                ("ContextualIconSiege", "AgeTransform+AgeTooltip"), ("PopulationAndQueueLine", "AgeTransform"),
+                ("PopulationAndQueueContainer", "AgeTransform"), ("PopulationCountGroup", "AgeTransform+AgeTooltip"),
+                ("PopulationCountLabel", "AgePrimitiveLabel"), ("QueuedConstructionGroup", "AgeTransform+AgeTooltip"),
+                ("SubConstructionGroup", "AgeTransform"), ("ConstructionImage", "AgePrimitiveImage"), ("ConstructionTurnsLabel", "AgePrimitiveLabel"),
+                ("NoConstructionCross", "AgePrimitiveImage"), ("RebellionGroup", "RebellionGroup"),
+                ("RebellionGroup/RebellionStatusGroup", "AgeTransform"), ("RebellionGroup/RebellionGauge", "ProgressCircularGauge"),
+                ("RebellionGroup/RebellionTimerLabel", "AgePrimitiveLabel"), ("RebellionGroup/RebellionSuppressionActionsTable", "AgeTransform"),
+                ("DepositsMainLine", "AgeTransform"), ("DepositsMainTable", "AgeTransform"), ("DepositsSecondaryLine", "AgeTransform"),
+                ("DepositsSecondaryTable", "AgeTransform"), ("HomeAndTradingLine", "AgeTransform"), ("HomeAndTradingTable", "AgeTransform"),
+                ("HomeSystemIconGroup", "AgeTransform"), ("HomeSystemIcon", "AgePrimitiveImage"),
+                ("MinorRelationPraiseGroup", "AgeTransform+AgeTooltip"), ("MinorRelationPraiseIcon", "AgeTransform"),
+                ("MinorRelationQuestStartedGroup", "AgeTransform"), ("GoldenAgeIconGroup", "AgeTransform+AgeTooltip"),
+                ("GoldenAgeIcon", "AgePrimitiveImage"), ("AcademyIconGroup", "AgeTransform"), ("AcademyIcon", "AgePrimitiveImage"),
+                ("MarketplaceIconGroup", "AgeTransform"), ("MarketplaceIcon", "AgePrimitiveImage"),
+                ("TradingCompanyIconGroup", "AgeTransform+AgeTooltip"), ("TradingCompanyIcon", "AgePrimitiveImage"),
+                ("DecayingSystemGroup", "AgeTransform+AgeTooltip"), ("DualGarrisonsButtons", "DualGarrisonsLabelButtons"),
+                ("DualGarrisonsButtons/ButtonsTable", "AgeTransform"), ("DiplomacyButton", "AgeTransform+LabelMetaModifier+AgeTooltip"),
+                ("DiplomacyArcModifierSet", "AgeModifierSet"), ("DiplomacyFactionIcon", "AgePrimitiveImage"),
+                ("MinorRelationGauge", "ProgressCircularDiffGauge"), ("PirateGroup", "PirateGroup+LabelMetaModifier+AgeTooltip"),
+                ("PirateGroup/PirateFleetTimerGroup", "AgeTransform"), ("PirateGroup/PiratePowerGroup", "AgeTransform"),
+                ("PirateGroup/PirateEmpireImage", "AgePrimitiveImage"), ("PirateGroup/PirateFleetTimerLabel", "AgePrimitiveLabel"),
+                ("PirateGroup/PiratePowerLabel", "AgePrimitiveLabel"), ("PirateGroup/PiratePowerGauge", "ProgressCircularGauge"),
+                ("ExplorationWinnerGroup", "AgeTransform"), ("KingOfTheHillTable", "AgeTransform"));
+            RegisterWindow("Gui/StarSystemLabelsWindow", "StarSystemLabelsWindow+GuiPlayerEmpireChangeNotifier", ("StarSystemLabelPrefab", "Gui/StarSystemLabel"));
+            RegisterWindow("Gui/FleetLabelsWindow", "FleetLabelsWindow+GuiPlayerEmpireChangeNotifier");
+            RegisterWindow("Gui/ProbeLabelsWindow", "ProbeLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ProbeLabelsContainer", "AgeTransform"));
+            RegisterWindow("Gui/CoordinationRequestLabelsWindow", "CoordinationRequestLabelsWindow+GuiPlayerEmpireChangeNotifier", ("RequestLabelsContainer", "AgeTransform"));
+            RegisterWindow("Gui/HangarLabelsWindow", "HangarLabelsWindow+GuiPlayerEmpireChangeNotifier");
+            RegisterWindow("Gui/WreckedMothershipLabelWindow", "WreckedMothershipLabelWindow+GuiPlayerEmpireChangeNotifier");
             // The technology screen's side panels: the research status (net research, queue) and the key to the technologies' states.
             RegisterWindow("Gui/ResearchStatusSidePanel", "ResearchStatusSidePanel", ("ContentGroup", "AgeTransform"), ("ResearchQueue", "AgeTransform"),
                 ("NetScienceLabel", "AgePrimitiveLabel"), ("NetScienceTooltip", "AgeTooltip"), ("ScienceSurplusGroup", "AgeTransform+AgeTooltip"),
@@ -435,7 +484,8 @@ namespace Host
         }
 
         // The galaxy view's ancillaries, each on a child of the technique prefab, which the technique ignites.
-        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "GalaxyEntityFactory", "GalaxyLayerController", "VisibleDockingSlotRepository", "GuiSelectedGarrisonsRepository" };
+        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "GalaxyEntityFactory", "GalaxyLayerController", "VisibleDockingSlotRepository",
+            "GuiSelectedGarrisonsRepository", "VisibleGalaxyFleetRepository", "VisibleGalaxyHangarRepository" };
 
         // The galaxy view's default technique, which the galaxy view instantiates once the runtime is loaded.
         static GameObject TechniquePrefab()
@@ -520,6 +570,15 @@ namespace Host
         static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new()
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
+            ["Gui/ConstellationLabel/ConstellationNameLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
+            ["Gui/StarSystemLabel/StarSystemNameGroup"] = group =>
+            {
+                var layers = group.GetComponent<LabelMetaModifier>();
+                layers.LayerDescriptorNames = new System.Collections.Generic.List<string> { "InformativeGalaxyLayer", "ConstellationLayer" };
+                layers.TargetPositionsWidth = new System.Collections.Generic.List<float> { 0f, 0f };
+                layers.TargetAnchorsLeftOffset = new System.Collections.Generic.List<float> { 0f, 0f };
+            },
+            ["Gui/StarSystemLabel/StarSystemNameLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
             ["Gui/GameOverlayWindow/PirateMarkPanel/AnimatedTargetingSystemLabel"] = set =>
             {
                 Script(set.gameObject, "AgePrimitiveLabel");
