@@ -314,42 +314,18 @@ namespace Host
                 ("NetScienceLabel", "AgePrimitiveLabel"), ("NetScienceTooltip", "AgeTooltip"), ("ScienceSurplusGroup", "AgeTransform+AgeTooltip"),
                 ("ScienceSurplusLabel", "AgePrimitiveLabel"), ("ResearchQueueSW", "AgeControlScrollView"), ("EmptyResearchQueueLabel", "AgePrimitiveLabel"),
                 ("InsertionMarker", "AgeTransform"), ("DragFrame", "AgeTransform"));
-            RegisterWindow("Gui/ResearchKeySidePanel", "ResearchKeySidePanel", ("ContentGroup", "AgeTransform"), ("ZoomInToggle", "AgeControlToggle"),
-                ("DisplayUnlocksToggle", "AgeControlToggle"), ("DisplayKeyToggle", "AgeControlToggle"),
-                ("TechnologyNotAvailableGroup", "TechnologyKeyGroup"), ("TechnologyNotAvailableGroup/Tooltip", "AgeTooltip"),
-                ("TechnologyNotAvailableGroup/MainDisk", "AgePrimitiveSector"), ("TechnologyNotAvailableGroup/OuterCircle", "AgePrimitiveSector"),
-                ("TechnologyNotAvailableGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyNotAvailableGroup/Key", "AgePrimitiveLabel"),
-                ("TechnologyDisabledGroup", "TechnologyKeyGroup"), ("TechnologyDisabledGroup/Tooltip", "AgeTooltip"),
-                ("TechnologyDisabledGroup/MainDisk", "AgePrimitiveSector"), ("TechnologyDisabledGroup/OuterCircle", "AgePrimitiveSector"),
-                ("TechnologyDisabledGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyDisabledGroup/Key", "AgePrimitiveLabel"),
-                ("TechnologyAvailableGroup", "TechnologyKeyGroup"), ("TechnologyAvailableGroup/Tooltip", "AgeTooltip"),
-                ("TechnologyAvailableGroup/MainDisk", "AgePrimitiveSector"), ("TechnologyAvailableGroup/OuterCircle", "AgePrimitiveSector"),
-                ("TechnologyAvailableGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyAvailableGroup/Key", "AgePrimitiveLabel"),
-                ("TechnologyQueuedGroup", "TechnologyKeyGroup"), ("TechnologyQueuedGroup/Tooltip", "AgeTooltip"),
-                ("TechnologyQueuedGroup/MainDisk", "AgePrimitiveSector"), ("TechnologyQueuedGroup/OuterCircle", "AgePrimitiveSector"),
-                ("TechnologyQueuedGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyQueuedGroup/Key", "AgePrimitiveLabel"),
-                ("TechnologyInProgressGroup", "TechnologyKeyGroup"), ("TechnologyInProgressGroup/Tooltip", "AgeTooltip"),
-                ("TechnologyInProgressGroup/MainDisk", "AgePrimitiveSector"), ("TechnologyInProgressGroup/OuterCircle", "AgePrimitiveSector"),
-                ("TechnologyInProgressGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyInProgressGroup/Key", "AgePrimitiveLabel"),
-                ("TechnologyResearchedGroup", "TechnologyKeyGroup"), ("TechnologyResearchedGroup/Tooltip", "AgeTooltip"),
-                ("TechnologyResearchedGroup/MainDisk", "AgePrimitiveSector"), ("TechnologyResearchedGroup/OuterCircle", "AgePrimitiveSector"),
-                ("TechnologyResearchedGroup/MinimalImage", "AgePrimitiveImage"), ("TechnologyResearchedGroup/Key", "AgePrimitiveLabel"),
-                ("ExclusionLinkGroup", "AgeTransform+AgeTooltip"), ("ExclusionLinkArc1", "AgePrimitiveArc"), ("ExclusionLinkArc2", "AgePrimitiveArc"),
-                ("ExclusionLinkLine", "AgePrimitiveLineRadial"), ("ExclusionLinkKey", "AgePrimitiveLabel"),
-                ("CostReductionLinkGroup", "AgeTransform+AgeTooltip"), ("CostReductionLinkLine", "AgePrimitiveLineRectilinear"),
-                ("CostReductionLinkSpark", "AgePrimitiveImage"), ("CostReductionLinkKey", "AgePrimitiveLabel"),
-                ("DeedNotAvailableGroup", "DeedKeyGroup"), ("DeedNotAvailableGroup/Tooltip", "AgeTooltip"), ("DeedNotAvailableGroup/DeedBackground", "AgePrimitiveImage"),
-                ("DeedNotAvailableGroup/HighlightGroup", "AgeTransform"), ("DeedNotAvailableGroup/MinimalImage", "AgePrimitiveImage"),
-                ("DeedNotAvailableGroup/Key", "AgePrimitiveLabel"),
-                ("DeedDisabledGroup", "DeedKeyGroup"), ("DeedDisabledGroup/Tooltip", "AgeTooltip"), ("DeedDisabledGroup/DeedBackground", "AgePrimitiveImage"),
-                ("DeedDisabledGroup/HighlightGroup", "AgeTransform"), ("DeedDisabledGroup/MinimalImage", "AgePrimitiveImage"),
-                ("DeedDisabledGroup/Key", "AgePrimitiveLabel"),
-                ("DeedAvailableGroup", "DeedKeyGroup"), ("DeedAvailableGroup/Tooltip", "AgeTooltip"), ("DeedAvailableGroup/DeedBackground", "AgePrimitiveImage"),
-                ("DeedAvailableGroup/HighlightGroup", "AgeTransform"), ("DeedAvailableGroup/MinimalImage", "AgePrimitiveImage"),
-                ("DeedAvailableGroup/Key", "AgePrimitiveLabel"),
-                ("DeedResearchedGroup", "DeedKeyGroup"), ("DeedResearchedGroup/Tooltip", "AgeTooltip"), ("DeedResearchedGroup/DeedBackground", "AgePrimitiveImage"),
-                ("DeedResearchedGroup/HighlightGroup", "AgeTransform"), ("DeedResearchedGroup/MinimalImage", "AgePrimitiveImage"),
-                ("DeedResearchedGroup/Key", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/ResearchKeySidePanel", "ResearchKeySidePanel", new[] { ("ContentGroup", "AgeTransform"), ("ZoomInToggle", "AgeControlToggle"),
+                ("DisplayUnlocksToggle", "AgeControlToggle"), ("DisplayKeyToggle", "AgeControlToggle") }
+                .Concat(KeyGroups("Technology", "TechnologyKeyGroup", new[] { "NotAvailable", "Disabled", "Available", "Queued", "InProgress", "Researched" },
+                    ("Tooltip", "AgeTooltip"), ("MainDisk", "AgePrimitiveSector"), ("OuterCircle", "AgePrimitiveSector"), ("MinimalImage", "AgePrimitiveImage"),
+                    ("Key", "AgePrimitiveLabel")))
+                .Concat(new[] { ("ExclusionLinkGroup", "AgeTransform+AgeTooltip"), ("ExclusionLinkArc1", "AgePrimitiveArc"),
+                    ("ExclusionLinkArc2", "AgePrimitiveArc"), ("ExclusionLinkLine", "AgePrimitiveLineRadial"), ("ExclusionLinkKey", "AgePrimitiveLabel"),
+                    ("CostReductionLinkGroup", "AgeTransform+AgeTooltip"), ("CostReductionLinkLine", "AgePrimitiveLineRectilinear"),
+                    ("CostReductionLinkSpark", "AgePrimitiveImage"), ("CostReductionLinkKey", "AgePrimitiveLabel") })
+                .Concat(KeyGroups("Deed", "DeedKeyGroup", new[] { "NotAvailable", "Disabled", "Available", "Researched" },
+                    ("Tooltip", "AgeTooltip"), ("DeedBackground", "AgePrimitiveImage"), ("HighlightGroup", "AgeTransform"), ("MinimalImage", "AgePrimitiveImage"),
+                    ("Key", "AgePrimitiveLabel"))).ToArray());
             // The technology wheel's quadrant and its icon, the tables' items.
             RegisterWindow("Gui/TechnologyQuadrantItem", "TechnologyQuadrantItem", ("TechnologyStagesContainer", "AgeTransform"),
                 ("TransparencyController", "GuiValueController"), ("DeedBackground", "AgeTransform+GuiValueObserverMultiplier"),
@@ -546,12 +522,19 @@ namespace Host
                 components[part.Path] = prefab != null ? prefab.transform : Part(Child(owner.gameObject, field), part.Script);
                 // A part that a [GuiBound] property names is found by its name when the window loads (GuiBoundAttribute.BindAllProperties).
                 if (owner.GetType().GetProperty(field, BindingFlags.Instance | BindingFlags.NonPublic)?.IsDefined(typeof(GuiBoundAttribute), true) != true)
-                    Field(owner.GetType(), field).SetValue(owner, Value(Field(owner.GetType(), field).FieldType, components[part.Path]));
+                {
+                    FieldInfo fieldInfo = Field(owner.GetType(), field);
+                    fieldInfo.SetValue(owner, Value(fieldInfo.FieldType, components[part.Path]));
+                }
                 if (PartValues.TryGetValue(path + "/" + part.Path, out var values))
                     values(components[part.Path]);
             }
             return window;
         });
+
+        // A key's groups, one a state ("Technology" + "Queued" + "Group"), each with the same parts.
+        static System.Collections.Generic.IEnumerable<(string Path, string Script)> KeyGroups(string kind, string script, string[] states, params (string Path, string Script)[] parts) =>
+            states.Select(state => kind + state + "Group").SelectMany(group => parts.Select(part => (group + "/" + part.Path, part.Script)).Prepend((group, script)));
 
         // What a part's field holds: the part, or an array of it as its one item (the chat's one tab).
         static object Value(Type fieldType, Component part)
@@ -567,10 +550,12 @@ namespace Host
         // (a blank placeholder) where the code measures text, the animation of a label's text where the code fills its values, the
         // technology screen's viewport, which moves and zooms through its modifier set (its position, then its zoom controller's value),
         // the end-turn timers' arcs, whose end angle runs down with the time left, and the players' list, which fades in and out.
+        static readonly Action<Component> BlankFont = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>());
+        static readonly Action<Component> TimerArc = arc => arc.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgePrimitiveArc", "MaxAngle") };
         static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new()
         {
-            ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
-            ["Gui/ConstellationLabel/ConstellationNameLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
+            ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = BlankFont,
+            ["Gui/ConstellationLabel/ConstellationNameLabel"] = BlankFont,
             ["Gui/StarSystemLabel/StarSystemNameGroup"] = group =>
             {
                 var layers = group.GetComponent<LabelMetaModifier>();
@@ -578,26 +563,23 @@ namespace Host
                 layers.TargetPositionsWidth = new System.Collections.Generic.List<float> { 0f, 0f };
                 layers.TargetAnchorsLeftOffset = new System.Collections.Generic.List<float> { 0f, 0f };
             },
-            ["Gui/StarSystemLabel/StarSystemNameLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
+            ["Gui/StarSystemLabel/StarSystemNameLabel"] = BlankFont,
             ["Gui/GameOverlayWindow/PirateMarkPanel/AnimatedTargetingSystemLabel"] = set =>
             {
                 Script(set.gameObject, "AgePrimitiveLabel");
                 ((AgeModifierSet)set).ModifierItems = new[] { Animation("AgePrimitiveLabel", "Text", AgeModifierMode.Array, "valuesString", new string[4]) };
             },
-            ["Gui/EndTurnWindow/CommonTimerArc"] = arc => arc.GetComponent<AgeModifierSet>().ModifierItems =
-                new[] { Animation("AgePrimitiveArc", "MaxAngle", AgeModifierMode.Interpolation, "valuesFloat", new float[2]) },
-            ["Gui/EndTurnWindow/OvertimeTimerArc"] = arc => arc.GetComponent<AgeModifierSet>().ModifierItems =
-                new[] { Animation("AgePrimitiveArc", "MaxAngle", AgeModifierMode.Interpolation, "valuesFloat", new float[2]) },
-            ["Gui/EndTurnWindow/LastPlayerTimerArc"] = arc => arc.GetComponent<AgeModifierSet>().ModifierItems =
-                new[] { Animation("AgePrimitiveArc", "MaxAngle", AgeModifierMode.Interpolation, "valuesFloat", new float[2]) },
+            ["Gui/EndTurnWindow/CommonTimerArc"] = TimerArc,
+            ["Gui/EndTurnWindow/OvertimeTimerArc"] = TimerArc,
+            ["Gui/EndTurnWindow/LastPlayerTimerArc"] = TimerArc,
             ["Gui/EndTurnWindow/PlayersListPanel"] = panel => panel.GetComponent<AgeModifierSet>().ModifierItems =
-                new[] { Animation("AgeTransform", "Alpha", AgeModifierMode.Interpolation, "valuesFloat", new float[2]) },
-            ["Gui/ScanNodeLabel/NameLabel"] = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>()),
+                new[] { Interpolation("AgeTransform", "Alpha") },
+            ["Gui/ScanNodeLabel/NameLabel"] = BlankFont,
             ["Gui/TechnologyScreen/Viewport"] = viewport => viewport.GetComponent<AgeModifierSet>().ModifierItems = new[]
             {
-                Animation("AgeTransform", "X", AgeModifierMode.Interpolation, "valuesFloat", new float[2]),
-                Animation("AgeTransform", "Y", AgeModifierMode.Interpolation, "valuesFloat", new float[2]),
-                Animation("GuiValueController, Cyrotor.Game", "CurrentValue", AgeModifierMode.Interpolation, "valuesFloat", new float[2]),
+                Interpolation("AgeTransform", "X"),
+                Interpolation("AgeTransform", "Y"),
+                Interpolation("GuiValueController, Cyrotor.Game", "CurrentValue"),
             },
         };
 
@@ -612,6 +594,9 @@ namespace Host
                 Field(typeof(AgeModifierItem), field).SetValue(item, value);
             return item;
         }
+
+        // An animation of a float property from one value to another.
+        static AgeModifierItem Interpolation(string className, string propertyName) => Animation(className, propertyName, AgeModifierMode.Interpolation, "valuesFloat", new float[2]);
 
         // "Script+Other...": the part's script (what its field holds), then the other scripts on the same object. A modifier set
         // holds one modifier item: the animation whose timings the window's code sets (a still one: no art moves).
