@@ -43,6 +43,9 @@ namespace Cyrotor.Tests
 				UnityEngine.SceneManagement.SceneManager.LoadScene(Host.Scenes.Main);
 			}
 
+			// The session's game client, while a game runs.
+			internal GameClient Client => (Services.GetService<Cyrotor.Unity.Session.ISessionService>().Session as global::Session)?.GameClient as GameClient;
+
 			// A new single game that starts at once, as the main menu opens it, run to its first turn: its game client.
 			internal GameClient NewSingleGame(int maximumFrames)
 			{
@@ -50,9 +53,8 @@ namespace Cyrotor.Tests
 				Func<Cyrotor.Unity.Runtime.IRuntimeService> runtime = () => Services.GetService<Cyrotor.Unity.Runtime.IRuntimeService>();
 				UnityEngine.PlayerLoop.Run(() => runtime()?.Runtime?.FiniteStateMachine.CurrentState is RuntimeState_OutGame || ++frames > maximumFrames);
 				runtime().Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_Lobby), SessionMode.Single, true);
-				Func<GameClient> client = () => (Services.GetService<Cyrotor.Unity.Session.ISessionService>().Session as global::Session)?.GameClient as GameClient;
-				UnityEngine.PlayerLoop.Run(() => client()?.CurrentState is GameClientState_Turn_Main || ++frames > maximumFrames);
-				return client();
+				UnityEngine.PlayerLoop.Run(() => this.Client?.CurrentState is GameClientState_Turn_Main || ++frames > maximumFrames);
+				return this.Client;
 			}
 
 			public void Dispose()

@@ -1,6 +1,5 @@
 using System;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Session;
 using UnityEngine;
 using Xunit;
 
@@ -32,12 +31,11 @@ namespace Cyrotor.Tests
 					Assert.Null(failure);
 
 					saves.LoadGame(saves.RetrieveGameSaveDescriptor(path));
-					Func<GameClient> loaded = () => (Services.GetService<ISessionService>().Session as global::Session)?.GameClient as GameClient;
-					PlayerLoop.Run(() => (loaded() != client && loaded()?.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
-					Assert.NotSame(client, loaded());
-					Assert.IsType<GameClientState_Turn_Main>(loaded().CurrentState);
-					Assert.Equal(1, loaded().Game.Turn);
-					Assert.Equal(empires, loaded().Game.Empires.Length);
+					PlayerLoop.Run(() => (program.Client != client && program.Client?.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+					Assert.NotSame(client, program.Client);
+					Assert.IsType<GameClientState_Turn_Main>(program.Client.CurrentState);
+					Assert.Equal(1, program.Client.Game.Turn);
+					Assert.Equal(empires, program.Client.Game.Empires.Length);
 				}
 			}
 			finally
