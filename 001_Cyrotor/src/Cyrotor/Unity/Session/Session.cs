@@ -133,9 +133,8 @@ namespace Cyrotor.Unity.Session
                 throw new InvalidOperationException("The session is already opened.");
             }
 
-            if (sessionMode != SessionMode.Single && sessionMode != SessionMode.Local)
+            if (!Session.CanBeHeldHere(sessionMode))
             {
-                Session.LogError("A '{0}' session needs a Steam lobby, and Steam is not running.", sessionMode);
                 return;
             }
 
@@ -164,6 +163,21 @@ namespace Cyrotor.Unity.Session
             }
         }
 
+        /// <summary>
+        /// A Single or Local session is held on this machine; any other mode needs a Steam lobby, which
+        /// fails (logged) while Steam is not running.
+        /// </summary>
+        private static bool CanBeHeldHere(SessionMode sessionMode)
+        {
+            if (sessionMode != SessionMode.Single && sessionMode != SessionMode.Local)
+            {
+                Session.LogError("A '{0}' session needs a Steam lobby, and Steam is not running.", sessionMode);
+                return false;
+            }
+
+            return true;
+        }
+
         public void Reopen()
         {
             this.OnSessionChange(SessionChangeAction.Reopened);
@@ -175,9 +189,8 @@ namespace Cyrotor.Unity.Session
         /// </summary>
         public void Reopen(SessionMode sessionMode, int maximumNumberOfLobbyMembers)
         {
-            if (sessionMode != SessionMode.Single && sessionMode != SessionMode.Local)
+            if (!Session.CanBeHeldHere(sessionMode))
             {
-                Session.LogError("A '{0}' session needs a Steam lobby, and Steam is not running.", sessionMode);
                 return;
             }
 
