@@ -35,15 +35,16 @@ public class GameManager : Cyrotor.Unity.Game.GameManager
 	protected override IEnumerator OnCreateGameAsync()
 	{
 		yield return base.OnCreateGameAsync();
+		global::Game game = (global::Game)this.Game;
 		GameSaveDescriptor gameSaveDescriptor = Services.GetService<IGameSerializationService>().GameSaveDescriptor;
 		using (Archive archive = gameSaveDescriptor != null ? Archive.Open(gameSaveDescriptor.SourceFileName, ArchiveMode.ReadOnly) : null)
 		{
-			if (archive == null && ((global::Game)this.Game).Galaxy == null)
+			if (archive == null && game.Galaxy == null)
 			{
-				yield return this.GenerateGalaxy();
+				yield return this.GenerateGalaxy(game);
 			}
 
-			yield return ((global::Game)this.Game).Launch(archive);
+			yield return game.Launch(archive);
 		}
 	}
 
@@ -51,7 +52,7 @@ public class GameManager : Cyrotor.Unity.Game.GameManager
 	/// A new game's galaxy: the scene's generator runs from the lobby's game settings, seed and slots and the merge plans of its shape (each slot's faction a major empire),
 	/// then its objects go, as only one generation manager may exist.
 	/// </summary>
-	private IEnumerator GenerateGalaxy()
+	private IEnumerator GenerateGalaxy(global::Game game)
 	{
 		Session session = (Session)Services.GetService<ISessionService>().Session;
 		Generator.GenerationManager manager = UnityEngine.Object.FindObjectOfType<Generator.GenerationManager>();
@@ -82,8 +83,8 @@ public class GameManager : Cyrotor.Unity.Game.GameManager
 
 		using (GalaxyGeneratorParser parser = new GalaxyGeneratorParser(manager))
 		{
-			((global::Game)this.Game).Galaxy = parser.ParseGalaxy(manager.Context.Galaxy.GetComponent<Generator.Galaxy>());
-			((global::Game)this.Game).Galaxy.Initialize();
+			game.Galaxy = parser.ParseGalaxy(manager.Context.Galaxy.GetComponent<Generator.Galaxy>());
+			game.Galaxy.Initialize();
 		}
 
 		UnityEngine.Object.Destroy(manager.transform.parent.gameObject);
