@@ -150,6 +150,7 @@ public class SerializationManager : Cyrotor.Unity.Serialization.SerializationMan
 		IGameplayOptionsService gameplayOptionsService = Services.GetService<IGameplayOptionsService>();
 		int maximum = Math.Max(1, gameplayOptionsService != null ? gameplayOptionsService.AutosavesMax : 5);
 		int oldest = 1;
+		DateTime oldestTime = DateTime.MaxValue;
 		for (int index = 1; index <= maximum; index++)
 		{
 			string fileName = System.IO.Path.Combine(path, string.Format("{0} {1}{2}", fileNameWithoutExtension, index, this.SaveFileExtension));
@@ -157,9 +158,11 @@ public class SerializationManager : Cyrotor.Unity.Serialization.SerializationMan
 			{
 				return index;
 			}
-			if (File.GetLastWriteTimeUtc(fileName) < File.GetLastWriteTimeUtc(System.IO.Path.Combine(path, string.Format("{0} {1}{2}", fileNameWithoutExtension, oldest, this.SaveFileExtension))))
+			DateTime time = File.GetLastWriteTimeUtc(fileName);
+			if (time < oldestTime)
 			{
 				oldest = index;
+				oldestTime = time;
 			}
 		}
 		return oldest;
