@@ -28,7 +28,7 @@ namespace Host
             "Cyrotor.Unity.Game.Orders.OrderPolicyManager", "GameStatisticsManager", "LobbySlotReplicationManager", "ChatManager",
             "AIManager", "EndTurnManager", "SynchronizationManager", "AITermFeedbackRepository", "GameplayOptionsManager", "GuiNotificationOptionsManager", "GuiWrapperProvider",
             "GuiBlurManager", "AnimatedPortraitManager", "Cyrotor.Unity.Audio.LipSyncManager", "GalaxyViewTechniqueLoaderManager",
-            "G2GFeedManager", "GamesightManager", "PrismGameManager", "UriManager", "TestAutomationManager",
+            "G2GFeedManager", "GamesightManager", "PrismGameManager", "UriManager", "TestAutomationManager", "RuntimeModuleSubscriptionManager",
         };
 
         // The game folder: 002_Cyrotor/ of the source tree that holds this program.

@@ -282,6 +282,16 @@ namespace Cyrotor.Interop.Steamworks
         {
             return false;
         }
+
+        public ulong SubscribeItem(ulong publishedFileID)
+        {
+            return 0;
+        }
+
+        public ulong UnsubscribeItem(ulong publishedFileID)
+        {
+            return 0;
+        }
     }
 
     public static class SteamRemoteStorage
