@@ -79,9 +79,27 @@ namespace Host
                 ("GameVersionInfoItem/ModsLabel", "AgePrimitiveLabel"), ("GameVersionInfoItem/DLCItemPrefab", "Gui/DLCItemMinimal"),
                 ("SaveGameButton", "AgeTransform+AgeTooltip"), ("LoadGameButton", "AgeTransform+AgeTooltip"), ("QuitGameButton", "AgeTransform+AgeTooltip"),
                 ("ExitToDesktopButton", "AgeTransform+AgeTooltip"));
+            // The load and save windows (the game menu's, and the main menu's load, the same window under another name): the saves' list
+            // (a table of lines, each a cell per column of its GuiElement, under sorting headers), the title field and the buttons.
+            RegisterWindow("Gui/GuiTableHeader", "GuiTableHeader", ("Label", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"), ("SortStatus", "AgeTransform"),
+                ("SortAscendingIcon", "AgePrimitiveImage"), ("SortDescendingIcon", "AgePrimitiveImage"));
+            RegisterWindow("Gui/GuiTableLine", "GuiTableLine", ("CellsTable", "AgeTransform"), ("SelectionToggle", "AgeControlToggle"),
+                ("DoubleClickButton", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/GuiTableCellText", "GuiTableCellText", ("Label", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            foreach (var path in new[] { "Gui/LoadSaveModalWindow", "Gui/OutGameLoadModalWindow" })
+                RegisterWindow(path, "LoadSaveModalWindow", ("BackgroundGroup", "AgeTransform"), ("WindowTitle", "AgePrimitiveLabel+AgeTooltip"), ("MainContainer", "AgeTransform"),
+                    ("GuiTable", "GuiTable"), ("GuiTable/HeaderPrefab", "Gui/GuiTableHeader"), ("GuiTable/LinePrefab", "Gui/GuiTableLine"),
+                    ("GuiTable/HeadersTable", "AgeTransform"), ("GuiTable/LinesTable", "AgeTransform"), ("GuiTable/LinesScrollView", "AgeControlScrollView"),
+                    ("SaveNameTextField", "AgeControlTextField"), ("SaveNameTextField/Label", "AgePrimitiveLabel"), ("LoadButton", "AgeControlButton+AgeTooltip"),
+                    ("DeleteButton", "AgeControlButton"), ("SaveButton", "AgeControlButton"),
+                    ("CloudToggle", "AgeControlToggle"), ("FixModsButton", "AgeTransform+AgeTooltip"));
             // The windows whose visibility the game menu's save and load checks read (Gui.CanSave, Gui.CanLoad).
             RegisterWindow("Gui/BattleLoadingWindow", "BattleLoadingWindow");
-            RegisterWindow("Gui/MessageBoxWindow", "MessageBoxWindow");
+            RegisterWindow("Gui/MessageBoxWindow", "MessageBoxWindow", ("BackgroundGroup", "AgeTransform"), ("Background", "AgePrimitiveImage"),
+                ("MainContainer", "AgeTransform"), ("TitleLabel", "AgePrimitiveLabel"), ("MessageLabel", "AgePrimitiveLabel"),
+                ("MessageScrollView", "AgeControlScrollView"), ("ValidateButton", "AgeControlButton"), ("CancelButton", "AgeControlButton"),
+                ("AlternativeButton", "AgeControlButton"), ("G2GButton", "AgeControlButton"), ("ValidateLabel", "AgePrimitiveLabel"),
+                ("CancelLabel", "AgePrimitiveLabel"), ("AlternativeLabel", "AgePrimitiveLabel"), ("TimeoutGroup", "AgeTransform"));
             RegisterWindow("Gui/MessageBoxNonBlockingWindow", "MessageBoxNonBlockingWindow");
             RegisterWindow("Gui/PinnedQuestWindow", "PinnedQuestWindow+GuiPlayerEmpireChangeNotifier", ("PinnedQuestPanel", "PinnedQuestPanel"));
             RegisterWindow("Gui/TutorialWindow", "TutorialWindow+GuiPlayerEmpireChangeNotifier", ("TutorialPopupPanel", "TutorialPopupPanel+AgeModifierSet"),
@@ -376,8 +394,13 @@ namespace Host
                 Script(Child(application, manager.Split('.').Last()), manager, ManagerFields(manager));
             var gui = Child(application, "GuiManager");
             Script(gui, "GuiManager");
-            Script(Child(gui, "OutGame"), "Cyrotor.Unity.Gui.GuiWindowsStack");
-            Script(Child(gui, "InGame"), "Cyrotor.Unity.Gui.GuiWindowsStack");
+            // Each stack is a screen, whose root (the stack's AgeTransform) the AGE manager initialises with the windows below it.
+            foreach (var stack in new[] { Child(gui, "OutGame"), Child(gui, "InGame") })
+            {
+                Script(stack, "AgeTransform");
+                Script(stack, "AgeScreen");
+                Script(stack, "Cyrotor.Unity.Gui.GuiWindowsStack");
+            }
             var age = Child(gui, "AgeManager");
             Script(age, "AgeRenderManager");
             Script(age, "AgeManager");
@@ -521,7 +544,9 @@ namespace Host
                 var prefab = part.Script.Contains('/') ? Resources.Load<GameObject>(part.Script) : null;
                 components[part.Path] = prefab != null ? prefab.transform : Part(Child(owner.gameObject, field), part.Script);
                 // A part that a [GuiBound] property names is found by its name when the window loads (GuiBoundAttribute.BindAllProperties).
-                if (owner.GetType().GetProperty(field, BindingFlags.Instance | BindingFlags.NonPublic)?.IsDefined(typeof(GuiBoundAttribute), true) != true)
+                // (A field of the same name, as the load and save window's main container, is set.)
+                if (owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public) != null
+                    || owner.GetType().GetProperty(field, BindingFlags.Instance | BindingFlags.NonPublic)?.IsDefined(typeof(GuiBoundAttribute), true) != true)
                 {
                     FieldInfo fieldInfo = Field(owner.GetType(), field);
                     fieldInfo.SetValue(owner, Value(fieldInfo.FieldType, components[part.Path]));
@@ -575,6 +600,7 @@ namespace Host
             ["Gui/EndTurnWindow/PlayersListPanel"] = panel => panel.GetComponent<AgeModifierSet>().ModifierItems =
                 new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ScanNodeLabel/NameLabel"] = BlankFont,
+            ["Gui/MessageBoxWindow/ValidateLabel"] = BlankFont,
             ["Gui/TechnologyScreen/Viewport"] = viewport => viewport.GetComponent<AgeModifierSet>().ModifierItems = new[]
             {
                 Interpolation("AgeTransform", "X"),

@@ -2705,7 +2705,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 				if (session.IsHosting)
 				{
 					string text = service.BuildSaveFilePath("QuickSave", true);
-					service.SaveGame("%QuickSaveFileName", text, GameSaveOptions.None, OnQuickSaveCompletion, OnQuickSaveException);
+					service.SaveGame("%QuickSaveFileName", text, GameSaveOptions.QuickSave, OnQuickSaveCompletion, OnQuickSaveException);
 				}
 				else
 				{

@@ -65,6 +65,8 @@ namespace Cyrotor.Tests
 					Services.RemoveService(type);
 				Databases.RollbackTo(this.revision);
 				AgeUtils.HighDefinition = this.highDefinition;
+				// The framework's GUI keeps the GUI service it first finds, the one GUI manager of a program: the next run finds its own.
+				typeof(Cyrotor.Unity.Gui.Gui).GetField("privateGuiService", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			}
 		}
 
