@@ -112,10 +112,12 @@ namespace Cyrotor.Unity.Framework
 					database = new Database<T>();
 
 					// A new database is registered only if its first load succeeds. Otherwise
-					// nothing is stored.
+					// nothing is stored. It takes the place of the one that its elements'
+					// PostDeserialization may have created while it loaded (as ConstructibleElement
+					// does), which holds the same elements.
 					if (database.LoadFile(path, overrides, extraTypes))
 					{
-						databases.Add(typeof(T), database);
+						databases[typeof(T)] = database;
 						return true;
 					}
 				}
@@ -150,7 +152,7 @@ namespace Cyrotor.Unity.Framework
 
 					if (database.LoadFile(textAsset, overrides, extraTypes))
 					{
-						databases.Add(typeof(T), database);
+						databases[typeof(T)] = database;
 						return true;
 					}
 				}
@@ -187,7 +189,7 @@ namespace Cyrotor.Unity.Framework
 
 					if (iDatabase.LoadFile(path, overrides, extraTypes))
 					{
-						databases.Add(type, iDatabase);
+						databases[type] = iDatabase;
 						return true;
 					}
 				}
