@@ -23,6 +23,8 @@ namespace Cyrotor.Tests
 				Coroutine.StartCoroutine(manager.Ignite()).RunUntilIsFinished();
 				IGameSerializationService service = Services.GetService<IGameSerializationService>();
 				path = service.BuildSaveFilePath(title);
+				// The save folder as the application's Awake creates it, which this test runs without.
+				Directory.CreateDirectory(Cyrotor.Unity.Framework.Application.GameSaveDirectory);
 				Assert.Equal(System.IO.Path.Combine(Cyrotor.Unity.Framework.Application.GameSaveDirectory, title + ".sav"), path);
 
 				// The archive as SaveGame writes it: the descriptor's entry beside the game's.
