@@ -549,9 +549,9 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 
     private void RuntimeService_RuntimeChange(object sender, RuntimeChangeEventArgs e)
     {
-        // A runtime reset clears the paths for every configuration. An AI that is already loaded
-        // keeps running with the assemblies it loaded.
-        if (e.Action == RuntimeChangeAction.Reset)
+        // A runtime unload clears the paths for every configuration; the next runtime's AI plugins
+        // register theirs. An AI that is already loaded keeps running with the assemblies it loaded.
+        if (e.Action == RuntimeChangeAction.Unload)
         {
             Diagnostics.Log("Unregister all AI assemblies.");
             for (int i = 0; i < this.assembliesPathsByConfiguration.Length; i++)

@@ -207,6 +207,13 @@ namespace Cyrotor.Unity.AI
         public void PlayerRepositoryService_OnChange(PlayerRepositoryChangeEventArgs eventArgs)
         {
             Cyrotor.Diagnostics.Log(Cyrotor.Diagnostics.Flags.AI, "[{0}] Player {1}: {2}.", this.Name, eventArgs.Action, eventArgs.Player);
+
+            // A player bound to an empire tells the modules who plays it: a graphical player is a
+            // human, a headless one leaves the empire to the AI.
+            if (eventArgs.Action == PlayerRepositoryChangeAction.Add)
+            {
+                this.PostToENFERModule(new ChangePlayerStateMessage(eventArgs.Player.Empire.Index, eventArgs.Player.Type == PlayerType.Graphical));
+            }
         }
 
         private void Signal(Cyrotor.AI.Common.AIState state)
