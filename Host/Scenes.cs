@@ -63,9 +63,68 @@ namespace Host
                 ("GameVersionInfoItem/DLCItemsTable", "AgeTransform"), ("GameVersionInfoItem/ModsLabel", "AgePrimitiveLabel"),
                 ("GameVersionInfoItem/DLCItemPrefab", "Gui/DLCItemMinimal"),
                 ("FeedsBanner/NewsLabel", "AgePrimitiveLabel"), ("FeedsBanner/Travelator", "AgeTransform"), ("FeedsBanner/TravelatorModifierSet", "AgeModifierSet"),
-                ("FeedsBanner/UrlButton", "AgeControlButton"));
+                ("FeedsBanner/UrlButton", "AgeControlButton"), ("MainMenuItemPrefab", "Gui/MainMenuItem"));
+            // The main menu's entries and sub-entries: each slides in, fades in and tints its blur (GuiBlurBackground's colour).
+            RegisterWindow("Gui/MainMenuSubItem", "MainMenuSubItem", ("Button", "AgeControlButton"), ("TitleLabel", "AgePrimitiveLabel"),
+                ("IconImage", "AgePrimitiveImage"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/MainMenuItem", "MainMenuItem", ("MainMenuSubItemPrefab", "Gui/MainMenuSubItem"), ("Button", "AgeControlButton"),
+                ("IconImage", "AgePrimitiveImage"), ("TitleLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"), ("SubItemsContainer", "AgeTransform"),
+                ("MainModifierPosition", "AgeModifierPosition"), ("MainModifierAlpha", "AgeModifierAlpha"), ("LabelModifierAlpha", "AgeModifierAlpha"),
+                ("BackgroundModifierAlpha", "AgeModifierAlpha"), ("BlurModifierSet", "AgeModifierSet+GuiBlurBackground"), ("ContainerModifierAlpha", "AgeModifierAlpha"));
+            // The new game screen: its categories of settings, each setting an item of its control's type (a check box, a drop list).
+            RegisterWindow("Gui/NewGameCategoryPanel", "NewGameCategoryPanel", ("CategoryNameLabel", "AgePrimitiveLabel"), ("CategoryBanner", "AgePrimitiveImage"),
+                ("NewGameEntriesTable", "AgeTransform"), ("AdvancedButton", "AgeControlButton"), ("CategoryTooltip", "AgeTooltip"));
+            RegisterWindow("Gui/SettingCheckBoxItem", "SettingCheckBoxItem", ("AgeTransform", "AgeTransform"), ("SettingTitle", "AgePrimitiveLabel+AgeTooltip"),
+                ("ReadOnlyModifier", "GuiReadOnlyModifier"), ("Toggle", "AgeControlToggle"), ("SelectedSettingItemLabel", "AgePrimitiveLabel"),
+                ("CurrentSettingTooltip", "AgeTooltip"));
+            RegisterWindow("Gui/SettingDropListItem", "SettingDropListItem", ("AgeTransform", "AgeTransform"), ("SettingTitle", "AgePrimitiveLabel+AgeTooltip"),
+                ("ReadOnlyModifier", "GuiReadOnlyModifier"), ("DropList", "AgeControlDropList"), ("DropList/CurrentItem", "AgeTransform"),
+                ("DropList/PopupMenu", "AgeControlPopup"), ("DropList/PopupMenu/Table", "AgeTransform"), ("DropList/PopupMenu/ItemTemplate", "AgeTransform"),
+                ("SelectedSettingItemLabel", "AgePrimitiveLabel"), ("CurrentSettingTooltip", "AgeTooltip"));
+            RegisterWindow("Gui/NewGameScreen", "NewGameScreen", ("CategoryPanelPrefab", "Gui/NewGameCategoryPanel"), ("CategoryPanelsContainer", "AgeTransform"),
+                ("StartButton", "AgeControlButton"), ("StopButton", "AgeControlButton"), ("ReadyButton", "AgeControlButton"), ("UnreadyButton", "AgeControlButton"),
+                ("AfterJoinLoadingPanel", "GuiPanel"), ("StandardSettingItemPrefabs", "Gui/SettingCheckBoxItem"), ("StandardSettingItemPrefabs", "Gui/SettingDropListItem"));
+            // The faction choice: a card a faction, its traits, its hulls, its starting situation; the custom faction panel (its sub-panels,
+            // the traits' filters and tables).
+            RegisterWindow("Gui/FactionCard", "FactionCard+AgeTooltip", ("SelectionToggle", "AgeControlToggle"), ("FactionStillPortrait", "AgePrimitiveImage"),
+                ("FactionTitle", "AgePrimitiveLabel"), ("PartialValidityGroup", "AgeTransform"));
+            RegisterWindow("Gui/FactionTrait", "AgePrimitiveLabel+AgeTooltip");
+            RegisterWindow("Gui/HullBar", "AgePrimitiveImage");
+            RegisterWindow("Gui/CustomFactionTraitsFilter", "CustomFactionTraitsFilter", ("Label", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/GuiTableHeader", "GuiTableHeader", ("Label", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"), ("SortStatus", "AgeTransform"),
+                ("SortAscendingIcon", "AgePrimitiveImage"), ("SortDescendingIcon", "AgePrimitiveImage"));
+            RegisterWindow("Gui/CustomFactionPanel", "CustomFactionPanel", ("DetailsPanel", "CustomFactionDetailsPanel"),
+                ("DetailsPanel/AnimatedPortrait", "AnimatedPortraitDisplay"), ("StartSetupPanel", "CustomFactionStartSetupPanel"),
+                ("PopulationPanel", "CustomFactionPopulationPanel"), ("TraitSelectionPanel", "CustomFactionTraitsSelectionPanel"),
+                ("TraitSelectionPanel/FiltersRadioGroup", "GuiRadioGroup"), ("TraitSelectionPanel/FiltersRadioGroup/TogglesTable", "AgeTransform"),
+                ("TraitSelectionPanel/FilterPrefab", "Gui/CustomFactionTraitsFilter"), ("TraitSelectionPanel/AvailableTraits", "GuiTable"),
+                ("TraitSelectionPanel/AvailableTraits/HeadersTable", "AgeTransform"), ("TraitSelectionPanel/AvailableTraits/LinesTable", "AgeTransform"),
+                ("TraitSelectionPanel/SelectedTraits", "GuiTable"), ("TraitSelectionPanel/SelectedTraits/HeadersTable", "AgeTransform"),
+                ("TraitSelectionPanel/SelectedTraits/LinesTable", "AgeTransform"), ("ValidateButton", "AgeControlButton"));
+            RegisterWindow("Gui/FactionChoiceModalWindow", "FactionChoiceModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+                ("CustomFactionPanelPrefab", "Gui/CustomFactionPanel"), ("FactionCardPrefab", "Gui/FactionCard"), ("FactionTraitPrefab", "Gui/FactionTrait"),
+                ("HullBarPrefab", "Gui/HullBar"), ("WindowTitle", "AgePrimitiveLabel"), ("FactionMoodImage", "AgePrimitiveImage"),
+                ("FactionPortraitDisplay", "AgeTransform"), ("FactionChoicePanel", "GuiPanel"), ("FactionsTable", "AgeTransform"),
+                ("FactionsTableScrollView", "AgeControlScrollView"), ("DeleteFactionButton", "AgeControlButton+AgeTooltip"),
+                ("EditFactionButton", "AgeControlButton+AgeTooltip"), ("AddFactionButton", "AgeControlButton+AgeTooltip"), ("ValidateButton", "AgeControlButton+AgeTooltip"),
+                ("ShipHullGroup", "AgeTransform"), ("HullBarsTable", "AgeTransform"), ("HullImage", "AgePrimitiveImage+AgeTooltip"),
+                ("HullTitle", "AgePrimitiveLabel+AgeTooltip"), ("PreviousHullButton", "AgeControlButton"), ("NextHullButton", "AgeControlButton"),
+                ("FactionTraitsGroup", "AgeTransform"), ("AffinityLabel", "AgePrimitiveLabel+AgeTooltip"), ("MajorPopulationLabel", "AgePrimitiveLabel+AgeTooltip"),
+                ("FactionTraitsTable", "AgeTransform"), ("FactionTraitsScrollView", "AgeControlScrollView"), ("StartingSituationTable", "AgeTransform"),
+                ("StartingPlanetItem", "ValueDuplet+AgeTooltip"), ("StartingPlanetItem/Value", "AgePrimitiveLabel"),
+                ("StartingGovernmentItem", "ValueDuplet+AgeTooltip"), ("StartingGovernmentItem/Value", "AgePrimitiveLabel"),
+                ("StartingPoliticsItem", "ValueDuplet+AgeTooltip"), ("StartingPoliticsItem/Value", "AgePrimitiveLabel"), ("StartingPoliticsItem/Symbol", "AgePrimitiveImage"),
+                ("FactionDescriptionGroup", "AgeTransform"), ("FactionTitle", "AgePrimitiveLabel"), ("FactionDescription", "AgePrimitiveLabel+AgeModifierTypewriter"),
+                ("FactionDescriptionScrollView", "AgeControlScrollView"), ("MoodPortraitRenderer", "FullscreenAnimatedPortraitRenderer+Camera"));
+            // The credits; the list of lobbies to join (Steam's), which the main menu's join game shows.
+            RegisterWindow("Gui/CreditScreen", "CreditScreen");
+            RegisterWindow("Gui/JoinGameScreen", "JoinGameScreen", ("Table", "GuiTable"), ("Table/HeaderPrefab", "Gui/GuiTableHeader"), ("Table/HeadersTable", "AgeTransform"), ("Table/LinesTable", "AgeTransform"),
+                ("LineViewport", "AgeTransform"), ("TableBackground", "AgeTransform"), ("JoinButton", "AgeTransform+AgeTooltip"), ("RefreshButton", "AgeTransform"),
+                ("StaticRefreshIcon", "AgePrimitiveImage"), ("RefreshAnimation", "AgeModifierSet"), ("FixModsButton", "AgeTransform+AgeTooltip"));
+            RegisterWindow("Gui/PlayerLoadStatus", "PlayerLoadStatus", ("PlayerTitle", "AgePrimitiveLabel"), ("PlayerStatus", "AgePrimitiveLabel"));
             RegisterWindow("Gui/LoadingWindow", "LoadingWindow", ("LoadingImage", "AgePrimitiveImage"), ("Caption", "AgePrimitiveLabel"), ("ProgressValue", "AgeTransform"),
-                ("ProgressItemTable", "AgeTransform"), ("TipLabel", "AgePrimitiveLabel"), ("PlayerLoadStatusGroup", "AgeTransform"), ("PlayerLoadStatusTable", "AgeTransform"));
+                ("ProgressItemTable", "AgeTransform"), ("TipLabel", "AgePrimitiveLabel"), ("PlayerLoadStatusGroup", "AgeTransform"), ("PlayerLoadStatusTable", "AgeTransform"),
+                ("PlayerLoadStatusPrefab", "Gui/PlayerLoadStatus"));
             RegisterWindow("Gui/BlackCurtainWindow", "BlackCurtainWindow");
             RegisterWindow("Gui/GameMenuModalWindow", "GameMenuModalWindow+AgeModifierSet", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("Title", "AgeTransform+AgeModifierSet"), ("Circle", "AgeTransform+AgeModifierSet"),
@@ -81,7 +140,13 @@ namespace Host
                 ("ExitToDesktopButton", "AgeTransform+AgeTooltip"));
             // The windows whose visibility the game menu's save and load checks read (Gui.CanSave, Gui.CanLoad).
             RegisterWindow("Gui/BattleLoadingWindow", "BattleLoadingWindow");
-            RegisterWindow("Gui/MessageBoxWindow", "MessageBoxWindow");
+            // The message box that asks each confirmation, with its optional timeout (a gauge that runs down).
+            RegisterWindow("Gui/MessageBoxWindow", "MessageBoxWindow", ("BackgroundGroup", "AgeTransform"), ("Background", "AgePrimitiveImage"),
+                ("MainContainer", "AgeTransform"), ("TitleLabel", "AgePrimitiveLabel"), ("MessageLabel", "AgePrimitiveLabel"),
+                ("MessageScrollView", "AgeControlScrollView"), ("ValidateButton", "AgeControlButton"), ("CancelButton", "AgeControlButton"),
+                ("AlternativeButton", "AgeControlButton"), ("G2GButton", "AgeControlButton"), ("ValidateLabel", "AgePrimitiveLabel"),
+                ("CancelLabel", "AgePrimitiveLabel"), ("AlternativeLabel", "AgePrimitiveLabel"), ("TimeoutGroup", "AgeTransform"),
+                ("TimeoutGaugeModifier", "AgeModifierSet"));
             RegisterWindow("Gui/MessageBoxNonBlockingWindow", "MessageBoxNonBlockingWindow");
             RegisterWindow("Gui/PinnedQuestWindow", "PinnedQuestWindow+GuiPlayerEmpireChangeNotifier", ("PinnedQuestPanel", "PinnedQuestPanel"));
             RegisterWindow("Gui/TutorialWindow", "TutorialWindow+GuiPlayerEmpireChangeNotifier", ("TutorialPopupPanel", "TutorialPopupPanel+AgeModifierSet"),
@@ -195,6 +260,8 @@ namespace Host
             // scrolls by its vertical bar's thumb); the icon shown while saving; the screens' background.
             RegisterWindow("Gui/PlayerStatusLine", "PlayerStatusLine", ("FactionIcon", "AgePrimitiveLabel"), ("NameLabel", "AgePrimitiveLabel"),
                 ("ScoreLabel", "AgePrimitiveLabel"), ("DiplomacyIcon", "AgePrimitiveImage"), ("StatusLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/CompetitorOrbitalSlot", "CompetitorOrbitalSlot", ("UnreadyIcon", "AgePrimitiveImage"), ("ReadyIcon", "AgePrimitiveImage"),
+                ("Tooltip", "AgeTooltip"), ("BlinkingModifierSet", "AgeModifierSet"), ("SlotButton", "AgeControlButtonRadial"));
             RegisterWindow("Gui/EndTurnWindow", "EndTurnWindow+GuiPlayerEmpireChangeNotifier", ("EndTurnButton", "AgeControlButton"),
                 ("EndTurnDisabler", "GuiTutorialDisablerTarget"), ("ApplyMovementsButton", "AgeControlButton"), ("NextIdleFleetButton", "AgeControlButton"),
                 ("NextIdleFleetBlinkingAnimation", "AgeModifierSet"), ("DesyncButton", "AgeControlButton"), ("RequestToggle", "AgeControlToggle+AgeTooltip"),
@@ -205,7 +272,7 @@ namespace Host
                 ("TurnEndedAnimation2", "AgeTransform"), ("ChampagneCap", "AgePrimitiveImage"), ("FourTriangles", "AgePrimitiveImage"),
                 ("IdleFleetsCountLabel", "AgePrimitiveLabel+AgeModifierSet"), ("CompetitorsCircularTable", "AgeTransform"),
                 ("PlayersListPanel", "PlayersListPanel+AgeModifierSet"), ("PlayersListPanel/PlayersTable", "AgeTransform"),
-                ("PlayersListPanel/PlayerStatusLinePrefab", "Gui/PlayerStatusLine"), ("RequestsListPanel", "RequestsListPanel"),
+                ("PlayersListPanel/PlayerStatusLinePrefab", "Gui/PlayerStatusLine"), ("CompetitorOrbitalPrefab", "Gui/CompetitorOrbitalSlot"), ("RequestsListPanel", "RequestsListPanel"),
                 ("RequestsListPanel/AttackRequestToggle", "AgeTransform+AgeTooltip"), ("RequestsListPanel/DefendRequestToggle", "AgeTransform+AgeTooltip"),
                 ("SyncGroup", "AgeTransform"), ("SyncIcon", "AgePrimitiveImage"), ("SyncTooltip", "AgeTooltip"));
             RegisterWindow("Gui/NotificationItem", "NotificationItem", ("Toggle", "AgeControlToggle"), ("IconImage", "AgePrimitiveImage"), ("Tootlip", "AgeTooltip"));
@@ -376,14 +443,18 @@ namespace Host
                 Script(Child(application, manager.Split('.').Last()), manager, ManagerFields(manager));
             var gui = Child(application, "GuiManager");
             Script(gui, "GuiManager");
-            Script(Child(gui, "OutGame"), "Cyrotor.Unity.Gui.GuiWindowsStack");
-            Script(Child(gui, "InGame"), "Cyrotor.Unity.Gui.GuiWindowsStack");
+            // Each stack is a GUI screen, whose transforms the GUI initialises as it loads.
+            foreach (var stack in new[] { "OutGame", "InGame" })
+                Script(Part(Child(gui, stack), "AgeScreen").gameObject, "Cyrotor.Unity.Gui.GuiWindowsStack");
             var age = Child(gui, "AgeManager");
             Script(age, "AgeRenderManager");
             Script(age, "AgeManager");
             var view = Child(application, "ViewManager");
             Script(view, "ViewManager");
-            Script(Child(view, "OutGameView"), "OutGameView");
+            // The out-game view with the game's logo, which the out-game screens hide while they show (missing art: a blank placeholder).
+            var outGameView = Child(view, "OutGameView");
+            Script(outGameView, "OutGameView");
+            Child(outGameView, "MainMenuLogo");
             // The galaxy view: its overview level (the default one and the one a turn targets, with its camera) and its techniques, the
             // default one among them.
             var galaxyView = Child(view, "GalaxyView");
@@ -524,7 +595,7 @@ namespace Host
                 if (owner.GetType().GetProperty(field, BindingFlags.Instance | BindingFlags.NonPublic)?.IsDefined(typeof(GuiBoundAttribute), true) != true)
                 {
                     FieldInfo fieldInfo = Field(owner.GetType(), field);
-                    fieldInfo.SetValue(owner, Value(fieldInfo.FieldType, components[part.Path]));
+                    fieldInfo.SetValue(owner, Value(fieldInfo.FieldType, components[part.Path], fieldInfo.GetValue(owner)));
                 }
                 if (PartValues.TryGetValue(path + "/" + part.Path, out var values))
                     values(components[part.Path]);
@@ -536,13 +607,16 @@ namespace Host
         static System.Collections.Generic.IEnumerable<(string Path, string Script)> KeyGroups(string kind, string script, string[] states, params (string Path, string Script)[] parts) =>
             states.Select(state => kind + state + "Group").SelectMany(group => parts.Select(part => (group + "/" + part.Path, part.Script)).Prepend((group, script)));
 
-        // What a part's field holds: the part, or an array of it as its one item (the chat's one tab).
-        static object Value(Type fieldType, Component part)
+        // What a part's field holds: the part, or an array of the parts listed under its name, in their order (the chat's one tab,
+        // the new game screen's setting items by control type).
+        static object Value(Type fieldType, Component part, object current)
         {
             if (!fieldType.IsArray)
                 return part;
-            var items = Array.CreateInstance(fieldType.GetElementType(), 1);
-            items.SetValue(part, 0);
+            var before = (Array)current ?? Array.CreateInstance(fieldType.GetElementType(), 0);
+            var items = Array.CreateInstance(fieldType.GetElementType(), before.Length + 1);
+            before.CopyTo(items, 0);
+            items.SetValue(part, before.Length);
             return items;
         }
 
@@ -575,6 +649,11 @@ namespace Host
             ["Gui/EndTurnWindow/PlayersListPanel"] = panel => panel.GetComponent<AgeModifierSet>().ModifierItems =
                 new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ScanNodeLabel/NameLabel"] = BlankFont,
+            ["Gui/MessageBoxWindow/MessageLabel"] = BlankFont,
+            ["Gui/MessageBoxWindow/ValidateLabel"] = BlankFont,
+            ["Gui/MessageBoxWindow/TimeoutGaugeModifier"] = set => ((AgeModifierSet)set).ModifierItems = new[] { new AgeModifierItem() },
+            ["Gui/MainMenuItem/BlurModifierSet"] = set => ((AgeModifierSet)set).ModifierItems = new[]
+                { Animation("GuiBlurBackground, Cyrotor.Game", "TintColor", AgeModifierMode.Interpolation, "valuesColor", new Color[2]) },
             ["Gui/TechnologyScreen/Viewport"] = viewport => viewport.GetComponent<AgeModifierSet>().ModifierItems = new[]
             {
                 Interpolation("AgeTransform", "X"),
@@ -654,7 +733,7 @@ namespace Host
                 }
         }
 
-        static Type FindScript(string name) => Type.GetType(name + ", Cyrotor.Game") ?? Type.GetType(name + ", Cyrotor");
+        static Type FindScript(string name) => Type.GetType(name + ", Cyrotor.Game") ?? Type.GetType(name + ", Cyrotor") ?? Type.GetType("UnityEngine." + name + ", UnityEngine");
 
         // A serialized field, public or private, of the type or of a base type.
         static FieldInfo Field(Type type, string name)

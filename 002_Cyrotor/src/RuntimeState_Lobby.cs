@@ -213,6 +213,14 @@ public class RuntimeState_Lobby : RuntimeState
                 this.Session.Open(this.sessionMode, 16);
 			}
 		}
+		// A lobby that this machine cannot open or join (its mode needs Steam, which is not running) ends as a refused join does: the
+		// player is told, and goes back out of game.
+		if (!this.Session.IsOpened)
+		{
+			Gui.GuiService.ShowMessage("%CannotJoinSession", MessageBoxType.IMPORTANT, null, "%MessageBoxConfirmationTitle", "%MessageBoxValidateTitle", string.Empty, null);
+			Services.GetService<IRuntimeService>().Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
+			return;
+		}
 		if (this.Session.IsHosting)
 		{
             IRuntimeService runtimeService = Services.GetService<IRuntimeService>();

@@ -29,7 +29,7 @@ namespace Cyrotor.Tests
 		}
 
 		// The program run from its main scene in the test's process, until the player quits: the scenes unload; the services,
-		// databases and GUI definition that the run set go.
+		// databases, GUI service and GUI definition that the run set go.
 		internal sealed class ProgramRun : IDisposable
 		{
 			static readonly Dictionary<Type, IService> services = (Dictionary<Type, IService>)typeof(Services).GetField("services", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
@@ -64,6 +64,8 @@ namespace Cyrotor.Tests
 				foreach (Type type in services.Keys.Except(this.servicesBefore).ToList())
 					Services.RemoveService(type);
 				Databases.RollbackTo(this.revision);
+				// The framework GUI's service, which it keeps from its first use (one GUI a program).
+				typeof(Cyrotor.Unity.Gui.Gui).GetField("privateGuiService", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 				AgeUtils.HighDefinition = this.highDefinition;
 			}
 		}

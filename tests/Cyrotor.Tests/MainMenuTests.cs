@@ -1,0 +1,114 @@
+using System;
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Gui;
+using Cyrotor.Unity.Runtime;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// The main menu as the player uses it: its entries' clicks reach MainMenuScreen's handlers, which open the lobby (the new game
+	// screen), ask before quitting, or open a lobby that needs Steam.
+	[Collection("Unity frame loop")]
+	public class MainMenuTests
+	{
+		const int MaximumFrames = 20000;
+
+		static IGuiService GuiService => Services.GetService<IGuiService>();
+
+		static FiniteState RuntimeState => Services.GetService<IRuntimeService>()?.Runtime?.FiniteStateMachine.CurrentState;
+
+		// The main menu, shown with its entries, once the out-game view's scene has loaded.
+		static MainMenuScreen MainMenu(ref int frames)
+		{
+			int start = frames;
+			Func<MainMenuScreen> shown = () => GuiService?.GetWindow<MainMenuScreen>(false) is MainMenuScreen menu && menu.Visible
+				&& Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView is OutGameView view && view.IsSceneLoaded
+				&& menu.MainMenuItemsContainer.GetChildren<MainMenuItem>().Count > 0 ? menu : null;
+			PlayerLoop.Run(() => shown() != null || ++start > MaximumFrames);
+			frames = start;
+			return shown();
+		}
+
+		// The entry's click, as its button hands it on.
+		static void Click(MainMenuScreen menu, string entry) =>
+			menu.MainMenuItemsContainer.GetChildren<MainMenuItem>().Single(item => item.MainMenuEntry.Name == entry).SendMessage("OnClickCb");
+
+		[Fact]
+		public void NewGameShowsTheNewGameScreenWhoseSettingAndStartReachTheFirstTurn()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				int frames = 0;
+				MainMenuScreen menu = MainMenu(ref frames);
+				Assert.Equal(new[] { "MainMenuNewGame", "MainMenuLoadGame", "MainMenuJoinGame", "MainMenuSettings", "MainMenuMods", "MainMenuResourcesExport",
+					"MainMenuCredits", "MainMenuExit" }, menu.MainMenuItemsContainer.GetChildren<MainMenuItem>().Select(item => item.MainMenuEntry.Name));
+
+				Click(menu, "MainMenuNewGame");
+				NewGameScreen screen = GuiService.GetWindow<NewGameScreen>(false);
+				PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
+				Assert.True(screen.Visible);
+				// The game speed's drop list hands the chosen item to the screen.
+				GameSettingDefinition gameSpeed = Databases.GetDatabase<GameSettingDefinition>(false).GetValue("GameSpeed");
+				screen.OnSettingModified(gameSpeed, gameSpeed.GetItemDefinitionByName("Fast"));
+
+				screen.SendMessage("OnClickStartCb");
+				PlayerLoop.Run(() => program.Client?.CurrentState is GameClientState_Turn_Main || ++frames > MaximumFrames);
+				Assert.IsType<GameClientState_Turn_Main>(program.Client.CurrentState);
+				Assert.Equal(0, program.Client.Game.Turn);
+				Assert.Equal("Fast", program.Client.Game.GameSpeed.ToString());
+			}
+		}
+
+		// Credits and join game show their screens (joining disabled: Steam is not running), each left back to the menu.
+		[Fact]
+		public void CreditsAndJoinGameShowTheirScreensAndExitAsksThenQuits()
+		{
+			using (new Definitions.ProgramRun())
+			{
+				int frames = 0;
+				MainMenuScreen menu = MainMenu(ref frames);
+				Click(menu, "MainMenuCredits");
+				PlayerLoop.Run(() => GuiService.GetWindow<CreditScreen>(false).Visible || ++frames > MaximumFrames);
+				Assert.True(GuiService.GetWindow<CreditScreen>(false).Visible);
+				GuiService.GetWindow<CreditScreen>(false).HandleInput(InputAction.Exit);
+				Assert.Same(menu, MainMenu(ref frames));
+				Click(menu, "MainMenuJoinGame");
+				PlayerLoop.Run(() => GuiService.GetWindow<JoinGameScreen>(false).Visible || ++frames > MaximumFrames);
+				Assert.True(GuiService.GetWindow<JoinGameScreen>(false).Visible);
+				Assert.False(GuiService.GetWindow<JoinGameScreen>(false).JoinButton.Enable);
+				GuiService.GetWindow<JoinGameScreen>(false).HandleInput(InputAction.Exit);
+				Assert.Same(menu, MainMenu(ref frames));
+
+				Click(menu, "MainMenuExit");
+				MessageBoxWindow box = GuiService.GetWindow<MessageBoxWindow>(false);
+				PlayerLoop.Run(() => box.Visible || ++frames > MaximumFrames);
+				Assert.True(box.Visible);
+
+				box.SendMessage("OnValidateCb");
+				Assert.False(PlayerLoop.Run(() => ++frames > MaximumFrames));
+			}
+		}
+
+		// A Public lobby needs Steam: the player is told, and the main menu comes back.
+		[Fact]
+		public void APublicLobbyWithoutSteamGoesBackToTheMainMenu()
+		{
+			using (new Definitions.ProgramRun())
+			{
+				int frames = 0;
+				MainMenuScreen menu = MainMenu(ref frames);
+				menu.OpenLobbyAndWatchSessionOpening(SessionMode.Public, false);
+				PlayerLoop.Run(() => RuntimeState is RuntimeState_Lobby || ++frames > MaximumFrames);
+				PlayerLoop.Run(() => RuntimeState is RuntimeState_OutGame || ++frames > MaximumFrames);
+				Assert.IsType<RuntimeState_OutGame>(RuntimeState);
+				MessageBoxWindow box = GuiService.GetWindow<MessageBoxWindow>(false);
+				Assert.True(box.Visible);
+				box.SendMessage("OnValidateCb");
+				Assert.Same(menu, MainMenu(ref frames));
+				Assert.False(box.Visible);
+			}
+		}
+	}
+}
