@@ -100,11 +100,11 @@ namespace Cyrotor.Tests
 				int frames = 0;
 				MainMenuScreen menu = MainMenu(ref frames);
 				menu.OpenLobbyAndWatchSessionOpening(SessionMode.Public, false);
-				PlayerLoop.Run(() => RuntimeState is RuntimeState_Lobby || ++frames > MaximumFrames);
+				MessageBoxWindow box = GuiService.GetWindow<MessageBoxWindow>(false);
+				PlayerLoop.Run(() => box.Visible || ++frames > MaximumFrames);
+				Assert.True(box.Visible);
 				PlayerLoop.Run(() => RuntimeState is RuntimeState_OutGame || ++frames > MaximumFrames);
 				Assert.IsType<RuntimeState_OutGame>(RuntimeState);
-				MessageBoxWindow box = GuiService.GetWindow<MessageBoxWindow>(false);
-				Assert.True(box.Visible);
 				box.SendMessage("OnValidateCb");
 				Assert.Same(menu, MainMenu(ref frames));
 				Assert.False(box.Visible);
