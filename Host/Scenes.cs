@@ -240,9 +240,13 @@ namespace Host
                 ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"),
                 ("PlanetLabel/PlanetTooltipFrame", "AgeTooltip"));
             RegisterWindow("Gui/ControlBannerSeparator", "AgeTransform");
+            // A screen's toggle on the control banner: its icon, the senate's and diplomacy's extra icon and alert.
+            RegisterWindow("Gui/ControlBannerToggle", "ControlBannerToggle+AgeTooltip", ("Toggle", "AgeControlToggle"), ("ImageIcon", "AgePrimitiveImage"),
+                ("AdditionalIcon", "AgePrimitiveImage+AgeTooltip"), ("ContextualAlertGroup", "AgeTransform"));
             RegisterWindow("Gui/SidePanelsWindow", "SidePanelsWindow", ("SidePanelsTable", "AgeTransform"));
             RegisterWindow("Gui/GameOverlayWindow", "GameOverlayWindow", ("TopLeftBannersGroup", "AgeTransform"), ("TertiaryGroup", "AgeTransform"),
-                ("ControlBanner", "ControlBanner"), ("ControlBanner/TogglesTable", "AgeTransform"), ("ControlBanner/SeparatorPrefab", "Gui/ControlBannerSeparator"),
+                ("ControlBanner", "ControlBanner"), ("ControlBanner/TogglesTable", "AgeTransform"), ("ControlBanner/TogglePrefab", "Gui/ControlBannerToggle"),
+                ("ControlBanner/SeparatorPrefab", "Gui/ControlBannerSeparator"),
                 ("EmpireBanner", "EmpireBanner"), ("EmpireBanner/MoneyLabel", "AgePrimitiveLabel"), ("EmpireBanner/ManpowerLabel", "AgePrimitiveLabel"),
                 ("EmpireBanner/EmpirePointLabel", "AgePrimitiveLabel"),
                 ("StrategicsBanner", "ResourcesPanel"), ("StrategicsBanner/ResourceItemsTable", "AgeTransform"),
