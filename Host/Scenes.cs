@@ -79,6 +79,25 @@ namespace Host
                 ("GameVersionInfoItem/ModsLabel", "AgePrimitiveLabel"), ("GameVersionInfoItem/DLCItemPrefab", "Gui/DLCItemMinimal"),
                 ("SaveGameButton", "AgeTransform+AgeTooltip"), ("LoadGameButton", "AgeTransform+AgeTooltip"), ("QuitGameButton", "AgeTransform+AgeTooltip"),
                 ("ExitToDesktopButton", "AgeTransform+AgeTooltip"));
+            // The options window that the main menu's and the game menu's Settings show: a tab toggle and a panel a category, which
+            // it instantiates from their prefabs, each panel's table holding an item an option, from the item prefab of its kind.
+            RegisterWindow("Gui/OptionsTabToggle", "OptionsTabToggle", ("Toggle", "AgeControlToggle"), ("TitleLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/OptionCheckboxItem", "OptionCheckboxItem", ("TitleLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"), ("Toggle", "AgeControlToggle"));
+            RegisterWindow("Gui/OptionDropListItem", "OptionDropListItem", ("TitleLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"), ("DropList", "AgeControlDropList"),
+                ("DropList/CurrentItem", "AgeTransform"), ("DropList/PopupMenu", "AgeControlPopup"), ("DropList/PopupMenu/Table", "AgeTransform"),
+                ("DropList/PopupMenu/ItemTemplate", "AgeTransform+AgeControlToggle"));
+            RegisterWindow("Gui/OptionSliderItem", "OptionSliderItem", ("TitleLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"),
+                ("SliderContainer", "AgeControlDalnoLixArea"), ("Slider", "AgeControlSlider"));
+            RegisterWindow("Gui/OptionKeyMappingItem", "OptionKeyMappingItem", ("TitleLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"),
+                ("PrimaryKeyBindingField", "AgeControlKeyBindingField"), ("PrimaryKeyBindingField/Label", "AgePrimitiveLabel"),
+                ("SecondaryKeyBindingField", "AgeControlKeyBindingField"), ("SecondaryKeyBindingField/Label", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/OptionsTabPanel", "OptionsTabPanel", ("OptionsTable", "AgeTransform"), ("OptionCheckboxPrefab", "Gui/OptionCheckboxItem"),
+                ("OptionDropListPrefab", "Gui/OptionDropListItem"), ("OptionSliderPrefab", "Gui/OptionSliderItem"), ("OptionKeyMappingPrefab", "Gui/OptionKeyMappingItem"));
+            RegisterWindow("Gui/OptionsModalWindow", "OptionsModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+                ("OptionsTabTogglePrefab", "Gui/OptionsTabToggle"), ("OptionsTabPanelPrefab", "Gui/OptionsTabPanel"), ("RadioGroup", "GuiRadioGroup"),
+                ("RadioGroup/TogglesTable", "AgeTransform"), ("TabPanelsContainer", "AgeTransform"), ("CancelButton", "AgeControlButton"),
+                ("ApplyButton", "AgeControlButton"), ("ResetButton", "AgeControlButton"), ("ResetInGameButton", "AgeControlButton"),
+                ("OutGameParts", "AgeTransform"), ("InGameParts", "AgeTransform"));
             // The windows whose visibility the game menu's save and load checks read (Gui.CanSave, Gui.CanLoad).
             RegisterWindow("Gui/BattleLoadingWindow", "BattleLoadingWindow");
             RegisterWindow("Gui/MessageBoxWindow", "MessageBoxWindow");
@@ -549,7 +568,8 @@ namespace Host
         // The serialized values that a window's prefab holds on some of its parts (its path and the part's path): a label's font
         // (a blank placeholder) where the code measures text, the animation of a label's text where the code fills its values, the
         // technology screen's viewport, which moves and zooms through its modifier set (its position, then its zoom controller's value),
-        // the end-turn timers' arcs, whose end angle runs down with the time left, and the players' list, which fades in and out.
+        // the end-turn timers' arcs, whose end angle runs down with the time left, the players' list, which fades in and out, and the
+        // options' drop lists, which show their items' labels.
         static readonly Action<Component> BlankFont = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>());
         static readonly Action<Component> TimerArc = arc => arc.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgePrimitiveArc", "MaxAngle") };
         static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new()
@@ -575,6 +595,7 @@ namespace Host
             ["Gui/EndTurnWindow/PlayersListPanel"] = panel => panel.GetComponent<AgeModifierSet>().ModifierItems =
                 new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ScanNodeLabel/NameLabel"] = BlankFont,
+            ["Gui/OptionDropListItem/DropList"] = dropList => ((AgeControlDropList)dropList).ShowLabels = true,
             ["Gui/TechnologyScreen/Viewport"] = viewport => viewport.GetComponent<AgeModifierSet>().ModifierItems = new[]
             {
                 Interpolation("AgeTransform", "X"),

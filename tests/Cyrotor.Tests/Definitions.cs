@@ -40,6 +40,11 @@ namespace Cyrotor.Tests
 			internal ProgramRun()
 			{
 				Host.Scenes.Install();
+				// Behind the launch check, what the bootloader does before the scenes: the application's statics, then the user's
+				// registry imported (Bootloader.Start) into the registry of a new process, empty.
+				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EndlessSpace2Application).TypeHandle);
+				Application.Registry.Clear();
+				Application.LoadRegistry();
 				UnityEngine.SceneManagement.SceneManager.LoadScene(Host.Scenes.Main);
 			}
 
