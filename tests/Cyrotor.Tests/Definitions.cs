@@ -29,20 +29,31 @@ namespace Cyrotor.Tests
 		}
 
 		// The program run from its main scene in the test's process, until the player quits: the scenes unload; the services,
-		// databases and GUI definition that the run set go.
+		// databases and GUI definition that the run set go, and the user's registry file that its quit saved is put back as the
+		// suite's first run found it, unless the run keeps it for the next one (a restart).
 		internal sealed class ProgramRun : IDisposable
 		{
 			static readonly Dictionary<Type, IService> services = (Dictionary<Type, IService>)typeof(Services).GetField("services", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			// The user's registry file as the suite's first run found it (null: there was none).
+			static byte[] userRegistry;
+			static bool userRegistryRead;
 			readonly List<Type> servicesBefore = services.Keys.ToList();
 			readonly int revision = Databases.CurrentRevision;
 			readonly bool highDefinition = AgeUtils.HighDefinition;
+			readonly bool keepsSavedRegistry;
 
-			internal ProgramRun()
+			internal ProgramRun(bool keepsSavedRegistry = false)
 			{
+				this.keepsSavedRegistry = keepsSavedRegistry;
 				Host.Scenes.Install();
 				// Behind the launch check, what the bootloader does before the scenes: the application's statics, then the user's
 				// registry imported (Bootloader.Start) into the registry of a new process, empty.
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EndlessSpace2Application).TypeHandle);
+				if (!userRegistryRead)
+				{
+					userRegistry = System.IO.File.Exists(Application.RegistryPath) ? System.IO.File.ReadAllBytes(Application.RegistryPath) : null;
+					userRegistryRead = true;
+				}
 				Application.Registry.Clear();
 				Application.LoadRegistry();
 				UnityEngine.SceneManagement.SceneManager.LoadScene(Host.Scenes.Main);
@@ -66,6 +77,13 @@ namespace Cyrotor.Tests
 			{
 				UnityEngine.Application.Quit();
 				UnityEngine.PlayerLoop.RunFrame();
+				if (!this.keepsSavedRegistry)
+				{
+					if (userRegistry != null)
+						System.IO.File.WriteAllBytes(Application.RegistryPath, userRegistry);
+					else
+						System.IO.File.Delete(Application.RegistryPath);
+				}
 				foreach (Type type in services.Keys.Except(this.servicesBefore).ToList())
 					Services.RemoveService(type);
 				Databases.RollbackTo(this.revision);
