@@ -56,13 +56,46 @@ namespace Cyrotor.Tests
 			}
 		}
 
-		// The main menu's Settings, once the main menu shows: the options window, shown.
+		[Fact]
+		public void CancelPutsBackTheOptionsChangedInTheWindow()
+		{
+			using (new Definitions.ProgramRun())
+			{
+				OptionsModalWindow window = OpenOptions();
+				OptionCheckboxItem subtitles = Item<OptionCheckboxItem>(window, "DisplaySubtitles");
+				subtitles.Toggle.State = false;
+				subtitles.SendMessage("OnSwitchCb", subtitles.Toggle.gameObject);
+				Assert.False(Services.GetService<IGameplayOptionsService>().DisplaySubtitles);
+
+				// Cancel asks whether to leave without applying; the player confirms.
+				var errors = new List<string>();
+				UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+				UnityEngine.Application.logMessageReceived += listener;
+				window.SendMessage("OnCancelCb");
+				MessageBoxWindow messageBox = Services.GetService<IGuiService>().GetWindow<MessageBoxWindow>();
+				int frames = 0;
+				PlayerLoop.Run(() => messageBox.Visible || ++frames > MaximumFrames);
+				messageBox.SendMessage("OnValidateCb");
+				PlayerLoop.Run(() => !window.Visible || ++frames > MaximumFrames);
+				UnityEngine.Application.logMessageReceived -= listener;
+
+				Assert.Empty(errors);
+				Assert.False(window.Visible);
+				Assert.True(Services.GetService<IGameplayOptionsService>().DisplaySubtitles);
+			}
+		}
+
+		// The main menu's Settings entry, once the main menu shows its entries and the out-game view's scene has loaded: the options
+		// window, shown.
 		static OptionsModalWindow OpenOptions()
 		{
 			int frames = 0;
 			Func<IGuiService> gui = () => Services.GetService<IGuiService>();
-			PlayerLoop.Run(() => gui()?.GetWindow<MainMenuScreen>(false)?.Visible == true || ++frames > MaximumFrames);
-			gui().GetWindow<MainMenuScreen>().SendMessage("OnClickMainMenuSettings");
+			Func<MainMenuItem> settings = () => gui()?.GetWindow<MainMenuScreen>(false)?.MainMenuItemsContainer.GetChildren<MainMenuItem>()
+				.SingleOrDefault(item => item.MainMenuEntry.Name == "MainMenuSettings");
+			PlayerLoop.Run(() => (settings() != null && Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView is OutGameView view && view.IsSceneLoaded)
+				|| ++frames > MaximumFrames);
+			settings().SendMessage("OnClickCb");
 			OptionsModalWindow window = gui().GetWindow<OptionsModalWindow>();
 			PlayerLoop.Run(() => window.Visible || ++frames > MaximumFrames);
 			Assert.True(window.Visible);
