@@ -445,6 +445,101 @@ namespace Host
                 ("TechnologyLookupPanel", "TechnologyLookupPanel"), ("TechnologyLookupPanel/LookupTextField", "AgeControlTextField"),
                 ("TechnologyLookupPanel/LookupTextField/Label", "AgePrimitiveLabel"), ("TechnologyLookupPanel/MatchesGroup", "AgeTransform"),
                 ("TechnologyLookupPanel/MatchesCountField", "GuiValueField"));
+            // The military screen: its fleets' table, ships' list, design list (an item a design) and overview, its manpower and play deck side
+            // panels; the design window, whose edition panel lists the modules (an item a module) and the hull's slots (an item a slot).
+            RegisterWindow("Gui/ShipDesignItem", "ShipDesignItem", ("SelectionToggle", "AgeControlToggle"), ("Icon", "AgePrimitiveImage"),
+                ("RoleIcon", "AgePrimitiveImage+AgeTooltip"), ("Title", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"), ("HighlightTarget", "GuiHighlightShapeTarget"));
+            RegisterWindow("Gui/ShipDesignResourceItem", "ShipDesignResourceItem", ("ResourceIcon", "AgePrimitiveImage"), ("StockLabel", "AgePrimitiveLabel"),
+                ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/ShipDesignModuleItem", "ShipDesignModuleItem", ("Icon", "AgePrimitiveImage"), ("Tooltip", "AgeTooltip"),
+                ("DragControl", "AgeControlDragArea"), ("HighlightTarget", "GuiHighlightShapeTarget"));
+            RegisterWindow("Gui/ShipDesignEditionSlotItem", "ShipDesignEditionSlotItem", ("SlotTooltip", "AgeTooltip"), ("DragArea", "AgeControlDragArea"),
+                ("UnequipedModuleGroup", "AgeTransform"), ("EquipedModuleGroup", "AgeTransform"), ("ModuleImage", "AgePrimitiveImage"),
+                ("SlotPairingFlag", "AgeTransform"), ("SlotMultiplier2", "AgeTransform"), ("SlotMultiplier3", "AgeTransform"), ("SlotMultiplier4", "AgeTransform"),
+                ("SlotCategoriesTable", "AgeTransform"), ("EquipedModuleButton", "AgeControlButton+AgeTooltip"), ("ValidTargetMarker", "AgeTransform"),
+                ("JustSelectedMarker", "AgeTransform"), ("PositionMarker", "AgeTransform"), ("SpecialCostMarker", "AgeTransform"),
+                ("SpecialCostImage", "AgePrimitiveImage"), ("DragDropHighlightBackground", "AgeTransform"));
+            RegisterWindow("Gui/ShipDesignOverviewSlotItem", "ShipDesignOverviewSlotItem", ("SlotTooltip", "AgeTooltip"), ("SlotSector", "AgePrimitiveSector"));
+            RegisterWindow("Gui/MilitaryManPowerSidePanel", "MilitaryManPowerSidePanel", ("ContentGroup", "AgeTransform"), ("ManPowerStockLabel", "AgePrimitiveLabel"),
+                ("ManPowerRawGainLabel", "AgePrimitiveLabel"), ("ManPowerFleetSystemUpkeepLabel", "AgePrimitiveLabel"), ("ManPowerNetGainLabel", "AgePrimitiveLabel"),
+                ("InfantryArc", "AgePrimitiveArc"), ("InfantryGroup", "AgeTransform"), ("InfantryTooltip", "AgeTooltip"),
+                ("InfantryPowerValueLabel", "AgePrimitiveLabel"), ("InfantryCurve", "AgePrimitiveCurve"), ("TankArc", "AgePrimitiveArc"), ("TankGroup", "AgeTransform"),
+                ("TankTooltip", "AgeTooltip"), ("TanksPowerValueLabel", "AgePrimitiveLabel"), ("TankCurve", "AgePrimitiveCurve"), ("PlaneGroup", "AgeTransform"),
+                ("PlaneArc", "AgePrimitiveArc"), ("PlaneTooltip", "AgeTooltip"), ("PlanesPowerValueLabel", "AgePrimitiveLabel"), ("PlaneCurve", "AgePrimitiveCurve"),
+                ("ManPowerTitleGroup", "AgeTransform"), ("GroundBattleUnitsGroup", "AgeTransform"), ("EnrollButton", "AgeControlButton+AgeTooltip"),
+                ("EnrollTooltip", "AgeTooltip"));
+            RegisterWindow("Gui/MilitaryPlayCardDeckSidePanel", "MilitaryPlayCardDeckSidePanel", ("ContentGroup", "AgeTransform"), ("Description", "AgePrimitiveLabel"),
+                ("OpenDeckPanelButton", "AgeTransform+AgeTooltip"));
+            RegisterWindow("Gui/ShipDesignEditionPanel", "ShipDesignEditionPanel+GuiPlayerEmpireChangeNotifier", ("ShipDesignSlotItemPrefab", "Gui/ShipDesignEditionSlotItem"),
+                ("ShipDesignSlotItemsContainer", "AgeTransform"), ("ShipViewport", "AgeTransform+AgeControlDragArea"), ("ShipViewportTexture", "AgePrimitiveTexture"),
+                ("TooltipAnchor", "AgeTransform"), ("SimpleStatsGroup", "AgeTransform"), ("HealthLabel", "AgePrimitiveLabel+AgeTooltip"), ("ManPowerLabel", "AgePrimitiveLabel+AgeTooltip"),
+                ("OffensivePowerLabel", "AgePrimitiveLabel+AgeTooltip"), ("DefensivePowerLabel", "AgePrimitiveLabel+AgeTooltip"), ("MovementPointsLabel", "AgePrimitiveLabel"),
+                ("CommandPointsLabel", "AgePrimitiveLabel"), ("ShipDesignModulePrefab", "Gui/ShipDesignModuleItem"), ("TopLeftTable", "AgeTransform"),
+                ("TopLeftTableMainContent", "AgeTransform"), ("CharacteristicsTable", "AgeTransform"), ("NameTextField", "AgeControlTextField"),
+                ("NameTextField/Label", "AgePrimitiveLabel"), ("NameTextFieldReadOnlyModifier", "GuiReadOnlyModifier"), ("HullDropList", "AgeControlDropList"),
+                ("HullDropList/CurrentItem", "AgeTransform"), ("HullDropList/PopupMenu", "AgeControlPopup"), ("HullDropList/PopupMenu/Table", "AgeTransform"),
+                ("HullDropList/PopupMenu/ItemTemplate", "AgeTransform+AgeControlToggle"), ("HullDropListTooltip", "AgeTooltip"), ("HullLabel", "AgePrimitiveLabel"),
+                ("HullLabelTooltip", "AgeTooltip"), ("SizeLabel", "AgePrimitiveLabel"), ("SizeLabelTooltip", "AgeTooltip"),
+                ("SizeModuleMultiplierLabel", "AgePrimitiveLabel"), ("SizeModuleMultiplierLabelTooltip", "AgeTooltip"), ("RoleLabel", "AgePrimitiveLabel"),
+                ("RoleLabelTooltip", "AgeTooltip"), ("BonusesGroup", "AgeTransform"), ("Bonus1Label", "AgePrimitiveLabel"), ("Bonus1LabelTooltip", "AgeTooltip"),
+                ("Bonus2Label", "AgePrimitiveLabel"), ("Bonus2LabelTooltip", "AgeTooltip"), ("CostsTable", "AgeTransform"),
+                ("ResourceItemPrefab", "Gui/ShipDesignResourceItem"), ("ResourceItemLargePrefab", "Gui/ShipDesignResourceItem"),
+                ("ConstructionCostGroup", "AgeTransform"), ("ConstructionCostTitle", "AgePrimitiveLabel"), ("ConstructionCostMainGroup", "AgeTransform"),
+                ("ConstructionCostStrategyGroup", "AgeTransform"), ("UpgradeCostGroup", "AgeTransform"), ("UpgradeCostTitle", "AgePrimitiveLabel+AgeTooltip"),
+                ("UpgradeCostDust", "ShipDesignResourceItem"), ("UpgradeCostStrategyGroup", "AgeTransform"), ("UpkeepLabel", "AgePrimitiveLabel"),
+                ("UpkeepTooltip", "AgeTooltip"), ("EmpireResourcesPanel", "ResourcesPanel"), ("EmpireResourcesPanel/ResourceItemsTable", "AgeTransform"),
+                ("EmpireMoneyLabel", "AgePrimitiveLabel"), ("ArksVisualNoticeLabel", "AgePrimitiveLabel"), ("ModulesGroup", "AgeTransform"),
+                ("ModuleCategoriesGroup", "GuiRadioGroup"), ("ModuleCategoriesGroup/TogglesTable", "AgeTransform"), ("ModulesScrollView", "AgeControlScrollView"),
+                ("ModulesTable", "AgeTransform"), ("ShowObsoleteModulesToggle", "AgeControlToggle"), ("StatisticsTable", "AgeTransform"),
+                ("OffensiveBalanceGauge", "RepartitionHorizontalGauge"), ("OffensiveBalanceGauge/LeftGauge", "AgeTransform"),
+                ("OffensiveBalanceGauge/RightGauge", "AgeTransform"), ("DefensiveBalanceGauge", "RepartitionHorizontalGauge"),
+                ("DefensiveBalanceGauge/LeftGauge", "AgeTransform"), ("DefensiveBalanceGauge/RightGauge", "AgeTransform"), ("RangeEfficienciesTable", "AgeTransform"),
+                ("LongRangeEfficiencyLabel", "AgePrimitiveLabel"), ("MediumRangeEfficiencyLabel", "AgePrimitiveLabel"),
+                ("ShortRangeEfficiencyLabel", "AgePrimitiveLabel"), ("ShowDetailedStatsToggle", "AgeControlToggle"), ("ShowDetailedStatsTitle", "AgePrimitiveLabel"),
+                ("KineticPowerLabel", "AgePrimitiveLabel"), ("KineticPowerTooltip", "AgeTooltip"), ("MissilePowerLabel", "AgePrimitiveLabel"),
+                ("MissilePowerTooltip", "AgeTooltip"), ("LaserPowerLabel", "AgePrimitiveLabel"), ("LaserPowerTooltip", "AgeTooltip"),
+                ("BeamPowerLabel", "AgePrimitiveLabel"), ("BeamPowerTooltip", "AgeTooltip"), ("FighterCountLabel", "AgePrimitiveLabel"),
+                ("BomberCountLabel", "AgePrimitiveLabel"), ("PlatingHealthBonusLabel", "AgePrimitiveLabel"), ("PlatingAbsorptionLabel", "AgePrimitiveLabel"),
+                ("PlatingAbsorptionTooltip", "AgeTooltip"), ("ShieldCapacityLabel", "AgePrimitiveLabel"), ("ShieldAbsorptionLabel", "AgePrimitiveLabel"),
+                ("ShieldAbsorptionTooltip", "AgeTooltip"), ("LongRangeDPSLabel", "AgePrimitiveLabel"), ("MediumRangeDPSLabel", "AgePrimitiveLabel"),
+                ("ShortRangeDPSLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/ShipDesignModalWindow", "ShipDesignModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+                ("ShipDesignEditionPanelPrefab", "Gui/ShipDesignEditionPanel"), ("TitleShipDesignName", "AgePrimitiveLabel"),
+                ("AutoDesignButton", "AgeControlButton+AgeTooltip"), ("ResetDesignButton", "AgeControlButton+AgeTooltip"),
+                ("ApplyDesignButton", "AgeControlButton+AgeTooltip"), ("CreateDesignButton", "AgeControlButton+AgeTooltip"),
+                ("EditLatestDesignButton", "AgeControlButton+AgeTooltip"), ("ReadOnlyLabel", "AgePrimitiveLabel+AgeTooltip"), ("TooltipAnchor", "AgeTransform"));
+            RegisterWindow("Gui/MilitaryScreen", "MilitaryScreen+GuiPlayerEmpireChangeNotifier", ("MilitaryManPowerSidePanelPrefab", "Gui/MilitaryManPowerSidePanel"),
+                ("MilitaryPlayCardDeckSidePanelPrefab", "Gui/MilitaryPlayCardDeckSidePanel"), ("FleetsTable", "GuiTable"),
+                ("FleetsTable/HeaderPrefab", "Gui/GuiTableHeader"), ("FleetsTable/LinePrefab", "Gui/GuiTableLine"), ("FleetsTable/HeadersTable", "AgeTransform"),
+                ("FleetsTable/LinesTable", "AgeTransform"), ("FleetsTable/LinesScrollView", "AgeControlScrollView"), ("ShipsListPanel", "MilitaryShipsListPanel"),
+                ("ShipsListPanel/FleetHeroPanel", "FleetHeroPanel"), ("ShipsListPanel/GarrisonPanelPrefab", "Gui/GarrisonPanel"),
+                ("ShipsListPanel/GarrisonPanelsTable", "AgeTransform"), ("ShipsListPanel/GarrisonPanelsScrollView", "AgeControlScrollView"),
+                ("ShipsListPanel/ActionBanner", "AgeTransform"), ("ShipsListPanel/SelectAllButton", "AgeControlButton+AgeTooltip"),
+                ("ShipsListPanel/CreateButton", "AgeControlButton+AgeTooltip"), ("ShipsListPanel/RepairButton", "AgeControlButton+AgeTooltip"),
+                ("ShipsListPanel/RetrofitButton", "AgeControlButton+AgeTooltip"), ("ShipsListPanel/ScrapButton", "AgeControlButton+AgeTooltip"),
+                ("ShipsListPanel/SellButton", "AgeControlButton+AgeTooltip"), ("ShipsListPanel/OtherEmpireBanner", "AgeTransform"),
+                ("ShipsListPanel/OtherEmpireContent", "AgePrimitiveLabel"), ("ShipDesignsPanel", "ShipDesignsListPanel"),
+                ("ShipDesignsPanel/ShipDesignItemPrefab", "Gui/ShipDesignItem"), ("ShipDesignsPanel/ShipDesignScrollview", "AgeControlScrollView"),
+                ("ShipDesignsPanel/ShipDesignItemsTable", "AgeTransform"), ("ShipDesignsPanel/CreateShipDesignButton", "AgeControlButton+AgeTooltip"),
+                ("ShipDesignsPanel/EditShipDesignButton", "AgeControlButton+AgeTooltip"), ("ShipDesignsPanel/DeleteShipDesignButton", "AgeControlButton+AgeTooltip"),
+                ("ShipDesignsPanel/AutoUpgradeShipDesignButton", "AgeControlButton+AgeTooltip"), ("ShipDesignsPanel/CreateShipCircle", "AgeTransform"),
+                ("ShipDesignOverviewPanel", "ShipDesignOverviewPanel"), ("ShipDesignOverviewPanel/ShipDesignSlotItemPrefab", "Gui/ShipDesignOverviewSlotItem"),
+                ("ShipDesignOverviewPanel/ShipDesignSlotItemsContainer", "AgeTransform"), ("ShipDesignOverviewPanel/ShipViewport", "AgeTransform"),
+                ("ShipDesignOverviewPanel/ShipViewportTexture", "AgePrimitiveTexture"), ("ShipDesignOverviewPanel/TooltipAnchor", "AgeTransform"),
+                ("ShipDesignOverviewPanel/SimpleStatsGroup", "AgeTransform"), ("ShipDesignOverviewPanel/HealthLabel", "AgePrimitiveLabel+AgeTooltip"),
+                ("ShipDesignOverviewPanel/ManPowerLabel", "AgePrimitiveLabel+AgeTooltip"), ("ShipDesignOverviewPanel/OffensivePowerLabel", "AgePrimitiveLabel+AgeTooltip"),
+                ("ShipDesignOverviewPanel/DefensivePowerLabel", "AgePrimitiveLabel+AgeTooltip"), ("ShipDesignOverviewPanel/MovementPointsLabel", "AgePrimitiveLabel"),
+                ("ShipDesignOverviewPanel/CommandPointsLabel", "AgePrimitiveLabel"), ("ShipDesignOverviewPanel/TitleLabel", "AgePrimitiveLabel"),
+                ("ShipDesignOverviewPanel/LoadingInfo", "AgeTransform"), ("ShipDesignOverviewPanel/NameLabel", "AgePrimitiveLabel"),
+                ("ShipDesignOverviewPanel/HullLabel", "AgePrimitiveLabel"), ("ShipDesignOverviewPanel/HullTooltip", "AgeTooltip"),
+                ("ShipDesignOverviewPanel/SizeLabel", "AgePrimitiveLabel"), ("ShipDesignOverviewPanel/SizeTooltip", "AgeTooltip"),
+                ("ShipDesignOverviewPanel/RoleLabel", "AgePrimitiveLabel"), ("ShipDesignOverviewPanel/RoleTooltip", "AgeTooltip"),
+                ("ShipDesignOverviewPanel/Bonus1Group", "AgeTransform"), ("ShipDesignOverviewPanel/Bonus1Label", "AgePrimitiveLabel"),
+                ("ShipDesignOverviewPanel/Bonus1Tooltip", "AgeTooltip"), ("ShipDesignOverviewPanel/Bonus2Group", "AgeTransform"),
+                ("ShipDesignOverviewPanel/Bonus2Label", "AgePrimitiveLabel"), ("ShipDesignOverviewPanel/Bonus2Tooltip", "AgeTooltip"),
+                ("RenameFleetButton", "AgeControlButton+AgeTooltip"), ("RetrofitFleetButton", "AgeControlButton+AgeTooltip"),
+                ("DisbandFleetButton", "AgeControlButton+AgeTooltip"), ("FleetButtonsGroup", "AgeTransform"), ("ShipButtonsGroup", "AgeTransform"),
+                ("ShipDesignButtonsGroup", "AgeTransform"));
         }
 
         public static void Build(string sceneName)
@@ -492,6 +587,8 @@ namespace Host
             Child(outGameView, "MainMenuLogo");
             // The galaxy view: its overview level (the default one and the one a turn targets, with its camera) and its techniques, the
             // default one among them.
+            // The renderer of the ship design views that the military screen and the design window show.
+            Script(Child(view, "ShipDesignRenderer"), "ShipDesignRenderer");
             var galaxyView = Child(view, "GalaxyView");
             var overview = Child(galaxyView, "GalaxyOverview");
             Script(overview, "GalaxyViewCameraController");
@@ -661,7 +758,7 @@ namespace Host
         // (a blank placeholder) where the code measures text, the animation of a label's text where the code fills its values, the
         // technology screen's viewport, which moves and zooms through its modifier set (its position, then its zoom controller's value),
         // the end-turn timers' arcs, whose end angle runs down with the time left, the players' list, which fades in and out, and the
-        // options' drop lists, which show their items' labels.
+        // options' drop lists and the design window's hulls, which show their items' labels.
         static readonly Action<Component> BlankFont = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>());
         static readonly Action<Component> TimerArc = arc => arc.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgePrimitiveArc", "MaxAngle") };
         static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new()
@@ -688,6 +785,7 @@ namespace Host
                 new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ScanNodeLabel/NameLabel"] = BlankFont,
             ["Gui/OptionDropListItem/DropList"] = dropList => ((AgeControlDropList)dropList).ShowLabels = true,
+            ["Gui/ShipDesignEditionPanel/HullDropList"] = dropList => ((AgeControlDropList)dropList).ShowLabels = true,
             ["Gui/MessageBoxWindow/MessageLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/ValidateLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/TimeoutGaugeModifier"] = set => ((AgeModifierSet)set).ModifierItems = new[] { new AgeModifierItem() },

@@ -1,0 +1,107 @@
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// Ship design: the military screen, opened from the control banner, lists the empire's designs; its design window creates
+	// one with a module placed, and a design is deleted from the screen.
+	[Collection("Unity frame loop")]
+	public class ShipDesignTests
+	{
+		const int MaximumFrames = 20000;
+		// The frames that an order takes at most, from the player's post to its result in the game.
+		const int OrderFrames = 600;
+
+		[Fact]
+		public void TheDesignWindowCreatesADesignThatTheMilitaryScreenListsAndTheScreenDeletesAnother()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				MilitaryScreen screen = OpenMilitaryScreen(program);
+				DepartmentOfDefense defense = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>();
+				ShipDesign starting = Assert.Single(defense.AvailableShipDesigns);
+				Assert.Contains(Listed(screen), design => design.ShipDesign == starting);
+
+				ShipDesignEditionPanel panel = ShowDesignWindow(screen);
+				panel.HullDropList.SelectedItem = 1;
+				panel.SendMessage("OnHullDropListSelectionCb", null);
+				PlayerLoop.RunFrame();
+				Name(panel, "Picket");
+				panel.ModulesTable.GetChildren<ShipDesignModuleItem>(true).First().OnDoubleClickCb();
+				Assert.NotNull(Assert.Single(panel.GuiShipDesign.ShipDesign.Layout.Slots).ModuleDefinition);
+				ShipDesignModalWindow window = Gui.GuiService.GetWindow<ShipDesignModalWindow>();
+				PlayerLoop.RunFrame();
+				Assert.True(window.CreateDesignButton.Enable);
+				window.SendMessage("OnCreateDesignCb", null);
+				int frames = 0;
+				PlayerLoop.Run(() => Listed(screen).Any(design => design.ShipDesign.UserName == "Picket") || ++frames > OrderFrames);
+				ShipDesign created = defense.AvailableShipDesigns.Single(design => design.UserName == "Picket");
+				Assert.NotNull(created.Layout.Slots[0].ModuleDefinition);
+				Assert.False(window.Visible);
+
+				screen.ShipDesignsPanel.SelectedGuiShipDesign = Listed(screen).Single(design => design.ShipDesign == starting);
+				screen.ShipDesignsPanel.SendMessage("OnDeleteShipDesignCb", null);
+				Gui.GuiService.GetWindow<MessageBoxWindow>().SendMessage("OnValidateCb");
+				frames = 0;
+				PlayerLoop.Run(() => !defense.AvailableShipDesigns.Contains(starting) || ++frames > OrderFrames);
+				Assert.Equal(new[] { created }, defense.AvailableShipDesigns);
+				PlayerLoop.RunFrame();
+				Assert.Equal(new[] { created }, Listed(screen).Select(design => design.ShipDesign));
+			}
+		}
+
+		[Fact]
+		public void ADesignWithNoHullIsRefused()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				ShipDesignEditionPanel panel = ShowDesignWindow(OpenMilitaryScreen(program));
+				Name(panel, "Hulless");
+				ShipDesignModalWindow window = Gui.GuiService.GetWindow<ShipDesignModalWindow>();
+				PlayerLoop.RunFrame();
+				Assert.False(window.CreateDesignButton.Enable);
+				// The order that the create button posts refuses the design.
+				Assert.Throws<Cyrotor.Diagnostics.Exception>(() => new OrderCreateShipDesign(Gui.PlayerEmpire.Index, panel.GuiShipDesign.ShipDesign));
+			}
+		}
+
+		// A new single game, its military screen opened through the control banner's toggle as the player opens it.
+		static MilitaryScreen OpenMilitaryScreen(Definitions.ProgramRun program)
+		{
+			program.NewSingleGame(MaximumFrames);
+			int frames = 0;
+			PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+			MilitaryScreen screen = Gui.GuiService.GetWindow<MilitaryScreen>();
+			ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>().ControlBanner.TogglesTable.GetChildren<ControlBannerToggle>(true)
+				.Single(item => item.Screen == screen);
+			toggle.SendMessage("OnToggleCb", null);
+			PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
+			PlayerLoop.RunFrame();
+			Assert.True(screen.Visible);
+			return screen;
+		}
+
+		// The design window shown by the screen's create button, with its hull chosen: its edition panel.
+		static ShipDesignEditionPanel ShowDesignWindow(MilitaryScreen screen)
+		{
+			screen.ShipDesignsPanel.SendMessage("OnCreateShipDesignCb", null);
+			ShipDesignModalWindow window = Gui.GuiService.GetWindow<ShipDesignModalWindow>();
+			Assert.True(window.Visible);
+			return window.GetComponentInChildren<ShipDesignEditionPanel>();
+		}
+
+		// The name typed in the design window's name field, which then loses the focus.
+		static void Name(ShipDesignEditionPanel panel, string name)
+		{
+			panel.NameTextField.ReplaceInputText(name);
+			panel.SendMessage("OnNameTextFieldChangeCb", null);
+			panel.SendMessage("OnNameTextFieldLoseFocusCb", null);
+		}
+
+		// The designs that the screen's list shows.
+		static GuiShipDesign[] Listed(MilitaryScreen screen) =>
+			screen.ShipDesignsPanel.ShipDesignItemsTable.GetChildren<ShipDesignItem>(true).Where(item => item.GuiShipDesign != null).Select(item => item.GuiShipDesign).ToArray();
+	}
+}
