@@ -450,6 +450,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		yield break;
 	}
 
+	private IEnumerator CreateFleetFromShipDesignNameProcessor(OrderCreateFleetFromShipDesignName order)
+	{
+		return new CreateFleetFromShipDesignNameIterator { order = order, department = this };
+	}
+
 	private sealed class CreateFleetFromShipDesignNameIterator : IEnumerator, IDisposable, IEnumerator<object>
 	{
 		internal OrderCreateFleetFromShipDesignName order;

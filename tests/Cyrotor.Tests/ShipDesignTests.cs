@@ -67,6 +67,27 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		[Fact]
+		public void TheOrderThatCreatesAFleetFromADesignsNameBuildsItsShipsThere()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				program.NewSingleGame(MaximumFrames);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				DepartmentOfDefense defense = ((Empire)player.Empire).GetAgency<DepartmentOfDefense>();
+				Fleet starting = Assert.Single(defense.Fleets);
+				PostOrderResponse? response = null;
+				player.PostOrder(new OrderCreateFleetFromShipDesignName(player.Empire.Index, starting.Position.NodePosition,
+					new System.Collections.Generic.Dictionary<StaticString, int> { ["ShipDesignAttack01Sophons"] = 2 }), (sender, e) => response = e.Result);
+				int frames = 0;
+				PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
+				Assert.Equal(PostOrderResponse.Processed, response);
+				Fleet fleet = Assert.Single(defense.Fleets, item => item != starting);
+				Assert.Equal(starting.Position.NodePosition, fleet.Position.NodePosition);
+				Assert.Equal(2, fleet.Ships.Count(ship => ship.ShipDesign.DefaultName == "ShipDesignAttack01Sophons"));
+			}
+		}
+
 		// A new single game, its military screen opened through the control banner's toggle as the player opens it.
 		static MilitaryScreen OpenMilitaryScreen(Definitions.ProgramRun program)
 		{
