@@ -257,10 +257,10 @@ public class AchievementManager : SteamAchievementManager
 				for (int i = 0; i < e.Runtime.RuntimeModules.Count; i++)
 				{
 					RuntimeModule runtimeModule = e.Runtime.RuntimeModules[i];
-					// The vanilla core module and modules without plugins never disable
+					// The vanilla (standalone) module and modules without plugins never disable
 					// achievements. The first module that modifies gameplay does, and the loop
 					// stops there.
-					if (runtimeModule.Type == RuntimeModuleType.Core && runtimeModule.Name == this.runtimeService.VanillaModuleName)
+					if (runtimeModule.Type == RuntimeModuleType.Standalone && runtimeModule.Name == this.runtimeService.VanillaModuleName)
 					{
 						continue;
 					}
