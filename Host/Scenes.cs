@@ -126,6 +126,26 @@ namespace Host
                 ("ProgressItemTable", "AgeTransform"), ("TipLabel", "AgePrimitiveLabel"), ("PlayerLoadStatusGroup", "AgeTransform"), ("PlayerLoadStatusTable", "AgeTransform"),
                 ("PlayerLoadStatusPrefab", "Gui/PlayerLoadStatus"));
             RegisterWindow("Gui/BlackCurtainWindow", "BlackCurtainWindow");
+            // The resources export screen (the main menu's Resources export): the list of the game's ship, weapon and planet art, and the
+            // panel that exports the chosen one (its textures, its mesh) under the game folder's "Resources Export".
+            RegisterWindow("Gui/ResourcePropertyItem", "ResourceExportPropertyItem", ("TextureMiniatureIcon", "AgePrimitiveImage"),
+                ("PropertyNameLabel", "AgePrimitiveLabel"), ("TextureNameLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/ResourceExportMaterialItem", "ResourceExportMaterialItem", ("MaterialNameLabel", "AgePrimitiveLabel"),
+                ("PropertyItemPrefab", "Gui/ResourcePropertyItem"), ("PropertyItemsTable", "AgeTransform"));
+            RegisterWindow("Gui/ResourceExportItem", "ResourceExportItem", ("ResourceTitleLabel", "AgePrimitiveLabel"), ("Toggle", "AgeControlToggle"));
+            RegisterWindow("Gui/ResourcesExportScreen", "ResourcesExportScreen", ("ResourcePrefab", "Gui/ResourceExportItem"), ("ResourcesTable", "AgeTransform"),
+                ("LoadingGroup", "AgeTransform"), ("LoadingLabel", "AgePrimitiveLabel"), ("ShipsToggle", "AgeControlToggle"), ("WeaponsToggle", "AgeControlToggle"),
+                ("PlanetsToggle", "AgeControlToggle"), ("ResourceExportPanel", "ResourceExportPanel"),
+                ("ResourceExportPanel/ResourceMaterialPrefab", "Gui/ResourceExportMaterialItem"), ("ResourceExportPanel/ResourceMaterialsTable", "AgeTransform"),
+                ("ResourceExportPanel/SelectedResourceGroup", "AgeTransform"), ("ResourceExportPanel/NoResourceSelectedGroup", "AgeTransform"),
+                ("ResourceExportPanel/SelectedResourceNameLabel", "AgePrimitiveLabel"), ("ResourceExportPanel/SelectedResourceDetailsLabel", "AgePrimitiveLabel"),
+                ("ResourceExportPanel/ExportResultLabel", "AgePrimitiveLabel"), ("ResourceExportPanel/OpenExportFolderButton", "AgeTransform"),
+                ("ResourceExportPanel/ExportAllButton", "AgeTransform"));
+            // The game's art that the export lists (missing art: blank placeholders): one ship and one weapon.
+            foreach (var art in new[] { "Prefabs/Game/SpaceShips/BlankShip", "Prefabs/Game/Weapons/BlankWeapon" })
+                Resources.Register(art, () => BlankArt(Path.GetFileName(art)));
+            // The debug keys' window, which the debug overlay shows with its main menu.
+            RegisterWindow("Gui/DebugUIGlobalButtonWindow", "DebugUIGlobalButtonWindow");
             RegisterWindow("Gui/GameMenuModalWindow", "GameMenuModalWindow+AgeModifierSet", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("Title", "AgeTransform+AgeModifierSet"), ("Circle", "AgeTransform+AgeModifierSet"),
                 ("ShowGameSettingsPanelToggle", "AgeControlToggle"), ("GameSettingsPanel", "InGameSettingsPanel"),
@@ -484,6 +504,16 @@ namespace Host
             var age = Child(gui, "AgeManager");
             Script(age, "AgeRenderManager");
             Script(age, "AgeManager");
+            // The debug overlay (Shift+F1, with --enablemoddingtools or in a build up to Protected): the controller, whose main menu lists
+            // each debug window of the build, one a child; and its toggle beside it (the controller deactivates itself while hidden).
+            var debug = Child(application, "DebugUIController");
+            var debugMenu = Child(debug, "MainMenu");
+            Script(debugMenu, "DebugUIWindow_Menu", ("Title", "Debug"));
+            foreach (Type window in Assembly.Load("Cyrotor.Game").GetTypes().Where(type => type.IsSubclassOf(FindScript("DebugUIWindow")) && !type.IsAbstract
+                && type.Name != "DebugUIWindow_Menu").OrderBy(type => type.Name))
+                Script(Child(debugMenu, window.Name), window.Name);
+            var controller = Script(debug, "DebugUIController", ("MainMenu", debugMenu.GetComponent(FindScript("DebugUIWindow_Menu"))));
+            Script(Child(application, "DebugUIToggle"), "DebugUIToggle", ("Controller", controller));
             var view = Child(application, "ViewManager");
             Script(view, "ViewManager");
             // The out-game view with the game's logo, which the out-game screens hide while they show (missing art: a blank placeholder).
@@ -505,6 +535,19 @@ namespace Host
             Resources.Register("Generator/Generator", GalaxyGeneratorPrefab);
             generator.ShapePrefab = Resources.Load<GameObject>("Generator/Galaxy");
             generator.GeneratorPrefab = Resources.Load<GameObject>("Generator/Generator");
+        }
+
+        // A blank piece of art: a skinned mesh of one triangle, whose one material holds one blank texture.
+        static GameObject BlankArt(string name)
+        {
+            var art = new GameObject(name);
+            var renderer = Child(art, "Mesh").AddComponent<SkinnedMeshRenderer>();
+            renderer.sharedMesh = new Mesh { name = name, vertices = new[] { Vector3.zero, Vector3.right, Vector3.up }, normals = new[] { Vector3.forward, Vector3.forward, Vector3.forward },
+                uv = new[] { Vector2.zero, Vector2.right, Vector2.up }, triangles = new[] { 0, 1, 2 } };
+            var material = new Material("Blank") { name = name };
+            material.SetTexture("_MainTex", new Texture2D(4, 4) { name = name + "Texture" });
+            renderer.sharedMaterials = new[] { material };
+            return art;
         }
 
         // The galaxy's shape that a new game's galaxy is generated in: a disk.
@@ -687,6 +730,7 @@ namespace Host
             ["Gui/EndTurnWindow/PlayersListPanel"] = panel => panel.GetComponent<AgeModifierSet>().ModifierItems =
                 new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ScanNodeLabel/NameLabel"] = BlankFont,
+            ["Gui/ResourcesExportScreen/ResourceExportPanel"] = panel => ((ResourceExportPanel)panel).ResourcesExportScreen = panel.transform.parent.GetComponent<ResourcesExportScreen>(),
             ["Gui/OptionDropListItem/DropList"] = dropList => ((AgeControlDropList)dropList).ShowLabels = true,
             ["Gui/MessageBoxWindow/MessageLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/ValidateLabel"] = BlankFont,

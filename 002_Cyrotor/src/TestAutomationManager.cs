@@ -589,7 +589,7 @@ public class TestAutomationManager : Cyrotor.Unity.Framework.Manager, ITestAutom
             // Only the first test matching the method name is used. When none matches, the result
             // stays null and the application quits with a failure variable set for the build
             // server.
-            testConfiguration.TestResult = TestResult.GetTestsFromAssembly("Assembly-CSharp", testConfiguration.MethodNameToExecute).FirstOrDefault();
+            testConfiguration.TestResult = TestResult.GetTestsFromAssembly(typeof(TestAutomationManager).Assembly.GetName().Name, testConfiguration.MethodNameToExecute).FirstOrDefault();
             if (testConfiguration.TestResult != null)
             {
                 Cyrotor.Jenkins.Log("Start test: {0}", testConfiguration.MethodNameToExecute);

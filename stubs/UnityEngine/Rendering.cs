@@ -462,7 +462,7 @@ namespace UnityEngine
     {
         public Mesh sharedMesh { get; set; }
         public Bounds localBounds { get; set; }
-        public void BakeMesh(Mesh mesh) { if (sharedMesh != null) { mesh.vertices = sharedMesh.vertices; mesh.triangles = sharedMesh.triangles; } }
+        public void BakeMesh(Mesh mesh) { if (sharedMesh != null) { mesh.vertices = sharedMesh.vertices; mesh.normals = sharedMesh.normals; mesh.uv = sharedMesh.uv; mesh.triangles = sharedMesh.triangles; } }
     }
 
     public sealed class MeshFilter : Component

@@ -93,6 +93,21 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		// The program's command line as the application reads it (EndlessSpace2Application.CommandLineArguments), parsed from these
+		// arguments; none: parsed again from the process's own.
+		internal static void CommandLine(params string[] arguments)
+		{
+			Cyrotor.Unity.Framework.CommandLineArguments parsed = null;
+			if (arguments.Length > 0)
+			{
+				parsed = new global::CommandLineArguments();
+				// A process parses its command line once: the parser's table of arguments is made anew.
+				typeof(CommandLineArgumentsParser).GetField("argumentDescriptors", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+				CommandLineArgumentsParser.Interpret(arguments, ref parsed);
+			}
+			typeof(EndlessSpace2Application).GetField("commandLineArguments", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, parsed);
+		}
+
 		// An empire with the treasury alone, as the empires of a game add their departments.
 		internal class TreasuryEmpire : Empire
 		{

@@ -119,8 +119,9 @@ namespace Cyrotor.Test
         [JsonConverter(typeof(StringEnumConverter))]
         public TestType Type { get; private set; }
         /// <summary>
-        /// Gets the method executing the test.
+        /// Gets the method executing the test (not written with the result: its reflection data refers back to itself).
         /// </summary>
+        [JsonIgnore]
         public MethodInfo MethodInfo { get; private set; }
         /// <summary>
         /// Gets the state of the test.

@@ -1,0 +1,46 @@
+using System.IO;
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// Resource export: the main menu's Resources export lists the game's ship and weapon art (blank placeholders) and exports the
+	// chosen one, its textures and its mesh (Collada), under the game folder's "Resources Export".
+	[Collection("Unity frame loop")]
+	public class ResourceExportTests
+	{
+		const int MaximumFrames = 20000;
+
+		[Fact]
+		public void TheExportScreenListsTheBlankShipAndWeaponAndExportsTheShipsMeshAndTexture()
+		{
+			string exportFolder = null;
+			try
+			{
+				using (new Definitions.ProgramRun())
+				{
+					exportFolder = System.IO.Path.Combine(Cyrotor.Unity.Framework.Application.GameDirectory, "Resources Export");
+					int frames = 0;
+					MainMenuTests.Click(MainMenuTests.MainMenu(ref frames), "MainMenuResourcesExport");
+					ResourcesExportScreen screen = Gui.GuiService.GetWindow<ResourcesExportScreen>();
+					PlayerLoop.Run(() => screen.ResourcesTable.GetChildren<ResourceExportItem>().Count == 2 || ++frames > MaximumFrames);
+					Assert.Equal(new[] { "BlankShip", "BlankWeapon" }, screen.ResourcesTable.GetChildren<ResourceExportItem>().Select(item => item.ResourceTitleLabel.Text));
+
+					screen.ResourcesTable.GetChildren<ResourceExportItem>()[0].SendMessage("OnToggleClickCb");
+					screen.ResourceExportPanel.SendMessage("OnExportAllCb");
+					string mesh = System.IO.Path.Combine(exportFolder, "BlankShip", "BlankShip.dae");
+					PlayerLoop.Run(() => (File.Exists(mesh) && !screen.ResourceExportPanel.ExportInProgress) || ++frames > MaximumFrames);
+					Assert.Contains("<triangles count=\"3\" material=\"BlankShip-sharedmaterial\">", File.ReadAllText(mesh));
+					Assert.True(File.Exists(System.IO.Path.Combine(exportFolder, "BlankShip", "Resources", "Textures", "BlankShipTexture.png")));
+				}
+			}
+			finally
+			{
+				if (exportFolder != null && Directory.Exists(exportFolder))
+					Directory.Delete(exportFolder, true);
+			}
+		}
+	}
+}
