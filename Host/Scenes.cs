@@ -28,7 +28,7 @@ namespace Host
             "Cyrotor.Unity.Game.Orders.OrderPolicyManager", "GameStatisticsManager", "LobbySlotReplicationManager", "ChatManager",
             "AIManager", "EndTurnManager", "SynchronizationManager", "AITermFeedbackRepository", "GameplayOptionsManager", "GuiNotificationOptionsManager", "GuiWrapperProvider",
             "GuiBlurManager", "AnimatedPortraitManager", "Cyrotor.Unity.Audio.LipSyncManager", "GalaxyViewTechniqueLoaderManager",
-            "G2GFeedManager", "GamesightManager", "PrismGameManager", "UriManager", "TestAutomationManager", "RuntimeModuleSubscriptionManager",
+            "G2GFeedManager", "GamesightManager", "PrismGameManager", "UriManager", "TestAutomationManager", "RuntimeModuleSubscriptionManager", "RuntimeModulePublicationManager",
         };
 
         // The game folder: 002_Cyrotor/ of the source tree that holds this program.
@@ -144,6 +144,32 @@ namespace Host
             // The game's art that the export lists (missing art: blank placeholders): one ship and one weapon.
             foreach (var art in new[] { "Prefabs/Game/SpaceShips/BlankShip", "Prefabs/Game/Weapons/BlankWeapon" })
                 Resources.Register(art, () => BlankArt(Path.GetFileName(art)));
+            // The modding screen (the main menu's Mods): the available mods (an item a mod, its selection and activation toggles), the
+            // chosen mod's details, the log, and its buttons.
+            RegisterWindow("Gui/AvailableModItem", "AvailableModItem", ("Tooltip", "AgeTooltip"), ("ModContent", "AgeTransform"),
+                ("SelectionToggle", "AgeControlToggle"), ("ToggleContentTable", "AgeTransform"), ("ToggleSecondaryGroup", "AgeTransform"),
+                ("ToggleFrame", "AgeTransform"), ("OrderNumberLabel", "AgePrimitiveLabel+AgeTooltip"), ("ModTitleLabel", "AgePrimitiveLabel"),
+                ("ModPortraitTexture", "AgePrimitiveTexture"), ("ModTypeLabel", "AgePrimitiveLabel+AgeTooltip"), ("ModAuthorGroup", "AgeTransform"),
+                ("ModAuthorLabel", "AgePrimitiveLabel"), ("ModFolderLabel", "AgePrimitiveLabel+AgeTooltip"), ("UploadGroup", "AgeTransform"),
+                ("UploadGauge", "AgeTransform"), ("UploadTitle", "AgePrimitiveLabel"), ("PublishingButton", "AgeTransform+AgeTooltip"),
+                ("ActivationToggle", "AgeControlToggle"), ("DownloadContent", "AgeTransform"), ("DownloadGauge", "AgeTransform"),
+                ("DownloadTitle", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/ModLogMessageLine", "ModLogMessageLine", ("MessageIcon", "AgePrimitiveImage"), ("MessageTitle", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/ModdingScreen", "ModdingScreen", ("AvailableModsPanel", "ModdingAvailableModsPanel"),
+                ("AvailableModsPanel/ModItemPrefab", "Gui/AvailableModItem"), ("AvailableModsPanel/AvailableModItemsScrollView", "AgeControlScrollView"),
+                ("AvailableModsPanel/AvailableModItemsTable", "AgeTransform"), ("AvailableModsPanel/NoDataAvailableGroup", "AgeTransform"),
+                ("AvailableModsPanel/FolderFiltersTable", "AgeTransform"), ("AvailableModsPanel/WorkshopFilterToggle", "AgeControlToggle"),
+                ("AvailableModsPanel/LocalFilterToggle", "AgeControlToggle"), ("AvailableModsPanel/DisableCustomConfigButton", "AgeTransform"),
+                ("SelectedModPanel", "ModdingSelectedModPanel"), ("SelectedModPanel/MainContent", "AgeTransform+AgeModifierSet"), ("SelectedModPanel/NoSelectionContent", "AgeTransform+AgeModifierSet"),
+                ("SelectedModPanel/ModTitleLabel", "AgePrimitiveLabel"), ("SelectedModPanel/ModAuthorLabel", "AgePrimitiveLabel"),
+                ("SelectedModPanel/ModDescriptionLabel", "AgePrimitiveLabel"), ("SelectedModPanel/ModTypeLabel", "AgePrimitiveLabel"),
+                ("SelectedModPanel/ModContentTagsLabel", "AgePrimitiveLabel"), ("SelectedModPanel/ModFolderLabel", "AgePrimitiveLabel"),
+                ("SelectedModPanel/ModHomepageLabel", "AgePrimitiveLabel"), ("SelectedModPanel/ModVersionLabel", "AgePrimitiveLabel"),
+                ("SelectedModPanel/ModReleaseNotesLabel", "AgePrimitiveLabel"), ("SelectedModPanel/ModPortraitTexture", "AgePrimitiveTexture"),
+                ("LogPanel", "ModdingLogPanel"), ("LogPanel/LogMessageLinePrefab", "Gui/ModLogMessageLine"), ("LogPanel/LogMessageScrollView", "AgeControlScrollView"),
+                ("LogPanel/LogMessageTable", "AgeTransform"), ("ButtonsGroup", "AgeTransform"), ("SteamWorkshopButton", "AgeTransform+AgeTooltip"),
+                ("ValidateButton", "AgeTransform+AgeTooltip"), ("WorkshopLegalAgreementButton", "AgeTransform"), ("WorkshopLegalAgreementLabel", "AgeTransform"),
+                ("ModdingManualButton", "AgeTransform"), ("ModdingManualLabel", "AgeTransform"));
             // The debug keys' window, which the debug overlay shows with its main menu.
             RegisterWindow("Gui/DebugUIGlobalButtonWindow", "DebugUIGlobalButtonWindow");
             RegisterWindow("Gui/GameMenuModalWindow", "GameMenuModalWindow+AgeModifierSet", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
@@ -241,7 +267,7 @@ namespace Host
                 ("FleetsManagementPanel/SelectAllButton", "AgeControlButton+AgeTooltip"), ("FleetsManagementPanel/CreateButton", "AgeControlButton+AgeTooltip"),
                 ("FleetsManagementPanel/MergeButton", "AgeControlButton+AgeTooltip"), ("FleetsManagementPanel/DisbandButton", "AgeControlButton+AgeTooltip"),
                 ("FleetsManagementPanel/OtherEmpireBanner", "AgeTransform+AgeTooltip"), ("FleetsManagementPanel/OtherEmpireContent", "AgePrimitiveLabel"),
-                ("HeroAndShipsPanel", "GuiPanel"), ("FleetHeroPanel", "FleetHeroPanel"), ("FleetHeroPanel/HeroShipContainer", "AgeTransform+AgeModifierSet"),
+                ("HeroAndShipsPanel", "GuiPanel"), ("FleetHeroPanel", "FleetHeroPanel"), ("FleetHeroPanel/HeroShipContainer", "AgeTransform+AgeModifierSet"), ("FleetHeroPanel/HeroTooltip", "AgeTooltip"),
                 ("ShipsManagementPanel", "ShipsManagementPanel"),
                 ("ShipsManagementPanel/GarrisonPanelPrefab", "Gui/GarrisonPanel"), ("ShipsManagementPanel/GarrisonPanelsTable", "AgeTransform"),
                 ("ShipsManagementPanel/GarrisonPanelsScrollView", "AgeControlScrollView"), ("ShipsManagementPanel/GarrisonPanelsScrollView/viewport", "AgeTransform"),
@@ -261,7 +287,7 @@ namespace Host
                 });
             RegisterWindow("Gui/StarSystemConstructiblePanel", "StarSystemConstructiblePanel", ("ExpandButton", "AgeControlButton"), ("ConstructibleTable", "AgeTransform"));
             RegisterWindow("Gui/StarSystemQueuePanel", "StarSystemQueuePanel", ("ExpandButton", "AgeControlButton"), ("ConstructionLinesTable", "AgeTransform"));
-            RegisterWindow("Gui/StarSystemHangarPanel", "StarSystemHangarPanel", ("ExpandButton", "AgeControlButton"));
+            RegisterWindow("Gui/StarSystemHangarPanel", "StarSystemHangarPanel", ("ExpandButton", "AgeControlButton"), ("RetrofitButton", "AgeControlButton+AgeTooltip"));
             RegisterWindow("Gui/ColonyInfoSidePanel", "ColonyInfoSidePanel", ("ContentGroup", "AgeTransform"), ("MothershipNameLabel", "AgePrimitiveLabel"),
                 ("ResourcesBanner", "ResourcesPanel"), ("ResourcesBanner/ResourceItemsTable", "AgeTransform"), ("FidsiEnumerator", "FidsiEnumerator"),
                 ("FidsiEnumerator/FidsiGroup", "AgeTransform"), ("PolicyDroplist", "AgeControlDropList"), ("PolicyDroplist/CurrentItem", "AgeTransform"),
@@ -293,12 +319,12 @@ namespace Host
             RegisterWindow("Gui/ControlBannerSeparator", "AgeTransform");
             // A screen's toggle on the control banner: its icon, the senate's and diplomacy's extra icon and alert.
             RegisterWindow("Gui/ControlBannerToggle", "ControlBannerToggle+AgeTooltip", ("Toggle", "AgeControlToggle"), ("ImageIcon", "AgePrimitiveImage"),
-                ("AdditionalIcon", "AgePrimitiveImage+AgeTooltip"), ("ContextualAlertGroup", "AgeTransform"));
+                ("AdditionalIcon", "AgePrimitiveImage+AgeTooltip"), ("ContextualAlertGroup", "AgeTransform"), ("HighlightTarget", "GuiHighlightShapeTarget"));
             RegisterWindow("Gui/SidePanelsWindow", "SidePanelsWindow", ("SidePanelsTable", "AgeTransform"));
             RegisterWindow("Gui/GameOverlayWindow", "GameOverlayWindow", ("TopLeftBannersGroup", "AgeTransform"), ("TertiaryGroup", "AgeTransform"),
                 ("ControlBanner", "ControlBanner"), ("ControlBanner/TogglesTable", "AgeTransform"), ("ControlBanner/TogglePrefab", "Gui/ControlBannerToggle"),
                 ("ControlBanner/SeparatorPrefab", "Gui/ControlBannerSeparator"),
-                ("EmpireBanner", "EmpireBanner"), ("EmpireBanner/MoneyLabel", "AgePrimitiveLabel"), ("EmpireBanner/ManpowerLabel", "AgePrimitiveLabel"),
+                ("EmpireBanner", "EmpireBanner+AgeTooltip"), ("EmpireBanner/MoneyLabel", "AgePrimitiveLabel"), ("EmpireBanner/ManpowerLabel", "AgePrimitiveLabel"),
                 ("EmpireBanner/EmpirePointLabel", "AgePrimitiveLabel"),
                 ("StrategicsBanner", "ResourcesPanel"), ("StrategicsBanner/ResourceItemsTable", "AgeTransform"),
                 ("LifeforceStatusPanel", "LifeforceStatusPanel"), ("LifeforceStatusPanel/LifeforceIcon", "AgePrimitiveImage"),
@@ -350,7 +376,8 @@ namespace Host
             RegisterWindow("Gui/StarSystemOverviewScanViewWindow", "StarSystemOverviewScanViewWindow", ("InfoPanel", "ScanViewSystemOverviewInfoPanel"),
                 ("InfoPanel/FidsiLabelsPanel", "ScanViewSystemOverviewFidsiLabelsPanel"),
                 ("InfoPanel/FidsiLabelsPanel/FidsiLabelPrefab", "Gui/ScanViewSystemOverviewFidsiLabel"), ("InfoPanel/BarGraph", "ScanViewSystemEmpireRankBarGraph"),
-                ("InfoPanel/BarGraph/BarGraphTable", "AgeTransform"), ("InfoPanel/SystemNameLabel", "AgePrimitiveLabel"),
+                ("InfoPanel/BarGraph/BarGraphTable", "AgeTransform"), ("InfoPanel/BarGraph/OrdinateAxis", "GuiGraphAxis"),
+                ("InfoPanel/BarGraph/OrdinateAxis/StepsGroup", "AgeTransform"), ("InfoPanel/SystemNameLabel", "AgePrimitiveLabel"),
                 ("InfoPanel/NameUnderline", "AgePrimitiveCurve"));
             RegisterWindow("Gui/StarSystemManagementScanViewFidsiSector", "StarSystemManagementScanViewFidsiSector", ("FillingSector", "AgePrimitiveSector"),
                 ("StartLine", "AgePrimitiveLineRadial"), ("StopLine", "AgePrimitiveLineRadial"), ("InnerArc", "AgePrimitiveArc"), ("OuterArc", "AgePrimitiveArc"));
@@ -730,6 +757,8 @@ namespace Host
             ["Gui/EndTurnWindow/PlayersListPanel"] = panel => panel.GetComponent<AgeModifierSet>().ModifierItems =
                 new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ScanNodeLabel/NameLabel"] = BlankFont,
+            ["Gui/ModdingScreen/SelectedModPanel/MainContent"] = content => content.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") },
+            ["Gui/ModdingScreen/SelectedModPanel/NoSelectionContent"] = content => content.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ResourcesExportScreen/ResourceExportPanel"] = panel => ((ResourceExportPanel)panel).ResourcesExportScreen = panel.transform.parent.GetComponent<ResourcesExportScreen>(),
             ["Gui/OptionDropListItem/DropList"] = dropList => ((AgeControlDropList)dropList).ShowLabels = true,
             ["Gui/MessageBoxWindow/MessageLabel"] = BlankFont,

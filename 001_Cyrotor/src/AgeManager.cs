@@ -265,6 +265,8 @@ public class AgeManager : AgeComponent, IAgeScreenContainer
         {
             screen.Reset();
         }
+        // The next Init initialises the screens again, with the windows that a GUI load instantiates anew.
+        Initialized = false;
         SendToScene("OnAgeManagerReset");
     }
 

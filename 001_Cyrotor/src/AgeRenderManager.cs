@@ -1023,9 +1023,12 @@ public class AgeRenderManager : AgeComponent
 	/// </summary>
 	void UnregisterAgeAtlas()
 	{
-		Age.Assert(ageAtlasId.IsValid == true);
-
 		AgeAtlas atlas = AgeManager.Instance.Atlas;
+		// No atlas, none was registered (RegisterAgeAtlas).
+		if (atlas == null)
+			return;
+
+		Age.Assert(ageAtlasId.IsValid == true);
 		atlas.OnAtlasBuild -= OnAgeAtlasRebuild;
 		AssetData.ReleaseAtlas(ref ageAtlasId);
 	}

@@ -243,6 +243,7 @@ public class AgeTransform : AgeComponent
         }
     }
 
+    [AgeModifierTarget]
     public float Alpha { get { return alpha; } set { alpha = value; } }
     public bool FadeOnDisable { get { return fadeOnDisable; } set { fadeOnDisable = value; } }
     public float FadeOnDisableFactor { get { return fadeOnDisableFactor; } set { fadeOnDisableFactor = value; } }
@@ -466,6 +467,8 @@ public class AgeTransform : AgeComponent
             Children[i].Reset();
         }
         DirtyPosition = true;
+        // Initialised again at the next Init, with the children that a GUI load instantiates anew.
+        initialized = false;
     }
 
     public void OnResetInteraction()

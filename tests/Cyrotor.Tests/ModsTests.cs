@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using Cyrotor.Unity.Framework;
 using Cyrotor.Unity.Runtime;
 using UnityEngine;
@@ -12,6 +14,48 @@ namespace Cyrotor.Tests
 	public class ModsTests
 	{
 		const int MaximumFrames = 20000;
+
+		// A mod dropped in the user's local mods folder (Community) is listed by the modding screen (the main menu's Mods), activated;
+		// the runtime reloads with it, and a new game starts.
+		[Fact]
+		public void AModInTheLocalFolderIsListedActivatedAndTheRuntimeReloadsWithItThenAGameStarts()
+		{
+			// The user's folder, which the application's statics name.
+			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EndlessSpace2Application).TypeHandle);
+			string folder = System.IO.Path.Combine(Cyrotor.Unity.Framework.Application.GameDirectory, "Community", "TestMod");
+			Directory.CreateDirectory(folder);
+			File.WriteAllText(System.IO.Path.Combine(folder, "TestMod.xml"),
+				"<Datatable><RuntimeModule Name=\"TestMod\" Type=\"Extension\"><Title>Test mod</Title><Description>A local mod.</Description><Plugins /></RuntimeModule></Datatable>");
+			try
+			{
+				using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+				{
+					int frames = 0;
+					MainMenuTests.Click(MainMenuTests.MainMenu(ref frames), "MainMenuMods");
+					ModdingScreen screen = Gui.GuiService.GetWindow<ModdingScreen>();
+					PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
+					AvailableModItem item = screen.AvailableModsPanel.AvailableModItemsTable.GetChildren<AvailableModItem>()
+						.Single(modItem => (string)modItem.GuiModSlot.GuiMod.Name == "TestMod");
+					item.ActivationToggle.State = true;
+					screen.AvailableModsPanel.SendMessage("OnToggleActivationModItem", item.gameObject);
+					screen.SendMessage("OnValidateCb");
+					MessageBoxWindow box = Gui.GuiService.GetWindow<MessageBoxWindow>();
+					PlayerLoop.Run(() => box.Visible || ++frames > MaximumFrames);
+					box.SendMessage("OnValidateCb");
+
+					IRuntimeService runtime = Services.GetService<IRuntimeService>();
+					PlayerLoop.Run(() => (runtime.Runtime.RuntimeModules.Any(module => (string)module.Name == "TestMod")
+						&& runtime.Runtime.FiniteStateMachine.CurrentState is RuntimeState_OutGame) || ++frames > MaximumFrames);
+					Assert.Equal(new[] { "Cyrotor", "TestMod" }, runtime.Runtime.RuntimeModules.Select(module => (string)module.Name));
+					GameClient client = program.NewSingleGame(MaximumFrames);
+					Assert.IsType<GameClientState_Turn_Main>(client.CurrentState);
+				}
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
 
 		[Fact]
 		public void AModuleListIsGreenWhenRunningYellowWhenAWorkshopItemIsMissingAndRedWhenALocalModIs()

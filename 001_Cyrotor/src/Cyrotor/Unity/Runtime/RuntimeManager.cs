@@ -128,6 +128,26 @@ namespace Cyrotor.Unity.Runtime
                 return;
             }
 
+            // The game's own modules read their files from the game folder; a local mod (a folder of the user's Community folder)
+            // from its own folder.
+            this.LoadRuntimeModules(path, Cyrotor.Unity.Framework.Path.FullPath);
+            string localPath = System.IO.Path.Combine(Cyrotor.Unity.Framework.Application.GameDirectory, Folders.Local.Name);
+            if (System.IO.Directory.Exists(localPath))
+            {
+                foreach (string folder in System.IO.Directory.GetDirectories(localPath))
+                {
+                    this.LoadRuntimeModules(folder, folder);
+                }
+            }
+
+            foreach (RuntimeModule runtimeModule in Databases.GetDatabase<RuntimeModule>(true))
+            {
+                this.OnRuntimeModuleDatabaseUpdate(new RuntimeModuleDatabaseUpdateEventArgs(RuntimeModuleDatabaseUpdateAction.Added, runtimeModule));
+            }
+        }
+
+        private void LoadRuntimeModules(string path, string directoryName)
+        {
             string[] files = System.IO.Directory.GetFiles(path, "*.xml");
             Array.Sort(files);
             for (int index = 0; index < files.Length; index++)
@@ -138,12 +158,10 @@ namespace Cyrotor.Unity.Runtime
                 }
             }
 
-            // The game's own modules read their files from the game folder.
             Databases.Commit();
             foreach (RuntimeModule runtimeModule in Databases.GetDatabase<RuntimeModule>(true))
             {
-                runtimeModule.DirectoryName = runtimeModule.DirectoryName ?? Cyrotor.Unity.Framework.Path.FullPath;
-                this.OnRuntimeModuleDatabaseUpdate(new RuntimeModuleDatabaseUpdateEventArgs(RuntimeModuleDatabaseUpdateAction.Added, runtimeModule));
+                runtimeModule.DirectoryName = runtimeModule.DirectoryName ?? directoryName;
             }
         }
 
