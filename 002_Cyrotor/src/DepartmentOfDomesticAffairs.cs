@@ -647,14 +647,16 @@ using System.Collections;
             }
 
             // RaiseGuiEvent is passed on to the senate, while RaiseQuestEvent only decides the
-            // EventLawAbrogated notification below.
+            // EventLawAbrogated notification below. The definition is read first: cancelling
+            // disposes the law.
+            LawDefinition lawDefinition = law.LawDefinition;
             this.Senate.CancelLaw(law, order.FromUserInteraction, order.CanStopForced, order.RaiseGuiEvent);
             if (order.RaiseQuestEvent)
             {
                 IEventService eventService = Services.GetService<IEventService>();
                 if (eventService != null)
                 {
-                    eventService.Notify(new EventLawAbrogated(empire, law.LawDefinition));
+                    eventService.Notify(new EventLawAbrogated(empire, lawDefinition));
                 }
             }
         }

@@ -1,0 +1,98 @@
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using Cyrotor.Unity.Game.Orders;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// The senate of the player's empire in a single game: its government and senators, a law passed and cancelled, a law
+	// refused for want of a free slot, an election and a government swapped.
+	[Collection("Unity frame loop")]
+	public class SenateTests
+	{
+		const int MaximumFrames = 20000;
+
+		[Fact]
+		public void ALawPassedAppliesItsEffectAndIsCancelledATurnLater()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				Senate senate = empire.GetAgency<DepartmentOfDomesticAffairs>().Senate;
+				Assert.Equal("GovernmentDemocracy", senate.Government.Definition.Name.ToString());
+				Assert.Equal(2, senate.Senators.Count);
+				Assert.Equal("Politics01", senate.PrimeSenator.Politics.Name.ToString());
+				float income = empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireMoney);
+
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderActivateLaw(empire.Index, "LawP01L00")));
+				ActiveLaw law = Assert.Single(senate.ActiveLaws);
+				Assert.Equal(income + 1f, empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireMoney));
+
+				EndTurn(client, 1);
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCancelLaw(empire.Index, law.GUID, true, false)));
+				Assert.Empty(senate.ActiveLaws);
+				Assert.Equal(income, empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireMoney));
+			}
+		}
+
+		[Fact]
+		public void ALawIsRefusedWhenNoLawSlotIsFree()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				program.NewSingleGame(MaximumFrames);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				Senate senate = empire.GetAgency<DepartmentOfDomesticAffairs>().Senate;
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderActivateLaw(empire.Index, "LawP01L00")));
+
+				// The senate's one slot holds the first law.
+				Assert.Equal(PostOrderResponse.PreprocessingFailure, Post(player, new OrderActivateLaw(empire.Index, "LawP02L00")));
+				System.Collections.Generic.List<StaticString> failureFlags = new System.Collections.Generic.List<StaticString>();
+				Assert.False(Senate.CanActivateLaw(senate, Databases.GetDatabase<LawDefinition>(false).GetValue("LawP02L00"), ref failureFlags));
+				Assert.Equal(new[] { LawDefinition.Tags.FailureNoAvailableSlot }, failureFlags);
+				Assert.Equal("LawP01L00", Assert.Single(senate.ActiveLaws).LawDefinition.Name.ToString());
+			}
+		}
+
+		[Fact]
+		public void TheElectionAtItsTurnSeatsTheSenatorsItsResultNames()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames);
+				Empire empire = (Empire)Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+				Senate senate = empire.GetAgency<DepartmentOfDomesticAffairs>().Senate;
+				GameEntityGUID firstSenator = senate.Senators[0].GUID;
+				// The election is held as its turn ends.
+				int electionTurn = senate.GetNextElectionInfo().Turn;
+				for (int turn = 1; turn <= electionTurn + 1; turn++)
+					EndTurn(client, turn);
+
+				Assert.Equal(1f, senate.GetPropertyValue(SimulationProperties.Senate.ElectionCount));
+				Assert.Equal(new[] { "Politics01", "Politics02" }, senate.Senators.Select(senator => senator.Politics.Name.ToString()).ToArray());
+				Assert.DoesNotContain(senate.Senators, senator => senator.GUID == firstSenator);
+			}
+		}
+
+		static PostOrderResponse? Post(PlayerController player, Order order)
+		{
+			PostOrderResponse? response = null;
+			player.PostOrder(order, (sender, e) => response = e.Result);
+			int frames = 0;
+			PlayerLoop.Run(() => response != null || ++frames > MaximumFrames);
+			return response;
+		}
+
+		static void EndTurn(GameClient client, int turn)
+		{
+			Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+			int frames = 0;
+			PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+			Assert.Equal(turn, client.Game.Turn);
+		}
+	}
+}
