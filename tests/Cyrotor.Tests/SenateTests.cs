@@ -78,6 +78,31 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		[Fact]
+		public void ASwappedGovernmentPassesThroughItsAnarchyAndIsPaidFor()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				Senate senate = empire.GetAgency<DepartmentOfDomesticAffairs>().Senate;
+				DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float money));
+
+				// As the government window's Validate posts it: the anarchy first, the chosen government after it.
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderSwapGovernment(empire.Index, "GovernmentAnarchy", "GovernmentDictatorship")));
+				Assert.Equal("GovernmentAnarchy", senate.Government.Definition.Name.ToString());
+				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float moneyAfter));
+				Assert.Equal(money - 10f, moneyAfter);
+
+				EndTurn(client, 1);
+				Assert.Equal("GovernmentDictatorship", senate.Government.Definition.Name.ToString());
+				// The government in place can't be chosen again.
+				Assert.Equal(PostOrderResponse.PreprocessingFailure, Post(player, new OrderSwapGovernment(empire.Index, "GovernmentAnarchy", "GovernmentDictatorship")));
+			}
+		}
+
 		static PostOrderResponse? Post(PlayerController player, Order order)
 		{
 			PostOrderResponse? response = null;
