@@ -519,7 +519,8 @@ namespace Host
             return galaxy;
         }
 
-        // The generator, started by the game manager: its managers with the node and link prefabs and the home systems task.
+        // The generator, started by the game manager: its managers with the node and link prefabs, the home systems task, then the
+        // orbits task: two to four planets a star system, their types drawn from the weight table of the planets that exist.
         static GameObject GalaxyGeneratorPrefab()
         {
             var generator = new GameObject("Generator");
@@ -533,6 +534,10 @@ namespace Host
             generator.GetComponent<Generator.GridGeometryManager>().LinkPrefab.AddComponent<Generator.Items.Link>();
             generator.AddComponent<Generator.ConfigurationManager>();
             Child(generator, "DistributeHomeSystems").AddComponent<Generator.Tasks.DistributeHomeSystems_Standard>();
+            var orbits = Child(generator, "CreateOrbits");
+            orbits.AddComponent<Generator.Tasks.CreateOrbits>().WeightTableName = "ExistingPlanets";
+            orbits.AddComponent<Generator.Quantifiers.MinMaxQuantity>().MinQuantity = 2f;
+            orbits.GetComponent<Generator.Quantifiers.MinMaxQuantity>().MaxQuantity = 4f;
             return generator;
         }
 

@@ -49,7 +49,7 @@ public class GameManager : Cyrotor.Unity.Game.GameManager
 	}
 
 	/// <summary>
-	/// A new game's galaxy: the scene's generator runs from the lobby's game settings, seed and slots and the merge plans of its shape (each slot's faction a major empire),
+	/// A new game's galaxy: the scene's generator runs from the lobby's game settings, seed and slots, the weight tables and the merge plans of its shape (each slot's faction a major empire),
 	/// then its objects go, as only one generation manager may exist.
 	/// </summary>
 	private IEnumerator GenerateGalaxy(global::Game game)
@@ -60,6 +60,11 @@ public class GameManager : Cyrotor.Unity.Game.GameManager
 		foreach (GameSettingDefinition setting in Databases.GetDatabase<GameSettingDefinition>(false))
 		{
 			data.Parameters.Add(setting.Name, new Generator.ConfigurationParameter { Name = setting.Name, Value = session.GetLobbyData(setting.LobbyDataName) });
+		}
+
+		foreach (GalaxyGeneratorWeightTableDefinition table in Databases.GetDatabase<GalaxyGeneratorWeightTableDefinition>(false))
+		{
+			data.WeightTables.Add(table.TableName, table);
 		}
 
 		ILobbySlotProvider slots = (ILobbySlotProvider)session;

@@ -197,18 +197,16 @@ namespace Cyrotor.Unity.Simulation
 			this.SimulationObject.Rename(newName);
 		}
 
+		/// <summary>
+		/// The attributes are the wrapper's own (a planet's name...): the simulation object is an element of its own.
+		/// </summary>
 		public virtual void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
 		{
-			if (this.SimulationObject == null)
-			{
-				this.SimulationObject = new SimulationObject(StaticString.Empty);
-			}
-			this.SimulationObject.SerializeAttributes(serializer, versionProvider);
 		}
 
 		public virtual void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
 		{
-			this.SimulationObject.SerializeElements(serializer, versionProvider);
+			this.SimulationObject = serializer.SerializeElement<SimulationObject>("SimulationObject", this.SimulationObject);
 		}
 
 		public virtual void SetPropertyBaseValue(StaticString propertyName, float value)

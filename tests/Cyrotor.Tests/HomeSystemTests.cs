@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// A new game's empires on their home systems: the generator places the galaxy's planets, each home system's home planet
+	// among them, and each major empire colonises its home, with its population on the home planet.
+	[Collection("Unity frame loop")]
+	public class HomeSystemTests
+	{
+		const int MaximumFrames = 20000;
+
+		[Fact]
+		public void EachEmpireStartsOnItsColonisedHomePlanetWithItsPopulation()
+		{
+			var errors = new List<string>();
+			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+			UnityEngine.Application.logMessageReceived += listener;
+			try
+			{
+				using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+				{
+					GameClient client = program.NewSingleGame(MaximumFrames);
+					MajorEmpire[] majors = client.Game.Empires.OfType<MajorEmpire>().ToArray();
+					Assert.NotEmpty(majors);
+					foreach (MajorEmpire empire in majors)
+					{
+						DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
+						Planet homePlanet = interior.HomeSystemNode.GetPlanetWithTag(StarSystemNode.HomePlanetTag);
+						Assert.Same(interior.HomeSystem, homePlanet.ColonizedPlanet.ColonizedStarSystem);
+						Assert.True(homePlanet.ColonizedPlanet.PopulationCount > 0);
+					}
+
+					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+					int frames = 0;
+					PlayerLoop.Run(() => (client.Game.Turn == 1 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+					Assert.Equal(1, client.Game.Turn);
+					// A turn ends with no error but Gamesight's and the galaxy's missing luxury (the resources' issue).
+					Assert.Equal(new[] { "(Default) Gamesight API Key is invalid", "(_Gui) Could not find a Luxury resource for PopulationSophons" }, errors);
+				}
+			}
+			finally
+			{
+				UnityEngine.Application.logMessageReceived -= listener;
+			}
+		}
+	}
+}
