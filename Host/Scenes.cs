@@ -520,7 +520,8 @@ namespace Host
         }
 
         // The generator, started by the game manager: its managers with the node and link prefabs, the home systems task, then the
-        // orbits task: two to four planets a star system, their types drawn from the weight table of the planets that exist.
+        // orbits task: two to four planets a star system, their types drawn from the weight table of the planets that exist, and on
+        // each home planet a deposit of the Sophons' luxury.
         static GameObject GalaxyGeneratorPrefab()
         {
             var generator = new GameObject("Generator");
@@ -536,6 +537,7 @@ namespace Host
             Child(generator, "DistributeHomeSystems").AddComponent<Generator.Tasks.DistributeHomeSystems_Standard>();
             var orbits = Child(generator, "CreateOrbits");
             orbits.AddComponent<Generator.Tasks.CreateOrbits>().WeightTableName = "ExistingPlanets";
+            orbits.GetComponent<Generator.Tasks.CreateOrbits>().HomePlanetSlotTags = new System.Collections.Generic.List<string> { "Luxury1", "LuxuryAssigned", "SlotTypeDeposit", "ResourceDepositLuxury1" };
             orbits.AddComponent<Generator.Quantifiers.MinMaxQuantity>().MinQuantity = 2f;
             orbits.GetComponent<Generator.Quantifiers.MinMaxQuantity>().MaxQuantity = 4f;
             return generator;

@@ -20,6 +20,8 @@ namespace Cyrotor.Tests
 				GameClient client = program.NewSingleGame(MaximumFrames);
 				MajorEmpire[] majors = client.Game.Empires.OfType<MajorEmpire>().ToArray();
 				Assert.Equal(new[] { false, true }, majors.Select(empire => empire.IsControlledByAI));
+				// The AI empire, as the player's, starts on its colonised home system.
+				Assert.All(majors, empire => Assert.NotNull(empire.GetAgency<DepartmentOfTheInterior>().HomeSystem));
 
 				IAIService ai = Services.GetService<IAIService>();
 				for (int turn = 1; turn <= 3; turn++)

@@ -38,8 +38,8 @@ namespace Cyrotor.Tests
 					int frames = 0;
 					PlayerLoop.Run(() => (client.Game.Turn == 1 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
 					Assert.Equal(1, client.Game.Turn);
-					// A turn ends with no error but Gamesight's and the galaxy's missing luxury (the resources' issue).
-					Assert.Equal(new[] { "(Default) Gamesight API Key is invalid", "(_Gui) Could not find a Luxury resource for PopulationSophons" }, errors);
+					// A turn ends with no error but Gamesight's.
+					Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
 				}
 			}
 			finally

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Cyrotor.Tests
 {
-	// The empire's resources in a single game: its stocks, what a turn collects into them, the starting fleet its
+	// The empire's resources in a single game: its stocks and its home system's, what a turn collects into them, the starting fleet its
 	// affinity gives, and a transfer it can't afford.
 	[Collection("Unity frame loop")]
 	public class ResourcesTests
@@ -27,7 +27,10 @@ namespace Cyrotor.Tests
 				DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
 				Assert.True(treasury.TryGetResourceStockAndNet(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float money, out float income));
 				Assert.True(treasury.TryGetResourceStockAndNet(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireResearch, out float research, out float netResearch));
-				Assert.True(income > 0f && netResearch > 0f);
+				// The home system's production, where its resource definition places it.
+				ColonizedStarSystem home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				Assert.True(treasury.TryGetResourceStockAndNet(home.SimulationObject, DepartmentOfTheTreasury.Resources.SystemProduction, out float production, out float netProduction));
+				Assert.True(income > 0f && netResearch > 0f && netProduction > 0f);
 
 				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
 				int frames = 0;
@@ -37,6 +40,8 @@ namespace Cyrotor.Tests
 				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireResearch, out float researchAfter));
 				Assert.Equal(money + income, moneyAfter);
 				Assert.Equal(research + netResearch, researchAfter);
+				Assert.True(treasury.TryGetResourceStockValue(home.SimulationObject, DepartmentOfTheTreasury.Resources.SystemProduction, out float productionAfter));
+				Assert.Equal(production + netProduction, productionAfter);
 			}
 		}
 
