@@ -686,7 +686,9 @@ namespace Host
             return galaxy;
         }
 
-        // The generator, started by the game manager: its managers with the node and link prefabs and the home systems task.
+        // The generator, started by the game manager: its managers with the node and link prefabs, the home systems task, then the
+        // orbits task: two to four planets a star system, their types drawn from the weight table of the planets that exist, and on
+        // each home planet a deposit of the Sophons' luxury.
         static GameObject GalaxyGeneratorPrefab()
         {
             var generator = new GameObject("Generator");
@@ -700,6 +702,11 @@ namespace Host
             generator.GetComponent<Generator.GridGeometryManager>().LinkPrefab.AddComponent<Generator.Items.Link>();
             generator.AddComponent<Generator.ConfigurationManager>();
             Child(generator, "DistributeHomeSystems").AddComponent<Generator.Tasks.DistributeHomeSystems_Standard>();
+            var orbits = Child(generator, "CreateOrbits");
+            orbits.AddComponent<Generator.Tasks.CreateOrbits>().WeightTableName = "ExistingPlanets";
+            orbits.GetComponent<Generator.Tasks.CreateOrbits>().HomePlanetSlotTags = new System.Collections.Generic.List<string> { "Luxury1", "LuxuryAssigned", "SlotTypeDeposit", "ResourceDepositLuxury1" };
+            orbits.AddComponent<Generator.Quantifiers.MinMaxQuantity>().MinQuantity = 2f;
+            orbits.GetComponent<Generator.Quantifiers.MinMaxQuantity>().MaxQuantity = 4f;
             return generator;
         }
 
