@@ -34,17 +34,16 @@ namespace Generator.Tasks
 					if (index == 0 && node.HasTag(Tags.HomeSystem))
 					{
 						orbit.SetTag(Tags.HomePlanet);
-					}
-
-					if (index == 0 && node.HasTag(Tags.HomeSystem) && !slotPlaced)
-					{
-						slotPlaced = true;
-						Slot slot = new GameObject().AddComponent<Slot>();
-						slot.Id = this.Context.GetGUID;
-						slot.transform.SetParent(orbit.transform, false);
-						this.HomePlanetSlotTags.ForEach(slot.SetTag);
-						this.Context.Add(slot);
-						Item.NormalizeName(slot);
+						if (!slotPlaced)
+						{
+							slotPlaced = true;
+							Slot slot = new GameObject().AddComponent<Slot>();
+							slot.Id = this.Context.GetGUID;
+							slot.transform.SetParent(orbit.transform, false);
+							this.HomePlanetSlotTags.ForEach(slot.SetTag);
+							this.Context.Add(slot);
+							Item.NormalizeName(slot);
+						}
 					}
 
 					this.Context.Add(orbit);
