@@ -244,7 +244,14 @@ namespace Host
                 ("EmpireInfoPanel/PersonalitiesGroupSeparator", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesGroup", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform"));
             // The labels follow the player's empire (its notifier on the window).
-            RegisterWindow("Gui/DockLabelsWindow", "DockLabelsWindow+GuiPlayerEmpireChangeNotifier");
+            // A docking slot's label: its fleets' lozenge (the count of their ships, their roles and empire).
+            RegisterWindow("Gui/DockLabel", "DockLabel", ("LabelPole", "AgeTransform"), ("CenterTooltip", "AgeTooltip"), ("FleetLozenge", "GarrisonsLabelButton"),
+                ("FleetLozenge/PulseModifierSet", "AgeModifierSet"), ("FleetLozenge/ShipCountLabel", "AgePrimitiveLabel"),
+                ("FleetLozenge/LozengeChevronImage", "AgePrimitiveImage"), ("FleetLozenge/ExplorationShipIcon", "AgeTransform"),
+                ("FleetLozenge/ColonyShipIcon", "AgeTransform"), ("FleetLozenge/DestructionModuleIcon", "AgeTransform"),
+                ("PrivateersIconGroup", "AgeTransform"), ("PrivateersIcon", "AgePrimitiveImage"), ("CamouflageIcon", "AgePrimitiveImage"),
+                ("MinigameTeamsTable", "AgeTransform"));
+            RegisterWindow("Gui/DockLabelsWindow", "DockLabelsWindow+GuiPlayerEmpireChangeNotifier", ("LabelPrefab", "Gui/DockLabel"));
             RegisterWindow("Gui/DragDropWindow", "DragDropWindow", ("PopulationDraggedItem", "PopulationDraggedItem"),
                 ("ShipDesignModuleDraggedItem", "ShipDesignModuleDraggedItem"), ("CoordinationRequestDraggedItem", "CoordinationRequestDraggedItem"));
             RegisterWindow("Gui/FleetActionItem", "FleetActionItem", ("Toggle", "AgeControlToggle"), ("Button", "AgeControlButton"), ("IconImage", "AgePrimitiveImage"),
@@ -285,19 +292,63 @@ namespace Host
                     modifierSetTemplate.ModifierItems = new AgeModifierItem[0];
                     return modifierSetTemplate;
                 });
-            RegisterWindow("Gui/StarSystemConstructiblePanel", "StarSystemConstructiblePanel", ("ExpandButton", "AgeControlButton"), ("ConstructibleTable", "AgeTransform"));
-            RegisterWindow("Gui/StarSystemQueuePanel", "StarSystemQueuePanel", ("ExpandButton", "AgeControlButton"), ("ConstructionLinesTable", "AgeTransform"));
-            RegisterWindow("Gui/StarSystemHangarPanel", "StarSystemHangarPanel", ("ExpandButton", "AgeControlButton"), ("RetrofitButton", "AgeControlButton+AgeTooltip"));
+            // The constructibles' filter (all, improvements, ships): its toggle and its icons.
+            RegisterWindow("Gui/ConstructibleFilterIcon", "AgePrimitiveImage");
+            RegisterWindow("Gui/ConstructibleFilter", "ConstructibleFilter", ("Toggle", "AgeControlToggle"), ("Tooltip", "AgeTooltip"), ("IconsTable", "AgeTransform"),
+                ("IconPrefab", "Gui/ConstructibleFilterIcon"));
+            // A constructible that the star system screen lists: its icon, title, role (a ship design's) and the infinite mark.
+            RegisterWindow("Gui/StarSystemConstructibleItem", "StarSystemConstructibleItem+AgeTooltip", ("Button", "AgeControlButton"), ("Icon", "AgePrimitiveImage"),
+                ("Title", "AgePrimitiveLabel"), ("RoleGroup", "AgeTransform"), ("RoleIcon", "AgePrimitiveImage+AgeTooltip"), ("InfiniteGroup", "AgeTransform+AgeTooltip"));
+            RegisterWindow("Gui/StarSystemConstructiblePanel", "StarSystemConstructiblePanel", ("ExpandButton", "AgeControlButton"), ("ConstructibleTable", "AgeTransform"),
+                ("ConstructibleFiltersTable", "AgeTransform"), ("ConstructibleFilterPrefab", "Gui/ConstructibleFilter"), ("ConstructiblePrefab", "Gui/StarSystemConstructibleItem"));
+            RegisterWindow("Gui/StarSystemQueuePanel", "StarSystemQueuePanel", ("ExpandButton", "AgeControlButton"), ("ConstructionLinesTable", "AgeTransform"),
+                ("ConstructionLinesScrollView", "AgeControlScrollView"), ("ConstructionLinesScrollView/viewport", "AgeTransform"));
+            RegisterWindow("Gui/StarSystemHangarPanel", "StarSystemHangarPanel", ("ExpandButton", "AgeControlButton"), ("RetrofitButton", "AgeControlButton+AgeTooltip"),
+                ("GarrisonPanelPrefab", "Gui/GarrisonPanel"), ("GarrisonPanelsTable", "AgeTransform"), ("GarrisonPanelsScrollView", "AgeControlScrollView"),
+                ("GarrisonPanelsScrollView/viewport", "AgeTransform"), ("ActionBanner", "AgeTransform"), ("SelectAllButton", "AgeControlButton+AgeTooltip"),
+                ("CreateButton", "AgeControlButton+AgeTooltip"), ("RepairButton", "AgeControlButton+AgeTooltip"), ("ScrapButton", "AgeControlButton+AgeTooltip"),
+                ("SellButton", "AgeControlButton+AgeTooltip"), ("OtherEmpireBanner", "AgeTransform+AgeTooltip"), ("OtherEmpireContent", "AgePrimitiveLabel"));
+            // A figure of a system or a planet (growth, production, money, research, empire points...): its symbol and value.
+            RegisterWindow("Gui/FidsiDuplet", "ValueDuplet+AgeTooltip", ("Value", "AgePrimitiveLabel"), ("Symbol", "AgePrimitiveImage"));
             RegisterWindow("Gui/ColonyInfoSidePanel", "ColonyInfoSidePanel", ("ContentGroup", "AgeTransform"), ("MothershipNameLabel", "AgePrimitiveLabel"),
                 ("ResourcesBanner", "ResourcesPanel"), ("ResourcesBanner/ResourceItemsTable", "AgeTransform"), ("FidsiEnumerator", "FidsiEnumerator"),
-                ("FidsiEnumerator/FidsiGroup", "AgeTransform"), ("PolicyDroplist", "AgeControlDropList"), ("PolicyDroplist/CurrentItem", "AgeTransform"),
-                ("PolicyDroplist/PopupMenu", "AgeControlPopup"), ("PolicyDroplist/PopupMenu/Table", "AgeTransform"), ("PolicyDroplist/PopupMenu/ItemTemplate", "AgeTransform"));
+                ("FidsiEnumerator/FidsiGroup", "AgeTransform"), ("FidsiEnumerator/FidsiDupletPrefab", "Gui/FidsiDuplet"), ("PolicyDroplist", "AgeControlDropList"), ("PolicyDroplist/CurrentItem", "AgeTransform"),
+                ("PolicyDroplist/PopupMenu", "AgeControlPopup"), ("PolicyDroplist/PopupMenu/Table", "AgeTransform"), ("PolicyDroplist/PopupMenu/ItemTemplate", "AgeTransform"),
+                ("SystemBanner", "AgePrimitiveImage"), ("LevelGroup", "AgeTransform+AgeTooltip"), ("LevelLabel", "AgePrimitiveLabel"), ("HomeSystemImage", "AgePrimitiveImage"),
+                ("TradeInfrastructuremage", "AgePrimitiveImage+AgeTooltip"), ("SystemTitleLabel", "AgePrimitiveLabel"), ("RenameButton", "AgeControlButton+AgeTooltip"),
+                ("MothershipGroup", "AgeTransform"), ("SecurityAndUpkeepGroup", "AgeTransform"), ("SecurityAndTroopsTooltip", "AgeTooltip"),
+                ("SecurityValue", "AgePrimitiveLabel"), ("TroopsBreakdownValue", "AgePrimitiveLabel"), ("UpkeepLabel", "AgePrimitiveLabel"),
+                ("MilitaryStatusAndOwnershipGroup", "AgeTransform"), ("SystemMilitaryStatusGroup", "AgeTransform+AgeTooltip"),
+                ("SystemMilitaryStatusLabel", "AgePrimitiveLabel"), ("SystemMilitaryStatusIcon", "AgePrimitiveImage"), ("OwnershipGroup", "AgeTransform"),
+                ("OwnershipTooltip", "AgeTooltip"), ("OwnershipLabel", "AgePrimitiveLabel"), ("SpecialFeaturesTable", "AgeTransform"),
+                ("MothershipsGroup", "AgeTransform"), ("PolicyGroup", "AgeTransform"), ("TemporaryEffectsTable", "AgeTransform"));
             RegisterWindow("Gui/OutpostInfoSidePanel", "OutpostInfoSidePanel");
+            // A population's count in a system: its bar, symbol and count.
+            RegisterWindow("Gui/PopulationCount", "PopulationCount", ("Background", "AgePrimitiveImage"), ("Symbol", "AgePrimitiveImage+AgeModifierSet"),
+                ("Count", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
             RegisterWindow("Gui/ColonyPopulationSidePanel", "ColonyPopulationSidePanel",
                 ("StarSystemPopulationDetails", "Cyrotor.Unity.Framework.StarSystemPopulationDetails"), ("StarSystemPopulationDetails/PopulationCountsContainer", "AgeTransform"),
-                ("GrowthGaugeItem", "GrowthCircularGaugeItem"), ("GrowthGaugeItem/SystemGrowthTooltip", "AgeTooltip"));
+                ("StarSystemPopulationDetails/TotalPopulationValue", "AgePrimitiveLabel"), ("StarSystemPopulationDetails/PopulationCountPrefab", "Gui/PopulationCount"),
+                ("StarSystemPopulationDetails/OtherPopulationContainer", "AgeTransform"), ("StarSystemPopulationDetails/OtherPopulationValue", "AgePrimitiveLabel"),
+                ("GrowthGaugeItem", "GrowthCircularGaugeItem"), ("GrowthGaugeItem/SystemGrowthTooltip", "AgeTooltip"),
+                ("GrowthGaugeItem/TurnsBeforeNextPop", "AgePrimitiveLabel"), ("GrowthGaugeItem/NextPopulationIcon", "AgePrimitiveImage"),
+                ("GrowthGaugeItem/NextPopulationLabel", "AgePrimitiveLabel"), ("GrowthGaugeItem/GlobalGrowthGauge", "ProgressCircularDiffGauge"),
+                ("GrowthGaugeItem/GlobalGrowthGauge/MainGauge", "AgePrimitiveSector"), ("GrowthGaugeItem/GlobalGrowthGauge/PositiveDiffGauge", "AgePrimitiveSector"),
+                ("GrowthGaugeItem/GlobalGrowthGauge/NegativeDiffGauge", "AgePrimitiveSector"), ("ContentGroup", "AgeTransform"), ("GrowthLine", "AgeTransform"),
+                ("EmigrationGroup", "AgeTransform+AgeTooltip"), ("EmigrationLabel", "AgePrimitiveLabel"), ("ImmigrationGroup", "AgeTransform+AgeTooltip"),
+                ("ImmigrationLabel", "AgePrimitiveLabel"), ("OutpostsGroup", "AgeTransform+AgeTooltip"), ("OutpostsLabel", "AgePrimitiveLabel"),
+                ("HapinessGroup", "HappinessSidePanelItem"), ("HapinessGroup/HappinessValueLabel", "AgePrimitiveLabel"),
+                ("HapinessGroup/HappinessStatusLabel", "AgePrimitiveLabel"), ("HapinessGroup/HappinessTooltip", "AgeTooltip"),
+                ("RebellionGroup", "RebellionGroup"), ("RebellionGroup/RebellionStatusGroup", "AgeTransform"));
             RegisterWindow("Gui/ColonyHeroSidePanel", "ColonyHeroSidePanel", ("HeroTooltip", "AgeTooltip"), ("ClassTooltip", "AgeTooltip"), ("AffinityTooltip", "AgeTooltip"));
-            RegisterWindow("Gui/RepresentativesStarSystemSidePanel", "RepresentativesStarSystemSidePanel", ("PoliticsGaugesContainer", "AgeTransform"));
+            // A politics' representatives in a system, and its support's gauge.
+            RegisterWindow("Gui/SystemRepresentativeItem", "Cyrotor.Unity.Framework.SystemRepresentativeItem+AgeTooltip", ("ClassIcon", "AgePrimitiveImage"),
+                ("ProbabilityLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/PoliticsSensitivityGauge", "PoliticsSensitivityGauge", ("Clipper", "AgeTransform"), ("Gauge", "AgePrimitiveImage"), ("Icon", "AgePrimitiveImage"));
+            RegisterWindow("Gui/RepresentativesStarSystemSidePanel", "RepresentativesStarSystemSidePanel", ("PoliticsGaugesContainer", "AgeTransform"),
+                ("NoRepresentativesGroup", "AgeTransform"), ("RepresentativeItemsTable", "AgeTransform"), ("RepresentativeItemPrefab", "Gui/SystemRepresentativeItem"),
+                ("OpenPoliticalOverviewButton", "AgeTransform+AgeTooltip"), ("PoliticalSensitivityBreakdown", "AgeTransform"), ("PoliticsGaugesGrid", "AgePrimitiveImage"),
+                ("PoliticsSensitivityGaugePrefab", "Gui/PoliticsSensitivityGauge"));
             RegisterWindow("Gui/SpaceportSidePanel", "SpaceportSidePanel", ("SpaceportPopulationEnumerator", "PopulationEnumerator"));
             RegisterWindow("Gui/StarSystemScreen", "StarSystemScreen", ("StarSystemConstructiblePanelPrefab", "Gui/StarSystemConstructiblePanel"),
                 ("StarSystemQueuePanelPrefab", "Gui/StarSystemQueuePanel"), ("StarSystemHangarPanelPrefab", "Gui/StarSystemHangarPanel"),
@@ -305,9 +356,9 @@ namespace Host
                 ("ColonyInfoSidePanelPrefab", "Gui/ColonyInfoSidePanel"), ("OutpostInfoSidePanelPrefab", "Gui/OutpostInfoSidePanel"),
                 ("ColonyPopulationSidePanelPrefab", "Gui/ColonyPopulationSidePanel"), ("ColonyHeroSidePanelPrefab", "Gui/ColonyHeroSidePanel"),
                 ("RepresentativesStarSystemSidePanelPrefab", "Gui/RepresentativesStarSystemSidePanel"), ("SpaceportStarSystemSidePanelPrefab", "Gui/SpaceportSidePanel"),
-                ("ConstructionFeedbackFrame", "AgeTransform"));
+                ("ConstructionFeedbackFrame", "AgeTransform"), ("PreviousSystemButton", "AgeControlButton"), ("NextSystemButton", "AgeControlButton"));
             RegisterWindow("Gui/PlanetInfoSidePanel", "PlanetInfoSidePanel", ("ContentGroup", "AgeTransform"), ("FidsiEnumerator", "FidsiEnumerator"),
-                ("FidsiEnumerator/FidsiGroup", "AgeTransform"));
+                ("FidsiEnumerator/FidsiGroup", "AgeTransform"), ("FidsiEnumerator/FidsiDupletPrefab", "Gui/FidsiDuplet"));
             RegisterWindow("Gui/PlanetPopulationSidePanel", "PlanetPopulationSidePanel", ("PopulationsContainer", "AgeTransform"));
             RegisterWindow("Gui/FidsScoreLine", "FidsScoreLine", ("Icon", "AgePrimitiveLabel"), ("ScoreCellsTable", "AgeTransform"), ("Caption", "AgePrimitiveLabel"));
             RegisterWindow("Gui/PlanetScreen", "PlanetScreen", ("PlanetInfoSidePanelPrefab", "Gui/PlanetInfoSidePanel"),
@@ -390,7 +441,7 @@ namespace Host
             // The planet labels of the focused star system, in orbit, in its management and in its discovery, following the player's empire.
             RegisterWindow("Gui/PlanetLabelsWindow_SystemOrbital", "PlanetLabelsWindow_SystemOrbital+GuiPlayerEmpireChangeNotifier");
             RegisterWindow("Gui/PlanetLabelsWindow_SystemManagement", "PlanetLabelsWindow_SystemManagement+GuiPlayerEmpireChangeNotifier",
-                ("ConstructiblePanel", "PlanetConstructiblePanel"));
+                ("ConstructiblePanel", "PlanetConstructiblePanel"), ("MouseCatchingBackground", "AgeTransform"));
             RegisterWindow("Gui/PlanetLabelsWindow_SystemDiscovery", "PlanetLabelsWindow_SystemDiscovery", ("PlanetLabel", "PlanetLabel_SystemDiscovery"),
                 ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
                 ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
@@ -650,8 +701,48 @@ namespace Host
             var overview = Child(galaxyView, "GalaxyOverview");
             Script(overview, "GalaxyViewCameraController");
             var overviewLevel = Script(overview, "GalaxyViewLevel_GalaxyOverview");
+            // The GPU colours of the galaxy's entities, which load as the view starts (GPUColorEvolutionManager.Start).
+            Script(Child(galaxyView, "GPUColorEvolution"), "GPUColorEvolutionManager");
+            // The system management level, where a focused colonised star system shows.
+            var systemManagement = Child(galaxyView, "SystemManagement");
+            Script(systemManagement, "SystemManagementCameraController");
+            Script(systemManagement, "GalaxyViewLevel_SystemManagement");
             // The galaxy that the view maps its game's galaxy to (ClassGalaxy, Public/View): missing art, a blank placeholder.
             Resources.Register("Galaxy", () => new GameObject("Galaxy"));
+            // A star system (ClassStarSystem) with its vision and influence range disks and the anchor of the system management
+            // camera, and a fleet (ClassGarrisonFleet): missing art, blank placeholders.
+            Resources.Register("StarSystem", () =>
+            {
+                var starSystem = new GameObject("StarSystem");
+                Script(Child(starSystem, "VisionRange"), "DiskRenderer", ("managerIndex", 0), ("writeInFow", false));
+                Script(Child(starSystem, "InfluenceRange"), "DiskRenderer", ("managerIndex", 1), ("writeInFow", false));
+                Script(starSystem, "GalaxyStarSystem", ("SystemManagementCameraAnchor", Child(starSystem, "CameraAnchor").transform));
+                return starSystem;
+            });
+            Resources.Register("Fleet", () =>
+            {
+                var fleet = new GameObject("Fleet");
+                Script(Child(fleet, "VisionRange"), "DiskRenderer", ("writeInFow", false));
+                Script(fleet, "GalaxyFleetCursorTarget");
+                Script(fleet, "GalaxyFleet");
+                return fleet;
+            });
+            Resources.Register("FleetBody", () => new GameObject("FleetBody"));
+            // An empire's docking slot at a star system, where its fleets in orbit show, with its selection's feedback.
+            Resources.Register("Prefabs/Game/Dock/DockingSlotWithHangar", () =>
+            {
+                var slot = new GameObject("DockingSlotWithHangar");
+                Script(slot, "DockingSlotCursorTarget", ("selectorGameObject", Child(slot, "Selector")));
+                return slot;
+            });
+            // A star system's probe slot, stored inactive.
+            Resources.Register("Prefabs/Game/Probe/ProbeSlot", () =>
+            {
+                var slot = new GameObject("ProbeSlot");
+                Script(slot, "ProbeBayCursorTarget");
+                slot.SetActive(false);
+                return slot;
+            });
             Script(galaxyView, "GalaxyView", ("DefaultGalaxyViewLevel", overviewLevel), ("TargetGalaxyViewLevel", overviewLevel),
                 ("GalaxyViewTechniques", new[] { TechniquePrefab() }));
             var generator = new GameObject("GalaxyGenerator").AddComponent<Generator.GeneratorObjectSetup>();
@@ -697,7 +788,8 @@ namespace Host
             manager.InterTaskLapse = 0f;
             manager.TasksCompletePause = 0f;
             generator.GetComponent<Generator.GridGeometryManager>().NodePrefab = new GameObject("Node");
-            generator.GetComponent<Generator.GridGeometryManager>().NodePrefab.AddComponent<Generator.Items.Node>();
+            // Each node a star of one type (a descriptor of type StarType).
+            generator.GetComponent<Generator.GridGeometryManager>().NodePrefab.AddComponent<Generator.Items.Node>().tags = new System.Collections.Generic.List<string> { "StarTypeYellow" };
             generator.GetComponent<Generator.GridGeometryManager>().LinkPrefab = new GameObject("Link");
             generator.GetComponent<Generator.GridGeometryManager>().LinkPrefab.AddComponent<Generator.Items.Link>();
             generator.AddComponent<Generator.ConfigurationManager>();
@@ -736,11 +828,15 @@ namespace Host
         {
             var camera = new GameObject("Camera").AddComponent<Camera>();
             Script(camera.gameObject, "CameraPreRenderHookHandler");
+            // The camera of the always activated context (RendererContextIndex), whose hook the GPU colours evolve on.
+            Script(Child(camera.gameObject, "AllwaysActivatedCamera").AddComponent<Camera>().gameObject, "CameraPreRenderHookHandler", ("rendererContextIndex", 5));
+            // The camera of the galaxy's scan views (RendererContextIndex.GalaxyScanView), whose quads draw the systems' figures.
+            Script(Child(camera.gameObject, "GalaxyScanViewCamera").AddComponent<Camera>().gameObject, "CameraPreRenderHookHandler", ("rendererContextIndex", 4));
             return camera;
         }
 
         // The galaxy view's ancillaries, each on a child of the technique prefab, which the technique ignites.
-        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "GalaxyEntityFactory", "GalaxyLayerController", "VisibleDockingSlotRepository",
+        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "DiskRendererManagerDispatcher", "CurvedLineRendererManager", "GalaxyEntityFactory", "GalaxyLayerController", "VisibleDockingSlotRepository",
             "GuiSelectedGarrisonsRepository", "VisibleGalaxyFleetRepository", "VisibleGalaxyHangarRepository" };
 
         // The galaxy view's default technique, which the galaxy view instantiates once the runtime is loaded.
@@ -752,6 +848,12 @@ namespace Host
                 Script(technique, "GalaxyViewTechniqueDefault", ("Name", "Default"));
                 foreach (var ancillary in TechniqueAncillaries)
                     Script(Child(technique, ancillary), ancillary);
+                // The disks' renderers, by manager index: the vision ranges' (0) and the influence ranges' (1).
+                var disks = technique.transform.Find("DiskRendererManagerDispatcher").gameObject;
+                Script(disks, "DiskRendererManager");
+                Script(disks, "DiskRendererManager", ("managerIndex", 1));
+                // The scan views' quads.
+                Script(Child(technique, "QuadRendererManager"), "QuadRendererManager", ("rendererContextIndex", 4));
                 return technique;
             });
             return Resources.Load<GameObject>("GalaxyViewTechniqueDefault");
@@ -861,6 +963,7 @@ namespace Host
             ["Gui/EndTurnWindow/PlayersListPanel"] = panel => panel.GetComponent<AgeModifierSet>().ModifierItems =
                 new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ScanNodeLabel/NameLabel"] = BlankFont,
+            ["Gui/RepresentativesStarSystemSidePanel/PoliticsGaugesGrid"] = grid => Field(typeof(AgePrimitiveImage), "image").SetValue(grid, new Texture2D(4, 4)),
             ["Gui/ModdingScreen/SelectedModPanel/MainContent"] = content => content.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ModdingScreen/SelectedModPanel/NoSelectionContent"] = content => content.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ResourcesExportScreen/ResourceExportPanel"] = panel => ((ResourceExportPanel)panel).ResourcesExportScreen = panel.transform.parent.GetComponent<ResourcesExportScreen>(),

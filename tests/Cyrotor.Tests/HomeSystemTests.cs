@@ -7,11 +7,14 @@ using Xunit;
 namespace Cyrotor.Tests
 {
 	// A new game's empires on their home systems: the generator places the galaxy's planets, each home system's home planet
-	// among them, and each major empire colonises its home, with its population on the home planet.
+	// among them, and each major empire colonises its home, with its population on the home planet; the player focuses the home
+	// system, and the star system screen shows it.
 	[Collection("Unity frame loop")]
 	public class HomeSystemTests
 	{
 		const int MaximumFrames = 20000;
+		// The frames that the galaxy view takes at most to change its level and show its screen.
+		const int ViewFrames = 600;
 
 		[Fact]
 		public void EachEmpireStartsOnItsColonisedHomePlanetWithItsPopulation()
@@ -34,8 +37,17 @@ namespace Cyrotor.Tests
 						Assert.True(homePlanet.ColonizedPlanet.PopulationCount > 0);
 					}
 
-					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+					// The player focuses the home system: the star system screen shows it.
+					DepartmentOfTheInterior player = Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>();
+					Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(player.HomeSystemNode.GUID);
+					StarSystemScreen screen = Gui.GuiService.GetWindow<StarSystemScreen>();
 					int frames = 0;
+					PlayerLoop.Run(() => (screen.Visible && screen.StarSystemNode != null) || ++frames > ViewFrames);
+					Assert.True(screen.Visible);
+					Assert.Same(player.HomeSystemNode, screen.StarSystemNode);
+
+					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+					frames = 0;
 					PlayerLoop.Run(() => (client.Game.Turn == 1 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
 					Assert.Equal(1, client.Game.Turn);
 					// A turn ends with no error but Gamesight's.
