@@ -19,8 +19,8 @@ namespace UnityEngine
     public class Object
     {
         static int nextInstanceId;
-        // Every object alive, in creation order: FindObject(s)OfType reads it.
-        internal static readonly List<Object> Live = new List<Object>();
+        // Every object alive, in creation order (by instance id): FindObject(s)OfType reads it.
+        internal static readonly SortedDictionary<int, Object> Live = new SortedDictionary<int, Object>();
         int instanceId;
         string objectName = string.Empty;
         internal bool destroyed;
@@ -29,7 +29,7 @@ namespace UnityEngine
         public Object()
         {
             instanceId = ++nextInstanceId;
-            lock (Live) Live.Add(this);
+            lock (Live) Live.Add(instanceId, this);
         }
 
         public string name { get => GetName(); set => SetName(value); }
@@ -57,7 +57,7 @@ namespace UnityEngine
             destroying = true;
             OnDestroyNow();
             destroyed = true;
-            lock (Live) Live.Remove(this);
+            lock (Live) Live.Remove(instanceId);
         }
         internal virtual void OnDestroyNow() { }
 
@@ -90,7 +90,7 @@ namespace UnityEngine
         public static Object[] FindObjectsOfType(Type type)
         {
             lock (Live)
-                return Live.Where(o => !o.destroyed && type.IsInstanceOfType(o) && IsActiveObject(o)).ToArray();
+                return Live.Values.Where(o => !o.destroyed && type.IsInstanceOfType(o) && IsActiveObject(o)).ToArray();
         }
 
         static bool IsActiveObject(Object o) => o switch
@@ -101,7 +101,7 @@ namespace UnityEngine
             _ => true
         };
 
-        internal static Object[] AllOfType(Type type) { lock (Live) return Live.Where(o => !o.destroyed && type.IsInstanceOfType(o)).ToArray(); }
+        internal static Object[] AllOfType(Type type) { lock (Live) return Live.Values.Where(o => !o.destroyed && type.IsInstanceOfType(o)).ToArray(); }
 
         public static Object Instantiate(Object original) => Clone(original, null, false, null);
         public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null);
@@ -150,7 +150,7 @@ namespace UnityEngine
         {
             instanceId = ++nextInstanceId;
             destroyed = false; destroying = false; name = newName;
-            lock (Live) Live.Add(this);
+            lock (Live) Live.Add(instanceId, this);
         }
     }
 
@@ -319,7 +319,7 @@ namespace UnityEngine
         internal void Attach(GameObject go)
         {
             owner = go;
-            if (this is MonoBehaviour m) { m.messages = Messages.Of(GetType()); MonoBehaviour.All.Add(m); }
+            if (this is MonoBehaviour m) { m.messages = Messages.Of(GetType()); MonoBehaviour.All.Add(m.GetInstanceID(), m); }
         }
         public GameObject gameObject => owner;
         public Transform transform => owner?.transform;
@@ -374,8 +374,8 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        // Every behaviour on a game object, in the order they were added: the frame loop sends them their messages.
-        internal static readonly List<MonoBehaviour> All = new List<MonoBehaviour>();
+        // Every behaviour on a game object, in the order they were made (by instance id): the frame loop sends them their messages.
+        internal static readonly SortedDictionary<int, MonoBehaviour> All = new SortedDictionary<int, MonoBehaviour>();
         internal Messages messages;
         // Awake sent; OnEnable sent and OnDisable not since; Start sent.
         internal bool awoken, enabledState, started;
@@ -410,7 +410,7 @@ namespace UnityEngine
             if (awoken) Send(messages.OnDestroy);
             StopAllCoroutines();
             invokes.Clear();
-            All.Remove(this);
+            All.Remove(GetInstanceID());
             base.OnDestroyNow();
         }
 

@@ -73,7 +73,7 @@ namespace UnityEngine
             Time.renderedFrameCount++;
         }
 
-        static MonoBehaviour[] Behaviours() => MonoBehaviour.All.ToArray();
+        static MonoBehaviour[] Behaviours() => MonoBehaviour.All.Values.ToArray();
 
         static void Send(Func<Messages, MethodInfo> message)
         {

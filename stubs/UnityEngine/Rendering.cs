@@ -830,7 +830,12 @@ namespace UnityEngine
         static string Key(string path) => (path ?? "").Replace('\\', '/').Trim('/');
 
         // Set by the host: what loading that path gives.
-        public static void Register(string path, Func<Object> build) { builders[Key(path)] = build; assets.Remove(Key(path)); }
+        // An asset that the path gave before goes with it.
+        public static void Register(string path, Func<Object> build)
+        {
+            builders[Key(path)] = build;
+            if (assets.Remove(Key(path), out var old)) old.DestroyNow();
+        }
 
         public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type systemTypeInstance) => OfType(Asset(Key(path)), systemTypeInstance);

@@ -90,6 +90,9 @@ namespace Cyrotor.Tests
 				// The framework GUI's service, which it keeps from its first use (one GUI a program).
 				typeof(Cyrotor.Unity.Gui.Gui).GetField("privateGuiService", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 				AgeUtils.HighDefinition = this.highDefinition;
+				// The loading window's progress handlers, which a quit while it shows leaves (a process's statics go with it).
+				foreach (Type type in new[] { typeof(Cyrotor.Diagnostics.Progress), typeof(Cyrotor.Diagnostics.MultiplayerProgress) })
+					type.GetField("ProgressChange", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			}
 		}
 
