@@ -728,6 +728,14 @@ namespace Host
                 return fleet;
             });
             Resources.Register("FleetBody", () => new GameObject("FleetBody"));
+            // An empire's hangar at a star system (ClassGarrisonHangar), with its selection's feedback.
+            Resources.Register("Hangar", () =>
+            {
+                var hangar = new GameObject("Hangar");
+                Script(hangar, "GalaxyHangarCursorTarget", ("selectorGameObject", Child(hangar, "Selector")));
+                Script(hangar, "GalaxyHangar");
+                return hangar;
+            });
             // An empire's docking slot at a star system, where its fleets in orbit show, with its selection's feedback.
             Resources.Register("Prefabs/Game/Dock/DockingSlotWithHangar", () =>
             {
