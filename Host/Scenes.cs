@@ -587,6 +587,93 @@ namespace Host
                 ("RenameFleetButton", "AgeControlButton+AgeTooltip"), ("RetrofitFleetButton", "AgeControlButton+AgeTooltip"),
                 ("DisbandFleetButton", "AgeControlButton+AgeTooltip"), ("FleetButtonsGroup", "AgeTransform"), ("ShipButtonsGroup", "AgeTransform"),
                 ("ShipDesignButtonsGroup", "AgeTransform"));
+            // The economy screen (F3, the control banner's economy button): its economy tab (the luxuries' and strategics' stocks, an item a
+            // resource, the recipes and the trading companies) and its marketplace tab (the salable resources, an item each, and the lots to buy,
+            // a line each, with their sections' tab radios; the taxes, the exchange's transactions, the events and ads banners); its inflation
+            // and trade overview side panels.
+            RegisterWindow("Gui/ResourceItem", "ResourceItem+AgeTooltip", ("IconImage", "AgePrimitiveImage"), ("StockLabel", "AgePrimitiveLabel"),
+                ("NetLabel", "AgePrimitiveLabel"), ("Button", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/ResourceHeader", "AgePrimitiveImage+AgeTooltip");
+            RegisterWindow("Gui/TradableTransactionLine", "TradableTransactionLine", ("MessageLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/TradableHistoryCurve", "TradableHistoryCurve", ("Dot", "AgePrimitiveImage"), ("Polyline", "AgePrimitivePolyline"));
+            RegisterWindow("Gui/TradableHistoryStep", "TradableHistoryStep", ("Label", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/MarketTabRadio", "MarketTabRadio", ("Label", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"), ("Toggle", "AgeControlToggle"));
+            RegisterWindow("Gui/SalableItem", "SalableItem+AgeTooltip", ("IconImage", "AgePrimitiveImage"), ("StockLabel", "AgePrimitiveLabel"),
+                ("SelectionToggle", "AgeControlToggle"));
+            RegisterWindow("Gui/GuiTableLineBuyable", "GuiTableLineBuyable", ("CellsTable", "AgeTransform"), ("SelectionToggle", "AgeControlToggle"),
+                ("DoubleClickButton", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/InflationSidePanel", "InflationSidePanel", ("ContentGroup", "AgeTransform"), ("ContentLabel", "AgePrimitiveLabel"),
+                ("CategoryIcon", "AgePrimitiveImage"));
+            RegisterWindow("Gui/TradeOverviewSidePanel", "TradeOverviewSidePanel", ("ContentGroup", "AgeTransform"),
+                ("NumberOfTradingCompaniesValue", "AgePrimitiveLabel"), ("NumberOfTradingCompanySubsidiariesValue", "AgePrimitiveLabel"),
+                ("NumberOfExternalTradingCompanySubsidiariesValue", "AgePrimitiveLabel"), ("ContentTable", "AgeTransform"),
+                ("HeadquarterLocationsTable", "AgeTransform"), ("BranchLocationsTable", "AgeTransform"), ("ExternalBranchLocationsTable", "AgeTransform"));
+            (string, string)[] TradableItems(string panel) => new[] { (panel + "/MarketTabRadioPrefab", "Gui/MarketTabRadio"),
+                (panel + "/MarketTabRadiosGroup", "GuiRadioGroup"), (panel + "/MarketTabRadiosGroup/TogglesTable", "AgeTransform"),
+                (panel + "/MarketTabRadiosTable", "AgeTransform"), (panel + "/QuantityGroup", "AgeTransform"), (panel + "/UnitPriceLabel", "AgePrimitiveLabel"),
+                (panel + "/TotalPriceLabel", "AgePrimitiveLabel"), (panel + "/TradeButton", "AgeControlButton+AgeTooltip"),
+                (panel + "/QuantityTextField", "AgeControlTextField+AgeTooltip"), (panel + "/QuantityTextField/Label", "AgePrimitiveLabel"),
+                (panel + "/QuantityMinusButton", "AgeControlButton"), (panel + "/QuantityPlusButton", "AgeControlButton") };
+            RegisterWindow("Gui/EconomyScreen", "EconomyScreen+GuiPlayerEmpireChangeNotifier", new[] { ("InflationSidePanelPrefab", "Gui/InflationSidePanel"),
+                ("TradeOverviewSidePanelPrefab", "Gui/TradeOverviewSidePanel"), ("TabsToggleGroup", "GuiRadioGroup"),
+                ("TabsToggleGroup/TogglesTable", "AgeTransform"), ("ToggleEconomy", "AgeControlToggle"), ("MarketplaceTabToggle", "AgeTransform+AgeControlToggle+AgeTooltip"),
+                ("EconomyPanel", "EconomyPanel+GuiPlayerEmpireChangeNotifier"), ("EconomyPanel/ResourceHeaderPrefab", "Gui/ResourceHeader"),
+                ("EconomyPanel/LuxuryResourcesHeaderTable", "AgeTransform"), ("EconomyPanel/StrategicResourcesHeaderTable", "AgeTransform"),
+                ("EconomyPanel/LuxuriesPanel", "ResourcesPanel"), ("EconomyPanel/LuxuriesPanel/ResourceItemPrefab", "Gui/ResourceItem"),
+                ("EconomyPanel/LuxuriesPanel/ResourceItemsTable", "AgeTransform"), ("EconomyPanel/StrategicsGroup", "AgeTransform"),
+                ("EconomyPanel/StrategicsPanel", "ResourcesPanel"), ("EconomyPanel/StrategicsPanel/ResourceItemPrefab", "Gui/ResourceItem"),
+                ("EconomyPanel/StrategicsPanel/ResourceItemsTable", "AgeTransform"), ("EconomyPanel/RecipesPanel", "RecipesPanel"),
+                ("EconomyPanel/RecipesPanel/RecipeLinesTable", "AgeTransform"), ("EconomyPanel/RecipesPanel/NoAvailableRecipeLabel", "AgePrimitiveLabel+AgeTooltip"),
+                ("EconomyPanel/TradeCompaniesPanel", "TradeCompaniesPanel"), ("EconomyPanel/TradeCompaniesPanel/TradeCompanyLinesTablesTable", "AgeTransform"),
+                ("EconomyPanel/TradeCompaniesPanel/TradeCompanyLinesTable", "AgeTransform"),
+                ("EconomyPanel/TradeCompaniesPanel/UnusedTradeCompanyLinesTable", "AgeTransform"),
+                ("EconomyPanel/TradeCompaniesPanel/LockedTradeCompanyLinesTable", "AgeTransform"),
+                ("EconomyPanel/TradeCompaniesPanel/NoTradeCompaniesLabel", "AgePrimitiveLabel+AgeTooltip"), ("EconomyPanel/MarketUpdateGroup", "AgeTransform"),
+                ("MarketplacePanel", "MarketplacePanel+GuiPlayerEmpireChangeNotifier"), ("MarketplacePanel/SalableItemsPanel", "MarketplaceSalableItemsPanel") }
+                .Concat(TradableItems("MarketplacePanel/SalableItemsPanel")).Concat(new[] {
+                ("MarketplacePanel/SalableItemsPanel/SalableItemPrefab", "Gui/SalableItem"),
+                ("MarketplacePanel/SalableItemsPanel/SalableItemsTable", "AgeTransform"), ("MarketplacePanel/SalableItemsPanel/BottomGroup", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel", "MarketplaceBuyableItemsPanel") })
+                .Concat(TradableItems("MarketplacePanel/BuyableItemsPanel")).Concat(new[] {
+                ("MarketplacePanel/BuyableItemsPanel/TradableHistoryCurvesPanel", "TradableHistoryCurvesPanel"),
+                ("MarketplacePanel/BuyableItemsPanel/TradableHistoryCurvesPanel/TradableHistoryCurvePrefab", "Gui/TradableHistoryCurve"),
+                ("MarketplacePanel/BuyableItemsPanel/TradableHistoryCurvesPanel/TradableHistoryStepXPrefab", "Gui/TradableHistoryStep"),
+                ("MarketplacePanel/BuyableItemsPanel/TradableHistoryCurvesPanel/TradableHistoryStepYPrefab", "Gui/TradableHistoryStep"),
+                ("MarketplacePanel/BuyableItemsPanel/TradableHistoryCurvesPanel/TradableHistoryCurvesContainer", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/TradableHistoryCurvesPanel/NoDataAvailableGroup", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/TradableHistoryCurvesPanel/TradableHistoryStepXTable", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/TradableHistoryCurvesPanel/TradableHistoryStepYTable", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/SelectedBuyableNameGroup", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/SelectedBuyableNameLabel", "AgePrimitiveLabel"),
+                ("MarketplacePanel/BuyableItemsPanel/BuyableItemsGuiTable", "GuiTable"),
+                ("MarketplacePanel/BuyableItemsPanel/BuyableItemsGuiTable/HeaderPrefab", "Gui/GuiTableHeader"),
+                ("MarketplacePanel/BuyableItemsPanel/BuyableItemsGuiTable/LinePrefab", "Gui/GuiTableLineBuyable"),
+                ("MarketplacePanel/BuyableItemsPanel/BuyableItemsGuiTable/HeadersTable", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/BuyableItemsGuiTable/LinesTable", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/BuyableItemsGuiTable/LinesScrollView", "AgeControlScrollView"),
+                ("MarketplacePanel/BuyableItemsPanel/BuyableItemsGuiTable/LinesScrollView/virtualArea", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/TotalDustPriceLabel", "AgePrimitiveLabel"),
+                ("MarketplacePanel/BuyableItemsPanel/DustTradeButton", "AgeControlButton+AgeTooltip"),
+                ("MarketplacePanel/BuyableItemsPanel/TotalEmpirePointPriceLabel", "AgePrimitiveLabel"),
+                ("MarketplacePanel/BuyableItemsPanel/EmpirePointTradeButton", "AgeControlButton+AgeTooltip"),
+                ("MarketplacePanel/BuyableItemsPanel/ShipSpawnPointButtonGroup", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/ShipSpawnPointButtonLabel", "AgePrimitiveLabel"),
+                ("MarketplacePanel/TaxesPanel", "MarketplaceTaxesPanel"), ("MarketplacePanel/TaxesPanel/NotOwnedGroup", "AgeTransform"),
+                ("MarketplacePanel/TaxesPanel/NotOwnedOwnerNameLabel", "AgePrimitiveLabel"), ("MarketplacePanel/TaxesPanel/NotOwnedLocationLabel", "AgePrimitiveLabel"),
+                ("MarketplacePanel/TaxesPanel/NotOwnedLocationButton", "AgeTransform+AgeTooltip"), ("MarketplacePanel/TaxesPanel/NotOwnedTaxRateLabel", "AgePrimitiveLabel"),
+                ("MarketplacePanel/TaxesPanel/NotOwnedTaxRateTooltip", "AgeTooltip"), ("MarketplacePanel/TaxesPanel/OwnedGroup", "AgeTransform"),
+                ("MarketplacePanel/TaxesPanel/OwnedLocationLabel", "AgePrimitiveLabel"), ("MarketplacePanel/TaxesPanel/OwnedLocationButton", "AgeTransform+AgeTooltip"),
+                ("MarketplacePanel/TaxesPanel/OwnedTaxRateTooltip", "AgeTooltip"), ("MarketplacePanel/TaxesPanel/TaxRateTextField", "AgeControlTextField"),
+                ("MarketplacePanel/TaxesPanel/TaxRateTextField/Label", "AgePrimitiveLabel"),
+                ("MarketplacePanel/TaxesPanel/ApplyTaxRateButtonLabel", "AgePrimitiveLabel"), ("MarketplacePanel/TaxesPanel/ApplyTaxRateButton", "AgeTransform+AgeTooltip"),
+                ("MarketplacePanel/TaxesPanel/IncreaseTaxRateButton", "AgeControlButton"), ("MarketplacePanel/TaxesPanel/DecreaseTaxRateButton", "AgeControlButton"),
+                ("MarketplacePanel/ExchangeInformationsPanel", "MarketplaceExchangeInformationsPanel"),
+                ("MarketplacePanel/ExchangeInformationsPanel/TradableTransactionline", "Gui/TradableTransactionLine"),
+                ("MarketplacePanel/ExchangeInformationsPanel/TradableTransactionsTable", "AgeTransform"),
+                ("MarketplacePanel/ExchangeInformationsPanel/TradableTransactionsScrollView", "AgeControlScrollView"),
+                ("MarketplacePanel/ExchangeInformationsPanel/NotOwnerLabel", "AgePrimitiveLabel"), ("MarketplacePanel/AdsBanner", "MarketplaceAdBanner"),
+                ("MarketplacePanel/AdsBanner/TravelatorParent", "AgeTransform"), ("MarketplacePanel/EventsBanner", "MarketplaceEventsBanner"),
+                ("MarketplacePanel/EventsBanner/TravelatorParent", "AgeTransform") }).ToArray());
         }
 
         public static void Build(string sceneName)
@@ -865,6 +952,18 @@ namespace Host
             ["Gui/ModdingScreen/SelectedModPanel/NoSelectionContent"] = content => content.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ResourcesExportScreen/ResourceExportPanel"] = panel => ((ResourceExportPanel)panel).ResourcesExportScreen = panel.transform.parent.GetComponent<ResourcesExportScreen>(),
             ["Gui/OptionDropListItem/DropList"] = dropList => ((AgeControlDropList)dropList).ShowLabels = true,
+            // The economy screen's luxuries and strategics, and its tabs: the economy and marketplace toggles in its radio group, which
+            // switches the screen's tab.
+            ["Gui/EconomyScreen/TabsToggleGroup"] = group => { ((GuiRadioGroup)group).OnSwitchObject = group.transform.parent.gameObject; ((GuiRadioGroup)group).OnSwitchMethod = "OnSwitchModeCb"; },
+            ["Gui/EconomyScreen/ToggleEconomy"] = toggle => toggle.transform.SetParent(toggle.GetComponentInParent<EconomyScreen>().TabsToggleGroup.TogglesTable.transform),
+            ["Gui/EconomyScreen/MarketplaceTabToggle"] = toggle => toggle.transform.SetParent(toggle.GetComponentInParent<EconomyScreen>().TabsToggleGroup.TogglesTable.transform),
+            ["Gui/EconomyScreen/EconomyPanel/LuxuriesPanel"] = panel => ((ResourcesPanel)panel).ResourceTypes = new() { ResourceDefinition.Type.Luxury },
+            ["Gui/EconomyScreen/EconomyPanel/StrategicsPanel"] = panel => ((ResourcesPanel)panel).ResourceTypes = new() { ResourceDefinition.Type.Strategic },
+            ["Gui/EconomyScreen/MarketplacePanel"] = panel =>
+            {
+                var screen = panel.GetComponentInParent<EconomyScreen>();
+                screen.Tabs = new GuiPanel[] { screen.EconomyPanel, (GuiPanel)panel };
+            },
             ["Gui/ShipDesignEditionPanel/HullDropList"] = dropList => ((AgeControlDropList)dropList).ShowLabels = true,
             ["Gui/MessageBoxWindow/MessageLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/ValidateLabel"] = BlankFont,
