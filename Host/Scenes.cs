@@ -126,6 +126,35 @@ namespace Host
                 ("ProgressItemTable", "AgeTransform"), ("TipLabel", "AgePrimitiveLabel"), ("PlayerLoadStatusGroup", "AgeTransform"), ("PlayerLoadStatusTable", "AgeTransform"),
                 ("PlayerLoadStatusPrefab", "Gui/PlayerLoadStatus"));
             RegisterWindow("Gui/BlackCurtainWindow", "BlackCurtainWindow");
+            // The movies' window (no movie opens); the score screen at a game's end or from the journal: its first panel slot empty, the second the scores (an empire's toggle
+            // each, its score, rank and trivia, the statistics' graphs); the journal, the finished games' table.
+            RegisterWindow("Gui/CutsceneModalWindow", "CutsceneModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+                ("SubtitleBackdrop", "AgePrimitiveImage"), ("CutsceneSubtitle", "AgePrimitiveLabel"), ("VideoFrame", "AgePrimitiveAVProMovie"),
+                ("OverlayGroup", "AgeTransform"), ("AVProMovie", "AgePrimitiveAVProMovie"));
+            RegisterWindow("Gui/VictoryScreenEmpireToggle", "VictoryScreenEmpireToggle+AgeControlToggle", ("IconGroup", "AgePrimitiveImage"),
+                ("Icon", "AgePrimitiveImage"), ("WinnerIcon", "AgeTransform"), ("Label", "AgePrimitiveLabel"), ("NoOneImage", "AgePrimitiveImage"));
+            RegisterWindow("Gui/VictoryScreenTriviaItem", "VictoryScreenTriviaItem+AgeTooltip", ("TitleLabel", "AgePrimitiveLabel"), ("StillImage", "AgePrimitiveImage"),
+                ("AnimatedImage", "AnimatedPortraitDisplay"), ("DescriptionLabel", "AgePrimitiveLabel"), ("DescriptionUnit", "AgePrimitiveImage"));
+            RegisterWindow("Gui/VictoryScreen", "VictoryScreen", ("BackgroundImage", "AgePrimitiveImage"), ("ScreenSelection", "GuiRadioGroup"),
+                ("ScreenSelection/TogglesTable", "AgeTransform"), ("BackToMenuButton", "AgeTransform"), ("BackToJournalButton", "AgeTransform"),
+                ("GoToJournalButton", "AgeTransform"), ("WatchVideoButton", "AgeTransform"), ("Panels", null), ("Panels", "VictoryScreenScoresPanel"),
+                ("Panels/VictoryTypeLabel", "AgePrimitiveLabel+AgeTooltip"), ("Panels/DifficultyLabel", "AgePrimitiveLabel"),
+                ("Panels/EmpireRadioGroup", "GuiRadioGroup"), ("Panels/EmpireRadioGroup/TogglesTable", "AgeTransform"),
+                ("Panels/EmpireTogglePrefab", "Gui/VictoryScreenEmpireToggle"), ("Panels/ScoresScreenTitle", "AgePrimitiveLabel"),
+                ("Panels/FactionAnimatedPortrait", "AnimatedPortraitDisplay"), ("Panels/ScoreLabel", "AgePrimitiveLabel"), ("Panels/RankLabel", "AgePrimitiveLabel"),
+                ("Panels/LoreResumeLabel", "AgePrimitiveLabel"), ("Panels/TriviasGroup", "AgeTransform"), ("Panels/TriviasTable", "AgeTransform"),
+                ("Panels/TriviaPrefab", "Gui/VictoryScreenTriviaItem"), ("Panels/Graphs", "VictoryScreenGraphSection"),
+                ("Panels/Graphs/FigureTogglesTable", "AgeTransform"), ("Panels/Graphs/FigureSelector", "GuiRadioGroup"),
+                ("Panels/Graphs/FigureSelector/TogglesTable", "AgeTransform"), ("Panels/Graphs/HistorySection", "AgeTransform"),
+                ("Panels/Graphs/NotEnoughDataLabel", "AgePrimitiveLabel"), ("Panels/Graphs/GraphsGroup", "AgeTransform"),
+                ("Panels/Graphs/XAxis", "GuiGraphAxis"), ("Panels/Graphs/XAxis/StepsGroup", "AgeTransform"),
+                ("Panels/Graphs/YAxis", "GuiGraphAxis"), ("Panels/Graphs/YAxis/StepsGroup", "AgeTransform"));
+            RegisterWindow("Gui/GuiTableCellScoreScreenButton", "GuiTableCellScoreScreenButton", ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/JournalModalWindow", "JournalModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+                ("EndGameSummaryGuiTable", "GuiTable"), ("EndGameSummaryGuiTable/HeaderPrefab", "Gui/GuiTableHeader"),
+                ("EndGameSummaryGuiTable/LinePrefab", "Gui/GuiTableLine"), ("EndGameSummaryGuiTable/HeadersTable", "AgeTransform"),
+                ("EndGameSummaryGuiTable/LinesTable", "AgeTransform"), ("EndGameSummaryGuiTable/LinesScrollView", "AgeControlScrollView"),
+                ("NoDataAvailableLabel", "AgePrimitiveLabel"), ("ModToggle", "AgeControlToggle"));
             RegisterWindow("Gui/GameMenuModalWindow", "GameMenuModalWindow+AgeModifierSet", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("Title", "AgeTransform+AgeModifierSet"), ("Circle", "AgeTransform+AgeModifierSet"),
                 ("ShowGameSettingsPanelToggle", "AgeControlToggle"), ("GameSettingsPanel", "InGameSettingsPanel"),
@@ -183,20 +212,31 @@ namespace Host
             RegisterWindow("Gui/TutorialWindow", "TutorialWindow+GuiPlayerEmpireChangeNotifier", ("TutorialPopupPanel", "TutorialPopupPanel+AgeModifierSet"),
                 ("TutorialPopupPanel/PageSelector", "Cyrotor.Unity.Framework.StepSelector"), ("TutorialPopupPanel/AnimatedPortrait", "AnimatedPortraitDisplay"),
                 ("HighlightManager", "GuiHighlightManager"), ("HighlightManager/HighlightGroup", "AgeTransform"));
-            RegisterWindow("Gui/EmpireIntroductionNotificationWindow", "EmpireIntroductionNotificationWindow", ("ModalButton", "AgeControlButton"),
+            // A notification window's parts (NotificationWindow's), then each window's own.
+            var notificationParts = new[] { ("ModalButton", "AgeControlButton"),
                 ("TitleGroup", "AgeTransform"), ("MainContainer", "AgeTransform"), ("NextNotificationButton", "AgeControlButton"),
                 ("PreviousNotificationButton", "AgeControlButton"), ("NotificationIcon", "AgePrimitiveImage"), ("NotificationImage", "AgePrimitiveImage"),
                 ("NotificationTitle", "AgePrimitiveLabel"), ("NotificationDescription", "AgePrimitiveLabel+AgeModifierTypewriter"),
                 ("AutoPopupToggle", "AgeControlToggle"), ("MinimizeButton", "AgeControlButton"), ("DismissButton", "AgeControlButton"),
-                ("ShowLocationButton", "AgeControlButton"), ("DescriptionScrollView", "AgeControlScrollView"),
-                ("DescriptionScrollView/virtualArea", "AgeTransform"), ("DescriptionGroup", "AgeTransform"), ("PortraitDisplay", "AnimatedPortraitDisplay"),
+                ("ShowLocationButton", "AgeControlButton"), ("DescriptionGroup", "AgeTransform") };
+            RegisterWindow("Gui/EmpireIntroductionNotificationWindow", "EmpireIntroductionNotificationWindow", notificationParts.Concat(new[] {
+                ("DescriptionScrollView", "AgeControlScrollView"), ("DescriptionScrollView/virtualArea", "AgeTransform"), ("PortraitDisplay", "AnimatedPortraitDisplay"),
                 ("EmpireInfoToggle", "AgeControlToggle"), ("EmpireInfoPanel", "NegotiationEmpireInfoPanel"), ("EmpireInfoPanel/TitleLabel", "AgePrimitiveLabel"),
                 ("EmpireInfoPanel/ContentScrollView", "AgeControlScrollView"), ("EmpireInfoPanel/ContentTable", "AgeTransform"),
                 ("EmpireInfoPanel/EmpireDescriptionLabel", "AgePrimitiveLabel"), ("EmpireInfoPanel/AffinityGroup", "AgeTransform"),
                 ("EmpireInfoPanel/AffinityNameLabel", "AgePrimitiveLabel"), ("EmpireInfoPanel/AffinityDescriptionLabel", "AgePrimitiveLabel"),
                 ("EmpireInfoPanel/TraitsGroupTable", "AgeTransform"), ("EmpireInfoPanel/TraitsTable", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesGroupSeparator", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesGroup", "AgeTransform"),
-                ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform"));
+                ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform") }).ToArray());
+            // An empire's elimination (the player's leads to the score screen); the victory or defeat that ends the game, with its
+            // winners' list.
+            RegisterWindow("Gui/EmpireEliminatedNotificationWindow", "EmpireEliminatedNotificationWindow", notificationParts.Concat(new[] {
+                ("EliminationGroups", "AgeTransform"), ("NormalGroups", "AgeTransform"), ("ScoreScreenButton", "AgeTransform+AgeTooltip") }).ToArray());
+            RegisterWindow("Gui/VictoryAchievedWinnerItem", "VictoryAchievedWinnerItem", ("EmpireLabel", "AgePrimitiveLabel"), ("VictoryLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/VictoryAchievedModalWindow", "VictoryAchievedModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+                ("OutcomeTitle", "AgePrimitiveLabel"), ("OutcomeImage", "AgePrimitiveImage"), ("WinnerListGroup", "AgeTransform"), ("WinnerList", "AgeTransform"),
+                ("WinnerItemPrefab", "Gui/VictoryAchievedWinnerItem"), ("DescriptionLabel", "AgePrimitiveLabel"), ("ContinueButton", "AgeControlButton"),
+                ("ScoreScreenButton", "AgeTransform+AgeTooltip"));
             // The labels follow the player's empire (its notifier on the window).
             RegisterWindow("Gui/DockLabelsWindow", "DockLabelsWindow+GuiPlayerEmpireChangeNotifier");
             RegisterWindow("Gui/DragDropWindow", "DragDropWindow", ("PopulationDraggedItem", "PopulationDraggedItem"),
@@ -623,9 +663,9 @@ namespace Host
                 int slash = part.Path.LastIndexOf('/');
                 var owner = components[slash < 0 ? "" : part.Path.Substring(0, slash)];
                 string field = part.Path.Substring(slash + 1);
-                // A part named by a prefab path is that prefab, an asset out of the window (a table's item).
-                var prefab = part.Script.Contains('/') ? Resources.Load<GameObject>(part.Script) : null;
-                components[part.Path] = prefab != null ? prefab.transform : Part(Child(owner.gameObject, field), part.Script);
+                // A part named by a prefab path is that prefab, an asset out of the window (a table's item); no script, an empty slot.
+                var prefab = part.Script?.Contains('/') == true ? Resources.Load<GameObject>(part.Script) : null;
+                components[part.Path] = part.Script == null ? null : prefab != null ? prefab.transform : Part(Child(owner.gameObject, field), part.Script);
                 // A part that a [GuiBound] property names is found by its name when the window loads (GuiBoundAttribute.BindAllProperties).
                 // (A field of the same name, as the load and save window's main container, is set.)
                 if (owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public) != null
@@ -644,12 +684,12 @@ namespace Host
         static System.Collections.Generic.IEnumerable<(string Path, string Script)> KeyGroups(string kind, string script, string[] states, params (string Path, string Script)[] parts) =>
             states.Select(state => kind + state + "Group").SelectMany(group => parts.Select(part => (group + "/" + part.Path, part.Script)).Prepend((group, script)));
 
-        // What a part's field holds: the part, or an array of the parts listed under its name, in their order (the chat's one tab,
+        // What a part's field holds: the part (its object, for a field of a game object), or an array of the parts listed under its name, in their order (the chat's one tab,
         // the new game screen's setting items by control type).
         static object Value(Type fieldType, Component part, object current)
         {
             if (!fieldType.IsArray)
-                return part;
+                return fieldType == typeof(GameObject) ? part.gameObject : part;
             var before = (Array)current ?? Array.CreateInstance(fieldType.GetElementType(), 0);
             var items = Array.CreateInstance(fieldType.GetElementType(), before.Length + 1);
             before.CopyTo(items, 0);

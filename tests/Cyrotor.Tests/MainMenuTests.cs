@@ -43,7 +43,7 @@ namespace Cyrotor.Tests
 				int frames = 0;
 				MainMenuScreen menu = MainMenu(ref frames);
 				Assert.Equal(new[] { "MainMenuNewGame", "MainMenuLoadGame", "MainMenuJoinGame", "MainMenuSettings", "MainMenuMods", "MainMenuResourcesExport",
-					"MainMenuCredits", "MainMenuExit" }, menu.MainMenuItemsContainer.GetChildren<MainMenuItem>().Select(item => item.MainMenuEntry.Name));
+					"MainMenuJournal", "MainMenuCredits", "MainMenuExit" }, menu.MainMenuItemsContainer.GetChildren<MainMenuItem>().Select(item => item.MainMenuEntry.Name));
 
 				Click(menu, "MainMenuNewGame");
 				NewGameScreen screen = GuiService.GetWindow<NewGameScreen>(false);

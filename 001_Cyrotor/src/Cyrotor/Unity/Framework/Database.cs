@@ -103,6 +103,12 @@ namespace Cyrotor.Unity.Framework
 
 		public bool TryGetValue(StaticString name, out T element)
 		{
+			// No revision holds a null name (a caller's lookup of nothing, as the end game's politics with no history).
+			if (name == null)
+			{
+				element = default(T);
+				return false;
+			}
 			for (int i = this.datatables.Count - 1; i >= 0; i--)
 			{
 				if (this.datatables[i].TryGetValue(name, out element))
