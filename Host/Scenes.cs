@@ -84,6 +84,9 @@ namespace Host
             RegisterWindow("Gui/NewGameScreen", "NewGameScreen", ("CategoryPanelPrefab", "Gui/NewGameCategoryPanel"), ("CategoryPanelsContainer", "AgeTransform"),
                 ("StartButton", "AgeControlButton"), ("StopButton", "AgeControlButton"), ("ReadyButton", "AgeControlButton"), ("UnreadyButton", "AgeControlButton"),
                 ("AfterJoinLoadingPanel", "GuiPanel"), ("StandardSettingItemPrefabs", "Gui/SettingCheckBoxItem"), ("StandardSettingItemPrefabs", "Gui/SettingDropListItem"));
+            // The tutorial's level that the new game screen asks a first player.
+            RegisterWindow("Gui/TutorialSelectionModalWindow", "TutorialSelectionModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+                ("ConfirmButton", "AgeControlButton"), ("BeginnerToggle", "AgeControlToggle"), ("AdvancedToggle", "AgeControlToggle"), ("ExpertToggle", "AgeControlToggle"));
             // The faction choice: a card a faction, its traits, its hulls, its starting situation; the custom faction panel (its sub-panels,
             // the traits' filters and tables).
             RegisterWindow("Gui/FactionCard", "FactionCard+AgeTooltip", ("SelectionToggle", "AgeControlToggle"), ("FactionStillPortrait", "AgePrimitiveImage"),

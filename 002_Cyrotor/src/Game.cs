@@ -1303,13 +1303,13 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
     }
 
     /// <summary>
-    /// Local sessions take the mode from the player's options. Every other session mode always
+    /// Single-player sessions take the mode from the player's options. Every other session mode always
     /// plays with no tutorial, and the chosen mode is written to the lobby.
     /// </summary>
     private void InitializeTutorial(Cyrotor.Unity.Session.Session session)
     {
         // If it's a single player game, the tutorial mode is selected to Beginner or Advanced; set if from player options.
-        if (session.SessionMode == SessionMode.Local)
+        if (session.SessionMode == SessionMode.Single)
         {
             IGameplayOptionsService gameplayOptionsService = Services.GetService<IGameplayOptionsService>();
             Gui.AssertNotNull(gameplayOptionsService);

@@ -562,7 +562,7 @@ public class MainMenuScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
 
 	private void OnClickMainMenuNewGame()
 	{
-		this.OpenLobbyAndWatchSessionOpening(SessionMode.Local, false);
+		this.OpenLobbyAndWatchSessionOpening(SessionMode.Single, false);
 	}
 
 	private void OnClickMainMenuQuickStart()
@@ -570,13 +570,13 @@ public class MainMenuScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
 		// Input is disabled before the lobby opens, so repeated clicks cannot post more state
 		// changes.
 		this.AgeTransform.Enable = false;
-		this.OpenLobbyAndWatchSessionOpening(SessionMode.Local, true);
+		this.OpenLobbyAndWatchSessionOpening(SessionMode.Single, true);
 	}
 
 	private void OnClickMainMenuIntroduction()
 	{
 		Gui.GuiService.ShowMessage(Gui.Localize("%ConfirmSwitchToBeginner"), MessageBoxType.INFORMATIVE,  this.OnClickIntroductionConfirmation, "%MessageBoxConfirmationTitle", "%MessageBoxValidateTitle", "%MessageBoxCancelTitle");
-		this.OpenLobbyAndWatchSessionOpening(SessionMode.Local, false);
+		this.OpenLobbyAndWatchSessionOpening(SessionMode.Single, false);
 	}
 
 	private void OnClickMainMenuJoinGame()
