@@ -88,19 +88,31 @@ namespace Host
             // the traits' filters and tables).
             RegisterWindow("Gui/FactionCard", "FactionCard+AgeTooltip", ("SelectionToggle", "AgeControlToggle"), ("FactionStillPortrait", "AgePrimitiveImage"),
                 ("FactionTitle", "AgePrimitiveLabel"), ("PartialValidityGroup", "AgeTransform"));
-            RegisterWindow("Gui/FactionTrait", "AgePrimitiveLabel+AgeTooltip");
+            RegisterWindow("Gui/FactionTrait", "ValueDuplet+AgeTooltip", ("Symbol", "AgePrimitiveImage"), ("Value", "AgePrimitiveLabel"));
             RegisterWindow("Gui/HullBar", "AgePrimitiveImage");
             RegisterWindow("Gui/CustomFactionTraitsFilter", "CustomFactionTraitsFilter", ("Label", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
             RegisterWindow("Gui/GuiTableHeader", "GuiTableHeader", ("Label", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"), ("SortStatus", "AgeTransform"),
                 ("SortAscendingIcon", "AgePrimitiveImage"), ("SortDescendingIcon", "AgePrimitiveImage"));
-            RegisterWindow("Gui/CustomFactionPanel", "CustomFactionPanel", ("DetailsPanel", "CustomFactionDetailsPanel"),
-                ("DetailsPanel/AnimatedPortrait", "AnimatedPortraitDisplay"), ("StartSetupPanel", "CustomFactionStartSetupPanel"),
-                ("PopulationPanel", "CustomFactionPopulationPanel"), ("TraitSelectionPanel", "CustomFactionTraitsSelectionPanel"),
+            // Its details (name, author and description fields, the affinities' drop lists, the portrait), start (government and home
+            // planet), population (name, icon, political traits and bonuses) and traits (the tables, their costs) sub-panels.
+            RegisterWindow("Gui/CustomFactionPanel", "CustomFactionPanel", new[] { ("DetailsPanel", "CustomFactionDetailsPanel"),
+                ("DetailsPanel/AnimatedPortrait", "AnimatedPortraitDisplay"), ("DetailsPanel/NameTextField", "AgeControlTextField"),
+                ("DetailsPanel/NameTextField/Label", "AgePrimitiveLabel"), ("DetailsPanel/AuthorTextField", "AgeControlTextField"),
+                ("DetailsPanel/AuthorTextField/Label", "AgePrimitiveLabel"), ("DetailsPanel/DescriptionTextField", "AgeControlTextArea"),
+                ("DetailsPanel/DescriptionTextField/Label", "AgePrimitiveLabel"), ("DetailsPanel/StillPortrait", "AgePrimitiveImage"),
+                ("StartSetupPanel", "CustomFactionStartSetupPanel"), ("StartSetupPanel/GovernmentImage", "AgePrimitiveImage"),
+                ("StartSetupPanel/HomePlanetImage", "AgePrimitiveImage"), ("PopulationPanel", "CustomFactionPopulationPanel"),
+                ("PopulationPanel/NameTextField", "AgeControlTextField"), ("PopulationPanel/NameTextField/Label", "AgePrimitiveLabel"),
+                ("TraitSelectionPanel", "CustomFactionTraitsSelectionPanel"),
                 ("TraitSelectionPanel/FiltersRadioGroup", "GuiRadioGroup"), ("TraitSelectionPanel/FiltersRadioGroup/TogglesTable", "AgeTransform"),
                 ("TraitSelectionPanel/FilterPrefab", "Gui/CustomFactionTraitsFilter"), ("TraitSelectionPanel/AvailableTraits", "GuiTable"),
                 ("TraitSelectionPanel/AvailableTraits/HeadersTable", "AgeTransform"), ("TraitSelectionPanel/AvailableTraits/LinesTable", "AgeTransform"),
+                ("TraitSelectionPanel/AvailableTraits/HeaderPrefab", "Gui/GuiTableHeader"), ("TraitSelectionPanel/AvailableTraits/LinePrefab", "Gui/GuiTableLine"),
                 ("TraitSelectionPanel/SelectedTraits", "GuiTable"), ("TraitSelectionPanel/SelectedTraits/HeadersTable", "AgeTransform"),
-                ("TraitSelectionPanel/SelectedTraits/LinesTable", "AgeTransform"), ("ValidateButton", "AgeControlButton"));
+                ("TraitSelectionPanel/SelectedTraits/LinesTable", "AgeTransform"), ("TraitSelectionPanel/SelectedTraits/HeaderPrefab", "Gui/GuiTableHeader"),
+                ("TraitSelectionPanel/SelectedTraits/LinePrefab", "Gui/GuiTableLine"), ("TraitSelectionPanel/FactionCostLabel", "AgePrimitiveLabel"),
+                ("TraitSelectionPanel/TraitCountLabel", "AgePrimitiveLabel"), ("TraitSelectionPanel/PopulationCostLabel", "AgePrimitiveLabel"),
+                ("ValidateButton", "AgeControlButton+AgeTooltip") }.Concat(CustomFactionDropLists.SelectMany(DropList)).ToArray());
             RegisterWindow("Gui/FactionChoiceModalWindow", "FactionChoiceModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("CustomFactionPanelPrefab", "Gui/CustomFactionPanel"), ("FactionCardPrefab", "Gui/FactionCard"), ("FactionTraitPrefab", "Gui/FactionTrait"),
                 ("HullBarPrefab", "Gui/HullBar"), ("WindowTitle", "AgePrimitiveLabel"), ("FactionMoodImage", "AgePrimitiveImage"),
@@ -640,6 +652,16 @@ namespace Host
             return window;
         });
 
+        // The custom faction panel's drop lists, which show their items' labels.
+        static readonly string[] CustomFactionDropLists = { "DetailsPanel/GameplayAffinityDroplist", "DetailsPanel/VisualAffinityDroplist",
+            "StartSetupPanel/GovernmentDroplist", "StartSetupPanel/HomePlanetDroplist", "PopulationPanel/IconDroplist", "PopulationPanel/MajorTraitsDroplist",
+            "PopulationPanel/Minor1TraitsDroplist", "PopulationPanel/Minor2TraitsDroplist", "PopulationPanel/EmpireCollectionDroplist",
+            "PopulationPanel/PrimaryBonusDroplist", "PopulationPanel/SecondaryBonusDroplist" };
+
+        // A drop list: its current item (a label) and its popup of items.
+        static (string Path, string Script)[] DropList(string path) => new[] { (path, "AgeControlDropList"), (path + "/CurrentItem", "AgeTransform+AgePrimitiveLabel"),
+            (path + "/PopupMenu", "AgeControlPopup"), (path + "/PopupMenu/Table", "AgeTransform"), (path + "/PopupMenu/ItemTemplate", "AgeTransform") };
+
         // A key's groups, one a state ("Technology" + "Queued" + "Group"), each with the same parts.
         static System.Collections.Generic.IEnumerable<(string Path, string Script)> KeyGroups(string kind, string script, string[] states, params (string Path, string Script)[] parts) =>
             states.Select(state => kind + state + "Group").SelectMany(group => parts.Select(part => (group + "/" + part.Path, part.Script)).Prepend((group, script)));
@@ -661,10 +683,12 @@ namespace Host
         // (a blank placeholder) where the code measures text, the animation of a label's text where the code fills its values, the
         // technology screen's viewport, which moves and zooms through its modifier set (its position, then its zoom controller's value),
         // the end-turn timers' arcs, whose end angle runs down with the time left, the players' list, which fades in and out, and the
-        // options' drop lists, which show their items' labels.
+        // options' and the custom faction panel's drop lists, which show their items' labels.
         static readonly Action<Component> BlankFont = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>());
         static readonly Action<Component> TimerArc = arc => arc.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgePrimitiveArc", "MaxAngle") };
-        static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new()
+        static readonly Action<Component> ShowLabels = dropList => ((AgeControlDropList)dropList).ShowLabels = true;
+        static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new(CustomFactionDropLists.ToDictionary(
+            dropList => "Gui/CustomFactionPanel/" + dropList, dropList => ShowLabels))
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = BlankFont,
             ["Gui/ConstellationLabel/ConstellationNameLabel"] = BlankFont,
@@ -687,7 +711,7 @@ namespace Host
             ["Gui/EndTurnWindow/PlayersListPanel"] = panel => panel.GetComponent<AgeModifierSet>().ModifierItems =
                 new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ScanNodeLabel/NameLabel"] = BlankFont,
-            ["Gui/OptionDropListItem/DropList"] = dropList => ((AgeControlDropList)dropList).ShowLabels = true,
+            ["Gui/OptionDropListItem/DropList"] = ShowLabels,
             ["Gui/MessageBoxWindow/MessageLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/ValidateLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/TimeoutGaugeModifier"] = set => ((AgeModifierSet)set).ModifierItems = new[] { new AgeModifierItem() },

@@ -293,6 +293,21 @@ public class CustomFactionPanel : GuiPanel, ICustomFactionCreator
         {
             obj.Load(this);
         });
+        // The factions and populations that the panel saved are read back into their databases, so they are listed again at
+        // the next start; the player's own files stay editable.
+        IDatabase<PopulationDefinition> populationDatabase = Databases.GetDatabase<PopulationDefinition>(false);
+        foreach (PopulationDefinition populationDef in this.LoadFromFiles<PopulationDefinition>(Cyrotor.Unity.Framework.Application.CustomPopulationDirectory))
+        {
+            populationDatabase.Touch(populationDef);
+        }
+        foreach (MajorFaction faction in this.LoadFromFiles<MajorFaction>(Cyrotor.Unity.Framework.Application.CustomFactionDirectory))
+        {
+            faction.IsEditable = true;
+            Databases.GetDatabase<MajorFaction>(false).Touch(faction);
+            Databases.GetDatabase<Faction>(false).Touch(faction);
+        }
+        Gui.GuiWrapperProviderService.RefreshGuiPopulationDefinitions();
+        Gui.GuiWrapperProviderService.RefreshGuiFactions();
     }
 
     public override void Unload()
@@ -374,6 +389,26 @@ public class CustomFactionPanel : GuiPanel, ICustomFactionCreator
                     xmlSerializer.Serialize(xmlTextWriter, customizableElement);
                 }
             }
+        }
+    }
+
+    // What SaveToFile wrote in the folder, each element with its file's name.
+    private IEnumerable<T> LoadFromFiles<T>(string directoryName) where T : ICustomizableElement
+    {
+        if (!Directory.Exists(directoryName))
+        {
+            yield break;
+        }
+        XmlSerializer xmlSerializer = Services.GetService<ISerializationService>().GetXmlSerializer<T>();
+        foreach (string fileName in Directory.GetFiles(directoryName, "*.xml"))
+        {
+            T customizableElement;
+            using (Stream stream = File.OpenRead(fileName))
+            {
+                customizableElement = (T)xmlSerializer.Deserialize(stream);
+            }
+            customizableElement.FileName = fileName;
+            yield return customizableElement;
         }
     }
 

@@ -543,7 +543,7 @@ public partial class Senate : SimulationObjectWrapper, ISenatePasses, IRepresent
 	{
 		if (Senate.politicsUnlockThresholdFormulaTokens == null)
 		{
-			string formula = Runtime.Registry.GetValue<string>(Senate.PoliticsUnlockThresholdFormulaRegistryKey, "100 * AvailablePoliticsCount");
+			string formula = Runtime.Registry.GetValue<string>(Senate.PoliticsUnlockThresholdFormulaRegistryKey, "100 * $(AvailablePoliticsCount)");
 			Senate.politicsUnlockThresholdFormulaTokens = Interpreter.TokenizeToReversePolishNotation(formula);
 		}
 		lock (Senate.interpreterContext)

@@ -20,7 +20,7 @@ namespace Cyrotor.Tests
 		static FiniteState RuntimeState => Services.GetService<IRuntimeService>()?.Runtime?.FiniteStateMachine.CurrentState;
 
 		// The main menu, shown with its entries, once the out-game view's scene has loaded.
-		static MainMenuScreen MainMenu(ref int frames)
+		internal static MainMenuScreen MainMenu(ref int frames)
 		{
 			int start = frames;
 			Func<MainMenuScreen> shown = () => GuiService?.GetWindow<MainMenuScreen>(false) is MainMenuScreen menu && menu.Visible
@@ -32,7 +32,7 @@ namespace Cyrotor.Tests
 		}
 
 		// The entry's click, as its button hands it on.
-		static void Click(MainMenuScreen menu, string entry) =>
+		internal static void Click(MainMenuScreen menu, string entry) =>
 			menu.MainMenuItemsContainer.GetChildren<MainMenuItem>().Single(item => item.MainMenuEntry.Name == entry).SendMessage("OnClickCb");
 
 		[Fact]
