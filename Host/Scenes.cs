@@ -356,8 +356,14 @@ namespace Host
                 ("Title", "AgePrimitiveLabel"), ("RoleGroup", "AgeTransform"), ("RoleIcon", "AgePrimitiveImage+AgeTooltip"), ("InfiniteGroup", "AgeTransform+AgeTooltip"));
             RegisterWindow("Gui/StarSystemConstructiblePanel", "StarSystemConstructiblePanel", ("ExpandButton", "AgeControlButton"), ("ConstructibleTable", "AgeTransform"),
                 ("ConstructibleFiltersTable", "AgeTransform"), ("ConstructibleFilterPrefab", "Gui/ConstructibleFilter"), ("ConstructiblePrefab", "Gui/StarSystemConstructibleItem"));
+            // A construction in the queue: its rank, icon, title, progress, turns left and its money buyout's button.
+            RegisterWindow("Gui/ConstructionLine", "ConstructionLine+AgeTooltip", ("Rank", "AgePrimitiveLabel"), ("RoleIcon", "AgePrimitiveImage+AgeTooltip"),
+                ("Icon", "AgePrimitiveImage"), ("Title", "AgePrimitiveLabel"), ("Progress", "AgeTransform"), ("TurnIcon", "AgePrimitiveImage"),
+                ("InvalidIcon", "AgePrimitiveImage"), ("RemainingTurnLabel", "AgePrimitiveLabel"), ("TurnTooltip", "AgeTooltip"), ("MainButton", "AgeTransform"),
+                ("BuyoutButtons", "BuyoutButton"), ("BuyoutButtons/CostLabel", "AgePrimitiveLabel"), ("BuyoutButtons/Tooltip", "AgeTooltip"));
             RegisterWindow("Gui/StarSystemQueuePanel", "StarSystemQueuePanel", ("ExpandButton", "AgeControlButton"), ("ConstructionLinesTable", "AgeTransform"),
-                ("ConstructionLinesScrollView", "AgeControlScrollView"), ("ConstructionLinesScrollView/viewport", "AgeTransform"));
+                ("ConstructionLinesScrollView", "AgeControlScrollView"), ("ConstructionLinesScrollView/viewport", "AgeTransform"),
+                ("ConstructionLinePrefab", "Gui/ConstructionLine"));
             RegisterWindow("Gui/StarSystemHangarPanel", "StarSystemHangarPanel", ("ExpandButton", "AgeControlButton"), ("RetrofitButton", "AgeControlButton+AgeTooltip"),
                 ("GarrisonPanelPrefab", "Gui/GarrisonPanel"), ("GarrisonPanelsTable", "AgeTransform"), ("GarrisonPanelsScrollView", "AgeControlScrollView"),
                 ("GarrisonPanelsScrollView/viewport", "AgeTransform"), ("ActionBanner", "AgeTransform"), ("SelectAllButton", "AgeControlButton+AgeTooltip"),
