@@ -47,5 +47,65 @@ namespace Cyrotor.Tests
 				Assert.Equal(production + 2f, home.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction));
 			}
 		}
+
+		// A construction is cancelled through its line in the queue panel; a buyout through the line pays the construction's price in
+		// money and completes it as the turn ends; a buyout in empire points, of which the empire has none at the start, is refused.
+		[Fact]
+		public void TheQueueCancelsAConstructionAndABuyoutPaysItsPriceAndCompletesItButOneTheEmpireCantAffordIsRefused()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				ColonizedStarSystem home = Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				DepartmentOfTheTreasury treasury = Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
+				ConstructionQueue queue = Gui.PlayerEmpire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(home);
+				Assert.True(Services.GetService<IConstructibleRepositoryService>().TryGetValue("StarSystemImprovementFactory", out IConstructible factory));
+				Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(home.Node.GUID);
+				StarSystemScreen screen = Gui.GuiService.GetWindow<StarSystemScreen>();
+				int frames;
+				// The improvement is not stackable: queued, it is cancelled through its line in the queue panel, then queued again.
+				for (int queued = 1; queued <= 2; queued++)
+				{
+					player.PostOrder(new OrderQueueConstruction(player.Empire.Index, home.GUID, factory));
+					frames = 0;
+					PlayerLoop.Run(() => (screen.Visible && queue.Length == 1 && screen.GetComponentsInChildren<ConstructionLine>().Any(line => line.Construction == queue.Peek())) || ++frames > OrderFrames);
+					Assert.Equal(1, queue.Length);
+					if (queued == 2)
+					{
+						break;
+					}
+					screen.GetComponentsInChildren<ConstructionLine>().Single(line => line.Construction == queue.Peek()).SendMessage("OnCancelCb", null);
+					frames = 0;
+					PlayerLoop.Run(() => queue.Length == 0 || ++frames > OrderFrames);
+					Assert.Equal(0, queue.Length);
+					PlayerLoop.RunFrame();
+				}
+				ConstructionLine construction = screen.GetComponentsInChildren<ConstructionLine>().Single(line => line.Construction == queue.Peek());
+				Assert.True(treasury.TryGetResourceStockValue(Gui.PlayerEmpire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float money));
+				float price = DepartmentOfTheTreasury.GetBuyoutCostWithBonus(home, construction.Construction, DepartmentOfTheTreasury.Resources.EmpireMoney);
+
+				PostOrderResponse? refused = null;
+				frames = 0;
+				Order empirePoints = new OrderBuyoutConstruction(player.Empire.Index, home.GUID, construction.Construction.GUID, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, false);
+				player.PostOrder(empirePoints, (sender, e) => refused = e.Result);
+				PlayerLoop.Run(() => refused != null || ++frames > OrderFrames);
+				Assert.NotEqual(PostOrderResponse.Processed, refused);
+				Assert.False(construction.Construction.IsAlreadyBoughtOut);
+
+				construction.SendMessage("OnBuyoutCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => construction.Construction.IsAlreadyBoughtOut || ++frames > OrderFrames);
+				Assert.True(treasury.TryGetResourceStockValue(Gui.PlayerEmpire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float moneyAfter));
+				Assert.Equal(money - price, moneyAfter);
+				Assert.True(price > 0f);
+
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				frames = 0;
+				PlayerLoop.Run(() => (client.Game.Turn == 1 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				Assert.Equal(0, queue.Length);
+				Assert.Single(home.StarSystemImprovements);
+			}
+		}
 	}
 }
