@@ -411,6 +411,14 @@ namespace Host
                 ("OpenPoliticalOverviewButton", "AgeTransform+AgeTooltip"), ("PoliticalSensitivityBreakdown", "AgeTransform"), ("PoliticsGaugesGrid", "AgePrimitiveImage"),
                 ("PoliticsSensitivityGaugePrefab", "Gui/PoliticsSensitivityGauge"));
             RegisterWindow("Gui/SpaceportSidePanel", "SpaceportSidePanel", ("SpaceportPopulationEnumerator", "PopulationEnumerator"));
+            // A system's improvements, which the player selects and scraps (the colony side panel's improvements button).
+            RegisterWindow("Gui/ImprovementItem", "ImprovementItem+AgeTooltip", ("Toggle", "AgeControlToggle"), ("Icon", "AgePrimitiveImage"),
+                ("Title", "AgePrimitiveLabel"), ("Upkeep", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/ImprovementsManagementModalWindow", "ImprovementsManagementModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("UpkeepLabel", "AgePrimitiveLabel"), ("ImprovementsTable", "AgeTransform"),
+                ("StarSystemImprovementItemPrefab", "Gui/ImprovementItem"), ("HeroGroup", "AgeTransform"), ("HeroPortrait", "AgePrimitiveImage"),
+                ("HeroName", "AgePrimitiveLabel"), ("HeroUpkeepLabel", "AgePrimitiveLabel"), ("HeroTooltip", "AgeTooltip"),
+                ("ScrapButton", "AgeControlButton"), ("ScrapButtonLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/StarSystemScreen", "StarSystemScreen", ("StarSystemConstructiblePanelPrefab", "Gui/StarSystemConstructiblePanel"),
                 ("StarSystemQueuePanelPrefab", "Gui/StarSystemQueuePanel"), ("StarSystemHangarPanelPrefab", "Gui/StarSystemHangarPanel"),
                 ("ConstructiblePanelContainer", "AgeTransform"), ("QueuePanelContainer", "AgeTransform"), ("HangarPanelContainer", "AgeTransform"),

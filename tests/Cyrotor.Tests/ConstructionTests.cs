@@ -49,9 +49,10 @@ namespace Cyrotor.Tests
 		}
 
 		// A construction is cancelled through its line in the queue panel; a buyout through the line pays the construction's price in
-		// money and completes it as the turn ends; a buyout in empire points, of which the empire has none at the start, is refused.
+		// money and completes it as the turn ends; a buyout in empire points, of which the empire has none at the start, is refused;
+		// the improvements window scraps the built improvement.
 		[Fact]
-		public void TheQueueCancelsAConstructionAndABuyoutPaysItsPriceAndCompletesItButOneTheEmpireCantAffordIsRefused()
+		public void TheQueueCancelsAConstructionABuyoutPaysItsPriceAndCompletesItOneTheEmpireCantAffordIsRefusedAndTheImprovementIsScrapped()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
@@ -104,7 +105,28 @@ namespace Cyrotor.Tests
 				frames = 0;
 				PlayerLoop.Run(() => (client.Game.Turn == 1 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
 				Assert.Equal(0, queue.Length);
-				Assert.Single(home.StarSystemImprovements);
+				StarSystemImprovement built = Assert.Single(home.StarSystemImprovements);
+
+				// The improvements window, opened from the colony side panel, scraps the selected improvement for its scrap value once confirmed.
+				float scrapValue = DepartmentOfTheTreasury.GetScrapValue(Gui.PlayerEmpire, built);
+				Assert.True(treasury.TryGetResourceStockValue(Gui.PlayerEmpire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out money));
+				Gui.GuiService.GetWindow<SidePanelsWindow>().GetComponentInChildren<ColonyInfoSidePanel>(true).SendMessage("OnImprovementsCb", null);
+				ImprovementsManagementModalWindow improvements = Gui.GuiService.GetWindow<ImprovementsManagementModalWindow>();
+				frames = 0;
+				PlayerLoop.Run(() => (improvements.Visible && improvements.GetComponentsInChildren<ImprovementItem>().Any(item => item.Improvement == built)) || ++frames > OrderFrames);
+				ImprovementItem line = improvements.GetComponentsInChildren<ImprovementItem>().Single(item => item.Improvement == built);
+				line.Toggle.State = true;
+				improvements.SendMessage("OnToggleImprovementCb", line.gameObject);
+				improvements.SendMessage("OnScrapCb", null);
+				MessageBoxWindow box = Gui.GuiService.GetWindow<MessageBoxWindow>(false);
+				frames = 0;
+				PlayerLoop.Run(() => box.Visible || ++frames > OrderFrames);
+				box.SendMessage("OnValidateCb");
+				frames = 0;
+				PlayerLoop.Run(() => home.StarSystemImprovements.Count == 0 || ++frames > OrderFrames);
+				Assert.Empty(home.StarSystemImprovements);
+				Assert.True(treasury.TryGetResourceStockValue(Gui.PlayerEmpire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out moneyAfter));
+				Assert.Equal(money + scrapValue, moneyAfter);
 			}
 		}
 	}
