@@ -45,6 +45,14 @@ namespace Cyrotor.Tests
 				StarSystemImprovement built = Assert.Single(home.StarSystemImprovements);
 				Assert.Equal("StarSystemImprovementFactory", built.StarSystemImprovementDefinition.Name.ToString());
 				Assert.Equal(production + 2f, home.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction));
+				// The player is notified: the notification's window lists the completed construction.
+				GuiNotification notification = Gui.GuiNotificationService.GetNotification<NotificationConstructionsCompleted>();
+				Assert.NotNull(notification);
+				Gui.GuiNotificationService.ToggleGuiNotification(notification);
+				ConstructionCompletedNotificationWindow window = Gui.GuiService.GetWindow<ConstructionCompletedNotificationWindow>();
+				frames = 0;
+				PlayerLoop.Run(() => (window.Visible && window.GetComponentsInChildren<ConstructionCompletedNotificationLine>().Any()) || ++frames > OrderFrames);
+				Assert.Equal(home.LocalizedName, Assert.Single(window.GetComponentsInChildren<ConstructionCompletedNotificationLine>()).SystemName.Text);
 			}
 		}
 
