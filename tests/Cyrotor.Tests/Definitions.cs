@@ -90,10 +90,21 @@ namespace Cyrotor.Tests
 				// The framework GUI's service, which it keeps from its first use (one GUI a program).
 				typeof(Cyrotor.Unity.Gui.Gui).GetField("privateGuiService", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 				AgeUtils.HighDefinition = this.highDefinition;
-				// The loading window's progress handlers, which a quit while it shows leaves (a process's statics go with it).
-				foreach (Type type in new[] { typeof(Cyrotor.Diagnostics.Progress), typeof(Cyrotor.Diagnostics.MultiplayerProgress) })
-					type.GetField("ProgressChange", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+				// What the program's statics keep of the objects that its quit destroyed (a process's statics go with it): handlers of
+				// those objects (the loading window's progress, a log window's messages) and the objects themselves.
+				foreach (FieldInfo field in staticFields)
+				{
+					object value = field.GetValue(null);
+					if (value is Delegate handlers)
+						field.SetValue(null, Delegate.Combine(handlers.GetInvocationList().Where(handler => !(handler.Target is UnityEngine.Object target) || target).ToArray()));
+					else if (value is UnityEngine.Object target && !target)
+						field.SetValue(null, null);
+				}
 			}
+
+			static readonly FieldInfo[] staticFields = new[] { typeof(GameClient).Assembly, typeof(Services).Assembly }.SelectMany(assembly => assembly.GetTypes())
+				.Where(type => !type.ContainsGenericParameters).SelectMany(type => type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				.Where(field => !field.IsLiteral && !field.IsInitOnly && (typeof(Delegate).IsAssignableFrom(field.FieldType) || typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType) || field.FieldType.IsInterface)).ToArray();
 		}
 
 		// The program's command line as the application reads it (EndlessSpace2Application.CommandLineArguments), parsed from these
