@@ -462,7 +462,8 @@ namespace Host
             RegisterWindow("Gui/ResearchStatusSidePanel", "ResearchStatusSidePanel", ("ContentGroup", "AgeTransform"), ("ResearchQueue", "AgeTransform"),
                 ("NetScienceLabel", "AgePrimitiveLabel"), ("NetScienceTooltip", "AgeTooltip"), ("ScienceSurplusGroup", "AgeTransform+AgeTooltip"),
                 ("ScienceSurplusLabel", "AgePrimitiveLabel"), ("ResearchQueueSW", "AgeControlScrollView"), ("EmptyResearchQueueLabel", "AgePrimitiveLabel"),
-                ("InsertionMarker", "AgeTransform"), ("DragFrame", "AgeTransform"));
+                ("InsertionMarker", "AgeTransform"), ("DragFrame", "AgeTransform"), ("ResearchQueueItemPrefab", "Gui/ResearchQueueItem"),
+                ("DragImage", "AgePrimitiveImage"));
             RegisterWindow("Gui/ResearchKeySidePanel", "ResearchKeySidePanel", new[] { ("ContentGroup", "AgeTransform"), ("ZoomInToggle", "AgeControlToggle"),
                 ("DisplayUnlocksToggle", "AgeControlToggle"), ("DisplayKeyToggle", "AgeControlToggle") }
                 .Concat(KeyGroups("Technology", "TechnologyKeyGroup", new[] { "NotAvailable", "Disabled", "Available", "Queued", "InProgress", "Researched" },
@@ -476,7 +477,35 @@ namespace Host
                     ("Tooltip", "AgeTooltip"), ("DeedBackground", "AgePrimitiveImage"), ("HighlightGroup", "AgeTransform"), ("MinimalImage", "AgePrimitiveImage"),
                     ("Key", "AgePrimitiveLabel"))).ToArray());
             // The technology wheel's quadrant and its icon, the tables' items.
-            RegisterWindow("Gui/TechnologyQuadrantItem", "TechnologyQuadrantItem", ("TechnologyStagesContainer", "AgeTransform"),
+            RegisterWindow("Gui/TechnologyStageItem", "TechnologyStageItem", ("TopArc", "AgePrimitiveArc"), ("BottomArc", "AgePrimitiveArc"),
+                ("LockGroup", "AgeTransform+AgeModifierSet"), ("BottomShadow", "AgePrimitiveSector+AgeModifierSet"), ("Arcs", "AgePrimitiveArc+AgeModifierSet"), ("BottomLockedArc", "AgePrimitiveArc"),
+                ("StageNameGroup", "AgeTransform"), ("StageTooltip", "AgeTooltip"), ("StageNameBackground", "AgePrimitiveSector"),
+                ("StageNumber", "AgePrimitiveLabel+GuiValueObserverMultiplier"), ("StageFrameLeft", "AgePrimitiveLineRadial"), ("StageFrameRight", "AgePrimitiveLineRadial"),
+                ("StageFrameTop", "AgePrimitiveArc"), ("StageNameHighlightTarget", "GuiHighlightShapeTarget"), ("BackgroundSector", "AgePrimitiveSector+AgeModifierSet"),
+                ("GodCursorUnlock", "AgeControlButton"), ("HighlightSector", "AgePrimitiveSector"), ("UnlockProgressContainer", "AgeTransform"),
+                ("TechnologyUnlocksContainer", "AgeTransform"), ("DeedItem", "DeedItem2+GuiValueObserverMultiplier"),
+                ("DeedItem/MinimizedGroup", "AgeTransform+GuiValueObserverBlender"), ("DeedItem/DetailedGroup", "AgeTransform+GuiValueObserverBlender"),
+                ("DeedItem/HighlightBackground", "AgeModifierSet+GuiValueObserverMultiplier"), ("DeedItem/Tooltip", "AgeTooltip"),
+                ("DeedItem/GodButton", "AgeControlButton"));
+            // A technology of the wheel, a link between two, an item of the research queue.
+            RegisterWindow("Gui/TechnologyItem2", "TechnologyItem2+GuiValueObserverMultiplier", ("MainDisk", "AgePrimitiveSector"), ("Hover", "AgePrimitiveSector"),
+                ("MinimizedGroup", "AgeTransform+GuiValueObserverBlender"), ("DetailedGroup", "AgeTransform+GuiValueObserverBlender"), ("Toggle", "AgeControlToggle"), ("Tooltip", "AgeTooltip"),
+                ("TitleGroup", "AgeTransform"), ("TitleLabel", "AgePrimitiveLabel"), ("FirstInQueueGroup", "AgeTransform"),
+                ("PositionInQueueGroup", "AgeTransform"), ("PositionInQueueLabel", "AgePrimitiveLabel"), ("PulseCircle1", "AgePrimitiveArc+AgeModifierSet"),
+                ("PulseCircle2", "AgePrimitiveArc+AgeModifierSet"), ("TechnologyImage", "AgePrimitiveImage"), ("MinimalTechnologyImage", "AgePrimitiveImage"),
+                ("OuterCircle", "AgePrimitiveSector"), ("ProgressGauge", "AgePrimitiveSector"), ("AffinityGroup", "AgeTransform"),
+                ("TopSuggestionGroup", "AgeTransform"), ("BottomSuggestionGroup", "AgeTransform"), ("BottomSuggestionTitle", "AgePrimitiveLabel"),
+                ("BottomSuggestionTooltip", "AgeTooltip"), ("AffinityTooltip", "AgeTooltip"), ("AffinityIcon", "AgePrimitiveImage"),
+                ("CostModifierGroup", "AgeTransform"), ("CostModifierReduced", "AgeTransform"), ("CostModifierIncreased", "AgeTransform"),
+                ("TechnologyUnlocksContainer", "AgeTransform+AgeModifierSet"), ("TechnologyUnlockArcsContainer", "AgeTransform+AgeModifierSet"),
+                ("TechnologyUnlocksHover", "AgeControlHoverArea+GuiValueObserverMultiplier"), ("BlinkingFrame", "AgeTransform"),
+                ("HighlightTarget", "GuiHighlightShapeTarget"), ("TurnsGroup", "AgeTransform"), ("TurnsLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/TechnologyLinkItem2", "TechnologyLinkItem2", ("Line1", "AgePrimitiveLineRadial"), ("Line2", "AgePrimitiveLineRadial"),
+                ("Arc1", "AgePrimitiveArc"), ("Arc2", "AgePrimitiveArc"), ("Spark", "TechnologyLinkSpark"));
+            RegisterWindow("Gui/ResearchQueueItem", "ResearchQueueItem", ("DragArea", "AgeControlDragArea"), ("MainDisk", "AgePrimitiveSector"),
+                ("Hover", "AgePrimitiveSector"), ("Button", "AgeControlButton"), ("Tooltip", "AgeTooltip"), ("FirstInQueueGroup", "AgeTransform"),
+                ("TurnsGroup", "AgeTransform"), ("TurnsLabel", "AgePrimitiveLabel"), ("TechnologyImage", "AgePrimitiveImage"));
+            RegisterWindow("Gui/TechnologyQuadrantItem", "TechnologyQuadrantItem", ("TechnologyStagePrefab", "Gui/TechnologyStageItem"), ("TechnologyStagesContainer", "AgeTransform"),
                 ("TransparencyController", "GuiValueController"), ("DeedBackground", "AgeTransform+GuiValueObserverMultiplier"),
                 ("BackgroundSector", "AgePrimitiveSector"), ("HighlightSector", "AgePrimitiveSector+GuiValueObserverMultiplier"),
                 ("CenterBackgroundDesaturated", "AgePrimitiveSector"), ("CenterBackground", "AgePrimitiveSector"),
@@ -488,7 +517,8 @@ namespace Host
                 ("MainContainer", "AgeTransform"), ("Viewport", "AgeTransform+GuiValueController+GuiValueObserverMultiplier+AgeModifierSet+AgeControlDragArea"),
                 ("TechnologyQuadrantPrefab", "Gui/TechnologyQuadrantItem"), ("TechnologyQuadrantsContainer", "AgeTransform"), ("CenterWheel", "AgeTransform"),
                 ("TechnologyQuadrantIconPrefab", "Gui/TechnologyQuadrantIcon"), ("QuadrantIconsContainer", "AgeTransform"),
-                ("TechnologiesContainer", "AgeTransform"), ("TechnologyLinksContainer", "AgeTransform+GuiValueObserverBlender"),
+                ("TechnologyItemPrefab", "Gui/TechnologyItem2"), ("TechnologiesContainer", "AgeTransform"), ("TechnologyLinkItemPrefab", "Gui/TechnologyLinkItem2"),
+                ("TechnologyLinksContainer", "AgeTransform+GuiValueObserverBlender"), ("HighlightFrame", "AgeTransform"), ("StageHighlightTargetsGroup", "AgeTransform"),
                 ("TechnologyLookupPanel", "TechnologyLookupPanel"), ("TechnologyLookupPanel/LookupTextField", "AgeControlTextField"),
                 ("TechnologyLookupPanel/LookupTextField/Label", "AgePrimitiveLabel"), ("TechnologyLookupPanel/MatchesGroup", "AgeTransform"),
                 ("TechnologyLookupPanel/MatchesCountField", "GuiValueField"));
@@ -837,10 +867,23 @@ namespace Host
         // the end-turn timers' arcs, whose end angle runs down with the time left, the players' list, which fades in and out, and the
         // options' drop lists and the design window's hulls, which show their items' labels.
         static readonly Action<Component> BlankFont = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>());
+        // A technology stage's sector or arc, which unfolds from its middle to its two bounds.
+        static Action<Component> Unfold(string className) => part => part.GetComponent<AgeModifierSet>().ModifierItems =
+            new[] { Interpolation(className, "MinAngle"), Interpolation(className, "MaxAngle") };
+        // A technology's unlocks, which fade in and out.
+        static readonly Action<Component> Fade = part => part.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") };
         static readonly Action<Component> TimerArc = arc => arc.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgePrimitiveArc", "MaxAngle") };
         static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new()
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = BlankFont,
+            ["Gui/ResearchQueueItem/TurnsLabel"] = BlankFont,
+            ["Gui/TechnologyItem2/TurnsLabel"] = BlankFont,
+            ["Gui/TechnologyItem2/TechnologyUnlocksContainer"] = Fade,
+            ["Gui/TechnologyItem2/TechnologyUnlockArcsContainer"] = Fade,
+            ["Gui/TechnologyStageItem/StageNumber"] = BlankFont,
+            ["Gui/TechnologyStageItem/BottomShadow"] = Unfold("AgePrimitiveSector"),
+            ["Gui/TechnologyStageItem/Arcs"] = Unfold("AgePrimitiveArc"),
+            ["Gui/TechnologyStageItem/BackgroundSector"] = Unfold("AgePrimitiveSector"),
             ["Gui/ConstellationLabel/ConstellationNameLabel"] = BlankFont,
             ["Gui/StarSystemLabel/StarSystemNameGroup"] = group =>
             {
