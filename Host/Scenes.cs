@@ -229,6 +229,10 @@ namespace Host
             RegisterWindow("Gui/TutorialWindow", "TutorialWindow+GuiPlayerEmpireChangeNotifier", ("TutorialPopupPanel", "TutorialPopupPanel+AgeModifierSet"),
                 ("TutorialPopupPanel/PageSelector", "Cyrotor.Unity.Framework.StepSelector"), ("TutorialPopupPanel/AnimatedPortrait", "AnimatedPortraitDisplay"),
                 ("HighlightManager", "GuiHighlightManager"), ("HighlightManager/HighlightGroup", "AgeTransform"));
+            // A technology stage opened: its notification.
+            RegisterWindow("Gui/TechnologyStageUnlockedNotificationWindow", "TechnologyStageUnlockedNotificationWindow", NotificationParts.Concat(new[] {
+                ("StageTooltip", "AgeTooltip"), ("StageTitle", "AgePrimitiveLabel"), ("DeedGroup", "AgeTransform"), ("DeedImage", "AgePrimitiveImage"),
+                ("DeedTooltip", "AgeTooltip"), ("DeedName", "AgePrimitiveLabel") }).ToArray());
             RegisterWindow("Gui/EmpireIntroductionNotificationWindow", "EmpireIntroductionNotificationWindow", ("ModalButton", "AgeControlButton"),
                 ("TitleGroup", "AgeTransform"), ("MainContainer", "AgeTransform"), ("NextNotificationButton", "AgeControlButton"),
                 ("PreviousNotificationButton", "AgeControlButton"), ("NotificationIcon", "AgePrimitiveImage"), ("NotificationImage", "AgePrimitiveImage"),
@@ -867,6 +871,13 @@ namespace Host
         // the end-turn timers' arcs, whose end angle runs down with the time left, the players' list, which fades in and out, and the
         // options' drop lists and the design window's hulls, which show their items' labels.
         static readonly Action<Component> BlankFont = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>());
+        // A notification window's parts (NotificationWindow's).
+        static readonly (string Path, string Script)[] NotificationParts = { ("ModalButton", "AgeControlButton"), ("TitleGroup", "AgeTransform"),
+            ("MainContainer", "AgeTransform"), ("NextNotificationButton", "AgeControlButton"), ("PreviousNotificationButton", "AgeControlButton"),
+            ("NotificationIcon", "AgePrimitiveImage"), ("NotificationImage", "AgePrimitiveImage"), ("NotificationTitle", "AgePrimitiveLabel"),
+            ("NotificationDescription", "AgePrimitiveLabel+AgeModifierTypewriter"), ("AutoPopupToggle", "AgeControlToggle"),
+            ("MinimizeButton", "AgeControlButton"), ("DismissButton", "AgeControlButton"), ("ShowLocationButton", "AgeControlButton") };
+
         // A technology stage's sector or arc, which unfolds from its middle to its two bounds.
         static Action<Component> Unfold(string className) => part => part.GetComponent<AgeModifierSet>().ModifierItems =
             new[] { Interpolation(className, "MinAngle"), Interpolation(className, "MaxAngle") };

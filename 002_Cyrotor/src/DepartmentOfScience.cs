@@ -1450,7 +1450,7 @@ public class DepartmentOfScience : Agency, ISerializable
 
 	private IEnumerator GameClientState_Turn_End_CancelUnavailableResearches(string context, string name)
 	{
-		for (int i = 0; i < this.ResearchQueue.Length; i++)
+		for (int i = this.ResearchQueue.Length - 1; i >= 0; i--)
 		{
 			Construction construction = this.ResearchQueue.PeekAt(i);
 			if(construction == null)

@@ -32,7 +32,7 @@ public class OrderBuyoutTechnology : Order
 
     public StaticString ResourceName { get; private set; }
 
-	public override StaticString Path { get { return OrderBuyoutConstruction.AuthenticationPath; } }
+	public override StaticString Path { get { return OrderBuyoutTechnology.AuthenticationPath; } }
 
     public float BuyoutCost { get; set; }
 
