@@ -84,23 +84,38 @@ namespace Host
             RegisterWindow("Gui/NewGameScreen", "NewGameScreen", ("CategoryPanelPrefab", "Gui/NewGameCategoryPanel"), ("CategoryPanelsContainer", "AgeTransform"),
                 ("StartButton", "AgeControlButton"), ("StopButton", "AgeControlButton"), ("ReadyButton", "AgeControlButton"), ("UnreadyButton", "AgeControlButton"),
                 ("AfterJoinLoadingPanel", "GuiPanel"), ("StandardSettingItemPrefabs", "Gui/SettingCheckBoxItem"), ("StandardSettingItemPrefabs", "Gui/SettingDropListItem"));
+            // The tutorial's level that the new game screen asks a first player.
+            RegisterWindow("Gui/TutorialSelectionModalWindow", "TutorialSelectionModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+                ("ConfirmButton", "AgeControlButton"), ("BeginnerToggle", "AgeControlToggle"), ("AdvancedToggle", "AgeControlToggle"), ("ExpertToggle", "AgeControlToggle"));
             // The faction choice: a card a faction, its traits, its hulls, its starting situation; the custom faction panel (its sub-panels,
             // the traits' filters and tables).
             RegisterWindow("Gui/FactionCard", "FactionCard+AgeTooltip", ("SelectionToggle", "AgeControlToggle"), ("FactionStillPortrait", "AgePrimitiveImage"),
                 ("FactionTitle", "AgePrimitiveLabel"), ("PartialValidityGroup", "AgeTransform"));
-            RegisterWindow("Gui/FactionTrait", "AgePrimitiveLabel+AgeTooltip");
+            RegisterWindow("Gui/FactionTrait", "ValueDuplet+AgeTooltip", ("Symbol", "AgePrimitiveImage"), ("Value", "AgePrimitiveLabel"));
             RegisterWindow("Gui/HullBar", "AgePrimitiveImage");
             RegisterWindow("Gui/CustomFactionTraitsFilter", "CustomFactionTraitsFilter", ("Label", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
             RegisterWindow("Gui/GuiTableHeader", "GuiTableHeader", ("Label", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"), ("SortStatus", "AgeTransform"),
                 ("SortAscendingIcon", "AgePrimitiveImage"), ("SortDescendingIcon", "AgePrimitiveImage"));
-            RegisterWindow("Gui/CustomFactionPanel", "CustomFactionPanel", ("DetailsPanel", "CustomFactionDetailsPanel"),
-                ("DetailsPanel/AnimatedPortrait", "AnimatedPortraitDisplay"), ("StartSetupPanel", "CustomFactionStartSetupPanel"),
-                ("PopulationPanel", "CustomFactionPopulationPanel"), ("TraitSelectionPanel", "CustomFactionTraitsSelectionPanel"),
+            // Its details (name, author and description fields, the affinities' drop lists, the portrait), start (government and home
+            // planet), population (name, icon, political traits and bonuses) and traits (the tables, their costs) sub-panels.
+            RegisterWindow("Gui/CustomFactionPanel", "CustomFactionPanel", new[] { ("DetailsPanel", "CustomFactionDetailsPanel"),
+                ("DetailsPanel/AnimatedPortrait", "AnimatedPortraitDisplay"), ("DetailsPanel/NameTextField", "AgeControlTextField"),
+                ("DetailsPanel/NameTextField/Label", "AgePrimitiveLabel"), ("DetailsPanel/AuthorTextField", "AgeControlTextField"),
+                ("DetailsPanel/AuthorTextField/Label", "AgePrimitiveLabel"), ("DetailsPanel/DescriptionTextField", "AgeControlTextArea"),
+                ("DetailsPanel/DescriptionTextField/Label", "AgePrimitiveLabel"), ("DetailsPanel/StillPortrait", "AgePrimitiveImage"),
+                ("StartSetupPanel", "CustomFactionStartSetupPanel"), ("StartSetupPanel/GovernmentImage", "AgePrimitiveImage"),
+                ("StartSetupPanel/HomePlanetImage", "AgePrimitiveImage"), ("PopulationPanel", "CustomFactionPopulationPanel"),
+                ("PopulationPanel/NameTextField", "AgeControlTextField"), ("PopulationPanel/NameTextField/Label", "AgePrimitiveLabel"),
+                ("TraitSelectionPanel", "CustomFactionTraitsSelectionPanel"),
                 ("TraitSelectionPanel/FiltersRadioGroup", "GuiRadioGroup"), ("TraitSelectionPanel/FiltersRadioGroup/TogglesTable", "AgeTransform"),
                 ("TraitSelectionPanel/FilterPrefab", "Gui/CustomFactionTraitsFilter"), ("TraitSelectionPanel/AvailableTraits", "GuiTable"),
                 ("TraitSelectionPanel/AvailableTraits/HeadersTable", "AgeTransform"), ("TraitSelectionPanel/AvailableTraits/LinesTable", "AgeTransform"),
+                ("TraitSelectionPanel/AvailableTraits/HeaderPrefab", "Gui/GuiTableHeader"), ("TraitSelectionPanel/AvailableTraits/LinePrefab", "Gui/GuiTableLine"),
                 ("TraitSelectionPanel/SelectedTraits", "GuiTable"), ("TraitSelectionPanel/SelectedTraits/HeadersTable", "AgeTransform"),
-                ("TraitSelectionPanel/SelectedTraits/LinesTable", "AgeTransform"), ("ValidateButton", "AgeControlButton"));
+                ("TraitSelectionPanel/SelectedTraits/LinesTable", "AgeTransform"), ("TraitSelectionPanel/SelectedTraits/HeaderPrefab", "Gui/GuiTableHeader"),
+                ("TraitSelectionPanel/SelectedTraits/LinePrefab", "Gui/GuiTableLine"), ("TraitSelectionPanel/FactionCostLabel", "AgePrimitiveLabel"),
+                ("TraitSelectionPanel/TraitCountLabel", "AgePrimitiveLabel"), ("TraitSelectionPanel/PopulationCostLabel", "AgePrimitiveLabel"),
+                ("ValidateButton", "AgeControlButton+AgeTooltip") }.Concat(CustomFactionDropLists.SelectMany(DropList)).ToArray());
             RegisterWindow("Gui/FactionChoiceModalWindow", "FactionChoiceModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("CustomFactionPanelPrefab", "Gui/CustomFactionPanel"), ("FactionCardPrefab", "Gui/FactionCard"), ("FactionTraitPrefab", "Gui/FactionTrait"),
                 ("HullBarPrefab", "Gui/HullBar"), ("WindowTitle", "AgePrimitiveLabel"), ("FactionMoodImage", "AgePrimitiveImage"),
@@ -172,6 +187,35 @@ namespace Host
                 ("ModdingManualButton", "AgeTransform"), ("ModdingManualLabel", "AgeTransform"));
             // The debug keys' window, which the debug overlay shows with its main menu.
             RegisterWindow("Gui/DebugUIGlobalButtonWindow", "DebugUIGlobalButtonWindow");
+            // The movies' window (no movie opens); the score screen at a game's end or from the journal: its first panel slot empty, the second the scores (an empire's toggle
+            // each, its score, rank and trivia, the statistics' graphs); the journal, the finished games' table.
+            RegisterWindow("Gui/CutsceneModalWindow", "CutsceneModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+                ("SubtitleBackdrop", "AgePrimitiveImage"), ("CutsceneSubtitle", "AgePrimitiveLabel"), ("VideoFrame", "AgePrimitiveAVProMovie"),
+                ("OverlayGroup", "AgeTransform"), ("AVProMovie", "AgePrimitiveAVProMovie"));
+            RegisterWindow("Gui/VictoryScreenEmpireToggle", "VictoryScreenEmpireToggle+AgeControlToggle", ("IconGroup", "AgePrimitiveImage"),
+                ("Icon", "AgePrimitiveImage"), ("WinnerIcon", "AgeTransform"), ("Label", "AgePrimitiveLabel"), ("NoOneImage", "AgePrimitiveImage"));
+            RegisterWindow("Gui/VictoryScreenTriviaItem", "VictoryScreenTriviaItem+AgeTooltip", ("TitleLabel", "AgePrimitiveLabel"), ("StillImage", "AgePrimitiveImage"),
+                ("AnimatedImage", "AnimatedPortraitDisplay"), ("DescriptionLabel", "AgePrimitiveLabel"), ("DescriptionUnit", "AgePrimitiveImage"));
+            RegisterWindow("Gui/VictoryScreen", "VictoryScreen", ("BackgroundImage", "AgePrimitiveImage"), ("ScreenSelection", "GuiRadioGroup"),
+                ("ScreenSelection/TogglesTable", "AgeTransform"), ("BackToMenuButton", "AgeTransform"), ("BackToJournalButton", "AgeTransform"),
+                ("GoToJournalButton", "AgeTransform"), ("WatchVideoButton", "AgeTransform"), ("Panels", null), ("Panels", "VictoryScreenScoresPanel"),
+                ("Panels/VictoryTypeLabel", "AgePrimitiveLabel+AgeTooltip"), ("Panels/DifficultyLabel", "AgePrimitiveLabel"),
+                ("Panels/EmpireRadioGroup", "GuiRadioGroup"), ("Panels/EmpireRadioGroup/TogglesTable", "AgeTransform"),
+                ("Panels/EmpireTogglePrefab", "Gui/VictoryScreenEmpireToggle"), ("Panels/ScoresScreenTitle", "AgePrimitiveLabel"),
+                ("Panels/FactionAnimatedPortrait", "AnimatedPortraitDisplay"), ("Panels/ScoreLabel", "AgePrimitiveLabel"), ("Panels/RankLabel", "AgePrimitiveLabel"),
+                ("Panels/LoreResumeLabel", "AgePrimitiveLabel"), ("Panels/TriviasGroup", "AgeTransform"), ("Panels/TriviasTable", "AgeTransform"),
+                ("Panels/TriviaPrefab", "Gui/VictoryScreenTriviaItem"), ("Panels/Graphs", "VictoryScreenGraphSection"),
+                ("Panels/Graphs/FigureTogglesTable", "AgeTransform"), ("Panels/Graphs/FigureSelector", "GuiRadioGroup"),
+                ("Panels/Graphs/FigureSelector/TogglesTable", "AgeTransform"), ("Panels/Graphs/HistorySection", "AgeTransform"),
+                ("Panels/Graphs/NotEnoughDataLabel", "AgePrimitiveLabel"), ("Panels/Graphs/GraphsGroup", "AgeTransform"),
+                ("Panels/Graphs/XAxis", "GuiGraphAxis"), ("Panels/Graphs/XAxis/StepsGroup", "AgeTransform"),
+                ("Panels/Graphs/YAxis", "GuiGraphAxis"), ("Panels/Graphs/YAxis/StepsGroup", "AgeTransform"));
+            RegisterWindow("Gui/GuiTableCellScoreScreenButton", "GuiTableCellScoreScreenButton", ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/JournalModalWindow", "JournalModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+                ("EndGameSummaryGuiTable", "GuiTable"), ("EndGameSummaryGuiTable/HeaderPrefab", "Gui/GuiTableHeader"),
+                ("EndGameSummaryGuiTable/LinePrefab", "Gui/GuiTableLine"), ("EndGameSummaryGuiTable/HeadersTable", "AgeTransform"),
+                ("EndGameSummaryGuiTable/LinesTable", "AgeTransform"), ("EndGameSummaryGuiTable/LinesScrollView", "AgeControlScrollView"),
+                ("NoDataAvailableLabel", "AgePrimitiveLabel"), ("ModToggle", "AgeControlToggle"));
             RegisterWindow("Gui/GameMenuModalWindow", "GameMenuModalWindow+AgeModifierSet", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("Title", "AgeTransform+AgeModifierSet"), ("Circle", "AgeTransform+AgeModifierSet"),
                 ("ShowGameSettingsPanelToggle", "AgeControlToggle"), ("GameSettingsPanel", "InGameSettingsPanel"),
@@ -229,24 +273,35 @@ namespace Host
             RegisterWindow("Gui/TutorialWindow", "TutorialWindow+GuiPlayerEmpireChangeNotifier", ("TutorialPopupPanel", "TutorialPopupPanel+AgeModifierSet"),
                 ("TutorialPopupPanel/PageSelector", "Cyrotor.Unity.Framework.StepSelector"), ("TutorialPopupPanel/AnimatedPortrait", "AnimatedPortraitDisplay"),
                 ("HighlightManager", "GuiHighlightManager"), ("HighlightManager/HighlightGroup", "AgeTransform"));
-            // A technology stage opened: its notification.
-            RegisterWindow("Gui/TechnologyStageUnlockedNotificationWindow", "TechnologyStageUnlockedNotificationWindow", NotificationParts.Concat(new[] {
-                ("StageTooltip", "AgeTooltip"), ("StageTitle", "AgePrimitiveLabel"), ("DeedGroup", "AgeTransform"), ("DeedImage", "AgePrimitiveImage"),
-                ("DeedTooltip", "AgeTooltip"), ("DeedName", "AgePrimitiveLabel") }).ToArray());
-            RegisterWindow("Gui/EmpireIntroductionNotificationWindow", "EmpireIntroductionNotificationWindow", ("ModalButton", "AgeControlButton"),
+            // A notification window's parts (NotificationWindow's), then each window's own.
+            var notificationParts = new[] { ("ModalButton", "AgeControlButton"),
                 ("TitleGroup", "AgeTransform"), ("MainContainer", "AgeTransform"), ("NextNotificationButton", "AgeControlButton"),
                 ("PreviousNotificationButton", "AgeControlButton"), ("NotificationIcon", "AgePrimitiveImage"), ("NotificationImage", "AgePrimitiveImage"),
                 ("NotificationTitle", "AgePrimitiveLabel"), ("NotificationDescription", "AgePrimitiveLabel+AgeModifierTypewriter"),
                 ("AutoPopupToggle", "AgeControlToggle"), ("MinimizeButton", "AgeControlButton"), ("DismissButton", "AgeControlButton"),
-                ("ShowLocationButton", "AgeControlButton"), ("DescriptionScrollView", "AgeControlScrollView"),
-                ("DescriptionScrollView/virtualArea", "AgeTransform"), ("DescriptionGroup", "AgeTransform"), ("PortraitDisplay", "AnimatedPortraitDisplay"),
+                ("ShowLocationButton", "AgeControlButton"), ("DescriptionGroup", "AgeTransform") };
+            RegisterWindow("Gui/EmpireIntroductionNotificationWindow", "EmpireIntroductionNotificationWindow", notificationParts.Concat(new[] {
+                ("DescriptionScrollView", "AgeControlScrollView"), ("DescriptionScrollView/virtualArea", "AgeTransform"), ("PortraitDisplay", "AnimatedPortraitDisplay"),
                 ("EmpireInfoToggle", "AgeControlToggle"), ("EmpireInfoPanel", "NegotiationEmpireInfoPanel"), ("EmpireInfoPanel/TitleLabel", "AgePrimitiveLabel"),
                 ("EmpireInfoPanel/ContentScrollView", "AgeControlScrollView"), ("EmpireInfoPanel/ContentTable", "AgeTransform"),
                 ("EmpireInfoPanel/EmpireDescriptionLabel", "AgePrimitiveLabel"), ("EmpireInfoPanel/AffinityGroup", "AgeTransform"),
                 ("EmpireInfoPanel/AffinityNameLabel", "AgePrimitiveLabel"), ("EmpireInfoPanel/AffinityDescriptionLabel", "AgePrimitiveLabel"),
                 ("EmpireInfoPanel/TraitsGroupTable", "AgeTransform"), ("EmpireInfoPanel/TraitsTable", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesGroupSeparator", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesGroup", "AgeTransform"),
-                ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform"));
+                ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform") }).ToArray());
+            // A technology stage opened: its notification.
+            RegisterWindow("Gui/TechnologyStageUnlockedNotificationWindow", "TechnologyStageUnlockedNotificationWindow", notificationParts.Concat(new[] {
+                ("StageTooltip", "AgeTooltip"), ("StageTitle", "AgePrimitiveLabel"), ("DeedGroup", "AgeTransform"), ("DeedImage", "AgePrimitiveImage"),
+                ("DeedTooltip", "AgeTooltip"), ("DeedName", "AgePrimitiveLabel") }).ToArray());
+            // An empire's elimination (the player's leads to the score screen); the victory or defeat that ends the game, with its
+            // winners' list.
+            RegisterWindow("Gui/EmpireEliminatedNotificationWindow", "EmpireEliminatedNotificationWindow", notificationParts.Concat(new[] {
+                ("EliminationGroups", "AgeTransform"), ("NormalGroups", "AgeTransform"), ("ScoreScreenButton", "AgeTransform+AgeTooltip") }).ToArray());
+            RegisterWindow("Gui/VictoryAchievedWinnerItem", "VictoryAchievedWinnerItem", ("EmpireLabel", "AgePrimitiveLabel"), ("VictoryLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/VictoryAchievedModalWindow", "VictoryAchievedModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+                ("OutcomeTitle", "AgePrimitiveLabel"), ("OutcomeImage", "AgePrimitiveImage"), ("WinnerListGroup", "AgeTransform"), ("WinnerList", "AgeTransform"),
+                ("WinnerItemPrefab", "Gui/VictoryAchievedWinnerItem"), ("DescriptionLabel", "AgePrimitiveLabel"), ("ContinueButton", "AgeControlButton"),
+                ("ScoreScreenButton", "AgeTransform+AgeTooltip"));
             // The labels follow the player's empire (its notifier on the window).
             RegisterWindow("Gui/DockLabelsWindow", "DockLabelsWindow+GuiPlayerEmpireChangeNotifier");
             RegisterWindow("Gui/DragDropWindow", "DragDropWindow", ("PopulationDraggedItem", "PopulationDraggedItem"),
@@ -621,6 +676,93 @@ namespace Host
                 ("RenameFleetButton", "AgeControlButton+AgeTooltip"), ("RetrofitFleetButton", "AgeControlButton+AgeTooltip"),
                 ("DisbandFleetButton", "AgeControlButton+AgeTooltip"), ("FleetButtonsGroup", "AgeTransform"), ("ShipButtonsGroup", "AgeTransform"),
                 ("ShipDesignButtonsGroup", "AgeTransform"));
+            // The economy screen (F3, the control banner's economy button): its economy tab (the luxuries' and strategics' stocks, an item a
+            // resource, the recipes and the trading companies) and its marketplace tab (the salable resources, an item each, and the lots to buy,
+            // a line each, with their sections' tab radios; the taxes, the exchange's transactions, the events and ads banners); its inflation
+            // and trade overview side panels.
+            RegisterWindow("Gui/ResourceItem", "ResourceItem+AgeTooltip", ("IconImage", "AgePrimitiveImage"), ("StockLabel", "AgePrimitiveLabel"),
+                ("NetLabel", "AgePrimitiveLabel"), ("Button", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/ResourceHeader", "AgePrimitiveImage+AgeTooltip");
+            RegisterWindow("Gui/TradableTransactionLine", "TradableTransactionLine", ("MessageLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/TradableHistoryCurve", "TradableHistoryCurve", ("Dot", "AgePrimitiveImage"), ("Polyline", "AgePrimitivePolyline"));
+            RegisterWindow("Gui/TradableHistoryStep", "TradableHistoryStep", ("Label", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/MarketTabRadio", "MarketTabRadio", ("Label", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"), ("Toggle", "AgeControlToggle"));
+            RegisterWindow("Gui/SalableItem", "SalableItem+AgeTooltip", ("IconImage", "AgePrimitiveImage"), ("StockLabel", "AgePrimitiveLabel"),
+                ("SelectionToggle", "AgeControlToggle"));
+            RegisterWindow("Gui/GuiTableLineBuyable", "GuiTableLineBuyable", ("CellsTable", "AgeTransform"), ("SelectionToggle", "AgeControlToggle"),
+                ("DoubleClickButton", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/InflationSidePanel", "InflationSidePanel", ("ContentGroup", "AgeTransform"), ("ContentLabel", "AgePrimitiveLabel"),
+                ("CategoryIcon", "AgePrimitiveImage"));
+            RegisterWindow("Gui/TradeOverviewSidePanel", "TradeOverviewSidePanel", ("ContentGroup", "AgeTransform"),
+                ("NumberOfTradingCompaniesValue", "AgePrimitiveLabel"), ("NumberOfTradingCompanySubsidiariesValue", "AgePrimitiveLabel"),
+                ("NumberOfExternalTradingCompanySubsidiariesValue", "AgePrimitiveLabel"), ("ContentTable", "AgeTransform"),
+                ("HeadquarterLocationsTable", "AgeTransform"), ("BranchLocationsTable", "AgeTransform"), ("ExternalBranchLocationsTable", "AgeTransform"));
+            (string, string)[] TradableItems(string panel) => new[] { (panel + "/MarketTabRadioPrefab", "Gui/MarketTabRadio"),
+                (panel + "/MarketTabRadiosGroup", "GuiRadioGroup"), (panel + "/MarketTabRadiosGroup/TogglesTable", "AgeTransform"),
+                (panel + "/MarketTabRadiosTable", "AgeTransform"), (panel + "/QuantityGroup", "AgeTransform"), (panel + "/UnitPriceLabel", "AgePrimitiveLabel"),
+                (panel + "/TotalPriceLabel", "AgePrimitiveLabel"), (panel + "/TradeButton", "AgeControlButton+AgeTooltip"),
+                (panel + "/QuantityTextField", "AgeControlTextField+AgeTooltip"), (panel + "/QuantityTextField/Label", "AgePrimitiveLabel"),
+                (panel + "/QuantityMinusButton", "AgeControlButton"), (panel + "/QuantityPlusButton", "AgeControlButton") };
+            RegisterWindow("Gui/EconomyScreen", "EconomyScreen+GuiPlayerEmpireChangeNotifier", new[] { ("InflationSidePanelPrefab", "Gui/InflationSidePanel"),
+                ("TradeOverviewSidePanelPrefab", "Gui/TradeOverviewSidePanel"), ("TabsToggleGroup", "GuiRadioGroup"),
+                ("TabsToggleGroup/TogglesTable", "AgeTransform"), ("ToggleEconomy", "AgeControlToggle"), ("MarketplaceTabToggle", "AgeTransform+AgeControlToggle+AgeTooltip"),
+                ("EconomyPanel", "EconomyPanel+GuiPlayerEmpireChangeNotifier"), ("EconomyPanel/ResourceHeaderPrefab", "Gui/ResourceHeader"),
+                ("EconomyPanel/LuxuryResourcesHeaderTable", "AgeTransform"), ("EconomyPanel/StrategicResourcesHeaderTable", "AgeTransform"),
+                ("EconomyPanel/LuxuriesPanel", "ResourcesPanel"), ("EconomyPanel/LuxuriesPanel/ResourceItemPrefab", "Gui/ResourceItem"),
+                ("EconomyPanel/LuxuriesPanel/ResourceItemsTable", "AgeTransform"), ("EconomyPanel/StrategicsGroup", "AgeTransform"),
+                ("EconomyPanel/StrategicsPanel", "ResourcesPanel"), ("EconomyPanel/StrategicsPanel/ResourceItemPrefab", "Gui/ResourceItem"),
+                ("EconomyPanel/StrategicsPanel/ResourceItemsTable", "AgeTransform"), ("EconomyPanel/RecipesPanel", "RecipesPanel"),
+                ("EconomyPanel/RecipesPanel/RecipeLinesTable", "AgeTransform"), ("EconomyPanel/RecipesPanel/NoAvailableRecipeLabel", "AgePrimitiveLabel+AgeTooltip"),
+                ("EconomyPanel/TradeCompaniesPanel", "TradeCompaniesPanel"), ("EconomyPanel/TradeCompaniesPanel/TradeCompanyLinesTablesTable", "AgeTransform"),
+                ("EconomyPanel/TradeCompaniesPanel/TradeCompanyLinesTable", "AgeTransform"),
+                ("EconomyPanel/TradeCompaniesPanel/UnusedTradeCompanyLinesTable", "AgeTransform"),
+                ("EconomyPanel/TradeCompaniesPanel/LockedTradeCompanyLinesTable", "AgeTransform"),
+                ("EconomyPanel/TradeCompaniesPanel/NoTradeCompaniesLabel", "AgePrimitiveLabel+AgeTooltip"), ("EconomyPanel/MarketUpdateGroup", "AgeTransform"),
+                ("MarketplacePanel", "MarketplacePanel+GuiPlayerEmpireChangeNotifier"), ("MarketplacePanel/SalableItemsPanel", "MarketplaceSalableItemsPanel") }
+                .Concat(TradableItems("MarketplacePanel/SalableItemsPanel")).Concat(new[] {
+                ("MarketplacePanel/SalableItemsPanel/SalableItemPrefab", "Gui/SalableItem"),
+                ("MarketplacePanel/SalableItemsPanel/SalableItemsTable", "AgeTransform"), ("MarketplacePanel/SalableItemsPanel/BottomGroup", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel", "MarketplaceBuyableItemsPanel") })
+                .Concat(TradableItems("MarketplacePanel/BuyableItemsPanel")).Concat(new[] {
+                ("MarketplacePanel/BuyableItemsPanel/TradableHistoryCurvesPanel", "TradableHistoryCurvesPanel"),
+                ("MarketplacePanel/BuyableItemsPanel/TradableHistoryCurvesPanel/TradableHistoryCurvePrefab", "Gui/TradableHistoryCurve"),
+                ("MarketplacePanel/BuyableItemsPanel/TradableHistoryCurvesPanel/TradableHistoryStepXPrefab", "Gui/TradableHistoryStep"),
+                ("MarketplacePanel/BuyableItemsPanel/TradableHistoryCurvesPanel/TradableHistoryStepYPrefab", "Gui/TradableHistoryStep"),
+                ("MarketplacePanel/BuyableItemsPanel/TradableHistoryCurvesPanel/TradableHistoryCurvesContainer", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/TradableHistoryCurvesPanel/NoDataAvailableGroup", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/TradableHistoryCurvesPanel/TradableHistoryStepXTable", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/TradableHistoryCurvesPanel/TradableHistoryStepYTable", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/SelectedBuyableNameGroup", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/SelectedBuyableNameLabel", "AgePrimitiveLabel"),
+                ("MarketplacePanel/BuyableItemsPanel/BuyableItemsGuiTable", "GuiTable"),
+                ("MarketplacePanel/BuyableItemsPanel/BuyableItemsGuiTable/HeaderPrefab", "Gui/GuiTableHeader"),
+                ("MarketplacePanel/BuyableItemsPanel/BuyableItemsGuiTable/LinePrefab", "Gui/GuiTableLineBuyable"),
+                ("MarketplacePanel/BuyableItemsPanel/BuyableItemsGuiTable/HeadersTable", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/BuyableItemsGuiTable/LinesTable", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/BuyableItemsGuiTable/LinesScrollView", "AgeControlScrollView"),
+                ("MarketplacePanel/BuyableItemsPanel/BuyableItemsGuiTable/LinesScrollView/virtualArea", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/TotalDustPriceLabel", "AgePrimitiveLabel"),
+                ("MarketplacePanel/BuyableItemsPanel/DustTradeButton", "AgeControlButton+AgeTooltip"),
+                ("MarketplacePanel/BuyableItemsPanel/TotalEmpirePointPriceLabel", "AgePrimitiveLabel"),
+                ("MarketplacePanel/BuyableItemsPanel/EmpirePointTradeButton", "AgeControlButton+AgeTooltip"),
+                ("MarketplacePanel/BuyableItemsPanel/ShipSpawnPointButtonGroup", "AgeTransform"),
+                ("MarketplacePanel/BuyableItemsPanel/ShipSpawnPointButtonLabel", "AgePrimitiveLabel"),
+                ("MarketplacePanel/TaxesPanel", "MarketplaceTaxesPanel"), ("MarketplacePanel/TaxesPanel/NotOwnedGroup", "AgeTransform"),
+                ("MarketplacePanel/TaxesPanel/NotOwnedOwnerNameLabel", "AgePrimitiveLabel"), ("MarketplacePanel/TaxesPanel/NotOwnedLocationLabel", "AgePrimitiveLabel"),
+                ("MarketplacePanel/TaxesPanel/NotOwnedLocationButton", "AgeTransform+AgeTooltip"), ("MarketplacePanel/TaxesPanel/NotOwnedTaxRateLabel", "AgePrimitiveLabel"),
+                ("MarketplacePanel/TaxesPanel/NotOwnedTaxRateTooltip", "AgeTooltip"), ("MarketplacePanel/TaxesPanel/OwnedGroup", "AgeTransform"),
+                ("MarketplacePanel/TaxesPanel/OwnedLocationLabel", "AgePrimitiveLabel"), ("MarketplacePanel/TaxesPanel/OwnedLocationButton", "AgeTransform+AgeTooltip"),
+                ("MarketplacePanel/TaxesPanel/OwnedTaxRateTooltip", "AgeTooltip"), ("MarketplacePanel/TaxesPanel/TaxRateTextField", "AgeControlTextField"),
+                ("MarketplacePanel/TaxesPanel/TaxRateTextField/Label", "AgePrimitiveLabel"),
+                ("MarketplacePanel/TaxesPanel/ApplyTaxRateButtonLabel", "AgePrimitiveLabel"), ("MarketplacePanel/TaxesPanel/ApplyTaxRateButton", "AgeTransform+AgeTooltip"),
+                ("MarketplacePanel/TaxesPanel/IncreaseTaxRateButton", "AgeControlButton"), ("MarketplacePanel/TaxesPanel/DecreaseTaxRateButton", "AgeControlButton"),
+                ("MarketplacePanel/ExchangeInformationsPanel", "MarketplaceExchangeInformationsPanel"),
+                ("MarketplacePanel/ExchangeInformationsPanel/TradableTransactionline", "Gui/TradableTransactionLine"),
+                ("MarketplacePanel/ExchangeInformationsPanel/TradableTransactionsTable", "AgeTransform"),
+                ("MarketplacePanel/ExchangeInformationsPanel/TradableTransactionsScrollView", "AgeControlScrollView"),
+                ("MarketplacePanel/ExchangeInformationsPanel/NotOwnerLabel", "AgePrimitiveLabel"), ("MarketplacePanel/AdsBanner", "MarketplaceAdBanner"),
+                ("MarketplacePanel/AdsBanner/TravelatorParent", "AgeTransform"), ("MarketplacePanel/EventsBanner", "MarketplaceEventsBanner"),
+                ("MarketplacePanel/EventsBanner/TravelatorParent", "AgeTransform") }).ToArray());
         }
 
         public static void Build(string sceneName)
@@ -831,9 +973,9 @@ namespace Host
                 int slash = part.Path.LastIndexOf('/');
                 var owner = components[slash < 0 ? "" : part.Path.Substring(0, slash)];
                 string field = part.Path.Substring(slash + 1);
-                // A part named by a prefab path is that prefab, an asset out of the window (a table's item).
-                var prefab = part.Script.Contains('/') ? Resources.Load<GameObject>(part.Script) : null;
-                components[part.Path] = prefab != null ? prefab.transform : Part(Child(owner.gameObject, field), part.Script);
+                // A part named by a prefab path is that prefab, an asset out of the window (a table's item); no script, an empty slot.
+                var prefab = part.Script?.Contains('/') == true ? Resources.Load<GameObject>(part.Script) : null;
+                components[part.Path] = part.Script == null ? null : prefab != null ? prefab.transform : Part(Child(owner.gameObject, field), part.Script);
                 // A part that a [GuiBound] property names is found by its name when the window loads (GuiBoundAttribute.BindAllProperties).
                 // (A field of the same name, as the load and save window's main container, is set.)
                 if (owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public) != null
@@ -848,16 +990,26 @@ namespace Host
             return window;
         });
 
+        // The custom faction panel's drop lists, which show their items' labels.
+        static readonly string[] CustomFactionDropLists = { "DetailsPanel/GameplayAffinityDroplist", "DetailsPanel/VisualAffinityDroplist",
+            "StartSetupPanel/GovernmentDroplist", "StartSetupPanel/HomePlanetDroplist", "PopulationPanel/IconDroplist", "PopulationPanel/MajorTraitsDroplist",
+            "PopulationPanel/Minor1TraitsDroplist", "PopulationPanel/Minor2TraitsDroplist", "PopulationPanel/EmpireCollectionDroplist",
+            "PopulationPanel/PrimaryBonusDroplist", "PopulationPanel/SecondaryBonusDroplist" };
+
+        // A drop list: its current item (a label) and its popup of items.
+        static (string Path, string Script)[] DropList(string path) => new[] { (path, "AgeControlDropList"), (path + "/CurrentItem", "AgeTransform+AgePrimitiveLabel"),
+            (path + "/PopupMenu", "AgeControlPopup"), (path + "/PopupMenu/Table", "AgeTransform"), (path + "/PopupMenu/ItemTemplate", "AgeTransform") };
+
         // A key's groups, one a state ("Technology" + "Queued" + "Group"), each with the same parts.
         static System.Collections.Generic.IEnumerable<(string Path, string Script)> KeyGroups(string kind, string script, string[] states, params (string Path, string Script)[] parts) =>
             states.Select(state => kind + state + "Group").SelectMany(group => parts.Select(part => (group + "/" + part.Path, part.Script)).Prepend((group, script)));
 
-        // What a part's field holds: the part, or an array of the parts listed under its name, in their order (the chat's one tab,
+        // What a part's field holds: the part (its object, for a field of a game object), or an array of the parts listed under its name, in their order (the chat's one tab,
         // the new game screen's setting items by control type).
         static object Value(Type fieldType, Component part, object current)
         {
             if (!fieldType.IsArray)
-                return part;
+                return fieldType == typeof(GameObject) ? part.gameObject : part;
             var before = (Array)current ?? Array.CreateInstance(fieldType.GetElementType(), 0);
             var items = Array.CreateInstance(fieldType.GetElementType(), before.Length + 1);
             before.CopyTo(items, 0);
@@ -869,22 +1021,17 @@ namespace Host
         // (a blank placeholder) where the code measures text, the animation of a label's text where the code fills its values, the
         // technology screen's viewport, which moves and zooms through its modifier set (its position, then its zoom controller's value),
         // the end-turn timers' arcs, whose end angle runs down with the time left, the players' list, which fades in and out, and the
-        // options' drop lists and the design window's hulls, which show their items' labels.
+        // options' and the custom faction panel's drop lists and the design window's hulls, which show their items' labels.
         static readonly Action<Component> BlankFont = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>());
-        // A notification window's parts (NotificationWindow's).
-        static readonly (string Path, string Script)[] NotificationParts = { ("ModalButton", "AgeControlButton"), ("TitleGroup", "AgeTransform"),
-            ("MainContainer", "AgeTransform"), ("NextNotificationButton", "AgeControlButton"), ("PreviousNotificationButton", "AgeControlButton"),
-            ("NotificationIcon", "AgePrimitiveImage"), ("NotificationImage", "AgePrimitiveImage"), ("NotificationTitle", "AgePrimitiveLabel"),
-            ("NotificationDescription", "AgePrimitiveLabel+AgeModifierTypewriter"), ("AutoPopupToggle", "AgeControlToggle"),
-            ("MinimizeButton", "AgeControlButton"), ("DismissButton", "AgeControlButton"), ("ShowLocationButton", "AgeControlButton") };
-
         // A technology stage's sector or arc, which unfolds from its middle to its two bounds.
         static Action<Component> Unfold(string className) => part => part.GetComponent<AgeModifierSet>().ModifierItems =
             new[] { Interpolation(className, "MinAngle"), Interpolation(className, "MaxAngle") };
         // A technology's unlocks, which fade in and out.
         static readonly Action<Component> Fade = part => part.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") };
         static readonly Action<Component> TimerArc = arc => arc.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgePrimitiveArc", "MaxAngle") };
-        static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new()
+        static readonly Action<Component> ShowLabels = dropList => ((AgeControlDropList)dropList).ShowLabels = true;
+        static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new(CustomFactionDropLists.ToDictionary(
+            dropList => "Gui/CustomFactionPanel/" + dropList, dropList => ShowLabels))
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = BlankFont,
             ["Gui/ResearchQueueItem/TurnsLabel"] = BlankFont,
@@ -918,8 +1065,20 @@ namespace Host
             ["Gui/ModdingScreen/SelectedModPanel/MainContent"] = content => content.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ModdingScreen/SelectedModPanel/NoSelectionContent"] = content => content.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ResourcesExportScreen/ResourceExportPanel"] = panel => ((ResourceExportPanel)panel).ResourcesExportScreen = panel.transform.parent.GetComponent<ResourcesExportScreen>(),
-            ["Gui/OptionDropListItem/DropList"] = dropList => ((AgeControlDropList)dropList).ShowLabels = true,
-            ["Gui/ShipDesignEditionPanel/HullDropList"] = dropList => ((AgeControlDropList)dropList).ShowLabels = true,
+            ["Gui/OptionDropListItem/DropList"] = ShowLabels,
+            // The economy screen's luxuries and strategics, and its tabs: the economy and marketplace toggles in its radio group, which
+            // switches the screen's tab.
+            ["Gui/EconomyScreen/TabsToggleGroup"] = group => { ((GuiRadioGroup)group).OnSwitchObject = group.transform.parent.gameObject; ((GuiRadioGroup)group).OnSwitchMethod = "OnSwitchModeCb"; },
+            ["Gui/EconomyScreen/ToggleEconomy"] = toggle => toggle.transform.SetParent(toggle.GetComponentInParent<EconomyScreen>().TabsToggleGroup.TogglesTable.transform),
+            ["Gui/EconomyScreen/MarketplaceTabToggle"] = toggle => toggle.transform.SetParent(toggle.GetComponentInParent<EconomyScreen>().TabsToggleGroup.TogglesTable.transform),
+            ["Gui/EconomyScreen/EconomyPanel/LuxuriesPanel"] = panel => ((ResourcesPanel)panel).ResourceTypes = new() { ResourceDefinition.Type.Luxury },
+            ["Gui/EconomyScreen/EconomyPanel/StrategicsPanel"] = panel => ((ResourcesPanel)panel).ResourceTypes = new() { ResourceDefinition.Type.Strategic },
+            ["Gui/EconomyScreen/MarketplacePanel"] = panel =>
+            {
+                var screen = panel.GetComponentInParent<EconomyScreen>();
+                screen.Tabs = new GuiPanel[] { screen.EconomyPanel, (GuiPanel)panel };
+            },
+            ["Gui/ShipDesignEditionPanel/HullDropList"] = ShowLabels,
             ["Gui/MessageBoxWindow/MessageLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/ValidateLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/TimeoutGaugeModifier"] = set => ((AgeModifierSet)set).ModifierItems = new[] { new AgeModifierItem() },
