@@ -289,8 +289,8 @@ namespace Host
                 ("EmpireInfoPanel/TraitsGroupTable", "AgeTransform"), ("EmpireInfoPanel/TraitsTable", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesGroupSeparator", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesGroup", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform") }).ToArray());
-            // A technology stage opened: its notification.
-            RegisterWindow("Gui/TechnologyStageUnlockedNotificationWindow", "TechnologyStageUnlockedNotificationWindow", notificationParts.Concat(new[] {
+            // A technology stage opened: its notification (which has no description group).
+            RegisterWindow("Gui/TechnologyStageUnlockedNotificationWindow", "TechnologyStageUnlockedNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
                 ("StageTooltip", "AgeTooltip"), ("StageTitle", "AgePrimitiveLabel"), ("DeedGroup", "AgeTransform"), ("DeedImage", "AgePrimitiveImage"),
                 ("DeedTooltip", "AgeTooltip"), ("DeedName", "AgePrimitiveLabel") }).ToArray());
             // An empire's elimination (the player's leads to the score screen); the victory or defeat that ends the game, with its
