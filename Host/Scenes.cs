@@ -555,7 +555,7 @@ namespace Host
                 ("OuterCircle", "AgePrimitiveSector"), ("ProgressGauge", "AgePrimitiveSector"), ("AffinityGroup", "AgeTransform"),
                 ("TopSuggestionGroup", "AgeTransform"), ("BottomSuggestionGroup", "AgeTransform"), ("BottomSuggestionTitle", "AgePrimitiveLabel"),
                 ("BottomSuggestionTooltip", "AgeTooltip"), ("AffinityTooltip", "AgeTooltip"), ("AffinityIcon", "AgePrimitiveImage"),
-                ("CostModifierGroup", "AgeTransform"), ("CostModifierReduced", "AgeTransform"), ("CostModifierIncreased", "AgeTransform"),
+                ("CostModifierGroup", "AgeTransform+AgeTooltip"), ("CostModifierReduced", "AgeTransform"), ("CostModifierIncreased", "AgeTransform"),
                 ("TechnologyUnlocksContainer", "AgeTransform+AgeModifierSet"), ("TechnologyUnlockArcsContainer", "AgeTransform+AgeModifierSet"),
                 ("TechnologyUnlocksHover", "AgeControlHoverArea+GuiValueObserverMultiplier"), ("BlinkingFrame", "AgeTransform"),
                 ("HighlightTarget", "GuiHighlightShapeTarget"), ("TurnsGroup", "AgeTransform"), ("TurnsLabel", "AgePrimitiveLabel"));
