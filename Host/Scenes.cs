@@ -289,10 +289,17 @@ namespace Host
                 ("EmpireInfoPanel/TraitsGroupTable", "AgeTransform"), ("EmpireInfoPanel/TraitsTable", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesGroupSeparator", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesGroup", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform") }).ToArray());
-            // A technology stage opened: its notification (which has no description group).
+            // A technology stage opened, a technology researched: their notifications (which have no description group).
             RegisterWindow("Gui/TechnologyStageUnlockedNotificationWindow", "TechnologyStageUnlockedNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
                 ("StageTooltip", "AgeTooltip"), ("StageTitle", "AgePrimitiveLabel"), ("DeedGroup", "AgeTransform"), ("DeedImage", "AgePrimitiveImage"),
                 ("DeedTooltip", "AgeTooltip"), ("DeedName", "AgePrimitiveLabel") }).ToArray());
+            RegisterWindow("Gui/TechnologyUnlockedNotificationWindow", "TechnologyUnlockedNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
+                ("TechnologyScreenButton", "AgeTransform"), ("DeckPanelButton", "AgeTransform"), ("CompletedTooltip", "AgeTooltip"),
+                ("CompletedImage", "AgePrimitiveImage"), ("CompletedTitle", "AgePrimitiveLabel"), ("CompletedDescriptionSW", "AgeControlScrollView"),
+                ("CompletedDescription", "AgePrimitiveLabel+AgeModifierTypewriter"), ("CompletedUnlocksTable", "AgeTransform"), ("NextTechnologyGroup", "AgeTransform"),
+                ("NextTooltip", "AgeTooltip"), ("NextImage", "AgePrimitiveImage"), ("NextTitle", "AgePrimitiveLabel"), ("NextUnlocksTable", "AgeTransform"),
+                ("EmptyNextTechnologyGroup", "AgeTransform"), ("SuggestedTechnologiesPanel", "SuggestedTechnologiesPanel"),
+                ("SuggestedTechnologiesPanel/SuggestedTechnologiesTable", "AgeTransform"), ("SuggestedTechnologiesPanel/TechnologyItemHelperPrefab", "Gui/TechnologyItem2") }).ToArray());
             // An empire's elimination (the player's leads to the score screen); the victory or defeat that ends the game, with its
             // winners' list.
             RegisterWindow("Gui/EmpireEliminatedNotificationWindow", "EmpireEliminatedNotificationWindow", notificationParts.Concat(new[] {
@@ -547,7 +554,7 @@ namespace Host
                 ("DeedItem/HighlightBackground", "AgeModifierSet+GuiValueObserverMultiplier"), ("DeedItem/Tooltip", "AgeTooltip"),
                 ("DeedItem/GodButton", "AgeControlButton"));
             // A technology of the wheel, a link between two, an item of the research queue.
-            RegisterWindow("Gui/TechnologyItem2", "TechnologyItem2+GuiValueObserverMultiplier", ("MainDisk", "AgePrimitiveSector"), ("Hover", "AgePrimitiveSector"),
+            RegisterWindow("Gui/TechnologyItem2", "TechnologyItem2+GuiValueObserverMultiplier+AgeModifierSet", ("MainDisk", "AgePrimitiveSector"), ("Hover", "AgePrimitiveSector"),
                 ("MinimizedGroup", "AgeTransform+GuiValueObserverBlender"), ("DetailedGroup", "AgeTransform+GuiValueObserverBlender"), ("Toggle", "AgeControlToggle"), ("Tooltip", "AgeTooltip"),
                 ("TitleGroup", "AgeTransform"), ("TitleLabel", "AgePrimitiveLabel"), ("FirstInQueueGroup", "AgeTransform"),
                 ("PositionInQueueGroup", "AgeTransform"), ("PositionInQueueLabel", "AgePrimitiveLabel"), ("PulseCircle1", "AgePrimitiveArc+AgeModifierSet"),
@@ -987,6 +994,8 @@ namespace Host
                 if (PartValues.TryGetValue(path + "/" + part.Path, out var values))
                     values(components[part.Path]);
             }
+            if (PartValues.TryGetValue(path, out var windowValues))
+                windowValues(components[""]);
             return window;
         });
 
@@ -1035,6 +1044,9 @@ namespace Host
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = BlankFont,
             ["Gui/ResearchQueueItem/TurnsLabel"] = BlankFont,
+            // A technology suggested in the technology notification enters late after the one before it (its two animations).
+            ["Gui/TechnologyItem2"] = item => item.GetComponent<AgeModifierSet>().ModifierItems =
+                new[] { Interpolation("AgeTransform", "Alpha"), Interpolation("AgeTransform", "Y") },
             ["Gui/TechnologyItem2/TurnsLabel"] = BlankFont,
             ["Gui/TechnologyItem2/TechnologyUnlocksContainer"] = Fade,
             ["Gui/TechnologyItem2/TechnologyUnlockArcsContainer"] = Fade,
