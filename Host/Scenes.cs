@@ -293,6 +293,12 @@ namespace Host
             // winners' list.
             RegisterWindow("Gui/EmpireEliminatedNotificationWindow", "EmpireEliminatedNotificationWindow", notificationParts.Concat(new[] {
                 ("EliminationGroups", "AgeTransform"), ("NormalGroups", "AgeTransform"), ("ScoreScreenButton", "AgeTransform+AgeTooltip") }).ToArray());
+            // A system's population gained or lost, a line each.
+            RegisterWindow("Gui/PopulationChangeNotificationLine", "PopulationChangeNotificationLine", ("SystemName", "AgePrimitiveLabel"),
+                ("PopulationName", "AgePrimitiveLabel"), ("PopulationNb", "AgePrimitiveLabel"), ("TooltipReason", "AgeTooltip"));
+            RegisterWindow("Gui/PopulationChangeNotificationWindow", "PopulationChangeNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
+                ("PopulationChangeLinePrefab", "Gui/PopulationChangeNotificationLine"), ("PopulationChangeLinesTable", "AgeTransform"),
+                ("ContentContainer", "AgeTransform") }).ToArray());
             RegisterWindow("Gui/VictoryAchievedWinnerItem", "VictoryAchievedWinnerItem", ("EmpireLabel", "AgePrimitiveLabel"), ("VictoryLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/VictoryAchievedModalWindow", "VictoryAchievedModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("OutcomeTitle", "AgePrimitiveLabel"), ("OutcomeImage", "AgePrimitiveImage"), ("WinnerListGroup", "AgeTransform"), ("WinnerList", "AgeTransform"),

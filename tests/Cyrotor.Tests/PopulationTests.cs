@@ -1,0 +1,63 @@
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// The home system's population: it grows over turns as the registry's growth formula and its growth stock give, and moves
+	// between its planets as the planet cards' drag posts it, where the rules let it.
+	[Collection("Unity frame loop")]
+	public class PopulationTests
+	{
+		const int MaximumFrames = 20000;
+
+		[Fact]
+		public void ThePopulationGrowsOverATurnAndMovesToAnotherPlanet()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				ColonizedStarSystem home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				ColonizedPlanet homePlanet = home.Node.GetPlanetWithTag(StarSystemNode.HomePlanetTag).ColonizedPlanet;
+				int population = home.PopulationCount;
+
+				// A turn's growth fills the growth limit that the registry's formula gives the next population.
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				int frames = 0;
+				PlayerLoop.Run(() => (client.Game.Turn == 1 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				Assert.Equal(1, client.Game.Turn);
+				Assert.Equal(population + 1, home.PopulationCount);
+				Assert.Equal(population + 1, homePlanet.PopulationCount);
+
+				// A second planet of the home system colonised, then a population moved to it.
+				Planet planet = home.Node.Planets.First(item => item.ColonizedPlanet == null);
+				PostOrderResponse? response = null;
+				player.PostOrder(new OrderColonize(empire.Index, planet.GUID), (sender, e) => response = e.Result);
+				PlayerLoop.Run(() => response != null || ++frames > MaximumFrames);
+				Assert.Equal(PostOrderResponse.Processed, response);
+				ColonizedPlanet target = planet.ColonizedPlanet;
+				int sourcePopulation = homePlanet.PopulationCount;
+				int targetPopulation = target.PopulationCount;
+				StaticString affinity = homePlanet.PopulationsByAffinity.Keys.First();
+
+				response = null;
+				player.PostOrder(new OrderTransferPopulationFromPlanetToPlanet(empire.Index, homePlanet.GUID, target.GUID, affinity, 1, StaticString.Empty), (sender, e) => response = e.Result);
+				PlayerLoop.Run(() => response != null || ++frames > MaximumFrames);
+				Assert.Equal(PostOrderResponse.Processed, response);
+				Assert.Equal(sourcePopulation - 1, homePlanet.PopulationCount);
+				Assert.Equal(targetPopulation + 1, target.PopulationCount);
+
+				// A move of more than the planet holds is refused, and the planets keep their populations.
+				response = null;
+				player.PostOrder(new OrderTransferPopulationFromPlanetToPlanet(empire.Index, homePlanet.GUID, target.GUID, affinity, sourcePopulation, StaticString.Empty), (sender, e) => response = e.Result);
+				PlayerLoop.Run(() => response != null || ++frames > MaximumFrames);
+				Assert.Equal(PostOrderResponse.PreprocessingFailure, response);
+				Assert.Equal(sourcePopulation - 1, homePlanet.PopulationCount);
+				Assert.Equal(targetPopulation + 1, target.PopulationCount);
+			}
+		}
+	}
+}
