@@ -5,15 +5,16 @@ using Xunit;
 
 namespace Cyrotor.Tests
 {
-	// The home system's population: it grows over turns as the registry's growth formula and its growth stock give, and moves
-	// between its planets as the planet cards' drag posts it, where the rules let it.
+	// The home system's population: a boost of the empire's population, paid with its luxury, as the population window posts it;
+	// it grows over turns as the registry's growth formula and its growth stock give, and moves between its planets as the planet
+	// cards' drag posts it, where the rules let it.
 	[Collection("Unity frame loop")]
 	public class PopulationTests
 	{
 		const int MaximumFrames = 20000;
 
 		[Fact]
-		public void ThePopulationGrowsOverATurnAndMovesToAnotherPlanet()
+		public void ThePopulationIsBoostedForItsLuxuryGrowsOverATurnAndMovesToAnotherPlanet()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
@@ -24,9 +25,28 @@ namespace Cyrotor.Tests
 				ColonizedPlanet homePlanet = home.Node.GetPlanetWithTag(StarSystemNode.HomePlanetTag).ColonizedPlanet;
 				int population = home.PopulationCount;
 
+				// A boost of the empire's population costs its luxury, a stock the empire holds; a second one it can no longer pay is refused.
+				DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+				StaticString populationName = homePlanet.PopulationsByAffinity.Keys.First();
+				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, "Luxury1", out float luxury));
+				float growth = home.NetSystemGrowth;
+				int frames = 0;
+				PostOrderResponse? response = null;
+				player.PostOrder(new OrderApplyPopulationBoost(empire.Index, populationName), (sender, e) => response = e.Result);
+				PlayerLoop.Run(() => response != null || ++frames > MaximumFrames);
+				Assert.Equal(PostOrderResponse.Processed, response);
+				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, "Luxury1", out float luxuryAfter));
+				Assert.True(luxuryAfter < luxury);
+				Assert.True(home.NetSystemGrowth > growth);
+				response = null;
+				player.PostOrder(new OrderApplyPopulationBoost(empire.Index, populationName), (sender, e) => response = e.Result);
+				PlayerLoop.Run(() => response != null || ++frames > MaximumFrames);
+				Assert.Equal(PostOrderResponse.PreprocessingFailure, response);
+				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, "Luxury1", out float luxuryLeft));
+				Assert.Equal(luxuryAfter, luxuryLeft);
+
 				// A turn's growth fills the growth limit that the registry's formula gives the next population.
 				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-				int frames = 0;
 				PlayerLoop.Run(() => (client.Game.Turn == 1 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
 				Assert.Equal(1, client.Game.Turn);
 				Assert.Equal(population + 1, home.PopulationCount);
@@ -34,14 +54,14 @@ namespace Cyrotor.Tests
 
 				// A second planet of the home system colonised, then a population moved to it.
 				Planet planet = home.Node.Planets.First(item => item.ColonizedPlanet == null);
-				PostOrderResponse? response = null;
+				response = null;
 				player.PostOrder(new OrderColonize(empire.Index, planet.GUID), (sender, e) => response = e.Result);
 				PlayerLoop.Run(() => response != null || ++frames > MaximumFrames);
 				Assert.Equal(PostOrderResponse.Processed, response);
 				ColonizedPlanet target = planet.ColonizedPlanet;
 				int sourcePopulation = homePlanet.PopulationCount;
 				int targetPopulation = target.PopulationCount;
-				StaticString affinity = homePlanet.PopulationsByAffinity.Keys.First();
+				StaticString affinity = populationName;
 
 				response = null;
 				player.PostOrder(new OrderTransferPopulationFromPlanetToPlanet(empire.Index, homePlanet.GUID, target.GUID, affinity, 1, StaticString.Empty), (sender, e) => response = e.Result);
