@@ -312,6 +312,12 @@ namespace Host
             RegisterWindow("Gui/ConstructionCompletedNotificationWindow", "ConstructionCompletedNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
                 ("CompletedConstructionLinePrefab", "Gui/ConstructionCompletedNotificationLine"), ("CompletedConstructionLinesTable", "AgeTransform"),
                 ("ContentContainer", "AgeTransform") }).ToArray());
+            // A system's population gained or lost, a line each.
+            RegisterWindow("Gui/PopulationChangeNotificationLine", "PopulationChangeNotificationLine", ("SystemName", "AgePrimitiveLabel"),
+                ("PopulationName", "AgePrimitiveLabel"), ("PopulationNb", "AgePrimitiveLabel"), ("TooltipReason", "AgeTooltip"));
+            RegisterWindow("Gui/PopulationChangeNotificationWindow", "PopulationChangeNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
+                ("PopulationChangeLinePrefab", "Gui/PopulationChangeNotificationLine"), ("PopulationChangeLinesTable", "AgeTransform"),
+                ("ContentContainer", "AgeTransform") }).ToArray());
             RegisterWindow("Gui/VictoryAchievedWinnerItem", "VictoryAchievedWinnerItem", ("EmpireLabel", "AgePrimitiveLabel"), ("VictoryLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/VictoryAchievedModalWindow", "VictoryAchievedModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("OutcomeTitle", "AgePrimitiveLabel"), ("OutcomeImage", "AgePrimitiveImage"), ("WinnerListGroup", "AgeTransform"), ("WinnerList", "AgeTransform"),
