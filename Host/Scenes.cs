@@ -729,6 +729,72 @@ namespace Host
                 ("MarketplacePanel/ExchangeInformationsPanel/NotOwnerLabel", "AgePrimitiveLabel"), ("MarketplacePanel/AdsBanner", "MarketplaceAdBanner"),
                 ("MarketplacePanel/AdsBanner/TravelatorParent", "AgeTransform"), ("MarketplacePanel/EventsBanner", "MarketplaceEventsBanner"),
                 ("MarketplacePanel/EventsBanner/TravelatorParent", "AgeTransform") }).ToArray());
+            // The senate screen (the control banner's senate button): its assembly (a support line a politics, the pie chart), its
+            // senators (a card each), its active laws (a card a slot, the vote button that opens the laws window), the population census;
+            // its government, next election and support history side panels. The laws window: its filters, a card a law, the selected
+            // law's details and its vote and abrogate buttons.
+            RegisterWindow("Gui/EffectLine", "AgePrimitiveLabel");
+            RegisterWindow("Gui/PoliticalSupportLine", "PoliticalSupportLine", ("TitleLabel", "AgePrimitiveLabel"), ("SupportLabel", "AgePrimitiveLabel"),
+                ("HoverArea", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/SenatorCard", "SenatorCard", ("MainGroup", "AgeTransform"), ("NoSkillsLabel", "AgePrimitiveLabel"),
+                ("NoMatchingHeroLabel", "AgePrimitiveLabel"), ("SenatorSkillsTable", "AgeTransform"), ("HoverArea", "AgeControlHoverArea"), ("LockedGroup", "AgeTransform"),
+                ("LockIcon", "AgePrimitiveImage"), ("EmptyGroup", "AgeTransform"), ("EmptyIcon", "AgePrimitiveImage"), ("HighlightTarget", "GuiHighlightShapeTarget"),
+                ("SenatorImage", "AgePrimitiveImage"), ("PortraitTooltip", "AgeTooltip"), ("PoliticsTooltip", "AgeTooltip"), ("ExperienceTooltip", "AgeTooltip"),
+                ("PoliticsNameLabel", "AgePrimitiveLabel"), ("PoliticsExperienceLabel", "AgePrimitiveLabel"), ("PoliticsExperienceGaugeBackground", "AgeTransform"),
+                ("PoliticsExperienceGauge", "AgeTransform"), ("ExperienceMarkersGroup", "AgeTransform"), ("HeroExperienceGroup", "AgeTransform"),
+                ("ExperienceGauge", "ProgressCircularGauge"), ("LevelLabel", "AgePrimitiveLabel"), ("AnimatedPortraitDisplay", "AnimatedPortraitDisplay"));
+            RegisterWindow("Gui/LawCard", "LawCard", ("Toggle", "AgeControlToggle"), ("DoubleClickButton", "AgeControlButton"), ("IconGroup", "AgeTransform"),
+                ("LawIcon", "AgePrimitiveImage"), ("TitleGroup", "AgeTransform"), ("LawShortTitle", "AgePrimitiveLabel"), ("UnsupportedForeground", "AgeTransform"),
+                ("BannerGroup", "AgeTransform"), ("PoliticsIcon", "AgePrimitiveImage"), ("ForcedLawFrame", "AgeTransform"), ("ForcedLawIcon", "AgePrimitiveImage+AgeTooltip"),
+                ("Tooltip", "AgeTooltip"), ("ActiveSymbol", "AgeTransform"), ("ContextualAlertIcon", "AgeTransform"), ("HighlightTarget", "GuiHighlightShapeTarget"));
+            RegisterWindow("Gui/PopulationCensusArc", "PopulationCensusArc", ("Arc", "AgePrimitiveArc"), ("LabelsContainer", "AgeTransform"),
+                ("AffinityLabel", "AgePrimitiveLabel"), ("CountLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"), ("MultiLine", "Horizontal4MultiLine"),
+                ("Point", "AgeTransform"), ("SubInfosTable", "AgeTransform"), ("CollectionTable", "AgeTransform"), ("PopulationBoostLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/ElectionActionToggle", "ElectionActionToggle", ("Toggle", "AgeControlToggle"), ("TitleLabel", "AgePrimitiveLabel"),
+                ("CostLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/SupportHistoryCurve", "Cyrotor.Unity.Framework.SupportHistoryCurve", ("PoliticsGroup", "AgeTransform"), ("PoliticsImage", "AgePrimitiveImage"),
+                ("PoliticsTooltip", "AgeTooltip"), ("Polyline", "AgePrimitivePolyline"));
+            RegisterWindow("Gui/GovernmentTypeSidePanel", "GovernmentTypeSidePanel", ("ContentGroup", "AgeTransform"), ("GovernmentTypeImage", "AgePrimitiveImage+AgeTooltip"),
+                ("GovernmentTypeLabel", "AgePrimitiveLabel+AgeTooltip"), ("GovernmentTypeTooltip", "AgeTooltip"), ("PanelFeatureEffects", "PanelFeatureEffects"),
+                ("PanelFeatureEffects/TitleLabel", "AgePrimitiveLabel"), ("PanelFeatureEffects/EffectMapper", "GuiEffectMapper"),
+                ("PanelFeatureEffects/EffectMapper/EffectLinePrefab", "Gui/EffectLine"), ("PanelFeatureEffects/EffectMapper/EffectLinesTable", "AgeTransform"),
+                ("GovernmentChangeButton", "AgeControlButton+AgeTooltip"));
+            RegisterWindow("Gui/NextElectionSidePanel", "NextElectionSidePanel", ("ContentGroup", "AgeTransform"), ("TurnsBeforeNextElectionLabel", "AgePrimitiveLabel"),
+                ("ElectionActionsGroup", "AgeTransform"), ("ElectionActionsNoneLabel", "AgePrimitiveLabel"), ("ElectionActionsTable", "AgeTransform"),
+                ("ElectionActionPrefab", "Gui/ElectionActionToggle"), ("SurveyButton", "AgeTransform+AgeTooltip"), ("SurveyLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/SupportHistorySidePanel", "SupportHistorySidePanel", ("ContentGroup", "AgeTransform"), ("SupportHistoryContainer", "AgeTransform"),
+                ("SupportHistoryPrefab", "Gui/SupportHistoryCurve"), ("InsufficientDataLabel", "AgePrimitiveLabel"), ("InsufficientDataImage", "AgePrimitiveImage"));
+            RegisterWindow("Gui/SenateScreen", "SenateScreen+GuiPlayerEmpireChangeNotifier", ("GovernmentTypeSidePanelPrefab", "Gui/GovernmentTypeSidePanel"),
+                ("NextElectionSidePanelPrefab", "Gui/NextElectionSidePanel"), ("SupportHistorySidePanelPrefab", "Gui/SupportHistorySidePanel"),
+                ("PoliticalAssemblyPanel", "PoliticalAssemblyPanel"), ("PoliticalAssemblyPanel/PoliticalSupportLinePrefab", "Gui/PoliticalSupportLine"),
+                ("PoliticalAssemblyPanel/PoliticalSupportLinesTable", "AgeTransform"), ("PoliticalAssemblyPanel/PoliticalSupportLinesScrollView", "AgeControlScrollView"),
+                ("PoliticalAssemblyPanel/PoliticalSupportPieChart", "PieChart+AgePrimitiveViewport"), ("PoliticalAssemblyPanel/PoliticalSupportPieChart/PieChart3D", "Senate3DPieChart"),
+                ("PoliticalAssemblyPanel/PieChartTooltip", "AgeTooltip"), ("PoliticalAssemblyPanel/TotalRepresentativesCount", "AgePrimitiveLabel"),
+                ("PoliticalAssemblyPanel/TooltipAnchor", "AgeTransform"), ("PoliticalAssemblyPanel/HighlightContainer", "AgeTransform"),
+                ("SenatorsPanel", "SenatorsPanel"), ("SenatorsPanel/SenatorCardPrefab", "Gui/SenatorCard"), ("SenatorsPanel/SenatorCardsTable", "AgeTransform"),
+                ("SenatorsPanel/HighlightContainer", "AgeTransform"), ("ActiveLawsPanel", "ActiveLawsPanel"), ("ActiveLawsPanel/LawCardPrefab", "Gui/LawCard"),
+                ("ActiveLawsPanel/LawCardsTable", "AgeTransform"), ("ActiveLawsPanel/HighlightContainer", "AgeTransform"),
+                ("ActiveLawsPanel/AbrogateButton", "AgeControlButton+AgeTooltip"), ("ActiveLawsPanel/VoteLawsButton", "AgeControlButton+AgeTooltip"),
+                ("ActiveLawsPanel/LawUpkeepLabel", "AgePrimitiveLabel"), ("PopulationCensusPanel", "PopulationCensusPanel"),
+                ("PopulationCensusPanel/PopulationCensusArcPrefab", "Gui/PopulationCensusArc"), ("PopulationCensusPanel/PopulationCensusArcsContainer", "AgeTransform"),
+                ("PopulationCensusPanel/TotalCountLabel", "AgePrimitiveLabel"), ("PopulationCensusPanel/PopulationDetailsButton", "AgeControlButton"),
+                ("PopulationCensusPanel/GeneManagementButton", "AgeControlButton"), ("PopulationCensusPanel/HighlightContainer", "AgeTransform"));
+            RegisterWindow("Gui/LawFilter", "LawFilter", ("Toggle", "AgeControlToggle"), ("TitleLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/LawsManagementModalWindow", "LawsManagementModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("LawFilterPrefab", "Gui/LawFilter"), ("LawCardPrefab", "Gui/LawCard"), ("LawFiltersRadioGroup", "GuiRadioGroup"),
+                ("LawFiltersRadioGroup/TogglesTable", "AgeTransform"), ("LawFiltersTable", "AgeTransform"), ("LawCardsTable", "AgeTransform"),
+                ("VotedLawSlotsLabel", "AgePrimitiveLabel+AgeTooltip"), ("CurrentPrestigeLabel", "AgePrimitiveLabel"), ("LawTitle", "AgePrimitiveLabel"),
+                ("LawShortTitle", "AgePrimitiveLabel"), ("LawIcon", "AgePrimitiveImage"), ("PoliticsIcon", "AgePrimitiveImage"), ("LawDescription", "AgePrimitiveLabel"),
+                ("LawDetails", "AgeTransform"), ("VoteButton", "AgeControlButton+AgeTooltip"), ("AbrogateButton", "AgeControlButton+AgeTooltip"),
+                ("VoteButtonTooltip", "AgeTooltip"), ("PanelFeatureEffects", "PanelFeatureEffects"), ("PanelFeatureEffects/TitleLabel", "AgePrimitiveLabel"),
+                ("PanelFeatureEffects/EffectMapper", "GuiEffectMapper"), ("PanelFeatureEffects/EffectMapper/EffectLinePrefab", "Gui/EffectLine"),
+                ("PanelFeatureEffects/EffectMapper/EffectLinesTable", "AgeTransform"), ("PanelFeatureLawUpkeep", "PanelFeatureLawUpkeep"),
+                ("PanelFeatureLawUpkeep/TitleLabel", "AgePrimitiveLabel"), ("PanelFeatureLawUpkeep/EffectMapper", "GuiEffectMapper"),
+                ("PanelFeatureLawUpkeep/EffectMapper/EffectLinePrefab", "Gui/EffectLine"), ("PanelFeatureLawUpkeep/EffectMapper/EffectLinesTable", "AgeTransform"),
+                ("PanelFeatureLawUpkeep/NoUpkeepLabel", "AgePrimitiveLabel"), ("TotalUpkeepLabel", "AgePrimitiveLabel"),
+                ("PanelFeatureExperience", "PanelFeaturePoliticsExperiencePrerequisite"), ("PanelFeatureExperience/ExperienceMarkersGroup", "AgeTransform"),
+                ("PanelFeatureExperience/PoliticsCurrentExperienceMarker", "AgeTransform"), ("PanelFeatureExperience/PoliticsExperienceGauge", "AgeTransform"),
+                ("PanelFeatureExperience/PoliticsExperienceValue", "AgePrimitiveLabel"));
         }
 
         public static void Build(string sceneName)
@@ -991,6 +1057,7 @@ namespace Host
         static readonly Action<Component> BlankFont = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>());
         static readonly Action<Component> TimerArc = arc => arc.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgePrimitiveArc", "MaxAngle") };
         static readonly Action<Component> ShowLabels = dropList => ((AgeControlDropList)dropList).ShowLabels = true;
+        static readonly Action<Component> BlankImage = image => Field(typeof(AgePrimitiveImage), "image").SetValue(image, new Texture2D(4, 4) { name = image.name });
         static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new(CustomFactionDropLists.ToDictionary(
             dropList => "Gui/CustomFactionPanel/" + dropList, dropList => ShowLabels))
         {
@@ -1032,6 +1099,11 @@ namespace Host
                 screen.Tabs = new GuiPanel[] { screen.EconomyPanel, (GuiPanel)panel };
             },
             ["Gui/ShipDesignEditionPanel/HullDropList"] = ShowLabels,
+            // The senator cards' lock and empty icons (blank art), which an empty or locked seat shows at their texture's size.
+            ["Gui/SenatorCard/LockIcon"] = BlankImage,
+            ["Gui/SenatorCard/EmptyIcon"] = BlankImage,
+            // The senate screen's pie chart, drawn in its viewport: the chart's own transform.
+            ["Gui/SenateScreen/PoliticalAssemblyPanel/PoliticalSupportPieChart"] = chart => ((PieChart)chart).AgeTransform = chart.GetComponent<AgeTransform>(),
             ["Gui/MessageBoxWindow/MessageLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/ValidateLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/TimeoutGaugeModifier"] = set => ((AgeModifierSet)set).ModifierItems = new[] { new AgeModifierItem() },

@@ -6,33 +6,65 @@ using Xunit;
 
 namespace Cyrotor.Tests
 {
-	// The senate of the player's empire in a single game: its government and senators, a law passed and cancelled, a law
-	// refused for want of a free slot, an election and a government swapped.
+	// The senate of the player's empire in a single game: its government and senators, a law passed from the senate screen's
+	// laws window and cancelled from the screen, a law refused for want of a free slot, an election and a government swapped.
 	[Collection("Unity frame loop")]
 	public class SenateTests
 	{
 		const int MaximumFrames = 20000;
 
 		[Fact]
-		public void ALawPassedAppliesItsEffectAndIsCancelledATurnLater()
+		public void ALawPassedThroughTheSenateScreenAppliesItsEffectAndIsCancelledATurnLater()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
 				GameClient client = program.NewSingleGame(MaximumFrames);
-				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
-				Empire empire = (Empire)player.Empire;
+				Empire empire = (Empire)Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
 				Senate senate = empire.GetAgency<DepartmentOfDomesticAffairs>().Senate;
 				Assert.Equal("GovernmentDemocracy", senate.Government.Definition.Name.ToString());
 				Assert.Equal(2, senate.Senators.Count);
 				Assert.Equal("Politics01", senate.PrimeSenator.Politics.Name.ToString());
 				float income = empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireMoney);
 
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderActivateLaw(empire.Index, "LawP01L00")));
-				ActiveLaw law = Assert.Single(senate.ActiveLaws);
-				Assert.Equal(income + 1f, empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireMoney));
+				// The senate screen, opened through the control banner's toggle as the player opens it, shows the senators.
+				int frames = 0;
+				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+				SenateScreen screen = Gui.GuiService.GetWindow<SenateScreen>();
+				Gui.GuiService.GetWindow<GameOverlayWindow>().ControlBanner.TogglesTable.GetChildren<ControlBannerToggle>(true)
+					.Single(item => item.Screen == screen).SendMessage("OnToggleCb", null);
+				PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
+				PlayerLoop.RunFrame();
+				Assert.True(screen.Visible);
+				Assert.Equal(new[] { "Politics01", "Politics02" }, screen.SenatorsPanel.SenatorCardsTable.GetChildren<SenatorCard>(true)
+					.Where(card => card.GuiPolitics != null).Select(card => card.GuiPolitics.Name.ToString()).OrderBy(name => name).ToArray());
 
+				// Its laws button shows the laws window, whose vote button passes the card chosen.
+				screen.ActiveLawsPanel.SendMessage("OnManageLawsCb", null);
+				LawsManagementModalWindow window = Gui.GuiService.GetWindow<LawsManagementModalWindow>();
+				PlayerLoop.RunFrame();
+				Assert.True(window.Visible);
+				LawCard card = window.LawCardsTable.GetChildren<LawCard>(true).Single(item => item.GuiLaw?.Name == "LawP01L00");
+				window.SendMessage("OnToggleLawCard", card);
+				PlayerLoop.RunFrame();
+				Assert.True(window.VoteButton.Enable);
+				window.SendMessage("OnVoteCb", null);
+				PlayerLoop.Run(() => !window.Visible || ++frames > MaximumFrames);
+				ActiveLaw law = Assert.Single(senate.ActiveLaws);
+				Assert.Equal("LawP01L00", law.LawDefinition.Name.ToString());
+				Assert.Equal(income + 1f, empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireMoney));
+				PlayerLoop.RunFrame();
+				LawCard active = screen.ActiveLawsPanel.LawCardsTable.GetChildren<LawCard>(true).First();
+				Assert.Equal("LawP01L00", active.GuiLaw.Name.ToString());
+
+				// A turn later, the screen's abrogate button cancels the law chosen among the active ones.
 				EndTurn(client, 1);
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCancelLaw(empire.Index, law.GUID, true, false)));
+				PlayerLoop.RunFrame();
+				active = screen.ActiveLawsPanel.LawCardsTable.GetChildren<LawCard>(true).First();
+				active.Toggle.State = true;
+				screen.ActiveLawsPanel.SendMessage("OnToggleLawCard", active);
+				Assert.True(screen.ActiveLawsPanel.AbrogateButton.Enable);
+				screen.ActiveLawsPanel.SendMessage("OnAbrogateCb", null);
+				PlayerLoop.Run(() => senate.ActiveLaws.Count == 0 || ++frames > MaximumFrames);
 				Assert.Empty(senate.ActiveLaws);
 				Assert.Equal(income, empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireMoney));
 			}
