@@ -1,0 +1,37 @@
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// Heroes: a hero recruited joins the empire's department of education with its ship.
+	[Collection("Unity frame loop")]
+	public class HeroesTests
+	{
+		const int MaximumFrames = 20000;
+		// The frames that an order takes at most, from the player's post to its result in the game.
+		const int OrderFrames = 600;
+
+		[Fact]
+		public void AHeroRecruitedJoinsTheEmpire()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				program.NewSingleGame(MaximumFrames);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				DepartmentOfEducation education = ((Empire)player.Empire).GetAgency<DepartmentOfEducation>();
+				Assert.Empty(education.ActiveHeroes);
+				HeroDefinition definition = Databases.GetDatabase<HeroDefinition>(false).GetValue("HeroSophons01");
+				PostOrderResponse? response = null;
+				player.PostOrder(new OrderRecruitHero(player.Empire.Index, definition), (sender, e) => response = e.Result);
+				int frames = 0;
+				PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
+				Assert.Equal(PostOrderResponse.Processed, response);
+				Hero hero = Assert.Single(education.ActiveHeroes);
+				Assert.Equal(definition, hero.Definition);
+				Assert.Equal("ShipDesignAttack01Sophons", hero.HeroShip.ShipDesign.DefaultName.ToString());
+			}
+		}
+	}
+}
