@@ -289,6 +289,10 @@ namespace Host
                 ("EmpireInfoPanel/TraitsGroupTable", "AgeTransform"), ("EmpireInfoPanel/TraitsTable", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesGroupSeparator", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesGroup", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform") }).ToArray());
+            // A hero's news (its recruitment...), with its portrait and its unspent skill points.
+            RegisterWindow("Gui/HeroUpdateNotificationWindow", "HeroUpdateNotificationWindow", notificationParts.SkipLast(1).Concat(new[] {
+                ("PortraitDisplay", "AnimatedPortraitDisplay"), ("InspectButtonTooltip", "AgeTooltip"), ("InspectLabel", "AgePrimitiveLabel"),
+                ("UnspentSkillsGroup", "AgeTransform"), ("UnspentSkillsValue", "AgePrimitiveLabel") }).ToArray());
             // An empire's elimination (the player's leads to the score screen); the victory or defeat that ends the game, with its
             // winners' list.
             RegisterWindow("Gui/EmpireEliminatedNotificationWindow", "EmpireEliminatedNotificationWindow", notificationParts.Concat(new[] {
@@ -642,6 +646,35 @@ namespace Host
                 ("RenameFleetButton", "AgeControlButton+AgeTooltip"), ("RetrofitFleetButton", "AgeControlButton+AgeTooltip"),
                 ("DisbandFleetButton", "AgeControlButton+AgeTooltip"), ("FleetButtonsGroup", "AgeTransform"), ("ShipButtonsGroup", "AgeTransform"),
                 ("ShipDesignButtonsGroup", "AgeTransform"));
+            // The academy screen (the control banner's academy button): the empire's heroes, a card each with its navigation pill, and their
+            // buttons; its academy and hero unlock side panels.
+            (string, string)[] Tooltipped(params string[] names) => names.Select(name => (name, "AgeTransform+AgeTooltip")).ToArray();
+            RegisterWindow("Gui/AcademyInfoSidePanel", "AcademyInfoSidePanel", new[] { ("ContentGroup", "AgeTransform"), ("Banner", "AgePrimitiveImage"),
+                ("AcademyTitle", "AgePrimitiveLabel"), ("ProgressCircularGauge", "ProgressCircularGauge"), ("ProgressCircularGauge/BackgroundGauge", "AgePrimitiveSector"),
+                ("ProgressCircularGauge/MainGauge", "AgePrimitiveSector"), ("LevelLabel", "AgePrimitiveLabel"), ("AcademyLocationValue", "AgePrimitiveLabel"),
+                ("AcademyOwnerValue", "AgePrimitiveLabel"), ("AcademyHeroesCountTitle", "AgePrimitiveLabel"), ("AcademyLocationGroup", "AgeTransform"),
+                ("AcademyOwnerGroup", "AgeTransform"), ("AcademyDestroyedLabel", "AgeTransform") }.Concat(Tooltipped("LocateSystemButton", "AcademyOwnerButton")).ToArray());
+            RegisterWindow("Gui/HeroUnlockSidePanel", "HeroUnlockSidePanel", ("ContentGroup", "AgeTransform"), ("HeroUnlockGaugesTable", "AgeTransform"));
+            RegisterWindow("Gui/AcademyHeroNavigationPill", "AcademyHeroNavigationPill", ("Toggle", "AgeControlToggle"));
+            RegisterWindow("Gui/HeroDetailedCard", "HeroDetailedCard", new[] { ("Toggle", "AgeControlToggle"), ("ContentModifier", "AgeModifierSet"),
+                ("PortraitImage", "AgePrimitiveImage"), ("NameLabel", "AgePrimitiveLabel"), ("PortraitDisplay", "AnimatedPortraitDisplay"),
+                ("PoliticalLeaderLine", "AgeTransform"), ("PoliticalLeaderLabel", "AgePrimitiveLabel"), ("ClassLabel", "AgePrimitiveLabel"),
+                ("PoliticsLabel", "AgePrimitiveLabel"), ("AffinityLabel", "AgePrimitiveLabel"), ("ClassIcon", "AgePrimitiveImage"), ("PoliticsIcon", "AgePrimitiveImage"),
+                ("AffinityIcon", "AgePrimitiveImage"), ("ExperienceGauge", "ProgressCircularGauge"), ("ExperienceGauge/BackgroundGauge", "AgePrimitiveSector"),
+                ("ExperienceGauge/MainGauge", "AgePrimitiveSector"), ("ExperienceLabel", "AgePrimitiveLabel"), ("LevelLabel", "AgePrimitiveLabel"),
+                ("UnspentSkillsGroup", "AgeTransform"), ("UnspentSkillsValue", "AgePrimitiveLabel"), ("HealthIcon", "AgePrimitiveImage"), ("HealthLabel", "AgePrimitiveLabel"),
+                ("HeroMasteryPanel", "HeroMasteryPanel"), ("HeroMasteryPanel/MasteryLinesContainer", "AgeTransform"), ("UpkeepLabel", "AgePrimitiveLabel"),
+                ("AssignmentGroup", "AgeTransform"), ("AssignmentLabel", "AgePrimitiveLabel"), ("AssignmentIcon", "AgePrimitiveImage"), ("Cooldown", "AgeTransform"),
+                ("CooldownLabel", "AgePrimitiveLabel"), ("DescriptionScrollview", "AgeControlScrollView"), ("DescriptionLabel", "AgePrimitiveLabel"),
+                ("ShipImage", "AgePrimitiveImage"), ("ShipTitle", "AgePrimitiveLabel"), ("HeroTooltip", "AgeTooltip"), ("ClassTooltip", "AgeTooltip"),
+                ("PoliticsTooltip", "AgeTooltip"), ("AffinityTooltip", "AgeTooltip"), ("AssignmentTooltip", "AgeTooltip"), ("HealthTooltip", "AgeTooltip"),
+                ("ShipTooltip", "AgeTooltip") });
+            RegisterWindow("Gui/AcademyScreen", "AcademyScreen+GuiPlayerEmpireChangeNotifier", new[] { ("AcademyInfoSidePanelPrefab", "Gui/AcademyInfoSidePanel"),
+                ("HeroUnlockSidePanelPrefab", "Gui/HeroUnlockSidePanel"), ("HeroCardPrefab", "Gui/HeroDetailedCard"), ("HeroCardsTable", "AgeTransform+AgeModifierSet"),
+                ("HeroCardsTableContainer", "AgeTransform"), ("HeroPillPrefab", "Gui/AcademyHeroNavigationPill"), ("HeroPillsTable", "AgeTransform"),
+                ("HeroNavigationLeftButton", "AgeTransform"), ("HeroNavigationRightButton", "AgeTransform"), ("HeroNavigationIndexLabel", "AgePrimitiveLabel"),
+                ("HeroButtonsGroup", "AgeTransform"), ("HeroHealButtonLabel", "AgePrimitiveLabel") }.Concat(Tooltipped("HeroHealButton", "HeroInspectButton",
+                "HeroAssignFleetButton", "HeroAssignSystemButton", "HeroCreateFleetButton", "HeroUnassignButton", "HeroShowAssignmentLocationButton")).ToArray());
             // The economy screen (F3, the control banner's economy button): its economy tab (the luxuries' and strategics' stocks, an item a
             // resource, the recipes and the trading companies) and its marketplace tab (the salable resources, an item each, and the lots to buy,
             // a line each, with their sections' tab radios; the taxes, the exchange's transactions, the events and ads banners); its inflation
@@ -987,7 +1020,7 @@ namespace Host
         // (a blank placeholder) where the code measures text, the animation of a label's text where the code fills its values, the
         // technology screen's viewport, which moves and zooms through its modifier set (its position, then its zoom controller's value),
         // the end-turn timers' arcs, whose end angle runs down with the time left, the players' list, which fades in and out, and the
-        // options' and the custom faction panel's drop lists and the design window's hulls, which show their items' labels.
+        // options' and the custom faction panel's drop lists and the design window's hulls, which show their items' labels, and the academy's hero cards, which scroll to the chosen one.
         static readonly Action<Component> BlankFont = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>());
         static readonly Action<Component> TimerArc = arc => arc.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgePrimitiveArc", "MaxAngle") };
         static readonly Action<Component> ShowLabels = dropList => ((AgeControlDropList)dropList).ShowLabels = true;
@@ -1012,6 +1045,7 @@ namespace Host
             ["Gui/EndTurnWindow/CommonTimerArc"] = TimerArc,
             ["Gui/EndTurnWindow/OvertimeTimerArc"] = TimerArc,
             ["Gui/EndTurnWindow/LastPlayerTimerArc"] = TimerArc,
+            ["Gui/AcademyScreen/HeroCardsTable"] = table => table.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "PixelOffsetLeft") },
             ["Gui/EndTurnWindow/PlayersListPanel"] = panel => panel.GetComponent<AgeModifierSet>().ModifierItems =
                 new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ScanNodeLabel/NameLabel"] = BlankFont,

@@ -5,7 +5,8 @@ using Xunit;
 
 namespace Cyrotor.Tests
 {
-	// Heroes: a hero recruited joins the empire's department of education with its ship.
+	// Heroes: a hero recruited joins the empire's department of education with its ship, and the academy screen, opened from the
+	// control banner, shows its card.
 	[Collection("Unity frame loop")]
 	public class HeroesTests
 	{
@@ -14,7 +15,7 @@ namespace Cyrotor.Tests
 		const int OrderFrames = 600;
 
 		[Fact]
-		public void AHeroRecruitedJoinsTheEmpire()
+		public void AHeroRecruitedJoinsTheEmpireAndTheAcademyShowsIt()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
@@ -31,6 +32,16 @@ namespace Cyrotor.Tests
 				Hero hero = Assert.Single(education.ActiveHeroes);
 				Assert.Equal(definition, hero.Definition);
 				Assert.Equal("ShipDesignAttack01Sophons", hero.HeroShip.ShipDesign.DefaultName.ToString());
+
+				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+				AcademyScreen screen = Gui.GuiService.GetWindow<AcademyScreen>();
+				ControlBannerToggle toggle = Gui.GuiService.GetWindow<GameOverlayWindow>().ControlBanner.TogglesTable.GetChildren<ControlBannerToggle>(true)
+					.Single(item => item.Screen == screen);
+				toggle.SendMessage("OnToggleCb", null);
+				PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
+				PlayerLoop.RunFrame();
+				Assert.True(screen.Visible);
+				Assert.Equal(hero, Assert.Single(screen.HeroCardsTable.GetChildren<HeroDetailedCard>(true), card => card.GuiHero != null).GuiHero.Hero);
 			}
 		}
 	}
