@@ -647,7 +647,7 @@ namespace Host
                 ("DisbandFleetButton", "AgeControlButton+AgeTooltip"), ("FleetButtonsGroup", "AgeTransform"), ("ShipButtonsGroup", "AgeTransform"),
                 ("ShipDesignButtonsGroup", "AgeTransform"));
             // The academy screen (the control banner's academy button): the empire's heroes, a card each with its navigation pill, and their
-            // buttons; its academy and hero unlock side panels.
+            // buttons; its academy and hero unlock side panels; the window where a hero's star system is chosen.
             (string, string)[] Tooltipped(params string[] names) => names.Select(name => (name, "AgeTransform+AgeTooltip")).ToArray();
             RegisterWindow("Gui/AcademyInfoSidePanel", "AcademyInfoSidePanel", new[] { ("ContentGroup", "AgeTransform"), ("Banner", "AgePrimitiveImage"),
                 ("AcademyTitle", "AgePrimitiveLabel"), ("ProgressCircularGauge", "ProgressCircularGauge"), ("ProgressCircularGauge/BackgroundGauge", "AgePrimitiveSector"),
@@ -669,6 +669,10 @@ namespace Host
                 ("ShipImage", "AgePrimitiveImage"), ("ShipTitle", "AgePrimitiveLabel"), ("HeroTooltip", "AgeTooltip"), ("ClassTooltip", "AgeTooltip"),
                 ("PoliticsTooltip", "AgeTooltip"), ("AffinityTooltip", "AgeTooltip"), ("AssignmentTooltip", "AgeTooltip"), ("HealthTooltip", "AgeTooltip"),
                 ("ShipTooltip", "AgeTooltip") });
+            RegisterWindow("Gui/SystemSelectionModalWindow", "SystemSelectionModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("GuiTable", "GuiTable"), ("GuiTable/HeaderPrefab", "Gui/GuiTableHeader"), ("GuiTable/LinePrefab", "Gui/GuiTableLine"),
+                ("GuiTable/HeadersTable", "AgeTransform"), ("GuiTable/LinesTable", "AgeTransform"), ("GuiTable/LinesScrollView", "AgeControlScrollView"),
+                ("ValidateButton", "AgeControlButton+AgeTooltip"));
             RegisterWindow("Gui/AcademyScreen", "AcademyScreen+GuiPlayerEmpireChangeNotifier", new[] { ("AcademyInfoSidePanelPrefab", "Gui/AcademyInfoSidePanel"),
                 ("HeroUnlockSidePanelPrefab", "Gui/HeroUnlockSidePanel"), ("HeroCardPrefab", "Gui/HeroDetailedCard"), ("HeroCardsTable", "AgeTransform+AgeModifierSet"),
                 ("HeroCardsTableContainer", "AgeTransform"), ("HeroPillPrefab", "Gui/AcademyHeroNavigationPill"), ("HeroPillsTable", "AgeTransform"),

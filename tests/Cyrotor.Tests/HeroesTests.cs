@@ -5,8 +5,8 @@ using Xunit;
 
 namespace Cyrotor.Tests
 {
-	// Heroes: a hero recruited joins the empire's department of education with its ship, and the academy screen, opened from the
-	// control banner, shows its card.
+	// Heroes: a hero recruited joins the empire's department of education with its ship; the academy screen, opened from the
+	// control banner, shows its card and assigns it to the home system chosen in the selection window.
 	[Collection("Unity frame loop")]
 	public class HeroesTests
 	{
@@ -15,7 +15,7 @@ namespace Cyrotor.Tests
 		const int OrderFrames = 600;
 
 		[Fact]
-		public void AHeroRecruitedJoinsTheEmpireAndTheAcademyShowsIt()
+		public void AHeroRecruitedShowsOnTheAcademyWhichAssignsItToTheHomeSystem()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
@@ -42,6 +42,19 @@ namespace Cyrotor.Tests
 				PlayerLoop.RunFrame();
 				Assert.True(screen.Visible);
 				Assert.Equal(hero, Assert.Single(screen.HeroCardsTable.GetChildren<HeroDetailedCard>(true), card => card.GuiHero != null).GuiHero.Hero);
+				Assert.Equal(hero, screen.SelectedHero);
+
+				screen.SendMessage("OnAssignToSystemCb");
+				SystemSelectionModalWindow window = Gui.GuiService.GetWindow<SystemSelectionModalWindow>();
+				Assert.True(window.Visible);
+				PlayerLoop.RunFrame();
+				ColonizedStarSystem home = Assert.Single(((Empire)player.Empire).GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems);
+				window.GuiTable.LinesTable.GetChildren<GuiTableLine>().Single(line => (line.Data as GuiColonizedStarSystem)?.ColonizedStarSystem == home)
+					.SendMessage("OnLineSelectionCb", null);
+				window.SendMessage("OnValidateCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => hero.IsAssigned || ++frames > OrderFrames);
+				Assert.Equal(home, hero.Role.Assignation);
 			}
 		}
 	}
