@@ -6,7 +6,8 @@ using Xunit;
 namespace Cyrotor.Tests
 {
 	// Heroes: a hero recruited joins the empire's department of education with its ship; the academy screen, opened from the
-	// control banner, shows its card and assigns it to the home system chosen in the selection window.
+	// control banner, shows its card and assigns it to the home system chosen in the selection window; a skill is refused to a hero
+	// with no skill point.
 	[Collection("Unity frame loop")]
 	public class HeroesTests
 	{
@@ -15,7 +16,7 @@ namespace Cyrotor.Tests
 		const int OrderFrames = 600;
 
 		[Fact]
-		public void AHeroRecruitedShowsOnTheAcademyWhichAssignsItToTheHomeSystem()
+		public void AHeroRecruitedShowsOnTheAcademyWhichAssignsItToTheHomeSystemAndASkillWantsAPoint()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
@@ -55,6 +56,15 @@ namespace Cyrotor.Tests
 				frames = 0;
 				PlayerLoop.Run(() => hero.IsAssigned || ++frames > OrderFrames);
 				Assert.Equal(home, hero.Role.Assignation);
+
+				Assert.Equal(0, hero.AvailableSkillPoints);
+				HeroSkillDefinition skill = Databases.GetDatabase<HeroSkillDefinition>(false).GetValue("HeroSkillShip01");
+				response = null;
+				player.PostOrder(new OrderUnlockHeroSkill(player.Empire.Index, hero, skill, 0), (sender, e) => response = e.Result);
+				frames = 0;
+				PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
+				Assert.Equal(PostOrderResponse.PreprocessingFailure, response);
+				Assert.DoesNotContain(hero.UnlockedSkills, unlocked => unlocked.Definition == skill);
 			}
 		}
 	}
