@@ -347,7 +347,11 @@ namespace Host
                 ("EmptyMovementsGroup", "AgeTransform"), ("MovementPointsGroup", "AgeTransform"), ("MovementPointsLabel", "AgePrimitiveLabel"),
                 ("MovementPointsIcon", "AgePrimitiveImage+AgeTooltip"), ("HealthGaugeIcon", "AgePrimitiveImage+AgeTooltip"), ("HealthGaugeImage", "AgePrimitiveImage"),
                 ("ActionPointIcon", "AgePrimitiveImage+AgeTooltip"), ("FleetTooltip", "AgeTooltip"), ("BackgroundModifier", "AgeModifierSet"));
-            RegisterWindow("Gui/GarrisonPanel", "GarrisonPanel", ("ShipTable", "AgeTransform"));
+            // A garrison's ship: its selection toggle, icons, title, health gauge and its locked and attached mothership marks.
+            RegisterWindow("Gui/ShipItem", "ShipItem+AgeTooltip", ("SelectionToggle", "AgeControlToggle"), ("Icon", "AgePrimitiveImage"),
+                ("RoleIcon", "AgePrimitiveImage+AgeTooltip"), ("MercenaryIcon", "AgePrimitiveImage"), ("Title", "AgePrimitiveLabel"), ("LifeGauge", "AgePrimitiveImage"),
+                ("ShipLockedInGarrisonGroup", "AgeTransform+AgeTooltip"), ("ShipLockedInGarrisonRemainingTurns", "AgePrimitiveLabel"), ("AttachedMothershipGroup", "AgeTransform"));
+            RegisterWindow("Gui/GarrisonPanel", "GarrisonPanel", ("ShipTable", "AgeTransform"), ("ShipItemPrefab", "Gui/ShipItem"));
             // The screen follows the player's empire (its notifier on the window), and the hero panel's ship container slides by the first
             // item of its modifier set, whose duration the panel reads.
             RegisterWindow("Gui/FleetsScreen", "FleetsScreen+GuiPlayerEmpireChangeNotifier",
@@ -454,7 +458,8 @@ namespace Host
                 ("ColonyInfoSidePanelPrefab", "Gui/ColonyInfoSidePanel"), ("OutpostInfoSidePanelPrefab", "Gui/OutpostInfoSidePanel"),
                 ("ColonyPopulationSidePanelPrefab", "Gui/ColonyPopulationSidePanel"), ("ColonyHeroSidePanelPrefab", "Gui/ColonyHeroSidePanel"),
                 ("RepresentativesStarSystemSidePanelPrefab", "Gui/RepresentativesStarSystemSidePanel"), ("SpaceportStarSystemSidePanelPrefab", "Gui/SpaceportSidePanel"),
-                ("ConstructionFeedbackFrame", "AgeTransform"), ("PreviousSystemButton", "AgeControlButton"), ("NextSystemButton", "AgeControlButton"));
+                ("ConstructionFeedbackFrame", "AgeTransform+AgeModifierSet"), ("ConstructionFeedbackImage", "AgePrimitiveImage"),
+                ("PreviousSystemButton", "AgeControlButton"), ("NextSystemButton", "AgeControlButton"));
             RegisterWindow("Gui/PlanetInfoSidePanel", "PlanetInfoSidePanel", ("ContentGroup", "AgeTransform"), ("FidsiEnumerator", "FidsiEnumerator"),
                 ("FidsiEnumerator/FidsiGroup", "AgeTransform"), ("FidsiEnumerator/FidsiDupletPrefab", "Gui/FidsiDuplet"));
             RegisterWindow("Gui/PlanetPopulationSidePanel", "PlanetPopulationSidePanel", ("PopulationsContainer", "AgeTransform"));
@@ -1335,6 +1340,9 @@ namespace Host
                 screen.Tabs = new GuiPanel[] { screen.EconomyPanel, (GuiPanel)panel };
             },
             ["Gui/ShipDesignEditionPanel/HullDropList"] = ShowLabels,
+            // The star system screen's feedback of a queued construction, which moves from the item to the queue panel (its third and fourth items).
+            ["Gui/StarSystemScreen/ConstructionFeedbackFrame"] = frame => frame.GetComponent<AgeModifierSet>().ModifierItems =
+                new[] { new AgeModifierItem(), new AgeModifierItem(), Interpolation("AgeTransform", "X"), Interpolation("AgeTransform", "Y") },
             // The senator cards' lock and empty icons (blank art), which an empty or locked seat shows at their texture's size.
             ["Gui/SenatorCard/LockIcon"] = BlankImage,
             ["Gui/SenatorCard/EmptyIcon"] = BlankImage,

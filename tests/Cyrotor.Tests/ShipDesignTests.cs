@@ -6,7 +6,8 @@ using Xunit;
 namespace Cyrotor.Tests
 {
 	// Ship design: the military screen, opened from the control banner, lists the empire's designs; its design window creates
-	// one with a module placed, and a design is deleted from the screen.
+	// one with a module placed, and a design is deleted from the screen; a design queued in the home system is built into its
+	// hangar, whose ship joins a new fleet there.
 	[Collection("Unity frame loop")]
 	public class ShipDesignTests
 	{
@@ -15,7 +16,7 @@ namespace Cyrotor.Tests
 		const int OrderFrames = 600;
 
 		[Fact]
-		public void TheDesignWindowCreatesADesignThatTheMilitaryScreenListsAndTheScreenDeletesAnother()
+		public void TheDesignWindowCreatesADesignThatTheMilitaryScreenListsTheScreenDeletesAnotherAndTheHomeSystemBuildsItIntoAFleet()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
@@ -49,6 +50,38 @@ namespace Cyrotor.Tests
 				Assert.Equal(new[] { created }, defense.AvailableShipDesigns);
 				PlayerLoop.RunFrame();
 				Assert.Equal(new[] { created }, Listed(screen).Select(design => design.ShipDesign));
+
+				// The design is queued in the home system from its star system screen, built as the turns end into the system's
+				// hangar, and the hangar panel's create button makes a fleet of its ship there.
+				ColonizedStarSystem home = Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				ConstructionQueue queue = Gui.PlayerEmpire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(home);
+				Gui.GuiService.HideWindow(screen);
+				Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(home.Node.GUID);
+				StarSystemScreen systemScreen = Gui.GuiService.GetWindow<StarSystemScreen>();
+				frames = 0;
+				PlayerLoop.Run(() => systemScreen.Visible || ++frames > OrderFrames);
+				systemScreen.GetComponentsInChildren<StarSystemConstructibleItem>()
+					.Single(item => item.GuiConstructible != null && item.GuiConstructible.Constructible == created).SendMessage("OnClickCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => queue.Length > 0 || ++frames > OrderFrames);
+				Assert.Equal(created, queue.Peek().ConstructibleElement);
+				Hangar hangar = defense.GetHangar(home);
+				GameClient client = program.Client;
+				for (int turn = 1; turn <= 3 && hangar.Ships.Count == 0; turn++)
+				{
+					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+					frames = 0;
+					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				}
+				Ship ship = Assert.Single(hangar.Ships);
+				Assert.Equal(created, ship.ShipDesign);
+				StarSystemHangarPanel hangarPanel = systemScreen.GetComponentInChildren<StarSystemHangarPanel>(true);
+				hangarPanel.SendMessage("OnSelectAllCb", null);
+				hangarPanel.SendMessage("OnCreateCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => hangar.Ships.Count == 0 || ++frames > OrderFrames);
+				Fleet fleet = Assert.Single(defense.Fleets, item => item.Ships.Contains(ship));
+				Assert.Equal(home.NodePosition, fleet.Position.NodePosition);
 			}
 		}
 
