@@ -67,8 +67,10 @@ namespace Cyrotor.Tests
 				Assert.Equal(created, queue.Peek().ConstructibleElement);
 				Hangar hangar = defense.GetHangar(home);
 				GameClient client = program.Client;
-				for (int turn = 1; turn <= 3 && hangar.Ships.Count == 0; turn++)
+				// Its hull's cost, 8 of the system's production (4 a turn), takes two turns.
+				for (int turn = 1; turn <= 2; turn++)
 				{
+					Assert.Empty(hangar.Ships);
 					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
 					frames = 0;
 					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
