@@ -19,12 +19,15 @@ namespace Cyrotor.Tests
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
+				// A first player's registry, whatever the user's holds.
+				Cyrotor.Unity.Framework.Application.Registry.SetValue(TutorialManager.FirstTimeRegistryKey, false);
 				int frames = 0;
 				MainMenuTests.Click(MainMenuTests.MainMenu(ref frames), "MainMenuNewGame");
 				NewGameScreen screen = Gui.GuiService.GetWindow<NewGameScreen>();
 				PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
 				TutorialSelectionModalWindow selection = Gui.GuiService.GetWindow<TutorialSelectionModalWindow>();
 				PlayerLoop.Run(() => selection.Visible || ++frames > MaximumFrames);
+				Assert.True(selection.Visible);
 				selection.SendMessage("OnToggleAdvancedCb", null);
 				Assert.True(selection.ConfirmButton.Enable);
 				selection.SendMessage("OnValidateCb");
