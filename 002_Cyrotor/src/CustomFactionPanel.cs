@@ -300,11 +300,13 @@ public class CustomFactionPanel : GuiPanel, ICustomFactionCreator
         {
             populationDatabase.Touch(populationDef);
         }
+        IDatabase<MajorFaction> majorFactionDatabase = Databases.GetDatabase<MajorFaction>(false);
+        IDatabase<Faction> factionDatabase = Databases.GetDatabase<Faction>(false);
         foreach (MajorFaction faction in this.LoadFromFiles<MajorFaction>(Cyrotor.Unity.Framework.Application.CustomFactionDirectory))
         {
             faction.IsEditable = true;
-            Databases.GetDatabase<MajorFaction>(false).Touch(faction);
-            Databases.GetDatabase<Faction>(false).Touch(faction);
+            majorFactionDatabase.Touch(faction);
+            factionDatabase.Touch(faction);
         }
         Gui.GuiWrapperProviderService.RefreshGuiPopulationDefinitions();
         Gui.GuiWrapperProviderService.RefreshGuiFactions();
