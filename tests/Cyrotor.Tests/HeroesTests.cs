@@ -7,7 +7,7 @@ namespace Cyrotor.Tests
 {
 	// Heroes: a hero recruited joins the empire's department of education with its ship; the academy screen, opened from the
 	// control banner, shows its card and assigns it to the home system chosen in the selection window; a skill is refused to a hero
-	// with no skill point.
+	// with no skill point, and learnt once a turn's experience has raised the hero a level, which gives it a point.
 	[Collection("Unity frame loop")]
 	public class HeroesTests
 	{
@@ -16,11 +16,11 @@ namespace Cyrotor.Tests
 		const int OrderFrames = 600;
 
 		[Fact]
-		public void AHeroRecruitedShowsOnTheAcademyWhichAssignsItToTheHomeSystemAndASkillWantsAPoint()
+		public void AHeroRecruitedShowsOnTheAcademyWhichAssignsItToTheHomeSystemAndASkillWantsAPointThatALevelGives()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
-				program.NewSingleGame(MaximumFrames);
+				GameClient client = program.NewSingleGame(MaximumFrames);
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				DepartmentOfEducation education = ((Empire)player.Empire).GetAgency<DepartmentOfEducation>();
 				Assert.Empty(education.ActiveHeroes);
@@ -65,6 +65,19 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
 				Assert.Equal(PostOrderResponse.PreprocessingFailure, response);
 				Assert.DoesNotContain(hero.UnlockedSkills, unlocked => unlocked.Definition == skill);
+
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				frames = 0;
+				PlayerLoop.Run(() => (client.Game.Turn == 1 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				Assert.Equal(2, hero.Level);
+				Assert.Equal(1, hero.AvailableSkillPoints);
+				response = null;
+				player.PostOrder(new OrderUnlockHeroSkill(player.Empire.Index, hero, skill, 0), (sender, e) => response = e.Result);
+				frames = 0;
+				PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
+				Assert.Equal(PostOrderResponse.Processed, response);
+				Assert.Contains(hero.UnlockedSkills, unlocked => unlocked.Definition == skill);
+				Assert.Equal(0, hero.AvailableSkillPoints);
 			}
 		}
 	}
