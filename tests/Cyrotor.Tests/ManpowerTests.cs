@@ -1,0 +1,46 @@
+using Cyrotor.Unity.Framework;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// Manpower: the military screen's enroll (OrderEnroll, which its manpower side panel posts) turns the empire's colonies'
+	// growth and its empire points into manpower; an empire that can't pay the empire points is refused.
+	[Collection("Unity frame loop")]
+	public class ManpowerTests
+	{
+		const int MaximumFrames = 20000;
+		// The frames that an order takes at most, from the player's post to its result in the game.
+		const int OrderFrames = 600;
+
+		[Fact]
+		public void AnEnrollmentAddsManpowerForEmpirePointsThatAnEmpireWithoutThemIsRefused()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				Assert.Equal(0f, empire.GetPropertyValue(SimulationProperties.Empire.EmpireEmpirePointStock));
+				PostOrderResponse? response = null;
+				player.PostOrder(new OrderEnroll(empire.Index), (sender, e) => response = e.Result);
+				int frames = 0;
+				PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
+				Assert.Equal(PostOrderResponse.PreprocessingFailure, response);
+
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				frames = 0;
+				PlayerLoop.Run(() => (client.Game.Turn == 1 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				float manpower = empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
+				float empirePoints = empire.GetPropertyValue(SimulationProperties.Empire.EmpireEmpirePointStock);
+				response = null;
+				player.PostOrder(new OrderEnroll(empire.Index), (sender, e) => response = e.Result);
+				frames = 0;
+				PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
+				Assert.Equal(PostOrderResponse.Processed, response);
+				Assert.Equal(manpower + 10f, empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock));
+				Assert.Equal(empirePoints - 2f, empire.GetPropertyValue(SimulationProperties.Empire.EmpireEmpirePointStock));
+			}
+		}
+	}
+}
