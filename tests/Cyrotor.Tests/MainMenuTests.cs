@@ -61,6 +61,25 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		// Quick start, New game's sub-entry once a game has been played, starts a game at once, without the new game screen.
+		[Fact]
+		public void QuickStartReachesTheFirstTurn()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				Cyrotor.Unity.Framework.Application.Registry.SetValue(TutorialManager.FirstTimeRegistryKey, true);
+				int frames = 0;
+				MainMenuSubItem quickStart = MainMenu(ref frames).MainMenuItemsContainer.GetChildren<MainMenuItem>().Single(item => item.MainMenuEntry.Name == "MainMenuNewGame")
+					.SubItemsContainer.GetChildren<MainMenuSubItem>(true).Single(item => item.MainMenuSubEntry.Name == "MainMenuQuickStart");
+				Assert.True(quickStart.AgeTransform.Visible);
+
+				quickStart.SendMessage("OnClickCb");
+				PlayerLoop.Run(() => program.Client?.CurrentState is GameClientState_Turn_Main || ++frames > MaximumFrames);
+				Assert.IsType<GameClientState_Turn_Main>(program.Client.CurrentState);
+				Assert.Equal(0, program.Client.Game.Turn);
+			}
+		}
+
 		// Credits and join game show their screens (joining disabled: Steam is not running), each left back to the menu.
 		[Fact]
 		public void CreditsAndJoinGameShowTheirScreensAndExitAsksThenQuits()
