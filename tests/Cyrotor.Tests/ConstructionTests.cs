@@ -56,7 +56,7 @@ namespace Cyrotor.Tests
 			}
 		}
 
-		// A construction is cancelled through its line in the queue panel; a buyout through the line pays the construction's price in
+		// A construction is moved and cancelled through its line in the queue panel; a buyout through the line pays the construction's price in
 		// money and completes it as the turn ends; a buyout in empire points, of which the empire has none at the start, is refused;
 		// the improvements window scraps the built improvement.
 		[Fact]
@@ -73,23 +73,32 @@ namespace Cyrotor.Tests
 				Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(home.Node.GUID);
 				StarSystemScreen screen = Gui.GuiService.GetWindow<StarSystemScreen>();
 				int frames;
-				// The improvement is not stackable: queued, it is cancelled through its line in the queue panel, then queued again.
-				for (int queued = 1; queued <= 2; queued++)
-				{
-					player.PostOrder(new OrderQueueConstruction(player.Empire.Index, home.GUID, factory));
-					frames = 0;
-					PlayerLoop.Run(() => (screen.Visible && queue.Length == 1 && screen.GetComponentsInChildren<ConstructionLine>().Any(line => line.Construction == queue.Peek())) || ++frames > OrderFrames);
-					Assert.Equal(1, queue.Length);
-					if (queued == 2)
-					{
-						break;
-					}
-					screen.GetComponentsInChildren<ConstructionLine>().Single(line => line.Construction == queue.Peek()).SendMessage("OnCancelCb", null);
-					frames = 0;
-					PlayerLoop.Run(() => queue.Length == 0 || ++frames > OrderFrames);
-					Assert.Equal(0, queue.Length);
-					PlayerLoop.RunFrame();
-				}
+				player.PostOrder(new OrderQueueConstruction(player.Empire.Index, home.GUID, factory));
+				frames = 0;
+				PlayerLoop.Run(() => (screen.Visible && queue.Length == 1 && screen.GetComponentsInChildren<ConstructionLine>().Any(line => line.Construction == queue.Peek())) || ++frames > OrderFrames);
+				// A ship design clicked in the screen's list is queued behind the improvement; its line, dragged over the improvement's,
+				// moves it first (OrderMoveConstruction), and is then cancelled through its line.
+				screen.GetComponentsInChildren<StarSystemConstructibleItem>().First(item => item.GuiConstructible is GuiShipDesign).SendMessage("OnClickCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => (queue.Length == 2 && screen.GetComponentsInChildren<ConstructionLine>().Any(line => line.Construction == queue.PeekAt(1))) || ++frames > OrderFrames);
+				Assert.Equal(2, queue.Length);
+				Construction ship = queue.PeekAt(1);
+				ConstructionLine shipLine = screen.GetComponentsInChildren<ConstructionLine>().Single(line => line.Construction == ship);
+				AgeTransform factoryLine = screen.GetComponentsInChildren<ConstructionLine>().Single(line => line.Construction == queue.Peek()).AgeTransform;
+				shipLine.SendMessage("OnDragStartedCb", null);
+				Vector2 offset = new Vector2(0f, factoryLine.CenterY - shipLine.AgeTransform.CenterY);
+				shipLine.AgeTransform.Y += offset.y;
+				shipLine.SendMessage("OnDragMovedCb", offset);
+				shipLine.SendMessage("OnDragCompletedCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => queue.Peek() == ship || ++frames > OrderFrames);
+				Assert.Same(ship, queue.Peek());
+				PlayerLoop.Run(() => screen.GetComponentsInChildren<ConstructionLine>().Any(line => line.Construction == ship) || ++frames > OrderFrames);
+				screen.GetComponentsInChildren<ConstructionLine>().Single(line => line.Construction == ship).SendMessage("OnCancelCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => queue.Length == 1 || ++frames > OrderFrames);
+				Assert.Equal("StarSystemImprovementFactory", Assert.Single(queue.PendingConstructions).ConstructibleElement.Name.ToString());
+				PlayerLoop.RunFrame();
 				ConstructionLine construction = screen.GetComponentsInChildren<ConstructionLine>().Single(line => line.Construction == queue.Peek());
 				Assert.True(treasury.TryGetResourceStockValue(Gui.PlayerEmpire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float money));
 				float price = DepartmentOfTheTreasury.GetBuyoutCostWithBonus(home, construction.Construction, DepartmentOfTheTreasury.Resources.EmpireMoney);
