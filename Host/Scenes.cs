@@ -271,7 +271,14 @@ namespace Host
             RegisterWindow("Gui/MessageBoxNonBlockingWindow", "MessageBoxNonBlockingWindow");
             RegisterWindow("Gui/PinnedQuestWindow", "PinnedQuestWindow+GuiPlayerEmpireChangeNotifier", ("PinnedQuestPanel", "PinnedQuestPanel"));
             RegisterWindow("Gui/TutorialWindow", "TutorialWindow+GuiPlayerEmpireChangeNotifier", ("TutorialPopupPanel", "TutorialPopupPanel+AgeModifierSet"),
-                ("TutorialPopupPanel/PageSelector", "Cyrotor.Unity.Framework.StepSelector"), ("TutorialPopupPanel/AnimatedPortrait", "AnimatedPortraitDisplay"),
+                ("TutorialPopupPanel/PageSelector", "Cyrotor.Unity.Framework.StepSelector"), ("TutorialPopupPanel/PageSelector/MarksTable", "AgeTransform"),
+                ("TutorialPopupPanel/PageSelector/RadioGroup", "GuiRadioGroup"), ("TutorialPopupPanel/PageSelector/RadioGroup/TogglesTable", "AgeTransform"),
+                ("TutorialPopupPanel/AnimatedPortrait", "AnimatedPortraitDisplay"),
+                ("TutorialPopupPanel/TitleLabel", "AgePrimitiveLabel"), ("TutorialPopupPanel/DescriptionLabel", "AgePrimitiveLabel"),
+                ("TutorialPopupPanel/CloseButton", "AgeControlButton"), ("TutorialPopupPanel/MinimizeToggle", "AgeControlToggle"),
+                ("TutorialPopupPanel/ShowLocationButton", "AgeControlButton"), ("TutorialPopupPanel/PreviousPageButton", "AgeControlButton"),
+                ("TutorialPopupPanel/NextPageButton", "AgeControlButton"), ("TutorialPopupPanel/PanelContentGroup", "AgeTransform"),
+                ("TutorialPopupPanel/ContentGroup", "AgeTransform"), ("TutorialPopupPanel/BottomButtonsGroup", "AgeTransform"),
                 ("HighlightManager", "GuiHighlightManager"), ("HighlightManager/HighlightGroup", "AgeTransform"));
             // A notification window's parts (NotificationWindow's), then each window's own.
             var notificationParts = new[] { ("ModalButton", "AgeControlButton"),
@@ -1350,6 +1357,13 @@ namespace Host
                 Interpolation("AgeTransform", "X"),
                 Interpolation("AgeTransform", "Y"),
                 Interpolation("GuiValueController, Cyrotor.Game", "CurrentValue"),
+            },
+            // The tutorial popup's moves and resizes: its X, its Y and its height.
+            ["Gui/TutorialWindow/TutorialPopupPanel"] = panel => panel.GetComponent<AgeModifierSet>().ModifierItems = new[]
+            {
+                Interpolation("AgeTransform", "X"),
+                Interpolation("AgeTransform", "Y"),
+                Interpolation("AgeTransform", "Height"),
             },
         };
 

@@ -8,11 +8,13 @@ namespace Cyrotor.Tests
 {
 	// The tutorial of a first game: the main menu's new game (a single-player session) shows the new game screen, which asks a
 	// first player the tutorial's level (TutorialSelectionModalWindow); the level chosen is the game's tutorial mode, and the
-	// player's empire, not the AI's, takes its tutorial level.
+	// player's empire, not the AI's, takes its tutorial level; the game's first tutorial pops up, and goes once its step is done.
 	[Collection("Unity frame loop")]
 	public class TutorialTests
 	{
 		const int MaximumFrames = 20000;
+		// The frames that the popup takes at most to show once the turn has begun.
+		const int PopupFrames = 600;
 
 		[Fact]
 		public void TheTutorialLevelChosenOnTheNewGameScreenIsTheGamesAndThePlayersEmpires()
@@ -35,6 +37,19 @@ namespace Cyrotor.Tests
 				Assert.Equal("Advanced", program.Client.Game.TutorialMode.ToString());
 				MajorEmpire[] majors = program.Client.Game.Empires.OfType<MajorEmpire>().ToArray();
 				Assert.Equal(new[] { 2f, 0f }, majors.Select(empire => empire.GetPropertyValue("TutorialLevel")));
+
+				// The game's first tutorial pops up for the player; its step is done when the player ends the turn, and the popup goes.
+				TutorialPopupPanel popup = Gui.GuiService.GetWindow<TutorialWindow>().TutorialPopupPanel;
+				frames = 0;
+				PlayerLoop.Run(() => (popup.IsBound && popup.Visible) || ++frames > PopupFrames);
+				Assert.True(popup.Visible);
+				Assert.Equal("%TutorialWelcomeTitle", popup.TitleLabel.Text);
+				Quest tutorial = majors[0].GetAgency<DepartmentOfInternalAffairs>().QuestJournal.ActiveTutorial;
+				Assert.Equal("TutorialWelcome", tutorial.Name.ToString());
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				PlayerLoop.Run(() => (program.Client.Game.Turn == 1 && program.Client.CurrentState is GameClientState_Turn_Main && !popup.IsBound) || ++frames > MaximumFrames);
+				Assert.Equal(QuestState.Completed, tutorial.State);
+				Assert.False(popup.Visible);
 			}
 		}
 	}
