@@ -916,6 +916,21 @@ namespace Host
                 ("Point", "AgeTransform"), ("SubInfosTable", "AgeTransform"), ("CollectionTable", "AgeTransform"), ("PopulationBoostLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/ElectionActionToggle", "ElectionActionToggle", ("Toggle", "AgeControlToggle"), ("TitleLabel", "AgePrimitiveLabel"),
                 ("CostLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            // A government's item (its parts) in the government window, as the window's active one and as a table item.
+            var governmentItemParts = new[] { ("Toggle", "AgeControlToggle"), ("ContentTable", "AgeTransform"), ("TitleLabel", "AgePrimitiveLabel+AgeTooltip"),
+                ("GovernmentImage", "AgePrimitiveImage+AgeTooltip"), ("HappinessValue", "AgePrimitiveLabel"), ("CostValue", "AgePrimitiveLabel"),
+                ("PanelFeatureEffects", "PanelFeatureEffects"), ("PanelFeatureEffects/TitleLabel", "AgePrimitiveLabel"), ("PanelFeatureEffects/EffectMapper", "GuiEffectMapper"),
+                ("PanelFeatureEffects/EffectMapper/EffectLinePrefab", "Gui/EffectLine"), ("PanelFeatureEffects/EffectMapper/EffectLinesTable", "AgeTransform"),
+                ("ElectionActionsNoneLabel", "AgePrimitiveLabel"), ("ElectionActionsTable", "AgeTransform"), ("ElectionActionPrefab", "Gui/ElectionActionToggle") };
+            RegisterWindow("Gui/GovernmentItem", "GovernmentItem", governmentItemParts);
+            // The government window: the happiness label's tooltip is its parent's (the window's).
+            RegisterWindow("Gui/GovernmentModalWindow", "GovernmentModalWindow+GuiPlayerEmpireChangeNotifier+AgeTooltip", new[] { ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("ActiveGovernmentItem", "GovernmentItem") }.Concat(governmentItemParts.Select(part => ("ActiveGovernmentItem/" + part.Item1, part.Item2)))
+                .Concat(new[] { ("AvailableGovernmentsTable", "AgeTransform"), ("ActiveGovernmentTitle", "AgeTransform"), ("NextGovernmentTitle", "AgeTransform"),
+                ("GovernmentSelectionGroup", "AgeTransform"), ("AnarchyTitleLabel", "AgePrimitiveLabel"), ("ValidateButton", "AgeTransform+AgeTooltip"),
+                ("ValidateControlButton", "AgeControlButton"), ("ValidateTitle", "AgePrimitiveLabel"), ("AnarchyDurationGroup", "AgeTransform"),
+                ("AnarchyDurationTitle", "AgePrimitiveLabel"), ("AnarchyDurationValue", "AgePrimitiveLabel"), ("EmpireMoneyLabel", "AgePrimitiveLabel"),
+                ("EmpirePointLabel", "AgePrimitiveLabel"), ("EmpireHappinessLabel", "AgePrimitiveLabel"), ("GovernmentItemPrefab", "Gui/GovernmentItem") }).ToArray());
             RegisterWindow("Gui/SupportHistoryCurve", "Cyrotor.Unity.Framework.SupportHistoryCurve", ("PoliticsGroup", "AgeTransform"), ("PoliticsImage", "AgePrimitiveImage"),
                 ("PoliticsTooltip", "AgeTooltip"), ("Polyline", "AgePrimitivePolyline"));
             RegisterWindow("Gui/GovernmentTypeSidePanel", "GovernmentTypeSidePanel", ("ContentGroup", "AgeTransform"), ("GovernmentTypeImage", "AgePrimitiveImage+AgeTooltip"),

@@ -28,13 +28,7 @@ namespace Cyrotor.Tests
 
 				// The senate screen, opened through the control banner's toggle as the player opens it, shows the senators.
 				int frames = 0;
-				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
-				SenateScreen screen = Gui.GuiService.GetWindow<SenateScreen>();
-				Gui.GuiService.GetWindow<GameOverlayWindow>().ControlBanner.TogglesTable.GetChildren<ControlBannerToggle>(true)
-					.Single(item => item.Screen == screen).SendMessage("OnToggleCb", null);
-				PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
-				PlayerLoop.RunFrame();
-				Assert.True(screen.Visible);
+				SenateScreen screen = OpenSenateScreen();
 				Assert.Equal(new[] { "Politics01", "Politics02" }, screen.SenatorsPanel.SenatorCardsTable.GetChildren<SenatorCard>(true)
 					.Where(card => card.GuiPolitics != null).Select(card => card.GuiPolitics.Name.ToString()).OrderBy(name => name).ToArray());
 
@@ -120,19 +114,55 @@ namespace Cyrotor.Tests
 				Empire empire = (Empire)player.Empire;
 				Senate senate = empire.GetAgency<DepartmentOfDomesticAffairs>().Senate;
 				DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
-				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float money));
 
-				// As the government window's Validate posts it: the anarchy first, the chosen government after it.
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderSwapGovernment(empire.Index, "GovernmentAnarchy", "GovernmentDictatorship")));
+				// The senate screen's government window: its Validate waits for the technology that unlocks the change.
+				SenateScreen screen = OpenSenateScreen();
+				GovernmentModalWindow window = Gui.GuiService.GetWindow<GovernmentModalWindow>();
+				screen.SendMessage("ChangeGovernmentOnClickCb", null);
+				PlayerLoop.RunFrame();
+				Assert.True(window.Visible);
+				GovernmentItem dictatorship = window.AvailableGovernmentsTable.GetChildren<GovernmentItem>(true).Single(item => item.GuiGovernment.Name == "GovernmentDictatorship");
+				window.SendMessage("OnGovernmentSelectedCb", dictatorship);
+				Assert.False(window.ValidateButton.Enable);
+				window.SendMessage("OnCancelCb", null);
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderQueueResearch(empire.Index, "TechnologyDefinitionScienceAndExploration1", OrderQueueResearch.QueuePosition.Tail)));
+				EndTurn(client, 1);
+				Assert.True(empire.GetAgency<DepartmentOfDomesticAffairs>().GovernmentGameplayUnlocked);
+
+				// The government chosen and validated: the anarchy first, the chosen government after it.
+				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float money));
+				screen.SendMessage("ChangeGovernmentOnClickCb", null);
+				PlayerLoop.RunFrame();
+				dictatorship = window.AvailableGovernmentsTable.GetChildren<GovernmentItem>(true).Single(item => item.GuiGovernment.Name == "GovernmentDictatorship");
+				window.SendMessage("OnGovernmentSelectedCb", dictatorship);
+				Assert.True(window.ValidateButton.Enable);
+				window.SendMessage("OnValidateCb", null);
+				int frames = 0;
+				PlayerLoop.Run(() => senate.Government.Definition.Name == "GovernmentAnarchy" || ++frames > MaximumFrames);
+				Assert.False(window.Visible);
 				Assert.Equal("GovernmentAnarchy", senate.Government.Definition.Name.ToString());
 				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float moneyAfter));
 				Assert.Equal(money - 10f, moneyAfter);
 
-				EndTurn(client, 1);
+				EndTurn(client, 2);
 				Assert.Equal("GovernmentDictatorship", senate.Government.Definition.Name.ToString());
 				// The government in place can't be chosen again.
 				Assert.Equal(PostOrderResponse.PreprocessingFailure, Post(player, new OrderSwapGovernment(empire.Index, "GovernmentAnarchy", "GovernmentDictatorship")));
 			}
+		}
+
+		// The senate screen, opened through the control banner's toggle as the player opens it.
+		static SenateScreen OpenSenateScreen()
+		{
+			int frames = 0;
+			PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+			SenateScreen screen = Gui.GuiService.GetWindow<SenateScreen>();
+			Gui.GuiService.GetWindow<GameOverlayWindow>().ControlBanner.TogglesTable.GetChildren<ControlBannerToggle>(true)
+				.Single(item => item.Screen == screen).SendMessage("OnToggleCb", null);
+			PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
+			PlayerLoop.RunFrame();
+			Assert.True(screen.Visible);
+			return screen;
 		}
 
 		static PostOrderResponse? Post(PlayerController player, Order order)
