@@ -271,7 +271,14 @@ namespace Host
             RegisterWindow("Gui/MessageBoxNonBlockingWindow", "MessageBoxNonBlockingWindow");
             RegisterWindow("Gui/PinnedQuestWindow", "PinnedQuestWindow+GuiPlayerEmpireChangeNotifier", ("PinnedQuestPanel", "PinnedQuestPanel"));
             RegisterWindow("Gui/TutorialWindow", "TutorialWindow+GuiPlayerEmpireChangeNotifier", ("TutorialPopupPanel", "TutorialPopupPanel+AgeModifierSet"),
-                ("TutorialPopupPanel/PageSelector", "Cyrotor.Unity.Framework.StepSelector"), ("TutorialPopupPanel/AnimatedPortrait", "AnimatedPortraitDisplay"),
+                ("TutorialPopupPanel/PageSelector", "Cyrotor.Unity.Framework.StepSelector"), ("TutorialPopupPanel/PageSelector/MarksTable", "AgeTransform"),
+                ("TutorialPopupPanel/PageSelector/RadioGroup", "GuiRadioGroup"), ("TutorialPopupPanel/PageSelector/RadioGroup/TogglesTable", "AgeTransform"),
+                ("TutorialPopupPanel/AnimatedPortrait", "AnimatedPortraitDisplay"),
+                ("TutorialPopupPanel/TitleLabel", "AgePrimitiveLabel"), ("TutorialPopupPanel/DescriptionLabel", "AgePrimitiveLabel"),
+                ("TutorialPopupPanel/CloseButton", "AgeControlButton"), ("TutorialPopupPanel/MinimizeToggle", "AgeControlToggle"),
+                ("TutorialPopupPanel/ShowLocationButton", "AgeControlButton"), ("TutorialPopupPanel/PreviousPageButton", "AgeControlButton"),
+                ("TutorialPopupPanel/NextPageButton", "AgeControlButton"), ("TutorialPopupPanel/PanelContentGroup", "AgeTransform"),
+                ("TutorialPopupPanel/ContentGroup", "AgeTransform"), ("TutorialPopupPanel/BottomButtonsGroup", "AgeTransform"),
                 ("HighlightManager", "GuiHighlightManager"), ("HighlightManager/HighlightGroup", "AgeTransform"));
             // A notification window's parts (NotificationWindow's), then each window's own.
             var notificationParts = new[] { ("ModalButton", "AgeControlButton"),
@@ -915,6 +922,21 @@ namespace Host
                 ("Point", "AgeTransform"), ("SubInfosTable", "AgeTransform"), ("CollectionTable", "AgeTransform"), ("PopulationBoostLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/ElectionActionToggle", "ElectionActionToggle", ("Toggle", "AgeControlToggle"), ("TitleLabel", "AgePrimitiveLabel"),
                 ("CostLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            // A government's item (its parts) in the government window, as the window's active one and as a table item.
+            var governmentItemParts = new[] { ("Toggle", "AgeControlToggle"), ("ContentTable", "AgeTransform"), ("TitleLabel", "AgePrimitiveLabel+AgeTooltip"),
+                ("GovernmentImage", "AgePrimitiveImage+AgeTooltip"), ("HappinessValue", "AgePrimitiveLabel"), ("CostValue", "AgePrimitiveLabel"),
+                ("PanelFeatureEffects", "PanelFeatureEffects"), ("PanelFeatureEffects/TitleLabel", "AgePrimitiveLabel"), ("PanelFeatureEffects/EffectMapper", "GuiEffectMapper"),
+                ("PanelFeatureEffects/EffectMapper/EffectLinePrefab", "Gui/EffectLine"), ("PanelFeatureEffects/EffectMapper/EffectLinesTable", "AgeTransform"),
+                ("ElectionActionsNoneLabel", "AgePrimitiveLabel"), ("ElectionActionsTable", "AgeTransform"), ("ElectionActionPrefab", "Gui/ElectionActionToggle") };
+            RegisterWindow("Gui/GovernmentItem", "GovernmentItem", governmentItemParts);
+            // The government window: the happiness label's tooltip is its parent's (the window's).
+            RegisterWindow("Gui/GovernmentModalWindow", "GovernmentModalWindow+GuiPlayerEmpireChangeNotifier+AgeTooltip", new[] { ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("ActiveGovernmentItem", "GovernmentItem") }.Concat(governmentItemParts.Select(part => ("ActiveGovernmentItem/" + part.Item1, part.Item2)))
+                .Concat(new[] { ("AvailableGovernmentsTable", "AgeTransform"), ("ActiveGovernmentTitle", "AgeTransform"), ("NextGovernmentTitle", "AgeTransform"),
+                ("GovernmentSelectionGroup", "AgeTransform"), ("AnarchyTitleLabel", "AgePrimitiveLabel"), ("ValidateButton", "AgeTransform+AgeTooltip"),
+                ("ValidateControlButton", "AgeControlButton"), ("ValidateTitle", "AgePrimitiveLabel"), ("AnarchyDurationGroup", "AgeTransform"),
+                ("AnarchyDurationTitle", "AgePrimitiveLabel"), ("AnarchyDurationValue", "AgePrimitiveLabel"), ("EmpireMoneyLabel", "AgePrimitiveLabel"),
+                ("EmpirePointLabel", "AgePrimitiveLabel"), ("EmpireHappinessLabel", "AgePrimitiveLabel"), ("GovernmentItemPrefab", "Gui/GovernmentItem") }).ToArray());
             RegisterWindow("Gui/SupportHistoryCurve", "Cyrotor.Unity.Framework.SupportHistoryCurve", ("PoliticsGroup", "AgeTransform"), ("PoliticsImage", "AgePrimitiveImage"),
                 ("PoliticsTooltip", "AgeTooltip"), ("Polyline", "AgePrimitivePolyline"));
             RegisterWindow("Gui/GovernmentTypeSidePanel", "GovernmentTypeSidePanel", ("ContentGroup", "AgeTransform"), ("GovernmentTypeImage", "AgePrimitiveImage+AgeTooltip"),
@@ -1359,6 +1381,13 @@ namespace Host
                 Interpolation("AgeTransform", "X"),
                 Interpolation("AgeTransform", "Y"),
                 Interpolation("GuiValueController, Cyrotor.Game", "CurrentValue"),
+            },
+            // The tutorial popup's moves and resizes: its X, its Y and its height.
+            ["Gui/TutorialWindow/TutorialPopupPanel"] = panel => panel.GetComponent<AgeModifierSet>().ModifierItems = new[]
+            {
+                Interpolation("AgeTransform", "X"),
+                Interpolation("AgeTransform", "Y"),
+                Interpolation("AgeTransform", "Height"),
             },
         };
 
