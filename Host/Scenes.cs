@@ -269,7 +269,12 @@ namespace Host
                 ("CancelLabel", "AgePrimitiveLabel"), ("AlternativeLabel", "AgePrimitiveLabel"), ("TimeoutGroup", "AgeTransform"),
                 ("TimeoutGaugeModifier", "AgeModifierSet"));
             RegisterWindow("Gui/MessageBoxNonBlockingWindow", "MessageBoxNonBlockingWindow");
-            RegisterWindow("Gui/PinnedQuestWindow", "PinnedQuestWindow+GuiPlayerEmpireChangeNotifier", ("PinnedQuestPanel", "PinnedQuestPanel"));
+            RegisterWindow("Gui/PinnedQuestWindow", "PinnedQuestWindow+GuiPlayerEmpireChangeNotifier", ("PinnedQuestPanel", "PinnedQuestPanel"),
+                ("PinnedQuestPanel/ContentGroup", "AgeTransform"), ("PinnedQuestPanel/UnpinButton", "AgeControlButton"),
+                ("PinnedQuestPanel/ShowLocationButton", "AgeControlButton"), ("PinnedQuestPanel/QuestTitleLabel", "AgePrimitiveLabel"),
+                ("PinnedQuestPanel/QuestObjectiveIcon", "AgePrimitiveImage"), ("PinnedQuestPanel/QuestObjectiveLabel", "AgePrimitiveLabel"),
+                ("PinnedQuestPanel/QuestObjectiveTooltip", "AgeTooltip"), ("PinnedQuestPanel/QuestProgressLabel", "AgePrimitiveLabel"),
+                ("PinnedQuestPanel/ShowLocationButtonHighlight", "AgeTransform"), ("PinnedQuestPanel/TruncateMarker", "AgeTransform"));
             RegisterWindow("Gui/TutorialWindow", "TutorialWindow+GuiPlayerEmpireChangeNotifier", ("TutorialPopupPanel", "TutorialPopupPanel+AgeModifierSet"),
                 ("TutorialPopupPanel/PageSelector", "Cyrotor.Unity.Framework.StepSelector"), ("TutorialPopupPanel/AnimatedPortrait", "AnimatedPortraitDisplay"),
                 ("HighlightManager", "GuiHighlightManager"), ("HighlightManager/HighlightGroup", "AgeTransform"));
@@ -316,6 +321,21 @@ namespace Host
             RegisterWindow("Gui/ConstructionCompletedNotificationWindow", "ConstructionCompletedNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
                 ("CompletedConstructionLinePrefab", "Gui/ConstructionCompletedNotificationLine"), ("CompletedConstructionLinesTable", "AgeTransform"),
                 ("ContentContainer", "AgeTransform") }).ToArray());
+            // A quest begun: its lore, its choices (a card an objective set) or its objective, and the rewards of each.
+            RegisterWindow("Gui/QuestRewardItem", "QuestRewardItem+AgeTooltip", ("CategoryGroup", "AgeTransform"), ("CategoryIcon", "AgePrimitiveImage"),
+                ("SubcategoryCircle", "AgePrimitiveArc"), ("RewardLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/QuestChoiceItem", "QuestChoiceItem+AgeModifierSet+AgeTooltip+AgeControlToggle", ("Title", "AgePrimitiveLabel"), ("Icon", "AgePrimitiveImage"),
+                ("Background", "AgePrimitiveImage"));
+            RegisterWindow("Gui/QuestBegunNotificationWindow", "QuestBegunNotificationWindow+AgeModifierSet", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
+                ("StatusContentGroup", "AgeTransform"), ("QuestDescriptionContent", "AgeTransform"), ("ObjectiveStatus", "AgePrimitiveLabel+AgeTooltip"),
+                ("ObjectiveGroup", "AgeTransform"), ("ObjectiveStatusDescriptionLabel", "AgePrimitiveLabel"), ("RewardGroup", "AgeTransform"),
+                ("RewardDescriptionGroup", "AgeTransform"), ("PinToggle", "AgeControlToggle+AgeTooltip"), ("PinToggleLabel", "AgePrimitiveLabel"),
+                ("ValidateButton", "AgeControlButton") }).Concat(QuestLoreGroup("QuestLoreGroup")).Concat(QuestObjectiveTitle("QuestObjectiveTitle"))
+                .Concat(QuestRewards("")).Concat(new[] { ("QuestParticipants", "QuestParticipantTable"), ("QuestParticipants/TitleLabel", "AgePrimitiveLabel"),
+                ("QuestParticipants/ParticipantsTable", "AgeTransform"), ("QuestChoicePanel", "QuestChoicePanel"), ("QuestChoicePanel/ChoicesRadioGroup", "GuiRadioGroup"),
+                ("QuestChoicePanel/ChoicesTable", "AgeTransform"), ("QuestChoicePanel/ChoiceItemPrefab", "Gui/QuestChoiceItem"),
+                ("QuestChoicePanel/SelectedChoiceModifier", "AgeModifierSet") }).Concat(QuestObjectiveTitle("QuestChoicePanel/ObjectiveTitle"))
+                .Concat(QuestRewards("QuestChoicePanel/")).ToArray());
             // A system's population gained or lost, a line each.
             RegisterWindow("Gui/PopulationChangeNotificationLine", "PopulationChangeNotificationLine", ("SystemName", "AgePrimitiveLabel"),
                 ("PopulationName", "AgePrimitiveLabel"), ("PopulationNb", "AgePrimitiveLabel"), ("TooltipReason", "AgeTooltip"));
@@ -1246,6 +1266,17 @@ namespace Host
             "PopulationPanel/Minor1TraitsDroplist", "PopulationPanel/Minor2TraitsDroplist", "PopulationPanel/EmpireCollectionDroplist",
             "PopulationPanel/PrimaryBonusDroplist", "PopulationPanel/SecondaryBonusDroplist" };
 
+        // A quest's lore, objective title, and rewards and podium tables, in a quest window.
+        static (string Path, string Script)[] QuestLoreGroup(string path) => new[] { (path, "QuestLoreGroup"), (path + "/QuestLoreSW", "AgeControlScrollView"),
+            (path + "/LabelsTable", "AgeTransform"), (path + "/QuestLoreLabel", "AgePrimitiveLabel+AgeModifierTypewriter"), (path + "/ObjectiveLoreSeparator", "AgeTransform"),
+            (path + "/ObjectiveLoreLabel", "AgePrimitiveLabel+AgeModifierTypewriter"), (path + "/OutcomeLoreSeparator", "AgeTransform"), (path + "/OutcomeLoreLabel", "AgePrimitiveLabel+AgeModifierTypewriter") };
+        static (string Path, string Script)[] QuestObjectiveTitle(string path) => new[] { (path, "QuestObjectiveTitle"), (path + "/ObjectiveIcon", "AgePrimitiveImage"),
+            (path + "/ObjectiveTitle", "AgePrimitiveLabel"), (path + "/ObjectiveTooltip", "AgeTooltip"), (path + "/ShowLocationButton", "AgeControlButton"),
+            (path + "/ShowLocationHighlight", "AgeTransform") };
+        static (string Path, string Script)[] QuestRewards(string path) => new[] { (path + "RewardsTable", "QuestRewardsTable"),
+            (path + "RewardsTable/RewardsTable", "AgeTransform"), (path + "RewardsTable/RewardPrefab", "Gui/QuestRewardItem"), (path + "PodiumTable", "QuestPodiumTable"),
+            (path + "PodiumTable/PodiumLineTable", "AgeTransform") };
+
         // A drop list: its current item (a label) and its popup of items.
         static (string Path, string Script)[] DropList(string path) => new[] { (path, "AgeControlDropList"), (path + "/CurrentItem", "AgeTransform+AgePrimitiveLabel"),
             (path + "/PopupMenu", "AgeControlPopup"), (path + "/PopupMenu/Table", "AgeTransform"), (path + "/PopupMenu/ItemTemplate", "AgeTransform") };
@@ -1290,6 +1321,15 @@ namespace Host
             ["Gui/TechnologyItem2"] = item => item.GetComponent<AgeModifierSet>().ModifierItems =
                 new[] { Interpolation("AgeTransform", "Alpha"), Interpolation("AgeTransform", "Y") },
             ["Gui/TechnologyItem2/TurnsLabel"] = BlankFont,
+            // A quest choice's card enters late after the one before it (its modifier set).
+            ["Gui/QuestChoiceItem"] = item => ((QuestChoiceItem)item).ModifierSet = item.GetComponent<AgeModifierSet>(),
+            // The choices' radio group switches between the cards' toggles and tells the choice panel; the chosen one's animation.
+            ["Gui/QuestBegunNotificationWindow"] = window =>
+            {
+                QuestChoicePanel panel = ((QuestBegunNotificationWindow)window).QuestChoicePanel;
+                panel.SelectedChoiceModifier.ModifierItems = new[] { new AgeModifierItem() };
+                (panel.ChoicesRadioGroup.TogglesTable, panel.ChoicesRadioGroup.OnSwitchObject, panel.ChoicesRadioGroup.OnSwitchMethod) = (panel.ChoicesTable, panel.gameObject, "OnObjectiveSelected");
+            },
             ["Gui/TechnologyItem2/TechnologyUnlocksContainer"] = Fade,
             ["Gui/TechnologyItem2/TechnologyUnlockArcsContainer"] = Fade,
             ["Gui/TechnologyStageItem/StageNumber"] = BlankFont,

@@ -1,0 +1,59 @@
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// Quests: a quest begins at a turn's beginning and its notification shows; the player picks a choice through it and validates
+	// it, and the quest completes at the next turn's beginning with the chosen objective set's reward. A quest whose prerequisite
+	// fails does not begin.
+	[Collection("Unity frame loop")]
+	public class QuestsTests
+	{
+		const int MaximumFrames = 3000;
+		// The frames that an order takes at most, from the player's post to its result in the game.
+		const int OrderFrames = 600;
+
+		[Fact]
+		public void AQuestBegunIsChosenThroughItsNotificationAndCompletesWithItsRewardAndOneWhosePrerequisiteFailsNeverBegins()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames);
+				Empire empire = (Empire)Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+				QuestJournal journal = empire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal;
+				// The first turn's beginning began the quest, whose notification showed at once.
+				Quest quest = Assert.Single(journal.Read(QuestState.InProgress));
+				Assert.Equal("QuestFirstCharter", quest.QuestDefinition.Name.ToString());
+				Assert.True(quest.IsWaitingForUserChoice());
+				QuestBegunNotificationWindow window = Gui.GuiService.GetWindow<QuestBegunNotificationWindow>();
+				int frames = 0;
+				PlayerLoop.Run(() => window.Visible || ++frames > OrderFrames);
+				PlayerLoop.RunFrame();
+				QuestChoiceItem[] choices = window.QuestChoicePanel.ChoicesTable.GetComponentsInChildren<QuestChoiceItem>();
+				Assert.Equal(2, choices.Length);
+
+				// The second choice (its reward: empire points), then Validate.
+				window.QuestChoicePanel.ChoicesRadioGroup.SendMessage("OnToggleSwitchCb", choices[1].gameObject);
+				PlayerLoop.Run(() => quest.GetCurrentStep().ChosenObjectiveSetIndex == 1 || ++frames > OrderFrames);
+				Assert.Equal(1, quest.GetCurrentStep().ChosenObjectiveSetIndex);
+				window.SendMessage("OnValidateCb", null);
+				PlayerLoop.Run(() => !quest.IsWaitingForUserChoice() || ++frames > OrderFrames);
+				Assert.False(quest.IsWaitingForUserChoice());
+
+				float money = empire.GetPropertyValue("EmpireMoneyStock");
+				float empirePoints = empire.GetPropertyValue("EmpireEmpirePointStock") + empire.GetPropertyValue("NetEmpireEmpirePoint");
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				frames = 0;
+				PlayerLoop.Run(() => (client.Game.Turn == 1 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				Assert.Equal(QuestState.Completed, quest.State);
+				Assert.Equal(empirePoints + 20f, empire.GetPropertyValue("EmpireEmpirePointStock"));
+				Assert.True(money + 50f > empire.GetPropertyValue("EmpireMoneyStock"));
+
+				// The treasury's quest asks more money than the empire holds: it was tried at each turn's beginning and never began.
+				Assert.DoesNotContain(journal.Read(QuestState.InProgress).Concat(journal.Read(QuestState.Completed)), begun => begun.QuestDefinition.Name == "QuestTreasury");
+			}
+		}
+	}
+}
