@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Cyrotor.Tests
 {
-	// Quests: a quest begins at a turn's beginning and its notification shows; the player picks a choice through it and validates
+	// Quests: a quest begins at the beginning of its minimum turn and its notification shows; the player picks a choice through it and validates
 	// it, and the quest completes at the next turn's beginning with the chosen objective set's reward. A quest whose prerequisite
 	// fails does not begin.
 	[Collection("Unity frame loop")]
@@ -23,7 +23,12 @@ namespace Cyrotor.Tests
 				GameClient client = program.NewSingleGame(MaximumFrames);
 				Empire empire = (Empire)Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
 				QuestJournal journal = empire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal;
-				// The first turn's beginning began the quest, whose notification showed at once.
+				// The quest's minimum turn: the sixth turn's beginning (turn 5) begins it, and its notification shows at once.
+				for (int turn = 1; turn <= 5; turn++)
+				{
+					Assert.Empty(journal.Read(QuestState.InProgress));
+					EndTurn(client, turn);
+				}
 				Quest quest = Assert.Single(journal.Read(QuestState.InProgress));
 				Assert.Equal("QuestFirstCharter", quest.QuestDefinition.Name.ToString());
 				Assert.True(quest.IsWaitingForUserChoice());
@@ -44,9 +49,7 @@ namespace Cyrotor.Tests
 
 				float money = empire.GetPropertyValue("EmpireMoneyStock");
 				float empirePoints = empire.GetPropertyValue("EmpireEmpirePointStock") + empire.GetPropertyValue("NetEmpireEmpirePoint");
-				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-				frames = 0;
-				PlayerLoop.Run(() => (client.Game.Turn == 1 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				EndTurn(client, 6);
 				Assert.Equal(QuestState.Completed, quest.State);
 				Assert.Equal(empirePoints + 20f, empire.GetPropertyValue("EmpireEmpirePointStock"));
 				Assert.True(money + 50f > empire.GetPropertyValue("EmpireMoneyStock"));
@@ -54,6 +57,14 @@ namespace Cyrotor.Tests
 				// The treasury's quest asks more money than the empire holds: it was tried at each turn's beginning and never began.
 				Assert.DoesNotContain(journal.Read(QuestState.InProgress).Concat(journal.Read(QuestState.Completed)), begun => begun.QuestDefinition.Name == "QuestTreasury");
 			}
+		}
+
+		static void EndTurn(GameClient client, int turn)
+		{
+			Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+			int frames = 0;
+			PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+			Assert.Equal(turn, client.Game.Turn);
 		}
 	}
 }
