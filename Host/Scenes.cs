@@ -336,6 +336,33 @@ namespace Host
                 ("QuestChoicePanel/ChoicesTable", "AgeTransform"), ("QuestChoicePanel/ChoiceItemPrefab", "Gui/QuestChoiceItem"),
                 ("QuestChoicePanel/SelectedChoiceModifier", "AgeModifierSet") }).Concat(QuestObjectiveTitle("QuestChoicePanel/ObjectiveTitle"))
                 .Concat(QuestRewards("QuestChoicePanel/")).ToArray());
+            // A quest completed: its lore, its objective's outcome and its rewards.
+            RegisterWindow("Gui/QuestCompletedNotificationWindow", "QuestCompletedNotificationWindow+AgeModifierSet", notificationParts.Concat(new[] {
+                ("DescriptionContentTable", "AgeTransform"), ("StatusContentGroup", "AgeTransform"), ("StatusTitle", "AgePrimitiveLabel"),
+                ("OutcomeTitleGroup", "AgeTransform"), ("OutcomeDescriptionLabel", "AgePrimitiveLabel") }).Concat(QuestLoreGroup("QuestLoreGroup"))
+                .Concat(QuestObjectiveTitle("ObjectiveTitle")).Concat(QuestRewards("")).ToArray());
+            // The narrative screen (the pinned quest's click, F7): a card a quest of the chosen state, the selected quest's panel, and the
+            // quests' report and narrative events' side panels.
+            RegisterWindow("Gui/QuestCard", "QuestCard+AgeControlToggle", ("PinToggle", "AgeControlToggle"), ("Icon", "AgePrimitiveImage"),
+                ("Title", "AgePrimitiveLabel"), ("Category", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/QuestReportSidePanel", "QuestReportSidePanel", ("ContentGroup", "AgeTransform"), ("CurrentQuestNumberLabel", "AgePrimitiveLabel"),
+                ("CompletedQuestNumberLabel", "AgePrimitiveLabel"), ("FailedQuestNumberLabel", "AgePrimitiveLabel"), ("AllQuestNumberLabel", "AgePrimitiveLabel"),
+                ("CompletedGauge", "AgePrimitiveArc"), ("FailedGauge", "AgePrimitiveArc"));
+            RegisterWindow("Gui/NarrativeEventsSidePanel", "NarrativeEventsSidePanel", ("ContentGroup", "AgeTransform"), ("NoActiveEventsGroup", "AgeTransform"),
+                ("ActiveEventsScrollView", "AgeControlScrollView"), ("ActiveEventsTable", "AgeTransform"));
+            RegisterWindow("Gui/NarrativeScreen", "NarrativeScreen+GuiPlayerEmpireChangeNotifier", new[] { ("QuestsReportSidePanelPrefab", "Gui/QuestReportSidePanel"),
+                ("NarrativeEventsSidePanelPrefab", "Gui/NarrativeEventsSidePanel"), ("QuestCardPrefab", "Gui/QuestCard"), ("QuestSelectionTogglesTable", "AgeTransform"),
+                ("QuestListScrollView", "AgeControlScrollView"), ("QuestListScrollView/viewport", "AgeTransform"), ("QuestListScrollView/virtualArea", "AgeTransform"),
+                ("QuestListTable", "AgeTransform"), ("QuestSelectionLineIndented", "AgePrimitiveLineIndented"), ("QuestFilteringRadioGroup", "GuiRadioGroup"),
+                ("QuestSelectionLeftButton", "AgeControlButton"), ("QuestSelectionRightButton", "AgeControlButton"), ("CurrentQuestIndexText", "AgePrimitiveLabel"),
+                ("MinorFactionButton", "AgeTransform"), ("MinorFactionImage", "AgePrimitiveImage"), ("SelectedQuestPanel", "NarrativeScreenSelectedQuestPanel"),
+                ("SelectedQuestPanel/Title", "AgePrimitiveLabel"), ("SelectedQuestPanel/Image", "AgePrimitiveImage"),
+                ("SelectedQuestPanel/PendingObjectiveChoiceGroup", "AgeTransform"), ("SelectedQuestPanel/ContentGroup", "AgeTransform"),
+                ("SelectedQuestPanel/GameplayContentGroup", "AgeTransform"), ("SelectedQuestPanel/RewardGroup", "AgeTransform") }
+                .Concat(QuestLoreGroup("SelectedQuestPanel/Lore")).Concat(QuestObjectiveTitle("SelectedQuestPanel/Objective")).Concat(new[] {
+                ("SelectedQuestPanel/Rewards", "QuestRewardsTable"), ("SelectedQuestPanel/Rewards/RewardsTable", "AgeTransform"),
+                ("SelectedQuestPanel/Rewards/RewardPrefab", "Gui/QuestRewardItem"), ("SelectedQuestPanel/Podium", "QuestPodiumTable"),
+                ("SelectedQuestPanel/Podium/PodiumLineTable", "AgeTransform") }).ToArray());
             // A system's population gained or lost, a line each.
             RegisterWindow("Gui/PopulationChangeNotificationLine", "PopulationChangeNotificationLine", ("SystemName", "AgePrimitiveLabel"),
                 ("PopulationName", "AgePrimitiveLabel"), ("PopulationNb", "AgePrimitiveLabel"), ("TooltipReason", "AgeTooltip"));
@@ -1323,6 +1350,13 @@ namespace Host
             ["Gui/TechnologyItem2/TurnsLabel"] = BlankFont,
             // A quest choice's card enters late after the one before it (its modifier set).
             ["Gui/QuestChoiceItem"] = item => ((QuestChoiceItem)item).ModifierSet = item.GetComponent<AgeModifierSet>(),
+            // The narrative screen's filters (a toggle a quest state) switch the list.
+            ["Gui/NarrativeScreen"] = screen =>
+            {
+                NarrativeScreen narrative = (NarrativeScreen)screen;
+                (narrative.QuestFilteringRadioGroup.TogglesTable, narrative.QuestFilteringRadioGroup.OnSwitchObject, narrative.QuestFilteringRadioGroup.OnSwitchMethod) =
+                    (narrative.QuestSelectionTogglesTable, narrative.gameObject, "OnCategoryToggle");
+            },
             // The choices' radio group switches between the cards' toggles and tells the choice panel; the chosen one's animation.
             ["Gui/QuestBegunNotificationWindow"] = window =>
             {

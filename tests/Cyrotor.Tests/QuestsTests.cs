@@ -47,6 +47,18 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => !quest.IsWaitingForUserChoice() || ++frames > OrderFrames);
 				Assert.False(quest.IsWaitingForUserChoice());
 
+				// The pinned quest's click opens the narrative screen, which lists the quest in progress; the player closes it.
+				PinnedQuestWindow pinned = Gui.GuiService.GetWindow<PinnedQuestWindow>();
+				pinned.GetComponentInChildren<PinnedQuestPanel>(true).SendMessage("OnClickQuestCb");
+				NarrativeScreen narrative = Gui.GuiService.GetWindow<NarrativeScreen>();
+				frames = 0;
+				PlayerLoop.Run(() => narrative.Visible || ++frames > OrderFrames);
+				PlayerLoop.RunFrame();
+				Assert.True(narrative.Visible);
+				Assert.Equal(quest, Assert.Single(narrative.QuestListTable.GetComponentsInChildren<QuestCard>()).GuiQuest.Quest);
+				Gui.GuiService.HideWindow(narrative);
+				PlayerLoop.RunFrame();
+
 				float money = empire.GetPropertyValue("EmpireMoneyStock");
 				float empirePoints = empire.GetPropertyValue("EmpireEmpirePointStock") + empire.GetPropertyValue("NetEmpireEmpirePoint");
 				EndTurn(client, 6);
