@@ -285,6 +285,7 @@ namespace Host
                 ("NotificationTitle", "AgePrimitiveLabel"), ("NotificationDescription", "AgePrimitiveLabel+AgeModifierTypewriter"),
                 ("AutoPopupToggle", "AgeControlToggle"), ("MinimizeButton", "AgeControlButton"), ("DismissButton", "AgeControlButton"),
                 ("ShowLocationButton", "AgeControlButton"), ("DescriptionGroup", "AgeTransform") };
+            var notificationPartsWithoutDescription = notificationParts.Where(part => part.Item1 != "DescriptionGroup").ToArray();
             RegisterWindow("Gui/EmpireIntroductionNotificationWindow", "EmpireIntroductionNotificationWindow", notificationParts.Concat(new[] {
                 ("DescriptionScrollView", "AgeControlScrollView"), ("DescriptionScrollView/virtualArea", "AgeTransform"), ("PortraitDisplay", "AnimatedPortraitDisplay"),
                 ("EmpireInfoToggle", "AgeControlToggle"), ("EmpireInfoPanel", "NegotiationEmpireInfoPanel"), ("EmpireInfoPanel/TitleLabel", "AgePrimitiveLabel"),
@@ -295,10 +296,10 @@ namespace Host
                 ("EmpireInfoPanel/PersonalitiesGroupSeparator", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesGroup", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform") }).ToArray());
             // A technology stage opened, a technology researched: their notifications (which have no description group).
-            RegisterWindow("Gui/TechnologyStageUnlockedNotificationWindow", "TechnologyStageUnlockedNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
+            RegisterWindow("Gui/TechnologyStageUnlockedNotificationWindow", "TechnologyStageUnlockedNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
                 ("StageTooltip", "AgeTooltip"), ("StageTitle", "AgePrimitiveLabel"), ("DeedGroup", "AgeTransform"), ("DeedImage", "AgePrimitiveImage"),
                 ("DeedTooltip", "AgeTooltip"), ("DeedName", "AgePrimitiveLabel") }).ToArray());
-            RegisterWindow("Gui/TechnologyUnlockedNotificationWindow", "TechnologyUnlockedNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
+            RegisterWindow("Gui/TechnologyUnlockedNotificationWindow", "TechnologyUnlockedNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
                 ("TechnologyScreenButton", "AgeTransform"), ("DeckPanelButton", "AgeTransform"), ("CompletedTooltip", "AgeTooltip"),
                 ("CompletedImage", "AgePrimitiveImage"), ("CompletedTitle", "AgePrimitiveLabel"), ("CompletedDescriptionSW", "AgeControlScrollView"),
                 ("CompletedDescription", "AgePrimitiveLabel+AgeModifierTypewriter"), ("CompletedUnlocksTable", "AgeTransform"), ("NextTechnologyGroup", "AgeTransform"),
@@ -306,7 +307,7 @@ namespace Host
                 ("EmptyNextTechnologyGroup", "AgeTransform"), ("SuggestedTechnologiesPanel", "SuggestedTechnologiesPanel"),
                 ("SuggestedTechnologiesPanel/SuggestedTechnologiesTable", "AgeTransform"), ("SuggestedTechnologiesPanel/TechnologyItemHelperPrefab", "Gui/TechnologyItem2") }).ToArray());
             // A hero's news (its recruitment...), with its portrait and its unspent skill points.
-            RegisterWindow("Gui/HeroUpdateNotificationWindow", "HeroUpdateNotificationWindow", notificationParts.SkipLast(1).Concat(new[] {
+            RegisterWindow("Gui/HeroUpdateNotificationWindow", "HeroUpdateNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
                 ("PortraitDisplay", "AnimatedPortraitDisplay"), ("InspectButtonTooltip", "AgeTooltip"), ("InspectLabel", "AgePrimitiveLabel"),
                 ("UnspentSkillsGroup", "AgeTransform"), ("UnspentSkillsValue", "AgePrimitiveLabel") }).ToArray());
             // An empire's elimination (the player's leads to the score screen); the victory or defeat that ends the game, with its
@@ -318,7 +319,7 @@ namespace Host
                 ("CompletedConstructionTooltip", "AgeTooltip"), ("CompletedConstructionIcon", "AgePrimitiveImage"), ("CompletedConstructionName", "AgePrimitiveLabel"),
                 ("NextConstructionTooltip", "AgeTooltip"), ("NextConstructionGroup", "AgeTransform"), ("NextConstructionIcon", "AgePrimitiveImage"),
                 ("NextConstructionName", "AgePrimitiveLabel"), ("NextConstructionRemainingTurns", "AgePrimitiveLabel"), ("NoNextConstructionGroup", "AgeTransform"));
-            RegisterWindow("Gui/ConstructionCompletedNotificationWindow", "ConstructionCompletedNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
+            RegisterWindow("Gui/ConstructionCompletedNotificationWindow", "ConstructionCompletedNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
                 ("CompletedConstructionLinePrefab", "Gui/ConstructionCompletedNotificationLine"), ("CompletedConstructionLinesTable", "AgeTransform"),
                 ("ContentContainer", "AgeTransform") }).ToArray());
             // A quest begun: its lore, its choices (a card an objective set) or its objective, and the rewards of each.
@@ -366,7 +367,7 @@ namespace Host
             // A system's population gained or lost, a line each.
             RegisterWindow("Gui/PopulationChangeNotificationLine", "PopulationChangeNotificationLine", ("SystemName", "AgePrimitiveLabel"),
                 ("PopulationName", "AgePrimitiveLabel"), ("PopulationNb", "AgePrimitiveLabel"), ("TooltipReason", "AgeTooltip"));
-            RegisterWindow("Gui/PopulationChangeNotificationWindow", "PopulationChangeNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
+            RegisterWindow("Gui/PopulationChangeNotificationWindow", "PopulationChangeNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
                 ("PopulationChangeLinePrefab", "Gui/PopulationChangeNotificationLine"), ("PopulationChangeLinesTable", "AgeTransform"),
                 ("ContentContainer", "AgeTransform") }).ToArray());
             RegisterWindow("Gui/VictoryAchievedWinnerItem", "VictoryAchievedWinnerItem", ("EmpireLabel", "AgePrimitiveLabel"), ("VictoryLabel", "AgePrimitiveLabel"));
@@ -394,7 +395,11 @@ namespace Host
                 ("EmptyMovementsGroup", "AgeTransform"), ("MovementPointsGroup", "AgeTransform"), ("MovementPointsLabel", "AgePrimitiveLabel"),
                 ("MovementPointsIcon", "AgePrimitiveImage+AgeTooltip"), ("HealthGaugeIcon", "AgePrimitiveImage+AgeTooltip"), ("HealthGaugeImage", "AgePrimitiveImage"),
                 ("ActionPointIcon", "AgePrimitiveImage+AgeTooltip"), ("FleetTooltip", "AgeTooltip"), ("BackgroundModifier", "AgeModifierSet"));
-            RegisterWindow("Gui/GarrisonPanel", "GarrisonPanel", ("ShipTable", "AgeTransform"));
+            // A garrison's ship: its selection toggle, icons, title, health gauge and its locked and attached mothership marks.
+            RegisterWindow("Gui/ShipItem", "ShipItem+AgeTooltip", ("SelectionToggle", "AgeControlToggle"), ("Icon", "AgePrimitiveImage"),
+                ("RoleIcon", "AgePrimitiveImage+AgeTooltip"), ("MercenaryIcon", "AgePrimitiveImage"), ("Title", "AgePrimitiveLabel"), ("LifeGauge", "AgePrimitiveImage"),
+                ("ShipLockedInGarrisonGroup", "AgeTransform+AgeTooltip"), ("ShipLockedInGarrisonRemainingTurns", "AgePrimitiveLabel"), ("AttachedMothershipGroup", "AgeTransform"));
+            RegisterWindow("Gui/GarrisonPanel", "GarrisonPanel", ("ShipTable", "AgeTransform"), ("ShipItemPrefab", "Gui/ShipItem"));
             // The screen follows the player's empire (its notifier on the window), and the hero panel's ship container slides by the first
             // item of its modifier set, whose duration the panel reads.
             RegisterWindow("Gui/FleetsScreen", "FleetsScreen+GuiPlayerEmpireChangeNotifier",
@@ -501,7 +506,8 @@ namespace Host
                 ("ColonyInfoSidePanelPrefab", "Gui/ColonyInfoSidePanel"), ("OutpostInfoSidePanelPrefab", "Gui/OutpostInfoSidePanel"),
                 ("ColonyPopulationSidePanelPrefab", "Gui/ColonyPopulationSidePanel"), ("ColonyHeroSidePanelPrefab", "Gui/ColonyHeroSidePanel"),
                 ("RepresentativesStarSystemSidePanelPrefab", "Gui/RepresentativesStarSystemSidePanel"), ("SpaceportStarSystemSidePanelPrefab", "Gui/SpaceportSidePanel"),
-                ("ConstructionFeedbackFrame", "AgeTransform"), ("PreviousSystemButton", "AgeControlButton"), ("NextSystemButton", "AgeControlButton"));
+                ("ConstructionFeedbackFrame", "AgeTransform+AgeModifierSet"), ("ConstructionFeedbackImage", "AgePrimitiveImage"),
+                ("PreviousSystemButton", "AgeControlButton"), ("NextSystemButton", "AgeControlButton"));
             RegisterWindow("Gui/PlanetInfoSidePanel", "PlanetInfoSidePanel", ("ContentGroup", "AgeTransform"), ("FidsiEnumerator", "FidsiEnumerator"),
                 ("FidsiEnumerator/FidsiGroup", "AgeTransform"), ("FidsiEnumerator/FidsiDupletPrefab", "Gui/FidsiDuplet"));
             RegisterWindow("Gui/PlanetPopulationSidePanel", "PlanetPopulationSidePanel", ("PopulationsContainer", "AgeTransform"));
@@ -1409,6 +1415,9 @@ namespace Host
                 screen.Tabs = new GuiPanel[] { screen.EconomyPanel, (GuiPanel)panel };
             },
             ["Gui/ShipDesignEditionPanel/HullDropList"] = ShowLabels,
+            // The star system screen's feedback of a queued construction, which moves from the item to the queue panel (its third and fourth items).
+            ["Gui/StarSystemScreen/ConstructionFeedbackFrame"] = frame => frame.GetComponent<AgeModifierSet>().ModifierItems =
+                new[] { new AgeModifierItem(), new AgeModifierItem(), Interpolation("AgeTransform", "X"), Interpolation("AgeTransform", "Y") },
             // The senator cards' lock and empty icons (blank art), which an empty or locked seat shows at their texture's size.
             ["Gui/SenatorCard/LockIcon"] = BlankImage,
             ["Gui/SenatorCard/EmptyIcon"] = BlankImage,
