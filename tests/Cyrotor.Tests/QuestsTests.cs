@@ -1,0 +1,82 @@
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// Quests: a quest begins at the beginning of its minimum turn and its notification shows; the player picks a choice through it and validates
+	// it, and the quest completes at the next turn's beginning with the chosen objective set's reward. A quest whose prerequisite
+	// fails does not begin.
+	[Collection("Unity frame loop")]
+	public class QuestsTests
+	{
+		const int MaximumFrames = 3000;
+		// The frames that an order takes at most, from the player's post to its result in the game.
+		const int OrderFrames = 600;
+
+		[Fact]
+		public void AQuestBegunIsChosenThroughItsNotificationAndCompletesWithItsRewardAndOneWhosePrerequisiteFailsNeverBegins()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames);
+				Empire empire = (Empire)Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+				QuestJournal journal = empire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal;
+				// The quest's minimum turn: the sixth turn's beginning (turn 5) begins it, and its notification shows at once.
+				for (int turn = 1; turn <= 5; turn++)
+				{
+					Assert.Empty(journal.Read(QuestState.InProgress));
+					EndTurn(client, turn);
+				}
+				Quest quest = Assert.Single(journal.Read(QuestState.InProgress));
+				Assert.Equal("QuestFirstCharter", quest.QuestDefinition.Name.ToString());
+				Assert.True(quest.IsWaitingForUserChoice());
+				QuestBegunNotificationWindow window = Gui.GuiService.GetWindow<QuestBegunNotificationWindow>();
+				int frames = 0;
+				PlayerLoop.Run(() => window.Visible || ++frames > OrderFrames);
+				PlayerLoop.RunFrame();
+				QuestChoiceItem[] choices = window.QuestChoicePanel.ChoicesTable.GetComponentsInChildren<QuestChoiceItem>();
+				Assert.Equal(2, choices.Length);
+
+				// The second choice (its reward: empire points), then Validate.
+				window.QuestChoicePanel.ChoicesRadioGroup.SendMessage("OnToggleSwitchCb", choices[1].gameObject);
+				PlayerLoop.Run(() => quest.GetCurrentStep().ChosenObjectiveSetIndex == 1 || ++frames > OrderFrames);
+				Assert.Equal(1, quest.GetCurrentStep().ChosenObjectiveSetIndex);
+				window.SendMessage("OnValidateCb", null);
+				PlayerLoop.Run(() => !quest.IsWaitingForUserChoice() || ++frames > OrderFrames);
+				Assert.False(quest.IsWaitingForUserChoice());
+
+				// The pinned quest's click opens the narrative screen, which lists the quest in progress; the player closes it.
+				PinnedQuestWindow pinned = Gui.GuiService.GetWindow<PinnedQuestWindow>();
+				pinned.GetComponentInChildren<PinnedQuestPanel>(true).SendMessage("OnClickQuestCb");
+				NarrativeScreen narrative = Gui.GuiService.GetWindow<NarrativeScreen>();
+				frames = 0;
+				PlayerLoop.Run(() => narrative.Visible || ++frames > OrderFrames);
+				PlayerLoop.RunFrame();
+				Assert.True(narrative.Visible);
+				Assert.Equal(quest, Assert.Single(narrative.QuestListTable.GetComponentsInChildren<QuestCard>()).GuiQuest.Quest);
+				Gui.GuiService.HideWindow(narrative);
+				PlayerLoop.RunFrame();
+
+				float money = empire.GetPropertyValue("EmpireMoneyStock");
+				float empirePoints = empire.GetPropertyValue("EmpireEmpirePointStock") + empire.GetPropertyValue("NetEmpireEmpirePoint");
+				EndTurn(client, 6);
+				Assert.Equal(QuestState.Completed, quest.State);
+				Assert.Equal(empirePoints + 20f, empire.GetPropertyValue("EmpireEmpirePointStock"));
+				Assert.True(money + 50f > empire.GetPropertyValue("EmpireMoneyStock"));
+
+				// The treasury's quest asks more money than the empire holds: it was tried at each turn's beginning and never began.
+				Assert.DoesNotContain(journal.Read(QuestState.InProgress).Concat(journal.Read(QuestState.Completed)), begun => begun.QuestDefinition.Name == "QuestTreasury");
+			}
+		}
+
+		static void EndTurn(GameClient client, int turn)
+		{
+			Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+			int frames = 0;
+			PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+			Assert.Equal(turn, client.Game.Turn);
+		}
+	}
+}
