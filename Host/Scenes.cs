@@ -283,7 +283,7 @@ namespace Host
             RegisterWindow("Gui/EmpireIntroductionNotificationWindow", "EmpireIntroductionNotificationWindow", notificationParts.Concat(new[] {
                 ("DescriptionScrollView", "AgeControlScrollView"), ("DescriptionScrollView/virtualArea", "AgeTransform"), ("PortraitDisplay", "AnimatedPortraitDisplay"),
                 ("EmpireInfoToggle", "AgeControlToggle"), ("EmpireInfoPanel", "NegotiationEmpireInfoPanel"), ("EmpireInfoPanel/TitleLabel", "AgePrimitiveLabel"),
-                ("EmpireInfoPanel/ContentScrollView", "AgeControlScrollView"), ("EmpireInfoPanel/ContentTable", "AgeTransform"),
+                ("EmpireInfoPanel/ContentScrollView", "AgeControlScrollView"), ("EmpireInfoPanel/ContentScrollView/virtualArea", "AgeTransform"), ("EmpireInfoPanel/ContentTable", "AgeTransform"),
                 ("EmpireInfoPanel/EmpireDescriptionLabel", "AgePrimitiveLabel"), ("EmpireInfoPanel/AffinityGroup", "AgeTransform"),
                 ("EmpireInfoPanel/AffinityNameLabel", "AgePrimitiveLabel"), ("EmpireInfoPanel/AffinityDescriptionLabel", "AgePrimitiveLabel"),
                 ("EmpireInfoPanel/TraitsGroupTable", "AgeTransform"), ("EmpireInfoPanel/TraitsTable", "AgeTransform"),
@@ -952,6 +952,90 @@ namespace Host
                 ("PanelFeatureExperience", "PanelFeaturePoliticsExperiencePrerequisite"), ("PanelFeatureExperience/ExperienceMarkersGroup", "AgeTransform"),
                 ("PanelFeatureExperience/PoliticsCurrentExperienceMarker", "AgeTransform"), ("PanelFeatureExperience/PoliticsExperienceGauge", "AgeTransform"),
                 ("PanelFeatureExperience/PoliticsExperienceValue", "AgePrimitiveLabel"));
+            // The diplomacy screen (the control banner's diplomacy button): a sector of the ring an other major empire (its gauges, its
+            // tributes), a band a relation state, a leader card an empire, the alliance side panel. The negotiation window (a sector's
+            // click): the two empires' banners and terms (a filter a term type, a line a term), the contract's contribution lines,
+            // the relation's abilities and the pressure gauge.
+            RegisterWindow("Gui/DiplomaticAbilityItem", "DiplomaticAbilityItem", ("Icon", "AgePrimitiveImage"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/EmpireSector", "EmpireSector", ("ButtonSector", "AgeControlButtonRadial"), ("ButtonSector/referenceSector", "AgePrimitiveSector"), ("FactionIconGroup", "AgeTransform"),
+                ("FactionIcon", "AgePrimitiveImage"), ("FactionIconCircle", "AgePrimitiveArc"), ("LeaderCardAnchor", "AgeTransform"),
+                ("PositiveGaugeSector", "AgePrimitiveSector"), ("NegativeGaugeSector", "AgePrimitiveSector"), ("DiffGaugeSector", "AgePrimitiveSector"),
+                ("ButtonRadial", "AgeControlButtonRadial"), ("DimmingModifierSet", "AgeModifierSet"), ("ContextualAlertMarker", "AgeTransform"),
+                ("Highlight", "GuiHighlightProjectedSectorTarget"), ("GaugeTrendSector", "AgePrimitiveSector+AgeModifierSector"),
+                ("GaugeTrendModifierSector", "AgeModifierSector"), ("WatchingTributeItem", "TributeItem+AgeTooltip"), ("WatchingTributeItem/TributeButton", "AgeControlButton"), ("InspectedTributeItem", "TributeItem+AgeTooltip"), ("InspectedTributeItem/TributeButton", "AgeControlButton"));
+            RegisterWindow("Gui/RelationStateSector", "RelationStateSector", ("RelationStateIcon", "AgePrimitiveImage"),
+                ("RelationStateBackgroundSector", "AgePrimitiveSector"), ("FirstRadialLine", "AgePrimitiveLineRadial"), ("LastRadialLine", "AgePrimitiveLineRadial"),
+                ("ArcSectorStart", "AgePrimitiveArc"), ("DimmingModifierSet", "AgeModifierSet"));
+            RegisterWindow("Gui/LeaderCard", "LeaderCard", ("CardModifierSet", "AgeModifierSet"), ("DimmingGlobalModifierSet", "AgeModifierSet"),
+                ("PortraitDisplay", "AnimatedPortraitDisplay"), ("DimmingHologramModifierSet", "AgeModifierSet"), ("ContextMenu", "AgeTransform"),
+                ("ContentTable", "AgeTransform"), ("ContextMenuModifierSet", "AgeModifierSet"), ("Link", "AgeTransform"), ("LinkModifierPosition", "AgeModifierPosition"),
+                ("LinkModifierAnchor", "AgeModifierAnchor"), ("EmpireColorBarImage", "AgePrimitiveImage"), ("EmpireNameLabel", "AgePrimitiveLabel"),
+                ("EmpireIcon", "AgePrimitiveImage"), ("AllianceGroup", "AgeTransform"), ("AllianceNameLabel", "AgePrimitiveLabel"), ("DiplomaticStatusGroup", "AgeTransform"),
+                ("DiplomaticStatusIcon", "AgePrimitiveImage"), ("DiplomaticStatusLabel", "AgePrimitiveLabel"), ("DiplomaticStatusPressureLabel", "AgePrimitiveLabel"),
+                ("AttitudeGroup", "AgeTransform"), ("AttitudeLabel", "AgePrimitiveLabel"), ("AttitudeTowardsLabel", "AgePrimitiveLabel"), ("PressureGroup", "AgeTransform"),
+                ("PressureImage", "AgePrimitiveImage"), ("PressureTitle", "AgePrimitiveLabel"), ("PressureLabel", "AgePrimitiveLabel"),
+                ("PressureDescription", "AgePrimitiveLabel"), ("EffectMapperPressure", "GuiEffectMapper"), ("EffectMapperPressure/EffectLinePrefab", "Gui/EffectLine"),
+                ("EffectMapperPressure/EffectLinesTable", "AgeTransform"), ("TributeGroup", "AgeTransform"), ("TributeImage", "AgePrimitiveImage"),
+                ("TributeLabel", "AgePrimitiveLabel"), ("TributeDescription", "AgePrimitiveLabel"), ("DiplomaticAbilityItemPrefab", "Gui/DiplomaticAbilityItem"),
+                ("DiplomaticAbilitiesGroup", "AgeTransform"), ("DiplomaticAbilitiesTableSmall", "AgeTransform"), ("DiplomaticAbilitiesTableLarge", "AgeTransform"),
+                ("ClickLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/DiplomacyAllianceSidePanel", "DiplomacyAllianceSidePanel", ("ContentGroup", "AgeTransform"), ("AllianceRenameButton", "AgeTransform"),
+                ("AllianceNameLabel", "AgePrimitiveLabel"), ("AllianceTooltip", "AgeTooltip"), ("FactionPactGroup", "AgeTransform"), ("FactionPactEffectMapper", "GuiEffectMapper"),
+                ("FactionPactEffectMapper/EffectLinePrefab", "Gui/EffectLine"), ("FactionPactEffectMapper/EffectLinesTable", "AgeTransform"), ("LeaveAllianceButton", "AgeTransform"));
+            RegisterWindow("Gui/DiplomacyScreen", "DiplomacyScreen+GuiPlayerEmpireChangeNotifier", ("BackgroundImage", "AgePrimitiveImage"), ("EmpireSectorPrefab", "Gui/EmpireSector"),
+                ("RelationStateSectorPrefab", "Gui/RelationStateSector"), ("LeaderCardPrefab", "Gui/LeaderCard"), ("AgeScreen", "AgeScreen"),
+                ("EmpireSectorsContainer", "AgeTransform"), ("RelationStateSectorsContainer", "AgeTransform"), ("LeaderCardsContainer", "AgeTransform"),
+                ("HoverSector", "AgeTransform+AgePrimitiveSector"), ("HoverSectorModifierSet", "AgeModifierSet"), ("CenterRingIconDummy", "AgeTransform"),
+                ("DiplomacyAllianceSidePanelPrefab", "Gui/DiplomacyAllianceSidePanel"), ("SwapModeToggle", "AgeControlToggle"), ("CenterEmpireTitle", "AgePrimitiveLabel"),
+                ("CenterEmpireHologramAgeTransform", "AgeTransform"), ("CenterEmpireHologram", "HologramPortaitDisplay"));
+            RegisterWindow("Gui/TermLine", "TermLine", ("TypeIcon", "AgePrimitiveImage"), ("NameLabel", "AgePrimitiveLabel"), ("AIPreviewLabel", "AgePrimitiveLabel"),
+                ("CostLabel", "AgePrimitiveLabel"), ("CooldownLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/TermTypeFilter", "TermTypeFilter", ("Label", "AgePrimitiveLabel"), ("Icon", "AgePrimitiveImage"), ("Tooltip", "AgeTooltip"),
+                ("Toggle", "AgeControlToggle"), ("ContextualAlertMarker", "AgeTransform"));
+            RegisterWindow("Gui/PlaceholderTermLine", "PlaceholderTermLine", ("TypeIcon", "AgePrimitiveImage"), ("NameLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/DiplomaticRelationStateLine", "DiplomaticRelationStateLine", ("RelationStateIcon", "AgePrimitiveImage"),
+                ("EmpireNameLabel", "AgePrimitiveLabel"), ("RelationTooltip", "AgeTooltip"));
+            RegisterWindow("Gui/GaugeThresholdItem", "GaugeThresholdItem", ("SeparatorIcon", "AgePrimitiveImage"), ("Tooltip", "AgeTooltip"), ("Highlight", "GuiHighlightShapeTarget"));
+            RegisterWindow("Gui/NegotiationModalWindow", "NegotiationModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"), ("MainContent", "AgeTransform"), ("DiplomaticAbilityItemPrefab", "Gui/DiplomaticAbilityItem"),
+                ("GaugeThresholdItem", "Gui/GaugeThresholdItem"), ("FactionMoodImage", "AgePrimitiveImage"), ("WindowTitle", "AgePrimitiveLabel"),
+                ("EmpireInfoToggle", "AgeControlToggle"), ("EmpireInfoPanel", "NegotiationEmpireInfoPanel"), ("EmpireInfoPanel/FactionTraitItemPrefab", "Gui/FactionTrait"),
+                ("EmpireInfoPanel/PersonalityLinePrefab", "Gui/FactionTrait"), ("EmpireInfoPanel/DiplomaticRelationStateLinePrefab", "Gui/DiplomaticRelationStateLine"),
+                ("EmpireInfoPanel/ContentTable", "AgeTransform"), ("EmpireInfoPanel/ContentScrollView", "AgeControlScrollView"), ("EmpireInfoPanel/ContentScrollView/virtualArea", "AgeTransform"), ("EmpireInfoPanel/TitleLabel", "AgePrimitiveLabel"),
+                ("EmpireInfoPanel/RelationsGroup", "AgeTransform"), ("EmpireInfoPanel/RelationsTable", "AgeTransform"), ("EmpireInfoPanel/RelationsSeparator", "AgeTransform"),
+                ("EmpireInfoPanel/EmpireDescriptionLabel", "AgePrimitiveLabel"), ("EmpireInfoPanel/AffinityGroup", "AgeTransform"),
+                ("EmpireInfoPanel/AffinityNameLabel", "AgePrimitiveLabel"), ("EmpireInfoPanel/AffinityDescriptionLabel", "AgePrimitiveLabel"),
+                ("EmpireInfoPanel/TraitsGroupTable", "AgeTransform"), ("EmpireInfoPanel/TraitsTable", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesGroupSeparator", "AgeTransform"),
+                ("EmpireInfoPanel/PersonalitiesGroup", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform"),
+                ("MyEmpireBanner", "NegotiationEmpireBannerPanel"), ("MyEmpireBanner/ReputationBadgeItemPrefab", "Gui/DiplomaticAbilityItem"),
+                ("MyEmpireBanner/GradientBackground", "AgePrimitiveImage"), ("MyEmpireBanner/EmpireTitleLabel", "AgePrimitiveLabel"),
+                ("MyEmpireBanner/AllianceNameLabel", "AgePrimitiveLabel"), ("MyEmpireBanner/InfluenceStockLabel", "AgePrimitiveLabel"),
+                ("MyEmpireBanner/ReputationBadgesTable", "AgeTransform"), ("MyEmpireBanner/AttitudeLabel", "AgePrimitiveLabel+AgeTooltip"),
+                ("HisEmpireBanner", "NegotiationEmpireBannerPanel"), ("HisEmpireBanner/ReputationBadgeItemPrefab", "Gui/DiplomaticAbilityItem"),
+                ("HisEmpireBanner/GradientBackground", "AgePrimitiveImage"), ("HisEmpireBanner/EmpireTitleLabel", "AgePrimitiveLabel"),
+                ("HisEmpireBanner/AllianceNameLabel", "AgePrimitiveLabel"), ("HisEmpireBanner/InfluenceStockLabel", "AgePrimitiveLabel"),
+                ("HisEmpireBanner/ReputationBadgesTable", "AgeTransform"), ("HisEmpireBanner/AttitudeLabel", "AgePrimitiveLabel+AgeTooltip"),
+                ("DiplomaticStatusIcon", "AgePrimitiveImage"), ("DiplomaticStatusLabel", "AgePrimitiveLabel"), ("DiplomaticAbilitiesTable", "AgeTransform"),
+                ("NoDiplomaticAbilitiesLabel", "AgeTransform"), ("PressureGroupTitle", "AgePrimitiveLabel+AgeTooltip"), ("TruceButton", "AgeTransform+AgeControlButton+AgeTooltip"),
+                ("TruceButtonLabel", "AgeTransform"), ("PressureGauge", "DualityGauge+AgeTooltip"), ("PressureGauge/LeftGauge", "AgeTransform"), ("PressureGauge/RightGauge", "AgeTransform"),
+                ("PressureGauge/DiffGauge", "AgeTransform"), ("PressureGauge/GaugeStripeMask", "AgeTransform"), ("PressureGauge/GaugeStripeImage", "AgePrimitiveImage"),
+                ("PressureGauge/LeftGaugeImage", "AgePrimitiveImage"), ("PressureGauge/RightGaugeImage", "AgePrimitiveImage"), ("PressureGauge/DiffGaugeImage", "AgePrimitiveImage"),
+                ("PressureGauge/GaugeTrendImage", "AgePrimitiveImage"), ("PressureGauge/GaugeTrendModifierAnchor", "AgeModifierAnchor"), ("PressureThresholdTable", "AgeTransform"),
+                ("MyTermsPanel", "NegotiationTermsPanel"), ("MyTermsPanel/TermTypeFilterPrefab", "Gui/TermTypeFilter"), ("MyTermsPanel/TermLinePrefab", "Gui/TermLine"),
+                ("MyTermsPanel/TermsScrollView", "AgeTransform+AgeControlScrollView"), ("MyTermsPanel/TermsTable", "AgeTransform"), ("MyTermsPanel/FiltersRadioGroup", "GuiRadioGroup"),
+                ("MyTermsPanel/FiltersRadioGroup/TogglesTable", "AgeTransform"), ("MyTermsPanel/TermFiltersTable", "AgeTransform"), ("MyTermsPanelMainContent", "AgeTransform"),
+                ("MyAtWarLabel", "AgePrimitiveLabel"), ("HisTermsPanel", "NegotiationTermsPanel"), ("HisTermsPanel/TermTypeFilterPrefab", "Gui/TermTypeFilter"),
+                ("HisTermsPanel/TermLinePrefab", "Gui/TermLine"), ("HisTermsPanel/TermsScrollView", "AgeTransform+AgeControlScrollView"), ("HisTermsPanel/TermsTable", "AgeTransform"),
+                ("HisTermsPanel/FiltersRadioGroup", "GuiRadioGroup"), ("HisTermsPanel/FiltersRadioGroup/TogglesTable", "AgeTransform"), ("HisTermsPanel/TermFiltersTable", "AgeTransform"),
+                ("HisTermsPanelMainContent", "AgeTransform"), ("HisAtWarLabel", "AgePrimitiveLabel"), ("ContributionPanel", "NegotiationContributionPanel"),
+                ("ContributionPanel/ContributionTermLinePrefab", "Gui/TermLine"), ("ContributionPanel/TermsScrollView", "AgeControlScrollView"), ("ContributionPanel/TermsScrollView/virtualArea", "AgeTransform"),
+                ("ContributionPanel/SymmetricalTermsTable", "AgeTransform"), ("ContributionPanel/MyTermsTable", "AgeTransform"), ("ContributionPanel/HisTermsTable", "AgeTransform"),
+                ("ContributionPanel/PlaceholderTermLinePrefab", "Gui/PlaceholderTermLine"), ("ContributionPanel/MyPlaceholderTermsTable", "AgeTransform"),
+                ("ContributionPanel/HisPlaceholderTermsTable", "AgeTransform"), ("DealApprovalGroup", "AgeTransform"), ("DealApprovalTooltip", "AgeTooltip"),
+                ("DealApprovalGauge", "BiDirectionalGauge"), ("DealApprovalGauge/PositiveGauge", "AgeTransform"), ("DealApprovalGauge/NegativeGauge", "AgeTransform"),
+                ("AIEvaluationFeedbackContainer", "AgeTransform"), ("AIEvaluationFeedbackEffect", "AgeTransform"), ("ResetButton", "AgeTransform+AgeControlButton+AgeTooltip"),
+                ("SuggestTermsButton", "AgeTransform+AgeControlButton+AgeTooltip"), ("SuggestTermsStaticIcon", "AgeTransform"), ("SuggestTermsAnimatedIcon", "AgeTransform"),
+                ("MakeOfferButton", "AgeTransform+AgeControlButton+AgeTooltip"), ("MakeOfferButtonLabel", "AgeTransform+AgePrimitiveLabel"), ("OfferCostLabel", "AgePrimitiveLabel"),
+                ("CustomTooltipAnchor", "AgeTransform"), ("ContextualAlertMarkerForceTruce", "AgeTransform"));
         }
 
         public static void Build(string sceneName)

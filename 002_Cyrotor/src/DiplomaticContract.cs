@@ -95,7 +95,8 @@ public class DiplomaticContract : IGameEntity, ISerializable, IDisposable, IDipl
 	public AISuggestTermsEvaluation EmpireWhichReceivesAISuggestTermsEvaluation { get; private set; }
 
 	/// <summary>
-	/// A contract whose every term is given by the proposer asks nothing in return.
+	/// A contract whose every term is given by the proposer asks nothing in return; a symmetrical
+	/// term binds the receiver as well, so it must be answered.
 	/// </summary>
 	public bool IsGift
 	{
@@ -106,7 +107,7 @@ public class DiplomaticContract : IGameEntity, ISerializable, IDisposable, IDipl
 			{
 				for (int j = 0; j < this.options[i].Terms.Count; j++)
 				{
-					if (this.options[i].Terms[j].EmpireWhichProvides != this.EmpireWhichProposes)
+					if (this.options[i].Terms[j].EmpireWhichProvides != this.EmpireWhichProposes || this.options[i].Terms[j].Definition.ApplicationMethod == DiplomaticTerm.ApplicationMethod.Symmetrical)
 					{
 						return false;
 					}

@@ -131,17 +131,17 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			order.EmpireWhichProposesEmpirePointCost = num2;
 			order.EmpireWhichReceivesEmpirePointCost = num3;
 		}
-		// This runs after the cost check, so an automatic contract keeps the costs just set on the
-		// order while it jumps straight to Signed.
+		// This runs after the cost check, so an automatic contract or a declaration keeps the costs
+		// just set on the order while it jumps straight to Signed: nobody answers either.
 		if (order.DiplomaticContractNewState == DiplomaticContractState.Proposed)
 		{
 			DiplomaticContract.PropositionMethod propositionMethod = diplomaticContract.GetPropositionMethod();
-			if (propositionMethod == DiplomaticContract.PropositionMethod.Automatic)
+			if (propositionMethod == DiplomaticContract.PropositionMethod.Automatic || propositionMethod == DiplomaticContract.PropositionMethod.Declaration)
 			{
 				order.DiplomaticContractNewState = DiplomaticContractState.Signed;
 			}
 		}
-		// Automatic contracts already left Proposed above, so only the other proposition methods
+		// Automatic contracts and declarations already left Proposed above, so only the other proposition methods
 		// reach this check.
 		if (order.DiplomaticContractNewState == DiplomaticContractState.Proposed)
 		{
