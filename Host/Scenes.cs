@@ -323,6 +323,34 @@ namespace Host
             RegisterWindow("Gui/PopulationChangeNotificationWindow", "PopulationChangeNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
                 ("PopulationChangeLinePrefab", "Gui/PopulationChangeNotificationLine"), ("PopulationChangeLinesTable", "AgeTransform"),
                 ("ContentContainer", "AgeTransform") }).ToArray());
+            // A relation changed between two empires (a war declared...), with the alliances' members; a contract proposed or answered.
+            RegisterWindow("Gui/AllianceMemberLine", "AllianceMemberLine", ("NameLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/DiplomaticRelationChangeNotificationWindow", "DiplomaticRelationChangeNotificationWindow", notificationParts.Concat(new[] {
+                ("DetailsGroup", "AgeTransform"), ("DetailsGroupMinor", "AgeTransform"), ("DidNotAgreeWarButton", "AgeTransform+AgeControlButton"),
+                ("MemberLinePrefab", "Gui/AllianceMemberLine"), ("PortraitDisplay", "AnimatedPortraitDisplay"), ("PreviousRelationIcon", "AgePrimitiveImage"),
+                ("PreviousRelationIconMinor", "AgePrimitiveImage"), ("PreviousRelationLabel", "AgePrimitiveLabel"), ("PreviousRelationLabelMinor", "AgePrimitiveLabel"),
+                ("NewRelationIcon", "AgePrimitiveImage"), ("NewRelationIconMinor", "AgePrimitiveImage"), ("NewRelationLabel", "AgePrimitiveLabel"),
+                ("NewRelationLabelMinor", "AgePrimitiveLabel"), ("MyAllianceGroup", "AgeTransform"), ("MyAllianceTable", "AgeTransform"),
+                ("TheirAllianceGroup", "AgeTransform"), ("TheirAllianceTable", "AgeTransform") }).ToArray());
+            RegisterWindow("Gui/DiplomaticInteractionNotificationWindow", "DiplomaticInteractionNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
+                ("ContributionPanel", "NegotiationContributionPanel"), ("ContributionPanel/ContributionTermLinePrefab", "Gui/TermLine"),
+                ("ContributionPanel/TermsScrollView", "AgeControlScrollView"), ("ContributionPanel/TermsScrollView/virtualArea", "AgeTransform"),
+                ("ContributionPanel/SymmetricalTermsTable", "AgeTransform"), ("ContributionPanel/MyTermsTable", "AgeTransform"), ("ContributionPanel/HisTermsTable", "AgeTransform"),
+                ("ContributionPanel/PlaceholderTermLinePrefab", "Gui/PlaceholderTermLine"), ("ContributionPanel/MyPlaceholderTermsTable", "AgeTransform"),
+                ("ContributionPanel/HisPlaceholderTermsTable", "AgeTransform"), ("DefyButton", "AgeTransform+AgeControlButton+AgeTooltip"),
+                ("ComplyButton", "AgeTransform+AgeControlButton+AgeTooltip"), ("AcceptButton", "AgeTransform+AgeControlButton+AgeTooltip"),
+                ("RefuseButton", "AgeTransform+AgeControlButton+AgeTooltip"), ("CounterOfferButton", "AgeTransform+AgeControlButton+AgeTooltip"),
+                ("PortraitDisplay", "AnimatedPortraitDisplay"), ("DiplomaticStatusIcon", "AgePrimitiveImage+AgeTooltip"), ("AttitudeLabel", "AgePrimitiveLabel+AgeTooltip"),
+                ("MoodMessageLabel", "AgePrimitiveLabel+AgeModifierTypewriter"), ("EmpireInfoToggle", "AgeControlToggle"), ("EmpireInfoPanel", "NegotiationEmpireInfoPanel"),
+                ("EmpireInfoPanel/FactionTraitItemPrefab", "Gui/FactionTrait"), ("EmpireInfoPanel/PersonalityLinePrefab", "Gui/FactionTrait"),
+                ("EmpireInfoPanel/DiplomaticRelationStateLinePrefab", "Gui/DiplomaticRelationStateLine"), ("EmpireInfoPanel/TitleLabel", "AgePrimitiveLabel"),
+                ("EmpireInfoPanel/ContentScrollView", "AgeControlScrollView"), ("EmpireInfoPanel/ContentScrollView/virtualArea", "AgeTransform"),
+                ("EmpireInfoPanel/ContentTable", "AgeTransform"), ("EmpireInfoPanel/RelationsGroup", "AgeTransform"), ("EmpireInfoPanel/RelationsTable", "AgeTransform"),
+                ("EmpireInfoPanel/RelationsSeparator", "AgeTransform"), ("EmpireInfoPanel/EmpireDescriptionLabel", "AgePrimitiveLabel"),
+                ("EmpireInfoPanel/AffinityGroup", "AgeTransform"), ("EmpireInfoPanel/AffinityNameLabel", "AgePrimitiveLabel"),
+                ("EmpireInfoPanel/AffinityDescriptionLabel", "AgePrimitiveLabel"), ("EmpireInfoPanel/TraitsGroupTable", "AgeTransform"),
+                ("EmpireInfoPanel/TraitsTable", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesGroupSeparator", "AgeTransform"),
+                ("EmpireInfoPanel/PersonalitiesGroup", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform") }).ToArray());
             RegisterWindow("Gui/VictoryAchievedWinnerItem", "VictoryAchievedWinnerItem", ("EmpireLabel", "AgePrimitiveLabel"), ("VictoryLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/VictoryAchievedModalWindow", "VictoryAchievedModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("OutcomeTitle", "AgePrimitiveLabel"), ("OutcomeImage", "AgePrimitiveImage"), ("WinnerListGroup", "AgeTransform"), ("WinnerList", "AgeTransform"),
