@@ -49,7 +49,7 @@ public class GameManager : Cyrotor.Unity.Game.GameManager
 	}
 
 	/// <summary>
-	/// A new game's galaxy: the scene's generator runs from the lobby's game settings, seed and slots, the weight tables and the merge plans of its shape (each slot's faction a major empire),
+	/// A new game's galaxy: the scene's generator runs from the lobby's game settings, seed and slots, the weight tables and the merge plans of its shape (each slot's faction a major empire, each minor faction a minor empire on a starting position the majors leave),
 	/// then its objects go, as only one generation manager may exist.
 	/// </summary>
 	private IEnumerator GenerateGalaxy(global::Game game)
@@ -74,6 +74,14 @@ public class GameManager : Cyrotor.Unity.Game.GameManager
 			faction.Traits.Add(FactionTrait.MajorFactionTrait);
 			data.Factions[faction.Name] = faction;
 			data.Empires.Add(index, new Generator.EmpireData { Id = index, FactionName = faction.Name, Faction = faction });
+		}
+
+		foreach (MinorFaction minorFaction in Databases.GetDatabase<MinorFaction>(false))
+		{
+			Generator.FactionData faction = new Generator.FactionData { Name = minorFaction.Name };
+			faction.Traits.Add(Generator.Tags.IsMinorFaction);
+			data.Factions[faction.Name] = faction;
+			data.Empires.Add(data.Empires.Count, new Generator.EmpireData { Id = data.Empires.Count, FactionName = faction.Name, Faction = faction });
 		}
 
 		manager.GetComponent<Generator.ConfigurationManager>().Data = data;
