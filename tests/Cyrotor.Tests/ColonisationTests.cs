@@ -1,0 +1,59 @@
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// Colonisation: a planet of the home system colonised through the colonisation construction that its label's colonise
+	// button queues in the system, which becomes a colonised planet of the system as the construction completes at a turn's end.
+	[Collection("Unity frame loop")]
+	public class ColonisationTests
+	{
+		const int MaximumFrames = 20000;
+		// The frames that an order takes at most, from the player's post to its result in the game.
+		const int OrderFrames = 600;
+		const int Turns = 3;
+
+		[Fact]
+		public void APlanetOfTheHomeSystemQueuedForColonisationIsColonisedAtTurnEndAndAColonisedOneIsRefused()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
+				Planet homePlanet = interior.HomeSystemNode.GetPlanetWithTag(StarSystemNode.HomePlanetTag);
+				Planet planet = interior.HomeSystemNode.Planets.First(item => !item.IsColonized);
+				// The colonisation that the label's button queues: the planet type's constructible.
+				PlanetColonizationConstructibleElement colonization = planet.GetColonizationConstructible(empire);
+				Assert.NotNull(colonization);
+
+				// A planet already colonised is refused.
+				Assert.Equal(PostOrderResponse.PreprocessingFailure, Post(player, new OrderQueuePlanetColonizationConstruction(empire.Index, interior.HomeSystem.GUID, colonization.Name, homePlanet.GUID)));
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderQueuePlanetColonizationConstruction(empire.Index, interior.HomeSystem.GUID, colonization.Name, planet.GUID)));
+
+				int frames = 0;
+				for (int turn = 1; turn <= Turns && !planet.IsColonized; turn++)
+				{
+					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				}
+
+				Assert.True(planet.IsColonized);
+				Assert.Same(interior.HomeSystem, planet.ColonizedPlanet.ColonizedStarSystem);
+			}
+		}
+
+		// The order posted as the player posts it, run to its result.
+		static PostOrderResponse? Post(PlayerController player, Order order)
+		{
+			PostOrderResponse? response = null;
+			player.PostOrder(order, (sender, e) => response = e.Result);
+			int frames = 0;
+			PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
+			return response;
+		}
+	}
+}
