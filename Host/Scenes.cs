@@ -396,7 +396,10 @@ namespace Host
                 ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
                 ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"));
             // The scan view's node labels, one a game node, sized by their name.
-            RegisterWindow("Gui/ScanNodeLabel", "ScanNodeLabel", ("NameLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/ScanNodeLabel", "ScanNodeLabel", ("NameLabel", "AgePrimitiveLabel"), ("NameGroup", "AgeTransform"),
+                ("RelationBar", "AgePrimitiveImage"), ("BattleSymbol", "AgePrimitiveImage"), ("TradeInfrastructureGroup", "AgeTransform"),
+                ("TradeInfrastructureSymbol", "AgePrimitiveImage"), ("SystemIncomeGroup", "AgeTransform"), ("TradeCompanyGroup", "AgeTransform"),
+                ("TradeCompanyIcon", "AgePrimitiveImage"), ("CompanyIncomeGroup", "AgeTransform"));
             RegisterWindow("Gui/ScanNodeLabelsWindow", "ScanNodeLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ScanNodeLabelPrefab", "Gui/ScanNodeLabel"),
                 ("LabelsContainer", "AgeTransform"));
             RegisterWindow("Gui/ElectionModalWindow", "ElectionModalWindow+GuiPlayerEmpireChangeNotifier");

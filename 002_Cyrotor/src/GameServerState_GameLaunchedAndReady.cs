@@ -1,6 +1,6 @@
 /// <summary>
-/// The game is created: the server's player controller (id "server", which the server's own orders go through) serves every
-/// empire, the server answers the clients' download requests, and once every client has launched the game too, the first turn begins.
+/// The game is created: each empire has its server's player controller (id "server", which the server's own orders for that
+/// empire go through), the server answers the clients' download requests, and once every client has launched the game too, the first turn begins.
 /// </summary>
 public class GameServerState_GameLaunchedAndReady : GameServerState
 {
@@ -11,11 +11,12 @@ public class GameServerState_GameLaunchedAndReady : GameServerState
 	public override void Begin(params object[] parameters)
 	{
 		base.Begin(parameters);
-		PlayerController playerController = new PlayerController(this.GameServer) { PlayerID = "server" };
-		Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>().Register(playerController);
 		for (int index = 0; index < this.GameServer.Game.Empires.Length; index++)
 		{
-			this.GameServer.Game.Empires[index].PlayerControllers.Server = playerController;
+			Empire empire = this.GameServer.Game.Empires[index];
+			PlayerController playerController = new PlayerController(this.GameServer) { PlayerID = "server", Empire = empire };
+			Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>().Register(playerController);
+			empire.PlayerControllers.Server = playerController;
 		}
 	}
 

@@ -1,0 +1,67 @@
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// Fleets: the starting fleet sent to a neighbouring star system by the go-to action that the galaxy cursor posts, which it
+	// reaches over turns and explores; a node that the empire knows no way to can't be a fleet's destination.
+	[Collection("Unity frame loop")]
+	public class FleetsTests
+	{
+		const int MaximumFrames = 20000;
+		// The frames that an order takes at most, from the player's post to its result in the game.
+		const int OrderFrames = 600;
+		const int Turns = 4;
+
+		[Fact]
+		public void TheStartingFleetSentToANeighbouringSystemArrivesAndExploresItAndAnUnknownNodeIsUnreachable()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				Fleet fleet = Assert.Single(empire.GetAgency<DepartmentOfDefense>().Fleets);
+				GameNode target = fleet.GetGameNode().GetNeighbours(empire).OfType<StarSystemNode>()
+					.OrderBy(node => (node.GalaxyPosition - fleet.GetGameNode().GalaxyPosition).Magnitude).First();
+				EntityExploration.State before = target.Exploration.GetState(empire);
+
+				// As the galaxy cursor moves the fleet: the fleet's path to the node, in the go-to action's context, posted.
+				EntityActionDefinition goTo = EntityActionDefinition.GetEntityActionDefinition(GoToFleetActionDefinition.ActionDefinitionReference);
+				IPathfindingService pathfinding = Services.GetService<IPathfindingService>();
+				GalaxyPath path = pathfinding.FindPath(fleet, fleet.Position.NextValidNodePosition, target.NodePosition, new PathfindingRequestSettings(fleet.GetPathfindingFlags()));
+				Assert.NotNull(path);
+				// A node that the empire knows no way to has no path, and no go-to context.
+				GameNode unknown = client.Game.Galaxy.GameNodes.OfType<StarSystemNode>().First(node => node.Exploration.GetState(empire) == EntityExploration.State.Unrevealed
+					&& !fleet.GetGameNode().GetNeighbours(empire).Contains(node));
+				Assert.Null(pathfinding.FindPath(fleet, fleet.Position.NextValidNodePosition, unknown.NodePosition, new PathfindingRequestSettings(fleet.GetPathfindingFlags())));
+				Assert.Null(goTo.BuildEntityActionContext(fleet, (ulong)unknown.GUID));
+				EntityActionContext context = goTo.BuildEntityActionContext(fleet, path);
+				Assert.True(goTo.CanBeExecuted(fleet, context, null));
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(empire.Index, goTo, fleet, context)));
+
+				int frames = 0;
+				for (int turn = 1; turn <= Turns && fleet.Position.NodePosition != target.NodePosition; turn++)
+				{
+					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				}
+
+				Assert.Equal(target.NodePosition, fleet.Position.NodePosition);
+				Assert.True(target.Exploration.GetState(empire) > before);
+			}
+		}
+
+		// The order posted as the player posts it, run to its result.
+		static PostOrderResponse? Post(PlayerController player, Order order)
+		{
+			PostOrderResponse? response = null;
+			player.PostOrder(order, (sender, e) => response = e.Result);
+			int frames = 0;
+			PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
+			return response;
+		}
+	}
+}
