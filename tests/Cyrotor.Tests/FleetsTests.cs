@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Cyrotor.Tests
 {
-	// Fleets: the starting fleet sent to a neighbouring star system by the go-to action that the galaxy cursor posts, which it
+	// Fleets: two fleets merged and one split; the starting fleet sent to a neighbouring star system by the go-to action that the galaxy cursor posts, which it
 	// reaches over turns and explores; a node that the empire knows no way to can't be a fleet's destination.
 	[Collection("Unity frame loop")]
 	public class FleetsTests
@@ -16,14 +16,25 @@ namespace Cyrotor.Tests
 		const int Turns = 4;
 
 		[Fact]
-		public void TheStartingFleetSentToANeighbouringSystemArrivesAndExploresItAndAnUnknownNodeIsUnreachable()
+		public void FleetsMergeAndSplitAndOneSentToANeighbouringSystemArrivesAndExploresItAndAnUnknownNodeIsUnreachable()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
 				GameClient client = program.NewSingleGame(MaximumFrames);
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				Empire empire = (Empire)player.Empire;
-				Fleet fleet = Assert.Single(empire.GetAgency<DepartmentOfDefense>().Fleets);
+				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+				Fleet fleet = Assert.Single(defense.Fleets);
+
+				// Two fleets merge, and a ship split off makes a fleet of its own, as the fleets screen merges and splits them.
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCreateFleetFromShipDesignName(empire.Index, fleet.Position.NodePosition,
+					new System.Collections.Generic.Dictionary<StaticString, int> { ["ShipDesignAttack01Sophons"] = 1 })));
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderMergeFleets(empire.Index, defense.Fleets.Select(item => item.GUID).ToArray())));
+				fleet = Assert.Single(defense.Fleets);
+				Assert.Equal(2, fleet.Ships.Count);
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderTransferShips(empire.Index, new System.Collections.Generic.List<GameEntityGUID> { fleet.Ships[0].GUID },
+					GameEntityGUID.Zero, fleet.Position.NodePosition)));
+				Assert.Equal(new[] { 1, 1 }, defense.Fleets.Select(item => item.Ships.Count));
 				GameNode target = fleet.GetGameNode().GetNeighbours(empire).OfType<StarSystemNode>()
 					.OrderBy(node => (node.GalaxyPosition - fleet.GetGameNode().GalaxyPosition).Magnitude).First();
 				EntityExploration.State before = target.Exploration.GetState(empire);
