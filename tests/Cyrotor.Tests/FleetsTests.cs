@@ -6,7 +6,8 @@ using Xunit;
 namespace Cyrotor.Tests
 {
 	// Fleets: two fleets merged and one split; the starting fleet sent to a neighbouring star system by the go-to action that the galaxy cursor posts, which it
-	// reaches over turns and explores; a node that the empire knows no way to can't be a fleet's destination.
+	// reaches over turns and explores, where an outpost is then bought; a node that the empire knows no way to can't be a fleet's
+	// destination.
 	[Collection("Unity frame loop")]
 	public class FleetsTests
 	{
@@ -16,7 +17,7 @@ namespace Cyrotor.Tests
 		const int Turns = 4;
 
 		[Fact]
-		public void FleetsMergeAndSplitAndOneSentToANeighbouringSystemArrivesAndExploresItAndAnUnknownNodeIsUnreachable()
+		public void FleetsMergeAndSplitAndOneSentToANeighbouringSystemExploresItForAnOutpostAndAnUnknownNodeIsUnreachable()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
@@ -62,6 +63,15 @@ namespace Cyrotor.Tests
 
 				Assert.Equal(target.NodePosition, fleet.Position.NodePosition);
 				Assert.True(target.Exploration.GetState(empire) > before);
+
+				// An outpost bought with money on a planet of the system explored, as its label's buy button posts it.
+				DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float money));
+				Planet planet = ((StarSystemNode)target).Planets[0];
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderColonizeWithDust(empire.Index, planet.GUID)));
+				Assert.Equal(StarSystemState.Outpost, planet.ColonizedPlanet.ColonizedStarSystem.State);
+				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float moneyAfter));
+				Assert.Equal(money - DepartmentOfTheTreasury.GetOutpostBuyoutCost(planet, empire), moneyAfter);
 			}
 		}
 
