@@ -6,7 +6,8 @@ using Xunit;
 namespace Cyrotor.Tests
 {
 	// Colonisation: a planet of the home system colonised through the colonisation construction that its label's colonise
-	// button queues in the system, which becomes a colonised planet of the system as the construction completes at a turn's end.
+	// button queues in the system, which becomes a colonised planet of the system as the construction completes at a turn's end;
+	// a colony ship sent to a neighbouring system colonises a planet there through its fleet's colonisation action.
 	[Collection("Unity frame loop")]
 	public class ColonisationTests
 	{
@@ -43,6 +44,52 @@ namespace Cyrotor.Tests
 
 				Assert.True(planet.IsColonized);
 				Assert.Same(interior.HomeSystem, planet.ColonizedPlanet.ColonizedStarSystem);
+			}
+		}
+
+		[Fact]
+		public void AColonyShipSentToANeighbouringSystemColonisesAPlanetThereThroughItsFleetAction()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+				Fleet starting = Assert.Single(defense.Fleets);
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCreateFleetFromShipDesignName(empire.Index, starting.Position.NodePosition,
+					new System.Collections.Generic.Dictionary<StaticString, int> { ["ShipDesignColonizer01Sophons"] = 1 })));
+				Fleet fleet = defense.Fleets.Single(item => item != starting);
+				// The nearest neighbouring system that no empire holds.
+				StarSystemNode target = fleet.GetGameNode().GetNeighbours(empire).OfType<StarSystemNode>().Where(node => !node.Planets.Any(item => item.IsColonized))
+					.OrderBy(node => (node.GalaxyPosition - fleet.GetGameNode().GalaxyPosition).Magnitude).First();
+				EntityActionDefinition goTo = EntityActionDefinition.GetEntityActionDefinition(GoToFleetActionDefinition.ActionDefinitionReference);
+				GalaxyPath path = Services.GetService<IPathfindingService>().FindPath(fleet, fleet.Position.NextValidNodePosition, target.NodePosition,
+					new PathfindingRequestSettings(fleet.GetPathfindingFlags()));
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(empire.Index, goTo, fleet, goTo.BuildEntityActionContext(fleet, path))));
+				int frames = 0;
+				for (int turn = 1; turn <= Turns && fleet.Position.NodePosition != target.NodePosition; turn++)
+				{
+					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				}
+				Assert.Equal(target.NodePosition, fleet.Position.NodePosition);
+
+				// As the system's planet labels colonise with the fleet there: its colonisation action on the planet.
+				Planet planet = target.Planets[0];
+				EntityActionDefinition colonize = EntityActionDefinition.GetEntityActionDefinition("ColonizeFleetAction");
+				EntityActionContext context = colonize.BuildEntityActionContext(fleet, planet);
+				Assert.True(colonize.CanBeExecuted(fleet, context, null));
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(empire.Index, colonize, fleet, context)));
+				for (int turn = client.Game.Turn + 1; turn <= client.Game.Turn + Turns && !planet.IsColonized; turn++)
+				{
+					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				}
+				Assert.True(planet.IsColonized);
+				Assert.Same(empire, planet.ColonizedPlanet.ColonizedStarSystem.Empire);
+				// The colony ship is spent, and its fleet with it.
+				Assert.DoesNotContain(fleet, defense.Fleets);
 			}
 		}
 

@@ -36,7 +36,8 @@ namespace Cyrotor.Tests
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderTransferShips(empire.Index, new System.Collections.Generic.List<GameEntityGUID> { fleet.Ships[0].GUID },
 					GameEntityGUID.Zero, fleet.Position.NodePosition)));
 				Assert.Equal(new[] { 1, 1 }, defense.Fleets.Select(item => item.Ships.Count));
-				GameNode target = fleet.GetGameNode().GetNeighbours(empire).OfType<StarSystemNode>()
+				// The nearest neighbouring system that no empire holds.
+				GameNode target = fleet.GetGameNode().GetNeighbours(empire).OfType<StarSystemNode>().Where(node => !node.Planets.Any(item => item.IsColonized))
 					.OrderBy(node => (node.GalaxyPosition - fleet.GetGameNode().GalaxyPosition).Magnitude).First();
 				EntityExploration.State before = target.Exploration.GetState(empire);
 
