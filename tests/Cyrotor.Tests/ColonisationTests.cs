@@ -52,7 +52,7 @@ namespace Cyrotor.Tests
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
-				GameClient client = program.NewSingleGame(MaximumFrames);
+				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				Empire empire = (Empire)player.Empire;
 				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();

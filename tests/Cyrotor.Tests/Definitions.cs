@@ -62,13 +62,20 @@ namespace Cyrotor.Tests
 			// The session's game client, while a game runs.
 			internal GameClient Client => (Services.GetService<Cyrotor.Unity.Session.ISessionService>().Session as global::Session)?.GameClient as GameClient;
 
-			// A new single game that starts at once, as the main menu opens it, run to its first turn: its game client.
-			internal GameClient NewSingleGame(int maximumFrames)
+			// A new single game that starts at once, as the main menu opens it, run to its first turn: its game client. A galaxy seed
+			// (not 0) is the one that the new game screen gives the lobby from the command line (--galaxy-seed).
+			internal GameClient NewSingleGame(int maximumFrames, int galaxySeed = 0)
 			{
 				int frames = 0;
 				Func<Cyrotor.Unity.Runtime.IRuntimeService> runtime = () => Services.GetService<Cyrotor.Unity.Runtime.IRuntimeService>();
 				UnityEngine.PlayerLoop.Run(() => runtime()?.Runtime?.FiniteStateMachine.CurrentState is RuntimeState_OutGame || ++frames > maximumFrames);
 				runtime().Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_Lobby), SessionMode.Single, true);
+				if (galaxySeed != 0)
+				{
+					Func<global::Session> session = () => Services.GetService<Cyrotor.Unity.Session.ISessionService>().Session as global::Session;
+					UnityEngine.PlayerLoop.Run(() => session() != null || ++frames > maximumFrames);
+					session().SetLobbyData(LobbyData.WorldSettings.GalaxyGenerationSeed, galaxySeed);
+				}
 				UnityEngine.PlayerLoop.Run(() => this.Client?.CurrentState is GameClientState_Turn_Main || ++frames > maximumFrames);
 				return this.Client;
 			}

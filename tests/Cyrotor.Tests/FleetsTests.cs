@@ -15,13 +15,15 @@ namespace Cyrotor.Tests
 		// The frames that an order takes at most, from the player's post to its result in the game.
 		const int OrderFrames = 600;
 		const int Turns = 4;
+		// A galaxy whose player's home system has a neighbouring system that no empire holds.
+		internal const int GalaxySeed = 1;
 
 		[Fact]
 		public void FleetsMergeAndSplitAndOneSentToANeighbouringSystemExploresItForAnOutpostAndAnUnknownNodeIsUnreachable()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
-				GameClient client = program.NewSingleGame(MaximumFrames);
+				GameClient client = program.NewSingleGame(MaximumFrames, GalaxySeed);
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				Empire empire = (Empire)player.Empire;
 				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
