@@ -289,17 +289,53 @@ namespace Host
                 ("EmpireInfoPanel/TraitsGroupTable", "AgeTransform"), ("EmpireInfoPanel/TraitsTable", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesGroupSeparator", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesGroup", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform") }).ToArray());
+            // A technology stage opened, a technology researched: their notifications (which have no description group).
+            RegisterWindow("Gui/TechnologyStageUnlockedNotificationWindow", "TechnologyStageUnlockedNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
+                ("StageTooltip", "AgeTooltip"), ("StageTitle", "AgePrimitiveLabel"), ("DeedGroup", "AgeTransform"), ("DeedImage", "AgePrimitiveImage"),
+                ("DeedTooltip", "AgeTooltip"), ("DeedName", "AgePrimitiveLabel") }).ToArray());
+            RegisterWindow("Gui/TechnologyUnlockedNotificationWindow", "TechnologyUnlockedNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
+                ("TechnologyScreenButton", "AgeTransform"), ("DeckPanelButton", "AgeTransform"), ("CompletedTooltip", "AgeTooltip"),
+                ("CompletedImage", "AgePrimitiveImage"), ("CompletedTitle", "AgePrimitiveLabel"), ("CompletedDescriptionSW", "AgeControlScrollView"),
+                ("CompletedDescription", "AgePrimitiveLabel+AgeModifierTypewriter"), ("CompletedUnlocksTable", "AgeTransform"), ("NextTechnologyGroup", "AgeTransform"),
+                ("NextTooltip", "AgeTooltip"), ("NextImage", "AgePrimitiveImage"), ("NextTitle", "AgePrimitiveLabel"), ("NextUnlocksTable", "AgeTransform"),
+                ("EmptyNextTechnologyGroup", "AgeTransform"), ("SuggestedTechnologiesPanel", "SuggestedTechnologiesPanel"),
+                ("SuggestedTechnologiesPanel/SuggestedTechnologiesTable", "AgeTransform"), ("SuggestedTechnologiesPanel/TechnologyItemHelperPrefab", "Gui/TechnologyItem2") }).ToArray());
+            // A hero's news (its recruitment...), with its portrait and its unspent skill points.
+            RegisterWindow("Gui/HeroUpdateNotificationWindow", "HeroUpdateNotificationWindow", notificationParts.SkipLast(1).Concat(new[] {
+                ("PortraitDisplay", "AnimatedPortraitDisplay"), ("InspectButtonTooltip", "AgeTooltip"), ("InspectLabel", "AgePrimitiveLabel"),
+                ("UnspentSkillsGroup", "AgeTransform"), ("UnspentSkillsValue", "AgePrimitiveLabel") }).ToArray());
             // An empire's elimination (the player's leads to the score screen); the victory or defeat that ends the game, with its
             // winners' list.
             RegisterWindow("Gui/EmpireEliminatedNotificationWindow", "EmpireEliminatedNotificationWindow", notificationParts.Concat(new[] {
                 ("EliminationGroups", "AgeTransform"), ("NormalGroups", "AgeTransform"), ("ScoreScreenButton", "AgeTransform+AgeTooltip") }).ToArray());
+            // The constructions completed at a turn's end, a line each: the system, the construction and the queue's next.
+            RegisterWindow("Gui/ConstructionCompletedNotificationLine", "ConstructionCompletedNotificationLine", ("SystemName", "AgePrimitiveLabel"),
+                ("CompletedConstructionTooltip", "AgeTooltip"), ("CompletedConstructionIcon", "AgePrimitiveImage"), ("CompletedConstructionName", "AgePrimitiveLabel"),
+                ("NextConstructionTooltip", "AgeTooltip"), ("NextConstructionGroup", "AgeTransform"), ("NextConstructionIcon", "AgePrimitiveImage"),
+                ("NextConstructionName", "AgePrimitiveLabel"), ("NextConstructionRemainingTurns", "AgePrimitiveLabel"), ("NoNextConstructionGroup", "AgeTransform"));
+            RegisterWindow("Gui/ConstructionCompletedNotificationWindow", "ConstructionCompletedNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
+                ("CompletedConstructionLinePrefab", "Gui/ConstructionCompletedNotificationLine"), ("CompletedConstructionLinesTable", "AgeTransform"),
+                ("ContentContainer", "AgeTransform") }).ToArray());
+            // A system's population gained or lost, a line each.
+            RegisterWindow("Gui/PopulationChangeNotificationLine", "PopulationChangeNotificationLine", ("SystemName", "AgePrimitiveLabel"),
+                ("PopulationName", "AgePrimitiveLabel"), ("PopulationNb", "AgePrimitiveLabel"), ("TooltipReason", "AgeTooltip"));
+            RegisterWindow("Gui/PopulationChangeNotificationWindow", "PopulationChangeNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
+                ("PopulationChangeLinePrefab", "Gui/PopulationChangeNotificationLine"), ("PopulationChangeLinesTable", "AgeTransform"),
+                ("ContentContainer", "AgeTransform") }).ToArray());
             RegisterWindow("Gui/VictoryAchievedWinnerItem", "VictoryAchievedWinnerItem", ("EmpireLabel", "AgePrimitiveLabel"), ("VictoryLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/VictoryAchievedModalWindow", "VictoryAchievedModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("OutcomeTitle", "AgePrimitiveLabel"), ("OutcomeImage", "AgePrimitiveImage"), ("WinnerListGroup", "AgeTransform"), ("WinnerList", "AgeTransform"),
                 ("WinnerItemPrefab", "Gui/VictoryAchievedWinnerItem"), ("DescriptionLabel", "AgePrimitiveLabel"), ("ContinueButton", "AgeControlButton"),
                 ("ScoreScreenButton", "AgeTransform+AgeTooltip"));
             // The labels follow the player's empire (its notifier on the window).
-            RegisterWindow("Gui/DockLabelsWindow", "DockLabelsWindow+GuiPlayerEmpireChangeNotifier");
+            // A docking slot's label: its fleets' lozenge (the count of their ships, their roles and empire).
+            RegisterWindow("Gui/DockLabel", "DockLabel", ("LabelPole", "AgeTransform"), ("CenterTooltip", "AgeTooltip"), ("FleetLozenge", "GarrisonsLabelButton"),
+                ("FleetLozenge/PulseModifierSet", "AgeModifierSet"), ("FleetLozenge/ShipCountLabel", "AgePrimitiveLabel"),
+                ("FleetLozenge/LozengeChevronImage", "AgePrimitiveImage"), ("FleetLozenge/ExplorationShipIcon", "AgeTransform"),
+                ("FleetLozenge/ColonyShipIcon", "AgeTransform"), ("FleetLozenge/DestructionModuleIcon", "AgeTransform"),
+                ("PrivateersIconGroup", "AgeTransform"), ("PrivateersIcon", "AgePrimitiveImage"), ("CamouflageIcon", "AgePrimitiveImage"),
+                ("MinigameTeamsTable", "AgeTransform"));
+            RegisterWindow("Gui/DockLabelsWindow", "DockLabelsWindow+GuiPlayerEmpireChangeNotifier", ("LabelPrefab", "Gui/DockLabel"));
             RegisterWindow("Gui/DragDropWindow", "DragDropWindow", ("PopulationDraggedItem", "PopulationDraggedItem"),
                 ("ShipDesignModuleDraggedItem", "ShipDesignModuleDraggedItem"), ("CoordinationRequestDraggedItem", "CoordinationRequestDraggedItem"));
             RegisterWindow("Gui/FleetActionItem", "FleetActionItem", ("Toggle", "AgeControlToggle"), ("Button", "AgeControlButton"), ("IconImage", "AgePrimitiveImage"),
@@ -340,29 +376,87 @@ namespace Host
                     modifierSetTemplate.ModifierItems = new AgeModifierItem[0];
                     return modifierSetTemplate;
                 });
-            RegisterWindow("Gui/StarSystemConstructiblePanel", "StarSystemConstructiblePanel", ("ExpandButton", "AgeControlButton"), ("ConstructibleTable", "AgeTransform"));
-            RegisterWindow("Gui/StarSystemQueuePanel", "StarSystemQueuePanel", ("ExpandButton", "AgeControlButton"), ("ConstructionLinesTable", "AgeTransform"));
-            RegisterWindow("Gui/StarSystemHangarPanel", "StarSystemHangarPanel", ("ExpandButton", "AgeControlButton"), ("RetrofitButton", "AgeControlButton+AgeTooltip"));
+            // The constructibles' filter (all, improvements, ships): its toggle and its icons.
+            RegisterWindow("Gui/ConstructibleFilterIcon", "AgePrimitiveImage");
+            RegisterWindow("Gui/ConstructibleFilter", "ConstructibleFilter", ("Toggle", "AgeControlToggle"), ("Tooltip", "AgeTooltip"), ("IconsTable", "AgeTransform"),
+                ("IconPrefab", "Gui/ConstructibleFilterIcon"));
+            // A constructible that the star system screen lists: its icon, title, role (a ship design's) and the infinite mark.
+            RegisterWindow("Gui/StarSystemConstructibleItem", "StarSystemConstructibleItem+AgeTooltip", ("Button", "AgeControlButton"), ("Icon", "AgePrimitiveImage"),
+                ("Title", "AgePrimitiveLabel"), ("RoleGroup", "AgeTransform"), ("RoleIcon", "AgePrimitiveImage+AgeTooltip"), ("InfiniteGroup", "AgeTransform+AgeTooltip"));
+            RegisterWindow("Gui/StarSystemConstructiblePanel", "StarSystemConstructiblePanel", ("ExpandButton", "AgeControlButton"), ("ConstructibleTable", "AgeTransform"),
+                ("ConstructibleFiltersTable", "AgeTransform"), ("ConstructibleFilterPrefab", "Gui/ConstructibleFilter"), ("ConstructiblePrefab", "Gui/StarSystemConstructibleItem"));
+            // A construction in the queue: its rank, icon, title, progress, turns left and its money buyout's button.
+            RegisterWindow("Gui/ConstructionLine", "ConstructionLine+AgeTooltip", ("Rank", "AgePrimitiveLabel"), ("RoleIcon", "AgePrimitiveImage+AgeTooltip"),
+                ("Icon", "AgePrimitiveImage"), ("Title", "AgePrimitiveLabel"), ("Progress", "AgeTransform"), ("TurnIcon", "AgePrimitiveImage"),
+                ("InvalidIcon", "AgePrimitiveImage"), ("RemainingTurnLabel", "AgePrimitiveLabel"), ("TurnTooltip", "AgeTooltip"), ("MainButton", "AgeTransform"),
+                ("BuyoutButtons", "BuyoutButton"), ("BuyoutButtons/CostLabel", "AgePrimitiveLabel"), ("BuyoutButtons/Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/StarSystemQueuePanel", "StarSystemQueuePanel", ("ExpandButton", "AgeControlButton"), ("ConstructionLinesTable", "AgeTransform"),
+                ("ConstructionLinesScrollView", "AgeControlScrollView"), ("ConstructionLinesScrollView/viewport", "AgeTransform"),
+                ("ConstructionLinePrefab", "Gui/ConstructionLine"));
+            RegisterWindow("Gui/StarSystemHangarPanel", "StarSystemHangarPanel", ("ExpandButton", "AgeControlButton"), ("RetrofitButton", "AgeControlButton+AgeTooltip"),
+                ("GarrisonPanelPrefab", "Gui/GarrisonPanel"), ("GarrisonPanelsTable", "AgeTransform"), ("GarrisonPanelsScrollView", "AgeControlScrollView"),
+                ("GarrisonPanelsScrollView/viewport", "AgeTransform"), ("ActionBanner", "AgeTransform"), ("SelectAllButton", "AgeControlButton+AgeTooltip"),
+                ("CreateButton", "AgeControlButton+AgeTooltip"), ("RepairButton", "AgeControlButton+AgeTooltip"), ("ScrapButton", "AgeControlButton+AgeTooltip"),
+                ("SellButton", "AgeControlButton+AgeTooltip"), ("OtherEmpireBanner", "AgeTransform+AgeTooltip"), ("OtherEmpireContent", "AgePrimitiveLabel"));
+            // A figure of a system or a planet (growth, production, money, research, empire points...): its symbol and value.
+            RegisterWindow("Gui/FidsiDuplet", "ValueDuplet+AgeTooltip", ("Value", "AgePrimitiveLabel"), ("Symbol", "AgePrimitiveImage"));
             RegisterWindow("Gui/ColonyInfoSidePanel", "ColonyInfoSidePanel", ("ContentGroup", "AgeTransform"), ("MothershipNameLabel", "AgePrimitiveLabel"),
                 ("ResourcesBanner", "ResourcesPanel"), ("ResourcesBanner/ResourceItemsTable", "AgeTransform"), ("FidsiEnumerator", "FidsiEnumerator"),
-                ("FidsiEnumerator/FidsiGroup", "AgeTransform"), ("PolicyDroplist", "AgeControlDropList"), ("PolicyDroplist/CurrentItem", "AgeTransform"),
-                ("PolicyDroplist/PopupMenu", "AgeControlPopup"), ("PolicyDroplist/PopupMenu/Table", "AgeTransform"), ("PolicyDroplist/PopupMenu/ItemTemplate", "AgeTransform"));
+                ("FidsiEnumerator/FidsiGroup", "AgeTransform"), ("FidsiEnumerator/FidsiDupletPrefab", "Gui/FidsiDuplet"), ("PolicyDroplist", "AgeControlDropList"), ("PolicyDroplist/CurrentItem", "AgeTransform"),
+                ("PolicyDroplist/PopupMenu", "AgeControlPopup"), ("PolicyDroplist/PopupMenu/Table", "AgeTransform"), ("PolicyDroplist/PopupMenu/ItemTemplate", "AgeTransform"),
+                ("SystemBanner", "AgePrimitiveImage"), ("LevelGroup", "AgeTransform+AgeTooltip"), ("LevelLabel", "AgePrimitiveLabel"), ("HomeSystemImage", "AgePrimitiveImage"),
+                ("TradeInfrastructuremage", "AgePrimitiveImage+AgeTooltip"), ("SystemTitleLabel", "AgePrimitiveLabel"), ("RenameButton", "AgeControlButton+AgeTooltip"),
+                ("MothershipGroup", "AgeTransform"), ("SecurityAndUpkeepGroup", "AgeTransform"), ("SecurityAndTroopsTooltip", "AgeTooltip"),
+                ("SecurityValue", "AgePrimitiveLabel"), ("TroopsBreakdownValue", "AgePrimitiveLabel"), ("UpkeepLabel", "AgePrimitiveLabel"),
+                ("MilitaryStatusAndOwnershipGroup", "AgeTransform"), ("SystemMilitaryStatusGroup", "AgeTransform+AgeTooltip"),
+                ("SystemMilitaryStatusLabel", "AgePrimitiveLabel"), ("SystemMilitaryStatusIcon", "AgePrimitiveImage"), ("OwnershipGroup", "AgeTransform"),
+                ("OwnershipTooltip", "AgeTooltip"), ("OwnershipLabel", "AgePrimitiveLabel"), ("SpecialFeaturesTable", "AgeTransform"),
+                ("MothershipsGroup", "AgeTransform"), ("PolicyGroup", "AgeTransform"), ("TemporaryEffectsTable", "AgeTransform"));
             RegisterWindow("Gui/OutpostInfoSidePanel", "OutpostInfoSidePanel");
+            // A population's count in a system: its bar, symbol and count.
+            RegisterWindow("Gui/PopulationCount", "PopulationCount", ("Background", "AgePrimitiveImage"), ("Symbol", "AgePrimitiveImage+AgeModifierSet"),
+                ("Count", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
             RegisterWindow("Gui/ColonyPopulationSidePanel", "ColonyPopulationSidePanel",
                 ("StarSystemPopulationDetails", "Cyrotor.Unity.Framework.StarSystemPopulationDetails"), ("StarSystemPopulationDetails/PopulationCountsContainer", "AgeTransform"),
-                ("GrowthGaugeItem", "GrowthCircularGaugeItem"), ("GrowthGaugeItem/SystemGrowthTooltip", "AgeTooltip"));
+                ("StarSystemPopulationDetails/TotalPopulationValue", "AgePrimitiveLabel"), ("StarSystemPopulationDetails/PopulationCountPrefab", "Gui/PopulationCount"),
+                ("StarSystemPopulationDetails/OtherPopulationContainer", "AgeTransform"), ("StarSystemPopulationDetails/OtherPopulationValue", "AgePrimitiveLabel"),
+                ("GrowthGaugeItem", "GrowthCircularGaugeItem"), ("GrowthGaugeItem/SystemGrowthTooltip", "AgeTooltip"),
+                ("GrowthGaugeItem/TurnsBeforeNextPop", "AgePrimitiveLabel"), ("GrowthGaugeItem/NextPopulationIcon", "AgePrimitiveImage"),
+                ("GrowthGaugeItem/NextPopulationLabel", "AgePrimitiveLabel"), ("GrowthGaugeItem/GlobalGrowthGauge", "ProgressCircularDiffGauge"),
+                ("GrowthGaugeItem/GlobalGrowthGauge/MainGauge", "AgePrimitiveSector"), ("GrowthGaugeItem/GlobalGrowthGauge/PositiveDiffGauge", "AgePrimitiveSector"),
+                ("GrowthGaugeItem/GlobalGrowthGauge/NegativeDiffGauge", "AgePrimitiveSector"), ("ContentGroup", "AgeTransform"), ("GrowthLine", "AgeTransform"),
+                ("EmigrationGroup", "AgeTransform+AgeTooltip"), ("EmigrationLabel", "AgePrimitiveLabel"), ("ImmigrationGroup", "AgeTransform+AgeTooltip"),
+                ("ImmigrationLabel", "AgePrimitiveLabel"), ("OutpostsGroup", "AgeTransform+AgeTooltip"), ("OutpostsLabel", "AgePrimitiveLabel"),
+                ("HapinessGroup", "HappinessSidePanelItem"), ("HapinessGroup/HappinessValueLabel", "AgePrimitiveLabel"),
+                ("HapinessGroup/HappinessStatusLabel", "AgePrimitiveLabel"), ("HapinessGroup/HappinessTooltip", "AgeTooltip"),
+                ("RebellionGroup", "RebellionGroup"), ("RebellionGroup/RebellionStatusGroup", "AgeTransform"));
             RegisterWindow("Gui/ColonyHeroSidePanel", "ColonyHeroSidePanel", ("HeroTooltip", "AgeTooltip"), ("ClassTooltip", "AgeTooltip"), ("AffinityTooltip", "AgeTooltip"));
-            RegisterWindow("Gui/RepresentativesStarSystemSidePanel", "RepresentativesStarSystemSidePanel", ("PoliticsGaugesContainer", "AgeTransform"));
+            // A politics' representatives in a system, and its support's gauge.
+            RegisterWindow("Gui/SystemRepresentativeItem", "Cyrotor.Unity.Framework.SystemRepresentativeItem+AgeTooltip", ("ClassIcon", "AgePrimitiveImage"),
+                ("ProbabilityLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/PoliticsSensitivityGauge", "PoliticsSensitivityGauge", ("Clipper", "AgeTransform"), ("Gauge", "AgePrimitiveImage"), ("Icon", "AgePrimitiveImage"));
+            RegisterWindow("Gui/RepresentativesStarSystemSidePanel", "RepresentativesStarSystemSidePanel", ("PoliticsGaugesContainer", "AgeTransform"),
+                ("NoRepresentativesGroup", "AgeTransform"), ("RepresentativeItemsTable", "AgeTransform"), ("RepresentativeItemPrefab", "Gui/SystemRepresentativeItem"),
+                ("OpenPoliticalOverviewButton", "AgeTransform+AgeTooltip"), ("PoliticalSensitivityBreakdown", "AgeTransform"), ("PoliticsGaugesGrid", "AgePrimitiveImage"),
+                ("PoliticsSensitivityGaugePrefab", "Gui/PoliticsSensitivityGauge"));
             RegisterWindow("Gui/SpaceportSidePanel", "SpaceportSidePanel", ("SpaceportPopulationEnumerator", "PopulationEnumerator"));
+            // A system's improvements, which the player selects and scraps (the colony side panel's improvements button).
+            RegisterWindow("Gui/ImprovementItem", "ImprovementItem+AgeTooltip", ("Toggle", "AgeControlToggle"), ("Icon", "AgePrimitiveImage"),
+                ("Title", "AgePrimitiveLabel"), ("Upkeep", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/ImprovementsManagementModalWindow", "ImprovementsManagementModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("UpkeepLabel", "AgePrimitiveLabel"), ("ImprovementsTable", "AgeTransform"),
+                ("StarSystemImprovementItemPrefab", "Gui/ImprovementItem"), ("HeroGroup", "AgeTransform"), ("HeroPortrait", "AgePrimitiveImage"),
+                ("HeroName", "AgePrimitiveLabel"), ("HeroUpkeepLabel", "AgePrimitiveLabel"), ("HeroTooltip", "AgeTooltip"),
+                ("ScrapButton", "AgeControlButton"), ("ScrapButtonLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/StarSystemScreen", "StarSystemScreen", ("StarSystemConstructiblePanelPrefab", "Gui/StarSystemConstructiblePanel"),
                 ("StarSystemQueuePanelPrefab", "Gui/StarSystemQueuePanel"), ("StarSystemHangarPanelPrefab", "Gui/StarSystemHangarPanel"),
                 ("ConstructiblePanelContainer", "AgeTransform"), ("QueuePanelContainer", "AgeTransform"), ("HangarPanelContainer", "AgeTransform"),
                 ("ColonyInfoSidePanelPrefab", "Gui/ColonyInfoSidePanel"), ("OutpostInfoSidePanelPrefab", "Gui/OutpostInfoSidePanel"),
                 ("ColonyPopulationSidePanelPrefab", "Gui/ColonyPopulationSidePanel"), ("ColonyHeroSidePanelPrefab", "Gui/ColonyHeroSidePanel"),
                 ("RepresentativesStarSystemSidePanelPrefab", "Gui/RepresentativesStarSystemSidePanel"), ("SpaceportStarSystemSidePanelPrefab", "Gui/SpaceportSidePanel"),
-                ("ConstructionFeedbackFrame", "AgeTransform"));
+                ("ConstructionFeedbackFrame", "AgeTransform"), ("PreviousSystemButton", "AgeControlButton"), ("NextSystemButton", "AgeControlButton"));
             RegisterWindow("Gui/PlanetInfoSidePanel", "PlanetInfoSidePanel", ("ContentGroup", "AgeTransform"), ("FidsiEnumerator", "FidsiEnumerator"),
-                ("FidsiEnumerator/FidsiGroup", "AgeTransform"));
+                ("FidsiEnumerator/FidsiGroup", "AgeTransform"), ("FidsiEnumerator/FidsiDupletPrefab", "Gui/FidsiDuplet"));
             RegisterWindow("Gui/PlanetPopulationSidePanel", "PlanetPopulationSidePanel", ("PopulationsContainer", "AgeTransform"));
             RegisterWindow("Gui/FidsScoreLine", "FidsScoreLine", ("Icon", "AgePrimitiveLabel"), ("ScoreCellsTable", "AgeTransform"), ("Caption", "AgePrimitiveLabel"));
             RegisterWindow("Gui/PlanetScreen", "PlanetScreen", ("PlanetInfoSidePanelPrefab", "Gui/PlanetInfoSidePanel"),
@@ -445,7 +539,7 @@ namespace Host
             // The planet labels of the focused star system, in orbit, in its management and in its discovery, following the player's empire.
             RegisterWindow("Gui/PlanetLabelsWindow_SystemOrbital", "PlanetLabelsWindow_SystemOrbital+GuiPlayerEmpireChangeNotifier");
             RegisterWindow("Gui/PlanetLabelsWindow_SystemManagement", "PlanetLabelsWindow_SystemManagement+GuiPlayerEmpireChangeNotifier",
-                ("ConstructiblePanel", "PlanetConstructiblePanel"));
+                ("ConstructiblePanel", "PlanetConstructiblePanel"), ("MouseCatchingBackground", "AgeTransform"));
             RegisterWindow("Gui/PlanetLabelsWindow_SystemDiscovery", "PlanetLabelsWindow_SystemDiscovery", ("PlanetLabel", "PlanetLabel_SystemDiscovery"),
                 ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
                 ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
@@ -520,7 +614,8 @@ namespace Host
             RegisterWindow("Gui/ResearchStatusSidePanel", "ResearchStatusSidePanel", ("ContentGroup", "AgeTransform"), ("ResearchQueue", "AgeTransform"),
                 ("NetScienceLabel", "AgePrimitiveLabel"), ("NetScienceTooltip", "AgeTooltip"), ("ScienceSurplusGroup", "AgeTransform+AgeTooltip"),
                 ("ScienceSurplusLabel", "AgePrimitiveLabel"), ("ResearchQueueSW", "AgeControlScrollView"), ("EmptyResearchQueueLabel", "AgePrimitiveLabel"),
-                ("InsertionMarker", "AgeTransform"), ("DragFrame", "AgeTransform"));
+                ("InsertionMarker", "AgeTransform"), ("DragFrame", "AgeTransform"), ("ResearchQueueItemPrefab", "Gui/ResearchQueueItem"),
+                ("DragImage", "AgePrimitiveImage"));
             RegisterWindow("Gui/ResearchKeySidePanel", "ResearchKeySidePanel", new[] { ("ContentGroup", "AgeTransform"), ("ZoomInToggle", "AgeControlToggle"),
                 ("DisplayUnlocksToggle", "AgeControlToggle"), ("DisplayKeyToggle", "AgeControlToggle") }
                 .Concat(KeyGroups("Technology", "TechnologyKeyGroup", new[] { "NotAvailable", "Disabled", "Available", "Queued", "InProgress", "Researched" },
@@ -534,7 +629,35 @@ namespace Host
                     ("Tooltip", "AgeTooltip"), ("DeedBackground", "AgePrimitiveImage"), ("HighlightGroup", "AgeTransform"), ("MinimalImage", "AgePrimitiveImage"),
                     ("Key", "AgePrimitiveLabel"))).ToArray());
             // The technology wheel's quadrant and its icon, the tables' items.
-            RegisterWindow("Gui/TechnologyQuadrantItem", "TechnologyQuadrantItem", ("TechnologyStagesContainer", "AgeTransform"),
+            RegisterWindow("Gui/TechnologyStageItem", "TechnologyStageItem", ("TopArc", "AgePrimitiveArc"), ("BottomArc", "AgePrimitiveArc"),
+                ("LockGroup", "AgeTransform+AgeModifierSet"), ("BottomShadow", "AgePrimitiveSector+AgeModifierSet"), ("Arcs", "AgePrimitiveArc+AgeModifierSet"), ("BottomLockedArc", "AgePrimitiveArc"),
+                ("StageNameGroup", "AgeTransform"), ("StageTooltip", "AgeTooltip"), ("StageNameBackground", "AgePrimitiveSector"),
+                ("StageNumber", "AgePrimitiveLabel+GuiValueObserverMultiplier"), ("StageFrameLeft", "AgePrimitiveLineRadial"), ("StageFrameRight", "AgePrimitiveLineRadial"),
+                ("StageFrameTop", "AgePrimitiveArc"), ("StageNameHighlightTarget", "GuiHighlightShapeTarget"), ("BackgroundSector", "AgePrimitiveSector+AgeModifierSet"),
+                ("GodCursorUnlock", "AgeControlButton"), ("HighlightSector", "AgePrimitiveSector"), ("UnlockProgressContainer", "AgeTransform"),
+                ("TechnologyUnlocksContainer", "AgeTransform"), ("DeedItem", "DeedItem2+GuiValueObserverMultiplier"),
+                ("DeedItem/MinimizedGroup", "AgeTransform+GuiValueObserverBlender"), ("DeedItem/DetailedGroup", "AgeTransform+GuiValueObserverBlender"),
+                ("DeedItem/HighlightBackground", "AgeModifierSet+GuiValueObserverMultiplier"), ("DeedItem/Tooltip", "AgeTooltip"),
+                ("DeedItem/GodButton", "AgeControlButton"));
+            // A technology of the wheel, a link between two, an item of the research queue.
+            RegisterWindow("Gui/TechnologyItem2", "TechnologyItem2+GuiValueObserverMultiplier+AgeModifierSet", ("MainDisk", "AgePrimitiveSector"), ("Hover", "AgePrimitiveSector"),
+                ("MinimizedGroup", "AgeTransform+GuiValueObserverBlender"), ("DetailedGroup", "AgeTransform+GuiValueObserverBlender"), ("Toggle", "AgeControlToggle"), ("Tooltip", "AgeTooltip"),
+                ("TitleGroup", "AgeTransform"), ("TitleLabel", "AgePrimitiveLabel"), ("FirstInQueueGroup", "AgeTransform"),
+                ("PositionInQueueGroup", "AgeTransform"), ("PositionInQueueLabel", "AgePrimitiveLabel"), ("PulseCircle1", "AgePrimitiveArc+AgeModifierSet"),
+                ("PulseCircle2", "AgePrimitiveArc+AgeModifierSet"), ("TechnologyImage", "AgePrimitiveImage"), ("MinimalTechnologyImage", "AgePrimitiveImage"),
+                ("OuterCircle", "AgePrimitiveSector"), ("ProgressGauge", "AgePrimitiveSector"), ("AffinityGroup", "AgeTransform"),
+                ("TopSuggestionGroup", "AgeTransform"), ("BottomSuggestionGroup", "AgeTransform"), ("BottomSuggestionTitle", "AgePrimitiveLabel"),
+                ("BottomSuggestionTooltip", "AgeTooltip"), ("AffinityTooltip", "AgeTooltip"), ("AffinityIcon", "AgePrimitiveImage"),
+                ("CostModifierGroup", "AgeTransform+AgeTooltip"), ("CostModifierReduced", "AgeTransform"), ("CostModifierIncreased", "AgeTransform"),
+                ("TechnologyUnlocksContainer", "AgeTransform+AgeModifierSet"), ("TechnologyUnlockArcsContainer", "AgeTransform+AgeModifierSet"),
+                ("TechnologyUnlocksHover", "AgeControlHoverArea+GuiValueObserverMultiplier"), ("BlinkingFrame", "AgeTransform"),
+                ("HighlightTarget", "GuiHighlightShapeTarget"), ("TurnsGroup", "AgeTransform"), ("TurnsLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/TechnologyLinkItem2", "TechnologyLinkItem2", ("Line1", "AgePrimitiveLineRadial"), ("Line2", "AgePrimitiveLineRadial"),
+                ("Arc1", "AgePrimitiveArc"), ("Arc2", "AgePrimitiveArc"), ("Spark", "TechnologyLinkSpark"));
+            RegisterWindow("Gui/ResearchQueueItem", "ResearchQueueItem", ("DragArea", "AgeControlDragArea"), ("MainDisk", "AgePrimitiveSector"),
+                ("Hover", "AgePrimitiveSector"), ("Button", "AgeControlButton"), ("Tooltip", "AgeTooltip"), ("FirstInQueueGroup", "AgeTransform"),
+                ("TurnsGroup", "AgeTransform"), ("TurnsLabel", "AgePrimitiveLabel"), ("TechnologyImage", "AgePrimitiveImage"));
+            RegisterWindow("Gui/TechnologyQuadrantItem", "TechnologyQuadrantItem", ("TechnologyStagePrefab", "Gui/TechnologyStageItem"), ("TechnologyStagesContainer", "AgeTransform"),
                 ("TransparencyController", "GuiValueController"), ("DeedBackground", "AgeTransform+GuiValueObserverMultiplier"),
                 ("BackgroundSector", "AgePrimitiveSector"), ("HighlightSector", "AgePrimitiveSector+GuiValueObserverMultiplier"),
                 ("CenterBackgroundDesaturated", "AgePrimitiveSector"), ("CenterBackground", "AgePrimitiveSector"),
@@ -546,7 +669,8 @@ namespace Host
                 ("MainContainer", "AgeTransform"), ("Viewport", "AgeTransform+GuiValueController+GuiValueObserverMultiplier+AgeModifierSet+AgeControlDragArea"),
                 ("TechnologyQuadrantPrefab", "Gui/TechnologyQuadrantItem"), ("TechnologyQuadrantsContainer", "AgeTransform"), ("CenterWheel", "AgeTransform"),
                 ("TechnologyQuadrantIconPrefab", "Gui/TechnologyQuadrantIcon"), ("QuadrantIconsContainer", "AgeTransform"),
-                ("TechnologiesContainer", "AgeTransform"), ("TechnologyLinksContainer", "AgeTransform+GuiValueObserverBlender"),
+                ("TechnologyItemPrefab", "Gui/TechnologyItem2"), ("TechnologiesContainer", "AgeTransform"), ("TechnologyLinkItemPrefab", "Gui/TechnologyLinkItem2"),
+                ("TechnologyLinksContainer", "AgeTransform+GuiValueObserverBlender"), ("HighlightFrame", "AgeTransform"), ("StageHighlightTargetsGroup", "AgeTransform"),
                 ("TechnologyLookupPanel", "TechnologyLookupPanel"), ("TechnologyLookupPanel/LookupTextField", "AgeControlTextField"),
                 ("TechnologyLookupPanel/LookupTextField/Label", "AgePrimitiveLabel"), ("TechnologyLookupPanel/MatchesGroup", "AgeTransform"),
                 ("TechnologyLookupPanel/MatchesCountField", "GuiValueField"));
@@ -645,6 +769,39 @@ namespace Host
                 ("RenameFleetButton", "AgeControlButton+AgeTooltip"), ("RetrofitFleetButton", "AgeControlButton+AgeTooltip"),
                 ("DisbandFleetButton", "AgeControlButton+AgeTooltip"), ("FleetButtonsGroup", "AgeTransform"), ("ShipButtonsGroup", "AgeTransform"),
                 ("ShipDesignButtonsGroup", "AgeTransform"));
+            // The academy screen (the control banner's academy button): the empire's heroes, a card each with its navigation pill, and their
+            // buttons; its academy and hero unlock side panels; the window where a hero's star system is chosen.
+            (string, string)[] Tooltipped(params string[] names) => names.Select(name => (name, "AgeTransform+AgeTooltip")).ToArray();
+            RegisterWindow("Gui/AcademyInfoSidePanel", "AcademyInfoSidePanel", new[] { ("ContentGroup", "AgeTransform"), ("Banner", "AgePrimitiveImage"),
+                ("AcademyTitle", "AgePrimitiveLabel"), ("ProgressCircularGauge", "ProgressCircularGauge"), ("ProgressCircularGauge/BackgroundGauge", "AgePrimitiveSector"),
+                ("ProgressCircularGauge/MainGauge", "AgePrimitiveSector"), ("LevelLabel", "AgePrimitiveLabel"), ("AcademyLocationValue", "AgePrimitiveLabel"),
+                ("AcademyOwnerValue", "AgePrimitiveLabel"), ("AcademyHeroesCountTitle", "AgePrimitiveLabel"), ("AcademyLocationGroup", "AgeTransform"),
+                ("AcademyOwnerGroup", "AgeTransform"), ("AcademyDestroyedLabel", "AgeTransform") }.Concat(Tooltipped("LocateSystemButton", "AcademyOwnerButton")).ToArray());
+            RegisterWindow("Gui/HeroUnlockSidePanel", "HeroUnlockSidePanel", ("ContentGroup", "AgeTransform"), ("HeroUnlockGaugesTable", "AgeTransform"));
+            RegisterWindow("Gui/AcademyHeroNavigationPill", "AcademyHeroNavigationPill", ("Toggle", "AgeControlToggle"));
+            RegisterWindow("Gui/HeroDetailedCard", "HeroDetailedCard", new[] { ("Toggle", "AgeControlToggle"), ("ContentModifier", "AgeModifierSet"),
+                ("PortraitImage", "AgePrimitiveImage"), ("NameLabel", "AgePrimitiveLabel"), ("PortraitDisplay", "AnimatedPortraitDisplay"),
+                ("PoliticalLeaderLine", "AgeTransform"), ("PoliticalLeaderLabel", "AgePrimitiveLabel"), ("ClassLabel", "AgePrimitiveLabel"),
+                ("PoliticsLabel", "AgePrimitiveLabel"), ("AffinityLabel", "AgePrimitiveLabel"), ("ClassIcon", "AgePrimitiveImage"), ("PoliticsIcon", "AgePrimitiveImage"),
+                ("AffinityIcon", "AgePrimitiveImage"), ("ExperienceGauge", "ProgressCircularGauge"), ("ExperienceGauge/BackgroundGauge", "AgePrimitiveSector"),
+                ("ExperienceGauge/MainGauge", "AgePrimitiveSector"), ("ExperienceLabel", "AgePrimitiveLabel"), ("LevelLabel", "AgePrimitiveLabel"),
+                ("UnspentSkillsGroup", "AgeTransform"), ("UnspentSkillsValue", "AgePrimitiveLabel"), ("HealthIcon", "AgePrimitiveImage"), ("HealthLabel", "AgePrimitiveLabel"),
+                ("HeroMasteryPanel", "HeroMasteryPanel"), ("HeroMasteryPanel/MasteryLinesContainer", "AgeTransform"), ("UpkeepLabel", "AgePrimitiveLabel"),
+                ("AssignmentGroup", "AgeTransform"), ("AssignmentLabel", "AgePrimitiveLabel"), ("AssignmentIcon", "AgePrimitiveImage"), ("Cooldown", "AgeTransform"),
+                ("CooldownLabel", "AgePrimitiveLabel"), ("DescriptionScrollview", "AgeControlScrollView"), ("DescriptionLabel", "AgePrimitiveLabel"),
+                ("ShipImage", "AgePrimitiveImage"), ("ShipTitle", "AgePrimitiveLabel"), ("HeroTooltip", "AgeTooltip"), ("ClassTooltip", "AgeTooltip"),
+                ("PoliticsTooltip", "AgeTooltip"), ("AffinityTooltip", "AgeTooltip"), ("AssignmentTooltip", "AgeTooltip"), ("HealthTooltip", "AgeTooltip"),
+                ("ShipTooltip", "AgeTooltip") });
+            RegisterWindow("Gui/SystemSelectionModalWindow", "SystemSelectionModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("GuiTable", "GuiTable"), ("GuiTable/HeaderPrefab", "Gui/GuiTableHeader"), ("GuiTable/LinePrefab", "Gui/GuiTableLine"),
+                ("GuiTable/HeadersTable", "AgeTransform"), ("GuiTable/LinesTable", "AgeTransform"), ("GuiTable/LinesScrollView", "AgeControlScrollView"),
+                ("ValidateButton", "AgeControlButton+AgeTooltip"));
+            RegisterWindow("Gui/AcademyScreen", "AcademyScreen+GuiPlayerEmpireChangeNotifier", new[] { ("AcademyInfoSidePanelPrefab", "Gui/AcademyInfoSidePanel"),
+                ("HeroUnlockSidePanelPrefab", "Gui/HeroUnlockSidePanel"), ("HeroCardPrefab", "Gui/HeroDetailedCard"), ("HeroCardsTable", "AgeTransform+AgeModifierSet"),
+                ("HeroCardsTableContainer", "AgeTransform"), ("HeroPillPrefab", "Gui/AcademyHeroNavigationPill"), ("HeroPillsTable", "AgeTransform"),
+                ("HeroNavigationLeftButton", "AgeTransform"), ("HeroNavigationRightButton", "AgeTransform"), ("HeroNavigationIndexLabel", "AgePrimitiveLabel"),
+                ("HeroButtonsGroup", "AgeTransform"), ("HeroHealButtonLabel", "AgePrimitiveLabel") }.Concat(Tooltipped("HeroHealButton", "HeroInspectButton",
+                "HeroAssignFleetButton", "HeroAssignSystemButton", "HeroCreateFleetButton", "HeroUnassignButton", "HeroShowAssignmentLocationButton")).ToArray());
             // The economy screen (F3, the control banner's economy button): its economy tab (the luxuries' and strategics' stocks, an item a
             // resource, the recipes and the trading companies) and its marketplace tab (the salable resources, an item each, and the lots to buy,
             // a line each, with their sections' tab radios; the taxes, the exchange's transactions, the events and ads banners); its inflation
@@ -732,6 +889,72 @@ namespace Host
                 ("MarketplacePanel/ExchangeInformationsPanel/NotOwnerLabel", "AgePrimitiveLabel"), ("MarketplacePanel/AdsBanner", "MarketplaceAdBanner"),
                 ("MarketplacePanel/AdsBanner/TravelatorParent", "AgeTransform"), ("MarketplacePanel/EventsBanner", "MarketplaceEventsBanner"),
                 ("MarketplacePanel/EventsBanner/TravelatorParent", "AgeTransform") }).ToArray());
+            // The senate screen (the control banner's senate button): its assembly (a support line a politics, the pie chart), its
+            // senators (a card each), its active laws (a card a slot, the vote button that opens the laws window), the population census;
+            // its government, next election and support history side panels. The laws window: its filters, a card a law, the selected
+            // law's details and its vote and abrogate buttons.
+            RegisterWindow("Gui/EffectLine", "AgePrimitiveLabel");
+            RegisterWindow("Gui/PoliticalSupportLine", "PoliticalSupportLine", ("TitleLabel", "AgePrimitiveLabel"), ("SupportLabel", "AgePrimitiveLabel"),
+                ("HoverArea", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/SenatorCard", "SenatorCard", ("MainGroup", "AgeTransform"), ("NoSkillsLabel", "AgePrimitiveLabel"),
+                ("NoMatchingHeroLabel", "AgePrimitiveLabel"), ("SenatorSkillsTable", "AgeTransform"), ("HoverArea", "AgeControlHoverArea"), ("LockedGroup", "AgeTransform"),
+                ("LockIcon", "AgePrimitiveImage"), ("EmptyGroup", "AgeTransform"), ("EmptyIcon", "AgePrimitiveImage"), ("HighlightTarget", "GuiHighlightShapeTarget"),
+                ("SenatorImage", "AgePrimitiveImage"), ("PortraitTooltip", "AgeTooltip"), ("PoliticsTooltip", "AgeTooltip"), ("ExperienceTooltip", "AgeTooltip"),
+                ("PoliticsNameLabel", "AgePrimitiveLabel"), ("PoliticsExperienceLabel", "AgePrimitiveLabel"), ("PoliticsExperienceGaugeBackground", "AgeTransform"),
+                ("PoliticsExperienceGauge", "AgeTransform"), ("ExperienceMarkersGroup", "AgeTransform"), ("HeroExperienceGroup", "AgeTransform"),
+                ("ExperienceGauge", "ProgressCircularGauge"), ("LevelLabel", "AgePrimitiveLabel"), ("AnimatedPortraitDisplay", "AnimatedPortraitDisplay"));
+            RegisterWindow("Gui/LawCard", "LawCard", ("Toggle", "AgeControlToggle"), ("DoubleClickButton", "AgeControlButton"), ("IconGroup", "AgeTransform"),
+                ("LawIcon", "AgePrimitiveImage"), ("TitleGroup", "AgeTransform"), ("LawShortTitle", "AgePrimitiveLabel"), ("UnsupportedForeground", "AgeTransform"),
+                ("BannerGroup", "AgeTransform"), ("PoliticsIcon", "AgePrimitiveImage"), ("ForcedLawFrame", "AgeTransform"), ("ForcedLawIcon", "AgePrimitiveImage+AgeTooltip"),
+                ("Tooltip", "AgeTooltip"), ("ActiveSymbol", "AgeTransform"), ("ContextualAlertIcon", "AgeTransform"), ("HighlightTarget", "GuiHighlightShapeTarget"));
+            RegisterWindow("Gui/PopulationCensusArc", "PopulationCensusArc", ("Arc", "AgePrimitiveArc"), ("LabelsContainer", "AgeTransform"),
+                ("AffinityLabel", "AgePrimitiveLabel"), ("CountLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"), ("MultiLine", "Horizontal4MultiLine"),
+                ("Point", "AgeTransform"), ("SubInfosTable", "AgeTransform"), ("CollectionTable", "AgeTransform"), ("PopulationBoostLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/ElectionActionToggle", "ElectionActionToggle", ("Toggle", "AgeControlToggle"), ("TitleLabel", "AgePrimitiveLabel"),
+                ("CostLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/SupportHistoryCurve", "Cyrotor.Unity.Framework.SupportHistoryCurve", ("PoliticsGroup", "AgeTransform"), ("PoliticsImage", "AgePrimitiveImage"),
+                ("PoliticsTooltip", "AgeTooltip"), ("Polyline", "AgePrimitivePolyline"));
+            RegisterWindow("Gui/GovernmentTypeSidePanel", "GovernmentTypeSidePanel", ("ContentGroup", "AgeTransform"), ("GovernmentTypeImage", "AgePrimitiveImage+AgeTooltip"),
+                ("GovernmentTypeLabel", "AgePrimitiveLabel+AgeTooltip"), ("GovernmentTypeTooltip", "AgeTooltip"), ("PanelFeatureEffects", "PanelFeatureEffects"),
+                ("PanelFeatureEffects/TitleLabel", "AgePrimitiveLabel"), ("PanelFeatureEffects/EffectMapper", "GuiEffectMapper"),
+                ("PanelFeatureEffects/EffectMapper/EffectLinePrefab", "Gui/EffectLine"), ("PanelFeatureEffects/EffectMapper/EffectLinesTable", "AgeTransform"),
+                ("GovernmentChangeButton", "AgeControlButton+AgeTooltip"));
+            RegisterWindow("Gui/NextElectionSidePanel", "NextElectionSidePanel", ("ContentGroup", "AgeTransform"), ("TurnsBeforeNextElectionLabel", "AgePrimitiveLabel"),
+                ("ElectionActionsGroup", "AgeTransform"), ("ElectionActionsNoneLabel", "AgePrimitiveLabel"), ("ElectionActionsTable", "AgeTransform"),
+                ("ElectionActionPrefab", "Gui/ElectionActionToggle"), ("SurveyButton", "AgeTransform+AgeTooltip"), ("SurveyLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/SupportHistorySidePanel", "SupportHistorySidePanel", ("ContentGroup", "AgeTransform"), ("SupportHistoryContainer", "AgeTransform"),
+                ("SupportHistoryPrefab", "Gui/SupportHistoryCurve"), ("InsufficientDataLabel", "AgePrimitiveLabel"), ("InsufficientDataImage", "AgePrimitiveImage"));
+            RegisterWindow("Gui/SenateScreen", "SenateScreen+GuiPlayerEmpireChangeNotifier", ("GovernmentTypeSidePanelPrefab", "Gui/GovernmentTypeSidePanel"),
+                ("NextElectionSidePanelPrefab", "Gui/NextElectionSidePanel"), ("SupportHistorySidePanelPrefab", "Gui/SupportHistorySidePanel"),
+                ("PoliticalAssemblyPanel", "PoliticalAssemblyPanel"), ("PoliticalAssemblyPanel/PoliticalSupportLinePrefab", "Gui/PoliticalSupportLine"),
+                ("PoliticalAssemblyPanel/PoliticalSupportLinesTable", "AgeTransform"), ("PoliticalAssemblyPanel/PoliticalSupportLinesScrollView", "AgeControlScrollView"),
+                ("PoliticalAssemblyPanel/PoliticalSupportPieChart", "PieChart+AgePrimitiveViewport"), ("PoliticalAssemblyPanel/PoliticalSupportPieChart/PieChart3D", "Senate3DPieChart"),
+                ("PoliticalAssemblyPanel/PieChartTooltip", "AgeTooltip"), ("PoliticalAssemblyPanel/TotalRepresentativesCount", "AgePrimitiveLabel"),
+                ("PoliticalAssemblyPanel/TooltipAnchor", "AgeTransform"), ("PoliticalAssemblyPanel/HighlightContainer", "AgeTransform"),
+                ("SenatorsPanel", "SenatorsPanel"), ("SenatorsPanel/SenatorCardPrefab", "Gui/SenatorCard"), ("SenatorsPanel/SenatorCardsTable", "AgeTransform"),
+                ("SenatorsPanel/HighlightContainer", "AgeTransform"), ("ActiveLawsPanel", "ActiveLawsPanel"), ("ActiveLawsPanel/LawCardPrefab", "Gui/LawCard"),
+                ("ActiveLawsPanel/LawCardsTable", "AgeTransform"), ("ActiveLawsPanel/HighlightContainer", "AgeTransform"),
+                ("ActiveLawsPanel/AbrogateButton", "AgeControlButton+AgeTooltip"), ("ActiveLawsPanel/VoteLawsButton", "AgeControlButton+AgeTooltip"),
+                ("ActiveLawsPanel/LawUpkeepLabel", "AgePrimitiveLabel"), ("PopulationCensusPanel", "PopulationCensusPanel"),
+                ("PopulationCensusPanel/PopulationCensusArcPrefab", "Gui/PopulationCensusArc"), ("PopulationCensusPanel/PopulationCensusArcsContainer", "AgeTransform"),
+                ("PopulationCensusPanel/TotalCountLabel", "AgePrimitiveLabel"), ("PopulationCensusPanel/PopulationDetailsButton", "AgeControlButton"),
+                ("PopulationCensusPanel/GeneManagementButton", "AgeControlButton"), ("PopulationCensusPanel/HighlightContainer", "AgeTransform"));
+            RegisterWindow("Gui/LawFilter", "LawFilter", ("Toggle", "AgeControlToggle"), ("TitleLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/LawsManagementModalWindow", "LawsManagementModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("LawFilterPrefab", "Gui/LawFilter"), ("LawCardPrefab", "Gui/LawCard"), ("LawFiltersRadioGroup", "GuiRadioGroup"),
+                ("LawFiltersRadioGroup/TogglesTable", "AgeTransform"), ("LawFiltersTable", "AgeTransform"), ("LawCardsTable", "AgeTransform"),
+                ("VotedLawSlotsLabel", "AgePrimitiveLabel+AgeTooltip"), ("CurrentPrestigeLabel", "AgePrimitiveLabel"), ("LawTitle", "AgePrimitiveLabel"),
+                ("LawShortTitle", "AgePrimitiveLabel"), ("LawIcon", "AgePrimitiveImage"), ("PoliticsIcon", "AgePrimitiveImage"), ("LawDescription", "AgePrimitiveLabel"),
+                ("LawDetails", "AgeTransform"), ("VoteButton", "AgeControlButton+AgeTooltip"), ("AbrogateButton", "AgeControlButton+AgeTooltip"),
+                ("VoteButtonTooltip", "AgeTooltip"), ("PanelFeatureEffects", "PanelFeatureEffects"), ("PanelFeatureEffects/TitleLabel", "AgePrimitiveLabel"),
+                ("PanelFeatureEffects/EffectMapper", "GuiEffectMapper"), ("PanelFeatureEffects/EffectMapper/EffectLinePrefab", "Gui/EffectLine"),
+                ("PanelFeatureEffects/EffectMapper/EffectLinesTable", "AgeTransform"), ("PanelFeatureLawUpkeep", "PanelFeatureLawUpkeep"),
+                ("PanelFeatureLawUpkeep/TitleLabel", "AgePrimitiveLabel"), ("PanelFeatureLawUpkeep/EffectMapper", "GuiEffectMapper"),
+                ("PanelFeatureLawUpkeep/EffectMapper/EffectLinePrefab", "Gui/EffectLine"), ("PanelFeatureLawUpkeep/EffectMapper/EffectLinesTable", "AgeTransform"),
+                ("PanelFeatureLawUpkeep/NoUpkeepLabel", "AgePrimitiveLabel"), ("TotalUpkeepLabel", "AgePrimitiveLabel"),
+                ("PanelFeatureExperience", "PanelFeaturePoliticsExperiencePrerequisite"), ("PanelFeatureExperience/ExperienceMarkersGroup", "AgeTransform"),
+                ("PanelFeatureExperience/PoliticsCurrentExperienceMarker", "AgeTransform"), ("PanelFeatureExperience/PoliticsExperienceGauge", "AgeTransform"),
+                ("PanelFeatureExperience/PoliticsExperienceValue", "AgePrimitiveLabel"));
         }
 
         public static void Build(string sceneName)
@@ -795,8 +1018,56 @@ namespace Host
             var overview = Child(galaxyView, "GalaxyOverview");
             Script(overview, "GalaxyViewCameraController");
             var overviewLevel = Script(overview, "GalaxyViewLevel_GalaxyOverview");
+            // The GPU colours of the galaxy's entities, which load as the view starts (GPUColorEvolutionManager.Start).
+            Script(Child(galaxyView, "GPUColorEvolution"), "GPUColorEvolutionManager");
+            // The system management level, where a focused colonised star system shows.
+            var systemManagement = Child(galaxyView, "SystemManagement");
+            Script(systemManagement, "SystemManagementCameraController");
+            Script(systemManagement, "GalaxyViewLevel_SystemManagement");
             // The galaxy that the view maps its game's galaxy to (ClassGalaxy, Public/View): missing art, a blank placeholder.
             Resources.Register("Galaxy", () => new GameObject("Galaxy"));
+            // A star system (ClassStarSystem) with its vision and influence range disks and the anchor of the system management
+            // camera, and a fleet (ClassGarrisonFleet): missing art, blank placeholders.
+            Resources.Register("StarSystem", () =>
+            {
+                var starSystem = new GameObject("StarSystem");
+                Script(Child(starSystem, "VisionRange"), "DiskRenderer", ("managerIndex", 0), ("writeInFow", false));
+                Script(Child(starSystem, "InfluenceRange"), "DiskRenderer", ("managerIndex", 1), ("writeInFow", false));
+                Script(starSystem, "GalaxyStarSystem", ("SystemManagementCameraAnchor", Child(starSystem, "CameraAnchor").transform));
+                return starSystem;
+            });
+            Resources.Register("Fleet", () =>
+            {
+                var fleet = new GameObject("Fleet");
+                Script(Child(fleet, "VisionRange"), "DiskRenderer", ("writeInFow", false));
+                Script(fleet, "GalaxyFleetCursorTarget");
+                Script(fleet, "GalaxyFleet");
+                return fleet;
+            });
+            Resources.Register("FleetBody", () => new GameObject("FleetBody"));
+            // An empire's hangar at a star system (ClassGarrisonHangar), with its selection's feedback.
+            Resources.Register("Hangar", () =>
+            {
+                var hangar = new GameObject("Hangar");
+                Script(hangar, "GalaxyHangarCursorTarget", ("selectorGameObject", Child(hangar, "Selector")));
+                Script(hangar, "GalaxyHangar");
+                return hangar;
+            });
+            // An empire's docking slot at a star system, where its fleets in orbit show, with its selection's feedback.
+            Resources.Register("Prefabs/Game/Dock/DockingSlotWithHangar", () =>
+            {
+                var slot = new GameObject("DockingSlotWithHangar");
+                Script(slot, "DockingSlotCursorTarget", ("selectorGameObject", Child(slot, "Selector")));
+                return slot;
+            });
+            // A star system's probe slot, stored inactive.
+            Resources.Register("Prefabs/Game/Probe/ProbeSlot", () =>
+            {
+                var slot = new GameObject("ProbeSlot");
+                Script(slot, "ProbeBayCursorTarget");
+                slot.SetActive(false);
+                return slot;
+            });
             Script(galaxyView, "GalaxyView", ("DefaultGalaxyViewLevel", overviewLevel), ("TargetGalaxyViewLevel", overviewLevel),
                 ("GalaxyViewTechniques", new[] { TechniquePrefab() }));
             var generator = new GameObject("GalaxyGenerator").AddComponent<Generator.GeneratorObjectSetup>();
@@ -842,7 +1113,8 @@ namespace Host
             manager.InterTaskLapse = 0f;
             manager.TasksCompletePause = 0f;
             generator.GetComponent<Generator.GridGeometryManager>().NodePrefab = new GameObject("Node");
-            generator.GetComponent<Generator.GridGeometryManager>().NodePrefab.AddComponent<Generator.Items.Node>();
+            // Each node a star of one type (a descriptor of type StarType).
+            generator.GetComponent<Generator.GridGeometryManager>().NodePrefab.AddComponent<Generator.Items.Node>().tags = new System.Collections.Generic.List<string> { "StarTypeYellow" };
             generator.GetComponent<Generator.GridGeometryManager>().LinkPrefab = new GameObject("Link");
             generator.GetComponent<Generator.GridGeometryManager>().LinkPrefab.AddComponent<Generator.Items.Link>();
             generator.AddComponent<Generator.ConfigurationManager>();
@@ -881,11 +1153,15 @@ namespace Host
         {
             var camera = new GameObject("Camera").AddComponent<Camera>();
             Script(camera.gameObject, "CameraPreRenderHookHandler");
+            // The camera of the always activated context (RendererContextIndex), whose hook the GPU colours evolve on.
+            Script(Child(camera.gameObject, "AllwaysActivatedCamera").AddComponent<Camera>().gameObject, "CameraPreRenderHookHandler", ("rendererContextIndex", 5));
+            // The camera of the galaxy's scan views (RendererContextIndex.GalaxyScanView), whose quads draw the systems' figures.
+            Script(Child(camera.gameObject, "GalaxyScanViewCamera").AddComponent<Camera>().gameObject, "CameraPreRenderHookHandler", ("rendererContextIndex", 4));
             return camera;
         }
 
         // The galaxy view's ancillaries, each on a child of the technique prefab, which the technique ignites.
-        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "GalaxyEntityFactory", "GalaxyLayerController", "VisibleDockingSlotRepository",
+        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "DiskRendererManagerDispatcher", "CurvedLineRendererManager", "GalaxyEntityFactory", "GalaxyLayerController", "VisibleDockingSlotRepository",
             "GuiSelectedGarrisonsRepository", "VisibleGalaxyFleetRepository", "VisibleGalaxyHangarRepository" };
 
         // The galaxy view's default technique, which the galaxy view instantiates once the runtime is loaded.
@@ -897,6 +1173,12 @@ namespace Host
                 Script(technique, "GalaxyViewTechniqueDefault", ("Name", "Default"));
                 foreach (var ancillary in TechniqueAncillaries)
                     Script(Child(technique, ancillary), ancillary);
+                // The disks' renderers, by manager index: the vision ranges' (0) and the influence ranges' (1).
+                var disks = technique.transform.Find("DiskRendererManagerDispatcher").gameObject;
+                Script(disks, "DiskRendererManager");
+                Script(disks, "DiskRendererManager", ("managerIndex", 1));
+                // The scan views' quads.
+                Script(Child(technique, "QuadRendererManager"), "QuadRendererManager", ("rendererContextIndex", 4));
                 return technique;
             });
             return Resources.Load<GameObject>("GalaxyViewTechniqueDefault");
@@ -956,6 +1238,8 @@ namespace Host
                 if (PartValues.TryGetValue(path + "/" + part.Path, out var values))
                     values(components[part.Path]);
             }
+            if (PartValues.TryGetValue(path, out var windowValues))
+                windowValues(components[""]);
             return window;
         });
 
@@ -990,14 +1274,31 @@ namespace Host
         // (a blank placeholder) where the code measures text, the animation of a label's text where the code fills its values, the
         // technology screen's viewport, which moves and zooms through its modifier set (its position, then its zoom controller's value),
         // the end-turn timers' arcs, whose end angle runs down with the time left, the players' list, which fades in and out, and the
-        // options' and the custom faction panel's drop lists and the design window's hulls, which show their items' labels.
+        // options' and the custom faction panel's drop lists and the design window's hulls, which show their items' labels, and the academy's hero cards, which scroll to the chosen one.
         static readonly Action<Component> BlankFont = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>());
+        // A technology stage's sector or arc, which unfolds from its middle to its two bounds.
+        static Action<Component> Unfold(string className) => part => part.GetComponent<AgeModifierSet>().ModifierItems =
+            new[] { Interpolation(className, "MinAngle"), Interpolation(className, "MaxAngle") };
+        // A technology's unlocks, which fade in and out.
+        static readonly Action<Component> Fade = part => part.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") };
         static readonly Action<Component> TimerArc = arc => arc.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgePrimitiveArc", "MaxAngle") };
         static readonly Action<Component> ShowLabels = dropList => ((AgeControlDropList)dropList).ShowLabels = true;
+        static readonly Action<Component> BlankImage = image => Field(typeof(AgePrimitiveImage), "image").SetValue(image, new Texture2D(4, 4) { name = image.name });
         static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new(CustomFactionDropLists.ToDictionary(
             dropList => "Gui/CustomFactionPanel/" + dropList, dropList => ShowLabels))
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = BlankFont,
+            ["Gui/ResearchQueueItem/TurnsLabel"] = BlankFont,
+            // A technology suggested in the technology notification enters late after the one before it (its two animations).
+            ["Gui/TechnologyItem2"] = item => item.GetComponent<AgeModifierSet>().ModifierItems =
+                new[] { Interpolation("AgeTransform", "Alpha"), Interpolation("AgeTransform", "Y") },
+            ["Gui/TechnologyItem2/TurnsLabel"] = BlankFont,
+            ["Gui/TechnologyItem2/TechnologyUnlocksContainer"] = Fade,
+            ["Gui/TechnologyItem2/TechnologyUnlockArcsContainer"] = Fade,
+            ["Gui/TechnologyStageItem/StageNumber"] = BlankFont,
+            ["Gui/TechnologyStageItem/BottomShadow"] = Unfold("AgePrimitiveSector"),
+            ["Gui/TechnologyStageItem/Arcs"] = Unfold("AgePrimitiveArc"),
+            ["Gui/TechnologyStageItem/BackgroundSector"] = Unfold("AgePrimitiveSector"),
             ["Gui/ConstellationLabel/ConstellationNameLabel"] = BlankFont,
             ["Gui/StarSystemLabel/StarSystemNameGroup"] = group =>
             {
@@ -1015,9 +1316,11 @@ namespace Host
             ["Gui/EndTurnWindow/CommonTimerArc"] = TimerArc,
             ["Gui/EndTurnWindow/OvertimeTimerArc"] = TimerArc,
             ["Gui/EndTurnWindow/LastPlayerTimerArc"] = TimerArc,
+            ["Gui/AcademyScreen/HeroCardsTable"] = table => table.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "PixelOffsetLeft") },
             ["Gui/EndTurnWindow/PlayersListPanel"] = panel => panel.GetComponent<AgeModifierSet>().ModifierItems =
                 new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ScanNodeLabel/NameLabel"] = BlankFont,
+            ["Gui/RepresentativesStarSystemSidePanel/PoliticsGaugesGrid"] = grid => Field(typeof(AgePrimitiveImage), "image").SetValue(grid, new Texture2D(4, 4)),
             ["Gui/ModdingScreen/SelectedModPanel/MainContent"] = content => content.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ModdingScreen/SelectedModPanel/NoSelectionContent"] = content => content.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ResourcesExportScreen/ResourceExportPanel"] = panel => ((ResourceExportPanel)panel).ResourcesExportScreen = panel.transform.parent.GetComponent<ResourcesExportScreen>(),
@@ -1035,6 +1338,11 @@ namespace Host
                 screen.Tabs = new GuiPanel[] { screen.EconomyPanel, (GuiPanel)panel };
             },
             ["Gui/ShipDesignEditionPanel/HullDropList"] = ShowLabels,
+            // The senator cards' lock and empty icons (blank art), which an empty or locked seat shows at their texture's size.
+            ["Gui/SenatorCard/LockIcon"] = BlankImage,
+            ["Gui/SenatorCard/EmptyIcon"] = BlankImage,
+            // The senate screen's pie chart, drawn in its viewport: the chart's own transform.
+            ["Gui/SenateScreen/PoliticalAssemblyPanel/PoliticalSupportPieChart"] = chart => ((PieChart)chart).AgeTransform = chart.GetComponent<AgeTransform>(),
             ["Gui/MessageBoxWindow/MessageLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/ValidateLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/TimeoutGaugeModifier"] = set => ((AgeModifierSet)set).ModifierItems = new[] { new AgeModifierItem() },
