@@ -329,13 +329,17 @@ namespace Host
                 ("ScoreScreenButton", "AgeTransform+AgeTooltip"));
             // The labels follow the player's empire (its notifier on the window).
             // A docking slot's label: its fleets' lozenge (the count of their ships, their roles and empire).
-            RegisterWindow("Gui/DockLabel", "DockLabel", ("LabelPole", "AgeTransform"), ("CenterTooltip", "AgeTooltip"), ("FleetLozenge", "GarrisonsLabelButton"),
-                ("FleetLozenge/PulseModifierSet", "AgeModifierSet"), ("FleetLozenge/ShipCountLabel", "AgePrimitiveLabel"),
-                ("FleetLozenge/LozengeChevronImage", "AgePrimitiveImage"), ("FleetLozenge/ExplorationShipIcon", "AgeTransform"),
-                ("FleetLozenge/ColonyShipIcon", "AgeTransform"), ("FleetLozenge/DestructionModuleIcon", "AgeTransform"),
+            var garrisonLabelParts = new[] { ("LabelPole", "AgeTransform"), ("CenterTooltip", "AgeTooltip") }.Concat(Lozenge("FleetLozenge")).Concat(new[] {
                 ("PrivateersIconGroup", "AgeTransform"), ("PrivateersIcon", "AgePrimitiveImage"), ("CamouflageIcon", "AgePrimitiveImage"),
-                ("MinigameTeamsTable", "AgeTransform"));
+                ("MinigameTeamsTable", "AgeTransform") }).ToArray();
+            RegisterWindow("Gui/DockLabel", "DockLabel", garrisonLabelParts);
             RegisterWindow("Gui/DockLabelsWindow", "DockLabelsWindow+GuiPlayerEmpireChangeNotifier", ("LabelPrefab", "Gui/DockLabel"));
+            // A moving fleet's label, as a docking slot's; labels that overlap merge into one, with a lozenge for the player's fleets and
+            // one for the others.
+            RegisterWindow("Gui/FleetLabel", "FleetLabel", garrisonLabelParts);
+            RegisterWindow("Gui/MergedFleetLabels", "MergedFleetLabels", new[] { ("LabelPole", "AgeTransform"), ("CenterTooltip", "AgeTooltip"),
+                ("GarrisonsButtons", "DualGarrisonsLabelButtons"), ("GarrisonsButtons/ButtonsTable", "AgeTransform"), ("MinigameTeamsTable", "AgeTransform") }
+                .Concat(Lozenge("GarrisonsButtons/FriendlyGarrisonsButton")).Concat(Lozenge("GarrisonsButtons/HostileGarrisonsButton")).ToArray());
             RegisterWindow("Gui/DragDropWindow", "DragDropWindow", ("PopulationDraggedItem", "PopulationDraggedItem"),
                 ("ShipDesignModuleDraggedItem", "ShipDesignModuleDraggedItem"), ("CoordinationRequestDraggedItem", "CoordinationRequestDraggedItem"));
             RegisterWindow("Gui/FleetActionItem", "FleetActionItem", ("Toggle", "AgeControlToggle"), ("Button", "AgeControlButton"), ("IconImage", "AgePrimitiveImage"),
@@ -605,7 +609,8 @@ namespace Host
                 ("PirateGroup/PiratePowerLabel", "AgePrimitiveLabel"), ("PirateGroup/PiratePowerGauge", "ProgressCircularGauge"),
                 ("ExplorationWinnerGroup", "AgeTransform"), ("KingOfTheHillTable", "AgeTransform"));
             RegisterWindow("Gui/StarSystemLabelsWindow", "StarSystemLabelsWindow+GuiPlayerEmpireChangeNotifier", ("StarSystemLabelPrefab", "Gui/StarSystemLabel"));
-            RegisterWindow("Gui/FleetLabelsWindow", "FleetLabelsWindow+GuiPlayerEmpireChangeNotifier");
+            RegisterWindow("Gui/FleetLabelsWindow", "FleetLabelsWindow+GuiPlayerEmpireChangeNotifier", ("LabelPrefab", "Gui/FleetLabel"),
+                ("MergedFleetLabelsPrefab", "Gui/MergedFleetLabels"));
             RegisterWindow("Gui/ProbeLabelsWindow", "ProbeLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ProbeLabelsContainer", "AgeTransform"));
             RegisterWindow("Gui/CoordinationRequestLabelsWindow", "CoordinationRequestLabelsWindow+GuiPlayerEmpireChangeNotifier", ("RequestLabelsContainer", "AgeTransform"));
             RegisterWindow("Gui/HangarLabelsWindow", "HangarLabelsWindow+GuiPlayerEmpireChangeNotifier");
@@ -1044,7 +1049,13 @@ namespace Host
                 Script(fleet, "GalaxyFleet");
                 return fleet;
             });
-            Resources.Register("FleetBody", () => new GameObject("FleetBody"));
+            // A fleet's body, whose mesh (its first dashed mesh) places the fleet in a docking slot.
+            Resources.Register("FleetBody", () =>
+            {
+                var body = new GameObject("FleetBody");
+                Script(Child(body, "Mesh"), "DashedMeshRenderer");
+                return body;
+            });
             // An empire's hangar at a star system (ClassGarrisonHangar), with its selection's feedback.
             Resources.Register("Hangar", () =>
             {
@@ -1177,6 +1188,13 @@ namespace Host
                 var disks = technique.transform.Find("DiskRendererManagerDispatcher").gameObject;
                 Script(disks, "DiskRendererManager");
                 Script(disks, "DiskRendererManager", ("managerIndex", 1));
+                // The fleets' paths, drawn with the curved lines' one material, and the portal on them: missing art, blank placeholders.
+                var pathCurve = new Material("Blank") { name = "PathCurve" };
+                Field(typeof(CurvedLineRendererManager), "parameters").SetValue(technique.GetComponentInChildren<CurvedLineRendererManager>(), new CurvedLineRenderer.Parameters { Materials = new[] { pathCurve } });
+                var paths = Child(technique, "PathRenderer");
+                var portal = Child(paths, "Portal");
+                portal.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material("Blank") { name = "Portal" } };
+                Script(paths, "PathRenderer", ("pathCurveMaterial", pathCurve), ("portalPrefab", portal));
                 // The scan views' quads.
                 Script(Child(technique, "QuadRendererManager"), "QuadRendererManager", ("rendererContextIndex", 4));
                 return technique;
@@ -1252,6 +1270,11 @@ namespace Host
         // A drop list: its current item (a label) and its popup of items.
         static (string Path, string Script)[] DropList(string path) => new[] { (path, "AgeControlDropList"), (path + "/CurrentItem", "AgeTransform+AgePrimitiveLabel"),
             (path + "/PopupMenu", "AgeControlPopup"), (path + "/PopupMenu/Table", "AgeTransform"), (path + "/PopupMenu/ItemTemplate", "AgeTransform") };
+
+        // A garrisons' lozenge on a label: the count of their ships, their roles and empire.
+        static (string Path, string Script)[] Lozenge(string path) => new[] { (path, "GarrisonsLabelButton"), (path + "/PulseModifierSet", "AgeModifierSet"),
+            (path + "/ShipCountLabel", "AgePrimitiveLabel"), (path + "/LozengeChevronImage", "AgePrimitiveImage"), (path + "/ExplorationShipIcon", "AgeTransform"),
+            (path + "/ColonyShipIcon", "AgeTransform"), (path + "/DestructionModuleIcon", "AgeTransform") };
 
         // A key's groups, one a state ("Technology" + "Queued" + "Group"), each with the same parts.
         static System.Collections.Generic.IEnumerable<(string Path, string Script)> KeyGroups(string kind, string script, string[] states, params (string Path, string Script)[] parts) =>
