@@ -1056,6 +1056,19 @@ namespace Host
                 Script(Child(body, "Mesh"), "DashedMeshRenderer");
                 return body;
             });
+            // A planet (ClassPlanet), on its orbit's circle: missing art, blank placeholders.
+            Resources.Register("PlanetOrbit", () =>
+            {
+                var orbit = new GameObject("PlanetOrbit");
+                Script(orbit, "CircleRenderer");
+                return orbit;
+            });
+            Resources.Register("Planet", () =>
+            {
+                var planet = new GameObject("Planet");
+                Script(planet, "GalaxyPlanet", ("planetOrbitPrefab", Resources.Load<GameObject>("PlanetOrbit")));
+                return planet;
+            });
             // An empire's hangar at a star system (ClassGarrisonHangar), with its selection's feedback.
             Resources.Register("Hangar", () =>
             {
@@ -1133,6 +1146,7 @@ namespace Host
             var orbits = Child(generator, "CreateOrbits");
             orbits.AddComponent<Generator.Tasks.CreateOrbits>().WeightTableName = "ExistingPlanets";
             orbits.GetComponent<Generator.Tasks.CreateOrbits>().HomePlanetSlotTags = new System.Collections.Generic.List<string> { "Luxury1", "LuxuryAssigned", "SlotTypeDeposit", "ResourceDepositLuxury1" };
+            orbits.GetComponent<Generator.Tasks.CreateOrbits>().OrbitTags = new System.Collections.Generic.List<string> { "PlanetSizeMedium" };
             orbits.AddComponent<Generator.Quantifiers.MinMaxQuantity>().MinQuantity = 2f;
             orbits.GetComponent<Generator.Quantifiers.MinMaxQuantity>().MaxQuantity = 4f;
             return generator;
@@ -1195,6 +1209,8 @@ namespace Host
                 var portal = Child(paths, "Portal");
                 portal.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material("Blank") { name = "Portal" } };
                 Script(paths, "PathRenderer", ("pathCurveMaterial", pathCurve), ("portalPrefab", portal));
+                // The circles (planets' orbits), drawn without the instancing renderer.
+                Script(Child(technique, "CircleRendererManager"), "CircleRendererManager", ("disableInstancing", true));
                 // The scan views' quads.
                 Script(Child(technique, "QuadRendererManager"), "QuadRendererManager", ("rendererContextIndex", 4));
                 return technique;

@@ -7,7 +7,7 @@ namespace Generator.Tasks
 {
 	/// <summary>
 	/// Places the orbits of each star system among its targets, as many as the quantifier on its
-	/// object gives, each tagged with a planet type drawn from the weight table WeightTableName; a
+	/// object gives, each tagged with a planet type drawn from the weight table WeightTableName and with OrbitTags (its size); a
 	/// home system's first orbit is its home planet, and the first home planet holds a slot tagged
 	/// HomePlanetSlotTags (a deposit of a luxury, which a galaxy holds once).
 	/// </summary>
@@ -16,6 +16,8 @@ namespace Generator.Tasks
 		public string WeightTableName;
 
 		public List<string> HomePlanetSlotTags;
+
+		public List<string> OrbitTags;
 
 		protected override void CoreExecution()
 		{
@@ -31,6 +33,7 @@ namespace Generator.Tasks
 					orbit.Id = this.Context.GetGUID;
 					orbit.transform.SetParent(node.transform, false);
 					orbit.SetTag(planetTypes.GetRandomSelected().Tag);
+					this.OrbitTags.ForEach(orbit.SetTag);
 					if (index == 0 && node.HasTag(Tags.HomeSystem))
 					{
 						orbit.SetTag(Tags.HomePlanet);
