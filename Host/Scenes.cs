@@ -344,7 +344,7 @@ namespace Host
                 ("ShipDesignModuleDraggedItem", "ShipDesignModuleDraggedItem"), ("CoordinationRequestDraggedItem", "CoordinationRequestDraggedItem"));
             RegisterWindow("Gui/FleetActionItem", "FleetActionItem", ("Toggle", "AgeControlToggle"), ("Button", "AgeControlButton"), ("IconImage", "AgePrimitiveImage"),
                 ("OnGoingGroup", "AgeTransform+AgeTooltip"), ("ActionPointGroup", "AgeTransform+AgeTooltip"), ("ExecutionStockGroup", "AgeTransform+AgeTooltip"),
-                ("DurationGroup", "AgeTransform"), ("DurationLabel", "AgePrimitiveLabel+AgeTooltip"));
+                ("DurationGroup", "AgeTransform"), ("DurationLabel", "AgePrimitiveLabel+AgeTooltip"), ("ExecutionStockLabel", "AgePrimitiveLabel"), ("ButtonBlink", "AgeModifierSet"));
             RegisterWindow("Gui/FleetLine", "FleetLine", ("SelectionToggle", "AgeControlToggle"), ("SystemIcon", "AgePrimitiveImage+AgeTooltip"),
                 ("SystemNameLabel", "AgePrimitiveLabel"), ("FleetIcon", "AgePrimitiveImage+AgeTooltip"), ("FleetNameLabel", "AgePrimitiveLabel"),
                 ("CommandPointsGroup", "AgeTransform"), ("CommandPointsIcon", "AgePrimitiveImage+AgeTooltip"), ("CommandPointsLabel", "AgePrimitiveLabel"),
@@ -1347,6 +1347,8 @@ namespace Host
                 layers.TargetAnchorsLeftOffset = new System.Collections.Generic.List<float> { 0f, 0f };
             },
             ["Gui/StarSystemLabel/StarSystemNameLabel"] = BlankFont,
+            ["Gui/FleetActionItem/ExecutionStockLabel"] = BlankFont,
+            ["Gui/FleetActionItem/DurationLabel"] = BlankFont,
             ["Gui/GameOverlayWindow/PirateMarkPanel/AnimatedTargetingSystemLabel"] = set =>
             {
                 Script(set.gameObject, "AgePrimitiveLabel");

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Cyrotor.Tests
 {
-	// Fleets: two fleets merged and one split; the starting fleet sent to a neighbouring star system by the go-to action that the galaxy cursor posts, which it
+	// Fleets: the starting fleet selected and shown on the fleets screen; two fleets merged and one split; the starting fleet sent to a neighbouring star system by the go-to action that the galaxy cursor posts, which it
 	// reaches over turns and explores, where an outpost is then bought; a node that the empire knows no way to can't be a fleet's
 	// destination.
 	[Collection("Unity frame loop")]
@@ -28,6 +28,14 @@ namespace Cyrotor.Tests
 				Empire empire = (Empire)player.Empire;
 				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
 				Fleet fleet = Assert.Single(defense.Fleets);
+
+				// The player selects the starting fleet through its docking slot's label, and the fleets screen shows it.
+				DockLabel label = Gui.GuiService.GetWindow<DockLabelsWindow>().GetComponentsInChildren<DockLabel>().Single(item => item.DockingSlot.GalaxyGarrisons.Any(galaxyGarrison => galaxyGarrison.Garrison == fleet));
+				label.SendMessage("OnClickCb", null);
+				FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>();
+				int frames = 0;
+				PlayerLoop.Run(() => screen.Visible || ++frames > OrderFrames);
+				Assert.Contains(fleet, screen.GetComponentsInChildren<FleetLine>().Select(line => line.GuiGarrison.Garrison));
 
 				// Two fleets merge, and a ship split off makes a fleet of its own, as the fleets screen merges and splits them.
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCreateFleetFromShipDesignName(empire.Index, fleet.Position.NodePosition,
@@ -57,7 +65,7 @@ namespace Cyrotor.Tests
 				Assert.True(goTo.CanBeExecuted(fleet, context, null));
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(empire.Index, goTo, fleet, context)));
 
-				int frames = 0;
+				frames = 0;
 				for (int turn = 1; turn <= Turns && fleet.Position.NodePosition != target.NodePosition; turn++)
 				{
 					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
