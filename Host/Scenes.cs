@@ -351,7 +351,12 @@ namespace Host
                 ("EmptyMovementsGroup", "AgeTransform"), ("MovementPointsGroup", "AgeTransform"), ("MovementPointsLabel", "AgePrimitiveLabel"),
                 ("MovementPointsIcon", "AgePrimitiveImage+AgeTooltip"), ("HealthGaugeIcon", "AgePrimitiveImage+AgeTooltip"), ("HealthGaugeImage", "AgePrimitiveImage"),
                 ("ActionPointIcon", "AgePrimitiveImage+AgeTooltip"), ("FleetTooltip", "AgeTooltip"), ("BackgroundModifier", "AgeModifierSet"));
-            RegisterWindow("Gui/GarrisonPanel", "GarrisonPanel", ("ShipTable", "AgeTransform"));
+            // A garrison's ship: its selection, figures, role and state.
+            RegisterWindow("Gui/ShipItem", "ShipItem+AgeTooltip", ("SelectionToggle", "AgeControlToggle"), ("Icon", "AgePrimitiveImage"),
+                ("RoleIcon", "AgePrimitiveImage+AgeTooltip"), ("MercenaryIcon", "AgePrimitiveImage"), ("Title", "AgePrimitiveLabel"), ("LifeGauge", "AgePrimitiveImage"),
+                ("ShipLockedInGarrisonGroup", "AgeTransform+AgeTooltip"), ("ShipLockedInGarrisonRemainingTurns", "AgePrimitiveLabel"),
+                ("AttachedMothershipGroup", "AgeTransform"));
+            RegisterWindow("Gui/GarrisonPanel", "GarrisonPanel", ("ShipTable", "AgeTransform"), ("ShipItemPrefab", "Gui/ShipItem"));
             // The screen follows the player's empire (its notifier on the window), and the hero panel's ship container slides by the first
             // item of its modifier set, whose duration the panel reads.
             RegisterWindow("Gui/FleetsScreen", "FleetsScreen+GuiPlayerEmpireChangeNotifier",
