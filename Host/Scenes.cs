@@ -576,6 +576,9 @@ namespace Host
                 ("OwnershipBonusGroup", "AgeTransform"), ("OwnershipBonus", "GuiEffectMapper"), ("OwnershipBonus/EffectLinesTable", "AgeTransform"));
             RegisterWindow("Gui/ConstellationLabelsWindow", "ConstellationLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ConstellationLabelPrefab", "Gui/ConstellationLabel"));
             RegisterWindow("Gui/EmpireColoredBar", "AgePrimitiveImage");
+            // A planet's circle on its system's label.
+            RegisterWindow("Gui/PlanetCircleItem", "PlanetCircleItem+AgeTooltip", ("CircleImage", "AgePrimitiveImage"), ("CuriosityAnimatedCircle", "AgeTransform"),
+                ("UniquePlanetFeedback", "AgePrimitiveImage"));
             RegisterWindow("Gui/StarSystemLabel", "StarSystemLabel",
                 ("EmpireColoredBarPrefab", "Gui/EmpireColoredBar"),
                 ("StarPole", "AgeTransform+LabelMetaModifier"), ("StarTooltip", "AgeTooltip"),
@@ -1352,6 +1355,12 @@ namespace Host
                 layers.TargetAnchorsLeftOffset = new System.Collections.Generic.List<float> { 0f, 0f };
             },
             ["Gui/StarSystemLabel/StarSystemNameLabel"] = BlankFont,
+            // A circle for each planet of the system, as many as a system holds at most (the generator's CreateOrbits, 4).
+            ["Gui/StarSystemLabel/PlanetCirclesTable"] = table =>
+            {
+                for (int index = 0; index < 4; index++)
+                    UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Gui/PlanetCircleItem"), table.transform);
+            },
             ["Gui/FleetActionItem/ExecutionStockLabel"] = BlankFont,
             ["Gui/FleetActionItem/DurationLabel"] = BlankFont,
             ["Gui/GameOverlayWindow/PirateMarkPanel/AnimatedTargetingSystemLabel"] = set =>
