@@ -547,8 +547,10 @@ namespace Host
             RegisterWindow("Gui/BattleScanViewWindow", "BattleScanViewWindow");
             // The planet labels of the focused star system, in orbit, in its management and in its discovery, following the player's empire.
             RegisterWindow("Gui/PlanetLabelsWindow_SystemOrbital", "PlanetLabelsWindow_SystemOrbital+GuiPlayerEmpireChangeNotifier");
+            RegisterWindow("Gui/PlanetLabel_SystemManagement", "PlanetLabel_SystemManagement");
             RegisterWindow("Gui/PlanetLabelsWindow_SystemManagement", "PlanetLabelsWindow_SystemManagement+GuiPlayerEmpireChangeNotifier",
-                ("ConstructiblePanel", "PlanetConstructiblePanel"), ("MouseCatchingBackground", "AgeTransform"));
+                ("ConstructiblePanel", "PlanetConstructiblePanel"), ("MouseCatchingBackground", "AgeTransform"), ("PlanetLabelsContainer", "AgeTransform"),
+                ("PlanetLabelPrefab", "Gui/PlanetLabel_SystemManagement"));
             RegisterWindow("Gui/PlanetLabelsWindow_SystemDiscovery", "PlanetLabelsWindow_SystemDiscovery", ("PlanetLabel", "PlanetLabel_SystemDiscovery"),
                 ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
                 ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
