@@ -547,7 +547,41 @@ namespace Host
             RegisterWindow("Gui/BattleScanViewWindow", "BattleScanViewWindow");
             // The planet labels of the focused star system, in orbit, in its management and in its discovery, following the player's empire.
             RegisterWindow("Gui/PlanetLabelsWindow_SystemOrbital", "PlanetLabelsWindow_SystemOrbital+GuiPlayerEmpireChangeNotifier");
-            RegisterWindow("Gui/PlanetLabel_SystemManagement", "PlanetLabel_SystemManagement");
+            // A system management planet label: its yields (or, uncolonised, its score lines), its name, type and size, its tables, its
+            // populations' radial enumerators (simple and focused, their markers' sectors), its improvement, buttons and outpost's growth.
+            RegisterWindow("Gui/PlanetPopulationMarkerRadial", "PlanetPopulationMarkerRadial", ("Sector", "AgePrimitiveSector"),
+                ("PopulationIcon", "AgePrimitiveImage"), ("UnmovableIcon", "AgePrimitiveImage"), ("ColoredPrimitive", "AgePrimitiveSector"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/PlanetPopulationMarkerRadialFocused", "PlanetPopulationMarkerRadialFocused", ("Sector", "AgePrimitiveSector"),
+                ("PopulationIcon", "AgePrimitiveImage"), ("UnmovableIcon", "AgePrimitiveImage"), ("ColoredPrimitive", "AgePrimitiveSector"), ("Tooltip", "AgeTooltip"),
+                ("RotatingContainer", "AgeTransform"));
+            RegisterWindow("Gui/PlanetPopulationSeparator", "AgePrimitiveLineRadial");
+            RegisterWindow("Gui/PlanetLabel_SystemManagement", "PlanetLabel_SystemManagement", new[] { ("VerticalLineTop", "AgeTransform+AgeModifierAnchor"),
+                ("IncomeTable", "AgeTransform"), ("FidsiEnumerator", "FidsiEnumerator"), ("FidsiEnumerator/FidsiGroup", "AgeTransform"),
+                ("FidsiEnumerator/FidsiDupletPrefab", "Gui/FidsiDuplet"), ("FidsiScoreLinePrefab", "Gui/FidsScoreLine"), ("FidsiScoreTable", "AgeTransform"),
+                ("PlanetRenameButton", "AgeTransform+AgeTooltip"), ("PlanetTitle", "AgePrimitiveLabel"), ("PlanetTypeGroup", "AgeTransform"),
+                ("PlanetType", "AgePrimitiveLabel+AgeTooltip"), ("PlanetSizeGroup", "AgeTransform"), ("PlanetSize", "AgePrimitiveLabel+AgeTooltip"),
+                ("PlanetGameplayTypeTable", "AgeTransform"), ("PlanetAnomaliesTable", "AgeTransform"), ("PlanetCuriositiesTable", "AgeTransform"),
+                ("ResourceDepositsGroup", "AgeTransform"), ("PlanetDepletionStatusItem", "PlanetDepletionStatusItem"),
+                ("PlanetDepletionStatusItem/Icon", "AgePrimitiveImage"), ("PlanetDepletionStatusItem/Title", "AgePrimitiveLabel"),
+                ("PlanetDepletionStatusItem/Tooltip", "AgeTooltip"), ("PlanetStatus", "AgePrimitiveLabel+AgeTooltip"), ("MouseCatchingBackground", "AgeTransform"),
+                ("BottomGroup", "AgeTransform"), ("ImprovementStatus", "AgeTransform"), ("ImprovementTooltip", "AgeTooltip"), ("ImprovementImage", "AgePrimitiveImage"),
+                ("ImprovementTitle", "AgePrimitiveLabel"), ("ImprovementNoneLabel", "AgePrimitiveLabel"), ("ImprovementConstructingLabel", "AgePrimitiveLabel"),
+                ("OutpostOwnerLabel", "AgePrimitiveLabel"), ("PlanetButtonsContainer", "AgeTransform"), ("PlanetButtonsTable", "AgeTransform"),
+                ("ColonizeButton", "AgeControlButton+AgeTooltip"), ("TerraformButton", "AgeControlButton+AgeTooltip"),
+                ("BuildInfrastructureButton", "AgeControlButton+AgeTooltip"), ("ReduceAnomalyButton", "AgeControlButton+AgeTooltip"), ("OutpostGroup", "AgeTransform"),
+                ("GrowthLine", "GrowthGaugeItem"), ("GrowthLine/SystemGrowthTooltip", "AgeTooltip"), ("GrowthLine/TurnsBeforeNextPop", "AgePrimitiveLabel"),
+                ("GrowthLine/NextPopulationIcon", "AgePrimitiveImage+AgeTooltip"), ("GrowthLine/NextPopulationLabel", "AgePrimitiveLabel"),
+                ("GrowthLine/GlobalGrowthGauge", "ProgressGauge"), ("GrowthLine/GlobalGrowthGauge/MainGauge", "AgeTransform+AgePrimitiveImage"),
+                ("GrowthLine/GlobalGrowthGauge/PositiveDiffGauge", "AgeTransform+AgePrimitiveImage"),
+                ("GrowthLine/GlobalGrowthGauge/NegativeDiffGauge", "AgeTransform+AgePrimitiveImage"), ("OutpostActionsTable", "AgeTransform"),
+                ("OutpostActionsScrollView", "AgeControlScrollView"), ("ActionsLine", "AgeTransform"), ("DecolonizeToggle", "AgeControlToggle+AgeTooltip"),
+                ("OutpostBottomCaption", "AgePrimitiveLabel+AgeTooltip"), ("OutpostActionHighlightTarget", "GuiHighlightShapeTarget"),
+                ("HoverValueController", "GuiValueController"), ("HoverModifierSet", "AgeModifierSet"), ("PlanetTooltipFrame", "AgeTooltip") }
+                .Concat(new[] { "PlanetPopulationEnumeratorSimple", "PlanetPopulationEnumeratorFocused" }.SelectMany(enumerator => new[] {
+                    (enumerator, "PlanetPopulationEnumeratorRadial"), (enumerator + "/PopMarkersContainer", "AgeTransform"),
+                    (enumerator + "/PopMarkerPrefab", enumerator.EndsWith("Focused") ? "Gui/PlanetPopulationMarkerRadialFocused" : "Gui/PlanetPopulationMarkerRadial"),
+                    (enumerator + "/PopSeparatorContainer", "AgeTransform"), (enumerator + "/PopSeparatorPrefab", "Gui/PlanetPopulationSeparator"),
+                    (enumerator + "/OverPopulationSector", "AgePrimitiveSector"), (enumerator + "/OverPopulationIcon", "AgePrimitiveImage+AgeTooltip") })).ToArray());
             RegisterWindow("Gui/PlanetLabelsWindow_SystemManagement", "PlanetLabelsWindow_SystemManagement+GuiPlayerEmpireChangeNotifier",
                 ("ConstructiblePanel", "PlanetConstructiblePanel"), ("MouseCatchingBackground", "AgeTransform"), ("PlanetLabelsContainer", "AgeTransform"),
                 ("PlanetLabelPrefab", "Gui/PlanetLabel_SystemManagement"));
