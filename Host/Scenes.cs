@@ -271,7 +271,14 @@ namespace Host
             RegisterWindow("Gui/MessageBoxNonBlockingWindow", "MessageBoxNonBlockingWindow");
             RegisterWindow("Gui/PinnedQuestWindow", "PinnedQuestWindow+GuiPlayerEmpireChangeNotifier", ("PinnedQuestPanel", "PinnedQuestPanel"));
             RegisterWindow("Gui/TutorialWindow", "TutorialWindow+GuiPlayerEmpireChangeNotifier", ("TutorialPopupPanel", "TutorialPopupPanel+AgeModifierSet"),
-                ("TutorialPopupPanel/PageSelector", "Cyrotor.Unity.Framework.StepSelector"), ("TutorialPopupPanel/AnimatedPortrait", "AnimatedPortraitDisplay"),
+                ("TutorialPopupPanel/PageSelector", "Cyrotor.Unity.Framework.StepSelector"), ("TutorialPopupPanel/PageSelector/MarksTable", "AgeTransform"),
+                ("TutorialPopupPanel/PageSelector/RadioGroup", "GuiRadioGroup"), ("TutorialPopupPanel/PageSelector/RadioGroup/TogglesTable", "AgeTransform"),
+                ("TutorialPopupPanel/AnimatedPortrait", "AnimatedPortraitDisplay"),
+                ("TutorialPopupPanel/TitleLabel", "AgePrimitiveLabel"), ("TutorialPopupPanel/DescriptionLabel", "AgePrimitiveLabel"),
+                ("TutorialPopupPanel/CloseButton", "AgeControlButton"), ("TutorialPopupPanel/MinimizeToggle", "AgeControlToggle"),
+                ("TutorialPopupPanel/ShowLocationButton", "AgeControlButton"), ("TutorialPopupPanel/PreviousPageButton", "AgeControlButton"),
+                ("TutorialPopupPanel/NextPageButton", "AgeControlButton"), ("TutorialPopupPanel/PanelContentGroup", "AgeTransform"),
+                ("TutorialPopupPanel/ContentGroup", "AgeTransform"), ("TutorialPopupPanel/BottomButtonsGroup", "AgeTransform"),
                 ("HighlightManager", "GuiHighlightManager"), ("HighlightManager/HighlightGroup", "AgeTransform"));
             // A notification window's parts (NotificationWindow's), then each window's own.
             var notificationParts = new[] { ("ModalButton", "AgeControlButton"),
@@ -280,6 +287,7 @@ namespace Host
                 ("NotificationTitle", "AgePrimitiveLabel"), ("NotificationDescription", "AgePrimitiveLabel+AgeModifierTypewriter"),
                 ("AutoPopupToggle", "AgeControlToggle"), ("MinimizeButton", "AgeControlButton"), ("DismissButton", "AgeControlButton"),
                 ("ShowLocationButton", "AgeControlButton"), ("DescriptionGroup", "AgeTransform") };
+            var notificationPartsWithoutDescription = notificationParts.Where(part => part.Item1 != "DescriptionGroup").ToArray();
             RegisterWindow("Gui/EmpireIntroductionNotificationWindow", "EmpireIntroductionNotificationWindow", notificationParts.Concat(new[] {
                 ("DescriptionScrollView", "AgeControlScrollView"), ("DescriptionScrollView/virtualArea", "AgeTransform"), ("PortraitDisplay", "AnimatedPortraitDisplay"),
                 ("EmpireInfoToggle", "AgeControlToggle"), ("EmpireInfoPanel", "NegotiationEmpireInfoPanel"), ("EmpireInfoPanel/TitleLabel", "AgePrimitiveLabel"),
@@ -290,10 +298,10 @@ namespace Host
                 ("EmpireInfoPanel/PersonalitiesGroupSeparator", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesGroup", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform") }).ToArray());
             // A technology stage opened, a technology researched: their notifications (which have no description group).
-            RegisterWindow("Gui/TechnologyStageUnlockedNotificationWindow", "TechnologyStageUnlockedNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
+            RegisterWindow("Gui/TechnologyStageUnlockedNotificationWindow", "TechnologyStageUnlockedNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
                 ("StageTooltip", "AgeTooltip"), ("StageTitle", "AgePrimitiveLabel"), ("DeedGroup", "AgeTransform"), ("DeedImage", "AgePrimitiveImage"),
                 ("DeedTooltip", "AgeTooltip"), ("DeedName", "AgePrimitiveLabel") }).ToArray());
-            RegisterWindow("Gui/TechnologyUnlockedNotificationWindow", "TechnologyUnlockedNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
+            RegisterWindow("Gui/TechnologyUnlockedNotificationWindow", "TechnologyUnlockedNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
                 ("TechnologyScreenButton", "AgeTransform"), ("DeckPanelButton", "AgeTransform"), ("CompletedTooltip", "AgeTooltip"),
                 ("CompletedImage", "AgePrimitiveImage"), ("CompletedTitle", "AgePrimitiveLabel"), ("CompletedDescriptionSW", "AgeControlScrollView"),
                 ("CompletedDescription", "AgePrimitiveLabel+AgeModifierTypewriter"), ("CompletedUnlocksTable", "AgeTransform"), ("NextTechnologyGroup", "AgeTransform"),
@@ -301,7 +309,7 @@ namespace Host
                 ("EmptyNextTechnologyGroup", "AgeTransform"), ("SuggestedTechnologiesPanel", "SuggestedTechnologiesPanel"),
                 ("SuggestedTechnologiesPanel/SuggestedTechnologiesTable", "AgeTransform"), ("SuggestedTechnologiesPanel/TechnologyItemHelperPrefab", "Gui/TechnologyItem2") }).ToArray());
             // A hero's news (its recruitment...), with its portrait and its unspent skill points.
-            RegisterWindow("Gui/HeroUpdateNotificationWindow", "HeroUpdateNotificationWindow", notificationParts.SkipLast(1).Concat(new[] {
+            RegisterWindow("Gui/HeroUpdateNotificationWindow", "HeroUpdateNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
                 ("PortraitDisplay", "AnimatedPortraitDisplay"), ("InspectButtonTooltip", "AgeTooltip"), ("InspectLabel", "AgePrimitiveLabel"),
                 ("UnspentSkillsGroup", "AgeTransform"), ("UnspentSkillsValue", "AgePrimitiveLabel") }).ToArray());
             // An empire's elimination (the player's leads to the score screen); the victory or defeat that ends the game, with its
@@ -313,13 +321,13 @@ namespace Host
                 ("CompletedConstructionTooltip", "AgeTooltip"), ("CompletedConstructionIcon", "AgePrimitiveImage"), ("CompletedConstructionName", "AgePrimitiveLabel"),
                 ("NextConstructionTooltip", "AgeTooltip"), ("NextConstructionGroup", "AgeTransform"), ("NextConstructionIcon", "AgePrimitiveImage"),
                 ("NextConstructionName", "AgePrimitiveLabel"), ("NextConstructionRemainingTurns", "AgePrimitiveLabel"), ("NoNextConstructionGroup", "AgeTransform"));
-            RegisterWindow("Gui/ConstructionCompletedNotificationWindow", "ConstructionCompletedNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
+            RegisterWindow("Gui/ConstructionCompletedNotificationWindow", "ConstructionCompletedNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
                 ("CompletedConstructionLinePrefab", "Gui/ConstructionCompletedNotificationLine"), ("CompletedConstructionLinesTable", "AgeTransform"),
                 ("ContentContainer", "AgeTransform") }).ToArray());
             // A system's population gained or lost, a line each.
             RegisterWindow("Gui/PopulationChangeNotificationLine", "PopulationChangeNotificationLine", ("SystemName", "AgePrimitiveLabel"),
                 ("PopulationName", "AgePrimitiveLabel"), ("PopulationNb", "AgePrimitiveLabel"), ("TooltipReason", "AgeTooltip"));
-            RegisterWindow("Gui/PopulationChangeNotificationWindow", "PopulationChangeNotificationWindow", notificationParts.Where(part => part.Item1 != "DescriptionGroup").Concat(new[] {
+            RegisterWindow("Gui/PopulationChangeNotificationWindow", "PopulationChangeNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
                 ("PopulationChangeLinePrefab", "Gui/PopulationChangeNotificationLine"), ("PopulationChangeLinesTable", "AgeTransform"),
                 ("ContentContainer", "AgeTransform") }).ToArray());
             RegisterWindow("Gui/VictoryAchievedWinnerItem", "VictoryAchievedWinnerItem", ("EmpireLabel", "AgePrimitiveLabel"), ("VictoryLabel", "AgePrimitiveLabel"));
@@ -961,6 +969,21 @@ namespace Host
                 ("Point", "AgeTransform"), ("SubInfosTable", "AgeTransform"), ("CollectionTable", "AgeTransform"), ("PopulationBoostLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/ElectionActionToggle", "ElectionActionToggle", ("Toggle", "AgeControlToggle"), ("TitleLabel", "AgePrimitiveLabel"),
                 ("CostLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            // A government's item (its parts) in the government window, as the window's active one and as a table item.
+            var governmentItemParts = new[] { ("Toggle", "AgeControlToggle"), ("ContentTable", "AgeTransform"), ("TitleLabel", "AgePrimitiveLabel+AgeTooltip"),
+                ("GovernmentImage", "AgePrimitiveImage+AgeTooltip"), ("HappinessValue", "AgePrimitiveLabel"), ("CostValue", "AgePrimitiveLabel"),
+                ("PanelFeatureEffects", "PanelFeatureEffects"), ("PanelFeatureEffects/TitleLabel", "AgePrimitiveLabel"), ("PanelFeatureEffects/EffectMapper", "GuiEffectMapper"),
+                ("PanelFeatureEffects/EffectMapper/EffectLinePrefab", "Gui/EffectLine"), ("PanelFeatureEffects/EffectMapper/EffectLinesTable", "AgeTransform"),
+                ("ElectionActionsNoneLabel", "AgePrimitiveLabel"), ("ElectionActionsTable", "AgeTransform"), ("ElectionActionPrefab", "Gui/ElectionActionToggle") };
+            RegisterWindow("Gui/GovernmentItem", "GovernmentItem", governmentItemParts);
+            // The government window: the happiness label's tooltip is its parent's (the window's).
+            RegisterWindow("Gui/GovernmentModalWindow", "GovernmentModalWindow+GuiPlayerEmpireChangeNotifier+AgeTooltip", new[] { ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("ActiveGovernmentItem", "GovernmentItem") }.Concat(governmentItemParts.Select(part => ("ActiveGovernmentItem/" + part.Item1, part.Item2)))
+                .Concat(new[] { ("AvailableGovernmentsTable", "AgeTransform"), ("ActiveGovernmentTitle", "AgeTransform"), ("NextGovernmentTitle", "AgeTransform"),
+                ("GovernmentSelectionGroup", "AgeTransform"), ("AnarchyTitleLabel", "AgePrimitiveLabel"), ("ValidateButton", "AgeTransform+AgeTooltip"),
+                ("ValidateControlButton", "AgeControlButton"), ("ValidateTitle", "AgePrimitiveLabel"), ("AnarchyDurationGroup", "AgeTransform"),
+                ("AnarchyDurationTitle", "AgePrimitiveLabel"), ("AnarchyDurationValue", "AgePrimitiveLabel"), ("EmpireMoneyLabel", "AgePrimitiveLabel"),
+                ("EmpirePointLabel", "AgePrimitiveLabel"), ("EmpireHappinessLabel", "AgePrimitiveLabel"), ("GovernmentItemPrefab", "Gui/GovernmentItem") }).ToArray());
             RegisterWindow("Gui/SupportHistoryCurve", "Cyrotor.Unity.Framework.SupportHistoryCurve", ("PoliticsGroup", "AgeTransform"), ("PoliticsImage", "AgePrimitiveImage"),
                 ("PoliticsTooltip", "AgeTooltip"), ("Polyline", "AgePrimitivePolyline"));
             RegisterWindow("Gui/GovernmentTypeSidePanel", "GovernmentTypeSidePanel", ("ContentGroup", "AgeTransform"), ("GovernmentTypeImage", "AgePrimitiveImage+AgeTooltip"),
@@ -1447,6 +1470,13 @@ namespace Host
                 Interpolation("AgeTransform", "X"),
                 Interpolation("AgeTransform", "Y"),
                 Interpolation("GuiValueController, Cyrotor.Game", "CurrentValue"),
+            },
+            // The tutorial popup's moves and resizes: its X, its Y and its height.
+            ["Gui/TutorialWindow/TutorialPopupPanel"] = panel => panel.GetComponent<AgeModifierSet>().ModifierItems = new[]
+            {
+                Interpolation("AgeTransform", "X"),
+                Interpolation("AgeTransform", "Y"),
+                Interpolation("AgeTransform", "Height"),
             },
         };
 
