@@ -412,18 +412,22 @@ namespace Host
                 ("ScoreScreenButton", "AgeTransform+AgeTooltip"));
             // The labels follow the player's empire (its notifier on the window).
             // A docking slot's label: its fleets' lozenge (the count of their ships, their roles and empire).
-            RegisterWindow("Gui/DockLabel", "DockLabel", ("LabelPole", "AgeTransform"), ("CenterTooltip", "AgeTooltip"), ("FleetLozenge", "GarrisonsLabelButton"),
-                ("FleetLozenge/PulseModifierSet", "AgeModifierSet"), ("FleetLozenge/ShipCountLabel", "AgePrimitiveLabel"),
-                ("FleetLozenge/LozengeChevronImage", "AgePrimitiveImage"), ("FleetLozenge/ExplorationShipIcon", "AgeTransform"),
-                ("FleetLozenge/ColonyShipIcon", "AgeTransform"), ("FleetLozenge/DestructionModuleIcon", "AgeTransform"),
+            var garrisonLabelParts = new[] { ("LabelPole", "AgeTransform"), ("CenterTooltip", "AgeTooltip") }.Concat(Lozenge("FleetLozenge")).Concat(new[] {
                 ("PrivateersIconGroup", "AgeTransform"), ("PrivateersIcon", "AgePrimitiveImage"), ("CamouflageIcon", "AgePrimitiveImage"),
-                ("MinigameTeamsTable", "AgeTransform"));
+                ("MinigameTeamsTable", "AgeTransform") }).ToArray();
+            RegisterWindow("Gui/DockLabel", "DockLabel", garrisonLabelParts);
             RegisterWindow("Gui/DockLabelsWindow", "DockLabelsWindow+GuiPlayerEmpireChangeNotifier", ("LabelPrefab", "Gui/DockLabel"));
+            // A moving fleet's label, as a docking slot's; labels that overlap merge into one, with a lozenge for the player's fleets and
+            // one for the others.
+            RegisterWindow("Gui/FleetLabel", "FleetLabel", garrisonLabelParts);
+            RegisterWindow("Gui/MergedFleetLabels", "MergedFleetLabels", new[] { ("LabelPole", "AgeTransform"), ("CenterTooltip", "AgeTooltip"),
+                ("GarrisonsButtons", "DualGarrisonsLabelButtons"), ("GarrisonsButtons/ButtonsTable", "AgeTransform"), ("MinigameTeamsTable", "AgeTransform") }
+                .Concat(Lozenge("GarrisonsButtons/FriendlyGarrisonsButton")).Concat(Lozenge("GarrisonsButtons/HostileGarrisonsButton")).ToArray());
             RegisterWindow("Gui/DragDropWindow", "DragDropWindow", ("PopulationDraggedItem", "PopulationDraggedItem"),
                 ("ShipDesignModuleDraggedItem", "ShipDesignModuleDraggedItem"), ("CoordinationRequestDraggedItem", "CoordinationRequestDraggedItem"));
             RegisterWindow("Gui/FleetActionItem", "FleetActionItem", ("Toggle", "AgeControlToggle"), ("Button", "AgeControlButton"), ("IconImage", "AgePrimitiveImage"),
                 ("OnGoingGroup", "AgeTransform+AgeTooltip"), ("ActionPointGroup", "AgeTransform+AgeTooltip"), ("ExecutionStockGroup", "AgeTransform+AgeTooltip"),
-                ("DurationGroup", "AgeTransform"), ("DurationLabel", "AgePrimitiveLabel+AgeTooltip"));
+                ("DurationGroup", "AgeTransform"), ("DurationLabel", "AgePrimitiveLabel+AgeTooltip"), ("ExecutionStockLabel", "AgePrimitiveLabel"), ("ButtonBlink", "AgeModifierSet"));
             RegisterWindow("Gui/FleetLine", "FleetLine", ("SelectionToggle", "AgeControlToggle"), ("SystemIcon", "AgePrimitiveImage+AgeTooltip"),
                 ("SystemNameLabel", "AgePrimitiveLabel"), ("FleetIcon", "AgePrimitiveImage+AgeTooltip"), ("FleetNameLabel", "AgePrimitiveLabel"),
                 ("CommandPointsGroup", "AgeTransform"), ("CommandPointsIcon", "AgePrimitiveImage+AgeTooltip"), ("CommandPointsLabel", "AgePrimitiveLabel"),
@@ -626,14 +630,53 @@ namespace Host
             RegisterWindow("Gui/BattleScanViewWindow", "BattleScanViewWindow");
             // The planet labels of the focused star system, in orbit, in its management and in its discovery, following the player's empire.
             RegisterWindow("Gui/PlanetLabelsWindow_SystemOrbital", "PlanetLabelsWindow_SystemOrbital+GuiPlayerEmpireChangeNotifier");
+            // A system management planet label: its yields (or, uncolonised, its score lines), its name, type and size, its tables, its
+            // populations' radial enumerators (simple and focused, their markers' sectors), its improvement, buttons and outpost's growth.
+            RegisterWindow("Gui/PlanetPopulationMarkerRadial", "PlanetPopulationMarkerRadial", ("Sector", "AgePrimitiveSector"),
+                ("PopulationIcon", "AgePrimitiveImage"), ("UnmovableIcon", "AgePrimitiveImage"), ("ColoredPrimitive", "AgePrimitiveSector"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/PlanetPopulationMarkerRadialFocused", "PlanetPopulationMarkerRadialFocused", ("Sector", "AgePrimitiveSector"),
+                ("PopulationIcon", "AgePrimitiveImage"), ("UnmovableIcon", "AgePrimitiveImage"), ("ColoredPrimitive", "AgePrimitiveSector"), ("Tooltip", "AgeTooltip"),
+                ("RotatingContainer", "AgeTransform"));
+            RegisterWindow("Gui/PlanetPopulationSeparator", "AgePrimitiveLineRadial");
+            RegisterWindow("Gui/PlanetLabel_SystemManagement", "PlanetLabel_SystemManagement", new[] { ("VerticalLineTop", "AgeTransform+AgeModifierAnchor"),
+                ("IncomeTable", "AgeTransform"), ("FidsiEnumerator", "FidsiEnumerator"), ("FidsiEnumerator/FidsiGroup", "AgeTransform"),
+                ("FidsiEnumerator/FidsiDupletPrefab", "Gui/FidsiDuplet"), ("FidsiScoreLinePrefab", "Gui/FidsScoreLine"), ("FidsiScoreTable", "AgeTransform"),
+                ("PlanetRenameButton", "AgeTransform+AgeTooltip"), ("PlanetTitle", "AgePrimitiveLabel"), ("PlanetTypeGroup", "AgeTransform"),
+                ("PlanetType", "AgePrimitiveLabel+AgeTooltip"), ("PlanetSizeGroup", "AgeTransform"), ("PlanetSize", "AgePrimitiveLabel+AgeTooltip"),
+                ("PlanetGameplayTypeTable", "AgeTransform"), ("PlanetAnomaliesTable", "AgeTransform"), ("PlanetCuriositiesTable", "AgeTransform"),
+                ("ResourceDepositsGroup", "AgeTransform"), ("PlanetDepletionStatusItem", "PlanetDepletionStatusItem"),
+                ("PlanetDepletionStatusItem/Icon", "AgePrimitiveImage"), ("PlanetDepletionStatusItem/Title", "AgePrimitiveLabel"),
+                ("PlanetDepletionStatusItem/Tooltip", "AgeTooltip"), ("PlanetStatus", "AgePrimitiveLabel+AgeTooltip"), ("MouseCatchingBackground", "AgeTransform"),
+                ("BottomGroup", "AgeTransform"), ("ImprovementStatus", "AgeTransform"), ("ImprovementTooltip", "AgeTooltip"), ("ImprovementImage", "AgePrimitiveImage"),
+                ("ImprovementTitle", "AgePrimitiveLabel"), ("ImprovementNoneLabel", "AgePrimitiveLabel"), ("ImprovementConstructingLabel", "AgePrimitiveLabel"),
+                ("OutpostOwnerLabel", "AgePrimitiveLabel"), ("PlanetButtonsContainer", "AgeTransform"), ("PlanetButtonsTable", "AgeTransform"),
+                ("ColonizeButton", "AgeControlButton+AgeTooltip"), ("TerraformButton", "AgeControlButton+AgeTooltip"),
+                ("BuildInfrastructureButton", "AgeControlButton+AgeTooltip"), ("ReduceAnomalyButton", "AgeControlButton+AgeTooltip"), ("OutpostGroup", "AgeTransform"),
+                ("GrowthLine", "GrowthGaugeItem"), ("GrowthLine/SystemGrowthTooltip", "AgeTooltip"), ("GrowthLine/TurnsBeforeNextPop", "AgePrimitiveLabel"),
+                ("GrowthLine/NextPopulationIcon", "AgePrimitiveImage+AgeTooltip"), ("GrowthLine/NextPopulationLabel", "AgePrimitiveLabel"),
+                ("GrowthLine/GlobalGrowthGauge", "ProgressGauge"), ("GrowthLine/GlobalGrowthGauge/MainGauge", "AgeTransform+AgePrimitiveImage"),
+                ("GrowthLine/GlobalGrowthGauge/PositiveDiffGauge", "AgeTransform+AgePrimitiveImage"),
+                ("GrowthLine/GlobalGrowthGauge/NegativeDiffGauge", "AgeTransform+AgePrimitiveImage"), ("OutpostActionsTable", "AgeTransform"),
+                ("OutpostActionsScrollView", "AgeControlScrollView"), ("ActionsLine", "AgeTransform"), ("DecolonizeToggle", "AgeControlToggle+AgeTooltip"),
+                ("OutpostBottomCaption", "AgePrimitiveLabel+AgeTooltip"), ("OutpostActionHighlightTarget", "GuiHighlightShapeTarget"),
+                ("HoverValueController", "GuiValueController"), ("HoverModifierSet", "AgeModifierSet"), ("PlanetTooltipFrame", "AgeTooltip") }
+                .Concat(new[] { "PlanetPopulationEnumeratorSimple", "PlanetPopulationEnumeratorFocused" }.SelectMany(enumerator => new[] {
+                    (enumerator, "PlanetPopulationEnumeratorRadial"), (enumerator + "/PopMarkersContainer", "AgeTransform"),
+                    (enumerator + "/PopMarkerPrefab", enumerator.EndsWith("Focused") ? "Gui/PlanetPopulationMarkerRadialFocused" : "Gui/PlanetPopulationMarkerRadial"),
+                    (enumerator + "/PopSeparatorContainer", "AgeTransform"), (enumerator + "/PopSeparatorPrefab", "Gui/PlanetPopulationSeparator"),
+                    (enumerator + "/OverPopulationSector", "AgePrimitiveSector"), (enumerator + "/OverPopulationIcon", "AgePrimitiveImage+AgeTooltip") })).ToArray());
             RegisterWindow("Gui/PlanetLabelsWindow_SystemManagement", "PlanetLabelsWindow_SystemManagement+GuiPlayerEmpireChangeNotifier",
-                ("ConstructiblePanel", "PlanetConstructiblePanel"), ("MouseCatchingBackground", "AgeTransform"));
+                ("ConstructiblePanel", "PlanetConstructiblePanel"), ("MouseCatchingBackground", "AgeTransform"), ("PlanetLabelsContainer", "AgeTransform"),
+                ("PlanetLabelPrefab", "Gui/PlanetLabel_SystemManagement"));
             RegisterWindow("Gui/PlanetLabelsWindow_SystemDiscovery", "PlanetLabelsWindow_SystemDiscovery", ("PlanetLabel", "PlanetLabel_SystemDiscovery"),
                 ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
                 ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
                 ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"));
             // The scan view's node labels, one a game node, sized by their name.
-            RegisterWindow("Gui/ScanNodeLabel", "ScanNodeLabel", ("NameLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/ScanNodeLabel", "ScanNodeLabel", ("NameLabel", "AgePrimitiveLabel"), ("NameGroup", "AgeTransform"),
+                ("RelationBar", "AgePrimitiveImage"), ("BattleSymbol", "AgePrimitiveImage"), ("TradeInfrastructureGroup", "AgeTransform"),
+                ("TradeInfrastructureSymbol", "AgePrimitiveImage"), ("SystemIncomeGroup", "AgeTransform"), ("TradeCompanyGroup", "AgeTransform"),
+                ("TradeCompanyIcon", "AgePrimitiveImage"), ("CompanyIncomeGroup", "AgeTransform"));
             RegisterWindow("Gui/ScanNodeLabelsWindow", "ScanNodeLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ScanNodeLabelPrefab", "Gui/ScanNodeLabel"),
                 ("LabelsContainer", "AgeTransform"));
             RegisterWindow("Gui/ElectionModalWindow", "ElectionModalWindow+GuiPlayerEmpireChangeNotifier");
@@ -652,6 +695,9 @@ namespace Host
                 ("OwnershipBonusGroup", "AgeTransform"), ("OwnershipBonus", "GuiEffectMapper"), ("OwnershipBonus/EffectLinesTable", "AgeTransform"));
             RegisterWindow("Gui/ConstellationLabelsWindow", "ConstellationLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ConstellationLabelPrefab", "Gui/ConstellationLabel"));
             RegisterWindow("Gui/EmpireColoredBar", "AgePrimitiveImage");
+            // A planet's circle on its system's label.
+            RegisterWindow("Gui/PlanetCircleItem", "PlanetCircleItem+AgeTooltip", ("CircleImage", "AgePrimitiveImage"), ("CuriosityAnimatedCircle", "AgeTransform"),
+                ("UniquePlanetFeedback", "AgePrimitiveImage"));
             RegisterWindow("Gui/StarSystemLabel", "StarSystemLabel",
                 ("EmpireColoredBarPrefab", "Gui/EmpireColoredBar"),
                 ("StarPole", "AgeTransform+LabelMetaModifier"), ("StarTooltip", "AgeTooltip"),
@@ -690,7 +736,8 @@ namespace Host
                 ("PirateGroup/PiratePowerLabel", "AgePrimitiveLabel"), ("PirateGroup/PiratePowerGauge", "ProgressCircularGauge"),
                 ("ExplorationWinnerGroup", "AgeTransform"), ("KingOfTheHillTable", "AgeTransform"));
             RegisterWindow("Gui/StarSystemLabelsWindow", "StarSystemLabelsWindow+GuiPlayerEmpireChangeNotifier", ("StarSystemLabelPrefab", "Gui/StarSystemLabel"));
-            RegisterWindow("Gui/FleetLabelsWindow", "FleetLabelsWindow+GuiPlayerEmpireChangeNotifier");
+            RegisterWindow("Gui/FleetLabelsWindow", "FleetLabelsWindow+GuiPlayerEmpireChangeNotifier", ("LabelPrefab", "Gui/FleetLabel"),
+                ("MergedFleetLabelsPrefab", "Gui/MergedFleetLabels"));
             RegisterWindow("Gui/ProbeLabelsWindow", "ProbeLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ProbeLabelsContainer", "AgeTransform"));
             RegisterWindow("Gui/CoordinationRequestLabelsWindow", "CoordinationRequestLabelsWindow+GuiPlayerEmpireChangeNotifier", ("RequestLabelsContainer", "AgeTransform"));
             RegisterWindow("Gui/HangarLabelsWindow", "HangarLabelsWindow+GuiPlayerEmpireChangeNotifier");
@@ -1228,7 +1275,26 @@ namespace Host
                 Script(fleet, "GalaxyFleet");
                 return fleet;
             });
-            Resources.Register("FleetBody", () => new GameObject("FleetBody"));
+            // A fleet's body, whose mesh (its first dashed mesh) places the fleet in a docking slot.
+            Resources.Register("FleetBody", () =>
+            {
+                var body = new GameObject("FleetBody");
+                Script(Child(body, "Mesh"), "DashedMeshRenderer");
+                return body;
+            });
+            // A planet (ClassPlanet), on its orbit's circle: missing art, blank placeholders.
+            Resources.Register("PlanetOrbit", () =>
+            {
+                var orbit = new GameObject("PlanetOrbit");
+                Script(orbit, "CircleRenderer");
+                return orbit;
+            });
+            Resources.Register("Planet", () =>
+            {
+                var planet = new GameObject("Planet");
+                Script(planet, "GalaxyPlanet", ("planetOrbitPrefab", Resources.Load<GameObject>("PlanetOrbit")));
+                return planet;
+            });
             // An empire's hangar at a star system (ClassGarrisonHangar), with its selection's feedback.
             Resources.Register("Hangar", () =>
             {
@@ -1306,6 +1372,7 @@ namespace Host
             var orbits = Child(generator, "CreateOrbits");
             orbits.AddComponent<Generator.Tasks.CreateOrbits>().WeightTableName = "ExistingPlanets";
             orbits.GetComponent<Generator.Tasks.CreateOrbits>().HomePlanetSlotTags = new System.Collections.Generic.List<string> { "Luxury1", "LuxuryAssigned", "SlotTypeDeposit", "ResourceDepositLuxury1" };
+            orbits.GetComponent<Generator.Tasks.CreateOrbits>().OrbitTags = new System.Collections.Generic.List<string> { "PlanetSizeMedium" };
             orbits.AddComponent<Generator.Quantifiers.MinMaxQuantity>().MinQuantity = 2f;
             orbits.GetComponent<Generator.Quantifiers.MinMaxQuantity>().MaxQuantity = 4f;
             return generator;
@@ -1361,6 +1428,15 @@ namespace Host
                 var disks = technique.transform.Find("DiskRendererManagerDispatcher").gameObject;
                 Script(disks, "DiskRendererManager");
                 Script(disks, "DiskRendererManager", ("managerIndex", 1));
+                // The fleets' paths, drawn with the curved lines' one material, and the portal on them: missing art, blank placeholders.
+                var pathCurve = new Material("Blank") { name = "PathCurve" };
+                Field(typeof(CurvedLineRendererManager), "parameters").SetValue(technique.GetComponentInChildren<CurvedLineRendererManager>(), new CurvedLineRenderer.Parameters { Materials = new[] { pathCurve } });
+                var paths = Child(technique, "PathRenderer");
+                var portal = Child(paths, "Portal");
+                portal.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material("Blank") { name = "Portal" } };
+                Script(paths, "PathRenderer", ("pathCurveMaterial", pathCurve), ("portalPrefab", portal));
+                // The circles (planets' orbits), drawn without the instancing renderer.
+                Script(Child(technique, "CircleRendererManager"), "CircleRendererManager", ("disableInstancing", true));
                 // The scan views' quads.
                 Script(Child(technique, "QuadRendererManager"), "QuadRendererManager", ("rendererContextIndex", 4));
                 return technique;
@@ -1448,6 +1524,11 @@ namespace Host
         static (string Path, string Script)[] DropList(string path) => new[] { (path, "AgeControlDropList"), (path + "/CurrentItem", "AgeTransform+AgePrimitiveLabel"),
             (path + "/PopupMenu", "AgeControlPopup"), (path + "/PopupMenu/Table", "AgeTransform"), (path + "/PopupMenu/ItemTemplate", "AgeTransform") };
 
+        // A garrisons' lozenge on a label: the count of their ships, their roles and empire.
+        static (string Path, string Script)[] Lozenge(string path) => new[] { (path, "GarrisonsLabelButton"), (path + "/PulseModifierSet", "AgeModifierSet"),
+            (path + "/ShipCountLabel", "AgePrimitiveLabel"), (path + "/LozengeChevronImage", "AgePrimitiveImage"), (path + "/ExplorationShipIcon", "AgeTransform"),
+            (path + "/ColonyShipIcon", "AgeTransform"), (path + "/DestructionModuleIcon", "AgeTransform") };
+
         // A key's groups, one a state ("Technology" + "Queued" + "Group"), each with the same parts.
         static System.Collections.Generic.IEnumerable<(string Path, string Script)> KeyGroups(string kind, string script, string[] states, params (string Path, string Script)[] parts) =>
             states.Select(state => kind + state + "Group").SelectMany(group => parts.Select(part => (group + "/" + part.Path, part.Script)).Prepend((group, script)));
@@ -1519,6 +1600,14 @@ namespace Host
                 layers.TargetAnchorsLeftOffset = new System.Collections.Generic.List<float> { 0f, 0f };
             },
             ["Gui/StarSystemLabel/StarSystemNameLabel"] = BlankFont,
+            // A circle for each planet of the system, as many as a system holds at most (the generator's CreateOrbits, 4).
+            ["Gui/StarSystemLabel/PlanetCirclesTable"] = table =>
+            {
+                for (int index = 0; index < 4; index++)
+                    UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Gui/PlanetCircleItem"), table.transform);
+            },
+            ["Gui/FleetActionItem/ExecutionStockLabel"] = BlankFont,
+            ["Gui/FleetActionItem/DurationLabel"] = BlankFont,
             ["Gui/GameOverlayWindow/PirateMarkPanel/AnimatedTargetingSystemLabel"] = set =>
             {
                 Script(set.gameObject, "AgePrimitiveLabel");
