@@ -264,9 +264,9 @@ public partial class GameClient : GameInterface, IGameClient
 				// The flag tells the group whether this setup comes from the group leader.
 				encounterGroup.RegisterContenderSetup(encounterContenderJoinData.DefaultSetup, encounterContenderJoinData.Role == EncounterContenderRole.GroupLeader);
 			}
-			// Encounterers reset their ship distribution and the group's play prerequisite context
-			// as soon as they are added.
-			if (encounterContenderJoinData.Role == EncounterContenderRole.Encounterer)
+			// The contenders who fight (a group's leader, an encounterer) reset their ship distribution and the group's play
+			// prerequisite context as soon as they are added, which chooses the group's play.
+			if (encounterContenderJoinData.Role != EncounterContenderRole.Spectator)
 			{
 				encounterGroup.Setup.ResetShipDistributionMethod(item.Empire);
 				encounterGroup.ResetPlayPrerequisiteContext();
