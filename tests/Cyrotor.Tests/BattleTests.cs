@@ -1,0 +1,73 @@
+using System.Collections.Generic;
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// Battles: the player's fleet attacks the other major empire's fleet in the same orbit, once at war with it; the encounter
+	// takes each group's set-up and play, resolves and ends.
+	[Collection("Unity frame loop")]
+	public class BattleTests
+	{
+		const int MaximumFrames = 20000;
+		// The frames that an order takes at most, from the player's post to its result in the game.
+		const int OrderFrames = 600;
+
+		[Fact]
+		public void AFleetAttacksAnEnemyFleetAtWarAndTheEncounterResolves()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				MajorEmpire enemy = client.Game.Empires.OfType<MajorEmpire>().First(item => item != empire);
+				Fleet fleet = Assert.Single(empire.GetAgency<DepartmentOfDefense>().Fleets);
+				// The enemy's fleet in the player's fleet's orbit, as the debug cursor spawns one.
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCreateFleetFromShipDesignName(enemy.Index, fleet.Position.NodePosition,
+					new Dictionary<StaticString, int> { ["ShipDesignAttack01Sophons"] = 1 })));
+				Fleet enemyFleet = enemy.GetAgency<DepartmentOfDefense>().Fleets.Single(item => item.NodePosition == fleet.NodePosition);
+
+				// As the attack button lists its targets: none while the empires are not at war.
+				AttackFleetActionDefinition attack = (AttackFleetActionDefinition)EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
+				List<EntityActionContext_Garrison> targets = new List<EntityActionContext_Garrison>();
+				attack.BuildTargetsList(fleet, ref targets);
+				Assert.Empty(targets);
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderChangeDiplomaticRelationState(empire.Index, enemy.Index, DiplomaticRelationState.Names.Major.War)));
+				attack.BuildTargetsList(fleet, ref targets);
+				Assert.Equal(enemyFleet, Assert.Single(targets).Garrison);
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(empire.Index, attack, fleet, targets[0])));
+
+				// The encounter: each group's leader joined with the play it can afford.
+				IEncounterRepositoryService encounters = Services.GetService<IEncounterRepositoryService>();
+				int frames = 0;
+				PlayerLoop.Run(() => encounters.Encounters.Any(item => item.Groups.All(group => group.Setup?.PlayDefinition != null)) || ++frames > OrderFrames);
+				Encounter encounter = encounters.Encounters.Single();
+				Assert.Equal(EncounterState.Setup, encounter.State);
+				Assert.All(encounter.Groups, group => Assert.Equal("EncounterPlayDefault", group.Setup.PlayDefinition.Name.ToString()));
+				// The player's set-up, as the set-up window's start button submits it, and the enemy's, as the AI module submits it
+				// (the AI stand-in takes no battle decision).
+				foreach (EncounterGroup group in encounter.Groups)
+					Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderSubmitEncounterGroupSetup(encounter.GUID, group.Index, group.Setup, false)));
+				PlayerLoop.Run(() => encounter.State == EncounterState.Finished || ++frames > MaximumFrames);
+				Assert.Equal(EncounterState.Finished, encounter.State);
+				// The attack ends with its encounter.
+				DepartmentOfLabour labour = empire.GetAgency<DepartmentOfLabour>();
+				PlayerLoop.Run(() => !labour.EntityActions.Any(action => action is AttackFleetAction) || ++frames > MaximumFrames);
+				Assert.DoesNotContain(labour.EntityActions, action => action is AttackFleetAction);
+			}
+		}
+
+		// The order posted as the player posts it, run to its result.
+		static PostOrderResponse? Post(PlayerController player, Cyrotor.Unity.Game.Orders.Order order)
+		{
+			PostOrderResponse? response = null;
+			player.PostOrder(order, (sender, e) => response = e.Result);
+			int frames = 0;
+			PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
+			return response;
+		}
+	}
+}
