@@ -61,13 +61,6 @@ namespace Cyrotor.Tests
 		}
 
 		// The order posted as the player posts it, run to its result.
-		static PostOrderResponse? Post(PlayerController player, Cyrotor.Unity.Game.Orders.Order order)
-		{
-			PostOrderResponse? response = null;
-			player.PostOrder(order, (sender, e) => response = e.Result);
-			int frames = 0;
-			PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
-			return response;
-		}
+		static PostOrderResponse? Post(PlayerController player, Cyrotor.Unity.Game.Orders.Order order) => Definitions.Post(player, order, OrderFrames);
 	}
 }

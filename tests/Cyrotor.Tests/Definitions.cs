@@ -114,6 +114,16 @@ namespace Cyrotor.Tests
 				.Where(field => !field.IsLiteral && !field.IsInitOnly && (typeof(Delegate).IsAssignableFrom(field.FieldType) || typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType) || field.FieldType.IsInterface)).ToArray();
 		}
 
+		// The order posted as the player posts it, run to its result (null: none within the frames).
+		internal static PostOrderResponse? Post(PlayerController player, Cyrotor.Unity.Game.Orders.Order order, int maximumFrames)
+		{
+			PostOrderResponse? response = null;
+			player.PostOrder(order, (sender, e) => response = e.Result);
+			int frames = 0;
+			UnityEngine.PlayerLoop.Run(() => response != null || ++frames > maximumFrames);
+			return response;
+		}
+
 		// The program's command line as the application reads it (EndlessSpace2Application.CommandLineArguments), parsed from these
 		// arguments; none: parsed again from the process's own.
 		internal static void CommandLine(params string[] arguments)

@@ -92,14 +92,7 @@ namespace Cyrotor.Tests
 		static string[] Queued(DepartmentOfScience science) =>
 			science.ResearchQueue.PendingConstructions.Select(construction => construction.ConstructibleElement.Name.ToString()).ToArray();
 
-		static PostOrderResponse? Post(PlayerController player, Order order)
-		{
-			PostOrderResponse? response = null;
-			player.PostOrder(order, (sender, e) => response = e.Result);
-			int frames = 0;
-			PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
-			return response;
-		}
+		static PostOrderResponse? Post(PlayerController player, Order order) => Definitions.Post(player, order, OrderFrames);
 
 		static void EndTurn(GameClient client, int turn)
 		{

@@ -165,14 +165,7 @@ namespace Cyrotor.Tests
 			return screen;
 		}
 
-		static PostOrderResponse? Post(PlayerController player, Order order)
-		{
-			PostOrderResponse? response = null;
-			player.PostOrder(order, (sender, e) => response = e.Result);
-			int frames = 0;
-			PlayerLoop.Run(() => response != null || ++frames > MaximumFrames);
-			return response;
-		}
+		static PostOrderResponse? Post(PlayerController player, Order order) => Definitions.Post(player, order, MaximumFrames);
 
 		static void EndTurn(GameClient client, int turn)
 		{
