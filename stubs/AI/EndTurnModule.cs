@@ -1,10 +1,15 @@
-// Stand-in for the AI itself (the AI modules of the AI plug-in assemblies): a plain AI that keeps no
-// snapshot and takes no decision. Asked by the game to begin a turn, it begins it and runs; asked to finish
-// the turn, its players end their turn. Told who plays an empire, it takes the empire (Main) or leaves it.
+// Stand-in for the AI itself (the AI modules of the AI plug-in assemblies): a plain AI. Asked by the game to
+// begin a turn, it begins it and runs; asked to finish the turn, its players end their turn. Told who plays an
+// empire, it takes the empire (Main) or leaves it. Its one decision: the game forwards the events of the
+// contracts and forced truces (sync contracts on EventDiplomaticContractStateChange and EventForceTruceProposed),
+// and the AI signs each contract proposed to an empire it plays and accepts each forced truce, through the
+// game's own orders; the game then refuses a signature that its terms can no longer bear.
 using System.Collections.Generic;
 using Cyrotor.AI.Common;
 using Cyrotor.AI.Common.IO;
+using Cyrotor.AI.Common.IO.Contract;
 using Cyrotor.AI.Common.IO.Messages;
+using Cyrotor.AI.Common.IO.Sync;
 using UnityEngine;
 
 namespace Cyrotor.AI
@@ -12,6 +17,33 @@ namespace Cyrotor.AI
     public class EndTurnModule : Module
     {
         private readonly Dictionary<int, AIPlayerExecutionMode> executionModes = new Dictionary<int, AIPlayerExecutionMode>();
+
+        public override void Initialize()
+        {
+            this.SendToGame(EndTurnModule.EventSyncContract("EventDiplomaticContractStateChange", typeof(ContractSnapshot), "DiplomaticContract.GUID:Guid", "DiplomaticContract.State:State", "Empire.Index:EmpireIndex", "DiplomaticContract.EmpireWhichReceives.Index:EmpireWhichReceivesIndex"));
+            this.SendToGame(EndTurnModule.EventSyncContract("EventForceTruceProposed", typeof(ForceTruceSnapshot), "WarInstanceGUID:Guid", "Empire.Index:EmpireIndex"));
+        }
+
+        /// <summary>
+        /// A forwarded game event, once the game has filled its snapshot: a contract proposed to an empire that the AI
+        /// plays is signed (option 0), a forced truce proposed to one is accepted.
+        /// </summary>
+        protected internal override void OnMessageDone(Message message)
+        {
+            ExecuteEventSyncContractMessage forwarded = message as ExecuteEventSyncContractMessage;
+            ContractSnapshot contract = forwarded != null ? forwarded.AIInstance as ContractSnapshot : null;
+            ForceTruceSnapshot truce = forwarded != null ? forwarded.AIInstance as ForceTruceSnapshot : null;
+            if (contract != null && this.Plays(contract.EmpireIndex) && contract.State == "Proposed" && contract.EmpireIndex == contract.EmpireWhichReceivesIndex)
+            {
+                this.SendToGame(new OrderMessage { EmpireIndex = contract.EmpireIndex, OrderAuthenticationPath = "GameClient/OrderChangeDiplomaticContractState", Parameters = new object[] { contract.Guid, 3, 0 } });
+            }
+            else if (truce != null && this.Plays(truce.EmpireIndex))
+            {
+                this.SendToGame(new OrderMessage { EmpireIndex = truce.EmpireIndex, OrderAuthenticationPath = "GameClient/OrderAnswerForceTruce", Parameters = new object[] { truce.Guid, 2 } });
+            }
+
+            base.OnMessageDone(message);
+        }
 
         protected internal override void OnMessagePosted(Message message)
         {
@@ -21,6 +53,15 @@ namespace Cyrotor.AI
                 changePlayerState.Process();
                 this.ChangeExecutionMode(changePlayerState.EmpireIndex, changePlayerState.IsHuman ? AIPlayerExecutionMode.Disabled : AIPlayerExecutionMode.Main);
                 changePlayerState.Done();
+                return;
+            }
+
+            ExecuteEventSyncContractMessage forwarded = message as ExecuteEventSyncContractMessage;
+            if (forwarded != null)
+            {
+                forwarded.Process();
+                forwarded.AIInstance = forwarded.GameplayType.Name == "EventForceTruceProposed" ? (object)new ForceTruceSnapshot() : new ContractSnapshot();
+                forwarded.Processed();
                 return;
             }
 
@@ -57,6 +98,27 @@ namespace Cyrotor.AI
             this.SendToGame(new AIPlayerExecutionModeChangeMessage { PlayerEmpireIndex = empireIndex, LastExecutionMode = lastExecutionMode, NewExecutionMode = executionMode });
         }
 
+        private bool Plays(int empireIndex)
+        {
+            AIPlayerExecutionMode executionMode;
+            return this.executionModes.TryGetValue(empireIndex, out executionMode) && executionMode == AIPlayerExecutionMode.Main;
+        }
+
+        /// <summary>
+        /// Asks the game to forward the events of the type named typeId, each member given as "GameplayMember:SnapshotMember".
+        /// </summary>
+        private static GameEventSyncContractMessage EventSyncContract(string typeId, System.Type aiType, params string[] members)
+        {
+            List<SnapshotSpecification> specifications = new List<SnapshotSpecification>();
+            foreach (string member in members)
+            {
+                string[] names = member.Split(':');
+                specifications.Add(new SnapshotSpecification { GameplayMember = names[0], SnapshotMember = names[1], Flags = SyncContract.SynchronizationTypeFlag.Main });
+            }
+
+            return new GameEventSyncContractMessage { TypeId = typeId, AIType = aiType, ContractSpecifications = specifications };
+        }
+
         private void Reach(AIState state)
         {
             AISignalMessage signal = new AISignalMessage { Signal = state };
@@ -66,5 +128,29 @@ namespace Cyrotor.AI
                 this.Log(LogType.Warning, string.Format("The game did not take the state {0}.", state));
             }
         }
+    }
+
+    /// <summary>
+    /// What the AI keeps of a contract's change of state, for one of its two empires (EmpireIndex).
+    /// </summary>
+    public class ContractSnapshot
+    {
+        public ulong Guid { get; set; }
+
+        public string State { get; set; }
+
+        public int EmpireIndex { get; set; }
+
+        public int EmpireWhichReceivesIndex { get; set; }
+    }
+
+    /// <summary>
+    /// A forced truce proposed to the empire at EmpireIndex in the war Guid.
+    /// </summary>
+    public class ForceTruceSnapshot
+    {
+        public ulong Guid { get; set; }
+
+        public int EmpireIndex { get; set; }
     }
 }

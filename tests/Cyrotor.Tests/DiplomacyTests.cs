@@ -17,10 +17,10 @@ namespace Cyrotor.Tests
 		const int MaximumFrames = 3000;
 
 		// The player meets the AI empire, opens the diplomacy screen from the control banner and negotiates with it from its sector:
-		// a peace proposed through the negotiation window that the AI leaves unanswered is refused as the next turn begins; a
+		// a peace proposed through the negotiation window is forwarded to the AI, which signs it, and both empires are at peace; a
 		// declaration of war is signed as it is made, sets both empires at war and creates their war instance.
 		[Fact]
-		public void ContractsMadeThroughTheNegotiationWindowAreRefusedOrSigned()
+		public void ContractsMadeThroughTheNegotiationWindowAreSigned()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
@@ -42,12 +42,10 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
 				PlayerLoop.RunFrame();
 				DiplomaticContract peace = Offer(screen, ai, "ProposePeaceRelation");
-				Assert.Equal(DiplomaticContractState.Proposed, peace.State);
-				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-				PlayerLoop.Run(() => peace.State == DiplomaticContractState.Refused || ++frames > MaximumFrames);
-				Assert.Equal(DiplomaticContractState.Refused, peace.State);
-				Assert.Equal("DiplomaticRelationStateColdWar", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
-				PlayerLoop.Run(() => client.CurrentState is GameClientState_Turn_Main || ++frames > MaximumFrames);
+				PlayerLoop.Run(() => peace.State != DiplomaticContractState.Proposed || ++frames > MaximumFrames);
+				Assert.Equal(DiplomaticContractState.Signed, peace.State);
+				Assert.Equal("DiplomaticRelationStatePeace", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
+				Assert.Equal("DiplomaticRelationStatePeace", ai.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(player).State.Name.ToString());
 
 				DiplomaticContract war = Offer(screen, ai, "DeclareWar");
 				PlayerLoop.Run(() => war.State == DiplomaticContractState.Signed || ++frames > MaximumFrames);

@@ -27,6 +27,7 @@ namespace Cyrotor.Unity.AI
         private AIState signaledState;
         private int turnBegun = -1;
         private bool askedToFinishTheTurn;
+        private Cyrotor.Unity.Event.IEventService eventService;
 
         public AI(string name)
         {
@@ -87,6 +88,11 @@ namespace Cyrotor.Unity.AI
             this.saveRequestController = new AISaveRequestController { AIModuleController = this.moduleController };
             this.saveRequestController.Initialize();
             this.moduleController.Initialize(assembliesPaths);
+            this.eventService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Event.IEventService>();
+            if (this.eventService != null)
+            {
+                this.eventService.EventRaised += this.EventService_EventRaised;
+            }
 
             if (this.moduleController.AIModules.Count > 0)
             {
@@ -104,6 +110,12 @@ namespace Cyrotor.Unity.AI
         public void Release()
         {
             this.CurrentState = AIState.Releasing;
+            if (this.eventService != null)
+            {
+                this.eventService.EventRaised -= this.EventService_EventRaised;
+                this.eventService = null;
+            }
+
             this.moduleController.Release();
             this.messageController.Release();
             this.saveRequestController.Release();
@@ -213,6 +225,18 @@ namespace Cyrotor.Unity.AI
             if (eventArgs.Action == PlayerRepositoryChangeAction.Add)
             {
                 this.PostToENFERModule(new ChangePlayerStateMessage(eventArgs.Player.Empire.Index, eventArgs.Player.Type == PlayerType.Graphical));
+            }
+        }
+
+        /// <summary>
+        /// Each game event goes to every module on the AI's scheduler (ForwardGameEventSyncJob), through the sync
+        /// contract that the modules registered for its type; an event of a type with no contract goes nowhere.
+        /// </summary>
+        private void EventService_EventRaised(object sender, Cyrotor.Unity.Event.EventRaisedEventArgs eventArgs)
+        {
+            for (int index = 0; index < this.moduleController.AIModules.Count; index++)
+            {
+                this.JobScheduler.Register(new ForwardGameEventSyncJob { GameEvent = eventArgs.RaisedEvent, ContractController = this.SyncContractController, AIModule = this.moduleController.AIModules[index] });
             }
         }
 
