@@ -17,8 +17,9 @@ namespace Cyrotor.Tests
 		const int MaximumFrames = 3000;
 
 		// The player meets the AI empire, opens the diplomacy screen from the control banner and negotiates with it from its sector:
-		// a peace proposed through the negotiation window is forwarded to the AI, which signs it, and both empires are at peace; a
-		// declaration of war is signed as it is made, sets both empires at war and creates their war instance.
+		// a peace proposed through the negotiation window is forwarded to the AI, which signs it, and both empires are at peace; an
+		// alliance is signed, created and left; a declaration of war is signed as it is made, sets both empires at war and creates
+		// their war instance, whose war exhaust grows with the war points as the turn ends, and the AI accepts the truce forced on it.
 		[Fact]
 		public void ContractsMadeThroughTheNegotiationWindowAreSigned()
 		{
@@ -46,6 +47,19 @@ namespace Cyrotor.Tests
 				Assert.Equal(DiplomaticContractState.Signed, peace.State);
 				Assert.Equal("DiplomaticRelationStatePeace", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
 				Assert.Equal("DiplomaticRelationStatePeace", ai.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(player).State.Name.ToString());
+				// An alliance proposed through the window and signed by the AI creates the alliance of both; leaving it, as the
+				// alliance panel's confirmation does, ends it and sets the relation back to cold war.
+				DiplomaticContract alliance = Offer(screen, ai, "ProposeAllianceRelation");
+				IAllianceRepositoryService alliances = Services.GetService<IAllianceRepositoryService>();
+				PlayerLoop.Run(() => alliances.FindAllianceOf(player) != null || ++frames > MaximumFrames);
+				Assert.Equal(DiplomaticContractState.Signed, alliance.State);
+				Assert.NotNull(alliances.FindAllianceOf(player));
+				Assert.Same(alliances.FindAllianceOf(player), alliances.FindAllianceOf(ai));
+				Assert.Equal("DiplomaticRelationStateAlliance", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
+				Assert.Equal(PostOrderResponse.Processed, Post(player.PlayerControllers.Client, new OrderLeaveAlliance(true, true, DiplomaticRelationState.Names.Major.ColdWar, new[] { player.Index }), MaximumFrames));
+				PlayerLoop.Run(() => alliances.FindAllianceOf(player) == null || ++frames > MaximumFrames);
+				Assert.Null(alliances.FindAllianceOf(player));
+				Assert.Equal("DiplomaticRelationStateColdWar", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
 
 				DiplomaticContract war = Offer(screen, ai, "DeclareWar");
 				PlayerLoop.Run(() => war.State == DiplomaticContractState.Signed || ++frames > MaximumFrames);
@@ -55,6 +69,19 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => wars.TryGetWarInstanceOpposingEmpires(player, ai, out _) || ++frames > MaximumFrames);
 				Assert.True(wars.TryGetWarInstanceOpposingEmpires(player, ai, out WarInstance instance));
 				Assert.Equal(WarGroup.Role.Attacker, instance.GetRole(player));
+
+				// A won battle's war points (given by the game's order, as the battle's end gives them) turn into war exhaust as the
+				// turn ends; the winner forces a truce, as the negotiation window's confirmation does, and the AI accepts it.
+				Assert.Equal(PostOrderResponse.Processed, Post(player.PlayerControllers.Client, new OrderTransferWarPoints(instance.GUID, player.Index, 10f, WarEmpire.Sources.SpaceBattle), MaximumFrames));
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				PlayerLoop.Run(() => instance.GetWarGroup(player.Index).WarExhaust > 0f || ++frames > MaximumFrames);
+				Assert.True(instance.GetWarGroup(ai.Index).WarExhaust < 0f);
+				PlayerLoop.Run(() => client.CurrentState is GameClientState_Turn_Main || ++frames > MaximumFrames);
+				Assert.True(foreignAffairs.CanForceTruce(ai));
+				Assert.Equal(PostOrderResponse.Processed, Post(player.PlayerControllers.Client, new OrderProposeForceTruce(instance, player, ai), MaximumFrames));
+				PlayerLoop.Run(() => foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString() != "DiplomaticRelationStateWar" || ++frames > MaximumFrames);
+				Assert.Equal("DiplomaticRelationStateTruce", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
+				Assert.Equal("DiplomaticRelationStateTruce", ai.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(player).State.Name.ToString());
 			}
 		}
 
