@@ -55,5 +55,35 @@ namespace Cyrotor.Tests
 				Assert.False(popup.Visible);
 			}
 		}
+
+		// The beginner's tutorial is a game of its own: chosen on the new game screen, its saved game (Public/Tutorials) is loaded
+		// in place of a new one, at the beginner's level, and its first tutorial pops up and goes once its step is done.
+		[Fact]
+		public void TheBeginnerTutorialChosenOnTheNewGameScreenLoadsItsGameWhoseFirstTutorialPopsUp()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				Cyrotor.Unity.Framework.Application.Registry.SetValue(TutorialManager.FirstTimeRegistryKey, false);
+				int frames = 0;
+				MainMenuTests.Click(MainMenuTests.MainMenu(ref frames), "MainMenuNewGame");
+				TutorialSelectionModalWindow selection = Gui.GuiService.GetWindow<TutorialSelectionModalWindow>();
+				PlayerLoop.Run(() => selection.Visible || ++frames > MaximumFrames);
+				selection.SendMessage("OnToggleBeginnerCb", null);
+				selection.SendMessage("OnValidateCb");
+
+				PlayerLoop.Run(() => program.Client?.CurrentState is GameClientState_Turn_Main || ++frames > MaximumFrames);
+				Assert.Equal("Beginner", program.Client.Game.TutorialMode.ToString());
+				MajorEmpire player = program.Client.Game.Empires.OfType<MajorEmpire>().First();
+				Assert.Equal(3f, player.GetPropertyValue("TutorialLevel"));
+				TutorialPopupPanel popup = Gui.GuiService.GetWindow<TutorialWindow>().TutorialPopupPanel;
+				frames = 0;
+				PlayerLoop.Run(() => (popup.IsBound && popup.Visible) || ++frames > PopupFrames);
+				Assert.Equal("%TutorialWelcomeTitle", popup.TitleLabel.Text);
+				Quest tutorial = player.GetAgency<DepartmentOfInternalAffairs>().QuestJournal.ActiveTutorial;
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				PlayerLoop.Run(() => (program.Client.Game.Turn == 1 && program.Client.CurrentState is GameClientState_Turn_Main && !popup.IsBound) || ++frames > MaximumFrames);
+				Assert.Equal(QuestState.Completed, tutorial.State);
+			}
+		}
 	}
 }
