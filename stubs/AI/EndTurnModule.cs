@@ -3,7 +3,7 @@
 // empire, it takes the empire (Main) or leaves it. Its one decision: the game forwards the events of the
 // contracts and forced truces (sync contracts on EventDiplomaticContractStateChange and EventForceTruceProposed),
 // and the AI signs each contract proposed to an empire it plays and accepts each forced truce, through the
-// game's own orders; the game then refuses a signature that its terms can no longer bear.
+// game's own orders; the game then sets aside (Ignored) a signature that the option's terms can no longer bear.
 using System.Collections.Generic;
 using Cyrotor.AI.Common;
 using Cyrotor.AI.Common.IO;

@@ -136,6 +136,11 @@ namespace Cyrotor.Tests
 				Assert.Equal(DiplomaticContractState.Signed, contract.State);
 				Assert.Equal(8f, first.GetPropertyValue("EmpireMoneyStock"));
 				Assert.Equal(12f, second.GetPropertyValue("EmpireMoneyStock"));
+
+				// A term that asks for more money than its provider holds can't be applied, so it is not added to the contract.
+				DiplomaticContract demand = new DiplomaticContract((GameEntityGUID)11UL, first, second, 1);
+				demand.ApplyDiplomaticTermChange(DiplomaticTermChange.Add(new DiplomaticTermResourceExchange(exchange, first, second, first, "EmpireMoney", 20f)));
+				Assert.Empty(demand.Options[0].Terms);
 			}
 			finally
 			{
