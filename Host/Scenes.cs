@@ -729,7 +729,7 @@ namespace Host
                 ("TradingCompanyIconGroup", "AgeTransform+AgeTooltip"), ("TradingCompanyIcon", "AgePrimitiveImage"),
                 ("DecayingSystemGroup", "AgeTransform+AgeTooltip"), ("DualGarrisonsButtons", "DualGarrisonsLabelButtons"),
                 ("DualGarrisonsButtons/ButtonsTable", "AgeTransform"), ("DiplomacyButton", "AgeTransform+LabelMetaModifier+AgeTooltip"),
-                ("DiplomacyArcModifierSet", "AgeModifierSet"), ("DiplomacyFactionIcon", "AgePrimitiveImage"),
+                ("DiplomacyArcModifierSet", "AgeModifierSet+AgePrimitiveArc"), ("DiplomacyFactionIcon", "AgePrimitiveImage"),
                 ("MinorRelationGauge", "ProgressCircularDiffGauge"), ("PirateGroup", "PirateGroup+LabelMetaModifier+AgeTooltip"),
                 ("PirateGroup/PirateFleetTimerGroup", "AgeTransform"), ("PirateGroup/PiratePowerGroup", "AgeTransform"),
                 ("PirateGroup/PirateEmpireImage", "AgePrimitiveImage"), ("PirateGroup/PirateFleetTimerLabel", "AgePrimitiveLabel"),
@@ -1412,7 +1412,7 @@ namespace Host
         }
 
         // The galaxy view's ancillaries, each on a child of the technique prefab, which the technique ignites.
-        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "DiskRendererManagerDispatcher", "CurvedLineRendererManager", "GalaxyEntityFactory", "GalaxyLayerController", "VisibleDockingSlotRepository",
+        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "DiskRendererManagerDispatcher", "CurvedLineRendererManager", "LineRendererManager", "GalaxyEntityFactory", "GalaxyLayerController", "VisibleDockingSlotRepository",
             "GuiSelectedGarrisonsRepository", "VisibleGalaxyFleetRepository", "VisibleGalaxyHangarRepository" };
 
         // The galaxy view's default technique, which the galaxy view instantiates once the runtime is loaded.
@@ -1431,6 +1431,8 @@ namespace Host
                 // The fleets' paths, drawn with the curved lines' one material, and the portal on them: missing art, blank placeholders.
                 var pathCurve = new Material("Blank") { name = "PathCurve" };
                 Field(typeof(CurvedLineRendererManager), "parameters").SetValue(technique.GetComponentInChildren<CurvedLineRendererManager>(), new CurvedLineRenderer.Parameters { Materials = new[] { pathCurve } });
+                // The straight lines (the diplomatic scan view's links between the empires' centres), with one blank material.
+                Field(typeof(LineRendererManager), "materials").SetValue(technique.GetComponentInChildren<LineRendererManager>(), new[] { new Material("Blank") { name = "Line" } });
                 var paths = Child(technique, "PathRenderer");
                 var portal = Child(paths, "Portal");
                 portal.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material("Blank") { name = "Portal" } };

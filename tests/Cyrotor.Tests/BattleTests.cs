@@ -60,6 +60,47 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		[Fact]
+		public void AFleetInvadesAnEnemySystemWhichChangesOwner()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				MajorEmpire enemy = client.Game.Empires.OfType<MajorEmpire>().First(item => item != empire);
+				ColonizedStarSystem system = enemy.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				// The player's fleet, with its troops, in orbit of the enemy's home system, as the debug cursor spawns one: two ships'
+				// troops against those of the enemy's fleet there, one ship's.
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCreateFleetFromShipDesignName(empire.Index, system.Node.NodePosition,
+					new Dictionary<StaticString, int> { ["ShipDesignAttack01Sophons"] = 2 })));
+				Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets.Single(item => item.NodePosition == system.Node.NodePosition);
+				Assert.True(fleet.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) > 0f);
+
+				// At war, the fleet besieges the system, and the ground battle button's handler invades it.
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderChangeDiplomaticRelationState(empire.Index, enemy.Index, DiplomaticRelationState.Names.Major.War)));
+				int frames = 0;
+				PlayerLoop.Run(() => system.IsUnderSiege || ++frames > OrderFrames);
+				Assert.True(system.IsUnderSiege);
+				GroundBattleStarSystemActionDefinition invasion = (GroundBattleStarSystemActionDefinition)EntityActionDefinition.GetEntityActionDefinition(GroundBattleStarSystemAction.ActionDefinitionReference);
+				Assert.Same(system, invasion.GetFirstSuitableSystem(fleet));
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(system.Empire.Index, invasion, system, invasion.BuildEntityActionContext(system, fleet))));
+
+				// The ground battle: the player's strategy, as the set-up notification's start selects it, and the enemy's, as the AI
+				// module selects it (the AI stand-in takes no battle decision); the battle resolves and the system passes to the player.
+				IGroundBattleRepositoryService groundBattles = Services.GetService<IGroundBattleRepositoryService>();
+				PlayerLoop.Run(() => groundBattles.Any(item => item.SpawnReport != null) || ++frames > MaximumFrames);
+				GroundBattle groundBattle = groundBattles.Single();
+				Assert.True(system.IsBeingInvaded);
+				groundBattle.SelectAttackerStrategy(groundBattle.AttackerStrategy);
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderGroundBattleSelectDefenderStrategy(groundBattle.GUID, groundBattle.DefenderStrategy)));
+				DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
+				PlayerLoop.Run(() => interior.ColonizedStarSystems.Any(item => item.Node == system.Node) || ++frames > MaximumFrames);
+				Assert.Equal(StarSystemState.Lost, system.State);
+				Assert.Contains(interior.ColonizedStarSystems, item => item.Node == system.Node);
+			}
+		}
+
 		// The order posted as the player posts it, run to its result.
 		static PostOrderResponse? Post(PlayerController player, Cyrotor.Unity.Game.Orders.Order order) => Definitions.Post(player, order, OrderFrames);
 	}
