@@ -33,9 +33,19 @@ namespace Cyrotor.Tests
 
 				// A planet already colonised is refused.
 				Assert.Equal(PostOrderResponse.PreprocessingFailure, Post(player, new OrderQueuePlanetColonizationConstruction(empire.Index, interior.HomeSystem.GUID, colonization.Name, homePlanet.GUID)));
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderQueuePlanetColonizationConstruction(empire.Index, interior.HomeSystem.GUID, colonization.Name, planet.GUID)));
 
+				// The player focuses the home system and clicks the colonise button of the planet's label on the star system screen.
+				Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(interior.HomeSystemNode.GUID);
+				PlanetLabelsWindow_SystemManagement labels = Gui.GuiService.GetWindow<PlanetLabelsWindow_SystemManagement>();
 				int frames = 0;
+				System.Func<PlanetLabel_SystemManagement> label = () => labels.GetComponentsInChildren<PlanetLabel_SystemManagement>().FirstOrDefault(item => item.Planet == planet);
+				PlayerLoop.Run(() => label() != null || ++frames > OrderFrames);
+				label().SendMessage("OnColonizeCb", null);
+				ConstructionQueue queue = empire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(interior.HomeSystem);
+				PlayerLoop.Run(() => queue.Length > 0 || ++frames > OrderFrames);
+				Assert.Same(colonization, queue.Peek().ConstructibleElement);
+
+				frames = 0;
 				for (int turn = 1; turn <= Turns && !planet.IsColonized; turn++)
 				{
 					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
