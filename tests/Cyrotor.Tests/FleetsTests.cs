@@ -19,7 +19,7 @@ namespace Cyrotor.Tests
 		internal const int GalaxySeed = 1;
 
 		[Fact]
-		public void FleetsMergeAndSplitAndOneSentToANeighbouringSystemExploresItForAnOutpostAndAnUnknownNodeIsUnreachable()
+		public void FleetsMergeAndSplitAndOneSentToANeighbouringSystemExploresItForAnOutpost()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
@@ -56,11 +56,6 @@ namespace Cyrotor.Tests
 				IPathfindingService pathfinding = Services.GetService<IPathfindingService>();
 				GalaxyPath path = pathfinding.FindPath(fleet, fleet.Position.NextValidNodePosition, target.NodePosition, new PathfindingRequestSettings(fleet.GetPathfindingFlags()));
 				Assert.NotNull(path);
-				// A node that the empire knows no way to has no path, and no go-to context.
-				GameNode unknown = client.Game.Galaxy.GameNodes.OfType<StarSystemNode>().First(node => node.Exploration.GetState(empire) == EntityExploration.State.Unrevealed
-					&& !fleet.GetGameNode().GetNeighbours(empire).Contains(node));
-				Assert.Null(pathfinding.FindPath(fleet, fleet.Position.NextValidNodePosition, unknown.NodePosition, new PathfindingRequestSettings(fleet.GetPathfindingFlags())));
-				Assert.Null(goTo.BuildEntityActionContext(fleet, (ulong)unknown.GUID));
 				EntityActionContext context = goTo.BuildEntityActionContext(fleet, path);
 				Assert.True(goTo.CanBeExecuted(fleet, context, null));
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(empire.Index, goTo, fleet, context)));
@@ -83,6 +78,29 @@ namespace Cyrotor.Tests
 				Assert.Equal(StarSystemState.Outpost, planet.ColonizedPlanet.ColonizedStarSystem.State);
 				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float moneyAfter));
 				Assert.Equal(money - DepartmentOfTheTreasury.GetOutpostBuyoutCost(planet, empire), moneyAfter);
+			}
+		}
+
+		[Fact]
+		public void AFleetSentToANodeThatTheEmpireKnowsNoWayToIsRefused()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames, GalaxySeed);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				Fleet fleet = Assert.Single(empire.GetAgency<DepartmentOfDefense>().Fleets);
+				GameNode unknown = client.Game.Galaxy.GameNodes.OfType<StarSystemNode>().First(node => node.Exploration.GetState(empire) == EntityExploration.State.Unrevealed
+					&& !fleet.GetGameNode().GetNeighbours(empire).Contains(node));
+
+				// The galaxy cursor finds no path to it, so it has no go-to context to post.
+				PathfindingRequestSettings settings = new PathfindingRequestSettings(fleet.GetPathfindingFlags());
+				Assert.Null(Services.GetService<IPathfindingService>().FindPath(fleet, fleet.Position.NextValidNodePosition, unknown.NodePosition, settings));
+				EntityActionDefinition goTo = EntityActionDefinition.GetEntityActionDefinition(GoToFleetActionDefinition.ActionDefinitionReference);
+				Assert.Null(goTo.BuildEntityActionContext(fleet, (ulong)unknown.GUID));
+				// A go-to straight to it is refused.
+				GalaxyPath path = new GalaxyPath(new[] { fleet.Position.NextValidNodePosition, unknown.NodePosition }, 1f, settings, fleet.GeneratePathfindingData());
+				Assert.Equal(PostOrderResponse.PreprocessingFailure, Post(player, new OrderEntityAction(empire.Index, goTo, fleet, goTo.BuildEntityActionContext(fleet, path))));
 			}
 		}
 
