@@ -1373,6 +1373,8 @@ namespace Host
             orbits.AddComponent<Generator.Tasks.CreateOrbits>().WeightTableName = "ExistingPlanets";
             orbits.GetComponent<Generator.Tasks.CreateOrbits>().HomePlanetSlotTags = new System.Collections.Generic.List<string> { "Luxury1", "LuxuryAssigned", "SlotTypeDeposit", "ResourceDepositLuxury1" };
             orbits.GetComponent<Generator.Tasks.CreateOrbits>().OrbitTags = new System.Collections.Generic.List<string> { "PlanetSizeMedium" };
+            orbits.GetComponent<Generator.Tasks.CreateOrbits>().CuriositySlotTags = new System.Collections.Generic.List<string> { "SlotTypeCuriosity", "CuriosityLoot" };
+            orbits.GetComponent<Generator.Tasks.CreateOrbits>().AnomalySlotTags = new System.Collections.Generic.List<string> { "SlotTypeAnomaly", "AnomalyHarmless" };
             orbits.AddComponent<Generator.Quantifiers.MinMaxQuantity>().MinQuantity = 2f;
             orbits.GetComponent<Generator.Quantifiers.MinMaxQuantity>().MaxQuantity = 4f;
             return generator;

@@ -6,8 +6,8 @@ using Xunit;
 namespace Cyrotor.Tests
 {
 	// Fleets: the starting fleet selected and shown on the fleets screen; two fleets merged and one split; the starting fleet sent to a neighbouring star system by the go-to action that the galaxy cursor posts, which it
-	// reaches over turns and explores, where an outpost is then bought; a node that the empire knows no way to can't be a fleet's
-	// destination.
+	// reaches over turns and explores, where its expedition discovers a curiosity and an outpost is then bought; a node that the empire
+	// knows no way to can't be a fleet's destination.
 	[Collection("Unity frame loop")]
 	public class FleetsTests
 	{
@@ -19,7 +19,7 @@ namespace Cyrotor.Tests
 		internal const int GalaxySeed = 1;
 
 		[Fact]
-		public void FleetsMergeAndSplitAndOneSentToANeighbouringSystemExploresItForAnOutpost()
+		public void FleetsMergeAndSplitAndOneSentToANeighbouringSystemExploresItDiscoversACuriosityAndBuysAnOutpost()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
@@ -70,9 +70,23 @@ namespace Cyrotor.Tests
 				Assert.Equal(target.NodePosition, fleet.Position.NodePosition);
 				Assert.True(target.Exploration.GetState(empire) > before);
 
-				// An outpost bought with money on a planet of the system explored, as its label's buy button posts it.
+				// The system's second planet holds the generator's anomaly and curiosity; the fleet's expedition, posted as the
+				// curiosity's item on the planet's label posts it, discovers the curiosity, whose effect gives money.
 				DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+				Planet second = ((StarSystemNode)target).Planets[1];
+				Assert.Equal("AnomalyHarmless", Assert.Single(second.Anomalies).AnomalyName.ToString());
+				Curiosity curiosity = Assert.Single(second.Curiosities);
 				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float money));
+				EntityActionDefinition expedition = EntityActionDefinition.GetEntityActionDefinition(ExpeditionFleetActionDefinition.ActionDefinitionReference);
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(empire.Index, expedition, fleet, expedition.BuildEntityActionContext(fleet, curiosity))));
+				frames = 0;
+				PlayerLoop.Run(() => second.Curiosities.Count == 0 || ++frames > OrderFrames);
+				Assert.Empty(second.Curiosities);
+				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float rewarded));
+				Assert.Equal(money + 30, rewarded);
+				money = rewarded;
+
+				// An outpost bought with money on a planet of the system explored, as its label's buy button posts it.
 				Planet planet = ((StarSystemNode)target).Planets[0];
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderColonizeWithDust(empire.Index, planet.GUID)));
 				Assert.Equal(StarSystemState.Outpost, planet.ColonizedPlanet.ColonizedStarSystem.State);

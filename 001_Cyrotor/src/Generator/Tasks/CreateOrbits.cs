@@ -9,7 +9,9 @@ namespace Generator.Tasks
 	/// Places the orbits of each star system among its targets, as many as the quantifier on its
 	/// object gives, each tagged with a planet type drawn from the weight table WeightTableName and with OrbitTags (its size); a
 	/// home system's first orbit is its home planet, and the first home planet holds a slot tagged
-	/// HomePlanetSlotTags (a deposit of a luxury, which a galaxy holds once).
+	/// HomePlanetSlotTags (a deposit of a luxury, which a galaxy holds once); the second orbit of
+	/// a star system that is not a home holds a slot tagged CuriositySlotTags (a curiosity) and one
+	/// tagged AnomalySlotTags (an anomaly).
 	/// </summary>
 	public class CreateOrbits : Task
 	{
@@ -18,6 +20,10 @@ namespace Generator.Tasks
 		public List<string> HomePlanetSlotTags;
 
 		public List<string> OrbitTags;
+
+		public List<string> CuriositySlotTags;
+
+		public List<string> AnomalySlotTags;
 
 		protected override void CoreExecution()
 		{
@@ -40,19 +46,29 @@ namespace Generator.Tasks
 						if (!slotPlaced)
 						{
 							slotPlaced = true;
-							Slot slot = new GameObject().AddComponent<Slot>();
-							slot.Id = this.Context.GetGUID;
-							slot.transform.SetParent(orbit.transform, false);
-							this.HomePlanetSlotTags.ForEach(slot.SetTag);
-							this.Context.Add(slot);
-							Item.NormalizeName(slot);
+							this.AddSlot(orbit, this.HomePlanetSlotTags);
 						}
+					}
+					else if (index == 1 && !node.HasTag(Tags.HomeSystem))
+					{
+						this.AddSlot(orbit, this.CuriositySlotTags);
+						this.AddSlot(orbit, this.AnomalySlotTags);
 					}
 
 					this.Context.Add(orbit);
 					Item.NormalizeName(orbit);
 				}
 			}
+		}
+
+		private void AddSlot(Orbit orbit, List<string> tags)
+		{
+			Slot slot = new GameObject().AddComponent<Slot>();
+			slot.Id = this.Context.GetGUID;
+			slot.transform.SetParent(orbit.transform, false);
+			tags.ForEach(slot.SetTag);
+			this.Context.Add(slot);
+			Item.NormalizeName(slot);
 		}
 	}
 }
