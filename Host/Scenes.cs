@@ -941,6 +941,14 @@ namespace Host
             RegisterWindow("Gui/ResourceItem", "ResourceItem+AgeTooltip", ("IconImage", "AgePrimitiveImage"), ("StockLabel", "AgePrimitiveLabel"),
                 ("NetLabel", "AgePrimitiveLabel"), ("Button", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
             RegisterWindow("Gui/ResourceHeader", "AgePrimitiveImage+AgeTooltip");
+            // A recipe slot's line (its ingredients' slots) in the recipes panel and the recipe creation window, and an ingredient's item in the window.
+            RegisterWindow("Gui/IngredientSlot", "IngredientSlot", ("Tooltip", "AgeTooltip"), ("FilledGroup", "AgeTransform"), ("IngredientAmountLabel", "AgePrimitiveLabel"),
+                ("EffectIcon", "AgePrimitiveImage"), ("EmptyGroup", "AgeTransform"), ("Button", "AgeControlButton"));
+            RegisterWindow("Gui/RecipeLine", "RecipeLine", ("IngredientSlotPrefab", "Gui/IngredientSlot"), ("LineButton", "AgeControlButton"),
+                ("RecipeTitleLabel", "AgePrimitiveLabel+AgeTooltip"), ("ClickToCreateRecipeTitleLabel", "AgePrimitiveLabel"), ("RecipeImage", "AgePrimitiveImage"),
+                ("IngredientSlotsTable", "AgeTransform"), ("Tooltip", "AgeTooltip"), ("HighlightTarget", "GuiHighlightShapeTarget"));
+            RegisterWindow("Gui/IngredientItem", "IngredientItem", ("IconImage", "AgePrimitiveImage"), ("StockLabel", "AgePrimitiveLabel"), ("Button", "AgeControlButton"),
+                ("Tooltip", "AgeTooltip"));
             RegisterWindow("Gui/TradableTransactionLine", "TradableTransactionLine", ("MessageLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/TradableHistoryCurve", "TradableHistoryCurve", ("Dot", "AgePrimitiveImage"), ("Polyline", "AgePrimitivePolyline"));
             RegisterWindow("Gui/TradableHistoryStep", "TradableHistoryStep", ("Label", "AgePrimitiveLabel"));
@@ -970,6 +978,7 @@ namespace Host
                 ("EconomyPanel/LuxuriesPanel/ResourceItemsTable", "AgeTransform"), ("EconomyPanel/StrategicsGroup", "AgeTransform"),
                 ("EconomyPanel/StrategicsPanel", "ResourcesPanel"), ("EconomyPanel/StrategicsPanel/ResourceItemPrefab", "Gui/ResourceItem"),
                 ("EconomyPanel/StrategicsPanel/ResourceItemsTable", "AgeTransform"), ("EconomyPanel/RecipesPanel", "RecipesPanel"),
+                ("EconomyPanel/RecipesPanel/RecipeLinePrefab", "Gui/RecipeLine"),
                 ("EconomyPanel/RecipesPanel/RecipeLinesTable", "AgeTransform"), ("EconomyPanel/RecipesPanel/NoAvailableRecipeLabel", "AgePrimitiveLabel+AgeTooltip"),
                 ("EconomyPanel/TradeCompaniesPanel", "TradeCompaniesPanel"), ("EconomyPanel/TradeCompaniesPanel/TradeCompanyLinesTablesTable", "AgeTransform"),
                 ("EconomyPanel/TradeCompaniesPanel/TradeCompanyLinesTable", "AgeTransform"),
@@ -1021,6 +1030,17 @@ namespace Host
                 ("MarketplacePanel/ExchangeInformationsPanel/NotOwnerLabel", "AgePrimitiveLabel"), ("MarketplacePanel/AdsBanner", "MarketplaceAdBanner"),
                 ("MarketplacePanel/AdsBanner/TravelatorParent", "AgeTransform"), ("MarketplacePanel/EventsBanner", "MarketplaceEventsBanner"),
                 ("MarketplacePanel/EventsBanner/TravelatorParent", "AgeTransform") }).ToArray());
+            // The recipe creation window (a free slot's line in the economy screen's recipes panel): the ingredients' headers and items, the
+            // recipe's line, its effects and special effects, its reset and create buttons.
+            RegisterWindow("Gui/RecipeCreationModalWindow", "RecipeCreationModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("IngredientHeaderPrefab", "Gui/ResourceHeader"),
+                ("IngredientHeaderLuxuriesTable", "AgeTransform"), ("IngredientHeaderStrategicsTable", "AgeTransform"), ("IngredientItemPrefab", "Gui/IngredientItem"),
+                ("RecipeLinePrefab", "Gui/RecipeLine"), ("ContentTable", "AgeTransform"), ("AvailableIngredientsLuxuriesGroup", "AgeTransform"),
+                ("AvailableIngredientsStrategicsGroup", "AgeTransform"), ("RecipeContentGroup", "AgeTransform"), ("IngredientItemsLuxuriesTable", "AgeTransform"),
+                ("IngredientItemsStrategicsTable", "AgeTransform"), ("RecipeContainer", "AgeTransform"), ("RecipeEffectMapper", "GuiEffectMapper"),
+                ("RecipeEffectMapper/EffectLinePrefab", "Gui/EffectLine"), ("RecipeEffectMapper/EffectLinesTable", "AgeTransform"), ("RecipeSpecialEffectPanel", "GuiPanel"),
+                ("RecipeSpecialEffectMapper", "GuiEffectMapper"), ("RecipeSpecialEffectMapper/EffectLinePrefab", "Gui/EffectLine"),
+                ("RecipeSpecialEffectMapper/EffectLinesTable", "AgeTransform"), ("ResetRecipeButton", "AgeControlButton"), ("CreateRecipeButton", "AgeControlButton+AgeTooltip"));
             // The senate screen (the control banner's senate button): its assembly (a support line a politics, the pie chart), its
             // senators (a card each), its active laws (a card a slot, the vote button that opens the laws window), the population census;
             // its government, next election and support history side panels. The laws window: its filters, a card a law, the selected

@@ -5,8 +5,9 @@ using Xunit;
 
 namespace Cyrotor.Tests
 {
-	// Economy: the economy screen, opened with F3 and from the control banner, shows the empire's luxury stock; on its marketplace tab
-	// the player sells a luxury and buys it back, and a lot that the empire can't afford is refused.
+	// Economy: the economy screen, opened with F3 and from the control banner, shows the empire's luxury stock and creates a recipe; on its
+	// marketplace tab the player sells a luxury and buys it back, and a lot that the empire can't afford is refused; a headquarters creates a
+	// trading company.
 	[Collection("Unity frame loop")]
 	public class EconomyTests
 	{
@@ -15,7 +16,7 @@ namespace Cyrotor.Tests
 		const int OrderFrames = 600;
 
 		[Fact]
-		public void TheMarketplaceSellsALuxuryListsItsLotAndBuysItBackButALotTheEmpireCantAffordIsRefused()
+		public void ARecipeIsCreatedAndTheMarketplaceSellsALuxuryListsItsLotAndBuysItBackButALotTheEmpireCantAffordIsRefused()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
@@ -28,6 +29,25 @@ namespace Cyrotor.Tests
 				ResourceItem luxury = Assert.Single(screen.EconomyPanel.LuxuriesPanel.ResourceItemsTable.GetChildren<ResourceItem>(true), item => item.AgeTransform.Visible);
 				Assert.Equal("Luxury1", (string)luxury.GuiLocatedResource.Name);
 
+				// A recipe: the recipes panel's free slot opens the recipe creation window, where the luxury is chosen as the slot's ingredient
+				// and the recipe created, with the special effect of that ingredient.
+				RecipeLine slot = Assert.Single(screen.EconomyPanel.RecipesPanel.RecipeLinesTable.GetChildren<RecipeLine>(true), line => line.AgeTransform.Visible);
+				slot.SendMessage("OnClickLineCb", null);
+				RecipeCreationModalWindow recipeWindow = Gui.GuiService.GetWindow<RecipeCreationModalWindow>();
+				int frames = 0;
+				IngredientItem[] Ingredients() => recipeWindow.IngredientItemsLuxuriesTable.GetChildren<IngredientItem>(true).Where(item => item.AgeTransform.Visible).ToArray();
+				PlayerLoop.Run(() => (recipeWindow.Visible && Ingredients().Length > 0) || ++frames > OrderFrames);
+				IngredientItem ingredient = Assert.Single(Ingredients());
+				ingredient.SendMessage("OnClickCb", null);
+				PlayerLoop.RunFrame();
+				Assert.True(recipeWindow.CreateRecipeButton.Enable);
+				recipeWindow.SendMessage("OnCreateRecipeCb", null);
+				PlayerLoop.Run(() => treasury.GetRecipeBySlotIndex(0) != null || ++frames > OrderFrames);
+				Recipe recipe = treasury.GetRecipeBySlotIndex(0);
+				Assert.Equal("RecipeIngredientLuxury1", Assert.Single(recipe.Ingredients).Name.ToString());
+				Assert.Equal("RecipeSpecialEffectLuxury1", Assert.Single(recipe.SpecialEffects).Name.ToString());
+				Assert.False(recipeWindow.Visible);
+
 				// The marketplace tab, as its toggle switches the screen's tabs.
 				screen.TabsToggleGroup.OnToggleSwitchCb(screen.MarketplaceTabToggle.gameObject);
 				PlayerLoop.RunFrame();
@@ -39,7 +59,7 @@ namespace Cyrotor.Tests
 				for (int click = 0; click < 4; click++)
 					salable.SendMessage("OnClickCb", null);
 				salables.SendMessage("OnSellCb", null);
-				int frames = 0;
+				frames = 0;
 				PlayerLoop.Run(() => Stock("Luxury1") == 0f || ++frames > OrderFrames);
 				Assert.Equal(money + 4 * 10 * 5, Stock(DepartmentOfTheTreasury.Resources.EmpireMoney));
 				MarketplaceBuyableItemsPanel buyables = screen.MarketplacePanel.BuyableItemsPanel;
@@ -73,6 +93,38 @@ namespace Cyrotor.Tests
 				Assert.Equal(money - 10 * 10, Stock(DepartmentOfTheTreasury.Resources.EmpireMoney));
 				PlayerLoop.Run(() => Lots(buyables).Single().GuiTradable.Quantity == 3 || ++frames > OrderFrames);
 				Assert.Equal(3, Lots(buyables).Single().GuiTradable.Quantity);
+			}
+		}
+
+		// The headquarters improvement, queued in the home system and built by its production, creates the empire's trading company as the
+		// turn ends; a second company is refused, the empire holding its maximum of headquarters.
+		[Fact]
+		public void TheHeadquartersOnceBuiltCreatesATradingCompanyAtTurnEndAndASecondIsRefused()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				ColonizedStarSystem home = Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				DepartmentOfCommerce commerce = Gui.PlayerEmpire.GetAgency<DepartmentOfCommerce>();
+				Assert.True(Services.GetService<IConstructibleRepositoryService>().TryGetValue("StarSystemImprovementTradingCompanyHeadquarters", out IConstructible headquarters));
+				Assert.Equal(PostOrderResponse.Processed, Definitions.Post(player, new OrderQueueConstruction(player.Empire.Index, home.GUID, headquarters), OrderFrames));
+				Assert.Empty(commerce.TradingCompanies);
+
+				int frames;
+				for (int turn = 1; turn <= 2; turn++)
+				{
+					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+					frames = 0;
+					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				}
+				TradingCompany company = Assert.Single(commerce.TradingCompanies);
+				Assert.Equal("TradingCompany1", company.TradingCompanyDefinition.Name.ToString());
+				Assert.Equal(home.NodePosition, Assert.Single(commerce.EnumerableTradingCompanyHeadQuarters).NodePosition);
+				Assert.Equal(1, commerce.NumberOfTradingCompanyHeadquarters);
+
+				Assert.Equal(PostOrderResponse.PreprocessingFailure, Definitions.Post(player, new OrderCreateTradingCompany(player.Empire.Index, home.NodePosition), OrderFrames));
+				Assert.Single(commerce.TradingCompanies);
 			}
 		}
 
