@@ -1186,6 +1186,30 @@ namespace Host
                 ("SuggestTermsButton", "AgeTransform+AgeControlButton+AgeTooltip"), ("SuggestTermsStaticIcon", "AgeTransform"), ("SuggestTermsAnimatedIcon", "AgeTransform"),
                 ("MakeOfferButton", "AgeTransform+AgeControlButton+AgeTooltip"), ("MakeOfferButtonLabel", "AgeTransform+AgePrimitiveLabel"), ("OfferCostLabel", "AgePrimitiveLabel"),
                 ("CustomTooltipAnchor", "AgeTransform"), ("ContextualAlertMarkerForceTruce", "AgeTransform"));
+            // The minor faction's diplomacy window (a star system label's diplomacy button on a minor's system): its button a minor
+            // action (the window's GUI element lists them), the relation's gauge, modifiers and effects.
+            RegisterWindow("Gui/PoliticalOpinionLine", "PoliticalOpinionLine+AgeTooltip", ("Value", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/MinorRelationModifierLine", "MinorRelationModifierLine", ("Icon", "AgePrimitiveImage"), ("Label", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/EmpireActionButtonMinorDiplomacy", "EmpireActionButtonMinorDiplomacy", ("EnableGroup", "AgeTransform"), ("Button", "AgeControlButton"),
+                ("HintButton", "AgeControlButton"), ("TitleLabel", "AgePrimitiveLabel"), ("DescriptionLabel", "AgePrimitiveLabel"), ("ActionImage", "AgePrimitiveImage"),
+                ("CostGroup", "AgeTransform"), ("CostLabel", "AgePrimitiveLabel"), ("PoliticalImpact", "PanelFeaturePoliticalImpact"), ("PoliticalImpact/ImpactSymbol", "AgeTransform"),
+                ("PoliticalImpact/PoliticsLabel", "AgePrimitiveLabel"), ("NoPoliticalImpactGroup", "AgeTransform"), ("Tooltip", "AgeTooltip"), ("QuestButton", "AgeControlButton"));
+            RegisterWindow("Gui/MinorFactionDiplomacyModalWindow", "MinorFactionDiplomacyModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("MinorEmpireInteractionPrefab", "Gui/EmpireActionButtonMinorDiplomacy"), ("MinorRelationModifierLinePrefab", "Gui/MinorRelationModifierLine"),
+                ("EmpireNameLabel", "AgePrimitiveLabel"), ("EmpireImage", "AgePrimitiveImage"), ("EmpireDescription", "AgePrimitiveLabel"), ("MajorTraitLabel", "AgePrimitiveLabel"),
+                ("MinorTraitLabel", "AgePrimitiveLabel"), ("PopulationEffects", "PanelFeatureEffects"), ("PopulationEffects/TitleLabel", "AgePrimitiveLabel"),
+                ("PopulationEffects/EffectMapper", "GuiEffectMapper"), ("PopulationEffects/EffectMapper/EffectLinePrefab", "Gui/EffectLine"),
+                ("PopulationEffects/EffectMapper/EffectLinesTable", "AgeTransform"), ("PopulationPoliticalOpinion", "PanelFeaturePoliticalOpinion"),
+                ("PopulationPoliticalOpinion/PoliticalOpinionTable", "AgeTransform"), ("PopulationPoliticalOpinion/PoliticalOpinionPrefab", "Gui/PoliticalOpinionLine"),
+                ("PopulationPoliticalOpinion/TitleLabel", "AgeTransform"), ("RelationEffectNoneLabel", "AgePrimitiveLabel"), ("RelationEffectScrollview", "AgeControlScrollView"),
+                ("GainedResourcesLabel", "AgePrimitiveLabel"), ("RelationLabel", "AgePrimitiveLabel"), ("RelationTrendLabel", "AgePrimitiveLabel"),
+                ("RelationGauge", "ProgressGaugeWithAdaptiveBackground"), ("RelationGauge/MainGauge", "AgeTransform+AgePrimitiveImage"),
+                ("RelationGauge/PositiveDiffGauge", "AgeTransform"), ("RelationGauge/NegativeDiffGauge", "AgeTransform"), ("RelationGauge/BackgroundGauge", "AgeTransform"),
+                ("RelationGaugeCursor", "AgePrimitiveImage"), ("GaugeTooltipsTransformList", "AgeTransform+AgeTooltip"), ("AllyLabel", "AgePrimitiveLabel"),
+                ("MinorRelationModifiersTitle", "AgeTransform"), ("MinorRelationInfluenceModifierLine", "MinorRelationModifierLine"),
+                ("MinorRelationInfluenceModifierLine/Icon", "AgePrimitiveImage"), ("MinorRelationInfluenceModifierLine/Label", "AgePrimitiveLabel"),
+                ("MinorRelationInfluenceModifierLine/Tooltip", "AgeTooltip"), ("MinorRelationModifiersTable", "AgeTransform"), ("MinorEmpireInteractionsSW", "AgeControlScrollView"),
+                ("MinorEmpireInteractionsTable", "AgeTransform"), ("MoneyLabel", "AgePrimitiveLabel"), ("EmpirePointLabel", "AgePrimitiveLabel"));
         }
 
         public static void Build(string sceneName)
@@ -1537,6 +1561,13 @@ namespace Host
         // the new game screen's setting items by control type).
         static object Value(Type fieldType, Component part, object current)
         {
+            // A list (as a window's gauge tooltips) holds its parts as an array does.
+            if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
+            {
+                var list = (System.Collections.IList)(current ?? Activator.CreateInstance(fieldType));
+                list.Add(part);
+                return list;
+            }
             if (!fieldType.IsArray)
                 return fieldType == typeof(GameObject) ? part.gameObject : part;
             var before = (Array)current ?? Array.CreateInstance(fieldType.GetElementType(), 0);

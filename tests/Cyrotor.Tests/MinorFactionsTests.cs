@@ -1,6 +1,5 @@
 using System.Linq;
 using Cyrotor.Unity.Framework;
-using Cyrotor.Unity.Game.Orders;
 using UnityEngine;
 using Xunit;
 
@@ -32,15 +31,25 @@ namespace Cyrotor.Tests
 				empire.GetAgency<DepartmentOfForeignAffairs>().OnEmpireSeen(minor);
 				Assert.True(DepartmentOfForeignAffairs.HasDiplomaticAbility(empire, minor, DiplomaticAbilityDefinition.Names.IsKnown));
 
-				EmpireDiplomaticActionDefinition definition = (EmpireDiplomaticActionDefinition)Databases.GetDatabase<EntityActionDefinition>(false).GetValue("AssimilateEmpireAction");
-				EntityActionContext context = definition.BuildEntityActionContext(empire, new object[] { minor });
-				Assert.True(definition.CanBeExecuted(empire, context));
+				// The minor system's label opens the minor's diplomacy window, which offers the minor's actions, its quest's first.
 				int frames = 0;
-				PostOrderResponse? response = null;
-				player.PostOrder(new OrderEntityAction(empire.Index, definition, empire, context), (sender, e) => response = e.Result);
+				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+				StarSystemLabel label = Gui.GuiService.GetWindow<StarSystemLabelsWindow>().GetComponentsInChildren<StarSystemLabel>(true).Single(item => item.GameNode == system.Node);
+				label.SendMessage("OnClickDiplomacyButton", null);
+				MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>();
+				PlayerLoop.Run(() => window.Visible || ++frames > MaximumFrames);
+				Assert.Equal(minor, window.MinorEmpire);
+				EmpireActionButtonMinorDiplomacy[] buttons = window.MinorEmpireInteractionsTable.GetComponentsInChildren<EmpireActionButtonMinorDiplomacy>();
+				Assert.Equal(new[] { "AskForMinorQuestEmpireAction", "AssimilateEmpireAction" }, buttons.Select(item => item.EntityActionDefinitionName.ToString()));
+
+				// Its assimilation button pays the action's cost and the minor's home system and population join the player's empire.
+				float money = empire.GetPropertyValue("EmpireMoneyStock");
+				EmpireActionButtonMinorDiplomacy assimilate = buttons[1];
+				Assert.True(assimilate.Button.Enable);
+				assimilate.SendMessage("OnClickCb", null);
 				DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
-				PlayerLoop.Run(() => (response != null && interior.ColonizedStarSystems.Any(item => item.Node == system.Node)) || ++frames > MaximumFrames);
-				Assert.Equal(PostOrderResponse.Processed, response);
+				PlayerLoop.Run(() => interior.ColonizedStarSystems.Any(item => item.Node == system.Node) || ++frames > MaximumFrames);
+				Assert.Equal(money - 20f, empire.GetPropertyValue("EmpireMoneyStock"));
 				ColonizedStarSystem assimilated = interior.ColonizedStarSystems.Single(item => item.Node == system.Node);
 				Assert.Equal(population, assimilated.PopulationCount);
 				Assert.Equal(MinorEmpireOwnershipType.Integration, minor.OwnershipType);
