@@ -1606,6 +1606,11 @@ namespace Host
         // technology screen's viewport, which moves and zooms through its modifier set (its position, then its zoom controller's value),
         // the end-turn timers' arcs, whose end angle runs down with the time left, the players' list, which fades in and out, and the
         // options' and the custom faction panel's drop lists and the design window's hulls, which show their items' labels, and the academy's hero cards, which scroll to the chosen one.
+        static readonly Action<Component> ManpowerCurve = curve =>
+        {
+            for (int point = 0; point < 4; point++)
+                ((AgePrimitiveCurve)curve).AddPoint(new AgePrimitiveCurve.CurvePoint());
+        };
         static readonly Action<Component> BlankFont = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>());
         // A technology stage's sector or arc, which unfolds from its middle to its two bounds.
         static Action<Component> Unfold(string className) => part => part.GetComponent<AgeModifierSet>().ModifierItems =
@@ -1620,6 +1625,10 @@ namespace Host
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = BlankFont,
             ["Gui/ResearchQueueItem/TurnsLabel"] = BlankFont,
+            // The manpower panel's curves, each from its troop type's arc to its row, through the four points that the panel places.
+            ["Gui/MilitaryManPowerSidePanel/InfantryCurve"] = ManpowerCurve,
+            ["Gui/MilitaryManPowerSidePanel/TankCurve"] = ManpowerCurve,
+            ["Gui/MilitaryManPowerSidePanel/PlaneCurve"] = ManpowerCurve,
             // A technology suggested in the technology notification enters late after the one before it (its two animations).
             ["Gui/TechnologyItem2"] = item => item.GetComponent<AgeModifierSet>().ModifierItems =
                 new[] { Interpolation("AgeTransform", "Alpha"), Interpolation("AgeTransform", "Y") },
