@@ -329,6 +329,12 @@ namespace Host
             RegisterWindow("Gui/ConstructionCompletedNotificationWindow", "ConstructionCompletedNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
                 ("CompletedConstructionLinePrefab", "Gui/ConstructionCompletedNotificationLine"), ("CompletedConstructionLinesTable", "AgeTransform"),
                 ("ContentContainer", "AgeTransform") }).ToArray());
+            // A curiosity discovered: its effects, an item each, beside the description, whose animation the items follow.
+            RegisterWindow("Gui/CuriosityEffectItem", "CuriosityEffectItem+AgeModifierSet", ("TitleLabel", "AgePrimitiveLabel"), ("EffectLabel", "AgePrimitiveLabel"),
+                ("EffectCategory", "AgePrimitiveLabel"), ("EffectIconSquare", "AgePrimitiveImage"), ("EffectIconRectangle", "AgePrimitiveImage"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/CuriosityDiscoveredNotificationWindow", "CuriosityDiscoveredNotificationWindow", notificationParts.Where(part => part.Item1 != "NotificationDescription")
+                .Concat(new[] { ("NotificationDescription", "AgePrimitiveLabel+AgeModifierTypewriter+AgeModifierSet"), ("CuriosityEffectItemPrefab", "Gui/CuriosityEffectItem"),
+                ("CuriositiesEffectsTable", "AgeTransform") }).ToArray());
             // A quest begun: its lore, its choices (a card an objective set) or its objective, and the rewards of each.
             RegisterWindow("Gui/QuestRewardItem", "QuestRewardItem+AgeTooltip", ("CategoryGroup", "AgeTransform"), ("CategoryIcon", "AgePrimitiveImage"),
                 ("SubcategoryCircle", "AgePrimitiveArc"), ("RewardLabel", "AgePrimitiveLabel"));
@@ -1587,6 +1593,8 @@ namespace Host
                 panel.SelectedChoiceModifier.ModifierItems = new[] { new AgeModifierItem() };
                 (panel.ChoicesRadioGroup.TogglesTable, panel.ChoicesRadioGroup.OnSwitchObject, panel.ChoicesRadioGroup.OnSwitchMethod) = (panel.ChoicesTable, panel.gameObject, "OnObjectiveSelected");
             },
+            ["Gui/CuriosityDiscoveredNotificationWindow/NotificationDescription"] = label => label.GetComponent<AgeModifierSet>().ModifierItems = new[] { new AgeModifierItem() },
+            ["Gui/CuriosityEffectItem"] = item => item.GetComponent<AgeModifierSet>().ModifierItems = new AgeModifierItem[0],
             ["Gui/TechnologyItem2/TechnologyUnlocksContainer"] = Fade,
             ["Gui/TechnologyItem2/TechnologyUnlockArcsContainer"] = Fade,
             ["Gui/TechnologyStageItem/StageNumber"] = BlankFont,

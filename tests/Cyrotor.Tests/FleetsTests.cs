@@ -85,6 +85,14 @@ namespace Cyrotor.Tests
 				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float rewarded));
 				Assert.Equal(money + 30, rewarded);
 				money = rewarded;
+				// The player is notified: the notification's window shows the curiosity's effect.
+				GuiNotification notification = Gui.GuiNotificationService.GetNotification<NotificationCuriosityDiscovered>();
+				Assert.NotNull(notification);
+				Gui.GuiNotificationService.ToggleGuiNotification(notification);
+				CuriosityDiscoveredNotificationWindow window = Gui.GuiService.GetWindow<CuriosityDiscoveredNotificationWindow>();
+				frames = 0;
+				PlayerLoop.Run(() => (window.Visible && window.GetComponentsInChildren<CuriosityEffectItem>().Any()) || ++frames > OrderFrames);
+				Assert.StartsWith("+30 ", Assert.Single(window.GetComponentsInChildren<CuriosityEffectItem>()).EffectLabel.Text);
 
 				// An outpost bought with money on a planet of the system explored, as its label's buy button posts it.
 				Planet planet = ((StarSystemNode)target).Planets[0];
