@@ -405,6 +405,29 @@ namespace Host
                 ("EmpireInfoPanel/AffinityDescriptionLabel", "AgePrimitiveLabel"), ("EmpireInfoPanel/TraitsGroupTable", "AgeTransform"),
                 ("EmpireInfoPanel/TraitsTable", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesGroupSeparator", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesGroup", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform") }).ToArray());
+            // A battle's play card (the set-up window's selected play, the report's plays) and the parts that the battle notifications
+            // share: each group's leader, the power gauge, the arena.
+            RegisterWindow("Gui/BattlePlayCard", "BattlePlayCard", ("MyDraggableItem", "DraggableItem"), ("MyDraggableItem/DragArea", "AgeControlDragArea"),
+                ("MyDraggableItem/Content", "AgeTransform"), ("DragFrame", "AgeTransform"), ("MainGroup", "AgeTransform"),
+                ("Toggle", "AgeControlToggle"), ("PlayTitle", "AgePrimitiveLabel"), ("FlotillaRangeIndicators", "AgeTransform"), ("FamilyIcon", "AgePrimitiveImage+AgeTooltip"),
+                ("FamilyEffectsMapper", "GuiEffectMapper"), ("FamilyEffectsMapper/EffectLinesTable", "AgeTransform"), ("NoEffectsLabel", "AgePrimitiveLabel"), ("EffectsBackground", "AgePrimitiveImage"), ("EmptyGroup", "AgeTransform"),
+                ("EmptyFrame", "AgePrimitiveFrame"), ("LockedGroup", "AgeTransform"), ("Tooltip", "AgeTooltip"));
+            var battleParts = notificationPartsWithoutDescription.Concat(new[] { ("BattlePlayCardPrefab", "Gui/BattlePlayCard"), ("BattleTitle", "AgePrimitiveLabel"),
+                ("BattleDisk", "AgeTransform"), ("BattlePowerGauge", "BattlePowerGauge"), ("BattlePowerGauge/LeftPowerGauge", "AgePrimitiveSector"),
+                ("BattlePowerGauge/RightPowerGauge", "AgePrimitiveSector"), ("ArenaGroupTooltip", "AgeTooltip"), ("ArenaNameLabel", "AgePrimitiveLabel") })
+                .Concat(new[] { "LeftBattleGroupInfoPanel", "RightBattleGroupInfoPanel" }.SelectMany(panel => new[] { (panel, "BattleGroupInfoPanel"),
+                    (panel + "/MainEmpireIcon", "AgePrimitiveImage"), (panel + "/MainEmpireColorGradient", "AgePrimitiveImage"), (panel + "/MainHeroPortrait", "AgePrimitiveImage"),
+                    (panel + "/MainHeroLifeGauge", "AgePrimitiveImage"), (panel + "/MainLeaderName", "AgePrimitiveLabel") }));
+            // The battle's set-up: the groups' garrisons, the selected play and the start and retreat buttons.
+            RegisterWindow("Gui/BattleSetupNotificationWindow", "BattleSetupNotificationWindow", battleParts.Concat(new[] { ("PreviousPlayButton", "AgeControlButton"),
+                ("NextPlayButton", "AgeControlButton"), ("SelectedPlayCardContainer", "AgeTransform"), ("WatchBattleToggle", "AgeControlToggle"), ("StartBattleButton", "AgeTransform+AgeTooltip"),
+                ("StartBattleLabel", "AgeTransform"), ("StartBattleReadyLabel", "AgePrimitiveLabel"), ("StartBattleIcon", "AgeTransform"), ("StartBattleReadyIconModifier", "AgeModifierSet"),
+                ("RetreatButton", "AgeTransform"), ("ArenaGroup", "AgeTransform"), ("PowerBalanceGroup", "AgeTransform"), ("PlayInfoContainer", "AgeTransform"),
+                ("AdvancedPlayButton", "AgeTransform"), ("MoveReinforcementUp", "AgeTransform"), ("MoveReinforcementDown", "AgeTransform"), ("PlayGroup", "AgeTransform"),
+                ("ReplayFeedback", "AgeTransform"), ("TimerGauge", "AgeTransform") })
+                .Concat(new[] { "LeftBattleGroupSetupPanel", "RightBattleGroupSetupPanel" }.SelectMany(panel => new[] { (panel, "BattleGroupSetupPanel"),
+                    (panel + "/AllBattleGarrisonPanelsTable", "AgeTransform"), (panel + "/AllBattleGarrisonPanelsScrollView", "AgeControlScrollView"),
+                    (panel + "/AvailableReinforcementTitle", "AgePrimitiveLabel"), (panel + "/ReinforcementGarrisonPanelsTable", "AgeTransform") })).ToArray());
             RegisterWindow("Gui/VictoryAchievedWinnerItem", "VictoryAchievedWinnerItem", ("EmpireLabel", "AgePrimitiveLabel"), ("VictoryLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/VictoryAchievedModalWindow", "VictoryAchievedModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("OutcomeTitle", "AgePrimitiveLabel"), ("OutcomeImage", "AgePrimitiveImage"), ("WinnerListGroup", "AgeTransform"), ("WinnerList", "AgeTransform"),
@@ -1646,6 +1669,7 @@ namespace Host
             ["Gui/SenatorCard/EmptyIcon"] = BlankImage,
             // The senate screen's pie chart, drawn in its viewport: the chart's own transform.
             ["Gui/SenateScreen/PoliticalAssemblyPanel/PoliticalSupportPieChart"] = chart => ((PieChart)chart).AgeTransform = chart.GetComponent<AgeTransform>(),
+            ["Gui/BattleSetupNotificationWindow/StartBattleReadyLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/MessageLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/ValidateLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/TimeoutGaugeModifier"] = set => ((AgeModifierSet)set).ModifierItems = new[] { new AgeModifierItem() },

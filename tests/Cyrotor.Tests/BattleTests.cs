@@ -47,10 +47,21 @@ namespace Cyrotor.Tests
 				Encounter encounter = encounters.Encounters.Single();
 				Assert.Equal(EncounterState.Setup, encounter.State);
 				Assert.All(encounter.Groups, group => Assert.Equal("EncounterPlayDefault", group.Setup.PlayDefinition.Name.ToString()));
-				// The player's set-up, as the set-up window's start button submits it, and the enemy's, as the AI module submits it
-				// (the AI stand-in takes no battle decision).
-				foreach (EncounterGroup group in encounter.Groups)
-					Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderSubmitEncounterGroupSetup(encounter.GUID, group.Index, group.Setup, false)));
+				// The set-up window shows the battle; its start button submits the player's set-up, and the enemy's is submitted as the AI
+				// module submits it (the AI stand-in takes no battle decision).
+				EncounterGroup playerGroup = encounter.GetGroupByEmpireIndex(empire.Index);
+				BattleSetupNotificationWindow setup = Gui.GuiService.GetWindow<BattleSetupNotificationWindow>();
+				GuiNotification notification = Gui.GuiNotificationService.GetNotification<NotificationBattleSetup>();
+				Assert.NotNull(notification);
+				if (!setup.Visible)
+					Gui.GuiNotificationService.ToggleGuiNotification(notification);
+				PlayerLoop.Run(() => setup.Visible || ++frames > MaximumFrames);
+				Assert.True(setup.Visible);
+				setup.gameObject.SendMessage("OnStartBattleCb", setup.gameObject);
+				PlayerLoop.Run(() => playerGroup.HasSetupBeenValidated || ++frames > MaximumFrames);
+				Assert.True(playerGroup.HasSetupBeenValidated);
+				EncounterGroup enemyGroup = encounter.GetGroupByEmpireIndex(enemy.Index);
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderSubmitEncounterGroupSetup(encounter.GUID, enemyGroup.Index, enemyGroup.Setup, false)));
 				PlayerLoop.Run(() => encounter.State == EncounterState.Finished || ++frames > MaximumFrames);
 				Assert.Equal(EncounterState.Finished, encounter.State);
 				// The attack ends with its encounter.
