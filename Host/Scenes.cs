@@ -416,7 +416,7 @@ namespace Host
                 ("BattleDisk", "AgeTransform"), ("BattlePowerGauge", "BattlePowerGauge"), ("BattlePowerGauge/LeftPowerGauge", "AgePrimitiveSector"),
                 ("BattlePowerGauge/RightPowerGauge", "AgePrimitiveSector"), ("ArenaGroupTooltip", "AgeTooltip"), ("ArenaNameLabel", "AgePrimitiveLabel") })
                 .Concat(new[] { "LeftBattleGroupInfoPanel", "RightBattleGroupInfoPanel" }.SelectMany(panel => new[] { (panel, "BattleGroupInfoPanel"),
-                    (panel + "/MainEmpireIcon", "AgePrimitiveImage"), (panel + "/MainEmpireColorGradient", "AgePrimitiveImage"), (panel + "/MainHeroPortrait", "AgePrimitiveImage"),
+                    (panel + "/MainEmpireIcon", "AgePrimitiveImage"), (panel + "/MainEmpireColorGradient", "AgePrimitiveImage"), (panel + "/MainHeroPortrait", "AgePrimitiveImage+AgeTooltip"),
                     (panel + "/MainHeroLifeGauge", "AgePrimitiveImage"), (panel + "/MainLeaderName", "AgePrimitiveLabel") }));
             // The battle's set-up: the groups' garrisons, the selected play and the start and retreat buttons.
             RegisterWindow("Gui/BattleSetupNotificationWindow", "BattleSetupNotificationWindow", battleParts.Concat(new[] { ("PreviousPlayButton", "AgeControlButton"),

@@ -47,8 +47,11 @@ namespace Cyrotor.Tests
 				Encounter encounter = encounters.Encounters.Single();
 				Assert.Equal(EncounterState.Setup, encounter.State);
 				Assert.All(encounter.Groups, group => Assert.Equal("EncounterPlayDefault", group.Setup.PlayDefinition.Name.ToString()));
-				// The set-up window shows the battle; its start button submits the player's set-up, and the enemy's is submitted as the AI
-				// module submits it (the AI stand-in takes no battle decision).
+				// The AI submits the enemy's set-up as the battle is set up (the server would only submit it once the player's is in).
+				EncounterGroup enemyGroup = encounter.GetGroupByEmpireIndex(enemy.Index);
+				PlayerLoop.Run(() => enemyGroup.HasSetupBeenValidated || ++frames > MaximumFrames);
+				Assert.True(enemyGroup.HasSetupBeenValidated);
+				// The set-up window shows the battle; its start button submits the player's set-up.
 				EncounterGroup playerGroup = encounter.GetGroupByEmpireIndex(empire.Index);
 				BattleSetupNotificationWindow setup = Gui.GuiService.GetWindow<BattleSetupNotificationWindow>();
 				GuiNotification notification = Gui.GuiNotificationService.GetNotification<NotificationBattleSetup>();
@@ -60,8 +63,6 @@ namespace Cyrotor.Tests
 				setup.gameObject.SendMessage("OnStartBattleCb", setup.gameObject);
 				PlayerLoop.Run(() => playerGroup.HasSetupBeenValidated || ++frames > MaximumFrames);
 				Assert.True(playerGroup.HasSetupBeenValidated);
-				EncounterGroup enemyGroup = encounter.GetGroupByEmpireIndex(enemy.Index);
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderSubmitEncounterGroupSetup(encounter.GUID, enemyGroup.Index, enemyGroup.Setup, false)));
 				PlayerLoop.Run(() => encounter.State == EncounterState.Finished || ++frames > MaximumFrames);
 				Assert.Equal(EncounterState.Finished, encounter.State);
 				// The attack ends with its encounter.

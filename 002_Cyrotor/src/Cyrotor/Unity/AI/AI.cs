@@ -4,12 +4,15 @@ using Cyrotor.AI.Common;
 using Cyrotor.AI.Common.IO;
 using Cyrotor.AI.Common.IO.Messages;
 using Cyrotor.AI.Common.Threading;
+using Cyrotor.Unity.Event;
+using Cyrotor.Unity.Framework;
 
 namespace Cyrotor.Unity.AI
 {
     /// <summary>
     /// One loaded AI, as AIManager holds it: loads the AI modules (AIModuleController), routes their
-    /// messages (AIMessageController) and runs their jobs on its own scheduler. Its state is what the
+    /// messages (AIMessageController) and runs their jobs on its own scheduler, where it also forwards
+    /// the game's events to the modules (ForwardGameEventSyncJob). Its state is what the
     /// game's turn sees: the modules signal the state they reach; while the state is locked, the
     /// last signal waits and is taken when it is unlocked. Unlocked in a new game turn, the AI is
     /// asked to begin it; AskToFinishTheTurn asks it to end the turn.
@@ -87,6 +90,11 @@ namespace Cyrotor.Unity.AI
             this.saveRequestController = new AISaveRequestController { AIModuleController = this.moduleController };
             this.saveRequestController.Initialize();
             this.moduleController.Initialize(assembliesPaths);
+            IEventService eventService = Services.GetService<IEventService>();
+            if (eventService != null)
+            {
+                eventService.EventRaised += this.EventService_EventRaised;
+            }
 
             if (this.moduleController.AIModules.Count > 0)
             {
@@ -104,6 +112,12 @@ namespace Cyrotor.Unity.AI
         public void Release()
         {
             this.CurrentState = AIState.Releasing;
+            IEventService eventService = Services.GetService<IEventService>();
+            if (eventService != null)
+            {
+                eventService.EventRaised -= this.EventService_EventRaised;
+            }
+
             this.moduleController.Release();
             this.messageController.Release();
             this.saveRequestController.Release();
@@ -213,6 +227,14 @@ namespace Cyrotor.Unity.AI
             if (eventArgs.Action == PlayerRepositoryChangeAction.Add)
             {
                 this.PostToENFERModule(new ChangePlayerStateMessage(eventArgs.Player.Empire.Index, eventArgs.Player.Type == PlayerType.Graphical));
+            }
+        }
+
+        private void EventService_EventRaised(object sender, EventRaisedEventArgs e)
+        {
+            for (int index = 0; index < this.moduleController.AIModules.Count; index++)
+            {
+                this.JobScheduler.Register(new ForwardGameEventSyncJob { GameEvent = e.RaisedEvent, ContractController = this.SyncContractController, AIModule = this.moduleController.AIModules[index] });
             }
         }
 
