@@ -407,12 +407,8 @@ namespace Host
                 ("EmpireInfoPanel/PersonalitiesGroup", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform") }).ToArray());
             // A battle's play card (the set-up window's selected play, the report's plays) and the parts that the battle notifications
             // share: each group's leader, the power gauge, the arena.
-            RegisterWindow("Gui/BattlePlayCard", "BattlePlayCard", ("MyDraggableItem", "DraggableItem"), ("MyDraggableItem/DragArea", "AgeControlDragArea"),
-                ("MyDraggableItem/Content", "AgeTransform"), ("DragFrame", "AgeTransform"), ("MainGroup", "AgeTransform"),
-                ("Toggle", "AgeControlToggle"), ("PlayTitle", "AgePrimitiveLabel"), ("FlotillaRangeIndicators", "AgeTransform"), ("FamilyIcon", "AgePrimitiveImage+AgeTooltip"),
-                ("FamilyEffectsMapper", "GuiEffectMapper"), ("FamilyEffectsMapper/EffectLinesTable", "AgeTransform"), ("NoEffectsLabel", "AgePrimitiveLabel"), ("EffectsBackground", "AgePrimitiveImage"), ("EmptyGroup", "AgeTransform"),
-                ("EmptyFrame", "AgePrimitiveFrame"), ("LockedGroup", "AgeTransform"), ("Tooltip", "AgeTooltip"));
-            var battleParts = notificationPartsWithoutDescription.Concat(new[] { ("BattlePlayCardPrefab", "Gui/BattlePlayCard"), ("BattleTitle", "AgePrimitiveLabel"),
+            RegisterWindow("Gui/BattlePlayCard", "BattlePlayCard", BattlePlayCard(""));
+            var battleParts = notificationPartsWithoutDescription.Concat(new[] { ("BattlePlayCardPrefab", "Gui/BattlePlayCard"), ("BattleTitle", "AgePrimitiveLabel+AgeTooltip"),
                 ("BattleDisk", "AgeTransform"), ("BattlePowerGauge", "BattlePowerGauge"), ("BattlePowerGauge/LeftPowerGauge", "AgePrimitiveSector"),
                 ("BattlePowerGauge/RightPowerGauge", "AgePrimitiveSector"), ("ArenaGroupTooltip", "AgeTooltip"), ("ArenaNameLabel", "AgePrimitiveLabel") })
                 .Concat(new[] { "LeftBattleGroupInfoPanel", "RightBattleGroupInfoPanel" }.SelectMany(panel => new[] { (panel, "BattleGroupInfoPanel"),
@@ -428,6 +424,29 @@ namespace Host
                 .Concat(new[] { "LeftBattleGroupSetupPanel", "RightBattleGroupSetupPanel" }.SelectMany(panel => new[] { (panel, "BattleGroupSetupPanel"),
                     (panel + "/AllBattleGarrisonPanelsTable", "AgeTransform"), (panel + "/AllBattleGarrisonPanelsScrollView", "AgeControlScrollView"),
                     (panel + "/AvailableReinforcementTitle", "AgePrimitiveLabel"), (panel + "/ReinforcementGarrisonPanelsTable", "AgeTransform") })).ToArray());
+            // The battle's report: each group's ships (the player's by flotilla), the plays, the rewards and the replay and watch buttons.
+            RegisterWindow("Gui/BattleShipItem", "BattleShipItem", ("Icon", "AgePrimitiveImage"), ("RoleIcon", "AgePrimitiveImage+AgeTooltip"), ("MercenaryIcon", "AgePrimitiveImage"),
+                ("Title", "AgePrimitiveLabel"), ("LifeGauge", "AgePrimitiveImage"), ("StatusGroup", "AgeTransform"), ("StatusIcon", "AgePrimitiveImage"), ("Tooltip", "AgeTooltip"),
+                ("ResurrectionIcon", "AgePrimitiveImage"));
+            RegisterWindow("Gui/FlotillaLine", "FlotillaLine", ("BattleShipItemPrefab", "Gui/BattleShipItem"), ("BattleShipItemsTable", "AgeTransform"),
+                ("FlotillaIndexLabel", "AgePrimitiveLabel"), ("EmptyLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/BattleReportNotificationWindow", "BattleReportNotificationWindow", battleParts.Concat(new[] { ("BattlePlayCardsGroup", "AgeTransform"),
+                ("HoveredBattlePlayCardContainer", "AgeTransform"), ("PlayerBattlePlayCard", "BattlePlayCard") }).Concat(BattlePlayCard("PlayerBattlePlayCard/"))
+                .Concat(new[] { ("EnemyBattlePlayCard", "BattlePlayCard") }).Concat(BattlePlayCard("EnemyBattlePlayCard/")).Concat(new[] {
+                ("OpponentHasRetreatedGroup", "AgeTransform"), ("OpponentHasRetreatedLabel", "AgePrimitiveLabel"), ("AdvancedReportButton", "AgeTransform+AgeTooltip"),
+                ("ReplayButton", "AgeTransform"), ("WatchButton", "AgeTransform"), ("WatchButtonLabel", "AgePrimitiveLabel"), ("ReplayTimerSector", "AgePrimitiveSector"),
+                ("WarExhaustGroup", "AgeTransform"), ("WarExhaustLabel", "AgePrimitiveLabel"), ("WarExhaustIcon", "AgePrimitiveImage"),
+                ("LeftBattleGroupReportPanel", "PlayerBattleGroupReportPanel"), ("RightBattleGroupReportPanel", "EnemyBattleGroupReportPanel"),
+                ("LeftBattleGroupReportPanel/RewardsTable", "AgeTransform"), ("LeftBattleGroupReportPanel/ResourcesEarnedTitleLabel", "AgePrimitiveLabel"),
+                ("LeftBattleGroupReportPanel/TotalExperienceTitleLabel", "AgePrimitiveLabel"), ("LeftBattleGroupReportPanel/BattleFlotillasPanel", "BattleFlotillasPanel"),
+                ("LeftBattleGroupReportPanel/BattleFlotillasPanel/FlotillaLinePrefab", "Gui/FlotillaLine"), ("LeftBattleGroupReportPanel/BattleFlotillasPanel/FlotillaLinesTable", "AgeTransform"),
+                ("LeftBattleGroupReportPanel/BattleFlotillasPanel/GarrisonTitle", "AgePrimitiveLabel"), ("LeftBattleGroupReportPanel/BattleFlotillasPanel/CommandPointsLabel", "AgePrimitiveLabel"),
+                ("RightBattleGroupReportPanel/BattleGarrisonPanel", "BattleGarrisonPanel"), ("RightBattleGroupReportPanel/BattleGarrisonPanel/BattleShipItemPrefab", "Gui/BattleShipItem"),
+                ("RightBattleGroupReportPanel/BattleGarrisonPanel/BattleShipItemsTable", "AgeTransform"), ("RightBattleGroupReportPanel/BattleGarrisonPanel/GarrisonTitle", "AgePrimitiveLabel"),
+                ("RightBattleGroupReportPanel/BattleGarrisonPanel/CommandPointsLabel", "AgePrimitiveLabel"), ("RightBattleGroupReportPanel/CamouflageRevealedLabel", "AgePrimitiveLabel") })
+                .Concat(new[] { "LeftBattleGroupReportPanel", "RightBattleGroupReportPanel" }.SelectMany(panel => new[] { (panel + "/AllBattleGarrisonPanelsTable", "AgeTransform"),
+                    (panel + "/AllBattleGarrisonPanelsScrollView", "AgeControlScrollView"), (panel + "/InvolvedReinforcementTitleLabel", "AgePrimitiveLabel"),
+                    (panel + "/ReinforcementGarrisonPanelsTable", "AgeTransform"), (panel + "/ContentTable", "AgeTransform"), (panel + "/RetreatFailedLabel", "AgePrimitiveLabel") })).ToArray());
             RegisterWindow("Gui/VictoryAchievedWinnerItem", "VictoryAchievedWinnerItem", ("EmpireLabel", "AgePrimitiveLabel"), ("VictoryLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/VictoryAchievedModalWindow", "VictoryAchievedModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("OutcomeTitle", "AgePrimitiveLabel"), ("OutcomeImage", "AgePrimitiveImage"), ("WinnerListGroup", "AgeTransform"), ("WinnerList", "AgeTransform"),
@@ -1531,6 +1550,14 @@ namespace Host
             "StartSetupPanel/GovernmentDroplist", "StartSetupPanel/HomePlanetDroplist", "PopulationPanel/IconDroplist", "PopulationPanel/MajorTraitsDroplist",
             "PopulationPanel/Minor1TraitsDroplist", "PopulationPanel/Minor2TraitsDroplist", "PopulationPanel/EmpireCollectionDroplist",
             "PopulationPanel/PrimaryBonusDroplist", "PopulationPanel/SecondaryBonusDroplist" };
+
+        // A battle's play card's parts, under the path given ("" for the card's own prefab).
+        static (string Path, string Script)[] BattlePlayCard(string path) => new[] { (path + "MyDraggableItem", "DraggableItem"),
+            (path + "MyDraggableItem/DragArea", "AgeControlDragArea"), (path + "MyDraggableItem/Content", "AgeTransform"), (path + "DragFrame", "AgeTransform"),
+            (path + "MainGroup", "AgeTransform"), (path + "Toggle", "AgeControlToggle"), (path + "PlayTitle", "AgePrimitiveLabel"), (path + "FlotillaRangeIndicators", "AgeTransform"),
+            (path + "FamilyIcon", "AgePrimitiveImage+AgeTooltip"), (path + "FamilyEffectsMapper", "GuiEffectMapper"), (path + "FamilyEffectsMapper/EffectLinesTable", "AgeTransform"),
+            (path + "NoEffectsLabel", "AgePrimitiveLabel"), (path + "EffectsBackground", "AgePrimitiveImage"), (path + "EmptyGroup", "AgeTransform"),
+            (path + "EmptyFrame", "AgePrimitiveFrame"), (path + "LockedGroup", "AgeTransform"), (path + "Tooltip", "AgeTooltip") };
 
         // A quest's lore, objective title, and rewards and podium tables, in a quest window.
         static (string Path, string Script)[] QuestLoreGroup(string path) => new[] { (path, "QuestLoreGroup"), (path + "/QuestLoreSW", "AgeControlScrollView"),

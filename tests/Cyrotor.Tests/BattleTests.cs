@@ -69,6 +69,15 @@ namespace Cyrotor.Tests
 				DepartmentOfLabour labour = empire.GetAgency<DepartmentOfLabour>();
 				PlayerLoop.Run(() => !labour.EntityActions.Any(action => action is AttackFleetAction) || ++frames > MaximumFrames);
 				Assert.DoesNotContain(labour.EntityActions, action => action is AttackFleetAction);
+				// The battle's report, which its notification shows.
+				GuiNotification reportNotification = null;
+				PlayerLoop.Run(() => (reportNotification = Gui.GuiNotificationService.GetNotification<NotificationBattleReport>()) != null || ++frames > MaximumFrames);
+				Assert.NotNull(reportNotification);
+				BattleReportNotificationWindow report = Gui.GuiService.GetWindow<BattleReportNotificationWindow>();
+				if (!report.Visible)
+					Gui.GuiNotificationService.ToggleGuiNotification(reportNotification);
+				PlayerLoop.Run(() => report.Visible || ++frames > MaximumFrames);
+				Assert.True(report.Visible);
 			}
 		}
 
