@@ -4,6 +4,8 @@
 // contracts and forced truces (sync contracts on EventDiplomaticContractStateChange and EventForceTruceProposed),
 // and the AI signs each contract proposed to an empire it plays and accepts each forced truce, through the
 // game's own orders; the game then sets aside (Ignored) a signature that the option's terms can no longer bear.
+// Told that one of its empires sets up a battle (the game's EventBattleSetup), it submits that empire's
+// set-up as the game made it, with the play its group already has.
 using System.Collections.Generic;
 using Cyrotor.AI.Common;
 using Cyrotor.AI.Common.IO;
@@ -22,17 +24,19 @@ namespace Cyrotor.AI
         {
             this.SendToGame(EndTurnModule.EventSyncContract("EventDiplomaticContractStateChange", typeof(ContractSnapshot), "DiplomaticContract.GUID:Guid", "DiplomaticContract.State:State", "Empire.Index:EmpireIndex", "DiplomaticContract.EmpireWhichReceives.Index:EmpireWhichReceivesIndex"));
             this.SendToGame(EndTurnModule.EventSyncContract("EventForceTruceProposed", typeof(ForceTruceSnapshot), "WarInstanceGUID:Guid", "Empire.Index:EmpireIndex"));
+            this.SendToGame(EndTurnModule.EventSyncContract("EventBattleSetup", typeof(BattleSetupSnapshot), "Empire.Index:EmpireIndex", "Encounter.GUID:EncounterGuid"));
         }
 
         /// <summary>
         /// A forwarded game event, once the game has filled its snapshot: a contract proposed to an empire that the AI
-        /// plays is signed (option 0), a forced truce proposed to one is accepted.
+        /// plays is signed (option 0), a forced truce proposed to one is accepted, a battle that one sets up gets its set-up.
         /// </summary>
         protected internal override void OnMessageDone(Message message)
         {
             ExecuteEventSyncContractMessage forwarded = message as ExecuteEventSyncContractMessage;
             ContractSnapshot contract = forwarded != null ? forwarded.AIInstance as ContractSnapshot : null;
             ForceTruceSnapshot truce = forwarded != null ? forwarded.AIInstance as ForceTruceSnapshot : null;
+            BattleSetupSnapshot battle = forwarded != null ? forwarded.AIInstance as BattleSetupSnapshot : null;
             if (contract != null && this.Plays(contract.EmpireIndex) && contract.State == "Proposed" && contract.EmpireIndex == contract.EmpireWhichReceivesIndex)
             {
                 this.SendToGame(new OrderMessage { EmpireIndex = contract.EmpireIndex, OrderAuthenticationPath = "GameClient/OrderChangeDiplomaticContractState", Parameters = new object[] { contract.Guid, 3, 0 } });
@@ -40,6 +44,10 @@ namespace Cyrotor.AI
             else if (truce != null && this.Plays(truce.EmpireIndex))
             {
                 this.SendToGame(new OrderMessage { EmpireIndex = truce.EmpireIndex, OrderAuthenticationPath = "GameClient/OrderAnswerForceTruce", Parameters = new object[] { truce.Guid, 2 } });
+            }
+            else if (battle != null && this.Plays(battle.EmpireIndex))
+            {
+                this.SendToGame(new OrderSubmitEncounterContenderSetupMessage { EmpireIndex = battle.EmpireIndex, EncounterGuid = battle.EncounterGuid });
             }
 
             base.OnMessageDone(message);
@@ -60,7 +68,8 @@ namespace Cyrotor.AI
             if (forwarded != null)
             {
                 forwarded.Process();
-                forwarded.AIInstance = forwarded.GameplayType.Name == "EventForceTruceProposed" ? (object)new ForceTruceSnapshot() : new ContractSnapshot();
+                string eventName = forwarded.GameplayType.Name;
+                forwarded.AIInstance = eventName == "EventForceTruceProposed" ? new ForceTruceSnapshot() : eventName == "EventBattleSetup" ? new BattleSetupSnapshot() : (object)new ContractSnapshot();
                 forwarded.Processed();
                 return;
             }
@@ -93,15 +102,22 @@ namespace Cyrotor.AI
         private void ChangeExecutionMode(int empireIndex, AIPlayerExecutionMode executionMode)
         {
             AIPlayerExecutionMode lastExecutionMode;
-            this.executionModes.TryGetValue(empireIndex, out lastExecutionMode);
-            this.executionModes[empireIndex] = executionMode;
+            lock (this.executionModes)
+            {
+                this.executionModes.TryGetValue(empireIndex, out lastExecutionMode);
+                this.executionModes[empireIndex] = executionMode;
+            }
+
             this.SendToGame(new AIPlayerExecutionModeChangeMessage { PlayerEmpireIndex = empireIndex, LastExecutionMode = lastExecutionMode, NewExecutionMode = executionMode });
         }
 
         private bool Plays(int empireIndex)
         {
             AIPlayerExecutionMode executionMode;
-            return this.executionModes.TryGetValue(empireIndex, out executionMode) && executionMode == AIPlayerExecutionMode.Main;
+            lock (this.executionModes)
+            {
+                return this.executionModes.TryGetValue(empireIndex, out executionMode) && executionMode == AIPlayerExecutionMode.Main;
+            }
         }
 
         /// <summary>
@@ -152,5 +168,15 @@ namespace Cyrotor.AI
         public ulong Guid { get; set; }
 
         public int EmpireIndex { get; set; }
+    }
+
+    /// <summary>
+    /// A battle that one of the game's empires sets up.
+    /// </summary>
+    public class BattleSetupSnapshot
+    {
+        public int EmpireIndex { get; set; }
+
+        public ulong EncounterGuid { get; set; }
     }
 }

@@ -47,16 +47,37 @@ namespace Cyrotor.Tests
 				Encounter encounter = encounters.Encounters.Single();
 				Assert.Equal(EncounterState.Setup, encounter.State);
 				Assert.All(encounter.Groups, group => Assert.Equal("EncounterPlayDefault", group.Setup.PlayDefinition.Name.ToString()));
-				// The player's set-up, as the set-up window's start button submits it, and the enemy's, as the AI module submits it
-				// (the AI stand-in takes no battle decision).
-				foreach (EncounterGroup group in encounter.Groups)
-					Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderSubmitEncounterGroupSetup(encounter.GUID, group.Index, group.Setup, false)));
+				// The AI submits the enemy's set-up as the battle is set up (the server would only submit it once the player's is in).
+				EncounterGroup enemyGroup = encounter.GetGroupByEmpireIndex(enemy.Index);
+				PlayerLoop.Run(() => enemyGroup.HasSetupBeenValidated || ++frames > MaximumFrames);
+				Assert.True(enemyGroup.HasSetupBeenValidated);
+				// The set-up window shows the battle; its start button submits the player's set-up.
+				EncounterGroup playerGroup = encounter.GetGroupByEmpireIndex(empire.Index);
+				BattleSetupNotificationWindow setup = Gui.GuiService.GetWindow<BattleSetupNotificationWindow>();
+				GuiNotification notification = Gui.GuiNotificationService.GetNotification<NotificationBattleSetup>();
+				Assert.NotNull(notification);
+				if (!setup.Visible)
+					Gui.GuiNotificationService.ToggleGuiNotification(notification);
+				PlayerLoop.Run(() => setup.Visible || ++frames > MaximumFrames);
+				Assert.True(setup.Visible);
+				setup.gameObject.SendMessage("OnStartBattleCb", setup.gameObject);
+				PlayerLoop.Run(() => playerGroup.HasSetupBeenValidated || ++frames > MaximumFrames);
+				Assert.True(playerGroup.HasSetupBeenValidated);
 				PlayerLoop.Run(() => encounter.State == EncounterState.Finished || ++frames > MaximumFrames);
 				Assert.Equal(EncounterState.Finished, encounter.State);
 				// The attack ends with its encounter.
 				DepartmentOfLabour labour = empire.GetAgency<DepartmentOfLabour>();
 				PlayerLoop.Run(() => !labour.EntityActions.Any(action => action is AttackFleetAction) || ++frames > MaximumFrames);
 				Assert.DoesNotContain(labour.EntityActions, action => action is AttackFleetAction);
+				// The battle's report, which its notification shows.
+				GuiNotification reportNotification = null;
+				PlayerLoop.Run(() => (reportNotification = Gui.GuiNotificationService.GetNotification<NotificationBattleReport>()) != null || ++frames > MaximumFrames);
+				Assert.NotNull(reportNotification);
+				BattleReportNotificationWindow report = Gui.GuiService.GetWindow<BattleReportNotificationWindow>();
+				if (!report.Visible)
+					Gui.GuiNotificationService.ToggleGuiNotification(reportNotification);
+				PlayerLoop.Run(() => report.Visible || ++frames > MaximumFrames);
+				Assert.True(report.Visible);
 			}
 		}
 
