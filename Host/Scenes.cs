@@ -731,7 +731,7 @@ namespace Host
                 ("DualGarrisonsButtons/ButtonsTable", "AgeTransform"), ("DiplomacyButton", "AgeTransform+LabelMetaModifier+AgeTooltip"),
                 ("DiplomacyArcModifierSet", "AgeModifierSet"), ("DiplomacyFactionIcon", "AgePrimitiveImage"),
                 ("MinorRelationGauge", "ProgressCircularDiffGauge"), ("PirateGroup", "PirateGroup+LabelMetaModifier+AgeTooltip"),
-                ("PirateGroup/PirateFleetTimerGroup", "AgeTransform"), ("PirateGroup/PiratePowerGroup", "AgeTransform"),
+                ("PirateGroup/PirateFleetTimerGroup", "AgeTransform+AgeTooltip"), ("PirateGroup/PiratePowerGroup", "AgeTransform"),
                 ("PirateGroup/PirateEmpireImage", "AgePrimitiveImage"), ("PirateGroup/PirateFleetTimerLabel", "AgePrimitiveLabel"),
                 ("PirateGroup/PiratePowerLabel", "AgePrimitiveLabel"), ("PirateGroup/PiratePowerGauge", "ProgressCircularGauge"),
                 ("ExplorationWinnerGroup", "AgeTransform"), ("KingOfTheHillTable", "AgeTransform"));
@@ -1313,10 +1313,14 @@ namespace Host
                 Script(orbit, "CircleRenderer");
                 return orbit;
             });
+            // A pirate lair's station on its planet's orbit (the planet's path to it): missing art, a blank placeholder.
+            Resources.Register("PirateLair", () => new GameObject("PirateLair"));
             Resources.Register("Planet", () =>
             {
                 var planet = new GameObject("Planet");
-                Script(planet, "GalaxyPlanet", ("planetOrbitPrefab", Resources.Load<GameObject>("PlanetOrbit")));
+                object pirateLairPath = new ResourceReferencePath();
+                Field(typeof(ResourceReferencePath), "path").SetValue(pirateLairPath, "PirateLair");
+                Script(planet, "GalaxyPlanet", ("planetOrbitPrefab", Resources.Load<GameObject>("PlanetOrbit")), ("pirateLairsPrefabPath", pirateLairPath));
                 return planet;
             });
             // An empire's hangar at a star system (ClassGarrisonHangar), with its selection's feedback.
