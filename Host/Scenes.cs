@@ -729,7 +729,7 @@ namespace Host
                 ("TradingCompanyIconGroup", "AgeTransform+AgeTooltip"), ("TradingCompanyIcon", "AgePrimitiveImage"),
                 ("DecayingSystemGroup", "AgeTransform+AgeTooltip"), ("DualGarrisonsButtons", "DualGarrisonsLabelButtons"),
                 ("DualGarrisonsButtons/ButtonsTable", "AgeTransform"), ("DiplomacyButton", "AgeTransform+LabelMetaModifier+AgeTooltip"),
-                ("DiplomacyArcModifierSet", "AgeModifierSet"), ("DiplomacyFactionIcon", "AgePrimitiveImage"),
+                ("DiplomacyArcModifierSet", "AgeModifierSet+AgePrimitiveArc"), ("DiplomacyFactionIcon", "AgePrimitiveImage"),
                 ("MinorRelationGauge", "ProgressCircularDiffGauge"), ("PirateGroup", "PirateGroup+LabelMetaModifier+AgeTooltip"),
                 ("PirateGroup/PirateFleetTimerGroup", "AgeTransform+AgeTooltip"), ("PirateGroup/PiratePowerGroup", "AgeTransform"),
                 ("PirateGroup/PirateEmpireImage", "AgePrimitiveImage"), ("PirateGroup/PirateFleetTimerLabel", "AgePrimitiveLabel"),
@@ -941,6 +941,14 @@ namespace Host
             RegisterWindow("Gui/ResourceItem", "ResourceItem+AgeTooltip", ("IconImage", "AgePrimitiveImage"), ("StockLabel", "AgePrimitiveLabel"),
                 ("NetLabel", "AgePrimitiveLabel"), ("Button", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
             RegisterWindow("Gui/ResourceHeader", "AgePrimitiveImage+AgeTooltip");
+            // A recipe slot's line (its ingredients' slots) in the recipes panel and the recipe creation window, and an ingredient's item in the window.
+            RegisterWindow("Gui/IngredientSlot", "IngredientSlot", ("Tooltip", "AgeTooltip"), ("FilledGroup", "AgeTransform"), ("IngredientAmountLabel", "AgePrimitiveLabel"),
+                ("EffectIcon", "AgePrimitiveImage"), ("EmptyGroup", "AgeTransform"), ("Button", "AgeControlButton"));
+            RegisterWindow("Gui/RecipeLine", "RecipeLine", ("IngredientSlotPrefab", "Gui/IngredientSlot"), ("LineButton", "AgeControlButton"),
+                ("RecipeTitleLabel", "AgePrimitiveLabel+AgeTooltip"), ("ClickToCreateRecipeTitleLabel", "AgePrimitiveLabel"), ("RecipeImage", "AgePrimitiveImage"),
+                ("IngredientSlotsTable", "AgeTransform"), ("Tooltip", "AgeTooltip"), ("HighlightTarget", "GuiHighlightShapeTarget"));
+            RegisterWindow("Gui/IngredientItem", "IngredientItem", ("IconImage", "AgePrimitiveImage"), ("StockLabel", "AgePrimitiveLabel"), ("Button", "AgeControlButton"),
+                ("Tooltip", "AgeTooltip"));
             RegisterWindow("Gui/TradableTransactionLine", "TradableTransactionLine", ("MessageLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/TradableHistoryCurve", "TradableHistoryCurve", ("Dot", "AgePrimitiveImage"), ("Polyline", "AgePrimitivePolyline"));
             RegisterWindow("Gui/TradableHistoryStep", "TradableHistoryStep", ("Label", "AgePrimitiveLabel"));
@@ -970,6 +978,7 @@ namespace Host
                 ("EconomyPanel/LuxuriesPanel/ResourceItemsTable", "AgeTransform"), ("EconomyPanel/StrategicsGroup", "AgeTransform"),
                 ("EconomyPanel/StrategicsPanel", "ResourcesPanel"), ("EconomyPanel/StrategicsPanel/ResourceItemPrefab", "Gui/ResourceItem"),
                 ("EconomyPanel/StrategicsPanel/ResourceItemsTable", "AgeTransform"), ("EconomyPanel/RecipesPanel", "RecipesPanel"),
+                ("EconomyPanel/RecipesPanel/RecipeLinePrefab", "Gui/RecipeLine"),
                 ("EconomyPanel/RecipesPanel/RecipeLinesTable", "AgeTransform"), ("EconomyPanel/RecipesPanel/NoAvailableRecipeLabel", "AgePrimitiveLabel+AgeTooltip"),
                 ("EconomyPanel/TradeCompaniesPanel", "TradeCompaniesPanel"), ("EconomyPanel/TradeCompaniesPanel/TradeCompanyLinesTablesTable", "AgeTransform"),
                 ("EconomyPanel/TradeCompaniesPanel/TradeCompanyLinesTable", "AgeTransform"),
@@ -1021,6 +1030,17 @@ namespace Host
                 ("MarketplacePanel/ExchangeInformationsPanel/NotOwnerLabel", "AgePrimitiveLabel"), ("MarketplacePanel/AdsBanner", "MarketplaceAdBanner"),
                 ("MarketplacePanel/AdsBanner/TravelatorParent", "AgeTransform"), ("MarketplacePanel/EventsBanner", "MarketplaceEventsBanner"),
                 ("MarketplacePanel/EventsBanner/TravelatorParent", "AgeTransform") }).ToArray());
+            // The recipe creation window (a free slot's line in the economy screen's recipes panel): the ingredients' headers and items, the
+            // recipe's line, its effects and special effects, its reset and create buttons.
+            RegisterWindow("Gui/RecipeCreationModalWindow", "RecipeCreationModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("IngredientHeaderPrefab", "Gui/ResourceHeader"),
+                ("IngredientHeaderLuxuriesTable", "AgeTransform"), ("IngredientHeaderStrategicsTable", "AgeTransform"), ("IngredientItemPrefab", "Gui/IngredientItem"),
+                ("RecipeLinePrefab", "Gui/RecipeLine"), ("ContentTable", "AgeTransform"), ("AvailableIngredientsLuxuriesGroup", "AgeTransform"),
+                ("AvailableIngredientsStrategicsGroup", "AgeTransform"), ("RecipeContentGroup", "AgeTransform"), ("IngredientItemsLuxuriesTable", "AgeTransform"),
+                ("IngredientItemsStrategicsTable", "AgeTransform"), ("RecipeContainer", "AgeTransform"), ("RecipeEffectMapper", "GuiEffectMapper"),
+                ("RecipeEffectMapper/EffectLinePrefab", "Gui/EffectLine"), ("RecipeEffectMapper/EffectLinesTable", "AgeTransform"), ("RecipeSpecialEffectPanel", "GuiPanel"),
+                ("RecipeSpecialEffectMapper", "GuiEffectMapper"), ("RecipeSpecialEffectMapper/EffectLinePrefab", "Gui/EffectLine"),
+                ("RecipeSpecialEffectMapper/EffectLinesTable", "AgeTransform"), ("ResetRecipeButton", "AgeControlButton"), ("CreateRecipeButton", "AgeControlButton+AgeTooltip"));
             // The senate screen (the control banner's senate button): its assembly (a support line a politics, the pie chart), its
             // senators (a card each), its active laws (a card a slot, the vote button that opens the laws window), the population census;
             // its government, next election and support history side panels. The laws window: its filters, a card a law, the selected
@@ -1401,6 +1421,8 @@ namespace Host
             orbits.AddComponent<Generator.Tasks.CreateOrbits>().WeightTableName = "ExistingPlanets";
             orbits.GetComponent<Generator.Tasks.CreateOrbits>().HomePlanetSlotTags = new System.Collections.Generic.List<string> { "Luxury1", "LuxuryAssigned", "SlotTypeDeposit", "ResourceDepositLuxury1" };
             orbits.GetComponent<Generator.Tasks.CreateOrbits>().OrbitTags = new System.Collections.Generic.List<string> { "PlanetSizeMedium" };
+            orbits.GetComponent<Generator.Tasks.CreateOrbits>().CuriositySlotTags = new System.Collections.Generic.List<string> { "SlotTypeCuriosity", "CuriosityLoot" };
+            orbits.GetComponent<Generator.Tasks.CreateOrbits>().AnomalySlotTags = new System.Collections.Generic.List<string> { "SlotTypeAnomaly", "AnomalyHarmless" };
             orbits.AddComponent<Generator.Quantifiers.MinMaxQuantity>().MinQuantity = 2f;
             orbits.GetComponent<Generator.Quantifiers.MinMaxQuantity>().MaxQuantity = 4f;
             return generator;
@@ -1440,7 +1462,7 @@ namespace Host
         }
 
         // The galaxy view's ancillaries, each on a child of the technique prefab, which the technique ignites.
-        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "DiskRendererManagerDispatcher", "CurvedLineRendererManager", "GalaxyEntityFactory", "GalaxyLayerController", "VisibleDockingSlotRepository",
+        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "DiskRendererManagerDispatcher", "CurvedLineRendererManager", "LineRendererManager", "GalaxyEntityFactory", "GalaxyLayerController", "VisibleDockingSlotRepository",
             "GuiSelectedGarrisonsRepository", "VisibleGalaxyFleetRepository", "VisibleGalaxyHangarRepository" };
 
         // The galaxy view's default technique, which the galaxy view instantiates once the runtime is loaded.
@@ -1459,6 +1481,8 @@ namespace Host
                 // The fleets' paths, drawn with the curved lines' one material, and the portal on them: missing art, blank placeholders.
                 var pathCurve = new Material("Blank") { name = "PathCurve" };
                 Field(typeof(CurvedLineRendererManager), "parameters").SetValue(technique.GetComponentInChildren<CurvedLineRendererManager>(), new CurvedLineRenderer.Parameters { Materials = new[] { pathCurve } });
+                // The straight lines (the diplomatic scan view's links between the empires' centres), with one blank material.
+                Field(typeof(LineRendererManager), "materials").SetValue(technique.GetComponentInChildren<LineRendererManager>(), new[] { new Material("Blank") { name = "Line" } });
                 var paths = Child(technique, "PathRenderer");
                 var portal = Child(paths, "Portal");
                 portal.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material("Blank") { name = "Portal" } };
@@ -1586,6 +1610,11 @@ namespace Host
         // technology screen's viewport, which moves and zooms through its modifier set (its position, then its zoom controller's value),
         // the end-turn timers' arcs, whose end angle runs down with the time left, the players' list, which fades in and out, and the
         // options' and the custom faction panel's drop lists and the design window's hulls, which show their items' labels, and the academy's hero cards, which scroll to the chosen one.
+        static readonly Action<Component> ManpowerCurve = curve =>
+        {
+            for (int point = 0; point < 4; point++)
+                ((AgePrimitiveCurve)curve).AddPoint(new AgePrimitiveCurve.CurvePoint());
+        };
         static readonly Action<Component> BlankFont = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>());
         // A technology stage's sector or arc, which unfolds from its middle to its two bounds.
         static Action<Component> Unfold(string className) => part => part.GetComponent<AgeModifierSet>().ModifierItems =
@@ -1600,6 +1629,10 @@ namespace Host
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = BlankFont,
             ["Gui/ResearchQueueItem/TurnsLabel"] = BlankFont,
+            // The manpower panel's curves, each from its troop type's arc to its row, through the four points that the panel places.
+            ["Gui/MilitaryManPowerSidePanel/InfantryCurve"] = ManpowerCurve,
+            ["Gui/MilitaryManPowerSidePanel/TankCurve"] = ManpowerCurve,
+            ["Gui/MilitaryManPowerSidePanel/PlaneCurve"] = ManpowerCurve,
             // A technology suggested in the technology notification enters late after the one before it (its two animations).
             ["Gui/TechnologyItem2"] = item => item.GetComponent<AgeModifierSet>().ModifierItems =
                 new[] { Interpolation("AgeTransform", "Alpha"), Interpolation("AgeTransform", "Y") },
