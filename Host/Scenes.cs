@@ -1620,9 +1620,6 @@ namespace Host
         static readonly Action<Component> TimerArc = arc => arc.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgePrimitiveArc", "MaxAngle") };
         static readonly Action<Component> ShowLabels = dropList => ((AgeControlDropList)dropList).ShowLabels = true;
         static readonly Action<Component> BlankImage = image => Field(typeof(AgePrimitiveImage), "image").SetValue(image, new Texture2D(4, 4) { name = image.name });
-        // The military screen's manpower side panel joins each troop type's arc to its row by a curve of four points.
-        static readonly Action<Component> FourPoints = curve => Field(typeof(AgePrimitiveCurve), "points").SetValue(curve,
-            new System.Collections.Generic.List<AgePrimitiveCurve.CurvePoint> { new(), new(), new(), new() });
         static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new(CustomFactionDropLists.ToDictionary(
             dropList => "Gui/CustomFactionPanel/" + dropList, dropList => ShowLabels))
         {
@@ -1687,9 +1684,6 @@ namespace Host
             ["Gui/EndTurnWindow/PlayersListPanel"] = panel => panel.GetComponent<AgeModifierSet>().ModifierItems =
                 new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ScanNodeLabel/NameLabel"] = BlankFont,
-            ["Gui/MilitaryManPowerSidePanel/InfantryCurve"] = FourPoints,
-            ["Gui/MilitaryManPowerSidePanel/TankCurve"] = FourPoints,
-            ["Gui/MilitaryManPowerSidePanel/PlaneCurve"] = FourPoints,
             ["Gui/RepresentativesStarSystemSidePanel/PoliticsGaugesGrid"] = grid => Field(typeof(AgePrimitiveImage), "image").SetValue(grid, new Texture2D(4, 4)),
             ["Gui/ModdingScreen/SelectedModPanel/MainContent"] = content => content.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ModdingScreen/SelectedModPanel/NoSelectionContent"] = content => content.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") },
