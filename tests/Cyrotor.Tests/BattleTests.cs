@@ -77,12 +77,15 @@ namespace Cyrotor.Tests
 				Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets.Single(item => item.NodePosition == system.Node.NodePosition);
 				Assert.True(fleet.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) > 0f);
 
-				// At war, the fleet besieges the system, and the ground battle button's handler invades it.
+				// As the ground battle button finds its system: none while the empires are not at war; at war, the fleet besieges the
+				// system, and the button's handler invades it.
+				GroundBattleStarSystemActionDefinition invasion = (GroundBattleStarSystemActionDefinition)EntityActionDefinition.GetEntityActionDefinition(GroundBattleStarSystemAction.ActionDefinitionReference);
+				Assert.Null(invasion.GetFirstSuitableSystem(fleet));
+				Assert.False(system.IsUnderSiege);
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderChangeDiplomaticRelationState(empire.Index, enemy.Index, DiplomaticRelationState.Names.Major.War)));
 				int frames = 0;
 				PlayerLoop.Run(() => system.IsUnderSiege || ++frames > OrderFrames);
 				Assert.True(system.IsUnderSiege);
-				GroundBattleStarSystemActionDefinition invasion = (GroundBattleStarSystemActionDefinition)EntityActionDefinition.GetEntityActionDefinition(GroundBattleStarSystemAction.ActionDefinitionReference);
 				Assert.Same(system, invasion.GetFirstSuitableSystem(fleet));
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(system.Empire.Index, invasion, system, invasion.BuildEntityActionContext(system, fleet))));
 
