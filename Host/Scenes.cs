@@ -424,6 +424,7 @@ namespace Host
                 ("GarrisonsButtons", "DualGarrisonsLabelButtons"), ("GarrisonsButtons/ButtonsTable", "AgeTransform"), ("MinigameTeamsTable", "AgeTransform") }
                 .Concat(Lozenge("GarrisonsButtons/FriendlyGarrisonsButton")).Concat(Lozenge("GarrisonsButtons/HostileGarrisonsButton")).ToArray());
             RegisterWindow("Gui/DragDropWindow", "DragDropWindow", ("PopulationDraggedItem", "PopulationDraggedItem"),
+                ("PopulationDraggedItem/AffinitySymbol", "AgePrimitiveImage"), ("PopulationDraggedItem/QuantityField", "AgePrimitiveLabel"),
                 ("ShipDesignModuleDraggedItem", "ShipDesignModuleDraggedItem"), ("CoordinationRequestDraggedItem", "CoordinationRequestDraggedItem"));
             RegisterWindow("Gui/FleetActionItem", "FleetActionItem", ("Toggle", "AgeControlToggle"), ("Button", "AgeControlButton"), ("IconImage", "AgePrimitiveImage"),
                 ("OnGoingGroup", "AgeTransform+AgeTooltip"), ("ActionPointGroup", "AgeTransform+AgeTooltip"), ("ExecutionStockGroup", "AgeTransform+AgeTooltip"),
@@ -530,7 +531,11 @@ namespace Host
                 ("NoRepresentativesGroup", "AgeTransform"), ("RepresentativeItemsTable", "AgeTransform"), ("RepresentativeItemPrefab", "Gui/SystemRepresentativeItem"),
                 ("OpenPoliticalOverviewButton", "AgeTransform+AgeTooltip"), ("PoliticalSensitivityBreakdown", "AgeTransform"), ("PoliticsGaugesGrid", "AgePrimitiveImage"),
                 ("PoliticsSensitivityGaugePrefab", "Gui/PoliticsSensitivityGauge"));
-            RegisterWindow("Gui/SpaceportSidePanel", "SpaceportSidePanel", ("SpaceportPopulationEnumerator", "PopulationEnumerator"));
+            // A system's spaceport: its populations' slots (a marker each, in its enumerator), its destination and the destination button's tooltip.
+            RegisterWindow("Gui/PopulationMarker", "PopulationMarker+AgeTooltip", ("ColoredPrimitive", "AgePrimitiveImage"));
+            RegisterWindow("Gui/SpaceportSidePanel", "SpaceportSidePanel", ("SpaceportPopulationEnumerator", "PopulationEnumerator"),
+                ("SpaceportPopulationEnumerator/PopMarkerPrefab", "Gui/PopulationMarker"), ("DestinationLabel", "AgePrimitiveLabel"),
+                ("DestinationBlink", "AgeModifierSet"), ("ButtonTooltip", "AgeTooltip"));
             // A system's improvements, which the player selects and scraps (the colony side panel's improvements button).
             RegisterWindow("Gui/ImprovementItem", "ImprovementItem+AgeTooltip", ("Toggle", "AgeControlToggle"), ("Icon", "AgePrimitiveImage"),
                 ("Title", "AgePrimitiveLabel"), ("Upkeep", "AgePrimitiveLabel"));
@@ -1649,6 +1654,9 @@ namespace Host
             ["Gui/MessageBoxWindow/MessageLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/ValidateLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/TimeoutGaugeModifier"] = set => ((AgeModifierSet)set).ModifierItems = new[] { new AgeModifierItem() },
+            // The spaceport's markers are its enumerator's own children; its destination blinks until one is set.
+            ["Gui/SpaceportSidePanel/SpaceportPopulationEnumerator"] = enumerator => ((PopulationEnumerator)enumerator).PopMarkersContainer = enumerator.GetComponent<AgeTransform>(),
+            ["Gui/SpaceportSidePanel/DestinationBlink"] = set => ((AgeModifierSet)set).ModifierItems = new[] { new AgeModifierItem() },
             ["Gui/MainMenuItem/BlurModifierSet"] = set => ((AgeModifierSet)set).ModifierItems = new[]
                 { Animation("GuiBlurBackground, Cyrotor.Game", "TintColor", AgeModifierMode.Interpolation, "valuesColor", new Color[2]) },
             ["Gui/TechnologyScreen/Viewport"] = viewport => viewport.GetComponent<AgeModifierSet>().ModifierItems = new[]

@@ -1,4 +1,5 @@
 using System.Linq;
+using Cyrotor;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 using Xunit;
@@ -12,6 +13,8 @@ namespace Cyrotor.Tests
 	public class PopulationTests
 	{
 		const int MaximumFrames = 20000;
+		// The frames that the view or an order takes at most, from the player's act to its result.
+		const int OrderFrames = 600;
 
 		[Fact]
 		public void ThePopulationIsBoostedForItsLuxuryGrowsOverATurnAndMovesToAnotherPlanet()
@@ -52,23 +55,53 @@ namespace Cyrotor.Tests
 				Assert.Equal(population + 1, home.PopulationCount);
 				Assert.Equal(population + 1, homePlanet.PopulationCount);
 
-				// A second planet of the home system colonised, then a population moved to it.
+				// A second planet of the home system colonised, then a population moved to it. Each colonised planet costs the system's
+				// approval, which falls below the content status's.
+				Assert.Equal("HappinessStatusStarSystemContent", home.CurrentHappinessStatus.Name.ToString());
 				Planet planet = home.Node.Planets.First(item => item.ColonizedPlanet == null);
 				response = null;
 				player.PostOrder(new OrderColonize(empire.Index, planet.GUID), (sender, e) => response = e.Result);
 				PlayerLoop.Run(() => response != null || ++frames > MaximumFrames);
 				Assert.Equal(PostOrderResponse.Processed, response);
+				Assert.Equal("HappinessStatusStarSystemDefault", home.CurrentHappinessStatus.Name.ToString());
 				ColonizedPlanet target = planet.ColonizedPlanet;
 				int sourcePopulation = homePlanet.PopulationCount;
 				int targetPopulation = target.PopulationCount;
 				StaticString affinity = populationName;
 
-				response = null;
-				player.PostOrder(new OrderTransferPopulationFromPlanetToPlanet(empire.Index, homePlanet.GUID, target.GUID, affinity, 1, StaticString.Empty), (sender, e) => response = e.Result);
-				PlayerLoop.Run(() => response != null || ++frames > MaximumFrames);
-				Assert.Equal(PostOrderResponse.Processed, response);
+				// The player drags the home planet's last population marker (one population) from its label in the system's management view: the labels
+				// window starts the drag, and the release over the new colony's label drops it there (the drag window's call on release).
+				Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(home.Node.GUID);
+				PlanetLabelsWindow_SystemManagement labels = Gui.GuiService.GetWindow<PlanetLabelsWindow_SystemManagement>();
+				DragDropWindow drag = Gui.GuiService.GetWindow<DragDropWindow>();
+				PlanetLabel_SystemManagement Label(ColonizedPlanet colony) => labels.PlanetLabelsContainer.GetChildren<PlanetLabel_SystemManagement>().FirstOrDefault(item => item.ColonizedPlanet == colony);
+				PopulationMarker Marker(ColonizedPlanet colony) => Label(colony)?.GetComponentsInChildren<PopulationMarker>().Where(item => item.GuiPopulation != null).OrderBy(item => item.Rank).FirstOrDefault();
+				frames = 0;
+				PlayerLoop.Run(() => (labels.Visible && Label(target) != null && Marker(homePlanet) != null) || ++frames > OrderFrames);
+				Assert.True(labels.Visible, "labels");
+				Assert.NotNull(Label(target));
+				Assert.NotNull(Marker(homePlanet));
+				Marker(homePlanet).SendMessage("OnDragStartedCb", null);
+				Assert.True(drag.IsDragDropInProgress);
+				((IDragDropClient)labels).ApplyDrop(Label(target));
+				drag.CancelDragDrop();
+				frames = 0;
+				PlayerLoop.Run(() => homePlanet.PopulationCount < sourcePopulation || ++frames > OrderFrames);
 				Assert.Equal(sourcePopulation - 1, homePlanet.PopulationCount);
 				Assert.Equal(targetPopulation + 1, target.PopulationCount);
+
+				// A population of the new colony, dragged and released over the star system screen's spaceport panel, waits in the spaceport.
+				SpaceportSidePanel spaceport = Gui.GuiService.GetWindow<StarSystemScreen>().GetSpaceportSidePanel();
+				frames = 0;
+				PlayerLoop.Run(() => (spaceport.Shown && Marker(target) != null) || ++frames > OrderFrames);
+				Assert.True(spaceport.Shown, "spaceport");
+				Marker(target).SendMessage("OnDragStartedCb", null);
+				((IDragDropClient)labels).ApplyDrop(spaceport);
+				drag.CancelDragDrop();
+				frames = 0;
+				PlayerLoop.Run(() => home.Spaceport.PopulationCount > 0 || ++frames > OrderFrames);
+				Assert.Equal(1, home.Spaceport.GetPopulationCountByAffinity(affinity));
+				Assert.Equal(targetPopulation, target.PopulationCount);
 
 				// A move of more than the planet holds is refused, and the planets keep their populations.
 				response = null;
@@ -76,7 +109,7 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => response != null || ++frames > MaximumFrames);
 				Assert.Equal(PostOrderResponse.PreprocessingFailure, response);
 				Assert.Equal(sourcePopulation - 1, homePlanet.PopulationCount);
-				Assert.Equal(targetPopulation + 1, target.PopulationCount);
+				Assert.Equal(targetPopulation, target.PopulationCount);
 			}
 		}
 	}
