@@ -1091,6 +1091,35 @@ namespace Host
                 ("PopulationCensusPanel/PopulationCensusArcPrefab", "Gui/PopulationCensusArc"), ("PopulationCensusPanel/PopulationCensusArcsContainer", "AgeTransform"),
                 ("PopulationCensusPanel/TotalCountLabel", "AgePrimitiveLabel"), ("PopulationCensusPanel/PopulationDetailsButton", "AgeControlButton"),
                 ("PopulationCensusPanel/GeneManagementButton", "AgeControlButton"), ("PopulationCensusPanel/HighlightContainer", "AgeTransform"));
+            // The population window (the population census panel's details button): a filter a population, with its boost button, its
+            // details (effects, political opinion, assimilation, traits) and the politics' wheel, a sector and a label a politics.
+            RegisterWindow("Gui/PopulationAffinityFilter", "PopulationAffinityFilter", ("Toggle", "AgeControlToggle"), ("AffinityLabel", "AgePrimitiveLabel"),
+                ("MajorIcon", "AgeTransform"), ("ReadyForAssimilationIcon", "AgeTransform"), ("PopulationGroup", "AgeTransform"), ("PopulationCountLabel", "AgePrimitiveLabel"),
+                ("AssimilatedGroup", "AgeTransform"), ("AssimilableHighlightTarget", "GuiHighlightShapeTarget"), ("PopulationBoostButton", "AgeTransform+AgeTooltip"),
+                ("PopulationBoostLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/PoliticsIconAndLabel", "PoliticsIconAndLabel", ("Icon", "AgePrimitiveImage"), ("TitleLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"),
+                ("HighlightFrame", "AgeTransform"), ("HoverArea", "AgeControlHoverArea"));
+            RegisterWindow("Gui/PoliticsImpactDisk", "PoliticsImpactDisk", ("PoliticsLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/PoliticsFilterSector", "PoliticsFilterSector", ("Sector", "AgePrimitiveSector"), ("HighlightSector", "AgePrimitiveSector"),
+                ("BasePoliticsDisk", "PoliticsImpactDisk"), ("BasePoliticsDisk/PoliticsLabel", "AgePrimitiveLabel"), ("ImpactArrow", "AgeTransform"),
+                ("PoliticsImpactContainer", "AgeTransform"), ("PoliticsImpactDiskPrefab", "Gui/PoliticsImpactDisk"), ("Tooltip", "AgeTooltip"), ("HoverArea", "AgeControlDragAreaRadial"));
+            RegisterWindow("Gui/PoliticalOpinionLine", "PoliticalOpinionLine+AgeTooltip", ("Value", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/PsychoTraitItem", "PsychoTraitItem+AgeModifierSet", ("TitleLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/PopulationModalWindow", "PopulationModalWindow+GuiPlayerEmpireChangeNotifier", new[] { ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("PopulationAffinityFilterPrefab", "Gui/PopulationAffinityFilter"), ("PopulationAffinityFiltersTable", "AgeTransform"),
+                ("AffinityPortrait", "AgePrimitiveImage"), ("AffinityTitle", "AgePrimitiveLabel"), ("EffectsAndPersonalityGroup", "AgeTransform"),
+                ("AffinityDescription", "AgePrimitiveLabel+AgeModifierTypewriter"), ("EffectsOnPlanet", "PanelFeatureEffects"), ("EffectsOnPlanet/TitleLabel", "AgePrimitiveLabel"),
+                ("EffectsOnPlanet/EffectMapper", "GuiEffectMapper"), ("EffectsOnPlanet/EffectMapper/EffectLinePrefab", "Gui/EffectLine"),
+                ("EffectsOnPlanet/EffectMapper/EffectLinesTable", "AgeTransform"), ("PoliticalOpinion", "PanelFeaturePoliticalOpinion"),
+                ("PoliticalOpinion/PoliticalOpinionTable", "AgeTransform"), ("PoliticalOpinion/PoliticalOpinionPrefab", "Gui/PoliticalOpinionLine"),
+                ("PoliticalOpinion/TitleLabel", "AgeTransform"), ("CollectionEffectsItem", "Gui/EffectLine"), ("CollectionEffectsTable", "AgeTransform"),
+                ("AssimilationGroup", "AgeTransform"), ("AssimilationEffectsSW", "AgeControlScrollView"), ("AssimilationEffects", "PanelFeatureAssimilationEffects"),
+                ("AssimilationEffects/TitleLabel", "AgePrimitiveLabel"), ("AssimilationEffects/EffectMapper", "GuiEffectMapper"),
+                ("AssimilationEffects/EffectMapper/EffectLinePrefab", "Gui/EffectLine"), ("AssimilationEffects/EffectMapper/EffectLinesTable", "AgeTransform"),
+                ("AssimilateButton", "AgeControlButton+AgeTooltip"), ("PopulationThresholdsTable", "AgeTransform"), ("PsychoTraitItemPrefab", "Gui/PsychoTraitItem"),
+                ("PsychoTraitItemsTable", "AgeTransform"), ("PoliticsIconAndLabelPrefab", "Gui/PoliticsIconAndLabel"), ("PoliticsLabelsTable", "AgeTransform"),
+                ("PoliticsFilterSectorPrefab", "Gui/PoliticsFilterSector"), ("PoliticsFiltersContainer", "AgeTransform"), ("InnerCircle", "AgePrimitiveArc"),
+                ("MediumCircle", "AgePrimitiveArc"), ("OuterCircle", "AgePrimitiveArc") });
             RegisterWindow("Gui/LawFilter", "LawFilter", ("Toggle", "AgeControlToggle"), ("TitleLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
             RegisterWindow("Gui/LawsManagementModalWindow", "LawsManagementModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
                 ("MainContainer", "AgeTransform"), ("LawFilterPrefab", "Gui/LawFilter"), ("LawCardPrefab", "Gui/LawCard"), ("LawFiltersRadioGroup", "GuiRadioGroup"),

@@ -28,20 +28,24 @@ namespace Cyrotor.Tests
 				ColonizedPlanet homePlanet = home.Node.GetPlanetWithTag(StarSystemNode.HomePlanetTag).ColonizedPlanet;
 				int population = home.PopulationCount;
 
-				// A boost of the empire's population costs its luxury, a stock the empire holds; a second one it can no longer pay is refused.
+				// A boost of the empire's population costs its luxury, a stock the empire holds: the population window (the senate screen's
+				// census panel's details button) boosts it through its filter's boost button; a second one it can no longer pay is refused.
 				DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
 				StaticString populationName = homePlanet.PopulationsByAffinity.Keys.First();
 				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, "Luxury1", out float luxury));
 				float growth = home.NetSystemGrowth;
 				int frames = 0;
-				PostOrderResponse? response = null;
-				player.PostOrder(new OrderApplyPopulationBoost(empire.Index, populationName), (sender, e) => response = e.Result);
-				PlayerLoop.Run(() => response != null || ++frames > MaximumFrames);
-				Assert.Equal(PostOrderResponse.Processed, response);
-				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, "Luxury1", out float luxuryAfter));
+				Gui.GuiService.GetWindow<SenateScreen>().GetComponentInChildren<PopulationCensusPanel>(true).SendMessage("OnPopulationDetailsCb", null);
+				PopulationModalWindow window = Gui.GuiService.GetWindow<PopulationModalWindow>();
+				PopulationAffinityFilter Filter() => window.PopulationAffinityFiltersTable.GetChildren<PopulationAffinityFilter>().FirstOrDefault(item => item.GuiPopulation?.Name == populationName);
+				PlayerLoop.Run(() => (window.Visible && Filter() != null) || ++frames > OrderFrames);
+				Filter().SendMessage("OnBoostCb", null);
+				frames = 0;
+				float luxuryAfter = luxury;
+				PlayerLoop.Run(() => (treasury.TryGetResourceStockValue(empire.SimulationObject, "Luxury1", out luxuryAfter) && luxuryAfter < luxury) || ++frames > OrderFrames);
 				Assert.True(luxuryAfter < luxury);
 				Assert.True(home.NetSystemGrowth > growth);
-				response = null;
+				PostOrderResponse? response = null;
 				player.PostOrder(new OrderApplyPopulationBoost(empire.Index, populationName), (sender, e) => response = e.Result);
 				PlayerLoop.Run(() => response != null || ++frames > MaximumFrames);
 				Assert.Equal(PostOrderResponse.PreprocessingFailure, response);
