@@ -472,6 +472,7 @@ namespace Host
                 ("GarrisonsButtons", "DualGarrisonsLabelButtons"), ("GarrisonsButtons/ButtonsTable", "AgeTransform"), ("MinigameTeamsTable", "AgeTransform") }
                 .Concat(Lozenge("GarrisonsButtons/FriendlyGarrisonsButton")).Concat(Lozenge("GarrisonsButtons/HostileGarrisonsButton")).ToArray());
             RegisterWindow("Gui/DragDropWindow", "DragDropWindow", ("PopulationDraggedItem", "PopulationDraggedItem"),
+                ("PopulationDraggedItem/AffinitySymbol", "AgePrimitiveImage"), ("PopulationDraggedItem/QuantityField", "AgePrimitiveLabel"),
                 ("ShipDesignModuleDraggedItem", "ShipDesignModuleDraggedItem"), ("CoordinationRequestDraggedItem", "CoordinationRequestDraggedItem"));
             RegisterWindow("Gui/FleetActionItem", "FleetActionItem", ("Toggle", "AgeControlToggle"), ("Button", "AgeControlButton"), ("IconImage", "AgePrimitiveImage"),
                 ("OnGoingGroup", "AgeTransform+AgeTooltip"), ("ActionPointGroup", "AgeTransform+AgeTooltip"), ("ExecutionStockGroup", "AgeTransform+AgeTooltip"),
@@ -578,7 +579,11 @@ namespace Host
                 ("NoRepresentativesGroup", "AgeTransform"), ("RepresentativeItemsTable", "AgeTransform"), ("RepresentativeItemPrefab", "Gui/SystemRepresentativeItem"),
                 ("OpenPoliticalOverviewButton", "AgeTransform+AgeTooltip"), ("PoliticalSensitivityBreakdown", "AgeTransform"), ("PoliticsGaugesGrid", "AgePrimitiveImage"),
                 ("PoliticsSensitivityGaugePrefab", "Gui/PoliticsSensitivityGauge"));
-            RegisterWindow("Gui/SpaceportSidePanel", "SpaceportSidePanel", ("SpaceportPopulationEnumerator", "PopulationEnumerator"));
+            // A system's spaceport: its populations' slots (a marker each, in its enumerator), its destination and the destination button's tooltip.
+            RegisterWindow("Gui/PopulationMarker", "PopulationMarker+AgeTooltip", ("ColoredPrimitive", "AgePrimitiveImage"));
+            RegisterWindow("Gui/SpaceportSidePanel", "SpaceportSidePanel", ("SpaceportPopulationEnumerator", "PopulationEnumerator"),
+                ("SpaceportPopulationEnumerator/PopMarkerPrefab", "Gui/PopulationMarker"), ("DestinationLabel", "AgePrimitiveLabel"),
+                ("DestinationBlink", "AgeModifierSet"), ("ButtonTooltip", "AgeTooltip"));
             // A system's improvements, which the player selects and scraps (the colony side panel's improvements button).
             RegisterWindow("Gui/ImprovementItem", "ImprovementItem+AgeTooltip", ("Toggle", "AgeControlToggle"), ("Icon", "AgePrimitiveImage"),
                 ("Title", "AgePrimitiveLabel"), ("Upkeep", "AgePrimitiveLabel"));
@@ -1154,6 +1159,35 @@ namespace Host
                 ("PopulationCensusPanel/PopulationCensusArcPrefab", "Gui/PopulationCensusArc"), ("PopulationCensusPanel/PopulationCensusArcsContainer", "AgeTransform"),
                 ("PopulationCensusPanel/TotalCountLabel", "AgePrimitiveLabel"), ("PopulationCensusPanel/PopulationDetailsButton", "AgeControlButton"),
                 ("PopulationCensusPanel/GeneManagementButton", "AgeControlButton"), ("PopulationCensusPanel/HighlightContainer", "AgeTransform"));
+            // The population window (the population census panel's details button): a filter a population, with its boost button, its
+            // details (effects, political opinion, assimilation, traits) and the politics' wheel, a sector and a label a politics.
+            RegisterWindow("Gui/PopulationAffinityFilter", "PopulationAffinityFilter", ("Toggle", "AgeControlToggle"), ("AffinityLabel", "AgePrimitiveLabel"),
+                ("MajorIcon", "AgeTransform"), ("ReadyForAssimilationIcon", "AgeTransform"), ("PopulationGroup", "AgeTransform"), ("PopulationCountLabel", "AgePrimitiveLabel"),
+                ("AssimilatedGroup", "AgeTransform"), ("AssimilableHighlightTarget", "GuiHighlightShapeTarget"), ("PopulationBoostButton", "AgeTransform+AgeTooltip"),
+                ("PopulationBoostLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/PoliticsIconAndLabel", "PoliticsIconAndLabel", ("Icon", "AgePrimitiveImage"), ("TitleLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"),
+                ("HighlightFrame", "AgeTransform"), ("HoverArea", "AgeControlHoverArea"));
+            RegisterWindow("Gui/PoliticsImpactDisk", "PoliticsImpactDisk", ("PoliticsLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/PoliticsFilterSector", "PoliticsFilterSector", ("Sector", "AgePrimitiveSector"), ("HighlightSector", "AgePrimitiveSector"),
+                ("BasePoliticsDisk", "PoliticsImpactDisk"), ("BasePoliticsDisk/PoliticsLabel", "AgePrimitiveLabel"), ("ImpactArrow", "AgeTransform"),
+                ("PoliticsImpactContainer", "AgeTransform"), ("PoliticsImpactDiskPrefab", "Gui/PoliticsImpactDisk"), ("Tooltip", "AgeTooltip"), ("HoverArea", "AgeControlDragAreaRadial"));
+            RegisterWindow("Gui/PoliticalOpinionLine", "PoliticalOpinionLine+AgeTooltip", ("Value", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/PsychoTraitItem", "PsychoTraitItem+AgeModifierSet", ("TitleLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/PopulationModalWindow", "PopulationModalWindow+GuiPlayerEmpireChangeNotifier", new[] { ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("PopulationAffinityFilterPrefab", "Gui/PopulationAffinityFilter"), ("PopulationAffinityFiltersTable", "AgeTransform"),
+                ("AffinityPortrait", "AgePrimitiveImage"), ("AffinityTitle", "AgePrimitiveLabel"), ("EffectsAndPersonalityGroup", "AgeTransform"),
+                ("AffinityDescription", "AgePrimitiveLabel+AgeModifierTypewriter"), ("EffectsOnPlanet", "PanelFeatureEffects"), ("EffectsOnPlanet/TitleLabel", "AgePrimitiveLabel"),
+                ("EffectsOnPlanet/EffectMapper", "GuiEffectMapper"), ("EffectsOnPlanet/EffectMapper/EffectLinePrefab", "Gui/EffectLine"),
+                ("EffectsOnPlanet/EffectMapper/EffectLinesTable", "AgeTransform"), ("PoliticalOpinion", "PanelFeaturePoliticalOpinion"),
+                ("PoliticalOpinion/PoliticalOpinionTable", "AgeTransform"), ("PoliticalOpinion/PoliticalOpinionPrefab", "Gui/PoliticalOpinionLine"),
+                ("PoliticalOpinion/TitleLabel", "AgeTransform"), ("CollectionEffectsItem", "Gui/EffectLine"), ("CollectionEffectsTable", "AgeTransform"),
+                ("AssimilationGroup", "AgeTransform"), ("AssimilationEffectsSW", "AgeControlScrollView"), ("AssimilationEffects", "PanelFeatureAssimilationEffects"),
+                ("AssimilationEffects/TitleLabel", "AgePrimitiveLabel"), ("AssimilationEffects/EffectMapper", "GuiEffectMapper"),
+                ("AssimilationEffects/EffectMapper/EffectLinePrefab", "Gui/EffectLine"), ("AssimilationEffects/EffectMapper/EffectLinesTable", "AgeTransform"),
+                ("AssimilateButton", "AgeControlButton+AgeTooltip"), ("PopulationThresholdsTable", "AgeTransform"), ("PsychoTraitItemPrefab", "Gui/PsychoTraitItem"),
+                ("PsychoTraitItemsTable", "AgeTransform"), ("PoliticsIconAndLabelPrefab", "Gui/PoliticsIconAndLabel"), ("PoliticsLabelsTable", "AgeTransform"),
+                ("PoliticsFilterSectorPrefab", "Gui/PoliticsFilterSector"), ("PoliticsFiltersContainer", "AgeTransform"), ("InnerCircle", "AgePrimitiveArc"),
+                ("MediumCircle", "AgePrimitiveArc"), ("OuterCircle", "AgePrimitiveArc") });
             RegisterWindow("Gui/LawFilter", "LawFilter", ("Toggle", "AgeControlToggle"), ("TitleLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
             RegisterWindow("Gui/LawsManagementModalWindow", "LawsManagementModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
                 ("MainContainer", "AgeTransform"), ("LawFilterPrefab", "Gui/LawFilter"), ("LawCardPrefab", "Gui/LawCard"), ("LawFiltersRadioGroup", "GuiRadioGroup"),
@@ -1776,6 +1810,9 @@ namespace Host
             ["Gui/MessageBoxWindow/MessageLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/ValidateLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/TimeoutGaugeModifier"] = set => ((AgeModifierSet)set).ModifierItems = new[] { new AgeModifierItem() },
+            // The spaceport's markers are its enumerator's own children; its destination blinks until one is set.
+            ["Gui/SpaceportSidePanel/SpaceportPopulationEnumerator"] = enumerator => ((PopulationEnumerator)enumerator).PopMarkersContainer = enumerator.GetComponent<AgeTransform>(),
+            ["Gui/SpaceportSidePanel/DestinationBlink"] = set => ((AgeModifierSet)set).ModifierItems = new[] { new AgeModifierItem() },
             ["Gui/MainMenuItem/BlurModifierSet"] = set => ((AgeModifierSet)set).ModifierItems = new[]
                 { Animation("GuiBlurBackground, Cyrotor.Game", "TintColor", AgeModifierMode.Interpolation, "valuesColor", new Color[2]) },
             ["Gui/TechnologyScreen/Viewport"] = viewport => viewport.GetComponent<AgeModifierSet>().ModifierItems = new[]
