@@ -293,6 +293,8 @@ namespace Host
                 ("AutoPopupToggle", "AgeControlToggle"), ("MinimizeButton", "AgeControlButton"), ("DismissButton", "AgeControlButton"),
                 ("ShowLocationButton", "AgeControlButton"), ("DescriptionGroup", "AgeTransform") };
             var notificationPartsWithoutDescription = notificationParts.Where(part => part.Item1 != "DescriptionGroup").ToArray();
+            // A plain notification: its title and description (a marketplace event begun, a new government...).
+            RegisterWindow("Gui/InformationNotificationWindow", "InformationNotificationWindow", notificationParts);
             RegisterWindow("Gui/EmpireIntroductionNotificationWindow", "EmpireIntroductionNotificationWindow", notificationParts.Concat(new[] {
                 ("DescriptionScrollView", "AgeControlScrollView"), ("DescriptionScrollView/virtualArea", "AgeTransform"), ("PortraitDisplay", "AnimatedPortraitDisplay"),
                 ("EmpireInfoToggle", "AgeControlToggle"), ("EmpireInfoPanel", "NegotiationEmpireInfoPanel"), ("EmpireInfoPanel/TitleLabel", "AgePrimitiveLabel"),

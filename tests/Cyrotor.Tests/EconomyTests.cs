@@ -97,7 +97,7 @@ namespace Cyrotor.Tests
 		}
 
 		// The headquarters improvement, queued in the home system and built by its production, creates the empire's trading company as the
-		// turn ends; a second company is refused, the empire holding its maximum of headquarters.
+		// turn ends; a second company is refused, the empire holding its maximum of headquarters. Meanwhile a marketplace event begins.
 		[Fact]
 		public void TheHeadquartersOnceBuiltCreatesATradingCompanyAtTurnEndAndASecondIsRefused()
 		{
@@ -118,6 +118,10 @@ namespace Cyrotor.Tests
 					frames = 0;
 					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
 				}
+				// The marketplace's event, begun as the first turn ended, doubles the luxury's price.
+				ITradingManagementService marketplace = Services.GetService<ITradingManagementService>();
+				Assert.True(marketplace.IsEventActive("MarketplaceEventBoom"));
+				Assert.Equal(2 * 10f, marketplace.GetTradableResourceValue(TradableTransactionType.Buyout, "Luxury1", 1));
 				TradingCompany company = Assert.Single(commerce.TradingCompanies);
 				Assert.Equal("TradingCompany1", company.TradingCompanyDefinition.Name.ToString());
 				Assert.Equal(home.NodePosition, Assert.Single(commerce.EnumerableTradingCompanyHeadQuarters).NodePosition);
