@@ -731,7 +731,7 @@ namespace Host
                 ("TradingCompanyIconGroup", "AgeTransform+AgeTooltip"), ("TradingCompanyIcon", "AgePrimitiveImage"),
                 ("DecayingSystemGroup", "AgeTransform+AgeTooltip"), ("DualGarrisonsButtons", "DualGarrisonsLabelButtons"),
                 ("DualGarrisonsButtons/ButtonsTable", "AgeTransform"), ("DiplomacyButton", "AgeTransform+LabelMetaModifier+AgeTooltip"),
-                ("DiplomacyArcModifierSet", "AgeModifierSet"), ("DiplomacyFactionIcon", "AgePrimitiveImage"),
+                ("DiplomacyArcModifierSet", "AgeModifierSet+AgePrimitiveArc"), ("DiplomacyFactionIcon", "AgePrimitiveImage"),
                 ("MinorRelationGauge", "ProgressCircularDiffGauge"), ("PirateGroup", "PirateGroup+LabelMetaModifier+AgeTooltip"),
                 ("PirateGroup/PirateFleetTimerGroup", "AgeTransform"), ("PirateGroup/PiratePowerGroup", "AgeTransform"),
                 ("PirateGroup/PirateEmpireImage", "AgePrimitiveImage"), ("PirateGroup/PirateFleetTimerLabel", "AgePrimitiveLabel"),
@@ -1208,6 +1208,30 @@ namespace Host
                 ("SuggestTermsButton", "AgeTransform+AgeControlButton+AgeTooltip"), ("SuggestTermsStaticIcon", "AgeTransform"), ("SuggestTermsAnimatedIcon", "AgeTransform"),
                 ("MakeOfferButton", "AgeTransform+AgeControlButton+AgeTooltip"), ("MakeOfferButtonLabel", "AgeTransform+AgePrimitiveLabel"), ("OfferCostLabel", "AgePrimitiveLabel"),
                 ("CustomTooltipAnchor", "AgeTransform"), ("ContextualAlertMarkerForceTruce", "AgeTransform"));
+            // The minor faction's diplomacy window (a star system label's diplomacy button on a minor's system): its button a minor
+            // action (the window's GUI element lists them), the relation's gauge, modifiers and effects.
+            RegisterWindow("Gui/PoliticalOpinionLine", "PoliticalOpinionLine+AgeTooltip", ("Value", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/MinorRelationModifierLine", "MinorRelationModifierLine", ("Icon", "AgePrimitiveImage"), ("Label", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/EmpireActionButtonMinorDiplomacy", "EmpireActionButtonMinorDiplomacy", ("EnableGroup", "AgeTransform"), ("Button", "AgeControlButton"),
+                ("HintButton", "AgeControlButton"), ("TitleLabel", "AgePrimitiveLabel"), ("DescriptionLabel", "AgePrimitiveLabel"), ("ActionImage", "AgePrimitiveImage"),
+                ("CostGroup", "AgeTransform"), ("CostLabel", "AgePrimitiveLabel"), ("PoliticalImpact", "PanelFeaturePoliticalImpact"), ("PoliticalImpact/ImpactSymbol", "AgeTransform"),
+                ("PoliticalImpact/PoliticsLabel", "AgePrimitiveLabel"), ("NoPoliticalImpactGroup", "AgeTransform"), ("Tooltip", "AgeTooltip"), ("QuestButton", "AgeControlButton"));
+            RegisterWindow("Gui/MinorFactionDiplomacyModalWindow", "MinorFactionDiplomacyModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("MinorEmpireInteractionPrefab", "Gui/EmpireActionButtonMinorDiplomacy"), ("MinorRelationModifierLinePrefab", "Gui/MinorRelationModifierLine"),
+                ("EmpireNameLabel", "AgePrimitiveLabel"), ("EmpireImage", "AgePrimitiveImage"), ("EmpireDescription", "AgePrimitiveLabel"), ("MajorTraitLabel", "AgePrimitiveLabel"),
+                ("MinorTraitLabel", "AgePrimitiveLabel"), ("PopulationEffects", "PanelFeatureEffects"), ("PopulationEffects/TitleLabel", "AgePrimitiveLabel"),
+                ("PopulationEffects/EffectMapper", "GuiEffectMapper"), ("PopulationEffects/EffectMapper/EffectLinePrefab", "Gui/EffectLine"),
+                ("PopulationEffects/EffectMapper/EffectLinesTable", "AgeTransform"), ("PopulationPoliticalOpinion", "PanelFeaturePoliticalOpinion"),
+                ("PopulationPoliticalOpinion/PoliticalOpinionTable", "AgeTransform"), ("PopulationPoliticalOpinion/PoliticalOpinionPrefab", "Gui/PoliticalOpinionLine"),
+                ("PopulationPoliticalOpinion/TitleLabel", "AgeTransform"), ("RelationEffectNoneLabel", "AgePrimitiveLabel"), ("RelationEffectScrollview", "AgeControlScrollView"),
+                ("GainedResourcesLabel", "AgePrimitiveLabel"), ("RelationLabel", "AgePrimitiveLabel"), ("RelationTrendLabel", "AgePrimitiveLabel"),
+                ("RelationGauge", "ProgressGaugeWithAdaptiveBackground"), ("RelationGauge/MainGauge", "AgeTransform+AgePrimitiveImage"),
+                ("RelationGauge/PositiveDiffGauge", "AgeTransform"), ("RelationGauge/NegativeDiffGauge", "AgeTransform"), ("RelationGauge/BackgroundGauge", "AgeTransform"),
+                ("RelationGaugeCursor", "AgePrimitiveImage"), ("GaugeTooltipsTransformList", "AgeTransform+AgeTooltip"), ("AllyLabel", "AgePrimitiveLabel"),
+                ("MinorRelationModifiersTitle", "AgeTransform"), ("MinorRelationInfluenceModifierLine", "MinorRelationModifierLine"),
+                ("MinorRelationInfluenceModifierLine/Icon", "AgePrimitiveImage"), ("MinorRelationInfluenceModifierLine/Label", "AgePrimitiveLabel"),
+                ("MinorRelationInfluenceModifierLine/Tooltip", "AgeTooltip"), ("MinorRelationModifiersTable", "AgeTransform"), ("MinorEmpireInteractionsSW", "AgeControlScrollView"),
+                ("MinorEmpireInteractionsTable", "AgeTransform"), ("MoneyLabel", "AgePrimitiveLabel"), ("EmpirePointLabel", "AgePrimitiveLabel"));
         }
 
         public static void Build(string sceneName)
@@ -1395,6 +1419,8 @@ namespace Host
             orbits.AddComponent<Generator.Tasks.CreateOrbits>().WeightTableName = "ExistingPlanets";
             orbits.GetComponent<Generator.Tasks.CreateOrbits>().HomePlanetSlotTags = new System.Collections.Generic.List<string> { "Luxury1", "LuxuryAssigned", "SlotTypeDeposit", "ResourceDepositLuxury1" };
             orbits.GetComponent<Generator.Tasks.CreateOrbits>().OrbitTags = new System.Collections.Generic.List<string> { "PlanetSizeMedium" };
+            orbits.GetComponent<Generator.Tasks.CreateOrbits>().CuriositySlotTags = new System.Collections.Generic.List<string> { "SlotTypeCuriosity", "CuriosityLoot" };
+            orbits.GetComponent<Generator.Tasks.CreateOrbits>().AnomalySlotTags = new System.Collections.Generic.List<string> { "SlotTypeAnomaly", "AnomalyHarmless" };
             orbits.AddComponent<Generator.Quantifiers.MinMaxQuantity>().MinQuantity = 2f;
             orbits.GetComponent<Generator.Quantifiers.MinMaxQuantity>().MaxQuantity = 4f;
             return generator;
@@ -1434,7 +1460,7 @@ namespace Host
         }
 
         // The galaxy view's ancillaries, each on a child of the technique prefab, which the technique ignites.
-        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "DiskRendererManagerDispatcher", "CurvedLineRendererManager", "GalaxyEntityFactory", "GalaxyLayerController", "VisibleDockingSlotRepository",
+        static readonly string[] TechniqueAncillaries = { "GalaxyEntityMapping", "GalaxyEntityCulling", "DiskRendererManagerDispatcher", "CurvedLineRendererManager", "LineRendererManager", "GalaxyEntityFactory", "GalaxyLayerController", "VisibleDockingSlotRepository",
             "GuiSelectedGarrisonsRepository", "VisibleGalaxyFleetRepository", "VisibleGalaxyHangarRepository" };
 
         // The galaxy view's default technique, which the galaxy view instantiates once the runtime is loaded.
@@ -1453,6 +1479,8 @@ namespace Host
                 // The fleets' paths, drawn with the curved lines' one material, and the portal on them: missing art, blank placeholders.
                 var pathCurve = new Material("Blank") { name = "PathCurve" };
                 Field(typeof(CurvedLineRendererManager), "parameters").SetValue(technique.GetComponentInChildren<CurvedLineRendererManager>(), new CurvedLineRenderer.Parameters { Materials = new[] { pathCurve } });
+                // The straight lines (the diplomatic scan view's links between the empires' centres), with one blank material.
+                Field(typeof(LineRendererManager), "materials").SetValue(technique.GetComponentInChildren<LineRendererManager>(), new[] { new Material("Blank") { name = "Line" } });
                 var paths = Child(technique, "PathRenderer");
                 var portal = Child(paths, "Portal");
                 portal.AddComponent<MeshRenderer>().sharedMaterials = new[] { new Material("Blank") { name = "Portal" } };
@@ -1559,6 +1587,13 @@ namespace Host
         // the new game screen's setting items by control type).
         static object Value(Type fieldType, Component part, object current)
         {
+            // A list (as a window's gauge tooltips) holds its parts as an array does.
+            if (fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>))
+            {
+                var list = (System.Collections.IList)(current ?? Activator.CreateInstance(fieldType));
+                list.Add(part);
+                return list;
+            }
             if (!fieldType.IsArray)
                 return fieldType == typeof(GameObject) ? part.gameObject : part;
             var before = (Array)current ?? Array.CreateInstance(fieldType.GetElementType(), 0);
@@ -1573,6 +1608,11 @@ namespace Host
         // technology screen's viewport, which moves and zooms through its modifier set (its position, then its zoom controller's value),
         // the end-turn timers' arcs, whose end angle runs down with the time left, the players' list, which fades in and out, and the
         // options' and the custom faction panel's drop lists and the design window's hulls, which show their items' labels, and the academy's hero cards, which scroll to the chosen one.
+        static readonly Action<Component> ManpowerCurve = curve =>
+        {
+            for (int point = 0; point < 4; point++)
+                ((AgePrimitiveCurve)curve).AddPoint(new AgePrimitiveCurve.CurvePoint());
+        };
         static readonly Action<Component> BlankFont = label => Field(typeof(AgePrimitiveLabel), "font").SetValue(label, ScriptableObject.CreateInstance<AgeFont>());
         // A technology stage's sector or arc, which unfolds from its middle to its two bounds.
         static Action<Component> Unfold(string className) => part => part.GetComponent<AgeModifierSet>().ModifierItems =
@@ -1587,6 +1627,10 @@ namespace Host
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = BlankFont,
             ["Gui/ResearchQueueItem/TurnsLabel"] = BlankFont,
+            // The manpower panel's curves, each from its troop type's arc to its row, through the four points that the panel places.
+            ["Gui/MilitaryManPowerSidePanel/InfantryCurve"] = ManpowerCurve,
+            ["Gui/MilitaryManPowerSidePanel/TankCurve"] = ManpowerCurve,
+            ["Gui/MilitaryManPowerSidePanel/PlaneCurve"] = ManpowerCurve,
             // A technology suggested in the technology notification enters late after the one before it (its two animations).
             ["Gui/TechnologyItem2"] = item => item.GetComponent<AgeModifierSet>().ModifierItems =
                 new[] { Interpolation("AgeTransform", "Alpha"), Interpolation("AgeTransform", "Y") },
