@@ -909,7 +909,14 @@ namespace Host
                 ("ProgressCircularGauge/MainGauge", "AgePrimitiveSector"), ("LevelLabel", "AgePrimitiveLabel"), ("AcademyLocationValue", "AgePrimitiveLabel"),
                 ("AcademyOwnerValue", "AgePrimitiveLabel"), ("AcademyHeroesCountTitle", "AgePrimitiveLabel"), ("AcademyLocationGroup", "AgeTransform"),
                 ("AcademyOwnerGroup", "AgeTransform"), ("AcademyDestroyedLabel", "AgeTransform") }.Concat(Tooltipped("LocateSystemButton", "AcademyOwnerButton")).ToArray());
-            RegisterWindow("Gui/HeroUnlockSidePanel", "HeroUnlockSidePanel", ("ContentGroup", "AgeTransform"), ("HeroUnlockGaugesTable", "AgeTransform"));
+            // The hero unlock side panel's gauges, an item a gauge with a line for each of its classes.
+            RegisterWindow("Gui/HeroUnlockGaugeLineItem", "HeroUnlockGaugeLineItem+AgeTooltip", ("Background", "AgePrimitiveImage"), ("ClassIcon", "AgePrimitiveImage"));
+            RegisterWindow("Gui/HeroUnlockGaugeItem", "HeroUnlockGaugeItem", ("GaugeGroup", "AgeTransform"), ("OddsGroup", "AgeTransform"),
+                ("HeroGenericImage", "AgePrimitiveImage"), ("PercentageLabel", "AgePrimitiveLabel"), ("GaugeStockPoints", "AgeTransform"), ("GaugeNetPoints", "AgeTransform"),
+                ("ClassOddPrefab", "Gui/HeroUnlockGaugeLineItem"), ("ClassOddsTable", "AgeTransform"), ("Separator", "AgeTransform"), ("GaugeTooltip", "AgeTooltip"),
+                ("MetaplotEndedLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/HeroUnlockSidePanel", "HeroUnlockSidePanel", ("ContentGroup", "AgeTransform"), ("HeroUnlockGaugesTable", "AgeTransform"),
+                ("HeroUnlockGaugePrefab", "Gui/HeroUnlockGaugeItem"));
             RegisterWindow("Gui/AcademyHeroNavigationPill", "AcademyHeroNavigationPill", ("Toggle", "AgeControlToggle"));
             RegisterWindow("Gui/HeroDetailedCard", "HeroDetailedCard", new[] { ("Toggle", "AgeControlToggle"), ("ContentModifier", "AgeModifierSet"),
                 ("PortraitImage", "AgePrimitiveImage"), ("NameLabel", "AgePrimitiveLabel"), ("PortraitDisplay", "AnimatedPortraitDisplay"),
@@ -934,6 +941,11 @@ namespace Host
                 ("HeroNavigationLeftButton", "AgeTransform"), ("HeroNavigationRightButton", "AgeTransform"), ("HeroNavigationIndexLabel", "AgePrimitiveLabel"),
                 ("HeroButtonsGroup", "AgeTransform"), ("HeroHealButtonLabel", "AgePrimitiveLabel") }.Concat(Tooltipped("HeroHealButton", "HeroInspectButton",
                 "HeroAssignFleetButton", "HeroAssignSystemButton", "HeroCreateFleetButton", "HeroUnassignButton", "HeroShowAssignmentLocationButton")).ToArray());
+            // The academy discovered, and its offer of heroes, a card each, of which the player recruits one.
+            RegisterWindow("Gui/AcademyDiscoveredNotificationWindow", "AcademyDiscoveredNotificationWindow", notificationParts);
+            RegisterWindow("Gui/HeroRecruitmentNotificationWindow", "HeroRecruitmentNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
+                ("HeroCardPrefab", "Gui/HeroDetailedCard"), ("HeroCardsTable", "AgeTransform"), ("ValidateButton", "AgeControlButton"),
+                ("RecruitementCaption", "AgePrimitiveLabel") }).ToArray());
             // The economy screen (F3, the control banner's economy button): its economy tab (the luxuries' and strategics' stocks, an item a
             // resource, the recipes and the trading companies) and its marketplace tab (the salable resources, an item each, and the lots to buy,
             // a line each, with their sections' tab radios; the taxes, the exchange's transactions, the events and ads banners); its inflation
@@ -1352,7 +1364,7 @@ namespace Host
             return galaxy;
         }
 
-        // The generator, started by the game manager: its managers with the node and link prefabs, the home systems task, then the
+        // The generator, started by the game manager: its managers with the node and link prefabs, the world academy's task, the home systems task, then the
         // orbits task: two to four planets a star system, their types drawn from the weight table of the planets that exist, and on
         // each home planet a deposit of the Sophons' luxury.
         static GameObject GalaxyGeneratorPrefab()
@@ -1368,6 +1380,12 @@ namespace Host
             generator.GetComponent<Generator.GridGeometryManager>().LinkPrefab = new GameObject("Link");
             generator.GetComponent<Generator.GridGeometryManager>().LinkPrefab.AddComponent<Generator.Items.Link>();
             generator.AddComponent<Generator.ConfigurationManager>();
+            // The world academy: one star system tagged WorldAcademy, which the home systems then leave aside.
+            var academy = Child(generator, "PlaceWorldAcademy");
+            academy.AddComponent<Generator.Tasks.ProviderTask>();
+            academy.AddComponent<Generator.Quantifiers.FixedQuantity>().Quantity = 1f;
+            academy.AddComponent<Generator.Providers.WeightedTagsProvider>().Tags = new System.Collections.Generic.List<string> { Generator.Tags.WorldAcademy };
+            academy.GetComponent<Generator.Providers.WeightedTagsProvider>().Weights = new System.Collections.Generic.List<float> { 1f };
             Child(generator, "DistributeHomeSystems").AddComponent<Generator.Tasks.DistributeHomeSystems_Standard>();
             var orbits = Child(generator, "CreateOrbits");
             orbits.AddComponent<Generator.Tasks.CreateOrbits>().WeightTableName = "ExistingPlanets";

@@ -5,7 +5,8 @@ using Xunit;
 
 namespace Cyrotor.Tests
 {
-	// Heroes: a hero recruited joins the empire's department of education with its ship; the academy screen, opened from the
+	// Heroes: the academy, once discovered, fills its gauge over turns and offers a hero, whom the player recruits in the offer's
+	// window; the hero joins the empire's department of education with its ship; the academy screen, opened from the
 	// control banner, shows its card and assigns it to the home system chosen in the selection window; a skill is refused to a hero
 	// with no skill point, and learnt once a turn's experience has raised the hero a level, which gives it a point.
 	[Collection("Unity frame loop")]
@@ -16,23 +17,47 @@ namespace Cyrotor.Tests
 		const int OrderFrames = 600;
 
 		[Fact]
-		public void AHeroRecruitedShowsOnTheAcademyWhichAssignsItToTheHomeSystemAndASkillWantsAPointThatALevelGives()
+		public void TheAcademyDiscoveredOffersAHeroOnceItsGaugeFillsWhoShowsOnTheAcademyWhichAssignsItToTheHomeSystemAndASkillWantsAPointThatALevelGives()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
 				GameClient client = program.NewSingleGame(MaximumFrames);
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
-				DepartmentOfEducation education = ((Empire)player.Empire).GetAgency<DepartmentOfEducation>();
+				Empire empire = (Empire)player.Empire;
+				DepartmentOfEducation education = empire.GetAgency<DepartmentOfEducation>();
 				Assert.Empty(education.ActiveHeroes);
-				HeroDefinition definition = Databases.GetDatabase<HeroDefinition>(false).GetValue("HeroSophons01");
-				PostOrderResponse? response = null;
-				player.PostOrder(new OrderRecruitHero(player.Empire.Index, definition), (sender, e) => response = e.Result);
+				// The generator placed the world academy; the empire's vision makes its system known (the layer that a fleet's sight
+				// gives), which discovers the academy and opens recruitment.
+				Academy academy = ((global::Game)client.Game).Academy;
+				Assert.NotNull(academy.WorldAcademy);
+				Assert.False(education.HeroRecruitmentUnlocked);
+				academy.WorldAcademy.Visibility.SetLayer(empire, EntityVisibility.Layer.Known);
+				Assert.True(education.HeroRecruitmentUnlocked);
+
+				// The academy's gauge fills over two turns, then the academy offers its heroes in the recruitment window.
+				HeroRecruitmentNotificationWindow offer = Gui.GuiService.GetWindow<HeroRecruitmentNotificationWindow>();
 				int frames = 0;
-				PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
-				Assert.Equal(PostOrderResponse.Processed, response);
+				for (int turn = 1; turn <= 2; turn++)
+				{
+					Assert.False(offer.Visible);
+					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+					frames = 0;
+					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				}
+				PlayerLoop.Run(() => offer.Visible || ++frames > MaximumFrames);
+				PlayerLoop.RunFrame();
+				Assert.True(offer.Visible);
+				HeroDefinition definition = Databases.GetDatabase<HeroDefinition>(false).GetValue("HeroSophons01");
+				HeroDetailedCard offered = offer.HeroCardsTable.GetChildren<HeroDetailedCard>(true).First(item => item.GuiHero != null);
+				Assert.Equal(definition.Name, offered.GuiHero.Name);
+				offered.SendMessage("OnSwitchCb", null);
+				offer.SendMessage("OnValidateCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => education.ActiveHeroes.Count != 0 || ++frames > OrderFrames);
 				Hero hero = Assert.Single(education.ActiveHeroes);
 				Assert.Equal(definition, hero.Definition);
 				Assert.Equal("ShipDesignAttack01Sophons", hero.HeroShip.ShipDesign.DefaultName.ToString());
+				Assert.Empty(education.PendingHeroChoices);
 
 				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
 				AcademyScreen screen = Gui.GuiService.GetWindow<AcademyScreen>();
@@ -59,7 +84,7 @@ namespace Cyrotor.Tests
 
 				Assert.Equal(0, hero.AvailableSkillPoints);
 				HeroSkillDefinition skill = Databases.GetDatabase<HeroSkillDefinition>(false).GetValue("HeroSkillShip01");
-				response = null;
+				PostOrderResponse? response = null;
 				player.PostOrder(new OrderUnlockHeroSkill(player.Empire.Index, hero, skill, 0), (sender, e) => response = e.Result);
 				frames = 0;
 				PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
@@ -68,7 +93,7 @@ namespace Cyrotor.Tests
 
 				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
 				frames = 0;
-				PlayerLoop.Run(() => (client.Game.Turn == 1 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				PlayerLoop.Run(() => (client.Game.Turn == 3 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
 				Assert.Equal(2, hero.Level);
 				Assert.Equal(1, hero.AvailableSkillPoints);
 				response = null;
