@@ -935,6 +935,12 @@ namespace Host
                 ("MainContainer", "AgeTransform"), ("GuiTable", "GuiTable"), ("GuiTable/HeaderPrefab", "Gui/GuiTableHeader"), ("GuiTable/LinePrefab", "Gui/GuiTableLine"),
                 ("GuiTable/HeadersTable", "AgeTransform"), ("GuiTable/LinesTable", "AgeTransform"), ("GuiTable/LinesScrollView", "AgeControlScrollView"),
                 ("ValidateButton", "AgeControlButton+AgeTooltip"));
+            // The window where a hero's fleet is chosen (the academy's assign to fleet button), its table the empire's fleets.
+            RegisterWindow("Gui/FleetSelectionModalWindow", "FleetSelectionModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("GuiTable", "GuiTable"),
+                ("GuiTable/HeaderPrefab", "Gui/GuiTableHeader"), ("GuiTable/LinePrefab", "Gui/GuiTableLine"), ("GuiTable/HeadersTable", "AgeTransform"),
+                ("GuiTable/LinesTable", "AgeTransform"), ("GuiTable/LinesScrollView", "AgeControlScrollView"), ("ValidateButton", "AgeControlButton"),
+                ("ValidateTooltip", "AgeTooltip"));
             RegisterWindow("Gui/AcademyScreen", "AcademyScreen+GuiPlayerEmpireChangeNotifier", new[] { ("AcademyInfoSidePanelPrefab", "Gui/AcademyInfoSidePanel"),
                 ("HeroUnlockSidePanelPrefab", "Gui/HeroUnlockSidePanel"), ("HeroCardPrefab", "Gui/HeroDetailedCard"), ("HeroCardsTable", "AgeTransform+AgeModifierSet"),
                 ("HeroCardsTableContainer", "AgeTransform"), ("HeroPillPrefab", "Gui/AcademyHeroNavigationPill"), ("HeroPillsTable", "AgeTransform"),

@@ -8,7 +8,8 @@ namespace Cyrotor.Tests
 	// Heroes: the academy, once discovered, fills its gauge over turns and offers a hero, whom the player recruits in the offer's
 	// window; the hero joins the empire's department of education with its ship; the academy screen, opened from the
 	// control banner, shows its card and assigns it to the home system chosen in the selection window; a skill is refused to a hero
-	// with no skill point, and learnt once a turn's experience has raised the hero a level, which gives it a point.
+	// with no skill point, and learnt once a turn's experience has raised the hero a level, which gives it a point; the academy then
+	// assigns the hero to the starting fleet chosen in the fleet selection window.
 	[Collection("Unity frame loop")]
 	public class HeroesTests
 	{
@@ -103,6 +104,18 @@ namespace Cyrotor.Tests
 				Assert.Equal(PostOrderResponse.Processed, response);
 				Assert.Contains(hero.UnlockedSkills, unlocked => unlocked.Definition == skill);
 				Assert.Equal(0, hero.AvailableSkillPoints);
+
+				// The academy's assign to fleet button shows the fleet selection window, where the player chooses the starting fleet.
+				Fleet fleet = Assert.Single(empire.GetAgency<DepartmentOfDefense>().Fleets);
+				screen.SendMessage("OnAssignToFleetCb");
+				FleetSelectionModalWindow fleets = Gui.GuiService.GetWindow<FleetSelectionModalWindow>();
+				Assert.True(fleets.Visible);
+				PlayerLoop.RunFrame();
+				fleets.GuiTable.LinesTable.GetChildren<GuiTableLine>().Single(line => (line.Data as GuiGarrison)?.Fleet == fleet).SendMessage("OnLineSelectionCb", null);
+				fleets.SendMessage("OnValidateCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => hero.Role.Assignation == fleet || ++frames > OrderFrames);
+				Assert.Equal(fleet, hero.Role.Assignation);
 			}
 		}
 	}
