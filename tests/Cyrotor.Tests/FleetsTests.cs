@@ -6,8 +6,8 @@ using Xunit;
 namespace Cyrotor.Tests
 {
 	// Fleets: the starting fleet selected and shown on the fleets screen; two fleets merged and one split; the starting fleet sent to a neighbouring star system by the go-to action that the galaxy cursor posts, which it
-	// reaches over turns and explores, where an outpost is then bought; a node that the empire knows no way to can't be a fleet's
-	// destination.
+	// reaches over turns and explores, where its expedition discovers a curiosity and an outpost is then bought; a node that the empire
+	// knows no way to can't be a fleet's destination.
 	[Collection("Unity frame loop")]
 	public class FleetsTests
 	{
@@ -19,7 +19,7 @@ namespace Cyrotor.Tests
 		internal const int GalaxySeed = 1;
 
 		[Fact]
-		public void FleetsMergeAndSplitAndOneSentToANeighbouringSystemExploresItForAnOutpostAndAnUnknownNodeIsUnreachable()
+		public void FleetsMergeAndSplitAndOneSentToANeighbouringSystemExploresItDiscoversACuriosityAndBuysAnOutpost()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
@@ -56,11 +56,6 @@ namespace Cyrotor.Tests
 				IPathfindingService pathfinding = Services.GetService<IPathfindingService>();
 				GalaxyPath path = pathfinding.FindPath(fleet, fleet.Position.NextValidNodePosition, target.NodePosition, new PathfindingRequestSettings(fleet.GetPathfindingFlags()));
 				Assert.NotNull(path);
-				// A node that the empire knows no way to has no path, and no go-to context.
-				GameNode unknown = client.Game.Galaxy.GameNodes.OfType<StarSystemNode>().First(node => node.Exploration.GetState(empire) == EntityExploration.State.Unrevealed
-					&& !fleet.GetGameNode().GetNeighbours(empire).Contains(node));
-				Assert.Null(pathfinding.FindPath(fleet, fleet.Position.NextValidNodePosition, unknown.NodePosition, new PathfindingRequestSettings(fleet.GetPathfindingFlags())));
-				Assert.Null(goTo.BuildEntityActionContext(fleet, (ulong)unknown.GUID));
 				EntityActionContext context = goTo.BuildEntityActionContext(fleet, path);
 				Assert.True(goTo.CanBeExecuted(fleet, context, null));
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(empire.Index, goTo, fleet, context)));
@@ -75,14 +70,51 @@ namespace Cyrotor.Tests
 				Assert.Equal(target.NodePosition, fleet.Position.NodePosition);
 				Assert.True(target.Exploration.GetState(empire) > before);
 
-				// An outpost bought with money on a planet of the system explored, as its label's buy button posts it.
+				// The system's second planet holds the generator's anomaly and curiosity; the fleet's expedition, posted as the
+				// curiosity's item on the planet's label posts it, discovers the curiosity, whose effect gives money.
 				DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
+				Planet second = ((StarSystemNode)target).Planets[1];
+				Assert.Equal("AnomalyHarmless", Assert.Single(second.Anomalies).AnomalyName.ToString());
+				Curiosity curiosity = Assert.Single(second.Curiosities);
 				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float money));
+				EntityActionDefinition expedition = EntityActionDefinition.GetEntityActionDefinition(ExpeditionFleetActionDefinition.ActionDefinitionReference);
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(empire.Index, expedition, fleet, expedition.BuildEntityActionContext(fleet, curiosity))));
+				frames = 0;
+				PlayerLoop.Run(() => second.Curiosities.Count == 0 || ++frames > OrderFrames);
+				Assert.Empty(second.Curiosities);
+				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float rewarded));
+				Assert.Equal(money + 30, rewarded);
+				money = rewarded;
+
+				// An outpost bought with money on a planet of the system explored, as its label's buy button posts it.
 				Planet planet = ((StarSystemNode)target).Planets[0];
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderColonizeWithDust(empire.Index, planet.GUID)));
 				Assert.Equal(StarSystemState.Outpost, planet.ColonizedPlanet.ColonizedStarSystem.State);
 				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float moneyAfter));
 				Assert.Equal(money - DepartmentOfTheTreasury.GetOutpostBuyoutCost(planet, empire), moneyAfter);
+			}
+		}
+
+		[Fact]
+		public void AFleetSentToANodeThatTheEmpireKnowsNoWayToIsRefused()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames, GalaxySeed);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				Fleet fleet = Assert.Single(empire.GetAgency<DepartmentOfDefense>().Fleets);
+				GameNode unknown = client.Game.Galaxy.GameNodes.OfType<StarSystemNode>().First(node => node.Exploration.GetState(empire) == EntityExploration.State.Unrevealed
+					&& !fleet.GetGameNode().GetNeighbours(empire).Contains(node));
+
+				// The galaxy cursor finds no path to it, so it has no go-to context to post.
+				PathfindingRequestSettings settings = new PathfindingRequestSettings(fleet.GetPathfindingFlags());
+				Assert.Null(Services.GetService<IPathfindingService>().FindPath(fleet, fleet.Position.NextValidNodePosition, unknown.NodePosition, settings));
+				EntityActionDefinition goTo = EntityActionDefinition.GetEntityActionDefinition(GoToFleetActionDefinition.ActionDefinitionReference);
+				Assert.Null(goTo.BuildEntityActionContext(fleet, (ulong)unknown.GUID));
+				// A go-to straight to it is refused.
+				GalaxyPath path = new GalaxyPath(new[] { fleet.Position.NextValidNodePosition, unknown.NodePosition }, 1f, settings, fleet.GeneratePathfindingData());
+				Assert.Equal(PostOrderResponse.PreprocessingFailure, Post(player, new OrderEntityAction(empire.Index, goTo, fleet, goTo.BuildEntityActionContext(fleet, path))));
 			}
 		}
 
