@@ -1191,7 +1191,6 @@ namespace Host
             RegisterWindow("Gui/PoliticsFilterSector", "PoliticsFilterSector", ("Sector", "AgePrimitiveSector"), ("HighlightSector", "AgePrimitiveSector"),
                 ("BasePoliticsDisk", "PoliticsImpactDisk"), ("BasePoliticsDisk/PoliticsLabel", "AgePrimitiveLabel"), ("ImpactArrow", "AgeTransform"),
                 ("PoliticsImpactContainer", "AgeTransform"), ("PoliticsImpactDiskPrefab", "Gui/PoliticsImpactDisk"), ("Tooltip", "AgeTooltip"), ("HoverArea", "AgeControlDragAreaRadial"));
-            RegisterWindow("Gui/PoliticalOpinionLine", "PoliticalOpinionLine+AgeTooltip", ("Value", "AgePrimitiveLabel"));
             RegisterWindow("Gui/PsychoTraitItem", "PsychoTraitItem+AgeModifierSet", ("TitleLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
             RegisterWindow("Gui/PopulationModalWindow", "PopulationModalWindow+GuiPlayerEmpireChangeNotifier", new[] { ("BackgroundGroup", "AgeTransform"),
                 ("MainContainer", "AgeTransform"), ("PopulationAffinityFilterPrefab", "Gui/PopulationAffinityFilter"), ("PopulationAffinityFiltersTable", "AgeTransform"),
@@ -1548,10 +1547,10 @@ namespace Host
         // The game's ancillaries, each on a child of the game prefab, which the game ignites.
         static readonly string[] GameAncillaries =
         {
-            "GameEntityRepository", "PlayerRepository", "PlayerControllerRepository", "PathfindingManager", "PositioningService", "VisibilityController",
+            "GameEntityRepository", "PlayerRepository", "PiratesManager", "PlayerControllerRepository", "PathfindingManager", "PositioningService", "VisibilityController",
             "NodesVisibilityManager", "NodeEffectRepository", "ColonizedStarSystemRepository", "ConstellationStatusManager", "ConstructibleRepository",
             "ShipDesignRepository", "PopulationsManager", "Marketplace", "TradingCompanyRepository", "EncounterRepository", "GroundBattleRepository",
-            "ServerGroundBattleRepository", "FleetMissionManager", "TimeBubbleRepository", "EternalImprovementManager", "MinorManager", "PiratesManager",
+            "ServerGroundBattleRepository", "FleetMissionManager", "TimeBubbleRepository", "EternalImprovementManager", "MinorManager",
             "GuardiansManager", "MinigamesManager", "DiplomacyManager", "DiplomaticContractsManager", "DiplomaticAlliancesManager", "DiplomaticWarsManager",
             "DiplomaticPressureManager", "ContextualDiplomacyManager", "CoordinationRequestsManager", "QuestManager", "TutorialManager", "VictoryManager",
             "GuiNotificationManager",

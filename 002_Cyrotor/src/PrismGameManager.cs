@@ -55,15 +55,15 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
     }
 
     /// <summary>
-    /// Looked up on every access, not cached. It returns null when no player controller is active,
-    /// as once the game's repository of them is released before the game's other ancillaries.
+    /// Looked up on every access, not cached. It returns null when no player controller is active.
     /// </summary>
     private Empire Empire
     {
         get
         {
             IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-            if (service == null || service.ActivePlayerController == null)
+            Game.AssertNotNull(service);
+            if (service.ActivePlayerController == null)
             {
                 return null;
             }
