@@ -612,6 +612,42 @@ namespace Host
                 ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
                 ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"),
                 ("PlanetLabel/PlanetTooltipFrame", "AgeTooltip"));
+            // The empire screen (F1, the control banner's empire button): its systems list tab (the empire's star systems, a line each, with the
+            // star system screen's panels for the chosen one) and its victory tab (a sector a victory condition), its description and status side panels.
+            RegisterWindow("Gui/EmpireDescriptionSidePanel", "EmpireDescriptionSidePanel", ("ContentGroup", "AgeTransform"), ("PortraitImage", "AgePrimitiveImage"),
+                ("PortraitDisplay", "AnimatedPortraitDisplay"), ("LeaderGroup", "AgeTransform+AgeTooltip"), ("LeaderLabel", "AgePrimitiveLabel"),
+                ("FactionLabel", "AgePrimitiveLabel+AgeTooltip"), ("AffinityLabel", "AgePrimitiveLabel+AgeTooltip"), ("MajorPopulationLabel", "AgePrimitiveLabel+AgeTooltip"),
+                ("FactionTraitItemPrefab", "Gui/FactionTrait"), ("TraitsScrollView", "AgeControlScrollView"), ("TraitsList", "AgeTransform"));
+            RegisterWindow("Gui/EmpireStatusSidePanel", "EmpireStatusSidePanel", ("ContentGroup", "AgeTransform"), ("HappinessValueLabel", "AgePrimitiveLabel"),
+                ("HappinessStatusLabel", "AgePrimitiveLabel"), ("HappinessTooltip", "AgeTooltip"), ("RebellionGroup", "RebellionGroup"),
+                ("RebellionGroup/RebellionStatusGroup", "AgeTransform"), ("OvercolonizationGroup", "AgeTransform"), ("OvercolonizationGauge", "AgeTransform+AgePrimitiveImage"),
+                ("OvercolonizationValue", "AgePrimitiveLabel"), ("ActiveEffectsButton", "AgeControlButton"), ("ActiveEffectsTitle", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/VictoryConditionSector", "VictoryConditionSector", ("VictoryIconGroup", "AgeTransform+AgeTooltip"), ("VictoryActiveGlow", "AgePrimitiveImage"),
+                ("VictoryTypeIcon", "AgePrimitiveImage"), ("VictoryCheckpointsContainer", "AgeTransform"), ("InnerLine", "AgePrimitiveLineRadial"),
+                ("VictoryRankGroup", "AgeTransform+AgeModifierSet"), ("VictoryRankValue", "AgePrimitiveLabel"), ("RankCircle", "AgeTransform"), ("RankRibbon", "AgeTransform"),
+                ("VictoryObjectives", "AgePrimitiveLabel+AgeTooltip"), ("EmpirePerformanceContainer", "AgeTransform"));
+            RegisterWindow("Gui/EmpireScreen", "EmpireScreen+GuiPlayerEmpireChangeNotifier", ("EmpireDescriptionSidePanelPrefab", "Gui/EmpireDescriptionSidePanel"),
+                ("EmpireStatusSidePanelPrefab", "Gui/EmpireStatusSidePanel"), ("TabsToggleGroup", "GuiRadioGroup"), ("TabsToggleGroup/TogglesTable", "AgeTransform"),
+                ("ToggleSystems", "AgeControlToggle"), ("ToggleVictory", "AgeControlToggle"),
+                ("StarSystemsManagementPanel", "StarSystemsManagementPanel+GuiPlayerEmpireChangeNotifier"), ("StarSystemsManagementPanel/GuiTable", "GuiTable"),
+                ("StarSystemsManagementPanel/GuiTable/HeaderPrefab", "Gui/GuiTableHeader"), ("StarSystemsManagementPanel/GuiTable/LinePrefab", "Gui/GuiTableLine"),
+                ("StarSystemsManagementPanel/GuiTable/HeadersTable", "AgeTransform"), ("StarSystemsManagementPanel/GuiTable/LinesTable", "AgeTransform"),
+                ("StarSystemsManagementPanel/GuiTable/LinesScrollView", "AgeControlScrollView"),
+                ("StarSystemsManagementPanel/StarSystemConstructiblePanelPrefab", "Gui/StarSystemConstructiblePanel"),
+                ("StarSystemsManagementPanel/StarSystemQueuePanelPrefab", "Gui/StarSystemQueuePanel"),
+                ("StarSystemsManagementPanel/StarSystemHangarPanelPrefab", "Gui/StarSystemHangarPanel"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel", "StarSystemPlanetCardsPanel"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/PlanetCardsTable", "AgeTransform"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/PopulationDragFrame", "PopulationDraggedItem"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel", "PlanetConstructiblePanel"),
+                ("StarSystemsManagementPanel/ConstructiblePanelContainer", "AgeTransform"), ("StarSystemsManagementPanel/QueuePanelContainer", "AgeTransform"),
+                ("StarSystemsManagementPanel/HangarPanelContainer", "AgeTransform"),
+                ("VictoryAndPerformancePanel", "VictoryAndPerformancePanel+GuiPlayerEmpireChangeNotifier"),
+                ("VictoryAndPerformancePanel/VictoryConditionSectorPrefab", "Gui/VictoryConditionSector"), ("VictoryAndPerformancePanel/MainFrame", "AgeTransform"),
+                ("VictoryAndPerformancePanel/PerformanceCircle", "AgeTransform"), ("VictoryAndPerformancePanel/VictorySectorsContainer", "AgeTransform"),
+                ("VictoryAndPerformancePanel/BackgroundHex", "AgeTransform"), ("VictoryAndPerformancePanel/CheckPointsHex", "AgeTransform"),
+                ("VictoryAndPerformancePanel/RanksHex", "AgeTransform"), ("VictoryAndPerformancePanel/VictoryTypeHex", "AgeTransform"),
+                ("VictoryAndPerformancePanel/CenterHex", "AgeTransform"));
             RegisterWindow("Gui/ControlBannerSeparator", "AgeTransform");
             // A screen's toggle on the control banner: its icon, the senate's and diplomacy's extra icon and alert.
             RegisterWindow("Gui/ControlBannerToggle", "ControlBannerToggle+AgeTooltip", ("Toggle", "AgeControlToggle"), ("ImageIcon", "AgePrimitiveImage"),
@@ -1815,6 +1851,16 @@ namespace Host
             ["Gui/EconomyScreen/TabsToggleGroup"] = group => { ((GuiRadioGroup)group).OnSwitchObject = group.transform.parent.gameObject; ((GuiRadioGroup)group).OnSwitchMethod = "OnSwitchModeCb"; },
             ["Gui/EconomyScreen/ToggleEconomy"] = toggle => toggle.transform.SetParent(toggle.GetComponentInParent<EconomyScreen>().TabsToggleGroup.TogglesTable.transform),
             ["Gui/EconomyScreen/MarketplaceTabToggle"] = toggle => toggle.transform.SetParent(toggle.GetComponentInParent<EconomyScreen>().TabsToggleGroup.TogglesTable.transform),
+            // The empire screen's tabs: the systems and victory toggles in its radio group, which switches the screen's tab (the systems list, then the victory).
+            ["Gui/EmpireScreen/TabsToggleGroup"] = group => { ((GuiRadioGroup)group).OnSwitchObject = group.transform.parent.gameObject; ((GuiRadioGroup)group).OnSwitchMethod = "OnSwitchModeCb"; },
+            ["Gui/EmpireScreen/ToggleSystems"] = toggle => toggle.transform.SetParent(toggle.GetComponentInParent<EmpireScreen>().TabsToggleGroup.TogglesTable.transform),
+            ["Gui/EmpireScreen/ToggleVictory"] = toggle => toggle.transform.SetParent(toggle.GetComponentInParent<EmpireScreen>().TabsToggleGroup.TogglesTable.transform),
+            ["Gui/EmpireScreen/VictoryAndPerformancePanel"] = panel =>
+            {
+                var screen = panel.GetComponentInParent<EmpireScreen>();
+                screen.Tabs = new GuiPanel[] { screen.StarSystemsManagementPanel, (GuiPanel)panel };
+            },
+            ["Gui/EmpireStatusSidePanel/ActiveEffectsTitle"] = BlankFont,
             ["Gui/EconomyScreen/EconomyPanel/LuxuriesPanel"] = panel => ((ResourcesPanel)panel).ResourceTypes = new() { ResourceDefinition.Type.Luxury },
             ["Gui/EconomyScreen/EconomyPanel/StrategicsPanel"] = panel => ((ResourcesPanel)panel).ResourceTypes = new() { ResourceDefinition.Type.Strategic },
             ["Gui/EconomyScreen/MarketplacePanel"] = panel =>

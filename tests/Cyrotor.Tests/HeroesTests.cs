@@ -5,8 +5,8 @@ using Xunit;
 
 namespace Cyrotor.Tests
 {
-	// Heroes: the academy, once discovered, fills its gauge over turns and offers a hero, whom the player recruits in the offer's
-	// window; the hero joins the empire's department of education with its ship; the academy screen, opened from the
+	// Heroes: the empire screen, opened with its key and from the control banner, lists the empire's systems; the academy, once
+	// discovered, fills its gauge over turns and offers a hero, whom the player recruits in the offer's window; the hero joins the empire's department of education with its ship; the academy screen, opened from the
 	// control banner, shows its card and assigns it to the home system chosen in the selection window; a skill is refused to a hero
 	// with no skill point, and learnt once a turn's experience has raised the hero a level, which gives it a point; the academy then
 	// assigns the hero to the starting fleet chosen in the fleet selection window.
@@ -27,6 +27,35 @@ namespace Cyrotor.Tests
 				Empire empire = (Empire)player.Empire;
 				DepartmentOfEducation education = empire.GetAgency<DepartmentOfEducation>();
 				Assert.Empty(education.ActiveHeroes);
+
+				// The empire screen, opened with its key (F1), closed and opened again through the control banner's toggle, lists the
+				// empire's home system.
+				int frames = 0;
+				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+				EmpireScreen empireScreen = Gui.GuiService.GetWindow<EmpireScreen>();
+				Assert.True(((GuiManager)Gui.GuiService).HandleInput(InputAction.EmpireScreen));
+				PlayerLoop.Run(() => empireScreen.Visible || ++frames > MaximumFrames);
+				Assert.True(empireScreen.Visible);
+				ControlBannerToggle empireToggle = Gui.GuiService.GetWindow<GameOverlayWindow>().ControlBanner.TogglesTable.GetChildren<ControlBannerToggle>(true)
+					.Single(item => item.Screen == empireScreen);
+				empireToggle.SendMessage("OnToggleCb", null);
+				PlayerLoop.Run(() => !empireScreen.Visible || ++frames > MaximumFrames);
+				Assert.False(empireScreen.Visible);
+				empireToggle.SendMessage("OnToggleCb", null);
+				PlayerLoop.Run(() => empireScreen.Visible || ++frames > MaximumFrames);
+				PlayerLoop.RunFrame();
+				Assert.Equal(EmpireScreen.TabName.SystemsList, empireScreen.CurrentTabName);
+				ColonizedStarSystem homeSystem = Assert.Single(empire.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems);
+				Assert.Contains(empireScreen.StarSystemsManagementPanel.GuiTable.LinesTable.GetChildren<GuiTableLine>(true),
+					line => line.AgeTransform.Visible && (line.Data as GuiColonizedStarSystem)?.ColonizedStarSystem == homeSystem);
+				// Its victory tab shows a sector a victory condition.
+				empireScreen.TabsToggleGroup.OnToggleSwitchCb(empireScreen.ToggleVictory.gameObject);
+				PlayerLoop.RunFrame();
+				Assert.Equal(EmpireScreen.TabName.Victory, empireScreen.CurrentTabName);
+				Assert.True(empireScreen.VictoryAndPerformancePanel.Visible);
+				Assert.Single(empireScreen.VictoryAndPerformancePanel.VictorySectorsContainer.GetChildren<VictoryConditionSector>(true));
+				empireToggle.SendMessage("OnToggleCb", null);
+				PlayerLoop.Run(() => !empireScreen.Visible || ++frames > MaximumFrames);
 				// The generator placed the world academy; the empire's vision makes its system known (the layer that a fleet's sight
 				// gives), which discovers the academy and opens recruitment.
 				Academy academy = ((global::Game)client.Game).Academy;
@@ -37,7 +66,6 @@ namespace Cyrotor.Tests
 
 				// The academy's gauge fills over two turns, then the academy offers its heroes in the recruitment window.
 				HeroRecruitmentNotificationWindow offer = Gui.GuiService.GetWindow<HeroRecruitmentNotificationWindow>();
-				int frames = 0;
 				for (int turn = 1; turn <= 2; turn++)
 				{
 					Assert.False(offer.Visible);
