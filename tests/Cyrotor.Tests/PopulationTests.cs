@@ -116,5 +116,53 @@ namespace Cyrotor.Tests
 				Assert.Equal(targetPopulation, target.PopulationCount);
 			}
 		}
+
+		// A gene hunter (the faction that the player chose in the faction choice window, as the registry keeps it: FactionHoratio)
+		// assimilates the population of another affinity that its empire holds, the minor faction's that joined it with its home
+		// system, through the population window's assimilate button, confirmed: the threshold's populations are spent, and an
+		// affinity assimilated is not assimilated again.
+		[Fact]
+		public void AGeneHunterAssimilatesTheMinorFactionsPopulationThroughThePopulationWindow()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				Cyrotor.Unity.Framework.Application.Registry.SetValue(Cyrotor.Game.GameSettingManager.CompetitorSlotRegistryPathPrefix + "0/Faction", "FactionHoratio");
+				GameClient client = program.NewSingleGame(MaximumFrames);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
+				Assert.True(interior.IsGeneHunter());
+
+				// The minor empire, met, joins the player's empire with its home system and its population (MinorFactionsTests).
+				MinorEmpire minor = client.Game.EnumerableMinorEmpires.Single();
+				StaticString affinity = minor.Faction.MajorPopulationAffinity.Affinity;
+				empire.GetAgency<DepartmentOfForeignAffairs>().OnEmpireSeen(minor);
+				EmpireDiplomaticActionDefinition action = (EmpireDiplomaticActionDefinition)Databases.GetDatabase<EntityActionDefinition>(false).GetValue("AssimilateEmpireAction");
+				Assert.Equal(PostOrderResponse.Processed, Definitions.Post(player, new OrderEntityAction(empire.Index, action, empire, action.BuildEntityActionContext(empire, minor)), MaximumFrames));
+				int frames = 0;
+				PlayerLoop.Run(() => interior.PopulationsByAffinity.ContainsKey(affinity) || ++frames > OrderFrames);
+				int population = interior.GetPopulationByAffinity(affinity).Count;
+				Assert.True(population >= interior.AssimilationPopulationThreshold);
+
+				// The population window, its filter of that population toggled, then its assimilate button, confirmed in the message box.
+				frames = 0;
+				Gui.GuiService.GetWindow<SenateScreen>().GetComponentInChildren<PopulationCensusPanel>(true).SendMessage("OnPopulationDetailsCb", null);
+				PopulationModalWindow window = Gui.GuiService.GetWindow<PopulationModalWindow>();
+				PopulationAffinityFilter Filter() => window.PopulationAffinityFiltersTable.GetChildren<PopulationAffinityFilter>().FirstOrDefault(item => item.GuiPopulation?.AffinityName == affinity);
+				PlayerLoop.Run(() => (window.Visible && Filter() != null) || ++frames > OrderFrames);
+				Filter().SendMessage("OnSwitchCb", null);
+				Assert.Equal(affinity, window.SelectedGuiPopulation.AffinityName);
+				float threshold = interior.AssimilationPopulationThreshold;
+				window.SendMessage("OnAssimilateButtonClickedCb");
+				MessageBoxWindow box = Gui.GuiService.GetWindow<MessageBoxWindow>(false);
+				PlayerLoop.Run(() => box.Visible || ++frames > OrderFrames);
+				box.SendMessage("OnValidateCb");
+				frames = 0;
+				PlayerLoop.Run(() => interior.HasAssimilatedPopulation(affinity) || ++frames > OrderFrames);
+				Assert.True(interior.HasAssimilatedPopulation(affinity));
+				Assert.Equal(population - (int)threshold, interior.GetPopulationByAffinity(affinity)?.Count ?? 0);
+				Assert.Equal(PostOrderResponse.PreprocessingFailure, Definitions.Post(player, new OrderAssimilatePopulation(empire.Index, affinity), MaximumFrames));
+			}
+		}
 	}
 }
