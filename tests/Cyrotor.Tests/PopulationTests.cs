@@ -35,10 +35,14 @@ namespace Cyrotor.Tests
 				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, "Luxury1", out float luxury));
 				float growth = home.NetSystemGrowth;
 				int frames = 0;
+				// The player's first click waits for the game's GUI (its black curtain lifts once every window has taken the game).
+				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
 				Gui.GuiService.GetWindow<SenateScreen>().GetComponentInChildren<PopulationCensusPanel>(true).SendMessage("OnPopulationDetailsCb", null);
 				PopulationModalWindow window = Gui.GuiService.GetWindow<PopulationModalWindow>();
 				PopulationAffinityFilter Filter() => window.PopulationAffinityFiltersTable.GetChildren<PopulationAffinityFilter>().FirstOrDefault(item => item.GuiPopulation?.Name == populationName);
+				frames = 0;
 				PlayerLoop.Run(() => (window.Visible && Filter() != null) || ++frames > OrderFrames);
+				Assert.True(Filter().PopulationBoostButton.Enable);
 				Filter().SendMessage("OnBoostCb", null);
 				frames = 0;
 				float luxuryAfter = luxury;
