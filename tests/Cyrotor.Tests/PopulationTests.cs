@@ -118,6 +118,16 @@ namespace Cyrotor.Tests
 				Assert.Equal(PostOrderResponse.PreprocessingFailure, response);
 				Assert.Equal(sourcePopulation - 1, homePlanet.PopulationCount);
 				Assert.Equal(targetPopulation, target.PopulationCount);
+
+				// The system's policy (the order of the systems list's policy cell): its supervisor reorganises the system's populations,
+				// here all on the first planet, which holds them.
+				response = null;
+				player.PostOrder(new Base.Simulation.Game.Orders.DepartmentOfTheInterior.OrderSetSystemSupervisor(empire.Index, home.GUID, new StaticString("SystemSupervisorPopulation")), (sender, e) => response = e.Result);
+				frames = 0;
+				PlayerLoop.Run(() => (response != null && target.PopulationCount == 0) || ++frames > OrderFrames);
+				Assert.Equal(PostOrderResponse.Processed, response);
+				Assert.Equal(0, target.PopulationCount);
+				Assert.Equal(sourcePopulation - 1 + targetPopulation, homePlanet.PopulationCount);
 			}
 		}
 	}
