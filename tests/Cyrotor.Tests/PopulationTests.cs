@@ -35,10 +35,14 @@ namespace Cyrotor.Tests
 				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, "Luxury1", out float luxury));
 				float growth = home.NetSystemGrowth;
 				int frames = 0;
+				// The player's first click waits for the game's GUI (its black curtain lifts once every window has taken the game).
+				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
 				Gui.GuiService.GetWindow<SenateScreen>().GetComponentInChildren<PopulationCensusPanel>(true).SendMessage("OnPopulationDetailsCb", null);
 				PopulationModalWindow window = Gui.GuiService.GetWindow<PopulationModalWindow>();
 				PopulationAffinityFilter Filter() => window.PopulationAffinityFiltersTable.GetChildren<PopulationAffinityFilter>().FirstOrDefault(item => item.GuiPopulation?.Name == populationName);
+				frames = 0;
 				PlayerLoop.Run(() => (window.Visible && Filter() != null) || ++frames > OrderFrames);
+				Assert.True(Filter().PopulationBoostButton.Enable);
 				Filter().SendMessage("OnBoostCb", null);
 				frames = 0;
 				float luxuryAfter = luxury;
@@ -114,6 +118,16 @@ namespace Cyrotor.Tests
 				Assert.Equal(PostOrderResponse.PreprocessingFailure, response);
 				Assert.Equal(sourcePopulation - 1, homePlanet.PopulationCount);
 				Assert.Equal(targetPopulation, target.PopulationCount);
+
+				// The system's policy (the order of the systems list's policy cell): its supervisor reorganises the system's populations,
+				// here all on the first planet, which holds them.
+				response = null;
+				player.PostOrder(new Base.Simulation.Game.Orders.DepartmentOfTheInterior.OrderSetSystemSupervisor(empire.Index, home.GUID, new StaticString("SystemSupervisorPopulation")), (sender, e) => response = e.Result);
+				frames = 0;
+				PlayerLoop.Run(() => (response != null && target.PopulationCount == 0) || ++frames > OrderFrames);
+				Assert.Equal(PostOrderResponse.Processed, response);
+				Assert.Equal(0, target.PopulationCount);
+				Assert.Equal(sourcePopulation - 1 + targetPopulation, homePlanet.PopulationCount);
 			}
 		}
 
