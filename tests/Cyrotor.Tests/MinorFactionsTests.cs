@@ -7,7 +7,7 @@ namespace Cyrotor.Tests
 {
 	// A new game's minor faction: a minor empire on a starting position that the majors leave, with its home system, which the
 	// player assimilates through the empire action that its diplomacy window's button posts: the system and its population join the
-	// player's empire.
+	// player's empire. Its quest's button begins the minor's quest.
 	[Collection("Unity frame loop")]
 	public class MinorFactionsTests
 	{
@@ -41,6 +41,23 @@ namespace Cyrotor.Tests
 				Assert.Equal(minor, window.MinorEmpire);
 				EmpireActionButtonMinorDiplomacy[] buttons = window.MinorEmpireInteractionsTable.GetComponentsInChildren<EmpireActionButtonMinorDiplomacy>();
 				Assert.Equal(new[] { "AskForMinorQuestEmpireAction", "AssimilateEmpireAction" }, buttons.Select(item => item.EntityActionDefinitionName.ToString()));
+
+				// Its quest's button begins the minor's quest for the player, its context the minor; the window opened again shows the
+				// quest in progress on that button, which asks for no other while it runs.
+				QuestJournal journal = empire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal;
+				EmpireActionButtonMinorDiplomacy ask = buttons[0];
+				Assert.True(ask.Button.Enable);
+				ask.SendMessage("OnClickCb", null);
+				PlayerLoop.Run(() => journal.Read(QuestState.InProgress).Any(item => item.QuestDefinition.Category == QuestDefinition.CategoryMinorFaction) || ++frames > MaximumFrames);
+				Quest quest = journal.Read(QuestState.InProgress).Single(item => item.QuestDefinition.Category == QuestDefinition.CategoryMinorFaction);
+				Assert.Equal("QuestMinorFactionTribute", quest.QuestDefinition.Name.ToString());
+				Assert.Equal(minor.GUID, quest.ContextGUID);
+				Gui.GuiService.HideWindow(window);
+				PlayerLoop.Run(() => !window.Visible || ++frames > MaximumFrames);
+				label.SendMessage("OnClickDiplomacyButton", null);
+				PlayerLoop.Run(() => ask.QuestButton.Visible || ++frames > MaximumFrames);
+				Assert.True(ask.QuestButton.Visible);
+				Assert.False(ask.Button.Enable);
 
 				// Its assimilation button pays the action's cost and the minor's home system and population join the player's empire.
 				float money = empire.GetPropertyValue("EmpireMoneyStock");
