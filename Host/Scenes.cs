@@ -413,6 +413,21 @@ namespace Host
                 ("EmpireInfoPanel/AffinityDescriptionLabel", "AgePrimitiveLabel"), ("EmpireInfoPanel/TraitsGroupTable", "AgeTransform"),
                 ("EmpireInfoPanel/TraitsTable", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesGroupSeparator", "AgeTransform"),
                 ("EmpireInfoPanel/PersonalitiesGroup", "AgeTransform"), ("EmpireInfoPanel/PersonalitiesTable", "AgeTransform") }).ToArray());
+            // An alliance created, joined, left or renamed: its members; a forced truce proposed (its breakdown of the war points, the
+            // refusal's cost) or answered: the winner, the loser and the war score.
+            RegisterWindow("Gui/AllianceUpdateNotificationWindow", "AllianceUpdateNotificationWindow", notificationParts.Concat(new[] {
+                ("MemberLinePrefab", "Gui/AllianceMemberLine"), ("MembersGroup", "AgeTransform"), ("MembersTable", "AgeTransform"), ("RenameGroup", "AgeTransform"),
+                ("PreviousNameLabel", "AgePrimitiveLabel"), ("NewNameLabel", "AgePrimitiveLabel") }).ToArray());
+            var forceTruceParts = notificationParts.Concat(new[] { ("WinnerTitle", "AgePrimitiveLabel"), ("WinnerLabel", "AgePrimitiveLabel+AgeTooltip"),
+                ("WinnerGradientBackground", "AgePrimitiveImage"), ("LooserTitle", "AgePrimitiveLabel"), ("LooserLabel", "AgePrimitiveLabel+AgeTooltip"),
+                ("LooserGradientBackground", "AgePrimitiveImage"), ("WarScoreGauge", "BattlePowerGauge"), ("WarScoreGauge/LeftPowerGauge", "AgePrimitiveSector"),
+                ("WarScoreGauge/RightPowerGauge", "AgePrimitiveSector"), ("WarScoreLabel", "AgePrimitiveLabel") });
+            RegisterWindow("Gui/ForceTruceBreakdownLine", "ForceTruceBreakdownLine", ("Icon", "AgePrimitiveImage"), ("Title", "AgePrimitiveLabel"), ("Value", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/ForceTruceProposedNotificationWindow", "ForceTruceProposedNotificationWindow", forceTruceParts.Concat(new[] {
+                ("BreakdownLinePrefab", "Gui/ForceTruceBreakdownLine"), ("WinnerBreakdownToggle", "AgeControlToggle"), ("WinnerBreakdownGroup", "AgeTransform"),
+                ("WinnerBreakdownTable", "AgeTransform"), ("LooserBreakdownToggle", "AgeControlToggle"), ("LooserBreakdownGroup", "AgeTransform"),
+                ("LooserBreakdownTable", "AgeTransform"), ("RefuseButton", "AgeTransform+AgeControlButton+AgeTooltip"), ("RefuseButtonCostLabel", "AgePrimitiveLabel") }).ToArray());
+            RegisterWindow("Gui/ForceTruceAnsweredNotificationWindow", "ForceTruceAnsweredNotificationWindow", forceTruceParts.ToArray());
             // A battle's play card (the set-up window's selected play, the report's plays) and the parts that the battle notifications
             // share: each group's leader, the power gauge, the arena.
             RegisterWindow("Gui/BattlePlayCard", "BattlePlayCard", BattlePlayCard(""));

@@ -19,7 +19,8 @@ namespace Cyrotor.Tests
 		// The player meets the AI empire, opens the diplomacy screen from the control banner and negotiates with it from its sector:
 		// a peace proposed through the negotiation window is forwarded to the AI, which signs it, and both empires are at peace; an
 		// alliance is signed, created and left; a declaration of war is signed as it is made, sets both empires at war and creates
-		// their war instance, whose war exhaust grows with the war points as the turn ends, and the AI accepts the truce forced on it.
+		// their war instance, whose war exhaust grows with the war points as the turn ends, and the AI accepts the truce forced on it,
+		// whose tribute the loser pays the winner. The alliance's and the truce's notifications show in their windows.
 		[Fact]
 		public void ContractsMadeThroughTheNegotiationWindowAreSigned()
 		{
@@ -56,6 +57,15 @@ namespace Cyrotor.Tests
 				Assert.NotNull(alliances.FindAllianceOf(player));
 				Assert.Same(alliances.FindAllianceOf(player), alliances.FindAllianceOf(ai));
 				Assert.Equal("DiplomaticRelationStateAlliance", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
+				// The player is notified of the alliance's creation: its window lists both members.
+				GuiNotification allianceCreated = Gui.GuiNotificationService.GetNotification<NotificationAllianceUpdate>();
+				Assert.NotNull(allianceCreated);
+				Gui.GuiNotificationService.ToggleGuiNotification(allianceCreated);
+				AllianceUpdateNotificationWindow allianceWindow = Gui.GuiService.GetWindow<AllianceUpdateNotificationWindow>();
+				PlayerLoop.Run(() => (allianceWindow.Visible && allianceWindow.MembersTable.GetChildren<AllianceMemberLine>(true).Count == 2) || ++frames > MaximumFrames);
+				Assert.Equal(2, allianceWindow.MembersTable.GetChildren<AllianceMemberLine>(true).Count);
+				Gui.GuiNotificationService.ToggleGuiNotification(allianceCreated);
+				PlayerLoop.Run(() => !allianceWindow.Visible || ++frames > MaximumFrames);
 				Assert.Equal(PostOrderResponse.Processed, Post(player.PlayerControllers.Client, new OrderLeaveAlliance(true, true, DiplomaticRelationState.Names.Major.ColdWar, new[] { player.Index }), MaximumFrames));
 				PlayerLoop.Run(() => alliances.FindAllianceOf(player) == null || ++frames > MaximumFrames);
 				Assert.Null(alliances.FindAllianceOf(player));
@@ -82,6 +92,16 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString() != "DiplomaticRelationStateWar" || ++frames > MaximumFrames);
 				Assert.Equal("DiplomaticRelationStateTruce", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
 				Assert.Equal("DiplomaticRelationStateTruce", ai.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(player).State.Name.ToString());
+				// The loser pays the winner its tribute in money each turn, and the player is told of the answer in its window.
+				PlayerLoop.Run(() => Gui.GuiNotificationService.GetNotification<NotificationForceTruceAnswered>() != null || ++frames > MaximumFrames);
+				Assert.True(player.GetPropertyValue("DiplomaticTributeNetEmpireMoney") > 0f);
+				Assert.Equal(-player.GetPropertyValue("DiplomaticTributeNetEmpireMoney"), ai.GetPropertyValue("DiplomaticTributeNetEmpireMoney"));
+				GuiNotification truceAnswered = Gui.GuiNotificationService.GetNotification<NotificationForceTruceAnswered>();
+				Assert.NotNull(truceAnswered);
+				Gui.GuiNotificationService.ToggleGuiNotification(truceAnswered);
+				ForceTruceAnsweredNotificationWindow truceWindow = Gui.GuiService.GetWindow<ForceTruceAnsweredNotificationWindow>();
+				PlayerLoop.Run(() => truceWindow.Visible || ++frames > MaximumFrames);
+				Assert.False(string.IsNullOrEmpty(truceWindow.LooserLabel.Text));
 			}
 		}
 
