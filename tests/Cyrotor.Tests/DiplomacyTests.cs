@@ -20,20 +20,29 @@ namespace Cyrotor.Tests
 		// a peace proposed through the negotiation window is forwarded to the AI, which signs it, and both empires are at peace; an
 		// alliance is signed, created and left; a declaration of war is signed as it is made, sets both empires at war and creates
 		// their war instance, whose war exhaust grows with the war points as the turn ends, and the AI accepts the truce forced on it,
-		// whose tribute the loser pays the winner. The alliance's and the truce's notifications show in their windows.
+		// whose tribute the loser pays the winner; an alliance with the third empire is joined by the other. The alliance's and the
+		// truce's notifications show in their windows.
 		[Fact]
 		public void ContractsMadeThroughTheNegotiationWindowAreSigned()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
+				// A game of three major empires, as the new game screen's competitors count sets it.
+				Cyrotor.Unity.Framework.Application.Registry.SetValue("GameSettings/Game/CompetitorCount", "3");
 				GameClient client = program.NewSingleGame(MaximumFrames);
 				MajorEmpire[] majors = client.Game.Empires.OfType<MajorEmpire>().ToArray();
-				MajorEmpire player = majors[0], ai = majors[1];
+				Assert.Equal(3, majors.Length);
+				MajorEmpire player = majors[0], ai = majors[1], third = majors[2];
 				DepartmentOfForeignAffairs foreignAffairs = player.GetAgency<DepartmentOfForeignAffairs>();
 				// The empires see each other's home system, as their vision tells it.
 				IEventService events = Services.GetService<IEventService>();
-				events.Notify(new EventEmpireSeen(player, ai, ai.GetAgency<DepartmentOfTheInterior>().HomeSystem, null));
-				events.Notify(new EventEmpireSeen(ai, player, player.GetAgency<DepartmentOfTheInterior>().HomeSystem, null));
+				foreach (MajorEmpire empire in majors)
+				{
+					foreach (MajorEmpire other in majors.Where(other => other != empire))
+					{
+						events.Notify(new EventEmpireSeen(empire, other, other.GetAgency<DepartmentOfTheInterior>().HomeSystem, null));
+					}
+				}
 				int frames = 0;
 				PlayerLoop.Run(() => (foreignAffairs.HasMetAnyMajorEmpire && Gui.GuiGameWindowService.GameReady) || ++frames > MaximumFrames);
 				Assert.Equal("DiplomaticRelationStateColdWar", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
@@ -71,6 +80,7 @@ namespace Cyrotor.Tests
 				Assert.Null(alliances.FindAllianceOf(player));
 				Assert.Equal("DiplomaticRelationStateColdWar", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
 
+				frames = 0;
 				DiplomaticContract war = Offer(screen, ai, "DeclareWar");
 				PlayerLoop.Run(() => war.State == DiplomaticContractState.Signed || ++frames > MaximumFrames);
 				Assert.Equal("DiplomaticRelationStateWar", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
@@ -82,6 +92,7 @@ namespace Cyrotor.Tests
 
 				// A won battle's war points (given by the game's order, as the battle's end gives them) turn into war exhaust as the
 				// turn ends; the winner forces a truce, as the negotiation window's confirmation does, and the AI accepts it.
+				frames = 0;
 				Assert.Equal(PostOrderResponse.Processed, Post(player.PlayerControllers.Client, new OrderTransferWarPoints(instance.GUID, player.Index, 10f, WarEmpire.Sources.SpaceBattle), MaximumFrames));
 				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
 				PlayerLoop.Run(() => instance.GetWarGroup(player.Index).WarExhaust > 0f || ++frames > MaximumFrames);
@@ -102,6 +113,20 @@ namespace Cyrotor.Tests
 				ForceTruceAnsweredNotificationWindow truceWindow = Gui.GuiService.GetWindow<ForceTruceAnsweredNotificationWindow>();
 				PlayerLoop.Run(() => truceWindow.Visible || ++frames > MaximumFrames);
 				Assert.False(string.IsNullOrEmpty(truceWindow.LooserLabel.Text));
+				Gui.GuiNotificationService.ToggleGuiNotification(truceAnswered);
+				PlayerLoop.Run(() => !truceWindow.Visible || ++frames > MaximumFrames);
+
+				// An alliance made with the third empire is joined by the one at truce, whom the player invites through the window.
+				frames = 0;
+				Offer(screen, third, "ProposeAllianceRelation");
+				PlayerLoop.Run(() => alliances.FindAllianceOf(player) != null || ++frames > MaximumFrames);
+				DiplomaticContract invitation = Offer(screen, ai, "ProposeAllianceRelation");
+				PlayerLoop.Run(() => alliances.FindAllianceOf(ai) != null || ++frames > MaximumFrames);
+				Assert.Equal(DiplomaticContractState.Signed, invitation.State);
+				Assert.Equal(3, alliances.FindAllianceOf(player).EmpireCount);
+				Assert.Same(alliances.FindAllianceOf(player), alliances.FindAllianceOf(ai));
+				Assert.Equal("DiplomaticRelationStateAlliance", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
+				Assert.Equal("DiplomaticRelationStateAlliance", third.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(ai).State.Name.ToString());
 			}
 		}
 
