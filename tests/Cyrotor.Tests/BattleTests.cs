@@ -7,7 +7,7 @@ using Xunit;
 namespace Cyrotor.Tests
 {
 	// Battles: the player's fleet attacks the other major empire's fleet in the same orbit, once at war with it; the encounter
-	// takes each group's set-up and play, resolves and ends.
+	// takes each group's set-up and play, its ships' weapons fire, and it resolves and ends.
 	[Collection("Unity frame loop")]
 	public class BattleTests
 	{
@@ -29,6 +29,11 @@ namespace Cyrotor.Tests
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCreateFleetFromShipDesignName(enemy.Index, fleet.Position.NodePosition,
 					new Dictionary<StaticString, int> { ["ShipDesignAttack01Sophons"] = 1 })));
 				Fleet enemyFleet = enemy.GetAgency<DepartmentOfDefense>().Fleets.Single(item => item.NodePosition == fleet.NodePosition);
+				// Each ship is armed (its design's weapon) and has all its health.
+				Ship enemyShip = Assert.Single(enemyFleet.Ships);
+				Assert.Contains(enemyShip.Sections.SelectMany(section => section.Modules), module => module.Definition is WeaponModuleDefinition);
+				Assert.True(enemyShip.MaximumHealth > 0f);
+				Assert.Equal(enemyShip.MaximumHealth, enemyShip.Health);
 
 				// As the attack button lists its targets: none while the empires are not at war.
 				AttackFleetActionDefinition attack = (AttackFleetActionDefinition)EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
@@ -65,6 +70,10 @@ namespace Cyrotor.Tests
 				Assert.True(playerGroup.HasSetupBeenValidated);
 				PlayerLoop.Run(() => encounter.State == EncounterState.Finished || ++frames > MaximumFrames);
 				Assert.Equal(EncounterState.Finished, encounter.State);
+				// The weapons' hits: the enemy's ship is destroyed, gone from its fleets, and the player's, which fired first, is damaged.
+				Assert.DoesNotContain(enemy.GetAgency<DepartmentOfDefense>().Fleets, item => item.Ships.Contains(enemyShip));
+				Ship ship = Assert.Single(fleet.Ships);
+				Assert.InRange(ship.Health, 1f, ship.MaximumHealth - 1f);
 				// The attack ends with its encounter.
 				DepartmentOfLabour labour = empire.GetAgency<DepartmentOfLabour>();
 				PlayerLoop.Run(() => !labour.EntityActions.Any(action => action is AttackFleetAction) || ++frames > MaximumFrames);
