@@ -924,7 +924,7 @@ namespace Host
                 ("AutoDesignButton", "AgeControlButton+AgeTooltip"), ("ResetDesignButton", "AgeControlButton+AgeTooltip"),
                 ("ApplyDesignButton", "AgeControlButton+AgeTooltip"), ("CreateDesignButton", "AgeControlButton+AgeTooltip"),
                 ("EditLatestDesignButton", "AgeControlButton+AgeTooltip"), ("ReadOnlyLabel", "AgePrimitiveLabel+AgeTooltip"), ("TooltipAnchor", "AgeTransform"));
-            RegisterWindow("Gui/MilitaryScreen", "MilitaryScreen+GuiPlayerEmpireChangeNotifier", ("MilitaryManPowerSidePanelPrefab", "Gui/MilitaryManPowerSidePanel"),
+            RegisterWindow("Gui/MilitaryScreen", "MilitaryScreen+GuiPlayerEmpireChangeNotifier", new[] { ("MilitaryManPowerSidePanelPrefab", "Gui/MilitaryManPowerSidePanel"),
                 ("MilitaryPlayCardDeckSidePanelPrefab", "Gui/MilitaryPlayCardDeckSidePanel"), ("FleetsTable", "GuiTable"),
                 ("FleetsTable/HeaderPrefab", "Gui/GuiTableHeader"), ("FleetsTable/LinePrefab", "Gui/GuiTableLine"), ("FleetsTable/HeadersTable", "AgeTransform"),
                 ("FleetsTable/LinesTable", "AgeTransform"), ("FleetsTable/LinesScrollView", "AgeControlScrollView"), ("ShipsListPanel", "MilitaryShipsListPanel"),
@@ -939,23 +939,9 @@ namespace Host
                 ("ShipDesignsPanel/ShipDesignItemsTable", "AgeTransform"), ("ShipDesignsPanel/CreateShipDesignButton", "AgeControlButton+AgeTooltip"),
                 ("ShipDesignsPanel/EditShipDesignButton", "AgeControlButton+AgeTooltip"), ("ShipDesignsPanel/DeleteShipDesignButton", "AgeControlButton+AgeTooltip"),
                 ("ShipDesignsPanel/AutoUpgradeShipDesignButton", "AgeControlButton+AgeTooltip"), ("ShipDesignsPanel/CreateShipCircle", "AgeTransform"),
-                ("ShipDesignOverviewPanel", "ShipDesignOverviewPanel"), ("ShipDesignOverviewPanel/ShipDesignSlotItemPrefab", "Gui/ShipDesignOverviewSlotItem"),
-                ("ShipDesignOverviewPanel/ShipDesignSlotItemsContainer", "AgeTransform"), ("ShipDesignOverviewPanel/ShipViewport", "AgeTransform"),
-                ("ShipDesignOverviewPanel/ShipViewportTexture", "AgePrimitiveTexture"), ("ShipDesignOverviewPanel/TooltipAnchor", "AgeTransform"),
-                ("ShipDesignOverviewPanel/SimpleStatsGroup", "AgeTransform"), ("ShipDesignOverviewPanel/HealthLabel", "AgePrimitiveLabel+AgeTooltip"),
-                ("ShipDesignOverviewPanel/ManPowerLabel", "AgePrimitiveLabel+AgeTooltip"), ("ShipDesignOverviewPanel/OffensivePowerLabel", "AgePrimitiveLabel+AgeTooltip"),
-                ("ShipDesignOverviewPanel/DefensivePowerLabel", "AgePrimitiveLabel+AgeTooltip"), ("ShipDesignOverviewPanel/MovementPointsLabel", "AgePrimitiveLabel"),
-                ("ShipDesignOverviewPanel/CommandPointsLabel", "AgePrimitiveLabel"), ("ShipDesignOverviewPanel/TitleLabel", "AgePrimitiveLabel"),
-                ("ShipDesignOverviewPanel/LoadingInfo", "AgeTransform"), ("ShipDesignOverviewPanel/NameLabel", "AgePrimitiveLabel"),
-                ("ShipDesignOverviewPanel/HullLabel", "AgePrimitiveLabel"), ("ShipDesignOverviewPanel/HullTooltip", "AgeTooltip"),
-                ("ShipDesignOverviewPanel/SizeLabel", "AgePrimitiveLabel"), ("ShipDesignOverviewPanel/SizeTooltip", "AgeTooltip"),
-                ("ShipDesignOverviewPanel/RoleLabel", "AgePrimitiveLabel"), ("ShipDesignOverviewPanel/RoleTooltip", "AgeTooltip"),
-                ("ShipDesignOverviewPanel/Bonus1Group", "AgeTransform"), ("ShipDesignOverviewPanel/Bonus1Label", "AgePrimitiveLabel"),
-                ("ShipDesignOverviewPanel/Bonus1Tooltip", "AgeTooltip"), ("ShipDesignOverviewPanel/Bonus2Group", "AgeTransform"),
-                ("ShipDesignOverviewPanel/Bonus2Label", "AgePrimitiveLabel"), ("ShipDesignOverviewPanel/Bonus2Tooltip", "AgeTooltip"),
                 ("RenameFleetButton", "AgeControlButton+AgeTooltip"), ("RetrofitFleetButton", "AgeControlButton+AgeTooltip"),
                 ("DisbandFleetButton", "AgeControlButton+AgeTooltip"), ("FleetButtonsGroup", "AgeTransform"), ("ShipButtonsGroup", "AgeTransform"),
-                ("ShipDesignButtonsGroup", "AgeTransform"));
+                ("ShipDesignButtonsGroup", "AgeTransform") }.Concat(ShipDesignOverview("ShipDesignOverviewPanel")).ToArray());
             // The academy screen (the control banner's academy button): the empire's heroes, a card each with its navigation pill, and their
             // buttons; its academy and hero unlock side panels; the window where a hero's star system is chosen.
             (string, string)[] Tooltipped(params string[] names) => names.Select(name => (name, "AgeTransform+AgeTooltip")).ToArray();
@@ -973,19 +959,7 @@ namespace Host
             RegisterWindow("Gui/HeroUnlockSidePanel", "HeroUnlockSidePanel", ("ContentGroup", "AgeTransform"), ("HeroUnlockGaugesTable", "AgeTransform"),
                 ("HeroUnlockGaugePrefab", "Gui/HeroUnlockGaugeItem"));
             RegisterWindow("Gui/AcademyHeroNavigationPill", "AcademyHeroNavigationPill", ("Toggle", "AgeControlToggle"));
-            RegisterWindow("Gui/HeroDetailedCard", "HeroDetailedCard", new[] { ("Toggle", "AgeControlToggle"), ("ContentModifier", "AgeModifierSet"),
-                ("PortraitImage", "AgePrimitiveImage"), ("NameLabel", "AgePrimitiveLabel"), ("PortraitDisplay", "AnimatedPortraitDisplay"),
-                ("PoliticalLeaderLine", "AgeTransform"), ("PoliticalLeaderLabel", "AgePrimitiveLabel"), ("ClassLabel", "AgePrimitiveLabel"),
-                ("PoliticsLabel", "AgePrimitiveLabel"), ("AffinityLabel", "AgePrimitiveLabel"), ("ClassIcon", "AgePrimitiveImage"), ("PoliticsIcon", "AgePrimitiveImage"),
-                ("AffinityIcon", "AgePrimitiveImage"), ("ExperienceGauge", "ProgressCircularGauge"), ("ExperienceGauge/BackgroundGauge", "AgePrimitiveSector"),
-                ("ExperienceGauge/MainGauge", "AgePrimitiveSector"), ("ExperienceLabel", "AgePrimitiveLabel"), ("LevelLabel", "AgePrimitiveLabel"),
-                ("UnspentSkillsGroup", "AgeTransform"), ("UnspentSkillsValue", "AgePrimitiveLabel"), ("HealthIcon", "AgePrimitiveImage"), ("HealthLabel", "AgePrimitiveLabel"),
-                ("HeroMasteryPanel", "HeroMasteryPanel"), ("HeroMasteryPanel/MasteryLinesContainer", "AgeTransform"), ("UpkeepLabel", "AgePrimitiveLabel"),
-                ("AssignmentGroup", "AgeTransform"), ("AssignmentLabel", "AgePrimitiveLabel"), ("AssignmentIcon", "AgePrimitiveImage"), ("Cooldown", "AgeTransform"),
-                ("CooldownLabel", "AgePrimitiveLabel"), ("DescriptionScrollview", "AgeControlScrollView"), ("DescriptionLabel", "AgePrimitiveLabel"),
-                ("ShipImage", "AgePrimitiveImage"), ("ShipTitle", "AgePrimitiveLabel"), ("HeroTooltip", "AgeTooltip"), ("ClassTooltip", "AgeTooltip"),
-                ("PoliticsTooltip", "AgeTooltip"), ("AffinityTooltip", "AgeTooltip"), ("AssignmentTooltip", "AgeTooltip"), ("HealthTooltip", "AgeTooltip"),
-                ("ShipTooltip", "AgeTooltip") });
+            RegisterWindow("Gui/HeroDetailedCard", "HeroDetailedCard", HeroCard(""));
             RegisterWindow("Gui/SystemSelectionModalWindow", "SystemSelectionModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
                 ("MainContainer", "AgeTransform"), ("GuiTable", "GuiTable"), ("GuiTable/HeaderPrefab", "Gui/GuiTableHeader"), ("GuiTable/LinePrefab", "Gui/GuiTableLine"),
                 ("GuiTable/HeadersTable", "AgeTransform"), ("GuiTable/LinesTable", "AgeTransform"), ("GuiTable/LinesScrollView", "AgeControlScrollView"),
@@ -996,6 +970,42 @@ namespace Host
                 ("GuiTable/HeaderPrefab", "Gui/GuiTableHeader"), ("GuiTable/LinePrefab", "Gui/GuiTableLine"), ("GuiTable/HeadersTable", "AgeTransform"),
                 ("GuiTable/LinesTable", "AgeTransform"), ("GuiTable/LinesScrollView", "AgeControlScrollView"), ("ValidateButton", "AgeControlButton"),
                 ("ValidateTooltip", "AgeTooltip"));
+            // The hero inspection window (the academy's inspect button): its overview (the hero's card, ship design and skill tree), its skill tree,
+            // whose skills the player picks for the hero's skill points and applies, and its ship design. A skill tree is a prefab, its stages
+            // one each (a ring) and their skills an item each: the skill tree's to pick, the overview's to show.
+            RegisterWindow("Gui/HeroSkillTreeSkillItem", "HeroSkillTreeSkillItem", ("Background", "AgePrimitiveImage"), ("Tooltip", "AgeTooltip"),
+                ("Toggle", "AgeControlToggle"), ("Icon", "AgePrimitiveImage"), ("OwnershipArc", "AgePrimitiveArc"), ("SelectionArc", "AgePrimitiveArc"),
+                ("LevelArcContainer", "AgeTransform"));
+            RegisterWindow("Gui/HeroSkillTreeOverviewSkillItem", "HeroSkillTreeSkillItemBase", ("Background", "AgePrimitiveImage"));
+            foreach (string view in new[] { "", "Overview" })
+            {
+                RegisterWindow("Gui/HeroSkillTree" + view + "StageItem", "HeroSkillTreeStageItem", ("SkillTreeSkillsTable", "AgeTransform"),
+                    ("SkillTreeSkillPrefab", "Gui/HeroSkillTree" + view + "SkillItem"), ("Border", "AgePrimitiveArc"));
+                RegisterWindow("Gui/HeroSkillTree" + view + "Item", "HeroSkillTreeItem", ("SkillTreeStagesTable", "AgeTransform"),
+                    ("SkillTreeStagePrefab", "Gui/HeroSkillTree" + view + "StageItem"), ("IconImage", "AgePrimitiveImage+AgeTooltip"), ("CoreSector", "AgePrimitiveSector"),
+                    ("CoreBorder", "AgePrimitiveArc"), ("BackgroundSector", "AgePrimitiveSector+AgeModifierSet"), ("PointsGaugeStock", "AgePrimitiveLineRadial+AgeModifierSet"),
+                    ("PointsGaugeBackground", "AgePrimitiveLineRadial+AgeModifierSet"), ("PointsGaugeExtremity", "AgePrimitiveArc+AgeModifierSet"));
+                // The tree's gauge of points spent, and its background up to the last stage open, grow from one radius to another.
+                foreach (var (gauge, className, radius) in new[] { ("BackgroundSector", "AgePrimitiveSector", "MaxRadius"), ("PointsGaugeStock", "AgePrimitiveLineRadial", "MaxRadius"),
+                    ("PointsGaugeBackground", "AgePrimitiveLineRadial", "MinRadius"), ("PointsGaugeExtremity", "AgePrimitiveArc", "Radius") })
+                    PartValues["Gui/HeroSkillTree" + view + "Item/" + gauge] = part => part.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation(className, radius) };
+            }
+            RegisterWindow("Gui/SkillTreeCompletionLine", "SkillTreeCompletionLine", ("PointsLabel", "AgePrimitiveLabel"), ("NameLabel", "AgePrimitiveLabel"),
+                ("Stock", "AgePrimitiveImage"), ("Background", "AgeTransform"));
+            RegisterWindow("Gui/HeroInspectionModalWindow", "HeroInspectionModalWindow+GuiPlayerEmpireChangeNotifier", new[] { ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("HubPanelsTable", "AgeTransform+AgeModifierSet"), ("OverviewPanel", "HeroOverviewPanel+AgeModifierSet"),
+                ("OverviewPanel/HeroInspectionCard", "HeroDetailedCard") }.Concat(HeroCard("OverviewPanel/HeroInspectionCard/"))
+                .Concat(ShipDesignOverview("OverviewPanel/ShipDesignOverviewPanel")).Concat(SkillTreePanel("OverviewPanel/SkillTreeOverviewPanel", "SkillTreeBasePanel", "Overview"))
+                .Concat(SkillTreePanel("SkillTreeEditionPanel", "SkillTreeEditionPanel", "")).Concat(new[] { ("SkillTreeEditionPanel/StageLevelLabels", "AgePrimitiveLabel"),
+                ("SkillTreeEditionPanel/SkillEffectsTable", "AgeTransform"), ("SkillTreeEditionPanel/TreeCompletionLinesTable", "AgeTransform"),
+                ("SkillTreeEditionPanel/TreeCompletionLinePrefab", "Gui/SkillTreeCompletionLine"), ("SkillTreeEditionPanel/RequiredSkillLinesTable", "AgeTransform"),
+                ("SkillTreeEditionPanel/StartingSkillItemsTable", "AgeTransform"), ("SkillTreeEditionPanel/TooltipAnchor", "AgeTransform"),
+                ("SkillTreeEditionPanel/HeroMasteryPanel", "HeroMasteryPanel"), ("SkillTreeEditionPanel/HeroMasteryPanel/MasteryLinesContainer", "AgeTransform"),
+                ("SkillTreeEditionPanel/AssignmentLabel", "AgePrimitiveLabel"), ("SkillTreeEditionPanel/AssignmentIcon", "AgePrimitiveImage"),
+                ("ShipDesignPanelTitle", "AgePrimitiveLabel"), ("ShipDesignEditionPanelPrefab", "Gui/ShipDesignEditionPanel"), ("ShipDesignHolder", "GuiPanelHolder+AgeModifierSet"),
+                ("ReadOnlyDescription", "AgePrimitiveLabel"), ("TooltipAnchor", "AgeTransform") }).Concat(new[] { "ApplyDesignButton", "ApplySkillsButton", "ApplyAllButton",
+                "ResetDesignButton", "ResetSkillsButton", "AutoDesignButton", "BackToOverviewLeftButton", "BackToOverviewRightButton" }
+                .Select(button => (button, "AgeControlButton+AgeTooltip"))).ToArray());
             RegisterWindow("Gui/AcademyScreen", "AcademyScreen+GuiPlayerEmpireChangeNotifier", new[] { ("AcademyInfoSidePanelPrefab", "Gui/AcademyInfoSidePanel"),
                 ("HeroUnlockSidePanelPrefab", "Gui/HeroUnlockSidePanel"), ("HeroCardPrefab", "Gui/HeroDetailedCard"), ("HeroCardsTable", "AgeTransform+AgeModifierSet"),
                 ("HeroCardsTableContainer", "AgeTransform"), ("HeroPillPrefab", "Gui/AcademyHeroNavigationPill"), ("HeroPillsTable", "AgeTransform"),
@@ -1687,6 +1697,42 @@ namespace Host
             (path + "RewardsTable/RewardsTable", "AgeTransform"), (path + "RewardsTable/RewardPrefab", "Gui/QuestRewardItem"), (path + "PodiumTable", "QuestPodiumTable"),
             (path + "PodiumTable/PodiumLineTable", "AgeTransform") };
 
+        // A hero's card's parts, under the path given ("" for the card's own prefab): the academy's cards, the hero inspection window's.
+        static (string Path, string Script)[] HeroCard(string path) => new[] { (path + "Toggle", "AgeControlToggle"), (path + "ContentModifier", "AgeModifierSet"),
+            (path + "PortraitImage", "AgePrimitiveImage"), (path + "NameLabel", "AgePrimitiveLabel"), (path + "PortraitDisplay", "AnimatedPortraitDisplay"),
+            (path + "PoliticalLeaderLine", "AgeTransform"), (path + "PoliticalLeaderLabel", "AgePrimitiveLabel"), (path + "ClassLabel", "AgePrimitiveLabel"),
+            (path + "PoliticsLabel", "AgePrimitiveLabel"), (path + "AffinityLabel", "AgePrimitiveLabel"), (path + "ClassIcon", "AgePrimitiveImage"),
+            (path + "PoliticsIcon", "AgePrimitiveImage"), (path + "AffinityIcon", "AgePrimitiveImage"), (path + "ExperienceGauge", "ProgressCircularGauge"),
+            (path + "ExperienceGauge/BackgroundGauge", "AgePrimitiveSector"), (path + "ExperienceGauge/MainGauge", "AgePrimitiveSector"),
+            (path + "ExperienceLabel", "AgePrimitiveLabel"), (path + "LevelLabel", "AgePrimitiveLabel"), (path + "UnspentSkillsGroup", "AgeTransform"),
+            (path + "UnspentSkillsValue", "AgePrimitiveLabel"), (path + "HealthIcon", "AgePrimitiveImage"), (path + "HealthLabel", "AgePrimitiveLabel"),
+            (path + "HeroMasteryPanel", "HeroMasteryPanel"), (path + "HeroMasteryPanel/MasteryLinesContainer", "AgeTransform"),
+            (path + "UpkeepLabel", "AgePrimitiveLabel"), (path + "AssignmentGroup", "AgeTransform"), (path + "AssignmentLabel", "AgePrimitiveLabel"),
+            (path + "AssignmentIcon", "AgePrimitiveImage"), (path + "Cooldown", "AgeTransform"), (path + "CooldownLabel", "AgePrimitiveLabel"),
+            (path + "DescriptionScrollview", "AgeControlScrollView"), (path + "DescriptionLabel", "AgePrimitiveLabel"), (path + "ShipImage", "AgePrimitiveImage"),
+            (path + "ShipTitle", "AgePrimitiveLabel"), (path + "HeroTooltip", "AgeTooltip"), (path + "ClassTooltip", "AgeTooltip"),
+            (path + "PoliticsTooltip", "AgeTooltip"), (path + "AffinityTooltip", "AgeTooltip"), (path + "AssignmentTooltip", "AgeTooltip"),
+            (path + "HealthTooltip", "AgeTooltip"), (path + "ShipTooltip", "AgeTooltip") };
+
+        // A hero's skill tree panel at the path given: its title, skill points and skill trees (the prefabs of the view named).
+        static (string Path, string Script)[] SkillTreePanel(string path, string script, string view) => new[] { (path, script + "+AgeModifierSet"),
+            (path + "/TitleLabel", "AgePrimitiveLabel"), (path + "/SkillPointsGroup", "AgeTransform"), (path + "/SkillPointsLabel", "AgePrimitiveLabel+AgeModifierSet"),
+            (path + "/SkillTreesTable", "AgeTransform"), (path + "/SkillTreePrefab", "Gui/HeroSkillTree" + view + "Item") };
+
+        // A ship design's overview panel (its slots, viewport, stats and bonuses), at the path given: the military screen's, a hero's.
+        static (string Path, string Script)[] ShipDesignOverview(string path) => new[] { (path, "ShipDesignOverviewPanel"),
+            (path + "/ShipDesignSlotItemPrefab", "Gui/ShipDesignOverviewSlotItem"), (path + "/ShipDesignSlotItemsContainer", "AgeTransform"),
+            (path + "/ShipViewport", "AgeTransform"), (path + "/ShipViewportTexture", "AgePrimitiveTexture"), (path + "/TooltipAnchor", "AgeTransform"),
+            (path + "/SimpleStatsGroup", "AgeTransform"), (path + "/HealthLabel", "AgePrimitiveLabel+AgeTooltip"),
+            (path + "/ManPowerLabel", "AgePrimitiveLabel+AgeTooltip"), (path + "/OffensivePowerLabel", "AgePrimitiveLabel+AgeTooltip"),
+            (path + "/DefensivePowerLabel", "AgePrimitiveLabel+AgeTooltip"), (path + "/MovementPointsLabel", "AgePrimitiveLabel"),
+            (path + "/CommandPointsLabel", "AgePrimitiveLabel"), (path + "/TitleLabel", "AgePrimitiveLabel"), (path + "/LoadingInfo", "AgeTransform"),
+            (path + "/NameLabel", "AgePrimitiveLabel"), (path + "/HullLabel", "AgePrimitiveLabel"), (path + "/HullTooltip", "AgeTooltip"),
+            (path + "/SizeLabel", "AgePrimitiveLabel"), (path + "/SizeTooltip", "AgeTooltip"), (path + "/RoleLabel", "AgePrimitiveLabel"),
+            (path + "/RoleTooltip", "AgeTooltip"), (path + "/Bonus1Group", "AgeTransform"), (path + "/Bonus1Label", "AgePrimitiveLabel"),
+            (path + "/Bonus1Tooltip", "AgeTooltip"), (path + "/Bonus2Group", "AgeTransform"), (path + "/Bonus2Label", "AgePrimitiveLabel"),
+            (path + "/Bonus2Tooltip", "AgeTooltip") };
+
         // A drop list: its current item (a label) and its popup of items.
         static (string Path, string Script)[] DropList(string path) => new[] { (path, "AgeControlDropList"), (path + "/CurrentItem", "AgeTransform+AgePrimitiveLabel"),
             (path + "/PopupMenu", "AgeControlPopup"), (path + "/PopupMenu/Table", "AgeTransform"), (path + "/PopupMenu/ItemTemplate", "AgeTransform") };
@@ -1736,6 +1782,8 @@ namespace Host
             new[] { Interpolation(className, "MinAngle"), Interpolation(className, "MaxAngle") };
         // A technology's unlocks, which fade in and out.
         static readonly Action<Component> Fade = part => part.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") };
+        static readonly Action<Component> PointsLabel = label => label.GetComponent<AgeModifierSet>().ModifierItems =
+            new[] { Animation("AgeTransform", "Alpha", AgeModifierMode.Append, "valuesFloat", new float[2]) };
         static readonly Action<Component> TimerArc = arc => arc.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgePrimitiveArc", "MaxAngle") };
         static readonly Action<Component> ShowLabels = dropList => ((AgeControlDropList)dropList).ShowLabels = true;
         static readonly Action<Component> BlankImage = image => Field(typeof(AgePrimitiveImage), "image").SetValue(image, new Texture2D(4, 4) { name = image.name });
@@ -1801,6 +1849,12 @@ namespace Host
             ["Gui/EndTurnWindow/CommonTimerArc"] = TimerArc,
             ["Gui/EndTurnWindow/OvertimeTimerArc"] = TimerArc,
             ["Gui/EndTurnWindow/LastPlayerTimerArc"] = TimerArc,
+            // The hero inspection window's hubs slide in; a skill tree panel's points label holds its animation (appended: a still one); a skill's item
+            // holds an arc for its level (one level, the arcs that its code places for more).
+            ["Gui/HeroInspectionModalWindow/HubPanelsTable"] = table => table.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "PixelOffsetLeft") },
+            ["Gui/HeroInspectionModalWindow/OverviewPanel/SkillTreeOverviewPanel/SkillPointsLabel"] = PointsLabel,
+            ["Gui/HeroInspectionModalWindow/SkillTreeEditionPanel/SkillPointsLabel"] = PointsLabel,
+            ["Gui/HeroSkillTreeSkillItem/LevelArcContainer"] = container => Part(Child(container.gameObject, "LevelArc"), "AgePrimitiveArc"),
             ["Gui/AcademyScreen/HeroCardsTable"] = table => table.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "PixelOffsetLeft") },
             ["Gui/EndTurnWindow/PlayersListPanel"] = panel => panel.GetComponent<AgeModifierSet>().ModifierItems =
                 new[] { Interpolation("AgeTransform", "Alpha") },

@@ -8,8 +8,9 @@ namespace Cyrotor.Tests
 	// Heroes: the academy, once discovered, fills its gauge over turns and offers a hero, whom the player recruits in the offer's
 	// window; the hero joins the empire's department of education with its ship; the academy screen, opened from the
 	// control banner, shows its card and assigns it to the home system chosen in the selection window; a skill is refused to a hero
-	// with no skill point, and learnt once a turn's experience has raised the hero a level, which gives it a point; the academy then
-	// assigns the hero to the starting fleet chosen in the fleet selection window.
+	// with no skill point, and picked in the skill tree of the hero's inspection window and learnt once a turn's experience has
+	// raised the hero a level, which gives it a point; the academy then assigns the hero to the starting fleet chosen in the fleet
+	// selection window.
 	[Collection("Unity frame loop")]
 	public class HeroesTests
 	{
@@ -91,17 +92,30 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
 				Assert.Equal(PostOrderResponse.PreprocessingFailure, response);
 				Assert.DoesNotContain(hero.UnlockedSkills, unlocked => unlocked.Definition == skill);
+				// The academy's inspect button shows the hero's inspection window, whose skill tree takes no skill without a point.
+				screen.SendMessage("OnInspectCb");
+				HeroInspectionModalWindow inspection = Gui.GuiService.GetWindow<HeroInspectionModalWindow>();
+				Assert.True(inspection.Visible);
+				inspection.SendMessage("OnEditSkillTreeCb");
+				frames = 0;
+				PlayerLoop.Run(() => !inspection.HubPanelsTable.AgeFirstModifierSet.ModifiersRunning || ++frames > OrderFrames);
+				Assert.Equal(HeroInspectionModalWindow.HeroHubMode.SkillTree, inspection.CurrentHubMode);
+				HeroSkillTreeSkillItem skillItem = inspection.SkillTreeEditionPanel.GetComponentsInChildren<HeroSkillTreeSkillItem>().Single(item => item.HeroSkillDefinition == skill);
+				skillItem.SendMessage("OnCb");
+				Assert.False(inspection.SkillTreeEditionPanel.IsSkillsModified);
+				Assert.False(inspection.ApplySkillsButton.Enable);
 
 				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
 				frames = 0;
 				PlayerLoop.Run(() => (client.Game.Turn == 3 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
 				Assert.Equal(2, hero.Level);
 				Assert.Equal(1, hero.AvailableSkillPoints);
-				response = null;
-				player.PostOrder(new OrderUnlockHeroSkill(player.Empire.Index, hero, skill, 0), (sender, e) => response = e.Result);
+				// The level's point pays the skill, picked in the skill tree and applied.
+				skillItem.SendMessage("OnCb");
+				Assert.True(inspection.SkillTreeEditionPanel.IsSkillsModified);
+				inspection.SendMessage("OnApplySkillsCb");
 				frames = 0;
-				PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
-				Assert.Equal(PostOrderResponse.Processed, response);
+				PlayerLoop.Run(() => hero.UnlockedSkills.Any(unlocked => unlocked.Definition == skill) || ++frames > OrderFrames);
 				Assert.Contains(hero.UnlockedSkills, unlocked => unlocked.Definition == skill);
 				Assert.Equal(0, hero.AvailableSkillPoints);
 
