@@ -924,6 +924,30 @@ namespace Host
                 ("AutoDesignButton", "AgeControlButton+AgeTooltip"), ("ResetDesignButton", "AgeControlButton+AgeTooltip"),
                 ("ApplyDesignButton", "AgeControlButton+AgeTooltip"), ("CreateDesignButton", "AgeControlButton+AgeTooltip"),
                 ("EditLatestDesignButton", "AgeControlButton+AgeTooltip"), ("ReadOnlyLabel", "AgePrimitiveLabel+AgeTooltip"), ("TooltipAnchor", "AgeTransform"));
+            // The troop management window (the manpower side panel's upgrade button): a line a troop type, its share of the troops'
+            // weight, its description and its upgrades (an item each, linked from one rank to the next), the upgrades' cost and the
+            // empire's resources.
+            RegisterWindow("Gui/GroundTroopRepartiter", "GroundTroopRepartiter", ("FilterGroup", "AgeTransform"), ("RatioGauge", "AgePrimitiveArc"),
+                ("PositiveRatioGauge", "AgePrimitiveArc"), ("NegativeRatioGauge", "AgePrimitiveArc"), ("RatioLabel", "AgePrimitiveLabel"), ("CostLabel", "AgePrimitiveLabel"),
+                ("PlusButton", "AgeControlButton"), ("MinusButton", "AgeControlButton"), ("LockToggle", "AgeControlToggle"), ("HintButton", "AgeControlButton+AgeTooltip"));
+            RegisterWindow("Gui/GroundTroopDescription", "GroundTroopDescription", ("TypeMiniature", "AgePrimitiveImage"), ("TypeImage", "AgePrimitiveImage"),
+                ("NameLabel", "AgePrimitiveLabel"), ("TroopStats", "PanelFeatureTroopStats"), ("TroopStats/HPLabel", "AgePrimitiveLabel"),
+                ("TroopStats/DamageLabel", "AgePrimitiveLabel"), ("TroopStats/CostLabel", "AgePrimitiveLabel"), ("HintButton", "AgeControlButton+AgeTooltip"));
+            RegisterWindow("Gui/GroundTroopUpgrade", "GroundTroopUpgrade+AgeTooltip", ("HeaderGroup", "AgeTransform"), ("ContentGroup", "AgeTransform"),
+                ("UnlockedGroup", "AgeTransform"), ("RequirementGroup", "AgeTransform"), ("HeaderBackgroundModifier", "AgeModifierSet"),
+                ("TechnologyGroup", "AgeTransform+AgeTooltip"), ("TechnologyName", "AgePrimitiveLabel"), ("ResourceItemPrefab", "Gui/ResourceItem"),
+                ("CostGroup", "AgeTransform"), ("CostTable", "AgeTransform"), ("Toggle", "AgeControlToggle"), ("Effects", "PanelFeatureEffects"),
+                ("Effects/TitleLabel", "AgePrimitiveLabel"), ("Effects/EffectMapper", "GuiEffectMapper"), ("Effects/EffectMapper/EffectLinePrefab", "Gui/EffectLine"),
+                ("Effects/EffectMapper/EffectLinesTable", "AgeTransform"));
+            RegisterWindow("Gui/GroundTroopUpgradeLink", "GroundTroopUpgradeLink", ("Line", "AgePrimitiveLine"));
+            RegisterWindow("Gui/GroundTroopUpgradeList", "GroundTroopUpgradeList", ("GroundTroopUpgradePrefab", "Gui/GroundTroopUpgrade"), ("UpgradeGroup", "AgeTransform"),
+                ("LinkPrefab", "Gui/GroundTroopUpgradeLink"), ("LinkGroup", "AgeTransform"));
+            RegisterWindow("Gui/GroundTroopManagementModalWindow", "GroundTroopManagementModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("RepartiterPrefab", "Gui/GroundTroopRepartiter"), ("DescriptionPrefab", "Gui/GroundTroopDescription"),
+                ("UpgradeListPrefab", "Gui/GroundTroopUpgradeList"), ("RepartitersTable", "AgeTransform"), ("DescriptionsTable", "AgeTransform"),
+                ("UpgradeListsTable", "AgeTransform"), ("EmpireResources", "ResourcesPanel"), ("EmpireResources/ResourceItemsTable", "AgeTransform"),
+                ("ResourceItemPrefab", "Gui/ResourceItem"), ("CostGroup", "AgeTransform"), ("CostTable", "AgeTransform"), ("ResetButton", "AgeControlButton"),
+                ("ValidateButton", "AgeControlButton+AgeTooltip"));
             RegisterWindow("Gui/MilitaryScreen", "MilitaryScreen+GuiPlayerEmpireChangeNotifier", new[] { ("MilitaryManPowerSidePanelPrefab", "Gui/MilitaryManPowerSidePanel"),
                 ("MilitaryPlayCardDeckSidePanelPrefab", "Gui/MilitaryPlayCardDeckSidePanel"), ("FleetsTable", "GuiTable"),
                 ("FleetsTable/HeaderPrefab", "Gui/GuiTableHeader"), ("FleetsTable/LinePrefab", "Gui/GuiTableLine"), ("FleetsTable/HeadersTable", "AgeTransform"),

@@ -1,3 +1,4 @@
+using System.Linq;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 using Xunit;
@@ -5,7 +6,8 @@ using Xunit;
 namespace Cyrotor.Tests
 {
 	// Manpower: the military screen's enroll (OrderEnroll, which its manpower side panel posts) turns the empire's colonies'
-	// growth and its empire points into manpower; an empire that can't pay the empire points is refused.
+	// growth and its empire points into manpower; an empire that can't pay the empire points is refused. Its upgrade button shows the
+	// troop management window, which buys a troop type's upgrade.
 	[Collection("Unity frame loop")]
 	public class ManpowerTests
 	{
@@ -40,6 +42,34 @@ namespace Cyrotor.Tests
 				Assert.Equal(PostOrderResponse.Processed, response);
 				Assert.Equal(manpower + 10f, empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock));
 				Assert.Equal(empirePoints - 2f, empire.GetPropertyValue(SimulationProperties.Empire.EmpireEmpirePointStock));
+
+				// The military screen's manpower side panel's upgrade button shows the troop management window, where the player picks the
+				// infantry's first upgrade and validates: the empire pays it and takes its descriptor.
+				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+				MilitaryScreen screen = Gui.GuiService.GetWindow<MilitaryScreen>();
+				Gui.GuiService.GetWindow<GameOverlayWindow>().ControlBanner.TogglesTable.GetChildren<ControlBannerToggle>(true).Single(item => item.Screen == screen)
+					.SendMessage("OnToggleCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
+				PlayerLoop.RunFrame();
+				Gui.GuiService.GetWindow<SidePanelsWindow>().GetComponentsInChildren<MilitaryManPowerSidePanel>().Single().SendMessage("OnUpgradeButtonClickCb", null);
+				GroundTroopManagementModalWindow window = Gui.GuiService.GetWindow<GroundTroopManagementModalWindow>();
+				Assert.True(window.Visible);
+				GroundTroopUpgrade upgrade = window.GetComponentsInChildren<GroundTroopUpgrade>().Single(item => item.UpgradeName == "ManpowerUpgradeInfantry1");
+				Assert.Equal(GroundTroopUpgrade.State.Available, upgrade.CurrentState);
+				upgrade.Toggle.State = true;
+				upgrade.SendMessage("OnToggledCb", null);
+				Assert.True(window.HasUpgradePicked);
+				Assert.True(window.ValidateButton.Enable);
+				float money = empire.GetPropertyValue("EmpireMoneyStock");
+				float health = empire.GetPropertyValue("InfantryMaxHealth");
+				window.SendMessage("OnValidateCb");
+				frames = 0;
+				PlayerLoop.Run(() => empire.SimulationObject.Tags.Contains("ManpowerUpgradeInfantry1") || ++frames > OrderFrames);
+				Assert.True(empire.SimulationObject.Tags.Contains("ManpowerUpgradeInfantry1"));
+				Assert.Equal(money - 10f, empire.GetPropertyValue("EmpireMoneyStock"));
+				Assert.Equal(health + 1f, empire.GetPropertyValue("InfantryMaxHealth"));
+				Assert.False(window.Visible);
 			}
 		}
 	}
