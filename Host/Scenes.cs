@@ -455,6 +455,31 @@ namespace Host
                 .Concat(new[] { "LeftBattleGroupReportPanel", "RightBattleGroupReportPanel" }.SelectMany(panel => new[] { (panel + "/AllBattleGarrisonPanelsTable", "AgeTransform"),
                     (panel + "/AllBattleGarrisonPanelsScrollView", "AgeControlScrollView"), (panel + "/InvolvedReinforcementTitleLabel", "AgePrimitiveLabel"),
                     (panel + "/ReinforcementGarrisonPanelsTable", "AgeTransform"), (panel + "/ContentTable", "AgeTransform"), (panel + "/RetreatFailedLabel", "AgePrimitiveLabel") })).ToArray());
+            // The ground battle's notifications: the battle's parts without the arena and the space battle's play card; each side's
+            // troops by type (a line a type), its manpower and reinforcements. The set-up: the strategy cards, the start button and the
+            // watch toggle; the report: each side's strategy, the system's losses and the attacker's continue and stand-by buttons.
+            RegisterWindow("Gui/TroopLine", "TroopLine", ("TroopIcon", "AgePrimitiveImage"), ("TroopCount", "AgePrimitiveLabel"), ("TroopCountTooltip", "AgeTooltip"),
+                ("TroopLifeBackgroundBar", "AgePrimitiveImage"), ("TroopLifeRemainingBar", "AgeTransform+AgePrimitiveImage"));
+            var groundBattlePlayCardParts = new[] { ("Toggle", "AgeControlToggle"), ("PlayTitle", "AgePrimitiveLabel"), ("PlayImage", "AgePrimitiveImage"), ("Tooltip", "AgeTooltip") };
+            RegisterWindow("Gui/GroundBattlePlayCard", "GroundBattlePlayCard", groundBattlePlayCardParts);
+            var groundBattleParts = battleParts.Where(part => !part.Item1.StartsWith("BattlePlayCard") && !part.Item1.StartsWith("Arena"))
+                .Concat(new[] { "Left", "Right" }.SelectMany(side => new[] { (side + "TroopLinePrefab", "Gui/TroopLine"), (side + "ManpowerValueLabel", "AgePrimitiveLabel"),
+                    (side + "TroopsTable", "AgeTransform"), (side + "Footer", "AgeTransform"), (side + "ReinforcementValueLabel", "AgePrimitiveLabel") }));
+            RegisterWindow("Gui/GroundBattleSetupNotificationWindow", "GroundBattleSetupNotificationWindow", groundBattleParts.Concat(new[] {
+                ("GroundBattlePlayCardPrefab", "Gui/GroundBattlePlayCard"), ("WatchBattleToggle", "AgeControlToggle"), ("GroundBattlePlayCardGroup", "AgeTransform"),
+                ("GroundBattlePlayCardTable", "AgeTransform"), ("StartBattleButton", "AgeTransform+AgeTooltip"), ("StartBattleButtonAligner", "GuiButtonAligner"),
+                ("StartBattleLabel", "AgePrimitiveLabel"), ("ReplayFeedback", "AgeTransform"), ("ReadyLabel", "AgePrimitiveLabel"), ("TimerGauge", "AgeTransform") }).ToArray());
+            RegisterWindow("Gui/DestroyedImprovementItem", "DestroyedImprovementItem", ("ImprovementTitle", "AgePrimitiveLabel"), ("ImprovementImage", "AgePrimitiveImage"),
+                ("ImprovementTooltip", "AgeTooltip"));
+            RegisterWindow("Gui/GroundBattleReportNotificationWindow", "GroundBattleReportNotificationWindow", groundBattleParts.Concat(new[] {
+                ("DestroyedPopulationItemPrefab", "Gui/PopulationCount"), ("DestroyedImprovementItemPrefab", "Gui/DestroyedImprovementItem"),
+                ("LeftPlayCard", "GroundBattlePlayCard"), ("RightPlayCard", "GroundBattlePlayCard") })
+                .Concat(new[] { "LeftPlayCard/", "RightPlayCard/" }.SelectMany(card => groundBattlePlayCardParts.Skip(1).Select(part => (card + part.Item1, part.Item2))))
+                .Concat(new[] { ("PopulationDeathTooltip", "AgeTooltip"), ("DestroyedPopulationsTable", "AgeTransform"), ("ImprovementsDestroyedTooltip", "AgeTooltip"),
+                ("DestroyedImprovementsScrollView", "AgeControlScrollView"), ("DestroyedImprovementsTable", "AgeTransform"), ("SystemReportPanel", "AgeTransform"),
+                ("StandByButton", "AgeTransform"), ("ContinueButton", "AgeTransform"), ("WillContinueLabel", "AgeTransform"), ("PirateLairTitle", "AgePrimitiveLabel"),
+                ("LootSeizedPanel", "AgeTransform"), ("LootSeizedTable", "AgeTransform"), ("WarExhaustGroup", "AgeTransform"), ("WarExhaustLabel", "AgePrimitiveLabel"),
+                ("WarExhaustIcon", "AgePrimitiveImage"), ("ReplayButton", "AgeTransform"), ("ReplayTimerSector", "AgePrimitiveSector") }).ToArray());
             RegisterWindow("Gui/VictoryAchievedWinnerItem", "VictoryAchievedWinnerItem", ("EmpireLabel", "AgePrimitiveLabel"), ("VictoryLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/VictoryAchievedModalWindow", "VictoryAchievedModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("OutcomeTitle", "AgePrimitiveLabel"), ("OutcomeImage", "AgePrimitiveImage"), ("WinnerListGroup", "AgeTransform"), ("WinnerList", "AgeTransform"),

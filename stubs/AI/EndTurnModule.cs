@@ -5,7 +5,8 @@
 // and the AI signs each contract proposed to an empire it plays and accepts each forced truce, through the
 // game's own orders; the game then sets aside (Ignored) a signature that the option's terms can no longer bear.
 // Told that one of its empires sets up a battle (the game's EventBattleSetup), it submits that empire's
-// set-up as the game made it, with the play its group already has.
+// set-up as the game made it, with the play its group already has; told that one sets up a ground battle (the game's
+// EventGroundBattleSetup), it selects for that empire's side the strategy that the battle already holds for it.
 using System.Collections.Generic;
 using Cyrotor.AI.Common;
 using Cyrotor.AI.Common.IO;
@@ -25,6 +26,8 @@ namespace Cyrotor.AI
             this.SendToGame(EndTurnModule.EventSyncContract("EventDiplomaticContractStateChange", typeof(ContractSnapshot), "DiplomaticContract.GUID:Guid", "DiplomaticContract.State:State", "Empire.Index:EmpireIndex", "DiplomaticContract.EmpireWhichReceives.Index:EmpireWhichReceivesIndex"));
             this.SendToGame(EndTurnModule.EventSyncContract("EventForceTruceProposed", typeof(ForceTruceSnapshot), "WarInstanceGUID:Guid", "Empire.Index:EmpireIndex"));
             this.SendToGame(EndTurnModule.EventSyncContract("EventBattleSetup", typeof(BattleSetupSnapshot), "Empire.Index:EmpireIndex", "Encounter.GUID:EncounterGuid"));
+            this.SendToGame(EndTurnModule.EventSyncContract("EventGroundBattleSetup", typeof(GroundBattleSetupSnapshot), "Empire.Index:EmpireIndex", "GroundBattle.GUID:GroundBattleGuid",
+                "GroundBattle.AttackerEmpire.Index:AttackerEmpireIndex", "GroundBattle.AttackerStrategy:AttackerStrategy", "GroundBattle.DefenderStrategy:DefenderStrategy"));
         }
 
         /// <summary>
@@ -37,6 +40,7 @@ namespace Cyrotor.AI
             ContractSnapshot contract = forwarded != null ? forwarded.AIInstance as ContractSnapshot : null;
             ForceTruceSnapshot truce = forwarded != null ? forwarded.AIInstance as ForceTruceSnapshot : null;
             BattleSetupSnapshot battle = forwarded != null ? forwarded.AIInstance as BattleSetupSnapshot : null;
+            GroundBattleSetupSnapshot groundBattle = forwarded != null ? forwarded.AIInstance as GroundBattleSetupSnapshot : null;
             if (contract != null && this.Plays(contract.EmpireIndex) && contract.State == "Proposed" && contract.EmpireIndex == contract.EmpireWhichReceivesIndex)
             {
                 this.SendToGame(new OrderMessage { EmpireIndex = contract.EmpireIndex, OrderAuthenticationPath = "GameClient/OrderChangeDiplomaticContractState", Parameters = new object[] { contract.Guid, 3, 0 } });
@@ -48,6 +52,12 @@ namespace Cyrotor.AI
             else if (battle != null && this.Plays(battle.EmpireIndex))
             {
                 this.SendToGame(new OrderSubmitEncounterContenderSetupMessage { EmpireIndex = battle.EmpireIndex, EncounterGuid = battle.EncounterGuid });
+            }
+            else if (groundBattle != null && this.Plays(groundBattle.EmpireIndex))
+            {
+                bool attacker = groundBattle.EmpireIndex == groundBattle.AttackerEmpireIndex;
+                this.SendToGame(new OrderMessage { EmpireIndex = groundBattle.EmpireIndex, OrderAuthenticationPath = attacker ? "GameClient/OrderGroundBattleSelectAttackerStrategy" : "GameClient/OrderGroundBattleSelectDefenderStrategy",
+                    Parameters = new object[] { groundBattle.GroundBattleGuid, attacker ? groundBattle.AttackerStrategy : groundBattle.DefenderStrategy } });
             }
 
             base.OnMessageDone(message);
@@ -69,7 +79,8 @@ namespace Cyrotor.AI
             {
                 forwarded.Process();
                 string eventName = forwarded.GameplayType.Name;
-                forwarded.AIInstance = eventName == "EventForceTruceProposed" ? new ForceTruceSnapshot() : eventName == "EventBattleSetup" ? new BattleSetupSnapshot() : (object)new ContractSnapshot();
+                forwarded.AIInstance = eventName == "EventForceTruceProposed" ? new ForceTruceSnapshot() : eventName == "EventBattleSetup" ? new BattleSetupSnapshot()
+                    : eventName == "EventGroundBattleSetup" ? new GroundBattleSetupSnapshot() : (object)new ContractSnapshot();
                 forwarded.Processed();
                 return;
             }
@@ -178,5 +189,21 @@ namespace Cyrotor.AI
         public int EmpireIndex { get; set; }
 
         public ulong EncounterGuid { get; set; }
+    }
+
+    /// <summary>
+    /// A ground battle that one of the game's empires sets up, with the strategy that each side holds.
+    /// </summary>
+    public class GroundBattleSetupSnapshot
+    {
+        public int EmpireIndex { get; set; }
+
+        public ulong GroundBattleGuid { get; set; }
+
+        public int AttackerEmpireIndex { get; set; }
+
+        public string AttackerStrategy { get; set; }
+
+        public string DefenderStrategy { get; set; }
     }
 }

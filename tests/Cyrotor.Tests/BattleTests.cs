@@ -110,18 +110,37 @@ namespace Cyrotor.Tests
 				Assert.Same(system, invasion.GetFirstSuitableSystem(fleet));
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(system.Empire.Index, invasion, system, invasion.BuildEntityActionContext(system, fleet))));
 
-				// The ground battle: the player's strategy, as the set-up notification's start selects it, and the enemy's, as the AI
-				// module selects it (the AI stand-in takes no battle decision); the battle resolves and the system passes to the player.
+				// The ground battle: the enemy's strategy, as the AI selects the one its side holds, and the player's, through the set-up
+				// window's start button; the battle resolves and the system passes to the player.
 				IGroundBattleRepositoryService groundBattles = Services.GetService<IGroundBattleRepositoryService>();
 				PlayerLoop.Run(() => groundBattles.Any(item => item.SpawnReport != null) || ++frames > MaximumFrames);
 				GroundBattle groundBattle = groundBattles.Single();
 				Assert.True(system.IsBeingInvaded);
-				groundBattle.SelectAttackerStrategy(groundBattle.AttackerStrategy);
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderGroundBattleSelectDefenderStrategy(groundBattle.GUID, groundBattle.DefenderStrategy)));
+				PlayerLoop.Run(() => groundBattle.IsDefenderStrategySet || ++frames > MaximumFrames);
+				Assert.True(groundBattle.IsDefenderStrategySet);
+				Assert.False(groundBattle.IsAttackerStrategySet);
+				GuiNotification notification = Gui.GuiNotificationService.GetNotification<NotificationGroundBattleSetup>();
+				Assert.NotNull(notification);
+				GroundBattleSetupNotificationWindow setup = Gui.GuiService.GetWindow<GroundBattleSetupNotificationWindow>();
+				if (!setup.Visible)
+					Gui.GuiNotificationService.ToggleGuiNotification(notification);
+				PlayerLoop.Run(() => setup.Visible || ++frames > MaximumFrames);
+				Assert.True(setup.Visible);
+				setup.gameObject.SendMessage("OnStartBattleCb", setup.gameObject);
 				DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
 				PlayerLoop.Run(() => interior.ColonizedStarSystems.Any(item => item.Node == system.Node) || ++frames > MaximumFrames);
+				Assert.Equal("GroundBattleStrategyAttackerDefault", groundBattle.AttackerStrategy.ToString());
 				Assert.Equal(StarSystemState.Lost, system.State);
 				Assert.Contains(interior.ColonizedStarSystems, item => item.Node == system.Node);
+				// The ground battle's report, which its notification shows.
+				GuiNotification reportNotification = null;
+				PlayerLoop.Run(() => (reportNotification = Gui.GuiNotificationService.GetNotification<NotificationGroundBattleReport>()) != null || ++frames > MaximumFrames);
+				Assert.NotNull(reportNotification);
+				GroundBattleReportNotificationWindow report = Gui.GuiService.GetWindow<GroundBattleReportNotificationWindow>();
+				if (!report.Visible)
+					Gui.GuiNotificationService.ToggleGuiNotification(reportNotification);
+				PlayerLoop.Run(() => report.Visible || ++frames > MaximumFrames);
+				Assert.True(report.Visible);
 			}
 		}
 
