@@ -144,6 +144,43 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		[Fact]
+		public void AnEnemyColonyThatThePlayersInfluenceConvertsIsCaptured()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				MajorEmpire enemy = client.Game.Empires.OfType<MajorEmpire>().First(item => item != empire);
+				ColonizedStarSystem home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				// The enemy's colony, with no population yet, in the nearest system to the player's home, as the debug cursor settles one.
+				StarSystemNode node = home.Node.GetNeighbours(empire).OfType<StarSystemNode>().Where(item => !item.Planets.Any(planet => planet.IsColonized))
+					.OrderBy(item => (item.GalaxyPosition - home.Node.GalaxyPosition).Magnitude).First();
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderColonize(enemy.Index, node.Planets[0].GUID)));
+				ColonizedStarSystem colony = enemy.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems.Single(item => item.Node == node);
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderChangeStarSystemState(enemy.Index, colony.GUID, StarSystemState.Colony)));
+				// The player's fleet there, which sees the colony; at war, the player's influence converts it.
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCreateFleetFromShipDesignName(empire.Index, node.NodePosition,
+					new Dictionary<StaticString, int> { ["ShipDesignAttack01Sophons"] = 1 })));
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderChangeDiplomaticRelationState(empire.Index, enemy.Index, DiplomaticRelationState.Names.Major.War)));
+				int frames = 0;
+				PlayerLoop.Run(() => colony.InfluenceState == ColonizedStarSystem.ColonizedInfluenceState.OwnerFoe || ++frames > OrderFrames);
+				Assert.Equal(ColonizedStarSystem.ColonizedInfluenceState.OwnerFoe, colony.InfluenceState);
+				Assert.Same(home, colony.SystemWhichInfluences);
+				// Each turn's end adds to the conversion; once it is complete, the next turn's beginning captures the colony.
+				DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
+				int lastTurn = client.Game.Turn + 3;
+				for (int turn = client.Game.Turn + 1; turn <= lastTurn && !interior.ColonizedStarSystems.Any(item => item.Node == node); turn++)
+				{
+					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				}
+				Assert.Contains(interior.ColonizedStarSystems, item => item.Node == node);
+				Assert.DoesNotContain(enemy.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, item => item.Node == node && item.State == StarSystemState.Colony);
+			}
+		}
+
 		// The order posted as the player posts it, run to its result.
 		static PostOrderResponse? Post(PlayerController player, Cyrotor.Unity.Game.Orders.Order order) => Definitions.Post(player, order, OrderFrames);
 	}
