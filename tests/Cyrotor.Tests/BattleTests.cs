@@ -164,18 +164,17 @@ namespace Cyrotor.Tests
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCreateFleetFromShipDesignName(empire.Index, node.NodePosition,
 					new Dictionary<StaticString, int> { ["ShipDesignAttack01Sophons"] = 1 })));
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderChangeDiplomaticRelationState(empire.Index, enemy.Index, DiplomaticRelationState.Names.Major.War)));
+				// Each turn's end updates the influence (the player's home reaches the colony, a foe's) and adds to the conversion; once it is
+				// complete, the next turn's beginning captures the colony.
 				int frames = 0;
-				PlayerLoop.Run(() => colony.InfluenceState == ColonizedStarSystem.ColonizedInfluenceState.OwnerFoe || ++frames > OrderFrames);
-				Assert.Equal(ColonizedStarSystem.ColonizedInfluenceState.OwnerFoe, colony.InfluenceState);
-				Assert.Same(home, colony.SystemWhichInfluences);
-				// Each turn's end adds to the conversion; once it is complete, the next turn's beginning captures the colony.
 				DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
-				int lastTurn = client.Game.Turn + 3;
+				int lastTurn = client.Game.Turn + 4;
 				for (int turn = client.Game.Turn + 1; turn <= lastTurn && !interior.ColonizedStarSystems.Any(item => item.Node == node); turn++)
 				{
 					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
 					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
 				}
+				Assert.Same(home, colony.SystemWhichInfluences);
 				Assert.Contains(interior.ColonizedStarSystems, item => item.Node == node);
 				Assert.DoesNotContain(enemy.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, item => item.Node == node && item.State == StarSystemState.Colony);
 			}
