@@ -119,18 +119,73 @@ namespace Cyrotor.Tests
 				Assert.Same(system, invasion.GetFirstSuitableSystem(fleet));
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(system.Empire.Index, invasion, system, invasion.BuildEntityActionContext(system, fleet))));
 
-				// The ground battle: the player's strategy, as the set-up notification's start selects it, and the enemy's, as the AI
-				// module selects it (the AI stand-in takes no battle decision); the battle resolves and the system passes to the player.
+				// The ground battle: the enemy's strategy, as the AI selects the one its side holds, and the player's, through the set-up
+				// window's start button; the battle resolves and the system passes to the player.
 				IGroundBattleRepositoryService groundBattles = Services.GetService<IGroundBattleRepositoryService>();
 				PlayerLoop.Run(() => groundBattles.Any(item => item.SpawnReport != null) || ++frames > MaximumFrames);
 				GroundBattle groundBattle = groundBattles.Single();
 				Assert.True(system.IsBeingInvaded);
-				groundBattle.SelectAttackerStrategy(groundBattle.AttackerStrategy);
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderGroundBattleSelectDefenderStrategy(groundBattle.GUID, groundBattle.DefenderStrategy)));
+				PlayerLoop.Run(() => groundBattle.IsDefenderStrategySet || ++frames > MaximumFrames);
+				Assert.True(groundBattle.IsDefenderStrategySet);
+				Assert.False(groundBattle.IsAttackerStrategySet);
+				GuiNotification notification = Gui.GuiNotificationService.GetNotification<NotificationGroundBattleSetup>();
+				Assert.NotNull(notification);
+				GroundBattleSetupNotificationWindow setup = Gui.GuiService.GetWindow<GroundBattleSetupNotificationWindow>();
+				if (!setup.Visible)
+					Gui.GuiNotificationService.ToggleGuiNotification(notification);
+				PlayerLoop.Run(() => setup.Visible || ++frames > MaximumFrames);
+				Assert.True(setup.Visible);
+				setup.gameObject.SendMessage("OnStartBattleCb", setup.gameObject);
 				DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
 				PlayerLoop.Run(() => interior.ColonizedStarSystems.Any(item => item.Node == system.Node) || ++frames > MaximumFrames);
+				Assert.Equal("GroundBattleStrategyAttackerDefault", groundBattle.AttackerStrategy.ToString());
 				Assert.Equal(StarSystemState.Lost, system.State);
 				Assert.Contains(interior.ColonizedStarSystems, item => item.Node == system.Node);
+				// The ground battle's report, which its notification shows.
+				GuiNotification reportNotification = null;
+				PlayerLoop.Run(() => (reportNotification = Gui.GuiNotificationService.GetNotification<NotificationGroundBattleReport>()) != null || ++frames > MaximumFrames);
+				Assert.NotNull(reportNotification);
+				GroundBattleReportNotificationWindow report = Gui.GuiService.GetWindow<GroundBattleReportNotificationWindow>();
+				if (!report.Visible)
+					Gui.GuiNotificationService.ToggleGuiNotification(reportNotification);
+				PlayerLoop.Run(() => report.Visible || ++frames > MaximumFrames);
+				Assert.True(report.Visible);
+			}
+		}
+
+		[Fact]
+		public void AnEnemyColonyThatThePlayersInfluenceConvertsIsCaptured()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				MajorEmpire enemy = client.Game.Empires.OfType<MajorEmpire>().First(item => item != empire);
+				ColonizedStarSystem home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				// The enemy's colony, with no population yet, in the nearest system to the player's home, as the debug cursor settles one.
+				StarSystemNode node = home.Node.GetNeighbours(empire).OfType<StarSystemNode>().Where(item => !item.Planets.Any(planet => planet.IsColonized))
+					.OrderBy(item => (item.GalaxyPosition - home.Node.GalaxyPosition).Magnitude).First();
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderColonize(enemy.Index, node.Planets[0].GUID)));
+				ColonizedStarSystem colony = enemy.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems.Single(item => item.Node == node);
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderChangeStarSystemState(enemy.Index, colony.GUID, StarSystemState.Colony)));
+				// The player's fleet there, which sees the colony; at war, the player's influence converts it.
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCreateFleetFromShipDesignName(empire.Index, node.NodePosition,
+					new Dictionary<StaticString, int> { ["ShipDesignAttack01Sophons"] = 1 })));
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderChangeDiplomaticRelationState(empire.Index, enemy.Index, DiplomaticRelationState.Names.Major.War)));
+				// Each turn's end updates the influence (the player's home reaches the colony, a foe's) and adds to the conversion; once it is
+				// complete, the next turn's beginning captures the colony.
+				int frames = 0;
+				DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
+				int lastTurn = client.Game.Turn + 4;
+				for (int turn = client.Game.Turn + 1; turn <= lastTurn && !interior.ColonizedStarSystems.Any(item => item.Node == node); turn++)
+				{
+					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				}
+				Assert.Same(home, colony.SystemWhichInfluences);
+				Assert.Contains(interior.ColonizedStarSystems, item => item.Node == node);
+				Assert.DoesNotContain(enemy.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, item => item.Node == node && item.State == StarSystemState.Colony);
 			}
 		}
 
