@@ -233,6 +233,11 @@ namespace Host
             RegisterWindow("Gui/GuiTableLine", "GuiTableLine", ("CellsTable", "AgeTransform"), ("SelectionToggle", "AgeControlToggle"),
                 ("DoubleClickButton", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
             RegisterWindow("Gui/GuiTableCellText", "GuiTableCellText", ("Label", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            // The systems list's population cell: its growth, its next population's icon, its spaceport and siege icons; a click opens the planet cards.
+            RegisterWindow("Gui/GuiTableCellSystemPopulation", "GuiTableCellSystemPopulation", ("PopulationValue", "AgePrimitiveLabel"),
+                ("GrowthPositiveGroup", "AgeTransform"), ("GrowthNegativeGroup", "AgeTransform"), ("GrowthStableGroup", "AgeTransform"), ("TurnsValue", "AgePrimitiveLabel"),
+                ("NextPopulationIcon", "AgePrimitiveImage+AgeTooltip"), ("SpaceportIcon", "AgeTransform"), ("SpaceportTransitIcon", "AgeTransform+AgeTooltip"),
+                ("SiegeIcon", "AgeTransform"), ("SelectionButton", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
             foreach (var path in new[] { "Gui/LoadSaveModalWindow", "Gui/OutGameLoadModalWindow" })
                 RegisterWindow(path, "LoadSaveModalWindow", ("BackgroundGroup", "AgeTransform"), ("WindowTitle", "AgePrimitiveLabel+AgeTooltip"), ("MainContainer", "AgeTransform"),
                     ("GuiTable", "GuiTable"), ("GuiTable/HeaderPrefab", "Gui/GuiTableHeader"), ("GuiTable/LinePrefab", "Gui/GuiTableLine"),
@@ -626,6 +631,18 @@ namespace Host
                 ("VictoryTypeIcon", "AgePrimitiveImage"), ("VictoryCheckpointsContainer", "AgeTransform"), ("InnerLine", "AgePrimitiveLineRadial"),
                 ("VictoryRankGroup", "AgeTransform+AgeModifierSet"), ("VictoryRankValue", "AgePrimitiveLabel"), ("RankCircle", "AgeTransform"), ("RankRibbon", "AgeTransform"),
                 ("VictoryObjectives", "AgePrimitiveLabel+AgeTooltip"), ("EmpirePerformanceContainer", "AgeTransform"));
+            // A planet of the system chosen in the systems list: its image, name, type, output, improvement, actions and populations (dragged to another card).
+            RegisterWindow("Gui/PlanetCard", "PlanetCard", ("PlanetImage", "AgePrimitiveImage"), ("PlanetImageTooltip", "AgeTooltip"),
+                ("PlanetNameLabel", "AgePrimitiveLabel"), ("PlanetTypeGroup", "AgeTransform"), ("PlanetTypeLabel", "AgePrimitiveLabel+AgeTooltip"),
+                ("PlanetGameplayTypesTable", "AgeTransform"), ("PlanetFeatureTablesTable", "AgeTransform"), ("ResourceDepositItemsTable", "AgeTransform"),
+                ("AnomalyItemsTable", "AgeTransform"), ("CuriosityItemsTable", "AgeTransform"), ("PlanetActionsTable", "AgeTransform"),
+                ("PlanetImprovementImage", "AgePrimitiveImage"), ("PlanetImprovementTooltip", "AgeTooltip"), ("ColonizeButton", "AgeControlButton+AgeTooltip"),
+                ("BuildInfrastructureButton", "AgeControlButton+AgeTooltip"), ("ReduceAnomalyButton", "AgeControlButton+AgeTooltip"),
+                ("TerraformButton", "AgeControlButton+AgeTooltip"), ("FidsiEnumerator", "FidsiEnumerator"), ("FidsiEnumerator/FidsiGroup", "AgeTransform"),
+                ("FidsiEnumerator/FidsiDupletPrefab", "Gui/FidsiDuplet"), ("FidsiScoreLinePrefab", "Gui/FidsScoreLine"), ("FidsiScoreTable", "AgeTransform"),
+                ("PlanetCardPopulationEnumerator", "PlanetPopulationEnumerator"), ("PlanetCardPopulationEnumerator/PopMarkersContainer", "AgeTransform"),
+                ("PlanetCardPopulationEnumerator/PopMarkerPrefab", "Gui/PopulationMarker"), ("DragDropHighlightHoverArea", "AgeControlHoverArea"),
+                ("HoverValueController", "GuiValueController"), ("HoverModifierSet", "AgeModifierSet"));
             RegisterWindow("Gui/EmpireScreen", "EmpireScreen+GuiPlayerEmpireChangeNotifier", ("EmpireDescriptionSidePanelPrefab", "Gui/EmpireDescriptionSidePanel"),
                 ("EmpireStatusSidePanelPrefab", "Gui/EmpireStatusSidePanel"), ("TabsToggleGroup", "GuiRadioGroup"), ("TabsToggleGroup/TogglesTable", "AgeTransform"),
                 ("ToggleSystems", "AgeControlToggle"), ("ToggleVictory", "AgeControlToggle"),
@@ -638,7 +655,10 @@ namespace Host
                 ("StarSystemsManagementPanel/StarSystemHangarPanelPrefab", "Gui/StarSystemHangarPanel"),
                 ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel", "StarSystemPlanetCardsPanel"),
                 ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/PlanetCardsTable", "AgeTransform"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/PlanetCardPrefab", "Gui/PlanetCard"),
                 ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/PopulationDragFrame", "PopulationDraggedItem"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/PopulationDragFrame/AffinitySymbol", "AgePrimitiveImage"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/PopulationDragFrame/QuantityField", "AgePrimitiveLabel"),
                 ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel", "PlanetConstructiblePanel"),
                 ("StarSystemsManagementPanel/ConstructiblePanelContainer", "AgeTransform"), ("StarSystemsManagementPanel/QueuePanelContainer", "AgeTransform"),
                 ("StarSystemsManagementPanel/HangarPanelContainer", "AgeTransform"),
@@ -1884,6 +1904,7 @@ namespace Host
             // The spaceport's markers are its enumerator's own children; its destination blinks until one is set.
             ["Gui/SpaceportSidePanel/SpaceportPopulationEnumerator"] = enumerator => ((PopulationEnumerator)enumerator).PopMarkersContainer = enumerator.GetComponent<AgeTransform>(),
             ["Gui/SpaceportSidePanel/DestinationBlink"] = set => ((AgeModifierSet)set).ModifierItems = new[] { new AgeModifierItem() },
+            ["Gui/PlanetCard/HoverModifierSet"] = set => ((AgeModifierSet)set).ModifierItems = new[] { new AgeModifierItem() },
             ["Gui/MainMenuItem/BlurModifierSet"] = set => ((AgeModifierSet)set).ModifierItems = new[]
                 { Animation("GuiBlurBackground, Cyrotor.Game", "TintColor", AgeModifierMode.Interpolation, "valuesColor", new Color[2]) },
             ["Gui/TechnologyScreen/Viewport"] = viewport => viewport.GetComponent<AgeModifierSet>().ModifierItems = new[]

@@ -73,6 +73,44 @@ namespace Cyrotor.Tests
 				Assert.Equal(PostOrderResponse.Processed, response);
 				Assert.Equal("HappinessStatusStarSystemDefault", home.CurrentHappinessStatus.Name.ToString());
 				ColonizedPlanet target = planet.ColonizedPlanet;
+				int homePopulation = homePlanet.PopulationCount;
+				int colonyPopulation = target.PopulationCount;
+
+				// The population window closed, the empire screen (F1): the home system's population cell in its systems list opens the planet cards, and the
+				// new colony's population (its settlers), dragged from its card, is dropped on the home planet's card (the panel's calls on release).
+				window.SendMessage("OnCancelCb", null);
+				EmpireScreen empireScreen = Gui.GuiService.GetWindow<EmpireScreen>();
+				Assert.True(((GuiManager)Gui.GuiService).HandleInput(InputAction.EmpireScreen));
+				frames = 0;
+				GuiTableLine Line() => empireScreen.StarSystemsManagementPanel.GuiTable.LinesTable.GetChildren<GuiTableLine>(true).FirstOrDefault(item => item.AgeTransform.Visible && (item.Data as GuiColonizedStarSystem)?.ColonizedStarSystem == home);
+				PlayerLoop.Run(() => (empireScreen.Visible && Line() != null) || ++frames > OrderFrames);
+				GuiTableLine line = Line();
+				Assert.NotNull(line);
+				line.GetComponentInChildren<GuiTableCellSystemPopulation>().SendMessage("OnClickCb", null);
+				line.SendMessage("OnLineSelectionCb", null);
+				StarSystemPlanetCardsPanel cards = empireScreen.StarSystemsManagementPanel.StarSystemPlanetCardsPanel;
+				PlanetCard Card(ColonizedPlanet colony) => cards.PlanetCardsTable.GetChildren<PlanetCard>().FirstOrDefault(item => item.ColonizedPlanet == colony);
+				PopulationMarker CardMarker(ColonizedPlanet colony) => Card(colony)?.GetComponentsInChildren<PopulationMarker>().Where(item => item.GuiPopulation != null).OrderBy(item => item.Rank).FirstOrDefault();
+				void Drag(ColonizedPlanet source, ColonizedPlanet destination, int destinationPopulation)
+				{
+					frames = 0;
+					PlayerLoop.Run(() => (cards.Visible && Card(destination) != null && CardMarker(source) != null) || ++frames > OrderFrames);
+					CardMarker(source).SendMessage("OnDragStartedCb", null);
+					Assert.True(PopulationEnumerator.DragInfo.DragInProgress);
+					cards.SendMessage("TransferDraggedPopulationToPlanet", destination);
+					cards.SendMessage("CancelDrag");
+					PlayerLoop.Run(() => destination.PopulationCount > destinationPopulation || ++frames > OrderFrames);
+				}
+				Drag(target, homePlanet, homePopulation);
+				Assert.Equal(homePopulation + 1, homePlanet.PopulationCount);
+				Assert.Equal(colonyPopulation - 1, target.PopulationCount);
+				// And back, from the home planet's card, which shows the population it received.
+				Drag(homePlanet, target, colonyPopulation - 1);
+				Assert.Equal(homePopulation, homePlanet.PopulationCount);
+				Assert.Equal(colonyPopulation, target.PopulationCount);
+				Assert.True(((GuiManager)Gui.GuiService).HandleInput(InputAction.EmpireScreen));
+				PlayerLoop.Run(() => !empireScreen.Visible || ++frames > OrderFrames);
+
 				int sourcePopulation = homePlanet.PopulationCount;
 				int targetPopulation = target.PopulationCount;
 				StaticString affinity = populationName;
