@@ -238,6 +238,9 @@ namespace Host
                 ("GrowthPositiveGroup", "AgeTransform"), ("GrowthNegativeGroup", "AgeTransform"), ("GrowthStableGroup", "AgeTransform"), ("TurnsValue", "AgePrimitiveLabel"),
                 ("NextPopulationIcon", "AgePrimitiveImage+AgeTooltip"), ("SpaceportIcon", "AgeTransform"), ("SpaceportTransitIcon", "AgeTransform+AgeTooltip"),
                 ("SiegeIcon", "AgeTransform"), ("SelectionButton", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
+            // The systems list's hero cell: the hero's portrait, or the empty slot's image; a click opens the hero selection or inspection window.
+            RegisterWindow("Gui/GuiTableCellAssignedHero", "GuiTableCellAssignedHero", ("Portrait", "AgePrimitiveImage"), ("EmptyAssignment", "AgePrimitiveImage"),
+                ("SelectionButton", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
             foreach (var path in new[] { "Gui/LoadSaveModalWindow", "Gui/OutGameLoadModalWindow" })
                 RegisterWindow(path, "LoadSaveModalWindow", ("BackgroundGroup", "AgeTransform"), ("WindowTitle", "AgePrimitiveLabel+AgeTooltip"), ("MainContainer", "AgeTransform"),
                     ("GuiTable", "GuiTable"), ("GuiTable/HeaderPrefab", "Gui/GuiTableHeader"), ("GuiTable/LinePrefab", "Gui/GuiTableLine"),
@@ -1079,7 +1082,7 @@ namespace Host
             RegisterWindow("Gui/HeroUnlockSidePanel", "HeroUnlockSidePanel", ("ContentGroup", "AgeTransform"), ("HeroUnlockGaugesTable", "AgeTransform"),
                 ("HeroUnlockGaugePrefab", "Gui/HeroUnlockGaugeItem"));
             RegisterWindow("Gui/AcademyHeroNavigationPill", "AcademyHeroNavigationPill", ("Toggle", "AgeControlToggle"));
-            RegisterWindow("Gui/HeroDetailedCard", "HeroDetailedCard", HeroCard(""));
+            RegisterWindow("Gui/HeroDetailedCard", "HeroDetailedCard+AgeTooltip", HeroCard(""));
             RegisterWindow("Gui/SystemSelectionModalWindow", "SystemSelectionModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
                 ("MainContainer", "AgeTransform"), ("GuiTable", "GuiTable"), ("GuiTable/HeaderPrefab", "Gui/GuiTableHeader"), ("GuiTable/LinePrefab", "Gui/GuiTableLine"),
                 ("GuiTable/HeadersTable", "AgeTransform"), ("GuiTable/LinesTable", "AgeTransform"), ("GuiTable/LinesScrollView", "AgeControlScrollView"),
@@ -1090,6 +1093,10 @@ namespace Host
                 ("GuiTable/HeaderPrefab", "Gui/GuiTableHeader"), ("GuiTable/LinePrefab", "Gui/GuiTableLine"), ("GuiTable/HeadersTable", "AgeTransform"),
                 ("GuiTable/LinesTable", "AgeTransform"), ("GuiTable/LinesScrollView", "AgeControlScrollView"), ("ValidateButton", "AgeControlButton"),
                 ("ValidateTooltip", "AgeTooltip"));
+            // The window where a star system's hero is chosen (the systems list's hero cell), a card an active hero.
+            RegisterWindow("Gui/HeroSelectionModalWindow", "HeroSelectionModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("HeroesScrollview", "AgeControlScrollView"), ("HeroCardPrefab", "Gui/HeroDetailedCard"),
+                ("HeroCardsTable", "AgeTransform"), ("ValidateButton", "AgeControlButton+AgeTooltip"), ("InspectButton", "AgeControlButton+AgeTooltip"));
             // The hero inspection window (the academy's inspect button): its overview (the hero's card, ship design and skill tree), its skill tree,
             // whose skills the player picks for the hero's skill points and applies, and its ship design. A skill tree is a prefab, its stages
             // one each (a ring) and their skills an item each: the skill tree's to pick, the overview's to show.
@@ -1912,6 +1919,8 @@ namespace Host
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = BlankFont,
             ["Gui/ResearchQueueItem/TurnsLabel"] = BlankFont,
+            // A hero's card's content, which the hero selection window reads for its margins' animations (none).
+            ["Gui/HeroDetailedCard/ContentModifier"] = content => ((AgeModifierSet)content).ModifierItems = new AgeModifierItem[0],
             // The manpower panel's curves, each from its troop type's arc to its row, through the four points that the panel places.
             ["Gui/MilitaryManPowerSidePanel/InfantryCurve"] = ManpowerCurve,
             ["Gui/MilitaryManPowerSidePanel/TankCurve"] = ManpowerCurve,

@@ -10,7 +10,8 @@ namespace Cyrotor.Tests
 	// control banner, shows its card and assigns it to the home system chosen in the selection window; a skill is refused to a hero
 	// with no skill point, and picked in the skill tree of the hero's inspection window and learnt once a turn's experience has
 	// raised the hero a level, which gives it a point; the academy then assigns the hero to the starting fleet chosen in the fleet
-	// selection window.
+	// selection window; the home system's hero cell in the empire screen's systems list shows the hero selection window, where the
+	// hero, cooling down, can't be chosen until a turn later, when the player chooses it and it is assigned to the home system.
 	[Collection("Unity frame loop")]
 	public class HeroesTests
 	{
@@ -158,6 +159,50 @@ namespace Cyrotor.Tests
 				frames = 0;
 				PlayerLoop.Run(() => hero.Role.Assignation == fleet || ++frames > OrderFrames);
 				Assert.Equal(fleet, hero.Role.Assignation);
+
+				// The inspection window closed (its cancel goes back from the skill tree to the overview, then closes it), the home system's
+				// hero cell in the empire screen's systems list (the home system now without a hero) shows the hero selection window, where the
+				// hero, cooling down from its assignment, can't be chosen; a turn later the player picks its card and validates, and the hero is
+				// assigned to the home system.
+				inspection.SendMessage("OnCancelCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => !inspection.HubPanelsTable.AgeFirstModifierSet.ModifiersRunning || ++frames > OrderFrames);
+				inspection.SendMessage("OnCancelCb", null);
+				PlayerLoop.Run(() => !Gui.GuiGameWindowService.IsAnyModalVisible || ++frames > OrderFrames);
+				Assert.True(((GuiManager)Gui.GuiService).HandleInput(InputAction.EmpireScreen));
+				PlayerLoop.Run(() => empireScreen.Visible || ++frames > OrderFrames);
+				empireScreen.TabsToggleGroup.OnToggleSwitchCb(empireScreen.ToggleSystems.gameObject);
+				HeroSelectionModalWindow selection = Gui.GuiService.GetWindow<HeroSelectionModalWindow>();
+				HeroDetailedCard ShowSelection()
+				{
+					GuiTableLine Line() => empireScreen.StarSystemsManagementPanel.GuiTable.LinesTable.GetChildren<GuiTableLine>(true)
+						.FirstOrDefault(line => line.AgeTransform.Visible && (line.Data as GuiColonizedStarSystem)?.ColonizedStarSystem == home);
+					frames = 0;
+					PlayerLoop.Run(() => (empireScreen.Visible && Line() != null) || ++frames > OrderFrames);
+					Line().GetComponentInChildren<GuiTableCellAssignedHero>().SendMessage("OnClickCb", null);
+					Line().SendMessage("OnLineSelectionCb", null);
+					Assert.True(selection.Visible);
+					PlayerLoop.RunFrame();
+					HeroDetailedCard shown = Assert.Single(selection.HeroCardsTable.GetChildren<HeroDetailedCard>(true), item => item.GuiHero != null);
+					Assert.Equal(hero, shown.GuiHero.Hero);
+					return shown;
+				}
+				Assert.False(ShowSelection().AgeTransform.Enable);
+				Assert.False(selection.ValidateButton.AgeTransform.Enable);
+				selection.SendMessage("OnCancelCb", null);
+				Assert.False(selection.Visible);
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				frames = 0;
+				PlayerLoop.Run(() => (client.Game.Turn == 4 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				HeroDetailedCard card = ShowSelection();
+				Assert.True(card.AgeTransform.Enable);
+				card.SendMessage("OnSwitchCb", null);
+				Assert.True(selection.ValidateButton.AgeTransform.Enable);
+				selection.SendMessage("OnValidateCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => hero.Role.Assignation == home || ++frames > OrderFrames);
+				Assert.Equal(home, hero.Role.Assignation);
+				Assert.False(selection.Visible);
 			}
 		}
 	}
