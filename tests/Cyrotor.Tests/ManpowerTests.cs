@@ -5,9 +5,9 @@ using Xunit;
 
 namespace Cyrotor.Tests
 {
-	// Manpower: the military screen's enroll (OrderEnroll, which its manpower side panel posts) turns the empire's colonies'
-	// growth and its empire points into manpower; an empire that can't pay the empire points is refused. Its upgrade button shows the
-	// troop management window, which buys a troop type's upgrade.
+	// Manpower: the military screen, opened from the control banner, shows its manpower side panel, whose enroll button (OrderEnroll)
+	// turns the empire's colonies' growth and its empire points into manpower; an empire that can't pay the empire points is refused.
+	// Its upgrade button shows the troop management window, which buys a troop type's upgrade.
 	[Collection("Unity frame loop")]
 	public class ManpowerTests
 	{
@@ -24,35 +24,42 @@ namespace Cyrotor.Tests
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				Empire empire = (Empire)player.Empire;
 				Assert.Equal(0f, empire.GetPropertyValue(SimulationProperties.Empire.EmpireEmpirePointStock));
-				PostOrderResponse? response = null;
-				player.PostOrder(new OrderEnroll(empire.Index), (sender, e) => response = e.Result);
+				// The military screen, opened through the control banner's toggle, shows the manpower side panel, whose enroll button
+				// an empire without empire points can't use; the order is refused.
 				int frames = 0;
-				PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
-				Assert.Equal(PostOrderResponse.PreprocessingFailure, response);
-
-				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-				frames = 0;
-				PlayerLoop.Run(() => (client.Game.Turn == 1 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
-				float manpower = empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
-				float empirePoints = empire.GetPropertyValue(SimulationProperties.Empire.EmpireEmpirePointStock);
-				response = null;
-				player.PostOrder(new OrderEnroll(empire.Index), (sender, e) => response = e.Result);
-				frames = 0;
-				PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
-				Assert.Equal(PostOrderResponse.Processed, response);
-				Assert.Equal(manpower + 10f, empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock));
-				Assert.Equal(empirePoints - 2f, empire.GetPropertyValue(SimulationProperties.Empire.EmpireEmpirePointStock));
-
-				// The military screen's manpower side panel's upgrade button shows the troop management window, where the player picks the
-				// infantry's first upgrade and validates: the empire pays it and takes its descriptor.
 				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
 				MilitaryScreen screen = Gui.GuiService.GetWindow<MilitaryScreen>();
 				Gui.GuiService.GetWindow<GameOverlayWindow>().ControlBanner.TogglesTable.GetChildren<ControlBannerToggle>(true).Single(item => item.Screen == screen)
 					.SendMessage("OnToggleCb", null);
-				frames = 0;
 				PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
 				PlayerLoop.RunFrame();
-				Gui.GuiService.GetWindow<SidePanelsWindow>().GetComponentsInChildren<MilitaryManPowerSidePanel>().Single().SendMessage("OnUpgradeButtonClickCb", null);
+				MilitaryManPowerSidePanel panel = Gui.GuiService.GetWindow<SidePanelsWindow>().GetComponentsInChildren<MilitaryManPowerSidePanel>().Single();
+				Assert.False(panel.EnrollButton.Enable);
+				PostOrderResponse? response = null;
+				player.PostOrder(new OrderEnroll(empire.Index), (sender, e) => response = e.Result);
+				frames = 0;
+				PlayerLoop.Run(() => response != null || ++frames > OrderFrames);
+				Assert.Equal(PostOrderResponse.PreprocessingFailure, response);
+
+				// A turn later the empire holds empire points: the panel's enroll button turns the colonies' growth and 2 empire points
+				// into manpower.
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				frames = 0;
+				PlayerLoop.Run(() => (client.Game.Turn == 1 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+				PlayerLoop.RunFrame();
+				Assert.True(panel.EnrollButton.Enable);
+				float manpower = empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
+				float empirePoints = empire.GetPropertyValue(SimulationProperties.Empire.EmpireEmpirePointStock);
+				panel.SendMessage("OnEnrollButtonClickCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock) != manpower || ++frames > OrderFrames);
+				Assert.Equal(manpower + 10f, empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock));
+				Assert.Equal(empirePoints - 2f, empire.GetPropertyValue(SimulationProperties.Empire.EmpireEmpirePointStock));
+
+				// The panel's upgrade button shows the troop management window, where the player picks the infantry's first upgrade and
+				// validates: the empire pays it and takes its descriptor.
+				panel.SendMessage("OnUpgradeButtonClickCb", null);
 				GroundTroopManagementModalWindow window = Gui.GuiService.GetWindow<GroundTroopManagementModalWindow>();
 				Assert.True(window.Visible);
 				GroundTroopUpgrade upgrade = window.GetComponentsInChildren<GroundTroopUpgrade>().Single(item => item.UpgradeName == "ManpowerUpgradeInfantry1");
