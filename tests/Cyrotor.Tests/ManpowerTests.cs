@@ -7,7 +7,7 @@ namespace Cyrotor.Tests
 {
 	// Manpower: the military screen, opened from the control banner, shows its manpower side panel, whose enroll button (OrderEnroll)
 	// turns the empire's colonies' growth and its empire points into manpower; an empire that can't pay the empire points is refused.
-	// Its upgrade button shows the troop management window, which buys a troop type's upgrade.
+	// Its upgrade button shows the troop management window, which buys a troop type's upgrade and redistributes the troops' weight.
 	[Collection("Unity frame loop")]
 	public class ManpowerTests
 	{
@@ -77,6 +77,24 @@ namespace Cyrotor.Tests
 				Assert.Equal(money - 10f, empire.GetPropertyValue("EmpireMoneyStock"));
 				Assert.Equal(health + 1f, empire.GetPropertyValue("InfantryMaxHealth"));
 				Assert.False(window.Visible);
+
+				// Shown again, the window's tank line takes a share of the troops' weight from the infantry's (its plus button); validated,
+				// the empire pays the tanks' weight cost in manpower and its troops are tanks.
+				panel.SendMessage("OnUpgradeButtonClickCb", null);
+				Assert.True(window.Visible);
+				GroundTroopRepartiter tanks = window.GetComponentsInChildren<GroundTroopRepartiter>().Single(item => item.TroopType == GroundBattleTroopType.Tank);
+				Assert.True(tanks.PlusButton.Enable);
+				tanks.SendMessage("OnPlusButtonCb", null);
+				Assert.True(window.HasRedistribution);
+				Assert.True(window.ValidateButton.Enable);
+				manpower = empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
+				window.SendMessage("OnValidateCb");
+				frames = 0;
+				PlayerLoop.Run(() => empire.GetPropertyValue("TankManpowerWeight") != 0f || ++frames > OrderFrames);
+				Assert.Equal(1f, empire.GetPropertyValue("TankManpowerWeight"));
+				Assert.Equal(0f, empire.GetPropertyValue("InfantryManpowerWeight"));
+				Assert.Equal(1f, empire.GetPropertyValue("TotalManpowerWeight"));
+				Assert.Equal(manpower - 2f, empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock));
 			}
 		}
 	}
