@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Cyrotor.Unity.Framework;
@@ -10,7 +11,7 @@ using static Cyrotor.Tests.Definitions;
 namespace Cyrotor.Tests
 {
 	// A contract between two empires: its terms are edited in negotiation, it is proposed, and
-	// signing it applies the terms of its option to both empires.
+	// signing it applies the terms of its option to both empires; refusing it applies none.
 	[Collection("Unity frame loop")]
 	public class DiplomacyTests
 	{
@@ -127,6 +128,58 @@ namespace Cyrotor.Tests
 				Assert.Same(alliances.FindAllianceOf(player), alliances.FindAllianceOf(ai));
 				Assert.Equal("DiplomaticRelationStateAlliance", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
 				Assert.Equal("DiplomaticRelationStateAlliance", third.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(ai).State.Name.ToString());
+			}
+		}
+
+		// The other empire proposes a peace to the player, its orders posted as its own player's client posts them (the contract
+		// stub, the term, the proposal); the proposal's notification shows in its window, whose refuse button answers it: the
+		// contract is refused and its peace is not applied to either empire.
+		[Fact]
+		public void AContractProposedToThePlayerIsRefusedThroughItsNotification()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				Cyrotor.Unity.Framework.Application.Registry.SetValue("GameSettings/Game/CompetitorCount", "2");
+				GameClient client = program.NewSingleGame(MaximumFrames);
+				MajorEmpire player = client.Game.Empires.OfType<MajorEmpire>().First(), other = client.Game.Empires.OfType<MajorEmpire>().Last();
+				DepartmentOfForeignAffairs foreignAffairs = player.GetAgency<DepartmentOfForeignAffairs>();
+				IEventService events = Services.GetService<IEventService>();
+				events.Notify(new EventEmpireSeen(player, other, other.GetAgency<DepartmentOfTheInterior>().HomeSystem, null));
+				events.Notify(new EventEmpireSeen(other, player, player.GetAgency<DepartmentOfTheInterior>().HomeSystem, null));
+				int frames = 0;
+				PlayerLoop.Run(() => (foreignAffairs.HasMetAnyMajorEmpire && Gui.GuiGameWindowService.GameReady) || ++frames > MaximumFrames);
+
+				DiplomaticContract contract = null;
+				Services.GetService<IDiplomaticContractRepositoryService>().InitializeAndStartContractStub(other, player, ContractStubDefinition.Names.Negotiation, out _, (ready, result, ticket) => contract = ready);
+				PlayerLoop.Run(() => contract != null || ++frames > MaximumFrames);
+				DiplomaticTerm peace = Databases.GetDatabase<DiplomaticTermDefinition>(false).GetValue("ProposePeaceRelation").InstantiateTerm(other, other, player);
+				Assert.Equal(PostOrderResponse.Processed, Post(other.PlayerControllers.Client, new OrderChangeDiplomaticContractTermsCollection(contract, new List<DiplomaticTermChange> { DiplomaticTermChange.Add(peace) }), MaximumFrames));
+				Assert.Equal(PostOrderResponse.Processed, Post(other.PlayerControllers.Client, new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Proposed), MaximumFrames));
+				PlayerLoop.Run(() => Gui.GuiNotificationService.GetNotification<NotificationDiplomaticContractStateChange>() != null || ++frames > MaximumFrames);
+				GuiNotification proposal = Gui.GuiNotificationService.GetNotification<NotificationDiplomaticContractStateChange>();
+				Assert.NotNull(proposal);
+				Gui.GuiNotificationService.ToggleGuiNotification(proposal);
+				DiplomaticInteractionNotificationWindow window = Gui.GuiService.GetWindow<DiplomaticInteractionNotificationWindow>();
+				PlayerLoop.Run(() => window.Visible || ++frames > MaximumFrames);
+				PlayerLoop.RunFrame();
+				Assert.True(window.RefuseButton.Visible);
+				// Both empires are told of the refusal.
+				HashSet<object> told = new HashSet<object>();
+				events.EventRaised += (sender, e) =>
+				{
+					EventDiplomaticContractStateChange change = e.RaisedEvent as EventDiplomaticContractStateChange;
+					if (change != null && change.DiplomaticContract == contract && contract.State == DiplomaticContractState.Refused)
+					{
+						told.Add(change.Empire);
+					}
+				};
+				window.SendMessage("OnRefuseCb", null);
+				PlayerLoop.Run(() => (contract.State != DiplomaticContractState.Proposed && Gui.GuiNotificationService.GetNotification<NotificationDiplomaticContractStateChange>() == null) || ++frames > MaximumFrames);
+				Assert.Equal(DiplomaticContractState.Refused, contract.State);
+				Assert.Null(Gui.GuiNotificationService.GetNotification<NotificationDiplomaticContractStateChange>());
+				Assert.Equal(new HashSet<object> { player, other }, told);
+				Assert.Equal("DiplomaticRelationStateColdWar", foreignAffairs.GetDiplomaticRelation(other).State.Name.ToString());
+				Assert.Equal("DiplomaticRelationStateColdWar", other.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(player).State.Name.ToString());
 			}
 		}
 
