@@ -3105,6 +3105,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
     }
 
     /// <summary>
+    /// The war points that an event of this empire gives (a battle, a blockade...) go to its war.
     /// An empire-seen event ends the handling. For a minor empire with a home system, two more
     /// cases also end it. A curiosity found on the home node starts a relation effect for the
     /// discovering major, scaled by game speed. A resource transfer started or stopped on the home
@@ -3116,6 +3117,11 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         if (scoreProviderEvent != null)
         {
             this.OnScoreProviderEventCaught(scoreProviderEvent);
+        }
+        IWarPointsProvider warPointsProvider = e.RaisedEvent as IWarPointsProvider;
+        if (warPointsProvider != null && ((EmpireEvent)e.RaisedEvent).Empire == base.Empire)
+        {
+            warPointsProvider.TryApplyWarPointsGain();
         }
         this.CheckEventForAllianceRenouncement(e.RaisedEvent);
         EventEmpireSeen eventEmpireSeen = e.RaisedEvent as EventEmpireSeen;

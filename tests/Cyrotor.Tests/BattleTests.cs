@@ -41,6 +41,12 @@ namespace Cyrotor.Tests
 				attack.BuildTargetsList(fleet, ref targets);
 				Assert.Empty(targets);
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderChangeDiplomaticRelationState(empire.Index, enemy.Index, DiplomaticRelationState.Names.Major.War)));
+				// The war's instance, as the declaration of war creates it.
+				OrderCreateWarInstance declaration = new OrderCreateWarInstance();
+				declaration.AttackerEmpireDescriptors.Add(new WarEmpireDescriptor(empire.Index));
+				declaration.DefenderEmpireDescriptors.Add(new WarEmpireDescriptor(enemy.Index));
+				Assert.Equal(PostOrderResponse.Processed, Post(empire.PlayerControllers.Server, declaration));
+				Assert.True(Services.GetService<IDiplomaticWarRepositoryService>().TryGetWarInstanceOpposingEmpires(empire, enemy, out WarInstance war));
 				attack.BuildTargetsList(fleet, ref targets);
 				Assert.Equal(enemyFleet, Assert.Single(targets).Garrison);
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(empire.Index, attack, fleet, targets[0])));
@@ -74,6 +80,10 @@ namespace Cyrotor.Tests
 				Assert.DoesNotContain(enemy.GetAgency<DepartmentOfDefense>().Fleets, item => item.Ships.Contains(enemyShip));
 				Ship ship = Assert.Single(fleet.Ships);
 				Assert.InRange(ship.Health, 1f, ship.MaximumHealth - 1f);
+				// The battle won, the player's group the last survivor, gives the player its war points (BattleWon), the enemy none.
+				Assert.Equal(1, playerGroup.VictoryLevel);
+				Assert.Equal(10f, war.GetWarGroup(empire.Index).GetWarEmpire(empire.Index).WarPoints);
+				Assert.Equal(0f, war.GetWarGroup(enemy.Index).GetWarEmpire(enemy.Index).WarPoints);
 				// The attack ends with its encounter.
 				DepartmentOfLabour labour = empire.GetAgency<DepartmentOfLabour>();
 				PlayerLoop.Run(() => !labour.EntityActions.Any(action => action is AttackFleetAction) || ++frames > MaximumFrames);
@@ -87,6 +97,11 @@ namespace Cyrotor.Tests
 					Gui.GuiNotificationService.ToggleGuiNotification(reportNotification);
 				PlayerLoop.Run(() => report.Visible || ++frames > MaximumFrames);
 				Assert.True(report.Visible);
+				// The turn's end turns the war points into war exhaust: the winner's grows, the loser's falls.
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				PlayerLoop.Run(() => war.GetWarGroup(empire.Index).WarExhaust > 0f || ++frames > MaximumFrames);
+				Assert.True(war.GetWarGroup(empire.Index).WarExhaust > 0f);
+				Assert.True(war.GetWarGroup(enemy.Index).WarExhaust < 0f);
 			}
 		}
 
