@@ -6,7 +6,9 @@ using Xunit;
 namespace Cyrotor.Tests
 {
 	// The pirates of a new game: their power points grow each turn to their next power level, which spawns a lair near each major
-	// empire; a lair spawns a pirate fleet once the turns before the fleet spawn have run out.
+	// empire; a lair spawns a pirate fleet once the turns before the fleet spawn have run out. A pirate mark that the other major
+	// empire puts on the player's home system shows on its label, whose buyout button buys it off: the player pays its cost and
+	// the mark ends with the turn.
 	[Collection("Unity frame loop")]
 	public class PiratesTests
 	{
@@ -18,7 +20,8 @@ namespace Cyrotor.Tests
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
-				GameClient client = program.NewSingleGame(MaximumFrames);
+				// A galaxy of the fleets' fixed seed: in a galaxy of the clock's seed, the player's empire at times got no lair.
+				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
 				PirateEmpire pirates = client.Game.EnumerablePirateEmpires.Single();
 				IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
 				Assert.Empty(service.Lairs);
@@ -38,6 +41,40 @@ namespace Cyrotor.Tests
 				Assert.Equal(service.Lairs.Count, fleets.Length);
 				Assert.All(service.Lairs, lair => Assert.Single(fleets, fleet => fleet.NodePosition.Equals(lair.NodePosition)));
 				Assert.All(fleets, fleet => Assert.Equal("ShipDesignAttack01Sophons", Assert.Single(fleet.Ships).ShipDesign.DefaultName.ToString()));
+
+				// The other major empire marks the player's home system, which its vision shows it, as its player's client posts the
+				// mark (the test acts as that player): the pirates' fleet near the system takes it.
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				MajorEmpire empire = (MajorEmpire)player.Empire;
+				MajorEmpire other = client.Game.EnumerableMajorEmpires.Single(item => item != empire);
+				StarSystemNode home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystemNode;
+				home.Visibility.SetLayer(other, EntityVisibility.Layer.Visible);
+				EntityActionDefinition marking = EntityActionDefinition.GetEntityActionDefinition(AttackSystemPirateDiplomaticAction.ActionDefinitionReference);
+				float otherMoney = other.GetPropertyValue("EmpireMoneyStock");
+				Assert.Equal(PostOrderResponse.Processed, Definitions.Post(player, new OrderEntityAction(other.Index, marking, other, marking.BuildEntityActionContext(other, home)), MaximumFrames));
+				AttackSystemPirateDiplomaticAction mark = service.GetActivePirateMark(other.Index);
+				Assert.Same(mark, home.ActivePirateMark);
+				Assert.Equal(otherMoney - 10f, other.GetPropertyValue("EmpireMoneyStock"));
+				Assert.Equal(5, mark.RemainingTurns);
+				Assert.NotEqual(0, mark.ContenderCount);
+
+				// The mark shows on the home system's label; its buyout button, confirmed in the message box, pays five money a turn
+				// left, and the mark ends as the turn does.
+				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+				StarSystemLabel label = Gui.GuiService.GetWindow<StarSystemLabelsWindow>().GetComponentsInChildren<StarSystemLabel>(true).Single(item => item.GameNode == home);
+				PlayerLoop.Run(() => label.PirateMarkBuyoutButton.Enable || ++frames > MaximumFrames);
+				Assert.True(label.PirateMarkGroup.Visible);
+				float money = empire.GetPropertyValue("EmpireMoneyStock");
+				label.SendMessage("OnPirateMarkBuyoutCb", null);
+				MessageBoxWindow box = Gui.GuiService.GetWindow<MessageBoxWindow>(false);
+				PlayerLoop.Run(() => box.Visible || ++frames > MaximumFrames);
+				box.SendMessage("OnValidateCb");
+				PlayerLoop.Run(() => mark.HasBeenInterrupted || ++frames > MaximumFrames);
+				Assert.Equal(money - 25f, empire.GetPropertyValue("EmpireMoneyStock"));
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				PlayerLoop.Run(() => service.GetActivePirateMark(other.Index) == null || ++frames > MaximumFrames);
+				Assert.Null(home.ActivePirateMark);
+				Assert.Equal(AttackSystemPirateDiplomaticAction.MarkInterruptionCause.BountyPaid, mark.InterruptionCause);
 			}
 		}
 	}
