@@ -44,14 +44,13 @@ namespace Cyrotor.Tests
 
 				// The other major empire marks the player's home system, which its vision shows it, as its player's client posts the
 				// mark (the test acts as that player): the pirates' fleet near the system takes it.
-				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
-				MajorEmpire empire = (MajorEmpire)player.Empire;
+				MajorEmpire empire = (MajorEmpire)Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
 				MajorEmpire other = client.Game.EnumerableMajorEmpires.Single(item => item != empire);
 				StarSystemNode home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystemNode;
 				home.Visibility.SetLayer(other, EntityVisibility.Layer.Visible);
 				EntityActionDefinition marking = EntityActionDefinition.GetEntityActionDefinition(AttackSystemPirateDiplomaticAction.ActionDefinitionReference);
 				float otherMoney = other.GetPropertyValue("EmpireMoneyStock");
-				Assert.Equal(PostOrderResponse.Processed, Definitions.Post(player, new OrderEntityAction(other.Index, marking, other, marking.BuildEntityActionContext(other, home)), MaximumFrames));
+				Assert.Equal(PostOrderResponse.Processed, Definitions.Post(other.PlayerControllers.Client, new OrderEntityAction(other.Index, marking, other, marking.BuildEntityActionContext(other, home)), MaximumFrames));
 				AttackSystemPirateDiplomaticAction mark = service.GetActivePirateMark(other.Index);
 				Assert.Same(mark, home.ActivePirateMark);
 				Assert.Equal(otherMoney - 10f, other.GetPropertyValue("EmpireMoneyStock"));
