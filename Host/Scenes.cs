@@ -1461,6 +1461,26 @@ namespace Host
                 ("MinorRelationInfluenceModifierLine/Icon", "AgePrimitiveImage"), ("MinorRelationInfluenceModifierLine/Label", "AgePrimitiveLabel"),
                 ("MinorRelationInfluenceModifierLine/Tooltip", "AgeTooltip"), ("MinorRelationModifiersTable", "AgeTransform"), ("MinorEmpireInteractionsSW", "AgeControlScrollView"),
                 ("MinorEmpireInteractionsTable", "AgeTransform"), ("MoneyLabel", "AgePrimitiveLabel"), ("EmpirePointLabel", "AgePrimitiveLabel"));
+            // The pirates' diplomacy window (a star system label's diplomacy button on a pirate lair's system): the pirates' power and
+            // standing, their next fleet (its ships and reinforcement thresholds) and their actions' buttons.
+            RegisterWindow("Gui/ThresholdItem", "ThresholdItem", ("ProgressCurrent", "AgeTransform"), ("ProgressOverall", "AgeTransform"), ("Circle", "AgeTransform"),
+                ("CircleTooltip", "AgeTooltip"), ("ThresholdMaxValue", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/PirateDiplomacyActionItem", "PirateDiplomacyActionItem", ("EnableGroup", "AgeTransform"), ("Button", "AgeControlButton"),
+                ("HintButton", "AgeControlButton"), ("TitleLabel", "AgePrimitiveLabel"), ("DescriptionLabel", "AgePrimitiveLabel"), ("ActionImage", "AgePrimitiveImage"),
+                ("CostGroup", "AgeTransform"), ("CostLabel", "AgePrimitiveLabel"), ("PoliticalImpact", "PanelFeaturePoliticalImpact"), ("PoliticalImpact/ImpactSymbol", "AgeTransform"),
+                ("PoliticalImpact/PoliticsLabel", "AgePrimitiveLabel"), ("NoPoliticalImpactGroup", "AgeTransform"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/PirateDiplomacyModalWindow", "PirateDiplomacyModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("PiratePowerGauge", "ProgressCircularGauge"), ("PiratePowerLabel", "AgePrimitiveLabel"), ("StandingGroup", "AgeTransform"),
+                ("StandingLabel", "AgePrimitiveLabel+AgeTooltip"), ("StandingGauge", "BiDirectionalGauge"), ("StandingGauge/PositiveGauge", "AgeTransform+AgePrimitiveImage"),
+                ("StandingGauge/NegativeGauge", "AgeTransform+AgePrimitiveImage"), ("StandingGaugeCursor", "AgePrimitiveImage"), ("StandingGaugeItemPrefab", "Gui/GaugeThresholdItem"),
+                ("StandingGaugeItemsTable", "AgeTransform"), ("PortraitDisplay", "AnimatedPortraitDisplay"), ("NextFleetGroup", "AgeTransform"),
+                ("NextFleetCooldownLabel", "AgePrimitiveLabel"), ("NextFleetHealthLabel", "AgePrimitiveLabel"), ("NextFleetOffenseLabel", "AgePrimitiveLabel"),
+                ("NextFleetDefenseLabel", "AgePrimitiveLabel"), ("ReinforcementThresholdItemPrefab", "Gui/ThresholdItem"), ("ReinforcementsThresholdsTable", "AgeTransform"),
+                ("ReinforcementsThresholdsKeyCircle", "AgeTransform"), ("NoReinforcementsLabel", "AgeTransform"), ("ShipItemTooltipAnchor", "AgeTransform"),
+                ("NextFleetInfoToggle", "AgeControlToggle"), ("NextFleetInfoPanel", "GuiPanel"), ("NextFleetInfoHeaderTable", "AgeTransform"),
+                ("NextFleetInfoModifierSet", "AgeModifierSet"), ("NextFleetCommandPointsLabel", "AgePrimitiveLabel"), ("NextFleetMovementLabel", "AgePrimitiveLabel"),
+                ("NextFleetEstimatedShipItemPrefab", "Gui/ShipItem"), ("NextFleetEstimatedShipsTable", "AgeTransform"), ("PirateActionItemPrefab", "Gui/PirateDiplomacyActionItem"),
+                ("PirateActionsTable", "AgeTransform"), ("MoneyLabel", "AgePrimitiveLabel"), ("EmpirePointLabel", "AgePrimitiveLabel"));
         }
 
         public static void Build(string sceneName)
@@ -1912,6 +1932,8 @@ namespace Host
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = BlankFont,
             ["Gui/ResearchQueueItem/TurnsLabel"] = BlankFont,
+            // The pirates' diplomacy window's next fleet panel, whose height follows its ships' table.
+            ["Gui/PirateDiplomacyModalWindow/NextFleetInfoModifierSet"] = part => ((AgeModifierSet)part).ModifierItems = new[] { Interpolation("AgeTransform", "Height") },
             // The manpower panel's curves, each from its troop type's arc to its row, through the four points that the panel places.
             ["Gui/MilitaryManPowerSidePanel/InfantryCurve"] = ManpowerCurve,
             ["Gui/MilitaryManPowerSidePanel/TankCurve"] = ManpowerCurve,

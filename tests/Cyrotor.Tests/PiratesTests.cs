@@ -1,4 +1,5 @@
 using System.Linq;
+using AI;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 using Xunit;
@@ -8,7 +9,7 @@ namespace Cyrotor.Tests
 	// The pirates of a new game: their power points grow each turn to their next power level, which spawns a lair near each major
 	// empire; a lair spawns a pirate fleet once the turns before the fleet spawn have run out. A pirate mark that the other major
 	// empire puts on the player's home system shows on its label, whose buyout button buys it off: the player pays its cost and
-	// the mark ends with the turn.
+	// the mark ends with the turn. The player's lair's system label opens the pirates' diplomacy window, whose card buys a mark.
 	[Collection("Unity frame loop")]
 	public class PiratesTests
 	{
@@ -74,6 +75,23 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => service.GetActivePirateMark(other.Index) == null || ++frames > MaximumFrames);
 				Assert.Null(home.ActivePirateMark);
 				Assert.Equal(AttackSystemPirateDiplomaticAction.MarkInterruptionCause.BountyPaid, mark.InterruptionCause);
+
+				// The player's lair's system label opens the pirates' diplomacy window, which offers the pirates' actions; its card buys
+				// a pirate mark for money.
+				PirateLair lair = service.Lairs.Single(item => item.TargetEmpireIndex == empire.Index);
+				StarSystemLabel lairLabel = Gui.GuiService.GetWindow<StarSystemLabelsWindow>().GetComponentsInChildren<StarSystemLabel>(true).Single(item => item.GameNode.NodePosition.Equals(lair.NodePosition));
+				lairLabel.SendMessage("OnClickDiplomacyButton", null);
+				PirateDiplomacyModalWindow window = Gui.GuiService.GetWindow<PirateDiplomacyModalWindow>();
+				PlayerLoop.Run(() => window.Visible || ++frames > MaximumFrames);
+				Assert.Same(pirates, window.PirateEmpire);
+				PirateDiplomacyActionItem buy = Assert.Single(window.PirateActionsTable.GetComponentsInChildren<PirateDiplomacyActionItem>());
+				Assert.Equal("BuyPirateMarkAction", buy.EntityActionDefinitionName.ToString());
+				PlayerLoop.Run(() => buy.Button.Enable || ++frames > MaximumFrames);
+				money = empire.GetPropertyValue("EmpireMoneyStock");
+				buy.SendMessage("OnClickCb", null);
+				PlayerLoop.Run(() => empire.GetPropertyValue("PirateMarksStock") > 0f || ++frames > MaximumFrames);
+				Assert.Equal(1f, empire.GetPropertyValue("PirateMarksStock"));
+				Assert.Equal(money - 15f, empire.GetPropertyValue("EmpireMoneyStock"));
 			}
 		}
 	}
