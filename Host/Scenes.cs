@@ -300,6 +300,12 @@ namespace Host
             var notificationPartsWithoutDescription = notificationParts.Where(part => part.Item1 != "DescriptionGroup").ToArray();
             // A plain notification: its title and description (a marketplace event begun, a new government...).
             RegisterWindow("Gui/InformationNotificationWindow", "InformationNotificationWindow", notificationParts);
+            // A pirate mark's end, its mission's report: the cause, the ships destroyed and damaged, the turns blockading, the resources leeched.
+            RegisterWindow("Gui/PirateMissionReportNotificationWindow", "PirateMissionReportNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
+                ("CauseLabel", "AgePrimitiveLabel"), ("MissionReportPanel", "AgeTransform"), ("MissionReportToggle", "AgeControlToggle"),
+                ("DestroyedShipsCountLabel", "AgePrimitiveLabel"), ("DamagedShipsCountLabel", "AgePrimitiveLabel"), ("TurnsSpentBlockadingLabel", "AgePrimitiveLabel"),
+                ("RawLeechedResourcesLine", "AgeTransform"), ("ResourceItemPrefab", "Gui/ResourceItem"), ("RawLeechedResourcesTable", "AgeTransform"),
+                ("RawLeechedResourcesNoneLabel", "AgeTransform"), ("PlayerLeechedResourcesTable", "AgeTransform"), ("PlayerLeechedResourcesNoneLabel", "AgeTransform") }).ToArray());
             RegisterWindow("Gui/EmpireIntroductionNotificationWindow", "EmpireIntroductionNotificationWindow", notificationParts.Concat(new[] {
                 ("DescriptionScrollView", "AgeControlScrollView"), ("DescriptionScrollView/virtualArea", "AgeTransform"), ("PortraitDisplay", "AnimatedPortraitDisplay"),
                 ("EmpireInfoToggle", "AgeControlToggle"), ("EmpireInfoPanel", "NegotiationEmpireInfoPanel"), ("EmpireInfoPanel/TitleLabel", "AgePrimitiveLabel"),
