@@ -1566,6 +1566,8 @@ namespace Host
                 Script(Child(starSystem, "VisionRange"), "DiskRenderer", ("managerIndex", 0), ("writeInFow", false));
                 Script(Child(starSystem, "InfluenceRange"), "DiskRenderer", ("managerIndex", 1), ("writeInFow", false));
                 Script(starSystem, "GalaxyStarSystem", ("SystemManagementCameraAnchor", Child(starSystem, "CameraAnchor").transform));
+                // What a galaxy cursor's click on the system hits (as a pirate mark's targeting cursor's); no selection feedback.
+                Script(starSystem, "GalaxyStarSystemCursorTarget", ("selectorGameObject", Child(starSystem, "Selector")));
                 return starSystem;
             });
             Resources.Register("Fleet", () =>

@@ -9,7 +9,8 @@ namespace Cyrotor.Tests
 	// The pirates of a new game: their power points grow each turn to their next power level, which spawns a lair near each major
 	// empire; a lair spawns a pirate fleet once the turns before the fleet spawn have run out. A pirate mark that the other major
 	// empire puts on the player's home system shows on its label, whose buyout button buys it off: the player pays its cost and
-	// the mark ends with the turn. The player's lair's system label opens the pirates' diplomacy window, whose card buys a mark.
+	// the mark ends with the turn. The player's lair's system label opens the pirates' diplomacy window, whose card buys a mark,
+	// which the game overlay's pirate mark panel places on the other major's home system.
 	[Collection("Unity frame loop")]
 	public class PiratesTests
 	{
@@ -92,6 +93,20 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => empire.GetPropertyValue("PirateMarksStock") > 0f || ++frames > MaximumFrames);
 				Assert.Equal(1f, empire.GetPropertyValue("PirateMarksStock"));
 				Assert.Equal(money - 15f, empire.GetPropertyValue("EmpireMoneyStock"));
+
+				// The game overlay's pirate mark panel takes the mark's targeting cursor; its click on the other major's home system,
+				// which the player sees, marks it.
+				Gui.GuiService.HideWindow(window);
+				PlayerLoop.Run(() => !window.Visible || ++frames > MaximumFrames);
+				PirateMarkInventoryPanel panel = Gui.GuiService.GetWindow<GameOverlayWindow>().PirateMarkPanel;
+				panel.SendMessage("OnClickPirateMarkCb", null);
+				PirateMarkCursor cursor = Assert.IsType<PirateMarkCursor>(Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor);
+				StarSystemNode target = other.GetAgency<DepartmentOfTheInterior>().HomeSystemNode;
+				target.Visibility.SetLayer(empire, EntityVisibility.Layer.Visible);
+				GalaxyStarSystemCursorTarget system = Object.FindObjectsOfType<GalaxyStarSystemCursorTarget>().Single(item => item.GalaxyStarSystem.StarSystemNode == target);
+				((Cyrotor.Unity.View.ICursor)cursor).OnCursorClick(Cyrotor.Unity.Input.Input.MouseButton.Left, new Cyrotor.Unity.View.CursorTarget[] { system });
+				PlayerLoop.Run(() => service.GetActivePirateMark(empire.Index) != null || ++frames > MaximumFrames);
+				Assert.Same(service.GetActivePirateMark(empire.Index), target.ActivePirateMark);
 			}
 		}
 	}
