@@ -44,18 +44,20 @@ namespace Cyrotor.Tests
 				Assert.All(service.Lairs, lair => Assert.Single(fleets, fleet => fleet.NodePosition.Equals(lair.NodePosition)));
 				Assert.All(fleets, fleet => Assert.Equal("ShipDesignAttack01Sophons", Assert.Single(fleet.Ships).ShipDesign.DefaultName.ToString()));
 
-				// The other major empire marks the player's home system, which its vision shows it, as its player's client posts the
-				// mark (the test acts as that player): the pirates' fleet near the system takes it.
+				// The other major empire buys a pirate mark and puts it on the player's home system, which its vision shows it, as its
+				// player's client posts them (the test acts as that player): the pirates' fleet near the system takes it.
 				MajorEmpire empire = (MajorEmpire)Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
 				MajorEmpire other = client.Game.EnumerableMajorEmpires.Single(item => item != empire);
 				StarSystemNode home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystemNode;
 				home.Visibility.SetLayer(other, EntityVisibility.Layer.Visible);
+				EntityActionDefinition buying = EntityActionDefinition.GetEntityActionDefinition("BuyPirateMarkAction");
+				Assert.Equal(PostOrderResponse.Processed, Definitions.Post(other.PlayerControllers.Client, new OrderEntityAction(other.Index, buying, other, buying.BuildEntityActionContext(other, pirates)), MaximumFrames));
+				Assert.Equal(1f, other.GetPropertyValue("PirateMarksStock"));
 				EntityActionDefinition marking = EntityActionDefinition.GetEntityActionDefinition(AttackSystemPirateDiplomaticAction.ActionDefinitionReference);
-				float otherMoney = other.GetPropertyValue("EmpireMoneyStock");
 				Assert.Equal(PostOrderResponse.Processed, Definitions.Post(other.PlayerControllers.Client, new OrderEntityAction(other.Index, marking, other, marking.BuildEntityActionContext(other, home)), MaximumFrames));
 				AttackSystemPirateDiplomaticAction mark = service.GetActivePirateMark(other.Index);
 				Assert.Same(mark, home.ActivePirateMark);
-				Assert.Equal(otherMoney - 10f, other.GetPropertyValue("EmpireMoneyStock"));
+				Assert.Equal(0f, other.GetPropertyValue("PirateMarksStock"));
 				Assert.Equal(5, mark.RemainingTurns);
 				Assert.NotEqual(0, mark.ContenderCount);
 
@@ -107,6 +109,7 @@ namespace Cyrotor.Tests
 				((Cyrotor.Unity.View.ICursor)cursor).OnCursorClick(Cyrotor.Unity.Input.Input.MouseButton.Left, new Cyrotor.Unity.View.CursorTarget[] { system });
 				PlayerLoop.Run(() => service.GetActivePirateMark(empire.Index) != null || ++frames > MaximumFrames);
 				Assert.Same(service.GetActivePirateMark(empire.Index), target.ActivePirateMark);
+				Assert.Equal(0f, empire.GetPropertyValue("PirateMarksStock"));
 			}
 		}
 	}
