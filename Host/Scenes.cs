@@ -303,6 +303,12 @@ namespace Host
             var notificationPartsWithoutDescription = notificationParts.Where(part => part.Item1 != "DescriptionGroup").ToArray();
             // A plain notification: its title and description (a marketplace event begun, a new government...).
             RegisterWindow("Gui/InformationNotificationWindow", "InformationNotificationWindow", notificationParts);
+            // A pirate mark's end, its mission's report: the cause, the ships destroyed and damaged, the turns blockading, the resources leeched.
+            RegisterWindow("Gui/PirateMissionReportNotificationWindow", "PirateMissionReportNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
+                ("CauseLabel", "AgePrimitiveLabel"), ("MissionReportPanel", "AgeTransform"), ("MissionReportToggle", "AgeControlToggle"),
+                ("DestroyedShipsCountLabel", "AgePrimitiveLabel"), ("DamagedShipsCountLabel", "AgePrimitiveLabel"), ("TurnsSpentBlockadingLabel", "AgePrimitiveLabel"),
+                ("RawLeechedResourcesLine", "AgeTransform"), ("ResourceItemPrefab", "Gui/ResourceItem"), ("RawLeechedResourcesTable", "AgeTransform"),
+                ("RawLeechedResourcesNoneLabel", "AgeTransform"), ("PlayerLeechedResourcesTable", "AgeTransform"), ("PlayerLeechedResourcesNoneLabel", "AgeTransform") }).ToArray());
             RegisterWindow("Gui/EmpireIntroductionNotificationWindow", "EmpireIntroductionNotificationWindow", notificationParts.Concat(new[] {
                 ("DescriptionScrollView", "AgeControlScrollView"), ("DescriptionScrollView/virtualArea", "AgeTransform"), ("PortraitDisplay", "AnimatedPortraitDisplay"),
                 ("EmpireInfoToggle", "AgeControlToggle"), ("EmpireInfoPanel", "NegotiationEmpireInfoPanel"), ("EmpireInfoPanel/TitleLabel", "AgePrimitiveLabel"),
@@ -1468,6 +1474,26 @@ namespace Host
                 ("MinorRelationInfluenceModifierLine/Icon", "AgePrimitiveImage"), ("MinorRelationInfluenceModifierLine/Label", "AgePrimitiveLabel"),
                 ("MinorRelationInfluenceModifierLine/Tooltip", "AgeTooltip"), ("MinorRelationModifiersTable", "AgeTransform"), ("MinorEmpireInteractionsSW", "AgeControlScrollView"),
                 ("MinorEmpireInteractionsTable", "AgeTransform"), ("MoneyLabel", "AgePrimitiveLabel"), ("EmpirePointLabel", "AgePrimitiveLabel"));
+            // The pirates' diplomacy window (a star system label's diplomacy button on a pirate lair's system): the pirates' power and
+            // standing, their next fleet (its ships and reinforcement thresholds) and their actions' buttons.
+            RegisterWindow("Gui/ThresholdItem", "ThresholdItem", ("ProgressCurrent", "AgeTransform"), ("ProgressOverall", "AgeTransform"), ("Circle", "AgeTransform"),
+                ("CircleTooltip", "AgeTooltip"), ("ThresholdMaxValue", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/PirateDiplomacyActionItem", "PirateDiplomacyActionItem", ("EnableGroup", "AgeTransform"), ("Button", "AgeControlButton"),
+                ("HintButton", "AgeControlButton"), ("TitleLabel", "AgePrimitiveLabel"), ("DescriptionLabel", "AgePrimitiveLabel"), ("ActionImage", "AgePrimitiveImage"),
+                ("CostGroup", "AgeTransform"), ("CostLabel", "AgePrimitiveLabel"), ("PoliticalImpact", "PanelFeaturePoliticalImpact"), ("PoliticalImpact/ImpactSymbol", "AgeTransform"),
+                ("PoliticalImpact/PoliticsLabel", "AgePrimitiveLabel"), ("NoPoliticalImpactGroup", "AgeTransform"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/PirateDiplomacyModalWindow", "PirateDiplomacyModalWindow+GuiPlayerEmpireChangeNotifier", ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("PiratePowerGauge", "ProgressCircularGauge"), ("PiratePowerLabel", "AgePrimitiveLabel"), ("StandingGroup", "AgeTransform"),
+                ("StandingLabel", "AgePrimitiveLabel+AgeTooltip"), ("StandingGauge", "BiDirectionalGauge"), ("StandingGauge/PositiveGauge", "AgeTransform+AgePrimitiveImage"),
+                ("StandingGauge/NegativeGauge", "AgeTransform+AgePrimitiveImage"), ("StandingGaugeCursor", "AgePrimitiveImage"), ("StandingGaugeItemPrefab", "Gui/GaugeThresholdItem"),
+                ("StandingGaugeItemsTable", "AgeTransform"), ("PortraitDisplay", "AnimatedPortraitDisplay"), ("NextFleetGroup", "AgeTransform"),
+                ("NextFleetCooldownLabel", "AgePrimitiveLabel"), ("NextFleetHealthLabel", "AgePrimitiveLabel"), ("NextFleetOffenseLabel", "AgePrimitiveLabel"),
+                ("NextFleetDefenseLabel", "AgePrimitiveLabel"), ("ReinforcementThresholdItemPrefab", "Gui/ThresholdItem"), ("ReinforcementsThresholdsTable", "AgeTransform"),
+                ("ReinforcementsThresholdsKeyCircle", "AgeTransform"), ("NoReinforcementsLabel", "AgeTransform"), ("ShipItemTooltipAnchor", "AgeTransform"),
+                ("NextFleetInfoToggle", "AgeControlToggle"), ("NextFleetInfoPanel", "GuiPanel"), ("NextFleetInfoHeaderTable", "AgeTransform"),
+                ("NextFleetInfoModifierSet", "AgeModifierSet"), ("NextFleetCommandPointsLabel", "AgePrimitiveLabel"), ("NextFleetMovementLabel", "AgePrimitiveLabel"),
+                ("NextFleetEstimatedShipItemPrefab", "Gui/ShipItem"), ("NextFleetEstimatedShipsTable", "AgeTransform"), ("PirateActionItemPrefab", "Gui/PirateDiplomacyActionItem"),
+                ("PirateActionsTable", "AgeTransform"), ("MoneyLabel", "AgePrimitiveLabel"), ("EmpirePointLabel", "AgePrimitiveLabel"));
         }
 
         public static void Build(string sceneName)
@@ -1547,6 +1573,8 @@ namespace Host
                 Script(Child(starSystem, "VisionRange"), "DiskRenderer", ("managerIndex", 0), ("writeInFow", false));
                 Script(Child(starSystem, "InfluenceRange"), "DiskRenderer", ("managerIndex", 1), ("writeInFow", false));
                 Script(starSystem, "GalaxyStarSystem", ("SystemManagementCameraAnchor", Child(starSystem, "CameraAnchor").transform));
+                // What a galaxy cursor's click on the system hits (as a pirate mark's targeting cursor's); no selection feedback.
+                Script(starSystem, "GalaxyStarSystemCursorTarget", ("selectorGameObject", Child(starSystem, "Selector")));
                 return starSystem;
             });
             Resources.Register("Fleet", () =>
@@ -1921,6 +1949,8 @@ namespace Host
             ["Gui/ResearchQueueItem/TurnsLabel"] = BlankFont,
             // A hero's card's content, which the hero selection window reads for its margins' animations (none).
             ["Gui/HeroDetailedCard/ContentModifier"] = content => ((AgeModifierSet)content).ModifierItems = new AgeModifierItem[0],
+            // The pirates' diplomacy window's next fleet panel, whose height follows its ships' table.
+            ["Gui/PirateDiplomacyModalWindow/NextFleetInfoModifierSet"] = part => ((AgeModifierSet)part).ModifierItems = new[] { Interpolation("AgeTransform", "Height") },
             // The manpower panel's curves, each from its troop type's arc to its row, through the four points that the panel places.
             ["Gui/MilitaryManPowerSidePanel/InfantryCurve"] = ManpowerCurve,
             ["Gui/MilitaryManPowerSidePanel/TankCurve"] = ManpowerCurve,

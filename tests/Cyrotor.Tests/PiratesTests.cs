@@ -1,4 +1,5 @@
 using System.Linq;
+using AI;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 using Xunit;
@@ -8,7 +9,8 @@ namespace Cyrotor.Tests
 	// The pirates of a new game: their power points grow each turn to their next power level, which spawns a lair near each major
 	// empire; a lair spawns a pirate fleet once the turns before the fleet spawn have run out. A pirate mark that the other major
 	// empire puts on the player's home system shows on its label, whose buyout button buys it off: the player pays its cost and
-	// the mark ends with the turn.
+	// the mark ends with the turn. The player's lair's system label opens the pirates' diplomacy window, whose card buys a mark,
+	// which the game overlay's pirate mark panel places on the other major's home system.
 	[Collection("Unity frame loop")]
 	public class PiratesTests
 	{
@@ -42,18 +44,20 @@ namespace Cyrotor.Tests
 				Assert.All(service.Lairs, lair => Assert.Single(fleets, fleet => fleet.NodePosition.Equals(lair.NodePosition)));
 				Assert.All(fleets, fleet => Assert.Equal("ShipDesignAttack01Sophons", Assert.Single(fleet.Ships).ShipDesign.DefaultName.ToString()));
 
-				// The other major empire marks the player's home system, which its vision shows it, as its player's client posts the
-				// mark (the test acts as that player): the pirates' fleet near the system takes it.
+				// The other major empire buys a pirate mark and puts it on the player's home system, which its vision shows it, as its
+				// player's client posts them (the test acts as that player): the pirates' fleet near the system takes it.
 				MajorEmpire empire = (MajorEmpire)Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
 				MajorEmpire other = client.Game.EnumerableMajorEmpires.Single(item => item != empire);
 				StarSystemNode home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystemNode;
 				home.Visibility.SetLayer(other, EntityVisibility.Layer.Visible);
+				EntityActionDefinition buying = EntityActionDefinition.GetEntityActionDefinition("BuyPirateMarkAction");
+				Assert.Equal(PostOrderResponse.Processed, Definitions.Post(other.PlayerControllers.Client, new OrderEntityAction(other.Index, buying, other, buying.BuildEntityActionContext(other, pirates)), MaximumFrames));
+				Assert.Equal(1f, other.GetPropertyValue("PirateMarksStock"));
 				EntityActionDefinition marking = EntityActionDefinition.GetEntityActionDefinition(AttackSystemPirateDiplomaticAction.ActionDefinitionReference);
-				float otherMoney = other.GetPropertyValue("EmpireMoneyStock");
 				Assert.Equal(PostOrderResponse.Processed, Definitions.Post(other.PlayerControllers.Client, new OrderEntityAction(other.Index, marking, other, marking.BuildEntityActionContext(other, home)), MaximumFrames));
 				AttackSystemPirateDiplomaticAction mark = service.GetActivePirateMark(other.Index);
 				Assert.Same(mark, home.ActivePirateMark);
-				Assert.Equal(otherMoney - 10f, other.GetPropertyValue("EmpireMoneyStock"));
+				Assert.Equal(0f, other.GetPropertyValue("PirateMarksStock"));
 				Assert.Equal(5, mark.RemainingTurns);
 				Assert.NotEqual(0, mark.ContenderCount);
 
@@ -74,6 +78,38 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => service.GetActivePirateMark(other.Index) == null || ++frames > MaximumFrames);
 				Assert.Null(home.ActivePirateMark);
 				Assert.Equal(AttackSystemPirateDiplomaticAction.MarkInterruptionCause.BountyPaid, mark.InterruptionCause);
+
+				// The player's lair's system label opens the pirates' diplomacy window, which offers the pirates' actions; its card buys
+				// a pirate mark for money.
+				PirateLair lair = service.Lairs.Single(item => item.TargetEmpireIndex == empire.Index);
+				StarSystemLabel lairLabel = Gui.GuiService.GetWindow<StarSystemLabelsWindow>().GetComponentsInChildren<StarSystemLabel>(true).Single(item => item.GameNode.NodePosition.Equals(lair.NodePosition));
+				lairLabel.SendMessage("OnClickDiplomacyButton", null);
+				PirateDiplomacyModalWindow window = Gui.GuiService.GetWindow<PirateDiplomacyModalWindow>();
+				PlayerLoop.Run(() => window.Visible || ++frames > MaximumFrames);
+				Assert.Same(pirates, window.PirateEmpire);
+				PirateDiplomacyActionItem buy = Assert.Single(window.PirateActionsTable.GetComponentsInChildren<PirateDiplomacyActionItem>());
+				Assert.Equal("BuyPirateMarkAction", buy.EntityActionDefinitionName.ToString());
+				PlayerLoop.Run(() => buy.Button.Enable || ++frames > MaximumFrames);
+				money = empire.GetPropertyValue("EmpireMoneyStock");
+				buy.SendMessage("OnClickCb", null);
+				PlayerLoop.Run(() => empire.GetPropertyValue("PirateMarksStock") > 0f || ++frames > MaximumFrames);
+				Assert.Equal(1f, empire.GetPropertyValue("PirateMarksStock"));
+				Assert.Equal(money - 15f, empire.GetPropertyValue("EmpireMoneyStock"));
+
+				// The game overlay's pirate mark panel takes the mark's targeting cursor; its click on the other major's home system,
+				// which the player sees, marks it.
+				Gui.GuiService.HideWindow(window);
+				PlayerLoop.Run(() => !window.Visible || ++frames > MaximumFrames);
+				PirateMarkInventoryPanel panel = Gui.GuiService.GetWindow<GameOverlayWindow>().PirateMarkPanel;
+				panel.SendMessage("OnClickPirateMarkCb", null);
+				PirateMarkCursor cursor = Assert.IsType<PirateMarkCursor>(Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor);
+				StarSystemNode target = other.GetAgency<DepartmentOfTheInterior>().HomeSystemNode;
+				target.Visibility.SetLayer(empire, EntityVisibility.Layer.Visible);
+				GalaxyStarSystemCursorTarget system = Object.FindObjectsOfType<GalaxyStarSystemCursorTarget>().Single(item => item.GalaxyStarSystem.StarSystemNode == target);
+				((Cyrotor.Unity.View.ICursor)cursor).OnCursorClick(Cyrotor.Unity.Input.Input.MouseButton.Left, new Cyrotor.Unity.View.CursorTarget[] { system });
+				PlayerLoop.Run(() => service.GetActivePirateMark(empire.Index) != null || ++frames > MaximumFrames);
+				Assert.Same(service.GetActivePirateMark(empire.Index), target.ActivePirateMark);
+				Assert.Equal(0f, empire.GetPropertyValue("PirateMarksStock"));
 			}
 		}
 	}
