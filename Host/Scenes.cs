@@ -1486,7 +1486,7 @@ namespace Host
                 ("MainContainer", "AgeTransform"), ("PiratePowerGauge", "ProgressCircularGauge"), ("PiratePowerLabel", "AgePrimitiveLabel"), ("StandingGroup", "AgeTransform"),
                 ("StandingLabel", "AgePrimitiveLabel+AgeTooltip"), ("StandingGauge", "BiDirectionalGauge"), ("StandingGauge/PositiveGauge", "AgeTransform+AgePrimitiveImage"),
                 ("StandingGauge/NegativeGauge", "AgeTransform+AgePrimitiveImage"), ("StandingGaugeCursor", "AgePrimitiveImage"), ("StandingGaugeItemPrefab", "Gui/GaugeThresholdItem"),
-                ("StandingGaugeItemsTable", "AgeTransform"), ("PortraitDisplay", "AnimatedPortraitDisplay"), ("NextFleetGroup", "AgeTransform"),
+                ("StandingGaugeItemsTable", "AgeTransform"), ("PortraitDisplay", "AnimatedPortraitDisplay+AgePrimitiveTexture"), ("NextFleetGroup", "AgeTransform"),
                 ("NextFleetCooldownLabel", "AgePrimitiveLabel"), ("NextFleetHealthLabel", "AgePrimitiveLabel"), ("NextFleetOffenseLabel", "AgePrimitiveLabel"),
                 ("NextFleetDefenseLabel", "AgePrimitiveLabel"), ("ReinforcementThresholdItemPrefab", "Gui/ThresholdItem"), ("ReinforcementsThresholdsTable", "AgeTransform"),
                 ("ReinforcementsThresholdsKeyCircle", "AgeTransform"), ("NoReinforcementsLabel", "AgeTransform"), ("ShipItemTooltipAnchor", "AgeTransform"),
@@ -1494,6 +1494,25 @@ namespace Host
                 ("NextFleetInfoModifierSet", "AgeModifierSet"), ("NextFleetCommandPointsLabel", "AgePrimitiveLabel"), ("NextFleetMovementLabel", "AgePrimitiveLabel"),
                 ("NextFleetEstimatedShipItemPrefab", "Gui/ShipItem"), ("NextFleetEstimatedShipsTable", "AgeTransform"), ("PirateActionItemPrefab", "Gui/PirateDiplomacyActionItem"),
                 ("PirateActionsTable", "AgeTransform"), ("MoneyLabel", "AgePrimitiveLabel"), ("EmpirePointLabel", "AgePrimitiveLabel"));
+            // The portraits' one preset, which the portrait renderers and the pirates' window's portrait display share.
+            Resources.Register("Gui/AnimatedPortraitPresets", () =>
+            {
+                var presets = ScriptableObject.CreateInstance<AnimatedPortraitPresetCollection>();
+                presets.Presets = new() { new AnimatedPortraitPreset("Default") { ViewportSize = new Vector2(256f, 256f) } };
+                return presets;
+            });
+            // The pirates' portrait (AffinityMappingMinorFactionPirates' model): missing art, a blank placeholder with its lip-sync, whose
+            // animator takes the attitude's pose.
+            Resources.Register("Prefabs/Portraits/PiratePortrait", () =>
+            {
+                var portrait = new GameObject("PiratePortrait");
+                Script(portrait, "AnimatedPortrait");
+                Script(portrait, "PiratePortraitLipSync");
+                var lipSync = Child(portrait, "LipSync");
+                lipSync.AddComponent<RogoDigital.Lipsync.LipSync>().gesturesAnimator = lipSync.AddComponent<Animator>();
+                Script(lipSync, "LipSyncAnimatorStateSetter");
+                return portrait;
+            });
         }
 
         public static void Build(string sceneName)
@@ -1706,8 +1725,24 @@ namespace Host
             "GalaxyViewTechniqueLoaderManager" => new (string, object)[] { ("galaxyViewTechniquePrefab", Prefab("GalaxyViewTechnique", "GalaxyViewTechniqueDefault")) },
             "GameManager" => new (string, object)[] { ("GamePrefab", GamePrefab()) },
             "CameraManager" => new (string, object)[] { ("DefaultCamera", WorldCamera()) },
+            "AnimatedPortraitManager" => new (string, object)[] { ("AnimatedPortraitRendererPrefab", PortraitRendererPrefab()) },
             _ => new (string, object)[0],
         };
+
+        // The portraits' renderer, which the portrait manager creates for a preset: its camera draws the portraits into its texture
+        // (nothing is drawn), its blank material shows them.
+        static Transform PortraitRendererPrefab()
+        {
+            Resources.Register("AnimatedPortraitRenderer", () =>
+            {
+                var renderer = new GameObject("AnimatedPortraitRenderer");
+                renderer.AddComponent<Camera>();
+                Script(renderer, "AnimatedPortraitRenderer", ("PresetCollection", Resources.Load<AnimatedPortraitPresetCollection>("Gui/AnimatedPortraitPresets")),
+                    ("FallbackMaterial", new Material("Blank") { name = "Portrait" }));
+                return renderer;
+            });
+            return Resources.Load<GameObject>("AnimatedPortraitRenderer").transform;
+        }
 
         // The game's ancillaries, each on a child of the game prefab, which the game ignites.
         static readonly string[] GameAncillaries =
@@ -1924,8 +1959,9 @@ namespace Host
         // The serialized values that a window's prefab holds on some of its parts (its path and the part's path): a label's font
         // (a blank placeholder) where the code measures text, the animation of a label's text where the code fills its values, the
         // technology screen's viewport, which moves and zooms through its modifier set (its position, then its zoom controller's value),
-        // the end-turn timers' arcs, whose end angle runs down with the time left, the players' list, which fades in and out, and the
-        // options' and the custom faction panel's drop lists and the design window's hulls, which show their items' labels, and the academy's hero cards, which scroll to the chosen one.
+        // the end-turn timers' arcs, whose end angle runs down with the time left, the players' list, which fades in and out, the
+        // options' and the custom faction panel's drop lists and the design window's hulls, which show their items' labels,
+        // the academy's hero cards, which scroll to the chosen one, and the pirates' window's portrait display, which takes the portraits' preset.
         static readonly Action<Component> ManpowerCurve = curve =>
         {
             for (int point = 0; point < 4; point++)
@@ -1950,6 +1986,11 @@ namespace Host
             // A hero's card's content, which the hero selection window reads for its margins' animations (none).
             ["Gui/HeroDetailedCard/ContentModifier"] = content => ((AgeModifierSet)content).ModifierItems = new AgeModifierItem[0],
             // The pirates' diplomacy window's next fleet panel, whose height follows its ships' table.
+            ["Gui/PirateDiplomacyModalWindow/PortraitDisplay"] = display =>
+            {
+                Field(typeof(AnimatedPortraitPresetRef), "collection").SetValue(((AnimatedPortraitDisplay)display).PresetRef, Resources.Load<AnimatedPortraitPresetCollection>("Gui/AnimatedPortraitPresets"));
+                Field(typeof(AnimatedPortraitPresetRef), "presetName").SetValue(((AnimatedPortraitDisplay)display).PresetRef, "Default");
+            },
             ["Gui/PirateDiplomacyModalWindow/NextFleetInfoModifierSet"] = part => ((AgeModifierSet)part).ModifierItems = new[] { Interpolation("AgeTransform", "Height") },
             // The manpower panel's curves, each from its troop type's arc to its row, through the four points that the panel places.
             ["Gui/MilitaryManPowerSidePanel/InfantryCurve"] = ManpowerCurve,

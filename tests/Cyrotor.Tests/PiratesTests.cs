@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using AI;
 using Cyrotor.Unity.Framework;
@@ -9,8 +10,8 @@ namespace Cyrotor.Tests
 	// The pirates of a new game: their power points grow each turn to their next power level, which spawns a lair near each major
 	// empire; a lair spawns a pirate fleet once the turns before the fleet spawn have run out. A pirate mark that the other major
 	// empire puts on the player's home system shows on its label, whose buyout button buys it off: the player pays its cost and
-	// the mark ends with the turn. The player's lair's system label opens the pirates' diplomacy window, whose card buys a mark,
-	// which the game overlay's pirate mark panel places on the other major's home system.
+	// the mark ends with the turn. The player's lair's system label opens the pirates' diplomacy window with its portrait, whose
+	// card buys a mark, which the game overlay's pirate mark panel places on the other major's home system.
 	[Collection("Unity frame loop")]
 	public class PiratesTests
 	{
@@ -83,10 +84,19 @@ namespace Cyrotor.Tests
 				// a pirate mark for money.
 				PirateLair lair = service.Lairs.Single(item => item.TargetEmpireIndex == empire.Index);
 				StarSystemLabel lairLabel = Gui.GuiService.GetWindow<StarSystemLabelsWindow>().GetComponentsInChildren<StarSystemLabel>(true).Single(item => item.GameNode.NodePosition.Equals(lair.NodePosition));
+				// The window opens with no error, its portrait bound: the pirates' lip-sync takes the attitude of their power level (1,
+				// cold: the hostile pose).
+				var errors = new List<string>();
+				UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+				UnityEngine.Application.logMessageReceived += listener;
 				lairLabel.SendMessage("OnClickDiplomacyButton", null);
 				PirateDiplomacyModalWindow window = Gui.GuiService.GetWindow<PirateDiplomacyModalWindow>();
 				PlayerLoop.Run(() => window.Visible || ++frames > MaximumFrames);
+				UnityEngine.Application.logMessageReceived -= listener;
+				Assert.Empty(errors);
 				Assert.Same(pirates, window.PirateEmpire);
+				PiratePortraitLipSync lipSync = Assert.IsType<PiratePortraitLipSync>(window.PortraitDisplay.Portrait.LipSync);
+				Assert.True(lipSync.GetComponentInChildren<LipSyncAnimatorStateSetter>().Animator.GetBool("State_Haine"));
 				PirateDiplomacyActionItem buy = Assert.Single(window.PirateActionsTable.GetComponentsInChildren<PirateDiplomacyActionItem>());
 				Assert.Equal("BuyPirateMarkAction", buy.EntityActionDefinitionName.ToString());
 				PlayerLoop.Run(() => buy.Button.Enable || ++frames > MaximumFrames);
