@@ -1624,6 +1624,13 @@ namespace Host
                 Script(slot, "DockingSlotCursorTarget", ("selectorGameObject", Child(slot, "Selector")));
                 return slot;
             });
+            // The docking slot of an empire's automated fleets (a spaceport's ships) and motherships at a star system.
+            Resources.Register("Prefabs/Game/Dock/DockingSlot", () =>
+            {
+                var slot = new GameObject("DockingSlot");
+                Script(slot, "DockingSlotCursorTarget", ("selectorGameObject", Child(slot, "Selector")));
+                return slot;
+            });
             // A star system's probe slot, stored inactive.
             Resources.Register("Prefabs/Game/Probe/ProbeSlot", () =>
             {

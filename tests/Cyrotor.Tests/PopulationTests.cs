@@ -8,7 +8,7 @@ namespace Cyrotor.Tests
 {
 	// The home system's population: a boost of the empire's population, paid with its luxury, as the population window posts it;
 	// it grows over turns as the registry's growth formula and its growth stock give, and moves between its planets as the planet
-	// cards' drag posts it, where the rules let it.
+	// cards' drag posts it, where the rules let it, and through the spaceport to another system.
 	[Collection("Unity frame loop")]
 	public class PopulationTests
 	{
@@ -55,6 +55,15 @@ namespace Cyrotor.Tests
 				Assert.Equal(PostOrderResponse.PreprocessingFailure, response);
 				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, "Luxury1", out float luxuryLeft));
 				Assert.Equal(luxuryAfter, luxuryLeft);
+
+				// A neighbouring system colonised (an outpost, a colony from the turn's end: the spaceport's destination, below).
+				StarSystemNode node = home.Node.GetNeighbours(empire).OfType<StarSystemNode>().Where(item => !item.Planets.Any(planetItem => planetItem.IsColonized))
+					.OrderBy(item => (item.GalaxyPosition - home.Node.GalaxyPosition).Magnitude).First();
+				response = null;
+				player.PostOrder(new OrderColonize(empire.Index, node.Planets[0].GUID), (sender, e) => response = e.Result);
+				PlayerLoop.Run(() => response != null || ++frames > MaximumFrames);
+				Assert.Equal(PostOrderResponse.Processed, response);
+				ColonizedStarSystem colony = node.Planets[0].ColonizedPlanet.ColonizedStarSystem;
 
 				// A turn's growth fills the growth limit that the registry's formula gives the next population.
 				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
@@ -166,6 +175,37 @@ namespace Cyrotor.Tests
 				Assert.Equal(PostOrderResponse.Processed, response);
 				Assert.Equal(0, target.PopulationCount);
 				Assert.Equal(sourcePopulation - 1 + targetPopulation, homePlanet.PopulationCount);
+
+				// The neighbouring colony: the spaceport panel's destination button shows the system selection window, where the player
+				// validates that system; as the turn ends, the spaceport ships its population in an automated ship, which leaves it in the
+				// system as it arrives there, a turn or more later, and is gone.
+				Assert.Equal(StarSystemState.Colony, colony.State);
+				frames = 0;
+				spaceport.SendMessage("OnDestinationButtonCb", null);
+				SystemSelectionModalWindow selection = Gui.GuiService.GetWindow<SystemSelectionModalWindow>();
+				Assert.True(selection.Visible);
+				PlayerLoop.RunFrame();
+				selection.GuiTable.LinesTable.GetChildren<GuiTableLine>().Single(item => (item.Data as GuiColonizedStarSystem)?.ColonizedStarSystem == colony)
+					.SendMessage("OnLineSelectionCb", null);
+				selection.SendMessage("OnValidateCb", null);
+				PlayerLoop.Run(() => home.Spaceport.CurrentDestination == colony || ++frames > MaximumFrames);
+				Assert.Equal(colony, home.Spaceport.CurrentDestination);
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				PlayerLoop.Run(() => (client.Game.Turn == 2 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				Assert.Equal(0, home.Spaceport.PopulationCount);
+				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+				Fleet ship = Assert.Single(defense.Fleets, item => item.IsAutomated);
+				Assert.Equal(1f, ship.GetPropertyValue(SimulationProperties.Fleet.AutomatedShipPopulationCount));
+				// The colony grows as each turn ends too: its population is read on the frame before the ship's arrival.
+				int colonyPopulationBefore = colony.PopulationCount;
+				for (int turn = 3; turn <= 6 && !ship.Destroyed; turn++)
+				{
+					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+					PlayerLoop.Run(() => ship.Destroyed || ((colonyPopulationBefore = colony.PopulationCount) >= 0 && client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				}
+				Assert.True(ship.Destroyed);
+				Assert.DoesNotContain(ship, defense.Fleets);
+				Assert.Equal(colonyPopulationBefore + 1, colony.PopulationCount);
 			}
 		}
 
