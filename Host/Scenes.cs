@@ -539,8 +539,8 @@ namespace Host
                 ("EmptyMovementsGroup", "AgeTransform"), ("MovementPointsGroup", "AgeTransform"), ("MovementPointsLabel", "AgePrimitiveLabel"),
                 ("MovementPointsIcon", "AgePrimitiveImage+AgeTooltip"), ("HealthGaugeIcon", "AgePrimitiveImage+AgeTooltip"), ("HealthGaugeImage", "AgePrimitiveImage"),
                 ("ActionPointIcon", "AgePrimitiveImage+AgeTooltip"), ("FleetTooltip", "AgeTooltip"), ("BackgroundModifier", "AgeModifierSet"));
-            // A garrison's ship: its selection toggle, icons, title, health gauge and its locked and attached mothership marks.
-            RegisterWindow("Gui/ShipItem", "ShipItem+AgeTooltip", ("SelectionToggle", "AgeControlToggle"), ("Icon", "AgePrimitiveImage"),
+            // A garrison's ship: its selection toggle, drag area, icons, title, health gauge and its locked and attached mothership marks.
+            RegisterWindow("Gui/ShipItem", "ShipItem+AgeTooltip+AgeControlDragArea", ("SelectionToggle", "AgeControlToggle"), ("Icon", "AgePrimitiveImage"),
                 ("RoleIcon", "AgePrimitiveImage+AgeTooltip"), ("MercenaryIcon", "AgePrimitiveImage"), ("Title", "AgePrimitiveLabel"), ("LifeGauge", "AgePrimitiveImage"),
                 ("ShipLockedInGarrisonGroup", "AgeTransform+AgeTooltip"), ("ShipLockedInGarrisonRemainingTurns", "AgePrimitiveLabel"), ("AttachedMothershipGroup", "AgeTransform"));
             RegisterWindow("Gui/GarrisonPanel", "GarrisonPanel", ("ShipTable", "AgeTransform"), ("ShipItemPrefab", "Gui/ShipItem"));
@@ -555,6 +555,9 @@ namespace Host
                 ("FleetsManagementPanel/MergeButton", "AgeControlButton+AgeTooltip"), ("FleetsManagementPanel/DisbandButton", "AgeControlButton+AgeTooltip"),
                 ("FleetsManagementPanel/OtherEmpireBanner", "AgeTransform+AgeTooltip"), ("FleetsManagementPanel/OtherEmpireContent", "AgePrimitiveLabel"),
                 ("HeroAndShipsPanel", "GuiPanel"), ("FleetHeroPanel", "FleetHeroPanel"), ("FleetHeroPanel/HeroShipContainer", "AgeTransform+AgeModifierSet"), ("FleetHeroPanel/HeroTooltip", "AgeTooltip"),
+                ("FleetHeroPanel/AssignUnassignButtons", "AgeTransform+AgeControlButton+AgeTooltip"), ("FleetHeroPanel/AssignUnassignButtons", "AgeTransform+AgeControlButton+AgeTooltip"),
+                ("FleetHeroPanel/AssignIcon", "AgePrimitiveImage"), ("FleetHeroPanel/UnassignIcon", "AgePrimitiveImage"), ("FleetHeroPanel/AssignUnassignButtonTooltip", "AgeTooltip"),
+                ("FleetHeroPanel/HeroImageContainer", "AgeTransform"), ("FleetHeroPanel/HeroPortraitIcon", "AgePrimitiveImage"), ("FleetHeroPanel/HeroShipItemPrefab", "Gui/ShipItem"),
                 ("ShipsManagementPanel", "ShipsManagementPanel"),
                 ("ShipsManagementPanel/GarrisonPanelPrefab", "Gui/GarrisonPanel"), ("ShipsManagementPanel/GarrisonPanelsTable", "AgeTransform"),
                 ("ShipsManagementPanel/GarrisonPanelsScrollView", "AgeControlScrollView"), ("ShipsManagementPanel/GarrisonPanelsScrollView/viewport", "AgeTransform"),
@@ -626,7 +629,14 @@ namespace Host
                 ("HapinessGroup", "HappinessSidePanelItem"), ("HapinessGroup/HappinessValueLabel", "AgePrimitiveLabel"),
                 ("HapinessGroup/HappinessStatusLabel", "AgePrimitiveLabel"), ("HapinessGroup/HappinessTooltip", "AgeTooltip"),
                 ("RebellionGroup", "RebellionGroup"), ("RebellionGroup/RebellionStatusGroup", "AgeTransform"));
-            RegisterWindow("Gui/ColonyHeroSidePanel", "ColonyHeroSidePanel", ("HeroTooltip", "AgeTooltip"), ("ClassTooltip", "AgeTooltip"), ("AffinityTooltip", "AgeTooltip"));
+            // A system's governor: its assign, unassign and inspect buttons, its portrait, and the hero's name, class, affinity, experience and level.
+            RegisterWindow("Gui/ColonyHeroSidePanel", "ColonyHeroSidePanel", ("HeroTooltip", "AgeTooltip"), ("ClassTooltip", "AgeTooltip"), ("AffinityTooltip", "AgeTooltip"),
+                ("NoHeroButton", "AgeControlButton+AgeTooltip"), ("NoHeroPortraitIcon", "AgePrimitiveImage"), ("AssignButton", "AgeControlButton+AgeTooltip"),
+                ("UnassignButton", "AgeControlButton+AgeTooltip"), ("InspectButton", "AgeControlButton"), ("HeroPortraitGroup", "AgeTransform"),
+                ("HeroPortraitIcon", "AgePrimitiveImage"), ("HeroNoGovernorTitle", "AgePrimitiveLabel"), ("HeroInformationGroup", "AgeTransform"),
+                ("HeroNameLabel", "AgePrimitiveLabel"), ("ClassIcon", "AgePrimitiveImage"), ("AffinityIcon", "AgePrimitiveImage"), ("ExperienceGauge", "ProgressCircularGauge"),
+                ("ExperienceGauge/BackgroundGauge", "AgePrimitiveSector"), ("ExperienceGauge/MainGauge", "AgePrimitiveSector"), ("LevelLabel", "AgePrimitiveLabel"),
+                ("UnspentSkillsGroup", "AgeTransform"), ("UnspentSkillsValue", "AgePrimitiveLabel"));
             // A politics' representatives in a system, and its support's gauge.
             RegisterWindow("Gui/SystemRepresentativeItem", "Cyrotor.Unity.Framework.SystemRepresentativeItem+AgeTooltip", ("ClassIcon", "AgePrimitiveImage"),
                 ("ProbabilityLabel", "AgePrimitiveLabel"));

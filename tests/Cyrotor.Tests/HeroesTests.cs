@@ -11,7 +11,8 @@ namespace Cyrotor.Tests
 	// with no skill point, and picked in the skill tree of the hero's inspection window and learnt once a turn's experience has
 	// raised the hero a level, which gives it a point; the academy then assigns the hero to the starting fleet chosen in the fleet
 	// selection window; the home system's hero cell in the empire screen's systems list shows the hero selection window, where the
-	// hero, cooling down, can't be chosen until a turn later, when the player chooses it and it is assigned to the home system.
+	// hero, cooling down, can't be chosen until a turn later, when the player chooses it and it is assigned to the home system; the same
+	// window, shown by the fleets screen's hero panel and then by the star system screen's hero side panel, assigns it to the fleet and back.
 	[Collection("Unity frame loop")]
 	public class HeroesTests
 	{
@@ -181,11 +182,14 @@ namespace Cyrotor.Tests
 					PlayerLoop.Run(() => (empireScreen.Visible && Line() != null) || ++frames > OrderFrames);
 					Line().GetComponentInChildren<GuiTableCellAssignedHero>().SendMessage("OnClickCb", null);
 					Line().SendMessage("OnLineSelectionCb", null);
+					return SelectionCard();
+				}
+				// The selection window's card of the hero (a card an active hero: the academy recruits a second hero as the fifth turn begins).
+				HeroDetailedCard SelectionCard()
+				{
 					Assert.True(selection.Visible);
 					PlayerLoop.RunFrame();
-					HeroDetailedCard shown = Assert.Single(selection.HeroCardsTable.GetChildren<HeroDetailedCard>(true), item => item.GuiHero != null);
-					Assert.Equal(hero, shown.GuiHero.Hero);
-					return shown;
+					return Assert.Single(selection.HeroCardsTable.GetChildren<HeroDetailedCard>(true), item => item.GuiHero?.Hero == hero);
 				}
 				Assert.False(ShowSelection().AgeTransform.Enable);
 				Assert.False(selection.ValidateButton.AgeTransform.Enable);
@@ -194,15 +198,53 @@ namespace Cyrotor.Tests
 				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
 				frames = 0;
 				PlayerLoop.Run(() => (client.Game.Turn == 4 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
-				HeroDetailedCard card = ShowSelection();
-				Assert.True(card.AgeTransform.Enable);
-				card.SendMessage("OnSwitchCb", null);
-				Assert.True(selection.ValidateButton.AgeTransform.Enable);
-				selection.SendMessage("OnValidateCb", null);
+				// The player picks the hero's card in the selection window and validates; the hero is assigned to the assignation.
+				void Choose(HeroDetailedCard card, IHeroAssignation assignation)
+				{
+					Assert.True(card.AgeTransform.Enable);
+					card.SendMessage("OnSwitchCb", null);
+					Assert.True(selection.ValidateButton.AgeTransform.Enable);
+					selection.SendMessage("OnValidateCb", null);
+					frames = 0;
+					PlayerLoop.Run(() => hero.Role.Assignation == assignation || ++frames > OrderFrames);
+					Assert.Equal(assignation, hero.Role.Assignation);
+					Assert.False(selection.Visible);
+				}
+				Choose(ShowSelection(), home);
+
+				// The starting fleet, chosen through its docking slot's label, shows in the fleets screen with its hero panel; a turn later
+				// (the hero's cooldown over) the panel's portrait shows the hero selection window, where the player chooses the hero for the fleet.
+				// (The empire screen closed, the academy screen that it covered is closed through its toggle.)
+				Assert.True(((GuiManager)Gui.GuiService).HandleInput(InputAction.EmpireScreen));
+				PlayerLoop.Run(() => !empireScreen.Visible || ++frames > OrderFrames);
+				toggle.SendMessage("OnToggleCb", null);
+				DockLabel FleetLabel() => Gui.GuiService.GetWindow<DockLabelsWindow>().GetComponentsInChildren<DockLabel>()
+					.SingleOrDefault(item => item.DockingSlot?.GalaxyGarrisons.Any(galaxyGarrison => galaxyGarrison.Garrison == fleet) == true);
 				frames = 0;
-				PlayerLoop.Run(() => hero.Role.Assignation == home || ++frames > OrderFrames);
-				Assert.Equal(home, hero.Role.Assignation);
-				Assert.False(selection.Visible);
+				PlayerLoop.Run(() => FleetLabel() != null || ++frames > OrderFrames);
+				FleetLabel().SendMessage("OnClickCb", null);
+				FleetHeroPanel fleetHero = Gui.GuiService.GetWindow<FleetsScreen>().FleetHeroPanel;
+				frames = 0;
+				PlayerLoop.Run(() => fleetHero.Visible || ++frames > OrderFrames);
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				frames = 0;
+				PlayerLoop.Run(() => (client.Game.Turn == 5 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				fleetHero.SendMessage("OnHeroClickCb");
+				Choose(SelectionCard(), fleet);
+
+				// The home system's star system screen shows its hero side panel, without a governor; a turn later its assign button shows
+				// the hero selection window, where the player chooses the hero for the system.
+				Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(home.Node.GUID);
+				ColonyHeroSidePanel systemHero = Gui.GuiService.GetWindow<SidePanelsWindow>().GetComponentsInChildren<ColonyHeroSidePanel>(true).Single();
+				frames = 0;
+				PlayerLoop.Run(() => systemHero.Visible || ++frames > OrderFrames);
+				PlayerLoop.RunFrame();
+				Assert.True(systemHero.HeroNoGovernorTitle.Visible);
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				frames = 0;
+				PlayerLoop.Run(() => (client.Game.Turn == 6 && client.CurrentState is GameClientState_Turn_Main && systemHero.AssignButton.Enable) || ++frames > MaximumFrames);
+				systemHero.SendMessage("OnAssignCb");
+				Choose(SelectionCard(), home);
 			}
 		}
 	}
