@@ -121,6 +121,8 @@ namespace Cyrotor.Tests
 					new Dictionary<StaticString, int> { ["ShipDesignAttack01Sophons"] = 2 })));
 				Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets.Single(item => item.NodePosition == system.Node.NodePosition);
 				Assert.True(fleet.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) > 0f);
+				// The player's troops are tanks and planes, half the weight each, as the troop management window redistributes it.
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderManageManpower(empire.Index, -1f, 0.5f, 0.5f)));
 
 				// As the ground battle button finds its system: none while the empires are not at war; at war, the fleet besieges the
 				// system, and the button's handler invades it.
@@ -156,6 +158,14 @@ namespace Cyrotor.Tests
 				Assert.Equal("GroundBattleStrategyAttackerDefault", groundBattle.AttackerStrategy.ToString());
 				Assert.Equal(StarSystemState.Lost, system.State);
 				Assert.Contains(interior.ColonizedStarSystems, item => item.Node == system.Node);
+				// The player's tanks and planes deal their damages, as the infantry's: a troop's roll (its type's minimum to maximum
+				// damages, 1) times its multiplier against the enemy's infantry (1).
+				GroundBattleBattleReportRound round = groundBattle.BattleReport.Rounds[0];
+				Assert.Equal(0, round.AttackerInfantryInitCount);
+				Assert.True(round.AttackerTankInitCount > 0);
+				Assert.Equal(round.AttackerTankInitCount, round.AttackerTankToInfantryInflictedDamages);
+				Assert.True(round.AttackerPlaneInitCount > 0);
+				Assert.Equal(round.AttackerPlaneInitCount, round.AttackerPlaneToInfantryInflictedDamages);
 				// The ground battle's report, which its notification shows.
 				GuiNotification reportNotification = null;
 				PlayerLoop.Run(() => (reportNotification = Gui.GuiNotificationService.GetNotification<NotificationGroundBattleReport>()) != null || ++frames > MaximumFrames);
