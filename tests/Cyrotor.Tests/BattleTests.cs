@@ -115,10 +115,12 @@ namespace Cyrotor.Tests
 				Empire empire = (Empire)player.Empire;
 				MajorEmpire enemy = client.Game.Empires.OfType<MajorEmpire>().First(item => item != empire);
 				ColonizedStarSystem system = enemy.GetAgency<DepartmentOfTheInterior>().HomeSystem;
-				// The player's fleet, with its troops, in orbit of the enemy's home system, as the debug cursor spawns one: two ships'
-				// troops against those of the enemy's fleet there, one ship's.
+				// The player's fleet, with its troops, in orbit of the enemy's home system, as the debug cursor spawns one: three ships'
+				// troops against those of the enemy's fleet there, one ship's (its starting fleet holds none).
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCreateFleetFromShipDesignName(empire.Index, system.Node.NodePosition,
-					new Dictionary<StaticString, int> { ["ShipDesignAttack01Sophons"] = 2 })));
+					new Dictionary<StaticString, int> { ["ShipDesignAttack01Sophons"] = 3 })));
+				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCreateFleetFromShipDesignName(enemy.Index, system.Node.NodePosition,
+					new Dictionary<StaticString, int> { ["ShipDesignAttack01Sophons"] = 1 })));
 				Fleet fleet = empire.GetAgency<DepartmentOfDefense>().Fleets.Single(item => item.NodePosition == system.Node.NodePosition);
 				Assert.True(fleet.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) > 0f);
 				// The player's troops are tanks and planes, half the weight each, as the troop management window redistributes it.
@@ -152,20 +154,26 @@ namespace Cyrotor.Tests
 					Gui.GuiNotificationService.ToggleGuiNotification(notification);
 				PlayerLoop.Run(() => setup.Visible || ++frames > MaximumFrames);
 				Assert.True(setup.Visible);
+				// The player doesn't watch the battle (its viewer, GroundBattleScreen, has no galaxy entity), as the window's toggle unticked.
+				setup.WatchBattleToggle.State = false;
+				setup.gameObject.SendMessage("OnSwitchWatchBattleCb", setup.gameObject);
 				setup.gameObject.SendMessage("OnStartBattleCb", setup.gameObject);
+				PlayerLoop.Run(() => groundBattle.BattleReport != null || ++frames > MaximumFrames);
+				// The player's tanks and planes deal their damages, as the infantry's: a troop's roll (its type's minimum to maximum
+				// damages, 1) times its multiplier against each type (1); each kills one of the enemy's infantry, and each of the enemy's
+				// infantry kills a tank and a plane.
+				GroundBattleBattleReportRound round = groundBattle.BattleReport.Rounds[0];
+				Assert.Equal(new[] { 0, 15, 15 }, round.AttackerTroopTypeInitCounts);
+				Assert.Equal(new[] { 10, 0, 0 }, round.DefenderTroopTypeInitCounts);
+				Assert.Equal(15f, round.AttackerTankToInfantryInflictedDamages);
+				Assert.Equal(15f, round.AttackerPlaneToInfantryInflictedDamages);
+				Assert.Equal(new[] { 0, 0, 0 }, round.DefenderTroopTypeFinalCounts);
+				Assert.Equal(new[] { 0, 5, 5 }, round.AttackerTroopTypeFinalCounts);
 				DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
 				PlayerLoop.Run(() => interior.ColonizedStarSystems.Any(item => item.Node == system.Node) || ++frames > MaximumFrames);
 				Assert.Equal("GroundBattleStrategyAttackerDefault", groundBattle.AttackerStrategy.ToString());
 				Assert.Equal(StarSystemState.Lost, system.State);
 				Assert.Contains(interior.ColonizedStarSystems, item => item.Node == system.Node);
-				// The player's tanks and planes deal their damages, as the infantry's: a troop's roll (its type's minimum to maximum
-				// damages, 1) times its multiplier against the enemy's infantry (1).
-				GroundBattleBattleReportRound round = groundBattle.BattleReport.Rounds[0];
-				Assert.Equal(0, round.AttackerInfantryInitCount);
-				Assert.True(round.AttackerTankInitCount > 0);
-				Assert.Equal(round.AttackerTankInitCount, round.AttackerTankToInfantryInflictedDamages);
-				Assert.True(round.AttackerPlaneInitCount > 0);
-				Assert.Equal(round.AttackerPlaneInitCount, round.AttackerPlaneToInfantryInflictedDamages);
 				// The ground battle's report, which its notification shows.
 				GuiNotification reportNotification = null;
 				PlayerLoop.Run(() => (reportNotification = Gui.GuiNotificationService.GetNotification<NotificationGroundBattleReport>()) != null || ++frames > MaximumFrames);
