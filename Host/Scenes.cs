@@ -1646,20 +1646,15 @@ namespace Host
                 Script(hangar, "GalaxyHangar");
                 return hangar;
             });
-            // An empire's docking slot at a star system, where its fleets in orbit show, with its selection's feedback.
-            Resources.Register("Prefabs/Game/Dock/DockingSlotWithHangar", () =>
-            {
-                var slot = new GameObject("DockingSlotWithHangar");
-                Script(slot, "DockingSlotCursorTarget", ("selectorGameObject", Child(slot, "Selector")));
-                return slot;
-            });
-            // The docking slot of an empire's automated fleets (a spaceport's ships) and motherships at a star system.
-            Resources.Register("Prefabs/Game/Dock/DockingSlot", () =>
-            {
-                var slot = new GameObject("DockingSlot");
-                Script(slot, "DockingSlotCursorTarget", ("selectorGameObject", Child(slot, "Selector")));
-                return slot;
-            });
+            // An empire's docking slots at a star system, with their selection's feedback: where its fleets in orbit show, and where
+            // its automated fleets (a spaceport's ships) and motherships show.
+            foreach (var name in new[] { "DockingSlotWithHangar", "DockingSlot" })
+                Resources.Register("Prefabs/Game/Dock/" + name, () =>
+                {
+                    var slot = new GameObject(name);
+                    Script(slot, "DockingSlotCursorTarget", ("selectorGameObject", Child(slot, "Selector")));
+                    return slot;
+                });
             // A star system's probe slot, stored inactive.
             Resources.Register("Prefabs/Game/Probe/ProbeSlot", () =>
             {
@@ -2002,12 +1997,13 @@ namespace Host
             ["Gui/ResearchQueueItem/TurnsLabel"] = BlankFont,
             // A hero's card's content, which the hero selection window reads for its margins' animations (none).
             ["Gui/HeroDetailedCard/ContentModifier"] = content => ((AgeModifierSet)content).ModifierItems = new AgeModifierItem[0],
-            // The pirates' diplomacy window's next fleet panel, whose height follows its ships' table.
+            // The pirates' diplomacy window's portrait display, which takes the portraits' preset.
             ["Gui/PirateDiplomacyModalWindow/PortraitDisplay"] = display =>
             {
                 Field(typeof(AnimatedPortraitPresetRef), "collection").SetValue(((AnimatedPortraitDisplay)display).PresetRef, Resources.Load<AnimatedPortraitPresetCollection>("Gui/AnimatedPortraitPresets"));
                 Field(typeof(AnimatedPortraitPresetRef), "presetName").SetValue(((AnimatedPortraitDisplay)display).PresetRef, "Default");
             },
+            // The pirates' diplomacy window's next fleet panel, whose height follows its ships' table.
             ["Gui/PirateDiplomacyModalWindow/NextFleetInfoModifierSet"] = part => ((AgeModifierSet)part).ModifierItems = new[] { Interpolation("AgeTransform", "Height") },
             // The manpower panel's curves, each from its troop type's arc to its row, through the four points that the panel places.
             ["Gui/MilitaryManPowerSidePanel/InfantryCurve"] = ManpowerCurve,
