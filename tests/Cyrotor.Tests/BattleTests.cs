@@ -47,9 +47,11 @@ namespace Cyrotor.Tests
 				declaration.DefenderEmpireDescriptors.Add(new WarEmpireDescriptor(enemy.Index));
 				Assert.Equal(PostOrderResponse.Processed, Post(empire.PlayerControllers.Server, declaration));
 				Assert.True(Services.GetService<IDiplomaticWarRepositoryService>().TryGetWarInstanceOpposingEmpires(empire, enemy, out WarInstance war));
-				attack.BuildTargetsList(fleet, ref targets);
-				Assert.Equal(enemyFleet, Assert.Single(targets).Garrison);
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(empire.Index, attack, fleet, targets[0])));
+				// At war, the player selects the fleet through its docking slot's label; the fleets screen's attack button, which lists
+				// the enemy's fleet in its orbit, attacks it.
+				FleetActionButtonAttack button = ShowFleetAction<FleetActionButtonAttack>(fleet);
+				Assert.True(button.GetComponent<FleetActionItem>().IsEnabled);
+				button.SendMessage("OnClickCb", null);
 
 				// The encounter: each group's leader joined with the play it can afford.
 				IEncounterRepositoryService encounters = Services.GetService<IEncounterRepositoryService>();
@@ -127,7 +129,7 @@ namespace Cyrotor.Tests
 				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderManageManpower(empire.Index, -1f, 0.5f, 0.5f)));
 
 				// As the ground battle button finds its system: none while the empires are not at war; at war, the fleet besieges the
-				// system, and the button's handler invades it.
+				// system, and the fleets screen's ground battle button, the fleet selected through its docking slot's label, invades it.
 				GroundBattleStarSystemActionDefinition invasion = (GroundBattleStarSystemActionDefinition)EntityActionDefinition.GetEntityActionDefinition(GroundBattleStarSystemAction.ActionDefinitionReference);
 				Assert.Null(invasion.GetFirstSuitableSystem(fleet));
 				Assert.False(system.IsUnderSiege);
@@ -136,7 +138,9 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => system.IsUnderSiege || ++frames > OrderFrames);
 				Assert.True(system.IsUnderSiege);
 				Assert.Same(system, invasion.GetFirstSuitableSystem(fleet));
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(system.Empire.Index, invasion, system, invasion.BuildEntityActionContext(system, fleet))));
+				FleetActionButtonGroundBattle button = ShowFleetAction<FleetActionButtonGroundBattle>(fleet);
+				Assert.True(button.GetComponent<FleetActionItem>().IsEnabled);
+				button.SendMessage("OnClickCb", null);
 
 				// The ground battle: the enemy's strategy, as the AI selects the one its side holds, and the player's, through the set-up
 				// window's start button; the battle resolves and the system passes to the player.
@@ -220,6 +224,22 @@ namespace Cyrotor.Tests
 				Assert.Contains(interior.ColonizedStarSystems, item => item.Node == node);
 				Assert.DoesNotContain(enemy.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, item => item.Node == node && item.State == StarSystemState.Colony);
 			}
+		}
+
+		// The fleet selected through its docking slot's label, as the player clicks it: the fleets screen's action button of that type,
+		// once shown.
+		static T ShowFleetAction<T>(Fleet fleet) where T : FleetActionControl
+		{
+			DockLabel Label() => Gui.GuiService.GetWindow<DockLabelsWindow>().GetComponentsInChildren<DockLabel>()
+				.SingleOrDefault(item => item.DockingSlot?.GalaxyGarrisons.Any(galaxyGarrison => galaxyGarrison.Garrison == fleet) == true);
+			int frames = 0;
+			PlayerLoop.Run(() => Label() != null || ++frames > OrderFrames);
+			Label().SendMessage("OnClickCb", null);
+			FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>();
+			T button = screen.GetComponentsInChildren<T>(true).Single();
+			PlayerLoop.Run(() => (screen.Visible && button.AgeTransform.Visible) || ++frames > OrderFrames);
+			Assert.True(button.AgeTransform.Visible);
+			return button;
 		}
 
 		// The order posted as the player posts it, run to its result.
