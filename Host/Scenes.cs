@@ -555,7 +555,8 @@ namespace Host
                 ("FleetsManagementPanel/MergeButton", "AgeControlButton+AgeTooltip"), ("FleetsManagementPanel/DisbandButton", "AgeControlButton+AgeTooltip"),
                 ("FleetsManagementPanel/OtherEmpireBanner", "AgeTransform+AgeTooltip"), ("FleetsManagementPanel/OtherEmpireContent", "AgePrimitiveLabel"),
                 ("HeroAndShipsPanel", "GuiPanel"), ("FleetHeroPanel", "FleetHeroPanel"), ("FleetHeroPanel/HeroShipContainer", "AgeTransform+AgeModifierSet"), ("FleetHeroPanel/HeroTooltip", "AgeTooltip"),
-                ("FleetHeroPanel/AssignUnassignButtons", "AgeTransform+AgeControlButton+AgeTooltip"),
+                // The hero panel's two assign/unassign buttons, both of which its refresh reads (the second alone for another empire's fleet).
+                ("FleetHeroPanel/AssignUnassignButtons", "AgeTransform+AgeControlButton+AgeTooltip"), ("FleetHeroPanel/AssignUnassignButtons", "AgeTransform+AgeControlButton+AgeTooltip"),
                 ("FleetHeroPanel/AssignIcon", "AgePrimitiveImage"), ("FleetHeroPanel/UnassignIcon", "AgePrimitiveImage"), ("FleetHeroPanel/AssignUnassignButtonTooltip", "AgeTooltip"),
                 ("FleetHeroPanel/HeroImageContainer", "AgeTransform"), ("FleetHeroPanel/HeroPortraitIcon", "AgePrimitiveImage"), ("FleetHeroPanel/HeroShipItemPrefab", "Gui/ShipItem"),
                 ("ShipsManagementPanel", "ShipsManagementPanel"),

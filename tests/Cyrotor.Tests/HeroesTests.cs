@@ -230,7 +230,16 @@ namespace Cyrotor.Tests
 				frames = 0;
 				PlayerLoop.Run(() => (client.Game.Turn == 5 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
 				fleetHero.SendMessage("OnHeroClickCb");
+				// The panel, refreshed with the fleet's hero, shows its unassign icon and enables its assign/unassign buttons, with no error.
+				var errors = new System.Collections.Generic.List<string>();
+				UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+				UnityEngine.Application.logMessageReceived += listener;
 				Choose(SelectionCard(), fleet);
+				frames = 0;
+				PlayerLoop.Run(() => fleetHero.UnassignIcon.Visible || ++frames > OrderFrames);
+				UnityEngine.Application.logMessageReceived -= listener;
+				Assert.Empty(errors);
+				Assert.All(fleetHero.AssignUnassignButtons, button => Assert.True(button.Enable));
 
 				// The home system's star system screen shows its hero side panel, without a governor; a turn later its assign button shows
 				// the hero selection window, where the player chooses the hero for the system.
