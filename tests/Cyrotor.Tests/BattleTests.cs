@@ -99,6 +99,10 @@ namespace Cyrotor.Tests
 					Gui.GuiNotificationService.ToggleGuiNotification(reportNotification);
 				PlayerLoop.Run(() => report.Visible || ++frames > MaximumFrames);
 				Assert.True(report.Visible);
+				// The report shows the player's ship's health after the battle, its gauge short of full.
+				BattleShipItem shipItem = report.GetComponentsInChildren<BattleShipItem>().Single(item => item.GuiBattleShip.ShipData.Ship == ship);
+				Assert.Equal(ship.Health, shipItem.GuiBattleShip.Health);
+				Assert.True(shipItem.LifeGauge.AgeTransform.PercentTop > 0f);
 				// The turn's end turns the war points into war exhaust: the winner's grows, the loser's falls.
 				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
 				PlayerLoop.Run(() => war.GetWarGroup(empire.Index).WarExhaust > 0f || ++frames > MaximumFrames);
