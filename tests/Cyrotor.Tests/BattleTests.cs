@@ -227,6 +227,17 @@ namespace Cyrotor.Tests
 				Assert.Same(home, colony.SystemWhichInfluences);
 				Assert.Contains(interior.ColonizedStarSystems, item => item.Node == node);
 				Assert.DoesNotContain(enemy.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, item => item.Node == node && item.State == StarSystemState.Colony);
+				// The turn after the capture: the capture's notifications show in the notification items' window with no error.
+				var errors = new List<string>();
+				UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+				UnityEngine.Application.logMessageReceived += listener;
+				int next = client.Game.Turn + 1;
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				PlayerLoop.Run(() => (client.Game.Turn == next && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				for (int frame = 0; frame < 60; frame++)
+					PlayerLoop.RunFrame();
+				UnityEngine.Application.logMessageReceived -= listener;
+				Assert.Empty(errors);
 			}
 		}
 
