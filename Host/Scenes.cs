@@ -732,17 +732,25 @@ namespace Host
             RegisterWindow("Gui/ControlBannerToggle", "ControlBannerToggle+AgeTooltip", ("Toggle", "AgeControlToggle"), ("ImageIcon", "AgePrimitiveImage"),
                 ("AdditionalIcon", "AgePrimitiveImage+AgeTooltip"), ("ContextualAlertGroup", "AgeTransform"), ("HighlightTarget", "GuiHighlightShapeTarget"));
             RegisterWindow("Gui/SidePanelsWindow", "SidePanelsWindow", ("SidePanelsTable", "AgeTransform"));
-            RegisterWindow("Gui/GameOverlayWindow", "GameOverlayWindow", ("TopLeftBannersGroup", "AgeTransform"), ("TertiaryGroup", "AgeTransform"),
+            RegisterWindow("Gui/GameOverlayWindow", "GameOverlayWindow+GuiPlayerEmpireChangeNotifier", ("TopLeftBannersGroup", "AgeTransform"), ("TertiaryGroup", "AgeTransform"),
                 ("ControlBanner", "ControlBanner"), ("ControlBanner/TogglesTable", "AgeTransform"), ("ControlBanner/TogglePrefab", "Gui/ControlBannerToggle"),
                 ("ControlBanner/SeparatorPrefab", "Gui/ControlBannerSeparator"),
                 ("EmpireBanner", "EmpireBanner+AgeTooltip"), ("EmpireBanner/MoneyLabel", "AgePrimitiveLabel"), ("EmpireBanner/ManpowerLabel", "AgePrimitiveLabel"),
-                ("EmpireBanner/EmpirePointLabel", "AgePrimitiveLabel"),
+                ("EmpireBanner/EmpirePointLabel", "AgePrimitiveLabel"), ("EmpireBanner/ResearchGroup", "AgeTransform"),
+                ("EmpireBanner/ResearchLabel", "AgePrimitiveLabel+AgeTooltip"), ("EmpireBanner/ResearchBlink", "AgeModifierSet"),
+                ("EmpireBanner/ResearchButton", "AgeControlButton"), ("EmpireBanner/BuyoutButton", "BuyoutButton"),
+                ("EmpireBanner/BuyoutButton/CostLabel", "AgePrimitiveLabel"), ("EmpireBanner/BuyoutButton/Tooltip", "AgeTooltip"),
                 ("StrategicsBanner", "ResourcesPanel"), ("StrategicsBanner/ResourceItemsTable", "AgeTransform"),
                 ("LifeforceStatusPanel", "LifeforceStatusPanel"), ("LifeforceStatusPanel/LifeforceIcon", "AgePrimitiveImage"),
                 ("GeneManagementShortcutPanel", "GeneManagementShortcutPanel"),
                 ("TimeBubbleStockPanel", "TimeBubbleStockPanel"), ("TimeBubbleStockPanel/TimeBubbleTable", "AgeTransform"),
-                ("GoldenAgePanel", "GoldenAgePanel"),
+                ("GoldenAgePanel", "GoldenAgePanel"), ("GoldenAgePanel/GaugeThresholdItem", "Gui/GaugeThresholdItem"),
+                ("GoldenAgePanel/GaugeThresholdTable", "AgeTransform"),
                 ("PirateMarkPanel", "PirateMarkInventoryPanel"), ("PirateMarkPanel/AnimatedTargetingSystemLabel", "AgeModifierSet"),
+                ("PirateMarkPanel/PirateMarkItem", "AgeTransform+AgeTooltip"), ("PirateMarkPanel/TargetSystemLabel", "AgePrimitiveLabel"),
+                ("PirateMarkPanel/TargetedSystemLabelGroup", "AgeTransform"), ("PirateMarkPanel/TargetedSystemLabel", "AgePrimitiveLabel"),
+                ("PirateMarkPanel/TargetedSystemRemainingTurnsLabel", "AgePrimitiveLabel"), ("PirateMarkPanel/ShowLocationButton", "AgeTransform"),
+                ("PirateMarkPanel/ActiveMarkAnimation", "AgeTransform"),
                 ("TopTitlePanel", "TopTitlePanel"), ("TopTitlePanel/TitleGroup", "AgeTransform"), ("TopTitlePanel/TitleLabel", "AgePrimitiveLabel"),
                 ("TopTitlePanel/CloseButton", "AgeControlButton"), ("TopTitlePanel/CloseButtonLabel", "AgePrimitiveLabel"),
                 ("TopTitlePanel/ScanGroup", "AgeTransform+AgeTooltip"), ("TopTitlePanel/ScanLabel", "AgePrimitiveLabel"), ("TopTitlePanel/ScanButton", "AgeControlButton"),
@@ -1994,6 +2002,8 @@ namespace Host
             dropList => "Gui/CustomFactionPanel/" + dropList, dropList => ShowLabels))
         {
             ["Gui/GameOverlayWindow/TopTitlePanel/TitleLabel"] = BlankFont,
+            // The empire banner's buyout button, which pays in empire points.
+            ["Gui/GameOverlayWindow/EmpireBanner/BuyoutButton"] = button => ((BuyoutButton)button).Resource = BuyoutButton.ResourceType.EmpirePoint,
             ["Gui/ResearchQueueItem/TurnsLabel"] = BlankFont,
             // A hero's card's content, which the hero selection window reads for its margins' animations (none).
             ["Gui/HeroDetailedCard/ContentModifier"] = content => ((AgeModifierSet)content).ModifierItems = new AgeModifierItem[0],

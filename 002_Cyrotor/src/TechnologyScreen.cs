@@ -1080,6 +1080,17 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 		activePlayerController.PostOrder(order);
 	}
 
+	// The empire banner's buyout (sent by name): the bought technology leaves the local queue at once, as a dequeued one does;
+	// ResearchQueueChanged later rebuilds it from the department.
+	private void OnBuyout(GuiTechnology2 guiTechnology)
+	{
+		this.GuiTechnologiesQueue.Remove(guiTechnology);
+		if (base.Visible)
+		{
+			this.Dirty = true;
+		}
+	}
+
 	private void OnPlayerEmpireChanged(Empire playerEmpire)
 	{
 		if (this.InspectedEmpire != null)
