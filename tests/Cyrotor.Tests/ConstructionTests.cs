@@ -58,11 +58,15 @@ namespace Cyrotor.Tests
 
 		// A construction is moved and cancelled through its line in the queue panel; a buyout through the line pays the construction's price in
 		// money and completes it as the turn ends; a buyout in empire points, of which the empire has none at the start, is refused;
-		// the improvements window scraps the built improvement.
+		// the improvements window scraps the built improvement for its scrap value in money.
 		[Fact]
 		public void TheQueueCancelsAConstructionABuyoutPaysItsPriceAndCompletesItOneTheEmpireCantAffordIsRefusedAndTheImprovementIsScrapped()
 		{
+			var errors = new System.Collections.Generic.List<string>();
+			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+			UnityEngine.Application.logMessageReceived += listener;
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			try
 			{
 				GameClient client = program.NewSingleGame(MaximumFrames);
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
@@ -126,6 +130,7 @@ namespace Cyrotor.Tests
 
 				// The improvements window, opened from the colony side panel, scraps the selected improvement for its scrap value once confirmed.
 				float scrapValue = DepartmentOfTheTreasury.GetScrapValue(Gui.PlayerEmpire, built);
+				Assert.True(scrapValue > 0f);
 				Assert.True(treasury.TryGetResourceStockValue(Gui.PlayerEmpire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out money));
 				Gui.GuiService.GetWindow<SidePanelsWindow>().GetComponentInChildren<ColonyInfoSidePanel>(true).SendMessage("OnImprovementsCb", null);
 				ImprovementsManagementModalWindow improvements = Gui.GuiService.GetWindow<ImprovementsManagementModalWindow>();
@@ -144,6 +149,12 @@ namespace Cyrotor.Tests
 				Assert.Empty(home.StarSystemImprovements);
 				Assert.True(treasury.TryGetResourceStockValue(Gui.PlayerEmpire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out moneyAfter));
 				Assert.Equal(money + scrapValue, moneyAfter);
+				// No error but Gamesight's.
+				Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
+			}
+			finally
+			{
+				UnityEngine.Application.logMessageReceived -= listener;
 			}
 		}
 	}
