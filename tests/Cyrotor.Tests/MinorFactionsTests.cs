@@ -42,10 +42,13 @@ namespace Cyrotor.Tests
 				EmpireActionButtonMinorDiplomacy[] buttons = window.MinorEmpireInteractionsTable.GetComponentsInChildren<EmpireActionButtonMinorDiplomacy>();
 				Assert.Equal(new[] { "AskForMinorQuestEmpireAction", "AssimilateEmpireAction" }, buttons.Select(item => item.EntityActionDefinitionName.ToString()));
 
-				// Its quest's button begins the minor's quest for the player, its context the minor; the window opened again shows the
-				// quest in progress on that button, which asks for no other while it runs.
+				// Its quest's button, which the server's answer to its check (a quest is available) leaves enabled a few frames on,
+				// begins the minor's quest for the player, its context the minor; the window opened again shows the quest in
+				// progress on that button, which asks for no other while it runs.
 				QuestJournal journal = empire.GetAgency<DepartmentOfInternalAffairs>().QuestJournal;
 				EmpireActionButtonMinorDiplomacy ask = buttons[0];
+				int answer = frames + 100;
+				PlayerLoop.Run(() => ++frames > answer);
 				Assert.True(ask.Button.Enable);
 				ask.SendMessage("OnClickCb", null);
 				PlayerLoop.Run(() => journal.Read(QuestState.InProgress).Any(item => item.QuestDefinition.Category == QuestDefinition.CategoryMinorFaction) || ++frames > MaximumFrames);
