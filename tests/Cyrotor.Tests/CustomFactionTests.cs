@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Cyrotor.Unity.Framework;
@@ -9,7 +10,8 @@ using Xunit;
 namespace Cyrotor.Tests
 {
 	// The custom faction as the player makes it on the new game screen: the faction choice window's Add, Edit and Delete open
-	// the custom faction panel, whose validation saves the faction and its population in the game folder, read back at each start.
+	// the custom faction panel, whose validation saves the faction and its population in the game folder, read back at each start. A game
+	// with it ends its turns with no error.
 	[Collection("Unity frame loop")]
 	public class CustomFactionTests : IDisposable
 	{
@@ -103,6 +105,19 @@ namespace Cyrotor.Tests
 				Faction empireFaction = program.Client.Game.Empires[0].Faction;
 				Assert.Equal("Custom One", empireFaction.LocalizedName);
 				Assert.True(empireFaction.HasTrait("FactionTraitIndustrious"));
+
+				// Its game ends five turns and logs no error: the faction's bailiffs, which each turn's end reads, are in their table.
+				var errors = new List<string>();
+				UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+				UnityEngine.Application.logMessageReceived += listener;
+				for (int turn = 1; turn <= 5; turn++)
+				{
+					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+					PlayerLoop.Run(() => (program.Client.Game.Turn == turn && program.Client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				}
+				UnityEngine.Application.logMessageReceived -= listener;
+				Assert.Equal(5, program.Client.Game.Turn);
+				Assert.Empty(errors);
 			}
 		}
 
