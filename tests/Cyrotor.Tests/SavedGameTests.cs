@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using AI;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 using Xunit;
 
 namespace Cyrotor.Tests
 {
-	// A game saved while it runs, and loaded as the player loads it in the game: the running game is released and the saved one launched.
+	// A game saved while it runs, and loaded as the player loads it in the game: the running game is released and the saved one launched,
+	// its pirates' lairs in place.
 	[Collection("Unity frame loop")]
 	public class SavedGameTests
 	{
@@ -19,23 +23,34 @@ namespace Cyrotor.Tests
 			{
 				using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 				{
-					GameClient client = program.NewSingleGame(MaximumFrames);
+					// A galaxy of the fleets' fixed seed, where the pirates spawn a lair near each major empire as the first turn ends.
+					GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
 					Services.GetService<IEndTurnService>().TryToEndTurn();
 					int frames = 0;
 					PlayerLoop.Run(() => (client.Game.Turn == 1 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
 					int empires = client.Game.Empires.Length;
+					Func<IEnumerable<(int, int)>> lairs = () => Services.GetService<IPiratesManagementService>().Lairs.Select(lair => (lair.EmpireIndex, lair.TargetEmpireIndex)).OrderBy(lair => lair.Item2);
+					(int, int)[] before = lairs().ToArray();
+					Assert.NotEmpty(before);
 					IGameSerializationService saves = Services.GetService<IGameSerializationService>();
 					Exception failure = null;
 					saves.SaveGame("Saved game", "Saved game " + Guid.NewGuid().ToString("N"), GameSaveOptions.None, saved => path = saved, exception => failure = exception);
 					PlayerLoop.Run(() => path != null || failure != null || ++frames > MaximumFrames);
 					Assert.Null(failure);
 
+					var errors = new List<string>();
+					UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+					UnityEngine.Application.logMessageReceived += listener;
 					saves.LoadGame(saves.RetrieveGameSaveDescriptor(path));
 					PlayerLoop.Run(() => (program.Client != client && program.Client?.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+					UnityEngine.Application.logMessageReceived -= listener;
 					Assert.NotSame(client, program.Client);
 					Assert.IsType<GameClientState_Turn_Main>(program.Client.CurrentState);
 					Assert.Equal(1, program.Client.Game.Turn);
 					Assert.Equal(empires, program.Client.Game.Empires.Length);
+					// The lairs load back as lairs, the pirates', each near the empire it was near, and no star system is corrupted.
+					Assert.Equal(before, lairs());
+					Assert.DoesNotContain(errors, message => message.Contains("corrupted"));
 				}
 			}
 			finally

@@ -101,9 +101,13 @@ namespace Cyrotor.Collections
 		{
 		}
 
+		/// <summary>
+		/// Each value keeps its type, so a value of a derived type (a pirate lair among colonised star
+		/// systems) reads back as that type.
+		/// </summary>
 		public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
 		{
-			serializer.SerializeElement<TKey, List<TValue>>("Values", this);
+			serializer.SerializeElement<TKey, List<TValue>>("Values", this, SerializationOption.SerializeTypeName);
 		}
 
 		private void Dispose(bool disposing)
