@@ -13,7 +13,8 @@ namespace UnityEngine
     {
         // The host sets it to the data folder inside the game's folder, as in a player build: dataPath + "/.." is the game's folder.
         public static string dataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Data");
-        public static string persistentDataPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Cyrotor");
+        // Under the user's data folder, which is created as it is asked for (a new user's first start has none yet).
+        public static string persistentDataPath { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Cyrotor");
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static bool isPlaying { get; set; } = true;
         public static bool isEditor => false;
