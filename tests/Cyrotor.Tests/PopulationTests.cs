@@ -21,7 +21,9 @@ namespace Cyrotor.Tests
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
-				GameClient client = program.NewSingleGame(MaximumFrames);
+				// A galaxy of the fleets' fixed seed: in a galaxy of the clock's seed, the home system at times had no neighbouring
+				// system without a colonised planet.
+				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				Empire empire = (Empire)player.Empire;
 				ColonizedStarSystem home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
