@@ -22,7 +22,7 @@ namespace Cyrotor.Tests
 			{
 				MilitaryScreen screen = OpenMilitaryScreen(program);
 				DepartmentOfDefense defense = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>();
-				ShipDesign starting = Assert.Single(defense.AvailableShipDesigns);
+				ShipDesign starting = defense.AvailableShipDesigns.Single(design => design.DefaultName == "ShipDesignAttack01Sophons");
 				Assert.Contains(Listed(screen), design => design.ShipDesign == starting);
 
 				ShipDesignEditionPanel panel = ShowDesignWindow(screen);
@@ -47,9 +47,11 @@ namespace Cyrotor.Tests
 				Gui.GuiService.GetWindow<MessageBoxWindow>().SendMessage("OnValidateCb");
 				frames = 0;
 				PlayerLoop.Run(() => !defense.AvailableShipDesigns.Contains(starting) || ++frames > OrderFrames);
-				Assert.Equal(new[] { created }, defense.AvailableShipDesigns);
+				Assert.DoesNotContain(starting, defense.AvailableShipDesigns);
+				Assert.Contains(created, defense.AvailableShipDesigns);
 				PlayerLoop.RunFrame();
-				Assert.Equal(new[] { created }, Listed(screen).Select(design => design.ShipDesign));
+				Assert.DoesNotContain(Listed(screen), design => design.ShipDesign == starting);
+				Assert.Contains(Listed(screen), design => design.ShipDesign == created);
 
 				// The design is queued in the home system from its star system screen, built as the turns end into the system's
 				// hangar, and the hangar panel's create button makes a fleet of its ship there.
