@@ -1621,6 +1621,15 @@ namespace Host
                 Script(Child(body, "Mesh"), "DashedMeshRenderer");
                 return body;
             });
+            // The module that a fleet's colonisation or expedition flies to its planet or curiosity (ClassColonizationModule,
+            // ClassExpeditionProbe): its mesh and its feedback at the target, blank placeholders.
+            foreach (var name in new[] { "ColonizationModule", "ExpeditionProbe" })
+                Resources.Register(name, () =>
+                {
+                    var module = new GameObject(name);
+                    Script(module, "GalaxyFleetActionModule", ("MeshGroup", Child(module, "Mesh").transform), ("FeedbackGroup", Child(module, "Feedback").transform));
+                    return module;
+                });
             // A planet (ClassPlanet), on its orbit's circle: missing art, blank placeholders.
             Resources.Register("PlanetOrbit", () =>
             {
