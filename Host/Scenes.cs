@@ -611,7 +611,11 @@ namespace Host
                 ("SystemMilitaryStatusLabel", "AgePrimitiveLabel"), ("SystemMilitaryStatusIcon", "AgePrimitiveImage"), ("OwnershipGroup", "AgeTransform"),
                 ("OwnershipTooltip", "AgeTooltip"), ("OwnershipLabel", "AgePrimitiveLabel"), ("SpecialFeaturesTable", "AgeTransform"),
                 ("MothershipsGroup", "AgeTransform"), ("PolicyGroup", "AgeTransform"), ("TemporaryEffectsTable", "AgeTransform"));
-            RegisterWindow("Gui/OutpostInfoSidePanel", "OutpostInfoSidePanel");
+            RegisterWindow("Gui/OutpostInfoSidePanel", "OutpostInfoSidePanel", ("ContentGroup", "AgeTransform"), ("ColonyGroup", "AgeTransform"),
+                ("GrowthSourceName", "AgePrimitiveLabel"), ("TimerGroup", "AgeTransform"), ("ShipTimer", "AgePrimitiveLabel"), ("ShipTimerTooltip", "AgeTooltip"),
+                ("GrowthGroup", "AgeTransform"), ("GrowthEstimation", "AgePrimitiveLabel"), ("ShipCountGroup", "AgeTransform"), ("ShipCount", "AgePrimitiveLabel"),
+                ("HapinessGroup", "HappinessSidePanelItem"), ("HapinessGroup/HappinessValueLabel", "AgePrimitiveLabel"),
+                ("HapinessGroup/HappinessStatusLabel", "AgePrimitiveLabel"), ("HapinessGroup/HappinessTooltip", "AgeTooltip"));
             // A population's count in a system: its bar, symbol and count.
             RegisterWindow("Gui/PopulationCount", "PopulationCount", ("Background", "AgePrimitiveImage"), ("Symbol", "AgePrimitiveImage+AgeModifierSet"),
                 ("Count", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
@@ -799,7 +803,26 @@ namespace Host
             RegisterWindow("Gui/PlanetScanViewWindow", "PlanetScanViewWindow");
             RegisterWindow("Gui/BattleScanViewWindow", "BattleScanViewWindow");
             // The planet labels of the focused star system, in orbit, in its management and in its discovery, following the player's empire.
-            RegisterWindow("Gui/PlanetLabelsWindow_SystemOrbital", "PlanetLabelsWindow_SystemOrbital+GuiPlayerEmpireChangeNotifier");
+            // An orbital planet label: its card (name, size and type, status), its outpost's timer, its yields or score lines, its
+            // anomalies', curiosities' and deposits' tables with their places around the planet, and its buttons (colonise, buy an
+            // outpost, destroy, the minor faction's); a curiosity's item, whose click sends the system's expedition fleet to search it.
+            RegisterWindow("Gui/PlanetOrbitalFeatureContainer", "PlanetOrbitalFeatureContainer");
+            RegisterWindow("Gui/PlanetAnomalyItem", "PlanetAnomalyItem", ("Icon", "AgePrimitiveImage"), ("Title", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/PlanetCuriosityItem", "PlanetCuriosityItem", ("Icon", "AgePrimitiveImage"), ("Title", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            RegisterWindow("Gui/PlanetLabel_SystemOrbital", "PlanetLabel_SystemOrbital", ("PlanetTooltipFrame", "AgeTooltip"), ("PlanetCardBackground", "AgePrimitiveImage"),
+                ("PlanetName", "AgePrimitiveLabel"), ("PlanetSizeAndType", "AgePrimitiveLabel"), ("ColonizeStatus", "AgePrimitiveLabel+AgeTooltip"),
+                ("OutpostTimer", "AgePrimitiveLabel"), ("OutpostTooltip", "AgeTooltip"), ("OutpostCancelIcon", "AgeTransform+AgeTooltip"),
+                ("HuntingGroundsIcon", "AgeTransform+AgeTooltip"), ("FidsiEnumerator", "FidsiEnumerator"), ("FidsiEnumerator/FidsiGroup", "AgeTransform"),
+                ("FidsiEnumerator/FidsiDupletPrefab", "Gui/FidsiDuplet"), ("FidsiScoreLinePrefab", "Gui/FidsScoreLine"), ("FidsiScoreTable", "AgeTransform"),
+                ("OrbitalFeatureContainerPrefab", "Gui/PlanetOrbitalFeatureContainer"), ("OrbitalFeatureContainersTable", "AgeTransform"),
+                ("PlanetAnomaliesTable", "AgeTransform"), ("PlanetAnomalyItemPrefab", "Gui/PlanetAnomalyItem"), ("PlanetCuriositiesTable", "AgeTransform"),
+                ("PlanetCuriosityItemPrefab", "Gui/PlanetCuriosityItem"), ("ResourceDepositsGroup", "AgeTransform"), ("PlanetInfoTooltip", "AgeTooltip"),
+                ("ColonizeButton", "AgeControlButton+AgeTooltip"), ("VodyaniHintButton", "AgeControlButton+AgeTooltip"), ("BuyOutpostButton", "AgeControlButton+AgeTooltip"),
+                ("ColonizeWave", "AgeTransform"), ("BuyOutpostWave", "AgeTransform"), ("ColonizeWithoutResourcesIcon", "AgeTransform"),
+                ("ColonizeWithResourcesIcon", "AgeTransform"), ("DestroyButton", "AgeControlButton+AgeTooltip"), ("MinorFactionButton", "AgeControlButton+AgeTooltip"),
+                ("MinorFactionIcon", "AgePrimitiveImage"), ("PirateLairGroup", "AgeTransform"), ("PirateIcon", "AgePrimitiveImage"));
+            RegisterWindow("Gui/PlanetLabelsWindow_SystemOrbital", "PlanetLabelsWindow_SystemOrbital+GuiPlayerEmpireChangeNotifier", ("StarTooltip", "AgeTooltip"),
+                ("PlanetLabelsContainer", "AgeTransform"), ("PlanetLabelPrefab", "Gui/PlanetLabel_SystemOrbital"));
             // A system management planet label: its yields (or, uncolonised, its score lines), its name, type and size, its tables, its
             // populations' radial enumerators (simple and focused, their markers' sectors), its improvement, buttons and outpost's growth.
             RegisterWindow("Gui/PlanetPopulationMarkerRadial", "PlanetPopulationMarkerRadial", ("Sector", "AgePrimitiveSector"),
@@ -911,7 +934,8 @@ namespace Host
             RegisterWindow("Gui/ProbeLabelsWindow", "ProbeLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ProbeLabelsContainer", "AgeTransform"));
             RegisterWindow("Gui/CoordinationRequestLabelsWindow", "CoordinationRequestLabelsWindow+GuiPlayerEmpireChangeNotifier", ("RequestLabelsContainer", "AgeTransform"));
             RegisterWindow("Gui/HangarLabelsWindow", "HangarLabelsWindow+GuiPlayerEmpireChangeNotifier");
-            RegisterWindow("Gui/WreckedMothershipLabelWindow", "WreckedMothershipLabelWindow+GuiPlayerEmpireChangeNotifier");
+            RegisterWindow("Gui/WreckedMothershipLabelWindow", "WreckedMothershipLabelWindow+GuiPlayerEmpireChangeNotifier", ("TitleGroup", "AgeTransform"),
+                ("TitleLabel", "AgePrimitiveLabel"), ("CuriositiesTable", "AgeTransform"), ("OrbitalFeatureBackgrounds", "AgeTransform"));
             // The technology screen's side panels: the research status (net research, queue) and the key to the technologies' states.
             RegisterWindow("Gui/ResearchStatusSidePanel", "ResearchStatusSidePanel", ("ContentGroup", "AgeTransform"), ("ResearchQueue", "AgeTransform"),
                 ("NetScienceLabel", "AgePrimitiveLabel"), ("NetScienceTooltip", "AgeTooltip"), ("ScienceSurplusGroup", "AgeTransform+AgeTooltip"),
@@ -1584,7 +1608,9 @@ namespace Host
             Script(Child(view, "ShipDesignRenderer"), "ShipDesignRenderer");
             var galaxyView = Child(view, "GalaxyView");
             var overview = Child(galaxyView, "GalaxyOverview");
-            Script(overview, "GalaxyViewCameraController");
+            // Its camera's two zoom steps, the galaxy and a star system, which a click on a system zooms to and recentres on, so
+            // the view focuses the system; its target moves over the whole galaxy.
+            Script(overview, "GalaxyViewCameraController", ("ZoomStepsCount", 2), ("RecenterOnZooming", true), ("DragRadius", 1000f));
             var overviewLevel = Script(overview, "GalaxyViewLevel_GalaxyOverview");
             // The GPU colours of the galaxy's entities, which load as the view starts (GPUColorEvolutionManager.Start).
             Script(Child(galaxyView, "GPUColorEvolution"), "GPUColorEvolutionManager");

@@ -7,7 +7,8 @@ namespace Cyrotor.Tests
 {
 	// Colonisation: a planet of the home system colonised through the colonisation construction that its label's colonise
 	// button queues in the system, which becomes a colonised planet of the system as the construction completes at a turn's end;
-	// a colony ship sent to a neighbouring system colonises a planet there through its fleet's colonisation action.
+	// a colony ship built from the home system's constructibles and sent from the fleets screen to a neighbouring system colonises a
+	// planet there through the colonise button of the planet's orbital label, every turn ending with no error.
 	[Collection("Unity frame loop")]
 	public class ColonisationTests
 	{
@@ -58,48 +59,83 @@ namespace Cyrotor.Tests
 		}
 
 		[Fact]
-		public void AColonyShipSentToANeighbouringSystemColonisesAPlanetThereThroughItsFleetAction()
+		public void AColonyShipBuiltInTheHomeSystemIsSentToANeighbouringSystemAndColonisesAPlanetThereThroughItsLabel()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
 				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
+				System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
+				UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+				UnityEngine.Application.logMessageReceived += listener;
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				Empire empire = (Empire)player.Empire;
 				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
-				Fleet starting = Assert.Single(defense.Fleets);
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCreateFleetFromShipDesignName(empire.Index, starting.Position.NodePosition,
-					new System.Collections.Generic.Dictionary<StaticString, int> { ["ShipDesignColonizer01Sophons"] = 1 })));
-				Fleet fleet = defense.Fleets.Single(item => item != starting);
-				// The nearest neighbouring system that no empire holds.
+				DepartmentOfTheInterior interior = empire.GetAgency<DepartmentOfTheInterior>();
+
+				// The player focuses the home system and clicks the colony ship among the star system screen's constructibles.
+				Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(interior.HomeSystemNode.GUID);
+				StarSystemScreen screen = Gui.GuiService.GetWindow<StarSystemScreen>();
+				System.Func<StarSystemConstructibleItem> colonyShip = () => screen.GetComponentsInChildren<StarSystemConstructibleItem>()
+					.FirstOrDefault(item => item.GuiConstructible is GuiShipDesign design && design.ShipDesign.DefaultName == "ShipDesignColonizer01Sophons");
+				int frames = 0;
+				PlayerLoop.Run(() => (screen.Visible && colonyShip() != null) || ++frames > OrderFrames);
+				colonyShip().SendMessage("OnClickCb", null);
+				ConstructionQueue queue = empire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(interior.HomeSystem);
+				PlayerLoop.Run(() => queue.Length > 0 || ++frames > OrderFrames);
+				// Its hull's cost, 8 of the system's production (4 a turn), takes two turns; the hangar panel's create button makes
+				// its fleet.
+				Hangar hangar = defense.GetHangar(interior.HomeSystem);
+				EndTurns(client, 2, () => hangar.Ships.Count > 0);
+				Ship ship = Assert.Single(hangar.Ships);
+				Assert.Equal("ShipDesignColonizer01Sophons", ship.ShipDesign.DefaultName.ToString());
+				StarSystemHangarPanel hangarPanel = screen.GetComponentInChildren<StarSystemHangarPanel>(true);
+				hangarPanel.SendMessage("OnSelectAllCb", null);
+				hangarPanel.SendMessage("OnCreateCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => hangar.Ships.Count == 0 || ++frames > OrderFrames);
+				Fleet fleet = Assert.Single(defense.Fleets, item => item.Ships.Contains(ship));
+
+				// Back to the galaxy (the screen's close), the player selects the colony fleet through its docking slot's label, and
+				// with the fleets screen shown, the galaxy cursor's move button on the nearest neighbouring system that no empire holds
+				// sends it there.
+				screen.SendMessage("OnTitleCloseCb", null);
+				GalaxyView view = (GalaxyView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
+				frames = 0;
+				PlayerLoop.Run(() => (view.GalaxyViewLevelCurrent is GalaxyViewLevel_GalaxyOverview overview && overview.IsFocused) || ++frames > OrderFrames);
 				StarSystemNode target = fleet.GetGameNode().GetNeighbours(empire).OfType<StarSystemNode>().Where(node => !node.Planets.Any(item => item.IsColonized))
 					.OrderBy(node => (node.GalaxyPosition - fleet.GetGameNode().GalaxyPosition).Magnitude).First();
-				EntityActionDefinition goTo = EntityActionDefinition.GetEntityActionDefinition(GoToFleetActionDefinition.ActionDefinitionReference);
-				GalaxyPath path = Services.GetService<IPathfindingService>().FindPath(fleet, fleet.Position.NextValidNodePosition, target.NodePosition,
-					new PathfindingRequestSettings(fleet.GetPathfindingFlags()));
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(empire.Index, goTo, fleet, goTo.BuildEntityActionContext(fleet, path))));
-				int frames = 0;
-				for (int turn = 1; turn <= Turns && fleet.Position.NodePosition != target.NodePosition; turn++)
-				{
-					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
-				}
+				FleetsTests.Send(fleet, target);
+				EndTurns(client, Turns, () => fleet.Position.NodePosition == target.NodePosition);
 				Assert.Equal(target.NodePosition, fleet.Position.NodePosition);
 
-				// As the system's planet labels colonise with the fleet there: its colonisation action on the planet.
+				// The player clicks the system, whose orbital planet labels show; the first planet's colonise button colonises it
+				// with the colony fleet there (its colonisation action).
 				Planet planet = target.Planets[0];
-				EntityActionDefinition colonize = EntityActionDefinition.GetEntityActionDefinition("ColonizeFleetAction");
-				EntityActionContext context = colonize.BuildEntityActionContext(fleet, planet);
-				Assert.True(colonize.CanBeExecuted(fleet, context, null));
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(empire.Index, colonize, fleet, context)));
-				for (int turn = client.Game.Turn + 1; turn <= client.Game.Turn + Turns && !planet.IsColonized; turn++)
-				{
-					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
-				}
+				PlanetLabel_SystemOrbital label = FleetsTests.Label(target, planet);
+				Assert.True(label.ColonizeButton.AgeTransform.Visible);
+				Assert.True(label.ColonizeButton.Enable);
+				Assert.Same(fleet, label.ColonizeFleet);
+				label.SendMessage("OnColonizePlanetCb");
+				EndTurns(client, Turns, () => planet.IsColonized);
 				Assert.True(planet.IsColonized);
 				Assert.Same(empire, planet.ColonizedPlanet.ColonizedStarSystem.Empire);
 				// The colony ship is spent, and its fleet with it.
 				Assert.DoesNotContain(fleet, defense.Fleets);
+				UnityEngine.Application.logMessageReceived -= listener;
+				// No error is logged, but that the notification windows of the outpost become a colony and of its constellation's
+				// event are missing (their issue's).
+				Assert.Empty(errors.Where(error => !error.Contains("OutpostToColonyNotificationWindow") && !error.Contains("ConstellationEventNotificationWindow")));
+			}
+		}
+
+		// The end turn button pressed turn after turn, each turn run to its next one, until the condition holds or the turns are spent.
+		static void EndTurns(GameClient client, int turns, System.Func<bool> done)
+		{
+			int frames = 0;
+			for (int turn = client.Game.Turn + 1, last = client.Game.Turn + turns; turn <= last && !done(); turn++)
+			{
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
 			}
 		}
 

@@ -5,9 +5,9 @@ using Xunit;
 
 namespace Cyrotor.Tests
 {
-	// Fleets: the starting fleet selected and shown on the fleets screen; two fleets merged and one split; the starting fleet sent to a neighbouring star system by the go-to action that the galaxy cursor posts, which it
-	// reaches over turns and explores, where its expedition discovers a curiosity and an outpost is then bought; a node that the empire
-	// knows no way to can't be a fleet's destination.
+	// Fleets: the starting fleet selected and shown on the fleets screen; two fleets merged and one split; a fleet sent from the fleets screen to a neighbouring star system by the galaxy cursor's move, which it
+	// reaches over turns and explores, where its expedition, sent through the curiosity's item on the system's planet label, discovers a curiosity, and
+	// an outpost is then bought through a planet label's button; a node that the empire knows no way to can't be a fleet's destination.
 	[Collection("Unity frame loop")]
 	public class FleetsTests
 	{
@@ -23,6 +23,8 @@ namespace Cyrotor.Tests
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
+				// The player's faction buys outposts with money (as the faction choice window keeps it in the registry: FactionLumeris).
+				Cyrotor.Unity.Framework.Application.Registry.SetValue(Cyrotor.Game.GameSettingManager.CompetitorSlotRegistryPathPrefix + "0/Faction", "FactionLumeris");
 				GameClient client = program.NewSingleGame(MaximumFrames, GalaxySeed);
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				Empire empire = (Empire)player.Empire;
@@ -51,15 +53,8 @@ namespace Cyrotor.Tests
 					.OrderBy(node => (node.GalaxyPosition - fleet.GetGameNode().GalaxyPosition).Magnitude).First();
 				EntityExploration.State before = target.Exploration.GetState(empire);
 
-				// As the galaxy cursor moves the fleet: the fleet's path to the node, in the go-to action's context, posted.
-				EntityActionDefinition goTo = EntityActionDefinition.GetEntityActionDefinition(GoToFleetActionDefinition.ActionDefinitionReference);
-				IPathfindingService pathfinding = Services.GetService<IPathfindingService>();
-				GalaxyPath path = pathfinding.FindPath(fleet, fleet.Position.NextValidNodePosition, target.NodePosition, new PathfindingRequestSettings(fleet.GetPathfindingFlags()));
-				Assert.NotNull(path);
-				EntityActionContext context = goTo.BuildEntityActionContext(fleet, path);
-				Assert.True(goTo.CanBeExecuted(fleet, context, null));
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(empire.Index, goTo, fleet, context)));
-
+				// The fleet sent from the fleets screen, as the galaxy cursor moves it.
+				Send(fleet, target);
 				frames = 0;
 				for (int turn = 1; turn <= Turns && fleet.Position.NodePosition != target.NodePosition; turn++)
 				{
@@ -70,15 +65,18 @@ namespace Cyrotor.Tests
 				Assert.Equal(target.NodePosition, fleet.Position.NodePosition);
 				Assert.True(target.Exploration.GetState(empire) > before);
 
-				// The system's second planet holds the generator's anomaly and curiosity; the fleet's expedition, posted as the
-				// curiosity's item on the planet's label posts it, discovers the curiosity, whose effect gives money.
+				// The system's second planet holds the generator's anomaly and curiosity; the player clicks the system, and the
+				// curiosity's item on that planet's orbital label sends the fleet's expedition, which discovers the curiosity, whose
+				// effect gives money.
 				DepartmentOfTheTreasury treasury = empire.GetAgency<DepartmentOfTheTreasury>();
 				Planet second = ((StarSystemNode)target).Planets[1];
 				Assert.Equal("AnomalyHarmless", Assert.Single(second.Anomalies).AnomalyName.ToString());
 				Curiosity curiosity = Assert.Single(second.Curiosities);
 				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float money));
-				EntityActionDefinition expedition = EntityActionDefinition.GetEntityActionDefinition(ExpeditionFleetActionDefinition.ActionDefinitionReference);
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderEntityAction(empire.Index, expedition, fleet, expedition.BuildEntityActionContext(fleet, curiosity))));
+				PlanetCuriosityItem curiosityItem = Assert.Single(Label((StarSystemNode)target, second).PlanetCuriositiesTable.GetChildren<PlanetCuriosityItem>(true));
+				Assert.Same(curiosity, curiosityItem.GuiCuriosity.Curiosity);
+				Assert.True(curiosityItem.AgeTransform.Enable);
+				curiosityItem.SendMessage("OnExploreCuriosityCb");
 				frames = 0;
 				PlayerLoop.Run(() => second.Curiosities.Count == 0 || ++frames > OrderFrames);
 				Assert.Empty(second.Curiosities);
@@ -94,9 +92,15 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => (window.Visible && window.GetComponentsInChildren<CuriosityEffectItem>().Any()) || ++frames > OrderFrames);
 				Assert.StartsWith("+30 ", Assert.Single(window.GetComponentsInChildren<CuriosityEffectItem>()).EffectLabel.Text);
 
-				// An outpost bought with money on a planet of the system explored, as its label's buy button posts it.
+				// An outpost bought with money on the system's first planet through its label's buy outpost button.
 				Planet planet = ((StarSystemNode)target).Planets[0];
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderColonizeWithDust(empire.Index, planet.GUID)));
+				PlanetLabel_SystemOrbital planetLabel = Label((StarSystemNode)target, planet);
+				Assert.False(planetLabel.ColonizeButton.AgeTransform.Visible);
+				Assert.True(planetLabel.BuyOutpostButton.AgeTransform.Visible);
+				Assert.True(planetLabel.BuyOutpostButton.Enable);
+				planetLabel.SendMessage("OnBuyOutpostCb");
+				frames = 0;
+				PlayerLoop.Run(() => planet.IsColonized || ++frames > OrderFrames);
 				Assert.Equal(StarSystemState.Outpost, planet.ColonizedPlanet.ColonizedStarSystem.State);
 				Assert.True(treasury.TryGetResourceStockValue(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float moneyAfter));
 				Assert.Equal(money - DepartmentOfTheTreasury.GetOutpostBuyoutCost(planet, empire), moneyAfter);
@@ -124,6 +128,43 @@ namespace Cyrotor.Tests
 				GalaxyPath path = new GalaxyPath(new[] { fleet.Position.NextValidNodePosition, unknown.NodePosition }, 1f, settings, fleet.GeneratePathfindingData());
 				Assert.Equal(PostOrderResponse.PreprocessingFailure, Post(player, new OrderEntityAction(empire.Index, goTo, fleet, goTo.BuildEntityActionContext(fleet, path))));
 			}
+		}
+
+		// The fleet selected through its docking slot's label and its line on the fleets screen, and with the screen shown, the
+		// galaxy cursor's move button pressed and released on the node's star system: the fleet's go-to posted, run to its result.
+		internal static void Send(Fleet fleet, GameNode node)
+		{
+			System.Func<DockLabel> dockLabel = () => Gui.GuiService.GetWindow<DockLabelsWindow>().GetComponentsInChildren<DockLabel>()
+				.SingleOrDefault(item => item.DockingSlot != null && item.DockingSlot.GalaxyGarrisons.Any(galaxyGarrison => galaxyGarrison.Garrison == fleet));
+			int frames = 0;
+			PlayerLoop.Run(() => dockLabel() != null || ++frames > OrderFrames);
+			dockLabel().SendMessage("OnClickCb", null);
+			FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>();
+			PlayerLoop.Run(() => (screen.Visible && screen.GetComponentsInChildren<FleetLine>().Any(line => line.GuiGarrison.Garrison == fleet)) || ++frames > OrderFrames);
+			screen.GetComponentsInChildren<FleetLine>().Single(line => line.GuiGarrison.Garrison == fleet).SendMessage("OnToggleCb", null);
+			Assert.Equal(new Garrison[] { fleet }, screen.SelectedGarrisons);
+			Cyrotor.Unity.View.ICursor cursor = Assert.IsAssignableFrom<GalaxyGarrisonCursor>(Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor);
+			Cyrotor.Unity.View.CursorTarget[] targets = { Object.FindObjectsOfType<GalaxyStarSystemCursorTarget>().Single(item => item.GalaxyStarSystem.StarSystemNode == node) };
+			cursor.OnCursorDown(Cyrotor.Unity.Input.Input.MouseButton.Right, targets);
+			cursor.OnCursorUp(Cyrotor.Unity.Input.Input.MouseButton.Right, targets);
+			PlayerLoop.Run(() => fleet.Path != null || ++frames > OrderFrames);
+			Assert.NotNull(fleet.Path);
+		}
+
+		// The node's star system clicked with the galaxy cursor, which zooms in on it until the view focuses it: the planet's label
+		// among the system's orbital planet labels, shown and refreshed.
+		internal static PlanetLabel_SystemOrbital Label(StarSystemNode node, Planet planet)
+		{
+			Cyrotor.Unity.View.ICursor cursor = Assert.IsAssignableFrom<GalaxyCursor>(Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor);
+			cursor.OnCursorClick(Cyrotor.Unity.Input.Input.MouseButton.Left,
+				new Cyrotor.Unity.View.CursorTarget[] { Object.FindObjectsOfType<GalaxyStarSystemCursorTarget>().Single(item => item.GalaxyStarSystem.StarSystemNode == node) });
+			PlanetLabelsWindow_SystemOrbital labels = Gui.GuiService.GetWindow<PlanetLabelsWindow_SystemOrbital>();
+			System.Func<PlanetLabel_SystemOrbital> label = () => labels.GetComponentsInChildren<PlanetLabel_SystemOrbital>().FirstOrDefault(item => item.Planet == planet && item.Shown);
+			int frames = 0;
+			PlayerLoop.Run(() => (labels.Visible && label() != null) || ++frames > OrderFrames);
+			PlayerLoop.RunFrame();
+			Assert.NotNull(label());
+			return label();
 		}
 
 		// The order posted as the player posts it, run to its result.
