@@ -188,7 +188,8 @@ namespace Host
             // The debug keys' window, which the debug overlay shows with its main menu.
             RegisterWindow("Gui/DebugUIGlobalButtonWindow", "DebugUIGlobalButtonWindow");
             // The movies' window (no movie opens); the score screen at a game's end or from the journal: its first panel slot empty, the second the scores (an empire's toggle
-            // each, its score, rank and trivia, the statistics' graphs); the journal, the finished games' table.
+            // each, its score, rank and trivia, the statistics' graphs: a line an empire,
+            // a toggle a figure, the axes' marks); the journal, the finished games' table.
             RegisterWindow("Gui/CutsceneModalWindow", "CutsceneModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("SubtitleBackdrop", "AgePrimitiveImage"), ("CutsceneSubtitle", "AgePrimitiveLabel"), ("VideoFrame", "AgePrimitiveAVProMovie"),
                 ("OverlayGroup", "AgeTransform"), ("AVProMovie", "AgePrimitiveAVProMovie"));
@@ -196,6 +197,9 @@ namespace Host
                 ("Icon", "AgePrimitiveImage"), ("WinnerIcon", "AgeTransform"), ("Label", "AgePrimitiveLabel"), ("NoOneImage", "AgePrimitiveImage"));
             RegisterWindow("Gui/VictoryScreenTriviaItem", "VictoryScreenTriviaItem+AgeTooltip", ("TitleLabel", "AgePrimitiveLabel"), ("StillImage", "AgePrimitiveImage"),
                 ("AnimatedImage", "AnimatedPortraitDisplay"), ("DescriptionLabel", "AgePrimitiveLabel"), ("DescriptionUnit", "AgePrimitiveImage"));
+            RegisterWindow("Gui/VictoryScreenFigureToggle", "VictoryScreenFigureToggle+AgeTooltip", ("Toggle", "AgeControlToggle"), ("Label", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/VictoryScreenGraph", "VictoryScreenGraph", ("Polyline", "AgePrimitivePolyline"));
+            RegisterWindow("Gui/VictoryScreenGraphStep", "VictoryScreenGraphStep", ("Label", "AgePrimitiveLabel"));
             RegisterWindow("Gui/VictoryScreen", "VictoryScreen", ("BackgroundImage", "AgePrimitiveImage"), ("ScreenSelection", "GuiRadioGroup"),
                 ("ScreenSelection/TogglesTable", "AgeTransform"), ("BackToMenuButton", "AgeTransform"), ("BackToJournalButton", "AgeTransform"),
                 ("GoToJournalButton", "AgeTransform"), ("WatchVideoButton", "AgeTransform"), ("Panels", null), ("Panels", "VictoryScreenScoresPanel"),
@@ -205,11 +209,11 @@ namespace Host
                 ("Panels/FactionAnimatedPortrait", "AnimatedPortraitDisplay"), ("Panels/ScoreLabel", "AgePrimitiveLabel"), ("Panels/RankLabel", "AgePrimitiveLabel"),
                 ("Panels/LoreResumeLabel", "AgePrimitiveLabel"), ("Panels/TriviasGroup", "AgeTransform"), ("Panels/TriviasTable", "AgeTransform"),
                 ("Panels/TriviaPrefab", "Gui/VictoryScreenTriviaItem"), ("Panels/Graphs", "VictoryScreenGraphSection"),
-                ("Panels/Graphs/FigureTogglesTable", "AgeTransform"), ("Panels/Graphs/FigureSelector", "GuiRadioGroup"),
+                ("Panels/Graphs/FigureTogglesTable", "AgeTransform"), ("Panels/Graphs/FigureTogglePrefab", "Gui/VictoryScreenFigureToggle"), ("Panels/Graphs/FigureSelector", "GuiRadioGroup"),
                 ("Panels/Graphs/FigureSelector/TogglesTable", "AgeTransform"), ("Panels/Graphs/HistorySection", "AgeTransform"),
-                ("Panels/Graphs/NotEnoughDataLabel", "AgePrimitiveLabel"), ("Panels/Graphs/GraphsGroup", "AgeTransform"),
-                ("Panels/Graphs/XAxis", "GuiGraphAxis"), ("Panels/Graphs/XAxis/StepsGroup", "AgeTransform"),
-                ("Panels/Graphs/YAxis", "GuiGraphAxis"), ("Panels/Graphs/YAxis/StepsGroup", "AgeTransform"));
+                ("Panels/Graphs/NotEnoughDataLabel", "AgePrimitiveLabel"), ("Panels/Graphs/GraphsGroup", "AgeTransform"), ("Panels/Graphs/GraphsPrefab", "Gui/VictoryScreenGraph"),
+                ("Panels/Graphs/XAxis", "GuiGraphAxis"), ("Panels/Graphs/XAxis/StepsGroup", "AgeTransform"), ("Panels/Graphs/XAxis/StepPrefab", "Gui/VictoryScreenGraphStep"),
+                ("Panels/Graphs/YAxis", "GuiGraphAxis"), ("Panels/Graphs/YAxis/StepsGroup", "AgeTransform"), ("Panels/Graphs/YAxis/StepPrefab", "Gui/VictoryScreenGraphStep"));
             RegisterWindow("Gui/GuiTableCellScoreScreenButton", "GuiTableCellScoreScreenButton", ("Tooltip", "AgeTooltip"));
             RegisterWindow("Gui/JournalModalWindow", "JournalModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("EndGameSummaryGuiTable", "GuiTable"), ("EndGameSummaryGuiTable/HeaderPrefab", "Gui/GuiTableHeader"),
@@ -2021,6 +2025,12 @@ namespace Host
                 NarrativeScreen narrative = (NarrativeScreen)screen;
                 (narrative.QuestFilteringRadioGroup.TogglesTable, narrative.QuestFilteringRadioGroup.OnSwitchObject, narrative.QuestFilteringRadioGroup.OnSwitchMethod) =
                     (narrative.QuestSelectionTogglesTable, narrative.gameObject, "OnCategoryToggle");
+            },
+            // The score screen's figures (a toggle each) switch the figure that its graphs chart.
+            ["Gui/VictoryScreen"] = screen =>
+            {
+                VictoryScreenGraphSection graphs = ((VictoryScreenScoresPanel)((VictoryScreen)screen).Panels[1]).Graphs;
+                (graphs.FigureSelector.TogglesTable, graphs.FigureSelector.OnSwitchObject, graphs.FigureSelector.OnSwitchMethod) = (graphs.FigureTogglesTable, graphs.gameObject, "OnToggleCb");
             },
             // The choices' radio group switches between the cards' toggles and tells the choice panel; the chosen one's animation.
             ["Gui/QuestBegunNotificationWindow"] = window =>
