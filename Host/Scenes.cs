@@ -1418,6 +1418,12 @@ namespace Host
                 ("CenterEmpireHologramAgeTransform", "AgeTransform"), ("CenterEmpireHologram", "HologramPortaitDisplay"));
             RegisterWindow("Gui/TermLine", "TermLine", ("TypeIcon", "AgePrimitiveImage"), ("NameLabel", "AgePrimitiveLabel"), ("AIPreviewLabel", "AgePrimitiveLabel"),
                 ("CostLabel", "AgePrimitiveLabel"), ("CooldownLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            // A contract's term line in the negotiation window's contribution panel: a resource term's amount, typed or stepped.
+            RegisterWindow("Gui/ContributionTermLine", "ContributionTermLine", ("TypeIcon", "AgePrimitiveImage"), ("NameLabel", "AgePrimitiveLabel"),
+                ("AIPreviewLabel", "AgePrimitiveLabel"), ("CostLabel", "AgePrimitiveLabel"), ("CooldownLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"),
+                ("NameGroup", "AgeTransform"), ("ConsequencesIcon", "AgeTransform+AgeTooltip"), ("QuantityGroup", "AgeTransform"),
+                ("QuantityTextField", "AgeControlTextField+AgeTooltip"), ("QuantityTextField/Label", "AgePrimitiveLabel"),
+                ("QuantityMinusButton", "AgeControlButton"), ("QuantityPlusButton", "AgeControlButton"));
             RegisterWindow("Gui/TermTypeFilter", "TermTypeFilter", ("Label", "AgePrimitiveLabel"), ("Icon", "AgePrimitiveImage"), ("Tooltip", "AgeTooltip"),
                 ("Toggle", "AgeControlToggle"), ("ContextualAlertMarker", "AgeTransform"));
             RegisterWindow("Gui/PlaceholderTermLine", "PlaceholderTermLine", ("TypeIcon", "AgePrimitiveImage"), ("NameLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
@@ -1455,7 +1461,7 @@ namespace Host
                 ("HisTermsPanel/TermLinePrefab", "Gui/TermLine"), ("HisTermsPanel/TermsScrollView", "AgeTransform+AgeControlScrollView"), ("HisTermsPanel/TermsTable", "AgeTransform"),
                 ("HisTermsPanel/FiltersRadioGroup", "GuiRadioGroup"), ("HisTermsPanel/FiltersRadioGroup/TogglesTable", "AgeTransform"), ("HisTermsPanel/TermFiltersTable", "AgeTransform"),
                 ("HisTermsPanelMainContent", "AgeTransform"), ("HisAtWarLabel", "AgePrimitiveLabel"), ("ContributionPanel", "NegotiationContributionPanel"),
-                ("ContributionPanel/ContributionTermLinePrefab", "Gui/TermLine"), ("ContributionPanel/TermsScrollView", "AgeControlScrollView"), ("ContributionPanel/TermsScrollView/virtualArea", "AgeTransform"),
+                ("ContributionPanel/ContributionTermLinePrefab", "Gui/ContributionTermLine"), ("ContributionPanel/TermsScrollView", "AgeControlScrollView"), ("ContributionPanel/TermsScrollView/virtualArea", "AgeTransform"),
                 ("ContributionPanel/SymmetricalTermsTable", "AgeTransform"), ("ContributionPanel/MyTermsTable", "AgeTransform"), ("ContributionPanel/HisTermsTable", "AgeTransform"),
                 ("ContributionPanel/PlaceholderTermLinePrefab", "Gui/PlaceholderTermLine"), ("ContributionPanel/MyPlaceholderTermsTable", "AgeTransform"),
                 ("ContributionPanel/HisPlaceholderTermsTable", "AgeTransform"), ("DealApprovalGroup", "AgeTransform"), ("DealApprovalTooltip", "AgeTooltip"),

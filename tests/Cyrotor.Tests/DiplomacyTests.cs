@@ -18,9 +18,9 @@ namespace Cyrotor.Tests
 		const int MaximumFrames = 3000;
 
 		// The player meets the AI empire, opens the diplomacy screen from the control banner and negotiates with it from its sector:
-		// a peace proposed through the negotiation window is forwarded to the AI, which signs it, and both empires are at peace; an
-		// alliance is signed, created and left; a declaration of war is signed as it is made, sets both empires at war and creates
-		// their war instance, whose war exhaust grows with the war points as the turn ends, and the AI accepts the truce forced on it,
+		// a peace proposed through the negotiation window is forwarded to the AI, which signs it, and both empires are at peace; a deal
+		// whose amounts are set in the window moves them; an alliance is signed and created, its window offers no war on the ally, and
+		// it is left; a declaration of war is signed as it is made, sets both empires at war and creates their war instance, whose war exhaust grows with the war points as the turn ends, and the AI accepts the truce forced on it,
 		// whose tribute the loser pays the winner; an alliance with the third empire is joined by the other. The alliance's and the
 		// truce's notifications show in their windows.
 		[Fact]
@@ -58,6 +58,34 @@ namespace Cyrotor.Tests
 				Assert.Equal(DiplomaticContractState.Signed, peace.State);
 				Assert.Equal("DiplomaticRelationStatePeace", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
 				Assert.Equal("DiplomaticRelationStatePeace", ai.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(player).State.Name.ToString());
+				// A deal of 23 of the player's money for 10 of the AI's: each side's money term is added from its side's terms, and its amount
+				// set in the contract's line, the player's typed in its field, the AI's raised with the plus button. Signed, it moves them.
+				frames = 0;
+				float playerMoney = player.GetPropertyValue("EmpireMoneyStock"), aiMoney = ai.GetPropertyValue("EmpireMoneyStock");
+				NegotiationModalWindow window = Open(screen, ai);
+				DiplomaticContract deal = window.CurrentContract;
+				System.Func<float[]> amounts = () => deal.Options[0].Terms.OfType<DiplomaticTermResourceExchange>().OrderBy(term => term.EmpireWhichProvides.Index).Select(term => term.Amount).ToArray();
+				Select(window.MyTermsPanel, "ResourceDeal", deal, 1);
+				Select(window.HisTermsPanel, "ResourceDeal", deal, 2);
+				ContributionTermLine mine = window.ContributionPanel.MyTermsTable.GetChildren<ContributionTermLine>(true).Single(line => line.GuiTerm != null);
+				mine.SendMessage("OnQuantityFocusGainCb", null);
+				mine.QuantityTextField.ReplaceInputText("23");
+				mine.SendMessage("OnQuantityFocusLostCb", null);
+				PlayerLoop.Run(() => amounts()[0] == 23f || ++frames > MaximumFrames);
+				PlayerLoop.RunFrame();
+				ContributionTermLine his = window.ContributionPanel.HisTermsTable.GetChildren<ContributionTermLine>(true).Single(line => line.GuiTerm != null);
+				for (int click = 0; click < 9; click++)
+				{
+					his.SendMessage("OnQuantityPlusCb", null);
+				}
+				PlayerLoop.Run(() => amounts()[1] == 10f || ++frames > MaximumFrames);
+				Assert.Equal(new[] { 23f, 10f }, amounts());
+				PlayerLoop.RunFrame();
+				window.SendMessage("OnMakeOffer", null);
+				PlayerLoop.Run(() => deal.State == DiplomaticContractState.Signed || ++frames > MaximumFrames);
+				Assert.Equal(DiplomaticContractState.Signed, deal.State);
+				Assert.Equal(playerMoney - 13f, player.GetPropertyValue("EmpireMoneyStock"));
+				Assert.Equal(aiMoney + 13f, ai.GetPropertyValue("EmpireMoneyStock"));
 				// An alliance proposed through the window and signed by the AI creates the alliance of both; leaving it, as the
 				// alliance panel's confirmation does, ends it and sets the relation back to cold war.
 				DiplomaticContract alliance = Offer(screen, ai, "ProposeAllianceRelation");
@@ -67,6 +95,13 @@ namespace Cyrotor.Tests
 				Assert.NotNull(alliances.FindAllianceOf(player));
 				Assert.Same(alliances.FindAllianceOf(player), alliances.FindAllianceOf(ai));
 				Assert.Equal("DiplomaticRelationStateAlliance", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
+				// The ally's negotiation window offers no declaration of war.
+				window = Open(screen, ai);
+				string[] offered = window.MyTermsPanel.TermsTable.GetChildren<TermLine>(true).Where(line => line.GuiTerm != null).Select(line => line.GuiTerm.Name.ToString()).ToArray();
+				Assert.Contains("ResourceDeal", offered);
+				Assert.DoesNotContain("DeclareWar", offered);
+				window.SendMessage("OnCloseCb", null);
+				PlayerLoop.Run(() => !window.Visible || ++frames > MaximumFrames);
 				// The player is notified of the alliance's creation: its window lists both members.
 				GuiNotification allianceCreated = Gui.GuiNotificationService.GetNotification<NotificationAllianceUpdate>();
 				Assert.NotNull(allianceCreated);
@@ -183,9 +218,8 @@ namespace Cyrotor.Tests
 			}
 		}
 
-		// The screen's sector of the other empire opens the negotiation window; the term's line adds the term to the contract,
-		// and the offer is made.
-		static DiplomaticContract Offer(DiplomacyScreen screen, Empire other, string termName)
+		// The screen's sector of the other empire opens the negotiation window on a new contract.
+		static NegotiationModalWindow Open(DiplomacyScreen screen, Empire other)
 		{
 			int frames = 0;
 			screen.SendMessage("OnClickEmpireSector", screen.EmpireSectorsContainer.GetChildren<EmpireSector>(true).Single(item => item.InspectedGuiEmpire?.Empire == other));
@@ -193,10 +227,25 @@ namespace Cyrotor.Tests
 			PlayerLoop.Run(() => window.CurrentContract != null || ++frames > MaximumFrames);
 			PlayerLoop.RunFrame();
 			Assert.True(window.Visible);
-			DiplomaticContract contract = window.CurrentContract;
-			window.MyTermsPanel.TermsTable.GetChildren<TermLine>(true).Single(item => item.GuiTerm?.Name == termName).SendMessage("OnSelectTermCb", null);
-			PlayerLoop.Run(() => contract.Options[0].Terms.Count == 1 || ++frames > MaximumFrames);
+			return window;
+		}
+
+		// A term's line in a side's terms adds the term to the contract, which then holds that many terms.
+		static void Select(NegotiationTermsPanel terms, string termName, DiplomaticContract contract, int count)
+		{
+			int frames = 0;
+			terms.TermsTable.GetChildren<TermLine>(true).Single(item => item.GuiTerm?.Name == termName).SendMessage("OnSelectTermCb", null);
+			PlayerLoop.Run(() => contract.Options[0].Terms.Count == count || ++frames > MaximumFrames);
 			PlayerLoop.RunFrame();
+		}
+
+		// The window is opened, the term's line adds the term to the contract, and the offer is made.
+		static DiplomaticContract Offer(DiplomacyScreen screen, Empire other, string termName)
+		{
+			int frames = 0;
+			NegotiationModalWindow window = Open(screen, other);
+			DiplomaticContract contract = window.CurrentContract;
+			Select(window.MyTermsPanel, termName, contract, 1);
 			window.SendMessage("OnMakeOffer", null);
 			PlayerLoop.Run(() => contract.State != DiplomaticContractState.Negotiation || ++frames > MaximumFrames);
 			Assert.False(window.Visible);
