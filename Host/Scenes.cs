@@ -399,6 +399,8 @@ namespace Host
             RegisterWindow("Gui/PopulationChangeNotificationWindow", "PopulationChangeNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
                 ("PopulationChangeLinePrefab", "Gui/PopulationChangeNotificationLine"), ("PopulationChangeLinesTable", "AgeTransform"),
                 ("ContentContainer", "AgeTransform") }).ToArray());
+            // An outpost that became a colony (its manage button focuses the system).
+            RegisterWindow("Gui/OutpostToColonyNotificationWindow", "OutpostToColonyNotificationWindow", notificationPartsWithoutDescription);
             // A relation changed between two empires (a war declared...), with the alliances' members; a contract proposed or answered.
             RegisterWindow("Gui/AllianceMemberLine", "AllianceMemberLine", ("NameLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/DiplomaticRelationChangeNotificationWindow", "DiplomaticRelationChangeNotificationWindow", notificationParts.Concat(new[] {
@@ -442,6 +444,20 @@ namespace Host
                 ("WinnerBreakdownTable", "AgeTransform"), ("LooserBreakdownToggle", "AgeControlToggle"), ("LooserBreakdownGroup", "AgeTransform"),
                 ("LooserBreakdownTable", "AgeTransform"), ("RefuseButton", "AgeTransform+AgeControlButton+AgeTooltip"), ("RefuseButtonCostLabel", "AgePrimitiveLabel") }).ToArray());
             RegisterWindow("Gui/ForceTruceAnsweredNotificationWindow", "ForceTruceAnsweredNotificationWindow", forceTruceParts.ToArray());
+            // A minor faction met: its card (image, name, traits, relation with its gauge, ally) and the negotiation button; a constellation
+            // gained or lost: its colony bonuses' effects.
+            RegisterWindow("Gui/MinorEmpireMetNotificationWindow", "MinorEmpireMetNotificationWindow", notificationParts.Concat(new[] {
+                ("MinorFactionCard", "MinorFactionCard"), ("MinorFactionCard/EmpireImage", "AgePrimitiveImage"), ("MinorFactionCard/NameLine", "AgeTransform"),
+                ("MinorFactionCard/NameLabel", "AgePrimitiveLabel"), ("MinorFactionCard/MajorTraitLabel", "AgePrimitiveLabel"),
+                ("MinorFactionCard/MinorTraitLabel", "AgePrimitiveLabel"), ("MinorFactionCard/RelationLabel", "AgePrimitiveLabel"),
+                ("MinorFactionCard/RelationLabelTooltip", "AgeTooltip"), ("MinorFactionCard/RelationGauge", "ProgressGaugeWithAdaptiveBackground"),
+                ("MinorFactionCard/RelationGauge/MainGauge", "AgeTransform+AgePrimitiveImage"), ("MinorFactionCard/RelationGauge/PositiveDiffGauge", "AgeTransform"),
+                ("MinorFactionCard/RelationGauge/NegativeDiffGauge", "AgeTransform"), ("MinorFactionCard/RelationGauge/BackgroundGauge", "AgeTransform"),
+                ("MinorFactionCard/RelationGaugeCursor", "AgePrimitiveImage"), ("MinorFactionCard/AllyLabel", "AgePrimitiveLabel"),
+                ("NegotiationButton", "AgeTransform") }).ToArray());
+            RegisterWindow("Gui/ConstellationEventNotificationWindow", "ConstellationEventNotificationWindow", notificationParts.Concat(new[] {
+                ("ConstellationDescriptionGroup", "AgeTransform"), ("ConstellationEffectTitle", "AgePrimitiveLabel"), ("EffectMapper", "GuiEffectMapper"),
+                ("EffectMapper/EffectLinePrefab", "Gui/EffectLine"), ("EffectMapper/EffectLinesTable", "AgeTransform") }).ToArray());
             // A battle's play card (the set-up window's selected play, the report's plays) and the parts that the battle notifications
             // share: each group's leader, the power gauge, the arena.
             RegisterWindow("Gui/BattlePlayCard", "BattlePlayCard", BattlePlayCard(""));

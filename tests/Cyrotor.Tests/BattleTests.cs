@@ -18,6 +18,7 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void AFleetAttacksAnEnemyFleetAtWarAndTheEncounterResolves()
 		{
+			using (Definitions.MissingDataErrors missing = new Definitions.MissingDataErrors())
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
 				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
@@ -102,12 +103,15 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => war.GetWarGroup(empire.Index).WarExhaust > 0f || ++frames > MaximumFrames);
 				Assert.True(war.GetWarGroup(empire.Index).WarExhaust > 0f);
 				Assert.True(war.GetWarGroup(enemy.Index).WarExhaust < 0f);
+				// No window, score event or notification element is missing on the way.
+				Assert.Empty(missing.Errors);
 			}
 		}
 
 		[Fact]
 		public void AFleetInvadesAnEnemySystemWhichChangesOwner()
 		{
+			using (Definitions.MissingDataErrors missing = new Definitions.MissingDataErrors())
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
 				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
@@ -183,12 +187,15 @@ namespace Cyrotor.Tests
 					Gui.GuiNotificationService.ToggleGuiNotification(reportNotification);
 				PlayerLoop.Run(() => report.Visible || ++frames > MaximumFrames);
 				Assert.True(report.Visible);
+				// No window, score event or notification element is missing on the way.
+				Assert.Empty(missing.Errors);
 			}
 		}
 
 		[Fact]
 		public void AnEnemyColonyThatThePlayersInfluenceConvertsIsCaptured()
 		{
+			using (Definitions.MissingDataErrors missing = new Definitions.MissingDataErrors())
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
 				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
@@ -219,6 +226,8 @@ namespace Cyrotor.Tests
 				Assert.Same(home, colony.SystemWhichInfluences);
 				Assert.Contains(interior.ColonizedStarSystems, item => item.Node == node);
 				Assert.DoesNotContain(enemy.GetAgency<DepartmentOfTheInterior>().ColonizedStarSystems, item => item.Node == node && item.State == StarSystemState.Colony);
+				// The systems lost and gained by influence have their score events.
+				Assert.DoesNotContain(missing.Errors, error => error.Contains("GaugeFillerDefinition"));
 			}
 		}
 

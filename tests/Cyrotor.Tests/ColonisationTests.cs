@@ -60,6 +60,7 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void AColonyShipSentToANeighbouringSystemColonisesAPlanetThereThroughItsFleetAction()
 		{
+			using (Definitions.MissingDataErrors missing = new Definitions.MissingDataErrors())
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
 				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
@@ -100,6 +101,11 @@ namespace Cyrotor.Tests
 				Assert.Same(empire, planet.ColonizedPlanet.ColonizedStarSystem.Empire);
 				// The colony ship is spent, and its fleet with it.
 				Assert.DoesNotContain(fleet, defense.Fleets);
+				// The outpost that the colonisation made becomes a colony: its notification shows in its window. No window, score event or
+				// notification element is missing on the way.
+				MinorFactionsTests.ShowNotification<NotificationOutpostToColony, OutpostToColonyNotificationWindow>(window =>
+					Assert.Same(target, window.OutpostToColonyNotification.GameNode));
+				Assert.Empty(missing.Errors);
 			}
 		}
 

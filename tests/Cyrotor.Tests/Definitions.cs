@@ -139,6 +139,24 @@ namespace Cyrotor.Tests
 			typeof(EndlessSpace2Application).GetField("commandLineArguments", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, parsed);
 		}
 
+		// The errors that the program logs while it is listened to and that tell of data that the game lacks: a window in no stack,
+		// a score event's definition (its gauge filler), a notification's GUI element (the sound of its tag).
+		internal sealed class MissingDataErrors : IDisposable
+		{
+			static readonly string[] kinds = { "Could not find GuiWindow", "Could not find GaugeFillerDefinition", "from a null gui element", "has a null definition" };
+			internal readonly List<string> Errors = new List<string>();
+
+			internal MissingDataErrors() => UnityEngine.Application.logMessageReceived += this.Listen;
+
+			void Listen(string message, string stackTrace, UnityEngine.LogType type)
+			{
+				if (type == UnityEngine.LogType.Error && kinds.Any(kind => message.Contains(kind)))
+					this.Errors.Add(message);
+			}
+
+			public void Dispose() => UnityEngine.Application.logMessageReceived -= this.Listen;
+		}
+
 		// An empire with the treasury alone, as the empires of a game add their departments.
 		internal class TreasuryEmpire : Empire
 		{

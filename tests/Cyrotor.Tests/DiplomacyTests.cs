@@ -26,6 +26,7 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void ContractsMadeThroughTheNegotiationWindowAreSigned()
 		{
+			using (Definitions.MissingDataErrors missing = new Definitions.MissingDataErrors())
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
 				// A game of three major empires, as the new game screen's competitors count sets it.
@@ -128,6 +129,8 @@ namespace Cyrotor.Tests
 				Assert.Same(alliances.FindAllianceOf(player), alliances.FindAllianceOf(ai));
 				Assert.Equal("DiplomaticRelationStateAlliance", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
 				Assert.Equal("DiplomaticRelationStateAlliance", third.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(ai).State.Name.ToString());
+				// No window, score event or notification element is missing on the way.
+				Assert.Empty(missing.Errors);
 			}
 		}
 

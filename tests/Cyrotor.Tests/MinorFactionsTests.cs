@@ -7,7 +7,8 @@ namespace Cyrotor.Tests
 {
 	// A new game's minor faction: a minor empire on a starting position that the majors leave, with its home system, which the
 	// player assimilates through the empire action that its diplomacy window's button posts: the system and its population join the
-	// player's empire. Its quest's button begins the minor's quest.
+	// player's empire. Its quest's button begins the minor's quest. The meeting and the constellation that the assimilation changes
+	// show their notifications' windows, and the run logs no window, score event or notification element missing.
 	[Collection("Unity frame loop")]
 	public class MinorFactionsTests
 	{
@@ -16,6 +17,7 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void TheMinorEmpireOfANewGameIsAssimilatedWithItsHomeSystem()
 		{
+			using (Definitions.MissingDataErrors missing = new Definitions.MissingDataErrors())
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
 				GameClient client = program.NewSingleGame(MaximumFrames);
@@ -34,6 +36,8 @@ namespace Cyrotor.Tests
 				// The minor system's label opens the minor's diplomacy window, which offers the minor's actions, its quest's first.
 				int frames = 0;
 				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+				// The meeting's notification shows in its window, the minor's card and its negotiation button.
+				ShowNotification<NotificationMinorEmpireMet, MinorEmpireMetNotificationWindow>(window => Assert.True(window.NegotiationButton.Visible));
 				StarSystemLabel label = Gui.GuiService.GetWindow<StarSystemLabelsWindow>().GetComponentsInChildren<StarSystemLabel>(true).Single(item => item.GameNode == system.Node);
 				label.SendMessage("OnClickDiplomacyButton", null);
 				MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>();
@@ -71,7 +75,30 @@ namespace Cyrotor.Tests
 				Assert.Equal(population, assimilated.PopulationCount);
 				Assert.Equal(MinorEmpireOwnershipType.Integration, minor.OwnershipType);
 				Assert.Null(minor.GetAgency<DepartmentOfTheInterior>().HomeSystem);
+				// The constellation that the system's owner changed, in its notification's window: the player gained it.
+				ShowNotification<NotificationConstellationOwnerChanged, ConstellationEventNotificationWindow>(window =>
+					Assert.False(window.NotificationConstellationOwnerChanged.PlayerLostControl));
+				Assert.Empty(missing.Errors);
 			}
+		}
+
+		// The notification of that type, once the player has it, shown in its window (as its item's click toggles it), which is
+		// checked, then hidden.
+		internal static void ShowNotification<TNotification, TWindow>(System.Action<TWindow> check) where TNotification : GuiNotification where TWindow : GuiWindow
+		{
+			int frames = 0;
+			GuiNotification notification = null;
+			PlayerLoop.Run(() => (notification = Gui.GuiNotificationService.GetNotification<TNotification>()) != null || ++frames > MaximumFrames);
+			Assert.NotNull(notification);
+			TWindow window = Gui.GuiService.GetWindow<TWindow>();
+			if (!window.Visible)
+				Gui.GuiNotificationService.ToggleGuiNotification(notification);
+			PlayerLoop.Run(() => window.Visible || ++frames > MaximumFrames);
+			Assert.True(window.Visible);
+			Assert.Same(notification, ((INotificationWindow)window).GuiNotification);
+			check(window);
+			Gui.GuiNotificationService.ToggleGuiNotification(notification);
+			PlayerLoop.Run(() => !window.Visible || ++frames > MaximumFrames);
 		}
 	}
 }

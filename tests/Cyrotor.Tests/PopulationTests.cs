@@ -19,6 +19,7 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void ThePopulationIsBoostedForItsLuxuryGrowsOverATurnAndMovesToAnotherPlanet()
 		{
+			using (Definitions.MissingDataErrors missing = new Definitions.MissingDataErrors())
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
 				GameClient client = program.NewSingleGame(MaximumFrames);
@@ -206,6 +207,8 @@ namespace Cyrotor.Tests
 				Assert.True(ship.Destroyed);
 				Assert.DoesNotContain(ship, defense.Fleets);
 				Assert.Equal(colonyPopulationBefore + 1, colony.PopulationCount);
+				// No window, score event or notification element is missing on the way.
+				Assert.Empty(missing.Errors);
 			}
 		}
 
@@ -216,6 +219,7 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void AGeneHunterAssimilatesTheMinorFactionsPopulationThroughThePopulationWindow()
 		{
+			using (Definitions.MissingDataErrors missing = new Definitions.MissingDataErrors())
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
 				Cyrotor.Unity.Framework.Application.Registry.SetValue(Cyrotor.Game.GameSettingManager.CompetitorSlotRegistryPathPrefix + "0/Faction", "FactionHoratio");
@@ -254,6 +258,8 @@ namespace Cyrotor.Tests
 				Assert.True(interior.HasAssimilatedPopulation(affinity));
 				Assert.Equal(population - (int)threshold, interior.GetPopulationByAffinity(affinity)?.Count ?? 0);
 				Assert.Equal(PostOrderResponse.PreprocessingFailure, Definitions.Post(player, new OrderAssimilatePopulation(empire.Index, affinity), MaximumFrames));
+				// No window, score event or notification element is missing on the way.
+				Assert.Empty(missing.Errors);
 			}
 		}
 	}
