@@ -192,6 +192,13 @@ namespace Host
             RegisterWindow("Gui/CutsceneModalWindow", "CutsceneModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("SubtitleBackdrop", "AgePrimitiveImage"), ("CutsceneSubtitle", "AgePrimitiveLabel"), ("VideoFrame", "AgePrimitiveAVProMovie"),
                 ("OverlayGroup", "AgeTransform"), ("AVProMovie", "AgePrimitiveAVProMovie"));
+            // A planet's colonisation movie (the in-game stack's), with the planet's discovery label.
+            RegisterWindow("Gui/ColonizationCutsceneModalWindow", "ColonizationCutsceneModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+                ("SubtitleBackdrop", "AgePrimitiveImage"), ("CutsceneSubtitle", "AgePrimitiveLabel"), ("VideoFrame", "AgePrimitiveAVProMovie"),
+                ("OverlayGroup", "AgeTransform"), ("AVProMovie", "AgePrimitiveAVProMovie"), ("PlanetLabel", "PlanetLabel_SystemDiscovery"),
+                ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
+                ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
+                ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"));
             RegisterWindow("Gui/VictoryScreenEmpireToggle", "VictoryScreenEmpireToggle+AgeControlToggle", ("IconGroup", "AgePrimitiveImage"),
                 ("Icon", "AgePrimitiveImage"), ("WinnerIcon", "AgeTransform"), ("Label", "AgePrimitiveLabel"), ("NoOneImage", "AgePrimitiveImage"));
             RegisterWindow("Gui/VictoryScreenTriviaItem", "VictoryScreenTriviaItem+AgeTooltip", ("TitleLabel", "AgePrimitiveLabel"), ("StillImage", "AgePrimitiveImage"),
@@ -525,6 +532,13 @@ namespace Host
                 ("StandByButton", "AgeTransform"), ("ContinueButton", "AgeTransform"), ("WillContinueLabel", "AgeTransform"), ("PirateLairTitle", "AgePrimitiveLabel"),
                 ("LootSeizedPanel", "AgeTransform"), ("LootSeizedTable", "AgeTransform"), ("WarExhaustGroup", "AgeTransform"), ("WarExhaustLabel", "AgePrimitiveLabel"),
                 ("WarExhaustIcon", "AgePrimitiveImage"), ("ReplayButton", "AgeTransform"), ("ReplayTimerSector", "AgePrimitiveSector") }).ToArray());
+            // Watching a ground battle: each side's card (its colour, icon, name and troop lines) and the introduction's labels.
+            RegisterWindow("Gui/GroundBattleScreen", "GroundBattleScreen", new[] { "LeftCard", "RightCard" }.SelectMany(card => new[] { (card, "GroundBattleViewerCard"),
+                (card + "/TroopLinePrefab", "Gui/TroopLine"), (card + "/TroopsTable", "AgeTransform"), (card + "/FactionIcon", "AgePrimitiveImage"),
+                (card + "/ColoredImages", "AgePrimitiveImage"), (card + "/EmpireNameGroup", "AgeTransform"), (card + "/EmpireNameLabel", "AgePrimitiveLabel") })
+                .Concat(new[] { ("IntroductionGroup", "AgeTransform"), ("SkipButton", "AgeTransform"), ("IntroductionLocationLabel", "AgePrimitiveLabel"),
+                ("IntroductionLeftEmpireNameLabel", "AgePrimitiveLabel"), ("IntroductionLeftStrategyNameLabel", "AgePrimitiveLabel"),
+                ("IntroductionRightEmpireNameLabel", "AgePrimitiveLabel"), ("IntroductionRightStrategyNameLabel", "AgePrimitiveLabel") }).ToArray());
             RegisterWindow("Gui/VictoryAchievedWinnerItem", "VictoryAchievedWinnerItem", ("EmpireLabel", "AgePrimitiveLabel"), ("VictoryLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/VictoryAchievedModalWindow", "VictoryAchievedModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("OutcomeTitle", "AgePrimitiveLabel"), ("OutcomeImage", "AgePrimitiveImage"), ("WinnerListGroup", "AgeTransform"), ("WinnerList", "AgeTransform"),
@@ -2031,6 +2045,13 @@ namespace Host
             ["Gui/TechnologyItem2/TurnsLabel"] = BlankFont,
             // A quest choice's card enters late after the one before it (its modifier set).
             ["Gui/QuestChoiceItem"] = item => ((QuestChoiceItem)item).ModifierSet = item.GetComponent<AgeModifierSet>(),
+            // The main menu's entrance: its entries slide in over a second, their labels fade in half a second after, at twice the
+            // slide's pace (without these timings the labels' delays were not numbers and their animations never ended).
+            ["Gui/MainMenuScreen"] = screen =>
+            {
+                MainMenuScreen menu = (MainMenuScreen)screen;
+                (menu.TchouTchouDuration, menu.TextFadeBaseDelay, menu.TextFadeInDuration, menu.TextFadeInSpeed) = (1f, 0.5f, 0.5f, 2f);
+            },
             // The narrative screen's filters (a toggle a quest state) switch the list.
             ["Gui/NarrativeScreen"] = screen =>
             {

@@ -27,8 +27,11 @@ namespace Cyrotor.Tests
 					Assert.False(PlayerLoop.Run(() => ++frames > MaximumFrames));
 				}
 				JObject result = JObject.Parse(File.ReadAllText(resultPath));
-				// The quick test stops at the first window or error that the game's data and screens don't hold yet (README).
-				Assert.Contains((string)result["State"], new[] { "Success", "Failed" });
+				// No error is logged in the quick test's run (its turn, the in-game screens it opens, the cleanup's windows...): it passes,
+				// unless its performance check fails it, which the host's frame rate and garbage collections decide (README).
+				Assert.Empty(result["ErrorMessages"]);
+				if ((string)result["State"] != "Success")
+					Assert.Matches("^Assert failed! (Framerate is too low|Too many garbage collections)", (string)result["TestMessage"]);
 			}
 			finally
 			{
