@@ -193,6 +193,13 @@ namespace Host
             RegisterWindow("Gui/CutsceneModalWindow", "CutsceneModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("SubtitleBackdrop", "AgePrimitiveImage"), ("CutsceneSubtitle", "AgePrimitiveLabel"), ("VideoFrame", "AgePrimitiveAVProMovie"),
                 ("OverlayGroup", "AgeTransform"), ("AVProMovie", "AgePrimitiveAVProMovie"));
+            // A planet's colonisation movie (the in-game stack's), with the planet's discovery label.
+            RegisterWindow("Gui/ColonizationCutsceneModalWindow", "ColonizationCutsceneModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+                ("SubtitleBackdrop", "AgePrimitiveImage"), ("CutsceneSubtitle", "AgePrimitiveLabel"), ("VideoFrame", "AgePrimitiveAVProMovie"),
+                ("OverlayGroup", "AgeTransform"), ("AVProMovie", "AgePrimitiveAVProMovie"), ("PlanetLabel", "PlanetLabel_SystemDiscovery"),
+                ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
+                ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
+                ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"));
             RegisterWindow("Gui/VictoryScreenEmpireToggle", "VictoryScreenEmpireToggle+AgeControlToggle", ("IconGroup", "AgePrimitiveImage"),
                 ("Icon", "AgePrimitiveImage"), ("WinnerIcon", "AgeTransform"), ("Label", "AgePrimitiveLabel"), ("NoOneImage", "AgePrimitiveImage"));
             RegisterWindow("Gui/VictoryScreenTriviaItem", "VictoryScreenTriviaItem+AgeTooltip", ("TitleLabel", "AgePrimitiveLabel"), ("StillImage", "AgePrimitiveImage"),
@@ -403,6 +410,8 @@ namespace Host
             RegisterWindow("Gui/PopulationChangeNotificationWindow", "PopulationChangeNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
                 ("PopulationChangeLinePrefab", "Gui/PopulationChangeNotificationLine"), ("PopulationChangeLinesTable", "AgeTransform"),
                 ("ContentContainer", "AgeTransform") }).ToArray());
+            // An outpost that became a colony (its manage button focuses the system).
+            RegisterWindow("Gui/OutpostToColonyNotificationWindow", "OutpostToColonyNotificationWindow", notificationPartsWithoutDescription);
             // A relation changed between two empires (a war declared...), with the alliances' members; a contract proposed or answered.
             RegisterWindow("Gui/AllianceMemberLine", "AllianceMemberLine", ("NameLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/DiplomaticRelationChangeNotificationWindow", "DiplomaticRelationChangeNotificationWindow", notificationParts.Concat(new[] {
@@ -446,6 +455,20 @@ namespace Host
                 ("WinnerBreakdownTable", "AgeTransform"), ("LooserBreakdownToggle", "AgeControlToggle"), ("LooserBreakdownGroup", "AgeTransform"),
                 ("LooserBreakdownTable", "AgeTransform"), ("RefuseButton", "AgeTransform+AgeControlButton+AgeTooltip"), ("RefuseButtonCostLabel", "AgePrimitiveLabel") }).ToArray());
             RegisterWindow("Gui/ForceTruceAnsweredNotificationWindow", "ForceTruceAnsweredNotificationWindow", forceTruceParts.ToArray());
+            // A minor faction met: its card (image, name, traits, relation with its gauge, ally) and the negotiation button; a constellation
+            // gained or lost: its colony bonuses' effects.
+            RegisterWindow("Gui/MinorEmpireMetNotificationWindow", "MinorEmpireMetNotificationWindow", notificationParts.Concat(new[] {
+                ("MinorFactionCard", "MinorFactionCard"), ("MinorFactionCard/EmpireImage", "AgePrimitiveImage"), ("MinorFactionCard/NameLine", "AgeTransform"),
+                ("MinorFactionCard/NameLabel", "AgePrimitiveLabel"), ("MinorFactionCard/MajorTraitLabel", "AgePrimitiveLabel"),
+                ("MinorFactionCard/MinorTraitLabel", "AgePrimitiveLabel"), ("MinorFactionCard/RelationLabel", "AgePrimitiveLabel"),
+                ("MinorFactionCard/RelationLabelTooltip", "AgeTooltip"), ("MinorFactionCard/RelationGauge", "ProgressGaugeWithAdaptiveBackground"),
+                ("MinorFactionCard/RelationGauge/MainGauge", "AgeTransform+AgePrimitiveImage"), ("MinorFactionCard/RelationGauge/PositiveDiffGauge", "AgeTransform"),
+                ("MinorFactionCard/RelationGauge/NegativeDiffGauge", "AgeTransform"), ("MinorFactionCard/RelationGauge/BackgroundGauge", "AgeTransform"),
+                ("MinorFactionCard/RelationGaugeCursor", "AgePrimitiveImage"), ("MinorFactionCard/AllyLabel", "AgePrimitiveLabel"),
+                ("NegotiationButton", "AgeTransform") }).ToArray());
+            RegisterWindow("Gui/ConstellationEventNotificationWindow", "ConstellationEventNotificationWindow", notificationParts.Concat(new[] {
+                ("ConstellationDescriptionGroup", "AgeTransform"), ("ConstellationEffectTitle", "AgePrimitiveLabel"), ("EffectMapper", "GuiEffectMapper"),
+                ("EffectMapper/EffectLinePrefab", "Gui/EffectLine"), ("EffectMapper/EffectLinesTable", "AgeTransform") }).ToArray());
             // A battle's play card (the set-up window's selected play, the report's plays) and the parts that the battle notifications
             // share: each group's leader, the power gauge, the arena.
             RegisterWindow("Gui/BattlePlayCard", "BattlePlayCard", BattlePlayCard(""));
@@ -513,6 +536,13 @@ namespace Host
                 ("StandByButton", "AgeTransform"), ("ContinueButton", "AgeTransform"), ("WillContinueLabel", "AgeTransform"), ("PirateLairTitle", "AgePrimitiveLabel"),
                 ("LootSeizedPanel", "AgeTransform"), ("LootSeizedTable", "AgeTransform"), ("WarExhaustGroup", "AgeTransform"), ("WarExhaustLabel", "AgePrimitiveLabel"),
                 ("WarExhaustIcon", "AgePrimitiveImage"), ("ReplayButton", "AgeTransform"), ("ReplayTimerSector", "AgePrimitiveSector") }).ToArray());
+            // Watching a ground battle: each side's card (its colour, icon, name and troop lines) and the introduction's labels.
+            RegisterWindow("Gui/GroundBattleScreen", "GroundBattleScreen", new[] { "LeftCard", "RightCard" }.SelectMany(card => new[] { (card, "GroundBattleViewerCard"),
+                (card + "/TroopLinePrefab", "Gui/TroopLine"), (card + "/TroopsTable", "AgeTransform"), (card + "/FactionIcon", "AgePrimitiveImage"),
+                (card + "/ColoredImages", "AgePrimitiveImage"), (card + "/EmpireNameGroup", "AgeTransform"), (card + "/EmpireNameLabel", "AgePrimitiveLabel") })
+                .Concat(new[] { ("IntroductionGroup", "AgeTransform"), ("SkipButton", "AgeTransform"), ("IntroductionLocationLabel", "AgePrimitiveLabel"),
+                ("IntroductionLeftEmpireNameLabel", "AgePrimitiveLabel"), ("IntroductionLeftStrategyNameLabel", "AgePrimitiveLabel"),
+                ("IntroductionRightEmpireNameLabel", "AgePrimitiveLabel"), ("IntroductionRightStrategyNameLabel", "AgePrimitiveLabel") }).ToArray());
             RegisterWindow("Gui/VictoryAchievedWinnerItem", "VictoryAchievedWinnerItem", ("EmpireLabel", "AgePrimitiveLabel"), ("VictoryLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/VictoryAchievedModalWindow", "VictoryAchievedModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("OutcomeTitle", "AgePrimitiveLabel"), ("OutcomeImage", "AgePrimitiveImage"), ("WinnerListGroup", "AgeTransform"), ("WinnerList", "AgeTransform"),
@@ -2071,6 +2101,13 @@ namespace Host
             ["Gui/TechnologyItem2/TurnsLabel"] = BlankFont,
             // A quest choice's card enters late after the one before it (its modifier set).
             ["Gui/QuestChoiceItem"] = item => ((QuestChoiceItem)item).ModifierSet = item.GetComponent<AgeModifierSet>(),
+            // The main menu's entrance: its entries slide in over a second, their labels fade in half a second after, at twice the
+            // slide's pace (without these timings the labels' delays were not numbers and their animations never ended).
+            ["Gui/MainMenuScreen"] = screen =>
+            {
+                MainMenuScreen menu = (MainMenuScreen)screen;
+                (menu.TchouTchouDuration, menu.TextFadeBaseDelay, menu.TextFadeInDuration, menu.TextFadeInSpeed) = (1f, 0.5f, 0.5f, 2f);
+            },
             // The narrative screen's filters (a toggle a quest state) switch the list.
             ["Gui/NarrativeScreen"] = screen =>
             {

@@ -18,6 +18,7 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void AFleetAttacksAnEnemyFleetAtWarAndTheEncounterResolves()
 		{
+			using (Definitions.MissingDataErrors missing = new Definitions.MissingDataErrors())
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
 				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
@@ -108,12 +109,15 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => war.GetWarGroup(empire.Index).WarExhaust > 0f || ++frames > MaximumFrames);
 				Assert.True(war.GetWarGroup(empire.Index).WarExhaust > 0f);
 				Assert.True(war.GetWarGroup(enemy.Index).WarExhaust < 0f);
+				// No window, score event or notification element is missing on the way.
+				Assert.Empty(missing.Errors);
 			}
 		}
 
 		[Fact]
 		public void AFleetInvadesAnEnemySystemWhichChangesOwner()
 		{
+			using (Definitions.MissingDataErrors missing = new Definitions.MissingDataErrors())
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
 				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
@@ -191,12 +195,15 @@ namespace Cyrotor.Tests
 					Gui.GuiNotificationService.ToggleGuiNotification(reportNotification);
 				PlayerLoop.Run(() => report.Visible || ++frames > MaximumFrames);
 				Assert.True(report.Visible);
+				// No window, score event or notification element is missing on the way.
+				Assert.Empty(missing.Errors);
 			}
 		}
 
 		[Fact]
 		public void AnEnemyColonyThatThePlayersInfluenceConvertsIsCaptured()
 		{
+			using (Definitions.MissingDataErrors missing = new Definitions.MissingDataErrors())
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
 				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
@@ -238,6 +245,9 @@ namespace Cyrotor.Tests
 					PlayerLoop.RunFrame();
 				UnityEngine.Application.logMessageReceived -= listener;
 				Assert.Empty(errors);
+				// No window, score event or notification element is missing on the way (the systems lost and gained by influence have their
+				// score events).
+				Assert.Empty(missing.Errors);
 			}
 		}
 

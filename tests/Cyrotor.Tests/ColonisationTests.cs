@@ -121,10 +121,12 @@ namespace Cyrotor.Tests
 				Assert.Same(empire, planet.ColonizedPlanet.ColonizedStarSystem.Empire);
 				// The colony ship is spent, and its fleet with it.
 				Assert.DoesNotContain(fleet, defense.Fleets);
+				// The outpost that the colonisation made becomes a colony: its notification shows in its window. No error is logged on
+				// the way.
+				MinorFactionsTests.ShowNotification<NotificationOutpostToColony, OutpostToColonyNotificationWindow>(window =>
+					Assert.Same(target, window.OutpostToColonyNotification.GameNode));
 				UnityEngine.Application.logMessageReceived -= listener;
-				// No error is logged, but that the notification windows of the outpost become a colony and of its constellation's
-				// event are missing (their issue's).
-				Assert.Empty(errors.Where(error => !error.Contains("OutpostToColonyNotificationWindow") && !error.Contains("ConstellationEventNotificationWindow")));
+				Assert.Empty(errors);
 			}
 		}
 
