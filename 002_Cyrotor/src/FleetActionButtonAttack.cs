@@ -61,7 +61,7 @@ public class FleetActionButtonAttack : FleetActionButton
     {
         base.Bind(entity, playerEmpire);
 
-        this.SetWatchedOrbit(this.watchedOrbit);
+        this.SetWatchedOrbit(this.Fleet.Position.GetOrbit());
         this.RefreshTargets();
     }
 
