@@ -2077,6 +2077,7 @@ namespace Host
             ["Gui/ModdingScreen/SelectedModPanel/NoSelectionContent"] = content => content.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ResourcesExportScreen/ResourceExportPanel"] = panel => ((ResourceExportPanel)panel).ResourcesExportScreen = panel.transform.parent.GetComponent<ResourcesExportScreen>(),
             ["Gui/OptionDropListItem/DropList"] = ShowLabels,
+            ["Gui/SettingDropListItem/DropList"] = ShowLabels,
             // The economy screen's luxuries and strategics, and its tabs: the economy and marketplace toggles in its radio group, which
             // switches the screen's tab.
             ["Gui/EconomyScreen/TabsToggleGroup"] = group => { ((GuiRadioGroup)group).OnSwitchObject = group.transform.parent.gameObject; ((GuiRadioGroup)group).OnSwitchMethod = "OnSwitchModeCb"; },

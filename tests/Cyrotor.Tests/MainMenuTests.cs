@@ -35,8 +35,17 @@ namespace Cyrotor.Tests
 		internal static void Click(MainMenuScreen menu, string entry) =>
 			menu.MainMenuItemsContainer.GetChildren<MainMenuItem>().Single(item => item.MainMenuEntry.Name == entry).SendMessage("OnClickCb");
 
+		// The setting's drop list, as the player picks its item of that name: the item selected, the list's selection handed on.
+		static void Choose(NewGameScreen screen, string setting, string item)
+		{
+			SettingDropListItem dropList = screen.GetComponentsInChildren<SettingDropListItem>().Single(entry => entry.SettingDefinition.Name == setting);
+			dropList.DropList.SelectedItem = Array.FindIndex(dropList.SettingDefinition.ItemDefinitions, definition => definition.Name == item);
+			dropList.SendMessage("OnDropListSelectionCb", dropList.DropList.gameObject);
+		}
+
+		// New game, its settings picked through their drop lists, reaches the first turn with them.
 		[Fact]
-		public void NewGameShowsTheNewGameScreenWhoseSettingAndStartReachTheFirstTurn()
+		public void NewGameWithTheSettingsPickedThroughTheDropListsReachesTheFirstTurn()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
@@ -49,14 +58,14 @@ namespace Cyrotor.Tests
 				NewGameScreen screen = GuiService.GetWindow<NewGameScreen>(false);
 				PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
 				Assert.True(screen.Visible);
-				// The game speed's drop list hands the chosen item to the screen.
-				GameSettingDefinition gameSpeed = Databases.GetDatabase<GameSettingDefinition>(false).GetValue("GameSpeed");
-				screen.OnSettingModified(gameSpeed, gameSpeed.GetItemDefinitionByName("Fast"));
+				Choose(screen, "CompetitorCount", "3");
+				Choose(screen, "GameSpeed", "Fast");
 
 				screen.SendMessage("OnClickStartCb");
 				PlayerLoop.Run(() => program.Client?.CurrentState is GameClientState_Turn_Main || ++frames > MaximumFrames);
 				Assert.IsType<GameClientState_Turn_Main>(program.Client.CurrentState);
 				Assert.Equal(0, program.Client.Game.Turn);
+				Assert.Equal(3, program.Client.Game.Empires.OfType<MajorEmpire>().Count());
 				Assert.Equal("Fast", program.Client.Game.GameSpeed.ToString());
 			}
 		}
