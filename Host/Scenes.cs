@@ -1665,11 +1665,22 @@ namespace Host
             });
             Script(galaxyView, "GalaxyView", ("DefaultGalaxyViewLevel", overviewLevel), ("TargetGalaxyViewLevel", overviewLevel),
                 ("GalaxyViewTechniques", new[] { TechniquePrefab() }));
-            var generator = new GameObject("GalaxyGenerator").AddComponent<Generator.GeneratorObjectSetup>();
+        }
+
+        // The galaxy generator's setup, which the game manager instantiates for each generation: as it wakes, it makes its shape and
+        // its generator.
+        static Generator.GeneratorObjectSetup GalaxyGeneratorSetupPrefab()
+        {
             Resources.Register("Generator/Galaxy", GalaxyShapePrefab);
             Resources.Register("Generator/Generator", GalaxyGeneratorPrefab);
-            generator.ShapePrefab = Resources.Load<GameObject>("Generator/Galaxy");
-            generator.GeneratorPrefab = Resources.Load<GameObject>("Generator/Generator");
+            Resources.Register("Generator/GalaxyGenerator", () =>
+            {
+                var generator = new GameObject("GalaxyGenerator").AddComponent<Generator.GeneratorObjectSetup>();
+                generator.ShapePrefab = Resources.Load<GameObject>("Generator/Galaxy");
+                generator.GeneratorPrefab = Resources.Load<GameObject>("Generator/Generator");
+                return generator.gameObject;
+            });
+            return Resources.Load<Generator.GeneratorObjectSetup>("Generator/GalaxyGenerator");
         }
 
         // A blank piece of art: a skinned mesh of one triangle, whose one material holds one blank texture.
@@ -1735,7 +1746,7 @@ namespace Host
         static (string Field, object Value)[] ManagerFields(string manager) => manager switch
         {
             "GalaxyViewTechniqueLoaderManager" => new (string, object)[] { ("galaxyViewTechniquePrefab", Prefab("GalaxyViewTechnique", "GalaxyViewTechniqueDefault")) },
-            "GameManager" => new (string, object)[] { ("GamePrefab", GamePrefab()) },
+            "GameManager" => new (string, object)[] { ("GamePrefab", GamePrefab()), ("GalaxyGeneratorSetup", GalaxyGeneratorSetupPrefab()) },
             "CameraManager" => new (string, object)[] { ("DefaultCamera", WorldCamera()) },
             "AnimatedPortraitManager" => new (string, object)[] { ("AnimatedPortraitRendererPrefab", PortraitRendererPrefab()) },
             _ => new (string, object)[0],

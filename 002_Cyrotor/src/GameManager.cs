@@ -21,6 +21,11 @@ public class GameManager : Cyrotor.Unity.Game.GameManager
 	/// </summary>
 	public static int DumpingCoolingOffPeriod;
 
+	/// <summary>
+	/// The galaxy generator's setup, instantiated for each new game's galaxy: as it wakes, it makes its shape and its generator.
+	/// </summary>
+	public Generator.GeneratorObjectSetup GalaxyGeneratorSetup;
+
 	public static IGameplayOptionsService GameplayOptionsService
 	{
 		get
@@ -49,13 +54,13 @@ public class GameManager : Cyrotor.Unity.Game.GameManager
 	}
 
 	/// <summary>
-	/// A new game's galaxy: the scene's generator runs from the lobby's game settings, seed and slots, the weight tables and the merge plans of its shape (each slot's faction a major empire, each minor faction a minor empire on a starting position the majors leave),
+	/// A new game's galaxy: a generator made from the setup runs from the lobby's game settings, seed and slots, the weight tables and the merge plans of its shape (each slot's faction a major empire, each minor faction a minor empire on a starting position the majors leave),
 	/// then its objects go, as only one generation manager may exist.
 	/// </summary>
 	private IEnumerator GenerateGalaxy(global::Game game)
 	{
 		Session session = (Session)Services.GetService<ISessionService>().Session;
-		Generator.GenerationManager manager = UnityEngine.Object.FindObjectOfType<Generator.GenerationManager>();
+		Generator.GenerationManager manager = UnityEngine.Object.Instantiate(this.GalaxyGeneratorSetup).GetComponentInChildren<Generator.GenerationManager>();
 		Generator.ConfigurationData data = new Generator.ConfigurationData();
 		foreach (GameSettingDefinition setting in Databases.GetDatabase<GameSettingDefinition>(false))
 		{

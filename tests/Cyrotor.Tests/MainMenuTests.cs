@@ -43,9 +43,10 @@ namespace Cyrotor.Tests
 			dropList.SendMessage("OnDropListSelectionCb", dropList.DropList.gameObject);
 		}
 
-		// New game, its settings picked through their drop lists, reaches the first turn with them.
+		// New game, its settings picked through their drop lists, reaches the first turn; the game quit through the game menu, Quick start
+		// (New game's sub-entry once a game has been played) starts a second game with the same settings at once.
 		[Fact]
-		public void NewGameWithTheSettingsPickedThroughTheDropListsReachesTheFirstTurn()
+		public void NewGameWithTheSettingsPickedAndQuickStartAfterQuittingReachTheFirstTurn()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
@@ -67,25 +68,24 @@ namespace Cyrotor.Tests
 				Assert.Equal(0, program.Client.Game.Turn);
 				Assert.Equal(3, program.Client.Game.Empires.OfType<MajorEmpire>().Count());
 				Assert.Equal("Fast", program.Client.Game.GameSpeed.ToString());
-			}
-		}
 
-		// Quick start, New game's sub-entry once a game has been played, starts a game at once, without the new game screen.
-		[Fact]
-		public void QuickStartReachesTheFirstTurn()
-		{
-			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
-			{
-				Cyrotor.Unity.Framework.Application.Registry.SetValue(TutorialManager.FirstTimeRegistryKey, true);
-				int frames = 0;
-				MainMenuSubItem quickStart = MainMenu(ref frames).MainMenuItemsContainer.GetChildren<MainMenuItem>().Single(item => item.MainMenuEntry.Name == "MainMenuNewGame")
-					.SubItemsContainer.GetChildren<MainMenuSubItem>(true).Single(item => item.MainMenuSubEntry.Name == "MainMenuQuickStart");
+				GameClient first = program.Client;
+				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+				GuiService.GetWindow<GameMenuModalWindow>().SendMessage("OnQuitGameCb");
+				GuiService.GetWindow<MessageBoxWindow>().SendMessage("OnValidateCb");
+				Assert.Same(menu, MainMenu(ref frames));
+				MainMenuSubItem quickStart = menu.MainMenuItemsContainer.GetChildren<MainMenuItem>().Single(item => item.MainMenuEntry.Name == "MainMenuNewGame")
+					.SubItemsContainer.GetChildren<MainMenuSubItem>().Single(item => item.MainMenuSubEntry.Name == "MainMenuQuickStart");
+				PlayerLoop.Run(() => quickStart.AgeTransform.Visible || ++frames > MaximumFrames);
 				Assert.True(quickStart.AgeTransform.Visible);
 
 				quickStart.SendMessage("OnClickCb");
-				PlayerLoop.Run(() => program.Client?.CurrentState is GameClientState_Turn_Main || ++frames > MaximumFrames);
+				PlayerLoop.Run(() => (program.Client != first && program.Client?.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
 				Assert.IsType<GameClientState_Turn_Main>(program.Client.CurrentState);
+				Assert.NotSame(first, program.Client);
 				Assert.Equal(0, program.Client.Game.Turn);
+				Assert.Equal(3, program.Client.Game.Empires.OfType<MajorEmpire>().Count());
+				Assert.Equal("Fast", program.Client.Game.GameSpeed.ToString());
 			}
 		}
 
