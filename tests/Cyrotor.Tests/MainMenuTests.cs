@@ -35,11 +35,11 @@ namespace Cyrotor.Tests
 		internal static void Click(MainMenuScreen menu, string entry) =>
 			menu.MainMenuItemsContainer.GetChildren<MainMenuItem>().Single(item => item.MainMenuEntry.Name == entry).SendMessage("OnClickCb");
 
-		// The setting's drop list, as the player picks its item of that name: the item selected, the list's selection handed on.
-		static void Choose(NewGameScreen screen, string setting, string item)
+		// The setting's drop list, as the player picks its item of that title: the item selected, the list's selection handed on.
+		static void Choose(NewGameScreen screen, string setting, string title)
 		{
 			SettingDropListItem dropList = screen.GetComponentsInChildren<SettingDropListItem>().Single(entry => entry.SettingDefinition.Name == setting);
-			dropList.DropList.SelectedItem = Array.FindIndex(dropList.SettingDefinition.ItemDefinitions, definition => definition.Name == item);
+			dropList.DropList.SelectedItem = dropList.DropList.LabelTable.Select(label => Gui.Localize(label)).ToList().IndexOf(title);
 			dropList.SendMessage("OnDropListSelectionCb", dropList.DropList.gameObject);
 		}
 
@@ -54,6 +54,8 @@ namespace Cyrotor.Tests
 				MainMenuScreen menu = MainMenu(ref frames);
 				Assert.Equal(new[] { "MainMenuNewGame", "MainMenuLoadGame", "MainMenuJoinGame", "MainMenuSettings", "MainMenuMods", "MainMenuResourcesExport",
 					"MainMenuJournal", "MainMenuCredits", "MainMenuExit" }, menu.MainMenuItemsContainer.GetChildren<MainMenuItem>().Select(item => item.MainMenuEntry.Name));
+				Assert.Equal(new[] { "New game", "Load game", "Join game", "Settings", "Mods", "Resources export", "Journal", "Credits", "Exit" },
+					menu.MainMenuItemsContainer.GetChildren<MainMenuItem>().Select(item => Gui.Localize(item.TitleLabel.Text)));
 
 				Click(menu, "MainMenuNewGame");
 				NewGameScreen screen = GuiService.GetWindow<NewGameScreen>(false);
