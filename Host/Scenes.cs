@@ -1556,9 +1556,10 @@ namespace Host
                 Script(Child(application, manager.Split('.').Last()), manager, ManagerFields(manager));
             var gui = Child(application, "GuiManager");
             Script(gui, "GuiManager");
-            // Each stack is a GUI screen, whose transforms the GUI initialises as it loads.
+            // Each stack is a GUI screen, whose transforms the GUI initialises as it loads; on the out-game stack a screen shown hides the
+            // others (the modal windows over them are on the in-game stack, in front).
             foreach (var stack in new[] { "OutGame", "InGame" })
-                Script(Part(Child(gui, stack), "AgeScreen").gameObject, "Cyrotor.Unity.Gui.GuiWindowsStack");
+                Script(Part(Child(gui, stack), "AgeScreen").gameObject, stack == "OutGame" ? "Cyrotor.Unity.Gui.GuiWindowsStackExclusive" : "Cyrotor.Unity.Gui.GuiWindowsStack");
             var age = Child(gui, "AgeManager");
             Script(age, "AgeRenderManager");
             Script(age, "AgeManager");

@@ -91,25 +91,28 @@ namespace Cyrotor.Tests
 			}
 		}
 
-		// Credits and join game show their screens (joining disabled: Steam is not running), each left back to the menu.
+		// Credits, join game (joining disabled: Steam is not running), mods and resources export show their screens in the menu's place,
+		// and each one's back leaves the menu alone on screen; exit asks, then quits.
 		[Fact]
-		public void CreditsAndJoinGameShowTheirScreensAndExitAsksThenQuits()
+		public void TheMenusScreensShowInItsPlaceAndGoBackToItAndExitAsksThenQuits()
 		{
 			using (new Definitions.ProgramRun())
 			{
 				int frames = 0;
 				MainMenuScreen menu = MainMenu(ref frames);
-				Click(menu, "MainMenuCredits");
-				PlayerLoop.Run(() => GuiService.GetWindow<CreditScreen>(false).Visible || ++frames > MaximumFrames);
-				Assert.True(GuiService.GetWindow<CreditScreen>(false).Visible);
-				GuiService.GetWindow<CreditScreen>(false).HandleInput(InputAction.Exit);
-				Assert.Same(menu, MainMenu(ref frames));
-				Click(menu, "MainMenuJoinGame");
-				PlayerLoop.Run(() => GuiService.GetWindow<JoinGameScreen>(false).Visible || ++frames > MaximumFrames);
-				Assert.True(GuiService.GetWindow<JoinGameScreen>(false).Visible);
+				foreach ((string entry, GuiWindow screen) in new (string, GuiWindow)[] { ("MainMenuCredits", GuiService.GetWindow<CreditScreen>(false)),
+					("MainMenuJoinGame", GuiService.GetWindow<JoinGameScreen>(false)), ("MainMenuMods", GuiService.GetWindow<ModdingScreen>(false)),
+					("MainMenuResourcesExport", GuiService.GetWindow<ResourcesExportScreen>(false)) })
+				{
+					Click(menu, entry);
+					PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
+					Assert.True(screen.Visible);
+					Assert.False(menu.Visible);
+					((Cyrotor.Unity.Input.IInputHandler)screen).HandleInput(InputAction.Exit);
+					Assert.Same(menu, MainMenu(ref frames));
+					Assert.False(screen.Visible);
+				}
 				Assert.False(GuiService.GetWindow<JoinGameScreen>(false).JoinButton.Enable);
-				GuiService.GetWindow<JoinGameScreen>(false).HandleInput(InputAction.Exit);
-				Assert.Same(menu, MainMenu(ref frames));
 
 				Click(menu, "MainMenuExit");
 				MessageBoxWindow box = GuiService.GetWindow<MessageBoxWindow>(false);
