@@ -78,7 +78,18 @@ namespace UnityEngine
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
         public bool LoadImage(byte[] data) => false;
         public bool LoadImage(byte[] data, bool markNonReadable) => false;
-        public byte[] EncodeToPNG() => new byte[0];
+        // A PNG of the pixels, its top row first (a texture's first row is its bottom), encoded by the BigGustave package.
+        public byte[] EncodeToPNG()
+        {
+            var png = BigGustave.PngBuilder.Create(width, height, true);
+            for (var y = 0; y < height; y++)
+                for (var x = 0; x < width; x++)
+                {
+                    Color32 c = pixels[y * width + x];
+                    png.SetPixel(new BigGustave.Pixel(c.r, c.g, c.b, c.a, false), x, height - 1 - y);
+                }
+            return png.Save();
+        }
         public void Compress(bool highQuality) { }
 
         // Packs the textures in rows into this one (at most maximumAtlasSize wide), returning each one's UV rect.

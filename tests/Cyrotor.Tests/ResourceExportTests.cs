@@ -33,7 +33,9 @@ namespace Cyrotor.Tests
 					string mesh = System.IO.Path.Combine(exportFolder, "BlankShip", "BlankShip.dae");
 					PlayerLoop.Run(() => (File.Exists(mesh) && !screen.ResourceExportPanel.ExportInProgress) || ++frames > MaximumFrames);
 					Assert.Contains("<triangles count=\"3\" material=\"BlankShip-sharedmaterial\">", File.ReadAllText(mesh));
-					Assert.True(File.Exists(System.IO.Path.Combine(exportFolder, "BlankShip", "Resources", "Textures", "BlankShipTexture.png")));
+					// The texture's PNG is a readable image of its pixels (the blank placeholder's four by four).
+					BigGustave.Png texture = BigGustave.Png.Open(File.ReadAllBytes(System.IO.Path.Combine(exportFolder, "BlankShip", "Resources", "Textures", "BlankShipTexture.png")));
+					Assert.Equal((4, 4), (texture.Width, texture.Height));
 				}
 			}
 			finally
