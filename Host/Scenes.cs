@@ -56,7 +56,8 @@ namespace Host
             });
             RegisterWindow("Gui/DLCItemMinimal", "DLCItemMinimal", ("IconImage", "AgePrimitiveImage"), ("Tooltip", "AgeTooltip"));
             // The GUI windows that the window stacks of Public/Gui name by prefab path, with the parts their serialized fields name.
-            RegisterWindow("Gui/MainMenuScreen", "MainMenuScreen", ("Background", "AgePrimitiveImage"), ("ScreenModifierAlpha", "AgeModifierSet"),
+            // The main menu fades in as it shows: its entries appear as its show ends.
+            RegisterWindow("Gui/MainMenuScreen", "MainMenuScreen+AgeModifierAlpha", ("Background", "AgePrimitiveImage"), ("ScreenModifierAlpha", "AgeModifierSet"),
                 ("MainMenuItemsContainer", "AgeTransform"), ("LineBackdropModifierPosition", "AgeModifierPosition"), ("LineBackdropModifierAlpha", "AgeModifierAlpha"),
                 ("GameVersionInfoItem", "GameVersionInfoItem"), ("FeedsBanner", "G2GFeedBannerPanel"), ("FeedsBanner/ContentGroup", "AgeTransform"),
                 ("GameVersionInfoItem/VersionAndDLCGroup", "AgeTransform"), ("GameVersionInfoItem/VersionLabel", "AgePrimitiveLabel"),
@@ -2088,6 +2089,10 @@ namespace Host
             ["Gui/ModdingScreen/SelectedModPanel/MainContent"] = content => content.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ModdingScreen/SelectedModPanel/NoSelectionContent"] = content => content.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ResourcesExportScreen/ResourceExportPanel"] = panel => ((ResourceExportPanel)panel).ResourcesExportScreen = panel.transform.parent.GetComponent<ResourcesExportScreen>(),
+            // The main menu's entrance: its entries slide in one after another within a second, their labels fading in half a second
+            // after, at twice their pace (the timings that its comments give).
+            ["Gui/MainMenuScreen"] = menu => { var screen = (MainMenuScreen)menu; screen.TchouTchouDuration = 1f; screen.TextFadeBaseDelay = 0.5f;
+                screen.TextFadeInDuration = 0.5f; screen.TextFadeInSpeed = 2f; },
             ["Gui/OptionDropListItem/DropList"] = ShowLabels,
             ["Gui/SettingDropListItem/DropList"] = ShowLabels,
             // The economy screen's luxuries and strategics, and its tabs: the economy and marketplace toggles in its radio group, which

@@ -37,5 +37,29 @@ namespace Cyrotor.Tests
 					File.Delete(resultPath);
 			}
 		}
+
+		[Fact]
+		public void ExecuteTestRunsTheGalaxyGenerationTestToItsResultFileAndQuits()
+		{
+			Definitions.CommandLine("--execute-test=RunGalaxyGenerationTest");
+			string resultPath = null;
+			try
+			{
+				using (new Definitions.ProgramRun())
+				{
+					resultPath = Cyrotor.Unity.Framework.Path.GetFullPath("TestResult.json");
+					int frames = 0;
+					Assert.False(PlayerLoop.Run(() => ++frames > MaximumFrames));
+				}
+				JObject result = JObject.Parse(File.ReadAllText(resultPath));
+				Assert.Equal("Success", (string)result["State"]);
+			}
+			finally
+			{
+				Definitions.CommandLine();
+				if (resultPath != null)
+					File.Delete(resultPath);
+			}
+		}
 	}
 }
