@@ -56,7 +56,8 @@ namespace Host
             });
             RegisterWindow("Gui/DLCItemMinimal", "DLCItemMinimal", ("IconImage", "AgePrimitiveImage"), ("Tooltip", "AgeTooltip"));
             // The GUI windows that the window stacks of Public/Gui name by prefab path, with the parts their serialized fields name.
-            RegisterWindow("Gui/MainMenuScreen", "MainMenuScreen", ("Background", "AgePrimitiveImage"), ("ScreenModifierAlpha", "AgeModifierSet"),
+            // The main menu fades in as it shows: its entries appear as its show ends.
+            RegisterWindow("Gui/MainMenuScreen", "MainMenuScreen+AgeModifierAlpha", ("Background", "AgePrimitiveImage"), ("ScreenModifierAlpha", "AgeModifierSet"),
                 ("MainMenuItemsContainer", "AgeTransform"), ("LineBackdropModifierPosition", "AgeModifierPosition"), ("LineBackdropModifierAlpha", "AgeModifierAlpha"),
                 ("GameVersionInfoItem", "GameVersionInfoItem"), ("FeedsBanner", "G2GFeedBannerPanel"), ("FeedsBanner/ContentGroup", "AgeTransform"),
                 ("GameVersionInfoItem/VersionAndDLCGroup", "AgeTransform"), ("GameVersionInfoItem/VersionLabel", "AgePrimitiveLabel"),
@@ -1629,9 +1630,10 @@ namespace Host
                 Script(Child(application, manager.Split('.').Last()), manager, ManagerFields(manager));
             var gui = Child(application, "GuiManager");
             Script(gui, "GuiManager");
-            // Each stack is a GUI screen, whose transforms the GUI initialises as it loads.
+            // Each stack is a GUI screen, whose transforms the GUI initialises as it loads; on the out-game stack a screen shown hides the
+            // others (the modal windows over them are on the in-game stack, in front).
             foreach (var stack in new[] { "OutGame", "InGame" })
-                Script(Part(Child(gui, stack), "AgeScreen").gameObject, "Cyrotor.Unity.Gui.GuiWindowsStack");
+                Script(Part(Child(gui, stack), "AgeScreen").gameObject, stack == "OutGame" ? "Cyrotor.Unity.Gui.GuiWindowsStackExclusive" : "Cyrotor.Unity.Gui.GuiWindowsStack");
             var age = Child(gui, "AgeManager");
             Script(age, "AgeRenderManager");
             Script(age, "AgeManager");
@@ -1749,11 +1751,22 @@ namespace Host
             });
             Script(galaxyView, "GalaxyView", ("DefaultGalaxyViewLevel", overviewLevel), ("TargetGalaxyViewLevel", overviewLevel),
                 ("GalaxyViewTechniques", new[] { TechniquePrefab() }));
-            var generator = new GameObject("GalaxyGenerator").AddComponent<Generator.GeneratorObjectSetup>();
+        }
+
+        // The galaxy generator's setup, which the game manager instantiates for each generation: as it wakes, it makes its shape and
+        // its generator.
+        static Generator.GeneratorObjectSetup GalaxyGeneratorSetupPrefab()
+        {
             Resources.Register("Generator/Galaxy", GalaxyShapePrefab);
             Resources.Register("Generator/Generator", GalaxyGeneratorPrefab);
-            generator.ShapePrefab = Resources.Load<GameObject>("Generator/Galaxy");
-            generator.GeneratorPrefab = Resources.Load<GameObject>("Generator/Generator");
+            Resources.Register("Generator/GalaxyGenerator", () =>
+            {
+                var generator = new GameObject("GalaxyGenerator").AddComponent<Generator.GeneratorObjectSetup>();
+                generator.ShapePrefab = Resources.Load<GameObject>("Generator/Galaxy");
+                generator.GeneratorPrefab = Resources.Load<GameObject>("Generator/Generator");
+                return generator.gameObject;
+            });
+            return Resources.Load<Generator.GeneratorObjectSetup>("Generator/GalaxyGenerator");
         }
 
         // A blank piece of art: a skinned mesh of one triangle, whose one material holds one blank texture.
@@ -1819,7 +1832,7 @@ namespace Host
         static (string Field, object Value)[] ManagerFields(string manager) => manager switch
         {
             "GalaxyViewTechniqueLoaderManager" => new (string, object)[] { ("galaxyViewTechniquePrefab", Prefab("GalaxyViewTechnique", "GalaxyViewTechniqueDefault")) },
-            "GameManager" => new (string, object)[] { ("GamePrefab", GamePrefab()) },
+            "GameManager" => new (string, object)[] { ("GamePrefab", GamePrefab()), ("GalaxyGeneratorSetup", GalaxyGeneratorSetupPrefab()) },
             "CameraManager" => new (string, object)[] { ("DefaultCamera", WorldCamera()) },
             "AnimatedPortraitManager" => new (string, object)[] { ("AnimatedPortraitRendererPrefab", PortraitRendererPrefab()) },
             _ => new (string, object)[0],
@@ -2176,6 +2189,7 @@ namespace Host
             ["Gui/ModdingScreen/SelectedModPanel/NoSelectionContent"] = content => content.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "Alpha") },
             ["Gui/ResourcesExportScreen/ResourceExportPanel"] = panel => ((ResourceExportPanel)panel).ResourcesExportScreen = panel.transform.parent.GetComponent<ResourcesExportScreen>(),
             ["Gui/OptionDropListItem/DropList"] = ShowLabels,
+            ["Gui/SettingDropListItem/DropList"] = ShowLabels,
             // The economy screen's luxuries and strategics, and its tabs: the economy and marketplace toggles in its radio group, which
             // switches the screen's tab.
             ["Gui/EconomyScreen/TabsToggleGroup"] = group => { ((GuiRadioGroup)group).OnSwitchObject = group.transform.parent.gameObject; ((GuiRadioGroup)group).OnSwitchMethod = "OnSwitchModeCb"; },

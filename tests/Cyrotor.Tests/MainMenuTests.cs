@@ -35,8 +35,18 @@ namespace Cyrotor.Tests
 		internal static void Click(MainMenuScreen menu, string entry) =>
 			menu.MainMenuItemsContainer.GetChildren<MainMenuItem>().Single(item => item.MainMenuEntry.Name == entry).SendMessage("OnClickCb");
 
+		// The setting's drop list, as the player picks its item of that title: the item selected, the list's selection handed on.
+		static void Choose(NewGameScreen screen, string setting, string title)
+		{
+			SettingDropListItem dropList = screen.GetComponentsInChildren<SettingDropListItem>().Single(entry => entry.SettingDefinition.Name == setting);
+			dropList.DropList.SelectedItem = dropList.DropList.LabelTable.Select(label => Gui.Localize(label)).ToList().IndexOf(title);
+			dropList.SendMessage("OnDropListSelectionCb", dropList.DropList.gameObject);
+		}
+
+		// New game, its settings picked through their drop lists, reaches the first turn; the game quit through the game menu, Quick start
+		// (New game's sub-entry once a game has been played) starts a second game with the same settings at once.
 		[Fact]
-		public void NewGameShowsTheNewGameScreenWhoseSettingAndStartReachTheFirstTurn()
+		public void NewGameWithTheSettingsPickedAndQuickStartAfterQuittingReachTheFirstTurn()
 		{
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
@@ -44,61 +54,65 @@ namespace Cyrotor.Tests
 				MainMenuScreen menu = MainMenu(ref frames);
 				Assert.Equal(new[] { "MainMenuNewGame", "MainMenuLoadGame", "MainMenuJoinGame", "MainMenuSettings", "MainMenuMods", "MainMenuResourcesExport",
 					"MainMenuJournal", "MainMenuCredits", "MainMenuExit" }, menu.MainMenuItemsContainer.GetChildren<MainMenuItem>().Select(item => item.MainMenuEntry.Name));
+				Assert.Equal(new[] { "New game", "Load game", "Join game", "Settings", "Mods", "Resources export", "Journal", "Credits", "Exit" },
+					menu.MainMenuItemsContainer.GetChildren<MainMenuItem>().Select(item => Gui.Localize(item.TitleLabel.Text)));
 
 				Click(menu, "MainMenuNewGame");
 				NewGameScreen screen = GuiService.GetWindow<NewGameScreen>(false);
 				PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
 				Assert.True(screen.Visible);
-				// The game speed's drop list hands the chosen item to the screen.
-				GameSettingDefinition gameSpeed = Databases.GetDatabase<GameSettingDefinition>(false).GetValue("GameSpeed");
-				screen.OnSettingModified(gameSpeed, gameSpeed.GetItemDefinitionByName("Fast"));
+				Choose(screen, "CompetitorCount", "3");
+				Choose(screen, "GameSpeed", "Fast");
 
 				screen.SendMessage("OnClickStartCb");
 				PlayerLoop.Run(() => program.Client?.CurrentState is GameClientState_Turn_Main || ++frames > MaximumFrames);
 				Assert.IsType<GameClientState_Turn_Main>(program.Client.CurrentState);
 				Assert.Equal(0, program.Client.Game.Turn);
+				Assert.Equal(3, program.Client.Game.Empires.OfType<MajorEmpire>().Count());
+				Assert.Equal("Fast", program.Client.Game.GameSpeed.ToString());
+
+				GameClient first = program.Client;
+				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+				GuiService.GetWindow<GameMenuModalWindow>().SendMessage("OnQuitGameCb");
+				GuiService.GetWindow<MessageBoxWindow>().SendMessage("OnValidateCb");
+				Assert.Same(menu, MainMenu(ref frames));
+				MainMenuSubItem quickStart = menu.MainMenuItemsContainer.GetChildren<MainMenuItem>().Single(item => item.MainMenuEntry.Name == "MainMenuNewGame")
+					.SubItemsContainer.GetChildren<MainMenuSubItem>().Single(item => item.MainMenuSubEntry.Name == "MainMenuQuickStart");
+				PlayerLoop.Run(() => quickStart.AgeTransform.Visible || ++frames > MaximumFrames);
+				Assert.True(quickStart.AgeTransform.Visible);
+
+				quickStart.SendMessage("OnClickCb");
+				PlayerLoop.Run(() => (program.Client != first && program.Client?.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				Assert.IsType<GameClientState_Turn_Main>(program.Client.CurrentState);
+				Assert.NotSame(first, program.Client);
+				Assert.Equal(0, program.Client.Game.Turn);
+				Assert.Equal(3, program.Client.Game.Empires.OfType<MajorEmpire>().Count());
 				Assert.Equal("Fast", program.Client.Game.GameSpeed.ToString());
 			}
 		}
 
-		// Quick start, New game's sub-entry once a game has been played, starts a game at once, without the new game screen.
+		// Credits, join game (joining disabled: Steam is not running), mods and resources export show their screens in the menu's place,
+		// and each one's back leaves the menu alone on screen; exit asks, then quits.
 		[Fact]
-		public void QuickStartReachesTheFirstTurn()
-		{
-			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
-			{
-				Cyrotor.Unity.Framework.Application.Registry.SetValue(TutorialManager.FirstTimeRegistryKey, true);
-				int frames = 0;
-				MainMenuSubItem quickStart = MainMenu(ref frames).MainMenuItemsContainer.GetChildren<MainMenuItem>().Single(item => item.MainMenuEntry.Name == "MainMenuNewGame")
-					.SubItemsContainer.GetChildren<MainMenuSubItem>(true).Single(item => item.MainMenuSubEntry.Name == "MainMenuQuickStart");
-				Assert.True(quickStart.AgeTransform.Visible);
-
-				quickStart.SendMessage("OnClickCb");
-				PlayerLoop.Run(() => program.Client?.CurrentState is GameClientState_Turn_Main || ++frames > MaximumFrames);
-				Assert.IsType<GameClientState_Turn_Main>(program.Client.CurrentState);
-				Assert.Equal(0, program.Client.Game.Turn);
-			}
-		}
-
-		// Credits and join game show their screens (joining disabled: Steam is not running), each left back to the menu.
-		[Fact]
-		public void CreditsAndJoinGameShowTheirScreensAndExitAsksThenQuits()
+		public void TheMenusScreensShowInItsPlaceAndGoBackToItAndExitAsksThenQuits()
 		{
 			using (new Definitions.ProgramRun())
 			{
 				int frames = 0;
 				MainMenuScreen menu = MainMenu(ref frames);
-				Click(menu, "MainMenuCredits");
-				PlayerLoop.Run(() => GuiService.GetWindow<CreditScreen>(false).Visible || ++frames > MaximumFrames);
-				Assert.True(GuiService.GetWindow<CreditScreen>(false).Visible);
-				GuiService.GetWindow<CreditScreen>(false).HandleInput(InputAction.Exit);
-				Assert.Same(menu, MainMenu(ref frames));
-				Click(menu, "MainMenuJoinGame");
-				PlayerLoop.Run(() => GuiService.GetWindow<JoinGameScreen>(false).Visible || ++frames > MaximumFrames);
-				Assert.True(GuiService.GetWindow<JoinGameScreen>(false).Visible);
+				foreach ((string entry, GuiWindow screen) in new (string, GuiWindow)[] { ("MainMenuCredits", GuiService.GetWindow<CreditScreen>(false)),
+					("MainMenuJoinGame", GuiService.GetWindow<JoinGameScreen>(false)), ("MainMenuMods", GuiService.GetWindow<ModdingScreen>(false)),
+					("MainMenuResourcesExport", GuiService.GetWindow<ResourcesExportScreen>(false)) })
+				{
+					Click(menu, entry);
+					PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
+					Assert.True(screen.Visible);
+					Assert.False(menu.Visible);
+					((Cyrotor.Unity.Input.IInputHandler)screen).HandleInput(InputAction.Exit);
+					Assert.Same(menu, MainMenu(ref frames));
+					Assert.False(screen.Visible);
+				}
 				Assert.False(GuiService.GetWindow<JoinGameScreen>(false).JoinButton.Enable);
-				GuiService.GetWindow<JoinGameScreen>(false).HandleInput(InputAction.Exit);
-				Assert.Same(menu, MainMenu(ref frames));
 
 				Click(menu, "MainMenuExit");
 				MessageBoxWindow box = GuiService.GetWindow<MessageBoxWindow>(false);
