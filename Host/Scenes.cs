@@ -1629,9 +1629,9 @@ namespace Host
                 Script(Child(application, manager.Split('.').Last()), manager, ManagerFields(manager));
             var gui = Child(application, "GuiManager");
             Script(gui, "GuiManager");
-            // Each stack is a GUI screen, whose transforms the GUI initialises as it loads.
-            foreach (var stack in new[] { "OutGame", "InGame" })
-                Script(Part(Child(gui, stack), "AgeScreen").gameObject, "Cyrotor.Unity.Gui.GuiWindowsStack");
+            // Each stack is a GUI screen, whose transforms the GUI initialises as it loads; the game's screens' stack shows one at a time.
+            foreach (var stack in new[] { "OutGame", "InGame", "Screens", "InGameFront" })
+                Script(Part(Child(gui, stack), "AgeScreen").gameObject, stack == "Screens" ? "Cyrotor.Unity.Gui.GuiWindowsStackExclusive" : "Cyrotor.Unity.Gui.GuiWindowsStack");
             var age = Child(gui, "AgeManager");
             Script(age, "AgeRenderManager");
             Script(age, "AgeManager");

@@ -214,10 +214,9 @@ namespace Cyrotor.Tests
 
 				// The starting fleet, chosen through its docking slot's label, shows in the fleets screen with its hero panel; a turn later
 				// (the hero's cooldown over) the panel's portrait shows the hero selection window, where the player chooses the hero for the fleet.
-				// (The empire screen closed, the academy screen that it covered is closed through its toggle.)
+				// (The empire screen, which took the academy screen's place, is closed.)
 				Assert.True(((GuiManager)Gui.GuiService).HandleInput(InputAction.EmpireScreen));
 				PlayerLoop.Run(() => !empireScreen.Visible || ++frames > OrderFrames);
-				toggle.SendMessage("OnToggleCb", null);
 				DockLabel FleetLabel() => Gui.GuiService.GetWindow<DockLabelsWindow>().GetComponentsInChildren<DockLabel>()
 					.SingleOrDefault(item => item.DockingSlot?.GalaxyGarrisons.Any(galaxyGarrison => galaxyGarrison.Garrison == fleet) == true);
 				frames = 0;

@@ -79,8 +79,16 @@ namespace Cyrotor.Tests
 					PlayerLoop.Run(() => (program.Client != null && Gui.GuiGameWindowService.GameReady) || ++frames > MaximumFrames);
 					Assert.Equal(path, Services.GetService<IGameSerializationService>().GameSaveDescriptor.SourceFileName);
 
+					// F1 then F3: the economy screen takes the empire screen's place (the screens' stack shows one at a time), and leaving
+					// the game hides it; a screen left shown was hidden as the next game launched, its tutorial key's service gone.
+					EconomyScreen economy = Gui.GuiService.GetWindow<EconomyScreen>();
+					((GuiManager)Gui.GuiService).HandleInput(InputAction.EmpireScreen);
+					((GuiManager)Gui.GuiService).HandleInput(InputAction.EconomyScreen);
+					PlayerLoop.Run(() => economy.Visible || ++frames > MaximumFrames);
+					Assert.False(Gui.GuiService.GetWindow<EmpireScreen>().Shown);
 					program.Client.Disconnect(GameDisconnectionReason.ClientLeft);
 					PlayerLoop.Run(() => (Gui.GuiService.GetWindow<MainMenuScreen>().Visible && program.Client == null) || ++frames > MaximumFrames);
+					Assert.False(economy.Shown);
 					Gui.GuiService.GetWindow<MainMenuScreen>().SendMessage("OnClickMainMenuLoadLastSave");
 					PlayerLoop.Run(() => (program.Client != null && Gui.GuiGameWindowService.GameReady) || ++frames > MaximumFrames);
 					Assert.NotNull(program.Client);
