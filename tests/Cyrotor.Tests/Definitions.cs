@@ -129,11 +129,12 @@ namespace Cyrotor.Tests
 		internal static void CommandLine(params string[] arguments)
 		{
 			Cyrotor.Unity.Framework.CommandLineArguments parsed = null;
+			// A process parses its command line once: the parser's table of arguments is made anew, for these arguments or for the
+			// process's own, which the application parses again.
+			typeof(CommandLineArgumentsParser).GetField("argumentDescriptors", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			if (arguments.Length > 0)
 			{
 				parsed = new global::CommandLineArguments();
-				// A process parses its command line once: the parser's table of arguments is made anew.
-				typeof(CommandLineArgumentsParser).GetField("argumentDescriptors", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 				CommandLineArgumentsParser.Interpret(arguments, ref parsed);
 			}
 			typeof(EndlessSpace2Application).GetField("commandLineArguments", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, parsed);
