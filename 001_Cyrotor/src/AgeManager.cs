@@ -78,7 +78,8 @@ public class AgeManager : AgeComponent, IAgeScreenContainer
     [SerializeField] private Texture2D transparentTexture;
     [SerializeField] private SpecialCharacter[] specialCharacters = new SpecialCharacter[0];
 
-    private static readonly IComparer<IAgeScreen> screenComparer = new AgeUtils.ScreenSortingOrderComparer();
+    // A comparison, which a sort takes as it is (an IComparer is made into a new one at each sort, twice a frame).
+    private static readonly System.Comparison<IAgeScreen> screenComparer = new AgeUtils.ScreenSortingOrderComparer().Compare;
 
     private readonly List<IAgeScreen> screens = new List<IAgeScreen>();
     private readonly List<IAgeScreen> sortedScreens = new List<IAgeScreen>();

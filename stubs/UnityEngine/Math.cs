@@ -493,7 +493,7 @@ namespace UnityEngine
 
         static float Minor(Matrix4x4 m, int row, int col)
         {
-            var a = new float[9]; var k = 0;
+            Span<float> a = stackalloc float[9]; var k = 0;
             for (var i = 0; i < 4; i++) if (i != row) for (var j = 0; j < 4; j++) if (j != col) a[k++] = m[i, j];
             return a[0] * (a[4] * a[8] - a[5] * a[7]) - a[1] * (a[3] * a[8] - a[5] * a[6]) + a[2] * (a[3] * a[7] - a[4] * a[6]);
         }

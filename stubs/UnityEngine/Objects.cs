@@ -205,7 +205,11 @@ namespace UnityEngine
             return c;
         }
 
-        public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
+        public Component GetComponent(Type type)
+        {
+            foreach (var c in components) if (!c.destroyed && type.IsInstanceOfType(c)) return c;
+            return null;
+        }
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(string type) => components.FirstOrDefault(c => !c.destroyed && c.GetType().Name == type);
         public Component[] GetComponents(Type type) => components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
@@ -319,7 +323,7 @@ namespace UnityEngine
         internal void Attach(GameObject go)
         {
             owner = go;
-            if (this is MonoBehaviour m) { m.messages = Messages.Of(GetType()); MonoBehaviour.All.Add(m.GetInstanceID(), m); }
+            if (this is MonoBehaviour m) { m.messages = Messages.Of(GetType()); MonoBehaviour.All.Add(m.GetInstanceID(), m); PlayerLoop.BehavioursChanged(); }
         }
         public GameObject gameObject => owner;
         public Transform transform => owner?.transform;
@@ -411,6 +415,7 @@ namespace UnityEngine
             StopAllCoroutines();
             invokes.Clear();
             All.Remove(GetInstanceID());
+            PlayerLoop.BehavioursChanged();
             base.OnDestroyNow();
         }
 

@@ -73,18 +73,26 @@ namespace UnityEngine
             Time.renderedFrameCount++;
         }
 
-        static MonoBehaviour[] Behaviours() => MonoBehaviour.All.Values.ToArray();
+        // The behaviours in their order, taken again once one is added or destroyed: a frame goes through them seven times.
+        static MonoBehaviour[] behaviours;
+        static MonoBehaviour[] Behaviours() => behaviours ??= MonoBehaviour.All.Values.ToArray();
+        internal static void BehavioursChanged() => behaviours = null;
 
         static void Send(Func<Messages, MethodInfo> message)
         {
             foreach (var m in Behaviours()) if (m.enabledState && m.started) m.Send(message(m.messages));
         }
 
+        // A behaviour's coroutines as the step finds them (one that they start waits for the next step).
+        static readonly List<Coroutine> stepping = new List<Coroutine>();
         static void StepCoroutines(bool endOfFrame)
         {
             foreach (var m in Behaviours())
                 if (m.coroutines.Count > 0)
-                    foreach (var c in m.coroutines.ToArray()) if (!c.done && c.Ready(endOfFrame)) c.Resume();
+                {
+                    stepping.Clear(); stepping.AddRange(m.coroutines);
+                    foreach (var c in stepping) if (!c.done && c.Ready(endOfFrame)) c.Resume();
+                }
         }
 
         internal static void DestroyLater(Object obj, float t) => destroys.Add((obj, Time.time + t));
