@@ -1631,9 +1631,9 @@ namespace Host
             var gui = Child(application, "GuiManager");
             Script(gui, "GuiManager");
             // Each stack is a GUI screen, whose transforms the GUI initialises as it loads; on the out-game stack a screen shown hides the
-            // others (the modal windows over them are on the in-game stack, in front).
-            foreach (var stack in new[] { "OutGame", "InGame" })
-                Script(Part(Child(gui, stack), "AgeScreen").gameObject, stack == "OutGame" ? "Cyrotor.Unity.Gui.GuiWindowsStackExclusive" : "Cyrotor.Unity.Gui.GuiWindowsStack");
+            // others (the modal windows over them are on the in-game stack, in front), and the game's screens' stack shows one at a time.
+            foreach (var stack in new[] { "OutGame", "InGame", "Screens", "InGameFront" })
+                Script(Part(Child(gui, stack), "AgeScreen").gameObject, stack == "OutGame" || stack == "Screens" ? "Cyrotor.Unity.Gui.GuiWindowsStackExclusive" : "Cyrotor.Unity.Gui.GuiWindowsStack");
             var age = Child(gui, "AgeManager");
             Script(age, "AgeRenderManager");
             Script(age, "AgeManager");
