@@ -16,35 +16,24 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void ExecuteTestRunsTheQuickTestToItsResultFileAndQuits()
 		{
-			Definitions.CommandLine("--execute-test=RunQuickTest");
-			string resultPath = null;
-			try
-			{
-				using (new Definitions.ProgramRun())
-				{
-					resultPath = Cyrotor.Unity.Framework.Path.GetFullPath("TestResult.json");
-					int frames = 0;
-					Assert.False(PlayerLoop.Run(() => ++frames > MaximumFrames));
-				}
-				JObject result = JObject.Parse(File.ReadAllText(resultPath));
-				// No error is logged in the quick test's run (its turn, the in-game screens it opens, the cleanup's windows...): it passes,
-				// unless its performance check fails it, which the host's frame rate and garbage collections decide (README).
-				Assert.Empty(result["ErrorMessages"]);
-				if ((string)result["State"] != "Success")
-					Assert.Matches("^Assert failed! (Framerate is too low|Too many garbage collections)", (string)result["TestMessage"]);
-			}
-			finally
-			{
-				Definitions.CommandLine();
-				if (resultPath != null)
-					File.Delete(resultPath);
-			}
+			JObject result = Execute("RunQuickTest");
+			// No error is logged in the quick test's run (its turn, the in-game screens it opens, the cleanup's windows...): it passes,
+			// unless its performance check fails it, which the host's frame rate and garbage collections decide (README).
+			Assert.Empty(result["ErrorMessages"]);
+			if ((string)result["State"] != "Success")
+				Assert.Matches("^Assert failed! (Framerate is too low|Too many garbage collections)", (string)result["TestMessage"]);
 		}
 
 		[Fact]
 		public void ExecuteTestRunsTheGalaxyGenerationTestToItsResultFileAndQuits()
 		{
-			Definitions.CommandLine("--execute-test=RunGalaxyGenerationTest");
+			Assert.Equal("Success", (string)Execute("RunGalaxyGenerationTest")["State"]);
+		}
+
+		// The program started with --execute-test=<method>, run until it quits: the result file it wrote.
+		static JObject Execute(string method)
+		{
+			Definitions.CommandLine("--execute-test=" + method);
 			string resultPath = null;
 			try
 			{
@@ -54,8 +43,7 @@ namespace Cyrotor.Tests
 					int frames = 0;
 					Assert.False(PlayerLoop.Run(() => ++frames > MaximumFrames));
 				}
-				JObject result = JObject.Parse(File.ReadAllText(resultPath));
-				Assert.Equal("Success", (string)result["State"]);
+				return JObject.Parse(File.ReadAllText(resultPath));
 			}
 			finally
 			{
