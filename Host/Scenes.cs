@@ -1480,14 +1480,14 @@ namespace Host
                 ("HoverSector", "AgeTransform+AgePrimitiveSector"), ("HoverSectorModifierSet", "AgeModifierSet"), ("CenterRingIconDummy", "AgeTransform"),
                 ("DiplomacyAllianceSidePanelPrefab", "Gui/DiplomacyAllianceSidePanel"), ("SwapModeToggle", "AgeControlToggle"), ("CenterEmpireTitle", "AgePrimitiveLabel"),
                 ("CenterEmpireHologramAgeTransform", "AgeTransform"), ("CenterEmpireHologram", "HologramPortaitDisplay"));
-            RegisterWindow("Gui/TermLine", "TermLine", ("TypeIcon", "AgePrimitiveImage"), ("NameLabel", "AgePrimitiveLabel"), ("AIPreviewLabel", "AgePrimitiveLabel"),
-                ("CostLabel", "AgePrimitiveLabel"), ("CooldownLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
+            var termLineParts = new[] { ("TypeIcon", "AgePrimitiveImage"), ("NameLabel", "AgePrimitiveLabel"), ("AIPreviewLabel", "AgePrimitiveLabel"),
+                ("CostLabel", "AgePrimitiveLabel"), ("CooldownLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip") };
+            RegisterWindow("Gui/TermLine", "TermLine", termLineParts);
             // A contract's term line in the negotiation window's contribution panel: a resource term's amount, typed or stepped.
-            RegisterWindow("Gui/ContributionTermLine", "ContributionTermLine", ("TypeIcon", "AgePrimitiveImage"), ("NameLabel", "AgePrimitiveLabel"),
-                ("AIPreviewLabel", "AgePrimitiveLabel"), ("CostLabel", "AgePrimitiveLabel"), ("CooldownLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"),
+            RegisterWindow("Gui/ContributionTermLine", "ContributionTermLine", termLineParts.Concat(new[] {
                 ("NameGroup", "AgeTransform"), ("ConsequencesIcon", "AgeTransform+AgeTooltip"), ("QuantityGroup", "AgeTransform"),
                 ("QuantityTextField", "AgeControlTextField+AgeTooltip"), ("QuantityTextField/Label", "AgePrimitiveLabel"),
-                ("QuantityMinusButton", "AgeControlButton"), ("QuantityPlusButton", "AgeControlButton"));
+                ("QuantityMinusButton", "AgeControlButton"), ("QuantityPlusButton", "AgeControlButton") }).ToArray());
             RegisterWindow("Gui/TermTypeFilter", "TermTypeFilter", ("Label", "AgePrimitiveLabel"), ("Icon", "AgePrimitiveImage"), ("Tooltip", "AgeTooltip"),
                 ("Toggle", "AgeControlToggle"), ("ContextualAlertMarker", "AgeTransform"));
             RegisterWindow("Gui/PlaceholderTermLine", "PlaceholderTermLine", ("TypeIcon", "AgePrimitiveImage"), ("NameLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
