@@ -279,8 +279,6 @@ namespace Host
                 ("RadioGroup/TogglesTable", "AgeTransform"), ("TabPanelsContainer", "AgeTransform"), ("CancelButton", "AgeControlButton"),
                 ("ApplyButton", "AgeControlButton"), ("ResetButton", "AgeControlButton"), ("ResetInGameButton", "AgeControlButton"),
                 ("OutGameParts", "AgeTransform"), ("InGameParts", "AgeTransform"));
-            // The windows whose visibility the game menu's save and load checks read (Gui.CanSave, Gui.CanLoad).
-            RegisterWindow("Gui/BattleLoadingWindow", "BattleLoadingWindow");
             // The message box that asks each confirmation, with its optional timeout (a gauge that runs down).
             RegisterWindow("Gui/MessageBoxWindow", "MessageBoxWindow", ("BackgroundGroup", "AgeTransform"), ("Background", "AgePrimitiveImage"),
                 ("MainContainer", "AgeTransform"), ("TitleLabel", "AgePrimitiveLabel"), ("MessageLabel", "AgePrimitiveLabel"),
@@ -479,6 +477,12 @@ namespace Host
                 .Concat(new[] { "LeftBattleGroupInfoPanel", "RightBattleGroupInfoPanel" }.SelectMany(panel => new[] { (panel, "BattleGroupInfoPanel"),
                     (panel + "/MainEmpireIcon", "AgePrimitiveImage"), (panel + "/MainEmpireColorGradient", "AgePrimitiveImage"), (panel + "/MainHeroPortrait", "AgePrimitiveImage+AgeTooltip"),
                     (panel + "/MainHeroLifeGauge", "AgePrimitiveImage"), (panel + "/MainLeaderName", "AgePrimitiveLabel") }));
+            // A watched battle's loading window (whose visibility the game menu's save and load checks read, Gui.CanSave, Gui.CanLoad): the groups'
+            // leaders, the power gauge and plays, the load's caption and progress, the plays' screen.
+            RegisterWindow("Gui/BattleLoadingWindow", "BattleLoadingWindow", battleParts.Skip(notificationPartsWithoutDescription.Length)
+                .Where(part => part.Item1 != "BattleDisk" && !part.Item1.StartsWith("Arena")).Concat(new[] { ("LeftPlayCardContainer", "AgeTransform"),
+                ("RightPlayCardContainer", "AgeTransform"), ("Caption", "AgePrimitiveLabel"), ("ProgressValue", "AgeTransform"), ("Container3D", "AgeTransform"),
+                ("EncounterPlayScreen3D", "EncounterPlayScreen3D"), ("BlinkModifier", "AgeModifierSet"), ("FightersStanceRatioLabel", "AgePrimitiveLabel") }).ToArray());
             // The battle's set-up: the groups' garrisons, the selected play and the start and retreat buttons.
             RegisterWindow("Gui/BattleSetupNotificationWindow", "BattleSetupNotificationWindow", battleParts.Concat(new[] { ("PreviousPlayButton", "AgeControlButton"),
                 ("NextPlayButton", "AgeControlButton"), ("SelectedPlayCardContainer", "AgeTransform"), ("WatchBattleToggle", "AgeControlToggle"), ("StartBattleButton", "AgeTransform+AgeTooltip"),
@@ -846,6 +850,8 @@ namespace Host
                 ("OutputSectorPrefab", "Gui/StarSystemManagementScanViewFidsiSector"), ("TradeRating", "StarSystemManagementScanViewItemRating"));
             RegisterWindow("Gui/PlanetScanViewWindow", "PlanetScanViewWindow");
             RegisterWindow("Gui/BattleScanViewWindow", "BattleScanViewWindow");
+            // Watching a space battle: its introduction's, main phase's and outcome's panels.
+            RegisterWindow("Gui/BattleScreen", "BattleScreen", ("IntroductionPanel", "GuiPanel"), ("MainPanel", "GuiPanel"), ("OutcomePanel", "GuiPanel"));
             // The planet labels of the focused star system, in orbit, in its management and in its discovery, following the player's empire.
             // An orbital planet label: its card (name, size and type, status), its outpost's timer, its yields or score lines, its
             // anomalies', curiosities' and deposits' tables with their places around the planet, and its buttons (colonise, buy an
@@ -1637,6 +1643,8 @@ namespace Host
             var age = Child(gui, "AgeManager");
             Script(age, "AgeRenderManager");
             Script(age, "AgeManager");
+            // The screen container of a watched battle's scan view cards (GuiScreenContainer.BattleUI).
+            Part(Child(gui, "BattleUI"), "AgeDispatchScreen");
             // The debug overlay (Shift+F1, with --enablemoddingtools or in a build up to Protected): the controller, whose main menu lists
             // each debug window of the build, one a child; and its toggle beside it (the controller deactivates itself while hidden).
             var debug = Child(application, "DebugUIController");
@@ -1669,6 +1677,8 @@ namespace Host
             var systemManagement = Child(galaxyView, "SystemManagement");
             Script(systemManagement, "SystemManagementCameraController");
             Script(systemManagement, "GalaxyViewLevel_SystemManagement");
+            // The level where a watched space battle shows (its encounter's viewer).
+            Script(Child(galaxyView, "Encounter"), "GalaxyViewLevel_Encounter");
             // The galaxy that the view maps its game's galaxy to (ClassGalaxy, Public/View): missing art, a blank placeholder.
             Resources.Register("Galaxy", () => new GameObject("Galaxy"));
             // A star system (ClassStarSystem) with its vision and influence range disks and the anchor of the system management
@@ -1707,6 +1717,35 @@ namespace Host
                     Script(module, "GalaxyFleetActionModule", ("MeshGroup", Child(module, "Mesh").transform), ("FeedbackGroup", Child(module, "Feedback").transform));
                     return module;
                 });
+            // A space battle's viewer (Encounter), with its arena (its overview camera's controller) and its squadrons' duel trajectories: missing
+            // art, blank placeholders.
+            Resources.Register("EncounterArena", () =>
+            {
+                var arena = new GameObject("EncounterArena");
+                Script(Child(arena, "OverviewCamera"), "EncounterCameraOverviewController");
+                Script(arena, "GalaxyEncounterArena");
+                return arena;
+            });
+            Resources.Register("Encounter", () =>
+            {
+                var encounter = new GameObject("Encounter");
+                Script(encounter, "GalaxyEncounter", ("EncounterArenaPrefab", Resources.Load<GameObject>("EncounterArena")),
+                    ("squadronDuelTrajectoryProviderPrefabs", new[] { Prefab("SquadronDuelTrajectoryProvider", "GalaxySquadronDuelTrajectoryProvider") }));
+                return encounter;
+            });
+            // A battle's ship, stored inactive; its art (EncounterShip, Public/View) the blank ship, and its scan view icon a blank placeholder.
+            Resources.Register("Prefabs/Game/Encounter/GalaxyEncounterShip", () =>
+            {
+                var ship = new GameObject("GalaxyEncounterShip");
+                Script(ship, "GalaxyEncounterShip");
+                ship.SetActive(false);
+                return ship;
+            });
+            Resources.Register("EncounterShip", () => BlankArt("EncounterShip"));
+            Resources.Register("EncounterShipScanViewIcon", () => new GameObject("EncounterShipScanViewIcon"));
+            // The laser salvo's projectile (its weapon definition: a projectile, no effect or sound) and the area weapons' decoy target.
+            RegisterPrefab("SalvoLaserProjectile", "GalaxyWeaponDefinition");
+            RegisterPrefab("Prefabs/Game/Encounter/AOEWeaponFakeTarget", "FakeGalaxyTarget");
             // A planet (ClassPlanet), on its orbit's circle: missing art, blank placeholders.
             Resources.Register("PlanetOrbit", () =>
             {
@@ -1907,6 +1946,10 @@ namespace Host
                 Script(Child(technique, "CircleRendererManager"), "CircleRendererManager", ("disableInstancing", true));
                 // The scan views' quads.
                 Script(Child(technique, "QuadRendererManager"), "QuadRendererManager", ("rendererContextIndex", 4));
+                // The battle's procedural lines (a selected ship's box), with one blank material.
+                var shipSelection = new ProceduralGeometryMaterial(new Material("Blank") { name = "ShipSelection" }, MeshTopology.Lines, 2, 1, UnityEngine.Rendering.CameraEvent.AfterForwardOpaque);
+                Field(typeof(ProceduralGeometryMaterial), "identifier").SetValue(shipSelection, "ShipSelection");
+                Script(Child(technique, "ProceduralGeometryRendererManager"), "ProceduralGeometryRendererManager", ("materials", new System.Collections.Generic.List<ProceduralGeometryMaterial> { shipSelection }));
                 return technique;
             });
             return Resources.Load<GameObject>("GalaxyViewTechniqueDefault");

@@ -60,7 +60,7 @@ public class NotificationBattleSetup : NotificationBattleSetupCommon
 	{
 		get
 		{
-			return this.WatchBattle ? EncounterMode.Auto : EncounterMode.Manual;
+			return this.WatchBattle ? EncounterMode.Manual : EncounterMode.Auto;
 		}
 	}
 

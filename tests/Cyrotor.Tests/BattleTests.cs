@@ -25,56 +25,14 @@ namespace Cyrotor.Tests
 				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
 				Empire empire = (Empire)player.Empire;
 				MajorEmpire enemy = client.Game.Empires.OfType<MajorEmpire>().First(item => item != empire);
-				Fleet fleet = Assert.Single(empire.GetAgency<DepartmentOfDefense>().Fleets);
-				// The enemy's fleet in the player's fleet's orbit, as the debug cursor spawns one.
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCreateFleetFromShipDesignName(enemy.Index, fleet.Position.NodePosition,
-					new Dictionary<StaticString, int> { ["ShipDesignAttack01Sophons"] = 1 })));
-				Fleet enemyFleet = enemy.GetAgency<DepartmentOfDefense>().Fleets.Single(item => item.NodePosition == fleet.NodePosition);
-				// Each ship is armed (its design's weapon) and has all its health.
-				Ship enemyShip = Assert.Single(enemyFleet.Ships);
-				Assert.Contains(enemyShip.Sections.SelectMany(section => section.Modules), module => module.Definition is WeaponModuleDefinition);
-				Assert.True(enemyShip.MaximumHealth > 0f);
-				Assert.Equal(enemyShip.MaximumHealth, enemyShip.Health);
-
-				// As the attack button lists its targets: none while the empires are not at war.
-				AttackFleetActionDefinition attack = (AttackFleetActionDefinition)EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
-				List<EntityActionContext_Garrison> targets = new List<EntityActionContext_Garrison>();
-				attack.BuildTargetsList(fleet, ref targets);
-				Assert.Empty(targets);
-				Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderChangeDiplomaticRelationState(empire.Index, enemy.Index, DiplomaticRelationState.Names.Major.War)));
-				// The war's instance, as the declaration of war creates it.
-				OrderCreateWarInstance declaration = new OrderCreateWarInstance();
-				declaration.AttackerEmpireDescriptors.Add(new WarEmpireDescriptor(empire.Index));
-				declaration.DefenderEmpireDescriptors.Add(new WarEmpireDescriptor(enemy.Index));
-				Assert.Equal(PostOrderResponse.Processed, Post(empire.PlayerControllers.Server, declaration));
-				Assert.True(Services.GetService<IDiplomaticWarRepositoryService>().TryGetWarInstanceOpposingEmpires(empire, enemy, out WarInstance war));
-				// At war, the player selects the fleet through its docking slot's label; the fleets screen's attack button, which lists
-				// the enemy's fleet in its orbit, attacks it.
-				FleetActionButtonAttack button = ShowFleetAction<FleetActionButtonAttack>(fleet);
-				Assert.True(button.GetComponent<FleetActionItem>().IsEnabled);
-				button.SendMessage("OnClickCb", null);
-
-				// The encounter: each group's leader joined with the play it can afford.
-				IEncounterRepositoryService encounters = Services.GetService<IEncounterRepositoryService>();
-				int frames = 0;
-				PlayerLoop.Run(() => encounters.Encounters.Any(item => item.Groups.All(group => group.Setup?.PlayDefinition != null)) || ++frames > OrderFrames);
-				Encounter encounter = encounters.Encounters.Single();
-				Assert.Equal(EncounterState.Setup, encounter.State);
-				Assert.All(encounter.Groups, group => Assert.Equal("EncounterPlayDefault", group.Setup.PlayDefinition.Name.ToString()));
-				// The AI submits the enemy's set-up as the battle is set up (the server would only submit it once the player's is in).
-				EncounterGroup enemyGroup = encounter.GetGroupByEmpireIndex(enemy.Index);
-				PlayerLoop.Run(() => enemyGroup.HasSetupBeenValidated || ++frames > MaximumFrames);
-				Assert.True(enemyGroup.HasSetupBeenValidated);
-				// The set-up window shows the battle; its start button submits the player's set-up.
-				EncounterGroup playerGroup = encounter.GetGroupByEmpireIndex(empire.Index);
-				BattleSetupNotificationWindow setup = Gui.GuiService.GetWindow<BattleSetupNotificationWindow>();
-				GuiNotification notification = Gui.GuiNotificationService.GetNotification<NotificationBattleSetup>();
-				Assert.NotNull(notification);
-				if (!setup.Visible)
-					Gui.GuiNotificationService.ToggleGuiNotification(notification);
-				PlayerLoop.Run(() => setup.Visible || ++frames > MaximumFrames);
-				Assert.True(setup.Visible);
+				var (fleet, enemyShip, war, encounter, setup) = SetUpBattle(player, empire, enemy);
+				// The player doesn't watch the battle, the window's toggle unticked: it is resolved with no viewer. The start button
+				// submits the player's set-up.
+				setup.WatchBattleToggle.State = false;
+				setup.gameObject.SendMessage("OnSwitchWatchBattleCb", setup.gameObject);
 				setup.gameObject.SendMessage("OnStartBattleCb", setup.gameObject);
+				EncounterGroup playerGroup = encounter.GetGroupByEmpireIndex(empire.Index);
+				int frames = 0;
 				PlayerLoop.Run(() => playerGroup.HasSetupBeenValidated || ++frames > MaximumFrames);
 				Assert.True(playerGroup.HasSetupBeenValidated);
 				PlayerLoop.Run(() => encounter.State == EncounterState.Finished || ++frames > MaximumFrames);
@@ -92,24 +50,94 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => !labour.EntityActions.Any(action => action is AttackFleetAction) || ++frames > MaximumFrames);
 				Assert.DoesNotContain(labour.EntityActions, action => action is AttackFleetAction);
 				// The battle's report, which its notification shows.
-				GuiNotification reportNotification = null;
-				PlayerLoop.Run(() => (reportNotification = Gui.GuiNotificationService.GetNotification<NotificationBattleReport>()) != null || ++frames > MaximumFrames);
-				Assert.NotNull(reportNotification);
-				BattleReportNotificationWindow report = Gui.GuiService.GetWindow<BattleReportNotificationWindow>();
-				if (!report.Visible)
-					Gui.GuiNotificationService.ToggleGuiNotification(reportNotification);
-				PlayerLoop.Run(() => report.Visible || ++frames > MaximumFrames);
-				Assert.True(report.Visible);
+				BattleReportNotificationWindow report = ShowReport();
 				// The report shows the player's ship's health after the battle, its gauge short of full.
 				BattleShipItem shipItem = report.GetComponentsInChildren<BattleShipItem>().Single(item => item.GuiBattleShip.ShipData.Ship == ship);
 				Assert.Equal(ship.Health, shipItem.GuiBattleShip.Health);
 				Assert.True(shipItem.LifeGauge.AgeTransform.PercentTop > 0f);
+				// Not watched, the battle is replayed through the report's Watch button: its galaxy entity loads it, the galaxy view goes
+				// to its level, and the loading window waits for the player's click (no key is pressed here).
+				Assert.False(encounter.HasBeenWatched);
+				Assert.True(report.WatchButton.Visible);
+				var errors = new List<string>();
+				UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+				UnityEngine.Application.logMessageReceived += listener;
+				report.gameObject.SendMessage("OnWatchCb", report.gameObject);
+				GalaxyView view = (GalaxyView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
+				PlayerLoop.Run(() => view.GalaxyViewLevelCurrent is GalaxyViewLevel_Encounter || ++frames > MaximumFrames);
+				Assert.IsType<GalaxyViewLevel_Encounter>(view.GalaxyViewLevelCurrent);
+				Assert.True(Gui.GuiService.GetWindow<BattleLoadingWindow>().Visible);
+				Assert.True(encounter.HasBeenWatched);
+				UnityEngine.Application.logMessageReceived -= listener;
+				Assert.Empty(errors);
 				// The turn's end turns the war points into war exhaust: the winner's grows, the loser's falls.
 				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
 				PlayerLoop.Run(() => war.GetWarGroup(empire.Index).WarExhaust > 0f || ++frames > MaximumFrames);
 				Assert.True(war.GetWarGroup(empire.Index).WarExhaust > 0f);
 				Assert.True(war.GetWarGroup(enemy.Index).WarExhaust < 0f);
 				// No window, score event or notification element is missing on the way.
+				Assert.Empty(missing.Errors);
+			}
+		}
+
+		[Fact(Skip = "The battle's salvos need the salvo alteration service (GalaxyEncounterSalvoAlterationController, an HxFx system's part that the Host doesn't create): the viewer's report parsing stops at the first salvo and the battle never ends")]
+		public void AWatchedBattleShowsItsViewerThenReturnsToTheOverview()
+		{
+			using (Definitions.MissingDataErrors missing = new Definitions.MissingDataErrors())
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				MajorEmpire enemy = client.Game.Empires.OfType<MajorEmpire>().First(item => item != empire);
+				var (fleet, enemyShip, war, encounter, setup) = SetUpBattle(player, empire, enemy);
+				// The set-up window's toggle is on, as by default: the player watches the battle. Its loading window waits for the player's
+				// click, which no key of the engine's stand-in gives: the game's own switch for its automated runs stands for it.
+				Assert.True(setup.WatchBattleToggle.State);
+				var errors = new List<string>();
+				UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+				UnityEngine.Application.logMessageReceived += listener;
+				GalaxyEncounter.DoNotWaitForPlayerInput = true;
+				try
+				{
+					setup.gameObject.SendMessage("OnStartBattleCb", setup.gameObject);
+					// The encounter's galaxy entity loads the battle with its loading window, then plays it on the battle screen at the
+					// galaxy view's encounter level.
+					int frames = 0;
+					BattleLoadingWindow loading = Gui.GuiService.GetWindow<BattleLoadingWindow>();
+					PlayerLoop.Run(() => loading.Visible || ++frames > MaximumFrames);
+					Assert.True(loading.Visible);
+					Assert.True(Services.GetService<IGalaxyEntityFactoryService>().TryGetValue(encounter.GUID, out GameObject entity));
+					GalaxyEncounter viewer = entity.GetComponent<GalaxyEncounter>();
+					BattleScreen screen = Gui.GuiService.GetWindow<BattleScreen>();
+					PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
+					Assert.True(screen.Visible);
+					Assert.False(loading.Visible);
+					GalaxyView view = (GalaxyView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
+					Assert.IsType<GalaxyViewLevel_Encounter>(view.GalaxyViewLevelCurrent);
+					// Its end: the viewer unloads back to the galaxy overview.
+					PlayerLoop.Run(() => viewer.State == GalaxyEncounter.GalaxyEncounterState.Released || ++frames > MaximumFrames);
+					Assert.Equal(GalaxyEncounter.GalaxyEncounterState.Released, viewer.State);
+					Assert.False(screen.Visible);
+					PlayerLoop.Run(() => view.GalaxyViewLevelCurrent is GalaxyViewLevel_GalaxyOverview || ++frames > MaximumFrames);
+					Assert.IsType<GalaxyViewLevel_GalaxyOverview>(view.GalaxyViewLevelCurrent);
+					// The outcome is the server's: the enemy's ship destroyed, the player's damaged, the player's group the winner.
+					PlayerLoop.Run(() => encounter.State == EncounterState.Finished || ++frames > MaximumFrames);
+					Assert.True(encounter.HasBeenWatched);
+					Assert.DoesNotContain(enemy.GetAgency<DepartmentOfDefense>().Fleets, item => item.Ships.Contains(enemyShip));
+					Ship ship = Assert.Single(fleet.Ships);
+					Assert.InRange(ship.Health, 1f, ship.MaximumHealth - 1f);
+					Assert.Equal(1, encounter.GetGroupByEmpireIndex(empire.Index).VictoryLevel);
+					Assert.Equal(10f, war.GetWarGroup(empire.Index).GetWarEmpire(empire.Index).WarPoints);
+					// The player gets its report.
+					ShowReport();
+				}
+				finally
+				{
+					GalaxyEncounter.DoNotWaitForPlayerInput = false;
+					UnityEngine.Application.logMessageReceived -= listener;
+				}
+				Assert.Empty(errors);
 				Assert.Empty(missing.Errors);
 			}
 		}
@@ -249,6 +277,76 @@ namespace Cyrotor.Tests
 				// score events).
 				Assert.Empty(missing.Errors);
 			}
+		}
+
+		// The battle set up: the enemy's fleet, one armed ship, in the player's fleet's orbit; at war, the fleets screen's attack button
+		// attacks it, the AI submits the enemy's set-up and the set-up window shows the battle.
+		static (Fleet Fleet, Ship EnemyShip, WarInstance War, Encounter Encounter, BattleSetupNotificationWindow Setup) SetUpBattle(PlayerController player, Empire empire, MajorEmpire enemy)
+		{
+			Fleet fleet = Assert.Single(empire.GetAgency<DepartmentOfDefense>().Fleets);
+			// The enemy's fleet in the player's fleet's orbit, as the debug cursor spawns one.
+			Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCreateFleetFromShipDesignName(enemy.Index, fleet.Position.NodePosition,
+				new Dictionary<StaticString, int> { ["ShipDesignAttack01Sophons"] = 1 })));
+			Fleet enemyFleet = enemy.GetAgency<DepartmentOfDefense>().Fleets.Single(item => item.NodePosition == fleet.NodePosition);
+			// Each ship is armed (its design's weapon) and has all its health.
+			Ship enemyShip = Assert.Single(enemyFleet.Ships);
+			Assert.Contains(enemyShip.Sections.SelectMany(section => section.Modules), module => module.Definition is WeaponModuleDefinition);
+			Assert.True(enemyShip.MaximumHealth > 0f);
+			Assert.Equal(enemyShip.MaximumHealth, enemyShip.Health);
+
+			// As the attack button lists its targets: none while the empires are not at war.
+			AttackFleetActionDefinition attack = (AttackFleetActionDefinition)EntityActionDefinition.GetEntityActionDefinition(AttackFleetAction.ActionDefinitionReference);
+			List<EntityActionContext_Garrison> targets = new List<EntityActionContext_Garrison>();
+			attack.BuildTargetsList(fleet, ref targets);
+			Assert.Empty(targets);
+			Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderChangeDiplomaticRelationState(empire.Index, enemy.Index, DiplomaticRelationState.Names.Major.War)));
+			// The war's instance, as the declaration of war creates it.
+			OrderCreateWarInstance declaration = new OrderCreateWarInstance();
+			declaration.AttackerEmpireDescriptors.Add(new WarEmpireDescriptor(empire.Index));
+			declaration.DefenderEmpireDescriptors.Add(new WarEmpireDescriptor(enemy.Index));
+			Assert.Equal(PostOrderResponse.Processed, Post(empire.PlayerControllers.Server, declaration));
+			Assert.True(Services.GetService<IDiplomaticWarRepositoryService>().TryGetWarInstanceOpposingEmpires(empire, enemy, out WarInstance war));
+			// At war, the player selects the fleet through its docking slot's label; the fleets screen's attack button, which lists
+			// the enemy's fleet in its orbit, attacks it.
+			FleetActionButtonAttack button = ShowFleetAction<FleetActionButtonAttack>(fleet);
+			Assert.True(button.GetComponent<FleetActionItem>().IsEnabled);
+			button.SendMessage("OnClickCb", null);
+
+			// The encounter: each group's leader joined with the play it can afford.
+			IEncounterRepositoryService encounters = Services.GetService<IEncounterRepositoryService>();
+			int frames = 0;
+			PlayerLoop.Run(() => encounters.Encounters.Any(item => item.Groups.All(group => group.Setup?.PlayDefinition != null)) || ++frames > OrderFrames);
+			Encounter encounter = encounters.Encounters.Single();
+			Assert.Equal(EncounterState.Setup, encounter.State);
+			Assert.All(encounter.Groups, group => Assert.Equal("EncounterPlayDefault", group.Setup.PlayDefinition.Name.ToString()));
+			// The AI submits the enemy's set-up as the battle is set up (the server would only submit it once the player's is in).
+			EncounterGroup enemyGroup = encounter.GetGroupByEmpireIndex(enemy.Index);
+			PlayerLoop.Run(() => enemyGroup.HasSetupBeenValidated || ++frames > MaximumFrames);
+			Assert.True(enemyGroup.HasSetupBeenValidated);
+			// The set-up window shows the battle.
+			BattleSetupNotificationWindow setup = Gui.GuiService.GetWindow<BattleSetupNotificationWindow>();
+			GuiNotification notification = Gui.GuiNotificationService.GetNotification<NotificationBattleSetup>();
+			Assert.NotNull(notification);
+			if (!setup.Visible)
+				Gui.GuiNotificationService.ToggleGuiNotification(notification);
+			PlayerLoop.Run(() => setup.Visible || ++frames > MaximumFrames);
+			Assert.True(setup.Visible);
+			return (fleet, enemyShip, war, encounter, setup);
+		}
+
+		// The battle's report, which its notification shows.
+		static BattleReportNotificationWindow ShowReport()
+		{
+			int frames = 0;
+			GuiNotification reportNotification = null;
+			PlayerLoop.Run(() => (reportNotification = Gui.GuiNotificationService.GetNotification<NotificationBattleReport>()) != null || ++frames > MaximumFrames);
+			Assert.NotNull(reportNotification);
+			BattleReportNotificationWindow report = Gui.GuiService.GetWindow<BattleReportNotificationWindow>();
+			if (!report.Visible)
+				Gui.GuiNotificationService.ToggleGuiNotification(reportNotification);
+			PlayerLoop.Run(() => report.Visible || ++frames > MaximumFrames);
+			Assert.True(report.Visible);
+			return report;
 		}
 
 		// The fleet selected through its docking slot's label, as the player clicks it: the fleets screen's action button of that type,
