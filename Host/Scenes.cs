@@ -1657,6 +1657,20 @@ namespace Host
             // default one among them.
             // The renderer of the ship design views that the military screen and the design window show.
             Script(Child(view, "ShipDesignRenderer"), "ShipDesignRenderer");
+            // The renderer of the discovery sequences (a star system's discovery, a ground battle's approach), which films them through
+            // the external view's cameras, the battle's and its background's (drawing nothing); its effects system is blank.
+            Resources.Register("ExternalView", () =>
+            {
+                var externalView = new GameObject("ExternalView");
+                foreach (var context in new[] { 1, 2 })
+                    Script(Child(externalView, "Camera" + context).AddComponent<Camera>().gameObject, "CameraPreRenderHookHandler", ("rendererContextIndex", context));
+                externalView.SetActive(false);
+                return externalView;
+            });
+            var discovery = Child(view, "DiscoveryRenderer");
+            Script(discovery, "ExternalViewRenderer", ("externalViewPrefab", Resources.Load<GameObject>("ExternalView")),
+                ("fxSystemPrefab", Prefab("ExternalViewFxSystem", "Cyrotor.Unity.Graphics.HxFxSystemManager")));
+            Script(discovery, "DiscoveryRenderer");
             var galaxyView = Child(view, "GalaxyView");
             var overview = Child(galaxyView, "GalaxyOverview");
             // Its camera's two zoom steps, the galaxy and a star system, which a click on a system zooms to and recentres on, so
@@ -1669,6 +1683,14 @@ namespace Host
             var systemManagement = Child(galaxyView, "SystemManagement");
             Script(systemManagement, "SystemManagementCameraController");
             Script(systemManagement, "GalaxyViewLevel_SystemManagement");
+            // The ground battle level, where a watched ground battle's viewer runs, and the discovery level, where a newly explored star
+            // system's discovery plays.
+            var groundBattle = Child(galaxyView, "GroundBattle");
+            Script(groundBattle, "GroundBattleCameraController");
+            Script(groundBattle, "GalaxyViewLevel_GroundBattle");
+            var systemDiscovery = Child(galaxyView, "SystemDiscovery");
+            Script(systemDiscovery, "SystemDiscoveryCameraController");
+            Script(systemDiscovery, "GalaxyViewLevel_SystemDiscovery");
             // The galaxy that the view maps its game's galaxy to (ClassGalaxy, Public/View): missing art, a blank placeholder.
             Resources.Register("Galaxy", () => new GameObject("Galaxy"));
             // A star system (ClassStarSystem) with its vision and influence range disks and the anchor of the system management
@@ -1723,6 +1745,23 @@ namespace Host
                 Field(typeof(ResourceReferencePath), "path").SetValue(pirateLairPath, "PirateLair");
                 Script(planet, "GalaxyPlanet", ("planetOrbitPrefab", Resources.Load<GameObject>("PlanetOrbit")), ("pirateLairsPrefabPath", pirateLairPath));
                 return planet;
+            });
+            // A star system's sun and a planet in the discovery sequences (ClassStarSystemDiscovery, ClassPlanet.Body.Discovery): blank.
+            Resources.Register("StarSystemDiscovery", () => new GameObject("StarSystemDiscovery"));
+            Resources.Register("PlanetDiscovery", () => new GameObject("PlanetDiscovery"));
+            // A ground battle (GroundBattle) with its viewer: the battlefield's terrain, its units' and effects' containers.
+            Resources.Register("GroundBattleViewer", () =>
+            {
+                var viewer = new GameObject("GroundBattleViewer");
+                Script(Child(viewer, "Terrain"), "GroundBattleTerrainRenderer");
+                Script(viewer, "GroundBattleViewer", ("unitContainer", Child(viewer, "Units").transform), ("vfxContainer", Child(viewer, "VFX").transform));
+                return viewer;
+            });
+            Resources.Register("GroundBattle", () =>
+            {
+                var battle = new GameObject("GroundBattle");
+                Script(battle, "GalaxyGroundBattle", ("viewerPrefab", Resources.Load<GameObject>("GroundBattleViewer")));
+                return battle;
             });
             // An empire's hangar at a star system (ClassGarrisonHangar), with its selection's feedback.
             Resources.Register("Hangar", () =>

@@ -166,11 +166,20 @@ namespace Cyrotor.Tests
 					Gui.GuiNotificationService.ToggleGuiNotification(notification);
 				PlayerLoop.Run(() => setup.Visible || ++frames > MaximumFrames);
 				Assert.True(setup.Visible);
-				// The player doesn't watch the battle (its viewer, GroundBattleScreen, has no galaxy entity), as the window's toggle unticked.
-				setup.WatchBattleToggle.State = false;
-				setup.gameObject.SendMessage("OnSwitchWatchBattleCb", setup.gameObject);
+				// The player watches the battle, the window's toggle left on: the galaxy view enters the ground battle level, whose
+				// sequence ends in the viewer, which shows GroundBattleScreen, runs to its end and goes back to the overview.
+				PlayerLoop.Run(() => setup.WatchBattleToggle.State || ++frames > MaximumFrames);
+				Assert.True(setup.WatchBattleToggle.State);
 				setup.gameObject.SendMessage("OnStartBattleCb", setup.gameObject);
-				PlayerLoop.Run(() => groundBattle.BattleReport != null || ++frames > MaximumFrames);
+				GalaxyView galaxyView = (GalaxyView)Services.GetService<IViewService>().CurrentView;
+				PlayerLoop.Run(() => galaxyView.GalaxyViewLevelCurrent is GalaxyViewLevel_GroundBattle || ++frames > MaximumFrames);
+				Assert.IsType<GalaxyViewLevel_GroundBattle>(galaxyView.GalaxyViewLevelCurrent);
+				GroundBattleScreen screen = Gui.GuiService.GetWindow<GroundBattleScreen>();
+				PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
+				Assert.True(screen.Visible);
+				PlayerLoop.Run(() => galaxyView.GalaxyViewLevelCurrent is GalaxyViewLevel_GalaxyOverview || ++frames > MaximumFrames);
+				Assert.IsType<GalaxyViewLevel_GalaxyOverview>(galaxyView.GalaxyViewLevelCurrent);
+				Assert.False(screen.Visible);
 				// The player's tanks and planes deal their damages, as the infantry's: a troop's roll (its type's minimum to maximum
 				// damages, 1) times its multiplier against each type (1); each kills one of the enemy's infantry, and each of the enemy's
 				// infantry kills a tank and a plane.
