@@ -195,12 +195,9 @@ namespace Host
                 ("SubtitleBackdrop", "AgePrimitiveImage"), ("CutsceneSubtitle", "AgePrimitiveLabel"), ("VideoFrame", "AgePrimitiveAVProMovie"),
                 ("OverlayGroup", "AgeTransform"), ("AVProMovie", "AgePrimitiveAVProMovie"));
             // A planet's colonisation movie (the in-game stack's), with the planet's discovery label.
-            RegisterWindow("Gui/ColonizationCutsceneModalWindow", "ColonizationCutsceneModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+            RegisterWindow("Gui/ColonizationCutsceneModalWindow", "ColonizationCutsceneModalWindow", new[] { ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("SubtitleBackdrop", "AgePrimitiveImage"), ("CutsceneSubtitle", "AgePrimitiveLabel"), ("VideoFrame", "AgePrimitiveAVProMovie"),
-                ("OverlayGroup", "AgeTransform"), ("AVProMovie", "AgePrimitiveAVProMovie"), ("PlanetLabel", "PlanetLabel_SystemDiscovery"),
-                ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
-                ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
-                ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"));
+                ("OverlayGroup", "AgeTransform"), ("AVProMovie", "AgePrimitiveAVProMovie") }.Concat(DiscoveryPlanetLabel()).ToArray());
             RegisterWindow("Gui/VictoryScreenEmpireToggle", "VictoryScreenEmpireToggle+AgeControlToggle", ("IconGroup", "AgePrimitiveImage"),
                 ("Icon", "AgePrimitiveImage"), ("WinnerIcon", "AgeTransform"), ("Label", "AgePrimitiveLabel"), ("NoOneImage", "AgePrimitiveImage"));
             RegisterWindow("Gui/VictoryScreenTriviaItem", "VictoryScreenTriviaItem+AgeTooltip", ("TitleLabel", "AgePrimitiveLabel"), ("StillImage", "AgePrimitiveImage"),
@@ -905,10 +902,7 @@ namespace Host
             RegisterWindow("Gui/PlanetLabelsWindow_SystemManagement", "PlanetLabelsWindow_SystemManagement+GuiPlayerEmpireChangeNotifier",
                 ("ConstructiblePanel", "PlanetConstructiblePanel"), ("MouseCatchingBackground", "AgeTransform"), ("PlanetLabelsContainer", "AgeTransform"),
                 ("PlanetLabelPrefab", "Gui/PlanetLabel_SystemManagement"));
-            RegisterWindow("Gui/PlanetLabelsWindow_SystemDiscovery", "PlanetLabelsWindow_SystemDiscovery", ("PlanetLabel", "PlanetLabel_SystemDiscovery"),
-                ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
-                ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
-                ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"));
+            RegisterWindow("Gui/PlanetLabelsWindow_SystemDiscovery", "PlanetLabelsWindow_SystemDiscovery", DiscoveryPlanetLabel());
             // The scan view's node labels, one a game node, sized by their name.
             RegisterWindow("Gui/ScanNodeLabel", "ScanNodeLabel", ("NameLabel", "AgePrimitiveLabel"), ("NameGroup", "AgeTransform"),
                 ("RelationBar", "AgePrimitiveImage"), ("BattleSymbol", "AgePrimitiveImage"), ("TradeInfrastructureGroup", "AgeTransform"),
@@ -2023,6 +2017,18 @@ namespace Host
             (path + "FamilyIcon", "AgePrimitiveImage+AgeTooltip"), (path + "FamilyEffectsMapper", "GuiEffectMapper"), (path + "FamilyEffectsMapper/EffectLinesTable", "AgeTransform"),
             (path + "NoEffectsLabel", "AgePrimitiveLabel"), (path + "EffectsBackground", "AgePrimitiveImage"), (path + "EmptyGroup", "AgeTransform"),
             (path + "EmptyFrame", "AgePrimitiveFrame"), (path + "LockedGroup", "AgeTransform"), (path + "Tooltip", "AgeTooltip") };
+
+        // A planet's discovery label (a star system's discovery, a colonisation's movie): its title and lines typed out, its
+        // anomalies', deposits' and curiosities' tables, whose items are typed out too, and its scores.
+        static (string Path, string Script)[] DiscoveryPlanetLabel()
+        {
+            RegisterWindow("Gui/PlanetDiscoveryItem", "AgePrimitiveLabel+AgeModifierTypewriter");
+            return new[] { ("PlanetLabel", "PlanetLabel_SystemDiscovery"), ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
+                ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"), ("PlanetLabel/FidsScoreTable", "AgeTransform"),
+                ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine") }
+                .Concat(new[] { "PlanetTitle", "UniqueSubtitle", "PlanetSizeAndType", "PlanetStatus", "HostilePresenceTitle" }.Select(label => ("PlanetLabel/" + label, "AgePrimitiveLabel+AgeModifierTypewriter")))
+                .Concat(new[] { "PlanetAnomalyItemPrefab", "PlanetCuriosityItemPrefab", "ResourceDepositPrefab" }.Select(item => ("PlanetLabel/" + item, "Gui/PlanetDiscoveryItem"))).ToArray();
+        }
 
         // A quest's lore, objective title, and rewards and podium tables, in a quest window.
         static (string Path, string Script)[] QuestLoreGroup(string path) => new[] { (path, "QuestLoreGroup"), (path + "/QuestLoreSW", "AgeControlScrollView"),
