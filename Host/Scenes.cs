@@ -250,6 +250,9 @@ namespace Host
                 ("GrowthPositiveGroup", "AgeTransform"), ("GrowthNegativeGroup", "AgeTransform"), ("GrowthStableGroup", "AgeTransform"), ("TurnsValue", "AgePrimitiveLabel"),
                 ("NextPopulationIcon", "AgePrimitiveImage+AgeTooltip"), ("SpaceportIcon", "AgeTransform"), ("SpaceportTransitIcon", "AgeTransform+AgeTooltip"),
                 ("SiegeIcon", "AgeTransform"), ("SelectionButton", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
+            // The systems list's status cell: a circle a planet of the system; a click opens the planet cards with their actions.
+            RegisterWindow("Gui/GuiTableCellSystemStatus", "GuiTableCellSystemStatus", ("Label", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"),
+                ("PlanetCirclesTable", "AgeTransform"), ("SelectionButton", "AgeControlButton"));
             // The systems list's hero cell: the hero's portrait, or the empty slot's image; a click opens the hero selection or inspection window.
             RegisterWindow("Gui/GuiTableCellAssignedHero", "GuiTableCellAssignedHero", ("Portrait", "AgePrimitiveImage"), ("EmptyAssignment", "AgePrimitiveImage"),
                 ("SelectionButton", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
@@ -707,15 +710,23 @@ namespace Host
                 ("ConstructionFeedbackFrame", "AgeTransform+AgeModifierSet"), ("ConstructionFeedbackImage", "AgePrimitiveImage"),
                 ("PreviousSystemButton", "AgeControlButton"), ("NextSystemButton", "AgeControlButton"));
             RegisterWindow("Gui/PlanetInfoSidePanel", "PlanetInfoSidePanel", ("ContentGroup", "AgeTransform"), ("FidsiEnumerator", "FidsiEnumerator"),
-                ("FidsiEnumerator/FidsiGroup", "AgeTransform"), ("FidsiEnumerator/FidsiDupletPrefab", "Gui/FidsiDuplet"));
-            RegisterWindow("Gui/PlanetPopulationSidePanel", "PlanetPopulationSidePanel", ("PopulationsContainer", "AgeTransform"));
+                ("FidsiEnumerator/FidsiGroup", "AgeTransform"), ("FidsiEnumerator/FidsiDupletPrefab", "Gui/FidsiDuplet"), ("PlanetImage", "AgePrimitiveImage"),
+                ("PlanetTitleLabel", "AgePrimitiveLabel"), ("PreviousPlanetButton", "AgeControlButton"), ("NextPlanetButton", "AgeControlButton"));
+            RegisterWindow("Gui/PlanetPopulationSidePanel", "PlanetPopulationSidePanel", ("PopulationsContainer", "AgeTransform"), ("ContentGroup", "AgeTransform"),
+                ("PopulationCountLabel", "AgePrimitiveLabel"), ("PopulationCountPrefab", "Gui/PopulationCount"));
             RegisterWindow("Gui/FidsScoreLine", "FidsScoreLine", ("Icon", "AgePrimitiveLabel"), ("ScoreCellsTable", "AgeTransform"), ("Caption", "AgePrimitiveLabel"));
             RegisterWindow("Gui/PlanetScreen", "PlanetScreen", ("PlanetInfoSidePanelPrefab", "Gui/PlanetInfoSidePanel"),
                 ("PlanetPopulationSidePanelPrefab", "Gui/PlanetPopulationSidePanel"), ("PlanetLabel", "PlanetLabel_PlanetOverview"),
                 ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
                 ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
                 ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"),
-                ("PlanetLabel/PlanetTooltipFrame", "AgeTooltip"));
+                ("PlanetLabel/PlanetTooltipFrame", "AgeTooltip"), ("PlanetLabel/InfoGroup", "AgeTransform"), ("PlanetLabel/PlanetTitle", "AgePrimitiveLabel"),
+                ("PlanetLabel/UniquePlanet", "AgePrimitiveLabel"), ("PlanetLabel/PlanetStatus", "AgePrimitiveLabel+AgeTooltip"),
+                ("PlanetLabel/PlanetType", "AgePrimitiveLabel+AgeTooltip"), ("PlanetLabel/PlanetSize", "AgePrimitiveLabel+AgeTooltip"),
+                ("PlanetLabel/PlanetGameplayTypeTable", "AgeTransform"), ("PlanetLabel/PlanetAnomalyItemPrefab", "Gui/PlanetAnomalyItem"),
+                ("PlanetLabel/PlanetCuriosityItemPrefab", "Gui/PlanetCuriosityItem"), ("PlanetLabel/ResourceDepositPrefab", "Gui/ResourceDepositItem"),
+                ("PlanetLabel/DepletionLine", "AgeTransform"), ("PlanetLabel/DepletionLabel", "AgePrimitiveLabel"), ("PlanetLabel/DepletionTooltip", "AgeTooltip"),
+                ("PlanetLabel/LoreGroup", "AgeTransform"), ("PlanetLabel/LoreLabel", "AgePrimitiveLabel"));
             // The empire screen (F1, the control banner's empire button): its systems list tab (the empire's star systems, a line each, with the
             // star system screen's panels for the chosen one) and its victory tab (a sector a victory condition), its description and status side panels.
             RegisterWindow("Gui/EmpireDescriptionSidePanel", "EmpireDescriptionSidePanel", ("ContentGroup", "AgeTransform"), ("PortraitImage", "AgePrimitiveImage"),
@@ -741,7 +752,12 @@ namespace Host
                 ("FidsiEnumerator/FidsiDupletPrefab", "Gui/FidsiDuplet"), ("FidsiScoreLinePrefab", "Gui/FidsScoreLine"), ("FidsiScoreTable", "AgeTransform"),
                 ("PlanetCardPopulationEnumerator", "PlanetPopulationEnumerator"), ("PlanetCardPopulationEnumerator/PopMarkersContainer", "AgeTransform"),
                 ("PlanetCardPopulationEnumerator/PopMarkerPrefab", "Gui/PopulationMarker"), ("DragDropHighlightHoverArea", "AgeControlHoverArea"),
-                ("HoverValueController", "GuiValueController"), ("HoverModifierSet", "AgeModifierSet"));
+                ("HoverValueController", "GuiValueController"), ("HoverModifierSet", "AgeModifierSet"),
+                ("PlanetCardDepositItemPrefab", "Gui/ResourceDepositItem"), ("PlanetCardAnomalyItemPrefab", "Gui/PlanetAnomalyItem"),
+                ("PlanetCardCuriosityItemPrefab", "Gui/PlanetCuriosityItem"));
+            // A planet's resource deposit on its card: its icon, title and amount.
+            RegisterWindow("Gui/ResourceDepositItem", "ResourceDepositItem", ("IconImage", "AgePrimitiveImage"), ("TitleLabel", "AgePrimitiveLabel"),
+                ("AmountLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
             RegisterWindow("Gui/EmpireScreen", "EmpireScreen+GuiPlayerEmpireChangeNotifier", ("EmpireDescriptionSidePanelPrefab", "Gui/EmpireDescriptionSidePanel"),
                 ("EmpireStatusSidePanelPrefab", "Gui/EmpireStatusSidePanel"), ("TabsToggleGroup", "GuiRadioGroup"), ("TabsToggleGroup/TogglesTable", "AgeTransform"),
                 ("ToggleSystems", "AgeControlToggle"), ("ToggleVictory", "AgeControlToggle"),
@@ -759,6 +775,11 @@ namespace Host
                 ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/PopulationDragFrame/AffinitySymbol", "AgePrimitiveImage"),
                 ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/PopulationDragFrame/QuantityField", "AgePrimitiveLabel"),
                 ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel", "PlanetConstructiblePanel"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel/PanelAnimator", "AgeTransform+AgeModifierSet"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel/TitleGroup", "AgeTransform"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel/TitleLabel", "AgePrimitiveLabel"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel/ConstructibleTable", "AgeTransform"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel/ConstructiblePrefab", "Gui/StarSystemConstructibleItem"),
                 ("StarSystemsManagementPanel/ConstructiblePanelContainer", "AgeTransform"), ("StarSystemsManagementPanel/QueuePanelContainer", "AgeTransform"),
                 ("StarSystemsManagementPanel/HangarPanelContainer", "AgeTransform"),
                 ("VictoryAndPerformancePanel", "VictoryAndPerformancePanel+GuiPlayerEmpireChangeNotifier"),
@@ -844,7 +865,13 @@ namespace Host
                 ("HeroPanel/OutputSectorGroup", "AgeTransform"), ("HeroPanel/OuputPrefab", "Gui/StarSystemManagementScanViewFidsiSector"),
                 ("HeroPanel/HeroEfficiencyIcon", "AgePrimitiveImage"), ("OutputSectorGroup", "AgeTransform"),
                 ("OutputSectorPrefab", "Gui/StarSystemManagementScanViewFidsiSector"), ("TradeRating", "StarSystemManagementScanViewItemRating"));
-            RegisterWindow("Gui/PlanetScanViewWindow", "PlanetScanViewWindow");
+            // The planet's scan view: its stats, a category an item in its left or right column, a line a stat.
+            RegisterWindow("Gui/PlanetStatLine", "PlanetStatLine", ("Title", "AgePrimitiveLabel"), ("DetailTitle", "AgePrimitiveLabel"), ("Value", "AgePrimitiveLabel"),
+                ("Unit", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/PlanetStatsCategoryItem", "PlanetStatsCategoryItem", ("Icon", "AgePrimitiveImage"), ("Title", "AgePrimitiveLabel"),
+                ("StatLinesTable", "AgeTransform"), ("PlanetStatLinePrefab", "Gui/PlanetStatLine"));
+            RegisterWindow("Gui/PlanetScanViewWindow", "PlanetScanViewWindow", ("PlanetStatsCategoryItemsTableLeft", "AgeTransform"),
+                ("PlanetStatsCategoryItemsTableRight", "AgeTransform"), ("PlanetStatsCategoryItemPrefab", "Gui/PlanetStatsCategoryItem"));
             RegisterWindow("Gui/BattleScanViewWindow", "BattleScanViewWindow");
             // The planet labels of the focused star system, in orbit, in its management and in its discovery, following the player's empire.
             // An orbital planet label: its card (name, size and type, status), its outpost's timer, its yields or score lines, its
@@ -1669,6 +1696,10 @@ namespace Host
             var systemManagement = Child(galaxyView, "SystemManagement");
             Script(systemManagement, "SystemManagementCameraController");
             Script(systemManagement, "GalaxyViewLevel_SystemManagement");
+            // The planet overview level, where a planet clicked in the system management level shows, with its camera.
+            var planetOverview = Child(galaxyView, "PlanetOverview");
+            Script(planetOverview, "PlanetOverviewCameraController");
+            Script(planetOverview, "GalaxyViewLevel_PlanetOverview");
             // The galaxy that the view maps its game's galaxy to (ClassGalaxy, Public/View): missing art, a blank placeholder.
             Resources.Register("Galaxy", () => new GameObject("Galaxy"));
             // A star system (ClassStarSystem) with its vision and influence range disks and the anchor of the system management
@@ -1722,6 +1753,9 @@ namespace Host
                 object pirateLairPath = new ResourceReferencePath();
                 Field(typeof(ResourceReferencePath), "path").SetValue(pirateLairPath, "PirateLair");
                 Script(planet, "GalaxyPlanet", ("planetOrbitPrefab", Resources.Load<GameObject>("PlanetOrbit")), ("pirateLairsPrefabPath", pirateLairPath));
+                // What a click on the planet in the system management level hits, and the anchor of the planet overview's camera.
+                Script(planet, "GalaxyPlanetCursorTarget");
+                Child(planet, "PlanetOverviewCameraAnchor");
                 return planet;
             });
             // An empire's hangar at a star system (ClassGarrisonHangar), with its selection's feedback.
@@ -2086,6 +2120,12 @@ namespace Host
             new[] { Animation("AgeTransform", "Alpha", AgeModifierMode.Append, "valuesFloat", new float[2]) };
         static readonly Action<Component> TimerArc = arc => arc.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgePrimitiveArc", "MaxAngle") };
         static readonly Action<Component> ShowLabels = dropList => ((AgeControlDropList)dropList).ShowLabels = true;
+        // A circle for each planet of a system, as many as a system holds at most (the generator's CreateOrbits, 4).
+        static readonly Action<Component> PlanetCircles = table =>
+        {
+            for (int index = 0; index < 4; index++)
+                UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Gui/PlanetCircleItem"), table.transform);
+        };
         static readonly Action<Component> BlankImage = image => Field(typeof(AgePrimitiveImage), "image").SetValue(image, new Texture2D(4, 4) { name = image.name });
         static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new(CustomFactionDropLists.ToDictionary(
             dropList => "Gui/CustomFactionPanel/" + dropList, dropList => ShowLabels))
@@ -2158,12 +2198,8 @@ namespace Host
                 layers.TargetAnchorsLeftOffset = new System.Collections.Generic.List<float> { 0f, 0f };
             },
             ["Gui/StarSystemLabel/StarSystemNameLabel"] = BlankFont,
-            // A circle for each planet of the system, as many as a system holds at most (the generator's CreateOrbits, 4).
-            ["Gui/StarSystemLabel/PlanetCirclesTable"] = table =>
-            {
-                for (int index = 0; index < 4; index++)
-                    UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Gui/PlanetCircleItem"), table.transform);
-            },
+            ["Gui/StarSystemLabel/PlanetCirclesTable"] = PlanetCircles,
+            ["Gui/GuiTableCellSystemStatus/PlanetCirclesTable"] = PlanetCircles,
             ["Gui/FleetActionItem/ExecutionStockLabel"] = BlankFont,
             ["Gui/FleetActionItem/DurationLabel"] = BlankFont,
             ["Gui/GameOverlayWindow/PirateMarkPanel/AnimatedTargetingSystemLabel"] = set =>
