@@ -2120,12 +2120,6 @@ namespace Host
             new[] { Animation("AgeTransform", "Alpha", AgeModifierMode.Append, "valuesFloat", new float[2]) };
         static readonly Action<Component> TimerArc = arc => arc.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgePrimitiveArc", "MaxAngle") };
         static readonly Action<Component> ShowLabels = dropList => ((AgeControlDropList)dropList).ShowLabels = true;
-        // A circle for each planet of a system, as many as a system holds at most (the generator's CreateOrbits, 4).
-        static readonly Action<Component> PlanetCircles = table =>
-        {
-            for (int index = 0; index < 4; index++)
-                UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Gui/PlanetCircleItem"), table.transform);
-        };
         static readonly Action<Component> BlankImage = image => Field(typeof(AgePrimitiveImage), "image").SetValue(image, new Texture2D(4, 4) { name = image.name });
         static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new(CustomFactionDropLists.ToDictionary(
             dropList => "Gui/CustomFactionPanel/" + dropList, dropList => ShowLabels))
@@ -2198,8 +2192,14 @@ namespace Host
                 layers.TargetAnchorsLeftOffset = new System.Collections.Generic.List<float> { 0f, 0f };
             },
             ["Gui/StarSystemLabel/StarSystemNameLabel"] = BlankFont,
-            ["Gui/StarSystemLabel/PlanetCirclesTable"] = PlanetCircles,
-            ["Gui/GuiTableCellSystemStatus/PlanetCirclesTable"] = PlanetCircles,
+            // A circle for each planet of the system, as many as a system holds at most (the generator's CreateOrbits, 4).
+            ["Gui/StarSystemLabel/PlanetCirclesTable"] = table =>
+            {
+                for (int index = 0; index < 4; index++)
+                    UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Gui/PlanetCircleItem"), table.transform);
+            },
+            // Likewise on the systems list's status cell.
+            ["Gui/GuiTableCellSystemStatus/PlanetCirclesTable"] = table => PartValues["Gui/StarSystemLabel/PlanetCirclesTable"](table),
             ["Gui/FleetActionItem/ExecutionStockLabel"] = BlankFont,
             ["Gui/FleetActionItem/DurationLabel"] = BlankFont,
             ["Gui/GameOverlayWindow/PirateMarkPanel/AnimatedTargetingSystemLabel"] = set =>
