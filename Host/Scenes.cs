@@ -315,6 +315,8 @@ namespace Host
             var notificationPartsWithoutDescription = notificationParts.Where(part => part.Item1 != "DescriptionGroup").ToArray();
             // A plain notification: its title and description (a marketplace event begun, a new government...).
             RegisterWindow("Gui/InformationNotificationWindow", "InformationNotificationWindow", notificationParts);
+            // A trading company's headquarters or subsidiary destroyed or lost: its title and description.
+            RegisterWindow("Gui/TradingNotificationWindow", "TradingNotificationWindow", notificationParts);
             // A pirate mark's end, its mission's report: the cause, the ships destroyed and damaged, the turns blockading, the resources leeched.
             RegisterWindow("Gui/PirateMissionReportNotificationWindow", "PirateMissionReportNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
                 ("CauseLabel", "AgePrimitiveLabel"), ("MissionReportPanel", "AgeTransform"), ("MissionReportToggle", "AgeControlToggle"),
@@ -423,7 +425,7 @@ namespace Host
                 ("NewRelationLabelMinor", "AgePrimitiveLabel"), ("MyAllianceGroup", "AgeTransform"), ("MyAllianceTable", "AgeTransform"),
                 ("TheirAllianceGroup", "AgeTransform"), ("TheirAllianceTable", "AgeTransform") }).ToArray());
             RegisterWindow("Gui/DiplomaticInteractionNotificationWindow", "DiplomaticInteractionNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
-                ("ContributionPanel", "NegotiationContributionPanel"), ("ContributionPanel/ContributionTermLinePrefab", "Gui/TermLine"),
+                ("ContributionPanel", "NegotiationContributionPanel"), ("ContributionPanel/ContributionTermLinePrefab", "Gui/ContributionTermLine"),
                 ("ContributionPanel/TermsScrollView", "AgeControlScrollView"), ("ContributionPanel/TermsScrollView/virtualArea", "AgeTransform"),
                 ("ContributionPanel/SymmetricalTermsTable", "AgeTransform"), ("ContributionPanel/MyTermsTable", "AgeTransform"), ("ContributionPanel/HisTermsTable", "AgeTransform"),
                 ("ContributionPanel/PlaceholderTermLinePrefab", "Gui/PlaceholderTermLine"), ("ContributionPanel/MyPlaceholderTermsTable", "AgeTransform"),
@@ -2128,11 +2130,13 @@ namespace Host
                 (narrative.QuestFilteringRadioGroup.TogglesTable, narrative.QuestFilteringRadioGroup.OnSwitchObject, narrative.QuestFilteringRadioGroup.OnSwitchMethod) =
                     (narrative.QuestSelectionTogglesTable, narrative.gameObject, "OnCategoryToggle");
             },
-            // The score screen's figures (a toggle each) switch the figure that its graphs chart.
+            // The score screen's figures (a toggle each) switch the figure that its graphs chart; its empires' toggles, the empire shown.
             ["Gui/VictoryScreen"] = screen =>
             {
-                VictoryScreenGraphSection graphs = ((VictoryScreenScoresPanel)((VictoryScreen)screen).Panels[1]).Graphs;
+                VictoryScreenScoresPanel scores = (VictoryScreenScoresPanel)((VictoryScreen)screen).Panels[1];
+                VictoryScreenGraphSection graphs = scores.Graphs;
                 (graphs.FigureSelector.TogglesTable, graphs.FigureSelector.OnSwitchObject, graphs.FigureSelector.OnSwitchMethod) = (graphs.FigureTogglesTable, graphs.gameObject, "OnToggleCb");
+                (scores.EmpireRadioGroup.OnSwitchObject, scores.EmpireRadioGroup.OnSwitchMethod) = (scores.gameObject, "OnEmpireSelectedCb");
             },
             // The choices' radio group switches between the cards' toggles and tells the choice panel; the chosen one's animation.
             ["Gui/QuestBegunNotificationWindow"] = window =>

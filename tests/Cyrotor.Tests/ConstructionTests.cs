@@ -58,7 +58,8 @@ namespace Cyrotor.Tests
 
 		// A construction is moved and cancelled through its line in the queue panel; a buyout through the line pays the construction's price in
 		// money and completes it as the turn ends; a buyout in empire points, of which the empire has none at the start, is refused;
-		// the improvements window scraps the built improvement for its scrap value in money.
+		// the improvements window scraps the built improvement, a trading company's headquarters, for its scrap value in money, and the
+		// player is told in the trading notification's window.
 		[Fact]
 		public void TheQueueCancelsAConstructionABuyoutPaysItsPriceAndCompletesItOneTheEmpireCantAffordIsRefusedAndTheImprovementIsScrapped()
 		{
@@ -73,14 +74,14 @@ namespace Cyrotor.Tests
 				ColonizedStarSystem home = Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
 				DepartmentOfTheTreasury treasury = Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
 				ConstructionQueue queue = Gui.PlayerEmpire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(home);
-				Assert.True(Services.GetService<IConstructibleRepositoryService>().TryGetValue("StarSystemImprovementFactory", out IConstructible factory));
+				Assert.True(Services.GetService<IConstructibleRepositoryService>().TryGetValue("StarSystemImprovementTradingCompanyHeadquarters", out IConstructible headquarters));
 				Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(home.Node.GUID);
 				StarSystemScreen screen = Gui.GuiService.GetWindow<StarSystemScreen>();
 				int frames;
-				player.PostOrder(new OrderQueueConstruction(player.Empire.Index, home.GUID, factory));
+				player.PostOrder(new OrderQueueConstruction(player.Empire.Index, home.GUID, headquarters));
 				frames = 0;
 				PlayerLoop.Run(() => (screen.Visible && queue.Length == 1 && screen.GetComponentsInChildren<ConstructionLine>().Any(line => line.Construction == queue.Peek())) || ++frames > OrderFrames);
-				// A ship design clicked in the screen's list is queued behind the improvement; its line, dragged over the improvement's,
+				// A ship design clicked in the screen's list is queued behind the headquarters; its line, dragged over the improvement's,
 				// moves it first (OrderMoveConstruction), and is then cancelled through its line.
 				screen.GetComponentsInChildren<StarSystemConstructibleItem>().First(item => item.GuiConstructible is GuiShipDesign).SendMessage("OnClickCb", null);
 				frames = 0;
@@ -88,9 +89,9 @@ namespace Cyrotor.Tests
 				Assert.Equal(2, queue.Length);
 				Construction ship = queue.PeekAt(1);
 				ConstructionLine shipLine = screen.GetComponentsInChildren<ConstructionLine>().Single(line => line.Construction == ship);
-				AgeTransform factoryLine = screen.GetComponentsInChildren<ConstructionLine>().Single(line => line.Construction == queue.Peek()).AgeTransform;
+				AgeTransform headquartersLine = screen.GetComponentsInChildren<ConstructionLine>().Single(line => line.Construction == queue.Peek()).AgeTransform;
 				shipLine.SendMessage("OnDragStartedCb", null);
-				Vector2 offset = new Vector2(0f, factoryLine.CenterY - shipLine.AgeTransform.CenterY);
+				Vector2 offset = new Vector2(0f, headquartersLine.CenterY - shipLine.AgeTransform.CenterY);
 				shipLine.AgeTransform.Y += offset.y;
 				shipLine.SendMessage("OnDragMovedCb", offset);
 				shipLine.SendMessage("OnDragCompletedCb", null);
@@ -101,7 +102,7 @@ namespace Cyrotor.Tests
 				screen.GetComponentsInChildren<ConstructionLine>().Single(line => line.Construction == ship).SendMessage("OnCancelCb", null);
 				frames = 0;
 				PlayerLoop.Run(() => queue.Length == 1 || ++frames > OrderFrames);
-				Assert.Equal("StarSystemImprovementFactory", Assert.Single(queue.PendingConstructions).ConstructibleElement.Name.ToString());
+				Assert.Equal("StarSystemImprovementTradingCompanyHeadquarters", Assert.Single(queue.PendingConstructions).ConstructibleElement.Name.ToString());
 				PlayerLoop.RunFrame();
 				ConstructionLine construction = screen.GetComponentsInChildren<ConstructionLine>().Single(line => line.Construction == queue.Peek());
 				Assert.True(treasury.TryGetResourceStockValue(Gui.PlayerEmpire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out float money));
@@ -149,6 +150,12 @@ namespace Cyrotor.Tests
 				Assert.Empty(home.StarSystemImprovements);
 				Assert.True(treasury.TryGetResourceStockValue(Gui.PlayerEmpire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, out moneyAfter));
 				Assert.Equal(money + scrapValue, moneyAfter);
+				GuiNotification destroyed = Gui.GuiNotificationService.GetNotification<NotificationTradingHeadquarterDestroyed>();
+				Gui.GuiNotificationService.ToggleGuiNotification(destroyed);
+				TradingNotificationWindow trading = Gui.GuiService.GetWindow<TradingNotificationWindow>();
+				frames = 0;
+				PlayerLoop.Run(() => trading.Visible || ++frames > OrderFrames);
+				Assert.Equal("Headquarters at " + home.LocalizedName + " destroyed", trading.transform.Find("NotificationTitle").GetComponent<AgePrimitiveLabel>().Text);
 				// No error but Gamesight's.
 				Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
 			}
