@@ -120,6 +120,22 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => service.GetActivePirateMark(empire.Index) != null || ++frames > MaximumFrames);
 				Assert.Same(service.GetActivePirateMark(empire.Index), target.ActivePirateMark);
 				Assert.Equal(0f, empire.GetPropertyValue("PirateMarksStock"));
+
+				// The other major buys the player's mark off, as its label's buyout posts it: the mark ends with the turn, and the player
+				// reads its mission's report in its window, with no error.
+				Assert.Equal(PostOrderResponse.Processed, Definitions.Post(other.PlayerControllers.Client, new OrderCancelAttackSystemPirateDiplomaticAction(other.Index, empire.Index, target.ActivePirateMark.Id), MaximumFrames));
+				UnityEngine.Application.logMessageReceived += listener;
+				PlayerLoop.Run(() => client.CurrentState is GameClientState_Turn_Main || ++frames > MaximumFrames);
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				PlayerLoop.Run(() => Gui.GuiNotificationService.GetNotification<NotificationPirateMissionReport>() != null || ++frames > MaximumFrames);
+				GuiNotification report = Gui.GuiNotificationService.GetNotification<NotificationPirateMissionReport>();
+				Gui.GuiNotificationService.ToggleGuiNotification(report);
+				PirateMissionReportNotificationWindow reportWindow = Gui.GuiService.GetWindow<PirateMissionReportNotificationWindow>();
+				AgePrimitiveLabel reportTitle = reportWindow.transform.Find("NotificationTitle").GetComponent<AgePrimitiveLabel>();
+				PlayerLoop.Run(() => (reportWindow.Visible && reportTitle.Text.Length > 0) || ++frames > MaximumFrames);
+				UnityEngine.Application.logMessageReceived -= listener;
+				Assert.Equal("Pirate mission report", reportTitle.Text);
+				Assert.Empty(errors);
 			}
 		}
 	}
