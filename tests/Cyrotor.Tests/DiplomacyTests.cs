@@ -169,12 +169,14 @@ namespace Cyrotor.Tests
 			}
 		}
 
-		// The other empire proposes a peace to the player, its orders posted as its own player's client posts them (the contract
-		// stub, the term, the proposal); the proposal's notification shows in its window, whose refuse button answers it: the
-		// contract is refused and its peace is not applied to either empire.
+		// The other empire, met as both see each other, proposes a peace and 7 of its money to the player, its orders posted as its own
+		// player's client posts them (the contract stub, the terms, the proposal); the proposal's notification shows in its window, with the
+		// amount and the deal's greeting, whose refuse button answers it: the contract is refused and its peace is not applied to either
+		// empire. No window, score event or notification element is missing on the way.
 		[Fact]
 		public void AContractProposedToThePlayerIsRefusedThroughItsNotification()
 		{
+			using (Definitions.MissingDataErrors missing = new Definitions.MissingDataErrors())
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			{
 				Cyrotor.Unity.Framework.Application.Registry.SetValue("GameSettings/Game/CompetitorCount", "2");
@@ -182,6 +184,8 @@ namespace Cyrotor.Tests
 				MajorEmpire player = client.Game.Empires.OfType<MajorEmpire>().First(), other = client.Game.Empires.OfType<MajorEmpire>().Last();
 				DepartmentOfForeignAffairs foreignAffairs = player.GetAgency<DepartmentOfForeignAffairs>();
 				IEventService events = Services.GetService<IEventService>();
+				// The player has discovered the academy (as a fleet's sight does), whose hero gauges the meeting's score event feeds.
+				((global::Game)client.Game).Academy.WorldAcademy.Visibility.SetLayer(player, EntityVisibility.Layer.Known);
 				events.Notify(new EventEmpireSeen(player, other, other.GetAgency<DepartmentOfTheInterior>().HomeSystem, null));
 				events.Notify(new EventEmpireSeen(other, player, player.GetAgency<DepartmentOfTheInterior>().HomeSystem, null));
 				int frames = 0;
@@ -191,7 +195,8 @@ namespace Cyrotor.Tests
 				Services.GetService<IDiplomaticContractRepositoryService>().InitializeAndStartContractStub(other, player, ContractStubDefinition.Names.Negotiation, out _, (ready, result, ticket) => contract = ready);
 				PlayerLoop.Run(() => contract != null || ++frames > MaximumFrames);
 				DiplomaticTerm peace = Databases.GetDatabase<DiplomaticTermDefinition>(false).GetValue("ProposePeaceRelation").InstantiateTerm(other, other, player);
-				Assert.Equal(PostOrderResponse.Processed, Post(other.PlayerControllers.Client, new OrderChangeDiplomaticContractTermsCollection(contract, new List<DiplomaticTermChange> { DiplomaticTermChange.Add(peace) }), MaximumFrames));
+				DiplomaticTerm money = ((DiplomaticTermResourceExchangeDefinition)Databases.GetDatabase<DiplomaticTermDefinition>(false).GetValue("ResourceDeal")).InstantiateTerm(other, other, player, "EmpireMoney", 7f);
+				Assert.Equal(PostOrderResponse.Processed, Post(other.PlayerControllers.Client, new OrderChangeDiplomaticContractTermsCollection(contract, new List<DiplomaticTermChange> { DiplomaticTermChange.Add(peace), DiplomaticTermChange.Add(money) }), MaximumFrames));
 				Assert.Equal(PostOrderResponse.Processed, Post(other.PlayerControllers.Client, new OrderChangeDiplomaticContractState(contract, DiplomaticContractState.Proposed), MaximumFrames));
 				PlayerLoop.Run(() => Gui.GuiNotificationService.GetNotification<NotificationDiplomaticContractStateChange>() != null || ++frames > MaximumFrames);
 				GuiNotification proposal = Gui.GuiNotificationService.GetNotification<NotificationDiplomaticContractStateChange>();
@@ -201,6 +206,8 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => window.Visible || ++frames > MaximumFrames);
 				PlayerLoop.RunFrame();
 				Assert.True(window.RefuseButton.Visible);
+				Assert.Equal("7", window.ContributionPanel.HisTermsTable.GetChildren<ContributionTermLine>(true).Single(line => line.GuiTerm != null).QuantityTextField.Label.Text);
+				Assert.Equal("We propose you a deal of resources.", window.MoodMessageLabel.Text);
 				// Both empires are told of the refusal.
 				HashSet<object> told = new HashSet<object>();
 				events.EventRaised += (sender, e) =>
@@ -218,6 +225,7 @@ namespace Cyrotor.Tests
 				Assert.Equal(new HashSet<object> { player, other }, told);
 				Assert.Equal("DiplomaticRelationStateColdWar", foreignAffairs.GetDiplomaticRelation(other).State.Name.ToString());
 				Assert.Equal("DiplomaticRelationStateColdWar", other.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(player).State.Name.ToString());
+				Assert.Empty(missing.Errors);
 			}
 		}
 
