@@ -6,7 +6,8 @@ namespace Cyrotor.Tests
 {
 	// Victory and defeat: an empire marked for elimination (as a quest's action marks it) is eliminated as the turn ends, the last
 	// major empire standing wins (VictoryMilitary), and the victory window tells the player the outcome; its score screen ends the
-	// game on the victory screen, whose graphs chart the turns' figures, and the journal of the main menu lists the finished game.
+	// game on the victory screen, whose graphs chart the turns' figures and whose empires' toggles show each one's rank, and the journal
+	// of the main menu lists the finished game.
 	[Collection("Unity frame loop")]
 	public class VictoryTests
 	{
@@ -30,6 +31,7 @@ namespace Cyrotor.Tests
 				Assert.True(scores.AgeTransform.Visible);
 				Assert.Equal("Victory", scores.ScoresScreenTitle.Text);
 				Assert.Equal("First", scores.RankLabel.Text);
+				Assert.Equal("Your Sophon empire has won the game.", scores.LoreResumeLabel.Text);
 				// The graphs: a line an empire through the turns, a toggle a figure of the screen's statistics, each with its title.
 				Assert.True(scores.Graphs.HistorySection.Visible);
 				VictoryScreenGraph[] graphs = scores.Graphs.GraphsGroup.GetChildren<VictoryScreenGraph>(true).ToArray();
@@ -41,6 +43,11 @@ namespace Cyrotor.Tests
 				figures[1].Toggle.OnSwitchObject.SendMessage(figures[1].Toggle.OnSwitchMethod, figures[1].Toggle.gameObject);
 				Assert.Equal(1, scores.Graphs.FigureSelector.CurrentSelection);
 				Assert.True(figures[1].Toggle.State && !figures[0].Toggle.State);
+				// The rival's toggle, clicked, shows the rival's rank, score and lore.
+				VictoryScreenEmpireToggle rival = scores.EmpireRadioGroup.TogglesTable.GetChildren<VictoryScreenEmpireToggle>(true)[1];
+				AgeControlToggle rivalToggle = rival.GetComponent<AgeControlToggle>();
+				rivalToggle.OnSwitchObject.SendMessage(rivalToggle.OnSwitchMethod, rival.gameObject);
+				Assert.Equal(new[] { "Defeated", "Second", "The Sophon empire was defeated." }, new[] { scores.ScoresScreenTitle.Text, scores.RankLabel.Text, scores.LoreResumeLabel.Text });
 				// No raw localization key on the screen: the difficulty and the empires' names.
 				Assert.DoesNotContain("%", scores.DifficultyLabel.Text);
 				Assert.All(scores.EmpireRadioGroup.TogglesTable.GetChildren<VictoryScreenEmpireToggle>(true).Where(toggle => toggle.AgeTransform.Visible), toggle => Assert.DoesNotContain("%", toggle.Label.Text));
