@@ -94,6 +94,10 @@ namespace Cyrotor.Tests
 				FactionChoiceModalWindow window = FactionChoice(out NewGameScreen screen);
 				MajorFaction faction = Add(window, "Custom One");
 				Assert.True(window.ValidateButton.Enable);
+				// The panel's drop lists showed their items' titles (before their costs): the gameplay affinity, the population, the home planet.
+				CustomFactionPanel panel = window.GetComponentInChildren<CustomFactionPanel>(true);
+				Assert.Equal(new[] { "Sophons", "Sophons", "Terran home planet" }, new[] { panel.DetailsPanel.GameplayAffinityDroplist, panel.DetailsPanel.VisualAffinityDroplist,
+					panel.StartSetupPanel.HomePlanetDroplist }.Select(list => Gui.Localize(Assert.Single(list.LabelTable)).Split('[')[0].Trim()));
 
 				window.SendMessage("OnValidateCb");
 				Assert.False(window.Visible);

@@ -22,7 +22,7 @@ namespace Cyrotor.Tests
 		// whose amounts are set in the window moves them; an alliance is signed and created, its window offers no war on the ally, and
 		// it is left; a declaration of war is signed as it is made, sets both empires at war and creates their war instance, whose war exhaust grows with the war points as the turn ends, and the AI accepts the truce forced on it,
 		// whose tribute the loser pays the winner; an alliance with the third empire is joined by the other. The alliance's and the
-		// truce's notifications show in their windows.
+		// truce's notifications show in their windows, the alliance's with its description.
 		[Fact]
 		public void ContractsMadeThroughTheNegotiationWindowAreSigned()
 		{
@@ -110,6 +110,7 @@ namespace Cyrotor.Tests
 				AllianceUpdateNotificationWindow allianceWindow = Gui.GuiService.GetWindow<AllianceUpdateNotificationWindow>();
 				PlayerLoop.Run(() => (allianceWindow.Visible && allianceWindow.MembersTable.GetChildren<AllianceMemberLine>(true).Count == 2) || ++frames > MaximumFrames);
 				Assert.Equal(2, allianceWindow.MembersTable.GetChildren<AllianceMemberLine>(true).Count);
+				Assert.Equal("The alliance " + alliances.FindAllianceOf(player).LocalizedName + " is created.", allianceWindow.transform.Find("NotificationDescription").GetComponent<AgePrimitiveLabel>().Text);
 				Gui.GuiNotificationService.ToggleGuiNotification(allianceCreated);
 				PlayerLoop.Run(() => !allianceWindow.Visible || ++frames > MaximumFrames);
 				Assert.Equal(PostOrderResponse.Processed, Post(player.PlayerControllers.Client, new OrderLeaveAlliance(true, true, DiplomaticRelationState.Names.Major.ColdWar, new[] { player.Index }), MaximumFrames));

@@ -61,6 +61,7 @@ namespace Cyrotor.Tests
 				NewGameScreen screen = GuiService.GetWindow<NewGameScreen>(false);
 				PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
 				Assert.True(screen.Visible);
+				Assert.Equal("Game", Gui.Localize(screen.GetComponentInChildren<NewGameCategoryPanel>().CategoryNameLabel.Text));
 				Choose(screen, "CompetitorCount", "3");
 				Choose(screen, "GameSpeed", "Fast");
 

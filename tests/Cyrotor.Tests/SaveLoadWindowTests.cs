@@ -41,6 +41,10 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => (client.Game.Turn == 1 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
 				menu.SendMessage("OnLoadGameCb", null);
 				Assert.Equal(GameSaveDescriptor.SaveType.QuickSave, ((GameSaveDescriptor)Choose(window, "%QuickSaveFileName").Data).Type);
+				// The turn's autosave and the quick save are listed under their names.
+				Assert.Contains(window.GuiTable.LinesTable.GetChildren<GuiTableLine>().Where(line => (line.Data as GameSaveDescriptor)?.Title == "%AutoSaveFileName")
+					.SelectMany(line => line.GetComponentsInChildren<AgePrimitiveLabel>()), label => label.Text == "Autosave");
+				Assert.Contains(Choose(window, "%QuickSaveFileName").GetComponentsInChildren<AgePrimitiveLabel>(), label => label.Text == "Quick save");
 				Choose(window, title).SendMessage("OnLineSelectionCb", null);
 				window.SendMessage("OnLoadCb", null);
 				Gui.GuiService.GetWindow<MessageBoxWindow>().SendMessage("OnValidateCb");

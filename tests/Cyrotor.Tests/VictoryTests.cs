@@ -43,7 +43,7 @@ namespace Cyrotor.Tests
 				figures[1].Toggle.OnSwitchObject.SendMessage(figures[1].Toggle.OnSwitchMethod, figures[1].Toggle.gameObject);
 				Assert.Equal(1, scores.Graphs.FigureSelector.CurrentSelection);
 				Assert.True(figures[1].Toggle.State && !figures[0].Toggle.State);
-				// The rival's toggle, clicked, shows the rival's rank, score and lore.
+				// The rival's toggle, clicked, shows the rival's title, rank and lore.
 				VictoryScreenEmpireToggle rival = scores.EmpireRadioGroup.TogglesTable.GetChildren<VictoryScreenEmpireToggle>(true)[1];
 				AgeControlToggle rivalToggle = rival.GetComponent<AgeControlToggle>();
 				rivalToggle.OnSwitchObject.SendMessage(rivalToggle.OnSwitchMethod, rival.gameObject);
