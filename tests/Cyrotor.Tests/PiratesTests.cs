@@ -135,6 +135,7 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => (reportWindow.Visible && reportTitle.Text.Length > 0) || ++frames > MaximumFrames);
 				UnityEngine.Application.logMessageReceived -= listener;
 				Assert.Equal("Pirate mission report", reportTitle.Text);
+				Assert.Equal("The bounty was paid", reportWindow.transform.Find("CauseLabel").GetComponent<AgePrimitiveLabel>().Text);
 				Assert.Empty(errors);
 			}
 		}
