@@ -195,12 +195,9 @@ namespace Host
                 ("SubtitleBackdrop", "AgePrimitiveImage"), ("CutsceneSubtitle", "AgePrimitiveLabel"), ("VideoFrame", "AgePrimitiveAVProMovie"),
                 ("OverlayGroup", "AgeTransform"), ("AVProMovie", "AgePrimitiveAVProMovie"));
             // A planet's colonisation movie (the in-game stack's), with the planet's discovery label.
-            RegisterWindow("Gui/ColonizationCutsceneModalWindow", "ColonizationCutsceneModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+            RegisterWindow("Gui/ColonizationCutsceneModalWindow", "ColonizationCutsceneModalWindow", new[] { ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("SubtitleBackdrop", "AgePrimitiveImage"), ("CutsceneSubtitle", "AgePrimitiveLabel"), ("VideoFrame", "AgePrimitiveAVProMovie"),
-                ("OverlayGroup", "AgeTransform"), ("AVProMovie", "AgePrimitiveAVProMovie"), ("PlanetLabel", "PlanetLabel_SystemDiscovery"),
-                ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
-                ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
-                ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"));
+                ("OverlayGroup", "AgeTransform"), ("AVProMovie", "AgePrimitiveAVProMovie") }.Concat(DiscoveryPlanetLabel()).ToArray());
             RegisterWindow("Gui/VictoryScreenEmpireToggle", "VictoryScreenEmpireToggle+AgeControlToggle", ("IconGroup", "AgePrimitiveImage"),
                 ("Icon", "AgePrimitiveImage"), ("WinnerIcon", "AgeTransform"), ("Label", "AgePrimitiveLabel"), ("NoOneImage", "AgePrimitiveImage"));
             RegisterWindow("Gui/VictoryScreenTriviaItem", "VictoryScreenTriviaItem+AgeTooltip", ("TitleLabel", "AgePrimitiveLabel"), ("StillImage", "AgePrimitiveImage"),
@@ -934,10 +931,7 @@ namespace Host
             RegisterWindow("Gui/PlanetLabelsWindow_SystemManagement", "PlanetLabelsWindow_SystemManagement+GuiPlayerEmpireChangeNotifier",
                 ("ConstructiblePanel", "PlanetConstructiblePanel"), ("MouseCatchingBackground", "AgeTransform"), ("PlanetLabelsContainer", "AgeTransform"),
                 ("PlanetLabelPrefab", "Gui/PlanetLabel_SystemManagement"));
-            RegisterWindow("Gui/PlanetLabelsWindow_SystemDiscovery", "PlanetLabelsWindow_SystemDiscovery", ("PlanetLabel", "PlanetLabel_SystemDiscovery"),
-                ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
-                ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
-                ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"));
+            RegisterWindow("Gui/PlanetLabelsWindow_SystemDiscovery", "PlanetLabelsWindow_SystemDiscovery", DiscoveryPlanetLabel());
             // The scan view's node labels, one a game node, sized by their name.
             RegisterWindow("Gui/ScanNodeLabel", "ScanNodeLabel", ("NameLabel", "AgePrimitiveLabel"), ("NameGroup", "AgeTransform"),
                 ("RelationBar", "AgePrimitiveImage"), ("BattleSymbol", "AgePrimitiveImage"), ("TradeInfrastructureGroup", "AgeTransform"),
@@ -1686,6 +1680,20 @@ namespace Host
             // default one among them.
             // The renderer of the ship design views that the military screen and the design window show.
             Script(Child(view, "ShipDesignRenderer"), "ShipDesignRenderer");
+            // The renderer of the discovery sequences (a star system's discovery, a ground battle's approach), which films them through
+            // the external view's cameras, the battle's and its background's (drawing nothing); its effects system is blank.
+            Resources.Register("ExternalView", () =>
+            {
+                var externalView = new GameObject("ExternalView");
+                foreach (var context in new[] { 1, 2 })
+                    Script(Child(externalView, "Camera" + context).AddComponent<Camera>().gameObject, "CameraPreRenderHookHandler", ("rendererContextIndex", context));
+                externalView.SetActive(false);
+                return externalView;
+            });
+            var discovery = Child(view, "DiscoveryRenderer");
+            Script(discovery, "ExternalViewRenderer", ("externalViewPrefab", Resources.Load<GameObject>("ExternalView")),
+                ("fxSystemPrefab", Prefab("ExternalViewFxSystem", "Cyrotor.Unity.Graphics.HxFxSystemManager")));
+            Script(discovery, "DiscoveryRenderer");
             var galaxyView = Child(view, "GalaxyView");
             var overview = Child(galaxyView, "GalaxyOverview");
             // Its camera's two zoom steps, the galaxy and a star system, which a click on a system zooms to and recentres on, so
@@ -1702,6 +1710,14 @@ namespace Host
             var planetOverview = Child(galaxyView, "PlanetOverview");
             Script(planetOverview, "PlanetOverviewCameraController");
             Script(planetOverview, "GalaxyViewLevel_PlanetOverview");
+            // The ground battle level, where a watched ground battle's viewer runs, and the discovery level, where a newly explored star
+            // system's discovery plays.
+            var groundBattle = Child(galaxyView, "GroundBattle");
+            Script(groundBattle, "GroundBattleCameraController");
+            Script(groundBattle, "GalaxyViewLevel_GroundBattle");
+            var systemDiscovery = Child(galaxyView, "SystemDiscovery");
+            Script(systemDiscovery, "SystemDiscoveryCameraController");
+            Script(systemDiscovery, "GalaxyViewLevel_SystemDiscovery");
             // The galaxy that the view maps its game's galaxy to (ClassGalaxy, Public/View): missing art, a blank placeholder.
             Resources.Register("Galaxy", () => new GameObject("Galaxy"));
             // A star system (ClassStarSystem) with its vision and influence range disks and the anchor of the system management
@@ -1759,6 +1775,23 @@ namespace Host
                 Script(planet, "GalaxyPlanetCursorTarget");
                 Child(planet, "PlanetOverviewCameraAnchor");
                 return planet;
+            });
+            // A star system's sun and a planet in the discovery sequences (ClassStarSystemDiscovery, ClassPlanet.Body.Discovery): blank.
+            Resources.Register("StarSystemDiscovery", () => new GameObject("StarSystemDiscovery"));
+            Resources.Register("PlanetDiscovery", () => new GameObject("PlanetDiscovery"));
+            // A ground battle (GroundBattle) with its viewer: the battlefield's terrain, its units' and effects' containers.
+            Resources.Register("GroundBattleViewer", () =>
+            {
+                var viewer = new GameObject("GroundBattleViewer");
+                Script(Child(viewer, "Terrain"), "GroundBattleTerrainRenderer");
+                Script(viewer, "GroundBattleViewer", ("unitContainer", Child(viewer, "Units").transform), ("vfxContainer", Child(viewer, "VFX").transform));
+                return viewer;
+            });
+            Resources.Register("GroundBattle", () =>
+            {
+                var battle = new GameObject("GroundBattle");
+                Script(battle, "GalaxyGroundBattle", ("viewerPrefab", Resources.Load<GameObject>("GroundBattleViewer")));
+                return battle;
             });
             // An empire's hangar at a star system (ClassGarrisonHangar), with its selection's feedback.
             Resources.Register("Hangar", () =>
@@ -2020,6 +2053,18 @@ namespace Host
             (path + "FamilyIcon", "AgePrimitiveImage+AgeTooltip"), (path + "FamilyEffectsMapper", "GuiEffectMapper"), (path + "FamilyEffectsMapper/EffectLinesTable", "AgeTransform"),
             (path + "NoEffectsLabel", "AgePrimitiveLabel"), (path + "EffectsBackground", "AgePrimitiveImage"), (path + "EmptyGroup", "AgeTransform"),
             (path + "EmptyFrame", "AgePrimitiveFrame"), (path + "LockedGroup", "AgeTransform"), (path + "Tooltip", "AgeTooltip") };
+
+        // A planet's discovery label (a star system's discovery, a colonisation's movie): its title and lines typed out, its
+        // anomalies', deposits' and curiosities' tables, whose items are typed out too, and its scores.
+        static (string Path, string Script)[] DiscoveryPlanetLabel()
+        {
+            RegisterWindow("Gui/PlanetDiscoveryItem", "AgePrimitiveLabel+AgeModifierTypewriter");
+            return new[] { ("PlanetLabel", "PlanetLabel_SystemDiscovery"), ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
+                ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"), ("PlanetLabel/FidsScoreTable", "AgeTransform"),
+                ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine") }
+                .Concat(new[] { "PlanetTitle", "UniqueSubtitle", "PlanetSizeAndType", "PlanetStatus", "HostilePresenceTitle" }.Select(label => ("PlanetLabel/" + label, "AgePrimitiveLabel+AgeModifierTypewriter")))
+                .Concat(new[] { "PlanetAnomalyItemPrefab", "PlanetCuriosityItemPrefab", "ResourceDepositPrefab" }.Select(item => ("PlanetLabel/" + item, "Gui/PlanetDiscoveryItem"))).ToArray();
+        }
 
         // A quest's lore, objective title, and rewards and podium tables, in a quest window.
         static (string Path, string Script)[] QuestLoreGroup(string path) => new[] { (path, "QuestLoreGroup"), (path + "/QuestLoreSW", "AgeControlScrollView"),
