@@ -195,12 +195,9 @@ namespace Host
                 ("SubtitleBackdrop", "AgePrimitiveImage"), ("CutsceneSubtitle", "AgePrimitiveLabel"), ("VideoFrame", "AgePrimitiveAVProMovie"),
                 ("OverlayGroup", "AgeTransform"), ("AVProMovie", "AgePrimitiveAVProMovie"));
             // A planet's colonisation movie (the in-game stack's), with the planet's discovery label.
-            RegisterWindow("Gui/ColonizationCutsceneModalWindow", "ColonizationCutsceneModalWindow", ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
+            RegisterWindow("Gui/ColonizationCutsceneModalWindow", "ColonizationCutsceneModalWindow", new[] { ("BackgroundGroup", "AgeTransform"), ("MainContainer", "AgeTransform"),
                 ("SubtitleBackdrop", "AgePrimitiveImage"), ("CutsceneSubtitle", "AgePrimitiveLabel"), ("VideoFrame", "AgePrimitiveAVProMovie"),
-                ("OverlayGroup", "AgeTransform"), ("AVProMovie", "AgePrimitiveAVProMovie"), ("PlanetLabel", "PlanetLabel_SystemDiscovery"),
-                ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
-                ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
-                ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"));
+                ("OverlayGroup", "AgeTransform"), ("AVProMovie", "AgePrimitiveAVProMovie") }.Concat(DiscoveryPlanetLabel()).ToArray());
             RegisterWindow("Gui/VictoryScreenEmpireToggle", "VictoryScreenEmpireToggle+AgeControlToggle", ("IconGroup", "AgePrimitiveImage"),
                 ("Icon", "AgePrimitiveImage"), ("WinnerIcon", "AgeTransform"), ("Label", "AgePrimitiveLabel"), ("NoOneImage", "AgePrimitiveImage"));
             RegisterWindow("Gui/VictoryScreenTriviaItem", "VictoryScreenTriviaItem+AgeTooltip", ("TitleLabel", "AgePrimitiveLabel"), ("StillImage", "AgePrimitiveImage"),
@@ -250,6 +247,9 @@ namespace Host
                 ("GrowthPositiveGroup", "AgeTransform"), ("GrowthNegativeGroup", "AgeTransform"), ("GrowthStableGroup", "AgeTransform"), ("TurnsValue", "AgePrimitiveLabel"),
                 ("NextPopulationIcon", "AgePrimitiveImage+AgeTooltip"), ("SpaceportIcon", "AgeTransform"), ("SpaceportTransitIcon", "AgeTransform+AgeTooltip"),
                 ("SiegeIcon", "AgeTransform"), ("SelectionButton", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
+            // The systems list's status cell: a circle a planet of the system; a click opens the planet cards with their actions.
+            RegisterWindow("Gui/GuiTableCellSystemStatus", "GuiTableCellSystemStatus", ("Label", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"),
+                ("PlanetCirclesTable", "AgeTransform"), ("SelectionButton", "AgeControlButton"));
             // The systems list's hero cell: the hero's portrait, or the empty slot's image; a click opens the hero selection or inspection window.
             RegisterWindow("Gui/GuiTableCellAssignedHero", "GuiTableCellAssignedHero", ("Portrait", "AgePrimitiveImage"), ("EmptyAssignment", "AgePrimitiveImage"),
                 ("SelectionButton", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
@@ -313,6 +313,8 @@ namespace Host
             var notificationPartsWithoutDescription = notificationParts.Where(part => part.Item1 != "DescriptionGroup").ToArray();
             // A plain notification: its title and description (a marketplace event begun, a new government...).
             RegisterWindow("Gui/InformationNotificationWindow", "InformationNotificationWindow", notificationParts);
+            // A trading company's headquarters or subsidiary destroyed or lost: its title and description.
+            RegisterWindow("Gui/TradingNotificationWindow", "TradingNotificationWindow", notificationParts);
             // A pirate mark's end, its mission's report: the cause, the ships destroyed and damaged, the turns blockading, the resources leeched.
             RegisterWindow("Gui/PirateMissionReportNotificationWindow", "PirateMissionReportNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
                 ("CauseLabel", "AgePrimitiveLabel"), ("MissionReportPanel", "AgeTransform"), ("MissionReportToggle", "AgeControlToggle"),
@@ -421,7 +423,7 @@ namespace Host
                 ("NewRelationLabelMinor", "AgePrimitiveLabel"), ("MyAllianceGroup", "AgeTransform"), ("MyAllianceTable", "AgeTransform"),
                 ("TheirAllianceGroup", "AgeTransform"), ("TheirAllianceTable", "AgeTransform") }).ToArray());
             RegisterWindow("Gui/DiplomaticInteractionNotificationWindow", "DiplomaticInteractionNotificationWindow", notificationPartsWithoutDescription.Concat(new[] {
-                ("ContributionPanel", "NegotiationContributionPanel"), ("ContributionPanel/ContributionTermLinePrefab", "Gui/TermLine"),
+                ("ContributionPanel", "NegotiationContributionPanel"), ("ContributionPanel/ContributionTermLinePrefab", "Gui/ContributionTermLine"),
                 ("ContributionPanel/TermsScrollView", "AgeControlScrollView"), ("ContributionPanel/TermsScrollView/virtualArea", "AgeTransform"),
                 ("ContributionPanel/SymmetricalTermsTable", "AgeTransform"), ("ContributionPanel/MyTermsTable", "AgeTransform"), ("ContributionPanel/HisTermsTable", "AgeTransform"),
                 ("ContributionPanel/PlaceholderTermLinePrefab", "Gui/PlaceholderTermLine"), ("ContributionPanel/MyPlaceholderTermsTable", "AgeTransform"),
@@ -711,15 +713,23 @@ namespace Host
                 ("ConstructionFeedbackFrame", "AgeTransform+AgeModifierSet"), ("ConstructionFeedbackImage", "AgePrimitiveImage"),
                 ("PreviousSystemButton", "AgeControlButton"), ("NextSystemButton", "AgeControlButton"));
             RegisterWindow("Gui/PlanetInfoSidePanel", "PlanetInfoSidePanel", ("ContentGroup", "AgeTransform"), ("FidsiEnumerator", "FidsiEnumerator"),
-                ("FidsiEnumerator/FidsiGroup", "AgeTransform"), ("FidsiEnumerator/FidsiDupletPrefab", "Gui/FidsiDuplet"));
-            RegisterWindow("Gui/PlanetPopulationSidePanel", "PlanetPopulationSidePanel", ("PopulationsContainer", "AgeTransform"));
+                ("FidsiEnumerator/FidsiGroup", "AgeTransform"), ("FidsiEnumerator/FidsiDupletPrefab", "Gui/FidsiDuplet"), ("PlanetImage", "AgePrimitiveImage"),
+                ("PlanetTitleLabel", "AgePrimitiveLabel"), ("PreviousPlanetButton", "AgeControlButton"), ("NextPlanetButton", "AgeControlButton"));
+            RegisterWindow("Gui/PlanetPopulationSidePanel", "PlanetPopulationSidePanel", ("PopulationsContainer", "AgeTransform"), ("ContentGroup", "AgeTransform"),
+                ("PopulationCountLabel", "AgePrimitiveLabel"), ("PopulationCountPrefab", "Gui/PopulationCount"));
             RegisterWindow("Gui/FidsScoreLine", "FidsScoreLine", ("Icon", "AgePrimitiveLabel"), ("ScoreCellsTable", "AgeTransform"), ("Caption", "AgePrimitiveLabel"));
             RegisterWindow("Gui/PlanetScreen", "PlanetScreen", ("PlanetInfoSidePanelPrefab", "Gui/PlanetInfoSidePanel"),
                 ("PlanetPopulationSidePanelPrefab", "Gui/PlanetPopulationSidePanel"), ("PlanetLabel", "PlanetLabel_PlanetOverview"),
                 ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
                 ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
                 ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"),
-                ("PlanetLabel/PlanetTooltipFrame", "AgeTooltip"));
+                ("PlanetLabel/PlanetTooltipFrame", "AgeTooltip"), ("PlanetLabel/InfoGroup", "AgeTransform"), ("PlanetLabel/PlanetTitle", "AgePrimitiveLabel"),
+                ("PlanetLabel/UniquePlanet", "AgePrimitiveLabel"), ("PlanetLabel/PlanetStatus", "AgePrimitiveLabel+AgeTooltip"),
+                ("PlanetLabel/PlanetType", "AgePrimitiveLabel+AgeTooltip"), ("PlanetLabel/PlanetSize", "AgePrimitiveLabel+AgeTooltip"),
+                ("PlanetLabel/PlanetGameplayTypeTable", "AgeTransform"), ("PlanetLabel/PlanetAnomalyItemPrefab", "Gui/PlanetAnomalyItem"),
+                ("PlanetLabel/PlanetCuriosityItemPrefab", "Gui/PlanetCuriosityItem"), ("PlanetLabel/ResourceDepositPrefab", "Gui/ResourceDepositItem"),
+                ("PlanetLabel/DepletionLine", "AgeTransform"), ("PlanetLabel/DepletionLabel", "AgePrimitiveLabel"), ("PlanetLabel/DepletionTooltip", "AgeTooltip"),
+                ("PlanetLabel/LoreGroup", "AgeTransform"), ("PlanetLabel/LoreLabel", "AgePrimitiveLabel"));
             // The empire screen (F1, the control banner's empire button): its systems list tab (the empire's star systems, a line each, with the
             // star system screen's panels for the chosen one) and its victory tab (a sector a victory condition), its description and status side panels.
             RegisterWindow("Gui/EmpireDescriptionSidePanel", "EmpireDescriptionSidePanel", ("ContentGroup", "AgeTransform"), ("PortraitImage", "AgePrimitiveImage"),
@@ -745,7 +755,12 @@ namespace Host
                 ("FidsiEnumerator/FidsiDupletPrefab", "Gui/FidsiDuplet"), ("FidsiScoreLinePrefab", "Gui/FidsScoreLine"), ("FidsiScoreTable", "AgeTransform"),
                 ("PlanetCardPopulationEnumerator", "PlanetPopulationEnumerator"), ("PlanetCardPopulationEnumerator/PopMarkersContainer", "AgeTransform"),
                 ("PlanetCardPopulationEnumerator/PopMarkerPrefab", "Gui/PopulationMarker"), ("DragDropHighlightHoverArea", "AgeControlHoverArea"),
-                ("HoverValueController", "GuiValueController"), ("HoverModifierSet", "AgeModifierSet"));
+                ("HoverValueController", "GuiValueController"), ("HoverModifierSet", "AgeModifierSet"),
+                ("PlanetCardDepositItemPrefab", "Gui/ResourceDepositItem"), ("PlanetCardAnomalyItemPrefab", "Gui/PlanetAnomalyItem"),
+                ("PlanetCardCuriosityItemPrefab", "Gui/PlanetCuriosityItem"));
+            // A planet's resource deposit on its card: its icon, title and amount.
+            RegisterWindow("Gui/ResourceDepositItem", "ResourceDepositItem", ("IconImage", "AgePrimitiveImage"), ("TitleLabel", "AgePrimitiveLabel"),
+                ("AmountLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
             RegisterWindow("Gui/EmpireScreen", "EmpireScreen+GuiPlayerEmpireChangeNotifier", ("EmpireDescriptionSidePanelPrefab", "Gui/EmpireDescriptionSidePanel"),
                 ("EmpireStatusSidePanelPrefab", "Gui/EmpireStatusSidePanel"), ("TabsToggleGroup", "GuiRadioGroup"), ("TabsToggleGroup/TogglesTable", "AgeTransform"),
                 ("ToggleSystems", "AgeControlToggle"), ("ToggleVictory", "AgeControlToggle"),
@@ -763,6 +778,11 @@ namespace Host
                 ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/PopulationDragFrame/AffinitySymbol", "AgePrimitiveImage"),
                 ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/PopulationDragFrame/QuantityField", "AgePrimitiveLabel"),
                 ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel", "PlanetConstructiblePanel"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel/PanelAnimator", "AgeTransform+AgeModifierSet"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel/TitleGroup", "AgeTransform"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel/TitleLabel", "AgePrimitiveLabel"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel/ConstructibleTable", "AgeTransform"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel/ConstructiblePrefab", "Gui/StarSystemConstructibleItem"),
                 ("StarSystemsManagementPanel/ConstructiblePanelContainer", "AgeTransform"), ("StarSystemsManagementPanel/QueuePanelContainer", "AgeTransform"),
                 ("StarSystemsManagementPanel/HangarPanelContainer", "AgeTransform"),
                 ("VictoryAndPerformancePanel", "VictoryAndPerformancePanel+GuiPlayerEmpireChangeNotifier"),
@@ -848,7 +868,13 @@ namespace Host
                 ("HeroPanel/OutputSectorGroup", "AgeTransform"), ("HeroPanel/OuputPrefab", "Gui/StarSystemManagementScanViewFidsiSector"),
                 ("HeroPanel/HeroEfficiencyIcon", "AgePrimitiveImage"), ("OutputSectorGroup", "AgeTransform"),
                 ("OutputSectorPrefab", "Gui/StarSystemManagementScanViewFidsiSector"), ("TradeRating", "StarSystemManagementScanViewItemRating"));
-            RegisterWindow("Gui/PlanetScanViewWindow", "PlanetScanViewWindow");
+            // The planet's scan view: its stats, a category an item in its left or right column, a line a stat.
+            RegisterWindow("Gui/PlanetStatLine", "PlanetStatLine", ("Title", "AgePrimitiveLabel"), ("DetailTitle", "AgePrimitiveLabel"), ("Value", "AgePrimitiveLabel"),
+                ("Unit", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/PlanetStatsCategoryItem", "PlanetStatsCategoryItem", ("Icon", "AgePrimitiveImage"), ("Title", "AgePrimitiveLabel"),
+                ("StatLinesTable", "AgeTransform"), ("PlanetStatLinePrefab", "Gui/PlanetStatLine"));
+            RegisterWindow("Gui/PlanetScanViewWindow", "PlanetScanViewWindow", ("PlanetStatsCategoryItemsTableLeft", "AgeTransform"),
+                ("PlanetStatsCategoryItemsTableRight", "AgeTransform"), ("PlanetStatsCategoryItemPrefab", "Gui/PlanetStatsCategoryItem"));
             RegisterWindow("Gui/BattleScanViewWindow", "BattleScanViewWindow");
             // Watching a space battle: its introduction's, main phase's and outcome's panels.
             RegisterWindow("Gui/BattleScreen", "BattleScreen", ("IntroductionPanel", "GuiPanel"), ("MainPanel", "GuiPanel"), ("OutcomePanel", "GuiPanel"));
@@ -911,10 +937,7 @@ namespace Host
             RegisterWindow("Gui/PlanetLabelsWindow_SystemManagement", "PlanetLabelsWindow_SystemManagement+GuiPlayerEmpireChangeNotifier",
                 ("ConstructiblePanel", "PlanetConstructiblePanel"), ("MouseCatchingBackground", "AgeTransform"), ("PlanetLabelsContainer", "AgeTransform"),
                 ("PlanetLabelPrefab", "Gui/PlanetLabel_SystemManagement"));
-            RegisterWindow("Gui/PlanetLabelsWindow_SystemDiscovery", "PlanetLabelsWindow_SystemDiscovery", ("PlanetLabel", "PlanetLabel_SystemDiscovery"),
-                ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
-                ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"),
-                ("PlanetLabel/FidsScoreTable", "AgeTransform"), ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine"));
+            RegisterWindow("Gui/PlanetLabelsWindow_SystemDiscovery", "PlanetLabelsWindow_SystemDiscovery", DiscoveryPlanetLabel());
             // The scan view's node labels, one a game node, sized by their name.
             RegisterWindow("Gui/ScanNodeLabel", "ScanNodeLabel", ("NameLabel", "AgePrimitiveLabel"), ("NameGroup", "AgeTransform"),
                 ("RelationBar", "AgePrimitiveImage"), ("BattleSymbol", "AgePrimitiveImage"), ("TradeInfrastructureGroup", "AgeTransform"),
@@ -1665,6 +1688,20 @@ namespace Host
             // default one among them.
             // The renderer of the ship design views that the military screen and the design window show.
             Script(Child(view, "ShipDesignRenderer"), "ShipDesignRenderer");
+            // The renderer of the discovery sequences (a star system's discovery, a ground battle's approach), which films them through
+            // the external view's cameras, the battle's and its background's (drawing nothing); its effects system is blank.
+            Resources.Register("ExternalView", () =>
+            {
+                var externalView = new GameObject("ExternalView");
+                foreach (var context in new[] { 1, 2 })
+                    Script(Child(externalView, "Camera" + context).AddComponent<Camera>().gameObject, "CameraPreRenderHookHandler", ("rendererContextIndex", context));
+                externalView.SetActive(false);
+                return externalView;
+            });
+            var discovery = Child(view, "DiscoveryRenderer");
+            Script(discovery, "ExternalViewRenderer", ("externalViewPrefab", Resources.Load<GameObject>("ExternalView")),
+                ("fxSystemPrefab", Prefab("ExternalViewFxSystem", "Cyrotor.Unity.Graphics.HxFxSystemManager")));
+            Script(discovery, "DiscoveryRenderer");
             var galaxyView = Child(view, "GalaxyView");
             var overview = Child(galaxyView, "GalaxyOverview");
             // Its camera's two zoom steps, the galaxy and a star system, which a click on a system zooms to and recentres on, so
@@ -1677,6 +1714,18 @@ namespace Host
             var systemManagement = Child(galaxyView, "SystemManagement");
             Script(systemManagement, "SystemManagementCameraController");
             Script(systemManagement, "GalaxyViewLevel_SystemManagement");
+            // The planet overview level, where a planet clicked in the system management level shows, with its camera.
+            var planetOverview = Child(galaxyView, "PlanetOverview");
+            Script(planetOverview, "PlanetOverviewCameraController");
+            Script(planetOverview, "GalaxyViewLevel_PlanetOverview");
+            // The ground battle level, where a watched ground battle's viewer runs, and the discovery level, where a newly explored star
+            // system's discovery plays.
+            var groundBattle = Child(galaxyView, "GroundBattle");
+            Script(groundBattle, "GroundBattleCameraController");
+            Script(groundBattle, "GalaxyViewLevel_GroundBattle");
+            var systemDiscovery = Child(galaxyView, "SystemDiscovery");
+            Script(systemDiscovery, "SystemDiscoveryCameraController");
+            Script(systemDiscovery, "GalaxyViewLevel_SystemDiscovery");
             // The level where a watched space battle shows (its encounter's viewer).
             Script(Child(galaxyView, "Encounter"), "GalaxyViewLevel_Encounter");
             // The galaxy that the view maps its game's galaxy to (ClassGalaxy, Public/View): missing art, a blank placeholder.
@@ -1761,7 +1810,27 @@ namespace Host
                 object pirateLairPath = new ResourceReferencePath();
                 Field(typeof(ResourceReferencePath), "path").SetValue(pirateLairPath, "PirateLair");
                 Script(planet, "GalaxyPlanet", ("planetOrbitPrefab", Resources.Load<GameObject>("PlanetOrbit")), ("pirateLairsPrefabPath", pirateLairPath));
+                // What a click on the planet in the system management level hits, and the anchor of the planet overview's camera.
+                Script(planet, "GalaxyPlanetCursorTarget");
+                Child(planet, "PlanetOverviewCameraAnchor");
                 return planet;
+            });
+            // A star system's sun and a planet in the discovery sequences (ClassStarSystemDiscovery, ClassPlanet.Body.Discovery): blank.
+            Resources.Register("StarSystemDiscovery", () => new GameObject("StarSystemDiscovery"));
+            Resources.Register("PlanetDiscovery", () => new GameObject("PlanetDiscovery"));
+            // A ground battle (GroundBattle) with its viewer: the battlefield's terrain, its units' and effects' containers.
+            Resources.Register("GroundBattleViewer", () =>
+            {
+                var viewer = new GameObject("GroundBattleViewer");
+                Script(Child(viewer, "Terrain"), "GroundBattleTerrainRenderer");
+                Script(viewer, "GroundBattleViewer", ("unitContainer", Child(viewer, "Units").transform), ("vfxContainer", Child(viewer, "VFX").transform));
+                return viewer;
+            });
+            Resources.Register("GroundBattle", () =>
+            {
+                var battle = new GameObject("GroundBattle");
+                Script(battle, "GalaxyGroundBattle", ("viewerPrefab", Resources.Load<GameObject>("GroundBattleViewer")));
+                return battle;
             });
             // An empire's hangar at a star system (ClassGarrisonHangar), with its selection's feedback.
             Resources.Register("Hangar", () =>
@@ -2028,6 +2097,18 @@ namespace Host
             (path + "NoEffectsLabel", "AgePrimitiveLabel"), (path + "EffectsBackground", "AgePrimitiveImage"), (path + "EmptyGroup", "AgeTransform"),
             (path + "EmptyFrame", "AgePrimitiveFrame"), (path + "LockedGroup", "AgeTransform"), (path + "Tooltip", "AgeTooltip") };
 
+        // A planet's discovery label (a star system's discovery, a colonisation's movie): its title and lines typed out, its
+        // anomalies', deposits' and curiosities' tables, whose items are typed out too, and its scores.
+        static (string Path, string Script)[] DiscoveryPlanetLabel()
+        {
+            RegisterWindow("Gui/PlanetDiscoveryItem", "AgePrimitiveLabel+AgeModifierTypewriter");
+            return new[] { ("PlanetLabel", "PlanetLabel_SystemDiscovery"), ("PlanetLabel/ContentTable", "AgeTransform"), ("PlanetLabel/PlanetAnomaliesTable", "AgeTransform"),
+                ("PlanetLabel/ResourceDepositsGroup", "AgeTransform"), ("PlanetLabel/PlanetCuriositiesTable", "AgeTransform"), ("PlanetLabel/FidsScoreTable", "AgeTransform"),
+                ("PlanetLabel/FidsScoreLinePrefab", "Gui/FidsScoreLine") }
+                .Concat(new[] { "PlanetTitle", "UniqueSubtitle", "PlanetSizeAndType", "PlanetStatus", "HostilePresenceTitle" }.Select(label => ("PlanetLabel/" + label, "AgePrimitiveLabel+AgeModifierTypewriter")))
+                .Concat(new[] { "PlanetAnomalyItemPrefab", "PlanetCuriosityItemPrefab", "ResourceDepositPrefab" }.Select(item => ("PlanetLabel/" + item, "Gui/PlanetDiscoveryItem"))).ToArray();
+        }
+
         // A quest's lore, objective title, and rewards and podium tables, in a quest window.
         static (string Path, string Script)[] QuestLoreGroup(string path) => new[] { (path, "QuestLoreGroup"), (path + "/QuestLoreSW", "AgeControlScrollView"),
             (path + "/LabelsTable", "AgeTransform"), (path + "/QuestLoreLabel", "AgePrimitiveLabel+AgeModifierTypewriter"), (path + "/ObjectiveLoreSeparator", "AgeTransform"),
@@ -2171,11 +2252,13 @@ namespace Host
                 (narrative.QuestFilteringRadioGroup.TogglesTable, narrative.QuestFilteringRadioGroup.OnSwitchObject, narrative.QuestFilteringRadioGroup.OnSwitchMethod) =
                     (narrative.QuestSelectionTogglesTable, narrative.gameObject, "OnCategoryToggle");
             },
-            // The score screen's figures (a toggle each) switch the figure that its graphs chart.
+            // The score screen's figures (a toggle each) switch the figure that its graphs chart; its empires' toggles, the empire shown.
             ["Gui/VictoryScreen"] = screen =>
             {
-                VictoryScreenGraphSection graphs = ((VictoryScreenScoresPanel)((VictoryScreen)screen).Panels[1]).Graphs;
+                VictoryScreenScoresPanel scores = (VictoryScreenScoresPanel)((VictoryScreen)screen).Panels[1];
+                VictoryScreenGraphSection graphs = scores.Graphs;
                 (graphs.FigureSelector.TogglesTable, graphs.FigureSelector.OnSwitchObject, graphs.FigureSelector.OnSwitchMethod) = (graphs.FigureTogglesTable, graphs.gameObject, "OnToggleCb");
+                (scores.EmpireRadioGroup.OnSwitchObject, scores.EmpireRadioGroup.OnSwitchMethod) = (scores.gameObject, "OnEmpireSelectedCb");
             },
             // The choices' radio group switches between the cards' toggles and tells the choice panel; the chosen one's animation.
             ["Gui/QuestBegunNotificationWindow"] = window =>
@@ -2207,6 +2290,8 @@ namespace Host
                 for (int index = 0; index < 4; index++)
                     UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Gui/PlanetCircleItem"), table.transform);
             },
+            // Likewise on the systems list's status cell.
+            ["Gui/GuiTableCellSystemStatus/PlanetCirclesTable"] = table => PartValues["Gui/StarSystemLabel/PlanetCirclesTable"](table),
             ["Gui/FleetActionItem/ExecutionStockLabel"] = BlankFont,
             ["Gui/FleetActionItem/DurationLabel"] = BlankFont,
             ["Gui/GameOverlayWindow/PirateMarkPanel/AnimatedTargetingSystemLabel"] = set =>
