@@ -1771,7 +1771,14 @@ namespace Host
             Resources.Register("EncounterArena", () =>
             {
                 var arena = new GameObject("EncounterArena");
-                Script(Child(arena, "OverviewCamera"), "EncounterCameraOverviewController");
+                // The overview camera looks down on the battle's flotillas from above, its field of view 40 degrees.
+                Script(Child(arena, "OverviewCamera"), "EncounterCameraOverviewController", ("rotation", new Vector3(60f, 0f, 0f)), ("editableFOV", 40f),
+                    ("cameraBoundsMargin", 50f));
+                // The battle's effects system (its renderer context, the battle's), clocked by the encounter, with the salvos' alterations.
+                var fxSystem = Child(arena, "FxSystem");
+                Script(fxSystem, "Cyrotor.Unity.Graphics.HxFxSystemManager", ("rendererContextIndex", 1));
+                Script(fxSystem, "HxFxSystemTimeParameterEncounter");
+                Script(fxSystem, "GalaxyEncounterSalvoAlterationController");
                 Script(arena, "GalaxyEncounterArena");
                 return arena;
             });

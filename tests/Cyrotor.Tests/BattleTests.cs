@@ -68,6 +68,22 @@ namespace Cyrotor.Tests
 				Assert.IsType<GalaxyViewLevel_Encounter>(view.GalaxyViewLevelCurrent);
 				Assert.True(Gui.GuiService.GetWindow<BattleLoadingWindow>().Visible);
 				Assert.True(encounter.HasBeenWatched);
+				// The player's click (the game's switch for its automated runs) plays the replay on the battle screen to its end, back
+				// to the overview.
+				BattleScreen screen = Gui.GuiService.GetWindow<BattleScreen>();
+				bool shown = false;
+				GalaxyEncounter.DoNotWaitForPlayerInput = true;
+				try
+				{
+					PlayerLoop.Run(() => (shown |= screen.Visible) && view.GalaxyViewLevelCurrent is GalaxyViewLevel_GalaxyOverview || ++frames > MaximumFrames);
+				}
+				finally
+				{
+					GalaxyEncounter.DoNotWaitForPlayerInput = false;
+				}
+				Assert.True(shown);
+				Assert.IsType<GalaxyViewLevel_GalaxyOverview>(view.GalaxyViewLevelCurrent);
+				Assert.False(screen.Visible);
 				UnityEngine.Application.logMessageReceived -= listener;
 				Assert.Empty(errors);
 				// The turn's end turns the war points into war exhaust: the winner's grows, the loser's falls.
@@ -80,7 +96,7 @@ namespace Cyrotor.Tests
 			}
 		}
 
-		[Fact(Skip = "The battle's salvos need the salvo alteration service (GalaxyEncounterSalvoAlterationController, an HxFx system's part that the Host doesn't create): the viewer's report parsing stops at the first salvo and the battle never ends")]
+		[Fact]
 		public void AWatchedBattleShowsItsViewerThenReturnsToTheOverview()
 		{
 			using (Definitions.MissingDataErrors missing = new Definitions.MissingDataErrors())
