@@ -929,8 +929,10 @@ namespace Host
                     (enumerator + "/PopSeparatorContainer", "AgeTransform"), (enumerator + "/PopSeparatorPrefab", "Gui/PlanetPopulationSeparator"),
                     (enumerator + "/OverPopulationSector", "AgePrimitiveSector"), (enumerator + "/OverPopulationIcon", "AgePrimitiveImage+AgeTooltip") })).ToArray());
             RegisterWindow("Gui/PlanetLabelsWindow_SystemManagement", "PlanetLabelsWindow_SystemManagement+GuiPlayerEmpireChangeNotifier",
-                ("ConstructiblePanel", "PlanetConstructiblePanel"), ("MouseCatchingBackground", "AgeTransform"), ("PlanetLabelsContainer", "AgeTransform"),
-                ("PlanetLabelPrefab", "Gui/PlanetLabel_SystemManagement"));
+                ("ConstructiblePanel", "PlanetConstructiblePanel"), ("ConstructiblePanel/PanelAnimator", "AgeTransform+AgeModifierSet"),
+                ("ConstructiblePanel/TitleGroup", "AgeTransform"), ("ConstructiblePanel/TitleLabel", "AgePrimitiveLabel"),
+                ("ConstructiblePanel/ConstructibleTable", "AgeTransform"), ("ConstructiblePanel/ConstructiblePrefab", "Gui/StarSystemConstructibleItem"),
+                ("MouseCatchingBackground", "AgeTransform"), ("PlanetLabelsContainer", "AgeTransform"), ("PlanetLabelPrefab", "Gui/PlanetLabel_SystemManagement"));
             RegisterWindow("Gui/PlanetLabelsWindow_SystemDiscovery", "PlanetLabelsWindow_SystemDiscovery", DiscoveryPlanetLabel());
             // The scan view's node labels, one a game node, sized by their name.
             RegisterWindow("Gui/ScanNodeLabel", "ScanNodeLabel", ("NameLabel", "AgePrimitiveLabel"), ("NameGroup", "AgeTransform"),

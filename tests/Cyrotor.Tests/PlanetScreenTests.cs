@@ -34,6 +34,15 @@ namespace Cyrotor.Tests
 				Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(home.Node.GUID);
 				GalaxyView view = (GalaxyView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
 				PlayerLoop.Run(() => view.GalaxyViewLevelCurrent is GalaxyViewLevel_SystemManagement || ++frames > MaximumFrames);
+				// The planet's label's build infrastructure button lists the infrastructure in the labels' constructibles panel; a second click closes it.
+				PlanetLabelsWindow_SystemManagement labels = Gui.GuiService.GetWindow<PlanetLabelsWindow_SystemManagement>();
+				PlanetLabel_SystemManagement label = null;
+				PlayerLoop.Run(() => (label = labels.GetComponentsInChildren<PlanetLabel_SystemManagement>().FirstOrDefault(item => item.Planet == homePlanet)) != null || ++frames > MaximumFrames);
+				label.SendMessage("OnBuildInfrastructureCb", null);
+				StarSystemConstructibleItem[] Items() => labels.ConstructiblePanel.ConstructibleTable.GetChildren<StarSystemConstructibleItem>().Where(item => item.GuiConstructible != null).ToArray();
+				PlayerLoop.Run(() => (labels.ConstructiblePanel.Visible && Items().Length > 0) || ++frames > MaximumFrames);
+				Assert.Equal("PlanetImprovementInfrastructure", Assert.Single(Items()).GuiConstructible.Name.ToString());
+				label.SendMessage("OnBuildInfrastructureCb", null);
 				Object.FindObjectsOfType<GalaxyPlanetCursorTarget>().Single(item => item.GalaxyPlanet.Planet == homePlanet)
 					.SendMessage("OnCursorClick", Cyrotor.Unity.Input.Input.MouseButton.Left);
 				PlanetScreen screen = Gui.GuiService.GetWindow<PlanetScreen>();
