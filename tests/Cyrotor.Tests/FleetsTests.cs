@@ -31,11 +31,13 @@ namespace Cyrotor.Tests
 				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
 				Fleet fleet = Assert.Single(defense.Fleets);
 
-				// The player selects the starting fleet through its docking slot's label, and the fleets screen shows it.
-				DockLabel label = Gui.GuiService.GetWindow<DockLabelsWindow>().GetComponentsInChildren<DockLabel>().Single(item => item.DockingSlot.GalaxyGarrisons.Any(galaxyGarrison => galaxyGarrison.Garrison == fleet));
-				label.SendMessage("OnClickCb", null);
-				FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>();
+				// The player selects the starting fleet through its docking slot's label, once it shows, and the fleets screen shows it.
+				DockLabel SlotLabel() => Gui.GuiService.GetWindow<DockLabelsWindow>().GetComponentsInChildren<DockLabel>().SingleOrDefault(item => item.DockingSlot.GalaxyGarrisons.Any(galaxyGarrison => galaxyGarrison.Garrison == fleet));
 				int frames = 0;
+				PlayerLoop.Run(() => SlotLabel() != null || ++frames > OrderFrames);
+				SlotLabel().SendMessage("OnClickCb", null);
+				FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>();
+				frames = 0;
 				PlayerLoop.Run(() => screen.Visible || ++frames > OrderFrames);
 				Assert.Contains(fleet, screen.GetComponentsInChildren<FleetLine>().Select(line => line.GuiGarrison.Garrison));
 
