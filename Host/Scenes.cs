@@ -761,7 +761,7 @@ namespace Host
             // A planet's resource deposit on its card: its icon, title and amount.
             RegisterWindow("Gui/ResourceDepositItem", "ResourceDepositItem", ("IconImage", "AgePrimitiveImage"), ("TitleLabel", "AgePrimitiveLabel"),
                 ("AmountLabel", "AgePrimitiveLabel"), ("Tooltip", "AgeTooltip"));
-            RegisterWindow("Gui/EmpireScreen", "EmpireScreen+GuiPlayerEmpireChangeNotifier", ("EmpireDescriptionSidePanelPrefab", "Gui/EmpireDescriptionSidePanel"),
+            RegisterWindow("Gui/EmpireScreen", "EmpireScreen+GuiPlayerEmpireChangeNotifier", new[] { ("EmpireDescriptionSidePanelPrefab", "Gui/EmpireDescriptionSidePanel"),
                 ("EmpireStatusSidePanelPrefab", "Gui/EmpireStatusSidePanel"), ("TabsToggleGroup", "GuiRadioGroup"), ("TabsToggleGroup/TogglesTable", "AgeTransform"),
                 ("ToggleSystems", "AgeControlToggle"), ("ToggleVictory", "AgeControlToggle"),
                 ("StarSystemsManagementPanel", "StarSystemsManagementPanel+GuiPlayerEmpireChangeNotifier"), ("StarSystemsManagementPanel/GuiTable", "GuiTable"),
@@ -776,13 +776,8 @@ namespace Host
                 ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/PlanetCardPrefab", "Gui/PlanetCard"),
                 ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/PopulationDragFrame", "PopulationDraggedItem"),
                 ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/PopulationDragFrame/AffinitySymbol", "AgePrimitiveImage"),
-                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/PopulationDragFrame/QuantityField", "AgePrimitiveLabel"),
-                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel", "PlanetConstructiblePanel"),
-                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel/PanelAnimator", "AgeTransform+AgeModifierSet"),
-                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel/TitleGroup", "AgeTransform"),
-                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel/TitleLabel", "AgePrimitiveLabel"),
-                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel/ConstructibleTable", "AgeTransform"),
-                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel/ConstructiblePrefab", "Gui/StarSystemConstructibleItem"),
+                ("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/PopulationDragFrame/QuantityField", "AgePrimitiveLabel") }
+                .Concat(PlanetConstructiblePanel("StarSystemsManagementPanel/StarSystemPlanetCardsPanel/ConstructiblePanel")).Concat(new[] {
                 ("StarSystemsManagementPanel/ConstructiblePanelContainer", "AgeTransform"), ("StarSystemsManagementPanel/QueuePanelContainer", "AgeTransform"),
                 ("StarSystemsManagementPanel/HangarPanelContainer", "AgeTransform"),
                 ("VictoryAndPerformancePanel", "VictoryAndPerformancePanel+GuiPlayerEmpireChangeNotifier"),
@@ -790,7 +785,7 @@ namespace Host
                 ("VictoryAndPerformancePanel/PerformanceCircle", "AgeTransform"), ("VictoryAndPerformancePanel/VictorySectorsContainer", "AgeTransform"),
                 ("VictoryAndPerformancePanel/BackgroundHex", "AgeTransform"), ("VictoryAndPerformancePanel/CheckPointsHex", "AgeTransform"),
                 ("VictoryAndPerformancePanel/RanksHex", "AgeTransform"), ("VictoryAndPerformancePanel/VictoryTypeHex", "AgeTransform"),
-                ("VictoryAndPerformancePanel/CenterHex", "AgeTransform"));
+                ("VictoryAndPerformancePanel/CenterHex", "AgeTransform") }).ToArray());
             RegisterWindow("Gui/ControlBannerSeparator", "AgeTransform");
             // A screen's toggle on the control banner: its icon, the senate's and diplomacy's extra icon and alert.
             RegisterWindow("Gui/ControlBannerToggle", "ControlBannerToggle+AgeTooltip", ("Toggle", "AgeControlToggle"), ("ImageIcon", "AgePrimitiveImage"),
@@ -935,10 +930,8 @@ namespace Host
                     (enumerator + "/PopSeparatorContainer", "AgeTransform"), (enumerator + "/PopSeparatorPrefab", "Gui/PlanetPopulationSeparator"),
                     (enumerator + "/OverPopulationSector", "AgePrimitiveSector"), (enumerator + "/OverPopulationIcon", "AgePrimitiveImage+AgeTooltip") })).ToArray());
             RegisterWindow("Gui/PlanetLabelsWindow_SystemManagement", "PlanetLabelsWindow_SystemManagement+GuiPlayerEmpireChangeNotifier",
-                ("ConstructiblePanel", "PlanetConstructiblePanel"), ("ConstructiblePanel/PanelAnimator", "AgeTransform+AgeModifierSet"),
-                ("ConstructiblePanel/TitleGroup", "AgeTransform"), ("ConstructiblePanel/TitleLabel", "AgePrimitiveLabel"),
-                ("ConstructiblePanel/ConstructibleTable", "AgeTransform"), ("ConstructiblePanel/ConstructiblePrefab", "Gui/StarSystemConstructibleItem"),
-                ("MouseCatchingBackground", "AgeTransform"), ("PlanetLabelsContainer", "AgeTransform"), ("PlanetLabelPrefab", "Gui/PlanetLabel_SystemManagement"));
+                PlanetConstructiblePanel("ConstructiblePanel").Concat(new[] { ("MouseCatchingBackground", "AgeTransform"), ("PlanetLabelsContainer", "AgeTransform"),
+                ("PlanetLabelPrefab", "Gui/PlanetLabel_SystemManagement") }).ToArray());
             RegisterWindow("Gui/PlanetLabelsWindow_SystemDiscovery", "PlanetLabelsWindow_SystemDiscovery", DiscoveryPlanetLabel());
             // The scan view's node labels, one a game node, sized by their name.
             RegisterWindow("Gui/ScanNodeLabel", "ScanNodeLabel", ("NameLabel", "AgePrimitiveLabel"), ("NameGroup", "AgeTransform"),
@@ -2119,6 +2112,11 @@ namespace Host
         }
 
         // A quest's lore, objective title, and rewards and podium tables, in a quest window.
+        // A planet's constructibles panel (its infrastructure, anomaly reductions or terraformations), opened by a planet card's or label's button.
+        static (string Path, string Script)[] PlanetConstructiblePanel(string path) => new[] { (path, "PlanetConstructiblePanel"),
+            (path + "/PanelAnimator", "AgeTransform+AgeModifierSet"), (path + "/TitleGroup", "AgeTransform"), (path + "/TitleLabel", "AgePrimitiveLabel"),
+            (path + "/ConstructibleTable", "AgeTransform"), (path + "/ConstructiblePrefab", "Gui/StarSystemConstructibleItem") };
+
         static (string Path, string Script)[] QuestLoreGroup(string path) => new[] { (path, "QuestLoreGroup"), (path + "/QuestLoreSW", "AgeControlScrollView"),
             (path + "/LabelsTable", "AgeTransform"), (path + "/QuestLoreLabel", "AgePrimitiveLabel+AgeModifierTypewriter"), (path + "/ObjectiveLoreSeparator", "AgeTransform"),
             (path + "/ObjectiveLoreLabel", "AgePrimitiveLabel+AgeModifierTypewriter"), (path + "/OutcomeLoreSeparator", "AgeTransform"), (path + "/OutcomeLoreLabel", "AgePrimitiveLabel+AgeModifierTypewriter") };
