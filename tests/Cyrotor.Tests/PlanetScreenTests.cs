@@ -100,7 +100,7 @@ namespace Cyrotor.Tests
 				Assert.Equal(PostOrderResponse.Processed, Definitions.Post(server, new OrderSpawnAnomaly("AnomalyHarmless", new[] { homePlanet.GUID }), OrderFrames));
 				Assert.Equal(PostOrderResponse.Processed, Definitions.Post(player,
 					new OrderQueueResearch(empire.Index, "TechnologyDefinitionScienceAndExploration2", OrderQueueResearch.QueuePosition.Tail), OrderFrames));
-				EndTurn(client, 1);
+				ResearchTests.EndTurn(client, 1);
 				Assert.True(empire.GetAgency<DepartmentOfIndustry>().TerraformationGameplayUnlocked);
 
 				EmpireScreen empireScreen = Gui.GuiService.GetWindow<EmpireScreen>();
@@ -136,7 +136,7 @@ namespace Cyrotor.Tests
 
 				float population = homePlanet.ColonizedPlanet.GetPropertyValue("MaximumPopulation");
 				for (int turn = 2; queue.Length > 0 && turn < 5; turn++)
-					EndTurn(client, turn);
+					ResearchTests.EndTurn(client, turn);
 				Assert.Equal(0, queue.Length);
 				Assert.Equal("PlanetImprovementInfrastructure", Assert.Single(homePlanet.ColonizedPlanet.PlanetImprovements).PlanetImprovementDefinition.Name.ToString());
 				Assert.Equal(population + 1f, homePlanet.ColonizedPlanet.GetPropertyValue("MaximumPopulation"));
@@ -148,14 +148,6 @@ namespace Cyrotor.Tests
 			{
 				UnityEngine.Application.logMessageReceived -= listener;
 			}
-		}
-
-		static void EndTurn(GameClient client, int turn)
-		{
-			Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-			int frames = 0;
-			PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
-			Assert.Equal(turn, client.Game.Turn);
 		}
 	}
 }

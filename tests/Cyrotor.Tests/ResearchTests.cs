@@ -129,7 +129,7 @@ namespace Cyrotor.Tests
 
 		static PostOrderResponse? Post(PlayerController player, Order order) => Definitions.Post(player, order, OrderFrames);
 
-		static void EndTurn(GameClient client, int turn)
+		internal static void EndTurn(GameClient client, int turn)
 		{
 			Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
 			int frames = 0;
