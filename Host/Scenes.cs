@@ -850,19 +850,40 @@ namespace Host
                 ("NodeLabelsContainer", "AgeTransform"));
             RegisterWindow("Gui/TradeScanViewWindow", "TradeScanViewWindow");
             RegisterWindow("Gui/EconomyScanViewWindow", "EconomyScanViewWindow");
-            RegisterWindow("Gui/ScanViewSystemOverviewFidsiLabel", "ScanViewSystemOverviewFidsiLabel", ("ValueLabel", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/ScanViewSystemOverviewFidsiLabel", "ScanViewSystemOverviewFidsiLabel", ("ValueLabel", "AgePrimitiveLabel"), ("LabelPole", "AgeTransform"));
             RegisterWindow("Gui/StarSystemOverviewScanViewWindow", "StarSystemOverviewScanViewWindow", ("InfoPanel", "ScanViewSystemOverviewInfoPanel"),
                 ("InfoPanel/FidsiLabelsPanel", "ScanViewSystemOverviewFidsiLabelsPanel"),
                 ("InfoPanel/FidsiLabelsPanel/FidsiLabelPrefab", "Gui/ScanViewSystemOverviewFidsiLabel"), ("InfoPanel/BarGraph", "ScanViewSystemEmpireRankBarGraph"),
                 ("InfoPanel/BarGraph/BarGraphTable", "AgeTransform"), ("InfoPanel/BarGraph/OrdinateAxis", "GuiGraphAxis"),
                 ("InfoPanel/BarGraph/OrdinateAxis/StepsGroup", "AgeTransform"), ("InfoPanel/SystemNameLabel", "AgePrimitiveLabel"),
-                ("InfoPanel/NameUnderline", "AgePrimitiveCurve"));
+                ("InfoPanel/NameUnderline", "AgePrimitiveCurve"), ("InfoPanel/GlobalRankHistogram", "ScanViewSystemGlobalRankHistogram"),
+                ("InfoPanel/GlobalRankHistogram/KnownEmpiresHistogram", "AgePrimitivePolyline"),
+                ("InfoPanel/GlobalRankHistogram/GlobalRankHistogram", "AgePrimitivePolyline"), ("InfoPanel/GlobalRankHistogram/OrdinateAxis", "GuiGraphAxis"),
+                ("InfoPanel/GlobalRankHistogram/OrdinateAxis/StepsGroup", "AgeTransform"), ("InfoPanel/GlobalRankHistogram/AbscisseAxis", "GuiGraphAxis"),
+                ("InfoPanel/GlobalRankHistogram/AbscisseAxis/StepsGroup", "AgeTransform"),
+                ("InfoPanel/GlobalRankHistogram/GlobalRankLabel", "AgePrimitiveLabel"), ("InfoPanel/InformationInaccessibleLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/StarSystemManagementScanViewFidsiSector", "StarSystemManagementScanViewFidsiSector", ("FillingSector", "AgePrimitiveSector"),
                 ("StartLine", "AgePrimitiveLineRadial"), ("StopLine", "AgePrimitiveLineRadial"), ("InnerArc", "AgePrimitiveArc"), ("OuterArc", "AgePrimitiveArc"));
+            // A planet's label in a system's scan view: its title, underlined to the planet, its yields' sectors and miniatures around it, its
+            // status and its populations' synergies.
+            RegisterWindow("Gui/StarSystemManagementScanViewPopulationSynergyItem", "StarSystemManagementScanViewPopulationSynergyItem",
+                ("AffinityIcon", "AgePrimitiveImage"), ("FidsiIcon", "AgePrimitiveImage"));
+            RegisterWindow("Gui/PlanetLabel_SystemManagementScanView", "PlanetLabel_SystemManagementScanView", ("PlanetTitle", "AgePrimitiveLabel"),
+                ("PlanetTitleUnderline", "AgePrimitiveCurve"), ("PlanetGroup", "AgeTransform"), ("FidsiSectorsGroup", "AgeTransform"),
+                ("FidsiSectorPrefab", "Gui/StarSystemManagementScanViewFidsiSector"), ("FidsiMiniaturesGroup", "AgeTransform"), ("FidsiMiniaturePrefab", "Gui/FidsiDuplet"),
+                ("PlanetStatusGroup", "AgeTransform"), ("PlanetStatusIcon", "AgePrimitiveImage"), ("SynergiesTable", "AgeTransform"),
+                ("SynergyItemPrefab", "Gui/StarSystemManagementScanViewPopulationSynergyItem"));
+            RegisterWindow("Gui/StarSystemManagementScanViewRatingThreshold", "AgePrimitiveLineRadial");
             RegisterWindow("Gui/StarSystemManagementScanViewWindow", "StarSystemManagementScanViewWindow", ("HeroPanel", "StarSystemManagementScanViewHeroPanel"),
                 ("HeroPanel/OutputSectorGroup", "AgeTransform"), ("HeroPanel/OuputPrefab", "Gui/StarSystemManagementScanViewFidsiSector"),
-                ("HeroPanel/HeroEfficiencyIcon", "AgePrimitiveImage"), ("OutputSectorGroup", "AgeTransform"),
-                ("OutputSectorPrefab", "Gui/StarSystemManagementScanViewFidsiSector"), ("TradeRating", "StarSystemManagementScanViewItemRating"));
+                ("HeroPanel/HeroEfficiencyIcon", "AgePrimitiveImage"), ("HeroPanel/PortraitImage", "AgePrimitiveImage"),
+                ("HeroPanel/PortraitDisplay", "AnimatedPortraitDisplay"), ("OutputSectorGroup", "AgeTransform"),
+                ("OutputSectorPrefab", "Gui/StarSystemManagementScanViewFidsiSector"), ("TradeRating", "StarSystemManagementScanViewItemRating"),
+                ("TradeRating/EmptySector", "AgePrimitiveSector"), ("TradeRating/PotentialSector", "AgePrimitiveSector"), ("TradeRating/EfficiencySector", "AgePrimitiveSector"),
+                ("TradeRating/ThresholdsGroup", "AgeTransform"), ("TradeRating/ThesholdModel", "Gui/StarSystemManagementScanViewRatingThreshold"),
+                ("TradingGroup", "AgeTransform"), ("OutputGroup", "AgeTransform"), ("TradingStructureGroup", "AgeTransform"), ("TradingStructureIcon", "AgePrimitiveImage"),
+                ("TradingStructureLabel", "AgePrimitiveLabel"), ("NeighborsCountLabel", "AgePrimitiveLabel"), ("LeftOutputLabel", "AgePrimitiveLabel"),
+                ("RightOutputLabel", "AgePrimitiveLabel"), ("PlanetLabelsGroup", "AgeTransform"), ("PlanetLabelPrefab", "Gui/PlanetLabel_SystemManagementScanView"));
             // The planet's scan view: its stats, a category an item in its left or right column, a line a stat.
             RegisterWindow("Gui/PlanetStatLine", "PlanetStatLine", ("Title", "AgePrimitiveLabel"), ("DetailTitle", "AgePrimitiveLabel"), ("Value", "AgePrimitiveLabel"),
                 ("Unit", "AgePrimitiveLabel"));
@@ -1708,11 +1729,19 @@ namespace Host
             // The system management level, where a focused colonised star system shows.
             var systemManagement = Child(galaxyView, "SystemManagement");
             Script(systemManagement, "SystemManagementCameraController");
-            Script(systemManagement, "GalaxyViewLevel_SystemManagement");
-            // The planet overview level, where a planet clicked in the system management level shows, with its camera.
+            var systemManagementLevel = Script(systemManagement, "GalaxyViewLevel_SystemManagement");
+            // The planet overview level, where a planet clicked in the system management level shows, with its camera and its field of view
+            // (a guess; none, the planet's screen point was no number).
             var planetOverview = Child(galaxyView, "PlanetOverview");
             Script(planetOverview, "PlanetOverviewCameraController");
-            Script(planetOverview, "GalaxyViewLevel_PlanetOverview");
+            var planetOverviewLevel = Script(planetOverview, "GalaxyViewLevel_PlanetOverview", ("VerticalFieldOfView", 30f));
+            // From the system to a planet, a transition of half a second aligns the system's planets, which stop their revolution, and takes
+            // the camera to the planet (a planet still revolving never stood still on the screen, where its label waits for it).
+            var toPlanet = Child(galaxyView, "SystemManagementToPlanetOverview");
+            Script(toPlanet, "GalaxyViewLevelTransition", ("Source", systemManagementLevel), ("Target", planetOverviewLevel), ("Duration", 0.5f));
+            Script(toPlanet, "GalaxyViewLevelTransitionInstruction_PlanetAlignment", ("planetAlignmentType", GalaxyStarSystem.PlanetsAlignmentType.Aligned),
+                ("galaxyViewLevelToUpdate", GalaxyViewLevelTransitionInstruction_PlanetAlignment.GalaxyViewLevelType.Source));
+            Script(toPlanet, "GalaxyViewLevelTransitionInstruction_UpdateCamera", ("endTimeRatio", 1f));
             // The ground battle level, where a watched ground battle's viewer runs, and the discovery level, where a newly explored star
             // system's discovery plays.
             var groundBattle = Child(galaxyView, "GroundBattle");
@@ -1812,9 +1841,10 @@ namespace Host
                 object pirateLairPath = new ResourceReferencePath();
                 Field(typeof(ResourceReferencePath), "path").SetValue(pirateLairPath, "PirateLair");
                 Script(planet, "GalaxyPlanet", ("planetOrbitPrefab", Resources.Load<GameObject>("PlanetOrbit")), ("pirateLairsPrefabPath", pirateLairPath));
-                // What a click on the planet in the system management level hits, and the anchor of the planet overview's camera.
+                // What a click on the planet in the system management level hits, and the anchor of the planet overview's camera, off the
+                // planet and looking at it (at its centre, the planet's screen point was no number).
                 Script(planet, "GalaxyPlanetCursorTarget");
-                Child(planet, "PlanetOverviewCameraAnchor");
+                Child(planet, "PlanetOverviewCameraAnchor").transform.localPosition = new Vector3(0f, 0f, -10f);
                 return planet;
             });
             // A star system's sun and a planet in the discovery sequences (ClassStarSystemDiscovery, ClassPlanet.Body.Discovery): blank.
@@ -1929,7 +1959,7 @@ namespace Host
             Child(generator, "DistributeHomeSystems").AddComponent<Generator.Tasks.DistributeHomeSystems_Standard>();
             var orbits = Child(generator, "CreateOrbits");
             orbits.AddComponent<Generator.Tasks.CreateOrbits>().WeightTableName = "ExistingPlanets";
-            orbits.GetComponent<Generator.Tasks.CreateOrbits>().HomePlanetSlotTags = new System.Collections.Generic.List<string> { "Luxury1", "LuxuryAssigned", "SlotTypeDeposit", "ResourceDepositLuxury1" };
+            orbits.GetComponent<Generator.Tasks.CreateOrbits>().HomePlanetSlotTags = new System.Collections.Generic.List<string> { "Luxury1", "LuxuryAssigned", "SlotTypeDeposit", "ResourceDepositLuxury1", "DepositSizeMedium" };
             orbits.GetComponent<Generator.Tasks.CreateOrbits>().OrbitTags = new System.Collections.Generic.List<string> { "PlanetSizeMedium" };
             orbits.GetComponent<Generator.Tasks.CreateOrbits>().CuriositySlotTags = new System.Collections.Generic.List<string> { "SlotTypeCuriosity", "CuriosityLoot" };
             orbits.GetComponent<Generator.Tasks.CreateOrbits>().AnomalySlotTags = new System.Collections.Generic.List<string> { "SlotTypeAnomaly", "AnomalyHarmless" };
@@ -2017,6 +2047,8 @@ namespace Host
                 Script(Child(technique, "CircleRendererManager"), "CircleRendererManager", ("disableInstancing", true));
                 // The scan views' quads.
                 Script(Child(technique, "QuadRendererManager"), "QuadRendererManager", ("rendererContextIndex", 4));
+                // The systems' yields in the scan view (the star systems hand theirs to it, the overview's labels take their radii from it).
+                Script(Child(technique, "FIDSIRendererManager"), "FIDSIRendererManager");
                 // The battle's procedural lines (a selected ship's box), with one blank material.
                 var shipSelection = new ProceduralGeometryMaterial(new Material("Blank") { name = "ShipSelection" }, MeshTopology.Lines, 2, 1, UnityEngine.Rendering.CameraEvent.AfterForwardOpaque);
                 Field(typeof(ProceduralGeometryMaterial), "identifier").SetValue(shipSelection, "ShipSelection");
@@ -2239,6 +2271,12 @@ namespace Host
             ["Gui/MilitaryManPowerSidePanel/InfantryCurve"] = ManpowerCurve,
             ["Gui/MilitaryManPowerSidePanel/TankCurve"] = ManpowerCurve,
             ["Gui/MilitaryManPowerSidePanel/PlaneCurve"] = ManpowerCurve,
+            // A system's scan view's planet label's underline, through the three points that the label places.
+            ["Gui/PlanetLabel_SystemManagementScanView/PlanetTitleUnderline"] = curve =>
+            {
+                for (int point = 0; point < 3; point++)
+                    ((AgePrimitiveCurve)curve).AddPoint(new AgePrimitiveCurve.CurvePoint());
+            },
             // A technology suggested in the technology notification enters late after the one before it (its two animations).
             ["Gui/TechnologyItem2"] = item => item.GetComponent<AgeModifierSet>().ModifierItems =
                 new[] { Interpolation("AgeTransform", "Alpha"), Interpolation("AgeTransform", "Y") },

@@ -6,7 +6,7 @@ using UnityEngine;
 /// here: a mode shows its panel, its end hides it. While the screen is shown the battle cards use
 /// their holders' visibility distances; a click on a ship of the battle state selects it.
 /// </summary>
-public class BattleScreen : GuiScreen
+public class BattleScreen : GuiWindow
 {
     public enum BattleDisplayMode
     {

@@ -131,8 +131,19 @@ namespace Cyrotor.Tests
 					Assert.False(loading.Visible);
 					GalaxyView view = (GalaxyView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
 					Assert.IsType<GalaxyViewLevel_Encounter>(view.GalaxyViewLevelCurrent);
-					// Its end: the viewer unloads back to the galaxy overview.
-					PlayerLoop.Run(() => viewer.State == GalaxyEncounter.GalaxyEncounterState.Released || ++frames > MaximumFrames);
+					// While it plays, the scan view's key (Space) shows the battle's scan view, and again hides it.
+					InputManager input = Object.FindObjectOfType<InputManager>();
+					BattleScanViewWindow scan = Gui.GuiService.GetWindow<BattleScanViewWindow>();
+					Assert.True(input.HandleInput(InputAction.ToggleScanView));
+					PlayerLoop.Run(() => scan.Visible || ++frames > MaximumFrames);
+					Assert.True(scan.Visible);
+					Assert.True(input.HandleInput(InputAction.ToggleScanView));
+					PlayerLoop.Run(() => !scan.Visible || ++frames > MaximumFrames);
+					Assert.False(scan.Visible);
+					// The battle screen stays to the battle's end, where the viewer unloads back to the galaxy overview.
+					bool shownThrough = true;
+					PlayerLoop.Run(() => viewer.State == GalaxyEncounter.GalaxyEncounterState.Released || !(shownThrough &= screen.Visible) || ++frames > MaximumFrames);
+					Assert.True(shownThrough);
 					Assert.Equal(GalaxyEncounter.GalaxyEncounterState.Released, viewer.State);
 					Assert.False(screen.Visible);
 					PlayerLoop.Run(() => view.GalaxyViewLevelCurrent is GalaxyViewLevel_GalaxyOverview || ++frames > MaximumFrames);
@@ -145,8 +156,10 @@ namespace Cyrotor.Tests
 					Assert.InRange(ship.Health, 1f, ship.MaximumHealth - 1f);
 					Assert.Equal(1, encounter.GetGroupByEmpireIndex(empire.Index).VictoryLevel);
 					Assert.Equal(10f, war.GetWarGroup(empire.Index).GetWarEmpire(empire.Index).WarPoints);
-					// The player gets its report.
-					ShowReport();
+					// The player's report pops up.
+					BattleReportNotificationWindow report = Gui.GuiService.GetWindow<BattleReportNotificationWindow>();
+					PlayerLoop.Run(() => report.Visible || ++frames > MaximumFrames);
+					Assert.True(report.Visible);
 				}
 				finally
 				{

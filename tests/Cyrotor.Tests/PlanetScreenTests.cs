@@ -54,6 +54,11 @@ namespace Cyrotor.Tests
 					Assert.True(screen.Visible);
 				}
 				Await(homePlanet);
+				// Its label shows once the planet's camera stands still, bound to the planet, with its title.
+				PlayerLoop.Run(() => screen.PlanetLabel.Visible || ++frames > OrderFrames);
+				Assert.True(screen.PlanetLabel.Visible);
+				Assert.Same(homePlanet, screen.PlanetLabel.Planet);
+				Assert.StartsWith(home.Node.LocalizedName, screen.PlanetLabel.PlanetTitle.Text);
 				// The info side panel's next button goes to the orbit before, its previous button back (PlanetScreen.CyclePlanetHelper).
 				int count = home.Node.Planets.Count;
 				Assert.True(count > 1);
