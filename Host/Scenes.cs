@@ -832,7 +832,7 @@ namespace Host
                 ("IdleFleetsCountLabel", "AgePrimitiveLabel+AgeModifierSet"), ("CompetitorsCircularTable", "AgeTransform"),
                 ("PlayersListPanel", "PlayersListPanel+AgeModifierSet"), ("PlayersListPanel/PlayersTable", "AgeTransform"),
                 ("PlayersListPanel/PlayerStatusLinePrefab", "Gui/PlayerStatusLine"), ("CompetitorOrbitalPrefab", "Gui/CompetitorOrbitalSlot"), ("RequestsListPanel", "RequestsListPanel"),
-                ("RequestsListPanel/AttackRequestToggle", "AgeTransform+AgeTooltip"), ("RequestsListPanel/DefendRequestToggle", "AgeTransform+AgeTooltip"),
+                ("RequestsListPanel/AttackRequestToggle", "AgeTransform+AgeTooltip+AgeControlToggle"), ("RequestsListPanel/DefendRequestToggle", "AgeTransform+AgeTooltip+AgeControlToggle"),
                 ("SyncGroup", "AgeTransform"), ("SyncIcon", "AgePrimitiveImage"), ("SyncTooltip", "AgeTooltip"));
             RegisterWindow("Gui/NotificationItem", "NotificationItem", ("Toggle", "AgeControlToggle"), ("IconImage", "AgePrimitiveImage"), ("Tootlip", "AgeTooltip"));
             RegisterWindow("Gui/NotificationItemsWindow", "NotificationItemsWindow+GuiPlayerEmpireChangeNotifier", ("NotificationItemsSW", "AgeControlScrollView"),
@@ -1000,7 +1000,13 @@ namespace Host
             RegisterWindow("Gui/FleetLabelsWindow", "FleetLabelsWindow+GuiPlayerEmpireChangeNotifier", ("LabelPrefab", "Gui/FleetLabel"),
                 ("MergedFleetLabelsPrefab", "Gui/MergedFleetLabels"));
             RegisterWindow("Gui/ProbeLabelsWindow", "ProbeLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ProbeLabelsContainer", "AgeTransform"));
-            RegisterWindow("Gui/CoordinationRequestLabelsWindow", "CoordinationRequestLabelsWindow+GuiPlayerEmpireChangeNotifier", ("RequestLabelsContainer", "AgeTransform"));
+            // A coordination request's label: its sender, its type, its message's field and its dismiss button.
+            RegisterWindow("Gui/CoordinationRequestLabel", "CoordinationRequestLabel+AgeModifierAlpha", ("SenderTooltip", "AgeTooltip"), ("RequestTooltip", "AgeTooltip"),
+                ("ButtonDismissTooltip", "AgeTooltip"), ("TextFieldContainer", "AgeTransform+AgeTooltip"), ("RequestTypeImage", "AgePrimitiveImage"),
+                ("SenderBackgroundImage", "AgePrimitiveImage"), ("SenderEmpireImage", "AgePrimitiveImage"), ("DismissButtonContainer", "AgeTransform"),
+                ("BottomAnchor", "AgeTransform"), ("TextField", "AgeControlTextField"), ("TextField/Label", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/CoordinationRequestLabelsWindow", "CoordinationRequestLabelsWindow+GuiPlayerEmpireChangeNotifier", ("RequestLabelsContainer", "AgeTransform"),
+                ("RequestLabelPrefab", "Gui/CoordinationRequestLabel"));
             RegisterWindow("Gui/HangarLabelsWindow", "HangarLabelsWindow+GuiPlayerEmpireChangeNotifier");
             RegisterWindow("Gui/WreckedMothershipLabelWindow", "WreckedMothershipLabelWindow+GuiPlayerEmpireChangeNotifier", ("TitleGroup", "AgeTransform"),
                 ("TitleLabel", "AgePrimitiveLabel"), ("CuriositiesTable", "AgeTransform"), ("OrbitalFeatureBackgrounds", "AgeTransform"));
@@ -1700,8 +1706,10 @@ namespace Host
             var galaxyView = Child(view, "GalaxyView");
             var overview = Child(galaxyView, "GalaxyOverview");
             // Its camera's two zoom steps, the galaxy and a star system, which a click on a system zooms to and recentres on, so
-            // the view focuses the system; its target moves over the whole galaxy.
-            Script(overview, "GalaxyViewCameraController", ("ZoomStepsCount", 2), ("RecenterOnZooming", true), ("DragRadius", 1000f));
+            // the view focuses the system; its target moves over the whole galaxy. It looks down on the galaxy's plane at 60 degrees,
+            // from its farthest distance over the galaxy to its nearest over a system.
+            Script(overview, "GalaxyViewCameraController", ("ZoomStepsCount", 2), ("RecenterOnZooming", true), ("DragRadius", 1000f), ("ZoomAngleMin", 60f),
+                ("ZoomDistanceMin", 20f), ("ZoomDistanceMax", 120f), ("ZoomDistanceCurve", AnimationCurve.Linear(0f, 1f, 1f, 0f)));
             var overviewLevel = Script(overview, "GalaxyViewLevel_GalaxyOverview");
             // The GPU colours of the galaxy's entities, which load as the view starts (GPUColorEvolutionManager.Start).
             Script(Child(galaxyView, "GPUColorEvolution"), "GPUColorEvolutionManager");
@@ -1761,6 +1769,15 @@ namespace Host
                     Script(module, "GalaxyFleetActionModule", ("MeshGroup", Child(module, "Mesh").transform), ("FeedbackGroup", Child(module, "Feedback").transform));
                     return module;
                 });
+            // An alliance's coordination request on the galaxy (ClassCoordinationRequest), with its sounds' emitter: its marker, a blank placeholder.
+            Resources.Register("CoordinationRequest", () =>
+            {
+                var request = new GameObject("CoordinationRequest");
+                Script(Child(request, "Marker"), "DashedMeshRenderer");
+                Script(request, "Cyrotor.Unity.Audio.AudioEmitter");
+                Script(request, "GalaxyCoordinationRequest");
+                return request;
+            });
             // A space battle's viewer (Encounter), with its arena (its overview camera's controller) and its squadrons' duel trajectories: missing
             // art, blank placeholders.
             Resources.Register("EncounterArena", () =>
@@ -2216,6 +2233,11 @@ namespace Host
         static readonly Action<Component> PointsLabel = label => label.GetComponent<AgeModifierSet>().ModifierItems =
             new[] { Animation("AgeTransform", "Alpha", AgeModifierMode.Append, "valuesFloat", new float[2]) };
         static readonly Action<Component> TimerArc = arc => arc.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgePrimitiveArc", "MaxAngle") };
+        static readonly Action<Component> RequestToggle = toggle =>
+        {
+            var panel = toggle.GetComponentInParent<RequestsListPanel>();
+            panel.Toggles = panel.Toggles.Append(toggle.GetComponent<AgeControlToggle>()).ToArray();
+        };
         static readonly Action<Component> ShowLabels = dropList => ((AgeControlDropList)dropList).ShowLabels = true;
         static readonly Action<Component> BlankImage = image => Field(typeof(AgePrimitiveImage), "image").SetValue(image, new Texture2D(4, 4) { name = image.name });
         static readonly System.Collections.Generic.Dictionary<string, Action<Component>> PartValues = new(CustomFactionDropLists.ToDictionary(
@@ -2309,6 +2331,10 @@ namespace Host
             ["Gui/EndTurnWindow/CommonTimerArc"] = TimerArc,
             ["Gui/EndTurnWindow/OvertimeTimerArc"] = TimerArc,
             ["Gui/EndTurnWindow/LastPlayerTimerArc"] = TimerArc,
+            // The requests panel's attack and defend toggles, which its toggles list holds.
+            ["Gui/EndTurnWindow/RequestsListPanel/AttackRequestToggle"] = RequestToggle,
+            ["Gui/EndTurnWindow/RequestsListPanel/DefendRequestToggle"] = RequestToggle,
+            ["Gui/CoordinationRequestLabel/TextField/Label"] = BlankFont,
             // The hero inspection window's hubs slide in; a skill tree panel's points label holds its animation (appended: a still one); a skill's item
             // holds an arc for its level (one level, the arcs that its code places for more).
             ["Gui/HeroInspectionModalWindow/HubPanelsTable"] = table => table.GetComponent<AgeModifierSet>().ModifierItems = new[] { Interpolation("AgeTransform", "PixelOffsetLeft") },

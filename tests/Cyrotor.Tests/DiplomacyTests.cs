@@ -252,7 +252,7 @@ namespace Cyrotor.Tests
 		}
 
 		// The window is opened, the term's line adds the term to the contract, and the offer is made.
-		static DiplomaticContract Offer(DiplomacyScreen screen, Empire other, string termName)
+		internal static DiplomaticContract Offer(DiplomacyScreen screen, Empire other, string termName)
 		{
 			int frames = 0;
 			NegotiationModalWindow window = Open(screen, other);
