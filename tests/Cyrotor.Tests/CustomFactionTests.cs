@@ -94,6 +94,8 @@ namespace Cyrotor.Tests
 				FactionChoiceModalWindow window = FactionChoice(out NewGameScreen screen);
 				MajorFaction faction = Add(window, "Custom One");
 				Assert.True(window.ValidateButton.Enable);
+				// The standard factions' cards show their titles.
+				Assert.Subset(window.FactionsTable.GetChildren<FactionCard>().Select(card => card.FactionTitle.Text).ToHashSet(), new HashSet<string> { "Sophons", "Horatio", "Lumeris" });
 				// The panel's drop lists showed their items' titles (before their costs): the gameplay affinity, the population, the home planet.
 				CustomFactionPanel panel = window.GetComponentInChildren<CustomFactionPanel>(true);
 				Assert.Equal(new[] { "Sophons", "Sophons", "Terran home planet" }, new[] { panel.DetailsPanel.GameplayAffinityDroplist, panel.DetailsPanel.VisualAffinityDroplist,
@@ -167,7 +169,9 @@ namespace Cyrotor.Tests
 			using (new Definitions.ProgramRun())
 			{
 				FactionChoiceModalWindow window = FactionChoice(out _);
-				Assert.False(Edit(window, "OnAddFactionCb", "Custom Two", "FactionTraitIndustrious", "FactionTraitScholarly").ValidateButton.Enable);
+				AgeControlButton validate = Edit(window, "OnAddFactionCb", "Custom Two", "FactionTraitIndustrious", "FactionTraitScholarly").ValidateButton;
+				Assert.False(validate.Enable);
+				Assert.Contains("The traits cost more points than the faction has.", validate.AgeTransform.AgeTooltip.Content);
 				name = Add(window, "Custom One").Name;
 			}
 			File.WriteAllText(FactionFile("Custom One"), File.ReadAllText(FactionFile("Custom One"))

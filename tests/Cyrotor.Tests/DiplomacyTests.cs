@@ -110,7 +110,7 @@ namespace Cyrotor.Tests
 				AllianceUpdateNotificationWindow allianceWindow = Gui.GuiService.GetWindow<AllianceUpdateNotificationWindow>();
 				PlayerLoop.Run(() => (allianceWindow.Visible && allianceWindow.MembersTable.GetChildren<AllianceMemberLine>(true).Count == 2) || ++frames > MaximumFrames);
 				Assert.Equal(2, allianceWindow.MembersTable.GetChildren<AllianceMemberLine>(true).Count);
-				Assert.Equal("The alliance " + alliances.FindAllianceOf(player).LocalizedName + " is created.", allianceWindow.transform.Find("NotificationDescription").GetComponent<AgePrimitiveLabel>().Text);
+				Assert.Equal("The alliance Concord is created.", allianceWindow.transform.Find("NotificationDescription").GetComponent<AgePrimitiveLabel>().Text);
 				Gui.GuiNotificationService.ToggleGuiNotification(allianceCreated);
 				PlayerLoop.Run(() => !allianceWindow.Visible || ++frames > MaximumFrames);
 				Assert.Equal(PostOrderResponse.Processed, Post(player.PlayerControllers.Client, new OrderLeaveAlliance(true, true, DiplomaticRelationState.Names.Major.ColdWar, new[] { player.Index }), MaximumFrames));

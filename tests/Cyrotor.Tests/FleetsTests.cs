@@ -100,6 +100,9 @@ namespace Cyrotor.Tests
 				Assert.False(planetLabel.ColonizeButton.AgeTransform.Visible);
 				Assert.True(planetLabel.BuyOutpostButton.AgeTransform.Visible);
 				Assert.True(planetLabel.BuyOutpostButton.Enable);
+				// The label's texts: the planet's name and orbit, its size and type, its status and the button's cost.
+				Assert.Equal(new[] { planet.StarSystemNode.LocalizedName + " 1", "Medium, Terran", "Colonisable" }, new[] { planetLabel.PlanetName.Text, planetLabel.PlanetSizeAndType.Text, Gui.Localize(planetLabel.ColonizeStatus.Text) });
+				Assert.StartsWith("Buy an outpost on this planet for ", planetLabel.BuyOutpostButton.AgeTransform.AgeTooltip.Content);
 				planetLabel.SendMessage("OnBuyOutpostCb");
 				frames = 0;
 				PlayerLoop.Run(() => planet.IsColonized || ++frames > OrderFrames);

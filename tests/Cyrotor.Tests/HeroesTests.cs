@@ -239,6 +239,7 @@ namespace Cyrotor.Tests
 				UnityEngine.Application.logMessageReceived -= listener;
 				Assert.Empty(errors);
 				Assert.All(fleetHero.AssignUnassignButtons, button => Assert.True(button.Enable));
+				Assert.Equal("Take the hero off this fleet.", fleetHero.AssignUnassignButtonTooltip.Content);
 
 				// The home system's star system screen shows its hero side panel, without a governor; a turn later its assign button shows
 				// the hero selection window, where the player chooses the hero for the system.
