@@ -36,8 +36,20 @@ namespace Cyrotor.Tests
 				Assert.Equal(3, majors.Length);
 				MajorEmpire player = majors[0], ai = majors[1], third = majors[2];
 				DepartmentOfForeignAffairs foreignAffairs = player.GetAgency<DepartmentOfForeignAffairs>();
-				// The empires see each other's home system, as their vision tells it.
+				// The empires see each other's home system, as their vision tells it: the player the AI first, while the third is still unknown to it,
+				// which the screen's relation bands show.
 				IEventService events = Services.GetService<IEventService>();
+				events.Notify(new EventEmpireSeen(player, ai, ai.GetAgency<DepartmentOfTheInterior>().HomeSystem, null));
+				int frames = 0;
+				PlayerLoop.Run(() => (foreignAffairs.HasMetAnyMajorEmpire && Gui.GuiGameWindowService.GameReady) || ++frames > MaximumFrames);
+				DiplomacyScreen screen = Gui.GuiService.GetWindow<DiplomacyScreen>();
+				ControlBannerToggle diplomacy = Gui.GuiService.GetWindow<GameOverlayWindow>().ControlBanner.TogglesTable.GetChildren<ControlBannerToggle>(true).Single(item => item.Screen == screen);
+				diplomacy.SendMessage("OnToggleCb", null);
+				PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
+				PlayerLoop.RunFrame();
+				Assert.Contains(screen.RelationStateSectorsContainer.GetChildren<RelationStateSector>(true), sector => sector.RelationState.Name.ToString() == "DiplomaticRelationStateUnknown" && sector.GuiElement != null);
+				diplomacy.SendMessage("OnToggleCb", null);
+				PlayerLoop.Run(() => !screen.Visible || ++frames > MaximumFrames);
 				foreach (MajorEmpire empire in majors)
 				{
 					foreach (MajorEmpire other in majors.Where(other => other != empire))
@@ -45,13 +57,10 @@ namespace Cyrotor.Tests
 						events.Notify(new EventEmpireSeen(empire, other, other.GetAgency<DepartmentOfTheInterior>().HomeSystem, null));
 					}
 				}
-				int frames = 0;
-				PlayerLoop.Run(() => (foreignAffairs.HasMetAnyMajorEmpire && Gui.GuiGameWindowService.GameReady) || ++frames > MaximumFrames);
+				PlayerLoop.Run(() => foreignAffairs.GetDiplomaticRelation(third).State.Name.ToString() == "DiplomaticRelationStateColdWar" || ++frames > MaximumFrames);
 				Assert.Equal("DiplomaticRelationStateColdWar", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
 
-				DiplomacyScreen screen = Gui.GuiService.GetWindow<DiplomacyScreen>();
-				Gui.GuiService.GetWindow<GameOverlayWindow>().ControlBanner.TogglesTable.GetChildren<ControlBannerToggle>(true)
-					.Single(item => item.Screen == screen).SendMessage("OnToggleCb", null);
+				diplomacy.SendMessage("OnToggleCb", null);
 				PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
 				PlayerLoop.RunFrame();
 				DiplomaticContract peace = Offer(screen, ai, "ProposePeaceRelation");
