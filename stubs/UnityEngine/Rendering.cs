@@ -200,6 +200,8 @@ namespace UnityEngine
         public static Shader Find(string name) => string.IsNullOrEmpty(name) ? null : new Shader { name = name };
         public static int PropertyToID(string name) { lock (ids) { if (!ids.TryGetValue(name, out var id)) ids[name] = id = ids.Count + 1; return id; } }
         static void Set(int id, object value) { lock (globals) globals[id] = value; }
+        // A float set each frame to the value it holds is boxed only when it changes.
+        static void Set(int id, float value) { lock (globals) if (!(globals.TryGetValue(id, out var v) && v is float f && f == value)) globals[id] = value; }
         static T Get<T>(int id) { lock (globals) return globals.TryGetValue(id, out var v) && v is T t ? t : default; }
         public static void SetGlobalFloat(string name, float value) => Set(PropertyToID(name), value);
         public static void SetGlobalFloat(int nameID, float value) => Set(nameID, value);
@@ -566,7 +568,8 @@ namespace UnityEngine
         public int count { get; }
         public int stride { get; }
         public bool IsValid() => data != null || count > 0;
-        public void SetData(Array data) => this.data = (Array)data.Clone();
+        // The buffer's storage is copied into, as the GPU's memory is, once it has the array's type and length.
+        public void SetData(Array data) { if (this.data?.GetType() == data.GetType() && this.data.Length == data.Length) Array.Copy(data, this.data, data.Length); else this.data = (Array)data.Clone(); }
         public void SetData<T>(List<T> data) => this.data = data.ToArray();
         public void SetData(Array data, int managedBufferStartIndex, int computeBufferStartIndex, int count) { if (this.data == null) this.data = Array.CreateInstance(data.GetType().GetElementType(), this.count); Array.Copy(data, managedBufferStartIndex, this.data, computeBufferStartIndex, count); }
         public void GetData(Array data) { if (this.data != null) Array.Copy(this.data, data, Math.Min(data.Length, this.data.Length)); }

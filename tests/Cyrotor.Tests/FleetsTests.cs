@@ -132,9 +132,83 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		// Idle fleets: two colony fleets in a system that they could colonise are idle; one put to sleep through the fleets screen's
+		// sleep toggle leaves the cycle of the end turn window's next idle fleet button (which skips it, and is disabled once both
+		// sleep), and the toggle pressed again wakes it back into the cycle.
+		[Fact]
+		public void ASleepingFleetLeavesTheNextIdleFleetCycleUntilItWakes()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				program.NewSingleGame(MaximumFrames, GalaxySeed);
+				PlayerController player = Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController;
+				Empire empire = (Empire)player.Empire;
+				DepartmentOfDefense defense = empire.GetAgency<DepartmentOfDefense>();
+				Fleet starting = Assert.Single(defense.Fleets);
+				GameNode target = starting.GetGameNode().GetNeighbours(empire).OfType<StarSystemNode>().Where(node => !node.Planets.Any(item => item.IsColonized))
+					.OrderBy(node => (node.GalaxyPosition - starting.GetGameNode().GalaxyPosition).Magnitude).First();
+				for (int fleet = 0; fleet < 2; fleet++)
+					Assert.Equal(PostOrderResponse.Processed, Post(player, new OrderCreateFleetFromShipDesignName(empire.Index, target.NodePosition,
+						new System.Collections.Generic.Dictionary<StaticString, int> { ["ShipDesignColonizer01Sophons"] = 1 })));
+				Fleet first = defense.Fleets[1], second = defense.Fleets[2];
+				EndTurnWindow window = Gui.GuiService.GetWindow<EndTurnWindow>();
+				FleetsScreen screen = Gui.GuiService.GetWindow<FleetsScreen>();
+
+				// The fleet's sleep toggle, on the fleets screen with the fleet selected, pressed: the fleet sleeps, or wakes.
+				void ToggleSleep(Fleet fleet, bool asleep)
+				{
+					FleetActionToggleSleep toggle = Select(fleet).GetComponentsInChildren<FleetActionToggleSleep>(true).Single();
+					int frames = 0;
+					// The fleet actions' panel binds its toggles to the newly selected fleet at its next refresh.
+					PlayerLoop.Run(() => toggle.AgeTransform.Visible || ++frames > OrderFrames);
+					PlayerLoop.RunFrame();
+					PlayerLoop.RunFrame();
+					toggle.SendMessage("OnToggleCb", null);
+					// The toggle is on while the fleet's sleep action runs.
+					AgeControlToggle state = toggle.GetComponent<FleetActionItem>().Toggle;
+					PlayerLoop.Run(() => state.State == asleep || ++frames > OrderFrames);
+					PlayerLoop.RunFrame();
+					Assert.Equal(asleep, state.State);
+				}
+				// The next idle fleet button pressed twice: the fleets that it selects.
+				Fleet[] Cycle()
+				{
+					Assert.True(window.NextIdleFleetButton.Enable);
+					return Enumerable.Range(0, 2).Select(press =>
+					{
+						window.SendMessage("OnNextIdleFleetCb", null);
+						int frames = 0;
+						PlayerLoop.Run(() => (screen.Visible && screen.SelectedGarrisons.Count == 1) || ++frames > OrderFrames);
+						PlayerLoop.RunFrame();
+						return Assert.IsType<Fleet>(Assert.Single(screen.SelectedGarrisons));
+					}).ToArray();
+				}
+
+				ToggleSleep(first, true);
+				Assert.Equal(new[] { second, second }, Cycle());
+				ToggleSleep(second, true);
+				Assert.False(window.NextIdleFleetButton.Enable);
+				ToggleSleep(first, false);
+				Assert.Equal(new[] { first, first }, Cycle());
+			}
+		}
+
 		// The fleet selected through its docking slot's label and its line on the fleets screen, and with the screen shown, the
 		// galaxy cursor's move button pressed and released on the node's star system: the fleet's go-to posted, run to its result.
 		internal static void Send(Fleet fleet, GameNode node)
+		{
+			Select(fleet);
+			int frames = 0;
+			Cyrotor.Unity.View.ICursor cursor = Assert.IsAssignableFrom<GalaxyGarrisonCursor>(Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor);
+			Cyrotor.Unity.View.CursorTarget[] targets = { Object.FindObjectsOfType<GalaxyStarSystemCursorTarget>().Single(item => item.GalaxyStarSystem.StarSystemNode == node) };
+			cursor.OnCursorDown(Cyrotor.Unity.Input.Input.MouseButton.Right, targets);
+			cursor.OnCursorUp(Cyrotor.Unity.Input.Input.MouseButton.Right, targets);
+			PlayerLoop.Run(() => fleet.Path != null || ++frames > OrderFrames);
+			Assert.NotNull(fleet.Path);
+		}
+
+		// The fleet selected through its docking slot's label and its line on the fleets screen: the screen, showing it alone selected.
+		static FleetsScreen Select(Fleet fleet)
 		{
 			System.Func<DockLabel> dockLabel = () => Gui.GuiService.GetWindow<DockLabelsWindow>().GetComponentsInChildren<DockLabel>()
 				.SingleOrDefault(item => item.DockingSlot != null && item.DockingSlot.GalaxyGarrisons.Any(galaxyGarrison => galaxyGarrison.Garrison == fleet));
@@ -145,12 +219,7 @@ namespace Cyrotor.Tests
 			PlayerLoop.Run(() => (screen.Visible && screen.GetComponentsInChildren<FleetLine>().Any(line => line.GuiGarrison.Garrison == fleet)) || ++frames > OrderFrames);
 			screen.GetComponentsInChildren<FleetLine>().Single(line => line.GuiGarrison.Garrison == fleet).SendMessage("OnToggleCb", null);
 			Assert.Equal(new Garrison[] { fleet }, screen.SelectedGarrisons);
-			Cyrotor.Unity.View.ICursor cursor = Assert.IsAssignableFrom<GalaxyGarrisonCursor>(Services.GetService<Cyrotor.Unity.View.ICursorService>().CurrentCursor);
-			Cyrotor.Unity.View.CursorTarget[] targets = { Object.FindObjectsOfType<GalaxyStarSystemCursorTarget>().Single(item => item.GalaxyStarSystem.StarSystemNode == node) };
-			cursor.OnCursorDown(Cyrotor.Unity.Input.Input.MouseButton.Right, targets);
-			cursor.OnCursorUp(Cyrotor.Unity.Input.Input.MouseButton.Right, targets);
-			PlayerLoop.Run(() => fleet.Path != null || ++frames > OrderFrames);
-			Assert.NotNull(fleet.Path);
+			return screen;
 		}
 
 		// The node's star system clicked with the galaxy cursor, which zooms in on it until the view focuses it: the planet's label

@@ -214,6 +214,30 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		// A gene hunter's game overlay shows its gene management panel while no screen is open: through a turn, its assimilation
+		// status refreshes (no candidate population yet: the status label, not the ready icon) with no error logged.
+		[Fact]
+		public void AGeneHuntersOverlayShowsItsAssimilationStatusThroughATurn()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				Cyrotor.Unity.Framework.Application.Registry.SetValue(Cyrotor.Game.GameSettingManager.CompetitorSlotRegistryPathPrefix + "0/Faction", "FactionHoratio");
+				GameClient client = program.NewSingleGame(MaximumFrames);
+				System.Collections.Generic.List<string> errors = new System.Collections.Generic.List<string>();
+				UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+				UnityEngine.Application.logMessageReceived += listener;
+				GeneManagementShortcutPanel panel = Gui.GuiService.GetWindow<GameOverlayWindow>().GeneManagementShortcutPanel;
+				ResearchTests.EndTurn(client, 1);
+				int frames = 0;
+				PlayerLoop.Run(() => (panel.Visible && panel.AssimilationStatusLabel.Visible) || ++frames > OrderFrames);
+				UnityEngine.Application.logMessageReceived -= listener;
+				Assert.True(panel.Visible);
+				Assert.True(panel.AssimilationStatusLabel.Visible);
+				Assert.False(panel.ReadyIcon.Visible);
+				Assert.Empty(errors);
+			}
+		}
+
 		// A gene hunter (the faction that the player chose in the faction choice window, as the registry keeps it: FactionHoratio)
 		// assimilates the population of another affinity that its empire holds, the minor faction's that joined it with its home
 		// system, through the population window's assimilate button, confirmed: the threshold's populations are spent, and an
