@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Cyrotor.Unity.Event;
 using Cyrotor.Unity.Framework;
 using UnityEngine;
 using Xunit;
@@ -31,14 +30,7 @@ namespace Cyrotor.Tests
 				UnityEngine.Application.logMessageReceived += listener;
 				MajorEmpire[] majors = client.Game.Empires.OfType<MajorEmpire>().ToArray();
 				MajorEmpire player = majors[0], ai = majors[1], third = majors[2];
-				IEventService events = Services.GetService<IEventService>();
-				foreach (MajorEmpire empire in majors)
-				{
-					foreach (MajorEmpire other in majors.Where(other => other != empire))
-					{
-						events.Notify(new EventEmpireSeen(empire, other, other.GetAgency<DepartmentOfTheInterior>().HomeSystem, null));
-					}
-				}
+				DiplomacyTests.MeetEachOther(majors);
 				int frames = 0;
 				PlayerLoop.Run(() => (player.GetAgency<DepartmentOfForeignAffairs>().HasMetAnyMajorEmpire && Gui.GuiGameWindowService.GameReady) || ++frames > MaximumFrames);
 				EndTurnWindow window = Gui.GuiService.GetWindow<EndTurnWindow>();

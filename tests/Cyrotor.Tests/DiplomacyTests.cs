@@ -50,13 +50,7 @@ namespace Cyrotor.Tests
 				Assert.Contains(screen.RelationStateSectorsContainer.GetChildren<RelationStateSector>(true), sector => sector.RelationState.Name.ToString() == "DiplomaticRelationStateUnknown" && sector.GuiElement != null);
 				diplomacy.SendMessage("OnToggleCb", null);
 				PlayerLoop.Run(() => !screen.Visible || ++frames > MaximumFrames);
-				foreach (MajorEmpire empire in majors)
-				{
-					foreach (MajorEmpire other in majors.Where(other => other != empire))
-					{
-						events.Notify(new EventEmpireSeen(empire, other, other.GetAgency<DepartmentOfTheInterior>().HomeSystem, null));
-					}
-				}
+				MeetEachOther(majors);
 				PlayerLoop.Run(() => foreignAffairs.GetDiplomaticRelation(third).State.Name.ToString() == "DiplomaticRelationStateColdWar" || ++frames > MaximumFrames);
 				Assert.Equal("DiplomaticRelationStateColdWar", foreignAffairs.GetDiplomaticRelation(ai).State.Name.ToString());
 
@@ -236,6 +230,19 @@ namespace Cyrotor.Tests
 				Assert.Equal("DiplomaticRelationStateColdWar", foreignAffairs.GetDiplomaticRelation(other).State.Name.ToString());
 				Assert.Equal("DiplomaticRelationStateColdWar", other.GetAgency<DepartmentOfForeignAffairs>().GetDiplomaticRelation(player).State.Name.ToString());
 				Assert.Empty(missing.Errors);
+			}
+		}
+
+		// The major empires see each other's home system, as their vision tells it.
+		internal static void MeetEachOther(MajorEmpire[] majors)
+		{
+			IEventService events = Services.GetService<IEventService>();
+			foreach (MajorEmpire empire in majors)
+			{
+				foreach (MajorEmpire other in majors.Where(other => other != empire))
+				{
+					events.Notify(new EventEmpireSeen(empire, other, other.GetAgency<DepartmentOfTheInterior>().HomeSystem, null));
+				}
 			}
 		}
 
