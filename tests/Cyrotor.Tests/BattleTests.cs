@@ -59,6 +59,7 @@ namespace Cyrotor.Tests
 				// to its level, and the loading window waits for the player's click (no key is pressed here).
 				Assert.False(encounter.HasBeenWatched);
 				Assert.True(report.WatchButton.Visible);
+				Assert.Equal("Watch the battle", Gui.Localize(report.WatchButtonLabel.Text));
 				var errors = new List<string>();
 				UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
 				UnityEngine.Application.logMessageReceived += listener;

@@ -43,8 +43,9 @@ namespace Cyrotor.Tests
 			dropList.SendMessage("OnDropListSelectionCb", dropList.DropList.gameObject);
 		}
 
-		// New game, its settings picked through their drop lists, reaches the first turn; the game quit through the game menu, Quick start
-		// (New game's sub-entry once a game has been played) starts a second game with the same settings at once.
+		// New game, its settings picked through their drop lists, reaches the first turn; the game menu's exit to desktop asks first (cancelled
+		// here); the game quit through the game menu, Quick start (New game's sub-entry once a game has been played) starts a second game with
+		// the same settings at once.
 		[Fact]
 		public void NewGameWithTheSettingsPickedAndQuickStartAfterQuittingReachTheFirstTurn()
 		{
@@ -74,6 +75,9 @@ namespace Cyrotor.Tests
 
 				GameClient first = program.Client;
 				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+				GuiService.GetWindow<GameMenuModalWindow>().SendMessage("OnExitToDesktopCb");
+				Assert.Equal("Leave this game and close the program?", GuiService.GetWindow<MessageBoxWindow>().Message);
+				GuiService.GetWindow<MessageBoxWindow>().SendMessage("OnCancelCb");
 				GuiService.GetWindow<GameMenuModalWindow>().SendMessage("OnQuitGameCb");
 				GuiService.GetWindow<MessageBoxWindow>().SendMessage("OnValidateCb");
 				Assert.Same(menu, MainMenu(ref frames));
