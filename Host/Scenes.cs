@@ -1729,21 +1729,23 @@ namespace Host
             var overview = Child(galaxyView, "GalaxyOverview");
             // Its camera's two zoom steps, the galaxy and a star system, which a click on a system zooms to and recentres on, so
             // the view focuses the system; its target moves over the whole galaxy. It looks down on the galaxy's plane at 60 degrees,
-            // from its farthest distance over the galaxy to its nearest over a system.
+            // from its farthest distance over the galaxy to its nearest over a system. Each step has its layer: the systems', where the
+            // coordination requests show, and a system's overview, where a click zooms on no other system (GalaxyNode.CanBeZoomedOn).
             Script(overview, "GalaxyViewCameraController", ("ZoomStepsCount", 2), ("RecenterOnZooming", true), ("DragRadius", 1000f), ("ZoomAngleMin", 60f),
-                ("ZoomDistanceMin", 20f), ("ZoomDistanceMax", 120f), ("ZoomDistanceCurve", AnimationCurve.Linear(0f, 1f, 1f, 0f)));
+                ("ZoomDistanceMin", 20f), ("ZoomDistanceMax", 120f), ("ZoomDistanceCurve", AnimationCurve.Linear(0f, 1f, 1f, 0f)),
+                ("LayerDescriptorNamesByZoomIndex", new[] { "SystemsLayer", "SystemOverviewLayer" }));
             var overviewLevel = Script(overview, "GalaxyViewLevel_GalaxyOverview");
             // The GPU colours of the galaxy's entities, which load as the view starts (GPUColorEvolutionManager.Start).
             Script(Child(galaxyView, "GPUColorEvolution"), "GPUColorEvolutionManager");
             // The system management level, where a focused colonised star system shows.
             var systemManagement = Child(galaxyView, "SystemManagement");
             Script(systemManagement, "SystemManagementCameraController");
-            var systemManagementLevel = Script(systemManagement, "GalaxyViewLevel_SystemManagement");
+            var systemManagementLevel = Script(systemManagement, "GalaxyViewLevel_SystemManagement", ("LayerDescriptorToActivateName", "SystemManagementLayer"));
             // The planet overview level, where a planet clicked in the system management level shows, with its camera and its field of view
             // (a guess; none, the planet's screen point was no number).
             var planetOverview = Child(galaxyView, "PlanetOverview");
             Script(planetOverview, "PlanetOverviewCameraController");
-            var planetOverviewLevel = Script(planetOverview, "GalaxyViewLevel_PlanetOverview", ("VerticalFieldOfView", 30f));
+            var planetOverviewLevel = Script(planetOverview, "GalaxyViewLevel_PlanetOverview", ("VerticalFieldOfView", 30f), ("LayerDescriptorToActivateName", "PlanetOverviewLayer"));
             // From the system to a planet, a transition of half a second aligns the system's planets, which stop their revolution, and takes
             // the camera to the planet (a planet still revolving never stood still on the screen, where its label waits for it).
             var toPlanet = Child(galaxyView, "SystemManagementToPlanetOverview");
@@ -2048,6 +2050,17 @@ namespace Host
                 Script(technique, "GalaxyViewTechniqueDefault", ("Name", "Default"));
                 foreach (var ancillary in TechniqueAncillaries)
                     Script(Child(technique, ancillary), ancillary);
+                // The layer controller's descriptors, the layers that the top title's scan label names (TopTitlePanel), and its one layer,
+                // which each swap tells (SwapLayerDescriptor).
+                var layerController = technique.GetComponentInChildren<GalaxyLayerController>();
+                Field(typeof(GalaxyLayerController), "layerDescriptors").SetValue(layerController, new[] { "PaintingLayer", "GalaxyMapLayer", "InformativeGalaxyLayer",
+                    "ConstellationLayer", "SystemsLayer", "SystemLayer", "SystemOverviewLayer", "SystemManagementLayer", "PlanetOverviewLayer" }.Select(name =>
+                    {
+                        var descriptor = new LayerDescriptor();
+                        Field(typeof(LayerDescriptor), "name").SetValue(descriptor, name);
+                        return descriptor;
+                    }).ToArray());
+                Script(Child(layerController.gameObject, "WormholeLayer"), "WormholeLayer");
                 // The disks' renderers, by manager index: the vision ranges' (0) and the influence ranges' (1).
                 var disks = technique.transform.Find("DiskRendererManagerDispatcher").gameObject;
                 Script(disks, "DiskRendererManager");

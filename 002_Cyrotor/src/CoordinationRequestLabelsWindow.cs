@@ -192,6 +192,8 @@ public class CoordinationRequestLabelsWindow : GuiWindow
 		{
 			this.CreateCoordinationRequestLabelIfNeeded(entity);
 		}
+		// The window takes the current layer, which its labels' visibility reads, as its modifiers do.
+		this.CurrentLayerDescriptor = this.LayerService.Target.LayerDescriptorCurrent;
 		foreach (LabelMetaModifier metaModifier in this.metaModifiers)
 		{
 			// Modifiers start at the current layer instead of waiting for the first

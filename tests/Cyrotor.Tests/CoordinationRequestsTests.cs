@@ -17,7 +17,7 @@ namespace Cyrotor.Tests
 		// shows the requests panel; its attack toggle turns the cursor into the request cursor, whose click on the ally's home system
 		// creates an attack request there, which the player and the ally see and the third empire doesn't; its label's text field
 		// gives it a message and its dismiss removes it. The defend toggle makes a defend request likewise, the ally's own request
-		// shows its label to the player, and the turn ends with no error logged.
+		// shows its label to the player, the request toggle hides and shows the labels again, and the turn ends with no error logged.
 		[Fact]
 		public void AnAllyMakesRequestsThroughThePanelAndTheCursorAndDismissesThem()
 		{
@@ -89,6 +89,17 @@ namespace Cyrotor.Tests
 				CoordinationRequest allied = requests.Single(request => request.OwnerEmpire == ai);
 				PlayerLoop.RunFrame();
 				Assert.True(labels.GetCoordinationRequestLabel(allied.GUID).Visible);
+				// The request toggle turned off hides the two requests' labels; turned on again, it shows them, as the overview's layer
+				// lets them show, and the attack toggle's tooltip is its own, no failure.
+				CoordinationRequestLabel[] both = { labels.GetCoordinationRequestLabel(defend.GUID), labels.GetCoordinationRequestLabel(allied.GUID) };
+				foreach (bool state in new[] { false, true })
+				{
+					window.RequestToggle.State = state;
+					window.SendMessage("OnToggleRequestCb", window.RequestToggle.gameObject);
+					PlayerLoop.Run(() => both.All(item => item.Visible == state) || ++frames > MaximumFrames);
+					Assert.All(both, item => Assert.Equal(state, item.Visible));
+				}
+				Assert.Equal(Gui.Localize("%CoordinationToolsButtonRequestsAttackTooltip"), panel.AttackRequestToggle.AgeTooltip.Content);
 				ResearchTests.EndTurn(client, client.Game.Turn + 1);
 				UnityEngine.Application.logMessageReceived -= listener;
 				Assert.Empty(errors);

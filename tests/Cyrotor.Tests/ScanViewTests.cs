@@ -64,5 +64,42 @@ namespace Cyrotor.Tests
 				UnityEngine.Application.logMessageReceived -= listener;
 			}
 		}
+
+		// The top title's scan label names the scan view of the galaxy view's layer: the overview's (its camera over the galaxy's
+		// systems, as a new game starts), the home system's management view's and its home planet's screen's; no layer is missing.
+		[Fact]
+		public void TheTopTitlesScanLabelNamesTheScanViewOfTheOverviewTheSystemAndThePlanet()
+		{
+			var messages = new System.Collections.Generic.List<string>();
+			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log) messages.Add(message); };
+			UnityEngine.Application.logMessageReceived += listener;
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			try
+			{
+				program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
+				ColonizedStarSystem home = Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				int frames = 0;
+				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+				AgePrimitiveLabel label = Gui.GuiService.GetWindow<GameOverlayWindow>().TopTitlePanel.ScanLabel;
+				void Await(string title)
+				{
+					frames = 0;
+					PlayerLoop.Run(() => label.Text == title || ++frames > ViewFrames);
+					Assert.Equal(title, label.Text);
+				}
+				Await("%EconomyScanViewTitle");
+				Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(home.Node.GUID);
+				Await("%StarSystemManagementScanViewTitle");
+				Object.FindObjectsOfType<GalaxyPlanetCursorTarget>().Single(item => item.GalaxyPlanet.Planet == home.Node.GetPlanetWithTag(StarSystemNode.HomePlanetTag))
+					.SendMessage("OnCursorClick", Cyrotor.Unity.Input.Input.MouseButton.Left);
+				Await("%PlanetScanViewTitle");
+				Assert.DoesNotContain(messages, message => message.Contains("LayerDescriptorCurrent is null") || message.Contains("layer descriptor"));
+				Assert.Single(messages, message => message.StartsWith("(Default) Gamesight"));
+			}
+			finally
+			{
+				UnityEngine.Application.logMessageReceived -= listener;
+			}
+		}
 	}
 }
