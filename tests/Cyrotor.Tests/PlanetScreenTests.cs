@@ -43,18 +43,9 @@ namespace Cyrotor.Tests
 				PlayerLoop.Run(() => (labels.ConstructiblePanel.Visible && Items().Length > 0) || ++frames > MaximumFrames);
 				Assert.Equal("PlanetImprovementInfrastructure", Assert.Single(Items()).GuiConstructible.Name.ToString());
 				label.SendMessage("OnBuildInfrastructureCb", null);
-				Object.FindObjectsOfType<GalaxyPlanetCursorTarget>().Single(item => item.GalaxyPlanet.Planet == homePlanet)
-					.SendMessage("OnCursorClick", Cyrotor.Unity.Input.Input.MouseButton.Left);
-				PlanetScreen screen = Gui.GuiService.GetWindow<PlanetScreen>();
-				void Await(Planet planet)
-				{
-					frames = 0;
-					PlayerLoop.Run(() => (screen.Visible && screen.Planet == planet) || ++frames > OrderFrames);
-					Assert.Same(planet, screen.Planet);
-					Assert.True(screen.Visible);
-				}
-				Await(homePlanet);
+				PlanetScreen screen = ClickPlanet(homePlanet);
 				// Its label shows once the planet's camera stands still, bound to the planet, with its title.
+				frames = 0;
 				PlayerLoop.Run(() => screen.PlanetLabel.Visible || ++frames > OrderFrames);
 				Assert.True(screen.PlanetLabel.Visible);
 				Assert.Same(homePlanet, screen.PlanetLabel.Planet);
@@ -78,6 +69,25 @@ namespace Cyrotor.Tests
 			{
 				UnityEngine.Application.logMessageReceived -= listener;
 			}
+		}
+
+		// A click on the planet in its system's management view shows the planet screen.
+		internal static PlanetScreen ClickPlanet(Planet planet)
+		{
+			Object.FindObjectsOfType<GalaxyPlanetCursorTarget>().Single(item => item.GalaxyPlanet.Planet == planet)
+				.SendMessage("OnCursorClick", Cyrotor.Unity.Input.Input.MouseButton.Left);
+			return Await(planet);
+		}
+
+		// Waits for the planet screen to show the planet.
+		static PlanetScreen Await(Planet planet)
+		{
+			PlanetScreen screen = Gui.GuiService.GetWindow<PlanetScreen>();
+			int frames = 0;
+			PlayerLoop.Run(() => (screen.Visible && screen.Planet == planet) || ++frames > OrderFrames);
+			Assert.Same(planet, screen.Planet);
+			Assert.True(screen.Visible);
+			return screen;
 		}
 
 		// The home planet, given an anomaly as a quest's action gives it, with terraforming unlocked by the second technology: the empire

@@ -64,5 +64,65 @@ namespace Cyrotor.Tests
 				UnityEngine.Application.logMessageReceived -= listener;
 			}
 		}
+
+		// The scan view in the home system's management view, then on its home planet's screen: the system's window describes its
+		// neighbours, and the planet's window shows the planet's stats, a category on each side (the window's GUI element), each line
+		// with its title and its value from the planet type's base stats: the orbital period in days, drawn in its range and tripled
+		// at each orbit, the fixed number of moons, the gravity drawn in its range, and the atmosphere's shares, the least folded into
+		// the other components.
+		[Fact]
+		public void TheScanButtonDescribesTheHomeSystemsNeighboursThenOnThePlanetScreenShowsThePlanetsStatsByCategoryOnEachSide()
+		{
+			var errors = new System.Collections.Generic.List<string>();
+			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+			UnityEngine.Application.logMessageReceived += listener;
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			try
+			{
+				program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
+				ColonizedStarSystem home = Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				Planet homePlanet = home.Node.GetPlanetWithTag(StarSystemNode.HomePlanetTag);
+				int frames = 0;
+				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+				Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(home.Node.GUID);
+				GalaxyView view = (GalaxyView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
+				PlayerLoop.Run(() => view.GalaxyViewLevelCurrent is GalaxyViewLevel_SystemManagement || ++frames > MaximumFrames);
+				// The system's scan window describes its neighbours.
+				StarSystemManagementScanViewWindow management = Gui.GuiService.GetWindow<StarSystemManagementScanViewWindow>();
+				GameOverlayWindow overlay = Gui.GuiService.GetWindow<GameOverlayWindow>();
+				overlay.SendMessage("OnTitleScanCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => (management.Visible && management.NeighborsCountLabel.Text != "") || ++frames > ViewFrames);
+				Assert.Matches("^Neighbours: [0-9]+ colonised of [0-9]+$", management.NeighborsCountLabel.Text);
+				overlay.SendMessage("OnTitleScanCb", null);
+				PlayerLoop.Run(() => !management.Visible || ++frames > ViewFrames);
+				PlanetScreenTests.ClickPlanet(homePlanet);
+				PlanetScanViewWindow window = Gui.GuiService.GetWindow<PlanetScanViewWindow>();
+				overlay.SendMessage("OnTitleScanCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => window.Visible || ++frames > ViewFrames);
+				Assert.True(window.Visible);
+				Assert.Same(homePlanet, window.Planet);
+				PlanetStatLine[] Lines(AgeTransform table, string category)
+				{
+					PlanetStatsCategoryItem item = Assert.Single(table.GetChildren<PlanetStatsCategoryItem>(), child => child.AgeTransform.Visible);
+					Assert.Equal(category, Gui.Localize(item.Title.Text));
+					return item.StatLinesTable.GetChildren<PlanetStatLine>().Where(line => line.AgeTransform.Visible).ToArray();
+				}
+				PlanetStatLine[] lines = Lines(window.PlanetStatsCategoryItemsTableLeft, "Orbit").Concat(Lines(window.PlanetStatsCategoryItemsTableRight, "Surface")).ToArray();
+				Assert.Equal(new[] { "Orbital period", "Moons", "Gravity", "Atmosphere" }, lines.Select(line => Gui.Localize(line.Title.Text)));
+				Assert.Equal(new[] { "days", "", "g", "" }, lines.Select(line => line.Unit.Text));
+				Assert.InRange(float.Parse(lines[0].Value.Text, System.Globalization.CultureInfo.CurrentCulture), 300f * Mathf.Pow(3f, homePlanet.Orbit), 400f * Mathf.Pow(3f, homePlanet.Orbit));
+				Assert.Equal("1", lines[1].Value.Text);
+				Assert.InRange(float.Parse(lines[2].Value.Text, System.Globalization.CultureInfo.CurrentCulture), 0.8f, 1.2f);
+				Assert.Equal("Nitrogen\nOxygen\nOther components", lines[3].DetailTitle.Text);
+				Assert.Equal(3, lines[3].Value.Text.Split('%').Length - 1);
+				Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
+			}
+			finally
+			{
+				UnityEngine.Application.logMessageReceived -= listener;
+			}
+		}
 	}
 }
