@@ -852,16 +852,22 @@ namespace Host
             RegisterWindow("Gui/TradeScanViewWindow", "TradeScanViewWindow");
             RegisterWindow("Gui/EconomyScanViewWindow", "EconomyScanViewWindow");
             RegisterWindow("Gui/ScanViewSystemOverviewFidsiLabel", "ScanViewSystemOverviewFidsiLabel", ("ValueLabel", "AgePrimitiveLabel"), ("LabelPole", "AgeTransform"));
+            RegisterWindow("Gui/ScanViewSystemEmpireRankBarStep", "ScanViewSystemEmpireRankBarStep", ("Mark", "AgeTransform"), ("Label", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/ScanViewSystemRankHistogramStepX", "ScanViewSystemRankHistogramStepX", ("Label", "AgePrimitiveLabel"));
+            RegisterWindow("Gui/ScanViewSystemRankHistogramStepY", "ScanViewSystemRankHistogramStepY", ("Label", "AgePrimitiveLabel"));
             RegisterWindow("Gui/StarSystemOverviewScanViewWindow", "StarSystemOverviewScanViewWindow", ("InfoPanel", "ScanViewSystemOverviewInfoPanel"),
                 ("InfoPanel/FidsiLabelsPanel", "ScanViewSystemOverviewFidsiLabelsPanel"),
                 ("InfoPanel/FidsiLabelsPanel/FidsiLabelPrefab", "Gui/ScanViewSystemOverviewFidsiLabel"), ("InfoPanel/BarGraph", "ScanViewSystemEmpireRankBarGraph"),
                 ("InfoPanel/BarGraph/BarGraphTable", "AgeTransform"), ("InfoPanel/BarGraph/OrdinateAxis", "GuiGraphAxis"),
-                ("InfoPanel/BarGraph/OrdinateAxis/StepsGroup", "AgeTransform"), ("InfoPanel/SystemNameLabel", "AgePrimitiveLabel"),
+                ("InfoPanel/BarGraph/OrdinateAxis/StepsGroup", "AgeTransform"),
+                ("InfoPanel/BarGraph/OrdinateAxis/StepPrefab", "Gui/ScanViewSystemEmpireRankBarStep"), ("InfoPanel/SystemNameLabel", "AgePrimitiveLabel"),
                 ("InfoPanel/NameUnderline", "AgePrimitiveCurve"), ("InfoPanel/GlobalRankHistogram", "ScanViewSystemGlobalRankHistogram"),
                 ("InfoPanel/GlobalRankHistogram/KnownEmpiresHistogram", "AgePrimitivePolyline"),
                 ("InfoPanel/GlobalRankHistogram/GlobalRankHistogram", "AgePrimitivePolyline"), ("InfoPanel/GlobalRankHistogram/OrdinateAxis", "GuiGraphAxis"),
-                ("InfoPanel/GlobalRankHistogram/OrdinateAxis/StepsGroup", "AgeTransform"), ("InfoPanel/GlobalRankHistogram/AbscisseAxis", "GuiGraphAxis"),
+                ("InfoPanel/GlobalRankHistogram/OrdinateAxis/StepsGroup", "AgeTransform"),
+                ("InfoPanel/GlobalRankHistogram/OrdinateAxis/StepPrefab", "Gui/ScanViewSystemRankHistogramStepY"), ("InfoPanel/GlobalRankHistogram/AbscisseAxis", "GuiGraphAxis"),
                 ("InfoPanel/GlobalRankHistogram/AbscisseAxis/StepsGroup", "AgeTransform"),
+                ("InfoPanel/GlobalRankHistogram/AbscisseAxis/StepPrefab", "Gui/ScanViewSystemRankHistogramStepX"),
                 ("InfoPanel/GlobalRankHistogram/GlobalRankLabel", "AgePrimitiveLabel"), ("InfoPanel/InformationInaccessibleLabel", "AgePrimitiveLabel"));
             RegisterWindow("Gui/StarSystemManagementScanViewFidsiSector", "StarSystemManagementScanViewFidsiSector", ("FillingSector", "AgePrimitiveSector"),
                 ("StartLine", "AgePrimitiveLineRadial"), ("StopLine", "AgePrimitiveLineRadial"), ("InnerArc", "AgePrimitiveArc"), ("OuterArc", "AgePrimitiveArc"));
@@ -878,7 +884,9 @@ namespace Host
             RegisterWindow("Gui/StarSystemManagementScanViewWindow", "StarSystemManagementScanViewWindow", ("HeroPanel", "StarSystemManagementScanViewHeroPanel"),
                 ("HeroPanel/OutputSectorGroup", "AgeTransform"), ("HeroPanel/OuputPrefab", "Gui/StarSystemManagementScanViewFidsiSector"),
                 ("HeroPanel/HeroEfficiencyIcon", "AgePrimitiveImage"), ("HeroPanel/PortraitImage", "AgePrimitiveImage"),
-                ("HeroPanel/PortraitDisplay", "AnimatedPortraitDisplay"), ("OutputSectorGroup", "AgeTransform"),
+                ("HeroPanel/PortraitDisplay", "AnimatedPortraitDisplay"), ("HeroPanel/EfficiencyGroup", "AgeTransform"), ("HeroPanel/EfficiencySector", "AgePrimitiveSector"),
+                ("HeroPanel/EmptySector", "AgePrimitiveSector"), ("HeroPanel/OutputGroup", "AgeTransform"), ("HeroPanel/OutputGroupNoneLabel", "AgeTransform"),
+                ("HeroPanel/LeftFidsiLabel", "AgePrimitiveLabel"), ("HeroPanel/RightFidsiLabel", "AgePrimitiveLabel"), ("OutputSectorGroup", "AgeTransform"),
                 ("OutputSectorPrefab", "Gui/StarSystemManagementScanViewFidsiSector"), ("TradeRating", "StarSystemManagementScanViewItemRating"),
                 ("TradeRating/EmptySector", "AgePrimitiveSector"), ("TradeRating/PotentialSector", "AgePrimitiveSector"), ("TradeRating/EfficiencySector", "AgePrimitiveSector"),
                 ("TradeRating/ThresholdsGroup", "AgeTransform"), ("TradeRating/ThesholdModel", "Gui/StarSystemManagementScanViewRatingThreshold"),
@@ -2294,6 +2302,10 @@ namespace Host
             ["Gui/MilitaryManPowerSidePanel/InfantryCurve"] = ManpowerCurve,
             ["Gui/MilitaryManPowerSidePanel/TankCurve"] = ManpowerCurve,
             ["Gui/MilitaryManPowerSidePanel/PlaneCurve"] = ManpowerCurve,
+            // The scan view's rank histogram's ordinate, marked from a step below its lowest count to one above its highest, which its lines
+            // are placed on (its abscissa, the turns, spans them as they are).
+            ["Gui/StarSystemOverviewScanViewWindow/InfoPanel/GlobalRankHistogram/OrdinateAxis"] = axis =>
+                (((GuiGraphAxis)axis).MinValueIsMinStep, ((GuiGraphAxis)axis).MaxValueIsMaxStep) = (true, true),
             // A system's scan view's planet label's underline, through the three points that the label places.
             ["Gui/PlanetLabel_SystemManagementScanView/PlanetTitleUnderline"] = curve =>
             {

@@ -64,5 +64,82 @@ namespace Cyrotor.Tests
 				UnityEngine.Application.logMessageReceived -= listener;
 			}
 		}
+
+		// A later turn, a hero recruited at the academy and assigned to the home system through its hero side panel: in the home system's
+		// management view the scan window shows the hero panel and labels the planets; in the galaxy overview its info panel shows the home
+		// system with its rank histogram over the turns.
+		[Fact]
+		public void AtALaterTurnTheScanViewShowsTheHomeSystemsHeroPanelAndPlanetsAndInTheOverviewItsRankHistogram()
+		{
+			var errors = new System.Collections.Generic.List<string>();
+			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+			UnityEngine.Application.logMessageReceived += listener;
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			try
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames, 5);
+				Empire empire = Gui.PlayerEmpire;
+				ColonizedStarSystem home = empire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
+				DepartmentOfEducation education = empire.GetAgency<DepartmentOfEducation>();
+				// The empire's vision (the layer that a fleet's sight gives) makes the academy and another major's home system known.
+				((global::Game)client.Game).Academy.WorldAcademy.Visibility.SetLayer(empire, EntityVisibility.Layer.Known);
+				Services.GetService<IColonizedStarSystemRepositoryService>().GetValues().First(system => system.Empire != empire && system.Empire is MajorEmpire)
+					.Node.Visibility.SetLayer(empire, EntityVisibility.Layer.Known);
+				ResearchTests.EndTurn(client, 1);
+				ResearchTests.EndTurn(client, 2);
+				HeroRecruitmentNotificationWindow offer = Gui.GuiService.GetWindow<HeroRecruitmentNotificationWindow>();
+				int frames = 0;
+				PlayerLoop.Run(() => offer.Visible || ++frames > MaximumFrames);
+				PlayerLoop.RunFrame();
+				offer.HeroCardsTable.GetChildren<HeroDetailedCard>(true).First(item => item.GuiHero != null).SendMessage("OnSwitchCb", null);
+				offer.SendMessage("OnValidateCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => education.ActiveHeroes.Count != 0 || ++frames > ViewFrames);
+				Hero hero = Assert.Single(education.ActiveHeroes);
+				// The home system's management view: its hero side panel's assign button, the hero's card in the selection window.
+				Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(home.Node.GUID);
+				ColonyHeroSidePanel systemHero = Gui.GuiService.GetWindow<SidePanelsWindow>().GetComponentsInChildren<ColonyHeroSidePanel>(true).Single();
+				PlayerLoop.Run(() => (systemHero.Visible && systemHero.AssignButton.Enable) || ++frames > MaximumFrames);
+				systemHero.SendMessage("OnAssignCb");
+				HeroSelectionModalWindow selection = Gui.GuiService.GetWindow<HeroSelectionModalWindow>();
+				PlayerLoop.RunFrame();
+				Assert.Single(selection.HeroCardsTable.GetChildren<HeroDetailedCard>(true), item => item.GuiHero?.Hero == hero).SendMessage("OnSwitchCb", null);
+				selection.SendMessage("OnValidateCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => hero.IsAssigned || ++frames > ViewFrames);
+				Assert.Equal(home, hero.Role.Assignation);
+				ResearchTests.EndTurn(client, 3);
+
+				GameOverlayWindow overlay = Gui.GuiService.GetWindow<GameOverlayWindow>();
+				StarSystemManagementScanViewWindow management = Gui.GuiService.GetWindow<StarSystemManagementScanViewWindow>();
+				overlay.SendMessage("OnTitleScanCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => management.Visible || ++frames > ViewFrames);
+				Assert.True(management.HeroPanel.Visible);
+				Assert.Equal(home.Node.Planets, management.PlanetLabelsGroup.GetComponentsInChildren<PlanetLabel_SystemManagementScanView>().Select(label => label.Planet));
+				overlay.SendMessage("OnTitleScanCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => !management.Visible || ++frames > ViewFrames);
+				// Back to the galaxy (the system screen's close), the overview's scan window shows the home system's rank histogram.
+				Gui.GuiService.GetWindow<StarSystemScreen>().SendMessage("OnTitleCloseCb", null);
+				GalaxyView view = (GalaxyView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
+				PlayerLoop.Run(() => view.GalaxyViewLevelCurrent is GalaxyViewLevel_GalaxyOverview || ++frames > MaximumFrames);
+				StarSystemOverviewScanViewWindow overview = Gui.GuiService.GetWindow<StarSystemOverviewScanViewWindow>();
+				overlay.SendMessage("OnTitleScanCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => (overview.Visible && overview.InfoPanel.Visible) || ++frames > ViewFrames);
+				Assert.Equal(home.LocalizedName, overview.InfoPanel.SystemNameLabel.Text);
+				// Its histogram: the turns, and the colonies that the empire knew at each turn's end (the two), level.
+				ScanViewSystemGlobalRankHistogram histogram = overview.InfoPanel.GlobalRankHistogram;
+				Assert.True(histogram.AgeTransform.Visible);
+				Assert.Equal(3f, histogram.AbscisseAxis.MaxValue);
+				Assert.All(histogram.KnownEmpiresHistogram.Points.Take(4), point => Assert.Equal(0f, point.y));
+				Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
+			}
+			finally
+			{
+				UnityEngine.Application.logMessageReceived -= listener;
+			}
+		}
 	}
 }

@@ -26,7 +26,7 @@ namespace Cyrotor.Tests
 				}
 
 				IGameStatisticsManagementService statistics = Services.GetService<IGameStatisticsManagementService>();
-				Assert.Equal(new[] { "EmpireMoney", "EmpireResearch" }, statistics.EmpireStatDefinitions.ConvertAll(definition => definition.Name.ToString()));
+				Assert.Equal(new[] { "EmpireMoney", "EmpireResearch", "KnownSystemCount" }, statistics.EmpireStatDefinitions.ConvertAll(definition => definition.Name.ToString()));
 				Assert.Equal(new[] { "Turn #0", "Turn #1" }, statistics.Snapshot.Snapshots.Select(snapshot => snapshot.Name));
 				for (int turn = 0; turn < 2; turn++)
 				{
