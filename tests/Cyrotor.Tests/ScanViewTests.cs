@@ -65,16 +65,19 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		// The top title's scan label names the scan view of the galaxy view's layer: the overview's (its camera over the galaxy's
+		// systems, as a new game starts), the home system's management view's and its home planet's screen's; no layer is missing.
 		// The scan view in the home system's management view, then on its home planet's screen: the system's window describes its
 		// neighbours, and the planet's window shows the planet's stats, a category on each side (the window's GUI element), each line
 		// with its title and its value from the planet type's base stats: the orbital period in days, drawn in its range and tripled
 		// at each orbit, the fixed number of moons, the gravity drawn in its range, and the atmosphere's shares, the least folded into
 		// the other components.
 		[Fact]
-		public void TheScanButtonDescribesTheHomeSystemsNeighboursThenOnThePlanetScreenShowsThePlanetsStatsByCategoryOnEachSide()
+		public void TheScanLabelNamesEachViewsScanViewAndTheScanButtonDescribesTheHomeSystemsNeighboursThenThePlanetsStatsByCategoryOnEachSide()
 		{
 			var errors = new System.Collections.Generic.List<string>();
-			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+			var warnings = new System.Collections.Generic.List<string>();
+			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log) (type == LogType.Warning ? warnings : errors).Add(message); };
 			UnityEngine.Application.logMessageReceived += listener;
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
 			try
@@ -84,9 +87,18 @@ namespace Cyrotor.Tests
 				Planet homePlanet = home.Node.GetPlanetWithTag(StarSystemNode.HomePlanetTag);
 				int frames = 0;
 				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+				AgePrimitiveLabel label = Gui.GuiService.GetWindow<GameOverlayWindow>().TopTitlePanel.ScanLabel;
+				void Await(string title)
+				{
+					frames = 0;
+					PlayerLoop.Run(() => label.Text == title || ++frames > ViewFrames);
+					Assert.Equal(title, label.Text);
+				}
+				Await("%EconomyScanViewTitle");
 				Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(home.Node.GUID);
 				GalaxyView view = (GalaxyView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
 				PlayerLoop.Run(() => view.GalaxyViewLevelCurrent is GalaxyViewLevel_SystemManagement || ++frames > MaximumFrames);
+				Await("%StarSystemManagementScanViewTitle");
 				// The system's scan window describes its neighbours.
 				StarSystemManagementScanViewWindow management = Gui.GuiService.GetWindow<StarSystemManagementScanViewWindow>();
 				GameOverlayWindow overlay = Gui.GuiService.GetWindow<GameOverlayWindow>();
@@ -97,6 +109,7 @@ namespace Cyrotor.Tests
 				overlay.SendMessage("OnTitleScanCb", null);
 				PlayerLoop.Run(() => !management.Visible || ++frames > ViewFrames);
 				PlanetScreenTests.ClickPlanet(homePlanet);
+				Await("%PlanetScanViewTitle");
 				PlanetScanViewWindow window = Gui.GuiService.GetWindow<PlanetScanViewWindow>();
 				overlay.SendMessage("OnTitleScanCb", null);
 				frames = 0;
@@ -117,6 +130,7 @@ namespace Cyrotor.Tests
 				Assert.InRange(float.Parse(lines[2].Value.Text, System.Globalization.CultureInfo.CurrentCulture), 0.8f, 1.2f);
 				Assert.Equal("Nitrogen\nOxygen\nOther components", lines[3].DetailTitle.Text);
 				Assert.Equal(3, lines[3].Value.Text.Split('%').Length - 1);
+				Assert.DoesNotContain(warnings, message => message.Contains("LayerDescriptorCurrent is null") || message.Contains("layer descriptor"));
 				Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
 			}
 			finally
@@ -195,42 +209,6 @@ namespace Cyrotor.Tests
 				Assert.Equal(3f, histogram.AbscisseAxis.MaxValue);
 				Assert.All(histogram.KnownEmpiresHistogram.Points.Take(4), point => Assert.Equal(0f, point.y));
 				Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
-			}
-			finally
-			{
-				UnityEngine.Application.logMessageReceived -= listener;
-			}
-		}
-
-		// The top title's scan label names the scan view of the galaxy view's layer: the overview's (its camera over the galaxy's
-		// systems, as a new game starts), the home system's management view's and its home planet's screen's; no layer is missing.
-		[Fact]
-		public void TheTopTitlesScanLabelNamesTheScanViewOfTheOverviewTheSystemAndThePlanet()
-		{
-			var messages = new System.Collections.Generic.List<string>();
-			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log) messages.Add(message); };
-			UnityEngine.Application.logMessageReceived += listener;
-			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
-			try
-			{
-				program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
-				ColonizedStarSystem home = Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
-				int frames = 0;
-				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
-				AgePrimitiveLabel label = Gui.GuiService.GetWindow<GameOverlayWindow>().TopTitlePanel.ScanLabel;
-				void Await(string title)
-				{
-					frames = 0;
-					PlayerLoop.Run(() => label.Text == title || ++frames > ViewFrames);
-					Assert.Equal(title, label.Text);
-				}
-				Await("%EconomyScanViewTitle");
-				Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(home.Node.GUID);
-				Await("%StarSystemManagementScanViewTitle");
-				PlanetScreenTests.ClickPlanet(home.Node.GetPlanetWithTag(StarSystemNode.HomePlanetTag));
-				Await("%PlanetScanViewTitle");
-				Assert.DoesNotContain(messages, message => message.Contains("LayerDescriptorCurrent is null") || message.Contains("layer descriptor"));
-				Assert.Single(messages, message => message.StartsWith("(Default) Gamesight"));
 			}
 			finally
 			{
