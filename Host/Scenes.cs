@@ -970,7 +970,13 @@ namespace Host
                 ("TradeCompanyIcon", "AgePrimitiveImage"), ("CompanyIncomeGroup", "AgeTransform"));
             RegisterWindow("Gui/ScanNodeLabelsWindow", "ScanNodeLabelsWindow+GuiPlayerEmpireChangeNotifier", ("ScanNodeLabelPrefab", "Gui/ScanNodeLabel"),
                 ("LabelsContainer", "AgeTransform"));
-            RegisterWindow("Gui/ElectionModalWindow", "ElectionModalWindow+GuiPlayerEmpireChangeNotifier");
+            // The election: a step toggle a step, a panel a step (the election action and candidate, the systems' votes, the seated
+            // senators), in the order of the steps; the next step button holds its label and aligner.
+            RegisterWindow("Gui/ElectionModalWindow", "ElectionModalWindow+GuiPlayerEmpireChangeNotifier", new[] { ("BackgroundGroup", "AgeTransform"),
+                ("MainContainer", "AgeTransform"), ("GovernmentTitle", "AgePrimitiveLabel+AgeTooltip"), ("StepToggles", "AgeControlToggle"),
+                ("StepToggles", "AgeControlToggle"), ("StepToggles", "AgeControlToggle") }.Concat(ElectionBeforePanel("ElectionPanels"))
+                .Concat(ElectionLocalPanel("ElectionPanels")).Concat(ElectionFinalPanel("ElectionPanels")).Concat(new[] {
+                ("NextStepButton", "AgeControlButton+AgeTooltip+GuiButtonAligner+AgePrimitiveLabel"), ("SkipElectionButton", "AgeControlButton") }).ToArray());
             // The chat, with its one tab (the global one).
             RegisterWindow("Gui/InGameChatWindow", "InGameChatWindow", ("InGameChatPanel", "InGameChatPanel"),
                 ("InGameChatPanel/ChatLinesTable", "AgeTransform"), ("InGameChatPanel/ChatLinesScrollView", "AgeControlScrollView"),
@@ -2187,6 +2193,12 @@ namespace Host
         static (string Path, string Script)[] PlanetConstructiblePanel(string path) => new[] { (path, "PlanetConstructiblePanel"),
             (path + "/PanelAnimator", "AgeTransform+AgeModifierSet"), (path + "/TitleGroup", "AgeTransform"), (path + "/TitleLabel", "AgePrimitiveLabel"),
             (path + "/ConstructibleTable", "AgeTransform"), (path + "/ConstructiblePrefab", "Gui/StarSystemConstructibleItem") };
+
+        // The election window's panels, under the path given: the election action and candidate, the systems' votes, the seated senators.
+        static (string Path, string Script)[] ElectionBeforePanel(string path) => new[] { (path, "ElectionBeforePanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel"),
+            (path + "/CandidateCardsTable", "AgeTransform") };
+        static (string Path, string Script)[] ElectionLocalPanel(string path) => new[] { (path, "ElectionLocalPanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel") };
+        static (string Path, string Script)[] ElectionFinalPanel(string path) => new[] { (path, "ElectionFinalPanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel") };
 
         static (string Path, string Script)[] QuestLoreGroup(string path) => new[] { (path, "QuestLoreGroup"), (path + "/QuestLoreSW", "AgeControlScrollView"),
             (path + "/LabelsTable", "AgeTransform"), (path + "/QuestLoreLabel", "AgePrimitiveLabel+AgeModifierTypewriter"), (path + "/ObjectiveLoreSeparator", "AgeTransform"),
