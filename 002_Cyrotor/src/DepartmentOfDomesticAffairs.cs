@@ -1682,10 +1682,10 @@ using System.Collections;
 
                 ISessionService sessionService = Services.GetService<ISessionService>();
                 Game.AssertNotNull(sessionService);
-                // Interactive mode is used for a graphical player whose AI mode is NormalAi, or
+                // Interactive mode is used for a graphical player whom the AI does not play, or
                 // for any graphical player outside a single-player session. Every other case,
                 // including non-graphical players, runs headless with the AI controller.
-                if (majorEmpire.Player.Type == PlayerType.Graphical && (majorEmpire.Player.AiExecutionMode == Cyrotor.AI.Common.AIPlayerExecutionMode.Main || sessionService.Session.SessionMode != SessionMode.Single))
+                if (majorEmpire.Player.Type == PlayerType.Graphical && (majorEmpire.Player.AiExecutionMode == Cyrotor.AI.Common.AIPlayerExecutionMode.Disabled || sessionService.Session.SessionMode != SessionMode.Single))
                 {
                     this.Election.ChangeMode(Election.ElectionMode.Interactive);
                     this.Election.SetPlayerController(this.empire.PlayerControllers.Client);
