@@ -2198,7 +2198,25 @@ namespace Host
         static (string Path, string Script)[] ElectionBeforePanel(string path) => new[] { (path, "ElectionBeforePanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel"),
             (path + "/CandidateCardsTable", "AgeTransform") };
         static (string Path, string Script)[] ElectionLocalPanel(string path) => new[] { (path, "ElectionLocalPanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel") };
-        static (string Path, string Script)[] ElectionFinalPanel(string path) => new[] { (path, "ElectionFinalPanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel") };
+        static (string Path, string Script)[] ElectionFinalPanel(string path)
+        {
+            // A seated senator's card: its politics, experience and portrait (a senator card's), its support's gauges (the second, the
+            // votes redirected to it, grows after the first) and the redirected votes; an action outcome's line.
+            RegisterWindow("Gui/WinnerSenatorCard", "WinnerSenatorCard", ("SenatorImage", "AgePrimitiveImage"), ("PortraitTooltip", "AgeTooltip"),
+                ("PoliticsTooltip", "AgeTooltip"), ("ExperienceTooltip", "AgeTooltip"), ("PoliticsNameLabel", "AgePrimitiveLabel"), ("PoliticsExperienceLabel", "AgePrimitiveLabel"),
+                ("PoliticsExperienceGaugeBackground", "AgeTransform"), ("PoliticsExperienceGauge", "AgeTransform"), ("HeroExperienceGroup", "AgeTransform"),
+                ("ExperienceGauge", "ProgressCircularGauge"), ("LevelLabel", "AgePrimitiveLabel"), ("AnimatedPortraitDisplay", "AnimatedPortraitDisplay"),
+                ("NameTooltip", "AgeTooltip"), ("PoliticsIconImage", "AgePrimitiveImage"), ("PoliticsExperienceGaugeGain", "AgeTransform"),
+                ("SupportCircularGaugeModifierSet", "AgeModifierSet+AgePrimitiveSector"), ("SecondarySupportCircularGaugeModifierSet", "AgeModifierSet+AgePrimitiveSector"),
+                ("AdditionalPoliticsGroup", "AgeTransform+AgeModifierSet"), ("AdditionalPoliticsLine", "AgePrimitiveLineRadial"), ("AdditionalPoliticsContainer", "AgeTransform"));
+            RegisterWindow("Gui/ElectionActionOutcomeLine", "ElectionActionOutcomeLine", ("OutcomeTitleLabel", "AgePrimitiveLabel"));
+            return new[] { (path, "ElectionFinalPanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel"), (path + "/WinnerSenatorCardsTable", "AgeTransform"),
+                (path + "/WinnerSenatorCardPrefab", "Gui/WinnerSenatorCard"), (path + "/UnlockedLawsGroup", "AgeTransform"), (path + "/NoNewLawsLabel", "AgePrimitiveLabel"),
+                (path + "/UnlockedLawLinesTable", "AgeTransform"), (path + "/UnlockedLawScrollView", "AgeControlScrollView"), (path + "/UnlockedLawLinePrefab", "Gui/LawCard"),
+                (path + "/ElectionActionOutcomesGroup", "AgeTransform"), (path + "/ElectionActionOutcomesTable", "AgeTransform"),
+                (path + "/ElectionActionOutcomeLinePrefab", "Gui/ElectionActionOutcomeLine"), (path + "/ActionOutcomesLabel", "AgePrimitiveLabel+AgeTooltip"),
+                (path + "/NoActionOutcomesLabel", "AgePrimitiveLabel+AgeTooltip") };
+        }
 
         static (string Path, string Script)[] QuestLoreGroup(string path) => new[] { (path, "QuestLoreGroup"), (path + "/QuestLoreSW", "AgeControlScrollView"),
             (path + "/LabelsTable", "AgeTransform"), (path + "/QuestLoreLabel", "AgePrimitiveLabel+AgeModifierTypewriter"), (path + "/ObjectiveLoreSeparator", "AgeTransform"),
@@ -2456,6 +2474,9 @@ namespace Host
             // The senator cards' lock and empty icons (blank art), which an empty or locked seat shows at their texture's size.
             ["Gui/SenatorCard/LockIcon"] = BlankImage,
             ["Gui/SenatorCard/EmptyIcon"] = BlankImage,
+            // A seated senator's support gauges, whose sectors grow to its support.
+            ["Gui/WinnerSenatorCard/SupportCircularGaugeModifierSet"] = Unfold("AgePrimitiveSector"),
+            ["Gui/WinnerSenatorCard/SecondarySupportCircularGaugeModifierSet"] = Unfold("AgePrimitiveSector"),
             // The senate screen's pie chart, drawn in its viewport: the chart's own transform.
             ["Gui/SenateScreen/PoliticalAssemblyPanel/PoliticalSupportPieChart"] = chart => ((PieChart)chart).AgeTransform = chart.GetComponent<AgeTransform>(),
             ["Gui/BattleSetupNotificationWindow/StartBattleReadyLabel"] = BlankFont,
