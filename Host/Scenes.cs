@@ -2195,8 +2195,24 @@ namespace Host
             (path + "/ConstructibleTable", "AgeTransform"), (path + "/ConstructiblePrefab", "Gui/StarSystemConstructibleItem") };
 
         // The election window's panels, under the path given: the election action and candidate, the systems' votes, the seated senators.
-        static (string Path, string Script)[] ElectionBeforePanel(string path) => new[] { (path, "ElectionBeforePanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel"),
-            (path + "/CandidateCardsTable", "AgeTransform") };
+        // The before panel: a candidate card a politics, the election actions' toggles, the chosen politics' laws (Gui/LawCard), the
+        // empire's money and influence.
+        static (string Path, string Script)[] ElectionBeforePanel(string path)
+        {
+            RegisterWindow("Gui/CandidateCard", "CandidateCard", ("Toggle", "AgeControlToggle"), ("NameLabel", "AgePrimitiveLabel"),
+                ("SurveySupportLabel", "AgePrimitiveLabel"), ("HighlightTarget", "GuiHighlightShapeTarget"), ("SenatorImage", "AgePrimitiveImage"),
+                ("PortraitTooltip", "AgeTooltip"), ("PoliticsTooltip", "AgeTooltip"), ("ExperienceTooltip", "AgeTooltip"), ("PoliticsNameLabel", "AgePrimitiveLabel"),
+                ("PoliticsExperienceLabel", "AgePrimitiveLabel"), ("PoliticsExperienceGaugeBackground", "AgeTransform"), ("PoliticsExperienceGauge", "AgeTransform"),
+                ("HeroExperienceGroup", "AgeTransform"), ("ExperienceGauge", "ProgressCircularGauge"), ("LevelLabel", "AgePrimitiveLabel"),
+                ("AnimatedPortraitDisplay", "AnimatedPortraitDisplay"));
+            return new[] { (path, "ElectionBeforePanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel"), (path + "/CandidateCardPrefab", "Gui/CandidateCard"),
+                (path + "/ElectionActionTogglePrefab", "Gui/ElectionActionToggle"), (path + "/CandidateCardsTable", "AgeTransform"),
+                (path + "/ElectionActionsGroup", "AgeTransform"), (path + "/ElectionActionTogglesTable", "AgeTransform"), (path + "/PoliticsLawsGroup", "AgeTransform"),
+                (path + "/PoliticsLawsTable", "AgeTransform"), (path + "/PoliticsLawPrefab", "Gui/LawCard"), (path + "/PoliticsLawsScrollView", "AgeControlScrollView"),
+                (path + "/ShowPoliticsLawsButton", "AgeControlButton+GuiButtonAligner"), (path + "/ShowPoliticsLawsLabel", "AgePrimitiveLabel"),
+                (path + "/HidePoliticsLawsButton", "AgeControlButton"), (path + "/EmpireResourcesGroup", "AgeTransform"), (path + "/EmpireMoneyLabel", "AgePrimitiveLabel"),
+                (path + "/EmpireInfluenceLabel", "AgePrimitiveLabel"), (path + "/ElectionActionTogglesHighlightContainer", "AgeTransform") };
+        }
         static (string Path, string Script)[] ElectionLocalPanel(string path) => new[] { (path, "ElectionLocalPanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel") };
         static (string Path, string Script)[] ElectionFinalPanel(string path) => new[] { (path, "ElectionFinalPanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel") };
 

@@ -1,0 +1,79 @@
+using System.Linq;
+using Cyrotor.Unity.Framework;
+using UnityEngine;
+using Xunit;
+
+namespace Cyrotor.Tests
+{
+	// The player's election, as turn 3 of a new single game ends: the election window's steps.
+	[Collection("Unity frame loop")]
+	public class ElectionTests
+	{
+		const int MaximumFrames = 20000;
+
+		// The window's first step: a candidate card a politics that the senate offers, the one with the most support chosen, and the
+		// election actions' toggles, the default one on; the player picks the other candidate and the campaign, whose cost Next pays
+		// as it posts the action and the politics, and the election goes on.
+		[Fact]
+		public void FirstStepShowsCandidatesAndPostsTheChosenAction()
+		{
+			var errors = new System.Collections.Generic.List<string>();
+			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+			UnityEngine.Application.logMessageReceived += listener;
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			try
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
+				Empire empire = (Empire)Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+				DepartmentOfDomesticAffairs domesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
+				Senate senate = domesticAffairs.Senate;
+				Assert.Equal(3, senate.GetNextElectionInfo().Turn);
+				ResearchTests.EndTurn(client, 1);
+				ResearchTests.EndTurn(client, 2);
+				ResearchTests.EndTurn(client, 3);
+
+				// Turn 3 ends: the window shows its first step.
+				ElectionModalWindow window = Gui.GuiService.GetWindow<ElectionModalWindow>();
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				int frames = 0;
+				PlayerLoop.Run(() => window.Visible || client.Game.Turn == 4 || ++frames > MaximumFrames);
+				PlayerLoop.RunFrame();
+				Assert.True(window.Visible, string.Join("\n", errors));
+				Assert.Equal(new[] { true, false, false }, window.StepToggles.Select(toggle => toggle.State));
+				Assert.Equal("%ElectionNextStepTitle", window.NextStepButton.GetComponentInChildren<AgePrimitiveLabel>().Text);
+				ElectionBeforePanel panel = Assert.IsType<ElectionBeforePanel>(window.ElectionPanels[0]);
+				Assert.Equal(panel.gameObject, window.NextStepButton.OnActivateObject);
+				CandidateCard[] cards = panel.CandidateCardsTable.GetChildren<CandidateCard>(true).ToArray();
+				Assert.Equal(senate.AvailablePolitics, cards.Select(card => card.GuiPolitics.PoliticsDefinition));
+				float Support(CandidateCard card) => card.GuiPolitics.Senator.GetPropertyValue(SimulationProperties.Senator.Support);
+				CandidateCard chosen = cards.OrderByDescending(Support).First();
+				Assert.Same(chosen, panel.SelectedCandidateCard);
+				Assert.Equal(cards.Select(card => card == chosen), cards.Select(card => card.Toggle.State));
+				ElectionActionToggle[] toggles = panel.ElectionActionTogglesTable.GetChildren<ElectionActionToggle>(true).ToArray();
+				Assert.Equal(new[] { "ElectionActionDefault", "ElectionActionCampaign" }, toggles.Select(toggle => toggle.ElectionActionDefinition.Name.ToString()));
+				Assert.Equal(new[] { true, false }, toggles.Select(toggle => toggle.Toggle.State));
+
+				// The other candidate and the campaign chosen, Next posts them: the campaign's ten money are paid and the election goes on.
+				CandidateCard other = cards.Single(card => card != chosen);
+				other.SendMessage("OnToggleCb", null);
+				toggles[1].SendMessage("OnToggleCb", null);
+				PlayerLoop.RunFrame();
+				Assert.Equal(new[] { false, true }, toggles.Select(toggle => toggle.Toggle.State));
+				float money = empire.GetPropertyValue(SimulationProperties.Empire.BankAccount);
+				window.NextStepButton.OnActivateObject.SendMessage("OnNextStepCb", window.NextStepButton.gameObject);
+				Election election = domesticAffairs.Election;
+				frames = 0;
+				PlayerLoop.Run(() => election.CurrentElectionProcessingState > Election.ElectionProcessingState.SelectingElectionAction || ++frames > MaximumFrames);
+				Assert.True(election.CurrentElectionProcessingState > Election.ElectionProcessingState.SelectingElectionAction);
+				Assert.Equal("ElectionActionCampaign", election.ElectionActionInfo.SelectedAction.Name.ToString());
+				Assert.Same(other.GuiPolitics.PoliticsDefinition, election.ElectionActionInfo.SelectedPolitics);
+				Assert.Equal(money - 10f, empire.GetPropertyValue(SimulationProperties.Empire.BankAccount));
+				Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
+			}
+			finally
+			{
+				UnityEngine.Application.logMessageReceived -= listener;
+			}
+		}
+	}
+}
