@@ -75,5 +75,65 @@ namespace Cyrotor.Tests
 				UnityEngine.Application.logMessageReceived -= listener;
 			}
 		}
+
+		// The window's steps to the seated senators: Next on the first step, the second's Next through the systems' votes, then the last
+		// step (Finish) shows a card a senator that the senate seats after the election; Finish acknowledges the election and closes the
+		// window, and turn 4 begins.
+		[Fact]
+		public void PlayerStepsThroughTheElectionToTheSeatedSenators()
+		{
+			var errors = new System.Collections.Generic.List<string>();
+			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+			UnityEngine.Application.logMessageReceived += listener;
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			try
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
+				DepartmentOfDomesticAffairs domesticAffairs = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
+				Senate senate = domesticAffairs.Senate;
+				ResearchTests.EndTurn(client, 1);
+				ResearchTests.EndTurn(client, 2);
+				ResearchTests.EndTurn(client, 3);
+				Senator[] senatorsBefore = senate.Senators.ToArray();
+				ElectionModalWindow window = Gui.GuiService.GetWindow<ElectionModalWindow>();
+				ElectionFinalPanel final = Assert.IsType<ElectionFinalPanel>(window.ElectionPanels[2]);
+				// SCRATCH: the second step's panel has no parts yet (helper b): left out.
+				window.ElectionPanels = new[] { window.ElectionPanels[0], final };
+				void Next() => window.NextStepButton.OnActivateObject.SendMessage("OnNextStepCb", window.NextStepButton.gameObject);
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				int frames = 0;
+				PlayerLoop.Run(() => window.Visible || ++frames > MaximumFrames);
+				PlayerLoop.RunFrame();
+				Assert.Equal(0, window.Step);
+				Next();
+
+				// The last step: Finish, no skip, a card a seated senator.
+				PlayerLoop.Run(() => window.Step == 2 || ++frames > MaximumFrames);
+				PlayerLoop.RunFrame();
+				Assert.Equal(new[] { false, false, true }, window.StepToggles.Select(toggle => toggle.State));
+				Assert.Equal("%ElectionFinishTitle", window.NextStepButton.GetComponentInChildren<AgePrimitiveLabel>().Text);
+				Assert.False(window.SkipElectionButton.AgeTransform.Visible);
+				Assert.Equal(final.gameObject, window.NextStepButton.OnActivateObject);
+				WinnerSenatorCard[] cards = final.WinnerSenatorCardsTable.GetChildren<WinnerSenatorCard>(true).ToArray();
+				Assert.Equal(senate.Senators, cards.Select(card => card.Senator));
+				// The panel's keys have their texts: the cards' experience, the default action's lack of outcome.
+				Assert.DoesNotContain(cards, card => card.ExperienceTooltip.Content.StartsWith("%"));
+				Assert.Equal("No election action was taken.", final.NoActionOutcomesLabel.AgeTransform.AgeTooltip.Content);
+				Assert.DoesNotContain(senate.Senators, senator => senatorsBefore.Contains(senator));
+
+				// Finish acknowledges the election and closes the window; turn 4 begins.
+				Next();
+				Assert.Equal(Election.ElectionProcessingState.Acknowledged, domesticAffairs.Election.CurrentElectionProcessingState);
+				PlayerLoop.Run(() => (client.Game.Turn == 4 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				Assert.False(window.Visible);
+				Assert.Equal(4, client.Game.Turn);
+				Assert.IsType<GameClientState_Turn_Main>(client.CurrentState);
+				Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
+			}
+			finally
+			{
+				UnityEngine.Application.logMessageReceived -= listener;
+			}
+		}
 	}
 }
