@@ -12,8 +12,8 @@ namespace Cyrotor.Tests
 		const int MaximumFrames = 20000;
 
 		// The window's first step: a candidate card a politics that the senate offers, the one with the most support chosen, and the
-		// election actions' toggles, the default one on; the player picks the other candidate and the campaign, whose cost Next pays
-		// as it posts the action and the politics, and the election goes on.
+		// election actions' toggles, the default one on; the player picks the other candidate, whose laws the panel lists, and the
+		// campaign, whose cost Next pays as it posts the action and the politics, and the election goes on.
 		[Fact]
 		public void FirstStepShowsCandidatesAndPostsTheChosenAction()
 		{
@@ -59,6 +59,8 @@ namespace Cyrotor.Tests
 				toggles[1].SendMessage("OnToggleCb", null);
 				PlayerLoop.RunFrame();
 				Assert.Equal(new[] { false, true }, toggles.Select(toggle => toggle.Toggle.State));
+				Assert.Equal(other.GuiPolitics.PoliticsDefinition.LawDefinitions.Select(law => law.Name),
+					panel.PoliticsLawsTable.GetChildren<LawCard>(true).Select(card => card.GuiLaw.Name));
 				float money = empire.GetPropertyValue(SimulationProperties.Empire.BankAccount);
 				window.NextStepButton.OnActivateObject.SendMessage("OnNextStepCb", window.NextStepButton.gameObject);
 				Election election = domesticAffairs.Election;
