@@ -2213,47 +2213,7 @@ namespace Host
                 (path + "/HidePoliticsLawsButton", "AgeControlButton"), (path + "/EmpireResourcesGroup", "AgeTransform"), (path + "/EmpireMoneyLabel", "AgePrimitiveLabel"),
                 (path + "/EmpireInfluenceLabel", "AgePrimitiveLabel"), (path + "/ElectionActionTogglesHighlightContainer", "AgeTransform") };
         }
-        // The local panel: each system's votes (a politics' gauge of its support so far and in the system, the system's
-        // representatives a politics, the electors' gauge, a graduation a system under the cursor), the systems' carousel (its 3D
-        // view a blank placeholder: its camera draws nothing) and the galaxy overview of the identified systems.
-        static (string Path, string Script)[] ElectionLocalPanel(string path)
-        {
-            RegisterWindow("Gui/PoliticsCumulativeSupportGauge", "PoliticsCumulativeSupportGauge", ("Gauge", "ProgressGauge"),
-                ("Gauge/MainGauge", "AgeTransform"), ("Gauge/PositiveDiffGauge", "AgeTransform"), ("Gauge/NegativeDiffGauge", "AgeTransform"),
-                ("PoliticsIconImage", "AgePrimitiveImage"));
-            RegisterWindow("Gui/ElectionSystemGraduation", "AgeTransform+AgePrimitiveImage");
-            RegisterWindow("Gui/SystemRepresentativeItem", "Cyrotor.Unity.Framework.SystemRepresentativeItem+AgeTooltip", ("ClassIcon", "AgePrimitiveImage"), ("ProbabilityLabel", "AgePrimitiveLabel"));
-            PartValues["Gui/ElectionModalWindow/" + path + "/PoliticsSupportGroup"] = group =>
-            {
-                var panel = group.transform.parent.gameObject;
-                var view = Child(panel, "SystemsView");
-                view.AddComponent<Camera>();
-                var linear = AnimationCurve.Linear(0f, 0f, 1f, 1f);
-                var blank = new Material("Blank") { name = "ElectorOverview" };
-                Script(view, "ElectorOverviewSystemsView", ("Origin", view.transform),
-                    ("CarouselParams", new ElectorOverviewSystemsView.CarouselParameters { MaxSystemCount = 5, SpreadAngle = 0.5f, Speed = 2f, ExitingSpeed = 2f,
-                        SmallMoveCurve = linear, LargeMoveCurve = linear, ScalingCurve = linear }),
-                    ("RenderingParams", new ElectorOverviewSystemsView.RenderingParameters { TextureSize = new Vector2(4f, 4f), ViewRadius = 1f, PlanetMat = blank,
-                        PlanetHighlighMat = blank, OrbitMat = blank, MothershipMat = blank, PlaceholderSunMaterial = blank, PlaceholderSunMesh = new Mesh(),
-                        PlaceholderPlanetMesh = new Mesh(), DetachedMothership = new(), AttachedMothership = new() }),
-                    ("HighlightParams", new ElectorOverviewSystemsView.HighlightParameters { Speed = 2f, FadeCurve = linear }));
-                Script(Part(Child(panel, "SystemsViewDisplay"), "AgePrimitiveTexture").gameObject, "ElectorOverviewDisplay", ("View", view.GetComponent<ElectorOverviewSystemsView>()));
-                var galaxy = Child(panel, "GalaxyOverview");
-                Part(galaxy, "ElectionGalaxyOverview");
-                Field(typeof(GuiPrimitiveRendererManager), "materials").SetValue(Script(galaxy, "GuiPrimitiveRendererManager"), new[] { blank });
-                ((ElectionGalaxyOverview)galaxy.GetComponent<ElectionGalaxyOverview>()).PrimitiveRenderer = galaxy.GetComponent<GuiPrimitiveRendererManager>();
-                ((ElectionGalaxyOverview)galaxy.GetComponent<ElectionGalaxyOverview>()).CursorTransform = (AgeTransform)Part(Child(galaxy, "Cursor"), "AgeTransform+AgeModifierSet");
-                ((ElectionGalaxyOverview)galaxy.GetComponent<ElectionGalaxyOverview>()).GalaxyBackgroundImage = (AgePrimitiveImage)Part(Child(galaxy, "GalaxyBackgroundImage"), "AgePrimitiveImage");
-            };
-            return new[] { (path, "ElectionLocalPanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel"),
-                (path + "/PoliticsCumulativeSupportGaugePrefab", "Gui/PoliticsCumulativeSupportGauge"), (path + "/ElectionSystemGraduationPrefab", "Gui/ElectionSystemGraduation"),
-                (path + "/SystemRepresentativeItemPrefab", "Gui/SystemRepresentativeItem"), (path + "/PoliticsCumulativeSupportGaugesTable", "AgeTransform"),
-                (path + "/StarSystemNameLabel", "AgePrimitiveLabel"), (path + "/StarSystemIndexLabel", "AgePrimitiveLabel"), (path + "/SystemRepresentativeTable", "AgeTransform"),
-                (path + "/TotalElectorsValue", "AgePrimitiveLabel"), (path + "/PreviousRepresentativesGauge", "AgeTransform"), (path + "/SystemRepresentativesGauge", "AgeTransform"),
-                (path + "/RemainingRepresentativesGauge", "AgeTransform"), (path + "/ElectionSystemGraduationsTable", "AgeTransform"),
-                (path + "/ElectionSystemCursorModifierPosition", "AgeModifierPosition"), (path + "/PoliticsSupportGroup", "AgeTransform"),
-                (path + "/PreviousSystemButton", "AgeTransform+AgeControlButton"), (path + "/NextSystemButton", "AgeTransform+AgeControlButton") };
-        }
+        static (string Path, string Script)[] ElectionLocalPanel(string path) => new[] { (path, "ElectionLocalPanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel") };
         static (string Path, string Script)[] ElectionFinalPanel(string path)
         {
             // A seated senator's card: its politics, experience and portrait (a senator card's), its support's gauges (the second, the
