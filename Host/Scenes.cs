@@ -2213,7 +2213,50 @@ namespace Host
                 (path + "/HidePoliticsLawsButton", "AgeControlButton"), (path + "/EmpireResourcesGroup", "AgeTransform"), (path + "/EmpireMoneyLabel", "AgePrimitiveLabel"),
                 (path + "/EmpireInfluenceLabel", "AgePrimitiveLabel"), (path + "/ElectionActionTogglesHighlightContainer", "AgeTransform") };
         }
-        static (string Path, string Script)[] ElectionLocalPanel(string path) => new[] { (path, "ElectionLocalPanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel") };
+        // The local panel: each system's votes (a politics' gauge of its support so far and in the system, the system's
+        // representatives a politics, the electors' gauge, a graduation a system under the cursor, the previous and next system
+        // buttons), the systems' carousel and the galaxy overview of the identified systems (both blank placeholders: rendering).
+        static (string Path, string Script)[] ElectionLocalPanel(string path)
+        {
+            RegisterWindow("Gui/PoliticsCumulativeSupportGauge", "PoliticsCumulativeSupportGauge", ("Gauge", "ProgressGauge"),
+                ("Gauge/MainGauge", "AgeTransform"), ("Gauge/PositiveDiffGauge", "AgeTransform"), ("Gauge/NegativeDiffGauge", "AgeTransform"),
+                ("PoliticsIconImage", "AgePrimitiveImage"));
+            RegisterWindow("Gui/ElectionSystemGraduation", "AgeTransform+AgePrimitiveImage");
+            RegisterWindow("Gui/SystemRepresentativeItem", "Cyrotor.Unity.Framework.SystemRepresentativeItem+AgeTooltip", ("ClassIcon", "AgePrimitiveImage"), ("ProbabilityLabel", "AgePrimitiveLabel"));
+            // Beside its politics' support, the systems' carousel: its display and 3D view (a camera that draws nothing, blank
+            // materials and meshes, linear curves); and the galaxy overview, whose primitives' renderer draws nothing either.
+            PartValues["Gui/ElectionModalWindow/" + path + "/PoliticsSupportGroup"] = group =>
+            {
+                var panel = group.transform.parent.gameObject;
+                var view = Child(panel, "SystemsView");
+                view.AddComponent<Camera>();
+                var linear = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+                var blank = new Material("Blank") { name = "ElectorOverview" };
+                var systemsView = Script(view, "ElectorOverviewSystemsView", ("Origin", view.transform),
+                    ("CarouselParams", new ElectorOverviewSystemsView.CarouselParameters { MaxSystemCount = 5, SpreadAngle = 0.5f, Speed = 2f, ExitingSpeed = 2f,
+                        SmallMoveCurve = linear, LargeMoveCurve = linear, ScalingCurve = linear }),
+                    ("RenderingParams", new ElectorOverviewSystemsView.RenderingParameters { TextureSize = new Vector2(4f, 4f), ViewRadius = 1f, PlanetMat = blank,
+                        PlanetHighlighMat = blank, OrbitMat = blank, MothershipMat = blank, PlaceholderSunMaterial = blank, PlaceholderSunMesh = new Mesh(),
+                        PlaceholderPlanetMesh = new Mesh(), DetachedMothership = new(), AttachedMothership = new() }),
+                    ("HighlightParams", new ElectorOverviewSystemsView.HighlightParameters { Speed = 2f, FadeCurve = linear }));
+                Script(Part(Child(panel, "SystemsViewDisplay"), "AgePrimitiveTexture").gameObject, "ElectorOverviewDisplay", ("View", systemsView));
+                var galaxy = Child(panel, "GalaxyOverview");
+                var renderer = Script(galaxy, "GuiPrimitiveRendererManager");
+                Field(typeof(GuiPrimitiveRendererManager), "materials").SetValue(renderer, new[] { blank });
+                var overview = (ElectionGalaxyOverview)Part(galaxy, "ElectionGalaxyOverview");
+                overview.PrimitiveRenderer = (GuiPrimitiveRendererManager)renderer;
+                overview.CursorTransform = (AgeTransform)Part(Child(galaxy, "Cursor"), "AgeTransform+AgeModifierSet");
+                overview.GalaxyBackgroundImage = (AgePrimitiveImage)Part(Child(galaxy, "GalaxyBackgroundImage"), "AgePrimitiveImage");
+            };
+            return new[] { (path, "ElectionLocalPanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel"),
+                (path + "/PoliticsCumulativeSupportGaugePrefab", "Gui/PoliticsCumulativeSupportGauge"), (path + "/ElectionSystemGraduationPrefab", "Gui/ElectionSystemGraduation"),
+                (path + "/SystemRepresentativeItemPrefab", "Gui/SystemRepresentativeItem"), (path + "/PoliticsCumulativeSupportGaugesTable", "AgeTransform"),
+                (path + "/StarSystemNameLabel", "AgePrimitiveLabel"), (path + "/StarSystemIndexLabel", "AgePrimitiveLabel"), (path + "/SystemRepresentativeTable", "AgeTransform"),
+                (path + "/TotalElectorsValue", "AgePrimitiveLabel"), (path + "/PreviousRepresentativesGauge", "AgeTransform"), (path + "/SystemRepresentativesGauge", "AgeTransform"),
+                (path + "/RemainingRepresentativesGauge", "AgeTransform"), (path + "/ElectionSystemGraduationsTable", "AgeTransform"),
+                (path + "/ElectionSystemCursorModifierPosition", "AgeModifierPosition"), (path + "/PoliticsSupportGroup", "AgeTransform"),
+                (path + "/PreviousSystemButton", "AgeTransform+AgeControlButton"), (path + "/NextSystemButton", "AgeTransform+AgeControlButton") };
+        }
         static (string Path, string Script)[] ElectionFinalPanel(string path) => new[] { (path, "ElectionFinalPanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel") };
 
         static (string Path, string Script)[] QuestLoreGroup(string path) => new[] { (path, "QuestLoreGroup"), (path + "/QuestLoreSW", "AgeControlScrollView"),

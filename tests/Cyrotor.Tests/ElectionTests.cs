@@ -77,5 +77,78 @@ namespace Cyrotor.Tests
 				UnityEngine.Application.logMessageReceived -= listener;
 			}
 		}
+
+		// The window's second step, after the first step's Next: the player's systems' votes, a system at a time (its name and index, its
+		// representatives a politics, a gauge a politics that the senate offers), the next and previous system buttons going through
+		// them (off with a single system), while the AI's election has passed the step unseen; its Next validates the step and the
+		// election goes on to its result.
+		[Fact]
+		public void SecondStepGoesThroughTheSystemsVotes()
+		{
+			var errors = new System.Collections.Generic.List<string>();
+			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+			UnityEngine.Application.logMessageReceived += listener;
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			try
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
+				Empire empire = (Empire)Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
+				DepartmentOfDomesticAffairs domesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
+				for (int turn = 1; turn <= 3; turn++)
+					ResearchTests.EndTurn(client, turn);
+				ElectionModalWindow window = Gui.GuiService.GetWindow<ElectionModalWindow>();
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				int frames = 0;
+				PlayerLoop.Run(() => window.Visible || client.Game.Turn == 4 || ++frames > MaximumFrames);
+				PlayerLoop.RunFrame();
+				window.NextStepButton.OnActivateObject.SendMessage("OnNextStepCb", window.NextStepButton.gameObject);
+				ElectionLocalPanel panel = Assert.IsType<ElectionLocalPanel>(window.ElectionPanels[1]);
+				PlayerLoop.Run(() => panel.Visible || ++frames > MaximumFrames);
+				PlayerLoop.RunFrame();
+				Assert.Equal(new[] { false, true, false }, window.StepToggles.Select(toggle => toggle.State));
+				Assert.Equal(panel.gameObject, window.NextStepButton.OnActivateObject);
+				Election aiElection = client.Game.Empires.OfType<MajorEmpire>().Single(major => major != empire).GetAgency<DepartmentOfDomesticAffairs>().Election;
+				Assert.Equal(Election.ElectionProcessingState.Acknowledged, aiElection.CurrentElectionProcessingState);
+				ICouncilOwner[] systems = domesticAffairs.CouncilOwners.ToArray();
+				Assert.Equal(systems.Length > 1, panel.NextSystemButton.Enable);
+				Assert.Equal(systems.Length > 1, panel.PreviousSystemButton.Enable);
+				for (int index = 0; index < systems.Length; index++)
+				{
+					AssertShowsVotes(panel, systems, index);
+					panel.SendMessage("OnNextSystemCb", null);
+					PlayerLoop.Run(() => !panel.ElectionSystemCursorModifierPosition.IsRunning || ++frames > MaximumFrames);
+				}
+				AssertShowsVotes(panel, systems, 0);
+				panel.SendMessage("OnPreviousSystemCb", null);
+				PlayerLoop.RunFrame();
+				AssertShowsVotes(panel, systems, systems.Length - 1);
+				Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
+
+				// Its Next validates the step: the election goes on to its result.
+				Election election = domesticAffairs.Election;
+				window.NextStepButton.OnActivateObject.SendMessage("OnNextStepCb", window.NextStepButton.gameObject);
+				PlayerLoop.Run(() => election.CurrentElectionProcessingState >= Election.ElectionProcessingState.Done || ++frames > MaximumFrames);
+				Assert.Equal(Election.ElectionProcessingState.Done, election.CurrentElectionProcessingState);
+			}
+			finally
+			{
+				UnityEngine.Application.logMessageReceived -= listener;
+			}
+		}
+
+		// The local panel shows the system's name and its index among the systems, its representatives a politics, and a gauge a politics
+		// that the senate offers.
+		static void AssertShowsVotes(ElectionLocalPanel panel, ICouncilOwner[] systems, int index)
+		{
+			Assert.Equal(((ColonizedStarSystem)systems[index]).LocalizedName, panel.StarSystemNameLabel.Text);
+			Assert.Equal(string.Format("System {0} of {1}", Gui.HighlightText((index + 1).ToString()), Gui.HighlightText(systems.Length.ToString())),
+				panel.StarSystemIndexLabel.Text);
+			Assert.Equal(systems[index].GetCouncil().Representatives.GroupBy(representative => representative.Politics.Name.ToString())
+				.Select(group => group.Key + " " + group.Count()).OrderBy(text => text),
+				panel.SystemRepresentativeTable.GetChildren<Cyrotor.Unity.Framework.SystemRepresentativeItem>(true)
+				.Select(item => item.AgeTransform.AgeTooltip.Content + " " + item.ProbabilityLabel.Text).OrderBy(text => text));
+			Senate senate = panel.GetComponentInParent<ElectionModalWindow>().DepartmentOfDomesticAffairs.Senate;
+			Assert.Equal(senate.AvailablePolitics.Count, panel.PoliticsCumulativeSupportGaugesTable.GetChildren<PoliticsCumulativeSupportGauge>(true).Count());
+		}
 	}
 }
