@@ -172,6 +172,15 @@ namespace Cyrotor.Tests
 				Election aiElection = client.Game.Empires.OfType<MajorEmpire>().Single(major => major != empire).GetAgency<DepartmentOfDomesticAffairs>().Election;
 				Assert.Equal(Election.ElectionProcessingState.Acknowledged, aiElection.CurrentElectionProcessingState);
 				ICouncilOwner[] systems = domesticAffairs.CouncilOwners.ToArray();
+				// The home system's council, elected as the election began, shows its representatives a politics, and each politics'
+				// gauge its votes there (the first system: its votes alone, none before it).
+				Assert.Same(empire.GetAgency<DepartmentOfTheInterior>().HomeSystem, systems[0]);
+				Assert.NotEmpty(systems[0].GetCouncil().Representatives);
+				Assert.NotEmpty(panel.SystemRepresentativeTable.GetChildren<Cyrotor.Unity.Framework.SystemRepresentativeItem>(true));
+				Assert.Equal(Databases.GetDatabase<PoliticsDefinition>(false).GetValues()
+					.Select(politics => systems[0].GetCouncil().Representatives.Any(representative => representative.Politics == politics)),
+					panel.PoliticsCumulativeSupportGaugesTable.GetChildren<PoliticsCumulativeSupportGauge>()
+					.Select(gauge => !gauge.Gauge.MainGauge.Visible && gauge.Gauge.PositiveDiffGauge.Visible));
 				Assert.Equal(systems.Length > 1, panel.NextSystemButton.Enable);
 				Assert.Equal(systems.Length > 1, panel.PreviousSystemButton.Enable);
 				for (int index = 0; index < systems.Length; index++)
