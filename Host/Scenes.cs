@@ -2495,6 +2495,12 @@ namespace Host
             ["Gui/WinnerSenatorCard/SecondarySupportCircularGaugeModifierSet"] = Unfold("AgePrimitiveSector"),
             // The senate screen's pie chart, drawn in its viewport: the chart's own transform.
             ["Gui/SenateScreen/PoliticalAssemblyPanel/PoliticalSupportPieChart"] = chart => ((PieChart)chart).AgeTransform = chart.GetComponent<AgeTransform>(),
+            // The election window's next step button calls OnNextStepCb on the window (on the panel shown, as the window aims it); its skip
+            // button asks the window to skip.
+            ["Gui/ElectionModalWindow/NextStepButton"] = button => (((AgeControlButton)button).OnActivateObject, ((AgeControlButton)button).OnActivateMethod) =
+                (button.transform.parent.gameObject, "OnNextStepCb"),
+            ["Gui/ElectionModalWindow/SkipElectionButton"] = button => (((AgeControlButton)button).OnActivateObject, ((AgeControlButton)button).OnActivateMethod) =
+                (button.transform.parent.gameObject, "OnCloseScreenCb"),
             ["Gui/BattleSetupNotificationWindow/StartBattleReadyLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/MessageLabel"] = BlankFont,
             ["Gui/MessageBoxWindow/ValidateLabel"] = BlankFont,

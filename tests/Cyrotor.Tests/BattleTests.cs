@@ -296,7 +296,7 @@ namespace Cyrotor.Tests
 				for (int turn = client.Game.Turn + 1; turn <= lastTurn && !interior.ColonizedStarSystems.Any(item => item.Node == node); turn++)
 				{
 					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+					PlayerLoop.Run(() => Definitions.TurnBegun(client, turn) || ++frames > MaximumFrames);
 				}
 				Assert.Same(home, colony.SystemWhichInfluences);
 				Assert.Contains(interior.ColonizedStarSystems, item => item.Node == node);

@@ -137,7 +137,7 @@ namespace Cyrotor.Tests
 			for (int turn = client.Game.Turn + 1, last = client.Game.Turn + turns; turn <= last && !done(); turn++)
 			{
 				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-				PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				PlayerLoop.Run(() => Definitions.TurnBegun(client, turn) || ++frames > MaximumFrames);
 			}
 		}
 

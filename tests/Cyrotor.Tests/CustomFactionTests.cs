@@ -119,7 +119,7 @@ namespace Cyrotor.Tests
 				for (int turn = 1; turn <= 5; turn++)
 				{
 					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-					PlayerLoop.Run(() => (program.Client.Game.Turn == turn && program.Client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+					PlayerLoop.Run(() => Definitions.TurnBegun(program.Client, turn) || ++frames > MaximumFrames);
 				}
 				UnityEngine.Application.logMessageReceived -= listener;
 				Assert.Equal(5, program.Client.Game.Turn);

@@ -124,6 +124,22 @@ namespace Cyrotor.Tests
 			return response;
 		}
 
+		// Whether the turn given has begun on the client (its main state); meanwhile the player answers the election window that an
+		// election's turn shows as it ends (every three turns): its skip button, then OK in the message box that asks to confirm.
+		internal static bool TurnBegun(GameClient client, int turn)
+		{
+			ElectionModalWindow election = Gui.GuiService.GetWindow<ElectionModalWindow>(false);
+			if (election != null && election.Shown)
+			{
+				MessageBoxWindow box = Gui.GuiService.GetWindow<MessageBoxWindow>(false);
+				if (box.Shown)
+					box.SendMessage("OnValidateCb");
+				else
+					election.SkipElectionButton.OnActivateObject.SendMessage(election.SkipElectionButton.OnActivateMethod, election.SkipElectionButton.gameObject);
+			}
+			return client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main;
+		}
+
 		// The program's command line as the application reads it (EndlessSpace2Application.CommandLineArguments), parsed from these
 		// arguments; none: parsed again from the process's own.
 		internal static void CommandLine(params string[] arguments)

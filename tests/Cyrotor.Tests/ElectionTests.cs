@@ -137,5 +137,55 @@ namespace Cyrotor.Tests
 				UnityEngine.Application.logMessageReceived -= listener;
 			}
 		}
+
+		// The skip button asks for confirmation; OK closes the window and the election runs headless with the default action.
+		[Fact]
+		public void PlayerSkipsTheElection()
+		{
+			var errors = new System.Collections.Generic.List<string>();
+			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+			UnityEngine.Application.logMessageReceived += listener;
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			try
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
+				Election election = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>().Election;
+				Senate senate = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>().Senate;
+				Assert.Equal(3, senate.GetNextElectionInfo().Turn);
+				for (int turn = 1; turn <= 3; turn++)
+					ResearchTests.EndTurn(client, turn);
+
+				// Turn 3's end: the election window shows; its skip button asks for confirmation.
+				ElectionModalWindow window = Gui.GuiService.GetWindow<ElectionModalWindow>();
+				MessageBoxWindow box = Gui.GuiService.GetWindow<MessageBoxWindow>();
+				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
+				int frames = 0;
+				PlayerLoop.Run(() => window.Shown || ++frames > MaximumFrames);
+				Assert.True(window.Shown);
+				Assert.Equal(Election.ElectionMode.Interactive, election.Mode);
+				AgeControlButton skip = window.SkipElectionButton;
+				skip.OnActivateObject.SendMessage(skip.OnActivateMethod, skip.gameObject);
+				PlayerLoop.Run(() => box.Shown || ++frames > MaximumFrames);
+				Assert.Equal("Skip the election? It runs on its own with the default action.", Gui.Localize(box.Message));
+				Assert.True(window.Shown);
+
+				// OK: the window closes, the election runs headless with the default action and seats its senators; turn 4 begins.
+				box.SendMessage("OnValidateCb");
+				PlayerLoop.Run(() => (client.Game.Turn == 4 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				Assert.Equal(4, client.Game.Turn);
+				Assert.False(window.Visible);
+				Assert.Equal(Election.ElectionMode.Headless, election.Mode);
+				Assert.Equal(Election.ElectionProcessingState.Acknowledged, election.CurrentElectionProcessingState);
+				Assert.Equal("ElectionActionDefault", election.ElectionActionInfo.SelectedAction.Name.ToString());
+				Assert.Equal(1f, senate.GetPropertyValue(SimulationProperties.Senate.ElectionCount));
+				Assert.Equal(new[] { "Politics01", "Politics02" }, senate.Senators.Select(senator => senator.Politics.Name.ToString()).ToArray());
+				// No error but Gamesight's.
+				Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
+			}
+			finally
+			{
+				UnityEngine.Application.logMessageReceived -= listener;
+			}
+		}
 	}
 }

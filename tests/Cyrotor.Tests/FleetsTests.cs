@@ -61,7 +61,7 @@ namespace Cyrotor.Tests
 				for (int turn = 1; turn <= Turns && fleet.Position.NodePosition != target.NodePosition; turn++)
 				{
 					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+					PlayerLoop.Run(() => Definitions.TurnBegun(client, turn) || ++frames > MaximumFrames);
 				}
 
 				Assert.Equal(target.NodePosition, fleet.Position.NodePosition);

@@ -197,7 +197,7 @@ namespace Cyrotor.Tests
 				Assert.False(selection.Visible);
 				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
 				frames = 0;
-				PlayerLoop.Run(() => (client.Game.Turn == 4 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+				PlayerLoop.Run(() => Definitions.TurnBegun(client, 4) || ++frames > MaximumFrames);
 				// The player picks the hero's card in the selection window and validates; the hero is assigned to the assignation.
 				void Choose(HeroDetailedCard card, IHeroAssignation assignation)
 				{

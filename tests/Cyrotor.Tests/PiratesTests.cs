@@ -33,7 +33,7 @@ namespace Cyrotor.Tests
 				for (int turn = 1; turn <= Turns && !pirates.GetAgency<DepartmentOfDefense>().Fleets.Any(); turn++)
 				{
 					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+					PlayerLoop.Run(() => Definitions.TurnBegun(client, turn) || ++frames > MaximumFrames);
 				}
 
 				// A lair near each major empire, each with its fleet.

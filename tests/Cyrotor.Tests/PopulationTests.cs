@@ -204,7 +204,7 @@ namespace Cyrotor.Tests
 				for (int turn = 3; turn <= 6 && !ship.Destroyed; turn++)
 				{
 					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-					PlayerLoop.Run(() => ship.Destroyed || ((colonyPopulationBefore = colony.PopulationCount) >= 0 && client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+					PlayerLoop.Run(() => ship.Destroyed || ((colonyPopulationBefore = colony.PopulationCount) >= 0 && Definitions.TurnBegun(client, turn)) || ++frames > MaximumFrames);
 				}
 				Assert.True(ship.Destroyed);
 				Assert.DoesNotContain(ship, defense.Fleets);

@@ -133,7 +133,7 @@ namespace Cyrotor.Tests
 		{
 			Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
 			int frames = 0;
-			PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+			PlayerLoop.Run(() => Definitions.TurnBegun(client, turn) || ++frames > MaximumFrames);
 			Assert.Equal(turn, client.Game.Turn);
 		}
 	}

@@ -37,7 +37,7 @@ namespace Cyrotor.Tests
 				for (int turn = client.Game.Turn + 1; turn <= Turns && fleet.Position.NodePosition != target.NodePosition; turn++)
 				{
 					Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-					PlayerLoop.Run(() => (client.Game.Turn == turn && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
+					PlayerLoop.Run(() => Definitions.TurnBegun(client, turn) || ++frames > MaximumFrames);
 				}
 				Assert.True(target.Exploration.GetState(empire) >= EntityExploration.State.Explored);
 				Assert.False(target.DiscoveryStatuses[empire.Index]);
