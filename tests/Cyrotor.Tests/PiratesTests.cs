@@ -126,8 +126,9 @@ namespace Cyrotor.Tests
 				Assert.Equal(PostOrderResponse.Processed, Definitions.Post(other.PlayerControllers.Client, new OrderCancelAttackSystemPirateDiplomaticAction(other.Index, empire.Index, target.ActivePirateMark.Id), MaximumFrames));
 				UnityEngine.Application.logMessageReceived += listener;
 				PlayerLoop.Run(() => client.CurrentState is GameClientState_Turn_Main || ++frames > MaximumFrames);
+				int next = client.Game.Turn + 1;
 				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-				PlayerLoop.Run(() => Gui.GuiNotificationService.GetNotification<NotificationPirateMissionReport>() != null || ++frames > MaximumFrames);
+				PlayerLoop.Run(() => (Definitions.TurnBegun(client, next) && Gui.GuiNotificationService.GetNotification<NotificationPirateMissionReport>() != null) || ++frames > MaximumFrames);
 				GuiNotification report = Gui.GuiNotificationService.GetNotification<NotificationPirateMissionReport>();
 				Gui.GuiNotificationService.ToggleGuiNotification(report);
 				PirateMissionReportNotificationWindow reportWindow = Gui.GuiService.GetWindow<PirateMissionReportNotificationWindow>();
