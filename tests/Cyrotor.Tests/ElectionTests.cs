@@ -11,11 +11,15 @@ namespace Cyrotor.Tests
 	{
 		const int MaximumFrames = 20000;
 
-		// The window's first step: a candidate card a politics that the senate offers, the one with the most support chosen, and the
-		// election actions' toggles, the default one on; the player picks the other candidate, whose laws the panel lists, and the
-		// campaign, whose cost Next pays as it posts the action and the politics, and the election goes on.
+		// The window's steps to the seated senators. The first step: a candidate card a politics that the senate offers, the one with
+		// the most support chosen, and the election actions' toggles, the default one on; the player picks the other candidate, whose
+		// laws the panel lists, and the campaign, whose cost Next pays as it posts the action and the politics. The second step: the
+		// player's systems' votes, a system at a time (its name and index, its representatives a politics, a gauge a politics that the
+		// senate offers), the next and previous system buttons going through them (off with a single system), while the AI's election
+		// has passed the step unseen. The last step (Finish) shows a card a senator that the senate seats after the election; Finish
+		// acknowledges the election and closes the window, and turn 4 begins.
 		[Fact]
-		public void FirstStepShowsCandidatesAndPostsTheChosenAction()
+		public void PlayerStepsThroughTheElectionToTheSeatedSenators()
 		{
 			var errors = new System.Collections.Generic.List<string>();
 			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
@@ -28,12 +32,13 @@ namespace Cyrotor.Tests
 				DepartmentOfDomesticAffairs domesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
 				Senate senate = domesticAffairs.Senate;
 				Assert.Equal(3, senate.GetNextElectionInfo().Turn);
-				ResearchTests.EndTurn(client, 1);
-				ResearchTests.EndTurn(client, 2);
-				ResearchTests.EndTurn(client, 3);
+				for (int turn = 1; turn <= 3; turn++)
+					ResearchTests.EndTurn(client, turn);
+				Senator[] senatorsBefore = senate.Senators.ToArray();
 
 				// Turn 3 ends: the window shows its first step.
 				ElectionModalWindow window = Gui.GuiService.GetWindow<ElectionModalWindow>();
+				void Next() => window.NextStepButton.OnActivateObject.SendMessage("OnNextStepCb", window.NextStepButton.gameObject);
 				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
 				int frames = 0;
 				PlayerLoop.Run(() => window.Visible || client.Game.Turn == 4 || ++frames > MaximumFrames);
@@ -41,77 +46,59 @@ namespace Cyrotor.Tests
 				Assert.True(window.Visible, string.Join("\n", errors));
 				Assert.Equal(new[] { true, false, false }, window.StepToggles.Select(toggle => toggle.State));
 				Assert.Equal("%ElectionNextStepTitle", window.NextStepButton.GetComponentInChildren<AgePrimitiveLabel>().Text);
-				ElectionBeforePanel panel = Assert.IsType<ElectionBeforePanel>(window.ElectionPanels[0]);
-				Assert.Equal(panel.gameObject, window.NextStepButton.OnActivateObject);
-				CandidateCard[] cards = panel.CandidateCardsTable.GetChildren<CandidateCard>(true).ToArray();
-				Assert.Equal(senate.AvailablePolitics, cards.Select(card => card.GuiPolitics.PoliticsDefinition));
+				ElectionBeforePanel before = Assert.IsType<ElectionBeforePanel>(window.ElectionPanels[0]);
+				Assert.Equal(before.gameObject, window.NextStepButton.OnActivateObject);
+				CandidateCard[] candidates = before.CandidateCardsTable.GetChildren<CandidateCard>(true).ToArray();
+				Assert.Equal(senate.AvailablePolitics, candidates.Select(card => card.GuiPolitics.PoliticsDefinition));
 				float Support(CandidateCard card) => card.GuiPolitics.Senator.GetPropertyValue(SimulationProperties.Senator.Support);
-				CandidateCard chosen = cards.OrderByDescending(Support).First();
-				Assert.Same(chosen, panel.SelectedCandidateCard);
-				Assert.Equal(cards.Select(card => card == chosen), cards.Select(card => card.Toggle.State));
-				ElectionActionToggle[] toggles = panel.ElectionActionTogglesTable.GetChildren<ElectionActionToggle>(true).ToArray();
+				CandidateCard chosen = candidates.OrderByDescending(Support).First();
+				Assert.Same(chosen, before.SelectedCandidateCard);
+				Assert.Equal(candidates.Select(card => card == chosen), candidates.Select(card => card.Toggle.State));
+				ElectionActionToggle[] toggles = before.ElectionActionTogglesTable.GetChildren<ElectionActionToggle>(true).ToArray();
 				Assert.Equal(new[] { "ElectionActionDefault", "ElectionActionCampaign" }, toggles.Select(toggle => toggle.ElectionActionDefinition.Name.ToString()));
 				Assert.Equal(new[] { true, false }, toggles.Select(toggle => toggle.Toggle.State));
 
 				// The other candidate and the campaign chosen, Next posts them: the campaign's ten money are paid and the election goes on.
-				CandidateCard other = cards.Single(card => card != chosen);
+				CandidateCard other = candidates.Single(card => card != chosen);
 				other.SendMessage("OnToggleCb", null);
 				toggles[1].SendMessage("OnToggleCb", null);
 				PlayerLoop.RunFrame();
 				Assert.Equal(new[] { false, true }, toggles.Select(toggle => toggle.Toggle.State));
 				Assert.Equal(other.GuiPolitics.PoliticsDefinition.LawDefinitions.Select(law => law.Name),
-					panel.PoliticsLawsTable.GetChildren<LawCard>(true).Select(card => card.GuiLaw.Name));
+					before.PoliticsLawsTable.GetChildren<LawCard>(true).Select(card => card.GuiLaw.Name));
 				float money = empire.GetPropertyValue(SimulationProperties.Empire.BankAccount);
-				window.NextStepButton.OnActivateObject.SendMessage("OnNextStepCb", window.NextStepButton.gameObject);
-				Election election = domesticAffairs.Election;
-				frames = 0;
-				PlayerLoop.Run(() => election.CurrentElectionProcessingState > Election.ElectionProcessingState.SelectingElectionAction || ++frames > MaximumFrames);
-				Assert.True(election.CurrentElectionProcessingState > Election.ElectionProcessingState.SelectingElectionAction);
-				Assert.Equal("ElectionActionCampaign", election.ElectionActionInfo.SelectedAction.Name.ToString());
-				Assert.Same(other.GuiPolitics.PoliticsDefinition, election.ElectionActionInfo.SelectedPolitics);
-				Assert.Equal(money - 10f, empire.GetPropertyValue(SimulationProperties.Empire.BankAccount));
-				Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
-			}
-			finally
-			{
-				UnityEngine.Application.logMessageReceived -= listener;
-			}
-		}
-
-		// The window's steps to the seated senators: Next on the first step, the second's Next through the systems' votes, then the last
-		// step (Finish) shows a card a senator that the senate seats after the election; Finish acknowledges the election and closes the
-		// window, and turn 4 begins.
-		[Fact]
-		public void PlayerStepsThroughTheElectionToTheSeatedSenators()
-		{
-			var errors = new System.Collections.Generic.List<string>();
-			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
-			UnityEngine.Application.logMessageReceived += listener;
-			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
-			try
-			{
-				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
-				DepartmentOfDomesticAffairs domesticAffairs = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
-				Senate senate = domesticAffairs.Senate;
-				ResearchTests.EndTurn(client, 1);
-				ResearchTests.EndTurn(client, 2);
-				ResearchTests.EndTurn(client, 3);
-				Senator[] senatorsBefore = senate.Senators.ToArray();
-				ElectionModalWindow window = Gui.GuiService.GetWindow<ElectionModalWindow>();
-				ElectionFinalPanel final = Assert.IsType<ElectionFinalPanel>(window.ElectionPanels[2]);
-				void Next() => window.NextStepButton.OnActivateObject.SendMessage("OnNextStepCb", window.NextStepButton.gameObject);
-				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-				int frames = 0;
-				PlayerLoop.Run(() => window.Visible || ++frames > MaximumFrames);
-				PlayerLoop.RunFrame();
-				Assert.Equal(0, window.Step);
+				PoliticsDefinition otherPolitics = other.GuiPolitics.PoliticsDefinition;
 				Next();
-				PlayerLoop.Run(() => window.Step == 1 || ++frames > MaximumFrames);
+
+				// The second step: the systems' votes.
+				Election election = domesticAffairs.Election;
+				ElectionLocalPanel local = Assert.IsType<ElectionLocalPanel>(window.ElectionPanels[1]);
+				PlayerLoop.Run(() => local.Visible || ++frames > MaximumFrames);
 				PlayerLoop.RunFrame();
-				Assert.Equal(window.ElectionPanels[1].gameObject, window.NextStepButton.OnActivateObject);
+				Assert.Equal("ElectionActionCampaign", election.ElectionActionInfo.SelectedAction.Name.ToString());
+				Assert.Same(otherPolitics, election.ElectionActionInfo.SelectedPolitics);
+				Assert.Equal(money - 10f, empire.GetPropertyValue(SimulationProperties.Empire.BankAccount));
+				Assert.Equal(new[] { false, true, false }, window.StepToggles.Select(toggle => toggle.State));
+				Assert.Equal(local.gameObject, window.NextStepButton.OnActivateObject);
+				Election aiElection = client.Game.Empires.OfType<MajorEmpire>().Single(major => major != empire).GetAgency<DepartmentOfDomesticAffairs>().Election;
+				Assert.Equal(Election.ElectionProcessingState.Acknowledged, aiElection.CurrentElectionProcessingState);
+				ICouncilOwner[] systems = domesticAffairs.CouncilOwners.ToArray();
+				Assert.Equal(systems.Length > 1, local.NextSystemButton.Enable);
+				Assert.Equal(systems.Length > 1, local.PreviousSystemButton.Enable);
+				for (int index = 0; index < systems.Length; index++)
+				{
+					AssertShowsVotes(local, systems, index);
+					local.SendMessage("OnNextSystemCb", null);
+					PlayerLoop.Run(() => !local.ElectionSystemCursorModifierPosition.IsRunning || ++frames > MaximumFrames);
+				}
+				AssertShowsVotes(local, systems, 0);
+				local.SendMessage("OnPreviousSystemCb", null);
+				PlayerLoop.RunFrame();
+				AssertShowsVotes(local, systems, systems.Length - 1);
 				Next();
 
 				// The last step: Finish, no skip, a card a seated senator.
+				ElectionFinalPanel final = Assert.IsType<ElectionFinalPanel>(window.ElectionPanels[2]);
 				PlayerLoop.Run(() => window.Step == 2 || ++frames > MaximumFrames);
 				PlayerLoop.RunFrame();
 				Assert.Equal(new[] { false, false, true }, window.StepToggles.Select(toggle => toggle.State));
@@ -120,14 +107,14 @@ namespace Cyrotor.Tests
 				Assert.Equal(final.gameObject, window.NextStepButton.OnActivateObject);
 				WinnerSenatorCard[] cards = final.WinnerSenatorCardsTable.GetChildren<WinnerSenatorCard>(true).ToArray();
 				Assert.Equal(senate.Senators, cards.Select(card => card.Senator));
-				// The panel's keys have their texts: the cards' experience, the default action's lack of outcome.
-				Assert.DoesNotContain(cards, card => card.ExperienceTooltip.Content.StartsWith("%"));
-				Assert.Equal("No election action was taken.", final.NoActionOutcomesLabel.AgeTransform.AgeTooltip.Content);
 				Assert.DoesNotContain(senate.Senators, senator => senatorsBefore.Contains(senator));
+				// The panel's keys have their texts: the cards' experience, the campaign's lack of outcome.
+				Assert.DoesNotContain(cards, card => card.ExperienceTooltip.Content.StartsWith("%"));
+				Assert.Equal("Campaign had no outcome.", final.NoActionOutcomesLabel.AgeTransform.AgeTooltip.Content);
 
 				// Finish acknowledges the election and closes the window; turn 4 begins.
 				Next();
-				Assert.Equal(Election.ElectionProcessingState.Acknowledged, domesticAffairs.Election.CurrentElectionProcessingState);
+				Assert.Equal(Election.ElectionProcessingState.Acknowledged, election.CurrentElectionProcessingState);
 				PlayerLoop.Run(() => (client.Game.Turn == 4 && client.CurrentState is GameClientState_Turn_Main) || ++frames > MaximumFrames);
 				Assert.False(window.Visible);
 				Assert.Equal(4, client.Game.Turn);
@@ -183,64 +170,6 @@ namespace Cyrotor.Tests
 				Assert.Equal(new[] { "Politics01", "Politics02" }, senate.Senators.Select(senator => senator.Politics.Name.ToString()).ToArray());
 				// No error but Gamesight's.
 				Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
-			}
-			finally
-			{
-				UnityEngine.Application.logMessageReceived -= listener;
-			}
-		}
-
-		// The window's second step, after the first step's Next: the player's systems' votes, a system at a time (its name and index, its
-		// representatives a politics, a gauge a politics that the senate offers), the next and previous system buttons going through
-		// them (off with a single system), while the AI's election has passed the step unseen; its Next validates the step and the
-		// election goes on to its result.
-		[Fact]
-		public void SecondStepGoesThroughTheSystemsVotes()
-		{
-			var errors = new System.Collections.Generic.List<string>();
-			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
-			UnityEngine.Application.logMessageReceived += listener;
-			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
-			try
-			{
-				GameClient client = program.NewSingleGame(MaximumFrames, FleetsTests.GalaxySeed);
-				Empire empire = (Empire)Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
-				DepartmentOfDomesticAffairs domesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
-				for (int turn = 1; turn <= 3; turn++)
-					ResearchTests.EndTurn(client, turn);
-				ElectionModalWindow window = Gui.GuiService.GetWindow<ElectionModalWindow>();
-				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
-				int frames = 0;
-				PlayerLoop.Run(() => window.Visible || client.Game.Turn == 4 || ++frames > MaximumFrames);
-				PlayerLoop.RunFrame();
-				window.NextStepButton.OnActivateObject.SendMessage("OnNextStepCb", window.NextStepButton.gameObject);
-				ElectionLocalPanel panel = Assert.IsType<ElectionLocalPanel>(window.ElectionPanels[1]);
-				PlayerLoop.Run(() => panel.Visible || ++frames > MaximumFrames);
-				PlayerLoop.RunFrame();
-				Assert.Equal(new[] { false, true, false }, window.StepToggles.Select(toggle => toggle.State));
-				Assert.Equal(panel.gameObject, window.NextStepButton.OnActivateObject);
-				Election aiElection = client.Game.Empires.OfType<MajorEmpire>().Single(major => major != empire).GetAgency<DepartmentOfDomesticAffairs>().Election;
-				Assert.Equal(Election.ElectionProcessingState.Acknowledged, aiElection.CurrentElectionProcessingState);
-				ICouncilOwner[] systems = domesticAffairs.CouncilOwners.ToArray();
-				Assert.Equal(systems.Length > 1, panel.NextSystemButton.Enable);
-				Assert.Equal(systems.Length > 1, panel.PreviousSystemButton.Enable);
-				for (int index = 0; index < systems.Length; index++)
-				{
-					AssertShowsVotes(panel, systems, index);
-					panel.SendMessage("OnNextSystemCb", null);
-					PlayerLoop.Run(() => !panel.ElectionSystemCursorModifierPosition.IsRunning || ++frames > MaximumFrames);
-				}
-				AssertShowsVotes(panel, systems, 0);
-				panel.SendMessage("OnPreviousSystemCb", null);
-				PlayerLoop.RunFrame();
-				AssertShowsVotes(panel, systems, systems.Length - 1);
-				Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
-
-				// Its Next validates the step: the election goes on to its result.
-				Election election = domesticAffairs.Election;
-				window.NextStepButton.OnActivateObject.SendMessage("OnNextStepCb", window.NextStepButton.gameObject);
-				PlayerLoop.Run(() => election.CurrentElectionProcessingState >= Election.ElectionProcessingState.Done || ++frames > MaximumFrames);
-				Assert.Equal(Election.ElectionProcessingState.Done, election.CurrentElectionProcessingState);
 			}
 			finally
 			{
