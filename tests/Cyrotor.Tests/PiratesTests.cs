@@ -122,15 +122,15 @@ namespace Cyrotor.Tests
 				Assert.Equal(0f, empire.GetPropertyValue("PirateMarksStock"));
 
 				// The other major buys the player's mark off, as its label's buyout posts it: the mark ends with the turn, and the player
-				// reads its mission's report in its window, with no error.
+				// reads its mission's report in its window, which pops up as the next turn begins (the election that the turn's end holds
+				// skipped), with no error.
 				Assert.Equal(PostOrderResponse.Processed, Definitions.Post(other.PlayerControllers.Client, new OrderCancelAttackSystemPirateDiplomaticAction(other.Index, empire.Index, target.ActivePirateMark.Id), MaximumFrames));
 				UnityEngine.Application.logMessageReceived += listener;
 				PlayerLoop.Run(() => client.CurrentState is GameClientState_Turn_Main || ++frames > MaximumFrames);
 				int next = client.Game.Turn + 1;
 				Assert.True(Services.GetService<IEndTurnService>().TryToEndTurn());
 				PlayerLoop.Run(() => (Definitions.TurnBegun(client, next) && Gui.GuiNotificationService.GetNotification<NotificationPirateMissionReport>() != null) || ++frames > MaximumFrames);
-				GuiNotification report = Gui.GuiNotificationService.GetNotification<NotificationPirateMissionReport>();
-				Gui.GuiNotificationService.ToggleGuiNotification(report);
+				Assert.Same(Gui.GuiNotificationService.GetNotification<NotificationPirateMissionReport>(), Gui.GuiNotificationService.CurrentGuiNotification);
 				PirateMissionReportNotificationWindow reportWindow = Gui.GuiService.GetWindow<PirateMissionReportNotificationWindow>();
 				AgePrimitiveLabel reportTitle = reportWindow.transform.Find("NotificationTitle").GetComponent<AgePrimitiveLabel>();
 				PlayerLoop.Run(() => (reportWindow.Visible && reportTitle.Text.Length > 0) || ++frames > MaximumFrames);
