@@ -1408,13 +1408,10 @@ namespace Host
             RegisterWindow("Gui/EffectLine", "AgePrimitiveLabel");
             RegisterWindow("Gui/PoliticalSupportLine", "PoliticalSupportLine", ("TitleLabel", "AgePrimitiveLabel"), ("SupportLabel", "AgePrimitiveLabel"),
                 ("HoverArea", "AgeControlButton"), ("Tooltip", "AgeTooltip"));
-            RegisterWindow("Gui/SenatorCard", "SenatorCard", ("MainGroup", "AgeTransform"), ("NoSkillsLabel", "AgePrimitiveLabel"),
+            RegisterWindow("Gui/SenatorCard", "SenatorCard", new[] { ("MainGroup", "AgeTransform"), ("NoSkillsLabel", "AgePrimitiveLabel"),
                 ("NoMatchingHeroLabel", "AgePrimitiveLabel"), ("SenatorSkillsTable", "AgeTransform"), ("HoverArea", "AgeControlHoverArea"), ("LockedGroup", "AgeTransform"),
-                ("LockIcon", "AgePrimitiveImage"), ("EmptyGroup", "AgeTransform"), ("EmptyIcon", "AgePrimitiveImage"), ("HighlightTarget", "GuiHighlightShapeTarget"),
-                ("SenatorImage", "AgePrimitiveImage"), ("PortraitTooltip", "AgeTooltip"), ("PoliticsTooltip", "AgeTooltip"), ("ExperienceTooltip", "AgeTooltip"),
-                ("PoliticsNameLabel", "AgePrimitiveLabel"), ("PoliticsExperienceLabel", "AgePrimitiveLabel"), ("PoliticsExperienceGaugeBackground", "AgeTransform"),
-                ("PoliticsExperienceGauge", "AgeTransform"), ("ExperienceMarkersGroup", "AgeTransform"), ("HeroExperienceGroup", "AgeTransform"),
-                ("ExperienceGauge", "ProgressCircularGauge"), ("LevelLabel", "AgePrimitiveLabel"), ("AnimatedPortraitDisplay", "AnimatedPortraitDisplay"));
+                ("LockIcon", "AgePrimitiveImage"), ("EmptyGroup", "AgeTransform"), ("EmptyIcon", "AgePrimitiveImage"), ("HighlightTarget", "GuiHighlightShapeTarget") }
+                .Concat(SenatorBaseCardParts).Append(("ExperienceMarkersGroup", "AgeTransform")).ToArray());
             RegisterWindow("Gui/LawCard", "LawCard", ("Toggle", "AgeControlToggle"), ("DoubleClickButton", "AgeControlButton"), ("IconGroup", "AgeTransform"),
                 ("LawIcon", "AgePrimitiveImage"), ("TitleGroup", "AgeTransform"), ("LawShortTitle", "AgePrimitiveLabel"), ("UnsupportedForeground", "AgeTransform"),
                 ("BannerGroup", "AgeTransform"), ("PoliticsIcon", "AgePrimitiveImage"), ("ForcedLawFrame", "AgeTransform"), ("ForcedLawIcon", "AgePrimitiveImage+AgeTooltip"),
@@ -2194,17 +2191,20 @@ namespace Host
             (path + "/PanelAnimator", "AgeTransform+AgeModifierSet"), (path + "/TitleGroup", "AgeTransform"), (path + "/TitleLabel", "AgePrimitiveLabel"),
             (path + "/ConstructibleTable", "AgeTransform"), (path + "/ConstructiblePrefab", "Gui/StarSystemConstructibleItem") };
 
+        // A senator card's parts (SenatorBaseCard's: its portrait, politics and experience), which the senate's, the candidates' and the
+        // seated senators' cards hold.
+        static readonly (string Path, string Script)[] SenatorBaseCardParts = { ("SenatorImage", "AgePrimitiveImage"), ("PortraitTooltip", "AgeTooltip"),
+            ("PoliticsTooltip", "AgeTooltip"), ("ExperienceTooltip", "AgeTooltip"), ("PoliticsNameLabel", "AgePrimitiveLabel"), ("PoliticsExperienceLabel", "AgePrimitiveLabel"),
+            ("PoliticsExperienceGaugeBackground", "AgeTransform"), ("PoliticsExperienceGauge", "AgeTransform"), ("HeroExperienceGroup", "AgeTransform"),
+            ("ExperienceGauge", "ProgressCircularGauge"), ("LevelLabel", "AgePrimitiveLabel"), ("AnimatedPortraitDisplay", "AnimatedPortraitDisplay") };
+
         // The election window's panels, under the path given: the election action and candidate, the systems' votes, the seated senators.
         // The before panel: a candidate card a politics, the election actions' toggles, the chosen politics' laws (Gui/LawCard), the
         // empire's money and influence.
         static (string Path, string Script)[] ElectionBeforePanel(string path)
         {
-            RegisterWindow("Gui/CandidateCard", "CandidateCard", ("Toggle", "AgeControlToggle"), ("NameLabel", "AgePrimitiveLabel"),
-                ("SurveySupportLabel", "AgePrimitiveLabel"), ("HighlightTarget", "GuiHighlightShapeTarget"), ("SenatorImage", "AgePrimitiveImage"),
-                ("PortraitTooltip", "AgeTooltip"), ("PoliticsTooltip", "AgeTooltip"), ("ExperienceTooltip", "AgeTooltip"), ("PoliticsNameLabel", "AgePrimitiveLabel"),
-                ("PoliticsExperienceLabel", "AgePrimitiveLabel"), ("PoliticsExperienceGaugeBackground", "AgeTransform"), ("PoliticsExperienceGauge", "AgeTransform"),
-                ("HeroExperienceGroup", "AgeTransform"), ("ExperienceGauge", "ProgressCircularGauge"), ("LevelLabel", "AgePrimitiveLabel"),
-                ("AnimatedPortraitDisplay", "AnimatedPortraitDisplay"));
+            RegisterWindow("Gui/CandidateCard", "CandidateCard", new[] { ("Toggle", "AgeControlToggle"), ("NameLabel", "AgePrimitiveLabel"),
+                ("SurveySupportLabel", "AgePrimitiveLabel"), ("HighlightTarget", "GuiHighlightShapeTarget") }.Concat(SenatorBaseCardParts).ToArray());
             return new[] { (path, "ElectionBeforePanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel"), (path + "/CandidateCardPrefab", "Gui/CandidateCard"),
                 (path + "/ElectionActionTogglePrefab", "Gui/ElectionActionToggle"), (path + "/CandidateCardsTable", "AgeTransform"),
                 (path + "/ElectionActionsGroup", "AgeTransform"), (path + "/ElectionActionTogglesTable", "AgeTransform"), (path + "/PoliticsLawsGroup", "AgeTransform"),
@@ -2261,13 +2261,9 @@ namespace Host
         {
             // A seated senator's card: its politics, experience and portrait (a senator card's), its support's gauges (the second, the
             // votes redirected to it, grows after the first) and the redirected votes; an action outcome's line.
-            RegisterWindow("Gui/WinnerSenatorCard", "WinnerSenatorCard", ("SenatorImage", "AgePrimitiveImage"), ("PortraitTooltip", "AgeTooltip"),
-                ("PoliticsTooltip", "AgeTooltip"), ("ExperienceTooltip", "AgeTooltip"), ("PoliticsNameLabel", "AgePrimitiveLabel"), ("PoliticsExperienceLabel", "AgePrimitiveLabel"),
-                ("PoliticsExperienceGaugeBackground", "AgeTransform"), ("PoliticsExperienceGauge", "AgeTransform"), ("HeroExperienceGroup", "AgeTransform"),
-                ("ExperienceGauge", "ProgressCircularGauge"), ("LevelLabel", "AgePrimitiveLabel"), ("AnimatedPortraitDisplay", "AnimatedPortraitDisplay"),
-                ("NameTooltip", "AgeTooltip"), ("PoliticsIconImage", "AgePrimitiveImage"), ("PoliticsExperienceGaugeGain", "AgeTransform"),
+            RegisterWindow("Gui/WinnerSenatorCard", "WinnerSenatorCard", SenatorBaseCardParts.Concat(new[] { ("NameTooltip", "AgeTooltip"), ("PoliticsIconImage", "AgePrimitiveImage"), ("PoliticsExperienceGaugeGain", "AgeTransform"),
                 ("SupportCircularGaugeModifierSet", "AgeModifierSet+AgePrimitiveSector"), ("SecondarySupportCircularGaugeModifierSet", "AgeModifierSet+AgePrimitiveSector"),
-                ("AdditionalPoliticsGroup", "AgeTransform+AgeModifierSet"), ("AdditionalPoliticsLine", "AgePrimitiveLineRadial"), ("AdditionalPoliticsContainer", "AgeTransform"));
+                ("AdditionalPoliticsGroup", "AgeTransform+AgeModifierSet"), ("AdditionalPoliticsLine", "AgePrimitiveLineRadial"), ("AdditionalPoliticsContainer", "AgeTransform") }).ToArray());
             RegisterWindow("Gui/ElectionActionOutcomeLine", "ElectionActionOutcomeLine", ("OutcomeTitleLabel", "AgePrimitiveLabel"));
             return new[] { (path, "ElectionFinalPanel"), (path + "/PanelTitleLabel", "AgePrimitiveLabel"), (path + "/WinnerSenatorCardsTable", "AgeTransform"),
                 (path + "/WinnerSenatorCardPrefab", "Gui/WinnerSenatorCard"), (path + "/UnlockedLawsGroup", "AgeTransform"), (path + "/NoNewLawsLabel", "AgePrimitiveLabel"),
