@@ -2534,6 +2534,8 @@ namespace Host
             ["Gui/WinnerSenatorCard/SecondarySupportCircularGaugeModifierSet"] = Unfold("AgePrimitiveSector"),
             // The senate screen's pie chart, drawn in its viewport: the chart's own transform.
             ["Gui/SenateScreen/PoliticalAssemblyPanel/PoliticalSupportPieChart"] = chart => ((PieChart)chart).AgeTransform = chart.GetComponent<AgeTransform>(),
+            // Its 3D chart's four layer elevations, which its renderer reads (Origins[0] to [3]), all at the chart's plane.
+            ["Gui/SenateScreen/PoliticalAssemblyPanel/PoliticalSupportPieChart/PieChart3D"] = chart => ((Senate3DPieChart)chart).PieChartParams.Origins = new float[4],
             // The election window's next step button calls OnNextStepCb on the window (on the panel shown, as the window aims it); its skip
             // button asks the window to skip.
             ["Gui/ElectionModalWindow/NextStepButton"] = button => (((AgeControlButton)button).OnActivateObject, ((AgeControlButton)button).OnActivateMethod) =

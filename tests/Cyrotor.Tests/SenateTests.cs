@@ -87,13 +87,18 @@ namespace Cyrotor.Tests
 		[Fact]
 		public void TheElectionAtItsTurnSeatsTheSenatorsItsResultNames()
 		{
+			var errors = new System.Collections.Generic.List<string>();
+			UnityEngine.Application.LogCallback listener = (message, stackTrace, type) => { if (type != LogType.Log && type != LogType.Warning) errors.Add(message); };
+			UnityEngine.Application.logMessageReceived += listener;
 			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			try
 			{
 				GameClient client = program.NewSingleGame(MaximumFrames);
 				Empire empire = (Empire)Services.GetService<IPlayerControllerRepositoryService>().ActivePlayerController.Empire;
 				Senate senate = empire.GetAgency<DepartmentOfDomesticAffairs>().Senate;
 				GameEntityGUID firstSenator = senate.Senators[0].GUID;
-				// The election is held as its turn ends.
+				// The senate screen, open as the election is held as its turn ends.
+				SenateScreen screen = OpenSenateScreen();
 				int electionTurn = senate.GetNextElectionInfo().Turn;
 				for (int turn = 1; turn <= electionTurn + 1; turn++)
 					EndTurn(client, turn);
@@ -101,6 +106,29 @@ namespace Cyrotor.Tests
 				Assert.Equal(1f, senate.GetPropertyValue(SimulationProperties.Senate.ElectionCount));
 				Assert.Equal(new[] { "Politics01", "Politics02" }, senate.Senators.Select(senator => senator.Politics.Name.ToString()).ToArray());
 				Assert.DoesNotContain(senate.Senators, senator => senator.GUID == firstSenator);
+
+				// The screen, still shown, then closed and opened again through the banner, draws the systems' representatives in its
+				// chart: a sector a politics, at its share.
+				Assert.True(screen.Visible);
+				Gui.GuiService.GetWindow<GameOverlayWindow>().ControlBanner.TogglesTable.GetChildren<ControlBannerToggle>(true)
+					.Single(item => item.Screen == screen).SendMessage("OnToggleCb", null);
+				int frames = 0;
+				PlayerLoop.Run(() => !screen.Visible || ++frames > MaximumFrames);
+				Assert.False(screen.Visible);
+				screen = OpenSenateScreen();
+				for (int frame = 0; frame < 10; frame++)
+					PlayerLoop.RunFrame();
+				PoliticalAssemblyPanel.GuiPoliticalAssembly assembly = screen.PoliticalAssemblyPanel.PoliticalAssembly;
+				Senate3DPieChart chart = screen.PoliticalAssemblyPanel.PoliticalSupportPieChart.PieChart3D;
+				Assert.True(assembly.RepresentativesCount > 0);
+				Assert.Equal(assembly.AvailableGuiPolitics.Select(politics => assembly.RepresentativesCountByPolitics.TryGetValue(politics, out int count) ? count / assembly.RepresentativesCount : 0f),
+					Enumerable.Range(0, chart.SectorCount).Select(index => chart.GetSectorInfo(index).Percentage));
+				// No error but Gamesight's.
+				Assert.Equal(new[] { "(Default) Gamesight API Key is invalid" }, errors);
+			}
+			finally
+			{
+				UnityEngine.Application.logMessageReceived -= listener;
 			}
 		}
 
