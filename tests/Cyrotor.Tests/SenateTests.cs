@@ -110,8 +110,7 @@ namespace Cyrotor.Tests
 				// The screen, still shown, then closed and opened again through the banner, draws the systems' representatives in its
 				// chart: a sector a politics, at its share.
 				Assert.True(screen.Visible);
-				Gui.GuiService.GetWindow<GameOverlayWindow>().ControlBanner.TogglesTable.GetChildren<ControlBannerToggle>(true)
-					.Single(item => item.Screen == screen).SendMessage("OnToggleCb", null);
+				ToggleSenateScreen(screen);
 				int frames = 0;
 				PlayerLoop.Run(() => !screen.Visible || ++frames > MaximumFrames);
 				Assert.False(screen.Visible);
@@ -185,13 +184,16 @@ namespace Cyrotor.Tests
 			int frames = 0;
 			PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
 			SenateScreen screen = Gui.GuiService.GetWindow<SenateScreen>();
-			Gui.GuiService.GetWindow<GameOverlayWindow>().ControlBanner.TogglesTable.GetChildren<ControlBannerToggle>(true)
-				.Single(item => item.Screen == screen).SendMessage("OnToggleCb", null);
+			ToggleSenateScreen(screen);
 			PlayerLoop.Run(() => screen.Visible || ++frames > MaximumFrames);
 			PlayerLoop.RunFrame();
 			Assert.True(screen.Visible);
 			return screen;
 		}
+
+		// The control banner's senate toggle, clicked: it shows the screen, or hides it if shown.
+		static void ToggleSenateScreen(SenateScreen screen) => Gui.GuiService.GetWindow<GameOverlayWindow>().ControlBanner.TogglesTable
+			.GetChildren<ControlBannerToggle>(true).Single(item => item.Screen == screen).SendMessage("OnToggleCb", null);
 
 		static PostOrderResponse? Post(PlayerController player, Order order) => Definitions.Post(player, order, MaximumFrames);
 
