@@ -89,9 +89,8 @@ public static class AgeCameraUtils
         // Same pixel-exact near distance as SetAgePerspectiveProjection, taken from the camera's
         // pixel width rather than the rect width.
         float near = camera.pixelWidth * 0.5f / Mathf.Tan(Mathf.Deg2Rad * camera.fieldOfView * 0.5f);
-        // Offset from the camera's current nearClipPlane, which can differ from the near computed
-        // just above.
-        float farn = camera.nearClipPlane + far;
+        // Offset from the near computed just above, as in SetAgePerspectiveProjection.
+        float farn = near + far;
 
         return GetAgePerspectiveProjectionMatrix(pixWidth, pixHeight, near, farn);
     }
