@@ -757,14 +757,16 @@ public partial class AgeCommandBuffer
 
     /// <summary>
     /// Resets every buffer and stack together, so ids from an earlier recording must not be used
-    /// after this. forceClear also zeroes the used range of the command and property block arrays.
+    /// after this. forceClear also zeroes the used range of the command array and replaces the used
+    /// property blocks with empty ones.
     /// </summary>
     public void Clear(bool forceClear = false)
     {
         if (forceClear)
         {
             Array.Clear(commandBuffer, 0, CommandCount);
-            Array.Clear(materialPropertyBlockBuffer, 0, MaterialPropertyBlockCount);
+            for (int i = 0; i < MaterialPropertyBlockCount; ++i)
+                materialPropertyBlockBuffer[i] = new AgeMaterialPropertyBlock(AgeRenderManager.Parameters.MaterialPropertyBlockMaxKeyCapacity);
         }
 
         commandAllocator.Clear();
