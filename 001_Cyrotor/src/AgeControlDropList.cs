@@ -162,7 +162,7 @@ public class AgeControlDropList : AgeControl
 			// This needs PopupMenu and CurrentItem to be bound. Awake only logs an error when they
 			// are missing.
 			PopupMenu.SetSelection(selectedItem);
-			if (Application.isPlaying)
+			if (Application.isPlaying && selectedItem >= 0)
 			{
 				if (ShowLabels && value < LabelTable.Count)
 				{
@@ -528,6 +528,7 @@ public class AgeControlDropList : AgeControl
 				{
 					return false;
 				}
+				child = child.Parent;
 			}
 			else
 			{
