@@ -270,9 +270,10 @@ public class AgeControlPopup : AgeControl
 	{
 		if (instant)
 		{
-			// Instant close skips the fade and hides by alpha while leaving the control enabled.
+			// Instant close skips the fade, hides by alpha and disables the control.
 			this.AgeTransform.ResetAllModifiers(true, false, false);
 			this.AgeTransform.Alpha = 0f;
+			this.AgeTransform.Enable = false;
 		}
 		else
 		{
