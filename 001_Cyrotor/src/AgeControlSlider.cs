@@ -374,7 +374,7 @@ public class AgeControlSlider : AgeControl
                 if (string.IsNullOrEmpty(this.ValueFormat))
                 {
                     // The format "######0" shows an integer with at least one digit.
-                    this.AgeTransform.Children[i].gameObject.SendMessage("OnApplyText", newCurrentValue.ToString("######0"), SendMessageOptions.DontRequireReceiver);
+                    this.AgeTransform.Children[i].gameObject.SendMessage("OnApplyText", this.hideDecimals ? newCurrentValue.ToString("######0") : newCurrentValue.ToString(), SendMessageOptions.DontRequireReceiver);
                 }
                 else
                 {
@@ -388,7 +388,7 @@ public class AgeControlSlider : AgeControl
             {
                 if (string.IsNullOrEmpty(this.ValueFormat))
                 {
-                    child.SendMessage("OnApplyText", newCurrentValue.ToString("######0"), SendMessageOptions.DontRequireReceiver);
+                    child.SendMessage("OnApplyText", this.hideDecimals ? newCurrentValue.ToString("######0") : newCurrentValue.ToString(), SendMessageOptions.DontRequireReceiver);
                 }
                 else
                 {

@@ -153,7 +153,7 @@ public class AgeControlSliderRadial : AgeControlSlider
             {
                 if (string.IsNullOrEmpty(this.ValueFormat))
                 {
-                    this.AgeTransform.Children[i].gameObject.SendMessage("OnApplyText", newCurrentValue.ToString("######0"), SendMessageOptions.DontRequireReceiver);
+                    this.AgeTransform.Children[i].gameObject.SendMessage("OnApplyText", this.HideDecimals ? newCurrentValue.ToString("######0") : newCurrentValue.ToString(), SendMessageOptions.DontRequireReceiver);
                 }
                 else
                 {
@@ -167,7 +167,7 @@ public class AgeControlSliderRadial : AgeControlSlider
             {
                 if (string.IsNullOrEmpty(this.ValueFormat))
                 {
-                    child.SendMessage("OnApplyText", newCurrentValue.ToString("######0"), SendMessageOptions.DontRequireReceiver);
+                    child.SendMessage("OnApplyText", this.HideDecimals ? newCurrentValue.ToString("######0") : newCurrentValue.ToString(), SendMessageOptions.DontRequireReceiver);
                 }
                 else
                 {
