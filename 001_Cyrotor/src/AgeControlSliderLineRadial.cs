@@ -145,7 +145,7 @@ public class AgeControlSliderLineRadial : AgeControl
 
                 angle *= Mathf.Rad2Deg;
 
-                if (angle >= this.MinAngle && angle <= this.MaxAngle)
+                if (this.IsInAngleRange(angle))
                 {
                     return true;
                 }
@@ -155,7 +155,7 @@ public class AgeControlSliderLineRadial : AgeControl
                 if (angle < 0)
                 {
                     angle += 360;
-                    if (angle >= this.MinAngle && angle <= this.MaxAngle)
+                    if (this.IsInAngleRange(angle))
                     {
                         return true;
                     }
@@ -168,6 +168,26 @@ public class AgeControlSliderLineRadial : AgeControl
         }
 
         return false;
+    }
+
+    /// <summary>
+    /// Tests an angle (in degrees) against the min and max angles, wrapping through zero when min is larger than max.
+    /// </summary>
+    /// <param name="angle">Angle to test, in degrees.</param>
+    /// <returns>true if the angle lies within the range, false otherwise.</returns>
+    private bool IsInAngleRange(float angle)
+    {
+        if (this.MinAngle > this.MaxAngle)
+        {
+            if (angle < 0)
+            {
+                angle += 360;
+            }
+
+            return angle >= this.MinAngle || angle <= this.MaxAngle;
+        }
+
+        return angle >= this.MinAngle && angle <= this.MaxAngle;
     }
 
     /// <summary>
