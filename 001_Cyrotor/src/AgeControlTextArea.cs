@@ -644,7 +644,8 @@ public class AgeControlTextArea : AgeControl {
         if (this.cursorPositionInText < this.Label.Text.Length) {
             if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl)) {
                 int strLength = this.Label.Text.Length;
-                int wordLength = this.IndexOfNextWord(this.Label.Text.Substring(this.cursorPositionInText, strLength - this.cursorPositionInText));
+                string rest = this.Label.Text.Substring(this.cursorPositionInText, strLength - this.cursorPositionInText);
+                int wordLength = Mathf.Min(this.IndexOfNextWord(rest) + rest.Length - rest.TrimStart(this.worldSeparators).Length, rest.Length);
                 if (wordLength > 0) {
                     this.Label.Text = this.Label.Text.Remove(this.cursorPositionInText, wordLength);
                 }
@@ -670,8 +671,10 @@ public class AgeControlTextArea : AgeControl {
 
     private void NavigateRight() {
         if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl)) {
-            // Adds the distance to the next word start to the current index.
-            this.cursorPositionInText += this.IndexOfNextWord(this.Label.Text.Substring(this.cursorPositionInText));
+            // Adds the distance to the next word start to the current index, leading separators
+            // included.
+            string rest = this.Label.Text.Substring(this.cursorPositionInText);
+            this.cursorPositionInText += Mathf.Min(this.IndexOfNextWord(rest) + rest.Length - rest.TrimStart(this.worldSeparators).Length, rest.Length);
         } else if (this.cursorPositionInText < this.Label.Text.Length) {
             this.cursorPositionInText++;
         }
