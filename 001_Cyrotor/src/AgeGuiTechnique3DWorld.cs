@@ -95,7 +95,7 @@ public class AgeGuiTechnique3DWorld : AgeGuiTechnique
         // Top-down interface y becomes bottom-up screen y for ScreenPointToRay.
         cameraPoint.y = pixelViewport.height - cameraPoint.y;
         Ray ray = Screen.Camera.ScreenPointToRay(cameraPoint);
-        Ray ray2 = new Ray(worldToLocalMatrix.MultiplyPoint(ray.origin), worldToLocalMatrix.MultiplyVector(ray.direction));
+        Ray ray2 = ray;
         Matrix4x4 localToWorldMatrix = this.Transform.localToWorldMatrix;
         Matrix4x4 worldToLocalMatrix2 = this.Transform.worldToLocalMatrix;
         Vector3 vector = localToWorldMatrix.GetColumn(2);
@@ -107,9 +107,9 @@ public class AgeGuiTechnique3DWorld : AgeGuiTechnique
         Vector4 vector4 = worldToLocalMatrix2 * new Vector4(vector3.x, vector3.y, vector3.z, 1f);
         Vector2 result = vector4;
         result.x *= pixelViewport.width / this.WorldSize.x;
-        // Always uses WorldSize.y, even when UniformPixelRatio scaled by width alone in
-        // ComputeGuiMatrix.
-        result.y *= pixelViewport.height / this.WorldSize.y;
+        // Negates y and uses the same scale as ComputeGuiMatrix, width alone when
+        // UniformPixelRatio is set.
+        result.y *= -(settings.UniformPixelRatio ? pixelViewport.width / this.WorldSize.x : pixelViewport.height / this.WorldSize.y);
         return result;
     }
 
