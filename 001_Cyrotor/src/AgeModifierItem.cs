@@ -464,7 +464,7 @@ public class AgeModifierItem
                 int index2 = Mathf.CeilToInt(ratio * ((float)this.NumValues - 1.0f));
 
                 // compute ratio local to the interval
-                float intervalDuration = this.Duration / ((float)this.NumValues - 1.0f);
+                float intervalDuration = 1.0f / ((float)this.NumValues - 1.0f);
                 float localRatio = (ratio - intervalDuration * ((float)index)) / intervalDuration;
 
                 if ((index != index2) && (index2 < this.NumValues))
@@ -1692,9 +1692,9 @@ public class AgeModifierItem
 
         public override void InterpolateValue(float t)
         {
-            // Bools switch at the midpoint and ignore the stored pair, so the result runs from
-            // false to true whatever the stored values are.
-            this.Action(this.TargetObject, t >= 0.5f);
+            // Bools switch at the midpoint. Below 0.5 the first stored value is used, and from 0.5
+            // the second.
+            this.Action(this.TargetObject, t < 0.5f ? this.StaticValues[0] : this.StaticValues[1]);
         }
     }
 
@@ -1799,8 +1799,9 @@ public class AgeModifierItem
             }
 
             this.Action(this.TargetObject, Mathf.RoundToInt(valueResult));
-            // Returning true lets UpdateModifier's rough switch run after this interpolated write.
-            return true;
+            // Returning false tells UpdateModifier the value is already written, so the rough
+            // switch is skipped.
+            return false;
         }
     }
 
