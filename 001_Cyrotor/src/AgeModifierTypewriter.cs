@@ -85,9 +85,8 @@ public class AgeModifierTypewriter : AgeModifier
 
 		cleanText.Length = 0;
 		AgeUtils.CleanLine(content, ref cleanText);
-		// Duration covers only the characters left after the start position. Clamping at 0 means a
-		// start beyond the end gives a duration of 0.
-		int totalNumberOfChars = Math.Max(cleanText.Length - this.startingCharPosition, 0);
+		// Duration covers the full cleaned text, so a later start position keeps the display speed.
+		int totalNumberOfChars = cleanText.Length;
 
 		// A charDisplaySpeed of 0 makes Duration infinite, or NaN when no characters remain.
 		Duration = totalNumberOfChars / charDisplaySpeed; // At display speed chars/sec
@@ -163,10 +162,14 @@ public class AgeModifierTypewriter : AgeModifier
 				int charsInLine = this.controlLabel.TextLines[currentLine].Length;
 
 				// Check if we need to switch to next line
-				if (currentLine < controlLabel.TextLines.Count && currentCharInLine > charsInLine)
+				while (currentLine < controlLabel.TextLines.Count && currentCharInLine > charsInLine)
 				{
+					currentCharInLine -= charsInLine + 1;
 					currentLine++;
-					currentCharInLine = 0;
+					if (currentLine < controlLabel.TextLines.Count)
+					{
+						charsInLine = this.controlLabel.TextLines[currentLine].Length;
+					}
 				}
 
 				// Make label skip chars that are still invisible
@@ -195,8 +198,11 @@ public class AgeModifierTypewriter : AgeModifier
 		// dirtied again.
 		if (completed)
 		{
-			this.controlLabel.CurrentLine = -1;
-			this.controlLabel.CurrentCharInLine = -1;
+			if (controlLabel != null)
+			{
+				this.controlLabel.CurrentLine = -1;
+				this.controlLabel.CurrentCharInLine = -1;
+			}
 
 			// For clients
 			this.Completed = true;
