@@ -440,9 +440,11 @@ public class AgeOptions
         foreach (Match guiMatch in guiOptionMatches)
         {
             bool recognized = false;
-            // Parsing starts at this token but sees the rest of the line, so an unanchored pattern
-            // may match a later token instead.
-            string remainingCommandLine = commandLine.Substring(guiMatch.Index);
+            // Parsing starts at this token and stops before the next GUI option token, so a
+            // pattern cannot match a later token instead.
+            Match nextGuiMatch = guiMatch.NextMatch();
+            int endIndex = nextGuiMatch.Success ? nextGuiMatch.Index : commandLine.Length;
+            string remainingCommandLine = commandLine.Substring(guiMatch.Index, endIndex - guiMatch.Index);
             for(int i = 0; i < parsers.Length; i++)
             {
                 CommandLineOption.ParsingResult result;
