@@ -13,7 +13,7 @@ public struct AgePartitionnedIndexAllocator : IAgeRandomIndexAllocator, IAgeForw
     public AllocatorSizeCallback OnCapacityChanged;
 
     /// <summary>
-    /// Buckets with free room that are not current; a bucket may appear more than once after Clear.
+    /// Buckets with free room that are not current.
     /// </summary>
     Queue<int> freeBucketQueue;
 
@@ -175,14 +175,16 @@ public struct AgePartitionnedIndexAllocator : IAgeRandomIndexAllocator, IAgeForw
     public void Clear()
     {
         count = 0;
-        // Every bucket is requeued, the current one too, so it can come up again when reservation
-        // moves on.
+        // Every bucket but the current one is requeued, as in the constructor.
         freeBucketQueue.Clear();
 
         for (int i = 0; i < buckets.Length; i++)
         {
             buckets[i].Clear();
-            freeBucketQueue.Enqueue(i);
+            if (i != currentBucketIndex)
+            {
+                freeBucketQueue.Enqueue(i);
+            }
         }
     }
 
