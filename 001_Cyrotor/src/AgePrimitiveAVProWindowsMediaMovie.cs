@@ -104,8 +104,8 @@ public class AgePrimitiveAVProWindowsMediaMovie : AgePrimitiveMovie
             // Names are resolved relative to the StreamingAssets folder.
             string moviePath = Path.Combine(UnityEngine.Application.streamingAssetsPath, movieName);
 
-            // The Looping property is used here rather than the looping argument of this method.
-            if (moviePlayer.StartVideo(moviePath, Looping, AVProAllowNativeFormat, AVProUseBT709))
+            // The movie loops only when both the Looping property and the looping argument of this method are true.
+            if (moviePlayer.StartVideo(moviePath, Looping && looping, AVProAllowNativeFormat, AVProUseBT709))
             {
                 moviePlayer.Play();
 
