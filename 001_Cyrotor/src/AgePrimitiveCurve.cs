@@ -487,7 +487,7 @@ public class AgePrimitiveCurve : AgePrimitive
             renderData.SetQuadInfo (quadIds [i], cacheQuadInfo);
         }
 
-        if ( Loop == true)
+        if ( Loop == true && points.Count > 0)
         {
             Age.Assert (quadCount + 3 <= quadIds.Count);
 
@@ -589,7 +589,7 @@ public class AgePrimitiveCurve : AgePrimitive
         }
 
 
-        if ( Loop == true)
+        if ( Loop == true && points.Count > 0)
         {
             // The closing segment's three quads follow the 3n - 1 regular ones.
             int loopOffset = 3 * points.Count - 1;
@@ -706,7 +706,20 @@ public class AgePrimitiveCurve : AgePrimitive
     private void RecomputeAllCorners ()
     {
         // With two or fewer points there are no interior corners. The end points and loop corners
-        // are never rounded here, so their corner values stay at whatever they held.
+        // are never rounded here, so their corner values are reset to zero.
+        if (points.Count > 0)
+        {
+            var firstPoint = points [0];
+            firstPoint.DistanceToCurveEnd  = 0;
+            firstPoint.CornerHalfPerimeter = 0;
+            points [0] = firstPoint;
+
+            var lastPoint = points [points.Count - 1];
+            lastPoint.DistanceToCurveEnd  = 0;
+            lastPoint.CornerHalfPerimeter = 0;
+            points [points.Count - 1] = lastPoint;
+        }
+
         if (points.Count <= 2)
         {
             return;
@@ -726,10 +739,19 @@ public class AgePrimitiveCurve : AgePrimitive
 
             // Theta is the angle between the two incoming directions. Half-angle values come from
             // the identities cos²(θ/2) = (1 + cos θ) / 2 and sin²(θ/2) = (1 − cos θ) / 2.
-            // Collinear points give sinHalfTheta = 0 and an infinite ideal tangent.
-            float   cosTheta = Vector2.Dot (-aVect.normalized, -cVect.normalized);
+            // Collinear points with the middle point between its neighbours give cosHalfTheta = 0,
+            // a straight corner that gets no rounding.
+            float   cosTheta = Mathf.Clamp (Vector2.Dot (-aVect.normalized, -cVect.normalized), -1f, 1f);
             float   cosHalfTheta = Mathf.Sqrt (.5f*(1 + cosTheta));
             float   sinHalfTheta = Mathf.Sqrt (.5f*(1 - cosTheta));
+
+            if (cosHalfTheta <= 0)
+            {
+                point.DistanceToCurveEnd  = 0;
+                point.CornerHalfPerimeter = 0;
+                points [i] = point;
+                continue;
+            }
 
             float   idealLocalRadiusDistance = CornerRadius / sinHalfTheta; 
             float   idealTangentLength = idealLocalRadiusDistance * cosHalfTheta;
