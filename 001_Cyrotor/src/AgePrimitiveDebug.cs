@@ -156,8 +156,8 @@ public class AgePrimitiveDebug : AgePrimitive
 				{
 					AgeHelper.SwitchProfiler();
 				}
-				// The command text comes from Message; AgeCommand is not read here.
-				AgeProfiler.ExecuteCommand(this.Message);
+				// The command text comes from AgeCommand.
+				AgeProfiler.ExecuteCommand(this.AgeCommand);
 			break;
 			default:
 				Age.LogError ("Unsupported debug action");
