@@ -148,6 +148,8 @@ public class AgePrimitiveGlobalPropertyBlock : AgePrimitive
     /// </summary>
     private void AddProperty<T>(string newPropertyName, ref string[] propertyNames, ref T[] propertyValues)
     {
+        if (propertyNames == null) propertyNames = new string[0];
+        if (propertyValues == null) propertyValues = new T[0];
         string[] newPropertyNames = new string[propertyNames.Length + 1];
         T[] newPropertyValues = new T[propertyValues.Length + 1];
 
