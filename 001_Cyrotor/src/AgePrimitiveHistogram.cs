@@ -42,7 +42,7 @@ public class AgePrimitiveHistogramBase : AgePrimitiveMesh
             }
             else
             {
-                for (int i = 0; i < privateValues.Length; i++)
+                for (int i = 0; privateValues != null && i < privateValues.Length; i++)
                     privateValues[i] = value[i];
 
                 DirtyStructure = true;
