@@ -1340,7 +1340,7 @@ public class AgePrimitiveLabel : AgePrimitive
                 if (DontFormatSymbols)
                 {
                     CleanLine.Length = 0;
-                    CleanLine.Append(TranslatedText);
+                    CleanLine.Append(TextLines[lineIndex]);
                 }
                 else
                 {
@@ -1623,7 +1623,7 @@ public class AgePrimitiveLabel : AgePrimitive
                 if (DontFormatSymbols)
                 {
                     CleanLine.Length = 0;
-                    CleanLine.Append(TranslatedText);
+                    CleanLine.Append(TextLines[lineIndex]);
                 }
                 else
                 {
