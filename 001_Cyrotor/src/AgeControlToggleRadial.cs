@@ -39,6 +39,10 @@ public class AgeControlToggleRadial : AgeControlToggle {
                     if (localCursorPos.x < 0) {
                         angle = -angle;
                     }
+                    // Counter-clockwise sectors are drawn mirrored, so mirror the cursor angle to match.
+                    if (!ReferenceSector.ClockWise) {
+                        angle = -angle;
+                    }
 
                     angle *= Mathf.Rad2Deg;
                     if (angle >= ReferenceSector.MinAngle && angle <= ReferenceSector.MaxAngle) {

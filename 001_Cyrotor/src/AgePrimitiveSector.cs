@@ -312,6 +312,9 @@ public class AgePrimitiveSector : AgePrimitiveMesh
         float angle = Mathf.Acos(-worldSpacePos.y / radius);
         if (worldSpacePos.x < 0.0f)
             angle = -angle;
+        // Counter-clockwise sectors are drawn mirrored, so mirror the cursor angle to match.
+        if (!ClockWise)
+            angle = -angle;
         angle *= Mathf.Rad2Deg;
 
         if ((angle >= MinAngle) && (angle <= MaxAngle))
