@@ -151,7 +151,10 @@ public class AgePrimitiveViewport : AgePrimitiveQuad
     protected IEnumerator ResizeRenderTextureAtEndOfFrame()
     {
         yield return new WaitForEndOfFrame();
-        ResizeRenderTexture();
+        if (renderTexture != null)
+        {
+            ResizeRenderTexture();
+        }
     }
 
     protected void ResizeRenderTexture()
