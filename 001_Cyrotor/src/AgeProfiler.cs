@@ -117,11 +117,11 @@ public static class AgeProfiler
             }
 
             Transform root = null;
-            // Relative paths resolve from the current console path, and that is only meaningful
-            // when a current object exists.
+            // Relative paths resolve from the current console path, or from the scene root when
+            // no current object exists.
             if (!gameObjectPath.StartsWith("/"))
             {
-                root = AgeProfiler.path.Current.transform;
+                root = AgeProfiler.path.Current != null ? AgeProfiler.path.Current.transform : null;
             }
 
             Transform transform = GetTransformWithIntermadiateObjectNames(root, names);
@@ -133,7 +133,7 @@ public static class AgeProfiler
             Transform transform = root;
             for (int i = 0; i < names.Length; ++i)
             {
-                if (names[i] == "..")
+                if (names[i] == ".." || names[i].Length == 0)
                 {
                     continue;
                 }
@@ -150,10 +150,10 @@ public static class AgeProfiler
 
         public static Transform FindChildWithName(Transform transform, string name)
         {
-            int childCount = transform.childCount;
-            for (int i = 0; i < childCount; ++i)
+            Transform[] children = GetChildren(transform);
+            for (int i = 0; i < children.Length; ++i)
             {
-                Transform child = transform.GetChild(i);
+                Transform child = children[i];
                 // Matches the first child whose name matches ignoring case. Later siblings with
                 // the same name cannot be reached.
                 if (string.Equals(child.name, name, StringComparison.OrdinalIgnoreCase))
@@ -1434,8 +1434,8 @@ public static class AgeProfiler
             GUILayout.EndScrollView();
 
             // Runs after the layout calls, so the command output appears on the next repaint.
-            // Return events are not filtered by type here.
-            if (currentEvent.isKey && currentEvent.keyCode == KeyCode.Return)
+            // Only the key-down Return event runs the command.
+            if (currentEvent.isKey && currentEvent.type == EventType.KeyDown && currentEvent.keyCode == KeyCode.Return)
             {
                 ExecuteCommand(inputString);
                 inputString = string.Empty;
@@ -2173,9 +2173,10 @@ public static class AgeProfiler
         for (int i = 0; i < recordedFrameCount; ++i)
         {
             float value = 0;
-            // Walks the ring starting from lastRecordedFrame and wraps modulo FrameCount. For
-            // example, with lastRecordedFrame 5 and 1024 frames recorded, i = 1020 reads slot 1.
-            int frameIndex = (i + lastRecordedFrame) % FrameCount;
+            // Walks the ring from the oldest recorded slot up to lastRecordedFrame and wraps modulo
+            // FrameCount. For example, with lastRecordedFrame 5 and 1024 frames recorded, i = 0
+            // reads slot 6 and i = 1023 reads slot 5.
+            int frameIndex = (lastRecordedFrame - recordedFrameCount + 1 + i + FrameCount) % FrameCount;
             Cyrotor.Debug.HighPerformanceCounter[] frame = frames[frameIndex];
             // A slot that was never written contributes 0 instead of failing.
             if (frame != null)
