@@ -100,8 +100,12 @@ public class AgeQueue<Data>
     public void CopyTo(Data[] dst, int offset)
     {
         // Copies the whole capacity, not just Count; dst needs that much room from offset. The
-        // offset is in bytes, as Buffer.BlockCopy expects.
-        Buffer.BlockCopy(buffer, 0, dst, offset, DataByteSize * buffer.Length);
+        // offset is in bytes, as Buffer.BlockCopy expects; other types take Array.Copy with the
+        // offset converted to elements.
+        if (DataIsPrimitive)
+            Buffer.BlockCopy(buffer, 0, dst, offset, Buffer.ByteLength(buffer));
+        else
+            Array.Copy(buffer, 0, dst, offset / DataByteSize, buffer.Length);
     }
 
     protected virtual void Realloc()
@@ -111,7 +115,7 @@ public class AgeQueue<Data>
         // BlockCopy works only on primitive arrays; other types take Array.Copy.
         if (DataIsPrimitive)
         {
-            Buffer.BlockCopy(buffer, 0, tmp, 0, DataByteSize * buffer.Length);
+            Buffer.BlockCopy(buffer, 0, tmp, 0, Buffer.ByteLength(buffer));
         }
         else
         {
