@@ -1035,8 +1035,8 @@ public class AgeRenderTechnique : AgeComponent, IAgeRenderTechnique
                         {
                             // Recovery clears the whole cache as soon as one used slot fails this
                             // test, rather than fixing entries one at a time.
-                            bool unexpectedDesynchronization = AgeRenderManager.AssetData.IsValidMaterial(copyID) == false && (materialCopyCache[i].Original == AgeRenderManager.AssetData.GetMaterial(copyID));
-                            if (!unexpectedDesynchronization)
+                            bool unexpectedDesynchronization = AgeRenderManager.AssetData.IsValidMaterial(copyID) == false || (materialCopyCache[i].Original != AgeRenderManager.AssetData.GetMaterial(copyID));
+                            if (unexpectedDesynchronization)
                             {
                                 clearMaterialCache = true;
                                 break;
@@ -1049,10 +1049,11 @@ public class AgeRenderTechnique : AgeComponent, IAgeRenderTechnique
                         }                       
                     }
 
-                    // Runs inside the loop, right after the break check.
-                    if( clearMaterialCache )
-                        ClearMaterialCache();
                 }
+
+                // Runs after the loop, once a used slot has failed the check.
+                if( clearMaterialCache )
+                    ClearMaterialCache();
 
             }
         }
