@@ -38,6 +38,7 @@ public class AgeTechniqueDebug
 
     // Pause the execution
     private bool isBreak            = false;
+    private int  breakFrame         = -1;
 
     public bool IsPaused
     {
@@ -65,6 +66,15 @@ public class AgeTechniqueDebug
 
     public bool StartFrame(bool enable = false)
     {
+        if (isBreak && Time.frameCount != breakFrame
+#if UNITY_EDITOR
+            && !UnityEditor.EditorApplication.isPaused
+#endif
+            )
+        {
+            isBreak = false;
+        }
+
         if (!isBreak)
         {
             // While paused, the previous frame's logs are kept; the return value tells the caller
@@ -267,8 +277,8 @@ public class AgeTechniqueDebug
         Age.LogError(msg);
         UnityEngine.Debug.Break();
 
-        // Once set, the pause flag is never cleared by anything here, so StartFrame stops clearing
-        // logs from then on.
+        // The pause flag is cleared by StartFrame once play has resumed on a later frame.
         isBreak = true;
+        breakFrame = Time.frameCount;
     }
 }
