@@ -102,8 +102,11 @@ namespace Cyrotor.Collections
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            // Enumerates the whole backing array, not just the first Count elements.
-            return this.Data.GetEnumerator();
+            // Enumerates only the first Count elements of the backing array.
+            for (var i = 0; i < this.Count; i++)
+            {
+                yield return this.Data[i];
+            }
         }
 
         public void Add(T element)
