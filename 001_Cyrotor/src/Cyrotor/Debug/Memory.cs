@@ -77,12 +77,12 @@ namespace Cyrotor.Debug
                                 if(nameMember[0] is PropertyInfo)
                                 {
                                     var pInfo = nameMember[0] as PropertyInfo;
-                                    name = pInfo.GetValue(target, null).ToString();
+                                    name = Convert.ToString(pInfo.GetValue(target, null));
                                 } 
                                 if (nameMember[0] is FieldInfo)
                                 {
                                     var fInfo = nameMember[0] as FieldInfo;
-                                    name = fInfo.GetValue(target).ToString();
+                                    name = Convert.ToString(fInfo.GetValue(target));
                                 } 
                                 if (!string.IsNullOrEmpty(name))
                                 {
