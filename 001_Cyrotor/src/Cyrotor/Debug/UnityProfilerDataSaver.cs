@@ -47,7 +47,7 @@ namespace Cyrotor.Debug
 				this.enabled = false;
 			}
 
-			this.enabled = false;
+			this.enabled = instance == this;
 		}
 
 		protected void Start()
