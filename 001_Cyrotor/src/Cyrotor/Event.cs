@@ -120,19 +120,26 @@ namespace Cyrotor
             if (sender == null)
                 throw new ArgumentNullException("sender");
 
+            var wasInInvoke = this.isInInvoke;
+            var outerIndex = this.invokeIndex;
             this.isInInvoke = true;
             this.invokeIndex = 0;
 
-            // Count is reread on each pass, so handlers added by a handler run in this same
-            // invocation.
-            while (this.invokeIndex < this.eventHandlers.Count)
+            try
             {
-                this.eventHandlers[this.invokeIndex](sender, eventArgs);
-                ++this.invokeIndex;
+                // Count is reread on each pass, so handlers added by a handler run in this same
+                // invocation.
+                while (this.invokeIndex < this.eventHandlers.Count)
+                {
+                    this.eventHandlers[this.invokeIndex](sender, eventArgs);
+                    ++this.invokeIndex;
+                }
             }
-
-            this.invokeIndex = -1;
-            this.isInInvoke = false;
+            finally
+            {
+                this.invokeIndex = outerIndex;
+                this.isInInvoke = wasInInvoke;
+            }
         }
 
         #region Fields
