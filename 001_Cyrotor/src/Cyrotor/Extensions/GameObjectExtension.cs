@@ -90,6 +90,11 @@ namespace Cyrotor.Extensions
             for (int i = 0; i < list.Length; i++)
             {
                 var select = list[i];
+                if (select == null)
+                {
+                    Diagnostics.LogError("Found a null component in GameObject '{0}'", instance.GetPath());
+                    continue;
+                }
                 var type = select.GetType();
                 var methods = type.GetMethods(global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic);
                 for (int m = 0; m < methods.Length; m++)
@@ -110,6 +115,11 @@ namespace Cyrotor.Extensions
             for (int i = 0; i < list.Length; i++)
             {
                 var select = list[i];
+                if (select == null)
+                {
+                    Diagnostics.LogError("Found a null component in GameObject '{0}'", instance.GetPath());
+                    continue;
+                }
                 var type = select.GetType();
                 var methods = type.GetMethods(global::System.Reflection.BindingFlags.Instance | global::System.Reflection.BindingFlags.NonPublic);
                 for (int m = 0; m < methods.Length; m++)
