@@ -52,6 +52,7 @@ namespace Cyrotor.Extensions
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 			return destination.ToArray();
 		}
