@@ -51,16 +51,30 @@ namespace Cyrotor.Extensions
         }
 
         /// <summary>
-        /// Returns everything before the first comma, e.g. "Foo.Bar, Asm" gives "Foo.Bar"; null or
+        /// Returns everything before the first comma outside square brackets, e.g. "Foo.Bar, Asm" gives "Foo.Bar"; null or
         /// empty input is returned unchanged.
         /// </summary>
         public static string TypeNameFromAssemblyQualifiedName(this string s)
         {
             if (string.IsNullOrEmpty(s)) return s;
 
-            if (!s.Contains(",")) throw new FormatException(string.Format("Not An Assembly Qualified Name ({0})", s));
+            if (IndexOfTopLevelComma(s) < 0) throw new FormatException(string.Format("Not An Assembly Qualified Name ({0})", s));
 
-            return s.Substring(0, s.IndexOf(','));
+            return s.Substring(0, IndexOfTopLevelComma(s));
+        }
+
+        private static int IndexOfTopLevelComma(string s)
+        {
+            int depth = 0;
+            for (int i = 0; i < s.Length; i++)
+            {
+                char c = s[i];
+                if (c == '\\') i++;
+                else if (c == '[') depth++;
+                else if (c == ']') depth--;
+                else if (c == ',' && depth == 0) return i;
+            }
+            return -1;
         }
     }
 }
