@@ -256,6 +256,11 @@ namespace Cyrotor.Math
 		{
 			// Refined points and sub curves are created before the CanBeBuilt check, because that
 			// check requires both to exist.
+			if (ControlPoints == null || ControlPoints.Count < 2)
+			{
+				Diagnostics.LogError("Cannot build a path whose construction parameters have not been initialized.");
+				return;
+			}
 			CreateRefinedControlPoints();
 			InitSubCurves();
 
