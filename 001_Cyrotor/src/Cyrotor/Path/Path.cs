@@ -117,7 +117,8 @@ namespace Cyrotor.Path
 
 			T firstObject;
 			firstObject = default(T);
-			firstObject = this.simulationObjectValidNavigator.FindFirst(start, this, 0, firstObject);
+			PathNavigator<T> navigator = semantic == PathNavigatorSemantic.CheckValidity ? this.simulationObjectValidNavigator : new PathNavigator<T>((Func<T, int, PathNavigator<T>.Result>)null, semantic);
+			firstObject = navigator.FindFirst(start, this, 0, firstObject);
 
 			return firstObject;
 		}
@@ -192,7 +193,8 @@ namespace Cyrotor.Path
 			if (Internaltokens == null || Internaltokens.Length == 0)
 				return true;
 
-			bool exist = this.simulationObjectValidNavigator.Exists(start, this, 0);
+			PathNavigator<T> navigator = semantic == PathNavigatorSemantic.CheckValidity ? this.simulationObjectValidNavigator : new PathNavigator<T>((Func<T, int, PathNavigator<T>.Result>)null, semantic);
+			bool exist = navigator.Exists(start, this, 0);
 
 			return exist;
 		}
