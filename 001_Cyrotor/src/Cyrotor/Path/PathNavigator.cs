@@ -112,6 +112,10 @@ namespace Cyrotor.Path
                 }
                 if (null != current.Parent)
                 {
+                    if (pathIndex == internalLength)
+                    {
+                        return this.Found(current.Parent, pathIndex - 1, breakOnFirstHit, ref count, out result);
+                    }
                     return this.Traverse(path, current.Parent, pathIndex, breakOnFirstHit, ref result, ref count);
                 }
                 else
