@@ -55,13 +55,8 @@ namespace Cyrotor.Query
                 IEnumerator enumerator = input.GetEnumerator();
                 while (enumerator.MoveNext())
                 {
-                    // Only the first item's type is used to pick filters for every item, so a
-                    // mixed collection is filtered as if all items were that type; a null first
-                    // item throws.
-                    if (sameObjectInputType == null)
-                    {
-                        sameObjectInputType = enumerator.Current.GetType();
-                    }
+                    // Each item's own type is used to pick its filters; a null item throws.
+                    sameObjectInputType = enumerator.Current.GetType();
                     bool remove = false;
                     foreach (KeyValuePair<Type, ParametizedFilter<object, object>> current in parametizedFilters)
                     {
@@ -289,17 +284,18 @@ namespace Cyrotor.Query
 
         public bool FlushTemporaryEnumerables()
         {
+            bool success = true;
             for (int i = 0; i < this.temporaryEnumarableKeyword.Count; i++)
             {
-                // Stops at the first failure without clearing the list, so the remaining keywords
-                // stay registered and listed.
+                // A failure is reported but does not stop the remaining keywords from being
+                // unregistered, and the list is cleared either way.
                 if (!this.UnRegisterEnumerable(this.temporaryEnumarableKeyword[i]))
                 {
-                    return false;
+                    success = false;
                 }
             }
             this.temporaryEnumarableKeyword.Clear();
-            return true;
+            return success;
         }
 
         public bool UnRegisterEnumerable(StaticString keyword)
