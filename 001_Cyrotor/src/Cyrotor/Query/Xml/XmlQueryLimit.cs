@@ -67,7 +67,7 @@ namespace Cyrotor.Query.Xml {
                         else
                         {
                             // From the end, LimitMax is used as the item count; e.g. 10 items with
-                            // max 3 give min 7 and max 2.
+                            // max 3 give min 7 and max 9.
                             min = results.Count - max;
                         }
                         if (min < 0)
@@ -76,7 +76,7 @@ namespace Cyrotor.Query.Xml {
                         }
                         else
                         {
-                            max = results.Count - min - 1;
+                            max = results.Count - 1;
                         }
                     }
                     if (this.Clamp)
@@ -90,11 +90,11 @@ namespace Cyrotor.Query.Xml {
                     {
                         return new List<object>();
                     }
-                    // The item at index max is removed too, so the upper bound works as exclusive
+                    // The item at index max is kept, so the upper bound works as inclusive
                     // here.
                     if (max < results.Count - 1)
                     {
-                        results.RemoveRange(max, results.Count - max);
+                        results.RemoveRange(max + 1, results.Count - max - 1);
                     }
                     if (min > 0)
                     {
