@@ -254,6 +254,7 @@ namespace Cyrotor.Serialization
 				{
 					subElementName = subElementName ?? $"{elementName}Item";
 					int num4 = num;
+					int num5 = num;
 					for (int i = 0; i < num2; i++)
 					{
 						if ((serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
@@ -263,13 +264,14 @@ namespace Cyrotor.Serialization
 							{
 								text = GetAssemblyTypeName(typeof(T));
 							}
-							for (num4 = num; num4 < array.Length && (array[num4] == null || GetAssemblyTypeName(array[num4].GetType()) != text); num4++)
+							for (num4 = num5; num4 < array.Length && (array[num4] == null || GetAssemblyTypeName(array[num4].GetType()) != text); num4++)
 							{
 							}
 						}
 						if (num4 < array.Length)
 						{
 							array[num4] = SerializeSubElement(subElementName, array[num4], serializationOptions);
+							num5 = num4 + 1;
 						}
 						else
 						{
@@ -353,6 +355,7 @@ namespace Cyrotor.Serialization
 				if (list != null)
 				{
 					subElementName = subElementName ?? $"{elementName}Item";
+					int num3 = 0;
 					for (int i = 0; i < capacity; i++)
 					{
 						if ((serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
@@ -362,7 +365,7 @@ namespace Cyrotor.Serialization
 							{
 								text = GetAssemblyTypeName(typeof(T));
 							}
-							int num = 0;
+							int num = num3;
 							while (num < list.Count && (list[num] == null || GetAssemblyTypeName(list[num].GetType()) != text))
 							{
 								num++;
@@ -370,6 +373,7 @@ namespace Cyrotor.Serialization
 							if (num < list.Count)
 							{
 								list[num] = SerializeSubElement(subElementName, list[num], serializationOptions);
+								num3 = num + 1;
 							}
 							else
 							{
