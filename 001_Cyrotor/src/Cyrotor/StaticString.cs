@@ -270,16 +270,19 @@ namespace Cyrotor
 		public void ReadXml(System.Xml.XmlReader reader)
 		{
 			string xmlValue = reader.ReadString();
-			int handle;
-			if (handles.TryGetValue(xmlValue, out handle))
+			lock (handles)
 			{
-				this.Handle = handle;
-			}
-			else
-			{
-				this.Handle = strings.Count;
-				strings.Add(xmlValue);
-				handles.Add(xmlValue, this.Handle);
+				int handle;
+				if (handles.TryGetValue(xmlValue, out handle))
+				{
+					this.Handle = handle;
+				}
+				else
+				{
+					this.Handle = strings.Count;
+					strings.Add(xmlValue);
+					handles.Add(xmlValue, this.Handle);
+				}
 			}
 		}
 
