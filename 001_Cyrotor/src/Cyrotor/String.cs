@@ -130,7 +130,7 @@ namespace Cyrotor
 		public static string RemoveSeparators(this string expression, bool extendedSeparators = true)
 		{
 			string separator = string.Empty;
-			var splittedStrings = expression.Split(String.ExtendedSeparators);
+			var splittedStrings = expression.Split(extendedSeparators ? String.ExtendedSeparators : String.Separators);
 			for (int i = 0; i < splittedStrings.Length; i++)
 			{
 				separator += splittedStrings[i];
