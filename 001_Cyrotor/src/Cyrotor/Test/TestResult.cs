@@ -329,7 +329,7 @@ namespace Cyrotor.Test
                 {
                     // Each Run call advances the coroutine by one step.
                     couroutine.Run();
-                    if (couroutine.IsFinished)
+                    if (couroutine.IsFinished && !IsFinished)
                     {
                         Success("Success.");
                     }
@@ -400,7 +400,7 @@ namespace Cyrotor.Test
             {
                 // An assertion failure reports its own message. Any other exception reports its
                 // type name and is logged in full.
-                Fail(assertionException.AssertMessage);
+                Fail(assertionException.AssertMessage != null ? "{0}" : null, assertionException.AssertMessage);
                 return;
             }
 
