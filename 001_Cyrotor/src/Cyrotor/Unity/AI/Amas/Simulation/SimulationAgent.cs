@@ -70,7 +70,7 @@ namespace Cyrotor.Unity.AI.Amas.Simulation
 
             // A missing required simulation object disables the agent for this run instead of
             // failing later.
-            if (this.Context.SimulationObject == null && !this.simulationAgentDefinition.IsSimulationObjectNotRequired)
+            if (this.Context == null || (this.Context.SimulationObject == null && !this.simulationAgentDefinition.IsSimulationObjectNotRequired))
             {
                 this.Enable = false;
                 Diagnostics.LogError("The agent interpreter context is null.");
@@ -89,8 +89,11 @@ namespace Cyrotor.Unity.AI.Amas.Simulation
         {
             // Drops the references to the simulation object and interpreter values before the
             // definition is released.
-            this.Context.SimulationObject = null;
-            this.Context.InterpreterContext.Clear();
+            if (this.Context != null)
+            {
+                this.Context.SimulationObject = null;
+                this.Context.InterpreterContext.Clear();
+            }
             this.simulationAgentDefinition = null;
             base.Release();
         }
