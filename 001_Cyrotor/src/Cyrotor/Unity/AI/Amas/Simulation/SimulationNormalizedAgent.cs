@@ -158,8 +158,13 @@ namespace Cyrotor.Unity.AI.Amas.Simulation
                     {
                         // Update simulation object in working context
                         var simulationAgentContext = agent.ContextObject as SimulationObjectWrapper;
-                        // Assumes every matched agent wraps a simulation object; any other agent
-                        // raises a null reference here.
+                        // Only matched agents that wrap a simulation object contribute; any other
+                        // agent is skipped.
+                        if (simulationAgentContext == null)
+                        {
+                            continue;
+                        }
+
                         this.workingContext.SimulationObject = simulationAgentContext.SimulationObject;
 
                         // Register input value in working context for the path result
