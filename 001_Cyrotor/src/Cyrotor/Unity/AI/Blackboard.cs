@@ -203,10 +203,9 @@ namespace Cyrotor.Unity.AI
 				return false;
 			}
 
-			// Tick removes a message whose TimeOut is already 0 or less, so a value of 1 drops to
-			// 0 at the next tick and the message is removed at the tick after that. Canceled() is
-			// not called here.
-			message.TimeOut = 1; // <- make it die at next step
+			// Tick removes a message whose TimeOut is already 0 or less, so a value of 0 makes the
+			// message be removed at the next tick. Canceled() is not called here.
+			message.TimeOut = 0; // <- make it die at next step
 
 			return true;
 		}
@@ -526,8 +525,8 @@ namespace Cyrotor.Unity.AI
 
 			foreach (TMsg msg in this.outdatedMessages)
 			{
-				// Unlike RemoveMessage(ulong), this path does not call Release on expired
-				// messages.
+				// Like RemoveMessage(ulong), expired messages are released before removal.
+				msg.Release();
 				this.RemoveMessage(msg);
 			}
 		}
