@@ -50,8 +50,12 @@ namespace Cyrotor.Unity.Audio
 
         public override void Release()
         {
-            // The CursorChanged subscription is left in place, so a later change would reach a
-            // handler whose audio service is null.
+            // The CursorChanged subscription is removed before the audio service is cleared.
+            ICursorService cursorService = Services.GetService<ICursorService>();
+            if (cursorService != null)
+            {
+                cursorService.CursorChanged -= CursorService_CursorChanged;
+            }
             this.audioService = null;
             this.IsLoaded = false;
         }
