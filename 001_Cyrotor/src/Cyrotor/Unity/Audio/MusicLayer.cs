@@ -405,6 +405,7 @@ namespace Cyrotor.Unity.Audio
 						if (num == 0u)
 						{
 							Diagnostics.LogWarning(Diagnostics.Flags.Audio, "The playlist has been stopped because an event failed to be posted.", new object[0]);
+							this.CurrentlyPlayingMaterial = null;
 							this.Stop();
 							return;
 						}
