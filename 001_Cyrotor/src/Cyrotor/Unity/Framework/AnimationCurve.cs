@@ -458,9 +458,9 @@ namespace Cyrotor.Unity.Framework
 		}
 
 		/// <summary>
-		/// About precision + 1 samples; precision 10 over [0, 2] steps by 0.2. The maxX + step
-		/// bound keeps maxX in despite float drift. With no keys, step falls back to float.Epsilon,
-		/// the loop never runs, and the outputs stay MaxValue and MinValue.
+		/// About precision + 1 samples; precision 10 over [0, 2] steps by 0.2. The last sample is
+		/// clamped to maxX so maxX is always included. With no keys, the loop never runs, and the
+		/// outputs stay MaxValue and MinValue.
 		/// </summary>
 		public void GetYAxisRange(out float minimumValue, out float maximumValue, float precision = 10f)
 		{
@@ -475,9 +475,10 @@ namespace Cyrotor.Unity.Framework
 			float minX, maxX;
 			this.GetXAxisRange(out minX, out maxX);
 
-			float step = Mathf.Max((maxX - minX) / precision, float.Epsilon);
-			for (float x = minX; x < maxX + step; x += step)
+			float step = (maxX - minX) / precision;
+			for (long i = 0; minX <= maxX && i < precision + 1f; ++i)
 			{
+				float x = Mathf.Min(minX + (i * step), maxX);
 				float y = this.Evaluate(x);
 				minimumValue = Mathf.Min(minimumValue, y);
 				maximumValue = Mathf.Max(maximumValue, y);
