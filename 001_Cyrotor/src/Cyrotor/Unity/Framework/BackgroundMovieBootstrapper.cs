@@ -178,6 +178,12 @@ namespace Cyrotor.Unity.Framework
         {
             if (movieTexture != null)
             {
+                movieTexture.Stop();
+                var audioSource = GetComponent<AudioSource>();
+                if (audioSource != null)
+                {
+                    audioSource.Stop();
+                }
                 movieTexture = null;
             }
         }
