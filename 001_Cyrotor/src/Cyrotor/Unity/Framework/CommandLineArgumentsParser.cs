@@ -133,6 +133,8 @@ namespace Cyrotor.Unity.Framework
 
 		private static void RegisterArgumentDescriptors(CommandLineArguments result)
 		{
+			argumentDescriptors = null;
+
 			Type type = result.GetType();
 			PropertyInfo[] properties = type.GetProperties();
 
