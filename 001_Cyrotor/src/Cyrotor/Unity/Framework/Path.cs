@@ -227,7 +227,7 @@ namespace Cyrotor.Unity.Framework
         #region path
         // whatever/bob/../ => whatever
         // whatever/bob/.. => whatever
-        private static Regex relativePathCleaner = new Regex(@"\/[^\/]*[^:]\/\.\.");
+        private static Regex relativePathCleaner = new Regex(@"\/(?!\.\.\/)[^\/]*[^:]\/\.\.");
 
         #endregion
 
