@@ -30,7 +30,7 @@ namespace Cyrotor.Unity.Framework
 
             // The lock covers both the array resize and the slot write; Array.Resize replaces the
             // array, so an unlocked reader could index the old, shorter one.
-            lock (prerequisiteContextByThreadId)
+            lock (prerequisiteContextLock)
             {
                 int id = Thread.CurrentThreadId;
                 // Grows the array to exactly id + 1 slots, so with ids 0 to 7 in use it ends at 8
@@ -63,7 +63,7 @@ namespace Cyrotor.Unity.Framework
         {
             PrerequisiteContext ctx = null;
 
-            lock (prerequisiteContextByThreadId)
+            lock (prerequisiteContextLock)
             {
                 int id = Thread.CurrentThreadId;
                 if (id >= PrerequisiteHelper.prerequisiteContextByThreadId.Length)
@@ -92,7 +92,7 @@ namespace Cyrotor.Unity.Framework
         {
             PrerequisiteContext ctx = null;
 
-            lock (prerequisiteContextByThreadId)
+            lock (prerequisiteContextLock)
             {
                 int id = Thread.CurrentThreadId;
                 if (id >= PrerequisiteHelper.prerequisiteContextByThreadId.Length)
@@ -243,7 +243,7 @@ namespace Cyrotor.Unity.Framework
         {
             PrerequisiteContext ctx = null;
 
-            lock (prerequisiteContextByThreadId)
+            lock (prerequisiteContextLock)
             {
                 int id = Thread.CurrentThreadId;
                 if (id >= PrerequisiteHelper.prerequisiteContextByThreadId.Length)
@@ -271,7 +271,7 @@ namespace Cyrotor.Unity.Framework
         {
             PrerequisiteContext ctx = null;
 
-            lock (prerequisiteContextByThreadId)
+            lock (prerequisiteContextLock)
             {
                 int id = Thread.CurrentThreadId;
                 if (id >= PrerequisiteHelper.prerequisiteContextByThreadId.Length)
@@ -296,7 +296,7 @@ namespace Cyrotor.Unity.Framework
         {
             PrerequisiteContext ctx = null;
 
-            lock (prerequisiteContextByThreadId)
+            lock (prerequisiteContextLock)
             {
                 int id = Thread.CurrentThreadId;
                 if (id >= PrerequisiteHelper.prerequisiteContextByThreadId.Length)
@@ -463,7 +463,7 @@ namespace Cyrotor.Unity.Framework
         {
             PrerequisiteContext ctx = null;
 
-            lock (prerequisiteContextByThreadId)
+            lock (prerequisiteContextLock)
             {
                 int id = Thread.CurrentThreadId;
                 if (id >= PrerequisiteHelper.prerequisiteContextByThreadId.Length)
@@ -488,7 +488,7 @@ namespace Cyrotor.Unity.Framework
         {
             PrerequisiteContext ctx = null;
 
-            lock (prerequisiteContextByThreadId)
+            lock (prerequisiteContextLock)
             {
                 int id = Thread.CurrentThreadId;
                 if (id >= PrerequisiteHelper.prerequisiteContextByThreadId.Length)
@@ -513,7 +513,7 @@ namespace Cyrotor.Unity.Framework
         {
             PrerequisiteContext ctx = null;
 
-            lock (prerequisiteContextByThreadId)
+            lock (prerequisiteContextLock)
             {
                 int id = Thread.CurrentThreadId;
                 if (id >= PrerequisiteHelper.prerequisiteContextByThreadId.Length)
@@ -772,6 +772,8 @@ namespace Cyrotor.Unity.Framework
         /// id 0 needs no resize.
         /// </summary>
         private static PrerequisiteContext[] prerequisiteContextByThreadId = new PrerequisiteContext[1];
+
+        private static readonly object prerequisiteContextLock = new object();
 
         #endregion
     }
