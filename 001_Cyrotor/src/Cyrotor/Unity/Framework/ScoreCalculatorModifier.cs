@@ -181,7 +181,7 @@ namespace Cyrotor.Unity.Framework
 
 			if (this.IsProgressionFinished)
 			{
-				this.internalValue = this.curve.EvaluateAndUnnormalize(1f, this.Definition.ScoreAxisMinimumValue, this.Definition.ScoreAxisMaximumValue);
+				this.internalValue = this.curve != null ? this.curve.EvaluateAndUnnormalize(1f, this.Definition.ScoreAxisMinimumValue, this.Definition.ScoreAxisMaximumValue) : this.internalValue;
 			}
 			else
 			{
@@ -195,7 +195,7 @@ namespace Cyrotor.Unity.Framework
 				{
 					float targetValue = this.internalValue + this.Trend;
 					float targetValuePercent = (targetValue - this.Definition.ScoreAxisMinimumValue) / (this.Definition.ScoreAxisMaximumValue - this.Definition.ScoreAxisMinimumValue);
-					progression = this.curve.FindNearestXValue(targetValuePercent, this.CurveProgressionPercent, (this.CurveProgressionPercent + turnFactor), 0.002f) - this.CurveProgressionPercent;
+					progression = this.curve != null ? this.curve.FindNearestXValue(targetValuePercent, this.CurveProgressionPercent, (this.CurveProgressionPercent + turnFactor), 0.002f) - this.CurveProgressionPercent : turnFactor;
 				}
 				else
 				{
