@@ -161,10 +161,14 @@ namespace Cyrotor.Unity.Game
             {
                 string assemblyQualifiedName = reader.GetAttribute("AssemblyQualifiedName");
                 System.Type type = System.Type.GetType(assemblyQualifiedName);
-                Agency agency = this.GetAgency(type);
+                Agency agency = (type != null) ? this.GetAgency(type) : null;
                 if (agency != null)
                 {
                     reader.ReadElementSerializable<Agency>(ref agency);
+                }
+                else
+                {
+                    reader.Skip();
                 }
             }
             reader.ReadEndElement("Agencies");
