@@ -31,6 +31,8 @@ namespace Cyrotor.Unity.Game
 
         private bool disposing = false;
 
+        private bool ignitionStarted = false;
+
         #endregion
 
         #region Constructor
@@ -118,18 +120,19 @@ namespace Cyrotor.Unity.Game
         internal IEnumerator Ignite()
         {
             // Set before any ancillary starts, so all of them already see a game in progress.
+            this.ignitionStarted = true;
             SimulationGlobal.IsGameInProgress = true;
 
             yield return OnIgnite();
 
-            HasBeenInitialized = true;
+            HasBeenInitialized = this.ignitionStarted;
         }
 
         internal void Release()
         {
-            // Release does nothing unless ignition finished, which also makes a second call a
+            // Release does nothing unless ignition started, which also makes a second call a
             // no-op.
-            if (!HasBeenInitialized)
+            if (!this.ignitionStarted)
             {
                 return;
             }
@@ -158,6 +161,7 @@ namespace Cyrotor.Unity.Game
             }
 
             HasBeenInitialized = false;
+            this.ignitionStarted = false;
 
             // Global state is reset only after every ancillary has been released.
             SimulationGlobal.IsGameInProgress = false;
@@ -203,7 +207,7 @@ namespace Cyrotor.Unity.Game
         protected override void OnDestroy()
         {
             // Destroying the object releases the game. When GameManager has already called
-            // Release, the HasBeenInitialized guard makes this call a no-op.
+            // Release, the ignition guard makes this call a no-op.
             this.Dispose();
             base.OnDestroy();
         }
