@@ -445,7 +445,7 @@ namespace Cyrotor.Unity.Graphics
 
 			computeBuffer = new HxFxRWBuffer<ApexPairStruct<TApex>>(
 				"PolylineBuffer", 
-				newSize, 
+				newDatas.Length, 
 				default(ApexPairStruct<TApex>), 
 				HxFxRwBufferOption.CPUWritable | HxFxRwBufferOption.MaterialParameters | HxFxRwBufferOption.UseIntTextureToHoldContent);
 
