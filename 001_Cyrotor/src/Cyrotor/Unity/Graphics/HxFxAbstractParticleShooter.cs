@@ -132,6 +132,10 @@ namespace Cyrotor.Unity.Graphics
 					{
 						this.enabled = true;
 					}
+					else if (this.status == ShooterStatus.waitingForShutdown)
+					{
+						this.status = ShooterStatus.nominal;
+					}
 				}
 				else if (this.enabled && fadeOutMaterial != null && fadeOutDuration > 0.0f && particleCountSinceEnable > 0)
 				{
