@@ -258,9 +258,23 @@ namespace Cyrotor.Unity.Graphics
 		{
 			this.width = width;
 			this.height = height;
-			// After a resize the first two components hold reciprocal sizes instead of shift
-			// exponents.
-			this.texelInfo = new Vector4(1.0f / width, 1.0f / height, width, height);
+			int shiftForX = 0;
+			int shiftForY = 0;
+			for (int i = 30; i >= 0; i--)
+			{
+				if ((1 << i) >= this.width)
+				{
+					shiftForX = i;
+				}
+
+				if ((1 << i) >= this.height)
+				{
+					shiftForY = i;
+				}
+			}
+			// After a resize the first two components hold the shift exponents, as in the
+			// constructor.
+			this.texelInfo = new Vector4(shiftForX, shiftForY, width, height);
 		}
 	}
 }
