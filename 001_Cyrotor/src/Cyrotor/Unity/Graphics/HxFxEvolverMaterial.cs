@@ -593,9 +593,10 @@ namespace Cyrotor.Unity.Graphics {
                         HxFxMesh hxFxMesh = null;
                         if (meshPropertyIndex >= 0) {
                             SavedPropertyMesh savedMesh = Meshes[meshPropertyIndex];
-                            // The -2 marker selects the HxFxMesh instead of the Unity mesh. The
-                            // descriptor default mesh then still wins below if it is not null.
+                            // The -2 marker selects the HxFxMesh instead of the Unity mesh, and the
+                            // descriptor default mesh is then not used.
                             if (savedMesh.PredefinedMeshIndex == SavedPropertyMesh.PredefinedMeshIndexUseHxFxMesh) {
+                                meshValue = null;
                                 hxFxMesh = savedMesh.HxFxMesh;
                             } else {
                                 meshValue = savedMesh.Value;
