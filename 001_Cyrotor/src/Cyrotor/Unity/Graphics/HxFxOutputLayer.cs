@@ -437,6 +437,15 @@ namespace Cyrotor.Unity.Graphics
                     {
                         // Recycle the material created if it was already loaded.
                         // renderMaterialCopy instance allow modifying of the shader keywords and such.
+                        if (this.renderMaterial == null)
+                        {
+                            this.renderMaterialPassCount = -1;
+                            return;
+                        }
+                        if (this.renderMaterialCopy == null)
+                        {
+                            this.renderMaterialCopy = new Material(this.renderMaterial);
+                        }
                         if (this.renderMaterialCopy.shader != this.renderMaterial.shader)
                         {
                             this.renderMaterialCopy.shader = this.renderMaterial.shader;
