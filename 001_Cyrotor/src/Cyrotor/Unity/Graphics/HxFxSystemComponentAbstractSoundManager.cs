@@ -129,7 +129,7 @@ namespace Cyrotor.Unity.Graphics
             this.preSortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.inputSoundSourceBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.InputSoundSourceBufferName, (HxFxAbstractRWBuffer)this.soundSourceComputeBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.gpuReadonly);
             this.preSortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.soundStatisticsBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.SoundStatisticsBufferName, (HxFxAbstractRWBuffer)this.soundSourceStatisticsBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.gpuReadonly);
             this.preSortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.outputSortSoundSourceIndicesBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.OutputSortSoundSourceIndicesBufferName, (HxFxAbstractRWBuffer)this.soundSourceSortComputeBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
-            this.preSortPass.Dispatch(this.maxSoundSource / blockWidth, 1, 1);
+            this.preSortPass.Dispatch((this.maxSoundSource + blockWidth - 1) / blockWidth, 1, 1);
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace Cyrotor.Unity.Graphics
                     sortPass.SetBackBuffer(HxFxSystemComponentAbstractSoundManager<T>.inputSortSoundSourceIndicesBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.InputSortSoundSourceIndicesBufferName, (HxFxAbstractRWBuffer)this.soundSourceSortComputeBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.gpuReadonly);
                     sortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.outputSortSoundSourceIndicesBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.OutputSortSoundSourceIndicesBufferName, (HxFxAbstractRWBuffer)this.soundSourceSortComputeBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
                     sortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.soundStatisticsBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.SoundStatisticsBufferName, (HxFxAbstractRWBuffer)this.soundSourceStatisticsBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
-                    sortPass.Dispatch(this.maxSoundSource / blockWidth, 1, 1);
+                    sortPass.Dispatch((this.maxSoundSource + blockWidth - 1) / blockWidth, 1, 1);
                 }
             }
         }
