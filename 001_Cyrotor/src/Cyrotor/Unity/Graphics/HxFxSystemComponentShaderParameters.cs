@@ -585,8 +585,9 @@ namespace Cyrotor.Unity.Graphics
                         AllBlack[IndexColor] = BlackColor;
                     }
 
-                    // The pixels are set on the CPU side, but Apply is never called here.
+                    // The pixels are set on the CPU side, then uploaded to the GPU with Apply.
                     this.valueTextureInCaseValueNull.SetPixels32(AllBlack);
+                    this.valueTextureInCaseValueNull.Apply();
                 }
 
                 return this.valueTextureInCaseValueNull;
