@@ -278,6 +278,9 @@ namespace Cyrotor.Unity.Graphics
 					this.tableAssociationGradientTables[i] = null;
 				this.tableAssociationFloatTables		= null;
 				this.tableAssociationGradientTables		= null;
+
+				this.fixedSizeLimitedCountAllocatorFloatTable		= null;
+				this.fixedSizeLimitedCountAllocatorGradientTable	= null;
 			}
 
 			base.Unload();
