@@ -62,8 +62,7 @@ namespace Cyrotor.Unity.Graphics
 		}
 
 		/// <summary>
-		/// This always returns an empty string, so a buffer reset inside RestoreState passes an
-		/// empty name instead of the tracked id.
+		/// This always returns an empty string.
 		/// </summary>
 		public static string IdToProperty(int nameID)
 		{
@@ -493,7 +492,7 @@ namespace Cyrotor.Unity.Graphics
 			{
 				foreach (KeyValuePair<int, ComputeBuffer> globalBufferValue in content.GlobalBufferValue)
 				{
-					Shader.SetGlobalBuffer(IdToProperty(globalBufferValue.Key), null);
+					Shader.SetGlobalBuffer(globalBufferValue.Key, (ComputeBuffer)null);
 				}
 				content.GlobalBufferValue.Clear();
 			}
