@@ -346,7 +346,7 @@ namespace Cyrotor.Unity.Gui
                 if (this.ageModifierSet != null && !instant)
                 {
                     Gui.LogDebug(base.GetType().Name + ".OnBeginHide", new object[0]);
-                    if (this.Showing && this.ageModifierSet.ModifiersRunning && this.ageModifierSet.AreModifiersReversed)
+                    if (this.Showing && this.ageModifierSet.ModifiersRunning && !this.ageModifierSet.AreModifiersReversed)
                     {
                         Gui.LogDebug(base.GetType().Name + " was showing, reversing animation.", new object[0]);
                         this.ageModifierSet.ReverseModifiers();
