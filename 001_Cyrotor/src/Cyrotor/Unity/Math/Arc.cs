@@ -135,6 +135,10 @@ namespace Cyrotor.Unity.Math
 				return false;
 			}
 			float positiveAngle = Helper.GetPositiveAngle(Mathf.Atan2(vector.y, vector.x));
+			if (StartAngleInRad > EndAngleInRad)
+			{
+				return positiveAngle >= StartAngleInRad || positiveAngle <= EndAngleInRad;
+			}
 			return positiveAngle >= StartAngleInRad && positiveAngle <= EndAngleInRad;
 		}
 
