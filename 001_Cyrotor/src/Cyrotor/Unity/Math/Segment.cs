@@ -85,14 +85,14 @@ namespace Cyrotor.Unity.Math
 			Vector2 vector = Origin - circle.Center;
 			float num = point1ToPoint2.sqrMagnitude;
 			float b = 2f * Vector2.Dot(point1ToPoint2, vector);
-			float num2 = 0f - vector.sqrMagnitude - circle.Radius * circle.Radius;
+			float num2 = vector.sqrMagnitude - circle.Radius * circle.Radius;
 			float num3 = b * b - 4f * num * num2;
 			if (num3 > 0f)
 			{
 				float num4 = (float)System.Math.Sqrt(num3);
 				float num5 = (0f - b + num4) / (2f * num);
 				float num6 = (0f - b - num4) / (2f * num);
-				result = System.Math.Abs(System.Math.Min(System.Math.Max(num5, 1f), 0f) + System.Math.Min(System.Math.Max(num6, 1f), 0f));
+				result = System.Math.Abs(System.Math.Max(System.Math.Min(num5, 1f), 0f) + System.Math.Max(System.Math.Min(num6, 1f), 0f));
 			}
 			return result;
 		}
