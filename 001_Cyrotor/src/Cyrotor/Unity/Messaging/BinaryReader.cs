@@ -30,7 +30,7 @@ namespace Cyrotor.Unity.Messaging
 
 		public override bool ReadBoolean()
 		{
-			Read(buffer, 0, 1);
+			InternalReadBytes(1);
 			return BitConverter.ToBoolean(buffer, 0);
 		}
 
@@ -116,7 +116,16 @@ namespace Cyrotor.Unity.Messaging
 
 		private void InternalReadBytes(int count)
 		{
-			Read(buffer, 0, count);
+			int offset = 0;
+			while (offset < count)
+			{
+				int read = Read(buffer, offset, count - offset);
+				if (read <= 0)
+				{
+					throw new System.IO.EndOfStreamException();
+				}
+				offset += read;
+			}
 			if (BitConverter.IsLittleEndian)
 			{
 				for (int i = 0; i < count >> 1; i++)
