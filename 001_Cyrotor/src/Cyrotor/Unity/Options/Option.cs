@@ -349,9 +349,8 @@ namespace Cyrotor.Unity.Options
                     if (this.latentValue == null)
                     {
                         this.latentValue = PropertyInfo.GetValue(this.Provider, null);
-                        this.latentValue = Convert.ChangeType(latentValue, typeof(T));
                     }
-                    return (T)this.latentValue;
+                    return (T)Convert.ChangeType(this.latentValue, typeof(T));
                 }
                 else
                 {
