@@ -45,7 +45,9 @@ namespace Cyrotor.Unity.Resources
 			yield return www;
 
 			AssetBundle bundle = www.assetBundle;
-			// If the file is not a valid bundle, bundle is null and this line throws.
+			// If the file is not a valid bundle, bundle is null and the file is skipped.
+			if (bundle == null)
+				yield break;
 			AssetBundleListing listing = bundle.LoadAsset<AssetBundleListing>("#AssetBundleListing");
 			if(listing != null)
             {
