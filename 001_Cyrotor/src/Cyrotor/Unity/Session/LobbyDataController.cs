@@ -302,6 +302,11 @@ namespace Cyrotor.Unity.Session
             {
                 string protocol = message.Substring(3);
                 int indexOfSlash = protocol.IndexOf('/');
+                if (indexOfSlash < 0)
+                {
+                    return;
+                }
+
                 StaticString key = protocol.Substring(0, indexOfSlash);
                 string value = protocol.Substring(indexOfSlash + 1);
                 this.SetLobbyDataInternal(key, value, false, false);
