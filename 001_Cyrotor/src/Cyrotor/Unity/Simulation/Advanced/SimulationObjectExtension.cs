@@ -353,6 +353,9 @@ namespace Cyrotor.Unity.Simulation.Advanced
             // Only sealed properties are copied. The model's current value, not its base value,
             // becomes the target's base value.
             lock (SimulationObject.SyncObject) {
+                if (simulationObjectModel.properties == null) {
+                    return;
+                }
                 for (int index = 0; index < simulationObjectModel.properties.Count; index++) {
                     SimulationProperty property = simulationObjectModel.properties.Data[index];
                     int nameHandle = property.InternalPropertyNameHandle;
