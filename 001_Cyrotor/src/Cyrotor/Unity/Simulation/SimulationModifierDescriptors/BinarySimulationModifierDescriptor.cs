@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml.Serialization;
 using UnityEngine;
 
@@ -43,7 +44,7 @@ namespace Cyrotor.Unity.Simulation.SimulationModifierDescriptors
 				{
 					return "$(" + StaticString.GetStringFromHandle(leftPropertyNameHandle) + ")";
 				}
-				return leftValue.ToString();
+				return leftValue.ToString(CultureInfo.InvariantCulture);
 			}
 			set
 			{
@@ -87,7 +88,7 @@ namespace Cyrotor.Unity.Simulation.SimulationModifierDescriptors
 				{
 					return "$(" + StaticString.GetStringFromHandle(rightPropertyNameHandle) + ")";
 				}
-				return rightValue.ToString();
+				return rightValue.ToString(CultureInfo.InvariantCulture);
 			}
 			set
 			{

@@ -48,7 +48,7 @@ namespace Cyrotor.Unity.Simulation.SimulationModifierDescriptors
 				{
 					return "$(" + StaticString.GetStringFromHandle(valuePropertyNameHandle) + ")";
 				}
-				return value.ToString();
+				return value.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			}
 			set
 			{
