@@ -63,17 +63,17 @@ namespace Cyrotor.Unity.Simulation
         }
         internal void RemovePropertyAt(int propertyIndex) 
         {
-            for (int i = propertyIndex; i < displayPropertyContent.Length; i++)
+            for (int i = propertyIndex; i < displayPropertyContent.Length * 8; i++)
             {
-                if ((i + 1) < displayPropertyContent.Length)
+                if ((i + 1) < displayPropertyContent.Length * 8)
                 {
-                    displayPropertyContent[i] = displayPropertyContent[i + 1];
-                    displayPropertyModifiers[i] = displayPropertyModifiers[i + 1];
+                    SetBit(i, GetBit(i + 1, displayPropertyContent), displayPropertyContent);
+                    SetBit(i, GetBit(i + 1, displayPropertyModifiers), displayPropertyModifiers);
                 }
                 else
                 {
-                    displayPropertyContent[i] = 0;
-                    displayPropertyModifiers[i] = 0;
+                    SetBit(i, false, displayPropertyContent);
+                    SetBit(i, false, displayPropertyModifiers);
                 }
             }
         }
@@ -91,7 +91,7 @@ namespace Cyrotor.Unity.Simulation
             byte temp = (byte)(array[q] & tempMask);
             temp = (byte)(temp << 1);
 
-            array[q] = (byte)(array[q] | temp);
+            array[q] = (byte)((array[q] & ~tempMask) | temp);
             byte top = 0;
             // In the following bytes, each byte's top bit carries into bit 0 of the next byte.
             q++;
