@@ -211,10 +211,10 @@ namespace Cyrotor.Unity.Simulation
                         PropertyDependency kvp = PropertyWhichDependOnMe[i];
                         if (kvp.OtherObject == dependency && kvp.PropertyNameHandle == propertyToRefreshHandle)
                         {
-                            // Removal only drops the entry once its count is already below 1. An
-                            // edge added once (Reference 1) is first decremented to 0 and needs a
-                            // second remove to go away. Removing an unknown pair does nothing.
-                            if (kvp.Reference < 1)
+                            // Removal drops the entry once its count would fall below 1. An
+                            // edge added once (Reference 1) goes away on its first remove.
+                            // Removing an unknown pair does nothing.
+                            if (kvp.Reference <= 1)
                             {
                                 PropertyWhichDependOnMe.RemoveAt(i);
                             }
@@ -267,9 +267,9 @@ namespace Cyrotor.Unity.Simulation
                         PropertyDependency kvp = PropertyFromWhichIDepend[i];
                         if (kvp.OtherObject == dependency && kvp.PropertyNameHandle == propertyToRefreshHandle)
                         {
-                            // Same rule as the other list: Reference 1 becomes 0 on the first
-                            // remove, and only the next remove deletes the entry.
-                            if (kvp.Reference < 1)
+                            // Same rule as the other list: an entry with Reference 1 is
+                            // deleted on its first remove.
+                            if (kvp.Reference <= 1)
                             {
                                 PropertyFromWhichIDepend.RemoveAt(i);
                             }
