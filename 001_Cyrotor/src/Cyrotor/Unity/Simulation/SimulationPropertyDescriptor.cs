@@ -131,7 +131,7 @@ namespace Cyrotor.Unity.Simulation
 					// an invariant-culture number, or float.Parse throws.
 					return "Negative";
 				}
-				return this.MinValue.ToString();
+				return this.MinValue.ToString(CultureInfo.InvariantCulture);
 			}
 			set
 			{
