@@ -93,15 +93,16 @@ namespace Cyrotor.Unity.Steam
                     p += size;
                 }
 
+                result = true;
                 while (this.messageQueue.Count > 0)
                 {
                     var chunk = this.messageQueue.Dequeue();
                     Diagnostics.Log(Diagnostics.Flags.Network, "[Chunk] SEND> " + chunk);
-                    this.SendP2PMessage(steamIDRemote, chunk, sendMode);
+                    result &= this.SendP2PMessage(steamIDRemote, chunk, sendMode);
                 }
 
                 Diagnostics.Log(Diagnostics.Flags.Network, "[Chunk] SEND> " + header);
-                this.SendP2PMessage(steamIDRemote, header, sendMode);
+                result &= this.SendP2PMessage(steamIDRemote, header, sendMode);
             }
 
             return result;
