@@ -53,7 +53,7 @@ namespace Cyrotor.Unity.Steam
         {
             if (this.steamAPICall_CreateItem == 0)
             {
-                this.steamAPICall_CreateItem = this.SteamUGC.CreateItem(consumerApplicationId, SteamRemoteStorage.EWorkshopFileType.k_EWorkshopFileTypeFirst);
+                this.steamAPICall_CreateItem = this.SteamUGC.CreateItem(consumerApplicationId, workshopFileType);
                 if (this.steamAPICall_CreateItem != 0)
                 {
                     StartCoroutine(this.CreateItemAsync());
