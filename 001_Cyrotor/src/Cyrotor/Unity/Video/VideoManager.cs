@@ -481,6 +481,9 @@ namespace Cyrotor.Unity.Video
             // LockCursor
             this.LockCursor = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(Registers.LockCursor, false);
 
+            // BattleFilmGrain
+            this.BattleFilmGrain = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(Registers.BattleFilmGrain, this.battleFilmGrain);
+
             yield return null;
         }
 
