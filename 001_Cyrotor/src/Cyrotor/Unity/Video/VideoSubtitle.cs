@@ -47,10 +47,24 @@ namespace Cyrotor.Unity.Video
         }
 
         /// <summary>
-        /// The setter is private, which may keep XmlSerializer from filling this value.
+        /// The setter is private; XmlSerializer reads and writes this value through XmlSerializableText.
         /// </summary>
-        [XmlElement()]
+        [XmlIgnore()]
         public string Text { get; private set; }
+
+        [XmlElement("Text")]
+        public string XmlSerializableText
+        {
+            get
+            {
+                return this.Text;
+            }
+
+            set
+            {
+                this.Text = value;
+            }
+        }
 
         #endregion
     }
