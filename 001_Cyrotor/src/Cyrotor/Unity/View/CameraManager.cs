@@ -113,6 +113,7 @@ namespace Cyrotor.Unity.View
                 }
                 // Subscribers are told before the controller; the change is ignored entirely while
                 // no controller is bound.
+                this.aspectRatio = Camera.aspect;
                 this.cameraController.OnAspectRatioChange(this.aspectRatio);
             }
         }
