@@ -28,9 +28,8 @@ namespace Cyrotor.Unity.View
         // Constructors
         public Cursor()
         {
-            // The layer is looked up by name; if no layer of that name exists, NameToLayer returns
-            // -1 and the shift gives a mask with only the top bit set.
-            LayerMask = 1 << UnityEngine.LayerMask.NameToLayer("Everything");
+            // The default mask has every layer bit set, so targets on any layer can be hit.
+            LayerMask = ~0;
             SelectionButton = MouseButton.Left;
             // Defaults: left button selects, the cursor is not static, raycasts do not traverse
             // all targets, and selection is allowed.
