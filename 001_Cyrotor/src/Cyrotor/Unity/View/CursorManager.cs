@@ -299,8 +299,11 @@ namespace Cyrotor.Unity.View
 				return;
 			}
 			this.selectedChangedTargets.Clear();
-			// AddRange throws on a null array, so the null checks below do not protect this call.
-			this.selectedChangedTargets.AddRange(cursorTargets);
+			// AddRange throws on a null array, so a null array is skipped here.
+			if (cursorTargets != null)
+			{
+				this.selectedChangedTargets.AddRange(cursorTargets);
+			}
 			foreach (CursorTarget cursorTarget in this.SelectedCursorTargets)
 			{
 				bool stillSelected = false;
@@ -578,7 +581,10 @@ namespace Cyrotor.Unity.View
 
 		protected virtual void OnHighlightChanged(CursorTarget[] cursorTargets)
 		{
-			(this.CurrentCursor as ICursor).OnHighlightChanged(cursorTargets, this.HighlightedCursorTargets);
+			if (this.CurrentCursor != null)
+			{
+				(this.CurrentCursor as ICursor).OnHighlightChanged(cursorTargets, this.HighlightedCursorTargets);
+			}
 			if (this.CursorTargetHighlightChanged != null)
 			{
 				this.CursorTargetHighlightChanged(this, new CursorTargetHighlightChangeEventArgs(cursorTargets, this.HighlightedCursorTargets));
@@ -816,7 +822,7 @@ namespace Cyrotor.Unity.View
 		/// <summary>
 		/// Walks the stack from top to bottom. When it finds an entry of the current cursor's type
 		/// it pops that entry and everything above it. Example: with 4 entries and a match at depth
-		/// 1 (num 1), the loop pops down to 2 entries and the final Pop leaves 1.
+		/// 1 (num 1), the loop pops down to 3 entries and the final Pop leaves 2.
 		/// </summary>
 		private void ChangeCursorBackUntilStaticCursor()
 		{
@@ -825,7 +831,7 @@ namespace Cyrotor.Unity.View
 			{
 				if (operation.CursorType == this.CurrentCursor.GetType())
 				{
-					while (this.stack.Count > num + 1)
+					for (int i = 0; i < num; i++)
 					{
 						this.stack.Pop();
 					}
