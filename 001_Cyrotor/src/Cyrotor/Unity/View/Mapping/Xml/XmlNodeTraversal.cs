@@ -68,6 +68,7 @@ namespace Cyrotor.Unity.View.Mapping.Xml
                 }
                 catch
                 {
+                    throw;
                 }
             }
         }
@@ -95,7 +96,11 @@ namespace Cyrotor.Unity.View.Mapping.Xml
             {
                 foreach (var child in node.Nodes)
                 {
-                    this.Traverse(child);
+                    XmlMappingNode current = child;
+                    if (current != null)
+                    {
+                        this.Traverse(ref current);
+                    }
                 }
             }
 
