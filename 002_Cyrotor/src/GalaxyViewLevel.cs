@@ -159,8 +159,8 @@ public abstract class GalaxyViewLevel : Cyrotor.Unity.Framework.Behaviour, IView
 
     /// <summary>
     /// Example: CullingMask 8 gives the bit 1 &lt;&lt; 8 = 256. Activation ORs the bit in, and
-    /// deactivation flips it with XOR, so deactivation assumes activation set it. Both need a
-    /// camera and a non-empty LayerMaskName.
+    /// deactivation clears it, whether or not it was set. Both need a camera and a non-empty
+    /// LayerMaskName.
     /// </summary>
     public void ActivateCameraController(bool active)
     {
@@ -181,7 +181,7 @@ public abstract class GalaxyViewLevel : Cyrotor.Unity.Framework.Behaviour, IView
                 }
                 else
                 {
-                    service.Camera.cullingMask ^= cullingMask;
+                    service.Camera.cullingMask &= ~cullingMask;
                 }
             }
         }

@@ -152,7 +152,7 @@ namespace Cyrotor.Unity.View
                         }
                         else
                         {
-                            cameraService.Camera.cullingMask ^= num;
+                            cameraService.Camera.cullingMask &= ~num;
                         }
                     }
                 }
