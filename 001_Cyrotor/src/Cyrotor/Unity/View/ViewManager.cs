@@ -18,6 +18,7 @@ namespace Cyrotor.Unity.View
         private Stack<Operation> stack = new Stack<Operation>();
         private Dictionary<IView, GameObject> views;
         private Queue<Operation> pendingViewChanges = new Queue<Operation>();
+        private bool endingTransition;
 
         /// <summary>
         /// Nothing is pushed when there is no current view. The same view can be pushed more than
@@ -173,6 +174,7 @@ namespace Cyrotor.Unity.View
             yield return this.ActivateViewAsync(this.CurrentViewTransition.Target, this.CurrentViewTransition.Parameters);
             this.CurrentViewTransition.EndTransition();
             this.CurrentViewTransition = null;
+            this.endingTransition = false;
         }
 
         /// <summary>
@@ -195,8 +197,9 @@ namespace Cyrotor.Unity.View
         private void UpdateTransition()
         {
             this.CurrentViewTransition.Update(UnityEngine.Time.deltaTime);
-            if (this.CurrentViewTransition.IsFinished)
+            if (this.CurrentViewTransition.IsFinished && !this.endingTransition)
             {
+                this.endingTransition = true;
                 UnityCoroutine.StartCoroutine(this, this.EndTransitionAsync(), null);
             }
         }
@@ -246,7 +249,7 @@ namespace Cyrotor.Unity.View
                         {
                             if (operation2.ViewType == key.GetType())
                             {
-                                while (this.stack.Count > (num + 1))
+                                for (int i = 0; i < num; i++)
                                 {
                                     this.stack.Pop();
                                 }
