@@ -54,9 +54,8 @@ namespace Cyrotor.Xml.Serialization
                 }
                 else
                 {
-                    // ToString gives the full name without the assembly, so it resolves again only
-                    // for types in the calling assembly or mscorlib.
-                    return DataType.ToString();
+                    // The assembly-qualified name lets the type resolve again from any assembly.
+                    return DataType.AssemblyQualifiedName;
                 }
             }
             set
