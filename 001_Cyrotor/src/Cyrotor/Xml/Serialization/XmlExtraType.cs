@@ -49,9 +49,9 @@ namespace Cyrotor.Xml.Serialization
                 }
                 else
                 {
-                    // Full name without the assembly, so reading it back resolves only types in
-                    // the calling assembly or mscorlib.
-                    return DataType.ToString();
+                    // Assembly-qualified name, so reading it back resolves types in any loadable
+                    // assembly.
+                    return DataType.AssemblyQualifiedName;
                 }
             }
             set

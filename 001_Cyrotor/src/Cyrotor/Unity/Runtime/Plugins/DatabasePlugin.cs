@@ -38,7 +38,8 @@ namespace Cyrotor.Unity.Runtime.Plugins
 				if (this.DataType == null)
 					return string.Empty;
 
-				return this.DataType.ToString();
+				// The assembly-qualified name lets the type resolve again from any assembly.
+				return this.DataType.AssemblyQualifiedName;
 			}
 
 			set
