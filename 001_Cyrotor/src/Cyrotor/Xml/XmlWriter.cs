@@ -159,7 +159,7 @@ namespace Cyrotor.Xml
         #region Private Methods
         private void Dispose(bool disposing)
         {
-            if (this.writer != null)
+            if (disposing && this.writer != null)
             {
                 this.writer.Flush();
                 this.writer.Close();
