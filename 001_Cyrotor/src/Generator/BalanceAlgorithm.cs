@@ -89,16 +89,16 @@ namespace Generator
 					set = remaningSets.First(b => this.AvailableQuantities[b] > 0 && this.ToBeBalancedSets.Contains(b) && this.resultList.Count(r => r == b) == min);
 					distributableBalancedQuantity--;
 				}
-				else if (residualSets.Count > 0 && residualDistributableBalancedQuantity > 0)
+				else if (residualSets.Any(s => this.AvailableQuantities[s] > 0) && residualDistributableBalancedQuantity > 0)
 				{
-					int min = residualSets.Min(s => this.resultList.Count(r => r == s));
+					int min = residualSets.Where(s => this.AvailableQuantities[s] > 0).Min(s => this.resultList.Count(r => r == s));
 					set = remaningSets.First(b => this.AvailableQuantities[b] > 0 && residualSets.Contains(b) && this.resultList.Count(r => r == b) == min);
 					residualDistributableBalancedQuantity--;
 				}
 				else
 				{
-					// Once both quotas are spent, picks go to the least-picked key among all sets.
-					int min = remaningSets.Min(s => this.resultList.Count(r => r == s));
+					// Once both quotas are spent, picks go to the least-picked key among all sets with stock.
+					int min = remaningSets.Where(s => this.AvailableQuantities[s] > 0).Min(s => this.resultList.Count(r => r == s));
 					set = remaningSets.First(a => this.AvailableQuantities[a] > 0 && this.resultList.Count(r => r == a) == min);
 				}
 
