@@ -92,11 +92,11 @@ namespace Generator
 			List<string> candidateFactionNames = new List<string>(factionNames);
 			foreach (var empireData in configData.Empires.Values)
 			{
-				// Empires already naming a known faction keep their assigned Faction and draw
+				// Empires already naming a known faction use that named faction and draw
 				// nothing from the selector.
 				if (empireData.FactionName != null && configData.Factions.ContainsKey(empireData.FactionName))
 				{
-					CreateEmpireItem(bag, empireData, empireData.Faction);
+					CreateEmpireItem(bag, empireData, configData.Factions[empireData.FactionName]);
 					createdEmpiresCount++;
 					nonRandomEmpiresCount++;
 				}
