@@ -54,7 +54,8 @@ namespace Generator
         public List<Node> GetTriangulatedAdjacents(Node n)
         {
             // Throws if the node was not present at the last UpdateTriangulation.
-            return new List<int>(triangulation.Adjacents(nodeIndices[n.Id])).ConvertAll(i => nodes[i]);
+            int ni = nodeIndices[n.Id];
+            return new List<int>(triangulation.Adjacents(ni).Where(i => !unacceptableLinks[ni, i] && !unacceptableLinks[i, ni])).ConvertAll(i => nodes[i]);
         }
 
         public bool CheckTriangulatedConnection(Node a, Node b)
