@@ -163,6 +163,7 @@ namespace Generator
 
             GridRotation = Quaternion.AngleAxis(GetComponent<Context>().Random.Range(-30f, 30f), Vector3.forward);
             // dirty, generate isolated nodes before regular nodes, and with a smaller shake radius to avoid polluting the galaxy
+            var previousShakeDiameter = IntraNodeBallShakeDiameter;
             IntraNodeBallShakeDiameter = 0.5f;
 
             List<Position> testedPositions = new List<Position>();
@@ -214,6 +215,9 @@ namespace Generator
                 }
             }
             DebugTrace.Log(string.Format("Tested {0} grid positions for isolated search", testedPositions.Count));
+            IntraNodeBallShakeDiameter = previousShakeDiameter;
+            gridStep = 0f;
+            shakeRadius = 0f;
             return result;
         }
 
