@@ -39,7 +39,7 @@ namespace Generator.Providers
     {
       var item = target.GetComponent<Item>();
 
-      if (item == null)
+      if (item == null || selector == null)
       {
         return false;
       }
