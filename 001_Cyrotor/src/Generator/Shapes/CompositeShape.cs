@@ -68,9 +68,10 @@ namespace Generator.Shapes
     public override Bounds Bounds {
       get
       {
-        // A default Bounds is centred at the origin, so encapsulating children always keeps the
-        // origin inside the result.
+        // A default Bounds is centred at the origin, so the first child's bounds seed the result
+        // and later children are encapsulated into it.
         var result = new Bounds();
+        bool hasBounds = false;
 
         for (int i = 0; i < transform.childCount; ++i)
         {
@@ -78,7 +79,15 @@ namespace Generator.Shapes
 
           if (shape != null)
           {
-            result.Encapsulate(shape.Bounds);
+            if (hasBounds)
+            {
+              result.Encapsulate(shape.Bounds);
+            }
+            else
+            {
+              result = shape.Bounds;
+              hasBounds = true;
+            }
           }
         }
 
