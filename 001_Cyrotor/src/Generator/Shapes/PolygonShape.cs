@@ -106,7 +106,7 @@ namespace Generator.Shapes
     {
       fan = new TriangleFan(Point.Origin, Corners.ConvertAll(k => (Point)k), true);
       radius = Corners.Min(k => (k.magnitude));
-      bounds = new Bounds();
+      bounds = new Bounds(transform.position, Vector3.zero);
       bounds.Encapsulate(transform.position);
       Corners.ForEach(c =>
       {
