@@ -116,9 +116,11 @@ namespace Generator.Tasks
 						systemsByConstellationsAndEvaluations = remainingCandidateNodesClone.Where(n => (majorConstellations.Contains(n.Constellation))).
 							OrderByDescending(n => (evaluations[n.Id])).
 							ToList();
-						// First() throws if no remaining candidate lies in a home-system
+						// The search stops if no remaining candidate lies in a home-system
 						// constellation.
-						newStartingNode = systemsByConstellationsAndEvaluations.First();
+						newStartingNode = systemsByConstellationsAndEvaluations.FirstOrDefault();
+						if (newStartingNode == null)
+							break;
 						proxer.Reset();
 						proxer.DepartureIndexes = new HashSet<int>() { nodeGraph.DataIndex(newStartingNode) };
 						proxer.Execute();
