@@ -15,6 +15,7 @@ namespace Geometry
 		private int batchSize = 21000 * 3;
 		private Dictionary<int, PolyStyleMesh> meshes;
 		private Dictionary<int, Dictionary<int, MeshProcessor<PolyStyleMesh>.PickInfo>> pickInfoFromColliderTriangle;
+		private GameObject committedMaster;
 
 		public Material Material { get; set; }
 
@@ -54,9 +55,11 @@ namespace Geometry
 		public override MeshProcessor<PolyStyleMesh>.PickInfo Find(Ray ray) {
 			RaycastHit hit;
 			Physics.Raycast(ray, out hit);
-			if(hit.collider != null) {
+			if(hit.collider != null && pickInfoFromColliderTriangle != null) {
 				int id = hit.collider.gameObject.GetInstanceID();
-				return pickInfoFromColliderTriangle[id][hit.triangleIndex];
+				Dictionary<int, MeshProcessor<PolyStyleMesh>.PickInfo> infos;
+				if(pickInfoFromColliderTriangle.TryGetValue(id, out infos) && infos.ContainsKey(hit.triangleIndex))
+					return infos[hit.triangleIndex];
 				
 			}
 			return null;
@@ -64,7 +67,10 @@ namespace Geometry
 
 		public override void Commit() {
 			//master gameobject
+			if(committedMaster != null)
+				UnityEngine.Object.Destroy(committedMaster);
 			GameObject masterGO = new GameObject("MasterGO");
+			committedMaster = masterGO;
 
 			pickInfoFromColliderTriangle = new Dictionary<int, Dictionary<int, MeshProcessor<PolyStyleMesh>.PickInfo>>();
 			
