@@ -53,7 +53,7 @@ namespace Geometry
 		public Rect GetRect(int texIndex) {
 			Vector2 topLeft = this.AtlasUV(texIndex, new Vector2(1, 1));
 			Vector2 bottomLeft = this.AtlasUV(texIndex, new Vector2(0, 0));
-			return new Rect(bottomLeft.x, topLeft.y, topLeft.x - bottomLeft.x, topLeft.y - bottomLeft.y);
+			return new Rect(bottomLeft.x, bottomLeft.y, topLeft.x - bottomLeft.x, topLeft.y - bottomLeft.y);
 		}
 
 		//patch uvs processor
@@ -64,7 +64,9 @@ namespace Geometry
 		}
 
 		public Sprite CreateSprite(int index, Vector2 hotSpot, float pixelToUnits) {
-			return Sprite.Create(this.Material.mainTexture as Texture2D, this.GetRect(index), hotSpot, pixelToUnits);
+			Texture2D tex = this.Material.mainTexture as Texture2D;
+			Rect r = this.GetRect(index);
+			return Sprite.Create(tex, new Rect(r.x * tex.width, r.y * tex.height, r.width * tex.width, r.height * tex.height), hotSpot, pixelToUnits);
 		}
 	}
 }
