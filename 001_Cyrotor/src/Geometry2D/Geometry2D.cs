@@ -144,9 +144,7 @@ namespace Geometry2D
         /// <returns> A Point which is the reflection of the other </returns>
         public static Point operator -(Point a) 
         {
-            a.x = -a.x;
-            a.y = -a.y;
-            return a;
+            return new Point(-a.x, -a.y);
         }
 
         /// <summary>
@@ -171,9 +169,7 @@ namespace Geometry2D
         /// <returns> A Point which is a result of the multiplication </returns>
         public static Point operator *(Point a, double p)
         {
-            a.x *= p;
-            a.y *= p;
-            return a;
+            return new Point(a.x * p, a.y * p);
         }
 
         /// <summary>
@@ -184,9 +180,7 @@ namespace Geometry2D
         /// <returns> A Point which is a result of the multiplication </returns>
         public static Point operator *(double p, Point a)
         {
-            a.x *= p;
-            a.y *= p;
-            return a;
+            return new Point(a.x * p, a.y * p);
         }
 
         #endregion
@@ -667,7 +661,7 @@ namespace Geometry2D
                 return false;
 
             // Closure is decided by comparing the first and last entries of the vertex list.
-            return this.vertices.First() == this.vertices.Last();
+            return this.vertices.First().Equals(this.vertices.Last());
         }
 
         /// <summary>
@@ -680,7 +674,7 @@ namespace Geometry2D
                 return;
             // The appended copy closes the ring, but edges and BoundingRectangle are not rebuilt
             // here. They still describe the vertices as they were before.
-            if (this.vertices.First() != this.vertices.Last())
+            if (!this.vertices.First().Equals(this.vertices.Last()))
                 this.vertices.Add(new Point(this.vertices.First()));
         }
 
@@ -709,6 +703,7 @@ namespace Geometry2D
                 foreach (Segment s in this.edges)
                 {
                     List<Point> buffer = new List<Point>(this.Intersections(s));
+                    buffer.RemoveAll(p => this.vertices.Exists(v => v.Equals(p)));
                     selfCrossPoints.AddRange(buffer);
                     // An edge counts as self-crossing as soon as it produced at least one
                     // intersection.
@@ -878,7 +873,7 @@ namespace Geometry2D
             if (GetType() != other.GetType())
                 return false;
             Rectangle R = (Rectangle)other;
-            return topRight == R.topRight && bottomLeft == R.bottomLeft;
+            return topRight.Equals(R.topRight) && bottomLeft.Equals(R.bottomLeft);
         }
 
         #endregion
@@ -1213,7 +1208,7 @@ namespace Geometry2D
             HashSet<Point> s = new HashSet<Point>() { A, B, C };
             Triangle t = (Triangle) other;
             HashSet<Point> z = new HashSet<Point>() { t.A, t.B, t.C };
-            return s.SetEquals(z);
+            return s.All(p => z.Any(q => q.Equals(p))) && z.All(q => s.Any(p => p.Equals(q)));
         }
 
         #endregion
@@ -1864,11 +1859,11 @@ namespace Geometry2D
         {
             double a = ((Point) other).theta - ((Point) this).theta;
 
-            while (a >= 360)
-                a -= 360;
+            while (a >= 2 * Math.PI)
+                a -= 2 * Math.PI;
 
             while (a < 0)
-                a += 360;
+                a += 2 * Math.PI;
 
             return a;
         }
