@@ -25,7 +25,7 @@ namespace Geometry2D {
             if (this.GetType() != other.GetType()) return false;
             if (!IsValid || !other.IsValid) return false;
             HalfPlane H = (HalfPlane) other;
-            return this.Border == H.Border && this.ControlValue * H.ControlValue > 0;
+            return this.Border.Equals(H.Border) && H.ControlValue * H.Border.Value(this.ControlPoint) > 0;
         }
     }
 }
