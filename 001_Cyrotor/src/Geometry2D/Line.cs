@@ -118,7 +118,7 @@ namespace Geometry2D {
             Line ret = new Line();
             ret.a = a;
             ret.b = b;
-            ret.c = c + (a * v.x) + (b * v.y);
+            ret.c = c - (a * v.x) - (b * v.y);
             return ret;
         }
 
@@ -131,7 +131,7 @@ namespace Geometry2D {
             if (other.GetType() != this.GetType()) return false;
             if (!IsValid || !other.IsValid) return false;
             Line l = (Line) other;
-            return a == l.a && b == l.b && c == l.c;
+            return (a == l.a && b == l.b && c == l.c) || (a == -l.a && b == -l.b && c == -l.c);
         }
 
         //Helper
