@@ -108,22 +108,21 @@ public class Registry
                     node.InnerText = register.Value;
                 }
 
-                // A path with no directory part makes GetDirectoryName return an empty string, and
-                // creating an empty directory throws; the inner catch then swallows it.
+                // A path with no directory part makes GetDirectoryName return an empty string; no
+                // directory is created for it.
                 string directoryName = Path.GetDirectoryName(path);
-                if (!Directory.Exists(directoryName))
+                if (!string.IsNullOrEmpty(directoryName) && !Directory.Exists(directoryName))
                 {
                     Directory.CreateDirectory(directoryName);
                 }
 
                 document.Save(path);
+                // Modified is reset only once the file has been written.
+                this.Modified = false;
             }
             catch
             {
             }
-            // Modified is reset even when writing failed, since the inner catch swallows the
-            // failure.
-            this.Modified = false;
         }
         catch
         {
@@ -397,9 +396,8 @@ public class Registry
                     // before any SetValue, not the one before the last.
                     if (!this.backupRegisters.ContainsKey(key))
                     {
-                        // The backup holds the same Register object that is changed on the next
-                        // line, so the stored value is the new one, not the old.
-                        backupRegisters.Add(key, registers[key]);
+                        // The backup is a copy, so changing the register below keeps the old value.
+                        backupRegisters.Add(key, new Register(registers[key].Value, registers[key].Persistent) { Modified = registers[key].Modified });
                     }
                     registers[key].Value = value;
                     registers[key].Modified = true;
