@@ -345,7 +345,7 @@ namespace Voronoi
             // This derives the mother edge holding the starting corner from the first mother
             // vertex in angular order, stepping back one edge when that vertex comes before the
             // start.
-            edgeIndex = (edgeIndex + MotherCell.vertices.Count - (jump > edgeIndex ? 0 : 1)) % MotherCell.vertices.Count;
+            edgeIndex = (edgeIndex + MotherCell.vertices.Count - (jump > motherCorners.FindIndex(cornerIndex => cornerIndex >= Corners.Count - MotherCell.vertices.Count) ? 0 : 1)) % MotherCell.vertices.Count;
 
             motherEdgesUsed.Add(edgeIndex);
 
@@ -399,7 +399,7 @@ namespace Voronoi
                     // Only cruxes that already have both ends become real edges. A half-filled
                     // crux carries over into the next run.
                     Cruxes.AddRange(cruxesToAdd.FindAll(x => x.cornerIndexJ != -1 && x.cornerIndexK != -1));
-                    cruxesToAdd.RemoveAll(x => x.cornerIndexJ != -1 && x.cornerIndexK != -1);
+                    cruxesToAdd.RemoveAll(x => (x.cornerIndexJ != -1 && x.cornerIndexK != -1) || x.cornerIndexJ == J);
                 }
                 else
                 {
