@@ -121,15 +121,6 @@ public partial class DepartmentOfCommerce
             yield break;
         }
 
-        // The owner's share is paid on top of what the buyer is charged, not taken out of it. It
-        // is paid only when it is positive and the service has an owner, and the result of the
-        // transfer is not checked.
-        if (order.PriceShareForOwner > 0f && this.TradingManagementService.Target.Owner != null)
-        {
-            var departmentOfTheTreasury2 = this.TradingManagementService.Target.Owner.GetAgency<DepartmentOfTheTreasury>();
-            departmentOfTheTreasury2.TryTransferResources(this.TradingManagementService.Target.Owner.SimulationObject, order.CurrencyName, order.PriceShareForOwner);
-        }
-
         // The reference name is read before the tradable is consumed, so the notification below
         // still has a name even if the lot is used up.
         string tradableReferenceName = tradable.GetReferenceName();
@@ -138,7 +129,17 @@ public partial class DepartmentOfCommerce
         if (this.TradingManagementService.Target.TryConsumeAndAllocateTradable(order.TradableUID, order.Quantity, this.empire, order.GeneratedGUID, order.NodePosition) == false)
         {
             Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot allocate {2}", this.empire, order.GetType(), order.Price, tradable);
+            departmentOfTheTreasury.TryTransferResources(this.empire.SimulationObject, order.CurrencyName, order.Price);
             yield break;
+        }
+
+        // The owner's share is paid on top of what the buyer is charged, not taken out of it. It
+        // is paid only when it is positive and the service has an owner, and the result of the
+        // transfer is not checked.
+        if (order.PriceShareForOwner > 0f && this.TradingManagementService.Target.Owner != null)
+        {
+            var departmentOfTheTreasury2 = this.TradingManagementService.Target.Owner.GetAgency<DepartmentOfTheTreasury>();
+            departmentOfTheTreasury2.TryTransferResources(this.TradingManagementService.Target.Owner.SimulationObject, order.CurrencyName, order.PriceShareForOwner);
         }
 
         // Notify UI
@@ -675,12 +676,12 @@ public partial class DepartmentOfCommerce
         DepartmentOfTheTreasury departmentOfTheTreasury = this.empire.GetAgency<DepartmentOfTheTreasury>();
         // The seller is paid the full price. The owner's share below is paid in addition to it,
         // not deducted from it.
-        departmentOfTheTreasury.TryTransferResources(this.empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, price);
+        departmentOfTheTreasury.TryTransferResources(this.empire.SimulationObject, currency, price);
 
         if (priceShareForOwner > 0f && this.TradingManagementService.Target.Owner != null)
         {
             var departmentOfTheTreasury2 = this.TradingManagementService.Target.Owner.GetAgency<DepartmentOfTheTreasury>();
-            departmentOfTheTreasury2.TryTransferResources(this.TradingManagementService.Target.Owner.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, priceShareForOwner);
+            departmentOfTheTreasury2.TryTransferResources(this.TradingManagementService.Target.Owner.SimulationObject, currency, priceShareForOwner);
         }
     }
 
