@@ -112,6 +112,11 @@ public class AIDiplomaticContractRequestMessageRepository : AIMessageRepository<
             return;
         }
 
+        lock (this.waitingMessages)
+        {
+            this.waitingMessages.RemoveAll(match => match.Message != null && match.Message.TicketNumber == ticketNumber);
+        }
+
         messageHolder.Message.CreationResult = result;
         if (contract != null)
         {

@@ -123,6 +123,11 @@ public class AIDiplomaticContractTermsCollectionChangeRequestMessageRepository :
             return;
         }
 
+        lock (this.waitingMessages)
+        {
+            this.waitingMessages.RemoveAll(match => match.Message != null && match.Message.TicketNumber == eventArgs.Order.TicketNumber);
+        }
+
         ChangeDiplomaticContractTermsCollectionMessage message = messageholder.Message;
         message.Response = (OrderResponse)eventArgs.Result;
 
