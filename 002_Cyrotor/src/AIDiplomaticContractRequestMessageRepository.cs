@@ -56,13 +56,14 @@ public class AIDiplomaticContractRequestMessageRepository : AIMessageRepository<
                     continue;
                 }
 
-                // An invalid index marks the message processed and stops treating the rest of this
-                // batch.
+                // An invalid index marks the message processed, notifies its sender and moves on to
+                // the next message.
                 if (createDiplomaticContractMessage.EmpireIndex < 0 || createDiplomaticContractMessage.EmpireIndex >= this.Game.Target.Empires.Length)
                 {
                     Diagnostics.LogError("Invalid empire index {0}.", createDiplomaticContractMessage.EmpireIndex);
                     createDiplomaticContractMessage.Processed();
-                    return;
+                    messageToTreat[i].Sender.OnMessageProcessed(createDiplomaticContractMessage);
+                    continue;
                 }
                 Empire empire = this.Game.Target.Empires[createDiplomaticContractMessage.EmpireIndex];
 
@@ -70,7 +71,8 @@ public class AIDiplomaticContractRequestMessageRepository : AIMessageRepository<
                 {
                     Diagnostics.LogError(Diagnostics.Flags.AI, "Invalid empire index {0}.", createDiplomaticContractMessage.OtherEmpireIndex);
                     createDiplomaticContractMessage.Processed();
-                    return;
+                    messageToTreat[i].Sender.OnMessageProcessed(createDiplomaticContractMessage);
+                    continue;
                 }
                 Empire otherEmpire = this.Game.Target.Empires[createDiplomaticContractMessage.OtherEmpireIndex];
 

@@ -59,13 +59,14 @@ public class AIDiplomaticContractTermsCollectionChangeRequestMessageRepository :
 
                 changeDiplomaticContratTermsCollectionMessage.Process();
 
-                // An invalid index or an unknown contract marks the message processed and ends
-                // treatment of the whole batch.
+                // An invalid index or an unknown contract marks the message processed, notifies
+                // its sender and moves on to the next message.
                 if (changeDiplomaticContratTermsCollectionMessage.EmpireWhichProposesIndex < 0 || changeDiplomaticContratTermsCollectionMessage.EmpireWhichProposesIndex >= this.Game.Target.Empires.Length)
                 {
                     Diagnostics.LogError(Diagnostics.Flags.AI, "Invalid empire index {0}.", changeDiplomaticContratTermsCollectionMessage.EmpireWhichProposesIndex);
                     changeDiplomaticContratTermsCollectionMessage.Processed();
-                    return;
+                    messageToTreat[i].Sender.OnMessageProcessed(changeDiplomaticContratTermsCollectionMessage);
+                    continue;
                 }
                 Empire empireWhichProposes = this.Game.Target.Empires[changeDiplomaticContratTermsCollectionMessage.EmpireWhichProposesIndex];
 
@@ -74,7 +75,8 @@ public class AIDiplomaticContractTermsCollectionChangeRequestMessageRepository :
                 {
                     Diagnostics.LogError(Diagnostics.Flags.AI, "Can't retrieve diplomatic contract {0}.", changeDiplomaticContratTermsCollectionMessage.ContractGuid);
                     changeDiplomaticContratTermsCollectionMessage.Processed();
-                    return;
+                    messageToTreat[i].Sender.OnMessageProcessed(changeDiplomaticContratTermsCollectionMessage);
+                    continue;
                 }
 
                 // The changes are worked out against the contract's current terms for the
