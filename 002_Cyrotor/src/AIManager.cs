@@ -98,9 +98,9 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
         "Crew",
         "DefenseMatrix",
         "EnergyEnhancer",
+        "FleetEngine",
         "Engine",
         "Exploration",
-        "FleetEngine",
         "FlotillaRepair",
         "FlotillaShield",
         "Jammer",
@@ -652,6 +652,12 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 
         // Reload AI for current game
         this.LoadAI(this.gameService.Game as Game);
+
+        if (this.currentAI == null)
+        {
+            this.IsAICurrentlyReloading = false;
+            return;
+        }
 
         // Reload is only finish when IsRunning is true otherwise IsAICurrentlyReloading will false instantly.
         while (this.currentAI.CurrentState != AIState.Running)
