@@ -170,7 +170,7 @@ public class AIMessageController
         // must be idle.
         if (serverState is GameServerState_Turn_AI_Sync)
         {
-            if (!this.SynchronizationMessageRepository.AreJobsFinished() &&
+            if (!this.SynchronizationMessageRepository.AreJobsFinished() ||
                 !this.SyncMessageRepository.AreJobsFinished())
             {
                 return;
