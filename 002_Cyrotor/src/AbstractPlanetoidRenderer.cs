@@ -56,7 +56,7 @@ public class AbstractPlanetoidRenderer : HxFxBehaviour
                     {
                         // Does nothing while the service is still missing; Load creates the
                         // planetoid once the service is found.
-                        this.CreatePlanetoidToRender(true);
+                        this.CreatePlanetoidToRender(!this.hidden && this.enabled);
                     }
                     else if (!this.abstractPlanetoidToRender.Visible && !this.hidden && this.enabled)
                     {
@@ -438,7 +438,7 @@ public class AbstractPlanetoidRenderer : HxFxBehaviour
 
         this.waitingForRendererService = false;
 
-        if (!this.loaded)
+        if (!this.loaded && this.planetoidRendererService != null)
         {
             this.Load();
         }
