@@ -92,6 +92,7 @@ public class AcademyInfoSidePanel : SidePanel
 	{
 		this.Academy = null;
 		this.DepartmentOfEducation = null;
+		this.activePlayerEmpireIndex = -1;
 	}
 
 	protected override void Refresh()
