@@ -108,6 +108,11 @@ public class ActiveLaw : SimulationObjectWrapper, IComparable, IComparable<Activ
             Game.LogWarning("[Senate] CompareTo_ForBailiff: Law has no politics. Ignoring it...");
             return Int32.MinValue;
         }
+        if (other.Politics == null)
+        {
+            Game.LogWarning("[Senate] CompareTo_ForBailiff: Law has no politics. Ignoring it...");
+            return 1;
+        }
         Game.Assert(this.senate.Empire == other.senate.Empire);
 
         // Ascending: the law whose politics has more support sorts after the other.
