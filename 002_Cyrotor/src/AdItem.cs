@@ -28,7 +28,7 @@ public class AdItem : GuiBehaviour
 		string text = anonymous ? Gui.Localize(AdItem.AnonymousEmpireLoc) : empire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
 		string text2 = "#REVERT# " + Gui.Localize(AdItem.AdvertisementDescLoc, new object[]
 		{
-			Gui.ColorizeText(extendedGuiElement.SymbolString + " " + Gui.Localize(extendedGuiElement.Title), extendedGuiElement.Color)
+			(extendedGuiElement != null) ? Gui.ColorizeText(extendedGuiElement.SymbolString + " " + Gui.Localize(extendedGuiElement.Title), extendedGuiElement.Color) : Gui.Localize(itemName)
 		});
 		string text3 = string.Empty;
 		// Fits the empire name and the description into the label, using '.' as the truncation
