@@ -167,7 +167,11 @@ public class AdvancedEncounterPlayModalWindow : GuiModalWindow, ISelectedEncount
 	{
 		get
 		{
-			return PlayerEncounterGroup.AvailablePlays[selectedPlayerPlayIndex];
+			if (availablePlaysForPlayer == null || selectedPlayerPlayIndex < 0 || selectedPlayerPlayIndex >= availablePlaysForPlayer.Count)
+			{
+				return null;
+			}
+			return availablePlaysForPlayer[selectedPlayerPlayIndex].GuiBattlePlayCard.EncounterPlayDefinition;
 		}
 	}
 
@@ -510,11 +514,11 @@ public class AdvancedEncounterPlayModalWindow : GuiModalWindow, ISelectedEncount
 		Color playerGaugColor = PlayerLeaderEmpire.Color;
 		Color enemyGaugColor = EnemyLeaderEmpire.Color;
 
-		float shortRangeGaugeValue = (shortRangeValueAverage - min) / (max - min); // Normalize value between 0 and 1
+		float shortRangeGaugeValue = max > min ? (shortRangeValueAverage - min) / (max - min) : 0.5f; // Normalize value between 0 and 1
 		ShortRangePowerGauge.Refresh(playerShortRange, playerGaugColor, enemyShortRange, enemyGaugColor, shortRangeGaugeValue);
-		float mediumRangeGaugeValue = (mediumRangeValueAverage - min) / (max - min); // Normalize value between 0 and 1
+		float mediumRangeGaugeValue = max > min ? (mediumRangeValueAverage - min) / (max - min) : 0.5f; // Normalize value between 0 and 1
 		MediumRangePowerGauge.Refresh(playerMediumRange, playerGaugColor, enemyMediumRange, enemyGaugColor, mediumRangeGaugeValue);
-		float longRangeGaugeValue = (longRangeValueAverage - min) / (max - min); // Normalize value between 0 and 1
+		float longRangeGaugeValue = max > min ? (longRangeValueAverage - min) / (max - min) : 0.5f; // Normalize value between 0 and 1
 		LongRangePowerGauge.Refresh(playerLongRange, playerGaugColor, enemyLongRange, enemyGaugColor, longRangeGaugeValue);
 	}
 
@@ -666,7 +670,7 @@ public class AdvancedEncounterPlayModalWindow : GuiModalWindow, ISelectedEncount
 			selectedPlayIndex = 0;
 			for (int i = 0; i < availablePlays.Count; i++)
 			{
-				if (PlayerEncounterGroup.Setup.PlayDefinition.Name == availablePlays[i].GuiBattlePlayCard.Name)
+				if (PlayerEncounterGroup.Setup.PlayDefinition != null && PlayerEncounterGroup.Setup.PlayDefinition.Name == availablePlays[i].GuiBattlePlayCard.Name)
 				{
 					selectedPlayIndex = i;
 					break;
