@@ -130,6 +130,14 @@ public class AnimatedPortraitDisplay : MonoBehaviour, IAnimationDataProvider
         AnimatedPortraitManager portraitManager = Services.GetService<AnimatedPortraitManager>();
         // The old portrait is kept until the new one is added and shown, then removed.
         AnimatedPortrait oldPortrait = portrait;
+        if (oldPortrait != null)
+        {
+            UnbindRenderer();
+            if (oldPortrait.LipSync != null)
+            {
+                oldPortrait.LipSync.Unbind();
+            }
+        }
         // PresetRef must be set here, and AddPortrait must return a portrait, because both are
         // used without checks.
         portrait = portraitManager.AddPortrait(portraitPrefab, PresetRef.Preset, dataProvider, duplicate);
@@ -158,6 +166,8 @@ public class AnimatedPortraitDisplay : MonoBehaviour, IAnimationDataProvider
 
         if (oldPortrait != null)
         {
+            // Cleared first, so the removal does not unbind this display from the new portrait.
+            oldPortrait.Display = null;
             portraitManager.RemovePortrait(oldPortrait, true);
         }
     }
