@@ -486,7 +486,12 @@ public partial class AnimatedPortraitRenderer : MonoBehaviour
 		{
 			return;
 		}
-		ActivePreset = PresetCollection.GetPresetNamed(name);
+		AnimatedPortraitPreset preset = PresetCollection.GetPresetNamed(name);
+		if (preset == null)
+		{
+			return;
+		}
+		ActivePreset = preset;
 		if (ActivePreset != null)
 		{
 			activePresetName = ActivePreset.Name;
