@@ -155,7 +155,7 @@ public class AsynchronousAssetLoader<T> where T : UnityEngine.Object
 	{
 		// Only the paths tried so far are compared. For example, while loading index 1, [a, b, c]
 		// and [a, b, d] count as the same, so no restart happens.
-		if(!abortASAP && prefabNames.Count > 0 && currentLoadingAssetIndex <= prefabNames.Count)
+		if(!abortASAP && prefabNames.Count > 0 && currentLoadingAssetIndex < prefabNames.Count)
 		{
 			bool isTheSameAssetPath = true;
 			int count = currentLoadingAssetIndex+1 < assetPaths.Count ? currentLoadingAssetIndex+1 : assetPaths.Count;
