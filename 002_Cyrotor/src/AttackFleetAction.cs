@@ -185,6 +185,7 @@ public class AttackFleetAction : FleetAction
 		if (service.TryGetValue(this.encounterGUID, out encounter))
 		{
 			this.Encounter = encounter;
+			this.Encounter.StateChanged += this.Encounter_StateChanged;
 		}
 		IGameEntityRepositoryService service2 = Services.GetService<IGameEntityRepositoryService>();
 		IGameEntity gameEntity;
