@@ -558,11 +558,15 @@ public class AttackSystemPirateDiplomaticAction : PirateDiplomaticAction
             if (value <= 0)
                 continue;
 
-            // Both dictionaries get the key together, so checking one is enough. Example: a
+            // Each dictionary is checked on its own, since older saves may hold only leeched. Example: a
             // property value of 20 with Modifier 0.5 adds 20 to raw and 10 to leeched.
-            if (!this.leechedResources.ContainsKey(leechedResource.ResourceName))
+            if (!this.rawLeechedResources.ContainsKey(leechedResource.ResourceName))
             {
                 this.rawLeechedResources[leechedResource.ResourceName] = 0.0f;
+            }
+
+            if (!this.leechedResources.ContainsKey(leechedResource.ResourceName))
+            {
                 this.leechedResources[leechedResource.ResourceName] = 0.0f;
             }
 
