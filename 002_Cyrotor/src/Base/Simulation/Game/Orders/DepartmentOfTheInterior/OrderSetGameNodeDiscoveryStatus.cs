@@ -34,7 +34,7 @@ namespace Base.Simulation.Game.Orders.DepartmentOfTheInterior
 		{
 			get
 			{
-				return OrderRenamePlanet.AuthenticationPath;
+				return OrderSetGameNodeDiscoveryStatus.AuthenticationPath;
 			}
 		}
 		#endregion
