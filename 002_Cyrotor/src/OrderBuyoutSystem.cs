@@ -42,7 +42,7 @@ public class OrderBuyoutSystem : Order
 
     public StaticString ResourceName { get; private set; }
 
-	public override StaticString Path { get { return OrderBuyoutConstruction.AuthenticationPath; } }
+	public override StaticString Path { get { return OrderBuyoutSystem.AuthenticationPath; } }
 
 	public float BuyoutCost { get; set; }
 

@@ -47,7 +47,7 @@ public class OrderSetEncounterContendersMode : Cyrotor.Unity.Game.Orders.Order
     {
         get
         {
-            return OrderSetEncounterContendersState.AuthenticationPath;
+            return OrderSetEncounterContendersMode.AuthenticationPath;
         }
     }
 

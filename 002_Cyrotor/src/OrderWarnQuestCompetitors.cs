@@ -15,7 +15,7 @@ public class OrderWarnQuestCompetitors : Cyrotor.Unity.Game.Orders.Order
 
     public override StaticString Path
     {
-        get { return OrderInformEmpires.AuthenticationPath; }
+        get { return OrderWarnQuestCompetitors.AuthenticationPath; }
     }
 
     [Order.Flow(Order.Control.Required)]

@@ -32,7 +32,7 @@ namespace Base.Simulation.Game.Orders.GameServer
 		{
 			get
 			{
-				return OrderRevealEntities.AuthenticationPath;
+				return OrderSetInvisibility.AuthenticationPath;
 			}
 		}
 		#endregion
