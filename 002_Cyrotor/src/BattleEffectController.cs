@@ -58,7 +58,10 @@ public class BattleEffectController : IDisposable
 	{
 		for (int i = 0; i < this.activeBattleEffects.Count; i++)
 		{
-			this.activeBattleEffects[i].UpdateBattleEffect(this.BattleSimulation.CurrentTime, instructionsContainer);
+			if (!this.finishedBattleEffects.Contains(this.activeBattleEffects[i]))
+			{
+				this.activeBattleEffects[i].UpdateBattleEffect(this.BattleSimulation.CurrentTime, instructionsContainer);
+			}
 			// Finished effects are only queued here. Removal waits until after the loop so the
 			// indexes stay valid.
 			if (this.activeBattleEffects[i].State == BattleEffectState.Finished)
@@ -111,9 +114,9 @@ public class BattleEffectController : IDisposable
 	{
 		for (int i = 0; i < this.activeBattleEffects.Count; i++)
 		{
-			// Returns the first match. This can be an effect cancelled by an event that waits for
-			// removal until the next update.
-			if (this.activeBattleEffects[i].BattleEffectDefinition == battleEffectDefinition && this.activeBattleEffects[i].Target.EncounterEntityGUID == targetEncounterGUID)
+			// Returns the first match. An effect cancelled by an event that waits for removal
+			// until the next update is skipped.
+			if (this.activeBattleEffects[i].BattleEffectDefinition == battleEffectDefinition && this.activeBattleEffects[i].Target.EncounterEntityGUID == targetEncounterGUID && !this.finishedBattleEffects.Contains(this.activeBattleEffects[i]))
 			{
 				return this.activeBattleEffects[i];
 			}
@@ -195,11 +198,16 @@ public class BattleEffectController : IDisposable
 			encounterEntityType2 = args.Event.Target.Type;
 			prerequisiteContext2 = args.Event.Target.PrerequisiteContext;
 		}
-		// Goes backwards because a cancellation removes the context from this same list, and
-		// reverse order keeps the remaining indexes valid.
-		for (int i = list.Count - 1; i >= 0; i--)
+		// Goes over a copy because a cancellation removes the context from this same list, once
+		// per matching prerequisite.
+		BattleEffectApplicationContext[] array = list.ToArray();
+		for (int i = array.Length - 1; i >= 0; i--)
 		{
-			BattleEffectApplicationContext battleEffectApplicationContext = list[i];
+			BattleEffectApplicationContext battleEffectApplicationContext = array[i];
+			if (this.finishedBattleEffects.Contains(battleEffectApplicationContext))
+			{
+				continue;
+			}
 			if (battleEffectApplicationContext.BattleEffectDefinition.CancellationEventPrerequisites != null)
 			{
 				// The tags record whether the event's initiator is this effect's initiator, its
