@@ -239,23 +239,24 @@ public class BattleEffectTargetFilterDefinition
 
         public void GetFilteredSubEntities(IEncounterEntity parent, IEncounterEntity referenceEntity, ref List<IEncounterEntity> result)
         {
+            int startIndex = result != null ? result.Count : 0;
             parent.GetFilteredSubEntities(parent.SubEntitiesList, this.EntityFilter, referenceEntity, ref result);
 
-            if (result != null && result.Count > 0)
+            if (result != null && result.Count > startIndex)
             {
                 switch (this.SelectionMethod)
                 {
                     case SubEntitySelectionMethod.First:
-                        // Keeps only index 0.
-                        result.RemoveRange(1, result.Count - 1);
+                        // Keeps only the first newly added entry.
+                        result.RemoveRange(startIndex + 1, result.Count - startIndex - 1);
                         break;
                     case SubEntitySelectionMethod.Random:
-                        int randomIndex = global::UnityEngine.Random.Range(0, result.Count);
-                        // Drops everything before the chosen index, then keeps only the new head.
+                        int randomIndex = global::UnityEngine.Random.Range(0, result.Count - startIndex);
+                        // Drops every newly added entry before the chosen index, then keeps only the new head.
                         // With 5 entries and index 3, two remain, and the first of them is the
                         // original entry 3.
-                        result.RemoveRange(0, randomIndex);
-                        result.RemoveRange(1, result.Count - 1);
+                        result.RemoveRange(startIndex, randomIndex);
+                        result.RemoveRange(startIndex + 1, result.Count - startIndex - 1);
                         break;
                     // All, and any value not listed, keep the whole list.
                     case SubEntitySelectionMethod.All:
