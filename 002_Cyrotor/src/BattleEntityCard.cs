@@ -66,8 +66,10 @@ public class BattleEntityCard : GuiPanel
 				}
 			}
 
-			// Any other case, we just return -1
-			return -1;
+			// Any other case, holders with a squadron definition come first and the rest rank equal
+			bool leftHasDefinition = leftSquadron != null && leftSquadron.EncounterModule.ModuleDefinition is SquadronModuleDefinition;
+			bool rightHasDefinition = rightSquadron != null && rightSquadron.EncounterModule.ModuleDefinition is SquadronModuleDefinition;
+			return rightHasDefinition.CompareTo(leftHasDefinition);
 		}
 
 		public int Compare(IGuiBattleCardHolder left, IGuiBattleCardHolder right)
@@ -654,6 +656,17 @@ public class BattleEntityCard : GuiPanel
 				{
 					Destroy(stackCard.gameObject);
 				}
+			}
+			else if (stackCard != null && cardHolderList.Count >= maxEntityCount)
+			{
+				IGuiBattleCardHolder[] stackedHolderArray = new IGuiBattleCardHolder[cardHolderList.Count - maxEntityCount + 1];
+
+				for (int i = 0; i < stackedHolderArray.Length; ++i)
+				{
+					stackedHolderArray[i] = cardHolderList[i + (maxEntityCount - 1)];
+				}
+
+				stackCard.Bind(stackedHolderArray, galaxyEncounter, visibilityObstacles);
 			}
 
 			// Sort cards
