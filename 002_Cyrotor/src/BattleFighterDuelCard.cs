@@ -300,6 +300,15 @@ public class BattleFighterDuelCard : GuiPanel
         {
             Destroy(stack.gameObject);
         }
+        else if (fighterList.Count > this.MaxCardCount - 1 && stack != null)
+        {
+            IGuiBattleCardHolder[] battleCardHolders = new IGuiBattleCardHolder[fighterList.Count - this.MaxCardCount + 1];
+            for (int i = 0; i < battleCardHolders.Length; i++)
+            {
+                battleCardHolders[i] = fighterList[i + (this.MaxCardCount - 1)];
+            }
+            stack.Bind(battleCardHolders, this.galaxyEncounter, this.visibilityObstacles);
+        }
 
         cardTable.ArrangeChildren();
     }
