@@ -225,12 +225,12 @@ public class BattlePlayCard : GuiBehaviour, IDragDropItem
 				float num = agency.GetPlaySelectionsCount(this.GuiBattlePlaySlot.GuiCard.EncounterPlayDefinition.Name);
 				float playSelectionsCountOverall = agency.PlaySelectionsCountOverall;
 				// With no selections recorded the rate is 0 rather than a division by zero.
-				float num2 = (playSelectionsCountOverall > 0f) ? UnityEngine.Mathf.Round(num / playSelectionsCountOverall) : 0f;
+				float num2 = (playSelectionsCountOverall > 0f) ? (num / playSelectionsCountOverall) : 0f;
 				if (this.OpposingEmpire != null)
 				{
 					float playSelectionsCountAgainstEmpire = agency.GetPlaySelectionsCountAgainstEmpire(this.GuiBattlePlaySlot.GuiCard.EncounterPlayDefinition.Name, this.OpposingEmpire.Index);
 					float playSelectionsCountOverallAgainstEmpire = agency.GetPlaySelectionsCountOverallAgainstEmpire(this.OpposingEmpire.Index);
-					float num3 = (playSelectionsCountOverallAgainstEmpire > 0f) ? UnityEngine.Mathf.Round(playSelectionsCountAgainstEmpire / playSelectionsCountOverallAgainstEmpire) : 0f;
+					float num3 = (playSelectionsCountOverallAgainstEmpire > 0f) ? (playSelectionsCountAgainstEmpire / playSelectionsCountOverallAgainstEmpire) : 0f;
 					// The player's own card shows its overall rate and its rate against this
 					// opponent. The other empire's card shows only its rate against the opposing
 					// empire.
