@@ -352,6 +352,7 @@ public class BattleReportNotificationWindow : global::BattleCommonNotificationWi
 			float ratio = remainingTime / totalReplayTime;
 			this.ReplayTimerSector.MaxAngle = 360f * ratio;
 			yield return null;
+			remainingTime -= Time.deltaTime;
 		}
 		this.ReplayButton.Enable = false;
 		this.timerCoroutine = null;
