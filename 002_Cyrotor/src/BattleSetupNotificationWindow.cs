@@ -256,7 +256,11 @@ public class BattleSetupNotificationWindow : BattleCommonNotificationWindow
 
     protected override void OnBeginHide(bool instant)
     {
-        this.PlayerEncounterGroup.Encounter.BattleAutoStart -= EncounterContender_BattleAutoStart;
+        if (this.Encounter != null)
+        {
+            this.PlayerEncounterGroup.Encounter.BattleAutoStart -= EncounterContender_BattleAutoStart;
+        }
+
         // The loop guards against an encounter or group array that is already gone by hide time.
         for (int i = 0; this.Encounter != null && this.Encounter.Groups != null && i < this.Encounter.Groups.Length; i++)
         {
@@ -358,6 +362,7 @@ public class BattleSetupNotificationWindow : BattleCommonNotificationWindow
         {
             GuiBattlePlaySlot playSlot = new GuiBattlePlaySlot(Gui.GuiWrapperProviderService.GetGuiBattlePlayCard(this.SelectedPlay));
             (this.SelectedPlayCard).Bind(this, playSlot, this.PlayerEncounterGroup.Leader.Empire, false, false, this.SelectedPlayIndex, null, null, this.PlayerEncounterGroup.Setup.FlotillaSetups);
+            this.SelectedPlayCard.AgeTransform.Visible = true;
 
             this.NextPlayButton.Enable = true;
             this.PreviousPlayButton.Enable = true;
@@ -409,8 +414,8 @@ public class BattleSetupNotificationWindow : BattleCommonNotificationWindow
         this.ShowLocationButton.Enable = !isReady;
         this.AdvancedPlayButton.Enable = !isReady;
         this.WatchBattleToggle.Enable = !isReady;
-        this.NextPlayButton.Enable = !isReady;
-        this.PreviousPlayButton.Enable = !isReady;
+        this.NextPlayButton.Enable = !isReady && this.NextPlayButton.Enable;
+        this.PreviousPlayButton.Enable = !isReady && this.PreviousPlayButton.Enable;
         this.RetreatButton.Enable = !isReady;
         // The countdown is hidden once ready, and is never shown for battles without a time limit.
         this.TimerGauge.Visible = !isReady && this.NotificationBattleSetup.IsTimeLimited;
