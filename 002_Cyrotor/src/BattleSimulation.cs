@@ -482,9 +482,14 @@ public class BattleSimulation : IBattleSimulationEntityRepository, IBattleSimula
       return;
     }
 
-    // Any status change takes the target out of the alive list, Alive to Inactive included. Only
-    // Deactivated moves it to the other list. Any other new status leaves it in neither list and
-    // unsubscribed.
+    // A change to Alive or Inactive keeps the target in the alive list. Any other status takes it
+    // out. Only Deactivated moves it to the other list. Any other new status leaves it in neither
+    // list and unsubscribed.
+    if (args.NewStatus == EncounterEntityStatus.Alive || args.NewStatus == EncounterEntityStatus.Inactive)
+    {
+      return;
+    }
+
     if (this.aliveTargets.Remove(target) == true)
     {
       target.StatusChanged -= this.AliveTarget_StatusChanged;

@@ -61,8 +61,12 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 		{
 			return;
 		}
-		// Any status change takes the target out of the alive list. The handler is detached only
-		// if the target was actually there.
+		// A change to Alive or Inactive keeps the target in the alive list. Any other status takes
+		// it out; the handler is detached only if the target was actually there.
+		if (args.NewStatus == EncounterEntityStatus.Alive || args.NewStatus == EncounterEntityStatus.Inactive)
+		{
+			return;
+		}
 		if (this.aliveTargets.Remove(battleSimulationTarget))
 		{
 			battleSimulationTarget.StatusChanged -= this.AliveTarget_StatusChanged;
