@@ -369,7 +369,7 @@ public class BattleSimulationModule_Weapon : BattleSimulationModule
             }
 
             this.ComputePreferredTargetHolderCurrentTargetingRange(this.section.Ship.Flotilla.AvailablePreferredTargetingRanges, simulation.CurrentPhaseIndex);
-            this.ComputeAlternativeTargetHoldersCurrentTargetingRange(simulation.CurrentPhaseIndex, simulation.CurrentPhaseEndTime - simulation.CurrentPhaseStartTime);
+            this.ComputeAlternativeTargetHoldersCurrentTargetingRange(simulation.CurrentPhaseIndex, simulation.CurrentPhaseStartTime + (simulation.CurrentPhaseEndTime - simulation.CurrentPhaseStartTime) * 0.5);
         }
 
         #endregion
