@@ -239,6 +239,7 @@ public class BattleSquadronCardController : MonoBehaviour, IDockHolderEntityCard
 		if (!this.IsActive && this.activeBattleSquadronCard != null)
 		{
 			this.activeBattleSquadronCard.Hide(true);
+			this.activeBattleSquadronCard = null;
 		}
 	}
 
@@ -317,10 +318,11 @@ public class BattleSquadronCardController : MonoBehaviour, IDockHolderEntityCard
 	
 	/// <summary>
 	/// Casts a ray from the camera toward this card and reports true if it hits any other active
-	/// holder's bounds.
+	/// holder's bounds before reaching this card.
 	/// </summary>
 	private bool IsOccluded(Vector3 cameraPosition, Vector3 cameraToNewPositionDirection)
 	{
+		float cardDistance = (this.GuiBattleCardHolder.Position - cameraPosition).magnitude;
 		for (int i = 0; i < this.visibilityObstacles.Count; i++)
 		{
 			IGuiBattleCardHolder battleCardHolder = this.visibilityObstacles[i];
@@ -358,7 +360,7 @@ public class BattleSquadronCardController : MonoBehaviour, IDockHolderEntityCard
 			// grazing an edge do not occlude.
 			Bounds occlusionBox = new Bounds(battleCardHolder.LocalBounds.center, battleCardHolder.LocalBounds.size * 0.8f);
 
-			if (occlusionBox.IntersectRay(ray, out distance))
+			if (occlusionBox.IntersectRay(ray, out distance) && distance < cardDistance)
 			{
 				return true;
 			}
