@@ -225,7 +225,7 @@ public class BezierPathBuilder : MonoBehaviour
         gameObject.tag = "EditorOnly";
         gameObject.transform.parent = base.transform;
         gameObject.transform.position = defaultPosition;
-        gameObject.transform.localRotation = defaultRotation;
+        gameObject.transform.rotation = defaultRotation;
         controlPoints.Add(gameObject.transform);
     }
 
