@@ -49,6 +49,10 @@ public class CameraBackgroundController : HxFxBehaviour
 		if ((UnityEngine.Object)cameraToCopy == (UnityEngine.Object)null || (UnityEngine.Object)cameraToApply == (UnityEngine.Object)null)
 		{
 			Cyrotor.Diagnostics.LogError("Unable to use CameraBackgroundController");
+			if ((UnityEngine.Object)actionEventCameraPreRenderHookHandler != (UnityEngine.Object)null)
+			{
+				actionEventCameraPreRenderHookHandler.OnPreCullHook -= OnPreCullEvent;
+			}
 			base.enabled = false;
 		}
 	}
