@@ -36,8 +36,8 @@ public class CameraController : MonoBehaviour
     private float doubleTouchStartScreenDist;
 
     /// <summary>
-    /// False from the moment two fingers are down until the first single-finger release afterwards;
-    /// that release is not reported as a click.
+    /// False from the moment two fingers are down until the first single-finger release afterwards,
+    /// or until no finger remains; that release is not reported as a click.
     /// </summary>
     private bool doubleTouchReleased = true;
 
@@ -267,10 +267,12 @@ public class CameraController : MonoBehaviour
         }
         else if (Input.GetMouseButtonUp(0))
         {
+            bool leftClickCancelled = !this.leftClick || this.ignoreLeftClickThisFrame;
             this.leftClick = false;
             this.worldTouchingLeftClick = false;
-            // Release counts as a click only if the drag dead zone was never crossed.
-            if (!this.IsDragging)
+            // Release counts as a click only if the drag dead zone was never crossed and the
+            // press was not cancelled.
+            if (!this.IsDragging && !leftClickCancelled)
             {
                 this.TriggerOnMouseUpWithoutDrag();
             }
@@ -542,7 +544,7 @@ public class CameraController : MonoBehaviour
                         if (!this.IsRotating)
                         {
                             //just started rotating
-                            if (Mathf.Abs(doubleTouchCurrentScreenAngle - this.doubleTouchStartScreenAngle) >=
+                            if (Mathf.Abs(Mathf.DeltaAngle(this.doubleTouchStartScreenAngle, doubleTouchCurrentScreenAngle)) >=
                                 this.doubleTouchRotateMinAngleDelta && !hasUIFocus)
                             {
                                 this.IsRotating = true;
@@ -616,6 +618,7 @@ public class CameraController : MonoBehaviour
         if (Input.touchCount < 1)
         {
             this.IsDragging = false;
+            this.doubleTouchReleased = true;
         }
 
         //if only 1 touch -> this is considered to be a left click
