@@ -44,16 +44,16 @@ public class CameraPhaseTrajectoryDefinition : ICloneable
     #region Properties to serialize
 
     [XmlAttribute("FieldOfView")]
-    public float FieldOfView { get; private set; }
+    public float FieldOfView { get; set; }
 
     [XmlAttribute("StartOffsetX")]
-    public float StartOffsetX { get; private set; }
+    public float StartOffsetX { get; set; }
 
     [XmlAttribute("StartOffsetY")]
-    public float StartOffsetY { get; private set; }
+    public float StartOffsetY { get; set; }
 
     [XmlAttribute("StartOffsetZ")]
-    public float StartOffsetZ { get; private set; }
+    public float StartOffsetZ { get; set; }
 
     [XmlIgnore]
     public Vector3 EndOffset
@@ -68,13 +68,13 @@ public class CameraPhaseTrajectoryDefinition : ICloneable
     }
 
     [XmlAttribute("EndOffsetX")]
-    public float EndOffsetX { get; private set; }
+    public float EndOffsetX { get; set; }
 
     [XmlAttribute("EndOffsetY")]
-    public float EndOffsetY { get; private set; }
+    public float EndOffsetY { get; set; }
 
     [XmlAttribute("EndOffsetZ")]
-    public float EndOffsetZ { get; private set; }
+    public float EndOffsetZ { get; set; }
 
     [XmlElement(Type = typeof(BezierPathDetailedInterpolation), ElementName = "BezierPath")]
     public BezierPathDetailedInterpolation BezierPath { get; set; }
@@ -124,13 +124,13 @@ public class CameraPhaseTrajectoryDefinition : ICloneable
         #region Properties to serialize
 
         [XmlAttribute("FieldOfViewTargetValue")]
-        public float FieldOfViewTargetValue { get; private set; }
+        public float FieldOfViewTargetValue { get; set; }
 
         [XmlAttribute("StartDistanceRatio")]
-        public float StartDistanceRatio { get; private set; }
+        public float StartDistanceRatio { get; set; }
 
         [XmlAttribute("Duration")]
-        public float Duration { get; private set; }
+        public float Duration { get; set; }
 
         #endregion
     }
