@@ -479,7 +479,7 @@ public class CameraShotController : MonoBehaviour
 
 		// Time choice
 		shotCurrentRatio = GUI.HorizontalSlider(new Rect(startLeft - 1f, startTop, width + 2f, 20f), shotCurrentRatio, 0.00001f, 0.99999f);
-		shotCurrentTime = shotCurrentRatio * (float)this.Shot.Duration;
+		shotCurrentTime = shotCurrentRatio * (float)this.Shot.BaseDuration;
 		// Dragging the slider moves the director's shared cursor. Other views use the same time.
 		this.CursorCurrentTime = shotCurrentTime + this.ShotStartTime;
 
