@@ -30,7 +30,7 @@ public class CameraShotDefinition : DatatableElement
 	}
 
 	[XmlAttribute("LateStartTimeRatio")]
-	[System.ComponentModel.DefaultValue(0f)]
+	[System.ComponentModel.DefaultValue(0.15f)]
 	public float LateStartTimeRatio
 	{
 		get;
@@ -38,7 +38,7 @@ public class CameraShotDefinition : DatatableElement
 	}
 
 	[XmlAttribute("EarlyEndTimeRatio")]
-	[System.ComponentModel.DefaultValue(1f)]
+	[System.ComponentModel.DefaultValue(0.85f)]
 	public float EarlyEndTimeRatio
 	{
 		get;
@@ -46,7 +46,7 @@ public class CameraShotDefinition : DatatableElement
 	}
 
 	[XmlAttribute("LateEndTimeRatio")]
-	[System.ComponentModel.DefaultValue(1f)]
+	[System.ComponentModel.DefaultValue(1.2f)]
 	public float LateEndTimeRatio
 	{
 		get;
