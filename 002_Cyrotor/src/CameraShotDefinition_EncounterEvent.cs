@@ -187,6 +187,10 @@ public class CameraShotDefinition_EncounterEvent : CameraShotDefinition
 					invalidityTags |= CameraShotInvalidityTags.EventPrerequisitesFailed;
 				}
 			}
+			else if (!this.AreKeysValid(preferredStartTime, availableTargets, occlusionTargets, additionalParameters))
+			{
+				invalidityTags |= CameraShotInvalidityTags.InvalidTargetsForKeys;
+			}
 		}
 
 		if (invalidityTags != CameraShotInvalidityTags.None)
