@@ -49,7 +49,7 @@ public class CameraTargetOffset : IDisposable
 			{
 				this.Target = cameraTarget;
 			}
-			else if (cameraTarget != null && cameraTarget.CanPositionBeAnticipatedByDirector)
+			else if (cameraTarget != null)
 			{
 				// Reset on each call so that an id from an earlier event does not carry over. Only
 				// a first parameter of type EncounterRealizationEvent supplies it.
@@ -59,7 +59,10 @@ public class CameraTargetOffset : IDisposable
 					EncounterRealizationEvent encounterRealizationEvent = (EncounterRealizationEvent)parameters[0];
 					this.actionId = encounterRealizationEvent.AssociatedActionId;
 				}
-				this.InitInitialTargetPositionAndRotation(keyStartTime, cameraTarget, this.actionId);
+				if (cameraTarget.CanPositionBeAnticipatedByDirector)
+				{
+					this.InitInitialTargetPositionAndRotation(keyStartTime, cameraTarget, this.actionId);
+				}
 			}
 			this.InitialTarget = cameraTarget;
 		}
