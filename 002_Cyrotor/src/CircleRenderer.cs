@@ -421,7 +421,7 @@ public class CircleRenderer : SBehaviour, ICircleRenderer, IInplaceLinkedListCon
         }
         else if (radius > 0)
         {
-            Draw(Vector3.zero, radius);
+            Draw(center, radius);
         }
     }
 
@@ -484,6 +484,14 @@ public class CircleRenderer : SBehaviour, ICircleRenderer, IInplaceLinkedListCon
         if (!hidden)
         {
             Load();
+        }
+        else if (this.materials != null && this.materials.Length > 0)
+        {
+            this.materialType = this.circleRendererService.GetOrAddMaterialType(this.materials);
+        }
+        else
+        {
+            this.materialType = this.circleRendererService.GetOrAddMaterialType(this.material);
         }
     }
     #endregion Methods
