@@ -175,6 +175,17 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
                 this.materialAndInstanciedMeshHolderMeshIndexs[i] = new CircleRendererManager.MaterialAndInstanciedMeshHolderMeshIndex(matToLoad, meshIndex);
             }
         }
+        for (int i = 0; i < this.materialArrayAndInstanciedMeshHolderMeshIndexs.Count; i++)
+        {
+            CircleRendererManager.MaterialArrayAndInstanciedMeshHolderMeshIndex materialArrayToLoad = this.materialArrayAndInstanciedMeshHolderMeshIndexs[i];
+            for (int j = 0; j < materialArrayToLoad.MeshIndices.Length; j++)
+            {
+                if (materialArrayToLoad.MeshIndices[j] == -1)
+                {
+                    materialArrayToLoad.MeshIndices[j] = this.RegisterMaterialReturnMeshIndex(materialArrayToLoad.Materials[j]);
+                }
+            }
+        }
         this.loaded = true;
         yield break;
     }
