@@ -501,7 +501,7 @@ public class ColonizedPlanet : SimulationObjectWrapper, IConstructibleContext, I
         int populationCurrent = this.PopulationCount;
 
         int populationAvailableSlot = populationMax - populationCurrent;
-        if (populationAvailableSlot == 0)
+        if (populationAvailableSlot <= 0)
         {
             return populationToAddCount;
         }
@@ -572,7 +572,7 @@ public class ColonizedPlanet : SimulationObjectWrapper, IConstructibleContext, I
                 && ignoreUnmovable == false)
             {
                 Diagnostics.LogError("Population {0} is unmovable", population.PopulationDefinition.Name);
-                return 0;
+                return populationToRemoveCount;
             }
 
             PopulationPlanet populationPlanet = population as PopulationPlanet;
@@ -632,7 +632,8 @@ public class ColonizedPlanet : SimulationObjectWrapper, IConstructibleContext, I
         // and lives on this planet.
         if (!string.IsNullOrEmpty(populationToSwapFirst)
             && incomingPopulationAffinity != populationToSwapFirst
-            && this.PopulationsByAffinity.ContainsKey(populationToSwapFirst))
+            && this.PopulationsByAffinity.ContainsKey(populationToSwapFirst)
+            && !this.PopulationsByAffinity[populationToSwapFirst].PopulationDefinition.IsUnmovable)
         {
             transitingPopulation = new TransitingPopulation(populationToSwapFirst, System.Math.Min(this.PopulationsByAffinity[populationToSwapFirst].Count, remainingPopulation), false);
             remainingPopulation -= transitingPopulation.Count;
@@ -755,7 +756,10 @@ public class ColonizedPlanet : SimulationObjectWrapper, IConstructibleContext, I
         if (!this.populationsByAffinity.ContainsKey(affinity))
         {
             populationPlanet = this.CreateNewPopulation(affinity, true);
-            this.populationsByAffinity.Add(affinity, populationPlanet);
+            if (populationPlanet != null)
+            {
+                this.populationsByAffinity.Add(affinity, populationPlanet);
+            }
         }
         else
         {
