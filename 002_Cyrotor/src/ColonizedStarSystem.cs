@@ -1747,7 +1747,7 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
             this.Refresh(false);
             // Recomputed silently, so a level drop here raises no level event.
             this.UpdateLevel(true);
-            this.OnStarSystemImprovementCollectionChange(CollectionChangeAction.Remove, recipeImprovement);
+            this.OnRecipeImprovementCollectionChange(CollectionChangeAction.Remove, recipeImprovement);
             return true;
         }
         return false;
