@@ -22,9 +22,13 @@ namespace Cyrotor.Tests
 			var f9 = new KeyCombination(new List<KeyCode> { KeyCode.F9 });
 			using (new Definitions.ProgramRun(keepsSavedRegistry: true))
 			{
-				// Each change through its tab's item, as its control sends it: the subtitles' checkbox unticked, the tooltips' detail
-				// picked in its drop list (Compact), and F9 pressed in the end turn's binding field.
+				// Each change through its tab's item, as its control sends it: the battles' film grain and the subtitles' checkboxes
+				// unticked, the tooltips' detail picked in its drop list (Compact), and F9 pressed in the end turn's binding field.
 				OptionsModalWindow window = OpenOptions();
+				window.OpenCategory("Video");
+				OptionCheckboxItem filmGrain = Item<OptionCheckboxItem>(window, "BattleFilmGrain");
+				filmGrain.Toggle.State = false;
+				filmGrain.SendMessage("OnSwitchCb", filmGrain.Toggle.gameObject);
 				window.OpenCategory("Gameplay");
 				OptionCheckboxItem subtitles = Item<OptionCheckboxItem>(window, "DisplaySubtitles");
 				subtitles.Toggle.State = false;
@@ -50,6 +54,7 @@ namespace Cyrotor.Tests
 			using (new Definitions.ProgramRun())
 			{
 				OpenOptions();
+				Assert.False(Services.GetService<Cyrotor.Unity.Video.IVideoOptionsService>().BattleFilmGrain);
 				Assert.False(Services.GetService<IGameplayOptionsService>().DisplaySubtitles);
 				Assert.Equal("Compact", Services.GetService<IGuiOptionsService>().TooltipDetail);
 				Assert.Equal(f9, Services.GetService<IInputOptionsService>().InputBindingsEndTurn.PrimaryKeyCombination);
