@@ -269,21 +269,7 @@ namespace Cyrotor
 
 		public void ReadXml(System.Xml.XmlReader reader)
 		{
-			string xmlValue = reader.ReadString();
-			lock (handles)
-			{
-				int handle;
-				if (handles.TryGetValue(xmlValue, out handle))
-				{
-					this.Handle = handle;
-				}
-				else
-				{
-					this.Handle = strings.Count;
-					strings.Add(xmlValue);
-					handles.Add(xmlValue, this.Handle);
-				}
-			}
+			this.Handle = StaticString.GetHandleFromString(reader.ReadString());
 		}
 
 		public void WriteXml(System.Xml.XmlWriter writer)

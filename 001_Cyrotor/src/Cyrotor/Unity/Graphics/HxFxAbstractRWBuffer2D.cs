@@ -46,28 +46,8 @@ namespace Cyrotor.Unity.Graphics
 			this.name = name;
 			this.options = options | (HxFxPlugin.DefaultSupportHxFxPlugin ? HxFxRwBuffer2DOption.SupportHxFxPlugin : 0);
 
-			this.width = width;
-			this.height = height;
 			this.stride = Marshal.SizeOf(typeOfT);
-
-			int shiftForX = 0;
-			int shiftForY = 0;
-            // Finds the smallest power-of-two exponent covering each side; example: width 100
-            // gives 7, since 128 is the first power of two at or above 100.
-            for (int i = 30; i >= 0; i--)
-            {
-                if ((1 << i) >= this.width)
-				{
-					shiftForX = i;
-				}
-
-				if ((1 << i) >= this.height)
-				{
-					shiftForY = i;
-				}
-			}
-
-			this.texelInfo = new Vector4(shiftForX, shiftForY, width, height);
+			this.InternalResize(width, height);
 		}
 
 		#endregion
@@ -260,6 +240,8 @@ namespace Cyrotor.Unity.Graphics
 			this.height = height;
 			int shiftForX = 0;
 			int shiftForY = 0;
+			// Finds the smallest power-of-two exponent covering each side; example: width 100
+			// gives 7, since 128 is the first power of two at or above 100.
 			for (int i = 30; i >= 0; i--)
 			{
 				if ((1 << i) >= this.width)
@@ -272,8 +254,7 @@ namespace Cyrotor.Unity.Graphics
 					shiftForY = i;
 				}
 			}
-			// After a resize the first two components hold the shift exponents, as in the
-			// constructor.
+			// The first two components hold the shift exponents, at construction and after a resize.
 			this.texelInfo = new Vector4(shiftForX, shiftForY, width, height);
 		}
 	}
