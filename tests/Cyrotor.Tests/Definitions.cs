@@ -56,6 +56,9 @@ namespace Cyrotor.Tests
 				}
 				Application.Registry.Clear();
 				Application.LoadRegistry();
+				// Game time goes on by a fixed step a frame (30 frames a second, as Cyrotor.Unity.Time reads it), so that the frames
+				// that a test waits give the game's animations and sequences the same time on a fast machine as on a slow one.
+				UnityEngine.Time.captureFramerate = 30;
 				UnityEngine.SceneManagement.SceneManager.LoadScene(Host.Scenes.Main);
 			}
 
@@ -84,6 +87,7 @@ namespace Cyrotor.Tests
 			{
 				UnityEngine.Application.Quit();
 				UnityEngine.PlayerLoop.RunFrame();
+				UnityEngine.Time.captureFramerate = 0;
 				if (!this.keepsSavedRegistry)
 				{
 					if (userRegistry != null)

@@ -127,8 +127,9 @@ namespace Cyrotor.Tests
 				HeroInspectionModalWindow inspection = Gui.GuiService.GetWindow<HeroInspectionModalWindow>();
 				Assert.True(inspection.Visible);
 				inspection.SendMessage("OnEditSkillTreeCb");
+				// The hub's slide runs for a second of real time, however many frames that takes.
 				frames = 0;
-				PlayerLoop.Run(() => !inspection.HubPanelsTable.AgeFirstModifierSet.ModifiersRunning || ++frames > OrderFrames);
+				PlayerLoop.Run(() => !inspection.HubPanelsTable.AgeFirstModifierSet.ModifiersRunning || ++frames > MaximumFrames);
 				Assert.Equal(HeroInspectionModalWindow.HeroHubMode.SkillTree, inspection.CurrentHubMode);
 				HeroSkillTreeSkillItem skillItem = inspection.SkillTreeEditionPanel.GetComponentsInChildren<HeroSkillTreeSkillItem>().Single(item => item.HeroSkillDefinition == skill);
 				skillItem.SendMessage("OnCb");
@@ -167,7 +168,7 @@ namespace Cyrotor.Tests
 				// assigned to the home system.
 				inspection.SendMessage("OnCancelCb", null);
 				frames = 0;
-				PlayerLoop.Run(() => !inspection.HubPanelsTable.AgeFirstModifierSet.ModifiersRunning || ++frames > OrderFrames);
+				PlayerLoop.Run(() => !inspection.HubPanelsTable.AgeFirstModifierSet.ModifiersRunning || ++frames > MaximumFrames);
 				inspection.SendMessage("OnCancelCb", null);
 				PlayerLoop.Run(() => !Gui.GuiGameWindowService.IsAnyModalVisible || ++frames > OrderFrames);
 				Assert.True(((GuiManager)Gui.GuiService).HandleInput(InputAction.EmpireScreen));
