@@ -35,10 +35,13 @@ namespace Cyrotor.Tests
 				// A planet already colonised is refused.
 				Assert.Equal(PostOrderResponse.PreprocessingFailure, Post(player, new OrderQueuePlanetColonizationConstruction(empire.Index, interior.HomeSystem.GUID, colonization.Name, homePlanet.GUID)));
 
-				// The player focuses the home system and clicks the colonise button of the planet's label on the star system screen.
+				// The player focuses the home system, once in sight (see PlanetScreenTests), and clicks the colonise button of the planet's
+				// label on the star system screen.
+				int frames = 0;
+				PlayerLoop.Run(() => (byte)interior.HomeSystemNode.Visibility[empire] >= 1 || ++frames > MaximumFrames);
 				Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(interior.HomeSystemNode.GUID);
 				PlanetLabelsWindow_SystemManagement labels = Gui.GuiService.GetWindow<PlanetLabelsWindow_SystemManagement>();
-				int frames = 0;
+				frames = 0;
 				System.Func<PlanetLabel_SystemManagement> label = () => labels.GetComponentsInChildren<PlanetLabel_SystemManagement>().FirstOrDefault(item => item.Planet == planet);
 				PlayerLoop.Run(() => label() != null || ++frames > OrderFrames);
 				label().SendMessage("OnColonizeCb", null);

@@ -30,7 +30,9 @@ namespace Cyrotor.Tests
 				ColonizedStarSystem home = Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>().HomeSystem;
 				Planet homePlanet = home.Node.GetPlanetWithTag(StarSystemNode.HomePlanetTag);
 				int frames = 0;
-				PlayerLoop.Run(() => Gui.GuiGameWindowService.GameReady || ++frames > MaximumFrames);
+				// The player's first click waits for the game's GUI and the home system in sight: its visibility reaches the game through the
+				// visibility controller's order, every half second of real time, and a system's labels show only for a visible system.
+				PlayerLoop.Run(() => (Gui.GuiGameWindowService.GameReady && (byte)home.Node.Visibility[Gui.PlayerEmpire] >= 1) || ++frames > MaximumFrames);
 				Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(home.Node.GUID);
 				GalaxyView view = (GalaxyView)Services.GetService<Cyrotor.Unity.View.IViewService>().CurrentView;
 				PlayerLoop.Run(() => view.GalaxyViewLevelCurrent is GalaxyViewLevel_SystemManagement || ++frames > MaximumFrames);
