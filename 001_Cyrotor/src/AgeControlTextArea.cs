@@ -463,23 +463,23 @@ public class AgeControlTextArea : AgeControl {
     }
 
     /// <summary>
-    /// Returns how many characters to skip to pass the first word and the separator after it. The
-    /// count is taken after leading separators are trimmed, so they are not included.
+    /// Returns how many characters to skip to pass the leading separators, the first word and the
+    /// separator after it, at most the text's length.
     /// </summary>
     protected int IndexOfNextWord(string text) {
         if (string.IsNullOrEmpty(text) == true) {
             return 0;
         }
 
-        text = text.TrimStart(this.worldSeparators);
+        string word = text.TrimStart(this.worldSeparators);
         int i;
-        for (i = 1; i < text.Length; ++i) {
-            if (this.worldSeparators.Contains(text[i - 1])) {
+        for (i = 1; i < word.Length; ++i) {
+            if (this.worldSeparators.Contains(word[i - 1])) {
                 break;
             }
         }
 
-        return i;
+        return Mathf.Min(i + text.Length - word.Length, text.Length);
     }
 
     /// <summary>
@@ -644,8 +644,7 @@ public class AgeControlTextArea : AgeControl {
         if (this.cursorPositionInText < this.Label.Text.Length) {
             if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl)) {
                 int strLength = this.Label.Text.Length;
-                string rest = this.Label.Text.Substring(this.cursorPositionInText, strLength - this.cursorPositionInText);
-                int wordLength = Mathf.Min(this.IndexOfNextWord(rest) + rest.Length - rest.TrimStart(this.worldSeparators).Length, rest.Length);
+                int wordLength = this.IndexOfNextWord(this.Label.Text.Substring(this.cursorPositionInText, strLength - this.cursorPositionInText));
                 if (wordLength > 0) {
                     this.Label.Text = this.Label.Text.Remove(this.cursorPositionInText, wordLength);
                 }
@@ -673,8 +672,7 @@ public class AgeControlTextArea : AgeControl {
         if (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl)) {
             // Adds the distance to the next word start to the current index, leading separators
             // included.
-            string rest = this.Label.Text.Substring(this.cursorPositionInText);
-            this.cursorPositionInText += Mathf.Min(this.IndexOfNextWord(rest) + rest.Length - rest.TrimStart(this.worldSeparators).Length, rest.Length);
+            this.cursorPositionInText += this.IndexOfNextWord(this.Label.Text.Substring(this.cursorPositionInText));
         } else if (this.cursorPositionInText < this.Label.Text.Length) {
             this.cursorPositionInText++;
         }

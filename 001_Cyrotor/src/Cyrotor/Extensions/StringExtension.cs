@@ -58,9 +58,10 @@ namespace Cyrotor.Extensions
         {
             if (string.IsNullOrEmpty(s)) return s;
 
-            if (IndexOfTopLevelComma(s) < 0) throw new FormatException(string.Format("Not An Assembly Qualified Name ({0})", s));
+            int comma = IndexOfTopLevelComma(s);
+            if (comma < 0) throw new FormatException(string.Format("Not An Assembly Qualified Name ({0})", s));
 
-            return s.Substring(0, IndexOfTopLevelComma(s));
+            return s.Substring(0, comma);
         }
 
         private static int IndexOfTopLevelComma(string s)
