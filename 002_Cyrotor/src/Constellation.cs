@@ -182,14 +182,14 @@ public class Constellation : Serialization.ISerializable, IGameEntity, IGalaxyEn
 				IGameEntity gameEntity;
 				if (!service.TryGetValue(key, out gameEntity))
 				{
-					Game.LogWarning("Can't retrieve game entity {0}.", new object[0]);
+					Game.LogWarning("Can't retrieve game entity {0}.", new object[] { key });
 				}
 				else
 				{
 					GameNode gameNode = gameEntity as GameNode;
 					if (gameNode == null)
 					{
-						Game.LogWarning("Game entity {0} must be a GameNode.", new object[0]);
+						Game.LogWarning("Game entity {0} must be a GameNode.", new object[] { key });
 					}
 					else
 					{
