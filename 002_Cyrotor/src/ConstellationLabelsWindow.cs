@@ -274,7 +274,8 @@ public class ConstellationLabelsWindow : GuiWindow
     /// Pushes each shown label away from shown neighbours closer than MinimalDistance in galaxy
     /// coordinates. Each neighbour's weight is min(factor * MinimalDistance / d, 1). Example:
     /// factor 0.05, MinimalDistance 60, d 20 gives 0.15; coincident points give 1. With s as the
-    /// summed weights, the override becomes (p - s * sum(w * q)) / (1 - s).
+    /// summed weights, the override becomes (p - s * sum(w * q)) / (1 - s) while s is below one;
+    /// otherwise the override is cleared.
     /// </summary>
     private void RefreshPositionOverride()
     {
@@ -312,7 +313,14 @@ public class ConstellationLabelsWindow : GuiWindow
                 }
             }
 
-            constellationLabel.PositionOverride = (GalaxyPosition)((currentPosition - summedDistances * itemDissociationVector) / (1 - summedDistances));
+            if (summedDistances < 1f)
+            {
+                constellationLabel.PositionOverride = (GalaxyPosition)((currentPosition - summedDistances * itemDissociationVector) / (1 - summedDistances));
+            }
+            else
+            {
+                constellationLabel.PositionOverride = null;
+            }
             constellationLabel.RefreshPositionAndSize(this.cameraService.Target.Camera);
         }
     }
