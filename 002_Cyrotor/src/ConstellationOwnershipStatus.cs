@@ -333,7 +333,7 @@ public class ConstellationOwnershipStatus : ISerializable, IConstellationOwnersh
 
     /// <summary>
     /// Recounts colonies, then settles the owner. The holder loses when another contestant has
-    /// strictly more colonies or when it falls below MinimalColoniesCount. A new owner needs the
+    /// strictly more colonies or when it falls below MinimalColoniesCount without holding every key system. A new owner needs the
     /// unique top count and must reach MinimalColoniesCount or hold every key system.
     /// </summary>
     public void Update()
@@ -358,7 +358,7 @@ public class ConstellationOwnershipStatus : ISerializable, IConstellationOwnersh
 
                 if (mock != null)
                 {
-                    if (mock.ColoniesCountAccumulator < expression.ColoniesCountAccumulator || mock.ColoniesCountAccumulator < this.client.MinimalColoniesCount)
+                    if (mock.ColoniesCountAccumulator < expression.ColoniesCountAccumulator || (mock.ColoniesCountAccumulator < this.client.MinimalColoniesCount && mock.ColoniesCountAccumulator < ownershipThreshold))
                     {
                         this.CancelCurrentOwnership();
                         this.NotifyEvent(mock.GetContestantIndices(), true, false);
