@@ -124,7 +124,7 @@ public class ConstellationStatusManager : GameAncillary, IConstellationOwnership
 
 	public override IEnumerator BindServices(IServiceContainer serviceContainer)
 	{
-		yield return base.BindServices();
+		yield return base.BindServices(serviceContainer);
 
 		yield return base.BindService<IColonizedStarSystemRepositoryService>(
 			delegate(Cyrotor.WeakReference<IColonizedStarSystemRepositoryService> weakRef)
