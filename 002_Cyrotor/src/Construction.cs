@@ -94,9 +94,9 @@ public class Construction : ISerializable, IGameEntity, ICostProvider, IResource
         // getter.
         this.constructibleElementName = serializer.SerializeElement<StaticString>("ConstructibleElementName", this.constructibleElement != null ? this.constructibleElement.Name : this.constructibleElementName);
         this.CurrentStocks = serializer.SerializeElement<ResourceStock>("CurrentStocks", this.CurrentStocks);
-        // IsInProgress must be read before WasInProgress. Its setter overwrites WasInProgress, and
-        // the next line then restores the saved value.
-        this.IsInProgress = serializer.SerializeElement<bool>("IsInProgress", this.IsInProgress);
+        // IsInProgress is read into the field directly so that WasInProgress is left untouched
+        // and is serialized on the next line with its own value.
+        this.isInProgress = serializer.SerializeElement<bool>("IsInProgress", this.isInProgress);
         this.WasInProgress = serializer.SerializeElement<bool>("WasInProgress", this.WasInProgress);
         this.IsAlreadyBoughtOut = serializer.SerializeElement<bool>("IsBuyout", this.IsAlreadyBoughtOut);
         this.ConsiderAsCompleted = serializer.SerializeElement<bool>("ConsiderAsCompleted", this.ConsiderAsCompleted);
@@ -373,7 +373,7 @@ public class Construction : ISerializable, IGameEntity, ICostProvider, IResource
                     });
             }
 
-            for (int i = 0; i < this.Costs.Length; i++)
+            for (int i = 0; i < this.Costs.Length && i < this.CurrentStocks.Length; i++)
             {
                 ICost cost = this.Costs[i];
 
@@ -453,7 +453,7 @@ public class Construction : ISerializable, IGameEntity, ICostProvider, IResource
                 return 1f;
             }
 
-            for (int i = 0; i < this.Costs.Length; i++)
+            for (int i = 0; i < this.Costs.Length && i < this.CurrentStocks.Length; i++)
             {
                 ICost cost = this.Costs[i];
 
