@@ -313,7 +313,7 @@ public class ConstructionLine : GuiBehaviour
 			// stay blocked.
 			if (turnOffset < int.MaxValue)
 			{
-				turnOffset = turnOffset + currentTurnEstimation;
+				turnOffset = (int)Math.Min((long)turnOffset + currentTurnEstimation, int.MaxValue);
 			}
 
 			// A line never shows fewer than one turn. An offset of 0 displays as 1.
