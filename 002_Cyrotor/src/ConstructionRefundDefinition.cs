@@ -5,6 +5,8 @@ public class ConstructionRefundDefinition : DatatableElement
 {
   public ConstructionRefundDefinition()
   {
+    this.PlayerCount = -1;
+    this.UnlockCount = -1;
   }
 
   [XmlAttribute("Percentage")]
