@@ -301,6 +301,11 @@ public class ContextualDiplomaticExchangeUpdateNotificationWindow : Notification
     /// </summary>
     private void OnTicketRaised(object sender, TicketRaisedEventArgs e)
     {
+        if (this.Exchange == null)
+        {
+            this.ChoiceTable.Enable = true;
+            return;
+        }
         this.RefreshButtons();
         this.ChoiceTable.Enable = true;
         if (e.Result != PostOrderResponse.Processed)
