@@ -23,6 +23,6 @@ public class ContextualDiplomaticTermConditionTimer_FleetsDestroyed : Contextual
 	{
 		IContextualDiplomacyService service = Services.GetService<IContextualDiplomacyService>();
 		Game.AssertNotNull(service);
-		return service.GetTurnsSinceLastFleetAttack(firstEmpire, secondEmpire) < MaximumDelay;
+		return service.GetTurnsSinceLastFleetAttack(firstEmpire, secondEmpire) <= MaximumDelay;
 	}
 }
