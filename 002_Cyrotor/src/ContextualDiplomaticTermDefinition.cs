@@ -381,7 +381,11 @@ public class ContextualDiplomaticTermDefinition : DatatableElement, IPrerequisit
 			}
 			if (contextualDiplomaticTermChoice.ResultingTermDefinition != null)
 			{
-				return contextualDiplomaticTermChoice.ResultingTermDefinition.GetDynamicEffect(effectName, effectIndex);
+				ContextualDiplomaticTermSubDynamicEffect dynamicEffect = contextualDiplomaticTermChoice.ResultingTermDefinition.GetDynamicEffect(effectName, effectIndex);
+				if (dynamicEffect != null)
+				{
+					return dynamicEffect;
+				}
 			}
 		}
 		return null;
