@@ -161,7 +161,7 @@ public class ControlBanner : GuiPanel
 			controlBannerToggle.Unbind();
 		}
 		this.toggles.Clear();
-		base.AgeTransform.DestroyAllChildren();
+		this.TogglesTable.DestroyAllChildren();
 		IEventService service2 = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
 		// Unload tolerates a missing event service.
 		if (service2 != null)
