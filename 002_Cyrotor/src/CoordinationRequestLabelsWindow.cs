@@ -427,6 +427,7 @@ public class CoordinationRequestLabelsWindow : GuiWindow
 				if (shown)
 				{
 					coordinationRequestLabel.DestroyOnEndHide = true;
+					coordinationRequestLabel.Hide();
 				}
 				this.coordinationRequestLabels.Remove(coordinationRequestLabel);
 				coordinationRequestLabel.Unbind();
