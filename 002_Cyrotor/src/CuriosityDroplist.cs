@@ -66,6 +66,10 @@ public class CuriosityDroplist : DatatableElement
 			{
 				num += list[i].Weight;
 			}
+			if (num <= 0)
+			{
+				break;
+			}
 			// Walks the list subtracting weights. With weights 2 and 5 and a draw of 4, the draw
 			// is not below 2, becomes 2, and picks the second entry.
 			int num2 = random.Next(0, num);
