@@ -48,6 +48,7 @@ public class CuriosityEffectInfo_ResourceDeposit : CuriosityEffectInfo
 					{
 						this.resourceDepositPlanetGUID
 					});
+					return null;
 				}
 				Planet planet = gameEntity as Planet;
 				Game.AssertNotNull(planet);
