@@ -58,6 +58,9 @@ public class CursorManager : CursorManagerBase, IMouseCursorService
     /// <returns>An enumeration of <see cref="IEnumerator"/> To drive the coroutine process.</returns>
     public override IEnumerator BindServices()
     {
+        // The key list exists from the start of binding; AddKey, RemoveKey and rule resolution
+        // all read it.
+        this.keys = new List<StaticString>();
         // NOTE: Call the base method first. The instance initialize itself after that, assuming all services are loaded.
         yield return base.BindServices();
         yield return this.BindService<IGameService>((IGameService service) =>
@@ -86,9 +89,6 @@ public class CursorManager : CursorManagerBase, IMouseCursorService
 
         // Force the first dirty in order to update the mouse cursor
         this.dirty = true;
-        // The key list exists only from the end of binding; AddKey, RemoveKey and rule resolution
-        // all read it.
-        this.keys = new List<StaticString>();
     }
 
     /// <summary>
@@ -379,7 +379,7 @@ public class CursorManager : CursorManagerBase, IMouseCursorService
             }
             if (this.currentMouseCursorRule != res)
             {
-                bool changing = this.guiService.ChangeMouseCursor(res.GuiCursorNameStaticString);
+                bool changing = this.guiService.ChangeMouseCursor(res != null ? res.GuiCursorNameStaticString : null);
                 // dirty stays set when the GUI refuses the change, so the next Update tries again.
                 if (changing)
                 {
