@@ -511,6 +511,7 @@ public class CustomFactionPopulationPanel : CustomFactionSubPanel
                                                                                                 this.CollectionBonusTrait);
         // With canBeNone false, an unmatched major trait selects index 0, the first real entry.
         this.RefreshDroplist<GuiPopulationPoliticalTrait, PopulationPoliticalTraitDefinition>(this.MajorTraitsDroplist, this.majorPoliticalTraits, this.MajorPoliticalTrait, false);
+        this.MajorPoliticalTrait = this.majorPoliticalTraits[this.MajorTraitsDroplist.SelectedItem].PopulationPoliticalTraitDefinition;
         this.RefreshDroplist<GuiPopulationPoliticalTrait, PopulationPoliticalTraitDefinition>(this.Minor1TraitsDroplist, this.minorPoliticalTraits, this.MinorPoliticalTrait1);
         this.RefreshDroplist<GuiPopulationPoliticalTrait, PopulationPoliticalTraitDefinition>(this.Minor2TraitsDroplist, this.minorPoliticalTraits, this.MinorPoliticalTrait2);
     }
