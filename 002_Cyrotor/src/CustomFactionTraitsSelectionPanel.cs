@@ -397,6 +397,7 @@ public class CustomFactionTraitsSelectionPanel : CustomFactionSubPanel, IFaction
 	{
 		Affinity = affinity;
 		RefreshTraits();
+		Client.NotifyTraitsChanged(selectedTraits);
 	}
 
 	private void Client_OnVisualAffinityChanged(PopulationDefinition population, FactionAffinityMapping affinityMapping)
