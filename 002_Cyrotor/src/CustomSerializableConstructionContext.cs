@@ -136,6 +136,8 @@ public class CustomSerializableConstructionContext : ISerializableConstructibleC
         Game.Assert(gameEntityGUID.IsValid);
         Game.Assert(gameEntityGUID2.IsValid);
         IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+        this.targetGuid = gameEntityGUID;
+        this.stockLocationGuid = gameEntityGUID2;
         // If the target is not found, the stock location is not looked up.
         if (!service.TryGetValue(gameEntityGUID, out this.target))
         {
