@@ -64,7 +64,7 @@ namespace Cyrotor.Unity.Quests
 			}
 			if (garrison == null || ship == null)
 			{
-				return QuestExecutionState.Success;
+				return QuestExecutionState.Failure;
 			}
 			// The search covers ShipsIncludingHero, so a hero ship in the garrison also counts as
 			// present.
