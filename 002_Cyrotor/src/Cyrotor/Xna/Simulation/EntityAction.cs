@@ -107,9 +107,9 @@ namespace Cyrotor.Xna.Simulation
         Game.AssertNotNull((object) entityFilter);
         if (entityFilter.AlterationDefinitions != null)
         {
-          // Entities added later are matched against the unfiltered list, with no IsEntityValid
-          // check. This method does not refresh them.
-          foreach (IGameEntity current in this.GetAllEntitiesFromFilter(entityFilter))
+          // Entities added later are matched against the filtered list, with the same
+          // IsEntityValid check. This method does not refresh them.
+          foreach (IGameEntity current in this.GetEntitiesFromFilter(entityFilter))
           {
             if (current == gameEntity)
             {
