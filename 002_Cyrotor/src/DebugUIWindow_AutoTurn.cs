@@ -332,6 +332,7 @@ public class DebugUIWindow_AutoTurn : DebugUIWindow_Draggable
 			this.gameService.GameChange -= this.GameService_GameChange;
 		}
 		this.gameService = null;
+		this.initialized = false;
 		this.game = null;
 		this.isAutoTurnActivate = false;
 		this.endturnControl = null;
