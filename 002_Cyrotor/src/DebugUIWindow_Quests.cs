@@ -463,9 +463,9 @@ public class DebugUIWindow_Quests : DebugUIWindow_Draggable
                         GUI.color = (isStarted ? this.enabledColor : this.disabledColor);
                         if (GUILayout.Button("+"))
                         {
-                            if (isStarted)
+                            if (hasQuest)
                             {
-                                this.ShowQuestVariables(activeQuest, Gui.PlayerEmpire.Index);
+                                this.ShowQuestVariables(activeQuest, majorEmpire.Index);
                             }
                         }
                         else if (!isStarted && activeQuest != null && this.questVariableWindow.InstanceID == activeQuest.QuestInstanceID)
