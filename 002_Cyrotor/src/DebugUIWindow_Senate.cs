@@ -155,6 +155,7 @@ public class DebugUIWindow_Senate : DebugUIWindow_Draggable
             // A council whose owner is not a colonized star system gets no row.
             if (starSystem == null)
             {
+                UnityEngine.GUI.enabled = true;
                 continue;
             }
 
