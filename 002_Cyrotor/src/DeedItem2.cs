@@ -422,6 +422,13 @@ public class DeedItem2 : GuiBehaviour
                     Gui.LogWarning("DeedItem cannot display more than 2 rewards. Skipping the {0} left.", rewards.Count - Rewards.Length);
                 }
             }
+            else
+            {
+                for (int rewardIndex = 0; rewardIndex < Rewards.Length; ++rewardIndex)
+                {
+                    Rewards[rewardIndex].AgeTransform.Visible = false;
+                }
+            }
         }
         else
         {
