@@ -173,8 +173,12 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		for (int k = 0; k < ships.Count; k++)
 		{
 			Ship scrappedShip = ships[k];
-			dictionary[scrappedShip.Garrison.GUID]--;
-			bool isLastShipOfGarrison = dictionary[scrappedShip.Garrison.GUID] == 0;
+			bool isLastShipOfGarrison = true;
+			if (scrappedShip.Garrison != null)
+			{
+				dictionary[scrappedShip.Garrison.GUID]--;
+				isLastShipOfGarrison = dictionary[scrappedShip.Garrison.GUID] == 0;
+			}
 			service.Notify(new EventShipScrapped(empire, scrappedShip));
 			// The last argument is true for every scrapped ship except the final one of its
 			// garrison.
@@ -436,9 +440,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		ship.AddDescriptor(automatedShipDescriptor, false);
 		int populationCount = 0;
+		float growthStock = order.GrowthStock;
 		if (originColony != null)
 		{
-			float growthStock = order.GrowthStock;
 			// Repeats the preprocessor's default, so the amount charged is the amount that was
 			// checked.
 			if (growthStock == 0f && order.CostType != 0)
@@ -513,7 +517,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		ship.PopulationOnBoard = order.TransitingPopulation;
 		ship.SetPropertyBaseValue(SimulationProperties.Ship.AutomatedShipPopulationCount, populationCount);
-		ship.SetPropertyBaseValue(SimulationProperties.Ship.AutomatedShipGrowthStock, order.GrowthStock);
+		ship.SetPropertyBaseValue(SimulationProperties.Ship.AutomatedShipGrowthStock, (order.CostType == OrderSendAutomatedShip.AutomatedShipCostType.SystemGrowth) ? growthStock : order.GrowthStock);
 		fleet.AddShip(ship, false);
 		// Properties are reset only after the ship has joined the fleet.
 		ship.ResetProperties();

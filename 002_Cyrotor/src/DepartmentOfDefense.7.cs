@@ -849,7 +849,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		// and the garrison is reattached below.
 		Empire empire = ship.Empire;
 		Garrison garrison = ship.Garrison;
-		garrison.RemoveShip(ship, true, discreet);
+		if (garrison != null)
+		{
+			garrison.RemoveShip(ship, true, discreet);
+		}
 		// Indestructible ships are moved to a fallback garrison with core health 1. When a server
 		// controller exists, a lock order is posted and the ship is not disposed.
 		if (ship.IsIndestructible)
