@@ -280,7 +280,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			fleets.RemoveAt(num);
 			fleets.Insert(0, mainFleet);
 		}
-		float num2 = (mainFleet != null) ? mainFleet.CommandPoints : 0f;
+		float num2 = (mainFleet != null) ? mainFleet.CommandPoints : ((fleets.Count > 0) ? fleets[0].CommandPoints : 0f);
 		// Starts at 1, so the first entry is kept without a check. A fleet that would reach the
 		// cap is skipped, but later, smaller fleets can still join. Example: max 10, main 4, then
 		// 5, 3, 0.5 keeps 4+5=9, drops 3 (12), keeps 0.5 (9.5).
@@ -854,7 +854,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			garrison.RemoveShip(ship, true, discreet);
 		}
 		// Indestructible ships are moved to a fallback garrison with core health 1. When a server
-		// controller exists, a lock order is posted and the ship is not disposed.
+		// controller exists, a lock order is posted. In either case the ship is not disposed.
 		if (ship.IsIndestructible)
 		{
 			Garrison garrisonToTeleportDestroyedShip = this.GetGarrisonToTeleportDestroyedShip();
@@ -867,6 +867,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 					ship.Refresh(false);
 				}
 				garrisonToTeleportDestroyedShip.AddShip(ship, false);
+				dispose = false;
 				if (empire.PlayerControllers.Server != null)
 				{
 					Order order = new OrderForceEntityAction(empire.Index, LockInGarrisonShipAction.LockInGarrisonAfterDestructionActionName, ship, new EntityActionContext_Garrison(garrisonToTeleportDestroyedShip));
