@@ -774,6 +774,12 @@ using System.Collections;
                 }
             }
 
+            if (politicsDefinition == null)
+            {
+                Game.LogError("Order processor failed because no politics could be chosen.");
+                yield break;
+            }
+
             // The new senator gets the politics opposed to the chosen one. That opposed politics
             // is unlocked after the senator is created.
             this.Senate.CreateSenator(order.SenatorGUID, politicsDefinition.OpposedPoliticsDefinition, 1, true);
