@@ -1379,8 +1379,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
     /// <summary>
     /// Per-turn pass for minors. For each known relation it adds the trend to the points without
     /// refreshing suzerainty, then updates the tier. Suzerainty is recomputed once for all majors
-    /// at the end. The wrapper is picked by enumeration position, counted over non-eliminated major
-    /// empires.
+    /// at the end. The wrapper is picked by major empire index.
     /// </summary>
     private IEnumerator GameClientState_Turn_End_UpdateMinorRelationsSimulation(string context, string name)
     {
@@ -1396,7 +1395,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 MinorDiplomaticRelation minorDiplomaticRelation = this.GetDiplomaticRelation(majorEmpire) as MinorDiplomaticRelation;
                 if (minorDiplomaticRelation.State.Name != DiplomaticRelationState.Names.Minor.Unknown)
                 {
-                    SimulationObjectWrapper relationSimulationObjectWrapper = this.relationSimulationWrappers[index];
+                    SimulationObjectWrapper relationSimulationObjectWrapper = this.relationSimulationWrappers[majorEmpire.Index];
                     float minorRelationTrend = this.GetMinorRelationTrend(majorEmpire);
                     float value = relationSimulationObjectWrapper.GetPropertyValue(SimulationProperties.MinorRelation.RelationPoint);
                     // Uses the computed point value before the trend is added.
