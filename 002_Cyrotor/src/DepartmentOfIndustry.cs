@@ -423,8 +423,6 @@ public class DepartmentOfIndustry : Agency
         }
         Construction construction = gameEntity as Construction;
         Game.AssertNotNull(construction);
-        // IsAlreadyBoughtOut also removes the empire-point gain when the construction completes.
-        construction.IsAlreadyBoughtOut = true;
         if (!order.Free)
         {
             if (!this.departmentOfTheTreasury.TryTransferResources(this.empire.SimulationObject, order.ResourceName, -order.BuyoutCost))
@@ -436,8 +434,11 @@ public class DepartmentOfIndustry : Agency
                     order.BuyoutCost,
                     order.ResourceName
                 });
+                yield break;
             }
         }
+        // IsAlreadyBoughtOut also removes the empire-point gain when the construction completes.
+        construction.IsAlreadyBoughtOut = true;
         if (construction.ConstructibleElement.Costs != null && construction.ConstructibleElement.Costs.Length > 0)
         {
             for (int i = 0; i < construction.ConstructibleElement.Costs.Length; i++)
