@@ -83,7 +83,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", base.Empire, order.GetType(), order.PlanetGUID);
 			return false;
 		}
-		bool flag = DepartmentOfTheTreasury.CanBuyoutOutpostInStarSystem(result.StarSystemNode, Gui.PlayerEmpire);
+		bool flag = DepartmentOfTheTreasury.CanBuyoutOutpostInStarSystem(result.StarSystemNode, this.empire);
 		if (!flag)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot buyout outpost on {2}", base.Empire, order.GetType(), result.StarSystemNode);
