@@ -161,6 +161,11 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                         num += transitingPopulation.Count;
                     }
                 }
+                num = 0;
+                for (int m = 0; m < list.Count; m++)
+                {
+                    num += list[m].Count;
+                }
                 ship.PopulationOnBoard = list.ToArray();
                 ship.SetPropertyBaseValue(SimulationProperties.Ship.AutomatedShipPopulationCount, (float)num);
             }
