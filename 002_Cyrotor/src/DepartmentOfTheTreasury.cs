@@ -1666,7 +1666,17 @@ public class DepartmentOfTheTreasury : Agency
 			return false;
 		}
 
+		bool holdsOldRecipe = this.GetRecipeBySlotIndex(order.SlotIndex) == oldRecipe;
+		if (holdsOldRecipe)
+		{
+			this.availableRecipeSlots[order.SlotIndex].Recipe = null;
+		}
+
 		Recipe recipe = this.BuildRecipe(order.RecipeGUID, order.Resources, order.SlotIndex);
+		if (holdsOldRecipe)
+		{
+			this.availableRecipeSlots[order.SlotIndex].Recipe = oldRecipe;
+		}
 		if (recipe == null || recipe.Validity != RecipeValidityState.Valid)
 		{
 			Game.LogWarning("The Recipe creation failed: the recipe is not valid!");
@@ -1917,7 +1927,7 @@ public class DepartmentOfTheTreasury : Agency
 	}
 
 	/// <summary>
-	/// The old recipe must still sit in its slot. It is removed before the new recipe is built,
+	/// The old recipe must still sit in its slot. It is taken out of its slot while the new recipe is built,
 	/// because the occupied slot and the identical old ingredients would otherwise fail the
 	/// slot-taken and already-exists checks.
 	/// </summary>
@@ -1925,14 +1935,25 @@ public class DepartmentOfTheTreasury : Agency
 	{
 		if (oldRecipe.SlotIndex >= 0 && oldRecipe.SlotIndex < this.availableRecipeSlots.Count && this.availableRecipeSlots[oldRecipe.SlotIndex].Recipe == oldRecipe)
 		{
-			this.RemoveRecipe(oldRecipe);
 			int slotIndex = oldRecipe.SlotIndex;
-			Recipe recipe = this.BuildRecipe(newRecipeGUID, resources, slotIndex);
+			this.availableRecipeSlots[slotIndex].Recipe = null;
+			Recipe recipe;
+			try
+			{
+				recipe = this.BuildRecipe(newRecipeGUID, resources, slotIndex);
+			}
+			finally
+			{
+				this.availableRecipeSlots[slotIndex].Recipe = oldRecipe;
+			}
+
 			if (recipe == null || recipe.Validity != RecipeValidityState.Valid)
 			{
 				return null;
 			}
 
+			this.RemoveRecipe(oldRecipe);
+			this.UnregisterRecipe(oldRecipe);
 			this.AddRecipe(recipe);
 			this.RegisterRecipe(recipe);
 			return recipe;

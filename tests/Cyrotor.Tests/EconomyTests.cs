@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Cyrotor.Tests
 {
-	// Economy: the economy screen, opened with F3 and from the control banner, shows the empire's luxury stock and creates a recipe; on its
+	// Economy: the economy screen, opened with F3 and from the control banner, shows the empire's luxury stock and creates and changes a recipe; on its
 	// marketplace tab the player sells a luxury and buys it back, and a lot that the empire can't afford is refused; a headquarters creates a
 	// trading company.
 	[Collection("Unity frame loop")]
@@ -47,6 +47,18 @@ namespace Cyrotor.Tests
 				Assert.Equal("RecipeIngredientLuxury1", Assert.Single(recipe.Ingredients).Name.ToString());
 				Assert.Equal("RecipeSpecialEffectLuxury1", Assert.Single(recipe.SpecialEffects).Name.ToString());
 				Assert.False(recipeWindow.Visible);
+
+				// The recipe changed: its slot opens the window again, the ingredient chosen anew replaces the slot's recipe by a new one.
+				slot.SendMessage("OnClickLineCb", null);
+				frames = 0;
+				PlayerLoop.Run(() => (recipeWindow.Visible && Ingredients().Length > 0) || ++frames > OrderFrames);
+				Assert.Single(Ingredients()).SendMessage("OnClickCb", null);
+				PlayerLoop.RunFrame();
+				Assert.True(recipeWindow.CreateRecipeButton.Enable);
+				recipeWindow.SendMessage("OnCreateRecipeCb", null);
+				PlayerLoop.Run(() => treasury.GetRecipeBySlotIndex(0) != recipe || ++frames > OrderFrames);
+				Assert.NotEqual(recipe.GUID, treasury.GetRecipeBySlotIndex(0).GUID);
+				Assert.Equal("RecipeIngredientLuxury1", Assert.Single(treasury.GetRecipeBySlotIndex(0).Ingredients).Name.ToString());
 
 				// The marketplace tab, as its toggle switches the screen's tabs.
 				screen.TabsToggleGroup.OnToggleSwitchCb(screen.MarketplaceTabToggle.gameObject);
