@@ -207,9 +207,10 @@ public class DiplomacyManager : GameAncillary, IDiplomaticTributeService, IDiplo
 						notifiedEmpireIndexCache.Add(diplomaticRelation.OtherEmpireIndex);
 					}
 					OrderChangeDiplomaticRelationState order = new OrderChangeDiplomaticRelationState(diplomaticRelation.OwnerEmpireIndex, diplomaticRelation.OtherEmpireIndex, diplomaticRelationStateTransition.DestinationState, flag);
-					// Every applicable transition posts its own order, so one relation can yield
-					// several.
+					// Only the first applicable transition posts an order, so one relation yields
+					// at most one.
 					PlayerController.PostOrder(order);
+					break;
 				}
 			}
 		}
