@@ -75,7 +75,7 @@ public class DiplomaticPressureEffectDefinition_Systems : DiplomaticPressureEffe
             bool flag = false;
             foreach (ColonizedStarSystem system2 in system.GetNeighbours(initiatorEmpire))
             {
-                if ((system2.State != StarSystemState.Lost) && (system2.Empire != targetEmpire))
+                if ((system2.State == StarSystemState.Lost) || (system2.Empire != targetEmpire))
                 {
                     continue;
                 }
