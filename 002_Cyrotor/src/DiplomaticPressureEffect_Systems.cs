@@ -83,6 +83,9 @@ public class DiplomaticPressureEffect_Systems : DiplomaticPressureEffect_Turns
             if (!gameEntityRepositoryService.TryGetValue<Fleet>(fleetGUID, out fleet))
             {
                 Game.LogError("Could not retrieve entity #{0}", fleetGUID);
+                this.fleetGUIDs.RemoveAt(i);
+                i--;
+                continue;
             }
 
             this.fleets.Add(fleet);
@@ -199,6 +202,7 @@ public class DiplomaticPressureEffect_Systems : DiplomaticPressureEffect_Turns
 
     private void RemoveSystem(ColonizedStarSystem colonizedStarSystem, bool removefleets)
     {
+        this.systems.Remove(colonizedStarSystem);
         this.systemGUIDs.Remove(colonizedStarSystem.GUID);
         colonizedStarSystem.Node.OnDockedEntitiesCollectionChanged -= this.System_OnDockedEntitiesCollectionChanged;
         this.RemoveDescriptors(colonizedStarSystem, this.DefinitionSystems.SystemDescriptors);
@@ -343,7 +347,7 @@ public class DiplomaticPressureEffect_Systems : DiplomaticPressureEffect_Turns
             // Any other action, such as a removal, rechecks every tracked system. Destroyed ones,
             // and ones with no remaining non-lost target neighbour, are removed along with their
             // fleets.
-            for (int i = 0; i < this.systems.Count; i++)
+            for (int i = this.systems.Count - 1; i >= 0; i--)
             {
                 ColonizedStarSystem system3 = this.systems[i];
                 if (system3.Destroyed)
