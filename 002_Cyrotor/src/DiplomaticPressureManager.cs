@@ -103,7 +103,7 @@ public class DiplomaticPressureManager : GameAncillary, IDiplomaticPressureServi
           diplomaticEmpireSimulationObject2.SetPropertyBaseValue(SimulationProperties.Diplomacy.SystemsBorderFrictionValue, -num2);
         }
       }
-      for (int index = 0; index < this.departmentsOfForeignAffairs.Length - 1; ++index)
+      for (int index = 0; index < this.departmentsOfForeignAffairs.Length; ++index)
       {
         DepartmentOfForeignAffairs foreignAffairs = this.departmentsOfForeignAffairs[index];
         foreignAffairs.DiplomacySimulationObject.Refresh(false);
