@@ -100,8 +100,8 @@ public class DiplomaticTermDiplomaticRelationState : DiplomaticTerm, IDiplomatic
 				{
 					NotifiedEmpireCache.Add(empire);
 				}
-				// On the receiver side, EmpireWhichReceives itself is never notified.
-				bool flag2 = !NotifiedEmpireCache.Contains(empire2) && empire2.Index != this.EmpireWhichReceives.Index;
+				// On the receiver side, the proposer is never notified either.
+				bool flag2 = !NotifiedEmpireCache.Contains(empire2) && empire2.Index != this.EmpireWhichProposes.Index;
 				if (flag2)
 				{
 					NotifiedEmpireCache.Add(empire2);
