@@ -20,6 +20,7 @@ public class DiplomaticTermProposal : DiplomaticTerm, IDiplomaticTermManagement
 {
 	public DiplomaticTermProposal(DiplomaticTermProposalDefinition proposalDefinition, Empire empireWhichProposes, Empire empireWhichProvides, Empire empireWhichReceives) : base(proposalDefinition, empireWhichProposes, empireWhichProvides, empireWhichReceives)
 	{
+		this.ChosenEmpireIndex = -1;
 		this.Initialize();
 	}
 
