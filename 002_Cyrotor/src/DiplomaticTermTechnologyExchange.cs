@@ -171,7 +171,7 @@ public class DiplomaticTermTechnologyExchange : DiplomaticTerm, IDiplomaticTermM
 			{
 				interpreterContext.Clear();
 				interpreterContext.Register(InterpreterContext.ContextName, this.EmpireWhichProvides.SimulationObject);
-				interpreterContext.Register("TechnologyDefinitionStageNumber", this.TechnologyDefinition.TechnologyStage.StageNumber);
+				interpreterContext.Register("TechnologyDefinitionStageNumber", (this.TechnologyDefinition != null && this.TechnologyDefinition.TechnologyStage != null) ? this.TechnologyDefinition.TechnologyStage.StageNumber : 1);
 				interpreterContext.Register("CurrentTechnologyStageNumber", num);
 				try
 				{
