@@ -254,6 +254,9 @@ public class Director : IDisposable
 		}
 		this.Shots.Clear();
 		this.Duration = 0.0;
+		this.NextShotPreferredStartTime = 0.0;
+		this.NextShotEarlyStartTime = 0.0;
+		this.NextShotLateStartTime = 0.0;
 	}
 
 	/// <summary>
