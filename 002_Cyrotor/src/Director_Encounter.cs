@@ -655,12 +655,12 @@ public class Director_Encounter : Director
     }
 
     /// <summary>
-    /// The early break assumes realizationEvents is in start-time order. Returns 0 both when the
+    /// The early break assumes realizationEvents is in start-time order. Returns -1 both when the
     /// list is empty and when no event starts by the given time.
     /// </summary>
     private int GetLastRealizationEventIndexFromTime(double time)
     {
-        int result = 0;
+        int result = -1;
         for (int i = 0; i < this.realizationEvents.Count; i++)
         {
             EncounterRealizationEvent encounterRealizationEvent = this.realizationEvents[i];
