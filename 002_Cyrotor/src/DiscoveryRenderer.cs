@@ -80,6 +80,10 @@ public class DiscoveryRenderer : HxFxBehaviour, IDiscoveryRendererService, IServ
     public void SetupDiscoveryStatusForSystem(GalaxyStarSystem starSystem, SystemDiscoverySequenceDefinition sequenceDefinition)
     {
         this.CommonSetupStatusForSystem(starSystem, sequenceDefinition);
+        if (this.sequenceDefinition == null)
+        {
+            return;
+        }
         for (int iPlanet = 0; iPlanet < this.sequencePlanetTransforms.Length; iPlanet++)
         {
             PlanetoidRenderer planetoidRenderer = this.sequencePlanetTransforms[iPlanet].GetComponentInChildren<PlanetoidRenderer>();
@@ -174,6 +178,11 @@ public class DiscoveryRenderer : HxFxBehaviour, IDiscoveryRendererService, IServ
         target.AddComponent<DiscoveryTarget>();
         //This permits to have academy center instead all planets
         this.CommonSetupStatusForSystem(starSystem, sequenceDefinition, null, target);
+        if (this.sequenceDefinition == null)
+        {
+            UnityEngine.Object.Destroy(target);
+            return;
+        }
 
         // Assumes exactly one academy planet in the system, since only Length - 1 slots are kept
         // for the others.
@@ -304,6 +313,10 @@ public class DiscoveryRenderer : HxFxBehaviour, IDiscoveryRendererService, IServ
     public void SetupGroundBattleStatusForSystem(GalaxyStarSystem starSystem, SystemDiscoverySequenceDefinition sequenceDefinition)
     {
         this.CommonSetupStatusForSystem(starSystem, sequenceDefinition);
+        if (this.sequenceDefinition == null)
+        {
+            return;
+        }
         StarSystemNode starSystemNode = starSystem.StarSystemNode;
         int planetCount = starSystemNode.Planets.Count;
         int planetIndexInSimulation = -1;
@@ -386,6 +399,12 @@ public class DiscoveryRenderer : HxFxBehaviour, IDiscoveryRendererService, IServ
     public void SetupPlanetDestructionStatusForSystem(GalaxyPlanet planet, GameObject shipPrefab, GalaxyStarSystem starSystem, SystemDiscoverySequenceDefinition sequenceDefinition, out Transform planetTransform, out Transform shipTransform)
     {
         this.CommonSetupStatusForSystem(starSystem, sequenceDefinition, DefaultPlanetPrefab, shipPrefab);
+        if (this.sequenceDefinition == null)
+        {
+            planetTransform = null;
+            shipTransform = null;
+            return;
+        }
 
         PlanetoidRenderer planetoidRenderer = planet.GetComponentInChildren<PlanetoidRenderer>();
         for (int iPlanet = 0; iPlanet < this.sequencePlanetTransforms.Length; iPlanet++)

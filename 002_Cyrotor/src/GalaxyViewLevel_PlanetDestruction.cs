@@ -357,10 +357,14 @@ public class GalaxyViewLevel_PlanetDestruction : GalaxyViewLevel, IStarSystemGal
 			{
 				GameObject original = this.shipPrefabPath.Resolve<GameObject>();
 				service.SetupPlanetDestructionStatusForSystem(this.planet, original, this.starSystem, this.sequenceDefinition, out this.planetTransform, out this.shipTransform);
-				DiscoverySpaceShipController componentInChildren = this.shipTransform.GetComponentInChildren<DiscoverySpaceShipController>();
-				componentInChildren.SetContentFromGameShip(this.destroyerShip);
-				this.targetPlanetGameObject = this.planetTransform.gameObject;
-				this.shipGameObject = this.shipTransform.gameObject;
+				// A sequence with no camera shot is dropped by the renderer, which then gives no transforms.
+				if (this.shipTransform != null)
+				{
+					DiscoverySpaceShipController componentInChildren = this.shipTransform.GetComponentInChildren<DiscoverySpaceShipController>();
+					componentInChildren.SetContentFromGameShip(this.destroyerShip);
+					this.targetPlanetGameObject = this.planetTransform.gameObject;
+					this.shipGameObject = this.shipTransform.gameObject;
+				}
 				if (preWarmIFN)
 				{
 					service.StartWarmingDiscoverySequence();
