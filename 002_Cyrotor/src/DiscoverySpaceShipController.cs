@@ -53,6 +53,7 @@ public class DiscoverySpaceShipController : MonoBehaviour
 			this.shipObject = null;
 		}
 		this.realizationShipPrefab = null;
+		this.currentRealizationShipPrefab = null;
 		this.initialized = false;
 		this.InitializeFromShip(ship);
 	}
