@@ -287,6 +287,10 @@ public class DiskRenderer : HxFxBehaviour, IDiskRenderer, IInplaceLinkedListCont
 				base.StartCoroutine(this.WaitForRendererService());
 				return;
 			}
+			if (!servicesFound)
+			{
+				return;
+			}
 			this.loadCalled = true;
 		}
 		// autoDraw draws once on load unless Draw was already called.
