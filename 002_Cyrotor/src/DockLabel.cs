@@ -208,7 +208,10 @@ public class DockLabel : BaseLabelWithPole
 		this.FleetLozenge.AgeTransform.Visible = !allAutomated;
 		this.LabelPole.Visible = !allAutomated;
 		// This can only turn the privateer group off; Refresh sets it again from the fleets.
-		this.PrivateersIconGroup.Visible &= !allAutomated;
+		if (this.PrivateersIconGroup != null)
+		{
+			this.PrivateersIconGroup.Visible &= !allAutomated;
+		}
 		this.MinigameTeamsTable.Visible = !allAutomated;
 	}
 
