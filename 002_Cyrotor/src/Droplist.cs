@@ -137,13 +137,13 @@ public class Droplist : DatatableElement, ICategoryProvider
         Droplist fallback = null;
         do
         {
-            // Pick also reports the fallback after a successful pick, so a reward can be replaced
-            // by a roll of the fallback list. The loop ends only when a Pick reports no fallback.
+            // Pick also reports the fallback after a successful pick; a reward is kept, and only
+            // a failed pick goes on to the fallback list.
             reward = droplist.Pick(empire, out fallback);
             if (fallback != null)
                 droplist = fallback;
         }
-        while (fallback != null);
+        while (reward == null && fallback != null);
         return reward;
     }
 
@@ -282,7 +282,8 @@ public class Droplist : DatatableElement, ICategoryProvider
                 droppable = fallback.Pick(empire, out fallback, parameters);
             }
         }
-        // The fallback is reported even after a success, and GetReward follows it.
+        // The fallback is reported even after a success; QuestManager.Drop rolls it when the
+        // reward is a unique item already dropped.
         if (droppable != null && fallback == null)
         {
             fallback = this.GetFallback();
