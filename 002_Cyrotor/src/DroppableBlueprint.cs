@@ -79,9 +79,8 @@ public class DroppableBlueprint : DroppableReferenceTechnology
     {
         get
         {
-            // Reads the cached field, not the property, so it is null until Constructible has been
-            // read or set.
-            return constructible.Category;
+            // Reads through the Constructible property, so the value is looked up by name when needed.
+            return this.Constructible.Category;
         }
     }
 
@@ -103,8 +102,8 @@ public class DroppableBlueprint : DroppableReferenceTechnology
     {
         get
         {
-            // Uses the same cached field as Category, with the same precondition.
-            return Gui.GetColor(constructible.SubCategory);
+            // Uses the same Constructible property as Category.
+            return Gui.GetColor(this.Constructible.SubCategory);
         }
     }
 
