@@ -104,7 +104,12 @@ public class DroppableFleet : Droppable, ICuriosityDroppable, IDroppableWithRewa
 	{
 		get
 		{
-			return Gui.GetColor(this.ShipDesignDefinition.GetShipRoleDefinition().Name, false);
+			ShipDesignDefinition definition = this.ShipDesignDefinition;
+			if (definition == null)
+			{
+				return Color.white;
+			}
+			return Gui.GetColor(definition.GetShipRoleDefinition().Name, false);
 		}
 	}
 
@@ -279,6 +284,10 @@ public class DroppableFleet : Droppable, ICuriosityDroppable, IDroppableWithRewa
 
 	public override string ToGuiString()
 	{
+		if (this.ShipDesignNames == null || this.ShipDesignNames.Length < 1)
+		{
+			return Gui.GetTitle(this.XmlSerializableHeroDefinitionName ?? string.Empty);
+		}
 		return Gui.GetTitle(this.ShipDesignNames[0]);
 	}
 
