@@ -88,7 +88,7 @@ public class DroppableReferenceUnlock : DroppableReference<UnlockDatatableElemen
                 this.guiUnlock = Gui.GuiWrapperProviderService.GetGuiUnlock(this.FindReference());
                 if (this.guiUnlock == null)
                 {
-                    Gui.LogWarning("[DroppableUnlock] Could not generate GuiUnlock for {0} ({1})", this.Name, unlock.GetType());
+                    Gui.LogWarning("[DroppableUnlock] Could not generate GuiUnlock for {0} ({1})", this.Name, unlock != null ? (object)unlock.GetType() : null);
                 }
             }
             return this.guiUnlock;
