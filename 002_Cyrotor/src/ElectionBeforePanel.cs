@@ -268,8 +268,8 @@ public class ElectionBeforePanel : ElectionPanel
         {
             child2.Toggle.State = child2 == SelectedCandidateCard;
         }
-        // The campaign action always defaults to the no-action entry captured during RefreshNow.
-        SelectedElectionActionDefinition = electionActionToggleNone.ElectionActionDefinition;
+        // The campaign action defaults to the no-action entry captured during RefreshNow, if any.
+        SelectedElectionActionDefinition = (electionActionToggleNone != null) ? electionActionToggleNone.ElectionActionDefinition : null;
         foreach (ElectionActionToggle child3 in ElectionActionTogglesTable.GetChildren<ElectionActionToggle>())
         {
             child3.Toggle.State = child3.ElectionActionDefinition == SelectedElectionActionDefinition;
