@@ -120,7 +120,7 @@ public class ElectionCarouselStarSystem : ElectionCarouselContent
             float angle = this.Angle;
             // Position lies in the system's local XY plane and scales with the carousel scale.
             this.Position = new Vector3((float)this.CarouselStarSystem.Scale * radius * Mathf.Cos(angle), (float)this.CarouselStarSystem.Scale * radius * Mathf.Sin(angle), 0f);
-            Vector3 offset = this.Position + (Vector3)this.CarouselStarSystem.SunPosition - this.CarouselStarSystem.View.Camera.transform.position;
+            Vector3 offset = this.CarouselStarSystem.transform.rotation * this.Position + (Vector3)this.CarouselStarSystem.SunPosition - this.CarouselStarSystem.View.Camera.transform.position;
             // Depth is the distance along the camera's forward axis. The render sort reads it, so
             // it must be refreshed here before Render.
             this.Depth = Vector3.Dot(offset, this.CarouselStarSystem.View.Camera.transform.forward);
@@ -454,7 +454,7 @@ public class ElectionCarouselStarSystem : ElectionCarouselContent
         {
             float orbitRadius = 0f;
             // A lone planet sits at min, which also avoids dividing by count - 1 = 0 below.
-            if (count == 1)
+            if (count == 1 && i < count)
             {
                 orbitRadius = min;
             }
