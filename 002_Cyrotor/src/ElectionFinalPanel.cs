@@ -203,8 +203,6 @@ public class ElectionFinalPanel : ElectionPanel
                 NoActionOutcomesLabel.AgeTransform.AgeTooltip.Content = Gui.Localize("%ActionNoOutcomeDescription", Gui.Localize(Gui.GetTitle(selectedAction2.Name)));
             }
         }
-        ElectionActionOutcomesGroup.Visible = false;
-        NoActionOutcomesLabel.Visible = false;
     }
 
     private void BindWinnerSenatorCard(AgeTransform tableItem, Senator senator, int index)

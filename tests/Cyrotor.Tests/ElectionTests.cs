@@ -120,6 +120,7 @@ namespace Cyrotor.Tests
 				// The panel's keys have their texts: the cards' experience, the campaign's lack of outcome.
 				Assert.DoesNotContain(cards, card => card.ExperienceTooltip.Content.StartsWith("%"));
 				Assert.Equal("Campaign had no outcome.", final.NoActionOutcomesLabel.AgeTransform.AgeTooltip.Content);
+				Assert.True(final.NoActionOutcomesLabel.Visible);
 
 				// Finish acknowledges the election and closes the window; turn 4 begins.
 				Next();
