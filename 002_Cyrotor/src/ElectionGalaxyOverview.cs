@@ -257,7 +257,7 @@ public class ElectionGalaxyOverview : AgePrimitive
         // This touches the color service only when one has been fetched and a slot registered.
         if (this.colorEvolutionService != null && this.animationSlot >= 0)
         {
-            this.colorEvolutionService.ChangeColorSlot(this.animationSlot, Color.red, this.PrimitiveTransitionSpeed);
+            this.colorEvolutionService.ChangeColorSlot(this.animationSlot, Color.clear, this.PrimitiveTransitionSpeed);
         }
         this.isVisible = false;
     }
@@ -414,7 +414,7 @@ public class ElectionGalaxyOverview : AgePrimitive
         this.UpdatePositionAndSizeIfNeeded();
         // The galaxy origin is placed at the centre of the control, scaled by GalaxyScale.
         Vector3 translation = this.LastSize * 0.5f;
-        this.galaxyMatrix = Matrix4x4.TRS(translation, Quaternion.identity, this.GalaxyScale);
+        this.galaxyMatrix = Matrix4x4.TRS(translation, Quaternion.Euler(this.GalaxyRotation), this.GalaxyScale);
         for (int i = 0; i < this.nodes.Count; i++)
         {
             this.nodes[i].Refresh(this.DisplaySettings);
