@@ -544,11 +544,11 @@ public class ElectionResult : IDisposable, ICloneable
 		IDatabase<PoliticsDefinition> database = Databases.GetDatabase<PoliticsDefinition>(false);
 		Game.AssertNotNull(database);
 		int entryCount = reader.ReadInt32();
-		if (count > 0)
+		this.RepresentativeVotes = new Dictionary<Representative, PoliticsDefinition>();
+		if (entryCount > 0)
 		{
 			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
 			Game.AssertNotNull(service);
-			this.RepresentativeVotes = new Dictionary<Representative, PoliticsDefinition>();
 			for (int k = 0; k < entryCount; k++)
 			{
 				StaticString affinity = reader.ReadString();
@@ -580,7 +580,9 @@ public class ElectionResult : IDisposable, ICloneable
         for (int k = 0; k < entryCount; k++)
         {
             PoliticsDefinition from, to;
-            if (database.TryGetValue(reader.ReadString(), out from) && database.TryGetValue(reader.ReadString(), out to))
+            StaticString fromName = reader.ReadString();
+            StaticString toName = reader.ReadString();
+            if (database.TryGetValue(fromName, out from) && database.TryGetValue(toName, out to))
                 VoteRedirections.Add(new VoteRedirection(from, to));
         }
 	}
