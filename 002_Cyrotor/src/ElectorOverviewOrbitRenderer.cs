@@ -234,8 +234,8 @@ public class ElectorOverviewOrbitRenderer
         // Projects the camera direction onto the orbit's local XY plane, the plane the mesh lies
         // in.
         v.z = 0f;
-        // Turns the mesh's +x toward that projected camera direction.
-        Quaternion quaternion = Quaternion.FromToRotation(right, v);
+        // Turns the mesh's +y (the middle of the half circle) toward that projected camera direction.
+        Quaternion quaternion = Quaternion.FromToRotation(Vector3.up, v);
         Quaternion rotation = orbitTransform.rotation;
         Quaternion q2 = rotation * quaternion;
         if (direction < 0f)
