@@ -337,8 +337,8 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 		int num = (CarouselParams.MaxSystemCount - 1) / 2;
 		num = Mathf.Min(num, systemData.Length / 2);
 		// Offsets wrap through Mod. With an even count, both ends can hit the same entry (4
-		// entries, offsets ±2 both reach index 2); the later offset wins. Note the + sign here
-		// against the - in ShowSystem.
+		// entries, offsets ±2 both reach index 2); the later offset wins. Note the - sign here
+		// matches the one in ShowSystem.
 		for (int i = -num; i < num + 1; i++)
 		{
 			int num2 = Mod(CurrentSystem + i, systemData.Length);
@@ -347,7 +347,7 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 				systemData[num2].Animation = new SystemAngleAnimation();
 			}
 			systemData[num2].Animation.FromAngle = systemData[num2].CarouselAngle;
-			systemData[num2].Animation.ToAngle = (float)Math.PI / 2f + (float)i * CarouselParams.SpreadAngle;
+			systemData[num2].Animation.ToAngle = (float)Math.PI / 2f - (float)i * CarouselParams.SpreadAngle;
 			systemData[num2].Animation.Progress = 0f;
 		}
 		systemData[0].Content.IsCurrentCarouselObject = true;
