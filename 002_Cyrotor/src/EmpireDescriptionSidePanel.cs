@@ -150,7 +150,10 @@ public class EmpireDescriptionSidePanel : SidePanel
 			}
 		}
 		this.PortraitImage.AgeTransform.Visible = true;
-		this.PortraitDisplay.AgeTransform.Visible = false;
+		if (this.PortraitDisplay != null)
+		{
+			this.PortraitDisplay.AgeTransform.Visible = false;
+		}
 		this.PortraitImage.Image = Gui.GetTexture(this.InspectedEmpire.Faction.Affinity.Name, Gui.ImageSize.Leader, null);
 	}
 
