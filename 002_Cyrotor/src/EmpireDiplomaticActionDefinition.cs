@@ -246,7 +246,7 @@ public class EmpireDiplomaticActionDefinition : EmpireActionDefinition
         {
             EntityActionContext_EmpireWithRelation relationContext = context as EntityActionContext_EmpireWithRelation;
             Game.AssertNotNull(relationContext);
-            if (relationContext.MinorEmpire.OwnershipType == MinorEmpireOwnershipType.Integration)
+            if (relationContext.MinorEmpire == null || relationContext.MinorEmpire.OwnershipType == MinorEmpireOwnershipType.Integration)
             {
                 return false;
             }
