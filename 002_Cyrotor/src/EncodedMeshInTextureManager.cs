@@ -115,6 +115,7 @@ public class EncodedMeshInTextureManager : GalaxyViewTechniqueAncillary, IServic
 		this.loaded = false;
 		this.encodedMeshLookupTextureHandler.Unload();
 		this.encodedMeshLookupTextureHandler = null;
+		this.currentPixelIndex = 0;
 		this.encodedMeshes = null;
 		this.meshToEncodedMeshDico.Clear();
 		this.meshToEncodedMeshDico = null;
@@ -203,7 +204,7 @@ public class EncodedMeshInTextureManager : GalaxyViewTechniqueAncillary, IServic
 		int vertexCount = vertices.Length;
 		for (int i = 0; i < vertexCount; i++)
 		{
-			EncodedMeshInTextureManager.EncodeVertex(min, max16BitValueOverExtent, colorBuffer, vertices[i], uv[i], normals[i], vertexStartPixelIndex + EncodedMeshInTextureManager.PixelToEncodeVertex * i);
+			EncodedMeshInTextureManager.EncodeVertex(min, max16BitValueOverExtent, colorBuffer, vertices[i], (uv != null && uv.Length > 0) ? uv[i] : Vector2.zero, normals[i], vertexStartPixelIndex + EncodedMeshInTextureManager.PixelToEncodeVertex * i);
 		}
 		// The vertex block ends here, and edge pixels start right after it.
 		this.currentPixelIndex = vertexStartPixelIndex + vertexCount * EncodedMeshInTextureManager.PixelToEncodeVertex;
@@ -218,7 +219,7 @@ public class EncodedMeshInTextureManager : GalaxyViewTechniqueAncillary, IServic
 			int index2 = indices[j * 3 + 2];
 			// When enabled, edges that are diagonal in UV space, such as quad diagonals, are left
 			// out.
-			if (dontDrawDiagonalUV && uv != null)
+			if (dontDrawDiagonalUV && uv != null && uv.Length > 0)
 			{
 				Vector2 uv0 = uv[index0];
 				Vector2 uv1 = uv[index1];
