@@ -902,7 +902,7 @@ public class Encounter : IGameEntity, IDisposable, IGalaxyEntityMappingOverride,
 
 	public override string ToString()
 	{
-		// Only the first leader is checked here; the loop below reads every group's Leader.
+		// Only the first leader is checked here; the loop below skips groups without a leader.
 		if (this.Groups == null || this.Groups.Length == 0 || this.Groups[0].Leader == null)
 		{
 			return "Encounter <not initialized>";
@@ -910,6 +910,10 @@ public class Encounter : IGameEntity, IDisposable, IGalaxyEntityMappingOverride,
 		string text = string.Empty;
 		for (int i = 0; i < this.Groups.Length; i++)
 		{
+			if (this.Groups[i].Leader == null)
+			{
+				continue;
+			}
 			if (!string.IsNullOrEmpty(text))
 			{
 				text += " and ";
