@@ -187,7 +187,7 @@ public class EncounterArenaManager : MonoBehaviour
 		}
 		this.ArenaBuilders.Clear();
 		this.availableArenaDefinitions.Clear();
-		this.CurrentArenaBuilder = null;
+		this.SelectArena(null);
 	}
 
 	private void SelectArena(EncounterArenaBuilder arenaBuilder)
