@@ -320,7 +320,7 @@ public class EncounterEntityMotionController : IDisposable
                 
                 distanceAlongSourcePath -= motionData.PathLength;
                 motionData = sourceInPath;
-                if (distanceAlongSourcePath <= source.PathLength)
+                if (distanceAlongSourcePath <= motionData.PathLength)
                 {
                     break;
                 }
