@@ -379,7 +379,9 @@ public class EncounterEntityMotionFollower : IDisposable
         }
         if (this.CurrentMotionData == null && this.pendingMotionController != null)
         {
-            this.motionController = this.pendingMotionController;
+            EncounterEntityMotionController requestedController = this.pendingMotionController;
+            this.pendingMotionController = null;
+            this.SetMotionController(requestedController, true);
         }
     }
 
@@ -529,6 +531,11 @@ public class EncounterEntityMotionFollower : IDisposable
         if (disposing == true)
         {
             this.disposed = true;
+            if (this.parent != null)
+            {
+                this.parent.UnregisterFollower(this);
+            }
+            this.CurrentMotionData = null;
             this.motionController = null;
             this.parent = null;
 
