@@ -60,9 +60,10 @@ public class EncounterFlotillaMatchesController : MonoBehaviour
         IDatabase<RuntimeModule> runtimeModuleDatabase = Databases.GetDatabase<RuntimeModule>(false);
         RuntimeModule runtimeModule = null;
 
-        if (!runtimeModuleDatabase.TryGetValue(databaseConfigurationName, out runtimeModule))
+        if (runtimeModuleDatabase == null || !runtimeModuleDatabase.TryGetValue(databaseConfigurationName, out runtimeModule))
         {
             Diagnostics.LogError("Failed to retrieve runtime module '" + databaseConfigurationName + "' from the database.");
+            return;
         }
 
         // Initializes the database plugins if needed
