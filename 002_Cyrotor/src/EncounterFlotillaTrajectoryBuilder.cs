@@ -74,7 +74,8 @@ public class EncounterFlotillaTrajectoryBuilder : MonoBehaviour
         if (bezierPathBuilder != null)
         {
             bezierPathBuilder.ForceRefreshTrajectory();
-            FlotillaTrajectory.RefreshBounds();
+            if (FlotillaTrajectory != null)
+                FlotillaTrajectory.RefreshBounds();
         }
     }
 
