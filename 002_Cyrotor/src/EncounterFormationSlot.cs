@@ -98,7 +98,7 @@ public class EncounterFormationSlot : IDisposable
 		{
 			return null;
 		}
-		if (this.CanWelcomeShipSize(shipSize))
+		if (this.SubstitutionSlots == null && this.CanWelcomeShipSize(shipSize))
 		{
 			return this;
 		}
