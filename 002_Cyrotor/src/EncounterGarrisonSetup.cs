@@ -38,9 +38,12 @@ public class EncounterGarrisonSetup : EncounterShipListSetup, IEncounterGarrison
         int shipIndex = 0;
         // Ships receive consecutive indices starting at 0, in ShipsIncludingHero order, along with
         // the garrison's ranking.
-        foreach (Ship ship in garrison.ShipsIncludingHero)
+        if (garrison != null)
         {
-            this.ShipSetups.Add(new EncounterShipSetup(ship, involveShips, lockShips, ranking, shipIndex++));
+            foreach (Ship ship in garrison.ShipsIncludingHero)
+            {
+                this.ShipSetups.Add(new EncounterShipSetup(ship, involveShips, lockShips, ranking, shipIndex++));
+            }
         }
 
         // The escape node and camouflage are set only for fleets. For other garrisons the node
