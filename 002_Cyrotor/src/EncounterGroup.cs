@@ -634,9 +634,8 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 	{
 		if (this.Encounter != null && this.Encounter.IsSimpleEncounter)
 		{
-			// Simple encounters get zeros, one per value left from the previous computation, so
-			// the count can differ from availablePlays.Count.
-			return Enumerable.Repeat(0f, this.efficiencies.Count).ToList<float>();
+			// Simple encounters get zeros, one per available play.
+			return Enumerable.Repeat(0f, this.availablePlays.Count).ToList<float>();
 		}
 		List<float> result;
 		lock (this.efficiencies)
