@@ -178,6 +178,7 @@ public class EndTurnServerGameTimer : ServerGameTimer
         // With 0, the last-player clamp and the overtime handler act as if no common timer is
         // running, unless one starts below.
         endTurnTimerEnd = 0;
+        endTurnTimerCoroutine = null;
         if (allPlayerTimerEnabled)
         {
             // calculate duration
