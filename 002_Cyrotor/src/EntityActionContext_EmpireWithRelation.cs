@@ -27,7 +27,7 @@ public class EntityActionContext_EmpireWithRelation : EntityActionContext_IGameE
 	public MajorEmpire MajorEmpire { get; private set; }
 
 	/// <summary>
-	/// Looked up on first access and then cached. SetValues does not clear this cache.
+	/// Looked up on first access and then cached. SetValues clears this cache.
 	/// </summary>
 	public SimulationObjectWrapper MinorRelationSimulation
 	{
@@ -47,6 +47,7 @@ public class EntityActionContext_EmpireWithRelation : EntityActionContext_IGameE
 		this.MajorEmpire = majorEmpire;
 		this.MinorEmpire = minor;
 		base.IGameEntity = minor;
+		this.minorRelationSimulation = null;
 	}
 
 	public override void Serialize(BinaryWriter writer)
