@@ -63,7 +63,7 @@ public class EntityActionContext_Garrison : EntityActionContext_IGameEntity, ILo
 		Fleet fleet = this.Garrison as Fleet;
 		if (fleet == null)
 		{
-			return 1;
+			return (other.Garrison is Fleet) ? 1 : 0;
 		}
 		Fleet fleet2 = other.Garrison as Fleet;
 		if (fleet2 == null)
