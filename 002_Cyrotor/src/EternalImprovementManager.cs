@@ -22,7 +22,7 @@ public class EternalImprovementManager : GameAncillary, IEternalImprovementManag
 
 	public override IEnumerator BindServices(IServiceContainer serviceContainer)
 	{
-		yield return base.BindServices();
+		yield return base.BindServices(serviceContainer);
 		serviceContainer.AddService<IEternalImprovementManagementService>(this);
 	}
 
