@@ -96,7 +96,7 @@ public class EventBattleWon : EmpireEvent, IScoreProviderEvent, IPopulationEvent
 			Game.LogError("Could not retrieve '{0}' from database.", ReadOnlyWarPointsRewardDefinitionName);
 			return false;
 		}
-		float warPoints = warPointsRewardDefinition.ComputeValue("EncounterGroup", empireGroup.SimulationObject, "EnemyEncounterGroup", enemyGroup);
+		float warPoints = warPointsRewardDefinition.ComputeValue("EncounterGroup", empireGroup.SimulationObject, "EnemyEncounterGroup", enemyGroup.SimulationObject);
 		// Credited to the winner's own war entry as a space-battle gain.
 		warInstance.GetWarGroup(empire.Index).GetWarEmpire(empire.Index).TransferWarPoints(warPoints, WarEmpire.Sources.SpaceBattle);
 		if (GameManager.Preferences.DiplomacyCompleteLogs)
