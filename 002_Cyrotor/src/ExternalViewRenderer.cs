@@ -574,9 +574,9 @@ public class ExternalViewRenderer : HxFxBehaviour, IExternalViewRendererService,
 		}
 		bool num = this.useReflection && reflectionCamera != null;
 		bool flag = this.useBackground && backgroundCamera != null;
-		// Skybox clearing is used only when an enabled reflection or background camera exists;
+		// Only depth is cleared when an enabled reflection or background camera exists;
 		// otherwise the main camera clears to a solid color.
-		mainCamera.clearFlags = ((num || flag) ? CameraClearFlags.Skybox : CameraClearFlags.SolidColor);
+		mainCamera.clearFlags = ((num || flag) ? CameraClearFlags.Depth : CameraClearFlags.SolidColor);
 	}
 
 	/// <summary>
