@@ -182,9 +182,9 @@ public class FOWRendererManager : FOWRendererService
         // yields no mesh and nothing is drawn.
         while (endY < meshSubdivision)
         {
-            // Rows are added while the strip's vertex count is below 65000. With the default 64, a
+            // A row is added if the strip's vertex count with that row stays at most 65000. With the default 64, a
             // row is 256 vertices, so all 64 rows (16384 vertices) fit in one mesh.
-            while ((endY - startY) * meshSubdivision * 4 < 65000 && endY < meshSubdivision)
+            while (endY < meshSubdivision && (endY == startY || (endY + 1 - startY) * meshSubdivision * 4 <= 65000))
             {
                 ++endY;
             }
