@@ -302,7 +302,7 @@ public class MinorFaction : Faction, ICostResourceNameProvider
 
 		this.ChooseBribingLuxury(random);
 
-		Game.Log("[MinorFaction] Faction {0} initialized with traits {1} and {2}", new object[] { this.LocalizedName, this.MajorTrait.Name, this.MinorTrait.Name });
+		Game.Log("[MinorFaction] Faction {0} initialized with traits {1} and {2}", new object[] { this.LocalizedName, this.MajorTrait.Name, this.MinorTrait != null ? (object)this.MinorTrait.Name : null });
 	}
 
 	/// <summary>
@@ -493,8 +493,8 @@ public class MinorFactionPersonalityDefinition : DatatableElement
 	#endregion
 
 	/// <summary>
-	/// This is a weighted pick. With weights 1 and 3, a wheel of 0 or 1 ends on the first trait,
-	/// and 2 or 3 ends on the second. A null list logs an error and returns null.
+	/// This is a weighted pick. With weights 1 and 3, a wheel of 0 ends on the first trait,
+	/// and 1 to 3 end on the second. A null list logs an error and returns null.
 	/// </summary>
 	public FactionTrait PickRandomMinorTrait(Cyrotor.Utilities.Random random)
 	{
@@ -522,7 +522,7 @@ public class MinorFactionPersonalityDefinition : DatatableElement
 			wheel -= randomTrait.Weight;
 			index++;
 		}
-		while (wheel > 0f && index < this.RandomTraits.Length);
+		while (wheel >= 0f && index < this.RandomTraits.Length);
 
 		return randomTrait.Trait;
 	}
