@@ -210,7 +210,7 @@ public abstract class Faction : DatatableElement, ISerializable, IDescriptorEffe
 		// field.
 		stringList.Add(faction.Author.Replace(',', ' '));
 		stringList.Add((faction.IsEditable ? "1" : "0"));
-		stringList.Add(faction.LocalizedName);
+		stringList.Add((faction.LocalizedName ?? string.Empty).Replace(',', ' '));
 		// Without a major population, an empty affinity and a count of "0" keep two fields in
 		// place.
 		if (faction.MajorPopulationAffinity != null)
@@ -326,6 +326,10 @@ public abstract class Faction : DatatableElement, ISerializable, IDescriptorEffe
 				faction.MajorPopulationAffinity.Affinity = split[i++];
 				faction.MajorPopulationAffinity.Count = int.Parse(split[i++]);
 			}
+			else
+			{
+				i += 2;
+			}
 
 			int minorPopCount = int.Parse(split[i++]);
 			if (minorPopCount > 0)
@@ -354,6 +358,10 @@ public abstract class Faction : DatatableElement, ISerializable, IDescriptorEffe
 			if (!string.IsNullOrEmpty(split[i]))
 			{
 				faction.Affinity = new XmlNamedReference(split[i++]);
+			}
+			else
+			{
+				i++;
 			}
 
 			string serializedStartingSenateData = split[i++];
