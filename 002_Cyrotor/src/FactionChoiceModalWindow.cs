@@ -252,8 +252,11 @@ public class FactionChoiceModalWindow : GuiModalWindow
         }
 
         this.RefreshCustomButtons();
-        this.RefreshFactionInfo();
-        this.RefreshShipHulls();
+        if (this.SelectedGuiFaction != null)
+        {
+            this.RefreshFactionInfo();
+            this.RefreshShipHulls();
+        }
         // The random faction and an empty selection have no hulls, traits or description to show.
         if (this.SelectedGuiFaction == null || this.SelectedGuiFaction.IsRandom)
         {
