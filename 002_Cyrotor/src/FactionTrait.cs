@@ -520,6 +520,7 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 		do
 		{
 			flag = false;
+			num = 0;
 			// traits.Count is reread on every step, so sub-traits appended by IncludeTrait are
 			// visited later in the same pass.
 			for (; num < traits.Count; num++)
@@ -537,7 +538,7 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 						// A sub-trait inherits its parent's Source, but only when that raises its
 						// own, since the setter never lowers it.
 						factionTrait2.Source = factionTrait.Source;
-						flag &= IncludeTrait(factionTrait2, traits);
+						flag |= IncludeTrait(factionTrait2, traits);
 					}
 				}
 			}
@@ -599,7 +600,7 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 				list.AddRange(subTraits.Except(list));
 			}
 			while (subTraits.Count != 0);
-			List<string> availableTraits = list.Select((FactionTrait trait) => (string)trait.Name).ToList();
+			List<string> availableTraits = list.Where((FactionTrait trait) => trait != null).Select((FactionTrait trait) => (string)trait.Name).ToList();
 			bool anyPrerequisiteMet = false;
 			bool flag2 = true;
 			for (int i = 0; i < Prerequisites.Length; i++)
