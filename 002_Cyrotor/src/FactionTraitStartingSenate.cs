@@ -152,7 +152,7 @@ public class FactionTraitStartingSenate : FactionTrait, Serialization.ISerializa
 			}
 		}
 		// Sorts the array in place from highest to lowest weight, which reorders PoliticsWeights
-		// itself. The lowest weight ends up last and takes the remainder.
+		// itself. The lowest positive weight takes the remainder.
 		Array.Sort<PoliticsWeight>(this.PoliticsWeights);
 		float assignedSupport = 0f;
 		int assignedRepresentatives = 0;
@@ -164,16 +164,16 @@ public class FactionTraitStartingSenate : FactionTrait, Serialization.ISerializa
 			bool isUnlocked = currentWeight.Weight > 0f;
 			float support = 0f;
 			int representatives = 0;
-			// Every entry except the last gets its share rounded to two decimals. The last gets
+			// Every unlocked entry except the last unlocked one gets its share rounded to two decimals. The last unlocked one gets
 			// whatever is left, so support sums to 1 and representatives sum to
 			// RepresentativeCount. With weights 2, 2, 1 and 10 representatives: 0.4/4, 0.4/4, then
 			// 0.2/2.
-			if (j < this.PoliticsWeights.Length - 1)
+			if (j < this.PoliticsWeights.Length - 1 && this.PoliticsWeights[j + 1].Weight > 0f)
 			{
 				support = (float)Math.Round((double)(currentWeight.Weight / totalWeight), 2);
 				representatives = (int)(this.RepresentativeCount * support).ToInt();
 			}
-			else
+			else if (isUnlocked)
 			{
 				support = 1f - assignedSupport;
 				representatives = this.RepresentativeCount - assignedRepresentatives;
