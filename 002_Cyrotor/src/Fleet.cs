@@ -720,12 +720,13 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 			TeamByMinigameGUID.Clear();
 			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
 			Diagnostics.AssertNotNull(service);
-			foreach (KeyValuePair<GameEntityGUID, StaticString> item in serializableTeamByMinigameGUID)
+			foreach (KeyValuePair<GameEntityGUID, StaticString> item in serializableTeamByMinigameGUID.ToList())
 			{
 				if (!service.TryGetValue<Minigame>(item.Key, out var value))
 				{
 					Diagnostics.LogError("Could not retrieve entity #{0}", item.Key);
-					break;
+					serializableTeamByMinigameGUID.Remove(item.Key);
+					continue;
 				}
 				MinigameTeam team = value.GetTeam(item.Value);
 				Diagnostics.AssertNotNull(team);
