@@ -96,11 +96,12 @@ public class FleetActionButtonGroundBattle : FleetActionButton
 		{
 			return;
 		}
-		EntityActionContext entityActionContext = this.EntityActionDefinition.BuildEntityActionContext(this.colonizedStarSystem, new object[]
+		ColonizedStarSystem firstSuitableSystem = (this.EntityActionDefinition as GroundBattleStarSystemActionDefinition).GetFirstSuitableSystem(this.Fleet, null);
+		EntityActionContext entityActionContext = this.EntityActionDefinition.BuildEntityActionContext(firstSuitableSystem, new object[]
 		{
 			this.Fleet
 		});
-		Order order = new OrderEntityAction(this.colonizedStarSystem.Empire.Index, this.EntityActionDefinition, this.colonizedStarSystem, entityActionContext);
+		Order order = new OrderEntityAction(firstSuitableSystem.Empire.Index, this.EntityActionDefinition, firstSuitableSystem, entityActionContext);
 		Gui.GetActivePlayerController().PostOrder(order);
 		Gui.PlaySound(4095162936u);
 	}
@@ -112,19 +113,21 @@ public class FleetActionButtonGroundBattle : FleetActionButton
 			return;
 		}
 		GroundBattleSpawnReport groundBattleSpawnReport = null;
+		ColonizedStarSystem colonizedStarSystem = this.colonizedStarSystem;
 		// A spawn report is built only when the action can run. Otherwise the battle tooltip has
 		// no report.
 		if (this.CanBeExecuted())
 		{
-			groundBattleSpawnReport = GroundBattleSpawnReport.Instantiate(this.Fleet.Empire, this.Fleet.DisplayedEmpire, this.colonizedStarSystem, null, null, null, null, null);
+			colonizedStarSystem = (this.EntityActionDefinition as GroundBattleStarSystemActionDefinition).GetFirstSuitableSystem(this.Fleet, null);
+			groundBattleSpawnReport = GroundBattleSpawnReport.Instantiate(this.Fleet.Empire, this.Fleet.DisplayedEmpire, colonizedStarSystem, null, null, null, null, null);
 		}
-		GuiGroundBattle groundBattle = new GuiGroundBattle(this.Fleet, this.colonizedStarSystem, groundBattleSpawnReport, null, true);
+		GuiGroundBattle groundBattle = new GuiGroundBattle(this.Fleet, colonizedStarSystem, groundBattleSpawnReport, null, true);
 		GuiEntityAction target = new GuiGroundBattleStarSystemAction(this.EntityActionDefinition, GuiEntityAction.ActionCategory.CategoryFleetAction, groundBattle, null);
 		this.AgeTransform.AgeTooltip.Class = FleetActionButtonGroundBattle.ReadOnlyTooltipClass;
 		this.AgeTransform.AgeTooltip.Target = target;
 		this.AgeTransform.AgeTooltip.Context = this.Entity;
 		string str = Gui.GetDescription(this.EntityActionDefinition.Name);
-		if (this.colonizedStarSystem is ExploitedStarSystem)
+		if (colonizedStarSystem is ExploitedStarSystem)
 		{
 			str += "ExploitedStarSystem";
 		}
