@@ -36,6 +36,15 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 
 		public override void Release ()
 		{
+			for (int l = 0; l < this.dockedGalaxyEntities.Count; l++)
+			{
+				GalaxyFleet galaxyFleet = this.dockedGalaxyEntities [l];
+				galaxyFleet.OnVisibilityChanged -= new EventHandler (this.GalaxyFleet_OnVisibilityChanged);
+				if (galaxyFleet.Fleet != null)
+				{
+					galaxyFleet.Fleet.EmpireChanged -= new EventHandler<EventArgs> (this.Fleet_EmpireChanged);
+				}
+			}
 			base.Release ();
 			if (this.Dock != null)
 			{
@@ -73,6 +82,14 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 					UnityEngine.Object.Destroy (this.automatedDockingSlots [k].gameObject);
 				}
 				this.automatedDockingSlots.Clear ();
+			}
+			if (this.MothershipGalaxyFleet != null)
+			{
+				this.MothershipGalaxyFleet.OnVisibilityChanged -= new EventHandler (this.GalaxyFleet_OnVisibilityChanged);
+				if (this.MothershipGalaxyFleet.Fleet != null)
+				{
+					this.MothershipGalaxyFleet.Fleet.EmpireChanged -= new EventHandler<EventArgs> (this.Fleet_EmpireChanged);
+				}
 			}
 			this.MothershipGalaxyFleet = null;
 			this.FollowedGalaxyFleet = null;
