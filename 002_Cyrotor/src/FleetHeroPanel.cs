@@ -297,6 +297,7 @@ public class FleetHeroPanel : GuiPanel
                 this.GuiHero = new GuiHero(SelectedFleet.AssignedHero);
 
                 this.HeroPortraitIcon.Image = this.GuiHero.GetImage(Gui.ImageSize.Medium);
+                this.HeroImageContainer.Alpha = 1f;
 
                 this.HeroTooltip.Class = this.GuiHero.TooltipClass;
                 this.HeroTooltip.Content = (string)this.GuiHero.Name;
@@ -304,6 +305,19 @@ public class FleetHeroPanel : GuiPanel
                 this.HeroTooltip.AnchorMode = AgeTooltipAnchorMode.ScreenPointLocation;
                 this.HeroTooltip.Anchor = null;
 
+            }
+            else
+            {
+                this.GuiHero = null;
+                this.HeroImageContainer.Alpha = 0.5f;
+                this.HeroPortraitIcon.Image = this.NoHeroImage;
+
+                this.HeroTooltip.Class = string.Empty;
+                this.HeroTooltip.Target = null;
+                this.HeroTooltip.Context = null;
+                this.HeroTooltip.Content = string.Empty;
+                this.HeroTooltip.AnchorMode = AgeTooltipAnchorMode.UseAsContainer;
+                this.HeroTooltip.Anchor = this.AgeTransform;
             }
 
             this.UnbindHeroShipItem();
@@ -660,7 +674,11 @@ public class FleetHeroPanel : GuiPanel
         {
             if (this.SelectedFleet.AssignedHero != null)
             {
-                SetHeroShipVisible(!this.heroShipVisible);
+                if (this.HasHeroShip)
+                {
+                    SetHeroShipVisible(!this.heroShipVisible);
+                }
+
                 Gui.PlaySound(1022530662u);
             }
             else
