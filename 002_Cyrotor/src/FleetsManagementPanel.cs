@@ -311,6 +311,10 @@ public class FleetsManagementPanel : GuiPanel
 		foreach (FleetLine item in this.FleetLinesTable.GetChildren<FleetLine>(true))
 		{
 			FailureInfo message;
+			if (item.GuiGarrison == null)
+			{
+				continue;
+			}
 			item.AgeTransform.Enable = DepartmentOfDefense.CanTransferShips(item.GuiGarrison.Garrison, draggedShips, hero, out message);
 		}
 	}
