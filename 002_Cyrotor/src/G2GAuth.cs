@@ -209,8 +209,9 @@ public class G2GAuth : MonoBehaviour
 			// second request.
 			if (state != value)
 			{
-				OnAuthStateChanged(state, value);
+				AuthState previousState = state;
 				state = value;
+				OnAuthStateChanged(previousState, value);
 			}
 		}
 	}
@@ -359,7 +360,17 @@ public class G2GAuth : MonoBehaviour
 		string cookieToken = null;
 		string formToken = null;
         HttpWebRequest request = (HttpWebRequest)asyncResult.AsyncState;
-		HttpWebResponse response = (HttpWebResponse)request.EndGetResponse(asyncResult);
+		HttpWebResponse response;
+		try
+		{
+			response = (HttpWebResponse)request.EndGetResponse(asyncResult);
+		}
+		catch (WebException e)
+		{
+			Network.LogError("[G2GAuth] WebException: {0}", e.Message);
+			OnTokenFound(null, null);
+			return;
+		}
         Network.Log("[G2GAuth] Status: {0}({1}).", response.StatusCode, (int)response.StatusCode);
         // Only the first Set-Cookie header that contains the token name is used.
         for (int i = 0; i < response.Headers.Count; ++i)
@@ -434,6 +445,7 @@ public class G2GAuth : MonoBehaviour
 		catch (WebException e)
 		{
 			Network.LogError("[G2GAuth] WebException: {0}", e.Message);
+			State = AuthState.Error;
 		}
     }
 
@@ -478,6 +490,7 @@ public class G2GAuth : MonoBehaviour
 		catch (WebException e)
 		{
 			Network.LogError("[G2GAuth] WebException: {0}", e.Message);
+			State = AuthState.Error;
 		}
 		finally
 		{
@@ -510,6 +523,7 @@ public class G2GAuth : MonoBehaviour
 		catch (WebException e)
 		{
 			Network.LogError("[G2GAuth] WebException: {0}", e.Message);
+			State = AuthState.Error;
 		}
     }
 
@@ -549,6 +563,7 @@ public class G2GAuth : MonoBehaviour
 		catch (WebException e)
 		{
 			Network.LogError("[G2GAuth] WebException: {0}", e.Message);
+			State = AuthState.Error;
 		}
 		finally
 		{
@@ -578,6 +593,7 @@ public class G2GAuth : MonoBehaviour
 		catch (WebException e)
 		{
 			Network.LogError("[G2GAuth] WebException: {0}", e.Message);
+			State = AuthState.Error;
 		}
 	}
 
@@ -608,6 +624,12 @@ public class G2GAuth : MonoBehaviour
 		catch (WebException e)
 		{
 			Network.LogError("[G2GAuth] WebException: {0}", e.Message);
+			State = AuthState.Error;
+		}
+		catch (JsonException e)
+		{
+			Network.LogError("[G2GAuth] JsonException: {0}", e.Message);
+			State = AuthState.Error;
 		}
 		finally
 		{
@@ -663,6 +685,10 @@ public class G2GAuth : MonoBehaviour
 		catch (WebException e)
 		{
 			Network.LogError("[G2GAuth] WebException: {0}", e.Message);
+		}
+		catch (JsonException e)
+		{
+			Network.LogError("[G2GAuth] JsonException: {0}", e.Message);
 		}
 		finally
 		{
