@@ -48,7 +48,10 @@ public class G2GFeedManager : Manager, IG2GFeedProviderService, IService
     {
         yield return base.BindServices();
 
-        this.feedsCoroutine = base.StartCoroutine(FeedCoroutine());
+        if (this.listeners.Count > 0)
+        {
+            this.feedsCoroutine = base.StartCoroutine(FeedCoroutine());
+        }
 
         Services.AddService<IG2GFeedProviderService>(this);
     }
@@ -184,7 +187,7 @@ public class G2GFeedManager : Manager, IG2GFeedProviderService, IService
             this.lastRequest = null;
         }
 
-        base.StartCoroutine(FeedCoroutine());
+        this.feedsCoroutine = base.StartCoroutine(FeedCoroutine());
 
         Game.LogWarning("[G2GNews] Timeout while requesting G2G Feeds to '{0}'", RequestUri);
     }
