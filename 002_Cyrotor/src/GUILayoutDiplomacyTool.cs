@@ -74,7 +74,7 @@ public class GUILayoutDiplomacyTool
 				this.comboBoxStates[i].SelectedIdx = -1;
 			}
 
-			int num = -1;
+			int num = this.comboBoxStates[i].SelectedIdx;
 			if (this.drawFromEditor)
 			{
 			}
