@@ -1238,14 +1238,13 @@ public class GalaxyCloudRenderer : Cyrotor.Unity.Graphics.HxFxBehaviour
         }
         else
         {
-            materialPropertyBlock.Clear();
             materialPropertyBlock.SetFloat(baseIndexPropertyId, node.Begin);
             materialPropertyBlock.SetFloat(maxIndexPropertyId, node.End - node.Begin);
 
             UnityEngine.Graphics.DrawMesh(
                 cloudMesh,
                 matrix,
-                particleMaterial,
+                particleMaterialInfo.MaterialCopy,
                 0,
                 camera,
                 0,
