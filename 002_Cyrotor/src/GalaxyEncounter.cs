@@ -1941,6 +1941,24 @@ public class GalaxyEncounter : GalaxyEntity, IGalaxyEncounterEntityRepository, C
 	public override void Release(GalaxyEntity.UnbindType unbindType)
 	{
 		base.Release(unbindType);
+		if (!this.hasBeenLoaded)
+		{
+			if (this.endTurnService != null)
+			{
+				this.endTurnService.GameClientStateChange -= this.EndTurnService_GameClientStateChange;
+				this.endTurnService = null;
+			}
+			if (this.Encounter != null)
+			{
+				this.Encounter.StateChanged -= this.Encounter_StateChanged;
+				this.Encounter.PhasesDurationChanged -= this.Encounter_PhasesDurationChanged;
+			}
+			if (this.localContender != null)
+			{
+				this.localContender.EncounterModeChanged -= this.EncounterContender_EncounterModeChanged;
+				this.localContender = null;
+			}
+		}
 		this.Unload();
 	}
 
