@@ -178,6 +178,8 @@ public class GalaxyEncounterArena : GalaxyEncounterEntity
             additionalEntities[i].Release();
             UnityEngine.Object.DestroyImmediate(additionalEntities[i].gameObject);
         }
+
+        additionalEntities.Clear();
     }
 
     protected override void Awake()
