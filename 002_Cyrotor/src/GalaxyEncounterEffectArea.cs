@@ -36,7 +36,7 @@ public class GalaxyEncounterEffectArea : GalaxyEncounterEntity
         if (visualGameObject != null)
         {
             visualGameObject.transform.parent = base.transform;
-            visualGameObject.transform.position = Vector3.zero;
+            visualGameObject.transform.localPosition = Vector3.zero;
             visualGameObject.transform.localRotation = Quaternion.identity;
         }
 
