@@ -233,7 +233,7 @@ public abstract class GalaxyEncounterEntity : Cyrotor.Unity.Framework.Behaviour,
     {
         if (EncounterEntity != null)
         {
-            EncounterEntity.GetFilteredSubEntities(SubEntitiesList, filterDefinition, referenceEntity, ref result);
+            EncounterEntity.GetFilteredSubEntities(subEntities, filterDefinition, referenceEntity, ref result);
         }
     }
 
