@@ -325,12 +325,30 @@ public class GalaxyEncounterFlotilla : GalaxyEncounterEntity, IMotionControllerH
         {
             for (int shipIndex = 0; shipIndex < ships.Length; shipIndex++)
             {
+                if (ships[shipIndex] == null)
+                {
+                    continue;
+                }
+
                 ships[shipIndex].Release();
 
                 GameObject.DestroyImmediate(ships[shipIndex].gameObject);
             }
 
             ships = null;
+        }
+
+        if (fakeGalaxyTargets != null)
+        {
+            for (int fakeTargetIdx = 0; fakeTargetIdx < fakeGalaxyTargets.Count; fakeTargetIdx++)
+            {
+                if (fakeGalaxyTargets[fakeTargetIdx] != null)
+                {
+                    GameObject.DestroyImmediate(fakeGalaxyTargets[fakeTargetIdx].gameObject);
+                }
+            }
+
+            fakeGalaxyTargets = null;
         }
 
         this.ReleaseMotionController();
