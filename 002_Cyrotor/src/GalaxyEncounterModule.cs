@@ -134,7 +134,7 @@ public class GalaxyEncounterModule : GalaxyEncounterEntity, IEncounterEntityModu
         position = Position;
         rotation = Rotation;
 
-        if (galaxyEncounterShipSection.GalaxyEncounterShip != null)
+        if (galaxyEncounterShipSection != null && galaxyEncounterShipSection.GalaxyEncounterShip != null)
         {
             Vector3 offset = Position - galaxyEncounterShipSection.GalaxyEncounterShip.Position;
             Quaternion offsetRotation = Quaternion.Inverse(galaxyEncounterShipSection.GalaxyEncounterShip.Rotation) * Rotation;
