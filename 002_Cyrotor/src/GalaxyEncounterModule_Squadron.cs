@@ -189,7 +189,7 @@ public class GalaxyEncounterModule_Squadron : GalaxyEncounterModule, IMotionCont
                 return;
             }
 
-            currentMetaFormationToFollow = MetaFormationParameters.Inactive;
+            LeaveMetaFormation();
         }
 
         // If AddFollower returns no arrangement, the squadron stays Inactive.
@@ -261,12 +261,13 @@ public class GalaxyEncounterModule_Squadron : GalaxyEncounterModule, IMotionCont
         if (currentMetaFormationToFollow.IsValid)
         {
             // The role is taken from the meta formation before the local state is cleared.
+            IGalaxyEncounterEntity leader = currentMetaFormationToFollow.MetaFormationLeader;
             SquadronMetaFormationRole role = currentMetaFormationToFollow.MetaFormation.RemoveFollower(this);
             currentMetaFormationToFollow = MetaFormationParameters.Inactive;
 
             if (role == SquadronMetaFormationRole.Escort)
             {
-                OnDocked(false, GuiBattleCardHolderDockingRole.Escort, currentMetaFormationToFollow.MetaFormationLeader as IGuiBattleCardHolder, Position, GameEntityGUID.Zero);
+                OnDocked(false, GuiBattleCardHolderDockingRole.Escort, leader as IGuiBattleCardHolder, Position, GameEntityGUID.Zero);
             }
         }
     }
@@ -1026,9 +1027,8 @@ public class GalaxyEncounterModule_Squadron : GalaxyEncounterModule, IMotionCont
         if (MotionController != null)
         {
             MotionController.MotionReseted -= new EventHandler(MotionController_MotionReseted);
+            MotionController.Dispose();
         }
-
-        MotionController.Dispose();
 
         unitVisuals.Clear();
         turrets.Clear();
