@@ -307,6 +307,7 @@ public class GalaxyEncounterSalvoAlterationController :
 	{
 		usefullAlteration.Clear();
 		usefullAlterationDblBuffer.Clear();
+		indexToFree.Clear();
 
 		// Restore defaults values
 		for (int i=0 ; i<allocationIndexes.Length ; i ++)
