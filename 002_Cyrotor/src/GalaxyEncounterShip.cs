@@ -71,9 +71,9 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 
 		public void RecordDamages(double time, float damagesValue)
 		{
-			// TotalDamageDone keeps only the latest value passed in; the recorder receives every
+			// TotalDamageDone sums every value passed in; the recorder receives every
 			// value.
-			totalDamageDone = damagesValue;
+			totalDamageDone += damagesValue;
 			DamagesRecorder.RecordValue(time, damagesValue);
 		}
 
@@ -568,7 +568,10 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 	{
 		List<string> assetPaths = new List<string>();
 		mappingService.FillAssetPath(encounterShip.Ship, "EncounterShipScanViewIcon", context, assetPaths);
-		Debug.Log(assetPaths[0]);
+		if (assetPaths.Count > 0)
+		{
+			Debug.Log(assetPaths[0]);
+		}
 		GameObject prefab = mappingService.GetPrefab(encounterShip.Ship, "EncounterShipScanViewIcon", context);
 		if (prefab != null)
 		{
@@ -957,6 +960,7 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 	{
 		// The sections are destroyed immediately, not at the end of the frame, so none remains
 		// under this object afterwards.
+		SetSelected(false);
 		base.Release();
 		encounterShip = null;
 		GalaxyEncounterFlotilla = null;
