@@ -85,7 +85,7 @@ public class GalaxyEntityCulling : GalaxyViewTechniqueAncillary, IGalaxyEntityCu
 	// Methods
 	public override IEnumerator BindServices(IServiceContainer serviceContainer)
 		{
-			yield return base.BindServices();
+			yield return base.BindServices(serviceContainer);
 			if (!this.loaded)
 			{
 				bool flag;
@@ -196,7 +196,7 @@ public class GalaxyEntityCulling : GalaxyViewTechniqueAncillary, IGalaxyEntityCu
 						this.registeredGalaxyEncounterEntities[i].PreviousVisibility = item.NextVisibility;
 						item.GalaxyEntity.Visible = item.NextVisibility;
 					}
-					if (item.GalaxyEntity != null)
+					if (item.GalaxyEntity != null && item.NextVisibility)
 					{
 						IGalaxyEntityWithCulling galaxyEntityWithCulling = item.GalaxyEntity;
 						Type type1 = galaxyEntityWithCulling.GetType();
