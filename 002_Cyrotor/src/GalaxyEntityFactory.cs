@@ -16,6 +16,7 @@ public class GalaxyEntityFactory : GalaxyViewTechniqueAncillary, IGalaxyEntityFa
 	private Cyrotor.WeakReference<IGalaxyEntityMappingService> galaxyEntityMapping;
 	private Cyrotor.WeakReference<IGalaxyEntityCullingService> galaxyEntityCulling;
 	private Dictionary<ulong, GameObject> galaxyEntities = new Dictionary<ulong, GameObject>();
+	private HashSet<ulong> ignitingEntities = new HashSet<ulong>();
 
 	public int Count
 	{
@@ -196,11 +197,23 @@ public class GalaxyEntityFactory : GalaxyViewTechniqueAncillary, IGalaxyEntityFa
         galaxyEntityGameObject.transform.position = Vector3.zero;
 
         GalaxyEntity galaxyEntity = galaxyEntityGameObject.GetComponent<GalaxyEntity>();
+        ulong guid = (ulong)gameEntity.GUID;
+        this.ignitingEntities.Add(guid);
         if (galaxyEntity != null)
         {
             // The entity is added to galaxyEntities only after Ignite finishes, so Contains is
             // false while it is igniting.
             yield return galaxyEntity.Ignite(gameEntity);
+        }
+
+        if (!this.ignitingEntities.Remove(guid))
+        {
+            if (galaxyEntity != null)
+            {
+                galaxyEntity.Release(GalaxyEntity.UnbindType.OnEntityEnd);
+            }
+            UnityEngine.Object.DestroyImmediate(galaxyEntityGameObject);
+            yield break;
         }
 
         if (galaxyEntityGameObject.transform.parent == null)
@@ -258,10 +271,14 @@ public class GalaxyEntityFactory : GalaxyViewTechniqueAncillary, IGalaxyEntityFa
 		else if (e.Action == GameEntityRepositoryChangeAction.Remove)
         {
             // An entity whose Ignite is still running is not yet in galaxyEntities, so a Remove
-            // arriving at that point destroys nothing here.
+            // arriving at that point marks it to be destroyed once Ignite finishes.
             if (this.galaxyEntities.ContainsKey(e.GameEntityGuid))
             {
                 this.DestroyGalaxyEntity(e.GameEntityGuid);
+            }
+            else
+            {
+                this.ignitingEntities.Remove(e.GameEntityGuid);
             }
         }
     }
