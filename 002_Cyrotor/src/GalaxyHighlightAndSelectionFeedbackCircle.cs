@@ -141,7 +141,7 @@ public class GalaxyHighlightAndSelectionFeedbackCircle : GalaxyHighlightAndSelec
     protected override void OnSelectedChanged()
     {
         base.OnSelectedChanged();
-        if (!this.loaded)
+        if (!this.loaded && !this.loadStarted)
         {
             this.Load();
         }
@@ -151,7 +151,7 @@ public class GalaxyHighlightAndSelectionFeedbackCircle : GalaxyHighlightAndSelec
     protected override void OnHighLightChanged()
     {
         base.OnHighLightChanged();
-        if (!this.loaded)
+        if (!this.loaded && !this.loadStarted)
         {
             this.Load();
         }
@@ -226,7 +226,7 @@ public class GalaxyHighlightAndSelectionFeedbackCircle : GalaxyHighlightAndSelec
         {
             this.Load();
         }
-        if (!this.colorEvolutionService.Loaded)
+        if (this.colorEvolutionService == null || !this.colorEvolutionService.Loaded)
         {
             return;
         }
@@ -273,6 +273,7 @@ public class GalaxyHighlightAndSelectionFeedbackCircle : GalaxyHighlightAndSelec
             }
             this.colorEvolutionService = null;
             this.loaded = false;
+            this.loadStarted = false;
         }
         this.UnregisterPreRenderHookIFN();
         this.circleRendererService = null;
@@ -308,7 +309,7 @@ public class GalaxyHighlightAndSelectionFeedbackCircle : GalaxyHighlightAndSelec
     {
         int warnIndex = 0;
         int warnLoopWarning = 100;
-        while (this.circleRendererService == null)
+        while (this.circleRendererService == null || !this.circleRendererService.Loaded)
         {
             this.circleRendererService = Services.GetService<ICircleRendererService>(this.circleRenderer.RendererContextIndex);
             if (this.circleRendererService == null || !this.circleRendererService.Loaded)
@@ -331,7 +332,7 @@ public class GalaxyHighlightAndSelectionFeedbackCircle : GalaxyHighlightAndSelec
         }
         warnIndex = 0;
         warnLoopWarning = 100;
-        while (this.colorEvolutionService == null)
+        while (this.colorEvolutionService == null || !this.colorEvolutionService.Loaded)
         {
             this.colorEvolutionService = Services.GetService<IGPUColorEvolutionService>(5);
             if (this.colorEvolutionService == null || !this.colorEvolutionService.Loaded)
