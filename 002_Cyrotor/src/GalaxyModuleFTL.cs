@@ -276,16 +276,17 @@ public class GalaxyModuleFTL : GalaxyModule
 		{
 			Cyrotor.Diagnostics.LogWarning("No HxFxCollider found by component {0} in {1} (with a search in parent).", this.GetType().ToString(), this.gameObject.name);
 		}
+		bool timesOnFxClock = this.hxFxSystemTimeParameter != null;
 		this.hxFxSystemTimeParameter = fxSystem.GetHxFxSystemComponent<HxFxSystemAbstractTimeParameter>();
 		if (this.hxFxSystemTimeParameter == null)
 		{
 			Cyrotor.Diagnostics.LogError("In {0}, Unable to find component {1} in fxSystem {2}", this.name, typeof(HxFxSystemAbstractTimeParameter).ToString(), fxSystem.FxSystemName);
 		}
 		// Shifts relative or past times onto the fx clock. MaxValue stays unscheduled.
-		if (this.arriveInTime != float.MaxValue){
+		if (!timesOnFxClock && this.arriveInTime != float.MaxValue){
 			this.arriveInTime += this.CurrentTime();
 		}
-		if (this.leaveInTime != float.MaxValue){
+		if (!timesOnFxClock && this.leaveInTime != float.MaxValue){
 			this.leaveInTime += this.CurrentTime();
 		}
 
