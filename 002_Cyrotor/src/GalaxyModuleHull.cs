@@ -338,6 +338,7 @@ public class GalaxyModuleHull : GalaxyModule {
 
     // We free the dynamics arrays of the targetsInfos
     targets = null;
+    currentTargetPassCount = 0;
   }
 
   private void FindShipModules() {
@@ -670,7 +671,7 @@ public class GalaxyModuleHull : GalaxyModule {
         break;
       case HullArrivedStateEnum.Deactivated:
         if (currentTime >= leavingInTime || currentTime >= leaveInTime) {
-          this.arrivedStatusState = HullArrivedStateEnum.Deactivated;
+          this.arrivedStatusState = HullArrivedStateEnum.Leaving;
           ApplyVisibilityAndHiddenStatusAccordingToState(arrivedStatusState);
         }
         break;
