@@ -120,8 +120,8 @@ public class GalaxyModuleParticleSystemController : GalaxyModule
         {
             for (int i = 0; i < particleSystems.Length; i++)
             {
-                // If the system is not already stopping (maybe the gameplay wants to avoid some conflict)
-                if (!particleSystems[i].emission.enabled)
+                // If the system is not already in the wanted state (maybe the gameplay wants to avoid some conflict)
+                if (particleSystems[i].emission.enabled != enableEmission)
                 {
                     var emission = particleSystems[i].emission;
                     emission.enabled = enableEmission;
