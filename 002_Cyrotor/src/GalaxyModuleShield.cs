@@ -308,11 +308,12 @@ public class GalaxyModuleShield : GalaxyModule
                 break;
             // Actually done what is expected from initialization of the shield (posted both from ship initialization and a new shield equipment change)
             case ShieldStateEnum.Deployed:
-                // Leaving keeps the current data on the collider and plays no collapse FX.
+                // Leaving clears the data on the collider and plays the collapse FX.
                 if (currentTime < arriveInTime || currentTime >= leaveInTime)
                 {
                     state = ShieldStateEnum.NotThere;
-                    this.SetCurrentShieldData(this.currentShieldData);
+                    this.LaunchCollapseFx(this.currentShieldData, currentDeltaTime);
+                    this.SetCurrentShieldData(null);
                 }
                 else if (currentTime < deployInTime || !shieldPowered)
                 {
