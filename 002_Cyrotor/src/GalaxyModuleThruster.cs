@@ -106,8 +106,9 @@ public class GalaxyModuleThruster : GalaxyModule, IGalaxyModuleThruster
         // Very like a timer on its own, but only when we are supposed to be in arriveInTimeUnity - leaveInTimeUnity
         float currentTime = this.CurrentTime();
         // Unlike the other modules, both ends of the window are inclusive here. Both start at -1
-        // and FX time is non-negative, so nothing is emitted before the first arrive.
-        if (currentTime < arriveInUnityTime || currentTime > leaveInUnityTime)
+        // and Unity time is non-negative, so nothing is emitted before the first arrive.
+        float unityTime = UnityEngine.Time.time;
+        if (unityTime < arriveInUnityTime || unityTime > leaveInUnityTime)
         {
             return;
         }
