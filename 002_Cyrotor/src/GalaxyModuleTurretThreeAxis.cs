@@ -732,7 +732,10 @@ public class GalaxyModuleTurretThreeAxis : GalaxyModuleTurret
                     if ( DeployInUnityTimeOrNeedToChangeTurret < startTime + deploymentDuration )
                     {
                         timeOfStartTransition = startTime;
-                        turretAnimator.SetBool ( animatorPropertyNameUnsheatheId , true );
+                        if ( turretAnimator != null )
+                        {
+                            turretAnimator.SetBool ( animatorPropertyNameUnsheatheId , true );
+                        }
                         ChangeState ( TurretStateEnum.Unsheathing );
                     }
                     else
@@ -764,7 +767,10 @@ public class GalaxyModuleTurretThreeAxis : GalaxyModuleTurret
                         startTime = Math.Max ( startTime , timeOfStartTransition + localSheathingAlignementDuration );
                     }
                     timeOfStartTransition = startTime;
-                    turretAnimator.SetBool ( animatorPropertyNameUnsheatheId , false );
+                    if ( turretAnimator != null )
+                    {
+                        turretAnimator.SetBool ( animatorPropertyNameUnsheatheId , false );
+                    }
                     ShowHideWeaponFx ( false );
 
                     ChangeState ( TurretStateEnum.Sheathing );
@@ -1245,32 +1251,47 @@ public class GalaxyModuleTurretThreeAxis : GalaxyModuleTurret
 
     private void OnLeaveSlowShooting ( )
     {
-        for ( int i = 0 ; i < attackTriggerIds.Count ; i++ )
+        if ( turretAnimator != null )
         {
-            turretAnimator.ResetTrigger ( attackTriggerIds [ i ] );
+            for ( int i = 0 ; i < attackTriggerIds.Count ; i++ )
+            {
+                turretAnimator.ResetTrigger ( attackTriggerIds [ i ] );
+            }
         }
     }
 
     private void OnEnterFastShooting ( )
     {
         shotCount = 0;
-        turretAnimator.SetBool ( animatorPropertyNameAttackFastId , true );
+        if ( turretAnimator != null )
+        {
+            turretAnimator.SetBool ( animatorPropertyNameAttackFastId , true );
+        }
     }
 
     private void OnLeaveFastShooting ( )
     {
-        turretAnimator.SetBool ( animatorPropertyNameAttackFastId , false );
+        if ( turretAnimator != null )
+        {
+            turretAnimator.SetBool ( animatorPropertyNameAttackFastId , false );
+        }
     }
 
     private void OnEnterVeryFastShooting ( )
     {
         shotCount = 0;
-        turretAnimator.SetBool ( animatorPropertyNameAttackVeryFastId , true );
+        if ( turretAnimator != null )
+        {
+            turretAnimator.SetBool ( animatorPropertyNameAttackVeryFastId , true );
+        }
     }
 
     private void OnLeaveVeryFastShooting ( )
     {
-        turretAnimator.SetBool ( animatorPropertyNameAttackVeryFastId , false );
+        if ( turretAnimator != null )
+        {
+            turretAnimator.SetBool ( animatorPropertyNameAttackVeryFastId , false );
+        }
     }
 
     private void OnEnterContinuousShooting ( )
@@ -1281,7 +1302,10 @@ public class GalaxyModuleTurretThreeAxis : GalaxyModuleTurret
             stopContinuousFiringAudioMaterial = currentShootOrder.GalaxyWeaponDefinition.StopFiringAudioMaterial;
         }
         shotCount = 0;
-        turretAnimator.SetBool ( animatorPropertyNameAttackConstantId , true );
+        if ( turretAnimator != null )
+        {
+            turretAnimator.SetBool ( animatorPropertyNameAttackConstantId , true );
+        }
     }
 
     private void OnLeaveContinuousShooting ( )
@@ -1291,7 +1315,10 @@ public class GalaxyModuleTurretThreeAxis : GalaxyModuleTurret
             PostAudioEmitterEvent(stopContinuousFiringAudioMaterial);
             stopContinuousFiringAudioMaterial = null;
         }
-        turretAnimator.SetBool(animatorPropertyNameAttackConstantId, false);
+        if ( turretAnimator != null )
+        {
+            turretAnimator.SetBool(animatorPropertyNameAttackConstantId, false);
+        }
     }
 
     private void UpdateFastOrVeryFastShooting ( ref float startTime , float endTime )
@@ -1347,11 +1374,11 @@ public class GalaxyModuleTurretThreeAxis : GalaxyModuleTurret
                 // stops even though the state only ends when the order window closes.
                 if ( shotCount == nextTurretShootOrderLocal.ShootCount )
                 {
-                    if ( turretState == TurretStateEnum.FastShooting )
+                    if ( turretState == TurretStateEnum.FastShooting && turretAnimator != null )
                     {
                         turretAnimator.SetBool ( animatorPropertyNameAttackFastId , false );
                     }
-                    if ( turretState == TurretStateEnum.VeryFastShooting )
+                    if ( turretState == TurretStateEnum.VeryFastShooting && turretAnimator != null )
                     {
                         turretAnimator.SetBool ( animatorPropertyNameAttackVeryFastId , false );
                     }
@@ -1403,11 +1430,11 @@ public class GalaxyModuleTurretThreeAxis : GalaxyModuleTurret
 
         if ( shotCount >= nextTurretShootOrderLocal.ShootCount )
         {
-            if ( turretState == TurretStateEnum.FastShooting )
+            if ( turretState == TurretStateEnum.FastShooting && turretAnimator != null )
             {
                 turretAnimator.SetBool ( animatorPropertyNameAttackFastId , false );
             }
-            if ( turretState == TurretStateEnum.VeryFastShooting )
+            if ( turretState == TurretStateEnum.VeryFastShooting && turretAnimator != null )
             {
                 turretAnimator.SetBool ( animatorPropertyNameAttackVeryFastId , false );
             }
