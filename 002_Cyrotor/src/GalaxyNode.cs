@@ -341,6 +341,7 @@ public class GalaxyNode : GalaxyEntity, IGalaxyEntityWithCulling ,IGalaxyEntityW
 		if (guardFeedbackFirstSlotIndex != -1)
 		{
 			colorEvolutionService.FreeColorSlot(guardFeedbackFirstSlotIndex);
+			guardFeedbackFirstSlotIndex = -1;
 		}
 	}
 	protected void CreateFeedbackObjectIFN(GameObject feedbackPrefab, Color32 circleEncodedColor, ref GameObject feedbackObject)
@@ -411,10 +412,10 @@ public class GalaxyNode : GalaxyEntity, IGalaxyEntityWithCulling ,IGalaxyEntityW
 				this.CreateFeedbackObjectIFN(this.GuardFeedbackPrefab, circleEncodedColor, ref this.guardFeedback);
 				//Due to a slight disjunction in declaration order the status color is not correctly set at the beginning of the game
 				UpdateStatusColor();
-				// Sets the guard slot to the guarding empire's colour. It indexes Empires by
-				// GuardingEmpireIndex, so it is only called while the node is guarded.
-				UpdateGuardFeedbackColor();
 			}
+			// Sets the guard slot to the guarding empire's colour. It indexes Empires by
+			// GuardingEmpireIndex, so it is only called while the node is guarded.
+			UpdateGuardFeedbackColor();
 		}
 		else if (this.guardFeedback != null)
 		{
