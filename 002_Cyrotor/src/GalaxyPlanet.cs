@@ -661,6 +661,7 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
 
 
                 // Move the pirate Lairs Station at the right position
+                this.pirateLairsSpawned = true;
                 UpdatePirateLairsPosition(this.OrbitDistance);
 
                 // Just like the Diplomacy Arc, must be hidden when out of exploration
@@ -871,6 +872,8 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
             {
                 curvedLineRendererService.ShowLine(this.diplomaticCurvedLineToRender);
             }
+
+            break;
         }
     }
 
@@ -1858,6 +1861,7 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
             this.planetTypePrefab = null;
             this.planetoidRenderer = null;
             this.ForgetAnomalyGameObjects();
+            this.orbitalStations.Clear();
         }
     }
 
