@@ -2,6 +2,7 @@ using Cyrotor;
 using Cyrotor.Extensions;
 using Cyrotor.Serialization;
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -159,7 +160,7 @@ public struct GalaxyPosition : IStringConvertible<GalaxyPosition>, ISerializable
     {
         // "R" formatting lets ConvertFromString read back exactly the same floats, e.g.
         // "(1.5,-2)".
-        return string.Format("({0},{1})", this.X.ToString("R"), this.Y.ToString("R"));
+        return string.Format("({0},{1})", this.X.ToString("R", CultureInfo.InvariantCulture), this.Y.ToString("R", CultureInfo.InvariantCulture));
     }
 
     public GalaxyPosition ConvertFromString(string value)
@@ -167,8 +168,8 @@ public struct GalaxyPosition : IStringConvertible<GalaxyPosition>, ISerializable
         // Expects "(x,y)": strips the first and last characters, then splits on the comma.
         value = value.Substring(1, value.Length - 2);
         string[] parts = value.Split(new[] { ',' });
-        float x = (System.Single)Convert.ChangeType(parts[0], typeof(float));
-        float y = (System.Single)Convert.ChangeType(parts[1], typeof(float));
+        float x = (System.Single)Convert.ChangeType(parts[0], typeof(float), CultureInfo.InvariantCulture);
+        float y = (System.Single)Convert.ChangeType(parts[1], typeof(float), CultureInfo.InvariantCulture);
         return new GalaxyPosition(x, y);
     }
 
