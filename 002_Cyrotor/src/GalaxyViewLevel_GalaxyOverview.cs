@@ -170,7 +170,7 @@ public class GalaxyViewLevel_GalaxyOverview : GalaxyViewLevel
 
             // The zoom step is changed only when the last position is not kept. Without a target,
             // the last zoom step is used.
-            if (!this.activationFocusOnLastPosition)
+            if (!this.activationFocusOnLastPosition && this.cameraController != null)
             {
                 // We have to re-set the controller to the target step.
                 if (this.activationFocusOnPosition)
