@@ -329,7 +329,7 @@ public class GalaxyViewLevel_SystemDiscovery : GalaxyViewLevel, IStarSystemGalax
 				galaxyPlanet.SetRotationSpeed(0f);
 				galaxyPlanet.PlayRevolutionAnimation = false;
 			}
-			this.planetAlignmentAnimationLaunched = false;
+			this.planetAlignmentAnimationLaunched = true;
 		}
 	}
 
