@@ -133,6 +133,7 @@ public class GameClientDownloadGameMessage : GameClientMessage
 		: base(GameClientMessageID.DownloadGame)
 	{
 		this.RequestedSaveType = SaveType.InitialGameState;
+		this.Title = string.Empty;
 	}
 
 	public GameClientDownloadGameMessage(SaveType requestedSaveType, string title = "")
