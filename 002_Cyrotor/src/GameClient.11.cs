@@ -382,6 +382,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					{
 						order.DescriptorNames[i]
 					});
+					continue;
 				}
 				fleet.AddDescriptor(descriptor, false);
 			}
