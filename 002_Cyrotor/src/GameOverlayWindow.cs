@@ -155,9 +155,9 @@ public class GameOverlayWindow : GuiWindow
 				this.TopTitlePanel.Hide();
 				return;
 			}
-			// Only colonies and outposts get the star system title with this window passed as the
+			// Only colonies get the star system title with this window passed as the
 			// third argument; every other state gets the outpost title without it.
-			if (this.starSystemScreen.ColonizedStarSystem.State == StarSystemState.Colony || this.starSystemScreen.ColonizedStarSystem.State == StarSystemState.Outpost)
+			if (this.starSystemScreen.ColonizedStarSystem.State == StarSystemState.Colony)
 			{
 				this.TopTitlePanel.Setup("%GameOverlayStarSystemViewTitle", this.starSystemScreen.gameObject, base.gameObject);
 			}
