@@ -207,7 +207,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		// The cost is the negative of the stored investment, so an investment of 10 becomes a cost
 		// of -10 and is handed back. This also covers states set by the downgrade above.
-		if (order.DiplomaticContractNewState == DiplomaticContractState.Refused || order.DiplomaticContractNewState == DiplomaticContractState.Ignored)
+		if ((order.DiplomaticContractNewState == DiplomaticContractState.Refused || order.DiplomaticContractNewState == DiplomaticContractState.Ignored) && diplomaticContract.IsTransitionPossible(order.DiplomaticContractNewState, order.OptionIndex))
 		{
 			order.EmpireWhichProposesEmpirePointCost = -diplomaticContract.EmpireWhichProposesEmpirePointInvestment;
 			order.EmpireWhichReceivesEmpirePointCost = -diplomaticContract.EmpireWhichReceivesEmpirePointInvestment;
