@@ -155,7 +155,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		IServerGroundBattleRepositoryService service = Services.GetService<IServerGroundBattleRepositoryService>();
 		global::Game.AssertNotNull(service);
 		ServerGroundBattle serverGroundBattle;
-		service.TryGetValue(order.GroundBattleGUID, out serverGroundBattle);
+		if (!service.TryGetValue(order.GroundBattleGUID, out serverGroundBattle) || serverGroundBattle == null)
+		{
+			return false;
+		}
 		global::Game.AssertNotNull(serverGroundBattle);
 		// InitiatorEmpireIndex is used only when the replay is accepted.
 		if (order.IsReplayRefused)
