@@ -106,6 +106,6 @@ public class GameServerState_CheckForGameEndingConditions : GameServerState
             base.GetType()
         });
         Game.LogException(e.Exception);
-        this.GameServer.PostStateChange(typeof(GameServerState_CheckForGameEndingConditions), new object[0]);
+        this.GameServer.PostStateChange(typeof(GameServerState_Turn_Dump), new object[0]);
     }
 }
