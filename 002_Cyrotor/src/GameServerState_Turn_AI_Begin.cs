@@ -47,7 +47,7 @@ public class GameServerState_Turn_AI_Begin : GameServerState<GameServerState_Tur
 		}
 		Diagnostics.Log("End of AI begin turn: {0}", new object[]
 		{
-			this.aiService.Target.CurrentState.ToString()
+			this.aiService.IsAlive ? this.aiService.Target.CurrentState.ToString() : "null"
 		});
 		Message message = new GameServerPostStateChangeMessage(typeof(GameClientState_Turn_Begin));
 		this.GameServer.SendMessageToClients(ref message, true);
