@@ -39,7 +39,10 @@ public class GameServerState_Turn_Main : GameServerState<GameServerState_Turn_Ma
         {
             // Called again every frame while clients stay synchronized, until the state change
             // takes effect.
-            this.aiService.Target.AskToFinishTheTurn();
+            if (this.aiService.IsAlive)
+            {
+                this.aiService.Target.AskToFinishTheTurn();
+            }
             if (this.VerifyGameClientOrderProcessingSynchronization() && this.VerifyIfAIIsReadyToEndTheTurn())
             {
                 this.GameServer.PostStateChange(typeof(GameServerState_Turn_Finished));
