@@ -36,9 +36,9 @@ public class GaugeWithDiff : GuiBehaviour
 		currentValue = Mathf.Clamp(currentValue, this.minValue, this.maxValue);
 		diffValue = num - currentValue;
 		this.FutureDiffGauge.AgeTransform.Visible = (diffValue != 0f);
-		// A non-negative future value draws the bar from the anchor rightward; a negative one
+		// A future value at or above the anchor draws the bar from the anchor rightward; one below
 		// draws it from the future value up to the anchor.
-		if (num >= 0f)
+		if (num >= this.anchorValue)
 		{
 			this.CurrentGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(this.anchorValue);
 			this.CurrentGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(num);
