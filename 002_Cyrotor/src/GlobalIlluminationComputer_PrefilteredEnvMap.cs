@@ -476,6 +476,13 @@ public partial class GlobalIlluminationComputer : GlobalIlluminationHolder
 			}
 		}
 
+		Texture ct0 = cubemapMaterial.GetTexture(CubeTextureMaterialTexName);
+		Texture ct1 = cubemapMaterialCopyForAutoUpdate.GetTexture(CubeTextureMaterialTexName);
+		if (ct0 != ct1)
+		{
+			needUpdate = true;
+		}
+
 		float e0 = cubemapMaterial.GetFloat(ExposureMaterialPropertyName);
 		float e1 = cubemapMaterialCopyForAutoUpdate.GetFloat(ExposureMaterialPropertyName);
 		if (e0 != e1)
@@ -785,7 +792,7 @@ public partial class GlobalIlluminationComputer : GlobalIlluminationHolder
                     uint localRandomSeedB = (localRandomSeed & (0xff0000)) >> 16;
                     Vector3 localRandomSeedVector = new Vector3(localRandomSeedR, localRandomSeedG, localRandomSeedB) / 255.0f - new Vector3(0.5f, 0.5f, 0.5f);
 
-                    float noise = mipmapCount > 0 ? ((mipmapCount - 1 - mipmapIndex) / (mipmapCount - 1)) : 0;
+                    float noise = mipmapCount > 1 ? ((float)(mipmapCount - 1 - mipmapIndex) / (mipmapCount - 1)) : 0;
                     
                     Vector3 averageFilteredRGB = cumulatedFileteredPixelBuffer[i] * invTotalPassCount;
 
