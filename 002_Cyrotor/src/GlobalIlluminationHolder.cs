@@ -39,7 +39,10 @@ public class GlobalIlluminationHolder : MonoBehaviour
 			if (this.globalIlluminationMultiplier != value)
 			{
 				this.globalIlluminationMultiplier = value;
-				this.ApplyToGlobalShaderMaterial(this.baseSHParam);
+				if (this.baseSHParam != null)
+				{
+					this.ApplyToGlobalShaderMaterial(this.baseSHParam);
+				}
 				this.ExportEncodingHDRParam(this.baseEncodingHDRParam);
 			}
 		}
