@@ -109,9 +109,9 @@ public class GoToFleetActionDefinition : FleetActionDefinition
 			{
 				return new EntityActionContext_GalaxyPath(parameters[0] as GalaxyPath, true);
 			}
-			if (parameters[0] is ulong)
+			if (parameters[0] is ulong || parameters[0] is GameEntityGUID)
 			{
-				GameEntityGUID value = (GameEntityGUID)(ulong)parameters[0];
+				GameEntityGUID value = (parameters[0] is GameEntityGUID) ? (GameEntityGUID)parameters[0] : (GameEntityGUID)(ulong)parameters[0];
 				IGameEntity gameEntity;
 				IGameEntityRepositoryService service =  Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
 				if (service.TryGetValue(value, out gameEntity))
@@ -131,7 +131,7 @@ public class GoToFleetActionDefinition : FleetActionDefinition
 					}
 					IPathfindingService service2 =  Cyrotor.Unity.Framework.Services.GetService<IPathfindingService>();
 					IPathfindingDataProvider pathfindingDataProvider = initiator as IPathfindingDataProvider;
-					if (pathfindingDataProvider != null)
+					if (pathfindingDataProvider != null && nodePositionProvider != null)
 					{
 						GalaxyPath path = service2.FindPath(pathfindingDataProvider, start, nodePositionProvider.NodePosition, default(PathfindingRequestSettings));
 						if (path != null)
