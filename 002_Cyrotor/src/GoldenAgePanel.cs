@@ -562,7 +562,7 @@ public class GoldenAgePanel : GuiPanel
         {
             // Lock events from other empires are ignored. The return also skips the recovery check
             // below.
-            if(eventShipLockedInGarrison.Empire != this.DepartmentOfTheInterior.Empire)
+            if(this.DepartmentOfTheInterior == null || eventShipLockedInGarrison.Empire != this.DepartmentOfTheInterior.Empire)
                 return;
 
             this.lockDuration = eventShipLockedInGarrison.LockDuration;
@@ -573,7 +573,7 @@ public class GoldenAgePanel : GuiPanel
         eventShipLockedInRecovered = e.RaisedEvent as EventShipLockedInGarrisonRecovered;
         if (eventShipLockedInRecovered != null && eventShipLockedInRecovered.Ship.IsSuperColonizer)
         {
-            if(eventShipLockedInRecovered.Empire != this.DepartmentOfTheInterior.Empire)
+            if(this.DepartmentOfTheInterior == null || eventShipLockedInRecovered.Empire != this.DepartmentOfTheInterior.Empire)
                 return;
 
             // Zero hides the lock group and brings back the golden age duration.
