@@ -254,11 +254,9 @@ public class GovernmentModalWindow : GuiModalWindow
             this.AnarchyDurationGroup.Visible = true;
             // Places the value 4 scaled pixels to the right of its title.
             this.AnarchyDurationValue.AgeTransform.PixelMarginLeft = this.AnarchyDurationTitle.AgeTransform.Width + 4f * AgeUtils.CurrentUpscaleFactor();
-            // The duration comes from the anarchy definition of activeGovernment, which
-            // RefreshActiveGovernment sets just above, so this block must run after that call.
-            // When the current government is hidden, that anarchy definition belongs to the
-            // pending next government.
-            float turns = this.activeGovernment.Definition.AnarchyGovernmentDefinition.ComputeDuration(this.Senate, this.selectedGovernment.Definition);
+            // The duration comes from the anarchy definition of the selected government, which is
+            // the one the swap order passes through.
+            float turns = this.selectedGovernment.Definition.AnarchyGovernmentDefinition.ComputeDuration(this.Senate, this.selectedGovernment.Definition);
             this.AnarchyDurationValue.Text = string.Format("{0}[turnColored]", Mathf.RoundToInt(turns));
             // failureFlags is static, so every instance of this window shares it. Only its first
             // entry reaches the tooltip.
