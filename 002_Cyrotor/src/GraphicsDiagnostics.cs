@@ -1012,7 +1012,7 @@ public class GraphicsDiagnostics
     {
         get
         {
-            return currentState == DiagnosticState.FailedBecauseOfTimeOut || currentState == DiagnosticState.FailedBecauseCannotCreateOrRetrieveOutputDirectory || currentState == DiagnosticState.FailedBecauseCannotStartDxDiagProcess || currentState == DiagnosticState.FailedBecauseStartDxDiagProcessRaiseAnException || currentState == DiagnosticState.FailedBecauseDxDiagOutputIsInvalid;
+            return currentState == DiagnosticState.FailedBecauseOfTimeOut || currentState == DiagnosticState.FailedBecauseCannotCreateOrRetrieveOutputDirectory || currentState == DiagnosticState.FailedBecauseCannotStartDxDiagProcess || currentState == DiagnosticState.FailedBecauseStartDxDiagProcessRaiseAnException || currentState == DiagnosticState.FailedBecauseDxDiagOutputIsInvalid || currentState == DiagnosticState.FailedBecauseDxDiagOutputIsMissing;
         }
     }
     /// <summary>
