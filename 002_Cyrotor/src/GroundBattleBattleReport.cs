@@ -393,6 +393,7 @@ public class GroundBattleBattleReport : ISerializable
 		IsFinished = serializer.SerializeAttribute("IsFinished", IsFinished);
 		DefenderSurrendered = serializer.SerializeAttribute("DefenderSurrendered", DefenderSurrendered);
         AttackerWarPointReward = serializer.SerializeAttribute("AttackerWarPointReward", AttackerWarPointReward);
+        DefenderWarPointReward = serializer.SerializeAttribute("DefenderWarPointReward", DefenderWarPointReward);
     }
 
 	public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
