@@ -203,9 +203,9 @@ public class GroundBattleRepository : GameAncillary, IGroundBattleRepositoryServ
         Game.AssertNotNull(endTurnService);
 
         // Only battles that finished in an earlier turn are handled. One finished on turn 5 is
-        // handled from turn 6 on. The loop removes nothing from this dictionary, so the battle
-        // stays listed here after Dispose.
-        foreach (GroundBattle groundBattle in this.groundBattlesByGUID.Values)
+        // handled from turn 6 on. The loop iterates over a copy, so each handled battle is
+        // removed from this dictionary before Dispose.
+        foreach (GroundBattle groundBattle in this.groundBattlesByGUID.Values.ToList())
         {
             if (!groundBattle.Finished)
             {
@@ -221,6 +221,8 @@ public class GroundBattleRepository : GameAncillary, IGroundBattleRepositoryServ
                 this.gameEntityRepositoryService.Target.Unregister(groundBattle.GUID);
             }
 
+            this.groundBattlesByGUID.Remove(groundBattle.GUID);
+            this.OnGroundBattleRepositoryChange(GroundBattleRepositoryChangeAction.Remove, groundBattle.GUID);
             groundBattle.Dispose();
         }
     }
