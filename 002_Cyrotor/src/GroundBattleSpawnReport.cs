@@ -355,16 +355,16 @@ public class GroundBattleSpawnReport : ISerializable {
 						for (int m = 0; m < troopTypeNames.Length; m++)
 						{
 							string troopTypeName = troopTypeNames[m];
-							float weightRatio = groundBattleSpawnReport.OpponentTroopTypeWeights[defenderIndex][m] / groundBattleSpawnReport.OpponentTroopTypeTotalWeight[defenderIndex];
+							float weightRatio = groundBattleSpawnReport.OpponentTroopTypeWeights[i][m] / groundBattleSpawnReport.OpponentTroopTypeTotalWeight[i];
 							float troopManpower = strategyTotalManpower * weightRatio;
-							float troopCost = ((SimulationObjectWrapper)empire).GetPropertyValue((StaticString)string.Format(SimulationProperties.Empire.TroopTypeManpowerCost, troopTypeName));
+							float troopCost = ((SimulationObjectWrapper)empires[i]).GetPropertyValue((StaticString)string.Format(SimulationProperties.Empire.TroopTypeManpowerCost, troopTypeName));
 							int troopCount = Mathf.FloorToInt(troopManpower / troopCost);
 							// This is relative to the start counts, which may include the previous
 							// turn's troops, so it can be negative; GetBestManpowerAdditionalCount
 							// ignores values below zero.
 							additionalUnits[m] = troopCount - initCounts[m];
 						}
-						groundBattleSpawnReport.OpponentAdditionalInitCounts[defenderIndex].AdditionalUnitsByStrategies.Add(name, additionalUnits);
+						groundBattleSpawnReport.OpponentAdditionalInitCounts[i].AdditionalUnitsByStrategies.Add(name, additionalUnits);
 					}
 					// Both strategy descriptor types are stripped after every trial so one
 					// strategy's effects never add to the next one's.
