@@ -55,6 +55,7 @@ public class GroundBattleStarSystemAction : StarSystemAction, ISerializable
         if (fleet == null)
         {
             Game.LogError("context given is not a fleet! GUID : {0}, type : {1}", context.GUID, gameEntity);
+            return;
         }
 
         this.attackerFleetGUID = context.GUID;
