@@ -262,7 +262,7 @@ public class GroundBattleViewer : MonoBehaviour
     public void RunBattle(bool playTransition)
     {
         // Call this after PrepareBattle, since the coroutine reads battleReport and the spawned
-        // units. Each call starts another coroutine, and only PrepareBattle stops them.
+        // units. Each call starts another coroutine; PrepareBattle and Exit stop them.
         IGuiService guiService = Gui.GuiService;
         guiService.ShowWindow<GroundBattleScreen>(false);
 
@@ -315,6 +315,8 @@ public class GroundBattleViewer : MonoBehaviour
     {
         Diagnostics.Log("{0}: Exit", Time.time);
 
+        // The battle sequence ends with the viewer, whoever exits it.
+        this.StopAllCoroutines();
         this.ClearBattlefield();
 
         IGuiService guiService = Gui.GuiService;
@@ -779,7 +781,7 @@ public class GroundBattleViewer : MonoBehaviour
             int opponentIndex = ((int)opponent + 1) % 2;
             GroundBattleOpponent opponentOfAttackBonus = (GroundBattleOpponent)opponentIndex;
 
-            float flipCoef = (opponent == GroundBattleOpponent.Attacker) ? 1.0f : -1.0f;
+            float flipCoef = (opponent == this.LocalOpponent) ? 1.0f : -1.0f;
             // Impact X is random within the bombardment zone, but Z matches the targeted unit so
             // the blast lines up with its row.
             var position = new Vector3(flipCoef * UnityEngine.Random.Range(ViewerConfig.BombardmentZoneXMin, ViewerConfig.BombardmentZoneXMax), 0.0f, unit.Tfm.position.z);
