@@ -308,16 +308,8 @@ public class FleetHeroPanel : GuiPanel
             }
             else
             {
-                this.GuiHero = null;
                 this.HeroImageContainer.Alpha = 0.5f;
-                this.HeroPortraitIcon.Image = this.NoHeroImage;
-
-                this.HeroTooltip.Class = string.Empty;
-                this.HeroTooltip.Target = null;
-                this.HeroTooltip.Context = null;
-                this.HeroTooltip.Content = string.Empty;
-                this.HeroTooltip.AnchorMode = AgeTooltipAnchorMode.UseAsContainer;
-                this.HeroTooltip.Anchor = this.AgeTransform;
+                this.ShowNoHero();
             }
 
             this.UnbindHeroShipItem();
@@ -400,17 +392,8 @@ public class FleetHeroPanel : GuiPanel
             }
             else
             {
-                // Hero portrait
-                this.GuiHero = null;
-                this.HeroPortraitIcon.Image = this.NoHeroImage;
-
-                // Hero Image
-                this.HeroTooltip.Class = string.Empty;
-                this.HeroTooltip.Target = null;
-                this.HeroTooltip.Context = null;
-                this.HeroTooltip.Content = string.Empty;
-                this.HeroTooltip.AnchorMode = AgeTooltipAnchorMode.UseAsContainer;
-                this.HeroTooltip.Anchor = this.AgeTransform;
+                // Hero portrait and tooltip
+                this.ShowNoHero();
 
                 // Hero ship item
                 this.UnbindHeroShipItem();
@@ -487,6 +470,19 @@ public class FleetHeroPanel : GuiPanel
 
         failureInfo = localFailureInfo;
         return false;
+    }
+
+    private void ShowNoHero()
+    {
+        this.GuiHero = null;
+        this.HeroPortraitIcon.Image = this.NoHeroImage;
+
+        this.HeroTooltip.Class = string.Empty;
+        this.HeroTooltip.Target = null;
+        this.HeroTooltip.Context = null;
+        this.HeroTooltip.Content = string.Empty;
+        this.HeroTooltip.AnchorMode = AgeTooltipAnchorMode.UseAsContainer;
+        this.HeroTooltip.Anchor = this.AgeTransform;
     }
 
     /// <summary>

@@ -201,16 +201,7 @@ public class GalaxyPath : ISerializable, IBinarySerializable
         NodePosition[] array = new NodePosition[this.PathPositions.Length - 1];
         Array.Copy(this.PathPositions, 1, array, 0, array.Length);
         this.PathPositions = array;
-        this.UsesPortals = false;
-        for (int k = 1; k < this.PathPositions.Length; k++)
-        {
-            PathfindingTransitionCost transitionCost2 = pathfindingService.GetTransitionCost(this.Data, this.PathPositions[k - 1], this.PathPositions[k], this.Settings);
-            if (transitionCost2.Method == PathfindingTransitionMethod.Portal)
-            {
-                this.UsesPortals = true;
-                break;
-            }
-        }
+        this.RefreshUsesPortals(pathfindingService);
     }
 
     public void MoveToPosition(NodePosition nodePosition, IPathfindingService pathfindingService)
@@ -256,6 +247,11 @@ public class GalaxyPath : ISerializable, IBinarySerializable
         this.PathPositions = array;
         // Recomputed from the remaining steps only, since the steps dropped may have held the
         // portal.
+        this.RefreshUsesPortals(pathfindingService);
+    }
+
+    private void RefreshUsesPortals(IPathfindingService pathfindingService)
+    {
         this.UsesPortals = false;
         for (int k = 1; k < this.PathPositions.Length; k++)
         {
