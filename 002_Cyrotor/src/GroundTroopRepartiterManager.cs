@@ -150,8 +150,9 @@ public class GroundTroopRepartiterManager
             // of three lines move (-1, then -0.5, then 0).
             for (int index = 0; index < this.compensatorList.Count && num != 0f; index++)
             {
-                this.ApplyDelta(this.compensatorList[index], num2);
-                num -= num2;
+                float share = Mathf.Abs(num) < Mathf.Abs(num2) ? num : num2;
+                this.ApplyDelta(this.compensatorList[index], share);
+                num -= share;
             }
             this.compensatorList.Clear();
         }
