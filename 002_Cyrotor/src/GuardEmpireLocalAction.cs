@@ -330,6 +330,7 @@ public class GuardEmpireLocalAction : EmpireLocalAction
     public void UpdateTradingRouteLeechSimulation()
     {
         Game.AssertNotNull(this.GameNode);
+        this.leechedIncome.ClearItems();
         foreach (TradingRoute tradingRoute in DepartmentOfCommerce.GetAllTradingRoutesPassingThroughNode(this.GameNode.NodePosition, false))
         {
             if (tradingRoute.LeechedIncomeByEmpireIndex == null || tradingRoute.LeechedIncomeByEmpireIndex.ContainsKey(this.Empire.Index) == false || tradingRoute.Blockade == null)
@@ -344,7 +345,9 @@ public class GuardEmpireLocalAction : EmpireLocalAction
             {
                 if (tradingRoute.Path[nodeInfoIndex] == this.GameNode.NodePosition)
                 {
-                    this.leechedIncome.Set(tradingRoute.RawResourceIncome, tradingRoute.Blockade[nodeInfoIndex].EffectiveSoftBlockadeLeechRatio);
+                    this.fleetLeechedIncome.ClearItems();
+                    this.fleetLeechedIncome.Set(tradingRoute.RawResourceIncome, tradingRoute.Blockade[nodeInfoIndex].EffectiveSoftBlockadeLeechRatio);
+                    this.leechedIncome.Add(this.fleetLeechedIncome);
                     break;
                 }
             }
@@ -365,7 +368,7 @@ public class GuardEmpireLocalAction : EmpireLocalAction
         {
             this.fleetLeechedIncome.ClearItems();
             float fleetBlockadePower = fleet.GetPropertyValue(SimulationProperties.Fleet.TradingRouteBlockadePower);
-            float fleetLeechRatio = fleetBlockadePower / overallLeechRatio;
+            float fleetLeechRatio = overallLeechRatio > 0f ? fleetBlockadePower / overallLeechRatio : 0f;
             this.fleetLeechedIncome.Set(this.leechedIncome, fleetLeechRatio);
             // emptyFleetLeechedIncome holds a zero item for each trading-route resource, built in
             // Load, so every such resource gets its property written below.
