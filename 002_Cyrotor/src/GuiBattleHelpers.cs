@@ -168,7 +168,7 @@ public static class GuiBattleHelpers
         }
 
         // Ground Element Name
-        if (arenaNameLabel != null)
+        if (node != null && arenaNameLabel != null)
         {
             var globalEffectsDescriptors = encounter.Arena.Orbit.GetEncounterGlobalEffectDescriptors();
             string groundEffectsTitleText = string.Empty;
@@ -217,7 +217,7 @@ public static class GuiBattleHelpers
     }
 
     /// <summary>
-    /// Returns true when the player's empire is a contender in any encounter that is current, in
+    /// Returns true when the given empire is a contender in any encounter that is current, in
     /// progress or loading. If the repository service is missing, it returns false.
     /// </summary>
     public static bool IsEmpireInBattle(Empire empire)
@@ -235,8 +235,8 @@ public static class GuiBattleHelpers
                     {
                         for (int j = 0; j < encounter.Groups[i].Contenders.Count; j++)
                         {
-                            // The comparison is made against Gui.PlayerEmpire's index.
-                            if (encounter.Groups[i].Contenders[j].Empire.Index == Gui.PlayerEmpire.Index)
+                            // The comparison is made against the given empire's index.
+                            if (encounter.Groups[i].Contenders[j].Empire.Index == empire.Index)
                             {
                                 return true;
                             }
