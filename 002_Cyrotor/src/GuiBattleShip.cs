@@ -150,7 +150,7 @@ public class GuiBattleShip : GuiWrapper, IShipInfoProvider, IShipResourceTransfe
 			// real design.
 			if (this.ShowCamouflage)
 			{
-				return this.CamouflagedShipDesign.Role.Name;
+				return (this.CamouflagedShipDesign != null) ? this.CamouflagedShipDesign.Role.Name : null;
 			}
 			return this.ShipDesign.Role.Name;
 		}
@@ -555,7 +555,7 @@ public class GuiBattleShip : GuiWrapper, IShipInfoProvider, IShipResourceTransfe
 		}
 		if (this.ShowCamouflage)
 		{
-			return Gui.GetTexture(this.CamouflagedShipDesign.HullGuiElementName, size, null);
+			return (this.CamouflagedShipDesign != null) ? Gui.GetTexture(this.CamouflagedShipDesign.HullGuiElementName, size, null) : null;
 		}
 		return Gui.GetTexture(this.ShipDesign.HullGuiElementName, size, null);
 	}
