@@ -81,7 +81,7 @@ public class GuiBlur3D : AgePrimitive
 
     public override void CleanGUI(AgeCleanFlags cleanFlags = AgeCleanFlags.All)
     {
-        base.CleanGUI();
+        base.CleanGUI(cleanFlags);
         // A light clean drops the zone reference; the next access builds a fresh one.
         if (this.blurZone != null && cleanFlags.HasCleanFlag(AgeCleanFlags.Light))
         {
