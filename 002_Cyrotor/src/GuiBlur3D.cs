@@ -33,12 +33,16 @@ public class GuiBlur3D : AgePrimitive
         }
         set
         {
-            // Dropping the zone makes the next access create one with the new index. It is
-            // registered again only by InitGUI or OnVisible.
+            // Dropping the zone makes the next access create one with the new index, which is
+            // registered at once while visible.
             if (this.blurIndex != value)
             {
                 this.blurIndex = value;
                 this.DestroyBlurZone();
+                if (base.AgeTransform.Visible && Application.isPlaying && this.BlurService != null)
+                {
+                    this.BlurService.RegisterZone(this.BlurZone);
+                }
             }
         }
     }
@@ -85,6 +89,10 @@ public class GuiBlur3D : AgePrimitive
         // A light clean drops the zone reference; the next access builds a fresh one.
         if (this.blurZone != null && cleanFlags.HasCleanFlag(AgeCleanFlags.Light))
         {
+            if (this.blurService != null)
+            {
+                this.blurService.UnregisterZone(this.blurZone);
+            }
             this.blurZone.OnTextureCoordinatesChanged -= OnBlurZoneTextureCoordinatesChanged;
             this.blurZone = null;
         }

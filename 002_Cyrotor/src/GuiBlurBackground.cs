@@ -37,6 +37,10 @@ public class GuiBlurBackground : AgePrimitiveQuad
             {
                 this.blurIndex = value;
                 this.DestroyBlurZone();
+                if (base.AgeTransform.Visible && Application.isPlaying && this.BlurService != null)
+                {
+                    this.BlurService.RegisterZone(this.BlurZone);
+                }
             }
         }
     }
@@ -80,6 +84,10 @@ public class GuiBlurBackground : AgePrimitiveQuad
         base.CleanGUI(cleanFlags);
         if (this.blurZone != null && cleanFlags.HasCleanFlag(AgeCleanFlags.Light))
         {
+            if (this.blurService != null)
+            {
+                this.blurService.UnregisterZone(this.blurZone);
+            }
             this.blurZone.OnTextureCoordinatesChanged -= OnBlurZoneTextureCoordinatesChanged;
             this.blurZone = null;
         }
