@@ -179,7 +179,7 @@ public class GuiContextualDynamicTerm : GuiWrapper, IGuiDiplomaticTerm
 		{
 			// The effect's localized title fills the template; note that HisEmpire is passed
 			// before MyEmpire.
-			string text = Gui.Localize(this.guiElement.Description, new object[]
+			string text = (this.guiElement == null) ? base.Description : Gui.Localize(this.guiElement.Description, new object[]
 			{
 				this.DynamicEffect.GetLocalizedTitle(this.HisEmpire, this.MyEmpire, this.EffectContext.Parameter, this.ContextEntity)
 			});
