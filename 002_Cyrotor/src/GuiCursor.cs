@@ -23,7 +23,7 @@ public class GuiCursor : DatatableElement
 
         public static implicit operator Vector2(GuiCursorHotSpot hotSpot)
         {
-            return new Vector2(hotSpot.Y, hotSpot.X);
+            return new Vector2(hotSpot.X, hotSpot.Y);
         }
     }
 
