@@ -134,7 +134,7 @@ public class GuiDiplomaticAbility : GuiWrapper, IDescriptorEffectProvider, IDesc
 		if (DiplomaticAbility.Definition.Name == FactionPactAbilityName)
 		{
 			Cyrotor.Unity.Simulation.SimulationObjectWrapper diplomaticEmpireSimulationObject = myDepartmentOfForeignAffairs.GetDiplomaticEmpireSimulationObject(OtherEmpire.Index);
-			SimulationDescriptor factionPactSimulationDescriptor = diplomaticEmpireSimulationObject.GetDescriptorFromType(FactionPactEffectType);
+			SimulationDescriptor factionPactSimulationDescriptor = (diplomaticEmpireSimulationObject != null) ? diplomaticEmpireSimulationObject.GetDescriptorFromType(FactionPactEffectType) : null;
 			if (factionPactSimulationDescriptor != null)
 			{
 				yield return factionPactSimulationDescriptor;
