@@ -309,7 +309,7 @@ public class GuiEmpire : GuiWrapper
             // The faction image needs the looker to know this empire, and also the local player
             // when the looker is someone else. This way an image never reveals an empire the local
             // player has not met.
-            if (empireLooking.Index == Gui.PlayerEmpire.Index || GuiEmpire.IsKnownByLookingPlayer(this.Empire, Gui.PlayerEmpire))
+            if ((empireLooking != null && empireLooking.Index == Gui.PlayerEmpire.Index) || GuiEmpire.IsKnownByLookingPlayer(this.Empire, Gui.PlayerEmpire))
             {
                 known = true;
             }
