@@ -30,8 +30,8 @@ public class GuiEntityAction : GuiUnlock, IFinalCostsProvider, IPoliticalImpactP
 
     public EntityActionGuiElement EntityActionGuiElement
     {
-        // Null when the element is not an EntityActionGuiElement; ImpactedPoliticsName relies on
-        // it being set.
+        // Null when the element is not an EntityActionGuiElement; ImpactedPoliticsName then gives
+        // the default value.
         get { return this.guiElement as EntityActionGuiElement; }
     }
 
@@ -50,7 +50,13 @@ public class GuiEntityAction : GuiUnlock, IFinalCostsProvider, IPoliticalImpactP
     {
         get
         {
-            return this.EntityActionGuiElement.AssociatedPoliticsName;
+            EntityActionGuiElement entityActionGuiElement = this.EntityActionGuiElement;
+            if (entityActionGuiElement == null)
+            {
+                return default(StaticString);
+            }
+
+            return entityActionGuiElement.AssociatedPoliticsName;
         }
     }
 
