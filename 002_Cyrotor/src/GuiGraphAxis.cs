@@ -142,13 +142,13 @@ public class GuiGraphAxis : GuiBehaviour
 		// indices 0..10.
 		int num2 = Mathf.FloorToInt(this.dataMinValue / num);
 		int num3 = Mathf.CeilToInt(this.dataMaxValue / num);
-		// When the range follows the data, the outermost multiple on each side is dropped. In the
-		// example the marks become 5..45, so none fall outside 3..47.
-		if (!this.MinValueIsMinStep)
+		// When the range follows the data, the outermost multiple on each side is dropped if it lies
+		// outside the data. In the example the marks become 5..45, so none fall outside 3..47.
+		if (!this.MinValueIsMinStep && (float)num2 * num < this.dataMinValue)
 		{
 			num2++;
 		}
-		if (!this.MaxValueIsMaxStep)
+		if (!this.MaxValueIsMaxStep && (float)num3 * num > this.dataMaxValue)
 		{
 			num3--;
 		}

@@ -215,5 +215,29 @@ namespace Cyrotor.Tests
 				UnityEngine.Application.logMessageReceived -= listener;
 			}
 		}
+
+		// From the first turn on, the overview's scan window shows the home system's rank histogram: its turns' axis marks the game's
+		// start and the turn, the marks lying on the axis' ends.
+		[Fact]
+		public void AtTheFirstTurnTheOverviewsRankHistogramChartsTheTurn()
+		{
+			using (Definitions.ProgramRun program = new Definitions.ProgramRun())
+			{
+				GameClient client = program.NewSingleGame(MaximumFrames, 5);
+				Empire empire = Gui.PlayerEmpire;
+				// Another major's home system known, the histogram has the two colonies to chart.
+				Services.GetService<IColonizedStarSystemRepositoryService>().GetValues().First(system => system.Empire != empire && system.Empire is MajorEmpire)
+					.Node.Visibility.SetLayer(empire, EntityVisibility.Layer.Known);
+				ResearchTests.EndTurn(client, 1);
+				GameOverlayWindow overlay = Gui.GuiService.GetWindow<GameOverlayWindow>();
+				StarSystemOverviewScanViewWindow overview = Gui.GuiService.GetWindow<StarSystemOverviewScanViewWindow>();
+				overlay.SendMessage("OnTitleScanCb", null);
+				int frames = 0;
+				PlayerLoop.Run(() => (overview.Visible && overview.InfoPanel.Visible) || ++frames > ViewFrames);
+				ScanViewSystemGlobalRankHistogram histogram = overview.InfoPanel.GlobalRankHistogram;
+				Assert.True(histogram.AgeTransform.Visible);
+				Assert.Equal(new[] { 0f, 1f }, new[] { histogram.AbscisseAxis.MinValue, histogram.AbscisseAxis.MaxValue });
+			}
+		}
 	}
 }
