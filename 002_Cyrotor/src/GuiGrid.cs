@@ -177,7 +177,10 @@ public class GuiGrid : AgePrimitiveTexture
 			// gives 0.5, and x -20 gives 0.
 			this.cursorPos = new Vector4(Mathf.Clamp01(cursorPosition.x / base.AgeTransform.Position.width), Mathf.Clamp01(cursorPosition.y / base.AgeTransform.Position.height), 0f, 0f);
 			this.ColorEvolutionService.ChangeColorSlot(this.cursorPositionSlot, this.cursorPos, this.CursorTransitionSpeed);
-			this.materialCopy.SetVector("_GridCursorPos", this.cursorPos);
+			if (this.MainMaterial != null)
+			{
+				this.materialCopy.SetVector("_GridCursorPos", this.cursorPos);
+			}
 			this.materialPropertiesDirty = true;
 		}
 	}
