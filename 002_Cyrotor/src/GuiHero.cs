@@ -186,7 +186,7 @@ public class GuiHero : GuiWrapper, IHeroShipProvider, IImageProvider, IDescripto
         get 
         {
             string text = "None";
-            if (this.Hero.Empire != null)
+            if (this.Hero != null && this.Hero.Empire != null)
             {
                 GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.Hero.Empire);
                 text = guiEmpire.GetLeaderAndFaction(Gui.PlayerEmpire, true, true);
