@@ -78,9 +78,9 @@ public abstract class GuiHighlightBaseTarget : GuiBaseTarget, IGuiHighlightTarge
 	{
 		// A frame override takes precedence over the frame passed in by the caller.
 		AgeTransform ageTransform = ((!(frameOverride != null)) ? frame : frameOverride);
-		// The clipping frame is created under the passed frame, not the override. When it exists,
+		// The clipping frame is created under the same frame as the highlight. When it exists,
 		// it becomes the highlight's parent.
-		AgeTransform ageTransform2 = CreateClippingFrameIfNeeded(frame);
+		AgeTransform ageTransform2 = CreateClippingFrameIfNeeded(ageTransform);
 		if (null != ageTransform2)
 		{
 			ageTransform = ageTransform2;
