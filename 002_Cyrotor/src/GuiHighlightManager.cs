@@ -188,9 +188,8 @@ public class GuiHighlightManager : GuiBehaviour
         TutorialGuiElement.Highlight expectedHighlight = this.TryGetExpectedHighlight(target.TargetKey);
         if (expectedHighlight != null)
         {
-            // Always index 0 here. Only expectedHighlights is consulted, so a key known only as an
-            // additional highlight is not created here.
-            CreateHighlight(target, 0);
+            // The index is this target's position among targets sharing the key.
+            CreateHighlight(target, expectedHighlight, targets.Count - 1);
         }
     }
 
