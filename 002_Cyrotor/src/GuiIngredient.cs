@@ -32,7 +32,7 @@ public class GuiIngredient : GuiWrapper, IDescriptorEffectProviderExtended, IDes
 
     public StaticString ResourceName
     {
-        get { return this.GuiResource.Name; }
+        get { return this.GuiResource != null ? this.GuiResource.Name : null; }
     }
 
     public override string TooltipClass
