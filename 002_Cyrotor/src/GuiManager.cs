@@ -216,9 +216,9 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 					return false;
 				}
 				Corale.Colore.SdkVersion sdkVersion = Chroma.Instance.SdkVersion;
-				// Each version part is compared on its own against 2, 7 and 5. An exception while
+				// The version must be at least 2.7.5, compared major part first. An exception while
 				// reading the SDK is asserted and reported as unavailable.
-				if (sdkVersion != null && sdkVersion.Major >= 2 && sdkVersion.Minor >= 7 && sdkVersion.Revision >= 5)
+				if (sdkVersion != null && (sdkVersion.Major > 2 || (sdkVersion.Major == 2 && (sdkVersion.Minor > 7 || (sdkVersion.Minor == 7 && sdkVersion.Revision >= 5)))))
 				{
 					return true;
 				}
