@@ -832,6 +832,10 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 		}
 		else
 		{
+			if (this.guiNotificationsByEmpireIndex == null)
+			{
+				return;
+			}
 			for (int empireIndex = 0; empireIndex < Gui.Game.Empires.Length; empireIndex++)
 			{
 				Empire empire = Gui.Game.Empires[empireIndex];
