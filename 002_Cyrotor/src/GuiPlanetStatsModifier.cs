@@ -88,7 +88,7 @@ public class GuiPlanetStatsModifier : DatatableElement
 	{
 		base.PostDeserialization();
 
-		if (StatModifiers.Length > 0)
+		if (StatModifiers != null && StatModifiers.Length > 0)
 		{
 			for (int i = 0; i < StatModifiers.Length; i++)
 			{
