@@ -62,7 +62,7 @@ using UnityEngine;
                 }
 
                 // Rounded up to whole turns, e.g. 1.5 becomes 2.
-                TurnsBeforeNextProbe = (int)Mathf.Ceil(computedTurnsBeforeNextProbe);
+                TurnsBeforeNextProbe = computedTurnsBeforeNextProbe >= int.MaxValue ? int.MaxValue : (int)Mathf.Ceil(computedTurnsBeforeNextProbe);
             }
 	    }
     }
