@@ -29,6 +29,7 @@ public class GuiResource : GuiWrapper, IDescriptorEffectProvider, IBoosterProvid
             });
         }
         ResourceType = resourceDefinition.ResourceType;
+        resourceGuiElement = guiElement as ResourceGuiElement;
     }
 
     public static readonly StaticString UnknownLuxuryName = "UnknownLuxury";
