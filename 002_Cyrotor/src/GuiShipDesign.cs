@@ -690,7 +690,7 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
         {
             if (this.Ship != null)
             {
-                return string.Format("{0}/{1} ({2})", this.Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower).ToString(0, false, false), this.Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower).ToString(0, false, false), this.Ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerRefillRate).ToString(0, false, true));
+                return string.Format("{0}/{1} ({2})", this.Ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock).ToString(0, false, false), this.Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower).ToString(0, false, false), this.Ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerRefillRate).ToString(0, false, true));
             }
             return this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower).ToString(0, false, false);
         }
