@@ -165,6 +165,9 @@ public class GuiSlot : GuiWrapper, ISlotInfoProvider, IModuleEffectsProvider, IF
     {
         get
         {
+            // An empty slot has no module, so it reports the default category.
+            if (this.GuiModule == null)
+                return default(ModuleCategory);
             return this.GuiModule.ModuleCategory;
         }
     }
@@ -212,6 +215,8 @@ public class GuiSlot : GuiWrapper, ISlotInfoProvider, IModuleEffectsProvider, IF
 
     public float GetPropertyValue(StaticString propertyName)
     {
+        if (this.GuiModule == null)
+            return 0f;
         return this.GuiModule.GetPropertyValue(propertyName);
     }
 
