@@ -171,7 +171,9 @@ public class GuiStarSystem : GuiWrapper, ISimulationObjectProvider, ISystemGrowt
     {
         get
         {
-            return this.ColonizedStarSystem.PopulationCount;
+            if (this.ColonizedStarSystem != null)
+                return this.ColonizedStarSystem.PopulationCount;
+            return 0;
         }
     }
 
