@@ -73,14 +73,14 @@ public class GuiTableLine : GuiBehaviour
                         return 1;
                     }
 
-                    if (this.AgeTransform.Visible == false)
+                    if (this.AgeTransform.Visible == false && other.AgeTransform.Visible)
                     {
                         return -1;
                     }
 
-                    if (other.AgeTransform.Visible == false)
+                    if (other.AgeTransform.Visible == false && this.AgeTransform.Visible)
                     {
-                        return -1;
+                        return 1;
                     }
 
                     int comparison = thisField.CompareTo(otherField);
@@ -109,10 +109,9 @@ public class GuiTableLine : GuiBehaviour
         this.SelectionClient = client;
         this.MotherClient = motherClient;
         // Reset hover current object (the one display in tableplayer is sometime different from the one displayed in planet hub information)
-        this.SelectionToggle.SendMessage("OnResetInteraction");
-
         if (this.SelectionToggle != null)
         {
+            this.SelectionToggle.SendMessage("OnResetInteraction");
             this.SelectionToggle.OnSwitchObject = this.gameObject;
             this.SelectionToggle.OnSwitchMethod = "OnLineSelectionCb";
         }
