@@ -10,7 +10,7 @@ public class GuiTechnologyLink2 : GuiWrapper
 	public GuiTechnologyLink2(TechnologyLinkDefinition technologyLinkDefinition, GuiTechnology2 guiSource, GuiTechnology2 guiTarget) : base(technologyLinkDefinition.Name)
 	{
 		this.guiElement = Gui.GetGuiElement(technologyLinkDefinition.SubCategory);
-		// Color reads from this cast, so the element must be an ExtendedGuiElement.
+		// Color reads from this cast when the element is an ExtendedGuiElement.
 		this.extendedGuiElement = (this.guiElement as ExtendedGuiElement);
 		this.TechnologyLinkDefinition = technologyLinkDefinition;
 		this.SourceGuiTechnology = guiSource;
@@ -35,7 +35,7 @@ public class GuiTechnologyLink2 : GuiWrapper
 	{
 		get
 		{
-			return this.extendedGuiElement.Color;
+			return (this.extendedGuiElement != null) ? this.extendedGuiElement.Color : Color.white;
 		}
 	}
 
