@@ -41,7 +41,7 @@ public class GuiTimeBubble : GuiWrapper, IDescriptorEffectProvider, IUpkeepProvi
 	{
 		get
 		{
-			return this.TimeBubble.Empire;
+			return this.TimeBubble != null ? this.TimeBubble.Empire : null;
 		}
 	}
 

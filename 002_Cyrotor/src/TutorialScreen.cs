@@ -876,7 +876,9 @@ public class PanelFeatureTimeBubbleHeader : GuiPanelFeature
         this.TitleLabel.AutoTruncate = (this.TitleLabel.TextLines.Count > 2);
         ((AgePrimitive)this.TitleLabel).AgeTransform.PercentBottom = 100f;
         IEmpireProvider empireProvider = this.target as IEmpireProvider;
-        if (empireProvider != null)
+        this.CreatedByLabel.Text = string.Empty;
+        // A bubble still in stock (a definition only) has no empire yet.
+        if (empireProvider != null && empireProvider.Empire != null)
         {
             GuiEmpire guiEmpire = new GuiEmpire(empireProvider.Empire);
             // Only targets that also provide an empire get a "created by" line, coloured for that
