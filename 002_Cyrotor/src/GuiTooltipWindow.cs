@@ -75,6 +75,12 @@ public class GuiTooltipWindow : GuiWindow, IGuiTooltipWindow
         this.AgeTooltip = tooltip;
         this.TooltipDescription = tooltipDescription;
 
+        if (this.defferedDetailCoroutine != null)
+        {
+            StopCoroutine(this.defferedDetailCoroutine);
+            this.defferedDetailCoroutine = null;
+        }
+
         // The flag is set before DoBind below so that the first build is the compact one.
         if (this.guiOptionsService.TooltipDetail == "Progressive")
         {
