@@ -1156,7 +1156,6 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 			heroSkill = new HeroSkill(definition, level);
 			unlockedSkills.Add(heroSkill);
 		}
-		ComputeAvailableSkills();
 		EncounterPlayDefinition[] encounterPlayDefinitions = heroSkill.EncounterPlayDefinitions;
 		if (encounterPlayDefinitions != null)
 		{
@@ -1184,6 +1183,7 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 				SpentSkillPoints += skillUnlockCost;
 			}
 		}
+		ComputeAvailableSkills();
 		OnSkillsUpdated(System.ComponentModel.CollectionChangeAction.Add, heroSkill);
 	}
 
