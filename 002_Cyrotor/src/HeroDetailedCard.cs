@@ -32,9 +32,9 @@ public class HeroDetailedCard : GuiBehaviour
     public void Bind(GuiHero guiHero, HeroDetailedCard.SelectionDelegate selectionDelegate, HeroDetailedCard.SelectionDelegate doubleClickDelegate, int index, bool highlight = false, bool enableAssignmentLocationButton = false)
     {
         this.CardIndex = index;
+        this.Bind(guiHero, highlight, enableAssignmentLocationButton);
         this.selectionDelegate = selectionDelegate;
         this.doubleClickDelegate = doubleClickDelegate;
-        this.Bind(guiHero, highlight, enableAssignmentLocationButton);
     }
     public void Bind(GuiHero guiHero, bool highlight = false, bool enableAssignmentLocationButton = false)
     {
@@ -63,7 +63,7 @@ public class HeroDetailedCard : GuiBehaviour
             this.HeroMasteryPanel.Refresh();
         }
         // The hero's localized name is registered with HighlightTarget, and Unbind unregisters it.
-        if (highlight && null != this.HighlightTarget && !string.IsNullOrEmpty(this.GuiHero.Hero.LocalizedName) && this.ContentModifier != null)
+        if (highlight && null != this.HighlightTarget && null != this.GuiHero.Hero && !string.IsNullOrEmpty(this.GuiHero.Hero.LocalizedName) && this.ContentModifier != null)
         {
             this.HighlightTarget.Specify(this.GuiHero.Hero.LocalizedName);
         }
