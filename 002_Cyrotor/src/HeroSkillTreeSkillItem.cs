@@ -157,7 +157,7 @@ public class HeroSkillTreeSkillItem : HeroSkillTreeSkillItemBase
 		// is disabled.
 		this.SelectionArc.AgeTransform.Visible = (heroSkillLevel < num - 1);
 		this.OwnershipArc.AgeTransform.Visible = !this.SelectionArc.AgeTransform.Visible;
-		base.AgeTransform.Enable = this.SelectionArc.AgeTransform.Visible;
+		base.AgeTransform.Enable = base.AgeTransform.Enable && this.SelectionArc.AgeTransform.Visible;
 		for (int k = 0; k < num; k++)
 		{
 			AgePrimitiveArc component = this.LevelArcContainer.Children[k].GetComponent<AgePrimitiveArc>();
