@@ -346,7 +346,7 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
             {
 
                 SimulationDescriptor weaponDescriptor = Descriptors[i];
-                if (WeaponAvailabilityType != weaponDescriptor.Name)
+                if (WeaponAvailabilityType != weaponDescriptor.Type)
                 {
                     continue;
                 }
@@ -438,7 +438,7 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
         IDatabase<ShipRoleDefinition> shipRoleDefinitionDatabase = Databases.GetDatabase<ShipRoleDefinition>(true);
         // Lazy: prerequisites and database lookups run only as the caller enumerates, in layout
         // order. Layouts without a role reference are skipped.
-        for (int index = 0; index < this.ShipDesignLayoutDefinitions.Length; index++)
+        for (int index = 0; this.ShipDesignLayoutDefinitions != null && index < this.ShipDesignLayoutDefinitions.Length; index++)
         {
             ShipRoleDefinition shipRoleDefinition;
             if (ShipDesignLayoutDefinitions[index].ShipRoleReference != null &&
@@ -464,7 +464,7 @@ public class HullDefinition : UnlockDatatableElement, ICostProvider, IPrerequisi
                 return shipRoleDefinition;
             }
         }
-        else if (ShipDesignLayoutDefinitions.Length > 0)
+        else if (ShipDesignLayoutDefinitions != null && ShipDesignLayoutDefinitions.Length > 0)
         {
             IDatabase<ShipRoleDefinition> shipRoleDefinitionDatabase = Databases.GetDatabase<ShipRoleDefinition>(true);
             if (shipRoleDefinitionDatabase != null)
