@@ -251,6 +251,14 @@ public class HxFxSystemComponentAudioManager : HxFxSystemComponentAbstractSoundM
 
         if(hxFxSoundResources != null)
         {
+            if (particuleUniqueIds != null)
+            {
+                for (int currentIndex = particuleUniqueIds.Count - 1; currentIndex >= 0; currentIndex--)
+                {
+                    OnParticuleDisappear(currentIndex);
+                }
+            }
+
             hxFxSoundResources.Clear();
             hxFxSoundResources = null;
 
