@@ -57,6 +57,10 @@ public class ImprovementList : ISerializable
         {
             totalWeight += improvements[i].Weight;
         }
+        if (totalWeight == 0)
+        {
+            return null;
+        }
         int value = UnityEngine.Random.Range(0, totalWeight);
         int index = 0;
         for (; index < improvements.Count; index++)
