@@ -92,9 +92,9 @@ public class InGameSettingsPanel : GuiPanel, ISettingObserver
 		for (int i = 0; i < this.settingItems.Length; i++)
 		{
 			GameSettingDefinition gameSettingDefinition = this.settingItems[i].SettingDefinition;
-			// One item that is either host-editable or enabled by the service is enough. With no
+			// One item that is both host-editable and enabled by the service is enough. With no
 			// items the result is false.
-			if (this.CanModifyGameSettings(gameSettingDefinition) || service.IsSettingEnabled(gameSettingDefinition))
+			if (this.CanModifyGameSettings(gameSettingDefinition) && service.IsSettingEnabled(gameSettingDefinition))
 			{
 				return true;
 			}
