@@ -160,6 +160,10 @@ public class InitiateEmpireActionFleetActionDefinition : FleetActionDefinition
         {
             targetNode = (contextIGameEntity.IGameEntity as Curiosity).GetNode();
         }
+        if (targetNode == null)
+        {
+            return false;
+        }
         if ((targetNode.GuardingEmpireIndex != -1) && (targetNode.GuardingEmpireIndex != initiatorFleet.Empire.Index))
         {
             FailureInfo.Add(FailureFlags.NodeIsBeingGuarded, failureInfos);
