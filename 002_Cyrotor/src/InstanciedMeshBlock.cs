@@ -730,6 +730,10 @@ public class InstanciedMeshBlock
 		if(next != null)
 		{
 		    previous = next.previous;
+		    if(previous != null)
+		    {
+		        previous.next = this;
+		    }
 		    next.previous = this;
 		    this.next = next;
 		}
