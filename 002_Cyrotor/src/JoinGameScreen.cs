@@ -222,6 +222,10 @@ public class JoinGameScreen : GuiWindow, IInputHandler
 	protected override void Unload()
 	{
 		this.Table.Unbind();
+		if (this.matchMakingService != null && this.matchMakingService.IsAlive)
+		{
+			this.matchMakingService.Target.SteamMatchMakingRequestLobbyList -= this.SteamMatchMaking_CallbackRequestLobbyList;
+		}
 		this.runtimeService = null;
 		this.matchMakingService = null;
 		this.sessionService = null;
@@ -426,6 +430,7 @@ public class JoinGameScreen : GuiWindow, IInputHandler
 			// state stays Idle.
 			if (this.steamAPICall != 0UL)
 			{
+				this.MatchMakingService.SteamMatchMakingRequestLobbyList -= this.SteamMatchMaking_CallbackRequestLobbyList;
 				this.MatchMakingService.SteamMatchMakingRequestLobbyList += this.SteamMatchMaking_CallbackRequestLobbyList;
 				this.MatchMakingService.RegisterRequestLobbyListCallback(this.steamAPICall);
 				this.CurrentState = State.Refreshing;
