@@ -109,7 +109,7 @@ public class KingOfTheHillMinigameObjective : MinigameObjective, ISerializable
 		}
 		// When no hero fleet is present or the formula gives 0, nothing changes and no update is
 		// sent.
-		if (minigameTeam != null && num > 0f)
+		if (minigameTeam != null && num > 0f && StaticString.IsNullOrEmpty(this.Winner))
 		{
 			Game.Assert(this.scoreByTeam.ContainsKey(minigameTeam.Name));
 			float num3 = this.scoreByTeam[minigameTeam.Name];
