@@ -85,7 +85,7 @@ public class LabelMetaModifier : GuiBehaviour
                 
                 if (this.VisibilityFilter)
                 {
-                    if (this.alphaModifier.EndAlpha > 0.0f)
+                    if (this.TargetAlphas[targetIndex] > 0.0f)
                     {
                         if (this.deferredHideInProgress)
                         {
@@ -102,6 +102,10 @@ public class LabelMetaModifier : GuiBehaviour
                         // Visible stays true until the fade duration has passed, so the fade-out
                         // can be seen. The hide is only scheduled if the element is currently
                         // visible.
+                        if (this.deferredHideInProgress)
+                        {
+                            this.StopCoroutine(this.deferredHideCoroutine);
+                        }
                         this.deferredHideCoroutine = this.StartCoroutine(this.DeferredHide(this.alphaModifier.Duration));
                     }
                 }
@@ -230,6 +234,10 @@ public class LabelMetaModifier : GuiBehaviour
                     }
                     else if (this.AgeTransform.Visible)
                     {
+                        if (this.deferredHideInProgress)
+                        {
+                            this.StopCoroutine(this.deferredHideCoroutine);
+                        }
                         this.deferredHideCoroutine = this.StartCoroutine(this.DeferredHide(this.alphaModifier.Duration));
                     }
                 }
@@ -366,6 +374,12 @@ public class LabelMetaModifier : GuiBehaviour
             {
                 // Unlike the layer methods, this sets Visible at once from the alpha, with no
                 // delayed hide.
+                if (this.deferredHideInProgress)
+                {
+                    this.StopCoroutine(this.deferredHideCoroutine);
+                    this.deferredHideCoroutine = null;
+                    this.deferredHideInProgress = false;
+                }
                 this.AgeTransform.Visible = this.AgeTransform.Alpha > 0.0f;
             }
         }
