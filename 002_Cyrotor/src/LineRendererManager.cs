@@ -290,6 +290,10 @@ public class LineRendererManager : GalaxyViewTechniqueAncillary, ILineRendererSe
 				gPULineData.Position0 = lineToRender.Position0;
 				gPULineData.Data = lineToRender.Data;
 				int materialType = lineToRender.MaterialType;
+				if (materialType >= perMaterialDatas.Length)
+				{
+					continue;
+				}
 				// Count is the next free slot for this material. A full buffer doubles, e.g. 256
 				// to 512, keeping what is already written.
 				int count2 = perMaterialDatas[materialType].Count;
