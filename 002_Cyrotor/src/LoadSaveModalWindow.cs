@@ -75,6 +75,8 @@ public class LoadSaveModalWindow : GuiModalWindow
 
     private char[] invalidFilenameChars;
 
+    private string overwriteSaveTitle;
+
     private IEndTurnService privateEndTurnService;
 
     /// <summary>
@@ -432,6 +434,7 @@ public class LoadSaveModalWindow : GuiModalWindow
         }
         if (!confirmed && gameSaveDescriptor != null)
         {
+            this.overwriteSaveTitle = saveTitle;
             Gui.GuiService.ShowMessage(Gui.Localize("%LoadSaveConfirmOverwriteDescription", new object[]
             {
                 Gui.Localize(saveTitle)
@@ -662,8 +665,8 @@ public class LoadSaveModalWindow : GuiModalWindow
     {
         if (e.Result == MessageBoxResult.Ok)
         {
-            // confirmed set to true skips the overwrite prompt. The title comes from the field.
-            this.SaveGame(this.SaveNameTextField.Label.Text, true);
+            // confirmed set to true skips the overwrite prompt. The title is the one that was checked.
+            this.SaveGame(this.overwriteSaveTitle, true);
         }
     }
 
