@@ -159,6 +159,6 @@ public class LockInGarrisonShipAction : ShipAction
             eventService.Notify(new EventShipLockedInGarrisonRecovered(this.Ship.Empire, this.Ship, garrison));
         }
 
-        base.ClientFinalize();
+        base.ClientTerminate();
     }
 }
