@@ -600,6 +600,7 @@ public class MainMenuScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
 		if (lastSave == null)
 		{
 			Gui.LogWarning("No save found");
+			this.AgeTransform.Enable = true;
 			return;
 		}
 		IGameSerializationService service = Services.GetService<IGameSerializationService>();
