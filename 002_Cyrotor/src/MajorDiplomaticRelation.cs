@@ -93,7 +93,7 @@ public class MajorDiplomaticRelation : DiplomaticRelation
                     if (!contextualDiplomacyService.IsTermCoolingDown(contextualDiplomaticTermDefinition.Name, ownerEmpire, otherEmpire, contextGuid))
                     {
                         // The GUID is stored as ulong.
-                        availableContextualTerms.Add(new ContextualTermWithContext(contextualDiplomaticTermDefinition, (ulong)contextGuid, availableDynamicContext));
+                        availableContextualTerms.Add(new ContextualTermWithContext(contextualDiplomaticTermDefinition, (ulong)contextGuid, new List<ContextualDiplomaticTermDynamicEffectContext>(availableDynamicContext)));
                     }
                 }
 
