@@ -76,9 +76,9 @@ public class ManpowerUpgrade : ManpowerOperation
     {
         writer.Write((string)upgradeName);
 
-        writer.Write(cost.Length);
+        writer.Write(cost == null ? 0 : cost.Length);
 
-        for (int i = 0; i < cost.Length; i++)
+        for (int i = 0; cost != null && i < cost.Length; i++)
         {
             writer.Write((string)cost[i].PropertyName);
             writer.Write(cost[i].Stock);
