@@ -118,7 +118,7 @@ public class ManpowerUpgradeDefinition : DatatableElement, ICostProvider, IPrere
         // Trivial: no availability prerequisites
         if (Prerequisites == null || Prerequisites.Length == 0)
         {
-            return ((costs == null || costs.Length == 0) ? State.AutoUnlocked : State.Available);
+            return (Costs.Length == 0 ? State.AutoUnlocked : State.Available);
         }
 
         // Evaluate availability depending on conjunctive prerequisites
