@@ -897,6 +897,11 @@ public class Marketplace : GameAncillary, ISerializable, ITradingManagementServi
     float ITradingManagementService.GetTradableResourceValue(TradableTransactionType transactionType, StaticString resourceName, int quantity)
     {
         var tradableDefinition = TradableResourceDefinition.GetTradableDefinition(resourceName);
+        if (tradableDefinition == null)
+        {
+            return 0;
+        }
+
         if (((ITradingManagementService)this).TryGetTradableByDefinitionName(tradableDefinition.Name, out var tradable) == true)
         {
             return tradable.GetValue(transactionType, quantity);
@@ -1319,6 +1324,11 @@ public class Marketplace : GameAncillary, ISerializable, ITradingManagementServi
 
         TradableCategory tradableCategory;
         var shipTradableDefinition = TradableShipDefinition.GetTradableDefinition(shipDesign.Role);
+        if (shipTradableDefinition == null)
+        {
+            return;
+        }
+
         if (((ITradingManagementService)this).TryGetTradableCategory(shipTradableDefinition.Category.Name, out tradableCategory) == false)
         {
             return;
