@@ -235,7 +235,7 @@ public class MecanimEvent : ICloneable
             }
             else
             {
-                if (this.SFXEntries.Count != other.SFXEntries.Count)
+                if (other.SFXEntries == null || this.SFXEntries.Count != other.SFXEntries.Count)
                 { 
                     return false;
                 }
@@ -261,7 +261,7 @@ public class MecanimEvent : ICloneable
             }
             else
             {
-                if (this.VFXEntries.Count != other.VFXEntries.Count)
+                if (other.VFXEntries == null || this.VFXEntries.Count != other.VFXEntries.Count)
                 {
                     return false;
                 }
@@ -287,7 +287,7 @@ public class MecanimEvent : ICloneable
                     return false;
                 }
             }
-            else if (!this.Method.StrictlyEquals(other.Method))
+            else if (other.Method == null || !this.Method.StrictlyEquals(other.Method))
             {
                 return false;
             }
@@ -345,6 +345,11 @@ public class MecanimEvent : ICloneable
         if (this.GameObjectActivation != null)
         {
             mecanimEvent.GameObjectActivation = (GameObjectActivationEntry)this.GameObjectActivation.Clone();
+        }
+
+        if (this.Condition != null)
+        {
+            mecanimEvent.Condition = (EventCondition)this.Condition.Clone();
         }
 
         return mecanimEvent;
@@ -656,7 +661,7 @@ public class MecanimEvent : ICloneable
             }
             else
             {
-                if (this.AudioEmitters.Count != other.AudioEmitters.Count)
+                if (other.AudioEmitters == null || this.AudioEmitters.Count != other.AudioEmitters.Count)
                 {
                     return false;
                 }
