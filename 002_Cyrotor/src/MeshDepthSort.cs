@@ -20,6 +20,8 @@ public class MeshDepthSort : MonoBehaviour
     [NonSerialized]
     private bool hasSortedMesh = false;
     private Mesh meshBackup = null;
+    [NonSerialized]
+    private Mesh sortedMeshCopy = null;
     private IMeshProvider meshProvider;
     private Vector3 axis;
     private bool useMaterialDebug = false;
@@ -104,6 +106,10 @@ public class MeshDepthSort : MonoBehaviour
 
         this.MeshProvider.SetMesh(sortedMesh);
         this.hasSortedMesh = true;
+        var previousSortedMesh = this.sortedMeshCopy;
+        this.sortedMeshCopy = sortedMesh;
+        if (previousSortedMesh != null && previousSortedMesh != sortedMesh)
+            UnityEngine.Object.Destroy(previousSortedMesh);
     }
 
     public void RestoreBackupMesh()
