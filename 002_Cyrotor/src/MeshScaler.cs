@@ -20,7 +20,7 @@ public class MeshScaler : MonoBehaviour {
 
 	void Reset(){
 		meshFilter = GetComponent<MeshFilter>();
-		originalMesh = meshFilter.mesh;
+		originalMesh = meshFilter.sharedMesh;
 	}
 	
 	/// <summary>
