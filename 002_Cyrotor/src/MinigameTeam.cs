@@ -284,7 +284,7 @@ public class MinigameTeam : ISerializable
 		for (int objectiveIndex = 0; objectiveIndex < this.minigame.Objectives.Length; objectiveIndex++)
 		{
 			MinigameObjective objective = this.minigame.Objectives[objectiveIndex];
-			potentialSpawnPositions.Remove(objective.GameNode);
+			potentialSpawnPositions.RemoveAll(node => EqualityComparer<GameNode>.Default.Equals(node, objective.GameNode));
 		}
 		return potentialSpawnPositions;
 	}
