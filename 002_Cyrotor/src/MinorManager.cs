@@ -288,7 +288,12 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                     // then stamped with the current state name.
                     if (!(fleet.EmpireStateAtCreation == name))
                     {
-                        minorData.PickedMission = this.PickMission(minorEmpire, minorData, null);
+                        MinorFleetMissionData minorFleetMissionData = this.PickMission(minorEmpire, minorData, null);
+                        if (minorFleetMissionData == null)
+                        {
+                            continue;
+                        }
+                        minorData.PickedMission = minorFleetMissionData;
                         // Retrofitting never adds ships. Example: 5 needed designs and a fleet of
                         // 3 use the first 3 names.
                         int num = Math.Min(minorData.PickedMission.NeededShips.Length, fleet.ShipsCount);
