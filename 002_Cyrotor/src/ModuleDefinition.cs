@@ -387,9 +387,13 @@ public abstract class ModuleDefinition : UnlockDatatableElement, ICostProvider, 
                 {
                     for (int i = 0; i < this.SlaveModuleDefinitions.Length; i++)
                     {
-                        // The slave module must resolve here. Its descriptors are copied into a
-                        // new group when the list is built.
-                        categorizedSimulationDescriptorsToDisplay.Add(new DescriptorEffectProviderWithCategory(this.SlaveModuleDefinitions[i].CategoryForSimulationDescriptors, this.SlaveModuleDefinitions[i].ModuleDefinition.GetDescriptors()));
+                        // A slave module that does not resolve here is skipped. Its descriptors are
+                        // copied into a new group when the list is built.
+                        ModuleDefinition slaveModule = this.SlaveModuleDefinitions[i].ModuleDefinition;
+                        if (slaveModule != null)
+                        {
+                            categorizedSimulationDescriptorsToDisplay.Add(new DescriptorEffectProviderWithCategory(this.SlaveModuleDefinitions[i].CategoryForSimulationDescriptors, slaveModule.GetDescriptors()));
+                        }
                     }
                 }
             }
