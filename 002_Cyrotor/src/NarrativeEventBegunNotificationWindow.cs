@@ -107,6 +107,8 @@ public class NarrativeEventBegunNotificationWindow : NotificationWindow
 			else
 			{
 				NotificationNarrativeEventBegun.ChoiceState = NotificationNarrativeEventBegun.ChoiceProcessingState.NotChosen;
+				ChoiceTable.Enable = true;
+				ValidateButton.Enable = currentChosenObjectiveSetIndex >= 0;
 			}
 		}
 	}
