@@ -57,6 +57,10 @@ public static class NetDump
 			public object GetValue(object target)
 			{
 				object value = GetMember(target);
+				if (value == null)
+				{
+					return null;
+				}
 
 				// Looked up on the runtime type of the member's value, so overrides are found; a
 				// missing method throws during serialization.
