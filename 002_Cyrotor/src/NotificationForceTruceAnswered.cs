@@ -245,7 +245,7 @@ public class NotificationForceTruceAnswered : GuiNotification
         {
             return Gui.Localize("%NotificationForceTruceAnsweredDescriptionRefused", new object[]
             {
-                DepartmentOfTheTreasury.GetForceTruceRefusalCost(this.privateEmpireWhichAnswered)
+                DepartmentOfTheTreasury.GetForceTruceRefusalCost(this.EmpireWhichAnswered)
             });
         }
 
