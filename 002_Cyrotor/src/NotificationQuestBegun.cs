@@ -105,7 +105,7 @@ public class NotificationQuestBegun : NotificationQuest
 		{
 			return false;
 		}
-		if (quest.QuestDefinition.Name == QuestDefinition.CategoryDeed || quest.QuestDefinition.Hidden)
+		if (quest.QuestDefinition.Category == QuestDefinition.CategoryDeed || quest.QuestDefinition.Hidden)
 		{
 			return false;
 		}
