@@ -63,7 +63,7 @@ public class NotificationQuestCompleted : NotificationQuest
 		{
 			return false;
 		}
-		if (eventQuestCompleted.Quest.QuestDefinition.Name == QuestDefinition.CategoryDeed || eventQuestCompleted.Quest.QuestDefinition.Hidden)
+		if (eventQuestCompleted.Quest.QuestDefinition.Category == QuestDefinition.CategoryDeed || eventQuestCompleted.Quest.QuestDefinition.Hidden)
 		{
 			return false;
 		}
