@@ -173,7 +173,8 @@ public class OptionKeyMappingItem : OptionItem
 				// this option takes it.
 				if (inputBinding.PrimaryKeyCombination.Equals(newPrimaryKeyCombination) || inputBinding.PrimaryKeyCombination.Equals(newSecondaryKeyCombination))
 				{
-					optionWithKeyAlreadyBinded.Value = new InputBinding(inputBinding.InputAction, KeyCombination.None, inputBinding.SecondaryKeyCombination);
+					inputBinding = new InputBinding(inputBinding.InputAction, KeyCombination.None, inputBinding.SecondaryKeyCombination);
+					optionWithKeyAlreadyBinded.Value = inputBinding;
 				}
 				if (inputBinding.SecondaryKeyCombination.Equals(newPrimaryKeyCombination) || inputBinding.SecondaryKeyCombination.Equals(newSecondaryKeyCombination))
 				{

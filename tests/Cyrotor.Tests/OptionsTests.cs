@@ -90,6 +90,31 @@ namespace Cyrotor.Tests
 			}
 		}
 
+		[Fact]
+		public void AKeyTakenFromAnotherActionLeavesThatAction()
+		{
+			var f1 = new KeyCombination(new List<KeyCode> { KeyCode.F1 });
+			using (new Definitions.ProgramRun())
+			{
+				// F1, the empire screen's key, pressed in the end turn's binding field; the player confirms taking it.
+				OptionsModalWindow window = OpenOptions();
+				window.OpenCategory("Controls");
+				OptionKeyMappingItem endTurn = Item<OptionKeyMappingItem>(window, "InputBindingsEndTurn");
+				endTurn.SendMessage("OnGainFocusCb", endTurn.PrimaryKeyBindingField.gameObject);
+				endTurn.PrimaryKeyBindingField.KeyCombination = f1;
+				endTurn.SendMessage("OnLoseFocusCb", endTurn.PrimaryKeyBindingField.gameObject);
+				MessageBoxWindow messageBox = Services.GetService<IGuiService>().GetWindow<MessageBoxWindow>();
+				int frames = 0;
+				PlayerLoop.Run(() => messageBox.Visible || ++frames > MaximumFrames);
+				messageBox.SendMessage("OnValidateCb");
+
+				IInputOptionsService input = Services.GetService<IInputOptionsService>();
+				Assert.Equal(f1, input.InputBindingsEndTurn.PrimaryKeyCombination);
+				Assert.Equal(KeyCombination.None, input.InputBindingsEmpireScreen.PrimaryKeyCombination);
+				Assert.Equal(KeyCombination.None, input.InputBindingsEmpireScreen.SecondaryKeyCombination);
+			}
+		}
+
 		// The main menu's Settings entry, once the main menu shows its entries and the out-game view's scene has loaded: the options
 		// window, shown.
 		static OptionsModalWindow OpenOptions()
