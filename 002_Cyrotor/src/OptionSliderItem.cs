@@ -66,7 +66,7 @@ public class OptionSliderItem : OptionItem
 		// Cursor offset as a fraction of the container width: cursor 150, x 100 and width 200 give
 		// 0.25.
 		float ratio = (AgeManager.Instance.Cursor.x - renderedPosition.x) / renderedPosition.width;
-		Slider.CurrentValue = ratio * (Slider.MaxValue - Slider.MinValue);
+		Slider.CurrentValue = Slider.MinValue + ratio * (Slider.MaxValue - Slider.MinValue);
 		AgeMouseEventData ageMouseEventData = new AgeMouseEventData();
 		// Simulates enter and press on the slider so that a drag can continue from this click.
 		Slider.MouseEnter(AgeManager.Instance.Cursor);
