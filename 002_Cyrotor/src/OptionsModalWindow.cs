@@ -226,9 +226,9 @@ public class OptionsModalWindow : GuiModalWindow
         if (this.tabPanels != null) {
             foreach (KeyValuePair<string, OptionsTabPanel> keyValue in this.tabPanels) {
                 keyValue.Value.Unload();
-                // Destroy removes the OptionsTabPanel component that owns the panel. Its own
+                // Destroy removes the game object that holds the OptionsTabPanel component. Its own
                 // Unload runs first so it can release what it loaded.
-                UnityObject.Destroy(keyValue.Value);
+                UnityObject.Destroy(keyValue.Value.gameObject);
             }
             this.tabPanels.Clear();
             this.tabPanels = null;
