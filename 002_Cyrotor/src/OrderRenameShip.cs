@@ -6,7 +6,7 @@ public class OrderRenameShip : Order
 {
 	public static StaticString AuthenticationPath = (StaticString)"DepartmentOfDefense/OrderRenameShip";
 
-	public override StaticString Path => OrderRenameStarSystem.AuthenticationPath;
+	public override StaticString Path => OrderRenameShip.AuthenticationPath;
 
 	[Flow(Control.Write)]
 	public GameEntityGUID ShipGUID { get; set; }
