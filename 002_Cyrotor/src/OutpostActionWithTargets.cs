@@ -161,9 +161,9 @@ public class OutpostActionWithTargets : OutpostAction
                         colonizedStarSystem = colonizedStarSystem2;
                     }
                 }
-                // While a target is held, a different best outpost yields no target. The old
-                // target is dropped now, and the new one is taken on the next refresh.
-                if (colonizedStarSystem != null && (this.Targets.Length == 0 || this.Targets[0] == colonizedStarSystem))
+                // The best outpost becomes the target. A different old target is dropped and
+                // the new one is taken in the same refresh.
+                if (colonizedStarSystem != null)
                 {
                     array = new ColonizedStarSystem[]
 					{
@@ -183,9 +183,17 @@ public class OutpostActionWithTargets : OutpostAction
         for (int j = 0; j < this.Targets.Length; j++)
         {
             ColonizedStarSystem oldTarget = this.Targets[j];
-            // Destroyed old targets are skipped without unsubscribing or removing descriptors.
+            // Destroyed old targets are skipped without unsubscribing or removing their target
+            // descriptors, but their share of self descriptors is removed from this system.
             if (oldTarget.Destroyed)
             {
+                if (this.OutpostActionWithTargetsDefinition.SelfDescriptors != null && this.OutpostActionWithTargetsDefinition.ApplySelfDescriptorsOncePerTarget && !this.ColonizedStarSystem.Destroyed)
+                {
+                    for (int l = 0; l < this.OutpostActionWithTargetsDefinition.SelfDescriptors.Length; l++)
+                    {
+                        this.ColonizedStarSystem.RemoveDescriptor(this.OutpostActionWithTargetsDefinition.SelfDescriptors[l]);
+                    }
+                }
                 continue;
             }
             if (Array.Exists<ColonizedStarSystem>(array, delegate (ColonizedStarSystem target)
