@@ -43,6 +43,7 @@ public class PanelFeatureAdditionalGarrisons : GuiPanelFeature
         if(garrisonsListProvider.Garrisons.Count <= 5)
         {
             AgeTransform.Visible = false;
+            return;
         }
         // Eight garrisons give 3 and use the plural key. Six give 1 and use the singular key.
         int AdditionalGarrisonsCount = garrisonsListProvider.Garrisons.Count - 5;
