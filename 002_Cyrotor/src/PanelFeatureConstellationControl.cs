@@ -47,6 +47,8 @@ public class PanelFeatureConstellationControl : GuiPanelFeature
 			var temp = guiConstellation.ConstellationStatus.ColonyBonusSimulationDescriptors;
 			if (temp.Length > 0)
 			{
+				this.ConstellationBonusLabel.Visible = true;
+				this.ConstellationEffectMapper.AgeTransform.Visible = true;
 				this.ConstellationEffectMapper.LoadEffects(guiConstellation.ConstellationStatus.GetEffectsDescription(), true, false, true);
 				// Bonus lines use the variable-label color when the constellation has an owner,
 				// and the non-interactive text color when it has none.
