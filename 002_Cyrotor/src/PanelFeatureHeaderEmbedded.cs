@@ -64,7 +64,8 @@ public class PanelFeatureHeaderEmbedded : GuiPanelFeature
           IUnlockAestheticsProvider unlockAestheticsProvider = this.target as IUnlockAestheticsProvider;
           if (unlockAestheticsProvider != null)
           {
-            this.SubcategoryArc.TintColor = unlockAestheticsProvider.SubCategoryColor;
+            if ((UnityEngine.Object) this.SubcategoryArc != (UnityEngine.Object) null)
+              this.SubcategoryArc.TintColor = unlockAestheticsProvider.SubCategoryColor;
             this.CategoryIcon.Texture = (Texture) unlockAestheticsProvider.CategoryIcon;
             this.CategoryIcon.TintColor = unlockAestheticsProvider.CategoryColor;
           }
