@@ -11,7 +11,7 @@ public class PanelFeatureOwnership : GuiPanelFeature
 			this.FailAndHide("{0} is expecting a IOwnershipsProvider. Got a {1} instead.", new object[]
 			{
 				base.GetType(), 
-				target.GetType()
+				(target != null) ? target.GetType().ToString() : "null"
 			});
 			return;
 		}
