@@ -42,6 +42,7 @@ public class PanelFeaturePoliticsExperiencePrerequisite : GuiPanelFeature
         {
           if (prerequisiteProvider.Prerequisites == null)
           {
+            this.PoliticsExperienceValue.Text = string.Empty;
             this.AgeTransform.Visible = false;
           }
           else
