@@ -15,7 +15,7 @@ public class PanelFeaturePopulationCollectionBonus : GuiPanelFeature
     IPopulationCollectionBonusProvider bonusProvider = target as IPopulationCollectionBonusProvider;
     if (bonusProvider == null)
     {
-      FailAndHide("PanelFeaturePopulationCollectionBonus expects target of type IPopulationCollectionBonusProvider. Got {0}", new object[1] { target.GetType() });
+      FailAndHide("PanelFeaturePopulationCollectionBonus expects target of type IPopulationCollectionBonusProvider. Got {0}", new object[1] { target == null ? null : target.GetType() });
     }
     else
     {
