@@ -13,7 +13,7 @@ public class PanelFeatureRemainingTurnsNodeRooting : PanelFeatureRemainingTurns
         base.Bind(content, target, context);
         GuiEntityActionToggle guiEntityActionToggle = target as GuiEntityActionToggle;
         // When toggled the section shows remaining turns, otherwise the total duration.
-        this.TitleLabel.Text = (guiEntityActionToggle.IsToggled ? "%PanelFeatureRemainingTurnsTitle" : "%PanelFeatureDurationTitle");
+        this.TitleLabel.Text = (guiEntityActionToggle != null && guiEntityActionToggle.IsToggled ? "%PanelFeatureRemainingTurnsTitle" : "%PanelFeatureDurationTitle");
     }
 
     protected override int GetRemainingTurns(string content, object target, object context)
