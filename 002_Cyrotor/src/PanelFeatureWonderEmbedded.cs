@@ -15,7 +15,7 @@ public class PanelFeatureWonderEmbedded : GuiPanelFeatureContainer
         var wonderProvider = target as IWonderProvider;
         if (wonderProvider == null)
         {
-            this.FailAndHide("PanelFeatureDeed expects IDeedProvider as target. Got {0}", target.GetType());
+            this.FailAndHide("PanelFeatureDeed expects IDeedProvider as target. Got {0}", (target != null) ? target.GetType() : null);
             return;
         }
 
