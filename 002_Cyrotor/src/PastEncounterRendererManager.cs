@@ -118,6 +118,7 @@ public class PastEncounterRendererManager : GalaxyViewTechniqueAncillary, IPastE
 		else
 		{
 			pastEncounterMaterialCopy = new Material(pastEncounterMaterial);
+			pastEncounterMaterialCopy.SetBuffer(PastEncounterBufferMaterialName, pastEncounterDatasCB);
 		}
 		pastEncounterMaterialPropertyBlock = new MaterialPropertyBlock();
 		// Keeps the service from being added twice across reloads.
