@@ -232,6 +232,7 @@ public class PathfindingAStar
 							{
 								float num2 = cost;
 								bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
+								currentMovementPoints = node3.CurrentMovementPoints;
 								// Entering a non-dockable node with no more points than the leg
 								// costs adds the remaining points as a waiting penalty, and travel
 								// continues on a full refill. Example: 2 points left, leg cost 3,
@@ -415,6 +416,7 @@ public class PathfindingAStar
 							{
 								float num2 = cost;
 								bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
+								currentMovementPoints = node3.CurrentMovementPoints;
 								if (!flag2 && this.pathfindingContext.CurrentMovementPoints <= num2)
 								{
 									num2 += this.pathfindingContext.CurrentMovementPoints;
@@ -571,6 +573,7 @@ public class PathfindingAStar
 							{
 								float num2 = cost;
 								bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
+								currentMovementPoints = node3.CurrentMovementPoints;
 								if (!flag2 && this.pathfindingContext.CurrentMovementPoints <= num2)
 								{
 									num2 += this.pathfindingContext.CurrentMovementPoints;
@@ -721,6 +724,7 @@ public class PathfindingAStar
 							{
 								float num2 = cost;
 								bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
+								currentMovementPoints = node3.CurrentMovementPoints;
 								if (!flag2 && this.pathfindingContext.CurrentMovementPoints <= num2)
 								{
 									num2 += this.pathfindingContext.CurrentMovementPoints;
@@ -863,6 +867,7 @@ public class PathfindingAStar
 								{
 									float num2 = cost;
 									bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
+									currentMovementPoints = node3.CurrentMovementPoints;
 									if (!flag2 && this.pathfindingContext.CurrentMovementPoints <= num2)
 									{
 										num2 += this.pathfindingContext.CurrentMovementPoints;
@@ -1044,6 +1049,7 @@ public class PathfindingAStar
 							{
 								float num2 = cost;
 								bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
+								currentMovementPoints = node3.CurrentMovementPoints;
 								if (!flag2 && this.pathfindingContext.CurrentMovementPoints <= num2)
 								{
 									num2 += this.pathfindingContext.CurrentMovementPoints;
