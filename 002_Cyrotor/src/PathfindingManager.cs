@@ -61,6 +61,8 @@ public class PathfindingManager : GameAncillary, IPathfindingService
 
 		Game.AssertNotNull(this.isGalaxyPathValidPathfindingDataCache);
 
+		lock (this.padlock)
+		{
 		// Works on a copy so the movement-point deductions below leave galaxyPath.Data unchanged.
 		this.isGalaxyPathValidPathfindingDataCache.Copy(galaxyPath.Data);
 
@@ -100,6 +102,7 @@ public class PathfindingManager : GameAncillary, IPathfindingService
 		}
 
 		return true;
+		}
 	}
 	
 	public bool IsNodeDockable(PathfindingData pathfindingData, NodePosition nodePosition, PathfindingRequestSettings settings)
@@ -189,7 +192,7 @@ public class PathfindingManager : GameAncillary, IPathfindingService
 		// as absent, and then the goal itself must have been explored.
 		if ((settings.Flags & PathfindingFlags.IgnoreVision) != PathfindingFlags.IgnoreVision)
 		{
-			if (startNode.Exploration[pathfindingData.EmpireIndex] == EntityExploration.State.Unexplored)
+			if (pathfindingData.EmpireIndex >= 0 && startNode.Exploration[pathfindingData.EmpireIndex] == EntityExploration.State.Unexplored)
 			{
 				return PathfindingManager.InfiniteTransitionCost;
 			}
@@ -429,7 +432,7 @@ public class PathfindingManager : GameAncillary, IPathfindingService
 			{
 				var owner = startNode.Roots.Owner;
 
-				if (startNode.Roots.IsRootFriendWith(this.Game.Empires[pathfindingData.EmpireIndex]))
+				if (pathfindingData.EmpireIndex >= 0 && pathfindingData.EmpireIndex < this.Game.Empires.Length && startNode.Roots.IsRootFriendWith(this.Game.Empires[pathfindingData.EmpireIndex]))
 				{
 					cost *= owner.GetPropertyValue(SimulationProperties.Empire.FriendlyRootLaneCostMultiplier);
 				}
