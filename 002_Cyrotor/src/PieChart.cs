@@ -90,7 +90,7 @@ public class PieChart : Cyrotor.Unity.Framework.Behaviour
 	{
 		// Rebuilding only on changed content keeps the start animation from replaying on identical
 		// data.
-		if (!IsContentDifferent(values, icons, colors))
+		if (PieChart3D == null || !IsContentDifferent(values, icons, colors))
 		{
 			return;
 		}
