@@ -245,6 +245,11 @@ public class PirateDiplomacyModalWindow : GuiModalWindow
         // affinity name.
         audioModulesService.SendEventToAudioModules(Audio.ModuleEvents.DialogueLoad, PirateAffinityName);
 
+        if (this.piratePortraitLipSync == null)
+        {
+            return;
+        }
+
         try
         {
             // The numeric power level is cast straight to an attitude value. If reading it throws,
