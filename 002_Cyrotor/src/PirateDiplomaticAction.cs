@@ -124,7 +124,7 @@ public class PirateDiplomaticAction : EmpireAction
         // follows so dependent values update.
         if (!StaticString.IsNullOrEmpty(definition.IncrementProperty))
         {
-            float value = this.PirateEmpire.GetPropertyValue(definition.IncrementProperty);
+            float value = this.PirateEmpire.GetPropertyBaseValue(definition.IncrementProperty);
             this.PirateEmpire.SetPropertyBaseValue(definition.IncrementProperty, value + 1.0f);
             this.PirateEmpire.Refresh();
         }
