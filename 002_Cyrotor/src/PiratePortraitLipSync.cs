@@ -85,15 +85,12 @@ public class PiratePortraitLipSync : PortraitLipSync
     {
         List<StaticString> fullDialogueEventNameList = new List<StaticString>();
 
-        if (!Input.GetKey(KeyCode.A) && this.attitude != PirateAttitudeType.Unset)
+        if (this.attitude != PirateAttitudeType.Unset)
         {
             fullDialogueEventNameList.Add(FormatDialogueArgument(ToWwiseFormat(this.attitude.ToString())));
         }
 
-        if (!Input.GetKey(KeyCode.D))
-        {
-            fullDialogueEventNameList.Add(FormatDialogueArgument(ToWwiseFormat(dialogueType.ToString())));
-        }
+        fullDialogueEventNameList.Add(FormatDialogueArgument(ToWwiseFormat(dialogueType.ToString())));
 
         return fullDialogueEventNameList.ToArray();
     }
