@@ -25,7 +25,7 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
     public static readonly int AverageRelationPoints = 0;
     public static readonly int MaximumRelationPoints = 100;
 
-    private static readonly string MinimumDistanceToSystemsRegistryKey = "Gameplay/Pirates/MaximumSpawnDistanceToSystems";
+    private static readonly string MinimumDistanceToSystemsRegistryKey = "Gameplay/Pirates/MinimumSpawnDistanceToSystems";
 
     private static readonly string MaximumDistanceToSystemsRegistryKey = "Gameplay/Pirates/MaximumSpawnDistanceToSystems";
 
@@ -1875,7 +1875,7 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
 
             // Check if the node is too far
             float sqrDistance = GalaxyPosition.SqrDistance(candidate.GalaxyPosition, gameNode.GalaxyPosition);
-            if (sqrDistance > maximumDistance)
+            if (sqrDistance > maximumDistance * maximumDistance)
             {
                 continue;
             }
