@@ -227,10 +227,11 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
         {
             if (this.colonizedPlanet != value)
             {
+                ColonizedPlanet previousColonizedPlanet = this.colonizedPlanet;
                 this.colonizedPlanet = value;
                 if (this.OnColonizedPlanetChanged != null)
                 {
-                    this.OnColonizedPlanetChanged(this, new ColonizedPlanetChangedArgs(this.colonizedPlanet, value));
+                    this.OnColonizedPlanetChanged(this, new ColonizedPlanetChangedArgs(previousColonizedPlanet, value));
                 }
             }
         }
