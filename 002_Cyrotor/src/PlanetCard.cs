@@ -222,7 +222,7 @@ public class PlanetCard : GuiBehaviour
 		this.client = client;
 		this.EndTurnService = Services.GetService<IEndTurnService>();
 		this.FidsiEnumerator.LoadPlanet(this.Planet, base.AgeTransform, AgeTooltipAnchorMode.Free_CustomLocalPoints);
-		// The choice between the score table and the FIDSI enumerator is made once here.
+		// The initial choice between the score table and the FIDSI enumerator is made here.
 		// RefreshFidsi later picks its branch from ColonizedPlanet instead.
 		if (this.Planet.IsColonized)
 		{
@@ -754,6 +754,8 @@ public class PlanetCard : GuiBehaviour
 	{
 		if (this.ColonizedPlanet != null)
 		{
+			this.FidsiScoreTable.Visible = false;
+			this.FidsiEnumerator.AgeTransform.Visible = true;
 			this.FidsiEnumerator.Refresh(this.ColonizedPlanet);
 			this.FidsiEnumerator.FidsiGroup.ArrangeChildren(false);
 			return;
