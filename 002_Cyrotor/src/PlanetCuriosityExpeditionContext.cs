@@ -128,9 +128,9 @@ public class PlanetCuriosityExpeditionContext : ISerializableConstructibleContex
 
     public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
     {
-        // The curiosity GUID comes from the field, which the setter keeps current, while the
-        // system GUID prefers the live entity.
-        this.curiosityGuid = serializer.SerializeAttribute<GameEntityGUID>("CuriosityGUID", this.curiosityGuid);
+        // The curiosity GUID and the system GUID both prefer the live entity, falling back to
+        // the field.
+        this.curiosityGuid = serializer.SerializeAttribute<GameEntityGUID>("CuriosityGUID", this.Curiosity != null ? this.Curiosity.GUID : this.curiosityGuid);
         this.colonizedStarSystemGuid = serializer.SerializeAttribute<GameEntityGUID>("SystemGUID", this.ColonizedStarSystem != null ? this.ColonizedStarSystem.GUID : this.colonizedStarSystemGuid);
     }
 
