@@ -367,6 +367,7 @@ public class PlanetLabel_PlanetOverview : PlanetLabel
 
 	private void RefreshFidsScores()
 	{
+		this.delay = 0f;
 		for (int i = 0; i < fidsiProperties.Count; i++)
 		{
 			float value = this.Planet.SimulationObject.GetPropertyValue(fidsiProperties[i].Name);
