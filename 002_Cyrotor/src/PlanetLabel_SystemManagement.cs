@@ -887,6 +887,8 @@ public class PlanetLabel_SystemManagement : PlanetLabel, IDragDropTarget
 
         ReduceAnomalyButton.Visible = true;
 
+        this.failureInfos.Clear();
+
         // get the list of anomaly reduction construction
         IEnumerable<IConstructible> constructibles = departmentOfIndustry.GetConstructibles(ColonizedPlanet, new StaticString[] { AnomalyReductionDefinition.ReadOnlyCategory }, ConstructionFlags.DiscardAsArray);
 
