@@ -61,7 +61,7 @@ public class PlanetLabel_SystemManagementScanView : PlanetLabel
 		{
 			ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(PlanetLabel_SystemManagementScanView.PlanetFidsiProperties[i]);
 			fidsiMiniatures[i].Symbol.Image = Gui.GetTexture(extendedGuiElement, Gui.ImageSize.Small, null);
-			fidsiMiniatures[i].Symbol.TintColor = extendedGuiElement.Color;
+			fidsiMiniatures[i].Symbol.TintColor = ((extendedGuiElement != null) ? extendedGuiElement.Color : Color.gray);
 			StarSystemManagementScanViewFidsiSector starSystemManagementScanViewFidsiSector = fidsiSectors[i];
 			starSystemManagementScanViewFidsiSector.Color = ((extendedGuiElement != null) ? extendedGuiElement.Color : Color.gray);
 			starSystemManagementScanViewFidsiSector.MinRadius = 0f;
