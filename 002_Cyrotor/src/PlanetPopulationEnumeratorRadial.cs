@@ -146,7 +146,7 @@ using UnityEngine;
         {
             // The arc shows only for systems in Colony state that are not an ExploitedStarSystem.
             bool flag = this.ColonizedPlanet != null && this.ColonizedPlanet.ColonizedStarSystem is ExploitedStarSystem;
-            bool flag2 = this.ColonizedPlanet != null && this.ColonizedPlanet.ColonizedStarSystem.State == StarSystemState.Colony;
+            bool flag2 = this.ColonizedPlanet != null && this.ColonizedPlanet.ColonizedStarSystem != null && this.ColonizedPlanet.ColonizedStarSystem.State == StarSystemState.Colony;
             if (this.OverPopulationSector != null)
             {
                 this.OverPopulationSector.AgeTransform.Visible = (this.ColonizedPlanet != null && flag2 && !flag);
