@@ -317,7 +317,7 @@ public class PlanetoidRenderer : AbstractPlanetoidRenderer
 								baseMaterial = PlanetoidRendererService.GetMaterialFromQualityLevel(MaterialTypeIndex, qualityLevel, anomalyOptionMask);
 							}
 							Color baseColor = baseMaterial.GetColor(targetPropertyId);
-							anomalyColor = Color.Lerp(baseColor, anomalyColor, anomalyStrength);
+							anomalyColor = Color.Lerp(baseColor, anomalySourceMaterial.GetColor(sourcePropertyId), anomalyStrength);
 						}
 						else if (actionType == PlanetoidAnomaly.ActionType.Replicate)
 						{
@@ -347,7 +347,7 @@ public class PlanetoidRenderer : AbstractPlanetoidRenderer
 								baseMaterial = PlanetoidRendererService.GetMaterialFromQualityLevel(MaterialTypeIndex, qualityLevel, anomalyOptionMask);
 							}
 							float baseFloat = baseMaterial.GetFloat(targetPropertyId);
-							anomalyFloat = (1.0f - anomalyStrength) * baseFloat + anomalyStrength * anomalyFloat;
+							anomalyFloat = (1.0f - anomalyStrength) * baseFloat + anomalyStrength * anomalySourceMaterial.GetFloat(sourcePropertyId);
 						}
 						else if (actionType == PlanetoidAnomaly.ActionType.Replicate)
 						{
@@ -403,7 +403,7 @@ public class PlanetoidRenderer : AbstractPlanetoidRenderer
 								baseMaterial = PlanetoidRendererService.GetMaterialFromQualityLevel(MaterialTypeIndex, qualityLevel, anomalyOptionMask);
 							}
 							Vector4 baseVector = baseMaterial.GetVector(targetPropertyId);
-							anomalyVector = Vector4.Lerp(baseVector, anomalyVector, anomalyStrength);
+							anomalyVector = Vector4.Lerp(baseVector, anomalySourceMaterial.GetVector(sourcePropertyId), anomalyStrength);
 						}
 						else if (actionType == PlanetoidAnomaly.ActionType.Replicate)
 						{
