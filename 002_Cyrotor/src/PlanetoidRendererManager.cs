@@ -134,10 +134,12 @@ public class PlanetoidRendererManager : GalaxyViewTechniqueAncillary, IPlanetoid
     public Texture Texture;
     public int RefCount;
     public int FrameIndex;
+    public int Texels;
 
     public RefCountedTexture(Texture texture)
     {
       Texture = texture;
+      Texels = texture.width * texture.height;
       RefCount = 0;
       FrameIndex = 0;
     }
@@ -226,10 +228,10 @@ public class PlanetoidRendererManager : GalaxyViewTechniqueAncillary, IPlanetoid
     if (releasedTexture != null)
     {
       Texture texture = releasedTexture.Texture;
+      memoryUsedInTexels -= releasedTexture.Texels;
+      var b = textureRefCounts.Remove(releasedTexture.InstanceId);
       if (texture != null)
       {
-        memoryUsedInTexels -= texture.width * texture.height;
-        var b = textureRefCounts.Remove(releasedTexture.InstanceId);
         Resources.UnloadAsset(texture);
       }
       return true;
