@@ -49,7 +49,7 @@ public abstract class PlayerHelper
             {
                 player.State = PlayerState.PlayingButInEncounter;
             }
-            else
+            else if (player.State == PlayerState.Ready)
             {
                 player.State = PlayerState.ReadyButInEncounter;
             }
