@@ -156,7 +156,7 @@ public class PoliticalEventsPopulationPanel : GuiPanel
             else
             {
                 this.PopulationGuiTable.AgeTransform.Visible = true;
-
+                this.PopulationGuiTable.Refresh(this.politicsInfoByPopulationObjectList, null, null);
             }
         }
 
