@@ -61,11 +61,11 @@ public class PopulationActiveAspiration : IDisposable, ISerializable
 	}
 
 	/// <summary>
-	/// Always applies the unfulfilled set, which matches the false state set by the constructor.
+	/// Applies the set that matches the current state.
 	/// </summary>
 	public void InitAspirationEffects(bool autoRefresh = false)
 	{
-		ApplyAspirationEffects(AspirationDefinition.UnfulfilledEffects);
+		ApplyAspirationEffects(IsAspirationFulfilled ? AspirationDefinition.FulfilledEffects : AspirationDefinition.UnfulfilledEffects);
 		if (autoRefresh)
 		{
 			Population.Refresh(false);
