@@ -113,6 +113,7 @@ public class PopulationActivePolitics : ISerializable
         {
             // Direct application to Score
             this.Score = this.TargetedScore;
+            NotifyPoliticalScorechanged();
             return;
         }
 
