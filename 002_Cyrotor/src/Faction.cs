@@ -3,6 +3,7 @@ using System.Xml.Serialization;
 
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using Cyrotor;
 using Cyrotor.Unity.Framework;
@@ -273,7 +274,7 @@ public abstract class Faction : DatatableElement, ISerializable, IDescriptorEffe
 				{
 					FactionTraitStartingSenate.PoliticsWeight politicsWeight = faction.TraitStartingSenate.PoliticsWeights[index];
 					stringList.Add(politicsWeight.XmlSerializablePolitics);
-					stringList.Add(politicsWeight.Weight.ToString());
+					stringList.Add(politicsWeight.Weight.ToString(CultureInfo.InvariantCulture));
 				}
 			}
 		}
@@ -373,7 +374,7 @@ public abstract class Faction : DatatableElement, ISerializable, IDescriptorEffe
 				startingSenateData.PoliticsWeights = new FactionTraitStartingSenate.PoliticsWeight[int.Parse(split[i++])];
 				for (int index = 0; index < startingSenateData.PoliticsWeights.Length; ++index)
 				{
-					startingSenateData.PoliticsWeights[index] = new FactionTraitStartingSenate.PoliticsWeight((StaticString)split[i++], float.Parse(split[i++]));
+					startingSenateData.PoliticsWeights[index] = new FactionTraitStartingSenate.PoliticsWeight((StaticString)split[i++], float.Parse(split[i++], CultureInfo.InvariantCulture));
 				}
 				faction.TraitStartingSenate = startingSenateData;
 			}

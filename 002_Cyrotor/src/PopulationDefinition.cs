@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Xml.Serialization;
 using Cyrotor;
@@ -472,7 +473,7 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 			{
 				SupervisorGain supervisorGain = population.SupervisorGains[i];
 				list.Add(supervisorGain.Name);
-				list.Add(supervisorGain.Weight.ToString());
+				list.Add(supervisorGain.Weight.ToString(CultureInfo.InvariantCulture));
 				list.Add((supervisorGain.Tags != null) ? supervisorGain.ToString() : string.Empty);
 			}
 		}
@@ -483,8 +484,8 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 			{
 				PopulationPoliticsDefinition populationPoliticsDefinition = population.DefaultPolitics[j];
 				list.Add(populationPoliticsDefinition.XmlSerializablePoliticsReference);
-				list.Add(populationPoliticsDefinition.BaseScore.ToString());
-				list.Add(populationPoliticsDefinition.BaseTrend.ToString());
+				list.Add(populationPoliticsDefinition.BaseScore.ToString(CultureInfo.InvariantCulture));
+				list.Add(populationPoliticsDefinition.BaseTrend.ToString(CultureInfo.InvariantCulture));
 			}
 		}
 		list.Add(((population.XmlSerializableTraits != null) ? population.XmlSerializableTraits.Length : 0).ToString());
@@ -549,12 +550,13 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 			populationDefinition.SupervisorGains = new SupervisorGain[int.Parse(array[num++])];
 			for (int i = 0; i < populationDefinition.SupervisorGains.Length; i++)
 			{
-				populationDefinition.SupervisorGains[i] = new SupervisorGain(array[num++], float.Parse(array[num++]));
+				populationDefinition.SupervisorGains[i] = new SupervisorGain(array[num++], float.Parse(array[num++], CultureInfo.InvariantCulture));
+				num++;
 			}
 			populationDefinition.DefaultPolitics = new PopulationPoliticsDefinition[int.Parse(array[num++])];
 			for (int j = 0; j < populationDefinition.DefaultPolitics.Length; j++)
 			{
-				populationDefinition.DefaultPolitics[j] = new PopulationPoliticsDefinition(array[num++], float.Parse(array[num++]), float.Parse(array[num++]));
+				populationDefinition.DefaultPolitics[j] = new PopulationPoliticsDefinition(array[num++], float.Parse(array[num++], CultureInfo.InvariantCulture), float.Parse(array[num++], CultureInfo.InvariantCulture));
 			}
 			populationDefinition.XmlSerializableTraits = new XmlNamedReference[int.Parse(array[num++])];
 			for (int k = 0; k < populationDefinition.XmlSerializableTraits.Length; k++)
