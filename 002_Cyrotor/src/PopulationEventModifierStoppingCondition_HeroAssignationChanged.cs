@@ -33,7 +33,7 @@ public class PopulationEventModifierStoppingCondition_HeroAssignationChanged : P
 
 	public override void Unbind()
 	{
-		IHeroAssignation heroAssignation = this.context.Context as IHeroAssignation;
+		IHeroAssignation heroAssignation = (this.context == null) ? null : (this.context.Context as IHeroAssignation);
 		if (heroAssignation != null)
 		{
 			heroAssignation.AssignedHeroChanged -= this.IHeroAssignation_AssignedHeroChanged;
