@@ -30,7 +30,7 @@ public class PopulationEventModifierStoppingCondition_InfluenceStateChanged : Po
 
 	public override void Unbind()
 	{
-		ColonizedStarSystem colonizedStarSystem = this.context.Context as ColonizedStarSystem;
+		ColonizedStarSystem colonizedStarSystem = (this.context == null) ? null : (this.context.Context as ColonizedStarSystem);
 		if (colonizedStarSystem != null)
 		{
 			colonizedStarSystem.OnInfluenceStateChanged -= this.ColonizedStarSystem_OnInfluenceStateChanged;
