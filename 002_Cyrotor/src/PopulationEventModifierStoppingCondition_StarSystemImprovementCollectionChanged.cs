@@ -47,7 +47,7 @@ public class PopulationEventModifierStoppingCondition_StarSystemImprovementColle
 
 	public override void Unbind()
 	{
-		ColonizedStarSystem colonizedStarSystem = this.context.Context as ColonizedStarSystem;
+		ColonizedStarSystem colonizedStarSystem = (this.context != null) ? (this.context.Context as ColonizedStarSystem) : null;
 		if (colonizedStarSystem != null)
 		{
 			colonizedStarSystem.StarSystemImprovementCollectionChange -= this.ColonizedStarSystem_StarSystemImprovementCollectionChange;
