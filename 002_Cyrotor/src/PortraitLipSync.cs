@@ -225,6 +225,7 @@ public abstract class PortraitLipSync : MonoBehaviour, IAnimationDataProvider
             // Cooldowns start whether the sequence ended or was aborted.
             this.delayTimer = this.minimumDelayBetweenPlays;
             this.multipleIdenticalPlayTimer = this.minimumDelayBetweenIdenticalPlays;
+            this.NotifyAnimationDataChanged();
         }
     }
 }
