@@ -607,6 +607,7 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
                 this.client.StateChange -= new EventHandler<FiniteStateChangeEventArgs>(this.GameClient_StateChange);
             }
             this.client = null;
+            this.game = null;
             // Clearing the cached session and game ID makes the next game fetch its own session
             // and start without the old ID.
             this.session = null;
