@@ -70,6 +70,12 @@ public class ProceduralGeometryRenderer<T> : IProceduralGeometryRenderer
 	public void Release()
 	{
 		this.camera.RemoveCommandBuffer(this.currentCameraEvent, commandBuffer);
+		if (this.computeBuffer != null)
+		{
+			this.computeBuffer.Release();
+			this.computeBuffer = null;
+		}
+		this.commandBuffer.Release();
 	}
 
 	/// <summary>
