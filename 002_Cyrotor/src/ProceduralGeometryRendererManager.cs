@@ -100,6 +100,7 @@ public class ProceduralGeometryRendererManager : GalaxyViewTechniqueAncillary, I
         {
             pair.Value.Release();
         }
+        renderers.Clear();
         if (cameraPreRenderHookHandler != null)
         {
             cameraPreRenderHookHandler.OnPreCullHook -= PreCull;
