@@ -308,6 +308,7 @@ public class QuadRendererManager : GalaxyViewTechniqueAncillary, IQuadRendererSe
             // _OrthogonalAxis and _Size.
             quadMatrix = Matrix4x4.TRS(quad.Position, Quaternion.identity, Vector3.one);
 
+            materialPropertyBlock.Clear();
             materialPropertyBlock.SetVector(sizeMaterialPropertyId, quad.Size);
             materialPropertyBlock.SetVector(axisMaterialPropertyId, quad.Axis);
             materialPropertyBlock.SetVector(orthogonalAxisMaterialPropertyId, quad.OrthogonalAxis);
