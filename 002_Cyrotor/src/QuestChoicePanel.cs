@@ -49,9 +49,14 @@ public class QuestChoicePanel : GuiPanel
 
 	public void Bind(GuiQuest guiQuest, GameObject client = null)
 	{
-		// Rebinding clears the previous quest's state first.
+		// Rebinding clears the previous quest's state first. Another quest's selection does not
+		// carry over.
 		if (this.GuiQuest != null)
 		{
+			if (this.GuiQuest.Quest != guiQuest.Quest)
+			{
+				this.SelectedChoiceIndex = -1;
+			}
 			Unbind();
 		}
 
@@ -259,7 +264,10 @@ public class QuestChoicePanel : GuiPanel
 			{
 				ChoiceSelected(this);
 			}
-			client.SendMessage("OnObjectiveSelected", this);
+			if (client != null)
+			{
+				client.SendMessage("OnObjectiveSelected", this);
+			}
 			Gui.PlaySound(4244732026u);
 		}
 	}
