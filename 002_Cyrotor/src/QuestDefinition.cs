@@ -219,6 +219,7 @@ public class QuestDefinition : DatatableElement, ICategoryProvider
                 if (varDef.VarName == varName)
                     return varDef;
             }
+        }
 
             if (stepDefinition != null && stepDefinition.Variables != null && stepDefinition.Variables.Variables != null)
             {
@@ -239,7 +240,6 @@ public class QuestDefinition : DatatableElement, ICategoryProvider
                         return varDef;
                 }
             }
-        }
         return variableDefinition;
     }
 
@@ -289,7 +289,7 @@ public class QuestDefinition : DatatableElement, ICategoryProvider
         // A BeginTurn quest that may be checked more than once per turn needs at least one
         // limiting repetition rule. Rules that are absent count the same as rules with every field
         // at zero, so a quest with no rules at all is also reported.
-        if (Tags.Contains(TagBeginTurn) && ! SingleCheckPerTurn)
+        if (Tags != null && Tags.Contains(TagBeginTurn) && ! SingleCheckPerTurn)
         {
             bool allChecksAreAlwaysValid = true;
             if (this.CategoryRepetition != null)
