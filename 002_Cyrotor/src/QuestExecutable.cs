@@ -429,7 +429,7 @@ public class QuestExecutable : ISerializable, IQuestExecutionContext, IQuestInit
         {
             if (gameEntityRepositoryService.TryGetValue(this.contextGUID, out entity))
             {
-                this.Context = entity as Empire;
+                this.Context = entity;
             }
             else
             {
@@ -668,6 +668,7 @@ public class QuestExecutable : ISerializable, IQuestExecutionContext, IQuestInit
                 if (!StaticString.IsNullOrEmpty(nextStepName))
                 {
                     this.ChangeStep(nextStepName);
+                    nextStepName = StaticString.Empty;
                 }
                 else
                 {
@@ -1269,18 +1270,18 @@ public class QuestExecutable : ISerializable, IQuestExecutionContext, IQuestInit
         if (this.InactiveParticipants.Count < team.Members.Length) { return true; }
 
         //even when (this.InactiveParticipants.Count == team.Members.Length) it is still possible to have an active member
-        for (int inactiveParticipantIndex = 0; inactiveParticipantIndex < this.InactiveParticipants.Count; inactiveParticipantIndex++)
+        for (int memberOfTeamIndex = 0; memberOfTeamIndex < team.Members.Length; memberOfTeamIndex++)
         {
-            bool isInactiveParticipantInTeam = false;
-            for (int memberOfTeamIndex = 0; memberOfTeamIndex < team.Members.Length; memberOfTeamIndex++)
+            bool isMemberInactive = false;
+            for (int inactiveParticipantIndex = 0; inactiveParticipantIndex < this.InactiveParticipants.Count; inactiveParticipantIndex++)
             {
                 if (team.Members[memberOfTeamIndex] == this.InactiveParticipants[inactiveParticipantIndex])
                 {
-                    isInactiveParticipantInTeam = true;
+                    isMemberInactive = true;
                     break;
                 }
             }
-            if (!isInactiveParticipantInTeam) { return true; }
+            if (!isMemberInactive) { return true; }
         }
 
         return false;
@@ -2117,7 +2118,7 @@ public class QuestExecutable : ISerializable, IQuestExecutionContext, IQuestInit
                     // processed.
                     if (stepTrigger != null)
                     {
-                        if (this.nextStepName != null)
+                        if (!StaticString.IsNullOrEmpty(this.nextStepName))
                         {
                             Quest.LogWarning("[Quests] in quest {0}, step {1}, two outcomes with unconsistent steps {2} and {3} were triggered. step {2} was kept.", this.QuestDefinition.Name, this.CurrentStepName, this.nextStepName, stepTrigger.StepToTrigger);
                         }
