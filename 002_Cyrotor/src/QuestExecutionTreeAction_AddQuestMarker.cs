@@ -112,7 +112,7 @@ public class QuestExecutionTreeAction_AddQuestMarker : QuestExecutionTreeAction
 				{
 					context.QuestDefinition.Name,
 					staticString,
-					this.Targets.GetValue().GetType()
+					(this.Targets.GetValue() != null) ? this.Targets.GetValue().GetType() : null
 				});
 				return QuestExecutionState.Failure;
 			}

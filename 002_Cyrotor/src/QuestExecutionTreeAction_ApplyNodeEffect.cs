@@ -134,7 +134,8 @@ public class QuestExecutionTreeAction_ApplyNodeEffect : QuestExecutionTreeAction
             IEnumerable<IGameEntity> targets;
             if (this.Targets.TryGetEnumerableValue<IGameEntity>(out targets) == false)
             {
-                Data.LogError("[Quests] in quest {0} objective {1}, a ApplyNodeEffect node has an Input_Target which is not a game entity, but a {2}.", context.QuestDefinition.Name, objectiveName, this.Targets.GetValue().GetType());
+                object targetsValue = this.Targets.GetValue();
+                Data.LogError("[Quests] in quest {0} objective {1}, a ApplyNodeEffect node has an Input_Target which is not a game entity, but a {2}.", context.QuestDefinition.Name, objectiveName, targetsValue != null ? targetsValue.GetType() : null);
                 return QuestExecutionState.Failure;
             }
             targetGUIDs = new List<GameEntityGUID>();

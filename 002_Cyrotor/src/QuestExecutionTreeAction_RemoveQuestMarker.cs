@@ -140,7 +140,7 @@ public class QuestExecutionTreeAction_RemoveQuestMarker : QuestExecutionTreeActi
             }
             else
             {
-                Diagnostics.LogError("[Quests] in quest {0} objective {1}, a RemoveQuestMarker node has an input Target which is a {2}.", context.QuestDefinition.Name, context.CurrentObjective.Name, this.Targets.GetValue().GetType());
+                Diagnostics.LogError("[Quests] in quest {0} objective {1}, a RemoveQuestMarker node has an input Target which is a {2}.", context.QuestDefinition.Name, context.CurrentObjective.Name, this.Targets.GetValue() != null ? this.Targets.GetValue().GetType() : null);
                 return QuestExecutionState.Failure;
             }
 
