@@ -105,7 +105,7 @@ public class QuestExecutionTreeAction_CompetitiveQuestWarning : QuestExecutionTr
                 int.TryParse(values[0], out startTurn) == false ||
                 int.TryParse(values[1], out duration) == false)
             {
-                Quest.LogError("[Quests] in quest {0}, a {1} node has an Input_Timer with an incorrect value \"{2}\"! It should be formatted this way : \"{startTurn}:{duration}\"",
+                Quest.LogError("[Quests] in quest {0}, a {1} node has an Input_Timer with an incorrect value \"{2}\"! It should be formatted this way : \"{{startTurn}}:{{duration}}\"",
                     context.QuestDefinition.Name,
                     GetType().ToString(),
                     timer);
