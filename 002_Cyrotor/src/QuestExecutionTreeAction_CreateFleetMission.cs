@@ -114,6 +114,7 @@ public class QuestExecutionTreeAction_CreateFleetMission : QuestExecutionTreeAct
         if (this.FleetGUIDs.TryGetEnumerableValue<ulong>(out fleetGUIDs) == false)
         {
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_FleetGUIDs !", context.QuestDefinition.Name, GetType().ToString());
+            fleetGUIDs = new ulong[0];
         }
         if (this.TargetEmpires != null)
         {
