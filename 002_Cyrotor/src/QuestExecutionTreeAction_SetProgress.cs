@@ -66,12 +66,12 @@ public class QuestExecutionTreeAction_SetProgress : QuestExecutionTreeAction
 				{
 					// The objective is marked dirty only when the range reports a change, so
 					// setting the same value again triggers no refresh.
-					if (range.SetProgressForEmpire(progression, onEmpireEvent.Empire.Index, false))
+					if (range.SetProgressForEmpire(progression, onEmpireEvent.Empire.Index, IsIncrement))
 						context.CurrentObjective.ProgressionDirty = true;
 				}
 				else
 				{
-					if (range.SetCurrentProgress(progression, false))
+					if (range.SetCurrentProgress(progression, IsIncrement))
 						context.CurrentObjective.ProgressionDirty = true;
 				}
 			}
