@@ -24,6 +24,6 @@ public class QuestExecutionTreeAction_SetQuestVisibility : QuestExecutionTreeAct
 	{
 		base.SerializeAttributes(serializer, versionProvider);
 
-		serializer.SerializeAttribute("Visible", Visible);
+		Visible = serializer.SerializeAttribute("Visible", Visible);
 	}
 }
