@@ -123,14 +123,15 @@ public class QuestExecutionTreeAction_SpawnCuriosity : QuestExecutionTreeAction
 		// 100 on turn 5 gives 105, so the same game and turn always produce the same shuffle.
 		Random random = new Random((int)((long)(ulong)game.Galaxy.Seed + endTurnService.Turn));
 
-		planetsTemp.AddRange(planets);
+		if (planets != null)
+			planetsTemp.AddRange(planets);
 		planetsTemp.Shuffle(random);
 
 		List<ulong> CuriosityGUIDs = new List<ulong>();
 
 		// Each iteration posts its order right away. If a later GUID generation fails, the earlier
 		// curiosities stay spawned and no GUIDs are published.
-		for (int i = 0; i < curiosityCount; ++i)
+		for (int i = 0; i < curiosityCount && planetsTemp.Count > 0; ++i)
 		{
 			GameEntityGUID CuriosityGUID;
 
