@@ -126,7 +126,7 @@ public class QuestExecutionTreeAction_SpawnFleet : QuestExecutionTreeAction
 				return false;
 			}
 		}
-		return this.InputEmpire.IsValid && this.InputLocations.IsValid;
+		return (this.InputEmpire == null || this.InputEmpire.IsValid) && this.InputLocations.IsValid;
 	}
 
 	public override QuestExecutionState ApplyAction(IQuestExecutionContext context, GameEvent e)
@@ -244,6 +244,15 @@ public class QuestExecutionTreeAction_SpawnFleet : QuestExecutionTreeAction
 		List<GameNode> list = new List<GameNode>();
 		list.AddRange(enumerableValue);
 		list.Shuffle(random);
+		if (list.Count == 0 && num > 0)
+		{
+			Quest.LogError("[Quests] in quest {0}, a {1} node has an empty Input_Location !", new object[]
+			{
+				context.QuestDefinition.Name,
+				base.GetType().ToString()
+			});
+			return QuestExecutionState.Failure;
+		}
 		List<IDroppable> list2 = new List<IDroppable>();
 		Dictionary<StaticString, int> dictionary = new Dictionary<StaticString, int>();
 		List<ulong> list3 = new List<ulong>();
