@@ -50,6 +50,7 @@ public class QuestExecutionTreeAction_TransferLocalManpower : QuestExecutionTree
             // entity.
             if (!this.InputLocation.TryGetEnumerableValue<IGameEntity>(out value)) {
                 Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_Location !", context.QuestDefinition.Name, base.GetType().ToString());
+                return QuestExecutionState.Failure;
             }
             // Input_Amount may hold an int or a float; the int is tried first and widened, so an
             // int 5 becomes 5.0f.
