@@ -83,6 +83,7 @@ using Cyrotor;
             // resource and posts the order.
             if (!this.InputLocation.TryGetValue<ICostResolutionContext>(out resolutionContext)) {
                 Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid location !", context.QuestDefinition.Name, base.GetType().ToString());
+                return QuestExecutionState.Failure;
             }
             // Legacy values are the defaults and are overridden by whichever input argument is
             // set; with no amount input, a LegacyAmount of 3 gives 3.0f.
