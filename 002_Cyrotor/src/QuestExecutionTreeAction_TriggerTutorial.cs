@@ -42,6 +42,7 @@ public class QuestExecutionTreeAction_TriggerTutorial : QuestExecutionTreeAction
             base.GetType(),
             this.TutorialName.VarName
         });
+                return QuestExecutionState.Failure;
             }
             IQuestManagementService service = Services.GetService<IQuestManagementService>();
             Game.AssertNotNull(service);
