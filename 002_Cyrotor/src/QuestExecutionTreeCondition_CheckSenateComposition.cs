@@ -39,8 +39,7 @@ public class QuestExecutionTreeCondition_CheckSenateComposition : QuestExecution
     }
 
     /// <summary>
-    /// Inverts both the Politics name filter and the representative count, so matching names are
-    /// excluded instead of required.
+    /// Inverts the Politics name filter, so matching names are excluded instead of required.
     /// </summary>
     [XmlAttribute(AttributeName = "InvertPoliticsCheck"), DefaultValue(false)]
     public bool InvertPoliticsCheck
@@ -302,16 +301,10 @@ public class QuestExecutionTreeCondition_CheckSenateComposition : QuestExecution
             if (this.NumberOfRepresentatives != null)
             {
                 int representativeCount = 0;
-                // Representatives are matched against the Politics input, not the politics under
-                // test. Every candidate therefore sees the same count, and this filter keeps all
-                // of them or none.
+                // Representatives are matched against the politics under test.
                 foreach (Representative representative in agency.Senate.Representatives)
                 {
-                    if (this.InvertPoliticsCheck && representative.Politics.Name == politicsString)
-                    {
-                        continue;
-                    }
-                    if (!this.InvertPoliticsCheck && representative.Politics.Name != politicsString)
+                    if (representative.Politics.Name != politicsDefinition.Name)
                     {
                         continue;
                     }
