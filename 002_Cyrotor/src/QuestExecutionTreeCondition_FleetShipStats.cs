@@ -232,7 +232,7 @@ public class QuestExecutionTreeCondition_FleetShipStats : QuestExecutionTreeCond
         }
         // With no fleets, or only ships without a design, nothing is checked and the condition
         // succeeds.
-        using (IEnumerator<Fleet> enumerator = fleets.GetEnumerator())
+        using (IEnumerator<Fleet> enumerator = (fleets ?? new List<Fleet>()).GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
