@@ -127,7 +127,7 @@ public class QuestExecutionTreeCondition_HasHeroes : QuestExecutionTreeCondition
             return QuestExecutionState.Failure;
         }
 
-        if (!this.MinimumAmount.TryGetValue<int>(out num))
+        if (this.MinimumAmount != null && !this.MinimumAmount.TryGetValue<int>(out num))
         {
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid MinimumAmount !", new object[] { context.QuestDefinition.Name, base.GetType().ToString() });
             return QuestExecutionState.Failure;
