@@ -87,6 +87,7 @@ public class QuestExecutionTreeCondition_HasResource : QuestExecutionTreeConditi
 		if (!this.InputLocation.TryGetValue(out location))
 		{
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid location !", new object[] { context.QuestDefinition.Name, this.GetType().ToString() });
+			return QuestExecutionState.Failure;
 		}
 		if (ResourceName != null)
 		{
