@@ -136,9 +136,10 @@ public class QuestExecutionTreeCondition_ManpowerDistribution : QuestExecutionTr
         var totalWeight = infantryWeight + tankWeight + planeWeight;
         // Shares are on a 0–100 scale. For example, weights 6, 3 and 1 give a total of 10 and
         // shares of 60, 30 and 10.
-        var infantryPct = infantryWeight * 100 / totalWeight;
-        var tankPct = tankWeight * 100 / totalWeight;
-        var planePct = planeWeight * 100 / totalWeight;
+        // An empire with no manpower weight has shares of 0.
+        var infantryPct = totalWeight == 0 ? 0 : infantryWeight * 100 / totalWeight;
+        var tankPct = totalWeight == 0 ? 0 : tankWeight * 100 / totalWeight;
+        var planePct = totalWeight == 0 ? 0 : planeWeight * 100 / totalWeight;
 
         // Bounds are checked in order: infantry, then tank, then plane, minimum before maximum.
         // The first bound that is missed returns Failure, so later bounds are neither read nor
