@@ -141,6 +141,7 @@ using PropertyType = System.String;
             if (!this.InputEmpire.TryGetValue<Empire>(out empire))
             {
                 Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid empire.", new object[] { context.QuestDefinition.Name, this.GetType().ToString() });
+                return QuestExecutionState.Failure;
             }
 
             int qualifiedSystemsCount = 0;
