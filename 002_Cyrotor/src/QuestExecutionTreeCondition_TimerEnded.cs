@@ -68,7 +68,7 @@ using Cyrotor.Unity.Session;
             int countParam;
             if (splittedParam == null || splittedParam.Length != 2 || !int.TryParse(splittedParam[0], out startTurnParam) || !int.TryParse(splittedParam[1], out countParam))
             {
-                Quest.LogError("[Quests] in quest {0}, a {1} node has an Input_Timer with an incorrect value \"{2}\"! It should be formatted this way : \"{startTurn}:{duration}\"", new object[] { context.QuestDefinition.Name, this.GetType().ToString(), param });
+                Quest.LogError("[Quests] in quest {0}, a {1} node has an Input_Timer with an incorrect value \"{2}\"! It should be formatted this way : \"{{startTurn}}:{{duration}}\"", new object[] { context.QuestDefinition.Name, this.GetType().ToString(), param });
                 return QuestExecutionState.Failure;
             }
 
