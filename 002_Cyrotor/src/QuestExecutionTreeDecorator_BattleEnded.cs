@@ -202,6 +202,7 @@ public class QuestExecutionTreeDecorator_BattleEnded : QuestExecutionTreeDecorat
 					context.QuestDefinition.Name,
 					base.GetType().ToString()
 				});
+				return QuestExecutionState.Running;
 			}
 			// The named empire only has to be a contender in the same battle, on either side.
 			EncounterContender contenderByEmpireIndex2 = encounter.GetContenderByEmpireIndex(empire.Index);
