@@ -183,6 +183,7 @@ public class QuestExecutionTreeDecorator_ExploredNode : QuestExecutionTreeDecora
                     context.QuestDefinition.Name,
                     base.GetType().ToString()
                 });
+                return QuestExecutionState.Running;
             }
             bool flag = false;
             foreach (Empire current in empires)
