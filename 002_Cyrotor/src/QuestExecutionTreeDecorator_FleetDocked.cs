@@ -213,6 +213,7 @@ public class QuestExecutionTreeDecorator_FleetDocked : QuestExecutionTreeDecorat
                     context.QuestDefinition.Name, 
                     base.GetType().ToString()
                 });
+                return QuestExecutionState.Running;
             }
             bool flag = false;
             foreach (GameNode current in nodes)
@@ -240,6 +241,7 @@ public class QuestExecutionTreeDecorator_FleetDocked : QuestExecutionTreeDecorat
                     context.QuestDefinition.Name, 
                     base.GetType().ToString()
                 });
+                return QuestExecutionState.Running;
             }
             bool flag = false;
             foreach (Empire current in empires)
