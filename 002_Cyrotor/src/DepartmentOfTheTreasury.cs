@@ -1666,17 +1666,7 @@ public class DepartmentOfTheTreasury : Agency
 			return false;
 		}
 
-		bool holdsOldRecipe = this.GetRecipeBySlotIndex(order.SlotIndex) == oldRecipe;
-		if (holdsOldRecipe)
-		{
-			this.availableRecipeSlots[order.SlotIndex].Recipe = null;
-		}
-
-		Recipe recipe = this.BuildRecipe(order.RecipeGUID, order.Resources, order.SlotIndex);
-		if (holdsOldRecipe)
-		{
-			this.availableRecipeSlots[order.SlotIndex].Recipe = oldRecipe;
-		}
+		Recipe recipe = (this.GetRecipeBySlotIndex(order.SlotIndex) == oldRecipe) ? this.BuildRecipeInPlaceOf(oldRecipe, order.RecipeGUID, order.Resources) : this.BuildRecipe(order.RecipeGUID, order.Resources, order.SlotIndex);
 		if (recipe == null || recipe.Validity != RecipeValidityState.Valid)
 		{
 			Game.LogWarning("The Recipe creation failed: the recipe is not valid!");
@@ -1935,18 +1925,7 @@ public class DepartmentOfTheTreasury : Agency
 	{
 		if (oldRecipe.SlotIndex >= 0 && oldRecipe.SlotIndex < this.availableRecipeSlots.Count && this.availableRecipeSlots[oldRecipe.SlotIndex].Recipe == oldRecipe)
 		{
-			int slotIndex = oldRecipe.SlotIndex;
-			this.availableRecipeSlots[slotIndex].Recipe = null;
-			Recipe recipe;
-			try
-			{
-				recipe = this.BuildRecipe(newRecipeGUID, resources, slotIndex);
-			}
-			finally
-			{
-				this.availableRecipeSlots[slotIndex].Recipe = oldRecipe;
-			}
-
+			Recipe recipe = this.BuildRecipeInPlaceOf(oldRecipe, newRecipeGUID, resources);
 			if (recipe == null || recipe.Validity != RecipeValidityState.Valid)
 			{
 				return null;
@@ -1961,6 +1940,25 @@ public class DepartmentOfTheTreasury : Agency
 
 		return null;
 	}
+
+	/// <summary>
+	/// Builds a recipe for the old recipe's slot with the old recipe taken out of it, and puts the
+	/// old recipe back whatever the outcome.
+	/// </summary>
+	private Recipe BuildRecipeInPlaceOf(Recipe oldRecipe, GameEntityGUID recipeGUID, List<StaticString> resources)
+	{
+		int slotIndex = oldRecipe.SlotIndex;
+		this.availableRecipeSlots[slotIndex].Recipe = null;
+		try
+		{
+			return this.BuildRecipe(recipeGUID, resources, slotIndex);
+		}
+		finally
+		{
+			this.availableRecipeSlots[slotIndex].Recipe = oldRecipe;
+		}
+	}
+
 	public RecipeIngredientDefinition GetIngredientFromResourceName(StaticString resourceName)
 	{
 		RecipeIngredientDefinition recipeIngredientDefinition = null;

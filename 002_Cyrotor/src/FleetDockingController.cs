@@ -38,12 +38,7 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 		{
 			for (int l = 0; l < this.dockedGalaxyEntities.Count; l++)
 			{
-				GalaxyFleet galaxyFleet = this.dockedGalaxyEntities [l];
-				galaxyFleet.OnVisibilityChanged -= new EventHandler (this.GalaxyFleet_OnVisibilityChanged);
-				if (galaxyFleet.Fleet != null)
-				{
-					galaxyFleet.Fleet.EmpireChanged -= new EventHandler<EventArgs> (this.Fleet_EmpireChanged);
-				}
+				this.UnsubscribeFromGalaxyFleet (this.dockedGalaxyEntities [l]);
 			}
 			base.Release ();
 			if (this.Dock != null)
@@ -85,11 +80,7 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 			}
 			if (this.MothershipGalaxyFleet != null)
 			{
-				this.MothershipGalaxyFleet.OnVisibilityChanged -= new EventHandler (this.GalaxyFleet_OnVisibilityChanged);
-				if (this.MothershipGalaxyFleet.Fleet != null)
-				{
-					this.MothershipGalaxyFleet.Fleet.EmpireChanged -= new EventHandler<EventArgs> (this.Fleet_EmpireChanged);
-				}
+				this.UnsubscribeFromGalaxyFleet (this.MothershipGalaxyFleet);
 			}
 			this.MothershipGalaxyFleet = null;
 			this.FollowedGalaxyFleet = null;
@@ -669,6 +660,16 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 		private void GalaxyFleet_OnVisibilityChanged (object sender, EventArgs e)
 		{
 			this.RefreshSlotsVisibility ();
+		}
+
+		// A released GalaxyFleet has no Fleet left to unsubscribe from (GalaxyFleet.Release nulls it).
+		private void UnsubscribeFromGalaxyFleet (GalaxyFleet galaxyFleet)
+		{
+			galaxyFleet.OnVisibilityChanged -= new EventHandler (this.GalaxyFleet_OnVisibilityChanged);
+			if (galaxyFleet.Fleet != null)
+			{
+				galaxyFleet.Fleet.EmpireChanged -= new EventHandler<EventArgs> (this.Fleet_EmpireChanged);
+			}
 		}
 
 		private void Fleet_EmpireChanged (object sender, EventArgs e)

@@ -61,9 +61,10 @@ public class PlanetLabel_SystemManagementScanView : PlanetLabel
 		{
 			ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(PlanetLabel_SystemManagementScanView.PlanetFidsiProperties[i]);
 			fidsiMiniatures[i].Symbol.Image = Gui.GetTexture(extendedGuiElement, Gui.ImageSize.Small, null);
-			fidsiMiniatures[i].Symbol.TintColor = ((extendedGuiElement != null) ? extendedGuiElement.Color : Color.gray);
+			Color color = (extendedGuiElement != null) ? extendedGuiElement.Color : Color.gray;
+			fidsiMiniatures[i].Symbol.TintColor = color;
 			StarSystemManagementScanViewFidsiSector starSystemManagementScanViewFidsiSector = fidsiSectors[i];
-			starSystemManagementScanViewFidsiSector.Color = ((extendedGuiElement != null) ? extendedGuiElement.Color : Color.gray);
+			starSystemManagementScanViewFidsiSector.Color = color;
 			starSystemManagementScanViewFidsiSector.MinRadius = 0f;
 			// Sectors and miniatures stay hidden until the first Refresh. After that, each
 			// miniature takes its visibility from its sector.
