@@ -8,6 +8,16 @@ namespace Cyrotor.Tests
 {
 	internal static class Definitions
 	{
+		// The suite's own user data folder, new for each run of it, which goes as the run ends: the registry, options and saves that
+		// one run leaves (stopped, or failed before it put them back) never reach the next one's start.
+		[System.Runtime.CompilerServices.ModuleInitializer]
+		internal static void UseOwnUserDataFolder()
+		{
+			string folder = System.IO.Directory.CreateTempSubdirectory("Cyrotor.Tests").FullName;
+			UnityEngine.Application.persistentDataPath = folder;
+			AppDomain.CurrentDomain.ProcessExit += (sender, e) => System.IO.Directory.Delete(folder, true);
+		}
+
 		// Sets what a definition file gives (the loader's part): the property of that name or XML
 		// attribute name, on the type that declares it.
 		internal static T Assign<T>(T element, string name, object value)
@@ -29,14 +39,11 @@ namespace Cyrotor.Tests
 		}
 
 		// The program run from its main scene in the test's process, until the player quits: the scenes unload; the services,
-		// databases, GUI service and GUI definition that the run set go, and the user's registry file that its quit saved is put
-		// back as the suite's first run found it, unless the run keeps it for the next one (a restart).
+		// databases, GUI service and GUI definition that the run set go, and the user's registry file that its quit saved goes,
+		// unless the run keeps it for the next one (a restart).
 		internal sealed class ProgramRun : IDisposable
 		{
 			static readonly Dictionary<Type, IService> services = (Dictionary<Type, IService>)typeof(Services).GetField("services", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-			// The user's registry file as the suite's first run found it (null: there was none).
-			static byte[] userRegistry;
-			static bool userRegistryRead;
 			readonly List<Type> servicesBefore = services.Keys.ToList();
 			readonly int revision = Databases.CurrentRevision;
 			readonly bool highDefinition = AgeUtils.HighDefinition;
@@ -49,11 +56,6 @@ namespace Cyrotor.Tests
 				// Behind the launch check, what the bootloader does before the scenes: the application's statics, then the user's
 				// registry imported (Bootloader.Start) into the registry of a new process, empty.
 				System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(EndlessSpace2Application).TypeHandle);
-				if (!userRegistryRead)
-				{
-					userRegistry = System.IO.File.Exists(Application.RegistryPath) ? System.IO.File.ReadAllBytes(Application.RegistryPath) : null;
-					userRegistryRead = true;
-				}
 				Application.Registry.Clear();
 				Application.LoadRegistry();
 				// Game time goes on by a fixed step a frame (30 frames a second, as Cyrotor.Unity.Time reads it), so that the frames
@@ -89,12 +91,7 @@ namespace Cyrotor.Tests
 				UnityEngine.PlayerLoop.RunFrame();
 				UnityEngine.Time.captureFramerate = 0;
 				if (!this.keepsSavedRegistry)
-				{
-					if (userRegistry != null)
-						System.IO.File.WriteAllBytes(Application.RegistryPath, userRegistry);
-					else
-						System.IO.File.Delete(Application.RegistryPath);
-				}
+					System.IO.File.Delete(Application.RegistryPath);
 				foreach (Type type in services.Keys.Except(this.servicesBefore).ToList())
 					Services.RemoveService(type);
 				Databases.RollbackTo(this.revision);
