@@ -301,13 +301,12 @@ public class ContextualDiplomaticExchangeUpdateNotificationWindow : Notification
     /// </summary>
     private void OnTicketRaised(object sender, TicketRaisedEventArgs e)
     {
+        this.ChoiceTable.Enable = true;
         if (this.Exchange == null)
         {
-            this.ChoiceTable.Enable = true;
             return;
         }
         this.RefreshButtons();
-        this.ChoiceTable.Enable = true;
         if (e.Result != PostOrderResponse.Processed)
         {
             return;

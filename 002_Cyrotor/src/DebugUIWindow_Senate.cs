@@ -144,19 +144,18 @@ public class DebugUIWindow_Senate : DebugUIWindow_Draggable
         this.representativesScrollPosition = UnityEngine.GUILayout.BeginScrollView(this.representativesScrollPosition);
         foreach (Council council in agency.Councils)
         {
+            ColonizedStarSystem starSystem = council.Owner as ColonizedStarSystem;
+            // A council whose owner is not a colonized star system gets no row.
+            if (starSystem == null)
+            {
+                continue;
+            }
+
             // A council with no representatives is drawn greyed out. GUI.enabled is set back to
             // true after each row that is drawn.
             if (council.RepresentativesCount == 0)
             {
                 UnityEngine.GUI.enabled = false;
-            }
-
-            ColonizedStarSystem starSystem = council.Owner as ColonizedStarSystem;
-            // A council whose owner is not a colonized star system gets no row.
-            if (starSystem == null)
-            {
-                UnityEngine.GUI.enabled = true;
-                continue;
             }
 
             starSystem.DebugDisplayRepresentatives = UnityEngine.GUILayout.Toggle(starSystem.DebugDisplayRepresentatives, string.Format("{0} ({1})", starSystem.LocalizedName, council.RepresentativesCount));

@@ -392,6 +392,7 @@ public class DeedItem2 : GuiBehaviour
 
     private void RefreshRewards()
     {
+        int shownRewardCount = 0;
         if (IsDeedAvailable())
         {
             // An in-progress deed lists the rewards still to obtain. Otherwise it lists the
@@ -406,15 +407,11 @@ public class DeedItem2 : GuiBehaviour
             if (deed.State != QuestState.Failed && rewards.Count > 0)
             {
                 // Rewards beyond the number of slots are dropped, with a warning.
-                int shownRewardCount = Mathf.Min(Rewards.Length, rewards.Count);
+                shownRewardCount = Mathf.Min(Rewards.Length, rewards.Count);
                 for (int rewardIndex = 0; rewardIndex < shownRewardCount; ++rewardIndex)
                 {
                     Rewards[rewardIndex].Bind(rewards[rewardIndex]);
                     Rewards[rewardIndex].AgeTransform.Visible = true;
-                }
-                for (int rewardIndex = shownRewardCount; rewardIndex < Rewards.Length; ++rewardIndex)
-                {
-                    Rewards[rewardIndex].AgeTransform.Visible = false;
                 }
 
                 if (Rewards.Length < rewards.Count)
@@ -422,20 +419,10 @@ public class DeedItem2 : GuiBehaviour
                     Gui.LogWarning("DeedItem cannot display more than 2 rewards. Skipping the {0} left.", rewards.Count - Rewards.Length);
                 }
             }
-            else
-            {
-                for (int rewardIndex = 0; rewardIndex < Rewards.Length; ++rewardIndex)
-                {
-                    Rewards[rewardIndex].AgeTransform.Visible = false;
-                }
-            }
         }
-        else
+        for (int rewardIndex = shownRewardCount; rewardIndex < Rewards.Length; ++rewardIndex)
         {
-            for (int rewardIndex = 0; rewardIndex < Rewards.Length; ++rewardIndex)
-            {
-                Rewards[rewardIndex].AgeTransform.Visible = false;
-            }
+            Rewards[rewardIndex].AgeTransform.Visible = false;
         }
     }
 

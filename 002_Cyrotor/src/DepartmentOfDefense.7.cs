@@ -872,7 +872,6 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				{
 					Order order = new OrderForceEntityAction(empire.Index, LockInGarrisonShipAction.LockInGarrisonAfterDestructionActionName, ship, new EntityActionContext_Garrison(garrisonToTeleportDestroyedShip));
 					empire.PlayerControllers.Server.PostOrder(order);
-					dispose = false;
 				}
 			}
 		}

@@ -1387,7 +1387,6 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         {
             yield break;
         }
-        int index = 0;
         foreach (MajorEmpire majorEmpire in this.Game.EnumerableNonEliminatedMajorEmpires)
         {
             if (!majorEmpire.HasBeenEliminated)
@@ -1395,7 +1394,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 MinorDiplomaticRelation minorDiplomaticRelation = this.GetDiplomaticRelation(majorEmpire) as MinorDiplomaticRelation;
                 if (minorDiplomaticRelation.State.Name != DiplomaticRelationState.Names.Minor.Unknown)
                 {
-                    SimulationObjectWrapper relationSimulationObjectWrapper = this.relationSimulationWrappers[majorEmpire.Index];
+                    SimulationObjectWrapper relationSimulationObjectWrapper = this.GetMinorRelationSimulationWrapper(majorEmpire);
                     float minorRelationTrend = this.GetMinorRelationTrend(majorEmpire);
                     float value = relationSimulationObjectWrapper.GetPropertyValue(SimulationProperties.MinorRelation.RelationPoint);
                     // Uses the computed point value before the trend is added.
@@ -1404,7 +1403,6 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                     this.RefreshMinorRelationSimulation(relationSimulationObjectWrapper, majorEmpire, minorDiplomaticRelation);
                 }
             }
-            index++;
         }
         this.RefreshMinorRelationsSimulation(null);
         yield break;

@@ -123,7 +123,6 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             }
             if (ship.PopulationOnBoard != null)
             {
-                int num = 0;
                 list.Clear();
                 list.AddRange(ship.PopulationOnBoard);
                 for (int j = 0; j < deliveryInfo.Populations.Length; j++)
@@ -156,12 +155,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                         transitingPopulation.Dispose();
                         list.Remove(transitingPopulation);
                     }
-                    else
-                    {
-                        num += transitingPopulation.Count;
-                    }
                 }
-                num = 0;
+                int num = 0;
                 for (int m = 0; m < list.Count; m++)
                 {
                     num += list[m].Count;

@@ -224,7 +224,6 @@ public class ElectorOverviewOrbitRenderer
 
     private Matrix4x4 OrbitLocalToWorldMatrix(Transform orbitTransform, Transform cameraTransform, float direction)
     {
-        Vector3 right = Vector3.right;
         // Mathf.Sign(0) is 1, so a zero direction draws the front half.
         direction = Mathf.Sign(direction);
         Vector3 to = cameraTransform.position - orbitTransform.position;
