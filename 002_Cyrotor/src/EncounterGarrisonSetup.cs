@@ -24,6 +24,14 @@ public class EncounterGarrisonSetup : EncounterShipListSetup, IEncounterGarrison
             this.GarrisonGUID = this.Garrison.GUID;
             // EmpireIndex is -1 when there is no garrison.
             this.EmpireIndex = this.Garrison.Empire.Index;
+
+            int shipIndex = 0;
+            // Ships receive consecutive indices starting at 0, in ShipsIncludingHero order, along
+            // with the garrison's ranking.
+            foreach (Ship ship in this.Garrison.ShipsIncludingHero)
+            {
+                this.ShipSetups.Add(new EncounterShipSetup(ship, involveShips, lockShips, ranking, shipIndex++));
+            }
         }
         else
         { 
@@ -34,17 +42,6 @@ public class EncounterGarrisonSetup : EncounterShipListSetup, IEncounterGarrison
         this.Ranking = ranking;
         // Reinforcement is the negation of lockShips.
         this.Reinforcement = lockShips == false;
-
-        int shipIndex = 0;
-        // Ships receive consecutive indices starting at 0, in ShipsIncludingHero order, along with
-        // the garrison's ranking.
-        if (garrison != null)
-        {
-            foreach (Ship ship in garrison.ShipsIncludingHero)
-            {
-                this.ShipSetups.Add(new EncounterShipSetup(ship, involveShips, lockShips, ranking, shipIndex++));
-            }
-        }
 
         // The escape node and camouflage are set only for fleets. For other garrisons the node
         // stays null and IsCamouflaged stays false.

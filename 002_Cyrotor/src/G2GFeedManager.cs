@@ -48,11 +48,6 @@ public class G2GFeedManager : Manager, IG2GFeedProviderService, IService
     {
         yield return base.BindServices();
 
-        if (this.listeners.Count > 0)
-        {
-            this.feedsCoroutine = base.StartCoroutine(FeedCoroutine());
-        }
-
         Services.AddService<IG2GFeedProviderService>(this);
     }
 

@@ -1943,23 +1943,31 @@ public class GalaxyEncounter : GalaxyEntity, IGalaxyEncounterEntityRepository, C
 		base.Release(unbindType);
 		if (!this.hasBeenLoaded)
 		{
-			if (this.endTurnService != null)
-			{
-				this.endTurnService.GameClientStateChange -= this.EndTurnService_GameClientStateChange;
-				this.endTurnService = null;
-			}
-			if (this.Encounter != null)
-			{
-				this.Encounter.StateChanged -= this.Encounter_StateChanged;
-				this.Encounter.PhasesDurationChanged -= this.Encounter_PhasesDurationChanged;
-			}
-			if (this.localContender != null)
-			{
-				this.localContender.EncounterModeChanged -= this.EncounterContender_EncounterModeChanged;
-				this.localContender = null;
-			}
+			this.UnsubscribeEncounterEvents();
 		}
 		this.Unload();
+	}
+
+	/// <summary>
+	/// Shared by Unload and by Release of an encounter whose load has not finished.
+	/// </summary>
+	private void UnsubscribeEncounterEvents()
+	{
+		if (this.endTurnService != null)
+		{
+			this.endTurnService.GameClientStateChange -= this.EndTurnService_GameClientStateChange;
+			this.endTurnService = null;
+		}
+		if (this.localContender != null)
+		{
+			this.localContender.EncounterModeChanged -= this.EncounterContender_EncounterModeChanged;
+			this.localContender = null;
+		}
+		if (this.Encounter != null)
+		{
+			this.Encounter.StateChanged -= this.Encounter_StateChanged;
+			this.Encounter.PhasesDurationChanged -= this.Encounter_PhasesDurationChanged;
+		}
 	}
 
 	private IEnumerator LoadAsync()
@@ -2158,20 +2166,9 @@ public class GalaxyEncounter : GalaxyEntity, IGalaxyEncounterEntityRepository, C
 		{
 			return;
 		}
-		if (this.endTurnService != null)
-		{
-			this.endTurnService.GameClientStateChange -= this.EndTurnService_GameClientStateChange;
-			this.endTurnService = null;
-		}
-		if (this.localContender != null)
-		{
-			this.localContender.EncounterModeChanged -= this.EncounterContender_EncounterModeChanged;
-			this.localContender = null;
-		}
+		this.UnsubscribeEncounterEvents();
 		if (this.Encounter != null)
 		{
-			this.Encounter.StateChanged -= this.Encounter_StateChanged;
-			this.Encounter.PhasesDurationChanged -= this.Encounter_PhasesDurationChanged;
 			if (this.Encounter.EncounterMode == EncounterMode.Manual)
 			{
 				this.Encounter.JumpToPhaseRequested -= this.Encounter_JumpToPhaseRequested;

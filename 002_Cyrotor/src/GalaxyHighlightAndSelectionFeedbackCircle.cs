@@ -141,20 +141,12 @@ public class GalaxyHighlightAndSelectionFeedbackCircle : GalaxyHighlightAndSelec
     protected override void OnSelectedChanged()
     {
         base.OnSelectedChanged();
-        if (!this.loaded && !this.loadStarted)
-        {
-            this.Load();
-        }
         this.SetColorSlot();
     }
 
     protected override void OnHighLightChanged()
     {
         base.OnHighLightChanged();
-        if (!this.loaded && !this.loadStarted)
-        {
-            this.Load();
-        }
         this.SetColorSlot();
     }
 

@@ -216,13 +216,7 @@ public class GroundBattleRepository : GameAncillary, IGroundBattleRepositoryServ
                 continue;
             }
 
-            if (this.gameEntityRepositoryService.IsAlive)
-            {
-                this.gameEntityRepositoryService.Target.Unregister(groundBattle.GUID);
-            }
-
-            this.groundBattlesByGUID.Remove(groundBattle.GUID);
-            this.OnGroundBattleRepositoryChange(GroundBattleRepositoryChangeAction.Remove, groundBattle.GUID);
+            this.Unregister(groundBattle);
             groundBattle.Dispose();
         }
     }
