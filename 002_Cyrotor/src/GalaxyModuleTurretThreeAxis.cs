@@ -732,10 +732,7 @@ public class GalaxyModuleTurretThreeAxis : GalaxyModuleTurret
                     if ( DeployInUnityTimeOrNeedToChangeTurret < startTime + deploymentDuration )
                     {
                         timeOfStartTransition = startTime;
-                        if ( turretAnimator != null )
-                        {
-                            turretAnimator.SetBool ( animatorPropertyNameUnsheatheId , true );
-                        }
+                        SetAnimatorBool ( animatorPropertyNameUnsheatheId , true );
                         ChangeState ( TurretStateEnum.Unsheathing );
                     }
                     else
@@ -767,10 +764,7 @@ public class GalaxyModuleTurretThreeAxis : GalaxyModuleTurret
                         startTime = Math.Max ( startTime , timeOfStartTransition + localSheathingAlignementDuration );
                     }
                     timeOfStartTransition = startTime;
-                    if ( turretAnimator != null )
-                    {
-                        turretAnimator.SetBool ( animatorPropertyNameUnsheatheId , false );
-                    }
+                    SetAnimatorBool ( animatorPropertyNameUnsheatheId , false );
                     ShowHideWeaponFx ( false );
 
                     ChangeState ( TurretStateEnum.Sheathing );
@@ -1263,35 +1257,23 @@ public class GalaxyModuleTurretThreeAxis : GalaxyModuleTurret
     private void OnEnterFastShooting ( )
     {
         shotCount = 0;
-        if ( turretAnimator != null )
-        {
-            turretAnimator.SetBool ( animatorPropertyNameAttackFastId , true );
-        }
+        SetAnimatorBool ( animatorPropertyNameAttackFastId , true );
     }
 
     private void OnLeaveFastShooting ( )
     {
-        if ( turretAnimator != null )
-        {
-            turretAnimator.SetBool ( animatorPropertyNameAttackFastId , false );
-        }
+        SetAnimatorBool ( animatorPropertyNameAttackFastId , false );
     }
 
     private void OnEnterVeryFastShooting ( )
     {
         shotCount = 0;
-        if ( turretAnimator != null )
-        {
-            turretAnimator.SetBool ( animatorPropertyNameAttackVeryFastId , true );
-        }
+        SetAnimatorBool ( animatorPropertyNameAttackVeryFastId , true );
     }
 
     private void OnLeaveVeryFastShooting ( )
     {
-        if ( turretAnimator != null )
-        {
-            turretAnimator.SetBool ( animatorPropertyNameAttackVeryFastId , false );
-        }
+        SetAnimatorBool ( animatorPropertyNameAttackVeryFastId , false );
     }
 
     private void OnEnterContinuousShooting ( )
@@ -1302,10 +1284,7 @@ public class GalaxyModuleTurretThreeAxis : GalaxyModuleTurret
             stopContinuousFiringAudioMaterial = currentShootOrder.GalaxyWeaponDefinition.StopFiringAudioMaterial;
         }
         shotCount = 0;
-        if ( turretAnimator != null )
-        {
-            turretAnimator.SetBool ( animatorPropertyNameAttackConstantId , true );
-        }
+        SetAnimatorBool ( animatorPropertyNameAttackConstantId , true );
     }
 
     private void OnLeaveContinuousShooting ( )
@@ -1315,9 +1294,15 @@ public class GalaxyModuleTurretThreeAxis : GalaxyModuleTurret
             PostAudioEmitterEvent(stopContinuousFiringAudioMaterial);
             stopContinuousFiringAudioMaterial = null;
         }
+        SetAnimatorBool ( animatorPropertyNameAttackConstantId , false );
+    }
+
+    // The turret prefab may have no Animator.
+    private void SetAnimatorBool ( int id , bool value )
+    {
         if ( turretAnimator != null )
         {
-            turretAnimator.SetBool(animatorPropertyNameAttackConstantId, false);
+            turretAnimator.SetBool ( id , value );
         }
     }
 
@@ -1374,13 +1359,13 @@ public class GalaxyModuleTurretThreeAxis : GalaxyModuleTurret
                 // stops even though the state only ends when the order window closes.
                 if ( shotCount == nextTurretShootOrderLocal.ShootCount )
                 {
-                    if ( turretState == TurretStateEnum.FastShooting && turretAnimator != null )
+                    if ( turretState == TurretStateEnum.FastShooting )
                     {
-                        turretAnimator.SetBool ( animatorPropertyNameAttackFastId , false );
+                        SetAnimatorBool ( animatorPropertyNameAttackFastId , false );
                     }
-                    if ( turretState == TurretStateEnum.VeryFastShooting && turretAnimator != null )
+                    if ( turretState == TurretStateEnum.VeryFastShooting )
                     {
-                        turretAnimator.SetBool ( animatorPropertyNameAttackVeryFastId , false );
+                        SetAnimatorBool ( animatorPropertyNameAttackVeryFastId , false );
                     }
                 }
                 PostAudioEmitterEvent(currentShootOrder.GalaxyWeaponDefinition.FireAudioMaterial);
@@ -1430,13 +1415,13 @@ public class GalaxyModuleTurretThreeAxis : GalaxyModuleTurret
 
         if ( shotCount >= nextTurretShootOrderLocal.ShootCount )
         {
-            if ( turretState == TurretStateEnum.FastShooting && turretAnimator != null )
+            if ( turretState == TurretStateEnum.FastShooting )
             {
-                turretAnimator.SetBool ( animatorPropertyNameAttackFastId , false );
+                SetAnimatorBool ( animatorPropertyNameAttackFastId , false );
             }
-            if ( turretState == TurretStateEnum.VeryFastShooting && turretAnimator != null )
+            if ( turretState == TurretStateEnum.VeryFastShooting )
             {
-                turretAnimator.SetBool ( animatorPropertyNameAttackVeryFastId , false );
+                SetAnimatorBool ( animatorPropertyNameAttackVeryFastId , false );
             }
         }
 

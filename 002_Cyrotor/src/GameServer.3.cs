@@ -205,15 +205,6 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				order.DiplomaticContractNewState = DiplomaticContractState.Refused;
 			}
 		}
-		// The cost is the negative of the stored investment, so an investment of 10 becomes a cost
-		// of -10 and is handed back. This also covers states set by the downgrade above.
-		if ((order.DiplomaticContractNewState == DiplomaticContractState.Refused || order.DiplomaticContractNewState == DiplomaticContractState.Ignored) && diplomaticContract.IsTransitionPossible(order.DiplomaticContractNewState, order.OptionIndex))
-		{
-			order.EmpireWhichProposesEmpirePointCost = -diplomaticContract.EmpireWhichProposesEmpirePointInvestment;
-			order.EmpireWhichReceivesEmpirePointCost = -diplomaticContract.EmpireWhichReceivesEmpirePointInvestment;
-			diplomaticContract.EmpireWhichProposesEmpirePointInvestment = 0f;
-			diplomaticContract.EmpireWhichReceivesEmpirePointInvestment = 0f;
-		}
 		// This re-checks the state and option as they stand after every rewrite above. The order
 		// fails only if the adjusted result is still impossible.
 		if (!diplomaticContract.IsTransitionPossible(order.DiplomaticContractNewState, order.OptionIndex))
@@ -225,6 +216,15 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				order.ContractGUID
 			});
 			return false;
+		}
+		// The cost is the negative of the stored investment, so an investment of 10 becomes a cost
+		// of -10 and is handed back. This also covers states set by the downgrade above.
+		if (order.DiplomaticContractNewState == DiplomaticContractState.Refused || order.DiplomaticContractNewState == DiplomaticContractState.Ignored)
+		{
+			order.EmpireWhichProposesEmpirePointCost = -diplomaticContract.EmpireWhichProposesEmpirePointInvestment;
+			order.EmpireWhichReceivesEmpirePointCost = -diplomaticContract.EmpireWhichReceivesEmpirePointInvestment;
+			diplomaticContract.EmpireWhichProposesEmpirePointInvestment = 0f;
+			diplomaticContract.EmpireWhichReceivesEmpirePointInvestment = 0f;
 		}
 		return true;
 	}

@@ -159,7 +159,6 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		{
 			return false;
 		}
-		global::Game.AssertNotNull(serverGroundBattle);
 		// InitiatorEmpireIndex is used only when the replay is accepted.
 		if (order.IsReplayRefused)
 		{

@@ -87,14 +87,9 @@ public class GuiBlur3D : AgePrimitive
     {
         base.CleanGUI(cleanFlags);
         // A light clean drops the zone reference; the next access builds a fresh one.
-        if (this.blurZone != null && cleanFlags.HasCleanFlag(AgeCleanFlags.Light))
+        if (cleanFlags.HasCleanFlag(AgeCleanFlags.Light))
         {
-            if (this.blurService != null)
-            {
-                this.blurService.UnregisterZone(this.blurZone);
-            }
-            this.blurZone.OnTextureCoordinatesChanged -= OnBlurZoneTextureCoordinatesChanged;
-            this.blurZone = null;
+            this.DestroyBlurZone();
         }
     }
 

@@ -82,14 +82,9 @@ public class GuiBlurBackground : AgePrimitiveQuad
     public override void CleanGUI(AgeCleanFlags cleanFlags = AgeCleanFlags.All)
     {
         base.CleanGUI(cleanFlags);
-        if (this.blurZone != null && cleanFlags.HasCleanFlag(AgeCleanFlags.Light))
+        if (cleanFlags.HasCleanFlag(AgeCleanFlags.Light))
         {
-            if (this.blurService != null)
-            {
-                this.blurService.UnregisterZone(this.blurZone);
-            }
-            this.blurZone.OnTextureCoordinatesChanged -= OnBlurZoneTextureCoordinatesChanged;
-            this.blurZone = null;
+            this.DestroyBlurZone();
         }
     }
 

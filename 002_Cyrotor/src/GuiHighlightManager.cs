@@ -464,19 +464,6 @@ public class GuiHighlightManager : GuiBehaviour
         }
     }
 
-    private bool CreateHighlight(IGuiHighlightTarget target, int index)
-    {
-        TutorialGuiElement.Highlight highlight = null;
-        if (expectedHighlights.TryGetValue(target.TargetKey, out highlight))
-        {
-            CreateHighlight(target, highlight, index);
-
-            return true;
-        }
-
-        return false;
-    }
-
     /// <summary>
     /// Updated at once so the highlight is placed before the next frame. Each creation adds one
     /// more activeTargets entry.

@@ -822,20 +822,16 @@ public class GuiNotificationManager : GameAncillary, ISerializable, IGuiNotifica
 		// Empire events go only to their own empire. Any other event is recorded once for every
 		// empire, each receiving its own notification instance.
 		EmpireEvent empireEvent = (e.RaisedEvent as EmpireEvent);
+		if (this.guiNotificationsByEmpireIndex == null)
+		{
+			return;
+		}
 		if (empireEvent != null)
 		{
-			if (this.guiNotificationsByEmpireIndex == null)
-			{
-				return;
-			}
 			this.RecordEventForEmpire(empireEvent, (empireEvent.Empire as Empire));
 		}
 		else
 		{
-			if (this.guiNotificationsByEmpireIndex == null)
-			{
-				return;
-			}
 			for (int empireIndex = 0; empireIndex < Gui.Game.Empires.Length; empireIndex++)
 			{
 				Empire empire = Gui.Game.Empires[empireIndex];
