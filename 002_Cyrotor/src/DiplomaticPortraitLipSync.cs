@@ -433,7 +433,6 @@ public class DiplomaticPortraitLipSync : PortraitLipSync
 
         if (sequenceId == this.currentSequenceId)
         {
-            this.NotifyAnimationDataChanged();
             if (this.OnDialogueSequenceFinished != null)
             {
                 this.OnDialogueSequenceFinished();

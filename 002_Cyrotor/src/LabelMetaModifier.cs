@@ -87,14 +87,9 @@ public class LabelMetaModifier : GuiBehaviour
                 {
                     if (this.TargetAlphas[targetIndex] > 0.0f)
                     {
-                        if (this.deferredHideInProgress)
-                        {
-                            // Stopping the pending hide keeps it from making the element invisible
-                            // after it has been shown again.
-                            this.StopCoroutine(this.deferredHideCoroutine);
-                            this.deferredHideCoroutine = null;
-                            this.deferredHideInProgress = false;
-                        }
+                        // Stopping the pending hide keeps it from making the element invisible
+                        // after it has been shown again.
+                        this.StopDeferredHide();
                         this.AgeTransform.Visible = true;
                     }
                     else if (this.AgeTransform.Visible)
@@ -102,10 +97,7 @@ public class LabelMetaModifier : GuiBehaviour
                         // Visible stays true until the fade duration has passed, so the fade-out
                         // can be seen. The hide is only scheduled if the element is currently
                         // visible.
-                        if (this.deferredHideInProgress)
-                        {
-                            this.StopCoroutine(this.deferredHideCoroutine);
-                        }
+                        this.StopDeferredHide();
                         this.deferredHideCoroutine = this.StartCoroutine(this.DeferredHide(this.alphaModifier.Duration));
                     }
                 }
@@ -224,20 +216,12 @@ public class LabelMetaModifier : GuiBehaviour
                 {
                     if (this.alphaModifier.EndAlpha > 0.0f)
                     {
-                        if (this.deferredHideInProgress)
-                        {
-                            this.StopCoroutine(this.deferredHideCoroutine);
-                            this.deferredHideCoroutine = null;
-                            this.deferredHideInProgress = false;
-                        }
+                        this.StopDeferredHide();
                         this.AgeTransform.Visible = true;
                     }
                     else if (this.AgeTransform.Visible)
                     {
-                        if (this.deferredHideInProgress)
-                        {
-                            this.StopCoroutine(this.deferredHideCoroutine);
-                        }
+                        this.StopDeferredHide();
                         this.deferredHideCoroutine = this.StartCoroutine(this.DeferredHide(this.alphaModifier.Duration));
                     }
                 }
@@ -374,12 +358,7 @@ public class LabelMetaModifier : GuiBehaviour
             {
                 // Unlike the layer methods, this sets Visible at once from the alpha, with no
                 // delayed hide.
-                if (this.deferredHideInProgress)
-                {
-                    this.StopCoroutine(this.deferredHideCoroutine);
-                    this.deferredHideCoroutine = null;
-                    this.deferredHideInProgress = false;
-                }
+                this.StopDeferredHide();
                 this.AgeTransform.Visible = this.AgeTransform.Alpha > 0.0f;
             }
         }
@@ -633,6 +612,19 @@ public class LabelMetaModifier : GuiBehaviour
             {
                 this.TargetAnchorsBottomOffset[i] = Mathf.Round(scale * this.TargetAnchorsBottomOffset[i]);
             }
+        }
+    }
+
+    /// <summary>
+    /// Stops the pending hide, if any.
+    /// </summary>
+    private void StopDeferredHide()
+    {
+        if (this.deferredHideInProgress)
+        {
+            this.StopCoroutine(this.deferredHideCoroutine);
+            this.deferredHideCoroutine = null;
+            this.deferredHideInProgress = false;
         }
     }
 

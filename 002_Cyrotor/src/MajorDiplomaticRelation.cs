@@ -43,11 +43,9 @@ public class MajorDiplomaticRelation : DiplomaticRelation
         IDatabase<ContextualDiplomaticTermDefinition> database = Databases.GetDatabase<ContextualDiplomaticTermDefinition>(false);
         ContextualDiplomaticTermDefinition[] contextualDiplomaticTermDefinitions = database.GetValues();
         // These buffers are reused for every definition and cleared at the start of each pass.
+        // The dynamic contexts get a new list per definition, since the listed terms keep it.
         List<GameEntityGUID> availableContext = new List<GameEntityGUID>();
         List<FailureInfo> subTermsContextFailureInfos = new List<FailureInfo>();
-
-
-        List<ContextualDiplomaticTermDynamicEffectContext> availableDynamicContext = new List<ContextualDiplomaticTermDynamicEffectContext>();
 
         IContextualDiplomacyService contextualDiplomacyService = Services.GetService<IContextualDiplomacyService>();
 
@@ -74,7 +72,6 @@ public class MajorDiplomaticRelation : DiplomaticRelation
                 // Clearing the buffers keeps one definition's contexts and failures from leaking
                 // into the next.
                 availableContext.Clear();
-                availableDynamicContext.Clear();
                 subTermsContextFailureInfos.Clear();
                 ContextualDiplomaticTermDefinition contextualDiplomaticTermDefinition = contextualDiplomaticTermDefinitions[i];
 
@@ -83,6 +80,7 @@ public class MajorDiplomaticRelation : DiplomaticRelation
                 // FillAvailableContexts.
                 contextualDiplomacyService.FilterActiveContexts(contextualDiplomaticTermDefinition, ownerEmpire, otherEmpire, availableContext);
 
+                List<ContextualDiplomaticTermDynamicEffectContext> availableDynamicContext = new List<ContextualDiplomaticTermDynamicEffectContext>();
                 contextualDiplomaticTermDefinition.FillAvailableDynamicContexts(ownerEmpire, otherEmpire, false, availableDynamicContext);
 
                 for (int j = 0; j < availableContext.Count; j++)
@@ -93,7 +91,7 @@ public class MajorDiplomaticRelation : DiplomaticRelation
                     if (!contextualDiplomacyService.IsTermCoolingDown(contextualDiplomaticTermDefinition.Name, ownerEmpire, otherEmpire, contextGuid))
                     {
                         // The GUID is stored as ulong.
-                        availableContextualTerms.Add(new ContextualTermWithContext(contextualDiplomaticTermDefinition, (ulong)contextGuid, new List<ContextualDiplomaticTermDynamicEffectContext>(availableDynamicContext)));
+                        availableContextualTerms.Add(new ContextualTermWithContext(contextualDiplomaticTermDefinition, (ulong)contextGuid, availableDynamicContext));
                     }
                 }
 

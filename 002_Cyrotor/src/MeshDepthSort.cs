@@ -106,10 +106,9 @@ public class MeshDepthSort : MonoBehaviour
 
         this.MeshProvider.SetMesh(sortedMesh);
         this.hasSortedMesh = true;
-        var previousSortedMesh = this.sortedMeshCopy;
+        if (this.sortedMeshCopy != null)
+            UnityEngine.Object.Destroy(this.sortedMeshCopy);
         this.sortedMeshCopy = sortedMesh;
-        if (previousSortedMesh != null && previousSortedMesh != sortedMesh)
-            UnityEngine.Object.Destroy(previousSortedMesh);
     }
 
     public void RestoreBackupMesh()

@@ -183,34 +183,26 @@ public class OutpostActionWithTargets : OutpostAction
         for (int j = 0; j < this.Targets.Length; j++)
         {
             ColonizedStarSystem oldTarget = this.Targets[j];
-            // Destroyed old targets are skipped without unsubscribing or removing their target
-            // descriptors, but their share of self descriptors is removed from this system.
-            if (oldTarget.Destroyed)
+            // Kept old targets are skipped entirely. Destroyed old targets are not unsubscribed and
+            // keep their target descriptors.
+            if (!oldTarget.Destroyed)
             {
-                if (this.OutpostActionWithTargetsDefinition.SelfDescriptors != null && this.OutpostActionWithTargetsDefinition.ApplySelfDescriptorsOncePerTarget && !this.ColonizedStarSystem.Destroyed)
+                if (Array.Exists<ColonizedStarSystem>(array, delegate (ColonizedStarSystem target)
                 {
-                    for (int l = 0; l < this.OutpostActionWithTargetsDefinition.SelfDescriptors.Length; l++)
-                    {
-                        this.ColonizedStarSystem.RemoveDescriptor(this.OutpostActionWithTargetsDefinition.SelfDescriptors[l]);
-                    }
+                    return target == oldTarget;
+                }))
+                {
+                    continue;
                 }
-                continue;
+                oldTarget.OnStarSystemStateChanged -= this.ColonizedStarSystem_OnStarSystemStateChanged;
+                for (int k = 0; k < this.OutpostActionWithTargetsDefinition.TargetDescriptors.Length; k++)
+                {
+                    oldTarget.RemoveDescriptor(this.OutpostActionWithTargetsDefinition.TargetDescriptors[k]);
+                }
+                oldTarget.Refresh(false);
             }
-            if (Array.Exists<ColonizedStarSystem>(array, delegate (ColonizedStarSystem target)
-            {
-                return target == oldTarget;
-            }))
-            {
-                continue;
-            }
-            oldTarget.OnStarSystemStateChanged -= this.ColonizedStarSystem_OnStarSystemStateChanged;
-            for (int k = 0; k < this.OutpostActionWithTargetsDefinition.TargetDescriptors.Length; k++)
-            {
-                oldTarget.RemoveDescriptor(this.OutpostActionWithTargetsDefinition.TargetDescriptors[k]);
-            }
-            oldTarget.Refresh(false);
-            // In once-per-target mode, one set of self descriptors is removed per dropped target,
-            // unless this system is destroyed.
+            // In once-per-target mode, one set of self descriptors is removed per dropped or
+            // destroyed target, unless this system is destroyed.
             if (this.OutpostActionWithTargetsDefinition.SelfDescriptors != null && this.OutpostActionWithTargetsDefinition.ApplySelfDescriptorsOncePerTarget && !this.ColonizedStarSystem.Destroyed)
             {
                 for (int l = 0; l < this.OutpostActionWithTargetsDefinition.SelfDescriptors.Length; l++)

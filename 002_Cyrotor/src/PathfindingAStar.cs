@@ -212,7 +212,6 @@ public class PathfindingAStar
 					}
 					while (node4 != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, node4.Position, settings));
 				}
-				float currentMovementPoints = node3.CurrentMovementPoints;
 				// Every location on the map is tried as a neighbour. GetTransitionCost returning
 				// positive infinity is what rules out a pair, so each expansion makes one cost
 				// call per map node.
@@ -232,7 +231,7 @@ public class PathfindingAStar
 							{
 								float num2 = cost;
 								bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
-								currentMovementPoints = node3.CurrentMovementPoints;
+								float currentMovementPoints = node3.CurrentMovementPoints;
 								// Entering a non-dockable node with no more points than the leg
 								// costs adds the remaining points as a waiting penalty, and travel
 								// continues on a full refill. Example: 2 points left, leg cost 3,
@@ -402,7 +401,6 @@ public class PathfindingAStar
 					}
 					while (node4 != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, node4.Position, settings));
 				}
-				float currentMovementPoints = node3.CurrentMovementPoints;
 				for (int j = 0; j < this.astar.Length; j++)
 				{
 					PathfindingAStar.Node node6 = this.astar[j];
@@ -416,7 +414,7 @@ public class PathfindingAStar
 							{
 								float num2 = cost;
 								bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
-								currentMovementPoints = node3.CurrentMovementPoints;
+								float currentMovementPoints = node3.CurrentMovementPoints;
 								if (!flag2 && this.pathfindingContext.CurrentMovementPoints <= num2)
 								{
 									num2 += this.pathfindingContext.CurrentMovementPoints;
@@ -559,7 +557,6 @@ public class PathfindingAStar
 					}
 					while (node4 != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, node4.Position, settings));
 				}
-				float currentMovementPoints = node3.CurrentMovementPoints;
 				for (int j = 0; j < this.astar.Length; j++)
 				{
 					PathfindingAStar.Node node6 = this.astar[j];
@@ -573,7 +570,7 @@ public class PathfindingAStar
 							{
 								float num2 = cost;
 								bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
-								currentMovementPoints = node3.CurrentMovementPoints;
+								float currentMovementPoints = node3.CurrentMovementPoints;
 								if (!flag2 && this.pathfindingContext.CurrentMovementPoints <= num2)
 								{
 									num2 += this.pathfindingContext.CurrentMovementPoints;
@@ -710,7 +707,6 @@ public class PathfindingAStar
 					}
 					while (node4 != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, node4.Position, settings));
 				}
-				float currentMovementPoints = node3.CurrentMovementPoints;
 				for (int j = 0; j < this.astar.Length; j++)
 				{
 					PathfindingAStar.Node node6 = this.astar[j];
@@ -724,7 +720,7 @@ public class PathfindingAStar
 							{
 								float num2 = cost;
 								bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
-								currentMovementPoints = node3.CurrentMovementPoints;
+								float currentMovementPoints = node3.CurrentMovementPoints;
 								if (!flag2 && this.pathfindingContext.CurrentMovementPoints <= num2)
 								{
 									num2 += this.pathfindingContext.CurrentMovementPoints;
@@ -848,7 +844,6 @@ public class PathfindingAStar
 					}
 					while (node4 != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, node4.Position, settings));
 				}
-				float currentMovementPoints = node3.CurrentMovementPoints;
 				for (int j = 0; j < this.astar.Length; j++)
 				{
 					PathfindingAStar.Node node6 = this.astar[j];
@@ -867,7 +862,7 @@ public class PathfindingAStar
 								{
 									float num2 = cost;
 									bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
-									currentMovementPoints = node3.CurrentMovementPoints;
+									float currentMovementPoints = node3.CurrentMovementPoints;
 									if (!flag2 && this.pathfindingContext.CurrentMovementPoints <= num2)
 									{
 										num2 += this.pathfindingContext.CurrentMovementPoints;
@@ -1035,7 +1030,6 @@ public class PathfindingAStar
 					}
 					while (node4 != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, node4.Position, settings));
 				}
-				float currentMovementPoints = node3.CurrentMovementPoints;
 				for (int j = 0; j < this.astar.Length; j++)
 				{
 					PathfindingAStar.Node node6 = this.astar[j];
@@ -1049,7 +1043,7 @@ public class PathfindingAStar
 							{
 								float num2 = cost;
 								bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
-								currentMovementPoints = node3.CurrentMovementPoints;
+								float currentMovementPoints = node3.CurrentMovementPoints;
 								if (!flag2 && this.pathfindingContext.CurrentMovementPoints <= num2)
 								{
 									num2 += this.pathfindingContext.CurrentMovementPoints;

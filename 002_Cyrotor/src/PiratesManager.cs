@@ -1873,14 +1873,10 @@ public class PiratesManager : GameAncillary, IPiratesManagementService
         {
             GameNode candidate = this.candidatesCache.Pop();
 
-            // Check if the node is too far
             float sqrDistance = GalaxyPosition.SqrDistance(candidate.GalaxyPosition, gameNode.GalaxyPosition);
-            if (sqrDistance > maximumDistance * maximumDistance)
-            {
-                continue;
-            }
 
-            // Check if the node was observed excessively far away from it
+            // Check if the node is too far, or farther than the closest candidate so far.
+            // closestSqrDistance starts at the maximum distance squared and only shrinks.
             if (sqrDistance > closestSqrDistance)
             {
                 continue;

@@ -42,7 +42,6 @@ public class PlanetLabel_PlanetOverview : PlanetLabel
 
 	public AgePrimitiveLabel LoreLabel;
 
-	private float delay;
 	/// <summary>
 	/// Holds the four raw planet ratings. Their order here sets the row order in FidsScoreTable and
 	/// must match fidsiSymbols.
@@ -367,13 +366,13 @@ public class PlanetLabel_PlanetOverview : PlanetLabel
 
 	private void RefreshFidsScores()
 	{
-		this.delay = 0f;
+		float delay = 0f;
 		for (int i = 0; i < fidsiProperties.Count; i++)
 		{
 			float value = this.Planet.SimulationObject.GetPropertyValue(fidsiProperties[i].Name);
 			// The delay is passed by reference, so each line sees the value the line before it
 			// left.
-			FidsScoreTable.Children[i].GetComponent<FidsScoreLine>().Refresh(value, FidsiParametersGuiElement.FidsThresholds, ref this.delay);
+			FidsScoreTable.Children[i].GetComponent<FidsScoreLine>().Refresh(value, FidsiParametersGuiElement.FidsThresholds, ref delay);
 		}
 		FidsScoreTable.ArrangeChildren();
 	}

@@ -50,6 +50,7 @@ public class PlanetRemappingDefinition : DatatableElement
 				if (MaterialTextureProperties[i].TextureReplacements == null)
 				{
 					Data.LogError("{0} {1} has some invalid TextureReplacement", base.GetType(), this.Name);
+					MaterialTextureProperties[i].TextureReplacements = new TextureReplacement[0];
 				}
 				else
 				{
@@ -98,7 +99,7 @@ public class PlanetRemappingDefinition : DatatableElement
 		for (int textureIndex = 0; textureIndex < this.MaterialTextureProperties.Length; textureIndex++)
 		{
 			MaterialTextureProperty materialProperty = this.MaterialTextureProperties[textureIndex];
-			for (int replacementIndex = 0; materialProperty.TextureReplacements != null && replacementIndex < materialProperty.TextureReplacements.Length; replacementIndex++)
+			for (int replacementIndex = 0; replacementIndex < materialProperty.TextureReplacements.Length; replacementIndex++)
 			{
 				PlanetRemappingDefinition.TextureReplacement replacement = materialProperty.TextureReplacements[replacementIndex];
 				if (replacement.Texture != null)
@@ -175,7 +176,7 @@ public class PlanetRemappingDefinition : DatatableElement
 				}
 				else
 				{
-					for (int k = 0; materialProperty.TextureReplacements != null && k < materialProperty.TextureReplacements.Length; k++)
+					for (int k = 0; k < materialProperty.TextureReplacements.Length; k++)
 					{
 						PlanetRemappingDefinition.TextureReplacement textureReplacement = materialProperty.TextureReplacements[k];
 						if (!(textureReplacement.Texture == null))

@@ -171,7 +171,7 @@ public class PlanetoidRendererManager : GalaxyViewTechniqueAncillary, IPlanetoid
               // Each distinct texture is counted once, by instance ID, as width times height; mip
               // levels and pixel format are ignored, so a 1024x1024 texture counts 1,048,576
               // texels.
-              memoryUsedInTexels += texture.width * texture.height;
+              memoryUsedInTexels += refCountedTexture.Texels;
             }
             ++refCountedTexture.RefCount;
             refCountedTexture.FrameIndex = Time.frameCount;

@@ -148,16 +148,8 @@ public class PoliticalEventsPopulationPanel : GuiPanel
             this.NoPoliticsSelectedLabel.Visible = false;
             this.RefreshPoliticsInfoByPopulation();
             // The table stays shown even with no rows, so its headers remain visible.
-            if (this.politicsInfoByPopulationObjectList.Count > 0)
-            {
-                this.PopulationGuiTable.AgeTransform.Visible = true;
-                this.PopulationGuiTable.Refresh(this.politicsInfoByPopulationObjectList, null, null);
-            }
-            else
-            {
-                this.PopulationGuiTable.AgeTransform.Visible = true;
-                this.PopulationGuiTable.Refresh(this.politicsInfoByPopulationObjectList, null, null);
-            }
+            this.PopulationGuiTable.AgeTransform.Visible = true;
+            this.PopulationGuiTable.Refresh(this.politicsInfoByPopulationObjectList, null, null);
         }
 
         this.FitHighlightToContent();

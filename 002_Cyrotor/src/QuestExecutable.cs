@@ -1272,16 +1272,7 @@ public class QuestExecutable : ISerializable, IQuestExecutionContext, IQuestInit
         //even when (this.InactiveParticipants.Count == team.Members.Length) it is still possible to have an active member
         for (int memberOfTeamIndex = 0; memberOfTeamIndex < team.Members.Length; memberOfTeamIndex++)
         {
-            bool isMemberInactive = false;
-            for (int inactiveParticipantIndex = 0; inactiveParticipantIndex < this.InactiveParticipants.Count; inactiveParticipantIndex++)
-            {
-                if (team.Members[memberOfTeamIndex] == this.InactiveParticipants[inactiveParticipantIndex])
-                {
-                    isMemberInactive = true;
-                    break;
-                }
-            }
-            if (!isMemberInactive) { return true; }
+            if (!this.InactiveParticipants.Contains(team.Members[memberOfTeamIndex])) { return true; }
         }
 
         return false;
