@@ -182,14 +182,7 @@ public class QuestInstruction_UpdateStep : QuestInstruction
                 objectiveProgress = 1f;
             }
 
-            if (objectiveSet.ObjectiveComposition == QuestObjectiveComposition.All)
-            {
-                progress = Mathf.Max(progress, objectiveProgress);
-            }
-            else
-            {
-                progress += objectiveProgress;
-            }
+            progress += objectiveProgress;
         }
 
         if (objectiveSet.Objectives.Length > 0)
