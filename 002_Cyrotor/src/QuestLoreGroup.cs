@@ -49,8 +49,8 @@ public class QuestLoreGroup : GuiBehaviour
 			
 			if (setGuiElement != null)
 			{
-				string objectiveset = this.QuestLoreLabel.Text;
-				// The objective section appears only when the quest description is non-empty.
+				string objectiveset = setGuiElement.Description;
+				// The objective section appears only when the objective lore is non-empty.
 				if (!string.IsNullOrEmpty(objectiveset))
 				{
 					this.ObjectiveLoreLabel.Visible = true;
