@@ -30,13 +30,13 @@ public class QuestLorePanel : GuiPanel
 
 	public void Bind(GuiQuest quest, bool firstShow = false)
 	{
+		this.ObjectiveSet = null;
 		this.InternalBind(quest, false, firstShow);
 	}
 	
 	public void Bind(GuiQuest quest, QuestObjectiveSet objectiveSet, bool showOutcomeIfCompleted, bool firstShow = false)
 	{
-		// Only this overload sets ObjectiveSet. The other overload keeps whatever the last bind or
-		// Unbind left.
+		// Only this overload sets ObjectiveSet to a value. The other overload clears it.
 		this.ObjectiveSet = objectiveSet;
 		this.InternalBind(quest, showOutcomeIfCompleted, firstShow);
 	}
