@@ -808,7 +808,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			}
 		}
 		// Passing null tags skips the tag check in the overload called here.
-		return questManagementService.Target.TryTriggerQuest(questDefinition, null, empires, initiator, context, null, force, onlyCheck: false);
+		return questManagementService.Target.TryTriggerQuest(questDefinition, null, empires, initiator, context, teams, force, onlyCheck: false);
 	}
 
 	bool IQuestManagementService.TryTriggerQuests(Tags tags, Empire[] targetEmpires, Empire initiator, IGameEntity context, QuestTeam[] teams, bool force, bool onlyCheck)
