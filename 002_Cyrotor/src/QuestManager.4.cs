@@ -733,7 +733,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 					yield return link.ExtremityNode2;
 				}
 			}
-			else if (link.ExtremityNode1 is StarSystemNode)
+			else if (link.ExtremityNode1 != starSystem && link.ExtremityNode1 is StarSystemNode)
 			{
 				if (this.questManagementService.Target.IsQuestTargetFree(new QuestTargetEntity
 				{
