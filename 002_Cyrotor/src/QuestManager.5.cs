@@ -722,6 +722,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                 QuestEffect questEffect = kvp.Value;
                 global::Game.AssertNotNull(questEffect);
                 questEffect.RemoveEffect();
+                Services.GetService<IGameEntityRepositoryService>().Unregister(questEffect);
             }
         }
 
@@ -758,6 +759,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
             IEventService eventService = Services.GetService<IEventService>();
             eventService.Notify(new EventQuestEffectFinished(questEffect));
+
+            Services.GetService<IGameEntityRepositoryService>().Unregister(questEffect);
         }
 
         // Raised on every call, even when no effect finished this time.
