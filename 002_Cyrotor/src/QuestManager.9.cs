@@ -121,6 +121,7 @@ public partial class QuestManager : GameAncillary, IQuestManagementService, IQue
 				this.State.QuestDefinition,
 				variable.Name
 			});
+			return;
 		}
 		Empire[] participants = value.ToArray();
 		this.questManagementService.Target.InitState(participants, this.State.Initiator, this.State.Context);
