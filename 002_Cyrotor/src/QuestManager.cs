@@ -492,19 +492,22 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 					global::Game.LogException(exception);
 				}
 			}
+			QuestManager.orderedMarkers.Clear();
 			foreach (KeyValuePair<ulong, List<QuestMarker>> keyValuePair in this.questMarkersByTarget)
 			{
-				List<QuestMarker> markers = keyValuePair.Value;
-				for (int j = 0; j < markers.Count; j++)
+				QuestManager.orderedMarkers.AddRange(keyValuePair.Value);
+			}
+			QuestManager.orderedMarkers.Sort((QuestMarker left, QuestMarker right) => left.GUID.CompareTo(right.GUID));
+			List<QuestMarker> markers = QuestManager.orderedMarkers;
+			for (int j = 0; j < markers.Count; j++)
+			{
+				QuestMarker questMarker = markers[j];
+				binaryWriter.Write((ulong)questMarker.GUID);
+				binaryWriter.Write(questMarker.QuestInstanceID);
+				binaryWriter.Write((ulong)questMarker.BoundTargetGUID);
+				for (int k = 0; k < questMarker.EmpireIndexes.Length; k++)
 				{
-					QuestMarker questMarker = markers[j];
-					binaryWriter.Write((ulong)questMarker.GUID);
-					binaryWriter.Write(questMarker.QuestInstanceID);
-					binaryWriter.Write((ulong)questMarker.BoundTargetGUID);
-					for (int k = 0; k < questMarker.EmpireIndexes.Length; k++)
-					{
-						binaryWriter.Write(questMarker.EmpireIndexes[k]);
-					}
+					binaryWriter.Write(questMarker.EmpireIndexes[k]);
 				}
 			}
 			for (int l = 0; l < QuestManager.orderedEffects.Count; l++)
