@@ -113,6 +113,7 @@ public class QuestObjectiveExecutable : ISerializable
 				ProgressEndVar = context.RetrieveQuestVariableByName(progressEndVarName);
 			}
 			bool num = root.Initialize(context);
+			IsValid = num;
 			if (!num)
 			{
 				Quest.LogError("[Quests] failed to initialize objective execution tree on quest {0}, objective {1}!", new object[2] { context.QuestDefinition.Name, Name });
