@@ -73,6 +73,11 @@ public class QuestOutcomeDefinition
 
 	public class QuestWeightedTriggers
 	{
+		public QuestWeightedTriggers()
+		{
+			this.Weight = 1;
+		}
+
 		[XmlAttribute("Weight")]
 		[DefaultValue(1)]
 		public int Weight
