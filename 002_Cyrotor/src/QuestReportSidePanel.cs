@@ -37,6 +37,7 @@ public class QuestReportSidePanel: SidePanel
 		InspectedEmpire = empire;
 		DepartmentOfInternalAffairs doia;
 		doia = empire.GetAgency<DepartmentOfInternalAffairs>();
+		QuestJournal = null;
 		if (doia != null)
 		{
 			// The journal is taken from the empire's DepartmentOfInternalAffairs when the empire
