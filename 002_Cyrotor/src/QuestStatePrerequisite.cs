@@ -113,7 +113,7 @@ public class QuestStatePrerequisite : Prerequisite
 					}
 
 					// Otherwise check in the list of historical quests
-					if (!questToCheckExists)
+					if (!questToCheckExists && questRepositoryService != null)
 					{
 						Quest quest = questRepositoryService.GetQuest(QuestDefinitionName, empire.Index);
 						if (quest != null)
