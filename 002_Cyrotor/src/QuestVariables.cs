@@ -794,8 +794,8 @@ public class QuestVariable : ISerializable, ICloneable
     #region Public Methods (1) 
 
     /// <summary>
-    /// Two sequences are equal when they have the same length and their elements are the same
-    /// references; Equals is not used. other must not be null.
+    /// Two sequences are equal when they have the same length and their elements are equal by
+    /// object.Equals; other values are compared by object.Equals too. other must not be null.
     /// </summary>
     public bool HasSameValue(QuestVariable other)
     {
@@ -821,7 +821,7 @@ public class QuestVariable : ISerializable, ICloneable
                     break;
                 }
 
-                if (thisEnumerator.Current != otherEnumerator.Current)
+                if (!object.Equals(thisEnumerator.Current, otherEnumerator.Current))
                 {
                     return false;
                 }
@@ -830,8 +830,7 @@ public class QuestVariable : ISerializable, ICloneable
             return true;
         }
 
-        // This is also a reference comparison.
-        return this.Object == other.Object;
+        return object.Equals(this.Object, other.Object);
     }
 
     #endregion Public Methods 
