@@ -853,6 +853,10 @@ public class RealizationEventController : MonoBehaviour
 		{
 			this.showGUI = !this.showGUI;
 		}
+		if (this.directorController == null)
+		{
+			return;
+		}
 		// Without a current shot the duration is 0. The one-element array is rebuilt each frame
 		// and handed only to single-curve paths.
 		double num = 0.0;
@@ -1016,7 +1020,10 @@ public class RealizationEventController : MonoBehaviour
 				this.realizationEvent.Target = null;
 			}
 		}
-		this.directorController.UnregisterCameraTarget(entity);
+		if (this.directorController != null)
+		{
+			this.directorController.UnregisterCameraTarget(entity);
+		}
 	}
 
 	private void RemoveEntityRecursive(GalaxyEncounterEntity_Debug entity)
@@ -1082,6 +1089,7 @@ public class RealizationEventController : MonoBehaviour
 			if (shipDesignFromName != null)
 			{
 				GalaxyEncounterShip_Debug galaxyEncounterShip_Debug = this.InstantiateShipFromShipDesign(shipDesignFromName);
+				this.ships.Remove(galaxyEncounterShip_Debug);
 				galaxyEncounterFlotilla_Debug.AddSubEntity(galaxyEncounterShip_Debug);
 			}
 		}
