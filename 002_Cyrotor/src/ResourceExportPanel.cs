@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -532,7 +533,7 @@ public class ResourceExportPanel : GuiPanel, IJob
                 for (int j = 0; j < num; j++)
                 {
                     // Entries are separated by single spaces, with no trailing separator.
-                    stringBuilder.AppendFormat(ThreeParametersFormat, vertices[j].x, vertices[j].y, vertices[j].z);
+                    stringBuilder.AppendFormat(CultureInfo.InvariantCulture, ThreeParametersFormat, vertices[j].x, vertices[j].y, vertices[j].z);
                     if (j < num2)
                     {
                         stringBuilder.Append(Separator);
@@ -578,7 +579,7 @@ public class ResourceExportPanel : GuiPanel, IJob
                 stringBuilder.Length = 0;
                 for (int k = 0; k < num; k++)
                 {
-                    stringBuilder.AppendFormat(ThreeParametersFormat, normals[k].x, normals[k].y, normals[k].z);
+                    stringBuilder.AppendFormat(CultureInfo.InvariantCulture, ThreeParametersFormat, normals[k].x, normals[k].y, normals[k].z);
                     if (k < num2)
                     {
                         stringBuilder.Append(Separator);
@@ -624,7 +625,7 @@ public class ResourceExportPanel : GuiPanel, IJob
                 int num5 = Math.Max(1024, num / 100);
                 for (int l = 0; l < num; l++)
                 {
-                    stringBuilder.AppendFormat(TwoParametersFormat, uVs[l].x, uVs[l].y);
+                    stringBuilder.AppendFormat(CultureInfo.InvariantCulture, TwoParametersFormat, uVs[l].x, uVs[l].y);
                     if (l < num2)
                     {
                         stringBuilder.Append(Separator);
@@ -681,7 +682,7 @@ public class ResourceExportPanel : GuiPanel, IJob
                     int num8 = num7 - 1;
                     Gui.Assert(num7 > 0, "Invalid submesh vertexCount");
                     xmlWriter.WriteStartElement("triangles");
-                    xmlWriter.WriteAttributeString("count", num7.ToString());
+                    xmlWriter.WriteAttributeString("count", (num7 / 3).ToString());
                     xmlWriter.WriteAttributeString("material", key3 + "-sharedmaterial");
                     xmlWriter.WriteStartElement("input");
                     xmlWriter.WriteAttributeString("semantic", "VERTEX");
@@ -759,7 +760,7 @@ public class ResourceExportPanel : GuiPanel, IJob
                 string text3 = meshExportData.MeshNamesByRendererName[text2];
                 List<string> list = meshExportData.MaterialNamesByRendererName[text2];
                 xmlWriter.WriteStartElement("node");
-                xmlWriter.WriteAttributeString("id", text3 + "-node");
+                xmlWriter.WriteAttributeString("id", text2 + "-node");
                 xmlWriter.WriteAttributeString("name", text2 + "-node");
                 xmlWriter.WriteStartElement("instance_geometry");
                 xmlWriter.WriteAttributeString("url", "#" + text2 + "-mesh");
@@ -797,8 +798,8 @@ public class ResourceExportPanel : GuiPanel, IJob
     /// Rebuilds the texture tables for a prefab, releasing the previous selection's textures first.
     /// Inactive renderers count here, while MeshExportData bakes only active ones. Textures are
     /// keyed by name. A texture used by several materials is stored once but listed under each
-    /// material, and textures that share a name collapse into the first one found. triangleCount is
-    /// an index count, three per triangle: a mesh with 100 triangles adds 300.
+    /// material, and textures that share a name collapse into the first one found. triangleCount
+    /// counts triangles, three indices each: a mesh with 300 indices adds 100.
     /// </summary>
     private void FillAllObjectTextures(GameObject prefab, Dictionary<string, ResourceTexture> textures, Dictionary<string, List<ResourceTexture>> texturesByMaterialName, out int submeshCount, out int vertexCount, out int triangleCount)
     {
@@ -821,7 +822,7 @@ public class ResourceExportPanel : GuiPanel, IJob
             SkinnedMeshRenderer skinnedMeshRenderer = componentsInChildren[i];
             submeshCount += skinnedMeshRenderer.sharedMesh.subMeshCount;
             vertexCount += skinnedMeshRenderer.sharedMesh.vertexCount;
-            triangleCount += skinnedMeshRenderer.sharedMesh.triangles.Length;
+            triangleCount += skinnedMeshRenderer.sharedMesh.triangles.Length / 3;
             for (int j = 0; j < skinnedMeshRenderer.sharedMaterials.Length; j++)
             {
                 Material material = skinnedMeshRenderer.sharedMaterials[j];

@@ -32,7 +32,9 @@ namespace Cyrotor.Tests
 					screen.ResourceExportPanel.SendMessage("OnExportAllCb");
 					string mesh = System.IO.Path.Combine(exportFolder, "BlankShip", "BlankShip.dae");
 					PlayerLoop.Run(() => (File.Exists(mesh) && !screen.ResourceExportPanel.ExportInProgress) || ++frames > MaximumFrames);
-					Assert.Contains("<triangles count=\"3\" material=\"BlankShip-sharedmaterial\">", File.ReadAllText(mesh));
+					// One triangle (three indices); the scene's node link ("#Mesh-node", the renderer's name) finds its node.
+					Assert.Contains("<triangles count=\"1\" material=\"BlankShip-sharedmaterial\">", File.ReadAllText(mesh));
+					Assert.Contains("<node id=\"Mesh-node\" name=\"Mesh-node\">", File.ReadAllText(mesh));
 					// The texture's PNG is a readable image of its pixels (the blank placeholder's four by four).
 					BigGustave.Png texture = BigGustave.Png.Open(File.ReadAllBytes(System.IO.Path.Combine(exportFolder, "BlankShip", "Resources", "Textures", "BlankShipTexture.png")));
 					Assert.Equal((4, 4), (texture.Width, texture.Height));
