@@ -40,6 +40,10 @@ public class ResourceIncome : ISerializable
         // The given list is kept by reference, not copied, so later changes through either side
         // show in both.
         this.items = items;
+        for (int i = 0; i < this.items.Count; i++)
+        {
+            this.itemsByResourceName[this.items[i].ResourceDefinitionName] = this.items[i];
+        }
     }
 
     void ISerializable.SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
