@@ -69,6 +69,7 @@ public class ResourcesExportScreen : GuiWindow, IInputHandler
 		this.ShipsToggle.State = true;
 		this.WeaponsToggle.State = true;
 		this.PlanetsToggle.State = true;
+		this.displayedTypes = new[] { true, true, true };
 		// Loading waits for OnEndShow, so here the loading group is only made visible.
 		if (!this.loadedResources)
 		{
@@ -101,6 +102,7 @@ public class ResourcesExportScreen : GuiWindow, IInputHandler
 		// everything.
 		this.ResourcesTable.DestroyAllChildren();
 		this.resources.Clear();
+		this.planetMaterialRequests.Clear();
 		this.loadedResources = false;
 		Resources.UnloadUnusedAssets();
 	}
