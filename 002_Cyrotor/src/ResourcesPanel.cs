@@ -143,6 +143,7 @@ public class ResourcesPanel : GuiPanel
         ICursorService cursorService = Services.GetService<ICursorService>();
         Gui.AssertNotNull(cursorService);
         // Cursor changes mark the panel dirty. Unbind removes this handler.
+        cursorService.CursorChanged -= this.CursorService_CursorChanged;
         cursorService.CursorChanged += this.CursorService_CursorChanged;
     }
 
