@@ -220,6 +220,13 @@ public class ScanNodeLabel : GuiBehaviour
 
     public void UnbindStarSystemNode()
     {
+        this.MainColonizedStarSystem = null;
+        for (int i = 0; i < this.colonizedStarSystems.Count; i++)
+        {
+            this.colonizedStarSystems[i].OnStarSystemStateChanged -= ColonizedStarSystem_OnStarSystemStateChanged;
+            this.colonizedStarSystems[i].DescriptorCollectionChanged -= ColonizedStarSystem_DescriptorCollectionChanged;
+        }
+        this.colonizedStarSystems.Clear();
         this.GameNode = null;
         this.AgeTransform.Visible = false;
     }
