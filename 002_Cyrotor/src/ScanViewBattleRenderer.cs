@@ -1399,6 +1399,7 @@ public class ScanViewBattleRenderer : GalaxyViewTechniqueAncillary, IGraphicsSer
 
         this.trajectories.Clear();
         this.rangeIcons.Clear();
+        this.currentPhaseIndex = -1;
         // Setting this flag makes the next Show rebuild everything.
         this.needToBuildOncePerBattleThings = true;
     }
