@@ -158,6 +158,13 @@ public class ScanViewDiplomacyLabel : GuiPanel
 	public void UnbindGameNode()
 	{
 		this.fightingEmpires.Clear();
+		this.MainColonizedStarSystem = null;
+		for (int index = 0; index < this.colonizedStarSystems.Count; index++)
+		{
+			this.colonizedStarSystems[index].OnStarSystemStateChanged -= this.ColonizedStarSystem_OnStarSystemStateChanged;
+		}
+
+		this.colonizedStarSystems.Clear();
 		this.GameNode = null;
 
 		this.Hide();
