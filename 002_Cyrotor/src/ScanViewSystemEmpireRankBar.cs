@@ -27,8 +27,8 @@ public class ScanViewSystemEmpireRankBar : GuiBehaviour
         ageModifierItem.SetValue(1, 100f * num);
         ageModifierItem.StartAnimation();
         this.BarImage.Visible = (num < 1f);
-        // Ranks are zero-based. The ribbon marks rank 0, the circle marks ranks 0 and 2, and
-        // labels show for ranks 0 to 3.
+        // Ranks are zero-based. The ribbon marks ranks 0 and 1, the circle marks ranks 0 and 2,
+        // and labels show for ranks 0 to 3.
         this.RibbonImage.Visible = (rank < 2);
         this.CircleImage.AgeTransform.Visible = (rank < 3 && rank != 1);
         this.Rank.Text = Gui.Localize(string.Format("%EmpireVictoryRank{0}Title", rank));
