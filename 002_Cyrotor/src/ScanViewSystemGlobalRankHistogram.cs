@@ -134,7 +134,7 @@ public class ScanViewSystemGlobalRankHistogram : GuiBehaviour
 			this.KnownEmpiresHistogram.Points[i].y = 1f;
 		}
 		this.KnownEmpiresHistogram.ApplyPoints(turn + 1, 0f);
-		for (int j = 0; j <= turn; j++)
+		for (int j = 0; j <= turn && j < this.knownSystemsHistory.Count; j++)
 		{
 			// y is inverted: a value equal to the axis minimum maps to 1.
 			this.KnownEmpiresHistogram.Points[j].y = 1f - (this.knownSystemsHistory[j] - this.OrdinateAxis.MinValue) / this.OrdinateAxis.Cyrotor;
@@ -205,6 +205,10 @@ public class ScanViewSystemGlobalRankHistogram : GuiBehaviour
 	{
 		this.systemRankHistory.Clear();
 		this.systemDiscoveryTurn = this.FindDiscoveryTurn(turnCount, starSystem);
+		if (this.systemDiscoveryTurn < 0)
+		{
+			this.systemDiscoveryTurn = turnCount;
+		}
 		for (int i = this.systemDiscoveryTurn; i < turnCount; i++)
 		{
 			Snapshot snapshot = this.GameStatsManager.TakeSnapshot(i);
