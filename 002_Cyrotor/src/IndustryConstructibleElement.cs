@@ -189,7 +189,10 @@ public class IndustryConstructibleElement : ConstructibleElement
     public static void UninitializeConstructibleReferences()
     {
         // Clears the shared dictionary in place; the next Initialize builds a new one.
-        constructibleNamesByDescriptorName.Clear();
+        if (constructibleNamesByDescriptorName != null)
+        {
+            constructibleNamesByDescriptorName.Clear();
+        }
         hasBeenInitialized = false;
     }
 

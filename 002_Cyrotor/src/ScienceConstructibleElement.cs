@@ -273,7 +273,8 @@ public class ScienceConstructibleElement : ConstructibleElement
     /// </summary>
     public static void UninitializeUnlocksByTechnology()
     {
-        ScienceConstructibleElement.unlocksByTechnologies.Clear();
+        if (ScienceConstructibleElement.unlocksByTechnologies != null)
+        { ScienceConstructibleElement.unlocksByTechnologies.Clear(); }
         ScienceConstructibleElement.hasBeenInitialized = false;
     }
 
