@@ -984,6 +984,10 @@ public class Senate3DPieChart : MonoBehaviour
 		this.GetSectorInfo(idx).FreeSlots(this);
 		this.sectorsData.RemoveAt(idx);
 		this.sectorsInfo.RemoveAt(idx);
+		if (idx == this.currentHoverSector)
+			this.currentHoverSector = -1;
+		else if (idx < this.currentHoverSector)
+			--this.currentHoverSector;
 
 		this.UpdateSectorAngle(idx);
 	}
@@ -1012,6 +1016,7 @@ public class Senate3DPieChart : MonoBehaviour
 		this.Animator.StopAll();
 		this.sectorsData.Clear();
 		this.sectorsInfo.Clear();
+		this.currentHoverSector = -1;
 		this.colorEvolutionService = null;
 	}
 
