@@ -108,6 +108,7 @@ public class SenatorBaseCard : GuiBehaviour
 	public void Bind(GuiPolitics guiPolitics)
 	{
 		this.GuiPolitics = guiPolitics;
+		this.RepresentativeGuiHero = null;
 		// A hero wrapper is made only when politics, senator and hero are all present.
 		if (this.GuiPolitics != null && this.GuiPolitics.Senator != null && this.GuiPolitics.Senator.RepresentativeHero != null)
 		{
