@@ -244,11 +244,12 @@ public class SessionState_Opened : SessionState
 	{
 		Session.SetLocalMemberReady(false);
 		LockLobbyUI(false);
-		// The host clears Ready, GameInProgress and the server ID, so returning to Opened cancels
-		// any countdown or launch shown in the lobby.
+		// The host clears Ready, Launching, GameInProgress and the server ID, so returning to Opened
+		// cancels any countdown or launch shown in the lobby.
 		if (Session.IsHosting)
 		{
 			StopCountdown();
+			Session.SetLobbyData(Cyrotor.Unity.Session.LobbyData.Launching, false);
 			Session.SetLobbyData(Cyrotor.Unity.Session.LobbyData.GameInProgress, false);
 			Session.SetLobbyData(LobbyData.GameServerSteamID, 0u);
 		}
