@@ -215,10 +215,11 @@ public class ShipDesignBasePanel : GuiPanel
         Gui.AssertNotNull(this.GuiShipDesign);
         Gui.Assert(this.currentViewIndex >= 0);
 
-        // Hide is requested immediately, but base.OnBeginShow still runs afterwards.
+        // Hide is requested immediately, and the show does not go on.
         if (this.GuiShipDesign == null || this.currentViewIndex < 0)
         {
             this.Hide(true);
+            return;
         }
 
         base.OnBeginShow(instant);

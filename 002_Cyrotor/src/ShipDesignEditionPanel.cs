@@ -656,6 +656,11 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 	protected override void OnBeginShow(bool instant)
 	{
 		base.OnBeginShow(instant);
+		// The base panel does not show without a design or a view, and nothing below runs then.
+		if (!base.Shown)
+		{
+			return;
+		}
 		this.CurrentModuleCategoryFilter = ShipDesignEditionPanel.ModuleCategoryFilter.All;
 		this.ModuleCategoriesGroup.CurrentSelection = 0;
 		this.ModulesScrollView.ResetLeft();
