@@ -71,7 +71,7 @@ public class ShipDesignRendererReflection : HxFxBehaviour
         bool doBlurNew = DoBlur && GuiBlurData.Preset != null && GuiBlurData.BlurShader != null;
         if (doBlurNew != doBlurUsed)
         {
-            if (DoBlur)
+            if (doBlurNew)
             {
                 if (guiBlur == null)
                 {
