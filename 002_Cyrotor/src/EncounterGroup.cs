@@ -1024,11 +1024,11 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 	}
 
 	/// <summary>
-	/// The base class always receives true. Only the role descriptor follows the add flag.
+	/// Both the base default descriptor and the role descriptor follow the add flag.
 	/// </summary>
 	protected override void AddDefaultDescriptor(bool add = true)
 	{
-		base.AddDefaultDescriptor(true);
+		base.AddDefaultDescriptor(add);
 		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>();
 		global::Encounter.AssertNotNull(database);
 		StaticString name = null;

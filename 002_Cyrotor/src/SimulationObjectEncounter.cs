@@ -469,7 +469,7 @@ public class EncounterShip : EncounterEntity_Ship, IEncounterShipRequestedData, 
 	/// </summary>
 	protected override void AddDefaultDescriptor(bool add = true)
 	{
-		base.AddDefaultDescriptor(true);
+		base.AddDefaultDescriptor(add);
 
 		Cyrotor.StaticString encounterShipSizeDescriptorName;
 		if (EncounterShip.shipSizeEncounterDescriptors.TryGetValue(this.ShipSize, out encounterShipSizeDescriptorName))
@@ -899,12 +899,12 @@ public class EncounterFormationDefinition : DatatableElement
 		public int CompareSimulationObject(SimulationObject left, SimulationObject right)
 		{
 			StaticString leftDescriptorName = left.GetDescriptorNameFromType(this.DescriptorType);
+			StaticString rightDescriptorName = right.GetDescriptorNameFromType(this.DescriptorType);
 			if (leftDescriptorName == null)
 			{
-				return -1;
+				return rightDescriptorName == null ? 0 : -1;
 			}
 
-			StaticString rightDescriptorName = right.GetDescriptorNameFromType(this.DescriptorType);
 			if (rightDescriptorName == null)
 			{
 				return 1;
@@ -914,12 +914,14 @@ public class EncounterFormationDefinition : DatatableElement
 			int rightSortingScore = 0;
 			// A name that is present but not listed in the criterion sorts last. An absent
 			// descriptor sorts first.
-			if (!this.descriptorSortingScores.TryGetValue(leftDescriptorName, out leftSortingScore))
+			bool hasLeftSortingScore = this.descriptorSortingScores.TryGetValue(leftDescriptorName, out leftSortingScore);
+			bool hasRightSortingScore = this.descriptorSortingScores.TryGetValue(rightDescriptorName, out rightSortingScore);
+			if (!hasLeftSortingScore)
 			{
-				return 1;
+				return hasRightSortingScore ? 1 : 0;
 			}
 
-			if (!this.descriptorSortingScores.TryGetValue(rightDescriptorName, out rightSortingScore))
+			if (!hasRightSortingScore)
 			{
 				return -1;
 			}
