@@ -249,9 +249,9 @@ public class Spaceport : SimulationObjectWrapper, ICappedPopulationOwner<Populat
         }
         else
         {
-            // Clamped to free room on the planet. For example, planet room 2 with a request of -5
-            // moves -2.
-            populationToTransferCount = -Mathf.Min(-populationToTransferCount, planet.MaxPopulation - planet.PopulationCount);
+            // Clamped to free room on the planet and to the people of that affinity present here.
+            // For example, planet room 2 with a request of -5 moves -2.
+            populationToTransferCount = -Mathf.Min(-populationToTransferCount, Mathf.Min(planet.MaxPopulation - planet.PopulationCount, GetPopulationCountByAffinity(affinity)));
         }
 
         Population population;
