@@ -575,7 +575,7 @@ public abstract class SquadronMatch : IDisposable
                     float targetDodgeRandom = simulation.RandomRange(0.0f, 1.0f);
 
                     bool isCritical = attackerCriticalRandom <= contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.CriticalAttackChance);
-                    bool isDodging = targetDodgeRandom <= contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.DodgeChance);
+                    bool isDodging = targetDodgeRandom <= target.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.DodgeChance);
 
                     // The roll results are stored as 1 or 0 before the Attack event is raised, so
                     // handlers of that event can read them.
