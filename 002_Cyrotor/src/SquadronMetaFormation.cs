@@ -173,7 +173,10 @@ public class SquadronMetaFormation : ISquadronFormation, IDisposable
 			// including this new follower.
 			this.OnFollowersCountChangeForRole(role, 1);
 			squadron.MetaFormationToFollow = this;
-			this.UpdateCurrentPattern();
+			if (this.UpdateCurrentPattern() && this.currentMetaFormationPatternDefinition != null)
+			{
+				squadronFormationArrangementDefinition = this.ComputeNewFormationForSquadron(squadron, role, this.usedSubFormations);
+			}
 			this.usedSubFormations.Add(squadronFormationArrangementDefinition);
 			this.followers.Add(new SquadronMetaFormation.Follower(squadron, role, squadronFormationArrangementDefinition));
 		}
@@ -336,12 +339,22 @@ public class SquadronMetaFormation : ISquadronFormation, IDisposable
 		this.usedSubFormations.Clear();
 		for (int i = 0; i < this.followers.Count; i++)
 		{
-			this.ComputeNewFormationForSquadron(this.followers[i].Squadron, this.followers[i].Role, this.usedSubFormations);
+			SquadronMetaFormation.Follower follower = this.followers[i];
+			follower.SubFormation = this.ComputeNewFormationForSquadron(follower.Squadron, follower.Role, this.usedSubFormations);
+			if (follower.SubFormation != null)
+			{
+				this.usedSubFormations.Add(follower.SubFormation);
+			}
+			this.followers[i] = follower;
 		}
 	}
 
 	private SquadronFormationArrangementDefinition ComputeNewFormationForSquadron(ISquadron squadron, SquadronMetaFormationRole role, List<SquadronFormationArrangementDefinition> forbiddenSubFormations)
 	{
+		if (this.currentMetaFormationPatternDefinition == null)
+		{
+			return null;
+		}
 		SquadronFormationArrangementDefinition subFormationForSquadron = this.currentMetaFormationPatternDefinition.GetSubFormationForSquadron(squadron, role, forbiddenSubFormations);
 		if (subFormationForSquadron == null)
 		{
