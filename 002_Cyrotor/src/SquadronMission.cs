@@ -436,9 +436,14 @@ public class SquadronMission : IDisposable
 
     protected virtual void Dispose(bool disposing)
     {
-        // Only drops references; the disposed flag makes further calls do nothing.
+        // Drops references and the match subscription; the disposed flag makes further calls do nothing.
         if (!this.disposed && disposing)
         {
+            if (this.AssociatedMatch != null)
+            {
+                this.AssociatedMatch.ContenderLeft -= this.AssociatedMatch_ContenderLeft;
+                this.AssociatedMatch = null;
+            }
             this.MissionAffectationDefinition = null;
             this.Target = null;
             this.currentTransition = null;
