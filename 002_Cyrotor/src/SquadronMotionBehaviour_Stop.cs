@@ -10,6 +10,7 @@ public class SquadronMotionBehaviour_Stop : SquadronMotionBehaviour
 	public override void Start()
 	{
 		this.squadron.MotionController.RegisterMotionData(null, this.startTime + this.elapsedTime, this.endTime);
+		this.isRunning = true;
 	}
 
 	protected override void End()
