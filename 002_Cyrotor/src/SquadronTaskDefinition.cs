@@ -49,7 +49,8 @@ public abstract class SquadronTaskDefinition
 		// -1 marks an open-ended motion. A non-negative duration becomes an absolute time: current
 		// time 12 plus duration 3 gives 15.
 		double motionIntentionEndTime = -1.0;
-		float duration = this.MotionDurationDefinition.ComputeDuration(squadron, position);
+		SquadronMotionDurationDefinition durationDefinition = this.MotionDurationDefinition;
+		float duration = durationDefinition != null ? durationDefinition.ComputeDuration(squadron, position) : -1f;
 		if (duration >= 0f)
 		{
 			motionIntentionEndTime = simulation.CurrentTime + duration;
