@@ -58,6 +58,10 @@ public class SquadronTask_WaitForMatchEnd : SquadronTask
 
 	protected override void Finish(BattleSimulationModule_Squadron squadron)
 	{
+		if (this.associatedMatch != null)
+		{
+			this.associatedMatch.ContenderLeft -= this.AssociatedMatch_ContenderLeft;
+		}
 		base.Finish(squadron);
 	}
 
@@ -69,6 +73,10 @@ public class SquadronTask_WaitForMatchEnd : SquadronTask
 		}
 		if (disposing)
 		{
+			if (this.associatedMatch != null)
+			{
+				this.associatedMatch.ContenderLeft -= this.AssociatedMatch_ContenderLeft;
+			}
 			this.associatedMatch = null;
 		}
 		base.Dispose(disposing);
