@@ -74,7 +74,7 @@ public class StarSystemConstructibleItem : GuiBehaviour
         prerequisiteContext.InterpreterContext.Register(InterpreterContext.ContextName, costResolutionContext.SimulationObject);
         // The highlight is specified again only when the constructible name changes. Rebinding the
         // same constructible skips the call.
-        if (this.highlightTarget != null && this.lastConstructibleName != guiConstructible.Name)
+        if (this.highlightTarget != null && this.client != null && this.lastConstructibleName != guiConstructible.Name)
         {           
             lastConstructibleName = guiConstructible.Name;
             this.highlightTarget.Specify(this.client.name, guiConstructible.Name);
