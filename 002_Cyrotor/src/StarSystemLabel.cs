@@ -639,6 +639,13 @@ public class StarSystemLabel : GuiPanel
 		this.dockedFleets.Clear();
 		this.labeledGarrisons.Clear();
 		this.fightingEmpires.Clear();
+		this.MainColonizedStarSystem = null;
+		for (int k = 0; k < this.colonizedStarSystems.Count; k++)
+		{
+			this.colonizedStarSystems[k].OnStarSystemStateChanged -= this.ColonizedStarSystem_OnStarSystemStateChanged;
+			this.colonizedStarSystems[k].DescriptorCollectionChanged -= this.ColonizedStarSystem_DescriptorCollectionChanged;
+		}
+		this.colonizedStarSystems.Clear();
 		// Must run before GameNode is cleared, because StarSystemNode reads GameNode.
 		if (this.StarSystemNode != null && this.StarSystemNode.Roots != null && Cyrotor.Unity.Framework.Application.Version.Accessibility <= Cyrotor.Accessibility.Protected)
 		{
