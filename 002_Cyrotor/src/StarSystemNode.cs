@@ -348,10 +348,11 @@ public class StarSystemNode : GameNode, IWarExhaustCompensationProvider, ISimula
 
     public override void SetSystemWhichInfluences(ColonizedStarSystem systemWhichInfluences)
     {
+        var previousSystemWhichInfluences = this.SystemWhichInfluences;
         base.SetSystemWhichInfluences(systemWhichInfluences);
 
-        // The descriptor swap below runs only when this comparison fails after the base call.
-        if (this.SystemWhichInfluences == systemWhichInfluences)
+        // The descriptor swap below runs only when the influencing system has changed.
+        if (previousSystemWhichInfluences == systemWhichInfluences)
             return;
 
         var simulationDescriptorDatabase = Databases.GetDatabase<SimulationDescriptor>();
