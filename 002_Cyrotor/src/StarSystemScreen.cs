@@ -664,6 +664,7 @@ public class StarSystemScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler, 
         {
             Garrison hangar = SelectedGarrisons[0];
 
+            this.Garrisons.Clear();
             this.SelectedGarrisons.Clear();
 
             OnSelectedGarrisonsCollectionChanged(CollectionChangeAction.Remove, hangar);

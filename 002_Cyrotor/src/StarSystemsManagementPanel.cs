@@ -229,8 +229,8 @@ public class StarSystemsManagementPanel : GuiPanel, IGuiGarrisonsHandler
 	protected override void Awake()
 	{
 		base.Awake();
-		// Both lists are allocated once; deselection only clears SelectedGarrisons and never
-		// replaces either list.
+		// Both lists are allocated once; deselection clears them and never replaces either
+		// list.
 		this.Garrisons = new List<Garrison>();
 		this.SelectedGarrisons = new List<Garrison>();
 	}
@@ -544,6 +544,7 @@ public class StarSystemsManagementPanel : GuiPanel, IGuiGarrisonsHandler
 		if (this.SelectedGarrisons.Count == 1)
 		{
 			var hangar = this.SelectedGarrisons[0];
+			this.Garrisons.Clear();
 			this.SelectedGarrisons.Clear();
 			this.OnSelectedGarrisonsCollectionChanged(CollectionChangeAction.Remove, hangar);
 		}
