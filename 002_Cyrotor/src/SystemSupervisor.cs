@@ -468,7 +468,7 @@ public class SystemSupervisor : Cyrotor.Serialization.ISerializable
         for (int i = 0; i < this.planets.Length; i++)
         {
             // First pass: skip planets where one more unit would cause overpopulation.
-            if (this.planets[i].IsFull || this.planets[i].IsAlmostOverpopulated)
+            if (this.planets[i].IsFull || this.planets[i].IsOverpopulated || this.planets[i].IsAlmostOverpopulated)
             {
                 continue;
             }
@@ -969,9 +969,9 @@ public class SystemSupervisor : Cyrotor.Serialization.ISerializable
                 {
                     // The && binds tighter than ||: a higher weight wins, and on an equal weight
                     // the population with the smaller ContextualWeightSum wins.
-                    if (this.weightMatrix[planet.Index, index] > weightMax || Math.Abs(this.weightMatrix[planet.Index, index] - weightMax) < float.Epsilon && this.populations[index].ContextualWeightSum < minContextualWeightSum)
+                    if (this.weightMatrix[i, index] > weightMax || Math.Abs(this.weightMatrix[i, index] - weightMax) < float.Epsilon && this.populations[index].ContextualWeightSum < minContextualWeightSum)
                     {
-                        weightMax = this.weightMatrix[planet.Index, index];
+                        weightMax = this.weightMatrix[i, index];
                         minContextualWeightSum = this.populations[index].ContextualWeightSum;
                         popIndex = index;
                     }
@@ -1002,7 +1002,7 @@ public class SystemSupervisor : Cyrotor.Serialization.ISerializable
                 if (assignedPopulation == null)
                 {
                     assignedPopulation = new AssignedPopulation(overPopulation.SourcePopulation.Index);
-                    assignedPopulation.ContextualWeight = this.weightMatrix[planet.Index, overPopulation.SourcePopulation.Index];
+                    assignedPopulation.ContextualWeight = this.weightMatrix[i, overPopulation.SourcePopulation.Index];
                     planet.AssignedPopulations.Add(assignedPopulation);
                 }
 
