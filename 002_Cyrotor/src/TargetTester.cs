@@ -67,7 +67,7 @@ public class TargetTester : MonoBehaviour
 			// no warping taking place
 			this.target.transform.position += this.target.Speed * this.hxFxSystemTimeParameter.CurrentDeltaTime;
 		}
-		else
+		else if (this.hxFxSystemTimeParameter.CurrentDeltaTime > 0f)
 		{
 			// Otherwise speed is derived from the outside move and blended in at 4 times dt,
 			// capped at 1. For example, dt 0.1 blends 40%.
