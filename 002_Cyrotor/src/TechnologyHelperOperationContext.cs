@@ -144,6 +144,7 @@ public class TechnologyHelperOperationContext
         this.prerequisiteContext.InterpreterContext.Clear();
         this.prerequisiteContext.Register(InterpreterContext.ContextName, empire.SimulationObject);
         this.prerequisiteContext.Register("StockLocation", empire.SimulationObject);
+        this.HighestTechnologyTurns = 0.0f;
         for (int i = 0; i < departmentOfScience.Technologies.Count; i++)
         {
             TechnologyDefinition technologyDefinition = departmentOfScience.Technologies[i];
