@@ -85,9 +85,9 @@ public class TechnologyLinkItem2 : GuiBehaviour
 		float[] array = new float[4];
 		float[] radiuses = new float[4];
 		array[0] = this.Line1.Angle;
-		radiuses[0] = this.Line1.MinRadius;
+		radiuses[0] = (minRadius != maxRadius) ? this.Line1.MinRadius : this.Line1.MaxRadius;
 		array[1] = this.Line1.Angle;
-		radiuses[1] = this.Line1.MaxRadius;
+		radiuses[1] = (minRadius != maxRadius) ? this.Line1.MaxRadius : this.Line1.MinRadius;
 		array[2] = this.Line2.Angle;
 		radiuses[2] = this.Line2.MinRadius;
 		array[3] = this.Line2.Angle;
