@@ -196,6 +196,7 @@ public class TechnologyLookupPanel : GuiPanel
 			this.MatchesGroup.Visible = false;
 
 			this.MatchesCountField.Reset();
+			this.previousMatchesNumber = 0;
 		}
 		else
 		{
