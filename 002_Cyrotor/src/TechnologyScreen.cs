@@ -635,7 +635,7 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 		{
 			Construction construction = this.InspectedDepartmentOfScience.ResearchQueue.PendingConstructions[i];
 			GuiTechnology2 guiTechnology = Gui.GuiWrapperProviderService.GetGuiTechnology2(construction.ConstructibleElement.Name, false);
-			ScienceConstructibleElement.State technologyState = this.InspectedDepartmentOfScience.GetTechnologyState(guiTechnology.TechnologyDefinition);
+			ScienceConstructibleElement.State technologyState = (guiTechnology != null) ? this.InspectedDepartmentOfScience.GetTechnologyState(guiTechnology.TechnologyDefinition) : ScienceConstructibleElement.State.Researched;
 			// Researched technologies are left out of the displayed queue.
 			if (technologyState != ScienceConstructibleElement.State.Researched)
 			{
