@@ -304,7 +304,10 @@ public static class TestAutomationCatalog
                 maxGarbageCollections
             });
             // Fails the test below 20 FPS on average or above two gen-0 collections in 30 seconds.
-            yield return RunPerformanceTest(duration, minimumFramerate, maxGarbageCollections);
+            if (checkPerformance)
+            {
+                yield return RunPerformanceTest(duration, minimumFramerate, maxGarbageCollections);
+            }
 
             Jenkins.Log("Quicksaving", new object[0]);
             // The game is saved, closed back to the main menu and reloaded from the latest save to
