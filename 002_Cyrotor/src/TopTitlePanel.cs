@@ -58,9 +58,10 @@ public class TopTitlePanel : GuiPanel
             if (this.LayerService != null && this.LayerService.Target != null)
             {
                 StaticString currentLayer = this.LayerService.Target.LayerDescriptorCurrent;
-                // Looks up the current layer in the table filled by Load, so Load must run before
-                // Setup.
-                this.ScanLabel.Text = (currentLayer != null) ? this.scanViewNamesByDescriptorName[LayerService.Target.LayerDescriptorCurrent].ConvertToString() : string.Empty;
+                // Looks up the current layer in the table filled by Load. The label stays empty for
+                // unlisted layers or if Load has not run before Setup.
+                StaticString scanViewName;
+                this.ScanLabel.Text = (currentLayer != null && this.scanViewNamesByDescriptorName.TryGetValue(currentLayer, out scanViewName)) ? scanViewName.ConvertToString() : string.Empty;
                 if (currentLayer == null)
                 {
                     Gui.LogWarning("LayerService.LayerDescriptorCurrent is null");
