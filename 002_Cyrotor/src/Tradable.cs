@@ -49,7 +49,7 @@ public abstract class Tradable : SimulationObjectWrapper, ISerializable
             int currentQ = this.Quantity;
             int difference = value - currentQ;
 
-            this.SetPropertyBaseValue(SimulationProperties.Tradable.Quantity, this.GetPropertyValue(SimulationProperties.Tradable.Quantity) + difference);
+            this.SetPropertyBaseValue(SimulationProperties.Tradable.Quantity, this.GetPropertyBaseValue(SimulationProperties.Tradable.Quantity) + difference);
             this.Refresh(false);
         }
     }
