@@ -23,6 +23,10 @@ public class TradableHistoryCurve : GuiBehaviour
             return;
         }
 
+        this.AgeTransform.Visible = true;
+        this.Dot.Visible = true;
+        this.Polyline.AgeTransform.Visible = true;
+
         this.Dot.AgeTransform.X = points[0].x * this.AgeTransform.Width - this.Dot.AgeTransform.Width * 0.5f;
         // The dot's Y is measured from the top, so y is flipped and the dot is centred. For
         // example, height 100, y 0.25 and dot height 10 give 100 - 25 - 5 = 70.
