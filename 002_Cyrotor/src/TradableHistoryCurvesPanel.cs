@@ -191,7 +191,7 @@ public class TradableHistoryCurvesPanel : GuiPanel {
 					// x and y are normalized to 0..1. With window 2..12, a snapshot at turn 7 gets
 					// x = 0.5.
 					var x1 = (1.0f / x) * (tradableSnapshot.Turn - this.minTurn);
-					var y1 = (tradableSnapshot.Value - this.minValue) / (this.maxValue - this.minValue);
+					var y1 = this.maxValue > this.minValue ? (tradableSnapshot.Value - this.minValue) / (this.maxValue - this.minValue) : 0.5f;
 					values[valueCount - 1 - k] = new UnityEngine.Vector2(x1, y1);
 				}
 
@@ -254,7 +254,7 @@ public class TradableHistoryCurvesPanel : GuiPanel {
 		// stepsCount is 5, delta is 2, and the labels are 0, 2, 4, 6, 8, 10.
 		var stepsCount = UnityEngine.Mathf.Min(availableStepsCount, maxStepCount - 1);
 		var steps = new System.Collections.Generic.List<float>();
-		var delta = (float)availableStepsCount / stepsCount;
+		var delta = stepsCount > 0 ? (float)availableStepsCount / stepsCount : 0f;
 		for (var i = 0; i <= stepsCount; i++) {
 			steps.Add(min + (i * delta));
 		}
