@@ -402,9 +402,8 @@ public class TradingRoute : ISerializable
             }
         }
 
-        // The income is marked dirty only while a soft blockade exists. When a blockade ends, this
-        // method leaves the flag as it was.
-        if (this.Blockade.IsBeingSoftBlockaded)
+        // The income is marked dirty while a soft blockade exists, and also when a blockade ends.
+        if (this.Blockade.IsBeingSoftBlockaded || blockadeIsBeingSoftBlockaded)
         {
             this.IncomeDirty = true;
         }
@@ -598,7 +597,9 @@ public class TradingRoute : ISerializable
         }
         else
         {
-            this.LeechedIncomeByEmpireIndex[empireIndex] = leechedIncome;
+            ResourceIncome empireLeechedIncome = new ResourceIncome();
+            empireLeechedIncome.Add(leechedIncome);
+            this.LeechedIncomeByEmpireIndex[empireIndex] = empireLeechedIncome;
         }
 
         this.privateLeechedResourceIncome.Add(leechedIncome);
