@@ -213,7 +213,7 @@ public class TrajectoryMotionController : IDisposable
 		// float.MaxValue as the best distance so far lets the first eligible trigger win.
 		float num = 3.40282347E+38f;
 		TrajectoryMotionControllerAlteration result = null;
-		for (int i = 0; i < this.alterations.Count; i++)
+		for (int i = 0; this.alterations != null && i < this.alterations.Count; i++)
 		{
 			if (this.alterations[i].GetType() == alterationType)
 			{
