@@ -10,7 +10,7 @@ public class TrajectoryMotionControllerAlterationDefinition_Checkpoint : Traject
 	public float DeltaTimeFactor
 	{
 		get;
-		private set;
+		set;
 	}
 
 	public override string Name
