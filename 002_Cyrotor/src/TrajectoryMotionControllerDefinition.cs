@@ -23,10 +23,11 @@ public class TrajectoryMotionControllerDefinition
 
 	public TrajectoryMotionControllerDefinition()
 	{
+		this.AlterationDefinitions = new List<TrajectoryMotionControllerAlterationDefinition>();
 	}
 
 	/// <summary>
-	/// The list is created lazily, so AlterationDefinitions stays null until something is added.
+	/// The list is created by the constructor, so the XML serializer can fill AlterationDefinitions.
 	/// </summary>
 	public void AddAlterationDefinition(TrajectoryMotionControllerAlterationDefinition alterationDefinition)
 	{
