@@ -149,7 +149,7 @@ public class TransferResourcesFleetAction : FleetAction, ISerializable
 			// Now send out the stored resource values to control the main leech values.
 			StaticString leechedResourceName = string.Format("Leeched{0}", resourceName);
 			colonizedStarSystem.LeechedResources.Add(leechedResourceName);
-			colonizedStarSystem.SetPropertyBaseValue(leechedResourceName, amount);
+			colonizedStarSystem.SetPropertyBaseValue(leechedResourceName, amount * required);
 		}
 		// The system is refreshed before its empire so the empire totals see the new Leeched
 		// values. Each fleet's NetLifeforce base value is then overwritten, not added to.
@@ -495,6 +495,7 @@ public class TransferResourcesFleetAction : FleetAction, ISerializable
 			}
 			if (this.leechableAmountsByResourceName[current] != num2)
 			{
+				this.leechableAmountsByResourceName[current] = num2;
 				this.ColonizedStarSystem.LeechDirty = true;
 				return;
 			}
