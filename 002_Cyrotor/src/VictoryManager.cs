@@ -441,7 +441,7 @@ public class VictoryManager : GameAncillary, IVictoryManagementService, Cyrotor.
 				{
 					// Alert state per entry: 0 means never triggered, a positive value is the turn
 					// it last fired, and a negative value marks a past trigger. An entry is
-					// evaluated only at 0, or when negative and the alert repeats.
+					// evaluated at 0, or at any value when the alert repeats.
 					for (int n = 0; n < alerts.Length; n++)
 					{
 						var alert = alerts[n];
@@ -451,7 +451,7 @@ public class VictoryManager : GameAncillary, IVictoryManagementService, Cyrotor.
 						// If the alert is repeatable or 
 						//if the alert wasn't evaluated true yet this game, then check
 						//if the alert must be evaluated for this empire, check the evaluation
-						if (alertInfoArray[n] == 0 || (alertInfoArray[n] < 0 && alert.Repeat))
+						if (alertInfoArray[n] == 0 || alert.Repeat)
 						{
 							bool evaluation = alert.Evaluate(this.InterpreterContext);
 							if (evaluation)
