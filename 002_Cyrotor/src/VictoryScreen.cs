@@ -49,9 +49,10 @@ public class VictoryScreen : GuiScreen, IInputHandler
         this.endGameSummary = endGameSummary;
         string text = this.endGameSummary.AchievedVictory.Name;
         // The background path joins the victory name and a Victory or Defeat suffix. A won victory
-        // named X gives "Bitmaps/Dynamic/Backgrounds/VictoryScreenXVictory". Unlike OnBeginShow,
-        // this lookup does not check that the entry exists.
-        string formatArg = this.endGameSummary.PlayerEmpire.VictoryStatusTable[text].HasWon ? VictoryScreen.BackgroundFormatArgVictory : VictoryScreen.BackgroundFormatArgDefeat;
+        // named X gives "Bitmaps/Dynamic/Backgrounds/VictoryScreenXVictory". A missing entry
+        // gives the Defeat suffix.
+        OfflineEmpire.VictoryStatus victoryStatus;
+        string formatArg = (this.endGameSummary.PlayerEmpire.VictoryStatusTable.TryGetValue(text, out victoryStatus) && victoryStatus.HasWon) ? VictoryScreen.BackgroundFormatArgVictory : VictoryScreen.BackgroundFormatArgDefeat;
         this.BackgroundImage.Image = AgeManager.Instance.FindDynamicTexture(string.Format(VictoryScreen.BackgroundPathFormat, text, formatArg), false, false);
         // Panels may hold null slots, and every loop skips them.
         for (int i = 0; i < this.Panels.Length; i++)
