@@ -456,7 +456,7 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 		byte value11 = fogOfWarDistanceField[xFloor + 1 + ((yFloor + 1) * VisibilityController.Resolution)];
 		float interpolateX0 = (float) value00 + xRatio * (value10 - value00);
 		float interpolateX1 = (float) value01 + xRatio * (value11 - value01);
-		float interpolateY = interpolateX1 + yRatio * (interpolateX0 - interpolateX1);
+		float interpolateY = interpolateX0 + yRatio * (interpolateX1 - interpolateX0);
 
 		// The stored byte is 255 * (0.5 * d / range + 0.5), where d is the distance inside the
 		// revealed edge. The test reduces to d >= -signedDistanceFromFogOfWar. A positive value
@@ -1096,8 +1096,8 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 		bool isMovementLengthNotZero = false;
 		if(movableGameEntityWithVision != null)
 		{
-			galaxyPositionMovementStart = new Vector2(galaxyPosition.X, galaxyPosition.Y);
 			GalaxyPosition previousGalaxyPosition = movableGameEntityWithVision.PreviousGalaxyPosition;
+			galaxyPositionMovementStart = new Vector2(previousGalaxyPosition.X, previousGalaxyPosition.Y);
 			float dirX = galaxyPosition.X - previousGalaxyPosition.X;
 			float dirY = galaxyPosition.Y - previousGalaxyPosition.Y;
 			movementSquaredLength = dirX * dirX + dirY * dirY;
@@ -1145,7 +1145,7 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 		if(movableGameEntityWithVision != null)
 		{
 			// The current position becomes the previous position for the next refresh.
-			movableGameEntityWithVision.PreviousGalaxyPosition = (GalaxyPosition)galaxyPositionMovementStart;
+			movableGameEntityWithVision.PreviousGalaxyPosition = galaxyPosition;
 		}
 	}
 
