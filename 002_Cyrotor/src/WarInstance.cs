@@ -438,7 +438,7 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
     {
         get
         {
-            if (this.AttackerGroup.WarExhaust < this.DefenderGroup.WarExhaust)
+            if (this.AttackerGroup.WarExhaust <= this.DefenderGroup.WarExhaust)
             {
                 return this.AttackerGroup;
             }
