@@ -291,6 +291,10 @@ public class WeaponModuleDefinition : ModuleDefinition, IWeaponTargetSortingCrit
 	/// </summary>
 	public bool IsTargetValid(IBattleSimulationTarget target)
 	{
+		if (this.TargetSortingCriteria == null)
+		{
+			return true;
+		}
 		for (int i = 0; i < this.TargetSortingCriteria.Length; i++)
 		{
 			if (!this.TargetSortingCriteria[i].IsTargetValid(target))
