@@ -153,7 +153,8 @@ public class WreckedMothershipLabelWindow : GuiWindow
         // wrecks get 60, 90 and 120.
         this.angle = this.FeatureStartAngle;
 
-        for (int i = 0; i < this.OrbitalFeatureBackgrounds.GetVisibleChildrenCount(); i++)
+        int backgroundCount = this.OrbitalFeatureBackgrounds.GetVisibleChildrenCount();
+        for (int i = 0; i < backgroundCount; i++)
         {
             if (i < wreckedMotherships.Count)
             {
