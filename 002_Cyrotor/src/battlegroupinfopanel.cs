@@ -79,9 +79,9 @@ public class BattleGroupInfoPanel : GuiPanel
 		MainEmpireColorGradient.TintColor = MainGuiEmpire.Empire.DefaultColor;
 		if (MainLeaderName != null)
 		{
-			// A lesser empire's name is built from the first garrison, which assumes at least one
+			// A lesser empire's name is built from the first garrison, when at least one
 			// garrison was added.
-			if (MainGuiEmpire.Empire is LesserEmpire && guiBattleGarrisons[0] != null)
+			if (MainGuiEmpire.Empire is LesserEmpire && guiBattleGarrisons.Count > 0 && guiBattleGarrisons[0] != null)
 			{
 				MainLeaderName.Text = MainGuiEmpire.GetLeaderAndFaction(guiBattleGarrisons[0].GUID, Gui.PlayerEmpire, false, false);
 			}
