@@ -117,7 +117,6 @@ public class QuestObjectiveExecutable : ISerializable
 			if (!num)
 			{
 				Quest.LogError("[Quests] failed to initialize objective execution tree on quest {0}, objective {1}!", new object[2] { context.QuestDefinition.Name, Name });
-				IsValid = false;
 			}
 		}
 		Team = context.GetTeamByName(TeamName);

@@ -220,13 +220,7 @@ public class ScanNodeLabel : GuiBehaviour
 
     public void UnbindStarSystemNode()
     {
-        this.MainColonizedStarSystem = null;
-        for (int i = 0; i < this.colonizedStarSystems.Count; i++)
-        {
-            this.colonizedStarSystems[i].OnStarSystemStateChanged -= ColonizedStarSystem_OnStarSystemStateChanged;
-            this.colonizedStarSystems[i].DescriptorCollectionChanged -= ColonizedStarSystem_DescriptorCollectionChanged;
-        }
-        this.colonizedStarSystems.Clear();
+        this.ClearColonizedStarSystems();
         this.GameNode = null;
         this.AgeTransform.Visible = false;
     }
@@ -414,11 +408,10 @@ public class ScanNodeLabel : GuiBehaviour
 
     #endregion
 
-    /// <summary> Rebuilds the list of colonized star systems in this GameNode. </summary>
-    private void RebuildColonizedStarSystemsList()
+    private void ClearColonizedStarSystems()
     {
         // Clearing the main system first detaches its MothershipAttached handler before the list
-        // is rebuilt.
+        // is cleared.
         this.MainColonizedStarSystem = null;
         for (int i = 0; i < this.colonizedStarSystems.Count; i++)
         {
@@ -428,6 +421,12 @@ public class ScanNodeLabel : GuiBehaviour
             this.colonizedStarSystems[i].DescriptorCollectionChanged -= ColonizedStarSystem_DescriptorCollectionChanged;
         }
         this.colonizedStarSystems.Clear();
+    }
+
+    /// <summary> Rebuilds the list of colonized star systems in this GameNode. </summary>
+    private void RebuildColonizedStarSystemsList()
+    {
+        this.ClearColonizedStarSystems();
         IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
         IEnumerable<ColonizedStarSystem> colonizedStarSystemEnumerable = colonizedStarSystemRepositoryService.GetValues(this.GameNode.NodePosition);
         // A null result from the repository leaves the list empty, and Refresh then reports

@@ -158,13 +158,7 @@ public class ScanViewDiplomacyLabel : GuiPanel
 	public void UnbindGameNode()
 	{
 		this.fightingEmpires.Clear();
-		this.MainColonizedStarSystem = null;
-		for (int index = 0; index < this.colonizedStarSystems.Count; index++)
-		{
-			this.colonizedStarSystems[index].OnStarSystemStateChanged -= this.ColonizedStarSystem_OnStarSystemStateChanged;
-		}
-
-		this.colonizedStarSystems.Clear();
+		this.ClearColonizedStarSystems();
 		this.GameNode = null;
 
 		this.Hide();
@@ -324,7 +318,7 @@ public class ScanViewDiplomacyLabel : GuiPanel
 	#endregion
 
 	#region Methods — private
-	private void RebuildColonizedStarSystemsList()
+	private void ClearColonizedStarSystems()
 	{
 		this.MainColonizedStarSystem = null;
 
@@ -334,6 +328,11 @@ public class ScanViewDiplomacyLabel : GuiPanel
 		}
 
 		this.colonizedStarSystems.Clear();
+	}
+
+	private void RebuildColonizedStarSystemsList()
+	{
+		this.ClearColonizedStarSystems();
 		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
 		IEnumerable<ColonizedStarSystem> colonizedStarSystems = colonizedStarSystemRepositoryService.GetValues(this.GameNode.NodePosition);
 		if (colonizedStarSystems != null)

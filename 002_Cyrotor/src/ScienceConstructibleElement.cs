@@ -274,7 +274,9 @@ public class ScienceConstructibleElement : ConstructibleElement
     public static void UninitializeUnlocksByTechnology()
     {
         if (ScienceConstructibleElement.unlocksByTechnologies != null)
-        { ScienceConstructibleElement.unlocksByTechnologies.Clear(); }
+        {
+            ScienceConstructibleElement.unlocksByTechnologies.Clear();
+        }
         ScienceConstructibleElement.hasBeenInitialized = false;
     }
 

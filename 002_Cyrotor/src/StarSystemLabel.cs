@@ -639,13 +639,7 @@ public class StarSystemLabel : GuiPanel
 		this.dockedFleets.Clear();
 		this.labeledGarrisons.Clear();
 		this.fightingEmpires.Clear();
-		this.MainColonizedStarSystem = null;
-		for (int k = 0; k < this.colonizedStarSystems.Count; k++)
-		{
-			this.colonizedStarSystems[k].OnStarSystemStateChanged -= this.ColonizedStarSystem_OnStarSystemStateChanged;
-			this.colonizedStarSystems[k].DescriptorCollectionChanged -= this.ColonizedStarSystem_DescriptorCollectionChanged;
-		}
-		this.colonizedStarSystems.Clear();
+		this.ClearColonizedStarSystems();
 		// Must run before GameNode is cleared, because StarSystemNode reads GameNode.
 		if (this.StarSystemNode != null && this.StarSystemNode.Roots != null && Cyrotor.Unity.Framework.Application.Version.Accessibility <= Cyrotor.Accessibility.Protected)
 		{
@@ -844,9 +838,9 @@ public class StarSystemLabel : GuiPanel
 		this.RightContextualIconGroup.ArrangeChildren(false);
 	}
 
-	private void RebuildColonizedStarSystemsList()
+	private void ClearColonizedStarSystems()
 	{
-		// Setting null first unhooks the old main system's handlers before the list is rebuilt.
+		// Setting null first unhooks the old main system's handlers before the list is cleared.
 		this.MainColonizedStarSystem = null;
 		for (int i = 0; i < this.colonizedStarSystems.Count; i++)
 		{
@@ -854,6 +848,11 @@ public class StarSystemLabel : GuiPanel
 			this.colonizedStarSystems[i].DescriptorCollectionChanged -= this.ColonizedStarSystem_DescriptorCollectionChanged;
 		}
 		this.colonizedStarSystems.Clear();
+	}
+
+	private void RebuildColonizedStarSystemsList()
+	{
+		this.ClearColonizedStarSystems();
 		// Every colonized system at this node position is tracked, outposts included.
 		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 		IEnumerable<ColonizedStarSystem> values = service.GetValues(this.GameNode.NodePosition);
