@@ -251,12 +251,9 @@ public class HxFxSystemComponentAudioManager : HxFxSystemComponentAbstractSoundM
 
         if(hxFxSoundResources != null)
         {
-            if (particuleUniqueIds != null)
+            for (int currentIndex = particuleUniqueIds.Count - 1; currentIndex >= 0; currentIndex--)
             {
-                for (int currentIndex = particuleUniqueIds.Count - 1; currentIndex >= 0; currentIndex--)
-                {
-                    OnParticuleDisappear(currentIndex);
-                }
+                OnParticuleDisappear(currentIndex);
             }
 
             hxFxSoundResources.Clear();

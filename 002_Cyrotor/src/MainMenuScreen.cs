@@ -594,15 +594,14 @@ public class MainMenuScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
 
 	private void OnClickMainMenuLoadLastSave()
 	{
-		// Input is disabled before loading, so the load cannot be triggered twice.
-		this.AgeTransform.Enable = false;
 		GameSaveDescriptor lastSave = GetLastSave();
 		if (lastSave == null)
 		{
 			Gui.LogWarning("No save found");
-			this.AgeTransform.Enable = true;
 			return;
 		}
+		// Input is disabled before loading, so the load cannot be triggered twice.
+		this.AgeTransform.Enable = false;
 		IGameSerializationService service = Services.GetService<IGameSerializationService>();
 		if (service != null)
 		{

@@ -78,9 +78,13 @@ public abstract class PopulationEventModifier : ICategoryProvider, ISerializable
         if (this.RaisingContext != null)
         {
             this.RaisingContext.LoadGame(game, this);
+            if (this.Definition == null)
+            {
+                return;
+            }
 
             // Rebuilt only for modifiers that are still live and have no bound conditions yet.
-            if (this.stoppingConditions == null && this.Definition != null && this.Definition.StoppingConditions != null && this.IsEnded == false && this.IsFinished == false)
+            if (this.stoppingConditions == null && this.Definition.StoppingConditions != null && this.IsEnded == false && this.IsFinished == false)
             {
                 this.stoppingConditions = new PopulationEventModifierStoppingCondition[this.Definition.StoppingConditions.Length];
                 for (int i = 0; i < this.stoppingConditions.Length; i++)
@@ -92,10 +96,7 @@ public abstract class PopulationEventModifier : ICategoryProvider, ISerializable
 
             // Deserialized modifiers come from the parameterless constructor and are not yet
             // subscribed; the flag prevents a double subscription.
-            if (this.Definition != null)
-            {
-                this.SubscribeToContextDestructionIFN();
-            }
+            this.SubscribeToContextDestructionIFN();
         }
     }
 

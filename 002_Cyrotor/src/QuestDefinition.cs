@@ -210,36 +210,20 @@ public class QuestDefinition : DatatableElement, ICategoryProvider
     public QuestVariableDefinition GetVariableDefinitionByName(string varName, QuestStepDefinition stepDefinition = null, QuestObjectiveSetDefinition objectiveSetDefinition = null)
     {
         QuestVariableDefinition variableDefinition = null;
-
-        if (Variables != null && Variables.Variables != null)
+        if (Variables != null)
         {
-            for (int i = 0; i < Variables.Variables.Length; i++)
-            {
-                QuestVariableDefinition varDef = Variables.Variables[i];
-                if (varDef.VarName == varName)
-                    return varDef;
-            }
+            variableDefinition = Variables.FindVariableDefinitionByName(varName);
         }
 
-            if (stepDefinition != null && stepDefinition.Variables != null && stepDefinition.Variables.Variables != null)
-            {
-                for (int i = 0; i < stepDefinition.Variables.Variables.Length; i++)
-                {
-                    QuestVariableDefinition varDef = stepDefinition.Variables.Variables[i];
-                    if (varDef.VarName == varName)
-                        return varDef;
-                }
-            }
+        if (variableDefinition == null && stepDefinition != null && stepDefinition.Variables != null)
+        {
+            variableDefinition = stepDefinition.Variables.FindVariableDefinitionByName(varName);
+        }
 
-            if (objectiveSetDefinition != null && objectiveSetDefinition.Variables != null && objectiveSetDefinition.Variables.Variables != null)
-            {
-                for (int i = 0; i < objectiveSetDefinition.Variables.Variables.Length; i++)
-                {
-                    QuestVariableDefinition varDef = objectiveSetDefinition.Variables.Variables[i];
-                    if (varDef.VarName == varName)
-                        return varDef;
-                }
-            }
+        if (variableDefinition == null && objectiveSetDefinition != null && objectiveSetDefinition.Variables != null)
+        {
+            variableDefinition = objectiveSetDefinition.Variables.FindVariableDefinitionByName(varName);
+        }
         return variableDefinition;
     }
 
