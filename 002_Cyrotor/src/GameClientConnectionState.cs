@@ -1,11 +1,15 @@
+/// <summary>
+/// ConnectedToServer is 0, so an unassigned field of this type reads as connected.
+/// </summary>
 public enum GameClientConnectionState
 {
-	ConnectingToServer,
 	ConnectedToServer,
+	ConnectingToServer,
 	ConnectionToServerHasFailed,
 	ConnectionToServerHasTimedOut,
 	AuthenticatingToServer,
 	AuthenticatedToServer,
 	AuthenticationHasFailed,
 	DisconnectedFromServer,
+	ConnectingToServerRetry
 }
