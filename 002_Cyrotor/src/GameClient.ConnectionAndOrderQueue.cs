@@ -136,7 +136,7 @@ public partial class GameClient : GameInterface, IGameClient
                 {
                     service.ReleaseGame();
                 }
-                this.PayerRepository = null;
+                this.PlayerRepository = null;
             }
             // The flag makes repeated Dispose calls skip cleanup, but the base class is still
             // called every time.

@@ -216,7 +216,7 @@ public partial class GameClient : GameInterface, IGameClient
                     if (Game != null && Game.HasBeenInitialized)
                     {
                         ProcessPlayerUpdateMessage(gameServerUpdateMessage);
-                        var player = PayerRepository.Target.GetPlayerBySteamID(gameServerUpdateMessage.SteamIDUser);
+                        var player = PlayerRepository.Target.GetPlayerBySteamID(gameServerUpdateMessage.SteamIDUser);
                         turn = player != null ? player.Empire.Index : -1;
                     }
                     if (turn == -1)
@@ -431,8 +431,8 @@ public partial class GameClient : GameInterface, IGameClient
 
     private void ProcessPlayerUpdateMessage(GameServerPlayerUpdateMessage message)
     {
-        Assert(this.PayerRepository.IsAlive);
-        var service = this.PayerRepository.Target;
+        Assert(this.PlayerRepository.IsAlive);
+        var service = this.PlayerRepository.Target;
 
         switch (message.Action)
         {

@@ -13,7 +13,7 @@ using System.Collections.ObjectModel;
 
 public partial class GameClient : GameInterface, IGameClient, IGameInterface, IDisposable
 {
-	private Cyrotor.WeakReference<IPlayerRepositoryService> PayerRepository
+	private Cyrotor.WeakReference<IPlayerRepositoryService> PlayerRepository
 	{
 		get
 		{
