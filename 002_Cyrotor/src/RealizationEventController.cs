@@ -64,22 +64,22 @@ public class RealizationEventController : MonoBehaviour
 
 	public void OnSquadronManagerGUI(float width, float height)
 	{
-		// num is the left margin and num2 is the running top of the next row. Rows are 20 high and
+		// left is the left margin and top is the running top of the next row. Rows are 20 high and
 		// mostly spaced 25 apart.
-		float num = 4f;
-		float num2 = 4f;
-		GUI.Label(new Rect(num, num2, width, 20f), "Squadrons", "Title");
+		float left = 4f;
+		float top = 4f;
+		GUI.Label(new Rect(left, top, width, 20f), "Squadrons", "Title");
 		// On the frame the mode flips, the rest of this panel is not drawn.
-		if (GUI.Button(new Rect(num + width - 20f, num2, 20f, 20f), "F"))
+		if (GUI.Button(new Rect(left + width - 20f, top, 20f, 20f), "F"))
 		{
 			this.isInSquadronMode = !this.isInSquadronMode;
 		}
 		else
 		{
-			num2 += 25f;
+			top += 25f;
 			if (this.availableSquadronDefinitions.Length != 0)
 			{
-				if (GUI.Button(new Rect(num, num2, 20f, 20f), "<"))
+				if (GUI.Button(new Rect(left, top, 20f, 20f), "<"))
 				{
 					this.selectedSquadronDefinitionIndex--;
 					if (this.selectedSquadronDefinitionIndex < 0)
@@ -87,7 +87,7 @@ public class RealizationEventController : MonoBehaviour
 						this.selectedSquadronDefinitionIndex = this.availableSquadronDefinitions.Length - 1;
 					}
 				}
-				if (GUI.Button(new Rect(num + width - 20f, num2, 20f, 20f), ">"))
+				if (GUI.Button(new Rect(left + width - 20f, top, 20f, 20f), ">"))
 				{
 					this.selectedSquadronDefinitionIndex++;
 					if (this.selectedSquadronDefinitionIndex > this.availableSquadronDefinitions.Length - 1)
@@ -110,42 +110,42 @@ public class RealizationEventController : MonoBehaviour
 				{
 					// The label sits between the two arrow buttons. With a width of 200 it is 200
 					// - 50 - 8 = 142 wide.
-					GUI.Label(new Rect(num + 25f, num2, width - 50f - num - num, 20f), editorEncounterSquadronDefinition.Name);
-					if (GUI.Button(new Rect(num, num2 + 25f, width, 20f), "Spawn"))
+					GUI.Label(new Rect(left + 25f, top, width - 50f - left - left, 20f), editorEncounterSquadronDefinition.Name);
+					if (GUI.Button(new Rect(left, top + 25f, width, 20f), "Spawn"))
 					{
 						this.InstantiateSquadronFromDefinition(editorEncounterSquadronDefinition);
 					}
 				}
-				num2 += 50f;
+				top += 50f;
 				if (this.squadrons.Count > 0)
 				{
 					// Rows are 20 high in an 80-high view. Ten squadrons give 200 units of
 					// content, with about four rows visible at once.
-					this.squadronsScrollPosition = GUI.BeginScrollView(new Rect(num, num2, width - 2f, 80f), this.squadronsScrollPosition, new Rect(num, num2, width - 16f, (float)this.squadrons.Count * 20f));
-					float num3 = num2;
-					int num4 = this.selectedSquadronIndex;
+					this.squadronsScrollPosition = GUI.BeginScrollView(new Rect(left, top, width - 2f, 80f), this.squadronsScrollPosition, new Rect(left, top, width - 16f, (float)this.squadrons.Count * 20f));
+					float rowTop = top;
+					int newSelectedIndex = this.selectedSquadronIndex;
 					for (int i = 0; i < this.squadrons.Count; i++)
 					{
-						// num4 starts at the current selection, so rows the user did not touch
+						// newSelectedIndex starts at the current selection, so rows the user did not touch
 						// leave it unchanged. Checking a row selects it, and unchecking the
 						// selected row clears it. If several rows change in one event, the last
 						// one wins.
-						bool flag = this.squadrons[i] == this.selectedSquadron;
-						bool flag2 = flag;
-						flag2 = GUI.Toggle(new Rect(num, num3, width - 31f, 20f), flag, this.squadrons[i].Name + " " + this.squadrons[i].GetGroupShortName());
-						if (!flag && flag2)
+						bool wasSelected = this.squadrons[i] == this.selectedSquadron;
+						bool isSelected = wasSelected;
+						isSelected = GUI.Toggle(new Rect(left, rowTop, width - 31f, 20f), wasSelected, this.squadrons[i].Name + " " + this.squadrons[i].GetGroupShortName());
+						if (!wasSelected && isSelected)
 						{
-							num4 = i;
+							newSelectedIndex = i;
 						}
-						else if (flag && !flag2)
+						else if (wasSelected && !isSelected)
 						{
-							num4 = -1;
+							newSelectedIndex = -1;
 						}
-						num3 += 20f;
+						rowTop += 20f;
 					}
-					if (num4 != this.selectedSquadronIndex)
+					if (newSelectedIndex != this.selectedSquadronIndex)
 					{
-						this.selectedSquadronIndex = num4;
+						this.selectedSquadronIndex = newSelectedIndex;
 						if (this.selectedSquadronIndex >= 0)
 						{
 							if (this.selectedSquadron != this.squadrons[this.selectedSquadronIndex])
@@ -162,24 +162,24 @@ public class RealizationEventController : MonoBehaviour
 				}
 				// Covers the 80-high scroll view plus a 5 gap. It is added even with no squadrons,
 				// so the controls below keep their place.
-				num2 += 85f;
+				top += 85f;
 				if (this.selectedSquadron != null)
 				{
-					if (GUI.Button(new Rect(num, num2, width / 2f - 2f, 20f), "Attacker"))
+					if (GUI.Button(new Rect(left, top, width / 2f - 2f, 20f), "Attacker"))
 					{
 						this.RegisterEntityInGroup(this.selectedSquadron, this.groups[0]);
 					}
-					if (GUI.Button(new Rect(num + width / 2f + 2f, num2, width / 2f - 2f, 20f), "Defender"))
+					if (GUI.Button(new Rect(left + width / 2f + 2f, top, width / 2f - 2f, 20f), "Defender"))
 					{
 						this.RegisterEntityInGroup(this.selectedSquadron, this.groups[1]);
 					}
 				}
-				num2 += 25f;
+				top += 25f;
 				if (this.availableTrajectoryBuilders != null && this.availableTrajectoryBuilders.Length != 0)
 				{
-					GUI.Label(new Rect(num, num2, width, 20f), "Trajectories", "SubTitle");
-					num2 += 25f;
-					if (GUI.Button(new Rect(num, num2, 20f, 20f), "<"))
+					GUI.Label(new Rect(left, top, width, 20f), "Trajectories", "SubTitle");
+					top += 25f;
+					if (GUI.Button(new Rect(left, top, 20f, 20f), "<"))
 					{
 						this.selectedTrajectoryDefinitionIndex--;
 						if (this.selectedTrajectoryDefinitionIndex < 0)
@@ -187,7 +187,7 @@ public class RealizationEventController : MonoBehaviour
 							this.selectedTrajectoryDefinitionIndex = this.availableTrajectoryBuilders.Length - 1;
 						}
 					}
-					if (GUI.Button(new Rect(num + width - 20f, num2, 20f, 20f), ">"))
+					if (GUI.Button(new Rect(left + width - 20f, top, 20f, 20f), ">"))
 					{
 						this.selectedTrajectoryDefinitionIndex++;
 						if (this.selectedTrajectoryDefinitionIndex > this.availableTrajectoryBuilders.Length - 1)
@@ -213,9 +213,9 @@ public class RealizationEventController : MonoBehaviour
 							// squadron.
 							GUI.color = new Color(0.44125f, 1f, 0.3975f, 1f);
 						}
-						GUI.Label(new Rect(num + 25f, num2, width - 50f - num - num, 20f), trajectoryBuilder.Name);
+						GUI.Label(new Rect(left + 25f, top, width - 50f - left - left, 20f), trajectoryBuilder.Name);
 						GUI.color = color;
-						if (this.selectedSquadron != null && GUI.Button(new Rect(num, num2 + 25f, width, 20f), "Apply on selected Squadron"))
+						if (this.selectedSquadron != null && GUI.Button(new Rect(left, top + 25f, width, 20f), "Apply on selected Squadron"))
 						{
 							this.selectedSquadron.Trajectory = trajectoryBuilder;
 							// Single-curve paths are skipped here because Update overwrites their
@@ -240,19 +240,19 @@ public class RealizationEventController : MonoBehaviour
 
 	public void OnFlotillaManagerGUI(float width, float height)
 	{
-		float num = 4f;
-		float num2 = 4f;
-		GUI.Label(new Rect(num, num2, width, 20f), "Flotillas", "Title");
-		if (GUI.Button(new Rect(num + width - 20f, num2, 20f, 20f), "S"))
+		float left = 4f;
+		float top = 4f;
+		GUI.Label(new Rect(left, top, width, 20f), "Flotillas", "Title");
+		if (GUI.Button(new Rect(left + width - 20f, top, 20f, 20f), "S"))
 		{
 			this.isInSquadronMode = !this.isInSquadronMode;
 		}
 		else
 		{
-			num2 += 25f;
+			top += 25f;
 			if (this.availableFlotillaDefinitions.Length != 0)
 			{
-				if (GUI.Button(new Rect(num, num2, 20f, 20f), "<"))
+				if (GUI.Button(new Rect(left, top, 20f, 20f), "<"))
 				{
 					this.selectedFlotillaDefinitionIndex--;
 					if (this.selectedFlotillaDefinitionIndex < 0)
@@ -260,7 +260,7 @@ public class RealizationEventController : MonoBehaviour
 						this.selectedFlotillaDefinitionIndex = this.availableFlotillaDefinitions.Length - 1;
 					}
 				}
-				if (GUI.Button(new Rect(num + width - 20f, num2, 20f, 20f), ">"))
+				if (GUI.Button(new Rect(left + width - 20f, top, 20f, 20f), ">"))
 				{
 					this.selectedFlotillaDefinitionIndex++;
 					if (this.selectedFlotillaDefinitionIndex > this.availableFlotillaDefinitions.Length - 1)
@@ -279,34 +279,34 @@ public class RealizationEventController : MonoBehaviour
 				EditorEncounterFlotillaDefinition editorEncounterFlotillaDefinition = this.availableFlotillaDefinitions[this.selectedFlotillaDefinitionIndex];
 				if (editorEncounterFlotillaDefinition != null)
 				{
-					GUI.Label(new Rect(num + 25f, num2, width - 50f - num - num, 20f), editorEncounterFlotillaDefinition.Name);
-					if (GUI.Button(new Rect(num, num2 + 25f, width, 20f), "Spawn"))
+					GUI.Label(new Rect(left + 25f, top, width - 50f - left - left, 20f), editorEncounterFlotillaDefinition.Name);
+					if (GUI.Button(new Rect(left, top + 25f, width, 20f), "Spawn"))
 					{
 						this.InstantiateFlotillaFromDefinition(editorEncounterFlotillaDefinition);
 					}
 				}
-				num2 += 50f;
+				top += 50f;
 				if (this.flotillas.Count > 0)
 				{
-					this.flotillasScrollPosition = GUI.BeginScrollView(new Rect(num, num2, width - 2f, 80f), this.flotillasScrollPosition, new Rect(num, num2, width - 16f, (float)this.flotillas.Count * 20f));
-					float num3 = num2;
-					int num4 = this.selectedFlotillaIndex;
+					this.flotillasScrollPosition = GUI.BeginScrollView(new Rect(left, top, width - 2f, 80f), this.flotillasScrollPosition, new Rect(left, top, width - 16f, (float)this.flotillas.Count * 20f));
+					float rowTop = top;
+					int newSelectedIndex = this.selectedFlotillaIndex;
 					for (int i = 0; i < this.flotillas.Count; i++)
 					{
-						bool flag = this.flotillas[i] == this.selectedFlotilla;
-						bool flag2 = flag;
-						flag2 = GUI.Toggle(new Rect(num, num3, width - 31f, 20f), flag, this.flotillas[i].Name + " " + this.flotillas[i].GetGroupShortName());
+						bool wasSelected = this.flotillas[i] == this.selectedFlotilla;
+						bool isSelected = wasSelected;
+						isSelected = GUI.Toggle(new Rect(left, rowTop, width - 31f, 20f), wasSelected, this.flotillas[i].Name + " " + this.flotillas[i].GetGroupShortName());
 						Color color = GUI.color;
 						GUI.color = Color.red;
-						if (GUI.Button(new Rect(num + width - 26f, num3 + 1f, 18f, 18f), "X"))
+						if (GUI.Button(new Rect(left + width - 26f, rowTop + 1f, 18f, 18f), "X"))
 						{
 							this.RemoveFlotilla(this.flotillas[i]);
-							if (num4 == i)
+							if (newSelectedIndex == i)
 							{
-								num4 = -1;
+								newSelectedIndex = -1;
 							}
 							// Removes during iteration. i-- makes the next pass look at the
-							// element that slid into this slot. num3 is not advanced, so that
+							// element that slid into this slot. rowTop is not advanced, so that
 							// element is drawn in the freed row.
 							this.flotillas.RemoveAt(i);
 							i--;
@@ -314,20 +314,20 @@ public class RealizationEventController : MonoBehaviour
 						else
 						{
 							GUI.color = color;
-							if (!flag && flag2)
+							if (!wasSelected && isSelected)
 							{
-								num4 = i;
+								newSelectedIndex = i;
 							}
-							else if (flag && !flag2)
+							else if (wasSelected && !isSelected)
 							{
-								num4 = -1;
+								newSelectedIndex = -1;
 							}
-							num3 += 20f;
+							rowTop += 20f;
 						}
 					}
-					if (num4 != this.selectedFlotillaIndex)
+					if (newSelectedIndex != this.selectedFlotillaIndex)
 					{
-						this.selectedFlotillaIndex = num4;
+						this.selectedFlotillaIndex = newSelectedIndex;
 						if (this.selectedFlotillaIndex >= 0)
 						{
 							if (this.selectedFlotilla != this.flotillas[this.selectedFlotillaIndex])
@@ -342,24 +342,24 @@ public class RealizationEventController : MonoBehaviour
 					}
 					GUI.EndScrollView();
 				}
-				num2 += 85f;
+				top += 85f;
 				if (this.selectedFlotilla != null)
 				{
-					if (GUI.Button(new Rect(num, num2, width / 2f - 2f, 20f), "Attacker"))
+					if (GUI.Button(new Rect(left, top, width / 2f - 2f, 20f), "Attacker"))
 					{
 						this.RegisterEntityInGroup(this.selectedFlotilla, this.groups[0]);
 					}
-					if (GUI.Button(new Rect(num + width / 2f + 2f, num2, width / 2f - 2f, 20f), "Defender"))
+					if (GUI.Button(new Rect(left + width / 2f + 2f, top, width / 2f - 2f, 20f), "Defender"))
 					{
 						this.RegisterEntityInGroup(this.selectedFlotilla, this.groups[1]);
 					}
 				}
-				num2 += 25f;
+				top += 25f;
 				if (this.availableTrajectoryBuilders != null && this.availableTrajectoryBuilders.Length != 0)
 				{
-					GUI.Label(new Rect(num, num2, width, 20f), "Trajectories", "SubTitle");
-					num2 += 25f;
-					if (GUI.Button(new Rect(num, num2, 20f, 20f), "<"))
+					GUI.Label(new Rect(left, top, width, 20f), "Trajectories", "SubTitle");
+					top += 25f;
+					if (GUI.Button(new Rect(left, top, 20f, 20f), "<"))
 					{
 						this.selectedTrajectoryDefinitionIndex--;
 						if (this.selectedTrajectoryDefinitionIndex < 0)
@@ -367,7 +367,7 @@ public class RealizationEventController : MonoBehaviour
 							this.selectedTrajectoryDefinitionIndex = this.availableTrajectoryBuilders.Length - 1;
 						}
 					}
-					if (GUI.Button(new Rect(num + width - 20f, num2, 20f, 20f), ">"))
+					if (GUI.Button(new Rect(left + width - 20f, top, 20f, 20f), ">"))
 					{
 						this.selectedTrajectoryDefinitionIndex++;
 						if (this.selectedTrajectoryDefinitionIndex > this.availableTrajectoryBuilders.Length - 1)
@@ -386,14 +386,14 @@ public class RealizationEventController : MonoBehaviour
 					TrajectoryBuilder trajectoryBuilder = this.availableTrajectoryBuilders[this.selectedTrajectoryDefinitionIndex];
 					if (editorEncounterFlotillaDefinition != null)
 					{
-						Color color2 = GUI.color;
+						Color savedColor = GUI.color;
 						if (this.selectedFlotilla != null && this.selectedFlotilla.CurrentMotionBehaviourController != null && this.selectedFlotilla.CurrentMotionBehaviourController.LeaderPath == trajectoryBuilder.BezierPath)
 						{
 							GUI.color = new Color(0.44125f, 1f, 0.3975f, 1f);
 						}
-						GUI.Label(new Rect(num + 25f, num2, width - 50f - num - num, 20f), trajectoryBuilder.Name);
-						GUI.color = color2;
-						if (this.selectedFlotilla != null && GUI.Button(new Rect(num, num2 + 25f, width, 20f), "Apply on selected flotilla"))
+						GUI.Label(new Rect(left + 25f, top, width - 50f - left - left, 20f), trajectoryBuilder.Name);
+						GUI.color = savedColor;
+						if (this.selectedFlotilla != null && GUI.Button(new Rect(left, top + 25f, width, 20f), "Apply on selected flotilla"))
 						{
 							this.selectedFlotilla.Trajectory = trajectoryBuilder;
 							if (!this.PathDurationDependsOnShotDuration(this.selectedFlotilla.CurrentMotionBehaviourController.PathInterpolation))
@@ -416,15 +416,15 @@ public class RealizationEventController : MonoBehaviour
 
 	public void OnSelectedFlotillaGUI(float width, float height)
 	{
-		float num = 4f;
-		float num2 = 4f;
+		float left = 4f;
+		float top = 4f;
 		// Precondition: only call while a flotilla is selected, because selectedFlotilla is read
 		// without a null check.
-		GUI.Label(new Rect(num, num2, width, 20f), this.selectedFlotilla.Name + "'s ships", "Title");
-		num2 += 25f;
+		GUI.Label(new Rect(left, top, width, 20f), this.selectedFlotilla.Name + "'s ships", "Title");
+		top += 25f;
 		if (this.availableShipDesigns.Count != 0)
 		{
-			if (GUI.Button(new Rect(num, num2, 20f, 20f), "<"))
+			if (GUI.Button(new Rect(left, top, 20f, 20f), "<"))
 			{
 				this.selectedShipDesignIndex--;
 				if (this.selectedShipDesignIndex < 0)
@@ -432,7 +432,7 @@ public class RealizationEventController : MonoBehaviour
 					this.selectedShipDesignIndex = this.availableShipDesigns.Count - 1;
 				}
 			}
-			if (GUI.Button(new Rect(num + width - 20f, num2, 20f, 20f), ">"))
+			if (GUI.Button(new Rect(left + width - 20f, top, 20f, 20f), ">"))
 			{
 				this.selectedShipDesignIndex++;
 				if (this.selectedShipDesignIndex > this.availableShipDesigns.Count - 1)
@@ -451,8 +451,8 @@ public class RealizationEventController : MonoBehaviour
 			ShipDesign shipDesign = this.availableShipDesigns[this.selectedShipDesignIndex];
 			if (shipDesign != null)
 			{
-				GUI.Label(new Rect(num + 25f, num2, width - 50f - num - num, 20f), shipDesign.DefaultName);
-				if (GUI.Button(new Rect(num, num2 + 25f, width, 20f), "Spawn"))
+				GUI.Label(new Rect(left + 25f, top, width - 50f - left - left, 20f), shipDesign.DefaultName);
+				if (GUI.Button(new Rect(left, top + 25f, width, 20f), "Spawn"))
 				{
 					// InstantiateShipFromShipDesign already appends the ship to ships and
 					// registers it as a camera target. Only the flotilla's own bookkeeping is done
@@ -469,25 +469,25 @@ public class RealizationEventController : MonoBehaviour
 					}
 				}
 			}
-			num2 += 50f;
+			top += 50f;
 			if (this.ships.Count != 0)
 			{
-				this.shipsScrollPosition = GUI.BeginScrollView(new Rect(num, num2, width - 2f, 120f), this.shipsScrollPosition, new Rect(num, num2, width - 16f, (float)this.ships.Count * 20f));
-				float num3 = num2;
-				int num4 = this.selectedShipIndex;
+				this.shipsScrollPosition = GUI.BeginScrollView(new Rect(left, top, width - 2f, 120f), this.shipsScrollPosition, new Rect(left, top, width - 16f, (float)this.ships.Count * 20f));
+				float rowTop = top;
+				int newSelectedIndex = this.selectedShipIndex;
 				for (int i = 0; i < this.ships.Count; i++)
 				{
-					bool flag = this.ships[i] == this.selectedShip;
-					bool flag2 = flag;
-					flag2 = GUI.Toggle(new Rect(num, num3, width - 31f, 20f), flag, this.ships[i].Name);
+					bool wasSelected = this.ships[i] == this.selectedShip;
+					bool isSelected = wasSelected;
+					isSelected = GUI.Toggle(new Rect(left, rowTop, width - 31f, 20f), wasSelected, this.ships[i].Name);
 					Color color = GUI.color;
 					GUI.color = Color.red;
-					if (GUI.Button(new Rect(num + width - 26f, num3 + 1f, 18f, 18f), "X"))
+					if (GUI.Button(new Rect(left + width - 26f, rowTop + 1f, 18f, 18f), "X"))
 					{
 						this.RemoveShip(this.ships[i]);
-						if (num4 == i)
+						if (newSelectedIndex == i)
 						{
-							num4 = -1;
+							newSelectedIndex = -1;
 						}
 						this.ships.RemoveAt(i);
 						i--;
@@ -495,20 +495,20 @@ public class RealizationEventController : MonoBehaviour
 					else
 					{
 						GUI.color = color;
-						if (!flag && flag2)
+						if (!wasSelected && isSelected)
 						{
-							num4 = i;
+							newSelectedIndex = i;
 						}
-						else if (flag && !flag2)
+						else if (wasSelected && !isSelected)
 						{
-							num4 = -1;
+							newSelectedIndex = -1;
 						}
-						num3 += 20f;
+						rowTop += 20f;
 					}
 				}
-				if (num4 != this.selectedShipIndex)
+				if (newSelectedIndex != this.selectedShipIndex)
 				{
-					this.selectedShipIndex = num4;
+					this.selectedShipIndex = newSelectedIndex;
 					if (this.selectedShipIndex >= 0)
 					{
 						if (this.selectedShip != this.ships[this.selectedShipIndex])
@@ -528,17 +528,17 @@ public class RealizationEventController : MonoBehaviour
 
 	private void OnSelectedShipGUI(float width, float height)
 	{
-		float num = 4f;
-		float num2 = 4f;
+		float left = 4f;
+		float top = 4f;
 		// Also covers a null selectedShip: SelectShip(null) empties the dictionary, so the Name
 		// read below is never reached.
 		if (this.selectedShipSubEntitiesByType.Count == 0)
 		{
 			return;
 		}
-		GUI.Label(new Rect(num, num2, width, 20f), this.selectedShip.Name + "'s sub entities", "Title");
-		num2 += 25f;
-		if (GUI.Button(new Rect(num, num2, 20f, 20f), "<"))
+		GUI.Label(new Rect(left, top, width, 20f), this.selectedShip.Name + "'s sub entities", "Title");
+		top += 25f;
+		if (GUI.Button(new Rect(left, top, 20f, 20f), "<"))
 		{
 			this.selectedEntityTypeIndex--;
 			if (this.selectedEntityTypeIndex < 0)
@@ -546,7 +546,7 @@ public class RealizationEventController : MonoBehaviour
 				this.selectedEntityTypeIndex = this.selectedShipSubEntityTypes.Count - 1;
 			}
 		}
-		if (GUI.Button(new Rect(num + width - 20f, num2, 20f, 20f), ">"))
+		if (GUI.Button(new Rect(left + width - 20f, top, 20f, 20f), ">"))
 		{
 			this.selectedEntityTypeIndex++;
 			if (this.selectedEntityTypeIndex > this.selectedShipSubEntityTypes.Count - 1)
@@ -565,34 +565,34 @@ public class RealizationEventController : MonoBehaviour
 			this.selectedEntityTypeIndex = this.selectedShipSubEntityTypes.Count - 1;
 		}
 		EncounterEntityType encounterEntityType = this.selectedShipSubEntityTypes[this.selectedEntityTypeIndex];
-		GUI.Label(new Rect(num + 25f, num2, width - 50f - num - num, 20f), encounterEntityType.ToString());
-		num2 += 25f;
+		GUI.Label(new Rect(left + 25f, top, width - 50f - left - left, 20f), encounterEntityType.ToString());
+		top += 25f;
 		if (this.selectedShipSubEntitiesByType.ContainsKey(encounterEntityType))
 		{
-			this.entitiesScrollPosition = GUI.BeginScrollView(new Rect(num, num2, width - 2f, 140f), this.entitiesScrollPosition, new Rect(num, num2, width - 16f, (float)this.selectedShipSubEntitiesByType[encounterEntityType].Count * 20f));
-			float num3 = num2;
-			int num4 = this.selectedSubEntityIndex;
+			this.entitiesScrollPosition = GUI.BeginScrollView(new Rect(left, top, width - 2f, 140f), this.entitiesScrollPosition, new Rect(left, top, width - 16f, (float)this.selectedShipSubEntitiesByType[encounterEntityType].Count * 20f));
+			float rowTop = top;
+			int newSelectedIndex = this.selectedSubEntityIndex;
 			for (int i = 0; i < this.selectedShipSubEntitiesByType[encounterEntityType].Count; i++)
 			{
-				bool flag = this.selectedShipSubEntitiesByType[encounterEntityType][i] == this.selectedEntity;
-				bool flag2 = flag;
-				flag2 = GUI.Toggle(new Rect(num, num3, width - 8f, 20f), flag, this.selectedShipSubEntitiesByType[encounterEntityType][i].Name);
-				if (!flag && flag2)
+				bool wasSelected = this.selectedShipSubEntitiesByType[encounterEntityType][i] == this.selectedEntity;
+				bool isSelected = wasSelected;
+				isSelected = GUI.Toggle(new Rect(left, rowTop, width - 8f, 20f), wasSelected, this.selectedShipSubEntitiesByType[encounterEntityType][i].Name);
+				if (!wasSelected && isSelected)
 				{
 					// selectedSubEntityIndex stores the packed value, not the row number. This
-					// keeps it distinct across types and on the same scale as num4 in the
+					// keeps it distinct across types and on the same scale as newSelectedIndex in the
 					// comparison below.
-					num4 = this.GetSelectedShipSubEntityIndex(encounterEntityType, i);
+					newSelectedIndex = this.GetSelectedShipSubEntityIndex(encounterEntityType, i);
 				}
-				else if (flag && !flag2)
+				else if (wasSelected && !isSelected)
 				{
-					num4 = -1;
+					newSelectedIndex = -1;
 				}
-				num3 += 20f;
+				rowTop += 20f;
 			}
-			if (num4 != this.selectedSubEntityIndex)
+			if (newSelectedIndex != this.selectedSubEntityIndex)
 			{
-				this.selectedSubEntityIndex = num4;
+				this.selectedSubEntityIndex = newSelectedIndex;
 				if (this.selectedSubEntityIndex >= 0)
 				{
 					GalaxyEncounterEntity_Debug selectedShipSubEntity = this.GetSelectedShipSubEntity(this.selectedShipSubEntitiesByType, this.selectedSubEntityIndex);
@@ -612,15 +612,15 @@ public class RealizationEventController : MonoBehaviour
 
 	private void OnRealizationEventContextGUI(float width, float height)
 	{
-		float num = 4f;
-		float num2 = 4f;
+		float left = 4f;
+		float top = 4f;
 		if (this.realizationEventDefinitions.Length == 0)
 		{
 			return;
 		}
-		GUI.Label(new Rect(num, num2, width, 20f), "Realization event definition", "Title");
-		num2 += 25f;
-		if (GUI.Button(new Rect(num, num2, 20f, 20f), "<"))
+		GUI.Label(new Rect(left, top, width, 20f), "Realization event definition", "Title");
+		top += 25f;
+		if (GUI.Button(new Rect(left, top, 20f, 20f), "<"))
 		{
 			this.selectedRealizationEventIndex--;
 			if (this.selectedRealizationEventIndex < 0)
@@ -628,7 +628,7 @@ public class RealizationEventController : MonoBehaviour
 				this.selectedRealizationEventIndex = this.realizationEventDefinitions.Length - 1;
 			}
 		}
-		if (GUI.Button(new Rect(num + width - 20f, num2, 20f, 20f), ">"))
+		if (GUI.Button(new Rect(left + width - 20f, top, 20f, 20f), ">"))
 		{
 			this.selectedRealizationEventIndex++;
 			if (this.selectedRealizationEventIndex > this.realizationEventDefinitions.Length - 1)
@@ -645,7 +645,7 @@ public class RealizationEventController : MonoBehaviour
 			this.selectedRealizationEventIndex = this.realizationEventDefinitions.Length - 1;
 		}
 		RealizationEventDefinition realizationEventDefinition = this.realizationEventDefinitions[this.selectedRealizationEventIndex];
-		GUI.Label(new Rect(num + 25f, num2, width - 50f - num - num, 20f), realizationEventDefinition.Name);
+		GUI.Label(new Rect(left + 25f, top, width - 50f - left - left, 20f), realizationEventDefinition.Name);
 		// Switching definitions disposes the previous event and creates a fresh one, so its
 		// Initiator and Target are lost. Staying on the same definition keeps them across frames.
 		if (this.realizationEvent == null || this.realizationEvent.Name != realizationEventDefinition.Name)
@@ -656,8 +656,8 @@ public class RealizationEventController : MonoBehaviour
 			}
 			this.realizationEvent = new EncounterRealizationEvent(realizationEventDefinition.Name, 0.0, 0u);
 		}
-		num2 += 25f;
-		GUI.Label(new Rect(num, num2, 55f, 20f), "Initiator:");
+		top += 25f;
+		GUI.Label(new Rect(left, top, 55f, 20f), "Initiator:");
 		string str = string.Empty;
 		if (this.realizationEvent.Initiator == null)
 		{
@@ -667,15 +667,15 @@ public class RealizationEventController : MonoBehaviour
 		{
 			str = ((IEncounterEntity)this.realizationEvent.Initiator).Name;
 		}
-		GUI.Label(new Rect(num + 60f, num2, width - 60f - 45f, 20f), str);
+		GUI.Label(new Rect(left + 60f, top, width - 60f - 45f, 20f), str);
 		// The Set button is drawn only when the definition allows the selected entity's type in
 		// this role.
-		if (this.selectedEntity != null && realizationEventDefinition.IsEntityTypeAvailableAsInitiator(this.selectedEntity.Type) && GUI.Button(new Rect(width - 40f + num, num2, 40f, 20f), "Set"))
+		if (this.selectedEntity != null && realizationEventDefinition.IsEntityTypeAvailableAsInitiator(this.selectedEntity.Type) && GUI.Button(new Rect(width - 40f + left, top, 40f, 20f), "Set"))
 		{
 			this.realizationEvent.Initiator = this.selectedEntity;
 		}
-		num2 += 20f;
-		GUI.Label(new Rect(num, num2, 55f, 20f), "Target:");
+		top += 20f;
+		GUI.Label(new Rect(left, top, 55f, 20f), "Target:");
 		if (this.realizationEvent.Target == null)
 		{
 			str = "None";
@@ -684,14 +684,14 @@ public class RealizationEventController : MonoBehaviour
 		{
 			str = ((IEncounterEntity)this.realizationEvent.Target).Name;
 		}
-		GUI.Label(new Rect(num + 60f, num2, width - 60f - 45f, 20f), str);
-		if (this.selectedEntity != null && realizationEventDefinition.IsEntityTypeAvailableAsTarget(this.selectedEntity.Type) && GUI.Button(new Rect(width - 40f + num, num2, 40f, 20f), "Set"))
+		GUI.Label(new Rect(left + 60f, top, width - 60f - 45f, 20f), str);
+		if (this.selectedEntity != null && realizationEventDefinition.IsEntityTypeAvailableAsTarget(this.selectedEntity.Type) && GUI.Button(new Rect(width - 40f + left, top, 40f, 20f), "Set"))
 		{
 			this.realizationEvent.Target = this.selectedEntity;
 		}
-		num2 += 25f;
+		top += 25f;
 		// The event is pushed to the director first, then the current shot's keys are refreshed.
-		if (GUI.Button(new Rect(num, num2, width, 20f), "Apply") && this.directorController != null)
+		if (GUI.Button(new Rect(left, top, width, 20f), "Apply") && this.directorController != null)
 		{
 			this.directorController.ApplyRealizationEvent(this.realizationEvent);
 			this.directorController.RefreshCurrentShotKeysParameters(new object[]
@@ -734,9 +734,9 @@ public class RealizationEventController : MonoBehaviour
 		// Reverses GetSelectedShipSubEntityIndex by integer division. For 300007, 300007 / 100000
 		// = 3 is the type and 300007 - 300000 = 7 is the position. Returns null when the type has
 		// no list or the position is out of range.
-		int num = subEntityIndex / 100000;
-		int index = subEntityIndex - num * 100000;
-		EncounterEntityType key = (EncounterEntityType)num;
+		int typeValue = subEntityIndex / 100000;
+		int index = subEntityIndex - typeValue * 100000;
+		EncounterEntityType key = (EncounterEntityType)typeValue;
 		List<GalaxyEncounterEntity_Debug> list = null;
 		if (subEntities.TryGetValue(key, out list) && 0 <= index && index < list.Count)
 		{
@@ -772,11 +772,11 @@ public class RealizationEventController : MonoBehaviour
 		{
 			Diagnostics.LogError("Invalid null mapping database.");
 		}
-		IDatabase<ShipDesignDefinition> database2 = Databases.GetDatabase<ShipDesignDefinition>(false);
-		if (database2 != null)
+		IDatabase<ShipDesignDefinition> shipDesignDatabase = Databases.GetDatabase<ShipDesignDefinition>(false);
+		if (shipDesignDatabase != null)
 		{
 			this.availableShipDesigns.Clear();
-			ShipDesignDefinition[] values = database2.GetValues();
+			ShipDesignDefinition[] values = shipDesignDatabase.GetValues();
 			for (int j = 0; j < values.Length; j++)
 			{
 				ShipDesign shipDesign = new ShipDesign(GameEntityGUID.Zero, 0u, 0u);
@@ -784,41 +784,41 @@ public class RealizationEventController : MonoBehaviour
 				this.availableShipDesigns.Add(shipDesign);
 			}
 		}
-		IDatabase<RealizationEventDefinition> database3 = Databases.GetDatabase<RealizationEventDefinition>(false);
-		if (database3 != null)
+		IDatabase<RealizationEventDefinition> realizationEventDatabase = Databases.GetDatabase<RealizationEventDefinition>(false);
+		if (realizationEventDatabase != null)
 		{
-			this.realizationEventDefinitions = database3.GetValues();
+			this.realizationEventDefinitions = realizationEventDatabase.GetValues();
 		}
 		// Null when this GameObject has no DirectorController. The calls guarded by a null check
 		// are then skipped.
 		this.directorController = base.GetComponent<DirectorController>();
-		IDatabase<EditorEncounterFlotillaDefinition> database4 = Databases.GetDatabase<EditorEncounterFlotillaDefinition>(false);
-		if (database4 != null)
+		IDatabase<EditorEncounterFlotillaDefinition> flotillaDefinitionDatabase = Databases.GetDatabase<EditorEncounterFlotillaDefinition>(false);
+		if (flotillaDefinitionDatabase != null)
 		{
-			this.availableFlotillaDefinitions = database4.GetValues();
+			this.availableFlotillaDefinitions = flotillaDefinitionDatabase.GetValues();
 		}
-		IDatabase<EditorEncounterSquadronDefinition> database5 = Databases.GetDatabase<EditorEncounterSquadronDefinition>(false);
-		if (database5 != null)
+		IDatabase<EditorEncounterSquadronDefinition> squadronDefinitionDatabase = Databases.GetDatabase<EditorEncounterSquadronDefinition>(false);
+		if (squadronDefinitionDatabase != null)
 		{
-			this.availableSquadronDefinitions = database5.GetValues();
+			this.availableSquadronDefinitions = squadronDefinitionDatabase.GetValues();
 		}
-		IDatabase<EncounterFlotillaTrajectoryDefinition> database6 = Databases.GetDatabase<EncounterFlotillaTrajectoryDefinition>(false);
-		if (database6 != null)
+		IDatabase<EncounterFlotillaTrajectoryDefinition> trajectoryDatabase = Databases.GetDatabase<EncounterFlotillaTrajectoryDefinition>(false);
+		if (trajectoryDatabase != null)
 		{
-			EncounterFlotillaTrajectoryDefinition[] values2 = database6.GetValues();
-			this.availableTrajectoryBuilders = new TrajectoryBuilder[values2.Length];
-			for (int k = 0; k < values2.Length; k++)
+			EncounterFlotillaTrajectoryDefinition[] trajectoryDefinitions = trajectoryDatabase.GetValues();
+			this.availableTrajectoryBuilders = new TrajectoryBuilder[trajectoryDefinitions.Length];
+			for (int k = 0; k < trajectoryDefinitions.Length; k++)
 			{
-				this.availableTrajectoryBuilders[k] = this.CreateTrajectoryBuilder(values2[k]);
+				this.availableTrajectoryBuilders[k] = this.CreateTrajectoryBuilder(trajectoryDefinitions[k]);
 			}
 		}
-		IDatabase<EncounterSequenceDefinition> database7 = Databases.GetDatabase<EncounterSequenceDefinition>(false);
-		if (database7 != null)
+		IDatabase<EncounterSequenceDefinition> sequenceDatabase = Databases.GetDatabase<EncounterSequenceDefinition>(false);
+		if (sequenceDatabase != null)
 		{
-			EncounterSequenceDefinition[] values3 = database7.GetValues();
-			if (values3.Length > 0)
+			EncounterSequenceDefinition[] sequenceDefinitions = sequenceDatabase.GetValues();
+			if (sequenceDefinitions.Length > 0)
 			{
-				EncounterSequenceDefinition encounterSequenceDefinition = values3[0];
+				EncounterSequenceDefinition encounterSequenceDefinition = sequenceDefinitions[0];
 				this.battlePhasesDuration = new double[encounterSequenceDefinition.Phases.Length];
 				for (int l = 0; l < encounterSequenceDefinition.Phases.Length; l++)
 				{
@@ -859,14 +859,14 @@ public class RealizationEventController : MonoBehaviour
 		}
 		// Without a current shot the duration is 0. The one-element array is rebuilt each frame
 		// and handed only to single-curve paths.
-		double num = 0.0;
+		double shotDuration = 0.0;
 		if (this.directorController.CurrentCameraShotController != null)
 		{
-			num = this.directorController.CurrentCameraShotController.Shot.Duration;
+			shotDuration = this.directorController.CurrentCameraShotController.Shot.Duration;
 		}
 		double[] pathStepDurations = new double[]
 		{
-			num
+			shotDuration
 		};
 		for (int i = 0; i < this.flotillas.Count; i++)
 		{
@@ -878,7 +878,7 @@ public class RealizationEventController : MonoBehaviour
 					// unchanged shot does not reset the controller every frame. Durations are set
 					// before UpdateMotionBehaviour, so the position at CursorCurrentTime uses this
 					// frame's shot length.
-					if (this.flotillas[i].CurrentMotionBehaviourController.PathStepsDuration == null || this.flotillas[i].CurrentMotionBehaviourController.PathStepsDuration[0] != num)
+					if (this.flotillas[i].CurrentMotionBehaviourController.PathStepsDuration == null || this.flotillas[i].CurrentMotionBehaviourController.PathStepsDuration[0] != shotDuration)
 					{
 						this.flotillas[i].CurrentMotionBehaviourController.SetPathStepDurations(pathStepDurations);
 					}
@@ -892,7 +892,7 @@ public class RealizationEventController : MonoBehaviour
 			{
 				if (this.PathDurationDependsOnShotDuration(this.squadrons[j].CurrentMotionBehaviourController.PathInterpolation))
 				{
-					if (this.squadrons[j].CurrentMotionBehaviourController.PathStepsDuration == null || this.squadrons[j].CurrentMotionBehaviourController.PathStepsDuration[0] != num)
+					if (this.squadrons[j].CurrentMotionBehaviourController.PathStepsDuration == null || this.squadrons[j].CurrentMotionBehaviourController.PathStepsDuration[0] != shotDuration)
 					{
 						this.squadrons[j].CurrentMotionBehaviourController.SetPathStepDurations(pathStepDurations);
 					}
@@ -1112,18 +1112,18 @@ public class RealizationEventController : MonoBehaviour
 		galaxyEncounterSquadron_Debug.Ignite();
 		galaxyEncounterSquadron_Debug.VisualTransform = gameObject.transform;
 		gameObject.name = squadronDefinition.Name;
-		GameObject gameObject2 = Resources.Load<GameObject>(squadronDefinition.UnitPrefabPath);
+		GameObject unitPrefab = Resources.Load<GameObject>(squadronDefinition.UnitPrefabPath);
 		// When the prefab cannot be loaded from Resources, the squadron is still created and
 		// registered, with no units. Each unit holds its own copy of the prefab as a child.
-		if (gameObject2 != null)
+		if (unitPrefab != null)
 		{
 			for (int i = 0; i < squadronDefinition.UnitsCount; i++)
 			{
-				GameObject gameObject3 = new GameObject();
-				GalaxyEncounterSquadronUnit_Debug galaxyEncounterSquadronUnit_Debug = gameObject3.AddComponent<GalaxyEncounterSquadronUnit_Debug>();
-				GameObject gameObject4 = UnityEngine.Object.Instantiate<GameObject>(gameObject2);
-				gameObject4.transform.parent = galaxyEncounterSquadronUnit_Debug.transform;
-				IGalaxyModule[] componentsInChildren = gameObject4.GetComponentsInChildren<IGalaxyModule>();
+				GameObject unitObject = new GameObject();
+				GalaxyEncounterSquadronUnit_Debug galaxyEncounterSquadronUnit_Debug = unitObject.AddComponent<GalaxyEncounterSquadronUnit_Debug>();
+				GameObject unitVisual = UnityEngine.Object.Instantiate<GameObject>(unitPrefab);
+				unitVisual.transform.parent = galaxyEncounterSquadronUnit_Debug.transform;
+				IGalaxyModule[] componentsInChildren = unitVisual.GetComponentsInChildren<IGalaxyModule>();
 				if (componentsInChildren != null)
 				{
 					for (int j = 0; j < componentsInChildren.Length; j++)
@@ -1178,53 +1178,53 @@ public class RealizationEventController : MonoBehaviour
 			// The faction descriptor name must start with "ShipFaction". The remainder becomes
 			// ShortAffinityMapping for the weapon mappings; "ShipFactionAbc" would give "Abc".
 			StaticString staticString = (string)shipDesign.Ship.GetDescriptorNameFromType("ShipFaction");
-			string text = "ShipFaction";
-			View.Assert(((string)staticString).StartsWith(text));
-			string shortAffinity = ((string)staticString).Substring(text.Length);
-			GalaxyModuleShipSection[] componentsInChildren2 = gameObject.GetComponentsInChildren<GalaxyModuleShipSection>();
-			GalaxyModuleTurret[] componentsInChildren3 = gameObject.GetComponentsInChildren<GalaxyModuleTurret>();
-			GalaxyModuleHull[] componentsInChildren4 = gameObject.GetComponentsInChildren<GalaxyModuleHull>();
-			if (componentsInChildren4 != null)
+			string factionPrefix = "ShipFaction";
+			View.Assert(((string)staticString).StartsWith(factionPrefix));
+			string shortAffinity = ((string)staticString).Substring(factionPrefix.Length);
+			GalaxyModuleShipSection[] sectionVisuals = gameObject.GetComponentsInChildren<GalaxyModuleShipSection>();
+			GalaxyModuleTurret[] turrets = gameObject.GetComponentsInChildren<GalaxyModuleTurret>();
+			GalaxyModuleHull[] hulls = gameObject.GetComponentsInChildren<GalaxyModuleHull>();
+			if (hulls != null)
 			{
-				for (int j = 0; j < componentsInChildren4.Length; j++)
+				for (int j = 0; j < hulls.Length; j++)
 				{
-					componentsInChildren4[j].DeployIn(0f);
+					hulls[j].DeployIn(0f);
 				}
 			}
 			for (int k = 0; k < shipDesign.Ship.Sections.Length; k++)
 			{
 				ShipSection shipSection = shipDesign.Ship.Sections[k];
-				GameObject gameObject2 = null;
+				GameObject sectionObject = null;
 				// Only the first visual section name is looked up. Without a match, an empty child
 				// named after the section is created, so every section gets a transform and a
 				// sub-entity.
 				if (shipSection.Definition.VisualSectionNames != null && shipSection.Definition.VisualSectionNames.Length > 0)
 				{
-					GalaxyModuleShipSection sectionVisualByName = this.GetSectionVisualByName(componentsInChildren2, shipSection.Definition.VisualSectionNames[0]);
+					GalaxyModuleShipSection sectionVisualByName = this.GetSectionVisualByName(sectionVisuals, shipSection.Definition.VisualSectionNames[0]);
 					if (sectionVisualByName != null)
 					{
-						gameObject2 = sectionVisualByName.gameObject;
+						sectionObject = sectionVisualByName.gameObject;
 					}
 				}
-				if (gameObject2 == null)
+				if (sectionObject == null)
 				{
-					gameObject2 = new GameObject();
-					gameObject2.transform.parent = gameObject.transform;
-					gameObject2.name = shipSection.Definition.Name;
+					sectionObject = new GameObject();
+					sectionObject.transform.parent = gameObject.transform;
+					sectionObject.name = shipSection.Definition.Name;
 				}
 				// Builds the hierarchy ship, then section, then module, with each level registered
 				// as a camera target.
-				GalaxyEncounterShipSubEntity_Debug galaxyEncounterShipSubEntity_Debug = gameObject2.AddComponent<GalaxyEncounterShipSubEntity_Debug>();
-				galaxyEncounterShipSubEntity_Debug.GalaxyEncounterShip = galaxyEncounterShip_Debug;
-				galaxyEncounterShipSubEntity_Debug.Type = EncounterEntityType.ShipSection;
-				galaxyEncounterShipSubEntity_Debug.VisualTransform = gameObject2.transform;
-				galaxyEncounterShipSubEntity_Debug.Name = shipSection.Definition.Name;
-				galaxyEncounterShipSubEntity_Debug.SimulationObject = shipSection.SimulationObject;
-				galaxyEncounterShipSubEntity_Debug.LocalRotation = Quaternion.identity;
-				galaxyEncounterShip_Debug.AddSubEntity(galaxyEncounterShipSubEntity_Debug);
+				GalaxyEncounterShipSubEntity_Debug sectionSubEntity = sectionObject.AddComponent<GalaxyEncounterShipSubEntity_Debug>();
+				sectionSubEntity.GalaxyEncounterShip = galaxyEncounterShip_Debug;
+				sectionSubEntity.Type = EncounterEntityType.ShipSection;
+				sectionSubEntity.VisualTransform = sectionObject.transform;
+				sectionSubEntity.Name = shipSection.Definition.Name;
+				sectionSubEntity.SimulationObject = shipSection.SimulationObject;
+				sectionSubEntity.LocalRotation = Quaternion.identity;
+				galaxyEncounterShip_Debug.AddSubEntity(sectionSubEntity);
 				if (this.directorController != null)
 				{
-					this.directorController.RegisterCameraTarget(galaxyEncounterShipSubEntity_Debug);
+					this.directorController.RegisterCameraTarget(sectionSubEntity);
 				}
 				for (int l = 0; l < shipSection.Modules.Count; l++)
 				{
@@ -1233,7 +1233,7 @@ public class RealizationEventController : MonoBehaviour
 					// camera target.
 					if (module.Definition is WeaponModuleDefinition)
 					{
-						GameObject gameObject3 = null;
+						GameObject moduleObject = null;
 						if (module.Slot.Definition.VisualSlotNames != null && module.Slot.Definition.VisualSlotNames.Length > 0)
 						{
 							// Every turret matching one of the slot's visual names gets its own
@@ -1241,12 +1241,12 @@ public class RealizationEventController : MonoBehaviour
 							// becomes the module sub-entity's transform.
 							for (int m = 0; m < module.Slot.Definition.VisualSlotNames.Length; m++)
 							{
-								GalaxyModuleTurret turretByName = this.GetTurretByName(componentsInChildren3, module.Slot.Definition.VisualSlotNames[m]);
+								GalaxyModuleTurret turretByName = this.GetTurretByName(turrets, module.Slot.Definition.VisualSlotNames[m]);
 								if (turretByName != null)
 								{
-									if (gameObject3 == null)
+									if (moduleObject == null)
 									{
-										gameObject3 = turretByName.gameObject;
+										moduleObject = turretByName.gameObject;
 									}
 									InterpreterContext interpreterContext = new InterpreterContext();
 									WeaponModuleDefinition weaponModuleDefinition = module.Definition as WeaponModuleDefinition;
@@ -1261,31 +1261,31 @@ public class RealizationEventController : MonoBehaviour
 						}
 						// With no matching turret, an empty child of the section object, named
 						// after the slot, is used instead.
-						if (gameObject3 == null)
+						if (moduleObject == null)
 						{
-							gameObject3 = new GameObject();
-							gameObject3.transform.parent = gameObject2.transform;
-							gameObject3.name = module.Slot.Definition.Name;
+							moduleObject = new GameObject();
+							moduleObject.transform.parent = sectionObject.transform;
+							moduleObject.name = module.Slot.Definition.Name;
 						}
-						GalaxyEncounterShipSubEntity_Debug galaxyEncounterShipSubEntity_Debug2 = gameObject3.AddComponent<GalaxyEncounterShipSubEntity_Debug>();
-						galaxyEncounterShipSubEntity_Debug2.GalaxyEncounterShip = galaxyEncounterShip_Debug;
-						galaxyEncounterShipSubEntity_Debug2.Type = EncounterEntityType.Module;
-						galaxyEncounterShipSubEntity_Debug2.VisualTransform = gameObject3.transform;
+						GalaxyEncounterShipSubEntity_Debug moduleSubEntity = moduleObject.AddComponent<GalaxyEncounterShipSubEntity_Debug>();
+						moduleSubEntity.GalaxyEncounterShip = galaxyEncounterShip_Debug;
+						moduleSubEntity.Type = EncounterEntityType.Module;
+						moduleSubEntity.VisualTransform = moduleObject.transform;
 						// Names read "Section.Slot"; a section "Bow" and slot "S1" give "Bow.S1".
-						galaxyEncounterShipSubEntity_Debug2.Name = string.Format("{0}.{1}", shipSection.Definition.Name, module.Slot.Definition.Name);
-						galaxyEncounterShipSubEntity_Debug2.SimulationObject = module.SimulationObject;
+						moduleSubEntity.Name = string.Format("{0}.{1}", shipSection.Definition.Name, module.Slot.Definition.Name);
+						moduleSubEntity.SimulationObject = module.SimulationObject;
 						// Aims the module along the slot's first line of sight, or forward when
 						// the slot lists none.
-						Vector3 b = Vector3.forward;
+						Vector3 aimDirection = Vector3.forward;
 						if (module.Slot.Definition.LinesOfSight.Count > 0)
 						{
-							b = module.Slot.Definition.LinesOfSight[0].Direction;
+							aimDirection = module.Slot.Definition.LinesOfSight[0].Direction;
 						}
-						galaxyEncounterShipSubEntity_Debug2.LocalRotation = Quaternion.LookRotation(b, Vector3.up);
-						galaxyEncounterShipSubEntity_Debug.AddSubEntity(galaxyEncounterShipSubEntity_Debug2);
+						moduleSubEntity.LocalRotation = Quaternion.LookRotation(aimDirection, Vector3.up);
+						sectionSubEntity.AddSubEntity(moduleSubEntity);
 						if (this.directorController != null)
 						{
-							this.directorController.RegisterCameraTarget(galaxyEncounterShipSubEntity_Debug2);
+							this.directorController.RegisterCameraTarget(moduleSubEntity);
 						}
 					}
 				}
