@@ -37,37 +37,37 @@ public class ElectorOverviewOrbitRenderer
     {
         Mesh mesh = new Mesh();
         mesh = new Mesh();
-        int num = 8;
-        float f = 6.28318548f / (float)num;
-        float num2 = Mathf.Sin(f);
-        float num3 = Mathf.Cos(f);
-        int num4 = 2 * num;
-        Vector3[] array = new Vector3[num4];
-        Vector2[] array2 = new Vector2[num4];
-        int[] array3 = new int[3 * num4];
+        int segmentCount = 8;
+        float stepAngle = 6.28318548f / (float)segmentCount;
+        float stepSin = Mathf.Sin(stepAngle);
+        float stepCos = Mathf.Cos(stepAngle);
+        int vertexCount = 2 * segmentCount;
+        Vector3[] vertices = new Vector3[vertexCount];
+        Vector2[] uvs = new Vector2[vertexCount];
+        int[] triangles = new int[3 * vertexCount];
         Vector3 right = Vector3.right;
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < segmentCount; i++)
         {
             // Each pair shares one unit-circle position and differs only in uv.x (0 or 1). Ring
             // width therefore does not come from vertex positions.
-            array[2 * i] = right;
-            array[2 * i + 1] = right;
-            array2[2 * i] = new Vector2(0f, (float)i / (float)num);
-            array2[2 * i + 1] = new Vector2(1f, (float)i / (float)num);
+            vertices[2 * i] = right;
+            vertices[2 * i + 1] = right;
+            uvs[2 * i] = new Vector2(0f, (float)i / (float)segmentCount);
+            uvs[2 * i + 1] = new Vector2(1f, (float)i / (float)segmentCount);
             // The modulo wraps the last quad back to vertices 0 and 1, which closes the ring. For
             // i = 7, 2*7+2 becomes 0.
-            array3[6 * i] = 2 * i % num4;
-            array3[6 * i + 1] = (2 * i + 1) % num4;
-            array3[6 * i + 2] = (2 * i + 2) % num4;
-            array3[6 * i + 3] = (2 * i + 1) % num4;
-            array3[6 * i + 4] = (2 * i + 3) % num4;
-            array3[6 * i + 5] = (2 * i + 2) % num4;
+            triangles[6 * i] = 2 * i % vertexCount;
+            triangles[6 * i + 1] = (2 * i + 1) % vertexCount;
+            triangles[6 * i + 2] = (2 * i + 2) % vertexCount;
+            triangles[6 * i + 3] = (2 * i + 1) % vertexCount;
+            triangles[6 * i + 4] = (2 * i + 3) % vertexCount;
+            triangles[6 * i + 5] = (2 * i + 2) % vertexCount;
             // Rotates the point counterclockwise by 45° in the XY plane.
-            right = new Vector3(right.x * num3 - right.y * num2, right.x * num2 + right.y * num3, 0f);
+            right = new Vector3(right.x * stepCos - right.y * stepSin, right.x * stepSin + right.y * stepCos, 0f);
         }
-        mesh.vertices = array;
-        mesh.uv = array2;
-        mesh.triangles = array3;
+        mesh.vertices = vertices;
+        mesh.uv = uvs;
+        mesh.triangles = triangles;
         return mesh;
     }
 
@@ -75,65 +75,65 @@ public class ElectorOverviewOrbitRenderer
     {
         Mesh mesh = new Mesh();
         mesh = new Mesh();
-        int num = 8;
-        float f = 6.28318548f / (float)num;
-        float num2 = Mathf.Sin(f);
-        float num3 = Mathf.Cos(f);
-        int num4 = num + 4;
-        Vector3[] array = new Vector3[num4];
-        Vector2[] array2 = new Vector2[num4];
+        int segmentCount = 8;
+        float stepAngle = 6.28318548f / (float)segmentCount;
+        float stepSin = Mathf.Sin(stepAngle);
+        float stepCos = Mathf.Cos(stepAngle);
+        int vertexCount = segmentCount + 4;
+        Vector3[] vertices = new Vector3[vertexCount];
+        Vector2[] uvs = new Vector2[vertexCount];
         // 12 vertices give 30 indices (10 triangles). The loop writes entries 0..23, and the caps
         // below write entries 18..29.
-        int[] array3 = new int[3 * (num4 - 2)];
-        float f2 = 3.14159274f / (float)num;
+        int[] triangles = new int[3 * (vertexCount - 2)];
+        float halfStepAngle = 3.14159274f / (float)segmentCount;
         // The strip starts at 22.5° (half a 45° step). Vertices land at 22.5°, 67.5°, 112.5° and
         // 157.5°, and the end caps fill in 0° and 180°.
-        Vector3 vector = new Vector3(Mathf.Cos(f2), Mathf.Sin(f2));
-        Vector3 vector2 = vector;
-        int num5 = num / 2;
-        for (int i = 0; i < num5; i++)
+        Vector3 startPoint = new Vector3(Mathf.Cos(halfStepAngle), Mathf.Sin(halfStepAngle));
+        Vector3 point = startPoint;
+        int halfSegmentCount = segmentCount / 2;
+        for (int i = 0; i < halfSegmentCount; i++)
         {
-            array[2 * i] = vector2;
-            array[2 * i + 1] = vector2;
-            array2[2 * i] = new Vector2(0f, (float)i / (float)num);
-            array2[2 * i + 1] = new Vector2(1f, (float)i / (float)num);
-            array3[6 * i] = 2 * i % num4;
-            array3[6 * i + 1] = (2 * i + 1) % num4;
-            array3[6 * i + 2] = (2 * i + 2) % num4;
-            array3[6 * i + 3] = (2 * i + 1) % num4;
-            array3[6 * i + 4] = (2 * i + 3) % num4;
-            array3[6 * i + 5] = (2 * i + 2) % num4;
-            vector2 = new Vector3(vector2.x * num3 - vector2.y * num2, vector2.x * num2 + vector2.y * num3, 0f);
+            vertices[2 * i] = point;
+            vertices[2 * i + 1] = point;
+            uvs[2 * i] = new Vector2(0f, (float)i / (float)segmentCount);
+            uvs[2 * i + 1] = new Vector2(1f, (float)i / (float)segmentCount);
+            triangles[6 * i] = 2 * i % vertexCount;
+            triangles[6 * i + 1] = (2 * i + 1) % vertexCount;
+            triangles[6 * i + 2] = (2 * i + 2) % vertexCount;
+            triangles[6 * i + 3] = (2 * i + 1) % vertexCount;
+            triangles[6 * i + 4] = (2 * i + 3) % vertexCount;
+            triangles[6 * i + 5] = (2 * i + 2) % vertexCount;
+            point = new Vector3(point.x * stepCos - point.y * stepSin, point.x * stepSin + point.y * stepCos, 0f);
         }
-        int num6 = num;
-        array[num6] = Vector3.right;
-        array[num6 + 1] = Vector3.right;
-        array[num6 + 2] = -Vector3.right;
-        array[num6 + 3] = -Vector3.right;
-        float num7 = (float)num5;
-        array2[num6] = new Vector2(0f, 0.5f);
-        array2[num6 + 1] = new Vector2(1f, 0.5f);
-        array2[num6 + 2] = new Vector2(0f, (num7 - 0.5f) / (float)num);
-        array2[num6 + 3] = new Vector2(1f, (num7 - 0.5f) / (float)num);
+        int capVertexStart = segmentCount;
+        vertices[capVertexStart] = Vector3.right;
+        vertices[capVertexStart + 1] = Vector3.right;
+        vertices[capVertexStart + 2] = -Vector3.right;
+        vertices[capVertexStart + 3] = -Vector3.right;
+        float halfSegmentCountFloat = (float)halfSegmentCount;
+        uvs[capVertexStart] = new Vector2(0f, 0.5f);
+        uvs[capVertexStart + 1] = new Vector2(1f, 0.5f);
+        uvs[capVertexStart + 2] = new Vector2(0f, (halfSegmentCountFloat - 0.5f) / (float)segmentCount);
+        uvs[capVertexStart + 3] = new Vector2(1f, (halfSegmentCountFloat - 0.5f) / (float)segmentCount);
         // Cap triangles start at index entry 18. That overwrites the six entries from the last
         // loop pass, so the final mesh is three 45° quads plus two 22.5° end quads, spanning 0° to
         // 180°.
-        int num8 = num5 + 2;
-        array3[3 * num8] = 0;
-        array3[3 * num8 + 1] = num6;
-        array3[3 * num8 + 2] = 1;
-        array3[3 * num8 + 3] = num6 + 1;
-        array3[3 * num8 + 4] = num6;
-        array3[3 * num8 + 5] = 1;
-        array3[3 * num8 + 6] = num6 - 2;
-        array3[3 * num8 + 7] = num6 - 1;
-        array3[3 * num8 + 8] = num6 + 3;
-        array3[3 * num8 + 9] = num6 + 2;
-        array3[3 * num8 + 10] = num6 + 3;
-        array3[3 * num8 + 11] = num6 - 2;
-        mesh.vertices = array;
-        mesh.uv = array2;
-        mesh.triangles = array3;
+        int capTriangleStart = halfSegmentCount + 2;
+        triangles[3 * capTriangleStart] = 0;
+        triangles[3 * capTriangleStart + 1] = capVertexStart;
+        triangles[3 * capTriangleStart + 2] = 1;
+        triangles[3 * capTriangleStart + 3] = capVertexStart + 1;
+        triangles[3 * capTriangleStart + 4] = capVertexStart;
+        triangles[3 * capTriangleStart + 5] = 1;
+        triangles[3 * capTriangleStart + 6] = capVertexStart - 2;
+        triangles[3 * capTriangleStart + 7] = capVertexStart - 1;
+        triangles[3 * capTriangleStart + 8] = capVertexStart + 3;
+        triangles[3 * capTriangleStart + 9] = capVertexStart + 2;
+        triangles[3 * capTriangleStart + 10] = capVertexStart + 3;
+        triangles[3 * capTriangleStart + 11] = capVertexStart - 2;
+        mesh.vertices = vertices;
+        mesh.uv = uvs;
+        mesh.triangles = triangles;
         return mesh;
     }
 
@@ -168,15 +168,15 @@ public class ElectorOverviewOrbitRenderer
         Transform transform = this.View.Camera.transform;
         for (int i = 0; i < this.orbits.Count; i++)
         {
-            Matrix4x4 matrix = OrbitLocalToWorldMatrix(this.orbits[i].Transform, transform, -1f);
-            DrawOrbit(matrix, this.orbits[i].MaterialProperties, this.backOrbitMaterial);
+            Matrix4x4 backMatrix = OrbitLocalToWorldMatrix(this.orbits[i].Transform, transform, -1f);
+            DrawOrbit(backMatrix, this.orbits[i].MaterialProperties, this.backOrbitMaterial);
         }
         // The carousel orbit uses its own transform unchanged. It is not turned toward the camera.
         DrawOrbit(this.carouselOrbit.Transform.localToWorldMatrix, this.carouselOrbit.MaterialProperties, this.carouselOrbitMaterial);
         for (int j = 0; j < this.orbits.Count; j++)
         {
-            Matrix4x4 matrix2 = OrbitLocalToWorldMatrix(this.orbits[j].Transform, transform, 1f);
-            DrawOrbit(matrix2, this.orbits[j].MaterialProperties, this.frontOrbitMaterial);
+            Matrix4x4 frontMatrix = OrbitLocalToWorldMatrix(this.orbits[j].Transform, transform, 1f);
+            DrawOrbit(frontMatrix, this.orbits[j].MaterialProperties, this.frontOrbitMaterial);
         }
     }
 
@@ -226,22 +226,21 @@ public class ElectorOverviewOrbitRenderer
     {
         // Mathf.Sign(0) is 1, so a zero direction draws the front half.
         direction = Mathf.Sign(direction);
-        Vector3 to = cameraTransform.position - orbitTransform.position;
+        Vector3 toCamera = cameraTransform.position - orbitTransform.position;
         // The implicit Vector3-to-Vector4 conversion sets w to 0, so only the rotation and scale
         // apply, not the translation.
-        Vector4 v = orbitTransform.worldToLocalMatrix * to;
+        Vector4 localCameraDirection = orbitTransform.worldToLocalMatrix * toCamera;
         // Projects the camera direction onto the orbit's local XY plane, the plane the mesh lies
         // in.
-        v.z = 0f;
+        localCameraDirection.z = 0f;
         // Turns the mesh's +y (the middle of the half circle) toward that projected camera direction.
-        Quaternion quaternion = Quaternion.FromToRotation(Vector3.up, v);
-        Quaternion rotation = orbitTransform.rotation;
-        Quaternion q2 = rotation * quaternion;
+        Quaternion towardCamera = Quaternion.FromToRotation(Vector3.up, localCameraDirection);
+        Quaternion orbitRotation = orbitTransform.rotation * towardCamera;
         if (direction < 0f)
         {
             // A 180° turn about z puts the mesh on the opposite half for the back pass.
-            q2 *= Quaternion.AngleAxis(180f, Vector3.forward);
+            orbitRotation *= Quaternion.AngleAxis(180f, Vector3.forward);
         }
-        return Matrix4x4.TRS(orbitTransform.position, q2, orbitTransform.localScale);
+        return Matrix4x4.TRS(orbitTransform.position, orbitRotation, orbitTransform.localScale);
     }
 }
