@@ -227,8 +227,7 @@ public class EncounterCameraFlyController : EncounterFreeCameraController
 		// Retried every frame until the service appears. The result can be ignored because
 		// IsInputPressed treats null bindings as not pressed.
 		this.InitializedInputs();
-		Vector3 mousePosition = UnityEngine.Input.mousePosition;
-		this.MoveCamera(mousePosition);
+		this.MoveCamera(UnityEngine.Input.mousePosition);
 	}
 
 	private bool InitializedInputs()
@@ -361,99 +360,99 @@ public class EncounterCameraFlyController : EncounterFreeCameraController
 		// Altitude ratio is clamped to 1, then mapped through the curve. For example, y = 150 with
 		// SpeedBoostAltitudeMax = 300 gives 0.5, and the boost is curve(0.5) * SpeedBoostMax. The
 		// boost is never below 1.
-		float num = Math.Min(1f, Math.Abs(this.usedCamera.transform.position.y) / this.SpeedBoostAltitudeMax);
-		float num2 = Math.Max(1f, this.SpeedBoostFromAltitude.Evaluate(num) * this.SpeedBoostMax);
-		Vector3 value = Vector3.SmoothDamp(this.currentMousePosition, unityMousePosition, ref this.mouseVelocity, this.MousePositionDampingDuration);
-		this.currentMousePosition = value;
-		bool flag = this.IsInputPressed(this.inputBindingsMousePan);
-		bool flag2 = this.IsInputPressed(this.inputBindingsMouseAltPan);
+		float altitudeRatio = Math.Min(1f, Math.Abs(this.usedCamera.transform.position.y) / this.SpeedBoostAltitudeMax);
+		float speedBoost = Math.Max(1f, this.SpeedBoostFromAltitude.Evaluate(altitudeRatio) * this.SpeedBoostMax);
+		Vector3 smoothedMousePosition = Vector3.SmoothDamp(this.currentMousePosition, unityMousePosition, ref this.mouseVelocity, this.MousePositionDampingDuration);
+		this.currentMousePosition = smoothedMousePosition;
+		bool isPanning = this.IsInputPressed(this.inputBindingsMousePan);
+		bool isAltPanning = this.IsInputPressed(this.inputBindingsMouseAltPan);
 		// Pan must also have been held last frame. Otherwise the first pressed frame would rotate
 		// by the whole distance moved since the last stored mouse position.
-		if ((flag || flag2) && this.lastFrameCameraPan)
+		if ((isPanning || isAltPanning) && this.lastFrameCameraPan)
 		{
-			Vector3 vector = value - this.lastMousePosition;
+			Vector3 mouseDelta = smoothedMousePosition - this.lastMousePosition;
 			// Moving the mouse up pitches up, and roll is forced to zero. With sensitivity 0.1, 10
 			// pixels give 1 degree.
-			Vector3 vector2 = new Vector3(-vector.y * this.RotationCamSensitivity, vector.x * this.RotationCamSensitivity, 0f);
+			Vector3 rotationDelta = new Vector3(-mouseDelta.y * this.RotationCamSensitivity, mouseDelta.x * this.RotationCamSensitivity, 0f);
 			Vector3 eulerAngles = this.usedCamera.transform.eulerAngles;
-			Vector3 vector3 = new Vector3(eulerAngles.x + vector2.x, eulerAngles.y + vector2.y, 0f);
+			Vector3 newEulerAngles = new Vector3(eulerAngles.x + rotationDelta.x, eulerAngles.y + rotationDelta.y, 0f);
 			// Orbit: the anchor point is expressed in camera space before rotating. The camera is
 			// then moved so that the same camera-space point lands back on the anchor. Alt pan
 			// rotates in place instead.
-			if (this.anchor != null && !flag2)
+			if (this.anchor != null && !isAltPanning)
 			{
-				Vector3 position = this.anchor.transform.localToWorldMatrix.MultiplyPoint(this.anchorLocalPosition);
-				Vector3 position2 = this.usedCamera.transform.worldToLocalMatrix.MultiplyPoint(position);
-				this.usedCamera.transform.eulerAngles = vector3;
-				Vector3 b = this.usedCamera.transform.localToWorldMatrix.MultiplyVector(position2);
-				this.usedCamera.transform.position = position - b;
+				Vector3 anchorPoint = this.anchor.transform.localToWorldMatrix.MultiplyPoint(this.anchorLocalPosition);
+				Vector3 anchorInCameraSpace = this.usedCamera.transform.worldToLocalMatrix.MultiplyPoint(anchorPoint);
+				this.usedCamera.transform.eulerAngles = newEulerAngles;
+				Vector3 anchorOffset = this.usedCamera.transform.localToWorldMatrix.MultiplyVector(anchorInCameraSpace);
+				this.usedCamera.transform.position = anchorPoint - anchorOffset;
 			}
 			else
 			{
-				this.usedCamera.transform.eulerAngles = vector3;
+				this.usedCamera.transform.eulerAngles = newEulerAngles;
 			}
 		}
-		float axis = UnityEngine.Input.GetAxis("Mouse ScrollWheel");
-		bool flag3 = this.IsInputPressed(this.inputBindingsZoomIn);
-		bool flag4 = this.IsInputPressed(this.inputBindingsZoomOut);
-		if ((axis != 0f || flag3 || flag4) && this.usedCamera != null)
+		float scrollWheel = UnityEngine.Input.GetAxis("Mouse ScrollWheel");
+		bool isZoomInPressed = this.IsInputPressed(this.inputBindingsZoomIn);
+		bool isZoomOutPressed = this.IsInputPressed(this.inputBindingsZoomOut);
+		if ((scrollWheel != 0f || isZoomInPressed || isZoomOutPressed) && this.usedCamera != null)
 		{
 			Ray ray = this.usedCamera.ScreenPointToRay(unityMousePosition);
 			Vector3 direction = ray.direction;
 			// ScreenPointToRay starts on the near plane, so the origin is moved to the camera
 			// itself. Hit distances are then measured from the eye.
 			ray.origin = this.usedCamera.transform.position;
-			float num3 = 0f;
+			float zoomStep = 0f;
 			// Zoom keys act as a fake wheel. At 600 and a 0.016 s frame this adds 9.6 per frame.
 			// Holding both keys cancels out.
-			float num4 = ((!flag3) ? 0f : (UnityEngine.Time.deltaTime * this.FakeMouseScrollWheelSpeed)) - ((!flag4) ? 0f : (UnityEngine.Time.deltaTime * this.FakeMouseScrollWheelSpeed));
-			int num5 = 0;
+			float fakeScrollWheel = ((!isZoomInPressed) ? 0f : (UnityEngine.Time.deltaTime * this.FakeMouseScrollWheelSpeed)) - ((!isZoomOutPressed) ? 0f : (UnityEngine.Time.deltaTime * this.FakeMouseScrollWheelSpeed));
+			int raycastMask = 0;
 			// Uses only the lowest layer set in the culling mask as the raycast mask.
 			for (int i = 0; i < 32; i++)
 			{
-				num5 = 1 << i;
-				if ((num5 & this.usedCamera.cullingMask) != 0)
+				raycastMask = 1 << i;
+				if ((raycastMask & this.usedCamera.cullingMask) != 0)
 				{
 					break;
 				}
 			}
-			Vector3 origin = Vector3.zero;
-			Vector3 a = Vector3.zero;
-			GameObject x = null;
-			if (this.RayCast(ray, num5, ref x, ref origin, ref a))
+			Vector3 hitPoint = Vector3.zero;
+			Vector3 hitNormal = Vector3.zero;
+			GameObject hitObject = null;
+			if (this.RayCast(ray, raycastMask, ref hitObject, ref hitPoint, ref hitNormal))
 			{
-				float magnitude = (origin - ray.origin).magnitude;
+				float magnitude = (hitPoint - ray.origin).magnitude;
 				// A hit scales the step by distance. For example, 100 units away with 0.5
 				// sensitivity and a wheel value of 0.1 gives 5 units, so zoom slows near the
 				// surface. The hit object becomes the anchor.
-				num3 = magnitude * this.MouseWheelZoomCamSensitivityWithCollider * (axis + num4);
-				this.anchor = x.transform;
-				this.lastAnchorPosition = origin;
-				this.anchorLocalPosition = this.anchor.transform.worldToLocalMatrix.MultiplyPoint(origin);
-				this.anchorLocalNormal = this.anchor.transform.worldToLocalMatrix.MultiplyVector(a);
+				zoomStep = magnitude * this.MouseWheelZoomCamSensitivityWithCollider * (scrollWheel + fakeScrollWheel);
+				this.anchor = hitObject.transform;
+				this.lastAnchorPosition = hitPoint;
+				this.anchorLocalPosition = this.anchor.transform.worldToLocalMatrix.MultiplyPoint(hitPoint);
+				this.anchorLocalNormal = this.anchor.transform.worldToLocalMatrix.MultiplyVector(hitNormal);
 			}
 			else
 			{
 				// With no hit, the step uses the altitude boost and the in/out sensitivity, and
 				// any anchor is dropped.
-				num3 = num2 * (axis + num4) * ((axis <= 0f) ? this.MouseWheelZoomOutCamSensitivity : this.MouseWheelZoomInCamSensitivity);
+				zoomStep = speedBoost * (scrollWheel + fakeScrollWheel) * ((scrollWheel <= 0f) ? this.MouseWheelZoomOutCamSensitivity : this.MouseWheelZoomInCamSensitivity);
 				this.anchor = null;
 				this.lastAnchorPosition = Vector3.zero;
 				this.anchorLocalPosition = Vector3.zero;
 				this.anchorLocalNormal = Vector3.zero;
 			}
-			if (num3 != 0f)
+			if (zoomStep != 0f)
 			{
 				// Accumulated along the mouse ray, not the camera forward, so zoom heads toward
 				// the cursor.
-				this.zoomToDo += direction * num3;
+				this.zoomToDo += direction * zoomStep;
 			}
 		}
 		// Each frame moves by a damped share of the pending zoom and keeps the remainder. The
 		// total travel therefore equals the total requested.
-		Vector3 vector4 = Vector3.SmoothDamp(Vector3.zero, this.zoomToDo, ref this.zoomToDoVelocity, this.ZoomDampingDuration);
-		this.zoomToDo -= vector4;
-		this.usedCamera.transform.position += vector4;
+		Vector3 zoomThisFrame = Vector3.SmoothDamp(Vector3.zero, this.zoomToDo, ref this.zoomToDoVelocity, this.ZoomDampingDuration);
+		this.zoomToDo -= zoomThisFrame;
+		this.usedCamera.transform.position += zoomThisFrame;
 		Vector3 baseKeyboardMove = this.GetBaseKeyboardMove();
 		this.currentVelocity = Vector3.SmoothDamp(this.currentVelocity, baseKeyboardMove, ref this.currentAcceleration, this.VelocityDampingDuration);
 		// Any keyboard movement releases the anchor.
@@ -466,23 +465,23 @@ public class EncounterCameraFlyController : EncounterFreeCameraController
 		}
 		// Horizontal speed is scaled by (1 + boost), so it is at least twice MainSpeed. With
 		// MainSpeed 40 that is 80 units/s.
-		Vector3 vector5 = this.currentVelocity * this.MainSpeed * (1f + num2) * UnityEngine.Time.deltaTime;
-		Vector3 b2 = this.usedCamera.transform.localToWorldMatrix.MultiplyVector(vector5);
+		Vector3 localMove = this.currentVelocity * this.MainSpeed * (1f + speedBoost) * UnityEngine.Time.deltaTime;
+		Vector3 worldMove = this.usedCamera.transform.localToWorldMatrix.MultiplyVector(localMove);
 		// The vertical component is replaced by world-space elevation input at unboosted
 		// MainSpeed. Pitch therefore never makes forward movement climb.
-		b2.y = this.currentVelocity.y * this.MainSpeed * UnityEngine.Time.deltaTime;
-		this.usedCamera.transform.position += b2;
+		worldMove.y = this.currentVelocity.y * this.MainSpeed * UnityEngine.Time.deltaTime;
+		this.usedCamera.transform.position += worldMove;
 		// Shifts the camera by how far the anchor point moved since last frame, so a moving ship
 		// stays fixed in view.
 		if (this.anchor != null)
 		{
-			Vector3 vector6 = this.anchor.transform.localToWorldMatrix.MultiplyPoint(this.anchorLocalPosition);
-			this.usedCamera.transform.position += vector6 - this.lastAnchorPosition;
-			this.lastAnchorPosition = vector6;
+			Vector3 currentAnchorPoint = this.anchor.transform.localToWorldMatrix.MultiplyPoint(this.anchorLocalPosition);
+			this.usedCamera.transform.position += currentAnchorPoint - this.lastAnchorPosition;
+			this.lastAnchorPosition = currentAnchorPoint;
 		}
 		// The smoothed position is stored so next frame's pan delta is measured against it.
-		this.lastMousePosition = value;
-		this.lastFrameCameraPan = (flag || flag2);
+		this.lastMousePosition = smoothedMousePosition;
+		this.lastFrameCameraPan = (isPanning || isAltPanning);
 		if (this.anchorFeedback != null)
 		{
 			if (this.anchor == null)
@@ -492,9 +491,9 @@ public class EncounterCameraFlyController : EncounterFreeCameraController
 			else
 			{
 				this.anchorFeedback.transform.position = this.anchor.transform.localToWorldMatrix.MultiplyPoint(this.anchorLocalPosition);
-				Vector3 vector7 = this.anchor.transform.localToWorldMatrix.MultiplyVector(this.anchorLocalNormal);
+				Vector3 anchorNormal = this.anchor.transform.localToWorldMatrix.MultiplyVector(this.anchorLocalNormal);
 				// The marker sits on the anchor point and faces along the stored surface normal.
-				this.anchorFeedback.transform.LookAt(this.anchorFeedback.transform.position + vector7 * 100f);
+				this.anchorFeedback.transform.LookAt(this.anchorFeedback.transform.position + anchorNormal * 100f);
 				this.anchorFeedback.SetActive(true);
 			}
 		}
@@ -504,11 +503,11 @@ public class EncounterCameraFlyController : EncounterFreeCameraController
 		// the way per frame. The weight is capped at 1.
 		float t = Math.Min(1f, UnityEngine.Time.smoothDeltaTime);
 		this.fieldOfView = this.fieldOfView * (1f - t) + this.DefaultFieldOfView * t;
-		Vector3 vector8 = this.CameraPosition;
-		vector8.x = (float)Math.Max((double)this.MinBBox.x, Math.Min((double)this.MaxBBox.x, (double)vector8.x));
-		vector8.y = (float)Math.Max((double)this.MinBBox.y, Math.Min((double)this.MaxBBox.y, (double)vector8.y));
-		vector8.z = (float)Math.Max((double)this.MinBBox.z, Math.Min((double)this.MaxBBox.z, (double)vector8.z));
-		if (vector8 != this.CameraPosition)
+		Vector3 clampedPosition = this.CameraPosition;
+		clampedPosition.x = (float)Math.Max((double)this.MinBBox.x, Math.Min((double)this.MaxBBox.x, (double)clampedPosition.x));
+		clampedPosition.y = (float)Math.Max((double)this.MinBBox.y, Math.Min((double)this.MaxBBox.y, (double)clampedPosition.y));
+		clampedPosition.z = (float)Math.Max((double)this.MinBBox.z, Math.Min((double)this.MaxBBox.z, (double)clampedPosition.z));
+		if (clampedPosition != this.CameraPosition)
 		{
 			// When anchored, the camera is pulled back along its line to the anchor instead of
 			// being clamped per axis, so the view direction to the anchor is kept. For example,
@@ -516,17 +515,17 @@ public class EncounterCameraFlyController : EncounterFreeCameraController
 			// under 0.01 of offset are ignored. Subtracting 0.001 lands just inside the box.
 			if (this.anchor != null)
 			{
-				Vector3 vector9 = this.anchor.transform.localToWorldMatrix.MultiplyPoint(this.anchorLocalPosition);
-				Vector3 vector10 = this.cameraPosition - vector9;
-				Vector3 vector11 = new Vector3(Math.Abs(vector10.x), Math.Abs(vector10.y), Math.Abs(vector10.z));
-				float num6 = (vector11.x < 0.01f) ? 1f : (Math.Abs(vector8.x - vector9.x) / vector11.x);
-				float num7 = (vector11.y < 0.01f) ? 1f : (Math.Abs(vector8.y - vector9.y) / vector11.y);
-				float num8 = (vector11.z < 0.01f) ? 1f : (Math.Abs(vector8.z - vector9.z) / vector11.z);
-				float num9 = Math.Min(Math.Min(1f, num6), Math.Min(num7, num8));
-				Vector3 b3 = vector10 * (num9 - 0.001f);
-				vector8 = vector9 + b3;
+				Vector3 anchorWorldPoint = this.anchor.transform.localToWorldMatrix.MultiplyPoint(this.anchorLocalPosition);
+				Vector3 anchorToCamera = this.cameraPosition - anchorWorldPoint;
+				Vector3 anchorToCameraAbs = new Vector3(Math.Abs(anchorToCamera.x), Math.Abs(anchorToCamera.y), Math.Abs(anchorToCamera.z));
+				float ratioX = (anchorToCameraAbs.x < 0.01f) ? 1f : (Math.Abs(clampedPosition.x - anchorWorldPoint.x) / anchorToCameraAbs.x);
+				float ratioY = (anchorToCameraAbs.y < 0.01f) ? 1f : (Math.Abs(clampedPosition.y - anchorWorldPoint.y) / anchorToCameraAbs.y);
+				float ratioZ = (anchorToCameraAbs.z < 0.01f) ? 1f : (Math.Abs(clampedPosition.z - anchorWorldPoint.z) / anchorToCameraAbs.z);
+				float ratio = Math.Min(Math.Min(1f, ratioX), Math.Min(ratioY, ratioZ));
+				Vector3 clampedOffset = anchorToCamera * (ratio - 0.001f);
+				clampedPosition = anchorWorldPoint + clampedOffset;
 			}
-			this.usedCamera.transform.position = vector8;
+			this.usedCamera.transform.position = clampedPosition;
 			this.cameraPosition = this.usedCamera.transform.position;
 		}
 		// Every arena camera receives the same pose and FOV.
@@ -549,54 +548,54 @@ public class EncounterCameraFlyController : EncounterFreeCameraController
 	/// </summary>
 	private void TryToAutoLock()
 	{
-		int num = 0;
+		int raycastMask = 0;
 		for (int i = 0; i < 32; i++)
 		{
-			num = 1 << i;
-			if ((num & this.usedCamera.cullingMask) != 0)
+			raycastMask = 1 << i;
+			if ((raycastMask & this.usedCamera.cullingMask) != 0)
 			{
 				break;
 			}
 		}
-		GameObject gameObject = null;
-		float num2 = 0f;
-		Vector3 vector = Vector3.zero;
-		Vector3 vector2 = Vector3.zero;
-		Vector3 a = new Vector3((float)Screen.width * 0.5f, (float)Screen.height * 0.5f, 0f);
+		GameObject nearestObject = null;
+		float nearestDistance = 0f;
+		Vector3 nearestPoint = Vector3.zero;
+		Vector3 nearestNormal = Vector3.zero;
+		Vector3 screenCentre = new Vector3((float)Screen.width * 0.5f, (float)Screen.height * 0.5f, 0f);
 		int autoFollowSearchStepCount = this.AutoFollowSearchStepCount;
-		float num3 = (float)Screen.height * this.AutoFollowSearchRadius;
-		float f = (float)(6.2831853071795862 / (double)autoFollowSearchStepCount);
-		float num4 = (float)Math.Sin((double)f);
-		float num5 = (float)Math.Cos((double)f);
-		Vector3 vector3 = new Vector2(num3, 0f);
+		float searchRadius = (float)Screen.height * this.AutoFollowSearchRadius;
+		float stepAngle = (float)(6.2831853071795862 / (double)autoFollowSearchStepCount);
+		float stepSin = (float)Math.Sin((double)stepAngle);
+		float stepCos = (float)Math.Cos((double)stepAngle);
+		Vector3 screenOffset = new Vector2(searchRadius, 0f);
 		for (int j = 0; j < autoFollowSearchStepCount; j++)
 		{
-			Vector3 delta = a + vector3;
-			Ray ray = this.usedCamera.ScreenPointToRay(delta);
+			Vector3 screenPoint = screenCentre + screenOffset;
+			Ray ray = this.usedCamera.ScreenPointToRay(screenPoint);
 			ray.origin = this.usedCamera.transform.position;
-			Vector3 vector4 = Vector3.zero;
-			Vector3 a2 = Vector3.zero;
-			GameObject gameObject2 = null;
-			if (this.RayCast(ray, num, ref gameObject2, ref vector4, ref a2))
+			Vector3 hitPoint = Vector3.zero;
+			Vector3 hitNormal = Vector3.zero;
+			GameObject hitObject = null;
+			if (this.RayCast(ray, raycastMask, ref hitObject, ref hitPoint, ref hitNormal))
 			{
-				float magnitude = (vector4 - ray.origin).magnitude;
-				if (gameObject == null || num2 > magnitude)
+				float magnitude = (hitPoint - ray.origin).magnitude;
+				if (nearestObject == null || nearestDistance > magnitude)
 				{
-					gameObject = gameObject2;
-					num2 = magnitude;
-					vector = vector4;
-					vector2 = a2;
+					nearestObject = hitObject;
+					nearestDistance = magnitude;
+					nearestPoint = hitPoint;
+					nearestNormal = hitNormal;
 				}
 			}
 			// Rotates the screen offset by one step angle around the centre.
-			vector3 = new Vector3(vector3.x * num5 + vector3.y * num4, vector3.y * num5 - vector3.x * num4, 0f);
+			screenOffset = new Vector3(screenOffset.x * stepCos + screenOffset.y * stepSin, screenOffset.y * stepCos - screenOffset.x * stepSin, 0f);
 		}
-		if (gameObject != null && num2 < this.AutoFollowMasDistance)
+		if (nearestObject != null && nearestDistance < this.AutoFollowMasDistance)
 		{
-			this.lastAnchorPosition = vector;
-			this.anchor = gameObject.transform;
-			this.anchorLocalPosition = this.anchor.transform.worldToLocalMatrix.MultiplyPoint(vector);
-			this.anchorLocalNormal = this.anchor.transform.worldToLocalMatrix.MultiplyVector(vector2);
+			this.lastAnchorPosition = nearestPoint;
+			this.anchor = nearestObject.transform;
+			this.anchorLocalPosition = this.anchor.transform.worldToLocalMatrix.MultiplyPoint(nearestPoint);
+			this.anchorLocalNormal = this.anchor.transform.worldToLocalMatrix.MultiplyVector(nearestNormal);
 		}
 	}
 
@@ -607,21 +606,21 @@ public class EncounterCameraFlyController : EncounterFreeCameraController
 		raycastGO = null;
 		// RaycastAll returns hits in no guaranteed order, so the loop keeps the nearest. On a miss
 		// the outputs stay zero and null.
-		RaycastHit[] array = Physics.RaycastAll(ray, this.usedCamera.farClipPlane, layerMask);
-		if (array != null && array.Length > 0)
+		RaycastHit[] hits = Physics.RaycastAll(ray, this.usedCamera.farClipPlane, layerMask);
+		if (hits != null && hits.Length > 0)
 		{
-			float num = 0f;
-			for (int i = 0; i < array.Length; i++)
+			float nearestDistance = 0f;
+			for (int i = 0; i < hits.Length; i++)
 			{
-				Vector3 point = array[i].point;
-				Vector3 a = point - ray.origin;
-				float magnitude = a.magnitude;
-				if (raycastGO == null || magnitude < num)
+				Vector3 point = hits[i].point;
+				Vector3 toHit = point - ray.origin;
+				float magnitude = toHit.magnitude;
+				if (raycastGO == null || magnitude < nearestDistance)
 				{
-					raycastGO = array[i].collider.gameObject;
-					racastHitNormal = array[i].normal;
+					raycastGO = hits[i].collider.gameObject;
+					racastHitNormal = hits[i].normal;
 					racastHitPoint = point;
-					num = magnitude;
+					nearestDistance = magnitude;
 				}
 			}
 		}
