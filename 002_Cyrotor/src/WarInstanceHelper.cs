@@ -28,7 +28,7 @@ public static class WarInstanceHelper
 		// Keyed by the bar code of the opposing group, so wars against the same enemy group fall
 		// together. The Contains check keeps a war shared by two listed empires from being counted
 		// twice.
-		Dictionary<ulong, List<WarInstance>> dictionary = new Dictionary<ulong, List<WarInstance>>();
+		Dictionary<ulong, List<WarInstance>> warsByEnemyBarCode = new Dictionary<ulong, List<WarInstance>>();
 		for (int i = 0; i < empireIndices.Length; i++)
 		{
 			foreach (WarInstance item in service)
@@ -38,130 +38,130 @@ public static class WarInstanceHelper
 					continue;
 				}
 				ulong barCode = item.GetWarGroup((WarGroup wg) => !wg.Contains(empireIndices[i])).BarCode;
-				if (!dictionary.ContainsKey(barCode))
+				if (!warsByEnemyBarCode.ContainsKey(barCode))
 				{
-					dictionary.Add(barCode, new List<WarInstance>());
+					warsByEnemyBarCode.Add(barCode, new List<WarInstance>());
 				}
-				if (!dictionary[barCode].Contains(item))
+				if (!warsByEnemyBarCode[barCode].Contains(item))
 				{
-					dictionary[barCode].Add(item);
+					warsByEnemyBarCode[barCode].Add(item);
 				}
 			}
 		}
-		foreach (KeyValuePair<ulong, List<WarInstance>> warInstancesListKvp in dictionary)
+		foreach (KeyValuePair<ulong, List<WarInstance>> warInstancesListKvp in warsByEnemyBarCode)
 		{
 			// The merged war keeps the duration of the longest-running war it replaces.
 			WarInstance warInstance = warInstancesListKvp.Value.FindHighest((WarInstance wi) => wi.Duration);
-			float num = 0f;
-			float num2 = 0f;
-			Dictionary<int, WarEmpireDescriptor> dictionary2 = new Dictionary<int, WarEmpireDescriptor>();
-			Dictionary<int, WarEmpireDescriptor> dictionary3 = new Dictionary<int, WarEmpireDescriptor>();
-			Dictionary<GameEntityGUID, float> dictionary4 = new Dictionary<GameEntityGUID, float>();
-			Dictionary<GameEntityGUID, float> dictionary5 = new Dictionary<GameEntityGUID, float>();
-			int num3 = 0;
-			int num4 = 0;
-			foreach (WarInstance item2 in warInstancesListKvp.Value)
+			float weightedExhaustSum = 0f;
+			float warPointsSum = 0f;
+			Dictionary<int, WarEmpireDescriptor> attackerDescriptors = new Dictionary<int, WarEmpireDescriptor>();
+			Dictionary<int, WarEmpireDescriptor> defenderDescriptors = new Dictionary<int, WarEmpireDescriptor>();
+			Dictionary<GameEntityGUID, float> attackerCompensations = new Dictionary<GameEntityGUID, float>();
+			Dictionary<GameEntityGUID, float> defenderCompensations = new Dictionary<GameEntityGUID, float>();
+			int attackerForceTruceCooldown = 0;
+			int defenderForceTruceCooldown = 0;
+			foreach (WarInstance mergedWar in warInstancesListKvp.Value)
 			{
 				// The group not matching the key is the listed empires' side. It becomes the
 				// attacker side of the merged war, and the keyed enemy group becomes the defender
 				// side.
-				WarGroup warGroup = item2.GetWarGroup((WarGroup wg) => !(wg.BarCode == warInstancesListKvp.Key));
-				WarGroup warGroup2 = item2.GetWarGroup((WarGroup wg) => wg.BarCode == warInstancesListKvp.Key);
+				WarGroup ownGroup = mergedWar.GetWarGroup((WarGroup wg) => !(wg.BarCode == warInstancesListKvp.Key));
+				WarGroup enemyGroup = mergedWar.GetWarGroup((WarGroup wg) => wg.BarCode == warInstancesListKvp.Key);
 				// Exhaust is averaged, weighted by war points. The +1 in the divisor keeps the
 				// result finite when all points are zero. Example: exhaust 10 on 30 points and
 				// exhaust 20 on 10 points gives (300 + 200) / 41, about 12.2.
-				num += warGroup.WarExhaust * warGroup.WarPoints;
-				num2 += warGroup.WarPoints;
-				foreach (WarEmpire item3 in warGroup)
+				weightedExhaustSum += ownGroup.WarExhaust * ownGroup.WarPoints;
+				warPointsSum += ownGroup.WarPoints;
+				foreach (WarEmpire ownWarEmpire in ownGroup)
 				{
-					if (!dictionary2.ContainsKey(item3.Empire.Index))
+					if (!attackerDescriptors.ContainsKey(ownWarEmpire.Empire.Index))
 					{
-						dictionary2.Add(item3.Empire.Index, new WarEmpireDescriptor(item3));
+						attackerDescriptors.Add(ownWarEmpire.Empire.Index, new WarEmpireDescriptor(ownWarEmpire));
 					}
 					else
 					{
-						dictionary2[item3.Empire.Index].Combine(item3);
+						attackerDescriptors[ownWarEmpire.Empire.Index].Combine(ownWarEmpire);
 					}
 				}
-				foreach (WarEmpire item4 in warGroup2)
+				foreach (WarEmpire enemyWarEmpire in enemyGroup)
 				{
-					if (!dictionary3.ContainsKey(item4.Empire.Index))
+					if (!defenderDescriptors.ContainsKey(enemyWarEmpire.Empire.Index))
 					{
-						dictionary3.Add(item4.Empire.Index, new WarEmpireDescriptor(item4));
+						defenderDescriptors.Add(enemyWarEmpire.Empire.Index, new WarEmpireDescriptor(enemyWarEmpire));
 					}
 					else
 					{
-						dictionary3[item4.Empire.Index].Combine(item4);
+						defenderDescriptors[enemyWarEmpire.Empire.Index].Combine(enemyWarEmpire);
 					}
 				}
-				foreach (KeyValuePair<GameEntityGUID, float> item5 in warGroup.EnumerateCompensationsPerEntity())
+				foreach (KeyValuePair<GameEntityGUID, float> ownCompensation in ownGroup.EnumerateCompensationsPerEntity())
 				{
-					if (!dictionary4.ContainsKey(item5.Key))
+					if (!attackerCompensations.ContainsKey(ownCompensation.Key))
 					{
-						dictionary4.Add(item5.Key, item5.Value);
+						attackerCompensations.Add(ownCompensation.Key, ownCompensation.Value);
 					}
 					else
 					{
-						dictionary4[item5.Key] += item5.Value;
+						attackerCompensations[ownCompensation.Key] += ownCompensation.Value;
 					}
 				}
 				// The enemy group's compensation for an entity shows up in each merged war, so the
 				// highest value is kept instead of the sum. The own side's compensations above are
 				// summed.
-				foreach (KeyValuePair<GameEntityGUID, float> item6 in warGroup2.EnumerateCompensationsPerEntity())
+				foreach (KeyValuePair<GameEntityGUID, float> enemyCompensation in enemyGroup.EnumerateCompensationsPerEntity())
 				{
-					if (!dictionary5.ContainsKey(item6.Key))
+					if (!defenderCompensations.ContainsKey(enemyCompensation.Key))
 					{
-						dictionary5.Add(item6.Key, item6.Value);
+						defenderCompensations.Add(enemyCompensation.Key, enemyCompensation.Value);
 					}
-					else if (dictionary5[item6.Key] < item6.Value)
+					else if (defenderCompensations[enemyCompensation.Key] < enemyCompensation.Value)
 					{
-						dictionary5[item6.Key] = item6.Value;
+						defenderCompensations[enemyCompensation.Key] = enemyCompensation.Value;
 					}
 				}
 				// Each side keeps the longest forced truce cooldown among the merged wars.
-				if (warGroup.ForceTruceCooldown > num3)
+				if (ownGroup.ForceTruceCooldown > attackerForceTruceCooldown)
 				{
-					num3 = warGroup.ForceTruceCooldown;
+					attackerForceTruceCooldown = ownGroup.ForceTruceCooldown;
 				}
-				if (warGroup2.ForceTruceCooldown > num4)
+				if (enemyGroup.ForceTruceCooldown > defenderForceTruceCooldown)
 				{
-					num4 = warGroup2.ForceTruceCooldown;
+					defenderForceTruceCooldown = enemyGroup.ForceTruceCooldown;
 				}
 			}
 			// Listed empires not yet at war with this group are added as fresh attackers, so
 			// joining a side pulls them into its wars.
 			for (int j = 0; j < empireIndices.Length; j++)
 			{
-				if (!dictionary2.ContainsKey(empireIndices[j]))
+				if (!attackerDescriptors.ContainsKey(empireIndices[j]))
 				{
-					dictionary2[empireIndices[j]] = new WarEmpireDescriptor(empireIndices[j]);
+					attackerDescriptors[empireIndices[j]] = new WarEmpireDescriptor(empireIndices[j]);
 				}
 			}
 			OrderCreateWarInstance orderCreateWarInstance = new OrderCreateWarInstance
 			{
 				OverrideDuration = warInstance.Duration,
-				OverrideAttackerForceTruceCooldown = num3,
-				OverrideDefenderForceTruceCooldown = num4,
-				InitialWarExhaustValue = num / (num2 + 1f),
+				OverrideAttackerForceTruceCooldown = attackerForceTruceCooldown,
+				OverrideDefenderForceTruceCooldown = defenderForceTruceCooldown,
+				InitialWarExhaustValue = weightedExhaustSum / (warPointsSum + 1f),
 				InitialWarExhaustGroup = WarGroup.Role.Attacker
 			};
-			orderCreateWarInstance.AttackerEmpireDescriptors.AddRange(dictionary2.Values);
-			orderCreateWarInstance.DefenderEmpireDescriptors.AddRange(dictionary3.Values);
-			orderCreateWarInstance.AttackerWarExhaustCompensation = dictionary4;
-			foreach (KeyValuePair<GameEntityGUID, float> item7 in dictionary4)
+			orderCreateWarInstance.AttackerEmpireDescriptors.AddRange(attackerDescriptors.Values);
+			orderCreateWarInstance.DefenderEmpireDescriptors.AddRange(defenderDescriptors.Values);
+			orderCreateWarInstance.AttackerWarExhaustCompensation = attackerCompensations;
+			foreach (KeyValuePair<GameEntityGUID, float> attackerCompensation in attackerCompensations)
 			{
 				if (GameManager.Preferences.DiplomacyCompleteLogs)
 				{
-					Game.Log("[WE] Merge | Give {0} WeC to attackers for #{1}.", item7.Value, item7.Key);
+					Game.Log("[WE] Merge | Give {0} WeC to attackers for #{1}.", attackerCompensation.Value, attackerCompensation.Key);
 				}
 			}
-			orderCreateWarInstance.DefenderWarExhaustCompensation = dictionary5;
-			foreach (KeyValuePair<GameEntityGUID, float> item8 in dictionary5)
+			orderCreateWarInstance.DefenderWarExhaustCompensation = defenderCompensations;
+			foreach (KeyValuePair<GameEntityGUID, float> defenderCompensation in defenderCompensations)
 			{
 				if (GameManager.Preferences.DiplomacyCompleteLogs)
 				{
-					Game.Log("[WE] Merge | Give {0} WeC to defenders for #{1}.", item8.Value, item8.Key);
+					Game.Log("[WE] Merge | Give {0} WeC to defenders for #{1}.", defenderCompensation.Value, defenderCompensation.Key);
 				}
 			}
 			// The create order is queued before the destroy orders of the wars it replaces.
@@ -188,36 +188,36 @@ public static class WarInstanceHelper
 		orders.Clear();
 		IDiplomaticWarRepositoryService service = Services.GetService<IDiplomaticWarRepositoryService>();
 		GameServer.AssertNotNull(service);
-		List<WarInstance> list = new List<WarInstance>();
+		List<WarInstance> empireWars = new List<WarInstance>();
 		foreach (WarInstance item in service)
 		{
 			if (item.Contains(empireIndex))
 			{
-				list.Add(item);
+				empireWars.Add(item);
 			}
 		}
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < empireWars.Count; i++)
 		{
-			WarInstance warInstance = list[i];
+			WarInstance warInstance = empireWars[i];
 			// The empire's own group and the opposing one. In both new wars, the empire's former
 			// side is placed as attacker.
-			WarGroup warGroup = warInstance.GetWarGroup((WarGroup wg) => wg.Contains(empireIndex));
-			WarGroup warGroup2 = warInstance.GetWarGroup((WarGroup wg) => wg.GroupRole != warGroup.GroupRole);
-			Game.Assert(warGroup != null && warGroup2 != null);
+			WarGroup ownGroup = warInstance.GetWarGroup((WarGroup wg) => wg.Contains(empireIndex));
+			WarGroup enemyGroup = warInstance.GetWarGroup((WarGroup wg) => wg.GroupRole != ownGroup.GroupRole);
+			Game.Assert(ownGroup != null && enemyGroup != null);
 			if (!leaveWars)
 			{
-				WarEmpire warEmpire = warGroup.GetWarEmpire(empireIndex);
+				WarEmpire warEmpire = ownGroup.GetWarEmpire(empireIndex);
 				float initialWarExhaustValue = 0f;
 				// Positive exhaust is split by war-point share, and any other value is copied
 				// unchanged. Example: exhaust 30, with the empire holding 20 of the group's 60
 				// points, gives 10.
-				if (warGroup.WarExhaust > 0f)
+				if (ownGroup.WarExhaust > 0f)
 				{
-					initialWarExhaustValue = warGroup.WarExhaust * (warEmpire.WarPoints / warGroup.WarPoints);
+					initialWarExhaustValue = ownGroup.WarExhaust * (warEmpire.WarPoints / ownGroup.WarPoints);
 				}
 				else
 				{
-					initialWarExhaustValue = warGroup.WarExhaust;
+					initialWarExhaustValue = ownGroup.WarExhaust;
 				}
 				OrderCreateWarInstance orderCreateWarInstance = new OrderCreateWarInstance
 				{
@@ -228,122 +228,122 @@ public static class WarInstanceHelper
 					InitialWarExhaustGroup = WarGroup.Role.Attacker
 				};
 				orderCreateWarInstance.AttackerEmpireDescriptors.Add(new WarEmpireDescriptor(warEmpire));
-				foreach (WarEmpire item2 in warGroup2)
+				foreach (WarEmpire enemyWarEmpire in enemyGroup)
 				{
-					orderCreateWarInstance.DefenderEmpireDescriptors.Add(new WarEmpireDescriptor(item2));
+					orderCreateWarInstance.DefenderEmpireDescriptors.Add(new WarEmpireDescriptor(enemyWarEmpire));
 				}
 				orderCreateWarInstance.AttackerWarExhaustCompensation = new Dictionary<GameEntityGUID, float>();
 				// The empire takes an even 1/n share of its group's compensations, where n is the
 				// group's empire count. The enemy side's compensations are copied whole into each
 				// new war.
-				float num = 1f / (float)warGroup.EmpireCount;
-				foreach (KeyValuePair<GameEntityGUID, float> item3 in warGroup.EnumerateCompensationsPerEntity())
+				float leavingShare = 1f / (float)ownGroup.EmpireCount;
+				foreach (KeyValuePair<GameEntityGUID, float> ownCompensation in ownGroup.EnumerateCompensationsPerEntity())
 				{
 					if (GameManager.Preferences.DiplomacyCompleteLogs)
 					{
-						Game.Log("[WE] Split | Give {0} WeC to attacker/Empire#{1} for #{2}.", item3.Value * num, warEmpire.Empire.Index, item3.Key);
+						Game.Log("[WE] Split | Give {0} WeC to attacker/Empire#{1} for #{2}.", ownCompensation.Value * leavingShare, warEmpire.Empire.Index, ownCompensation.Key);
 					}
-					if (!orderCreateWarInstance.AttackerWarExhaustCompensation.ContainsKey(item3.Key))
+					if (!orderCreateWarInstance.AttackerWarExhaustCompensation.ContainsKey(ownCompensation.Key))
 					{
-						orderCreateWarInstance.AttackerWarExhaustCompensation.Add(item3.Key, item3.Value * num);
+						orderCreateWarInstance.AttackerWarExhaustCompensation.Add(ownCompensation.Key, ownCompensation.Value * leavingShare);
 					}
 					else
 					{
-						orderCreateWarInstance.AttackerWarExhaustCompensation[item3.Key] += item3.Value * num;
+						orderCreateWarInstance.AttackerWarExhaustCompensation[ownCompensation.Key] += ownCompensation.Value * leavingShare;
 					}
 				}
 				orderCreateWarInstance.DefenderWarExhaustCompensation = new Dictionary<GameEntityGUID, float>();
-				foreach (KeyValuePair<GameEntityGUID, float> item4 in warGroup2.EnumerateCompensationsPerEntity())
+				foreach (KeyValuePair<GameEntityGUID, float> enemyCompensation in enemyGroup.EnumerateCompensationsPerEntity())
 				{
 					if (GameManager.Preferences.DiplomacyCompleteLogs)
 					{
-						Game.Log("[WE] Split | Give {0} WeC to defenders for #{1}.", item4.Value, item4.Key);
+						Game.Log("[WE] Split | Give {0} WeC to defenders for #{1}.", enemyCompensation.Value, enemyCompensation.Key);
 					}
-					if (!orderCreateWarInstance.DefenderWarExhaustCompensation.ContainsKey(item4.Key))
+					if (!orderCreateWarInstance.DefenderWarExhaustCompensation.ContainsKey(enemyCompensation.Key))
 					{
-						orderCreateWarInstance.DefenderWarExhaustCompensation.Add(item4.Key, item4.Value);
+						orderCreateWarInstance.DefenderWarExhaustCompensation.Add(enemyCompensation.Key, enemyCompensation.Value);
 					}
 					else
 					{
-						orderCreateWarInstance.DefenderWarExhaustCompensation[item4.Key] += item4.Value;
+						orderCreateWarInstance.DefenderWarExhaustCompensation[enemyCompensation.Key] += enemyCompensation.Value;
 					}
 				}
 				orders.Enqueue(orderCreateWarInstance);
 			}
 			// The remaining empires take the exhaust share of their combined war points. With the
 			// example above, that is 30 × 40 / 60 = 20.
-			float initialWarExhaustValue2 = 0f;
-			if (warGroup.WarExhaust > 0f)
+			float remainingWarExhaustValue = 0f;
+			if (ownGroup.WarExhaust > 0f)
 			{
-				float num3 = 0f;
-				foreach (WarEmpire item5 in warGroup)
+				float remainingWarPoints = 0f;
+				foreach (WarEmpire groupWarEmpire in ownGroup)
 				{
-					if (item5.Empire.Index != empireIndex)
+					if (groupWarEmpire.Empire.Index != empireIndex)
 					{
-						num3 += item5.WarPoints;
+						remainingWarPoints += groupWarEmpire.WarPoints;
 					}
 				}
-				initialWarExhaustValue2 = warGroup.WarExhaust * (num3 / warGroup.WarPoints);
+				remainingWarExhaustValue = ownGroup.WarExhaust * (remainingWarPoints / ownGroup.WarPoints);
 			}
 			else
 			{
-				initialWarExhaustValue2 = warGroup.WarExhaust;
+				remainingWarExhaustValue = ownGroup.WarExhaust;
 			}
-			OrderCreateWarInstance orderCreateWarInstance2 = new OrderCreateWarInstance
+			OrderCreateWarInstance remainingOrder = new OrderCreateWarInstance
 			{
 				OverrideDuration = warInstance.Duration,
 				OverrideAttackerForceTruceCooldown = warInstance.AttackerGroup.ForceTruceCooldown,
 				OverrideDefenderForceTruceCooldown = warInstance.DefenderGroup.ForceTruceCooldown,
-				InitialWarExhaustValue = initialWarExhaustValue2,
+				InitialWarExhaustValue = remainingWarExhaustValue,
 				InitialWarExhaustGroup = WarGroup.Role.Attacker
 			};
-			foreach (WarEmpire item6 in warGroup)
+			foreach (WarEmpire remainingWarEmpire in ownGroup)
 			{
-				if (item6.Empire.Index != empireIndex)
+				if (remainingWarEmpire.Empire.Index != empireIndex)
 				{
-					orderCreateWarInstance2.AttackerEmpireDescriptors.Add(new WarEmpireDescriptor(item6));
+					remainingOrder.AttackerEmpireDescriptors.Add(new WarEmpireDescriptor(remainingWarEmpire));
 				}
 			}
-			foreach (WarEmpire item7 in warGroup2)
+			foreach (WarEmpire remainingEnemyWarEmpire in enemyGroup)
 			{
-				orderCreateWarInstance2.DefenderEmpireDescriptors.Add(new WarEmpireDescriptor(item7));
+				remainingOrder.DefenderEmpireDescriptors.Add(new WarEmpireDescriptor(remainingEnemyWarEmpire));
 			}
 			// The remaining empires get (n - 1)/n of the compensations. With 3 empires, 1/3 goes
 			// to the leaving one and 2/3 stay.
-			float num4 = (float)(warGroup.EmpireCount - 1) / (float)warGroup.EmpireCount;
-			orderCreateWarInstance2.AttackerWarExhaustCompensation = new Dictionary<GameEntityGUID, float>();
-			foreach (KeyValuePair<GameEntityGUID, float> item8 in warGroup.EnumerateCompensationsPerEntity())
+			float remainingShare = (float)(ownGroup.EmpireCount - 1) / (float)ownGroup.EmpireCount;
+			remainingOrder.AttackerWarExhaustCompensation = new Dictionary<GameEntityGUID, float>();
+			foreach (KeyValuePair<GameEntityGUID, float> remainingOwnCompensation in ownGroup.EnumerateCompensationsPerEntity())
 			{
 				if (GameManager.Preferences.DiplomacyCompleteLogs)
 				{
-					Game.Log("[WE] Split | Give {0} WeC to attackers for #{1}.", item8.Value * num4, item8.Key);
+					Game.Log("[WE] Split | Give {0} WeC to attackers for #{1}.", remainingOwnCompensation.Value * remainingShare, remainingOwnCompensation.Key);
 				}
-				if (!orderCreateWarInstance2.AttackerWarExhaustCompensation.ContainsKey(item8.Key))
+				if (!remainingOrder.AttackerWarExhaustCompensation.ContainsKey(remainingOwnCompensation.Key))
 				{
-					orderCreateWarInstance2.AttackerWarExhaustCompensation.Add(item8.Key, item8.Value * num4);
+					remainingOrder.AttackerWarExhaustCompensation.Add(remainingOwnCompensation.Key, remainingOwnCompensation.Value * remainingShare);
 				}
 				else
 				{
-					orderCreateWarInstance2.AttackerWarExhaustCompensation[item8.Key] += item8.Value * num4;
+					remainingOrder.AttackerWarExhaustCompensation[remainingOwnCompensation.Key] += remainingOwnCompensation.Value * remainingShare;
 				}
 			}
-			orderCreateWarInstance2.DefenderWarExhaustCompensation = new Dictionary<GameEntityGUID, float>();
-			foreach (KeyValuePair<GameEntityGUID, float> item9 in warGroup2.EnumerateCompensationsPerEntity())
+			remainingOrder.DefenderWarExhaustCompensation = new Dictionary<GameEntityGUID, float>();
+			foreach (KeyValuePair<GameEntityGUID, float> remainingEnemyCompensation in enemyGroup.EnumerateCompensationsPerEntity())
 			{
 				if (GameManager.Preferences.DiplomacyCompleteLogs)
 				{
-					Game.Log("[WE] Split | Give {0} WeC to defenders for #{1}.", item9.Value, item9.Key);
+					Game.Log("[WE] Split | Give {0} WeC to defenders for #{1}.", remainingEnemyCompensation.Value, remainingEnemyCompensation.Key);
 				}
-				if (!orderCreateWarInstance2.DefenderWarExhaustCompensation.ContainsKey(item9.Key))
+				if (!remainingOrder.DefenderWarExhaustCompensation.ContainsKey(remainingEnemyCompensation.Key))
 				{
-					orderCreateWarInstance2.DefenderWarExhaustCompensation.Add(item9.Key, item9.Value);
+					remainingOrder.DefenderWarExhaustCompensation.Add(remainingEnemyCompensation.Key, remainingEnemyCompensation.Value);
 				}
 				else
 				{
-					orderCreateWarInstance2.DefenderWarExhaustCompensation[item9.Key] += item9.Value;
+					remainingOrder.DefenderWarExhaustCompensation[remainingEnemyCompensation.Key] += remainingEnemyCompensation.Value;
 				}
 			}
-			orders.Enqueue(orderCreateWarInstance2);
+			orders.Enqueue(remainingOrder);
 			// Replacement wars are queued before the original war is destroyed.
 			orders.Enqueue(new OrderDestroyWarInstance(warInstance.GUID));
 		}
