@@ -293,11 +293,11 @@ public class DepartmentOfScience : Agency, ISerializable
 			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
 			for (int j = 0; j < this.researchesInProgress.Count; j++)
 			{
-				Construction construction2 = this.researchesInProgress[j];
-				construction2.SetContext(this.empire.SimulationObject, this.empire);
-				if (!service.Contains(construction2.GUID))
+				Construction inProgressConstruction = this.researchesInProgress[j];
+				inProgressConstruction.SetContext(this.empire.SimulationObject, this.empire);
+				if (!service.Contains(inProgressConstruction.GUID))
 				{
-					service.Register(construction2);
+					service.Register(inProgressConstruction);
 				}
 			}
 		}
@@ -314,7 +314,7 @@ public class DepartmentOfScience : Agency, ISerializable
 
 	public void CalculateAllTechnologyHelperScores(Dictionary<StaticString, float> scoreByName)
 	{
-		List<TechnologyHelperVariableDefinition> list = new List<TechnologyHelperVariableDefinition>();
+		List<TechnologyHelperVariableDefinition> helperVariables = new List<TechnologyHelperVariableDefinition>();
 		for (int i = 0; i < this.technologies.Count; i++)
 		{
 			TechnologyDefinition technologyDefinition = this.technologies[i];
@@ -330,59 +330,59 @@ public class DepartmentOfScience : Agency, ISerializable
 							technologyDefinition.RequiredTechnologyScoreVariablesReferences[j].Name
 						});
 					}
-					else if (!list.Contains(technologyHelperVariableDefinition))
+					else if (!helperVariables.Contains(technologyHelperVariableDefinition))
 					{
-						list.Add(technologyHelperVariableDefinition);
+						helperVariables.Add(technologyHelperVariableDefinition);
 					}
 				}
 			}
 		}
 		this.technologyHelperContext.Build(this.empire);
 		InterpreterContext interpreterContext = new InterpreterContext();
-		for (int k = 0; k < list.Count; k++)
+		for (int k = 0; k < helperVariables.Count; k++)
 		{
-			interpreterContext.Register(list[k].Name, list[k].GetValue(this.technologyHelperContext));
+			interpreterContext.Register(helperVariables[k].Name, helperVariables[k].GetValue(this.technologyHelperContext));
 		}
-		InterpreterContext interpreterContext2 = new InterpreterContext();
-		interpreterContext2.Register(InterpreterContext.ContextName, base.Empire.SimulationObject);
-		interpreterContext2.Register("StockLocation", base.Empire.SimulationObject);
+		InterpreterContext costContext = new InterpreterContext();
+		costContext.Register(InterpreterContext.ContextName, base.Empire.SimulationObject);
+		costContext.Register("StockLocation", base.Empire.SimulationObject);
 		for (int l = 0; l < this.technologies.Count; l++)
 		{
-			TechnologyDefinition technologyDefinition2 = this.technologies[l];
-			if (technologyDefinition2.TechnologyHelperScoreTokens != null)
+			TechnologyDefinition scoredTechnology = this.technologies[l];
+			if (scoredTechnology.TechnologyHelperScoreTokens != null)
 			{
-				float num = 0f;
-				if (technologyDefinition2.Costs != null)
+				float researchCost = 0f;
+				if (scoredTechnology.Costs != null)
 				{
-					for (int m = 0; m < technologyDefinition2.Costs.Length; m++)
+					for (int m = 0; m < scoredTechnology.Costs.Length; m++)
 					{
-						ICost cost = technologyDefinition2.Costs[m];
+						ICost cost = scoredTechnology.Costs[m];
 						if (!(cost.ResourceName != DepartmentOfTheTreasury.Resources.EmpireResearch))
 						{
-							float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(this.empire, technologyDefinition2, cost, interpreterContext2);
-							num += productionCostWithBonus;
+							float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(this.empire, scoredTechnology, cost, costContext);
+							researchCost += productionCostWithBonus;
 						}
 					}
 				}
-				if (num > 0f)
+				if (researchCost > 0f)
 				{
 					try
 					{
-						float num2 = (float)Interpreter.Execute(technologyDefinition2.TechnologyHelperScoreTokens, interpreterContext);
-						scoreByName[technologyDefinition2.Name] = num2 / num;
+						float score = (float)Interpreter.Execute(scoredTechnology.TechnologyHelperScoreTokens, interpreterContext);
+						scoreByName[scoredTechnology.Name] = score / researchCost;
 					}
 					catch (Exception ex)
 					{
 						Game.LogError("TechnologyDefinition '{0}' HelperFormula raised an exception.", new object[]
 						{
-							technologyDefinition2.Name
+							scoredTechnology.Name
 						});
 						Game.LogException(ex);
 					}
 				}
 				else
 				{
-					scoreByName[technologyDefinition2.Name] = float.MaxValue;
+					scoreByName[scoredTechnology.Name] = float.MaxValue;
 				}
 			}
 		}
@@ -774,16 +774,16 @@ public class DepartmentOfScience : Agency, ISerializable
 		}
 		for (int j = this.researchesInProgress.Count - 1; j >= 0; j--)
 		{
-			Construction construction2 = this.researchesInProgress[j];
-			construction2.OnLoad();
-			if (construction2.ConstructibleElement == null)
+			Construction inProgressConstruction = this.researchesInProgress[j];
+			inProgressConstruction.OnLoad();
+			if (inProgressConstruction.ConstructibleElement == null)
 			{
 				Game.LogWarning("Construction {0} is invalid, removing it from the researches in progress list", new object[]
 				{
-					construction2
+					inProgressConstruction
 				});
-				this.researchesInProgress.Remove(construction2);
-				this.gameEntityRepository.Target.Unregister(construction2);
+				this.researchesInProgress.Remove(inProgressConstruction);
+				this.gameEntityRepository.Target.Unregister(inProgressConstruction);
 			}
 		}
 		if (this.empire is MajorEmpire)
@@ -801,9 +801,9 @@ public class DepartmentOfScience : Agency, ISerializable
 		{
 			construction.OnLoadGame(game);
 		}
-		foreach (Construction construction2 in this.researchesInProgress)
+		foreach (Construction inProgressConstruction in this.researchesInProgress)
 		{
-			construction2.OnLoadGame(game);
+			inProgressConstruction.OnLoadGame(game);
 		}
 		if (this.empire is MajorEmpire)
 		{
@@ -846,17 +846,17 @@ public class DepartmentOfScience : Agency, ISerializable
 		Construction construction = this.ResearchQueue.Get(technologyDefinition) as Construction;
 		ICostProvider element = (ICostProvider)construction ?? technologyDefinition;
 		int result = 0;
-		float num = 0f;
-		float num2 = 0f;
-		bool flag = false;
-		DepartmentOfTheTreasury.GetRemainingTurns(this.empire, this.empire, null, null, element, list, out result, out num, out num2, out flag, new string[0]);
+		float worstStock = 0f;
+		float worstCost = 0f;
+		bool checkPrerequisites = false;
+		DepartmentOfTheTreasury.GetRemainingTurns(this.empire, this.empire, null, null, element, list, out result, out worstStock, out worstCost, out checkPrerequisites, new string[0]);
 		return result;
 	}
 
 	public int[] GetTechnologiesRemainingTurns(TechnologyDefinition[] technologyDefinitions)
 	{
 		Game.AssertNotNull(this.ResearchQueue);
-		int num = 0;
+		int cumulatedTurns = 0;
 		int[] array = new int[technologyDefinitions.Length];
 		Array.Clear(array, 0, array.Length);
 		List<IStock> stocks = new List<IStock>();
@@ -864,13 +864,13 @@ public class DepartmentOfScience : Agency, ISerializable
 		{
 			Construction construction = this.ResearchQueue.Get(technologyDefinitions[i]) as Construction;
 			ICostProvider element = (ICostProvider)construction ?? technologyDefinitions[i];
-			int num2 = 0;
-			float num3 = 0f;
-			float num4 = 0f;
-			bool flag = false;
-			DepartmentOfTheTreasury.GetRemainingTurns(this.empire, this.empire, null, null, element, stocks, out num2, out num3, out num4, out flag, new string[0]);
-			num += num2;
-			array[i] = num;
+			int remainingTurns = 0;
+			float worstStock = 0f;
+			float worstCost = 0f;
+			bool checkPrerequisites = false;
+			DepartmentOfTheTreasury.GetRemainingTurns(this.empire, this.empire, null, null, element, stocks, out remainingTurns, out worstStock, out worstCost, out checkPrerequisites, new string[0]);
+			cumulatedTurns += remainingTurns;
+			array[i] = cumulatedTurns;
 		}
 		return array;
 	}
@@ -893,10 +893,10 @@ public class DepartmentOfScience : Agency, ISerializable
 		}
 		Game.Assert(this.majorEmpiresCount > 0, "Invalid number of major empires");
 		int empiresTechnologyUnlocks = DepartmentOfScience.GetEmpiresTechnologyUnlocks(technologyDefinition.Name);
-		float num = 100f * (float)empiresTechnologyUnlocks / (float)this.majorEmpiresCount;
+		float unlockPercent = 100f * (float)empiresTechnologyUnlocks / (float)this.majorEmpiresCount;
 		for (int i = 0; i < this.omniscienceThresholds.Length; i++)
 		{
-			if (num <= (float)this.omniscienceThresholds[i])
+			if (unlockPercent <= (float)this.omniscienceThresholds[i])
 			{
 				string text = "OmniscienceBonus" + this.omniscienceThresholds[i].ToString() + "PercentsOrLess";
 				SimulationDescriptor result;
@@ -1036,23 +1036,23 @@ public class DepartmentOfScience : Agency, ISerializable
 			}
 		}
 		this.ComputeUnlockTechnologyStages(displayStageNotification);
-		IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
-		Game.AssertNotNull(service2);
-		if (service2.ActivePlayerController != null && service2.ActivePlayerController.Empire.Index == base.Empire.Index)
+		IPlayerControllerRepositoryService playerControllerService = Services.GetService<IPlayerControllerRepositoryService>();
+		Game.AssertNotNull(playerControllerService);
+		if (playerControllerService.ActivePlayerController != null && playerControllerService.ActivePlayerController.Empire.Index == base.Empire.Index)
 		{
-			IPrismGameService service3 = Services.GetService<IPrismGameService>();
-			Game.AssertNotNull(service3);
-			bool flag = technology is TechnologyStageDefinition;
-			string technology2;
-			if (flag)
+			IPrismGameService prismGameService = Services.GetService<IPrismGameService>();
+			Game.AssertNotNull(prismGameService);
+			bool isStage = technology is TechnologyStageDefinition;
+			string stageName;
+			if (isStage)
 			{
-				technology2 = technology.Name;
+				stageName = technology.Name;
 			}
 			else
 			{
-				technology2 = technologyDefinition.TechnologyStageReference;
+				stageName = technologyDefinition.TechnologyStageReference;
 			}
-			service3.OnTechnologyUnlock(technology.Name, technology2, flag);
+			prismGameService.OnTechnologyUnlock(technology.Name, stageName, isStage);
 		}
 	}
 
@@ -1158,8 +1158,8 @@ public class DepartmentOfScience : Agency, ISerializable
 		{
 			return;
 		}
-		List<TechnologyDefinition> list = new List<TechnologyDefinition>();
-		List<TechnologyHelperVariableDefinition> list2 = new List<TechnologyHelperVariableDefinition>();
+		List<TechnologyDefinition> candidateTechnologies = new List<TechnologyDefinition>();
+		List<TechnologyHelperVariableDefinition> helperVariables = new List<TechnologyHelperVariableDefinition>();
 		for (int i = 0; i < this.technologies.Count; i++)
 		{
 			TechnologyDefinition technologyDefinition = this.technologies[i];
@@ -1176,7 +1176,7 @@ public class DepartmentOfScience : Agency, ISerializable
 			{
 				continue;
 			}
-			list.Add(technologyDefinition);
+			candidateTechnologies.Add(technologyDefinition);
 			for (int j = 0; j < technologyDefinition.RequiredTechnologyHelperVariables.Length; j++)
 			{
 				TechnologyHelperVariableDefinition technologyHelperVariableDefinition = technologyDefinition.RequiredTechnologyHelperVariables[j];
@@ -1187,86 +1187,86 @@ public class DepartmentOfScience : Agency, ISerializable
 						technologyDefinition.RequiredTechnologyScoreVariablesReferences[j].Name
 					});
 				}
-				else if (!list2.Contains(technologyHelperVariableDefinition))
+				else if (!helperVariables.Contains(technologyHelperVariableDefinition))
 				{
-					list2.Add(technologyHelperVariableDefinition);
+					helperVariables.Add(technologyHelperVariableDefinition);
 				}
 			}
 		}
 		this.technologyHelperContext.Build(this.empire);
 		this.scoreInterpreterContext.Clear();
-		for (int k = 0; k < list2.Count; k++)
+		for (int k = 0; k < helperVariables.Count; k++)
 		{
-			this.scoreInterpreterContext.Register(list2[k].Name, list2[k].GetValue(this.technologyHelperContext));
+			this.scoreInterpreterContext.Register(helperVariables[k].Name, helperVariables[k].GetValue(this.technologyHelperContext));
 		}
 		this.costInterpreterContext.Clear();
 		this.costInterpreterContext.Register(InterpreterContext.ContextName, base.Empire.SimulationObject);
 		this.costInterpreterContext.Register("StockLocation", base.Empire.SimulationObject);
-		Dictionary<StaticString, TechnologyDefinition> dictionary = new Dictionary<StaticString, TechnologyDefinition>();
-		Dictionary<StaticString, float> dictionary2 = new Dictionary<StaticString, float>();
-		for (int l = 0; l < list.Count; l++)
+		Dictionary<StaticString, TechnologyDefinition> bestTechnologyByQuadrant = new Dictionary<StaticString, TechnologyDefinition>();
+		Dictionary<StaticString, float> bestScoreByQuadrant = new Dictionary<StaticString, float>();
+		for (int l = 0; l < candidateTechnologies.Count; l++)
 		{
-			TechnologyDefinition technologyDefinition2 = list[l];
-			Game.AssertNotNull(technologyDefinition2.TechnologyStage);
-			Game.AssertNotNull(technologyDefinition2.TechnologyStage.TechnologyQuadrant);
-			StaticString name = technologyDefinition2.TechnologyStage.TechnologyQuadrant.Name;
-			float num = 0f;
-			if (technologyDefinition2.Costs != null)
+			TechnologyDefinition candidate = candidateTechnologies[l];
+			Game.AssertNotNull(candidate.TechnologyStage);
+			Game.AssertNotNull(candidate.TechnologyStage.TechnologyQuadrant);
+			StaticString quadrantName = candidate.TechnologyStage.TechnologyQuadrant.Name;
+			float researchCost = 0f;
+			if (candidate.Costs != null)
 			{
-				for (int m = 0; m < technologyDefinition2.Costs.Length; m++)
+				for (int m = 0; m < candidate.Costs.Length; m++)
 				{
-					ICost cost = technologyDefinition2.Costs[m];
+					ICost cost = candidate.Costs[m];
 					if (!(cost.ResourceName != DepartmentOfTheTreasury.Resources.EmpireResearch))
 					{
-						float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(this.empire, technologyDefinition2, cost, this.costInterpreterContext);
-						num += productionCostWithBonus;
+						float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(this.empire, candidate, cost, this.costInterpreterContext);
+						researchCost += productionCostWithBonus;
 					}
 				}
 			}
-			if (num <= 0f)
+			if (researchCost <= 0f)
 			{
-				dictionary[name] = technologyDefinition2;
-				dictionary2[name] = float.MaxValue;
+				bestTechnologyByQuadrant[quadrantName] = candidate;
+				bestScoreByQuadrant[quadrantName] = float.MaxValue;
 			}
 			else
 			{
-				float num2;
-				if (!dictionary2.TryGetValue(name, out num2))
+				float bestScore;
+				if (!bestScoreByQuadrant.TryGetValue(quadrantName, out bestScore))
 				{
-					num2 = float.MinValue;
+					bestScore = float.MinValue;
 				}
-				if (num2 != 3.40282347E+38f)
+				if (bestScore != float.MaxValue)
 				{
-					float num3 = 0f;
-					if (technologyDefinition2.TechnologyHelperScoreTokens != null)
+					float score = 0f;
+					if (candidate.TechnologyHelperScoreTokens != null)
 					{
 						try
 						{
-							num3 = (float)Interpreter.Execute(technologyDefinition2.TechnologyHelperScoreTokens, this.scoreInterpreterContext);
-							num3 /= num;
+							score = (float)Interpreter.Execute(candidate.TechnologyHelperScoreTokens, this.scoreInterpreterContext);
+							score /= researchCost;
 						}
 						catch (Exception ex)
 						{
 							Game.LogError("TechnologyDefinition '{0}' HelperFormula raised an exception.", new object[]
 							{
-								technologyDefinition2.Name
+								candidate.Name
 							});
 							Game.LogException(ex);
 						}
 					}
 					else
 					{
-						num3 = -num;
+						score = -researchCost;
 					}
-					if (num3 > num2)
+					if (score > bestScore)
 					{
-						dictionary[name] = technologyDefinition2;
-						dictionary2[name] = num3;
+						bestTechnologyByQuadrant[quadrantName] = candidate;
+						bestScoreByQuadrant[quadrantName] = score;
 					}
 				}
 			}
 		}
-		foreach (KeyValuePair<StaticString, TechnologyDefinition> keyValuePair in dictionary)
+		foreach (KeyValuePair<StaticString, TechnologyDefinition> keyValuePair in bestTechnologyByQuadrant)
 		{
 			this.suggestedTechnologies.Add(keyValuePair.Value);
 			this.suggestedTechnologyNames.Add(keyValuePair.Value.Name);
@@ -1328,7 +1328,7 @@ public class DepartmentOfScience : Agency, ISerializable
 			{
 				if (PrerequisiteHelper.CheckPrerequisites(this.empire, construction.ConstructibleElement))
 				{
-					bool flag = true;
+					bool isCompleted = true;
 					for (int j = 0; j < construction.ConstructibleElement.Costs.Length; j++)
 					{
 						if (!construction.ConstructibleElement.Costs[j].Instant)
@@ -1339,11 +1339,11 @@ public class DepartmentOfScience : Agency, ISerializable
 								StaticString resourceName = construction.ConstructibleElement.Costs[j].ResourceName;
 								float stock = resourceStock.Stock;
 								float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(this.empire, construction.ConstructibleElement, construction.ConstructibleElement.Costs[j], null);
-								float num = productionCostWithBonus - stock;
-								if (num > 0f)
+								float missingAmount = productionCostWithBonus - stock;
+								if (missingAmount > 0f)
 								{
-									float num2;
-									if (!this.departmentOfTheTreasury.TryGetResourceStockValue(base.Empire.SimulationObject, resourceName, out num2, false))
+									float availableStock;
+									if (!this.departmentOfTheTreasury.TryGetResourceStockValue(base.Empire.SimulationObject, resourceName, out availableStock, false))
 									{
 										Diagnostics.LogError("Can't get resource stock value {0} on simulation object {1}.", new object[]
 										{
@@ -1353,49 +1353,49 @@ public class DepartmentOfScience : Agency, ISerializable
 									}
 									else
 									{
-										float num3 = 0f;
+										float sharedResearch = 0f;
 										if (resourceName != DepartmentOfTheTreasury.Resources.EmpireResearch)
 										{
 											continue;
 										}
-										DepartmentOfForeignAffairs agency = base.Empire.GetAgency<DepartmentOfForeignAffairs>();
-										for (int k = 0; k < agency.DiplomaticRelations.Count; k++)
+										DepartmentOfForeignAffairs foreignAffairs = base.Empire.GetAgency<DepartmentOfForeignAffairs>();
+										for (int k = 0; k < foreignAffairs.DiplomaticRelations.Count; k++)
 										{
-											DiplomaticRelation diplomaticRelation = agency.DiplomaticRelations[k];
+											DiplomaticRelation diplomaticRelation = foreignAffairs.DiplomaticRelations[k];
 											if (diplomaticRelation != null && diplomaticRelation.State != null && diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.ShareScience))
 											{
 												Empire otherEmpire = diplomaticRelation.GetOtherEmpire();
 												Game.AssertNotNull(otherEmpire);
-												DepartmentOfScience agency2 = otherEmpire.GetAgency<DepartmentOfScience>();
-												if (agency2 == null)
+												DepartmentOfScience otherScience = otherEmpire.GetAgency<DepartmentOfScience>();
+												if (otherScience == null)
 												{
 													Game.LogWarning("Empire#{0} has no DepartmentOfScience", new object[]
 													{
 														otherEmpire.Index,
 													});
 												}
-												else if (agency2.ResearchQueue.Length > 0)
+												else if (otherScience.ResearchQueue.Length > 0)
 												{
-													Construction construction2 = agency2.ResearchQueue.PeekAt(0);
-													if (construction2 == null)
+													Construction otherResearch = otherScience.ResearchQueue.PeekAt(0);
+													if (otherResearch == null)
 													{
 														Game.LogError("Research is null", new object[0]);
 													}
-													else if (construction2.ConstructibleElement == null)
+													else if (otherResearch.ConstructibleElement == null)
 													{
 														Game.LogError("Cosntructible element is null.", new object[0]);
 													}
-													else if (construction2.ConstructibleElement.Name == construction.ConstructibleElement.Name)
+													else if (otherResearch.ConstructibleElement.Name == construction.ConstructibleElement.Name)
 													{
-														DepartmentOfTheTreasury agency3 = otherEmpire.GetAgency<DepartmentOfTheTreasury>();
-														if (agency3 == null)
+														DepartmentOfTheTreasury otherTreasury = otherEmpire.GetAgency<DepartmentOfTheTreasury>();
+														if (otherTreasury == null)
 														{
 															Game.LogError("Empire does not have a DepartmentOfTheTreasury.", new object[0]);
 														}
 														else
 														{
-															float num4 = 0f;
-															if (!agency3.TryGetNetResourceValue(otherEmpire.SimulationObject, resourceName, out num4, false))
+															float otherNetResearch = 0f;
+															if (!otherTreasury.TryGetNetResourceValue(otherEmpire.SimulationObject, resourceName, out otherNetResearch, false))
 															{
 																Diagnostics.LogError("Can't get resource stock value {0} on simulation object {1}.", new object[]
 																{
@@ -1405,17 +1405,17 @@ public class DepartmentOfScience : Agency, ISerializable
 															}
 															else
 															{
-																num3 += num4;
+																sharedResearch += otherNetResearch;
 															}
 														}
 													}
 												}
 											}
 										}
-										float num5 = Math.Min(num, num2);
-										if (this.departmentOfTheTreasury.TryTransferResources(base.Empire.SimulationObject, resourceName, -num5))
+										float transferredAmount = Math.Min(missingAmount, availableStock);
+										if (this.departmentOfTheTreasury.TryTransferResources(base.Empire.SimulationObject, resourceName, -transferredAmount))
 										{
-											resourceStock.Stock += num5;
+											resourceStock.Stock += transferredAmount;
 										}
 										else
 										{
@@ -1424,21 +1424,21 @@ public class DepartmentOfScience : Agency, ISerializable
 												construction.ConstructibleElement.Costs[j].ResourceName
 											});
 										}
-										num = productionCostWithBonus - resourceStock.Stock;
-										if (num > 0f && num3 > 0f)
+										missingAmount = productionCostWithBonus - resourceStock.Stock;
+										if (missingAmount > 0f && sharedResearch > 0f)
 										{
-											float num6 = Math.Min(num, num3);
-											resourceStock.Stock += num6;
+											float sharedAmount = Math.Min(missingAmount, sharedResearch);
+											resourceStock.Stock += sharedAmount;
 										}
-										num = productionCostWithBonus - resourceStock.Stock;
-										flag &= (num <= 0f);
+										missingAmount = productionCostWithBonus - resourceStock.Stock;
+										isCompleted &= (missingAmount <= 0f);
 									}
 								}
 							}
 						}
 					}
-					construction.ConsiderAsCompleted = flag;
-					if (!flag)
+					construction.ConsiderAsCompleted = isCompleted;
+					if (!isCompleted)
 					{
 						break;
 					}
@@ -1482,10 +1482,10 @@ public class DepartmentOfScience : Agency, ISerializable
 			}
 			else
 			{
-				bool flag = true;
+				bool isCompleted = true;
 				if (construction.ConsiderAsCompleted)
 				{
-					flag = true;
+					isCompleted = true;
 				}
 				else if (construction.ConstructibleElement.Costs != null && construction.ConstructibleElement.Costs.Length > 0)
 				{
@@ -1497,28 +1497,28 @@ public class DepartmentOfScience : Agency, ISerializable
 							{
 								ResourceStock resourceStock = construction.CurrentStocks[i];
 								float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(this.empire, construction.ConstructibleElement, construction.ConstructibleElement.Costs[i], null);
-								flag &= (productionCostWithBonus <= resourceStock.Stock);
+								isCompleted &= (productionCostWithBonus <= resourceStock.Stock);
 							}
 						}
 					}
 				}
-				if (flag)
+				if (isCompleted)
 				{
-					bool flag2 = true;
+					bool canPayOnCompletion = true;
 					for (int j = 0; j < construction.ConstructibleElement.Costs.Length; j++)
 					{
 						if (construction.ConstructibleElement.Costs[j].InstantOnCompletion)
 						{
 							ICost cost = construction.ConstructibleElement.Costs[j];
-							float num = -DepartmentOfTheTreasury.GetProductionCostWithBonus(this.empire, construction.ConstructibleElement, cost, null);
-							if (!this.departmentOfTheTreasury.IsTransferOfResourcePossible(base.Empire.SimulationObject, cost.ResourceName, ref num))
+							float transferAmount = -DepartmentOfTheTreasury.GetProductionCostWithBonus(this.empire, construction.ConstructibleElement, cost, null);
+							if (!this.departmentOfTheTreasury.IsTransferOfResourcePossible(base.Empire.SimulationObject, cost.ResourceName, ref transferAmount))
 							{
-								flag2 = false;
+								canPayOnCompletion = false;
 								break;
 							}
 						}
 					}
-					if(!flag2)
+					if(!canPayOnCompletion)
 					{
 						break;
 					}
@@ -1526,9 +1526,9 @@ public class DepartmentOfScience : Agency, ISerializable
 					{
 						if (construction.ConstructibleElement.Costs[k].InstantOnCompletion)
 						{
-							ICost cost2 = construction.ConstructibleElement.Costs[k];
-							float resources = -DepartmentOfTheTreasury.GetProductionCostWithBonus(this.empire, construction.ConstructibleElement, cost2, null);
-							this.departmentOfTheTreasury.TryTransferResources(base.Empire.SimulationObject, cost2.ResourceName, resources);
+							ICost costOnCompletion = construction.ConstructibleElement.Costs[k];
+							float resources = -DepartmentOfTheTreasury.GetProductionCostWithBonus(this.empire, construction.ConstructibleElement, costOnCompletion, null);
+							this.departmentOfTheTreasury.TryTransferResources(base.Empire.SimulationObject, costOnCompletion.ResourceName, resources);
 						}
 					}
 					this.ResearchQueue.Dequeue();
@@ -1674,8 +1674,8 @@ public class DepartmentOfScience : Agency, ISerializable
 			order.BuyoutCost = DepartmentOfTheTreasury.GetBuyoutCostWithBonus(construction.ConstructionContext, construction, order.ResourceName);
 			DepartmentOfTheTreasury agency = base.Empire.GetAgency<DepartmentOfTheTreasury>();
 			Game.AssertNotNull(agency);
-			float num = -order.BuyoutCost;
-			if (!agency.IsTransferOfResourcePossible(base.Empire.SimulationObject, order.ResourceName, ref num))
+			float buyoutAmount = -order.BuyoutCost;
+			if (!agency.IsTransferOfResourcePossible(base.Empire.SimulationObject, order.ResourceName, ref buyoutAmount))
 			{
 				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} {3}", new object[]
 				{
@@ -1837,8 +1837,8 @@ public class DepartmentOfScience : Agency, ISerializable
 		{
 			ICost cost = interactiveTechnologyLinkDefinition.Costs[i];
 			float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(this.empire, interactiveTechnologyLinkDefinition, cost, null);
-			float num = -productionCostWithBonus;
-			if (!this.departmentOfTheTreasury.IsTransferOfResourcePossible(this.empire.SimulationObject, cost.ResourceName, ref num))
+			float transferAmount = -productionCostWithBonus;
+			if (!this.departmentOfTheTreasury.IsTransferOfResourcePossible(this.empire.SimulationObject, cost.ResourceName, ref transferAmount))
 			{
 				Game.LogError("Order preprocessor failed because the empire cannot afford the transfer of {0} units of '{1}'.", new object[]
 				{
@@ -2013,8 +2013,8 @@ public class DepartmentOfScience : Agency, ISerializable
 					Game.Assert(base.Empire != null);
 					float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(this.empire, scienceConstructibleElement, scienceConstructibleElement.Costs[i], null);
 					Game.Assert(this.departmentOfTheTreasury != null);
-					float num;
-					if (!this.departmentOfTheTreasury.TryGetResourceStockValue(base.Empire.SimulationObject, scienceConstructibleElement.Costs[i].ResourceName, out num, false))
+					float availableStock;
+					if (!this.departmentOfTheTreasury.TryGetResourceStockValue(base.Empire.SimulationObject, scienceConstructibleElement.Costs[i].ResourceName, out availableStock, false))
 					{
 						Game.LogError("Order preprocessing failed because the constructible element '{0}' ask for instant resource '{1}' that can't be retrieve.", new object[]
 						{
@@ -2024,14 +2024,14 @@ public class DepartmentOfScience : Agency, ISerializable
 					}
 					else
 					{
-						if (productionCostWithBonus > num)
+						if (productionCostWithBonus > availableStock)
 						{
 							Game.LogError("Order preprocessing failed because the constructible element {0} ask for '{1}' '{2}' and the resource stock has only '{3}'.", new object[]
 							{
 								order.ConstructibleElementName,
 								productionCostWithBonus,
 								scienceConstructibleElement.Costs[i].ResourceName,
-								num
+								availableStock
 							});
 							return false;
 						}
