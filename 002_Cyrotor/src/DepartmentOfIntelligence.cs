@@ -23,8 +23,7 @@ public class DepartmentOfIntelligence : Agency
 		{
 			// Only a real change bumps RefreshFlag. Assigning the same value does nothing. The
 			// uint counters wrap to zero on overflow.
-			bool flag = value != DepartmentOfIntelligence.privatePositionRefreshFlag;
-			if (flag)
+			if (value != DepartmentOfIntelligence.privatePositionRefreshFlag)
 			{
 				DepartmentOfIntelligence.privatePositionRefreshFlag = value;
 				DepartmentOfIntelligence.RefreshFlag += 1U;
@@ -40,8 +39,7 @@ public class DepartmentOfIntelligence : Agency
 		}
 		set
 		{
-			bool flag = value != DepartmentOfIntelligence.privateEncounterRefreshFlag;
-			if (flag)
+			if (value != DepartmentOfIntelligence.privateEncounterRefreshFlag)
 			{
 				DepartmentOfIntelligence.privateEncounterRefreshFlag = value;
 				DepartmentOfIntelligence.RefreshFlag += 1U;
@@ -55,8 +53,7 @@ public class DepartmentOfIntelligence : Agency
 		{
 			// Fetch the service again when nothing is cached or the weakly held target has been
 			// collected.
-			bool flag = this.colonizedStarSystemRepository == null || !this.colonizedStarSystemRepository.IsAlive;
-			if (flag)
+			if (this.colonizedStarSystemRepository == null || !this.colonizedStarSystemRepository.IsAlive)
 			{
 				this.colonizedStarSystemRepository = Services.GetServiceWeakRef<IColonizedStarSystemRepositoryService>();
                 Game.AssertNotNull<Cyrotor.WeakReference<IColonizedStarSystemRepositoryService>>(colonizedStarSystemRepository);
@@ -84,8 +81,7 @@ public class DepartmentOfIntelligence : Agency
 		Game.AssertNotNull<IEncounterRepositoryService>(service);
 		foreach (Encounter encounter in service.Encounters)
 		{
-			bool flag = encounter.Orbit == gameNode;
-			if (flag)
+			if (encounter.Orbit == gameNode)
 			{
 				list.Add(encounter);
 			}
@@ -105,15 +101,15 @@ public class DepartmentOfIntelligence : Agency
 		Game.AssertNotNull<IGameService>(service);
 		Game game = service.Game as Game;
 		Game.AssertNotNull<Game>(game);
-		int num = 0;
-		while (num < game.Galaxy.GameNodes.Length)
+		int nodeIndex = 0;
+		while (nodeIndex < game.Galaxy.GameNodes.Length)
 		{
-			GameNode node = game.Galaxy.GameNodes[num];
+			GameNode node = game.Galaxy.GameNodes[nodeIndex];
 			if (node.Exploration[this.empire.Index] >= EntityExploration.State.KnownPath)
 			{
 				yield return node;
 			}
-			num++;
+			nodeIndex++;
 		}
 		yield break;
 	}
@@ -125,8 +121,7 @@ public class DepartmentOfIntelligence : Agency
 		{
 			// Shrouded or better counts as known. The result still includes destroyed and
 			// non-colony systems, so callers must filter.
-			bool flag = starSystem.Node.Visibility[this.empire] >= EntityVisibility.Layer.Shrouded;
-			if (flag)
+			if (starSystem.Node.Visibility[this.empire] >= EntityVisibility.Layer.Shrouded)
 			{
 				yield return starSystem;
 			}
@@ -192,13 +187,12 @@ public class DepartmentOfIntelligence : Agency
 	    yield return base.OnLoadGame(game);
         // The array is null only when no saved positions were read. Each entry starts at Zero,
         // unknown, with time -1, and is then refreshed.
-        bool flag = this.empirePositions == null;
-		if (flag)
+		if (this.empirePositions == null)
 		{
-		    Game game2 = game as Game;
+		    Game typedGame = game as Game;
             // Sized by EmpiresCount and indexed by Empire.Index, which GetEmpirePosition asserts.
-            this.empirePositions = new EmpirePosition[game2.EmpiresCount];
-            foreach (Empire empire in game2.Empires)
+            this.empirePositions = new EmpirePosition[typedGame.EmpiresCount];
+            foreach (Empire empire in typedGame.Empires)
             {
                 this.empirePositions[empire.Index] = new EmpirePosition(GalaxyPosition.Zero, -1.0, false);
                 this.RefreshEmpirePosition(empire);
@@ -238,116 +232,106 @@ public class DepartmentOfIntelligence : Agency
 	/// </summary>
 	private bool RefreshEmpirePosition(global::Cyrotor.Unity.Game.Empire empire)
 	{
-		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-		bool flag = agency == null;
+		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+		bool hasNoDepartment = departmentOfTheInterior == null;
 		bool result;
-		if (flag)
+		if (hasNoDepartment)
 		{
 			result = false;
 		}
 		else
 		{
-			GalaxyPosition lhs = GalaxyPosition.Zero;
+			GalaxyPosition newPosition = GalaxyPosition.Zero;
 			ColonizedStarSystem colonizedStarSystem = null;
 			// Starting at float.MinValue means the first eligible system is always taken. On equal
 			// stock, the earlier system in the list is kept.
-			float num = float.MinValue;
-			bool flag2 = agency.ColonizedStarSystems != null && agency.ColonizedStarSystems.Count > 0;
-			if (flag2)
+			float bestInfluenceStock = float.MinValue;
+			if (departmentOfTheInterior.ColonizedStarSystems != null && departmentOfTheInterior.ColonizedStarSystems.Count > 0)
 			{
-				for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
+				for (int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
 				{
-					ColonizedStarSystem colonizedStarSystem2 = agency.ColonizedStarSystems[i];
-					bool destroyed = colonizedStarSystem2.Destroyed;
-					if (!destroyed)
+					ColonizedStarSystem candidate = departmentOfTheInterior.ColonizedStarSystems[i];
+					if (!candidate.Destroyed)
 					{
 						// A rival colony counts only if this empire has explored its node or can
 						// currently see it. Unexplored, unseen colonies never reveal a position.
-						bool flag3 = colonizedStarSystem2.Node.Exploration[this.empire.Index] < EntityExploration.State.Explored && colonizedStarSystem2.Node.Visibility[this.empire] < EntityVisibility.Layer.Visible;
-						if (!flag3)
+						bool isHidden = candidate.Node.Exploration[this.empire.Index] < EntityExploration.State.Explored && candidate.Node.Visibility[this.empire] < EntityVisibility.Layer.Visible;
+						if (!isHidden)
 						{
 							// The home system wins outright and ends the search. Otherwise the
 							// system with the largest influence stock is used.
-							bool flag4 = agency.HomeSystemNode != null && colonizedStarSystem2.NodePosition == agency.HomeSystemNode.NodePosition;
-							if (flag4)
+							if (departmentOfTheInterior.HomeSystemNode != null && candidate.NodePosition == departmentOfTheInterior.HomeSystemNode.NodePosition)
 							{
-								colonizedStarSystem = colonizedStarSystem2;
+								colonizedStarSystem = candidate;
 								break;
 							}
-							bool flag5 = colonizedStarSystem2.SystemInfluenceStock > (double)num;
-							if (flag5)
+							if (candidate.SystemInfluenceStock > (double)bestInfluenceStock)
 							{
-								colonizedStarSystem = colonizedStarSystem2;
-								num = colonizedStarSystem.SystemInfluenceStock;
+								colonizedStarSystem = candidate;
+								bestInfluenceStock = colonizedStarSystem.SystemInfluenceStock;
 							}
 						}
 					}
 				}
 			}
-			bool flag6 = false;
-			bool flag7 = colonizedStarSystem != null;
-			if (flag7)
+			bool hasChanged = false;
+			if (colonizedStarSystem != null)
 			{
-				lhs = colonizedStarSystem.GalaxyPosition;
+				newPosition = colonizedStarSystem.GalaxyPosition;
 				// Report a change whenever Known flips, even if the position stays the same.
-				flag6 = !this.empirePositions[empire.Index].Known;
+				hasChanged = !this.empirePositions[empire.Index].Known;
 				this.empirePositions[empire.Index].Known = true;
 			}
 			else
 			{
 				// With no eligible colony, the position falls back to the home node even though
 				// Known becomes false. Without a home node it stays at Zero.
-				bool flag8 = agency.HomeSystemNode != null;
-				if (flag8)
+				if (departmentOfTheInterior.HomeSystemNode != null)
 				{
-					lhs = agency.HomeSystemNode.GalaxyPosition;
+					newPosition = departmentOfTheInterior.HomeSystemNode.GalaxyPosition;
 				}
-				flag6 = this.empirePositions[empire.Index].Known;
+				hasChanged = this.empirePositions[empire.Index].Known;
 				this.empirePositions[empire.Index].Known = false;
 			}
 			// Mathf.Epsilon is the smallest positive float, so any nonzero move counts. A shift of
 			// 0.001 on X gives a squared length of 1e-6, which still counts as a change.
-			bool flag9 = (lhs - this.empirePositions[empire.Index].GalaxyPosition).SquareMagnitude > UnityEngine.Mathf.Epsilon;
-			if (flag9)
+			if ((newPosition - this.empirePositions[empire.Index].GalaxyPosition).SquareMagnitude > UnityEngine.Mathf.Epsilon)
 			{
 				// SetPosition keeps the old position and time as the Last values before
 				// overwriting them.
-				this.empirePositions[empire.Index].SetPosition(lhs, Game.Time);
-				flag6 = true;
+				this.empirePositions[empire.Index].SetPosition(newPosition, Game.Time);
+				hasChanged = true;
 			}
-			bool flag10 = flag6;
-			if (flag10)
+			if (hasChanged)
 			{
 				DepartmentOfIntelligence.PositionRefreshFlag += 1U;
 			}
-			result = flag6;
+			result = hasChanged;
 		}
 		return result;
 	}
 
 	private void UpdateKnownSystemCount()
 	{
-		int num = 0;
+		int knownColonyCount = 0;
 		foreach (ColonizedStarSystem colonizedStarSystem in this.GetKnownColonizedStarSystems())
 		{
-			bool destroyed = colonizedStarSystem.Destroyed;
-			if (!destroyed)
+			if (!colonizedStarSystem.Destroyed)
 			{
-				bool flag = colonizedStarSystem.State != StarSystemState.Colony;
-				if (!flag)
+				bool isNotColony = colonizedStarSystem.State != StarSystemState.Colony;
+				if (!isNotColony)
 				{
-					num++;
+					knownColonyCount++;
 				}
 			}
 		}
 		// Written as the base value of the empire's KnownSystemCount property.
-		base.Empire.SetPropertyBaseValue(SimulationProperties.Empire.KnownSystemCount, (float)num);
+		base.Empire.SetPropertyBaseValue(SimulationProperties.Empire.KnownSystemCount, (float)knownColonyCount);
 	}
 
 	private void NotifyEmpirePositionChanged()
 	{
-		bool flag = this.EmpirePositionChanged != null;
-		if (flag)
+		if (this.EmpirePositionChanged != null)
 		{
 			this.EmpirePositionChanged(this, null);
 		}
@@ -357,8 +341,7 @@ public class DepartmentOfIntelligence : Agency
 	{
 		// Only battle reports bump the encounter flag.
 		EventBattleReport eventBattleReport = gameEvent as EventBattleReport;
-		bool flag2 = eventBattleReport != null;
-		if (flag2)
+		if (eventBattleReport != null)
 		{
 			DepartmentOfIntelligence.EncounterRefreshFlag += 1U;
 		}
@@ -368,8 +351,7 @@ public class DepartmentOfIntelligence : Agency
 	{
 		ColonizedStarSystem colonizedStarSystem = e.Element as ColonizedStarSystem;
 		// Add and Remove both trigger a full recount rather than adjusting the count by one.
-		bool flag = colonizedStarSystem != null && colonizedStarSystem.State == StarSystemState.Colony && colonizedStarSystem.Node.Visibility[this.empire] >= EntityVisibility.Layer.Shrouded;
-		if (flag)
+		if (colonizedStarSystem != null && colonizedStarSystem.State == StarSystemState.Colony && colonizedStarSystem.Node.Visibility[this.empire] >= EntityVisibility.Layer.Shrouded)
 		{
 			switch (e.Action)
 			{
@@ -383,8 +365,7 @@ public class DepartmentOfIntelligence : Agency
 		}
 		// The position refresh runs even when the count was not updated, for example for
 		// non-colony or unseen systems.
-		bool flag2 = colonizedStarSystem != null && this.RefreshEmpirePosition(colonizedStarSystem.Empire);
-		if (flag2)
+		if (colonizedStarSystem != null && this.RefreshEmpirePosition(colonizedStarSystem.Empire))
 		{
 			this.NotifyEmpirePositionChanged();
 		}
@@ -392,28 +373,25 @@ public class DepartmentOfIntelligence : Agency
 
 	private void ColonizedStarSystemRepository_OnVisibilityChanged(object sender, EntityVisibilityLayerChangedEventArgs args)
 	{
-		bool flag = args.MajorEmpire == this.empire;
-		if (flag)
+		if (args.MajorEmpire == this.empire)
 		{
 			// A direct cast, so an entity that is not a StarSystemNode throws
 			// InvalidCastException.
 			StarSystemNode starSystemNode = (StarSystemNode)args.GameEntity;
 			// Only a crossing of the Shrouded threshold changes what is known. Shrouded to Visible
 			// is ignored because both sides are at least Shrouded.
-			bool flag2 = args.PreviousLayer >= EntityVisibility.Layer.Shrouded;
-			bool flag3 = args.Layer >= EntityVisibility.Layer.Shrouded;
-			bool flag4 = flag2 == flag3;
-			if (!flag4)
+			bool wasKnown = args.PreviousLayer >= EntityVisibility.Layer.Shrouded;
+			bool isKnown = args.Layer >= EntityVisibility.Layer.Shrouded;
+			bool isKnownUnchanged = wasKnown == isKnown;
+			if (!isKnownUnchanged)
 			{
 				foreach (ColonizedStarSystem colonizedStarSystem in this.ColonizedStarSystemRepository.GetValues(starSystemNode.NodePosition))
 				{
-					bool flag5 = colonizedStarSystem.State == StarSystemState.Colony;
-					if (flag5)
+					if (colonizedStarSystem.State == StarSystemState.Colony)
 					{
 						this.UpdateKnownSystemCount();
 					}
-					bool flag6 = this.RefreshEmpirePosition(colonizedStarSystem.Empire);
-					if (flag6)
+					if (this.RefreshEmpirePosition(colonizedStarSystem.Empire))
 					{
 						this.NotifyEmpirePositionChanged();
 					}
@@ -425,20 +403,17 @@ public class DepartmentOfIntelligence : Agency
 	private void ColonizedStarSystemRepository_OnStateChanged(object sender, StarSystemStateChangedEventArgs args)
 	{
 		ColonizedStarSystem colonizedStarSystem = args.ColonizedStarSystem;
-		bool flag = colonizedStarSystem.Node.Visibility[this.empire] >= EntityVisibility.Layer.Shrouded;
-		if (flag)
+		if (colonizedStarSystem.Node.Visibility[this.empire] >= EntityVisibility.Layer.Shrouded)
 		{
 			// Only moves into or out of the Colony state change the known count.
-			bool flag2 = args.OldState == StarSystemState.Colony || args.State == StarSystemState.Colony;
-			if (flag2)
+			if (args.OldState == StarSystemState.Colony || args.State == StarSystemState.Colony)
 			{
 				this.UpdateKnownSystemCount();
 			}
 		}
 		// The position refresh runs whatever the visibility, because RefreshEmpirePosition applies
 		// its own exploration and visibility test.
-		bool flag3 = this.RefreshEmpirePosition(colonizedStarSystem.Empire);
-		if (flag3)
+		if (this.RefreshEmpirePosition(colonizedStarSystem.Empire))
 		{
 			this.NotifyEmpirePositionChanged();
 		}
@@ -447,15 +422,13 @@ public class DepartmentOfIntelligence : Agency
 	private void EventService_EventRaised(object sender, EventRaisedEventArgs e)
 	{
 		this.ParseEvent(e.RaisedEvent);
-		bool flag = base.Empire is MinorEmpire;
-		if (flag)
+		if (base.Empire is MinorEmpire)
 		{
 			this.ParseEvent_Minor(e.RaisedEvent);
 		}
 		else
 		{
-			bool flag2 = this.empire is MajorEmpire;
-			if (flag2)
+			if (this.empire is MajorEmpire)
 			{
 				this.ParseEvent_Major(e.RaisedEvent);
 			}
