@@ -73,7 +73,7 @@ public class MainMenuLabel : Cyrotor.Unity.Framework.Behaviour
 			{
 				// Slot 0 is the main text and slots 1..N are texts. Example: with 3 texts the
 				// index runs 0..3, and index 2 draws translatedTexts[1].
-				int num = 1 + this.texts.Length;
+				int slotCount = 1 + this.texts.Length;
 				// The text changes at most once per timeBetweenTextSwitch seconds. Mode 0 steps in
 				// order, mode 1 picks at random (the main text included), and any other mode keeps
 				// the current index.
@@ -85,13 +85,13 @@ public class MainMenuLabel : Cyrotor.Unity.Framework.Behaviour
 					}
 					else if (this.multiTextMode == 1)
 					{
-						this.currentTextIndexDrawed = UnityEngine.Random.Range(0, num);
+						this.currentTextIndexDrawed = UnityEngine.Random.Range(0, slotCount);
 					}
 					this.timeOfTheLastTextChange = Time.time;
 				}
 				// Wrapping here, outside the timer check, also keeps an index left over from a
 				// longer texts array in range.
-				this.currentTextIndexDrawed %= num;
+				this.currentTextIndexDrawed %= slotCount;
 				if (this.currentTextIndexDrawed == 0)
 				{
 					this.DrawText(this.translatedText);
@@ -149,44 +149,44 @@ public class MainMenuLabel : Cyrotor.Unity.Framework.Behaviour
 	{
 		// Four corners at (0,0), (1,0), (0,1), (1,1), stored at index j + 2*i, with matching UVs.
 		// The large bounds keep the mesh's small real extent from getting it culled.
-		int num = 4;
-		int num2 = 6;
-		Vector3[] array = new Vector3[num];
-		Vector2[] array2 = new Vector2[num];
-		int[] array3 = new int[num2];
+		int vertexCount = 4;
+		int indexCount = 6;
+		Vector3[] vertices = new Vector3[vertexCount];
+		Vector2[] uvs = new Vector2[vertexCount];
+		int[] indices = new int[indexCount];
 		for (int i = 0; i <= 1; i++)
 		{
 			for (int j = 0; j <= 1; j++)
 			{
-				array[j + 2 * i] = new Vector3((float)j, (float)i, 0f);
-				array2[j + 2 * i] = new Vector2((float)j, (float)i);
+				vertices[j + 2 * i] = new Vector3((float)j, (float)i, 0f);
+				uvs[j + 2 * i] = new Vector2((float)j, (float)i);
 			}
 		}
-		quadMesh.vertices = array;
-		quadMesh.uv = array2;
-		quadMesh.SetIndices(array3, MeshTopology.Triangles, 0);
+		quadMesh.vertices = vertices;
+		quadMesh.uv = uvs;
+		quadMesh.SetIndices(indices, MeshTopology.Triangles, 0);
 		quadMesh.bounds = new Bounds(Vector3.zero, Vector3.one * 1000f);
 	}
 
 	private string GetLocalizedText(string text)
 	{
-		bool flag = false;
+		bool isLocalizationKey = false;
 		// Only strings starting with '%' are treated as localization keys. Other strings, and keys
 		// met when no localizer exists, are drawn as written.
 		if (!string.IsNullOrEmpty(text) && text[0] == '%' && AgeLocalizer.Instance != null)
 		{
-			flag = true;
+			isLocalizationKey = true;
 		}
-		string text2;
-		if (flag && AgeLocalizer.Instance != null)
+		string localizedText;
+		if (isLocalizationKey && AgeLocalizer.Instance != null)
 		{
-			AgeLocalizer.Instance.LocalizeString(text, out text2, base.gameObject);
+			AgeLocalizer.Instance.LocalizeString(text, out localizedText, base.gameObject);
 		}
 		else
 		{
-			text2 = text;
+			localizedText = text;
 		}
-		return text2;
+		return localizedText;
 	}
 
 	private void LocalizeTextsIfNecessary()
@@ -218,37 +218,37 @@ public class MainMenuLabel : Cyrotor.Unity.Framework.Behaviour
 		Texture texture = AgeManager.Instance.GlyphManager.Texture(this.ageFont);
 		// (1/width, 1/height, width, height). The first two turn glyph pixel rects into 0..1 UVs;
 		// for example, x = 128 on a 512-wide texture becomes 0.25.
-		Vector4 vector = new Vector4(1f / (float)texture.width, 1f / (float)texture.height, (float)texture.width, (float)texture.height);
+		Vector4 texelInfo = new Vector4(1f / (float)texture.width, 1f / (float)texture.height, (float)texture.width, (float)texture.height);
 		Matrix4x4 localToWorldMatrix = base.transform.localToWorldMatrix;
 		Mesh sharedMesh = this.meshFilter.sharedMesh;
 		this.materialPropertyBlock.SetTexture(MainMenuLabel.textureMaterialPropertyId, texture);
-		this.materialPropertyBlock.SetVector(MainMenuLabel.textureTexelSizeMaterialPropertyId, vector);
+		this.materialPropertyBlock.SetVector(MainMenuLabel.textureTexelSizeMaterialPropertyId, texelInfo);
 		// An empty string only binds the texture and draws no glyphs.
 		if (stringToWrite.Length > 0)
 		{
-			float num = this.ageFont.LineHeight(this.baseAgeFontSize);
-			float num2 = 0f;
-			float num3 = 0f;
+			float lineHeight = this.ageFont.LineHeight(this.baseAgeFontSize);
+			float penX = 0f;
+			float penY = 0f;
 			char charcode = stringToWrite[0];
 			char nextCharCode = (!this.disableKerning && 1 < stringToWrite.Length) ? stringToWrite[1] : '\0';
-			Vector2 vector2;
-			Vector2 vector3;
-			Rect rect;
-			float d;
-			this.GetCharInfo(charcode, nextCharCode, out vector2, out vector3, out rect, out d);
+			Vector2 firstDimension;
+			Vector2 firstOffset;
+			Rect firstTextureCoordinates;
+			float firstAdvance;
+			this.GetCharInfo(charcode, nextCharCode, out firstDimension, out firstOffset, out firstTextureCoordinates, out firstAdvance);
 			// The pen starts at minus the first glyph's x offset, so that glyph's left edge sits
 			// on the origin. A line break does the same for the next glyph.
-			num2 += -vector3.x;
+			penX += -firstOffset.x;
 			// Extra material vectors are applied only for indices present in both arrays; surplus
 			// entries are ignored.
-			int num4 = (this.materialPropertyNames != null) ? this.materialPropertyNames.Length : 0;
-			int num5 = (this.materialPropertyValues != null) ? this.materialPropertyValues.Length : 0;
-			int num6 = global::System.Math.Min(num4, num5);
-			for (int i = 0; i < num6; i++)
+			int propertyNameCount = (this.materialPropertyNames != null) ? this.materialPropertyNames.Length : 0;
+			int propertyValueCount = (this.materialPropertyValues != null) ? this.materialPropertyValues.Length : 0;
+			int extraPropertyCount = global::System.Math.Min(propertyNameCount, propertyValueCount);
+			for (int i = 0; i < extraPropertyCount; i++)
 			{
 				this.materialPropertyBlock.SetVector(this.materialPropertyNames[i], this.materialPropertyValues[i]);
 			}
-			bool flag = false;
+			bool isExponent = false;
 			for (int j = 0; j < stringToWrite.Length; j++)
 			{
 				char c = stringToWrite[j];
@@ -260,31 +260,31 @@ public class MainMenuLabel : Cyrotor.Unity.Framework.Behaviour
 					j++;
 					if (j < stringToWrite.Length)
 					{
-						char c2 = stringToWrite[j];
-						switch (c2)
+						char escapedChar = stringToWrite[j];
+						switch (escapedChar)
 						{
 						case 'n':
-							num2 = 0f;
+							penX = 0f;
 							if (j + 1 < stringToWrite.Length)
 							{
-								Vector2 vector4;
-								Vector2 vector5;
-								Rect rect2;
-								float d2;
-								this.GetCharInfo(stringToWrite[j + 1], (!this.disableKerning && j + 2 < stringToWrite.Length) ? stringToWrite[j + 2] : '\0', out vector4, out vector5, out rect2, out d2);
-								num2 += -vector5.x;
+								Vector2 nextDimension;
+								Vector2 nextOffset;
+								Rect nextTextureCoordinates;
+								float nextAdvance;
+								this.GetCharInfo(stringToWrite[j + 1], (!this.disableKerning && j + 2 < stringToWrite.Length) ? stringToWrite[j + 2] : '\0', out nextDimension, out nextOffset, out nextTextureCoordinates, out nextAdvance);
+								penX += -nextOffset.x;
 							}
 							// Each line break moves the vertical pen by line height ×
 							// interLineMultiplier.
-							num3 += num * this.interLineMultiplier;
+							penY += lineHeight * this.interLineMultiplier;
 							break;
 						case '^':
-							flag = !flag;
+							isExponent = !isExponent;
 							break;
 						default:
 							Diagnostics.LogWarning("Unknown escaped character '{0}' in the text {1} in object {2}.", new object[]
 							{
-								c2,
+								escapedChar,
 								stringToWrite,
 								base.gameObject.name
 							});
@@ -294,33 +294,33 @@ public class MainMenuLabel : Cyrotor.Unity.Framework.Behaviour
 				}
 				else
 				{
-					Vector2 vector6;
-					Vector2 vector7;
+					Vector2 dimension;
+					Vector2 offset;
 					Rect uvCoords;
-					float num7;
-					this.GetCharInfo(c, (!this.disableKerning && j + 1 < stringToWrite.Length) ? stringToWrite[j + 1] : '\0', out vector6, out vector7, out uvCoords, out num7);
-					if (flag)
+					float advance;
+					this.GetCharInfo(c, (!this.disableKerning && j + 1 < stringToWrite.Length) ? stringToWrite[j + 1] : '\0', out dimension, out offset, out uvCoords, out advance);
+					if (isExponent)
 					{
 						// Exponent glyphs are scaled by exponentSize, and their vertical offset
 						// shifts by exponentOffset line heights. The defaults give half-size
 						// glyphs moved half a line.
-						vector6 *= this.exponentSize;
-						vector7 *= this.exponentSize;
-						num7 *= this.exponentSize;
-						vector7.y -= num * this.exponentOffset;
+						dimension *= this.exponentSize;
+						offset *= this.exponentSize;
+						advance *= this.exponentSize;
+						offset.y -= lineHeight * this.exponentOffset;
 					}
 					// Zero-size glyphs such as spaces still advance the pen but issue no draw
 					// call.
-					if (vector6.x > 0f && vector6.y > 0f)
+					if (dimension.x > 0f && dimension.y > 0f)
 					{
-						Vector2 vector8 = new Vector2(num2, num3) + new Vector2(vector7.x, -vector7.y) - new Vector2(0f, vector6.y);
-						Vector2 a = vector8 + vector6;
-						uvCoords.x *= vector.x;
-						uvCoords.y *= vector.y;
-						uvCoords.width *= vector.x;
-						uvCoords.height *= vector.y;
+						Vector2 glyphMin = new Vector2(penX, penY) + new Vector2(offset.x, -offset.y) - new Vector2(0f, dimension.y);
+						Vector2 glyphMax = glyphMin + dimension;
+						uvCoords.x *= texelInfo.x;
+						uvCoords.y *= texelInfo.y;
+						uvCoords.width *= texelInfo.x;
+						uvCoords.height *= texelInfo.y;
 						this.materialPropertyBlock.SetVector(MainMenuLabel.minMaxUVMaterialPropertyId, new Vector4(uvCoords.xMin, uvCoords.yMin, uvCoords.xMax, uvCoords.yMax));
-						this.materialPropertyBlock.SetVector(MainMenuLabel.minMaxPosMaterialPropertyId, new Vector4(vector8.x, vector8.y, a.x, a.y));
+						this.materialPropertyBlock.SetVector(MainMenuLabel.minMaxPosMaterialPropertyId, new Vector4(glyphMin.x, glyphMin.y, glyphMax.x, glyphMax.y));
 						this.materialPropertyBlock.SetColor(MainMenuLabel.colorMaterialPropertyId, this.color);
 						// Index j counts escape characters too, so it is a position in the raw
 						// string rather than a glyph count.
@@ -329,7 +329,7 @@ public class MainMenuLabel : Cyrotor.Unity.Framework.Behaviour
 						// transform; the shader places each glyph from the vectors above.
 						Graphics.DrawMesh(sharedMesh, localToWorldMatrix, this.material, base.gameObject.layer, this.mainCamera, 0, this.materialPropertyBlock);
 					}
-					num2 += num7 + this.interCharacterAdder;
+					penX += advance + this.interCharacterAdder;
 				}
 			}
 		}
