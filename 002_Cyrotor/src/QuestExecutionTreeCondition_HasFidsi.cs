@@ -77,8 +77,7 @@ public class QuestExecutionTreeCondition_HasFidsi : QuestExecutionTreeCondition
 		if (this.Food != null)
 		{
 			this.Food = new QuestInputArgument(this.Food.VarName, context.RetrieveQuestVariableByName(this.Food.VarName));
-			bool flag = !this.Food.IsValid;
-			if (flag)
+			if (!this.Food.IsValid)
 			{
 				return false;
 			}
@@ -86,8 +85,7 @@ public class QuestExecutionTreeCondition_HasFidsi : QuestExecutionTreeCondition
 		if (this.Industry != null)
 		{
 			this.Industry = new QuestInputArgument(this.Industry.VarName, context.RetrieveQuestVariableByName(this.Industry.VarName));
-			bool flag2 = !this.Industry.IsValid;
-			if (flag2)
+			if (!this.Industry.IsValid)
 			{
 				return false;
 			}
@@ -95,8 +93,7 @@ public class QuestExecutionTreeCondition_HasFidsi : QuestExecutionTreeCondition
 		if (this.Dust != null)
 		{
 			this.Dust = new QuestInputArgument(this.Dust.VarName, context.RetrieveQuestVariableByName(this.Dust.VarName));
-			bool flag3 = !this.Dust.IsValid;
-			if (flag3)
+			if (!this.Dust.IsValid)
 			{
 				return false;
 			}
@@ -104,8 +101,7 @@ public class QuestExecutionTreeCondition_HasFidsi : QuestExecutionTreeCondition
 		if (this.Science != null)
 		{
 			this.Science = new QuestInputArgument(this.Science.VarName, context.RetrieveQuestVariableByName(this.Science.VarName));
-			bool flag4 = !this.Science.IsValid;
-			if (flag4)
+			if (!this.Science.IsValid)
 			{
 				return false;
 			}
@@ -113,8 +109,7 @@ public class QuestExecutionTreeCondition_HasFidsi : QuestExecutionTreeCondition
 		if (this.Influence != null)
 		{
 			this.Influence = new QuestInputArgument(this.Influence.VarName, context.RetrieveQuestVariableByName(this.Influence.VarName));
-			bool flag5 = !this.Influence.IsValid;
-			if (flag5)
+			if (!this.Influence.IsValid)
 			{
 				return false;
 			}
@@ -128,31 +123,25 @@ public class QuestExecutionTreeCondition_HasFidsi : QuestExecutionTreeCondition
 	public override QuestExecutionState Execute(IQuestExecutionContext context, GameEvent e)
 	{
 		Empire empire;
-		bool flag = this.Location.TryGetValue<Empire>(out empire);
-		if (flag)
+		if (this.Location.TryGetValue<Empire>(out empire))
 		{
-			bool flag2 = !this.CheckResourceAmount(context, this.Food, empire, SimulationProperties.Empire.NetEmpireGrowth);
-			if (flag2)
+			if (!this.CheckResourceAmount(context, this.Food, empire, SimulationProperties.Empire.NetEmpireGrowth))
 			{
 				return QuestExecutionState.Failure;
 			}
-			bool flag3 = !this.CheckResourceAmount(context, this.Industry, empire, SimulationProperties.Empire.NetEmpireProduction);
-			if (flag3)
+			if (!this.CheckResourceAmount(context, this.Industry, empire, SimulationProperties.Empire.NetEmpireProduction))
 			{
 				return QuestExecutionState.Failure;
 			}
-			bool flag4 = !this.CheckResourceAmount(context, this.Dust, empire, SimulationProperties.Empire.NetEmpireMoney);
-			if (flag4)
+			if (!this.CheckResourceAmount(context, this.Dust, empire, SimulationProperties.Empire.NetEmpireMoney))
 			{
 				return QuestExecutionState.Failure;
 			}
-			bool flag5 = !this.CheckResourceAmount(context, this.Science, empire, SimulationProperties.Empire.NetEmpireResearch);
-			if (flag5)
+			if (!this.CheckResourceAmount(context, this.Science, empire, SimulationProperties.Empire.NetEmpireResearch))
 			{
 				return QuestExecutionState.Failure;
 			}
-			bool flag6 = !this.CheckResourceAmount(context, this.Influence, empire, SimulationProperties.Empire.NetEmpireEmpirePoint);
-			if (flag6)
+			if (!this.CheckResourceAmount(context, this.Influence, empire, SimulationProperties.Empire.NetEmpireEmpirePoint))
 			{
 				return QuestExecutionState.Failure;
 			}
@@ -160,31 +149,25 @@ public class QuestExecutionTreeCondition_HasFidsi : QuestExecutionTreeCondition
 		else
 		{
 			ColonizedStarSystem colonizedStarSystem;
-			bool flag7 = this.Location.TryGetValue<ColonizedStarSystem>(out colonizedStarSystem);
-			if (flag7)
+			if (this.Location.TryGetValue<ColonizedStarSystem>(out colonizedStarSystem))
 			{
-				bool flag8 = !this.CheckResourceAmount(context, this.Food, colonizedStarSystem, SimulationProperties.StarSystem.NetSystemGrowth);
-				if (flag8)
+				if (!this.CheckResourceAmount(context, this.Food, colonizedStarSystem, SimulationProperties.StarSystem.NetSystemGrowth))
 				{
 					return QuestExecutionState.Failure;
 				}
-				bool flag9 = !this.CheckResourceAmount(context, this.Industry, colonizedStarSystem, SimulationProperties.StarSystem.NetSystemProduction);
-				if (flag9)
+				if (!this.CheckResourceAmount(context, this.Industry, colonizedStarSystem, SimulationProperties.StarSystem.NetSystemProduction))
 				{
 					return QuestExecutionState.Failure;
 				}
-				bool flag10 = !this.CheckResourceAmount(context, this.Dust, colonizedStarSystem, SimulationProperties.StarSystem.NetSystemMoney);
-				if (flag10)
+				if (!this.CheckResourceAmount(context, this.Dust, colonizedStarSystem, SimulationProperties.StarSystem.NetSystemMoney))
 				{
 					return QuestExecutionState.Failure;
 				}
-				bool flag11 = !this.CheckResourceAmount(context, this.Science, colonizedStarSystem, SimulationProperties.StarSystem.NetSystemResearch);
-				if (flag11)
+				if (!this.CheckResourceAmount(context, this.Science, colonizedStarSystem, SimulationProperties.StarSystem.NetSystemResearch))
 				{
 					return QuestExecutionState.Failure;
 				}
-				bool flag12 = !this.CheckResourceAmount(context, this.Influence, colonizedStarSystem, SimulationProperties.StarSystem.NetSystemEmpirePoint);
-				if (flag12)
+				if (!this.CheckResourceAmount(context, this.Influence, colonizedStarSystem, SimulationProperties.StarSystem.NetSystemEmpirePoint))
 				{
 					return QuestExecutionState.Failure;
 				}
@@ -194,31 +177,25 @@ public class QuestExecutionTreeCondition_HasFidsi : QuestExecutionTreeCondition
 				// ColonizedPlanet is tried before Planet so a value that is a colonized planet is
 				// measured by its own output rather than its raw yield.
 				ColonizedPlanet colonizedPlanet;
-				bool flag13 = this.Location.TryGetValue<ColonizedPlanet>(out colonizedPlanet);
-				if (flag13)
+				if (this.Location.TryGetValue<ColonizedPlanet>(out colonizedPlanet))
 				{
-					bool flag14 = !this.CheckResourceAmount(context, this.Food, colonizedPlanet, SimulationProperties.Planet.PlanetFood);
-					if (flag14)
+					if (!this.CheckResourceAmount(context, this.Food, colonizedPlanet, SimulationProperties.Planet.PlanetFood))
 					{
 						return QuestExecutionState.Failure;
 					}
-					bool flag15 = !this.CheckResourceAmount(context, this.Industry, colonizedPlanet, SimulationProperties.Planet.PlanetIndustry);
-					if (flag15)
+					if (!this.CheckResourceAmount(context, this.Industry, colonizedPlanet, SimulationProperties.Planet.PlanetIndustry))
 					{
 						return QuestExecutionState.Failure;
 					}
-					bool flag16 = !this.CheckResourceAmount(context, this.Dust, colonizedPlanet, SimulationProperties.Planet.PlanetDust);
-					if (flag16)
+					if (!this.CheckResourceAmount(context, this.Dust, colonizedPlanet, SimulationProperties.Planet.PlanetDust))
 					{
 						return QuestExecutionState.Failure;
 					}
-					bool flag17 = !this.CheckResourceAmount(context, this.Science, colonizedPlanet, SimulationProperties.Planet.PlanetScience);
-					if (flag17)
+					if (!this.CheckResourceAmount(context, this.Science, colonizedPlanet, SimulationProperties.Planet.PlanetScience))
 					{
 						return QuestExecutionState.Failure;
 					}
-					bool flag18 = !this.CheckResourceAmount(context, this.Influence, colonizedPlanet, SimulationProperties.Planet.PlanetPrestige);
-					if (flag18)
+					if (!this.CheckResourceAmount(context, this.Influence, colonizedPlanet, SimulationProperties.Planet.PlanetPrestige))
 					{
 						return QuestExecutionState.Failure;
 					}
@@ -226,31 +203,25 @@ public class QuestExecutionTreeCondition_HasFidsi : QuestExecutionTreeCondition
 				else
 				{
 					Planet planet;
-					bool flag19 = this.Location.TryGetValue<Planet>(out planet);
-					if (flag19)
+					if (this.Location.TryGetValue<Planet>(out planet))
 					{
-						bool flag20 = !this.CheckResourceAmount(context, this.Food, planet, SimulationProperties.Planet.PlanetRawFood);
-						if (flag20)
+						if (!this.CheckResourceAmount(context, this.Food, planet, SimulationProperties.Planet.PlanetRawFood))
 						{
 							return QuestExecutionState.Failure;
 						}
-						bool flag21 = !this.CheckResourceAmount(context, this.Industry, planet, SimulationProperties.Planet.PlanetRawIndustry);
-						if (flag21)
+						if (!this.CheckResourceAmount(context, this.Industry, planet, SimulationProperties.Planet.PlanetRawIndustry))
 						{
 							return QuestExecutionState.Failure;
 						}
-						bool flag22 = !this.CheckResourceAmount(context, this.Dust, planet, SimulationProperties.Planet.PlanetRawDust);
-						if (flag22)
+						if (!this.CheckResourceAmount(context, this.Dust, planet, SimulationProperties.Planet.PlanetRawDust))
 						{
 							return QuestExecutionState.Failure;
 						}
-						bool flag23 = !this.CheckResourceAmount(context, this.Science, planet, SimulationProperties.Planet.PlanetRawScience);
-						if (flag23)
+						if (!this.CheckResourceAmount(context, this.Science, planet, SimulationProperties.Planet.PlanetRawScience))
 						{
 							return QuestExecutionState.Failure;
 						}
-						bool flag24 = !this.CheckResourceAmount(context, this.Influence, planet, SimulationProperties.Planet.PlanetRawPrestige);
-						if (flag24)
+						if (!this.CheckResourceAmount(context, this.Influence, planet, SimulationProperties.Planet.PlanetRawPrestige))
 						{
 							return QuestExecutionState.Failure;
 						}
@@ -274,12 +245,10 @@ public class QuestExecutionTreeCondition_HasFidsi : QuestExecutionTreeCondition
 	/// </summary>
 	private bool CheckResourceAmount(IQuestExecutionContext context, QuestInputArgument amountVariable, SimulationObject simObject, StaticString resourcePropertyName)
 	{
-		bool flag = amountVariable != null;
-		if (flag)
+		if (amountVariable != null)
 		{
-			int num;
-			bool flag2 = !amountVariable.TryGetValue<int>(out num);
-			if (flag2)
+			int amount;
+			if (!amountVariable.TryGetValue<int>(out amount))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid {2} amount !", new object[]
 				{
@@ -293,8 +262,7 @@ public class QuestExecutionTreeCondition_HasFidsi : QuestExecutionTreeCondition
 				// The integer amount is widened to float to compare with the simulation property.
 				// The check is inclusive: an amount of 10 passes against 10.0 and fails against
 				// 9.5.
-				bool flag3 = (float)num > simObject.GetPropertyValue(resourcePropertyName);
-				if (flag3)
+				if ((float)amount > simObject.GetPropertyValue(resourcePropertyName))
 				{
 					return false;
 				}
