@@ -208,13 +208,13 @@ public class EncounterPlayTrajectoryCurve : GuiBehaviour
 			return;
 		}
 		this.Mirrored = mirrored;
-		Matrix4x4 matrix4x;
-		Matrix4x4 matrix4x2 = this.ComputeModelMatrix(out matrix4x);
+		Matrix4x4 flipMatrix;
+		Matrix4x4 modelMatrix = this.ComputeModelMatrix(out flipMatrix);
 		// Points form a chain of cubic segments that share endpoints: one start point, then three
 		// per segment (handle, handle, end). 4 points give 1 segment and 7 give 2. Leftover points
 		// are ignored, and an empty list gives (−1)/3 = 0 segments.
-		int num = (trajectoryDefinition.Points.Count - 1) / 3;
-		for (int i = 0; i < num; i++)
+		int segmentCount = (trajectoryDefinition.Points.Count - 1) / 3;
+		for (int i = 0; i < segmentCount; i++)
 		{
 			// Lines are kept and reused across rebuilds, so one is created only when the list is
 			// shorter than the segment count.
@@ -224,10 +224,10 @@ public class EncounterPlayTrajectoryCurve : GuiBehaviour
 			}
 			// Endpoints use w = 1 so the translations apply. Handles use w = 0 so only scale and
 			// flip apply, because handles are offsets from their endpoint.
-			this.curvedLinesToRender[i].Position0 = (matrix4x2 * trajectoryDefinition.Points[3 * i].XY01()).XY();
-			this.curvedLinesToRender[i].Handle0 = (matrix4x2 * trajectoryDefinition.Points[3 * i + 1].XY00()).XY();
-			this.curvedLinesToRender[i].Handle1 = (matrix4x2 * trajectoryDefinition.Points[3 * i + 2].XY00()).XY();
-			this.curvedLinesToRender[i].Position1 = (matrix4x2 * trajectoryDefinition.Points[3 * i + 3].XY01()).XY();
+			this.curvedLinesToRender[i].Position0 = (modelMatrix * trajectoryDefinition.Points[3 * i].XY01()).XY();
+			this.curvedLinesToRender[i].Handle0 = (modelMatrix * trajectoryDefinition.Points[3 * i + 1].XY00()).XY();
+			this.curvedLinesToRender[i].Handle1 = (modelMatrix * trajectoryDefinition.Points[3 * i + 2].XY00()).XY();
+			this.curvedLinesToRender[i].Position1 = (modelMatrix * trajectoryDefinition.Points[3 * i + 3].XY01()).XY();
 			if (!this.curvedLinesToRender[i].Visible)
 			{
 				this.Renderer.ShowLine(this.curvedLinesToRender[i]);
@@ -235,7 +235,7 @@ public class EncounterPlayTrajectoryCurve : GuiBehaviour
 		}
 		// Surplus lines are released from the end backwards so each RemoveAt leaves the lower
 		// indices valid.
-		for (int j = this.curvedLinesToRender.Count - 1; j >= num; j--)
+		for (int j = this.curvedLinesToRender.Count - 1; j >= segmentCount; j--)
 		{
 			this.Renderer.ReleaseLine(this.curvedLinesToRender[j]);
 			this.curvedLinesToRender.RemoveAt(j);
@@ -245,34 +245,34 @@ public class EncounterPlayTrajectoryCurve : GuiBehaviour
 		this.curveDefinition = trajectoryDefinition;
 		// The flotilla height offset is added in normalized space, because the tip info comes from
 		// the untransformed definition.
-		Vector2 b = new Vector2(0f, EncounterPlayScreen3D.FlotillaPositions[this.TrajectoryIndex]);
+		Vector2 flotillaOffset = new Vector2(0f, EncounterPlayScreen3D.FlotillaPositions[this.TrajectoryIndex]);
 		Vector2 scale = this.Scale;
 		if (this.StartPoint != null)
 		{
-			Vector2 v;
-			Vector2 v2;
-			this.GetNormalizedStartTipInfo(out v, out v2);
+			Vector2 startPosition;
+			Vector2 startDirection;
+			this.GetNormalizedStartTipInfo(out startPosition, out startDirection);
 			// Markers use only the flip matrix and the container size, so they land in
 			// container-local pixels without the rect offset the model matrix adds.
-			v = (matrix4x * (v + b).XY01()).XY();
-			v2 = (matrix4x * v2.XY00()).XY();
+			startPosition = (flipMatrix * (startPosition + flotillaOffset).XY01()).XY();
+			startDirection = (flipMatrix * startDirection.XY00()).XY();
 			// Subtracting half the marker size centers the marker on the curve point.
-			this.StartPoint.X = v.x * scale.x - 0.5f * this.StartPoint.Width;
-			this.StartPoint.Y = v.y * scale.y - 0.5f * this.StartPoint.Height;
-			// 57.29578 converts radians to degrees. The start marker is turned 180 degrees from
+			this.StartPoint.X = startPosition.x * scale.x - 0.5f * this.StartPoint.Width;
+			this.StartPoint.Y = startPosition.y * scale.y - 0.5f * this.StartPoint.Height;
+			// Mathf.Rad2Deg converts radians to degrees. The start marker is turned 180 degrees from
 			// the curve's tangent.
-			this.StartPoint.TiltAngle = 180f + 57.29578f * v2.Angle();
+			this.StartPoint.TiltAngle = 180f + Mathf.Rad2Deg * startDirection.Angle();
 		}
 		if (this.EndArrow != null)
 		{
-			Vector2 v3;
-			Vector2 v4;
-			this.GetNormalizedEndTipInfo(out v3, out v4);
-			v3 = (matrix4x * (v3 + b).XY01()).XY();
-			v4 = (matrix4x * v4.XY00()).XY();
-			this.EndArrow.X = v3.x * scale.x - 0.5f * this.EndArrow.Width;
-			this.EndArrow.Y = v3.y * scale.y - 0.5f * this.EndArrow.Height;
-			this.EndArrow.TiltAngle = 57.29578f * v4.Angle();
+			Vector2 endPosition;
+			Vector2 endDirection;
+			this.GetNormalizedEndTipInfo(out endPosition, out endDirection);
+			endPosition = (flipMatrix * (endPosition + flotillaOffset).XY01()).XY();
+			endDirection = (flipMatrix * endDirection.XY00()).XY();
+			this.EndArrow.X = endPosition.x * scale.x - 0.5f * this.EndArrow.Width;
+			this.EndArrow.Y = endPosition.y * scale.y - 0.5f * this.EndArrow.Height;
+			this.EndArrow.TiltAngle = Mathf.Rad2Deg * endDirection.Angle();
 		}
 		this.UpdateRenderData();
 		base.AgeTransform.Visible = true;
@@ -423,33 +423,33 @@ public class EncounterPlayTrajectoryCurve : GuiBehaviour
 	{
 		// This is a cubic Bezier with control points P0, P0+H0, P1+H1, P1, since handles are
 		// stored relative to their endpoints.
-		float num = t * t;
-		float num2 = num * t;
-		float num3 = 1f - t;
-		float num4 = num3 * num3;
-		float num5 = num4 * num3;
-		Vector2 position = this.curvedLinesToRender[curveIndex].Position0;
-		Vector2 b = this.curvedLinesToRender[curveIndex].Position0 + this.curvedLinesToRender[curveIndex].Handle0;
-		Vector2 b2 = this.curvedLinesToRender[curveIndex].Position1 + this.curvedLinesToRender[curveIndex].Handle1;
-		Vector2 position2 = this.curvedLinesToRender[curveIndex].Position1;
-		return num5 * position + 3f * num4 * t * b + 3f * num3 * num * b2 + num2 * position2;
+		float tSquared = t * t;
+		float tCubed = tSquared * t;
+		float oneMinusT = 1f - t;
+		float oneMinusTSquared = oneMinusT * oneMinusT;
+		float oneMinusTCubed = oneMinusTSquared * oneMinusT;
+		Vector2 segmentStart = this.curvedLinesToRender[curveIndex].Position0;
+		Vector2 startControl = this.curvedLinesToRender[curveIndex].Position0 + this.curvedLinesToRender[curveIndex].Handle0;
+		Vector2 endControl = this.curvedLinesToRender[curveIndex].Position1 + this.curvedLinesToRender[curveIndex].Handle1;
+		Vector2 segmentEnd = this.curvedLinesToRender[curveIndex].Position1;
+		return oneMinusTCubed * segmentStart + 3f * oneMinusTSquared * t * startControl + 3f * oneMinusT * tSquared * endControl + tCubed * segmentEnd;
 	}
 
 	// Token: 0x0600F6E0 RID: 63200 RVA: 0x004CF368 File Offset: 0x004CD568
 	private Vector2 GetNormalizedPositionOnCurve(int curveIndex, float t)
 	{
-		float num = t * t;
-		float num2 = num * t;
-		float num3 = 1f - t;
-		float num4 = num3 * num3;
-		float num5 = num4 * num3;
+		float tSquared = t * t;
+		float tCubed = tSquared * t;
+		float oneMinusT = 1f - t;
+		float oneMinusTSquared = oneMinusT * oneMinusT;
+		float oneMinusTCubed = oneMinusTSquared * oneMinusT;
 		// Reads the stored definition, so it is valid only after Build and only for segment
 		// indices that Build produced.
-		Vector2 vector = this.curveDefinition.Points[3 * curveIndex];
-		Vector2 vector2 = this.curveDefinition.Points[3 * curveIndex + 3];
-		Vector2 a = vector + this.curveDefinition.Points[3 * curveIndex + 1];
-		Vector2 b = vector2 + this.curveDefinition.Points[3 * curveIndex + 2];
-		return num5 * vector + 3f * num4 * t * a + 3f * num3 * num * b + num2 * vector2;
+		Vector2 segmentStart = this.curveDefinition.Points[3 * curveIndex];
+		Vector2 segmentEnd = this.curveDefinition.Points[3 * curveIndex + 3];
+		Vector2 startControl = segmentStart + this.curveDefinition.Points[3 * curveIndex + 1];
+		Vector2 endControl = segmentEnd + this.curveDefinition.Points[3 * curveIndex + 2];
+		return oneMinusTCubed * segmentStart + 3f * oneMinusTSquared * t * startControl + 3f * oneMinusT * tSquared * endControl + tCubed * segmentEnd;
 	}
 
 	// Token: 0x0600F6E1 RID: 63201 RVA: 0x004CF43C File Offset: 0x004CD63C
@@ -457,27 +457,27 @@ public class EncounterPlayTrajectoryCurve : GuiBehaviour
 	{
 		// This is the normalized Bezier derivative. It is a zero vector when all four control
 		// points coincide.
-		float num = t * t;
-		float num2 = 1f - t;
-		float num3 = num2 * num2;
-		Vector2 position = this.curvedLinesToRender[curveIndex].Position0;
-		Vector2 a = this.curvedLinesToRender[curveIndex].Position0 + this.curvedLinesToRender[curveIndex].Handle0;
-		Vector2 a2 = this.curvedLinesToRender[curveIndex].Position1 + this.curvedLinesToRender[curveIndex].Handle1;
-		Vector2 position2 = this.curvedLinesToRender[curveIndex].Position1;
-		return (3f * num3 * (a - position) + 6f * num2 * t * (a2 - a) + 3f * num * (position2 - a2)).normalized;
+		float tSquared = t * t;
+		float oneMinusT = 1f - t;
+		float oneMinusTSquared = oneMinusT * oneMinusT;
+		Vector2 segmentStart = this.curvedLinesToRender[curveIndex].Position0;
+		Vector2 startControl = this.curvedLinesToRender[curveIndex].Position0 + this.curvedLinesToRender[curveIndex].Handle0;
+		Vector2 endControl = this.curvedLinesToRender[curveIndex].Position1 + this.curvedLinesToRender[curveIndex].Handle1;
+		Vector2 segmentEnd = this.curvedLinesToRender[curveIndex].Position1;
+		return (3f * oneMinusTSquared * (startControl - segmentStart) + 6f * oneMinusT * t * (endControl - startControl) + 3f * tSquared * (segmentEnd - endControl)).normalized;
 	}
 
 	// Token: 0x0600F6E2 RID: 63202 RVA: 0x004CF524 File Offset: 0x004CD724
 	private Vector2 GetNormalizedDirectionOnCurve(int curveIndex, float t)
 	{
-		float num = t * t;
-		float num2 = 1f - t;
-		float num3 = num2 * num2;
-		Vector2 vector = this.curveDefinition.Points[3 * curveIndex];
-		Vector2 vector2 = this.curveDefinition.Points[3 * curveIndex + 3];
-		Vector2 vector3 = vector + this.curveDefinition.Points[3 * curveIndex + 1];
-		Vector2 vector4 = vector2 + this.curveDefinition.Points[3 * curveIndex + 2];
-		return (3f * num3 * (vector3 - vector) + 6f * num2 * t * (vector4 - vector3) + 3f * num * (vector2 - vector4)).normalized;
+		float tSquared = t * t;
+		float oneMinusT = 1f - t;
+		float oneMinusTSquared = oneMinusT * oneMinusT;
+		Vector2 segmentStart = this.curveDefinition.Points[3 * curveIndex];
+		Vector2 segmentEnd = this.curveDefinition.Points[3 * curveIndex + 3];
+		Vector2 startControl = segmentStart + this.curveDefinition.Points[3 * curveIndex + 1];
+		Vector2 endControl = segmentEnd + this.curveDefinition.Points[3 * curveIndex + 2];
+		return (3f * oneMinusTSquared * (startControl - segmentStart) + 6f * oneMinusT * t * (endControl - startControl) + 3f * tSquared * (segmentEnd - endControl)).normalized;
 	}
 
 	// Token: 0x0600F6E3 RID: 63203 RVA: 0x004CF5FC File Offset: 0x004CD7FC
@@ -508,34 +508,34 @@ public class EncounterPlayTrajectoryCurve : GuiBehaviour
 		// The container is not null here, because Build returns early when Renderer is null, and
 		// Renderer is null whenever the container is.
 		Rect containerRect = this.container.ContainerRect;
-		Vector3 pos = containerRect.position.XY0();
-		Vector3 s = containerRect.size.XY1();
-		Vector3 pos2 = EncounterPlayScreen3D.FlotillaPositions[this.TrajectoryIndex] * Vector3.up;
+		Vector3 rectPosition = containerRect.position.XY0();
+		Vector3 rectSize = containerRect.size.XY1();
+		Vector3 flotillaOffset = EncounterPlayScreen3D.FlotillaPositions[this.TrajectoryIndex] * Vector3.up;
 		flipMatrix = this.ComputeFlipMatrix();
 		// The order is: shift by the flotilla height, flip within the unit square, then scale and
 		// offset to the container rect. With FlipX and a rect at (100,50) of size (400,200),
 		// normalized (0.25,0) becomes (0.75,0) and then (400,50).
-		Matrix4x4 rhs = Matrix4x4.TRS(pos, Quaternion.identity, s);
-		Matrix4x4 rhs2 = Matrix4x4.TRS(pos2, Quaternion.identity, Vector3.one);
-		return rhs * flipMatrix * rhs2;
+		Matrix4x4 rectMatrix = Matrix4x4.TRS(rectPosition, Quaternion.identity, rectSize);
+		Matrix4x4 flotillaMatrix = Matrix4x4.TRS(flotillaOffset, Quaternion.identity, Vector3.one);
+		return rectMatrix * flipMatrix * flotillaMatrix;
 	}
 
 	// Token: 0x0600F6E6 RID: 63206 RVA: 0x004CF774 File Offset: 0x004CD974
 	private Matrix4x4 ComputeFlipMatrix()
 	{
-		Matrix4x4 identity = Matrix4x4.identity;
+		Matrix4x4 flipMatrix = Matrix4x4.identity;
 		if (this.FlipX)
 		{
-			identity[0, 0] = -1f;
+			flipMatrix[0, 0] = -1f;
 			// A flip maps x to 1 − x, so the unit square maps onto itself.
-			identity[0, 3] = 1f;
+			flipMatrix[0, 3] = 1f;
 		}
 		if (this.FlipY)
 		{
-			identity[1, 1] = -1f;
-			identity[1, 3] = 1f;
+			flipMatrix[1, 1] = -1f;
+			flipMatrix[1, 3] = 1f;
 		}
-		return identity;
+		return flipMatrix;
 	}
 
 	// Token: 0x04008A02 RID: 35330
