@@ -69,40 +69,34 @@ public class QuestExecutionTreeCondition_HasFleets : QuestExecutionTreeCondition
 
 	public override bool Initialize(IQuestInitializationContext context)
 	{
-		bool flag = !base.Initialize(context);
+		bool isBaseInvalid = !base.Initialize(context);
 		bool result;
-		if (flag)
+		if (isBaseInvalid)
 		{
 			result = false;
 		}
 		else
 		{
-			bool flag2 = this.HullName != null;
-			if (flag2)
+			if (this.HullName != null)
 			{
 				this.HullName = new QuestInputArgument(this.HullName.VarName, context.RetrieveQuestVariableByName(this.HullName.VarName));
-				bool flag3 = !this.HullName.IsValid;
-				if (flag3)
+				if (!this.HullName.IsValid)
 				{
 					return false;
 				}
 			}
-			bool flag4 = this.ModuleName != null;
-			if (flag4)
+			if (this.ModuleName != null)
 			{
 				this.ModuleName = new QuestInputArgument(this.ModuleName.VarName, context.RetrieveQuestVariableByName(this.ModuleName.VarName));
-				bool flag5 = !this.ModuleName.IsValid;
-				if (flag5)
+				if (!this.ModuleName.IsValid)
 				{
 					return false;
 				}
 			}
-			bool flag6 = this.RoleName != null;
-			if (flag6)
+			if (this.RoleName != null)
 			{
 				this.RoleName = new QuestInputArgument(this.RoleName.VarName, context.RetrieveQuestVariableByName(this.RoleName.VarName));
-				bool flag7 = !this.RoleName.IsValid;
-				if (flag7)
+				if (!this.RoleName.IsValid)
 				{
 					return false;
 				}
@@ -118,13 +112,13 @@ public class QuestExecutionTreeCondition_HasFleets : QuestExecutionTreeCondition
 	public override QuestExecutionState Execute(IQuestExecutionContext context, GameEvent e)
 	{
 		// An empty name means no filter on that property.
-		StaticString staticString = StaticString.Empty;
-		StaticString staticString2 = StaticString.Empty;
-		StaticString staticString3 = StaticString.Empty;
+		StaticString hullNameFilter = StaticString.Empty;
+		StaticString moduleNameFilter = StaticString.Empty;
+		StaticString roleNameFilter = StaticString.Empty;
 		Empire empire = null;
-		bool flag = !this.Empire.TryGetValue<Empire>(out empire);
+		bool hasNoEmpire = !this.Empire.TryGetValue<Empire>(out empire);
 		QuestExecutionState result;
-		if (flag)
+		if (hasNoEmpire)
 		{
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid empire !", new object[]
 			{
@@ -135,12 +129,10 @@ public class QuestExecutionTreeCondition_HasFleets : QuestExecutionTreeCondition
 		}
 		else
 		{
-			bool flag2 = this.HullName != null;
-			if (flag2)
+			if (this.HullName != null)
 			{
-				string text;
-				bool flag3 = !this.HullName.TryGetValue<string>(out text);
-				if (flag3)
+				string hullNameValue;
+				if (!this.HullName.TryGetValue<string>(out hullNameValue))
 				{
 					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid hull name !", new object[]
 					{
@@ -150,15 +142,13 @@ public class QuestExecutionTreeCondition_HasFleets : QuestExecutionTreeCondition
 				}
 				else
 				{
-					staticString = text;
+					hullNameFilter = hullNameValue;
 				}
 			}
-			bool flag4 = this.ModuleName != null;
-			if (flag4)
+			if (this.ModuleName != null)
 			{
-				string text2;
-				bool flag5 = !this.ModuleName.TryGetValue<string>(out text2);
-				if (flag5)
+				string moduleNameValue;
+				if (!this.ModuleName.TryGetValue<string>(out moduleNameValue))
 				{
 					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid module name !", new object[]
 					{
@@ -168,15 +158,13 @@ public class QuestExecutionTreeCondition_HasFleets : QuestExecutionTreeCondition
 				}
 				else
 				{
-					staticString2 = text2;
+					moduleNameFilter = moduleNameValue;
 				}
 			}
-			bool flag6 = this.RoleName != null;
-			if (flag6)
+			if (this.RoleName != null)
 			{
-				string text3;
-				bool flag7 = !this.RoleName.TryGetValue<string>(out text3);
-				if (flag7)
+				string roleNameValue;
+				if (!this.RoleName.TryGetValue<string>(out roleNameValue))
 				{
 					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid role name !", new object[]
 					{
@@ -186,49 +174,47 @@ public class QuestExecutionTreeCondition_HasFleets : QuestExecutionTreeCondition
 				}
 				else
 				{
-					staticString3 = text3;
+					roleNameFilter = roleNameValue;
 				}
 			}
-			int num = 0;
-			DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-			foreach (Fleet fleet in agency.EnumerableFleets)
+			int matchingFleetCount = 0;
+			DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+			foreach (Fleet fleet in departmentOfDefense.EnumerableFleets)
 			{
-				bool flag8 = false;
+				bool hasMatchingShip = false;
 				// Hero ships count too. A ship without a design never matches, whatever filters
 				// are set.
 				foreach (Ship ship in fleet.ShipsIncludingHero)
 				{
-					bool flag9 = ship.ShipDesign == null;
-					if (!flag9)
+					bool hasNoDesign = ship.ShipDesign == null;
+					if (!hasNoDesign)
 					{
-						bool flag10 = !StaticString.IsNullOrEmpty(staticString) && !ship.ShipDesign.Hull.Name.Equals(staticString);
-						if (!flag10)
+						bool isOtherHull = !StaticString.IsNullOrEmpty(hullNameFilter) && !ship.ShipDesign.Hull.Name.Equals(hullNameFilter);
+						if (!isOtherHull)
 						{
-							bool flag11 = !StaticString.IsNullOrEmpty(staticString2) && ship.GetModuleByName(staticString2) == null;
-							if (!flag11)
+							bool lacksModule = !StaticString.IsNullOrEmpty(moduleNameFilter) && ship.GetModuleByName(moduleNameFilter) == null;
+							if (!lacksModule)
 							{
-								bool flag12 = !StaticString.IsNullOrEmpty(staticString3) && !ship.ShipDesign.Role.Name.Equals(staticString3);
-								if (!flag12)
+								bool isOtherRole = !StaticString.IsNullOrEmpty(roleNameFilter) && !ship.ShipDesign.Role.Name.Equals(roleNameFilter);
+								if (!isOtherRole)
 								{
 									// Stopping at the first match counts each fleet once, however
 									// many of its ships qualify.
-									flag8 = true;
+									hasMatchingShip = true;
 									break;
 								}
 							}
 						}
 					}
 				}
-				bool flag13 = flag8;
-				if (flag13)
+				if (hasMatchingShip)
 				{
-					num++;
+					matchingFleetCount++;
 				}
 			}
 			// Example: Minimum 2 and Maximum 4 succeed with 2, 3 or 4 matching fleets. With both
 			// bounds at their defaults any count, including zero, succeeds.
-			bool flag14 = num >= this.InputMinimum && num <= this.InputMaximum;
-			if (flag14)
+			if (matchingFleetCount >= this.InputMinimum && matchingFleetCount <= this.InputMaximum)
 			{
 				result = QuestExecutionState.Success;
 			}
