@@ -147,72 +147,72 @@ public class MilitaryManPowerSidePanel : SidePanel
 		{
 			this.manPowerNetGain.ToString(0, false, true)
 		});
-		DepartmentOfDefense agency = this.InspectedEmpire.GetAgency<DepartmentOfDefense>();
-		float troopWeight = agency.GetTroopWeight(GroundBattleTroopType.Infantry);
-		float troopWeight2 = agency.GetTroopWeight(GroundBattleTroopType.Tank);
-		float troopWeight3 = agency.GetTroopWeight(GroundBattleTroopType.Plane);
+		DepartmentOfDefense departmentOfDefense = this.InspectedEmpire.GetAgency<DepartmentOfDefense>();
+		float infantryWeight = departmentOfDefense.GetTroopWeight(GroundBattleTroopType.Infantry);
+		float tankWeight = departmentOfDefense.GetTroopWeight(GroundBattleTroopType.Tank);
+		float planeWeight = departmentOfDefense.GetTroopWeight(GroundBattleTroopType.Plane);
 		// Weights are normalized into shares. Weights 2, 1, 1 give 0.5, 0.25, 0.25. If every
 		// weight is zero, every share is 0, which avoids dividing by zero.
-		float num = troopWeight + troopWeight2 + troopWeight3;
-		float num2 = (num > 0f) ? (troopWeight / num) : 0f;
-		float num3 = (num > 0f) ? (troopWeight2 / num) : 0f;
-		float num4 = (num > 0f) ? (troopWeight3 / num) : 0f;
-		this.InfantryPowerValueLabel.Text = num2.ToString(0, true, false);
-		this.TanksPowerValueLabel.Text = num3.ToString(0, true, false);
-		this.PlanesPowerValueLabel.Text = num4.ToString(0, true, false);
+		float totalWeight = infantryWeight + tankWeight + planeWeight;
+		float infantryShare = (totalWeight > 0f) ? (infantryWeight / totalWeight) : 0f;
+		float tankShare = (totalWeight > 0f) ? (tankWeight / totalWeight) : 0f;
+		float planeShare = (totalWeight > 0f) ? (planeWeight / totalWeight) : 0f;
+		this.InfantryPowerValueLabel.Text = infantryShare.ToString(0, true, false);
+		this.TanksPowerValueLabel.Text = tankShare.ToString(0, true, false);
+		this.PlanesPowerValueLabel.Text = planeShare.ToString(0, true, false);
 		// Reset before the three arcs so each one starts where the previous one ended: infantry,
 		// then tanks, then planes.
 		this.currentAngle = 0f;
-		this.BindValueAndCurve(num2, this.InfantryArc, this.InfantryCurve, this.InfantryGroup);
-		this.BindValueAndCurve(num3, this.TankArc, this.TankCurve, this.TankGroup);
-		this.BindValueAndCurve(num4, this.PlaneArc, this.PlaneCurve, this.PlaneGroup);
+		this.BindValueAndCurve(infantryShare, this.InfantryArc, this.InfantryCurve, this.InfantryGroup);
+		this.BindValueAndCurve(tankShare, this.TankArc, this.TankCurve, this.TankGroup);
+		this.BindValueAndCurve(planeShare, this.PlaneArc, this.PlaneCurve, this.PlaneGroup);
 		this.ContentGroup.ArrangeChildren(false);
 		// Adds one vertical spacing, scaled to the current UI upscale factor, below the arranged
 		// content.
 		base.AgeTransform.Height = this.ContentGroup.Height + this.ContentGroup.VerticalSpacing * AgeUtils.CurrentUpscaleFactor();
-		DepartmentOfTheInterior agency2 = this.InspectedEmpire.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency2);
-		float num5;
-		float num6;
+		DepartmentOfTheInterior departmentOfTheInterior = this.InspectedEmpire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
+		float influenceCost;
+		float empireGrowthCost;
 		// The returned total and both out values are all fed to the description. A total of zero
 		// or less means there is nothing to enroll.
-		float num7 = agency2.CalculateEnrollCosts(out num5, out num6);
-		string text = Gui.Localize("%MilitarySideManPowerEnrollButtonDescription", new object[]
+		float enrollCost = departmentOfTheInterior.CalculateEnrollCosts(out influenceCost, out empireGrowthCost);
+		string description = Gui.Localize("%MilitarySideManPowerEnrollButtonDescription", new object[]
 		{
-			num5,
-			num6,
-			num7
+			influenceCost,
+			empireGrowthCost,
+			enrollCost
 		});
-		float propertyValue = this.InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
-		float propertyValue2 = this.InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireManpowerStock);
-		DepartmentOfTheTreasury agency3 = this.InspectedEmpire.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency3);
+		float manpowerStock = this.InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
+		float maximumManpowerStock = this.InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireManpowerStock);
+		DepartmentOfTheTreasury departmentOfTheTreasury = this.InspectedEmpire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(departmentOfTheTreasury);
 		// The first out cost is checked as a withdrawal of empire points, so it is negated.
-		float num8 = -num5;
+		float influenceWithdrawal = -influenceCost;
 		// Checks run in priority order: full stock, then nothing to enroll, then unaffordable.
 		// Only the first failure reaches the tooltip.
-		if (propertyValue >= propertyValue2)
+		if (manpowerStock >= maximumManpowerStock)
 		{
 			this.EnrollButton.Enable = false;
-			this.EnrollTooltip.Content = Gui.FormatFailure(text, FailureFlags.ManpowerFull, null, null, null);
+			this.EnrollTooltip.Content = Gui.FormatFailure(description, FailureFlags.ManpowerFull, null, null, null);
 		}
-		else if (num7 <= 0f)
+		else if (enrollCost <= 0f)
 		{
 			this.EnrollButton.Enable = false;
-			this.EnrollTooltip.Content = Gui.FormatFailure(text, FailureFlags.SystemGrowthEmpty, null, null, null);
+			this.EnrollTooltip.Content = Gui.FormatFailure(description, FailureFlags.SystemGrowthEmpty, null, null, null);
 		}
-		else if (!agency3.IsTransferOfResourcePossible(this.InspectedEmpire, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref num8))
+		else if (!departmentOfTheTreasury.IsTransferOfResourcePossible(this.InspectedEmpire, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref influenceWithdrawal))
 		{
 			this.EnrollButton.Enable = false;
-			this.EnrollTooltip.Content = Gui.FormatFailure(text, FailureFlags.CannotAffordEmpirePoints, new object[]
+			this.EnrollTooltip.Content = Gui.FormatFailure(description, FailureFlags.CannotAffordEmpirePoints, new object[]
 			{
-				num5
+				influenceCost
 			}, null, null);
 		}
 		else
 		{
 			this.EnrollButton.Enable = true;
-			this.EnrollTooltip.Content = text;
+			this.EnrollTooltip.Content = description;
 		}
 	}
 
@@ -236,24 +236,24 @@ public class MilitaryManPowerSidePanel : SidePanel
 			// Takes the slice's middle angle. It is measured from 90° so that 0° lands at the top
 			// of the circle and 90° at the right. Screen y grows downward, hence the minus sign on
 			// sin.
-			float num = 0.5f * (arc.MinAngle + arc.MaxAngle);
+			float middleAngle = 0.5f * (arc.MinAngle + arc.MaxAngle);
 			Rect globalPosition = arc.AgeTransform.GetGlobalPosition();
-			float num2 = arc.AgeTransform.Width * 0.5f;
-			float num3 = 0.017453292f * (90f - num);
-			float x = globalPosition.x + num2 + num2 * Mathf.Cos(num3);
-			float y = globalPosition.y + num2 - num2 * Mathf.Sin(num3);
-			Rect globalPosition2 = baseline.GetGlobalPosition();
+			float radius = arc.AgeTransform.Width * 0.5f;
+			float angleRadians = Mathf.Deg2Rad * (90f - middleAngle);
+			float x = globalPosition.x + radius + radius * Mathf.Cos(angleRadians);
+			float y = globalPosition.y + radius - radius * Mathf.Sin(angleRadians);
+			Rect baselinePosition = baseline.GetGlobalPosition();
 			// The point on the arc's rim is converted into the baseline group's coordinates.
-			float num4 = x - globalPosition2.x;
-			float num5 = y - globalPosition2.y;
-			float num6 = 0f;
-			float num7 = baseline.Height * 0.5f;
+			float rimX = x - baselinePosition.x;
+			float rimY = y - baselinePosition.y;
+			float rowLeft = 0f;
+			float rowMiddle = baseline.Height * 0.5f;
 			// The four curve points run from the arc slice to the left edge of the baseline's row,
 			// ending at its vertical middle. The offsets of 20, 10 and 4 px scale with the UI.
-			this.AddPoint(0, curve, num4, num5);
-			this.AddPoint(1, curve, num6 - 20f * AgeUtils.CurrentUpscaleFactor(), num5);
-			this.AddPoint(2, curve, num6 - 10f * AgeUtils.CurrentUpscaleFactor(), num7);
-			this.AddPoint(3, curve, num6 - 4f * AgeUtils.CurrentUpscaleFactor(), num7);
+			this.AddPoint(0, curve, rimX, rimY);
+			this.AddPoint(1, curve, rowLeft - 20f * AgeUtils.CurrentUpscaleFactor(), rimY);
+			this.AddPoint(2, curve, rowLeft - 10f * AgeUtils.CurrentUpscaleFactor(), rowMiddle);
+			this.AddPoint(3, curve, rowLeft - 4f * AgeUtils.CurrentUpscaleFactor(), rowMiddle);
 			this.currentAngle = arc.MaxAngle;
 		}
 	}
