@@ -83,11 +83,11 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
     /// </summary>
     public bool TryGetInfluence(GalaxyPosition position, out ColonizedStarSystem systemWhichInfluences, bool ignoreRoots = false)
     {
-        float num = 0f;
+        float bestStrength = 0f;
         systemWhichInfluences = null;
         GameNode[] gameNodes = base.Game.Galaxy.GameNodes;
-        int i = gameNodes.Length;
-        for (int index = 0; index < i; index++)
+        int nodeCount = gameNodes.Length;
+        for (int index = 0; index < nodeCount; index++)
         {
             GameNode gameNode = gameNodes[index];
             // A fully rooted node (RootingValue exactly 1) at this exact position goes straight to
@@ -102,33 +102,33 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
                     return true;
                 }
             }
-            float num2;
+            float influenceRadius;
             ColonizedStarSystem colonizedStarSystem;
             // NodePosition is built from the array index, so node i is looked up as position i.
-            if (!((IInfluenceService)this).TryGetInfluenceRadius(new NodePosition(index), out colonizedStarSystem, out num2))
+            if (!((IInfluenceService)this).TryGetInfluenceRadius(new NodePosition(index), out colonizedStarSystem, out influenceRadius))
             {
                 continue;
             }
             // Holds because TryGetInfluenceRadius only returns systems with a positive radius.
-            global::Game.Assert(num2 > 0f);
+            global::Game.Assert(influenceRadius > 0f);
             float squareMagnitude = (position - gameNode.GalaxyPosition).SquareMagnitude;
             // Squared distances are compared so out-of-range nodes cost no square root.
-            if (squareMagnitude > num2 * num2)
+            if (squareMagnitude > influenceRadius * influenceRadius)
             {
                 continue;
             }
-            float num3 = (float)Math.Sqrt((double)squareMagnitude) / num2;
+            float distanceRatio = (float)Math.Sqrt((double)squareMagnitude) / influenceRadius;
             // Strength is (1 - (d/r)^p) * r, where d is the distance and r is the node's radius.
             // It is r at the node itself and 0 at the edge. Example: r = 4, d = 2, p = 2 gives
             // ratio 0.5, 0.5^2 = 0.25, and (1 - 0.25) * 4 = 3.
-            float num4 = (1f - (float)Math.Pow((double)num3, (double)this.InfluenceStrenghtPower)) * num2;
+            float strength = (1f - (float)Math.Pow((double)distanceRatio, (double)this.InfluenceStrenghtPower)) * influenceRadius;
             // The first system in range is taken even at strength 0, so a point exactly on an edge
             // still gets an owner. Later systems replace it only if strictly stronger, so ties
             // keep the lower node index.
-            if (systemWhichInfluences == null || num4 > num)
+            if (systemWhichInfluences == null || strength > bestStrength)
             {
                 systemWhichInfluences = colonizedStarSystem;
-                num = num4;
+                bestStrength = strength;
             }
         }
         return systemWhichInfluences != null;
@@ -244,8 +244,8 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
     {
         // The property read builds starSystemsList if needed. It must come before the loop, which
         // reads the field directly.
-        int num = this.StarSystemsList.Count;
-        for (int i = 0; i < num; i++)
+        int systemCount = this.StarSystemsList.Count;
+        for (int i = 0; i < systemCount; i++)
         {
             ColonizedStarSystem colonizedStarSystem = this.starSystemsList[i];
             // Radii are snapshotted first because TryGetInfluenceRadius reads LastInfluenceValue,
@@ -285,14 +285,14 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
             int count = keyValuePair.Value.Count;
             while (l < count)
             {
-                ColonizedStarSystem colonizedStarSystem2 = keyValuePair.Value[l];
-                if (!colonizedStarSystem2.Destroyed && (colonizedStarSystem2.State != StarSystemState.Lost || colonizedStarSystem2.IsInDecay))
+                ColonizedStarSystem countedSystem = keyValuePair.Value[l];
+                if (!countedSystem.Destroyed && (countedSystem.State != StarSystemState.Lost || countedSystem.IsInDecay))
                 {
-                    if (!(colonizedStarSystem2.SystemWhichInfluences == null) && !(colonizedStarSystem2.SystemWhichInfluences.Empire == null))
+                    if (!(countedSystem.SystemWhichInfluences == null) && !(countedSystem.SystemWhichInfluences.Empire == null))
                     {
-                        if (!(colonizedStarSystem2.SystemWhichInfluences.Empire == colonizedStarSystem2.Empire))
+                        if (!(countedSystem.SystemWhichInfluences.Empire == countedSystem.Empire))
                         {
-                            this.influencedSystemsCount[colonizedStarSystem2.SystemWhichInfluences.Empire.Index]++;
+                            this.influencedSystemsCount[countedSystem.SystemWhichInfluences.Empire.Index]++;
                         }
                     }
                 }
@@ -300,8 +300,8 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
             }
         }
         int m = 0;
-        int num2 = this.influencedSystemsCount.Length;
-        while (m < num2)
+        int empireCount = this.influencedSystemsCount.Length;
+        while (m < empireCount)
         {
             Empire empire = base.Game.Empires[m];
             (empire as SimulationObjectWrapper).SetPropertyBaseValue(SimulationProperties.Empire.InfluencedSystemsCount, (float)this.influencedSystemsCount[m]);
@@ -416,22 +416,22 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
         for (int i = 0; i < game.Empires.Length; i++)
         {
             Empire empire = game.Empires[i];
-            DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-            if (agency != null)
+            DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+            if (departmentOfDefense != null)
             {
                 // Departments are held weakly; UpdateInfluence skips any that are no longer alive.
-                list.Add(new Cyrotor.WeakReference<DepartmentOfDefense>(agency));
+                list.Add(new Cyrotor.WeakReference<DepartmentOfDefense>(departmentOfDefense));
             }
-            DepartmentOfTheTreasury agency2 = empire.GetAgency<DepartmentOfTheTreasury>();
-            if (agency2 != null)
+            DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+            if (departmentOfTheTreasury != null)
             {
                 // These handlers are removed again in Releasing.
-                agency2.ResourcePropertyChange += this.DepartmentOfTheTreasury_ResourcePropertyChange;
+                departmentOfTheTreasury.ResourcePropertyChange += this.DepartmentOfTheTreasury_ResourcePropertyChange;
             }
-            DepartmentOfForeignAffairs agency3 = empire.GetAgency<DepartmentOfForeignAffairs>();
-            if (agency3 != null)
+            DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+            if (departmentOfForeignAffairs != null)
             {
-                agency3.DiplomaticRelationStateChange += this.DepartmentOfForeignAffairs_DiplomaticRelationStateChange;
+                departmentOfForeignAffairs.DiplomaticRelationStateChange += this.DepartmentOfForeignAffairs_DiplomaticRelationStateChange;
             }
             MajorEmpire majorEmpire = empire as MajorEmpire;
             if (majorEmpire != null)
@@ -472,13 +472,13 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
                 colonizedStarSystem.Release();
             }
         }
-        foreach (KeyValuePair<NodePosition, List<ColonizedStarSystem>> keyValuePair2 in this.colonizedStarSystems)
+        foreach (KeyValuePair<NodePosition, List<ColonizedStarSystem>> nodeEntry in this.colonizedStarSystems)
         {
-            foreach (ColonizedStarSystem obj in keyValuePair2.Value)
+            foreach (ColonizedStarSystem obj in nodeEntry.Value)
             {
                 obj.Dispose();
             }
-            keyValuePair2.Value.Clear();
+            nodeEntry.Value.Clear();
         }
         this.colonizedStarSystems.Clear();
     }
@@ -501,13 +501,13 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
         {
             yield break;
         }
-        int num;
+        int previousIndex;
         // Count is re-read on each step, so systems added to this node's list during enumeration
         // are also yielded.
-        for (int index = 0; index < list.Count; index = num + 1)
+        for (int index = 0; index < list.Count; index = previousIndex + 1)
         {
             yield return list[index];
-            num = index;
+            previousIndex = index;
         }
         yield break;
     }
@@ -516,11 +516,11 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
     {
         foreach (KeyValuePair<NodePosition, List<ColonizedStarSystem>> keyValuePair in this.colonizedStarSystems)
         {
-            int num;
-            for (int index = 0; index < keyValuePair.Value.Count; index = num + 1)
+            int previousIndex;
+            for (int index = 0; index < keyValuePair.Value.Count; index = previousIndex + 1)
             {
                 yield return keyValuePair.Value[index];
-                num = index;
+                previousIndex = index;
             }
         }
         yield break;
@@ -584,8 +584,7 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
                     }
                 }
             }
-            int num = index;
-            index = num + 1;
+            index = index + 1;
         }
         yield break;
     }
@@ -638,35 +637,35 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
         {
             return;
         }
-        List<GameNode> list = new List<GameNode>();
-        List<GameNode> list2 = new List<GameNode>();
-        List<NodePosition> list3 = new List<NodePosition>();
-        list.Add(start);
-        list3.Add(start.NodePosition);
+        List<GameNode> currentRing = new List<GameNode>();
+        List<GameNode> nextRing = new List<GameNode>();
+        List<NodePosition> visitedPositions = new List<NodePosition>();
+        currentRing.Add(start);
+        visitedPositions.Add(start.NodePosition);
         // Breadth-first search by rings. Pass i holds the nodes at link distance i - 1 from start,
         // so start itself is pass 1. Neighbours are expanded only while i <= maxIterations, which
         // reaches nodes up to distance maxIterations.
         for (int i = 1; i <= maxIterations + 1; i++)
         {
-            for (int j = 0; j < list.Count; j++)
+            for (int j = 0; j < currentRing.Count; j++)
             {
                 if (i < maxIterations + 1)
                 {
-                    foreach (GameNode gameNode in list[j].GetNeighbours(false, 0))
+                    foreach (GameNode gameNode in currentRing[j].GetNeighbours(false, 0))
                     {
-                        if (!list3.Contains(gameNode.NodePosition))
+                        if (!visitedPositions.Contains(gameNode.NodePosition))
                         {
-                            list3.Add(gameNode.NodePosition);
-                            list2.Add(gameNode);
+                            visitedPositions.Add(gameNode.NodePosition);
+                            nextRing.Add(gameNode);
                         }
                     }
                 }
-                List<ColonizedStarSystem> list4;
-                if (this.colonizedStarSystems.TryGetValue(list[j].NodePosition, out list4))
+                List<ColonizedStarSystem> nodeSystems;
+                if (this.colonizedStarSystems.TryGetValue(currentRing[j].NodePosition, out nodeSystems))
                 {
-                    for (int k = 0; k < list4.Count; k++)
+                    for (int k = 0; k < nodeSystems.Count; k++)
                     {
-                        ColonizedStarSystem colonizedStarSystem = list4[k];
+                        ColonizedStarSystem colonizedStarSystem = nodeSystems[k];
                         if (colonizedStarSystem.State == StarSystemState.Colony && colonizedStarSystem.Empire is MajorEmpire)
                         {
                             // A major colony found closer than the minimum empties the caller's
@@ -689,10 +688,10 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
             }
             // The buffers are swapped: the next ring becomes current, and the old frontier is
             // cleared to collect the following ring.
-            List<GameNode> list5 = list;
-            list = list2;
-            list2 = list5;
-            list2.Clear();
+            List<GameNode> previousRing = currentRing;
+            currentRing = nextRing;
+            nextRing = previousRing;
+            nextRing.Clear();
         }
     }
 
@@ -951,27 +950,27 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
                     // are posted as orders through its own empire's server controller.
                     Order order = new OrderChangeStarSystemState(colonizedStarSystem.Empire.Index, colonizedStarSystem.GUID, StarSystemState.Colony);
                     colonizedStarSystem.Empire.PlayerControllers.Server.PostOrder(order);
-                    Order order2 = new OrderClearConstructionQueue(colonizedStarSystem.Empire.Index, colonizedStarSystem);
-                    colonizedStarSystem.Empire.PlayerControllers.Server.PostOrder(order2);
+                    Order clearQueueOrder = new OrderClearConstructionQueue(colonizedStarSystem.Empire.Index, colonizedStarSystem);
+                    colonizedStarSystem.Empire.PlayerControllers.Server.PostOrder(clearQueueOrder);
                     IEventService service = Services.GetService<IEventService>();
                     global::Game.AssertNotNull(service);
                     // Every other empire with a system on the node, outpost or not, is treated as
                     // a loser. The winner and each loser get the same event.
-                    List<Empire> list = new List<Empire>();
-                    foreach (ColonizedStarSystem colonizedStarSystem2 in value)
+                    List<Empire> loserEmpires = new List<Empire>();
+                    foreach (ColonizedStarSystem otherSystem in value)
                     {
-                        if (colonizedStarSystem2.Empire.Index != colonizedStarSystem.Empire.Index)
+                        if (otherSystem.Empire.Index != colonizedStarSystem.Empire.Index)
                         {
-                            list.Add(colonizedStarSystem2.Empire);
+                            loserEmpires.Add(otherSystem.Empire);
                         }
                     }
-                    service.Notify(new EventOutpostCompetitionEnded(colonizedStarSystem.Empire, colonizedStarSystem, colonizedStarSystem.Empire, list));
-                    using (List<Empire>.Enumerator enumerator3 = list.GetEnumerator())
+                    service.Notify(new EventOutpostCompetitionEnded(colonizedStarSystem.Empire, colonizedStarSystem, colonizedStarSystem.Empire, loserEmpires));
+                    using (List<Empire>.Enumerator loserEnumerator = loserEmpires.GetEnumerator())
                     {
-                        while (enumerator3.MoveNext())
+                        while (loserEnumerator.MoveNext())
                         {
-                            Empire ignoredByEmpire = enumerator3.Current;
-                            service.Notify(new EventOutpostCompetitionEnded(ignoredByEmpire, colonizedStarSystem, colonizedStarSystem.Empire, list));
+                            Empire ignoredByEmpire = loserEnumerator.Current;
+                            service.Notify(new EventOutpostCompetitionEnded(ignoredByEmpire, colonizedStarSystem, colonizedStarSystem.Empire, loserEmpires));
                         }
                         // Skips the transfer below for the winner. Every other eligible outpost is
                         // handed to the winner's empire.
@@ -992,15 +991,15 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
             for (int i = 0; i < base.Game.Empires.Length; i++)
             {
                 Empire empire = base.Game.Empires[i];
-                DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-                if (agency != null)
+                DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+                if (departmentOfTheTreasury != null)
                 {
-                    agency.ResourcePropertyChange -= this.DepartmentOfTheTreasury_ResourcePropertyChange;
+                    departmentOfTheTreasury.ResourcePropertyChange -= this.DepartmentOfTheTreasury_ResourcePropertyChange;
                 }
-                DepartmentOfForeignAffairs agency2 = empire.GetAgency<DepartmentOfForeignAffairs>();
-                if (agency2 != null)
+                DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+                if (departmentOfForeignAffairs != null)
                 {
-                    agency2.DiplomaticRelationStateChange -= this.DepartmentOfForeignAffairs_DiplomaticRelationStateChange;
+                    departmentOfForeignAffairs.DiplomaticRelationStateChange -= this.DepartmentOfForeignAffairs_DiplomaticRelationStateChange;
                 }
             }
         }
@@ -1020,12 +1019,12 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
             {
                 for (int i = 0; i < gameNode.FleetPortalEmpireIndexes.Count; i++)
                 {
-                    int num = gameNode.FleetPortalEmpireIndexes[i];
+                    int portalEmpireIndex = gameNode.FleetPortalEmpireIndexes[i];
                     // A fleet portal is usable if it belongs to this empire or is shared by
                     // diplomacy. SharePortals also requires CanUsePortals;
                     // SharePortalsEvenWithoutTrait does not. Fleet portals are ignored while the
                     // node is in an encounter.
-                    if (num == empire.Index || ((DepartmentOfForeignAffairs.HasDiplomaticAbility(empire, num, DiplomaticAbilityDefinition.Names.SharePortals) && empire.CanUsePortals) || DepartmentOfForeignAffairs.HasDiplomaticAbility(empire, num, DiplomaticAbilityDefinition.Names.SharePortalsEvenWithoutTrait)))
+                    if (portalEmpireIndex == empire.Index || ((DepartmentOfForeignAffairs.HasDiplomaticAbility(empire, portalEmpireIndex, DiplomaticAbilityDefinition.Names.SharePortals) && empire.CanUsePortals) || DepartmentOfForeignAffairs.HasDiplomaticAbility(empire, portalEmpireIndex, DiplomaticAbilityDefinition.Names.SharePortalsEvenWithoutTrait)))
                     {
                         return true;
                     }
