@@ -70,12 +70,12 @@ public class WarGroup : ISerializable, IEnumerable<WarEmpire>, IEnumerable, IDis
     {
         get
         {
-            ulong num = 0uL;
+            ulong barCode = 0uL;
             for (int i = 0; i < this.warEmpires.Count; i++)
             {
-                num |= 1uL << (int)this.warEmpires[i].Empire.Index;
+                barCode |= 1uL << (int)this.warEmpires[i].Empire.Index;
             }
-            return num;
+            return barCode;
         }
     }
 
@@ -83,12 +83,12 @@ public class WarGroup : ISerializable, IEnumerable<WarEmpire>, IEnumerable, IDis
     {
         get
         {
-            float num = 0f;
+            float totalWarPoints = 0f;
             for (int i = 0; i < this.warEmpires.Count; i++)
             {
-                num += this.warEmpires[i].WarPoints;
+                totalWarPoints += this.warEmpires[i].WarPoints;
             }
-            return num;
+            return totalWarPoints;
         }
     }
 
@@ -192,12 +192,12 @@ public class WarGroup : ISerializable, IEnumerable<WarEmpire>, IEnumerable, IDis
 
     public float GetTotalWarExhaustCompensation()
     {
-        float num = 0f;
+        float totalCompensation = 0f;
         foreach (KeyValuePair<GameEntityGUID, float> current in this.compensationsPerEntity)
         {
-            num += current.Value;
+            totalCompensation += current.Value;
         }
-        return num;
+        return totalCompensation;
     }
 
     /// <summary>
@@ -217,9 +217,9 @@ public class WarGroup : ISerializable, IEnumerable<WarEmpire>, IEnumerable, IDis
     {
         // Exhaust stays within [-100, 100]. The return value is the change actually applied, e.g.
         // 95 + 10 clamps to 100 and returns 5.
-        float num = Mathf.Clamp(this.WarExhaust + amount, -100f, 100f);
-        float result = num - this.WarExhaust;
-        this.WarExhaust = num;
+        float clampedExhaust = Mathf.Clamp(this.WarExhaust + amount, -100f, 100f);
+        float result = clampedExhaust - this.WarExhaust;
+        this.WarExhaust = clampedExhaust;
         return result;
     }
 
@@ -501,8 +501,8 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
         // The loser's exhaust is passed as a positive magnitude, e.g. -37.5 becomes 37.5. The
         // compensation term is the loser's total minus the winner's, so it is negative when the
         // winner recorded more.
-        float num = Mathf.Abs(losingWarGroup.WarExhaust);
-        float num2 = losingWarGroup.GetTotalWarExhaustCompensation() - winningWarGroup.GetTotalWarExhaustCompensation();
+        float warExhaustToPayBack = Mathf.Abs(losingWarGroup.WarExhaust);
+        float warExhaustCompensation = losingWarGroup.GetTotalWarExhaustCompensation() - winningWarGroup.GetTotalWarExhaustCompensation();
         // The context is created before the formula is parsed, so a failed parse is not attempted
         // again on later calls. ClearInterpreters does not reset this either, because it keeps the
         // context object.
@@ -529,8 +529,8 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
             // throws here.
             Empire empire = winningWarGroup.FirstWarEmpire.Empire;
             WarInstance.dustTributeAmountInterpreterContext.Register("GameSpeed", empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier));
-            WarInstance.dustTributeAmountInterpreterContext.Register("WarExhaustToPayBack", num);
-            WarInstance.dustTributeAmountInterpreterContext.Register("WarExhaustCompensation", num2);
+            WarInstance.dustTributeAmountInterpreterContext.Register("WarExhaustToPayBack", warExhaustToPayBack);
+            WarInstance.dustTributeAmountInterpreterContext.Register("WarExhaustCompensation", warExhaustCompensation);
             WarInstance.dustTributeAmountInterpreterContext.Register("NumberOfEmpiresInWinningWarGroup", winningWarGroup.EmpireCount);
             WarInstance.dustTributeAmountInterpreterContext.Register("DustInflation", empire.GetPropertyValue(SimulationProperties.Empire.DustInflation));
             WarInstance.dustTributeAmountInterpreterContext.Register("CurrentTurn", empire.GetPropertyValue(SimulationProperties.Empire.CurrentTurn));
@@ -538,11 +538,11 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
             {
                 return (float)Interpreter.Execute(WarInstance.dustTributeAmountFormulaTokens, WarInstance.dustTributeAmountInterpreterContext);
             }
-            catch (Exception ex2)
+            catch (Exception executionException)
             {
                 Diagnostics.LogError("An exception has been raised while executing the ForcedTruce/DustTributeAmount formula : {0}", new object[]
                 {
-                    ex2.ToString()
+                    executionException.ToString()
                 });
             }
         }
@@ -557,10 +557,10 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
     public static int ComputeForcedTruceDustTributeDuration(WarGroup winningWarGroup, WarGroup losingWarGroup, float dustAmountFlat)
     {
         // Sums NetEmpireMoney across every empire of the losing group. An empty group gives 0.
-        float num = 0f;
+        float losingWarGroupDustIncome = 0f;
         foreach (WarEmpire current in losingWarGroup)
         {
-            num += current.Empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireMoney);
+            losingWarGroupDustIncome += current.Empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireMoney);
         }
         if (WarInstance.dustTributeDurationInterpreterContext == null)
         {
@@ -583,7 +583,7 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
             Empire empire = winningWarGroup.FirstWarEmpire.Empire;
             WarInstance.dustTributeDurationInterpreterContext.Register("GameSpeed", empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier));
             WarInstance.dustTributeDurationInterpreterContext.Register("DustAmountFlat", dustAmountFlat);
-            WarInstance.dustTributeDurationInterpreterContext.Register("LosingWarGroupDustIncome", num);
+            WarInstance.dustTributeDurationInterpreterContext.Register("LosingWarGroupDustIncome", losingWarGroupDustIncome);
             WarInstance.dustTributeDurationInterpreterContext.Register("DustInflation", empire.GetPropertyValue(SimulationProperties.Empire.DustInflation));
             WarInstance.dustTributeDurationInterpreterContext.Register("CurrentTurn", empire.GetPropertyValue(SimulationProperties.Empire.CurrentTurn));
             try
@@ -592,11 +592,11 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
                 // gives 4.
                 return Mathf.RoundToInt((float)Interpreter.Execute(WarInstance.dustTributeDurationFormulaTokens, WarInstance.dustTributeDurationInterpreterContext));
             }
-            catch (Exception ex2)
+            catch (Exception executionException)
             {
                 Diagnostics.LogError("An exception has been raised while executing the ForcedTruce/DustTributeDuration  formula : {0}", new object[]
                 {
-                    ex2.ToString()
+                    executionException.ToString()
                 });
             }
         }
@@ -639,10 +639,10 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
         {
             WarInstance.warExhaustTrendFormulaTokens = Interpreter.TokenizeToReversePolishNotation(value);
         }
-        catch (Exception arg)
+        catch (Exception parseException)
         {
             Game.LogError("An exception has been raised while executing the WarExhaustTrend formula.", new object[0]);
-            Game.LogException(arg);
+            Game.LogException(parseException);
         }
         // The context is static and shared by every war, so variables are registered and the
         // formula executed under one lock. Values registered by an earlier call stay until
@@ -665,13 +665,12 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
             }
             try
             {
-                float result = (float)Interpreter.Execute(WarInstance.warExhaustTrendFormulaTokens, WarInstance.warExhaustTrendInterpreterContext);
-                return result;
+                return (float)Interpreter.Execute(WarInstance.warExhaustTrendFormulaTokens, WarInstance.warExhaustTrendInterpreterContext);
             }
-            catch (Exception arg2)
+            catch (Exception executionException)
             {
                 Game.LogError("An exception has been raised while executing the WarExhaustTrend formula.", new object[0]);
-                Game.LogException(arg2);
+                Game.LogException(executionException);
             }
         }
         return 0f;
@@ -699,41 +698,41 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
     public void GetWarPointsTrendReasons(WarGroup.Role role, Dictionary<StaticString, float> trendBySourceName)
     {
         float warPointsTrend = this.GetWarPointsTrend(role);
-        float num = this.AttackerGroup.WarPoints + this.DefenderGroup.WarPoints;
+        float totalWarPoints = this.AttackerGroup.WarPoints + this.DefenderGroup.WarPoints;
         // Scale is +1 for the attacker and -1 otherwise, multiplied by |trend / total war points|.
         // For example, trend 4 with 30 attacker and 10 defender points gives 0.1 for the attacker.
         // A source worth 30 then adds 3, and a defender source worth 10 subtracts 1. With zero
         // total points the scale stays at ±1.
-        float num2 = (role != WarGroup.Role.Attacker) ? -1f : 1f;
-        if (num != 0f)
+        float scale = (role != WarGroup.Role.Attacker) ? -1f : 1f;
+        if (totalWarPoints != 0f)
         {
-            num2 *= Math.Abs(warPointsTrend / num);
+            scale *= Math.Abs(warPointsTrend / totalWarPoints);
         }
-        foreach (WarEmpire current in this.AttackerGroup)
+        foreach (WarEmpire attackerEmpire in this.AttackerGroup)
         {
-            foreach (KeyValuePair<StaticString, float> current2 in current.WarPointsSources)
+            foreach (KeyValuePair<StaticString, float> attackerSource in attackerEmpire.WarPointsSources)
             {
                 // Entries are added onto what the caller's dictionary already holds, so the caller
                 // must clear it first to get one call's figures.
-                if (!trendBySourceName.ContainsKey(current2.Key))
+                if (!trendBySourceName.ContainsKey(attackerSource.Key))
                 {
-                    trendBySourceName[current2.Key] = 0f;
+                    trendBySourceName[attackerSource.Key] = 0f;
                 }
-                trendBySourceName[current2.Key] = trendBySourceName[current2.Key] + current2.Value * num2;
+                trendBySourceName[attackerSource.Key] = trendBySourceName[attackerSource.Key] + attackerSource.Value * scale;
             }
         }
-        using (IEnumerator<WarEmpire> enumerator3 = this.DefenderGroup.GetEnumerator())
+        using (IEnumerator<WarEmpire> defenderEnumerator = this.DefenderGroup.GetEnumerator())
         {
-            while (enumerator3.MoveNext())
+            while (defenderEnumerator.MoveNext())
             {
-                WarEmpire current3 = enumerator3.Current;
-                foreach (KeyValuePair<StaticString, float> current4 in current3.WarPointsSources)
+                WarEmpire defenderEmpire = defenderEnumerator.Current;
+                foreach (KeyValuePair<StaticString, float> defenderSource in defenderEmpire.WarPointsSources)
                 {
-                    if (!trendBySourceName.ContainsKey(current4.Key))
+                    if (!trendBySourceName.ContainsKey(defenderSource.Key))
                     {
-                        trendBySourceName[current4.Key] = 0f;
+                        trendBySourceName[defenderSource.Key] = 0f;
                     }
-                    trendBySourceName[current4.Key] = trendBySourceName[current4.Key] - current4.Value * num2;
+                    trendBySourceName[defenderSource.Key] = trendBySourceName[defenderSource.Key] - defenderSource.Value * scale;
                 }
             }
         }
