@@ -137,40 +137,40 @@ public class GuiGraphAxis : GuiBehaviour
 	private bool SetupMarks()
 	{
 		Gui.Assert(this.dataMinValue < this.dataMaxValue);
-		float num = this.ComputeIncrement();
+		float increment = this.ComputeIncrement();
 		// Marks are integer multiples of the increment. Example: data 3..47 with increment 5 gives
 		// indices 0..10.
-		int num2 = Mathf.FloorToInt(this.dataMinValue / num);
-		int num3 = Mathf.CeilToInt(this.dataMaxValue / num);
+		int firstStep = Mathf.FloorToInt(this.dataMinValue / increment);
+		int lastStep = Mathf.CeilToInt(this.dataMaxValue / increment);
 		// When the range follows the data, the outermost multiple on each side is dropped if it lies
 		// outside the data. In the example the marks become 5..45, so none fall outside 3..47.
-		if (!this.MinValueIsMinStep && (float)num2 * num < this.dataMinValue)
+		if (!this.MinValueIsMinStep && (float)firstStep * increment < this.dataMinValue)
 		{
-			num2++;
+			firstStep++;
 		}
-		if (!this.MaxValueIsMaxStep && (float)num3 * num > this.dataMaxValue)
+		if (!this.MaxValueIsMaxStep && (float)lastStep * increment > this.dataMaxValue)
 		{
-			num3--;
+			lastStep--;
 		}
 		this.values.Clear();
-		for (int i = num2; i <= num3; i++)
+		for (int i = firstStep; i <= lastStep; i++)
 		{
-			float num4 = (float)i * num;
+			float markValue = (float)i * increment;
 			// Inserts the data minimum once, just before the first mark above it.
 			if (this.ForceMinValueStep)
 			{
 				if (this.values.Count == 0 || this.values[this.values.Count - 1] < this.dataMinValue)
 				{
-					if (this.dataMinValue < num4)
+					if (this.dataMinValue < markValue)
 					{
 						this.values.Add(this.dataMinValue);
 					}
 				}
 			}
-			this.values.Add(num4);
+			this.values.Add(markValue);
 			// Inserts the data maximum right after the last mark below it, when the next multiple
 			// would exceed it.
-			if (this.ForceMaxValueStep && this.values[this.values.Count - 1] < this.dataMaxValue && this.dataMaxValue < (float)(i + 1) * num)
+			if (this.ForceMaxValueStep && this.values[this.values.Count - 1] < this.dataMaxValue && this.dataMaxValue < (float)(i + 1) * increment)
 			{
 				this.values.Add(this.dataMaxValue);
 			}
@@ -200,28 +200,28 @@ public class GuiGraphAxis : GuiBehaviour
 		// at least 10 and sits in the lower part of its decade. Example: range 44 gives log 1.64;
 		// the fraction 0.64 is below 0.7, so 10 becomes 5. A range of 900 gives a fraction of
 		// about 0.95 and stays at 100.
-		float num = Mathf.Log10(this.dataMaxValue - this.dataMinValue);
-		float num2 = Mathf.Floor(num);
-		float num3 = Mathf.Pow(10f, num2);
+		float logRange = Mathf.Log10(this.dataMaxValue - this.dataMinValue);
+		float exponent = Mathf.Floor(logRange);
+		float increment = Mathf.Pow(10f, exponent);
 		// A tiny range can make the power underflow to zero, so the range itself is used instead.
-		if (num3 == 0f)
+		if (increment == 0f)
 		{
-			num3 = this.dataMaxValue - this.dataMinValue;
+			increment = this.dataMaxValue - this.dataMinValue;
 		}
-		if (num - num2 < 0.7f && num2 > 0f)
+		if (logRange - exponent < 0.7f && exponent > 0f)
 		{
-			num3 *= 0.5f;
+			increment *= 0.5f;
 		}
-		return num3;
+		return increment;
 	}
 
 	private void RefreshMark(AgeTransform child, float value, int index)
 	{
 		IGraphAxisMark component = child.GetComponent<IGraphAxisMark>();
 		Gui.AssertNotNull(component);
-		float num = this.MaxValue - this.MinValue;
+		float range = this.MaxValue - this.MinValue;
 		// Position as a percentage of the axis. Example: value 25 on 5..45 gives 50.
-		float num2 = 100f * (value - this.MinValue) / num;
+		float percent = 100f * (value - this.MinValue) / range;
 		float start = float.MinValue;
 		float end = float.MaxValue;
 		child.Visible = true;
@@ -232,13 +232,13 @@ public class GuiGraphAxis : GuiBehaviour
 			if (!this.Reverse)
 			{
 				child.AttachLeft = true;
-				child.PercentLeft = num2;
+				child.PercentLeft = percent;
 			}
 			else
 			{
 				child.AttachRight = true;
 				// Reversed marks anchor to the opposite edge, using the complementary percentage.
-				child.PercentRight = 100f - num2;
+				child.PercentRight = 100f - percent;
 			}
 			if (this.LimitMarksPositions)
 			{
@@ -253,12 +253,12 @@ public class GuiGraphAxis : GuiBehaviour
 			if (!this.Reverse)
 			{
 				child.AttachBottom = true;
-				child.PercentBottom = 100f - num2;
+				child.PercentBottom = 100f - percent;
 			}
 			else
 			{
 				child.AttachTop = true;
-				child.PercentTop = num2;
+				child.PercentTop = percent;
 			}
 			if (this.LimitMarksPositions)
 			{
