@@ -32,8 +32,8 @@ public class DiplomaticTermDeclareWar : DiplomaticTerm, IDiplomaticTermManagemen
         DiplomaticTermDeclareWarDefinition definition = base.Definition as DiplomaticTermDeclareWarDefinition;
         Game.AssertNotNull(definition);
         IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-        List<Empire> list = new List<Empire>();
-        List<Empire> list2 = new List<Empire>();
+        List<Empire> attackers = new List<Empire>();
+        List<Empire> defenders = new List<Empire>();
         // The attacker side is every member of the proposer's alliance, proposer included; without
         // an alliance it is the provider alone.
         Alliance alliance = service.FindAllianceOf(EmpireWhichProposes);
@@ -41,46 +41,46 @@ public class DiplomaticTermDeclareWar : DiplomaticTerm, IDiplomaticTermManagemen
         {
             foreach (AllianceEmpire allianceEmpire in alliance)
             {
-                list.Add(allianceEmpire.Empire);
+                attackers.Add(allianceEmpire.Empire);
             }
         }
         else
         {
-            list.Add(EmpireWhichProvides);
+            attackers.Add(EmpireWhichProvides);
         }
         // The defender side is every member of the receiver's alliance, or the receiver alone.
-        Alliance alliance2 = service.FindAllianceOf(EmpireWhichReceives);
-        if (alliance2 != null)
+        Alliance defenderAlliance = service.FindAllianceOf(EmpireWhichReceives);
+        if (defenderAlliance != null)
         {
-            foreach (AllianceEmpire allianceEmpire2 in alliance2)
+            foreach (AllianceEmpire defenderAllianceEmpire in defenderAlliance)
             {
-                list2.Add(allianceEmpire2.Empire);
+                defenders.Add(defenderAllianceEmpire.Empire);
             }
         }
         else
         {
-            list2.Add(EmpireWhichReceives);
+            defenders.Add(EmpireWhichReceives);
         }
         // Each other member of a multi-empire attacker alliance gets a renouncement ending the
         // registry's number of turns from now. Example: turn 20 with value 5 gives turn 25. A
         // value of 0 or less, or a missing key, adds none.
         if (alliance != null && alliance.EmpireCount > 1)
         {
-            int num = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<int>(DiplomaticTermDeclareWar.AllianceRenouncementRegistryKey, 0);
-            if (num > 0)
+            int renouncementDuration = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<int>(DiplomaticTermDeclareWar.AllianceRenouncementRegistryKey, 0);
+            if (renouncementDuration > 0)
             {
-                IEndTurnService service2 = Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>();
-                Game.AssertNotNull(service2);
-                int num2 = service2.Turn + num;
-                foreach (AllianceEmpire allianceEmpire3 in alliance)
+                IEndTurnService endTurnService = Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>();
+                Game.AssertNotNull(endTurnService);
+                int renouncementEndTurn = endTurnService.Turn + renouncementDuration;
+                foreach (AllianceEmpire memberAllianceEmpire in alliance)
                 {
-                    Empire empire = allianceEmpire3.Empire;
+                    Empire empire = memberAllianceEmpire.Empire;
                     if (empire != EmpireWhichProposes)
                     {
-                        DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-                        Game.AssertNotNull(agency);
-                        AllianceRenouncement allianceRenouncement = new AllianceRenouncement(num2, EmpireWhichProposes, alliance.GUID, list2);
-                        agency.AddAllianceRenouncement(allianceRenouncement);
+                        DepartmentOfForeignAffairs memberForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+                        Game.AssertNotNull(memberForeignAffairs);
+                        AllianceRenouncement allianceRenouncement = new AllianceRenouncement(renouncementEndTurn, EmpireWhichProposes, alliance.GUID, defenders);
+                        memberForeignAffairs.AddAllianceRenouncement(allianceRenouncement);
                     }
                 }
             }
@@ -88,11 +88,11 @@ public class DiplomaticTermDeclareWar : DiplomaticTerm, IDiplomaticTermManagemen
         // The cache is static and shared by all instances, so it is cleared before each
         // declaration to notify each empire at most once.
         NotifiedEmpireCache.Clear();
-        for (int i = 0; i < list.Count; i++)
+        for (int i = 0; i < attackers.Count; i++)
         {
-            for (int j = 0; j < list2.Count; j++)
+            for (int j = 0; j < defenders.Count; j++)
             {
-                this.SetDiplomaticRelation(list[i], list2[j], definition.DiplomaticRelationStateReference);
+                this.SetDiplomaticRelation(attackers[i], defenders[j], definition.DiplomaticRelationStateReference);
             }
         }
         // The war instance is created only through the server order, posted only when the proposer
@@ -100,13 +100,13 @@ public class DiplomaticTermDeclareWar : DiplomaticTerm, IDiplomaticTermManagemen
         if (EmpireWhichProposes.PlayerControllers.Server != null)
         {
             OrderCreateWarInstance orderCreateWarInstance = new OrderCreateWarInstance();
-            for (int k = 0; k < list.Count; k++)
+            for (int k = 0; k < attackers.Count; k++)
             {
-                orderCreateWarInstance.AttackerEmpireDescriptors.Add(new WarEmpireDescriptor(list[k].Index));
+                orderCreateWarInstance.AttackerEmpireDescriptors.Add(new WarEmpireDescriptor(attackers[k].Index));
             }
-            for (int l = 0; l < list2.Count; l++)
+            for (int l = 0; l < defenders.Count; l++)
             {
-                orderCreateWarInstance.DefenderEmpireDescriptors.Add(new WarEmpireDescriptor(list2[l].Index));
+                orderCreateWarInstance.DefenderEmpireDescriptors.Add(new WarEmpireDescriptor(defenders[l].Index));
             }
             EmpireWhichProposes.PlayerControllers.Server.PostOrder(orderCreateWarInstance);
         }
@@ -114,42 +114,42 @@ public class DiplomaticTermDeclareWar : DiplomaticTerm, IDiplomaticTermManagemen
         // attacker is refreshed after its pairs, and defenders once all pairs are done.
         if (definition.PropertiesToReset != null)
         {
-            for (int m = 0; m < list.Count; m++)
+            for (int m = 0; m < attackers.Count; m++)
             {
-                Empire empire2 = list[m];
-                DepartmentOfForeignAffairs agency2 = empire2.GetAgency<DepartmentOfForeignAffairs>();
-                Game.AssertNotNull(agency2);
-                for (int n = 0; n < list2.Count; n++)
+                Empire attacker = attackers[m];
+                DepartmentOfForeignAffairs attackerForeignAffairs = attacker.GetAgency<DepartmentOfForeignAffairs>();
+                Game.AssertNotNull(attackerForeignAffairs);
+                for (int n = 0; n < defenders.Count; n++)
                 {
-                    Empire empire3 = list2[n];
-                    DepartmentOfForeignAffairs agency3 = empire3.GetAgency<DepartmentOfForeignAffairs>();
-                    Game.AssertNotNull(agency3);
+                    Empire defender = defenders[n];
+                    DepartmentOfForeignAffairs defenderForeignAffairs = defender.GetAgency<DepartmentOfForeignAffairs>();
+                    Game.AssertNotNull(defenderForeignAffairs);
                     // Each empire holds its own simulation object for the other, looked up by the
                     // other's Index.
-                    SimulationObjectWrapper diplomaticEmpireSimulationObject = agency2.GetDiplomaticEmpireSimulationObject(empire3.Index);
-                    SimulationObjectWrapper diplomaticEmpireSimulationObject2 = agency3.GetDiplomaticEmpireSimulationObject(empire2.Index);
-                    for (int num3 = 0; num3 < definition.PropertiesToReset.Length; num3++)
+                    SimulationObjectWrapper attackerDiplomaticObject = attackerForeignAffairs.GetDiplomaticEmpireSimulationObject(defender.Index);
+                    SimulationObjectWrapper defenderDiplomaticObject = defenderForeignAffairs.GetDiplomaticEmpireSimulationObject(attacker.Index);
+                    for (int propertyIndex = 0; propertyIndex < definition.PropertiesToReset.Length; propertyIndex++)
                     {
-                        StaticString key = definition.PropertiesToReset[num3];
-                        diplomaticEmpireSimulationObject.SetPropertyBaseValue(key, 0f);
-                        diplomaticEmpireSimulationObject2.SetPropertyBaseValue(key, 0f);
+                        StaticString key = definition.PropertiesToReset[propertyIndex];
+                        attackerDiplomaticObject.SetPropertyBaseValue(key, 0f);
+                        defenderDiplomaticObject.SetPropertyBaseValue(key, 0f);
                     }
                 }
-                empire2.Refresh(false);
+                attacker.Refresh(false);
             }
-            for (int num4 = 0; num4 < list2.Count; num4++)
+            for (int defenderIndex = 0; defenderIndex < defenders.Count; defenderIndex++)
             {
-                Empire empire4 = list2[num4];
-                empire4.Refresh(false);
+                Empire refreshedDefender = defenders[defenderIndex];
+                refreshedDefender.Refresh(false);
             }
         }
     }
 
     private void SetDiplomaticRelation(Empire empire, Empire otherEmpire, StaticString diplomaticRelationName)
     {
-        DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-        DepartmentOfForeignAffairs agency2 = otherEmpire.GetAgency<DepartmentOfForeignAffairs>();
-        Game.Assert(agency != null && agency2 != null);
+        DepartmentOfForeignAffairs foreignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+        DepartmentOfForeignAffairs otherForeignAffairs = otherEmpire.GetAgency<DepartmentOfForeignAffairs>();
+        Game.Assert(foreignAffairs != null && otherForeignAffairs != null);
         // Each side's relation change is flagged for notification only the first time that empire
         // appears. The proposer is never flagged on the attacker side, and the receiver never on
         // the defender side.
@@ -163,11 +163,11 @@ public class DiplomaticTermDeclareWar : DiplomaticTerm, IDiplomaticTermManagemen
         {
             NotifiedEmpireCache.Add(otherEmpire);
         }
-        agency.SetDiplomaticRelationState(otherEmpire, diplomaticRelationName, notifyOtherEmpire, EmpireWhichProposes);
-        agency2.SetDiplomaticRelationState(empire, diplomaticRelationName, notifyOpponent, EmpireWhichProposes);
+        foreignAffairs.SetDiplomaticRelationState(otherEmpire, diplomaticRelationName, notifyOtherEmpire, EmpireWhichProposes);
+        otherForeignAffairs.SetDiplomaticRelationState(empire, diplomaticRelationName, notifyOpponent, EmpireWhichProposes);
         // Diplomatic pressure is reset in both directions for every pair.
-        agency.ResetDiplomaticPressureValueTowardEmpire(otherEmpire);
-        agency2.ResetDiplomaticPressureValueTowardEmpire(empire);
+        foreignAffairs.ResetDiplomaticPressureValueTowardEmpire(otherEmpire);
+        otherForeignAffairs.ResetDiplomaticPressureValueTowardEmpire(empire);
     }
 
     private static readonly List<Empire> NotifiedEmpireCache = new List<Empire>();
