@@ -102,43 +102,43 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 		Diagnostics.Assert(NotificationGroundBattleSetup != null);
 		base.Refresh();
 		// Initial and total manpower are rounded and limits rounded up, as in the report.
-		float num = Mathf.Round(GroundBattle.SpawnReport.OpponentInitManPowers[base.LeftEmpireManpowerIndex]);
-		float num2 = Mathf.Round(GroundBattle.SpawnReport.OpponentTotalManPowers[base.LeftEmpireManpowerIndex]);
-		float num3 = Mathf.Ceil(GroundBattle.SpawnReport.OpponentManPowerLimits[base.LeftEmpireManpowerIndex]);
-		float num4 = Mathf.Round(GroundBattle.SpawnReport.OpponentInitManPowers[base.RightEmpireManpowerIndex]);
-		float num5 = Mathf.Round(GroundBattle.SpawnReport.OpponentTotalManPowers[base.RightEmpireManpowerIndex]);
-		float num6 = Mathf.Ceil(GroundBattle.SpawnReport.OpponentManPowerLimits[base.RightEmpireManpowerIndex]);
-		base.LeftManpowerValueLabel.Text = $"{num}/{num3} [manPower]";
-		base.RightManpowerValueLabel.Text = $"{num4}/{num6} [manPower]";
-		if (num2 > num3)
+		float leftInitManpower = Mathf.Round(GroundBattle.SpawnReport.OpponentInitManPowers[base.LeftEmpireManpowerIndex]);
+		float leftTotalManpower = Mathf.Round(GroundBattle.SpawnReport.OpponentTotalManPowers[base.LeftEmpireManpowerIndex]);
+		float leftManpowerLimit = Mathf.Ceil(GroundBattle.SpawnReport.OpponentManPowerLimits[base.LeftEmpireManpowerIndex]);
+		float rightInitManpower = Mathf.Round(GroundBattle.SpawnReport.OpponentInitManPowers[base.RightEmpireManpowerIndex]);
+		float rightTotalManpower = Mathf.Round(GroundBattle.SpawnReport.OpponentTotalManPowers[base.RightEmpireManpowerIndex]);
+		float rightManpowerLimit = Mathf.Ceil(GroundBattle.SpawnReport.OpponentManPowerLimits[base.RightEmpireManpowerIndex]);
+		base.LeftManpowerValueLabel.Text = $"{leftInitManpower}/{leftManpowerLimit} [manPower]";
+		base.RightManpowerValueLabel.Text = $"{rightInitManpower}/{rightManpowerLimit} [manPower]";
+		if (leftTotalManpower > leftManpowerLimit)
 		{
 			base.LeftFooter.Visible = true;
-			base.LeftReinforcementValueLabel.Text = $"{num2 - num} [manPower]";
+			base.LeftReinforcementValueLabel.Text = $"{leftTotalManpower - leftInitManpower} [manPower]";
 		}
 		else
 		{
 			base.LeftFooter.Visible = false;
 		}
-		if (num5 > num6)
+		if (rightTotalManpower > rightManpowerLimit)
 		{
 			base.RightFooter.Visible = true;
-			base.RightReinforcementValueLabel.Text = $"{num5 - num4} [manPower]";
+			base.RightReinforcementValueLabel.Text = $"{rightTotalManpower - rightInitManpower} [manPower]";
 		}
 		else
 		{
 			base.RightFooter.Visible = false;
 		}
-		BattlePowerGauge.Refresh(num, LeftEmpire.DefaultColor, num4, DisplayedRightEmpire.DefaultColor, 0.5f);
+		BattlePowerGauge.Refresh(leftInitManpower, LeftEmpire.DefaultColor, rightInitManpower, DisplayedRightEmpire.DefaultColor, 0.5f);
 		// The toggle mirrors the notification's stored choice on each refresh.
 		WatchBattleToggle.State = NotificationGroundBattleSetup.WatchBattle;
-		string text = string.Empty;
+		string systemName = string.Empty;
 		ColonizedStarSystem defenderColonizedStarSystem = GroundBattle.DefenderColonizedStarSystem;
 		// The title uses an empty name when the defender holds no colonized system.
 		if (defenderColonizedStarSystem != null)
 		{
-			text = defenderColonizedStarSystem.Node.LocalizedName;
+			systemName = defenderColonizedStarSystem.Node.LocalizedName;
 		}
-		BattleTitle.Text = Gui.Localize("%NotificationGroundBattleSetupTitleFormat", text);
+		BattleTitle.Text = Gui.Localize("%NotificationGroundBattleSetupTitleFormat", systemName);
 		RefreshPlays();
 		RefreshTroops();
 		RefreshReadyState(IsReady);
@@ -150,10 +150,10 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 		if (component != null)
 		{
 			// Spawn report arrays use index 0 for the attacker and 1 for the defender.
-			int num = guiTroop.IsAttacker ? 0 : 1;
-			int num2 = (int)guiTroop.TroopType;
-			float num3 = GroundBattle.SpawnReport.OpponentTroopTypeInitCounts[num][index];
-			float initialCount = num3;
+			int opponentIndex = guiTroop.IsAttacker ? 0 : 1;
+			int troopTypeIndex = (int)guiTroop.TroopType;
+			float troopInitCount = GroundBattle.SpawnReport.OpponentTroopTypeInitCounts[opponentIndex][index];
+			float initialCount = troopInitCount;
 			// For the left empire's own side, the preview adds units from the selected strategy.
 			// With no card selected, or no entry for it, the count stays at the initial value. The
 			// other side shows its best manpower bonus instead.
@@ -163,19 +163,19 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 				{
 					StaticString key = selectedPlayCard.PlayName;
 					int[] value = null;
-					if (GroundBattle.SpawnReport.OpponentAdditionalInitCounts[num].AdditionalUnitsByStrategies.TryGetValue(key, out value))
+					if (GroundBattle.SpawnReport.OpponentAdditionalInitCounts[opponentIndex].AdditionalUnitsByStrategies.TryGetValue(key, out value))
 					{
 						// For example, 10 initial units plus a strategy granting 3 of this type
 						// previews 13.
-						initialCount = num3 + (float)value[num2];
+						initialCount = troopInitCount + (float)value[troopTypeIndex];
 					}
 				}
 			}
 			else
 			{
-				initialCount = num3 + GroundBattle.SpawnReport.GetBestManpowerAdditionalCount(num, num2);
+				initialCount = troopInitCount + GroundBattle.SpawnReport.GetBestManpowerAdditionalCount(opponentIndex, troopTypeIndex);
 			}
-			component.Refresh(LeftEmpire, guiTroop, num3, initialCount, TroopLine.TroopCountFormat.Setup, !guiTroop.IsOnLeft);
+			component.Refresh(LeftEmpire, guiTroop, troopInitCount, initialCount, TroopLine.TroopCountFormat.Setup, !guiTroop.IsOnLeft);
 		}
 	}
 
