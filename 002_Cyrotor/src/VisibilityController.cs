@@ -120,13 +120,13 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 				{
 					this.fogOfWarDistanceFieldByEmpire[i] = new byte[length];
 					byte[] array = this.fogOfWarDistanceFieldByEmpire[i];
-					MemoryStream memoryStream2;
-					if (archive != null && archive.TryGet(string.Format(VisibilityController.FogOfWarDistanceFieldFileName, i), out memoryStream2))
+					MemoryStream fieldStream;
+					if (archive != null && archive.TryGet(string.Format(VisibilityController.FogOfWarDistanceFieldFileName, i), out fieldStream))
 					{
 						// The array first receives the encoded PNG bytes and is then overwritten
 						// with the decoded alpha of each pixel. An empire with no file keeps an
 						// all-zero field, which reads as unexplored everywhere.
-						memoryStream2.Read(array, 0, length);
+						fieldStream.Read(array, 0, length);
 						texture2D.LoadImage(array);
 						Color32[] pixels = texture2D.GetPixels32();
 						for (int j = 0; j < pixels.Length; j++)
@@ -145,24 +145,24 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 				for (int l = 0; l < this.empires.Length; l += 3)
 				{
 					Array.Clear(this.buffer, 0, this.buffer.Length);
-					MemoryStream memoryStream3;
-					if (archive != null && archive.TryGet(string.Format(VisibilityController.FogOfWarDistanceFieldFileName, l), out memoryStream3))
+					MemoryStream packedFieldStream;
+					if (archive != null && archive.TryGet(string.Format(VisibilityController.FogOfWarDistanceFieldFileName, l), out packedFieldStream))
 					{
-						memoryStream3.Read(this.byteBuffer, 0, length);
+						packedFieldStream.Read(this.byteBuffer, 0, length);
 						texture2D.LoadImage(this.byteBuffer);
-						Color32[] pixels2 = texture2D.GetPixels32();
-						for (int m = 0; m < pixels2.Length; m++)
+						Color32[] packedPixels = texture2D.GetPixels32();
+						for (int m = 0; m < packedPixels.Length; m++)
 						{
 							// Each RGB24 image carries three empires, one per colour channel. Here
 							// the channels are unpacked back to bytes. Example: r=200, g=10, b=0
-							// gives num = 200 | 10 << 8 = 2760, so empire l gets 200, empire l+1
+							// gives packedValue = 200 | 10 << 8 = 2760, so empire l gets 200, empire l+1
 							// gets 10 and empire l+2 gets 0.
-							int num = pixels2[m].r | pixels2[m].g << 8 | pixels2[m].b << 16;
+							int packedValue = packedPixels[m].r | packedPixels[m].g << 8 | packedPixels[m].b << 16;
 							// The last group may hold fewer than three empires. The bound keeps
 							// the unused channels from being written anywhere.
 							for (int n = 0; n < 3 && l + n < this.fogOfWarEmpires.Length; n++)
 							{
-								this.fogOfWarDistanceFieldByEmpire[l + n][m] = (byte)(num >> 8 * n & 0xff);
+								this.fogOfWarDistanceFieldByEmpire[l + n][m] = (byte)(packedValue >> 8 * n & 0xff);
 							}
 						}
 					}
@@ -253,10 +253,10 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 				archiveJobData.AddOperation(string.Format(VisibilityController.FogOfWarDistanceFieldFileName, i), memoryStream);
 			}
 
-			MemoryStream memoryStream2 = archiveJobData.GetStream();
+			MemoryStream formatStream = archiveJobData.GetStream();
 			// The marker is written after the images and read first on load.
-			memoryStream2.WriteByte((byte)VisibilityController.FogOfWarSerializationTextureFormat.RGB24);
-			archiveJobData.AddOperation(VisibilityController.FogOfWarTextureFormatFileName, memoryStream2);
+			formatStream.WriteByte((byte)VisibilityController.FogOfWarSerializationTextureFormat.RGB24);
+			archiveJobData.AddOperation(VisibilityController.FogOfWarTextureFormatFileName, formatStream);
 		}
 	}
 
@@ -291,9 +291,9 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 				archiveJobData.AddOperation(string.Format(VisibilityController.FogOfWarDistanceFieldFileName, i), memoryStream);
 			}
 
-			MemoryStream memoryStream2 = archiveJobData.GetStream();
-			memoryStream2.WriteByte((byte)VisibilityController.FogOfWarSerializationTextureFormat.Alpha8);
-			archiveJobData.AddOperation(VisibilityController.FogOfWarTextureFormatFileName, memoryStream2);
+			MemoryStream formatStream = archiveJobData.GetStream();
+			formatStream.WriteByte((byte)VisibilityController.FogOfWarSerializationTextureFormat.Alpha8);
+			archiveJobData.AddOperation(VisibilityController.FogOfWarTextureFormatFileName, formatStream);
 		}
 	}
 
@@ -1296,14 +1296,14 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 		if (current.name == "Default Camera")
 		{
 			float x = this.GalaxyBounds.position.x;
-			float num = this.GalaxyBounds.position.y;
+			float y = this.GalaxyBounds.position.y;
 			float width = this.GalaxyBounds.width;
 			float height = this.GalaxyBounds.height;
 			// The bounds are drawn on the XZ plane, with galaxy y mapped to world z.
-			Gizmos.DrawLine(new Vector3(x, 0f, num), new Vector3(x + width, 0f, num));
-			Gizmos.DrawLine(new Vector3(x + width, 0f, num), new Vector3(x + width, 0f, num + height));
-			Gizmos.DrawLine(new Vector3(x + width, 0f, num + height), new Vector3(x, 0f, num + height));
-			Gizmos.DrawLine(new Vector3(x, 0f, num + height), new Vector3(x, 0f, num));
+			Gizmos.DrawLine(new Vector3(x, 0f, y), new Vector3(x + width, 0f, y));
+			Gizmos.DrawLine(new Vector3(x + width, 0f, y), new Vector3(x + width, 0f, y + height));
+			Gizmos.DrawLine(new Vector3(x + width, 0f, y + height), new Vector3(x, 0f, y + height));
+			Gizmos.DrawLine(new Vector3(x, 0f, y + height), new Vector3(x, 0f, y));
 		}
 	}
 
@@ -1427,16 +1427,16 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 	/// </summary>
 	private static int GameEntityWithVisionCompare(IGameEntityWithVision left, IGameEntityWithVision right)
 	{
-		int num = left.GUID.CompareTo(right.GUID);
-		if (num == 0)
+		int comparison = left.GUID.CompareTo(right.GUID);
+		if (comparison == 0)
 		{
-			num = left.GalaxyPosition.X.CompareTo(right.GalaxyPosition.X);
-			if (num == 0)
+			comparison = left.GalaxyPosition.X.CompareTo(right.GalaxyPosition.X);
+			if (comparison == 0)
 			{
-				num = left.GalaxyPosition.Y.CompareTo(right.GalaxyPosition.Y);
+				comparison = left.GalaxyPosition.Y.CompareTo(right.GalaxyPosition.Y);
 			}
 		}
-		return num;
+		return comparison;
 	}
 
 	#endregion
