@@ -197,13 +197,13 @@ public class BezierPathBuilder : MonoBehaviour
             AddNewStep(base.transform.position, base.transform.rotation);
             return;
         }
-        Vector3 position = controlPoints[controlPoints.Count - 1].position;
-        Vector3 position2 = handles[handles.Count - 1].position;
+        Vector3 lastPoint = controlPoints[controlPoints.Count - 1].position;
+        Vector3 lastHandle = handles[handles.Count - 1].position;
         // The new point continues past the last point along the last tangent, at three times its
         // length. With the last point at (0,0,10) and the last handle at (0,0,8), the new point
         // lands at (0,0,16).
-        Vector3 vector = position - position2;
-        AddNewStep(position + vector * 3f, Quaternion.LookRotation(vector.normalized));
+        Vector3 tangent = lastPoint - lastHandle;
+        AddNewStep(lastPoint + tangent * 3f, Quaternion.LookRotation(tangent.normalized));
     }
 
     public void AddNewStep(Vector3 defaultPosition, Quaternion defaultRotation)
@@ -256,10 +256,10 @@ public class BezierPathBuilder : MonoBehaviour
         {
             // Extra markers are removed from the end backwards so that RemoveAt does not shift
             // indices still to be visited.
-            for (int num = handles.Count - 1; num >= BezierPath.Handles.Count; num--)
+            for (int handleIndex = handles.Count - 1; handleIndex >= BezierPath.Handles.Count; handleIndex--)
             {
-                UnityEngine.Object.DestroyImmediate(handles[num].gameObject);
-                handles.RemoveAt(num);
+                UnityEngine.Object.DestroyImmediate(handles[handleIndex].gameObject);
+                handles.RemoveAt(handleIndex);
             }
         }
         // Handle markers take their positions from the path, so the path is the source for handles
@@ -298,9 +298,9 @@ public class BezierPathBuilder : MonoBehaviour
                 // Control point i owns handles 2i-1 and 2i, the ends own one each, so handles must
                 // number 2 × (points − 1). With 3 points and 4 handles: point 0 gets handle 0,
                 // point 1 gets handles 1 and 2, and point 2 gets handle 3.
-                int num = i * 2;
-                handleConstraint.AddHandle(handles[num - 1]);
-                handleConstraint.AddHandle(handles[num]);
+                int handleIndex = i * 2;
+                handleConstraint.AddHandle(handles[handleIndex - 1]);
+                handleConstraint.AddHandle(handles[handleIndex]);
             }
             handleConstraints.Add(handleConstraint);
         }
@@ -338,35 +338,35 @@ public class BezierPathBuilder : MonoBehaviour
         }
         // Marker size is 2% of the curve length, clamped to [0.05, 4]. A length of 100 gives 2,
         // and handles get 1.5. A length of 1 gives 0.02, which is raised to 0.05.
-        float num = BezierPath.CurveLength * 0.02f;
-        if (num > 4f)
+        float pointScale = BezierPath.CurveLength * 0.02f;
+        if (pointScale > 4f)
         {
-            num = 4f;
+            pointScale = 4f;
         }
-        else if (num < 0.05f)
+        else if (pointScale < 0.05f)
         {
-            num = 0.05f;
+            pointScale = 0.05f;
         }
-        float num2 = num * 0.75f;
+        float handleScale = pointScale * 0.75f;
         for (int i = 0; i < controlPoints.Count; i++)
         {
             if (!(controlPoints[i] == null))
             {
-                controlPoints[i].localScale = new Vector3(num, num, num);
+                controlPoints[i].localScale = new Vector3(pointScale, pointScale, pointScale);
             }
         }
-        for (int num3 = 0; num3 < controlPoints.Count; num3++)
+        for (int pointIndex = 0; pointIndex < controlPoints.Count; pointIndex++)
         {
-            if (!(controlPoints[num3] == null))
+            if (!(controlPoints[pointIndex] == null))
             {
-                controlPoints[num3].localScale = new Vector3(num, num, num);
+                controlPoints[pointIndex].localScale = new Vector3(pointScale, pointScale, pointScale);
             }
         }
         for (int j = 0; j < handles.Count; j++)
         {
             if (!(handles[j] == null))
             {
-                handles[j].localScale = new Vector3(num2, num2, num2);
+                handles[j].localScale = new Vector3(handleScale, handleScale, handleScale);
             }
         }
     }
