@@ -40,8 +40,8 @@ public class DiplomaticPressureManager : GameAncillary, IDiplomaticPressureServi
           // Net count of influenced systems: +1 for each of empire2's systems influenced by
           // empire1, and -1 for each of empire1's systems influenced by empire2. Example: 3 and 1
           // give 2 for empire1 and -2 for empire2.
-          int num1 = 0;
-          float num2 = 0.0f;
+          int systemsUnderInfluence = 0;
+          float borderFriction = 0.0f;
           // Holds empire1's systems that are not under empire2's influence. Only these count
           // toward friction.
           colonizedStarSystemList.Clear();
@@ -49,7 +49,7 @@ public class DiplomaticPressureManager : GameAncillary, IDiplomaticPressureServi
           {
             ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior1.ColonizedStarSystems[index3];
             if (colonizedStarSystem.SystemWhichInfluences != null && (object) colonizedStarSystem.SystemWhichInfluences.Empire == (object) empire2)
-              --num1;
+              --systemsUnderInfluence;
             else
               colonizedStarSystemList.Add(colonizedStarSystem);
           }
@@ -58,49 +58,49 @@ public class DiplomaticPressureManager : GameAncillary, IDiplomaticPressureServi
             ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior2.ColonizedStarSystems[index3];
             if (colonizedStarSystem.SystemWhichInfluences != null && (object) colonizedStarSystem.SystemWhichInfluences.Empire == (object) empire1)
             {
-              ++num1;
+              ++systemsUnderInfluence;
             }
             else
             {
-              float propertyValue1 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemInfluenceRadius);
-              float? nullable1 = new float?();
+              float systemRadius = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemInfluenceRadius);
+              float? systemPoints = new float?();
               for (int index4 = 0; index4 < colonizedStarSystemList.Count; ++index4)
               {
-                ColonizedStarSystem colonizedStarSystem2 = colonizedStarSystemList[index4];
-                float num3 = (colonizedStarSystem2.GalaxyPosition - colonizedStarSystem.GalaxyPosition).Magnitude;
-                float propertyValue2 = colonizedStarSystem2.GetPropertyValue(SimulationProperties.StarSystem.SystemInfluenceRadius);
+                ColonizedStarSystem empire1System = colonizedStarSystemList[index4];
+                float distance = (empire1System.GalaxyPosition - colonizedStarSystem.GalaxyPosition).Magnitude;
+                float empire1SystemRadius = empire1System.GetPropertyValue(SimulationProperties.StarSystem.SystemInfluenceRadius);
                 // Two systems touch when their distance is less than the sum of their radii. Each
                 // touching pair adds empire1's system points minus empire2's. Example: radii 3 and
                 // 4 at distance 6 touch; points 10 and 7 add 3.
-                if ((double) num3 < (double) propertyValue2 + (double) propertyValue1)
+                if ((double) distance < (double) empire1SystemRadius + (double) systemRadius)
                 {
-                  float? nullable2 = nullable1;
-                  float? nullable3;
-                  if (nullable2.HasValue)
+                  float? cachedSystemPoints = systemPoints;
+                  float? resolvedSystemPoints;
+                  if (cachedSystemPoints.HasValue)
                   {
-                    nullable3 = nullable1;
+                    resolvedSystemPoints = systemPoints;
                   }
                   else
                   {
                     // Empire2's system points are read on the first touching system and reused for
                     // the rest.
-                    nullable1 = new float?(colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemEmpirePoint));
-                    nullable3 = nullable1;
+                    systemPoints = new float?(colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemEmpirePoint));
+                    resolvedSystemPoints = systemPoints;
                   }
-                  float num4 = nullable3.Value;
-                  num2 += colonizedStarSystem2.GetPropertyValue(SimulationProperties.StarSystem.NetSystemEmpirePoint) - num4;
+                  float systemPointsValue = resolvedSystemPoints.Value;
+                  borderFriction += empire1System.GetPropertyValue(SimulationProperties.StarSystem.NetSystemEmpirePoint) - systemPointsValue;
                 }
               }
             }
           }
           SimulationObjectWrapper diplomaticEmpireSimulationObject1 = foreignAffairs1.GetDiplomaticEmpireSimulationObject(foreignAffairs2.Empire.Index);
           global::Game.AssertNotNull(diplomaticEmpireSimulationObject1);
-          diplomaticEmpireSimulationObject1.SetPropertyBaseValue(SimulationProperties.Diplomacy.SystemsUnderInfluence, (float) num1);
-          diplomaticEmpireSimulationObject1.SetPropertyBaseValue(SimulationProperties.Diplomacy.SystemsBorderFrictionValue, num2);
+          diplomaticEmpireSimulationObject1.SetPropertyBaseValue(SimulationProperties.Diplomacy.SystemsUnderInfluence, (float) systemsUnderInfluence);
+          diplomaticEmpireSimulationObject1.SetPropertyBaseValue(SimulationProperties.Diplomacy.SystemsBorderFrictionValue, borderFriction);
           SimulationObjectWrapper diplomaticEmpireSimulationObject2 = foreignAffairs2.GetDiplomaticEmpireSimulationObject(foreignAffairs1.Empire.Index);
           global::Game.AssertNotNull(diplomaticEmpireSimulationObject2);
-          diplomaticEmpireSimulationObject2.SetPropertyBaseValue(SimulationProperties.Diplomacy.SystemsUnderInfluence, (float) -num1);
-          diplomaticEmpireSimulationObject2.SetPropertyBaseValue(SimulationProperties.Diplomacy.SystemsBorderFrictionValue, -num2);
+          diplomaticEmpireSimulationObject2.SetPropertyBaseValue(SimulationProperties.Diplomacy.SystemsUnderInfluence, (float) -systemsUnderInfluence);
+          diplomaticEmpireSimulationObject2.SetPropertyBaseValue(SimulationProperties.Diplomacy.SystemsBorderFrictionValue, -borderFriction);
         }
       }
       for (int index = 0; index < this.departmentsOfForeignAffairs.Length; ++index)
