@@ -78,12 +78,12 @@ public class Director : IDisposable
 	{
 		if (this.Shots.Count > 0)
 		{
-			double num = startTime - this.NextShotPreferredStartTime;
-			if (num != 0.0)
+			double startTimeShift = startTime - this.NextShotPreferredStartTime;
+			if (startTimeShift != 0.0)
 			{
-				double num2 = this.Shots[this.Shots.Count - 1].Duration;
-				num2 += num;
-				this.Shots[this.Shots.Count - 1].SetDuration(num2);
+				double previousShotDuration = this.Shots[this.Shots.Count - 1].Duration;
+				previousShotDuration += startTimeShift;
+				this.Shots[this.Shots.Count - 1].SetDuration(previousShotDuration);
 			}
 		}
 		this.Shots.Add(shot);
@@ -141,8 +141,8 @@ public class Director : IDisposable
 		// This is the time elapsed inside the shot. Example: LateStartTimeRatio 0.2, elapsed 2 and
 		// BaseDuration 5 give a ratio of 0.6, clamped to [0,1].
 		double keyStartTime = time - offsetFromTheStartOfFlightSequence;
-		float num = UnityEngine.Mathf.Clamp01(cameraShotAtTime.LateStartTimeRatio + (float)(keyStartTime / cameraShotAtTime.BaseDuration));
-		CameraParameters parameters = cameraShotAtTime.GetCameraParametersAtTime(num);
+		float timeRatio = UnityEngine.Mathf.Clamp01(cameraShotAtTime.LateStartTimeRatio + (float)(keyStartTime / cameraShotAtTime.BaseDuration));
+		CameraParameters parameters = cameraShotAtTime.GetCameraParametersAtTime(timeRatio);
 		// Finished alterations are removed before Update so they no longer affect this result.
 		this.CameraAlterationController.RemoveFinishedAlterations();
 		CameraParameters result = this.CameraAlterationController.Update(time, parameters);
@@ -153,18 +153,18 @@ public class Director : IDisposable
 		{
 			for (int i = 0; i < cameraShotAtTime.Definition.Alterations.Count; i++)
 			{
-				double num2 = cameraShotAtTime.Duration;
+				double alterationBaseDuration = cameraShotAtTime.Duration;
 				if (cameraShotAtTime.Definition.Alterations[i].TimeRatiosBasedOnTheoreticalDuration)
 				{
-					num2 = cameraShotAtTime.Definition.Duration;
+					alterationBaseDuration = cameraShotAtTime.Definition.Duration;
 				}
-				double num3 = offsetFromTheStartOfFlightSequence + (double)cameraShotAtTime.Definition.Alterations[i].StartTimeRatio * num2;
-				if (num3 <= time)
+				double alterationStartTime = offsetFromTheStartOfFlightSequence + (double)cameraShotAtTime.Definition.Alterations[i].StartTimeRatio * alterationBaseDuration;
+				if (alterationStartTime <= time)
 				{
-					double num4 = offsetFromTheStartOfFlightSequence + (double)cameraShotAtTime.Definition.Alterations[i].EndTimeRatio * num2;
-					if (time < num4)
+					double alterationEndTime = offsetFromTheStartOfFlightSequence + (double)cameraShotAtTime.Definition.Alterations[i].EndTimeRatio * alterationBaseDuration;
+					if (time < alterationEndTime)
 					{
-						this.CameraAlterationController.StartAlteration(cameraShotAtTime.Definition.Alterations[i], num3, num4, parameters);
+						this.CameraAlterationController.StartAlteration(cameraShotAtTime.Definition.Alterations[i], alterationStartTime, alterationEndTime, parameters);
 					}
 				}
 			}
@@ -180,12 +180,12 @@ public class Director : IDisposable
 
 	public double GetSequenceDuration()
 	{
-		double num = 0.0;
+		double sequenceDuration = 0.0;
 		for (int i = 0; i < this.Shots.Count; i++)
 		{
-			num += this.Shots[i].Duration;
+			sequenceDuration += this.Shots[i].Duration;
 		}
-		return num;
+		return sequenceDuration;
 	}
 
 	/// <summary>
@@ -193,14 +193,14 @@ public class Director : IDisposable
 	/// </summary>
 	public double GetCameraShotStartTime(CameraShot shot)
 	{
-		double num = 0.0;
+		double accumulatedTime = 0.0;
 		for (int i = 0; i < this.Shots.Count; i++)
 		{
 			if (this.Shots[i] == shot)
 			{
-				return num;
+				return accumulatedTime;
 			}
-			num += this.Shots[i].Duration;
+			accumulatedTime += this.Shots[i].Duration;
 		}
 		return 0.0;
 	}
@@ -216,15 +216,15 @@ public class Director : IDisposable
 		{
 			return null;
 		}
-		double num = 0.0;
+		double accumulatedTime = 0.0;
 		for (int i = 0; i < this.Shots.Count; i++)
 		{
-			shotStartTime = num;
-			if (time <= num + this.Shots[i].Duration)
+			shotStartTime = accumulatedTime;
+			if (time <= accumulatedTime + this.Shots[i].Duration)
 			{
 				return this.Shots[i];
 			}
-			num += this.Shots[i].Duration;
+			accumulatedTime += this.Shots[i].Duration;
 		}
 		return this.Shots[this.Shots.Count - 1];
 	}
