@@ -518,8 +518,8 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
 
     protected override void OnCullingVisibilityChange(bool visibilityNow)
     {
-        int num = (this.galaxyPlanets != null) ? this.galaxyPlanets.Length : 0;
-        for (int i = 0; i < num; i++)
+        int planetCount = (this.galaxyPlanets != null) ? this.galaxyPlanets.Length : 0;
+        for (int i = 0; i < planetCount; i++)
         {
             AbstractGalaxyPlanet abstractGalaxyPlanet = this.galaxyPlanets[i];
             abstractGalaxyPlanet.SetStarSystemCullingVisibility(visibilityNow);
@@ -627,38 +627,38 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         this.UnbindStarSystemIFN();
         View.Assert(this.colonizedStarSystems == null);
         IEnumerable<ColonizedStarSystem> values = this.colonizedStarSystemRepository.Target.GetValues(this.Node.NodePosition);
-        bool flag = false;
+        bool isMothershipAttached = false;
         if (values != null)
         {
             // Count enumerates once and the foreach enumerates again, so the sequence must yield
             // the same systems both times.
-            int num = values.Count<ColonizedStarSystem>();
-            if (num > 0)
+            int systemCount = values.Count<ColonizedStarSystem>();
+            if (systemCount > 0)
             {
-                this.colonizedStarSystems = new ColonizedStarSystem[num];
-                int num2 = 0;
+                this.colonizedStarSystems = new ColonizedStarSystem[systemCount];
+                int systemIndex = 0;
                 foreach (ColonizedStarSystem current in values)
                 {
-                    this.colonizedStarSystems[num2] = current;
+                    this.colonizedStarSystems[systemIndex] = current;
                     current.Refreshed += new SimulationObjectWrapper.PropertiesRefreshedEventHandler(this.StarSystem_Refreshed);
                     current.OnStarSystemStateChanged += new EventHandler<StarSystemStateChangedEventArgs>(this.ColonizedStarSystem_OnStarSystemStateChanged);
                     current.OnSiegeStateChanged += new EventHandler<EventArgs>(this.ColonizedStarSystem_OnSiegeStateChanged);
                     ExploitedStarSystem exploitedStarSystem = current as ExploitedStarSystem;
                     // Only the first exploited system's mothership is attached. With none, the
                     // mothership is detached.
-                    if (!flag && exploitedStarSystem != null)
+                    if (!isMothershipAttached && exploitedStarSystem != null)
                     {
                         Game.Assert(exploitedStarSystem.Mothership.Garrison is Fleet);
                         this.FleetDockingController.AttachMothership(exploitedStarSystem.Mothership.Garrison as Fleet);
-                        flag = true;
+                        isMothershipAttached = true;
                     }
 
-                    num2++;
+                    systemIndex++;
                 }
             }
         }
 
-        if (!flag)
+        if (!isMothershipAttached)
         {
             this.FleetDockingController.DetachMothership();
         }
@@ -888,9 +888,9 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                 return;
             }
          
-            float influenceRadius, influenceRadius2;
+            float influenceRadius, nextInfluenceRadius;
             ColonizedStarSystem colonizedStarSystem;
-            if (this.influenceService.TryGetInfluenceRadius(this.Node.NodePosition, out colonizedStarSystem, out influenceRadius, out influenceRadius2))
+            if (this.influenceService.TryGetInfluenceRadius(this.Node.NodePosition, out colonizedStarSystem, out influenceRadius, out nextInfluenceRadius))
             {
                 Color32 color = colonizedStarSystem.Empire.Color;
                 // Alpha is 255 only when the active player owns the influencing system and 0 for
@@ -900,7 +900,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                 this.influenceRangeDiskRenderer.Radius = influenceRadius;
                 // Radius2 keeps the gap between the two influence radii but stretches it five
                 // times. Radius 10 with radius2 12 draws with 10 and 20.
-                this.influenceRangeDiskRenderer.Radius2 = influenceRadius + (influenceRadius2 - influenceRadius) * InfluenceRadius2ModificationMultiplier;
+                this.influenceRangeDiskRenderer.Radius2 = influenceRadius + (nextInfluenceRadius - influenceRadius) * InfluenceRadius2ModificationMultiplier;
                 this.influenceRangeDiskRenderer.Draw();
                 this.influenceRangeDiskRenderer.Hidden = false;
                 if (!this.influenceRangeDiskRenderer.enabled)
@@ -1883,13 +1883,13 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             this.galaxyStarSystem = galaxyStarSystem;
             this.linkBetweenAnotherEmpires = new List<LinkBetweenAnotherEmpire>();
             IGPUColorEvolutionService igpuColorEvolutionService = Cyrotor.Unity.Graphics.Services.GetService<IGPUColorEvolutionService>(5);
-            int num = igpuColorEvolutionService.GetPredefinedColorSlotIndex(PredefinedGPUColor.WhiteOpaque);
-            int num2 = igpuColorEvolutionService.GetPredefinedColorSlotIndex(PredefinedGPUColor.WhiteOpaque);
-            int num3 = 255;
-            int num4 = 65280;
+            int redGreenSlotIndex = igpuColorEvolutionService.GetPredefinedColorSlotIndex(PredefinedGPUColor.WhiteOpaque);
+            int blueAlphaSlotIndex = igpuColorEvolutionService.GetPredefinedColorSlotIndex(PredefinedGPUColor.WhiteOpaque);
+            int lowByteMask = 255;
+            int highByteMask = 65280;
             // The WhiteOpaque slot index is packed twice: its low and high bytes go into red and
             // green, and again into blue and alpha.
-            this.defaultWhiteEncodedColor = new Color32((byte)(num & num3), (byte)((num & num4) >> 8), (byte)(num2 & num3), (byte)((num2 & num4) >> 8));
+            this.defaultWhiteEncodedColor = new Color32((byte)(redGreenSlotIndex & lowByteMask), (byte)((redGreenSlotIndex & highByteMask) >> 8), (byte)(blueAlphaSlotIndex & lowByteMask), (byte)((blueAlphaSlotIndex & highByteMask) >> 8));
             this.departmentOfIntelligence = this.empire.GetAgency<DepartmentOfIntelligence>();
             if (galaxyStarSystem.DiplomaticScanViewHomeSystemPrefab != null)
             {
