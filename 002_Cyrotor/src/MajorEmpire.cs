@@ -108,12 +108,12 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         // Happiness is read before the base refresh so that a change caused by this refresh is
         // caught. It is also compared with previousHappinessValue, so drift during silent
         // refreshes still triggers a status update.
-        float propertyValue = GetPropertyValue(SimulationProperties.Empire.Happiness);
+        float happinessBeforeRefresh = GetPropertyValue(SimulationProperties.Empire.Happiness);
         base.Refresh(silent);
         if (!silent && !base.Destroyed)
         {
-            float propertyValue2 = GetPropertyValue(SimulationProperties.Empire.Happiness);
-            if (Math.Abs(propertyValue2 - previousHappinessValue) > float.Epsilon || Math.Abs(propertyValue - propertyValue2) > float.Epsilon)
+            float happinessAfterRefresh = GetPropertyValue(SimulationProperties.Empire.Happiness);
+            if (Math.Abs(happinessAfterRefresh - previousHappinessValue) > float.Epsilon || Math.Abs(happinessBeforeRefresh - happinessAfterRefresh) > float.Epsilon)
             {
                 RefreshHappinessStatus();
                 DepartmentOfTheInterior agency = GetAgency<DepartmentOfTheInterior>();
@@ -152,21 +152,21 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
             global::Game.Assert(base.SimulationObject.Tags.Contains(value.DefaultClass));
             CurrentHappinessStatusSet = value;
         }
-        float propertyValue = GetPropertyValue(SimulationProperties.Empire.Happiness);
+        float happiness = GetPropertyValue(SimulationProperties.Empire.Happiness);
         HappinessStatusDefinition happinessStatusDefinition = null;
         for (int i = 0; i < CurrentHappinessStatusSet.HappinessStatusDefinitions.Length; i++)
         {
-            HappinessStatusDefinition happinessStatusDefinition2 = CurrentHappinessStatusSet.HappinessStatusDefinitions[i];
+            HappinessStatusDefinition candidateStatus = CurrentHappinessStatusSet.HappinessStatusDefinitions[i];
             // A negative bound means no limit on that side. The range is [Min, Max), so with Min 0
             // and Max 50 a value of 50 falls outside. If ranges overlap, the last matching entry
             // in the set wins.
-            if ((happinessStatusDefinition2.MinValue < 0f || propertyValue >= happinessStatusDefinition2.MinValue) && (happinessStatusDefinition2.MaxValue < 0f || propertyValue < happinessStatusDefinition2.MaxValue))
+            if ((candidateStatus.MinValue < 0f || happiness >= candidateStatus.MinValue) && (candidateStatus.MaxValue < 0f || happiness < candidateStatus.MaxValue))
             {
-                happinessStatusDefinition = happinessStatusDefinition2;
+                happinessStatusDefinition = candidateStatus;
             }
         }
         global::Game.AssertNotNull(happinessStatusDefinition);
-        previousHappinessValue = propertyValue;
+        previousHappinessValue = happiness;
         if (happinessStatusDefinition != CurrentHappinessStatus)
         {
             SetHappinessStatus(happinessStatusDefinition);
@@ -199,9 +199,9 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         if (CurrentHappinessStatus != null)
         {
             SimulationDescriptor[] descriptors = CurrentHappinessStatus.Descriptors;
-            foreach (SimulationDescriptor value2 in descriptors)
+            foreach (SimulationDescriptor descriptor in descriptors)
             {
-                AddDescriptor(value2, false);
+                AddDescriptor(descriptor, false);
             }
         }
         if (this.OnHappinessStatusChanged != null)
@@ -280,45 +280,45 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         {
             return;
         }
-        bool flag = false;
-        DepartmentOfTheTreasury agency = GetAgency<DepartmentOfTheTreasury>();
-        global::Game.AssertNotNull(agency);
-        float value = 0f;
-        if (!agency.TryGetNetResourceValue(base.SimulationObject, luxuryName, out value))
+        bool isLuxuryKnown = false;
+        DepartmentOfTheTreasury departmentOfTheTreasury = GetAgency<DepartmentOfTheTreasury>();
+        global::Game.AssertNotNull(departmentOfTheTreasury);
+        float netValue = 0f;
+        if (!departmentOfTheTreasury.TryGetNetResourceValue(base.SimulationObject, luxuryName, out netValue))
         {
             return;
         }
-        flag = value > 0f;
-        if (!flag)
+        isLuxuryKnown = netValue > 0f;
+        if (!isLuxuryKnown)
         {
-            float value2 = 0f;
-            if (!agency.TryGetResourceStockValue(base.SimulationObject, luxuryName, out value2))
+            float stockValue = 0f;
+            if (!departmentOfTheTreasury.TryGetResourceStockValue(base.SimulationObject, luxuryName, out stockValue))
             {
                 return;
             }
-            flag = value2 > 0f;
+            isLuxuryKnown = stockValue > 0f;
         }
-        if (!flag)
+        if (!isLuxuryKnown)
         {
-            DepartmentOfTheInterior agency2 = GetAgency<DepartmentOfTheInterior>();
-            global::Game.AssertNotNull(agency2);
-            if (agency2 != null)
+            DepartmentOfTheInterior departmentOfTheInterior = GetAgency<DepartmentOfTheInterior>();
+            global::Game.AssertNotNull(departmentOfTheInterior);
+            if (departmentOfTheInterior != null)
             {
                 IPopulationsManagementService service = Services.GetService<IPopulationsManagementService>();
                 if (service != null)
                 {
                     foreach (StaticString item in service.FindPopulationFromLuxury(luxuryName))
                     {
-                        if (agency2.GetPopulationByAffinity(item) is PopulationEmpire { CanBeBoosted: not false })
+                        if (departmentOfTheInterior.GetPopulationByAffinity(item) is PopulationEmpire { CanBeBoosted: not false })
                         {
-                            flag = true;
+                            isLuxuryKnown = true;
                             break;
                         }
                     }
                 }
             }
         }
-        if (!flag)
+        if (!isLuxuryKnown)
         {
             for (int i = 0; i < galaxy.GameNodes.Length; i++)
             {
@@ -337,24 +337,24 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
                         global::Game.AssertNotNull(resourceDeposit.Definition.RelatedResourceDefinition);
                         if (resourceDeposit.Definition.RelatedResourceDefinition.Name == luxuryName)
                         {
-                            flag = true;
+                            isLuxuryKnown = true;
                             break;
                         }
                     }
-                    // A break only leaves the innermost loop, so the flag is checked at each level
+                    // A break only leaves the innermost loop, so isLuxuryKnown is checked at each level
                     // to stop the whole search.
-                    if (flag)
+                    if (isLuxuryKnown)
                     {
                         break;
                     }
                 }
-                if (flag)
+                if (isLuxuryKnown)
                 {
                     break;
                 }
             }
         }
-        if (flag)
+        if (isLuxuryKnown)
         {
             galaxy.SetLuxuryState(luxuryName, this, LuxuryState.Known);
         }
@@ -387,16 +387,16 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         // Treasury and industry handlers are subscribed only after the base load. galaxy must be
         // set before RefreshHappinessStatus runs.
         yield return base.OnLoad();
-        DepartmentOfTheTreasury agency = GetAgency<DepartmentOfTheTreasury>();
-        if (agency != null)
+        DepartmentOfTheTreasury departmentOfTheTreasury = GetAgency<DepartmentOfTheTreasury>();
+        if (departmentOfTheTreasury != null)
         {
-            agency.ResourcePropertyChange += DepartmentOfTheTreasury_ResourcePropertyChange;
-            agency.ResourceCollectionPassEnded += DepartmentOfTheTreasury_ResourceCollectionPassEnded;
+            departmentOfTheTreasury.ResourcePropertyChange += DepartmentOfTheTreasury_ResourcePropertyChange;
+            departmentOfTheTreasury.ResourceCollectionPassEnded += DepartmentOfTheTreasury_ResourceCollectionPassEnded;
         }
-        DepartmentOfIndustry agency2 = GetAgency<DepartmentOfIndustry>();
-        if (agency2 != null)
+        DepartmentOfIndustry departmentOfIndustry = GetAgency<DepartmentOfIndustry>();
+        if (departmentOfIndustry != null)
         {
-            agency2.ResourceSpentOnConstruction += DepartmentOfIndustry_ResourceSpentOnConstruction;
+            departmentOfIndustry.ResourceSpentOnConstruction += DepartmentOfIndustry_ResourceSpentOnConstruction;
         }
         IGameService service = Services.GetService<IGameService>();
         global::Game.AssertNotNull(service);
@@ -431,16 +431,16 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         // Clearing galaxy first turns RefreshLuxuryState into a no-op. The unsubscriptions mirror
         // those made in OnLoad.
         galaxy = null;
-        DepartmentOfTheTreasury agency = GetAgency<DepartmentOfTheTreasury>();
-        if (agency != null)
+        DepartmentOfTheTreasury departmentOfTheTreasury = GetAgency<DepartmentOfTheTreasury>();
+        if (departmentOfTheTreasury != null)
         {
-            agency.ResourcePropertyChange -= DepartmentOfTheTreasury_ResourcePropertyChange;
-            agency.ResourceCollectionPassEnded -= DepartmentOfTheTreasury_ResourceCollectionPassEnded;
+            departmentOfTheTreasury.ResourcePropertyChange -= DepartmentOfTheTreasury_ResourcePropertyChange;
+            departmentOfTheTreasury.ResourceCollectionPassEnded -= DepartmentOfTheTreasury_ResourceCollectionPassEnded;
         }
-        DepartmentOfIndustry agency2 = GetAgency<DepartmentOfIndustry>();
-        if (agency2 != null)
+        DepartmentOfIndustry departmentOfIndustry = GetAgency<DepartmentOfIndustry>();
+        if (departmentOfIndustry != null)
         {
-            agency2.ResourceSpentOnConstruction -= DepartmentOfIndustry_ResourceSpentOnConstruction;
+            departmentOfIndustry.ResourceSpentOnConstruction -= DepartmentOfIndustry_ResourceSpentOnConstruction;
         }
         base.OnRelease();
     }
@@ -539,15 +539,15 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
     {
         get
         {
-            DepartmentOfTheInterior agency = GetAgency<DepartmentOfTheInterior>();
-            global::Game.AssertNotNull(agency);
-            int num = 0;
-            for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
+            DepartmentOfTheInterior departmentOfTheInterior = GetAgency<DepartmentOfTheInterior>();
+            global::Game.AssertNotNull(departmentOfTheInterior);
+            int levelSum = 0;
+            for (int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
             {
                 // Each level counts as one more than its value, so levels 0 and 2 sum to 4.
-                num += agency.ColonizedStarSystems[i].Level + 1;
+                levelSum += departmentOfTheInterior.ColonizedStarSystems[i].Level + 1;
             }
-            return num;
+            return levelSum;
         }
     }
 
@@ -577,8 +577,8 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         // including conditions kept from a save.
         for (int j = 0; j < allowedVictories.Count; j++)
         {
-            VictoryCondition victoryCondition2 = GetVictoryCondition(allowedVictories[j]);
-            victoryCondition2.Initialize();
+            VictoryCondition allowedVictoryCondition = GetVictoryCondition(allowedVictories[j]);
+            allowedVictoryCondition.Initialize();
         }
     }
 
@@ -645,19 +645,19 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
     /// </summary>
     public int VictoryCompareTo(MajorEmpire other, StaticString victoryType)
     {
-        bool num = HasAchievedVictory(victoryType);
-        bool flag = other.HasAchievedVictory(victoryType);
-        if (num && !flag)
+        bool hasVictory = HasAchievedVictory(victoryType);
+        bool otherHasVictory = other.HasAchievedVictory(victoryType);
+        if (hasVictory && !otherHasVictory)
         {
             return 1;
         }
-        if (!num && flag)
+        if (!hasVictory && otherHasVictory)
         {
             return -1;
         }
         VictoryCondition victoryCondition = GetVictoryCondition(victoryType);
-        VictoryCondition other2 = other.GetVictoryCondition(victoryType);
-        return victoryCondition.CompareTo(other2);
+        VictoryCondition otherVictoryCondition = other.GetVictoryCondition(victoryType);
+        return victoryCondition.CompareTo(otherVictoryCondition);
     }
 
     private void DepartmentOfIndustry_ResourceSpentOnConstruction(object sender, ResourceSpentOnConstructionEventArgs e)
@@ -738,9 +738,9 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         {
             this.OnPlayerBond(this, player);
         }
-        IGameService service2 = Services.GetService<IGameService>();
-        global::Game.AssertNotNull(service2);
-        global::Game game = service2.Game as global::Game;
+        IGameService gameService = Services.GetService<IGameService>();
+        global::Game.AssertNotNull(gameService);
+        global::Game game = gameService.Game as global::Game;
         global::Game.AssertNotNull(game);
         UpdateGameModifiers(game);
     }
