@@ -511,73 +511,73 @@ public class Encounter : IGameEntity, IDisposable, IGalaxyEntityMappingOverride,
 	private void InitFlotillaMatches()
 	{
 		bool flag = true;
-		EncounterGroup encounterGroup = null;
-		EncounterGroup encounterGroup2 = null;
-		int num = 0;
+		EncounterGroup attackerGroup = null;
+		EncounterGroup defenderGroup = null;
+		int slotCount = 0;
 		for (int i = 0; i < this.Groups.Length; i++)
 		{
 			if (this.Groups[i].Role == EncounterGroupRole.Attacker || this.Groups[i].Role == EncounterGroupRole.Defender)
 			{
 				if (this.Groups[i].Role == EncounterGroupRole.Attacker)
 				{
-					encounterGroup = this.Groups[i];
+					attackerGroup = this.Groups[i];
 				}
 				else
 				{
-					encounterGroup2 = this.Groups[i];
+					defenderGroup = this.Groups[i];
 				}
-				int num2 = this.Groups[i].Flotillas.Length;
-				if (num2 > num)
+				int flotillaCount = this.Groups[i].Flotillas.Length;
+				if (flotillaCount > slotCount)
 				{
-					num = num2;
+					slotCount = flotillaCount;
 				}
 			}
 		}
 		// One slot per flotilla index, up to the larger flotilla count of the two sides. A slot
 		// stays null when neither side has an active flotilla there or no match definition exists
 		// for the two ranges.
-		this.flotillaMatches = new EncounterFlotillaMatch[num];
-		// Gap index that runs from -num/2 upward, using integer division. For num = 5 it starts at
+		this.flotillaMatches = new EncounterFlotillaMatch[slotCount];
+		// Gap index that runs from -slotCount/2 upward, using integer division. For slotCount = 5 it starts at
 		// -2, so gaps go -40, -20, 0, 20, 40.
-		int num3 = -num / 2;
-		Vector3 zero = Vector3.zero;
+		int gapIndex = -slotCount / 2;
+		Vector3 widthOffset = Vector3.zero;
 		for (int j = 0; j < this.flotillaMatches.Length; j++)
 		{
-			StaticString rangeName = null;
-			StaticString rangeName2 = null;
-			bool flag2 = false;
-			EncounterFlotilla attackerFlotilla = encounterGroup.GetFlotillaByIndex(j);
+			StaticString attackerRangeName = null;
+			StaticString defenderRangeName = null;
+			bool hasActiveFlotilla = false;
+			EncounterFlotilla attackerFlotilla = attackerGroup.GetFlotillaByIndex(j);
 			if (attackerFlotilla != null && attackerFlotilla.IsActiveInEncounter)
 			{
-				rangeName = attackerFlotilla.FlotillaDefinition.OptimalRangeName;
-				flag2 |= true;
+				attackerRangeName = attackerFlotilla.FlotillaDefinition.OptimalRangeName;
+				hasActiveFlotilla |= true;
 			}
 			else
 			{
 				attackerFlotilla = null;
 			}
-			EncounterFlotilla defenderFlotilla = encounterGroup2.GetFlotillaByIndex(j);
+			EncounterFlotilla defenderFlotilla = defenderGroup.GetFlotillaByIndex(j);
 			if (defenderFlotilla != null && defenderFlotilla.IsActiveInEncounter)
 			{
-				rangeName2 = defenderFlotilla.FlotillaDefinition.OptimalRangeName;
-				flag2 |= flag;
+				defenderRangeName = defenderFlotilla.FlotillaDefinition.OptimalRangeName;
+				hasActiveFlotilla |= flag;
 			}
 			else
 			{
 				defenderFlotilla = null;
 			}
-			if (flag2)
+			if (hasActiveFlotilla)
 			{
 				bool invert = false;
 				// A missing flotilla passes a null range name. The definition may report the pair
 				// as inverted relative to attacker and defender.
-				EncounterFlotillaMatchDefinition encounterFlotillaMatchDefinition = EncounterFlotillaMatchDefinition.GetMatchFromFlotillaOptimalRanges(rangeName, rangeName2, out invert);
+				EncounterFlotillaMatchDefinition encounterFlotillaMatchDefinition = EncounterFlotillaMatchDefinition.GetMatchFromFlotillaOptimalRanges(attackerRangeName, defenderRangeName, out invert);
 				if (encounterFlotillaMatchDefinition == null)
 				{
 					Encounter.LogError("The match involving flotillas with ranges {0} and {1} is not defined.", new object[]
 					{
-						(rangeName != null) ? rangeName.ToString() : "None",
-						(rangeName2 != null) ? rangeName2.ToString() : "None"
+						(attackerRangeName != null) ? attackerRangeName.ToString() : "None",
+						(defenderRangeName != null) ? defenderRangeName.ToString() : "None"
 					});
 				}
 				else
@@ -585,13 +585,13 @@ public class Encounter : IGameEntity, IDisposable, IGalaxyEntityMappingOverride,
 					this.flotillaMatches[j] = new EncounterFlotillaMatch(encounterFlotillaMatchDefinition, invert, attackerFlotilla, defenderFlotilla);
 					Vector3 position = Vector3.zero;
 					// The position is the sum of the widths of earlier matches, plus half of this
-					// match's width, plus 20 times the gap index. For three matches 10 wide (num3
+					// match's width, plus 20 times the gap index. For three matches 10 wide (gapIndex
 					// starting at -1), this gives x = -15, 15 and 45. The counters only advance
 					// when a match is created, so empty slots leave no space.
-					position += zero;
-					position += Vector3.right * (this.flotillaMatches[j].Bounds.extents.x + (float)(20 * num3));
-					num3++;
-					zero += Vector3.right * this.flotillaMatches[j].Bounds.size.x;
+					position += widthOffset;
+					position += Vector3.right * (this.flotillaMatches[j].Bounds.extents.x + (float)(20 * gapIndex));
+					gapIndex++;
+					widthOffset += Vector3.right * this.flotillaMatches[j].Bounds.size.x;
 					this.flotillaMatches[j].SetPosition(position, true);
 					if (attackerFlotilla != null)
 					{
@@ -894,9 +894,9 @@ public class Encounter : IGameEntity, IDisposable, IGalaxyEntityMappingOverride,
 				}
 			}
 		}
-		foreach (KeyValuePair<ulong, EncounterEntity> keyValuePair2 in this.entitiesByGUID)
+		foreach (KeyValuePair<ulong, EncounterEntity> entityEntry in this.entitiesByGUID)
 		{
-			keyValuePair2.Value.Refresh(false);
+			entityEntry.Value.Refresh(false);
 		}
 	}
 
@@ -1022,7 +1022,7 @@ public class Encounter : IGameEntity, IDisposable, IGalaxyEntityMappingOverride,
 		for (int i = 0; i < additionalEntitySpots.Count; i++)
 		{
 			EncounterEntitySpotDefinition encounterEntitySpotDefinition = additionalEntitySpots[i];
-			bool flag = false;
+			bool isSpotFilled = false;
 			// Static spots never take entities from the provider. They only get the default
 			// entity.
 			if (!encounterEntitySpotDefinition.IsStatic)
@@ -1033,12 +1033,12 @@ public class Encounter : IGameEntity, IDisposable, IGalaxyEntityMappingOverride,
 					// does, the spot falls back to its default entity, when one is set.
 					if (encounterEntitySpotDefinition.IsEntityTypeValid(encounterEntityDefinition.Type) && this.BuildArenaAdditionalEntity(arena, encounterEntitySpotDefinition, encounterEntityDefinition) != null)
 					{
-						flag = true;
+						isSpotFilled = true;
 						break;
 					}
 				}
 			}
-			if (!flag && encounterEntitySpotDefinition.DefaultEntity != null)
+			if (!isSpotFilled && encounterEntitySpotDefinition.DefaultEntity != null)
 			{
 				this.BuildArenaAdditionalEntity(arena, encounterEntitySpotDefinition, encounterEntitySpotDefinition.DefaultEntity);
 			}
@@ -1114,10 +1114,10 @@ public class Encounter : IGameEntity, IDisposable, IGalaxyEntityMappingOverride,
 			{
 				for (int j = 0; j < this.ShipsMarkedForDisposal.Count; j++)
 				{
-					Ship ship2 = this.ShipsMarkedForDisposal[j];
-					if (ship2 != null)
+					Ship shipMarkedForDisposal = this.ShipsMarkedForDisposal[j];
+					if (shipMarkedForDisposal != null)
 					{
-						ship2.Dispose();
+						shipMarkedForDisposal.Dispose();
 					}
 				}
 				this.ShipsMarkedForDisposal.Clear();
