@@ -148,53 +148,52 @@ public class TradeCompaniesPanel : GuiPanel
             // Unbinds the active lines and prepares the locked lines before they are rebound
             // below.
             this.PreRefresh();
-            // num is the maximum number of headquarters and num2 is the available number capped at
-            // it. num3 = locked slots, num4 = unused slots. For example, max 5, available 3 and 2
-            // companies give 1 unused and 2 locked.
-            int num = (int)InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumNumberOfTradingCompanyHeadquarters);
-            var readOnlyCollection = this.DepartmentOfCommerce.TradingCompanies;
-            int num2 = Mathf.Min((int)InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.AvailableNumberOfTradingCompanyHeadquarters), num);
-            int num3 = num - num2;
-            int num4 = num2 - readOnlyCollection.Count;
+            // availableHeadquarters is capped at maximumHeadquarters. For example, max 5, available 3
+            // and 2 companies give 1 unused and 2 locked.
+            int maximumHeadquarters = (int)InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumNumberOfTradingCompanyHeadquarters);
+            var tradingCompanies = this.DepartmentOfCommerce.TradingCompanies;
+            int availableHeadquarters = Mathf.Min((int)InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.AvailableNumberOfTradingCompanyHeadquarters), maximumHeadquarters);
+            int lockedSlotCount = maximumHeadquarters - availableHeadquarters;
+            int unusedSlotCount = availableHeadquarters - tradingCompanies.Count;
             this.TradeCompanyLinesTable.Visible = true;
             this.UnusedTradeCompanyLinesTable.Visible = true;
 
             this.LockedTradeCompanyLinesTable.Visible = true;
             this.NoTradeCompaniesLabel.Visible = false;
 
-            this.TradeCompanyLinesTable.Visible = (readOnlyCollection.Count > 0);
-            this.TradeCompanyLinesTable.ReserveChildren(readOnlyCollection.Count, this.TradeCompanyLinePrefab, "TradeCompanyLine");
-            this.TradeCompanyLinesTable.RefreshChildrenIList(readOnlyCollection, RefreshActiveTradeCompanyLine);
+            this.TradeCompanyLinesTable.Visible = (tradingCompanies.Count > 0);
+            this.TradeCompanyLinesTable.ReserveChildren(tradingCompanies.Count, this.TradeCompanyLinePrefab, "TradeCompanyLine");
+            this.TradeCompanyLinesTable.RefreshChildrenIList(tradingCompanies, RefreshActiveTradeCompanyLine);
             this.TradeCompanyLinesTable.ArrangeChildren(false);
 
-            // num4 is negative when the companies outnumber the available slots, and the table is
+            // unusedSlotCount is negative when the companies outnumber the available slots, and the table is
             // then hidden.
-            this.UnusedTradeCompanyLinesTable.Visible = (num4 > 0);
-            this.UnusedTradeCompanyLinesTable.ReserveChildren(num4, this.UnusedTradeCompanyLinePrefab, "AvailableTradeCompanyLine");
-            // Only the first num4 reserved children are shown; any extra ones stay hidden.
+            this.UnusedTradeCompanyLinesTable.Visible = (unusedSlotCount > 0);
+            this.UnusedTradeCompanyLinesTable.ReserveChildren(unusedSlotCount, this.UnusedTradeCompanyLinePrefab, "AvailableTradeCompanyLine");
+            // Only the first unusedSlotCount reserved children are shown; any extra ones stay hidden.
             for (int i = 0; i < this.UnusedTradeCompanyLinesTable.Children.Count; i++)
             {
-                this.UnusedTradeCompanyLinesTable.Children[i].Visible = (i < num4);
+                this.UnusedTradeCompanyLinesTable.Children[i].Visible = (i < unusedSlotCount);
             }
             this.UnusedTradeCompanyLinesTable.ArrangeChildren(false);
 
-            this.LockedTradeCompanyLinesTable.Visible = (num3 > 0);
+            this.LockedTradeCompanyLinesTable.Visible = (lockedSlotCount > 0);
             if (this.LockedTradeCompanyLinesTable.Visible)
             {
                 // Only the first locked slot gets progress; the rest stay at 0. Progress is the
                 // fraction of the way from the previous threshold to the current one. For example,
                 // accumulator 150, previous 100 and threshold 200 give 0.5. A threshold of 0 or
                 // below leaves every slot at 0.
-                float[] array = new float[num3];
-                float propertyValue = InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.TradingRoutesIncomeThreshold);
-                if (propertyValue > 0f)
+                float[] lockedSlotProgress = new float[lockedSlotCount];
+                float incomeThreshold = InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.TradingRoutesIncomeThreshold);
+                if (incomeThreshold > 0f)
                 {
-                    var propertyValue2 = InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.TradingRoutesIncomeAccumulator);
-                    var propertyValue3 = InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.TradingRoutesIncomePreviousThreshold);
-                    array[0] = (propertyValue2 - propertyValue3) / (propertyValue - propertyValue3);
+                    var incomeAccumulator = InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.TradingRoutesIncomeAccumulator);
+                    var previousIncomeThreshold = InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.TradingRoutesIncomePreviousThreshold);
+                    lockedSlotProgress[0] = (incomeAccumulator - previousIncomeThreshold) / (incomeThreshold - previousIncomeThreshold);
                 }
-                this.LockedTradeCompanyLinesTable.ReserveChildren(num3, this.LockedTradeCompanyLinePrefab, "LockedTradeCompanyLine");
-                this.LockedTradeCompanyLinesTable.RefreshChildrenArray(array, RefreshLockedTradeCompanyLine);
+                this.LockedTradeCompanyLinesTable.ReserveChildren(lockedSlotCount, this.LockedTradeCompanyLinePrefab, "LockedTradeCompanyLine");
+                this.LockedTradeCompanyLinesTable.RefreshChildrenArray(lockedSlotProgress, RefreshLockedTradeCompanyLine);
                 this.LockedTradeCompanyLinesTable.ArrangeChildren(false);
             }
             this.TradeCompanyLinesTablesTable.ArrangeChildren(false);
@@ -245,12 +244,12 @@ public class TradeCompaniesPanel : GuiPanel
                 component.Unbind();
             }
         }
-        foreach (AgeTransform age2 in this.LockedTradeCompanyLinesTable.Children)
+        foreach (AgeTransform lockedLineTransform in this.LockedTradeCompanyLinesTable.Children)
         {
-            TradeCompanyLockedLine component2 = age2.GetComponent<TradeCompanyLockedLine>();
-            if (null != component2)
+            TradeCompanyLockedLine lockedLine = lockedLineTransform.GetComponent<TradeCompanyLockedLine>();
+            if (null != lockedLine)
             {
-                component2.PrepareDestruction();
+                lockedLine.PrepareDestruction();
             }
         }
     }
