@@ -170,25 +170,25 @@ public class BattleReportNotificationWindow : global::BattleCommonNotificationWi
 		this.RefreshPlayGroup();
 		// Rewatching stays allowed when there is no session, and the lobby lookup also falls back
 		// to true.
-		bool flag = true;
+		bool isRewatchAllowed = true;
 		ISessionService service = Services.GetService<ISessionService>();
 		if (service != null && service.Session != null)
 		{
-			flag = service.Session.GetLobbyData<bool>(LobbyData.GameSettings.AllowSpaceBattleRewatch, true);
+			isRewatchAllowed = service.Session.GetLobbyData<bool>(LobbyData.GameSettings.AllowSpaceBattleRewatch, true);
 		}
-		EncounterContender contenderByEmpireIndex = this.Encounter.GetContenderByEmpireIndex(this.PlayerEncounterGroup.Leader.Empire.Index);
-		EncounterContender contenderByEmpireIndex2 = this.Encounter.GetContenderByEmpireIndex(this.EnemyEncounterGroup.Leader.Empire.Index);
-		bool flag2 = contenderByEmpireIndex.EncounterMode == EncounterMode.Retreat;
-		bool flag3 = contenderByEmpireIndex2.EncounterMode == EncounterMode.Retreat;
-		bool flag4 = flag2 || flag3;
+		EncounterContender playerContender = this.Encounter.GetContenderByEmpireIndex(this.PlayerEncounterGroup.Leader.Empire.Index);
+		EncounterContender enemyContender = this.Encounter.GetContenderByEmpireIndex(this.EnemyEncounterGroup.Leader.Empire.Index);
+		bool hasPlayerRetreated = playerContender.EncounterMode == EncounterMode.Retreat;
+		bool hasEnemyRetreated = enemyContender.EncounterMode == EncounterMode.Retreat;
+		bool hasAnyContenderRetreated = hasPlayerRetreated || hasEnemyRetreated;
 		// A retreat on either side replaces the play cards with the retreat notice. It also
 		// disables the advanced report and shows a tooltip giving the retreat as the reason.
-		if (flag4)
+		if (hasAnyContenderRetreated)
 		{
 			this.BattlePlayCardsGroup.Visible = false;
 			this.OpponentHasRetreatedGroup.Visible = true;
 			// When both sides retreated, the player's retreat text takes precedence.
-			this.OpponentHasRetreatedLabel.Text = Gui.Localize((!flag2) ? "%NotificationBattleReportOpponentRetreatedTitle" : "%NotificationBattleReportPlayerRetreatedTitle");
+			this.OpponentHasRetreatedLabel.Text = Gui.Localize((!hasPlayerRetreated) ? "%NotificationBattleReportOpponentRetreatedTitle" : "%NotificationBattleReportPlayerRetreatedTitle");
 			this.AdvancedReportButton.Enable = false;
 			this.AdvancedReportButton.GetComponent<AgeTooltip>().Content = Gui.FormatFailure("%NotificationBattleReportAdvancedReportButtonDescription", FailureFlags.ContenderHasRetreated, null, null, null);
 		}
@@ -199,18 +199,18 @@ public class BattleReportNotificationWindow : global::BattleCommonNotificationWi
 			this.AdvancedReportButton.Enable = true;
 			this.AdvancedReportButton.GetComponent<AgeTooltip>().Content = Gui.Localize("%NotificationBattleReportAdvancedReportButtonDescription");
 		}
-		this.RefreshCamouflage(flag4);
+		this.RefreshCamouflage(hasAnyContenderRetreated);
 		// The group starts hidden so that any failed check below leaves it hidden. War pressure
 		// shows only when both displayed empires are major empires and the enemy's foreign affairs
 		// relation toward the player is War.
 		this.WarExhaustGroup.Visible = false;
-		MajorEmpire majorEmpire;
-		MajorEmpire majorEmpire2;
-		if ((majorEmpire = (contenderByEmpireIndex2.DisplayedEmpire as MajorEmpire)) != null && (majorEmpire2 = (contenderByEmpireIndex.DisplayedEmpire as MajorEmpire)) != null)
+		MajorEmpire enemyMajorEmpire;
+		MajorEmpire playerMajorEmpire;
+		if ((enemyMajorEmpire = (enemyContender.DisplayedEmpire as MajorEmpire)) != null && (playerMajorEmpire = (playerContender.DisplayedEmpire as MajorEmpire)) != null)
 		{
-			DepartmentOfForeignAffairs agency = contenderByEmpireIndex2.Empire.GetAgency<DepartmentOfForeignAffairs>();
-			Gui.AssertNotNull(agency);
-			DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(contenderByEmpireIndex.Empire);
+			DepartmentOfForeignAffairs enemyForeignAffairs = enemyContender.Empire.GetAgency<DepartmentOfForeignAffairs>();
+			Gui.AssertNotNull(enemyForeignAffairs);
+			DiplomaticRelation diplomaticRelation = enemyForeignAffairs.GetDiplomaticRelation(playerContender.Empire);
 			if (diplomaticRelation != null && diplomaticRelation.State != null && diplomaticRelation.State.Name == DiplomaticRelationState.Names.Major.War)
 			{
 				this.WarExhaustGroup.Visible = true;
@@ -219,7 +219,7 @@ public class BattleReportNotificationWindow : global::BattleCommonNotificationWi
 		}
 		// The watch button is hidden when either side retreated or when the lobby setting
 		// disallows rewatching.
-		this.WatchButton.Visible = (flag && !flag2 && !flag3);
+		this.WatchButton.Visible = (isRewatchAllowed && !hasPlayerRetreated && !hasEnemyRetreated);
 		this.WatchButtonLabel.Text = ((!this.Encounter.HasBeenWatched) ? BattleReportNotificationWindow.WatchButtonLabelLocalizationKey : BattleReportNotificationWindow.RewatchButtonLabelLocalizationKey);
 	}
 
@@ -261,7 +261,7 @@ public class BattleReportNotificationWindow : global::BattleCommonNotificationWi
 
 	private void RefreshWarPressureGroup()
 	{
-		float num = this.NotificationBattleReport.Encounter.WarExhaustTrendDifference;
+		float trendDifference = this.NotificationBattleReport.Encounter.WarExhaustTrendDifference;
 		IDiplomaticWarRepositoryService service = Services.GetService<IDiplomaticWarRepositoryService>();
 		Game.AssertNotNull(service);
 		WarInstance warInstance;
@@ -274,26 +274,26 @@ public class BattleReportNotificationWindow : global::BattleCommonNotificationWi
 			// The stored trend difference is negated when the player's empire is the defender, so
 			// its sign reads the same way whichever war role the player holds. Positive shows
 			// blue, negative shows red, and zero keeps the neutral label colour and prints "-".
-			num *= -1f;
+			trendDifference *= -1f;
 		}
 		Color color = Gui.GetColor("ColorLabelVariable", false);
-		if (num > 0f)
+		if (trendDifference > 0f)
 		{
 			color = Gui.GetColor("WarExhaustColorPositiveBlue", false);
 		}
-		else if (num < 0f)
+		else if (trendDifference < 0f)
 		{
 			color = Gui.GetColor("WarExhaustColorNegativeRed", false);
 		}
-		string text = color.ToAgeHexaKey(true);
-		string text2 = (num != 0f) ? num.ToString(1, false, true) : "-";
+		string colorKey = color.ToAgeHexaKey(true);
+		string valueText = (trendDifference != 0f) ? trendDifference.ToString(1, false, true) : "-";
 		// The colour key opens a tinted run of text and "#REVERT#" closes it, so only the value is
 		// coloured.
 		this.WarExhaustLabel.Text = string.Format("{0} {1}{2}{3}", new object[]
 		{
 			Gui.Localize(Gui.GetTitle(DiplomacyScreen.WarExhaustGuiElementName)),
-			text,
-			text2,
+			colorKey,
+			valueText,
 			"#REVERT#"
 		});
 		this.WarExhaustLabel.AgeTransform.CenterOnParentHorizontally();
@@ -305,8 +305,8 @@ public class BattleReportNotificationWindow : global::BattleCommonNotificationWi
 		// 100, then compared by magnitude against the cap. The 0.01 tolerance lets a float product
 		// count as reaching the cap. For example, a trend of 0.05 at multiplier 1 gives 5, which
 		// matches a cap of 5.
-		float num2 = Gui.PlayerGuiEmpire.GetExhaustTrendWith(this.EnemyEncounterGroup.Leader.DisplayedEmpire) * Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier) * 100f;
-		if (Math.Abs(Math.Abs(num2) - WarInstance.WarExhaustTrendCap) < 0.01f)
+		float exhaustTrend = Gui.PlayerGuiEmpire.GetExhaustTrendWith(this.EnemyEncounterGroup.Leader.DisplayedEmpire) * Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier) * 100f;
+		if (Math.Abs(Math.Abs(exhaustTrend) - WarInstance.WarExhaustTrendCap) < 0.01f)
 		{
 			AgePrimitiveLabel warExhaustLabel = this.WarExhaustLabel;
 			warExhaustLabel.Text = warExhaustLabel.Text + " " + Gui.Localize(BattleReportNotificationWindow.MaximumWarExhaustReachedLocalizationKey);
@@ -397,10 +397,10 @@ public class BattleReportNotificationWindow : global::BattleCommonNotificationWi
 		if (galaxyEncounter != null)
 		{
 			galaxyEncounter.StartPostExecutionWatch(Gui.PlayerEmpire.Index, this.Encounter);
-			IPrismGameService service2 = Services.GetService<IPrismGameService>();
-			if (service2 != null)
+			IPrismGameService prismGameService = Services.GetService<IPrismGameService>();
+			if (prismGameService != null)
 			{
-				service2.Notify(PrismDataType.BattleRewatched, null, this.Encounter);
+				prismGameService.Notify(PrismDataType.BattleRewatched, null, this.Encounter);
 			}
 		}
 		else
