@@ -44,8 +44,8 @@ public class QuestInstruction : ISerializable
 	public virtual void Unpack(System.IO.BinaryReader reader)
 	{
 		NotDelayed = reader.ReadBoolean();
-		int num = reader.ReadInt32();
-		this.EmpireIndexes = new int[num];
+		int empireCount = reader.ReadInt32();
+		this.EmpireIndexes = new int[empireCount];
         for (int i = 0; i < this.EmpireIndexes.Length; i++)
 		{
 			this.EmpireIndexes[i] = reader.ReadInt32();
@@ -108,9 +108,9 @@ public class QuestInstruction_AddRewards : QuestInstruction
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = reader.ReadInt32();
-		this.QuestRewards = new QuestReward[num];
-		for (int i = 0; i < num; i++)
+		int rewardCount = reader.ReadInt32();
+		this.QuestRewards = new QuestReward[rewardCount];
+		for (int i = 0; i < rewardCount; i++)
 		{
 			this.QuestRewards[i] = new QuestReward();
 			this.QuestRewards[i].Unpack(reader);
@@ -348,9 +348,9 @@ public class QuestInstruction_UpdateChoice : QuestInstruction
 	{
 		base.Unpack(reader);
 		this.StepName = reader.ReadString();
-		int num = reader.ReadInt32();
-		this.ChoicesAvailability = new bool[num];
-		for (int i = 0; i < num; i++)
+		int choiceCount = reader.ReadInt32();
+		this.ChoicesAvailability = new bool[choiceCount];
+		for (int i = 0; i < choiceCount; i++)
 		{
 			this.ChoicesAvailability[i] = reader.ReadBoolean();
 		}
@@ -467,8 +467,8 @@ public class QuestInstruction_UpdateObjectiveAIHint : QuestInstruction
 	{
 		base.Unpack(reader);
 		this.ObjectiveName = reader.ReadString();
-		int num = reader.ReadInt32();
-		this.TargetGUIDs = new GameEntityGUID[num];
+		int targetCount = reader.ReadInt32();
+		this.TargetGUIDs = new GameEntityGUID[targetCount];
 		for (int i = 0; i < this.TargetGUIDs.Length; i++)
 		{
 			this.TargetGUIDs[i] = (GameEntityGUID)reader.ReadUInt64();
@@ -513,14 +513,14 @@ public class QuestInstruction_UpdateObjectiveProgression : QuestInstruction
 		Game.AssertNotNull(quest);
 		QuestObjective objectiveByName = quest.GetObjectiveByName((StaticString)this.ObjectiveName);
 		objectiveByName.Progression.CopyFrom(this.Progression);
-		string key = string.Format((string)Quest.ProgressionNameFormat, this.ObjectiveName);
-		string key2 = string.Format((string)Quest.ProgressionEndNameFormat, this.ObjectiveName);
-		string key3 = string.Format((string)Quest.PersonalProgressionNameFormat, this.ObjectiveName);
-		quest.StringVariables[key] = objectiveByName.Progression.CurrentProgress.ToString();
-		quest.StringVariables[key2] = objectiveByName.Progression.ProgressEndValue.ToString();
+		string progressionKey = string.Format((string)Quest.ProgressionNameFormat, this.ObjectiveName);
+		string progressionEndKey = string.Format((string)Quest.ProgressionEndNameFormat, this.ObjectiveName);
+		string personalProgressionKey = string.Format((string)Quest.PersonalProgressionNameFormat, this.ObjectiveName);
+		quest.StringVariables[progressionKey] = objectiveByName.Progression.CurrentProgress.ToString();
+		quest.StringVariables[progressionEndKey] = objectiveByName.Progression.ProgressEndValue.ToString();
 		if (objectiveByName.Progression.CurrentProgressByEmpire.ContainsKey(quest.EmpireIndex))
 		{
-			quest.StringVariables[key3] = objectiveByName.Progression.CurrentProgressByEmpire[quest.EmpireIndex].Progress.ToString();
+			quest.StringVariables[personalProgressionKey] = objectiveByName.Progression.CurrentProgressByEmpire[quest.EmpireIndex].Progress.ToString();
 		}
 	}
 
@@ -551,8 +551,8 @@ public class QuestInstruction_UpdateObjectiveProgression : QuestInstruction
 		this.ObjectiveName = reader.ReadString();
 		this.Progression = new QuestProgressionRange();
 		this.Progression.CurrentProgress = reader.ReadInt32();
-		int num = reader.ReadInt32();
-		for (int i = 0; i < num; i++)
+		int empireProgressionCount = reader.ReadInt32();
+		for (int i = 0; i < empireProgressionCount; i++)
 		{
 			int key = reader.ReadInt32();
 			int progressStart = reader.ReadInt32();
@@ -662,9 +662,9 @@ public class QuestInstruction_UpdateObjectiveSet : QuestInstruction
 		writer.Write(this.TeamName);
 		writer.Write(this.StepName);
 		writer.Write(this.ObjectiveSetIndex);
-		bool flag = !string.IsNullOrEmpty(this.ObjectiveName);
-		writer.Write(flag);
-		if (flag)
+		bool hasObjectiveName = !string.IsNullOrEmpty(this.ObjectiveName);
+		writer.Write(hasObjectiveName);
+		if (hasObjectiveName)
 		{
 			writer.Write(this.ObjectiveName);
 		}
@@ -677,8 +677,7 @@ public class QuestInstruction_UpdateObjectiveSet : QuestInstruction
 		this.TeamName = reader.ReadString();
 		this.StepName = reader.ReadString();
 		this.ObjectiveSetIndex = reader.ReadInt32();
-		bool flag = reader.ReadBoolean();
-		if (flag)
+		if (reader.ReadBoolean())
 		{
 			this.ObjectiveName = reader.ReadString();
 		}
