@@ -219,10 +219,10 @@ public class LobbyInfo
 	{
 		get
 		{
-			bool flag1 = this.HasFlag(LobbyFlag.FriendsOnly) == false || this.HasFlag(LobbyFlag.FriendlyLobby) == true;
-			bool flag2 = this.HasFlag(LobbyFlag.VersionMismatch) == false;
-			bool flag5 = GuiMod.GetModConfigurationState(this.RuntimeConfiguration) != RuntimeModuleConfigurationState.Red;
-			return flag1 == true && flag2 == true && flag5 == true;
+			bool isAccessible = this.HasFlag(LobbyFlag.FriendsOnly) == false || this.HasFlag(LobbyFlag.FriendlyLobby) == true;
+			bool isVersionCompatible = this.HasFlag(LobbyFlag.VersionMismatch) == false;
+			bool areModsCompatible = GuiMod.GetModConfigurationState(this.RuntimeConfiguration) != RuntimeModuleConfigurationState.Red;
+			return isAccessible == true && isVersionCompatible == true && areModsCompatible == true;
 		}
 	}
 
@@ -234,10 +234,10 @@ public class LobbyInfo
 	{
 		get
 		{
-			bool flag1 = this.HasFlag(LobbyFlag.FriendsOnly) == false || this.HasFlag(LobbyFlag.FriendlyLobby) == true;
-			bool flag2 = this.HasFlag(LobbyFlag.VersionMismatch) == false && this.HasFlag(LobbyFlag.RuntimeConfigurationMismatch) == false;
-			bool flag5 = this.HasFlag(LobbyFlag.ModdedServer) == false || this.HasFlag(LobbyFlag.ModMismatch) == false;
-			return flag1 == true && flag2 == true && flag5 == true;
+			bool isAccessible = this.HasFlag(LobbyFlag.FriendsOnly) == false || this.HasFlag(LobbyFlag.FriendlyLobby) == true;
+			bool isVersionCompatible = this.HasFlag(LobbyFlag.VersionMismatch) == false && this.HasFlag(LobbyFlag.RuntimeConfigurationMismatch) == false;
+			bool areModsCompatible = this.HasFlag(LobbyFlag.ModdedServer) == false || this.HasFlag(LobbyFlag.ModMismatch) == false;
+			return isAccessible == true && isVersionCompatible == true && areModsCompatible == true;
 		}
 	}
 
@@ -249,8 +249,8 @@ public class LobbyInfo
 	{
 		get
 		{
-			bool flag1 = this.CurrentPlayerCount < this.SlotCount;
-			return this.IsValidOrFixableAndAccessible == true && flag1 == true;
+			bool hasFreeSlot = this.CurrentPlayerCount < this.SlotCount;
+			return this.IsValidOrFixableAndAccessible == true && hasFreeSlot == true;
 		}
 	}
 
