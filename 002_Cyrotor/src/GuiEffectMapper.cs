@@ -84,33 +84,33 @@ public class GuiEffectMapper : GuiBehaviour
 	{
 		// Negated so larger values sort first. Ties fall back to From, On, By, then Per, each
 		// compared only when both sides are non-null.
-		int num = -left.ValueFloat.CompareTo(right.ValueFloat);
-		if (num == 0)
+		int comparison = -left.ValueFloat.CompareTo(right.ValueFloat);
+		if (comparison == 0)
 		{
 			if (left.From != null && right.From != null)
 			{
-				num = left.From.CompareTo(right.From);
+				comparison = left.From.CompareTo(right.From);
 			}
-			if (num == 0)
+			if (comparison == 0)
 			{
 				if (left.On != null && right.On != null)
 				{
-					num = left.On.CompareTo(right.On);
+					comparison = left.On.CompareTo(right.On);
 				}
-				if (num == 0)
+				if (comparison == 0)
 				{
 					if (left.By != null && right.By != null)
 					{
-						num = left.By.CompareTo(right.By);
+						comparison = left.By.CompareTo(right.By);
 					}
-					if (num == 0 && left.Per != null && right.Per != null)
+					if (comparison == 0 && left.Per != null && right.Per != null)
 					{
-						num = left.Per.CompareTo(right.Per);
+						comparison = left.Per.CompareTo(right.Per);
 					}
 				}
 			}
 		}
-		return num;
+		return comparison;
 	}
 
 	private void OptimizeEffects(List<SimulationEffect.EffectDescription> effectMapperElements, bool removeDuplicates = false)
@@ -122,36 +122,36 @@ public class GuiEffectMapper : GuiBehaviour
 			{
 				if (effectMapperElements[i].CanBeOptimizedWithAdditionWise(effectMapperElements[j]))
 				{
-					float num = effectMapperElements[i].ValueFloat;
-					float num2 = effectMapperElements[j].ValueFloat;
+					float total = effectMapperElements[i].ValueFloat;
+					float otherValue = effectMapperElements[j].ValueFloat;
 					// Values are summed with their sign. "+3" and "-5" give -2, stored as "-" with
 					// value 2.
 					if (effectMapperElements[i].Operator == "-")
 					{
-						num *= -1f;
+						total *= -1f;
 					}
 					if (effectMapperElements[j].Operator == "-")
 					{
-						num2 *= -1f;
+						otherValue *= -1f;
 					}
 					// With removeDuplicates, the later entry is dropped and the first keeps its
 					// own value.
 					if (!removeDuplicates)
 					{
-						num += num2;
+						total += otherValue;
 					}
 					// A zero total is stored as "-" with value 0.
-					if (num > 0f)
+					if (total > 0f)
 					{
 						effectMapperElements[i].Operator = "+";
 					}
 					else
 					{
 						effectMapperElements[i].Operator = "-";
-						num *= -1f;
+						total *= -1f;
 					}
-					effectMapperElements[i].ValueFloat = num;
-					effectMapperElements[i].Value = num.ToString(effectMapperElements[i].ValueFormat);
+					effectMapperElements[i].ValueFloat = total;
+					effectMapperElements[i].Value = total.ToString(effectMapperElements[i].ValueFormat);
 					effectMapperElements.RemoveAt(j);
 				}
 			}
