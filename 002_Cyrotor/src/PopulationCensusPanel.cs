@@ -93,7 +93,7 @@ public class PopulationCensusPanel : GuiPanel
 		if (populationCount > 0)
 		{
 			this.RebuildListOfGuiPopulations();
-			int num = 0;
+			int mergePassCount = 0;
 			// Each pass rebuilds every arc from the current guiPopulations. The loop runs again
 			// only while TryToMerge shrank the list, and stops after 1000 extra passes.
 			do
@@ -108,8 +108,8 @@ public class PopulationCensusPanel : GuiPanel
 				this.ArrangeLabelsEvenly(this.leftArcs);
 				this.ArrangeLabelsEvenly(this.rightArcs);
 			}
-			while (this.TryToMerge() && num++ < 1000);
-			Gui.Assert(num < 1000, "Something went wront in PopulationCensusPanel", new object[0]);
+			while (this.TryToMerge() && mergePassCount++ < 1000);
+			Gui.Assert(mergePassCount < 1000, "Something went wront in PopulationCensusPanel", new object[0]);
 			this.PopulationDetailsButton.AgeTransform.Enable = true;
 		}
 		else
@@ -131,8 +131,8 @@ public class PopulationCensusPanel : GuiPanel
 		{
 			return false;
 		}
-		List<IGuiPopulationRelated> list = new List<IGuiPopulationRelated>();
-		int num = 0;
+		List<IGuiPopulationRelated> mergedPopulations = new List<IGuiPopulationRelated>();
+		int countThreshold = 0;
 		// An existing group is merged into the new one. The count threshold starts at its largest
 		// member, e.g. members of 3 and 5 make the first search take arcs with counts up to 6.
 		GuiPopulationsGroup guiPopulationsGroup = this.guiPopulations.Find((IGuiPopulationRelated pop) => pop is GuiPopulationsGroup) as GuiPopulationsGroup;
@@ -140,31 +140,31 @@ public class PopulationCensusPanel : GuiPanel
 		{
 			for (int i = 0; i < guiPopulationsGroup.GuiPopulations.Length; i++)
 			{
-				num = Mathf.Max(guiPopulationsGroup.GuiPopulations[i].GetCount(), num);
+				countThreshold = Mathf.Max(guiPopulationsGroup.GuiPopulations[i].GetCount(), countThreshold);
 			}
-			list.Add(guiPopulationsGroup);
-			int num2 = this.rightArcs.RemoveAll((PopulationCensusArc arc) => arc.GuiPopulation is GuiPopulationsGroup);
-			if (num2 == 0)
+			mergedPopulations.Add(guiPopulationsGroup);
+			int removedGroupArcCount = this.rightArcs.RemoveAll((PopulationCensusArc arc) => arc.GuiPopulation is GuiPopulationsGroup);
+			if (removedGroupArcCount == 0)
 			{
-				num2 += this.leftArcs.RemoveAll((PopulationCensusArc arc) => arc.GuiPopulation is GuiPopulationsGroup);
+				removedGroupArcCount += this.leftArcs.RemoveAll((PopulationCensusArc arc) => arc.GuiPopulation is GuiPopulationsGroup);
 			}
-			Gui.Assert(num2 == 1);
+			Gui.Assert(removedGroupArcCount == 1);
 		}
-		int num3 = 0;
+		int roundCount = 0;
 		// The threshold rises by one per round until both columns fit and at least two items are
 		// merged, so a group never wraps a single population.
-		while ((this.leftArcs.Count > 8 || this.rightArcs.Count > 8 || list.Count < 2) && num3++ < 1000)
+		while ((this.leftArcs.Count > 8 || this.rightArcs.Count > 8 || mergedPopulations.Count < 2) && roundCount++ < 1000)
 		{
-			num++;
-			this.FindMergeablePopulation(this.rightArcs, num, list);
-			this.FindMergeablePopulation(this.leftArcs, num, list);
+			countThreshold++;
+			this.FindMergeablePopulation(this.rightArcs, countThreshold, mergedPopulations);
+			this.FindMergeablePopulation(this.leftArcs, countThreshold, mergedPopulations);
 		}
-		Gui.Assert(num3 < 1000, "Something went wront in PopulationCensusPanel", new object[0]);
-		for (int j = 0; j < list.Count; j++)
+		Gui.Assert(roundCount < 1000, "Something went wront in PopulationCensusPanel", new object[0]);
+		for (int j = 0; j < mergedPopulations.Count; j++)
 		{
-			this.guiPopulations.Remove(list[j]);
+			this.guiPopulations.Remove(mergedPopulations[j]);
 		}
-		this.guiPopulations.Add(new GuiPopulationsGroup(list));
+		this.guiPopulations.Add(new GuiPopulationsGroup(mergedPopulations));
 		return true;
 	}
 
@@ -201,12 +201,12 @@ public class PopulationCensusPanel : GuiPanel
 			return;
 		}
 		// PopulationCount is positive here, because Refresh only rebuilds the list when it is.
-		float num = (float)this.rawGuiPopulations[0].GetCount() / (float)this.DepartmentOfTheInterior.PopulationCount;
+		float firstPopulationShare = (float)this.rawGuiPopulations[0].GetCount() / (float)this.DepartmentOfTheInterior.PopulationCount;
 		// When the first population is more than a quarter of the total, the ring start is pulled
 		// back by half the excess. For example, 50% gives -90 - (0.25 / 2) * 360 = -135 degrees.
-		if (num > 0.25f)
+		if (firstPopulationShare > 0.25f)
 		{
-			this.nextArcStartAngle = -90f - (num - 0.25f) / 2f * 360f;
+			this.nextArcStartAngle = -90f - (firstPopulationShare - 0.25f) / 2f * 360f;
 		}
 	}
 
