@@ -474,13 +474,13 @@ public class GameSettingDefinition : DatatableElement
 				}
 			}
 		}
-		IDatabase<MajorFaction> database2 = Databases.GetDatabase<MajorFaction>();
-		MajorFaction element2;
-		if (database2.TryGetValue(RecommendedFaction, out element2))
+		IDatabase<MajorFaction> majorFactionDatabase = Databases.GetDatabase<MajorFaction>();
+		MajorFaction majorFaction;
+		if (majorFactionDatabase.TryGetValue(RecommendedFaction, out majorFaction))
 		{
 			// The recommended faction is requested for player slot 0, and only if that faction
 			// exists in the database.
-			SessionHelper.RequestChangeFaction(service.Session as Session, 0, element2);
+			SessionHelper.RequestChangeFaction(service.Session as Session, 0, majorFaction);
 		}
 	}
 
@@ -494,7 +494,7 @@ public class GameSettingDefinition : DatatableElement
 			Data.LogError("In GameSettingDefinition '{0}', could not find any ItemDefinition", Name);
 			return;
 		}
-		bool flag = false;
+		bool hasRecommendedItem = false;
 		if (ItemDefinitions != null)
 		{
 			for (int i = 0; i < ItemDefinitions.Length; i++)
@@ -502,12 +502,12 @@ public class GameSettingDefinition : DatatableElement
 				if (ItemDefinitions[i].IsRecommended)
 				{
 					// A second recommended item is reported once and the scan stops.
-					if (flag)
+					if (hasRecommendedItem)
 					{
 						Data.LogError("{0} has several recommended settings??", Name);
 						break;
 					}
-					flag = true;
+					hasRecommendedItem = true;
 				}
 			}
 		}
@@ -541,27 +541,27 @@ public class GameSettingDefinition : DatatableElement
 		{
 			return null;
 		}
-		int num = Array.IndexOf(ItemDefinitions, invalidSettingItem);
+		int invalidIndex = Array.IndexOf(ItemDefinitions, invalidSettingItem);
 		// A null result covers an item that is not part of this setting, as well as the case where
 		// no allowed item exists.
-		if (num == -1)
+		if (invalidIndex == -1)
 		{
 			return null;
 		}
 		// Items after the blocked one are searched first, then items before it. With items [A, B,
 		// C, D], C blocked and D disabled, the result is B.
-		for (int i = num + 1; i < ItemDefinitions.Length; i++)
+		for (int i = invalidIndex + 1; i < ItemDefinitions.Length; i++)
 		{
 			if (!disabledSettingItems.Contains(ItemDefinitions[i]))
 			{
 				return ItemDefinitions[i];
 			}
 		}
-		for (int num2 = num - 1; num2 >= 0; num2--)
+		for (int j = invalidIndex - 1; j >= 0; j--)
 		{
-			if (!disabledSettingItems.Contains(ItemDefinitions[num2]))
+			if (!disabledSettingItems.Contains(ItemDefinitions[j]))
 			{
-				return ItemDefinitions[num2];
+				return ItemDefinitions[j];
 			}
 		}
 		Diagnostics.LogError("In the SettingDefinition '{0}', the SettingItem '{1}' does not fit restrictions, but we couldn't find a better setting item.", Name, invalidSettingItem.Name);
@@ -574,22 +574,22 @@ public class GameSettingDefinition : DatatableElement
 		{
 			return -1;
 		}
-		StaticString staticString = RandomItem;
+		StaticString drawnName = RandomItem;
 		int result = -1;
-		int num = 2 * ItemDefinitions.Length;
-		int num2 = 0;
+		int maxDraws = 2 * ItemDefinitions.Length;
+		int drawCount = 0;
 		// Up to 2 × Length draws are tried to avoid landing on the "Random" item; with 3 items
 		// that is at most 6 draws. UnityEngine.Random.Range with ints excludes the upper bound, so
 		// every index is in range.
-		while (num2 < num && staticString == RandomItem)
+		while (drawCount < maxDraws && drawnName == RandomItem)
 		{
 			result = UnityEngine.Random.Range(0, ItemDefinitions.Length);
-			staticString = ItemDefinitions[result].Name;
-			num2++;
+			drawnName = ItemDefinitions[result].Name;
+			drawCount++;
 		}
 		// When the draw budget is used up, the first item not named "Random" is returned instead.
 		// If every item is "Random", the loop finds none and the last drawn index is returned.
-		if (num2 == num)
+		if (drawCount == maxDraws)
 		{
 			for (int i = 0; i < ItemDefinitions.Length; i++)
 			{
