@@ -121,10 +121,10 @@ public class VictoryScreenGraphSection : GuiBehaviour
 
 	private void BindFigures(VictoryScreenGuiElement guiElement)
 	{
-		int num = guiElement.GameStatistics.Length;
-		this.toggles = new VictoryScreenFigureToggle[num];
-		this.figureRangeByToggleIdx = new Pair<float, float>[num];
-		this.FigureTogglesTable.ReserveChildren(num, this.FigureTogglePrefab, "Item");
+		int statisticCount = guiElement.GameStatistics.Length;
+		this.toggles = new VictoryScreenFigureToggle[statisticCount];
+		this.figureRangeByToggleIdx = new Pair<float, float>[statisticCount];
+		this.FigureTogglesTable.ReserveChildren(statisticCount, this.FigureTogglePrefab, "Item");
 		this.FigureTogglesTable.RefreshChildrenArray<GameStatisticDefinition>(guiElement.GameStatistics, new AgeTransform.RefreshTableItem<GameStatisticDefinition>(this.BindFigure));
 	}
 
@@ -135,17 +135,17 @@ public class VictoryScreenGraphSection : GuiBehaviour
 		this.toggles[index] = component;
 		// The lower bound starts at 0 rather than float.MaxValue, so the range always includes 0.
 		// For example, values from 40 to 90 give a range of 0 to 90.
-		float num = 0f;
-		float num2 = -3.40282347E+38f;
+		float rangeMin = 0f;
+		float rangeMax = float.MinValue;
 		for (int i = 0; i < this.endGameSummary.Empires.Length; i++)
 		{
-			float num3 = 3.40282347E+38f;
-			float num4 = -3.40282347E+38f;
-			this.graphsByEmpireIdx[i].AddFigure(statistics.Name, ref num3, ref num4);
-			num = Mathf.Min(num3, num);
-			num2 = Mathf.Max(num4, num2);
+			float empireMin = float.MaxValue;
+			float empireMax = float.MinValue;
+			this.graphsByEmpireIdx[i].AddFigure(statistics.Name, ref empireMin, ref empireMax);
+			rangeMin = Mathf.Min(empireMin, rangeMin);
+			rangeMax = Mathf.Max(empireMax, rangeMax);
 		}
-		this.figureRangeByToggleIdx[index] = new Pair<float, float>(num, num2);
+		this.figureRangeByToggleIdx[index] = new Pair<float, float>(rangeMin, rangeMax);
 	}
 
 	private void SetFigure(int figureIndex)
