@@ -62,21 +62,21 @@ public class SenatorBaseCard : GuiBehaviour
 		}
 		list.Sort();
 		// Needs at least one law definition, because Last throws on an empty list.
-		float num = (float)list.Last<int>();
+		float highestThreshold = (float)list.Last<int>();
 		// One marker per gap between consecutive thresholds.
 		group.ReserveChildren(list.Count - 1, markerPrefab, "PoliticsExperienceMarker");
 		// Hidden with fewer than two thresholds or a highest threshold of zero, which also keeps
 		// the division from running with zero.
-		group.Visible = (list.Count > 1 && num > 0f);
+		group.Visible = (list.Count > 1 && highestThreshold > 0f);
 		if (group.Visible)
 		{
 			for (int j = 0; j < list.Count - 1; j++)
 			{
 				AgeTransform ageTransform = group.Children[j];
-				float num2 = (float)list[j];
-				float num3 = (float)list[j + 1];
-				ageTransform.PercentLeft = num2 / num * 100f;
-				ageTransform.PercentRight = num3 / num * 100f;
+				float markerStart = (float)list[j];
+				float markerEnd = (float)list[j + 1];
+				ageTransform.PercentLeft = markerStart / highestThreshold * 100f;
+				ageTransform.PercentRight = markerEnd / highestThreshold * 100f;
 			}
 		}
 	}
@@ -190,13 +190,13 @@ public class SenatorBaseCard : GuiBehaviour
 	{
 		if (this.GuiPolitics != null)
 		{
-			float num = 0f;
-			float num2 = 0f;
-			string text = string.Empty;
-			this.GuiPolitics.FindExperienceInformation(out num, out num2, out text);
+			float currentExperience = 0f;
+			float maximumExperience = 0f;
+			string title = string.Empty;
+			this.GuiPolitics.FindExperienceInformation(out currentExperience, out maximumExperience, out title);
 			if (this.PoliticsExperienceLabel != null)
 			{
-				this.PoliticsExperienceLabel.Text = Gui.Localize(text);
+				this.PoliticsExperienceLabel.Text = Gui.Localize(title);
 			}
 			if (this.PoliticsExperienceGauge != null && this.PoliticsExperienceGaugeBackground != null)
 			{
@@ -204,8 +204,8 @@ public class SenatorBaseCard : GuiBehaviour
 				this.PoliticsExperienceGaugeBackground.Visible = true;
 				// The ratio is capped at 1, and a requirement of zero or less leaves the gauge
 				// empty. For example, 30 of 120 gives 25%.
-				float num3 = Mathf.Min(num / num2, 1f);
-				this.PoliticsExperienceGauge.PercentRight = ((num2 <= 0f) ? 0f : (num3 * 100f));
+				float experienceRatio = Mathf.Min(currentExperience / maximumExperience, 1f);
+				this.PoliticsExperienceGauge.PercentRight = ((maximumExperience <= 0f) ? 0f : (experienceRatio * 100f));
 			}
 		}
 	}
