@@ -62,10 +62,10 @@ public class ExternalViewRenderer : HxFxBehaviour, IExternalViewRendererService,
 					Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
 					foreach (Assembly assembly in assemblies)
 					{
-						Type type2 = assembly.GetType(text, false);
-						if (type2 != null)
+						Type foundType = assembly.GetType(text, false);
+						if (foundType != null)
 						{
-							type = type2;
+							type = foundType;
 							break;
 						}
 					}
@@ -104,7 +104,7 @@ public class ExternalViewRenderer : HxFxBehaviour, IExternalViewRendererService,
 			if (worldCamera != null)
 			{
 				int i = 0;
-				for (int num = componentTypes.Length; i < num; i++)
+				for (int typeCount = componentTypes.Length; i < typeCount; i++)
 				{
 					MonoBehaviour monoBehaviour = worldCamera.GetComponent(componentTypes[i]) as MonoBehaviour;
 					if (monoBehaviour != null)
@@ -325,8 +325,8 @@ public class ExternalViewRenderer : HxFxBehaviour, IExternalViewRendererService,
 		{
 			viewUseBackBuffer = true;
 			ApplyRenderTextureToCameras();
-			int num = 128;
-			if (viewWidth != num || viewHeight != num)
+			int backBufferSize = 128;
+			if (viewWidth != backBufferSize || viewHeight != backBufferSize)
 			{
 				viewWidth = 128;
 				viewHeight = 128;
@@ -439,11 +439,11 @@ public class ExternalViewRenderer : HxFxBehaviour, IExternalViewRendererService,
 		}
 		if (reflectionCamera != null)
 		{
-			ShipDesignRendererReflection component2 = reflectionCamera.GetComponent<ShipDesignRendererReflection>();
-			if (component2 != null)
+			ShipDesignRendererReflection cameraReflection = reflectionCamera.GetComponent<ShipDesignRendererReflection>();
+			if (cameraReflection != null)
 			{
 				// The reflection camera mirrors the main camera, so it needs that reference.
-				component2.SetOriginalCamera(mainCamera);
+				cameraReflection.SetOriginalCamera(mainCamera);
 			}
 		}
 		ResetRenderTexture();
@@ -498,10 +498,10 @@ public class ExternalViewRenderer : HxFxBehaviour, IExternalViewRendererService,
 		{
 			hxFxSystemComponent.DisableSoundReadback = true;
 		}
-		HxFxSystemComponentLightManager hxFxSystemComponent2 = fxSystem.GetHxFxSystemComponent<HxFxSystemComponentLightManager>();
-		if (hxFxSystemComponent2 != null)
+		HxFxSystemComponentLightManager lightManager = fxSystem.GetHxFxSystemComponent<HxFxSystemComponentLightManager>();
+		if (lightManager != null)
 		{
-			hxFxSystemComponent2.enabled = false;
+			lightManager.enabled = false;
 		}
 		if (killAllParticles)
 		{
@@ -516,18 +516,18 @@ public class ExternalViewRenderer : HxFxBehaviour, IExternalViewRendererService,
 		{
 			hxFxSystemComponent.DisableSoundReadback = false;
 		}
-		HxFxSystemComponentLightManager hxFxSystemComponent2 = fxSystem.GetHxFxSystemComponent<HxFxSystemComponentLightManager>();
-		if (hxFxSystemComponent2 != null)
+		HxFxSystemComponentLightManager lightManager = fxSystem.GetHxFxSystemComponent<HxFxSystemComponentLightManager>();
+		if (lightManager != null)
 		{
-			hxFxSystemComponent2.enabled = true;
+			lightManager.enabled = true;
 		}
 	}
 
 	private void UnloadGalaxyViewTechniqueAncillary()
 	{
 		GalaxyViewTechniqueAncillary[] componentsInChildren = GetComponentsInChildren<GalaxyViewTechniqueAncillary>();
-		int num = ((componentsInChildren != null) ? componentsInChildren.Length : 0);
-		for (int i = 0; i < num; i++)
+		int ancillaryCount = ((componentsInChildren != null) ? componentsInChildren.Length : 0);
+		for (int i = 0; i < ancillaryCount; i++)
 		{
 			componentsInChildren[i].Unload();
 		}
@@ -572,11 +572,11 @@ public class ExternalViewRenderer : HxFxBehaviour, IExternalViewRendererService,
 		{
 			backgroundCamera.enabled = this.useBackground;
 		}
-		bool num = this.useReflection && reflectionCamera != null;
-		bool flag = this.useBackground && backgroundCamera != null;
+		bool hasReflection = this.useReflection && reflectionCamera != null;
+		bool hasBackground = this.useBackground && backgroundCamera != null;
 		// Only depth is cleared when an enabled reflection or background camera exists;
 		// otherwise the main camera clears to a solid color.
-		mainCamera.clearFlags = ((num || flag) ? CameraClearFlags.Depth : CameraClearFlags.SolidColor);
+		mainCamera.clearFlags = ((hasReflection || hasBackground) ? CameraClearFlags.Depth : CameraClearFlags.SolidColor);
 	}
 
 	/// <summary>
@@ -598,8 +598,7 @@ public class ExternalViewRenderer : HxFxBehaviour, IExternalViewRendererService,
 		}
 		else
 		{
-			bool flag = mainCamera.targetTexture == mainRenderTexture;
-			if (flag)
+			if (mainCamera.targetTexture == mainRenderTexture)
 			{
 				mainCamera.targetTexture = null;
 				if (reflectionCamera != null)
@@ -698,17 +697,17 @@ public class ExternalViewRenderer : HxFxBehaviour, IExternalViewRendererService,
 		// 256x128 view in a 512x512 texture gives a rect of 0.5 x 0.25 and an aspect of 2.
 		float w = Math.Min(1f, (float)viewWidth / (float)width);
 		float h = Math.Min(1f, (float)viewHeight / (float)height);
-		Rect rect2 = new Rect(0f, 0f, w, h);
-		mainCamera.rect = rect2;
+		Rect viewportRect = new Rect(0f, 0f, w, h);
+		mainCamera.rect = viewportRect;
 		mainCamera.aspect = (float)viewWidth / (float)viewHeight;
 		if (reflectionCamera != null)
 		{
-			reflectionCamera.rect = rect2;
+			reflectionCamera.rect = viewportRect;
 			reflectionCamera.aspect = (float)viewWidth / (float)viewHeight;
 		}
 		if (backgroundCamera != null)
 		{
-			backgroundCamera.rect = rect2;
+			backgroundCamera.rect = viewportRect;
 			backgroundCamera.aspect = (float)viewWidth / (float)viewHeight;
 		}
 	}
