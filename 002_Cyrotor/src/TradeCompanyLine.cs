@@ -59,8 +59,8 @@ public class TradeCompanyLine : GuiBehaviour
 			// Each item is bound by its ResourceType to one of two fixed definitions. An item of
 			// any other type stays unbound and only logs a warning.
 			IDatabase<TradingCompanyImprovementDefinition> database = Databases.GetDatabase<TradingCompanyImprovementDefinition>(false);
-			TradingCompanyImprovementDefinition tradingCompanyImprovementDefinition = database.GetValue("TradingCompanyImprovementDust");
-			TradingCompanyImprovementDefinition tradingCompanyImprovementDefinition2 = database.GetValue("TradingCompanyImprovementLuxury");
+			TradingCompanyImprovementDefinition dustImprovementDefinition = database.GetValue("TradingCompanyImprovementDust");
+			TradingCompanyImprovementDefinition luxuryImprovementDefinition = database.GetValue("TradingCompanyImprovementLuxury");
 			TradeCompanyImprovementItem[] improvementItems = this.ImprovementItems;
 			for (int i = 0; i < improvementItems.Length; i++)
 			{
@@ -68,10 +68,10 @@ public class TradeCompanyLine : GuiBehaviour
 				switch (tradeCompanyImprovementItem.ResourceType)
 				{
 				case TradeCompanyImprovementItem.ImprovementResourceType.Dust:
-					tradeCompanyImprovementItem.Bind(tradingCompanyImprovementDefinition, base.gameObject);
+					tradeCompanyImprovementItem.Bind(dustImprovementDefinition, base.gameObject);
 					break;
 				case TradeCompanyImprovementItem.ImprovementResourceType.Luxury:
-					tradeCompanyImprovementItem.Bind(tradingCompanyImprovementDefinition2, base.gameObject);
+					tradeCompanyImprovementItem.Bind(luxuryImprovementDefinition, base.gameObject);
 					break;
 				default:
 					Gui.LogWarning("Improvement Resource Type not recognized");
@@ -105,19 +105,19 @@ public class TradeCompanyLine : GuiBehaviour
 		});
 		this.CompanyIcon.Image = this.GuiTradingCompany.GetImage(Gui.ImageSize.Small);
 		this.CompanyLevel.Text = this.GuiTradingCompany.Level.ToString();
-		float num = this.GuiTradingCompany.TradingCompany.Experience;
-		float num2 = this.GuiTradingCompany.TradingCompany.ExperienceThreshold;
+		float experience = this.GuiTradingCompany.TradingCompany.Experience;
+		float experienceThreshold = this.GuiTradingCompany.TradingCompany.ExperienceThreshold;
 		float previousExperienceThreshold = this.GuiTradingCompany.TradingCompany.PreviousExperienceThreshold;
 		// Both values are shifted by the previous threshold so the gauge shows progress within the
 		// current level only. Example: previous 100, threshold 250, experience 175 gives 75 of
 		// 150.
-		num -= previousExperienceThreshold;
-		num2 -= previousExperienceThreshold;
-		this.ExperienceProgressGauge.Refresh(num, num2);
+		experience -= previousExperienceThreshold;
+		experienceThreshold -= previousExperienceThreshold;
+		this.ExperienceProgressGauge.Refresh(experience, experienceThreshold);
 		this.ExperienceProgressGauge.AgeTransform.AgeTooltip.Content = Gui.Localize("%EconomyTradingCompanyLevelDescription", new object[]
 		{
-			(int)num,
-			(int)num2
+			(int)experience,
+			(int)experienceThreshold
 		});
 		string key;
 		IGameEntityWithGalaxyPosition iGameEntityWithGalaxyPosition;
@@ -188,17 +188,17 @@ public class TradeCompanyLine : GuiBehaviour
 
 	private void RefreshRoutesNb()
 	{
-		int value = 0;
-		int value2 = 0;
-		int value3 = 0;
+		int activeRoutes = 0;
+		int blockadedRoutes = 0;
+		int disabledRoutes = 0;
 		this.ActiveRoutesNumber.Text = this.GuiTradingCompany.TradingCompany.TradingRoutesCount.ToString();
-		this.CountRoutes(out value, out value2, out value3);
-		this.ActiveRoutesNumber.Text = value.ToString();
-		this.BlockadedRoutesNumber.Text = value2.ToString();
+		this.CountRoutes(out activeRoutes, out blockadedRoutes, out disabledRoutes);
+		this.ActiveRoutesNumber.Text = activeRoutes.ToString();
+		this.BlockadedRoutesNumber.Text = blockadedRoutes.ToString();
 		// The tooltip is reset on every refresh before any location line is added, so repeated
 		// refreshes do not stack the extra line.
 		this.BlockadedRoutesTooltip.AgeTransform.AgeTooltip.Content = Gui.Localize("%EconomyBlockadedTradeRoutesDescription", new object[0]);
-		if (value2 > 0)
+		if (blockadedRoutes > 0)
 		{
 			string nodesWhereIncomeIsLeeched = this.GuiTradingCompany.GetNodesWhereIncomeIsLeeched();
 			if (!string.IsNullOrEmpty(nodesWhereIncomeIsLeeched))
@@ -209,9 +209,9 @@ public class TradeCompanyLine : GuiBehaviour
 				});
 			}
 		}
-		this.DisabledRoutesNumber.Text = value3.ToString();
+		this.DisabledRoutesNumber.Text = disabledRoutes.ToString();
 		this.DisabledRoutesTooltip.AgeTransform.AgeTooltip.Content = Gui.Localize("%EconomyDisabledTradeRoutesDescription", new object[0]);
-		if (value3 > 0)
+		if (disabledRoutes > 0)
 		{
 			string nodesWhereIncomeIsNegated = this.GuiTradingCompany.GetNodesWhereIncomeIsNegated();
 			if (!string.IsNullOrEmpty(nodesWhereIncomeIsNegated))
