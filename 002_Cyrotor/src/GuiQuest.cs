@@ -258,8 +258,8 @@ public class GuiQuest : GuiWrapper, IQuestObjectiveProvider, IQuestOutcomeProvid
             Cyrotor.Unity.Gui.ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(empireName);
             if (extendedGuiElement != null)
             {
-                string text2 = Gui.Localize(extendedGuiElement.Title);
-                text += (colorized ? Gui.ColorizeText(text2, extendedGuiElement.Color) : text2);
+                string winnerTitle = Gui.Localize(extendedGuiElement.Title);
+                text += (colorized ? Gui.ColorizeText(winnerTitle, extendedGuiElement.Color) : winnerTitle);
             }
         }
         return text;
@@ -367,8 +367,8 @@ public class GuiQuest : GuiWrapper, IQuestObjectiveProvider, IQuestOutcomeProvid
                 }
                 // Objectives are listed unless the quest is waiting for a user choice.
                 // showEvenInChoice or a team choice overrides that wait.
-                bool flag = !this.IsWaitingForUserChoice || showEvenInChoice || this.IsTeamChoice;
-                if (!flag)
+                bool showObjectives = !this.IsWaitingForUserChoice || showEvenInChoice || this.IsTeamChoice;
+                if (!showObjectives)
                 {
                     stringBuilder.Append(Gui.Localize(this.IsTeamChoice ? PendingTeamChoiceLocalization : PendingObjectiveChoiceLocalization));
                 }
@@ -431,7 +431,7 @@ public class GuiQuest : GuiWrapper, IQuestObjectiveProvider, IQuestOutcomeProvid
                 // The politics icon is shown only when objectives are displayed and the set names
                 // a politics element. A missing element falls back to a white texture with a
                 // warning.
-                if (flag && objectiveSetGuiElement.PoliticsName != null)
+                if (showObjectives && objectiveSetGuiElement.PoliticsName != null)
                 {
                     ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(objectiveSetGuiElement.PoliticsName);
                     if (extendedGuiElement != null)
@@ -619,35 +619,35 @@ public class GuiQuest : GuiWrapper, IQuestObjectiveProvider, IQuestOutcomeProvid
             // Only the first objective of each participant's own objective set is compared. Every
             // participant must therefore have at least one objective in its current step.
             QuestProgressionRange questProgressionRange = quest.GetCurrentStep().GetOwnObjectiveSet().Objectives[0].Progression;
-            int num = 0;
+            int betterParticipantCount = 0;
             // The inner loop also compares the participant with itself. That comparison never
             // counts because the inequalities are strict.
             for (int j = 0; j < allParticipantQuests.Length; j++)
             {
-                Quest quest2 = allParticipantQuests[j];
-                QuestProgressionRange questProgressionRange2 = quest2.GetCurrentStep().GetOwnObjectiveSet().Objectives[0].Progression;
+                Quest otherQuest = allParticipantQuests[j];
+                QuestProgressionRange otherProgression = otherQuest.GetCurrentStep().GetOwnObjectiveSet().Objectives[0].Progression;
                 // The comparison direction comes from the progression type of the participant
                 // being ranked, not of the one it is compared against. Any type other than
                 // Ascending or Descending throws.
                 switch (questProgressionRange.ProgressionType)
                 {
                     case QuestProgressionType.Ascending:
-                        if (questProgressionRange2.CurrentProgress > questProgressionRange.CurrentProgress)
+                        if (otherProgression.CurrentProgress > questProgressionRange.CurrentProgress)
                         {
-                            num++;
+                            betterParticipantCount++;
                         }
                         break;
                     case QuestProgressionType.Descending:
-                        if (questProgressionRange2.CurrentProgress < questProgressionRange.CurrentProgress)
+                        if (otherProgression.CurrentProgress < questProgressionRange.CurrentProgress)
                         {
-                            num++;
+                            betterParticipantCount++;
                         }
                         break;
                     default:
                         throw new NotImplementedException();
                 }
             }
-            rankedParticipants.Add(new Pair<int, int>(allParticipantQuests[i].EmpireIndex, num));
+            rankedParticipants.Add(new Pair<int, int>(allParticipantQuests[i].EmpireIndex, betterParticipantCount));
         }
         rankedParticipants.Sort(delegate(Pair<int, int> left, Pair<int, int> right)
         {
@@ -707,8 +707,7 @@ public class GuiQuestObjectiveHint : IQuestObjectiveHintProvider, IQuestProgress
         get
         {
             QuestState state = this.GuiQuest.Quest.State;
-            bool flag = state == QuestState.Completed || state == QuestState.Failed;
-            if (flag)
+            if (state == QuestState.Completed || state == QuestState.Failed)
             {
                 return this.GuiQuest.GetOutcomeDescription(this.QuestObjectiveSet);
             }
@@ -722,8 +721,7 @@ public class GuiQuestObjectiveHint : IQuestObjectiveHintProvider, IQuestProgress
         get
         {
             QuestState state = this.GuiQuest.Quest.State;
-            bool flag = state == QuestState.Completed || state == QuestState.Failed;
-            if (flag)
+            if (state == QuestState.Completed || state == QuestState.Failed)
             {
                 return string.Empty;
             }
@@ -770,8 +768,8 @@ public class GuiQuestObjectiveHint : IQuestObjectiveHintProvider, IQuestProgress
         // These initial values are overwritten by the out parameters of TryGetRank. On failure the
         // error is logged and whatever TryGetRank wrote is returned.
         int result = -1;
-        float num = -1f;
-        if (!this.QuestObjectiveSet.Objectives[0].Progression.TryGetRank(this.GuiQuest.Quest.EmpireIndex, out result, out num))
+        float participation = -1f;
+        if (!this.QuestObjectiveSet.Objectives[0].Progression.TryGetRank(this.GuiQuest.Quest.EmpireIndex, out result, out participation))
         {
             Gui.LogError("Could not retrieve rank of empire {0} for quest {1}", new object[]
                    {
