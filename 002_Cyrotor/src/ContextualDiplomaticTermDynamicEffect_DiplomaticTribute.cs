@@ -47,17 +47,17 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 		// Refreshed first so the net resource values and the game speed multiplier reflect the
 		// current state.
 		empireWithChoice.Refresh(true);
-		float propertyValue = empireWithChoice.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+		float gameSpeedMultiplier = empireWithChoice.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
 		// Duration is scaled by game speed and rounded up. A Duration of 10 gives 15 turns at 1.5
 		// and 13 turns at 1.25, since 12.5 rounds up.
-		int num = (int)Math.Ceiling((double)((float)this.Duration * propertyValue));
+		int turnCount = (int)Math.Ceiling((double)((float)this.Duration * gameSpeedMultiplier));
 		IDiplomaticTributeService service = Services.GetService<IDiplomaticTributeService>();
 		Game.AssertNotNull(service);
 		for (int i = 0; i < this.Tributes.Length; i++)
 		{
 			ContextualDiplomaticTermDynamicEffect_DiplomaticTribute.TributeDefinition tributeDefinition = this.Tributes[i];
-			float num2;
-			if (!agency.TryGetNetResourceValue(empireWithChoice, tributeDefinition.ResourceName, out num2, true))
+			float netResource;
+			if (!agency.TryGetNetResourceValue(empireWithChoice, tributeDefinition.ResourceName, out netResource, true))
 			{
 				Game.LogError("Could not retrieve {0} net on {1}", new object[]
 				{
@@ -70,11 +70,11 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 				// Per-turn share times turns. A net of 20 at Percentage 25 gives 5 per turn, and
 				// 75 over 15 turns. Negative net income clamps to zero, and zero totals are
 				// dropped.
-				float num3 = num2 / 100f * (float)tributeDefinition.Percentage;
-				float num4 = Math.Max(0f, num3 * (float)num);
-				if (num4 > 0f)
+				float amountPerTurn = netResource / 100f * (float)tributeDefinition.Percentage;
+				float totalAmount = Math.Max(0f, amountPerTurn * (float)turnCount);
+				if (totalAmount > 0f)
 				{
-					list.Add(new DiplomaticTribute(empireWithChoice, otherEmpire, tributeDefinition.ResourceName, num4, num, DiplomaticTribute.Source.Demand));
+					list.Add(new DiplomaticTribute(empireWithChoice, otherEmpire, tributeDefinition.ResourceName, totalAmount, turnCount, DiplomaticTribute.Source.Demand));
 				}
 			}
 		}
@@ -142,11 +142,11 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 			// "3".
 			stringBuilder.AppendFormat("{0} {1}", Gui.HighlightText(diplomaticTribute.ResourceAmountPerTurn.ToString("0.#")), Gui.GetSymbolString(diplomaticTribute.ResourceName, true, false));
 		}
-		float propertyValue = empireWithChoice.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+		float gameSpeedMultiplier = empireWithChoice.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
 		// Same turn formula as FillAvailableParameters. The two must stay in step, or the shown
 		// turns differ from the tributes actually created.
-		int num = (int)Math.Ceiling((double)((float)this.Duration * propertyValue));
-		return string.Format(text, stringBuilder.ToString(), Gui.HighlightText(num.ToString()));
+		int turnCount = (int)Math.Ceiling((double)((float)this.Duration * gameSpeedMultiplier));
+		return string.Format(text, stringBuilder.ToString(), Gui.HighlightText(turnCount.ToString()));
 	}
 
 	/// <summary>
@@ -233,11 +233,11 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 
 		public void Unpack(BinaryReader reader)
 		{
-			int num = reader.ReadInt32();
-			this.tributes = new List<DiplomaticTribute>(num);
+			int tributeCount = reader.ReadInt32();
+			this.tributes = new List<DiplomaticTribute>(tributeCount);
 			Game game = Game.GetGame();
 			Game.AssertNotNull(game);
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < tributeCount; i++)
 			{
 				DiplomaticTribute diplomaticTribute = new DiplomaticTribute();
 				diplomaticTribute.Unpack(reader);
