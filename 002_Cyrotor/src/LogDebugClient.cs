@@ -83,26 +83,26 @@ public class LogDebugClient : DebugClient
 	/// </summary>
 	private static string Encode(Diagnostics.LogMessage logMessage, LogDebugClient.StackMode stackLevel)
 	{
-		bool flag = false;
+		bool includeStack = false;
 		switch (stackLevel)
 		{
 		case LogDebugClient.StackMode.None:
-			flag = false;
+			includeStack = false;
 			break;
 		case LogDebugClient.StackMode.Error:
 			// Error mode joins stacks for Error, Assert and Exception, but not for Log or Warning.
-			flag = (logMessage.LogType != LogType.Log && logMessage.LogType != LogType.Warning);
+			includeStack = (logMessage.LogType != LogType.Log && logMessage.LogType != LogType.Warning);
 			break;
 		case LogDebugClient.StackMode.Warning:
-			flag = (logMessage.LogType != LogType.Log);
+			includeStack = (logMessage.LogType != LogType.Log);
 			break;
 		case LogDebugClient.StackMode.All:
-			flag = true;
+			includeStack = true;
 			break;
 		default:
 			throw new ArgumentOutOfRangeException("stackLevel");
 		}
-		if (flag)
+		if (includeStack)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
 			foreach (StackFrame stackFrame in logMessage.StackFrames)
@@ -141,24 +141,24 @@ public class LogDebugClient : DebugClient
 
 	private void Diagnostics_MessageLogged(Diagnostics.LogMessage message)
 	{
-		bool flag = false;
-		// With Flags empty, flag stays false, so every Log and Warning is dropped. Errors then
+		bool matchesFlags = false;
+		// With Flags empty, matchesFlags stays false, so every Log and Warning is dropped. Errors then
 		// pass only when IgnoreFlagsForErrors is set.
 		if (!string.IsNullOrEmpty(this.Flags))
 		{
-			flag = false;
+			matchesFlags = false;
 			string[] array = this.flagTokens;
 			for (int i = 0; i < array.Length; i++)
 			{
-				string value = array[i];
+				string token = array[i];
 				// Each token must name a Diagnostics.Flags member, or Enum.Parse throws. The empty
 				// token left by a trailing comma also throws.
-				Diagnostics.Flags flags = (Diagnostics.Flags)Enum.Parse(typeof(Diagnostics.Flags), value);
+				Diagnostics.Flags flags = (Diagnostics.Flags)Enum.Parse(typeof(Diagnostics.Flags), token);
 				// A token matches only if all of its bits are set on the message; one matching
 				// token is enough.
 				if ((message.Flags & flags) == flags)
 				{
-					flag = true;
+					matchesFlags = true;
 					break;
 				}
 			}
@@ -166,13 +166,13 @@ public class LogDebugClient : DebugClient
 		switch (message.LogType)
 		{
 		case LogType.Log:
-			if (!this.AllowLog || !flag)
+			if (!this.AllowLog || !matchesFlags)
 			{
 				return;
 			}
 			break;
 		case LogType.Warning:
-			if (!this.AllowWarning || !flag)
+			if (!this.AllowWarning || !matchesFlags)
 			{
 				return;
 			}
@@ -181,7 +181,7 @@ public class LogDebugClient : DebugClient
 		case LogType.Assert:
 		case LogType.Exception:
 			// Errors, asserts and exceptions skip the flag test when IgnoreFlagsForErrors is true.
-			if (!this.AllowError || (!flag && !this.IgnoreFlagsForErrors))
+			if (!this.AllowError || (!matchesFlags && !this.IgnoreFlagsForErrors))
 			{
 				return;
 			}
