@@ -121,14 +121,14 @@ public class SettingDropListItem : SettingItem
 			return;
 		}
 		GameSettingDefinition.ItemDefinition itemDefinitionByName = this.SettingDefinition.GetItemDefinitionByName(value);
-		// num is -1 when the lobby value is not in the list. Every item's enabled state is still
+		// lobbyValueIndex is -1 when the lobby value is not in the list. Every item's enabled state is still
 		// updated, but no correction happens.
-		int num = this.itemDefinitions.IndexOf(itemDefinitionByName);
+		int lobbyValueIndex = this.itemDefinitions.IndexOf(itemDefinitionByName);
 		for (int i = 0; i < this.itemDefinitions.Count; i++)
 		{
-			bool flag = !this.disabledSettingItems.Contains(this.itemDefinitions[i]);
-			this.DropList.EnableItem(i, flag, false);
-			if (i == num && !flag)
+			bool isEnabled = !this.disabledSettingItems.Contains(this.itemDefinitions[i]);
+			this.DropList.EnableItem(i, isEnabled, false);
+			if (i == lobbyValueIndex && !isEnabled)
 			{
 				// The correction is reported without the CanModifyGameSettings check or registry
 				// write used for player choices.
@@ -160,9 +160,9 @@ public class SettingDropListItem : SettingItem
 		// Rebuilt on every Refresh; clearing first keeps entries from piling up.
 		this.itemDefinitions.Clear();
 
-		List<string> list = new List<string>();
-		List<string> list2 = new List<string>();
-		List<bool> list3 = new List<bool>();
+		List<string> labels = new List<string>();
+		List<string> tooltips = new List<string>();
+		List<bool> enables = new List<bool>();
 
 
 		// Prepare localization keys
@@ -170,23 +170,23 @@ public class SettingDropListItem : SettingItem
 		for (int i = 0; i < this.SettingDefinition.ItemDefinitions.Length; i++)
 		{
 			FailureInfo failureInfo;
-			// list, list2, list3 and itemDefinitions all share the index order of ItemDefinitions,
+			// labels, tooltips, enables and itemDefinitions all share the index order of ItemDefinitions,
 			// which DropList.SelectedItem relies on.
-			list3.Add(this.SettingDefinition.ItemDefinitions[i].IsValid(out failureInfo));
+			enables.Add(this.SettingDefinition.ItemDefinitions[i].IsValid(out failureInfo));
 			
 			// Item[i] fill up
 			string itemDefinitionFullName = itemDefinitionKeyBase + this.SettingDefinition.ItemDefinitions[i].Name;
-			list.Add(Gui.GetTitle(itemDefinitionFullName));
+			labels.Add(Gui.GetTitle(itemDefinitionFullName));
 			// The tooltip carries the failure info, so a disabled entry explains why it is
 			// unavailable.
-			list2.Add(Gui.FormatFailureInfo(Gui.GetDescription(itemDefinitionFullName), failureInfo));
+			tooltips.Add(Gui.FormatFailureInfo(Gui.GetDescription(itemDefinitionFullName), failureInfo));
 			this.itemDefinitions.Add(this.SettingDefinition.ItemDefinitions[i]);
 		}
-		this.DropList.SetLabels(list);
-		this.DropList.SetTooltips(list2);
+		this.DropList.SetLabels(labels);
+		this.DropList.SetTooltips(tooltips);
 
 		this.DropList.OnResetInteraction();
-		this.DropList.SetEnables(list3, true);
+		this.DropList.SetEnables(enables, true);
 	}
 
 	private void OnDropListSelectionCb(UnityEngine.GameObject obj = null)
