@@ -142,15 +142,15 @@ public class GalaxyPath : ISerializable, IBinarySerializable
 
     public void Deserialize(BinaryReader reader)
     {
-        int num = reader.ReadInt32();
+        int positionCount = reader.ReadInt32();
         // A negative count, or one larger than the bytes left, is rejected before allocating. Each
         // position needs at least one byte. Non-seekable streams get only the negative check.
-        if (num < 0 || (reader.BaseStream.CanSeek && num > reader.BaseStream.Length - reader.BaseStream.Position))
+        if (positionCount < 0 || (reader.BaseStream.CanSeek && positionCount > reader.BaseStream.Length - reader.BaseStream.Position))
         {
-            throw new InvalidDataException("Invalid path position count: " + num);
+            throw new InvalidDataException("Invalid path position count: " + positionCount);
         }
-        this.PathPositions = new NodePosition[num];
-        for (int i = 0; i < num; i++)
+        this.PathPositions = new NodePosition[positionCount];
+        for (int i = 0; i < positionCount; i++)
         {
             this.PathPositions[i] = NodePosition.Deserialize(reader);
         }
@@ -215,22 +215,22 @@ public class GalaxyPath : ISerializable, IBinarySerializable
         {
             return;
         }
-        int num = -1;
-        float num2 = 0f;
+        int targetIndex = -1;
+        float removedCost = 0f;
         // Sums step costs up to the first match. Index 0 is never matched, so targeting the start
         // throws. For example, with [a,b,c,d], target c and steps costing 2 and 3, 5 is subtracted
         // and [c,d] remains.
         for (int i = 1; i < this.PathPositions.Length; i++)
         {
             PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(this.Data, this.PathPositions[i - 1], this.PathPositions[i], this.Settings);
-            num2 += transitionCost.Cost;
+            removedCost += transitionCost.Cost;
             if (this.PathPositions[i] == nodePosition)
             {
-                num = i;
+                targetIndex = i;
                 break;
             }
         }
-        if (num < 0)
+        if (targetIndex < 0)
         {
             throw new global::Cyrotor.Diagnostics.Exception("[{1}] Can't move to position {0} in path.", new object[]
             {
@@ -238,13 +238,13 @@ public class GalaxyPath : ISerializable, IBinarySerializable
                 this.Data.EmpireIndex
             });
         }
-        this.PathCost -= num2;
-        NodePosition[] array = new NodePosition[this.PathPositions.Length - num];
-        for (int j = 0; j < array.Length; j++)
+        this.PathCost -= removedCost;
+        NodePosition[] remainingPositions = new NodePosition[this.PathPositions.Length - targetIndex];
+        for (int j = 0; j < remainingPositions.Length; j++)
         {
-            array[j] = this.PathPositions[j + num];
+            remainingPositions[j] = this.PathPositions[j + targetIndex];
         }
-        this.PathPositions = array;
+        this.PathPositions = remainingPositions;
         // Recomputed from the remaining steps only, since the steps dropped may have held the
         // portal.
         this.RefreshUsesPortals(pathfindingService);
@@ -255,8 +255,8 @@ public class GalaxyPath : ISerializable, IBinarySerializable
         this.UsesPortals = false;
         for (int k = 1; k < this.PathPositions.Length; k++)
         {
-            PathfindingTransitionCost transitionCost2 = pathfindingService.GetTransitionCost(this.Data, this.PathPositions[k - 1], this.PathPositions[k], this.Settings);
-            if (transitionCost2.Method == PathfindingTransitionMethod.Portal)
+            PathfindingTransitionCost transitionCost = pathfindingService.GetTransitionCost(this.Data, this.PathPositions[k - 1], this.PathPositions[k], this.Settings);
+            if (transitionCost.Method == PathfindingTransitionMethod.Portal)
             {
                 this.UsesPortals = true;
                 break;
