@@ -192,16 +192,16 @@ public class EmpireBanner : GuiPanel
         }
         else
         {
-            string text0 = Gui.FormatAmount(bankAccount, false, true, false);
-            string text1 = Gui.FormatAmount(netEmpireMoney, false, true, true);
+            string stockText = Gui.FormatAmount(bankAccount, false, true, false);
+            string netText = Gui.FormatAmount(netEmpireMoney, false, true, true);
 
             if (showNet)
             {
-                label.Text = string.Format("{0} [{1}]", text0, text1);
+                label.Text = string.Format("{0} [{1}]", stockText, netText);
             }
             else
             {
-                label.Text = text0;
+                label.Text = stockText;
             }
 
             // Red when stock plus the per-turn change drops below zero. For example, 120 in the
@@ -252,16 +252,16 @@ public class EmpireBanner : GuiPanel
         }
         else
         {
-            string text0 = Gui.FormatAmount(manpowerStock, false, true, false);
-            string text1 = Gui.FormatAmount(netManpower, false, true, true);
+            string stockText = Gui.FormatAmount(manpowerStock, false, true, false);
+            string netText = Gui.FormatAmount(netManpower, false, true, true);
 
             if (showNet)
             {
-                label.Text = string.Format("{0} [{1}]", text0, text1);
+                label.Text = string.Format("{0} [{1}]", stockText, netText);
             }
             else
             {
-                label.Text = text0;
+                label.Text = stockText;
             }
 
             if (manpowerStock + netManpower < 0f)
@@ -306,9 +306,9 @@ public class EmpireBanner : GuiPanel
         }
         else
         {
-            string text0 = Gui.FormatAmount(influenceStock, false, true, false);
-            string text1 = Gui.FormatAmount(netInfluence, false, true, true);
-            label.Text = string.Format("{0} [{1}]", text0, text1);
+            string stockText = Gui.FormatAmount(influenceStock, false, true, false);
+            string netText = Gui.FormatAmount(netInfluence, false, true, true);
+            label.Text = string.Format("{0} [{1}]", stockText, netText);
 
             if (influenceStock + netInfluence < 0f)
             {
