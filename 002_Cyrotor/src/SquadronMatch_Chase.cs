@@ -73,27 +73,27 @@ public class SquadronMatch_Chase : SquadronMatch
         }
         if (role == SquadronMatchGroup.GroupRole.Attacker)
         {
-            SquadronMatchGroup groupByRole = GetGroupByRole(SquadronMatchGroup.GroupRole.Defender);
-            if (groupByRole != null)
+            SquadronMatchGroup defenderGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Defender);
+            if (defenderGroup != null)
             {
                 int i = 0;
-                int count = groupByRole.InvolvedContenders.Count;
+                int count = defenderGroup.InvolvedContenders.Count;
                 while (i < count)
                 {
                     // A new attacker adds one targeter to every defender already present.
-                    groupByRole.InvolvedContenders[i].Contender.AddTargeters(1);
+                    defenderGroup.InvolvedContenders[i].Contender.AddTargeters(1);
                     i++;
                 }
             }
         }
         else if (role == SquadronMatchGroup.GroupRole.Defender)
         {
-            SquadronMatchGroup groupByRole2 = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
-            if (groupByRole2 != null)
+            SquadronMatchGroup attackerGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
+            if (attackerGroup != null)
             {
                 // A defender joining late takes the whole current attacker count, e.g. 4 attackers
                 // gives it 4.
-                contender.AddTargeters(groupByRole2.InvolvedContenders.Count);
+                contender.AddTargeters(attackerGroup.InvolvedContenders.Count);
             }
         }
     }
@@ -120,71 +120,71 @@ public class SquadronMatch_Chase : SquadronMatch
         }
         // Setup time is the slowest attacker arrival: delay plus distance over speed, e.g. 1 +
         // 20/5 = 5.
-        SquadronMatchGroup groupByRole = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
-        float num = 0f;
-        if (groupByRole != null)
+        SquadronMatchGroup attackerGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
+        float longestChaseDuration = 0f;
+        if (attackerGroup != null)
         {
-            double num2 = 0.0;
+            double slowestArrival = 0.0;
             int i = 0;
-            int count = groupByRole.InvolvedContenders.Count;
+            int count = attackerGroup.InvolvedContenders.Count;
             while (i < count)
             {
-                ISquadronMatchContender contender = groupByRole.InvolvedContenders[i].Contender;
-                float propertyValue = contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.Speed);
+                ISquadronMatchContender contender = attackerGroup.InvolvedContenders[i].Contender;
+                float speed = contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.Speed);
                 double delayBeforeBeingAvailable = contender.GetDelayBeforeBeingAvailable(simulation.CurrentTime);
-                float num3 = Vector3.Distance(this.position, contender.Position);
-                double num4 = delayBeforeBeingAvailable + (double)(num3 / propertyValue);
-                if (num4 > num2)
+                float distance = Vector3.Distance(this.position, contender.Position);
+                double arrival = delayBeforeBeingAvailable + (double)(distance / speed);
+                if (arrival > slowestArrival)
                 {
-                    num2 = num4;
+                    slowestArrival = arrival;
                 }
                 // The solving phase lasts as long as the largest chase sequence duration among
                 // attackers, or 0 if there are none. No attack duration is set in this match.
-                float propertyValue2 = contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.ChaseSequenceDuration);
-                if (propertyValue2 > num)
+                float chaseDuration = contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.ChaseSequenceDuration);
+                if (chaseDuration > longestChaseDuration)
                 {
-                    num = propertyValue2;
+                    longestChaseDuration = chaseDuration;
                 }
                 i++;
             }
             // With no attacker group, setupDuration keeps its previous value until the clamp.
-            base.setupDuration = num2;
+            base.setupDuration = slowestArrival;
         }
-        SquadronMatchGroup groupByRole2 = GetGroupByRole(SquadronMatchGroup.GroupRole.Defender);
-        if (groupByRole2 != null)
+        SquadronMatchGroup defenderGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Defender);
+        if (defenderGroup != null)
         {
-            for (int j = 0; j < groupByRole2.InvolvedContenders.Count; j++)
+            for (int j = 0; j < defenderGroup.InvolvedContenders.Count; j++)
             {
                 // All defenders become Active at setup.
-                groupByRole2.SetContenderStatus(j, SquadronMatchGroup.ContenderStatus.Active);
+                defenderGroup.SetContenderStatus(j, SquadronMatchGroup.ContenderStatus.Active);
             }
         }
         // Clamped up to the minimum motion duration.
         base.setupDuration = Math.Max(base.setupDuration, (double)SquadronMotionDurationDefinition.MotionMinDuration);
-        base.SolvingPhaseDuration = (double)num;
+        base.SolvingPhaseDuration = (double)longestChaseDuration;
         base.Setup(simulation);
     }
 
     protected override void SetImminent(BattleSimulation simulation)
     {
-        SquadronMatchGroup groupByRole = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
-        if (groupByRole != null)
+        SquadronMatchGroup attackerGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
+        if (attackerGroup != null)
         {
-            SquadronMatchGroup groupByRole2 = GetGroupByRole(SquadronMatchGroup.GroupRole.Defender);
-            if (groupByRole2 != null)
+            SquadronMatchGroup defenderGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Defender);
+            if (defenderGroup != null)
             {
                 int i = 0;
-                int count = groupByRole.InvolvedContenders.Count;
-                while (i < count)
+                int attackerCount = attackerGroup.InvolvedContenders.Count;
+                while (i < attackerCount)
                 {
-                    SquadronMatchGroup.MatchContender matchContender = groupByRole.InvolvedContenders[i];
+                    SquadronMatchGroup.MatchContender attacker = attackerGroup.InvolvedContenders[i];
                     int j = 0;
-                    int count2 = groupByRole2.InvolvedContenders.Count;
-                    while (j < count2)
+                    int defenderCount = defenderGroup.InvolvedContenders.Count;
+                    while (j < defenderCount)
                     {
-                        SquadronMatchGroup.MatchContender matchContender2 = groupByRole2.InvolvedContenders[j];
+                        SquadronMatchGroup.MatchContender defender = defenderGroup.InvolvedContenders[j];
                         // One event per attacker–defender pair.
-                        simulation.RaiseBattleSimulationEvent(EncounterEventType.Squadron_MatchImminent_Chase, matchContender.Contender, matchContender2.Contender, null, false, 0u);
+                        simulation.RaiseBattleSimulationEvent(EncounterEventType.Squadron_MatchImminent_Chase, attacker.Contender, defender.Contender, null, false, 0u);
                         j++;
                     }
                     i++;
@@ -199,24 +199,24 @@ public class SquadronMatch_Chase : SquadronMatch
         // Must mirror RegisterContender exactly, or defenders keep stale targeter counts.
         if (args.GroupRole == SquadronMatchGroup.GroupRole.Attacker)
         {
-            SquadronMatchGroup groupByRole = GetGroupByRole(SquadronMatchGroup.GroupRole.Defender);
-            if (groupByRole != null)
+            SquadronMatchGroup defenderGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Defender);
+            if (defenderGroup != null)
             {
                 int i = 0;
-                int count = groupByRole.InvolvedContenders.Count;
+                int count = defenderGroup.InvolvedContenders.Count;
                 while (i < count)
                 {
-                    groupByRole.InvolvedContenders[i].Contender.RemoveTargeters(1);
+                    defenderGroup.InvolvedContenders[i].Contender.RemoveTargeters(1);
                     i++;
                 }
             }
         }
         else if (args.GroupRole == SquadronMatchGroup.GroupRole.Defender)
         {
-            SquadronMatchGroup groupByRole2 = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
-            if (groupByRole2 != null)
+            SquadronMatchGroup attackerGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
+            if (attackerGroup != null)
             {
-                args.Contender.RemoveTargeters(groupByRole2.InvolvedContenders.Count);
+                args.Contender.RemoveTargeters(attackerGroup.InvolvedContenders.Count);
             }
         }
         base.SquadronMatchGroup_ContenderLeft(sender, args);
