@@ -218,29 +218,29 @@ public class WeaponModuleDefinition : ModuleDefinition, IWeaponTargetSortingCrit
 		// 3 gives tier 2.
 		if (this.Tier == 0)
 		{
-			int num = -1;
+			int levelOrEra = -1;
 			if (this.Level > 0)
 			{
-				num = this.Level;
+				levelOrEra = this.Level;
 			}
 			else
 			{
-				// With no positive Level and no "Era" in the name, num stays -1, which gives tier
+				// With no positive Level and no "Era" in the name, levelOrEra stays -1, which gives tier
 				// 1.
-				int num2 = this.XmlSerializableName.LastIndexOf("Era");
-				if (num2 != -1)
+				int eraIndex = this.XmlSerializableName.LastIndexOf("Era");
+				if (eraIndex != -1)
 				{
 					// Only the one character after "Era" is read, so "Era12" is read as 1. A
-					// non-digit makes TryParse set num to 0, which gives tier 1.
-					string value = this.XmlSerializableName[num2 + 3].ToString();
-					int.TryParse(value, out num);
+					// non-digit makes TryParse set levelOrEra to 0, which gives tier 1.
+					string eraCharacter = this.XmlSerializableName[eraIndex + 3].ToString();
+					int.TryParse(eraCharacter, out levelOrEra);
 				}
 			}
-			if (num <= 2)
+			if (levelOrEra <= 2)
 			{
 				this.Tier = 1;
 			}
-			else if (num <= 4)
+			else if (levelOrEra <= 4)
 			{
 				this.Tier = 2;
 			}
@@ -335,12 +335,12 @@ public class WeaponModuleDefinition : ModuleDefinition, IWeaponTargetSortingCrit
 		{
 			return 0f;
 		}
-		float num = 0f;
+		float score = 0f;
 		for (int i = 0; i < this.TargetSortingCriteria.Length; i++)
 		{
-			num += this.TargetSortingCriteria[i].GetTargetScore(target, sortingCriterionMultipliers, debugBuilder);
+			score += this.TargetSortingCriteria[i].GetTargetScore(target, sortingCriterionMultipliers, debugBuilder);
 		}
-		return num;
+		return score;
 	}
 
 	private void InitTargetSortingCriteria()
