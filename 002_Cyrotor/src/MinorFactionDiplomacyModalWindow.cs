@@ -130,7 +130,7 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 	public static void RefreshMinorRelationGauge(DiplomaticRelation minorDiplomaticRelation, float points, float trend, ProgressGaugeWithAdaptiveBackground progressGauge, AgeTransform gaugeCursor)
 	{
 		float progressValue = 100f;
-		float num = 0f;
+		float gaugeTrend = 0f;
 		if (minorDiplomaticRelation.State.Name == DiplomaticRelationState.Names.Minor.Unknown)
 		{
 			progressValue = 0f;
@@ -147,9 +147,9 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 		{
 			((AgePrimitive)progressGauge.MainGauge.GetComponent<AgePrimitiveImage>()).TintColor = Gui.GetColor(MinorFactionDiplomacyModalWindow.ColorPositiveGreen, false);
 			progressValue = Mathf.Clamp(points, 0f, 100f);
-			num = trend;
+			gaugeTrend = trend;
 		}
-		progressGauge.Refresh(0f, 100f, progressValue, num);
+		progressGauge.Refresh(0f, 100f, progressValue, gaugeTrend);
 		// The cursor sits at the same percentage as the bar fill, so it follows the clamp and the
 		// Unknown and war cases.
 		gaugeCursor.PercentLeft = progressValue;
@@ -363,22 +363,22 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 			{
 				GuiResource guiResource = Gui.GuiWrapperProviderService.GetGuiResource(gainedResources[i].Key);
 				string symbolName;
-				string text2;
+				string resourceTitle;
 				if (guiResource == null)
 				{
 					ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(gainedResources[i].Key);
 					symbolName = Gui.ColorizeText(extendedGuiElement.SymbolString, extendedGuiElement.Color);
-					text2 = Gui.Localize(extendedGuiElement.Title);
+					resourceTitle = Gui.Localize(extendedGuiElement.Title);
 				}
 				else
 				{
 					symbolName = guiResource.SymbolString;
-					text2 = guiResource.Title;
+					resourceTitle = guiResource.Title;
 				}
 				// Each line reads "+value symbol title", with the value shown to one decimal
 				// place: 2.5 shows as "+2.5". Lines are joined with newlines, with none after the
 				// last.
-				text += string.Format("+{0} {1} {2}", gainedResources[i].Value.ToString("N1"), symbolName, text2);
+				text += string.Format("+{0} {1} {2}", gainedResources[i].Value.ToString("N1"), symbolName, resourceTitle);
 				if (i < gainedResources.Count - 1)
 				{
 					text += "\n";
@@ -454,7 +454,7 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 			// first one found stays.
 			if (temporaryEffect != null && temporaryEffect.Definition is TemporaryEffectMinorRelationDefinition && temporaryEffect.Targets.Contains(simulationObject))
 			{
-				bool flag = false;
+				bool isAlreadyListed = false;
 				for (int j = 0; j < this.temporaryEffects.Count; j++)
 				{
 					if (this.temporaryEffects[j].Definition.Name == temporaryEffect.Definition.Name)
@@ -463,11 +463,11 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 						{
 							this.temporaryEffects[j] = temporaryEffect;
 						}
-						flag = true;
+						isAlreadyListed = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!isAlreadyListed)
 				{
 					this.temporaryEffects.Add(temporaryEffect);
 				}
@@ -540,16 +540,16 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 		// so events from a previous empire no longer dirty the window.
 		if (this.PlayerEmpire != null)
 		{
-			DepartmentOfForeignAffairs agency = this.PlayerEmpire.GetAgency<DepartmentOfForeignAffairs>();
-			if (agency != null)
+			DepartmentOfForeignAffairs oldForeignAffairs = this.PlayerEmpire.GetAgency<DepartmentOfForeignAffairs>();
+			if (oldForeignAffairs != null)
 			{
-				agency.DiplomaticRelationStateChange -= this.DepartmentOfForeignAffairs_DiplomaticRelationStateChange;
+				oldForeignAffairs.DiplomaticRelationStateChange -= this.DepartmentOfForeignAffairs_DiplomaticRelationStateChange;
 			}
-			DepartmentOfTheTreasury agency2 = this.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
-			if (agency2 != null)
+			DepartmentOfTheTreasury oldTreasury = this.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
+			if (oldTreasury != null)
 			{
-				agency2.ResourcePropertyChange -= this.DepartmentOfTheTreasury_ResourcePropertyChange;
-				agency2.ResourceCollectionPassEnded -= this.DepartmentOfTheTreasury_ResourceCollectionPassEnded;
+				oldTreasury.ResourcePropertyChange -= this.DepartmentOfTheTreasury_ResourcePropertyChange;
+				oldTreasury.ResourceCollectionPassEnded -= this.DepartmentOfTheTreasury_ResourceCollectionPassEnded;
 			}
 		}
 		// An empire that is not a MajorEmpire leaves PlayerEmpire null, and the buttons are then
@@ -557,16 +557,16 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 		this.PlayerEmpire = (empire as MajorEmpire);
 		if (this.PlayerEmpire != null)
 		{
-			DepartmentOfForeignAffairs agency3 = this.PlayerEmpire.GetAgency<DepartmentOfForeignAffairs>();
-			if (agency3 != null)
+			DepartmentOfForeignAffairs newForeignAffairs = this.PlayerEmpire.GetAgency<DepartmentOfForeignAffairs>();
+			if (newForeignAffairs != null)
 			{
-				agency3.DiplomaticRelationStateChange += this.DepartmentOfForeignAffairs_DiplomaticRelationStateChange;
+				newForeignAffairs.DiplomaticRelationStateChange += this.DepartmentOfForeignAffairs_DiplomaticRelationStateChange;
 			}
-			DepartmentOfTheTreasury agency4 = this.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
-			if (agency4 != null)
+			DepartmentOfTheTreasury newTreasury = this.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
+			if (newTreasury != null)
 			{
-				agency4.ResourcePropertyChange += this.DepartmentOfTheTreasury_ResourcePropertyChange;
-				agency4.ResourceCollectionPassEnded += this.DepartmentOfTheTreasury_ResourceCollectionPassEnded;
+				newTreasury.ResourcePropertyChange += this.DepartmentOfTheTreasury_ResourcePropertyChange;
+				newTreasury.ResourceCollectionPassEnded += this.DepartmentOfTheTreasury_ResourceCollectionPassEnded;
 			}
 		}
 		if (this.PlayerEmpire != null && this.MinorEmpire != null)
@@ -616,15 +616,15 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 	{
 		if (GodGalaxyCursor.IsGuiInGodMode())
 		{
-			float num = 25f;
+			float pointsDelta = 25f;
 			if (global::UnityEngine.Input.GetKey(KeyCode.LeftControl))
 			{
-				num *= -1f;
+				pointsDelta *= -1f;
 			}
 			DepartmentOfForeignAffairs agency = this.MinorEmpire.GetAgency<DepartmentOfForeignAffairs>();
 			// Posts an order setting the relation to the current points plus 25, or minus 25 with
 			// Left Control held: 60 becomes 85 or 35. No clamping is done here.
-			OrderSetMinorRelationPoints order = new OrderSetMinorRelationPoints(Gui.PlayerEmpire.Index, this.MinorEmpire.Index, agency.GetMinorRelationPoints(Gui.PlayerEmpire as MajorEmpire) + num);
+			OrderSetMinorRelationPoints order = new OrderSetMinorRelationPoints(Gui.PlayerEmpire.Index, this.MinorEmpire.Index, agency.GetMinorRelationPoints(Gui.PlayerEmpire as MajorEmpire) + pointsDelta);
 			Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
 		}
 	}
