@@ -118,14 +118,14 @@ public class CustomFactionTraitsSelectionPanel : CustomFactionSubPanel, IFaction
 			{
 				for (int i = 0; i < traitsArray.Length; i++)
 				{
-					FactionTrait factionTrait2 = traitsArray[i];
-					if (FactionTrait.AreLevelRelated(factionTrait, factionTrait2))
+					FactionTrait selectedTrait = traitsArray[i];
+					if (FactionTrait.AreLevelRelated(factionTrait, selectedTrait))
 					{
 						// A leveled trait is valid only if the first level-related selected trait
 						// sits exactly one level below it. For example, with level 2 selected,
 						// level 3 is offered and level 4 is not. A related trait at the same or a
 						// higher level makes it invalid.
-						return factionTrait2.Level == factionTrait.Level - 1;
+						return selectedTrait.Level == factionTrait.Level - 1;
 					}
 				}
 				// With no related trait selected, only level 1 of a chain is offered. Traits
@@ -346,25 +346,25 @@ public class CustomFactionTraitsSelectionPanel : CustomFactionSubPanel, IFaction
 				if (entry.IsSelected)
 				{
 					selectedTraits.Remove(guiFactionTrait.FactionTrait);
-					FactionTrait factionTrait = null;
+					FactionTrait fallbackTrait = null;
 					if (guiFactionTrait.FactionTrait.Level > 0)
 					{
 						// Removing a leveled trait falls back to the highest lower level of the
 						// same chain. For example, removing level 3 re-adds level 2, not level 1.
-						foreach (KeyValuePair<StaticString, GuiFactionTraitEntry> entry2 in traitsEntriesDictionary)
+						foreach (KeyValuePair<StaticString, GuiFactionTraitEntry> otherEntry in traitsEntriesDictionary)
 						{
-							if (entry2.Key != guiFactionTrait.FactionTrait.Name)
+							if (otherEntry.Key != guiFactionTrait.FactionTrait.Name)
 							{
-								FactionTrait factionTrait2 = entry2.Value.GuiTrait.FactionTrait;
-								if (FactionTrait.AreLevelRelated(factionTrait2, guiFactionTrait.FactionTrait) && factionTrait2.Level < guiFactionTrait.FactionTrait.Level && (factionTrait == null || factionTrait.Level < factionTrait2.Level))
+								FactionTrait candidateTrait = otherEntry.Value.GuiTrait.FactionTrait;
+								if (FactionTrait.AreLevelRelated(candidateTrait, guiFactionTrait.FactionTrait) && candidateTrait.Level < guiFactionTrait.FactionTrait.Level && (fallbackTrait == null || fallbackTrait.Level < candidateTrait.Level))
 								{
-									factionTrait = factionTrait2;
+									fallbackTrait = candidateTrait;
 								}
 							}
 						}
-						if (factionTrait != null)
+						if (fallbackTrait != null)
 						{
-							selectedTraits.Add(factionTrait);
+							selectedTraits.Add(fallbackTrait);
 						}
 					}
 				}
@@ -383,12 +383,12 @@ public class CustomFactionTraitsSelectionPanel : CustomFactionSubPanel, IFaction
 		string value = string.Empty;
 		// Iterates backwards so that RemoveAt does not shift entries still to be checked. Each
 		// check sees the list as already pruned.
-		for (int num = selectedTraits.Count - 1; num >= 0; num--)
+		for (int i = selectedTraits.Count - 1; i >= 0; i--)
 		{
 			value = string.Empty;
-			if (!selectedTraits[num].CheckPrerequisites(Affinity, AffinityMapping, selectedTraits.ToArray(), ref value))
+			if (!selectedTraits[i].CheckPrerequisites(Affinity, AffinityMapping, selectedTraits.ToArray(), ref value))
 			{
-				selectedTraits.RemoveAt(num);
+				selectedTraits.RemoveAt(i);
 			}
 		}
 	}
@@ -408,33 +408,33 @@ public class CustomFactionTraitsSelectionPanel : CustomFactionSubPanel, IFaction
 
 	private void OnFilterSwitched(int selection)
 	{
-		bool flag = selection >= 0 && selection < traitFamiliesGuiElement.Count;
+		bool isValidSelection = selection >= 0 && selection < traitFamiliesGuiElement.Count;
 		// An out-of-range selection, such as -1, falls back to showing all families.
-		TraitFamilyFocus = (flag ? traitFamiliesGuiElement[selection].Name : FactionTraitAllFamilies);
+		TraitFamilyFocus = (isValidSelection ? traitFamiliesGuiElement[selection].Name : FactionTraitAllFamilies);
 		RefreshTraits();
 	}
 
 	private void Client_OnFactionPointSpent(int spentCount)
 	{
-		bool flag = Client.SpentFactionPoints <= Client.TotalFactionPointsPool;
-		string variableText = Gui.ColorizeText(Client.SpentFactionPoints.ToString(), flag ? Gui.VariableColorString : GuiFactionTrait.NegativeCostColor);
+		bool isWithinPool = Client.SpentFactionPoints <= Client.TotalFactionPointsPool;
+		string variableText = Gui.ColorizeText(Client.SpentFactionPoints.ToString(), isWithinPool ? Gui.VariableColorString : GuiFactionTrait.NegativeCostColor);
 		FactionCostLabel.Text = Gui.Localize("%CustomFactionTraitsPointsTitle", variableText, Client.TotalFactionPointsPool);
 		// The count budget is shown only when it actually limits the offered traits.
 		TraitCountLabel.Visible = (Client.MaxFactionTraitsCount < factionTraitsDictionary.Count);
 		if (TraitCountLabel.Visible)
 		{
-			bool flag2 = Client.RemainingFactionTraitsCount >= 0;
+			bool isWithinCount = Client.RemainingFactionTraitsCount >= 0;
 			// Used count is max minus remaining. For example, max 5 and remaining -1 shows 6 in
 			// the negative color.
-			string variableText2 = Gui.ColorizeText((Client.MaxFactionTraitsCount - Client.RemainingFactionTraitsCount).ToString(), flag2 ? Gui.VariableColorString : GuiFactionTrait.NegativeCostColor);
-			TraitCountLabel.Text = Gui.Localize("%CustomFactionTraitsCountTitle", variableText2, Client.MaxFactionTraitsCount);
+			string usedCountText = Gui.ColorizeText((Client.MaxFactionTraitsCount - Client.RemainingFactionTraitsCount).ToString(), isWithinCount ? Gui.VariableColorString : GuiFactionTrait.NegativeCostColor);
+			TraitCountLabel.Text = Gui.Localize("%CustomFactionTraitsCountTitle", usedCountText, Client.MaxFactionTraitsCount);
 		}
 	}
 
 	private void Client_OnPopulationPointSpent(int spentCount)
 	{
-		bool flag = Client.SpentPopulationPoints <= Client.TotalPopulationPointsPool;
-		string variableText = Gui.ColorizeText(Client.SpentPopulationPoints.ToString(), flag ? Gui.VariableColorString : GuiFactionTrait.NegativeCostColor);
+		bool isWithinPool = Client.SpentPopulationPoints <= Client.TotalPopulationPointsPool;
+		string variableText = Gui.ColorizeText(Client.SpentPopulationPoints.ToString(), isWithinPool ? Gui.VariableColorString : GuiFactionTrait.NegativeCostColor);
 		PopulationCostLabel.Text = Gui.Localize("%CustomFactionPopulationPointsTitle", variableText, Client.TotalPopulationPointsPool);
 	}
 }
