@@ -267,16 +267,16 @@ public class AgeModifier : AgeComponent
 
 	protected void UpdateTiming()
 	{
-		float num;
+		float deltaTime;
 		if (this.TimeScaleDependant)
 		{
-			num = AgeManager.Time.UnityDeltaTime;
+			deltaTime = AgeManager.Time.UnityDeltaTime;
 		}
 		else
 		{
 			// Real time scaled by the shared time scale, so the animation keeps running when
 			// Unity's own time scale is zero.
-			num = AgeManager.Time.TimeScale * (Time.realtimeSinceStartup - this.previousTimeSinceStartup);
+			deltaTime = AgeManager.Time.TimeScale * (Time.realtimeSinceStartup - this.previousTimeSinceStartup);
 			// Must be refreshed every tick, otherwise the next delta would include all time since
 			// the last reset.
 			this.previousTimeSinceStartup = Time.realtimeSinceStartup;
@@ -285,7 +285,7 @@ public class AgeModifier : AgeComponent
 		{
 			if (!this.reverse)
 			{
-				this.currentTime += num;
+				this.currentTime += deltaTime;
 				if (this.currentTime >= this.Duration)
 				{
 					this.currentTime = this.Duration;
@@ -302,7 +302,7 @@ public class AgeModifier : AgeComponent
 			}
 			else
 			{
-				this.currentTime -= num;
+				this.currentTime -= deltaTime;
 				if (this.currentTime <= 0f)
 				{
 					this.currentTime = 0f;
@@ -329,37 +329,37 @@ public class AgeModifier : AgeComponent
 		float result = min;
 		if (this.Duration > 0f)
 		{
-			float num = this.currentTime;
+			float clampedTime = this.currentTime;
 			if (!this.reverse)
 			{
 				// Clamping depends on direction: forward clamps the leading delay at zero, reverse
 				// clamps the delay above Duration.
 				if (this.currentTime < 0f)
 				{
-					num = 0f;
+					clampedTime = 0f;
 				}
 			}
 			else if (this.currentTime > this.Duration)
 			{
-				num = this.Duration;
+				clampedTime = this.Duration;
 			}
 			if (this.AnimationMode == AgeInterpolationMode.LINEAR)
 			{
 				// E.g. time 0.25 of Duration 1 from 0 to 100 gives 25 here, 6.25 squared and 50
 				// with square root.
-				result = num / this.Duration * (max - min) + min;
+				result = clampedTime / this.Duration * (max - min) + min;
 			}
 			else if (this.AnimationMode == AgeInterpolationMode.SQUARE)
 			{
-				result = num / this.Duration * (num / this.Duration) * (max - min) + min;
+				result = clampedTime / this.Duration * (clampedTime / this.Duration) * (max - min) + min;
 			}
 			else if (this.AnimationMode == AgeInterpolationMode.SQUARE_ROOT)
 			{
-				result = Mathf.Sqrt(num / this.Duration) * (max - min) + min;
+				result = Mathf.Sqrt(clampedTime / this.Duration) * (max - min) + min;
 			}
 			else if (this.AnimationMode == AgeInterpolationMode.CURVE)
 			{
-				result = this.AnimationCurve.Evaluate(num / this.Duration) * (max - min) + min;
+				result = this.AnimationCurve.Evaluate(clampedTime / this.Duration) * (max - min) + min;
 			}
 		}
 		else if (this.Duration <= 0f)
