@@ -68,22 +68,22 @@ public abstract class SenatorInteractionDefinition : DatatableElement, IPrerequi
     /// </summary>
     protected bool TryTransferResources(Empire empire, Senator targetedSenator)
     {
-        DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-        DepartmentOfTheInterior agency2 = empire.GetAgency<DepartmentOfTheInterior>();
-        DepartmentOfDomesticAffairs agency3 = empire.GetAgency<DepartmentOfDomesticAffairs>();
-        Senate senate = agency3.Senate;
-        int num = 0;
-        int num2 = 0;
-        int num3 = 0;
-        for (int i = 0; i < agency2.ColonizedStarSystems.Count; i++)
+        DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+        DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+        DepartmentOfDomesticAffairs departmentOfDomesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
+        Senate senate = departmentOfDomesticAffairs.Senate;
+        int senatorSupporters = 0;
+        int primeSenatorSupporters = 0;
+        int totalPopulation = 0;
+        for (int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
         {
-            ColonizedStarSystem colonizedStarSystem = agency2.ColonizedStarSystems[i];
-            num += colonizedStarSystem.GetPopulationCountByPolitics(targetedSenator.Politics);
-            num2 += colonizedStarSystem.GetPopulationCountByPolitics(senate.PrimeSenator.Politics);
-            num3 += colonizedStarSystem.PopulationCount;
+            ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior.ColonizedStarSystems[i];
+            senatorSupporters += colonizedStarSystem.GetPopulationCountByPolitics(targetedSenator.Politics);
+            primeSenatorSupporters += colonizedStarSystem.GetPopulationCountByPolitics(senate.PrimeSenator.Politics);
+            totalPopulation += colonizedStarSystem.PopulationCount;
         }
-        float senatorPopulationPoliticsSupport = (float)num / (float)num3;
-        float primeSenatorPopulationPoliticsSupport = (float)num2 / (float)num3;
+        float senatorPopulationPoliticsSupport = (float)senatorSupporters / (float)totalPopulation;
+        float primeSenatorPopulationPoliticsSupport = (float)primeSenatorSupporters / (float)totalPopulation;
         lock (SenatorInteractionDefinition.InteractionCostInterpretercontext)
         {
             SenatorInteractionDefinition.InteractionCostInterpretercontext.Clear();
@@ -96,8 +96,8 @@ public abstract class SenatorInteractionDefinition : DatatableElement, IPrerequi
             for (int j = 0; j < this.Costs.Length; j++)
             {
                 float value = this.Costs[j].GetValue(SenatorInteractionDefinition.InteractionCostInterpretercontext);
-                float num4 = -value;
-                if (!agency.TryTransferResources(empire, this.Costs[j].ResourceName, num4))
+                float amount = -value;
+                if (!departmentOfTheTreasury.TryTransferResources(empire, this.Costs[j].ResourceName, amount))
                 {
                     Diagnostics.LogError("Senator interaction failed: Cannot transfer {0} {1}.", new object[]{
                         value,
