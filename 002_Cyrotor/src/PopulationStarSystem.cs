@@ -178,36 +178,36 @@ public class PopulationStarSystem : Population
         if (this.ActivePolitics.Count > 1)
         {
             // find MainPolitics out of ActivePolitics
-            float num = float.MinValue;
-            PopulationActivePolitics populationActivePolitics = null;
+            float bestScore = float.MinValue;
+            PopulationActivePolitics leadingPolitics = null;
             for (int j = 0; j < this.ActivePolitics.Count; j++)
             {
-                PopulationActivePolitics populationActivePolitics2 = this.ActivePolitics[j];
+                PopulationActivePolitics activePolitics = this.ActivePolitics[j];
                 // include trend every turn into overall score of Politics
-                populationActivePolitics2.TargetedScore += populationActivePolitics2.Trend;
+                activePolitics.TargetedScore += activePolitics.Trend;
                 // Score is compared only after this call, so the leader is picked from the updated
                 // values.
-                populationActivePolitics2.ApplyTargetedScoreIntoScore();
+                activePolitics.ApplyTargetedScoreIntoScore();
 
                 // Strict greater-than keeps the earliest entry when scores tie.
-                if (populationActivePolitics2.Score > num)
+                if (activePolitics.Score > bestScore)
                 {
-                    num = populationActivePolitics2.Score;
-                    populationActivePolitics = populationActivePolitics2;
+                    bestScore = activePolitics.Score;
+                    leadingPolitics = activePolitics;
                 }
             }
             // The main politics is chosen before removal. If it is then removed,
             // RemoveActivePolitics clears it, and the check below picks a new one from the
             // survivors.
-            this.SetMainPolitics(populationActivePolitics);
+            this.SetMainPolitics(leadingPolitics);
             // Walks backwards so that removing an entry does not shift indices that are still to
             // be visited.
             for (int k = this.ActivePolitics.Count - 1; k >= 0; k--)
             {
-                PopulationActivePolitics populationActivePolitics3 = this.ActivePolitics[k];
-                if (populationActivePolitics3.Score <= 0f)
+                PopulationActivePolitics checkedPolitics = this.ActivePolitics[k];
+                if (checkedPolitics.Score <= 0f)
                 {
-                    this.RemoveActivePolitics(populationActivePolitics3);
+                    this.RemoveActivePolitics(checkedPolitics);
                 }
             }
             if (this.MainPolitics == null)
@@ -253,14 +253,14 @@ public class PopulationStarSystem : Population
             return;
         }
 
-        float num = -1f;
+        float bestScore = -1f;
         PopulationActivePolitics mainPolitics = null;
         for (int i = 0; i < this.ActivePolitics.Count; i++)
         {
             PopulationActivePolitics populationActivePolitics = this.ActivePolitics[i];
-            if (populationActivePolitics.Score > num)
+            if (populationActivePolitics.Score > bestScore)
             {
-                num = populationActivePolitics.Score;
+                bestScore = populationActivePolitics.Score;
                 mainPolitics = populationActivePolitics;
             }
         }
@@ -306,14 +306,14 @@ public class PopulationStarSystem : Population
 	protected override void ResetPrerequisiteContext(PrerequisiteContext prerequisiteContext)
 	{
         base.ResetPrerequisiteContext(prerequisiteContext);
-        float num = 0f;
+        float mainPoliticsScore = 0f;
         if (this.MainPolitics != null)
         {
-            num = this.MainPolitics.Score;
+            mainPoliticsScore = this.MainPolitics.Score;
         }
         // Exposed to prerequisites as MainPoliticsScore. When there is no main politics it reads
         // 0, the same as a main politics at zero.
-        prerequisiteContext.InterpreterContext.Register("MainPoliticsScore", num);
+        prerequisiteContext.InterpreterContext.Register("MainPoliticsScore", mainPoliticsScore);
     }
 
     private void BuildActivePolitics(PopulationDefinition populationDefinition)
@@ -326,8 +326,8 @@ public class PopulationStarSystem : Population
             return;
         }
 
-        float num2 = -1f;
-        PopulationActivePolitics populationActivePolitics = null;
+        float bestBaseScore = -1f;
+        PopulationActivePolitics leadingPolitics = null;
         for (int i = 0; i < populationDefinition.DefaultPolitics.Length; i++)
         {
             PoliticsDefinition politicsDefinition = null;
@@ -341,19 +341,19 @@ public class PopulationStarSystem : Population
             // A new entry starts with the configured trend and a score of 0. The base score is
             // applied as a named modifier. If a politics is listed twice, the existing entry is
             // returned and the same-named modifier is set again.
-            var populationActivePolitics2 = this.AddActivePolitics(politicsDefinition, populationDefinition.DefaultPolitics[i].BaseTrend, 0f);
+            var addedPolitics = this.AddActivePolitics(politicsDefinition, populationDefinition.DefaultPolitics[i].BaseTrend, 0f);
 
-            populationActivePolitics2.SetScoreModifier(ReadOnlyPoliticsScoreModifierCategory + populationDefinition.Name, ReadOnlyPoliticsScoreModifierCategory, baseScore, true);
+            addedPolitics.SetScoreModifier(ReadOnlyPoliticsScoreModifierCategory + populationDefinition.Name, ReadOnlyPoliticsScoreModifierCategory, baseScore, true);
             // The main politics is chosen here by BaseScore. The -1 start and the tie rule are the
             // same as in ComputeMainPolitics.
-            if (baseScore > num2)
+            if (baseScore > bestBaseScore)
             {
-                num2 = baseScore;
-                populationActivePolitics = populationActivePolitics2;
+                bestBaseScore = baseScore;
+                leadingPolitics = addedPolitics;
             }
         }
                         
-        this.SetMainPolitics(populationActivePolitics);
+        this.SetMainPolitics(leadingPolitics);
         this.Refresh(true);
     }
 
