@@ -758,30 +758,30 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 	{
 		// Departments are told in a fixed order: defense, interior, foreign affairs, internal
 		// affairs, domestic affairs. Absent ones are skipped.
-		DepartmentOfDefense agency = base.GetAgency<DepartmentOfDefense>();
-		if (agency != null)
+		DepartmentOfDefense departmentOfDefense = base.GetAgency<DepartmentOfDefense>();
+		if (departmentOfDefense != null)
 		{
-			agency.OnEmpireEliminated(empire, authorized);
+			departmentOfDefense.OnEmpireEliminated(empire, authorized);
 		}
-		DepartmentOfTheInterior agency2 = base.GetAgency<DepartmentOfTheInterior>();
-		if (agency2 != null)
+		DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior != null)
 		{
-			agency2.OnEmpireEliminated(empire, authorized);
+			departmentOfTheInterior.OnEmpireEliminated(empire, authorized);
 		}
-		DepartmentOfForeignAffairs agency3 = base.GetAgency<DepartmentOfForeignAffairs>();
-		if (agency3 != null)
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = base.GetAgency<DepartmentOfForeignAffairs>();
+		if (departmentOfForeignAffairs != null)
 		{
-			agency3.OnEmpireEliminated(empire, authorized);
+			departmentOfForeignAffairs.OnEmpireEliminated(empire, authorized);
 		}
-		DepartmentOfInternalAffairs agency4 = base.GetAgency<DepartmentOfInternalAffairs>();
-		if (agency4 != null)
+		DepartmentOfInternalAffairs departmentOfInternalAffairs = base.GetAgency<DepartmentOfInternalAffairs>();
+		if (departmentOfInternalAffairs != null)
 		{
-			agency4.OnEmpireEliminated(empire, authorized);
+			departmentOfInternalAffairs.OnEmpireEliminated(empire, authorized);
 		}
-		DepartmentOfDomesticAffairs agency5 = base.GetAgency<DepartmentOfDomesticAffairs>();
-		if (agency5 != null)
+		DepartmentOfDomesticAffairs departmentOfDomesticAffairs = base.GetAgency<DepartmentOfDomesticAffairs>();
+		if (departmentOfDomesticAffairs != null)
 		{
-			agency5.OnEmpireEliminated(empire, authorized);
+			departmentOfDomesticAffairs.OnEmpireEliminated(empire, authorized);
 		}
 	}
 
@@ -790,17 +790,17 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 		this.SetPropertyBaseValue(SimulationProperties.Empire.NumberOfGalaxyNodes, (float)game.Galaxy.GameNodes.Length);
 		this.SetPropertyBaseValue(SimulationProperties.Empire.NumberOfMajorEmpires, (float)game.MajorEmpiresCount);
 		this.SetPropertyBaseValue(SimulationProperties.Empire.NumberOfMinorEmpires, (float)game.MinorEmpiresCount);
-		int num = 0;
+		int starSystemNodeCount = 0;
 		// Counts star system nodes only, leaving out quest nodes and any other node type.
 		for (int i = 0; i < game.Galaxy.GameNodes.Length; i++)
 		{
 			StarSystemNode starSystemNode = game.Galaxy.GameNodes[i] as StarSystemNode;
 			if (starSystemNode != null && !starSystemNode.IsQuestNode)
 			{
-				num++;
+				starSystemNodeCount++;
 			}
 		}
-		this.SetPropertyBaseValue(SimulationProperties.Empire.NumberOfInitialAvailableStarSystemNodes, (float)num);
+		this.SetPropertyBaseValue(SimulationProperties.Empire.NumberOfInitialAvailableStarSystemNodes, (float)starSystemNodeCount);
 		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
 		Game.AssertNotNull(database);
 		SimulationDescriptor value;
@@ -891,19 +891,19 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 			value.Affinity = affinity;
 		}
 		// The old major population affinity must be read before Faction is replaced.
-		StaticString staticString = this.Faction.MajorPopulationAffinity.Affinity;
+		StaticString oldAffinity = this.Faction.MajorPopulationAffinity.Affinity;
 		this.Faction = value;
-		StaticString staticString2 = this.Faction.MajorPopulationAffinity.Affinity;
+		StaticString newAffinity = this.Faction.MajorPopulationAffinity.Affinity;
 		// Populations and defense are converted only when requested and when the major population
 		// affinity actually differs.
-		if (switchLivingPopulation && staticString != staticString2)
+		if (switchLivingPopulation && oldAffinity != newAffinity)
 		{
-			DepartmentOfTheInterior agency = base.GetAgency<DepartmentOfTheInterior>();
-			Game.AssertNotNull(agency);
-			agency.SwitchFaction(staticString, staticString2);
-			DepartmentOfDefense agency2 = base.GetAgency<DepartmentOfDefense>();
-			Game.AssertNotNull(agency2);
-			agency2.SwitchFaction(staticString, staticString2);
+			DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+			Game.AssertNotNull(departmentOfTheInterior);
+			departmentOfTheInterior.SwitchFaction(oldAffinity, newAffinity);
+			DepartmentOfDefense departmentOfDefense = base.GetAgency<DepartmentOfDefense>();
+			Game.AssertNotNull(departmentOfDefense);
+			departmentOfDefense.SwitchFaction(oldAffinity, newAffinity);
 		}
 		// Listeners and the event service are notified only after the new faction is in place.
 		if (this.OnFactionChanged != null)
@@ -927,15 +927,15 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 	protected override void OnRefreshed()
 	{
 		base.OnRefreshed();
-		bool flag = this.GetPropertyValue(SimulationProperties.Empire.IgnoresTradingRouteBlockade) > 0f;
+		bool ignoresBlockade = this.GetPropertyValue(SimulationProperties.Empire.IgnoresTradingRouteBlockade) > 0f;
 		// The cold war flag is also true whenever blockades are already ignored in general.
-		bool flag2 = this.IgnoresTradingRouteBlockade || this.GetPropertyValue(SimulationProperties.Empire.IgnoresColdWarTradingRouteBlockade) > 0f;
+		bool ignoresColdWarBlockade = this.IgnoresTradingRouteBlockade || this.GetPropertyValue(SimulationProperties.Empire.IgnoresColdWarTradingRouteBlockade) > 0f;
 		// DepartmentOfCommerce is notified only when either blockade flag actually changes, not on
 		// every refresh.
-		if (flag != this.IgnoresTradingRouteBlockade || flag2 != this.IgnoresColdWarTradingRouteBlockade)
+		if (ignoresBlockade != this.IgnoresTradingRouteBlockade || ignoresColdWarBlockade != this.IgnoresColdWarTradingRouteBlockade)
 		{
-			this.IgnoresTradingRouteBlockade = flag;
-			this.IgnoresColdWarTradingRouteBlockade = flag2;
+			this.IgnoresTradingRouteBlockade = ignoresBlockade;
+			this.IgnoresColdWarTradingRouteBlockade = ignoresColdWarBlockade;
 			DepartmentOfCommerce agency = base.GetAgency<DepartmentOfCommerce>();
 			if (agency != null)
 			{
