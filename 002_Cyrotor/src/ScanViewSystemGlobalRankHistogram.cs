@@ -105,13 +105,13 @@ public class ScanViewSystemGlobalRankHistogram : GuiBehaviour
 	{
 		this.UpdateKnownSystemsCountHistory(turnCount);
 		this.UpdateSystemRankHistory(turnCount, starSystem);
-		float num = 1f;
-		float num2 = float.MinValue;
+		float ordinateMin = 1f;
+		float ordinateMax = float.MinValue;
 		for (int i = 0; i < this.knownSystemsHistory.Count; i++)
 		{
-			num2 = Mathf.Max(num2, this.knownSystemsHistory[i]);
+			ordinateMax = Mathf.Max(ordinateMax, this.knownSystemsHistory[i]);
 		}
-		if (turnCount <= 0 || !this.AbscisseAxis.Setup(0f, (float)turnCount) || !this.OrdinateAxis.Setup(num, num2))
+		if (turnCount <= 0 || !this.AbscisseAxis.Setup(0f, (float)turnCount) || !this.OrdinateAxis.Setup(ordinateMin, ordinateMax))
 		{
 			this.AbscisseAxis.Reset();
 			this.OrdinateAxis.Reset();
@@ -176,8 +176,8 @@ public class ScanViewSystemGlobalRankHistogram : GuiBehaviour
 		for (int i = 0; i < turnCount; i++)
 		{
 			Snapshot snapshot = this.GameStatsManager.TakeSnapshot(i);
-			Snapshot snapshot2 = null;
-			if (!snapshot.TryGetSnapshot(Gui.PlayerEmpire.Name, out snapshot2))
+			Snapshot empireSnapshot = null;
+			if (!snapshot.TryGetSnapshot(Gui.PlayerEmpire.Name, out empireSnapshot))
 			{
 				Gui.LogWarning("No snapshot could be found for empire {0} on turn {1}", new object[]
 				{
@@ -189,12 +189,12 @@ public class ScanViewSystemGlobalRankHistogram : GuiBehaviour
 			{
 				// Stays 0 when the snapshot lacks the property.
 				float item = 0f;
-				snapshot2.TryRead(SimulationProperties.Empire.KnownSystemCount, out item);
+				empireSnapshot.TryRead(SimulationProperties.Empire.KnownSystemCount, out item);
 				this.knownSystemsHistory.Add(item);
 			}
 		}
-		float propertyValue = Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.KnownSystemCount);
-		this.knownSystemsHistory.Add(propertyValue);
+		float knownSystemCount = Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.KnownSystemCount);
+		this.knownSystemsHistory.Add(knownSystemCount);
 	}
 
 	/// <summary>
@@ -212,8 +212,8 @@ public class ScanViewSystemGlobalRankHistogram : GuiBehaviour
 		for (int i = this.systemDiscoveryTurn; i < turnCount; i++)
 		{
 			Snapshot snapshot = this.GameStatsManager.TakeSnapshot(i);
-			Snapshot snapshot2 = null;
-			if (!snapshot.TryGetSnapshot(starSystem.Name, out snapshot2))
+			Snapshot systemSnapshot = null;
+			if (!snapshot.TryGetSnapshot(starSystem.Name, out systemSnapshot))
 			{
 				Gui.LogWarning("No snapshot could be found for system {0} on turn {1}", new object[]
 				{
@@ -223,8 +223,8 @@ public class ScanViewSystemGlobalRankHistogram : GuiBehaviour
 			}
 			else
 			{
-				Snapshot snapshot3 = null;
-				if (!snapshot2.TryGetSnapshot(ColonizedStarSystem.GlobalRankName, out snapshot3))
+				Snapshot rankSnapshot = null;
+				if (!systemSnapshot.TryGetSnapshot(ColonizedStarSystem.GlobalRankName, out rankSnapshot))
 				{
 					Gui.LogWarning(" No rank snapshot ({0}) could be found for system {1} on turn {2}", new object[]
 					{
@@ -236,8 +236,8 @@ public class ScanViewSystemGlobalRankHistogram : GuiBehaviour
 				else
 				{
 					// If the read fails, 0 is still recorded and plots as rank 1.
-					float num = 0f;
-					if (!snapshot3.TryRead(Gui.PlayerEmpire.Index.ToString(), out num))
+					float rank = 0f;
+					if (!rankSnapshot.TryRead(Gui.PlayerEmpire.Index.ToString(), out rank))
 					{
 						Gui.LogWarning("No rank registered for System {0} on turn {1}", new object[]
 						{
@@ -246,7 +246,7 @@ public class ScanViewSystemGlobalRankHistogram : GuiBehaviour
 						});
 					}
 					// Snapshot ranks are 0-based. One is added for display.
-					this.systemRankHistory.Add(num + 1f);
+					this.systemRankHistory.Add(rank + 1f);
 				}
 			}
 		}
@@ -264,18 +264,18 @@ public class ScanViewSystemGlobalRankHistogram : GuiBehaviour
 		for (int i = 0; i < turn; i++)
 		{
 			Snapshot snapshot = this.GameStatsManager.TakeSnapshot(i);
-			Snapshot snapshot2 = null;
-			if (!snapshot.TryGetSnapshot(starSystem.Name, out snapshot2))
+			Snapshot systemSnapshot = null;
+			if (!snapshot.TryGetSnapshot(starSystem.Name, out systemSnapshot))
 			{
 				continue;
 			}
-			Snapshot snapshot3 = null;
-			if (!snapshot2.TryGetSnapshot(ColonizedStarSystem.GlobalRankName, out snapshot3))
+			Snapshot rankSnapshot = null;
+			if (!systemSnapshot.TryGetSnapshot(ColonizedStarSystem.GlobalRankName, out rankSnapshot))
 			{
 				continue;
 			}
-			float num = -1f;
-			if (snapshot3.TryRead(Gui.PlayerEmpire.Index.ToString(), out num))
+			float rank = -1f;
+			if (rankSnapshot.TryRead(Gui.PlayerEmpire.Index.ToString(), out rank))
 			{
 				return i;
 			}
