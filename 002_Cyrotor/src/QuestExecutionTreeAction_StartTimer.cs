@@ -31,10 +31,10 @@ public class QuestExecutionTreeAction_StartTimer : QuestExecutionTreeAction
 	public override void OnChoiceStart(IQuestInitializationContext context)
 	{
 		this.Duration = new QuestInputArgument(this.Duration.VarName, context.RetrieveQuestVariableByName(this.Duration.VarName));
-		int num;
-		if (this.Duration.IsValid && this.Duration.TryGetValue<int>(out num))
+		int duration;
+		if (this.Duration.IsValid && this.Duration.TryGetValue<int>(out duration))
 		{
-			this.UpdateTimerLocalization(context, num);
+			this.UpdateTimerLocalization(context, duration);
 		}
 	}
 
@@ -52,11 +52,11 @@ public class QuestExecutionTreeAction_StartTimer : QuestExecutionTreeAction
 	public override QuestExecutionState ApplyAction(IQuestExecutionContext context, GameEvent e)
 	{
 		// An int duration is read first; a float one is truncated, so 3.7 gives 3.
-		int num;
-		if (!this.Duration.TryGetValue<int>(out num))
+		int duration;
+		if (!this.Duration.TryGetValue<int>(out duration))
 		{
-			float num2;
-			if (!this.Duration.TryGetValue<float>(out num2))
+			float floatDuration;
+			if (!this.Duration.TryGetValue<float>(out floatDuration))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_Duration !", new object[]
 				{
@@ -64,13 +64,13 @@ public class QuestExecutionTreeAction_StartTimer : QuestExecutionTreeAction
 					base.GetType().ToString()
 				});
 			}
-			num = (int)num2;
+			duration = (int)floatDuration;
 		}
-		this.UpdateTimerLocalization(context, num);
+		this.UpdateTimerLocalization(context, duration);
 		IEndTurnService service = Services.GetService<IEndTurnService>();
 		Diagnostics.AssertNotNull(service);
 		// The timer value is "turn:duration", e.g. "12:5" for a 5-turn timer started on turn 12.
-		this.Timer.OutputVariable.Object = string.Format("{0}:{1}", service.Turn, num);
+		this.Timer.OutputVariable.Object = string.Format("{0}:{1}", service.Turn, duration);
 		return QuestExecutionState.Success;
 	}
 
