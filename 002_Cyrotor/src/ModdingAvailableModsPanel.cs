@@ -115,11 +115,11 @@ public class ModdingAvailableModsPanel : GuiPanel, IModdingPanel
                     IRuntimeModulePublicationTask runtimeModulePublicationTask = null;
                     // No break: if several tasks share the mod name, the last one in
                     // PublicationTasks is attached to the slot.
-                    foreach (IRuntimeModulePublicationTask runtimeModulePublicationTask2 in this.ModdingScreen.PublicationTasks)
+                    foreach (IRuntimeModulePublicationTask publicationTask in this.ModdingScreen.PublicationTasks)
                     {
-                        if (guiMod.Name == runtimeModulePublicationTask2.RuntimeModule.Name)
+                        if (guiMod.Name == publicationTask.RuntimeModule.Name)
                         {
-                            runtimeModulePublicationTask = runtimeModulePublicationTask2;
+                            runtimeModulePublicationTask = publicationTask;
                         }
                     }
                     GuiModSlot item = new GuiModSlot(guiMod, runtimeModulePublicationTask);
@@ -152,43 +152,43 @@ public class ModdingAvailableModsPanel : GuiPanel, IModdingPanel
         {
             componentsInChildren[i].Align();
         }
-        bool state;
+        bool showLocalMods;
         // A missing registry value means the filter is on. Both filters therefore start enabled on
         // first use.
-        if (!Cyrotor.Unity.Framework.Application.Registry.TryGetValue<bool>(EndlessSpace2Application.Registers.ShowLocalMods, out state))
+        if (!Cyrotor.Unity.Framework.Application.Registry.TryGetValue<bool>(EndlessSpace2Application.Registers.ShowLocalMods, out showLocalMods))
         {
-            state = true;
+            showLocalMods = true;
         }
-        this.LocalFilterToggle.State = state;
-        bool state2;
-        if (!Cyrotor.Unity.Framework.Application.Registry.TryGetValue<bool>(EndlessSpace2Application.Registers.ShowWorkshopMods, out state2))
+        this.LocalFilterToggle.State = showLocalMods;
+        bool showWorkshopMods;
+        if (!Cyrotor.Unity.Framework.Application.Registry.TryGetValue<bool>(EndlessSpace2Application.Registers.ShowWorkshopMods, out showWorkshopMods))
         {
-            state2 = true;
+            showWorkshopMods = true;
         }
-        this.WorkshopFilterToggle.State = state2;
+        this.WorkshopFilterToggle.State = showWorkshopMods;
         this.FolderFiltersTable.ArrangeChildren(false);
         if (this.CustomConfiguration != null)
         {
             IRuntimeModuleSubscriptionService service = Services.GetService<IRuntimeModuleSubscriptionService>();
             if (service != null)
             {
-                string[] array;
-                string[] array2;
+                string[] missingWorkshopItems;
+                string[] missingNonWorkshopItems;
                 // Only the first out array is used. Each entry is the workshop affix followed by a
                 // numeric id.
-                service.GetRuntimeModuleListState(this.CustomConfiguration, out array, out array2);
+                service.GetRuntimeModuleListState(this.CustomConfiguration, out missingWorkshopItems, out missingNonWorkshopItems);
                 int i = 0;
-                int num = array.Length;
-                while (i < num)
+                int missingItemCount = missingWorkshopItems.Length;
+                while (i < missingItemCount)
                 {
                     // ulong.Parse throws FormatException or OverflowException if the text left
                     // after removing the affix is not a number that fits in a ulong.
-                    ulong num2 = ulong.Parse(array[i].Replace(RuntimeManager.Folders.Workshop.Affix, string.Empty));
+                    ulong workshopItemId = ulong.Parse(missingWorkshopItems[i].Replace(RuntimeManager.Folders.Workshop.Affix, string.Empty));
                     // Ids that are already subscribed are skipped, so repeating a show does not
                     // subscribe twice.
-                    if (!service.IsSubscribed(num2))
+                    if (!service.IsSubscribed(workshopItemId))
                     {
-                        service.Subscribe(num2);
+                        service.Subscribe(workshopItemId);
                     }
                     i++;
                 }
@@ -285,7 +285,7 @@ public class ModdingAvailableModsPanel : GuiPanel, IModdingPanel
         {
             // Set to the mod's index in ActivatedGuiMods, or -1 when the mod is not active or a
             // conflict is found first.
-            int num = -1;
+            int activatedIndex = -1;
             StaticString failureFlag = null;
             if (guiModSlot.GuiMod != null)
             {
@@ -296,7 +296,7 @@ public class ModdingAvailableModsPanel : GuiPanel, IModdingPanel
                     GuiMod guiMod = this.ModdingScreen.ActivatedGuiMods[i];
                     if (guiModSlot.GuiMod.Name == guiMod.Name)
                     {
-                        num = i;
+                        activatedIndex = i;
                         break;
                     }
                     // Only one conversion may be active. This check does not exclude the vanilla
@@ -322,7 +322,7 @@ public class ModdingAvailableModsPanel : GuiPanel, IModdingPanel
                 failureFlag = FailureFlags.ModIsDownloading;
             }
             
-            component.Bind(this, guiModSlot, Gui.ImageSize.Small, num, failureFlag);
+            component.Bind(this, guiModSlot, Gui.ImageSize.Small, activatedIndex, failureFlag);
         }
     }
 
