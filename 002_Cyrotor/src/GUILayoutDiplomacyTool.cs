@@ -46,13 +46,13 @@ public class GUILayoutDiplomacyTool
 		DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
 		for (int i = 0; i < this.game.Empires.Length; i++)
 		{
-			Empire empire2 = this.game.Empires[i];
-			if (empire.Index == empire2.Index)
+			Empire otherEmpire = this.game.Empires[i];
+			if (empire.Index == otherEmpire.Index)
 			{
 				continue;
 			}
 
-			DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(empire2);
+			DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(otherEmpire);
 			Game.AssertNotNull(diplomaticRelation);
 
 			DiplomaticRelationState state = diplomaticRelation.State;
@@ -74,7 +74,7 @@ public class GUILayoutDiplomacyTool
 				this.comboBoxStates[i].SelectedIdx = -1;
 			}
 
-			int num = this.comboBoxStates[i].SelectedIdx;
+			int pickedIndex = this.comboBoxStates[i].SelectedIdx;
 			if (this.drawFromEditor)
 			{
 			}
@@ -82,7 +82,7 @@ public class GUILayoutDiplomacyTool
 			{
 				// Returns the picked index. "{1}FF" appends a full alpha byte to the empire's hex
 				// colour for rich-text markup.
-				num = Cyrotor.Unity.UI.GUILayout.ComboBox(this.comboBoxStates[i].SelectedIdx, string.Format("<color=#{1}FF>{0}</color>", empire2, empire2.Color.ToAgeHexaKey(false)), this.diplomaticRelationStateNames, ref this.comboBoxStates[i].Expanded, ref this.comboBoxStates[i].ScrollPos, 105f, new UnityEngine.GUILayoutOption[0]);
+				pickedIndex = Cyrotor.Unity.UI.GUILayout.ComboBox(this.comboBoxStates[i].SelectedIdx, string.Format("<color=#{1}FF>{0}</color>", otherEmpire, otherEmpire.Color.ToAgeHexaKey(false)), this.diplomaticRelationStateNames, ref this.comboBoxStates[i].Expanded, ref this.comboBoxStates[i].ScrollPos, 105f, new UnityEngine.GUILayoutOption[0]);
 				if (includeDiplomaticAbilities && diplomaticRelation.DiplomaticAbilities.Count > 0)
 				{
 					string text = string.Join(",", diplomaticRelation.DiplomaticAbilities
@@ -96,25 +96,25 @@ public class GUILayoutDiplomacyTool
 				{
 					// SingleOrDefault throws if the state has more than one turns-based
 					// transition.
-					DiplomaticRelationStateTransition diplomaticRelationStateTransition2 = diplomaticRelation.State.AutomaticTransitions.SingleOrDefault((DiplomaticRelationStateTransition t) => t is DiplomaticRelationStateTurnsTransition);
-					if (diplomaticRelationStateTransition2 != null)
+					DiplomaticRelationStateTransition turnsTransition = diplomaticRelation.State.AutomaticTransitions.SingleOrDefault((DiplomaticRelationStateTransition t) => t is DiplomaticRelationStateTurnsTransition);
+					if (turnsTransition != null)
 					{
 						Color color = GUI.color;
 						GUI.color = Color.cyan;
-						UnityEngine.GUILayout.Label(string.Format("{0} in {1} turn(s).", ((DiplomaticRelationStateTurnsTransition)diplomaticRelationStateTransition2).DestinationState.ToString().Replace("DiplomaticRelationState", string.Empty), ((DiplomaticRelationStateTurnsTransition)diplomaticRelationStateTransition2).GetRemainingTurns(diplomaticRelation)), new UnityEngine.GUILayoutOption[0]);
+						UnityEngine.GUILayout.Label(string.Format("{0} in {1} turn(s).", ((DiplomaticRelationStateTurnsTransition)turnsTransition).DestinationState.ToString().Replace("DiplomaticRelationState", string.Empty), ((DiplomaticRelationStateTurnsTransition)turnsTransition).GetRemainingTurns(diplomaticRelation)), new UnityEngine.GUILayoutOption[0]);
 						GUI.color = color;
 					}
 				}
 			}
 
 			// An order is posted only when the picked index differs from the synced one.
-			if (num != this.comboBoxStates[i].SelectedIdx)
+			if (pickedIndex != this.comboBoxStates[i].SelectedIdx)
 			{
-				OrderChangeDiplomaticRelationState order = new OrderChangeDiplomaticRelationState(empire.Index, empire2.Index, this.diplomaticRelationStates[num], false);
+				OrderChangeDiplomaticRelationState order = new OrderChangeDiplomaticRelationState(empire.Index, otherEmpire.Index, this.diplomaticRelationStates[pickedIndex], false);
 				empire.PlayerControllers.Client.PostOrder(order);
 			}
 
-			this.comboBoxStates[i].SelectedIdx = num;
+			this.comboBoxStates[i].SelectedIdx = pickedIndex;
 		}
 	}
 
