@@ -188,8 +188,7 @@ public class AnimatedPortraitElement : MonoBehaviour
 	{
 		if (ActivePreset != null)
 		{
-			bool flag = ActivePreset.DisableRendering.GetValue(DefaultDisableRendering);
-			EnableRendering(!flag);
+			EnableRendering(!ActivePreset.DisableRendering.GetValue(DefaultDisableRendering));
 			// Parts flagged as animated bones keep their own transform. Preset position and scale
 			// apply only to static parts.
 			if (!IsAnimatedBone)
@@ -212,7 +211,7 @@ public class AnimatedPortraitElement : MonoBehaviour
 	{
 		EnableRenderingState = ((!enable) ? MultiEnableState.Disabled : MultiEnableState.Enabled);
 		int i = 0;
-		for (int num = Renderers.Length; i < num; i++)
+		for (int rendererCount = Renderers.Length; i < rendererCount; i++)
 		{
 			Renderers[i].enabled = enable;
 		}
@@ -220,21 +219,21 @@ public class AnimatedPortraitElement : MonoBehaviour
 
 	public void CheckEnableRendering()
 	{
-		int num = 0;
-		int num2 = Renderers.Length;
-		for (int i = 0; i < num2; i++)
+		int enabledCount = 0;
+		int rendererCount = Renderers.Length;
+		for (int i = 0; i < rendererCount; i++)
 		{
 			if (Renderers[i].enabled)
 			{
-				num++;
+				enabledCount++;
 			}
 		}
 		// With no renderers, 0 equals 0, so the state reads Enabled rather than Disabled.
-		if (num == num2)
+		if (enabledCount == rendererCount)
 		{
 			EnableRenderingState = MultiEnableState.Enabled;
 		}
-		else if (num == 0)
+		else if (enabledCount == 0)
 		{
 			EnableRenderingState = MultiEnableState.Disabled;
 		}
