@@ -32,16 +32,16 @@ public class PanelFeatureDecolonizationEffects : GuiPanelFeature
 		}
 		string text = string.Empty;
 		// If a colonization ship is provided, its line comes first.
-		bool flag = decolonizationEffectsProvider.ProvidesColonizationShip(colonizedStarSystem);
-		if (flag)
+		bool providesColonizationShip = decolonizationEffectsProvider.ProvidesColonizationShip(colonizedStarSystem);
+		if (providesColonizationShip)
 		{
 			text += Gui.Localize("%PanelFeatureDecolonizationEffectsColonizationShip");
 		}
-		DepartmentOfTheInterior agency = colonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
-		bool flag2 = agency != null && agency.CanBuyOutposts;
+		DepartmentOfTheInterior departmentOfTheInterior = colonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
+		bool canBuyOutposts = departmentOfTheInterior != null && departmentOfTheInterior.CanBuyOutposts;
 		// The outpost refund applies only when no colonization ship is provided and the empire can
 		// buy outposts. In every other case it is 0.
-		float num = (flag || !flag2) ? 0f : DepartmentOfTheTreasury.GetOutpostBuyoutRefound(null, colonizedStarSystem.Empire);
+		float outpostRefund = (providesColonizationShip || !canBuyOutposts) ? 0f : DepartmentOfTheTreasury.GetOutpostBuyoutRefound(null, colonizedStarSystem.Empire);
 		Pair<StaticString, float>[] resources = decolonizationEffectsProvider.GetResources(colonizedStarSystem);
 		if (resources != null)
 		{
@@ -52,16 +52,16 @@ public class PanelFeatureDecolonizationEffects : GuiPanelFeature
 				// The refund is added to the first EmpireMoney entry and then zeroed, so money
 				// appears on one line only. The threshold is the smallest positive float, so any
 				// nonzero refund counts.
-				if (Mathf.Abs(num) > 1.401298E-45f && first == DepartmentOfTheTreasury.Resources.EmpireMoney)
+				if (Mathf.Abs(outpostRefund) > float.Epsilon && first == DepartmentOfTheTreasury.Resources.EmpireMoney)
 				{
-					second += num;
-					num = 0f;
+					second += outpostRefund;
+					outpostRefund = 0f;
 				}
 				this.AppendResource(first, second, ref text);
 			}
 		}
 		// A refund not absorbed above becomes its own line. A zero refund adds nothing.
-		this.AppendResource(DepartmentOfTheTreasury.Resources.EmpireMoney, num, ref text);
+		this.AppendResource(DepartmentOfTheTreasury.Resources.EmpireMoney, outpostRefund, ref text);
 		this.GainsLabel.Text = text;
 		base.AgeTransform.ArrangeChildren(true);
 		// The section hides, after arranging, only when no line was written.
