@@ -31,40 +31,40 @@ public class GuiTableCellActivePoliticsPopulation : GuiTableCell
 			if (guiPoliticsInfoByPopulation != null)
 			{
 				float scoreForPopulation = guiPoliticsInfoByPopulation.GetScoreForPopulation(this.ColumnInfo.Name);
-				StaticString staticString = null;
-				float num = 0f;
+				StaticString imageSize = null;
+				float iconSize = 0f;
 				string tooltip = string.Empty;
 				// Score bands: between 0 and 1 is small at 16px, exactly 1 is medium at 24px, and
 				// above 1 is leader at 36px. Zero or less shows no icon and the "none" tooltip.
 				if (scoreForPopulation > 0f && scoreForPopulation < 1f)
 				{
-					staticString = Gui.ImageSize.Small;
-					num = 16f;
+					imageSize = Gui.ImageSize.Small;
+					iconSize = 16f;
 					tooltip = Gui.Localize("%StarSystemPopulationModalWindowSupportWeakDescription");
 				}
 				else if (scoreForPopulation > 1f)
 				{
-					staticString = Gui.ImageSize.Leader;
-					num = 36f;
+					imageSize = Gui.ImageSize.Leader;
+					iconSize = 36f;
 					tooltip = Gui.Localize("%StarSystemPopulationModalWindowSupportStrongDescription");
 				}
 				else if (scoreForPopulation == 1f)
 				{
-					staticString = Gui.ImageSize.Medium;
-					num = 24f;
+					imageSize = Gui.ImageSize.Medium;
+					iconSize = 24f;
 					tooltip = Gui.Localize("%StarSystemPopulationModalWindowSupportModerateDescription");
 				}
 				// Offsets of minus half the size centre the icon. Example: factor 1.5 and score 2
 				// give 54px with offsets -27.
-				num *= AgeUtils.CurrentUpscaleFactor();
-				if (staticString != null && num > 0f)
+				iconSize *= AgeUtils.CurrentUpscaleFactor();
+				if (imageSize != null && iconSize > 0f)
 				{
 					this.ScoreIcon.Visible = true;
-					this.ScoreIcon.AgeTransform.Width = num;
-					this.ScoreIcon.AgeTransform.Height = num;
-					this.ScoreIcon.AgeTransform.PixelOffsetLeft = num * -0.5f;
-					this.ScoreIcon.AgeTransform.PixelOffsetTop = num * -0.5f;
-					this.ScoreIcon.Image = guiPoliticsInfoByPopulation.SelectedGuiPolitics.GetImage(staticString);
+					this.ScoreIcon.AgeTransform.Width = iconSize;
+					this.ScoreIcon.AgeTransform.Height = iconSize;
+					this.ScoreIcon.AgeTransform.PixelOffsetLeft = iconSize * -0.5f;
+					this.ScoreIcon.AgeTransform.PixelOffsetTop = iconSize * -0.5f;
+					this.ScoreIcon.Image = guiPoliticsInfoByPopulation.SelectedGuiPolitics.GetImage(imageSize);
 					this.ScoreIcon.TintColor = guiPoliticsInfoByPopulation.SelectedGuiPolitics.Color;
 					this.Tooltip.Content = tooltip;
 				}
