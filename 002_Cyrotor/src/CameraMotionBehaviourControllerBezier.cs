@@ -102,39 +102,39 @@ public class CameraMotionBehaviourControllerBezier : CameraMotionBehaviourContro
 		// Speed is set so the whole curve is covered by the motion end time, scaled by
 		// RequestedTimeFactor. For example, length 100 with 4 s left and factor 1 gives 25 units
 		// per second. An end time at or before now gives infinite or negative speed.
-		double num = motionEndTime - Game.Time;
-		this.Speed = this.Path.CurveLength / (float)num * this.Path.RequestedTimeFactor;
+		double remainingTime = motionEndTime - Game.Time;
+		this.Speed = this.Path.CurveLength / (float)remainingTime * this.Path.RequestedTimeFactor;
 		this.LookAtPositionStartOffset = this.Definition.StartOffset;
 		this.LookAtPositionEndOffset = this.Definition.EndOffset;
 	}
 
 	public override void Update()
 	{
-		float num = 1f;
+		float speedFactor = 1f;
 		if (this.currentArc != null)
 		{
-			num = this.currentArc.SpeedFactor;
+			speedFactor = this.currentArc.SpeedFactor;
 		}
 		// Each arc's SpeedFactor scales progress. The encounter's DeltaTimeScaleFactor is not
 		// applied.
-		float num2 = this.Speed * num * Cyrotor.Unity.Time.SmoothDeltaTimeOrFixedFramerate;
-		this.currentDistanceTraveled += num2;
-		Vector3 a = Vector3.zero;
-		Quaternion quaternion = Quaternion.identity;
-		this.Path.GetCurvePositionAndRotation(this.currentDistanceTraveled, ref this.currentArc, out a, out quaternion);
-		Vector3 a2 = base.CameraTarget.position;
+		float distanceStep = this.Speed * speedFactor * Cyrotor.Unity.Time.SmoothDeltaTimeOrFixedFramerate;
+		this.currentDistanceTraveled += distanceStep;
+		Vector3 curvePosition = Vector3.zero;
+		Quaternion cameraRotation = Quaternion.identity;
+		this.Path.GetCurvePositionAndRotation(this.currentDistanceTraveled, ref this.currentArc, out curvePosition, out cameraRotation);
+		Vector3 lookAtPosition = base.CameraTarget.position;
 		// Clamped so the look-at offset and modifiers hold their end state once travel overshoots
 		// the curve.
 		float distanceTraveledRatio = Mathf.Clamp01(this.currentDistanceTraveled / this.Path.CurveLength);
-		a2 = this.ComputeLookAtPosition(distanceTraveledRatio);
-		Vector3 normalized = Vector3.Normalize(a2 - a);
-		this.UpdateShake(normalized);
+		lookAtPosition = this.ComputeLookAtPosition(distanceTraveledRatio);
+		Vector3 lookDirection = Vector3.Normalize(lookAtPosition - curvePosition);
+		this.UpdateShake(lookDirection);
 		// The shake is added to a unit direction before LookRotation, so it turns the view rather
 		// than moving it.
-		normalized += this.shakeOffsetCurrent;
-		quaternion = Quaternion.LookRotation(normalized);
-		this.rotation = quaternion;
-		this.position = a;
+		lookDirection += this.shakeOffsetCurrent;
+		cameraRotation = Quaternion.LookRotation(lookDirection);
+		this.rotation = cameraRotation;
+		this.position = curvePosition;
 		this.UpdateModifiers(distanceTraveledRatio);
 	}
 
@@ -181,15 +181,15 @@ public class CameraMotionBehaviourControllerBezier : CameraMotionBehaviourContro
 
 	private void UpdateShake(Vector3 baseDirection)
 	{
-		double num = Game.Time;
-		if (this.shakeNextTime <= num)
+		double now = Game.Time;
+		if (this.shakeNextTime <= now)
 		{
 			this.shakeOffsetWanted = UnityEngine.Random.insideUnitSphere;
 			// The double cross product keeps only the part perpendicular to the view direction.
 			// Its length is at most 0.5.
 			this.shakeOffsetWanted = Vector3.Cross(baseDirection, Vector3.Cross(this.shakeOffsetWanted, baseDirection));
 			this.shakeOffsetWanted *= this.shakeOffsetLengthMax;
-			this.shakeNextTime = num + (double)UnityEngine.Random.Range(0.05f, 0.25f);
+			this.shakeNextTime = now + (double)UnityEngine.Random.Range(0.05f, 0.25f);
 		}
 		else if (Vector3.Distance(this.shakeOffsetWanted, this.shakeOffsetCurrent) < 0.001f)
 		{
