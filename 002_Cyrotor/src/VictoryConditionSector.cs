@@ -110,15 +110,15 @@ public class VictoryConditionSector : GuiBehaviour
 		// clears firstRefresh.
 		if (victoryCondition != null)
 		{
-			float num = victoryCondition.Progress;
+			float progress = victoryCondition.Progress;
 			this.VictoryCheckpointsContainer.StrictVisibility = true;
 			for (int i = 0; i < this.VictoryCheckPointMarkers.Length; i++)
 			{
 				// Marker i is reached once progress is strictly above i/count. With 4 markers the
 				// thresholds are 0, 0.25, 0.5 and 0.75. Progress 0 leaves all of them pending, and
 				// progress 0.5 reaches the first two.
-				float num2 = i * 1f / this.VictoryCheckPointMarkers.Length;
-				Texture2D texture2D = (num > num2) ? this.MarkerReachedTexture : this.MarkerPendingTexture;
+				float markerThreshold = i * 1f / this.VictoryCheckPointMarkers.Length;
+				Texture2D texture2D = (progress > markerThreshold) ? this.MarkerReachedTexture : this.MarkerPendingTexture;
 				// Only markers whose texture changes are animated, and never on the first refresh.
 				if (!this.firstRefresh && texture2D != this.VictoryCheckPointMarkers[i].Image)
 				{
@@ -150,15 +150,15 @@ public class VictoryConditionSector : GuiBehaviour
 			this.RankRibbon.Visible = victoryCondition.Rank == 0 || victoryCondition.Rank == 1;
 			IVictoryManagementService service = Services.GetService<IVictoryManagementService>();
 			Gui.AssertNotNull(service);
-			IGameService service2 = Services.GetService<IGameService>();
-			Gui.AssertNotNull(service2);
-			Game game = service2.Game as Game;
+			IGameService gameService = Services.GetService<IGameService>();
+			Gui.AssertNotNull(gameService);
+			Game game = gameService.Game as Game;
 			Game.AssertNotNull(game);
 			string localizedDescription = Gui.GetLocalizedDescription(this.victoryConditionDefinition.Name);
 			// Turn placeholders are shown one-based, so turn 9 displays as 10.
 			localizedDescription = localizedDescription.Replace("$(Turn)", (game.Turn + 1).ToString());
 			localizedDescription = localizedDescription.Replace("$(LastTurn)", (service.GetPropertyValue("LastTurn") + 1f).ToString(0, false, false));
-			localizedDescription = localizedDescription.Replace("$(Progress)", num.ToString(0, true, false));
+			localizedDescription = localizedDescription.Replace("$(Progress)", progress.ToString(0, true, false));
 			localizedDescription = localizedDescription.Replace("$(Score)", victoryCondition.Score.ToString(0, false, false));
 			localizedDescription = localizedDescription.Replace("$(Rank)", victoryCondition.Rank.ToString());
 			this.VictoryObjectives.AgeTransform.AgeTooltip.Content = localizedDescription;
@@ -209,9 +209,9 @@ public class VictoryConditionSector : GuiBehaviour
 	{
 		// Angle is in degrees, with 0 pointing from the center toward smaller Y and 90 toward
 		// larger X. The half size is subtracted so the item is centered on that point.
-		float num = this.AgeTransform.CenterX + radius * Mathf.Cos(0.0174532924f * (90f - angle)) - 0.5f * item.Width;
-		float num2 = this.AgeTransform.CenterY - radius * Mathf.Sin(0.0174532924f * (90f - angle)) - 0.5f * item.Height;
-		item.X = num;
-		item.Y = num2;
+		float x = this.AgeTransform.CenterX + radius * Mathf.Cos(Mathf.Deg2Rad * (90f - angle)) - 0.5f * item.Width;
+		float y = this.AgeTransform.CenterY - radius * Mathf.Sin(Mathf.Deg2Rad * (90f - angle)) - 0.5f * item.Height;
+		item.X = x;
+		item.Y = y;
 	}
 }
