@@ -12,14 +12,14 @@ public class ScanViewSystemEmpireRankBarGraph : GuiBehaviour
     public void Load(ScanViewCaptionGroupGuiElement captionGroup, StarSystemOverviewScanViewGuiElement.EmpireRankingProperty[] rankingProperties)
     {
         this.BarGraphCaptionGroup = captionGroup;
-        int num = rankingProperties.Length;
-        this.rankHelpers = new ScanViewSystemEmpireRankBarGraph.RankHelper[num];
-        for (int i = 0; i < num; i++)
+        int propertyCount = rankingProperties.Length;
+        this.rankHelpers = new ScanViewSystemEmpireRankBarGraph.RankHelper[propertyCount];
+        for (int i = 0; i < propertyCount; i++)
         {
             this.rankHelpers[i] = new ScanViewSystemEmpireRankBarGraph.RankHelper(rankingProperties[i].Name, rankingProperties[i].PropertyName);
         }
-        this.barItems = new ScanViewSystemEmpireRankBar[num];
-        this.BarGraphTable.ReserveChildren(num, this.BarPrefab, "SystemOverviewScanView_BarItem");
+        this.barItems = new ScanViewSystemEmpireRankBar[propertyCount];
+        this.BarGraphTable.ReserveChildren(propertyCount, this.BarPrefab, "SystemOverviewScanView_BarItem");
         this.BarGraphTable.RefreshChildrenArray<ScanViewSystemEmpireRankBarGraph.RankHelper>(this.rankHelpers, new AgeTransform.RefreshTableItem<ScanViewSystemEmpireRankBarGraph.RankHelper>(this.BindBar));
     }
 
@@ -43,16 +43,16 @@ public class ScanViewSystemEmpireRankBarGraph : GuiBehaviour
             this.rankHelpers[i].Value = colonizedStarSystem.GetPropertyValue(this.rankHelpers[i].Property);
             this.rankHelpers[i].Rank = 0;
         }
-        int num = 0;
-        foreach (ColonizedStarSystem colonizedStarSystem2 in colonizedStarSystemRepository.GetValues())
+        int otherSystemCount = 0;
+        foreach (ColonizedStarSystem otherSystem in colonizedStarSystemRepository.GetValues())
         {
             // The bound system is excluded by reference. Its own empire is not checked.
-            if (colonizedStarSystem2.Empire == Gui.PlayerEmpire && colonizedStarSystem2 != colonizedStarSystem)
+            if (otherSystem.Empire == Gui.PlayerEmpire && otherSystem != colonizedStarSystem)
             {
-                num++;
+                otherSystemCount++;
                 for (int j = 0; j < this.rankHelpers.Length; j++)
                 {
-                    if (colonizedStarSystem2.GetPropertyValue(this.rankHelpers[j].Property) > this.rankHelpers[j].Value)
+                    if (otherSystem.GetPropertyValue(this.rankHelpers[j].Property) > this.rankHelpers[j].Value)
                     {
                         this.rankHelpers[j].Rank++;
                     }
@@ -62,11 +62,11 @@ public class ScanViewSystemEmpireRankBarGraph : GuiBehaviour
         // rankHelpers and barItems share the indices set in Load.
         for (int k = 0; k < this.barItems.Length; k++)
         {
-            this.barItems[k].Refresh(this.rankHelpers[k].Rank, num);
+            this.barItems[k].Refresh(this.rankHelpers[k].Rank, otherSystemCount);
         }
         // The axis runs from 0 to the number of other systems. Graph visibility comes from Setup's
         // result.
-        base.AgeTransform.Visible = this.OrdinateAxis.Setup(0f, (float)num);
+        base.AgeTransform.Visible = this.OrdinateAxis.Setup(0f, (float)otherSystemCount);
     }
 
     public void Unbind()
@@ -91,10 +91,10 @@ public class ScanViewSystemEmpireRankBarGraph : GuiBehaviour
         ScanViewCaptionItemGuiElement scanViewCaptionItemGuiElement = null;
         for (int j = 0; j < this.BarGraphCaptionGroup.ScanViewCaptionItemGuiElements.Length; j++)
         {
-            ScanViewCaptionItemGuiElement scanViewCaptionItemGuiElement2 = this.BarGraphCaptionGroup.ScanViewCaptionItemGuiElements[j];
-            if (property.Name == scanViewCaptionItemGuiElement2.Name)
+            ScanViewCaptionItemGuiElement captionItem = this.BarGraphCaptionGroup.ScanViewCaptionItemGuiElements[j];
+            if (property.Name == captionItem.Name)
             {
-                scanViewCaptionItemGuiElement = scanViewCaptionItemGuiElement2;
+                scanViewCaptionItemGuiElement = captionItem;
                 break;
             }
         }
