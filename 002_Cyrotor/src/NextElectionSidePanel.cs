@@ -54,8 +54,8 @@ public class NextElectionSidePanel : SidePanel
 		Senate.ElectionInfo nextElectionInfo = this.Senate.GetNextElectionInfo();
 		// A count of zero or less shows the "next turn" text instead. An election on turn 40 seen
 		// on turn 37 shows 3.
-		int num = nextElectionInfo.Turn - Gui.Game.Turn;
-		if (num > 0)
+		int turnsBeforeElection = nextElectionInfo.Turn - Gui.Game.Turn;
+		if (turnsBeforeElection > 0)
 		{
 			this.TurnsBeforeNextElectionLabel.Text = Gui.Localize("%TurnsBeforeNextElectionTitle", new object[]
 			{
@@ -131,10 +131,10 @@ public class NextElectionSidePanel : SidePanel
 	{
 		// The survey is hidden for any government whose name contains the excluded name. This is a
 		// substring match, not equality.
-		bool flag = !this.Senate.Government.Definition.Name.ToString().Contains(NextElectionSidePanel.GovernmentWithoutSurvey);
-		this.SurveyButton.Visible = flag;
+		bool isSurveyAvailable = !this.Senate.Government.Definition.Name.ToString().Contains(NextElectionSidePanel.GovernmentWithoutSurvey);
+		this.SurveyButton.Visible = isSurveyAvailable;
 		this.SurveyButton.AgeTooltip.ReleaseData();
-		if (flag)
+		if (isSurveyAvailable)
 		{
 			this.surveyCost = this.ComputeSurveyCost();
 			this.SurveyLabel.Text = Gui.Localize("%SenateScreenSurveyLabelText", new object[]
@@ -142,22 +142,22 @@ public class NextElectionSidePanel : SidePanel
 				this.surveyCost.ToString()
 			});
 			DepartmentOfTheTreasury agency = Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
-			float x = 0f;
-			agency.TryGetResourceStockValue(Gui.PlayerEmpire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out x, false);
+			float empirePointStock = 0f;
+			agency.TryGetResourceStockValue(Gui.PlayerEmpire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out empirePointStock, false);
 			// Enable doubles as the per-turn flag: turn begin sets it, and a survey or turn finish
 			// clears it. While set, it stays set only if the stock covers the cost. Once cleared
 			// it is not restored here.
 			if (this.SurveyButton.Enable)
 			{
-				bool flag2 = x >= this.surveyCost;
-				this.SurveyButton.Enable = flag2;
-				FailureInfo failureInfo = flag2 ? null : new FailureInfo(FailureFlags.CannotAffordEmpirePoints, this.surveyCost);
+				bool canAffordSurvey = empirePointStock >= this.surveyCost;
+				this.SurveyButton.Enable = canAffordSurvey;
+				FailureInfo failureInfo = canAffordSurvey ? null : new FailureInfo(FailureFlags.CannotAffordEmpirePoints, this.surveyCost);
 				this.SurveyButton.AgeTooltip.Content = Gui.FormatFailureInfo("%SenateScreenSurveyTooltip", failureInfo);
 			}
 			else
 			{
-				FailureInfo failureInfo2 = this.SurveyButton.Enable ? null : new FailureInfo(FailureFlags.OnlyOncePerTurn, this.surveyCost);
-				this.SurveyButton.AgeTooltip.Content = Gui.FormatFailureInfo("%SenateScreenSurveyTooltip", failureInfo2);
+				FailureInfo onceFailureInfo = this.SurveyButton.Enable ? null : new FailureInfo(FailureFlags.OnlyOncePerTurn, this.surveyCost);
+				this.SurveyButton.AgeTooltip.Content = Gui.FormatFailureInfo("%SenateScreenSurveyTooltip", onceFailureInfo);
 			}
 		}
 	}
