@@ -32,39 +32,39 @@ public class GaugeWithDiff : GuiBehaviour
 	{
 		// Both values are clamped and the diff is recomputed from them, so neither bar leaves the
 		// range. Range -10..10, current 8, diff 5: future 10, diff 2.
-		float num = Mathf.Clamp(currentValue + diffValue, this.minValue, this.maxValue);
+		float futureValue = Mathf.Clamp(currentValue + diffValue, this.minValue, this.maxValue);
 		currentValue = Mathf.Clamp(currentValue, this.minValue, this.maxValue);
-		diffValue = num - currentValue;
+		diffValue = futureValue - currentValue;
 		this.FutureDiffGauge.AgeTransform.Visible = (diffValue != 0f);
 		// A future value at or above the anchor draws the bar from the anchor rightward; one below
 		// draws it from the future value up to the anchor.
-		if (num >= this.anchorValue)
+		if (futureValue >= this.anchorValue)
 		{
 			this.CurrentGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(this.anchorValue);
-			this.CurrentGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(num);
+			this.CurrentGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(futureValue);
 			if (diffValue > 0f)
 			{
 				this.FutureDiffGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(currentValue);
-				this.FutureDiffGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(num);
+				this.FutureDiffGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(futureValue);
 			}
 			else if (diffValue < 0f)
 			{
-				this.FutureDiffGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(num);
+				this.FutureDiffGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(futureValue);
 				this.FutureDiffGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(currentValue);
 			}
 		}
 		else
 		{
 			this.CurrentGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(this.anchorValue);
-			this.CurrentGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(num);
+			this.CurrentGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(futureValue);
 			if (diffValue > 0f)
 			{
 				this.FutureDiffGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(currentValue);
-				this.FutureDiffGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(num);
+				this.FutureDiffGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(futureValue);
 			}
 			else if (diffValue < 0f)
 			{
-				this.FutureDiffGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(num);
+				this.FutureDiffGauge.AgeTransform.PixelOffsetLeft = this.ToOffsetLeft(futureValue);
 				this.FutureDiffGauge.AgeTransform.PixelOffsetRight = this.ToOffsetRight(currentValue);
 			}
 		}
