@@ -100,13 +100,13 @@ public class ContractStubInitializer : IDisposable
 			definition = value;
 			if (value.DiplomaticPrerequisites != null)
 			{
-				bool flag = true;
+				bool prerequisitesMet = true;
 				for (int i = 0; i < value.DiplomaticPrerequisites.Length; i++)
 				{
 					// Every prerequisite is checked, even after one has already failed.
-					flag &= value.DiplomaticPrerequisites[i].Check(empireWhichProposes, empireWhichReceives);
+					prerequisitesMet &= value.DiplomaticPrerequisites[i].Check(empireWhichProposes, empireWhichReceives);
 				}
-				if (!flag)
+				if (!prerequisitesMet)
 				{
 					Game.LogWarning("Contract stub '{0}' does not meet the prerequisites.", value.Name);
 					Fail();
@@ -205,9 +205,9 @@ public class ContractStubInitializer : IDisposable
 			SetContractOptionsCountAsync();
 			return;
 		}
-		Cyrotor.Unity.Game.Orders.Order order2 = new OrderChangeDiplomaticContractTermsCollection(diplomaticContract, list);
-		Ticket ticket = new Ticket(order2);
-		empireWhichProposes.PlayerControllers.Client.PostOrder(order2, out ticket, OnContractTermsCleared);
+		Cyrotor.Unity.Game.Orders.Order clearTermsOrder = new OrderChangeDiplomaticContractTermsCollection(diplomaticContract, list);
+		Ticket ticket = new Ticket(clearTermsOrder);
+		empireWhichProposes.PlayerControllers.Client.PostOrder(clearTermsOrder, out ticket, OnContractTermsCleared);
 	}
 
 	private void OnContractTermsCleared(object sender, TicketRaisedEventArgs ticketRaisedEventArgs)
@@ -245,29 +245,29 @@ public class ContractStubInitializer : IDisposable
 					return;
 				}
 				DiplomaticTermDefinition diplomaticTermDefinition = (DiplomaticTermDefinition)value;
-				List<DiplomaticTerm> list2 = new List<DiplomaticTerm>();
+				List<DiplomaticTerm> generatedTerms = new List<DiplomaticTerm>();
 				// For Receiver terms the two empires are swapped, so the receiving empire is
 				// passed as the one giving the term.
 				if (term.ProviderType == ContractStubDefinition.Term.Provider.Initiator)
 				{
-					DepartmentOfForeignAffairs.GetDiplomaticTerms(diplomaticTermDefinition, diplomaticContract, diplomaticContract.Options[i], diplomaticContract.EmpireWhichProposes, diplomaticContract.EmpireWhichReceives, ref list2);
+					DepartmentOfForeignAffairs.GetDiplomaticTerms(diplomaticTermDefinition, diplomaticContract, diplomaticContract.Options[i], diplomaticContract.EmpireWhichProposes, diplomaticContract.EmpireWhichReceives, ref generatedTerms);
 				}
 				else if (term.ProviderType == ContractStubDefinition.Term.Provider.Receiver)
 				{
-					DepartmentOfForeignAffairs.GetDiplomaticTerms(diplomaticTermDefinition, diplomaticContract, diplomaticContract.Options[i], diplomaticContract.EmpireWhichReceives, diplomaticContract.EmpireWhichProposes, ref list2);
+					DepartmentOfForeignAffairs.GetDiplomaticTerms(diplomaticTermDefinition, diplomaticContract, diplomaticContract.Options[i], diplomaticContract.EmpireWhichReceives, diplomaticContract.EmpireWhichProposes, ref generatedTerms);
 				}
-				if (list2.Count == 0)
+				if (generatedTerms.Count == 0)
 				{
 					Game.LogError("Could not generate a valid term for definition '{0}'.", diplomaticTermDefinition.Name);
 					Fail();
 					return;
 				}
 				// Only the first generated term is added.
-				if (list2.Count > 1)
+				if (generatedTerms.Count > 1)
 				{
 					Game.LogWarning("More than 1 term have been generated. Only the first one will be handled.");
 				}
-				list.Add(DiplomaticTermChange.Add(list2[0], i));
+				list.Add(DiplomaticTermChange.Add(generatedTerms[0], i));
 			}
 		}
 		// A stub with no terms is ready without posting an order.
