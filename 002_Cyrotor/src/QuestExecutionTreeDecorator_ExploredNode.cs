@@ -148,16 +148,16 @@ public class QuestExecutionTreeDecorator_ExploredNode : QuestExecutionTreeDecora
                     });
                 return QuestExecutionState.Running;
             }
-            bool flag = false;
-            foreach (GameNode current2 in nodes)
+            bool isNodeListed = false;
+            foreach (GameNode listedNode in nodes)
             {
-                if (current2 == gameNode)
+                if (listedNode == gameNode)
                 {
-                    flag = true;
+                    isNodeListed = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!isNodeListed)
             {
                 return QuestExecutionState.Running;
             }
@@ -185,16 +185,16 @@ public class QuestExecutionTreeDecorator_ExploredNode : QuestExecutionTreeDecora
                 });
                 return QuestExecutionState.Running;
             }
-            bool flag = false;
-            foreach (Empire current in empires)
+            bool isEmpireListed = false;
+            foreach (Empire listedEmpire in empires)
             {
-                if (majorEmpire == current)
+                if (majorEmpire == listedEmpire)
                 {
-                    flag = true;
+                    isEmpireListed = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!isEmpireListed)
             {
                 return QuestExecutionState.Running;
             }
