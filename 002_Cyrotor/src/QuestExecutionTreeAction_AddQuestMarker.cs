@@ -94,30 +94,30 @@ public class QuestExecutionTreeAction_AddQuestMarker : QuestExecutionTreeAction
 	public override QuestExecutionState ApplyAction(IQuestExecutionContext context, GameEvent e)
 	{
 		List<GameEntityGUID> list = null;
-		IEnumerable<Empire> enumerable = null;
-		StaticString staticString = StaticString.Empty;
+		IEnumerable<Empire> empires = null;
+		StaticString objectiveName = StaticString.Empty;
 		// The objective name is used only in log messages and stays empty without a current
 		// objective.
 		if (context.CurrentObjective != null)
 		{
-			staticString = context.CurrentObjective.Name;
+			objectiveName = context.CurrentObjective.Name;
 		}
 		// Targets takes precedence over TargetGUIDs when both are set.
 		if (this.Targets != null)
 		{
-			IEnumerable<IGameEntity> enumerable2;
-			if (!this.Targets.TryGetEnumerableValue(out enumerable2))
+			IEnumerable<IGameEntity> targetEntities;
+			if (!this.Targets.TryGetEnumerableValue(out targetEntities))
 			{
 				Data.LogError("[Quests] in quest {0} objective {1}, a AddQuestMarker node has an Input_Target which is not a game entity, but a {2}.", new object[]
 				{
 					context.QuestDefinition.Name,
-					staticString,
+					objectiveName,
 					(this.Targets.GetValue() != null) ? this.Targets.GetValue().GetType() : null
 				});
 				return QuestExecutionState.Failure;
 			}
 			list = new List<GameEntityGUID>();
-			foreach (IGameEntity gameEntity in enumerable2)
+			foreach (IGameEntity gameEntity in targetEntities)
 			{
 				// A repeated target fails the whole action before anything is posted. For example,
 				// targets A, B, A fail on the third entry.
@@ -126,7 +126,7 @@ public class QuestExecutionTreeAction_AddQuestMarker : QuestExecutionTreeAction
 					Data.LogError("[Quests] in quest {0} objective {1}, a AddQuestMarker node has the same target {2} twice.", new object[]
 					{
 						context.QuestDefinition.Name,
-						staticString,
+						objectiveName,
 						gameEntity
 					});
 					return QuestExecutionState.Failure;
@@ -136,8 +136,8 @@ public class QuestExecutionTreeAction_AddQuestMarker : QuestExecutionTreeAction
 		}
 		else if (this.TargetGUIDs != null)
 		{
-			IEnumerable<ulong> enumerable3;
-			if (!this.TargetGUIDs.TryGetEnumerableValue(out enumerable3))
+			IEnumerable<ulong> targetGuidValues;
+			if (!this.TargetGUIDs.TryGetEnumerableValue(out targetGuidValues))
 			{
 				// Reading the raw value separates an unset variable from one of the wrong type for
 				// the log.
@@ -147,7 +147,7 @@ public class QuestExecutionTreeAction_AddQuestMarker : QuestExecutionTreeAction
 					Data.LogError("[Quests] in quest {0} objective {1}, a AddQuestMarker node has an Input_Target which is not a GUID, but a {2}.", new object[]
 					{
 						context.QuestDefinition.Name,
-						staticString,
+						objectiveName,
 						value.GetType()
 					});
 				}
@@ -156,25 +156,25 @@ public class QuestExecutionTreeAction_AddQuestMarker : QuestExecutionTreeAction
 					Data.LogError("[Quests] in quest {0} objective {1}, a AddQuestMarker node has an Input_Target which is null.", new object[]
 					{
 						context.QuestDefinition.Name,
-						staticString
+						objectiveName
 					});
 				}
 				return QuestExecutionState.Failure;
 			}
 			list = new List<GameEntityGUID>();
-			foreach (ulong num in enumerable3)
+			foreach (ulong targetGuid in targetGuidValues)
 			{
-				if (list.Contains(num))
+				if (list.Contains(targetGuid))
 				{
 					Data.LogError("[Quests] in quest {0} objective {1}, a AddQuestMarker node has the same target (#{2}) twice.", new object[]
 					{
 						context.QuestDefinition.Name,
-						staticString,
-						num
+						objectiveName,
+						targetGuid
 					});
 					return QuestExecutionState.Failure;
 				}
-				list.Add(num);
+				list.Add(targetGuid);
 			}
 		}
 		// Catches both cases: no target input was set, or it produced no entries. At least one
@@ -184,16 +184,16 @@ public class QuestExecutionTreeAction_AddQuestMarker : QuestExecutionTreeAction
 			Data.LogError("[Quests] in quest {0} objective {1}, a AddQuestMarker node could not retrieve a target guid.", new object[]
 			{
 				context.QuestDefinition.Name,
-				staticString
+				objectiveName
 			});
 			return QuestExecutionState.Failure;
 		}
-		if (!this.Empires.TryGetEnumerableValue(out enumerable))
+		if (!this.Empires.TryGetEnumerableValue(out empires))
 		{
 			Data.LogError("[Quests] in quest {0} objective {1}, a AddQuestMarker node has an invalid Empires", new object[]
 			{
 				context.QuestDefinition.Name,
-				staticString
+				objectiveName
 			});
 			return QuestExecutionState.Failure;
 		}
@@ -201,14 +201,14 @@ public class QuestExecutionTreeAction_AddQuestMarker : QuestExecutionTreeAction
 		Game.AssertNotNull(service);
 		// One new GUID is generated per target in list order, so marker i belongs to list[i].
 		// Example: 3 targets yield 3 marker GUIDs.
-		GameEntityGUID[] array = service.GenerateGUID(list.Count);
-		int[] empireIndexes = (from empire in enumerable
+		GameEntityGUID[] markerGUIDs = service.GenerateGUID(list.Count);
+		int[] empireIndexes = (from empire in empires
 		select empire.Index).ToArray<int>();
 		// The marker GUIDs travel inside the order, so the output variable below can refer to them
 		// before the order is processed.
-		OrderAddQuestMarkers order_ = new OrderAddQuestMarkers(empireIndexes, context.QuestInstanceID, list.ToArray(), array, context.CurrentStepName, this.MarkerType, this.RevealsLocation);
-		IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
-		IPlayerControllerRepositoryControl playerControllerRepositoryControl = service2 as IPlayerControllerRepositoryControl;
+		OrderAddQuestMarkers order_ = new OrderAddQuestMarkers(empireIndexes, context.QuestInstanceID, list.ToArray(), markerGUIDs, context.CurrentStepName, this.MarkerType, this.RevealsLocation);
+		IPlayerControllerRepositoryService playerControllerService = Services.GetService<IPlayerControllerRepositoryService>();
+		IPlayerControllerRepositoryControl playerControllerRepositoryControl = playerControllerService as IPlayerControllerRepositoryControl;
 		Game.AssertNotNull(playerControllerRepositoryControl);
 		PlayerController playerControllerById = playerControllerRepositoryControl.GetPlayerControllerById("server");
 		Game.AssertNotNull(playerControllerById);
@@ -217,12 +217,12 @@ public class QuestExecutionTreeAction_AddQuestMarker : QuestExecutionTreeAction
 		{
 			// Stores the markers as a ulong[], the same form TargetGUIDs reads, so another node
 			// can take this output as its input.
-			ulong[] array2 = new ulong[array.Length];
-			for (int i = 0; i < array2.Length; i++)
+			ulong[] markerGuidValues = new ulong[markerGUIDs.Length];
+			for (int i = 0; i < markerGuidValues.Length; i++)
 			{
-				array2[i] = array[i];
+				markerGuidValues[i] = markerGUIDs[i];
 			}
-			this.Markers.OutputVariable.Object = array2;
+			this.Markers.OutputVariable.Object = markerGuidValues;
 		}
 		return QuestExecutionState.Success;
 	}
