@@ -62,15 +62,15 @@ public class OrderAchieveVictory : Cyrotor.Unity.Game.Orders.Order
 		base.Unpack(reader);
 		// Empire indexes are 4-byte Int32 values. For 2 empires the check needs 8 bytes after the
 		// count.
-		int num = OrderAchieveVictory.ReadCount(reader, 4);
-		this.EmpireIndexes = new int[num];
+		int count = OrderAchieveVictory.ReadCount(reader, 4);
+		this.EmpireIndexes = new int[count];
 		for (int i = 0; i < this.EmpireIndexes.Length; i++)
 		{
 			this.EmpireIndexes[i] = reader.ReadInt32();
 		}
 		// Element size 1 is a lower bound: each string takes at least its one-byte length prefix.
-		num = OrderAchieveVictory.ReadCount(reader, 1);
-		this.VictoryTypes = new StaticString[num];
+		count = OrderAchieveVictory.ReadCount(reader, 1);
+		this.VictoryTypes = new StaticString[count];
 		for (int j = 0; j < this.VictoryTypes.Length; j++)
 		{
 			this.VictoryTypes[j] = reader.ReadString();
@@ -79,13 +79,13 @@ public class OrderAchieveVictory : Cyrotor.Unity.Game.Orders.Order
 
 	private static int ReadCount(BinaryReader reader, int elementSize)
 	{
-		int num = reader.ReadInt32();
+		int count = reader.ReadInt32();
 		Stream baseStream = reader.BaseStream;
-		if (num < 0 || (baseStream.CanSeek && (long)num * elementSize > baseStream.Length - baseStream.Position))
+		if (count < 0 || (baseStream.CanSeek && (long)count * elementSize > baseStream.Length - baseStream.Position))
 		{
 			throw new InvalidDataException();
 		}
-		return num;
+		return count;
 	}
 
 	/// <summary>
