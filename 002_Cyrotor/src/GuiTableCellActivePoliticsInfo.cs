@@ -42,17 +42,17 @@ public class GuiTableCellActivePoliticsInfo : GuiTableCell
 						// not in the database are kept.
 						if (!string.IsNullOrEmpty(scoreModifier.Key))
 						{
-							bool flag = true;
+							bool isModifierKept = true;
 							PopulationEventDefinition populationEventDefinition;
 							if (this.populationEventDefinitionDatabase.TryGetValue(scoreModifier.Key, out populationEventDefinition))
 							{
 							    PopulationPoliticalEventDefinition populationPoliticalEventDefinition = populationEventDefinition as PopulationPoliticalEventDefinition;
 							    if (populationPoliticalEventDefinition != null && populationPoliticalEventDefinition.PoliticsDefinition != null && populationPoliticalEventDefinition.PoliticsDefinition.Name != targetGuiPolitics.Name)
 								{
-									flag = false;
+									isModifierKept = false;
 								}
 							}
-							if (flag)
+							if (isModifierKept)
 							{
 								list.Add(scoreModifier.Value);
 							}
@@ -132,7 +132,7 @@ public class GuiTableCellActivePoliticsInfo : GuiTableCell
 				// Takes the largest RemainingTurns among matching modifiers with a positive
 				// Duration. Example: remaining 3 and 5 gives " (5[turn])". If nothing matches, no
 				// turn count is appended.
-				float num = 0f;
+				float maxRemainingTurns = 0f;
 				for (int i = 0; i < guiPoliticsInfoByPopulation.SystemPopulations.Count; i++)
 				{
 					for (int j = 0; j < guiPoliticsInfoByPopulation.SystemPopulations[i].ActivePopulationEventModifiers.Count; j++)
@@ -140,16 +140,16 @@ public class GuiTableCellActivePoliticsInfo : GuiTableCell
 						PopulationEventModifier populationEventModifier = guiPoliticsInfoByPopulation.SystemPopulations[i].ActivePopulationEventModifiers[j];
 						if (populationEventModifier != null && populationEventModifier.Definition.Name == scoreModifier.Name)
 						{
-							if (populationEventModifier.RemainingTurns > num && populationEventModifier.Duration > 0)
+							if (populationEventModifier.RemainingTurns > maxRemainingTurns && populationEventModifier.Duration > 0)
 							{
-								num = populationEventModifier.RemainingTurns;
+								maxRemainingTurns = populationEventModifier.RemainingTurns;
 							}
 						}
 					}
 				}
-				if (num > 0f)
+				if (maxRemainingTurns > 0f)
 				{
-					component.Text += string.Format(" ({0}[turn])", num.ToString());
+					component.Text += string.Format(" ({0}[turn])", maxRemainingTurns.ToString());
 				}
 			}
 		}
