@@ -10,22 +10,22 @@ public class GroundBattleOpponentItem : GuiBehaviour
 	public void Bind(GuiGroundBattle guiGroundBattle, GroundBattleOpponent opponent, Empire lookingEmpire)
 	{
 		Empire empire;
-		bool flag;
-		bool flag2;
+		bool isPlayerSide;
+		bool isAttacker;
 		// The last GuiTroop argument marks the player's own side; the one before it is true only
 		// for the attacker.
 		if (opponent == GroundBattleOpponent.Attacker)
 		{
 			// The shown empire is DisplayedAttacker, while the player check compares Attacker.
 			empire = guiGroundBattle.DisplayedAttacker;
-			flag = (guiGroundBattle.Attacker == Gui.PlayerEmpire);
-			flag2 = true;
+			isPlayerSide = (guiGroundBattle.Attacker == Gui.PlayerEmpire);
+			isAttacker = true;
 		}
 		else
 		{
 			empire = guiGroundBattle.Defender.Empire;
-			flag = (guiGroundBattle.Defender.Empire == Gui.PlayerEmpire);
-			flag2 = false;
+			isPlayerSide = (guiGroundBattle.Defender.Empire == Gui.PlayerEmpire);
+			isAttacker = false;
 		}
 		GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(empire);
 		if (this.EmpireName != null)
@@ -40,7 +40,7 @@ public class GroundBattleOpponentItem : GuiBehaviour
 		for (int i = 0; i < array.Length; i++)
 		{
 			GroundBattleTroopType troopType = (GroundBattleTroopType)i;
-			array[i].Troop = new GuiTroop(empire, troopType, flag2, flag);
+			array[i].Troop = new GuiTroop(empire, troopType, isAttacker, isPlayerSide);
 			array[i].Amount = guiGroundBattle.GetTroopTypeAmountToShow(opponent, troopType);
 		}
 		this.TroopItemTable.RefreshChildrenArray<GroundBattleOpponentItem.TroopRefreshInfo>(array, new AgeTransform.RefreshTableItem<GroundBattleOpponentItem.TroopRefreshInfo>(this.RefreshTroopItems));
