@@ -93,17 +93,17 @@ public class DiplomaticOption : IDiplomaticOptionManagement, Cyrotor.Serializati
 		// Rescan from the start after each removal, because dropping one term can make another
 		// inapplicable, for example when the option's proposition method changes. The loop stops
 		// after a full pass removes nothing.
-		bool flag = true;
-		while (flag)
+		bool termRemoved = true;
+		while (termRemoved)
 		{
-			flag = false;
+			termRemoved = false;
 			for (int i = 0; i < this.terms.Count; i++)
 			{
 				DiplomaticTerm diplomaticTerm = this.terms[i];
 				if (!diplomaticTerm.CanApplyTerm(this.diplomaticContract, this))
 				{
 					this.terms.RemoveAt(i);
-					flag = true;
+					termRemoved = true;
 					break;
 				}
 			}
@@ -163,8 +163,8 @@ public class DiplomaticOption : IDiplomaticOptionManagement, Cyrotor.Serializati
 		}
 
 		// Where can we get back the diplomatic pressure?
-		var departmentOfForeignAffairs2 = diplomaticContract.EmpireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
-		Game.AssertNotNull(departmentOfForeignAffairs2);
+		var receiverForeignAffairs = diplomaticContract.EmpireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
+		Game.AssertNotNull(receiverForeignAffairs);
 
 		float diplomaticPressureToChange = 0f;
 		for (int i = 0; i < this.Terms.Count; i++)
@@ -184,7 +184,7 @@ public class DiplomaticOption : IDiplomaticOptionManagement, Cyrotor.Serializati
 		// The proposer's pressure toward the receiver rises by the amount, and the receiver's
 		// pressure toward the proposer falls by the same amount.
 		departmentOfForeignAffairs.AddDiplomaticPressureValueTowardEmpire(diplomaticContract.EmpireWhichReceives.Index, diplomaticPressureToChange);
-		departmentOfForeignAffairs2.AddDiplomaticPressureValueTowardEmpire(diplomaticContract.EmpireWhichProposes.Index, -diplomaticPressureToChange);
+		receiverForeignAffairs.AddDiplomaticPressureValueTowardEmpire(diplomaticContract.EmpireWhichProposes.Index, -diplomaticPressureToChange);
 	}
 
 	// ISerializable
@@ -205,17 +205,17 @@ public class DiplomaticOption : IDiplomaticOptionManagement, Cyrotor.Serializati
 	// Private Methods
 	private void CheckChanges()
 	{
-		bool flag = true;
-		while (flag)
+		bool termRemoved = true;
+		while (termRemoved)
 		{
-			flag = false;
+			termRemoved = false;
 			for (int i = 0; i < this.terms.Count; i++)
 			{
 				DiplomaticTerm diplomaticTerm = this.terms[i];
 				if (!diplomaticTerm.CanApplyTerm(this.diplomaticContract, this))
 				{
 					this.terms.RemoveAt(i);
-					flag = true;
+					termRemoved = true;
 					break;
 				}
 			}
