@@ -75,14 +75,14 @@ public class TributeItem : GuiBehaviour
 	private void SetVisibility(bool tributeWillBeRemoved = false)
 	{
 		IEnumerable<DiplomaticTribute> enumerable = this.diplomaticTributeService.EnumerateDiplomaticTributes((DiplomaticTribute t) => t.EmpireWhichProvides == this.EmpireWhichProvides && t.EmpireWhichReceives == this.EmpireWhichReceives);
-		int num = 0;
+		int tributeCount = 0;
 		foreach (DiplomaticTribute diplomaticTribute in enumerable)
 		{
-			num++;
+			tributeCount++;
 		}
 		// A tribute about to be removed is still enumerated, so more than one must remain.
 		// Example: a single tribute being removed hides the item.
-		base.AgeTransform.Visible = (tributeWillBeRemoved ? (num > 1) : (num > 0));
+		base.AgeTransform.Visible = (tributeWillBeRemoved ? (tributeCount > 1) : (tributeCount > 0));
 	}
 
 	private string SetTributeContent()
@@ -94,25 +94,25 @@ public class TributeItem : GuiBehaviour
 		// get no heading.
 		foreach (DiplomaticTribute.Source source in Enum.GetValues(typeof(DiplomaticTribute.Source)))
 		{
-			string arg = Gui.Localize(Gui.GetAltTitle(source.ToString()));
-			int num = 0;
+			string sourceTitle = Gui.Localize(Gui.GetAltTitle(source.ToString()));
+			int tributesShown = 0;
 			foreach (DiplomaticTribute diplomaticTribute in enumerable)
 			{
 				if (diplomaticTribute.ResourceAmountPerTurn != 0f && diplomaticTribute.RemainingDuration > 0 && diplomaticTribute.TributeSource == source)
 				{
-					if (num == 0)
+					if (tributesShown == 0)
 					{
-						stringBuilder.AppendLine(arg);
+						stringBuilder.AppendLine(sourceTitle);
 					}
-					num++;
+					tributesShown++;
 					string symbolString = Gui.GetSymbolString(diplomaticTribute.ResourceName, true, false);
-					string arg2 = diplomaticTribute.ResourceAmountPerTurn.ToString(1, false, false);
+					string amountText = diplomaticTribute.ResourceAmountPerTurn.ToString(1, false, false);
 					int remainingDuration = diplomaticTribute.RemainingDuration;
-					string arg3 = (diplomaticTribute.ResourceAmountPerTurn > 0f) ? "  +" : "  [moins]";
+					string signText = (diplomaticTribute.ResourceAmountPerTurn > 0f) ? "  +" : "  [moins]";
 					stringBuilder.AppendLine(string.Format("{0} {1} {2} {3}{4}{5}", new object[]
 					{
-						arg3,
-						arg2,
+						signText,
+						amountText,
 						symbolString,
 						"/ [turn] (",
 						remainingDuration,
@@ -163,8 +163,8 @@ public class TributeItem : GuiBehaviour
 		}
 		if (e.Action == CollectionChangeAction.Remove)
 		{
-			DiplomaticTribute diplomaticTribute2 = e.Element as DiplomaticTribute;
-			if (diplomaticTribute2.EmpireWhichProvides == this.EmpireWhichProvides)
+			DiplomaticTribute removedTribute = e.Element as DiplomaticTribute;
+			if (removedTribute.EmpireWhichProvides == this.EmpireWhichProvides)
 			{
 				this.SetVisibility(true);
 			}
