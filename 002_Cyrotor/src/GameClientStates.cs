@@ -346,20 +346,20 @@ public class GameClientState_DisconnectedFromServer : GameClientState {
    public override void Begin(params object[] parameters) { 
       base.Begin(parameters); 
       this.acknowledged = false; 
-      int num = 0; 
+      int errorCode = 0; 
       string text = string.Empty; 
       GameDisconnectionReason gameDisconnectionReason = GameDisconnectionReason.Default; 
       if (parameters.Length >= 3) { 
          GameClientConnectionState gameClientConnectionState =  (GameClientConnectionState)parameters[0];          text = "state=" + gameClientConnectionState; 
          gameDisconnectionReason  = (GameDisconnectionReason)parameters[1]; 
          text = text + ",reason=" + gameDisconnectionReason; 
-         num = (int)parameters[2]; 
-         text = text + ",errcode=" + num; 
+         errorCode = (int)parameters[2]; 
+         text = text + ",errcode=" + errorCode; 
       } 
       global::GameClient.Log          ( "GameClientState_DisconnectedFromServer {0}", text); 
       // The message key is built from the reason name, e.g. "%DisconnectedFromServerHostLeft".
       // Reason and code are passed as two-digit hex, e.g. code 3 becomes "0x03".
-      string localizedMessage = Gui.Localize(string.Format("%DisconnectedFromServer{0}", gameDisconnectionReason), string.Format("0x{0:x2}", (int)gameDisconnectionReason), string.Format("0x{0:x2}", num));       switch (gameDisconnectionReason) {          case GameDisconnectionReason.Default: 
+      string localizedMessage = Gui.Localize(string.Format("%DisconnectedFromServer{0}", gameDisconnectionReason), string.Format("0x{0:x2}", (int)gameDisconnectionReason), string.Format("0x{0:x2}", errorCode));       switch (gameDisconnectionReason) {          case GameDisconnectionReason.Default: 
          case GameDisconnectionReason.ClientLeft: 
             this.guiRedirection = GameClientState_DisconnectedFromServer.GuiRedirection.           MainMenu; 
             this.acknowledged = true; 
@@ -532,7 +532,7 @@ public class GameClientState_DownloadGame : GameClientState {
       }       if (!this.DownloadGameMessageAcknowledgedByServer) { 
          // Resends while unacknowledged. For example, with the last send at Session.Time 10.0, Run
          // at 10.6 sends nothing and Run at 11.0 sends again.
-         double num =  Session.Time - this.TimeWhenLastMessageWasSentToServer;          if (num >= 1.0) { 
+         double elapsedSinceLastSend =  Session.Time - this.TimeWhenLastMessageWasSentToServer;          if (elapsedSinceLastSend >= 1.0) { 
             this.SendDownloadGameMessageToServer(); 
          } 
       } 
@@ -599,38 +599,38 @@ public class GameClientState_GameLaunched : GameClientState {
       global::PlayerController playerController; 
       // The local controller's ID is "player#" plus the Steam account ID, e.g. "player#1234". The
       // lobby slot index is used directly as the empire index.
-      global::PlayerController playerController2 = new global::PlayerController             (this.GameClient);       playerController2.PlayerID = string.Format("player#{0}", this.SessionService.Target.Session.SteamIDUser.AccountID);       playerController2.Empire = (Cyrotor.Unity.Game.Empire)this.GameClient.Game.Empires[
+      global::PlayerController createdController = new global::PlayerController             (this.GameClient);       createdController.PlayerID = string.Format("player#{0}", this.SessionService.Target.Session.SteamIDUser.AccountID);       createdController.Empire = (Cyrotor.Unity.Game.Empire)this.GameClient.Game.Empires[
          lobbySlot.Index];  
       // Empires and lobby slots share indices: empire i uses lobbySlotProvider[i], so there must
       // be a slot for every major empire's index.
-      playerController = playerController2;       this.PlayerControllerRepositoryService.Target.Register(playerController);       this.PlayerControllerRepositoryService.Target.SetActivePlayerController(             playerController);       for (int i = 0; i < this.GameClient.Game.Empires.Length; i++) { 
+      playerController = createdController;       this.PlayerControllerRepositoryService.Target.Register(playerController);       this.PlayerControllerRepositoryService.Target.SetActivePlayerController(             playerController);       for (int i = 0; i < this.GameClient.Game.Empires.Length; i++) { 
          // Every empire is flagged AI-controlled before binding; only major empires get a bound
          // player below.
          this.GameClient.Game.Empires[i].IsControlledByAI = true;          global::MajorEmpire majorEmpire =  this.GameClient.Game.Empires[i] as MajorEmpire;          if (majorEmpire != null) { 
-            LobbySlot lobbySlot2 =  lobbySlotProvider[i];             if (lobbySlot2.Assignation == LobbySlot.AssignationType.Human) { 
+            LobbySlot empireSlot =  lobbySlotProvider[i];             if (empireSlot.Assignation == LobbySlot.AssignationType.Human) { 
                // A human slot gets a graphical player if it is ready, or always in single-player
                // mode. Location is Local only for this client's own SteamID.
-               if (lobbySlot2.IsReady || this.GameClient.Session.SessionMode ==                   SessionMode.Single) { 
+               if (empireSlot.IsReady || this.GameClient.Session.SessionMode ==                   SessionMode.Single) { 
                   majorEmpire.BindPlayer(new Player             (majorEmpire) {                   Type = PlayerType.Graphical, 
-                     Location = ((this.GameClient.Session.SteamIDUser == lobbySlot2.                  SteamIDMember) ? PlayerLocation.Local : PlayerLocation.Remote), 
-                     LocalizedName = lobbySlot2.Username, 
-                     SteamID = lobbySlot2.SteamIDMember, 
-                     TeamIndex = lobbySlot2.TeamIndex 
+                     Location = ((this.GameClient.Session.SteamIDUser == empireSlot.                  SteamIDMember) ? PlayerLocation.Local : PlayerLocation.Remote), 
+                     LocalizedName = empireSlot.Username, 
+                     SteamID = empireSlot.SteamIDMember, 
+                     TeamIndex = empireSlot.TeamIndex 
                   });               } else { 
                   // A human slot that is not ready gets a headless player. It is Local only on the
                   // machine that runs the game server, and it carries SteamID.Zero.
                   majorEmpire.BindPlayer(new Player             (majorEmpire) {                   Type = PlayerType.Headless, 
-                     Location = ((this.GameClient.Session.GameServer != null) ? PlayerLocation.Local : PlayerLocation.Remote),                   LocalizedName = lobbySlot2.Username, 
+                     Location = ((this.GameClient.Session.GameServer != null) ? PlayerLocation.Local : PlayerLocation.Remote),                   LocalizedName = empireSlot.Username, 
                      SteamID = SteamID.Zero, 
-                     TeamIndex = lobbySlot2.TeamIndex 
+                     TeamIndex = empireSlot.TeamIndex 
                   });               } 
             } else { 
                // Slots that are neither Player nor AI bind no player.
-               if (lobbySlot2.Assignation == LobbySlot.AssignationType.AI) { 
+               if (empireSlot.Assignation == LobbySlot.AssignationType.AI) { 
                   majorEmpire.BindPlayer(new Player             (majorEmpire) {                   Type = PlayerType.Headless, 
-                     Location = ((this.GameClient.Session.GameServer != null) ? PlayerLocation.Local : PlayerLocation.Remote),                   LocalizedName = lobbySlot2.Username, 
+                     Location = ((this.GameClient.Session.GameServer != null) ? PlayerLocation.Local : PlayerLocation.Remote),                   LocalizedName = empireSlot.Username, 
                      SteamID = SteamID.Zero, 
-                     TeamIndex = lobbySlot2.TeamIndex 
+                     TeamIndex = empireSlot.TeamIndex 
                   });               } 
             } 
          } 
@@ -638,7 +638,7 @@ public class GameClientState_GameLaunched : GameClientState {
       // Second pass: every empire, not just the local one, gets a client controller registered
       // under the empire's own PlayerID.
       for (int j = 0; j < this.GameClient.Game.Empires.Length; j++) { 
-         Empire empire =  this.GameClient.Game.Empires[j];          playerController2 = new PlayerController(this.GameClient);          playerController2.PlayerID = empire.PlayerID;          playerController2.Empire = (Cyrotor.Unity.Game.Empire)empire;          playerController = playerController2;          this.PlayerControllerRepositoryService.Target.Register(playerController);         empire.PlayerControllers.Client = playerController; 
+         Empire empire =  this.GameClient.Game.Empires[j];          createdController = new PlayerController(this.GameClient);          createdController.PlayerID = empire.PlayerID;          createdController.Empire = (Cyrotor.Unity.Game.Empire)empire;          playerController = createdController;          this.PlayerControllerRepositoryService.Target.Register(playerController);         empire.PlayerControllers.Client = playerController; 
       }       global::Ticket.ResetCounter(0uL);       Cyrotor.Unity.View.IViewService      service =  Cyrotor.Unity.Framework.Services.GetService          <Cyrotor.Unity.View.IViewService>();       GalaxyView galaxyView =          (GalaxyView)service.FindByType(typeof(GalaxyView));       if (galaxyView != null) { 
          // The handler is attached before PostViewChange so the view's Loaded is not missed. If
          // no GalaxyView is found, this state is never left through Loaded.
