@@ -59,20 +59,20 @@ public class PanelFeatureGarrisonsList : GuiPanelFeatureContainer
           // After this call, list is treated as the defender set. Any garrison not in it is shown
           // under reinforcements further down.
           DepartmentOfDefense.FilterDefenderFleets((Fleet) null, list, garrisonsListProvider.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumCommandPoints));
-          int num = 0;
+          int displayedCount = 0;
           // Section titles appear only when the first garrison has a game node.
           if (garrisonsListProvider.Garrisons[0].GetGameNode() != null)
             this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue((StaticString) "GarrisonListTitle"), (string) "%DefenderFleetsTitle", (object) null, this.context));
-          foreach (Fleet fleet1 in list)
+          foreach (Fleet defenderFleet in list)
           {
-            if (num < MaxDisplayedGarrisons)
+            if (displayedCount < MaxDisplayedGarrisons)
             {
-              GuiGarrison guiGarrison = new GuiGarrison((Garrison) fleet1);
-              if (fleet1.IsAutomated)
+              GuiGarrison guiGarrison = new GuiGarrison((Garrison) defenderFleet);
+              if (defenderFleet.IsAutomated)
                 this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue((StaticString) "GarrisonInfoAutomatedFleet"), (string) guiGarrison.Name, guiGarrison, this.context));
               else
                 this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue((StaticString) name), (string) guiGarrison.Name, guiGarrison, this.context));
-              ++num;
+              ++displayedCount;
             }
             else
               break;
@@ -80,23 +80,23 @@ public class PanelFeatureGarrisonsList : GuiPanelFeatureContainer
           // The reinforcement title needs a free slot under the cap and at least one garrison
           // outside the defender list. With 7 garrisons and 5 defenders the cap is already
           // reached, so no title is added.
-          if (garrisonsListProvider.Garrisons[0].GetGameNode() != null && num < MaxDisplayedGarrisons && garrisonsListProvider.Garrisons.Count > list.Count)
+          if (garrisonsListProvider.Garrisons[0].GetGameNode() != null && displayedCount < MaxDisplayedGarrisons && garrisonsListProvider.Garrisons.Count > list.Count)
             this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue((StaticString) "GarrisonListTitle"), (string) "%ReinforcementFleetsTitle", (object) null, this.context));
-          // Skips fleets already shown as defenders, while non-fleet garrisons always pass. num
+          // Skips fleets already shown as defenders, while non-fleet garrisons always pass. displayedCount
           // carries over from the loop above, so both loops count against the same cap.
           foreach (Garrison current in garrisonsListProvider.Garrisons)
           {
             Fleet fleet = current as Fleet;
             if (!(fleet != null) || !list.Contains(fleet))
             {
-              if (num < MaxDisplayedGarrisons)
+              if (displayedCount < MaxDisplayedGarrisons)
               {
                 GuiGarrison guiGarrison = new GuiGarrison(current);
                 if (fleet != null && fleet.IsAutomated)
                   this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue((StaticString) "GarrisonInfoAutomatedFleet"), (string) guiGarrison.Name, guiGarrison, this.context));
                 else
                   this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue((StaticString) name), (string) guiGarrison.Name, guiGarrison, this.context));
-                ++num;
+                ++displayedCount;
               }
               else
                 break;
