@@ -32,9 +32,9 @@ public class OrderRemoveQuestMarkers : Cyrotor.Unity.Game.Orders.Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = ReadCount(reader, sizeof(ulong));
-		GUIDs = new GameEntityGUID[num];
-		for (int i = 0; i < num; i++)
+		int count = ReadCount(reader, sizeof(ulong));
+		GUIDs = new GameEntityGUID[count];
+		for (int i = 0; i < count; i++)
 		{
 			GUIDs[i] = (GameEntityGUID)reader.ReadUInt64();
 		}
@@ -46,12 +46,12 @@ public class OrderRemoveQuestMarkers : Cyrotor.Unity.Game.Orders.Order
 	/// </summary>
 	private static int ReadCount(BinaryReader reader, int elementSize)
 	{
-		int num = reader.ReadInt32();
+		int count = reader.ReadInt32();
 		Stream stream = reader.BaseStream;
-		if (num < 0 || (stream.CanSeek && num > (stream.Length - stream.Position) / elementSize))
+		if (count < 0 || (stream.CanSeek && count > (stream.Length - stream.Position) / elementSize))
 		{
 			throw new InvalidDataException("Invalid element count.");
 		}
-		return num;
+		return count;
 	}
 }
