@@ -80,38 +80,38 @@ public abstract class GuiHighlightBaseTarget : GuiBaseTarget, IGuiHighlightTarge
 		AgeTransform ageTransform = ((!(frameOverride != null)) ? frame : frameOverride);
 		// The clipping frame is created under the same frame as the highlight. When it exists,
 		// it becomes the highlight's parent.
-		AgeTransform ageTransform2 = CreateClippingFrameIfNeeded(ageTransform);
-		if (null != ageTransform2)
+		AgeTransform createdClippingFrame = CreateClippingFrameIfNeeded(ageTransform);
+		if (null != createdClippingFrame)
 		{
-			ageTransform = ageTransform2;
+			ageTransform = createdClippingFrame;
 		}
-		AgeTransform ageTransform3 = DoCreateHighlight(ageTransform);
+		AgeTransform highlightTransform = DoCreateHighlight(ageTransform);
 		// Stays hidden until Update decides visibility from the layer and alpha.
-		ageTransform3.Visible = false;
-		GuiHighlight component = ageTransform3.GetComponent<GuiHighlight>();
+		highlightTransform.Visible = false;
+		GuiHighlight component = highlightTransform.GetComponent<GuiHighlight>();
 		Gui.AssertNotNull(component);
 		component.Apply(definition);
 		highlight = new Cyrotor.WeakReference<GuiHighlight>(component);
 		Gui.AssertNotNull(highlight);
 		Gui.AssertNotNull(highlight.Target);
 		isActive = true;
-		AgeTransform ageTransform4 = ((IGuiHighlightTarget)this).Highlight.AgeTransform;
-		AgeModifierSet ageFirstModifierSet = ageTransform4.AgeFirstModifierSet;
+		AgeTransform activeHighlightTransform = ((IGuiHighlightTarget)this).Highlight.AgeTransform;
+		AgeModifierSet ageFirstModifierSet = activeHighlightTransform.AgeFirstModifierSet;
 		for (int i = 0; i < ageFirstModifierSet.ModifierItems.Length; i++)
 		{
 			if (ageFirstModifierSet.ModifierItems[i].TargetPropertyName == propertyName)
 			{
 				// Mean side of the element. For a 40x60 element that is 50; on a 1920-wide screen
 				// the ratio is 38.4, capped to MaxUniformScale (5).
-				float num = 0.5f * (base.AgeTransform.Width + base.AgeTransform.Height);
-				float num2 = (float)Screen.width / num;
-				ageFirstModifierSet.ModifierItems[i].SetValue(0, Mathf.Min(MaxUniformScale, num2));
+				float meanSide = 0.5f * (base.AgeTransform.Width + base.AgeTransform.Height);
+				float screenRatio = (float)Screen.width / meanSide;
+				ageFirstModifierSet.ModifierItems[i].SetValue(0, Mathf.Min(MaxUniformScale, screenRatio));
 			}
 			// Delays each modifier by 0.1 s per index so highlights pulse in order: index 2 starts
 			// 0.2 s late.
 			ageFirstModifierSet.ModifierItems[i].StartDelay = StartDelay * (float)index;
 		}
-		ageTransform4.StartAllModifiers(true, false);
+		activeHighlightTransform.StartAllModifiers(true, false);
 	}
 
 	void IGuiHighlightTarget.Update()
@@ -123,18 +123,18 @@ public abstract class GuiHighlightBaseTarget : GuiBaseTarget, IGuiHighlightTarge
 			AgeTransform ageTransform = guiHighlightTarget.Highlight.AgeTransform;
 			// Visible only when the element's layer is at or above the highest open layer and the
 			// element is visible in its hierarchy.
-			bool flag = this.layer >= this.highestLayer && base.AgeTransform.IsVisibleInHierarchy();
+			bool isLayerVisible = this.layer >= this.highestLayer && base.AgeTransform.IsVisibleInHierarchy();
 			float alphaInHierarchy = base.AgeTransform.GetAlphaInHierarchy();
-			// 1.401298E-45f is the smallest positive float, so any nonzero alpha passes.
+			// float.Epsilon is the smallest positive float, so any nonzero alpha passes.
 			// Visibility below is updated even when the position is not.
-			if (flag && alphaInHierarchy > 1.401298E-45f)
+			if (isLayerVisible && alphaInHierarchy > float.Epsilon)
 			{
 				UpdateHighlight(ageTransform);
 				// Runs after UpdateHighlight because it turns the global position just set into
 				// one relative to the clipping frame.
 				UpdateFramePositionIfNeeded(ageTransform);
 			}
-			guiHighlightTarget.Highlight.UpdateVisibility(flag, alphaInHierarchy);
+			guiHighlightTarget.Highlight.UpdateVisibility(isLayerVisible, alphaInHierarchy);
 		}
 	}
 
@@ -147,18 +147,18 @@ public abstract class GuiHighlightBaseTarget : GuiBaseTarget, IGuiHighlightTarge
 		if (highlight != null && highlight.Target != null)
 		{
 			OnResetHighlight();
-			AgeTransform ageTransform2 = highlight.Target.AgeTransform;
+			AgeTransform destroyedTransform = highlight.Target.AgeTransform;
 			// When clipped, the clipping frame is destroyed instead; Unity destroys its child
 			// highlight with it.
 			if (IsClipped)
 			{
 				Gui.AssertNotNull(clippingFrame != null && clippingFrame.Target != null);
-				ageTransform2 = clippingFrame.Target;
+				destroyedTransform = clippingFrame.Target;
 			}
-			UnityEngine.Object.Destroy(ageTransform2.gameObject);
+			UnityEngine.Object.Destroy(destroyedTransform.gameObject);
 			// Unity's Destroy is deferred to the end of the frame, so the child is also dropped
 			// from the Children list right away.
-			ageTransform.Children.Remove(ageTransform2);
+			ageTransform.Children.Remove(destroyedTransform);
 			highlight = null;
 			clippingFrame = null;
 		}
