@@ -191,9 +191,9 @@ public class GalaxyHighlightAndSelectionFeedbackCircle : GalaxyHighlightAndSelec
     {
         View.Assert(this.circleColorIndex == -1);
         this.circleColorIndex = this.colorEvolutionService.RegisterColorSlot(this.defaultColor);
-        int num = 255;
-        int num2 = num << 8;
-        this.circleRenderer.Color = new Color32((byte)(this.circleColorIndex & num), (byte)((this.circleColorIndex & num2) >> 8), 0, 0);
+        int lowByteMask = 255;
+        int highByteMask = lowByteMask << 8;
+        this.circleRenderer.Color = new Color32((byte)(this.circleColorIndex & lowByteMask), (byte)((this.circleColorIndex & highByteMask) >> 8), 0, 0);
     }
 
     private void FinishLoad()
