@@ -78,17 +78,17 @@ public class EncounterPlayFleetCard3D : EncounterPlayShipCard3D
 				component.Unbind();
 			}
 		}
-		int num = 0;
+		int flotillaIndex = 0;
 		foreach (IEncounterFlotillaRequestedData flotillasDatum in FlotillasData)
 		{
 			// FlotillaIndexes needs at least one child per flotilla, or this indexing throws.
-			EncounterPlayFlotillaIndex3D component2 = FlotillaIndexes.Children[num].GetComponent<EncounterPlayFlotillaIndex3D>();
-			if (component2 != null)
+			EncounterPlayFlotillaIndex3D flotillaIndexItem = FlotillaIndexes.Children[flotillaIndex].GetComponent<EncounterPlayFlotillaIndex3D>();
+			if (flotillaIndexItem != null)
 			{
 				// Displayed numbers are 1-based.
-				component2.Bind(num + 1, Color, flotillasDatum.IsFlotillaValid);
+				flotillaIndexItem.Bind(flotillaIndex + 1, Color, flotillasDatum.IsFlotillaValid);
 			}
-			num++;
+			flotillaIndex++;
 		}
 	}
 }
