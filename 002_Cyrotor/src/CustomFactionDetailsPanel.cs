@@ -90,17 +90,17 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
   }
 
   public override void ResetFaction() {
-    int num = this.gameplayAffinities.FindIndex((Predicate<FactionAffinity>)(obj =>
+    int gameplayAffinityIndex = this.gameplayAffinities.FindIndex((Predicate<FactionAffinity>)(obj =>
     {
       if (obj != null)
         return obj.Name == this.InitialFaction.Affinity.Name;
       return false;
     }));
-    Gui.Assert(num >= 0, "Invalid GameplayAffinity {0}", new object[1] {
+    Gui.Assert(gameplayAffinityIndex >= 0, "Invalid GameplayAffinity {0}", new object[1] {
       (object)this.InitialFaction.Affinity.Name
     });
     // A gameplay affinity that is not in the list falls back to the first entry.
-    this.GameplayAffinityDroplist.SelectedItem = Mathf.Max(0, num);
+    this.GameplayAffinityDroplist.SelectedItem = Mathf.Max(0, gameplayAffinityIndex);
     PopulationDefinition populationDefinition = this.InitialFaction.FindMajorPopulation();
     StaticString affinityMapping = (StaticString)populationDefinition.AffinityMapping;
     int index = this.visualAffinities.FindIndex((Predicate<PopulationDefinition>)(obj => obj.AffinityMapping.Name == affinityMapping));
@@ -144,40 +144,40 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
   private void InitializeAffinityCache() {
     // The caches are cleared first so that binding again does not append duplicates.
     this.ResetAffinityCache();
-    IDatabase<FactionTrait> database1 = Databases.GetDatabase<FactionTrait>(false);
-    IDatabase<PopulationDefinition> database2 = Databases.GetDatabase<PopulationDefinition>(false);
-    List<string> stringList1 = new List<string>();
-    List<AgeTooltipTarget> ageTooltipTargetList1 = new List<AgeTooltipTarget>();
-    List<bool> boolList1 = new List<bool>();
-    List<string> stringList2 = new List<string>();
-    List<AgeTooltipTarget> ageTooltipTargetList2 = new List<AgeTooltipTarget>();
-    List<bool> boolList2 = new List<bool>();
+    IDatabase<FactionTrait> factionTraitDatabase = Databases.GetDatabase<FactionTrait>(false);
+    IDatabase<PopulationDefinition> populationDatabase = Databases.GetDatabase<PopulationDefinition>(false);
+    List<string> gameplayLabels = new List<string>();
+    List<AgeTooltipTarget> gameplayTooltips = new List<AgeTooltipTarget>();
+    List<bool> gameplayEnables = new List<bool>();
+    List<string> visualLabels = new List<string>();
+    List<AgeTooltipTarget> visualTooltips = new List<AgeTooltipTarget>();
+    List<bool> visualEnables = new List<bool>();
 
-    foreach (FactionTrait factionTrait in database1)
+    foreach (FactionTrait factionTrait in factionTraitDatabase)
     {
         FailureInfo failureInfo;
-        bool flag = factionTrait.IsIncludedInDownloadableContent(out failureInfo);
+        bool isAvailable = factionTrait.IsIncludedInDownloadableContent(out failureInfo);
         if (factionTrait.Category == FactionTrait.CategoryAffinity && factionTrait.SubCategory == FactionAffinity.SubCategoryMajor) {
             // The random gameplay affinity and non-custom affinities are left out of the list.
             if (factionTrait.IsCustom && factionTrait.Name != FactionTrait.AffinityGameplayRandom) {
                 GuiFactionTrait guiFactionTrait = Gui.GuiWrapperProviderService.GetGuiFactionTrait(factionTrait.Name);
                 this.gameplayAffinities.Add(factionTrait as FactionAffinity);
-                stringList1.Add(guiFactionTrait.GetFullTitle(true, false));
-                ageTooltipTargetList1.Add(new AgeTooltipTarget((object)guiFactionTrait, guiFactionTrait.TooltipClass, (object)null, Gui.FormatFailureInfo(string.Empty, failureInfo)));
-                boolList1.Add(flag);
+                gameplayLabels.Add(guiFactionTrait.GetFullTitle(true, false));
+                gameplayTooltips.Add(new AgeTooltipTarget((object)guiFactionTrait, guiFactionTrait.TooltipClass, (object)null, Gui.FormatFailureInfo(string.Empty, failureInfo)));
+                gameplayEnables.Add(isAvailable);
             }
         } else if (factionTrait.Category == FactionTrait.CategoryAffinityMapping && factionTrait.SubCategory == FactionAffinityMapping.SubCategoryMajor) {
             // Each major mapping trait scans every population. Only standard populations that use
             // this mapping are listed, so one mapping can add several entries.
-            foreach (PopulationDefinition populationDefinition in (IEnumerable<PopulationDefinition>)database2) {
+            foreach (PopulationDefinition populationDefinition in (IEnumerable<PopulationDefinition>)populationDatabase) {
                 if (populationDefinition.IsStandard && populationDefinition.AffinityMapping.Name == factionTrait.Name) {
                     this.visualAffinities.Add(populationDefinition);
                     GuiPopulationDefinition guiPopulationDefinition = Gui.GuiWrapperProviderService.GetGuiPopulationDefinition(populationDefinition.Name);
-                    stringList2.Add(string.Format(CustomFactionPanel.TraitCostFormat, (object)guiPopulationDefinition.GetFullTitle(true, true), (object)GuiFactionTrait.FormatCost(factionTrait.Cost)));
-                    // The failureInfo and flag belong to the mapping trait, so every population
+                    visualLabels.Add(string.Format(CustomFactionPanel.TraitCostFormat, (object)guiPopulationDefinition.GetFullTitle(true, true), (object)GuiFactionTrait.FormatCost(factionTrait.Cost)));
+                    // The failureInfo and isAvailable belong to the mapping trait, so every population
                     // under one mapping shares its content availability.
-                    ageTooltipTargetList2.Add(new AgeTooltipTarget((object)guiPopulationDefinition, "PopulationModel", (object)null, Gui.FormatFailureInfo(string.Empty, failureInfo)));
-                    boolList2.Add(flag);
+                    visualTooltips.Add(new AgeTooltipTarget((object)guiPopulationDefinition, "PopulationModel", (object)null, Gui.FormatFailureInfo(string.Empty, failureInfo)));
+                    visualEnables.Add(isAvailable);
                 }
             }
         }
@@ -185,12 +185,12 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
 
     // Labels, tooltips and enables are parallel lists in cache order. Droplist index i must map to
     // gameplayAffinities[i] or visualAffinities[i], which the selection getters rely on.
-    this.GameplayAffinityDroplist.SetLabels((IEnumerable<string>)stringList1);
-    this.GameplayAffinityDroplist.SetTooltipTargets((IEnumerable<AgeTooltipTarget>)ageTooltipTargetList1);
-    this.GameplayAffinityDroplist.SetEnables(boolList1, true);
-    this.VisualAffinityDroplist.SetLabels((IEnumerable<string>)stringList2);
-    this.VisualAffinityDroplist.SetTooltipTargets((IEnumerable<AgeTooltipTarget>)ageTooltipTargetList2);
-    this.VisualAffinityDroplist.SetEnables(boolList2, true);
+    this.GameplayAffinityDroplist.SetLabels((IEnumerable<string>)gameplayLabels);
+    this.GameplayAffinityDroplist.SetTooltipTargets((IEnumerable<AgeTooltipTarget>)gameplayTooltips);
+    this.GameplayAffinityDroplist.SetEnables(gameplayEnables, true);
+    this.VisualAffinityDroplist.SetLabels((IEnumerable<string>)visualLabels);
+    this.VisualAffinityDroplist.SetTooltipTargets((IEnumerable<AgeTooltipTarget>)visualTooltips);
+    this.VisualAffinityDroplist.SetEnables(visualEnables, true);
   }
 
   private void ResetAffinityCache() {
