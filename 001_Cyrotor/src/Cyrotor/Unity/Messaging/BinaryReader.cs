@@ -72,17 +72,17 @@ namespace Cyrotor.Unity.Messaging
 
 		public override string ReadString()
 		{
-			int num = ReadInt32();
-			if (num > 0)
+			int byteCount = ReadInt32();
+			if (byteCount > 0)
 			{
 				int offset = 0;
-				while (offset < num)
+				while (offset < byteCount)
 				{
-					int count = System.Math.Min(num - offset, 4096);
+					int count = System.Math.Min(byteCount - offset, 4096);
 					if (offset + count >= buffer.Length)
 					{
-						int num2 = (offset + count) / 4096 * 4096 + 4096;
-						Array.Resize(ref buffer, num2);
+						int newBufferSize = (offset + count) / 4096 * 4096 + 4096;
+						Array.Resize(ref buffer, newBufferSize);
 					}
 					int read = Read(buffer, offset, count);
 					if (read <= 0)
@@ -91,7 +91,7 @@ namespace Cyrotor.Unity.Messaging
 					}
 					offset += read;
 				}
-				return Encoding.GetString(buffer, 0, num);
+				return Encoding.GetString(buffer, 0, byteCount);
 			}
 			return string.Empty;
 		}
