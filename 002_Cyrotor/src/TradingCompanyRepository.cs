@@ -50,11 +50,11 @@ public class TradingCompanyRepository : GameAncillary, ITradingCompanyRepository
 
 	public int GetAvailableNumberOfTradingCompanySubsidiaries(Empire empire)
 	{
-		int num = (int)empire.GetPropertyValue(SimulationProperties.Empire.NumberOfTradingCompanySubsidiaries);
-		int num2 = (int)empire.GetPropertyValue(SimulationProperties.Empire.MaximumNumberOfTradingCompanySubsidiaries);
+		int subsidiaryCount = (int)empire.GetPropertyValue(SimulationProperties.Empire.NumberOfTradingCompanySubsidiaries);
+		int maximumSubsidiaries = (int)empire.GetPropertyValue(SimulationProperties.Empire.MaximumNumberOfTradingCompanySubsidiaries);
 		// Can be negative if the current count exceeds the maximum. For example, a maximum of 3
 		// and a current count of 1 gives 2.
-		return num2 - num;
+		return maximumSubsidiaries - subsidiaryCount;
 	}
 
 	public IEnumerator<TradingCompany> GetEnumerator()
@@ -97,8 +97,7 @@ public class TradingCompanyRepository : GameAncillary, ITradingCompanyRepository
 
 	void IRepositoryService<TradingCompany>.Unregister(TradingCompany tradingCompany)
 	{
-		bool flag = this.tradingCompanies.Remove(tradingCompany);
-		if (flag)
+		if (this.tradingCompanies.Remove(tradingCompany))
 		{
 			this.OnTradingCompanyRepositoryChange(new TradingCompanyRepositoryChangeEventArgs(TradingCompanyRepositoryChangeAction.Remove, tradingCompany));
 		}
