@@ -189,15 +189,15 @@ public class QuestReward : Cyrotor.Serialization.ISerializable
 		this.MinimumRank = reader.ReadInt32();
 		this.Hidden = reader.ReadBoolean();
 		this.RewardState = (State)reader.ReadInt32();
-		int num = reader.ReadInt32();
+		int droppableCount = reader.ReadInt32();
 		// Every droppable takes at least one byte, so a count larger than the bytes left is
 		// rejected before the array is allocated. This check applies only to seekable streams.
-		if (num < 0 || (reader.BaseStream.CanSeek && num > reader.BaseStream.Length - reader.BaseStream.Position))
+		if (droppableCount < 0 || (reader.BaseStream.CanSeek && droppableCount > reader.BaseStream.Length - reader.BaseStream.Position))
 		{
-			throw new InvalidDataException("Invalid droppable count: " + num);
+			throw new InvalidDataException("Invalid droppable count: " + droppableCount);
 		}
-		this.Droppables = new IDroppable[num];
-		for (int i = 0; i < num; i++)
+		this.Droppables = new IDroppable[droppableCount];
+		for (int i = 0; i < droppableCount; i++)
 		{
 			string text = reader.ReadString();
 			try
