@@ -140,15 +140,15 @@ public class AuctionInstruction : Cyrotor.Serialization.ISerializable
 		auctionInstruction.LocationName = reader.ReadString();
 		auctionInstruction.Quantity = reader.ReadInt32();
 
-		int num = reader.ReadInt32();
-		auctionInstruction.SavedUpkeep = new AuctionInstruction.ResourceAmount[num];
-		for (int i = 0; i < num; i++)
+		int count = reader.ReadInt32();
+		auctionInstruction.SavedUpkeep = new AuctionInstruction.ResourceAmount[count];
+		for (int i = 0; i < count; i++)
 		{
 			auctionInstruction.SavedUpkeep[i] = AuctionInstruction.ResourceAmount.Unpack(reader);
 		}
-		num = reader.ReadInt32();
-		auctionInstruction.ImmediateGain = new AuctionInstruction.ResourceAmount[num];
-		for (int i = 0; i < num; i++)
+		count = reader.ReadInt32();
+		auctionInstruction.ImmediateGain = new AuctionInstruction.ResourceAmount[count];
+		for (int i = 0; i < count; i++)
 		{
 			auctionInstruction.ImmediateGain[i] = AuctionInstruction.ResourceAmount.Unpack(reader);
 		}
