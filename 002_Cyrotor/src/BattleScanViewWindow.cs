@@ -427,19 +427,19 @@ public class BattleScanViewWindow : GuiScanViewWindow
 		BattleFlotillaCardController componentInChildren = transform.GetComponentInChildren<BattleFlotillaCardController>();
 		Gui.AssertNotNull(componentInChildren);
 		componentInChildren.Bind(galaxyEncounterFlotilla, this.GalaxyEncounter, this.GalaxyEncounter.GuiBattleCardVisibilityObstacles);
-		Vector3 pointAtTime = galaxyEncounterFlotilla.EncounterFlotilla.Trajectory.BezierPath.GetPointAtTime(0f);
-		Vector3 pointAtTime2 = galaxyEncounterFlotilla.EncounterFlotilla.Trajectory.BezierPath.GetPointAtTime(1f);
-		Vector3 rhs = pointAtTime2 - pointAtTime;
+		Vector3 pathStart = galaxyEncounterFlotilla.EncounterFlotilla.Trajectory.BezierPath.GetPointAtTime(0f);
+		Vector3 pathEnd = galaxyEncounterFlotilla.EncounterFlotilla.Trajectory.BezierPath.GetPointAtTime(1f);
+		Vector3 pathDirection = pathEnd - pathStart;
 		// Side is +1 for the player's flotilla and -1 otherwise, then flipped when the path heads
-		// toward +x. Example: a player flotilla going from x=0 to x=10 gives rhs=(10,0,0) and a
+		// toward +x. Example: a player flotilla going from x=0 to x=10 gives pathDirection=(10,0,0) and a
 		// dot with left of -10, so the side becomes -1.
-		float num = (componentInChildren.BattleEntityCardHolder.Empire == Gui.PlayerEmpire) ? 1 : -1;
-		if (Vector3.Dot(rhs, Vector3.left) < 0f)
+		float sideMultiplier = (componentInChildren.BattleEntityCardHolder.Empire == Gui.PlayerEmpire) ? 1 : -1;
+		if (Vector3.Dot(pathDirection, Vector3.left) < 0f)
 		{
-			num *= -1f;
+			sideMultiplier *= -1f;
 		}
 		componentInChildren.BattleFlotillaCard.Positionning.OverviewPlaneY = this.ScanViewRenderer.OverviewPlaneHeight;
-		componentInChildren.BattleFlotillaCard.Positionning.OverviewSideMultiplier = num;
+		componentInChildren.BattleFlotillaCard.Positionning.OverviewSideMultiplier = sideMultiplier;
 		// Ship cards must already exist. Each one whose flotilla GUID matches becomes a child of
 		// this card.
 		for (int i = 0; i < this.battleShipCardControllers.Count; i++)
@@ -498,9 +498,9 @@ public class BattleScanViewWindow : GuiScanViewWindow
 		}
 		// Shader parameters: x is 1 for a critical hit, y is 1 when the ship belongs to the
 		// player, and each is otherwise 0.
-		Vector4 zero = Vector4.zero;
-		zero.x = (critical ? 1f : 0f);
-		zero.y = (isPlayer ? 1f : 0f);
+		Vector4 damageTextParameters = Vector4.zero;
+		damageTextParameters.x = (critical ? 1f : 0f);
+		damageTextParameters.y = (isPlayer ? 1f : 0f);
 		string text = damage.ToString(0);
 		if (!string.IsNullOrEmpty(additionalIcon))
 		{
@@ -511,16 +511,16 @@ public class BattleScanViewWindow : GuiScanViewWindow
 			text = AgePrimitiveLabel.CleanLine.ToString();
 		}
 		// Requires textRenderer, which is set only from OnBeginShow until OnBeginHide.
-		TextToRender text2 = this.textRenderer.AddAutoSuicideText(text, section.transform.position, section.GalaxyEncounterShip.GuiBattleCardScaleFactor, this.DamageLabelLifeTime, zero, 1);
+		TextToRender textToRender = this.textRenderer.AddAutoSuicideText(text, section.transform.position, section.GalaxyEncounterShip.GuiBattleCardScaleFactor, this.DamageLabelLifeTime, damageTextParameters, 1);
 		// The offset lies in [-DamageLabelDispersion, +DamageLabelDispersion]; for example, 0.4
 		// gives [-0.4, 0.4]. UpdateTextPosition scales it by the ship's half-depth.
-		float d = UnityEngine.Random.Range(-1f, 1f) * this.DamageLabelDispersion;
+		float randomOffset = UnityEngine.Random.Range(-1f, 1f) * this.DamageLabelDispersion;
 
         BattleScanViewWindow.DamageTextToRender item = new BattleScanViewWindow.DamageTextToRender
         {
-            Text = text2,
+            Text = textToRender,
             Ship = section,
-            RandomOffset = d
+            RandomOffset = randomOffset
         };
 		// Position is set once, on the ship rather than the section. SpecificUpdate does not move
 		// it afterwards.
