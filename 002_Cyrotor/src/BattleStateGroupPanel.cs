@@ -206,24 +206,24 @@ public class BattleStateGroupPanel : GuiPanel
 		// Ships are sorted by size, and a new row starts whenever the size changes. For example,
 		// sizes S,S,M,L,L give three rows of 2, 1 and 2 ships.
 		list.Sort(shipComparer);
-		List<List<GuiBattleShip>> list2 = new List<List<GuiBattleShip>>();
-		StaticString empty = StaticString.Empty;
+		List<List<GuiBattleShip>> shipRows = new List<List<GuiBattleShip>>();
+		StaticString rowSize = StaticString.Empty;
 		for (int i = 0; i < list.Count; i++)
 		{
 			GuiBattleShip guiBattleShip = new GuiBattleShip(list[i], false, true);
-			if (guiBattleShip.Size != empty)
+			if (guiBattleShip.Size != rowSize)
 			{
-				empty = guiBattleShip.Size;
-				List<GuiBattleShip> item = new List<GuiBattleShip>();
-				list2.Add(item);
+				rowSize = guiBattleShip.Size;
+				List<GuiBattleShip> row = new List<GuiBattleShip>();
+				shipRows.Add(row);
 			}
 			if (guiBattleShip != null && guiBattleShip.ShipData != null)
 			{
-				list2[list2.Count - 1].Add(guiBattleShip);
+				shipRows[shipRows.Count - 1].Add(guiBattleShip);
 			}
 		}
-		flotillaItem.ReserveChildren(list2.Count, ShipItemsTablePrefab, "Item");
-		flotillaItem.RefreshChildrenIList(list2, SetupShipItemsTable);
+		flotillaItem.ReserveChildren(shipRows.Count, ShipItemsTablePrefab, "Item");
+		flotillaItem.RefreshChildrenIList(shipRows, SetupShipItemsTable);
 		flotillaItem.ArrangeChildren();
 		maxChildWidth = Mathf.Max(flotillaItem.Width, maxChildWidth);
 		flotillaItem.AutoResizeWidth = false;
