@@ -152,13 +152,13 @@ public class DebugUIWindow_Politics : DebugUIWindow_Draggable
 			// The progress ratio is clamped to [0,1]. Red fades out over the upper half and green
 			// fills in over the lower half. For example, 0.25 gives (1, 0.5), 0.5 gives yellow and
 			// 0.75 gives (0.5, 1).
-			float num = Mathf.Clamp01(propertyValue / val);
+			float progressRatio = Mathf.Clamp01(propertyValue / val);
 			Color backgroundColor = GUI.backgroundColor;
-			GUI.backgroundColor = new Color(Mathf.Clamp01(2f - num * 2f), Mathf.Clamp01(num * 2f), 0f, 1f);
+			GUI.backgroundColor = new Color(Mathf.Clamp01(2f - progressRatio * 2f), Mathf.Clamp01(progressRatio * 2f), 0f, 1f);
 			GUILayout.Box(string.Empty, "ClearBox", new GUILayoutOption[]
 			{
 				GUILayout.Height(2f),
-				GUILayout.Width(Mathf.Min(num * size.x, size.x))
+				GUILayout.Width(Mathf.Min(progressRatio * size.x, size.x))
 			});
 			GUI.backgroundColor = backgroundColor;
 		}
