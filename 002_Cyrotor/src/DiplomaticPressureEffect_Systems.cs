@@ -309,17 +309,17 @@ public class DiplomaticPressureEffect_Systems : DiplomaticPressureEffect_Turns
             // A new initiator system counts only if a non-lost neighbour belongs to the target.
             if (colonizedStarSystem.Empire == this.Context.InitiatorEmpire)
             {
-                bool flag = false;
+                bool bordersTarget = false;
                 foreach (ColonizedStarSystem system in colonizedStarSystem.GetNeighbours(this.Context.InitiatorEmpire))
                 {
                     if (system.State != StarSystemState.Lost && system.Empire == this.Context.TargetEmpire)
                     {
-                        flag = true;
+                        bordersTarget = true;
                         break;
                     }
                 }
 
-                if (flag)
+                if (bordersTarget)
                 {
                     this.AddSystem(colonizedStarSystem, true);
                 }
@@ -328,16 +328,16 @@ public class DiplomaticPressureEffect_Systems : DiplomaticPressureEffect_Turns
             {
                 // A new target system can put existing initiator neighbours on the border; those
                 // already tracked are skipped.
-                foreach (ColonizedStarSystem system2 in colonizedStarSystem.GetNeighbours(this.Context.InitiatorEmpire))
+                foreach (ColonizedStarSystem neighbour in colonizedStarSystem.GetNeighbours(this.Context.InitiatorEmpire))
                 {
-                    if (this.systemGUIDs.Contains(system2.GUID))
+                    if (this.systemGUIDs.Contains(neighbour.GUID))
                     {
                         continue;
                     }
 
-                    if (system2.State != StarSystemState.Lost && system2.Empire == this.Context.InitiatorEmpire)
+                    if (neighbour.State != StarSystemState.Lost && neighbour.Empire == this.Context.InitiatorEmpire)
                     {
-                        this.AddSystem(system2, true);
+                        this.AddSystem(neighbour, true);
                     }
                 }
             }
@@ -349,26 +349,26 @@ public class DiplomaticPressureEffect_Systems : DiplomaticPressureEffect_Turns
             // fleets.
             for (int i = this.systems.Count - 1; i >= 0; i--)
             {
-                ColonizedStarSystem system3 = this.systems[i];
-                if (system3.Destroyed)
+                ColonizedStarSystem trackedSystem = this.systems[i];
+                if (trackedSystem.Destroyed)
                 {
-                    this.RemoveSystem(system3, true);
+                    this.RemoveSystem(trackedSystem, true);
                     continue;
                 }
 
-                bool flag2 = false;
-                foreach (ColonizedStarSystem system4 in system3.GetNeighbours(this.Context.InitiatorEmpire))
+                bool stillBordersTarget = false;
+                foreach (ColonizedStarSystem trackedNeighbour in trackedSystem.GetNeighbours(this.Context.InitiatorEmpire))
                 {
-                    if (system4.State != StarSystemState.Lost && system4.Empire == this.Context.TargetEmpire)
+                    if (trackedNeighbour.State != StarSystemState.Lost && trackedNeighbour.Empire == this.Context.TargetEmpire)
                     {
-                        flag2 = true;
+                        stillBordersTarget = true;
                         break;
                     }
                 }
 
-                if (!flag2)
+                if (!stillBordersTarget)
                 {
-                    this.RemoveSystem(system3, true);
+                    this.RemoveSystem(trackedSystem, true);
                 }
             }
         }
