@@ -45,15 +45,15 @@ public class FleetActionButtonColonize : FleetActionButton
 			return;
 		}
 		string text = Gui.GetLocalizedDescription(this.EntityActionDefinition.Name);
-		int num = (int)PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationThreshold);
-		int num2 = (int)PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.SystemCount);
-		int num3 = (int)PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationConstant) * -1;
+		int overColonizationThreshold = (int)PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationThreshold);
+		int systemCount = (int)PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.SystemCount);
+		int overColonizationPenalty = (int)PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationConstant) * -1;
 		// The warning appears once SystemCount reaches OverColonizationThreshold. The constant is
 		// negated for display: with threshold 5, 5 systems and a constant of -10, the warning
 		// shows 10.
-		if (num2 >= num)
+		if (systemCount >= overColonizationThreshold)
 		{
-			text = text + "\n" + Gui.Localize("%OverColonizationWarningDescription", Gui.HighlightText(num3.ToString()));
+			text = text + "\n" + Gui.Localize("%OverColonizationWarningDescription", Gui.HighlightText(overColonizationPenalty.ToString()));
 		}
 		this.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(text, this.failureInfos);
 	}
