@@ -117,10 +117,10 @@ public class FullscreenAnimatedPortraitRenderer : AnimatedPortraitRenderer
 	private Vector2 RenderTextureWantedSize()
 	{
 		Vector2 viewportSize = ViewportSize;
-		float num = viewportSize.x / viewportSize.y;
+		float aspectRatio = viewportSize.x / viewportSize.y;
 		float width = PortraitDisplayImage.AgeTransform.Width;
-		float num2 = width / num;
-		return new Vector2((float)(int)width, (float)(int)num2);
+		float height = width / aspectRatio;
+		return new Vector2((float)(int)width, (float)(int)height);
 	}
 
 	/// <summary>
