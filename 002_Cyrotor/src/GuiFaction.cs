@@ -409,32 +409,32 @@ public class GuiFaction : GuiWrapper
 
 		public override int Compare(GuiFaction x, GuiFaction y)
 		{
-			bool isCustom = x.IsCustom;
-			bool isCustom2 = y.IsCustom;
-			if (isCustom && isCustom2)
+			bool isXCustom = x.IsCustom;
+			bool isYCustom = y.IsCustom;
+			if (isXCustom && isYCustom)
 			{
-				bool flag = x.Faction.IsFullyValidCustomFaction(true);
-				bool flag2 = y.Faction.IsFullyValidCustomFaction(true);
-				if (flag && flag2)
+				bool isXValid = x.Faction.IsFullyValidCustomFaction(true);
+				bool isYValid = y.Faction.IsFullyValidCustomFaction(true);
+				if (isXValid && isYValid)
 				{
 					return x.Faction.Name.CompareTo(y.Faction.Name);
 				}
-				if (flag)
+				if (isXValid)
 				{
 					return -1;
 				}
-				if (flag2)
+				if (isYValid)
 				{
 					return 1;
 				}
 			}
 			else
 			{
-				if (isCustom)
+				if (isXCustom)
 				{
 					return 1;
 				}
-				if (isCustom2)
+				if (isYCustom)
 				{
 					return -1;
 				}
