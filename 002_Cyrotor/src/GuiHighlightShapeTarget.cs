@@ -31,17 +31,17 @@ public class GuiHighlightShapeTarget : GuiHighlightBaseTarget
 	protected override void UpdateHighlight(AgeTransform highlight)
 	{
 		AgeTransform ageTransform = base.AgeTransform;
-		Vector2 vector = Vector2.zero;
+		Vector2 frameOffset = Vector2.zero;
 		// With a frame override, the override's global top-left is added to the element's global
 		// position.
 		if (FrameOverride != null)
 		{
-			Rect rect = FrameOverride.GetGlobalPosition();
-			vector = new Vector2(rect.xMin, rect.yMin);
+			Rect frameRect = FrameOverride.GetGlobalPosition();
+			frameOffset = new Vector2(frameRect.xMin, frameRect.yMin);
 		}
-		Rect rect2 = ageTransform.GetGlobalPosition();
-		highlight.X = rect2.xMin + vector.x;
-		highlight.Y = rect2.yMin + vector.y;
+		Rect elementRect = ageTransform.GetGlobalPosition();
+		highlight.X = elementRect.xMin + frameOffset.x;
+		highlight.Y = elementRect.yMin + frameOffset.y;
 		highlight.Height = ageTransform.Height;
 		highlight.Width = ageTransform.Width;
 	}
@@ -52,15 +52,15 @@ public class GuiHighlightShapeTarget : GuiHighlightBaseTarget
 
 	private GameObject FindPrefab()
 	{
-		GameObject gameObject = null;
-		int num = (int)HighlightShape;
-		Gui.Assert(num < prefabsTable.Length, "[Tutorial_Highlight] Unknown HighlightShape: {0}", new object[1] { HighlightShape });
-		gameObject = prefabsTable[num];
-		if (null == gameObject)
+		GameObject prefab = null;
+		int shapeIndex = (int)HighlightShape;
+		Gui.Assert(shapeIndex < prefabsTable.Length, "[Tutorial_Highlight] Unknown HighlightShape: {0}", new object[1] { HighlightShape });
+		prefab = prefabsTable[shapeIndex];
+		if (null == prefab)
 		{
-			gameObject = LoadPrefab(PrefabFilesTable[num]);
-			prefabsTable[num] = gameObject;
+			prefab = LoadPrefab(PrefabFilesTable[shapeIndex]);
+			prefabsTable[shapeIndex] = prefab;
 		}
-		return gameObject;
+		return prefab;
 	}
 }
