@@ -238,16 +238,16 @@ public class ModdingScreen : GuiWindow, IInputHandler
 				text += "\n- ";
 			}
 		}
-		string text2 = Gui.Localize("%ModdingScreenValidateButtonDescription", text);
+		string validateDescription = Gui.Localize("%ModdingScreenValidateButtonDescription", text);
 		if (!StaticString.IsNullOrEmpty(failure))
 		{
 			ValidateButton.Enable = false;
-			ValidateButton.AgeTooltip.Content = Gui.FormatFailure(text2, failure);
+			ValidateButton.AgeTooltip.Content = Gui.FormatFailure(validateDescription, failure);
 		}
 		else
 		{
 			ValidateButton.Enable = true;
-			ValidateButton.AgeTooltip.Content = text2;
+			ValidateButton.AgeTooltip.Content = validateDescription;
 		}
 		failure = null;
 		if (!SteamUGCService.IsSteamUGCRunning)
@@ -411,10 +411,10 @@ public class ModdingScreen : GuiWindow, IInputHandler
 				}
 				for (int m = 0; m < AvailableModsPanel.AvailableGuiModSlots.Count; m++)
 				{
-					GuiModSlot guiModSlot2 = AvailableModsPanel.AvailableGuiModSlots[m];
-					if (guiModSlot2.GuiMod != null && guiModSlot2.GuiMod.Name == text)
+					GuiModSlot availableSlot = AvailableModsPanel.AvailableGuiModSlots[m];
+					if (availableSlot.GuiMod != null && availableSlot.GuiMod.Name == text)
 					{
-						ActivatedGuiMods.Add(guiModSlot2.GuiMod);
+						ActivatedGuiMods.Add(availableSlot.GuiMod);
 					}
 				}
 			}
@@ -479,8 +479,7 @@ public class ModdingScreen : GuiWindow, IInputHandler
 		// cleared whatever the result, so a second confirmation does nothing.
 		if (e.Result == MessageBoxResult.Ok && tempGuiModToPublish != null && tempGuiModToPublish.Mod is RuntimeModuleEx)
 		{
-			bool flag = RuntimeModulePublicationService.Publish((RuntimeModuleEx)tempGuiModToPublish.Mod, tempGuiModToPublish.ReleaseNotes);
-			if (flag)
+			if (RuntimeModulePublicationService.Publish((RuntimeModuleEx)tempGuiModToPublish.Mod, tempGuiModToPublish.ReleaseNotes))
 			{
 				Dirty = true;
 			}
