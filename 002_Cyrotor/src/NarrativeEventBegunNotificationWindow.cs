@@ -228,12 +228,12 @@ public class NarrativeEventBegunNotificationWindow : NotificationWindow
 		}
 		else
 		{
-			QuestStep queststep2 = this.Quest.ReadOnlySteps[0];
-			QuestStepDefinition stepDefinitionByName2 = this.Quest.QuestDefinition.GetStepDefinitionByName(queststep2.Name);
+			QuestStep firstStep = this.Quest.ReadOnlySteps[0];
+			QuestStepDefinition firstStepDefinition = this.Quest.QuestDefinition.GetStepDefinitionByName(firstStep.Name);
 			if (this.Quest.GetCurrentStep().ForcedChoice)
 			{
 				// For a forced choice the title tooltip carries the reason, coloured red.
-				string name = this.GuiQuest.CurrentStepGuiElement.ObjectivesSets[queststep2.ChosenObjectiveSetIndex].OnlyChoiceTooltipKey;
+				string name = this.GuiQuest.CurrentStepGuiElement.ObjectivesSets[firstStep.ChosenObjectiveSetIndex].OnlyChoiceTooltipKey;
 				ChoiceTitle.Text = "%NotificationNarrativeEventBegunChoiceForcedTitle";
 				ChoiceTitle.AgeTransform.AgeTooltip.Content = Gui.ColorizeText(this.Quest.Localize(name), "#E73C3C#");
 			}
@@ -242,11 +242,11 @@ public class NarrativeEventBegunNotificationWindow : NotificationWindow
 				ChoiceTitle.Text = "%NotificationNarrativeEventBegunChoiceSelectedTitle";
 			}
 		    this.ChoiceTitleGroup.StartAllModifiers(true, false);
-			QuestStepChoiceItemDefinition[] array2 = new QuestStepChoiceItemDefinition[1];
-			int num = queststep2.ChosenObjectiveSetIndex;
-			array2[0] = stepDefinitionByName2.Choice.ChoiceItems[num];
-			this.ChoiceTable.ReserveChildren(array2.Length, this.EventChoiceItemPrefab, "Item");
-			this.ChoiceTable.RefreshChildrenArray<QuestStepChoiceItemDefinition>(array2, new AgeTransform.RefreshTableItem<QuestStepChoiceItemDefinition>(this.BindEventChoiceItem));
+			QuestStepChoiceItemDefinition[] chosenChoiceItems = new QuestStepChoiceItemDefinition[1];
+			int chosenIndex = firstStep.ChosenObjectiveSetIndex;
+			chosenChoiceItems[0] = firstStepDefinition.Choice.ChoiceItems[chosenIndex];
+			this.ChoiceTable.ReserveChildren(chosenChoiceItems.Length, this.EventChoiceItemPrefab, "Item");
+			this.ChoiceTable.RefreshChildrenArray<QuestStepChoiceItemDefinition>(chosenChoiceItems, new AgeTransform.RefreshTableItem<QuestStepChoiceItemDefinition>(this.BindEventChoiceItem));
 			this.ChoiceTable.Children[0].GetComponent<EventChoiceItem>().ShowAndFade();
 			
 			// The quest already holds a choice, so the notification state is brought to Chosen to
