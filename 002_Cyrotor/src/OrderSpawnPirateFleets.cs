@@ -96,9 +96,9 @@ public class OrderSpawnPirateFleets : Cyrotor.Unity.Game.Orders.Order
 		if (reader.ReadBoolean())
 		{
 			// Each entry takes at least 12 bytes: an 8-byte GUID key plus a 4-byte int amount.
-			int num = OrderSpawnPirateFleets.ReadCount(reader, 12);
-			this.ShipAmountsByGUID = new Dictionary<GameEntityGUID, int>(num);
-			for (int i = 0; i < num; i++)
+			int entryCount = OrderSpawnPirateFleets.ReadCount(reader, 12);
+			this.ShipAmountsByGUID = new Dictionary<GameEntityGUID, int>(entryCount);
+			for (int i = 0; i < entryCount; i++)
 			{
 				GameEntityGUID key = reader.ReadUInt64();
 				int value = reader.ReadInt32();
