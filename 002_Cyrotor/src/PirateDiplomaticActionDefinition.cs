@@ -258,7 +258,7 @@ public class PirateDiplomaticActionDefinition : EmpireActionDefinition
 		{
 			throw new ArgumentException("Empire");
 		}
-		bool flag = false;
+		bool hasFailed = false;
 		if (!DepartmentOfForeignAffairs.HasDiplomaticAbility(majorEmpire, pirateEmpire, DiplomaticAbilityDefinition.Names.IsKnown))
 		{
 			return false;
@@ -270,7 +270,7 @@ public class PirateDiplomaticActionDefinition : EmpireActionDefinition
 				if (!this.DiplomaticPrerequisites[i].Check(empire, otherEmpire))
 				{
 					FailureInfo.AddFlags(this.DiplomaticPrerequisites[i].Flags, failureInfos, null);
-					flag = true;
+					hasFailed = true;
 				}
 			}
 		}
@@ -289,11 +289,11 @@ public class PirateDiplomaticActionDefinition : EmpireActionDefinition
 				PirateDiplomaticRelation pirateDiplomaticRelation = agency.GetDiplomaticRelation(empire) as PirateDiplomaticRelation;
 				Game.AssertNotNull(pirateDiplomaticRelation);
 				this.prerequisiteContext.InterpreterContext.Register("RelationPoints", pirateDiplomaticRelation.RelationPoints);
-				flag |= !this.CheckPrerequisites(this.prerequisiteContext, this.PiratePrerequisites, failureInfos);
+				hasFailed |= !this.CheckPrerequisites(this.prerequisiteContext, this.PiratePrerequisites, failureInfos);
 				this.prerequisiteContext.InterpreterContext.Clear();
 				this.prerequisiteContext.SimulationObject = null;
 			}
 		}
-		return !flag;
+		return !hasFailed;
 	}
 }
