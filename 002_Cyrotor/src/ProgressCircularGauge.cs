@@ -17,24 +17,24 @@ public class ProgressCircularGauge : Cyrotor.Unity.Framework.Behaviour
   /// </summary>
   public void Refresh(float currentValue, float maxValue)
   {
-    float num = 0f;
+    float sweepAngle = 0f;
     if (maxValue != 0f)
     {
-      num = 360f * (currentValue / maxValue);
+      sweepAngle = 360f * (currentValue / maxValue);
     }
     if (this.BackgroundGauge != null)
     {
       this.BackgroundGauge.AgeTransform.Visible = true;
       // AngularJitter leaves a gap on each side of the boundary between the main and background
       // sectors.
-      this.BackgroundGauge.MinAngle = num + this.AngularJitter;
+      this.BackgroundGauge.MinAngle = sweepAngle + this.AngularJitter;
       this.BackgroundGauge.MaxAngle = 360f - this.AngularJitter;
     }
     if (this.MainGauge != null)
     {
-      this.MainGauge.AgeTransform.Visible = (num > 0f);
+      this.MainGauge.AgeTransform.Visible = (sweepAngle > 0f);
       this.MainGauge.MinAngle = this.AngularJitter;
-      this.MainGauge.MaxAngle = num - this.AngularJitter;
+      this.MainGauge.MaxAngle = sweepAngle - this.AngularJitter;
     }
   }
 
