@@ -51,7 +51,7 @@ public class QuestExecutionTreeCondition_HasLaws : QuestExecutionTreeCondition
     public override QuestExecutionState Execute(IQuestExecutionContext context, Cyrotor.Unity.Event.GameEvent e)
     {
         Empire empire = null;
-        int num = -1;
+        int minimumLawCount = -1;
 
         // Logging does not stop execution here. A missing empire falls through to Failure below.
         if (!this.Empire.TryGetValue<Empire>(out empire))
@@ -59,7 +59,7 @@ public class QuestExecutionTreeCondition_HasLaws : QuestExecutionTreeCondition
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Empire !", new object[] { context.QuestDefinition.Name, base.GetType().ToString() });
         }
 
-        if (!this.MinimumAmount.TryGetValue<int>(out num))
+        if (!this.MinimumAmount.TryGetValue<int>(out minimumLawCount))
         {
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid MinimumAmount !", new object[] { context.QuestDefinition.Name, base.GetType().ToString() });
         }
@@ -71,23 +71,23 @@ public class QuestExecutionTreeCondition_HasLaws : QuestExecutionTreeCondition
             {
                 Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Politics !", new object[] { context.QuestDefinition.Name, base.GetType().ToString() });
             }
-            var agency = empire.GetAgency<DepartmentOfDomesticAffairs>();
-            if (agency != null)
+            var domesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
+            if (domesticAffairs != null)
             {
-                int num2 = 0;
-                for (int i = 0; i < agency.Senate.ActiveLaws.Count; i++)
+                int matchingLawCount = 0;
+                for (int i = 0; i < domesticAffairs.Senate.ActiveLaws.Count; i++)
                 {
-                    ActiveLaw activeLaw = agency.Senate.ActiveLaws[i];
+                    ActiveLaw activeLaw = domesticAffairs.Senate.ActiveLaws[i];
                     // With no politics name every active law counts. Names are compared as
                     // StaticString.
                     if (polName != null && activeLaw.Politics.Name != (Cyrotor.StaticString)polName)
                     {
                         continue;
                     }
-                    num2++;
+                    matchingLawCount++;
                 }
                 // Inclusive: 2 matching laws meet a minimum of 2.
-                if (num2 >= num)
+                if (matchingLawCount >= minimumLawCount)
                 {
                     return QuestExecutionState.Success;
                 }
