@@ -109,10 +109,10 @@ public class SettingSliderItem : SettingItem
 			return;
 		}
 		GameSettingDefinition.ItemDefinition itemDefinitionByName = this.SettingDefinition.GetItemDefinitionByName(value);
-		int num = Array.IndexOf<GameSettingDefinition.ItemDefinition>(this.SettingDefinition.ItemDefinitions, itemDefinitionByName);
-		if (num >= 0)
+		int itemIndex = Array.IndexOf<GameSettingDefinition.ItemDefinition>(this.SettingDefinition.ItemDefinitions, itemDefinitionByName);
+		if (itemIndex >= 0)
 		{
-			this.CurrentValue = num;
+			this.CurrentValue = itemIndex;
 		}
 		else
 		{
@@ -160,8 +160,8 @@ public class SettingSliderItem : SettingItem
 			// Cursor fraction across the slider: xMin 100, xMax 300, cursor 250 gives 0.75, which
 			// with MaxValue 4 maps to 3.0. Outside the slider the fraction leaves 0..1 and is
 			// clamped later.
-			float num = (AgeManager.Instance.Cursor.x - globalPosition.xMin) / (globalPosition.xMax - globalPosition.xMin);
-			return (float)MinValue + num * (float)(this.MaxValue - this.MinValue);
+			float cursorFraction = (AgeManager.Instance.Cursor.x - globalPosition.xMin) / (globalPosition.xMax - globalPosition.xMin);
+			return (float)MinValue + cursorFraction * (float)(this.MaxValue - this.MinValue);
 		}
 		// A zero-width slider maps to 0, which equals MinValue.
 		return 0f;
