@@ -376,14 +376,14 @@ namespace Cyrotor.Unity.Gui
             for (int i = this.guiWindowsFromBackToFront.Count - 1; i >= 0; i--)
             {
                 GuiWindow guiWindow = this.guiWindowsFromBackToFront[i];
-                bool flag = false;
+                bool isIgnored = false;
                 if (ignoredTypes != null && ignoredTypes.Length > 0)
                 {
                     for (int j = 0; j < ignoredTypes.Length; j++)
                     {
                         if (guiWindow.GetType() == ignoredTypes[j])
                         {
-                            flag = true;
+                            isIgnored = true;
                         }
                     }
                 }
@@ -393,11 +393,11 @@ namespace Cyrotor.Unity.Gui
                     {
                         if (guiWindow.GuiWindowsStack.name == ignoredStacks[k])
                         {
-                            flag = true;
+                            isIgnored = true;
                         }
                     }
                 }
-                if (!flag && guiWindow.Visible)
+                if (!isIgnored && guiWindow.Visible)
                 {
                     return guiWindow;
                 }
