@@ -640,29 +640,29 @@ namespace Cyrotor.Unity.AI.Amas
 
             float value = this.ConstraintCurve.Evaluate(valueInCurveRange); 
             // Samples 0.001 either side to estimate the slope on each side of the point.
-            float value1 = this.ConstraintCurve.Evaluate(valueInCurveRange - 0.001f); 
-            float value2 = this.ConstraintCurve.Evaluate(valueInCurveRange + 0.001f); 
+            float valueBelow = this.ConstraintCurve.Evaluate(valueInCurveRange - 0.001f); 
+            float valueAbove = this.ConstraintCurve.Evaluate(valueInCurveRange + 0.001f); 
 
-            float valueDelta = value1 - value;
-            float value2Delta = value2 - value;
+            float deltaBelow = valueBelow - value;
+            float deltaAbove = valueAbove - value;
              
-            float grad1 = valueDelta / -0.001f;
-            float grad2 = value2Delta / 0.001f;
+            float slopeBelow = deltaBelow / -0.001f;
+            float slopeAbove = deltaAbove / 0.001f;
             
             float trend = 0.0f;
             // Slopes of opposite sign mean a local peak or trough of the curve, where neither
             // direction helps, so trend stays 0.
-            if (grad1 * grad2 < 0)
+            if (slopeBelow * slopeAbove < 0)
             {
                 //@note: noise
                 trend = 0.0f;
             }
-            else if (((grad1 > 0) && (grad2 >= 0)) || ((grad1 >= 0) && (grad2 > 0)))
+            else if (((slopeBelow > 0) && (slopeAbove >= 0)) || ((slopeBelow >= 0) && (slopeAbove > 0)))
             {
                 // decrease
                 trend = -1.0f;
             }
-            else if (((grad1 < 0) && (grad2 <= 0)) || ((grad1 <= 0) && (grad2 < 0)))
+            else if (((slopeBelow < 0) && (slopeAbove <= 0)) || ((slopeBelow <= 0) && (slopeAbove < 0)))
             {
                 // increase
                 trend = 1.0f;
