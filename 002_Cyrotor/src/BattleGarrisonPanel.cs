@@ -71,17 +71,17 @@ public class BattleGarrisonPanel : GuiPanel
 		base.Refresh();
 		// The ship list is rebuilt on each refresh, so removed ships never linger in the table.
 		guiBattleShips.Clear();
-		int num = 0;
+		int totalCommandPoints = 0;
 		for (int i = 0; i < privateGuiBattleGarrisons.Count; i++)
 		{
 			// Command points add up across garrisons. For example, garrisons with 3 and 5 give 8.
-			num += privateGuiBattleGarrisons[i].CommandPoints;
+			totalCommandPoints += privateGuiBattleGarrisons[i].CommandPoints;
 			foreach (GuiBattleShip guiBattleShip in privateGuiBattleGarrisons[i].GetGuiBattleShips(true))
 			{
 				guiBattleShips.Add(guiBattleShip);
 			}
 		}
-		CommandPointsLabel.Text = num.ToString();
+		CommandPointsLabel.Text = totalCommandPoints.ToString();
 		if (privateGuiBattleGarrisons.Count > 0)
 		{
 			GarrisonTitle.Text = privateGuiBattleGarrisons[0].Title;
