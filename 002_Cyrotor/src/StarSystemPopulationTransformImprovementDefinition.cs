@@ -77,11 +77,11 @@ public class StarSystemPopulationTransformImprovementDefinition : StarSystemImpr
 		}
 		else
 		{
-			foreach (KeyValuePair<StaticString, Population> current2 in populationOwner.PopulationsByAffinity)
+			foreach (KeyValuePair<StaticString, Population> affinityPopulation in populationOwner.PopulationsByAffinity)
 			{
-				if (current2.Value.GetTags().Contains(populationName))
+				if (affinityPopulation.Value.GetTags().Contains(populationName))
 				{
-					populationAffinities.Add(current2.Key);
+					populationAffinities.Add(affinityPopulation.Key);
 				}
 			}
 		}
