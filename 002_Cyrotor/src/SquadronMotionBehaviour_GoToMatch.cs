@@ -42,9 +42,9 @@ public class SquadronMotionBehaviour_GoToMatch : SquadronMotionBehaviour
 	{
 		Vector3 position;
 		Quaternion rotation;
-		bool flag;
-		this.match.GetPositionAndRotationAtTimeForEntity(this.endTime, this.squadron, out position, out flag, out rotation);
-		if (flag)
+		bool isOriented;
+		this.match.GetPositionAndRotationAtTimeForEntity(this.endTime, this.squadron, out position, out isOriented, out rotation);
+		if (isOriented)
 		{
 			if (!this.squadron.GoToPosition(position, rotation, this.startTime + this.elapsedTime, this.endTime))
 			{
