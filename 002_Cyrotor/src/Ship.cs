@@ -1454,12 +1454,12 @@ public class Ship : SimulationObjectWrapper, ICostResolutionContext, IRankHolder
 
         // Affinity
         string key = (string)this.GetDescriptorNameFromType("ShipFaction");
-        string str2 = "ShipFaction";
-        View.Assert(key.StartsWith(str2));
+        string factionPrefix = "ShipFaction";
+        View.Assert(key.StartsWith(factionPrefix));
 
         // The ShipFaction descriptor name must start with "ShipFaction". Only the rest of the name
         // is registered.
-        string shortAffinityMapping = key.Substring(str2.Length);
+        string shortAffinityMapping = key.Substring(factionPrefix.Length);
         context.Register("ShortAffinityMapping", shortAffinityMapping);
 
         if (this.ShipDesign != null)
