@@ -57,7 +57,7 @@ public class RetrofitCost : ICost
 		}
 		for (int i = 0; i < right.Count; i++)
 		{
-			bool flag = false;
+			bool isMerged = false;
 			for (int j = 0; j < left.Count; j++)
 			{
 				if (left[j].ResourceName == right[i].ResourceName)
@@ -65,11 +65,11 @@ public class RetrofitCost : ICost
 					// Only the first match in left gets the amount, so a name repeated in left is
 					// not summed twice.
 					left[j].Value += right[i].Value;
-					flag = true;
+					isMerged = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!isMerged)
 			{
 				// Added as a copy, so left never shares an instance with right.
 				left.Add(new RetrofitCost(right[i]));
