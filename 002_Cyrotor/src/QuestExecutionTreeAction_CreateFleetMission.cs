@@ -144,18 +144,18 @@ public class QuestExecutionTreeAction_CreateFleetMission : QuestExecutionTreeAct
         Game.AssertNotNull(service);
         // One mission per fleet. A fresh GUID is generated for every entry, even when no order is
         // posted for it.
-        foreach (ulong num in fleetGUIDs)
+        foreach (ulong fleetGUID in fleetGUIDs)
         {
             ulong missionGUID = (ulong)service.GenerateGUID();
             // No order is posted for an empty mission name, a zero mission GUID or a zero fleet
             // GUID.
-            if (StaticString.IsNullOrEmpty((StaticString)missionDefinitionName) == false && missionGUID > 0UL && num > 0UL)
+            if (StaticString.IsNullOrEmpty((StaticString)missionDefinitionName) == false && missionGUID > 0UL && fleetGUID > 0UL)
             {
-                OrderCreateFleetMission order = new OrderCreateFleetMission((StaticString)missionDefinitionName, (GameEntityGUID)num, empireGUIDs, targetGUIDs, (GameEntityGUID)missionGUID);
+                OrderCreateFleetMission order = new OrderCreateFleetMission((StaticString)missionDefinitionName, (GameEntityGUID)fleetGUID, empireGUIDs, targetGUIDs, (GameEntityGUID)missionGUID);
                 // The server controller is looked up again for each fleet, and every order goes
                 // through it.
-                IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
-                IPlayerControllerRepositoryControl control = service2 as IPlayerControllerRepositoryControl;
+                IPlayerControllerRepositoryService playerControllerService = Services.GetService<IPlayerControllerRepositoryService>();
+                IPlayerControllerRepositoryControl control = playerControllerService as IPlayerControllerRepositoryControl;
                 Game.AssertNotNull(control);
                 PlayerController playerControllerById = control.GetPlayerControllerById((StaticString)"server");
                 Game.AssertNotNull(playerControllerById);
