@@ -375,8 +375,8 @@ public abstract class PlanetLabel : GuiPanel
 		}
 		this.galaxyPlanet = gameObject.GetComponent<AbstractGalaxyPlanet>();
 		Gui.AssertNotNull(this.galaxyPlanet);
-		GameObject gameObject2;
-		if (!service.TryGetValue(this.Planet.StarSystemNode.GUID, out gameObject2))
+		GameObject starSystemObject;
+		if (!service.TryGetValue(this.Planet.StarSystemNode.GUID, out starSystemObject))
 		{
 			Gui.LogError("GalaxyEntity(StarSystem) #{0} Not Found.", new object[]
 			{
@@ -384,7 +384,7 @@ public abstract class PlanetLabel : GuiPanel
 			});
 			return;
 		}
-		this.galaxyStarSystem = gameObject2.GetComponent<GalaxyStarSystem>();
+		this.galaxyStarSystem = starSystemObject.GetComponent<GalaxyStarSystem>();
 	}
 
 	/// <summary>
