@@ -93,10 +93,10 @@ public class PanelFeatureModuleEffectsItem : GuiBehaviour
 		// out-of-interval results fall back to the general path.
 		if (SimulationProperties.ShipModule_Support.NetShipProbe == item.Name && propertyValue > 0f)
 		{
-			float num = 1f / propertyValue;
-			if (item.Interval.Contains(num))
+			float invertedProbe = 1f / propertyValue;
+			if (item.Interval.Contains(invertedProbe))
 			{
-				this.ValueLabel.Text = string.Format(item.Format, num.ToString());
+				this.ValueLabel.Text = string.Format(item.Format, invertedProbe.ToString());
 				return true;
 			}
 		}
