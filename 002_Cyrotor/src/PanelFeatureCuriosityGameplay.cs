@@ -40,7 +40,7 @@ public class PanelFeatureCuriosityGameplay : GuiPanelFeature
 		Gui.AssertNotNull(curiosityTypeGuiElement);
 		this.RewardsLabel.Text = Gui.Localize(curiosityTypeGuiElement.RewardsDescription);
 		// Expedition power is rounded to the nearest integer.
-		int num = Mathf.RoundToInt(Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.ExpeditionPower));
+		int expeditionPower = Mathf.RoundToInt(Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.ExpeditionPower));
 		string text = curiosity.CuriosityDefinition.Difficulty.ToString();
 		text += " (";
 		// This reads as difficulty followed by the player's power in brackets, for example "3
@@ -48,11 +48,11 @@ public class PanelFeatureCuriosityGameplay : GuiPanelFeature
 		// of the guardian type.
 		if (curiosity.CanBeSearched(Gui.PlayerEmpire, null, null) || curiosity.CuriosityDefinition.DisplayedType == GuardiansManager.GuardianCuriosityType)
 		{
-			text += num;
+			text += expeditionPower;
 		}
 		else
 		{
-			text += Gui.ColorizeText(num.ToString(), Gui.GetColor("Error", false));
+			text += Gui.ColorizeText(expeditionPower.ToString(), Gui.GetColor("Error", false));
 		}
 		text += ")";
 		this.ExpeditionPowerLabel.Text = text;
