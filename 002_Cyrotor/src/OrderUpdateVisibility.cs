@@ -50,12 +50,12 @@ public class OrderUpdateVisibility : Cyrotor.Unity.Game.Orders.Order
     public override void Unpack(BinaryReader reader)
     {
         base.Unpack(reader);
-        int num = reader.ReadInt32();
+        int operationCount = reader.ReadInt32();
         if (this.Operations == null)
         {
-            this.Operations = new List<VisibilityOperation>(num);
+            this.Operations = new List<VisibilityOperation>(operationCount);
         }
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < operationCount; i++)
         {
             this.Operations.Add(new VisibilityOperation((GameEntityGUID)reader.ReadUInt64(), reader.ReadInt32(), (EntityVisibility.Layer)reader.ReadByte()));
         }
