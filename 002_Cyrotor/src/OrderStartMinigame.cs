@@ -51,9 +51,9 @@ public class OrderStartMinigame : Cyrotor.Unity.Game.Orders.Order
 		// Assumes each node position takes at least one byte, so this rejects negative counts and
 		// counts above the remaining byte count. Example: with 10 bytes left, any count above 10
 		// throws.
-		int num = OrderStartMinigame.ReadCount(reader, 1);
-		this.NodePositions = new NodePosition[num];
-		for (int i = 0; i < num; i++)
+		int nodeCount = OrderStartMinigame.ReadCount(reader, 1);
+		this.NodePositions = new NodePosition[nodeCount];
+		for (int i = 0; i < nodeCount; i++)
 		{
 			this.NodePositions[i] = NodePosition.Deserialize(reader);
 		}
