@@ -116,11 +116,11 @@ public class NotificationGroundBattleReport : GuiNotification
 		}
 		// When the player is not the attacker, the title names the displayed attacker and its
 		// fleet; otherwise it names the defender and its star system.
-		bool flag = this.GroundBattle.AttackerEmpire != Gui.PlayerEmpire;
-		Empire empire = flag ? this.GroundBattle.DisplayedAttackerEmpire : this.GroundBattle.DefenderEmpire;
+		bool isPlayerNotAttacker = this.GroundBattle.AttackerEmpire != Gui.PlayerEmpire;
+		Empire empire = isPlayerNotAttacker ? this.GroundBattle.DisplayedAttackerEmpire : this.GroundBattle.DefenderEmpire;
 		GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(empire);
 		string text;
-		if (flag)
+		if (isPlayerNotAttacker)
 		{
 			text = Gui.ColorizeText(guiEmpire.GetLeaderAndFaction(this.GroundBattle.AttackerFleetGUID, Gui.PlayerEmpire, false, false), guiEmpire.Empire.DefaultColor);
 		}
