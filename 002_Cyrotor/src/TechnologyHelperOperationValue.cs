@@ -103,7 +103,7 @@ public class TechnologyHelperOperationValue : TechnologyHelperOperationItem
 		default:
 			throw new NotImplementedException("SourceType");
 		}
-		float num = 0f;
+		float total = 0f;
 		for (int i = 0; i < readOnlyCollection.Count; i++)
 		{
 			// With no Path the source object itself is counted. Otherwise the objects the path
@@ -122,11 +122,11 @@ public class TechnologyHelperOperationValue : TechnologyHelperOperationItem
 				// objects each give 6.
 				if (StaticString.IsNullOrEmpty(this.PropertyName))
 				{
-					num += 1f;
+					total += 1f;
 				}
 				else
 				{
-					num += this.simulationObjects[j].GetPropertyValue(this.PropertyName);
+					total += this.simulationObjects[j].GetPropertyValue(this.PropertyName);
 				}
 			}
 			// Cleared per source so the next source's inner loop does not sum these objects a
@@ -135,6 +135,6 @@ public class TechnologyHelperOperationValue : TechnologyHelperOperationItem
 		}
 		// The multiplier is applied once to the total. For example, a sum of 6 with a multiplier
 		// of 0.5 gives 3. The default multiplier is 1.
-		return num * this.Multiplier;
+		return total * this.Multiplier;
 	}
 }
