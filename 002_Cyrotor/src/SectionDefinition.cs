@@ -104,17 +104,17 @@ public class SectionDefinition : IDescriptorEffectProvider
 		{
 			angle += 360f;
 		}
-		float num = this.AngleMin;
+		float angleMin = this.AngleMin;
 		// AngleMin > AngleMax means the sector wraps through 0. For example, 337.5..22.5 is tested
 		// as -22.5..22.5, and an angle of 350 becomes -10, which is inside.
-		if (num > this.AngleMax)
+		if (angleMin > this.AngleMax)
 		{
-			num -= 360f;
+			angleMin -= 360f;
 			if (angle > 180f)
 			{
 				angle -= 360f;
 			}
 		}
-		return num <= angle && angle <= this.AngleMax;
+		return angleMin <= angle && angle <= this.AngleMax;
 	}
 }
