@@ -238,7 +238,7 @@ public class QuestExecutionTreeController : QuestExecutionTreeNode
 			return false;
 		}
 
-		bool flag = true;
+		bool allInitialized = true;
 
 		// With no children, the result is the base result alone.
 		if (this.Children != null)
@@ -247,11 +247,11 @@ public class QuestExecutionTreeController : QuestExecutionTreeNode
 			{
 				// Once a child fails, && short-circuits, so the children after it are never
 				// initialized and the whole call returns false.
-				flag = flag && this.Children[i].Initialize(context);
+				allInitialized = allInitialized && this.Children[i].Initialize(context);
 			}
 		}
 
-		return flag;
+		return allInitialized;
 	}
 
 	#endregion
