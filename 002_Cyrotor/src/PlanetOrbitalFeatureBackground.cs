@@ -23,11 +23,11 @@ public class PlanetOrbitalFeatureBackground : GuiBehaviour
 		this.Line.MaxRadius = maxRadius - this.OrbitalGroup.Width / base.AgeTransform.Parent.Width;
 		float centerX = base.AgeTransform.Parent.CenterX;
 		float centerY = base.AgeTransform.Parent.CenterY;
-		float num = base.AgeTransform.Parent.Width * 0.5f * maxRadius;
-		float num2 = base.AgeTransform.Parent.Height * 0.5f * maxRadius;
-		this.OrbitalGroup.X = centerX + num * Mathf.Cos((90f - angle) * 0.0174532924f);
+		float radiusX = base.AgeTransform.Parent.Width * 0.5f * maxRadius;
+		float radiusY = base.AgeTransform.Parent.Height * 0.5f * maxRadius;
+		this.OrbitalGroup.X = centerX + radiusX * Mathf.Cos((90f - angle) * Mathf.Deg2Rad);
 		this.OrbitalGroup.X -= 0.5f * this.OrbitalGroup.Width;
-		this.OrbitalGroup.Y = centerY - num2 * Mathf.Sin((90f - angle) * 0.0174532924f);
+		this.OrbitalGroup.Y = centerY - radiusY * Mathf.Sin((90f - angle) * Mathf.Deg2Rad);
 		this.OrbitalGroup.Y -= 0.5f * this.OrbitalGroup.Height;
 		// Centres the host on the orbital group.
 		host.X = this.OrbitalGroup.X + 0.5f * this.OrbitalGroup.Width - 0.5f * host.Width;
