@@ -23,14 +23,14 @@ public class PanelFeatureHullInfo : GuiPanelFeature
     }
     else
     {
-      IHullInfoProvider target1 = target as IHullInfoProvider;
-      if (target1 == null)
+      IHullInfoProvider hullInfoProvider = target as IHullInfoProvider;
+      if (hullInfoProvider == null)
       {
         this.FailAndHide("Target is not a IHullInfoProvider");
       }
       else
       {
-        this.BuildTooltip(target1);
+        this.BuildTooltip(hullInfoProvider);
         this.AgeTransform.ArrangeChildren(true);
       }
     }
@@ -46,26 +46,26 @@ public class PanelFeatureHullInfo : GuiPanelFeature
 
   private void BuildTooltip(IHullInfoProvider hull)
   {
-    PanelFeatureHullInfoGroup group1 = this.CreateGroup();
-    group1.AddItem(Gui.GetGuiElement(PanelFeatureHullInfo.ShipRoleName), Gui.GetGuiElement(hull.Role));
-    group1.AddItem(Gui.GetGuiElement(PanelFeatureHullInfo.ShipSizeName), Gui.GetGuiElement(hull.Size));
-    group1.AddItem(Gui.GetGuiElement(PanelFeatureHullInfo.HullCommandPointsName), hull.CommandPoints.ToString());
+    PanelFeatureHullInfoGroup generalGroup = this.CreateGroup();
+    generalGroup.AddItem(Gui.GetGuiElement(PanelFeatureHullInfo.ShipRoleName), Gui.GetGuiElement(hull.Role));
+    generalGroup.AddItem(Gui.GetGuiElement(PanelFeatureHullInfo.ShipSizeName), Gui.GetGuiElement(hull.Size));
+    generalGroup.AddItem(Gui.GetGuiElement(PanelFeatureHullInfo.HullCommandPointsName), hull.CommandPoints.ToString());
     float slotMultiplier = hull.SlotMultiplier;
     // The slot multiplier row appears only above 1.
     if ((double) slotMultiplier > 1.0)
-      group1.AddItem(Gui.GetGuiElement(PanelFeatureHullInfo.SlotMultiplierName), slotMultiplier.ToString());
-    PanelFeatureHullInfoGroup group2 = this.CreateGroup(PanelFeatureHullInfo.WeaponAvailability);
-    // flag stays true while no weapon has been added. An empty weapon list hides the whole headed
+      generalGroup.AddItem(Gui.GetGuiElement(PanelFeatureHullInfo.SlotMultiplierName), slotMultiplier.ToString());
+    PanelFeatureHullInfoGroup weaponGroup = this.CreateGroup(PanelFeatureHullInfo.WeaponAvailability);
+    // hasNoWeapon stays true while no weapon has been added. An empty weapon list hides the whole headed
     // group.
-    bool flag = true;
+    bool hasNoWeapon = true;
     foreach (StaticString current in hull.AvailableWeapons)
     {
-      group2.AddWeaponAvailability(Gui.GetGuiElement(current));
-      flag = false;
+      weaponGroup.AddWeaponAvailability(Gui.GetGuiElement(current));
+      hasNoWeapon = false;
     }
-    if (!flag)
+    if (!hasNoWeapon)
       return;
-    group2.AgeTransform.Visible = false;
+    weaponGroup.AgeTransform.Visible = false;
   }
 
   /// <summary>
