@@ -67,13 +67,13 @@ public class OrderRepairShips : Order
 
 	private static int ReadCount(BinaryReader reader, int elementSize)
 	{
-		int num = reader.ReadInt32();
+		int count = reader.ReadInt32();
 		Stream stream = reader.BaseStream;
-		if (num < 0 || (stream.CanSeek && num > (stream.Length - stream.Position) / elementSize))
+		if (count < 0 || (stream.CanSeek && count > (stream.Length - stream.Position) / elementSize))
 		{
 			throw new InvalidDataException("Invalid element count.");
 		}
-		return num;
+		return count;
 	}
 
 	/// <summary>
