@@ -82,8 +82,8 @@ public class NotificationQuestCompleted : NotificationQuest
 		if (this.Quest.SubCategory == QuestDefinition.SubCategoryMetaplot)
 		{
 			Quest.MetaplotState metaplotState = Quest.MetaplotState.Unfinished;
-			bool flag = false;
-			Quest.FindMetaplotState(this.Empire, out metaplotState, out flag);
+			bool success = false;
+			Quest.FindMetaplotState(this.Empire, out metaplotState, out success);
 			this.showMetaplotVideo = (metaplotState != Quest.MetaplotState.Unfinished);
 		}
 		return true;
