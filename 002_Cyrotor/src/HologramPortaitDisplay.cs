@@ -44,9 +44,9 @@ public class HologramPortaitDisplay : AnimatedPortraitDisplay
 		}
 		// The quality level must be strictly above the threshold, so the default 4 needs level 5
 		// or higher.
-		bool flag = EnableReflection && QualitySettings.GetQualityLevel() > MinimalQualitySettingsToDisplayReflection;
-		flag = flag && !HxFxPlugin.UseSafeMode;
-		if (flag && AgeReflectionTexture != null)
+		bool showReflection = EnableReflection && QualitySettings.GetQualityLevel() > MinimalQualitySettingsToDisplayReflection;
+		showReflection = showReflection && !HxFxPlugin.UseSafeMode;
+		if (showReflection && AgeReflectionTexture != null)
 		{
 			if (actualReflectionMaterial == null)
 			{
