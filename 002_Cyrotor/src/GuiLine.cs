@@ -35,19 +35,19 @@ public class GuiLine : GuiBehaviour
 		{
 			return;
 		}
-		Rect localPositionInParentSpace = base.AgeTransform.GetLocalPositionInParentSpace(this.OriginAgeTransform);
-		Rect localPositionInParentSpace2 = base.AgeTransform.GetLocalPositionInParentSpace(this.DestinationAgeTransform);
-		Vector2 anchorPositionInRect = AgeUtils.GetAnchorPositionInRect(localPositionInParentSpace, this.OriginAnchor);
-		Vector2 anchorPositionInRect2 = AgeUtils.GetAnchorPositionInRect(localPositionInParentSpace2, this.DestinationAnchor);
-		Vector2 a = anchorPositionInRect2 - anchorPositionInRect;
-		Vector2 b = anchorPositionInRect + a / a.magnitude * this.OriginOffset;
-		Vector2 vector = anchorPositionInRect2 - a / a.magnitude * this.DestinationOffset;
-		Vector2 vector2 = vector - b;
-		base.AgeTransform.Width = vector2.magnitude;
-		base.AgeTransform.CenterX = (b.x + vector.x) * 0.5f;
-		base.AgeTransform.CenterY = (b.y + vector.y) * 0.5f;
+		Rect originRect = base.AgeTransform.GetLocalPositionInParentSpace(this.OriginAgeTransform);
+		Rect destinationRect = base.AgeTransform.GetLocalPositionInParentSpace(this.DestinationAgeTransform);
+		Vector2 originAnchorPoint = AgeUtils.GetAnchorPositionInRect(originRect, this.OriginAnchor);
+		Vector2 destinationAnchorPoint = AgeUtils.GetAnchorPositionInRect(destinationRect, this.DestinationAnchor);
+		Vector2 originToDestination = destinationAnchorPoint - originAnchorPoint;
+		Vector2 lineStart = originAnchorPoint + originToDestination / originToDestination.magnitude * this.OriginOffset;
+		Vector2 lineEnd = destinationAnchorPoint - originToDestination / originToDestination.magnitude * this.DestinationOffset;
+		Vector2 line = lineEnd - lineStart;
+		base.AgeTransform.Width = line.magnitude;
+		base.AgeTransform.CenterX = (lineStart.x + lineEnd.x) * 0.5f;
+		base.AgeTransform.CenterY = (lineStart.y + lineEnd.y) * 0.5f;
 		// Atan2 gives radians; the factor converts to degrees for TiltAngle.
-		base.AgeTransform.TiltAngle = Mathf.Atan2(vector2.y, vector2.x) * 57.29578f;
+		base.AgeTransform.TiltAngle = Mathf.Atan2(line.y, line.x) * Mathf.Rad2Deg;
 	}
 
 	protected override IEnumerator Start()
