@@ -147,20 +147,20 @@ public class GameSaveDescriptor : ISerializable
             else
             {
                 int lobbySlotCount = this.GameSaveSessionDescriptor.GetLobbySlotCount();
-                ulong num = 0UL;
+                ulong localSteamId = 0UL;
                 ISteamService service = Cyrotor.Unity.Framework.Services.GetService<ISteamService>();
                 if (service.IsSteamRunning)
                 {
-                    num = (ulong)service.SteamUser.SteamID;
+                    localSteamId = (ulong)service.SteamUser.SteamID;
                 }
                 // When Steam is not running the ID stays 0 and no slot is searched. The result is
                 // then an empty string, the same as when no slot matches.
-                if (num > 0UL)
+                if (localSteamId > 0UL)
                 {
                     for (int i = 0; i < lobbySlotCount; i++)
                     {
                         LobbySlot.Descriptor lobbySlotDescriptor = this.GameSaveSessionDescriptor.GetLobbySlotDescriptor(i);
-                        if (lobbySlotDescriptor.ReservedSteamID == num)
+                        if (lobbySlotDescriptor.ReservedSteamID == localSteamId)
                         {
                             descriptor = lobbySlotDescriptor;
                             break;
