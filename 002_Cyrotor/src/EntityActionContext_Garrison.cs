@@ -65,14 +65,14 @@ public class EntityActionContext_Garrison : EntityActionContext_IGameEntity, ILo
 		{
 			return (other.Garrison is Fleet) ? 1 : 0;
 		}
-		Fleet fleet2 = other.Garrison as Fleet;
-		if (fleet2 == null)
+		Fleet otherFleet = other.Garrison as Fleet;
+		if (otherFleet == null)
 		{
 			return -1;
 		}
 		bool isAutomated = fleet.IsAutomated;
-		bool isAutomated2 = fleet2.IsAutomated;
-		if (isAutomated != isAutomated2)
+		bool otherIsAutomated = otherFleet.IsAutomated;
+		if (isAutomated != otherIsAutomated)
 		{
 			if (isAutomated)
 			{
@@ -83,8 +83,8 @@ public class EntityActionContext_Garrison : EntityActionContext_IGameEntity, ILo
 		else
 		{
 			bool isAttachedToSystem = fleet.IsAttachedToSystem;
-			bool isAttachedToSystem2 = fleet2.IsAttachedToSystem;
-			if (isAttachedToSystem != isAttachedToSystem2)
+			bool otherIsAttachedToSystem = otherFleet.IsAttachedToSystem;
+			if (isAttachedToSystem != otherIsAttachedToSystem)
 			{
 				if (isAttachedToSystem)
 				{
@@ -94,9 +94,9 @@ public class EntityActionContext_Garrison : EntityActionContext_IGameEntity, ILo
 			}
 			else
 			{
-				float num = fleet2.MilitaryPower(SimulationProperties.Ship.MilitaryPower);
-				float num2 = fleet.MilitaryPower(SimulationProperties.Ship.MilitaryPower);
-				return num.CompareTo(num2);
+				float otherMilitaryPower = otherFleet.MilitaryPower(SimulationProperties.Ship.MilitaryPower);
+				float militaryPower = fleet.MilitaryPower(SimulationProperties.Ship.MilitaryPower);
+				return otherMilitaryPower.CompareTo(militaryPower);
 			}
 		}
 	}
