@@ -180,11 +180,11 @@ public class DLCModalWindow : GuiModalWindow
         {
             foreach (DownloadableContent downloadableContent in service)
             {
-                bool flag;
+                bool isActivated;
                 // Content with no entry in the dictionary keeps its flags and is not saved.
-                if (this.downloadableContentActivationStates.TryGetValue(downloadableContent.Name, out flag))
+                if (this.downloadableContentActivationStates.TryGetValue(downloadableContent.Name, out isActivated))
                 {
-                    if (flag)
+                    if (isActivated)
                     {
                         downloadableContent.Accessibility |= DownloadableContentAccessibility.Activated;
                     }
@@ -195,7 +195,7 @@ public class DLCModalWindow : GuiModalWindow
                     // The key uses the content Number. For Number 3 the key is
                     // "Preferences/DownloadableContents/DownloadableContent3/Activated".
                     string path = string.Format("Preferences/DownloadableContents/DownloadableContent{0}/Activated", downloadableContent.Number);
-                    Cyrotor.Unity.Framework.Application.Registry.SetValue<bool>(path, flag);
+                    Cyrotor.Unity.Framework.Application.Registry.SetValue<bool>(path, isActivated);
                 }
             }
         }
