@@ -297,9 +297,9 @@ public class Curiosity : ISerializable, IGameEntity
 		PrerequisiteContext prerequisiteContext = new PrerequisiteContext();
 		InterpreterContext interpreterContext = new InterpreterContext();
 		prerequisiteContext.InterpreterContext = interpreterContext;
-		for (int num = 0; num < this.CuriosityDefinition.QuestPrerequisites.Length; num++)
+		for (int i = 0; i < this.CuriosityDefinition.QuestPrerequisites.Length; i++)
 		{
-			QuestPrerequisitesDefinition questPrerequisitesDefinition = this.CuriosityDefinition.QuestPrerequisites[num];
+			QuestPrerequisitesDefinition questPrerequisitesDefinition = this.CuriosityDefinition.QuestPrerequisites[i];
 			Game.AssertNotNull(questPrerequisitesDefinition);
 			// Without a fleet, the search is refused with CuriosityMustBeSearchedByFleet rather
 			// than evaluated.
