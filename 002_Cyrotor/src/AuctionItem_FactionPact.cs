@@ -17,12 +17,12 @@ public class AuctionItem_FactionPact : IAuctionItem
 		/// </summary>
 		public int CompareTo(IAuctionItem item)
 		{
-			int num = this.Score.CompareTo(item.Score);
-			if (num == 0)
+			int comparison = this.Score.CompareTo(item.Score);
+			if (comparison == 0)
 			{
 				AuctionItem_FactionPact auctionItem_FactionPact = (object)item as AuctionItem_FactionPact;
-				num = this.FactionPact.Empire.GUID.CompareTo(auctionItem_FactionPact.FactionPact.Empire.GUID);
+				comparison = this.FactionPact.Empire.GUID.CompareTo(auctionItem_FactionPact.FactionPact.Empire.GUID);
 			}
-			return num;
+			return comparison;
 		}
 	}
