@@ -119,11 +119,11 @@ public class MilitaryPlayCardDeckSidePanel : SidePanel
 			return;
 		}
 		// The cast truncates. 2.7 remaining turns are shown as 2.
-		int num = (int)this.InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.PlayDeckChangeCostRemainingTurns);
+		int remainingTurns = (int)this.InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.PlayDeckChangeCostRemainingTurns);
 		string str = Gui.FormatCosts(this.InspectedEmpire.GetAgency<DepartmentOfDefense>().PlayDeck.Costs, this.InspectedEmpire, null);
 		// The no-cooldown text appears when no turns remain or the costs format to nothing.
 		// Otherwise both the turns and the cost are shown.
-		if (num == 0 || string.IsNullOrEmpty(str))
+		if (remainingTurns == 0 || string.IsNullOrEmpty(str))
 		{
 			this.Description.Text = Gui.Localize("%MilitarySidePlayCardNoCooldownDescription");
 		}
@@ -131,7 +131,7 @@ public class MilitaryPlayCardDeckSidePanel : SidePanel
 		{
 			this.Description.Text = Gui.Localize("%MilitarySidePlayCardCooldownDescription", new object[]
 			{
-				num.ToString(),
+				remainingTurns.ToString(),
 				str
 			});
 		}
