@@ -27,12 +27,12 @@ public class InterpreterBasedGameStatisticDefinition : GameStatisticDefinition
     {
         if (context != null)
         {
-            object value2 = Interpreter.Execute(compiledExpression, context);
+            object result = Interpreter.Execute(compiledExpression, context);
             // Only float results count. Any other type, or a null context, gives false with value
             // 0.
-            if (value2 is float)
+            if (result is float)
             {
-                value = (float)Convert.ChangeType(value2, typeof(float));
+                value = (float)Convert.ChangeType(result, typeof(float));
                 return true;
             }
         }
