@@ -9,12 +9,12 @@ public class GuiTableCellFactionTraitCost : GuiTableCellText
 	public override void Refresh()
 	{
 		base.Refresh();
-		// The value must be a float. 1.401298E-45 is float.Epsilon, so only a zero cost leaves the
-		// base text unchanged.
-		float num = (float)this.property.GetValue(this.data, null);
-		if (Mathf.Abs(num) > 1.401298E-45f)
+		// The value must be a float. float.Epsilon is the smallest positive float, so only a zero
+		// cost leaves the base text unchanged.
+		float cost = (float)this.property.GetValue(this.data, null);
+		if (Mathf.Abs(cost) > float.Epsilon)
 		{
-			this.Label.Text = GuiFactionTrait.FormatCost(num);
+			this.Label.Text = GuiFactionTrait.FormatCost(cost);
 		}
 	}
 }
