@@ -385,8 +385,8 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
 
         // This is the same version as versionNumber above. For versions 4 and lower the roots'
         // elements are inlined into the node.
-        uint versionNumber2 = versionProvider.GetVersionNumber();
-        if (versionNumber2 <= 4u)
+        uint versionNumberForRoots = versionProvider.GetVersionNumber();
+        if (versionNumberForRoots <= 4u)
         {
             this.Roots.SerializeElements(serializer, versionProvider);
         }
