@@ -16,18 +16,18 @@ public class ExplorationMinigame : Minigame
 
 	public void NotifyObjectiveSecured()
 	{
-		bool flag = false;
+		bool hasWinningTeam = false;
 		for (int i = 0; i < this.Teams.Length; i++)
 		{
 			// The game ends once any team holds at least half the objectives. With 5 objectives
 			// the threshold is 2.5, so a score of 3 is needed.
 			if ((float)this.Teams[i].Score >= (float)this.Objectives.Length / 2f)
 			{
-				flag = true;
+				hasWinningTeam = true;
 				break;
 			}
 		}
-		if (flag)
+		if (hasWinningTeam)
 		{
 			IMinigamesManagementService service = Services.GetService<IMinigamesManagementService>();
 			Game.AssertNotNull(service);
