@@ -80,11 +80,11 @@ public class EncounterReportInstruction_Hit : EncounterReportInstruction
 		{
 			return;
 		}
-		IGalaxyEncounterEntity value = null;
-		entityRepository.TryGetValue(this.WeaponEncounterGUID, out value);
-		IGalaxyEncounterEntity value2 = null;
-		entityRepository.TryGetValue(this.TargetEncounterGUID, out value2);
-		eventsListToFill.Add(new EncounterRealizationEvent(EncounterReportInstruction_Hit.hitRealizationEventName, value, value2, this.StartTime, 0U));
+		IGalaxyEncounterEntity weaponEntity = null;
+		entityRepository.TryGetValue(this.WeaponEncounterGUID, out weaponEntity);
+		IGalaxyEncounterEntity targetEntity = null;
+		entityRepository.TryGetValue(this.TargetEncounterGUID, out targetEntity);
+		eventsListToFill.Add(new EncounterRealizationEvent(EncounterReportInstruction_Hit.hitRealizationEventName, weaponEntity, targetEntity, this.StartTime, 0U));
 	}
 
 	public override void Pack(BinaryWriter writer)
