@@ -31,12 +31,12 @@ public class GuiFlotilla : GuiWrapper
 		get
 		{
 			// The sum over all ships. An empty flotilla gives 0.
-			int num = 0;
+			int totalCommandPoints = 0;
 			for (int i = 0; i < this.guiBattleShips.Count; i++)
 			{
-				num += this.guiBattleShips[i].CommandPoints;
+				totalCommandPoints += this.guiBattleShips[i].CommandPoints;
 			}
-			return num;
+			return totalCommandPoints;
 		}
 	}
 
