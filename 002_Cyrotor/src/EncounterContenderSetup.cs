@@ -251,14 +251,14 @@ using Cyrotor.Extensions;
 			bool result = true;
 			this.ContenderIndex = reader.ReadInt32();
 			this.AssociatedGroupRole = (EncounterGroupRole)reader.ReadInt32();
-			int num = reader.ReadInt32();
+			int garrisonSetupCount = reader.ReadInt32();
 
 			if (this.GarrisonSetups == null)
 			{
-				this.GarrisonSetups = new List<EncounterGarrisonSetup>(num);
+				this.GarrisonSetups = new List<EncounterGarrisonSetup>(garrisonSetupCount);
 			}
 
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < garrisonSetupCount; i++)
 			{
 				EncounterGarrisonSetup encounterGarrisonSetup = new EncounterGarrisonSetup();
 				result &= encounterGarrisonSetup.Unpack(reader);
