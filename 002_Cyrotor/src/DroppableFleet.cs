@@ -187,9 +187,9 @@ public class DroppableFleet : Droppable, ICuriosityDroppable, IDroppableWithRewa
 	public override void Deserialize(BinaryReader reader)
 	{
 		this.XmlSerializableHeroDefinitionName = reader.ReadString();
-		int num = reader.ReadInt32();
-		this.ShipDesignNames = new string[num];
-		for (int i = 0; i < num; i++)
+		int shipDesignCount = reader.ReadInt32();
+		this.ShipDesignNames = new string[shipDesignCount];
+		for (int i = 0; i < shipDesignCount; i++)
 		{
 			this.ShipDesignNames[i] = reader.ReadString();
 		}
