@@ -81,8 +81,8 @@ namespace Cyrotor.Unity.Quests
 				// value. Example: with 50 required, prerequisites at 60 and 40 keep the quest
 				// running because 40 is below 50. A law with a prerequisites array but no support
 				// prerequisite passes.
-				int num = -1;
-				if (!this.RequiredSupport.TryGetValue<int>(out num))
+				int requiredSupportLevel = -1;
+				if (!this.RequiredSupport.TryGetValue<int>(out requiredSupportLevel))
 				{
 					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid RequiredSupport !", new object[]
 					{
@@ -96,7 +96,7 @@ namespace Cyrotor.Unity.Quests
 					for (int i = 0; i < e.LawDefinition.Prerequisites.Length; i++)
 					{
 						SupportPrerequisite supportPrerequisite = e.LawDefinition.Prerequisites[i] as SupportPrerequisite;
-						if (supportPrerequisite != null && supportPrerequisite.SupportLevel < num)
+						if (supportPrerequisite != null && supportPrerequisite.SupportLevel < requiredSupportLevel)
 						{
 							return QuestExecutionState.Running;
 						}
