@@ -203,9 +203,9 @@ public class ContextualDiplomaticTermDynamicEffectContext : Cyrotor.Serializatio
 	/// </summary>
 	public void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
 	{
-		bool flag = serializer.SerializeElement<bool>("IsGUID", this.Parameter is GameEntityGUID);
+		bool isGUID = serializer.SerializeElement<bool>("IsGUID", this.Parameter is GameEntityGUID);
 		this.Parameter = serializer.SerializeElement<object>("Parameter", this.Parameter, SerializationOption.Polymorphism);
-		if (serializer.Mode == Serializer.SerializationMode.Read && flag)
+		if (serializer.Mode == Serializer.SerializationMode.Read && isGUID)
 		{
 			this.Parameter = new GameEntityGUID(System.Convert.ToUInt64(this.Parameter));
 		}
