@@ -175,15 +175,15 @@ public class ColonyHeroSidePanel : SidePanel
 			this.NoHeroButton.Visible = false;
 			this.HeroInformationGroup.Visible = true;
 			this.HeroNameLabel.Text = guiHero.Title;
-			GuiHeroProperty guiHeroProperty = new GuiHeroProperty(guiHero.HeroDefinition.AffinityReference, "CategoryHeroAffinity");
-			GuiHeroProperty guiHeroProperty2 = new GuiHeroProperty(guiHero.HeroDefinition.ClassReference, "CategoryHeroClass");
-			this.AffinityIcon.Image = guiHeroProperty.GetImage("Small");
-			this.ClassIcon.Image = guiHeroProperty2.GetImage("Small");
-			this.AffinityTooltip.Class = guiHeroProperty.TooltipClass;
-			this.AffinityTooltip.Target = guiHeroProperty;
+			GuiHeroProperty affinityProperty = new GuiHeroProperty(guiHero.HeroDefinition.AffinityReference, "CategoryHeroAffinity");
+			GuiHeroProperty classProperty = new GuiHeroProperty(guiHero.HeroDefinition.ClassReference, "CategoryHeroClass");
+			this.AffinityIcon.Image = affinityProperty.GetImage("Small");
+			this.ClassIcon.Image = classProperty.GetImage("Small");
+			this.AffinityTooltip.Class = affinityProperty.TooltipClass;
+			this.AffinityTooltip.Target = affinityProperty;
 			this.AffinityTooltip.Content = string.Empty;
-			this.ClassTooltip.Class = guiHeroProperty2.TooltipClass;
-			this.ClassTooltip.Target = guiHeroProperty2;
+			this.ClassTooltip.Class = classProperty.TooltipClass;
+			this.ClassTooltip.Target = classProperty;
 			this.ClassTooltip.Content = string.Empty;
 			float experience = guiHero.Experience;
 			float nextLevelRequestedExperience = guiHero.NextLevelRequestedExperience;
@@ -199,9 +199,9 @@ public class ColonyHeroSidePanel : SidePanel
 					// The badge moves to the side away from the gauge fill. For example, 300 of
 					// 1000 experience gives 0.3, so it attaches left; 600 of 1000 gives 0.6, so it
 					// attaches right.
-					float num = experience / nextLevelRequestedExperience;
-					this.UnspentSkillsValue.AgeTransform.AttachLeft = (num < 0.5f);
-					this.UnspentSkillsValue.AgeTransform.AttachRight = (num >= 0.5f);
+					float experienceRatio = experience / nextLevelRequestedExperience;
+					this.UnspentSkillsValue.AgeTransform.AttachLeft = (experienceRatio < 0.5f);
+					this.UnspentSkillsValue.AgeTransform.AttachRight = (experienceRatio >= 0.5f);
 				}
 			}
 			FailureInfo failureInfo;
@@ -317,16 +317,16 @@ public class ColonyHeroSidePanel : SidePanel
 		}
 		if (this.ColonizedStarSystem.AssignedHero != null)
 		{
-			HeroInspectionModalWindow window = Gui.GuiService.GetWindow<HeroInspectionModalWindow>(true);
-			window.Bind(this.ColonizedStarSystem.AssignedHero);
-			Gui.GuiService.ShowWindow(window, false);
+			HeroInspectionModalWindow inspectionWindow = Gui.GuiService.GetWindow<HeroInspectionModalWindow>(true);
+			inspectionWindow.Bind(this.ColonizedStarSystem.AssignedHero);
+			Gui.GuiService.ShowWindow(inspectionWindow, false);
 			return;
 		}
 		// With no governor, inspecting opens the same selection window as OnAssignCb.
-		HeroSelectionModalWindow window2 = Gui.GuiService.GetWindow<HeroSelectionModalWindow>(true);
-		window2.Delegate = new HeroSelectionModalWindow.SelectionDelegate(this.OnConfirmHeroAssignment);
-		window2.Assignation = this.ColonizedStarSystem;
-		Gui.GuiService.ShowWindow(window2, false);
+		HeroSelectionModalWindow selectionWindow = Gui.GuiService.GetWindow<HeroSelectionModalWindow>(true);
+		selectionWindow.Delegate = new HeroSelectionModalWindow.SelectionDelegate(this.OnConfirmHeroAssignment);
+		selectionWindow.Assignation = this.ColonizedStarSystem;
+		Gui.GuiService.ShowWindow(selectionWindow, false);
 	}
 
 	private void OnConfirmHeroAssignment(Hero hero)
