@@ -27,15 +27,15 @@ public class Alteration_UpdateShield : Alteration
 	{
 		if (eventName == AlterationController.Events.UpdateShield)
 		{
-			float num = 0f;
+			float shieldPower = 0f;
 			if (parameters.Length >= 1)
 			{
 				// A missing or non-float value counts as 0, so it unpowers the shields.
 				if (parameters[0] is float)
 				{
-					num = (float)parameters[0];
+					shieldPower = (float)parameters[0];
 				}
-				if (num <= 0f && this.Ship.AvailableShields != null)
+				if (shieldPower <= 0f && this.Ship.AvailableShields != null)
 				{
 					for (int i = 0; i < this.Ship.AvailableShields.Length; i++)
 					{
