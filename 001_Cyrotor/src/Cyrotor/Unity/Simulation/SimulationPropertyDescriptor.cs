@@ -111,11 +111,11 @@ namespace Cyrotor.Unity.Simulation
 				}
 				else
 				{
-					float num = 0f;
+					float parsedMaxValue = 0f;
                     // Parses with the current culture and ignores failure, so an unparsable value
                     // silently becomes 0. MinValue uses the invariant culture instead.
-                    float.TryParse(value, out num);
-					this.MaxValue = num;
+                    float.TryParse(value, out parsedMaxValue);
+					this.MaxValue = parsedMaxValue;
 				}
 			}
 		}
