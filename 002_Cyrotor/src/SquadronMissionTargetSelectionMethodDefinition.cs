@@ -36,8 +36,7 @@ public abstract class SquadronMissionTargetSelectionMethodDefinition
 		/// </summary>
 		public int CompareTo(TargetData other)
 		{
-			int num = other.Score.CompareTo(this.Score);
-			return num;
+			return other.Score.CompareTo(this.Score);
 		}
 	}
 
