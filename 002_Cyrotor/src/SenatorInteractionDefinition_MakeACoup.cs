@@ -26,16 +26,16 @@ public class SenatorInteractionDefinition_MakeACoup : SenatorInteractionDefiniti
     {
         Diagnostics.Log("[Interaction] SenatorInteractionDefinition_MakeACoup.PreProcess");
         OrderExecuteSenatorInteraction_MakeACoup orderExecuteSenatorInteraction_MakeACoup = order as OrderExecuteSenatorInteraction_MakeACoup;
-        DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-        DepartmentOfDomesticAffairs agency2 = empire.GetAgency<DepartmentOfDomesticAffairs>();
-        Senate senate = agency2.Senate;
+        DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+        DepartmentOfDomesticAffairs departmentOfDomesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
+        Senate senate = departmentOfDomesticAffairs.Senate;
         List<ColonizedStarSystem> list = new List<ColonizedStarSystem>();
-        for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
+        for (int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
         {
-            ColonizedStarSystem colonizedStarSystem = agency.ColonizedStarSystems[i];
-            float num = (float)colonizedStarSystem.GetPopulationCountByPolitics(senate.PrimeSenator.Politics) / (float)colonizedStarSystem.PopulationCount;
+            ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior.ColonizedStarSystems[i];
+            float primeSenatorShare = (float)colonizedStarSystem.GetPopulationCountByPolitics(senate.PrimeSenator.Politics) / (float)colonizedStarSystem.PopulationCount;
             Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)System.DateTime.Now.Ticks);
-            if ((float)random.NextDouble() <= num)
+            if ((float)random.NextDouble() <= primeSenatorShare)
             {
                 list.Add(colonizedStarSystem);
             }
@@ -53,17 +53,17 @@ public class SenatorInteractionDefinition_MakeACoup : SenatorInteractionDefiniti
     {
         Diagnostics.Log("[Interaction] SenatorInteractionDefinition_Seduce.Process");
         OrderExecuteSenatorInteraction_MakeACoup orderExecuteSenatorInteraction_MakeACoup = order as OrderExecuteSenatorInteraction_MakeACoup;
-        DepartmentOfDomesticAffairs agency = empire.GetAgency<DepartmentOfDomesticAffairs>();
-        Senate senate = agency.Senate;
+        DepartmentOfDomesticAffairs departmentOfDomesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
+        Senate senate = departmentOfDomesticAffairs.Senate;
         if (!this.TryTransferResources(empire, targetedSenator))
         {
             return false;
         }
         // Read before RemoveSenator, while PrimeSenator still refers to the senator being removed.
-        float propertyValue = senate.PrimeSenator.GetPropertyValue(SimulationProperties.Senator.Support);
+        float primeSenatorSupport = senate.PrimeSenator.GetPropertyValue(SimulationProperties.Senator.Support);
         senate.RemoveSenator(senate.PrimeSenator, true);
-        float propertyValue2 = targetedSenator.GetPropertyValue(SimulationProperties.Senator.Support);
-        targetedSenator.SetPropertyBaseValue(SimulationProperties.Senator.Support, propertyValue2 + propertyValue);
+        float targetSupport = targetedSenator.GetPropertyValue(SimulationProperties.Senator.Support);
+        targetedSenator.SetPropertyBaseValue(SimulationProperties.Senator.Support, targetSupport + primeSenatorSupport);
         targetedSenator.Refresh(false);
         senate.UpdatePrimeSenator();
         return true;
