@@ -214,8 +214,8 @@ public class ReclaimMothershipFleetActionDefinition : FleetActionDefinition
 			{
 				CheckedCost checkedCost = list[k];
 				// A negative amount asks whether that much can be taken from the stock.
-				float num = -checkedCost.Value;
-				if (!agency.IsTransferOfResourcePossible(checkedCost.Location, checkedCost.ResourceName, ref num))
+				float amount = -checkedCost.Value;
+				if (!agency.IsTransferOfResourcePossible(checkedCost.Location, checkedCost.ResourceName, ref amount))
 				{
 					// The failure carries the whole cost list, not only the unaffordable entry.
 					FailureInfo.Add(FailureFlags.CannotAffordRetrofit, CheckedCost.ToICostArray(list), costResolutionContext, failureInfos);
