@@ -57,11 +57,11 @@ public class PopulationAffinityFilter : GuiBehaviour
 		this.BindGeneHunterSpecifics(guiPopulation, empire);
 		// Only a concrete GuiPopulation can show the major icon or a boost; any other
 		// implementation passes null and gets the forbidden boost state.
-		GuiPopulation guiPopulation2 = guiPopulation as GuiPopulation;
-		this.BindBoostSpecifics(guiPopulation2, empire);
-		if (guiPopulation2 != null)
+		GuiPopulation concreteGuiPopulation = guiPopulation as GuiPopulation;
+		this.BindBoostSpecifics(concreteGuiPopulation, empire);
+		if (concreteGuiPopulation != null)
 		{
-			this.MajorIcon.Visible = guiPopulation2.Population.IsMajorPopulation;
+			this.MajorIcon.Visible = concreteGuiPopulation.Population.IsMajorPopulation;
 		}
 		else
 		{
@@ -159,8 +159,8 @@ public class PopulationAffinityFilter : GuiBehaviour
 					DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
 					Gui.AssertNotNull(agency);
 					// The cost is checked as a withdrawal, so it is passed negated by ref.
-					float num = -populationBoostCost.Stock;
-					if (agency.IsTransferOfResourcePossible(empire, populationBoostCost.ResourceName, ref num))
+					float amount = -populationBoostCost.Stock;
+					if (agency.IsTransferOfResourcePossible(empire, populationBoostCost.ResourceName, ref amount))
 					{
 						// An affordable boost still stays disabled until the client state is
 						// ready.
