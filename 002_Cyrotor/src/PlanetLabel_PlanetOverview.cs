@@ -109,13 +109,13 @@ public class PlanetLabel_PlanetOverview : PlanetLabel
 		// Rows are unbound while the planet is still bound, before base.UnbindPlanet runs.
 		for (int i = 0; i < this.PlanetAnomaliesTable.Children.Count; i++)
 		{
-			PlanetAnomalyItem component = this.PlanetAnomaliesTable.Children[i].GetComponent<PlanetAnomalyItem>();
-			component.Unbind();
+			PlanetAnomalyItem anomalyItem = this.PlanetAnomaliesTable.Children[i].GetComponent<PlanetAnomalyItem>();
+			anomalyItem.Unbind();
 		}
 		for (int j = 0; j < this.PlanetCuriositiesTable.Children.Count; j++)
 		{
-			PlanetCuriosityItem component2 = this.PlanetCuriositiesTable.Children[j].GetComponent<PlanetCuriosityItem>();
-			component2.Unbind();
+			PlanetCuriosityItem curiosityItem = this.PlanetCuriositiesTable.Children[j].GetComponent<PlanetCuriosityItem>();
+			curiosityItem.Unbind();
 		}
 		base.UnbindPlanet();
 	}
@@ -288,15 +288,15 @@ public class PlanetLabel_PlanetOverview : PlanetLabel
 				// Turn counts of 999 or more show as "999+". For example, 998 shows as "998" and
 				// 1500 as "999+".
 				int depletionRemainingTurns = Planet.GetDepletionRemainingTurns();
-				float property = Planet.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionPoints).Value;
-				float property2 = Planet.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionMax).Value;
+				float depletionPoints = Planet.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionPoints).Value;
+				float depletionMax = Planet.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionMax).Value;
 				DepletionLabel.Text = Gui.Localize(depletionStateElement.Title + "OnGoing", (depletionRemainingTurns >= 999) ? "999+" : depletionRemainingTurns.ToString());
 				// The "OnGoing" description takes three arguments: the turn text, the current
 				// depletion points and the depletion maximum.
 				DepletionTooltip.Content = Gui.Localize(depletionStateElement.Description + "OnGoing",
 				                                        (depletionRemainingTurns >= 999) ? "999+" : depletionRemainingTurns.ToString(),
-				                                        property,
-				                                        property2);
+				                                        depletionPoints,
+				                                        depletionMax);
 			}
 			else
 			{
