@@ -42,8 +42,8 @@ public class OrderTerminateAttackSystemPirateDiplomaticAction : OrderTerminateEn
 	{
 		base.Unpack(reader);
 		// Each GUID is a 64-bit read, so the count is bounded by the remaining bytes divided by 8.
-		int num = ReadCount(reader, sizeof(ulong));
-		MissionGUIDs = new GameEntityGUID[num];
+		int missionCount = ReadCount(reader, sizeof(ulong));
+		MissionGUIDs = new GameEntityGUID[missionCount];
 		for (int i = 0; i < MissionGUIDs.Length; i++)
 		{
 			MissionGUIDs[i] = reader.ReadUInt64();
