@@ -48,9 +48,9 @@ public class OrderRegisterLesserName : Cyrotor.Unity.Game.Orders.Order
 	{
 		base.Unpack(reader);
 		this.Name = reader.ReadString();
-		int num = reader.ReadInt32();
+		int nameCount = reader.ReadInt32();
 		List<GameEntityGUID> guids = new List<GameEntityGUID>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < nameCount; i++)
 		{
 			guids.Add(reader.ReadUInt64());
 		}
