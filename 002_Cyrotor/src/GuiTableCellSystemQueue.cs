@@ -138,12 +138,12 @@ public class GuiTableCellSystemQueue : GuiTableCell
 				int remainingTurns;
 				float rateOfChange;
 				float currentAmount;
-				bool flag;
+				bool checkPrerequisites;
 				int accumulatedTurns = 0;
 				// Reused buffer, cleared so GetRemainingTurns fills it fresh for this
 				// construction.
 				this.stocks.Clear();
-				DepartmentOfTheTreasury.GetRemainingTurns(this.GuiColonizedStarSystem.ColonizedStarSystem.Empire, firstQueuedConstruction.ConstructionContext, (IPrerequisiteProvider)firstQueuedConstruction.ConstructibleElement, (IMetaPrerequisiteProvider)firstQueuedConstruction.ConstructibleElement, (ICostProvider)firstQueuedConstruction, this.stocks, out remainingTurns, out currentAmount, out rateOfChange, out flag, ConstructionFlags.PrerequisiteAsArray);
+				DepartmentOfTheTreasury.GetRemainingTurns(this.GuiColonizedStarSystem.ColonizedStarSystem.Empire, firstQueuedConstruction.ConstructionContext, (IPrerequisiteProvider)firstQueuedConstruction.ConstructibleElement, (IMetaPrerequisiteProvider)firstQueuedConstruction.ConstructibleElement, (ICostProvider)firstQueuedConstruction, this.stocks, out remainingTurns, out currentAmount, out rateOfChange, out checkPrerequisites, ConstructionFlags.PrerequisiteAsArray);
 				// int.MaxValue means no finite estimate and never enters the sum. Turns are added
 				// only while the rate of change is not negative.
 				if (rateOfChange >= 0f && remainingTurns != int.MaxValue)
