@@ -81,32 +81,32 @@ namespace Graphs.Algorithms
         {
             diameter = new int[2];
             var proximity = new Proximity(Graph);
-            int d1, i1 = 0;
-            int d2, i2 = 0;
+            int departureIndex, farthestIndex = 0;
+            int previousDistance, farthestDistance = 0;
 
             do
             {
-                d1 = i1;
-                d2 = i2;
+                departureIndex = farthestIndex;
+                previousDistance = farthestDistance;
                 proximity.DepartureIndexes.Clear();
-                proximity.DepartureIndexes.Add(d1);
+                proximity.DepartureIndexes.Add(departureIndex);
 
                 proximity.Execute();
 
                 for (int I = 0 ; I < Graph.NodeCount ; I++)
                 {
-                    // The >= comparison means ties pick the highest index. Excluding i1 avoids
-                    // picking the current end again at equal distance.
-                    if (proximity.DistanceTable[I] >= i2 && I != i1)
+                    // The >= comparison means ties pick the highest index. Excluding farthestIndex
+                    // avoids picking the current end again at equal distance.
+                    if (proximity.DistanceTable[I] >= farthestDistance && I != farthestIndex)
                     {
-                        i2 = proximity.DistanceTable[I];
-                        i1 = I;
+                        farthestDistance = proximity.DistanceTable[I];
+                        farthestIndex = I;
                     }
                 }
-            } while (i2 > d2);
+            } while (farthestDistance > previousDistance);
 
-            diameter[0] = d1;
-            diameter[1] = i1;
+            diameter[0] = departureIndex;
+            diameter[1] = farthestIndex;
         }
 
         #endregion
