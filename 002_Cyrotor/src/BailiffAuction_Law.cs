@@ -32,8 +32,8 @@ public class BailiffAuction_Law : BailiffSimulationAuction<AuctionItem_GameEntit
 				// Either positive upkeep is enough to qualify.
 				if (activeLaw.GetPropertyValue(SimulationProperties.Law.EmpireEmpirePointUpkeep) > 0f || activeLaw.GetPropertyValue(SimulationProperties.Law.EmpireMoneyUpkeep) > 0f)
 				{
-					float num = this.ComputeSimulationScore(activeLaw);
-					base.AuctionItems.Add(new AuctionItem_GameEntity(activeLaw, num));
+					float score = this.ComputeSimulationScore(activeLaw);
+					base.AuctionItems.Add(new AuctionItem_GameEntity(activeLaw, score));
 				}
 			}
 		}
