@@ -227,10 +227,10 @@ public class ChatPanel : GuiPanel, Cyrotor.Unity.Input.IInputHandler
 			}
 			return;
 		}
-		string text2 = text.ToLower();
+		string lowerText = text.ToLower();
 		// "/clear" matches in any case. It is the only input recorded in the command history and
 		// is never posted.
-		if (text2 == "/clear")
+		if (lowerText == "/clear")
 		{
 			RecordCommandInHistory(text);
 			ClearLines();
