@@ -57,8 +57,8 @@ public class CopyPlanetoidMaterialPropertyBlockToRenderer : HxFxBehaviour
         {
             this.foundRenderer.SetPropertyBlock(materialPropertyBlock);
         }
-        int num = (this.foundRenderers != null) ? this.foundRenderers.Length : 0;
-        for (int i = 0; i < num; i++)
+        int rendererCount = (this.foundRenderers != null) ? this.foundRenderers.Length : 0;
+        for (int i = 0; i < rendererCount; i++)
         {
             // Renderers destroyed since Start compare as false in Unity and are skipped.
             if (this.foundRenderers[i])
