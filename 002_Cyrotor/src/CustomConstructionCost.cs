@@ -96,11 +96,11 @@ public class CustomConstructionCost : ICost
 			if (obj == null || !(obj is float))
 			{
 				string arg = this.initialValue;
-				object obj2 = obj ?? "null";
+				object loggedValue = obj ?? "null";
 				Diagnostics.LogWarning("The interpreter has returned an invalid value ({1}), initial value was ({0}).", new object[]
 				{
 					arg,
-					obj2
+					loggedValue
 				});
 				return 0f;
 			}
