@@ -329,17 +329,17 @@ public class DepartmentOfInternalAffairs : Agency
         {
             // The step that gets updated is found through the game entity repository, not the
             // quest repository used for the checks above.
-            IGameEntityRepositoryService service2 = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-            Diagnostics.Assert(service2 != null);
+            IGameEntityRepositoryService entityRepository = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+            Diagnostics.Assert(entityRepository != null);
             IGameEntity gameEntity;
-            if (service2.TryGetValue(order.QuestGUID, out gameEntity))
+            if (entityRepository.TryGetValue(order.QuestGUID, out gameEntity))
             {
-                Quest quest2 = gameEntity as Quest;
-                if (quest2 != null)
+                Quest repositoryQuest = gameEntity as Quest;
+                if (repositoryQuest != null)
                 {
-                    QuestStep stepByName2 = quest2.GetStepByName(order.StepName);
-                    Diagnostics.Assert(stepByName2 != null);
-                    stepByName2.ChosenObjectiveSetIndex = order.ObjectiveSetIndex;
+                    QuestStep questStep = repositoryQuest.GetStepByName(order.StepName);
+                    Diagnostics.Assert(questStep != null);
+                    questStep.ChosenObjectiveSetIndex = order.ObjectiveSetIndex;
                 }
             }
         }
@@ -458,25 +458,25 @@ public class DepartmentOfInternalAffairs : Agency
         order.Log();
         if (order.QuestGUID.IsValid)
         {
-            IGameEntityRepositoryService service2 = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-            Diagnostics.Assert(service2 != null);
-            IGameEntity gameEntity2;
-            if (service2.TryGetValue(order.QuestGUID, out gameEntity2))
+            IGameEntityRepositoryService entityRepository = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+            Diagnostics.Assert(entityRepository != null);
+            IGameEntity repositoryEntity;
+            if (entityRepository.TryGetValue(order.QuestGUID, out repositoryEntity))
             {
-                Quest quest2 = gameEntity2 as Quest;
-                if (quest2 != null)
+                Quest repositoryQuest = repositoryEntity as Quest;
+                if (repositoryQuest != null)
                 {
-                    QuestStep stepByName2 = quest2.GetStepByName(order.StepName);
+                    QuestStep questStep = repositoryQuest.GetStepByName(order.StepName);
                     // The event carries the index stored by an earlier PrepareQuestChoice order.
                     // Validation never checks or sets that index itself.
-                    stepByName2.StepState = QuestStepState.ChoiceValidated;
-                    Diagnostics.Assert(stepByName2 != null);
-                    IEventService service3 = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+                    questStep.StepState = QuestStepState.ChoiceValidated;
+                    Diagnostics.Assert(questStep != null);
+                    IEventService eventNotificationService = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
                     // Without an event service, the step is still marked as validated, but no
                     // event is sent.
-                    if (service3 != null)
+                    if (eventNotificationService != null)
                     {
-                        service3.Notify(new EventQuestChoiceMade(base.Empire, quest2, stepByName2.Name, stepByName2.ChosenObjectiveSetIndex));
+                        eventNotificationService.Notify(new EventQuestChoiceMade(base.Empire, repositoryQuest, questStep.Name, questStep.ChosenObjectiveSetIndex));
                     }
                 }
             }
