@@ -90,10 +90,10 @@ public class EventSystemGainedFromInfluence : EventOnSystemInfluenceCapture, ISc
 	public bool TryApplyWarPointsGain()
 	{
 		Empire empire = (Empire)this.Empire;
-		Empire empire2 = this.otherEmpire;
+		Empire opponent = this.otherEmpire;
 		IDiplomaticWarRepositoryService service = Services.GetService<IDiplomaticWarRepositoryService>();
 		WarInstance warInstance = null;
-		if (!service.TryGetWarInstanceOpposingEmpires(empire, empire2, out warInstance))
+		if (!service.TryGetWarInstanceOpposingEmpires(empire, opponent, out warInstance))
 		{
 			return false;
 		}
