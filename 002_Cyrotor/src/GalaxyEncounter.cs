@@ -2460,13 +2460,13 @@ public class GalaxyEncounter : GalaxyEntity, IGalaxyEncounterEntityRepository, C
 		{
 			encounterEntity.PreUpdateEntity(this.CurrentTime);
 		}
-		foreach (IGalaxyEncounterEntity encounterEntity2 in this.Entities)
+		foreach (IGalaxyEncounterEntity positionedEntity in this.Entities)
 		{
-			encounterEntity2.UpdatePositionAndRotation(this.CurrentTime);
+			positionedEntity.UpdatePositionAndRotation(this.CurrentTime);
 		}
-		foreach (IGalaxyEncounterEntity encounterEntity3 in this.Entities)
+		foreach (IGalaxyEncounterEntity updatedEntity in this.Entities)
 		{
-			encounterEntity3.UpdateEntity(this.CurrentTime);
+			updatedEntity.UpdateEntity(this.CurrentTime);
 		}
 		#endregion
 	}
@@ -2554,13 +2554,13 @@ public class GalaxyEncounter : GalaxyEntity, IGalaxyEncounterEntityRepository, C
 				}
 				else
 				{
-					ICameraService cameraService2 = Services.GetService<ICameraService>();
-					if (cameraService2 != null && cameraService2.Camera != null)
+					ICameraService fallbackCameraService = Services.GetService<ICameraService>();
+					if (fallbackCameraService != null && fallbackCameraService.Camera != null)
 					{
-						Camera mainCamera2 = cameraService2.Camera;
-						mainCamera2.transform.position = cameraParameters.Position;
-						mainCamera2.transform.rotation = cameraParameters.Rotation;
-						mainCamera2.fieldOfView = cameraParameters.FieldOfView;
+						Camera serviceCamera = fallbackCameraService.Camera;
+						serviceCamera.transform.position = cameraParameters.Position;
+						serviceCamera.transform.rotation = cameraParameters.Rotation;
+						serviceCamera.fieldOfView = cameraParameters.FieldOfView;
 					}
 				}
 			}
