@@ -129,11 +129,11 @@ public class GoToFleetActionDefinition : FleetActionDefinition
 							start = previousNodePosition;
 						}
 					}
-					IPathfindingService service2 =  Cyrotor.Unity.Framework.Services.GetService<IPathfindingService>();
+					IPathfindingService pathfindingService =  Cyrotor.Unity.Framework.Services.GetService<IPathfindingService>();
 					IPathfindingDataProvider pathfindingDataProvider = initiator as IPathfindingDataProvider;
 					if (pathfindingDataProvider != null && nodePositionProvider != null)
 					{
-						GalaxyPath path = service2.FindPath(pathfindingDataProvider, start, nodePositionProvider.NodePosition, default(PathfindingRequestSettings));
+						GalaxyPath path = pathfindingService.FindPath(pathfindingDataProvider, start, nodePositionProvider.NodePosition, default(PathfindingRequestSettings));
 						if (path != null)
 						{
 							return new EntityActionContext_GalaxyPath(path, true);
