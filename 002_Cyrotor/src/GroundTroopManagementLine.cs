@@ -58,8 +58,8 @@ public class GroundTroopManagementLine
 		if (Gui.PlayerEmpire != null)
 		{
 			// failureInfos is reused from call to call and receives the unlock failures.
-			bool flag = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>().HasUnlockedTroopType(this.TroopType, this.failureInfos);
-			if (!flag)
+			bool isUnlocked = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>().HasUnlockedTroopType(this.TroopType, this.failureInfos);
+			if (!isUnlocked)
 			{
 				this.Repartiter.HintButton.Visible = true;
 				this.Repartiter.HintButton.Enable = true;
