@@ -528,13 +528,13 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
     /// </summary>
     public float GetDepletionPercentage()
     {
-        SimulationProperty property = base.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionPoints);
-        SimulationProperty property2 = base.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionMax);
-        if (property2.Value == 0f)
+        SimulationProperty depletionPoints = base.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionPoints);
+        SimulationProperty depletionMax = base.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionMax);
+        if (depletionMax.Value == 0f)
         {
             return 100f;
         }
-        return Math.Min((1f - (property.Value / property2.Value)) * 100f, 100f);
+        return Math.Min((1f - (depletionPoints.Value / depletionMax.Value)) * 100f, 100f);
     }
 
     public bool IsDepletionInProgress()
@@ -573,15 +573,15 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
     {
         if (this.ColonizedPlanet != null)
         {
-            SimulationProperty property = this.ColonizedPlanet.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionMax);
-            SimulationProperty property2 = this.ColonizedPlanet.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionPoints);
-            SimulationProperty property3 = this.ColonizedPlanet.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionPerTurn);
-            if (property3.Value <= 0f)
+            SimulationProperty depletionMax = this.ColonizedPlanet.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionMax);
+            SimulationProperty depletionPoints = this.ColonizedPlanet.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionPoints);
+            SimulationProperty depletionPerTurn = this.ColonizedPlanet.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionPerTurn);
+            if (depletionPerTurn.Value <= 0f)
             {
                 return 0x3e7;
             }
-            float f = property.Value - property2.Value;
-            return (int)Mathf.Ceil(f / property3.Value);
+            float remainingPoints = depletionMax.Value - depletionPoints.Value;
+            return (int)Mathf.Ceil(remainingPoints / depletionPerTurn.Value);
         }
         return 0x63;
     }
