@@ -198,17 +198,17 @@ public class ResourcesExportScreen : GuiWindow, IInputHandler
 		this.LoadingLabel.Text = "%ResourcesExportScreenLoadingWeapons";
 		yield return null;
 		this.Dirty = true;
-		foreach (GameObject prefab2 in Resources.LoadAll<GameObject>("Prefabs/Game/Weapons"))
+		foreach (GameObject weaponPrefab in Resources.LoadAll<GameObject>("Prefabs/Game/Weapons"))
 		{
-			if (prefab2.GetComponentInChildren<SkinnedMeshRenderer>() == null)
+			if (weaponPrefab.GetComponentInChildren<SkinnedMeshRenderer>() == null)
 			{
 				continue;
 			}
-			if (!hasVaultersDLC && prefab2.name.Contains("Vaulters"))
+			if (!hasVaultersDLC && weaponPrefab.name.Contains("Vaulters"))
 			{
 				continue;
 			}
-			this.resources.Add(new ResourceItem(prefab2, ResourceType.Weapon));
+			this.resources.Add(new ResourceItem(weaponPrefab, ResourceType.Weapon));
 		}
 		this.LoadingLabel.Text = "%ResourcesExportScreenLoadingPlanets";
 		yield return null;
