@@ -107,21 +107,21 @@ public class RootNodeFleetActionDefinition : FleetActionDefinition
 		}
 		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 		Game.AssertNotNull(service);
-		DepartmentOfForeignAffairs agency = fleet.Empire.GetAgency<DepartmentOfForeignAffairs>();
-		Game.AssertNotNull(agency);
+		DepartmentOfForeignAffairs foreignAffairs = fleet.Empire.GetAgency<DepartmentOfForeignAffairs>();
+		Game.AssertNotNull(foreignAffairs);
 		foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(fleet.NodePosition))
 		{
 			// The fleet's own systems and lost systems never block. With no relation or no
 			// diplomatic object, that check is skipped.
 			if (colonizedStarSystem.Empire != fleet.Empire && colonizedStarSystem.State != StarSystemState.Lost)
 			{
-				DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(colonizedStarSystem.Empire);
+				DiplomaticRelation diplomaticRelation = foreignAffairs.GetDiplomaticRelation(colonizedStarSystem.Empire);
 				if (diplomaticRelation != null && !diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.CanRootStarSystems))
 				{
 					FailureInfo.Add(FailureFlags.CannotRootEnemy, failureInfos);
 					return false;
 				}
-				SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(colonizedStarSystem.Empire.Index);
+				SimulationObjectWrapper diplomaticEmpireSimulationObject = foreignAffairs.GetDiplomaticEmpireSimulationObject(colonizedStarSystem.Empire.Index);
 				if (diplomaticEmpireSimulationObject != null)
 				{
 					float propertyValue = diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeRootingIsAllowed);
@@ -134,8 +134,8 @@ public class RootNodeFleetActionDefinition : FleetActionDefinition
 				}
 			}
 		}
-		DepartmentOfTheInterior agency2 = fleet.Empire.GetAgency<DepartmentOfTheInterior>();
-		if (!agency2.IsNodeConnectedToRootNetwork(fleet.GetGameNode()))
+		DepartmentOfTheInterior departmentOfTheInterior = fleet.Empire.GetAgency<DepartmentOfTheInterior>();
+		if (!departmentOfTheInterior.IsNodeConnectedToRootNetwork(fleet.GetGameNode()))
 		{
 			FailureInfo.Add(FailureFlags.NotConnectedToRootNetwork, failureInfos);
 			return false;
