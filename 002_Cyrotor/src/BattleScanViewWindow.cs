@@ -622,14 +622,14 @@ public class BattleScanViewWindow : GuiScanViewWindow
 			Bounds localBounds = galaxyEncounterShip.LocalBounds;
 			// Example: y-extent 2, z-extent 10 and RandomOffset 0.3 place the text 1 above the
 			// ship's origin and 3 along its forward axis.
-			Vector3 b = new Vector3
+			Vector3 textOffset = new Vector3
 			{
 				y = localBounds.extents.y * 0.5f
 			};
 			Vector3 forward = galaxyEncounterShip.transform.TransformDirection(0f, 0f, 1f);
 			forward.Normalize();
-			b += localBounds.extents.z * this.RandomOffset * forward;
-			this.Text.Position = galaxyEncounterShip.transform.position + b;
+			textOffset += localBounds.extents.z * this.RandomOffset * forward;
+			this.Text.Position = galaxyEncounterShip.transform.position + textOffset;
 		}
 
 		public TextToRender Text;
