@@ -59,14 +59,14 @@ public class BezierPathBuilder : MonoBehaviour
                 // The siblings are moved to the side of the control point opposite the moved
                 // handle. Each keeps its own distance, so the tangent stays straight through the
                 // point.
-                Vector3 vector = ControlPoint.position - transform.position;
-                Vector3 normalized = vector.normalized;
+                Vector3 handleToPoint = ControlPoint.position - transform.position;
+                Vector3 direction = handleToPoint.normalized;
                 for (int j = 0; j < Handles.Count; j++)
                 {
                     if (!(Handles[j] == transform))
                     {
-                        float d = Vector3.Distance(Handles[j].position, ControlPoint.position);
-                        Handles[j].position = ControlPoint.position + normalized * d;
+                        float distance = Vector3.Distance(Handles[j].position, ControlPoint.position);
+                        Handles[j].position = ControlPoint.position + direction * distance;
                     }
                 }
             }
