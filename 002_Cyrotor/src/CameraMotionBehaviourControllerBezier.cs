@@ -175,8 +175,8 @@ public class CameraMotionBehaviourControllerBezier : CameraMotionBehaviourContro
 
 	private Vector3 ComputeLookAtPosition(float distanceTraveledRatio)
 	{
-		Vector3 a = Vector3.Lerp(this.LookAtPositionStartOffset, this.LookAtPositionEndOffset, distanceTraveledRatio);
-		return base.CameraTarget.position + base.CameraTarget.rotation * a;
+		Vector3 lookAtOffset = Vector3.Lerp(this.LookAtPositionStartOffset, this.LookAtPositionEndOffset, distanceTraveledRatio);
+		return base.CameraTarget.position + base.CameraTarget.rotation * lookAtOffset;
 	}
 
 	private void UpdateShake(Vector3 baseDirection)
