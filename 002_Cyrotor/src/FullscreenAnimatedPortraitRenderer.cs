@@ -131,16 +131,16 @@ public class FullscreenAnimatedPortraitRenderer : AnimatedPortraitRenderer
 	{
 		if ((bool)base.RenderCamera && (bool)PortraitDisplayImage && (bool)PortraitDisplayImage.AgeTransform)
 		{
-			Vector2 vector = RenderTextureWantedSize();
+			Vector2 wantedSize = RenderTextureWantedSize();
 			if (base.RenderCamera.targetTexture == null)
 			{
-				base.RenderCamera.targetTexture = new RenderTexture((int)vector.x, (int)vector.y, 16);
+				base.RenderCamera.targetTexture = new RenderTexture((int)wantedSize.x, (int)wantedSize.y, 16);
 				PortraitDisplayImage.Texture = base.RenderCamera.targetTexture;
 			}
 			else
 			{
 				RenderTexture targetTexture = base.RenderCamera.targetTexture;
-				if ((float)targetTexture.width != vector.x || (float)targetTexture.height != vector.y)
+				if ((float)targetTexture.width != wantedSize.x || (float)targetTexture.height != wantedSize.y)
 				{
 					StartCoroutine(ResizeRenderTexture());
 				}
@@ -157,10 +157,10 @@ public class FullscreenAnimatedPortraitRenderer : AnimatedPortraitRenderer
 		{
 			RenderTexture targetTexture = base.RenderCamera.targetTexture;
 			base.RenderCamera.targetTexture = null;
-			Vector2 vector = RenderTextureWantedSize();
+			Vector2 wantedSize = RenderTextureWantedSize();
 			targetTexture.Release();
-			targetTexture.width = (int)vector.x;
-			targetTexture.height = (int)vector.y;
+			targetTexture.width = (int)wantedSize.x;
+			targetTexture.height = (int)wantedSize.y;
 			if (!targetTexture.Create())
 			{
 				Diagnostics.LogError("Could not create render texture " + targetTexture.name);
