@@ -74,13 +74,13 @@ public class GaugeWithDiff : GuiBehaviour
 	{
 		// Maps a value to a fraction of the width. Range 0..100, width 200: value 25 gives left 50
 		// and right 150.
-		float d = (value - this.minValue) / (this.maxValue - this.minValue);
-		return base.AgeTransform.Width * d;
+		float fraction = (value - this.minValue) / (this.maxValue - this.minValue);
+		return base.AgeTransform.Width * fraction;
 	}
 
 	private float ToOffsetRight(float value)
 	{
-		float d = (value - this.minValue) / (this.maxValue - this.minValue);
-		return base.AgeTransform.Width * (1f - d);
+		float fraction = (value - this.minValue) / (this.maxValue - this.minValue);
+		return base.AgeTransform.Width * (1f - fraction);
 	}
 }
