@@ -413,11 +413,11 @@ public abstract class PlanetLabel : GuiPanel
 	public virtual void RefreshPositionAndSize(Camera camera)
 	{
 		Gui.AssertNotNull(this.galaxyPlanet);
-		Vector2 vector = camera.WorldToGuiPoint(this.galaxyPlanet.transform.position);
+		Vector2 planetGuiPosition = camera.WorldToGuiPoint(this.galaxyPlanet.transform.position);
 		Vector3 position = this.galaxyPlanet.transform.position + Vector3.forward * this.galaxyPlanet.transform.localScale.x * this.radiusFactor;
-		this.planetRadius = Mathf.Abs((vector - camera.WorldToGuiPoint(position)).y);
-		this.AgeTransform.CenterX = vector.x;
-		this.AgeTransform.CenterY = vector.y;
+		this.planetRadius = Mathf.Abs((planetGuiPosition - camera.WorldToGuiPoint(position)).y);
+		this.AgeTransform.CenterX = planetGuiPosition.x;
+		this.AgeTransform.CenterY = planetGuiPosition.y;
 		this.globalPosition = this.AgeTransform.GetGlobalPosition();
 		if (this.PlanetTooltipFrame != null)
 		{
