@@ -57,16 +57,16 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
             CircleRendererManager.MaterialArrayAndInstanciedMeshHolderMeshIndex materialArrayAndInstanciedMeshHolderMeshIndex = this.materialArrayAndInstanciedMeshHolderMeshIndexs[i];
             if (materialArrayAndInstanciedMeshHolderMeshIndex.Materials.Length == materials.Length)
             {
-                bool flag = true;
+                bool materialsMatch = true;
                 for (int j = 0; j < materials.Length; j++)
                 {
                     if (materials[j] != materialArrayAndInstanciedMeshHolderMeshIndex.Materials[j])
                     {
-                        flag = false;
+                        materialsMatch = false;
                         break;
                     }
                 }
-                if (flag)
+                if (materialsMatch)
                 {
                     return CircleRendererManager.BaseIndexForMultipleMaterial + i;
                 }
@@ -368,25 +368,25 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
 
     protected void OnPreCullHook(Camera camera)
     {
-        ulong num = GameManager.Preferences.GameGraphicSettings.PrimitiveLayerMask;
+        ulong layerMask = GameManager.Preferences.GameGraphicSettings.PrimitiveLayerMask;
         if (this.primitiveMaskFilterService == null)
         {
             this.primitiveMaskFilterService = Cyrotor.Unity.Graphics.Services.GetService<IPrimitiveMaskFilterService>(this.rendererContextIndex);
         }
         if (this.primitiveMaskFilterService != null)
         {
-            num &= this.primitiveMaskFilterService.GetCurrentPrimitiveMask();
+            layerMask &= this.primitiveMaskFilterService.GetCurrentPrimitiveMask();
         }
         // The mask of layers ever used by a created circle only grows. Releasing circles never
         // clears a bit, so this early exit only triggers while no used layer is enabled.
-        if (((long)num & (long)this.allCirclesLayerIndexMask) == 0L)
+        if (((long)layerMask & (long)this.allCirclesLayerIndexMask) == 0L)
         {
             return;
         }
-        int num2 = 0;
+        int drawLayer = 0;
         if (camera.cullingMask == 0)
         {
-            if (num2 == -1)
+            if (drawLayer == -1)
             {
                 Diagnostics.LogError("The camera used {0} has a null culling mask, the particle will not be visible", new object[]
                 {
@@ -402,7 +402,7 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
             {
                 if ((camera.cullingMask & 1 << i) != 0)
                 {
-                    num2 = i;
+                    drawLayer = i;
                     break;
                 }
             }
@@ -441,7 +441,7 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
                 CircleToRender circleToRender = this.circleToRenders[k];
                 // Single-material types must lie below BaseIndexForMultipleMaterial and within the
                 // registered list. Any other value below 1000 is silently skipped on this path.
-                if (circleToRender.MaterialType < this.materialAndInstanciedMeshHolderMeshIndexs.Count && circleToRender.MaterialType < CircleRendererManager.BaseIndexForMultipleMaterial && ((ulong)circleToRender.LayerMask & num) != 0UL)
+                if (circleToRender.MaterialType < this.materialAndInstanciedMeshHolderMeshIndexs.Count && circleToRender.MaterialType < CircleRendererManager.BaseIndexForMultipleMaterial && ((ulong)circleToRender.LayerMask & layerMask) != 0UL)
                 {
                     InstanciedMeshBlock instanciedMeshBlock = this.instanciedMeshBlocks[(int)circleToRender.LayerIndex];
                     // Slots start at 1, so slot 0 of the lookup texture is never written here.
@@ -454,16 +454,16 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
                 }
                 // Every material of the set gets an instance with the same circleIndex, so all of
                 // them read the same encoded circle.
-                if (circleToRender.MaterialType >= CircleRendererManager.BaseIndexForMultipleMaterial && ((ulong)circleToRender.LayerMask & num) != 0UL)
+                if (circleToRender.MaterialType >= CircleRendererManager.BaseIndexForMultipleMaterial && ((ulong)circleToRender.LayerMask & layerMask) != 0UL)
                 {
-                    InstanciedMeshBlock instanciedMeshBlock2 = this.instanciedMeshBlocks[(int)circleToRender.LayerIndex];
-                    int circleIndex2 = k + 1;
-                    EncodeCircle(bboxMin, max24BitValueOverBBoxExtent, this.max16And8BitValueOverCircleValues, colorBuffer, circleToRender, circleIndex2);
+                    InstanciedMeshBlock multiMaterialMeshBlock = this.instanciedMeshBlocks[(int)circleToRender.LayerIndex];
+                    int multiMaterialCircleIndex = k + 1;
+                    EncodeCircle(bboxMin, max24BitValueOverBBoxExtent, this.max16And8BitValueOverCircleValues, colorBuffer, circleToRender, multiMaterialCircleIndex);
                     CircleRendererManager.MaterialArrayAndInstanciedMeshHolderMeshIndex materialArrayAndInstanciedMeshHolderMeshIndex = this.materialArrayAndInstanciedMeshHolderMeshIndexs[circleToRender.MaterialType - CircleRendererManager.BaseIndexForMultipleMaterial];
                     for (int l = 0; l < materialArrayAndInstanciedMeshHolderMeshIndex.MeshIndices.Length; l++)
                     {
-                        int meshIndex2 = materialArrayAndInstanciedMeshHolderMeshIndex.MeshIndices[l];
-                        AddCircleInstance(instanciedMeshHolders, instanciedMeshBlock2, circleIndex2, meshIndex2);
+                        int setMeshIndex = materialArrayAndInstanciedMeshHolderMeshIndex.MeshIndices[l];
+                        AddCircleInstance(instanciedMeshHolders, multiMaterialMeshBlock, multiMaterialCircleIndex, setMeshIndex);
                     }
                 }
             }
@@ -482,51 +482,51 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
         }
         else if (this.instancingRendererService != null && this.instanciedMeshBlocks != null)
         {
-            InstanciedMeshHolders instanciedMeshHolders2 = this.instancingRendererService.GetInstanciedMeshHolders();
+            InstanciedMeshHolders releasedMeshHolders = this.instancingRendererService.GetInstanciedMeshHolders();
             for (int n = 0; n < this.instanciedMeshBlocks.Length; n++)
             {
                 if (this.instanciedMeshBlocks[n] != null)
                 {
-                    instanciedMeshHolders2.ReleaseInstanciedMeshBlock(this.instanciedMeshBlocks[n]);
+                    releasedMeshHolders.ReleaseInstanciedMeshBlock(this.instanciedMeshBlocks[n]);
                     this.instanciedMeshBlocks[n] = null;
                 }
             }
         }
         if (!GameManager.Preferences.GameGraphicSettings.UseInstancingForCircle || this.disableInstancing)
         {
-            Camera camera2 = camera;
+            Camera drawCamera = camera;
             if (GameManager.Preferences.GameGraphicSettings.ShowInstancingMeshInScene)
             {
                 // A null camera makes DrawMesh draw to every camera instead of only the one being
                 // culled.
-                camera2 = null;
+                drawCamera = null;
             }
-            for (int num3 = 0; num3 < this.circleToRenders.Count; num3++)
+            for (int renderIndex = 0; renderIndex < this.circleToRenders.Count; renderIndex++)
             {
-                CircleToRender circleToRender2 = this.circleToRenders[num3];
+                CircleToRender drawnCircle = this.circleToRenders[renderIndex];
                 Matrix4x4 matrix4x = Matrix4x4.identity;
                 // Only translation goes into the matrix. Radius, axes, width and color reach the
                 // shader through the property block.
-                matrix4x = Matrix4x4.TRS(circleToRender2.Position, Quaternion.identity, Vector3.one);
-                this.materialPropertyBlock.SetFloat(CircleRendererManager.radiusMaterialPropertyId, circleToRender2.Radius);
-                this.materialPropertyBlock.SetVector(CircleRendererManager.axisMaterialPropertyId, circleToRender2.Axis);
-                this.materialPropertyBlock.SetVector(CircleRendererManager.orthogonalAxisMaterialPropertyId, circleToRender2.OrthogonalAxis);
-                this.materialPropertyBlock.SetFloat(CircleRendererManager.widthMaterialPropertyId, circleToRender2.Width);
-                this.materialPropertyBlock.SetColor(CircleRendererManager.colorMaterialPropertyId, circleToRender2.Color);
-                if (((ulong)circleToRender2.LayerMask & num) != 0UL)
+                matrix4x = Matrix4x4.TRS(drawnCircle.Position, Quaternion.identity, Vector3.one);
+                this.materialPropertyBlock.SetFloat(CircleRendererManager.radiusMaterialPropertyId, drawnCircle.Radius);
+                this.materialPropertyBlock.SetVector(CircleRendererManager.axisMaterialPropertyId, drawnCircle.Axis);
+                this.materialPropertyBlock.SetVector(CircleRendererManager.orthogonalAxisMaterialPropertyId, drawnCircle.OrthogonalAxis);
+                this.materialPropertyBlock.SetFloat(CircleRendererManager.widthMaterialPropertyId, drawnCircle.Width);
+                this.materialPropertyBlock.SetColor(CircleRendererManager.colorMaterialPropertyId, drawnCircle.Color);
+                if (((ulong)drawnCircle.LayerMask & layerMask) != 0UL)
                 {
-                    if (circleToRender2.MaterialType < CircleRendererManager.BaseIndexForMultipleMaterial)
+                    if (drawnCircle.MaterialType < CircleRendererManager.BaseIndexForMultipleMaterial)
                     {
-                        Material material = this.materialAndInstanciedMeshHolderMeshIndexs[circleToRender2.MaterialType].Material;
-                        Graphics.DrawMesh(this.circleMesh, matrix4x, material, num2, camera2, 0, this.materialPropertyBlock);
+                        Material material = this.materialAndInstanciedMeshHolderMeshIndexs[drawnCircle.MaterialType].Material;
+                        Graphics.DrawMesh(this.circleMesh, matrix4x, material, drawLayer, drawCamera, 0, this.materialPropertyBlock);
                     }
                     else
                     {
-                        CircleRendererManager.MaterialArrayAndInstanciedMeshHolderMeshIndex materialArrayAndInstanciedMeshHolderMeshIndex2 = this.materialArrayAndInstanciedMeshHolderMeshIndexs[circleToRender2.MaterialType - CircleRendererManager.BaseIndexForMultipleMaterial];
-                        for (int num4 = 0; num4 < materialArrayAndInstanciedMeshHolderMeshIndex2.MeshIndices.Length; num4++)
+                        CircleRendererManager.MaterialArrayAndInstanciedMeshHolderMeshIndex drawnMaterialSet = this.materialArrayAndInstanciedMeshHolderMeshIndexs[drawnCircle.MaterialType - CircleRendererManager.BaseIndexForMultipleMaterial];
+                        for (int materialIndex = 0; materialIndex < drawnMaterialSet.MeshIndices.Length; materialIndex++)
                         {
-                            Material material2 = materialArrayAndInstanciedMeshHolderMeshIndex2.Materials[num4];
-                            Graphics.DrawMesh(this.circleMesh, matrix4x, material2, num2, camera2, 0, this.materialPropertyBlock);
+                            Material setMaterial = drawnMaterialSet.Materials[materialIndex];
+                            Graphics.DrawMesh(this.circleMesh, matrix4x, setMaterial, drawLayer, drawCamera, 0, this.materialPropertyBlock);
                         }
                     }
                 }
@@ -551,44 +551,44 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
     /// </summary>
     private static void InitUnityMesh(Mesh circleMesh)
     {
-        int num = 8;
-        int num2 = 2 * (num + 1);
-        Vector3[] array = new Vector3[num2];
-        Vector2[] array2 = new Vector2[num2];
-        int[] array3 = new int[6 * num];
-        float num3 = 6.28318548f / (float)num;
-        float num4 = (float)Math.Sin((double)num3);
-        float num5 = (float)Math.Cos((double)num3);
+        int segmentCount = 8;
+        int vertexCount = 2 * (segmentCount + 1);
+        Vector3[] vertices = new Vector3[vertexCount];
+        Vector2[] uvs = new Vector2[vertexCount];
+        int[] indices = new int[6 * segmentCount];
+        float angleStep = 6.28318548f / (float)segmentCount;
+        float sinStep = (float)Math.Sin((double)angleStep);
+        float cosStep = (float)Math.Cos((double)angleStep);
         Vector3 vector = new Vector3(1f, 0f, 0f);
-        for (int i = 0; i <= num; i++)
+        for (int i = 0; i <= segmentCount; i++)
         {
             // Each point is the previous one rotated by the fixed step, so sin and cos are
             // computed only once.
-            Vector3 vector2 = new Vector3(vector.x * num5 - vector.z * num4, 0f, vector.z * num5 + vector.x * num4);
+            Vector3 nextVector = new Vector3(vector.x * cosStep - vector.z * sinStep, 0f, vector.z * cosStep + vector.x * sinStep);
             // Both vertices of a pair sit on the unit circle in the XZ plane. Only u (1 or 0)
             // tells the shader which edge of the ring a vertex belongs to.
-            array[i * 2] = vector;
-            array[i * 2 + 1] = vector;
-            float num6 = (float)i / (float)num;
-            array2[i * 2] = new Vector2(1f, num6);
-            array2[i * 2 + 1] = new Vector2(0f, num6);
-            if (i < num)
+            vertices[i * 2] = vector;
+            vertices[i * 2 + 1] = vector;
+            float vCoordinate = (float)i / (float)segmentCount;
+            uvs[i * 2] = new Vector2(1f, vCoordinate);
+            uvs[i * 2 + 1] = new Vector2(0f, vCoordinate);
+            if (i < segmentCount)
             {
                 // These form two triangles per segment. The largest index is 7 * 2 + 3 = 17, so
                 // the modulo never wraps.
-                array3[i * 6] = i * 2 % num2;
-                array3[i * 6 + 1] = (i * 2 + 3) % num2;
-                array3[i * 6 + 2] = (i * 2 + 1) % num2;
-                array3[i * 6 + 3] = i * 2 % num2;
-                array3[i * 6 + 4] = (i * 2 + 2) % num2;
-                array3[i * 6 + 5] = (i * 2 + 3) % num2;
+                indices[i * 6] = i * 2 % vertexCount;
+                indices[i * 6 + 1] = (i * 2 + 3) % vertexCount;
+                indices[i * 6 + 2] = (i * 2 + 1) % vertexCount;
+                indices[i * 6 + 3] = i * 2 % vertexCount;
+                indices[i * 6 + 4] = (i * 2 + 2) % vertexCount;
+                indices[i * 6 + 5] = (i * 2 + 3) % vertexCount;
             }
-            vector = vector2;
+            vector = nextVector;
         }
         circleMesh.name = "CircleMesh";
-        circleMesh.vertices = array;
-        circleMesh.uv = array2;
-        circleMesh.SetIndices(array3, MeshTopology.Triangles, 0);
+        circleMesh.vertices = vertices;
+        circleMesh.uv = uvs;
+        circleMesh.SetIndices(indices, MeshTopology.Triangles, 0);
         // The bounds are widened to a 1000-unit cube, so bounds-based culling does not rely on the
         // unit-circle vertex positions.
         circleMesh.bounds = new Bounds(Vector3.zero, Vector3.one * 1000f);
@@ -596,58 +596,58 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
 
     private static void AddCircleInstance(InstanciedMeshHolders instanciedMeshHolders, InstanciedMeshBlock meshBlock, int circleIndex, int meshIndex)
     {
-        int num = 255;
-        int num2 = 65280;
+        int lowByteMask = 255;
+        int highByteMask = 65280;
         // circleIndex and meshIndex are each packed into two bytes. Only their low 16 bits
         // survive, so both must stay at or below 65535.
-        meshBlock.MeshColors.Add(new Color32((byte)(circleIndex & num), (byte)((circleIndex & num2) >> 8), (byte)(meshIndex & num), (byte)((meshIndex & num2) >> 8)));
+        meshBlock.MeshColors.Add(new Color32((byte)(circleIndex & lowByteMask), (byte)((circleIndex & highByteMask) >> 8), (byte)(meshIndex & lowByteMask), (byte)((meshIndex & highByteMask) >> 8)));
         meshBlock.MeshIndices.Add(meshIndex);
     }
 
     private static void EncodeCircle(Vector4 posBBoxMin, Vector4 max24BitValueOverPosBBoxExtent, Vector4 max16And8BitValueOverPosRadiusWidthBBoxExtent, Color32[] colorBuffer, CircleToRender circleToRender, int circleIndex)
     {
-        int num = 255;
-        int num2 = 65535;
-        float num3 = 65535f;
-        int num4 = 16777215;
+        int max8BitValue = 255;
+        int max16BitValue = 65535;
+        float max16BitValueFloat = 65535f;
+        int max24BitValue = 16777215;
         // Position is quantized relative to the holders' bounding box and clamped to 0..16777215.
         // Points outside the box therefore stick to its faces instead of wrapping.
-        int num5 = Math.Max(0, Math.Min(num4, (int)((circleToRender.Position.x - posBBoxMin.x) * max24BitValueOverPosBBoxExtent.x)));
-        int num6 = Math.Max(0, Math.Min(num4, (int)((circleToRender.Position.y - posBBoxMin.y) * max24BitValueOverPosBBoxExtent.y)));
-        int num7 = Math.Max(0, Math.Min(num4, (int)((circleToRender.Position.z - posBBoxMin.z) * max24BitValueOverPosBBoxExtent.z)));
+        int encodedX = Math.Max(0, Math.Min(max24BitValue, (int)((circleToRender.Position.x - posBBoxMin.x) * max24BitValueOverPosBBoxExtent.x)));
+        int encodedY = Math.Max(0, Math.Min(max24BitValue, (int)((circleToRender.Position.y - posBBoxMin.y) * max24BitValueOverPosBBoxExtent.y)));
+        int encodedZ = Math.Max(0, Math.Min(max24BitValue, (int)((circleToRender.Position.z - posBBoxMin.z) * max24BitValueOverPosBBoxExtent.z)));
         // Radius uses 65535 / maxCircleRadius, and width uses component w, which is 255 /
         // maxCircleWidth. With the defaults, a radius of 50 encodes as 32767 and a width of 4 as
         // 102. A radius above 100 saturates at 65535.
-        int num8 = Math.Max(0, Math.Min(num2, (int)(circleToRender.Radius * max16And8BitValueOverPosRadiusWidthBBoxExtent.x)));
-        int num9 = Math.Max(0, Math.Min(num, (int)(circleToRender.Width * max16And8BitValueOverPosRadiusWidthBBoxExtent.w)));
+        int encodedRadius = Math.Max(0, Math.Min(max16BitValue, (int)(circleToRender.Radius * max16And8BitValueOverPosRadiusWidthBBoxExtent.x)));
+        int encodedWidth = Math.Max(0, Math.Min(max8BitValue, (int)(circleToRender.Width * max16And8BitValueOverPosRadiusWidthBBoxExtent.w)));
         // This maps each axis component from -1..1 to 0..1 before it is scaled to 16 bits, so a
         // component of 0 encodes as 32767.
-        Vector3 vector = (circleToRender.Axis + Vector3.one) * 0.5f;
-        Vector3 vector2 = (circleToRender.OrthogonalAxis + Vector3.one) * 0.5f;
-        int num10 = Math.Max(0, Math.Min(num2, (int)(vector.x * num3)));
-        int num11 = Math.Max(0, Math.Min(num2, (int)(vector.y * num3)));
-        int num12 = Math.Max(0, Math.Min(num2, (int)(vector.z * num3)));
-        int num13 = Math.Max(0, Math.Min(num2, (int)(vector2.x * num3)));
-        int num14 = Math.Max(0, Math.Min(num2, (int)(vector2.y * num3)));
-        int num15 = Math.Max(0, Math.Min(num2, (int)(vector2.z * num3)));
-        int num16 = 255;
-        int num17 = 65280;
-        int num18 = 16711680;
+        Vector3 scaledAxis = (circleToRender.Axis + Vector3.one) * 0.5f;
+        Vector3 scaledOrthogonalAxis = (circleToRender.OrthogonalAxis + Vector3.one) * 0.5f;
+        int encodedAxisX = Math.Max(0, Math.Min(max16BitValue, (int)(scaledAxis.x * max16BitValueFloat)));
+        int encodedAxisY = Math.Max(0, Math.Min(max16BitValue, (int)(scaledAxis.y * max16BitValueFloat)));
+        int encodedAxisZ = Math.Max(0, Math.Min(max16BitValue, (int)(scaledAxis.z * max16BitValueFloat)));
+        int encodedOrthogonalAxisX = Math.Max(0, Math.Min(max16BitValue, (int)(scaledOrthogonalAxis.x * max16BitValueFloat)));
+        int encodedOrthogonalAxisY = Math.Max(0, Math.Min(max16BitValue, (int)(scaledOrthogonalAxis.y * max16BitValueFloat)));
+        int encodedOrthogonalAxisZ = Math.Max(0, Math.Min(max16BitValue, (int)(scaledOrthogonalAxis.z * max16BitValueFloat)));
+        int byte0Mask = 255;
+        int byte1Mask = 65280;
+        int byte2Mask = 16711680;
         // Each circle owns 8 consecutive texels starting at circleIndex * 8, and only texels 0 to
         // 6 are written. For circleIndex 3 that is texels 24 to 30. The last texel written,
         // circleIndex * 8 + 6, must fall inside the color buffer.
-        int num19 = circleIndex * EncodedCirclePixelCount;
+        int firstTexel = circleIndex * EncodedCirclePixelCount;
         // Texels 0 to 2 hold the 24-bit X, Y and Z in RGB, low byte first. Their alpha bytes carry
         // the 16-bit axis Y (low byte, then high byte) and the 8-bit width. Texel 3 holds the
         // 16-bit radius and the orthogonal axis Y. Texels 4 and 5 hold the axis and orthogonal
         // axis X and Z. Texel 6 holds the raw color.
-        colorBuffer[num19] = new Color32((byte)(num5 & num16), (byte)((num5 & num17) >> 8), (byte)((num5 & num18) >> 16), (byte)(num11 & num16));
-        colorBuffer[num19 + 1] = new Color32((byte)(num6 & num16), (byte)((num6 & num17) >> 8), (byte)((num6 & num18) >> 16), (byte)((num11 & num17) >> 8));
-        colorBuffer[num19 + 2] = new Color32((byte)(num7 & num16), (byte)((num7 & num17) >> 8), (byte)((num7 & num18) >> 16), (byte)num9);
-        colorBuffer[num19 + 3] = new Color32((byte)(num8 & num16), (byte)((num8 & num17) >> 8), (byte)(num14 & num16), (byte)((num14 & num17) >> 8));
-        colorBuffer[num19 + 4] = new Color32((byte)(num10 & num16), (byte)((num10 & num17) >> 8), (byte)(num12 & num16), (byte)((num12 & num17) >> 8));
-        colorBuffer[num19 + 5] = new Color32((byte)(num13 & num16), (byte)((num13 & num17) >> 8), (byte)(num15 & num16), (byte)((num15 & num17) >> 8));
-        colorBuffer[num19 + 6] = circleToRender.Color;
+        colorBuffer[firstTexel] = new Color32((byte)(encodedX & byte0Mask), (byte)((encodedX & byte1Mask) >> 8), (byte)((encodedX & byte2Mask) >> 16), (byte)(encodedAxisY & byte0Mask));
+        colorBuffer[firstTexel + 1] = new Color32((byte)(encodedY & byte0Mask), (byte)((encodedY & byte1Mask) >> 8), (byte)((encodedY & byte2Mask) >> 16), (byte)((encodedAxisY & byte1Mask) >> 8));
+        colorBuffer[firstTexel + 2] = new Color32((byte)(encodedZ & byte0Mask), (byte)((encodedZ & byte1Mask) >> 8), (byte)((encodedZ & byte2Mask) >> 16), (byte)encodedWidth);
+        colorBuffer[firstTexel + 3] = new Color32((byte)(encodedRadius & byte0Mask), (byte)((encodedRadius & byte1Mask) >> 8), (byte)(encodedOrthogonalAxisY & byte0Mask), (byte)((encodedOrthogonalAxisY & byte1Mask) >> 8));
+        colorBuffer[firstTexel + 4] = new Color32((byte)(encodedAxisX & byte0Mask), (byte)((encodedAxisX & byte1Mask) >> 8), (byte)(encodedAxisZ & byte0Mask), (byte)((encodedAxisZ & byte1Mask) >> 8));
+        colorBuffer[firstTexel + 5] = new Color32((byte)(encodedOrthogonalAxisX & byte0Mask), (byte)((encodedOrthogonalAxisX & byte1Mask) >> 8), (byte)(encodedOrthogonalAxisZ & byte0Mask), (byte)((encodedOrthogonalAxisZ & byte1Mask) >> 8));
+        colorBuffer[firstTexel + 6] = circleToRender.Color;
     }
 
     private void InitUnityMesh()
@@ -669,11 +669,11 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
         if (this.instancingRendererService != null)
         {
             InstanciedMeshHolders instanciedMeshHolders = this.instancingRendererService.GetInstanciedMeshHolders();
-            int num = 0;
-            Material material2 = instanciedMeshHolders.GetOrCreateInstancingMaterialFromMaterial(material, 1, out num, "CircleRendererManager");
-            if (material2.HasProperty(CircleRendererManager.MaxCircleValueMaterialPropertyName))
+            int meshGenerationOption = 0;
+            Material instancingMaterial = instanciedMeshHolders.GetOrCreateInstancingMaterialFromMaterial(material, 1, out meshGenerationOption, "CircleRendererManager");
+            if (instancingMaterial.HasProperty(CircleRendererManager.MaxCircleValueMaterialPropertyName))
             {
-                material2.SetVector(CircleRendererManager.MaxCircleValueMaterialPropertyName, this.maxCircleValues);
+                instancingMaterial.SetVector(CircleRendererManager.MaxCircleValueMaterialPropertyName, this.maxCircleValues);
             }
             else
             {
@@ -684,9 +684,9 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
                     "CircleRendererManager"
                 });
             }
-            if (material2.HasProperty(CircleRendererManager.EncodedCircleTextureMaterialPropertyName))
+            if (instancingMaterial.HasProperty(CircleRendererManager.EncodedCircleTextureMaterialPropertyName))
             {
-                material2.SetTexture(CircleRendererManager.EncodedCircleTextureMaterialPropertyName, this.encodedCircleDataLookupTextureHandler.Texture);
+                instancingMaterial.SetTexture(CircleRendererManager.EncodedCircleTextureMaterialPropertyName, this.encodedCircleDataLookupTextureHandler.Texture);
             }
             else
             {
