@@ -358,18 +358,18 @@ public class ResourceExportPanel : GuiPanel, IJob
                 ExportPlanetRemappingXML(material);
             }
         }
-        int num = 0;
+        int exportedCount = 0;
         foreach (KeyValuePair<string, ResourceTexture> textures in texturesByTextureName)
         {
             ResourceTexture value = textures.Value;
-            // Textures whose preparation failed are skipped, and num counts only the exported
-            // ones.
+            // Textures whose preparation failed are skipped, and exportedCount counts only the
+            // exported ones.
             if (value.IsPrepared)
             {
-                lastMessage = Gui.Localize("%TexturesExportInProgressDescription", value.TextureName, num, texturesByTextureName.Count);
+                lastMessage = Gui.Localize("%TexturesExportInProgressDescription", value.TextureName, exportedCount, texturesByTextureName.Count);
                 Dirty = true;
                 value.Export(lastTexturesExportDirectory);
-                num++;
+                exportedCount++;
             }
         }
         lastMessage = Gui.Localize("%TexturesExportSuccessfulDescription", lastExportDirectory);
@@ -425,24 +425,24 @@ public class ResourceExportPanel : GuiPanel, IJob
             lastMessage = "%ResourcesExportProgressTexturesDescription";
             Dirty = true;
             xmlWriter.WriteStartElement("library_images");
-            foreach (KeyValuePair<string, ResourceTexture> textures2 in texturesByTextureName)
+            foreach (KeyValuePair<string, ResourceTexture> textureEntry in texturesByTextureName)
             {
-                ResourceTexture value2 = textures2.Value;
-                if (value2.IsPrepared)
+                ResourceTexture resourceTexture = textureEntry.Value;
+                if (resourceTexture.IsPrepared)
                 {
-                    string path2 = value2.Export(lastTexturesExportDirectory);
+                    string exportedTexturePath = resourceTexture.Export(lastTexturesExportDirectory);
                     // The .dae sits in the resource folder and the textures sit in
                     // Resources/Textures below it, so this relative path depends on
                     // BuildExportPathsAndDirectories. Textures are written again here, even if
                     // ExportTextures ran earlier.
-                    string path3 = System.IO.Path.Combine("Textures", path2);
-                    path3 = System.IO.Path.Combine("Resources", path3);
+                    string relativeTexturePath = System.IO.Path.Combine("Textures", exportedTexturePath);
+                    relativeTexturePath = System.IO.Path.Combine("Resources", relativeTexturePath);
                     xmlWriter.WriteStartElement("image");
                     // The image id is the texture name. The effects below point their surface
                     // init_from at the main texture name, so the two must keep matching.
-                    xmlWriter.WriteAttributeString("id", value2.TextureName);
-                    xmlWriter.WriteAttributeString("name", value2.TextureName);
-                    xmlWriter.WriteElementString("init_from", path3);
+                    xmlWriter.WriteAttributeString("id", resourceTexture.TextureName);
+                    xmlWriter.WriteAttributeString("name", resourceTexture.TextureName);
+                    xmlWriter.WriteElementString("init_from", relativeTexturePath);
                     xmlWriter.WriteEndElement();
                 }
             }
@@ -467,10 +467,10 @@ public class ResourceExportPanel : GuiPanel, IJob
             xmlWriter.WriteStartElement("library_effects");
             foreach (KeyValuePair<string, string> mainTexturesByMaterial in meshExportData.MainTexturesByMaterial)
             {
-                string key2 = mainTexturesByMaterial.Key;
+                string materialName = mainTexturesByMaterial.Key;
                 string value = mainTexturesByMaterial.Value;
                 xmlWriter.WriteStartElement("effect");
-                xmlWriter.WriteAttributeString("id", key2 + "-sharedmaterial-effect");
+                xmlWriter.WriteAttributeString("id", materialName + "-sharedmaterial-effect");
                 xmlWriter.WriteStartElement("profile_COMMON");
                 xmlWriter.WriteStartElement("newparam");
                 xmlWriter.WriteAttributeString("sid", value + "-surface");
@@ -515,34 +515,34 @@ public class ResourceExportPanel : GuiPanel, IJob
                 xmlWriter.WriteAttributeString("id", rendererName + "-mesh");
                 xmlWriter.WriteAttributeString("name", rendererName);
                 xmlWriter.WriteStartElement("mesh");
-                int num = vertices.Length;
-                int num2 = num - 1;
-                Gui.Assert(num > 0, "Invalid mesh vertexCount");
-                lastMessage = Gui.Localize("%ResourcesExportProgressVerticesDescription", 0, num);
+                int vertexCount = vertices.Length;
+                int lastVertexIndex = vertexCount - 1;
+                Gui.Assert(vertexCount > 0, "Invalid mesh vertexCount");
+                lastMessage = Gui.Localize("%ResourcesExportProgressVerticesDescription", 0, vertexCount);
                 Dirty = true;
                 xmlWriter.WriteStartElement("source");
                 xmlWriter.WriteAttributeString("id", rendererName + "-mesh-positions");
                 xmlWriter.WriteStartElement("float_array");
                 xmlWriter.WriteAttributeString("id", rendererName + "-mesh-positions-array");
                 // Three floats per vertex. The accessor below counts vertices, not floats.
-                xmlWriter.WriteAttributeString("count", (num * 3).ToString());
+                xmlWriter.WriteAttributeString("count", (vertexCount * 3).ToString());
                 // Progress text is refreshed every 1024 entries, or every 1% for arrays over
                 // 102,400 entries. With 500,000 vertices that means every 5,000.
-                int num3 = Math.Max(1024, num / 100);
+                int verticesUntilProgress = Math.Max(1024, vertexCount / 100);
                 stringBuilder.Length = 0;
-                for (int j = 0; j < num; j++)
+                for (int j = 0; j < vertexCount; j++)
                 {
                     // Entries are separated by single spaces, with no trailing separator.
                     stringBuilder.AppendFormat(CultureInfo.InvariantCulture, ThreeParametersFormat, vertices[j].x, vertices[j].y, vertices[j].z);
-                    if (j < num2)
+                    if (j < lastVertexIndex)
                     {
                         stringBuilder.Append(Separator);
                     }
-                    num3--;
-                    if (num3 <= 0)
+                    verticesUntilProgress--;
+                    if (verticesUntilProgress <= 0)
                     {
-                        num3 = Math.Max(1024, num / 100);
-                        lastMessage = Gui.Localize("%ResourcesExportProgressVerticesDescription", j, num);
+                        verticesUntilProgress = Math.Max(1024, vertexCount / 100);
+                        lastMessage = Gui.Localize("%ResourcesExportProgressVerticesDescription", j, vertexCount);
                         Dirty = true;
                     }
                 }
@@ -551,7 +551,7 @@ public class ResourceExportPanel : GuiPanel, IJob
                 xmlWriter.WriteStartElement("technique_common");
                 xmlWriter.WriteStartElement("accessor");
                 xmlWriter.WriteAttributeString("source", rendererName + "-mesh-positions-array");
-                xmlWriter.WriteAttributeString("count", num.ToString());
+                xmlWriter.WriteAttributeString("count", vertexCount.ToString());
                 xmlWriter.WriteAttributeString("stride", "3");
                 xmlWriter.WriteStartElement("param");
                 xmlWriter.WriteAttributeString("name", "X");
@@ -568,27 +568,27 @@ public class ResourceExportPanel : GuiPanel, IJob
                 xmlWriter.WriteEndElement();
                 xmlWriter.WriteEndElement();
                 xmlWriter.WriteEndElement();
-                lastMessage = Gui.Localize("%ResourcesExportProgressNormalsDescription", 0, num);
+                lastMessage = Gui.Localize("%ResourcesExportProgressNormalsDescription", 0, vertexCount);
                 Dirty = true;
                 xmlWriter.WriteStartElement("source");
                 xmlWriter.WriteAttributeString("id", rendererName + "-mesh-normals");
                 xmlWriter.WriteStartElement("float_array");
                 xmlWriter.WriteAttributeString("id", rendererName + "-mesh-normals-array");
-                xmlWriter.WriteAttributeString("count", (num * 3).ToString());
-                int num4 = Math.Max(1024, num / 100);
+                xmlWriter.WriteAttributeString("count", (vertexCount * 3).ToString());
+                int normalsUntilProgress = Math.Max(1024, vertexCount / 100);
                 stringBuilder.Length = 0;
-                for (int k = 0; k < num; k++)
+                for (int k = 0; k < vertexCount; k++)
                 {
                     stringBuilder.AppendFormat(CultureInfo.InvariantCulture, ThreeParametersFormat, normals[k].x, normals[k].y, normals[k].z);
-                    if (k < num2)
+                    if (k < lastVertexIndex)
                     {
                         stringBuilder.Append(Separator);
                     }
-                    num4--;
-                    if (num4 <= 0)
+                    normalsUntilProgress--;
+                    if (normalsUntilProgress <= 0)
                     {
-                        num4 = Math.Max(1024, num / 100);
-                        lastMessage = Gui.Localize("%ResourcesExportProgressNormalsDescription", k, num);
+                        normalsUntilProgress = Math.Max(1024, vertexCount / 100);
+                        lastMessage = Gui.Localize("%ResourcesExportProgressNormalsDescription", k, vertexCount);
                         Dirty = true;
                     }
                 }
@@ -597,7 +597,7 @@ public class ResourceExportPanel : GuiPanel, IJob
                 xmlWriter.WriteStartElement("technique_common");
                 xmlWriter.WriteStartElement("accessor");
                 xmlWriter.WriteAttributeString("source", rendererName + "-mesh-normals-array");
-                xmlWriter.WriteAttributeString("count", num.ToString());
+                xmlWriter.WriteAttributeString("count", vertexCount.ToString());
                 xmlWriter.WriteAttributeString("stride", "3");
                 xmlWriter.WriteStartElement("param");
                 xmlWriter.WriteAttributeString("name", "X");
@@ -614,27 +614,27 @@ public class ResourceExportPanel : GuiPanel, IJob
                 xmlWriter.WriteEndElement();
                 xmlWriter.WriteEndElement();
                 xmlWriter.WriteEndElement();
-                lastMessage = Gui.Localize("%ResourcesExportProgressUVMapsDescription", 0, num);
+                lastMessage = Gui.Localize("%ResourcesExportProgressUVMapsDescription", 0, vertexCount);
                 Dirty = true;
                 xmlWriter.WriteStartElement("source");
                 xmlWriter.WriteAttributeString("id", rendererName + "-mesh-uvs");
                 xmlWriter.WriteStartElement("float_array");
                 xmlWriter.WriteAttributeString("id", rendererName + "-mesh-uvs-array");
-                xmlWriter.WriteAttributeString("count", (num * 2).ToString());
+                xmlWriter.WriteAttributeString("count", (vertexCount * 2).ToString());
                 stringBuilder.Length = 0;
-                int num5 = Math.Max(1024, num / 100);
-                for (int l = 0; l < num; l++)
+                int uvsUntilProgress = Math.Max(1024, vertexCount / 100);
+                for (int l = 0; l < vertexCount; l++)
                 {
                     stringBuilder.AppendFormat(CultureInfo.InvariantCulture, TwoParametersFormat, uVs[l].x, uVs[l].y);
-                    if (l < num2)
+                    if (l < lastVertexIndex)
                     {
                         stringBuilder.Append(Separator);
                     }
-                    num5--;
-                    if (num5 <= 0)
+                    uvsUntilProgress--;
+                    if (uvsUntilProgress <= 0)
                     {
-                        num5 = Math.Max(1024, num / 100);
-                        lastMessage = Gui.Localize("%ResourcesExportProgressUVMapsDescription", l, num);
+                        uvsUntilProgress = Math.Max(1024, vertexCount / 100);
+                        lastMessage = Gui.Localize("%ResourcesExportProgressUVMapsDescription", l, vertexCount);
                         Dirty = true;
                     }
                 }
@@ -643,7 +643,7 @@ public class ResourceExportPanel : GuiPanel, IJob
                 xmlWriter.WriteStartElement("technique_common");
                 xmlWriter.WriteStartElement("accessor");
                 xmlWriter.WriteAttributeString("source", rendererName + "-mesh-uvs-array");
-                xmlWriter.WriteAttributeString("count", num.ToString());
+                xmlWriter.WriteAttributeString("count", vertexCount.ToString());
                 xmlWriter.WriteAttributeString("stride", "2");
                 xmlWriter.WriteStartElement("param");
                 xmlWriter.WriteAttributeString("name", "S");
@@ -669,21 +669,21 @@ public class ResourceExportPanel : GuiPanel, IJob
                 xmlWriter.WriteEndElement();
                 lastMessage = Gui.Localize("%ResourcesExportProgressTrianglesDescription", 0, 0, 0, 0);
                 Dirty = true;
-                int num6 = 0;
+                int submeshNumber = 0;
                 // One triangles element per material slot. Its indices come from the submesh
                 // paired with that slot, three per triangle.
                 Dictionary<string, int[]> dictionary = meshExportData.SubmeshesByRendererName[rendererName];
                 foreach (KeyValuePair<string, int[]> item in dictionary)
                 {
-                    string key3 = item.Key;
-                    int[] value3 = item.Value;
-                    num6++;
-                    int num7 = value3.Length;
-                    int num8 = num7 - 1;
-                    Gui.Assert(num7 > 0, "Invalid submesh vertexCount");
+                    string submeshMaterialName = item.Key;
+                    int[] triangleIndices = item.Value;
+                    submeshNumber++;
+                    int indexCount = triangleIndices.Length;
+                    int lastIndex = indexCount - 1;
+                    Gui.Assert(indexCount > 0, "Invalid submesh vertexCount");
                     xmlWriter.WriteStartElement("triangles");
-                    xmlWriter.WriteAttributeString("count", (num7 / 3).ToString());
-                    xmlWriter.WriteAttributeString("material", key3 + "-sharedmaterial");
+                    xmlWriter.WriteAttributeString("count", (indexCount / 3).ToString());
+                    xmlWriter.WriteAttributeString("material", submeshMaterialName + "-sharedmaterial");
                     xmlWriter.WriteStartElement("input");
                     xmlWriter.WriteAttributeString("semantic", "VERTEX");
                     xmlWriter.WriteAttributeString("source", "#" + rendererName + "-mesh-vertices");
@@ -703,20 +703,20 @@ public class ResourceExportPanel : GuiPanel, IJob
                     xmlWriter.WriteAttributeString("set", "0");
                     xmlWriter.WriteEndElement();
                     xmlWriter.WriteStartElement("p");
-                    int num9 = Math.Max(1024, num7 / 100);
+                    int indicesUntilProgress = Math.Max(1024, indexCount / 100);
                     stringBuilder.Length = 0;
-                    for (int m = 0; m < num7; m++)
+                    for (int m = 0; m < indexCount; m++)
                     {
-                        stringBuilder.Append(value3[m].ToString());
-                        if (m < num8)
+                        stringBuilder.Append(triangleIndices[m].ToString());
+                        if (m < lastIndex)
                         {
                             stringBuilder.Append(Separator);
                         }
-                        num9--;
-                        if (num9 <= 0)
+                        indicesUntilProgress--;
+                        if (indicesUntilProgress <= 0)
                         {
-                            num9 = Math.Max(1024, num7 / 100);
-                            lastMessage = Gui.Localize("%ResourcesExportProgressTrianglesDescription", m, num7, num6, dictionary.Count);
+                            indicesUntilProgress = Math.Max(1024, indexCount / 100);
+                            lastMessage = Gui.Localize("%ResourcesExportProgressTrianglesDescription", m, indexCount, submeshNumber, dictionary.Count);
                             Dirty = true;
                         }
                     }
@@ -754,24 +754,24 @@ public class ResourceExportPanel : GuiPanel, IJob
             xmlWriter.WriteEndElement();
             xmlWriter.WriteEndElement();
             xmlWriter.WriteStartElement("library_nodes");
-            for (int num10 = 0; num10 < meshExportData.RendererNames.Count; num10++)
+            for (int rendererIndex = 0; rendererIndex < meshExportData.RendererNames.Count; rendererIndex++)
             {
-                string text2 = meshExportData.RendererNames[num10];
-                string text3 = meshExportData.MeshNamesByRendererName[text2];
-                List<string> list = meshExportData.MaterialNamesByRendererName[text2];
+                string nodeRendererName = meshExportData.RendererNames[rendererIndex];
+                string meshName = meshExportData.MeshNamesByRendererName[nodeRendererName];
+                List<string> list = meshExportData.MaterialNamesByRendererName[nodeRendererName];
                 xmlWriter.WriteStartElement("node");
-                xmlWriter.WriteAttributeString("id", text2 + "-node");
-                xmlWriter.WriteAttributeString("name", text2 + "-node");
+                xmlWriter.WriteAttributeString("id", nodeRendererName + "-node");
+                xmlWriter.WriteAttributeString("name", nodeRendererName + "-node");
                 xmlWriter.WriteStartElement("instance_geometry");
-                xmlWriter.WriteAttributeString("url", "#" + text2 + "-mesh");
+                xmlWriter.WriteAttributeString("url", "#" + nodeRendererName + "-mesh");
                 xmlWriter.WriteStartElement("bind_material");
                 xmlWriter.WriteStartElement("technique_common");
-                for (int num11 = 0; num11 < list.Count; num11++)
+                for (int materialIndex = 0; materialIndex < list.Count; materialIndex++)
                 {
-                    string text4 = list[num11];
+                    string nodeMaterialName = list[materialIndex];
                     xmlWriter.WriteStartElement("instance_material");
-                    xmlWriter.WriteAttributeString("symbol", text4 + "-sharedmaterial");
-                    xmlWriter.WriteAttributeString("target", "#" + text4 + "-sharedmaterial");
+                    xmlWriter.WriteAttributeString("symbol", nodeMaterialName + "-sharedmaterial");
+                    xmlWriter.WriteAttributeString("target", "#" + nodeMaterialName + "-sharedmaterial");
                     xmlWriter.WriteStartElement("bind_vertex_input");
                     xmlWriter.WriteAttributeString("semantic", "UVSET0");
                     xmlWriter.WriteAttributeString("input_semantic", "TEXCOORD");
@@ -939,8 +939,8 @@ public class ResourceExportPanel : GuiPanel, IJob
             OmitXmlDeclaration = true
         };
         using XmlWriter xmlWriter = XmlWriter.Create(stream, settings);
-        bool flag = false;
-        bool flag2 = false;
+        bool materialCommentWritten = false;
+        bool textureCommentWritten = false;
         xmlWriter.WriteStartDocument();
         xmlWriter.WriteComment(" This is only an excerpt of what is needed to make a reskin mod. See the RESKIN EXAMPLE mod at http://steamcommunity.com/sharedfiles/filedetails/?id=928667062 for more info. ");
         xmlWriter.WriteComment(" The name of the RemappingDefinition is the name of the prefab (can be found with the resource export tool). Add one for each ship or module you want to reskin. ");
@@ -949,40 +949,40 @@ public class ResourceExportPanel : GuiPanel, IJob
         for (int i = 0; i < meshExportData.RendererNames.Count; i++)
         {
             string text = meshExportData.RendererNames[i];
-            string text2 = meshExportData.MeshNamesByRendererName[text];
+            string meshName = meshExportData.MeshNamesByRendererName[text];
             List<string> list = meshExportData.MaterialNamesByRendererName[text];
             for (int j = 0; j < list.Count; j++)
             {
-                string text3 = list[j];
-                if (!flag)
+                string materialName = list[j];
+                if (!materialCommentWritten)
                 {
                     xmlWriter.WriteComment(" Add one MaterialData for each material you want to modify. ");
-                    flag = true;
+                    materialCommentWritten = true;
                 }
                 xmlWriter.WriteStartElement("MaterialData");
-                xmlWriter.WriteAttributeString("Name", text3);
-                if (!meshExportData.TexturesByMaterial.TryGetValue(text3, out var value))
+                xmlWriter.WriteAttributeString("Name", materialName);
+                if (!meshExportData.TexturesByMaterial.TryGetValue(materialName, out var value))
                 {
-                    Game.LogError("No textures list found for material '{0}'", text3);
+                    Game.LogError("No textures list found for material '{0}'", materialName);
                     continue;
                 }
                 foreach (KeyValuePair<string, string> item in value)
                 {
                     string key = item.Key;
-                    string value2 = item.Value;
-                    if (!flag2)
+                    string textureName = item.Value;
+                    if (!textureCommentWritten)
                     {
                         xmlWriter.WriteComment(" Unlike planets, there are no LODs here. However, there are several materials, with several textures. ");
                         xmlWriter.WriteComment(" Note that the texture must be in the Resources folder but the path must not include it. ");
-                        flag2 = true;
+                        textureCommentWritten = true;
                     }
                     xmlWriter.WriteStartElement("MaterialProperty");
                     xmlWriter.WriteAttributeString("Name", key);
-                    string text4 = System.IO.Path.Combine("Textures", value2);
+                    string texturePath = System.IO.Path.Combine("Textures", textureName);
                     // ChangeExtension replaces everything after the last dot, so a texture named
                     // Hull.v2 is written as Hull.png.
-                    text4 = System.IO.Path.ChangeExtension(text4, ".png");
-                    xmlWriter.WriteString(text4);
+                    texturePath = System.IO.Path.ChangeExtension(texturePath, ".png");
+                    xmlWriter.WriteString(texturePath);
                     xmlWriter.WriteEndElement();
                 }
                 xmlWriter.WriteEndElement();
@@ -1018,9 +1018,9 @@ public class ResourceExportPanel : GuiPanel, IJob
             OmitXmlDeclaration = true
         };
         using XmlWriter xmlWriter = XmlWriter.Create(stream, settings);
-        bool flag = false;
-        bool flag2 = false;
-        bool flag3 = false;
+        bool colorCommentWritten = false;
+        bool texturePropertyCommentWritten = false;
+        bool lodCommentWritten = false;
         xmlWriter.WriteStartDocument();
         xmlWriter.WriteComment(" This is only an excerpt of what is needed to make a reskin mod. See the RESKIN EXAMPLE mod at http://steamcommunity.com/sharedfiles/filedetails/?id=928667062 for more info. ");
         xmlWriter.WriteComment(" The name of the PlanetRemappingDefinition is the name of the material (can be found with the resource export tool). ");
@@ -1039,10 +1039,10 @@ public class ResourceExportPanel : GuiPanel, IJob
             xmlWriter.WriteAttributeString("Name", array[i]);
             for (int j = 0; j < materialColorDatas.Count; j++)
             {
-                if (!flag)
+                if (!colorCommentWritten)
                 {
                     xmlWriter.WriteComment(" Colors can also be modified, for the atmosphere for example. ");
-                    flag = true;
+                    colorCommentWritten = true;
                 }
                 ColorData colorData = materialColorDatas[j];
                 xmlWriter.WriteStartElement("ColorReplacement");
@@ -1055,10 +1055,10 @@ public class ResourceExportPanel : GuiPanel, IJob
                 xmlWriter.WriteEndElement();
                 xmlWriter.WriteEndElement();
             }
-            if (!flag2)
+            if (!texturePropertyCommentWritten)
             {
                 xmlWriter.WriteComment(" Add a MaterialTextureProperty for each texture set you want to change (albedo, smoothness, clouds, emission, population...) ");
-                flag2 = true;
+                texturePropertyCommentWritten = true;
             }
             // Every texture gets a MaterialTextureProperty named after the property it was first
             // found under.
@@ -1068,14 +1068,14 @@ public class ResourceExportPanel : GuiPanel, IJob
                 xmlWriter.WriteStartElement("MaterialTextureProperty");
                 xmlWriter.WriteAttributeString("Name", value.PropertyName);
                 string text = value.TextureName;
-                string text2 = null;
-                int num = -1;
-                if (!flag3)
+                string sizeInName = null;
+                int sizeIndex = -1;
+                if (!lodCommentWritten)
                 {
                     xmlWriter.WriteComment(" And add one TextureReplacement for each LOD there is. ");
                     xmlWriter.WriteComment(" Note that the export tool generates only the largest sizes, you have to make the smaller ones with any image editing software. ");
                     xmlWriter.WriteComment(" Also note that the textures must be in the Resources subfolder in your mod foder. Look at the reskin example mod for more info. ");
-                    flag3 = true;
+                    lodCommentWritten = true;
                 }
                 xmlWriter.WriteStartElement("TextureReplacement");
                 xmlWriter.WriteAttributeString("TextureName", text);
@@ -1090,19 +1090,19 @@ public class ResourceExportPanel : GuiPanel, IJob
                 {
                     if (text.Contains(planetTextureSizes[k]))
                     {
-                        text2 = planetTextureSizes[k];
-                        num = k;
+                        sizeInName = planetTextureSizes[k];
+                        sizeIndex = k;
                         break;
                     }
                 }
-                if (num != -1)
+                if (sizeIndex != -1)
                 {
-                    for (int l = num + 1; l < planetTextureSizes.Length; l++)
+                    for (int l = sizeIndex + 1; l < planetTextureSizes.Length; l++)
                     {
-                        string text3 = text.Replace(text2, planetTextureSizes[l]);
+                        string largerSizeTextureName = text.Replace(sizeInName, planetTextureSizes[l]);
                         xmlWriter.WriteStartElement("TextureReplacement");
-                        xmlWriter.WriteAttributeString("TextureName", text3);
-                        xmlWriter.WriteAttributeString("ReplacementTextureFilePath", System.IO.Path.Combine("Textures", System.IO.Path.ChangeExtension(text3, ".png")));
+                        xmlWriter.WriteAttributeString("TextureName", largerSizeTextureName);
+                        xmlWriter.WriteAttributeString("ReplacementTextureFilePath", System.IO.Path.Combine("Textures", System.IO.Path.ChangeExtension(largerSizeTextureName, ".png")));
                         xmlWriter.WriteEndElement();
                     }
                 }
