@@ -49,60 +49,52 @@ public class FOWRendererService : GalaxyViewTechniqueAncillary, IFOWRendererServ
 	{
 		// Texels up to the wider of the two falloffs outside the radius still get nonzero values,
 		// so the scan box is grown by that margin.
-		float num = Math.Max(this.glowRange, this.distanceFieldRange);
+		float falloffMargin = Math.Max(this.glowRange, this.distanceFieldRange);
 		Color32[] colorBuffer = this.distanceToFOWLimitLookupTextureHandler.ColorBuffer;
 		// Texel (j, i) samples its centre, so the grid origin is half a cell in from the galaxy
 		// minimum.
-		Vector2 a = new Vector2(this.boundingBoxMin.x, this.boundingBoxMin.z) + this.caseSize * 0.5f;
-		Vector2 a2 = center;
-		Vector2 vector = new Vector2(1f, 1f);
-		float num2 = radius + num;
-		Vector2 a3 = a2 - vector * num2 - a;
-		Vector2 a4 = center;
-		Vector2 vector2 = new Vector2(1f, 1f);
-		float num3 = radius + num;
-		Vector2 a5 = a4 + vector2 * num3 - a;
-		float x = a3.x;
-		Vector2 vector3 = this.caseSize;
+		Vector2 gridOrigin = new Vector2(this.boundingBoxMin.x, this.boundingBoxMin.z) + this.caseSize * 0.5f;
+		Vector2 lowCenter = center;
+		Vector2 lowDiagonal = new Vector2(1f, 1f);
+		float lowReach = radius + falloffMargin;
+		Vector2 boxMin = lowCenter - lowDiagonal * lowReach - gridOrigin;
+		Vector2 highCenter = center;
+		Vector2 highDiagonal = new Vector2(1f, 1f);
+		float highReach = radius + falloffMargin;
+		Vector2 boxMax = highCenter + highDiagonal * highReach - gridOrigin;
 		// Floor and Ceiling make an exclusive range; clamping to 0 and 512 keeps shapes near or
 		// beyond the galaxy edge inside the buffer.
-		int item = Math.Max(0, (int)Math.Floor((double)(x / vector3.x)));
-		float x2 = a5.x;
-		Vector2 vector4 = this.caseSize;
-		int num4 = Math.Min(512, (int)Math.Ceiling((double)(x2 / vector4.x)));
-		float y = a3.y;
-		Vector2 vector5 = this.caseSize;
-		int num5 = Math.Max(0, (int)Math.Floor((double)(y / vector5.y)));
-		float y2 = a5.y;
-		Vector2 vector6 = this.caseSize;
-		int num6 = Math.Min(512, (int)Math.Ceiling((double)(y2 / vector6.y)));
-		bool flag = false;
-		for (int i = num5; i < num6; i++)
+		int minColumn = Math.Max(0, (int)Math.Floor((double)(boxMin.x / this.caseSize.x)));
+		int maxColumn = Math.Min(FOWRendererService.DistanceToFOWLookupTextureResolution, (int)Math.Ceiling((double)(boxMax.x / this.caseSize.x)));
+		int minRow = Math.Max(0, (int)Math.Floor((double)(boxMin.y / this.caseSize.y)));
+		int maxRow = Math.Min(FOWRendererService.DistanceToFOWLookupTextureResolution, (int)Math.Ceiling((double)(boxMax.y / this.caseSize.y)));
+		bool changed = false;
+		for (int i = minRow; i < maxRow; i++)
 		{
-			for (int j = item; j < num4; j++)
+			for (int j = minColumn; j < maxColumn; j++)
 			{
-				Vector2 a6 = new Vector2(this.caseSize.x * (float)j, this.caseSize.y * (float)i) + a;
-				float num7 = radius - (a6 - center).magnitude;
+				Vector2 texelPosition = new Vector2(this.caseSize.x * (float)j, this.caseSize.y * (float)i) + gridOrigin;
+				float signedDistance = radius - (texelPosition - center).magnitude;
 				// Positive inside the disc. Edge maps to 0.5 (red 127), one distanceFieldRange
 				// inside to 255, one range outside to 0.
-				float num8 = 0.5f * num7 / this.distanceFieldRange + 0.5f;
-				byte b = (byte)Math.Max(0, Math.Min(255, (int)(num8 * 255f)));
+				float distanceValue = 0.5f * signedDistance / this.distanceFieldRange + 0.5f;
+				byte distanceByte = (byte)Math.Max(0, Math.Min(255, (int)(distanceValue * 255f)));
 				// Saturates at the edge and inside. With glowRange 4, a texel 2 units outside gets
 				// 0.5, so green 127.
-				float num9 = 1f + num7 / this.glowRange;
-				byte b2 = (byte)Math.Max(0, Math.Min(255, (int)(num9 * 255f)));
-				int num10 = j + i * 512;
-				Color32 color = colorBuffer[num10];
+				float glowValue = 1f + signedDistance / this.glowRange;
+				byte glowByte = (byte)Math.Max(0, Math.Min(255, (int)(glowValue * 255f)));
+				int texelIndex = j + i * FOWRendererService.DistanceToFOWLookupTextureResolution;
+				Color32 color = colorBuffer[texelIndex];
 				// Texels are rewritten only when a channel grows, so overlapping reveals
 				// accumulate. The texture is marked dirty only if something changed.
-				if (b > color.r || b2 > color.g)
+				if (distanceByte > color.r || glowByte > color.g)
 				{
-					colorBuffer[num10] = new Color32(b, b2, 0, 0);
-					flag = true;
+					colorBuffer[texelIndex] = new Color32(distanceByte, glowByte, 0, 0);
+					changed = true;
 				}
 			}
 		}
-		if (flag)
+		if (changed)
 		{
 			this.distanceToFOWLimitLookupTextureHandler.MarkAsDirty();
 		}
@@ -113,61 +105,53 @@ public class FOWRendererService : GalaxyViewTechniqueAncillary, IFOWRendererServ
 	/// </summary>
 	public void AddCapsule(Vector2 center0, Vector2 center1, float radius)
 	{
-		float num = Math.Max(this.glowRange, this.distanceFieldRange);
+		float falloffMargin = Math.Max(this.glowRange, this.distanceFieldRange);
 		Color32[] colorBuffer = this.distanceToFOWLimitLookupTextureHandler.ColorBuffer;
-		Vector2 a = new Vector2(this.boundingBoxMin.x, this.boundingBoxMin.z) + this.caseSize * 0.5f;
-		Vector2 a2 = center1 - center0;
-		float magnitude = a2.magnitude;
-		float num2 = magnitude * 0.5f;
+		Vector2 gridOrigin = new Vector2(this.boundingBoxMin.x, this.boundingBoxMin.z) + this.caseSize * 0.5f;
+		Vector2 axis = center1 - center0;
+		float magnitude = axis.magnitude;
+		float halfLength = magnitude * 0.5f;
 		// Coincident centres would divide by zero. Any axis works there, since the capsule is then
 		// a disc.
-		Vector2 normalized = (magnitude > 0f) ? (a2 / magnitude) : new Vector2(1f, 0f);
-		Vector2 normalized2 = new Vector2(-normalized.y, normalized.x);
-		Vector2 a3 = (center1 + center0) * 0.5f;
-		Vector2 vector = new Vector2(Math.Min(center0.x, center1.x), Math.Min(center0.y, center1.y));
-		Vector2 vector2 = new Vector2(Math.Max(center0.x, center1.x), Math.Max(center0.y, center1.y));
-		Vector2 a4 = vector - new Vector2(1f, 1f) * (radius + num) - a;
-		Vector2 a5 = vector2 + new Vector2(1f, 1f) * (radius + num) - a;
-		float x = a4.x;
-		Vector2 vector3 = this.caseSize;
-		int item = Math.Max(0, (int)Math.Floor((double)(x / vector3.x)));
-		float x2 = a5.x;
-		Vector2 vector4 = this.caseSize;
-		int num3 = Math.Min(512, (int)Math.Ceiling((double)(x2 / vector4.x)));
-		float y = a4.y;
-		Vector2 vector5 = this.caseSize;
-		int num4 = Math.Max(0, (int)Math.Floor((double)(y / vector5.y)));
-		float y2 = a5.y;
-		Vector2 vector6 = this.caseSize;
-		int num5 = Math.Min(512, (int)Math.Ceiling((double)(y2 / vector6.y)));
-		bool flag = false;
-		for (int i = num4; i < num5; i++)
+		Vector2 normalized = (magnitude > 0f) ? (axis / magnitude) : new Vector2(1f, 0f);
+		Vector2 perpendicular = new Vector2(-normalized.y, normalized.x);
+		Vector2 midpoint = (center1 + center0) * 0.5f;
+		Vector2 centersMin = new Vector2(Math.Min(center0.x, center1.x), Math.Min(center0.y, center1.y));
+		Vector2 centersMax = new Vector2(Math.Max(center0.x, center1.x), Math.Max(center0.y, center1.y));
+		Vector2 boxMin = centersMin - new Vector2(1f, 1f) * (radius + falloffMargin) - gridOrigin;
+		Vector2 boxMax = centersMax + new Vector2(1f, 1f) * (radius + falloffMargin) - gridOrigin;
+		int minColumn = Math.Max(0, (int)Math.Floor((double)(boxMin.x / this.caseSize.x)));
+		int maxColumn = Math.Min(FOWRendererService.DistanceToFOWLookupTextureResolution, (int)Math.Ceiling((double)(boxMax.x / this.caseSize.x)));
+		int minRow = Math.Max(0, (int)Math.Floor((double)(boxMin.y / this.caseSize.y)));
+		int maxRow = Math.Min(FOWRendererService.DistanceToFOWLookupTextureResolution, (int)Math.Ceiling((double)(boxMax.y / this.caseSize.y)));
+		bool changed = false;
+		for (int i = minRow; i < maxRow; i++)
 		{
-			for (int j = item; j < num3; j++)
+			for (int j = minColumn; j < maxColumn; j++)
 			{
-				Vector2 a6 = new Vector2(this.caseSize.x * (float)j, this.caseSize.y * (float)i) + a;
-				Vector2 a7 = a6 - a3;
-				float num6 = Vector2.Dot(a7, normalized);
-				float num7 = Vector2.Dot(a7, normalized2);
+				Vector2 texelPosition = new Vector2(this.caseSize.x * (float)j, this.caseSize.y * (float)i) + gridOrigin;
+				Vector2 offset = texelPosition - midpoint;
+				float alongAxis = Vector2.Dot(offset, normalized);
+				float acrossAxis = Vector2.Dot(offset, perpendicular);
 				// Along the axis, only the part beyond the half-length counts. Combined with the
 				// perpendicular offset this gives the distance to the segment.
-				float num8 = Math.Max(0f, Math.Abs(num6) - num2);
-				float magnitude2 = new Vector2(num8, num7).magnitude;
-				float num9 = radius - magnitude2;
-				float num10 = 0.5f * num9 / this.distanceFieldRange + 0.5f;
-				byte b = (byte)Math.Max(0, Math.Min(255, (int)(num10 * 255f)));
-				float num11 = 1f + num9 / this.glowRange;
-				byte b2 = (byte)Math.Max(0, Math.Min(255, (int)(num11 * 255f)));
-				int num12 = j + i * 512;
-				Color32 color = colorBuffer[num12];
-				if (b > color.r || b2 > color.g)
+				float beyondSegment = Math.Max(0f, Math.Abs(alongAxis) - halfLength);
+				float segmentDistance = new Vector2(beyondSegment, acrossAxis).magnitude;
+				float signedDistance = radius - segmentDistance;
+				float distanceValue = 0.5f * signedDistance / this.distanceFieldRange + 0.5f;
+				byte distanceByte = (byte)Math.Max(0, Math.Min(255, (int)(distanceValue * 255f)));
+				float glowValue = 1f + signedDistance / this.glowRange;
+				byte glowByte = (byte)Math.Max(0, Math.Min(255, (int)(glowValue * 255f)));
+				int texelIndex = j + i * FOWRendererService.DistanceToFOWLookupTextureResolution;
+				Color32 color = colorBuffer[texelIndex];
+				if (distanceByte > color.r || glowByte > color.g)
 				{
-					colorBuffer[num12] = new Color32(b, b2, 0, 0);
-					flag = true;
+					colorBuffer[texelIndex] = new Color32(distanceByte, glowByte, 0, 0);
+					changed = true;
 				}
 			}
 		}
-		if (flag)
+		if (changed)
 		{
 			this.distanceToFOWLimitLookupTextureHandler.MarkAsDirty();
 		}
@@ -278,65 +262,57 @@ public class FOWRendererService : GalaxyViewTechniqueAncillary, IFOWRendererServ
 		// green.
 		this.distanceToFOWLimitLookupTextureHandler.Fill(new Color32(0, 0, 0, 0));
 		Color32[] colorBuffer = this.distanceToFOWLimitLookupTextureHandler.ColorBuffer;
-		Vector2 a = new Vector2(this.boundingBoxMin.x, this.boundingBoxMin.z) + this.caseSize * 0.5f;
+		Vector2 gridOrigin = new Vector2(this.boundingBoxMin.x, this.boundingBoxMin.z) + this.caseSize * 0.5f;
 		for (int i = 0; i < FOWRendererService.DistanceToFOWLookupTextureResolution; i++)
 		{
 			for (int j = 0; j < FOWRendererService.DistanceToFOWLookupTextureResolution; j++)
 			{
-				Vector2 a2 = new Vector2(this.caseSize.x * (float)j, this.caseSize.y * (float)i) + a;
-				int num = j + i * FOWRendererService.DistanceToFOWLookupTextureResolution;
-				byte b = fogOfWarDistanceField[num];
+				Vector2 texelPosition = new Vector2(this.caseSize.x * (float)j, this.caseSize.y * (float)i) + gridOrigin;
+				int texelIndex = j + i * FOWRendererService.DistanceToFOWLookupTextureResolution;
+				byte distanceByte = fogOfWarDistanceField[texelIndex];
 				// Decodes the byte to a signed distance: 0 is -range, 255 is +range, 128 is just
 				// inside the edge.
-				float num2 = ((float)b / 255f * 2f - 1f) * this.distanceFieldRange;
-				byte b2 = b;
+				float signedDistance = ((float)distanceByte / 255f * 2f - 1f) * this.distanceFieldRange;
+				byte distanceRed = distanceByte;
 				// Visible texels get full glow.
-				if (b >= 128)
+				if (distanceByte >= 128)
 				{
-					colorBuffer[num] = new Color32(b2, byte.MaxValue, 0, 0);
+					colorBuffer[texelIndex] = new Color32(distanceRed, byte.MaxValue, 0, 0);
 				}
 				else
 				{
 					// Green is kept here because border texels processed earlier may already have
 					// spread glow into this one.
-					colorBuffer[num] = new Color32(b2, colorBuffer[num].g, 0, 0);
+					colorBuffer[texelIndex] = new Color32(distanceRed, colorBuffer[texelIndex].g, 0, 0);
 				}
 				// Only border texels (neither saturated end) carry a usable distance, so only they
 				// spread glow to their neighbours.
-				if (b > 0 && b < 255)
+				if (distanceByte > 0 && distanceByte < 255)
 				{
-					float num3 = Math.Max(this.glowRange, this.distanceFieldRange);
-					Vector2 a3 = a2 - new Vector2(1f, 1f) * num3 - a;
-					Vector2 a4 = a2 + new Vector2(1f, 1f) * num3 - a;
-					float x = a3.x;
-					Vector2 vector = this.caseSize;
-					int num4 = Math.Max(0, (int)Math.Floor((double)(x / vector.x)));
-					float x2 = a4.x;
-					Vector2 vector2 = this.caseSize;
-					int num5 = Math.Min(FOWRendererService.DistanceToFOWLookupTextureResolution, (int)Math.Ceiling((double)(x2 / vector2.x)));
-					float y = a3.y;
-					Vector2 vector3 = this.caseSize;
-					int num6 = Math.Max(0, (int)Math.Floor((double)(y / vector3.y)));
-					float y2 = a4.y;
-					Vector2 vector4 = this.caseSize;
-					int num7 = Math.Min(FOWRendererService.DistanceToFOWLookupTextureResolution, (int)Math.Ceiling((double)(y2 / vector4.y)));
-					for (int k = num6; k < num7; k++)
+					float falloffMargin = Math.Max(this.glowRange, this.distanceFieldRange);
+					Vector2 boxMin = texelPosition - new Vector2(1f, 1f) * falloffMargin - gridOrigin;
+					Vector2 boxMax = texelPosition + new Vector2(1f, 1f) * falloffMargin - gridOrigin;
+					int minColumn = Math.Max(0, (int)Math.Floor((double)(boxMin.x / this.caseSize.x)));
+					int maxColumn = Math.Min(FOWRendererService.DistanceToFOWLookupTextureResolution, (int)Math.Ceiling((double)(boxMax.x / this.caseSize.x)));
+					int minRow = Math.Max(0, (int)Math.Floor((double)(boxMin.y / this.caseSize.y)));
+					int maxRow = Math.Min(FOWRendererService.DistanceToFOWLookupTextureResolution, (int)Math.Ceiling((double)(boxMax.y / this.caseSize.y)));
+					for (int k = minRow; k < maxRow; k++)
 					{
-						for (int l = num4; l < num5; l++)
+						for (int l = minColumn; l < maxColumn; l++)
 						{
-							Vector2 a5 = new Vector2(this.caseSize.x * (float)l, this.caseSize.y * (float)k) + a;
+							Vector2 neighbourPosition = new Vector2(this.caseSize.x * (float)l, this.caseSize.y * (float)k) + gridOrigin;
 							// The neighbour's distance is estimated from this texel's distance
 							// minus the offset between them.
-							float num8 = num2 - (a5 - a2).magnitude;
-							float num9 = 1f + num8 / this.glowRange;
-							byte b3 = (byte)Math.Max(0, Math.Min(255, (int)(num9 * 255f)));
-							int num10 = l + k * FOWRendererService.DistanceToFOWLookupTextureResolution;
-							Color32 color = colorBuffer[num10];
+							float neighbourDistance = signedDistance - (neighbourPosition - texelPosition).magnitude;
+							float glowValue = 1f + neighbourDistance / this.glowRange;
+							byte glowByte = (byte)Math.Max(0, Math.Min(255, (int)(glowValue * 255f)));
+							int neighbourIndex = l + k * FOWRendererService.DistanceToFOWLookupTextureResolution;
+							Color32 color = colorBuffer[neighbourIndex];
 							// Green is only raised, so the nearest border wins where spreads
 							// overlap.
-							if (b3 > color.g)
+							if (glowByte > color.g)
 							{
-								colorBuffer[num10] = new Color32(color.r, b3, 0, 0);
+								colorBuffer[neighbourIndex] = new Color32(color.r, glowByte, 0, 0);
 							}
 						}
 					}
@@ -358,27 +334,27 @@ public class FOWRendererService : GalaxyViewTechniqueAncillary, IFOWRendererServ
 			this.distanceToFOWLimitLookupTextureHandler.ApplyMaterial(this.updateMaterial);
 		}
 		Texture texture = null;
-		int num = 0;
-		int num2 = 0;
+		int width = 0;
+		int height = 0;
 		// The render texture takes precedence when present, and the texel info follows whichever
 		// texture is bound.
 		if (this.distanceToFOWLimitLookupTextureHandler.RenderTexture != null)
 		{
 			RenderTexture renderTexture = this.distanceToFOWLimitLookupTextureHandler.RenderTexture;
 			texture = renderTexture;
-			num = renderTexture.width;
-			num2 = renderTexture.height;
+			width = renderTexture.width;
+			height = renderTexture.height;
 		}
 		else
 		{
 			Texture2D texture2D = this.distanceToFOWLimitLookupTextureHandler.Texture;
 			texture = texture2D;
-			num = texture2D.width;
-			num2 = texture2D.height;
+			width = texture2D.width;
+			height = texture2D.height;
 		}
 		HxGlobalShaderState.SetGlobalTexture(FOWRendererService.distanceToFOWTextureMaterialPropertyId, texture);
 		// For 512 texels this is (1/512, 1/512, 512, 512).
-		HxGlobalShaderState.SetGlobalVector(FOWRendererService.distanceToFOWTexelInfoMaterialPropertyId, new Vector4(1f / (float)num, 1f / (float)num2, (float)num, (float)num2));
+		HxGlobalShaderState.SetGlobalVector(FOWRendererService.distanceToFOWTexelInfoMaterialPropertyId, new Vector4(1f / (float)width, 1f / (float)height, (float)width, (float)height));
 		HxGlobalShaderState.SetGlobalVector(FOWRendererService.distanceFieldRangeMaterialPropertyId, new Vector4(this.distanceFieldRange, this.glowRange, 0f, 0f));
 		HxGlobalShaderState.SetGlobalVector(FOWRendererService.minBBoxShaderParameterId, this.boundingBoxMin);
 		HxGlobalShaderState.SetGlobalVector(FOWRendererService.maxBBoxShaderParameterId, this.boundingBoxMax);
