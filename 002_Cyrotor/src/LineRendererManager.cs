@@ -236,7 +236,7 @@ public class LineRendererManager : GalaxyViewTechniqueAncillary, ILineRendererSe
 	/// </summary>
 	protected void OnPreCullHook(Camera camera)
 	{
-		ulong num = GameManager.Preferences.GameGraphicSettings.PrimitiveLayerMask;
+		ulong layerMask = GameManager.Preferences.GameGraphicSettings.PrimitiveLayerMask;
 		if (primitiveMaskFilterService == null)
 		{
 			primitiveMaskFilterService = Cyrotor.Unity.Graphics.Services.GetService<IPrimitiveMaskFilterService>((int)rendererContextIndex);
@@ -245,25 +245,25 @@ public class LineRendererManager : GalaxyViewTechniqueAncillary, ILineRendererSe
 		{
 			// Lines are drawn only if both the preference mask and the current filter mask allow
 			// them.
-			num &= primitiveMaskFilterService.GetCurrentPrimitiveMask();
+			layerMask &= primitiveMaskFilterService.GetCurrentPrimitiveMask();
 		}
-		if ((num & 0x10) == 0L)
+		if ((layerMask & 0x10) == 0L)
 		{
 			return;
 		}
-		Camera camera2 = camera;
-		int num2 = -1;
+		Camera drawCamera = camera;
+		int drawLayer = -1;
 		// DrawMesh needs a layer this camera renders; the lowest set bit of the culling mask is
 		// used, e.g. mask 0b1000 gives layer 3.
 		for (int i = 0; i < 32; i++)
 		{
 			if ((1 << i & camera.cullingMask) != 0)
 			{
-				num2 = i;
+				drawLayer = i;
 				break;
 			}
 		}
-		if (num2 == -1)
+		if (drawLayer == -1)
 		{
 			Diagnostics.LogError("[LineRendererManager] Invalid camera used. This camera culling mask is null. RendererContext = {0}", rendererContextIndex);
 			return;
@@ -271,7 +271,7 @@ public class LineRendererManager : GalaxyViewTechniqueAncillary, ILineRendererSe
 		// A null camera makes DrawMesh render in every camera, the scene view included.
 		if (GameManager.Preferences.GameGraphicSettings.ShowInstancingMeshInScene)
 		{
-			camera2 = null;
+			drawCamera = null;
 		}
 		bool useInstancingForLine = GameManager.Preferences.GameGraphicSettings.UseInstancingForLine;
 		if (useInstancingForLine)
@@ -296,25 +296,25 @@ public class LineRendererManager : GalaxyViewTechniqueAncillary, ILineRendererSe
 				}
 				// Count is the next free slot for this material. A full buffer doubles, e.g. 256
 				// to 512, keeping what is already written.
-				int count2 = perMaterialDatas[materialType].Count;
-				if (perMaterialDatas[materialType].Length <= count2)
+				int slot = perMaterialDatas[materialType].Count;
+				if (perMaterialDatas[materialType].Length <= slot)
 				{
 					perMaterialDatas[materialType].Grow(perMaterialDatas[materialType].Length * 2);
 				}
-				perMaterialDatas[materialType].ComputeBufferData[count2] = gPULineData;
+				perMaterialDatas[materialType].ComputeBufferData[slot] = gPULineData;
 				// Written through the array element because PerMaterialData is a struct; a local
 				// copy would lose the count.
-				perMaterialDatas[materialType].Count = count2 + 1;
+				perMaterialDatas[materialType].Count = slot + 1;
 			}
-			int num3 = perMaterialDatas.Length;
-			for (int k = 0; k < num3; k++)
+			int materialCount = perMaterialDatas.Length;
+			for (int k = 0; k < materialCount; k++)
 			{
 				// Fills the buffer with this frame's lines and binds it to the instancing copy of
 				// the material.
 				perMaterialDatas[k].ComputeBuffer.Apply();
 				perMaterialDatas[k].ComputeBuffer.AddToMaterial(GPULineDataMaterialPropertyName, perMaterialDatas[k].MaterialCopy);
-				int num4 = perMaterialDatas[k].Count;
-				int num5 = 0;
+				int lineCount = perMaterialDatas[k].Count;
+				int drawOffset = 0;
 				// Placed just in front of the camera so the mesh's fixed bounds stay in view and
 				// the draw is not culled.
 				Vector3 position = camera.transform.position + camera.transform.forward * camera.nearClipPlane * 2f;
@@ -322,36 +322,36 @@ public class LineRendererManager : GalaxyViewTechniqueAncillary, ILineRendererSe
 				// Lines go out in draws of at most lineInstancePerDrawCall, each with its count
 				// and offset: 150 lines at 64 give draws of 64, 64 and 22 at offsets 0, 64 and
 				// 128.
-				while (num5 < num4)
+				while (drawOffset < lineCount)
 				{
-					int num6 = num4 - num5;
-					int num7 = ((lineInstancePerDrawCall < num6) ? lineInstancePerDrawCall : num6);
-					materialPropertyBlock.SetFloat(gpuLineDataCountMaterialPropertyId, num7);
-					materialPropertyBlock.SetFloat(gpuLineDataOffsetMaterialPropertyId, num5);
-					Graphics.DrawMesh(instancingLineMesh, matrix, perMaterialDatas[k].MaterialCopy, num2, camera2, 0, materialPropertyBlock);
-					num5 += num7;
+					int remaining = lineCount - drawOffset;
+					int drawCount = ((lineInstancePerDrawCall < remaining) ? lineInstancePerDrawCall : remaining);
+					materialPropertyBlock.SetFloat(gpuLineDataCountMaterialPropertyId, drawCount);
+					materialPropertyBlock.SetFloat(gpuLineDataOffsetMaterialPropertyId, drawOffset);
+					Graphics.DrawMesh(instancingLineMesh, matrix, perMaterialDatas[k].MaterialCopy, drawLayer, drawCamera, 0, materialPropertyBlock);
+					drawOffset += drawCount;
 				}
 				// Reset so the next cull refills from slot 0; the capacity is kept.
 				perMaterialDatas[k].Count = 0;
 			}
 			return;
 		}
-		Vector3 position2 = camera.transform.position + camera.transform.forward * camera.nearClipPlane * 2f;
-		Matrix4x4 matrix2 = Matrix4x4.TRS(position2, Quaternion.identity, Vector3.one);
-		int count3 = lineToRenders.Count;
-		for (int l = 0; l < count3; l++)
+		Vector3 drawPosition = camera.transform.position + camera.transform.forward * camera.nearClipPlane * 2f;
+		Matrix4x4 drawMatrix = Matrix4x4.TRS(drawPosition, Quaternion.identity, Vector3.one);
+		int renderCount = lineToRenders.Count;
+		for (int l = 0; l < renderCount; l++)
 		{
-			LineToRender lineToRender2 = lineToRenders[l];
-			materialPropertyBlock.SetVector(position0MaterialPropertyId, lineToRender2.Position0);
-			materialPropertyBlock.SetVector(position1MaterialPropertyId, lineToRender2.Position1);
-			materialPropertyBlock.SetFloat(widthMaterialPropertyId, lineToRender2.Width);
-			materialPropertyBlock.SetColor(color0MaterialPropertyId, lineToRender2.Color0);
-			materialPropertyBlock.SetColor(color1MaterialPropertyId, lineToRender2.Color1);
-			materialPropertyBlock.SetFloat(highlightLerpFactorMaterialPropertyId, lineToRender2.LastHighlightLerpFactor);
+			LineToRender drawnLine = lineToRenders[l];
+			materialPropertyBlock.SetVector(position0MaterialPropertyId, drawnLine.Position0);
+			materialPropertyBlock.SetVector(position1MaterialPropertyId, drawnLine.Position1);
+			materialPropertyBlock.SetFloat(widthMaterialPropertyId, drawnLine.Width);
+			materialPropertyBlock.SetColor(color0MaterialPropertyId, drawnLine.Color0);
+			materialPropertyBlock.SetColor(color1MaterialPropertyId, drawnLine.Color1);
+			materialPropertyBlock.SetFloat(highlightLerpFactorMaterialPropertyId, drawnLine.LastHighlightLerpFactor);
 			// Lines whose MaterialType has no material are skipped.
-			if (lineToRender2.MaterialType < materials.Length)
+			if (drawnLine.MaterialType < materials.Length)
 			{
-				Graphics.DrawMesh(lineMesh, matrix2, materials[lineToRender2.MaterialType], num2, camera2, 0, materialPropertyBlock);
+				Graphics.DrawMesh(lineMesh, drawMatrix, materials[drawnLine.MaterialType], drawLayer, drawCamera, 0, materialPropertyBlock);
 			}
 		}
 	}
@@ -364,8 +364,8 @@ public class LineRendererManager : GalaxyViewTechniqueAncillary, ILineRendererSe
 	/// </summary>
 	private LineToRender UpdatePickedLineToRender(Camera camera, Vector3 mousePosition, float pixelProportion, NodePosition originPosition, NodePosition destinationPosition)
 	{
-		float num = pixelProportion;
-		int num2 = -1;
+		float nearestDistance = pixelProportion;
+		int nearestIndex = -1;
 		for (int i = 0; i < lineToRenders.Count; i++)
 		{
 			LineToRender lineToRender = lineToRenders[i];
@@ -373,27 +373,27 @@ public class LineRendererManager : GalaxyViewTechniqueAncillary, ILineRendererSe
 			{
 				continue;
 			}
-			float num3 = lineToRender.DistanceToPickPoint(camera, mousePosition);
-			if (num3 >= 0f && num3 < num)
+			float distance = lineToRender.DistanceToPickPoint(camera, mousePosition);
+			if (distance >= 0f && distance < nearestDistance)
 			{
-				num2 = i;
-				num = num3;
+				nearestIndex = i;
+				nearestDistance = distance;
 			}
 		}
-		LineToRender lineToRender2 = ((num2 >= 0) ? lineToRenders[num2] : null);
-		if (lineToRender2 != null)
+		LineToRender pickedLine = ((nearestIndex >= 0) ? lineToRenders[nearestIndex] : null);
+		if (pickedLine != null)
 		{
 			bool onLine = true;
-			float nearestPointLerpFactor = lineToRender2.GetNearestPointLerpFactor(camera, mousePosition, out onLine);
+			float nearestPointLerpFactor = pickedLine.GetNearestPointLerpFactor(camera, mousePosition, out onLine);
 			// Stored even when the pick is rejected below.
-			lineToRender2.LastHighlightLerpFactor = nearestPointLerpFactor;
-			float num4 = (lineToRender2.Position0 - lineToRender2.Position1).magnitude;
-			if (lineToRender2.LineToRenderPickUtility != null && !lineToRender2.LineToRenderPickUtility.ValidatePick(lineToRender2, nearestPointLerpFactor * num4, num4, originPosition, destinationPosition))
+			pickedLine.LastHighlightLerpFactor = nearestPointLerpFactor;
+			float length = (pickedLine.Position0 - pickedLine.Position1).magnitude;
+			if (pickedLine.LineToRenderPickUtility != null && !pickedLine.LineToRenderPickUtility.ValidatePick(pickedLine, nearestPointLerpFactor * length, length, originPosition, destinationPosition))
 			{
-				lineToRender2 = null;
+				pickedLine = null;
 			}
 		}
-		return lineToRender2;
+		return pickedLine;
 	}
 
 	/// <summary>
@@ -402,68 +402,68 @@ public class LineRendererManager : GalaxyViewTechniqueAncillary, ILineRendererSe
 	/// </summary>
 	private Mesh InitUnityMesh(string name, int instanceCopyCount)
 	{
-		int num = 4;
-		int num2 = 2 * (num + 1);
-		int num3 = 6 * num;
-		Vector3[] array = new Vector3[num2];
-		Vector2[] array2 = new Vector2[num2];
-		int[] array3 = new int[num3];
-		for (int i = 0; i <= num; i++)
+		int segmentCount = 4;
+		int vertexCount = 2 * (segmentCount + 1);
+		int indexCount = 6 * segmentCount;
+		Vector3[] vertices = new Vector3[vertexCount];
+		Vector2[] uvs = new Vector2[vertexCount];
+		int[] indices = new int[indexCount];
+		for (int i = 0; i <= segmentCount; i++)
 		{
-			Vector3 vector = new Vector3((float)i / (float)num, 0f, 0f);
-			array[i * 2] = vector;
-			array[i * 2 + 1] = vector;
-			float y = (float)i / (float)num;
-			array2[i * 2] = new Vector2(1f, y);
-			array2[i * 2 + 1] = new Vector2(-1f, y);
-			if (i < num)
+			Vector3 vector = new Vector3((float)i / (float)segmentCount, 0f, 0f);
+			vertices[i * 2] = vector;
+			vertices[i * 2 + 1] = vector;
+			float y = (float)i / (float)segmentCount;
+			uvs[i * 2] = new Vector2(1f, y);
+			uvs[i * 2 + 1] = new Vector2(-1f, y);
+			if (i < segmentCount)
 			{
-				array3[i * 6] = i * 2 % num2;
-				array3[i * 6 + 1] = (i * 2 + 3) % num2;
-				array3[i * 6 + 2] = (i * 2 + 1) % num2;
-				array3[i * 6 + 3] = i * 2 % num2;
-				array3[i * 6 + 4] = (i * 2 + 2) % num2;
-				array3[i * 6 + 5] = (i * 2 + 3) % num2;
+				indices[i * 6] = i * 2 % vertexCount;
+				indices[i * 6 + 1] = (i * 2 + 3) % vertexCount;
+				indices[i * 6 + 2] = (i * 2 + 1) % vertexCount;
+				indices[i * 6 + 3] = i * 2 % vertexCount;
+				indices[i * 6 + 4] = (i * 2 + 2) % vertexCount;
+				indices[i * 6 + 5] = (i * 2 + 3) % vertexCount;
 			}
 		}
 		Mesh mesh = new Mesh();
 		mesh.name = name;
 		if (instanceCopyCount <= 1)
 		{
-			mesh.vertices = array;
-			mesh.uv = array2;
-			mesh.SetIndices(array3, MeshTopology.Triangles, 0);
+			mesh.vertices = vertices;
+			mesh.uv = uvs;
+			mesh.SetIndices(indices, MeshTopology.Triangles, 0);
 		}
 		else
 		{
-			Vector3[] array4 = new Vector3[num2 * instanceCopyCount];
-			Vector2[] array5 = new Vector2[num2 * instanceCopyCount];
-			Color32[] array6 = new Color32[num2 * instanceCopyCount];
-			int[] array7 = new int[num3 * instanceCopyCount];
+			Vector3[] copiedVertices = new Vector3[vertexCount * instanceCopyCount];
+			Vector2[] copiedUvs = new Vector2[vertexCount * instanceCopyCount];
+			Color32[] copyColors = new Color32[vertexCount * instanceCopyCount];
+			int[] copiedIndices = new int[indexCount * instanceCopyCount];
 			for (int j = 0; j < instanceCopyCount; j++)
 			{
-				int num4 = j * num2;
+				int firstVertex = j * vertexCount;
 				// The copy index goes into the vertex colour, low byte in red and high byte in
 				// green: copy 300 gives red 44, green 1.
 				Color32 color = new Color32((byte)(j % 256), (byte)(j / 256), 0, 0);
-				for (int k = 0; k < num2; k++)
+				for (int k = 0; k < vertexCount; k++)
 				{
-					array4[num4 + k] = array[k];
-					array5[num4 + k] = array2[k];
-					array6[num4 + k] = color;
+					copiedVertices[firstVertex + k] = vertices[k];
+					copiedUvs[firstVertex + k] = uvs[k];
+					copyColors[firstVertex + k] = color;
 				}
-				int num5 = j * num3;
-				for (int l = 0; l < num3; l++)
+				int firstIndex = j * indexCount;
+				for (int l = 0; l < indexCount; l++)
 				{
 					// Indices are shifted by the copy's first vertex, e.g. copy 2 starts at vertex
 					// 20.
-					array7[num5 + l] = array3[l] + num4;
+					copiedIndices[firstIndex + l] = indices[l] + firstVertex;
 				}
 			}
-			mesh.vertices = array4;
-			mesh.uv = array5;
-			mesh.colors32 = array6;
-			mesh.SetIndices(array7, MeshTopology.Triangles, 0);
+			mesh.vertices = copiedVertices;
+			mesh.uv = copiedUvs;
+			mesh.colors32 = copyColors;
+			mesh.SetIndices(copiedIndices, MeshTopology.Triangles, 0);
 		}
 		// Vertex positions only span 0 to 1 on x, so wide fixed bounds keep the mesh from being
 		// culled.
@@ -478,14 +478,14 @@ public class LineRendererManager : GalaxyViewTechniqueAncillary, ILineRendererSe
 	private void CreatePerMaterialData(int size, int baseArraySize)
 	{
 		PerMaterialData[] array = new PerMaterialData[size];
-		int num = ((perMaterialDatas != null) ? perMaterialDatas.Length : 0);
-		for (int i = 0; i < num; i++)
+		int oldCount = ((perMaterialDatas != null) ? perMaterialDatas.Length : 0);
+		for (int i = 0; i < oldCount; i++)
 		{
 			array[i] = perMaterialDatas[i];
 			perMaterialDatas[i].ForgetEverything();
 		}
 		perMaterialDatas = null;
-		for (int j = num; j < size; j++)
+		for (int j = oldCount; j < size; j++)
 		{
 			array[j].Grow(baseArraySize);
 			array[j].CreateMaterialCopy(materials[j]);
