@@ -355,9 +355,9 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             transform.localRotation = Quaternion.identity;
             transform.localScale = Vector3.one * this.Fleet.GetPropertyValue(SimulationProperties.Fleet.ScaleMultiplier);
         }
-        IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
-        View.AssertNotNull(service2);
-        Empire playerEmpire = service2.ActivePlayerController.Empire as Empire;
+        IPlayerControllerRepositoryService playerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+        View.AssertNotNull(playerRepositoryService);
+        Empire playerEmpire = playerRepositoryService.ActivePlayerController.Empire as Empire;
         Empire empire = (this.Fleet.Empire == playerEmpire) ? playerEmpire : this.Fleet.DisplayedEmpire;
         Color empireColor = (empire != null) ? empire.Color : Color.white;
         int lowBits = 255;
@@ -377,15 +377,15 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             componentsInChildren[i].MaterialPropertyBlock.SetColor(GalaxyFleet.EncodedInfoColorMaterialPropertyId, encodedInfoColor);
             componentsInChildren[i].MaterialPropertyBlock.SetColor(DashedMeshRenderer.GlowColorMaterialPropertyId, empireColor);
         }
-        Transform transform2 = this.visualObject.transform.FindChild(GalaxyFleet.EngineStartAnimationObjectName);
-        if (transform2 != null)
+        Transform engineStartAnimationTransform = this.visualObject.transform.FindChild(GalaxyFleet.EngineStartAnimationObjectName);
+        if (engineStartAnimationTransform != null)
         {
-            this.startEngineAnimationObject = transform2.gameObject;
+            this.startEngineAnimationObject = engineStartAnimationTransform.gameObject;
         }
-        Transform transform3 = this.visualObject.transform.FindChild(GalaxyFleet.MoveAnimationObjectName);
-        if (transform3 != null)
+        Transform moveAnimationTransform = this.visualObject.transform.FindChild(GalaxyFleet.MoveAnimationObjectName);
+        if (moveAnimationTransform != null)
         {
-            this.moveAnimationObject = transform3.gameObject;
+            this.moveAnimationObject = moveAnimationTransform.gameObject;
         }
     }
 
@@ -457,53 +457,53 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         {
             case GalaxyFleet.TransitionState.InTransition:
                 {
-                    double num = Game.Time - this.moveTransitionData.TransitionStartTime;
-                    double num2 = this.moveTransitionData.TransitionEndTime - this.moveTransitionData.TransitionStartTime;
+                    double elapsed = Game.Time - this.moveTransitionData.TransitionStartTime;
+                    double duration = this.moveTransitionData.TransitionEndTime - this.moveTransitionData.TransitionStartTime;
                     // A zero or negative duration finishes the transition on this step. Before the
                     // start time (elapsed ≤ 0), the ship is left where it is.
-                    bool flag = num2 <= 0.0;
-                    if (!(flag || num <= 0.0))
+                    bool finished = duration <= 0.0;
+                    if (!(finished || elapsed <= 0.0))
                     {
                         float curveLength = this.moveTransitionData.Path.CurveLength;
                         // Target arc length grows in proportion to elapsed time. With a 2 s
                         // transition, 0.5 s elapsed and a curve 4 units long, the target is 1.0.
-                        float num3 = (float)(num * curveLength / num2);
-                        num3 = Mathf.Clamp(num3, 0f, curveLength);
+                        float targetPathPosition = (float)(elapsed * curveLength / duration);
+                        targetPathPosition = Mathf.Clamp(targetPathPosition, 0f, curveLength);
                         // Move toward the time-based target by only a fraction of the remaining
                         // gap, so the ship eases along the curve. With a gap of 1.0 and a
                         // smoothing factor of 0.09, it advances 0.09 this step. The lower clamp
                         // bound, MinTransitionSpeed times the fixed step (0.1 × 0.02 = 0.002 at a
                         // 50 Hz step), keeps it creeping forward when the smoothed step would be
                         // tiny.
-                        float num4 = num3 - this.moveTransitionData.PathPosition;
-                        float num5 = num4 * this.GetMoveSmoothingFactor();
-                        num5 = Mathf.Clamp(num5, GalaxyFleet.MinTransitionSpeed * Time.fixedDeltaTime, num4);
-                        float num6 = this.moveTransitionData.PathPosition + num5;
-                        this.moveTransitionData.PathPosition = num6;
+                        float gap = targetPathPosition - this.moveTransitionData.PathPosition;
+                        float step = gap * this.GetMoveSmoothingFactor();
+                        step = Mathf.Clamp(step, GalaxyFleet.MinTransitionSpeed * Time.fixedDeltaTime, gap);
+                        float pathPosition = this.moveTransitionData.PathPosition + step;
+                        this.moveTransitionData.PathPosition = pathPosition;
                         // Within MovePrecision of the end, the ship is snapped to the last control
                         // point and final rotation.
-                        if (curveLength - num6 < GalaxyFleet.MovePrecision)
+                        if (curveLength - pathPosition < GalaxyFleet.MovePrecision)
                         {
-                            flag = true;
+                            finished = true;
                         }
-                        else if (num6 < 0f)
+                        else if (pathPosition < 0f)
                         {
-                            Vector3 vector = this.moveTransitionData.Path.ControlPoints[0];
+                            Vector3 firstControlPoint = this.moveTransitionData.Path.ControlPoints[0];
                             Vector3 fleetPositionAtTransitionStart = this.moveTransitionData.FleetPositionAtTransitionStart;
-                            Vector3 normalized = (vector - fleetPositionAtTransitionStart).normalized;
-                            this.Transform.position = vector + normalized * num6;
+                            Vector3 normalized = (firstControlPoint - fleetPositionAtTransitionStart).normalized;
+                            this.Transform.position = firstControlPoint + normalized * pathPosition;
                             this.Transform.rotation = Quaternion.LookRotation(normalized, Vector3.up);
                         }
                         else
                         {
                             Vector3 position = default(Vector3);
                             Quaternion rotation = default(Quaternion);
-                            this.moveTransitionData.Path.GetCurvePositionAndRotation(num6, out position, out rotation);
+                            this.moveTransitionData.Path.GetCurvePositionAndRotation(pathPosition, out position, out rotation);
                             this.Transform.position = position;
                             this.Transform.rotation = rotation;
                         }
                     }
-                    if (flag)
+                    if (finished)
                     {
                         this.Transform.position = this.moveTransitionData.Path.ControlPoints[this.moveTransitionData.Path.ControlPoints.Count - 1];
                         this.Transform.rotation = this.moveTransitionData.Path.FinalRotation;
@@ -528,26 +528,26 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
                     View.AssertNotNull(movement);
                     if (movement.IsValid)
                     {
-                        Vector3 vector2 = this.Fleet.Position.GalaxyPosition;
-                        Vector3 position2 = this.Transform.position;
-                        Vector3 a = vector2 - position2;
-                        if (a.sqrMagnitude > GalaxyFleet.MovePrecision * GalaxyFleet.MovePrecision)
+                        Vector3 targetPosition = this.Fleet.Position.GalaxyPosition;
+                        Vector3 currentPosition = this.Transform.position;
+                        Vector3 toTarget = targetPosition - currentPosition;
+                        if (toTarget.sqrMagnitude > GalaxyFleet.MovePrecision * GalaxyFleet.MovePrecision)
                         {
-                            this.Transform.position = position2 + a * this.GetMoveSmoothingFactor();
+                            this.Transform.position = currentPosition + toTarget * this.GetMoveSmoothingFactor();
                         }
                         else
                         {
                             this.Transform.position = this.Fleet.Position.GalaxyPosition;
                         }
                         IPositioningService service = Services.GetService<IPositioningService>();
-                        GalaxyPosition position3 = service.Get3DPosition(movement.Start);
-                        GalaxyPosition position4 = service.Get3DPosition(movement.Goal);
-                        Vector2 vector3 = position4 - position3;
+                        GalaxyPosition startPosition = service.Get3DPosition(movement.Start);
+                        GalaxyPosition goalPosition = service.Get3DPosition(movement.Goal);
+                        Vector2 laneVector = goalPosition - startPosition;
                         // Atan2 gives radians, converted to degrees. Unity's yaw runs clockwise
                         // from forward, hence 90 minus the angle: a lane vector of (1, 0) gives 0°
                         // and a yaw of 90°.
-                        float num7 = Mathf.Atan2(vector3.y, vector3.x) * 57.29578f;
-                        this.Transform.eulerAngles = new Vector3(0f, 90f - num7, 0f);
+                        float laneAngle = Mathf.Atan2(laneVector.y, laneVector.x) * 57.29578f;
+                        this.Transform.eulerAngles = new Vector3(0f, 90f - laneAngle, 0f);
                         // The vision disk follows the ship while it moves along a lane.
                         this.diskRenderer.transform.position = this.Transform.position;
                     }
@@ -563,16 +563,16 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         IPositioningService service = Services.GetService<IPositioningService>();
         Game.AssertNotNull(service);
         FleetPosition position = fleet.Position;
-        Vector3 vector = service.Get3DPosition(start);
-        Vector3 vector2 = service.GetMovementStartPosition(start, goal);
-        Vector3 vector3 = service.GetMovementStartPosition(goal, start);
-        Vector3 position2 = this.Transform.position;
-        Vector3 currentPositionForPath = vector2;
+        Vector3 startNodePosition = service.Get3DPosition(start);
+        Vector3 laneStart = service.GetMovementStartPosition(start, goal);
+        Vector3 laneEnd = service.GetMovementStartPosition(goal, start);
+        Vector3 currentPosition = this.Transform.position;
+        Vector3 currentPositionForPath = laneStart;
         Quaternion rotation = this.Transform.rotation;
-        Quaternion endOrientationForPath = Quaternion.LookRotation(vector3 - vector2, Vector3.up);
+        Quaternion endOrientationForPath = Quaternion.LookRotation(laneEnd - laneStart, Vector3.up);
         // The planned stop lies along the lane by arrivalProgress. At 0.5, it is halfway between
         // the two lane starts.
-        Vector3 destination = vector2 + (vector3 - vector2) * arrivalProgress;
+        Vector3 destination = laneStart + (laneEnd - laneStart) * arrivalProgress;
         this.moveData = new GalaxyFleet.MoveData
         {
             Destination = destination,
@@ -582,12 +582,12 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         // already under way cancels any transition.
         if (!position.Movement.IsValid || position.Movement.Progress == 0f)
         {
-            float num = GoToFleetAction.FleetStartDelay;
+            float startDelay = GoToFleetAction.FleetStartDelay;
             if (this.IsMeshVisible)
             {
                 // Engine effects and sound are scheduled a start delay ahead of departure, and
                 // only when the mesh is visible at scheduling time.
-                double playAnimTime = estimatedTimeOfDeparture - (double)num;
+                double playAnimTime = estimatedTimeOfDeparture - (double)startDelay;
                 Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayFXOnObjectAtTime(this.startEngineAnimationObject, playAnimTime), null);
                 Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayFXOnObjectAtTime(this.moveAnimationObject, playAnimTime), null);
                 Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayStartMovementSoundAtTime(estimatedTimeOfDeparture), null);
@@ -595,37 +595,37 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             double time = Game.Time;
             // The arc to the lane start must end TransitionTimeMargin plus the start delay before
             // departure. With departure at 10.0 and a delay of 0.5, it ends at 9.3.
-            double num2 = estimatedTimeOfDeparture - (double)GalaxyFleet.TransitionTimeMargin - (double)num;
-            bool flag = false;
+            double transitionEndTime = estimatedTimeOfDeparture - (double)GalaxyFleet.TransitionTimeMargin - (double)startDelay;
+            bool overrideTransition = false;
             // If a transition is already heading to this lane start, it is kept and only its end
             // is brought forward. If it ends elsewhere, a new one replaces it as an override,
             // which drops its path-rendering start.
             if (this.IsPlayingTransition)
             {
-                Vector3 vector4 = this.moveTransitionData.Path.ControlPoints[this.moveTransitionData.Path.ControlPoints.Count - 1];
-                if (vector4 != currentPositionForPath)
+                Vector3 transitionEnd = this.moveTransitionData.Path.ControlPoints[this.moveTransitionData.Path.ControlPoints.Count - 1];
+                if (transitionEnd != currentPositionForPath)
                 {
-                    flag = true;
+                    overrideTransition = true;
                 }
-                else if (num2 < this.moveTransitionData.TransitionEndTime)
+                else if (transitionEndTime < this.moveTransitionData.TransitionEndTime)
                 {
-                    this.moveTransitionData.TransitionEndTime = num2;
+                    this.moveTransitionData.TransitionEndTime = transitionEndTime;
                 }
             }
-            if (!this.IsPlayingTransition || flag)
+            if (!this.IsPlayingTransition || overrideTransition)
             {
                 // An end time in the past is raised to now. The resulting zero duration makes
                 // UpdateMove finish the arc on its next step.
-                if (num2 < time)
+                if (transitionEndTime < time)
                 {
-                    num2 = time;
+                    transitionEndTime = time;
                 }
-                IFleetTrajectoryComputingService service2 = Services.GetService<IFleetTrajectoryComputingService>();
-                Game.AssertNotNull(service2);
-                List<Vector3> list = service2.ComputeControlPointsForArcAroundNode(vector, position2, currentPositionForPath, rotation, endOrientationForPath, GalaxyFleet.UTurnMaxAngle, GalaxyFleet.UTurnRadius, GalaxyFleet.AngleMinPrecision);
+                IFleetTrajectoryComputingService trajectoryService = Services.GetService<IFleetTrajectoryComputingService>();
+                Game.AssertNotNull(trajectoryService);
+                List<Vector3> list = trajectoryService.ComputeControlPointsForArcAroundNode(startNodePosition, currentPosition, currentPositionForPath, rotation, endOrientationForPath, GalaxyFleet.UTurnMaxAngle, GalaxyFleet.UTurnRadius, GalaxyFleet.AngleMinPrecision);
                 // Current and start position are the same here, so the path position starts at 0
                 // with no run-up.
-                this.StartTransition(GalaxyFleet.TransitionType.TransitionToLaneStart, time, num2, position2, position2, rotation, currentPositionForPath, endOrientationForPath, list, flag);
+                this.StartTransition(GalaxyFleet.TransitionType.TransitionToLaneStart, time, transitionEndTime, currentPosition, currentPosition, rotation, currentPositionForPath, endOrientationForPath, list, overrideTransition);
             }
             else if (this.IsTransitionFinished)
             {
@@ -705,27 +705,27 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             }
             else
             {
-                IPositioningService service2 = Services.GetService<IPositioningService>();
-                View.AssertNotNull(service2);
-                NodePosition nodePosition2 = fleet.Position.NodePosition;
-                NodePosition nodePosition3;
+                IPositioningService positioningService = Services.GetService<IPositioningService>();
+                View.AssertNotNull(positioningService);
+                NodePosition currentNode = fleet.Position.NodePosition;
+                NodePosition farNode;
                 // With no next node on the path, the destination is used as the lane's far end.
                 if (fleet.Path.Next == NodePosition.Invalid)
                 {
-                    nodePosition3 = fleet.Path.Destination;
+                    farNode = fleet.Path.Destination;
                 }
                 else
                 {
-                    nodePosition3 = fleet.Path.Next;
+                    farNode = fleet.Path.Next;
                 }
-                endPositionForPath = service2.GetMovementStartPosition(nodePosition2, nodePosition3);
-                Vector3 movementStartPosition = service2.GetMovementStartPosition(nodePosition3, nodePosition2);
+                endPositionForPath = positioningService.GetMovementStartPosition(currentNode, farNode);
+                Vector3 movementStartPosition = positioningService.GetMovementStartPosition(farNode, currentNode);
                 endOrientationForPath = Quaternion.LookRotation(movementStartPosition - endPositionForPath, Vector3.up);
                 type = GalaxyFleet.TransitionType.TransitionToLaneStart;
             }
-            IFleetTrajectoryComputingService service3 = Services.GetService<IFleetTrajectoryComputingService>();
-            Game.AssertNotNull(service3);
-            List<Vector3> additionalControlPoints = service3.ComputeControlPointsForArcAroundNode(galaxyPosition, vector, endPositionForPath, quaternion, endOrientationForPath, GalaxyFleet.UTurnMaxAngle, GalaxyFleet.UTurnRadius, GalaxyFleet.AngleMinPrecision);
+            IFleetTrajectoryComputingService trajectoryService = Services.GetService<IFleetTrajectoryComputingService>();
+            Game.AssertNotNull(trajectoryService);
+            List<Vector3> additionalControlPoints = trajectoryService.ComputeControlPointsForArcAroundNode(galaxyPosition, vector, endPositionForPath, quaternion, endOrientationForPath, GalaxyFleet.UTurnMaxAngle, GalaxyFleet.UTurnRadius, GalaxyFleet.AngleMinPrecision);
             this.StartTransition(type, startTime, endTime, position, vector, quaternion, endPositionForPath, endOrientationForPath, additionalControlPoints, false);
         }
         // Planned move data is dropped on every move end, including while the fleet is still
@@ -760,10 +760,10 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             View.Assert(movement.IsValid);
             IPositioningService service = Services.GetService<IPositioningService>();
             GalaxyPosition position = service.Get3DPosition(movement.Start);
-            GalaxyPosition position2 = service.Get3DPosition(movement.Goal);
-            Vector2 vector2 = position2 - position;
-            float num = Mathf.Atan2(vector2.y, vector2.x) * 57.29578f;
-            this.Transform.eulerAngles = new Vector3(0f, 90f - num, 0f);
+            GalaxyPosition goalPosition = service.Get3DPosition(movement.Goal);
+            Vector2 laneVector = goalPosition - position;
+            float laneAngle = Mathf.Atan2(laneVector.y, laneVector.x) * 57.29578f;
+            this.Transform.eulerAngles = new Vector3(0f, 90f - laneAngle, 0f);
             this.Transform.position = fleet.GalaxyPosition;
             this.diskRenderer.transform.position = this.Transform.position;
         }
@@ -790,10 +790,10 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         bezierPathDetailedInterpolation.BuildCurve();
         // A run-up shorter than MovePrecision is ignored, so the ship starts straight on the
         // curve.
-        float num = (startPosition - currentPosition).magnitude;
-        if (num < GalaxyFleet.MovePrecision)
+        float runUpLength = (startPosition - currentPosition).magnitude;
+        if (runUpLength < GalaxyFleet.MovePrecision)
         {
-            num = 0f;
+            runUpLength = 0f;
         }
         GalaxyPosition? startPositionForPathRendering = null;
         // An overriding transition gives no start position for path rendering.
@@ -805,7 +805,7 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         {
             Type = transitionType,
             Path = bezierPathDetailedInterpolation,
-            PathPosition = -num,
+            PathPosition = -runUpLength,
             FleetPositionAtTransitionStart = currentPosition,
             TransitionStartTime = startTime,
             TransitionEndTime = endTime,
@@ -830,20 +830,19 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
 
     private float GetMoveSmoothingFactor()
     {
-        float num = FleetAction.FleetSpeedMultiplier;
+        float speedMultiplier = FleetAction.FleetSpeedMultiplier;
         // Multipliers at or below 1 count as 1, which with the default range gives the minimum
         // factor.
-        if (num <= 1f)
+        if (speedMultiplier <= 1f)
         {
-            num = 1f;
+            speedMultiplier = 1f;
         }
         // The speed multiplier is normalised into the configured range and squared, so smoothing
         // rises slowly at low speeds. With the defaults and a 3× multiplier: (3−1)/(5−1) = 0.5,
         // squared 0.25, and Lerp(0.09, 0.5, 0.25) = 0.1925.
-        float num2 = Mathf.Clamp((num - this.minSpeedMultiplierForSmooth) / (this.maxSpeedMultiplierForSmooth - this.minSpeedMultiplierForSmooth), 0f, 1f);
-        num2 *= num2;
-        float result = Mathf.Lerp(this.minSmoothFactor, this.maxSmoothFactor, num2);
-        return result;
+        float speedRatio = Mathf.Clamp((speedMultiplier - this.minSpeedMultiplierForSmooth) / (this.maxSpeedMultiplierForSmooth - this.minSpeedMultiplierForSmooth), 0f, 1f);
+        speedRatio *= speedRatio;
+        return Mathf.Lerp(this.minSmoothFactor, this.maxSmoothFactor, speedRatio);
     }
 
     private DockingSlotCursorTarget GetDockingSlot(GameNode node)
@@ -1016,15 +1015,15 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         IPositioningService service = Services.GetService<IPositioningService>();
         Game.AssertNotNull(service);
         FleetPosition position = fleet.Position;
-        Vector3 position2 = service.GetMovementStartPosition(e.Start, e.Goal);
-        Vector3 vector = service.GetMovementStartPosition(e.Goal, e.Start);
-        GalaxyPosition position3 = service.Get3DPosition(e.Start);
-        GalaxyPosition position4 = service.Get3DPosition(e.Goal);
-        Vector2 vector2 = position4 - position3;
-        float num = Mathf.Atan2(vector2.y, vector2.x) * 57.29578f;
+        Vector3 departureLaneStart = service.GetMovementStartPosition(e.Start, e.Goal);
+        Vector3 arrivalLaneStart = service.GetMovementStartPosition(e.Goal, e.Start);
+        GalaxyPosition startPosition = service.Get3DPosition(e.Start);
+        GalaxyPosition goalPosition = service.Get3DPosition(e.Goal);
+        Vector2 laneVector = goalPosition - startPosition;
+        float laneAngle = Mathf.Atan2(laneVector.y, laneVector.x) * 57.29578f;
         // The ship is placed at the arrival end's lane start, facing along the jump.
-        this.Transform.position = vector;
-        this.Transform.eulerAngles = new Vector3(0f, 90f - num, 0f);
+        this.Transform.position = arrivalLaneStart;
+        this.Transform.eulerAngles = new Vector3(0f, 90f - laneAngle, 0f);
         // Trails are cleared so no streak is drawn across the map from the departure side.
         TrailRenderer[] componentsInChildren = base.GetComponentsInChildren<TrailRenderer>();
         for (int i = 0; i < componentsInChildren.Length; i++)
@@ -1054,18 +1053,18 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         {
             IPositioningService service = Services.GetService<IPositioningService>();
             Game.AssertNotNull(service);
-            Vector3 value = service.Get3DPosition(e.Start);
-            Vector3 value2 = service.Get3DPosition(e.Goal);
-            Vector3 vector = service.GetMovementStartPosition(e.Start, e.Goal);
-            Vector3 vector2 = service.GetMovementStartPosition(e.Goal, e.Start);
-            Vector3 direction = (vector2 - vector).normalized;
-            Vector3 direction2 = (vector - vector2).normalized;
+            Vector3 startPosition = service.Get3DPosition(e.Start);
+            Vector3 goalPosition = service.Get3DPosition(e.Goal);
+            Vector3 departureLaneStart = service.GetMovementStartPosition(e.Start, e.Goal);
+            Vector3 arrivalLaneStart = service.GetMovementStartPosition(e.Goal, e.Start);
+            Vector3 direction = (arrivalLaneStart - departureLaneStart).normalized;
+            Vector3 reverseDirection = (departureLaneStart - arrivalLaneStart).normalized;
             // Portal opening effects play now; the use effects and departure sound wait for the
             // jump time.
-            Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayHXFXAtTime(this.openDeparturePortalFxMaterial, vector, direction, Game.Time), null);
-            Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayHXFXAtTime(this.openArrivalPortalFxMaterial, vector2, direction2, Game.Time), null);
-            Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayHXFXAtTime(this.useDeparturePortalFxMaterial, vector, direction, e.Time), null);
-            Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayHXFXAtTime(this.useArrivalPortalFxMaterial, vector2, direction2, e.Time), null);
+            Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayHXFXAtTime(this.openDeparturePortalFxMaterial, departureLaneStart, direction, Game.Time), null);
+            Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayHXFXAtTime(this.openArrivalPortalFxMaterial, arrivalLaneStart, reverseDirection, Game.Time), null);
+            Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayHXFXAtTime(this.useDeparturePortalFxMaterial, departureLaneStart, direction, e.Time), null);
+            Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayHXFXAtTime(this.useArrivalPortalFxMaterial, arrivalLaneStart, reverseDirection, e.Time), null);
             Cyrotor.Unity.UnityCoroutine.StartCoroutine(this, this.PlayTeleportDeparture(e.Time), null);
         }
     }
@@ -1242,9 +1241,9 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             if (this.IsLabelVisible)
             {
                 this.IsLabelVisible = false;
-                IVisibleGalaxyFleetRepositoryService service2 = Services.GetService<IVisibleGalaxyFleetRepositoryService>();
-                View.AssertNotNull(service2);
-                service2.Unregister(this);
+                IVisibleGalaxyFleetRepositoryService visibleFleetRepositoryService = Services.GetService<IVisibleGalaxyFleetRepositoryService>();
+                View.AssertNotNull(visibleFleetRepositoryService);
+                visibleFleetRepositoryService.Unregister(this);
                 this.NotifyVisibilityChanged();
             }
             this.IsMeshVisible = false;
@@ -1330,10 +1329,10 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         int highBits = 65280;
         Color32 encodedInfoColor = new Color32((byte)(this.statusColorIndex & lowBits), (byte)((this.statusColorIndex & highBits) >> 8), 0, 0);
         DashedMeshRenderer[] dashedMeshRenderers = moduleObject.GetComponentsInChildren<DashedMeshRenderer>(true);
-        for (int num = 0; num < dashedMeshRenderers.Length; num++)
+        for (int i = 0; i < dashedMeshRenderers.Length; i++)
         {
-            dashedMeshRenderers[num].MaterialPropertyBlock.SetColor(GalaxyFleet.EncodedInfoColorMaterialPropertyId, encodedInfoColor);
-            dashedMeshRenderers[num].MaterialPropertyBlock.SetColor(DashedMeshRenderer.GlowColorMaterialPropertyId, empireColor);
+            dashedMeshRenderers[i].MaterialPropertyBlock.SetColor(GalaxyFleet.EncodedInfoColorMaterialPropertyId, encodedInfoColor);
+            dashedMeshRenderers[i].MaterialPropertyBlock.SetColor(DashedMeshRenderer.GlowColorMaterialPropertyId, empireColor);
         }
         while (Game.Time < endTime)
         {
