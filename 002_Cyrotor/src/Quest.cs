@@ -257,12 +257,11 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     public static void FindMetaplotState(Empire empire, out MetaplotState state, out bool success)
     {
         Tags tags = empire.SimulationObject.Tags;
-        bool flag = tags.Contains(Quest.MetaplotLostBackTag);
-        bool flag2 = tags.Contains(Quest.MetaplotLostNotBackTag);
-        bool flag3 = flag || flag2;
-        if (flag3)
+        bool hasLostBackTag = tags.Contains(Quest.MetaplotLostBackTag);
+        bool hasLostNotBackTag = tags.Contains(Quest.MetaplotLostNotBackTag);
+        if (hasLostBackTag || hasLostNotBackTag)
         {
-            state = (flag ? MetaplotState.LostBack : MetaplotState.LostNotBack);
+            state = (hasLostBackTag ? MetaplotState.LostBack : MetaplotState.LostNotBack);
             success = tags.Contains(Quest.MetaplotWon);
         }
         else
@@ -284,12 +283,10 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     /// </summary>
     public Quest[] GetAllParticipantQuests()
     {
-        bool flag = this.QuestDefinition.QuestTriggeringContext.Type == QuestTriggeringContextType.Multi;
-        if (flag)
+        if (this.QuestDefinition.QuestTriggeringContext.Type == QuestTriggeringContextType.Multi)
         {
             IQuestManagementService service = Services.GetService<IQuestManagementService>();
-            bool flag2 = service != null;
-            if (flag2)
+            if (service != null)
             {
                 List<Quest> list = service.GetQuestsByInstanceId(this.QuestInstanceID);
                 return list.ToArray();
@@ -310,20 +307,17 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     public Quest[] GetTeamMatesQuests()
     {
         QuestType questType = this.GetQuestType();
-        QuestType questType2 = questType;
-        switch (questType2)
+        switch (questType)
         {
             case QuestType.Cooperative:
                 return this.GetAllParticipantQuests();
             case QuestType.Coopetitive:
                 {
                     QuestObjectiveSet ownObjectiveSet = this.GetCurrentStep().GetOwnObjectiveSet();
-                    bool flag = ownObjectiveSet != null;
-                    if (flag)
+                    if (ownObjectiveSet != null)
                     {
                         IQuestManagementService service = Services.GetService<IQuestManagementService>();
-                        bool flag2 = service != null;
-                        if (flag2)
+                        if (service != null)
                         {
                             List<Quest> list = service.GetQuestsByInstanceId(this.QuestInstanceID);
                             // Walks backwards so RemoveAt does not shift entries that are still to
@@ -331,9 +325,8 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
                             for (int i = list.Count - 1; i >= 0; i--)
                             {
                                 Quest quest = list[i];
-                                QuestObjectiveSet ownObjectiveSet2 = quest.GetCurrentStep().GetOwnObjectiveSet();
-                                bool flag3 = ownObjectiveSet2 == null || ownObjectiveSet.Index != ownObjectiveSet2.Index;
-                                if (flag3)
+                                QuestObjectiveSet participantObjectiveSet = quest.GetCurrentStep().GetOwnObjectiveSet();
+                                if (participantObjectiveSet == null || ownObjectiveSet.Index != participantObjectiveSet.Index)
                                 {
                                     list.RemoveAt(i);
                                 }
@@ -361,8 +354,7 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     public Quest[] GetWinners()
     {
         IQuestManagementService service = Services.GetService<IQuestManagementService>();
-        bool flag = service != null;
-        if (flag)
+        if (service != null)
         {
             List<Quest> quests = service.GetQuestsByInstanceId(this.QuestInstanceID);
             if (quests != null)
@@ -370,8 +362,7 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
                 for (int i = quests.Count - 1; i >= 0; i--)
                 {
                     Quest quest = quests[i];
-                    bool flag2 = quest.State != QuestState.Completed;
-                    if (flag2)
+                    if (quest.State != QuestState.Completed)
                     {
                         quests.RemoveAt(i);
                     }
@@ -400,18 +391,15 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     public int GetRank(QuestStep step = null)
     {
         QuestStep questStep = step;
-        bool flag = questStep == null && this.StepHistory != null;
-        if (flag)
+        if (questStep == null && this.StepHistory != null)
         {
             questStep = this.GetCurrentStep();
         }
 
-        bool flag2 = questStep != null;
-        if (flag2)
+        if (questStep != null)
         {
             QuestObjectiveSet ownObjectiveSet = questStep.GetOwnObjectiveSet();
-            bool flag3 = ownObjectiveSet != null;
-            if (flag3)
+            if (ownObjectiveSet != null)
             {
                 return ownObjectiveSet.Rank;
             }
@@ -426,18 +414,15 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     public float GetParticipation(QuestStep step = null)
     {
         QuestStep questStep = step;
-        bool flag = questStep == null && this.StepHistory != null && this.StepHistory.Count > 0;
-        if (flag)
+        if (questStep == null && this.StepHistory != null && this.StepHistory.Count > 0)
         {
             questStep = this.GetStepByName(this.StepHistory[this.StepHistory.Count - 1]);
         }
 
-        bool flag2 = questStep != null;
-        if (flag2)
+        if (questStep != null)
         {
             QuestObjectiveSet ownObjectiveSet = questStep.GetOwnObjectiveSet();
-            bool flag3 = ownObjectiveSet != null;
-            if (flag3)
+            if (ownObjectiveSet != null)
             {
                 return ownObjectiveSet.Participation;
             }
@@ -453,8 +438,7 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     public StaticString GetWinnerTeam()
     {
         Quest[] winners = this.GetWinners();
-        bool flag = winners != null && winners.Length > 0;
-        if (flag)
+        if (winners != null && winners.Length > 0)
         {
             return winners[0].GetCurrentStep().GetOwnObjectiveSet().TeamName;
         }
@@ -491,15 +475,13 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
         // GuiElementName was added in version 1. Older saves take the definition name instead, and
         // keep the current value when no definition resolved.
         uint versionNumber = versionProvider.GetVersionNumber();
-        bool flag = versionNumber >= 1U;
-        if (flag)
+        if (versionNumber >= 1U)
         {
             this.GuiElementName = serializer.SerializeElement<StaticString>("GuiElementName", this.GuiElementName);
         }
         else
         {
-            bool flag2 = this.QuestDefinition != null;
-            if (flag2)
+            if (this.QuestDefinition != null)
             {
                 this.GuiElementName = this.QuestDefinition.Name;
             }
@@ -507,8 +489,7 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
 
         // Saved quests are expected to have started, so NotStarted is reported as an error but
         // still loaded.
-        bool flag4 = this.State == QuestState.NotStarted;
-        if (flag4)
+        if (this.State == QuestState.NotStarted)
         {
             Quest.LogError("[Quests] Quest #{0} ({1}) was serialized as not started, which should never happen. Has a quest order failed ?", new object[]
             {
@@ -568,14 +549,12 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
 		for (int i = 0; i < this.ReadOnlySteps.Count; i++)
 		{
 			QuestStep questStep = this.ReadOnlySteps[i];
-			bool flag = questStep.Rewards != null;
-			if (flag)
+			if (questStep.Rewards != null)
 			{
 				for (int j = 0; j < questStep.Rewards.Count; j++)
 				{
 					QuestReward questReward = questStep.Rewards[j];
-					bool flag2 = questReward.Name == rewardName;
-					if (flag2)
+					if (questReward.Name == rewardName)
 					{
 						questReward.RewardState = state;
 						return;
@@ -586,16 +565,14 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
 			for (int k = 0; k < questStep.ObjectiveSets.Length; k++)
 			{
 				QuestObjectiveSet questObjectiveSet = questStep.ObjectiveSets[k];
-				bool flag3 = questObjectiveSet.Rewards != null;
-				if (flag3)
+				if (questObjectiveSet.Rewards != null)
 				{
 					for (int l = 0; l < questObjectiveSet.Rewards.Count; l++)
 					{
-						QuestReward questReward2 = questObjectiveSet.Rewards[l];
-						bool flag4 = questReward2.Name == rewardName;
-						if (flag4)
+						QuestReward objectiveSetReward = questObjectiveSet.Rewards[l];
+						if (objectiveSetReward.Name == rewardName)
 						{
-							questReward2.RewardState = state;
+							objectiveSetReward.RewardState = state;
 							return;
 						}
 					}
@@ -628,8 +605,7 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
         IQuestManagementService service = Services.GetService<IQuestManagementService>();
         foreach (QuestMarker questMarker in service.GetMarkers(this.QuestInstanceID, this.EmpireIndex))
         {
-            bool flag = questMarker.StepName.Equals(step.Name);
-            if (flag)
+            if (questMarker.StepName.Equals(step.Name))
             {
                 list.Add(questMarker);
             }
@@ -644,8 +620,7 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     /// </summary>
     public QuestStep GetCurrentStep()
     {
-        bool flag = this.StepHistory.Count > 0;
-        if (flag)
+        if (this.StepHistory.Count > 0)
         {
             return this.GetStepByName(this.StepHistory[this.StepHistory.Count - 1]);
         }
@@ -660,9 +635,9 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     public int GetFirstStepChoiceIndex()
     {
         QuestStep questStep = this.ReadOnlySteps[0];
-        bool flag = questStep.HasChoice();
+        bool hasChoice = questStep.HasChoice();
         int result;
-        if (flag)
+        if (hasChoice)
         {
             result = questStep.ChosenObjectiveSetIndex;
         }
@@ -682,8 +657,7 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
         foreach (QuestStep questStep in this.steps.Values)
         {
             QuestObjective objectiveByName = questStep.GetObjectiveByName(objectiveName);
-            bool flag = objectiveByName != null;
-            if (flag)
+            if (objectiveByName != null)
             {
                 return objectiveByName;
             }
@@ -695,8 +669,7 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     public QuestStep GetStepByName(StaticString stepName)
     {
         QuestStep result;
-        bool flag = this.steps.TryGetValue(stepName, out result);
-        if (!flag)
+        if (!this.steps.TryGetValue(stepName, out result))
         {
             result = null;
         }
@@ -724,8 +697,7 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
 
     public void NotifyQuestUpdated()
     {
-        bool flag = this.OnQuestUpdated != null;
-        if (flag)
+        if (this.OnQuestUpdated != null)
         {
             this.OnQuestUpdated(this);
         }
@@ -738,16 +710,15 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     /// </summary>
     public string Localize(string stringToLocalize)
     {
-        bool flag = string.IsNullOrEmpty(stringToLocalize);
+        bool isEmpty = string.IsNullOrEmpty(stringToLocalize);
         string result;
-        if (flag)
+        if (isEmpty)
         {
             result = string.Empty;
         }
         else
         {
-            bool flag2 = Gui.IsLocalizationKey(stringToLocalize);
-            if (flag2)
+            if (Gui.IsLocalizationKey(stringToLocalize))
             {
                 stringToLocalize = Gui.Localize(stringToLocalize);
             }
@@ -772,16 +743,15 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     /// </summary>
     public string Localize(string stringToLocalize, Color color)
     {
-        bool flag = string.IsNullOrEmpty(stringToLocalize);
+        bool isEmpty = string.IsNullOrEmpty(stringToLocalize);
         string result;
-        if (flag)
+        if (isEmpty)
         {
             result = string.Empty;
         }
         else
         {
-            bool flag2 = Gui.IsLocalizationKey(stringToLocalize);
-            if (flag2)
+            if (Gui.IsLocalizationKey(stringToLocalize))
             {
                 stringToLocalize = Gui.Localize(stringToLocalize);
             }
@@ -814,11 +784,9 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     {
         QuestStep stepByName = this.GetStepByName(stepName);
         Game.AssertNotNull(stepByName);
-        bool isPreview = description.IsPreview;
-        if (isPreview)
+        if (description.IsPreview)
         {
-            bool flag = objectiveSetIndex >= 0;
-            if (flag)
+            if (objectiveSetIndex >= 0)
             {
                 stepByName.ObjectiveSets[objectiveSetIndex].StartActionsPreview.Add(description);
             }
@@ -830,8 +798,7 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
         else
         {
             stepByName.ActionLog.Add(description);
-            bool flag2 = this.LogChanged != null;
-            if (flag2)
+            if (this.LogChanged != null)
             {
                 this.LogChanged(this);
             }
@@ -843,15 +810,13 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
         for (int i = 0; i < this.ReadOnlySteps.Count; i++)
         {
             QuestStep questStep = this.ReadOnlySteps[i];
-            bool flag = questStep.ActionLog != null;
-            if (flag)
+            if (questStep.ActionLog != null)
             {
                 for (int j = 0; j < questStep.ActionLog.Count; j++)
                 {
                     QuestActionDescription questActionDescription = questStep.ActionLog[j];
                     // Null entries in the action log are skipped rather than treated as ongoing.
-                    bool flag2 = questActionDescription != null && questActionDescription.IsOnGoing();
-                    if (flag2)
+                    if (questActionDescription != null && questActionDescription.IsOnGoing())
                     {
                         return true;
                     }
