@@ -679,7 +679,7 @@ public class DepartmentOfIndustry : Agency
             });
             return false;
         }
-        int num;
+        int targetIndex;
         // The target index depends on the base. Begin uses the offset itself, Current adds the
         // offset to the present index, and End counts from the last slot. Example: with length 5,
         // End with offset 0 gives 4 and offset −1 gives 3; a present index of 2 with Current −1
@@ -687,18 +687,18 @@ public class DepartmentOfIndustry : Agency
         switch (order.IndexBase)
         {
             case OrderMoveConstruction.Base.Begin:
-                num = order.IndexOffset;
+                targetIndex = order.IndexOffset;
                 break;
             case OrderMoveConstruction.Base.Current:
-                num = constructionQueue.IndexOf(construction) + order.IndexOffset;
+                targetIndex = constructionQueue.IndexOf(construction) + order.IndexOffset;
                 break;
             case OrderMoveConstruction.Base.End:
-                num = constructionQueue.Length + order.IndexOffset - 1;
+                targetIndex = constructionQueue.Length + order.IndexOffset - 1;
                 break;
             default:
                 throw new ArgumentOutOfRangeException();
         }
-        if (num < 0 || num >= constructionQueue.Length)
+        if (targetIndex < 0 || targetIndex >= constructionQueue.Length)
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Index out of range", new object[]
             {
@@ -747,23 +747,23 @@ public class DepartmentOfIndustry : Agency
             });
             yield break;
         }
-        int num;
+        int targetIndex;
         // Recomputed against the queue as it stands when the order is processed.
         switch (order.IndexBase)
         {
             case OrderMoveConstruction.Base.Begin:
-                num = order.IndexOffset;
+                targetIndex = order.IndexOffset;
                 break;
             case OrderMoveConstruction.Base.Current:
-                num = constructionQueue.IndexOf(construction) + order.IndexOffset;
+                targetIndex = constructionQueue.IndexOf(construction) + order.IndexOffset;
                 break;
             case OrderMoveConstruction.Base.End:
-                num = constructionQueue.Length + order.IndexOffset - 1;
+                targetIndex = constructionQueue.Length + order.IndexOffset - 1;
                 break;
             default:
                 throw new ArgumentOutOfRangeException();
         }
-        if (num < 0 || num >= constructionQueue.Length)
+        if (targetIndex < 0 || targetIndex >= constructionQueue.Length)
         {
             Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Index out of range", new object[]
             {
@@ -782,7 +782,7 @@ public class DepartmentOfIndustry : Agency
             });
             yield break;
         }
-        constructionQueue.Move(construction, num);
+        constructionQueue.Move(construction, targetIndex);
         constructionQueue.UpdateConstructionsProgress();
         this.UpdateQueueDescriptorsAndActions(constructionQueue);
         SimulationObjectWrapper simulationObjectWrapper = construction.ConstructionContext as SimulationObjectWrapper;
@@ -792,13 +792,13 @@ public class DepartmentOfIndustry : Agency
         }
         // When the order's context differs from the construction's own context, that entity is
         // refreshed as well.
-        IGameEntity gameEntity2;
-        if (order.ContextGUID != construction.ConstructionContext.GUID && this.gameEntityRepository.Target.TryGetValue(order.ContextGUID, out gameEntity2))
+        IGameEntity orderContext;
+        if (order.ContextGUID != construction.ConstructionContext.GUID && this.gameEntityRepository.Target.TryGetValue(order.ContextGUID, out orderContext))
         {
-            SimulationObjectWrapper simulationObjectWrapper2 = gameEntity2 as SimulationObjectWrapper;
-            if (simulationObjectWrapper2 != null)
+            SimulationObjectWrapper orderContextWrapper = orderContext as SimulationObjectWrapper;
+            if (orderContextWrapper != null)
             {
-                simulationObjectWrapper2.Refresh(false);
+                orderContextWrapper.Refresh(false);
             }
         }
         yield break;
@@ -1038,8 +1038,8 @@ public class DepartmentOfIndustry : Agency
         // compare against this target GUID.
         if (order.TargetGameEntityGUID.IsValid && order.TargetGameEntityGUID != gameEntity.GUID)
         {
-            IGameEntity gameEntity2;
-            if (!this.gameEntityRepository.Target.TryGetValue(order.TargetGameEntityGUID, out gameEntity2))
+            IGameEntity targetEntity;
+            if (!this.gameEntityRepository.Target.TryGetValue(order.TargetGameEntityGUID, out targetEntity))
             {
                 Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity #{2}.", new object[]
                 {
@@ -1049,7 +1049,7 @@ public class DepartmentOfIndustry : Agency
                 });
                 yield break;
             }
-            costResolutionContext = new CustomSerializableConstructionContext(gameEntity2, costResolutionContext);
+            costResolutionContext = new CustomSerializableConstructionContext(targetEntity, costResolutionContext);
         }
         Construction construction = new Construction(order.ConstructionGameEntityGUID, constructibleElement, this.empire, costResolutionContext, order.AdditionalGUIDs);
         // The Head position puts the construction at index 0.
@@ -1079,8 +1079,8 @@ public class DepartmentOfIndustry : Agency
                 {
                     float cost = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, constructibleElement, constructibleElement.Costs[i]);
 
-                    float num = -cost;
-                    if (!this.departmentOfTheTreasury.IsTransferOfResourcePossible(costResolutionContext.SimulationObject, constructibleElement.Costs[i].ResourceName, ref num))
+                    float transferAmount = -cost;
+                    if (!this.departmentOfTheTreasury.IsTransferOfResourcePossible(costResolutionContext.SimulationObject, constructibleElement.Costs[i].ResourceName, ref transferAmount))
                     {
                         return false;
                     }
@@ -1531,13 +1531,13 @@ public class DepartmentOfIndustry : Agency
                 Game.LogError("Preprocessor failed because GUID is not valid.");
                 return false;
             }
-            IGameEntity gameEntity2;
-            if (!this.gameEntityRepository.Target.TryGetValue(order.ImprovementGUIDs[i], out gameEntity2))
+            IGameEntity improvementEntity;
+            if (!this.gameEntityRepository.Target.TryGetValue(order.ImprovementGUIDs[i], out improvementEntity))
             {
                 Game.LogError("Preprocessor failed because a game entity could not be found.");
                 return false;
             }
-            StarSystemImprovement starSystemImprovement = gameEntity2 as StarSystemImprovement;
+            StarSystemImprovement starSystemImprovement = improvementEntity as StarSystemImprovement;
             if (starSystemImprovement == null)
             {
                 Game.LogError("Preprocessor failed because the game entity is not a StarSystemImprovement");
@@ -1585,13 +1585,13 @@ public class DepartmentOfIndustry : Agency
                 Game.LogError("Processor failed because GUID is not valid.");
                 yield break;
             }
-            IGameEntity gameEntity2;
-            if (!this.gameEntityRepository.Target.TryGetValue(order.ImprovementGUIDs[i], out gameEntity2))
+            IGameEntity improvementEntity;
+            if (!this.gameEntityRepository.Target.TryGetValue(order.ImprovementGUIDs[i], out improvementEntity))
             {
                 Game.LogError("Processor failed because a game entity could not be found.");
                 yield break;
             }
-            StarSystemImprovement starSystemImprovement = gameEntity2 as StarSystemImprovement;
+            StarSystemImprovement starSystemImprovement = improvementEntity as StarSystemImprovement;
             if (starSystemImprovement == null)
             {
                 Game.LogError("Processor failed because the game entity is not a StarSystemImprovement");
@@ -1821,12 +1821,11 @@ public class DepartmentOfIndustry : Agency
                 if (this.gameEntityRepository.Target.TryGetValue(pair.Key, out gameEntity))
                 {
                     int remainingTurns;
-                    float num;
-                    float num2;
-                    bool flag;
-                    DepartmentOfTheTreasury.GetRemainingTurns(this.empire, construction.ConstructionContext, construction.ConstructibleElement, construction.ConstructibleElement, construction, null, out remainingTurns, out num, out num2, out flag, new string[0]);
-                    DepartmentOfIndustry.ConstructionCancelInfo result = new DepartmentOfIndustry.ConstructionCancelInfo(construction, gameEntity, this, (!forceUnfinished && remainingTurns <= 1));
-                    return result;
+                    float worstStock;
+                    float worstCost;
+                    bool checkPrerequisites;
+                    DepartmentOfTheTreasury.GetRemainingTurns(this.empire, construction.ConstructionContext, construction.ConstructibleElement, construction.ConstructibleElement, construction, null, out remainingTurns, out worstStock, out worstCost, out checkPrerequisites, new string[0]);
+                    return new DepartmentOfIndustry.ConstructionCancelInfo(construction, gameEntity, this, (!forceUnfinished && remainingTurns <= 1));
                 }
                 // A queue whose owner is missing from the repository is skipped, and the search
                 // goes on with the next queue.
@@ -2171,13 +2170,13 @@ public class DepartmentOfIndustry : Agency
     /// </summary>
     public IndustryConstructibleElement GetBestConstructibleUpgrade(SimulationObject context, IndustryConstructibleElement constructible, ref List<StaticString> lastFailureFlags)
     {
-        int num = 0;
+        int upgradeSteps = 0;
         IndustryConstructibleElement industryConstructibleElement = null;
-        IndustryConstructibleElement industryConstructibleElement2 = null;
-        // At most nine steps are taken: ++num runs from 1 to 9 inside the loop, and the test fails
-        // at 10. It is only evaluated while a next upgrade exists, so num reaches 10, and the
-        // warning is logged, only when the chain goes on past nine steps.
-        while (constructible.NextUpgradeName.Length > 0 && ++num < 10)
+        IndustryConstructibleElement bestUpgrade = null;
+        // At most nine steps are taken: ++upgradeSteps runs from 1 to 9 inside the loop, and the
+        // test fails at 10. It is only evaluated while a next upgrade exists, so upgradeSteps
+        // reaches 10, and the warning is logged, only when the chain goes on past nine steps.
+        while (constructible.NextUpgradeName.Length > 0 && ++upgradeSteps < 10)
         {
             industryConstructibleElement = null;
             for (int i = 0; i < constructible.NextUpgradeName.Length; i++)
@@ -2204,17 +2203,17 @@ public class DepartmentOfIndustry : Agency
             {
                 break;
             }
-            industryConstructibleElement2 = industryConstructibleElement;
+            bestUpgrade = industryConstructibleElement;
             constructible = industryConstructibleElement;
         }
-        if (num >= 10)
+        if (upgradeSteps >= 10)
         {
             Game.LogWarning("Infinite loop detected on {0}", new object[]
             {
                 (constructible != null) ? constructible.Name.ToString() : "null"
             });
         }
-        return industryConstructibleElement2;
+        return bestUpgrade;
     }
 
     protected override IEnumerator OnInitialize()
@@ -2404,39 +2403,39 @@ public class DepartmentOfIndustry : Agency
         // with its instant stocks returned and its refund paid.
         if (constructibleElement is PlanetImprovementDefinition)
         {
-            Construction construction2 = constructionQueue.Get(delegate(Construction c)
+            Construction replacedImprovement = constructionQueue.Get(delegate(Construction c)
             {
                 return c.ConstructibleElement is PlanetImprovementDefinition && c.ConstructionContext.GUID == construction.ConstructionContext.GUID;
             });
-            if (construction2 != null)
+            if (replacedImprovement != null)
             {
-                index = constructionQueue.IndexOf(construction2);
-                this.ClientCancelConstruction(constructionQueue, construction2, construction2.ConstructionContext.StockLocation);
+                index = constructionQueue.IndexOf(replacedImprovement);
+                this.ClientCancelConstruction(constructionQueue, replacedImprovement, replacedImprovement.ConstructionContext.StockLocation);
             }
         }
         if (constructibleElement is StarSystemDecolonizeImprovementDefinition)
         {
-            Construction construction3 = constructionQueue.Get(delegate(Construction c)
+            Construction replacedDecolonization = constructionQueue.Get(delegate(Construction c)
             {
                 return c.ConstructibleElement is StarSystemDecolonizeImprovementDefinition;
             });
-            if (construction3 != null)
+            if (replacedDecolonization != null)
             {
-                index = constructionQueue.IndexOf(construction3);
-                this.ClientCancelConstruction(constructionQueue, construction3, construction3.ConstructionContext.StockLocation);
+                index = constructionQueue.IndexOf(replacedDecolonization);
+                this.ClientCancelConstruction(constructionQueue, replacedDecolonization, replacedDecolonization.ConstructionContext.StockLocation);
             }
         }
 
         if (constructibleElement is PlanetTerraformationDefinition)
         {
-            Construction construction4 = constructionQueue.Get(delegate(Construction c)
+            Construction replacedTerraformation = constructionQueue.Get(delegate(Construction c)
             {
                 return c.ConstructibleElement is PlanetTerraformationDefinition && c.ConstructionContext.GUID == construction.ConstructionContext.GUID;
             });
-            if (construction4 != null)
+            if (replacedTerraformation != null)
             {
-                index = constructionQueue.IndexOf(construction4);
-                this.ClientCancelConstruction(constructionQueue, construction4, construction4.ConstructionContext.StockLocation);
+                index = constructionQueue.IndexOf(replacedTerraformation);
+                this.ClientCancelConstruction(constructionQueue, replacedTerraformation, replacedTerraformation.ConstructionContext.StockLocation);
             }
         }
         // Queuing at the head overrides the replaced construction's slot.
@@ -2683,14 +2682,14 @@ public class DepartmentOfIndustry : Agency
         for (int i = 0; i < constructionQueue.PendingConstructions.Count; i++)
         {
             Construction construction = constructionQueue.PendingConstructions[i];
-            bool flag = !construction.WasInProgress && construction.IsInProgress;
-            bool flag2 = construction.WasInProgress && !construction.IsInProgress;
-            if (flag)
+            bool hasStarted = !construction.WasInProgress && construction.IsInProgress;
+            bool hasStopped = construction.WasInProgress && !construction.IsInProgress;
+            if (hasStarted)
             {
                 this.ApplyConstructionInProgressDescriptors(construction);
                 this.ApplyConstructionQueueEntityActions(construction);
             }
-            else if (flag2)
+            else if (hasStopped)
             {
                 this.RemoveConstructionInProgressDescriptors(construction);
                 this.RemoveConstructionQueueEntityActions(construction);
@@ -2829,8 +2828,7 @@ public class DepartmentOfIndustry : Agency
         for (int i = 0; i < constructionQueue.PendingConstructions.Count; i++)
         {
             Construction construction = constructionQueue.PendingConstructions[i];
-            bool flag = !construction.WasInProgress && construction.IsInProgress;
-            if (flag)
+            if (!construction.WasInProgress && construction.IsInProgress)
             {
                 this.ApplyConstructionInProgressDescriptors(construction);
                 this.ApplyConstructionQueueEntityActions(construction);
@@ -2873,15 +2871,15 @@ public class DepartmentOfIndustry : Agency
                             // it counts as finished this turn.
                             Construction construction = constructionQueue.PeekAt(i);
                             IndustryConstructibleElement industryConstructibleElement = construction.ConstructibleElement as IndustryConstructibleElement;
-                            IndustryConstructibleElement industryConstructibleElement2 = null;
-                            int num = 0;
-                            while (industryConstructibleElement != null && industryConstructibleElement.NextUpgradeName.Length > 0 && ++num < 10)
+                            IndustryConstructibleElement nextUpgrade = null;
+                            int upgradeSteps = 0;
+                            while (industryConstructibleElement != null && industryConstructibleElement.NextUpgradeName.Length > 0 && ++upgradeSteps < 10)
                             {
                                 for (int j = 0; j < industryConstructibleElement.NextUpgradeName.Length; j++)
                                 {
-                                    if (!this.constructibleElementsDatabase.TryGetValue(industryConstructibleElement.NextUpgradeName[j], out industryConstructibleElement2))
+                                    if (!this.constructibleElementsDatabase.TryGetValue(industryConstructibleElement.NextUpgradeName[j], out nextUpgrade))
                                     {
-                                        industryConstructibleElement2 = null;
+                                        nextUpgrade = null;
                                     }
                                     else
                                     {
@@ -2892,14 +2890,14 @@ public class DepartmentOfIndustry : Agency
                                         this.prerequisiteContext.SimulationObject = construction.ConstructionContext.SimulationObject;
                                         this.prerequisiteContext.InterpreterContext.Clear();
                                         this.prerequisiteContext.InterpreterContext.Register(InterpreterContext.ContextName, construction.ConstructionContext.SimulationObject);
-                                        if (PrerequisiteHelper.CheckPrerequisitesAndMetaPrerequisites(this.prerequisiteContext, industryConstructibleElement2, industryConstructibleElement2, ConstructionFlags.PrerequisiteAsArray))
+                                        if (PrerequisiteHelper.CheckPrerequisitesAndMetaPrerequisites(this.prerequisiteContext, nextUpgrade, nextUpgrade, ConstructionFlags.PrerequisiteAsArray))
                                         {
                                             break;
                                         }
-                                        industryConstructibleElement2 = null;
+                                        nextUpgrade = null;
                                     }
                                 }
-                                if (industryConstructibleElement2 == null)
+                                if (nextUpgrade == null)
                                 {
                                     break;
                                 }
@@ -2915,7 +2913,7 @@ public class DepartmentOfIndustry : Agency
                                 
                                 this.RemoveConstructionQueueEntityActions(construction);
                                 this.RemoveConstructionQueuedDescriptors(construction);
-                                construction.SwapConstructibleElement(industryConstructibleElement2);
+                                construction.SwapConstructibleElement(nextUpgrade);
 
                                 if (isInProgress)
                                 {
@@ -2926,9 +2924,9 @@ public class DepartmentOfIndustry : Agency
                                 this.ApplyConstructionQueuedDescriptors(construction);
                                 industryConstructibleElement = (construction.ConstructibleElement as IndustryConstructibleElement);
                             }
-                            // num reaches 10 only when the chain still had a next upgrade after
-                            // nine swaps.
-                            if (num >= 10)
+                            // upgradeSteps reaches 10 only when the chain still had a next upgrade
+                            // after nine swaps.
+                            if (upgradeSteps >= 10)
                             {
                                 Game.LogWarning("Infinite loop detected on {0}", new object[]
                                 {
@@ -3018,7 +3016,7 @@ public class DepartmentOfIndustry : Agency
                         }
                         else
                         {
-                            bool flag = true;
+                            bool isStocked = true;
                             if (construction.ConstructibleElement.Costs != null && construction.ConstructibleElement.Costs.Length > 0)
                             {
                                 for (int j = 0; j < construction.ConstructibleElement.Costs.Length; j++)
@@ -3035,35 +3033,35 @@ public class DepartmentOfIndustry : Agency
 
                                         // Example: a cost with bonus of 100 and a stock of 100
                                         // counts as stocked; a stock of 99.5 does not.
-                                        flag &= (productionCost <= stock.Stock);
+                                        isStocked &= (productionCost <= stock.Stock);
                                     }
                                 }
                             }
-                            if (flag)
+                            if (isStocked)
                             {
                                 // Every InstantOnCompletion cost is checked before any is paid. A
                                 // construction that cannot afford one of them spends none and
                                 // waits a turn with its stock intact.
-                                bool flag2 = true;
+                                bool canPayOnCompletion = true;
                                 if (construction.ConstructibleElement.Costs != null)
                                 {
                                     for (int k = 0; k < construction.ConstructibleElement.Costs.Length; k++)
                                     {
                                         if (construction.ConstructibleElement.Costs[k].InstantOnCompletion)
                                         {
-                                            ICost cost2 = construction.ConstructibleElement.Costs[k];
+                                            ICost completionCost = construction.ConstructibleElement.Costs[k];
 
-                                            float value = -DepartmentOfTheTreasury.GetProductionCostWithBonus(construction.ConstructionContext, construction, cost2);
+                                            float value = -DepartmentOfTheTreasury.GetProductionCostWithBonus(construction.ConstructionContext, construction, completionCost);
 
-                                            if (!this.departmentOfTheTreasury.IsTransferOfResourcePossible(simulationObjectWrapper, cost2.ResourceName, ref value))
+                                            if (!this.departmentOfTheTreasury.IsTransferOfResourcePossible(simulationObjectWrapper, completionCost.ResourceName, ref value))
                                             {
-                                                flag2 = false;
+                                                canPayOnCompletion = false;
                                                 break;
                                             }
                                         }
                                     }
                                 }
-                                if (!flag2)
+                                if (!canPayOnCompletion)
                                 {
                                     continue;
                                 }
@@ -3081,39 +3079,39 @@ public class DepartmentOfIndustry : Agency
                                     {
                                         if (construction.ConstructibleElement.Costs[k].InstantOnCompletion)
                                         {
-                                            ICost cost2 = construction.ConstructibleElement.Costs[k];
+                                            ICost completionCost = construction.ConstructibleElement.Costs[k];
 
-                                            float value = -DepartmentOfTheTreasury.GetProductionCostWithBonus(construction.ConstructionContext, construction, cost2);
+                                            float value = -DepartmentOfTheTreasury.GetProductionCostWithBonus(construction.ConstructionContext, construction, completionCost);
 
-                                            this.departmentOfTheTreasury.TryTransferResources(simulationObjectWrapper, cost2.ResourceName, value);
+                                            this.departmentOfTheTreasury.TryTransferResources(simulationObjectWrapper, completionCost.ResourceName, value);
                                         }
                                     }
                                 }
                                 // Every stock, instant ones included, is converted into empire
                                 // money; the sum is transferred even when it is zero.
-                                float num3 = 0f;
+                                float moneyGain = 0f;
                                 for (int l = 0; l < construction.CurrentStocks.Length; l++)
                                 {
-                                    float num4;
-                                    if (DepartmentOfTheTreasury.TryConvertCostTo(DepartmentOfTheTreasury.MoneyGainOnConstructionConverterName, construction.CurrentStocks[l].ResourceName, construction.CurrentStocks[l].Stock, this.empire, out num4))
+                                    float convertedMoney;
+                                    if (DepartmentOfTheTreasury.TryConvertCostTo(DepartmentOfTheTreasury.MoneyGainOnConstructionConverterName, construction.CurrentStocks[l].ResourceName, construction.CurrentStocks[l].Stock, this.empire, out convertedMoney))
                                     {
-                                        num3 += num4;
+                                        moneyGain += convertedMoney;
                                     }
                                 }
-                                this.departmentOfTheTreasury.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireMoney, num3);
+                                this.departmentOfTheTreasury.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireMoney, moneyGain);
                                 // A bought-out construction yields no empire points.
                                 if (!construction.IsAlreadyBoughtOut)
                                 {
-                                    float num5 = 0f;
+                                    float empirePointGain = 0f;
                                     for (int m = 0; m < construction.CurrentStocks.Length; m++)
                                     {
-                                        float num6;
-                                        if (DepartmentOfTheTreasury.TryConvertCostTo(DepartmentOfTheTreasury.EmpirePointGainOnConstructionConverterName, construction.CurrentStocks[m].ResourceName, construction.CurrentStocks[m].Stock, this.empire, out num6))
+                                        float convertedEmpirePoints;
+                                        if (DepartmentOfTheTreasury.TryConvertCostTo(DepartmentOfTheTreasury.EmpirePointGainOnConstructionConverterName, construction.CurrentStocks[m].ResourceName, construction.CurrentStocks[m].Stock, this.empire, out convertedEmpirePoints))
                                         {
-                                            num5 += num6;
+                                            empirePointGain += convertedEmpirePoints;
                                         }
                                     }
-                                    this.departmentOfTheTreasury.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, num5);
+                                    this.departmentOfTheTreasury.TryTransferResources(this.empire, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, empirePointGain);
                                 }
                                 construction.ConsiderAsCompleted = true;
                                 finishedConstructions.Add(construction);
@@ -3183,10 +3181,10 @@ public class DepartmentOfIndustry : Agency
                 {
                     // Both flags cover the whole queue, not one construction.
                     // hasInstantLowPriorityResource is set once a SystemTurnBased cost is met and
-                    // ends the walk after that construction. flag is set once any SystemProduction
-                    // transfer in this queue has succeeded this turn.
+                    // ends the walk after that construction. productionSpent is set once any
+                    // SystemProduction transfer in this queue has succeeded this turn.
                     bool hasInstantLowPriorityResource = false;
-                    bool flag = false;
+                    bool productionSpent = false;
                     ReadOnlyCollection<Construction> constructions = pair.Value.PendingConstructions;
                     for (int i = 0; i < constructions.Count; i++)
                     {
@@ -3210,7 +3208,7 @@ public class DepartmentOfIndustry : Agency
                                 }
                                 else
                                 {
-                                    bool flag2 = true;
+                                    bool fullyPaid = true;
                                     for (int j = 0; j < construction.ConstructibleElement.Costs.Length; j++)
                                     {
                                         if (!construction.ConstructibleElement.Costs[j].Instant && !construction.ConstructibleElement.Costs[j].InstantOnCompletion)
@@ -3224,9 +3222,9 @@ public class DepartmentOfIndustry : Agency
                                                 // construction ahead of it took SystemProduction
                                                 // this turn, it waits; if the one ahead needed
                                                 // nothing, it proceeds.
-                                                if (flag)
+                                                if (productionSpent)
                                                 {
-                                                    flag2 = false;
+                                                    fullyPaid = false;
                                                     break;
                                                 }
                                             }
@@ -3236,14 +3234,14 @@ public class DepartmentOfIndustry : Agency
 
                                             StaticString resourceName = construction.ConstructibleElement.Costs[j].ResourceName;
 
-                                            float num = resourceStock.Stock;
+                                            float currentStock = resourceStock.Stock;
 
                                             // The cost is recomputed every turn with the current
                                             // bonuses, so a change in bonuses changes how much is
                                             // still owed.
                                             float productionCost = DepartmentOfTheTreasury.GetProductionCostWithBonus(construction.ConstructionContext, construction, construction.ConstructibleElement.Costs[j]);
                                             
-                                            float notPaidAmount = productionCost - num;
+                                            float notPaidAmount = productionCost - currentStock;
                                             // A stock at or above the cost takes nothing more.
                                             if (!(notPaidAmount <= 0f))
                                             {
@@ -3259,19 +3257,19 @@ public class DepartmentOfIndustry : Agency
                                                 }
                                                 else
                                                 {
-                                                    float num5 = Math.Min(notPaidAmount, resourceStockValue);
-                                                    if (this.departmentOfTheTreasury.TryTransferResources(simulationObjectWrapper.SimulationObject, resourceName, -num5))
+                                                    float transferAmount = Math.Min(notPaidAmount, resourceStockValue);
+                                                    if (this.departmentOfTheTreasury.TryTransferResources(simulationObjectWrapper.SimulationObject, resourceName, -transferAmount))
                                                     {
                                                         // Only a successful SystemProduction transfer sets
                                                         // the flag. Other resources never hold back a later
                                                         // turn-based construction.
-                                                        flag |= (resourceName == DepartmentOfTheTreasury.Resources.SystemProduction);
-                                                        resourceStock.Stock += num5;
+                                                        productionSpent |= (resourceName == DepartmentOfTheTreasury.Resources.SystemProduction);
+                                                        resourceStock.Stock += transferAmount;
                                                         // Raised once per successful transfer, with the
                                                         // amount actually moved.
                                                         if (this.ResourceSpentOnConstruction != null)
                                                         {
-                                                            this.ResourceSpentOnConstruction(this, new ResourceSpentOnConstructionEventArgs(construction, resourceName, num5));
+                                                            this.ResourceSpentOnConstruction(this, new ResourceSpentOnConstructionEventArgs(construction, resourceName, transferAmount));
                                                         }
                                                     }
                                                     else
@@ -3285,7 +3283,7 @@ public class DepartmentOfIndustry : Agency
                                                     // the cost stays unpaid and the walk stops after
                                                     // this construction.
                                                     notPaidAmount = (productionCost - resourceStock.Stock);
-                                                    flag2 &= (notPaidAmount <= 0f);
+                                                    fullyPaid &= (notPaidAmount <= 0f);
                                                 }
                                             }
                                         }
@@ -3316,7 +3314,7 @@ public class DepartmentOfIndustry : Agency
                                     // unpaid, or once a turn-based cost has been seen. Later
                                     // constructions therefore only receive resources after the
                                     // ones ahead are paid in full.
-                                    if (!flag2 || hasInstantLowPriorityResource)
+                                    if (!fullyPaid || hasInstantLowPriorityResource)
                                     {
                                         break;
                                     }
