@@ -391,57 +391,57 @@ public class GuiValueField : GuiBehaviour
         }
         else
         {
-            bool flag = false;
+            bool textChanged = false;
             if (targetValue != value)
             {
                 // The start point is the old target, not the interpolated value currently on
                 // screen.
                 previousValue = targetValue;
                 targetValue = value;
-                string text;
-                string text2;
+                string previousText;
+                string targetText;
                 if (ValueMode == ValueModeEnum.Custom)
                 {
-                    text = global::Cyrotor.Extensions.FloatExtensions.ToString(previousValue,
+                    previousText = global::Cyrotor.Extensions.FloatExtensions.ToString(previousValue,
                         ValueDecimals, ValuePercent, valueSigned);
-                    text2 = global::Cyrotor.Extensions.FloatExtensions.ToString(targetValue,
+                    targetText = global::Cyrotor.Extensions.FloatExtensions.ToString(targetValue,
                         ValueDecimals, ValuePercent, valueSigned);
                 }
                 else
                 {
-                    text = Gui.FormatAmount(previousValue, HandleHighAmount, ValueForceFloor, ValueSigned);
-                    text2 = Gui.FormatAmount(targetValue, HandleHighAmount, ValueForceFloor, ValueSigned);
+                    previousText = Gui.FormatAmount(previousValue, HandleHighAmount, ValueForceFloor, ValueSigned);
+                    targetText = Gui.FormatAmount(targetValue, HandleHighAmount, ValueForceFloor, ValueSigned);
                 }
-                flag = (text != text2);
+                textChanged = (previousText != targetText);
             }
             if (targetDelta != delta)
             {
                 previousDelta = targetDelta;
                 targetDelta = delta;
-                string text3;
-                string text4;
+                string previousDeltaText;
+                string targetDeltaText;
                 if (ValueMode == ValueModeEnum.Custom)
                 {
-                    text3 = global::Cyrotor.Extensions.FloatExtensions.ToString(previousDelta,
+                    previousDeltaText = global::Cyrotor.Extensions.FloatExtensions.ToString(previousDelta,
                         ValueDecimals, ValuePercent, valueSigned);
-                    text4 = global::Cyrotor.Extensions.FloatExtensions.ToString(targetDelta,
+                    targetDeltaText = global::Cyrotor.Extensions.FloatExtensions.ToString(targetDelta,
                         ValueDecimals, ValuePercent, valueSigned);
                 }
                 else
                 {
-                    text3 = Gui.FormatAmount(previousDelta, HandleHighAmount, ValueForceFloor, ValueSigned);
-                    text4 = Gui.FormatAmount(targetDelta, HandleHighAmount, ValueForceFloor, ValueSigned);
+                    previousDeltaText = Gui.FormatAmount(previousDelta, HandleHighAmount, ValueForceFloor, ValueSigned);
+                    targetDeltaText = Gui.FormatAmount(targetDelta, HandleHighAmount, ValueForceFloor, ValueSigned);
                 }
-                flag |= (text3 != text4);
+                textChanged |= (previousDeltaText != targetDeltaText);
             }
-            else if (flag)
+            else if (textChanged)
             {
                 targetDelta = delta;
                 previousDelta = delta;
             }
             // A running animation is not restarted. It picks up the new targets at its current
             // time.
-            if (flag && !AnimationInProgress)
+            if (textChanged && !AnimationInProgress)
             {
                 this.animationCoroutine = UpdateCoroutine(this.duration);
                 base.StartCoroutine(this.animationCoroutine);
@@ -476,88 +476,88 @@ public class GuiValueField : GuiBehaviour
 
     private void UpdateValue()
     {
-        float num = 1f / this.Duration;
+        float inverseDuration = 1f / this.Duration;
         string text = string.Empty;
-        float num2 = 0f;
+        float progress = 0f;
         // Maps time to a blend factor. With duration 1 and time 0.25: Linear gives 0.25,
         // QuadraticIn 0.0625, QuadraticOut 0.5. Any other mode stays at 0 and shows the previous
         // value.
         if (this.AnimationMode == AgeInterpolationMode.Linear)
         {
-            num2 = this.currentTime * num;
+            progress = this.currentTime * inverseDuration;
         }
         else if (this.AnimationMode == AgeInterpolationMode.QuadraticIn)
         {
-            num2 = this.currentTime * num;
-            num2 *= num2;
+            progress = this.currentTime * inverseDuration;
+            progress *= progress;
         }
         else if (this.AnimationMode == AgeInterpolationMode.QuadraticOut)
         {
-            num2 = Mathf.Sqrt(this.currentTime * num);
+            progress = Mathf.Sqrt(this.currentTime * inverseDuration);
         }
         else if (this.AnimationMode == AgeInterpolationMode.Curve)
         {
-            num2 = this.AnimationCurve.Evaluate(this.currentTime * num);
+            progress = this.AnimationCurve.Evaluate(this.currentTime * inverseDuration);
         }
-        num2 = Mathf.Clamp(num2, 0f, 1f);
-        float num3 = Mathf.Lerp(this.PreviousValue, this.TargetValue, num2);
+        progress = Mathf.Clamp(progress, 0f, 1f);
+        float displayedValue = Mathf.Lerp(this.PreviousValue, this.TargetValue, progress);
         if (this.ValueMode == ValueModeEnum.Custom)
         {
-            text = global::Cyrotor.Extensions.FloatExtensions.ToString(num3,
+            text = global::Cyrotor.Extensions.FloatExtensions.ToString(displayedValue,
                 this.ValueDecimals, this.ValuePercent, this.valueSigned);
         }
         else
         {
-            text = Gui.FormatAmount(num3, this.HandleHighAmount, this.ValueForceFloor, this.ValueSigned);
+            text = Gui.FormatAmount(displayedValue, this.HandleHighAmount, this.ValueForceFloor, this.ValueSigned);
         }
         // The plain colour is used at either end, when tinting is off, or when nothing changed.
         // Otherwise the gain or loss colour blends toward ValueColor by (2·|0.5−t|)². That gives
         // full tint at t=0.5 and a 0.25 weight at t=0.25.
-        if (num2 == 0f || num2 == 1f || !this.TintGainAndLoss || this.PreviousValue == this.TargetValue)
+        if (progress == 0f || progress == 1f || !this.TintGainAndLoss || this.PreviousValue == this.TargetValue)
         {
             this.Label.TintColor = this.ValueColor;
         }
         else
         {
-            bool flag = this.TargetValue > this.PreviousValue;
-            float num4 = 2f * Mathf.Abs(0.5f - num2);
-            num4 *= num4;
-            this.Label.TintColor = Color.Lerp(flag ? this.positiveColor : this.negativeColor, this.ValueColor, num4);
+            bool isGain = this.TargetValue > this.PreviousValue;
+            float tintWeight = 2f * Mathf.Abs(0.5f - progress);
+            tintWeight *= tintWeight;
+            this.Label.TintColor = Color.Lerp(isGain ? this.positiveColor : this.negativeColor, this.ValueColor, tintWeight);
         }
-        string text2 = string.Empty;
+        string deltaText = string.Empty;
         if (this.displayDelta)
         {
             // Delta text starts with a space. It is always signed, and it is wrapped in colour
             // keys and "#REVERT#" only when DeltaColor is not clear.
-            text2 = " ";
-            float num5 = Mathf.Lerp(this.PreviousDelta, this.TargetDelta, num2);
+            deltaText = " ";
+            float displayedDelta = Mathf.Lerp(this.PreviousDelta, this.TargetDelta, progress);
             if (this.DeltaColor != Color.clear)
             {
-                text2 += AgeUtils.ColorToHexaKey(this.deltaColor);
-                if (num2 == 0f || num2 == 1f || !this.TintGainAndLoss || this.PreviousDelta == this.TargetDelta)
+                deltaText += AgeUtils.ColorToHexaKey(this.deltaColor);
+                if (progress == 0f || progress == 1f || !this.TintGainAndLoss || this.PreviousDelta == this.TargetDelta)
                 {
-                    text2 += AgeUtils.ColorToHexaKey(this.deltaColor);
+                    deltaText += AgeUtils.ColorToHexaKey(this.deltaColor);
                 }
                 else
                 {
-                    bool flag2 = this.TargetDelta > this.PreviousDelta;
-                    float num6 = 2f * Mathf.Abs(0.5f - num2);
-                    num6 *= num6;
-                    text2 += AgeUtils.ColorToHexaKey(Color.Lerp(flag2 ? this.positiveColor : this.negativeColor, this.deltaColor, num6));
+                    bool isDeltaGain = this.TargetDelta > this.PreviousDelta;
+                    float deltaTintWeight = 2f * Mathf.Abs(0.5f - progress);
+                    deltaTintWeight *= deltaTintWeight;
+                    deltaText += AgeUtils.ColorToHexaKey(Color.Lerp(isDeltaGain ? this.positiveColor : this.negativeColor, this.deltaColor, deltaTintWeight));
                 }
             }
             if (this.ValueMode == ValueModeEnum.Custom)
             {
-                text2 += global::Cyrotor.Extensions.FloatExtensions.ToString(num5,
+                deltaText += global::Cyrotor.Extensions.FloatExtensions.ToString(displayedDelta,
                     this.DeltaDecimals, this.DeltaPercent, true);
             }
             else
             {
-                text2 += Gui.FormatAmount(num5, this.HandleHighAmount, this.DeltaForceFloor, true);
+                deltaText += Gui.FormatAmount(displayedDelta, this.HandleHighAmount, this.DeltaForceFloor, true);
             }
             if (this.DeltaColor != Color.clear)
             {
-                text2 += "#REVERT#";
+                deltaText += "#REVERT#";
             }
         }
         // With a separate delta label, each label gets its own text. Otherwise the delta is
@@ -565,11 +565,11 @@ public class GuiValueField : GuiBehaviour
         if (this.deltaLabel != null)
         {
             this.Label.Text = text;
-            this.deltaLabel.Text = text2;
+            this.deltaLabel.Text = deltaText;
         }
         else
         {
-            this.Label.Text = text + text2;
+            this.Label.Text = text + deltaText;
         }
         if (this.OnAnimationCompleted != null)
         {
