@@ -140,61 +140,61 @@ public class TutorialPopupPanel : GuiPanel
 		{
 			return;
 		}
-		uint num = 0u;
-		bool flag = true;
+		uint layerUID = 0u;
+		bool staysVisible = true;
 		switch (Layer)
 		{
 		case TutorialDefinition.TutorialPopupLayer.UnderScreens:
 			if (isAnyScreenVisible || isAnyModalVisible || isAnyNotificationVisible)
 			{
-				flag = false;
+				staysVisible = false;
 			}
 			else
 			{
-				num = OverlayViewLayer.UID;
+				layerUID = OverlayViewLayer.UID;
 			}
 			break;
 		case TutorialDefinition.TutorialPopupLayer.FleetsScreen:
 			// Shown only when FleetsScreen is visible and none of the three flags is set.
 			if (isAnyScreenVisible || isAnyModalVisible || isAnyNotificationVisible || !Gui.GuiService.GetWindow<FleetsScreen>(true).Visible)
 			{
-				flag = false;
+				staysVisible = false;
 			}
 			else
 			{
-				num = OverlayViewLayer.UID;
+				layerUID = OverlayViewLayer.UID;
 			}
 			break;
 		case TutorialDefinition.TutorialPopupLayer.AboveScreens:
 			if (isAnyModalVisible || isAnyNotificationVisible)
 			{
-				num = ForegroundLayer.UID;
+				layerUID = ForegroundLayer.UID;
 			}
 			else
 			{
-				num = OverlayViewLayer.UID;
+				layerUID = OverlayViewLayer.UID;
 			}
 			break;
 		case TutorialDefinition.TutorialPopupLayer.AboveNotifications:
 			if (isAnyModalVisible)
 			{
-				num = ForegroundLayer.UID;
+				layerUID = ForegroundLayer.UID;
 			}
 			else
 			{
-				num = OverlayViewLayer.UID;
+				layerUID = OverlayViewLayer.UID;
 			}
 			break;
 		case TutorialDefinition.TutorialPopupLayer.AboveModalWindows:
-			num = OverlayViewLayer.UID;
+			layerUID = OverlayViewLayer.UID;
 			break;
 		}
-		if (flag)
+		if (staysVisible)
 		{
 			// The layer index is modified through ref on a local and then assigned back to the
 			// transform.
 			AgeLayerIndex ageLayerIndex = base.AgeTransform.LayerIndex;
-			AgeLayerIndex.ApplyNewUID(ref ageLayerIndex, num);
+			AgeLayerIndex.ApplyNewUID(ref ageLayerIndex, layerUID);
 			base.AgeTransform.LayerIndex = ageLayerIndex;
 		}
 		else
@@ -385,7 +385,7 @@ public class TutorialPopupPanel : GuiPanel
 	private void SetupPages()
 	{
 		availablePages.Clear();
-		float num = float.MinValue;
+		float maxHeight = float.MinValue;
 		DescriptionLabel.AdjustHeightToContent = true;
 		for (int i = 0; i < tutorialGuiElement.PopupPages.Length; i++)
 		{
@@ -395,10 +395,10 @@ public class TutorialPopupPanel : GuiPanel
 				availablePages.Add(i);
 			}
 			DescriptionLabel.Text = tutorial.Localize(tutorialGuiElement.PopupPages[i].Description, ObjectiveVariableColor);
-			num = Mathf.Max(num, DescriptionLabel.AgeTransform.Height);
+			maxHeight = Mathf.Max(maxHeight, DescriptionLabel.AgeTransform.Height);
 		}
 		DescriptionLabel.AdjustHeightToContent = false;
-		DescriptionLabel.AgeTransform.Height = num + AgeUtils.CurrentUpscaleFactor() * DescriptionLabel.NewParagraphSpacing;
+		DescriptionLabel.AgeTransform.Height = maxHeight + AgeUtils.CurrentUpscaleFactor() * DescriptionLabel.NewParagraphSpacing;
 		DescriptionLabel.Text = string.Empty;
 		// With no available pages, the indexing below fails after this assert.
 		Gui.Assert(availablePages.Count > 0, "no pages are available for tutorial {0}", tutorial.Name);
@@ -454,12 +454,12 @@ public class TutorialPopupPanel : GuiPanel
 		if (animate)
 		{
 			float resizingAnimationDuration = ResizingAnimationDuration;
-			float height2 = base.AgeTransform.Height;
-			float num = height2 / AgeUtils.CurrentUpscaleFactor();
-			float num2 = height / AgeUtils.CurrentUpscaleFactor();
+			float currentHeight = base.AgeTransform.Height;
+			float fromHeight = currentHeight / AgeUtils.CurrentUpscaleFactor();
+			float toHeight = height / AgeUtils.CurrentUpscaleFactor();
 			AgeModifierItem ageModifierItem = base.AgeTransform.AgeFirstModifierSet.ModifierItems[2];
-			ageModifierItem.SetValue(0, num);
-			ageModifierItem.SetValue(1, num2);
+			ageModifierItem.SetValue(0, fromHeight);
+			ageModifierItem.SetValue(1, toHeight);
 			ageModifierItem.Duration = resizingAnimationDuration;
 			ageModifierItem.StartAnimation();
 		}
@@ -472,13 +472,13 @@ public class TutorialPopupPanel : GuiPanel
 	private void UpdatePosition()
 	{
 		GameOverlayWindow window = Gui.GuiService.GetWindow<GameOverlayWindow>(true);
-		PinnedQuestWindow window2 = Gui.GuiService.GetWindow<PinnedQuestWindow>(true);
+		PinnedQuestWindow pinnedQuestWindow = Gui.GuiService.GetWindow<PinnedQuestWindow>(true);
 		Gui.AssertNotNull(window);
-		Gui.AssertNotNull(window2);
+		Gui.AssertNotNull(pinnedQuestWindow);
 		// The border margin follows the UI scale. Example: 10 at factor 2 gives 20.
-		float num = windowBorderMargin * AgeUtils.CurrentUpscaleFactor();
+		float margin = windowBorderMargin * AgeUtils.CurrentUpscaleFactor();
 		float width = base.AgeTransform.Width;
-		float num2 = ActualHeight;
+		float height = ActualHeight;
 		float x = 0f;
 		float y = 0f;
 		EPopupAnimationType animType = EPopupAnimationType.None;
@@ -488,29 +488,29 @@ public class TutorialPopupPanel : GuiPanel
 		{
 		case TutorialGuiElement.TutorialPopupAnchorMode.AboveEndTurn:
 		{
-			EndTurnWindow window4 = Gui.GuiService.GetWindow<EndTurnWindow>(true);
-			Gui.AssertNotNull(window4);
-			x = window4.AgeTransform.Right - num - width;
+			EndTurnWindow endTurnWindow = Gui.GuiService.GetWindow<EndTurnWindow>(true);
+			Gui.AssertNotNull(endTurnWindow);
+			x = endTurnWindow.AgeTransform.Right - margin - width;
 			// The bottom edge of the popup ends 4 units below the top of the end-turn window.
-			y = window4.AgeTransform.Y + 4f - num2;
+			y = endTurnWindow.AgeTransform.Y + 4f - height;
 			animType = EPopupAnimationType.RightToLeft;
 			break;
 		}
 		case TutorialGuiElement.TutorialPopupAnchorMode.AboveFleetsScreen:
 		{
-			FleetsScreen window3 = Gui.GuiService.GetWindow<FleetsScreen>(true);
-			Gui.AssertNotNull(window3);
-			x = window3.FleetsManagementPanel.AgeTransform.Right - width;
+			FleetsScreen fleetsScreen = Gui.GuiService.GetWindow<FleetsScreen>(true);
+			Gui.AssertNotNull(fleetsScreen);
+			x = fleetsScreen.FleetsManagementPanel.AgeTransform.Right - width;
 			// The bottom edge of the popup ends 4 units above the fleets management panel.
-			y = window3.FleetsManagementPanel.AgeTransform.Y - 4f - num2;
+			y = fleetsScreen.FleetsManagementPanel.AgeTransform.Y - 4f - height;
 			animType = EPopupAnimationType.BottomToTop;
 			break;
 		}
 		case TutorialGuiElement.TutorialPopupAnchorMode.BelowPinnedQuest:
-			x = window2.AgeTransform.Right - num - width;
+			x = pinnedQuestWindow.AgeTransform.Right - margin - width;
 			// When the pinned quest panel is shown, the popup sits 4 units below its bottom edge.
 			// Otherwise it sits 10 units below the panel's top.
-			y = (window2.PinnedQuestPanel.Shown ? (window2.PinnedQuestPanel.AgeTransform.Bottom + 4f) : (window2.PinnedQuestPanel.AgeTransform.Y + 10f));
+			y = (pinnedQuestWindow.PinnedQuestPanel.Shown ? (pinnedQuestWindow.PinnedQuestPanel.AgeTransform.Bottom + 4f) : (pinnedQuestWindow.PinnedQuestPanel.AgeTransform.Y + 10f));
 			animType = EPopupAnimationType.RightToLeft;
 			break;
 		case TutorialGuiElement.TutorialPopupAnchorMode.NextToEmpireBanner:
@@ -519,34 +519,34 @@ public class TutorialPopupPanel : GuiPanel
 			animType = EPopupAnimationType.TopToBottom;
 			break;
 		case TutorialGuiElement.TutorialPopupAnchorMode.RightCentered:
-			x = window.AgeTransform.Right - num - width;
+			x = window.AgeTransform.Right - margin - width;
 			// Centers the popup vertically. Example: CenterY 540 and height 300 give y 390.
-			y = window.AgeTransform.CenterY - num2 * 0.5f;
+			y = window.AgeTransform.CenterY - height * 0.5f;
 			animType = EPopupAnimationType.RightToLeft;
 			break;
 		case TutorialGuiElement.TutorialPopupAnchorMode.TopLeft:
-			x = num;
-			y = num;
+			x = margin;
+			y = margin;
 			animType = EPopupAnimationType.LeftToRight;
 			break;
 		case TutorialGuiElement.TutorialPopupAnchorMode.BottomLeft:
-			x = num;
-			y = window.AgeTransform.Bottom - num - num2;
+			x = margin;
+			y = window.AgeTransform.Bottom - margin - height;
 			animType = EPopupAnimationType.LeftToRight;
 			break;
 		case TutorialGuiElement.TutorialPopupAnchorMode.TopRight:
-			x = window.AgeTransform.Right - num - width;
-			y = num;
+			x = window.AgeTransform.Right - margin - width;
+			y = margin;
 			animType = EPopupAnimationType.RightToLeft;
 			break;
 		case TutorialGuiElement.TutorialPopupAnchorMode.BottomRight:
-			x = window.AgeTransform.Right - num - width;
-			y = window.AgeTransform.Bottom - num - num2;
+			x = window.AgeTransform.Right - margin - width;
+			y = window.AgeTransform.Bottom - margin - height;
 			animType = EPopupAnimationType.RightToLeft;
 			break;
 		case TutorialGuiElement.TutorialPopupAnchorMode.LeftCentered:
-			x = num;
-			y = window.AgeTransform.CenterY - num2 * 0.5f;
+			x = margin;
+			y = window.AgeTransform.CenterY - height * 0.5f;
 			animType = EPopupAnimationType.LeftToRight;
 			break;
 		}
@@ -569,60 +569,60 @@ public class TutorialPopupPanel : GuiPanel
 		Gui.AssertNotNull(window);
 		float width = base.AgeTransform.Width;
 		float height = ActualHeight;
-		bool flag = false;
-		bool flag2 = false;
+		bool xFixed = false;
+		bool yFixed = false;
 		switch (animType)
 		{
 		case EPopupAnimationType.RightToLeft:
 		case EPopupAnimationType.LeftToRight:
-			flag2 = true;
+			yFixed = true;
 			break;
 		case EPopupAnimationType.BottomToTop:
 		case EPopupAnimationType.TopToBottom:
-			flag = true;
+			xFixed = true;
 			break;
 		default:
-			flag2 = true;
-			flag = true;
+			yFixed = true;
+			xFixed = true;
 			break;
 		}
 		// A horizontal slide starts fully off the matching screen edge, with y already at its
 		// target. Example: screen width 1920, popup width 400, margin 10 and RightToLeft: the
 		// target x is 1510 and the start x is 2320.
-		float num = x;
-		if (!flag)
+		float fromX = x;
+		if (!xFixed)
 		{
 			if (animType == EPopupAnimationType.LeftToRight)
 			{
-				num = 0f - width;
+				fromX = 0f - width;
 			}
 			else if (animType == EPopupAnimationType.RightToLeft)
 			{
-				num = window.AgeTransform.Width + width;
+				fromX = window.AgeTransform.Width + width;
 			}
 		}
 		// A vertical slide starts off the top or bottom edge, with x already at its target. With
 		// None, start and end are the same on both axes.
-		float num2 = y;
-		if (!flag2)
+		float fromY = y;
+		if (!yFixed)
 		{
 			if (animType == EPopupAnimationType.TopToBottom)
 			{
-				num2 = 0f - height;
+				fromY = 0f - height;
 			}
 			else if (animType == EPopupAnimationType.BottomToTop)
 			{
-				num2 = window.AgeTransform.Height + height;
+				fromY = window.AgeTransform.Height + height;
 			}
 		}
 		// Positions are computed in scaled screen units. The modifiers take them divided by the
 		// upscale factor, the same as SetHeight. Example: at factor 2 a target x of 1510 is sent
 		// as 755.
-		num /= AgeUtils.CurrentUpscaleFactor();
+		fromX /= AgeUtils.CurrentUpscaleFactor();
 		x /= AgeUtils.CurrentUpscaleFactor();
-		num2 /= AgeUtils.CurrentUpscaleFactor();
+		fromY /= AgeUtils.CurrentUpscaleFactor();
 		y /= AgeUtils.CurrentUpscaleFactor();
-		SetUpAnimation(num, x, num2, y);
+		SetUpAnimation(fromX, x, fromY, y);
 	}
 
 	private void SetUpAnimation(float fromX, float toX, float fromY, float toY)
