@@ -11,8 +11,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Post-battle report window. The left side is always LeftEmpire. In Refresh, flag records whether
-/// that side attacked, which decides whose result and strategy go on the left.
+/// Post-battle report window. The left side is always LeftEmpire. In Refresh, leftAttacked records
+/// whether that side attacked, which decides whose result and strategy go on the left.
 /// </summary>
 public class GroundBattleReportNotificationWindow : GroundBattleNotificationWindow
 {
@@ -128,9 +128,10 @@ public class GroundBattleReportNotificationWindow : GroundBattleNotificationWind
 		// change between shows.
 		NotificationGroundBattleReport = (GuiNotification as NotificationGroundBattleReport);
 		Diagnostics.Assert(NotificationGroundBattleReport != null);
-		// flag means the left side attacked. flag2 means the battle is at a pirate lair.
-		bool flag = GroundBattle.AttackerEmpire == LeftEmpire;
-		bool flag2 = GroundBattle.Location == global::GroundBattle.GroundBattleLocation.PirateLair;
+		// leftAttacked means the left side attacked. isPirateLair means the battle is at a pirate
+		// lair.
+		bool leftAttacked = GroundBattle.AttackerEmpire == LeftEmpire;
+		bool isPirateLair = GroundBattle.Location == global::GroundBattle.GroundBattleLocation.PirateLair;
 		base.Refresh();
 		// Without a valid report there are no manpower figures, so the gauge, labels, footers and
 		// troop tables are all hidden.
@@ -144,28 +145,28 @@ public class GroundBattleReportNotificationWindow : GroundBattleNotificationWind
 		{
 			// Final and total manpower are rounded and limits are rounded up. For example, final
 			// 12.4, total 18.6 and limit 19.2 show "12/20" with a reinforcement footer of 7.
-			float num = Mathf.Round(GroundBattle.BattleReport.OpponentFinalManPowers[base.LeftEmpireManpowerIndex]);
-			float num2 = Mathf.Round(GroundBattle.BattleReport.OpponentTotalManPowers[base.LeftEmpireManpowerIndex]);
-			float num3 = Mathf.Ceil(GroundBattle.BattleReport.OpponentManPowerLimits[base.LeftEmpireManpowerIndex]);
-			float num4 = Mathf.Round(GroundBattle.BattleReport.OpponentFinalManPowers[base.RightEmpireManpowerIndex]);
-			float num5 = Mathf.Round(GroundBattle.BattleReport.OpponentTotalManPowers[base.RightEmpireManpowerIndex]);
-			float num6 = Mathf.Ceil(GroundBattle.BattleReport.OpponentManPowerLimits[base.RightEmpireManpowerIndex]);
-			base.LeftManpowerValueLabel.Text = $"{num}/{num3} [manPower]";
-			base.RightManpowerValueLabel.Text = $"{num4}/{num6} [manPower]";
+			float leftFinalManpower = Mathf.Round(GroundBattle.BattleReport.OpponentFinalManPowers[base.LeftEmpireManpowerIndex]);
+			float leftTotalManpower = Mathf.Round(GroundBattle.BattleReport.OpponentTotalManPowers[base.LeftEmpireManpowerIndex]);
+			float leftManpowerLimit = Mathf.Ceil(GroundBattle.BattleReport.OpponentManPowerLimits[base.LeftEmpireManpowerIndex]);
+			float rightFinalManpower = Mathf.Round(GroundBattle.BattleReport.OpponentFinalManPowers[base.RightEmpireManpowerIndex]);
+			float rightTotalManpower = Mathf.Round(GroundBattle.BattleReport.OpponentTotalManPowers[base.RightEmpireManpowerIndex]);
+			float rightManpowerLimit = Mathf.Ceil(GroundBattle.BattleReport.OpponentManPowerLimits[base.RightEmpireManpowerIndex]);
+			base.LeftManpowerValueLabel.Text = $"{leftFinalManpower}/{leftManpowerLimit} [manPower]";
+			base.RightManpowerValueLabel.Text = $"{rightFinalManpower}/{rightManpowerLimit} [manPower]";
 			// The footer appears only when total exceeds final. An equal or lower total hides it.
-			if (num2 > num)
+			if (leftTotalManpower > leftFinalManpower)
 			{
 				base.LeftFooter.Visible = true;
-				base.LeftReinforcementValueLabel.Text = $"{num2 - num} [manPower]";
+				base.LeftReinforcementValueLabel.Text = $"{leftTotalManpower - leftFinalManpower} [manPower]";
 			}
 			else
 			{
 				base.LeftFooter.Visible = false;
 			}
-			if (num5 > num4)
+			if (rightTotalManpower > rightFinalManpower)
 			{
 				base.RightFooter.Visible = true;
-				base.RightReinforcementValueLabel.Text = $"{num5 - num4} [manPower]";
+				base.RightReinforcementValueLabel.Text = $"{rightTotalManpower - rightFinalManpower} [manPower]";
 			}
 			else
 			{
@@ -175,16 +176,16 @@ public class GroundBattleReportNotificationWindow : GroundBattleNotificationWind
 			// vs 0 when left attacked, 0 vs 1 otherwise.
 			if (!GroundBattle.BattleReport.DefenderSurrendered)
 			{
-				BattlePowerGauge.Refresh(num, LeftEmpire.DefaultColor, num4, DisplayedRightEmpire.DefaultColor, 0.5f);
+				BattlePowerGauge.Refresh(leftFinalManpower, LeftEmpire.DefaultColor, rightFinalManpower, DisplayedRightEmpire.DefaultColor, 0.5f);
 			}
 			else
 			{
-				BattlePowerGauge.Refresh(flag ? 1 : 0, LeftEmpire.DefaultColor, flag ? 0 : 1, DisplayedRightEmpire.DefaultColor, 0.5f);
+				BattlePowerGauge.Refresh(leftAttacked ? 1 : 0, LeftEmpire.DefaultColor, leftAttacked ? 0 : 1, DisplayedRightEmpire.DefaultColor, 0.5f);
 			}
 		}
 		// The result is taken from the left empire's point of view, so a victory means the left
 		// side won.
-		GroundBattleResult result = flag ? GroundBattle.GetAttackerResult() : GroundBattle.GetDefenderResult();
+		GroundBattleResult result = leftAttacked ? GroundBattle.GetAttackerResult() : GroundBattle.GetDefenderResult();
 		// The element name is built from the enum name, for example
 		// "EndBattleStatusDecisiveVictory", so every result value needs a matching GUI element.
 		GuiElement guiElement = Gui.GetGuiElement((StaticString)("EndBattleStatus" + result.ToString()));
@@ -193,9 +194,9 @@ public class GroundBattleReportNotificationWindow : GroundBattleNotificationWind
 		RightTroopsTable.Visible = isValid;
 		// Pirate lairs never show the system report. Their loot panel and title appear only on a
 		// decisive victory.
-		SystemReportPanel.Visible = (isValid && !flag2);
-		LootSeizedPanel.Visible = (flag2 && result == GroundBattleResult.DecisiveVictory);
-		PirateLairTitle.Visible = (flag2 && result == GroundBattleResult.DecisiveVictory);
+		SystemReportPanel.Visible = (isValid && !isPirateLair);
+		LootSeizedPanel.Visible = (isPirateLair && result == GroundBattleResult.DecisiveVictory);
+		PirateLairTitle.Visible = (isPirateLair && result == GroundBattleResult.DecisiveVictory);
 		if (isValid)
 		{
 			RefreshTroops();
@@ -209,13 +210,13 @@ public class GroundBattleReportNotificationWindow : GroundBattleNotificationWind
 			}
 		}
 		// The left card shows the left empire's strategy and the right card shows the opponent's.
-		StaticString staticString = flag ? GroundBattle.AttackerStrategy : GroundBattle.DefenderStrategy;
-		StaticString staticString2 = (!flag) ? GroundBattle.AttackerStrategy : GroundBattle.DefenderStrategy;
-		LeftPlayCard.Bind(base.gameObject, GroundBattle, staticString, null);
-		RightPlayCard.Bind(base.gameObject, GroundBattle, staticString2, null);
+		StaticString leftStrategy = leftAttacked ? GroundBattle.AttackerStrategy : GroundBattle.DefenderStrategy;
+		StaticString rightStrategy = (!leftAttacked) ? GroundBattle.AttackerStrategy : GroundBattle.DefenderStrategy;
+		LeftPlayCard.Bind(base.gameObject, GroundBattle, leftStrategy, null);
+		RightPlayCard.Bind(base.gameObject, GroundBattle, rightStrategy, null);
 		// Stand-by and continue are offered only to an attacker after a non-decisive result.
 		// Decisive outcomes, and the defender, get only the dismiss button.
-		if (result == GroundBattleResult.DecisiveDefeat || result == GroundBattleResult.DecisiveVictory || !flag)
+		if (result == GroundBattleResult.DecisiveDefeat || result == GroundBattleResult.DecisiveVictory || !leftAttacked)
 		{
 			StandByButton.Visible = false;
 			ContinueButton.Visible = false;
@@ -229,7 +230,7 @@ public class GroundBattleReportNotificationWindow : GroundBattleNotificationWind
 			WillContinueLabel.Visible = true;
 			DismissButton.Visible = false;
 		}
-		if (flag2)
+		if (isPirateLair)
 		{
 			// At a lair, a major or minor victory reads as damaged and a decisive victory as
 			// destroyed.
@@ -238,7 +239,7 @@ public class GroundBattleReportNotificationWindow : GroundBattleNotificationWind
 				PirateLairTitle.Text = Gui.Localize("%NotificationGroundBattlePirateLairDamaged");
 			}
 		}
-		if (flag2 && result == GroundBattleResult.DecisiveVictory)
+		if (isPirateLair && result == GroundBattleResult.DecisiveVictory)
 		{
 			PirateLairTitle.Text = Gui.Localize("%NotificationGroundBattlePirateLairDestroyed");
 		}
@@ -256,12 +257,12 @@ public class GroundBattleReportNotificationWindow : GroundBattleNotificationWind
 		if (component != null)
 		{
 			float initialCount = 0f;
-			float num = 0f;
+			float finalCount = 0f;
 			// Counts are indexed by troop type and taken from the side the troop fought on, not
 			// from its left or right placement.
 			initialCount = ((!guiTroop.IsAttacker) ? GroundBattle.BattleReport.DefenderTroopTypeInitCounts[index] : GroundBattle.BattleReport.AttackerTroopTypeInitCounts[index]);
-			num = ((!guiTroop.IsAttacker) ? GroundBattle.BattleReport.DefenderTroopTypeFinalCounts[index] : GroundBattle.BattleReport.AttackerTroopTypeFinalCounts[index]);
-			component.Refresh(LeftEmpire, guiTroop, initialCount, num, TroopLine.TroopCountFormat.Report, !guiTroop.IsOnLeft);
+			finalCount = ((!guiTroop.IsAttacker) ? GroundBattle.BattleReport.DefenderTroopTypeFinalCounts[index] : GroundBattle.BattleReport.AttackerTroopTypeFinalCounts[index]);
+			component.Refresh(LeftEmpire, guiTroop, initialCount, finalCount, TroopLine.TroopCountFormat.Report, !guiTroop.IsOnLeft);
 		}
 	}
 
@@ -281,31 +282,31 @@ public class GroundBattleReportNotificationWindow : GroundBattleNotificationWind
 		Diagnostics.Assert(GroundBattle != null);
 		Diagnostics.Assert(GroundBattle.BattleReport != null);
 		List<GroundBattleBattleReportPopulationCount> list = GroundBattle.BattleReport.DestroyedPopulations;
-		List<StaticString> list2 = GroundBattle.BattleReport.DestroyedImprovements;
-		int num = 0;
+		List<StaticString> destroyedImprovements = GroundBattle.BattleReport.DestroyedImprovements;
+		int populationDeathCount = 0;
 		// This totals all destroyed population counts for the tooltip. An empty list shows 0.
 		for (int i = 0; i < list.Count; i++)
 		{
-			num += list[i].Count;
+			populationDeathCount += list[i].Count;
 		}
-		PopulationDeathTooltip.Content = Gui.Localize("%NotificationGroundBattleReportPopulationDeathDescription", num.ToString());
+		PopulationDeathTooltip.Content = Gui.Localize("%NotificationGroundBattleReportPopulationDeathDescription", populationDeathCount.ToString());
 		DestroyedPopulationsTable.ReserveChildren(list.Count, DestroyedPopulationItemPrefab, "DestroyedPopulation");
 		DestroyedPopulationsTable.RefreshChildrenIList(list, RefreshDestroyedPopulation);
 		DestroyedPopulationsTable.ArrangeChildren(false);
-		List<IGuiConstructible> list3 = new List<IGuiConstructible>();
+		List<IGuiConstructible> destroyedConstructibles = new List<IGuiConstructible>();
 		// Names the repository does not know are skipped, so the tooltip count can be lower than
 		// the report's list.
-		for (int j = 0; j < list2.Count; j++)
+		for (int j = 0; j < destroyedImprovements.Count; j++)
 		{
 			IConstructible value = null;
-			if (constructibleRepository.Target.TryGetValue(list2[j], out value))
+			if (constructibleRepository.Target.TryGetValue(destroyedImprovements[j], out value))
 			{
-				list3.Add(Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(value));
+				destroyedConstructibles.Add(Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(value));
 			}
 		}
-		ImprovementsDestroyedTooltip.Content = Gui.Localize("%NotificationGroundBattleReportImprovementsDestroyedDescription", list3.Count.ToString());
-		DestroyedImprovementsTable.ReserveChildren(list3.Count, DestroyedImprovementItemPrefab, "DestroyedImprovement");
-		DestroyedImprovementsTable.RefreshChildrenIList(list3, RefreshDestroyedImprovement);
+		ImprovementsDestroyedTooltip.Content = Gui.Localize("%NotificationGroundBattleReportImprovementsDestroyedDescription", destroyedConstructibles.Count.ToString());
+		DestroyedImprovementsTable.ReserveChildren(destroyedConstructibles.Count, DestroyedImprovementItemPrefab, "DestroyedImprovement");
+		DestroyedImprovementsTable.RefreshChildrenIList(destroyedConstructibles, RefreshDestroyedImprovement);
 		DestroyedImprovementsTable.ArrangeChildren(false);
 	}
 
@@ -367,8 +368,8 @@ public class GroundBattleReportNotificationWindow : GroundBattleNotificationWind
 		// The value is wrapped in a color tag and #REVERT#, so text after it returns to the
 		// default color.
 		string str = color.ToAgeHexaKey(true);
-		string str2 = (warExhaustTrendDifference != 0f) ? warExhaustTrendDifference.ToString(1, false, true) : "-";
-		WarExhaustLabel.Text = $"{Gui.Localize(extendedGuiElement.Title)} {str}{str2}#REVERT#";
+		string differenceText = (warExhaustTrendDifference != 0f) ? warExhaustTrendDifference.ToString(1, false, true) : "-";
+		WarExhaustLabel.Text = $"{Gui.Localize(extendedGuiElement.Title)} {str}{differenceText}#REVERT#";
 		// The label is centered first and the icon then placed flush against its left edge, so
 		// this order matters.
 		WarExhaustLabel.AgeTransform.CenterOnParentHorizontally();
@@ -377,8 +378,8 @@ public class GroundBattleReportNotificationWindow : GroundBattleNotificationWind
 		// This is the trend with the right empire, scaled by game speed and converted to percent:
 		// 0.02 * 1.5 * 100 = 3. Within 0.01 of the cap, in either sign, the maximum-reached note
 		// is appended.
-		float num = Gui.PlayerGuiEmpire.GetExhaustTrendWith(DisplayedRightEmpire) * Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier) * 100f;
-		if (Math.Abs(Math.Abs(num) - WarInstance.WarExhaustTrendCap) < 0.01f)
+		float exhaustTrendPercent = Gui.PlayerGuiEmpire.GetExhaustTrendWith(DisplayedRightEmpire) * Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier) * 100f;
+		if (Math.Abs(Math.Abs(exhaustTrendPercent) - WarInstance.WarExhaustTrendCap) < 0.01f)
 		{
 			AgePrimitiveLabel warExhaustLabel = WarExhaustLabel;
 			warExhaustLabel.Text = warExhaustLabel.Text + " " + Gui.Localize(BattleReportNotificationWindow.MaximumWarExhaustReachedLocalizationKey);
