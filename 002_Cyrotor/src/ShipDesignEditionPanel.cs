@@ -237,7 +237,7 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 			{
 				if (this.BaseGuiShipDesign != null)
 				{
-					bool flag = false;
+					bool slotChanged = false;
 					// The same index is used on both layouts. This needs the working copy to have
 					// at least as many slots as the base. It does when the copy was built from the
 					// base model in BindShipDesign.
@@ -245,11 +245,11 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 					{
 						if (this.BaseGuiShipDesign.ShipDesign.Layout.Slots[i].ModuleDefinition != this.GuiShipDesign.ShipDesign.Layout.Slots[i].ModuleDefinition)
 						{
-							flag = true;
+							slotChanged = true;
 							break;
 						}
 					}
-					if (flag)
+					if (slotChanged)
 					{
 						this.isDesignModified = true;
 					}
@@ -461,10 +461,10 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 		}
 		else
 		{
-			PlayerController activePlayerController2 = Gui.GetActivePlayerController();
-			Cyrotor.Unity.Game.Orders.Order order2 = new OrderCreateShipDesign(this.InspectedEmpire.Index, this.GuiShipDesign.ShipDesign, true);
-			Ticket ticket2;
-			activePlayerController2.PostOrder(order2, out ticket2, eventHandler);
+			PlayerController playerController = Gui.GetActivePlayerController();
+			Cyrotor.Unity.Game.Orders.Order createDesignOrder = new OrderCreateShipDesign(this.InspectedEmpire.Index, this.GuiShipDesign.ShipDesign, true);
+			Ticket createDesignTicket;
+			playerController.PostOrder(createDesignOrder, out createDesignTicket, eventHandler);
 		}
 	}
 
@@ -476,8 +476,8 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 		}
 		// The slots are refreshed and the design marked modified only when auto design placed at
 		// least one module.
-		int num = this.GuiShipDesign.ShipDesign.AutoDesign();
-		if (num > 0)
+		int placedModuleCount = this.GuiShipDesign.ShipDesign.AutoDesign();
+		if (placedModuleCount > 0)
 		{
 			for (int i = 0; i < this.GuiShipDesign.GuiSlots.Count; i++)
 			{
@@ -761,24 +761,24 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 		// The first failing check decides what is shown: invalid design, then retrofit check, then
 		// unchanged. CanRetrofitShip fills both the failures and the cost list. With no ship, or
 		// with an invalid design, the list stays empty and the no-cost text is used.
-		bool flag = false;
+		bool hasFailure = false;
 		List<FailureInfo> failureInfos = new List<FailureInfo>();
 		List<RetrofitCost> list = new List<RetrofitCost>();
 		if (!this.GuiShipDesign.ShipDesign.IsValid)
 		{
 			FailureInfo.Add(FailureFlags.ShipDesignIsInvalid, failureInfos);
-			flag = true;
+			hasFailure = true;
 		}
 		else if (this.GuiShip != null && !DepartmentOfDefense.CanRetrofitShip(this.InspectedEmpire, this.GuiShip.Ship, this.GuiShipDesign.ShipDesign, out list, failureInfos))
 		{
-			flag = true;
+			hasFailure = true;
 		}
 		else if (!this.IsDesignModified)
 		{
 			FailureInfo.Add(FailureFlags.ShipDesignIsUnchanged, failureInfos);
-			flag = true;
+			hasFailure = true;
 		}
-		button.Enable = (!flag && Gui.GuiGameWindowService.IsCurrentClientStateReady());
+		button.Enable = (!hasFailure && Gui.GuiGameWindowService.IsCurrentClientStateReady());
 		string text;
 		if (list == null || list.Count == 0)
 		{
@@ -865,8 +865,7 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 		{
 			foreach (ShipRoleDefinition shipRoleDefinition in this.GuiShipDesign.ShipDesign.Hull.GetAvailableRoles(this.playerEmpirePrerequisiteContext))
 			{
-				bool flag = this.CurrentMode == ShipDesignEditionPanel.Mode.ReadOnly || Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.playerEmpirePrerequisiteContext, shipRoleDefinition, ShipDesignEditionPanel.FlagEdition);
-				if (flag)
+				if (this.CurrentMode == ShipDesignEditionPanel.Mode.ReadOnly || Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.playerEmpirePrerequisiteContext, shipRoleDefinition, ShipDesignEditionPanel.FlagEdition))
 				{
 					this.shipRoleDefinitions.Add(shipRoleDefinition);
 					this.shipRoleNames.Add(Gui.GetTitle(shipRoleDefinition.Name));
@@ -882,7 +881,7 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 	/// Each family list is sorted highest level first. While obsolete modules are hidden, the scan
 	/// stops at the first module below the highest level shown so far. For levels 3, 3, 2, 1 where
 	/// a level-3 module passes, only the level-3 modules are listed. If no level-3 module passes,
-	/// num stays 0 and the level-2 modules are listed instead.
+	/// highestLevelShown stays 0 and the level-2 modules are listed instead.
 	/// </summary>
 	private void RebuildListOfAvailableModules()
 	{
@@ -899,16 +898,16 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 		foreach (KeyValuePair<StaticString, List<GuiEditionModule>> keyValuePair in this.guiEditionModulesByFamilies)
 		{
 			List<GuiEditionModule> value = keyValuePair.Value;
-			int num = 0;
+			int highestLevelShown = 0;
 			for (int i = 0; i < value.Count; i++)
 			{
-				if (!this.ShowObsoleteModulesToggle.State && value[i].Level < num)
+				if (!this.ShowObsoleteModulesToggle.State && value[i].Level < highestLevelShown)
 				{
 					break;
 				}
 				if (this.CanShowModule(value[i], ref failureInfos))
 				{
-					num = value[i].Level;
+					highestLevelShown = value[i].Level;
 					for (int j = 0; j < failureInfos.Count; j++)
 					{
 						FailureInfo.Add(failureInfos[j], value[i].FailureInfos);
@@ -1004,10 +1003,10 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 			this.HullLabel.AgeTransform.Visible = false;
 			// IndexOf gives -1 for a hull not in the list and 0 for null. Both select the "no
 			// hull" entry.
-			int num = this.guiHulls.IndexOf(this.GuiShipDesign.GuiHull);
-			if (num > 0)
+			int hullIndex = this.guiHulls.IndexOf(this.GuiShipDesign.GuiHull);
+			if (hullIndex > 0)
 			{
-				this.HullDropList.SelectedItem = num;
+				this.HullDropList.SelectedItem = hullIndex;
 			}
 			else
 			{
@@ -1109,12 +1108,12 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 	/// </summary>
 	private void RefreshPowerBalance()
 	{
-		float num = this.GuiShipDesign.KineticPower + this.GuiShipDesign.MissilePower;
-		float num2 = this.GuiShipDesign.LaserPower + this.GuiShipDesign.BeamPower;
-		float num3 = num + num2;
-		this.OffensiveBalanceGauge.Refresh(num3, num, num2);
-		float num4 = this.GuiShipDesign.PlatingAbsorption + this.GuiShipDesign.ShieldAbsorption;
-		this.DefensiveBalanceGauge.Refresh(num4, this.GuiShipDesign.PlatingAbsorption, this.GuiShipDesign.ShieldAbsorption);
+		float projectilePower = this.GuiShipDesign.KineticPower + this.GuiShipDesign.MissilePower;
+		float energyPower = this.GuiShipDesign.LaserPower + this.GuiShipDesign.BeamPower;
+		float totalOffensivePower = projectilePower + energyPower;
+		this.OffensiveBalanceGauge.Refresh(totalOffensivePower, projectilePower, energyPower);
+		float totalAbsorption = this.GuiShipDesign.PlatingAbsorption + this.GuiShipDesign.ShieldAbsorption;
+		this.DefensiveBalanceGauge.Refresh(totalAbsorption, this.GuiShipDesign.PlatingAbsorption, this.GuiShipDesign.ShieldAbsorption);
 	}
 
 	private void RefreshRangeEfficiency()
@@ -1146,16 +1145,16 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 				SingleSimulationModifierDescriptor singleSimulationModifierDescriptor = simulationDescriptor.SimulationModifierDescriptors[i] as SingleSimulationModifierDescriptor;
 				if (singleSimulationModifierDescriptor != null)
 				{
-					float num;
-					if (float.TryParse(singleSimulationModifierDescriptor.Value, out num))
+					float parsedFactor;
+					if (float.TryParse(singleSimulationModifierDescriptor.Value, out parsedFactor))
 					{
 						if (singleSimulationModifierDescriptor.TargetPropertyName == ShipDesignEditionPanel.ShieldPenetrationFactor)
 						{
-							shieldFactor = num;
+							shieldFactor = parsedFactor;
 						}
 						else if (singleSimulationModifierDescriptor.TargetPropertyName == ShipDesignEditionPanel.HullPlatingPenetrationFactor)
 						{
-							hullPlatingFactor = num;
+							hullPlatingFactor = parsedFactor;
 						}
 					}
 				}
@@ -1309,28 +1308,28 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 			{
 				this.ConstructionCostGroup.Visible = true;
 				List<Pair<Gui.CostProperties, float>> list = new List<Pair<Gui.CostProperties, float>>();
-				float num = 0f;
+				float industryCost = 0f;
 				// Both templates are used as lookup keys into the merged cost dictionary. Removing
 				// each one after copying keeps it out of the strategic group.
-				if (dictionary.TryGetValue(this.industryCostPropertiesTemplate, out num))
+				if (dictionary.TryGetValue(this.industryCostPropertiesTemplate, out industryCost))
 				{
-					list.Add(new Pair<Gui.CostProperties, float>(this.industryCostPropertiesTemplate, num));
+					list.Add(new Pair<Gui.CostProperties, float>(this.industryCostPropertiesTemplate, industryCost));
 					dictionary.Remove(this.industryCostPropertiesTemplate);
 				}
-				float num2 = 0f;
-				if (dictionary.TryGetValue(this.essenceCostPropertiesTemplate, out num2))
+				float essenceCost = 0f;
+				if (dictionary.TryGetValue(this.essenceCostPropertiesTemplate, out essenceCost))
 				{
-					list.Add(new Pair<Gui.CostProperties, float>(this.essenceCostPropertiesTemplate, num2));
+					list.Add(new Pair<Gui.CostProperties, float>(this.essenceCostPropertiesTemplate, essenceCost));
 					dictionary.Remove(this.essenceCostPropertiesTemplate);
 				}
 				this.ConstructionCostMainGroup.ReserveChildren(list.Count, this.ResourceItemLargePrefab, "ConstructionMainCosts");
 				this.ConstructionCostMainGroup.RefreshChildrenIList<Pair<Gui.CostProperties, float>>(list, new AgeTransform.RefreshTableItem<Pair<Gui.CostProperties, float>>(this.RefreshConstructionCostItem));
 				this.ConstructionCostMainGroup.ArrangeChildren(false);
 				Pair<Gui.CostProperties, float>[] array = new Pair<Gui.CostProperties, float>[dictionary.Count];
-				int num3 = 0;
+				int costIndex = 0;
 				foreach (KeyValuePair<Gui.CostProperties, float> keyValuePair in dictionary)
 				{
-					array[num3++] = new Pair<Gui.CostProperties, float>(keyValuePair.Key, keyValuePair.Value);
+					array[costIndex++] = new Pair<Gui.CostProperties, float>(keyValuePair.Key, keyValuePair.Value);
 				}
 				Array.Sort<Pair<Gui.CostProperties, float>>(array, (Pair<Gui.CostProperties, float> lhs, Pair<Gui.CostProperties, float> rhs) => lhs.First.ResourceName.CompareTo(rhs.First.ResourceName));
 				this.ConstructionCostStrategyGroup.ReserveChildren(array.Length, this.ResourceItemPrefab, "ConstructionStratCosts");
@@ -1415,15 +1414,15 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 
 	private int ComputeEquipedModulesCount()
 	{
-		int num = 0;
+		int equipedCount = 0;
 		for (int i = 0; i < this.GuiShipDesign.GuiSlots.Count; i++)
 		{
 			if (this.GuiShipDesign.GuiSlots[i].GuiModule != null)
 			{
-				num++;
+				equipedCount++;
 			}
 		}
-		return num;
+		return equipedCount;
 	}
 
 	private void UnbindAllModuleItems()
@@ -1545,10 +1544,10 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 			}
 			if (destinationSlotItem.GuiSlot.GuiModule != null)
 			{
-				ModuleDefinition moduleDefinition2 = destinationSlotItem.GuiSlot.GuiModule.ModuleDefinition;
-				if (sourceSlotItem.GuiSlot.Slot.Definition.CanModuleBeBound(moduleDefinition2, this.GuiShipDesign.ShipDesign.SlotPrerequisitesContext))
+				ModuleDefinition destinationModule = destinationSlotItem.GuiSlot.GuiModule.ModuleDefinition;
+				if (sourceSlotItem.GuiSlot.Slot.Definition.CanModuleBeBound(destinationModule, this.GuiShipDesign.ShipDesign.SlotPrerequisitesContext))
 				{
-					this.AddModuleToSlot(sourceSlotItem, moduleDefinition2, false);
+					this.AddModuleToSlot(sourceSlotItem, destinationModule, false);
 				}
 				else
 				{
@@ -1671,12 +1670,12 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 
 	private void OnShipDragMovedCb(Vector2 offset)
 	{
-		float num = -offset.x * 0.15915494f;
+		float rotationAngle = -offset.x * 0.15915494f;
 		// A zero offset skips the renderer call. The renderer service is held weakly and may be
 		// gone.
-		if (num != 0f && this.shipDesignRendererService != null && this.shipDesignRendererService.Target != null)
+		if (rotationAngle != 0f && this.shipDesignRendererService != null && this.shipDesignRendererService.Target != null)
 		{
-			this.shipDesignRendererService.Target.RotateView(this.currentViewIndex, num);
+			this.shipDesignRendererService.Target.RotateView(this.currentViewIndex, rotationAngle);
 		}
 	}
 
