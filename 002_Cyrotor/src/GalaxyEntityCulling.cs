@@ -88,8 +88,7 @@ public class GalaxyEntityCulling : GalaxyViewTechniqueAncillary, IGalaxyEntityCu
 			yield return base.BindServices(serviceContainer);
 			if (!this.loaded)
 			{
-				bool flag;
-				flag = this.LoadNow();
+				this.LoadNow();
 			}
 			serviceContainer.AddService<IGalaxyEntityCullingService>(this);
 		}
@@ -130,24 +129,24 @@ public class GalaxyEntityCulling : GalaxyViewTechniqueAncillary, IGalaxyEntityCu
 		{
 			GalaxyEntityCulling.GalaxyEntityCullingRegistration[] galaxyEntityCullingRegistrations;
 			BoundingSphere[] boundingSphereArray;
-			int num;
-			int num1;
+			int oldSize;
+			int i;
 			galaxyEntityCullingRegistrations = new GalaxyEntityCulling.GalaxyEntityCullingRegistration[newSize];
 			boundingSphereArray = new BoundingSphere[newSize];
-			num = (this.cullingBoundingSphere == null ? 0 : this.cullingBoundingSphere.Length);
-			num1 = 0;
-			while (num1 < num)
+			oldSize = (this.cullingBoundingSphere == null ? 0 : this.cullingBoundingSphere.Length);
+			i = 0;
+			while (i < oldSize)
 			{
-				galaxyEntityCullingRegistrations[num1] = this.registeredGalaxyEncounterEntities[num1];
-				boundingSphereArray[num1] = this.cullingBoundingSphere[num1];
-				num1 = num1 + 1;
+				galaxyEntityCullingRegistrations[i] = this.registeredGalaxyEncounterEntities[i];
+				boundingSphereArray[i] = this.cullingBoundingSphere[i];
+				i = i + 1;
 			}
-			num1 = num;
-			while (num1 < this.baseBoundingSphereCount)
+			i = oldSize;
+			while (i < this.baseBoundingSphereCount)
 			{
-				boundingSphereArray[num1] = new BoundingSphere(new Vector4(0f, 1000f, 0f, 0f));
-				galaxyEntityCullingRegistrations[num1] = new GalaxyEntityCulling.GalaxyEntityCullingRegistration(null, true);
-				num1 = num1 + 1;
+				boundingSphereArray[i] = new BoundingSphere(new Vector4(0f, 1000f, 0f, 0f));
+				galaxyEntityCullingRegistrations[i] = new GalaxyEntityCulling.GalaxyEntityCullingRegistration(null, true);
+				i = i + 1;
 			}
 			this.cullingBoundingSphere = boundingSphereArray;
 			this.registeredGalaxyEncounterEntities = galaxyEntityCullingRegistrations;
@@ -160,20 +159,20 @@ public class GalaxyEntityCulling : GalaxyViewTechniqueAncillary, IGalaxyEntityCu
 
 	private void LateUpdate()
 		{
-			int num;
+			int listCount;
 			if (!this.loaded)
 			{
 				return;
 			}
 			if (this.somethingHasChanged)
 			{
-				int num1;
-				num = this.perTypeVisibleEntitiesLists.Count;
-				num1 = 0;
-				while (num1 < num)
+				int listIndex;
+				listCount = this.perTypeVisibleEntitiesLists.Count;
+				listIndex = 0;
+				while (listIndex < listCount)
 				{
-					this.perTypeVisibleEntitiesLists[num1].Clear();
-					num1 = num1 + 1;
+					this.perTypeVisibleEntitiesLists[listIndex].Clear();
+					listIndex = listIndex + 1;
 				}
 				this.visibleEntities.Clear();
 				List<IGalaxyEntityWithCulling> galaxyEntityWithCullings = null;
@@ -199,18 +198,18 @@ public class GalaxyEntityCulling : GalaxyViewTechniqueAncillary, IGalaxyEntityCu
 					if (item.GalaxyEntity != null && item.NextVisibility)
 					{
 						IGalaxyEntityWithCulling galaxyEntityWithCulling = item.GalaxyEntity;
-						Type type1 = galaxyEntityWithCulling.GetType();
+						Type entityType = galaxyEntityWithCulling.GetType();
 						// Caching the last type skips the dictionary lookup while neighbouring
 						// slots hold the same type.
-						if (type1 != type)
+						if (entityType != type)
 						{
-							if (!this.perTypeVisibleEntities.TryGetValue(type1, out galaxyEntityWithCullings))
+							if (!this.perTypeVisibleEntities.TryGetValue(entityType, out galaxyEntityWithCullings))
 							{
 								galaxyEntityWithCullings = new List<IGalaxyEntityWithCulling>();
 								this.perTypeVisibleEntitiesLists.Add(galaxyEntityWithCullings);
-								this.perTypeVisibleEntities.Add(type1, galaxyEntityWithCullings);
+								this.perTypeVisibleEntities.Add(entityType, galaxyEntityWithCullings);
 							}
-							type = type1;
+							type = entityType;
 						}
 						galaxyEntityWithCullings.Add(galaxyEntityWithCulling);
 						this.visibleEntities.Add(galaxyEntityWithCulling);
@@ -243,7 +242,7 @@ public class GalaxyEntityCulling : GalaxyViewTechniqueAncillary, IGalaxyEntityCu
 			this.GrowRegisteredEntities(this.cullingIndexAllocator.Capacity);
 			// The index reserved here is kept and not given to any entity. Register and Unregister
 			// treat an InternalIndex of 0 or less as unregistered.
-			int num = this.cullingIndexAllocator.ReserveIndex();
+			int reservedIndex = this.cullingIndexAllocator.ReserveIndex();
 			this.cullingGroup.targetCamera = service.WorldCamera;
 			this.cullingGroup.SetBoundingSpheres(this.cullingBoundingSphere);
 			this.cullingGroup.SetBoundingSphereCount(this.cullingIndexAllocator.Count);
@@ -262,10 +261,9 @@ public class GalaxyEntityCulling : GalaxyViewTechniqueAncillary, IGalaxyEntityCu
 
 	void IGalaxyEntityCullingService.Register(IGalaxyEntityWithCulling galaxyEntity)
 		{
-			bool flag;
 			if (!this.loaded)
 			{
-				flag = this.LoadNow();
+				this.LoadNow();
 			}
 			if (galaxyEntity == null)
 			{
@@ -276,16 +274,16 @@ public class GalaxyEntityCulling : GalaxyViewTechniqueAncillary, IGalaxyEntityCu
 			{
 				return;
 			}
-			int num = this.cullingIndexAllocator.ReserveIndex();
+			int reservedIndex = this.cullingIndexAllocator.ReserveIndex();
 			// Grows to the allocator's new capacity once that capacity reaches the array length.
 			if (this.cullingIndexAllocator.Capacity >= this.cullingBoundingSphere.Length)
 			{
 				this.GrowRegisteredEntities(this.cullingIndexAllocator.Capacity);
 			}
-			this.maxAllocatedIndex = (num > this.maxAllocatedIndex ? num : this.maxAllocatedIndex);
-			this.cullingBoundingSphere[num] = new BoundingSphere(galaxyEntity.Transform.position, galaxyEntity.BoundingSphereRadius);
-			this.registeredGalaxyEncounterEntities[num] = new GalaxyEntityCulling.GalaxyEntityCullingRegistration(galaxyEntity, galaxyEntity.Static);
-			galaxyEntity.InternalIndex = num;
+			this.maxAllocatedIndex = (reservedIndex > this.maxAllocatedIndex ? reservedIndex : this.maxAllocatedIndex);
+			this.cullingBoundingSphere[reservedIndex] = new BoundingSphere(galaxyEntity.Transform.position, galaxyEntity.BoundingSphereRadius);
+			this.registeredGalaxyEncounterEntities[reservedIndex] = new GalaxyEntityCulling.GalaxyEntityCullingRegistration(galaxyEntity, galaxyEntity.Static);
+			galaxyEntity.InternalIndex = reservedIndex;
 			// Only the first Count spheres are culled, so the count follows every reserve and
 			// release.
 			this.cullingGroup.SetBoundingSphereCount(this.cullingIndexAllocator.Count);
@@ -328,14 +326,14 @@ public class GalaxyEntityCulling : GalaxyViewTechniqueAncillary, IGalaxyEntityCu
 	/// </summary>
 	IEnumerable<IGalaxyEntityWithCulling> IGalaxyEntityCullingService.EnumerateVisibleEntitiesNotOptimized(Predicate<IGalaxyEntityWithCulling> match)
 		{
-			int num = 0;
-			while (num < this.visibleEntities.Count)
+			int i = 0;
+			while (i < this.visibleEntities.Count)
 			{
-				if (match(this.visibleEntities[num]))
+				if (match(this.visibleEntities[i]))
 				{
-					yield return this.visibleEntities[num];
+					yield return this.visibleEntities[i];
 				}
-				num++;
+				i++;
 			}
 		}
 
@@ -344,8 +342,7 @@ public class GalaxyEntityCulling : GalaxyViewTechniqueAncillary, IGalaxyEntityCu
 			yield return base.Load();
 			if (!this.loaded)
 			{
-				bool flag;
-				flag = this.LoadNow();
+				this.LoadNow();
 			}
 		}
 
@@ -355,10 +352,10 @@ public class GalaxyEntityCulling : GalaxyViewTechniqueAncillary, IGalaxyEntityCu
 	/// </summary>
 	public override void Unload()
 		{
-			int num;
+			int listCount;
 			this.loaded = false;
-			num = this.perTypeVisibleEntitiesLists.Count;
-			for (int i = 0; i < num; i++)
+			listCount = this.perTypeVisibleEntitiesLists.Count;
+			for (int i = 0; i < listCount; i++)
 			{
 				this.perTypeVisibleEntitiesLists[i].Clear();
 			}
