@@ -63,9 +63,9 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			});
 			yield break;
 		}
-		IGameService service2 = Services.GetService<IGameService>();
-		global::Game.AssertNotNull(service2);
-		global::Game game = service2.Game as global::Game;
+		IGameService currentGameService = Services.GetService<IGameService>();
+		global::Game.AssertNotNull(currentGameService);
+		global::Game game = currentGameService.Game as global::Game;
 		global::Game.AssertNotNull(game);
 		// Both indices are checked against game.Empires before they are used to index it.
 		if (order.NewOwnerEmpireIndex < 0 || order.NewOwnerEmpireIndex >= game.Empires.Length)
@@ -89,15 +89,15 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			yield break;
 		}
 		Empire newOwner = game.Empires[order.NewOwnerEmpireIndex];
-		Empire empire2 = game.Empires[order.DisplayedNewOwnerEmpireIndex];
-		Empire empire3 = value.Empire;
+		Empire displayedNewOwner = game.Empires[order.DisplayedNewOwnerEmpireIndex];
+		Empire previousOwner = value.Empire;
 		// Read before the transfer so it can be set on the new system once that system exists.
 		float propertyValue = value.GetPropertyValue(SimulationProperties.StarSystem.SystemInfluenceForInvader);
 		if (HomeSystem == value && empire is MinorEmpire)
 		{
-			IEventService service3 = Services.GetService<IEventService>();
-			global::Game.AssertNotNull(service3);
-			service3.Notify(new EventDiplomaticActionExecuted(newOwner, new string[1]
+			IEventService notifyingEventService = Services.GetService<IEventService>();
+			global::Game.AssertNotNull(notifyingEventService);
+			notifyingEventService.Notify(new EventDiplomaticActionExecuted(newOwner, new string[1]
 			{
 				"PopulationPoliticalEventMinorEmpireAssimilated"
 			}, ScoreProviderEvent.MinorEmpireAssimilated));
@@ -117,26 +117,26 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 		}
 		if (order.DestroyTradingCompanyImprovements)
 		{
-			DepartmentOfCommerce agency2 = empire.GetAgency<DepartmentOfCommerce>();
-			if (agency2 != null)
+			DepartmentOfCommerce formerOwnerCommerce = empire.GetAgency<DepartmentOfCommerce>();
+			if (formerOwnerCommerce != null)
 			{
-				agency2.DestroyTradingCompanyStructuresAtNodePosition(value.NodePosition);
+				formerOwnerCommerce.DestroyTradingCompanyStructuresAtNodePosition(value.NodePosition);
 			}
 		}
-		DepartmentOfTheInterior agency3 = newOwner.GetAgency<DepartmentOfTheInterior>();
+		DepartmentOfTheInterior newOwnerInterior = newOwner.GetAgency<DepartmentOfTheInterior>();
 		// The new owner takes over the system only if it has colonized planets, the new owner can
 		// colonize, and the real and displayed owners match. Otherwise the system goes into decay.
-		bool flag = value.PlanetsColonized.Count > 0 && agency3.CanColonize && newOwner == empire2;
+		bool takesOverSystem = value.PlanetsColonized.Count > 0 && newOwnerInterior.CanColonize && newOwner == displayedNewOwner;
 		SpaceRoots roots = value.Node.Roots;
 		// An owner that roots systems also needs the node connected to its root network.
-		if (flag && newOwner.CanRootSystems && !agency3.IsNodeConnectedToRootNetwork(value.Node))
+		if (takesOverSystem && newOwner.CanRootSystems && !newOwnerInterior.IsNodeConnectedToRootNetwork(value.Node))
 		{
-			flag = false;
+			takesOverSystem = false;
 		}
-		if (flag)
+		if (takesOverSystem)
 		{
-			ColonizedStarSystem colonizedStarSystem = agency3.CreateStarSystemAndTransferPlanetsAndPopulationsFromModel(value, order.NewColonizedStarSystemGUID, order.NewColonizedStarSystemHangarGUID, order.KeepOriginGrowth);
-			agency3.AddColonizedPlanetTypesFromSystem(colonizedStarSystem);
+			ColonizedStarSystem colonizedStarSystem = newOwnerInterior.CreateStarSystemAndTransferPlanetsAndPopulationsFromModel(value, order.NewColonizedStarSystemGUID, order.NewColonizedStarSystemHangarGUID, order.KeepOriginGrowth);
+			newOwnerInterior.AddColonizedPlanetTypesFromSystem(colonizedStarSystem);
 			if (newOwner.CanRootSystems)
 			{
 				roots.BindAndComplete(newOwner);
@@ -165,30 +165,30 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			// Without a takeover, wonders are removed without being added to strategic resources.
 			// Decay is credited to the real and displayed new owners.
 			value.RemoveWonderImprovements(false);
-			value.SetEmpireWhoCausedDecay(newOwner, empire2, true);
-			IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService2 = Services.GetService<IColonizedStarSystemRepositoryService>();
-			ColonizedStarSystem[] values2 = colonizedStarSystemRepositoryService2.GetValues(value.NodePosition).ToArray();
-			for (int j = 0; j < values2.Length; j++)
+			value.SetEmpireWhoCausedDecay(newOwner, displayedNewOwner, true);
+			IColonizedStarSystemRepositoryService decayRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+			ColonizedStarSystem[] systemsAtNode = decayRepositoryService.GetValues(value.NodePosition).ToArray();
+			for (int j = 0; j < systemsAtNode.Length; j++)
 			{
-				ColonizedStarSystem colonizedStarSystem2 = values2[j];
-				if (colonizedStarSystem2.IsInDecay)
+				ColonizedStarSystem systemAtNode = systemsAtNode[j];
+				if (systemAtNode.IsInDecay)
 				{
-					colonizedStarSystem2.SetEmpireWhoCausedDecay(newOwner, empire2, true);
+					systemAtNode.SetEmpireWhoCausedDecay(newOwner, displayedNewOwner, true);
 				}
 			}
 		}
-		// empire3 holds the owner read before the swap, so the event names the previous owner.
+		// previousOwner holds the owner read before the swap, so the event names the previous owner.
 		if (value.State == StarSystemState.Outpost)
 		{
-			IEventService service4 = Services.GetService<IEventService>();
-			service4.Notify(new EventOutpostLost(empire3, newOwner, value));
+			IEventService outpostEventService = Services.GetService<IEventService>();
+			outpostEventService.Notify(new EventOutpostLost(previousOwner, newOwner, value));
 		}
 		// Evaluated before UnbindStarSystem. The minor empire is integrated only after the system
 		// is unbound.
-		bool flag2 = HomeSystem == value && base.Empire is MinorEmpire;
+		bool integratesMinorEmpire = HomeSystem == value && base.Empire is MinorEmpire;
 		DepartmentOfCommerce.NotifyColonizedStarSystemUpdated(value);
 		UnbindStarSystem(value);
-		if (flag2)
+		if (integratesMinorEmpire)
 		{
 			MinorEmpire minorEmpire = base.Empire as MinorEmpire;
 			minorEmpire.IntegrateTo(newOwner);
@@ -203,13 +203,13 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			global::Game.LogError("{0} cannot colonize.", empire);
 			return null;
 		}
-		bool flag = false;
+		bool isReused = false;
 		// A system already holding the requested GUID is reused. A Lost one is revived as a
 		// colony, and any other is set to Colony.
 		ColonizedStarSystem colonizedStarSystem = AllColonizedStarSystems.FirstOrDefault((ColonizedStarSystem match) => match.GUID == newColonizedStarSystemGUID);
 		if (colonizedStarSystem != null)
 		{
-			flag = true;
+			isReused = true;
 			if (colonizedStarSystem.State == StarSystemState.Lost)
 			{
 				SetColonizedStarSystemFromLostStateToColony(colonizedStarSystem, hangarGUID);
@@ -233,9 +233,9 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 		{
 			// Walks backwards because RemovePlanetColonized shrinks PlanetsColonized while the
 			// loop runs.
-			for (int num = modelStarSystem.PlanetsColonized.Count - 1; num >= 0; num--)
+			for (int planetIndex = modelStarSystem.PlanetsColonized.Count - 1; planetIndex >= 0; planetIndex--)
 			{
-				ColonizedPlanet colonizedPlanet = modelStarSystem.PlanetsColonized[num];
+				ColonizedPlanet colonizedPlanet = modelStarSystem.PlanetsColonized[planetIndex];
 				if (!list.Contains(colonizedPlanet.Orbit))
 				{
 					list.Add(colonizedPlanet.Orbit);
@@ -252,45 +252,44 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			// before any planets move.
 			for (int i = 0; i < modelStarSystem.PlanetsColonized.Count; i++)
 			{
-				ColonizedPlanet colonizedPlanet2 = modelStarSystem.PlanetsColonized[i];
-				colonizedPlanet2.Planet.SetColonizedPlanet(null);
+				ColonizedPlanet detachedPlanet = modelStarSystem.PlanetsColonized[i];
+				detachedPlanet.Planet.SetColonizedPlanet(null);
 			}
 			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 			ColonizedStarSystem[] values = service.GetValues(modelStarSystem.NodePosition).ToArray();
-			ColonizedStarSystem[] array = values;
 			// Planets of Lost, non-exploited systems at the same node are moved first. Their
 			// orbits win over the exploited system's planets on the same orbit.
-			foreach (ColonizedStarSystem colonizedStarSystem2 in array)
+			foreach (ColonizedStarSystem lostSystem in values)
 			{
-				if (colonizedStarSystem2 == colonizedStarSystem || colonizedStarSystem2 is ExploitedStarSystem || colonizedStarSystem2.State != StarSystemState.Lost)
+				if (lostSystem == colonizedStarSystem || lostSystem is ExploitedStarSystem || lostSystem.State != StarSystemState.Lost)
 				{
 					continue;
 				}
-				for (int num2 = colonizedStarSystem2.PlanetsColonized.Count - 1; num2 >= 0; num2--)
+				for (int lostPlanetIndex = lostSystem.PlanetsColonized.Count - 1; lostPlanetIndex >= 0; lostPlanetIndex--)
 				{
-					ColonizedPlanet colonizedPlanet3 = colonizedStarSystem2.PlanetsColonized[num2];
-					if (!list.Contains(colonizedPlanet3.Orbit))
+					ColonizedPlanet lostPlanet = lostSystem.PlanetsColonized[lostPlanetIndex];
+					if (!list.Contains(lostPlanet.Orbit))
 					{
-						list.Add(colonizedPlanet3.Orbit);
-						colonizedStarSystem2.RemovePlanetColonized(colonizedPlanet3);
-						colonizedPlanet3.Bind(colonizedStarSystem);
-						colonizedStarSystem.AddColonizedPlanet(colonizedPlanet3);
+						list.Add(lostPlanet.Orbit);
+						lostSystem.RemovePlanetColonized(lostPlanet);
+						lostPlanet.Bind(colonizedStarSystem);
+						colonizedStarSystem.AddColonizedPlanet(lostPlanet);
 					}
 				}
-				colonizedStarSystem2.TransferImprovementsToOtherSystem(colonizedStarSystem);
+				lostSystem.TransferImprovementsToOtherSystem(colonizedStarSystem);
 			}
 			// Exploited planets only fill orbits still free, and they arrive with their
 			// populations destroyed.
-			for (int num3 = modelStarSystem.PlanetsColonized.Count - 1; num3 >= 0; num3--)
+			for (int exploitedPlanetIndex = modelStarSystem.PlanetsColonized.Count - 1; exploitedPlanetIndex >= 0; exploitedPlanetIndex--)
 			{
-				ColonizedPlanet colonizedPlanet4 = modelStarSystem.PlanetsColonized[num3];
-				if (!list.Contains(colonizedPlanet4.Orbit))
+				ColonizedPlanet exploitedPlanet = modelStarSystem.PlanetsColonized[exploitedPlanetIndex];
+				if (!list.Contains(exploitedPlanet.Orbit))
 				{
-					list.Add(colonizedPlanet4.Orbit);
-					modelStarSystem.RemovePlanetColonized(colonizedPlanet4);
-					colonizedPlanet4.DestroyAllPopulations();
-					colonizedPlanet4.Bind(colonizedStarSystem);
-					colonizedStarSystem.AddColonizedPlanet(colonizedPlanet4);
+					list.Add(exploitedPlanet.Orbit);
+					modelStarSystem.RemovePlanetColonized(exploitedPlanet);
+					exploitedPlanet.DestroyAllPopulations();
+					exploitedPlanet.Bind(colonizedStarSystem);
+					colonizedStarSystem.AddColonizedPlanet(exploitedPlanet);
 				}
 			}
 			Mothership mothership = ((ExploitedStarSystem)modelStarSystem).Mothership;
@@ -306,21 +305,21 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 		// entry per affinity without gaining people.
 		for (int l = 0; l < colonizedStarSystem.PlanetsColonized.Count; l++)
 		{
-			ColonizedPlanet colonizedPlanet5 = colonizedStarSystem.PlanetsColonized[l];
-			foreach (Population value2 in colonizedPlanet5.PopulationsByAffinity.Values)
+			ColonizedPlanet systemPlanet = colonizedStarSystem.PlanetsColonized[l];
+			foreach (Population planetPopulation in systemPlanet.PopulationsByAffinity.Values)
 			{
-				CreatePopulation(value2.Affinity);
-				colonizedStarSystem.AddPopulation(value2.Affinity, 0, null, true, false);
+				CreatePopulation(planetPopulation.Affinity);
+				colonizedStarSystem.AddPopulation(planetPopulation.Affinity, 0, null, true, false);
 			}
 		}
 		// If no planet brought an affinity, the model system's affinities are registered instead,
 		// again with a count of 0.
 		if (colonizedStarSystem.PopulationsByAffinity.Count < 1)
 		{
-			foreach (Population value3 in modelStarSystem.PopulationsByAffinity.Values)
+			foreach (Population modelPopulation in modelStarSystem.PopulationsByAffinity.Values)
 			{
-				CreatePopulation(value3.Affinity);
-				colonizedStarSystem.AddPopulation(value3.Affinity, 0, null, true, false);
+				CreatePopulation(modelPopulation.Affinity);
+				colonizedStarSystem.AddPopulation(modelPopulation.Affinity, 0, null, true, false);
 			}
 		}
 		colonizedStarSystem.RefreshPopulationsRelationToEmpire();
@@ -328,15 +327,15 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 		// properties over them. Influence, ownership and level are then restored, so the new
 		// system keeps its own. The two growth values are kept only for the keepOriginalGrowth
 		// case below.
-		float propertyValue = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemGrowthStock);
-		float propertyValue2 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemGrowthStock);
-		float propertyValue3 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemLevel);
-		float propertyValue4 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.Ownership);
-		float propertyValue5 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemInfluenceStock);
+		float maximumGrowthStock = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemGrowthStock);
+		float growthStock = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemGrowthStock);
+		float systemLevel = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemLevel);
+		float ownership = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.Ownership);
+		float influenceStock = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemInfluenceStock);
 		colonizedStarSystem.SimulationObject.CopySealedPropertiesValues(modelStarSystem);
-		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock, propertyValue5);
-		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.Ownership, propertyValue4);
-		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemLevel, propertyValue3);
+		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock, influenceStock);
+		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.Ownership, ownership);
+		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemLevel, systemLevel);
 		// Set to 1 only when this empire is the home empire of the node, otherwise 0.
 		colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.HasNativeHomeSystemOwner, (colonizedStarSystem.Node.HomeSystemEmpireIndex == empire.Index) ? 1f : 0f);
 		// Resources the model system leeched are zeroed on the new system.
@@ -344,12 +343,12 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 		{
 			colonizedStarSystem.SetPropertyBaseValue(modelStarSystem.LeechedResources[n], 0f);
 		}
-		// Growth is restored only on a reused system (flag) when keepOriginalGrowth is set.
+		// Growth is restored only on a reused system (isReused) when keepOriginalGrowth is set.
 		// Otherwise the stock is reset to the growth limit for the current population count.
-		if (flag && keepOriginalGrowth)
+		if (isReused && keepOriginalGrowth)
 		{
-			colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.MaximumSystemGrowthStock, propertyValue);
-			colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, propertyValue2);
+			colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.MaximumSystemGrowthStock, maximumGrowthStock);
+			colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, growthStock);
 		}
 		else
 		{
@@ -361,7 +360,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 		RefreshPopulationsAspirations();
 		colonizedStarSystem.Node.NotifyColonizationChanged();
 		// The orbit-add notice is sent only for a newly created system, not for a reused one.
-		if (!flag)
+		if (!isReused)
 		{
 			colonizedStarSystem.Node.NotifyOrbitEntitiesCollectionChanged(CollectionChangeAction.Add, colonizedStarSystem);
 		}
@@ -378,12 +377,12 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			return false;
 		}
 		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (!service.TryGetValue(order.SourcePlanetGUID, out var value))
+		if (!service.TryGetValue(order.SourcePlanetGUID, out var sourceEntity))
 		{
 			global::Game.LogError("Order preprocessing failed because the source game entity is not referenced.");
 			return false;
 		}
-		if (!(value is ColonizedPlanet colonizedPlanet))
+		if (!(sourceEntity is ColonizedPlanet sourcePlanet))
 		{
 			global::Game.LogError("Order preprocessing failed because the source game entity is not a ColonizedPlanet.");
 			return false;
@@ -393,36 +392,36 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			global::Game.LogError("Order preprocessing failed because the target planet guid is not valid.");
 			return false;
 		}
-		if (!service.TryGetValue(order.TargetPlanetGUID, out var value2))
+		if (!service.TryGetValue(order.TargetPlanetGUID, out var targetEntity))
 		{
 			global::Game.LogError("Order preprocessing failed because the target game entity is not referenced.");
 			return false;
 		}
-		if (!(value2 is ColonizedPlanet colonizedPlanet2))
+		if (!(targetEntity is ColonizedPlanet targetPlanet))
 		{
 			global::Game.LogError("Order preprocessing failed because the target game entity is not a ColonizedPlanet.");
 			return false;
 		}
 		// Both planets must belong to the same empire. They need not share a star system.
-		if (colonizedPlanet.ColonizedStarSystem.Empire != colonizedPlanet2.ColonizedStarSystem.Empire)
+		if (sourcePlanet.ColonizedStarSystem.Empire != targetPlanet.ColonizedStarSystem.Empire)
 		{
 			global::Game.LogError("Order preprocessing failed because the 2 planets are not owned by the same empire.");
 			return false;
 		}
 		// The source must hold at least the requested count of that affinity.
-		if (!colonizedPlanet.HasPopulation(order.PopulationToTransfer.Affinity, order.PopulationToTransfer.Count))
+		if (!sourcePlanet.HasPopulation(order.PopulationToTransfer.Affinity, order.PopulationToTransfer.Count))
 		{
 			global::Game.LogError("Order preprocessing failed because the source planet does not contain the population to transfer.");
 			return false;
 		}
 		// A locked node on either side blocks the transfer.
-		if (colonizedPlanet.ColonizedStarSystem.Node.IsLocked || colonizedPlanet2.ColonizedStarSystem.Node.IsLocked)
+		if (sourcePlanet.ColonizedStarSystem.Node.IsLocked || targetPlanet.ColonizedStarSystem.Node.IsLocked)
 		{
 			global::Game.LogError("Order preprocessing failed because the star system is locked.");
 			return false;
 		}
 		// The target needs to accept only part of the population for the order to pass.
-		if (!colonizedPlanet2.CanWelcomeSomeOfPopulation(order.PopulationToTransfer))
+		if (!targetPlanet.CanWelcomeSomeOfPopulation(order.PopulationToTransfer))
 		{
 			global::Game.LogError("Order preprocessing failed because the target planet cannot welcome the population to transfer.");
 			return false;
@@ -439,7 +438,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			yield break;
 		}
 		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (!service.TryGetValue(order.SourcePlanetGUID, out var value) || !(value is ColonizedPlanet source))
+		if (!service.TryGetValue(order.SourcePlanetGUID, out var sourceEntity) || !(sourceEntity is ColonizedPlanet source))
 		{
 			yield break;
 		}
@@ -447,7 +446,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 		{
 			yield break;
 		}
-		if (!service.TryGetValue(order.TargetPlanetGUID, out var value2) || !(value2 is ColonizedPlanet target))
+		if (!service.TryGetValue(order.TargetPlanetGUID, out var targetEntity) || !(targetEntity is ColonizedPlanet target))
 		{
 			yield break;
 		}
@@ -517,7 +516,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 		Game.AssertNotNull(order);
 		order.Log();
 		global::Game.Assert(gameEntityRepository != null && gameEntityRepository.IsAlive);
-		if (!gameEntityRepository.Target.TryGetValue<ColonizedStarSystem>(order.TargetSystemGUID, out var value))
+		if (!gameEntityRepository.Target.TryGetValue<ColonizedStarSystem>(order.TargetSystemGUID, out var targetSystem))
 		{
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity #{2}", new object[3]
 			{
@@ -529,8 +528,8 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 		}
 		// Stays null when no target planet is given, and null is what
 		// TransferPopulationOnStarSystem receives.
-		ColonizedPlanet value2 = null;
-		if (order.TargetPlanetGUID.IsValid && !gameEntityRepository.Target.TryGetValue<ColonizedPlanet>(order.TargetPlanetGUID, out value2))
+		ColonizedPlanet targetPlanet = null;
+		if (order.TargetPlanetGUID.IsValid && !gameEntityRepository.Target.TryGetValue<ColonizedPlanet>(order.TargetPlanetGUID, out targetPlanet))
 		{
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity #{2}", new object[3]
 			{
@@ -540,7 +539,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			});
 			yield break;
 		}
-		TransferPopulationOnStarSystem(value, order.Affinity, order.Amount, false, value2);
+		TransferPopulationOnStarSystem(targetSystem, order.Affinity, order.Amount, false, targetPlanet);
 	}
 
 	private bool TransferSpaceportPopulationPreprocessor(OrderTransferSpaceportPopulation order)
