@@ -91,11 +91,11 @@ public class ResourceItem : GuiBehaviour
         this.SetTooltipProperties();
         if (showAvailability)
         {
-            // The test is a withdrawal of the shown amount. The call may change num through ref.
+            // The test is a withdrawal of the shown amount. The call may change it through ref.
             // If the transfer is not possible, the stock text is wrapped in colour markup followed
             // by Gui.RevertString.
-            float num = -amount;
-            if (!this.GuiLocatedResource.DepartmentOfTheTreasury.IsTransferOfResourcePossible(this.GuiLocatedResource.Location, this.GuiLocatedResource.Name, ref num))
+            float withdrawal = -amount;
+            if (!this.GuiLocatedResource.DepartmentOfTheTreasury.IsTransferOfResourcePossible(this.GuiLocatedResource.Location, this.GuiLocatedResource.Name, ref withdrawal))
             {
                 AgePrimitiveLabel stockLabel = this.StockLabel;
                 stockLabel.Text = string.Concat(new string[]
@@ -122,47 +122,47 @@ public class ResourceItem : GuiBehaviour
         float netValueFromCache = this.GuiLocatedResource.GetNetValueFromCache();
         if (this.StockLabelGuiValueField != null)
         {
-            float num = stockValueFromCache;
-            int num2;
+            float flooredStock = stockValueFromCache;
+            int chosenDecimals;
             // Only luxury or strategic resources under 10 get a decimal, and only when
             // showSmallValueDecimal is set.
             if (this.showSmallValueDecimal && (this.GuiLocatedResource.IsLuxury || this.GuiLocatedResource.IsStrategic) && stockValueFromCache < 10f)
             {
-                num2 = 1;
+                chosenDecimals = 1;
             }
             else
             {
-                num2 = 0;
+                chosenDecimals = 0;
             }
-            int num3 = num2;
-            // This floors to num3 decimals. With 1 decimal, 7.46 becomes 74.6, then 74, then 7.4.
+            int decimals = chosenDecimals;
+            // This floors to that many decimals. With 1 decimal, 7.46 becomes 74.6, then 74, then 7.4.
             // Floor rounds negatives down, so -0.35 becomes -0.4.
-            float num4 = Mathf.Pow(10f, (float)num3);
-            num *= Mathf.Pow(10f, (float)num3);
-            num = Mathf.Floor(num);
-            num /= num4;
-            this.StockLabelGuiValueField.ValueDecimals = num3;
-            this.StockLabelGuiValueField.TargetValue = num;
+            float scale = Mathf.Pow(10f, (float)decimals);
+            flooredStock *= Mathf.Pow(10f, (float)decimals);
+            flooredStock = Mathf.Floor(flooredStock);
+            flooredStock /= scale;
+            this.StockLabelGuiValueField.ValueDecimals = decimals;
+            this.StockLabelGuiValueField.TargetValue = flooredStock;
         }
         else if (this.GuiLocatedResource.IsLuxury || this.GuiLocatedResource.IsStrategic)
         {
             AgePrimitiveLabel stockLabel = this.StockLabel;
-            float num5 = stockValueFromCache;
+            float stockValue = stockValueFromCache;
             bool useSign = true;
             Gui.Rounding rounding = Gui.Rounding.None;
             bool usePlus = false;
-            int num6;
+            int stockDecimals;
             if (this.showSmallValueDecimal && stockValueFromCache < 10f)
             {
-                num6 = 1;
+                stockDecimals = 1;
             }
             else
             {
-                num6 = 0;
+                stockDecimals = 0;
             }
             // This path passes Rounding.None, unlike the floor applied to the animated stock
             // field.
-            stockLabel.Text = Gui.FormatAmount(num5, useSign, rounding, usePlus, num6);
+            stockLabel.Text = Gui.FormatAmount(stockValue, useSign, rounding, usePlus, stockDecimals);
         }
         else
         {
@@ -178,22 +178,22 @@ public class ResourceItem : GuiBehaviour
             else if (this.GuiLocatedResource.IsLuxury || this.GuiLocatedResource.IsStrategic)
             {
                 AgePrimitiveLabel netLabel = this.NetLabel;
-                float num7 = netValueFromCache;
-                bool useSign2 = true;
-                Gui.Rounding rounding2 = Gui.Rounding.None;
+                float netValue = netValueFromCache;
+                bool netUseSign = true;
+                Gui.Rounding netRounding = Gui.Rounding.None;
                 bool usePlus = this.usePlusForNet;
-                int num8;
+                int netDecimals;
                 // Any negative net is below 10, so deficits always get one decimal when
                 // showSmallValueDecimal is set, for example -25.0.
                 if (this.showSmallValueDecimal && netValueFromCache < 10f)
                 {
-                    num8 = 1;
+                    netDecimals = 1;
                 }
                 else
                 {
-                    num8 = 0;
+                    netDecimals = 0;
                 }
-                netLabel.Text = Gui.FormatAmount(num7, useSign2, rounding2, usePlus, num8);
+                netLabel.Text = Gui.FormatAmount(netValue, netUseSign, netRounding, usePlus, netDecimals);
             }
             else
             {
@@ -238,8 +238,8 @@ public class ResourceItem : GuiBehaviour
         {
             return;
         }
-        int num = (!Input.GetKey(KeyCode.LeftControl)) ? 1 : -1;
-        Order order = new OrderTransferResource(Gui.PlayerEmpire.Index, this.GuiLocatedResource.Name, 10f * (float)num);
+        int sign = (!Input.GetKey(KeyCode.LeftControl)) ? 1 : -1;
+        Order order = new OrderTransferResource(Gui.PlayerEmpire.Index, this.GuiLocatedResource.Name, 10f * (float)sign);
         Gui.GetActivePlayerController().PostOrder(order);
     }
 
@@ -250,8 +250,8 @@ public class ResourceItem : GuiBehaviour
             return;
         }
         // Same rule as a single click, but the step is 90.
-        int num = (!Input.GetKey(KeyCode.LeftControl)) ? 1 : -1;
-        Order order = new OrderTransferResource(Gui.PlayerEmpire.Index, this.GuiLocatedResource.Name, 90f * (float)num);
+        int sign = (!Input.GetKey(KeyCode.LeftControl)) ? 1 : -1;
+        Order order = new OrderTransferResource(Gui.PlayerEmpire.Index, this.GuiLocatedResource.Name, 90f * (float)sign);
         Gui.GetActivePlayerController().PostOrder(order);
     }
 
@@ -263,19 +263,19 @@ public class ResourceItem : GuiBehaviour
         }
         DepartmentOfTheTreasury agency = Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
         Gui.AssertNotNull(agency);
-        float num;
-        agency.TryGetResourceStockValue(Gui.PlayerEmpire, this.GuiLocatedResource.Name, out num, false);
+        float stock;
+        agency.TryGetResourceStockValue(Gui.PlayerEmpire, this.GuiLocatedResource.Name, out stock, false);
         // Removes at most 5 and never more than the stock: stock 3 posts -3, and stock 12 posts
         // -5.
-        if (num < 5f)
+        if (stock < 5f)
         {
-            Order order = new OrderTransferResource(Gui.PlayerEmpire.Index, this.GuiLocatedResource.Name, -num);
+            Order order = new OrderTransferResource(Gui.PlayerEmpire.Index, this.GuiLocatedResource.Name, -stock);
             Gui.GetActivePlayerController().PostOrder(order);
         }
         else
         {
-            Order order2 = new OrderTransferResource(Gui.PlayerEmpire.Index, this.GuiLocatedResource.Name, -5f);
-            Gui.GetActivePlayerController().PostOrder(order2);
+            Order maxWithdrawalOrder = new OrderTransferResource(Gui.PlayerEmpire.Index, this.GuiLocatedResource.Name, -5f);
+            Gui.GetActivePlayerController().PostOrder(maxWithdrawalOrder);
         }
     }
 
