@@ -377,29 +377,29 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 	/// </summary>
 	public Vector3 GetShipsPositionBarycenterAtTime(double time)
 	{
-		int num = 0;
-		Vector3 vector = Vector3.zero;
+		int aliveCount = 0;
+		Vector3 barycenter = Vector3.zero;
 		for (int i = 0; i < this.Ships.Length; i++)
 		{
 			if (this.Ships[i].Status == EncounterEntityStatus.Alive)
 			{
-				Vector3 vector2;
+				Vector3 shipPosition;
 				Quaternion quaternion;
-				this.Ships[i].GetPositionAndRotationAtTime(time, out vector2, out quaternion);
-				vector += vector2;
-				num++;
+				this.Ships[i].GetPositionAndRotationAtTime(time, out shipPosition, out quaternion);
+				barycenter += shipPosition;
+				aliveCount++;
 			}
 		}
-		if (num > 0)
+		if (aliveCount > 0)
 		{
-			vector /= (float)num;
+			barycenter /= (float)aliveCount;
 		}
 		else
 		{
-			Quaternion quaternion2;
-			this.GetPositionAndRotationAtTime(time, out vector, out quaternion2);
+			Quaternion flotillaRotation;
+			this.GetPositionAndRotationAtTime(time, out barycenter, out flotillaRotation);
 		}
-		return vector;
+		return barycenter;
 	}
 
 	public override void GetPositionAndRotationAtTime(double time, out Vector3 position, out Quaternion rotation)
@@ -416,42 +416,42 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 	/// </summary>
 	public double GetSpawningDuration(BattleSimulation.ShipSpawnParameters shipSpawnParameters)
 	{
-		double num = 0.0;
+		double longestDuration = 0.0;
 		for (int i = 0; i < this.Ships.Length; i++)
 		{
 			if (this.Ships[i].State == BattleSimulationShip.ShipState.Inactive)
 			{
-				double num2 = (double)this.Ships[i].OrderOfAppearance * shipSpawnParameters.DelayBetweenShips;
-				double num3 = num2 + shipSpawnParameters.ShipArrivalDuration;
-				double spawningDuration = this.Ships[i].GetSpawningDuration(num3, shipSpawnParameters.DelayBeforeModuleDeployment, shipSpawnParameters.ModuleDeploymentDuration);
-				if (spawningDuration > num)
+				double appearanceDelay = (double)this.Ships[i].OrderOfAppearance * shipSpawnParameters.DelayBetweenShips;
+				double arrivalTime = appearanceDelay + shipSpawnParameters.ShipArrivalDuration;
+				double spawningDuration = this.Ships[i].GetSpawningDuration(arrivalTime, shipSpawnParameters.DelayBeforeModuleDeployment, shipSpawnParameters.ModuleDeploymentDuration);
+				if (spawningDuration > longestDuration)
 				{
-					num = spawningDuration;
+					longestDuration = spawningDuration;
 				}
 			}
 		}
-		return num;
+		return longestDuration;
 	}
 
 	public void SpawnShips(BattleSimulation simulation, double flotillaSpawningDelay, BattleSimulation.ShipSpawnParameters shipSpawnParameters, double spawnEndTime, bool alreadyVisible)
 	{
 		// A negative spawnEndTime means spawning starts now. Otherwise the start is moved back so
 		// spawning ends on time, e.g. delay 1, end 10, duration 4 gives a start of 7.
-		double num = simulation.CurrentTime;
+		double spawnStartTime = simulation.CurrentTime;
 		if (spawnEndTime >= 0.0)
 		{
-			double num2 = this.GetSpawningDuration(shipSpawnParameters);
-			num = flotillaSpawningDelay + spawnEndTime - num2;
+			double spawningDuration = this.GetSpawningDuration(shipSpawnParameters);
+			spawnStartTime = flotillaSpawningDelay + spawnEndTime - spawningDuration;
 		}
 		for (int i = 0; i < this.Ships.Length; i++)
 		{
 			if (this.Ships[i].State == BattleSimulationShip.ShipState.Inactive)
 			{
-				double num3 = (double)this.Ships[i].OrderOfAppearance * shipSpawnParameters.DelayBetweenShips;
+				double appearanceDelay = (double)this.Ships[i].OrderOfAppearance * shipSpawnParameters.DelayBetweenShips;
 				// The flotilla delay is added here but not in GetSpawningDuration.
-				double num4 = num3 + shipSpawnParameters.ShipArrivalDuration + flotillaSpawningDelay;
+				double arrivalTime = appearanceDelay + shipSpawnParameters.ShipArrivalDuration + flotillaSpawningDelay;
 				double delayBeforeHullDeployment = shipSpawnParameters.DelayBeforeHullDeployment;
-				this.Ships[i].Spawn(simulation, num, num4, delayBeforeHullDeployment, shipSpawnParameters.DelayBeforeModuleDeployment, shipSpawnParameters.ModuleDeploymentDuration, spawnEndTime, alreadyVisible);
+				this.Ships[i].Spawn(simulation, spawnStartTime, arrivalTime, delayBeforeHullDeployment, shipSpawnParameters.DelayBeforeModuleDeployment, shipSpawnParameters.ModuleDeploymentDuration, spawnEndTime, alreadyVisible);
 			}
 		}
 	}
@@ -475,11 +475,11 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 	public void DeactivatePlayStatusModifierAfterPhase(BattleSimulation simulation, int phaseIndex)
 	{
 		// Iterates backward because DeactivatePlayStatusModifier removes entries from this list.
-		for (int num = this.activePlayStatusModifiers.Count - 1; num >= 0; num--)
+		for (int i = this.activePlayStatusModifiers.Count - 1; i >= 0; i--)
 		{
-			if (this.activePlayStatusModifiers[num].MustBeEndedAfterPhase(phaseIndex))
+			if (this.activePlayStatusModifiers[i].MustBeEndedAfterPhase(phaseIndex))
 			{
-				this.DeactivatePlayStatusModifier(simulation, this.activePlayStatusModifiers[num]);
+				this.DeactivatePlayStatusModifier(simulation, this.activePlayStatusModifiers[i]);
 			}
 		}
 		this.Refresh(false);
@@ -602,19 +602,19 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 		{
 			this.ShipsPositionBarycenter = this.Position;
 		}
-		int num = 0;
+		int aliveCount = 0;
 		this.ShipsPositionBarycenter = Vector3.zero;
 		for (int i = 0; i < this.Ships.Length; i++)
 		{
 			if (this.Ships[i].Status == EncounterEntityStatus.Alive)
 			{
 				this.ShipsPositionBarycenter += this.Ships[i].Position;
-				num++;
+				aliveCount++;
 			}
 		}
-		if (num > 0)
+		if (aliveCount > 0)
 		{
-			this.ShipsPositionBarycenter /= (float)num;
+			this.ShipsPositionBarycenter /= (float)aliveCount;
 		}
 		else
 		{
@@ -648,18 +648,18 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 
 	private void BattleSimulationShip_DestructionComplete(object sender, BattleSimulationEntityDestructionCompleteEventArgs args)
 	{
-		bool flag = false;
+		bool anyShipLeft = false;
 		// Destruction completes only when every ship is fully destroyed. With an empty ship array
 		// it completes at once.
 		for (int i = 0; i < this.Ships.Length; i++)
 		{
 			if (!this.Ships[i].HasBeenFullyDestroyed)
 			{
-				flag = true;
+				anyShipLeft = true;
 				break;
 			}
 		}
-		if (!flag)
+		if (!anyShipLeft)
 		{
 			base.OnDestructionComplete(args.InstructionsContainer);
 		}
