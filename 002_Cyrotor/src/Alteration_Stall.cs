@@ -72,70 +72,70 @@ public class Alteration_Stall : Alteration
 		Vector3 offset = this.Ship.MotionFollower.Offset;
 		Vector3 formationBoundMin = this.Ship.GalaxyEncounterFlotilla.FormationBoundMin;
 		Vector3 formationBoundMax = this.Ship.GalaxyEncounterFlotilla.FormationBoundMax;
-		// num is the ship's horizontal place in its formation: -1 at the min bound, 0 at the
-		// centre, 1 at the max bound. For example, bounds -10..10 with offset x 5 gives 0.5. A
+		// formationPlace is the ship's horizontal place in its formation: -1 at the min bound, 0 at
+		// the centre, 1 at the max bound. For example, bounds -10..10 with offset x 5 gives 0.5. A
 		// zero-width formation leaves it at 0.
-		float num = 0f;
-		float num2 = formationBoundMax.x - formationBoundMin.x;
-		if (num2 > 0f)
+		float formationPlace = 0f;
+		float formationWidth = formationBoundMax.x - formationBoundMin.x;
+		if (formationWidth > 0f)
 		{
-			float num3 = num2 / 2f;
-			float num4 = formationBoundMin.x + num3;
-			num = (offset.x - num4) / num3;
+			float halfWidth = formationWidth / 2f;
+			float formationCenter = formationBoundMin.x + halfWidth;
+			formationPlace = (offset.x - formationCenter) / halfWidth;
 		}
-		float propertyValue = this.Ship.EncounterShip.GetPropertyValue(SimulationProperties.EncounterShip.DestructionSequenceHorizontalDriftMin);
-		float propertyValue2 = this.Ship.EncounterShip.GetPropertyValue(SimulationProperties.EncounterShip.DestructionSequenceHorizontalDriftMax);
-		float propertyValue3 = this.Ship.EncounterShip.GetPropertyValue(SimulationProperties.EncounterShip.DestructionSequenceVerticalDriftMin);
-		float propertyValue4 = this.Ship.EncounterShip.GetPropertyValue(SimulationProperties.EncounterShip.DestructionSequenceVerticalDriftMax);
-		// Sideways drift grows with distance from the centre. With min 1 and max 3, num 0.5 gives
-		// 2 and num -1 gives -3. Mathf.Sign(0) is 1, so a centred ship drifts by +min.
-		float d = (propertyValue2 - propertyValue) * num + propertyValue * Mathf.Sign(num);
+		float horizontalDriftMin = this.Ship.EncounterShip.GetPropertyValue(SimulationProperties.EncounterShip.DestructionSequenceHorizontalDriftMin);
+		float horizontalDriftMax = this.Ship.EncounterShip.GetPropertyValue(SimulationProperties.EncounterShip.DestructionSequenceHorizontalDriftMax);
+		float verticalDriftMin = this.Ship.EncounterShip.GetPropertyValue(SimulationProperties.EncounterShip.DestructionSequenceVerticalDriftMin);
+		float verticalDriftMax = this.Ship.EncounterShip.GetPropertyValue(SimulationProperties.EncounterShip.DestructionSequenceVerticalDriftMax);
+		// Sideways drift grows with distance from the centre. With min 1 and max 3, a place of 0.5
+		// gives 2 and -1 gives -3. Mathf.Sign(0) is 1, so a centred ship drifts by +min.
+		float horizontalDrift = (horizontalDriftMax - horizontalDriftMin) * formationPlace + horizontalDriftMin * Mathf.Sign(formationPlace);
 		// Vertical drift is largest for the centre ship and falls to min at the edges. It is
 		// negated below, so the ship sinks.
-		float d2 = (propertyValue4 - propertyValue3) * (1f - Mathf.Abs(num)) + propertyValue3;
-		Vector3 vector = this.rotationCurrent * new Vector3(d, -d2, 0f);
-		this.directionWanted = Vector3.Normalize(this.directionCurrent + vector);
+		float verticalDrift = (verticalDriftMax - verticalDriftMin) * (1f - Mathf.Abs(formationPlace)) + verticalDriftMin;
+		Vector3 drift = this.rotationCurrent * new Vector3(horizontalDrift, -verticalDrift, 0f);
+		this.directionWanted = Vector3.Normalize(this.directionCurrent + drift);
 		// The ship rolls away from its side of the formation. Centred ships get -1 because
 		// Mathf.Sign(0) is 1.
-		this.rollAngleSign = -Mathf.Sign(num);
+		this.rollAngleSign = -Mathf.Sign(formationPlace);
 		return Alteration.EventResponse.Pass;
 	}
 
 	public override void Update()
 	{
-		float num = Cyrotor.Unity.Time.SmoothDeltaTimeOrFixedFramerate * this.AlterationController.DeltaTimeScaleFactor;
+		float deltaTime = Cyrotor.Unity.Time.SmoothDeltaTimeOrFixedFramerate * this.AlterationController.DeltaTimeScaleFactor;
 		if (!this.isActive)
 		{
 			// The speed measured while inactive becomes the drift's starting speed. A zero scaled
 			// delta, such as a pause, would divide by zero.
-			if (num > 0f)
+			if (deltaTime > 0f)
 			{
 				float distance = Vector3.Distance(this.positionCurrent, this.Ship.Position);
-				this.speedCurrent = distance / num;
+				this.speedCurrent = distance / deltaTime;
 			}
 			this.positionCurrent = this.Ship.Position;
 			return;
 		}
 		base.Update();
-		Vector3 vector = this.positionCurrent;
+		Vector3 previousPosition = this.positionCurrent;
 		// Order matters: direction and speed ease first, then position advances. Facing trails the
 		// new direction, so the hull turns after its path.
-		this.directionCurrent = Vector3.SmoothDamp(this.directionCurrent, this.directionWanted, ref this.directionDampingVelocity, this.directionDampingDuration, float.MaxValue, num);
-		this.speedCurrent = Mathf.SmoothDamp(this.speedCurrent, this.speedWanted, ref this.speedDampingVelocity, this.speedDampingDuration, float.MaxValue, num);
-		this.positionCurrent += this.directionCurrent * this.speedCurrent * num;
-		this.facingDirectionCurrent = Vector3.SmoothDamp(this.facingDirectionCurrent, this.directionCurrent, ref this.facingDirectionDampingVelocity, this.facingDampingDuration, float.MaxValue, num);
+		this.directionCurrent = Vector3.SmoothDamp(this.directionCurrent, this.directionWanted, ref this.directionDampingVelocity, this.directionDampingDuration, float.MaxValue, deltaTime);
+		this.speedCurrent = Mathf.SmoothDamp(this.speedCurrent, this.speedWanted, ref this.speedDampingVelocity, this.speedDampingDuration, float.MaxValue, deltaTime);
+		this.positionCurrent += this.directionCurrent * this.speedCurrent * deltaTime;
+		this.facingDirectionCurrent = Vector3.SmoothDamp(this.facingDirectionCurrent, this.directionCurrent, ref this.facingDirectionDampingVelocity, this.facingDampingDuration, float.MaxValue, deltaTime);
 		this.rotationCurrent = Quaternion.LookRotation(this.facingDirectionCurrent, this.rotationCurrent * Vector3.up);
-		Vector3 vector2 = this.positionCurrent - vector;
-		float propertyValue = this.Ship.EncounterShip.GetPropertyValue(SimulationProperties.EncounterShip.DestructionSequenceRollSpeedMin);
-		float propertyValue2 = this.Ship.EncounterShip.GetPropertyValue(SimulationProperties.EncounterShip.DestructionSequenceRollSpeedMax);
+		Vector3 displacement = this.positionCurrent - previousPosition;
+		float rollSpeedMin = this.Ship.EncounterShip.GetPropertyValue(SimulationProperties.EncounterShip.DestructionSequenceRollSpeedMin);
+		float rollSpeedMax = this.Ship.EncounterShip.GetPropertyValue(SimulationProperties.EncounterShip.DestructionSequenceRollSpeedMax);
 		// Roll rate rises from min with this frame's sideways displacement along the ship's local
 		// right axis.
-		float num2 = propertyValue + Mathf.Abs(Vector3.Dot(vector2, this.rotationCurrent * Vector3.right)) * (propertyValue2 - propertyValue);
-		float d = this.rollAngleSign * num2 * num;
-		Vector3 b = new Vector3(0f, 0f, d);
-		Vector3 vector3 = this.rotationCurrent.eulerAngles;
-		vector3 += b;
-		this.rotationCurrent = Quaternion.Euler(vector3);
+		float rollSpeed = rollSpeedMin + Mathf.Abs(Vector3.Dot(displacement, this.rotationCurrent * Vector3.right)) * (rollSpeedMax - rollSpeedMin);
+		float rollDelta = this.rollAngleSign * rollSpeed * deltaTime;
+		Vector3 rollStep = new Vector3(0f, 0f, rollDelta);
+		Vector3 euler = this.rotationCurrent.eulerAngles;
+		euler += rollStep;
+		this.rotationCurrent = Quaternion.Euler(euler);
 		this.Ship.Position = this.positionCurrent;
 		this.Ship.Rotation = this.rotationCurrent;
 	}
