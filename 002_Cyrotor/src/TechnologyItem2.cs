@@ -552,22 +552,22 @@ public class TechnologyItem2 : GuiBehaviour
 		{
 			// The gauge sweep is the fraction paid times 360°. For example, stock 30 of cost 120
 			// gives 90°.
-			float num = 360f * (stock / cost);
+			float sweepAngle = 360f * (stock / cost);
 			ProgressGauge.MinAngle = 0f;
-			ProgressGauge.MaxAngle = num;
+			ProgressGauge.MaxAngle = sweepAngle;
 		}
 	}
 
 	/// <summary>
-	/// num is the cost as a percentage of normal. The summed modifier values are fractions, so 0.25
-	/// gives 75%, which is shown as reduced.
+	/// costPercent is the cost as a percentage of normal. The summed modifier values are fractions,
+	/// so 0.25 gives 75%, which is shown as reduced.
 	/// </summary>
 	private void RefreshCost()
 	{
-		float num = 100f;
+		float costPercent = 100f;
 		if (DepartmentOfScience.HasOmniscience && TechnologyState != ScienceConstructibleElement.State.Researched && TechnologyState != 0)
 		{
-			float num2 = 0f;
+			float costModifier = 0f;
 			OmniscienceInfo omniscienceInfo = new OmniscienceInfo(Gui.PlayerEmpire, GuiTechnology.TechnologyDefinition);
 			if (omniscienceInfo.Descriptor != null)
 			{
@@ -576,28 +576,28 @@ public class TechnologyItem2 : GuiBehaviour
 				{
 					for (int i = 0; i < simulationModifierDescriptors.Length; i++)
 					{
-						num2 += simulationModifierDescriptors[i].ComputeValue(Gui.PlayerEmpire, Gui.PlayerEmpire, SimulationPropertyRefreshContext.GetContext());
+						costModifier += simulationModifierDescriptors[i].ComputeValue(Gui.PlayerEmpire, Gui.PlayerEmpire, SimulationPropertyRefreshContext.GetContext());
 					}
 				}
 			}
-			float num3 = num2 * 100f;
-			num = 100f - num3;
+			float modifierPercent = costModifier * 100f;
+			costPercent = 100f - modifierPercent;
 			// The tooltip target is only replaced when some bonus applies. Otherwise it keeps its
 			// previous value.
-			if (num2 != 0f)
+			if (costModifier != 0f)
 			{
 				CostModifierGroup.AgeTooltip.Target = omniscienceInfo;
 			}
 		}
-		if (num != 100f)
+		if (costPercent != 100f)
 		{
 			CostModifierGroup.Visible = true;
-			CostModifierReduced.Visible = num < 100f;
-			CostModifierIncreased.Visible = num > 100f;
+			CostModifierReduced.Visible = costPercent < 100f;
+			CostModifierIncreased.Visible = costPercent > 100f;
 			// The icon scale grows with the deviation from 100%, reaching its maximum at 50
 			// points. For example, 75% gives t = 0.5 and a scale of 0.6 + 0.5 × 0.65 = 0.925.
 			// Deviations of 50 or more give 1.25.
-			float t = Mathf.Clamp(Mathf.Abs(num - 100f) / 50f, 0f, 1f);
+			float t = Mathf.Clamp(Mathf.Abs(costPercent - 100f) / 50f, 0f, 1f);
 			float uniformScale = 0.6f + t * (1.25f - 0.6f);
 			CostModifierReduced.UniformScale = uniformScale;
 			CostModifierIncreased.UniformScale = uniformScale;
@@ -667,13 +667,13 @@ public class TechnologyItem2 : GuiBehaviour
 		component.Bind(guiUnlock, DepartmentOfScience.Empire as Empire);
 		// Even indices go on the left and walk downward; odd indices go on the right and walk
 		// upward. This consumes the running angles set in BindUnlocks.
-		float num = ((index % 2 == 0) ? leftUnlockAngle : rightUnlockAngle);
-		float num2 = 12f * AgeUtils.CurrentUpscaleFactor();
-		float num3 = 24f * AgeUtils.CurrentUpscaleFactor();
+		float angle = ((index % 2 == 0) ? leftUnlockAngle : rightUnlockAngle);
+		float unlockCircleRadius = 12f * AgeUtils.CurrentUpscaleFactor();
+		float containerCircleRadius = 24f * AgeUtils.CurrentUpscaleFactor();
 		// The sizes are scaled by the upscale factor so that the radial layout stays proportional
 		// in high-definition modes.
-		float num4 = num2 + num3 - 2f * AgeUtils.CurrentUpscaleFactor();
-		component.SetRadialPosition(num2, num3, num4, num, num3, num3);
+		float distance = unlockCircleRadius + containerCircleRadius - 2f * AgeUtils.CurrentUpscaleFactor();
+		component.SetRadialPosition(unlockCircleRadius, containerCircleRadius, distance, angle, containerCircleRadius, containerCircleRadius);
 		if (index % 2 == 0)
 		{
 			leftUnlockAngle -= 45f;
@@ -692,7 +692,7 @@ public class TechnologyItem2 : GuiBehaviour
 	{
 		AgePrimitiveArc component = tableItem.GetComponent<AgePrimitiveArc>();
 		component.TintColor = guiUnlock.SubCategoryColor;
-		float num = ((index % 2 == 0) ? leftUnlockAngle : rightUnlockAngle);
+		float angle = ((index % 2 == 0) ? leftUnlockAngle : rightUnlockAngle);
 		if (index % 2 == 0)
 		{
 			leftUnlockAngle -= 45f;
@@ -701,8 +701,8 @@ public class TechnologyItem2 : GuiBehaviour
 		{
 			rightUnlockAngle += 45f;
 		}
-		component.MinAngle = num - 22.5f;
-		component.MaxAngle = num + 22.5f;
+		component.MinAngle = angle - 22.5f;
+		component.MaxAngle = angle + 22.5f;
 	}
 
 	private void OnToggleCb(GameObject obj = null)
