@@ -61,15 +61,15 @@ using UnityEngine;
             base.ShowPopulationMarkers();
             // Slot i is centred at -120 + 24·i degrees. For example, 11 slots have centres from
             // -120 to 120.
-            float num = -120f;
+            float medianAngle = -120f;
             for (int i = 0; i < this.populationMarkers.Count; i++)
             {
                 PlanetPopulationMarkerRadial planetPopulationMarkerRadial = (PlanetPopulationMarkerRadial)this.populationMarkers[i];
                 planetPopulationMarkerRadial.WidthAngle = 24f;
                 planetPopulationMarkerRadial.StartRadius = this.PopMarkerStartRadius;
                 planetPopulationMarkerRadial.EndRadius = this.PopMarkerEndRadius;
-                planetPopulationMarkerRadial.MedianAngle = num;
-                num += 24f;
+                planetPopulationMarkerRadial.MedianAngle = medianAngle;
+                medianAngle += 24f;
             }
         }
 
@@ -99,8 +99,8 @@ using UnityEngine;
 
             if (this.populationMarkers[this.populationMarkers.Count - 1].GuiPopulation != null)
             {
-                PlanetPopulationMarkerRadial planetPopulationMarkerRadial2 = (PlanetPopulationMarkerRadial)this.populationMarkers[this.populationMarkers.Count - 1];
-                this.ShowSeparatorAt(planetPopulationMarkerRadial2.Sector.MaxAngle);
+                PlanetPopulationMarkerRadial lastMarker = (PlanetPopulationMarkerRadial)this.populationMarkers[this.populationMarkers.Count - 1];
+                this.ShowSeparatorAt(lastMarker.Sector.MaxAngle);
             }
         }
 
@@ -145,11 +145,11 @@ using UnityEngine;
         private void RefreshOverpopulation()
         {
             // The arc shows only for systems in Colony state that are not an ExploitedStarSystem.
-            bool flag = this.ColonizedPlanet != null && this.ColonizedPlanet.ColonizedStarSystem is ExploitedStarSystem;
-            bool flag2 = this.ColonizedPlanet != null && this.ColonizedPlanet.ColonizedStarSystem != null && this.ColonizedPlanet.ColonizedStarSystem.State == StarSystemState.Colony;
+            bool isExploited = this.ColonizedPlanet != null && this.ColonizedPlanet.ColonizedStarSystem is ExploitedStarSystem;
+            bool isColony = this.ColonizedPlanet != null && this.ColonizedPlanet.ColonizedStarSystem != null && this.ColonizedPlanet.ColonizedStarSystem.State == StarSystemState.Colony;
             if (this.OverPopulationSector != null)
             {
-                this.OverPopulationSector.AgeTransform.Visible = (this.ColonizedPlanet != null && flag2 && !flag);
+                this.OverPopulationSector.AgeTransform.Visible = (this.ColonizedPlanet != null && isColony && !isExploited);
                 if (this.OverPopulationIcon != null)
                 {
                     this.OverPopulationIcon.AgeTransform.Visible = this.OverPopulationSector.AgeTransform.Visible;
@@ -160,48 +160,48 @@ using UnityEngine;
                     int largePopulation = this.ColonizedPlanet.MaxPopulationUnderOverPopulation;
                     int popMax = this.ColonizedPlanet.MaxPopulation;
                     PlanetPopulationMarkerRadial planetPopulationMarkerRadial = this.FindPopulationMarker(largePopulation) as PlanetPopulationMarkerRadial;
-                    PlanetPopulationMarkerRadial planetPopulationMarkerRadial2 = this.FindPopulationMarker(popMax - 1) as PlanetPopulationMarkerRadial;
+                    PlanetPopulationMarkerRadial popMaxMarker = this.FindPopulationMarker(popMax - 1) as PlanetPopulationMarkerRadial;
                     // When either slot is not found, the arc stays visible with the geometry it
                     // had before.
-                    if (planetPopulationMarkerRadial != null && planetPopulationMarkerRadial2 != null)
+                    if (planetPopulationMarkerRadial != null && popMaxMarker != null)
                     {
                         this.OverPopulationSector.MinAngle = planetPopulationMarkerRadial.MinAngle;
-                        this.OverPopulationSector.MaxAngle = planetPopulationMarkerRadial2.MaxAngle;
+                        this.OverPopulationSector.MaxAngle = popMaxMarker.MaxAngle;
                         this.OverPopulationSector.MinRadius = planetPopulationMarkerRadial.EndRadius + this.OverPopulationSectorRadiusDelta;
                         this.OverPopulationSector.MaxRadius = this.OverPopulationSector.MinRadius + this.OverPopulationSectorWidth;
                         this.OverPopulationSector.TintColor = this.overpopulationColor;
                         // Fill ratio of the overpopulation range. With largePopulation 4, popMax 7
                         // and 5 people: 1/3, giving alpha (100 + 1/3·120)/255 ≈ 0.55. A zero range
                         // gives 0, and a negative ratio is raised to 0.
-                        float num = (float)(popMax - largePopulation);
-                        float num2 = (float)(this.ColonizedPlanet.PopulationCount - largePopulation);
-                        float num3 = (!Mathf.Approximately(num, 0f)) ? (num2 / num) : 0f;
-                        num3 = Mathf.Max(0f, num3);
-                        this.OverPopulationSector.AgeTransform.Alpha = (this.OverPopulationMinAlpha + num3 * (this.OverPopulationMaxAlpha - this.OverPopulationMinAlpha)) / 255f;
+                        float overpopulationRange = (float)(popMax - largePopulation);
+                        float overpopulation = (float)(this.ColonizedPlanet.PopulationCount - largePopulation);
+                        float fillRatio = (!Mathf.Approximately(overpopulationRange, 0f)) ? (overpopulation / overpopulationRange) : 0f;
+                        fillRatio = Mathf.Max(0f, fillRatio);
+                        this.OverPopulationSector.AgeTransform.Alpha = (this.OverPopulationMinAlpha + fillRatio * (this.OverPopulationMaxAlpha - this.OverPopulationMinAlpha)) / 255f;
                         if (this.OverPopulationIcon != null)
                         {
                             // Dim while population is at or below largePopulation, full once above
                             // it.
-                            this.OverPopulationIcon.AgeTransform.Alpha = ((num2 <= 1.401298E-45f) ? this.OverPopulationMinAlpha : this.OverPopulationMaxAlpha) / 255f;
+                            this.OverPopulationIcon.AgeTransform.Alpha = ((overpopulation <= 1.401298E-45f) ? this.OverPopulationMinAlpha : this.OverPopulationMaxAlpha) / 255f;
                             // The singular text is used only when the range is exactly one slot.
-                            StaticString message = (num != 1f) ? PlanetPopulationEnumeratorRadial.OverPopulationDescPlural : PlanetPopulationEnumeratorRadial.OverPopulationDesc;
+                            StaticString message = (overpopulationRange != 1f) ? PlanetPopulationEnumeratorRadial.OverPopulationDescPlural : PlanetPopulationEnumeratorRadial.OverPopulationDesc;
                             this.OverPopulationIcon.AgeTransform.AgeTooltip.Content = Gui.Localize((string)message);
                             // The icon sits OverPopulationIconAngleDelta degrees past the arc's
                             // end, at the arc's mid radius. The radius is in units of half the
                             // sector height, then converted to radians.
-                            float num4 = this.OverPopulationSector.MaxAngle + this.OverPopulationIconAngleDelta;
-                            float d = num4 * 0.0174532924f;
-                            float num5 = this.OverPopulationSector.AgeTransform.Height * 0.5f * ((this.OverPopulationSector.MinRadius + this.OverPopulationSector.MaxRadius) * 0.5f);
-                            float num6 = num5 * Mathf.Cos(-d);
-                            float num7 = num5 * Mathf.Sin(-d);
+                            float iconAngle = this.OverPopulationSector.MaxAngle + this.OverPopulationIconAngleDelta;
+                            float iconAngleRadians = iconAngle * 0.0174532924f;
+                            float iconRadius = this.OverPopulationSector.AgeTransform.Height * 0.5f * ((this.OverPopulationSector.MinRadius + this.OverPopulationSector.MaxRadius) * 0.5f);
+                            float iconY = iconRadius * Mathf.Cos(-iconAngleRadians);
+                            float iconX = iconRadius * Mathf.Sin(-iconAngleRadians);
                             // Moves the origin from the sector's centre to its corner; with angles
                             // negated, the sine gives the horizontal offset and the cosine the
                             // vertical one.
-                            num6 -= this.OverPopulationSector.AgeTransform.Height * 0.5f;
-                            num7 -= this.OverPopulationSector.AgeTransform.Width * 0.5f;
+                            iconY -= this.OverPopulationSector.AgeTransform.Height * 0.5f;
+                            iconX -= this.OverPopulationSector.AgeTransform.Width * 0.5f;
                             // Subtracting half the icon's size centres it on the computed point.
-                            this.OverPopulationIcon.AgeTransform.X = -num7 - this.OverPopulationIcon.AgeTransform.Width * 0.5f;
-                            this.OverPopulationIcon.AgeTransform.Y = -num6 - this.OverPopulationIcon.AgeTransform.Height * 0.5f;
+                            this.OverPopulationIcon.AgeTransform.X = -iconX - this.OverPopulationIcon.AgeTransform.Width * 0.5f;
+                            this.OverPopulationIcon.AgeTransform.Y = -iconY - this.OverPopulationIcon.AgeTransform.Height * 0.5f;
                             this.OverPopulationIcon.TintColor = this.overpopulationColor;
                         }
                     }
