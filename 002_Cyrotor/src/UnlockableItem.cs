@@ -32,10 +32,10 @@ public class UnlockableItem : GuiBehaviour
 		base.AgeTransform.Height = 2f * unlockCircleRadius;
 		// Angle 0 places the centre straight along -Y from the centre point and 90 along +X. X and
 		// Y are the top-left corner, hence minus the radius.
-		float num = centerX + distance * Mathf.Cos(0.017453292f * (90f - angle));
-		float num2 = centerY - distance * Mathf.Sin(0.017453292f * (90f - angle));
-		base.AgeTransform.X = num - unlockCircleRadius;
-		base.AgeTransform.Y = num2 - unlockCircleRadius;
+		float unlockCenterX = centerX + distance * Mathf.Cos(0.017453292f * (90f - angle));
+		float unlockCenterY = centerY - distance * Mathf.Sin(0.017453292f * (90f - angle));
+		base.AgeTransform.X = unlockCenterX - unlockCircleRadius;
+		base.AgeTransform.Y = unlockCenterY - unlockCircleRadius;
 		// No trimming when the unlock circle does not cross the container's edge: either it lies
 		// fully outside, or its centre is inside the container.
 		if (unlockCircleRadius + containerCircleRadius <= distance || distance <= containerCircleRadius)
@@ -44,20 +44,20 @@ public class UnlockableItem : GuiBehaviour
 			this.UnlockSubcategory.MaxAngle = 360f;
 			return;
 		}
-		float num3 = unlockCircleRadius;
-		float num4 = containerCircleRadius;
-		// Circle intersection: num5 is the distance from the unlock centre to the common chord,
-		// and num6 is the half chord. Example: radii 10 and 50 at distance 55 give 5.68 and 8.23,
-		// so a half angle of about 55.4 degrees.
-		float num5 = (num3 * num3 - num4 * num4 + distance * distance) / (2f * distance);
-		float num6 = Mathf.Sqrt(num3 * num3 - num5 * num5);
-		float num7 = Mathf.Abs(Mathf.Asin(num6 / num3));
-		float num8 = num7 * 57.29578f;
+		float unlockRadius = unlockCircleRadius;
+		float containerRadius = containerCircleRadius;
+		// Circle intersection: chordDistance is the distance from the unlock centre to the common
+		// chord, and halfChord is the half chord. Example: radii 10 and 50 at distance 55 give 5.68
+		// and 8.23, so a half angle of about 55.4 degrees.
+		float chordDistance = (unlockRadius * unlockRadius - containerRadius * containerRadius + distance * distance) / (2f * distance);
+		float halfChord = Mathf.Sqrt(unlockRadius * unlockRadius - chordDistance * chordDistance);
+		float halfAngleRadians = Mathf.Abs(Mathf.Asin(halfChord / unlockRadius));
+		float halfAngle = halfAngleRadians * 57.29578f;
 		// The arc runs the long way round from facing-container-centre plus the half angle to
 		// minus it plus 360. This leaves out the span lying inside the container.
-		float num9 = Mathf.Repeat(angle + 180f, 360f);
-		this.UnlockSubcategory.MinAngle = num9 + num8;
-		this.UnlockSubcategory.MaxAngle = num9 - num8 + 360f;
+		float facingAngle = Mathf.Repeat(angle + 180f, 360f);
+		this.UnlockSubcategory.MinAngle = facingAngle + halfAngle;
+		this.UnlockSubcategory.MaxAngle = facingAngle - halfAngle + 360f;
 	}
 
 	public void Unbind()
