@@ -82,16 +82,16 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
     /// </summary>
     public int GetHeroInstanceNumber(HeroDefinition heroDefinition)
     {
-        int num = 0;
+        int instanceCount = 0;
         for (int i = 0; i < this.ActiveHeroes.Count; i++)
         {
             // Heroes are counted by definition reference, not by name.
             if (this.ActiveHeroes[i].Definition == heroDefinition)
             {
-                num++;
+                instanceCount++;
             }
         }
-        return num;
+        return instanceCount;
     }
 
     /// <summary>
@@ -100,15 +100,15 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
     /// </summary>
     public HeroDefinition GetAnyAvailableHeroWithLowestInstanceNumber()
     {
-        int num = int.MaxValue;
+        int lowestInstanceNumber = int.MaxValue;
         HeroDefinition result = null;
         for (int i = 0; i < this.availableHeroes.Count; i++)
         {
             int heroInstanceNumber = this.GetHeroInstanceNumber(this.availableHeroes[i]);
-            if (heroInstanceNumber < num)
+            if (heroInstanceNumber < lowestInstanceNumber)
             {
                 result = this.availableHeroes[i];
-                num = heroInstanceNumber;
+                lowestInstanceNumber = heroInstanceNumber;
             }
         }
         return result;
@@ -142,12 +142,12 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
         // the same sequence, and the result varies only through the current state of
         // availableHeroes and the scores.
         Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)game.Galaxy.Seed + game.Turn);
-        float num = 0f;
+        float totalClassScore = 0f;
         foreach (KeyValuePair<StaticString, float> current in classScores)
-            num += current.Value;
+            totalClassScore += current.Value;
 
         // Never happens unless someone messed with the default configuration.
-        if (float.IsNaN(num) || num <= 0f)
+        if (float.IsNaN(totalClassScore) || totalClassScore <= 0f)
             return null;
 
         if (GameManager.Preferences.HeroRecruitmentCompleteLogs)
@@ -172,57 +172,57 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
             // The class is picked by walking the scores as cumulative ranges. For example, with
             // scores {A: 50, B: 30, C: 20} and a draw of 65: 65 is more than 50, so 15 is left; 15
             // is at most 30, so B is chosen. The total is truncated to int before the draw.
-            float randomIndex = random.Next((int)num);
+            float randomIndex = random.Next((int)totalClassScore);
             foreach (KeyValuePair<StaticString, float> current in classScores)
             {
-                float num3 = current.Value;
-                if (randomIndex <= num3)
+                float classScore = current.Value;
+                if (randomIndex <= classScore)
                 {
                     classReference = current.Key;
                     break;
                 }
-                randomIndex -= num3;
+                randomIndex -= classScore;
             }
             Game.Assert(!StaticString.IsNullOrEmpty(classReference), "Failed to select a valid class");
 
             if (GameManager.Preferences.HeroRecruitmentCompleteLogs)
                 Game.Log("[HeroRecruitment] Class[{0}] = '{1}' (score = {2}%)", i, classReference, (int)classScores[classReference]);
-            bool flag = false;
+            bool classRepresented = false;
             for (int j = 0; j < this.availableHeroes.Count; j++)
             {
                 HeroDefinition heroDefinition = this.availableHeroes[j];
                 if (heroDefinition.ClassReference.ToString() == classReference.ToString())
                 {
-                    flag = true;
+                    classRepresented = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!classRepresented)
             {
                 if (GameManager.Preferences.HeroRecruitmentCompleteLogs)
                     Game.Log("[HeroRecruitment] Class is not represented. Refilling list.");
                 this.RefillAvailableHeroesListWithClass(classReference);
             }
-            float num4 = float.MinValue;
-            HeroDefinition heroDefinition2 = null;
+            float bestScore = float.MinValue;
+            HeroDefinition bestHero = null;
             int numMatches = 0;
             for (int k = 0; k < this.availableHeroes.Count; k++)
             {
-                HeroDefinition heroDefinition3 = this.availableHeroes[k];
-                if (heroDefinition3.ClassReference.ToString() != classReference.ToString())
+                HeroDefinition candidate = this.availableHeroes[k];
+                if (candidate.ClassReference.ToString() != classReference.ToString())
                     continue;
                 // A picked hero is removed from availableHeroes, but a refill can add it back.
                 // This check keeps the same hero from appearing twice in one offer.
-                if (list.Contains(heroDefinition3.Name))
+                if (list.Contains(candidate.Name))
                     continue;
 
                 numMatches++;
                 float aff = 0f;
-                if (affinityScores.ContainsKey(heroDefinition3.Affinity))
-                    aff = affinityScores[heroDefinition3.Affinity];
+                if (affinityScores.ContainsKey(candidate.Affinity))
+                    aff = affinityScores[candidate.Affinity];
                 float pol = 0f;
-                if (politicsScores.ContainsKey(heroDefinition3.Politics))
-                    pol = politicsScores[heroDefinition3.Politics];
+                if (politicsScores.ContainsKey(candidate.Politics))
+                    pol = politicsScores[candidate.Politics];
                 float score;
                 // The interpreter context is static and shared by every Academy instance. Clearing
                 // it, registering variables and executing must all happen under the same lock.
@@ -235,14 +235,14 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
                     {
                         score = (float)Interpreter.Execute(this.heroPickFormulaTokens, interpreterContext);
                         if (GameManager.Preferences.HeroRecruitmentCompleteLogs)
-                            Game.Log("[HeroRecruitment] {0} scored {1} (P = {2}, A = {3}).", heroDefinition3.Name, score, pol, aff);
+                            Game.Log("[HeroRecruitment] {0} scored {1} (P = {2}, A = {3}).", candidate.Name, score, pol, aff);
                         // The comparison is strict, so on a tie the earliest hero in list order
                         // wins. With the default pick formula "1", every hero scores the same, so
                         // the shuffled list order alone decides which hero is offered.
-                        if (score > num4)
+                        if (score > bestScore)
                         {
-                            heroDefinition2 = heroDefinition3;
-                            num4 = score;
+                            bestHero = candidate;
+                            bestScore = score;
                         }
                     }
                     catch (Exception ex)
@@ -255,17 +255,17 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
             // This fallback applies when no hero of the class could be scored: none is left, all
             // are already in this offer, or every formula call threw. In that case the first
             // available hero of any class is taken.
-            if (heroDefinition2 == null)
-                heroDefinition2 = this.availableHeroes[0];
+            if (bestHero == null)
+                bestHero = this.availableHeroes[0];
             if (GameManager.Preferences.HeroRecruitmentCompleteLogs)
             {
                 Game.Log("[HeroRecruitment] {0} heroes were evaluated", numMatches);
-                Game.Log("[HeroRecruitment] Hero[{0}] = '{1}' (score = {2})", i, heroDefinition2.Name, num4);
+                Game.Log("[HeroRecruitment] Hero[{0}] = '{1}' (score = {2})", i, bestHero.Name, bestScore);
             }
-            list.Add(heroDefinition2.Name);
+            list.Add(bestHero.Name);
             // Removing the offered heroes makes later offers prefer other heroes until a refill
             // for their class brings them back.
-            this.availableHeroes.Remove(heroDefinition2);
+            this.availableHeroes.Remove(bestHero);
         }
         return list.ToArray();
     }
@@ -504,18 +504,18 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
         DepartmentOfEducation agency = empire.GetAgency<DepartmentOfEducation>();
         Game.AssertNotNull(agency);
         classScores = agency.GetGaugeClassScores(gaugeIndex);
-        DepartmentOfTheInterior agency2 = empire.GetAgency<DepartmentOfTheInterior>();
-        if (agency2 != null)
+        DepartmentOfTheInterior interiorDepartment = empire.GetAgency<DepartmentOfTheInterior>();
+        if (interiorDepartment != null)
         {
-            affinityScores = agency2.GetAffinityScores();
+            affinityScores = interiorDepartment.GetAffinityScores();
         }
         else
         {
             affinityScores = new Dictionary<StaticString, float>();
         }
-        DepartmentOfDomesticAffairs agency3 = empire.GetAgency<DepartmentOfDomesticAffairs>();
-        if (agency3 != null)
-            politicsScores = agency3.GetPoliticsScores();
+        DepartmentOfDomesticAffairs domesticAffairsDepartment = empire.GetAgency<DepartmentOfDomesticAffairs>();
+        if (domesticAffairsDepartment != null)
+            politicsScores = domesticAffairsDepartment.GetPoliticsScores();
         else
             politicsScores = new Dictionary<StaticString, float>();
     }
@@ -535,7 +535,7 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
             return;
 
         this.TokenizeFormulasIFN();
-        float num = 0f;
+        float levelPoints = 0f;
         lock (interpreterContext)
         {
             interpreterContext.Clear();
@@ -544,14 +544,14 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
             interpreterContext.Register("Hero", e.Hero.SimulationObject);
             try
             {
-                num = (float)Interpreter.Execute(this.levelGainFormulaTokens, interpreterContext);
+                levelPoints = (float)Interpreter.Execute(this.levelGainFormulaTokens, interpreterContext);
             }
             catch (Exception ex)
             {
                 Diagnostics.LogError("An exception has been raised while executing the HeroUnlockScore formula : {0}", (object)ex.ToString());
             }
         }
-        this.AcademyLevelPoints += num;
+        this.AcademyLevelPoints += levelPoints;
         // The level goes up only when the points strictly exceed the threshold, and at most one
         // level per level-up event. UpdateLevelThreshold then resets the points to 0, so any
         // excess is dropped. For example, with a threshold of 10, 8 points plus a gain of 5 gives
@@ -565,9 +565,9 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
             Game.AssertNotNull(game);
             int majorEmpiresCount = game.MajorEmpiresCount;
             this.UpdateLevelThreshold(majorEmpiresCount);
-            IEventService service2 = Services.GetService<IEventService>();
-            Game.AssertNotNull(service2);
-            service2.Notify(new EventAcademyLevelup(this.Level));
+            IEventService eventService = Services.GetService<IEventService>();
+            Game.AssertNotNull(eventService);
+            eventService.Notify(new EventAcademyLevelup(this.Level));
         }
         // Listeners are told after every point gain, not only when the level changes.
         this.OnLevelUpdated();
@@ -761,9 +761,9 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
             if (this.Exploration[e.Empire.Index] < EntityExploration.State.BaseLocationDiscovered && e.State >= EntityExploration.State.BaseLocationDiscovered)
             {
                 IEventService service = Services.GetService<IEventService>();
-                IGameService service2 = Services.GetService<IGameService>();
-                Game.AssertNotNull(service2);
-                Game game = service2.Game as Game;
+                IGameService gameService = Services.GetService<IGameService>();
+                Game.AssertNotNull(gameService);
+                Game game = gameService.Game as Game;
                 Game.AssertNotNull(game);
                 // If never discovered, the academy discovery event is raised for all major empires.
                 if (!this.HasBeenDiscovered)
@@ -844,8 +844,7 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
         {
             lock (prerequisiteContext)
             {
-                bool isAvailable = Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, item);
-                if (!isAvailable)
+                if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, item))
                 {
                     this.unavailableHeroes.Add(item.Name);
                 }
@@ -944,14 +943,14 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
         // The registry defaults are a threshold of 10, a pick score of 1 for every hero, and a
         // level gain given by the hero's level.
         string @value = Runtime.Registry.GetValue("Gameplay/Academy/AcademyLevelThresholdFormula", "10");
-        string value2 = Runtime.Registry.GetValue("Gameplay/Academy/HeroPickScoreFormula", "1");
-        string value3 = Runtime.Registry.GetValue("Gameplay/Academy/HeroLevelupPointsFormula", "$(HeroLevel)");
+        string heroPickFormula = Runtime.Registry.GetValue("Gameplay/Academy/HeroPickScoreFormula", "1");
+        string levelupPointsFormula = Runtime.Registry.GetValue("Gameplay/Academy/HeroLevelupPointsFormula", "$(HeroLevel)");
 
         try
         {
             this.levelThresholdFormulaTokens = Interpreter.TokenizeToReversePolishNotation(@value);
-            this.heroPickFormulaTokens = Interpreter.TokenizeToReversePolishNotation(value2);
-            this.levelGainFormulaTokens = Interpreter.TokenizeToReversePolishNotation(value3);
+            this.heroPickFormulaTokens = Interpreter.TokenizeToReversePolishNotation(heroPickFormula);
+            this.levelGainFormulaTokens = Interpreter.TokenizeToReversePolishNotation(levelupPointsFormula);
         }
         catch (Exception ex)
         {
