@@ -40,19 +40,19 @@ public class GalaxyEncounterArenaBackgroundController_StarSystem : GalaxyEncount
         // context is overwritten by each planet below, so the pirate lair lookup uses the context
         // of the last resolved planet, if any.
         orbit.TryResolve(out InterpreterContext context);
-        GameObject gameObject = null;
+        GameObject sunObject = null;
         if (sunAnchor != null)
         {
-            GameObject gameObject2 = galaxyEntityMappingService.Instantiate("EncounterArenaBackground.Star", null, context);
-            if (gameObject2 != null)
+            GameObject starObject = galaxyEntityMappingService.Instantiate("EncounterArenaBackground.Star", null, context);
+            if (starObject != null)
             {
-                sunAnchor.Attach(gameObject2);
-                SunRenderer[] componentsInChildren = gameObject2.GetComponentsInChildren<SunRenderer>(includeInactive: true);
+                sunAnchor.Attach(starObject);
+                SunRenderer[] componentsInChildren = starObject.GetComponentsInChildren<SunRenderer>(includeInactive: true);
                 if (componentsInChildren != null && componentsInChildren.Length > 0)
                 {
                     // The first SunRenderer, inactive ones included, lights the planets. If there
                     // is none, planets and anomalies keep their own Sun.
-                    gameObject = componentsInChildren[0].gameObject;
+                    sunObject = componentsInChildren[0].gameObject;
                 }
             }
         }
@@ -85,26 +85,26 @@ public class GalaxyEncounterArenaBackgroundController_StarSystem : GalaxyEncount
                 }
 
                 galaxyEntityMappingOverride.TryResolve(out context);
-                GameObject gameObject3 = galaxyEntityMappingService.Instantiate("EncounterArenaBackground.Planet", null, context);
-                if (gameObject3 != null)
+                GameObject planetObject = galaxyEntityMappingService.Instantiate("EncounterArenaBackground.Planet", null, context);
+                if (planetObject != null)
                 {
-                    PlanetoidRenderer componentInChildren = gameObject3.GetComponentInChildren<PlanetoidRenderer>();
-                    GalaxyEncounterArenaPlanetConfiguration componentInChildren2 = gameObject3.GetComponentInChildren<GalaxyEncounterArenaPlanetConfiguration>();
-                    if (componentInChildren != null && componentInChildren2 != null)
+                    PlanetoidRenderer planetRenderer = planetObject.GetComponentInChildren<PlanetoidRenderer>();
+                    GalaxyEncounterArenaPlanetConfiguration planetConfiguration = planetObject.GetComponentInChildren<GalaxyEncounterArenaPlanetConfiguration>();
+                    if (planetRenderer != null && planetConfiguration != null)
                     {
                         // Radius depends only on the star's position hash, so every planet in one
                         // system gets the same size. Example: hash 1000 gives 1000 % 256 = 232 and
                         // t = 232/255 ≈ 0.91, so with defaults the radius is about 270 + 8188 ≈
                         // 8459. Abs makes -1000 give the same result.
-                        int num = star.GalaxyPosition.GetHashCode();
-                        float t = (float)Mathf.Abs(num % 256) / 255f;
-                        float radius = componentInChildren2.MinPlanetRadius * (1f - t) + componentInChildren2.MaxPlanetRadius * t;
-                        componentInChildren.Radius = radius;
+                        int positionHash = star.GalaxyPosition.GetHashCode();
+                        float t = (float)Mathf.Abs(positionHash % 256) / 255f;
+                        float radius = planetConfiguration.MinPlanetRadius * (1f - t) + planetConfiguration.MaxPlanetRadius * t;
+                        planetRenderer.Radius = radius;
                     }
 
-                    if (componentInChildren != null && gameObject != null)
+                    if (planetRenderer != null && sunObject != null)
                     {
-                        componentInChildren.Sun = gameObject;
+                        planetRenderer.Sun = sunObject;
                     }
 
                     List<StaticString> list = new List<StaticString>();
@@ -125,46 +125,46 @@ public class GalaxyEncounterArenaBackgroundController_StarSystem : GalaxyEncount
                         {
                             // Parented to the planet renderer with its local pose kept, so it
                             // moves with the planet.
-                            GameObject gameObject4 = UnityEngine.Object.Instantiate(prefab, componentInChildren.transform, worldPositionStays: false);
-                            gameObject4.name = list[j];
-                            gameObject4.SetLayerRecursively(battleBackgroundLayer);
-                            PlanetoidRenderer[] componentsInChildren2 = gameObject4.GetComponentsInChildren<PlanetoidRenderer>();
-                            int num2 = ((componentsInChildren2 != null) ? componentsInChildren2.Length : 0);
-                            for (int k = 0; k < num2; k++)
+                            GameObject anomalyObject = UnityEngine.Object.Instantiate(prefab, planetRenderer.transform, worldPositionStays: false);
+                            anomalyObject.name = list[j];
+                            anomalyObject.SetLayerRecursively(battleBackgroundLayer);
+                            PlanetoidRenderer[] anomalyRenderers = anomalyObject.GetComponentsInChildren<PlanetoidRenderer>();
+                            int anomalyRendererCount = ((anomalyRenderers != null) ? anomalyRenderers.Length : 0);
+                            for (int k = 0; k < anomalyRendererCount; k++)
                             {
-                                if (!(gameObject == null))
+                                if (!(sunObject == null))
                                 {
-                                    componentsInChildren2[k].Sun = gameObject;
+                                    anomalyRenderers[k].Sun = sunObject;
                                 }
                             }
 
-                            gameObject4.SetActive(value: true);
+                            anomalyObject.SetActive(value: true);
                         }
                     }
 
                     // Attached only after the anomalies are added. An anchor is claimed only when
                     // the planet object exists; a failed instantiate leaves the anchor free for
                     // the next planet.
-                    freePlanetAnchor.Attach(gameObject3);
+                    freePlanetAnchor.Attach(planetObject);
                 }
             }
         }
 
-        if (pirateLairsAnchor == null || !(orbit is StarSystemNode star2))
+        if (pirateLairsAnchor == null || !(orbit is StarSystemNode starSystemNode))
         {
             return;
         }
 
         IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-        foreach (ColonizedStarSystem item in service.GetValues(star2.NodePosition))
+        foreach (ColonizedStarSystem item in service.GetValues(starSystemNode.NodePosition))
         {
             // Only the first pirate lair at this node is shown.
             if (item is PirateLair)
             {
-                GameObject gameObject5 = galaxyEntityMappingService.Instantiate("PirateLair", null, context);
-                if (gameObject5 != null)
+                GameObject pirateLairObject = galaxyEntityMappingService.Instantiate("PirateLair", null, context);
+                if (pirateLairObject != null)
                 {
-                    pirateLairsAnchor.Attach(gameObject5);
+                    pirateLairsAnchor.Attach(pirateLairObject);
                 }
 
                 break;
@@ -205,11 +205,11 @@ public class GalaxyEncounterArenaBackgroundController_StarSystem : GalaxyEncount
     /// </summary>
     private static int PlanetComparer(Planet left, Planet right)
     {
-        bool flag = left.SimulationObject.Tags.Contains(planetAnomalyWonderId);
-        bool flag2 = right.SimulationObject.Tags.Contains(planetAnomalyWonderId);
-        int num = ((!left.IsUnique) ? 1 : 101) + (flag ? 10 : 0) + left.Anomalies.Count;
-        int value = ((!right.IsUnique) ? 1 : 101) + (flag2 ? 10 : 0) + right.Anomalies.Count;
-        return value.CompareTo(num);
+        bool leftIsWonder = left.SimulationObject.Tags.Contains(planetAnomalyWonderId);
+        bool rightIsWonder = right.SimulationObject.Tags.Contains(planetAnomalyWonderId);
+        int leftScore = ((!left.IsUnique) ? 1 : 101) + (leftIsWonder ? 10 : 0) + left.Anomalies.Count;
+        int rightScore = ((!right.IsUnique) ? 1 : 101) + (rightIsWonder ? 10 : 0) + right.Anomalies.Count;
+        return rightScore.CompareTo(leftScore);
     }
 
     /// <summary>
