@@ -70,33 +70,33 @@ public class HeroSkillTreeItem : GuiBehaviour
 			// The gauge runs from the outer edge of the first stage ring to the outer edge of the
 			// last. With CoreRadius 0.17, RadiusPerStage 0.2 and 3 stages, it spans 0.37 to 0.77,
 			// a length of 0.4.
-			float num = this.CoreRadius + this.RadiusPerStage;
-			float num2 = this.CoreRadius + (float)this.SkillTreeDefinition.Stages.Length * this.RadiusPerStage;
-			float num3 = num2 - num;
+			float gaugeStart = this.CoreRadius + this.RadiusPerStage;
+			float gaugeEnd = this.CoreRadius + (float)this.SkillTreeDefinition.Stages.Length * this.RadiusPerStage;
+			float gaugeLength = gaugeEnd - gaugeStart;
 			// Progress is points spent over the last stage's RequiredLevel, and it is not clamped
 			// here. With 5 of 10 points spent the head sits at 0.37 + 0.4*0.5 = 0.57.
-			float num4 = this.ParentWindow.TotalPointsSpent / (1f * (float)this.SkillTreeDefinition.Stages[this.SkillTreeDefinition.Stages.Length - 1].RequiredLevel);
+			float progress = this.ParentWindow.TotalPointsSpent / (1f * (float)this.SkillTreeDefinition.Stages[this.SkillTreeDefinition.Stages.Length - 1].RequiredLevel);
 			// The 0.995 cap holds the head inside the unit radius even when progress exceeds 1.
-			float num5 = Math.Min(num + num3 * num4, 0.995f);
+			float headRadius = Math.Min(gaugeStart + gaugeLength * progress, 0.995f);
 			Gui.Assert(this.PointsGaugeStock.AgeModifierSet.ModifierItems.Length >= 1);
 			Gui.Assert(this.PointsGaugeStock.AgeModifierSet.ModifierItems[0].TargetPropertyName == "MaxRadius");
 			AgeModifierItem ageModifierItem = this.PointsGaugeStock.AgeModifierSet.ModifierItems[0];
 			// Both gauge parts animate from their current radius. The stock stops 0.005 short of
 			// the head and the background starts 0.005 past it, leaving a 0.01 gap.
 			ageModifierItem.SetValue(0, this.PointsGaugeStock.MaxRadius);
-			ageModifierItem.SetValue(1, num5 - 0.005f);
+			ageModifierItem.SetValue(1, headRadius - 0.005f);
 			ageModifierItem.StartAnimation();
 			Gui.Assert(this.PointsGaugeBackground.AgeModifierSet.ModifierItems.Length >= 1);
 			Gui.Assert(this.PointsGaugeBackground.AgeModifierSet.ModifierItems[0].TargetPropertyName == "MinRadius");
 			ageModifierItem = this.PointsGaugeBackground.AgeModifierSet.ModifierItems[0];
 			ageModifierItem.SetValue(0, this.PointsGaugeBackground.MinRadius);
-			ageModifierItem.SetValue(1, num5 + 0.005f);
+			ageModifierItem.SetValue(1, headRadius + 0.005f);
 			ageModifierItem.StartAnimation();
 			// The extremity marker shows only when the head is at or near the cap. Its animation
 			// starts only on the hidden-to-visible change, so repeated refreshes do not restart
 			// it.
 			bool visible = this.PointsGaugeExtremity.AgeTransform.Visible;
-			this.PointsGaugeExtremity.AgeTransform.Visible = (num5 > 0.992f);
+			this.PointsGaugeExtremity.AgeTransform.Visible = (headRadius > 0.992f);
 			if (this.PointsGaugeExtremity.AgeTransform.Visible && !visible)
 			{
 				Gui.Assert(this.PointsGaugeExtremity.AgeModifierSet.ModifierItems.Length > 0);
@@ -107,13 +107,13 @@ public class HeroSkillTreeItem : GuiBehaviour
 		// order matching stage order. The background is re-animated only when that count changes,
 		// except when every stage is enabled, where it is re-animated on each call.
 		HeroSkillTreeStageItem[] componentsInChildren = base.GetComponentsInChildren<HeroSkillTreeStageItem>();
-		bool flag = true;
+		bool allStagesEnabled = true;
 		for (int i = 0; i < componentsInChildren.Length; i++)
 		{
 			HeroSkillTreeStageItem heroSkillTreeStageItem = componentsInChildren[i];
 			if (!heroSkillTreeStageItem.AgeTransform.Enable)
 			{
-				flag = false;
+				allStagesEnabled = false;
 				if (i != this.unlockedStagesCount)
 				{
 					this.unlockedStagesCount = i;
@@ -122,7 +122,7 @@ public class HeroSkillTreeItem : GuiBehaviour
 				break;
 			}
 		}
-		if (flag)
+		if (allStagesEnabled)
 		{
 			this.unlockedStagesCount = componentsInChildren.Length;
 			this.UpdateBackgroundRadius();
@@ -147,13 +147,13 @@ public class HeroSkillTreeItem : GuiBehaviour
 		// point along -y. Radii are fractions of half the item's size, and (v + 1) * 0.5 maps
 		// -1..1 onto 0..1. For a mid-angle of 90, v is (0.1, 0), giving CenterX 0.55*Width and
 		// CenterY 0.5*Height.
-		float num = (this.maxAngle + this.minAngle) / 2f;
-		double num2 = (double)((num - 90f) / 180f) * 3.1415926535897931;
-		Vector2 vector = new Vector2((float)Math.Cos(num2), (float)Math.Sin(num2));
-		vector.Normalize();
-		vector *= this.IconRadius;
-		this.IconImage.AgeTransform.CenterX = (vector.x + 1f) * 0.5f * base.AgeTransform.Width;
-		this.IconImage.AgeTransform.CenterY = (vector.y + 1f) * 0.5f * base.AgeTransform.Height;
+		float midAngle = (this.maxAngle + this.minAngle) / 2f;
+		double midAngleRadians = (double)((midAngle - 90f) / 180f) * 3.1415926535897931;
+		Vector2 iconDirection = new Vector2((float)Math.Cos(midAngleRadians), (float)Math.Sin(midAngleRadians));
+		iconDirection.Normalize();
+		iconDirection *= this.IconRadius;
+		this.IconImage.AgeTransform.CenterX = (iconDirection.x + 1f) * 0.5f * base.AgeTransform.Width;
+		this.IconImage.AgeTransform.CenterY = (iconDirection.y + 1f) * 0.5f * base.AgeTransform.Height;
 		this.CoreSector.MinAngle = this.minAngle;
 		this.CoreSector.MaxAngle = this.maxAngle;
 		this.CoreSector.MaxRadius = this.CoreRadius;
@@ -182,9 +182,9 @@ public class HeroSkillTreeItem : GuiBehaviour
 		HeroSkillTreeStageItem component = tableItem.GetComponent<HeroSkillTreeStageItem>();
 		if (component != null)
 		{
-			float num = this.CoreRadius + (float)index * this.RadiusPerStage;
+			float stageMinRadius = this.CoreRadius + (float)index * this.RadiusPerStage;
 			// The last stage gets no border.
-			component.Bind(stage, this.InspectedHero, this.ParentWindow, this.minAngle, this.maxAngle, num, num + this.RadiusPerStage, this.SkillTreeDefinition.Name, this.SkillTreeDefinition.Stages.Length - 1 != index);
+			component.Bind(stage, this.InspectedHero, this.ParentWindow, this.minAngle, this.maxAngle, stageMinRadius, stageMinRadius + this.RadiusPerStage, this.SkillTreeDefinition.Name, this.SkillTreeDefinition.Stages.Length - 1 != index);
 			component.Refresh();
 		}
 	}
@@ -195,12 +195,12 @@ public class HeroSkillTreeItem : GuiBehaviour
 	/// </summary>
 	private void UpdateBackgroundRadius()
 	{
-		float num = this.CoreRadius + (float)this.unlockedStagesCount * this.RadiusPerStage;
+		float backgroundRadius = this.CoreRadius + (float)this.unlockedStagesCount * this.RadiusPerStage;
 		Gui.Assert(this.BackgroundSector.AgeModifierSet.ModifierItems.Length >= 1);
 		Gui.Assert(this.BackgroundSector.AgeModifierSet.ModifierItems[0].TargetPropertyName == "MaxRadius");
 		AgeModifierItem ageModifierItem = this.BackgroundSector.AgeModifierSet.ModifierItems[0];
 		ageModifierItem.SetValue(0, this.BackgroundSector.MaxRadius);
-		ageModifierItem.SetValue(1, num);
+		ageModifierItem.SetValue(1, backgroundRadius);
 		ageModifierItem.StartAnimation();
 	}
 }
