@@ -153,21 +153,21 @@ public class AttackFleetAction : FleetAction
 		this.orbitGUID = (GameEntityGUID)reader.ReadUInt64();
 		this.attackedEmpireGUID = (GameEntityGUID)reader.ReadUInt64();
 		this.encounterGUID = (GameEntityGUID)reader.ReadUInt64();
-		int num = reader.ReadInt32();
-		this.attackingComputedCosts = new EntityActionComputedCost[num];
-		for (int index = 0; index < num; index++)
+		int costCount = reader.ReadInt32();
+		this.attackingComputedCosts = new EntityActionComputedCost[costCount];
+		for (int index = 0; index < costCount; index++)
 		{
 			string str = reader.ReadString();
-			float num2 = reader.ReadSingle();
-			this.attackingComputedCosts[index] = new EntityActionComputedCost(str, num2);
+			float costValue = reader.ReadSingle();
+			this.attackingComputedCosts[index] = new EntityActionComputedCost(str, costValue);
 		}
-		num = reader.ReadInt32();
-		this.defendingComputedCosts = new EntityActionComputedCost[num];
-		for (int index = 0; index < num; index++)
+		costCount = reader.ReadInt32();
+		this.defendingComputedCosts = new EntityActionComputedCost[costCount];
+		for (int index = 0; index < costCount; index++)
 		{
 			string str = reader.ReadString();
-			float num2 = reader.ReadSingle();
-			this.defendingComputedCosts[index] = new EntityActionComputedCost(str, num2);
+			float costValue = reader.ReadSingle();
+			this.defendingComputedCosts[index] = new EntityActionComputedCost(str, costValue);
 		}
 	}
 
@@ -187,9 +187,9 @@ public class AttackFleetAction : FleetAction
 			this.Encounter = encounter;
 			this.Encounter.StateChanged += this.Encounter_StateChanged;
 		}
-		IGameEntityRepositoryService service2 = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService entityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		IGameEntity gameEntity;
-		if (!service2.TryGetValue(this.orbitGUID, out gameEntity))
+		if (!entityRepositoryService.TryGetValue(this.orbitGUID, out gameEntity))
 		{
 			Game.LogWarning("{0} could not retrieve entity #{1}", new object[]
 			{
@@ -206,8 +206,8 @@ public class AttackFleetAction : FleetAction
 		// detaches it and clears the flag on the orbit.
 		this.Orbit.OnDockedEntitiesCollectionChanged += this.Orbit_OnDockedEntitiesCollectionChanged;
 		this.Orbit.IsInEncounter = true;
-		IGameEntity gameEntity2;
-		if (!service2.TryGetValue(this.attackedEmpireGUID, out gameEntity2))
+		IGameEntity attackedEmpireEntity;
+		if (!entityRepositoryService.TryGetValue(this.attackedEmpireGUID, out attackedEmpireEntity))
 		{
 			Game.LogWarning("{0} could not retrieve entity #{1}", new object[]
 			{
@@ -216,7 +216,7 @@ public class AttackFleetAction : FleetAction
 			});
 			return false;
 		}
-		this.AttackedEmpire = (gameEntity2 as Empire);
+		this.AttackedEmpire = (attackedEmpireEntity as Empire);
 		Game.AssertNotNull(this.AttackedEmpire);
 		this.AttackingEmpire = this.Fleet.Empire;
 		Game.AssertNotNull(this.AttackingEmpire);
@@ -312,8 +312,8 @@ public class AttackFleetAction : FleetAction
 			// If the encounter is not created, the callback cancels this action.
 			this.Fleet.Empire.PlayerControllers.Server.PostOrder(order, out ticket, OnCreateEncounterOrderProcessed);
 		}
-		IEventService service2 = Services.GetService<IEventService>();
-		if (service2 != null)
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
 		{
 			// At most one notification is sent, and only when a civilian ship is attacked by a
 			// fleet that is not privateering.
@@ -321,7 +321,7 @@ public class AttackFleetAction : FleetAction
 			{
 				if (AttackedFleet.Ships[index].IsCivilianShip && !Fleet.IsPrivateering)
 				{
-					service2.Notify(new AIEventCivilianShipAttacked(AttackingEmpire, AttackedEmpire));
+					eventService.Notify(new AIEventCivilianShipAttacked(AttackingEmpire, AttackedEmpire));
 					break;
 				}
 			}
@@ -381,8 +381,8 @@ public class AttackFleetAction : FleetAction
 			Empire displayedEmpire = this.AttackedFleet.DisplayedEmpire;
 			DepartmentOfDefense agency = displayedEmpire.GetAgency<DepartmentOfDefense>();
 			Game.AssertNotNull(agency);
-			float num = 0f;
-			int num2 = 0;
+			float moneyGain = 0f;
+			int destroyedCount = 0;
 			// Iterating backwards keeps the indices still to be visited valid should
 			// OnFleetEmptied remove an entry.
 			for(int i = gameNode.DockedEntities.Count - 1;i >= 0;i--)
@@ -390,23 +390,23 @@ public class AttackFleetAction : FleetAction
 				Fleet fleet = gameNode.DockedEntities[i];
 				if (!fleet.Destroyed && fleet.IsAutomated && fleet.Empire == displayedEmpire)
 				{
-					++num2;
-					num += fleet.GetPropertyValue(SimulationProperties.Fleet.AutomatedFleetMoneyGainOnDestruction);
+					++destroyedCount;
+					moneyGain += fleet.GetPropertyValue(SimulationProperties.Fleet.AutomatedFleetMoneyGainOnDestruction);
 					service.Notify(new EventAutomatedFleetLost(fleet.Empire, this.AttackingEmpire, fleet));
 					agency.OnFleetEmptied(fleet);
 				}
 			}
-			DepartmentOfTheTreasury agency2 = this.AttackingEmpire.GetAgency<DepartmentOfTheTreasury>();
-			Game.AssertNotNull(agency2);
-			agency2.TryTransferResources(this.AttackingEmpire, DepartmentOfTheTreasury.Resources.EmpireMoney, num);
-			service.Notify(new EventEnemyAutomatedFleetsDestroyed(this.AttackingEmpire, displayedEmpire, gameNode, num2, num));
+			DepartmentOfTheTreasury treasury = this.AttackingEmpire.GetAgency<DepartmentOfTheTreasury>();
+			Game.AssertNotNull(treasury);
+			treasury.TryTransferResources(this.AttackingEmpire, DepartmentOfTheTreasury.Resources.EmpireMoney, moneyGain);
+			service.Notify(new EventEnemyAutomatedFleetsDestroyed(this.AttackingEmpire, displayedEmpire, gameNode, destroyedCount, moneyGain));
 		}
 		// The orbit is read before base.ClientFinalize because Release clears Orbit.
 		GameNode orbit = this.Orbit;
 		base.ClientFinalize();
-		IMinorManagementService service2 = Services.GetService<IMinorManagementService>();
-		Game.AssertNotNull(service2);
-		service2.NotifyBattleFinished(orbit);
+		IMinorManagementService minorManagementService = Services.GetService<IMinorManagementService>();
+		Game.AssertNotNull(minorManagementService);
+		minorManagementService.NotifyBattleFinished(orbit);
 	}
 
 	/// <summary>
@@ -510,11 +510,11 @@ public class AttackFleetAction : FleetAction
 	{
 		// A result that is not processed, a different order type, or an encounter missing from the
 		// repository all lead to cancelling the action through a server order.
-		bool flag = false;
+		bool mustCancel = false;
 		if (e.Result != PostOrderResponse.Processed)
 		{
 			Encounter.LogWarning("The encounter creation failed... We must cancel the action", new object[0]);
-			flag = true;
+			mustCancel = true;
 		}
 		else if (e.Order is OrderCreateEncounter)
 		{
@@ -524,14 +524,14 @@ public class AttackFleetAction : FleetAction
 			Encounter encounter;
 			if (!service.TryGetValue(orderCreateEncounter.EncounterGUID, out encounter))
 			{
-				flag = true;
+				mustCancel = true;
 			}
 		}
 		else
 		{
-			flag = true;
+			mustCancel = true;
 		}
-		if (flag)
+		if (mustCancel)
 		{
 			OrderCancelEntityAction order = new OrderCancelEntityAction(this.Fleet.Empire.Index, base.Id, false);
 			this.Fleet.Empire.PlayerControllers.Server.PostOrder(order);
