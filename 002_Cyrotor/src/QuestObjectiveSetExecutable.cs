@@ -223,8 +223,7 @@ public class QuestObjectiveSetExecutable : ISerializable
 			for (int i = 0; i < this.StartActions.Length; i++)
 			{
 				QuestExecutionTreeAction questExecutionTreeAction = this.StartActions[i];
-				bool flag = questExecutionTreeAction.Initialize(context);
-				if (!flag)
+				if (!questExecutionTreeAction.Initialize(context))
 				{
 					Quest.LogError("[Quests] failed to initialize start action {2} at index {3} on quest {0}, objective set {1}!", new object[]
 					{
@@ -265,45 +264,45 @@ public class QuestObjectiveSetExecutable : ISerializable
 	/// </summary>
 	public float CalculateProgressIndicator(int empireIndex = -1)
 	{
-		float num = 0f;
+		float progressIndicator = 0f;
 		for (int i = 0; i < this.Objectives.Count; i++)
 		{
 			QuestObjectiveExecutable questObjectiveExecutable = this.Objectives[i];
-			float num2 = 0f;
+			float objectiveProgress = 0f;
 			if (questObjectiveExecutable.Progression.IsValid)
 			{
-				int num3;
+				int progressDone;
 				if (empireIndex >= 0)
 				{
 					// The empire must have an entry in CurrentProgressByEmpire, or the dictionary
 					// indexer throws.
-					num3 = questObjectiveExecutable.Progression.CurrentProgressByEmpire[empireIndex].Progress - questObjectiveExecutable.Progression.CurrentProgressByEmpire[empireIndex].ProgressStart;
+					progressDone = questObjectiveExecutable.Progression.CurrentProgressByEmpire[empireIndex].Progress - questObjectiveExecutable.Progression.CurrentProgressByEmpire[empireIndex].ProgressStart;
 				}
 				else
 				{
-					num3 = questObjectiveExecutable.Progression.CurrentProgress - questObjectiveExecutable.Progression.ProgressStartValue;
+					progressDone = questObjectiveExecutable.Progression.CurrentProgress - questObjectiveExecutable.Progression.ProgressStartValue;
 				}
 				// IsValid ensures end != start, so this cannot divide by zero.
-				num2 = (float)num3 / (float)(questObjectiveExecutable.Progression.ProgressEndValue - questObjectiveExecutable.Progression.ProgressStartValue);
+				objectiveProgress = (float)progressDone / (float)(questObjectiveExecutable.Progression.ProgressEndValue - questObjectiveExecutable.Progression.ProgressStartValue);
 			}
 			else if (questObjectiveExecutable.State == QuestState.Completed)
 			{
-				num2 = 1f;
+				objectiveProgress = 1f;
 			}
 			if (this.ObjectiveComposition == QuestObjectiveComposition.Any)
 			{
-				num = Mathf.Max(num, num2);
+				progressIndicator = Mathf.Max(progressIndicator, objectiveProgress);
 			}
 			else
 			{
-				num += num2;
+				progressIndicator += objectiveProgress;
 			}
 		}
 		if (this.Objectives.Count > 0)
 		{
-			num /= (float)this.Objectives.Count;
+			progressIndicator /= (float)this.Objectives.Count;
 		}
-		return num;
+		return progressIndicator;
 	}
 
 	public QuestObjectiveExecutable GetObjectiveByName(StaticString objectiveName)
@@ -351,7 +350,7 @@ public class QuestObjectiveSetExecutable : ISerializable
 			this.State = QuestState.NotStarted;
 			return this.State;
 		}
-		bool flag = false;
+		bool objectiveFinished = false;
 		for (int i = 0; i < this.Objectives.Count; i++)
 		{
 			QuestObjectiveExecutable questObjectiveExecutable = this.Objectives[i];
@@ -361,40 +360,40 @@ public class QuestObjectiveSetExecutable : ISerializable
 				QuestState questState = this.Objectives[i].Execute(context, e);
 				if (questState != QuestState.InProgress)
 				{
-					flag = true;
+					objectiveFinished = true;
 				}
 			}
 		}
 		// The set's state is recomputed only when some objective left InProgress on this pass;
 		// otherwise it keeps its previous state.
-		if (flag)
+		if (objectiveFinished)
 		{
-			int num = 0;
+			int inProgressCount = 0;
 			QuestState state = QuestState.InProgress;
 			for (int j = 0; j < this.Objectives.Count; j++)
 			{
-				QuestObjectiveExecutable questObjectiveExecutable2 = this.Objectives[j];
+				QuestObjectiveExecutable scannedObjective = this.Objectives[j];
 				// With Any, the first completed objective completes the set; with All, the first
 				// failed objective fails it. The scan stops at that objective.
-				if (questObjectiveExecutable2.State == QuestState.Completed && this.ObjectiveComposition == QuestObjectiveComposition.Any)
+				if (scannedObjective.State == QuestState.Completed && this.ObjectiveComposition == QuestObjectiveComposition.Any)
 				{
 					state = QuestState.Completed;
 					break;
 				}
-				if (questObjectiveExecutable2.State == QuestState.Failed && this.ObjectiveComposition == QuestObjectiveComposition.All)
+				if (scannedObjective.State == QuestState.Failed && this.ObjectiveComposition == QuestObjectiveComposition.All)
 				{
 					state = QuestState.Failed;
 					break;
 				}
-				if (questObjectiveExecutable2.State == QuestState.InProgress)
+				if (scannedObjective.State == QuestState.InProgress)
 				{
-					num++;
+					inProgressCount++;
 				}
 			}
 			// No decisive objective and none in progress: the first objective's state is used.
 			// With All and every objective completed this gives Completed; with Any and every
 			// objective failed, Failed.
-			if (state == QuestState.InProgress && num == 0)
+			if (state == QuestState.InProgress && inProgressCount == 0)
 			{
 				state = this.Objectives[0].State;
 			}
