@@ -86,8 +86,7 @@ namespace Cyrotor.Game
                     List<GameSettingDefinition.CounterIncrementer> list;
                     if (!string.IsNullOrEmpty(conditions[i].CounterName) && this.gameSettingsCounterIncrementersByName.TryGetValue(conditions[i].CounterName, out list))
                     {
-                        int num2 = this.CountValidConditions(list);
-                        if (num2 > conditions[i].CounterLowerEqual)
+                        if (this.CountValidConditions(list) > conditions[i].CounterLowerEqual)
                         {
                             return true;
                         }
@@ -116,8 +115,7 @@ namespace Cyrotor.Game
                     List<GameSettingDefinition.CounterIncrementer> list;
                     if (!string.IsNullOrEmpty(conditions[i].CounterName) && this.gameSettingsCounterIncrementersByName.TryGetValue(conditions[i].CounterName, out list))
                     {
-                        int num2 = this.CountValidConditions(list);
-                        if (num2 <= conditions[i].CounterLowerEqual)
+                        if (this.CountValidConditions(list) <= conditions[i].CounterLowerEqual)
                         {
                             return true;
                         }
@@ -138,7 +136,7 @@ namespace Cyrotor.Game
         /// </summary>
         private int CountValidConditions(List<GameSettingDefinition.CounterIncrementer> counterIncrementers)
         {
-            int num = 0;
+            int validCount = 0;
             for (int i = 0; i < counterIncrementers.Count; i++)
             {
                 if (string.IsNullOrEmpty(counterIncrementers[i].Operator) || ((counterIncrementers[i].Operator.ToUpper() != "AND") && (counterIncrementers[i].Operator.ToUpper() != "OR")))
@@ -147,10 +145,10 @@ namespace Cyrotor.Game
                 }
                 if (((counterIncrementers[i].Operator.ToUpper() == "AND") && !this.AnyConditionsInvalid(counterIncrementers[i].GameSettingConditions)) || ((counterIncrementers[i].Operator.ToUpper() == "OR") && this.AnyConditionValid(counterIncrementers[i].GameSettingConditions)))
                 {
-                    num++;
+                    validCount++;
                 }
             }
-            return num;
+            return validCount;
         }
 
         /// <summary>
@@ -165,8 +163,7 @@ namespace Cyrotor.Game
                 Data.LogError("In the GameSettingDefinition '{0}', could not find the ItemDefinition '{1}'", new object[] { settingToCheck.Name, valueToCheck });
                 return settingToCheck.DefaultName;
             }
-            GameSettingDefinition.ItemDefinition definition2 = this.GetCorrectedSettingItemIfConstrainedByOthers(settingToCheck, itemDefinitionByName);
-            return definition2.Name;
+            return this.GetCorrectedSettingItemIfConstrainedByOthers(settingToCheck, itemDefinitionByName).Name;
         }
 
         /// <summary>
@@ -347,10 +344,10 @@ namespace Cyrotor.Game
             }
             else
             {
-                string str2;
-                if (Cyrotor.Unity.Framework.Application.Registry.TryGetValue(setting.RegistryPath, out str2))
+                string registryValue;
+                if (Cyrotor.Unity.Framework.Application.Registry.TryGetValue(setting.RegistryPath, out registryValue))
                 {
-                    str = str2;
+                    str = registryValue;
                 }
                 else if (setting.IsEditable)
                 {
@@ -365,20 +362,20 @@ namespace Cyrotor.Game
             // next call picks again.
             if ((str == GameSettingDefinition.RandomItem) && unRandomized)
             {
-                int num;
-                if (!this.unrandomizedValues.TryGetValue(setting.Name, out num))
+                int itemIndex;
+                if (!this.unrandomizedValues.TryGetValue(setting.Name, out itemIndex))
                 {
-                    num = setting.PickRandomItemIndex(setting);
-                    if (num >= 0)
+                    itemIndex = setting.PickRandomItemIndex(setting);
+                    if (itemIndex >= 0)
                     {
-                        this.unrandomizedValues.Add(setting.Name, num);
+                        this.unrandomizedValues.Add(setting.Name, itemIndex);
                     }
                 }
                 // An out-of-range index, including a negative pick, yields an empty string instead
                 // of a name.
-                if ((0 <= num) && (num < setting.ItemDefinitions.Length))
+                if ((0 <= itemIndex) && (itemIndex < setting.ItemDefinitions.Length))
                 {
-                    str = setting.ItemDefinitions[num].Name;
+                    str = setting.ItemDefinitions[itemIndex].Name;
                 }
                 else
                 {
@@ -416,19 +413,19 @@ namespace Cyrotor.Game
                 item.Load();
             }
             this.gameSettingByLobbyDataName.Clear();
-            foreach (GameSettingDefinition definition2 in this.settingDefinitionsDatabase)
+            foreach (GameSettingDefinition settingDefinition in this.settingDefinitionsDatabase)
             {
-                this.gameSettingByLobbyDataName.Add(definition2.LobbyDataName, definition2);
-                if (definition2.CounterIncrementers != null)
+                this.gameSettingByLobbyDataName.Add(settingDefinition.LobbyDataName, settingDefinition);
+                if (settingDefinition.CounterIncrementers != null)
                 {
-                    for (int i = 0; i < definition2.CounterIncrementers.Length; i++)
+                    for (int i = 0; i < settingDefinition.CounterIncrementers.Length; i++)
                     {
-                        StaticString counterName = definition2.CounterIncrementers[i].CounterName;
+                        StaticString counterName = settingDefinition.CounterIncrementers[i].CounterName;
                         if (!this.gameSettingsCounterIncrementersByName.ContainsKey(counterName))
                         {
                             this.gameSettingsCounterIncrementersByName.Add(counterName, new List<GameSettingDefinition.CounterIncrementer>());
                         }
-                        this.gameSettingsCounterIncrementersByName[counterName].Add(definition2.CounterIncrementers[i]);
+                        this.gameSettingsCounterIncrementersByName[counterName].Add(settingDefinition.CounterIncrementers[i]);
                     }
                 }
             }
@@ -492,11 +489,10 @@ namespace Cyrotor.Game
                     GameSettingDefinition definition = pair.Value;
                     if (this.Session.HasLobbyData(key))
                     {
-                        string str2 = this.Session.GetLobbyData(key);
-                        if (str2 == GameSettingDefinition.RandomItem)
+                        if (this.Session.GetLobbyData(key) == GameSettingDefinition.RandomItem)
                         {
-                            string str3 = this.GetSettingValue(pair.Value, true);
-                            this.Session.SetLobbyData(key, str3);
+                            string resolvedValue = this.GetSettingValue(pair.Value, true);
+                            this.Session.SetLobbyData(key, resolvedValue);
                         }
                     }
                 }
