@@ -176,8 +176,8 @@ public class QuestExecutionTreeDecorator_ConstructionCompleted : QuestExecutionT
 		}
 		if (this.TargetConstructionCategory != null)
 		{
-			string text2 = null;
-			if (!this.TargetConstructionCategory.TryGetValue<string>(out text2))
+			string targetCategory = null;
+			if (!this.TargetConstructionCategory.TryGetValue<string>(out targetCategory))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid target construction category !", new object[]
 				{
@@ -186,7 +186,7 @@ public class QuestExecutionTreeDecorator_ConstructionCompleted : QuestExecutionT
 				});
 				return QuestExecutionState.Running;
 			}
-			if (string.IsNullOrEmpty(text2))
+			if (string.IsNullOrEmpty(targetCategory))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an empty target construction category !", new object[]
 				{
@@ -195,22 +195,22 @@ public class QuestExecutionTreeDecorator_ConstructionCompleted : QuestExecutionT
 				});
 				return QuestExecutionState.Running;
 			}
-			if (text2[0] == '!')
+			if (targetCategory[0] == '!')
 			{
-				if (constructible.Category == text2.Substring(1))
+				if (constructible.Category == targetCategory.Substring(1))
 				{
 					return QuestExecutionState.Running;
 				}
 			}
-			else if (constructible.Category != text2)
+			else if (constructible.Category != targetCategory)
 			{
 				return QuestExecutionState.Running;
 			}
 		}
 		if (this.TargetConstructionSubCategory != null)
 		{
-			string text3 = null;
-			if (!this.TargetConstructionSubCategory.TryGetValue<string>(out text3))
+			string targetSubCategory = null;
+			if (!this.TargetConstructionSubCategory.TryGetValue<string>(out targetSubCategory))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid target construction sub category !", new object[]
 				{
@@ -219,7 +219,7 @@ public class QuestExecutionTreeDecorator_ConstructionCompleted : QuestExecutionT
 				});
 				return QuestExecutionState.Running;
 			}
-			if (string.IsNullOrEmpty(text3))
+			if (string.IsNullOrEmpty(targetSubCategory))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an empty target construction subcategory !", new object[]
 				{
@@ -228,14 +228,14 @@ public class QuestExecutionTreeDecorator_ConstructionCompleted : QuestExecutionT
 				});
 				return QuestExecutionState.Running;
 			}
-			if (text3[0] == '!')
+			if (targetSubCategory[0] == '!')
 			{
-				if (constructible.SubCategory == text3.Substring(1))
+				if (constructible.SubCategory == targetSubCategory.Substring(1))
 				{
 					return QuestExecutionState.Running;
 				}
 			}
-			else if (constructible.SubCategory != text3)
+			else if (constructible.SubCategory != targetSubCategory)
 			{
 				return QuestExecutionState.Running;
 			}
@@ -250,7 +250,7 @@ public class QuestExecutionTreeDecorator_ConstructionCompleted : QuestExecutionT
 				return QuestExecutionState.Running;
 			}
 			StarSystemNode value = null;
-			ColonizedStarSystem colonizedStarSystem2 = null;
+			ColonizedStarSystem targetColony = null;
 			// The target may hold a StarSystemNode, compared with the colony's node, or a
 			// ColonizedStarSystem, compared by reference.
 			if (this.TargetSystem.TryGetValue<StarSystemNode>(out value))
@@ -260,9 +260,9 @@ public class QuestExecutionTreeDecorator_ConstructionCompleted : QuestExecutionT
 					return QuestExecutionState.Running;
 				}
 			}
-			else if (this.TargetSystem.TryGetValue<ColonizedStarSystem>(out colonizedStarSystem2))
+			else if (this.TargetSystem.TryGetValue<ColonizedStarSystem>(out targetColony))
 			{
-				if (colonizedStarSystem != colonizedStarSystem2)
+				if (colonizedStarSystem != targetColony)
 				{
 					return QuestExecutionState.Running;
 				}
@@ -280,7 +280,7 @@ public class QuestExecutionTreeDecorator_ConstructionCompleted : QuestExecutionT
 		// type.
 		if (this.TargetTypes.Length > 0)
 		{
-			bool flag = false;
+			bool matchesType = false;
 			for (int i = 0; i < this.TargetTypes.Length; i++)
 			{
 				switch (this.TargetTypes[i])
@@ -291,47 +291,47 @@ public class QuestExecutionTreeDecorator_ConstructionCompleted : QuestExecutionT
 					// accept subclasses.
 					if (constructible.GetType() == typeof(StarSystemImprovementDefinition) || constructible is PlanetImprovementDefinition || constructible is PlanetTerraformationDefinition || constructible is Recipe)
 					{
-						flag = true;
+						matchesType = true;
 					}
 					break;
 				case ConstructibleType.Colonization:
 					if (constructible is PlanetColonizationConstructibleElement)
 					{
-						flag = true;
+						matchesType = true;
 					}
 					break;
 				case ConstructibleType.Expedition:
 					if (constructible is PlanetCuriosityExpeditionDefinition)
 					{
-						flag = true;
+						matchesType = true;
 					}
 					break;
 				case ConstructibleType.Population:
 					if (constructible is StarSystemPopulationTransformImprovementDefinition)
 					{
-						flag = true;
+						matchesType = true;
 					}
 					break;
 				case ConstructibleType.Resource:
 					if (constructible is StarSystemResourceImprovementDefinition)
 					{
-						flag = true;
+						matchesType = true;
 					}
 					break;
 				case ConstructibleType.Ship:
 					if (constructible is ShipDesign)
 					{
-						flag = true;
+						matchesType = true;
 					}
 					break;
 				}
 				// Stops at the first listed type that matches, because one match is enough.
-				if (flag)
+				if (matchesType)
 				{
 					break;
 				}
 			}
-			if (!flag)
+			if (!matchesType)
 			{
 				return QuestExecutionState.Running;
 			}
@@ -340,10 +340,10 @@ public class QuestExecutionTreeDecorator_ConstructionCompleted : QuestExecutionT
 		// QuestVariable.Null, so an earlier system is not left in the variable.
 		if (this.OutputSystem != null && this.OutputSystem.IsValid)
 		{
-			ColonizedStarSystem colonizedStarSystem3 = e.Context as ColonizedStarSystem;
-			if (colonizedStarSystem3 != null)
+			ColonizedStarSystem outputColony = e.Context as ColonizedStarSystem;
+			if (outputColony != null)
 			{
-				this.OutputSystem.OutputVariable.Object = colonizedStarSystem3;
+				this.OutputSystem.OutputVariable.Object = outputColony;
 			}
 			else
 			{
