@@ -59,9 +59,9 @@ public class GodGalaxyCursor : GalaxyCursor
 			IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
 			Empire empire = service.ActivePlayerController.Empire as Empire;
 			View.AssertNotNull(empire);
-			ICameraService service2 = Services.GetService<ICameraService>();
-			View.AssertNotNull(service2);
-			GalaxyViewCameraController galaxyViewCameraController = service2.CameraController as GalaxyViewCameraController;
+			ICameraService cameraService = Services.GetService<ICameraService>();
+			View.AssertNotNull(cameraService);
+			GalaxyViewCameraController galaxyViewCameraController = cameraService.CameraController as GalaxyViewCameraController;
 			View.AssertNotNull(galaxyViewCameraController);
 			Vector3 vector = galaxyViewCameraController.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
 			GalaxyPosition position = new GalaxyPosition(vector);
@@ -70,23 +70,23 @@ public class GodGalaxyCursor : GalaxyCursor
 		}
 		if (Input.GetKeyDown(KeyCode.LeftShift))
 		{
-			ICameraService service3 = Services.GetService<ICameraService>();
-			View.AssertNotNull(service3);
-			GalaxyViewCameraController galaxyViewCameraController2 = service3.CameraController as GalaxyViewCameraController;
-			View.AssertNotNull(galaxyViewCameraController2);
-			Vector3 vector2 = galaxyViewCameraController2.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
-			this.measuringStartPosition = new GalaxyPosition(vector2);
+			ICameraService startCameraService = Services.GetService<ICameraService>();
+			View.AssertNotNull(startCameraService);
+			GalaxyViewCameraController startCameraController = startCameraService.CameraController as GalaxyViewCameraController;
+			View.AssertNotNull(startCameraController);
+			Vector3 startWorldPosition = startCameraController.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
+			this.measuringStartPosition = new GalaxyPosition(startWorldPosition);
 		}
 		if (Input.GetKey(KeyCode.LeftShift))
 		{
-			ICameraService service4 = Services.GetService<ICameraService>();
-			View.AssertNotNull(service4);
-			GalaxyViewCameraController galaxyViewCameraController3 = service4.CameraController as GalaxyViewCameraController;
-			View.AssertNotNull(galaxyViewCameraController3);
-			Vector3 vector3 = galaxyViewCameraController3.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
-			GalaxyPosition galaxyPosition = new GalaxyPosition(vector3);
-			float num = GalaxyPosition.Distance(this.measuringStartPosition, galaxyPosition);
-			string info = string.Format("Distance: {0}", num.ToString("00.0"));
+			ICameraService measureCameraService = Services.GetService<ICameraService>();
+			View.AssertNotNull(measureCameraService);
+			GalaxyViewCameraController measureCameraController = measureCameraService.CameraController as GalaxyViewCameraController;
+			View.AssertNotNull(measureCameraController);
+			Vector3 mouseWorldPosition = measureCameraController.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
+			GalaxyPosition galaxyPosition = new GalaxyPosition(mouseWorldPosition);
+			float distance = GalaxyPosition.Distance(this.measuringStartPosition, galaxyPosition);
+			string info = string.Format("Distance: {0}", distance.ToString("00.0"));
 			Gui.GuiService.SetFailureInfos(info, null);
 		}
 		if (Input.GetKeyUp(KeyCode.LeftShift))
@@ -115,8 +115,8 @@ public class GodGalaxyCursor : GalaxyCursor
 				}
 				else
 				{
-					OrderCreateFleet order2 = new OrderCreateFleet(GodGalaxyCursor.SelectedEmpireForFleetCreation, firstHoveredGalaxyNode.Node.NodePosition, GodGalaxyCursor.ShipDesignsToCreate);
-					service.ActivePlayerController.PostOrder(order2, out Ticket _, new System.EventHandler<TicketRaisedEventArgs>(this.OnGodFleetCreated));
+					OrderCreateFleet createFleetOrder = new OrderCreateFleet(GodGalaxyCursor.SelectedEmpireForFleetCreation, firstHoveredGalaxyNode.Node.NodePosition, GodGalaxyCursor.ShipDesignsToCreate);
+					service.ActivePlayerController.PostOrder(createFleetOrder, out Ticket _, new System.EventHandler<TicketRaisedEventArgs>(this.OnGodFleetCreated));
 				}
 			}
 		}
@@ -126,8 +126,8 @@ public class GodGalaxyCursor : GalaxyCursor
 			if (starSystem != null)
 			{
 				float propertyBaseValue = starSystem.SimulationObject.GetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock);
-				int num = key ? -1 : 1;
-				propertyBaseValue += propertyBaseValue * (float)num * 0.5f;
+				int sign = key ? -1 : 1;
+				propertyBaseValue += propertyBaseValue * (float)sign * 0.5f;
 				starSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock, propertyBaseValue);
 				starSystem.Refresh(true);
 			}
@@ -139,10 +139,10 @@ public class GodGalaxyCursor : GalaxyCursor
 			DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
 			Gui.AssertNotNull(agency);
 			bool canRootSystems = empire.CanRootSystems;
-			GalaxyNode firstHoveredGalaxyNode2 = this.GetFirstHoveredGalaxyNode(cursorTargets);
-			if (firstHoveredGalaxyNode2 != null && canRootSystems)
+			GalaxyNode hoveredRootNode = this.GetFirstHoveredGalaxyNode(cursorTargets);
+			if (hoveredRootNode != null && canRootSystems)
 			{
-				SpaceRoots roots = firstHoveredGalaxyNode2.Node.Roots;
+				SpaceRoots roots = hoveredRootNode.Node.Roots;
 				if (!key && roots.Owner != empire)
 				{
 					roots.BindAndComplete(empire);
@@ -150,7 +150,7 @@ public class GodGalaxyCursor : GalaxyCursor
 				}
 				if (key)
 				{
-					firstHoveredGalaxyNode2.Node.Roots.Unbind();
+					hoveredRootNode.Node.Roots.Unbind();
 				}
 			}
 			GalaxyStarSystem firstHoveredGalaxyStarSystem = this.GetFirstHoveredGalaxyStarSystem(cursorTargets);
@@ -158,8 +158,8 @@ public class GodGalaxyCursor : GalaxyCursor
 			{
 				return;
 			}
-			IColonizedStarSystemRepositoryService service2 = Services.GetService<IColonizedStarSystemRepositoryService>();
-			service2.TryGetValue(empire, firstHoveredGalaxyStarSystem.StarSystemNode.NodePosition, out ColonizedStarSystem value);
+			IColonizedStarSystemRepositoryService starSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+			starSystemRepositoryService.TryGetValue(empire, firstHoveredGalaxyStarSystem.StarSystemNode.NodePosition, out ColonizedStarSystem value);
 			if (value != null && value.State != StarSystemState.Lost)
 			{
 				if (value.PopulationCount == 0 || value.State == StarSystemState.Colony)
@@ -168,37 +168,37 @@ public class GodGalaxyCursor : GalaxyCursor
 					{
 						this.ColonizePlanet(empire, firstHoveredGalaxyStarSystem.StarSystemNode, service);
 					}
-					Order order2 = new OrderTransferPopulationOnSystem(empire.Index, value.GUID, (StaticString)empire.Faction.MajorPopulationAffinity.Affinity, 1);
-					service.ActivePlayerController.PostOrder(order2);
+					Order transferPopulationOrder = new OrderTransferPopulationOnSystem(empire.Index, value.GUID, (StaticString)empire.Faction.MajorPopulationAffinity.Affinity, 1);
+					service.ActivePlayerController.PostOrder(transferPopulationOrder);
 				}
 				if (value.State == StarSystemState.Outpost)
 				{
-					foreach (ColonizedStarSystem value2 in service2.GetValues(firstHoveredGalaxyStarSystem.StarSystemNode.NodePosition))
+					foreach (ColonizedStarSystem outpost in starSystemRepositoryService.GetValues(firstHoveredGalaxyStarSystem.StarSystemNode.NodePosition))
 					{
-						if (value2.Empire.Index != empire.Index && value2.State == StarSystemState.Outpost)
+						if (outpost.Empire.Index != empire.Index && outpost.State == StarSystemState.Outpost)
 						{
-							Order order3 = new OrderSwapColonizedStarSystemOwner(value2.Empire.Index, value2, empire, empire, false, false, false, false);
-							service.ActivePlayerController.PostOrder(order3);
+							Order swapOutpostOrder = new OrderSwapColonizedStarSystemOwner(outpost.Empire.Index, outpost, empire, empire, false, false, false, false);
+							service.ActivePlayerController.PostOrder(swapOutpostOrder);
 						}
 					}
-					Order order4 = new OrderChangeStarSystemState(empire.Index, value.GUID, StarSystemState.Colony);
-					service.ActivePlayerController.PostOrder(order4);
-					Order order5 = new OrderClearConstructionQueue(empire.Index, value);
-					service.ActivePlayerController.PostOrder(order5);
+					Order changeStateOrder = new OrderChangeStarSystemState(empire.Index, value.GUID, StarSystemState.Colony);
+					service.ActivePlayerController.PostOrder(changeStateOrder);
+					Order clearQueueOrder = new OrderClearConstructionQueue(empire.Index, value);
+					service.ActivePlayerController.PostOrder(clearQueueOrder);
 				}
 			}
-			else if (service2.CanSettleOutpost(empire, firstHoveredGalaxyStarSystem.StarSystemNode.NodePosition))
+			else if (starSystemRepositoryService.CanSettleOutpost(empire, firstHoveredGalaxyStarSystem.StarSystemNode.NodePosition))
 			{
 				this.ColonizePlanet(empire, firstHoveredGalaxyStarSystem.StarSystemNode, service);
 			}
 			else
 			{
-				foreach (ColonizedStarSystem value3 in service2.GetValues(firstHoveredGalaxyStarSystem.StarSystemNode.NodePosition))
+				foreach (ColonizedStarSystem otherSystem in starSystemRepositoryService.GetValues(firstHoveredGalaxyStarSystem.StarSystemNode.NodePosition))
 				{
-					if (value3.Empire != empire && value3.State != StarSystemState.Lost)
+					if (otherSystem.Empire != empire && otherSystem.State != StarSystemState.Lost)
 					{
-						Order order6 = new OrderSwapColonizedStarSystemOwner(value3.Empire.Index, value3, empire, empire, true, false, false, false);
-						service.ActivePlayerController.PostOrder(order6);
+						Order swapOwnerOrder = new OrderSwapColonizedStarSystemOwner(otherSystem.Empire.Index, otherSystem, empire, empire, true, false, false, false);
+						service.ActivePlayerController.PostOrder(swapOwnerOrder);
 						break;
 					}
 				}
@@ -329,16 +329,16 @@ public class GodGalaxyCursor : GalaxyCursor
 	{
 		for (int i = (int)KeyCode.Keypad0; i <= (int)KeyCode.Keypad9; i++)
 		{
-			int num = i - (int)KeyCode.Keypad0;
+			int empireIndex = i - (int)KeyCode.Keypad0;
 			if (Input.GetKey((KeyCode)i))
 			{
 				IGameService service = Services.GetService<IGameService>();
 				Gui.AssertNotNull(service);
 				Game game = service.Game as Game;
 				Gui.AssertNotNull(game);
-				if (num < game.EmpiresCount)
+				if (empireIndex < game.EmpiresCount)
 				{
-					return game.Empires[num];
+					return game.Empires[empireIndex];
 				}
 				return Gui.PlayerEmpire;
 			}
