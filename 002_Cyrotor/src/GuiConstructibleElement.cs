@@ -133,15 +133,15 @@ public class GuiConstructibleElement : GuiUnlock, IGuiConstructible, IPoliticalI
 		{
 			Dictionary<StaticString, float> upkeepValues = this.UpkeepValues;
 			// No upkeep shows as "-". Otherwise only the money upkeep is shown; if it is absent,
-			// TryGetValue leaves num at 0.
+			// TryGetValue leaves moneyUpkeep at 0.
 			if (upkeepValues == null || upkeepValues.Count == 0)
 			{
 				return "-";
 			}
-			float num = 0f;
+			float moneyUpkeep = 0f;
 			StaticString systemMoneyUpkeep = SimulationProperties.StarSystem.SystemMoneyUpkeep;
-			upkeepValues.TryGetValue(systemMoneyUpkeep, out num);
-			return num.ToString(0, false, false) + " [upkeepColored]";
+			upkeepValues.TryGetValue(systemMoneyUpkeep, out moneyUpkeep);
+			return moneyUpkeep.ToString(0, false, false) + " [upkeepColored]";
 		}
 	}
 
@@ -149,14 +149,14 @@ public class GuiConstructibleElement : GuiUnlock, IGuiConstructible, IPoliticalI
 	{
 		get
 		{
-			float num = 0f;
+			float total = 0f;
 			Dictionary<StaticString, float> upkeepValues = this.UpkeepValues;
 			// Sums every entry, but the base UpkeepValues holds at most the money upkeep key.
 			foreach (KeyValuePair<StaticString, float> keyValuePair in upkeepValues)
 			{
-				num += keyValuePair.Value;
+				total += keyValuePair.Value;
 			}
-			return num;
+			return total;
 		}
 	}
 
@@ -194,20 +194,20 @@ public class GuiConstructibleElement : GuiUnlock, IGuiConstructible, IPoliticalI
 		{
 			StaticString result = StaticString.Empty;
 			// Picks the politics of the political event with the greatest Power, and the first one
-			// on a tie. Since num starts at 0, events with Power of 0 or less are never picked;
-			// with none left, Empty is returned.
+			// on a tie. Since greatestPower starts at 0, events with Power of 0 or less are never
+			// picked; with none left, Empty is returned.
 			IEnumerable<PopulationEventDefinition> populationEventDefinitions = (this.Constructible as IPopulationEventDefinitionProvider).PopulationEventDefinitions;
 			if (populationEventDefinitions != null)
 			{
-				float num = 0f;
+				float greatestPower = 0f;
 				foreach (PopulationEventDefinition populationEventDefinition in populationEventDefinitions)
 				{
 					PopulationPoliticalEventDefinition populationPoliticalEventDefinition = populationEventDefinition as PopulationPoliticalEventDefinition;
 					if (populationPoliticalEventDefinition != null)
 					{
-						if (populationPoliticalEventDefinition.Power > num)
+						if (populationPoliticalEventDefinition.Power > greatestPower)
 						{
-							num = populationPoliticalEventDefinition.Power;
+							greatestPower = populationPoliticalEventDefinition.Power;
 							result = populationPoliticalEventDefinition.PoliticsDefinition.Name;
 						}
 					}
@@ -302,20 +302,20 @@ public class GuiConstructibleElement : GuiUnlock, IGuiConstructible, IPoliticalI
 	/// </summary>
 	public float GetEmpirePointGain(ICostResolutionContext costResolutionContext)
 	{
-		float num = 0f;
+		float totalGain = 0f;
 		if (this.Constructible.Costs != null)
 		{
 			for (int i = 0; i < this.Constructible.Costs.Length; i++)
 			{
 				float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, this.Constructible, this.Constructible.Costs[i], null);
-				float num2;
-				if (DepartmentOfTheTreasury.TryConvertCostTo(DepartmentOfTheTreasury.EmpirePointGainOnConstructionConverterName, this.Constructible.Costs[i].ResourceName, productionCostWithBonus, costResolutionContext, out num2))
+				float convertedGain;
+				if (DepartmentOfTheTreasury.TryConvertCostTo(DepartmentOfTheTreasury.EmpirePointGainOnConstructionConverterName, this.Constructible.Costs[i].ResourceName, productionCostWithBonus, costResolutionContext, out convertedGain))
 				{
-					num += num2;
+					totalGain += convertedGain;
 				}
 			}
 		}
-		return num;
+		return totalGain;
 	}
 
 	public string GetEmpirePointGainString(ICostResolutionContext costResolutionContext)
@@ -341,18 +341,18 @@ public class GuiConstructibleElement : GuiUnlock, IGuiConstructible, IPoliticalI
 	/// </summary>
 	public float GetIndustryCost(ICostResolutionContext context)
 	{
-		float num = 0f;
+		float industryCost = 0f;
 		if (this.Constructible.Costs != null)
 		{
 			for (int i = 0; i < this.Constructible.Costs.Length; i++)
 			{
 				if (this.Constructible.Costs[i].ResourceName == DepartmentOfTheTreasury.Resources.SystemProduction)
 				{
-					num += DepartmentOfTheTreasury.GetProductionCost(context, this.Constructible.Costs[i]);
+					industryCost += DepartmentOfTheTreasury.GetProductionCost(context, this.Constructible.Costs[i]);
 				}
 			}
 		}
-		return num;
+		return industryCost;
 	}
 
 	public IEnumerable<SimulationDescriptor> GetDescriptorsInQueue()
