@@ -260,30 +260,30 @@ public class LoadSaveModalWindow : GuiModalWindow
     /// </summary>
     private void CheckButtons()
     {
-        bool flag = true;
+        bool canSave = true;
         if (string.IsNullOrEmpty(this.SaveNameTextField.Label.Text))
         {
-            flag = false;
+            canSave = false;
         }
         else if (this.SaveNameTextField.Label.Text == Gui.Localize("%LoadSaveEnterSaveNameTitle"))
         {
-            flag = false;
+            canSave = false;
         }
         else
         {
-            bool flag2 = true;
+            bool onlySpaces = true;
             // Only the space character counts as blank. A name made of tabs or other whitespace
             // still enables Save.
             for (int i = 0; i < this.SaveNameTextField.Label.Text.Length; i++)
             {
                 if (this.SaveNameTextField.Label.Text[i] != ' ')
                 {
-                    flag2 = false;
+                    onlySpaces = false;
                 }
             }
-            if (flag2)
+            if (onlySpaces)
             {
-                flag = false;
+                canSave = false;
             }
         }
         StaticString failureReason = null;
@@ -339,7 +339,7 @@ public class LoadSaveModalWindow : GuiModalWindow
         {
             this.LoadButton.AgeTransform.AgeTooltip.Content = Gui.Localize("%LoadSaveLoadDescription");
         }
-        this.SaveButton.AgeTransform.Enable = (flag && enable);
+        this.SaveButton.AgeTransform.Enable = (canSave && enable);
         // Delete needs only a selection, whatever the mod state or turn state.
         this.DeleteButton.AgeTransform.Enable = (this.GuiTable.SelectedLine != null);
     }
@@ -567,10 +567,10 @@ public class LoadSaveModalWindow : GuiModalWindow
             return;
         }
         string str = this.SaveNameTextField.Label.Text;
-        string str2 = Gui.Localize("%TutorialBeginnerSaveFormat");
-        if (Gui.Game.TutorialMode == GameSettingsConstants.TutorialBeginner && !str.Contains(str2))
+        string tutorialPrefix = Gui.Localize("%TutorialBeginnerSaveFormat");
+        if (Gui.Game.TutorialMode == GameSettingsConstants.TutorialBeginner && !str.Contains(tutorialPrefix))
         {
-            str = str2 + this.SaveNameTextField.Label.Text;
+            str = tutorialPrefix + this.SaveNameTextField.Label.Text;
         }
         this.SaveGame(str, false);
     }
@@ -584,24 +584,24 @@ public class LoadSaveModalWindow : GuiModalWindow
         string text = this.SaveNameTextField.Label.Text;
         if (!string.IsNullOrEmpty(text))
         {
-            bool flag = true;
-            while (flag)
+            bool removedCharacter = true;
+            while (removedCharacter)
             {
-                flag = false;
+                removedCharacter = false;
                 for (int i = 0; i < text.Length; i++)
                 {
-                    bool flag2 = false;
+                    bool isInvalid = false;
                     for (int j = 0; j < this.invalidFilenameChars.Length; j++)
                     {
                         if (text[i] == this.invalidFilenameChars[j])
                         {
-                            flag2 = true;
+                            isInvalid = true;
                         }
                     }
-                    if (flag2)
+                    if (isInvalid)
                     {
                         text = text.Remove(i, 1);
-                        flag = true;
+                        removedCharacter = true;
                         break;
                     }
                 }
