@@ -196,26 +196,26 @@ public class ContextualDiplomaticTermDefinition : DatatableElement, IPrerequisit
 		// Keeps the first leading invalid GUID and removes any further ones until a valid GUID is
 		// met. If a valid one is found, the kept invalid entry is removed as well. E.g. [Zero,
 		// Zero, A] becomes [A], while [Zero] stays [Zero].
-		bool flag = false;
-		bool flag2 = false;
+		bool hasValidContext = false;
+		bool keptInvalid = false;
 		for (int j = 0; j < availableContexts.Count; j++)
 		{
 			if (availableContexts[j].IsValid)
 			{
-				flag = true;
+				hasValidContext = true;
 				break;
 			}
-			if (flag2)
+			if (keptInvalid)
 			{
 				availableContexts.RemoveAt(j);
 				j--;
 			}
 			else
 			{
-				flag2 = true;
+				keptInvalid = true;
 			}
 		}
-		if (flag)
+		if (hasValidContext)
 		{
 			for (int k = 0; k < availableContexts.Count; k++)
 			{
@@ -323,26 +323,26 @@ public class ContextualDiplomaticTermDefinition : DatatableElement, IPrerequisit
 			// matched one must accept its parameter.
 			if (dynamicContexts != null)
 			{
-				bool flag = false;
-				bool flag2 = false;
+				bool hasDynamicEffect = false;
+				bool matchedDynamicEffect = false;
 				for (int k = 0; k < contextualDiplomaticTermChoice.Effects.Length; k++)
 				{
 					ContextualDiplomaticTermDynamicEffect contextualDiplomaticTermDynamicEffect = contextualDiplomaticTermChoice.Effects[k] as ContextualDiplomaticTermDynamicEffect;
 					if (contextualDiplomaticTermDynamicEffect != null)
 					{
-						flag = true;
-						ContextualDiplomaticTermDynamicEffectContext context2;
-						if (dynamicContexts.TryGetValue(contextualDiplomaticTermDynamicEffect.Name, out context2))
+						hasDynamicEffect = true;
+						ContextualDiplomaticTermDynamicEffectContext effectContext;
+						if (dynamicContexts.TryGetValue(contextualDiplomaticTermDynamicEffect.Name, out effectContext))
 						{
-							if (!contextualDiplomaticTermDynamicEffect.CheckContext(firstEmpire, secondEmpire, firstEmpireActive, context2))
+							if (!contextualDiplomaticTermDynamicEffect.CheckContext(firstEmpire, secondEmpire, firstEmpireActive, effectContext))
 							{
 								return false;
 							}
-							flag2 = true;
+							matchedDynamicEffect = true;
 						}
 					}
 				}
-				if (flag && !flag2)
+				if (hasDynamicEffect && !matchedDynamicEffect)
 				{
 					return false;
 				}
@@ -449,16 +449,16 @@ public class ContextualDiplomaticTermDefinition : DatatableElement, IPrerequisit
 			}
 			else
 			{
-				bool flag = false;
+				bool defaultChoiceFound = false;
 				for (int j = 0; j < this.Choices.Length; j++)
 				{
 					if (this.Choices[j].Name == this.DefaultChoiceName)
 					{
-						flag = true;
+						defaultChoiceFound = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!defaultChoiceFound)
 				{
 					Data.LogError("{0} {1}'s default choice is not amongst its choices...", new object[]
 					{
@@ -468,16 +468,16 @@ public class ContextualDiplomaticTermDefinition : DatatableElement, IPrerequisit
 				}
 			}
 			// Stays true only when every choice has non-null Costs.
-			bool flag2 = true;
+			bool allChoicesHaveCosts = true;
 			for (int k = 0; k < this.Choices.Length; k++)
 			{
 				if (this.Choices[k].Costs == null)
 				{
-					flag2 = false;
+					allChoicesHaveCosts = false;
 					break;
 				}
 			}
-			if (flag2)
+			if (allChoicesHaveCosts)
 			{
 				Data.LogError("{0} {1} has only choices with costs. This may result in a stuck situation.", new object[]
 				{
