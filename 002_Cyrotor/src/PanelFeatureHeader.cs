@@ -33,17 +33,17 @@ public class PanelFeatureHeader : GuiPanelFeature
     else
     {
       // whiteTexture marks "no image" for all three textures, so later checks compare against it.
-      string str1 = string.Empty;
-      Texture2D texture2D1 = Texture2D.whiteTexture;
-      Texture2D texture2D2 = Texture2D.whiteTexture;
-      Texture2D texture2D3 = Texture2D.whiteTexture;
-      string str2 = string.Empty;
+      string title = string.Empty;
+      Texture2D largeTexture = Texture2D.whiteTexture;
+      Texture2D smallTexture = Texture2D.whiteTexture;
+      Texture2D categoryTexture = Texture2D.whiteTexture;
+      string categoryTitle = string.Empty;
       // Cleared up front so a rebound header does not keep the previous target's subcategory
       // colour.
       this.SubcategoryArc.TintColor = Color.clear;
       // Small images are sized as their pixel size times this. At an upscale factor of 3, a
       // 32-pixel texture is drawn 64 wide.
-      float num = AgeUtils.CurrentUpscaleFactor() / 1.5f;
+      float smallImageScale = AgeUtils.CurrentUpscaleFactor() / 1.5f;
       ITitleProvider titleProvider = this.target as ITitleProvider;
       if (titleProvider == null)
       {
@@ -54,10 +54,10 @@ public class PanelFeatureHeader : GuiPanelFeature
         // The full title is preferred, and the plain Title is used when it is null or empty.
         string fullTitle = titleProvider.GetFullTitle(this.TitleLabel, true);
         if (!string.IsNullOrEmpty(fullTitle))
-          str1 = fullTitle;
+          title = fullTitle;
         else
         {
-          str1 = titleProvider.Title;
+          title = titleProvider.Title;
         }
         IImageProvider image = this.target as IImageProvider;
         if (image != null)
@@ -65,10 +65,10 @@ public class PanelFeatureHeader : GuiPanelFeature
           // No image is fetched in compact mode unless DoNotHandleCompactMode is set.
           if (!this.IsInCompactMode || this.DoNotHandleCompactMode)
           {
-            texture2D1 = image.GetImage(Gui.ImageSize.Large);
+            largeTexture = image.GetImage(Gui.ImageSize.Large);
             // The small image is fetched only when there is no large one.
-            if ((Object) texture2D1 == (Object) Texture2D.whiteTexture)
-              texture2D2 = image.GetImage(Gui.ImageSize.Small);
+            if ((Object) largeTexture == (Object) Texture2D.whiteTexture)
+              smallTexture = image.GetImage(Gui.ImageSize.Small);
           }
         }
         else
@@ -81,10 +81,10 @@ public class PanelFeatureHeader : GuiPanelFeature
         if (categoryProvider != null && !string.IsNullOrEmpty(categoryProvider.Category))
         {
           // The category's large texture stands in only when the target supplied neither image.
-          if ((Object) texture2D1 == (Object) Texture2D.whiteTexture && (Object) texture2D2 == (Object) Texture2D.whiteTexture)
-            texture2D1 = Gui.GetTexture((StaticString) categoryProvider.Category, Gui.ImageSize.Large, (Texture2D) null);
-          texture2D3 = Gui.GetTexture((StaticString) categoryProvider.Category, Gui.ImageSize.Small, (Texture2D) null);
-          str2 = categoryProvider.CategoryTitle;
+          if ((Object) largeTexture == (Object) Texture2D.whiteTexture && (Object) smallTexture == (Object) Texture2D.whiteTexture)
+            largeTexture = Gui.GetTexture((StaticString) categoryProvider.Category, Gui.ImageSize.Large, (Texture2D) null);
+          categoryTexture = Gui.GetTexture((StaticString) categoryProvider.Category, Gui.ImageSize.Small, (Texture2D) null);
+          categoryTitle = categoryProvider.CategoryTitle;
           this.CategoryIcon.TintColor = Color.white;
           string subCategory = categoryProvider.SubCategory;
           if (!string.IsNullOrEmpty(subCategory))
@@ -97,36 +97,36 @@ public class PanelFeatureHeader : GuiPanelFeature
             {
               Color color = extendedGuiElement.Color;
               if (categoryProvider.DisplaySubCategoryString)
-                str2 = str2 + string.Format(" ({0}{1}#REVERT#)", (object) AgeUtils.ColorToHexaKey(color), (object) Gui.Localize(extendedGuiElement.Title));
+                categoryTitle = categoryTitle + string.Format(" ({0}{1}#REVERT#)", (object) AgeUtils.ColorToHexaKey(color), (object) Gui.Localize(extendedGuiElement.Title));
               this.SubcategoryArc.TintColor = color;
             }
             else if (!categoryProvider.UseSubCategoryGuiElement)
             {
               if (categoryProvider.DisplaySubCategoryString)
-                str2 = str2 + string.Format(" ({0})", (object) subCategory);
+                categoryTitle = categoryTitle + string.Format(" ({0})", (object) subCategory);
             }
             else if (categoryProvider.DisplaySubCategoryString)
-              str2 = str2 + string.Format(" (#FF0000#{0}#REVERT#)", (object) Gui.Localize(subCategory));
+              categoryTitle = categoryTitle + string.Format(" (#FF0000#{0}#REVERT#)", (object) Gui.Localize(subCategory));
             // Aesthetics from the target override the arc colour and the category icon set above.
             IUnlockAestheticsProvider unlockAestheticsProvider = this.target as IUnlockAestheticsProvider;
             if (unlockAestheticsProvider != null)
             {
               this.SubcategoryArc.TintColor = unlockAestheticsProvider.SubCategoryColor;
-              texture2D3 = unlockAestheticsProvider.CategoryIcon;
+              categoryTexture = unlockAestheticsProvider.CategoryIcon;
               this.CategoryIcon.TintColor = unlockAestheticsProvider.CategoryColor;
             }
           }
         }
         // The large image wins when present, and null and whiteTexture both count as absent. With
         // ShowImage off, both image groups are hidden.
-        if ((Object) texture2D1 != (Object) null && (Object) texture2D1 != (Object) Texture2D.whiteTexture && this.ShowImage)
+        if ((Object) largeTexture != (Object) null && (Object) largeTexture != (Object) Texture2D.whiteTexture && this.ShowImage)
         {
           this.LargeImageGroup.Visible = true;
           this.SmallImageGroup.Visible = false;
-          this.LargeImage.Image = texture2D1;
+          this.LargeImage.Image = largeTexture;
           // The height keeps the texture's aspect ratio: a 400x200 image on a 300-wide panel gets
           // a height of 150.
-          float ratio = (float) texture2D1.width / (float) texture2D1.height;
+          float ratio = (float) largeTexture.width / (float) largeTexture.height;
           this.LargeImageGroup.Height = this.AgeTransform.Width / ratio;
           IColorProvider colorProvider = this.target as IColorProvider;
           if (colorProvider != null && colorProvider.TintMainImage)
@@ -134,14 +134,14 @@ public class PanelFeatureHeader : GuiPanelFeature
           else
             this.LargeImage.TintColor = Color.white;
         }
-        else if ((Object) texture2D2 != (Object) Texture2D.whiteTexture && this.ShowImage)
+        else if ((Object) smallTexture != (Object) Texture2D.whiteTexture && this.ShowImage)
         {
           this.LargeImageGroup.Visible = false;
           this.SmallImageGroup.Visible = true;
-          this.SmallImage.Image = texture2D2;
+          this.SmallImage.Image = smallTexture;
           AgeTransform ageTransform = this.SmallImage.AgeTransform;
-          ageTransform.Width = (float) texture2D2.width * num;
-          ageTransform.Height = (float) texture2D2.height * num;
+          ageTransform.Width = (float) smallTexture.width * smallImageScale;
+          ageTransform.Height = (float) smallTexture.height * smallImageScale;
           // Negative half-size offsets centre the small image on its anchor.
           ageTransform.PixelOffsetLeft = -0.5f * ageTransform.Width;
           ageTransform.PixelOffsetTop = -0.5f * ageTransform.Height;
@@ -156,7 +156,7 @@ public class PanelFeatureHeader : GuiPanelFeature
           this.LargeImageGroup.Visible = false;
           this.SmallImageGroup.Visible = false;
         }
-        if (!string.IsNullOrEmpty(str1))
+        if (!string.IsNullOrEmpty(title))
         {
           this.TitleGroup.Visible = true;
           // The title leaves room on the right for the small image when that image is shown.
@@ -168,7 +168,7 @@ public class PanelFeatureHeader : GuiPanelFeature
           // least 26 times the upscale factor and copied to the group before the label is
           // re-attached.
           this.TitleLabel.AdjustHeightToContent = true;
-          this.TitleLabel.Text = str1;
+          this.TitleLabel.Text = title;
           if ((double) this.TitleLabel.AgeTransform.Height < 26.0 * (double) AgeUtils.CurrentUpscaleFactor())
             this.TitleLabel.AgeTransform.Height = 26f * AgeUtils.CurrentUpscaleFactor();
           this.TitleGroup.Height = this.TitleLabel.AgeTransform.Height;
@@ -177,7 +177,7 @@ public class PanelFeatureHeader : GuiPanelFeature
         }
         else
           this.TitleGroup.Visible = false;
-        if (!string.IsNullOrEmpty(str2))
+        if (!string.IsNullOrEmpty(categoryTitle))
         {
           this.CategoryGroup.Visible = true;
           this.CategoryGroup.PixelMarginRight = this.SmallImageGroup.Visible ? this.SmallImageGroup.Width : 0f;
@@ -185,10 +185,10 @@ public class PanelFeatureHeader : GuiPanelFeature
           this.CategoryLabel.AgeTransform.ComputeExtents();
           // Without a category icon the label sits 4 units from the left instead of 32, both
           // scaled by the upscale factor.
-          if ((Object) texture2D3 != (Object) Texture2D.whiteTexture)
+          if ((Object) categoryTexture != (Object) Texture2D.whiteTexture)
           {
             this.CategoryIcon.Visible = true;
-            this.CategoryIcon.Image = texture2D3;
+            this.CategoryIcon.Image = categoryTexture;
             this.CategoryLabel.AgeTransform.PixelMarginLeft = 32f * AgeUtils.CurrentUpscaleFactor();
           }
           else
@@ -199,7 +199,7 @@ public class PanelFeatureHeader : GuiPanelFeature
           this.CategoryLabel.AgeTransform.AttachBottom = false;
           this.CategoryLabel.AgeTransform.ComputeExtents();
           this.CategoryLabel.AdjustHeightToContent = true;
-          this.CategoryLabel.Text = str2;
+          this.CategoryLabel.Text = categoryTitle;
           if ((double) this.CategoryLabel.AgeTransform.Height < 32.0 * (double) AgeUtils.CurrentUpscaleFactor())
             this.CategoryLabel.AgeTransform.Height = 32f * AgeUtils.CurrentUpscaleFactor();
           this.CategoryGroup.Height = this.CategoryLabel.AgeTransform.Height;
