@@ -81,31 +81,31 @@ public class EmpireStatusSidePanel : SidePanel
 		this.RefreshHappiness();
 		this.RebellionGroup.Refresh(this.departmentOfTheInterior);
 		// Values are cast to int, so the label shows whole system counts.
-		int num = (int)this.MajorEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationThreshold);
-		int num2 = (int)this.MajorEmpire.GetPropertyValue(SimulationProperties.Empire.SystemCount);
+		int overColonizationThreshold = (int)this.MajorEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationThreshold);
+		int systemCount = (int)this.MajorEmpire.GetPropertyValue(SimulationProperties.Empire.SystemCount);
 		this.OvercolonizationValue.Text = Gui.Localize("%EmpireSideOvercolonizationFormat", new object[]
 		{
-			num2.ToString(),
-			num.ToString()
+			systemCount.ToString(),
+			overColonizationThreshold.ToString()
 		});
-		float num3 = 0f;
+		float gaugeFill = 0f;
 		this.OvercolonizationGauge.AgePrimitive.TintColor = this.UnderColonizedColor;
 		// The gauge fill is count / threshold, e.g. 3 systems with a threshold of 5 fill 60%.
 		// Above the threshold it is full and tinted with the over-colonized color. With no systems
 		// it is empty, and a count above a threshold of 0 never divides.
-		if (num2 > 0)
+		if (systemCount > 0)
 		{
-			if (num2 > num)
+			if (systemCount > overColonizationThreshold)
 			{
-				num3 = 1f;
+				gaugeFill = 1f;
 				this.OvercolonizationGauge.AgePrimitive.TintColor = this.OverColonizedColor;
 			}
 			else
 			{
-				num3 = (float)num2 / (float)num;
+				gaugeFill = (float)systemCount / (float)overColonizationThreshold;
 			}
 		}
-		this.OvercolonizationGauge.PercentRight = 100f * num3;
+		this.OvercolonizationGauge.PercentRight = 100f * gaugeFill;
 		this.ActiveEffectsButton.Enable = false;
 		// The button is sized to the localized title's measured width plus its right margin.
 		this.ActiveEffectsTitle.AgeTransform.Width = this.ActiveEffectsTitle.Font.ComputeTextWidth(Gui.Localize(this.ActiveEffectsTitle.Text), this.ActiveEffectsTitle.UsedSize, this.ActiveEffectsTitle.ForceCaps, true);
@@ -118,15 +118,15 @@ public class EmpireStatusSidePanel : SidePanel
 	private void RefreshHappiness()
 	{
 		IHappinessProvider majorEmpire = this.MajorEmpire;
-		bool flag = false;
+		bool lacksHomeSystem = false;
 		// An empire with the manual home system trait and no home system yet gets a dedicated
 		// status in place of its current happiness status.
 		if (this.MajorEmpire.Faction.HasTrait(FactionTrait.ManualHomeSystem))
 		{
 			DepartmentOfTheInterior agency = this.MajorEmpire.GetAgency<DepartmentOfTheInterior>();
-			flag = (agency != null && agency.HomeSystemNode == null);
+			lacksHomeSystem = (agency != null && agency.HomeSystemNode == null);
 		}
-		if (flag)
+		if (lacksHomeSystem)
 		{
 			ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(EmpireStatusSidePanel.NoHomeSystemHappinessStatusName);
 			Gui.Assert(!(extendedGuiElement == null));
@@ -141,13 +141,13 @@ public class EmpireStatusSidePanel : SidePanel
 			this.HappinessTooltip.Content = extendedGuiElement.Description;
 			return;
 		}
-		ExtendedGuiElement extendedGuiElement2 = Gui.GetExtendedGuiElement(majorEmpire.CurrentHappinessStatus.Name);
-		Gui.Assert(!(extendedGuiElement2 == null));
+		ExtendedGuiElement statusGuiElement = Gui.GetExtendedGuiElement(majorEmpire.CurrentHappinessStatus.Name);
+		Gui.Assert(!(statusGuiElement == null));
 		// The value is scaled by 0.01 before formatting, e.g. 150 becomes 1.5.
-		float num = majorEmpire.HappinessValue * 0.01f;
-		this.HappinessValueLabel.Text = num.ToString(0, true, false);
-		this.HappinessValueLabel.TintColor = extendedGuiElement2.Color;
-		this.HappinessStatusLabel.Text = extendedGuiElement2.Title;
+		float happinessValue = majorEmpire.HappinessValue * 0.01f;
+		this.HappinessValueLabel.Text = happinessValue.ToString(0, true, false);
+		this.HappinessValueLabel.TintColor = statusGuiElement.Color;
+		this.HappinessStatusLabel.Text = statusGuiElement.Title;
 		GuiHappiness guiHappiness = GuiHappiness.Create<MajorEmpire>(this.MajorEmpire);
 		this.HappinessTooltip.Class = guiHappiness.TooltipClass;
 		this.HappinessTooltip.Content = guiHappiness.HappinessTag;
