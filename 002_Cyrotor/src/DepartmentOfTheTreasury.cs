@@ -712,10 +712,10 @@ public class DepartmentOfTheTreasury : Agency
 	public static bool CanAffordForceTruceRefusalCost(Empire empire)
 	{
 		float cost = DepartmentOfTheTreasury.GetForceTruceRefusalCost(empire);
-		float num = -cost;
+		float withdrawal = -cost;
 		DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
 		Game.AssertNotNull(departmentOfTheTreasury);
-		return departmentOfTheTreasury.IsTransferOfResourcePossible(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref num);
+		return departmentOfTheTreasury.IsTransferOfResourcePossible(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref withdrawal);
 	}
 
 	/// <summary>
@@ -861,7 +861,7 @@ public class DepartmentOfTheTreasury : Agency
 			throw new ArgumentNullException("element");
 		}
 
-		float num = 0f;
+		float scrapValue = 0f;
 
 		lock (DepartmentOfTheTreasury.interpreterContext)
 		{
@@ -879,14 +879,14 @@ public class DepartmentOfTheTreasury : Agency
 
 					if (DepartmentOfTheTreasury.TryConvertCostTo(converterName, cost.ResourceName, productionCost, context, out convertedCost))
 					{
-						num += convertedCost;
+						scrapValue += convertedCost;
 					}
 				}
 			}
 		}
 
-		num = Mathf.Max(num, 0f);
-		return num;
+		scrapValue = Mathf.Max(scrapValue, 0f);
+		return scrapValue;
 	}
 
 	/// <summary>
@@ -3013,7 +3013,7 @@ public class DepartmentOfTheTreasury : Agency
 	public ResourceDefinition.Type GetResourceType(StaticString resourceName)
 	{
 		ResourceDefinition resourceDefinition;
-		bool flag = this.resourceDatabase.TryGetValue(resourceName, out resourceDefinition);
+		this.resourceDatabase.TryGetValue(resourceName, out resourceDefinition);
 
 		return resourceDefinition.ResourceType;
 	}
@@ -3021,7 +3021,7 @@ public class DepartmentOfTheTreasury : Agency
 	public ResourceDefinition GetResource(StaticString resourceName)
 	{
 		ResourceDefinition resourceDefinition;
-		bool flag = this.resourceDatabase.TryGetValue(resourceName, out resourceDefinition);
+		this.resourceDatabase.TryGetValue(resourceName, out resourceDefinition);
 
 		return resourceDefinition;
 	}
