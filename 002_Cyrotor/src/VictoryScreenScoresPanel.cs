@@ -96,21 +96,21 @@ public class VictoryScreenScoresPanel : VictoryScreenPanel
 		// Toggle 0 is always the player. This matches CurrentSelection 0 and the empireToggles
 		// indices used in OnEmpireSelectedCb.
 		this.BindEmpire(togglesTable.Children[0], base.EndGameSummary.PlayerEmpire);
-		int num = 1;
+		int toggleIndex = 1;
 		OfflineEmpire[] otherEmpires = base.EndGameSummary.OtherEmpires.ToArray();
 		for (int i = 0; i < otherEmpires.Length; i++)
 		{
 			OfflineEmpire empire = otherEmpires[i];
-			this.BindEmpire(togglesTable.Children[num], empire);
-			num++;
+			this.BindEmpire(togglesTable.Children[toggleIndex], empire);
+			toggleIndex++;
 		}
 		// Reserved toggles left over are hidden and disabled.
-		while (num < togglesTable.Children.Count)
+		while (toggleIndex < togglesTable.Children.Count)
 		{
-			AgeTransform child = togglesTable.Children[num];
+			AgeTransform child = togglesTable.Children[toggleIndex];
 			child.Visible = false;
 			child.Enable = false;
-			num++;
+			toggleIndex++;
 		}
 		this.EmpireRadioGroup.CurrentSelection = 0;
 		this.HighlightEmpire(base.EndGameSummary.PlayerEmpire);
@@ -142,11 +142,11 @@ public class VictoryScreenScoresPanel : VictoryScreenPanel
 		{
 			return;
 		}
-		bool flag = base.EndGameSummary.IsAlliedToPlayer(empire.Index);
+		bool isAllied = base.EndGameSummary.IsAlliedToPlayer(empire.Index);
 		// An eliminated empire is treated as finished even while the game continues.
 		bool gameInProgress = base.EndGameSummary.GameInProgress && !empire.IsEliminated;
-		bool flag2 = !gameInProgress && empire.HasWon(base.EndGameSummary.AchievedVictory.Name);
-		this.ShowVictoryStatus(empire.Faction, gameInProgress, flag2, flag);
+		bool hasWon = !gameInProgress && empire.HasWon(base.EndGameSummary.AchievedVictory.Name);
+		this.ShowVictoryStatus(empire.Faction, gameInProgress, hasWon, isAllied);
 		this.BindAnimatedPortrait(empire.Faction);
 		this.ScoreLabel.Text = victoryStatus.Score.ToString(0, false, false);
 		this.RankLabel.Text = Gui.Localize(string.Format(VictoryScreenScoresPanel.RankLocKey, victoryStatus.Rank.ToString()));
@@ -192,11 +192,11 @@ public class VictoryScreenScoresPanel : VictoryScreenPanel
 		// "%VictoryScreen" + faction + "Defeat" + "Player" + "Description". While playing, no lore
 		// is shown, and the title key is "%VictoryScreenPlayingTitle" or
 		// "%VictoryScreenPlayingPlayerTitle".
-		string value = (faction != null) ? faction.Faction.AffinityMapping.ToString().Replace("AffinityMapping", "Faction") : GuiEndGameSummary.FactionUnknown.ToString();
-		string value2 = isPlaying ? "Playing" : (isVictorious ? "Victory" : "Defeat");
-		string value3 = isPlayer ? "Player" : string.Empty;
-		this.LoreResumeLabel.Text = (isPlaying ? string.Empty : Gui.Localize(string.Format("%VictoryScreen{0}{1}{2}Description", value, value2, value3)));
-		this.ScoresScreenTitle.Text = Gui.Localize(string.Format("%VictoryScreen{0}{1}Title", value2, value3));
+		string factionKey = (faction != null) ? faction.Faction.AffinityMapping.ToString().Replace("AffinityMapping", "Faction") : GuiEndGameSummary.FactionUnknown.ToString();
+		string statusKey = isPlaying ? "Playing" : (isVictorious ? "Victory" : "Defeat");
+		string playerSuffix = isPlayer ? "Player" : string.Empty;
+		this.LoreResumeLabel.Text = (isPlaying ? string.Empty : Gui.Localize(string.Format("%VictoryScreen{0}{1}{2}Description", factionKey, statusKey, playerSuffix)));
+		this.ScoresScreenTitle.Text = Gui.Localize(string.Format("%VictoryScreen{0}{1}Title", statusKey, playerSuffix));
 	}
 
 	private void CreateTrivias()
