@@ -117,14 +117,14 @@ public class FleetsManagementPanel : GuiPanel
 		// Takes a snapshot of the garrisons bound before this rebind, so Bind and Unbind can tell
 		// a line whether its garrison was already shown. Lines with no garrison leave a null slot.
 		this.previousGarrisons = new Garrison[this.FleetLinesTable.GetVisibleChildrenCount()];
-		int num = 0;
+		int lineIndex = 0;
 		foreach (FleetLine item in this.FleetLinesTable.GetChildren<FleetLine>(true))
 		{
 			if (item != null && item.GuiGarrison != null && item.GuiGarrison.Garrison != null)
 			{
-				this.previousGarrisons[num] = item.GuiGarrison.Garrison;
+				this.previousGarrisons[lineIndex] = item.GuiGarrison.Garrison;
 			}
-			num++;
+			lineIndex++;
 		}
 		// Must run after the snapshot, because Unbind reads previousGarrisons. Lines are released
 		// before being reused for the new list.
@@ -135,10 +135,10 @@ public class FleetsManagementPanel : GuiPanel
 		// marks the panel dirty so this is re-evaluated.
 		this.FleetLinesTable.Enable = Gui.GuiGameWindowService.IsCurrentClientStateReady();
 		Empire empire = Gui.PlayerEmpire;
-		// Destroyed fleets are skipped. The flag is set whenever a non-player empire is followed
-		// by a different one, e.g. fleets of empires X then Y. The text then reads "various
-		// empires" instead of one leader.
-		bool flag = false;
+		// Destroyed fleets are skipped. variousEmpires is set whenever a non-player empire is
+		// followed by a different one, e.g. fleets of empires X then Y. The text then reads
+		// "various empires" instead of one leader.
+		bool variousEmpires = false;
 		for (int i = 0; i < this.fleetsScreen.Garrisons.Count; i++)
 		{
 			Garrison garrison = this.fleetsScreen.Garrisons[i];
@@ -149,12 +149,12 @@ public class FleetsManagementPanel : GuiPanel
 			}
 			// The player's own garrisons use their real empire; others use the empire they
 			// display.
-			Empire empire2 = ((garrison.Empire == Gui.PlayerEmpire) ? garrison.Empire : garrison.DisplayedEmpire);
+			Empire garrisonEmpire = ((garrison.Empire == Gui.PlayerEmpire) ? garrison.Empire : garrison.DisplayedEmpire);
 			if (empire != Gui.PlayerEmpire)
 			{
-				flag |= !(empire == empire2);
+				variousEmpires |= !(empire == garrisonEmpire);
 			}
-			empire = empire2;
+			empire = garrisonEmpire;
 		}
 		// Only the last counted garrison's empire decides the banner. With an empty list it stays
 		// the player empire, so the action banner shows. Debug full control always shows the
@@ -172,12 +172,12 @@ public class FleetsManagementPanel : GuiPanel
 			}
 			if (this.fleetsScreen.Garrisons.Count > 1)
 			{
-				this.OtherEmpireContent.Text = Gui.Localize("%FleetsScreenOtherEmpireFleetsContentFormatPlural", this.fleetsScreen.Garrisons.Count, flag ? Gui.Localize("%VariousEmpiresTitle") : Gui.GuiWrapperProviderService.GetGuiEmpire(empire).GetLeaderAndFaction(array, Gui.PlayerEmpire, false, true));
+				this.OtherEmpireContent.Text = Gui.Localize("%FleetsScreenOtherEmpireFleetsContentFormatPlural", this.fleetsScreen.Garrisons.Count, variousEmpires ? Gui.Localize("%VariousEmpiresTitle") : Gui.GuiWrapperProviderService.GetGuiEmpire(empire).GetLeaderAndFaction(array, Gui.PlayerEmpire, false, true));
 				this.OtherEmpireBanner.AgeTooltip.Content = "%FleetsScreenOtherEmpireFleetsContentDescriptionPlural";
 			}
 			else
 			{
-				this.OtherEmpireContent.Text = Gui.Localize("%FleetsScreenOtherEmpireFleetsContentFormatSingle", this.fleetsScreen.Garrisons.Count, flag ? Gui.Localize("%VariousEmpiresTitle") : Gui.GuiWrapperProviderService.GetGuiEmpire(empire).GetLeaderAndFaction(array, Gui.PlayerEmpire, false, true));
+				this.OtherEmpireContent.Text = Gui.Localize("%FleetsScreenOtherEmpireFleetsContentFormatSingle", this.fleetsScreen.Garrisons.Count, variousEmpires ? Gui.Localize("%VariousEmpiresTitle") : Gui.GuiWrapperProviderService.GetGuiEmpire(empire).GetLeaderAndFaction(array, Gui.PlayerEmpire, false, true));
 				this.OtherEmpireBanner.AgeTooltip.Content = "%FleetsScreenOtherEmpireFleetsContentDescriptionSingle";
 			}
 		}
@@ -227,31 +227,31 @@ public class FleetsManagementPanel : GuiPanel
 	{
 		// Ownership is judged from the first garrison only. The button stays enabled until every
 		// garrison is selected.
-		bool flag = this.fleetsScreen.Garrisons.Count > 0 && this.fleetsScreen.Garrisons[0].Empire == Gui.PlayerEmpire;
-		this.SelectAllButton.Enable = flag && this.fleetsScreen.SelectedGarrisons.Count < this.fleetsScreen.Garrisons.Count;
+		bool ownsGarrisons = this.fleetsScreen.Garrisons.Count > 0 && this.fleetsScreen.Garrisons[0].Empire == Gui.PlayerEmpire;
+		this.SelectAllButton.Enable = ownsGarrisons && this.fleetsScreen.SelectedGarrisons.Count < this.fleetsScreen.Garrisons.Count;
 	}
 
 	private void RefreshCreateAndMergeButtons()
 	{
-		bool flag = this.fleetsScreen.Garrisons.Count > 0 && this.fleetsScreen.Garrisons[0].Empire == Gui.PlayerEmpire;
+		bool ownsGarrisons = this.fleetsScreen.Garrisons.Count > 0 && this.fleetsScreen.Garrisons[0].Empire == Gui.PlayerEmpire;
 		// Create replaces Merge only when exactly one selected garrison is a hangar. The two
 		// buttons are never visible together.
 		this.CreateButton.Visible = this.fleetsScreen.SelectedGarrisons.Count == 1 && this.fleetsScreen.SelectedGarrisons[0] is Hangar;
 		this.MergeButton.Visible = !this.CreateButton.Visible;
 		if (this.CreateButton.Visible)
 		{
-			if (!flag)
+			if (!ownsGarrisons)
 			{
 				this.CreateButton.Enable = false;
 				FailureInfo message = new FailureInfo(FailureFlags.FleetsArentYours);
 				this.CreateButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfo("%FleetCreateFromHangarDescription", message);
 				return;
 			}
-			FailureInfo message2;
-			if (!this.fleetsScreen.CanCreateFleetFromSelectedShips(out message2))
+			FailureInfo createFailure;
+			if (!this.fleetsScreen.CanCreateFleetFromSelectedShips(out createFailure))
 			{
 				this.CreateButton.Enable = false;
-				this.CreateButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfo("%FleetCreateFromHangarDescription", message2);
+				this.CreateButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfo("%FleetCreateFromHangarDescription", createFailure);
 			}
 			else
 			{
@@ -266,18 +266,18 @@ public class FleetsManagementPanel : GuiPanel
 		}
 		else
 		{
-			if (!flag)
+			if (!ownsGarrisons)
 			{
 				this.MergeButton.Enable = false;
-				FailureInfo message3 = new FailureInfo(FailureFlags.FleetsArentYours);
-				this.MergeButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfo("%FleetMergeDescription", message3);
+				FailureInfo notOwnedFailure = new FailureInfo(FailureFlags.FleetsArentYours);
+				this.MergeButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfo("%FleetMergeDescription", notOwnedFailure);
 				return;
 			}
-			FailureInfo message4;
-			if (!this.fleetsScreen.CanMergeSelectedGarrisons(out message4))
+			FailureInfo mergeFailure;
+			if (!this.fleetsScreen.CanMergeSelectedGarrisons(out mergeFailure))
 			{
 				this.MergeButton.Enable = false;
-				this.MergeButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfo("%FleetMergeDescription", message4);
+				this.MergeButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfo("%FleetMergeDescription", mergeFailure);
 			}
 			else
 			{
