@@ -82,17 +82,17 @@ namespace Cyrotor.Unity.Math
 		public float ComputeCircleIntersectionPercent(Circle circle)
 		{
 			float result = 0f;
-			Vector2 vector = Origin - circle.Center;
-			float num = point1ToPoint2.sqrMagnitude;
-			float b = 2f * Vector2.Dot(point1ToPoint2, vector);
-			float num2 = vector.sqrMagnitude - circle.Radius * circle.Radius;
-			float num3 = b * b - 4f * num * num2;
-			if (num3 > 0f)
+			Vector2 circleToOrigin = Origin - circle.Center;
+			float a = point1ToPoint2.sqrMagnitude;
+			float b = 2f * Vector2.Dot(point1ToPoint2, circleToOrigin);
+			float c = circleToOrigin.sqrMagnitude - circle.Radius * circle.Radius;
+			float discriminant = b * b - 4f * a * c;
+			if (discriminant > 0f)
 			{
-				float num4 = (float)System.Math.Sqrt(num3);
-				float num5 = (0f - b + num4) / (2f * num);
-				float num6 = (0f - b - num4) / (2f * num);
-				result = System.Math.Abs(System.Math.Max(System.Math.Min(num5, 1f), 0f) + System.Math.Max(System.Math.Min(num6, 1f), 0f));
+				float discriminantRoot = (float)System.Math.Sqrt(discriminant);
+				float firstRoot = (0f - b + discriminantRoot) / (2f * a);
+				float secondRoot = (0f - b - discriminantRoot) / (2f * a);
+				result = System.Math.Abs(System.Math.Max(System.Math.Min(firstRoot, 1f), 0f) + System.Math.Max(System.Math.Min(secondRoot, 1f), 0f));
 			}
 			return result;
 		}
