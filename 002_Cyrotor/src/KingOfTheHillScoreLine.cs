@@ -24,24 +24,24 @@ public class KingOfTheHillScoreLine : GuiBehaviour
 		// Scores are on a 0 to 100 scale.
 		Gui.Assert(objective.ScoreByTeam.ContainsKey(team));
 		float score = (float)objective.ScoreByTeam[team];
-		float num;
+		float netScore;
 		bool frozen;
-		objective.GetNetScore(team, out num, out frozen);
+		objective.GetNetScore(team, out netScore, out frozen);
 		// Caps the net gain so score plus gain never passes 100: score 90 with net 25 gives 10.
-		num = Math.Min(num, 100f - score);
-		float num2;
+		netScore = Math.Min(netScore, 100f - score);
+		float numberOfTurns;
 		// The turn count is scaled by game speed: 10 turns at a multiplier of 1.5 gives 15 parts.
 		// If the value does not parse, the gauge is hidden but the tooltip still updates.
-		if (float.TryParse(objective.KingOfTheHillMinigameDefinition.GuiNumberOfTurns, out num2))
+		if (float.TryParse(objective.KingOfTheHillMinigameDefinition.GuiNumberOfTurns, out numberOfTurns))
 		{
-			num2 *= Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
-			this.RefreshDiscreetGauge(objective, team, score, num, frozen, num2.Round().ToInt());
+			numberOfTurns *= Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+			this.RefreshDiscreetGauge(objective, team, score, netScore, frozen, numberOfTurns.Round().ToInt());
 		}
 		else
 		{
 			this.GaugePartsTable.Visible = false;
 		}
-		this.RefreshTooltip(objective, team, score, num, frozen);
+		this.RefreshTooltip(objective, team, score, netScore, frozen);
 	}
 
 	private void RefreshDiscreetGauge(KingOfTheHillMinigameObjective objective, StaticString team, float score, float netScore, bool isFrozen, int numberOfTurns)
@@ -50,18 +50,18 @@ public class KingOfTheHillScoreLine : GuiBehaviour
 		this.GaugePartsTable.ReserveChildren(numberOfTurns, this.GaugePartPrefab, "GaugePart");
 		// Example with 10 parts: score 40 fills 4 parts and net 20 animates the next 2. A frozen
 		// team animates none.
-		int num = (score / 100f * (float)numberOfTurns).ToInt();
-		int num2 = (netScore / 100f * (float)numberOfTurns).ToInt();
+		int filledParts = (score / 100f * (float)numberOfTurns).ToInt();
+		int animatedParts = (netScore / 100f * (float)numberOfTurns).ToInt();
 		for (int i = 0; i < numberOfTurns; i++)
 		{
 			this.GaugePartsTable.Children[i].Visible = true;
 			// The width is floored so that all parts fit within the table width.
 			this.GaugePartsTable.Children[i].Width = Mathf.Floor(this.GaugePartsTable.Width / (float)numberOfTurns);
-			if (i < num)
+			if (i < filledParts)
 			{
 				this.GaugePartsTable.Children[i].ResetAllModifiers(false, false, true);
 			}
-			else if (!isFrozen && i < num + num2)
+			else if (!isFrozen && i < filledParts + animatedParts)
 			{
 				this.GaugePartsTable.Children[i].StartAllModifiers(true, false);
 			}
