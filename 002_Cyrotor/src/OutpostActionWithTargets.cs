@@ -135,30 +135,30 @@ public class OutpostActionWithTargets : OutpostAction
                 // itself when that is 0 or less. Example: limit 100, stock 40, growth 20 gives 3.
                 // The highest score wins, and ties keep the earlier system. A score of -1 or lower
                 // is never picked.
-                float num = -1f;
+                float bestScore = -1f;
                 ColonizedStarSystem colonizedStarSystem = null;
                 for (int i = 0; i < list.Count; i++)
                 {
-                    ColonizedStarSystem colonizedStarSystem2 = list[i];
-                    float count = 0f;
-                    float count2 = 0f;
-                    float num2 = 0f;
-                    colonizedStarSystem2.GetGrowthLimits(out count, out count2);
-                    float netSystemGrowth = colonizedStarSystem2.NetSystemGrowth;
-                    float systemGrowthStock = colonizedStarSystem2.SystemGrowthStock;
+                    ColonizedStarSystem candidate = list[i];
+                    float minGrowth = 0f;
+                    float maxGrowth = 0f;
+                    float score = 0f;
+                    candidate.GetGrowthLimits(out minGrowth, out maxGrowth);
+                    float netSystemGrowth = candidate.NetSystemGrowth;
+                    float systemGrowthStock = candidate.SystemGrowthStock;
                     if (netSystemGrowth <= 0f)
                     {
-                        num2 = netSystemGrowth;
+                        score = netSystemGrowth;
                     }
                     else
                     {
-                        float num3 = count2 - systemGrowthStock;
-                        num2 = num3 / netSystemGrowth;
+                        float growthToLimit = maxGrowth - systemGrowthStock;
+                        score = growthToLimit / netSystemGrowth;
                     }
-                    if (num < num2)
+                    if (bestScore < score)
                     {
-                        num = num2;
-                        colonizedStarSystem = colonizedStarSystem2;
+                        bestScore = score;
+                        colonizedStarSystem = candidate;
                     }
                 }
                 // The best outpost becomes the target. A different old target is dropped and
@@ -235,9 +235,9 @@ public class OutpostActionWithTargets : OutpostAction
             newTarget.Refresh(false);
             if (this.OutpostActionWithTargetsDefinition.SelfDescriptors != null && this.OutpostActionWithTargetsDefinition.ApplySelfDescriptorsOncePerTarget && !this.ColonizedStarSystem.Destroyed)
             {
-                for (int num4 = 0; num4 < this.OutpostActionWithTargetsDefinition.SelfDescriptors.Length; num4++)
+                for (int selfDescriptorIndex = 0; selfDescriptorIndex < this.OutpostActionWithTargetsDefinition.SelfDescriptors.Length; selfDescriptorIndex++)
                 {
-                    this.ColonizedStarSystem.AddDescriptor(this.OutpostActionWithTargetsDefinition.SelfDescriptors[num4], false);
+                    this.ColonizedStarSystem.AddDescriptor(this.OutpostActionWithTargetsDefinition.SelfDescriptors[selfDescriptorIndex], false);
                 }
             }
         }
