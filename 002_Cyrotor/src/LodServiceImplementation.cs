@@ -54,15 +54,15 @@ public class LodServiceImplementation : ILodService, IGraphicsService, Cyrotor.U
 	}
 	int ILodService.FillRangeData(float[] rangeDatas, int offset, int count)
 	{
-		int num = this.lodRangeValues.Length;
+		int rangeCount = this.lodRangeValues.Length;
 		// Copies at most count values and returns how many were copied. rangeDatas needs room from
 		// offset onward.
-		int num2 = (num < count) ? num : count;
-		for (int i = 0; i < num2; i++)
+		int copiedCount = (rangeCount < count) ? rangeCount : count;
+		for (int i = 0; i < copiedCount; i++)
 		{
 			rangeDatas[offset + i] = this.lodRangeValues[i];
 		}
-		return num2;
+		return copiedCount;
 	}
 	float ILodService.GetRange(int lodContext)
 	{
@@ -71,8 +71,8 @@ public class LodServiceImplementation : ILodService, IGraphicsService, Cyrotor.U
 	private void SetCurrentQualityLevel(int qualityLevel)
 	{
 		// Levels past the last preset clamp to it. With 3 presets, level 5 uses preset 2.
-		int num = (qualityLevel < this.lodRangeDataPresets.Length) ? qualityLevel : (this.lodRangeDataPresets.Length - 1);
-		LodRangeDataPreset lodRangeDataPreset = this.lodRangeDataPresets[num];
+		int presetIndex = (qualityLevel < this.lodRangeDataPresets.Length) ? qualityLevel : (this.lodRangeDataPresets.Length - 1);
+		LodRangeDataPreset lodRangeDataPreset = this.lodRangeDataPresets[presetIndex];
 		// Zeroed first so that slots with no enum member read 0.
 		for (int i = 0; i < this.lodRangeValues.Length; i++)
 		{
@@ -89,16 +89,16 @@ public class LodServiceImplementation : ILodService, IGraphicsService, Cyrotor.U
 	{
 		Array array = Enum.GetValues(typeof(LodContextIndex)) as Array;
 		this.lodContextValues = new int[array.Length];
-		int num = -1;
+		int maxContextValue = -1;
 		for (int i = 0; i < this.lodContextValues.Length; i++)
 		{
-			int num2 = (int)array.GetValue(i);
-			this.lodContextValues[i] = num2;
-			num = ((num2 <= num) ? num : num2);
+			int contextValue = (int)array.GetValue(i);
+			this.lodContextValues[i] = contextValue;
+			maxContextValue = ((contextValue <= maxContextValue) ? maxContextValue : contextValue);
 		}
 		// Sized by the largest enum value, not by the count. Values 0, 1 and 4 give 5 slots. The
 		// values must be non-negative.
-		this.lodRangeValues = new float[num + 1];
+		this.lodRangeValues = new float[maxContextValue + 1];
 		this.lodContextNames = Enum.GetNames(typeof(LodContextIndex));
 		// Ranges are filled before registering, so the service is usable as soon as it is added.
 		this.SetCurrentQualityLevel(QualitySettings.GetQualityLevel());
