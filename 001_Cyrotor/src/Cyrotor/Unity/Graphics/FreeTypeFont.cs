@@ -488,14 +488,14 @@ namespace Cyrotor.Unity.Graphics
 		private int OutlineConicTo(IntPtr control, IntPtr to, IntPtr user)
 		{
 			// Read the conic to curve parameters
-			FreeType.FT_Vector vector0 = (FreeType.FT_Vector)Marshal.PtrToStructure(control, typeof(FreeType.FT_Vector));
-			FreeType.FT_Vector vector1 = (FreeType.FT_Vector)Marshal.PtrToStructure(to, typeof(FreeType.FT_Vector));
-			Vector2 endPoint = new Vector2(vector1.x, vector1.y);
+			FreeType.FT_Vector controlVector = (FreeType.FT_Vector)Marshal.PtrToStructure(control, typeof(FreeType.FT_Vector));
+			FreeType.FT_Vector toVector = (FreeType.FT_Vector)Marshal.PtrToStructure(to, typeof(FreeType.FT_Vector));
+			Vector2 endPoint = new Vector2(toVector.x, toVector.y);
 
 			// Add the conic to the curve if it is not a degenerated curve
 			if(endPoint != currentOutlinePoint)
 			{
-				Vector2 controlPoint = new Vector2(vector0.x, vector0.y);
+				Vector2 controlPoint = new Vector2(controlVector.x, controlVector.y);
 				currentGlyphShape.Curves.Add(new FreeTypeFont.GlyphCurve(currentOutlinePoint, controlPoint, endPoint));
 			}
 
@@ -506,16 +506,16 @@ namespace Cyrotor.Unity.Graphics
 		private int OutlineCubicTo(IntPtr control1, IntPtr control2, IntPtr to, IntPtr user)
 		{
 			// Read the cubic to curve parameters
-			FreeType.FT_Vector vector0 = (FreeType.FT_Vector)Marshal.PtrToStructure(control1, typeof(FreeType.FT_Vector));
-			FreeType.FT_Vector vector1 = (FreeType.FT_Vector)Marshal.PtrToStructure(control2, typeof(FreeType.FT_Vector));
-			FreeType.FT_Vector vector2 = (FreeType.FT_Vector)Marshal.PtrToStructure(to, typeof(FreeType.FT_Vector));
-			Vector2 endPoint = new Vector2(vector2.x, vector2.y);
+			FreeType.FT_Vector control1Vector = (FreeType.FT_Vector)Marshal.PtrToStructure(control1, typeof(FreeType.FT_Vector));
+			FreeType.FT_Vector control2Vector = (FreeType.FT_Vector)Marshal.PtrToStructure(control2, typeof(FreeType.FT_Vector));
+			FreeType.FT_Vector toVector = (FreeType.FT_Vector)Marshal.PtrToStructure(to, typeof(FreeType.FT_Vector));
+			Vector2 endPoint = new Vector2(toVector.x, toVector.y);
 
 			// Add the cubic to the curve if it is not a degenerated curve
 			if(endPoint != currentOutlinePoint)
 			{
-				Vector2 control0Point = new Vector2(vector0.x, vector0.y);
-				Vector2 control1Point = new Vector2(vector1.x, vector1.y);
+				Vector2 control0Point = new Vector2(control1Vector.x, control1Vector.y);
+				Vector2 control1Point = new Vector2(control2Vector.x, control2Vector.y);
 				currentGlyphShape.Curves.Add(new FreeTypeFont.GlyphCurve(currentOutlinePoint, control0Point, control1Point, endPoint));
 			}
 
