@@ -193,8 +193,8 @@ public class ElectionLocalPanel : ElectionPanel
             this.Hide(true);
             return;
         }
-        DepartmentOfDomesticAffairs agency2 = this.electionModalWindow.InspectedEmpire.GetAgency<DepartmentOfDomesticAffairs>();
-        if (agency2 == null)
+        DepartmentOfDomesticAffairs domesticAffairs = this.electionModalWindow.InspectedEmpire.GetAgency<DepartmentOfDomesticAffairs>();
+        if (domesticAffairs == null)
         {
             Gui.LogError("Empire {0} does not contain any DepartmentOfDomesticAffairs", new object[]
             {
@@ -204,7 +204,7 @@ public class ElectionLocalPanel : ElectionPanel
             return;
         }
         this.councilOwners = new List<ICouncilOwner>();
-        foreach (ICouncilOwner councilOwner in agency2.CouncilOwners)
+        foreach (ICouncilOwner councilOwner in domesticAffairs.CouncilOwners)
         {
             this.councilOwners.Add(councilOwner);
         }
@@ -298,9 +298,9 @@ public class ElectionLocalPanel : ElectionPanel
             if (mothership != null)
             {
                 GuiShip guiShip = new GuiShip(mothership);
-                AgePrimitiveLabel starSystemNameLabel2 = this.StarSystemNameLabel;
+                AgePrimitiveLabel nameLabel = this.StarSystemNameLabel;
                 string title = guiShip.Title;
-                starSystemNameLabel2.Text = title;
+                nameLabel.Text = title;
             }
         }
         this.StarSystemIndexLabel.Text = Gui.Localize("%StarSystemIndexOfTotalTitle", new object[]
@@ -332,16 +332,16 @@ public class ElectionLocalPanel : ElectionPanel
             // The bar is split into earlier owners, this owner and the remainder, as rounded
             // percentages of all electors. With 10 electors, 8 up to this owner and 5 local:
             // previous 0..30, this system 30..80, remaining 80..100.
-            float num = Mathf.Round(100f * (((float)representativesCountUpToSystem - (float)starSystemElectionInformation.LocalRepresentativesCount) / (float)this.cumulatedRepresentativesCount));
-            float num2 = Mathf.Round(100f * ((float)representativesCountUpToSystem / (float)this.cumulatedRepresentativesCount));
-            this.PreviousRepresentativesGauge.PercentRight = num;
-            this.SystemRepresentativesGauge.PercentLeft = num;
-            this.SystemRepresentativesGauge.PercentRight = num2;
-            this.RemainingRepresentativesGauge.PercentLeft = num2;
+            float previousPercent = Mathf.Round(100f * (((float)representativesCountUpToSystem - (float)starSystemElectionInformation.LocalRepresentativesCount) / (float)this.cumulatedRepresentativesCount));
+            float upToSystemPercent = Mathf.Round(100f * ((float)representativesCountUpToSystem / (float)this.cumulatedRepresentativesCount));
+            this.PreviousRepresentativesGauge.PercentRight = previousPercent;
+            this.SystemRepresentativesGauge.PercentLeft = previousPercent;
+            this.SystemRepresentativesGauge.PercentRight = upToSystemPercent;
+            this.RemainingRepresentativesGauge.PercentLeft = upToSystemPercent;
             // Segments narrower than one percent are hidden.
-            this.PreviousRepresentativesGauge.Visible = (num >= 1f);
-            this.SystemRepresentativesGauge.Visible = (num2 - num >= 1f);
-            this.RemainingRepresentativesGauge.Visible = (num2 <= 99f);
+            this.PreviousRepresentativesGauge.Visible = (previousPercent >= 1f);
+            this.SystemRepresentativesGauge.Visible = (upToSystemPercent - previousPercent >= 1f);
+            this.RemainingRepresentativesGauge.Visible = (upToSystemPercent <= 99f);
         }
         this.ElectionSystemCursorModifierPosition.StartX = this.ElectionSystemCursorModifierPosition.AgeTransform.X;
         // StartX reads the current position, so the animation starts from wherever the cursor is.
@@ -428,8 +428,8 @@ public class ElectionLocalPanel : ElectionPanel
         {
             // Bar height is proportional to population relative to the most populous owner. It is
             // at least 2 units so small owners stay visible.
-            float num = (float)councilOwner.PopulationCount / (float)this.maximumPopulationCount;
-            componentInChildren.AgeTransform.Height = Mathf.Max(tableItem.Height * num, 2f);
+            float populationRatio = (float)councilOwner.PopulationCount / (float)this.maximumPopulationCount;
+            componentInChildren.AgeTransform.Height = Mathf.Max(tableItem.Height * populationRatio, 2f);
         }
     }
 
