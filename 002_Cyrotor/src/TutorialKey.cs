@@ -54,19 +54,19 @@ public class TutorialKey : ISerializable
 		for (int i = 0; i < smaller.Length; i++)
 		{
 			TutorialKey tutorialKey = smaller[i];
-			bool flag = false;
+			bool found = false;
 			for (int j = 0; j < bigger.Length; j++)
 			{
-				TutorialKey tutorialKey2 = bigger[j];
-				if (tutorialKey2.Name == tutorialKey.Name)
+				TutorialKey candidate = bigger[j];
+				if (candidate.Name == tutorialKey.Name)
 				{
-					if (tutorialKey2.Count >= tutorialKey.Count)
+					if (candidate.Count >= tutorialKey.Count)
 					{
-						flag = true;
+						found = true;
 					}
 				}
 			}
-			if (!flag)
+			if (!found)
 			{
 				return false;
 			}
@@ -97,11 +97,11 @@ public class TutorialKey : ISerializable
 			}
 		}
 		TutorialKey[] array = new TutorialKey[dictionary.Count];
-		int num = 0;
+		int keyIndex = 0;
 		foreach (KeyValuePair<StaticString, int> keyValuePair in dictionary)
 		{
-			array[num] = new TutorialKey(keyValuePair.Key, keyValuePair.Value);
-			num++;
+			array[keyIndex] = new TutorialKey(keyValuePair.Key, keyValuePair.Value);
+			keyIndex++;
 		}
 		return array;
 	}
@@ -113,21 +113,21 @@ public class TutorialKey : ISerializable
 	/// </summary>
 	public bool Contains(StaticString[] keys)
 	{
-		int num = 0;
+		int occurrences = 0;
 		if (!this.Inverted)
 		{
 			for (int i = 0; i < keys.Length; i++)
 			{
 				if (this.Name == keys[i])
 				{
-					num++;
-					if (num >= this.Count)
+					occurrences++;
+					if (occurrences >= this.Count)
 					{
 						break;
 					}
 				}
 			}
-			if (num < this.Count)
+			if (occurrences < this.Count)
 			{
 				return false;
 			}
@@ -138,14 +138,14 @@ public class TutorialKey : ISerializable
 			{
 				if (this.Name == keys[j])
 				{
-					num++;
-					if (num >= this.Count)
+					occurrences++;
+					if (occurrences >= this.Count)
 					{
 						break;
 					}
 				}
 			}
-			if (num >= this.Count)
+			if (occurrences >= this.Count)
 			{
 				return false;
 			}
