@@ -89,21 +89,21 @@ public class SectionPatternDefinition_Four : SectionPatternDefinition
 	{
 		base.PostDeserialization();
 		// Sectors are numbered after the core, 1..4 in array order.
-		int num = this.CoreSection.Index + 1;
+		int sectionIndex = this.CoreSection.Index + 1;
 		// Each sector spans 90°. The sectors are 315..45 (wrapping through 0), 45..135, 135..225
 		// and 225..315. An angle of -170 becomes 190, which falls in the third.
-		float num2 = 360f / (float)this.Sections.Length;
-		float num3 = 360f - num2 / 2f;
-		float num4 = num2 / 2f;
+		float sectorSpan = 360f / (float)this.Sections.Length;
+		float angleMin = 360f - sectorSpan / 2f;
+		float angleMax = sectorSpan / 2f;
 		for (int i = 0; i < this.Sections.Length; i++)
 		{
-			this.Sections[i].Index = num++;
-			this.Sections[i].AngleMin = num3;
-			this.Sections[i].AngleMax = num4;
+			this.Sections[i].Index = sectionIndex++;
+			this.Sections[i].AngleMin = angleMin;
+			this.Sections[i].AngleMax = angleMax;
 			this.Sections[i].PostDeserialization();
 			// Each sector starts where the previous one ended.
-			num3 = num4;
-			num4 += num2;
+			angleMin = angleMax;
+			angleMax += sectorSpan;
 		}
 	}
 }
