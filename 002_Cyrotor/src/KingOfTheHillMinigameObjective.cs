@@ -81,44 +81,44 @@ public class KingOfTheHillMinigameObjective : MinigameObjective, ISerializable
 		Game.AssertNotNull(this.GameNode);
 		MinigameTeam minigameTeam = null;
 		Empire empire = null;
-		float num = 0f;
+		float bestScore = 0f;
 		for (int i = 0; i < this.GameNode.DockedEntities.Count; i++)
 		{
 			Fleet fleet = this.GameNode.DockedEntities[i];
 			if (!fleet.Destroyed)
 			{
-				MinigameTeam minigameTeam2 = fleet.GetMinigameTeam(this.Minigame.GUID);
-				if (minigameTeam2 != null)
+				MinigameTeam fleetTeam = fleet.GetMinigameTeam(this.Minigame.GUID);
+				if (fleetTeam != null)
 				{
-					if (minigameTeam != null && minigameTeam != minigameTeam2)
+					if (minigameTeam != null && minigameTeam != fleetTeam)
 					{
 						minigameTeam = null;
 						break;
 					}
-					minigameTeam = minigameTeam2;
+					minigameTeam = fleetTeam;
 					empire = fleet.Empire;
 					// Only fleets with a hero count, and the best single fleet counts rather than
 					// the sum.
 					if (fleet.AssignedHero != null)
 					{
-						float num2 = this.KingOfTheHillMinigameDefinition.GetScore(fleet);
-						num = Math.Max(num, num2);
+						float fleetScore = this.KingOfTheHillMinigameDefinition.GetScore(fleet);
+						bestScore = Math.Max(bestScore, fleetScore);
 					}
 				}
 			}
 		}
 		// When no hero fleet is present or the formula gives 0, nothing changes and no update is
 		// sent.
-		if (minigameTeam != null && num > 0f && StaticString.IsNullOrEmpty(this.Winner))
+		if (minigameTeam != null && bestScore > 0f && StaticString.IsNullOrEmpty(this.Winner))
 		{
 			Game.Assert(this.scoreByTeam.ContainsKey(minigameTeam.Name));
-			float num3 = this.scoreByTeam[minigameTeam.Name];
-			num3 += num;
+			float teamScore = this.scoreByTeam[minigameTeam.Name];
+			teamScore += bestScore;
 			// The score is capped at 100. For example, 85 plus a gain of 20 stores 100, sets the
 			// winner and adds a point to the team.
-			if (num3 < 100f)
+			if (teamScore < 100f)
 			{
-				this.scoreByTeam[minigameTeam.Name] = num3;
+				this.scoreByTeam[minigameTeam.Name] = teamScore;
 			}
 			else
 			{
@@ -161,8 +161,8 @@ public class KingOfTheHillMinigameObjective : MinigameObjective, ISerializable
 					}
 					else if (fleet.AssignedHero != null)
 					{
-						float num = this.KingOfTheHillMinigameDefinition.GetScore(fleet);
-						netScore = Math.Max(netScore, num);
+						float fleetScore = this.KingOfTheHillMinigameDefinition.GetScore(fleet);
+						netScore = Math.Max(netScore, fleetScore);
 					}
 				}
 			}
