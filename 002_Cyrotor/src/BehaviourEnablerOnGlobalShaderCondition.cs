@@ -33,31 +33,31 @@ public class BehaviourEnablerOnGlobalShaderCondition : MonoBehaviour
 	{
 		// Only a strictly positive value enables. Work is done only on a change, so while the
 		// value stays at 0 or below, the components keep their serialized state.
-		bool flag = currentValue > 0f;
-		if (flag != this.behavioursAreEnabled)
+		bool shouldEnable = currentValue > 0f;
+		if (shouldEnable != this.behavioursAreEnabled)
 		{
-			this.behavioursAreEnabled = flag;
-			int num = (this.behavioursToEnableIfValueNotDefault == null) ? 0 : this.behavioursToEnableIfValueNotDefault.Length;
-			for (int i = 0; i < num; i++)
+			this.behavioursAreEnabled = shouldEnable;
+			int behaviourCount = (this.behavioursToEnableIfValueNotDefault == null) ? 0 : this.behavioursToEnableIfValueNotDefault.Length;
+			for (int i = 0; i < behaviourCount; i++)
 			{
 				Behaviour behaviour = this.behavioursToEnableIfValueNotDefault[i];
 				if (behaviour != null)
 				{
-					behaviour.enabled = flag;
+					behaviour.enabled = shouldEnable;
 				}
 			}
-			int num2 = (this.colliderToUnhideIfValueNotDefault == null) ? 0 : this.colliderToUnhideIfValueNotDefault.Length;
-			for (int j = 0; j < num2; j++)
+			int colliderCount = (this.colliderToUnhideIfValueNotDefault == null) ? 0 : this.colliderToUnhideIfValueNotDefault.Length;
+			for (int j = 0; j < colliderCount; j++)
 			{
 				HxFxCollider hxFxCollider = this.colliderToUnhideIfValueNotDefault[j];
 				if (hxFxCollider != null)
 				{
-					bool flag2 = (hxFxCollider.ColliderMask & HxFxCollider.HiddenMask) == 0;
+					bool isUnhidden = (hxFxCollider.ColliderMask & HxFxCollider.HiddenMask) == 0;
 					// The hidden flag is changed only when it is out of step with the target
 					// state.
-					if (flag2 != flag)
+					if (isUnhidden != shouldEnable)
 					{
-						if (flag)
+						if (shouldEnable)
 						{
 							hxFxCollider.RemoveFlags(HxFxCollider.HiddenMask);
 						}
