@@ -62,10 +62,10 @@ public class VictoryAchievedModalWindow : GuiModalWindow
 		Gui.AssertNotNull(service);
 		game = (service.Game as Game);
 		Gui.AssertNotNull(game);
-		IVictoryManagementService service2 = Services.GetService<IVictoryManagementService>();
-		Gui.Assert(service2 != null);
-		IAllianceRepositoryService service3 = Services.GetService<IAllianceRepositoryService>();
-		Gui.Assert(service3 != null);
+		IVictoryManagementService victoryManagementService = Services.GetService<IVictoryManagementService>();
+		Gui.Assert(victoryManagementService != null);
+		IAllianceRepositoryService allianceRepositoryService = Services.GetService<IAllianceRepositoryService>();
+		Gui.Assert(allianceRepositoryService != null);
 		// Marks the members of alliances already recorded, so each alliance is added once even
 		// when several of its members won.
 		bool[] array = new bool[game.EmpiresCount];
@@ -75,23 +75,23 @@ public class VictoryAchievedModalWindow : GuiModalWindow
 			if (enumerableMajorEmpire.HasAchievedAnyVictory())
 			{
 				List<StaticString> list = new List<StaticString>();
-				foreach (VictoryConditionDefinition item in service2.VictoryConditionsEnabledThisGame)
+				foreach (VictoryConditionDefinition item in victoryManagementService.VictoryConditionsEnabledThisGame)
 				{
 					if (enumerableMajorEmpire.HasAchievedVictory(item.Name))
 					{
 						list.Add(item.Name);
 					}
 				}
-				Alliance alliance = service3.FindAllianceOf(enumerableMajorEmpire);
+				Alliance alliance = allianceRepositoryService.FindAllianceOf(enumerableMajorEmpire);
 				if (alliance != null && !array[enumerableMajorEmpire.Index])
 				{
 					// The first alliance stores its name and any later one stores an empty string:
 					// alliances A then B give "A", then "". The fill methods reset it to null.
 					localizedAlliance = ((localizedAlliance == null) ? alliance.LocalizedName : string.Empty);
 					alliancesAndVictories.Add(new Pair<string, List<StaticString>>(alliance.LocalizedName, list));
-					foreach (AllianceEmpire item2 in alliance)
+					foreach (AllianceEmpire allianceEmpire in alliance)
 					{
-						array[item2.Empire.Index] = true;
+						array[allianceEmpire.Empire.Index] = true;
 					}
 				}
 				GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(enumerableMajorEmpire.Index);
@@ -104,10 +104,10 @@ public class VictoryAchievedModalWindow : GuiModalWindow
 		EndGameSummary endGameSummary = new EndGameSummary(game);
 		VictoryScreen window = Gui.GuiService.GetWindow<VictoryScreen>(true);
 		window.Bind(endGameSummary, false);
-		ISessionService service4 = Services.GetService<ISessionService>();
-		if (service4 != null)
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		if (sessionService != null)
 		{
-			session = (service4.Session as Session);
+			session = (sessionService.Session as Session);
 			if (session != null)
 			{
 				session.SessionChange += OnSessionChanged;
@@ -229,19 +229,19 @@ public class VictoryAchievedModalWindow : GuiModalWindow
 	{
 		// One row per pair of empire and victory. A with 2 victories and B with 1 gives 3 rows,
 		// whose name cells are A, null and B.
-		int num = 0;
+		int rowCount = 0;
 		for (int i = 0; i < winnersAndVictories.Count; i++)
 		{
-			num += winnersAndVictories[i].Second.Count;
+			rowCount += winnersAndVictories[i].Second.Count;
 		}
-		WinnerList.ReserveChildren(num, WinnerItemPrefab.transform, "Item");
-		int num2 = 0;
+		WinnerList.ReserveChildren(rowCount, WinnerItemPrefab.transform, "Item");
+		int rowIndex = 0;
 		for (int j = 0; j < winnersAndVictories.Count; j++)
 		{
 			Pair<string, List<StaticString>> pair = winnersAndVictories[j];
 			for (int k = 0; k < pair.Second.Count; k++)
 			{
-				VictoryAchievedWinnerItem component = WinnerList.Children[num2++].GetComponent<VictoryAchievedWinnerItem>();
+				VictoryAchievedWinnerItem component = WinnerList.Children[rowIndex++].GetComponent<VictoryAchievedWinnerItem>();
 				if (component != null)
 				{
 					component.Refresh((k != 0) ? null : pair.First, pair.Second[k]);
@@ -249,11 +249,11 @@ public class VictoryAchievedModalWindow : GuiModalWindow
 			}
 		}
 		// Hides rows left over from an earlier, larger fill.
-		int num3 = num2;
-		while (num3 < WinnerList.Children.Count)
+		int leftoverRowIndex = rowIndex;
+		while (leftoverRowIndex < WinnerList.Children.Count)
 		{
-			WinnerList.Children[num3].Visible = false;
-			num3++;
+			WinnerList.Children[leftoverRowIndex].Visible = false;
+			leftoverRowIndex++;
 		}
 		// Exactly one alliance names it in the description; none or several use the generic
 		// "Multiple" text.
