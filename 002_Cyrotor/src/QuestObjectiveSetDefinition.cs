@@ -142,16 +142,16 @@ public class QuestObjectiveSetDefinition
 				}
 				else
 				{
-					bool flag = false;
+					bool teamFound = false;
 					for (int i = 0; i < questTriggeringContextMulti.Distribution.Teams.Length; i++)
 					{
 						if (questTriggeringContextMulti.Distribution.Teams[i].Name == this.TeamName)
 						{
-							flag = true;
+							teamFound = true;
 							break;
 						}
 					}
-					if (!flag)
+					if (!teamFound)
 					{
 						Quest.LogError("[Quests] in quest {0}, step {1}, objective set {2} defines a team name {3}, but the QuestContextMulti does not define a team with the same name !", new object[]
 						{
@@ -225,10 +225,10 @@ public class QuestObjectiveSetDefinition
 								{
 									for (int n = 0; n < questPodiumRewardDefinition.Rewards.Length; n++)
 									{
-										QuestRewardItemDefinition questRewardItemDefinition2 = questPodiumRewardDefinition.Rewards[n];
-										if (questRewardItemDefinition2.EvaluationMethod == QuestRewardItemDefinition.RewardEvaluationMethod.None)
+										QuestRewardItemDefinition podiumRewardItem = questPodiumRewardDefinition.Rewards[n];
+										if (podiumRewardItem.EvaluationMethod == QuestRewardItemDefinition.RewardEvaluationMethod.None)
 										{
-											questRewardItemDefinition2.EvaluationMethod = QuestRewardItemDefinition.RewardEvaluationMethod.Dynamic;
+											podiumRewardItem.EvaluationMethod = QuestRewardItemDefinition.RewardEvaluationMethod.Dynamic;
 										}
 									}
 								}
@@ -238,10 +238,10 @@ public class QuestObjectiveSetDefinition
 				}
 				if (questObjectiveDefinition.AIHint != null && questObjectiveDefinition.AIHint.InputVariables != null)
 				{
-					for (int num = 0; num < questObjectiveDefinition.AIHint.InputVariables.Length; num++)
+					for (int hintVariableIndex = 0; hintVariableIndex < questObjectiveDefinition.AIHint.InputVariables.Length; hintVariableIndex++)
 					{
 						// An unresolved AI hint variable is only logged; loading continues.
-						string varName = questObjectiveDefinition.AIHint.InputVariables[num].VarName;
+						string varName = questObjectiveDefinition.AIHint.InputVariables[hintVariableIndex].VarName;
 						QuestVariableDefinition variableDefinitionByName = questDefinition.GetVariableDefinitionByName(varName, stepDefinition, this);
 						if (variableDefinitionByName == null)
 						{
@@ -261,10 +261,10 @@ public class QuestObjectiveSetDefinition
 		// method is not defaulted here.
 		if (this.Rewards != null)
 		{
-			for (int num2 = 0; num2 < this.Rewards.Length; num2++)
+			for (int rewardIndex = 0; rewardIndex < this.Rewards.Length; rewardIndex++)
 			{
-				QuestRewardDefinition questRewardDefinition2 = this.Rewards[num2];
-				questRewardDefinition2.PostDeserialization(num2, questDefinition, stepDefinition, this, null, null);
+				QuestRewardDefinition setReward = this.Rewards[rewardIndex];
+				setReward.PostDeserialization(rewardIndex, questDefinition, stepDefinition, this, null, null);
 			}
 		}
 	}
