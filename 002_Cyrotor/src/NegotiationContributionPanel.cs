@@ -141,9 +141,9 @@ public class NegotiationContributionPanel : GuiPanel
 		// The scroll area must reach the lowest bottom edge. For example, symmetrical height 90,
 		// my table Y 100 + height 60 = 160, his placeholders Y 100 + height 120 = 220 give a
 		// height of 220.
-		float num = ((!DisplayPlaceholders || !MyPlaceholderTermsTable.Visible) ? (MyTermsTable.Y + MyTermsTable.Height) : (MyPlaceholderTermsTable.Y + MyPlaceholderTermsTable.Height));
-		float num2 = ((!DisplayPlaceholders || !HisPlaceholderTermsTable.Visible) ? (HisTermsTable.Y + HisTermsTable.Height) : (HisPlaceholderTermsTable.Y + HisPlaceholderTermsTable.Height));
-		TermsScrollView.VirtualArea.Height = Mathf.Max(SymmetricalTermsTable.Height, num, num2);
+		float myTermsBottom = ((!DisplayPlaceholders || !MyPlaceholderTermsTable.Visible) ? (MyTermsTable.Y + MyTermsTable.Height) : (MyPlaceholderTermsTable.Y + MyPlaceholderTermsTable.Height));
+		float hisTermsBottom = ((!DisplayPlaceholders || !HisPlaceholderTermsTable.Visible) ? (HisTermsTable.Y + HisTermsTable.Height) : (HisPlaceholderTermsTable.Y + HisPlaceholderTermsTable.Height));
+		TermsScrollView.VirtualArea.Height = Mathf.Max(SymmetricalTermsTable.Height, myTermsBottom, hisTermsBottom);
 	}
 
 	private void UpdateContextualInfos()
@@ -181,9 +181,9 @@ public class NegotiationContributionPanel : GuiPanel
 	private void RefreshBilateralTermsTable()
 	{
 		// Every existing line is unbound before the lines are rebound to the new list.
-		for (int num = 0; num < SymmetricalTermsTable.Children.Count; num++)
+		for (int lineIndex = 0; lineIndex < SymmetricalTermsTable.Children.Count; lineIndex++)
 		{
-			((Component)SymmetricalTermsTable.Children[num]).GetComponent<TermLine>().Unbind();
+			((Component)SymmetricalTermsTable.Children[lineIndex]).GetComponent<TermLine>().Unbind();
 		}
 		List<IGuiDiplomaticTerm> list = new List<IGuiDiplomaticTerm>();
 		// While a contextual term is selected, it replaces the contract's symmetrical terms in
@@ -213,9 +213,9 @@ public class NegotiationContributionPanel : GuiPanel
 
 	private void RefreshUnilateralTermsTable(AgeTransform termsTable, Empire empireWhichProvides, DiplomaticTerm.ApplicationMethod applicationMethod, bool displayContextualTerm = false)
 	{
-		for (int num = 0; num < termsTable.Children.Count; num++)
+		for (int lineIndex = 0; lineIndex < termsTable.Children.Count; lineIndex++)
 		{
-			((Component)termsTable.Children[num]).GetComponent<TermLine>().Unbind();
+			((Component)termsTable.Children[lineIndex]).GetComponent<TermLine>().Unbind();
 		}
 		List<IGuiDiplomaticTerm> list = new List<IGuiDiplomaticTerm>();
 		if (SelectedGuiContextualDiplomaticTerm == null)
