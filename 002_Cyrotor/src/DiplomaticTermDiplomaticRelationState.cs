@@ -53,7 +53,7 @@ public class DiplomaticTermDiplomaticRelationState : DiplomaticTerm, IDiplomatic
 		Game.Assert(this.EmpireWhichProvides != null && this.EmpireWhichReceives != null);
 		IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
 		Alliance alliance = service.FindAllianceOf(this.EmpireWhichProvides);
-		Alliance alliance2 = service.FindAllianceOf(this.EmpireWhichReceives);
+		Alliance receiverAlliance = service.FindAllianceOf(this.EmpireWhichReceives);
 		// The lists are static and shared by all instances, so they are cleared here. This method
 		// must not re-enter itself while the loops below run.
 		Providers.Clear();
@@ -69,20 +69,20 @@ public class DiplomaticTermDiplomaticRelationState : DiplomaticTerm, IDiplomatic
 		{
 			Providers.Add(this.EmpireWhichProvides);
 		}
-		if (alliance2 != null)
+		if (receiverAlliance != null)
 		{
-			foreach (AllianceEmpire allianceEmpire2 in alliance2)
+			foreach (AllianceEmpire receiverAllianceEmpire in receiverAlliance)
 			{
-				Receivers.Add(allianceEmpire2.Empire);
+				Receivers.Add(receiverAllianceEmpire.Empire);
 			}
 		}
 		else
 		{
 			Receivers.Add(this.EmpireWhichReceives);
 		}
-		IDiplomaticWarRepositoryService service2 = Cyrotor.Unity.Framework.Services.GetService<IDiplomaticWarRepositoryService>();
-		Game.AssertNotNull(service2);
-		IDiplomaticWarRepositoryControl diplomaticWarRepositoryControl = service2 as IDiplomaticWarRepositoryControl;
+		IDiplomaticWarRepositoryService warRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IDiplomaticWarRepositoryService>();
+		Game.AssertNotNull(warRepositoryService);
+		IDiplomaticWarRepositoryControl diplomaticWarRepositoryControl = warRepositoryService as IDiplomaticWarRepositoryControl;
 		Game.AssertNotNull(diplomaticWarRepositoryControl);
 		NotifiedEmpireCache.Clear();
 		for (int i = 0; i < Providers.Count; i++)
@@ -90,29 +90,29 @@ public class DiplomaticTermDiplomaticRelationState : DiplomaticTerm, IDiplomatic
 			IForeignAffairsManagement foreignAffairsManagement = Providers[i].GetAgency<DepartmentOfForeignAffairs>();
 			for (int j = 0; j < Receivers.Count; j++)
 			{
-				IForeignAffairsManagement foreignAffairsManagement2 = Receivers[j].GetAgency<DepartmentOfForeignAffairs>();
-				Empire empire = Providers[i];
-				Empire empire2 = Receivers[j];
+				IForeignAffairsManagement receiverForeignAffairs = Receivers[j].GetAgency<DepartmentOfForeignAffairs>();
+				Empire provider = Providers[i];
+				Empire receiver = Receivers[j];
 				// An empire is notified only on its first appearance in this call. On the provider
 				// side the proposer is never notified.
-				bool flag = !NotifiedEmpireCache.Contains(empire) && empire.Index != this.EmpireWhichProposes.Index;
-				if (flag)
+				bool notifyProvider = !NotifiedEmpireCache.Contains(provider) && provider.Index != this.EmpireWhichProposes.Index;
+				if (notifyProvider)
 				{
-					NotifiedEmpireCache.Add(empire);
+					NotifiedEmpireCache.Add(provider);
 				}
 				// On the receiver side, the proposer is never notified either.
-				bool flag2 = !NotifiedEmpireCache.Contains(empire2) && empire2.Index != this.EmpireWhichProposes.Index;
-				if (flag2)
+				bool notifyReceiver = !NotifiedEmpireCache.Contains(receiver) && receiver.Index != this.EmpireWhichProposes.Index;
+				if (notifyReceiver)
 				{
-					NotifiedEmpireCache.Add(empire2);
+					NotifiedEmpireCache.Add(receiver);
 				}
 				// Each pair is set in both directions, so both departments agree on the new state.
-				foreignAffairsManagement.SetDiplomaticRelationState(empire2, diplomaticTermDiplomaticRelationStateDefinition.DiplomaticRelationStateReference, flag, null);
-				foreignAffairsManagement2.SetDiplomaticRelationState(empire, diplomaticTermDiplomaticRelationStateDefinition.DiplomaticRelationStateReference, flag2, null);
+				foreignAffairsManagement.SetDiplomaticRelationState(receiver, diplomaticTermDiplomaticRelationStateDefinition.DiplomaticRelationStateReference, notifyProvider, null);
+				receiverForeignAffairs.SetDiplomaticRelationState(provider, diplomaticTermDiplomaticRelationStateDefinition.DiplomaticRelationStateReference, notifyReceiver, null);
 				WarInstance warInstance;
 				// Moving to any state other than war ends an open war between the pair. This runs
 				// after the states have been set.
-				if (diplomaticTermDiplomaticRelationStateDefinition.DiplomaticRelationStateReference != DiplomaticRelationState.Names.Major.War && service2.TryGetWarInstanceOpposingEmpires(empire, empire2, out warInstance))
+				if (diplomaticTermDiplomaticRelationStateDefinition.DiplomaticRelationStateReference != DiplomaticRelationState.Names.Major.War && warRepositoryService.TryGetWarInstanceOpposingEmpires(provider, receiver, out warInstance))
 				{
 					diplomaticWarRepositoryControl.DestroyWarInstance(warInstance, true);
 				}
