@@ -168,10 +168,10 @@ public class QuestExecutionTreeDecorator_HeroAssigned : QuestExecutionTreeDecora
 		Game.AssertNotNull(hero);
 		if (this.TargetHero != null)
 		{
-			Hero hero2 = null;
-			// A failed read leaves hero2 null, which never equals the asserted non-null hero, so
-			// the node stays Running.
-			if (!this.TargetHero.TryGetValue<Hero>(out hero2))
+			Hero expectedHero = null;
+			// A failed read leaves expectedHero null, which never equals the asserted non-null hero,
+			// so the node stays Running.
+			if (!this.TargetHero.TryGetValue<Hero>(out expectedHero))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid target hero !", new object[]
 				{
@@ -179,7 +179,7 @@ public class QuestExecutionTreeDecorator_HeroAssigned : QuestExecutionTreeDecora
 					base.GetType()
 				});
 			}
-			if (hero2 != hero)
+			if (expectedHero != hero)
 			{
 				return QuestExecutionState.Running;
 			}
@@ -213,25 +213,25 @@ public class QuestExecutionTreeDecorator_HeroAssigned : QuestExecutionTreeDecora
 				// Unlike the hero filters, an unreadable location list returns Running right away.
 				return QuestExecutionState.Running;
 			}
-			bool flag = false;
+			bool locationMatched = false;
             foreach (IGameEntity gameEntity in enumerable)
 			{
 				// Compared by reference against the entity the hero was assigned to.
 				if (gameEntity == e.HeroAssignation)
 				{
-					flag = true;
+					locationMatched = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!locationMatched)
 			{
 				return QuestExecutionState.Running;
 			}
 		}
 		if (this.TargetLocationGUIDs != null)
 		{
-			IEnumerable<ulong> enumerable2 = null;
-			if (!this.TargetLocationGUIDs.TryGetEnumerableValue<ulong>(out enumerable2))
+			IEnumerable<ulong> locationGUIDs = null;
+			if (!this.TargetLocationGUIDs.TryGetEnumerableValue<ulong>(out locationGUIDs))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_LocationGUIDs !", new object[]
 				{
@@ -240,31 +240,31 @@ public class QuestExecutionTreeDecorator_HeroAssigned : QuestExecutionTreeDecora
 				});
 				return QuestExecutionState.Running;
 			}
-			bool flag2 = false;
+			bool guidMatched = false;
 			// GUIDs are resolved through the entity repository on every event. A GUID with no live
 			// entity, or a missing repository service, never matches.
 			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
 			if (service != null)
 			{
 				IGameEntity gameEntity;
-                foreach (ulong num in enumerable2)
+                foreach (ulong guid in locationGUIDs)
 				{ 
-                    if (service.TryGetValue((GameEntityGUID)num, out gameEntity) && gameEntity == e.HeroAssignation)
+                    if (service.TryGetValue((GameEntityGUID)guid, out gameEntity) && gameEntity == e.HeroAssignation)
 					{
-						flag2 = true;
+						guidMatched = true;
 						break;
 					}
 				}
 			}
-			if (!flag2)
+			if (!guidMatched)
 			{
 				return QuestExecutionState.Running;
 			}
 		}
 		if (this.MinimumLevel != null)
 		{
-			int num2 = 0;
-			if (!this.MinimumLevel.TryGetValue<int>(out num2))
+			int requiredLevel = 0;
+			if (!this.MinimumLevel.TryGetValue<int>(out requiredLevel))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid minimum level !", new object[]
 				{
@@ -274,7 +274,7 @@ public class QuestExecutionTreeDecorator_HeroAssigned : QuestExecutionTreeDecora
 			}
 			// A level equal to the minimum passes: with MinimumLevel 5, a level-5 hero succeeds
 			// and a level-4 hero waits. If the read fails, the minimum stays 0.
-			if (hero.Level < num2)
+			if (hero.Level < requiredLevel)
 			{
 				return QuestExecutionState.Running;
 			}
