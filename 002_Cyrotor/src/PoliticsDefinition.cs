@@ -152,16 +152,16 @@ public class PoliticsDefinition : DatatableElement, IPrerequisiteProvider, IDesc
     /// </summary>
     public float FindMaximumPoliticsExperienceScore()
     {
-        var num1 = float.MinValue;
+        var maximumScore = float.MinValue;
         for (int i = 0; i < this.LawDefinitions.Length; i++)
         {
-            var num2 = this.LawDefinitions[i].FindPoliticsExperienceScoreRequired();
-            if (num1 < num2)
+            var requiredScore = this.LawDefinitions[i].FindPoliticsExperienceScoreRequired();
+            if (maximumScore < requiredScore)
             {
-                num1 = num2;
+                maximumScore = requiredScore;
             }
         }
-        return num1.ToInt();
+        return maximumScore.ToInt();
     }
 
     public override string ToString()
@@ -276,18 +276,18 @@ public static class PoliticsDefinitionExtension
                 return 0;
             case PoliticalRelation.Left:
             case PoliticalRelation.Right:
-                var num = 0;
+                var distance = 0;
                 var found = false;
                 var relatedPoliticsDefinition = politics.GetRelatedPolitics(relation);
                 if (relatedPoliticsDefinition == otherPolitics)
                 {
-                    return num;
+                    return distance;
                 }
                 // The walk ends only on finding otherPolitics or on coming back round to politics,
                 // so the Left/Right links must form a closed ring.
                 while (relatedPoliticsDefinition != politics)
                 {
-                    num++;
+                    distance++;
                     if (relatedPoliticsDefinition.GetRelatedPolitics(relation) == otherPolitics)
                     {
                         found = true;
@@ -300,7 +300,7 @@ public static class PoliticsDefinitionExtension
                     // otherPolitics was not met in a full lap of the ring.
                     return int.MaxValue;
                 }
-                return num;
+                return distance;
             case PoliticalRelation.Opposed:
                 throw new System.NotImplementedException(relation.ToString());
             case PoliticalRelation.Unset:
