@@ -125,27 +125,27 @@ public class MarketplaceEventsBanner : GuiPanel
         if (this.affectedElements.Count > 0)
         {
             // Events cycle in order. With 3 events and last index 2, the next index is 0.
-            int num = (this.lastEventIndex + 1) % this.affectedElements.Count;
-            MarketplaceEventItem marketplaceEventItem = this.InitializeItem(this.affectedElements[num].Key, this.affectedElements[num].Value);
+            int eventIndex = (this.lastEventIndex + 1) % this.affectedElements.Count;
+            MarketplaceEventItem marketplaceEventItem = this.InitializeItem(this.affectedElements[eventIndex].Key, this.affectedElements[eventIndex].Value);
             marketplaceEventItem.AgeTransform.X = this.TravelatorParent.Width;
             float target = -marketplaceEventItem.AgeTransform.Width;
             // The item travels from the right edge until it is fully off the left edge. A parent
             // 800 wide and an item 200 wide give a distance of 1000, which takes 12.5 s at speed
             // 80.
-            float num2 = Mathf.Abs(target - marketplaceEventItem.AgeTransform.X);
+            float travelDistance = Mathf.Abs(target - marketplaceEventItem.AgeTransform.X);
             AgeModifierSet ageFirstModifierSet = marketplaceEventItem.AgeTransform.AgeFirstModifierSet;
             AgeModifierItem ageModifierItem = ageFirstModifierSet.ModifierItems[0];
-            ageModifierItem.Duration = num2 / this.TravelatorSpeed;
+            ageModifierItem.Duration = travelDistance / this.TravelatorSpeed;
             ageModifierItem.AnimateTo(target, false);
-            float num3 = this.ComputeSpacing(marketplaceEventItem.AgeTransform.Width, (float)this.affectedElements.Count);
+            float spacing = this.ComputeSpacing(marketplaceEventItem.AgeTransform.Width, (float)this.affectedElements.Count);
             // The next item starts once this one has moved its own width plus the spacing. Width
             // 200 and spacing 8 give 2.6 s.
-            float num4 = (num3 + marketplaceEventItem.AgeTransform.Width) / this.TravelatorSpeed;
-            if (num4 > 0f)
+            float nextItemDelay = (spacing + marketplaceEventItem.AgeTransform.Width) / this.TravelatorSpeed;
+            if (nextItemDelay > 0f)
             {
-                base.Invoke("QueueNext", num4);
+                base.Invoke("QueueNext", nextItemDelay);
             }
-            this.lastEventIndex = num;
+            this.lastEventIndex = eventIndex;
         }
     }
 
