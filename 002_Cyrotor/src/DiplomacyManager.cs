@@ -65,17 +65,17 @@ public class DiplomacyManager : GameAncillary, IDiplomaticTributeService, IDiplo
 	{
 		// Walks backward so RemoveAt does not shift entries not yet visited. Survivors get
 		// Refresh; terminated ones get Remove while still in the list.
-		for (int num = activeTributes.Count - 1; num >= 0; num--)
+		for (int i = activeTributes.Count - 1; i >= 0; i--)
 		{
-			activeTributes[num].Update();
-			if (activeTributes[num].TributeState == DiplomaticTribute.State.Terminated)
+			activeTributes[i].Update();
+			if (activeTributes[i].TributeState == DiplomaticTribute.State.Terminated)
 			{
-				NotifyActiveDiplomaticTributeCollectionChange(CollectionChangeAction.Remove, activeTributes[num]);
-				activeTributes.RemoveAt(num);
+				NotifyActiveDiplomaticTributeCollectionChange(CollectionChangeAction.Remove, activeTributes[i]);
+				activeTributes.RemoveAt(i);
 			}
 			else
 			{
-				NotifyActiveDiplomaticTributeCollectionChange(CollectionChangeAction.Refresh, activeTributes[num]);
+				NotifyActiveDiplomaticTributeCollectionChange(CollectionChangeAction.Refresh, activeTributes[i]);
 			}
 		}
 	}
@@ -200,13 +200,13 @@ public class DiplomacyManager : GameAncillary, IDiplomaticTributeService, IDiplo
 					// Only the first applicable transition touching neither empire this turn
 					// notifies. Example: A→B posts true and caches A and B; the mirror B→A and a
 					// later A→C then post false.
-					bool flag = !notifiedEmpireIndexCache.Contains(diplomaticRelation.OwnerEmpireIndex) && !notifiedEmpireIndexCache.Contains(diplomaticRelation.OtherEmpireIndex);
-					if (flag)
+					bool notifyEmpires = !notifiedEmpireIndexCache.Contains(diplomaticRelation.OwnerEmpireIndex) && !notifiedEmpireIndexCache.Contains(diplomaticRelation.OtherEmpireIndex);
+					if (notifyEmpires)
 					{
 						notifiedEmpireIndexCache.Add(diplomaticRelation.OwnerEmpireIndex);
 						notifiedEmpireIndexCache.Add(diplomaticRelation.OtherEmpireIndex);
 					}
-					OrderChangeDiplomaticRelationState order = new OrderChangeDiplomaticRelationState(diplomaticRelation.OwnerEmpireIndex, diplomaticRelation.OtherEmpireIndex, diplomaticRelationStateTransition.DestinationState, flag);
+					OrderChangeDiplomaticRelationState order = new OrderChangeDiplomaticRelationState(diplomaticRelation.OwnerEmpireIndex, diplomaticRelation.OtherEmpireIndex, diplomaticRelationStateTransition.DestinationState, notifyEmpires);
 					// Only the first applicable transition posts an order, so one relation yields
 					// at most one.
 					PlayerController.PostOrder(order);
