@@ -54,18 +54,18 @@ public class AgeSharedBuffer<TData>
 	{
 		// The outer Max of 1 keeps an empty buffer with a zero-size request from staying at length
 		// zero.
-		int num = Math.Max(1, Math.Max(expansionSize, this.Buffer.Length));
-		int num2 = this.Buffer.Length;
-		int num3 = num2 + num;
-		Age.Assert(num3 > num2);
-		TData[] array = new TData[num3];
+		int growth = Math.Max(1, Math.Max(expansionSize, this.Buffer.Length));
+		int oldSize = this.Buffer.Length;
+		int newSize = oldSize + growth;
+		Age.Assert(newSize > oldSize);
+		TData[] array = new TData[newSize];
 		// Existing pages keep their offsets because old data is copied to the same positions.
-		Array.Copy(this.Buffer, array, num2);
+		Array.Copy(this.Buffer, array, oldSize);
 		this.Buffer = array;
 		if (this.OnBufferExpanded != null)
 		{
 			// Listeners get the sizes before and after so they can react to the replaced array.
-			this.OnBufferExpanded(this, num2, num3);
+			this.OnBufferExpanded(this, oldSize, newSize);
 		}
 	}
 }
