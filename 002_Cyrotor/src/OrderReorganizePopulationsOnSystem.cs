@@ -60,7 +60,7 @@ public class OrderReorganizePopulationsOnSystem : Order
 	/// </summary>
 	public void AddPopulation(StaticString affinityName, GameEntityGUID planetGUID, int count)
 	{
-		bool flag = false;
+		bool merged = false;
 		for (int i = 0; i < PopulationDescriptors.Count; i++)
 		{
 			if (PopulationDescriptors[i].AffinityName != affinityName || PopulationDescriptors[i].PlanetGUID != planetGUID)
@@ -72,10 +72,10 @@ public class OrderReorganizePopulationsOnSystem : Order
 			PlanetPopulationDescriptor value = PopulationDescriptors[i];
 			value.Count += count;
 			PopulationDescriptors[i] = value;
-			flag = true;
+			merged = true;
 			break;
 		}
-		if (!flag)
+		if (!merged)
 		{
 			PopulationDescriptors.Add(new PlanetPopulationDescriptor(affinityName, planetGUID, count));
 		}
@@ -98,17 +98,17 @@ public class OrderReorganizePopulationsOnSystem : Order
 		StarSystemGUID = (GameEntityGUID)reader.ReadUInt64();
 		// The smallest entry is 13 bytes: one length byte for an empty name, 8 for the GUID and 4
 		// for the count. With 130 bytes left, at most 10 entries pass.
-		int num = ReadCount(reader, 1 + sizeof(ulong) + sizeof(int));
+		int descriptorCount = ReadCount(reader, 1 + sizeof(ulong) + sizeof(int));
 		// Reuses an existing list but clears it, so entries from before Unpack never survive.
 		if (PopulationDescriptors == null)
 		{
-			PopulationDescriptors = new List<PlanetPopulationDescriptor>(num);
+			PopulationDescriptors = new List<PlanetPopulationDescriptor>(descriptorCount);
 		}
 		else
 		{
 			PopulationDescriptors.Clear();
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < descriptorCount; i++)
 		{
 			PopulationDescriptors.Add(PlanetPopulationDescriptor.Unpack(reader));
 		}
@@ -116,13 +116,13 @@ public class OrderReorganizePopulationsOnSystem : Order
 
 	private static int ReadCount(BinaryReader reader, int elementSize)
 	{
-		int num = reader.ReadInt32();
+		int count = reader.ReadInt32();
 		Stream stream = reader.BaseStream;
-		if (num < 0 || (stream.CanSeek && num > (stream.Length - stream.Position) / elementSize))
+		if (count < 0 || (stream.CanSeek && count > (stream.Length - stream.Position) / elementSize))
 		{
 			throw new InvalidDataException("Invalid element count.");
 		}
-		return num;
+		return count;
 	}
 
 	public override string ToString()
