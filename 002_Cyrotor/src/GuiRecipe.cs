@@ -201,11 +201,11 @@ public class GuiRecipe : GuiWrapper, IGuiConstructible, IIngredientsProvider, ID
                 // "-" is shown when there is no upkeep at all.
                 return "-";
             }
-            float num = 0f;
-            // Only the system money upkeep is shown; num stays 0 if that key is absent. The value
-            // is followed by the [upkeepColored] tag.
-            upkeepValues.TryGetValue(SimulationProperties.StarSystem.SystemMoneyUpkeep, out num);
-            return Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false) + " [upkeepColored]";
+            float moneyUpkeep = 0f;
+            // Only the system money upkeep is shown; moneyUpkeep stays 0 if that key is absent. The
+            // value is followed by the [upkeepColored] tag.
+            upkeepValues.TryGetValue(SimulationProperties.StarSystem.SystemMoneyUpkeep, out moneyUpkeep);
+            return Cyrotor.Extensions.FloatExtensions.ToString(moneyUpkeep, 0, false, false) + " [upkeepColored]";
         }
     }
 
@@ -215,13 +215,13 @@ public class GuiRecipe : GuiWrapper, IGuiConstructible, IIngredientsProvider, ID
         {
             // In this class the dictionary holds at most one entry, so the total equals the money
             // upkeep unless an override adds more.
-            float num = 0f;
+            float total = 0f;
             var list = this.UpkeepValues;
             foreach (KeyValuePair<StaticString, float> keyValuePair in list)
             {
-                num += keyValuePair.Value;
+                total += keyValuePair.Value;
             }
-            return num;
+            return total;
         }
     }
 
@@ -312,7 +312,7 @@ public class GuiRecipe : GuiWrapper, IGuiConstructible, IIngredientsProvider, ID
 
     public float GetIndustryCost(ICostResolutionContext context)
     {
-        float num = 0f;
+        float industryCost = 0f;
         // Only SystemProduction costs count toward the result, each resolved in the given context.
         // Other resources are ignored, and null costs give 0.
         if (((ICostProvider)this.Constructible).Costs != null)
@@ -321,10 +321,10 @@ public class GuiRecipe : GuiWrapper, IGuiConstructible, IIngredientsProvider, ID
             {
                 if (((ICostProvider)this.Constructible).Costs[i].ResourceName == DepartmentOfTheTreasury.Resources.SystemProduction)
                 {
-                    num += DepartmentOfTheTreasury.GetProductionCost(context, ((ICostProvider)this.Constructible).Costs[i]);
+                    industryCost += DepartmentOfTheTreasury.GetProductionCost(context, ((ICostProvider)this.Constructible).Costs[i]);
                 }
             }
         }
-        return num;
+        return industryCost;
     }
 }
