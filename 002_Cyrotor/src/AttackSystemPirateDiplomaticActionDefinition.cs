@@ -207,36 +207,36 @@ public partial class AttackSystemPirateDiplomaticActionDefinition : PirateDiplom
 			FailureInfo.Add(FailureFlags.CannotAttackOwnSystem, failureInfos);
 			return false;
 		}
-		Empire empire2 = colonizedStarSystem.Empire;
+		Empire targetOwner = colonizedStarSystem.Empire;
 		// This compares exact types, so a subclass of MajorEmpire is rejected as well.
-		if (empire2.GetType() != typeof(MajorEmpire))
+		if (targetOwner.GetType() != typeof(MajorEmpire))
 		{
 			// only major empires colonies can be marked
 			FailureInfo.Add(FailureFlags.CanOnlyMarkOtherMajorEmpireStarSystem, failureInfos);
 			return false;
 		}
-		IPiratesManagementService service2 = Cyrotor.Unity.Framework.Services.GetService<IPiratesManagementService>();
-		Game.AssertNotNull(service2);
-		PirateEmpire pirateEmpire = service2.PirateEmpire;
+		IPiratesManagementService piratesManagementService = Cyrotor.Unity.Framework.Services.GetService<IPiratesManagementService>();
+		Game.AssertNotNull(piratesManagementService);
+		PirateEmpire pirateEmpire = piratesManagementService.PirateEmpire;
 		Game.AssertNotNull(pirateEmpire);
-		if (DepartmentOfForeignAffairs.HasDiplomaticAbility(empire2, pirateEmpire, DiplomaticAbilityDefinition.Names.PirateMarksProtection))
+		if (DepartmentOfForeignAffairs.HasDiplomaticAbility(targetOwner, pirateEmpire, DiplomaticAbilityDefinition.Names.PirateMarksProtection))
 		{
 			FailureInfo.Add(FailureFlags.TargetIsAlliedToPirates, failureInfos);
 			return false;
 		}
 		// One available attack fleet is enough. Without one, a spawn point for a new fleet also
 		// satisfies the check.
-		bool flag = false;
-		foreach (Fleet _ in service2.GetFleetsForAttack(empire2, starSystemNode))
+		bool canAttack = false;
+		foreach (Fleet _ in piratesManagementService.GetFleetsForAttack(targetOwner, starSystemNode))
 		{
-			flag = true;
+			canAttack = true;
 			break;
 		}
-		if (!flag)
+		if (!canAttack)
 		{
-			flag = (service2.GetAttackFleetSpawnPoint(empire2, starSystemNode) != null);
+			canAttack = (piratesManagementService.GetAttackFleetSpawnPoint(targetOwner, starSystemNode) != null);
 		}
-		if (!flag)
+		if (!canAttack)
 		{
 			FailureInfo.Add(FailureFlags.NoPirateFleetsAvailableForTarget, failureInfos);
 			return false;
