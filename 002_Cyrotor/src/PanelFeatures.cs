@@ -29,12 +29,11 @@ public class PanelFeatureSkillEffectsSets : PanelFeatureEffectsSets
             });
             return;
         }
-        int num = skillLevelProvider.Level + this.AdditionalLevels;
+        int displayedLevel = skillLevelProvider.Level + this.AdditionalLevels;
         // The pending colour is used only when exactly one extra level is previewed. For example,
         // Level 4 with AdditionalLevels 1 and pending levels shows "5" in PendingColor. Any other
         // AdditionalLevels value shows white.
-        bool flag = this.AdditionalLevels == 1 && skillLevelProvider.HasPendingLevels;
-        if (flag)
+        if (this.AdditionalLevels == 1 && skillLevelProvider.HasPendingLevels)
         {
             this.LevelLabel.TintColor = this.PendingColor;
         }
@@ -42,7 +41,7 @@ public class PanelFeatureSkillEffectsSets : PanelFeatureEffectsSets
         {
             this.LevelLabel.TintColor = Color.white;
         }
-        this.LevelLabel.Text = num.ToString();
+        this.LevelLabel.Text = displayedLevel.ToString();
     }
 
     public AgePrimitiveLabel LevelLabel;
@@ -336,14 +335,14 @@ public class PanelFeatureSupportPrerequisite : GuiPanelFeature
                         // The separator goes only between entries, never before the first.
                         text += "\r\n";
                     }
-                    string text2 = Gui.Localize(Gui.GetTitle(politicsSupportStatusDefinition.Name)) + " " + Gui.GetSymbolString(supportPrerequisite.PoliticsName, true, false);
+                    string politicsText = Gui.Localize(Gui.GetTitle(politicsSupportStatusDefinition.Name)) + " " + Gui.GetSymbolString(supportPrerequisite.PoliticsName, true, false);
                     if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(simulationObjectWrapper, supportPrerequisite))
                     {
-                        text += Gui.ColorizeText(text2, Gui.GetColor("FailedPrerequisite", false));
+                        text += Gui.ColorizeText(politicsText, Gui.GetColor("FailedPrerequisite", false));
                     }
                     else
                     {
-                        text += text2;
+                        text += politicsText;
                     }
                 }
                 // Runs for every support prerequisite, even one whose level has no matching status
@@ -811,12 +810,12 @@ public class PanelFeatureTerraformationEffects : GuiPanelFeature
         // Children are matched to FidsiProperties by position. There must be no more children than
         // properties, or the index runs past the end.
         IEnumerable<ValueDuplet> children = this.FidsiEnumerator.FidsiGroup.GetChildren<ValueDuplet>(true);
-        int num = 0;
+        int fidsiIndex = 0;
         foreach (ValueDuplet valueDuplet in children)
         {
             // colonizedPlanet is null here when the context is not a colonized planet. The
             // provider receives it as it is.
-            valueDuplet.Value.Text = terraformationConstructibleProvider.GetFidsiDelta(colonizedPlanet, this.FidsiEnumerator.FidsiProperties[num++]);
+            valueDuplet.Value.Text = terraformationConstructibleProvider.GetFidsiDelta(colonizedPlanet, this.FidsiEnumerator.FidsiProperties[fidsiIndex++]);
         }
         base.AgeTransform.ArrangeChildren(false);
         base.AgeTransform.Height = Mathf.Max(base.AgeTransform.Height, (float)this.minimumHeight);
