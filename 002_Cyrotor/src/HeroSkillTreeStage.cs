@@ -31,7 +31,7 @@ public class HeroSkillTreeStage
 	
 	public int GetMaximumLevel()
 	{
-		int num = 0;
+		int maximumLevel = 0;
 		if (this.Skills != null)
 		{
 			for (int i = 0; i < this.Skills.Length; i++)
@@ -39,17 +39,17 @@ public class HeroSkillTreeStage
 				// Counts each slot's default SkillDefinition only; alternatives are not consulted.
 				if (this.Skills[i].SkillDefinition.SkillLevels != null)
 				{
-					num += this.Skills[i].SkillDefinition.SkillLevels.Length;
+					maximumLevel += this.Skills[i].SkillDefinition.SkillLevels.Length;
 				}
 			}
 		}
-		return num;
+		return maximumLevel;
 	}
 
 	
 	public int GetHeroLevelInStage(Hero hero)
 	{
-		int num = 0;
+		int heroLevel = 0;
 		if (this.Skills != null)
 		{
 			for (int i = 0; i < this.Skills.Length; i++)
@@ -58,25 +58,25 @@ public class HeroSkillTreeStage
 				{
 					// Each slot adds GetSkillLevel + 1, so a level of 2 counts 3. This pairs with
 					// GetMaximumLevel, which counts SkillLevels.Length per slot.
-					num += hero.GetSkillLevel(this.Skills[i].SkillDefinition) + 1;
+					heroLevel += hero.GetSkillLevel(this.Skills[i].SkillDefinition) + 1;
 				}
 			}
 		}
-		return num;
+		return heroLevel;
 	}
 
 	
 	public int GetMaximumMasteryLevel(StaticString masteryName)
 	{
-		int num = 0;
+		int maximumMasteryLevel = 0;
 		if (this.Skills != null)
 		{
 			for (int i = 0; i < this.Skills.Length; i++)
 			{
-				num += this.Skills[i].SkillDefinition.GetMaximumMasteryLevel(masteryName);
+				maximumMasteryLevel += this.Skills[i].SkillDefinition.GetMaximumMasteryLevel(masteryName);
 			}
 		}
-		return num;
+		return maximumMasteryLevel;
 	}
 
 	
