@@ -92,18 +92,18 @@ public class OutpostInfoSidePanel : SidePanel
 			{
 				// The turn count is truncated. Below 1 it shows 0 and above 99 it shows infinite,
 				// so 2.7 shows 2 and 150 shows infinite.
-				int num = (int)this.ColonizedStarSystem.OutpostMigrationFlux.TurnsBeforeAutomatedShipRequest;
-				if (num < 1)
+				int turnsBeforeShip = (int)this.ColonizedStarSystem.OutpostMigrationFlux.TurnsBeforeAutomatedShipRequest;
+				if (turnsBeforeShip < 1)
 				{
 					this.ShipTimer.Text = Gui.Localize("%OutpostSideShipTimerFormat", "0");
 				}
-				else if (num > 99)
+				else if (turnsBeforeShip > 99)
 				{
 					this.ShipTimer.Text = Gui.Localize("%OutpostSideShipTimerFormat", "[infinite]");
 				}
 				else
 				{
-					this.ShipTimer.Text = Gui.Localize("%OutpostSideShipTimerFormat", num);
+					this.ShipTimer.Text = Gui.Localize("%OutpostSideShipTimerFormat", turnsBeforeShip);
 				}
 			}
 		}
@@ -113,9 +113,9 @@ public class OutpostInfoSidePanel : SidePanel
 			this.ShipTimer.Text = Gui.Localize("%OutpostSideShipTimerFormat", "-");
 			this.GrowthEstimation.Text = Gui.Localize("%OutpostSideGrowthEstimationFormat", "-");
 		}
-		int num2 = (int)this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.IncomingAutomatedShips);
-		int num3 = (int)this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumIncomingAutomatedShips);
-		this.ShipCount.Text = Gui.Localize("%OutpostSideShipCountFormat", num2, num3);
+		int incomingShips = (int)this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.IncomingAutomatedShips);
+		int maximumIncomingShips = (int)this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumIncomingAutomatedShips);
+		this.ShipCount.Text = Gui.Localize("%OutpostSideShipCountFormat", incomingShips, maximumIncomingShips);
 		this.HapinessGroup.Refresh<ColonizedStarSystem>(this.ColonizedStarSystem);
 		this.ContentGroup.ArrangeChildren(false);
 		base.AgeTransform.Height = this.ContentGroup.Height + this.ContentGroup.PixelMarginBottom;
