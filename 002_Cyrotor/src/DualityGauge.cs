@@ -83,7 +83,7 @@ public class DualityGauge : GuiBehaviour
         this.DiffGauge.ComputeExtents(0f, 0f);
         // Diff width in percent, kept so the segment can be moved after the stripe without
         // changing size.
-        float num = this.DiffGauge.PercentRight - this.DiffGauge.PercentLeft;
+        float diffWidth = this.DiffGauge.PercentRight - this.DiffGauge.PercentLeft;
         if (this.GaugeStripeMask.Visible)
         {
             this.GaugeStripeMask.PercentLeft = this.DiffGauge.PercentLeft;
@@ -91,7 +91,7 @@ public class DualityGauge : GuiBehaviour
             {
                 // The stripe end is capped at 50% minus the diff width. A diff 10% wide caps the
                 // stripe end at 40%.
-                this.GaugeStripeMask.PercentRight = Mathf.Min((50f - num), this.GaugeStripeMask.PercentLeft + (100f * Mathf.Abs(stripeValue)));
+                this.GaugeStripeMask.PercentRight = Mathf.Min((50f - diffWidth), this.GaugeStripeMask.PercentLeft + (100f * Mathf.Abs(stripeValue)));
                 this.LeftGauge.PercentRight = this.DiffGauge.PercentLeft;
                 this.RightGauge.PercentLeft = this.DiffGauge.PercentLeft;
             }
@@ -103,7 +103,7 @@ public class DualityGauge : GuiBehaviour
             }
             // The diff segment moves to start where the stripe ends and keeps its width.
             this.DiffGauge.PercentLeft = this.GaugeStripeMask.PercentRight;
-            this.DiffGauge.PercentRight = this.DiffGauge.PercentLeft + num;
+            this.DiffGauge.PercentRight = this.DiffGauge.PercentLeft + diffWidth;
             this.GaugeStripeImage.TintColor = this.LeftGaugeImage.TintColor;
         }
         // The trend arrow shows only when there is a change and no stripe is drawn.
@@ -115,15 +115,14 @@ public class DualityGauge : GuiBehaviour
             this.GaugeTrendModifierAnchor.AgeTransform.PercentLeft = (diffValue > 0f) ? this.DiffGauge.PercentLeft : this.DiffGauge.PercentRight;
             this.GaugeTrendModifierAnchor.AgeTransform.PixelOffsetLeft = (diffValue > 0f) ? -this.GaugeTrendModifierAnchor.AgeTransform.Width : 0f;
             this.GaugeTrendModifierAnchor.StartLeftOffset = this.GaugeTrendModifierAnchor.AgeTransform.PixelOffsetLeft;
-            // 7 equals GaugeTrendModifierOffset. A diff width of 40 gives a travel of 47, and the
-            // far end adds the anchor width.
-            float num2 = this.DiffGauge.Width + 7f;
-            float num3 = (this.DiffGauge.Width + 7f) + this.GaugeTrendModifierAnchor.AgeTransform.Width;
+            // A diff width of 40 gives a travel of 47, and the far end adds the anchor width.
+            float trendTravel = this.DiffGauge.Width + DualityGauge.GaugeTrendModifierOffset;
+            float trendFarEnd = (this.DiffGauge.Width + DualityGauge.GaugeTrendModifierOffset) + this.GaugeTrendModifierAnchor.AgeTransform.Width;
             this.GaugeTrendImage.TintColor = (diffValue > 0f) ? this.LeftGaugeImage.TintColor : this.RightGaugeImage.TintColor;
             // The sign sets the direction: rightwards for a positive change, leftwards for a
             // negative one.
-            this.GaugeTrendModifierAnchor.EndLeftOffset = (diffValue > 0f) ? num2 : -num2;
-            this.GaugeTrendModifierAnchor.EndRightOffset = (diffValue > 0f) ? num3 : -num3;
+            this.GaugeTrendModifierAnchor.EndLeftOffset = (diffValue > 0f) ? trendTravel : -trendTravel;
+            this.GaugeTrendModifierAnchor.EndRightOffset = (diffValue > 0f) ? trendFarEnd : -trendFarEnd;
         }
     }
 }
