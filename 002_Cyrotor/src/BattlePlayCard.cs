@@ -222,30 +222,30 @@ public class BattlePlayCard : GuiBehaviour, IDragDropItem
 		{
 			case EncounterPlayDeckSlot.SlotState.Filled:
 				DepartmentOfDefense agency = this.Empire.GetAgency<DepartmentOfDefense>();
-				float num = agency.GetPlaySelectionsCount(this.GuiBattlePlaySlot.GuiCard.EncounterPlayDefinition.Name);
+				float playSelectionsCount = agency.GetPlaySelectionsCount(this.GuiBattlePlaySlot.GuiCard.EncounterPlayDefinition.Name);
 				float playSelectionsCountOverall = agency.PlaySelectionsCountOverall;
 				// With no selections recorded the rate is 0 rather than a division by zero.
-				float num2 = (playSelectionsCountOverall > 0f) ? (num / playSelectionsCountOverall) : 0f;
+				float overallRate = (playSelectionsCountOverall > 0f) ? (playSelectionsCount / playSelectionsCountOverall) : 0f;
 				if (this.OpposingEmpire != null)
 				{
 					float playSelectionsCountAgainstEmpire = agency.GetPlaySelectionsCountAgainstEmpire(this.GuiBattlePlaySlot.GuiCard.EncounterPlayDefinition.Name, this.OpposingEmpire.Index);
 					float playSelectionsCountOverallAgainstEmpire = agency.GetPlaySelectionsCountOverallAgainstEmpire(this.OpposingEmpire.Index);
-					float num3 = (playSelectionsCountOverallAgainstEmpire > 0f) ? (playSelectionsCountAgainstEmpire / playSelectionsCountOverallAgainstEmpire) : 0f;
+					float rateAgainstEmpire = (playSelectionsCountOverallAgainstEmpire > 0f) ? (playSelectionsCountAgainstEmpire / playSelectionsCountOverallAgainstEmpire) : 0f;
 					// The player's own card shows its overall rate and its rate against this
 					// opponent. The other empire's card shows only its rate against the opposing
 					// empire.
 					if (this.Empire == Gui.PlayerEmpire)
 					{
-						content = Gui.Localize("%AdvancedPlayPlayerAgainstEmpireSelectionRateTitle", num2.ToString(0, true, false), num3.ToString(0, true, false));
+						content = Gui.Localize("%AdvancedPlayPlayerAgainstEmpireSelectionRateTitle", overallRate.ToString(0, true, false), rateAgainstEmpire.ToString(0, true, false));
 					}
 					else
 					{
-						content = Gui.Localize("%AdvancedPlayEnemySelectionRateTitle", num3.ToString(0, true, false));
+						content = Gui.Localize("%AdvancedPlayEnemySelectionRateTitle", rateAgainstEmpire.ToString(0, true, false));
 					}
 				}
 				else
 				{
-					content = Gui.Localize("%AdvancedPlayPlayerSelectionRateTitle", num2.ToString(0, true, false));
+					content = Gui.Localize("%AdvancedPlayPlayerSelectionRateTitle", overallRate.ToString(0, true, false));
 				}
 				this.Tooltip.Class = this.GuiBattlePlaySlot.GuiCard.TooltipClass;
 				this.Tooltip.Target = this.GuiBattlePlaySlot.GuiCard;
