@@ -23,26 +23,26 @@ public class WeaponTargetSortingCriterionDefinition_PropertyMultiplier : WeaponT
 
 	public override float GetTargetScore(IBattleSimulationTarget target, List<IWeaponTargetSortingCriterionHolder> sortingCriterionMultipliers, StringBuilder debugBuilder = null)
 	{
-		float num = 0f;
+		float score = 0f;
 		for (int i = 0; i < this.ScoreModifiers.Length; i++)
 		{
 			WeaponTargetSortingCriterionDefinition.WeaponTargetingSortingCriterionScoreModifier weaponTargetingSortingCriterionScoreModifier = this.ScoreModifiers[i];
-			float num2 = this.GetTargetScoreModifierValue(target, weaponTargetingSortingCriterionScoreModifier.Name, sortingCriterionMultipliers);
-			num += num2;
+			float modifierValue = this.GetTargetScoreModifierValue(target, weaponTargetingSortingCriterionScoreModifier.Name, sortingCriterionMultipliers);
+			score += modifierValue;
 		}
-		return num;
+		return score;
 	}
 
 	public override float GetTargetScoreModifierValue(IBattleSimulationTarget target, StaticString scoreModifierName, List<IWeaponTargetSortingCriterionHolder> sortingCriterionMultipliers)
 	{
 		WeaponTargetSortingCriterionDefinition.WeaponTargetingSortingCriterionScoreModifier weaponTargetingSortingCriterionScoreModifier = null;
-		float num = this.GetModifierValue(scoreModifierName, sortingCriterionMultipliers);
+		float modifierValue = this.GetModifierValue(scoreModifierName, sortingCriterionMultipliers);
 		// The property factor applies only to names that have an entry. For example, a modifier of
 		// 2 and a holder value of 0.5, with a property of 50, give 2 × 0.5 × 50 = 50.
 		if (this.scoreModifiers != null && this.scoreModifiers.TryGetValue(scoreModifierName, out weaponTargetingSortingCriterionScoreModifier))
 		{
-			num *= target.SimulationObject.GetPropertyValue(scoreModifierName);
+			modifierValue *= target.SimulationObject.GetPropertyValue(scoreModifierName);
 		}
-		return num;
+		return modifierValue;
 	}
 }
