@@ -111,7 +111,7 @@ public class QuestExecutionTreeDecorator_BattleEnded : QuestExecutionTreeDecorat
 			break;
 		case BattleState.Survived:
 			{
-				bool flag = false;
+				bool anyShipSurvived = false;
 				// Simple encounters are checked through the ships' initial setups: the group
 				// survived if any of those ships still exists in the entity repository and is not
 				// disposed. Otherwise the encounter's own ship status is used.
@@ -126,7 +126,7 @@ public class QuestExecutionTreeDecorator_BattleEnded : QuestExecutionTreeDecorat
 						Ship ship;
 						if (service.TryGetValue<Ship>(encounterShipSetup.ShipGUID, out ship) && !ship.Disposed)
 						{
-							flag = true;
+							anyShipSurvived = true;
 							break;
 						}
 					}
@@ -137,12 +137,12 @@ public class QuestExecutionTreeDecorator_BattleEnded : QuestExecutionTreeDecorat
 					{
 						if (encounterShip.Status != EncounterEntityStatus.Destroyed)
 						{
-							flag = true;
+							anyShipSurvived = true;
 							break;
 						}
 					}
 				}
-				if (!flag)
+				if (!anyShipSurvived)
 				{
 					return QuestExecutionState.Running;
 				}
@@ -162,32 +162,32 @@ public class QuestExecutionTreeDecorator_BattleEnded : QuestExecutionTreeDecorat
 			}
 			// The hero must have been in the event empire's group. The search uses setups or
 			// encounter ships depending on the encounter type, as in the survival check.
-			bool flag2 = false;
+			bool heroFought = false;
 			if (encounter.IsSimpleEncounter)
 			{
-				foreach (EncounterShipSetup encounterShipSetup2 in group.GetInitialSetupShipSetups())
+				foreach (EncounterShipSetup heroShipSetup in group.GetInitialSetupShipSetups())
 				{
-					HeroShip heroShip = encounterShipSetup2.Ship as HeroShip;
+					HeroShip heroShip = heroShipSetup.Ship as HeroShip;
 					if (heroShip != null && heroShip.Hero == hero)
 					{
-						flag2 = true;
+						heroFought = true;
 						break;
 					}
 				}
 			}
 			else
 			{
-				foreach (EncounterShip encounterShip2 in group.GetEncounterShips())
+				foreach (EncounterShip heroEncounterShip in group.GetEncounterShips())
 				{
-					HeroShip heroShip2 = encounterShip2.Ship as HeroShip;
-					if (heroShip2 != null && heroShip2.Hero == hero)
+					HeroShip encounterHeroShip = heroEncounterShip.Ship as HeroShip;
+					if (encounterHeroShip != null && encounterHeroShip.Hero == hero)
 					{
-						flag2 = true;
+						heroFought = true;
 						break;
 					}
 				}
 			}
-			if (!flag2)
+			if (!heroFought)
 			{
 				return QuestExecutionState.Running;
 			}
@@ -205,8 +205,8 @@ public class QuestExecutionTreeDecorator_BattleEnded : QuestExecutionTreeDecorat
 				return QuestExecutionState.Running;
 			}
 			// The named empire only has to be a contender in the same battle, on either side.
-			EncounterContender contenderByEmpireIndex2 = encounter.GetContenderByEmpireIndex(empire.Index);
-			if (contenderByEmpireIndex2 == null)
+			EncounterContender empireContender = encounter.GetContenderByEmpireIndex(empire.Index);
+			if (empireContender == null)
 			{
 				return QuestExecutionState.Running;
 			}
