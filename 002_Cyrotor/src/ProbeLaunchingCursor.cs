@@ -39,14 +39,14 @@ public class ProbeLaunchingCursor : GalaxyCursor
 		// the empire's values.
 		if (probeLaunchingInstance != null && cameraService.Target.CameraController is GalaxyViewCameraController)
 		{
-			float propertyValue = ProbeOriginFleet.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.ProbeVisionRange);
-			float propertyValue2 = ProbeOriginFleet.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.ProbeSpeed);
-			float propertyValue3 = ProbeOriginFleet.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.ProbeBaseLifetime);
+			float visionRange = ProbeOriginFleet.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.ProbeVisionRange);
+			float probeSpeed = ProbeOriginFleet.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.ProbeSpeed);
+			float probeLifetime = ProbeOriginFleet.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.ProbeBaseLifetime);
 			Vector3 endPos = (cameraService.Target.CameraController as GalaxyViewCameraController).InterpolateMousePositionOnWorldPlane(Input.mousePosition);
 			probeLaunchingInstance.EndPos = endPos;
-			probeLaunchingInstance.Radius = propertyValue;
-			probeLaunchingInstance.LifeTime = propertyValue3;
-			probeLaunchingInstance.Speed = propertyValue2;
+			probeLaunchingInstance.Radius = visionRange;
+			probeLaunchingInstance.LifeTime = probeLifetime;
+			probeLaunchingInstance.Speed = probeSpeed;
 		}
 	}
 
@@ -71,9 +71,9 @@ public class ProbeLaunchingCursor : GalaxyCursor
 			DockingSlotCursorTarget dockingSlotWithFleet = service.GetDockingSlotWithFleet(ProbeOriginFleet);
 			if (dockingSlotWithFleet != null)
 			{
-				ICursorService service2 = Services.GetService<ICursorService>();
-				View.AssertNotNull(service2);
-				service2.Select(dockingSlotWithFleet);
+				ICursorService selectionCursorService = Services.GetService<ICursorService>();
+				View.AssertNotNull(selectionCursorService);
+				selectionCursorService.Select(dockingSlotWithFleet);
 				return;
 			}
 		}
@@ -143,17 +143,17 @@ public class ProbeLaunchingCursor : GalaxyCursor
 
 	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
-		bool flag = false;
+		bool leaveCursor = false;
 		if (mouseButton == MouseButton.Left)
 		{
 			if (!(cameraService.Target.CameraController is GalaxyViewCameraController))
 			{
 				return;
 			}
-			Vector3 vector = cameraController.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
+			Vector3 mouseWorldPosition = cameraController.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
 			// Only the direction is sent; how far the probe travels comes from the empire's probe
 			// properties.
-			Vector3 normalized = (vector - (Vector3)ProbeOriginFleet.GalaxyPosition).normalized;
+			Vector3 normalized = (mouseWorldPosition - (Vector3)ProbeOriginFleet.GalaxyPosition).normalized;
 			EntityActionDefinition entityActionDefinition = EntityActionDefinition.GetEntityActionDefinition(LaunchProbeFleetAction.ActionDefinitionReference);
 			View.AssertNotNull(entityActionDefinition);
 			EntityActionContext entityActionContext = entityActionDefinition.BuildEntityActionContext(ProbeOriginFleet, new object[1] { normalized });
@@ -162,31 +162,31 @@ public class ProbeLaunchingCursor : GalaxyCursor
 				IAudioService service = Services.GetService<IAudioService>();
 				View.AssertNotNull(service);
 				service.Post2DEvent(1988358484u);
-				IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
-				View.AssertNotNull(service2);
+				IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+				View.AssertNotNull(playerControllerRepositoryService);
 				Order order = new OrderEntityAction(ProbeOriginFleet.Empire.Index, entityActionDefinition, ProbeOriginFleet, entityActionContext);
-				service2.ActivePlayerController.PostOrder(order);
+				playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 			}
 			DepartmentOfTheTreasury agency = ProbeOriginFleet.Empire.GetAgency<DepartmentOfTheTreasury>();
 			View.AssertNotNull(agency);
-			float num = 0f;
+			float probeStock = 0f;
 			foreach (Ship shipsIncludingHero in ProbeOriginFleet.ShipsIncludingHero)
 			{
 				if (agency.TryGetResourceStockValue(shipsIncludingHero, DepartmentOfTheTreasury.Resources.ShipProbe, out var value))
 				{
-					num += Mathf.Floor(value);
+					probeStock += Mathf.Floor(value);
 				}
 			}
 			// Probe stock is floored per ship, hero included, then summed; at 1 or less the cursor
 			// closes. Example: stocks 0.6 and 1.7 give 0 + 1 = 1, so it closes.
-			flag = (Math.Abs(num) <= 1f);
+			leaveCursor = (Math.Abs(probeStock) <= 1f);
 			if (probeLaunchingInstance != null)
 			{
 				// The old preview is released before a new one is made, so at most one exists at a
 				// time.
 				probeLaunchingRenderer.Target.ReleaseProbeLaunchingInstance(probeLaunchingInstance, Color.white);
 				probeLaunchingInstance = null;
-				if (!flag)
+				if (!leaveCursor)
 				{
 					InstanciateProbLaunchingInstance();
 				}
@@ -195,9 +195,9 @@ public class ProbeLaunchingCursor : GalaxyCursor
 		else if (mouseButton == MouseButton.Right)
 		{
 			// Right click always leaves the cursor.
-			flag = true;
+			leaveCursor = true;
 		}
-		if (flag)
+		if (leaveCursor)
 		{
 			SwitchToGalaxyCursor();
 		}
