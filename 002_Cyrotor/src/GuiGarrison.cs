@@ -238,18 +238,18 @@ public class GuiGarrison : GuiWrapper, IGarrisonInfoProvider, IMilitaryPowerBala
         get
         {
             float platingAbsorptionSum = 0.0f;
-            int num = 0;
+            int shipCount = 0;
 
             foreach (Ship ship in Garrison.ShipsIncludingHero)
             {
-                var val1 = ship.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullPlatingAbsorption);
-                var val2 = ship.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
-                if (val1 + val2 > 0)
-                    platingAbsorptionSum += val1 / (val1 + val2);
-                ++num;
+                var absorption = ship.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullPlatingAbsorption);
+                var weakness = ship.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
+                if (absorption + weakness > 0)
+                    platingAbsorptionSum += absorption / (absorption + weakness);
+                ++shipCount;
             }
             // An empty garrison returns 0 instead of dividing by zero.
-            return num > 0 ? platingAbsorptionSum / num : 0;
+            return shipCount > 0 ? platingAbsorptionSum / shipCount : 0;
         }
     }
 
@@ -258,17 +258,17 @@ public class GuiGarrison : GuiWrapper, IGarrisonInfoProvider, IMilitaryPowerBala
         get
         {
             float shieldAbsorptionSum = 0.0f;
-            int num = 0;
+            int shipCount = 0;
 
             foreach (Ship ship in Garrison.ShipsIncludingHero)
             {
-                var val1 = ship.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.ShieldAbsorption);
-                var val2 = ship.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
-                if (val1 + val2 > 0)
-                    shieldAbsorptionSum += val1 / (val1 + val2);
-                ++num;
+                var absorption = ship.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.ShieldAbsorption);
+                var weakness = ship.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
+                if (absorption + weakness > 0)
+                    shieldAbsorptionSum += absorption / (absorption + weakness);
+                ++shipCount;
             }
-            return num > 0 ? shieldAbsorptionSum / num : 0;
+            return shipCount > 0 ? shieldAbsorptionSum / shipCount : 0;
         }
     }
 
