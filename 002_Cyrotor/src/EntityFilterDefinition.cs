@@ -48,29 +48,29 @@ public class EntityFilterDefinition : DatatableElement, IPrerequisiteProvider
 		{
 			return true;
 		}
-		bool flag = false;
+		bool isSameEntity = false;
 		if (gameEntity == baseEntity)
 		{
-			flag = true;
+			isSameEntity = true;
 		}
-		if ((this.Filter & EntityFilterFlags.Me) == EntityFilterFlags.Me && flag)
+		if ((this.Filter & EntityFilterFlags.Me) == EntityFilterFlags.Me && isSameEntity)
 		{
 			return true;
 		}
-		if ((this.Filter & EntityFilterFlags.Other) == EntityFilterFlags.Other && !flag)
+		if ((this.Filter & EntityFilterFlags.Other) == EntityFilterFlags.Other && !isSameEntity)
 		{
 			return true;
 		}
 		IEmpireProvider empireProvider = baseEntity as IEmpireProvider;
-		IEmpireProvider empireProvider2 = gameEntity as IEmpireProvider;
-		if (empireProvider != null && empireProvider2 != null)
+		IEmpireProvider gameEntityEmpireProvider = gameEntity as IEmpireProvider;
+		if (empireProvider != null && gameEntityEmpireProvider != null)
 		{
-			bool flag2 = empireProvider2.Empire == empireProvider.Empire;
-			if ((this.Filter & EntityFilterFlags.SameEmpire) == EntityFilterFlags.SameEmpire && flag2)
+			bool isSameEmpire = gameEntityEmpireProvider.Empire == empireProvider.Empire;
+			if ((this.Filter & EntityFilterFlags.SameEmpire) == EntityFilterFlags.SameEmpire && isSameEmpire)
 			{
 				return true;
 			}
-			if ((this.Filter & EntityFilterFlags.OtherEmpire) == EntityFilterFlags.OtherEmpire && !flag2)
+			if ((this.Filter & EntityFilterFlags.OtherEmpire) == EntityFilterFlags.OtherEmpire && !isSameEmpire)
 			{
 				return true;
 			}
