@@ -74,8 +74,8 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 			}
 			else
 			{
-				Empire empire = this.Game.Empires[contextualDiplomaticTermAvailability.FirstEmpireIndex];
-				Empire empire2 = this.Game.Empires[contextualDiplomaticTermAvailability.SecondEmpireIndex];
+				Empire firstEmpire = this.Game.Empires[contextualDiplomaticTermAvailability.FirstEmpireIndex];
+				Empire secondEmpire = this.Game.Empires[contextualDiplomaticTermAvailability.SecondEmpireIndex];
 				IGameEntity contextEntity = null;
 				if (contextualDiplomaticTermAvailability.ContextGUID.IsValid && !this.gameEntityRepositoryService.TryGetValue(contextualDiplomaticTermAvailability.ContextGUID, out contextEntity))
 				{
@@ -83,7 +83,7 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 				}
 				else
 				{
-					if (!contextualDiplomaticTermDefinition.CheckContext(empire, empire2, false, contextEntity, null))
+					if (!contextualDiplomaticTermDefinition.CheckContext(firstEmpire, secondEmpire, false, contextEntity, null))
 					{
 						this.termsAvailability.RemoveAt(k);
 					}
@@ -112,8 +112,8 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 			{
 				contextGUID = GameEntityGUID.Zero;
 			}
-			ContextualDiplomaticTermCooldown @object2 = new ContextualDiplomaticTermCooldown(definition.Name, firstEmpire.Index, secondEmpire.Index, contextGUID, definition.Cooldown);
-			this.activeCooldowns.Add(@object2);
+			ContextualDiplomaticTermCooldown cooldown = new ContextualDiplomaticTermCooldown(definition.Name, firstEmpire.Index, secondEmpire.Index, contextGUID, definition.Cooldown);
+			this.activeCooldowns.Add(cooldown);
 		}
 		this.NotifyExchangeCollectionChanged(CollectionChangeAction.Add, @object);
 		IEventService service = Services.GetService<IEventService>();
@@ -278,15 +278,15 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 		{
 			return;
 		}
-		foreach (ColonizedStarSystem colonizedStarSystem2 in this.systemRepositoryService.GetNeighboursAndCloseSystems(colonizedStarSystem.Node))
+		foreach (ColonizedStarSystem neighbourSystem in this.systemRepositoryService.GetNeighboursAndCloseSystems(colonizedStarSystem.Node))
 		{
-			if (colonizedStarSystem2.Empire != colonizedStarSystem.Empire)
+			if (neighbourSystem.Empire != colonizedStarSystem.Empire)
 			{
-				if (colonizedStarSystem2.Empire is MajorEmpire)
+				if (neighbourSystem.Empire is MajorEmpire)
 				{
 					// Indexes directly, so the pair must already exist in the history built by
 					// LoadGame.
-					ContextualDiplomacyManager.EmpireInteractionHistory empireInteractionHistory = this.empireInteractionHistory[colonizedStarSystem2.Empire.Index][colonizedStarSystem.Empire.Index];
+					ContextualDiplomacyManager.EmpireInteractionHistory empireInteractionHistory = this.empireInteractionHistory[neighbourSystem.Empire.Index][colonizedStarSystem.Empire.Index];
 					empireInteractionHistory.TurnOfLastNeighbourColonization = this.Game.Turn;
 				}
 			}
@@ -418,7 +418,7 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 	{
 		PrerequisiteContext prerequisiteContext = new PrerequisiteContext(watchingEmpire.SimulationObject);
 		prerequisiteContext.InterpreterContext.Register(InterpreterContext.ContextName, watchingEmpire.SimulationObject);
-		int num = 0;
+		int newlyAvailableCount = 0;
 		using (IEnumerator<ContextualDiplomaticTermDefinition> enumerator = this.contextualTermsDatabase.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
@@ -426,11 +426,11 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 				ContextualDiplomaticTermDefinition contextualDiplomaticTermDefinition = enumerator.Current;
 				if (!contextualDiplomaticTermDefinition.IsSubterm)
 				{
-					using (IEnumerator<MajorEmpire> enumerator2 = this.Game.EnumerableMajorEmpires.GetEnumerator())
+					using (IEnumerator<MajorEmpire> majorEmpireEnumerator = this.Game.EnumerableMajorEmpires.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (majorEmpireEnumerator.MoveNext())
 						{
-							Empire empire = enumerator2.Current;
+							Empire empire = majorEmpireEnumerator.Current;
 							if (empire != watchingEmpire)
 							{
 								this.contextCache.Clear();
@@ -444,7 +444,7 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 								{
 									if (this.IsTermNewlyAvailable(contextualDiplomaticTermDefinition.Name, watchingEmpire, empire, this.contextCache[i]))
 									{
-										num++;
+										newlyAvailableCount++;
 									}
 								}
 							}
@@ -453,7 +453,7 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 				}
 			}
 		}
-		return num;
+		return newlyAvailableCount;
 	}
 	int IContextualDiplomacyService.GetNewlyAvailableTermCountWithEmpire(Empire watchingEmpire, Empire otherEmpire)
 	{
@@ -462,7 +462,7 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 		PrerequisiteContext prerequisiteContext = new PrerequisiteContext(watchingEmpire.SimulationObject);
 		prerequisiteContext.InterpreterContext.Register(InterpreterContext.ContextName, watchingEmpire.SimulationObject);
 		prerequisiteContext.InterpreterContext.Register(ContextualDiplomaticTermDefinition.OtherEmpireContextName, otherEmpire.SimulationObject);
-		int num = 0;
+		int newlyAvailableCount = 0;
 		using (IEnumerator<ContextualDiplomaticTermDefinition> enumerator = this.contextualTermsDatabase.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
@@ -477,13 +477,13 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 					{
 						if (this.IsTermNewlyAvailable(contextualDiplomaticTermDefinition.Name, watchingEmpire, otherEmpire, this.contextCache[i]))
 						{
-							num++;
+							newlyAvailableCount++;
 						}
 					}
 				}
 			}
 		}
-		return num;
+		return newlyAvailableCount;
 	}
 	/// <summary>
 	/// Idempotent: a second call for the same term, empire pair and context adds nothing and raises
