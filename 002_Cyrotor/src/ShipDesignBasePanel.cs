@@ -148,12 +148,12 @@ public class ShipDesignBasePanel : GuiPanel
                     Ship ship = this.GuiShipDesign.ShipDesign.Ship;
 
                     // Only mothership designs with a positive maximum level show a range.
-                    float num = ship.GetPropertyValue(SimulationProperties.Mothership.MaximumMothershipLevel);
+                    float maximumMothershipLevel = ship.GetPropertyValue(SimulationProperties.Mothership.MaximumMothershipLevel);
 
-                    if (num > 0f)
+                    if (maximumMothershipLevel > 0f)
                     {
                         // max
-                        ship.SetPropertyBaseValue(SimulationProperties.Mothership.MothershipLevel, num);
+                        ship.SetPropertyBaseValue(SimulationProperties.Mothership.MothershipLevel, maximumMothershipLevel);
                         ship.Refresh(true);
 
                         this.HealthLabel.Text += "-" + this.GuiShipDesign.ShipStatMaximumHealthProperty;
