@@ -183,29 +183,29 @@ public class ProgressGauge : Cyrotor.Unity.Framework.Behaviour
   /// </summary>
   protected float GetDiffGaugeSize(float minimumLimit, float maximumLimit, float diffValue)
   {
-    float num = Mathf.Abs(diffValue) / (maximumLimit - minimumLimit);
+    float diffRatio = Mathf.Abs(diffValue) / (maximumLimit - minimumLimit);
     if (this.Vertical)
     {
-      return Mathf.Max(this.AgeTransform.Height * num, this.DiffGaugeMinimumSize);
+      return Mathf.Max(this.AgeTransform.Height * diffRatio, this.DiffGaugeMinimumSize);
     }
-    return Mathf.Max(this.AgeTransform.Width * num, this.DiffGaugeMinimumSize);
+    return Mathf.Max(this.AgeTransform.Width * diffRatio, this.DiffGaugeMinimumSize);
   }
 
   protected virtual void RefreshMainGauge(float minimumLimit, float maximumLimit, float currentValue)
   {
     // Fill as a percentage of the range. Below 1% the bar is hidden.
-    float num = 100f * ((currentValue - minimumLimit) / (maximumLimit - minimumLimit));
-    if (num >= 1f)
+    float fillPercent = 100f * ((currentValue - minimumLimit) / (maximumLimit - minimumLimit));
+    if (fillPercent >= 1f)
     {
       this.MainGauge.Visible = true;
       if (this.Vertical)
       {
         // A vertical bar fills from the bottom, so 30% gives PercentTop 70.
-        this.MainGauge.PercentTop = 100f - Mathf.Clamp(num, 0f, 100f);
+        this.MainGauge.PercentTop = 100f - Mathf.Clamp(fillPercent, 0f, 100f);
       }
       else
       {
-        this.MainGauge.PercentRight = Mathf.Clamp(num, 0f, 100f);
+        this.MainGauge.PercentRight = Mathf.Clamp(fillPercent, 0f, 100f);
       }
     }
     else
