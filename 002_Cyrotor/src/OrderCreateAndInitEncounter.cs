@@ -141,7 +141,7 @@ public class OrderCreateAndInitEncounter : Cyrotor.Unity.Game.Orders.Order
 		{
 			this.EncounterArenaDefinitionName = text;
 		}
-		int num = reader.ReadInt32();
+		int contenderCount = reader.ReadInt32();
 		// Clearing first means a reused instance does not keep contenders from an earlier read.
 		if (this.ContendersJoinData != null)
 		{
@@ -151,14 +151,13 @@ public class OrderCreateAndInitEncounter : Cyrotor.Unity.Game.Orders.Order
 		{
 			this.ContendersJoinData = new List<OrderJoinEncounter.EncounterContenderJoinData>();
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < contenderCount; i++)
 		{
 			OrderJoinEncounter.EncounterContenderJoinData encounterContenderJoinData = new OrderJoinEncounter.EncounterContenderJoinData();
 			encounterContenderJoinData.Unpack(reader);
 			this.ContendersJoinData.Add(encounterContenderJoinData);
 		}
-		bool flag = reader.ReadBoolean();
-		if (flag)
+		if (reader.ReadBoolean())
 		{
 			this.AttackingGroupSetup = new EncounterGroupSetup();
 			this.AttackingGroupSetup.Unpack(reader);
@@ -167,8 +166,7 @@ public class OrderCreateAndInitEncounter : Cyrotor.Unity.Game.Orders.Order
 		{
 			this.AttackingGroupSetup = null;
 		}
-		bool flag2 = reader.ReadBoolean();
-		if (flag2)
+		if (reader.ReadBoolean())
 		{
 			this.DefendingGroupSetup = new EncounterGroupSetup();
 			this.DefendingGroupSetup.Unpack(reader);
