@@ -66,9 +66,9 @@ public class OrderSetEncounterPhasesDuration : Cyrotor.Unity.Game.Orders.Order
 		base.Unpack(reader);
 		this.EncounterGUID = reader.ReadUInt64();
 		// Each phase is one 8-byte double, hence element size 8.
-		int num = OrderSetEncounterPhasesDuration.ReadCount(reader, 8);
-		this.PhasesDuration = new double[num];
-		for (int i = 0; i < num; i++)
+		int phaseCount = OrderSetEncounterPhasesDuration.ReadCount(reader, 8);
+		this.PhasesDuration = new double[phaseCount];
+		for (int i = 0; i < phaseCount; i++)
 		{
 			this.PhasesDuration[i] = reader.ReadDouble();
 		}
@@ -78,12 +78,12 @@ public class OrderSetEncounterPhasesDuration : Cyrotor.Unity.Game.Orders.Order
 
 	private static int ReadCount(BinaryReader reader, int elementSize)
 	{
-		int num = reader.ReadInt32();
+		int count = reader.ReadInt32();
 		Stream baseStream = reader.BaseStream;
-		if (num < 0 || (baseStream.CanSeek && (long)num * elementSize > baseStream.Length - baseStream.Position))
+		if (count < 0 || (baseStream.CanSeek && (long)count * elementSize > baseStream.Length - baseStream.Position))
 		{
 			throw new InvalidDataException();
 		}
-		return num;
+		return count;
 	}
 }
