@@ -257,10 +257,10 @@ public class GuiHero : GuiWrapper, IHeroShipProvider, IImageProvider, IDescripto
             // gives exactly 3.
             if (this.IsInjured)
             {
-                float num = 100f - this.HeroHealth;
-                float propertyValue = this.Hero.GetPropertyValue(SimulationProperties.Hero.HealthPerTurn);
-                float num2 = num / propertyValue;
-                return Mathf.Round(num2) == num2 ? (int)num2 : (1 + Mathf.FloorToInt(num2));
+                float missingHealth = 100f - this.HeroHealth;
+                float healthPerTurn = this.Hero.GetPropertyValue(SimulationProperties.Hero.HealthPerTurn);
+                float turnsToHeal = missingHealth / healthPerTurn;
+                return Mathf.Round(turnsToHeal) == turnsToHeal ? (int)turnsToHeal : (1 + Mathf.FloorToInt(turnsToHeal));
             }
             return 0;
         }
