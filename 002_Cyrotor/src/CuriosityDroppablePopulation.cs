@@ -172,27 +172,27 @@ public class CuriosityDroppablePopulation : Droppable, ICuriosityDroppable, IDro
 			return;
 		}
 		// Starts at float.MaxValue, so any reachable colony has a smaller distance.
-		float num = 3.40282347E+38f;
-		ColonizedStarSystem colonizedStarSystem2 = null;
+		float nearestDistance = float.MaxValue;
+		ColonizedStarSystem nearestSystem = null;
 		for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
 		{
 			colonizedStarSystem = agency.ColonizedStarSystems[i];
-			float num2;
-			if (!this.IsSystemSuitableForAutomatedShip(gameNode, colonizedStarSystem, out num2))
+			float distance;
+			if (!this.IsSystemSuitableForAutomatedShip(gameNode, colonizedStarSystem, out distance))
 			{
 				continue;
 			}
 			// Strict less-than: on equal distances, the colony seen first in ColonizedStarSystems
 			// wins.
-			if (num2 < num)
+			if (distance < nearestDistance)
 			{
-				colonizedStarSystem2 = colonizedStarSystem;
-				num = num2;
+				nearestSystem = colonizedStarSystem;
+				nearestDistance = distance;
 			}
 		}
-		if (colonizedStarSystem2 != null)
+		if (nearestSystem != null)
 		{
-			OrderSendAutomatedShip order = new OrderSendAutomatedShip(empire.Index, gameNode.NodePosition, colonizedStarSystem2.GUID, new TransitingPopulation(this.Affinity, this.Amount, false));
+			OrderSendAutomatedShip order = new OrderSendAutomatedShip(empire.Index, gameNode.NodePosition, nearestSystem.GUID, new TransitingPopulation(this.Affinity, this.Amount, false));
 			empire.PlayerControllers.Server.PostOrder(order);
 			return;
 		}
