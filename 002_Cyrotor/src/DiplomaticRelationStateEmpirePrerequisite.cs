@@ -87,14 +87,14 @@ public class DiplomaticRelationStateEmpirePrerequisite : IDiplomaticPrerequisite
 
 	public bool Check(IDiplomaticContract diplomaticContract, IDiplomaticOption diplomaticOption, Empire empireWhichProvides, Empire empireWhichReceives)
 	{
-		bool flag = false;
+		bool prerequisitesMet = false;
 		switch (this.Responsible)
 		{
 		case PrerequisiteResponsible.EmpireWhichProvides:
-			flag = this.CheckPrerequisites(empireWhichProvides);
+			prerequisitesMet = this.CheckPrerequisites(empireWhichProvides);
 			break;
 		case PrerequisiteResponsible.EmpireWhichReceives:
-			flag = this.CheckPrerequisites(empireWhichReceives);
+			prerequisitesMet = this.CheckPrerequisites(empireWhichReceives);
 			break;
 		case PrerequisiteResponsible.RelationOfEmpireWhichProvides:
 			{
@@ -104,23 +104,23 @@ public class DiplomaticRelationStateEmpirePrerequisite : IDiplomaticPrerequisite
 				// mirrors it from the receiver's side.
 				SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(empireWhichReceives.Index);
 				Game.AssertNotNull(diplomaticEmpireSimulationObject);
-				flag = this.CheckPrerequisites(diplomaticEmpireSimulationObject);
+				prerequisitesMet = this.CheckPrerequisites(diplomaticEmpireSimulationObject);
 				break;
 			}
 		case PrerequisiteResponsible.RelationOfEmpireWhichReceives:
 			{
-				DepartmentOfForeignAffairs agency2 = empireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
-				Game.AssertNotNull(agency2);
-				SimulationObjectWrapper diplomaticEmpireSimulationObject2 = agency2.GetDiplomaticEmpireSimulationObject(empireWhichProvides.Index);
-				Game.AssertNotNull(diplomaticEmpireSimulationObject2);
-				flag = this.CheckPrerequisites(diplomaticEmpireSimulationObject2);
+				DepartmentOfForeignAffairs receiverForeignAffairs = empireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
+				Game.AssertNotNull(receiverForeignAffairs);
+				SimulationObjectWrapper receiverRelation = receiverForeignAffairs.GetDiplomaticEmpireSimulationObject(empireWhichProvides.Index);
+				Game.AssertNotNull(receiverRelation);
+				prerequisitesMet = this.CheckPrerequisites(receiverRelation);
 				break;
 			}
 		default:
 			throw new ArgumentOutOfRangeException("location");
 		}
 		// A null context makes the check false before inversion, so with Inverted set it passes.
-		return this.Inverted ^ flag;
+		return this.Inverted ^ prerequisitesMet;
 	}
 
 	private bool CheckPrerequisites(SimulationObjectWrapper context)
