@@ -127,13 +127,13 @@ public class ExpeditionFleetActionDefinition : FleetActionWithFeedbackDefinition
 					// discard flag is skipped once failureInfos already holds non-discard
 					// failures. A non-discard failure replaces the discard failures gathered so
 					// far.
-					bool flag = FailureInfo.ContainsFlag(FailureInfo.DiscardFlag, ExpeditionFleetActionDefinition.failureInfosCache);
-					bool flag2 = FailureInfo.ContainsFlag(FailureInfo.DiscardFlag, failureInfos);
-					if (flag && !flag2 && FailureInfo.Count(failureInfos) > 0)
+					bool newHasDiscard = FailureInfo.ContainsFlag(FailureInfo.DiscardFlag, ExpeditionFleetActionDefinition.failureInfosCache);
+					bool gatheredHasDiscard = FailureInfo.ContainsFlag(FailureInfo.DiscardFlag, failureInfos);
+					if (newHasDiscard && !gatheredHasDiscard && FailureInfo.Count(failureInfos) > 0)
 					{
 						continue;
 					}
-					if (!flag && flag2)
+					if (!newHasDiscard && gatheredHasDiscard)
 					{
 						FailureInfo.Clear(failureInfos);
 					}
