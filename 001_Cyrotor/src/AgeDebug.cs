@@ -287,13 +287,13 @@ public class AgeDebug
 					continue;
 				
 				string key = fieldInfos[ i ].Name;
-				object obj1 = fieldInfos[ i ].GetValue( obj );
+				object fieldValue = fieldInfos[ i ].GetValue( obj );
 				
 				string val = "NULL";
 				
-				if (obj1!=null)
+				if (fieldValue!=null)
 				{
-					val = obj1.ToString();
+					val = fieldValue.ToString();
 				}
 				
 				this.Add ( key, val);
@@ -305,7 +305,7 @@ public class AgeDebug
 					continue;
 				
 				string key = propertyInfos[ i ].Name;
-				object obj1 = null;
+				object propertyValue = null;
 
 				// Indexers cannot be read without arguments, so they are listed with the value
 				// "NULL".
@@ -313,15 +313,15 @@ public class AgeDebug
 				if (index == null || index.Length == 0)
 				{
 					// A getter that throws here stops the dump, leaving the entries added so far.
-					obj1 = propertyInfos[ i ].GetValue( obj, null );
+					propertyValue = propertyInfos[ i ].GetValue( obj, null );
 				}
 				
 				
 				string val = "NULL";
 				
-				if (obj1!=null)
+				if (propertyValue!=null)
 				{
-					val = obj1.ToString();
+					val = propertyValue.ToString();
 				}
 							
 				this.Add ( key, val );
