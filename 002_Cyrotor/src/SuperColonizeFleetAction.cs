@@ -32,10 +32,10 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 		StarSystemNode starSystemNode = planet.StarSystemNode;
 		for (int i = 0; i < starSystemNode.Planets.Count; i++)
 		{
-			Planet planet2 = starSystemNode.Planets[i];
-			if (planet2 != planet)
+			Planet otherPlanet = starSystemNode.Planets[i];
+			if (otherPlanet != planet)
 			{
-				planet2.MarkAsBeingColonized(Fleet.Empire);
+				otherPlanet.MarkAsBeingColonized(Fleet.Empire);
 			}
 		}
 		base.ClientInitialize();
@@ -48,10 +48,10 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 		StarSystemNode starSystemNode = planet.StarSystemNode;
 		for (int i = 0; i < starSystemNode.Planets.Count; i++)
 		{
-			Planet planet2 = starSystemNode.Planets[i];
-			if (planet2 != planet)
+			Planet otherPlanet = starSystemNode.Planets[i];
+			if (otherPlanet != planet)
 			{
-				planet2.MarkAsBeingColonized(null);
+				otherPlanet.MarkAsBeingColonized(null);
 			}
 		}
 		base.ClientTerminate();
@@ -59,7 +59,7 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 
 	protected override bool ColonizePlanet(Planet planet)
 	{
-		int num = 0;
+		int temporaryEffectDuration = 0;
 		SuperColonizeFleetActionDefinition superColonizeFleetActionDefinition = Definition as SuperColonizeFleetActionDefinition;
 		Game.AssertNotNull(superColonizeFleetActionDefinition);
 		SuperColonizeFleetActionDefinition.ColonizationTemporaryEffectReference colonizationTemporaryEffect = superColonizeFleetActionDefinition.ColonizationTemporaryEffect;
@@ -67,22 +67,22 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 		{
 			// The empire property is floored to whole turns, for example 3.7 becomes 3. It stays 0
 			// when the definition has no temporary effect.
-			num = (int)Math.Floor(Fleet.Empire.GetPropertyValue(colonizationTemporaryEffect.DurationProperty));
+			temporaryEffectDuration = (int)Math.Floor(Fleet.Empire.GetPropertyValue(colonizationTemporaryEffect.DurationProperty));
 		}
 		DepartmentOfTheInterior agency = Fleet.Empire.GetAgency<DepartmentOfTheInterior>();
 		Game.AssertNotNull(agency);
-		DepartmentOfDefense agency2 = Fleet.Empire.GetAgency<DepartmentOfDefense>();
-		Game.AssertNotNull(agency2);
+		DepartmentOfDefense departmentOfDefense = Fleet.Empire.GetAgency<DepartmentOfDefense>();
+		Game.AssertNotNull(departmentOfDefense);
 		// An empire without a home system settles this one as its home. Otherwise it becomes a
 		// regular colony.
 		if (agency.HomeSystemNode == null)
 		{
-			if (!ColonizeHome(planet, num))
+			if (!ColonizeHome(planet, temporaryEffectDuration))
 			{
 				return false;
 			}
 		}
-		else if (!Colonize(planet, num))
+		else if (!Colonize(planet, temporaryEffectDuration))
 		{
 			return false;
 		}
@@ -100,11 +100,11 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 			Ship ship = null;
 			for (int i = 0; i < Fleet.Ships.Count; i++)
 			{
-				Ship ship2 = Fleet.Ships[i];
+				Ship candidateShip = Fleet.Ships[i];
 				// Only the first super-colonizer in the fleet moves into the new hangar garrison.
-				if (ship2.IsSuperColonizer)
+				if (candidateShip.IsSuperColonizer)
 				{
-					ship = ship2;
+					ship = candidateShip;
 					break;
 				}
 			}
@@ -115,7 +115,7 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 				// A fleet left with no ships after the transfer is reported to defense.
 				if (Fleet.IsEmpty)
 				{
-					agency2.OnFleetEmptied(Fleet);
+					departmentOfDefense.OnFleetEmptied(Fleet);
 				}
 				// The lock-in order is posted only where a server controller exists.
 				if (ship.Empire.PlayerControllers.Server != null)
@@ -132,19 +132,19 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 	{
 		// Both descriptors are looked up before anything is changed, so a missing one aborts with
 		// no side effects.
-		if (!Databases.GetDatabase<SimulationDescriptor>(false).TryGetValue(MajorHomeSystemTag, out var value))
+		if (!Databases.GetDatabase<SimulationDescriptor>(false).TryGetValue(MajorHomeSystemTag, out var majorHomeSystemDescriptor))
 		{
 			Data.LogError("Could not retrieve SimulationDescriptor '{0}'", MajorHomeSystemTag);
 			return false;
 		}
-		if (!Databases.GetDatabase<SimulationDescriptor>(false).TryGetValue(HomeSystemTag, out var value2))
+		if (!Databases.GetDatabase<SimulationDescriptor>(false).TryGetValue(HomeSystemTag, out var homeSystemDescriptor))
 		{
 			Data.LogError("Could not retrieve SimulationDescriptor '{0}'", HomeSystemTag);
 			return false;
 		}
 		StarSystemNode starSystemNode = planet.StarSystemNode;
-		starSystemNode.SimulationObject.AddDescriptor(value);
-		starSystemNode.SimulationObject.AddDescriptor(value2);
+		starSystemNode.SimulationObject.AddDescriptor(majorHomeSystemDescriptor);
+		starSystemNode.SimulationObject.AddDescriptor(homeSystemDescriptor);
 		DepartmentOfTheInterior agency = Fleet.Empire.GetAgency<DepartmentOfTheInterior>();
 		Game.AssertNotNull(agency);
 		if (!agency.ColonizeHome(planet, ColonizedStarSystemGUID, ColonizedPlanetGUID, HangarGUID, ColonizationContext.ManualHome))
@@ -155,10 +155,10 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 		StartTemporaryEffect(agency.HomeSystem, temporaryEffectDuration);
 		IEventService service = Services.GetService<IEventService>();
 		service.Notify(new EventColonyEstablished(Fleet.Empire, agency.HomeSystem));
-		DepartmentOfDefense agency2 = Fleet.Empire.GetAgency<DepartmentOfDefense>();
-		Game.AssertNotNull(agency2);
+		DepartmentOfDefense departmentOfDefense = Fleet.Empire.GetAgency<DepartmentOfDefense>();
+		Game.AssertNotNull(departmentOfDefense);
 		// Manpower-empty events stay blocked until the unblocking order posted below is processed.
-		agency2.BlockManpowerEmptyEvents = true;
+		departmentOfDefense.BlockManpowerEmptyEvents = true;
 		if (Fleet.Empire.PlayerControllers.Server != null)
 		{
 			OrderBlockManpowerEmptyEvents order = new OrderBlockManpowerEmptyEvents(Fleet.Empire.Index, false);
