@@ -46,16 +46,16 @@ public class QuestFilterConstellationByDistance
 	/// </summary>
 	public bool Check(Constellation constellationToCheck, Constellation origin)
 	{
-		bool flag = true;
+		bool inRange = true;
 		float sqrMagnitude = (constellationToCheck.GalaxyPosition - origin.GalaxyPosition).SquareMagnitude;
 		if (MinDistance >= 0f)
 		{
-			flag = (flag && sqrMagnitude > SqrMinDistance);
+			inRange = (inRange && sqrMagnitude > SqrMinDistance);
 		}
 		if (MaxDistance >= 0f)
 		{
-			flag = (flag && sqrMagnitude < SqrMaxDistance);
+			inRange = (inRange && sqrMagnitude < SqrMaxDistance);
 		}
-		return flag;
+		return inRange;
 	}
 }
