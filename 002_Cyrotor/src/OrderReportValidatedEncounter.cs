@@ -72,10 +72,10 @@ public class OrderReportValidatedEncounter : Cyrotor.Unity.Game.Orders.Order
 		public void Unpack(BinaryReader reader)
 		{
 			this.groupIndex = reader.ReadInt32();
-			int num = reader.ReadInt32();
+			int fleetCount = reader.ReadInt32();
 			// With a zero count the list is left untouched, which on a fresh instance is the
 			// constructor's empty list.
-			if (num > 0)
+			if (fleetCount > 0)
 			{
 				if (this.fleetGUIDs != null)
 				{
@@ -85,7 +85,7 @@ public class OrderReportValidatedEncounter : Cyrotor.Unity.Game.Orders.Order
 				{
 					this.fleetGUIDs = new List<GameEntityGUID>();
 				}
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < fleetCount; i++)
 				{
 					this.fleetGUIDs.Add(reader.ReadUInt64());
 				}
@@ -158,10 +158,10 @@ public class OrderReportValidatedEncounter : Cyrotor.Unity.Game.Orders.Order
 	{
 		base.Unpack(reader);
 		this.EncounterGUID = reader.ReadUInt64();
-		int num = reader.ReadInt32();
+		int groupCount = reader.ReadInt32();
 		// With a zero count FleetsToCreate keeps its previous value, so on a freshly built order
 		// it stays null.
-		if (num > 0)
+		if (groupCount > 0)
 		{
 			if (this.FleetsToCreate != null)
 			{
@@ -171,7 +171,7 @@ public class OrderReportValidatedEncounter : Cyrotor.Unity.Game.Orders.Order
 			{
 				this.FleetsToCreate = new List<OrderReportValidatedEncounter.GroupFleetsGUID>();
 			}
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < groupCount; i++)
 			{
 				OrderReportValidatedEncounter.GroupFleetsGUID groupFleetsGUID = new OrderReportValidatedEncounter.GroupFleetsGUID();
 				groupFleetsGUID.Unpack(reader);
