@@ -57,7 +57,7 @@ public class QuestExecutionTreeAction_HealFleets : QuestExecutionTreeAction
 	public override QuestExecutionState ApplyAction(IQuestExecutionContext context, GameEvent e)
 	{
 		IEnumerable<Fleet> value = null;
-		int num = 0;
+		int amount = 0;
 		if (!this.Fleets.TryGetEnumerableValue<Fleet>(out value))
 		{
 			global::Quest.LogError("[Quests] in quest {0} a {1} node has an invalid fleets variable {2}!", new object[]
@@ -68,7 +68,7 @@ public class QuestExecutionTreeAction_HealFleets : QuestExecutionTreeAction
 			});
 			return QuestExecutionState.Failure;
 		}
-		if (!this.Amount.TryGetValue<int>(out num))
+		if (!this.Amount.TryGetValue<int>(out amount))
 		{
 			global::Quest.LogError("[Quests] in quest {0} a {1} node has an invalid amount variable {2}!", new object[]
 			{
@@ -80,7 +80,7 @@ public class QuestExecutionTreeAction_HealFleets : QuestExecutionTreeAction
 		}
 		// One order covers every fleet. An empty fleet set still posts an order with no GUIDs.
 		GameEntityGUID[] guids = value.Select((Fleet fleet) => fleet.GUID).ToArray<GameEntityGUID>();
-		Cyrotor.Unity.Game.Orders.Order order = new OrderHealFleets(guids, num, this.IncludeHeroShip);
+		Cyrotor.Unity.Game.Orders.Order order = new OrderHealFleets(guids, amount, this.IncludeHeroShip);
 		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
 		IPlayerControllerRepositoryControl playerControllerRepositoryControl = service as IPlayerControllerRepositoryControl;
 		Game.AssertNotNull(playerControllerRepositoryControl);
@@ -99,8 +99,8 @@ public class QuestExecutionTreeAction_HealFleets : QuestExecutionTreeAction
 		// description built from the current amount and fleet GUIDs.
 		if (questActionDescription == null)
 		{
-			int num = 0;
-			if (!this.Amount.TryGetValue<int>(out num))
+			int amount = 0;
+			if (!this.Amount.TryGetValue<int>(out amount))
 			{
 				global::Quest.LogError("[Quests] in quest {0}, a {1} node has an amount !", new object[]
 				{
@@ -122,7 +122,7 @@ public class QuestExecutionTreeAction_HealFleets : QuestExecutionTreeAction
 			}
 			GameEntityGUID[] fleetIds = (from entity in enumerable
 			select entity.GUID).ToArray<GameEntityGUID>();
-			questActionDescription = new QuestActionDescription_HealFleets(isPreview, this.LocalizationKey, this.ContextLocalizationKey, num, fleetIds);
+			questActionDescription = new QuestActionDescription_HealFleets(isPreview, this.LocalizationKey, this.ContextLocalizationKey, amount, fleetIds);
 		}
 		return questActionDescription;
 	}
