@@ -36,14 +36,14 @@ public class GroundTroopUpgradeLink : GroundTroopParametrer
     {
         // Start at X 10, width 100, Y 0, height 40 gives origin (110, 20). End at X 150, Y 60,
         // height 40 gives width 40 and height 60. Height is negative when end sits higher.
-        float num = this.start.AgeTransform.X + this.start.AgeTransform.Width;
-        float num2 = this.start.AgeTransform.Y + this.start.AgeTransform.Height * 0.5f;
-        float delta = this.end.AgeTransform.X;
-        float delta2 = this.end.AgeTransform.Y + this.end.AgeTransform.Height * 0.5f;
-        base.AgeTransform.X = num;
-        base.AgeTransform.Y = num2;
-        base.AgeTransform.Width = delta - num;
-        base.AgeTransform.Height = delta2 - num2;
+        float startX = this.start.AgeTransform.X + this.start.AgeTransform.Width;
+        float startY = this.start.AgeTransform.Y + this.start.AgeTransform.Height * 0.5f;
+        float endX = this.end.AgeTransform.X;
+        float endY = this.end.AgeTransform.Y + this.end.AgeTransform.Height * 0.5f;
+        base.AgeTransform.X = startX;
+        base.AgeTransform.Y = startY;
+        base.AgeTransform.Width = endX - startX;
+        base.AgeTransform.Height = endY - startY;
         // Disabled while start is locked. It turns green only when start is truly unlocked, and
         // tentative picks keep AvailableColor.
         base.AgeTransform.Enable = (this.start.CurrentState != GroundTroopUpgrade.State.Locked);
