@@ -120,9 +120,9 @@ public class QuestStepExecutable : ISerializable
 				QuestObjectiveSetDefinition arg = definition.ObjectiveSets[k];
 				// Unlike the free-for-all branch, the team is not asserted here.
 				// GetObjectiveSetByEmpire skips sets without a valid team.
-				QuestTeam teamByName2 = context.GetTeamByName(arg.TeamName);
-				QuestObjectiveSetExecutable item2 = new QuestObjectiveSetExecutable(definition.ObjectiveSets[k], k, teamByName2);
-				objectiveSets.Add(item2);
+				QuestTeam setTeam = context.GetTeamByName(arg.TeamName);
+				QuestObjectiveSetExecutable teamObjectiveSet = new QuestObjectiveSetExecutable(definition.ObjectiveSets[k], k, setTeam);
+				objectiveSets.Add(teamObjectiveSet);
 			}
 		}
 		if (definition.StartActions != null)
@@ -213,8 +213,7 @@ public class QuestStepExecutable : ISerializable
 		{
 			for (int i = 0; i < StartActions.Length; i++)
 			{
-				bool flag = StartActions[i].Initialize(context);
-				if (!flag)
+				if (!StartActions[i].Initialize(context))
 				{
 					Quest.LogError("[Quests] failed to initialize start action {2} at index {3} on quest {0}, step {1}!", context.QuestDefinition.Name, Name, StartActions[i].GetType().ToString(), i);
 				}
