@@ -77,16 +77,16 @@ public class EncounterRealizationEvent : IDisposable, IComparable<EncounterReali
 	/// </summary>
 	public int CompareTo(EncounterRealizationEvent other)
 	{
-		int num = this.StartTime.CompareTo(other.StartTime);
-		if (num == 0)
+		int comparison = this.StartTime.CompareTo(other.StartTime);
+		if (comparison == 0)
 		{
-			num = this.Priority.CompareTo(other.Priority);
-			if (num == 0)
+			comparison = this.Priority.CompareTo(other.Priority);
+			if (comparison == 0)
 			{
-				num = this.EventId.CompareTo(other.EventId);
+				comparison = this.EventId.CompareTo(other.EventId);
 			}
 		}
-		return num;
+		return comparison;
 	}
 
 	public override string ToString()
