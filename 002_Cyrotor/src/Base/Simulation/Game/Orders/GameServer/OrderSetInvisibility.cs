@@ -63,16 +63,16 @@ namespace Base.Simulation.Game.Orders.GameServer
 			base.Unpack(reader);
 			// Each index is 4 bytes, so a count above a quarter of the remaining bytes is rejected
 			// before allocating.
-			int num = OrderSetInvisibility.ReadCount(reader, sizeof(int));
-			this.EmpireIndexes = new int[num];
+			int count = OrderSetInvisibility.ReadCount(reader, sizeof(int));
+			this.EmpireIndexes = new int[count];
 			for (int i = 0; i < this.EmpireIndexes.Length; i++)
 			{
 				this.EmpireIndexes[i] = reader.ReadInt32();
 			}
 			this.Invisible = reader.ReadBoolean();
 			// Each target is 8 bytes. For example, 40 bytes left allows at most 5 targets.
-			num = OrderSetInvisibility.ReadCount(reader, sizeof(ulong));
-			this.Targets = new GameEntityGUID[num];
+			count = OrderSetInvisibility.ReadCount(reader, sizeof(ulong));
+			this.Targets = new GameEntityGUID[count];
 			for (int i = 0; i < this.Targets.Length; i++)
 			{
 				this.Targets[i] = (GameEntityGUID)reader.ReadUInt64();
