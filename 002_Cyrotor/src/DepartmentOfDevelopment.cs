@@ -233,16 +233,16 @@ public class DepartmentOfDevelopment : Agency
       // their targets.
       if (!(temporaryEffect.Definition.Name != effectName))
       {
-        bool flag = false;
+        bool isTarget = false;
         for (int i = 0; i < temporaryEffect.Targets.Length; ++i)
         {
           if (temporaryEffect.Targets[i] == target)
           {
-            flag = true;
+            isTarget = true;
             break;
           }
         }
-        if (flag)
+        if (isTarget)
         {
           temporaryEffect.SetActive(false, true);
           this.temporaryEffects.Remove(temporaryEffect);
@@ -342,7 +342,7 @@ public class DepartmentOfDevelopment : Agency
   /// </summary>
   private IEnumerator GameClientState_Turn_End_UpdateTemporaryActions(string context, string name)
   {
-    bool flag = false;
+    bool anyEffectEnded = false;
     for (int index = this.temporaryEffects.Count - 1; index >= 0; --index)
     {
       TemporaryEffect temporaryEffect = this.temporaryEffects[index];
@@ -354,10 +354,10 @@ public class DepartmentOfDevelopment : Agency
         temporaryEffect.SetActive(false, false);
         this.temporaryEffects.Remove(temporaryEffect);
         this.NotifyTemporaryEffectCollectionChange(temporaryEffect, CollectionChangeAction.Remove);
-        flag = true;
+        anyEffectEnded = true;
       }
     }
-    if (flag)
+    if (anyEffectEnded)
       this.empire.Refresh(false);
     yield break;
   }
