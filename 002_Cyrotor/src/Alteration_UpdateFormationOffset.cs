@@ -93,8 +93,8 @@ public class Alteration_UpdateFormationOffset : Alteration
 			Vector3 b = this.initialOffsetAlteration;
 			if (parameters[0] is Vector3)
 			{
-				Vector3 b2 = (Vector3)parameters[0];
-				b = this.initialOffsetAlteration + b2;
+				Vector3 parameterOffset = (Vector3)parameters[0];
+				b = this.initialOffsetAlteration + parameterOffset;
 			}
 			if (parameters[1] is float)
 			{
@@ -151,10 +151,10 @@ public class Alteration_UpdateFormationOffset : Alteration
 			return;
 		}
 		base.Update();
-		float num = Cyrotor.Unity.Time.SmoothDeltaTimeOrFixedFramerate * this.AlterationController.DeltaTimeScaleFactor;
+		float deltaTime = Cyrotor.Unity.Time.SmoothDeltaTimeOrFixedFramerate * this.AlterationController.DeltaTimeScaleFactor;
 		if (this.delay > 0f)
 		{
-			this.delay -= num;
+			this.delay -= deltaTime;
 			// Time left over after the delay is dropped, not added to the duration.
 			if (this.delay > 0f)
 			{
@@ -162,14 +162,14 @@ public class Alteration_UpdateFormationOffset : Alteration
 			}
 			this.delay = 0f;
 		}
-		this.alterationDuration += num;
+		this.alterationDuration += deltaTime;
 		float durationRatio = Mathf.Clamp01(this.alterationDuration / this.alterationDurationWanted);
-		float num2 = this.lerpCalculationMethod(durationRatio);
-		Vector3 offsetAlteration = Vector3.Lerp(this.offsetSource, this.offsetTarget, num2);
+		float lerpRatio = this.lerpCalculationMethod(durationRatio);
+		Vector3 offsetAlteration = Vector3.Lerp(this.offsetSource, this.offsetTarget, lerpRatio);
 		this.Ship.MotionFollower.OffsetAlteration = offsetAlteration;
 		// Snaps to the exact target near the end and stops, so float error never leaves a residual
 		// offset.
-		if (num2 >= 0.999f)
+		if (lerpRatio >= 0.999f)
 		{
 			this.Ship.MotionFollower.OffsetAlteration = this.offsetTarget;
 			this.isActive = false;
