@@ -88,19 +88,19 @@ public class ProgressCircularDiffGauge : ProgressCircularGauge
   /// </summary>
   protected float GetDiffGaugeSize(float minimumLimit, float maximumLimit, float diffValue)
   {
-    float num = Mathf.Abs(diffValue) / (maximumLimit - minimumLimit);
-    return Mathf.Max(360f * num, 2f);
+    float diffRatio = Mathf.Abs(diffValue) / (maximumLimit - minimumLimit);
+    return Mathf.Max(360f * diffRatio, 2f);
   }
 
   protected virtual void RefreshMainGauge(float minimumLimit, float maximumLimit, float currentValue)
   {
-    float num = 360f * ((currentValue - minimumLimit) / (maximumLimit - minimumLimit));
+    float fillAngle = 360f * ((currentValue - minimumLimit) / (maximumLimit - minimumLimit));
     // Below 1° the main sector is hidden and set to 0, so the diff sectors then start from angle
     // 0.
-    if (num >= 1f)
+    if (fillAngle >= 1f)
     {
       this.MainGauge.AgeTransform.Visible = true;
-      this.MainGauge.MaxAngle = Mathf.Clamp(num, 0f, 360f);
+      this.MainGauge.MaxAngle = Mathf.Clamp(fillAngle, 0f, 360f);
     }
     else
     {
