@@ -121,8 +121,8 @@ public class Minigame : ISerializable, IGameEntity
             MinigameTeam minigameTeam = this.Teams[i];
             for (int j = 0; j < minigameTeam.Empires.Count; j++)
             {
-                Empire empire2 = minigameTeam.Empires[j];
-                if (empire2 == empire)
+                Empire teamEmpire = minigameTeam.Empires[j];
+                if (teamEmpire == empire)
                 {
                     return minigameTeam;
                 }
@@ -171,8 +171,8 @@ public class Minigame : ISerializable, IGameEntity
     {
         IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
         Game.AssertNotNull(service);
-        IFleetMissionManagementService service2 = Services.GetService<IFleetMissionManagementService>();
-        Game.AssertNotNull(service2);
+        IFleetMissionManagementService fleetMissionService = Services.GetService<IFleetMissionManagementService>();
+        Game.AssertNotNull(fleetMissionService);
         for (int i = 0; i < this.Teams.Length; i++)
         {
             MinigameTeam minigameTeam = this.Teams[i];
@@ -199,7 +199,7 @@ public class Minigame : ISerializable, IGameEntity
                     }
                     else
                     {
-                        FleetMission fleetMission = service2.GetFleetMission(fleet.GUID);
+                        FleetMission fleetMission = fleetMissionService.GetFleetMission(fleet.GUID);
                         if (fleetMission != null)
                         {
                             // A mission that still targets an open objective is kept. Any other
@@ -223,12 +223,12 @@ public class Minigame : ISerializable, IGameEntity
                         {
                             closestObjectiveToPosition.GameNode.GUID
                         };
-                        OrderCreateFleetMission order2 = new OrderCreateFleetMission(
+                        OrderCreateFleetMission createMissionOrder = new OrderCreateFleetMission(
                             this.MinigameDefinition.FleetMissionName,
                             fleet.GUID,
                             teamEnemies,
                             targetGUIDs);
-                        serverPlayerController.PostOrder(order2);
+                        serverPlayerController.PostOrder(createMissionOrder);
                     }
                 }
             }
@@ -316,7 +316,7 @@ public class Minigame : ISerializable, IGameEntity
     private MinigameObjective GetClosestObjectiveToPosition(GalaxyPosition galaxyPosition)
     {
         MinigameObjective result = null;
-        float num = float.MaxValue;
+        float nearestSqrDistance = float.MaxValue;
         for (int i = 0; i < this.Objectives.Length; i++)
         {
             MinigameObjective minigameObjective = this.Objectives[i];
@@ -325,10 +325,10 @@ public class Minigame : ISerializable, IGameEntity
                 continue;
             }
             float sqrMagnitude = (galaxyPosition - minigameObjective.GameNode.GalaxyPosition).SquareMagnitude;
-            if (sqrMagnitude < num)
+            if (sqrMagnitude < nearestSqrDistance)
             {
                 result = minigameObjective;
-                num = sqrMagnitude;
+                nearestSqrDistance = sqrMagnitude;
             }
         }
         return result;
