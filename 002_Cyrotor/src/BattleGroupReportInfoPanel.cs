@@ -40,14 +40,14 @@ public class BattleGroupReportInfoPanel : BattleGroupInfoPanel
 
 	protected override void BuildMainGuiBattleGarrisons(EncounterGroup encounterGroup)
 	{
-		bool flag = encounterGroup.HasRetreated();
-		bool flag2 = false;
+		bool ownRetreated = encounterGroup.HasRetreated();
+		bool enemyRetreated = false;
 		if (encounterGroup.Encounter.GetEnemyGroup(encounterGroup.Index) != null)
 		{
-			flag2 = encounterGroup.Encounter.GetEnemyGroup(encounterGroup.Index).HasRetreated();
+			enemyRetreated = encounterGroup.Encounter.GetEnemyGroup(encounterGroup.Index).HasRetreated();
 		}
 		// Retreat and civilian details are shown when either side retreated.
-		bool showRetreatCivilian = flag2 || flag;
+		bool showRetreatCivilian = enemyRetreated || ownRetreated;
 		for (int i = 0; i < encounterGroup.Contenders.Count; i++)
 		{
 			EncounterContender encounterContender = encounterGroup.Contenders[i];
