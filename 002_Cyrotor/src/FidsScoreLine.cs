@@ -56,12 +56,12 @@ public class FidsScoreLine : GuiBehaviour
 		}
 		// Timing: the icon starts at delay, the cells at delay+0.2, +0.4 and so on, and the
 		// caption at delay+0.4. With delay 0 and 3 thresholds, the cells start at 0.2 and 0.4.
-		float num = 0f;
+		float startDelayOffset = 0f;
 		if (this.Icon.AgeModifierSet != null)
 		{
-			this.Icon.AgeModifierSet.ModifierItems[0].StartDelay = delay + num;
+			this.Icon.AgeModifierSet.ModifierItems[0].StartDelay = delay + startDelayOffset;
 		}
-		num += 0.2f;
+		startDelayOffset += 0.2f;
 		for (int i = 1; i < thresholds.Length; i++)
 		{
 			// The caption becomes the last threshold whose (Min, Max] range holds the value. If
@@ -81,13 +81,13 @@ public class FidsScoreLine : GuiBehaviour
 				{
 					ageTransform.AgeFirstModifierSet.ModifierItems[0].SetValue(1, 0.1f);
 				}
-				ageTransform.AgeFirstModifierSet.ModifierItems[0].StartDelay = delay + num;
+				ageTransform.AgeFirstModifierSet.ModifierItems[0].StartDelay = delay + startDelayOffset;
 			}
 			else
 			{
 				ageTransform.Alpha = ((value <= thresholds[i].MinValue) ? 0.1f : 0.8f);
 			}
-			num += 0.2f;
+			startDelayOffset += 0.2f;
 		}
 		if (this.Caption != null && this.Caption.AgeModifierSet != null)
 		{
