@@ -93,9 +93,9 @@ public class OrderSpawnPirateFleetForAttack : Cyrotor.Unity.Game.Orders.Order
 		if (reader.ReadBoolean())
 		{
 			// Each entry takes at least 5 bytes: a 1-byte string length prefix plus a 4-byte int.
-			int num = OrderSpawnPirateFleetForAttack.ReadCount(reader, 5);
-			this.ShipAmountsByName = new Dictionary<StaticString, int>(num);
-			for (int i = 0; i < num; i++)
+			int shipTypeCount = OrderSpawnPirateFleetForAttack.ReadCount(reader, 5);
+			this.ShipAmountsByName = new Dictionary<StaticString, int>(shipTypeCount);
+			for (int i = 0; i < shipTypeCount; i++)
 			{
 				StaticString key = reader.ReadString();
 				int value = reader.ReadInt32();
