@@ -25,13 +25,13 @@ public class GuiHighlightProjectedStandardTarget : GuiHighlightProjectedBaseTarg
 		Vector2 vector = ScreenToCameraPoint(new Vector2(rect.xMin, rect.yMin));
 		if (lastScreenSpacePosition != vector)
 		{
-			int num = 0;
+			int pointIndex = 0;
 			// Corners go (xMin,yMin), (xMax,yMin), (xMax,yMax), (xMin,yMax), so the loop traces
 			// the border without crossing itself.
-			highlightCurve.SetPointPositionAt(num++, ScreenToCameraPoint(new Vector2(rect.xMin, rect.yMin)));
-			highlightCurve.SetPointPositionAt(num++, ScreenToCameraPoint(new Vector2(rect.xMax, rect.yMin)));
-			highlightCurve.SetPointPositionAt(num++, ScreenToCameraPoint(new Vector2(rect.xMax, rect.yMax)));
-			highlightCurve.SetPointPositionAt(num++, ScreenToCameraPoint(new Vector2(rect.xMin, rect.yMax)));
+			highlightCurve.SetPointPositionAt(pointIndex++, ScreenToCameraPoint(new Vector2(rect.xMin, rect.yMin)));
+			highlightCurve.SetPointPositionAt(pointIndex++, ScreenToCameraPoint(new Vector2(rect.xMax, rect.yMin)));
+			highlightCurve.SetPointPositionAt(pointIndex++, ScreenToCameraPoint(new Vector2(rect.xMax, rect.yMax)));
+			highlightCurve.SetPointPositionAt(pointIndex++, ScreenToCameraPoint(new Vector2(rect.xMin, rect.yMax)));
 		}
 	}
 
