@@ -97,13 +97,13 @@ public abstract class RebellionSuppressionAction
             Diagnostics.LogError("Cannot trigger RebellionSuppressionAction on empires without a senate");
             return;
         }
-        float num = this.Senate.GetPropertyValue(this.Name + RebellionSuppressionAction.SuppressionPropertySuffix);
-        this.StarSystem.RebellionValue -= num;
+        float decrease = this.Senate.GetPropertyValue(this.Name + RebellionSuppressionAction.SuppressionPropertySuffix);
+        this.StarSystem.RebellionValue -= decrease;
         // The empire-wide rebellion is lowered only when it is already above zero.
         if (this.DepartmentOfTheInterior.RebellionValue > 0f)
         {
-            num = this.Senate.GetPropertyValue(SimulationProperties.Senate.RebellionEmpireDecreasePerSuppressionAction);
-            this.DepartmentOfTheInterior.RebellionValue -= num;
+            decrease = this.Senate.GetPropertyValue(SimulationProperties.Senate.RebellionEmpireDecreasePerSuppressionAction);
+            this.DepartmentOfTheInterior.RebellionValue -= decrease;
         }
         // The descriptor is added only while the action is inactive. Triggering again while it is
         // active just resets Duration to the full value, so the descriptor is not stacked.
