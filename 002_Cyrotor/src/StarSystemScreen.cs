@@ -126,11 +126,11 @@ public class StarSystemScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler, 
             {
                 return false;
             }
-            int num = agency.ColonizedStarSystems.IndexOf(current);
+            int currentIndex = agency.ColonizedStarSystems.IndexOf(current);
             // Wraps around both ways. With 3 systems, going back from index 0 gives 2 and going
             // forward from index 2 gives (2 + 1) % 3 = 0. If current is not in the list, IndexOf
             // gives -1, so forward lands on 0 and backward on the last system.
-            int index = (!forward) ? ((num - 1 >= 0) ? (num - 1) : (agency.ColonizedStarSystems.Count - 1)) : ((num + 1) % agency.ColonizedStarSystems.Count);
+            int index = (!forward) ? ((currentIndex - 1 >= 0) ? (currentIndex - 1) : (agency.ColonizedStarSystems.Count - 1)) : ((currentIndex + 1) % agency.ColonizedStarSystems.Count);
             Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(agency.ColonizedStarSystems[index].Node.GUID);
             Gui.PlaySound(0x103ABD5);
             return true;
