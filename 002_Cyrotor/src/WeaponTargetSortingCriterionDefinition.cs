@@ -162,19 +162,19 @@ public class WeaponTargetSortingCriterionDefinition
 	public virtual float GetModifierValue(StaticString scoreModifierName, List<IWeaponTargetSortingCriterionHolder> sortingCriterionMultipliers)
 	{
 		WeaponTargetSortingCriterionDefinition.WeaponTargetingSortingCriterionScoreModifier weaponTargetingSortingCriterionScoreModifier = null;
-		float num = this.ScoreModifiersDefaultValue;
+		float modifierValue = this.ScoreModifiersDefaultValue;
 		if (this.scoreModifiers != null && this.scoreModifiers.TryGetValue(scoreModifierName, out weaponTargetingSortingCriterionScoreModifier))
 		{
-			num = weaponTargetingSortingCriterionScoreModifier.ScoreModifier;
+			modifierValue = weaponTargetingSortingCriterionScoreModifier.ScoreModifier;
 		}
 		if (sortingCriterionMultipliers != null)
 		{
 			for (int i = 0; i < sortingCriterionMultipliers.Count; i++)
 			{
-				num *= sortingCriterionMultipliers[i].GetTargetSortingCriterionModifierValue(this.Name, scoreModifierName);
+				modifierValue *= sortingCriterionMultipliers[i].GetTargetSortingCriterionModifierValue(this.Name, scoreModifierName);
 			}
 		}
-		return num;
+		return modifierValue;
 	}
 
 	public virtual float GetTargetScoreModifierValue(IBattleSimulationTarget target, StaticString scoreModifierName, List<IWeaponTargetSortingCriterionHolder> sortingCriterionMultipliers)
