@@ -54,9 +54,9 @@ public class PirateGroup : GuiBehaviour
 		// The gauge counts from the current level's floor: a stock of 130, a level minimum of 100
 		// and a next threshold of 200 give 30 of 100. The int casts drop fractions before
 		// subtracting.
-		int num = (int)this.pirateService.PowerPointsStock - (int)this.pirateService.PowerLevel.MinimumPowerPointsStock;
-		int num2 = (int)this.pirateService.GetNextPowerPointsThreshold() - (int)this.pirateService.PowerLevel.MinimumPowerPointsStock;
-		this.PiratePowerGauge.Refresh(num, num2);
+		int powerPoints = (int)this.pirateService.PowerPointsStock - (int)this.pirateService.PowerLevel.MinimumPowerPointsStock;
+		int nextThreshold = (int)this.pirateService.GetNextPowerPointsThreshold() - (int)this.pirateService.PowerLevel.MinimumPowerPointsStock;
+		this.PiratePowerGauge.Refresh(powerPoints, nextThreshold);
 		IDownloadableContentService service = Services.GetService<IDownloadableContentService>();
 		// The group is interactive only when DownloadableContent9 is shared.
 		base.AgeTransform.Enable = service.IsShared(DownloadableContent9.ReadOnlyName);
