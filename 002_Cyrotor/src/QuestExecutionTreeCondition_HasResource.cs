@@ -127,10 +127,10 @@ public class QuestExecutionTreeCondition_HasResource : QuestExecutionTreeConditi
 		}
 		DepartmentOfTheTreasury agency = location.Empire.GetAgency<DepartmentOfTheTreasury>();
 		Game.AssertNotNull(agency);
-		float num = 0f;
+		float stock = 0f;
 		// If the stock cannot be read, the error is logged and the check fails. The bounds are
 		// never evaluated.
-		if (!agency.TryGetResourceStockValue(location.StockLocationSimulationObject, resource, out num, false))
+		if (!agency.TryGetResourceStockValue(location.StockLocationSimulationObject, resource, out stock, false))
 		{
 			Game.LogError("Could not retrieve stock value of '{0}' in {1}", new object[]
 			{
@@ -141,11 +141,11 @@ public class QuestExecutionTreeCondition_HasResource : QuestExecutionTreeConditi
 		}
 		// Both bounds are inclusive against the float stock. With a minimum of 2 and a maximum of
 		// 5, stocks of 2 and 5 pass, while 1.5 and 5.5 fail.
-		if (minAmount != -1 && num < minAmount)
+		if (minAmount != -1 && stock < minAmount)
 		{
 			return QuestExecutionState.Failure;
 		}
-		if (maxAmount != -1 && num > maxAmount)
+		if (maxAmount != -1 && stock > maxAmount)
 		{
 			return QuestExecutionState.Failure;
 		}
