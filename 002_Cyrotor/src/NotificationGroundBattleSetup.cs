@@ -161,11 +161,11 @@ public class NotificationGroundBattleSetup : NotificationBattleSetupCommon
 	{
 		// Same side choice as the report title, but the name is requested with the last flag true
 		// and is left uncolored.
-		bool flag = this.GroundBattle.AttackerEmpire != Gui.PlayerEmpire;
-		Empire empire = flag ? this.GroundBattle.DisplayedAttackerEmpire : this.GroundBattle.DefenderEmpire;
+		bool playerNotAttacker = this.GroundBattle.AttackerEmpire != Gui.PlayerEmpire;
+		Empire empire = playerNotAttacker ? this.GroundBattle.DisplayedAttackerEmpire : this.GroundBattle.DefenderEmpire;
 		GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(empire);
 		string text;
-		if (flag)
+		if (playerNotAttacker)
 		{
 			text = guiEmpire.GetLeaderAndFaction(this.GroundBattle.AttackerFleetGUID, Gui.PlayerEmpire, false, true);
 		}
