@@ -52,7 +52,7 @@ public class PanelFeatureCosts : GuiPanelFeature
 		}
 		// Each cast may be null. Turns are computed from the same target and context as the cost
 		// string.
-		int num = PanelFeatureRemainingTurnsCostProvider.ComputeTurns(context, this.target as ICostProvider, this.context as ICostResolutionContext, this.target as IPrerequisiteProvider, this.target as IMetaPrerequisiteProvider);
+		int remainingTurns = PanelFeatureRemainingTurnsCostProvider.ComputeTurns(context, this.target as ICostProvider, this.context as ICostResolutionContext, this.target as IPrerequisiteProvider, this.target as IMetaPrerequisiteProvider);
 		base.AgeTransform.Visible = true;
 		this.CostsLabel.Text = string.Empty;
 		// The label is unpinned and set to auto-height so it measures its own content before the
@@ -61,17 +61,17 @@ public class PanelFeatureCosts : GuiPanelFeature
 		this.CostsLabel.AdjustHeightToContent = true;
 		// Only turn counts from 1 to 1000 are appended. For example, cost "50" with 3 turns gives
 		// "50 (3[turnColored])". Zero, negative or over 1000 shows the cost alone.
-		if (num > 1000)
+		if (remainingTurns > 1000)
 		{
 			this.CostsLabel.Text = finalCostsString;
 		}
-		else if (num <= 0)
+		else if (remainingTurns <= 0)
 		{
 			this.CostsLabel.Text = finalCostsString;
 		}
 		else
 		{
-			this.CostsLabel.Text = string.Format(PanelFeatureCosts.CostWithTurnsFormat, finalCostsString, num.ToString());
+			this.CostsLabel.Text = string.Format(PanelFeatureCosts.CostWithTurnsFormat, finalCostsString, remainingTurns.ToString());
 		}
 		if (this.CostLine != null)
 		{
