@@ -62,19 +62,19 @@ public class HeroUnlockGaugeLineItem : GuiBehaviour
 		}
 		this.guiHeroPropertyClass.AdditionalDescription = "\r\n" + arg + "\r\n" + text;
 		this.ClassIcon.Image = this.guiHeroPropertyClass.GetImage("Small");
-		float num = 0f;
+		float classShare = 0f;
 		// The class share is its next-turn points over the gauge total, and stays 0 when that
 		// total is 0.
 		if (this.Gauge.GetPointsNextTurn() != 0f)
 		{
-			num = this.ClassGauge.GetPointsNextTurn() / this.Gauge.GetPointsNextTurn();
+			classShare = this.ClassGauge.GetPointsNextTurn() / this.Gauge.GetPointsNextTurn();
 		}
 		// Shares up to 2% hide the bar. Otherwise it fills from the bottom: a share of 0.25 gives
 		// PercentTop 75.
-		if (num > 0.02f)
+		if (classShare > 0.02f)
 		{
 			this.Background.Visible = true;
-			this.Background.AgeTransform.PercentTop = 100f * (1f - num);
+			this.Background.AgeTransform.PercentTop = 100f * (1f - classShare);
 		}
 		else
 		{
