@@ -34,13 +34,13 @@ public class GameClientState_WaitingForServer : GameClientState
 		else
 		{
 			ISteamMatchMakingService service = Services.GetService<ISteamMatchMakingService>();
-			uint num;
-			ushort num2;
+			uint serverIP;
+			ushort serverPort;
 			Steam.SteamID steamID;
 			// Only the server SteamID is used; the address and port outputs are ignored. Run
 			// checks Session.SteamIDServer on every call, so an ID set here or later ends the
 			// wait.
-			service.SteamMatchMaking.GetLobbyGameServer(this.GameClient.Session.SteamIDLobby, out num, out num2, out steamID);
+			service.SteamMatchMaking.GetLobbyGameServer(this.GameClient.Session.SteamIDLobby, out serverIP, out serverPort, out steamID);
 			if (steamID != null && steamID.IsValid)
 			{
 				this.GameClient.Session.SteamIDServer = steamID;
