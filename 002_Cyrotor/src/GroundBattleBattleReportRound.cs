@@ -471,9 +471,9 @@ public class GroundBattleBattleReportRound : ISerializable
 		for (int n = 0; n < GroundBattle.OpponentCount; n++)
 		{
 			this.OpponentTroopTypeFinalCounts[n].Array = new int[GroundBattle.TroopTypeCount];
-			for (int num = 0; num < GroundBattle.TroopTypeCount; num++)
+			for (int troopTypeIndex = 0; troopTypeIndex < GroundBattle.TroopTypeCount; troopTypeIndex++)
 			{
-				this.OpponentTroopTypeFinalCounts[n].Array[num] = reader.ReadInt32();
+				this.OpponentTroopTypeFinalCounts[n].Array[troopTypeIndex] = reader.ReadInt32();
 			}
 		}
 
