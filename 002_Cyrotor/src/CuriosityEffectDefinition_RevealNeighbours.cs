@@ -53,11 +53,11 @@ public class CuriosityEffectDefinition_RevealNeighbours : CuriosityEffectDefinit
 			{
 				if (colonizedStarSystem.State != global::StarSystemState.Lost)
 				{
-					global::Empire empire2 = colonizedStarSystem.Empire;
+					global::Empire systemEmpire = colonizedStarSystem.Empire;
 					// Reports only non-major empires that hold a system here that is not Lost.
-					if (!(empire2 == empire) && !(empire2 is MajorEmpire))
+					if (!(systemEmpire == empire) && !(systemEmpire is MajorEmpire))
 					{
-						agency.OnEmpireSeen(empire2, null);
+						agency.OnEmpireSeen(systemEmpire, null);
 					}
 				}
 			}
