@@ -198,8 +198,8 @@ public class EncounterGarrisonSetup : EncounterShipListSetup, IEncounterGarrison
 
     public override bool Unpack(BinaryReader reader)
     {
-        bool flag = true;
-        flag &= base.Unpack(reader);
+        bool unpacked = true;
+        unpacked &= base.Unpack(reader);
 
         IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
         Game.AssertNotNull(gameEntityRepositoryService);
@@ -222,19 +222,19 @@ public class EncounterGarrisonSetup : EncounterShipListSetup, IEncounterGarrison
         this.Ranking = reader.ReadInt32();
         this.EstimatedEscapeNodeGUID = reader.ReadUInt64();
 
-        IGameEntity gameEntity2 = null;
+        IGameEntity escapeNodeEntity = null;
         // Null when the node GUID is unknown or the entity is not a GameNode.
-        if (gameEntityRepositoryService.TryGetValue(this.EstimatedEscapeNodeGUID, out gameEntity2) == false)
+        if (gameEntityRepositoryService.TryGetValue(this.EstimatedEscapeNodeGUID, out escapeNodeEntity) == false)
         {
             this.EstimatedEscapeNode = null;
         }
         else
         {
-            this.EstimatedEscapeNode = gameEntity2 as GameNode;
+            this.EstimatedEscapeNode = escapeNodeEntity as GameNode;
         }
 
         // Only base.Unpack affects the result. Entities that are not found do not fail the unpack.
-        return flag;
+        return unpacked;
     }
 
     #endregion
