@@ -60,12 +60,12 @@ public class BattleEffectDefinition : DatatableElement
 				{
 					// The name starts after "$(", at index 2. For "$(Speed)" the ")" is at index
 					// 7, which gives Substring(2, 5) = "Speed".
-					int num = value.IndexOf(")", 2);
-					if (num == -1)
+					int closingIndex = value.IndexOf(")", 2);
+					if (closingIndex == -1)
 					{
-						num = value.Length - 1;
+						closingIndex = value.Length - 1;
 					}
-					this.DurationPropertyName = value.Substring(2, num - 2);
+					this.DurationPropertyName = value.Substring(2, closingIndex - 2);
 				}
 				else
 				{
