@@ -56,8 +56,8 @@ public class ContextualDiplomaticTermEffect_RemoveNeighbours : ContextualDiploma
 		}
 		DepartmentOfTheInterior agency = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
 		Game.AssertNotNull(agency);
-		DepartmentOfTheInterior agency2 = otherEmpire.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency2);
+		DepartmentOfTheInterior otherInterior = otherEmpire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(otherInterior);
 		foreach (ColonizedStarSystem colonizedStarSystem in GetAffectedSystems(empireWithChoice, otherEmpire))
 		{
 			// Exploited systems are undone by cancelling the garrison's mothership attach action,
@@ -68,9 +68,9 @@ public class ContextualDiplomaticTermEffect_RemoveNeighbours : ContextualDiploma
 				Game.AssertNotNull(mothership);
 				Garrison garrison = mothership.Garrison;
 				Game.AssertNotNull(garrison);
-				DepartmentOfLabour agency3 = garrison.Empire.GetAgency<DepartmentOfLabour>();
-				Game.AssertNotNull(agency3);
-				AttachMothershipFleetAction entityActionByEntityAndType = agency3.GetEntityActionByEntityAndType<AttachMothershipFleetAction>(garrison.GUID);
+				DepartmentOfLabour garrisonLabour = garrison.Empire.GetAgency<DepartmentOfLabour>();
+				Game.AssertNotNull(garrisonLabour);
+				AttachMothershipFleetAction entityActionByEntityAndType = garrisonLabour.GetEntityActionByEntityAndType<AttachMothershipFleetAction>(garrison.GUID);
 				Game.AssertNotNull(entityActionByEntityAndType);
 				OrderCancelEntityAction order = new OrderCancelEntityAction(garrison.Empire.Index, entityActionByEntityAndType.Id, false);
 				empireWithChoice.PlayerControllers.Server.PostOrder(order);
@@ -80,9 +80,9 @@ public class ContextualDiplomaticTermEffect_RemoveNeighbours : ContextualDiploma
 				// The third order flag is true only when the empire can neither buy outposts nor
 				// use roots. The fourth flag passes CanBuyOutposts.
 				bool canBuyOutposts = agency != null && agency.CanBuyOutposts;
-				bool flag = agency != null && agency.CanUseRoots();
-				Order order2 = new OrderDecolonize(empireWithChoice.Index, colonizedStarSystem.GUID, !canBuyOutposts && !flag, canBuyOutposts);
-				empireWithChoice.PlayerControllers.Server.PostOrder(order2);
+				bool canUseRoots = agency != null && agency.CanUseRoots();
+				Order decolonizeOrder = new OrderDecolonize(empireWithChoice.Index, colonizedStarSystem.GUID, !canBuyOutposts && !canUseRoots, canBuyOutposts);
+				empireWithChoice.PlayerControllers.Server.PostOrder(decolonizeOrder);
 			}
 		}
 	}
