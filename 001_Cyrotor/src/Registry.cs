@@ -240,18 +240,18 @@ public class Registry
         }
         // Values are separated by ';', so "1;2;3" gives three elements. An empty piece, as in
         // "1;;3", fails to convert for numeric T.
-        string[] array = valueAsString.Split(new char[]
+        string[] pieces = valueAsString.Split(new char[]
 		{
 			';'
 		});
-        T[] array2 = new T[array.Length];
-        for (int i = 0; i < array.Length; i++)
+        T[] values = new T[pieces.Length];
+        for (int i = 0; i < pieces.Length; i++)
         {
-            string value = array[i];
+            string value = pieces[i];
             object obj = Convert.ChangeType(value, typeof(T));
-            array2[i] = (T)((object)obj);
+            values[i] = (T)((object)obj);
         }
-        return array2;
+        return values;
     }
 
     /// <summary>
@@ -298,9 +298,9 @@ public class Registry
                 // Entries merge into the existing registry; matching keys are overwritten, and
                 // persistence can only be turned on, never off.
                 Persistant = persistant;
-                foreach (XmlNode node2 in documentElement.ChildNodes)
+                foreach (XmlNode childNode in documentElement.ChildNodes)
                 {
-                    Import(node2, string.Empty);
+                    Import(childNode, string.Empty);
                 }
             }
             // Any parse error is swallowed, so a malformed file leaves the registry partly or
@@ -495,9 +495,9 @@ public class Registry
                 path += "/";
             }
             path += node.Name;
-            foreach (XmlNode node2 in node.ChildNodes)
+            foreach (XmlNode childNode in node.ChildNodes)
             {
-                Import(node2, path);
+                Import(childNode, path);
             }
         }
     }
