@@ -62,12 +62,12 @@ public class TransitionHandler
     {
         // A null predicate accepts every transition. The return value is true exactly when the
         // handler ran.
-        bool flag = this.predicate == null || this.predicate(e.Transition);
-        if (flag)
+        bool accepted = this.predicate == null || this.predicate(e.Transition);
+        if (accepted)
         {
             this.handler(e);
         }
-        return flag;
+        return accepted;
     }
 
     public delegate void TransitionDelegate(GalaxyViewLevelTransitionChangeEventArgs e);
