@@ -23,30 +23,30 @@ public class StarSystemManagementScanViewItemRating : GuiBehaviour
     /// With the default potential, every finite threshold is exceeded, so the potential sector
     /// reaches 360 and the empty sector has zero span.
     /// </summary>
-    public void Refresh(float efficiency, float potential = 3.40282347E+38f)
+    public void Refresh(float efficiency, float potential = float.MaxValue)
     {
-        float maxAngle = 0f;
-        float maxAngle2 = 0f;
+        float efficiencyMaxAngle = 0f;
+        float potentialMaxAngle = 0f;
         for (int i = 0; i < this.thresholds.Length; i++)
         {
             // Segment i runs from line i to line i+1, and the last segment runs to 360. The
             // highest index exceeded sets the angle. With 4 thresholds, passing only thresholds[0]
             // and thresholds[1] gives 180.
-            float num = (i >= this.thresholds.Length - 1) ? 360f : this.thresholdsLines[i + 1].Angle;
+            float segmentEndAngle = (i >= this.thresholds.Length - 1) ? 360f : this.thresholdsLines[i + 1].Angle;
             if (efficiency > this.thresholds[i])
             {
-                maxAngle = num;
+                efficiencyMaxAngle = segmentEndAngle;
             }
             if (potential > this.thresholds[i])
             {
-                maxAngle2 = num;
+                potentialMaxAngle = segmentEndAngle;
             }
         }
         this.EfficiencySector.MinAngle = 0f;
-        this.EfficiencySector.MaxAngle = maxAngle;
-        this.PotentialSector.MinAngle = maxAngle;
-        this.PotentialSector.MaxAngle = maxAngle2;
-        this.EmptySector.MinAngle = maxAngle2;
+        this.EfficiencySector.MaxAngle = efficiencyMaxAngle;
+        this.PotentialSector.MinAngle = efficiencyMaxAngle;
+        this.PotentialSector.MaxAngle = potentialMaxAngle;
+        this.EmptySector.MinAngle = potentialMaxAngle;
         this.EmptySector.MaxAngle = 360f;
     }
 
