@@ -59,11 +59,11 @@ using Cyrotor.Unity.Runtime;
 			}
 			else
 			{
-				List<OrderSetEncounterContendersState.EncounterContenderData> list2 = this.BuildContendersDataForState(encounter, EncounterContenderState.BattlePhaseInProgress);
-				if (list2.Count > 0)
+				List<OrderSetEncounterContendersState.EncounterContenderData> battleContendersData = this.BuildContendersDataForState(encounter, EncounterContenderState.BattlePhaseInProgress);
+				if (battleContendersData.Count > 0)
 				{
-					OrderSetEncounterContendersState order2 = new OrderSetEncounterContendersState(this.ServerEncounter.EncounterGUID, list2, EncounterContenderState.BattlePhaseInProgress);
-					this.ServerEncounter.PostOrder(order2, true);
+					OrderSetEncounterContendersState battleStateOrder = new OrderSetEncounterContendersState(this.ServerEncounter.EncounterGUID, battleContendersData, EncounterContenderState.BattlePhaseInProgress);
+					this.ServerEncounter.PostOrder(battleStateOrder, true);
 					this.ServerEncounter.PostStateChange(typeof(ServerEncounterState_WaitForContendersState), EncounterContenderState.BattlePhaseInProgress, -1f, new ServerEncounterState_WaitForContendersState.NextStateRequest(typeof(ServerEncounterState_RunBattlePhase)));
 				}
 				else
