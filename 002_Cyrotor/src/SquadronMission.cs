@@ -282,8 +282,8 @@ public class SquadronMission : IDisposable
     {
         if (this.Target != null)
         {
-            float num = Vector3.Distance(this.Target.Position, this.squadron.Position);
-            prerequisiteContext.Register(BattleSimulationModule_Squadron.MissionPrerequisiteContextTargetDistancePropertyName, num);
+            float targetDistance = Vector3.Distance(this.Target.Position, this.squadron.Position);
+            prerequisiteContext.Register(BattleSimulationModule_Squadron.MissionPrerequisiteContextTargetDistancePropertyName, targetDistance);
             prerequisiteContext.Register(BattleSimulationModule_Squadron.MissionPrerequisiteContextTargetPropertyName, this.Target);
         }
     }
@@ -467,13 +467,13 @@ public class SquadronMission : IDisposable
         {
             groupRole = SquadronMatchGroup.GroupRole.Duelist;
         }
-        SquadronMatchGroup.GroupRole groupRole2 = SquadronMatchGroup.GroupRole.Defender;
+        SquadronMatchGroup.GroupRole targetRole = SquadronMatchGroup.GroupRole.Defender;
         if (matchType == SquadronMatch.MatchType.Duel)
         {
-            groupRole2 = SquadronMatchGroup.GroupRole.Duelist;
+            targetRole = SquadronMatchGroup.GroupRole.Duelist;
         }
         SquadronMatchGroup.ContenderSetup squadronSetup = new SquadronMatchGroup.ContenderSetup(this.squadron, groupRole);
-        SquadronMatchGroup.ContenderSetup targetSetup = new SquadronMatchGroup.ContenderSetup(target, groupRole2);
+        SquadronMatchGroup.ContenderSetup targetSetup = new SquadronMatchGroup.ContenderSetup(target, targetRole);
         // Lookup order: an existing match between the two, then a match to reinforce against the
         // target, then a new one.
         SquadronMatch squadronMatch = simulation.GetSquadronMatchInvolvingContenders(squadronSetup, targetSetup);
