@@ -60,9 +60,9 @@ public class OrderUpdateAttitude : Order
 		base.Unpack(reader);
 		this.TargetEmpireIndex = reader.ReadInt32();
 		this.AttitudeName = reader.ReadString();
-		int num = ReadCount(reader);
-		this.Annotations = new string[num];
-		for (int i = 0; i < num; i++)
+		int annotationCount = ReadCount(reader);
+		this.Annotations = new string[annotationCount];
+		for (int i = 0; i < annotationCount; i++)
 		{
 			this.Annotations[i] = reader.ReadString();
 		}
