@@ -55,8 +55,8 @@ public class PanelFeatureHullInfoGroup : GuiBehaviour
   private T CreateItem<T>(GameObject prefab, string name)
   {
     AgeTransform component = this.ItemsTable.InstantiateChild((Object) prefab, name);
-    T component1 = component.GetComponent<T>();
-    Game.AssertNotNull((object) component1);
-    return component1;
+    T typedComponent = component.GetComponent<T>();
+    Game.AssertNotNull((object) typedComponent);
+    return typedComponent;
   }
 }
