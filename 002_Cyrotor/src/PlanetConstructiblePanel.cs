@@ -222,13 +222,13 @@ public class PlanetConstructiblePanel : GuiPanel
 	{
 		// A pending construction on this planet with the same category that already has investment
 		// calls for confirmation instead of a direct queue. Only the first match is used.
-		bool flag = false;
+		bool needsConfirmation = false;
 		ConstructionQueue constructionQueue = this.ColonizedPlanet.Empire.GetAgency<DepartmentOfIndustry>().GetConstructionQueue(this.ColonizedPlanet.ColonizedStarSystem);
 		foreach (Construction construction in constructionQueue.PendingConstructions)
 		{
 			if (construction.ConstructibleElement.Category == this.constructibleCategory && construction.ConstructionContext.GUID == this.ColonizedPlanet.GUID && construction.IsAlreadyInvested)
 			{
-				flag = true;
+				needsConfirmation = true;
 				// Kept so OnConfirmCancelConstruction can post the same order if the player
 				// answers Ok.
 				this.selectedConstructibleItem = constructibleItem;
@@ -240,7 +240,7 @@ public class PlanetConstructiblePanel : GuiPanel
 				break;
 			}
 		}
-		if (!flag)
+		if (!needsConfirmation)
 		{
 			PlayerController activePlayerController = Gui.GetActivePlayerController();
 			Order order = new OrderQueueConstruction(activePlayerController.Empire.Index, (GameEntityGUID)this.ColonizedPlanet.GUID, constructibleItem.GuiConstructible.Constructible.Name, (GameEntityGUID)this.ColonizedPlanet.GUID);
