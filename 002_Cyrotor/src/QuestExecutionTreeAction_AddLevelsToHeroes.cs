@@ -73,7 +73,7 @@ public class QuestExecutionTreeAction_AddLevelsToHeroes : QuestExecutionTreeActi
 	public override QuestExecutionState ApplyAction(IQuestExecutionContext context, GameEvent e)
 	{
 		List<GameEntityGUID> list = new List<GameEntityGUID>();
-		int num = 0;
+		int amount = 0;
 		// Heroes takes precedence; HeroGUIDs is ignored whenever Heroes is set.
 		if (this.Heroes != null)
 		{
@@ -95,8 +95,8 @@ public class QuestExecutionTreeAction_AddLevelsToHeroes : QuestExecutionTreeActi
 		}
 		else if (this.HeroGUIDs != null)
 		{
-			IEnumerable<ulong> enumerable2;
-			if (!this.HeroGUIDs.TryGetEnumerableValue(out enumerable2))
+			IEnumerable<ulong> heroGUIDValues;
+			if (!this.HeroGUIDs.TryGetEnumerableValue(out heroGUIDValues))
 			{
 				Quest.LogError("[Quests] in quest {0} a {1} node has an invalid Input_HeroGUIDs {2}!", new object[]
 				{
@@ -107,7 +107,7 @@ public class QuestExecutionTreeAction_AddLevelsToHeroes : QuestExecutionTreeActi
 				return QuestExecutionState.Failure;
 			}
 			// Duplicate ids are not filtered and go into the order as given.
-			foreach (ulong value in enumerable2)
+			foreach (ulong value in heroGUIDValues)
 			{
 				list.Add(value);
 			}
@@ -123,7 +123,7 @@ public class QuestExecutionTreeAction_AddLevelsToHeroes : QuestExecutionTreeActi
 		}
 		// Amount is read after the heroes are collected. Any failure returns before an order is
 		// posted, so nothing is applied partially.
-		if (!this.Amount.TryGetValue(out num))
+		if (!this.Amount.TryGetValue(out amount))
 		{
 			Quest.LogError("[Quests] in quest {0} a {1} node has an invalid Input_Amount {2}!", new object[]
 			{
@@ -134,7 +134,7 @@ public class QuestExecutionTreeAction_AddLevelsToHeroes : QuestExecutionTreeActi
 			return QuestExecutionState.Failure;
 		}
 		GameEntityGUID[] heroGUIDs = list.ToArray();
-		OrderAddLevelsToHeroes order_ = new OrderAddLevelsToHeroes(heroGUIDs, num);
+		OrderAddLevelsToHeroes order_ = new OrderAddLevelsToHeroes(heroGUIDs, amount);
 		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
 		IPlayerControllerRepositoryControl playerControllerRepositoryControl = service as IPlayerControllerRepositoryControl;
 		Game.AssertNotNull(playerControllerRepositoryControl);
