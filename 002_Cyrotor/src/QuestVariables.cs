@@ -873,9 +873,9 @@ public class QuestVariable : ISerializable, ICloneable
                 // Every element is followed by ", ", including the last one.
                 output = "Enumerable: {";
 
-                foreach (object value2 in valueEnumerable)
+                foreach (object element in valueEnumerable)
 				{
-                    output += (value2 != null ? value2 : "null");
+                    output += (element != null ? element : "null");
                     output += ", ";
                 }
 
