@@ -33,11 +33,10 @@ public class PanelFeatureBoostablePopulation : GuiPanelFeature
 			base.AgeTransform.Visible = false;
 			return;
 		}
-		StaticString[] array = service.FindPopulationFromLuxury(boosterProvider.BoosterName).ToArray();
-		StaticString[] array2 = array;
-		for (int i = 0; i < array2.Length; i++)
+		StaticString[] populationAffinities = service.FindPopulationFromLuxury(boosterProvider.BoosterName).ToArray();
+		for (int i = 0; i < populationAffinities.Length; i++)
 		{
-			StaticString populationAffinity = array2[i];
+			StaticString populationAffinity = populationAffinities[i];
 			Population populationByAffinity = agency.GetPopulationByAffinity(populationAffinity);
 			// A symbol is added only for a population the empire has for that affinity and that
 			// can be boosted. Each symbol is preceded by a space.
