@@ -61,9 +61,9 @@ public class GuiTableCellDownloadableContent : GuiTableCell
 				{
 					// C# uses only the low five bits of a uint shift count, so a distinct bit
 					// needs Number below 32.
-					uint flag = 1u << (int)guiDLC.DownloadableContent.Number;
+					uint dlcBit = 1u << (int)guiDLC.DownloadableContent.Number;
 					
-					if ((dlcMask & flag) != 0)
+					if ((dlcMask & dlcBit) != 0)
 					{
 						if (guiDLC.DownloadableContent.Type == DownloadableContentType.Addon)
 						{
@@ -71,7 +71,7 @@ public class GuiTableCellDownloadableContent : GuiTableCell
 						}
 						// Clear each matched bit, extension or not, so the loop stops as soon as
 						// every set bit has been found.
-						dlcMask &= ~flag;
+						dlcMask &= ~dlcBit;
 						if (dlcMask == 0u)
 						{
 							break;
