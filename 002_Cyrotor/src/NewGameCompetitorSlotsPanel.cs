@@ -161,11 +161,11 @@ public class NewGameCompetitorSlotsPanel : GuiPanel, INewGameCustomPanel
 		}
 		else
 		{
-			foreach (LobbySlot current2 in this.LobbySlotProvider)
+			foreach (LobbySlot slot in this.LobbySlotProvider)
 			{
-				if (!current2.IsHuman)
+				if (!slot.IsHuman)
 				{
-					this.otherLobbySlots.Add(current2);
+					this.otherLobbySlots.Add(slot);
 				}
 			}
 		}
