@@ -34,13 +34,13 @@ public class EntityActionContext_ShipList : EntityActionContext
 
 	public override void Deserialize(BinaryReader reader)
 	{
-		int num = reader.ReadInt32();
+		int shipCount = reader.ReadInt32();
 		// An existing list is appended to, not cleared.
 		if (this.Ships == null)
 		{
-			this.Ships = new List<Ship>(num);
+			this.Ships = new List<Ship>(shipCount);
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < shipCount; i++)
 		{
 			GameEntityGUID guid = (GameEntityGUID)reader.ReadUInt64();
 			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
