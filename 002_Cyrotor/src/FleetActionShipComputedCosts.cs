@@ -48,10 +48,10 @@ public class FleetActionShipComputedCosts : ISerializable
 	{
 		FleetActionShipComputedCosts fleetActionShipComputedCosts = new FleetActionShipComputedCosts();
 		fleetActionShipComputedCosts.ShipGUID = (GameEntityGUID)reader.ReadUInt64();
-		int num = reader.ReadInt32();
+		int costCount = reader.ReadInt32();
 		// A count of 0 gives an empty array, not null.
-		fleetActionShipComputedCosts.ComputedCosts = new EntityActionComputedCost[num];
-		for (int i = 0; i < num; i++)
+		fleetActionShipComputedCosts.ComputedCosts = new EntityActionComputedCost[costCount];
+		for (int i = 0; i < costCount; i++)
 		{
 			StaticString resourceName = (StaticString)reader.ReadString();
 			float value = reader.ReadSingle();
