@@ -133,9 +133,9 @@ public class GalaxyViewLevel_SystemManagement : GalaxyViewLevel, IStarSystemGala
 			IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
 			if (service != null && service.ActivePlayerController != null && service.ActivePlayerController.Empire != null && service.ActivePlayerController.Empire is MajorEmpire)
 			{
-				IColonizedStarSystemRepositoryService service2 = Services.GetService<IColonizedStarSystemRepositoryService>();
-				Gui.Assert(!(service2 == null));
-				ColonizedStarSystem value = service2.GetValue(Gui.PlayerEmpire, galaxyStarSystem.Node.NodePosition);
+				IColonizedStarSystemRepositoryService starSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+				Gui.Assert(!(starSystemRepositoryService == null));
+				ColonizedStarSystem value = starSystemRepositoryService.GetValue(Gui.PlayerEmpire, galaxyStarSystem.Node.NodePosition);
 				return value != null && value.State != StarSystemState.Lost;
 			}
 		}
