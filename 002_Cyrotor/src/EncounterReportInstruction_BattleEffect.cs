@@ -91,11 +91,11 @@ public class EncounterReportInstruction_BattleEffect : EncounterReportInstructio
 			{
 				return;
 			}
-			IGalaxyEncounterEntity value = null;
-			entityRepository.TryGetValue(this.InitiatorEncounterGUID, out value);
-			IGalaxyEncounterEntity value2 = null;
-			entityRepository.TryGetValue(this.TargetEncounterGUID, out value2);
-			eventsListToFill.Add(new EncounterRealizationEvent(staticString, value, value2, this.StartTime, 0U));
+			IGalaxyEncounterEntity initiatorEntity = null;
+			entityRepository.TryGetValue(this.InitiatorEncounterGUID, out initiatorEntity);
+			IGalaxyEncounterEntity targetEntity = null;
+			entityRepository.TryGetValue(this.TargetEncounterGUID, out targetEntity);
+			eventsListToFill.Add(new EncounterRealizationEvent(staticString, initiatorEntity, targetEntity, this.StartTime, 0U));
 		}
 	}
 
