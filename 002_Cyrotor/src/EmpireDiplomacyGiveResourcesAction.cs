@@ -37,12 +37,12 @@ public class EmpireDiplomacyGiveResourcesAction : EmpireDiplomaticAction
             for (int i = 0; i < actionDefinition.ResourceRewards.Length; i++)
             {
                 ICost cost = actionDefinition.ResourceRewards[i];
-                float num = cost.GetValue(interpreterContext);
+                float rewardAmount = cost.GetValue(interpreterContext);
                 // Rewards that evaluate to zero are skipped, so no empty transfer order is posted.
-                if (num != 0f)
+                if (rewardAmount != 0f)
                 {
                     OrderTransferResource orderTransferResource = new OrderTransferResource(this.Context_Empire.MajorEmpire.Index,
-                        cost.ResourceName, num);
+                        cost.ResourceName, rewardAmount);
                     this.Context_Empire.MajorEmpire.PlayerControllers.Server.PostOrder(orderTransferResource);
                 }
             }
