@@ -68,16 +68,16 @@ namespace Cyrotor.Unity.Quests
 			}
 			// The search covers ShipsIncludingHero, so a hero ship in the garrison also counts as
 			// present.
-			bool flag = false;
+			bool shipFound = false;
 			foreach (Ship current in garrison.ShipsIncludingHero)
 			{
 				if (current == ship)
 				{
-					flag = true;
+					shipFound = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!shipFound)
 			{
 				return QuestExecutionState.Failure;
 			}
