@@ -184,9 +184,9 @@ public class DragDropWindow : GuiWindow, IInputHandler
 			}
 			for (int i = 0; i < this.validDragDropTargets.Count; i++)
 			{
-				bool flag;
-				this.validDragDropTargets[i].OnDragDropUpdated(out flag);
-				if (flag)
+				bool isHovered;
+				this.validDragDropTargets[i].OnDragDropUpdated(out isHovered);
+				if (isHovered)
 				{
 					Gui.LogDebug("Drag-drop: hovering target '{0}'", new object[]
 					{
