@@ -257,14 +257,14 @@ public class ConstructionQueue : ISerializable
   /// </summary>
   public void UpdateConstructionsProgress()
   {
-    bool flag = false;
+    bool inProgressMarked = false;
     for (int index = 0; index < this.pendingConstructions.Count; ++index)
     {
       Construction pendingConstruction = this.pendingConstructions[index];
-      if (!flag && !pendingConstruction.IsAlreadyBoughtOut)
+      if (!inProgressMarked && !pendingConstruction.IsAlreadyBoughtOut)
       {
         pendingConstruction.IsInProgress = true;
-        flag = true;
+        inProgressMarked = true;
       }
       else
         pendingConstruction.IsInProgress = false;
