@@ -17,10 +17,9 @@ public class BattlePowerGauge : GuiBehaviour
 	{
 		float militaryPower = GuiBattleHelpers.GetMilitaryPower(playerEncounterGroup, useSetup, true);
 		Color empireColor = playerEncounterGroup.Leader.Empire.Color;
-		float militaryPower2 = GuiBattleHelpers.GetMilitaryPower(enemyEncounterGroup, useSetup, true);
-		Color empireColor2 = enemyEncounterGroup.Leader.DisplayedEmpire.Color;
-		bool animated2 = animated;
-		this.Refresh(militaryPower, empireColor, militaryPower2, empireColor2, 0.5f, animated2);
+		float enemyMilitaryPower = GuiBattleHelpers.GetMilitaryPower(enemyEncounterGroup, useSetup, true);
+		Color enemyEmpireColor = enemyEncounterGroup.Leader.DisplayedEmpire.Color;
+		this.Refresh(militaryPower, empireColor, enemyMilitaryPower, enemyEmpireColor, 0.5f, animated);
 	}
 
 	public void Refresh(float leftValue, Color leftColor, float rightValue, Color rightColor, float thicknessRatio = 0.5f, bool animated = false)
@@ -43,20 +42,20 @@ public class BattlePowerGauge : GuiBehaviour
 		this.RightPowerGauge.TintColor = rightColor;
 		this.RightPowerGauge.MinRadius = 1f - thickness * 0.5f;
 		this.RightPowerGauge.MaxRadius = 1f + thickness * 0.5f;
-		AgeModifierSet component = this.LeftPowerGauge.GetComponent<AgeModifierSet>();
-		AgeModifierSet component2 = this.RightPowerGauge.GetComponent<AgeModifierSet>();
+		AgeModifierSet leftModifierSet = this.LeftPowerGauge.GetComponent<AgeModifierSet>();
+		AgeModifierSet rightModifierSet = this.RightPowerGauge.GetComponent<AgeModifierSet>();
 		// Each sector spans 1 to share * 360 - 1 degrees, e.g. 0.75 gives 1 to 269, leaving a gap
 		// at each end.
 		this.LeftPowerGauge.MinAngle = 1f;
 		this.RightPowerGauge.MinAngle = 1f;
 		// Animation needs a modifier set on both sectors, and each sector grows from 1 degree.
 		// Otherwise the angles are set directly.
-		if (animated && component != null && component2 != null)
+		if (animated && leftModifierSet != null && rightModifierSet != null)
 		{
 			this.LeftPowerGauge.MaxAngle = 1f;
-			component.AnimateTo("AgePrimitiveSector", "MaxAngle", leftValue * 360f - 1f);
+			leftModifierSet.AnimateTo("AgePrimitiveSector", "MaxAngle", leftValue * 360f - 1f);
 			this.RightPowerGauge.MaxAngle = 1f;
-			component2.AnimateTo("AgePrimitiveSector", "MaxAngle", rightValue * 360f - 1f);
+			rightModifierSet.AnimateTo("AgePrimitiveSector", "MaxAngle", rightValue * 360f - 1f);
 			return;
 		}
 		this.LeftPowerGauge.MaxAngle = leftValue * 360f - 1f;
