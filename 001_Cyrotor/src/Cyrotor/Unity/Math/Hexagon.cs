@@ -41,9 +41,9 @@ namespace Cyrotor.Unity.Math
 			Points = new Vector2[6];
 			for (int i = 0; i < 6; i++)
 			{
-				float num = (float)System.Math.PI / 6f + 1.0471976f * (float)i;
-				float x = Radius * Mathf.Cos(num);
-				float y = Radius * Mathf.Sin(num);
+				float angle = (float)System.Math.PI / 6f + 1.0471976f * (float)i;
+				float x = Radius * Mathf.Cos(angle);
+				float y = Radius * Mathf.Sin(angle);
 				Points[i] = new Vector2(x, y);
 			}
 		}
