@@ -176,12 +176,12 @@ public class AdvancedSettingsModalWindow : GuiModalWindow
 				}
 				// The prefab is picked by the entry's Type value, so SettingItemPrefabs needs one
 				// element per possible Type.
-				AgeTransform ageTransform2 = component.SettingsTable.InstantiateChild(SettingItemPrefabs[(int)newGameEntry.Type], "SettingItem" + newGameEntry.Name);
-				SettingItem component2 = ageTransform2.GetComponent<SettingItem>();
-				if (component2 != null)
+				AgeTransform itemTransform = component.SettingsTable.InstantiateChild(SettingItemPrefabs[(int)newGameEntry.Type], "SettingItem" + newGameEntry.Name);
+				SettingItem settingItemComponent = itemTransform.GetComponent<SettingItem>();
+				if (settingItemComponent != null)
 				{
 					NewGameScreen window = Gui.GuiService.GetWindow<NewGameScreen>();
-					component2.Bind(value, newGameEntry, window);
+					settingItemComponent.Bind(value, newGameEntry, window);
 				}
 			}
 		}
