@@ -327,23 +327,23 @@ namespace Cyrotor.Query
                     if (dictionary.TryGetValue(type, out enumerator))
                     {
                         List<object> list = new List<object>();
-                        IEnumerator enumerator2 = enumerator(source).GetEnumerator();
-                        while (enumerator2.MoveNext())
+                        IEnumerator resultEnumerator = enumerator(source).GetEnumerator();
+                        while (resultEnumerator.MoveNext())
                         {
-                            list.Add(enumerator2.Current);
+                            list.Add(resultEnumerator.Current);
                         }
                         if (position < query.Length - 1)
                         {
-                            List<object> list2 = new List<object>();
+                            List<object> nextResults = new List<object>();
                             for (int j = 0; j < list.Count; j++)
                             {
-                                enumerator2 = this.Query(query, position + 1, list[j]).GetEnumerator();
-                                while (enumerator2.MoveNext())
+                                resultEnumerator = this.Query(query, position + 1, list[j]).GetEnumerator();
+                                while (resultEnumerator.MoveNext())
                                 {
-                                    list2.Add(enumerator2.Current);
+                                    nextResults.Add(resultEnumerator.Current);
                                 }
                             }
-                            list = list2;
+                            list = nextResults;
                         }
                         return list;
                     }
