@@ -367,23 +367,23 @@ namespace Cyrotor.Unity.Graphics
 
 				// the elapsed time
 				// (caution: full duration => <= 0)
-				int flag = 0;
+				int particleFlags = 0;
 				if (subEvolve)
 				{
 					// Age is how long ago within this frame the particle was due, as a positive
 					// value.
 					particleAge = -(float)remainingTime;
-					flag = this.FlagSubEvolve();
+					particleFlags = this.FlagSubEvolve();
 				}
 
 				Matrix4x4 attributes = transform.localToWorldMatrix;
-				float newSpeed2 = speed;
+				float trailSpeed = speed;
 				float trailTachymeter = 0.0f;
 				if (emissionMethod == ShooterEmissionMethod.TrailEmission) // 'trail emission' A+B+C+D+F
 				{
 					// warning: -remainingTime/elapsedTime must be > 0
 					float subFrameInterpolationFactor = 1.0f + (float)remainingTime / elapsedTime;
-					FillMatrixForTrail(this.previousPosition, currentPosition, this.alternativeTrailAxis, elapsedTime, subFrameInterpolationFactor, ref attributes, out newSpeed2);
+					FillMatrixForTrail(this.previousPosition, currentPosition, this.alternativeTrailAxis, elapsedTime, subFrameInterpolationFactor, ref attributes, out trailSpeed);
 
 					// compute 'particle tachymeter' in world space
 					float totalDistance = (currentPosition - previousPosition).magnitude;
@@ -391,7 +391,7 @@ namespace Cyrotor.Unity.Graphics
 				}
 
 				// spawn the new particle
-				this.AddParticleNow(estimatedDuration, attributes, newSpeed2, -(float)remainingTime, flag, 0.0f, trailTachymeter, particleType);
+				this.AddParticleNow(estimatedDuration, attributes, trailSpeed, -(float)remainingTime, particleFlags, 0.0f, trailTachymeter, particleType);
 				subEvolvedParticleType = particleType;
 
 				// count the particle
