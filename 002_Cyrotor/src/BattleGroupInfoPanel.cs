@@ -96,8 +96,8 @@ public class BattleGroupInfoPanel : GuiPanel
 			MainHeroPortrait.Image = MainGuiHero.GetImage(Gui.ImageSize.Large);
 			// A zero maximum gives a ratio of 0. For example, 30 of 120 health gives 0.25, so
 			// PercentTop is 75.
-			float num = ((MainGuiHero.ShipMaximumHealth != 0f) ? (MainGuiHero.ShipHealth / MainGuiHero.ShipMaximumHealth) : 0f);
-			MainHeroLifeGauge.AgeTransform.PercentTop = 100f * (1f - num);
+			float healthRatio = ((MainGuiHero.ShipMaximumHealth != 0f) ? (MainGuiHero.ShipHealth / MainGuiHero.ShipMaximumHealth) : 0f);
+			MainHeroLifeGauge.AgeTransform.PercentTop = 100f * (1f - healthRatio);
 			AgeTooltip ageTooltip = MainHeroPortrait.AgeTransform.AgeTooltip;
 			ageTooltip.Class = MainGuiHero.TooltipClass;
 			ageTooltip.Target = MainGuiHero;
