@@ -200,9 +200,9 @@ public class TimeBubble : SimulationObjectWrapper, IGameEntityWithVision, IVisib
         Game.AssertNotNull(service);
         GameNode = service.GetGameNode(NodePosition);
         GameNode.OnDockedEntitiesCollectionChanged += Node_OnDockedEntitiesCollectionChanged;
-        IColonizedStarSystemRepositoryService service2 = Services.GetService<IColonizedStarSystemRepositoryService>();
-        Game.AssertNotNull(service2);
-        service2.OnColonizedStarSystemCollectionChanged += ColonizedStarSystemRepositoryService_OnColonizedStarSystemCollectionChanged;
+        IColonizedStarSystemRepositoryService starSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+        Game.AssertNotNull(starSystemRepositoryService);
+        starSystemRepositoryService.OnColonizedStarSystemCollectionChanged += ColonizedStarSystemRepositoryService_OnColonizedStarSystemCollectionChanged;
         SetVisionAndFogOfWarDirty();
     }
 
@@ -320,11 +320,11 @@ public class TimeBubble : SimulationObjectWrapper, IGameEntityWithVision, IVisib
         var database = Databases.GetDatabase<SimulationDescriptor>(false);
         // Adds the generic class descriptor plus one named after the runtime type, so each
         // subclass picks up its own descriptor.
-        SimulationDescriptor value = database.GetValue(TimeBubbleGenericSimulationClass);
-        AddDescriptor(value, false);
+        SimulationDescriptor genericDescriptor = database.GetValue(TimeBubbleGenericSimulationClass);
+        AddDescriptor(genericDescriptor, false);
         var name = GetType().ToString();
-        SimulationDescriptor value2 = database.GetValue(name);
-        AddDescriptor(value2, false);
+        SimulationDescriptor typeDescriptor = database.GetValue(name);
+        AddDescriptor(typeDescriptor, false);
         Refresh(false);
     }
 
