@@ -12,8 +12,8 @@ public class PlanetDepletionStatusItem : GuiIconAndTitle
 		if (planet.IsDepletionInProgress())
 		{
 			int depletionRemainingTurns = planet.GetDepletionRemainingTurns();
-			float value = planet.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionPoints).Value;
-			float value2 = planet.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionMax).Value;
+			float depletionPoints = planet.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionPoints).Value;
+			float depletionMax = planet.SimulationObject.GetProperty(SimulationProperties.Planet.DepletionMax).Value;
 			// Remaining turns of 999 or more show as "999+". The tooltip also receives the current
 			// and maximum depletion points as its second and third arguments.
 			this.Title.Text = Gui.Localize(guiElement.Title + "OnGoing", new object[]
@@ -23,8 +23,8 @@ public class PlanetDepletionStatusItem : GuiIconAndTitle
 			this.Tooltip.Content = Gui.Localize(guiElement.Description + "OnGoing", new object[]
 			{
 				(depletionRemainingTurns < 999) ? depletionRemainingTurns.ToString() : "999+",
-				value,
-				value2
+				depletionPoints,
+				depletionMax
 			});
 		}
 		else
