@@ -82,8 +82,8 @@ public class RecipeLine : GuiBehaviour
          LineButton.Enable = canCreate && !guiRecipeslot.Disabled;
          ClickToCreateRecipeTitleLabel.Visible = canCreate;
          AgeTransform.Enable = (canCreate && !guiRecipeslot.Disabled);
-         int num = departmentOfTheTreasury.GetNbIngredientsOfSlot(this.GuiRecipeSlot.SlotIndex);
-         for (int j = 0; j < num; j++)
+         int ingredientCount = departmentOfTheTreasury.GetNbIngredientsOfSlot(this.GuiRecipeSlot.SlotIndex);
+         for (int j = 0; j < ingredientCount; j++)
          {
             ingredientsList.Add(null);
          }
