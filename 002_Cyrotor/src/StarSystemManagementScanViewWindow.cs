@@ -194,9 +194,9 @@ public class StarSystemManagementScanViewWindow : GuiLayeredScanViewWindow
 			var colonizedStarSystems = agency.ColonizedStarSystems;
 			int index = colonizedStarSystems.IndexOf(this.inspectedSystem);
 			// Wraps from the last colonized system back to the first.
-			int num = (index + 1) % colonizedStarSystems.Count;
+			int nextIndex = (index + 1) % colonizedStarSystems.Count;
 
-			Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(colonizedStarSystems[num].Node.GUID);
+			Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(colonizedStarSystems[nextIndex].Node.GUID);
 			Gui.PlaySound(17017813u);
 		}
 	}
@@ -446,11 +446,11 @@ public class StarSystemManagementScanViewWindow : GuiLayeredScanViewWindow
 
 				if (fidsiSector.AgeTransform.Visible)
 				{
-					float angle2 = (minAngle + maxAngle) * 0.5f;
+					float midAngle = (minAngle + maxAngle) * 0.5f;
 					// Same label placement as the hero panel, but values are shown with one
 					// decimal.
 					string text = this.tradingOutputTmp[i].ToString(1, false, false) + " " + Gui.GetSymbolString(this.tradingOutputGuiElement[i], true);
-					if (angle2 < 180f)
+					if (midAngle < 180f)
 					{
 						if (!string.IsNullOrEmpty(this.RightOutputLabel.Text))
 						{
