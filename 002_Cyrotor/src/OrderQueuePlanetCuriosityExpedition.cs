@@ -90,9 +90,9 @@ public class OrderQueuePlanetCuriosityExpedition : Order
 		this.ConstructibleElementName = reader.ReadString();
 		this.CuriosityGUID = reader.ReadUInt64();
 		this.ConstructionGameEntityGUID = reader.ReadUInt64();
-		int num = reader.ReadInt32();
+		int stockCount = reader.ReadInt32();
 		List<ConstructionResourceStock> resourceStocks = new List<ConstructionResourceStock>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < stockCount; i++)
 		{
 			resourceStocks.Add(new ConstructionResourceStock(reader.ReadString(), null)
 			{
