@@ -123,9 +123,9 @@ public class OrderStartContextualDiplomaticExchange : Cyrotor.Unity.Game.Orders.
 							if (!string.IsNullOrEmpty(contextualTermDynamicContext.TermValueName) && contextualTermDynamicContext.ResourceAmount > 0f)
 							{
 								DiplomaticTermResourceExchangeDemand diplomaticTermResourceExchangeDemand = null;
-								foreach (DiplomaticTerm diplomaticTerm2 in contextualDiplomaticTermDynamicEffectContext.DiplomaticTerms)
+								foreach (DiplomaticTerm firstTerm in contextualDiplomaticTermDynamicEffectContext.DiplomaticTerms)
 								{
-									diplomaticTermResourceExchangeDemand = (diplomaticTerm2 as DiplomaticTermResourceExchangeDemand);
+									diplomaticTermResourceExchangeDemand = (firstTerm as DiplomaticTermResourceExchangeDemand);
 									break;
 								}
 								if (diplomaticTermResourceExchangeDemand == null || diplomaticTermResourceExchangeDemand.ResourceName != contextualTermDynamicContext.TermValueName)
@@ -179,8 +179,8 @@ public class OrderStartContextualDiplomaticExchange : Cyrotor.Unity.Game.Orders.
 		this.GUID = reader.ReadUInt64();
 		this.MoodMessageOverride = reader.ReadString();
 		this.DynamicContexts = new Dictionary<StaticString, ContextualDiplomaticTermDynamicEffectContext>();
-		int num = reader.ReadInt32();
-		for (int i = 0; i < num; i++)
+		int contextCount = reader.ReadInt32();
+		for (int i = 0; i < contextCount; i++)
 		{
 			// The key is read before its value, matching Pack. A repeated key replaces the earlier
 			// entry.
