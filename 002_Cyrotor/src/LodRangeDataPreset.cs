@@ -22,8 +22,8 @@ public class LodRangeDataPreset : HxFxScriptableObject
 	/// </summary>
 	public float GetRangeValue(string rangeName)
 	{
-		int num = this.rangeElements.Length;
-		for (int i = 0; i < num; i++)
+		int elementCount = this.rangeElements.Length;
+		for (int i = 0; i < elementCount; i++)
 		{
 			if (this.rangeElements[i].Name == rangeName)
 			{
