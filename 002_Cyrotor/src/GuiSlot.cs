@@ -192,7 +192,7 @@ public class GuiSlot : GuiWrapper, ISlotInfoProvider, IModuleEffectsProvider, IF
     {
         // The hull and slot multipliers combine by product. For example, a hull multiplier of 1.5
         // and a slot multiplier of 2 scale the listed costs by 3.
-        float num = this.ship.ShipDesign.Hull.ModuleCostMultiplier * this.Slot.Definition.ModuleCostMultiplier;
+        float costMultiplier = this.ship.ShipDesign.Hull.ModuleCostMultiplier * this.Slot.Definition.ModuleCostMultiplier;
         List<ICost> list = new List<ICost>();
 
         // Module costs are listed first and slot costs are appended after them, in one array.
@@ -203,7 +203,7 @@ public class GuiSlot : GuiWrapper, ISlotInfoProvider, IModuleEffectsProvider, IF
             CostHelper.AddCosts(this.Slot.Definition.Costs, ref list);
 
         // The module definition is null here for an empty slot.
-        return Gui.FormatCosts(this.Slot.ModuleDefinition, costResolutionContext, null, list.ToArray(), num);
+        return Gui.FormatCosts(this.Slot.ModuleDefinition, costResolutionContext, null, list.ToArray(), costMultiplier);
     }
 
     public override Texture2D GetImage(StaticString size)
