@@ -89,9 +89,9 @@ public class GroundBattleViewerCard : GuiBehaviour
 			Empire viewer = Gui.PlayerEmpire;
 			// Starting count for this troop type on this card's side; the alive count below comes
 			// from the viewer.
-			float num = (!this.IsAttacker) ? this.BattleReport.DefenderTroopTypeInitCounts[index] : this.BattleReport.AttackerTroopTypeInitCounts[index];
+			float initialCount = (!this.IsAttacker) ? this.BattleReport.DefenderTroopTypeInitCounts[index] : this.BattleReport.AttackerTroopTypeInitCounts[index];
 			float aliveUnitCount = this.GroundBattleViewer.GetAliveUnitCount((!this.IsAttacker) ? GroundBattleOpponent.Defender : GroundBattleOpponent.Attacker, guiTroop.TroopType);
-			component.Refresh(viewer, guiTroop, num, aliveUnitCount, TroopLine.TroopCountFormat.HealthPercent, !this.IsAttacker);
+			component.Refresh(viewer, guiTroop, initialCount, aliveUnitCount, TroopLine.TroopCountFormat.HealthPercent, !this.IsAttacker);
 		}
 	}
 
