@@ -27,11 +27,11 @@ public class FakePlanetoidRenderer : MonoBehaviour
 			this.materialPropertyBlock.SetFloat(FakePlanetoidRenderer.PopRatioMaterialPropertyId, value);
 			// Averages the world lengths of the three local axes. A scale of (2, 2, 2) with
 			// multiplier 0.5 gives radius 1.
-			float magnitude = base.transform.localToWorldMatrix.MultiplyVector(Vector3.forward).magnitude;
-			float magnitude2 = base.transform.localToWorldMatrix.MultiplyVector(Vector3.up).magnitude;
-			float magnitude3 = base.transform.localToWorldMatrix.MultiplyVector(Vector3.left).magnitude;
-			float value2 = (magnitude + magnitude2 + magnitude3) / 3f;
-			this.materialPropertyBlock.SetFloat(FakePlanetoidRenderer.RadiusMaterialPropertyId, value2 * this.scaleToRadiusMultiplier);
+			float forwardLength = base.transform.localToWorldMatrix.MultiplyVector(Vector3.forward).magnitude;
+			float upLength = base.transform.localToWorldMatrix.MultiplyVector(Vector3.up).magnitude;
+			float leftLength = base.transform.localToWorldMatrix.MultiplyVector(Vector3.left).magnitude;
+			float averageScale = (forwardLength + upLength + leftLength) / 3f;
+			this.materialPropertyBlock.SetFloat(FakePlanetoidRenderer.RadiusMaterialPropertyId, averageScale * this.scaleToRadiusMultiplier);
 			if (this.sunAnchor != null)
 			{
 				this.materialPropertyBlock.SetVector(FakePlanetoidRenderer.SunPositionMaterialPropertyId, this.sunAnchor.transform.position);
