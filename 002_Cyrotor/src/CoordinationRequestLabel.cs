@@ -203,8 +203,8 @@ public class CoordinationRequestLabel : GuiPanel, IDragDropClient
 	{
 		ICameraService cameraService = Services.GetService<ICameraService>();
 		GalaxyViewCameraController galaxyViewCameraController = cameraService.CameraController as GalaxyViewCameraController;
-		Vector3 vector3 = galaxyViewCameraController.InterpolateMousePositionOnWorldPlane(Input.mousePosition, null);
-		GalaxyPosition targetPosition = new GalaxyPosition(vector3);
+		Vector3 mouseWorldPosition = galaxyViewCameraController.InterpolateMousePositionOnWorldPlane(Input.mousePosition, null);
+		GalaxyPosition targetPosition = new GalaxyPosition(mouseWorldPosition);
 
 		OrderUpdateCoordinationRequest orderUpdateCoordinationRequest = new OrderUpdateCoordinationRequest(this.CoordinationRequest.OwnerEmpire.Index, this.CoordinationRequest, targetPosition, this.TextField.Label.Text);
 		Ticket ticket;
