@@ -94,11 +94,11 @@ public class CustomAnonymousCost : ICost
 			if (obj == null || !(obj is float))
 			{
 				string arg = this.initialValue;
-				object obj2 = obj ?? "null";
+				object returnedValue = obj ?? "null";
 				Diagnostics.LogWarning("The interpreter has returned an invalid value ({1}), initial value was ({0}).", new object[]
 				{
 					arg,
-					obj2
+					returnedValue
 				});
 				return 0f;
 			}
