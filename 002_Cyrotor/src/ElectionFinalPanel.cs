@@ -191,16 +191,16 @@ public class ElectionFinalPanel : ElectionPanel
         {
             ElectionActionOutcomesGroup.Visible = false;
             NoActionOutcomesLabel.Visible = true;
-            ElectionActionDefinition selectedAction2 = departmentOfDomesticAffairs.Election.ElectionActionInfo.SelectedAction;
+            ElectionActionDefinition noOutcomeAction = departmentOfDomesticAffairs.Election.ElectionActionInfo.SelectedAction;
             // Both the no-action and default categories get the generic tooltip, which names no
             // action title.
-            if (selectedAction2.Category == ElectionActionDefinition.ReadOnlyNoActionCategory || selectedAction2.Category == ElectionActionDefinition.ReadOnlyDefaultCategory)
+            if (noOutcomeAction.Category == ElectionActionDefinition.ReadOnlyNoActionCategory || noOutcomeAction.Category == ElectionActionDefinition.ReadOnlyDefaultCategory)
             {
                 NoActionOutcomesLabel.AgeTransform.AgeTooltip.Content = Gui.Localize("%ActionNoOutcomeNoActionDescription");
             }
             else
             {
-                NoActionOutcomesLabel.AgeTransform.AgeTooltip.Content = Gui.Localize("%ActionNoOutcomeDescription", Gui.Localize(Gui.GetTitle(selectedAction2.Name)));
+                NoActionOutcomesLabel.AgeTransform.AgeTooltip.Content = Gui.Localize("%ActionNoOutcomeDescription", Gui.Localize(Gui.GetTitle(noOutcomeAction.Name)));
             }
         }
     }
