@@ -40,8 +40,8 @@ public class BailiffAuction_Improvement : BailiffSimulationAuction<AuctionItem_G
 					{
 						continue;
 					}
-					float num = this.ComputeSimulationScore(starSystemImprovement.SimulationObject);
-					base.AuctionItems.Add(new AuctionItem_GameEntity(starSystemImprovement, num));
+					float score = this.ComputeSimulationScore(starSystemImprovement.SimulationObject);
+					base.AuctionItems.Add(new AuctionItem_GameEntity(starSystemImprovement, score));
 				}
 			}
 		}
