@@ -103,8 +103,8 @@ public class RequestsListPanel : GuiPanel {
     {
         EndTurnWindow window = Gui.GuiService.GetWindow<EndTurnWindow>(true);
         Gui.AssertNotNull(window);
-        CoordinationRequestLabelsWindow window2 = Gui.GuiService.GetWindow<CoordinationRequestLabelsWindow>(true);
-        Gui.AssertNotNull(window2);
+        CoordinationRequestLabelsWindow requestLabelsWindow = Gui.GuiService.GetWindow<CoordinationRequestLabelsWindow>(true);
+        Gui.AssertNotNull(requestLabelsWindow);
 
         List<FailureInfo> failureInfoList = new List<FailureInfo>();
         // Collects every reason a request cannot be made and shows the list as both tooltips. The
@@ -118,7 +118,7 @@ public class RequestsListPanel : GuiPanel {
         {
             FailureInfo.Add(FailureFlags.RequestNotInGalaxyView, failureInfoList);
         }
-        if (!window.GuiGameWindowService.Target.IsAnyScreenVisible && !window2.CanShowRequestsDependingOnLayer(window.LayerService.LayerDescriptorCurrent))
+        if (!window.GuiGameWindowService.Target.IsAnyScreenVisible && !requestLabelsWindow.CanShowRequestsDependingOnLayer(window.LayerService.LayerDescriptorCurrent))
         {
             FailureInfo.Add(FailureFlags.RequestNotInGalaxyView, failureInfoList);
         }
