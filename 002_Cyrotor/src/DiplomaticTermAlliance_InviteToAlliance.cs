@@ -34,8 +34,8 @@ public class DiplomaticTermAlliance_InviteToAlliance : DiplomaticTermAlliance
             FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
             return false;
         }
-        Alliance alliance2 = service.FindAllianceOf(EmpireWhichReceives);
-        if (alliance2 != null)
+        Alliance receiverAlliance = service.FindAllianceOf(EmpireWhichReceives);
+        if (receiverAlliance != null)
         {
             FailureInfo.Add(FailureFlags.EmpireAlreadyInAnAlliance, failureInfos);
             return false;
