@@ -247,10 +247,10 @@ public class FleetHeroPanel : GuiPanel
         }
         else if (this.registeredToTutorial)
         {
-            ITutorialManagementService service2 = Cyrotor.Unity.Framework.Services.GetService<ITutorialManagementService>();
-            if (service2 != null)
+            ITutorialManagementService removingTutorialService = Cyrotor.Unity.Framework.Services.GetService<ITutorialManagementService>();
+            if (removingTutorialService != null)
             {
-                service2.RemoveKey("FleetHeroPanel_AssignedHero");
+                removingTutorialService.RemoveKey("FleetHeroPanel_AssignedHero");
                 this.registeredToTutorial = false;
             }
         }
