@@ -657,9 +657,9 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			});
 			yield break;
 		}
-		int num = value.ColonizedStarSystem.Spaceport.TransferPopulation(order.PopulationAffinity, order.PopulationCount, value);
+		int transferredCount = value.ColonizedStarSystem.Spaceport.TransferPopulation(order.PopulationAffinity, order.PopulationCount, value);
 		// The event is raised only when TransferPopulation returns a positive number.
-		if (num > 0)
+		if (transferredCount > 0)
 		{
 			global::Game.Assert(eventService != null && eventService.IsAlive);
 			eventService.Target.Notify(new EventPopulationTransferredToSpaceport(empire));
