@@ -694,8 +694,7 @@ public class DepartmentOfTheTreasury : Agency
 			try
 			{
 				interpreterContext.Register(EmpireVarName, empire.SimulationObject);
-				float result = (float)Interpreter.Execute(forceTruceRefusalCostFormulaTokens, interpreterContext);
-				return result;
+				return (float)Interpreter.Execute(forceTruceRefusalCostFormulaTokens, interpreterContext);
 			}
 			catch (Exception e)
 			{
@@ -1878,8 +1877,7 @@ public class DepartmentOfTheTreasury : Agency
 			}
 		}
 
-		Recipe result = new Recipe(base.Empire.Index, guid, inIngredients.ToArray(), specialEffects.ToArray(), slotIndex, validity);
-		return result;
+		return new Recipe(base.Empire.Index, guid, inIngredients.ToArray(), specialEffects.ToArray(), slotIndex, validity);
 	}
 
 	public int GetNbIngredientsOfSlot(int slotIndex)
@@ -2807,8 +2805,7 @@ public class DepartmentOfTheTreasury : Agency
 			interpreterContext.Register("ConversionProgress", capturePoint);
 			try
 			{
-				float result = (float)Interpreter.Execute(influenceConversionCostFormulaTokens, interpreterContext);
-				return result;
+				return (float)Interpreter.Execute(influenceConversionCostFormulaTokens, interpreterContext);
 			}
 			catch (Exception e)
 			{
