@@ -281,8 +281,7 @@ public partial class AttackSystemPirateDiplomaticActionDefinition : PirateDiplom
 			Game.LogWarning("The EntityAction could not be created because the context is not a EntityActionContext_StarSystemNode", new object[0]);
 			return null;
 		}
-		EntityAction entityAction = new AttackSystemPirateDiplomaticAction(entityActionID, this, initiator as Empire, (EntityActionContext_StarSystemNode)context);
-		return entityAction;
+		return new AttackSystemPirateDiplomaticAction(entityActionID, this, initiator as Empire, (EntityActionContext_StarSystemNode)context);
 	}
 	/// <summary>
 	/// Validates each leeched resource after the base post-deserialization.
