@@ -80,8 +80,7 @@ public class ExpeditionFleetActionDefinition : FleetActionWithFeedbackDefinition
 			Game.LogWarning("The EntityAction could not be created because the initiator is not a Fleet");
 			return null;
 		}
-		ExpeditionFleetAction expeditionFleetAction = new ExpeditionFleetAction(entityActionID, this, fleet, curiosityContext);
-		return expeditionFleetAction;
+		return new ExpeditionFleetAction(entityActionID, this, fleet, curiosityContext);
 	}
 
 	public override EntityActionContext GetAvailableContext(IEntityActionInitiator initiator, List<FailureInfo> failureInfos)
