@@ -78,8 +78,7 @@ public class SiegeStarSystemActionDefinition : StarSystemActionDefinition
             return null;
         }
 
-        EntityAction entityAction = new SiegeStarSystemAction(entityActionID, this, (ColonizedStarSystem)initiator);
-        return entityAction;
+        return new SiegeStarSystemAction(entityActionID, this, (ColonizedStarSystem)initiator);
     }
 
     public override bool CanBeExecuted(IEntityActionInitiator initiator, EntityActionContext context, List<FailureInfo> failureInfos = null)
