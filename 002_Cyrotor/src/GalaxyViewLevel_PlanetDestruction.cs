@@ -336,8 +336,7 @@ public class GalaxyViewLevel_PlanetDestruction : GalaxyViewLevel, IStarSystemGal
 	private bool IsTargetPlanetGas(GalaxyPlanet planet)
 	{
 		// Only this exact type name counts as gas. Every other type uses the solid variants.
-		bool result = planet.Planet.Type == (global::Cyrotor.StaticString)"PlanetTypeDestroyedGas";
-		return result;
+		return planet.Planet.Type == (global::Cyrotor.StaticString)"PlanetTypeDestroyedGas";
 	}
 
 	private bool IsAValidSequence(SystemDiscoverySequenceDefinition sequence, GalaxyPlanet planet)
@@ -409,10 +408,10 @@ public class GalaxyViewLevel_PlanetDestruction : GalaxyViewLevel, IStarSystemGal
 		{
 			service.SendEventToAudioModules(Audio.ModuleEvents.PlanetDestructionStop);
 		}
-		IViewService service2 = Services.GetService<IViewService>();
-		if (service2 != null && service2.CurrentView != null)
+		IViewService viewService = Services.GetService<IViewService>();
+		if (viewService != null && viewService.CurrentView != null)
 		{
-			GalaxyView galaxyView = service2.CurrentView as GalaxyView;
+			GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
 			if (galaxyView != null)
 			{
 				galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_GalaxyOverview), new object[]
