@@ -504,10 +504,10 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
             for (int renderIndex = 0; renderIndex < this.circleToRenders.Count; renderIndex++)
             {
                 CircleToRender drawnCircle = this.circleToRenders[renderIndex];
-                Matrix4x4 matrix4x = Matrix4x4.identity;
+                Matrix4x4 circleMatrix = Matrix4x4.identity;
                 // Only translation goes into the matrix. Radius, axes, width and color reach the
                 // shader through the property block.
-                matrix4x = Matrix4x4.TRS(drawnCircle.Position, Quaternion.identity, Vector3.one);
+                circleMatrix = Matrix4x4.TRS(drawnCircle.Position, Quaternion.identity, Vector3.one);
                 this.materialPropertyBlock.SetFloat(CircleRendererManager.radiusMaterialPropertyId, drawnCircle.Radius);
                 this.materialPropertyBlock.SetVector(CircleRendererManager.axisMaterialPropertyId, drawnCircle.Axis);
                 this.materialPropertyBlock.SetVector(CircleRendererManager.orthogonalAxisMaterialPropertyId, drawnCircle.OrthogonalAxis);
@@ -518,7 +518,7 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
                     if (drawnCircle.MaterialType < CircleRendererManager.BaseIndexForMultipleMaterial)
                     {
                         Material material = this.materialAndInstanciedMeshHolderMeshIndexs[drawnCircle.MaterialType].Material;
-                        Graphics.DrawMesh(this.circleMesh, matrix4x, material, drawLayer, drawCamera, 0, this.materialPropertyBlock);
+                        Graphics.DrawMesh(this.circleMesh, circleMatrix, material, drawLayer, drawCamera, 0, this.materialPropertyBlock);
                     }
                     else
                     {
@@ -526,7 +526,7 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
                         for (int materialIndex = 0; materialIndex < drawnMaterialSet.MeshIndices.Length; materialIndex++)
                         {
                             Material setMaterial = drawnMaterialSet.Materials[materialIndex];
-                            Graphics.DrawMesh(this.circleMesh, matrix4x, setMaterial, drawLayer, drawCamera, 0, this.materialPropertyBlock);
+                            Graphics.DrawMesh(this.circleMesh, circleMatrix, setMaterial, drawLayer, drawCamera, 0, this.materialPropertyBlock);
                         }
                     }
                 }
