@@ -115,8 +115,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		// A quarter of the system's population rebels, never less than one. Mathf.RoundToInt
 		// rounds halves to even: 10 pops gives round(2.5) = 2, 6 gives round(1.5) = 2, and 2 gives
 		// round(0.5) = 0, which is raised to 1.
-		int num = Mathf.Max(Mathf.RoundToInt((float)colonizedStarSystem.PopulationCount * 0.25f), 1);
-		if (num > 0)
+		int rebelCount = Mathf.Max(Mathf.RoundToInt((float)colonizedStarSystem.PopulationCount * 0.25f), 1);
+		if (rebelCount > 0)
 		{
 			// One entry per individual pop, so a random index favours affinities in proportion to
 			// their count. Invincible populations never contribute entries.
@@ -137,9 +137,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				return false;
 			}
 			Dictionary<StaticString, int> dictionary = new Dictionary<StaticString, int>();
-			// Draws without replacement, stopping after num picks or when the pool runs out. The
+			// Draws without replacement, stopping after rebelCount picks or when the pool runs out. The
 			// dictionary tallies the picks per affinity.
-			for (int j = 0; j < num && list.Count > 0; j++)
+			for (int j = 0; j < rebelCount && list.Count > 0; j++)
 			{
 				int index = UnityEngine.Random.Range(0, list.Count);
 				StaticString key = list[index];
@@ -153,20 +153,20 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				}
 				list.RemoveAt(index);
 			}
-			int num2 = 0;
-			foreach (KeyValuePair<StaticString, int> item2 in dictionary)
+			int removedCount = 0;
+			foreach (KeyValuePair<StaticString, int> tally in dictionary)
 			{
 				// A negative amount removes that many pops, with one order per affinity. These
 				// orders are posted before any ship design is checked, so they stay posted even if
 				// the fleet step below fails.
-				OrderTransferPopulationOnSystem order2 = new OrderTransferPopulationOnSystem(order.EmpireIndex, order.StarSystemGUID, item2.Key, -item2.Value);
-				empire.PlayerControllers.Server.PostOrder(order2);
-				num2 += item2.Value;
+				OrderTransferPopulationOnSystem transferOrder = new OrderTransferPopulationOnSystem(order.EmpireIndex, order.StarSystemGUID, tally.Key, -tally.Value);
+				empire.PlayerControllers.Server.PostOrder(transferOrder);
+				removedCount += tally.Value;
 			}
 			IGameService service = Services.GetService<IGameService>();
 			PirateEmpire pirateEmpire = (service.Game as Game).EnumerablePirateEmpires.FirstOrDefault();
-			List<ShipDesign> list2 = new List<ShipDesign>();
-			List<ShipDesign> list3 = new List<ShipDesign>();
+			List<ShipDesign> ownDesigns = new List<ShipDesign>();
+			List<ShipDesign> pirateDesigns = new List<ShipDesign>();
 			// Pass 0 collects this empire's designs, which must also be editable by it. Pass 1
 			// collects the pirate empire's designs without that check. Both passes require the
 			// rebellion-needed tag, reject the forbidden tag, and accept only small or medium
@@ -184,29 +184,29 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 						{
 							if (k == 0)
 							{
-								list2.Add(availableShipDesign);
+								ownDesigns.Add(availableShipDesign);
 							}
 							else
 							{
-								list3.Add(availableShipDesign);
+								pirateDesigns.Add(availableShipDesign);
 							}
 						}
 					}
 				}
 			}
 			// With no eligible design, no fleet is created, yet the order is still accepted.
-			if (list2.Count + list3.Count > 0)
+			if (ownDesigns.Count + pirateDesigns.Count > 0)
 			{
-				ListExtension.Shuffle(list2);
-				ListExtension.Shuffle(list3);
-				DepartmentOfDomesticAffairs agency2 = empire.GetAgency<DepartmentOfDomesticAffairs>();
+				ListExtension.Shuffle(ownDesigns);
+				ListExtension.Shuffle(pirateDesigns);
+				DepartmentOfDomesticAffairs domesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
 				// The budget scales with the pops actually removed. Example: 3 pops at 50 power
 				// per population gives 150.
-				float num3 = (float)num2 * agency2.Senate.GetPropertyValue(SimulationProperties.Senate.RebellionArmyMilitaryPowerPerPopulation);
-				List<ShipDesign> list4 = new List<ShipDesign>();
+				float powerBudget = (float)removedCount * domesticAffairs.Senate.GetPropertyValue(SimulationProperties.Senate.RebellionArmyMilitaryPowerPerPopulation);
+				List<ShipDesign> fleetDesigns = new List<ShipDesign>();
 				for (int l = 0; l < 2; l++)
 				{
-					List<ShipDesign> list5 = ((l == 0) ? list2 : list3);
+					List<ShipDesign> candidateDesigns = ((l == 0) ? ownDesigns : pirateDesigns);
 					// Greedy fill of the military power budget: the player's own designs are spent
 					// first, and pirate designs only get what is left. The inner loop walks
 					// backwards so that RemoveAt does not skip entries. A design that fits stays
@@ -214,25 +214,25 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 					// longer fits is dropped. The loop ends when the budget is spent or nothing
 					// fits. Example: budget 150 with designs [40, 100] takes 100, then 40, leaving
 					// 10. On the next pass neither fits, so both are dropped and 10 goes unused.
-					while (num3 > 0f && list5.Count > 0)
+					while (powerBudget > 0f && candidateDesigns.Count > 0)
 					{
-						for (int num4 = list5.Count - 1; num4 >= 0; num4--)
+						for (int designIndex = candidateDesigns.Count - 1; designIndex >= 0; designIndex--)
 						{
-							ShipDesign shipDesign = list5[num4];
+							ShipDesign shipDesign = candidateDesigns[designIndex];
 							float propertyValue = shipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.MilitaryPower);
-							if (propertyValue <= num3)
+							if (propertyValue <= powerBudget)
 							{
-								list4.Add(shipDesign);
-								num3 -= propertyValue;
+								fleetDesigns.Add(shipDesign);
+								powerBudget -= propertyValue;
 							}
 							else
 							{
-								list5.RemoveAt(num4);
+								candidateDesigns.RemoveAt(designIndex);
 							}
 						}
 					}
 				}
-				if (list4.Count == 0)
+				if (fleetDesigns.Count == 0)
 				{
 					global::Game.LogError("Failed to find ship design to create rebellious pirate fleet on " + colonizedStarSystem.LocalizedName);
 					return false;
@@ -241,17 +241,17 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				// fleet exists. That is why the fleet order is posted first and the mission
 				// second.
 				GameEntityGUID gameEntityGUID = gameEntityRepository.Target.GenerateGUID();
-				OrderCreateFleet order3 = new OrderCreateFleet(pirateEmpire.Index, colonizedStarSystem.NodePosition, gameEntityGUID, list4.ToArray());
-				empire.PlayerControllers.Server.PostOrder(order3, out Ticket _, colonizedStarSystem.OnRebelliousFleetCreated);
+				OrderCreateFleet createFleetOrder = new OrderCreateFleet(pirateEmpire.Index, colonizedStarSystem.NodePosition, gameEntityGUID, fleetDesigns.ToArray());
+				empire.PlayerControllers.Server.PostOrder(createFleetOrder, out Ticket _, colonizedStarSystem.OnRebelliousFleetCreated);
 				// The mission refers to this empire and the rebelling star system.
-				OrderCreateFleetMission order4 = new OrderCreateFleetMission(RebellionFleetMissionName, gameEntityGUID, new GameEntityGUID[1]
+				OrderCreateFleetMission missionOrder = new OrderCreateFleetMission(RebellionFleetMissionName, gameEntityGUID, new GameEntityGUID[1]
 				{
 					empire.GUID
 				}, new GameEntityGUID[1]
 				{
 					colonizedStarSystem.GUID
 				});
-				empire.PlayerControllers.Server.PostOrder(order4);
+				empire.PlayerControllers.Server.PostOrder(missionOrder);
 			}
 		}
 		return true;
@@ -307,7 +307,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			for (int i = 0; i < item.ReserveLevels.Length; i++)
 			{
 				PlanetReserveDefinition.ReserveLevelDefinition reserveLevelDefinition = item.ReserveLevels[i];
-				bool flag = reserveLevelDefinition.CanEnableDescriptor(colonizedPlanet);
+				bool canEnable = reserveLevelDefinition.CanEnableDescriptor(colonizedPlanet);
 				for (int j = 0; j < reserveLevelDefinition.Descriptors.Length; j++)
 				{
 					SimulationDescriptorReference simulationDescriptorReference = reserveLevelDefinition.Descriptors[j];
@@ -320,7 +320,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 						// shared by two levels is not removed after it has been added.
 						colonizedPlanet.Planet.RemoveDescriptor(value);
 						colonizedPlanet.RemoveDescriptor(value);
-						if (flag)
+						if (canEnable)
 						{
 							list.Add(value);
 						}
@@ -357,24 +357,24 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			for (int j = 0; j < colonizedStarSystem.PlanetsColonized.Count; j++)
 			{
 				ColonizedPlanet colonizedPlanet = colonizedStarSystem.PlanetsColonized[j];
-				foreach (PlanetReserveDefinition item2 in planetReserveDatabase)
+				foreach (PlanetReserveDefinition reserveDefinition in planetReserveDatabase)
 				{
-					if (colonizedPlanet.HasProperty(item2.StockPropertyName))
+					if (colonizedPlanet.HasProperty(reserveDefinition.StockPropertyName))
 					{
-						float propertyValue = colonizedPlanet.GetPropertyValue(item2.StockPropertyName);
-						if (colonizedPlanet.HasProperty(item2.PerTurnPropertyName))
+						float propertyValue = colonizedPlanet.GetPropertyValue(reserveDefinition.StockPropertyName);
+						if (colonizedPlanet.HasProperty(reserveDefinition.PerTurnPropertyName))
 						{
-							propertyValue += colonizedPlanet.GetPropertyValue(item2.PerTurnPropertyName);
+							propertyValue += colonizedPlanet.GetPropertyValue(reserveDefinition.PerTurnPropertyName);
 						}
-						if (colonizedPlanet.HasProperty(item2.MinimumPropertyName))
+						if (colonizedPlanet.HasProperty(reserveDefinition.MinimumPropertyName))
 						{
-							propertyValue = Math.Max(colonizedPlanet.GetPropertyValue(item2.MinimumPropertyName), propertyValue);
+							propertyValue = Math.Max(colonizedPlanet.GetPropertyValue(reserveDefinition.MinimumPropertyName), propertyValue);
 						}
-						if (colonizedPlanet.HasProperty(item2.MaximumPropertyName))
+						if (colonizedPlanet.HasProperty(reserveDefinition.MaximumPropertyName))
 						{
-							propertyValue = Math.Min(colonizedPlanet.GetPropertyValue(item2.MaximumPropertyName), propertyValue);
+							propertyValue = Math.Min(colonizedPlanet.GetPropertyValue(reserveDefinition.MaximumPropertyName), propertyValue);
 						}
-						colonizedPlanet.SetPropertyBaseValue(item2.StockPropertyName, propertyValue);
+						colonizedPlanet.SetPropertyBaseValue(reserveDefinition.StockPropertyName, propertyValue);
 					}
 				}
 				// Refreshes so that level computation sees the new stock values.
@@ -420,9 +420,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				{
 					tokens = Interpreter.TokenizeToReversePolishNotation(customFormula);
 				}
-				catch (Exception ex2)
+				catch (Exception customFormulaException)
 				{
-					global::Game.LogError("GrowthFormula parsing raised an exception: {0}", ex2);
+					global::Game.LogError("GrowthFormula parsing raised an exception: {0}", customFormulaException);
 				}
 			}
 			else
@@ -437,9 +437,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			{
 				return (float)Interpreter.Execute(tokens, growthInterpreterContext);
 			}
-			catch (Exception ex3)
+			catch (Exception executionException)
 			{
-				global::Game.LogError("GrowthFormula execution raised an exception: {0}", ex3);
+				global::Game.LogError("GrowthFormula execution raised an exception: {0}", executionException);
 			}
 			// Any execution failure yields a limit of 0.
 			return 0f;
@@ -470,9 +470,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			{
 				return (float)Interpreter.Execute(planetScoreFormulaTokens, planetScoreInterpreterContext);
 			}
-			catch (Exception ex2)
+			catch (Exception executionException)
 			{
-				Diagnostics.LogWarning("An exception has been raised while executing the PlanetScoreFormula : {0}", ex2.ToString());
+				Diagnostics.LogWarning("An exception has been raised while executing the PlanetScoreFormula : {0}", executionException.ToString());
 			}
 			return 0f;
 		}
@@ -501,16 +501,16 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			global::Game.LogWarning("Cannot retrieve population to add on '{0}' as it has no population", populationOwner);
 			return result;
 		}
-		float num = float.MinValue;
+		float highestScore = float.MinValue;
 		foreach (KeyValuePair<StaticString, T> item in dictionary)
 		{
 			T value = item.Value;
 			float propertyValue = value.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
 			// The highest score stock wins, and a tie keeps the earlier entry in enumeration
 			// order.
-			if (propertyValue > num && (ignoredPopulation == null || !ignoredPopulation.Contains(value)))
+			if (propertyValue > highestScore && (ignoredPopulation == null || !ignoredPopulation.Contains(value)))
 			{
-				num = propertyValue;
+				highestScore = propertyValue;
 				result = value;
 			}
 		}
@@ -518,15 +518,15 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		// count is then chosen instead.
 		if (result == null)
 		{
-			float num2 = float.MaxValue;
-			foreach (KeyValuePair<StaticString, T> item2 in dictionary)
+			float lowestCount = float.MaxValue;
+			foreach (KeyValuePair<StaticString, T> countEntry in dictionary)
 			{
-				T value2 = item2.Value;
-				float propertyValue2 = value2.GetPropertyValue(SimulationProperties.Population.PopulationCount);
-				if (propertyValue2 < num2)
+				T candidate = countEntry.Value;
+				float candidateCount = candidate.GetPropertyValue(SimulationProperties.Population.PopulationCount);
+				if (candidateCount < lowestCount)
 				{
-					num2 = propertyValue2;
-					result = value2;
+					lowestCount = candidateCount;
+					result = candidate;
 				}
 			}
 		}
@@ -558,40 +558,40 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			global::Game.LogWarning("Cannot retrieve population to add on '{0}' as it has no population", populationOwner);
 			return result;
 		}
-		float num = float.MaxValue;
-		// num2 counts entries tied at the lowest count so far and resets to 1 whenever a lower
-		// count appears. Example: counts 3, 2, 2 end with num2 = 2.
-		int num2 = 0;
+		float lowestCount = float.MaxValue;
+		// tiedCount counts entries tied at the lowest count so far and resets to 1 whenever a lower
+		// count appears. Example: counts 3, 2, 2 end with tiedCount = 2.
+		int tiedCount = 0;
 		foreach (KeyValuePair<StaticString, T> item in dictionary)
 		{
 			T value = item.Value;
 			float propertyValue = value.GetPropertyValue(SimulationProperties.Population.PopulationCount);
-			if (propertyValue < num && (ignoredPopulation == null || !ignoredPopulation.Contains(value)))
+			if (propertyValue < lowestCount && (ignoredPopulation == null || !ignoredPopulation.Contains(value)))
 			{
-				num2 = 1;
-				num = propertyValue;
+				tiedCount = 1;
+				lowestCount = propertyValue;
 				result = value;
 			}
-			else if (propertyValue == num)
+			else if (propertyValue == lowestCount)
 			{
-				num2++;
+				tiedCount++;
 			}
 		}
 		// Among populations at the lowest count, the one with the lowest score stock is chosen.
-		if (num2 > 1)
+		if (tiedCount > 1)
 		{
-			float num3 = float.MaxValue;
-			foreach (KeyValuePair<StaticString, T> item2 in dictionary)
+			float lowestScore = float.MaxValue;
+			foreach (KeyValuePair<StaticString, T> scoreEntry in dictionary)
 			{
-				T value2 = item2.Value;
-				float propertyValue2 = value2.GetPropertyValue(SimulationProperties.Population.PopulationCount);
-				if (!(propertyValue2 > num))
+				T candidate = scoreEntry.Value;
+				float candidateCount = candidate.GetPropertyValue(SimulationProperties.Population.PopulationCount);
+				if (!(candidateCount > lowestCount))
 				{
-					float propertyValue3 = value2.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
-					if (propertyValue3 < num3)
+					float candidateScore = candidate.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
+					if (candidateScore < lowestScore)
 					{
-						num3 = propertyValue3;
-						result = value2;
+						lowestScore = candidateScore;
+						result = candidate;
 					}
 				}
 			}
@@ -624,7 +624,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			global::Game.LogWarning("Cannot retrieve population to remove on '{0}' as it has no population", populationOwner);
 			return result;
 		}
-		float num = float.MaxValue;
+		float lowestScore = float.MaxValue;
 		foreach (KeyValuePair<StaticString, T> item in dictionary)
 		{
 			T value = item.Value;
@@ -632,9 +632,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			if (value.Count != 0 && (ignoredPopulation == null || !ignoredPopulation.Contains(value)))
 			{
 				float propertyValue = value.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
-				if (propertyValue < num)
+				if (propertyValue < lowestScore)
 				{
-					num = propertyValue;
+					lowestScore = propertyValue;
 					result = value;
 				}
 			}
@@ -643,15 +643,15 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		// is the first entry.
 		if (result == null)
 		{
-			float num2 = float.MinValue;
-			foreach (KeyValuePair<StaticString, T> item2 in dictionary)
+			float highestCount = float.MinValue;
+			foreach (KeyValuePair<StaticString, T> countEntry in dictionary)
 			{
-				T value2 = item2.Value;
-				float propertyValue2 = value2.GetPropertyValue(SimulationProperties.Population.PopulationCount);
-				if (propertyValue2 > num2)
+				T candidate = countEntry.Value;
+				float candidateCount = candidate.GetPropertyValue(SimulationProperties.Population.PopulationCount);
+				if (candidateCount > highestCount)
 				{
-					num2 = propertyValue2;
-					result = value2;
+					highestCount = candidateCount;
+					result = candidate;
 				}
 			}
 		}
@@ -670,7 +670,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			global::Game.LogWarning("Cannot retrieve population to remove on '{0}' as it has no population", populationOwner);
 			return result;
 		}
-		float num = float.MaxValue;
+		float lowestScore = float.MaxValue;
 		foreach (KeyValuePair<StaticString, T> item in populationOwner.PopulationsByAffinity)
 		{
 			T value = item.Value;
@@ -678,9 +678,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			if (value.SimulationObject.Tags.Contains("PopulationParasited") && value.Count != 0 && !value.PopulationDefinition.IsInvincible)
 			{
 				float propertyValue = value.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
-				if (propertyValue < num)
+				if (propertyValue < lowestScore)
 				{
-					num = propertyValue;
+					lowestScore = propertyValue;
 					result = value;
 				}
 			}
@@ -689,28 +689,28 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		// invincible one. Returns null when no population is parasited.
 		if (result == null)
 		{
-			float num2 = float.MinValue;
-			foreach (KeyValuePair<StaticString, T> item2 in populationOwner.PopulationsByAffinity)
+			float highestCount = float.MinValue;
+			foreach (KeyValuePair<StaticString, T> countEntry in populationOwner.PopulationsByAffinity)
 			{
-				T value2 = item2.Value;
-				if (value2.SimulationObject.Tags.Contains("PopulationParasited"))
+				T candidate = countEntry.Value;
+				if (candidate.SimulationObject.Tags.Contains("PopulationParasited"))
 				{
-					float propertyValue2 = value2.GetPropertyValue(SimulationProperties.Population.PopulationCount);
-					if (propertyValue2 > num2)
+					float candidateCount = candidate.GetPropertyValue(SimulationProperties.Population.PopulationCount);
+					if (candidateCount > highestCount)
 					{
-						num2 = propertyValue2;
-						result = value2;
+						highestCount = candidateCount;
+						result = candidate;
 					}
 				}
 			}
 		}
 		if (result == null)
 		{
-			foreach (KeyValuePair<StaticString, T> item3 in populationOwner.PopulationsByAffinity)
+			foreach (KeyValuePair<StaticString, T> parasitedEntry in populationOwner.PopulationsByAffinity)
 			{
-				if (item3.Value.SimulationObject.Tags.Contains("PopulationParasited"))
+				if (parasitedEntry.Value.SimulationObject.Tags.Contains("PopulationParasited"))
 				{
-					result = item3.Value;
+					result = parasitedEntry.Value;
 					break;
 				}
 			}
@@ -741,8 +741,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			global::Game.LogError("Cannot retrieve population to remove for migration on '{0}' as it has no population", populationOwner);
 			return result;
 		}
-		float num = float.MinValue;
-		int num2 = int.MinValue;
+		float highestScore = float.MinValue;
+		int highestCount = int.MinValue;
 		foreach (KeyValuePair<StaticString, T> item in dictionary)
 		{
 			T value = item.Value;
@@ -751,16 +751,16 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			{
 				// Populations flagged as unable to migrate are never chosen. There is no fallback,
 				// so null is returned when every candidate is empty or cannot migrate.
-				bool flag = value.GetPropertyValue(SimulationProperties.Population.CannotMigrate) > 0f;
-				if (!flag)
+				bool cannotMigrate = value.GetPropertyValue(SimulationProperties.Population.CannotMigrate) > 0f;
+				if (!cannotMigrate)
 				{
 					float propertyValue = value.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
 					// A score tie goes to the larger count.
-					if (propertyValue > num || (propertyValue == num && count > num2))
+					if (propertyValue > highestScore || (propertyValue == highestScore && count > highestCount))
 					{
 						result = value;
-						num = propertyValue;
-						num2 = count;
+						highestScore = propertyValue;
+						highestCount = count;
 					}
 				}
 			}
