@@ -40,10 +40,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		cost = DepartmentOfTheTreasury.GetRepairCost(empire, ships);
 		// The transfer check takes a signed amount, so a payment is passed as a negative value.
-		float num = -cost;
+		float signedCost = -cost;
 		DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
 		Game.AssertNotNull(agency);
-		if (!agency.IsTransferOfResourcePossible(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, ref num))
+		if (!agency.IsTransferOfResourcePossible(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, ref signedCost))
 		{
 			if (failureInfos != null)
 			{
@@ -124,16 +124,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		for (int i = retrofittableShips.Count - 1; i >= 0; i--)
 		{
-			Ship ship2 = retrofittableShips[i];
+			Ship retrofittableShip = retrofittableShips[i];
 			// Mercenaries are dropped silently, while privateers add a failure info. If only these
 			// remain, CannotRetrofitShip is reported.
-			if (ship2.IsMercenary)
+			if (retrofittableShip.IsMercenary)
 			{
 				retrofittableShips.RemoveAt(i);
 			}
 			else
 			{
-				Fleet fleet = ship2.Garrison as Fleet;
+				Fleet fleet = retrofittableShip.Garrison as Fleet;
 				if (fleet != null && fleet.IsPrivateering)
 				{
 					FailureInfo.Add(FailureFlags.FleetIsPrivateers, failureInfos);
@@ -147,15 +147,15 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			costs = null;
 			return false;
 		}
-		DepartmentOfTheTreasury agency2 = empire.GetAgency<DepartmentOfTheTreasury>();
-		if (agency2 != null)
+		DepartmentOfTheTreasury treasuryAgency = empire.GetAgency<DepartmentOfTheTreasury>();
+		if (treasuryAgency != null)
 		{
 			costs = DepartmentOfTheTreasury.GetRetrofitCosts(empire, retrofittableShips);
 			for (int j = 0; j < costs.Count; j++)
 			{
 				RetrofitCost retrofitCost = costs[j];
-				float num = -retrofitCost.Value;
-				if (!agency2.IsTransferOfResourcePossible(empire.SimulationObject, retrofitCost.ResourceName, ref num))
+				float signedCost = -retrofitCost.Value;
+				if (!treasuryAgency.IsTransferOfResourcePossible(empire.SimulationObject, retrofitCost.ResourceName, ref signedCost))
 				{
 					FailureInfo.Add(FailureFlags.CannotAffordRetrofit, costs.ToArray(), empire, failureInfos);
 					return false;
@@ -214,8 +214,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			for (int i = 0; i < costs.Count; i++)
 			{
 				RetrofitCost retrofitCost = costs[i];
-				float num = -retrofitCost.Value;
-				if (!agency.IsTransferOfResourcePossible(empire.SimulationObject, retrofitCost.ResourceName, ref num))
+				float signedCost = -retrofitCost.Value;
+				if (!agency.IsTransferOfResourcePossible(empire.SimulationObject, retrofitCost.ResourceName, ref signedCost))
 				{
 					if (failureInfos != null)
 					{
@@ -274,23 +274,23 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		fleets.Sort((Fleet left, Fleet right) => left.CompareForAutoMergeInBattleTo(right));
 		// IndexOf is -1 if the main fleet is absent or null, and then nothing moves.
-		int num = fleets.IndexOf(mainFleet);
-		if (num > 0)
+		int mainFleetIndex = fleets.IndexOf(mainFleet);
+		if (mainFleetIndex > 0)
 		{
-			fleets.RemoveAt(num);
+			fleets.RemoveAt(mainFleetIndex);
 			fleets.Insert(0, mainFleet);
 		}
-		float num2 = (mainFleet != null) ? mainFleet.CommandPoints : ((fleets.Count > 0) ? fleets[0].CommandPoints : 0f);
+		float totalCommandPoints = (mainFleet != null) ? mainFleet.CommandPoints : ((fleets.Count > 0) ? fleets[0].CommandPoints : 0f);
 		// Starts at 1, so the first entry is kept without a check. A fleet that would reach the
 		// cap is skipped, but later, smaller fleets can still join. Example: max 10, main 4, then
 		// 5, 3, 0.5 keeps 4+5=9, drops 3 (12), keeps 0.5 (9.5).
 		for (int i = 1; i < fleets.Count; i++)
 		{
 			Fleet fleet = fleets[i];
-			float num3 = fleet.CommandPoints + num2;
-			if (num3 < commandPointsMax)
+			float newTotal = fleet.CommandPoints + totalCommandPoints;
+			if (newTotal < commandPointsMax)
 			{
-				num2 = num3;
+				totalCommandPoints = newTotal;
 			}
 			else
 			{
@@ -306,10 +306,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	/// </summary>
 	public static void FilterAutomatedFleets(Fleet mainFleet, List<Fleet> fleets)
 	{
-		bool flag = true;
+		bool keepAutomated = true;
 		if (mainFleet != null)
 		{
-			flag = mainFleet.IsAutomated;
+			keepAutomated = mainFleet.IsAutomated;
 		}
 		else
 		{
@@ -317,14 +317,14 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			{
 				if (!fleets[i].IsAutomated)
 				{
-					flag = false;
+					keepAutomated = false;
 					break;
 				}
 			}
 		}
 		for (int j = fleets.Count - 1; j >= 0; j--)
 		{
-			if (fleets[j].IsAutomated != flag)
+			if (fleets[j].IsAutomated != keepAutomated)
 			{
 				fleets.RemoveAt(j);
 			}
@@ -337,16 +337,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	/// </summary>
 	public static void FilterPrivateers(Fleet mainFleet, List<Fleet> fleets)
 	{
-		bool flag = true;
+		bool noMajorEmpireFleet = true;
 		for (int i = 0; i < fleets.Count; i++)
 		{
 			if (fleets[i].DisplayedEmpire is MajorEmpire)
 			{
-				flag = false;
+				noMajorEmpireFleet = false;
 				break;
 			}
 		}
-		if (flag)
+		if (noMajorEmpireFleet)
 		{
 			Fleet fleet = null;
 			if (mainFleet != null)
@@ -355,13 +355,13 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			}
 			else
 			{
-				float num = float.MinValue;
+				float highestCommandPoints = float.MinValue;
 				for (int j = 0; j < fleets.Count; j++)
 				{
-					if (fleets[j].CommandPoints > num)
+					if (fleets[j].CommandPoints > highestCommandPoints)
 					{
 						fleet = fleets[j];
-						num = fleets[j].CommandPoints;
+						highestCommandPoints = fleets[j].CommandPoints;
 					}
 				}
 			}
@@ -716,7 +716,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	/// </summary>
 	public void CreateFleetsFromDescriptions(Garrison sourceGarrison, OrderCreateFleetsFromGarrison.FleetDescription[] fleetDescriptions, NodePosition nodePosition)
 	{
-		int num = 0;
+		int movedShipCount = 0;
 		List<Ship> list = new List<Ship>();
 		for (int i = 0; i < fleetDescriptions.Length; i++)
 		{
@@ -737,16 +737,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			{
 				// Only the very last removal from the source is not discreet. Each new fleet gets
 				// one non-discreet add, on its last ship.
-				bool flag = i == fleetDescriptions.Length - 1 && k == list.Count - 1;
-				sourceGarrison.RemoveShip(list[k], true, !flag);
+				bool isLastRemoval = i == fleetDescriptions.Length - 1 && k == list.Count - 1;
+				sourceGarrison.RemoveShip(list[k], true, !isLastRemoval);
 				bool isLastShip = k == list.Count - 1;
 				fleet.AddShip(list[k], !isLastShip);
 			}
-			num += list.Count;
+			movedShipCount += list.Count;
 		}
 		Game.Log("[Fleets] Moved {0} ships from {1} to {2} new garrison(s)", new object[]
 		{
-			num,
+			movedShipCount,
 			sourceGarrison,
 			fleetDescriptions.Length
 		});
@@ -759,16 +759,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	/// </summary>
 	public OrderCreateFleetsFromGarrison.FleetDescription[] CreateFleetDescriptions(Garrison sourceGarrison, GameEntityGUID[] shipGUIDs)
 	{
-		float num = this.MaximumCommandPoints;
-		float num2 = 0f;
+		float maximumCommandPoints = this.MaximumCommandPoints;
+		float currentCommandPoints = 0f;
 		List<OrderCreateFleetsFromGarrison.FleetDescription> list = new List<OrderCreateFleetsFromGarrison.FleetDescription>();
-		List<GameEntityGUID> list2 = new List<GameEntityGUID>();
+		List<GameEntityGUID> currentShipGUIDs = new List<GameEntityGUID>();
 		for (int i = 0; i < shipGUIDs.Length; i++)
 		{
 			Ship shipByGUID = sourceGarrison.GetShipByGUID(shipGUIDs[i]);
 			Game.AssertNotNull(shipByGUID);
 			float propertyValue = shipByGUID.GetPropertyValue(SimulationProperties.Garrison.CommandPoints);
-			if (num2 + propertyValue > num)
+			if (currentCommandPoints + propertyValue > maximumCommandPoints)
 			{
 				GameEntityGUID gameEntityGUID = this.gameEntityRepositoryService.Target.GenerateGUID();
 				if (!gameEntityGUID.IsValid)
@@ -776,23 +776,23 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 					Game.LogWarning("CreateFleetDescriptions failed: GUID generation failed.", new object[0]);
 					return null;
 				}
-				list.Add(new OrderCreateFleetsFromGarrison.FleetDescription(gameEntityGUID, list2.ToArray()));
-				list2.Clear();
-				num2 = 0f;
+				list.Add(new OrderCreateFleetsFromGarrison.FleetDescription(gameEntityGUID, currentShipGUIDs.ToArray()));
+				currentShipGUIDs.Clear();
+				currentCommandPoints = 0f;
 			}
-			num2 += propertyValue;
-			list2.Add(shipByGUID.GUID);
+			currentCommandPoints += propertyValue;
+			currentShipGUIDs.Add(shipByGUID.GUID);
 		}
-		if (list2.Count > 0)
+		if (currentShipGUIDs.Count > 0)
 		{
-			GameEntityGUID gameEntityGUID2 = this.gameEntityRepositoryService.Target.GenerateGUID();
-			if (!gameEntityGUID2.IsValid)
+			GameEntityGUID lastFleetGUID = this.gameEntityRepositoryService.Target.GenerateGUID();
+			if (!lastFleetGUID.IsValid)
 			{
 				Game.LogError("CreateFleetDescriptions failed because the generated GUID is not valid.", new object[0]);
 				return null;
 			}
-			list.Add(new OrderCreateFleetsFromGarrison.FleetDescription(gameEntityGUID2, list2.ToArray()));
-			list2.Clear();
+			list.Add(new OrderCreateFleetsFromGarrison.FleetDescription(lastFleetGUID, currentShipGUIDs.ToArray()));
+			currentShipGUIDs.Clear();
 		}
 		return list.ToArray();
 	}
