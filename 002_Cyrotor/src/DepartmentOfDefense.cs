@@ -479,12 +479,12 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         List<FailureInfo> failureInfos = null)
     {
         // A troop type counts as unlocked only when its TroopTypeUnlocked property is above 0.
-        bool flag = base.Empire.GetPropertyValue(string.Format(SimulationProperties.Empire.TroopTypeUnlocked,
+        bool isUnlocked = base.Empire.GetPropertyValue(string.Format(SimulationProperties.Empire.TroopTypeUnlocked,
             troopType.ToString())) > 0f;
         // The caller's list is cleared and given one MustHaveTechnology entry only when the type
         // is locked. On success the list is left as it was. The failure parameter is "Technology",
         // then the troop type name, then "Unlock".
-        if (!flag && failureInfos != null)
+        if (!isUnlocked && failureInfos != null)
         {
             string failureParameter = "Technology" + troopType + "Unlock";
             FailureInfo item =
@@ -493,7 +493,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             failureInfos.Add(item);
         }
 
-        return flag;
+        return isUnlocked;
     }
 
     // Summary:
@@ -689,10 +689,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
         for (int j = 0; j < this.Fleets.Count; j++)
         {
-            Garrison garrison2 = this.Fleets[j];
-            for (int k = 0; k < garrison2.Ships.Count; k++)
+            Garrison fleetGarrison = this.Fleets[j];
+            for (int k = 0; k < fleetGarrison.Ships.Count; k++)
             {
-                this.entitiesWithManpower.Add(new DepartmentOfDefense.ManpowerRefillableEntity(garrison2.Ships[k]));
+                this.entitiesWithManpower.Add(new DepartmentOfDefense.ManpowerRefillableEntity(fleetGarrison.Ships[k]));
             }
         }
 
@@ -711,13 +711,13 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             return;
         }
 
-        float propertyValue = base.Empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
-        float propertyValue2 = base.Empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireManpower);
+        float manpowerStock = base.Empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
+        float netManpower = base.Empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireManpower);
         // The budget is clamped at 0, so a negative stock plus net manpower hands out nothing and
         // every entity's rate is set to 0.
-        float num = System.Math.Max(0f, propertyValue + propertyValue2);
-        float num2 = 0f;
-        int num3 = 0;
+        float remainingBudget = System.Math.Max(0f, manpowerStock + netManpower);
+        float distributedManpower = 0f;
+        int openEntityCount = 0;
         // Counts the entities that can still take manpower. Because rates start at 0, this is
         // every entity whose maximum is above 0.
         for (int m = 0; m < this.entitiesWithManpower.Count; m++)
@@ -726,59 +726,59 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                 this.entitiesWithManpower[m];
             if (manpowerRefillableEntity.ManpowerRefillRate < manpowerRefillableEntity.MaximumManpowerRefillRate)
             {
-                num3++;
+                openEntityCount++;
             }
         }
 
-        float num4 = 0.001f;
+        float tolerance = 0.001f;
         // The budget is shared evenly among entities that are not yet full, and each one is capped
         // at its remaining gap. What a capped entity could not take goes to the others in the next
         // round. Example: budget 10 and maximums 2, 5, 8. Round one gives a share of 3.333, so the
         // rates become 2, 3.333 and 3.333, with 1.333 left and two entities still open. Round two
         // gives a share of 0.667 each, so the rates become 2, 4 and 4, and the upkeep is 10. The
         // loop stops once 0.001 or less remains, so up to that much can stay undistributed.
-        while (num > num4 && num3 > 0)
+        while (remainingBudget > tolerance && openEntityCount > 0)
         {
             // The share is fixed at the start of each round, so the round can never hand out more
             // than the budget, even when entities fill up partway through.
-            float num5 = num;
-            if (num3 > 1)
+            float share = remainingBudget;
+            if (openEntityCount > 1)
             {
-                num5 /= (float)num3;
+                share /= (float)openEntityCount;
             }
 
             for (int n = 0; n < this.entitiesWithManpower.Count; n++)
             {
-                DepartmentOfDefense.ManpowerRefillableEntity manpowerRefillableEntity2 =
+                DepartmentOfDefense.ManpowerRefillableEntity openEntity =
                     this.entitiesWithManpower[n];
-                if (manpowerRefillableEntity2.ManpowerRefillRate <
-                    manpowerRefillableEntity2.MaximumManpowerRefillRate)
+                if (openEntity.ManpowerRefillRate <
+                    openEntity.MaximumManpowerRefillRate)
                 {
-                    float num6 = manpowerRefillableEntity2.MaximumManpowerRefillRate -
-                                 manpowerRefillableEntity2.ManpowerRefillRate;
-                    float num7 = System.Math.Min(num5, num6);
-                    manpowerRefillableEntity2.ManpowerRefillRate += num7;
+                    float gap = openEntity.MaximumManpowerRefillRate -
+                                 openEntity.ManpowerRefillRate;
+                    float granted = System.Math.Min(share, gap);
+                    openEntity.ManpowerRefillRate += granted;
                     // An entity counts as full once its gap is below the 0.001 tolerance, so the
                     // loop never spins on a gap that float rounding cannot close.
-                    if (num6 - num7 < num4)
+                    if (gap - granted < tolerance)
                     {
-                        num3--;
+                        openEntityCount--;
                     }
 
-                    num -= num7;
-                    num2 += num7;
+                    remainingBudget -= granted;
+                    distributedManpower += granted;
                 }
             }
         }
 
         // Every entity is written back, including those that got 0, so a ship or system left out
         // of this round loses any earlier local rate.
-        for (int num8 = 0; num8 < this.entitiesWithManpower.Count; num8++)
+        for (int entityIndex = 0; entityIndex < this.entitiesWithManpower.Count; entityIndex++)
         {
-            this.entitiesWithManpower[num8].ApplyLocalManpowerRefillRate();
+            this.entitiesWithManpower[entityIndex].ApplyLocalManpowerRefillRate();
         }
 
-        base.Empire.SetPropertyBaseValue(SimulationProperties.Empire.EmpireManpowerUpkeep, num2);
+        base.Empire.SetPropertyBaseValue(SimulationProperties.Empire.EmpireManpowerUpkeep, distributedManpower);
         base.Empire.Refresh(false);
 
         this.NotifyLowManpower();
@@ -800,15 +800,15 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             return;
         }
 
-        float propertyValue = base.Empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
-        float propertyValue2 =
+        float manpowerStock = base.Empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
+        float maximumManpowerStock =
             base.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireManpowerStock);
-        float propertyValue3 = base.Empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireManpower);
-        float num = propertyValue + propertyValue3;
+        float netManpower = base.Empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireManpower);
+        float projectedStock = manpowerStock + netManpower;
         if (!this.lowManpowerNotified)
         {
-            float value = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<float>(LowManpowerRelativeThresholdPath);
-            if (num < propertyValue2 * value)
+            float thresholdRatio = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<float>(LowManpowerRelativeThresholdPath);
+            if (projectedStock < maximumManpowerStock * thresholdRatio)
             {
                 IEventService service = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
                 if (service != null)
@@ -823,8 +823,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         {
             // The re-arm check uses the stock alone, not stock plus net manpower as the trigger
             // does.
-            float value2 = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<float>(LowManpowerRelativeHisteresisPath);
-            if (propertyValue > propertyValue2 * value2)
+            float hysteresisRatio = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<float>(LowManpowerRelativeHisteresisPath);
+            if (manpowerStock > maximumManpowerStock * hysteresisRatio)
             {
                 this.lowManpowerNotified = false;
             }
