@@ -36,23 +36,23 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		{
 			entity = ship;
 			refillRatePropertyName = SimulationProperties.Ship.ShipManpowerRefillRate;
-			float propertyValue = ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
-			float propertyValue2 = ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
-			float propertyValue3 = ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpowerRefillRate);
+			float manpowerStock = ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
+			float maximumManpower = ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
+			float maximumRefillRate = ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpowerRefillRate);
 			// Clamped to what is still missing and floored at zero. For example, stock 80, maximum
 			// 100 and maximum rate 30 give min(30, 20) = 20, and a stock above the maximum gives
 			// 0.
-			MaximumManpowerRefillRate = Math.Max(0f, Math.Min(propertyValue3, propertyValue2 - propertyValue));
+			MaximumManpowerRefillRate = Math.Max(0f, Math.Min(maximumRefillRate, maximumManpower - manpowerStock));
 		}
 
 		public ManpowerRefillableEntity(ColonizedStarSystem colonizedStarSystem)
 		{
 			entity = colonizedStarSystem;
 			refillRatePropertyName = SimulationProperties.StarSystem.SystemManpowerRefillRate;
-			float propertyValue = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
-			float propertyValue2 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpower);
-			float propertyValue3 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpowerRefillRate);
-			MaximumManpowerRefillRate = Math.Max(0f, Math.Min(propertyValue3, propertyValue2 - propertyValue));
+			float manpowerStock = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
+			float maximumManpower = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpower);
+			float maximumRefillRate = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpowerRefillRate);
+			MaximumManpowerRefillRate = Math.Max(0f, Math.Min(maximumRefillRate, maximumManpower - manpowerStock));
 		}
 
 		public void ApplyLocalManpowerRefillRate()
@@ -138,10 +138,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		// Walks backwards over the ships. Only the last call, for index 0, passes false as the
 		// final argument.
-		for (int num = fleet.Ships.Count - 1; num >= 0; num--)
+		for (int shipIndex = fleet.Ships.Count - 1; shipIndex >= 0; shipIndex--)
 		{
-			Ship ship = fleet.Ships[num];
-			bool isFirstShip = num == 0;
+			Ship ship = fleet.Ships[shipIndex];
+			bool isFirstShip = shipIndex == 0;
 			DestroyShip(ship, true, false, false, -1, !isFirstShip);
         }
 		if (fleet.AssignedHero != null)
@@ -170,34 +170,34 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	private void DestroyAllShipsButMothership(Fleet fleet)
 	{
 		// Index of the first ship that is not a mothership, or -1 if every ship is one.
-		int num = -1;
+		int firstEscortIndex = -1;
 		for (int i = 0; i < fleet.Ships.Count; i++)
 		{
 			Ship ship = fleet.Ships[i];
 			if (!(ship is Mothership))
 			{
-				num = i;
+				firstEscortIndex = i;
 				break;
 			}
 		}
-		for (int num2 = fleet.Ships.Count - 1; num2 >= 0; num2--)
+		for (int shipIndex = fleet.Ships.Count - 1; shipIndex >= 0; shipIndex--)
 		{
-			Ship ship2 = fleet.Ships[num2];
-			if (!(ship2 is Mothership))
+			Ship fleetShip = fleet.Ships[shipIndex];
+			if (!(fleetShip is Mothership))
 			{
 				// The lowest-index escort is destroyed last and is the only one passing false as
 				// the final argument.
-				bool isFirstEscort = num2 == num;
-				DestroyShip(ship2, true, false, false, -1, !isFirstEscort);
+				bool isFirstEscort = shipIndex == firstEscortIndex;
+				DestroyShip(fleetShip, true, false, false, -1, !isFirstEscort);
 			}
 		}
 	}
 
 	private void ServerWreckAllMotherships()
 	{
-		for (int num = fleets.Count - 1; num >= 0; num--)
+		for (int fleetIndex = fleets.Count - 1; fleetIndex >= 0; fleetIndex--)
 		{
-			Fleet fleet = fleets[num];
+			Fleet fleet = fleets[fleetIndex];
 			if (fleet.IsInEncounter)
 			{
 				continue;
@@ -234,7 +234,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			{
 				continue;
 			}
-			bool flag = false;
+			bool hasUnmetPrerequisite = false;
 			for (int j = 0; j < shipDesign.UnlockPrerequisites.Length; j++)
 			{
 				Cyrotor.Unity.Framework.Prerequisite prerequisite = shipDesign.UnlockPrerequisites[j];
@@ -242,11 +242,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				{
 					// Any unmet prerequisite skips the design without recording it, so a later
 					// call can still upgrade it.
-					flag = true;
+					hasUnmetPrerequisite = true;
 					break;
 				}
 			}
-			if (flag)
+			if (hasUnmetPrerequisite)
 			{
 				continue;
 			}
@@ -263,9 +263,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	private void ClientDestroyAllEntitiesButMotherships()
 	{
 		RemoveAndDestroyAllFleets(false);
-		for (int num = Probes.Count - 1; num >= 0; num--)
+		for (int probeIndex = Probes.Count - 1; probeIndex >= 0; probeIndex--)
 		{
-			DestroyProbe(Probes[num]);
+			DestroyProbe(Probes[probeIndex]);
 		}
 	}
 
@@ -291,16 +291,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
 	private void TransferExcessManpowerToEmpire(ILocalManpowerHolder manpowerHolder)
 	{
-		float num = manpowerHolder.GetLocalManpowerStock();
+		float localManpowerStock = manpowerHolder.GetLocalManpowerStock();
 		float maximumLocalManpower = manpowerHolder.GetMaximumLocalManpower();
-		float num2 = num - maximumLocalManpower;
+		float excessManpower = localManpowerStock - maximumLocalManpower;
 		// Only an excess above 0.01 counts. Stock 105 against a maximum of 100 moves 5 to the
 		// empire pool and sets the local stock to 100.
-		if (!(num2 <= 0.01f))
+		if (!(excessManpower <= 0.01f))
 		{
 			DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
 			Game.AssertNotNull(agency);
-			agency.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireManpower, num2);
+			agency.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireManpower, excessManpower);
 			manpowerHolder.SetLocalManpowerStock(maximumLocalManpower);
 		}
 	}
@@ -504,16 +504,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			Fleet fleet = department.CreateFleet(order.FleetGUID, order.Position, false, null);
 			fleet.EmpireStateAtCreation = order.FleetMinorStateAtCreation;
 			SimulationDescriptor simulationDescriptor = null;
-			int num = 0;
+			int shipGUIDIndex = 0;
 			// ShipDesigns, ShipDesignGUIDs and ShipDesignModels are read in parallel by i, while
-			// ShipGUIDs is read by the running count num across all designs. Amounts 2 and 3 need
+			// ShipGUIDs is read by the running count shipGUIDIndex across all designs. Amounts 2 and 3 need
 			// five ShipGUIDs: 0-1 for the first design and 2-4 for the second.
 			for (int i = 0; i < order.ShipDesigns.Length; i++)
 			{
 				OrderCreateFleetFromShipDesignName.NameAndAmount nameAndAmount = order.ShipDesigns[i];
 				ShipDesign shipDesign = null;
 				GameEntityGUID gameEntityGUID = order.ShipDesignGUIDs[i];
-				uint num2 = order.ShipDesignModels[i];
+				uint shipDesignModel = order.ShipDesignModels[i];
 				// An invalid GUID means reuse an already available design found by name. A valid
 				// GUID creates, registers and adds a new design.
 				if (!gameEntityGUID.IsValid)
@@ -522,7 +522,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				}
 				else
 				{
-					shipDesign = department.CreateShipDesignFromDefinitionName(gameEntityGUID, num2, 0u, nameAndAmount.Name);
+					shipDesign = department.CreateShipDesignFromDefinitionName(gameEntityGUID, shipDesignModel, 0u, nameAndAmount.Name);
 					department.RegisterShipDesign(shipDesign);
 					department.AddShipDesign(shipDesign);
 				}
@@ -535,8 +535,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				{
 					// True only for the very last ship of the whole order, which is the only call
 					// passing false as the last argument.
-					bool flag = i == order.ShipDesigns.Length - 1 && j == nameAndAmount.Amount - 1;
-					Ship ship = department.CreateShipInGarrison(order.ShipGUIDs[num], shipDesign, fleet, !flag);
+					bool isLastShip = i == order.ShipDesigns.Length - 1 && j == nameAndAmount.Amount - 1;
+					Ship ship = department.CreateShipInGarrison(order.ShipGUIDs[shipGUIDIndex], shipDesign, fleet, !isLastShip);
 					if (order.LockShipsInTheFleet)
 					{
 						// The descriptor is resolved once and then shared by every ship in this
@@ -549,7 +549,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 						ship.AddDescriptor(simulationDescriptor, false);
 					}
 					department.BoardPopulationOnShip(ship, fleet);
-					num++;
+					shipGUIDIndex++;
 				}
 			}
 			if (!StaticString.IsNullOrEmpty(order.FleetName))
@@ -573,15 +573,15 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			}
 			if (order.MinigameGUID.IsValid)
 			{
-				if (!department.gameEntityRepositoryService.Target.TryGetValue(order.MinigameGUID, out Minigame value2))
+				if (!department.gameEntityRepositoryService.Target.TryGetValue(order.MinigameGUID, out Minigame minigame))
 				{
 					Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity #{2}", department.GetType(), order.GetType(), order.MinigameGUID);
 					return false;
 				}
-				MinigameTeam team = value2.GetTeam(order.MinigameTeamName);
+				MinigameTeam team = minigame.GetTeam(order.MinigameTeamName);
 				if (team == null)
 				{
-					Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: {2} has no team '{3}'", department.GetType(), order.GetType(), value2, order.MinigameTeamName);
+					Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: {2} has no team '{3}'", department.GetType(), order.GetType(), minigame, order.MinigameTeamName);
 					return false;
 				}
 				fleet.SetMinigameTeam(order.MinigameGUID, team);
