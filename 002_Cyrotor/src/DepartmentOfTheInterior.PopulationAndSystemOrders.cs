@@ -32,32 +32,32 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             return false;
         }
         List<OrderDeliverPopulation.DeliveryInfo> list = new List<OrderDeliverPopulation.DeliveryInfo>();
-        List<TransitingPopulation> list2 = new List<TransitingPopulation>();
-        int num2 = star.MaximumPopulationCount - star.PopulationCount;
-        float num3 = star.MaximumSystemGrowthStock - star.SystemGrowthStock;
+        List<TransitingPopulation> deliveredPopulations = new List<TransitingPopulation>();
+        int freePopulationSlots = star.MaximumPopulationCount - star.PopulationCount;
+        float freeGrowthStock = star.MaximumSystemGrowthStock - star.SystemGrowthStock;
         foreach (Ship ship in fleet.ShipsIncludingHero)
         {
             OrderDeliverPopulation.DeliveryInfo deliveryInfo = new OrderDeliverPopulation.DeliveryInfo();
             deliveryInfo.ShipGUID = ship.GUID;
             float propertyValue = ship.GetPropertyValue(SimulationProperties.Ship.AutomatedShipGrowthStock);
-            float num4 = Math.Min(num3, propertyValue);
-            deliveryInfo.GrowthStock = num4;
-            num3 -= num4;
-            list2.Clear();
+            float deliveredGrowthStock = Math.Min(freeGrowthStock, propertyValue);
+            deliveryInfo.GrowthStock = deliveredGrowthStock;
+            freeGrowthStock -= deliveredGrowthStock;
+            deliveredPopulations.Clear();
             if (ship.PopulationOnBoard != null)
             {
                 for (int i = 0; i < ship.PopulationOnBoard.Length; i++)
                 {
                     TransitingPopulation transitingPopulation = ship.PopulationOnBoard[i];
-                    int num5 = Math.Min(num2, transitingPopulation.Count);
-                    if (num5 > 0)
+                    int deliveredCount = Math.Min(freePopulationSlots, transitingPopulation.Count);
+                    if (deliveredCount > 0)
                     {
-                        num2 -= num5;
-                        list2.Add(new TransitingPopulation(transitingPopulation.Affinity, num5, false));
+                        freePopulationSlots -= deliveredCount;
+                        deliveredPopulations.Add(new TransitingPopulation(transitingPopulation.Affinity, deliveredCount, false));
                     }
                 }
             }
-            deliveryInfo.Populations = list2.ToArray();
+            deliveryInfo.Populations = deliveredPopulations.ToArray();
             if (deliveryInfo.GrowthStock > 0f || deliveryInfo.Populations.Length > 0)
             {
                 list.Add(deliveryInfo);
@@ -156,13 +156,13 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                         list.Remove(transitingPopulation);
                     }
                 }
-                int num = 0;
+                int populationOnBoardCount = 0;
                 for (int m = 0; m < list.Count; m++)
                 {
-                    num += list[m].Count;
+                    populationOnBoardCount += list[m].Count;
                 }
                 ship.PopulationOnBoard = list.ToArray();
-                ship.SetPropertyBaseValue(SimulationProperties.Ship.AutomatedShipPopulationCount, (float)num);
+                ship.SetPropertyBaseValue(SimulationProperties.Ship.AutomatedShipPopulationCount, (float)populationOnBoardCount);
             }
             star.TryTransferResources(DepartmentOfTheTreasury.Resources.SystemGrowth, deliveryInfo.GrowthStock, true);
             float propertyValue = ship.GetPropertyValue(SimulationProperties.Ship.AutomatedShipGrowthStock);
@@ -252,9 +252,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     private bool EnrollPreprocessor(OrderEnroll order)
     {
         Game.AssertNotNull(order);
-        float propertyValue = this.empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
-        float propertyValue2 = this.empire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireManpowerStock);
-        if (propertyValue >= propertyValue2)
+        float manpowerStock = this.empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
+        float maximumManpowerStock = this.empire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireManpowerStock);
+        if (manpowerStock >= maximumManpowerStock)
         {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Manpower is already full", new object[]
             {
@@ -263,35 +263,35 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             return false;
         }
-        float num = 0f;
+        float influenceCost = 0f;
         Dictionary<GameEntityGUID, float> dictionary = new Dictionary<GameEntityGUID, float>();
-        float num2 = this.CalculateEnrollCosts(ref num, ref dictionary);
-        if (num2 <= 0f)
+        float manpowerGain = this.CalculateEnrollCosts(ref influenceCost, ref dictionary);
+        if (manpowerGain <= 0f)
         {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Manpower gain = {2}", new object[]
             {
                 this.empire,
                 order.GetType(),
-                num2
+                manpowerGain
             });
             return false;
         }
-        float num3 = -num;
+        float signedInfluenceCost = -influenceCost;
         Game.AssertNotNull(departmentOfTheTreasury);
-        if (!departmentOfTheTreasury.IsTransferOfResourcePossible(this.empire, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref num3))
+        if (!departmentOfTheTreasury.IsTransferOfResourcePossible(this.empire, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref signedInfluenceCost))
         {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} {3}", new object[]
             {
                 this.empire,
                 order.GetType(),
-                num3,
+                signedInfluenceCost,
                 DepartmentOfTheTreasury.Resources.EmpireEmpirePoint
             });
             return false;
         }
-        order.InfluenceCost = num;
+        order.InfluenceCost = influenceCost;
         order.SystemGrowthCostByGUID = dictionary;
-        order.ManpowerGain = num2;
+        order.ManpowerGain = manpowerGain;
         return true;
     }
 
@@ -326,11 +326,11 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             yield break;
         }
-        float num = this.empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
-        float propertyValue = this.empire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireManpowerStock);
-        num += order.ManpowerGain;
-        num = Math.Min(num, propertyValue);
-        this.empire.SetPropertyBaseValue(SimulationProperties.Empire.EmpireManpowerStock, num);
+        float manpowerStock = this.empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
+        float maximumManpowerStock = this.empire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireManpowerStock);
+        manpowerStock += order.ManpowerGain;
+        manpowerStock = Math.Min(manpowerStock, maximumManpowerStock);
+        this.empire.SetPropertyBaseValue(SimulationProperties.Empire.EmpireManpowerStock, manpowerStock);
         this.empire.Refresh(false);
         yield break;
     }
@@ -443,23 +443,23 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
         Game.AssertNotNull(service);
-        IGameEntity colonizedStarSystem = null;
-        if (!service.TryGetValue(order.StarSystemGUID, out colonizedStarSystem))
+        IGameEntity entity = null;
+        if (!service.TryGetValue(order.StarSystemGUID, out entity))
         {
             Game.LogWarning("Preprocessor failed because the star system could not be retrieved from the repository.", new object[0]);
             return false;
         }
-        ColonizedStarSystem colonizedStarSystem2;
-        if ((colonizedStarSystem2 = (colonizedStarSystem as ColonizedStarSystem)) == null)
+        ColonizedStarSystem colonizedStarSystem;
+        if ((colonizedStarSystem = (entity as ColonizedStarSystem)) == null)
         {
             Game.LogError("Preprocessor failed because the star system is not of type ColonizedStarSystem.", new object[0]);
             return false;
         }
-        if (colonizedStarSystem2.Empire != base.Empire)
+        if (colonizedStarSystem.Empire != base.Empire)
         {
             Game.LogWarning("Preprocessor failed because the star system #{0} does not belong to this empire.", new object[]
             {
-                colonizedStarSystem2.GUID
+                colonizedStarSystem.GUID
             });
             return false;
         }
@@ -468,26 +468,26 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             Game.LogWarning("Preprocessor failed because the order does not provide population descriptors.", new object[0]);
             return false;
         }
-        int num = 0;
+        int describedPopulationCount = 0;
         for (int i = 0; i < order.PopulationDescriptors.Count; i++)
         {
-            if (colonizedStarSystem2.GetColonizedPlanet(order.PopulationDescriptors[i].PlanetGUID) == null)
+            if (colonizedStarSystem.GetColonizedPlanet(order.PopulationDescriptors[i].PlanetGUID) == null)
             {
                 Game.LogWarning("Preprocessor failed because planet #{0} is not colonized or not present in the system #{1}.", new object[]
                 {
                     order.PopulationDescriptors[i].PlanetGUID,
-                    colonizedStarSystem2.GUID
+                    colonizedStarSystem.GUID
                 });
                 return false;
             }
-            num += order.PopulationDescriptors[i].Count;
+            describedPopulationCount += order.PopulationDescriptors[i].Count;
         }
-        if (num != colonizedStarSystem2.PopulationCount)
+        if (describedPopulationCount != colonizedStarSystem.PopulationCount)
         {
             Game.LogWarning("Preprocessor failed because the number of new population ({0}) is different from the number of current populations ({1}).", new object[]
             {
-                num,
-                colonizedStarSystem2.PopulationCount
+                describedPopulationCount,
+                colonizedStarSystem.PopulationCount
             });
             return false;
         }
@@ -532,8 +532,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         for (int j = 0; j < order.PopulationDescriptors.Count; j++)
         {
-            ColonizedPlanet colonizedPlanet2 = colonizedStarSystem.GetColonizedPlanet(order.PopulationDescriptors[j].PlanetGUID);
-            if (colonizedPlanet2 == null)
+            ColonizedPlanet targetPlanet = colonizedStarSystem.GetColonizedPlanet(order.PopulationDescriptors[j].PlanetGUID);
+            if (targetPlanet == null)
             {
                 Game.LogError("Processord failed because planet #{0} is not part of the system #{1}", new object[]
                 {
@@ -543,7 +543,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             }
             else
             {
-                colonizedPlanet2.AddPopulation(order.PopulationDescriptors[j].AffinityName, order.PopulationDescriptors[j].Count);
+                targetPlanet.AddPopulation(order.PopulationDescriptors[j].AffinityName, order.PopulationDescriptors[j].Count);
             }
         }
         colonizedStarSystem.Refresh(false);
