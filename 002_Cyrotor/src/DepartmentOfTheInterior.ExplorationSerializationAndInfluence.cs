@@ -28,10 +28,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			return;
 		}
 		Game.AssertNotNull(colonizedPlanet);
-		IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
-		if (service2 != null && service2.ActivePlayerController != null)
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		if (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null)
 		{
-			Empire empire = service2.ActivePlayerController.Empire as Empire;
+			Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
 			// Only the local player's own colonizations show a video.
 			if (empire != null && empire == colonizedPlanet.Empire)
 			{
@@ -60,11 +60,11 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 						});
 						if (window != null)
 						{
-							IMouseCursorService service3 = Services.GetService<IMouseCursorService>();
-							if (service3 != null)
+							IMouseCursorService mouseCursorService = Services.GetService<IMouseCursorService>();
+							if (mouseCursorService != null)
 							{
 								// The "Video" cursor key is added before the window opens.
-								service3.AddKey("Video");
+								mouseCursorService.AddKey("Video");
 							}
 							window.Bind(colonizedPlanet.Planet);
 							window.ShowWindow(path, new System.Action(CutsceneModalWindow.RemoveCursorKeyVideo), true, null, true, null);
@@ -111,22 +111,22 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 	{
 		Game game = this.gameService.Target.Game as Game;
 		Game.AssertNotNull(game);
-		int num = 0;
+		int countedNodeCount = 0;
 		for (int i = 0; i < game.Galaxy.GameNodes.Length; i++)
 		{
 			if (!game.Galaxy.GameNodes[i].IgnoreForGalaxyDiscovery)
 			{
-				num++;
+				countedNodeCount++;
 			}
 		}
 		// A zero node count would divide by zero below. The method also returns 0 when called
 		// before LoadExplorationProgress has built the dictionaries.
-		if (num == 0 || this.nodeExplorationStates == null || this.nodeExplorationStatesProgress == null)
+		if (countedNodeCount == 0 || this.nodeExplorationStates == null || this.nodeExplorationStatesProgress == null)
 		{
 			Game.LogError("Empire exploration data queried before it is loaded!", new object[0]);
 			return 0f;
 		}
-		int num2 = 0;
+		int reachedNodeCount = 0;
 		using (Dictionary<EntityExploration.State, int>.Enumerator enumerator = this.nodeExplorationStatesProgress.GetEnumerator())
 		{
 			while (enumerator.MoveNext())
@@ -137,11 +137,11 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				// beyond, the result is 10 / 40 = 0.25.
 				if (keyValuePair.Key >= state)
 				{
-					num2 += keyValuePair.Value;
+					reachedNodeCount += keyValuePair.Value;
 				}
 			}
 		}
-		return (float)num2 / (float)num;
+		return (float)reachedNodeCount / (float)countedNodeCount;
 	}
 
 	public void NotifyNodeExplorationStateChange(GameNode node, bool silent = false)
@@ -156,10 +156,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		// The ratio is taken before the node's state changes, so a milestone fires only on the
 		// update that crosses it. With milestones 50;100, moving from 49% to 51% notifies 50 once,
 		// and later updates above 50% do not notify it again.
-		float num = 0f;
+		float previousProgressPercent = 0f;
 		if (!silent)
 		{
-			num = this.GetNodesExplorationProgressRatio(EntityExploration.State.Identified) * 100f;
+			previousProgressPercent = this.GetNodesExplorationProgressRatio(EntityExploration.State.Identified) * 100f;
 		}
 		// The key must exist before the increment below, which reads the current value.
 		if (!this.nodeExplorationStatesProgress.ContainsKey(state))
@@ -175,20 +175,20 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			(dictionary = this.nodeExplorationStatesProgress)[key = this.nodeExplorationStates[node]] = dictionary[key] - 1;
 		}
 		this.nodeExplorationStates[node] = state;
-		Dictionary<EntityExploration.State, int> dictionary2;
-		EntityExploration.State key2;
-		(dictionary2 = this.nodeExplorationStatesProgress)[key2 = state] = dictionary2[key2] + 1;
+		Dictionary<EntityExploration.State, int> progressCounts;
+		EntityExploration.State newStateKey;
+		(progressCounts = this.nodeExplorationStatesProgress)[newStateKey = state] = progressCounts[newStateKey] + 1;
 		if (!silent)
 		{
 			float nodesExplorationProgressRatio = this.GetNodesExplorationProgressRatio(EntityExploration.State.Identified);
 			for (int i = 0; i < this.discoveryMilestones.Length; i++)
 			{
-				int num2 = this.discoveryMilestones[i];
-				if (num < (float)num2 && nodesExplorationProgressRatio * 100f >= (float)num2)
+				int milestonePercent = this.discoveryMilestones[i];
+				if (previousProgressPercent < (float)milestonePercent && nodesExplorationProgressRatio * 100f >= (float)milestonePercent)
 				{
 					IEventService service = Services.GetService<IEventService>();
 					Game.AssertNotNull(service);
-					service.Notify(new EventGalaxyDiscoveryMilestoneReached(this.empire, num2));
+					service.Notify(new EventGalaxyDiscoveryMilestoneReached(this.empire, milestonePercent));
 				}
 			}
 		}
@@ -339,12 +339,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			{
 				base.Empire.AddChild(this.starSystemsLost[k]);
 			}
-			using (Dictionary<StaticString, Population>.Enumerator enumerator2 = this.PopulationsByAffinity.GetEnumerator())
+			using (Dictionary<StaticString, Population>.Enumerator populationEnumerator = this.PopulationsByAffinity.GetEnumerator())
 			{
-				while (enumerator2.MoveNext())
+				while (populationEnumerator.MoveNext())
 				{
-					KeyValuePair<StaticString, Population> keyValuePair2 = enumerator2.Current;
-					base.Empire.AddChild(keyValuePair2.Value);
+					KeyValuePair<StaticString, Population> populationEntry = populationEnumerator.Current;
+					base.Empire.AddChild(populationEntry.Value);
 				}
 			}
 		}
@@ -518,14 +518,14 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			return 0f;
 		}
-		float num = 1f;
+		float gainMultiplier = 1f;
 		DepartmentOfForeignAffairs agency = colonizedStarSystem.Empire.GetAgency<DepartmentOfForeignAffairs>();
 		if (agency != null)
 		{
 			SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(otherEmpire.Index);
 			if (diplomaticEmpireSimulationObject != null)
 			{
-				num = diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.InfluenceConversionGainMultiplier);
+				gainMultiplier = diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.InfluenceConversionGainMultiplier);
 			}
 		}
 		ColonizedStarSystem systemWhichInfluences = colonizedStarSystem.Node.SystemWhichInfluences;
@@ -542,18 +542,18 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				switch (colonizedStarSystem.InfluenceState)
 				{
 				case ColonizedStarSystem.ColonizedInfluenceState.None:
-					return DepartmentOfTheInterior.ComputeInfluenceConversionGain_Neutral(colonizedStarSystem, systemWhichInfluences) * num;
+					return DepartmentOfTheInterior.ComputeInfluenceConversionGain_Neutral(colonizedStarSystem, systemWhichInfluences) * gainMultiplier;
 				case ColonizedStarSystem.ColonizedInfluenceState.Owner:
 				case ColonizedStarSystem.ColonizedInfluenceState.OwnerFriend:
-					return DepartmentOfTheInterior.ComputeInfluenceConversionGain_Friend(colonizedStarSystem, systemWhichInfluences) * num;
+					return DepartmentOfTheInterior.ComputeInfluenceConversionGain_Friend(colonizedStarSystem, systemWhichInfluences) * gainMultiplier;
 				case ColonizedStarSystem.ColonizedInfluenceState.OwnerFoe:
-					return DepartmentOfTheInterior.ComputeInfluenceConversionGain_Foe(colonizedStarSystem, systemWhichInfluences) * num;
+					return DepartmentOfTheInterior.ComputeInfluenceConversionGain_Foe(colonizedStarSystem, systemWhichInfluences) * gainMultiplier;
 				}
 			}
 		}
 		// Reached when no colony influences the node, when a third empire's influence covers it,
 		// or when InfluenceState matches none of the cases above.
-		return DepartmentOfTheInterior.ComputeInfluenceConversionGain_None(colonizedStarSystem) * num;
+		return DepartmentOfTheInterior.ComputeInfluenceConversionGain_None(colonizedStarSystem) * gainMultiplier;
 	}
 
 	private static float ComputeInfluenceConversionGain_None(ColonizedStarSystem colonizedStarSystem)
@@ -682,7 +682,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			{
 				Game.LogException(exception);
 			}
-			float num = 0f;
+			float totalGrowthCost = 0f;
 			for (int i = 0; i < this.ColonizedStarSystems.Count; i++)
 			{
 				ColonizedStarSystem colonizedStarSystem = this.ColonizedStarSystems[i];
@@ -691,33 +691,33 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 					// Re-registering under the same name replaces the previous system, so the
 					// formula only ever sees the current one.
 					this.interpreterContext.Register("ColonizedStarSystem", colonizedStarSystem.SimulationObject);
-					float num2 = 0f;
+					float systemGrowthCost = 0f;
 					try
 					{
-						num2 = (float)Interpreter.Execute(this.enrollGrowthCostFormulaTokens, this.interpreterContext);
+						systemGrowthCost = (float)Interpreter.Execute(this.enrollGrowthCostFormulaTokens, this.interpreterContext);
 					}
-					catch (Exception exception2)
+					catch (Exception growthCostException)
 					{
-						Game.LogException(exception2);
+						Game.LogException(growthCostException);
 					}
 					float systemGrowthStock = colonizedStarSystem.SystemGrowthStock;
 					// A system never pays more growth than it has in stock. A formula result of 8
 					// with a stock of 5 gives 5. If the formula threw, the cost stays 0.
-					num2 = Mathf.Min(num2, systemGrowthStock);
-					systemGrowthCostByGUID.Add(colonizedStarSystem.GUID, num2);
-					num += num2;
+					systemGrowthCost = Mathf.Min(systemGrowthCost, systemGrowthStock);
+					systemGrowthCostByGUID.Add(colonizedStarSystem.GUID, systemGrowthCost);
+					totalGrowthCost += systemGrowthCost;
 				}
 			}
 			// The manpower formula reads the summed cost of all eligible systems. For example,
 			// systems costing 3 and 4 register 7.
-			this.interpreterContext.Register("EmpireGrowthCost", num);
+			this.interpreterContext.Register("EmpireGrowthCost", totalGrowthCost);
 			try
 			{
 				result = (float)Interpreter.Execute(this.manpowerGainFormulaTokens, this.interpreterContext);
 			}
-			catch (Exception exception3)
+			catch (Exception manpowerGainException)
 			{
-				Game.LogException(exception3);
+				Game.LogException(manpowerGainException);
 			}
 		}
 		return result;
