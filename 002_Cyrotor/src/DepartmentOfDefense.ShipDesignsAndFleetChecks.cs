@@ -36,16 +36,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
     public int GetPlaySelectionsCountOverallAgainstEmpire(int opponentEmpireIndex)
     {
-        int num = 0;
+        int selectionsCount = 0;
         List<PlaySelectionCounter> value = null;
         if (playSelectionsCountByEmpireIndex.TryGetValue(opponentEmpireIndex, out value))
         {
             for (int i = 0; i < value.Count; i++)
             {
-                num += value[i].SelectionsCount;
+                selectionsCount += value[i].SelectionsCount;
             }
         }
-        return num;
+        return selectionsCount;
     }
 
     public float GetPlaydeckChangeCost()
@@ -124,18 +124,18 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
     {
         // The property is a float, so it is rounded before the decrement, which is clamped at
         // zero.
-        int num = Mathf.RoundToInt(empire.GetPropertyValue(SimulationProperties.Empire.PlayDeckChangeCostRemainingTurns));
-        int num2 = num;
-        num--;
-        if (num < 0)
+        int remainingTurns = Mathf.RoundToInt(empire.GetPropertyValue(SimulationProperties.Empire.PlayDeckChangeCostRemainingTurns));
+        int previousRemainingTurns = remainingTurns;
+        remainingTurns--;
+        if (remainingTurns < 0)
         {
-            num = 0;
+            remainingTurns = 0;
         }
-        empire.SetPropertyBaseValue(SimulationProperties.Empire.PlayDeckChangeCostRemainingTurns, num);
+        empire.SetPropertyBaseValue(SimulationProperties.Empire.PlayDeckChangeCostRemainingTurns, remainingTurns);
         empire.Refresh();
         // Notifies only on the turn the counter reaches zero: 1 becomes 0 and notifies, 0 stays 0
         // and does not.
-        if (num == 0 && num != num2)
+        if (remainingTurns == 0 && remainingTurns != previousRemainingTurns)
         {
             IEventService s = Services.GetService<IEventService>();
             s.Notify(new EventPlayDeckFreeCost(base.Empire as Empire));
@@ -517,10 +517,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         {
             return false;
         }
-        // flag stays true only while every ship comes from a fleet. flag2 records whether any of
+        // allFromFleets stays true only while every ship comes from a fleet. anyPrivateering records whether any of
         // those fleets is privateering.
-        bool flag = true;
-        bool flag2 = false;
+        bool allFromFleets = true;
+        bool anyPrivateering = false;
         for (int i = 0; i < ships.Count; i++)
         {
             if (ships[i].IsLockedInGarrison)
@@ -577,34 +577,34 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                 }
                 if (fleet.IsPrivateering)
                 {
-                    flag2 = true;
+                    anyPrivateering = true;
                 }
             }
             else
             {
-                flag = false;
+                allFromFleets = false;
             }
         }
         // Ships from a privateer fleet cannot be mixed with ships from non-fleet garrisons. Mixing
         // privateer and non-privateer fleets is not rejected here.
-        if (flag2 && !flag)
+        if (anyPrivateering && !allFromFleets)
         {
             failureInfo = new FailureInfo(FailureFlags.FleetIsPrivateers);
             return false;
         }
         HashSet<Garrison> hashSet = new HashSet<Garrison>();
-        int num = 0;
+        int totalCommandPoints = 0;
         for (int j = 0; j < ships.Count; j++)
         {
             hashSet.Add(ships[j].Garrison);
             // The total is checked against the empire maximum: 3 + 4 + 6 = 13 fails when the
             // maximum is 12.
-            num += ships[j].CommandPoints;
+            totalCommandPoints += ships[j].CommandPoints;
         }
         // With no ships the hero is non-null because of the first check, so its empire is used.
         Empire empire = ((ships.Count > 0) ? ships[0].Empire : hero.Empire);
         int maximumCommandPoints = empire.GetAgency<DepartmentOfDefense>().MaximumCommandPoints;
-        if (num > maximumCommandPoints)
+        if (totalCommandPoints > maximumCommandPoints)
         {
             failureInfo = new FailureInfo(FailureFlags.TooManyCommandPoints, maximumCommandPoints);
             return false;
@@ -618,12 +618,12 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         // so the action is disabled rather than failed with a reason.
         if (hashSet.Count == 1)
         {
-            if (hashSet.First() is Fleet fleet2)
+            if (hashSet.First() is Fleet singleFleet)
             {
-                bool flag3 = fleet2.ShipsCount == ships.Count;
-                bool flag4 = hero == null && fleet2.AssignedHero == null;
-                bool flag5 = hero != null && hero.IsAssigned && hero.Role.Assignation == fleet2;
-                if ((flag4 || flag5) && flag3)
+                bool selectsWholeFleet = singleFleet.ShipsCount == ships.Count;
+                bool bothWithoutHero = hero == null && singleFleet.AssignedHero == null;
+                bool heroAlreadyInFleet = hero != null && hero.IsAssigned && hero.Role.Assignation == singleFleet;
+                if ((bothWithoutHero || heroAlreadyInFleet) && selectsWholeFleet)
                 {
                     failureInfo = new FailureInfo(FailureInfo.DisableFlag);
                     return false;
@@ -706,18 +706,18 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         }
         if (destinationGarrison is Fleet fleet)
         {
-            float num = fleet.CommandPoints;
+            float totalCommandPoints = fleet.CommandPoints;
             for (int j = 0; j < ships.Count; j++)
             {
                 // Ships already in the destination are not counted twice: a fleet at 8 taking 3
                 // points from elsewhere plus 2 of its own ships totals 11.
                 if (ships[j].Garrison != destinationGarrison)
                 {
-                    num += ships[j].CommandPoints;
+                    totalCommandPoints += ships[j].CommandPoints;
                 }
                 // The privateer status of the source and destination fleets must match. Ships from
                 // non-fleet garrisons may not join a privateer fleet.
-                if (!(ships[j].Garrison is Fleet fleet2))
+                if (!(ships[j].Garrison is Fleet sourceFleet))
                 {
                     if (fleet.IsPrivateering)
                     {
@@ -725,14 +725,14 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                         return false;
                     }
                 }
-                else if ((fleet2.IsPrivateering && !fleet.IsPrivateering) || (!fleet2.IsPrivateering && fleet.IsPrivateering))
+                else if ((sourceFleet.IsPrivateering && !fleet.IsPrivateering) || (!sourceFleet.IsPrivateering && fleet.IsPrivateering))
                 {
                     failureInfo = new FailureInfo(FailureFlags.FleetIsPrivateers);
                     return false;
                 }
             }
             float maximumCommandPoints = fleet.MaximumCommandPoints;
-            if (num > maximumCommandPoints)
+            if (totalCommandPoints > maximumCommandPoints)
             {
                 failureInfo = new FailureInfo(FailureFlags.TooManyCommandPoints, maximumCommandPoints);
                 return false;
