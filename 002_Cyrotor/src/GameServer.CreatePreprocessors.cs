@@ -51,16 +51,16 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		
-		IGameEntity item2 = null;
-		if (!service.TryGetValue(order.DefenderGUID, out item2))
+		IGameEntity defenderEntity = null;
+		if (!service.TryGetValue(order.DefenderGUID, out defenderEntity))
 		{
 			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The defending game entity with GUID {0} is not registered", new object[] { order.DefenderGUID });
 			
 			return false;
 		}
 		
-		IGameEntity item3 = null;
-		if (!service.TryGetValue(order.OrbitGUID, out item3))
+		IGameEntity orbitEntity = null;
+		if (!service.TryGetValue(order.OrbitGUID, out orbitEntity))
 		{
 			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The orbit game entity with GUID {0} is not registered", new object[] { order.OrbitGUID });
 			
@@ -76,9 +76,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		
-		if (!(item2 is Fleet))
+		if (!(defenderEntity is Fleet))
 		{
-			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The defending game entity is not a Fleet ({0})", new object[] { item2.GetType() });
+			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The defending game entity is not a Fleet ({0})", new object[] { defenderEntity.GetType() });
 			
 			return false;
 		}
@@ -91,8 +91,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		
-		Fleet garrison2 = item2 as Fleet;
-		if (garrison2.Destroyed)
+		Fleet defenderFleet = defenderEntity as Fleet;
+		if (defenderFleet.Destroyed)
 		{
 			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The defending garrison is destroyed", new object[0]);
 			
@@ -106,7 +106,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		
-		if (garrison2.IsEmpty)
+		if (defenderFleet.IsEmpty)
 		{
 			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The defending garrison is empty", new object[0]);
 			
@@ -128,7 +128,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		
-		GameNode orbit = item3 as GameNode;
+		GameNode orbit = orbitEntity as GameNode;
 		EncounterArenaDefinition encounterArenaDefinition = default(EncounterArenaDefinition);
 		
 		encounterArenaDefinition = SelectArena(orbit);
@@ -178,8 +178,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		Empire empire = this.Game.Empires[order.EmpireWhichInitiatedIndex];
-		Empire empire2 = this.Game.Empires[order.EmpireWhichReceivesIndex];
-		if (empire.HasBeenEliminated || empire2.HasBeenEliminated)
+		Empire receivingEmpire = this.Game.Empires[order.EmpireWhichReceivesIndex];
+		if (empire.HasBeenEliminated || receivingEmpire.HasBeenEliminated)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: One of the empires has been eliminated.", new object[]
 			{
@@ -193,19 +193,19 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		DiplomaticContract diplomaticContract;
 		// Only one active contract is allowed for this pair of empires. A new one is refused while
 		// an active one exists.
-		if (service.TryGetActiveDiplomaticContract(empire, empire2, out diplomaticContract))
+		if (service.TryGetActiveDiplomaticContract(empire, receivingEmpire, out diplomaticContract))
 		{
 			Diagnostics.LogWarning("Can't create a new contract between {0} and {1} because an active contract already exist.", new object[]
 			{
 				empire,
-				empire2
+				receivingEmpire
 			});
 			return false;
 		}
-		IGameEntityRepositoryService service2 = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		// The contract GUID is assigned only after every check has passed, so a rejected order
 		// leaves it untouched.
-		order.ContractGUID = service2.GenerateGUID();
+		order.ContractGUID = gameEntityRepositoryService.GenerateGUID();
 		return true;
 	}
 
@@ -241,8 +241,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		IGameEntity gameEntity2 = null;
-		if (!service.TryGetValue(order.DefenderGUID, out gameEntity2))
+		IGameEntity defenderEntity = null;
+		if (!service.TryGetValue(order.DefenderGUID, out defenderEntity))
 		{
 			Diagnostics.LogWarning((Diagnostics.Flags)128, "The defending game entity with GUID {0} is not registered", new object[]
 			{
@@ -250,8 +250,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		IGameEntity gameEntity3 = null;
-		if (!service.TryGetValue(order.OrbitGUID, out gameEntity3))
+		IGameEntity orbitEntity = null;
+		if (!service.TryGetValue(order.OrbitGUID, out orbitEntity))
 		{
 			Diagnostics.LogWarning((Diagnostics.Flags)128, "The orbit game entity with GUID {0} is not registered", new object[]
 			{
@@ -267,11 +267,11 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		if (!(gameEntity2 is Fleet))
+		if (!(defenderEntity is Fleet))
 		{
 			Diagnostics.LogWarning((Diagnostics.Flags)128, "The defending game entity is not a Fleet ({0})", new object[]
 			{
-				gameEntity2.GetType()
+				defenderEntity.GetType()
 			});
 			return false;
 		}
@@ -281,7 +281,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			Diagnostics.LogWarning((Diagnostics.Flags)128, "The attacking garrison is destroyed", new object[0]);
 			return false;
 		}
-		Fleet fleet = gameEntity2 as Fleet;
+		Fleet fleet = defenderEntity as Fleet;
 		if (fleet.Destroyed)
 		{
 			Diagnostics.LogWarning((Diagnostics.Flags)128, "The defending garrison is destroyed", new object[0]);
@@ -312,7 +312,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		GameNode gameNode = gameEntity3 as GameNode;
+		GameNode gameNode = orbitEntity as GameNode;
 		EncounterArenaDefinition encounterArenaDefinition = this.SelectArena(gameNode);
 		if (encounterArenaDefinition == null)
 		{
@@ -322,17 +322,17 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		order.EncounterArenaDefinitionName = encounterArenaDefinition.Name;
 		serverEncounter = new ServerEncounter(order.EncounterGUID);
 		EncounterContenderSetup encounterContenderSetup = new EncounterContenderSetup(garrison.Empire.Index, EncounterGroupRole.Attacker);
-		EncounterContenderSetup encounterContenderSetup2 = new EncounterContenderSetup(fleet.Empire.Index, EncounterGroupRole.Defender);
+		EncounterContenderSetup defenderSetup = new EncounterContenderSetup(fleet.Empire.Index, EncounterGroupRole.Defender);
 		encounterContenderSetup.MainGarrisonGUID = garrison.GUID;
 		// Starts as Zero so that the first docked fleet found in the defender list becomes the
 		// defender's main garrison.
-		encounterContenderSetup2.MainGarrisonGUID = GameEntityGUID.Zero;
-		if (gameEntity3 is IDock<Fleet>)
+		defenderSetup.MainGarrisonGUID = GameEntityGUID.Zero;
+		if (orbitEntity is IDock<Fleet>)
 		{
-			IDock<Fleet> dock = gameEntity3 as IDock<Fleet>;
+			IDock<Fleet> dock = orbitEntity as IDock<Fleet>;
 			ReadOnlyCollection<Fleet> dockedEntities = dock.DockedEntities;
-			int num = 0;
-			int num2 = 0;
+			int nextAttackerSquadronIndex = 0;
+			int nextDefenderSquadronIndex = 0;
 			List<Fleet> list = new List<Fleet>();
 			// When the orbit is not a GameNode the list stays empty and the encounter is refused
 			// below.
@@ -347,43 +347,43 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				// being left without an owner.
 				serverEncounter.Dispose();
 				encounterContenderSetup.Dispose();
-				encounterContenderSetup2.Dispose();
+				defenderSetup.Dispose();
 				return false;
 			}
 			// Only fleets of the two contending empires take part. Destroyed and automated fleets,
 			// and fleets of any third empire, are skipped.
 			for (int i = 0; i < dockedEntities.Count; i++)
 			{
-				Fleet fleet2 = dockedEntities[i];
-				if (!fleet2.Destroyed && !fleet2.IsAutomated)
+				Fleet dockedFleet = dockedEntities[i];
+				if (!dockedFleet.Destroyed && !dockedFleet.IsAutomated)
 				{
-					if (fleet2.Empire == garrison.Empire)
+					if (dockedFleet.Empire == garrison.Empire)
 					{
 						// The ordering fleet is the attacker's only main fleet. Its other docked
 						// fleets are numbered from 0 in dock order.
-						bool flag = fleet2.GUID == garrison.GUID;
+						bool isOrderingFleet = dockedFleet.GUID == garrison.GUID;
 						int squadronIndex = 0;
-						if (!flag)
+						if (!isOrderingFleet)
 						{
-							squadronIndex = num++;
+							squadronIndex = nextAttackerSquadronIndex++;
 						}
-						encounterContenderSetup.AddGarrison(fleet2, flag, flag, squadronIndex);
+						encounterContenderSetup.AddGarrison(dockedFleet, isOrderingFleet, isOrderingFleet, squadronIndex);
 					}
-					else if (fleet2.Empire == fleet.Empire)
+					else if (dockedFleet.Empire == fleet.Empire)
 					{
 						// Fleets chosen by FillDefenderFleets are flagged as main. The rest of the
 						// defender's docked fleets get squadron numbers from 0 in dock order.
-						bool flag2 = list.Contains(fleet2);
-						int squadronIndex2 = 0;
-						if (!flag2)
+						bool isChosenDefenderFleet = list.Contains(dockedFleet);
+						int defenderSquadronIndex = 0;
+						if (!isChosenDefenderFleet)
 						{
-							squadronIndex2 = num2++;
+							defenderSquadronIndex = nextDefenderSquadronIndex++;
 						}
-						else if (!encounterContenderSetup2.MainGarrisonGUID.IsValid)
+						else if (!defenderSetup.MainGarrisonGUID.IsValid)
 						{
-							encounterContenderSetup2.MainGarrisonGUID = fleet2.GUID;
+							defenderSetup.MainGarrisonGUID = dockedFleet.GUID;
 						}
-						encounterContenderSetup2.AddGarrison(fleet2, flag2, flag2, squadronIndex2);
+						defenderSetup.AddGarrison(dockedFleet, isChosenDefenderFleet, isChosenDefenderFleet, defenderSquadronIndex);
 					}
 				}
 			}
@@ -392,18 +392,18 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		{
 			// With no dock, each side has exactly one garrison, flagged as main, in squadron 0.
 			encounterContenderSetup.AddGarrison(garrison, true, true, 0);
-			encounterContenderSetup2.AddGarrison(fleet, true, true, 0);
+			defenderSetup.AddGarrison(fleet, true, true, 0);
 		}
-		List<OrderJoinEncounter.EncounterContenderJoinData> list2 = new List<OrderJoinEncounter.EncounterContenderJoinData>(2);
+		List<OrderJoinEncounter.EncounterContenderJoinData> contenderJoinData = new List<OrderJoinEncounter.EncounterContenderJoinData>(2);
 		// The attacker is contender 0 and the defender is contender 1, and both join as group
 		// leaders already ready for battle.
-		list2.Add(new OrderJoinEncounter.EncounterContenderJoinData(garrison.Empire.Index, 0, EncounterContenderRole.GroupLeader, EncounterContenderState.ReadyForBattle, encounterContenderSetup, garrison.DisplayedEmpire.Index));
-		list2.Add(new OrderJoinEncounter.EncounterContenderJoinData(fleet.Empire.Index, 1, EncounterContenderRole.GroupLeader, EncounterContenderState.ReadyForBattle, encounterContenderSetup2, fleet.DisplayedEmpire.Index));
+		contenderJoinData.Add(new OrderJoinEncounter.EncounterContenderJoinData(garrison.Empire.Index, 0, EncounterContenderRole.GroupLeader, EncounterContenderState.ReadyForBattle, encounterContenderSetup, garrison.DisplayedEmpire.Index));
+		contenderJoinData.Add(new OrderJoinEncounter.EncounterContenderJoinData(fleet.Empire.Index, 1, EncounterContenderRole.GroupLeader, EncounterContenderState.ReadyForBattle, defenderSetup, fleet.DisplayedEmpire.Index));
 		// The encounter must be registered before the join order is posted, so that later lookups
 		// by this GUID find it.
 		this.Register(serverEncounter);
-		OrderJoinEncounter order2 = new OrderJoinEncounter(order.EncounterGUID, list2);
-		serverEncounter.PostOrder(order2, true);
+		OrderJoinEncounter joinOrder = new OrderJoinEncounter(order.EncounterGUID, contenderJoinData);
+		serverEncounter.PostOrder(joinOrder, true);
 		return true;
 	}
 
