@@ -153,13 +153,13 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             {
                 for (int j = 0; j < keyValuePair.Value.Count; j++)
                 {
-                    ColonizedStarSystem colonizedStarSystem2 = keyValuePair.Value[j];
-                    if (allSystemsSiegeDirty || colonizedStarSystem2.SiegeDirty)
+                    ColonizedStarSystem candidateSystem = keyValuePair.Value[j];
+                    if (allSystemsSiegeDirty || candidateSystem.SiegeDirty)
                     {
-                        if (colonizedStarSystem2.Empire != this.Empire && colonizedStarSystem2.SystemWhichInfluences != null && colonizedStarSystem2.SystemWhichInfluences.Empire == this.Empire)
+                        if (candidateSystem.Empire != this.Empire && candidateSystem.SystemWhichInfluences != null && candidateSystem.SystemWhichInfluences.Empire == this.Empire)
                         {
-                            colonizedStarSystem2.SiegeDirty = false;
-                            colonizedStarSystem2.ServerStartSiegeIFN();
+                            candidateSystem.SiegeDirty = false;
+                            candidateSystem.ServerStartSiegeIFN();
                         }
                     }
                 }
@@ -195,7 +195,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     /// </summary>
     private bool EndTurnValidator(bool force)
     {
-        bool flag = true;
+        bool canEndTurn = true;
         IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
         global::Game.Assert(service != null);
         if (service.ActivePlayerController.Empire == base.Empire && !force)
@@ -210,33 +210,33 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                     // turns nothing happens. At 5 the turn is held.
                     if (colonizedStarSystem.TurnsSpentWithoutAColony % 5 == 0)
                     {
-                        bool flag2 = false;
+                        bool hasMigrationProvider = false;
                         // The warning is raised only if at least one of this empire's systems
                         // could send migrants. If none can, it would block for nothing.
                         for (int j = 0; j < this.ColonizedStarSystems.Count; j++)
                         {
-                            ColonizedStarSystem colonizedStarSystem2 = this.ColonizedStarSystems[j];
-                            if (colonizedStarSystem2.CanEmigrateToOutpost(colonizedStarSystem, null))
+                            ColonizedStarSystem sourceSystem = this.ColonizedStarSystems[j];
+                            if (sourceSystem.CanEmigrateToOutpost(colonizedStarSystem, null))
                             {
-                                flag2 = true;
+                                hasMigrationProvider = true;
                                 break;
                             }
                         }
-                        if (flag2)
+                        if (hasMigrationProvider)
                         {
                             // Each qualifying outpost posts its own event. The loop continues, so
                             // all of them are reported in one pass.
                             this.eventService.Target.Notify(new EventOutpostHasNoMigrationProvider(this.empire, colonizedStarSystem));
-                            flag = false;
+                            canEndTurn = false;
                         }
                     }
                 }
             }
             // Compound &= always evaluates the right side, so the unused-bubble notification fires
             // even when an outpost has already held the turn. A true result holds the turn.
-            flag &= !this.NotifyUnusedTimeBubble();
+            canEndTurn &= !this.NotifyUnusedTimeBubble();
         }
-        return flag;
+        return canEndTurn;
     }
 
     private IEnumerator GameClientState_Turn_End_AutoDiscoverCuriosities(string context, string name)
@@ -354,15 +354,15 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         // Ceiling rounding means any part of a turn left still counts as a whole turn. For
         // example, 0.3 rounds to 1, so not free yet.
-        int num = Mathf.CeilToInt(((SimulationObjectWrapper)this.Empire).GetPropertyValue(SimulationProperties.Empire.TurnsBeforeNextFreeSuperColonization));
+        int turnsBeforeFreeSuperColonization = Mathf.CeilToInt(((SimulationObjectWrapper)this.Empire).GetPropertyValue(SimulationProperties.Empire.TurnsBeforeNextFreeSuperColonization));
         // Edge-triggered: notifies only on the turn the free colonization becomes available, not
         // on each turn it stays available.
-        if (num <= 0 && !this.superColonizationWasFree)
+        if (turnsBeforeFreeSuperColonization <= 0 && !this.superColonizationWasFree)
         {
             IEventService service = Services.GetService<IEventService>();
             service.Notify(new EventEmpireFreeSuperColonization(this.empire));
         }
-        this.superColonizationWasFree = (num <= 0);
+        this.superColonizationWasFree = (turnsBeforeFreeSuperColonization <= 0);
         yield break;
     }
 
@@ -381,8 +381,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                     ResourceStock populationBoostCost = populationsManagementService.GetPopulationBoostCost(this.empire, affinity);
                     // The cost is negated because the transfer check takes a signed change to the
                     // stock. A cost of 50 is tested as -50.
-                    float num = -populationBoostCost.Stock;
-                    if (this.departmentOfTheTreasury.IsTransferOfResourcePossible(this.empire, populationBoostCost.ResourceName, ref num))
+                    float signedCost = -populationBoostCost.Stock;
+                    if (this.departmentOfTheTreasury.IsTransferOfResourcePossible(this.empire, populationBoostCost.ResourceName, ref signedCost))
                     {
                         global::Game.Assert(this.eventService != null && this.eventService.IsAlive);
                         this.eventService.Target.Notify(new EventPopulationBoostAvailable(this.empire, affinity));
@@ -407,12 +407,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             systemSupervisor.ServerEndTurn();
         }
         bool canBuyOutposts = this.CanBuyOutposts;
-        bool flag = this.CanUseRoots();
+        bool canUseRoots = this.CanUseRoots();
         for (int j = 0; j < this.pendingDecolonizations.Count; j++)
         {
-            // The first flag is set only when neither outposts can be bought nor roots used. The
+            // The first canUseRoots is set only when neither outposts can be bought nor roots used. The
             // second passes whether outposts can be bought.
-            OrderDecolonize order = new OrderDecolonize(this.empire.Index, this.pendingDecolonizations[j], !canBuyOutposts && !flag, canBuyOutposts);
+            OrderDecolonize order = new OrderDecolonize(this.empire.Index, this.pendingDecolonizations[j], !canBuyOutposts && !canUseRoots, canBuyOutposts);
             this.empire.PlayerControllers.Server.PostOrder(order);
         }
         // Cleared after posting so each queued decolonization is sent only once.
@@ -500,21 +500,21 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         {
             IEnumerable<Population> populations = StarSystemPopulationTransformImprovementDefinition.GetPopulations(starSystemPopulationTransformImprovementDefinition.PopulationSource, colonizedStarSystem, colonizedStarSystem.Empire, !starSystemPopulationTransformImprovementDefinition.CreateIfNotAvailable, starSystemPopulationTransformImprovementDefinition.CreateIfNotAvailable, starSystemPopulationTransformImprovementDefinition.IgnoreInvinciblePopulation);
             Population population = StarSystemPopulationTransformImprovementDefinition.ChoosePopulation(populations, starSystemPopulationTransformImprovementDefinition.PopulationSourceHeuristic);
-            IEnumerable<Population> populations2 = StarSystemPopulationTransformImprovementDefinition.GetPopulations(starSystemPopulationTransformImprovementDefinition.PopulationDestination, colonizedStarSystem, colonizedStarSystem.Empire, false, true, true);
-            Population population2 = StarSystemPopulationTransformImprovementDefinition.ChoosePopulation(populations2, starSystemPopulationTransformImprovementDefinition.PopulationDestinationHeuristic);
+            IEnumerable<Population> destinationPopulations = StarSystemPopulationTransformImprovementDefinition.GetPopulations(starSystemPopulationTransformImprovementDefinition.PopulationDestination, colonizedStarSystem, colonizedStarSystem.Empire, false, true, true);
+            Population destinationPopulation = StarSystemPopulationTransformImprovementDefinition.ChoosePopulation(destinationPopulations, starSystemPopulationTransformImprovementDefinition.PopulationDestinationHeuristic);
             // The same count moves both ways. With 2, the source affinity loses 2 and the
             // destination gains 2.
-            int num = starSystemPopulationTransformImprovementDefinition.PopulationToTransformCount;
+            int transformCount = starSystemPopulationTransformImprovementDefinition.PopulationToTransformCount;
             // If no source population is found, the destination still gains. The two transfers are
             // independent.
             if (population != null)
             {
-                this.TransferPopulationOnStarSystem(colonizedStarSystem, population.Affinity, -num, null, starSystemPopulationTransformImprovementDefinition.IgnoreInvinciblePopulation);
+                this.TransferPopulationOnStarSystem(colonizedStarSystem, population.Affinity, -transformCount, null, starSystemPopulationTransformImprovementDefinition.IgnoreInvinciblePopulation);
             }
-            if (population2 != null)
+            if (destinationPopulation != null)
             {
                 // Invincible populations are never ignored when adding.
-                this.TransferPopulationOnStarSystem(colonizedStarSystem, population2.Affinity, num, null, false);
+                this.TransferPopulationOnStarSystem(colonizedStarSystem, destinationPopulation.Affinity, transformCount, null, false);
             }
         }
     }
@@ -546,9 +546,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 for (int i = 0; i < starSystemResourceImprovementDefinition.Resources.Length; i++)
                 {
                     object[] array = Interpreter.TokenizeToReversePolishNotation(starSystemResourceImprovementDefinition.Resources[i].Formula);
-                    float num = (float)Interpreter.Execute(array, this.interpreterContext);
+                    float resourceAmount = (float)Interpreter.Execute(array, this.interpreterContext);
                     string name = (string)starSystemResourceImprovementDefinition.Resources[i].Name;
-                    colonizedStarSystem.TryTransferResources(name, num, false);
+                    colonizedStarSystem.TryTransferResources(name, resourceAmount, false);
                 }
                 ((SimulationObjectWrapper)this.empire).Refresh(false);
             }
@@ -618,10 +618,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             this.empire,
             (this.failureInfoCache.Count > 0) ? this.failureInfoCache[0].ToString() : "null"
         });
-        ColonizedStarSystem value2 = this.colonizedStarSystemRepository.Target.GetValue(this.empire, value.StarSystemNode.NodePosition);
+        ColonizedStarSystem colonizedStarSystem = this.colonizedStarSystemRepository.Target.GetValue(this.empire, value.StarSystemNode.NodePosition);
         // Colonization by improvement needs this empire to already hold a non-outpost system at
         // the planet's node.
-        global::Game.Assert(value2 != null && value2.State != StarSystemState.Outpost, "Invalid system state for planet colonization");
+        global::Game.Assert(colonizedStarSystem != null && colonizedStarSystem.State != StarSystemState.Outpost, "Invalid system state for planet colonization");
         // AdditionalGUIDs[0] is the population sent to colonize. The other GUIDs are zero, and no
         // transiting populations are passed.
         GameEntityGUID colonizingPopulationGUID = e.Construction.AdditionalGUIDs[0];
