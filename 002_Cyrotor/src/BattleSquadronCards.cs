@@ -177,8 +177,8 @@ public class BattleSquadronCardDetailed : BattleSquadronCardBase
 			float unitStartAngle = GetUnitStartAngle(index);
 			float endAngle = unitStartAngle + baseUnitHealthAngle;
 			float currentAngle = angleAnimationByName[currentUnitHealthNames[index]].CurrentAngle;
-			float currentAngle2 = angleAnimationByName[losingUnitHealthNames[index]].CurrentAngle;
-			component.Refresh(unitStartAngle, endAngle, currentAngle, currentAngle2);
+			float losingAngle = angleAnimationByName[losingUnitHealthNames[index]].CurrentAngle;
+			component.Refresh(unitStartAngle, endAngle, currentAngle, losingAngle);
 		}
 	}
 
@@ -186,10 +186,10 @@ public class BattleSquadronCardDetailed : BattleSquadronCardBase
 	{
 		// Units fill in index order, so the highest-index unit drains first. With 100 health per
 		// unit and 250 current health, units 0 and 1 are full, unit 2 is half and unit 3 is empty.
-		float num = Mathf.Clamp(currentHealth - (float)unitIndex * baseMaxUnitHealth, 0f, baseMaxUnitHealth);
-		float num2 = Mathf.Clamp01(num / baseMaxUnitHealth);
+		float unitHealth = Mathf.Clamp(currentHealth - (float)unitIndex * baseMaxUnitHealth, 0f, baseMaxUnitHealth);
+		float fillRatio = Mathf.Clamp01(unitHealth / baseMaxUnitHealth);
 		float unitStartAngle = GetUnitStartAngle(unitIndex);
-		return unitStartAngle + baseUnitHealthAngle * num2;
+		return unitStartAngle + baseUnitHealthAngle * fillRatio;
 	}
 
 	private float GetUnitDamageAngle(int unitIndex)
@@ -198,10 +198,10 @@ public class BattleSquadronCardDetailed : BattleSquadronCardBase
 		// between the health angle and this angle is drawn as losing health. This needs a recorder
 		// registered for DamageReceived.
 		float accumulatedValue = recentValuesRecorderByProperty[SimulationProperties.EncounterShip.DamageReceived].AccumulatedValue;
-		float num = Mathf.Clamp(currentHealth + accumulatedValue - (float)unitIndex * baseMaxUnitHealth, 0f, baseMaxUnitHealth);
-		float num2 = Mathf.Clamp01(num / baseMaxUnitHealth);
+		float unitHealth = Mathf.Clamp(currentHealth + accumulatedValue - (float)unitIndex * baseMaxUnitHealth, 0f, baseMaxUnitHealth);
+		float fillRatio = Mathf.Clamp01(unitHealth / baseMaxUnitHealth);
 		float unitStartAngle = GetUnitStartAngle(unitIndex);
-		return unitStartAngle + baseUnitHealthAngle * num2;
+		return unitStartAngle + baseUnitHealthAngle * fillRatio;
 	}
 
 	private void RefreshHealthLabel()
@@ -287,10 +287,10 @@ public class BattleSquadronCardStack : BattleEntityCardStack
 	protected override void RefreshTitle()
 	{
 		// Counts fighters and bombers and keeps the symbol of the first of each type.
-		int num = 0;
-		int num2 = 0;
-		string text = string.Empty;
-		string text2 = string.Empty;
+		int fighterCount = 0;
+		int bomberCount = 0;
+		string fighterSymbol = string.Empty;
+		string bomberSymbol = string.Empty;
 		for (int i = 0; i < guiBattleCardHolders.Count; i++)
 		{
 			GalaxyEncounterModule_Squadron galaxyEncounterModule_Squadron = guiBattleCardHolders[i] as GalaxyEncounterModule_Squadron;
@@ -298,23 +298,23 @@ public class BattleSquadronCardStack : BattleEntityCardStack
 			{
 				if (squadronModuleDefinition.Type == SquadronModuleDefinition.SquadronType.Fighter)
 				{
-					num++;
-					if (string.IsNullOrEmpty(text))
+					fighterCount++;
+					if (string.IsNullOrEmpty(fighterSymbol))
 					{
-						text = Gui.GetSymbolString(new StaticString("SubCategoryModuleSquadron" + squadronModuleDefinition.Type.ToString()));
+						fighterSymbol = Gui.GetSymbolString(new StaticString("SubCategoryModuleSquadron" + squadronModuleDefinition.Type.ToString()));
 					}
 				}
 				else if (squadronModuleDefinition.Type == SquadronModuleDefinition.SquadronType.Bomber)
 				{
-					num2++;
-					if (string.IsNullOrEmpty(text2))
+					bomberCount++;
+					if (string.IsNullOrEmpty(bomberSymbol))
 					{
-						text2 = Gui.GetSymbolString(new StaticString("SubCategoryModuleSquadron" + squadronModuleDefinition.Type.ToString()));
+						bomberSymbol = Gui.GetSymbolString(new StaticString("SubCategoryModuleSquadron" + squadronModuleDefinition.Type.ToString()));
 					}
 				}
 			}
 		}
-		if (num == 0 && num2 == 0)
+		if (fighterCount == 0 && bomberCount == 0)
 		{
 			TitleLabel.Text = "-";
 			TitleLabel.TintColor = Color.magenta;
@@ -323,34 +323,34 @@ public class BattleSquadronCardStack : BattleEntityCardStack
 		}
 		// When both types are present, the bomber line comes first. Two fighters and three bombers
 		// give "+3" then "+2" on the next line.
-		if (num > 0 && num2 > 0)
+		if (fighterCount > 0 && bomberCount > 0)
 		{
-			TitleLabel.Text = "+" + num2;
+			TitleLabel.Text = "+" + bomberCount;
 			if (ShowFighterBomberSymbol)
 			{
-				TitleLabel.Text += text2;
+				TitleLabel.Text += bomberSymbol;
 			}
 			AgePrimitiveLabel titleLabel = TitleLabel;
-			titleLabel.Text = titleLabel.Text + "\n+" + num;
+			titleLabel.Text = titleLabel.Text + "\n+" + fighterCount;
 			if (ShowFighterBomberSymbol)
 			{
-				TitleLabel.Text += text;
+				TitleLabel.Text += fighterSymbol;
 			}
 		}
-		else if (num2 > 0)
+		else if (bomberCount > 0)
 		{
-			TitleLabel.Text = "+" + num2;
+			TitleLabel.Text = "+" + bomberCount;
 			if (ShowFighterBomberSymbol)
 			{
-				TitleLabel.Text += text2;
+				TitleLabel.Text += bomberSymbol;
 			}
 		}
-		else if (num > 0)
+		else if (fighterCount > 0)
 		{
-			TitleLabel.Text = "+" + num;
+			TitleLabel.Text = "+" + fighterCount;
 			if (ShowFighterBomberSymbol)
 			{
-				TitleLabel.Text += text;
+				TitleLabel.Text += fighterSymbol;
 			}
 		}
 		// This is only reached when at least one squadron was counted, so the list has a first
