@@ -236,8 +236,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 	{
 		// An affinity absent from PopulationsByAffinity counts as zero. The threshold is a float,
 		// so a threshold of 2.5 needs a count of 3.
-		int num = (PopulationsByAffinity.ContainsKey(affinity) ? PopulationsByAffinity[affinity].Count : 0);
-		return ((float)num >= AssimilationPopulationThreshold);
+		int affinityCount = (PopulationsByAffinity.ContainsKey(affinity) ? PopulationsByAffinity[affinity].Count : 0);
+		return ((float)affinityCount >= AssimilationPopulationThreshold);
 	}
 
 	// Consumes one unit of the threshold per pass, each time from the system that currently has
@@ -251,26 +251,25 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			assimilatedAffinity
 		});
-		float num = AssimilationPopulationThreshold;
-		while (num > 0f)
+		float remainingThreshold = AssimilationPopulationThreshold;
+		while (remainingThreshold > 0f)
 		{
 			// Sorted again on every pass, because each transfer changes PopulationCount and can
 			// change which system comes first.
-			ColonizedStarSystem[] array = ColonizedStarSystems.OrderByDescending((ColonizedStarSystem starSystem) => starSystem.PopulationCount).ToArray();
-			bool flag = false;
-			ColonizedStarSystem[] array2 = array;
-			foreach (ColonizedStarSystem colonizedStarSystem in array2)
+			ColonizedStarSystem[] systemsByPopulation = ColonizedStarSystems.OrderByDescending((ColonizedStarSystem starSystem) => starSystem.PopulationCount).ToArray();
+			bool transferred = false;
+			foreach (ColonizedStarSystem colonizedStarSystem in systemsByPopulation)
 			{
 				Population populationByAffinity = colonizedStarSystem.GetPopulationByAffinity(assimilatedAffinity);
 				if (populationByAffinity != null && populationByAffinity.Count > 0)
 				{
 					TransferPopulationOnStarSystem(colonizedStarSystem, assimilatedAffinity, -1, true, null, false);
-					num -= 1f;
-					flag = true;
+					remainingThreshold -= 1f;
+					transferred = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!transferred)
 			{
 				Game.LogError("Can't find any star system with population {0}", new object[1]
 				{
@@ -278,7 +277,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				});
 				// Nothing matched this pass, and nothing will match on later passes. A negative
 				// value ends the loop so it cannot spin forever.
-				num = -1f;
+				remainingThreshold = -1f;
 			}
 		}
 		// This must be added before ComputeAssimilationThreshold, because the formula reads
@@ -358,15 +357,15 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 	{
 		get
 		{
-			int num = 0;
+			int count = 0;
 			foreach (ColonizedStarSystem allColonizedStarSystem in AllColonizedStarSystems)
 			{
 				if (allColonizedStarSystem != null)
 				{
-					num++;
+					count++;
 				}
 			}
-			return num;
+			return count;
 		}
 	}
 
@@ -560,7 +559,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		}
 		ExploitedStarSystem exploitedStarSystem = new ExploitedStarSystem(systemGuid, empire, node, mothership);
 		InitializeColonizedStarSystem(exploitedStarSystem, hangarGUID);
-		int num = 0;
+		int planetGUIDIndex = 0;
 		// GUIDs are used in planet order, and only for uncolonized, colonizable planets. Extra
 		// GUIDs go unused, and extra planets stay uncolonized once the GUIDs run out.
 		for (int i = 0; i < node.Planets.Count; i++)
@@ -568,9 +567,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			Planet planet = node.Planets[i];
 			if (!planet.IsColonized && planet.IsColonizable(empire, null))
 			{
-				ColonizeExploitedStarSystemPlanet(planetsGUID[num], exploitedStarSystem, planet, mothership);
-				num++;
-				if (num == planetsGUID.Length)
+				ColonizeExploitedStarSystemPlanet(planetsGUID[planetGUIDIndex], exploitedStarSystem, planet, mothership);
+				planetGUIDIndex++;
+				if (planetGUIDIndex == planetsGUID.Length)
 				{
 					break;
 				}
@@ -579,10 +578,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		empire.Refresh(false);
 		node.NotifyColonizationChanged();
 		node.NotifyOrbitEntitiesCollectionChanged(CollectionChangeAction.Add, exploitedStarSystem);
-		IColonizedStarSystemRepositoryService service2 = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
 		// Decay on the node is reassigned to this empire. The out value keeps the previous causer,
 		// and the last one found when there are several.
-		foreach (ColonizedStarSystem value in service2.GetValues(node.NodePosition))
+		foreach (ColonizedStarSystem value in colonizedStarSystemRepositoryService.GetValues(node.NodePosition))
 		{
 			if (value.IsInDecay)
 			{
@@ -611,26 +610,26 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			return colonizedPlanet;
 		}
 		List<TransitingPopulation> list = new List<TransitingPopulation>();
-		int num = 0;
+		int movablePopulationCount = 0;
 		foreach (KeyValuePair<StaticString, Population> item in populationOwner.PopulationsByAffinity)
 		{
 			if (!item.Value.PopulationDefinition.IsUnmovable)
 			{
 				list.Add(new TransitingPopulation(item.Value.Affinity, item.Value.Count, false));
-				num += item.Value.Count;
+				movablePopulationCount += item.Value.Count;
 			}
 		}
 		float maxPopulation = colonizedPlanet.MaxPopulation;
 		// Populations are scaled to fit. With a maximum of 5 and counts of 3 and 4, the ratio is
 		// 5/7: 2.14 rounds to 2 and 2.86 rounds to 3, giving 5. Mathf.RoundToInt rounds halves to
 		// even, so the rounded total can differ from the maximum.
-		if (maxPopulation < (float)num)
+		if (maxPopulation < (float)movablePopulationCount)
 		{
-			float num2 = maxPopulation / (float)num;
+			float scale = maxPopulation / (float)movablePopulationCount;
 			for (int i = 0; i < list.Count; i++)
 			{
-				int num3 = Mathf.RoundToInt((float)list[i].Count * num2);
-				exploitedStarSystem.AddPopulationOnPlanet(list[i].Affinity, num3, colonizedPlanet, false);
+				int scaledCount = Mathf.RoundToInt((float)list[i].Count * scale);
+				exploitedStarSystem.AddPopulationOnPlanet(list[i].Affinity, scaledCount, colonizedPlanet, false);
 			}
 		}
 		else
