@@ -84,8 +84,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         if (!force)
         {
             // The tutorial level is always read from empire 0, whatever empire is passed in.
-            int num = (int)this.Game.Empires[0].GetPropertyValue(SimulationProperties.Empire.TutorialLevel);
-            int minimumTurn = definition.GetMinimumTurn(num);
+            int tutorialLevel = (int)this.Game.Empires[0].GetPropertyValue(SimulationProperties.Empire.TutorialLevel);
+            int minimumTurn = definition.GetMinimumTurn(tutorialLevel);
             // Compared against the next turn. With Turn 4 and a minimum of 6, 5 < 6 rejects. With
             // Turn 5, 6 < 6 passes.
             if (this.Game.Turn + 1 < minimumTurn)
@@ -100,14 +100,14 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                 }
                 return false;
             }
-            if (num < (int)definition.MinimumTutorialLevel)
+            if (tutorialLevel < (int)definition.MinimumTutorialLevel)
             {
                 if (GameManager.Preferences.QuestVerboseMode)
                 {
                     Quest.Log("[Quests] {0} didn't trigger because tutorial level is too low ({1}/{2})", new object[]
                     {
                         definition.Name,
-                        num,
+                        tutorialLevel,
                         (int)definition.MinimumTutorialLevel
                     });
                 }
@@ -159,10 +159,10 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             return false;
         }
         List<QuestVariable> list = new List<QuestVariable>();
-        List<QuestVariable> list2 = new List<QuestVariable>();
-        List<QuestInstruction> list3 = new List<QuestInstruction>();
-        List<IQuestTarget> list4 = new List<IQuestTarget>();
-        if (definition.Variables != null && !this.CheckVariables(definition.Variables.Variables, list, list2, list3, list4, null, null))
+        List<QuestVariable> globalVariableList = new List<QuestVariable>();
+        List<QuestInstruction> pendingInstructionList = new List<QuestInstruction>();
+        List<IQuestTarget> questTargetsToLock = new List<IQuestTarget>();
+        if (definition.Variables != null && !this.CheckVariables(definition.Variables.Variables, list, globalVariableList, pendingInstructionList, questTargetsToLock, null, null))
         {
             if (GameManager.Preferences.QuestVerboseMode)
             {
@@ -188,10 +188,10 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             }
             return false;
         }
-        this.GetStaticRewards(definition, list3, array);
-        QuestVariable[] array2 = list.ToArray();
-        QuestVariable[] reference = list2.ToArray();
-        QuestInstruction[] array3 = list3.ToArray();
+        this.GetStaticRewards(definition, pendingInstructionList, array);
+        QuestVariable[] questVariables = list.ToArray();
+        QuestVariable[] reference = globalVariableList.ToArray();
+        QuestInstruction[] pendingInstructions = pendingInstructionList.ToArray();
         if (GameManager.Preferences.QuestVerboseMode)
         {
             Quest.Log("[Quests] {0} triggered for {1}", new object[]
@@ -202,14 +202,14 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
         }
         // Targets gathered while the variables were checked are locked before Trigger, so the
         // Query methods below see them as not free.
-        for (int i = 0; i < list4.Count; i++)
+        for (int i = 0; i < questTargetsToLock.Count; i++)
         {
-            this.questManagementService.Target.LockQuestTarget(list4[i]);
+            this.questManagementService.Target.LockQuestTarget(questTargetsToLock[i]);
         }
         // The only participant is the triggering empire, and the array of other empires is empty.
         // The returned instance id is used to find the quests this call created.
-        ulong num2 = this.Trigger(array, empire, null, new Empire[0], definition, array2, reference, array3, null);
-        List<Quest> questsByInstanceId = this.questManagementService.Target.GetQuestsByInstanceId(num2);
+        ulong instanceId = this.Trigger(array, empire, null, new Empire[0], definition, questVariables, reference, pendingInstructions, null);
+        List<Quest> questsByInstanceId = this.questManagementService.Target.GetQuestsByInstanceId(instanceId);
         for (int j = 0; j < questsByInstanceId.Count; j++)
         {
             this.UpdateTutorialVisibility(questsByInstanceId[j]);
@@ -527,7 +527,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
     /// </summary>
     public QuestExecutable GetMostRecentQuestExecutable(StaticString questName, int empireIndex)
     {
-        int num = -2;
+        int latestTurnStarted = -2;
         QuestExecutable questExecutable = null;
         foreach (KeyValuePair<ulong, QuestExecutable> keyValuePair in this.questExecutables)
         {
@@ -537,9 +537,9 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                 for (int i = 0; i < value.Quests.Length; i++)
                 {
                     Quest quest = value.Quests[i];
-                    if (quest.EmpireIndex == empireIndex && quest.TurnWhenStarted > num)
+                    if (quest.EmpireIndex == empireIndex && quest.TurnWhenStarted > latestTurnStarted)
                     {
-                        num = quest.TurnWhenStarted;
+                        latestTurnStarted = quest.TurnWhenStarted;
                         questExecutable = value;
                     }
                 }
