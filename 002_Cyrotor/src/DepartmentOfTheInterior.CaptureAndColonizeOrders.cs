@@ -43,13 +43,13 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             else
             {
                 Empire empire = colonizedStarSystem.Empire;
-                Empire empire2 = game.Empires[order.NewOwnerEmpireIndex];
+                Empire newOwner = game.Empires[order.NewOwnerEmpireIndex];
                 // The position is kept because the new owner's copy of the system is found by
                 // position after the swap, not by the old GUID.
                 NodePosition nodePosition = colonizedStarSystem.NodePosition;
                 if (this.eventService != null && this.eventService.IsAlive)
                 {
-                    this.eventService.Target.Notify(new EventSystemLostToGroundBattle(empire, colonizedStarSystem, empire2));
+                    this.eventService.Target.Notify(new EventSystemLostToGroundBattle(empire, colonizedStarSystem, newOwner));
                     // One PlanetLost for the loser and one PlanetGained for the winner per
                     // colonized planet. The count is read before the swap, so 3 planets give 3
                     // events on each side.
@@ -59,14 +59,14 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                     }
                     for (int i = 0; i < colonizedStarSystem.PlanetsColonized.Count; i++)
                     {
-                        this.eventService.Target.Notify(new ScoreProviderEvent(empire2, ScoreProviderEvent.PlanetGained));
+                        this.eventService.Target.Notify(new ScoreProviderEvent(newOwner, ScoreProviderEvent.PlanetGained));
                     }
                 }
-                if (DepartmentOfForeignAffairs.HasDiplomaticAbility(empire, empire2, DiplomaticAbilityDefinition.Names.WarExhaustCompensation))
+                if (DepartmentOfForeignAffairs.HasDiplomaticAbility(empire, newOwner, DiplomaticAbilityDefinition.Names.WarExhaustCompensation))
                 {
-                    IDiplomaticWarRepositoryService service2 = Services.GetService<IDiplomaticWarRepositoryService>();
+                    IDiplomaticWarRepositoryService warRepositoryService = Services.GetService<IDiplomaticWarRepositoryService>();
                     WarInstance warInstance;
-                    if (service2.TryGetWarInstanceOpposingEmpires(empire, empire2, out warInstance))
+                    if (warRepositoryService.TryGetWarInstanceOpposingEmpires(empire, newOwner, out warInstance))
                     {
                         // Compensation goes to the war group that contains the losing empire,
                         // keyed on the lost node.
@@ -79,44 +79,44 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                     // The lair counter is read, incremented and written back as a base value.
                     // Refresh comes before the pirates service is notified, so the new count is
                     // already in place for that call.
-                    float propertyValue = empire2.GetPropertyValue(SimulationProperties.Empire.PirateLairsDestroyed);
-                    empire2.SetPropertyBaseValue(SimulationProperties.Empire.PirateLairsDestroyed, propertyValue + 1f);
-                    empire2.Refresh(false);
-                    IPiratesManagementService service3 = Services.GetService<IPiratesManagementService>();
-                    global::Game.AssertNotNull(service3);
-                    service3.NotifyLairInvaded(empire2);
+                    float propertyValue = newOwner.GetPropertyValue(SimulationProperties.Empire.PirateLairsDestroyed);
+                    newOwner.SetPropertyBaseValue(SimulationProperties.Empire.PirateLairsDestroyed, propertyValue + 1f);
+                    newOwner.Refresh(false);
+                    IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+                    global::Game.AssertNotNull(piratesManagementService);
+                    piratesManagementService.NotifyLairInvaded(newOwner);
                 }
                 ExploitedStarSystem exploitedStarSystem = colonizedStarSystem as ExploitedStarSystem;
                 if (exploitedStarSystem != null)
                 {
                     // The mothership records the winner's index as the empire that wrecked it.
                     // This is set before the swap hands the system over.
-                    exploitedStarSystem.Mothership.EmpireWhichWreckedIndex = empire2.Index;
+                    exploitedStarSystem.Mothership.EmpireWhichWreckedIndex = newOwner.Index;
                 }
                 // Nested coroutine. Everything below runs only after the ownership swap has been
                 // processed.
                 yield return this.SwapColonizedStarSystemOwnerProcessor(order);
-                DepartmentOfTheInterior agency = empire2.GetAgency<DepartmentOfTheInterior>();
+                DepartmentOfTheInterior agency = newOwner.GetAgency<DepartmentOfTheInterior>();
                 // The new owner may have no system at this position after the swap. In that case
                 // the stolen flag, population and attacker descriptors are skipped, and the
                 // node-based EventGroundBattleWon is sent further down.
-                ColonizedStarSystem colonizedStarSystem2 = agency.GetStarSystem(nodePosition, false);
-                if (colonizedStarSystem2 != null)
+                ColonizedStarSystem capturedSystem = agency.GetStarSystem(nodePosition, false);
+                if (capturedSystem != null)
                 {
-                    colonizedStarSystem2.WasStolen = true;
+                    capturedSystem.WasStolen = true;
                     // Population is converted to the winner's major affinity only when its faction
                     // has one.
-                    if (empire2.Faction.MajorPopulationAffinity != null)
+                    if (newOwner.Faction.MajorPopulationAffinity != null)
                     {
-                        agency.TransferPopulationOnStarSystem(colonizedStarSystem2, empire2.Faction.MajorPopulationAffinity.Affinity, 0, null, false);
+                        agency.TransferPopulationOnStarSystem(capturedSystem, newOwner.Faction.MajorPopulationAffinity.Affinity, 0, null, false);
                     }
                 }
                 IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
-                if (colonizedStarSystem2 != null)
+                if (capturedSystem != null)
                 {
                     // Invasion-effect descriptors left from an earlier battle are removed first,
                     // so the attacker's set replaces them instead of adding to them.
-                    colonizedStarSystem2.RemoveDescriptorByType(DepartmentOfTheInterior.InvasionEffectDescriptorType);
+                    capturedSystem.RemoveDescriptorByType(DepartmentOfTheInterior.InvasionEffectDescriptorType);
                     for (int i = 0; i < order.AttackerDescriptors.Length; i++)
                     {
                         SimulationDescriptor simulationDescriptor;
@@ -124,7 +124,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                         // rest of the list is still applied.
                         if (database.TryGetValue(order.AttackerDescriptors[i], out simulationDescriptor))
                         {
-                            colonizedStarSystem2.AddDescriptor(simulationDescriptor, false);
+                            capturedSystem.AddDescriptor(simulationDescriptor, false);
                         }
                         else
                         {
@@ -132,7 +132,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                         }
                     }
                     // A single Refresh after all attacker descriptors have been added.
-                    colonizedStarSystem2.Refresh(false);
+                    capturedSystem.Refresh(false);
                 }
                 // The loser's system gets the defender descriptors only if it still exists after
                 // the swap.
@@ -141,10 +141,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                     colonizedStarSystem.RemoveDescriptorByType(DepartmentOfTheInterior.InvasionEffectDescriptorType);
                     for (int i = 0; i < order.DefenderDescriptors.Length; i++)
                     {
-                        SimulationDescriptor simulationDescriptor2;
-                        if (database.TryGetValue(order.DefenderDescriptors[i], out simulationDescriptor2))
+                        SimulationDescriptor defenderDescriptor;
+                        if (database.TryGetValue(order.DefenderDescriptors[i], out defenderDescriptor))
                         {
-                            colonizedStarSystem.AddDescriptor(simulationDescriptor2, false);
+                            colonizedStarSystem.AddDescriptor(defenderDescriptor, false);
                         }
                         else
                         {
@@ -161,9 +161,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 }
                 if (this.eventService != null && this.eventService.IsAlive)
                 {
-                    if (colonizedStarSystem2 != null)
+                    if (capturedSystem != null)
                     {
-                        this.eventService.Target.Notify(new EventSystemGainedFromGroundBattle(empire2, colonizedStarSystem2, empire));
+                        this.eventService.Target.Notify(new EventSystemGainedFromGroundBattle(newOwner, capturedSystem, empire));
                     }
                     else
                     {
@@ -173,7 +173,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                         global::Game.Assert(this.positioningService != null && this.positioningService.IsAlive);
                         StarSystemNode starSystemNode = this.positioningService.Target.GetGameNode(nodePosition) as StarSystemNode;
                         global::Game.AssertNotNull(starSystemNode);
-                        this.eventService.Target.Notify(new EventGroundBattleWon(empire2, starSystemNode, empire));
+                        this.eventService.Target.Notify(new EventGroundBattleWon(newOwner, starSystemNode, empire));
                     }
                 }
                 yield break;
@@ -220,25 +220,25 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             else
             {
                 Empire empire = colonizedStarSystem.Empire;
-                Empire empire2 = game.Empires[order.NewOwnerEmpireIndex];
+                Empire newOwner = game.Empires[order.NewOwnerEmpireIndex];
                 NodePosition nodePosition = colonizedStarSystem.NodePosition;
                 if (this.eventService != null && this.eventService.IsAlive)
                 {
-                    this.eventService.Target.Notify(new EventSystemLostToInfluence(empire, colonizedStarSystem, empire2));
+                    this.eventService.Target.Notify(new EventSystemLostToInfluence(empire, colonizedStarSystem, newOwner));
                     for (int i = 0; i < colonizedStarSystem.PlanetsColonized.Count; i++)
                     {
                         this.eventService.Target.Notify(new ScoreProviderEvent(empire, ScoreProviderEvent.PlanetLost));
                     }
                     for (int i = 0; i < colonizedStarSystem.PlanetsColonized.Count; i++)
                     {
-                        this.eventService.Target.Notify(new ScoreProviderEvent(empire2, ScoreProviderEvent.PlanetGained));
+                        this.eventService.Target.Notify(new ScoreProviderEvent(newOwner, ScoreProviderEvent.PlanetGained));
                     }
                 }
-                if (DepartmentOfForeignAffairs.HasDiplomaticAbility(empire, empire2, DiplomaticAbilityDefinition.Names.WarExhaustCompensation))
+                if (DepartmentOfForeignAffairs.HasDiplomaticAbility(empire, newOwner, DiplomaticAbilityDefinition.Names.WarExhaustCompensation))
                 {
-                    IDiplomaticWarRepositoryService service2 = Services.GetService<IDiplomaticWarRepositoryService>();
+                    IDiplomaticWarRepositoryService warRepositoryService = Services.GetService<IDiplomaticWarRepositoryService>();
                     WarInstance warInstance;
-                    if (service2.TryGetWarInstanceOpposingEmpires(empire, empire2, out warInstance))
+                    if (warRepositoryService.TryGetWarInstanceOpposingEmpires(empire, newOwner, out warInstance))
                     {
                         WarGroup warGroup = warInstance.GetWarGroup((WarGroup wg) => wg.Contains(empire));
                         warGroup.RecordWarExhaustCompensation(colonizedStarSystem.Node, empire);
@@ -247,14 +247,14 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 ExploitedStarSystem exploitedStarSystem = colonizedStarSystem as ExploitedStarSystem;
                 if (exploitedStarSystem != null)
                 {
-                    exploitedStarSystem.Mothership.EmpireWhichWreckedIndex = empire2.Index;
+                    exploitedStarSystem.Mothership.EmpireWhichWreckedIndex = newOwner.Index;
                 }
                 yield return this.SwapColonizedStarSystemOwnerProcessor(order);
-                DepartmentOfTheInterior agency = empire2.GetAgency<DepartmentOfTheInterior>();
-                ColonizedStarSystem colonizedStarSystem2 = agency.GetStarSystem(nodePosition, false);
-                if (colonizedStarSystem2 != null)
+                DepartmentOfTheInterior agency = newOwner.GetAgency<DepartmentOfTheInterior>();
+                ColonizedStarSystem capturedSystem = agency.GetStarSystem(nodePosition, false);
+                if (capturedSystem != null)
                 {
-                    colonizedStarSystem2.WasStolen = true;
+                    capturedSystem.WasStolen = true;
                 }
                 // If the loser's system survives the swap, it loses full ownership.
                 if (!colonizedStarSystem.Destroyed)
@@ -263,9 +263,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 }
                 // The gain event is raised only when the new owner has a system at the position.
                 // There is no node-based fallback here.
-                if (this.eventService != null && this.eventService.IsAlive && colonizedStarSystem2 != null)
+                if (this.eventService != null && this.eventService.IsAlive && capturedSystem != null)
                 {
-                    this.eventService.Target.Notify(new EventSystemGainedFromInfluence(empire2, colonizedStarSystem2, empire));
+                    this.eventService.Target.Notify(new EventSystemGainedFromInfluence(newOwner, capturedSystem, empire));
                 }
                 yield break;
             }
@@ -302,8 +302,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             return false;
         }
-        ColonizedStarSystem colonizedStarSystem2;
-        if (!this.gameEntityRepository.Target.TryGetValue<ColonizedStarSystem>(order.ColonyGUID, out colonizedStarSystem2))
+        ColonizedStarSystem growthProvider;
+        if (!this.gameEntityRepository.Target.TryGetValue<ColonizedStarSystem>(order.ColonyGUID, out growthProvider))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[]
             {
@@ -313,13 +313,13 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             return false;
         }
-        if (!colonizedStarSystem2.CanEmigrateToOutpost(colonizedStarSystem, null))
+        if (!growthProvider.CanEmigrateToOutpost(colonizedStarSystem, null))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is not suitable for outpost migration", new object[]
             {
                 this.empire,
                 order.GetType(),
-                colonizedStarSystem2
+                growthProvider
             });
             return false;
         }
@@ -564,14 +564,14 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             {
                 if (current.State == StarSystemState.Outpost && current.Empire != this.Empire)
                 {
-                    OrderSwapColonizedStarSystemOwner order2 = new OrderSwapColonizedStarSystemOwner(current.Empire.Index, current, this.empire, this.empire, false, false, false, false);
-                    this.empire.PlayerControllers.Server.PostOrder(order2);
+                    OrderSwapColonizedStarSystemOwner swapOrder = new OrderSwapColonizedStarSystemOwner(current.Empire.Index, current, this.empire, this.empire, false, false, false, false);
+                    this.empire.PlayerControllers.Server.PostOrder(swapOrder);
                 }
             }
-            OrderChangeStarSystemState order3 = new OrderChangeStarSystemState(this.empire.Index, order.ColonizedStarSystemGUID, StarSystemState.Colony);
-            this.empire.PlayerControllers.Server.PostOrder(order3);
-            OrderTransferPopulationOnSystem order4 = new OrderTransferPopulationOnSystem(this.empire.Index, order.ColonizedStarSystemGUID, this.empire.Faction.MajorPopulationAffinity.Affinity, 1);
-            this.empire.PlayerControllers.Server.PostOrder(order4);
+            OrderChangeStarSystemState changeStateOrder = new OrderChangeStarSystemState(this.empire.Index, order.ColonizedStarSystemGUID, StarSystemState.Colony);
+            this.empire.PlayerControllers.Server.PostOrder(changeStateOrder);
+            OrderTransferPopulationOnSystem transferOrder = new OrderTransferPopulationOnSystem(this.empire.Index, order.ColonizedStarSystemGUID, this.empire.Faction.MajorPopulationAffinity.Affinity, 1);
+            this.empire.PlayerControllers.Server.PostOrder(transferOrder);
         }
         return true;
     }
@@ -641,8 +641,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                         }
                         if (order.GrowthProviderGUID.IsValid)
                         {
-                            ColonizedStarSystem colonizedStarSystem2;
-                            if (!this.gameEntityRepository.Target.TryGetValue<ColonizedStarSystem>(order.GrowthProviderGUID, out colonizedStarSystem2))
+                            ColonizedStarSystem growthProvider;
+                            if (!this.gameEntityRepository.Target.TryGetValue<ColonizedStarSystem>(order.GrowthProviderGUID, out growthProvider))
                             {
                                 Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity #{2}", new object[]
                                 {
@@ -656,7 +656,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                             }
                             else
                             {
-                                colonizedStarSystem.SetColonyWhichProvidesGrowthViaMigration(colonizedStarSystem2);
+                                colonizedStarSystem.SetColonyWhichProvidesGrowthViaMigration(growthProvider);
                             }
                         }
                         // A system colonized by quest on unowned roots binds them if the node is
