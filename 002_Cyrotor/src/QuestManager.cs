@@ -127,7 +127,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 	public void DebugClearQuests()
 	{
 		Dictionary<ulong, QuestExecutable>.ValueCollection values = this.questExecutables.Values;
-		Dictionary<ulong, Quest>.ValueCollection values2 = this.quests.Values;
+		Dictionary<ulong, Quest>.ValueCollection questValues = this.quests.Values;
 		// Executables are released before the quests, and the quests before they are unregistered.
 		// The dictionaries are cleared only further down, so the value collections stay valid
 		// through these loops.
@@ -135,13 +135,13 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		{
 			questExecutable.Release();
 		}
-		foreach (Quest quest in values2)
+		foreach (Quest quest in questValues)
 		{
 			quest.Release();
 		}
-		foreach (Quest quest2 in values2)
+		foreach (Quest questToUnregister in questValues)
 		{
-			((IRepositoryService<IGameEntity>)this.gameEntityRepositoryService.Target).Unregister(quest2);
+			((IRepositoryService<IGameEntity>)this.gameEntityRepositoryService.Target).Unregister(questToUnregister);
 		}
 		this.State.VariableRepository.Release();
 		foreach (KeyValuePair<int, QuestVariableRepository> keyValuePair in this.State.GlobalQuestVariables)
@@ -180,10 +180,10 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			// Descriptors granted to targets are removed from their simulation objects before the
 			// maps are cleared below. Clearing first would leave them applied. Targets that no
 			// longer resolve are skipped.
-			foreach (KeyValuePair<ulong, List<StaticString>> keyValuePair2 in this.questDescriptorsByTarget)
+			foreach (KeyValuePair<ulong, List<StaticString>> targetDescriptors in this.questDescriptorsByTarget)
 			{
 				IGameEntity gameEntity;
-				if (service.TryGetValue((GameEntityGUID)keyValuePair2.Key, out gameEntity) && keyValuePair2.Value.Count > 0)
+				if (service.TryGetValue((GameEntityGUID)targetDescriptors.Key, out gameEntity) && targetDescriptors.Value.Count > 0)
 				{
 					SimulationObject simulationObject = null;
 					SimulationObjectWrapper simulationObjectWrapper = gameEntity as SimulationObjectWrapper;
@@ -199,9 +199,9 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 					if (simulationObject != null)
 					{
 						SimulationDescriptor descriptor;
-						for (int j = 0; j < keyValuePair2.Value.Count; j++)
+						for (int j = 0; j < targetDescriptors.Value.Count; j++)
 						{
-							if (database.TryGetValue(keyValuePair2.Value[j], out descriptor))
+							if (database.TryGetValue(targetDescriptors.Value[j], out descriptor))
 							{
 								simulationObject.RemoveDescriptor(descriptor);
 							}
@@ -211,23 +211,23 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			}
 			// Technology descriptors sit on the empire's research wrapper, not on the entity
 			// itself.
-			foreach (KeyValuePair<ulong, List<StaticString>> keyValuePair3 in this.technoDescriptors)
+			foreach (KeyValuePair<ulong, List<StaticString>> technologyDescriptors in this.technoDescriptors)
 			{
-				IGameEntity gameEntity2;
-				if (service.TryGetValue((GameEntityGUID)keyValuePair3.Key, out gameEntity2) && keyValuePair3.Value.Count > 0)
+				IGameEntity technologyEntity;
+				if (service.TryGetValue((GameEntityGUID)technologyDescriptors.Key, out technologyEntity) && technologyDescriptors.Value.Count > 0)
 				{
-					Empire empire2 = gameEntity2 as Empire;
-					if (empire2 != null)
+					Empire targetEmpire = technologyEntity as Empire;
+					if (targetEmpire != null)
 					{
-						DepartmentOfScience agency2 = empire2.GetAgency<DepartmentOfScience>();
-						if (agency2 != null && agency2.ResearchSimulationObjectWrapper != null)
+						DepartmentOfScience science = targetEmpire.GetAgency<DepartmentOfScience>();
+						if (science != null && science.ResearchSimulationObjectWrapper != null)
 						{
-							for (int k = 0; k < keyValuePair3.Value.Count; k++)
+							for (int k = 0; k < technologyDescriptors.Value.Count; k++)
 							{
-								SimulationDescriptor descriptor2;
-								if (database.TryGetValue(keyValuePair3.Value[k], out descriptor2))
+								SimulationDescriptor technologyDescriptor;
+								if (database.TryGetValue(technologyDescriptors.Value[k], out technologyDescriptor))
 								{
-									agency2.ResearchSimulationObjectWrapper.RemoveDescriptor(descriptor2);
+									science.ResearchSimulationObjectWrapper.RemoveDescriptor(technologyDescriptor);
 								}
 							}
 						}
@@ -249,12 +249,12 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		if (this.isHosting)
 		{
 			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-			IEndTurnService service2 = Services.GetService<IEndTurnService>();
+			IEndTurnService turnService = Services.GetService<IEndTurnService>();
 			if (service != null)
 			{
 				GameEntityGUID gameEntityGUID = service.GenerateGUID();
 				// Reserves a fresh instance ID. The same ID links the begin and complete orders.
-				ulong num = this.nextInstanceID;
+				ulong instanceId = this.nextInstanceID;
 				this.nextInstanceID += 1UL;
 				int[] areaOfEffectEmpireIndexes = new int[]
 				{
@@ -280,12 +280,12 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 					new QuestInstruction_UpdateStep(areaOfEffectEmpireIndexes, QuestState.InProgress, QuestStepState.ExecutingObjectives, definition.Steps[0].Name),
 					new QuestInstruction_UpdateStep(areaOfEffectEmpireIndexes, QuestState.Completed, QuestStepState.Finished, definition.Steps[0].Name)
 				};
-				OrderBeginQuest order = new OrderBeginQuest(areaOfEffectEmpireIndexes, participants, definition.Name, definition.Name, num, executionInstructions, GameEntityGUID.Zero, service2.Turn);
-				OrderCompleteQuest order2 = new OrderCompleteQuest(num, participants, requiredState, false);
+				OrderBeginQuest order = new OrderBeginQuest(areaOfEffectEmpireIndexes, participants, definition.Name, definition.Name, instanceId, executionInstructions, GameEntityGUID.Zero, turnService.Turn);
+				OrderCompleteQuest completeOrder = new OrderCompleteQuest(instanceId, participants, requiredState, false);
 				// Begin is posted before complete. The complete order refers to the instance the
 				// begin order creates.
 				empire.PlayerControllers.Server.PostOrder(order);
-				empire.PlayerControllers.Server.PostOrder(order2);
+				empire.PlayerControllers.Server.PostOrder(completeOrder);
 			}
 		}
 	}
@@ -294,7 +294,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 	{
 		List<QuestReward> list = new List<QuestReward>();
 		// Always empty, so rewards that read a DropVar find no variable and log an error.
-		List<QuestVariableRepository> list2 = new List<QuestVariableRepository>();
+		List<QuestVariableRepository> emptyVariableRepositories = new List<QuestVariableRepository>();
 		for (int i = 0; i < definition.Steps.Length; i++)
 		{
 			QuestStepDefinition questStepDefinition = definition.Steps[i];
@@ -305,7 +305,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 					for (int j = 0; j < questStepDefinition.Rewards.Length; j++)
 					{
 						QuestRewardDefinition questRewardDefinition = questStepDefinition.Rewards[j];
-						this.DebugEvaluateReward(questRewardDefinition, definition, empire, ref list, list2);
+						this.DebugEvaluateReward(questRewardDefinition, definition, empire, ref list, emptyVariableRepositories);
 					}
 				}
 				// Step Rewards may be null, but ObjectiveSets is read without a check and must be
@@ -317,8 +317,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 					{
 						for (int l = 0; l < questObjectiveSetDefinition.Rewards.Length; l++)
 						{
-							QuestRewardDefinition questRewardDefinition2 = questObjectiveSetDefinition.Rewards[l];
-							this.DebugEvaluateReward(questRewardDefinition2, definition, empire, ref list, list2);
+							QuestRewardDefinition objectiveSetRewardDefinition = questObjectiveSetDefinition.Rewards[l];
+							this.DebugEvaluateReward(objectiveSetRewardDefinition, definition, empire, ref list, emptyVariableRepositories);
 						}
 					}
 				}
@@ -347,10 +347,10 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			{
 				for (int i = 0; i < questPodiumRewardDefinition.Rewards.Length; i++)
 				{
-					QuestReward questReward2 = this.questManagementService.Target.EvaluateReward(definition, definition.Steps[0].Name, 0, questPodiumRewardDefinition.Rewards[i], dummy, empire, QuestReward.State.Owned, false);
-					if (questReward2 != null)
+					QuestReward podiumReward = this.questManagementService.Target.EvaluateReward(definition, definition.Steps[0].Name, 0, questPodiumRewardDefinition.Rewards[i], dummy, empire, QuestReward.State.Owned, false);
+					if (podiumReward != null)
 					{
-						rewards.Add(questReward2);
+						rewards.Add(podiumReward);
 					}
 				}
 			}
@@ -565,13 +565,13 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		{
 			// Triggers fire at once only while the server is in the turn-begin, AI-begin or main
 			// turn state.
-			bool flag = this.currentGameServerState == typeof(GameServerState_Turn_Begin) || this.currentGameServerState == typeof(GameServerState_Turn_AI_Begin) || this.currentGameServerState == typeof(GameServerState_Turn_Main);
+			bool canFireNow = this.currentGameServerState == typeof(GameServerState_Turn_Begin) || this.currentGameServerState == typeof(GameServerState_Turn_AI_Begin) || this.currentGameServerState == typeof(GameServerState_Turn_Main);
 			// Drains the executable's queue completely. Every trigger is either fired now or moved
 			// to pendingQuestTriggers.
 			while (questExecutable.PendingQuestTriggers.Count > 0)
 			{
 				QuestQuestTrigger questQuestTrigger = questExecutable.PendingQuestTriggers.Dequeue();
-				if (questQuestTrigger.Delay <= 0 && flag)
+				if (questQuestTrigger.Delay <= 0 && canFireNow)
 				{
 					this.ActivateQuestTrigger(questQuestTrigger);
 				}
@@ -698,7 +698,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		}
 		else
 		{
-			int num = rewardDefinition.Picks;
+			int picks = rewardDefinition.Picks;
 			List<IDroppable> list = new List<IDroppable>();
 			if (!string.IsNullOrEmpty(rewardDefinition.DropVar))
 			{
@@ -724,8 +724,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 				else
 				{
 					IEnumerable<IDroppable> enumerable = null;
-					bool flag = questVariable.TryGetEnumerableValue(out enumerable);
-					if (!flag)
+					if (!questVariable.TryGetEnumerableValue(out enumerable))
 					{
 						Diagnostics.LogError("Failed to retrieve droppables of DropVar {0} of quest {1}", new object[]
 						{
@@ -743,14 +742,14 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			{
 				// With no DropVar the loot comes from the droplist. Picks of 0 lets the droplist
 				// choose how many.
-				this.questManagementService.Target.Drop(rewardDefinition.Droplist, list, num, empire, new object[0]);
+				this.questManagementService.Target.Drop(rewardDefinition.Droplist, list, picks, empire, new object[0]);
 			}
 			IDroppable[] loot = list.ToArray();
-			string text = (rewardDefinition.EvaluationMethod != 0 && rewardState == QuestReward.State.Preview) ? rewardDefinition.PreviewLocalizationKey : rewardDefinition.LocalizationKey;
-			string text2 = (rewardDefinition.EvaluationMethod != 0 && rewardState == QuestReward.State.Preview) ? rewardDefinition.PreviewDescriptionLocalizationKey : rewardDefinition.DescriptionLocalizationKey;
+			string localizationKey = (rewardDefinition.EvaluationMethod != 0 && rewardState == QuestReward.State.Preview) ? rewardDefinition.PreviewLocalizationKey : rewardDefinition.LocalizationKey;
+			string descriptionLocalizationKey = (rewardDefinition.EvaluationMethod != 0 && rewardState == QuestReward.State.Preview) ? rewardDefinition.PreviewDescriptionLocalizationKey : rewardDefinition.DescriptionLocalizationKey;
 			// A reward is kept if it has loot or a localization key. With neither, it is logged
 			// and null is returned.
-			if (loot.Length <= 0 && string.IsNullOrEmpty(text))
+			if (loot.Length <= 0 && string.IsNullOrEmpty(localizationKey))
 			{
 				Quest.LogError("[Quests] in quest {0} Failed to evaluate reward {1} for empire {2} !", new object[]
 				{
@@ -760,7 +759,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 				});
 				return null;
 			}
-			return new QuestReward(rewardDefinition.Name, stepName, objectiveSetIndex, loot, rewardDefinition, rewardState, text, text2);
+			return new QuestReward(rewardDefinition.Name, stepName, objectiveSetIndex, loot, rewardDefinition, rewardState, localizationKey, descriptionLocalizationKey);
 		}
 	}
 
@@ -778,7 +777,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		Empire result = null;
 		if (candidates != null)
 		{
-			int num = -1;
+			int highestStageUnlocked = -1;
 			for (int i = 0; i < candidates.Length; i++)
 			{
 				Empire empire = candidates[i];
@@ -787,10 +786,10 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 				// the earlier candidate is kept. Starting from -1 lets an empire at 0 be chosen.
 				// Empires without a science agency are skipped, so a null array or all-skipped
 				// candidates give null.
-				if (agency != null && agency.TechnologyTotalStageUnlocked > num)
+				if (agency != null && agency.TechnologyTotalStageUnlocked > highestStageUnlocked)
 				{
 					result = empire;
-					num = agency.TechnologyTotalStageUnlocked;
+					highestStageUnlocked = agency.TechnologyTotalStageUnlocked;
 				}
 			}
 		}
@@ -817,8 +816,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 				{
 					yield return markersByTarget[markerIndex];
 				}
-				int num = markerIndex;
-				markerIndex = num + 1;
+				markerIndex = markerIndex + 1;
 			}
 		}
 		yield break;
@@ -833,8 +831,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			while (markerIndex < markersByTarget.Count)
 			{
 				yield return markersByTarget[markerIndex];
-				int num = markerIndex;
-				markerIndex = num + 1;
+				markerIndex = markerIndex + 1;
 			}
 		}
 		yield break;
