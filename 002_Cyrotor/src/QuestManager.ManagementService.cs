@@ -413,11 +413,11 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		// candidate before tags are checked.
 		State.QuestDefinition = candidate;
 		questManagementService.Target.InitState(null, initiator, context, null, null);
-		bool flag;
+		bool passed;
 		if (!force && tags != null)
 		{
-			flag = CheckTags(candidate, tags);
-			if (!flag)
+			passed = CheckTags(candidate, tags);
+			if (!passed)
 			{
 				if (GameManager.Preferences.QuestVerboseMode)
 				{
@@ -459,8 +459,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 				// Re-initialised with the single participant, so the Empire target is this empire
 				// while repetition, prerequisites and variables are evaluated.
 				questManagementService.Target.InitState(participants, initiator, context, null, null);
-				flag = force || CheckRepetition(candidate, empire);
-				if (!flag)
+				passed = force || CheckRepetition(candidate, empire);
+				if (!passed)
 				{
 					if (GameManager.Preferences.QuestVerboseMode)
 					{
@@ -477,8 +477,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 				// decides whether prerequisites can see the values this candidate has just set.
 				if (candidate.EvaluatePrerequisitesBeforeVariables)
 				{
-					flag = force || questManagementService.Target.CheckQuestPrerequisites(candidate, State.QuestVariables, State.Targets);
-					if (!flag)
+					passed = force || questManagementService.Target.CheckQuestPrerequisites(candidate, State.QuestVariables, State.Targets);
+					if (!passed)
 					{
 						if (GameManager.Preferences.QuestVerboseMode)
 						{
@@ -489,8 +489,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 				}
 				if (candidate.Variables != null)
 				{
-					flag = CheckVariables(candidate.Variables.Variables, globalVariables, localVariables, instructionList, lockedTargets, null, null);
-					if (!flag)
+					passed = CheckVariables(candidate.Variables.Variables, globalVariables, localVariables, instructionList, lockedTargets, null, null);
+					if (!passed)
 					{
 						if (GameManager.Preferences.QuestVerboseMode)
 						{
@@ -501,8 +501,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 				}
 				if (!candidate.EvaluatePrerequisitesBeforeVariables)
 				{
-					flag = force || questManagementService.Target.CheckQuestPrerequisites(candidate, State.QuestVariables, State.Targets);
-					if (!flag)
+					passed = force || questManagementService.Target.CheckQuestPrerequisites(candidate, State.QuestVariables, State.Targets);
+					if (!passed)
 					{
 						if (GameManager.Preferences.QuestVerboseMode)
 						{
@@ -587,8 +587,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			questManagementService.Target.InitState(participants, initiator, context, null, null);
 			if (candidate.EvaluatePrerequisitesBeforeVariables)
 			{
-				flag = force || questManagementService.Target.CheckQuestPrerequisites(candidate, State.QuestVariables, State.Targets);
-				if (!flag)
+				passed = force || questManagementService.Target.CheckQuestPrerequisites(candidate, State.QuestVariables, State.Targets);
+				if (!passed)
 				{
 					if (GameManager.Preferences.QuestVerboseMode)
 					{
@@ -599,8 +599,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			}
 			if (candidate.Variables != null)
 			{
-				flag = CheckVariables(candidate.Variables.Variables, globalVariables, localVariables, instructionList, lockedTargets, participantsVariableNameFilter, HandleParticipantVariable);
-				if (!flag)
+				passed = CheckVariables(candidate.Variables.Variables, globalVariables, localVariables, instructionList, lockedTargets, participantsVariableNameFilter, HandleParticipantVariable);
+				if (!passed)
 				{
 					if (GameManager.Preferences.QuestVerboseMode)
 					{
@@ -638,8 +638,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			{
 				return false;
 			}
-			flag = force || CheckGlobalRepetition(candidate, participants);
-			if (!flag)
+			passed = force || CheckGlobalRepetition(candidate, participants);
+			if (!passed)
 			{
 				if (GameManager.Preferences.QuestVerboseMode)
 				{
@@ -648,12 +648,12 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 				return false;
 			}
 			// The loop body is empty. The increment step runs CheckRepetition for participants[l],
-			// and the condition stops at the first failure, so flag ends false if any participant
-			// fails. With force, flag always stays true.
-			for (int l = 0; l < participants.Length && flag; flag = force || CheckRepetition(candidate, participants[l]), l++)
+			// and the condition stops at the first failure, so passed ends false if any participant
+			// fails. With force, passed always stays true.
+			for (int l = 0; l < participants.Length && passed; passed = force || CheckRepetition(candidate, participants[l]), l++)
 			{
 			}
-			if (!flag)
+			if (!passed)
 			{
 				if (GameManager.Preferences.QuestVerboseMode)
 				{
@@ -707,8 +707,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			}
 			if (!candidate.EvaluatePrerequisitesBeforeVariables)
 			{
-				flag = force || questManagementService.Target.CheckQuestPrerequisites(candidate, State.QuestVariables, State.Targets);
-				if (!flag)
+				passed = force || questManagementService.Target.CheckQuestPrerequisites(candidate, State.QuestVariables, State.Targets);
+				if (!passed)
 				{
 					if (GameManager.Preferences.QuestVerboseMode)
 					{
