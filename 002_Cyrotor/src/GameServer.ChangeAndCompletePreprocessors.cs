@@ -38,14 +38,14 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		// This is the total number of terms across all options. One non-empty option is enough to
 		// pass the check below.
-		int num = 0;
+		int termCount = 0;
 		for (int i = 0; i < diplomaticContract.Options.Count; i++)
 		{
             Game.AssertNotNull(diplomaticContract.Options[i].Terms);
-			num += diplomaticContract.Options[i].Terms.Count;
+			termCount += diplomaticContract.Options[i].Terms.Count;
 		}
 		// A contract with no terms in any option may only be set to Inactive or Negotiation.
-		if (order.DiplomaticContractNewState != DiplomaticContractState.Inactive && order.DiplomaticContractNewState != DiplomaticContractState.Negotiation && num == 0)
+		if (order.DiplomaticContractNewState != DiplomaticContractState.Inactive && order.DiplomaticContractNewState != DiplomaticContractState.Negotiation && termCount == 0)
 		{
 			Game.LogWarning("The contract contains an empty option (state: {0}).", new object[]
 			{
@@ -63,8 +63,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// ultimatum per proposer and receiver pair instead.
 		if (order.DiplomaticContractNewState == DiplomaticContractState.Proposed && diplomaticContract.GetPropositionMethod() != DiplomaticContract.PropositionMethod.Ultimatum)
 		{
-			IAllianceRepositoryService service2 = Services.GetService<IAllianceRepositoryService>();
-			if (service2.IsAllianceLocked(diplomaticContract))
+			IAllianceRepositoryService allianceRepositoryService = Services.GetService<IAllianceRepositoryService>();
+			if (allianceRepositoryService.IsAllianceLocked(diplomaticContract))
 			{
 				Game.LogWarning("Preprocessor failed because at least one of the involved alliance is locked due to another pending contract.", new object[0]);
 				return false;
@@ -74,8 +74,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		{
 			// Both totals start at minus what each empire already invested, so they hold the net
 			// cost still owed. For example, an investment of 10 and term costs of 25 give 15.
-			float num2 = -diplomaticContract.EmpireWhichProposesEmpirePointInvestment;
-			float num3 = -diplomaticContract.EmpireWhichReceivesEmpirePointInvestment;
+			float proposerNetCost = -diplomaticContract.EmpireWhichProposesEmpirePointInvestment;
+			float receiverNetCost = -diplomaticContract.EmpireWhichReceivesEmpirePointInvestment;
 			for (int j = 0; j < diplomaticContract.Options.Count; j++)
 			{
 				DiplomaticOption diplomaticOption = diplomaticContract.Options[j];
@@ -90,10 +90,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 							IDiplomaticCost diplomaticCost = diplomaticCosts[l];
 							if (diplomaticCost.ResourceName == DepartmentOfTheTreasury.Resources.EmpireEmpirePoint)
 							{
-								float valueFor = diplomaticCost.GetValueFor(diplomaticContract.EmpireWhichProposes, diplomaticTerm);
-								num2 += valueFor;
-								float valueFor2 = diplomaticCost.GetValueFor(diplomaticContract.EmpireWhichReceives, diplomaticTerm);
-								num3 += valueFor2;
+								float proposerCost = diplomaticCost.GetValueFor(diplomaticContract.EmpireWhichProposes, diplomaticTerm);
+								proposerNetCost += proposerCost;
+								float receiverCost = diplomaticCost.GetValueFor(diplomaticContract.EmpireWhichReceives, diplomaticTerm);
+								receiverNetCost += receiverCost;
 							}
 						}
 					}
@@ -104,32 +104,32 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             Game.Assert(!(agency == null));
 			// The net cost is negated and checked as a withdrawal, so a net cost of 15 tests a
 			// transfer of -15. A net cost of zero or less is checked as a deposit.
-			float num4 = -num2;
-			if (!agency.IsTransferOfResourcePossible(diplomaticContract.EmpireWhichProposes.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref num4))
+			float signedCost = -proposerNetCost;
+			if (!agency.IsTransferOfResourcePossible(diplomaticContract.EmpireWhichProposes.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref signedCost))
 			{
 				Game.LogWarning("Can't change the status of the diplomatic contract {0} to {1} because the empire which proposes can't afford the cost of {2} empire points.", new object[]
 				{
 					diplomaticContract.GUID,
 					order.DiplomaticContractNewState,
-					num4
+					signedCost
 				});
 				return false;
 			}
 			agency = diplomaticContract.EmpireWhichReceives.GetAgency<DepartmentOfTheTreasury>();
             Game.Assert(!(agency == null));
-			num4 = -num3;
-			if (!agency.IsTransferOfResourcePossible(diplomaticContract.EmpireWhichReceives.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref num4))
+			signedCost = -receiverNetCost;
+			if (!agency.IsTransferOfResourcePossible(diplomaticContract.EmpireWhichReceives.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref signedCost))
 			{
 				Game.LogWarning("Can't change the status of the diplomatic contract {0} to {1} because the empire which receives can't afford the cost of {2} empire points.", new object[]
 				{
 					diplomaticContract.GUID,
 					order.DiplomaticContractNewState,
-					num4
+					signedCost
 				});
 				return false;
 			}
-			order.EmpireWhichProposesEmpirePointCost = num2;
-			order.EmpireWhichReceivesEmpirePointCost = num3;
+			order.EmpireWhichProposesEmpirePointCost = proposerNetCost;
+			order.EmpireWhichReceivesEmpirePointCost = receiverNetCost;
 		}
 		// This runs after the cost check, so an automatic contract or a declaration keeps the costs
 		// just set on the order while it jumps straight to Signed: nobody answers either.
@@ -148,8 +148,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			DiplomaticContract.PropositionMethod propositionMethod = diplomaticContract.GetPropositionMethod();
 			if (propositionMethod == DiplomaticContract.PropositionMethod.Ultimatum)
 			{
-				DiplomaticContract diplomaticContract2 = null;
-				if (service.TryGetProposedDiplomaticContract(diplomaticContract.EmpireWhichProposes, diplomaticContract.EmpireWhichReceives, out diplomaticContract2) && diplomaticContract2.GetPropositionMethod() == DiplomaticContract.PropositionMethod.Ultimatum)
+				DiplomaticContract proposedUltimatum = null;
+				if (service.TryGetProposedDiplomaticContract(diplomaticContract.EmpireWhichProposes, diplomaticContract.EmpireWhichReceives, out proposedUltimatum) && proposedUltimatum.GetPropositionMethod() == DiplomaticContract.PropositionMethod.Ultimatum)
 				{
 					Game.LogWarning("Ultimatum cannot go in state {0} while another ultimatum is in state Proposed.", new object[]
 					{
@@ -166,22 +166,22 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				// The loop does not break, so when several options can be signed, the highest
 				// index wins. If none can, the option stays as sent and the final check rejects
 				// the order.
-				int num5 = -1;
+				int signableOptionIndex = -1;
 				for (int m = 0; m < diplomaticContract.Options.Count; m++)
 				{
 					if (diplomaticContract.IsTransitionPossible(DiplomaticContractState.Signed, m))
 					{
-						num5 = m;
+						signableOptionIndex = m;
 					}
 				}
-				if (num5 >= 0)
+				if (signableOptionIndex >= 0)
 				{
 					Game.LogWarning("Ultimatum will be signed with option {0} instead of option {1} which is not valid.", new object[]
 					{
-						num5,
+						signableOptionIndex,
 						order.OptionIndex
 					});
-					order.OptionIndex = num5;
+					order.OptionIndex = signableOptionIndex;
 				}
 			}
 			else if (diplomaticContract.IsTransitionPossible(DiplomaticContractState.Ignored, 0))
@@ -266,8 +266,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// With simulation on, changes go to a clone, so the stored contract is left untouched.
 		// Each change is applied right after it is checked, so later Add checks see the earlier
 		// changes.
-		DiplomaticContract diplomaticContract2 = order.SimulateTermsApplicationOnPreprocessor ? diplomaticContract.Clone() : diplomaticContract;
-		IDiplomaticContractManagement diplomaticContractManagement = diplomaticContract2;
+		DiplomaticContract targetContract = order.SimulateTermsApplicationOnPreprocessor ? diplomaticContract.Clone() : diplomaticContract;
+		IDiplomaticContractManagement diplomaticContractManagement = targetContract;
 		for (int i = 0; i < order.DiplomaticTermChanges.Count; i++)
 		{
 			DiplomaticTermChange diplomaticTermChange = order.DiplomaticTermChanges[i];
@@ -276,7 +276,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			switch (diplomaticTermChange.Action)
 			{
 			case System.ComponentModel.CollectionChangeAction.Add:
-				if (diplomaticTermChange.OptionIndex < 0 || diplomaticTermChange.OptionIndex >= diplomaticContract2.Options.Count)
+				if (diplomaticTermChange.OptionIndex < 0 || diplomaticTermChange.OptionIndex >= targetContract.Options.Count)
 				{
 					Game.LogError("Preprocessor failed because it could not add term in option #{0}, contract has {1} options available.", new object[]
 					{
@@ -285,13 +285,13 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 					});
 					return false;
 				}
-				DiplomaticOption option = diplomaticContract2.Options[diplomaticTermChange.OptionIndex];
-				if (!diplomaticTermChange.Term.CanApplyTerm(diplomaticContract2, option, DepartmentOfForeignAffairs.TermPrerequisiteCheckTags))
+				DiplomaticOption option = targetContract.Options[diplomaticTermChange.OptionIndex];
+				if (!diplomaticTermChange.Term.CanApplyTerm(targetContract, option, DepartmentOfForeignAffairs.TermPrerequisiteCheckTags))
 				{
 					Game.LogWarning("Preprocessor failed because term '{0}' is not valid to be added in contract #{1}.", new object[]
 					{
 						diplomaticTermChange.Term.Definition.Name,
-						diplomaticContract2.GUID
+						targetContract.GUID
 					});
 					return false;
 				}
@@ -305,7 +305,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		if (order.SimulateTermsApplicationOnPreprocessor)
 		{
 			// The clone is disposed only on the success path.
-			diplomaticContract2.Dispose();
+			targetContract.Dispose();
 		}
 		return true;
 	}
@@ -334,13 +334,13 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			Game.LogWarning("preprocessor failed because the quest management service is not available.", new object[0]);
 			return false;
 		}
-		IGameService service2 = Services.GetService<IGameService>();
-		if (service2 == null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService == null)
 		{
 			Game.LogWarning("preprocessor failed because the game service is not available.", new object[0]);
 			return false;
 		}
-		Game game = service2.Game as Game;
+		Game game = gameService.Game as Game;
 		if (game == null)
 		{
 			Game.LogWarning("preprocessor failed because the game is not available.", new object[0]);
@@ -401,7 +401,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	{
 		Game.AssertNotNull(order);
 		IAllianceRepositoryService service = Services.GetService<IAllianceRepositoryService>();
-		IGameEntityRepositoryService service2 = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		if (!service.CanCreateAlliance)
 		{
 			Game.LogError("Order preprocessor failed because the alliance could not be created.", new object[0]);
@@ -413,7 +413,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			Game.LogError("Order preprocessor failed because the number of empires overcomes the alliance max size.", new object[0]);
 			return false;
 		}
-		GameEntityGUID gUID = service2.GenerateGUID();
+		GameEntityGUID gUID = gameEntityRepositoryService.GenerateGUID();
 		if (!gUID.IsValid)
 		{
 			Game.LogError("Order preprocessor failed because it could not generate a valid GUID.", new object[0]);
