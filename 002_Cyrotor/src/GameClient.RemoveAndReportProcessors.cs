@@ -157,11 +157,11 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		}
 		IEventService service = Services.GetService<IEventService>();
 		global::Game.AssertNotNull(service);
-		foreach (EncounterContender encounterContender2 in contenders)
+		foreach (EncounterContender reportedContender in contenders)
 		{
-			Empire empire = encounterContender2.Empire;
-			Empire empire2 = encounterContender2.Group.GetOpponentLeader().Empire;
-			EventBattleReport gameEvent = new EventBattleReport(encounterContender2.Empire, encounter);
+			Empire empire = reportedContender.Empire;
+			Empire opponentEmpire = reportedContender.Group.GetOpponentLeader().Empire;
+			EventBattleReport gameEvent = new EventBattleReport(reportedContender.Empire, encounter);
 			service.Notify(gameEvent);
 		}
 		yield break;
@@ -179,7 +179,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		if (!encounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter)) {
 			yield break;
 		}
-		bool flag = false;
+		bool anyGroupRetreated = false;
 		// Simulation changes and medals go to every ship before the report is validated, and
 		// before any capture or destruction below.
 		for (int i = 0; i < encounter.Groups.Length; i++) {
@@ -188,7 +188,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				encounterShip.ApplySimulationChanges(encounterShip.Ship);
 				encounterShip.ApplyMedals(encounterShip.Ship.ShipDesign);
 			}
-			flag |= encounterGroup.HasRetreated();
+			anyGroupRetreated |= encounterGroup.HasRetreated();
 		}
 		encounter.SetState(EncounterState.ReportValidated);
 		foreach (IEncounterEmpireRewardHolder encounterEmpireRewardHolder in encounter.GetEmpireRewardHolders()) {
@@ -196,12 +196,12 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		}
 		List<Ship> list = new List<Ship>();
 		Dictionary<GameEntityGUID, int> dictionary = new Dictionary<GameEntityGUID, int>();
-		Dictionary<int, List<Fleet>> dictionary2 = new Dictionary<int, List<Fleet>>();
+		Dictionary<int, List<Fleet>> createdFleetsByGroupIndex = new Dictionary<int, List<Fleet>>();
 		if (order.FleetsToCreate != null) {
 			for (int j = 0; j < order.FleetsToCreate.Count; j++) {
 				OrderReportValidatedEncounter.GroupFleetsGUID groupFleetsGUID = order.FleetsToCreate[j];
-				EncounterGroup encounterGroup2 = encounter.Groups[groupFleetsGUID.GroupIndex];
-				Empire empire = encounterGroup2.Leader.Empire;
+				EncounterGroup fleetGroup = encounter.Groups[groupFleetsGUID.GroupIndex];
+				Empire empire = fleetGroup.Leader.Empire;
 				if (empire == null) {
 					continue;
 				}
@@ -209,57 +209,57 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				if (agency == null) {
 					continue;
 				}
-				List<Fleet> list2 = null;
+				List<Fleet> groupFleets = null;
 				// Fleets are grouped by group index, so a group listed more than once adds to the
 				// same list. Each fleet is created at the encounter's orbit node.
-				if (!dictionary2.TryGetValue(groupFleetsGUID.GroupIndex, out list2)) {
-					list2 = new List<Fleet>(groupFleetsGUID.FleetGUIDs.Count);
-					dictionary2.Add(groupFleetsGUID.GroupIndex, list2);
+				if (!createdFleetsByGroupIndex.TryGetValue(groupFleetsGUID.GroupIndex, out groupFleets)) {
+					groupFleets = new List<Fleet>(groupFleetsGUID.FleetGUIDs.Count);
+					createdFleetsByGroupIndex.Add(groupFleetsGUID.GroupIndex, groupFleets);
 				}
 				for (int k = 0; k < groupFleetsGUID.FleetGUIDs.Count; k++) {
 					Fleet item = agency.CreateFleet(groupFleetsGUID.FleetGUIDs[k], encounter.Orbit.NodePosition, false, null);
-					list2.Add(item);
+					groupFleets.Add(item);
 				}
 			}
 		}
 		IEventService service = Services.GetService<IEventService>();
 		global::Game.AssertNotNull(service);
 		for (int l = 0; l < encounter.Groups.Length; l++) {
-			EncounterGroup encounterGroup3 = encounter.Groups[l];
-			DepartmentOfDefense agency = encounterGroup3.Leader.Empire.GetAgency<DepartmentOfDefense>();
-			EncounterContender opponentLeader = encounterGroup3.GetOpponentLeader();
-			EncounterGroup enemyGroup = encounter.GetEnemyGroup(encounterGroup3.Index);
+			EncounterGroup currentGroup = encounter.Groups[l];
+			DepartmentOfDefense agency = currentGroup.Leader.Empire.GetAgency<DepartmentOfDefense>();
+			EncounterContender opponentLeader = currentGroup.GetOpponentLeader();
+			EncounterGroup enemyGroup = encounter.GetEnemyGroup(currentGroup.Index);
 			// Simple encounters skip play selection validation, as do groups without a defense
 			// agency or opposing leader.
 			if (agency != null && opponentLeader != null && !encounter.IsSimpleEncounter) {
-				agency.ValidatePlaySelectionAgainstEmpire(encounterGroup3.PlayDefinition.Name, opponentLeader.Empire.Index);
+				agency.ValidatePlaySelectionAgainstEmpire(currentGroup.PlayDefinition.Name, opponentLeader.Empire.Index);
 			}
-			bool flag2 = false;
-			foreach (EncounterShip encounterShip2 in encounterGroup3.GetNonHeroEncounterShips()) {
-				if (encounterShip2.Status == EncounterEntityStatus.Destroyed) {
-					if (encounterShip2.Ship == null || encounterShip2.Empire == null) {
+			bool anyShipCaptured = false;
+			foreach (EncounterShip nonHeroShip in currentGroup.GetNonHeroEncounterShips()) {
+				if (nonHeroShip.Status == EncounterEntityStatus.Destroyed) {
+					if (nonHeroShip.Ship == null || nonHeroShip.Empire == null) {
 						continue;
 					}
-					list.Add(encounterShip2.Ship);
-					if (!dictionary.ContainsKey(encounterShip2.Ship.Garrison.GUID)) {
-						dictionary.Add(encounterShip2.Ship.Garrison.GUID, 0);
+					list.Add(nonHeroShip.Ship);
+					if (!dictionary.ContainsKey(nonHeroShip.Ship.Garrison.GUID)) {
+						dictionary.Add(nonHeroShip.Ship.Garrison.GUID, 0);
 					}
-					dictionary[encounterShip2.Ship.Garrison.GUID]++;
-				} else if (encounterShip2.Status == EncounterEntityStatus.Deactivated) {
-					if (encounterShip2.Ship == null) {
+					dictionary[nonHeroShip.Ship.Garrison.GUID]++;
+				} else if (nonHeroShip.Status == EncounterEntityStatus.Deactivated) {
+					if (nonHeroShip.Ship == null) {
 						continue;
 					}
-					if (!encounterShip2.Ship.CanBeCapturedAfterEncounter) {
+					if (!nonHeroShip.Ship.CanBeCapturedAfterEncounter) {
 						continue;
 					}
 					if (enemyGroup != null) {
-						List<Fleet> list3 = null;
+						List<Fleet> enemyFleets = null;
 						Fleet fleet = null;
 						// A captured ship goes to a fleet created for the enemy group by this
 						// order; without one the ship stays where it is and only a warning is
 						// logged.
-						if (dictionary2.TryGetValue(enemyGroup.Index, out list3)) {
-							fleet = this.GetFleetForShip(list3, encounterShip2.Ship);
+						if (createdFleetsByGroupIndex.TryGetValue(enemyGroup.Index, out enemyFleets)) {
+							fleet = this.GetFleetForShip(enemyFleets, nonHeroShip.Ship);
 						}
 						if (fleet == null) {
 							Encounter.LogWarning("There is no fleet to put captured ships", new object[0]);
@@ -268,36 +268,36 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 						// The ship's current garrison is read before removal, because once removed
 						// the ship no longer points to it and an emptied fleet could not be
 						// reported.
-						Fleet fleet2 = encounterShip2.Ship.Garrison as Fleet;
-						encounterShip2.Ship.Garrison.RemoveShip(encounterShip2.Ship, true, false);
-						if (fleet2 != null && fleet2.IsEmpty) {
-							DepartmentOfDefense agency2 = fleet2.Empire.GetAgency<DepartmentOfDefense>();
-							if (agency2 != null) {
-								agency2.OnFleetEmptied(fleet2);
+						Fleet previousFleet = nonHeroShip.Ship.Garrison as Fleet;
+						nonHeroShip.Ship.Garrison.RemoveShip(nonHeroShip.Ship, true, false);
+						if (previousFleet != null && previousFleet.IsEmpty) {
+							DepartmentOfDefense previousOwnerDefense = previousFleet.Empire.GetAgency<DepartmentOfDefense>();
+							if (previousOwnerDefense != null) {
+								previousOwnerDefense.OnFleetEmptied(previousFleet);
 							}
 						}
-						fleet.AddShip(encounterShip2.Ship, false);
+						fleet.AddShip(nonHeroShip.Ship, false);
 						// The capturing fleet's empire gets a transfer of the negated action point
 						// stock; a stock of 2 is transferred as -2. Nothing is transferred for a
 						// zero or negative stock.
-						float propertyValue = encounterShip2.Ship.GetPropertyValue("ActionPointStock");
+						float propertyValue = nonHeroShip.Ship.GetPropertyValue("ActionPointStock");
 						if (propertyValue > 0f) {
-							DepartmentOfTheTreasury agency3 = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
-							if (agency3 != null) {
-								agency3.TryTransferResources(encounterShip2.Ship.StockLocationSimulationObject, DepartmentOfTheTreasury.Resources.ActionPoint, -propertyValue);
+							DepartmentOfTheTreasury treasury = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
+							if (treasury != null) {
+								treasury.TryTransferResources(nonHeroShip.Ship.StockLocationSimulationObject, DepartmentOfTheTreasury.Resources.ActionPoint, -propertyValue);
 							}
 						}
-						flag2 = true;
+						anyShipCaptured = true;
 					}
 				} else {
-					encounterShip2.Ship.UpdateLevel();
-					encounterShip2.SetPropertyBaseValue(SimulationProperties.Ship.Experience, encounterShip2.Ship.Experience);
-					encounterShip2.SetPropertyBaseValue(SimulationProperties.Ship.NextLevelRequestedExperience, encounterShip2.Ship.NextLevelRequestedExperience);
-					encounterShip2.Refresh(false);
+					nonHeroShip.Ship.UpdateLevel();
+					nonHeroShip.SetPropertyBaseValue(SimulationProperties.Ship.Experience, nonHeroShip.Ship.Experience);
+					nonHeroShip.SetPropertyBaseValue(SimulationProperties.Ship.NextLevelRequestedExperience, nonHeroShip.Ship.NextLevelRequestedExperience);
+					nonHeroShip.Refresh(false);
 				}
 			}
-			if (flag2) {
-				service.Notify(new EventShipsCaptured(enemyGroup.Leader.Empire, encounterGroup3.Leader.Empire));
+			if (anyShipCaptured) {
+				service.Notify(new EventShipsCaptured(enemyGroup.Leader.Empire, currentGroup.Leader.Empire));
 			}
 			// A garrison's count drops once per destroyed ship, so only its last destroyed ship
 			// reaches zero and gets false as the final argument. For example, three destroyed
@@ -305,28 +305,28 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			for (int m = 0; m < list.Count; m++) {
 				Ship ship = list[m];
 				dictionary[ship.Garrison.GUID]--;
-				DepartmentOfDefense agency4 = ship.Empire.GetAgency<DepartmentOfDefense>();
+				DepartmentOfDefense shipOwnerDefense = ship.Empire.GetAgency<DepartmentOfDefense>();
 				bool removeShip = dictionary[ship.Garrison.GUID] == 0;
-				agency4.DestroyShip(ship, true, true, true, opponentLeader.Empire.Index, !removeShip);
+				shipOwnerDefense.DestroyShip(ship, true, true, true, opponentLeader.Empire.Index, !removeShip);
 			}
 			// Both collections are cleared after each group, so destroyed ships are counted and
 			// destroyed group by group.
 			list.Clear();
 			dictionary.Clear();
-			foreach (EncounterShip encounterShip3 in encounterGroup3.GetHeroEncounterShips()) {
+			foreach (EncounterShip heroEncounterShip in currentGroup.GetHeroEncounterShips()) {
 				// A hero is injured only if resurrected while its garrison has no healthy regular
 				// ships; its role is cleared first. Other heroes keep their ship and get refreshed
 				// experience.
-				if (encounterShip3.Status == EncounterEntityStatus.Resurrected && encounterShip3.Ship.Garrison != null && encounterShip3.Ship.Garrison.ContainsNoHealthyRegularShips) {
-					HeroShip heroShip = encounterShip3.Ship as HeroShip;
+				if (heroEncounterShip.Status == EncounterEntityStatus.Resurrected && heroEncounterShip.Ship.Garrison != null && heroEncounterShip.Ship.Garrison.ContainsNoHealthyRegularShips) {
+					HeroShip heroShip = heroEncounterShip.Ship as HeroShip;
 					global::Game.AssertNotNull(heroShip);
 					heroShip.Hero.SetRole(null, false);
 					heroShip.Hero.Injure();
 				} else {
-					encounterShip3.Ship.UpdateLevel();
-					encounterShip3.SetPropertyBaseValue(SimulationProperties.Ship.Experience, encounterShip3.Ship.Experience);
-					encounterShip3.SetPropertyBaseValue(SimulationProperties.Ship.NextLevelRequestedExperience, encounterShip3.Ship.NextLevelRequestedExperience);
-					encounterShip3.Refresh(false);
+					heroEncounterShip.Ship.UpdateLevel();
+					heroEncounterShip.SetPropertyBaseValue(SimulationProperties.Ship.Experience, heroEncounterShip.Ship.Experience);
+					heroEncounterShip.SetPropertyBaseValue(SimulationProperties.Ship.NextLevelRequestedExperience, heroEncounterShip.Ship.NextLevelRequestedExperience);
+					heroEncounterShip.Refresh(false);
 				}
 			}
 		}
@@ -335,37 +335,37 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			encounterContender.SetState(EncounterContenderState.ReportValidated);
 		}
 		encounter.Orbit.OnEncounterReported(this.Game.Turn);
-		IDiplomaticWarRepositoryService service2 = Services.GetService<IDiplomaticWarRepositoryService>();
-		global::Game.AssertNotNull(service2);
+		IDiplomaticWarRepositoryService warRepositoryService = Services.GetService<IDiplomaticWarRepositoryService>();
+		global::Game.AssertNotNull(warRepositoryService);
 		WarInstance warInstance = null;
 		// The attacker's war points trend is subtracted before the battle events and added back
-		// after them, so num2 ends as the change those events caused. For example, a trend of 5
+		// after them, so warPointsTrendDifference ends as the change those events caused. For example, a trend of 5
 		// before and 8 after gives 3.
-		float num2 = 0f;
-		if (service2.TryGetWarInstanceOpposingEmpires(encounter.GetFirstGroupByRole(EncounterGroupRole.Attacker).Leader.Empire, encounter.GetFirstGroupByRole(EncounterGroupRole.Defender).Leader.Empire, out warInstance)) {
-			num2 -= warInstance.GetWarPointsTrend(WarGroup.Role.Attacker);
+		float warPointsTrendDifference = 0f;
+		if (warRepositoryService.TryGetWarInstanceOpposingEmpires(encounter.GetFirstGroupByRole(EncounterGroupRole.Attacker).Leader.Empire, encounter.GetFirstGroupByRole(EncounterGroupRole.Defender).Leader.Empire, out warInstance)) {
+			warPointsTrendDifference -= warInstance.GetWarPointsTrend(WarGroup.Role.Attacker);
 		}
-		foreach (EncounterContender encounterContender2 in contenders)
+		foreach (EncounterContender resultContender in contenders)
 		{
-			global::Game.AssertNotNull(encounterContender2.Group);
+			global::Game.AssertNotNull(resultContender.Group);
 			// A victory level of zero sends neither a win nor a loss event; every contender still
 			// gets an ended event.
-			int victoryLevel = encounterContender2.Group.VictoryLevel;
+			int victoryLevel = resultContender.Group.VictoryLevel;
 			if (victoryLevel > 0) {
-				service.Notify(new EventBattleWon(encounterContender2.Empire, encounter));
+				service.Notify(new EventBattleWon(resultContender.Empire, encounter));
 			} else if (victoryLevel < 0) {
-				service.Notify(new EventBattleLost(encounterContender2.Empire, encounter));
+				service.Notify(new EventBattleLost(resultContender.Empire, encounter));
 			}
 		}
-		foreach (EncounterContender encounterContender3 in contenders) {
-			Empire empire = encounterContender3.Empire;
-			Empire empire2 = encounterContender3.Group.GetOpponentLeader().Empire;
-			EventBattleEnded gameEvent = new EventBattleEnded(encounterContender3.Empire, encounter);
+		foreach (EncounterContender endedContender in contenders) {
+			Empire empire = endedContender.Empire;
+			Empire opponentEmpire = endedContender.Group.GetOpponentLeader().Empire;
+			EventBattleEnded gameEvent = new EventBattleEnded(endedContender.Empire, encounter);
 			service.Notify(gameEvent);
 		}
 		if (warInstance != null) {
-			num2 += warInstance.GetWarPointsTrend(WarGroup.Role.Attacker);
-			encounter.SetWarExhaustTrendDifference(num2);
+			warPointsTrendDifference += warInstance.GetWarPointsTrend(WarGroup.Role.Attacker);
+			encounter.SetWarExhaustTrendDifference(warPointsTrendDifference);
 		}
 		yield break;
 	}
