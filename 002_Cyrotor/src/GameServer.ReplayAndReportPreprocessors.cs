@@ -90,8 +90,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		EncounterGroup firstGroupByRole = encounter.GetFirstGroupByRole(EncounterGroupRole.Attacker);
-		if (firstGroupByRole == null)
+		EncounterGroup attackerGroup = encounter.GetFirstGroupByRole(EncounterGroupRole.Attacker);
+		if (attackerGroup == null)
 		{
 			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The encounter with GUID {0} does not define any attacking group", new object[]
 			{
@@ -99,9 +99,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		Garrison existingGarrison = firstGroupByRole.GetMainGarrison().Garrison;
-		EncounterGroup firstGroupByRole2 = encounter.GetFirstGroupByRole(EncounterGroupRole.Defender);
-		if (firstGroupByRole2 == null)
+		Garrison attackerGarrison = attackerGroup.GetMainGarrison().Garrison;
+		EncounterGroup defenderGroup = encounter.GetFirstGroupByRole(EncounterGroupRole.Defender);
+		if (defenderGroup == null)
 		{
 			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The encounter with GUID {0} does not define any defending group", new object[]
 			{
@@ -123,26 +123,26 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "Encounter GUID is invalid");
 			return false;
 		}
-		Garrison existingGarrison2 = firstGroupByRole2.GetMainGarrison().Garrison;
+		Garrison defenderGarrison = defenderGroup.GetMainGarrison().Garrison;
 		List<OrderJoinEncounter.EncounterContenderJoinData> list = new List<OrderJoinEncounter.EncounterContenderJoinData>();
 		// Attacker join data is added first and defender data after it, so the list keeps that
 		// order.
-		for (int i = 0; i < firstGroupByRole.Contenders.Count; i++)
+		for (int i = 0; i < attackerGroup.Contenders.Count; i++)
 		{
-			list.Add(firstGroupByRole.Contenders[i].ContenderJoinData);
+			list.Add(attackerGroup.Contenders[i].ContenderJoinData);
 		}
-		for (int j = 0; j < firstGroupByRole2.Contenders.Count; j++)
+		for (int j = 0; j < defenderGroup.Contenders.Count; j++)
 		{
-			list.Add(firstGroupByRole2.Contenders[j].ContenderJoinData);
+			list.Add(defenderGroup.Contenders[j].ContenderJoinData);
 		}
 		// The new encounter gets the fresh GUID, and the replayed encounter's GUID is passed as a
 		// ulong. Both groups keep their FinalSetup from the original fight.
-		OrderCreateAndInitEncounter order2 = new OrderCreateAndInitEncounter(existingGarrison, existingGarrison2, encounter.Orbit, gameEntityGUID, list, firstGroupByRole.FinalSetup, firstGroupByRole2.FinalSetup, false, (ulong)order.EncounterGUID);
+		OrderCreateAndInitEncounter createOrder = new OrderCreateAndInitEncounter(attackerGarrison, defenderGarrison, encounter.Orbit, gameEntityGUID, list, attackerGroup.FinalSetup, defenderGroup.FinalSetup, false, (ulong)order.EncounterGUID);
 		// The create order is posted before the state change, so the new encounter exists by the
 		// time the original is set to Replay.
-		serverEncounter.PostOrder(order2, true);
-		OrderSetEncounterState order3 = new OrderSetEncounterState(order.EncounterGUID, EncounterState.Replay);
-		serverEncounter.PostOrder(order3, true);
+		serverEncounter.PostOrder(createOrder, true);
+		OrderSetEncounterState replayStateOrder = new OrderSetEncounterState(order.EncounterGUID, EncounterState.Replay);
+		serverEncounter.PostOrder(replayStateOrder, true);
 		return true;
 	}
 
@@ -370,23 +370,23 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		// The costs are charged to the active empire, the same one whose choice availability was
 		// checked above.
-		Empire empire2 = exchangeByGUID.FirstEmpireIsActive ? exchangeByGUID.FirstEmpire : exchangeByGUID.SecondEmpire;
-		order.Costs = choice.GetCostsAsResourceStocks(empire2);
-		DepartmentOfTheTreasury agency = empire2.GetAgency<DepartmentOfTheTreasury>();
+		Empire activeEmpire = exchangeByGUID.FirstEmpireIsActive ? exchangeByGUID.FirstEmpire : exchangeByGUID.SecondEmpire;
+		order.Costs = choice.GetCostsAsResourceStocks(activeEmpire);
+		DepartmentOfTheTreasury agency = activeEmpire.GetAgency<DepartmentOfTheTreasury>();
 		global::Game.AssertNotNull(agency);
 		for (int i = 0; i < order.Costs.Length; i++)
 		{
 			StaticString resourceName = order.Costs[i].ResourceName;
-			float num = order.Costs[i].Stock;
-			// num is passed by ref and the call may rewrite it, which is why the warning logs -num
+			float transferAmount = order.Costs[i].Stock;
+			// transferAmount is passed by ref and the call may rewrite it, which is why the warning logs -transferAmount
 			// rather than the original cost.
-			if (!agency.IsTransferOfResourcePossible(empire2.SimulationObject, resourceName, ref num))
+			if (!agency.IsTransferOfResourcePossible(activeEmpire.SimulationObject, resourceName, ref transferAmount))
 			{
 				global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} {3}.", new object[]
 				{
 					base.GetType(),
 					order.GetType(),
-					-num,
+					-transferAmount,
 					resourceName
 				});
 				return false;
@@ -415,13 +415,13 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		IPiratesManagementService service2 = Services.GetService<IPiratesManagementService>();
-		global::Game.AssertNotNull(service2);
+		IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+		global::Game.AssertNotNull(piratesManagementService);
 		Dictionary<StaticString, int> shipAmountsByName;
 		StaticString[] descriptorNames;
-		int num;
-		// num is the total ship count of the estimated spawn, and it sizes ShipGUIDs below.
-		if (!service2.TryGetEstimatedSpawn(order.ReinforcementsStock, out shipAmountsByName, out descriptorNames, out num))
+		int spawnShipCount;
+		// spawnShipCount is the total ship count of the estimated spawn, and it sizes ShipGUIDs below.
+		if (!piratesManagementService.TryGetEstimatedSpawn(order.ReinforcementsStock, out shipAmountsByName, out descriptorNames, out spawnShipCount))
 		{
 			global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Failed to generate spawn data", new object[]
 			{
@@ -434,9 +434,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// not recompute them.
 		order.ShipAmountsByName = shipAmountsByName;
 		order.DescriptorNames = descriptorNames;
-		global::Game.AssertNotNull(service2.SelectedPowerLevelDefinition);
-		global::Game.AssertNotNull(service2.SelectedPowerLevelDefinition.FleetMissionDefinition);
-		order.MissionName = service2.SelectedPowerLevelDefinition.FleetMissionDefinition.Name;
+		global::Game.AssertNotNull(piratesManagementService.SelectedPowerLevelDefinition);
+		global::Game.AssertNotNull(piratesManagementService.SelectedPowerLevelDefinition.FleetMissionDefinition);
+		order.MissionName = piratesManagementService.SelectedPowerLevelDefinition.FleetMissionDefinition.Name;
 		order.MissionGUID = service.GenerateGUID();
 		if (!order.MissionGUID.IsValid)
 		{
@@ -448,11 +448,11 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		// Slots below fleet.Ships.Count keep the GUIDs of the fleet's current ships, and only the
-		// remaining slots get fresh GUIDs. With 3 ships and num 5, slots 0 to 2 reuse the existing
-		// GUIDs and slots 3 and 4 are new. When num is below the ship count, the extra ships get
+		// remaining slots get fresh GUIDs. With 3 ships and spawnShipCount 5, slots 0 to 2 reuse the existing
+		// GUIDs and slots 3 and 4 are new. When spawnShipCount is below the ship count, the extra ships get
 		// no slot in this array.
-		order.ShipGUIDs = new GameEntityGUID[num];
-		for (int i = 0; i < num; i++)
+		order.ShipGUIDs = new GameEntityGUID[spawnShipCount];
+		for (int i = 0; i < spawnShipCount; i++)
 		{
 			if (i < fleet.Ships.Count)
 			{
