@@ -49,8 +49,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			for (int k = list.Count - 1; k >= 0; k--)
 			{
 				QuestMarker questMarker = list[k];
-				bool flag = questMarker.Load();
-				if (flag)
+				if (questMarker.Load())
 				{
 					((IRepositoryService<IGameEntity>)this.gameEntityRepositoryService.Target).Register(questMarker);
 				}
@@ -71,10 +70,10 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			{
 				// Iterates over a copy because executables are removed from the dictionary inside
 				// the loop.
-				List<QuestExecutable> list2 = new List<QuestExecutable>(this.questExecutables.Values);
-				for (int j = 0; j < list2.Count; j++)
+				List<QuestExecutable> executablesCopy = new List<QuestExecutable>(this.questExecutables.Values);
+				for (int j = 0; j < executablesCopy.Count; j++)
 				{
-					QuestExecutable questExecutable = list2[j];
+					QuestExecutable questExecutable = executablesCopy[j];
 					if (questExecutable.QuestDefinition == null)
 					{
 						this.questExecutables.Remove(questExecutable.QuestInstanceID);
@@ -576,8 +575,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		StaticString[] activeKeys = this.TutorialManagementService.ActiveKeys;
 		TutorialDefinition tutorialDefinition = quest.QuestDefinition as TutorialDefinition;
 		global::Game.AssertNotNull(tutorialDefinition);
-		bool flag = tutorialDefinition.CheckVisibilityKeys(activeKeys);
-		if (flag && !quest.Visible)
+		bool keysVisible = tutorialDefinition.CheckVisibilityKeys(activeKeys);
+		if (keysVisible && !quest.Visible)
 		{
 			Empire empire = this.Game.Empires[quest.EmpireIndex];
 			global::Game.AssertNotNull(empire);
@@ -585,12 +584,12 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			agency.QuestJournal.SetQuestAutomaticVisible(quest, true);
 			return;
 		}
-		if (!flag && quest.Visible)
+		if (!keysVisible && quest.Visible)
 		{
-			Empire empire2 = this.Game.Empires[quest.EmpireIndex];
-			global::Game.AssertNotNull(empire2);
-			DepartmentOfInternalAffairs agency2 = empire2.GetAgency<DepartmentOfInternalAffairs>();
-			agency2.QuestJournal.SetQuestAutomaticVisible(quest, false);
+			Empire questOwner = this.Game.Empires[quest.EmpireIndex];
+			global::Game.AssertNotNull(questOwner);
+			DepartmentOfInternalAffairs internalAffairs = questOwner.GetAgency<DepartmentOfInternalAffairs>();
+			internalAffairs.QuestJournal.SetQuestAutomaticVisible(quest, false);
 		}
 	}
 
@@ -620,16 +619,16 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		}
 		for (int j = 0; j < list.Count; j++)
 		{
-			QuestExecutable questExecutable2 = list[j];
+			QuestExecutable terminatingExecutable = list[j];
 			// Without a player controller no completion order is posted, but triggers are still
 			// activated and the executable is still unregistered.
 			if (this.PlayerController != null)
 			{
-				OrderCompleteQuest order = new OrderCompleteQuest(questExecutable2.QuestInstanceID, questExecutable2.Quests, questExecutable2.States, false);
+				OrderCompleteQuest order = new OrderCompleteQuest(terminatingExecutable.QuestInstanceID, terminatingExecutable.Quests, terminatingExecutable.States, false);
 				this.PostOrder(order);
 			}
-			this.questManagementService.Target.ActivateTriggers(questExecutable2);
-			this.questManagementService.Target.Unregister(questExecutable2);
+			this.questManagementService.Target.ActivateTriggers(terminatingExecutable);
+			this.questManagementService.Target.Unregister(terminatingExecutable);
 		}
 	}
 
@@ -720,8 +719,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random(randomSeed);
 			// Scaled to steps of 0.0001. Example: with probability 0.25, a draw of 2500 gives 0.25
 			// and passes, while 2501 gives 0.2501 and fails.
-			float num = (float)random.Next(0, 10001) / 10000f;
-			if (num > candidate.TriggeringProbability || candidate.TriggeringProbability == 0f)
+			float draw = (float)random.Next(0, 10001) / 10000f;
+			if (draw > candidate.TriggeringProbability || candidate.TriggeringProbability == 0f)
 			{
 				Quest.Log("[Quests] {0} didn't trigger because its random check failed", candidate.Name);
 				return false;
@@ -756,8 +755,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 				for (int i = 0; i < empires.Length; i++)
 				{
 					Empire empire = empires[i];
-					int num = this.questExecutables.Count((KeyValuePair<ulong, QuestExecutable> executable) => Array.Exists<Empire>(executable.Value.Participants, (Empire participant) => participant.Index == empire.Index) && executable.Value.QuestDefinition.QuestTriggeringContext.Type != QuestTriggeringContextType.Solo);
-					if (num >= questDefinition.GlobalRepetition.NumberOfGlobalQuestConcurrentInstances)
+					int concurrentInstanceCount = this.questExecutables.Count((KeyValuePair<ulong, QuestExecutable> executable) => Array.Exists<Empire>(executable.Value.Participants, (Empire participant) => participant.Index == empire.Index) && executable.Value.QuestDefinition.QuestTriggeringContext.Type != QuestTriggeringContextType.Solo);
+					if (concurrentInstanceCount >= questDefinition.GlobalRepetition.NumberOfGlobalQuestConcurrentInstances)
 					{
 						return false;
 					}
