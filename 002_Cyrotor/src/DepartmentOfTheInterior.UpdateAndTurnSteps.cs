@@ -410,7 +410,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         bool canUseRoots = this.CanUseRoots();
         for (int j = 0; j < this.pendingDecolonizations.Count; j++)
         {
-            // The first canUseRoots is set only when neither outposts can be bought nor roots used. The
+            // The first flag is set only when neither outposts can be bought nor roots used. The
             // second passes whether outposts can be bought.
             OrderDecolonize order = new OrderDecolonize(this.empire.Index, this.pendingDecolonizations[j], !canBuyOutposts && !canUseRoots, canBuyOutposts);
             this.empire.PlayerControllers.Server.PostOrder(order);
