@@ -142,9 +142,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
                     }
                 }
             }
-            // num counts only the clients actually added. Slots left for skipped connections keep
+            // addedCount counts only the clients actually added. Slots left for skipped connections keep
             // their default value.
-            int num = 0;
+            int addedCount = 0;
             foreach (KeyValuePair<ulong, GameClientConnection> gameClientConnection in this.GameClientConnections)
             {
                 GameClientConnectionState gameClientConnectionState = gameClientConnection.Value.GameClientConnectionState;
@@ -154,9 +154,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
                 }
                 if ((!ignorePendingConnection || (gameClientConnection.Value.GameClientConnectionFlags & GameClientConnectionFlags.PendingConnection) == GameClientConnectionFlags.None))
                 {
-                    int num1 = num;
-                    num = num1 + 1;
-                    steamIDArray[num1] = gameClientConnection.Value.SteamIDRemote;
+                    int slotIndex = addedCount;
+                    addedCount = slotIndex + 1;
+                    steamIDArray[slotIndex] = gameClientConnection.Value.SteamIDRemote;
                 }
             }
             this.MessageBox.SendMessage(ref message, steamIDArray);
@@ -185,13 +185,13 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             global::Game.LogWarning("Order preprocessor failed because there are no empire indexes", new object[0]);
             return false;
         }
-        Cyrotor.Unity.Game.IGameService service1 = Services.GetService<Cyrotor.Unity.Game.IGameService>();
-        if (service1 == null)
+        Cyrotor.Unity.Game.IGameService gameService = Services.GetService<Cyrotor.Unity.Game.IGameService>();
+        if (gameService == null)
         {
             global::Game.LogWarning("Order preprocessor failed because the game service is not available", new object[0]);
             return false;
         }
-        global::Game game = service1.Game as global::Game;
+        global::Game game = gameService.Game as global::Game;
         global::Game.AssertNotNull(game);
         // Each index must lie in [0, EmpiresCount). With 4 empires, 0 to 3 pass and 4 or -1 fails
         // the whole order.
@@ -220,7 +220,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         if (this.MessageBox != null)
         {
             SteamID[] steamIDArray = new SteamID[this.GameClientConnections.Count];
-            int num = 0;
+            int addedCount = 0;
             foreach (KeyValuePair<ulong, GameClientConnection> gameClientConnection in this.GameClientConnections)
             {
                 GameClientConnectionState gameClientConnectionState = gameClientConnection.Value.GameClientConnectionState;
@@ -228,9 +228,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
                 {
                     continue;
                 }
-                int num1 = num;
-                num = num1 + 1;
-                steamIDArray[num1] = gameClientConnection.Value.SteamIDRemote;
+                int slotIndex = addedCount;
+                addedCount = slotIndex + 1;
+                steamIDArray[slotIndex] = gameClientConnection.Value.SteamIDRemote;
             }
             this.MessageBox.SendMessage(ref message, steamIDArray);
         }
