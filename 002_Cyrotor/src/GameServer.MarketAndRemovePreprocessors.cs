@@ -63,8 +63,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		Empire empire = this.Game.Empires[order.EmpireIndexWhichInitiates];
-		Empire empire2 = this.Game.Empires[order.EmpireIndexWhichReceives];
-		if (empire.HasBeenEliminated || empire2.HasBeenEliminated)
+		Empire receivingEmpire = this.Game.Empires[order.EmpireIndexWhichReceives];
+		if (empire.HasBeenEliminated || receivingEmpire.HasBeenEliminated)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: One of the empires has been eliminated.", new object[]
 			{
@@ -124,44 +124,44 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		// The opposing group is found by role, so a war is assumed to have exactly two group
 		// roles: the initiator's and one other.
-		WarGroup warGroup2 = warInstance.GetWarGroup((WarGroup wg) => wg.GroupRole != warGroup.GroupRole);
+		WarGroup opposingWarGroup = warInstance.GetWarGroup((WarGroup wg) => wg.GroupRole != warGroup.GroupRole);
 		// Exhaust values equal within float.Epsilon leave no side to count as the winner, so the
 		// proposal is refused rather than picking one arbitrarily.
-		if (System.Math.Abs(warGroup.WarExhaust - warGroup2.WarExhaust) < float.Epsilon)
+		if (System.Math.Abs(warGroup.WarExhaust - opposingWarGroup.WarExhaust) < float.Epsilon)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Both empires have the same exhaust value ({2})", new object[]
 			{
 				base.GetType(),
 				order.GetType(),
-				warGroup2.WarExhaust
+				opposingWarGroup.WarExhaust
 			});
 			return false;
 		}
 		// The group with the higher war exhaust is treated as the winner; the other group becomes
-		// warGroup3 below.
-		WarGroup winningWarGroup = (warGroup.WarExhaust > warGroup2.WarExhaust) ? warGroup : warGroup2;
-		WarGroup warGroup3 = warInstance.GetWarGroup((WarGroup wg) => wg.GroupRole != winningWarGroup.GroupRole);
-		float num = WarInstance.ComputeForcedTruceDustTributeAmount(winningWarGroup, warGroup3);
-		int num2 = WarInstance.ComputeForcedTruceDustTributeDuration(winningWarGroup, warGroup3, num);
+		// losingWarGroup below.
+		WarGroup winningWarGroup = (warGroup.WarExhaust > opposingWarGroup.WarExhaust) ? warGroup : opposingWarGroup;
+		WarGroup losingWarGroup = warInstance.GetWarGroup((WarGroup wg) => wg.GroupRole != winningWarGroup.GroupRole);
+		float tributeAmount = WarInstance.ComputeForcedTruceDustTributeAmount(winningWarGroup, losingWarGroup);
+		int tributeDuration = WarInstance.ComputeForcedTruceDustTributeDuration(winningWarGroup, losingWarGroup, tributeAmount);
 		// A zero or negative duration from the formula is clamped to 1 turn so every tribute lasts
 		// at least one turn.
-		if (num2 <= 0)
+		if (tributeDuration <= 0)
 		{
 			global::Game.LogWarning("[DiplomaticTribute] dust duration is invalid, fallbacking to 1. This should not happen, check the DustTributeDuration formula in the Registry.xml file.", new object[0]);
-			num2 = 1;
+			tributeDuration = 1;
 		}
 		// One tribute per pair of losing empire and winning empire, e.g. 2 losers and 3 winners
 		// give 6 entries.
-		order.DiplomaticTributes = new DiplomaticTribute[warGroup3.EmpireCount * winningWarGroup.EmpireCount];
-		int num3 = 0;
-		foreach (WarEmpire current in warGroup3)
+		order.DiplomaticTributes = new DiplomaticTribute[losingWarGroup.EmpireCount * winningWarGroup.EmpireCount];
+		int tributeIndex = 0;
+		foreach (WarEmpire losingEmpire in losingWarGroup)
 		{
-			foreach (WarEmpire current2 in winningWarGroup)
+			foreach (WarEmpire winningEmpire in winningWarGroup)
 			{
 				// The total tribute is split evenly over every pair, e.g. an amount of 120 with 2
 				// losers and 3 winners gives 20 per entry.
-				float amount = num / (float)(winningWarGroup.EmpireCount * warGroup3.EmpireCount);
-				order.DiplomaticTributes[num3++] = new DiplomaticTribute(current.Empire, current2.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, amount, num2, DiplomaticTribute.Source.ForceTruce);
+				float amount = tributeAmount / (float)(winningWarGroup.EmpireCount * losingWarGroup.EmpireCount);
+				order.DiplomaticTributes[tributeIndex++] = new DiplomaticTribute(losingEmpire.Empire, winningEmpire.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, amount, tributeDuration, DiplomaticTribute.Source.ForceTruce);
 			}
 		}
 		return true;
@@ -208,16 +208,16 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// Post-increment: the order takes the current model number and the shared counter moves on
 		// for the next listing.
 		order.ShipModel = ShipDesign.NextModel++;
-		ITradingManagementService service2 = Services.GetService<ITradingManagementService>();
-		global::Game.AssertNotNull(service2);
-		order.UID = service2.GenerateUID();
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		global::Game.AssertNotNull(tradingManagementService);
+		order.UID = tradingManagementService.GenerateUID();
 		// Seeded from the turn plus the galaxy seed, so the same turn in the same galaxy gives the
 		// same draw.
 		Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random(this.Game.Turn + (int)this.Game.Galaxy.Seed);
-		int num = (int)service2.SimulationObject.GetPropertyValue(SimulationProperties.Marketplace.HeroMaximumLevelDifference);
+		int maximumLevelDifference = (int)tradingManagementService.SimulationObject.GetPropertyValue(SimulationProperties.Marketplace.HeroMaximumLevelDifference);
 		// The level is the academy level minus a random offset, floored at 1, e.g. academy 5 minus
 		// 3 gives 2, and minus 6 gives 1.
-		order.HeroLevel = System.Math.Max(1, this.Game.Academy.Level - random.Next(1, num));
+		order.HeroLevel = System.Math.Max(1, this.Game.Academy.Level - random.Next(1, maximumLevelDifference));
 		return true;
 	}
 
@@ -241,9 +241,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// One entity GUID and one trade UID are generated per ship, both arrays sized by
 		// order.Count.
 		order.ShipGUIDs = service.GenerateGUID(order.Count);
-		ITradingManagementService service2 = Services.GetService<ITradingManagementService>();
-		global::Game.AssertNotNull(service2);
-		order.UIDs = service2.GenerateUID(order.Count);
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		global::Game.AssertNotNull(tradingManagementService);
+		order.UIDs = tradingManagementService.GenerateUID(order.Count);
 		return true;
 	}
 
