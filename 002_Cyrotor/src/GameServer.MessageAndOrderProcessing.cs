@@ -70,21 +70,21 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				{
 					text = LobbySlot.FindUsername(base.Session, steamIDRemote);
 				}
-				string message2 = Gui.Localize("%PlayerIsJoiningChatMessage", new object[]
+				string joiningChatMessage = Gui.Localize("%PlayerIsJoiningChatMessage", new object[]
 				{
 					text
 				});
-				this.chatClientService.Target.PostMessage(new ChatMessage(message2, ChatMessageOption.TypeSystem));
+				this.chatClientService.Target.PostMessage(new ChatMessage(joiningChatMessage, ChatMessageOption.TypeSystem));
 			}
-			Message message3 = new GameServerInitiateConnectionResponseMessage(this.GameInProgress);
-			base.MessageBox.SendMessage(ref message3, new SteamID[]
+			Message connectionResponse = new GameServerInitiateConnectionResponseMessage(this.GameInProgress);
+			base.MessageBox.SendMessage(ref connectionResponse, new SteamID[]
 			{
 				steamIDRemote
 			});
-			foreach (GameClientConnection gameClientConnection2 in this.GameClientConnections.Values)
+			foreach (GameClientConnection connectedClient in this.GameClientConnections.Values)
 			{
-				Message message4 = new GameServerPlayerUpdateMessage(gameClientConnection2.SteamIDRemote, gameClientConnection2.GameClientState, GameServerPlayerUpdateMessage.PlayerAction.Joined);
-				this.SendMessageToClients(ref message4);
+				Message playerUpdate = new GameServerPlayerUpdateMessage(connectedClient.SteamIDRemote, connectedClient.GameClientState, GameServerPlayerUpdateMessage.PlayerAction.Joined);
+				this.SendMessageToClients(ref playerUpdate);
 			}
 			break;
 		}
@@ -133,11 +133,11 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				base.OnTicketRaised(this.PendingOrder.TicketNumber, PostOrderResponse.Processed, this.PendingOrder);
 				this.PendingOrder = null;
 			}
-			GameClientConnection gameClientConnection3;
-			if (this.GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection3))
+			GameClientConnection acknowledgingConnection;
+			if (this.GameClientConnections.TryGetValue((ulong)steamIDRemote, out acknowledgingConnection))
 			{
 				GameClientPostOrderResponseMessage gameClientPostOrderResponseMessage = message as GameClientPostOrderResponseMessage;
-				gameClientConnection3.LastAcknowledgedOrderSerial = gameClientPostOrderResponseMessage.OrderSerial;
+				acknowledgingConnection.LastAcknowledgedOrderSerial = gameClientPostOrderResponseMessage.OrderSerial;
 			}
 			break;
 		}
@@ -167,13 +167,13 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				}
 				else
 				{
-					GameClientConnection gameClientConnection4;
-					if (this.GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection4))
+					GameClientConnection downloadingConnection;
+					if (this.GameClientConnections.TryGetValue((ulong)steamIDRemote, out downloadingConnection))
 					{
-						gameClientConnection4.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestReceived;
-						gameClientConnection4.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestAcknowledged;
-						Message message5 = new GameServerDownloadGameResponseMessage();
-						base.MessageBox.SendMessage(ref message5, new SteamID[]
+						downloadingConnection.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestReceived;
+						downloadingConnection.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestAcknowledged;
+						Message downloadResponse = new GameServerDownloadGameResponseMessage();
+						base.MessageBox.SendMessage(ref downloadResponse, new SteamID[]
 						{
 							steamIDRemote
 						});
@@ -218,17 +218,17 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		case 2103:
 		{
-			GameClientConnection gameClientConnection5;
-			if (this.GameClientConnections.TryGetValue((ulong)steamIDRemote, out gameClientConnection5))
+			GameClientConnection updatedConnection;
+			if (this.GameClientConnections.TryGetValue((ulong)steamIDRemote, out updatedConnection))
 			{
-				string text2 = ((GameClientStateMessage)message).AssemblyQualifiedName;
-				Assert(!string.IsNullOrEmpty(text2));
-				gameClientConnection5.GameClientState = text2;
-				Message message6 = new GameServerPlayerUpdateMessage(steamIDRemote, text2, GameServerPlayerUpdateMessage.PlayerAction.StateUpdate);
-				this.SendMessageToClients(ref message6);
+				string clientState = ((GameClientStateMessage)message).AssemblyQualifiedName;
+				Assert(!string.IsNullOrEmpty(clientState));
+				updatedConnection.GameClientState = clientState;
+				Message stateUpdate = new GameServerPlayerUpdateMessage(steamIDRemote, clientState, GameServerPlayerUpdateMessage.PlayerAction.StateUpdate);
+				this.SendMessageToClients(ref stateUpdate);
 				if (this.OnGameClientStateChange != null)
 				{
-					this.OnGameClientStateChange(this, new ServerGameClientStateChangeEventArgs(gameClientConnection5));
+					this.OnGameClientStateChange(this, new ServerGameClientStateChangeEventArgs(updatedConnection));
 				}
 			}
 			break;
@@ -286,18 +286,18 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				}
 				if (postOrderResponse != PostOrderResponse.IllegalRequest)
 				{
-					bool flag = true;
+					bool preprocessed = true;
 					if (order is Order)
 					{
 						Empire empire = this.Game.Empires[(order as Order).EmpireIndex];
 						try
 						{
-							flag = empire.PreprocessOrder(order);
+							preprocessed = empire.PreprocessOrder(order);
 						}
 						catch (Exception exception)
 						{
 							Diagnostics.LogException(Diagnostics.Flags.Game, exception);
-							flag = false;
+							preprocessed = false;
 						}
 					}
 					else
@@ -305,10 +305,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 						OrderProcessorInfo orderProcessorInfo;
 						if (this.orderProcessorInfoByType.TryGetValue(order.GetType(), out orderProcessorInfo))
 						{
-							flag = orderProcessorInfo.Preprocess(order);
+							preprocessed = orderProcessorInfo.Preprocess(order);
 						}
 					}
-					if (flag)
+					if (preprocessed)
 					{
 						this.PendingOrder = order;
 						this.PendingOrder.Serial = this.nextPendingOrderSerial++;
@@ -382,14 +382,14 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	{
 		if (eventArgs.Action == FiniteStateChangeAction.Enter)
 		{
-			int num = this.messageToClientsQueue.Count;
-			if (num > 0)
+			int queuedCount = this.messageToClientsQueue.Count;
+			if (queuedCount > 0)
 			{
-				if (num > 100)
+				if (queuedCount > 100)
 				{
-					Diagnostics.LogWarning(string.Format("There is {0} messages queued (to send to clients).", num));
+					Diagnostics.LogWarning(string.Format("There is {0} messages queued (to send to clients).", queuedCount));
 				}
-				while (num-- > 0)
+				while (queuedCount-- > 0)
 				{
 					GameServer.QueuedMessageToClients queuedMessageToClients = this.messageToClientsQueue.Dequeue();
 					this.SendMessageToClients(ref queuedMessageToClients.Message, queuedMessageToClients.IgnorePendingConnection);
