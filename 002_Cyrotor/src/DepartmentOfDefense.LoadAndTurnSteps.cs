@@ -35,15 +35,15 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			Game.AssertNotNull(ship);
 			ShipSection coreSection = ship.GetCoreSection();
 			Game.AssertNotNull(coreSection);
-			float num = coreSection.GetPropertyValue(SimulationProperties.ShipSection.Health) + healthAmount;
-			float propertyValue = coreSection.GetPropertyValue(SimulationProperties.ShipSection.MaximumHealth);
+			float newHealth = coreSection.GetPropertyValue(SimulationProperties.ShipSection.Health) + healthAmount;
+			float maximumHealth = coreSection.GetPropertyValue(SimulationProperties.ShipSection.MaximumHealth);
 			// ResetHealth takes a ratio of maximum health, not an absolute value. Example: health
 			// 40 plus 20, with a maximum of 100, gives 0.6. A negative healthAmount damages the
 			// ship and can destroy it below.
-			coreSection.ResetHealth(num / propertyValue);
+			coreSection.ResetHealth(newHealth / maximumHealth);
 			ship.Refresh(false);
-			float propertyValue2 = ship.GetPropertyValue(SimulationProperties.Ship.Health);
-			if (propertyValue2 <= 0f)
+			float remainingHealth = ship.GetPropertyValue(SimulationProperties.Ship.Health);
+			if (remainingHealth <= 0f)
 			{
 				this.DestroyShip(ship, true, true, true, -1, false);
 			}
@@ -123,8 +123,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		// The fleet list is kept sorted by GUID. A negative result is the complement of the
 		// insertion index. Example: with GUIDs [3, 7, 9], adding 8 returns -3, and ~(-3) = 2, so 8
 		// is inserted before 9. A plain Add would break every later binary search.
-		int num = this.fleets.BinarySearch((Fleet match) => match.GUID.CompareTo(fleet.GUID));
-		if (num >= 0)
+		int searchIndex = this.fleets.BinarySearch((Fleet match) => match.GUID.CompareTo(fleet.GUID));
+		if (searchIndex >= 0)
 		{
 			Diagnostics.LogWarning("The fleet #{0} could not be added to the empire #{1} because it is already present in its list of fleets.", new object[]
 			{
@@ -133,7 +133,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			});
 			return;
 		}
-		this.fleets.Insert(~num, fleet);
+		this.fleets.Insert(~searchIndex, fleet);
 		fleet.Empire = base.empire;
 		base.empire.AddChild(fleet);
 		base.empire.Refresh(false);
@@ -210,16 +210,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		// ships.
 		foreach (KeyValuePair<GameEntityGUID, Hangar> keyValuePair in this.HangarsByGameEntityGUID)
 		{
-			foreach (Ship ship2 in keyValuePair.Value.ShipsIncludingHero)
+			foreach (Ship hangarShip in keyValuePair.Value.ShipsIncludingHero)
 			{
-				if (ship2.PopulationOnBoard != null)
+				if (hangarShip.PopulationOnBoard != null)
 				{
-					for (int k = 0; k < ship2.PopulationOnBoard.Length; k++)
+					for (int k = 0; k < hangarShip.PopulationOnBoard.Length; k++)
 					{
-						if (ship2.PopulationOnBoard[k].Affinity == oldMajorPopulationAffinity)
+						if (hangarShip.PopulationOnBoard[k].Affinity == oldMajorPopulationAffinity)
 						{
-							TransitingPopulation transitingPopulation2 = new TransitingPopulation(newMajorPopulationAffinity, ship2.PopulationOnBoard[k].Count, false);
-							ship2.PopulationOnBoard[k] = transitingPopulation2;
+							TransitingPopulation swappedHangarPopulation = new TransitingPopulation(newMajorPopulationAffinity, hangarShip.PopulationOnBoard[k].Count, false);
+							hangarShip.PopulationOnBoard[k] = swappedHangarPopulation;
 						}
 					}
 				}
@@ -287,8 +287,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			this.outdatedShipDesigns.Clear();
 			for (int l = 0; l < this.outdatedShipDesignsGuids.Count; l++)
 			{
-				ShipDesign shipDesign2;
-				if (!this.gameEntityRepositoryService.Target.TryGetValue(this.outdatedShipDesignsGuids[l], out shipDesign2))
+				ShipDesign outdatedShipDesign;
+				if (!this.gameEntityRepositoryService.Target.TryGetValue(this.outdatedShipDesignsGuids[l], out outdatedShipDesign))
 				{
 					Game.LogWarning("Could not retrieve entity #{0}", new object[]
 					{
@@ -298,7 +298,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				else
 				{
 					// Outdated designs are not bound to the phantom garrison.
-					this.outdatedShipDesigns.Add(shipDesign2);
+					this.outdatedShipDesigns.Add(outdatedShipDesign);
 				}
 			}
 		}
@@ -703,25 +703,25 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				NodePosition nodePosition = fleet.NodePosition;
 				if (nodePosition.IsValid)
 				{
-					float num = fleet.MaximumCommandPoints - fleet.CommandPoints;
+					float freeCommandPoints = fleet.MaximumCommandPoints - fleet.CommandPoints;
 					// A fleet with less than one spare command point cannot absorb anything.
-					if (num >= 1f)
+					if (freeCommandPoints >= 1f)
 					{
 						mergingGuids.Clear();
 						for (int j = i + 1; j < this.Fleets.Count; j++)
 						{
-							Fleet fleet2 = this.Fleets[j];
+							Fleet candidateFleet = this.Fleets[j];
 							// A fleet already taken into an earlier merge cannot join a second
 							// order. The orders are only posted, so Fleets does not change during
 							// this loop.
-							if (!alreadyMergingGuids.Contains(fleet2.GUID))
+							if (!alreadyMergingGuids.Contains(candidateFleet.GUID))
 							{
-								if (fleet2.NodePosition == nodePosition)
+								if (candidateFleet.NodePosition == nodePosition)
 								{
-									if (fleet2.CommandPoints <= num)
+									if (candidateFleet.CommandPoints <= freeCommandPoints)
 									{
-										num -= fleet2.CommandPoints;
-										mergingGuids.Add(fleet2.GUID);
+										freeCommandPoints -= candidateFleet.CommandPoints;
+										mergingGuids.Add(candidateFleet.GUID);
 									}
 								}
 							}
