@@ -254,8 +254,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		base.UpdateMessageBoxAndProcessOrders();
 		// This caps ProcessOrders calls per frame; with a cap of 3 and more pending, the rest wait
 		// for the next frame.
-		int num = MaxOrderProcessingTicksPerFrame;
-		while (this.HasPendingOrders && num-- > 0)
+		int remainingTicks = MaxOrderProcessingTicksPerFrame;
+		while (this.HasPendingOrders && remainingTicks-- > 0)
 		{
 			this.ProcessOrders();
 		}
@@ -266,7 +266,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		order.Log();
 		// Holds each quest's step state and participant flag from before the instructions run, so
 		// the second pass can compare before and after. A GUID listed twice makes Add throw.
-		Dictionary<GameEntityGUID, Cyrotor.Collections.Pair<QuestStepState, bool>> enumerator = new Dictionary<GameEntityGUID, Cyrotor.Collections.Pair<QuestStepState, bool>>();
+		Dictionary<GameEntityGUID, Cyrotor.Collections.Pair<QuestStepState, bool>> previousStatesByGUID = new Dictionary<GameEntityGUID, Cyrotor.Collections.Pair<QuestStepState, bool>>();
 		IQuestRepositoryService questRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IQuestRepositoryService>();
 		if (questRepositoryService != null)
 		{
@@ -279,8 +279,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					if (questRepositoryService != null && questRepositoryService.TryGetValue(questGUID, out quest))
 					{
 						QuestStepState currentStep = quest.GetCurrentStep().StepState;
-						bool questStepState = quest.IsParticipantActive;
-						enumerator.Add(questGUID, new Cyrotor.Collections.Pair<QuestStepState, bool>(currentStep, questStepState));
+						bool participantActive = quest.IsParticipantActive;
+						previousStatesByGUID.Add(questGUID, new Cyrotor.Collections.Pair<QuestStepState, bool>(currentStep, participantActive));
 						for (int j = 0; j < order.QuestInstructions.Length; j++)
 						{
 							QuestInstruction questInstruction = order.QuestInstructions[j];
@@ -306,40 +306,40 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				for (int k = 0; k < order.QuestGUIDs.Length; k++)
 				{
 					GameEntityGUID gameEntityGUID = order.QuestGUIDs[k];
-					Quest quest1 = null;
-					if (gameEntityGUID.IsValid && questRepositoryService != null && questRepositoryService.TryGetValue(gameEntityGUID, out quest1))
+					Quest updatedQuest = null;
+					if (gameEntityGUID.IsValid && questRepositoryService != null && questRepositoryService.TryGetValue(gameEntityGUID, out updatedQuest))
 					{
-						QuestStepState first = enumerator[gameEntityGUID].First;
-						bool second = enumerator[gameEntityGUID].Second;
-						QuestStepState currentStep1 = quest1.GetCurrentStep().StepState;
-						bool questStepState1 = quest1.IsParticipantActive;
-						Empire item = this.Game.Empires[quest1.EmpireIndex];
-						service.Notify(new EventQuestUpdated(item, quest1));
-						quest1.NotifyQuestUpdated();
+						QuestStepState previousStepState = previousStatesByGUID[gameEntityGUID].First;
+						bool wasParticipantActive = previousStatesByGUID[gameEntityGUID].Second;
+						QuestStepState newStepState = updatedQuest.GetCurrentStep().StepState;
+						bool isParticipantActive = updatedQuest.IsParticipantActive;
+						Empire item = this.Game.Empires[updatedQuest.EmpireIndex];
+						service.Notify(new EventQuestUpdated(item, updatedQuest));
+						updatedQuest.NotifyQuestUpdated();
 						// Participant activation takes precedence: a quest that just became active
 						// gets no choice-ended event in the same order. Narrative events get
 						// neither.
-						if (!second && questStepState1 && quest1.Category != QuestDefinition.CategoryNarrativeEvent)
+						if (!wasParticipantActive && isParticipantActive && updatedQuest.Category != QuestDefinition.CategoryNarrativeEvent)
 						{
-							service.Notify(new EventQuestParticipantActivated(item, quest1, quest1.GetCurrentStep()));
+							service.Notify(new EventQuestParticipantActivated(item, updatedQuest, updatedQuest.GetCurrentStep()));
 						}
-						else if ((currentStep1 == QuestStepState.ExecutingObjectives || currentStep1 == QuestStepState.Finished) && (first == QuestStepState.WaitingForChoice || first == QuestStepState.ChoiceValidated) && guiNotificationService != null)
+						else if ((newStepState == QuestStepState.ExecutingObjectives || newStepState == QuestStepState.Finished) && (previousStepState == QuestStepState.WaitingForChoice || previousStepState == QuestStepState.ChoiceValidated) && guiNotificationService != null)
 						{
-							bool flag = false;
+							bool hasBegunNotification = false;
 							List<GuiNotification> playerEmpireGuiNotifications = guiNotificationService.GetPlayerEmpireGuiNotifications();
-							int num = 0;
-							while (num < playerEmpireGuiNotifications.Count && !flag)
+							int notificationIndex = 0;
+							while (notificationIndex < playerEmpireGuiNotifications.Count && !hasBegunNotification)
 							{
-								NotificationQuestBegun notificationQuestBegun = playerEmpireGuiNotifications[num] as NotificationQuestBegun;
-								if (notificationQuestBegun != null && notificationQuestBegun.Quest == quest1)
+								NotificationQuestBegun notificationQuestBegun = playerEmpireGuiNotifications[notificationIndex] as NotificationQuestBegun;
+								if (notificationQuestBegun != null && notificationQuestBegun.Quest == updatedQuest)
 								{
-									flag = true;
+									hasBegunNotification = true;
 								}
-								num++;
+								notificationIndex++;
 							}
-							if (!flag && quest1.Category != QuestDefinition.CategoryNarrativeEvent)
+							if (!hasBegunNotification && updatedQuest.Category != QuestDefinition.CategoryNarrativeEvent)
 							{
-								service.Notify(new EventQuestChoiceEnded(item, quest1, quest1.GetCurrentStep()));
+								service.Notify(new EventQuestChoiceEnded(item, updatedQuest, updatedQuest.GetCurrentStep()));
 							}
 						}
 					}
@@ -390,8 +390,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		IQuestManagementService service = Cyrotor.Unity.Framework.Services.GetService<IQuestManagementService>();
 		if (service != null)
 		{
-			Cyrotor.Unity.Event.IEventService service1 = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Event.IEventService>();
-			if (service1 == null)
+			Cyrotor.Unity.Event.IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Event.IEventService>();
+			if (eventService == null)
 			{
 				global::Game.LogError("Order processor failed because there are no empire indexes", new object[0]);
 			}
@@ -401,14 +401,14 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			}
 			else
 			{
-				Cyrotor.Unity.Game.IGameService service2 = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-				if (service2 == null)
+				Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+				if (gameService == null)
 				{
 					global::Game.LogError("Order processor failed because the game service is not available", new object[0]);
 				}
 				else
 				{
-					global::Game game = service2.Game as global::Game;
+					global::Game game = gameService.Game as global::Game;
 					global::Game.AssertNotNull(game);
 					// Every index is checked before any warning is sent, so a single bad index
 					// means no empire is warned.
@@ -425,7 +425,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					{
 						Empire item = game.Empires[order.EmpireIndexes[j]];
 						Quest questByInstanceIdAndEmpire = service.GetQuestByInstanceIdAndEmpire(order.QuestInstanceId, item.Index);
-						service1.Notify(new EventCompetitiveQuestWarning(item, questByInstanceIdAndEmpire, order.RemainingTurns));
+						eventService.Notify(new EventCompetitiveQuestWarning(item, questByInstanceIdAndEmpire, order.RemainingTurns));
 					}
 				}
 			}
