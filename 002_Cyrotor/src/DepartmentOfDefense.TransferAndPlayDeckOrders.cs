@@ -56,11 +56,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
             // A hangar destination must sit on a star system of this empire that is in the Colony
             // state.
-            Hangar hangar3 = garrison as Hangar;
-            if (hangar3 != null)
+            Hangar destinationHangar = garrison as Hangar;
+            if (destinationHangar != null)
             {
                 Game.AssertNotNull(this.departmentOfTheInterior);
-                ColonizedStarSystem starSystem = this.departmentOfTheInterior.GetStarSystem(hangar3.NodePosition, false);
+                ColonizedStarSystem starSystem = this.departmentOfTheInterior.GetStarSystem(destinationHangar.NodePosition, false);
                 if (starSystem == null || starSystem.State != StarSystemState.Colony)
                 {
                     Diagnostics.LogWarning(OrderTransferShips.LogFlags, "[{0}] {1} preprocessor failed: {2} is not a colony.", new object[] { this.empire, order.GetType(), starSystem });
@@ -86,17 +86,17 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         float checkCommandPoints = 0f;
         for (int i = 0; i < order.ShipGUIDs.Count; i++)
         {
-            IGameEntity gameEntity2 = null;
-            if (!this.gameEntityRepositoryService.Target.TryGetValue(order.ShipGUIDs[i], out gameEntity2))
+            IGameEntity shipEntity = null;
+            if (!this.gameEntityRepositoryService.Target.TryGetValue(order.ShipGUIDs[i], out shipEntity))
             {
                 Diagnostics.LogWarning(OrderTransferShips.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}.", new object[] { this.empire, order.GetType(), order.ShipGUIDs[i] });
                 return false;
             }
 
-            Ship ship = gameEntity2 as Ship;
+            Ship ship = shipEntity as Ship;
             if (ship == null)
             {
-                Diagnostics.LogWarning(OrderTransferShips.LogFlags, "[{0}] {1} preprocessor failed: {2} is not a Ship.", new object[] { this.empire, order.GetType(), gameEntity2 });
+                Diagnostics.LogWarning(OrderTransferShips.LogFlags, "[{0}] {1} preprocessor failed: {2} is not a Ship.", new object[] { this.empire, order.GetType(), shipEntity });
                 return false;
             }
 
@@ -163,17 +163,17 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         // not changed this way.
         if (order.MustCreateDestinationFleet && privateer)
         {
-            DepartmentOfLabour agency6 = this.empire.GetAgency<DepartmentOfLabour>();
-            Game.AssertNotNull(agency6);
-            IEnumerator<PrivateerFleetAction> enumerator = agency6.GetEntityActionsType<PrivateerFleetAction>().GetEnumerator();
+            DepartmentOfLabour labour = this.empire.GetAgency<DepartmentOfLabour>();
+            Game.AssertNotNull(labour);
+            IEnumerator<PrivateerFleetAction> enumerator = labour.GetEntityActionsType<PrivateerFleetAction>().GetEnumerator();
 
             try
             {
                 while (((IEnumerator)enumerator).MoveNext())
                 {
-                    EntityAction current6 = enumerator.Current;
-                    Order order6 = new OrderEntityAction(this.empire.Index, current6.Definition.Name, order.DestinationGarrisonGUID);
-                    this.empire.PlayerControllers.Server.PostOrder(order6);
+                    EntityAction privateerAction = enumerator.Current;
+                    Order privateerOrder = new OrderEntityAction(this.empire.Index, privateerAction.Definition.Name, order.DestinationGarrisonGUID);
+                    this.empire.PlayerControllers.Server.PostOrder(privateerOrder);
                 }
             }
             finally
@@ -215,8 +215,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
             if (!order.MustCreateDestinationFleet)
             {
-                Fleet fleet3 = garrison as Fleet;
-                if (fleet3 == null)
+                Fleet destinationFleet = garrison as Fleet;
+                if (destinationFleet == null)
                 {
                     Diagnostics.LogWarning(OrderTransferShips.LogFlags, "[{0}] {1} preprocessor failed: {2} is not of type Fleet.", new object[] { this.empire, order.GetType(), garrison.GUID });
                     return false;
@@ -224,15 +224,15 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
                 // The destination fleet's current hero will be replaced, so it must be releasable
                 // before the new one is checked.
-                if (fleet3.AssignedHero != null && !fleet3.CanBeUnassignedFrom(out failureInfo))
+                if (destinationFleet.AssignedHero != null && !destinationFleet.CanBeUnassignedFrom(out failureInfo))
                 {
-                    Diagnostics.LogWarning(OrderTransferShips.LogFlags, "[{0}] {1} preprocessor failed: Fleet {2}'s Hero cannot be unassigned ({3}).", new object[] { this.empire, order.GetType(), fleet3.GUID, failureInfo });
+                    Diagnostics.LogWarning(OrderTransferShips.LogFlags, "[{0}] {1} preprocessor failed: Fleet {2}'s Hero cannot be unassigned ({3}).", new object[] { this.empire, order.GetType(), destinationFleet.GUID, failureInfo });
                     return false;
                 }
 
-                if (!fleet3.CanHeroBeAssignedTo(hero, out failureInfo))
+                if (!destinationFleet.CanHeroBeAssignedTo(hero, out failureInfo))
                 {
-                    Diagnostics.LogWarning(OrderTransferShips.LogFlags, "[{0}] {1} preprocessor failed: Hero {2} cannot be assigned to Fleet {3} ({4}).", new object[] { this.empire, order.GetType(), hero.GUID, fleet3.GUID, failureInfo });
+                    Diagnostics.LogWarning(OrderTransferShips.LogFlags, "[{0}] {1} preprocessor failed: Hero {2} cannot be assigned to Fleet {3} ({4}).", new object[] { this.empire, order.GetType(), hero.GUID, destinationFleet.GUID, failureInfo });
                     return false;
                 }
             }
@@ -302,14 +302,14 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         }
         else
         {
-            IGameEntity gameEntity2;
-            if (!this.gameEntityRepositoryService.Target.TryGetValue(order.DestinationGarrisonGUID, out gameEntity2))
+            IGameEntity destinationEntity;
+            if (!this.gameEntityRepositoryService.Target.TryGetValue(order.DestinationGarrisonGUID, out destinationEntity))
             {
                 Diagnostics.LogError(OrderTransferShips.LogFlags, "[{0}] {1} processor failed: Cannot fetch destination garrison from game entity repository.", new object[] { this.empire, order.GetType() });
                 yield break;
             }
 
-            destinationGarrison = gameEntity2 as Garrison;
+            destinationGarrison = destinationEntity as Garrison;
             if (destinationGarrison == null)
             {
                 Diagnostics.LogError(OrderTransferShips.LogFlags, "[{0}] {1} processor failed: Destination garrison entity is not a Garrison.", new object[] { this.empire, order.GetType() });
@@ -325,14 +325,14 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         Dictionary<GameEntityGUID, int> garrisonsShipCount = new Dictionary<GameEntityGUID, int>();
         for (int j = 0; j < ships.Count; j++)
         {
-            Ship ship2 = ships[j];
-            if (ship2.Garrison != null)
+            Ship countedShip = ships[j];
+            if (countedShip.Garrison != null)
             {
-                if (!garrisonsShipCount.ContainsKey(ship2.Garrison.GUID))
+                if (!garrisonsShipCount.ContainsKey(countedShip.Garrison.GUID))
                 {
-                    garrisonsShipCount.Add(ship2.Garrison.GUID, 0);
+                    garrisonsShipCount.Add(countedShip.Garrison.GUID, 0);
                 }
-                garrisonsShipCount[ship2.Garrison.GUID]++;
+                garrisonsShipCount[countedShip.Garrison.GUID]++;
             }
         }
 
@@ -340,40 +340,40 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         eventService = Services.GetService<IEventService>();
         for (int k = 0; k < ships.Count; k++)
         {
-            Ship ship3 = ships[k];
-            if (ship3.Garrison != null)
+            Ship movedShip = ships[k];
+            if (movedShip.Garrison != null)
             {
-                Fleet fleet4 = ship3.Garrison as Fleet;
-                garrisonsShipCount[ship3.Garrison.GUID]--;
+                Fleet sourceFleet = movedShip.Garrison as Fleet;
+                garrisonsShipCount[movedShip.Garrison.GUID]--;
 
-                bool lastShip = garrisonsShipCount[ship3.Garrison.GUID] == 0;
-                ship3.Garrison.RemoveShip(ship3, true, !lastShip);
+                bool lastShip = garrisonsShipCount[movedShip.Garrison.GUID] == 0;
+                movedShip.Garrison.RemoveShip(movedShip, true, !lastShip);
 
-                if (fleet4 != null)
+                if (sourceFleet != null)
                 {
                     // The emptied fleet is reported to the department of the empire that owns it,
                     // which is not necessarily this one.
-                    if (fleet4.IsEmpty)
+                    if (sourceFleet.IsEmpty)
                     {
-                        var department = fleet4.Empire.GetAgency<DepartmentOfDefense>();
-                        department.OnFleetEmptied(fleet4);
+                        var department = sourceFleet.Empire.GetAgency<DepartmentOfDefense>();
+                        department.OnFleetEmptied(sourceFleet);
                     }
 
                     // A fleet-to-hangar transfer is reported as a disband, so listeners see the
                     // fleet lose the ship.
                     if (hangarToDisbandShipsFrom != null && eventService != null) // Notify the disband so that the actual fleet size is accounted for
                     {
-                        eventService.Notify(new EventShipDisbanded(hangarToDisbandShipsFrom.Empire, ship3, hangarToDisbandShipsFrom, fleet4));
+                        eventService.Notify(new EventShipDisbanded(hangarToDisbandShipsFrom.Empire, movedShip, hangarToDisbandShipsFrom, sourceFleet));
                     }
                 }
             }
 
-            bool flag = k == ships.Count - 1;
+            bool isLastShip = k == ships.Count - 1;
             // The second argument is true for every ship except the last in the list, so the
             // destination handles it once per order. With an empty list, as in a hero-only
             // transfer, this loop does not run and a newly created fleet stays empty until the
             // hero is assigned below.
-            destinationGarrison.AddShip(ship3, !flag);
+            destinationGarrison.AddShip(movedShip, !isLastShip);
         }
 
         if (order.HeroGUID.IsValid)
@@ -385,15 +385,15 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                 yield break;
             }
 
-            Fleet fleet5 = destinationGarrison as Fleet;
-            if (fleet5 == null)
+            Fleet heroFleet = destinationGarrison as Fleet;
+            if (heroFleet == null)
             {
                 Diagnostics.LogError(OrderTransferShips.LogFlags, "[{0}] {1} processor failed: {2} is not a valid Fleet GUID", new object[] { this.empire, order.GetType(), order.DestinationGarrisonGUID });
                 yield break;
             }
 
             // The hero is assigned last, after all ships have reached the fleet.
-            hero.SetRole(new HeroRole(fleet5), false);
+            hero.SetRole(new HeroRole(heroFleet), false);
         }
     }
 
@@ -630,18 +630,18 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                 yield break;
             }
             Game.Assert(ship.ShipDesign.Revision != shipDesign.Revision, "Ship is already at maximum revision");
-            float propertyValue = ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
-            float propertyValue2 = ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
+            float maximumManpower = ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
+            float manpowerStock = ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
             // Keeps the manpower fill ratio across the retrofit rather than the absolute stock.
             // For example, a stock of 30 out of 60 gives 0.5, and if the new design's maximum is
             // 80 the stock becomes 40. A maximum of zero gives a ratio of 0, which avoids a
             // division by zero and leaves the ship with no manpower.
-            float num = ((propertyValue > 0f) ? (propertyValue2 / propertyValue) : 0f);
+            float manpowerRatio = ((maximumManpower > 0f) ? (manpowerStock / maximumManpower) : 0f);
             ship.RetrofitShipDesign(shipDesign);
-            float newValue = num * ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
+            float newValue = manpowerRatio * ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
             ship.SetPropertyBaseValue(SimulationProperties.Ship.ShipManpowerStock, newValue);
-            float propertyValue3 = ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
-            float propertyValue4 = ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
+            float newManpowerStock = ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
+            float newMaximumManpower = ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
         }
         // The empire is refreshed once, after all ships have been retrofitted.
         base.Empire.Refresh(false);
@@ -877,7 +877,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             list = this.playSelectionsCountByEmpireIndex[opponentEmpireIndex];
         }
 
-        bool flag = false;
+        bool counterUpdated = false;
         for (int i = 0; i < list.Count; i++)
         {
             // The counter is replaced with a new one carrying the incremented count rather than
@@ -885,12 +885,12 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             if (list[i].PlayName == playName)
             {
                 list[i] = new PlaySelectionCounter(playName, list[i].SelectionsCount + 1);
-                flag = true;
+                counterUpdated = true;
                 break;
             }
         }
 
-        if (!flag)
+        if (!counterUpdated)
         {
             list.Add(new PlaySelectionCounter(playName));
         }
