@@ -99,9 +99,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             return;
         }
 
-        bool flag = this.roots.Remove(instance);
+        bool removed = this.roots.Remove(instance);
         // The event fires only when the instance was actually in the list.
-        if (this.OnSpaceRootsUnRegistered != null && flag)
+        if (this.OnSpaceRootsUnRegistered != null && removed)
         {
             this.OnSpaceRootsUnRegistered(instance, this);
         }
@@ -127,15 +127,15 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     {
         List<GameNode> list = new List<GameNode>();
         float rootingRadius = this.empire.RootingIsolatedRadius;
-        List<GameNode> list2 = new List<GameNode>();
-        node.FillNeighbours(this.empire, ref list2);
+        List<GameNode> graphNeighbours = new List<GameNode>();
+        node.FillNeighbours(this.empire, ref graphNeighbours);
         for (int i = 0; i < this.roots.Count; i++)
         {
             SpaceRoots spaceRoots = this.roots[i];
             // Returns this empire's rooted nodes that are graph neighbours of node or within
             // RootingIsolatedRadius of it, excluding node itself. Connectivity to home is not
             // checked.
-            if (spaceRoots.Node != node && (list2.Contains(spaceRoots.Node) || node.GetDistance(spaceRoots.Node) <= rootingRadius))
+            if (spaceRoots.Node != node && (graphNeighbours.Contains(spaceRoots.Node) || node.GetDistance(spaceRoots.Node) <= rootingRadius))
             {
                 list.Add(spaceRoots.Node);
             }
@@ -167,13 +167,13 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         node.FillNeighbours(this.empire, ref list);
         for (int i = 0; i < this.roots.Count; i++)
         {
-            GameNode node2 = this.roots[i].Node;
-            if (node2 != node && !list.Contains(node2))
+            GameNode rootNode = this.roots[i].Node;
+            if (rootNode != node && !list.Contains(rootNode))
             {
-                float distance = node.GetDistance(node2);
-                if (distance <= rootingRadius && !ignoreNodes.Contains(node2))
+                float distance = node.GetDistance(rootNode);
+                if (distance <= rootingRadius && !ignoreNodes.Contains(rootNode))
                 {
-                    list.Add(node2);
+                    list.Add(rootNode);
                 }
             }
         }
@@ -684,10 +684,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             {
                 starSystemImprovement.AddDescriptor(descriptor, false);
             }
-            SimulationDescriptor descriptor2 = null;
-            if (database.TryGetValue(starSystemImprovement.StarSystemImprovementDefinition.SubCategory, out descriptor2))
+            SimulationDescriptor subCategoryDescriptor = null;
+            if (database.TryGetValue(starSystemImprovement.StarSystemImprovementDefinition.SubCategory, out subCategoryDescriptor))
             {
-                starSystemImprovement.AddDescriptor(descriptor2, false);
+                starSystemImprovement.AddDescriptor(subCategoryDescriptor, false);
             }
         }
         foreach (SimulationDescriptor descriptor in starSystemImprovementDefinition.Descriptors)
@@ -700,7 +700,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             starSystemImprovement.AddDescriptor(descriptor, false);
         }
         ICostResolutionContext costResolutionContext = colonizedStarSystem;
-        float num = 0f;
+        float productionCost = 0f;
         if (starSystemImprovementDefinition.Costs != null)
         {
             for (int i = 0; i < starSystemImprovementDefinition.Costs.Length; i++)
@@ -710,11 +710,11 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 // gives 0.
                 if (starSystemImprovementDefinition.Costs[i].ResourceName == DepartmentOfTheTreasury.Resources.SystemProduction)
                 {
-                    num += DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, starSystemImprovementDefinition, starSystemImprovementDefinition.Costs[i], null);
+                    productionCost += DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, starSystemImprovementDefinition, starSystemImprovementDefinition.Costs[i], null);
                 }
             }
         }
-        starSystemImprovement.SetPropertyBaseValue("ProductionCost", num);
+        starSystemImprovement.SetPropertyBaseValue("ProductionCost", productionCost);
         return starSystemImprovement;
     }
 
