@@ -61,13 +61,13 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			Diagnostics.LogError("Order processing failed because the planet was not linked to a colonized star system.");
 			yield break;
 		}
-		if (!(starSystem is ExploitedStarSystem starSystem2))
+		if (!(starSystem is ExploitedStarSystem exploitedStarSystem))
 		{
 			Diagnostics.LogError("Order processing failed because the planet was not linked to an exploited star system.");
 			yield break;
 		}
 		// The empire simulation is refreshed before the node is told its colonization changed.
-		ColonizeExploitedStarSystemPlanet(order.ColonizedPlanetGUID, starSystem2, planet, mothership);
+		ColonizeExploitedStarSystemPlanet(order.ColonizedPlanetGUID, exploitedStarSystem, planet, mothership);
 		((SimulationObjectWrapper)empire).Refresh(false);
 		planet.StarSystemNode.NotifyColonizationChanged();
 	}
@@ -83,8 +83,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", base.Empire, order.GetType(), order.PlanetGUID);
 			return false;
 		}
-		bool flag = DepartmentOfTheTreasury.CanBuyoutOutpostInStarSystem(result.StarSystemNode, this.empire);
-		if (!flag)
+		if (!DepartmentOfTheTreasury.CanBuyoutOutpostInStarSystem(result.StarSystemNode, this.empire))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot buyout outpost on {2}", base.Empire, order.GetType(), result.StarSystemNode);
 			return false;
@@ -131,10 +130,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		if (order.MoneyCost != 0f)
 		{
 			DepartmentOfTheTreasury agency = base.Empire.GetAgency<DepartmentOfTheTreasury>();
-			float num = 0f - order.MoneyCost;
-			if (!agency.TryTransferResources((SimulationObject)(SimulationObjectWrapper)base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, num))
+			float moneyTransfer = 0f - order.MoneyCost;
+			if (!agency.TryTransferResources((SimulationObject)(SimulationObjectWrapper)base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, moneyTransfer))
 			{
-				Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford {2} {3}", base.Empire, order.GetType(), num, DepartmentOfTheTreasury.Resources.EmpireMoney);
+				Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford {2} {3}", base.Empire, order.GetType(), moneyTransfer, DepartmentOfTheTreasury.Resources.EmpireMoney);
 				yield break;
 			}
 		}
@@ -198,12 +197,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			global::Game.LogWarning("Order preprocessing failed because the fleet GUID was not valid.");
 			return false;
 		}
-		if (!gameEntityRepositoryService.TryGetValue(order.FleetGUID, out IGameEntity gameEntity2))
+		if (!gameEntityRepositoryService.TryGetValue(order.FleetGUID, out IGameEntity fleetEntity))
 		{
 			global::Game.LogWarning("Order preprocessing failed because the fleet entity could not be found in the repository.");
 			return false;
 		}
-		if (!(gameEntity2 is Fleet fleet))
+		if (!(fleetEntity is Fleet fleet))
 		{
 			Diagnostics.LogWarning("Order preprocessing failed because the fleet entity is not of type Fleet.");
 			return false;
@@ -290,12 +289,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			global::Game.LogError("Order preprocessing failed because the entity is not a StarSystemNode.");
 			yield break;
 		}
-		if (!gameEntityRepositoryService.TryGetValue(order.FleetGUID, out IGameEntity gameEntity2))
+		if (!gameEntityRepositoryService.TryGetValue(order.FleetGUID, out IGameEntity fleetEntity))
 		{
 			global::Game.LogError("Order processing failed because the fleet entity could not be found in the repository.");
 			yield break;
 		}
-		if (!(gameEntity2 is Fleet fleet))
+		if (!(fleetEntity is Fleet fleet))
 		{
 			Diagnostics.LogError("Order processing failed because the fleet entity is not of type Fleet.");
 			yield break;
@@ -332,7 +331,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		// A definition missing from TimeBubblesStock and a stock below 1 are both rejected. The
 		// processor decrements the stock without checking it again, so a stock of 1 drops to 0
 		// after placing.
-		if (!TimeBubblesStock.TryGetValue(value, out var value2) || value2 < 1)
+		if (!TimeBubblesStock.TryGetValue(value, out var bubbleStock) || bubbleStock < 1)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Insufficient {2} stock", base.Empire, order.GetType(), order.DefinitionName);
 			return false;
@@ -560,8 +559,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		// is used directly into the game's Empires list.
 		if (order.EmpireThatCapturedTheOutpostIndex >= 0)
 		{
-			Empire empire2 = ((global::Game)gameService.Target.Game).Empires[order.EmpireThatCapturedTheOutpostIndex];
-			service.Notify(new EventOutpostAbandonned(empire, empire2, starSystem));
+			Empire capturingEmpire = ((global::Game)gameService.Target.Game).Empires[order.EmpireThatCapturedTheOutpostIndex];
+			service.Notify(new EventOutpostAbandonned(empire, capturingEmpire, starSystem));
 		}
 		else
 		{
