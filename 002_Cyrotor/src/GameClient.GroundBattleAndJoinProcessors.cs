@@ -132,10 +132,10 @@ public partial class GameClient : GameInterface, IGameClient
 					}
 				}
 				IEventService service = Services.GetService<IEventService>();
-				IGameService service2 = Services.GetService<IGameService>();
+				IGameService gameService = Services.GetService<IGameService>();
 				global::Game.AssertNotNull(service);
-				global::Game.AssertNotNull(service2);
-				Game game = service2.Game as Game;
+				global::Game.AssertNotNull(gameService);
+				Game game = gameService.Game as Game;
 				global::Game.AssertNotNull(game);
 				for (int i = 0; i < order.EmpireIndexes.Length; i++)
 				{
@@ -383,10 +383,10 @@ public partial class GameClient : GameInterface, IGameClient
 			{
 				for (int i = 0; i < order.EmpireIndices.Length; i++)
 				{
-					Empire empire2 = null;
+					Empire leavingEmpire = null;
 					try
 					{
-						empire2 = this.Game.Empires[order.EmpireIndices[i]];
+						leavingEmpire = this.Game.Empires[order.EmpireIndices[i]];
 					}
 					catch
 					{
@@ -395,11 +395,11 @@ public partial class GameClient : GameInterface, IGameClient
 						// removed. Those removals then get no events and no refresh.
 						yield break;
 					}
-					alliance.RemoveEmpire(empire2);
+					alliance.RemoveEmpire(leavingEmpire);
 					if (order.HandleRelationStateChanges)
 					{
-						IForeignAffairsManagement foreignAffairsManagement = empire2.GetAgency<DepartmentOfForeignAffairs>();
-						Game.AssertNotNull(foreignAffairsManagement);
+						IForeignAffairsManagement leaverForeignAffairs = leavingEmpire.GetAgency<DepartmentOfForeignAffairs>();
+						Game.AssertNotNull(leaverForeignAffairs);
 						// This runs after RemoveEmpire, so it pairs the leaver with the members
 						// still present, including empires listed later in the order. For leavers
 						// A and B, the A–B relation is set once, on A's pass.
@@ -408,14 +408,14 @@ public partial class GameClient : GameInterface, IGameClient
 							while (enumerator.MoveNext())
 							{
 								AllianceEmpire allianceEmpire = enumerator.Current;
-								if (empire2.Index != allianceEmpire.Empire.Index)
+								if (leavingEmpire.Index != allianceEmpire.Empire.Index)
 								{
-									IForeignAffairsManagement foreignAffairsManagement2 = allianceEmpire.Empire.GetAgency<DepartmentOfForeignAffairs>();
-									Game.AssertNotNull(foreignAffairsManagement2);
+									IForeignAffairsManagement memberForeignAffairs = allianceEmpire.Empire.GetAgency<DepartmentOfForeignAffairs>();
+									Game.AssertNotNull(memberForeignAffairs);
 									// The state is set in both directions, once from each empire's
 									// own foreign affairs agency.
-									foreignAffairsManagement.SetDiplomaticRelationState(allianceEmpire.Empire, order.NewRelationStateName, false, null);
-									foreignAffairsManagement2.SetDiplomaticRelationState(empire2, order.NewRelationStateName, false, null);
+									leaverForeignAffairs.SetDiplomaticRelationState(allianceEmpire.Empire, order.NewRelationStateName, false, null);
+									memberForeignAffairs.SetDiplomaticRelationState(leavingEmpire, order.NewRelationStateName, false, null);
 								}
 							}
 						}
@@ -426,11 +426,11 @@ public partial class GameClient : GameInterface, IGameClient
 				// branch, so each event is raised while the alliance is still in the repository.
 				if (alliance.EmpireCount <= 1 && order.DestroyAllianceIfEmpty)
 				{
-					using (IEnumerator<MajorEmpire> enumerator2 = this.Game.EnumerableNonEliminatedMajorEmpires.GetEnumerator())
+					using (IEnumerator<MajorEmpire> destroyedObservers = this.Game.EnumerableNonEliminatedMajorEmpires.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (destroyedObservers.MoveNext())
 						{
-							Empire observer = enumerator2.Current;
+							Empire observer = destroyedObservers.Current;
 							eventService.Notify(new EventAllianceDestroyed(observer, alliance, empire));
 						}
 					}
@@ -438,11 +438,11 @@ public partial class GameClient : GameInterface, IGameClient
 				}
 				else
 				{
-					using (IEnumerator<MajorEmpire> enumerator3 = this.Game.EnumerableNonEliminatedMajorEmpires.GetEnumerator())
+					using (IEnumerator<MajorEmpire> leaveObservers = this.Game.EnumerableNonEliminatedMajorEmpires.GetEnumerator())
 					{
-						while (enumerator3.MoveNext())
+						while (leaveObservers.MoveNext())
 						{
-							Empire observer = enumerator3.Current;
+							Empire observer = leaveObservers.Current;
 							eventService.Notify(new EventLeaveAlliance(observer, alliance, empire));
 						}
 					}

@@ -236,10 +236,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			global::Game.LogError("Order preprocessor failed because the GUID is not valid.", new object[0]);
 			return false;
 		}
-		IDiplomaticWarRepositoryService service2 = Services.GetService<IDiplomaticWarRepositoryService>();
-		global::Game.AssertNotNull(service2);
+		IDiplomaticWarRepositoryService warRepositoryService = Services.GetService<IDiplomaticWarRepositoryService>();
+		global::Game.AssertNotNull(warRepositoryService);
 		WarInstance warInstance = null;
-		if (!service2.TryGetWarInstance(order.WarInstanceGUID, out warInstance))
+		if (!warRepositoryService.TryGetWarInstance(order.WarInstanceGUID, out warInstance))
 		{
 			global::Game.LogError("Order preprocessor failed because the war instance #{0} could not be found in the repository.", new object[]
 			{
@@ -385,10 +385,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	{
 		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
 		global::Game.AssertNotNull(service);
-		ICoordinationRequestRepositoryService service2 = Services.GetService<ICoordinationRequestRepositoryService>();
-		global::Game.AssertNotNull(service2);
+		ICoordinationRequestRepositoryService coordinationRequestRepositoryService = Services.GetService<ICoordinationRequestRepositoryService>();
+		global::Game.AssertNotNull(coordinationRequestRepositoryService);
 		// Only checks that the request exists; its contents are not validated here.
-		CoordinationRequest coordinationRequest = service2.GetCoordinationRequest(order.CoordinationRequestGUID);
+		CoordinationRequest coordinationRequest = coordinationRequestRepositoryService.GetCoordinationRequest(order.CoordinationRequestGUID);
 		if (coordinationRequest == null)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not find the Coordination Request Game Entity", new object[]
@@ -405,19 +405,19 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	{
 		// Only MajorEmpire instances count; other empires add nothing. For example, major empires
 		// at 120 and 80 plus one minor empire give 200.
-		float num = 0f;
+		float totalNetMoney = 0f;
 		for (int i = 0; i < this.Game.Empires.Length; i++)
 		{
 			MajorEmpire majorEmpire = this.Game.Empires[i] as MajorEmpire;
 			if (majorEmpire != null)
 			{
 				float propertyValue = majorEmpire.GetPropertyValue(SimulationProperties.Empire.NetEmpireMoney);
-				num += propertyValue;
+				totalNetMoney += propertyValue;
 			}
 		}
 		// The total is computed once here and carried in the order, so the order holds one agreed
 		// value instead of each receiver summing its own.
-		order.DustGlobalProduction = num;
+		order.DustGlobalProduction = totalNetMoney;
 		return true;
 	}
 
@@ -426,30 +426,30 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		global::Game.AssertNotNull(order);
 		IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
 		global::Game.AssertNotNull(service);
-		Dictionary<StaticString, int> dictionary;
-		StaticString[] array;
-		int num;
-		if (!service.TryGetEstimatedSpawn(service.PirateReinforcementsStock, out dictionary, out array, out num))
+		Dictionary<StaticString, int> shipAmountsByName;
+		StaticString[] descriptorNames;
+		int spawnShipCount;
+		if (!service.TryGetEstimatedSpawn(service.PirateReinforcementsStock, out shipAmountsByName, out descriptorNames, out spawnShipCount))
 		{
 			Diagnostics.LogWarning(Diagnostics.Flags.Game, "The Pirate service failed to generate fleet spawn data.", new object[0]);
 			return false;
 		}
 		// The spawn data is copied into the order before any GUID is generated, so a later GUID
 		// failure still leaves these fields set on the rejected order.
-		order.ShipAmountsByName = dictionary;
-		order.DescriptorNames = array;
-		IGameEntityRepositoryService service2 = Services.GetService<IGameEntityRepositoryService>();
-		global::Game.AssertNotNull(service2);
+		order.ShipAmountsByName = shipAmountsByName;
+		order.DescriptorNames = descriptorNames;
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		global::Game.AssertNotNull(gameEntityRepositoryService);
 		Garrison piratePhantomGarrison = service.PiratePhantomGarrison;
 		if (piratePhantomGarrison != null)
 		{
 			order.FleetGUID = piratePhantomGarrison.GUID;
-			order.ShipGUIDs = new GameEntityGUID[num];
+			order.ShipGUIDs = new GameEntityGUID[spawnShipCount];
 			// Slots below the garrison's current ship count keep those ships' GUIDs and only the
 			// rest get new ones. For example, 3 ships and an estimate of 5 give slots 0-2 from the
 			// ships and slots 3-4 freshly generated. With an estimate below the ship count, the
 			// extra ships get no slot.
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < spawnShipCount; i++)
 			{
 				if (i < piratePhantomGarrison.Ships.Count)
 				{
@@ -457,7 +457,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				}
 				else
 				{
-					order.ShipGUIDs[i] = service2.GenerateGUID();
+					order.ShipGUIDs[i] = gameEntityRepositoryService.GenerateGUID();
 					if (!order.ShipGUIDs[i].IsValid)
 					{
 						Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: GUID generation failed", new object[]
@@ -473,8 +473,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		else
 		{
 			// With no phantom garrison yet, both the fleet GUID and every ship GUID are new.
-			order.FleetGUID = service2.GenerateGUID();
-			order.ShipGUIDs = service2.GenerateGUID(num);
+			order.FleetGUID = gameEntityRepositoryService.GenerateGUID();
+			order.ShipGUIDs = gameEntityRepositoryService.GenerateGUID(spawnShipCount);
 		}
 		return true;
 	}
