@@ -222,7 +222,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 						// A new supervisor runs a construction pass and then a full population
 						// pass straight after binding.
 						SystemSupervisor.Result result = colonizedStarSystem.Supervisor.ProcessConstruction();
-						SystemSupervisor.Result result2 = colonizedStarSystem.Supervisor.ProcessPopulationFull();
+						SystemSupervisor.Result populationResult = colonizedStarSystem.Supervisor.ProcessPopulationFull();
 					}
 				}
 			}
@@ -476,8 +476,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		}
 		else
 		{
-			PlanetImprovement improvement2 = this.CreatePlanetImprovement(constructible, order.ImprovementGUID);
-			this.AddPlanetImprovement(colonizedPlanet, improvement2);
+			PlanetImprovement planetImprovement = this.CreatePlanetImprovement(constructible, order.ImprovementGUID);
+			this.AddPlanetImprovement(colonizedPlanet, planetImprovement);
 		}
 		yield break;
 	}
@@ -527,9 +527,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			});
 			return false;
 		}
-		IGameService service2 = Services.GetService<IGameService>();
-		Game.AssertNotNull(service2);
-		Game game = service2.Game as Game;
+		IGameService currentGameService = Services.GetService<IGameService>();
+		Game.AssertNotNull(currentGameService);
+		Game game = currentGameService.Game as Game;
 		Game.AssertNotNull(game);
 		// Both indices must fall within the game's empire array. For example, with 8 empires only
 		// 0 to 7 are accepted.
@@ -554,57 +554,57 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			return false;
 		}
 		Empire empire = game.Empires[order.NewOwnerEmpireIndex];
-		Empire empire2 = game.Empires[order.DisplayedNewOwnerEmpireIndex];
+		Empire displayedNewOwner = game.Empires[order.DisplayedNewOwnerEmpireIndex];
 		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
 		// The new owner keeps a colony only if the system has at least one colonized planet, the
 		// new owner can colonize, and the displayed owner is the real new owner. When this stays
 		// false, no system or hangar GUIDs are written into the order.
-		bool flag = colonizedStarSystem.PlanetsColonized.Count > 0 && agency.CanColonize && empire == empire2;
+		bool takesColony = colonizedStarSystem.PlanetsColonized.Count > 0 && agency.CanColonize && empire == displayedNewOwner;
 		// An empire that roots systems can take the colony only at a node linked to its root
 		// network. Otherwise the swap goes ahead without a colony.
-		if (flag && empire.CanRootSystems && !agency.IsNodeConnectedToRootNetwork((GameNode)colonizedStarSystem.Node))
+		if (takesColony && empire.CanRootSystems && !agency.IsNodeConnectedToRootNetwork((GameNode)colonizedStarSystem.Node))
 		{
-			flag = false;
+			takesColony = false;
 		}
-		if (flag)
+		if (takesColony)
 		{
-			ColonizedStarSystem colonizedStarSystem2 = null;
+			ColonizedStarSystem reusedSystem = null;
 			// Only the new owner's systems at the same node position matter. An existing Outpost
 			// or Colony is reused when the swapped system is an Outpost, and an existing Lost
 			// system is reused when the swapped system is a Colony. Any other pairing at that
 			// position rejects the whole order. For example, a Colony meeting an existing Colony
 			// fails.
-			foreach (ColonizedStarSystem colonizedStarSystem3 in agency.AllColonizedStarSystems)
+			foreach (ColonizedStarSystem ownerSystem in agency.AllColonizedStarSystems)
 			{
-				if (colonizedStarSystem3.NodePosition != colonizedStarSystem.NodePosition)
+				if (ownerSystem.NodePosition != colonizedStarSystem.NodePosition)
 				{
 					continue;
 				}
-				if (colonizedStarSystem3.State == StarSystemState.Outpost || colonizedStarSystem3.State == StarSystemState.Colony)
+				if (ownerSystem.State == StarSystemState.Outpost || ownerSystem.State == StarSystemState.Colony)
 				{
 					if (colonizedStarSystem.State == StarSystemState.Outpost)
 					{
-						colonizedStarSystem2 = colonizedStarSystem3;
+						reusedSystem = ownerSystem;
 						break;
 					}
 				}
-				if (colonizedStarSystem3.State == StarSystemState.Lost && colonizedStarSystem.State == StarSystemState.Colony)
+				if (ownerSystem.State == StarSystemState.Lost && colonizedStarSystem.State == StarSystemState.Colony)
 				{
-					colonizedStarSystem2 = colonizedStarSystem3;
+					reusedSystem = ownerSystem;
 					break;
 				}
 				Game.LogWarning("{0} has an invalid state for swap: {1}. {2} has: {3}.", new object[]
 				{
 					colonizedStarSystem,
 					colonizedStarSystem.State,
-					colonizedStarSystem3,
-					colonizedStarSystem3.State
+					ownerSystem,
+					ownerSystem.State
 				});
 				return false;
 			}
 			// With nothing to reuse, a valid system GUID already in the order is kept, but the
 			// hangar GUID is always newly generated.
-			if (colonizedStarSystem2 == null)
+			if (reusedSystem == null)
 			{
 				if (!order.NewColonizedStarSystemGUID.IsValid)
 				{
@@ -616,8 +616,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			{
 				// Reusing the existing system also means reusing its hangar GUID when the new
 				// owner has a hangar for it.
-				order.NewColonizedStarSystemGUID = colonizedStarSystem2.GUID;
-				Hangar hangar = empire.GetAgency<DepartmentOfDefense>().GetHangar<ColonizedStarSystem>(colonizedStarSystem2);
+				order.NewColonizedStarSystemGUID = reusedSystem.GUID;
+				Hangar hangar = empire.GetAgency<DepartmentOfDefense>().GetHangar<ColonizedStarSystem>(reusedSystem);
 				if (hangar == null)
 				{
 					order.NewColonizedStarSystemHangarGUID = this.gameEntityRepository.Target.GenerateGUID();
@@ -633,15 +633,15 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		// rejected.
 		if (!order.DestroyShips)
 		{
-			DepartmentOfDefense agency2 = this.empire.GetAgency<DepartmentOfDefense>();
-			Hangar hangar2 = agency2.GetHangar(colonizedStarSystem.NodePosition);
-			OrderCreateFleetsFromGarrison.FleetDescription[] array = agency2.CreateFleetDescriptions(hangar2, (from match in hangar2.Ships
+			DepartmentOfDefense defense = this.empire.GetAgency<DepartmentOfDefense>();
+			Hangar currentHangar = defense.GetHangar(colonizedStarSystem.NodePosition);
+			OrderCreateFleetsFromGarrison.FleetDescription[] fleetsFromHangar = defense.CreateFleetDescriptions(currentHangar, (from match in currentHangar.Ships
 			select match.GUID).ToArray<GameEntityGUID>());
-			if (array == null)
+			if (fleetsFromHangar == null)
 			{
 				return false;
 			}
-			order.FleetsFromHangar = array;
+			order.FleetsFromHangar = fleetsFromHangar;
 		}
 		// A minor empire that loses its home system also posts a separate swap order for each of
 		// its other systems. Each one goes to the same real and displayed owners.
@@ -649,12 +649,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			for (int j = 0; j < this.starSystems.Count; j++)
 			{
-				ColonizedStarSystem colonizedStarSystem4 = this.starSystems[j];
+				ColonizedStarSystem otherSystem = this.starSystems[j];
 				// The home system is skipped because this order already moves it.
-				if (colonizedStarSystem4 != colonizedStarSystem)
+				if (otherSystem != colonizedStarSystem)
 				{
-					OrderSwapColonizedStarSystemOwner order2 = new OrderSwapColonizedStarSystemOwner(this.empire.Index, colonizedStarSystem4, empire, empire2, true, false, false, false);
-					this.empire.PlayerControllers.Server.PostOrder(order2);
+					OrderSwapColonizedStarSystemOwner swapOrder = new OrderSwapColonizedStarSystemOwner(this.empire.Index, otherSystem, empire, displayedNewOwner, true, false, false, false);
+					this.empire.PlayerControllers.Server.PostOrder(swapOrder);
 				}
 			}
 		}
