@@ -103,8 +103,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             return false;
         }
         ShipRoleDefinition definition = null;
-        IDatabase<ShipRoleDefinition> database2 = Databases.GetDatabase<ShipRoleDefinition>(false);
-        if ((database2 != null) && !database2.TryGetValue(order.RoleName, out definition))
+        IDatabase<ShipRoleDefinition> roleDatabase = Databases.GetDatabase<ShipRoleDefinition>(false);
+        if ((roleDatabase != null) && !roleDatabase.TryGetValue(order.RoleName, out definition))
         {
             Game.LogError("{0} preprocessor failed: The role {1} could not be found", new object[]
             {
@@ -129,8 +129,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             return false;
         }
         List<FailureInfo> list = new List<FailureInfo>();
-        List<RetrofitCost> list2;
-        if (!DepartmentOfDefense.CanRetrofitShip(this.empire, ship, newShipDesign, out list2, list))
+        List<RetrofitCost> retrofitCosts;
+        if (!DepartmentOfDefense.CanRetrofitShip(this.empire, ship, newShipDesign, out retrofitCosts, list))
         {
             Game.LogError("{0} preprocessor failed: Impossible to retrofit {1}: '{2}'", new object[]
             {
@@ -227,11 +227,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                                         // Costs are stored as positive amounts and negated so that
                                         // the transfer deducts them. For example, a cost of 40 is
                                         // transferred as -40.
-                                        float num = -cost.Value;
+                                        float signedCost = -cost.Value;
                                         // A failed transfer ends the order before the design is
                                         // bound. Amounts already deducted by earlier iterations of
                                         // this loop stay deducted.
-                                        if (!treasury.TryTransferResources(this.empire, cost.ResourceName, num))
+                                        if (!treasury.TryTransferResources(this.empire, cost.ResourceName, signedCost))
                                         {
                                             Game.LogError("{0} processor failed because it could not transfer -{1} {2}.", new object[]
                                             {
@@ -353,8 +353,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             // maximum manpower.
             if (this.empire is PirateEmpire)
             {
-                float num = ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
-                ship.SetPropertyBaseValue(SimulationProperties.Ship.ShipManpowerStock, num);
+                float maximumManpower = ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
+                ship.SetPropertyBaseValue(SimulationProperties.Ship.ShipManpowerStock, maximumManpower);
             }
             this.BoardPopulationOnShip(ship, fleet);
         }
@@ -403,8 +403,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         }
         foreach (GameEntityGUID guid in order.ShipGUIDs)
         {
-            IGameEntity gameEntity2;
-            if (!this.gameEntityRepositoryService.Target.TryGetValue(guid, out gameEntity2))
+            IGameEntity shipEntity;
+            if (!this.gameEntityRepositoryService.Target.TryGetValue(guid, out shipEntity))
             {
                 Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[]
                 {
@@ -414,24 +414,24 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                 });
                 return false;
             }
-            Ship ship = gameEntity2 as Ship;
+            Ship ship = shipEntity as Ship;
             if (ship == null)
             {
                 Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is not a Ship.", new object[]
                 {
                     this.empire,
                     order.GetType(),
-                    gameEntity2
+                    shipEntity
                 });
                 return false;
             }
-            if (gameEntity2 is HeroShip)
+            if (shipEntity is HeroShip)
             {
                 Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is a HeroShip!", new object[]
                 {
                     this.empire,
                     order.GetType(),
-                    gameEntity2
+                    shipEntity
                 });
                 return false;
             }
@@ -581,20 +581,20 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         // gets a new GUID and a new model. With an existing design whose Revision is above 0, it
         // gets a new GUID and keeps that design's model. With an existing design at revision 0,
         // both slots are left at their default values.
-        for (int index2 = 0; index2 < order.ShipDesigns.Length; index2++)
+        for (int designIndex = 0; designIndex < order.ShipDesigns.Length; designIndex++)
         {
-            ShipDesign shipDesignByDefinitionName = GetShipDesignByDefinitionName(this.AvailableShipDesigns, order.ShipDesigns[index2].Name);
+            ShipDesign shipDesignByDefinitionName = GetShipDesignByDefinitionName(this.AvailableShipDesigns, order.ShipDesigns[designIndex].Name);
             if (shipDesignByDefinitionName == null)
             {
-                order.ShipDesignGUIDs[index2] = this.gameEntityRepositoryService.Target.GenerateGUID();
+                order.ShipDesignGUIDs[designIndex] = this.gameEntityRepositoryService.Target.GenerateGUID();
                 // Post-increment stores the current counter and then advances it. For example,
                 // with NextModel at 7 this entry gets 7 and the counter becomes 8.
-                order.ShipDesignModels[index2] = ShipDesign.NextModel++;
+                order.ShipDesignModels[designIndex] = ShipDesign.NextModel++;
             }
             else if (shipDesignByDefinitionName.Revision > 0u)
             {
-                order.ShipDesignGUIDs[index2] = this.gameEntityRepositoryService.Target.GenerateGUID();
-                order.ShipDesignModels[index2] = shipDesignByDefinitionName.Model;
+                order.ShipDesignGUIDs[designIndex] = this.gameEntityRepositoryService.Target.GenerateGUID();
+                order.ShipDesignModels[designIndex] = shipDesignByDefinitionName.Model;
             }
         }
         if (!order.FleetGUID.IsValid)
@@ -736,16 +736,16 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         if (fleet != null)
         {
             float commandPoints = shipDesign.Ship.CommandPoints;
-            float commandPoints2 = fleet.CommandPoints;
+            float fleetCommandPoints = fleet.CommandPoints;
             float maximumCommandPoints = fleet.MaximumCommandPoints;
             // Exactly reaching the maximum is allowed. For example, a fleet at 6 of 8 accepts a
             // ship costing 2 (6 + 2 = 8) but rejects one costing 3 (6 + 3 = 9).
-            if (commandPoints2 + commandPoints > maximumCommandPoints)
+            if (fleetCommandPoints + commandPoints > maximumCommandPoints)
             {
                 Game.LogError("Preprocessor failed because the ship has to much command points ({0}) to fit the fleet ({1}/{2}).", new object[]
                 {
                     commandPoints,
-                    commandPoints2,
+                    fleetCommandPoints,
                     maximumCommandPoints
                 });
                 return false;
@@ -803,8 +803,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                             // listeners see it with its population.
                             Ship ship = this.CreateShipInGarrison(order.ShipGUID, shipDesign, garrison, false);
                             this.BoardPopulationOnShip(ship, garrison);
-                            IEventService service2 = Services.GetService<IEventService>();
-                            service2.Notify(new EventShipConstructed(base.Empire as Empire, ship));
+                            IEventService eventService = Services.GetService<IEventService>();
+                            eventService.Notify(new EventShipConstructed(base.Empire as Empire, ship));
                         }
                     }
                 }
@@ -862,11 +862,11 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                 return false;
             }
         }
-        IDatabase<ShipRoleDefinition> database2 = Databases.GetDatabase<ShipRoleDefinition>(false);
-        if (database2 != null)
+        IDatabase<ShipRoleDefinition> roleDatabase = Databases.GetDatabase<ShipRoleDefinition>(false);
+        if (roleDatabase != null)
         {
             ShipRoleDefinition shipRoleDefinition = null;
-            if (!database2.TryGetValue(order.RoleName, out shipRoleDefinition))
+            if (!roleDatabase.TryGetValue(order.RoleName, out shipRoleDefinition))
             {
                 Game.LogError("The role {0} could not be found", new object[]
                 {
