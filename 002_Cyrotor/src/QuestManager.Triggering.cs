@@ -448,11 +448,11 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
         {
 
-            QuestVariable questVariable2 = globalVars[j];
+            QuestVariable globalVariable = globalVars[j];
 
-            this.State.QuestVariables.Add(questVariable2);
+            this.State.QuestVariables.Add(globalVariable);
 
-            this.Engine.RegisterTemporaryEnumerable(questVariable2.Name, new Engine.Enumerable(this.QueryQuestVariable));
+            this.Engine.RegisterTemporaryEnumerable(globalVariable.Name, new Engine.Enumerable(this.QueryQuestVariable));
 
         }
 
@@ -462,13 +462,13 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
             QuestVariableDefinition questVariableDefinition = questVariableDefinitions[k];
 
-            QuestVariable questVariable3 = new QuestVariable(questVariableDefinition.VarName);
+            QuestVariable evaluatedVariable = new QuestVariable(questVariableDefinition.VarName);
 
             if (questVariableDefinition.IsGlobal)
 
             {
 
-                QuestVariable questVariable4 = null;
+                QuestVariable existingGlobal = null;
 
                 // Team takes precedence over Participants, and the first empire that already holds
                 // a global with this name supplies it.
@@ -478,13 +478,13 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                 {
 
-                    for (int l = 0; l < empires.Length && questVariable4 == null; l++)
+                    for (int l = 0; l < empires.Length && existingGlobal == null; l++)
 
                     {
 
                         Empire empire = empires[l];
 
-                        questVariable4 = Enumerable.FirstOrDefault<QuestVariable>(this.State.GetGlobalVariablesForEmpire(empire.Index), (QuestVariable match) => match.Name.Equals(questVariableDefinition.VarName));
+                        existingGlobal = Enumerable.FirstOrDefault<QuestVariable>(this.State.GetGlobalVariablesForEmpire(empire.Index), (QuestVariable match) => match.Name.Equals(questVariableDefinition.VarName));
 
                     }
 
@@ -508,11 +508,11 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                 }
 
-                if (questVariable4 != null)
+                if (existingGlobal != null)
 
                 {
 
-                    questVariable3 = (questVariable4.Clone() as QuestVariable);
+                    evaluatedVariable = (existingGlobal.Clone() as QuestVariable);
 
                     if (GameManager.Preferences.QuestVerboseMode)
 
@@ -526,7 +526,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                             questVariableDefinition.VarName,
 
-                            questVariable3.ToString()
+                            evaluatedVariable.ToString()
 
                         });
 
@@ -554,7 +554,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
             // A retrieved global that already holds a value is kept unless OverWriteGlobal is set;
             // otherwise the definition is evaluated.
-            if (!questVariableDefinition.IsGlobal || questVariable3.Object == null || questVariableDefinition.OverWriteGlobal)
+            if (!questVariableDefinition.IsGlobal || evaluatedVariable.Object == null || questVariableDefinition.OverWriteGlobal)
 
             {
 
@@ -572,7 +572,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                         {
 
-                            questVariable3.Name,
+                            evaluatedVariable.Name,
 
                             this.State.QuestDefinition.Name
 
@@ -584,21 +584,21 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                     }
 
-                    Empire empire2 = null;
+                    Empire targetEmpire = null;
 
-                    this.TryGetTarget<Empire>(QuestManager.EmpireTargetName, out empire2);
+                    this.TryGetTarget<Empire>(QuestManager.EmpireTargetName, out targetEmpire);
 
                     List<IDroppable> droppables = new List<IDroppable>();
 
                     // An empty drop result fails the whole check rather than leaving the variable
                     // empty.
-                    this.questManagementService.Target.Drop(questDroplistVariableDefinition.Droplist, droppables, 0, empire2, new object[0]);
+                    this.questManagementService.Target.Drop(questDroplistVariableDefinition.Droplist, droppables, 0, targetEmpire, new object[0]);
 
                     if (droppables.Count > 0)
 
                     {
 
-                        questVariable3.Object = droppables;
+                        evaluatedVariable.Object = droppables;
 
                     }
 
@@ -616,7 +616,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                                 questDroplistVariableDefinition.Droplist,
 
-                                questVariable3.Name,
+                                evaluatedVariable.Name,
 
                                 this.State.QuestDefinition.Name
 
@@ -640,10 +640,10 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                     this.interpreterContext.Clear();
 
-                    questVariable3.Object = questInterpretedVariableDefinition.Evaluate(this.interpreterContext, this.State.Targets, this.State.QuestVariables);
+                    evaluatedVariable.Object = questInterpretedVariableDefinition.Evaluate(this.interpreterContext, this.State.Targets, this.State.QuestVariables);
 
                     // Any result that is not a float, null included, fails the check.
-                    if (questVariable3.Object == null || !(questVariable3.Object is float))
+                    if (evaluatedVariable.Object == null || !(evaluatedVariable.Object is float))
 
                     {
 
@@ -659,7 +659,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                                 this.State.QuestDefinition.Name,
 
-                                questVariable3.Object ?? "null"
+                                evaluatedVariable.Object ?? "null"
 
                             });
 
@@ -703,7 +703,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                                     questVariableDefinition.Query.ToString(),
 
-                                    questVariable3.Name,
+                                    evaluatedVariable.Name,
 
                                     this.State.QuestDefinition.Name
 
@@ -745,7 +745,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                         }
 
-                        questVariable3.Object = queryResults;
+                        evaluatedVariable.Object = queryResults;
 
                     }
 
@@ -763,7 +763,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                             questVariableDefinition.Query.ToString(),
 
-                            questVariable3.Name,
+                            evaluatedVariable.Name,
 
                             this.State.QuestDefinition.Name
 
@@ -785,7 +785,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                     // Literal fallback order: IsEmpty stores QuestVariable.Null, a non-empty
                     // StringValue wins over IntValue.
-                    questVariable3.Object = QuestVariable.Null;
+                    evaluatedVariable.Object = QuestVariable.Null;
 
                 }
 
@@ -793,7 +793,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                 {
 
-                    questVariable3.Object = questVariableDefinition.IntValue;
+                    evaluatedVariable.Object = questVariableDefinition.IntValue;
 
                 }
 
@@ -801,7 +801,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                 {
 
-                    questVariable3.Object = questVariableDefinition.StringValue;
+                    evaluatedVariable.Object = questVariableDefinition.StringValue;
 
                 }
 
@@ -813,7 +813,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
             {
 
-                clientVariables.Add(questVariable3);
+                clientVariables.Add(evaluatedVariable);
 
             }
 
@@ -821,7 +821,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
             {
 
-                this.Engine.RegisterTemporaryEnumerable(questVariable3.Name, new Engine.Enumerable(this.QueryQuestVariable));
+                this.Engine.RegisterTemporaryEnumerable(evaluatedVariable.Name, new Engine.Enumerable(this.QueryQuestVariable));
 
             }
 
@@ -829,7 +829,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
             {
 
-                globalVars.Add(questVariable3);
+                globalVars.Add(evaluatedVariable);
 
             }
 
@@ -837,22 +837,22 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
             {
 
-                vars.Add(questVariable3);
+                vars.Add(evaluatedVariable);
 
             }
 
             // The callback receives the participants variable only after it has been filled.
-            if (participantsVarName != null && participantsVarName == questVariable3.Name && callback != null)
+            if (participantsVarName != null && participantsVarName == evaluatedVariable.Name && callback != null)
 
             {
 
-                callback(questVariable3);
+                callback(evaluatedVariable);
 
             }
 
             // Adding to the state here is what lets later definitions in this array refer to this
             // one.
-            this.State.QuestVariables.Add(questVariable3);
+            this.State.QuestVariables.Add(evaluatedVariable);
 
         }
 
@@ -866,18 +866,18 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
             {
 
-                QuestVariable questVariable5 = clientVariables[n];
+                QuestVariable clientVariable = clientVariables[n];
 
                 string stringValue = null;
 
-                if (questVariable5.TryGetValue<string>(out stringValue))
+                if (clientVariable.TryGetValue<string>(out stringValue))
 
                 {
 
                     int[] empireIndices = Enumerable.ToArray<int>(Enumerable.Select<Empire, int>(this.State.Participants, (Empire empire) => empire.Index));
 
                     // Each instruction targets every participant.
-                    pendingInstructions.Add(new QuestInstruction_UpdateLocalizationVariable(empireIndices, questVariable5.Name, stringValue));
+                    pendingInstructions.Add(new QuestInstruction_UpdateLocalizationVariable(empireIndices, clientVariable.Name, stringValue));
 
                 }
 
@@ -891,7 +891,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                         this.State.QuestDefinition.Name,
 
-                        questVariable5.Name
+                        clientVariable.Name
 
                     });
 
@@ -989,15 +989,15 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                                 {
 
-                                    QuestRewardItemDefinition questRewardItemDefinition2 = questPodiumRewardDefinition.Rewards[k];
+                                    QuestRewardItemDefinition stepPodiumItem = questPodiumRewardDefinition.Rewards[k];
 
-                                    QuestInstruction questInstruction2 = this.ProcessRewardForPreview(questDefinition, questRewardItemDefinition2, questStepDefinition, variableRepositories, bestEmpireForRewardEvaluation, empires, null, false);
+                                    QuestInstruction stepPodiumInstruction = this.ProcessRewardForPreview(questDefinition, stepPodiumItem, questStepDefinition, variableRepositories, bestEmpireForRewardEvaluation, empires, null, false);
 
-                                    if (questInstruction2 != null)
+                                    if (stepPodiumInstruction != null)
 
                                     {
 
-                                        outQuestInstructions.Add(questInstruction2);
+                                        outQuestInstructions.Add(stepPodiumInstruction);
 
                                     }
 
@@ -1029,19 +1029,19 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                         {
 
-                            QuestRewardItemDefinition questRewardItemDefinition3 = questObjectiveSetDefinition.Rewards[m] as QuestRewardItemDefinition;
+                            QuestRewardItemDefinition setRewardItem = questObjectiveSetDefinition.Rewards[m] as QuestRewardItemDefinition;
 
-                            if (questRewardItemDefinition3 != null)
+                            if (setRewardItem != null)
 
                             {
 
-                                QuestInstruction questInstruction3 = this.ProcessRewardForPreview(questDefinition, questRewardItemDefinition3, questStepDefinition, variableRepositories, bestEmpireForRewardEvaluation, empires, questObjectiveSetDefinition, hasDynamicRewardPreview);
+                                QuestInstruction setRewardInstruction = this.ProcessRewardForPreview(questDefinition, setRewardItem, questStepDefinition, variableRepositories, bestEmpireForRewardEvaluation, empires, questObjectiveSetDefinition, hasDynamicRewardPreview);
 
-                                if (questInstruction3 != null)
+                                if (setRewardInstruction != null)
 
                                 {
 
-                                    outQuestInstructions.Add(questInstruction3);
+                                    outQuestInstructions.Add(setRewardInstruction);
 
                                 }
 
@@ -1051,25 +1051,25 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                             {
 
-                                QuestPodiumRewardDefinition questPodiumRewardDefinition2 = questObjectiveSetDefinition.Rewards[m] as QuestPodiumRewardDefinition;
+                                QuestPodiumRewardDefinition setPodiumReward = questObjectiveSetDefinition.Rewards[m] as QuestPodiumRewardDefinition;
 
-                                if (questPodiumRewardDefinition2 != null)
+                                if (setPodiumReward != null)
 
                                 {
 
-                                    for (int n = 0; n < questPodiumRewardDefinition2.Rewards.Length; n++)
+                                    for (int n = 0; n < setPodiumReward.Rewards.Length; n++)
 
                                     {
 
-                                        QuestRewardItemDefinition questRewardItemDefinition4 = questPodiumRewardDefinition2.Rewards[n];
+                                        QuestRewardItemDefinition setPodiumItem = setPodiumReward.Rewards[n];
 
-                                        QuestInstruction questInstruction4 = this.ProcessRewardForPreview(questDefinition, questRewardItemDefinition4, questStepDefinition, variableRepositories, bestEmpireForRewardEvaluation, empires, questObjectiveSetDefinition, hasDynamicRewardPreview);
+                                        QuestInstruction setPodiumInstruction = this.ProcessRewardForPreview(questDefinition, setPodiumItem, questStepDefinition, variableRepositories, bestEmpireForRewardEvaluation, empires, questObjectiveSetDefinition, hasDynamicRewardPreview);
 
-                                        if (questInstruction4 != null)
+                                        if (setPodiumInstruction != null)
 
                                         {
 
-                                            outQuestInstructions.Add(questInstruction4);
+                                            outQuestInstructions.Add(setPodiumInstruction);
 
                                         }
 
@@ -1107,22 +1107,22 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                                     {
 
-                                        QuestRewardItemDefinition questRewardItemDefinition5 = questOutcomeDefinition.Rewards[rewardIndex] as QuestRewardItemDefinition;
+                                        QuestRewardItemDefinition outcomeRewardItem = questOutcomeDefinition.Rewards[rewardIndex] as QuestRewardItemDefinition;
 
-                                        if (questRewardItemDefinition5 != null)
+                                        if (outcomeRewardItem != null)
 
                                         {
 
                                             // Outcome rewards carry the enclosing objective set's
                                             // index; the objective and outcome indices are not
                                             // recorded.
-                                            QuestInstruction questInstruction5 = this.ProcessRewardForPreview(questDefinition, questRewardItemDefinition5, questStepDefinition, variableRepositories, bestEmpireForRewardEvaluation, empires, questObjectiveSetDefinition, hasDynamicRewardPreview);
+                                            QuestInstruction outcomeRewardInstruction = this.ProcessRewardForPreview(questDefinition, outcomeRewardItem, questStepDefinition, variableRepositories, bestEmpireForRewardEvaluation, empires, questObjectiveSetDefinition, hasDynamicRewardPreview);
 
-                                            if (questInstruction5 != null)
+                                            if (outcomeRewardInstruction != null)
 
                                             {
 
-                                                outQuestInstructions.Add(questInstruction5);
+                                                outQuestInstructions.Add(outcomeRewardInstruction);
 
                                             }
 
@@ -1132,25 +1132,25 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                                         {
 
-                                            QuestPodiumRewardDefinition questPodiumRewardDefinition3 = questOutcomeDefinition.Rewards[rewardIndex] as QuestPodiumRewardDefinition;
+                                            QuestPodiumRewardDefinition outcomePodiumReward = questOutcomeDefinition.Rewards[rewardIndex] as QuestPodiumRewardDefinition;
 
-                                            if (questPodiumRewardDefinition3 != null)
+                                            if (outcomePodiumReward != null)
 
                                             {
 
-                                                for (int podiumRewardIndex = 0; podiumRewardIndex < questPodiumRewardDefinition3.Rewards.Length; podiumRewardIndex++)
+                                                for (int podiumRewardIndex = 0; podiumRewardIndex < outcomePodiumReward.Rewards.Length; podiumRewardIndex++)
 
                                                 {
 
-                                                    QuestRewardItemDefinition questRewardItemDefinition6 = questPodiumRewardDefinition3.Rewards[podiumRewardIndex];
+                                                    QuestRewardItemDefinition outcomePodiumItem = outcomePodiumReward.Rewards[podiumRewardIndex];
 
-                                                    QuestInstruction questInstruction6 = this.ProcessRewardForPreview(questDefinition, questRewardItemDefinition6, questStepDefinition, variableRepositories, bestEmpireForRewardEvaluation, empires, questObjectiveSetDefinition, hasDynamicRewardPreview);
+                                                    QuestInstruction outcomePodiumInstruction = this.ProcessRewardForPreview(questDefinition, outcomePodiumItem, questStepDefinition, variableRepositories, bestEmpireForRewardEvaluation, empires, questObjectiveSetDefinition, hasDynamicRewardPreview);
 
-                                                    if (questInstruction6 != null)
+                                                    if (outcomePodiumInstruction != null)
 
                                                     {
 
-                                                        outQuestInstructions.Add(questInstruction6);
+                                                        outQuestInstructions.Add(outcomePodiumInstruction);
 
                                                     }
 
@@ -1591,11 +1591,11 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
             quest.TurnWhenStarted = turn;
 
-            IQuestRepositoryService service2 = Services.GetService<IQuestRepositoryService>();
+            IQuestRepositoryService questRepositoryService = Services.GetService<IQuestRepositoryService>();
 
-            global::Game.AssertNotNull(service2);
+            global::Game.AssertNotNull(questRepositoryService);
 
-            service2.Register(quest);
+            questRepositoryService.Register(quest);
 
             // questSlaves stays aligned with participants by index; building the order below
             // relies on that.
@@ -1764,15 +1764,15 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
         }
 
-        foreach (QuestDefinition questDefinition2 in this.QuestDefinitions)
+        foreach (QuestDefinition definition in this.QuestDefinitions)
 
         {
 
-            if (!this.alternateQuests.ContainsKey(questDefinition2.Name))
+            if (!this.alternateQuests.ContainsKey(definition.Name))
 
             {
 
-                TutorialDefinition tutorialDefinition = questDefinition2 as TutorialDefinition;
+                TutorialDefinition tutorialDefinition = definition as TutorialDefinition;
 
                 if (tutorialDefinition != null)
 
@@ -1789,11 +1789,11 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                     // Quests without a subcategory go into the bucket keyed by StaticString.Empty.
                     StaticString subCategory = StaticString.Empty;
 
-                    if (!StaticString.IsNullOrEmpty(questDefinition2.SubCategory))
+                    if (!StaticString.IsNullOrEmpty(definition.SubCategory))
 
                     {
 
-                        subCategory = questDefinition2.SubCategory;
+                        subCategory = definition.SubCategory;
 
                     }
 
@@ -1805,7 +1805,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                     }
 
-                    this.mainQuestsBySubCategory[subCategory].Add(questDefinition2);
+                    this.mainQuestsBySubCategory[subCategory].Add(definition);
 
                 }
 
@@ -1966,13 +1966,13 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
                 {
 
-                    Empire empire2 = this.Game.Empires[j];
+                    Empire candidateEmpire = this.Game.Empires[j];
 
-                    if (empire2 is MajorEmpire)
+                    if (candidateEmpire is MajorEmpire)
 
                     {
 
-                        subCategoryEligibility.Value[empire2.Index] = true;
+                        subCategoryEligibility.Value[candidateEmpire.Index] = true;
 
                     }
 
