@@ -72,33 +72,33 @@ public partial class QuestManager : GameAncillary, IQuestManagementService, IQue
 			{
 				continue;
 			}
-			bool flag = false;
+			bool containsSubCategory = false;
 			for (int k = 0; k < questTriggeringMutualExclusionDefinition.SubCategories.Length; k++)
 			{
 				if (questTriggeringMutualExclusionDefinition.SubCategories[k] == subCategory)
 				{
-					flag = true;
+					containsSubCategory = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!containsSubCategory)
 			{
 				continue;
 			}
 			for (int l = 0; l < questTriggeringMutualExclusionDefinition.SubCategories.Length; l++)
 			{
-				StaticString staticString = questTriggeringMutualExclusionDefinition.SubCategories[l];
-				if (subCategory != staticString)
+				StaticString excludedSubCategory = questTriggeringMutualExclusionDefinition.SubCategories[l];
+				if (subCategory != excludedSubCategory)
 				{
 					for (int m = 0; m < empires.Length; m++)
 					{
-						Empire empire2 = empires[m];
+						Empire excludedEmpire = empires[m];
 						// Every subcategory named in an exclusion group must have an entry in
 						// subcategoriesEligibility, or this lookup throws.
-						subcategoriesEligibility[staticString][empire2.Index] = false;
+						subcategoriesEligibility[excludedSubCategory][excludedEmpire.Index] = false;
 						if (GameManager.Preferences.QuestVerboseMode)
 						{
-							Quest.Log("[Trigger] quest of subCategory {0} for empire {1} triggered, set {2} subcategory eligibility to false because of mutual exclusion", new object[3] { subCategory, empire2, staticString });
+							Quest.Log("[Trigger] quest of subCategory {0} for empire {1} triggered, set {2} subcategory eligibility to false because of mutual exclusion", new object[3] { subCategory, excludedEmpire, excludedSubCategory });
 						}
 					}
 				}
