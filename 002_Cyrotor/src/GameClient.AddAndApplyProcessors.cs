@@ -109,21 +109,21 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			WarGroup looserWarGroup = warInstance.LooserWarGroup;
 			// Both lists are built once and shared by every event, so all empires see the same
 			// compensation figures.
-			List<KeyValuePair<GameEntityGUID, float>> list = winnerWarGroup.EnumerateCompensationsPerEntity().ToList();
-			List<KeyValuePair<GameEntityGUID, float>> list2 = looserWarGroup.EnumerateCompensationsPerEntity().ToList();
+			List<KeyValuePair<GameEntityGUID, float>> winnerCompensations = winnerWarGroup.EnumerateCompensationsPerEntity().ToList();
+			List<KeyValuePair<GameEntityGUID, float>> looserCompensations = looserWarGroup.EnumerateCompensationsPerEntity().ToList();
 			// Example: loser exhaust -30, loser compensation 20, winner compensation 5 gives
 			// max(30 - 15, 0) = 15. If the winner's compensation is larger, the result rises above
 			// the current exhaust. The result never goes below zero.
 			float newLooserWarExhaust = Mathf.Max(Mathf.Abs(looserWarGroup.WarExhaust) - (looserWarGroup.GetTotalWarExhaustCompensation() - winnerWarGroup.GetTotalWarExhaustCompensation()), 0f);
-			foreach (WarEmpire item in winnerWarGroup)
+			foreach (WarEmpire winnerEmpire in winnerWarGroup)
 			{
 				// Every empire on either side gets the same event. The loser's compensations
-				// (list2) come before the winner's.
-				eventService.Notify(new EventForceTruceAnswered(item.Empire, warInstance.ForceTruce.Target.Empire, order.NewState, warInstance.ForceTruce.DiplomaticTributes, list2, list, looserWarGroup.WarExhaust, newLooserWarExhaust));
+				// (looserCompensations) come before the winner's.
+				eventService.Notify(new EventForceTruceAnswered(winnerEmpire.Empire, warInstance.ForceTruce.Target.Empire, order.NewState, warInstance.ForceTruce.DiplomaticTributes, looserCompensations, winnerCompensations, looserWarGroup.WarExhaust, newLooserWarExhaust));
 			}
-			foreach (WarEmpire item2 in looserWarGroup)
+			foreach (WarEmpire looserEmpire in looserWarGroup)
 			{
-				eventService.Notify(new EventForceTruceAnswered(item2.Empire, warInstance.ForceTruce.Target.Empire, order.NewState, warInstance.ForceTruce.DiplomaticTributes, list2, list, looserWarGroup.WarExhaust, newLooserWarExhaust));
+				eventService.Notify(new EventForceTruceAnswered(looserEmpire.Empire, warInstance.ForceTruce.Target.Empire, order.NewState, warInstance.ForceTruce.DiplomaticTributes, looserCompensations, winnerCompensations, looserWarGroup.WarExhaust, newLooserWarExhaust));
 			}
 		}
 		// This runs after the notifications, so a failure here is only logged and the events have

@@ -183,12 +183,12 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		// visibility unchanged.
 		for (int i = 0; i < order.EmpireIndexes.Length; i++)
 		{
-			int num = order.EmpireIndexes[i];
-			if (num < 0 || num >= game.EmpiresCount)
+			int empireIndex = order.EmpireIndexes[i];
+			if (empireIndex < 0 || empireIndex >= game.EmpiresCount)
 			{
 				Diagnostics.LogError(Diagnostics.Flags.Networking, "empire index {0} is invalid", new object[]
 				{
-					num
+					empireIndex
 				});
 				yield break;
 			}
@@ -481,7 +481,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			}
 			else
 			{
-				Empire empire2 = this.Game.Empires[order.SecondEmpireIndex];
+				Empire secondEmpire = this.Game.Empires[order.SecondEmpireIndex];
 				IDatabase<ContextualDiplomaticTermDefinition> contextualDiplomaticTermDefinitionDatabase = Databases.GetDatabase<ContextualDiplomaticTermDefinition>(false);
 				Game.AssertNotNull(contextualDiplomaticTermDefinitionDatabase);
 				ContextualDiplomaticTermDefinition contextualDiplomaticTermDefinition;
@@ -513,7 +513,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					{
 						IContextualDiplomacyService contextualDiplomacyService = Services.GetService<IContextualDiplomacyService>();
 						Game.AssertNotNull(contextualDiplomacyService);
-						contextualDiplomacyService.StartExchange(order.GUID, empire, empire2, contextualDiplomaticTermDefinition, context, order.MoodMessageOverride, order.DynamicContexts);
+						contextualDiplomacyService.StartExchange(order.GUID, empire, secondEmpire, contextualDiplomaticTermDefinition, context, order.MoodMessageOverride, order.DynamicContexts);
 					}
 				}
 			}
