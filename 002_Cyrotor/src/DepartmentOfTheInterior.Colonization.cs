@@ -301,15 +301,15 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 
 	public int CountMaxLevelColonizedStarSystem()
 	{
-		int num = 0;
+		int count = 0;
 		foreach (ColonizedStarSystem colonizedStarSystem in this.AllColonizedStarSystems)
 		{
 			if (colonizedStarSystem.IsLevelMax)
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 
 	public bool HasColonizedPlanetType(StaticString planetType)

@@ -100,9 +100,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				}
 			}
 			// Providers are cleared before the dictionary is discarded.
-			foreach (OutputDesireData outputDesireData2 in populationDesiresWithOutputProviders.Values)
+			foreach (OutputDesireData desireData in populationDesiresWithOutputProviders.Values)
 			{
-				outputDesireData2.ClearProviders();
+				desireData.ClearProviders();
 			}
 			populationDesiresWithOutputProviders.Clear();
 		}
