@@ -20,8 +20,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			global::Game.LogWarning("preprocessor failed because the quest repository service is not available.");
 			return false;
 		}
-		IQuestManagementService service2 = Services.GetService<IQuestManagementService>();
-		if (service2 == null)
+		IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
+		if (questManagementService == null)
 		{
 			global::Game.LogWarning("preprocessor failed because the quest management service is not available.");
 			return false;
@@ -35,8 +35,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		IPlayerControllerRepositoryService service3 = Services.GetService<IPlayerControllerRepositoryService>();
-		IPlayerControllerRepositoryControl playerControllerRepositoryControl = service3 as IPlayerControllerRepositoryControl;
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		IPlayerControllerRepositoryControl playerControllerRepositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
 		if (playerControllerRepositoryControl == null)
 		{
 			global::Game.LogWarning("preprocessor failed because the player IPlayerControllerRepositoryControl could not be found.");
@@ -51,14 +51,14 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// The server controller is checked before ForceCompletion, so a missing controller rejects
 		// the order without leaving a half-completed quest.
 		questExecutable.ForceCompletion(order.WinnerEmpireIndex);
-		service2.PostInstructions(questExecutable);
+		questManagementService.PostInstructions(questExecutable);
 		// Quests and States are read after ForceCompletion, so the completion order carries the
 		// outcome forced for WinnerEmpireIndex.
-		OrderCompleteQuest order2 = new OrderCompleteQuest(order.QuestInstanceID, questExecutable.Quests, questExecutable.States, order.RemoveMarkers);
-		playerControllerById.PostOrder(order2);
-		service2.ActivateTriggers(questExecutable);
+		OrderCompleteQuest completeOrder = new OrderCompleteQuest(order.QuestInstanceID, questExecutable.Quests, questExecutable.States, order.RemoveMarkers);
+		playerControllerById.PostOrder(completeOrder);
+		questManagementService.ActivateTriggers(questExecutable);
 		// Unregister comes last because every step above still reads the executable.
-		service2.Unregister(questExecutable);
+		questManagementService.Unregister(questExecutable);
 		return true;
 	}
 
@@ -306,11 +306,11 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// keeps out of the member list. For example, empire 1 joining an alliance of 3 and 5 gives
 		// [1, 3, 5].
 		int[] array = new int[alliance.EmpireCount + 1];
-		int num = 0;
-		array[num++] = order.EmpireIndex;
+		int slotIndex = 0;
+		array[slotIndex++] = order.EmpireIndex;
 		foreach (AllianceEmpire current in alliance)
 		{
-			array[num++] = current.Empire.Index;
+			array[slotIndex++] = current.Empire.Index;
 		}
 		// Merge orders are collected first and posted only once generation succeeds, so a failed
 		// merge posts none of them.
@@ -493,13 +493,13 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			}
 			else
 			{
-				Alliance alliance2 = service.FindAllianceOf(empire);
-				if (alliance2 == null)
+				Alliance empireAlliance = service.FindAllianceOf(empire);
+				if (empireAlliance == null)
 				{
 					LogWarning("Order preprocessor failed because the empire is not in an alliance.", new object[0]);
 					return false;
 				}
-				if (alliance2 != alliance)
+				if (empireAlliance != alliance)
 				{
 					LogWarning("Order preprocessor failed because all player do not belong to the same alliance.", new object[0]);
 					return false;

@@ -405,11 +405,11 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         }
         string[] dumpFiles = Directory.GetFiles(path);
         if (dumpFiles.Length == 2) {
-            string text = NetworkDebug.Instance.MergeToolPath;
-            string text2 = NetworkDebug.Instance.MergeArgsFormat;
-            if (!string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(text2)) {
-                string arguments = string.Format(text2, dumpFiles[0], dumpFiles[1]);
-                Process.Start(text, arguments);
+            string mergeToolPath = NetworkDebug.Instance.MergeToolPath;
+            string mergeArgsFormat = NetworkDebug.Instance.MergeArgsFormat;
+            if (!string.IsNullOrEmpty(mergeToolPath) && !string.IsNullOrEmpty(mergeArgsFormat)) {
+                string arguments = string.Format(mergeArgsFormat, dumpFiles[0], dumpFiles[1]);
+                Process.Start(mergeToolPath, arguments);
             }
         }
         if (dumpFiles.Length >= dumpFilesToGather) {
