@@ -60,8 +60,8 @@ public partial class GameClient : GameInterface, IGameClient
                     }
                     this.MessageBox.Connect(this.SteamIDUser, gameServer.MessageBox.MessagePipe);
                 }
-                Message message2 = new GameClientInitiateConnectionMessage();
-                this.SendMessageToServer(ref message2);
+                Message initiateConnectionMessage = new GameClientInitiateConnectionMessage();
+                this.SendMessageToServer(ref initiateConnectionMessage);
                 this.GameClientConnectionState = GameClientConnectionState.ConnectingToServer;
                 break;
             }

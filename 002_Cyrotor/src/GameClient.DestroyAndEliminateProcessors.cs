@@ -99,15 +99,15 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		allianceRepositoryService.RefreshAlliance(alliance);
 		// Team state is set for every ordered pair of distinct members, in both directions: n
 		// members give n*(n-1) calls, so 3 empires give 6.
-		foreach (AllianceEmpire allianceEmpire in alliance)
+		foreach (AllianceEmpire member in alliance)
 		{
-			foreach (AllianceEmpire allianceEmpire2 in alliance)
+			foreach (AllianceEmpire otherMember in alliance)
 			{
-				if (allianceEmpire != allianceEmpire2)
+				if (member != otherMember)
 				{
-					DepartmentOfForeignAffairs agency = allianceEmpire.Empire.GetAgency<DepartmentOfForeignAffairs>();
+					DepartmentOfForeignAffairs agency = member.Empire.GetAgency<DepartmentOfForeignAffairs>();
 					AssertNotNull(agency);
-					agency.SetDiplomaticRelationState(allianceEmpire2.Empire, DiplomaticRelationState.Names.Major.Team, false, null);
+					agency.SetDiplomaticRelationState(otherMember.Empire, DiplomaticRelationState.Names.Major.Team, false, null);
 				}
 			}
 		}
@@ -268,14 +268,14 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		}
 		for (int index = 0; index < order.CuriosityGUIDs.Length; index++)
 		{
-			Curiosity curiosity2;
-			if (gameEntityRepositoryService.TryGetValue<Curiosity>(order.CuriosityGUIDs[index], out curiosity2))
+			Curiosity discoveredCuriosity;
+			if (gameEntityRepositoryService.TryGetValue<Curiosity>(order.CuriosityGUIDs[index], out discoveredCuriosity))
 			{
 				// A failed discovery is logged and the loop goes on with the remaining
 				// curiosities.
 				try
 				{
-					curiosity2.Discover(order.Empires, order.CuriositySeed);
+					discoveredCuriosity.Discover(order.Empires, order.CuriositySeed);
 				}
 				catch (Exception ex)
 				{
@@ -298,9 +298,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		empire.MarkedForElimination = false;
 		eventService.Notify(new EventEmpireEliminated(empire));
 		// Every empire is told, including the one being eliminated.
-		foreach (global::Empire empire2 in this.Game.Empires)
+		foreach (global::Empire notifiedEmpire in this.Game.Empires)
 		{
-			empire2.OnEmpireEliminated(empire, false);
+			notifiedEmpire.OnEmpireEliminated(empire, false);
 		}
 		// Only major empires have a lobby slot marked and pending exchanges cancelled; the slot is
 		// looked up by empire index.

@@ -251,16 +251,16 @@ public partial class GameClient : GameInterface, IGameClient
                     break;
                 }
 
-                var player2 = service.GetPlayerByEmpireIndex(executionModeMessage.EmpireIndex);
-                if (player2 != null)
+                var aiPlayer = service.GetPlayerByEmpireIndex(executionModeMessage.EmpireIndex);
+                if (aiPlayer != null)
                 {
-                    player2.AiExecutionMode = executionModeMessage.AIExecutionMode;
-                    var majorEmpire = player2.Empire as MajorEmpire;
+                    aiPlayer.AiExecutionMode = executionModeMessage.AIExecutionMode;
+                    var majorEmpire = aiPlayer.Empire as MajorEmpire;
                     if (majorEmpire != null)
                     {
                         // Only Main hands the empire to the AI. Any other mode value leaves
                         // IsControlledByAI unchanged, but modifiers are still refreshed.
-                        switch (player2.AiExecutionMode)
+                        switch (aiPlayer.AiExecutionMode)
                         {
                             case Cyrotor.AI.Common.AIPlayerExecutionMode.Main:
                                 majorEmpire.IsControlledByAI = true;
@@ -275,18 +275,18 @@ public partial class GameClient : GameInterface, IGameClient
                 }
                 break;
             case (int) GameServerMessageID.UpdateGlobalTimer:
-                var message2 = message as GameServerUpdateGlobalTimerMessage;
-                AssertNotNull(message2);
+                var globalTimerMessage = message as GameServerUpdateGlobalTimerMessage;
+                AssertNotNull(globalTimerMessage);
 
-                GlobalGameTimer.ProcessUpdateMessage(message2);
+                GlobalGameTimer.ProcessUpdateMessage(globalTimerMessage);
                 break;
             case (int) GameServerMessageID.UpdateEndTurnTimer:
-                var message3 = message as GameServerUpdateEndTurnTimerMessage;
-                AssertNotNull(message3);
+                var endTurnTimerMessage = message as GameServerUpdateEndTurnTimerMessage;
+                AssertNotNull(endTurnTimerMessage);
 
                 // The end turn service is updated after the timer so it reads the new value from
                 // the server.
-                EndTurnTimer.ProcessUpdateMessage(message3);
+                EndTurnTimer.ProcessUpdateMessage(endTurnTimerMessage);
                 //// client/server synchronization
                 if (this.endTurnService != null && this.endTurnService.Target != null)
                 {
@@ -451,23 +451,23 @@ public partial class GameClient : GameInterface, IGameClient
                 }
                 break;
             case GameServerPlayerUpdateMessage.PlayerAction.Left:
-                var player2 = service.GetPlayerBySteamID(message.SteamIDUser);
-                if (player2 != null)
+                var leavingPlayer = service.GetPlayerBySteamID(message.SteamIDUser);
+                if (leavingPlayer != null)
                 {
                     // A leaving player is replaced by a headless AI player that keeps the same
                     // team. The player is local when this process also runs the game server, and
                     // remote otherwise.
-                    MajorEmpire majorEmpire = player2.Empire as MajorEmpire;
+                    MajorEmpire majorEmpire = leavingPlayer.Empire as MajorEmpire;
                     if (majorEmpire != null)
                     {
-                        majorEmpire.UnbindPlayer(player2);
+                        majorEmpire.UnbindPlayer(leavingPlayer);
                         majorEmpire.IsControlledByAI = true;
                         majorEmpire.BindPlayer(new Player(majorEmpire)
                         {
                             Type           = PlayerType.Headless,
                             Location       = this.Session.GameServer != null ? PlayerLocation.Local : PlayerLocation.Remote,
                             LocalizedName  = Gui.Localize("%AIPlayerName"),
-                            TeamIndex      = player2.TeamIndex,
+                            TeamIndex      = leavingPlayer.TeamIndex,
                         });
                     }
                 }
@@ -478,8 +478,8 @@ public partial class GameClient : GameInterface, IGameClient
                 {
                     return;
                 }
-                var majorEmpire2 = this.Game.Empires[message.EmpireIndex] as MajorEmpire;
-                AssertNotNull(majorEmpire2);
+                var joinedEmpire = this.Game.Empires[message.EmpireIndex] as MajorEmpire;
+                AssertNotNull(joinedEmpire);
                 // An already registered player is only logged; the empire is rebound anyway.
                 if (service.GetPlayerBySteamID(message.SteamIDUser) != null)
                 {
@@ -500,18 +500,18 @@ public partial class GameClient : GameInterface, IGameClient
                 
                 // The old player is kept so its team index can be copied after it has been
                 // unbound.
-                Player pl = majorEmpire2.Player;
-                majorEmpire2.UnbindPlayer(majorEmpire2.Player);
+                Player previousPlayer = joinedEmpire.Player;
+                joinedEmpire.UnbindPlayer(joinedEmpire.Player);
 
-                Player player3 = new Player(majorEmpire2)
+                Player joinedPlayer = new Player(joinedEmpire)
                 {
                                       Type           = PlayerType.Graphical,
                                       Location       = PlayerLocation.Remote,
                                       LocalizedName  = playerName,
                                       SteamID        = message.SteamIDUser,
-                                      TeamIndex      = pl.TeamIndex,
+                                      TeamIndex      = previousPlayer.TeamIndex,
                 };
-                majorEmpire2.BindPlayer(player3);
+                joinedEmpire.BindPlayer(joinedPlayer);
                 break;
             // None is logged rather than thrown; any other unlisted action throws.
             case GameServerPlayerUpdateMessage.PlayerAction.None:

@@ -408,9 +408,9 @@ public partial class GameClient : GameInterface, IGameClient
                 Diagnostics.LogError(Diagnostics.Flags.Orders, "The entity #{0} is not an explorable entity", targetGUID);
                 yield break;
             }
-            for (int empireIndexIterator2 = 0; empireIndexIterator2 < order.EmpireIndexes.Length; empireIndexIterator2++)
+            for (int targetEmpireIterator = 0; targetEmpireIterator < order.EmpireIndexes.Length; targetEmpireIterator++)
             {
-                int empireIndex = order.EmpireIndexes[empireIndexIterator2];
+                int empireIndex = order.EmpireIndexes[targetEmpireIterator];
                 Empire empire = game.Empires[empireIndex];
                 explorableEntity.Exploration.SetState(empire, order.ExplorationState);
                 IVisibleEntity visibleEntity = explorableEntity as IVisibleEntity;
