@@ -111,17 +111,17 @@ public class AgeQueue<Data>
     protected virtual void Realloc()
     {
         int capacity = ComputeCapacity();
-        Data[] tmp = new Data[capacity];
+        Data[] newBuffer = new Data[capacity];
         // BlockCopy works only on primitive arrays; other types take Array.Copy.
         if (DataIsPrimitive)
         {
-            Buffer.BlockCopy(buffer, 0, tmp, 0, Buffer.ByteLength(buffer));
+            Buffer.BlockCopy(buffer, 0, newBuffer, 0, Buffer.ByteLength(buffer));
         }
         else
         {
-            Array.Copy(buffer, tmp, buffer.Length);
+            Array.Copy(buffer, newBuffer, buffer.Length);
         }
-        buffer = tmp;
+        buffer = newBuffer;
     }
 
     protected virtual int ComputeCapacity()

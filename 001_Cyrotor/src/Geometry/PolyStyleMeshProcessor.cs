@@ -39,9 +39,9 @@ namespace Geometry
 
 		public override PolyStyleMesh Remove(int id) {
 			if(meshes.ContainsKey(id)) {
-			    PolyStyleMesh tmp = meshes[id];
+			    PolyStyleMesh removedMesh = meshes[id];
 			    meshes.Remove(id);
-			    return tmp;
+			    return removedMesh;
 			}
 			return null;
 		}

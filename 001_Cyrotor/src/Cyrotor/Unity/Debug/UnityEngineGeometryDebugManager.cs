@@ -383,11 +383,11 @@ namespace Cyrotor.Unity.Debug
 						++currentVertex;
 
 						// Horizontal rotation
-						Vector2 tmp = xzCoord;
+						Vector2 previousCoord = xzCoord;
 						// Incremental rotation avoids calling sin and cos for every vertex.
 						// Rounding error grows with each step, but the loop stays short.
-						xzCoord.x = (tmp.x * cosXzAnglePerp) + (tmp.y * sinXzAnglePerp);
-						xzCoord.y = -(tmp.x * sinXzAnglePerp) + (tmp.y * cosXzAnglePerp);
+						xzCoord.x = (previousCoord.x * cosXzAnglePerp) + (previousCoord.y * sinXzAnglePerp);
+						xzCoord.y = -(previousCoord.x * sinXzAnglePerp) + (previousCoord.y * cosXzAnglePerp);
 					}
 
 					Vector2 tmpY = yCoord;
@@ -496,9 +496,9 @@ namespace Cyrotor.Unity.Debug
 						++currentVertex;
 
 						// Horizontal rotation
-						Vector2 tmp = xzCoord;
-						xzCoord.x = (tmp.x * cosXzAnglePerp) + (tmp.y * sinXzAnglePerp);
-						xzCoord.y = -(tmp.x * sinXzAnglePerp) + (tmp.y * cosXzAnglePerp);
+						Vector2 previousCoord = xzCoord;
+						xzCoord.x = (previousCoord.x * cosXzAnglePerp) + (previousCoord.y * sinXzAnglePerp);
+						xzCoord.y = -(previousCoord.x * sinXzAnglePerp) + (previousCoord.y * cosXzAnglePerp);
 					}
 
 					Vector2 tmpY = yCoord;
