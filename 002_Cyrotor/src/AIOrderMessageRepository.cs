@@ -170,10 +170,10 @@ public class AIOrderMessageRepository : AIMessageJobPoolRepository<OrderJob, Act
         {
             for (int i = 0; i < this.waitingMessages.Count; i++)
             {
-                AIMessageHolder<BaseOrderMessage> tmp = this.waitingMessages[i];
-                if (tmp.Message != null && tmp.Message.TicketNumber == eventArgs.Order.TicketNumber)
+                AIMessageHolder<BaseOrderMessage> waitingMessage = this.waitingMessages[i];
+                if (waitingMessage.Message != null && waitingMessage.Message.TicketNumber == eventArgs.Order.TicketNumber)
                 {
-                    message = tmp;
+                    message = waitingMessage;
                     break;
                 }
             }

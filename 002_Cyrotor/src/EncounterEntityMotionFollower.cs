@@ -315,13 +315,13 @@ public class EncounterEntityMotionFollower : IDisposable
         if (this.motionController != null)
         {
             EncounterEntityMotionController.MotionData motionDataAtTime;
-            Vector3 tmp;
+            Vector3 positionOnPath;
 
             float distanceTraveled = this.motionController.GetDistanceTraveledAtTime(time, out motionDataAtTime);
             this.GetPositionAndRotationFromDistance(distanceTraveled, 
                                                     additionalOffset, 
                                                     ref motionDataAtTime,
-                                                    out position, out rotation, out tmp, ignoreAlterations);
+                                                    out position, out rotation, out positionOnPath, ignoreAlterations);
         }
     }
 

@@ -167,9 +167,9 @@ public class GalaxyEncounterSalvoAlterationController :
 		}
 		
 		// Swap buffer
-		List<GalaxyEncounterSalvoAlteration> tmp = usefullAlterationDblBuffer;
+		List<GalaxyEncounterSalvoAlteration> filledBuffer = usefullAlterationDblBuffer;
 		usefullAlterationDblBuffer = usefullAlteration;
-		usefullAlteration = tmp;
+		usefullAlteration = filledBuffer;
 		
 		// Update buffer
 		if (dirty)
