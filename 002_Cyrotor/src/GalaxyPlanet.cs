@@ -162,15 +162,15 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
                     }
                     if (anomalies[anomalyIndex].AnomalyPrefab != prefab)
                     {
-                        // AnomalyPrefabAndObject is a struct, so tmp is a copy and must be written
+                        // AnomalyPrefabAndObject is a struct, so anomalyEntry is a copy and must be written
                         // back below.
-                        AnomalyPrefabAndObject tmp = anomalies[anomalyIndex];
-                        if (tmp.AnomalyGameObject != null)
+                        AnomalyPrefabAndObject anomalyEntry = anomalies[anomalyIndex];
+                        if (anomalyEntry.AnomalyGameObject != null)
                         {
-                            GameObject.DestroyImmediate(tmp.AnomalyGameObject);
-                            tmp.AnomalyGameObject = null;
+                            GameObject.DestroyImmediate(anomalyEntry.AnomalyGameObject);
+                            anomalyEntry.AnomalyGameObject = null;
                         }
-                        tmp.AnomalyPrefab = prefab;
+                        anomalyEntry.AnomalyPrefab = prefab;
                         if (prefab != null)
                         {
                             // Deactivating the prefab makes every clone start inactive.
@@ -179,14 +179,14 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
                             {
                                 prefab.SetActive(false);
                             }
-                            tmp.AnomalyGameObject = UnityEngine.Object.Instantiate(prefab) as GameObject;
-                            tmp.AnomalyGameObject.name = mappingService.LastInstanciedObjectAssetName;
-                            tmp.AnomalyGameObject.transform.parent = this.planetTypeObject.transform;
-                            tmp.AnomalyGameObject.transform.localPosition = Vector3.zero;
-                            tmp.AnomalyGameObject.transform.localScale = Vector3.one;
-                            tmp.AnomalyGameObject.transform.localRotation = prefab.transform.localRotation;
+                            anomalyEntry.AnomalyGameObject = UnityEngine.Object.Instantiate(prefab) as GameObject;
+                            anomalyEntry.AnomalyGameObject.name = mappingService.LastInstanciedObjectAssetName;
+                            anomalyEntry.AnomalyGameObject.transform.parent = this.planetTypeObject.transform;
+                            anomalyEntry.AnomalyGameObject.transform.localPosition = Vector3.zero;
+                            anomalyEntry.AnomalyGameObject.transform.localScale = Vector3.one;
+                            anomalyEntry.AnomalyGameObject.transform.localRotation = prefab.transform.localRotation;
                         }
-                        anomalies[anomalyIndex] = tmp;
+                        anomalies[anomalyIndex] = anomalyEntry;
                     }
                 }
                 for (int k = nbAnomalyTotal; k < anomalies.Count; ++k)
@@ -593,10 +593,10 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
                     // circles at its altitude on an orbit tilted by its random axis.
                     var angle = Time.time * orbitalStation.RotationSpeed;
 
-                    var rot1 = Quaternion.LookRotation(orbitalStation.RotationAxis);
-                    var rot2 = Quaternion.AngleAxis(angle, Vector3.up);
+                    var tiltRotation = Quaternion.LookRotation(orbitalStation.RotationAxis);
+                    var orbitRotation = Quaternion.AngleAxis(angle, Vector3.up);
                     Vector4 pos = Vector3.forward * orbitalStation.OrbitAltitude;
-                    pos = rot1 * rot2 * (Vector3)pos;
+                    pos = tiltRotation * orbitRotation * (Vector3)pos;
                     orbitalStation.GameObject.transform.localPosition = (Vector3)pos;
                     if (orbitalStationConfiguration.LookAtPlanet)
                     {
@@ -762,12 +762,12 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
             Vector3 directionEmpireP1Line = new Vector3(-directionEmpire.z, directionEmpire.y, directionEmpire.x);
 
             // encode status color index in red and green of the source point color
-            int intMask = 0xff;
-            int intMask2 = 0xff00;
+            int lowByteMask = 0xff;
+            int highByteMask = 0xff00;
             int statusIndex = this.GalaxyStarSystem.StatusColorIndex;
             // The low byte of the status index goes in red and the high byte in green, so only 16
             // bits survive. For example, index 300 gives r = 44 and g = 1.
-            Color32 renderColor = new Color32((byte)(statusIndex & intMask), (byte)((statusIndex & intMask2) >> 8), 0, 0);
+            Color32 renderColor = new Color32((byte)(statusIndex & lowByteMask), (byte)((statusIndex & highByteMask) >> 8), 0, 0);
             this.diplomaticCurvedLineToRender.Init(
                 offsetFrom, directionEmpireP1Line * BezierLineStartWeight,
                 this.empireDiplomaticCenter, directionEmpireP1Line * BezierLineEndWeight,
