@@ -242,14 +242,14 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 			// Angles run clockwise from the top: 0° maps to (0, −170) and 90° to (170, 0).
 			// Example: a quadrant spanning 0–90 aims at its 45° midline, about (120, −120).
 			float angle = 0.5f * (item.MinAngle + item.MaxAngle);
-			float angle2 = 0.0174532924f * (90f - angle);
+			float radians = 0.0174532924f * (90f - angle);
 			// 170 is a quarter of the 680 normalized size, which puts the aim point halfway out
 			// along the wheel radius.
 			float length = 170f;
-			float num = length * Mathf.Cos(angle2);
-			float num2 = -length * Mathf.Sin(angle2);
+			float aimX = length * Mathf.Cos(radians);
+			float aimY = -length * Mathf.Sin(radians);
 			Vector2 vector;
-			vector = new Vector2(num, num2);
+			vector = new Vector2(aimX, aimY);
 			if (this.zoomController.CurrentValue != 3f)
 			{
 				this.DoZoomIn(vector, 0.3f);
@@ -453,26 +453,26 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 		// All links are hidden, then shown again only when both ends are visible by definition and
 		// their prerequisites pass. Only shown links can be picked for animation.
 		this.activeLinks.Clear();
-		foreach (TechnologyLinkItem2 current2 in this.TechnologyLinksContainer.GetChildren<TechnologyLinkItem2>(false))
+		foreach (TechnologyLinkItem2 linkItem in this.TechnologyLinksContainer.GetChildren<TechnologyLinkItem2>(false))
 		{
-			current2.AgeTransform.Visible = false;
-			Gui.AssertNotNull(!(current2.GuiTechnologyLink == null));
-			Gui.AssertNotNull(!(current2.GuiTechnologyLink.SourceGuiTechnology == null));
-			Gui.Assert(this.TechnologyItemByGuiTechnology.ContainsKey(current2.GuiTechnologyLink.SourceGuiTechnology));
-			Gui.AssertNotNull(!(current2.GuiTechnologyLink.TargetGuiTechnology == null));
-			Gui.Assert(this.TechnologyItemByGuiTechnology.ContainsKey(current2.GuiTechnologyLink.TargetGuiTechnology));
-			TechnologyItem2 technologyItem = this.TechnologyItemByGuiTechnology[current2.GuiTechnologyLink.SourceGuiTechnology];
-			TechnologyItem2 technologyItem2 = this.TechnologyItemByGuiTechnology[current2.GuiTechnologyLink.TargetGuiTechnology];
-			if (!technologyItem.VisibleByDefinition || !technologyItem2.VisibleByDefinition)
+			linkItem.AgeTransform.Visible = false;
+			Gui.AssertNotNull(!(linkItem.GuiTechnologyLink == null));
+			Gui.AssertNotNull(!(linkItem.GuiTechnologyLink.SourceGuiTechnology == null));
+			Gui.Assert(this.TechnologyItemByGuiTechnology.ContainsKey(linkItem.GuiTechnologyLink.SourceGuiTechnology));
+			Gui.AssertNotNull(!(linkItem.GuiTechnologyLink.TargetGuiTechnology == null));
+			Gui.Assert(this.TechnologyItemByGuiTechnology.ContainsKey(linkItem.GuiTechnologyLink.TargetGuiTechnology));
+			TechnologyItem2 sourceTechnologyItem = this.TechnologyItemByGuiTechnology[linkItem.GuiTechnologyLink.SourceGuiTechnology];
+			TechnologyItem2 targetTechnologyItem = this.TechnologyItemByGuiTechnology[linkItem.GuiTechnologyLink.TargetGuiTechnology];
+			if (!sourceTechnologyItem.VisibleByDefinition || !targetTechnologyItem.VisibleByDefinition)
 			{
 				continue;
 			}
-			if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.prerequisiteContext, current2.GuiTechnologyLink.TechnologyLinkDefinition, ConstructionFlags.Discard))
+			if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.prerequisiteContext, linkItem.GuiTechnologyLink.TechnologyLinkDefinition, ConstructionFlags.Discard))
 			{
 				continue;
 			}
-			current2.AgeTransform.Visible = true;
-			this.activeLinks.Add(current2);
+			linkItem.AgeTransform.Visible = true;
+			this.activeLinks.Add(linkItem);
 		}
 		this.SuggestedGuiTechnologies.Clear();
 		IList<TechnologyDefinition> suggestedTechnologies = this.InspectedDepartmentOfScience.SuggestedTechnologies;
@@ -498,30 +498,30 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 				{
 					this.Viewport.X += this.intertialSpeed.x * Time.deltaTime;
 					this.Viewport.Y += this.intertialSpeed.y * Time.deltaTime;
-					bool flag = this.intertialSpeed.x > 0f;
+					bool movingPositive = this.intertialSpeed.x > 0f;
 					// Each axis slows by twice its own release speed per second, so every fling
 					// stops after about 0.5 s whatever its speed. Example: a 10 px drag in a 0.02
 					// s frame gives 250 px/s, slowing by 500 px/s² and coasting about 62 px.
 					this.intertialSpeed.x = this.intertialSpeed.x - this.maxInertialSpeed.x * 2f * Time.deltaTime;
 					// The sign is taken before subtracting, so a component that would cross zero
 					// is clamped to zero instead of reversing direction.
-					if ((flag && this.intertialSpeed.x < 0f) || (!flag && this.intertialSpeed.x > 0f))
+					if ((movingPositive && this.intertialSpeed.x < 0f) || (!movingPositive && this.intertialSpeed.x > 0f))
 					{
 						this.intertialSpeed.x = 0f;
 					}
-					flag = (this.intertialSpeed.y > 0f);
+					movingPositive = (this.intertialSpeed.y > 0f);
 					this.intertialSpeed.y = this.intertialSpeed.y - this.maxInertialSpeed.y * 2f * Time.deltaTime;
-					if ((flag && this.intertialSpeed.y < 0f) || (!flag && this.intertialSpeed.y > 0f))
+					if ((movingPositive && this.intertialSpeed.y < 0f) || (!movingPositive && this.intertialSpeed.y > 0f))
 					{
 						this.intertialSpeed.y = 0f;
 					}
 				}
 			}
-			float num = (float)this.viewportModifierSet.ModifierItems[2].GetValue(0);
-			float num2 = (float)this.viewportModifierSet.ModifierItems[2].GetValue(1);
+			float zoomStart = (float)this.viewportModifierSet.ModifierItems[2].GetValue(0);
+			float zoomEnd = (float)this.viewportModifierSet.ModifierItems[2].GetValue(1);
 			// Modifier item 2 drives the zoom value. A zoom transition is in progress only when
 			// its start and end differ; a pan sets both to 3.
-			bool flag2 = this.viewportModifierSet.ModifiersRunning && num != num2;
+			bool zoomTransitionRunning = this.viewportModifierSet.ModifiersRunning && zoomStart != zoomEnd;
 			int i = 0;
 			int count = this.TechnologiesContainer.Children.Count;
 			while (i < count)
@@ -539,8 +539,8 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 			screenPoint.y -= this.Viewport.Y;
 			for (int j = 0; j < this.TechnologyQuadrantsContainer.Children.Count; j++)
 			{
-				TechnologyQuadrantItem component2 = this.TechnologyQuadrantsContainer.Children[j].GetComponent<TechnologyQuadrantItem>();
-				component2.Highlight(component2.BackgroundSector.Contains(screenPoint), this.zoomController.CurrentValue, flag2, this.CenterWheel.Width);
+				TechnologyQuadrantItem quadrantItem = this.TechnologyQuadrantsContainer.Children[j].GetComponent<TechnologyQuadrantItem>();
+				quadrantItem.Highlight(quadrantItem.BackgroundSector.Contains(screenPoint), this.zoomController.CurrentValue, zoomTransitionRunning, this.CenterWheel.Width);
 			}
 			this.currentTime += Time.deltaTime;
 			// More than 0.1 s after the last animation, one random active link animates;
@@ -566,7 +566,7 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 				this.researchKeySidePanel.ZoomInToggle.Enable = true;
 				return;
 			}
-			if (flag2)
+			if (zoomTransitionRunning)
 			{
 				this.researchKeySidePanel.ZoomInToggle.Enable = false;
 				this.researchKeySidePanel.ZoomInToggle.State = (3f == (float)this.viewportModifierSet.ModifierItems[2].GetValue(1));
@@ -662,9 +662,9 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 		{
 			current.UnregisterTechnologies();
 		}
-		foreach (AgeTransform current2 in this.TechnologiesContainer.Children)
+		foreach (AgeTransform technologyTransform in this.TechnologiesContainer.Children)
 		{
-			current2.GetComponent<TechnologyItem2>().Unbind();
+			technologyTransform.GetComponent<TechnologyItem2>().Unbind();
 		}
 		this.TechnologyItemByGuiTechnology = null;
 	}
@@ -688,11 +688,11 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	{
 		foreach (TechnologyQuadrantItem current in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
 		{
-			foreach (TechnologyStageItem current2 in current.TechnologyStagesContainer.GetChildren<TechnologyStageItem>(true))
+			foreach (TechnologyStageItem stageItem in current.TechnologyStagesContainer.GetChildren<TechnologyStageItem>(true))
 			{
-				current2.FirstRefresh = true;
-				current2.BindUnlocks(empire);
-				current2.BindDeed(empire);
+				stageItem.FirstRefresh = true;
+				stageItem.BindUnlocks(empire);
+				stageItem.BindDeed(empire);
 			}
 		}
 		if (this.Stage0HighlightTarget != null)
@@ -704,21 +704,21 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 			TechnologyQuadrantItem component = this.TechnologyQuadrantsContainer.Children[0].GetComponent<TechnologyQuadrantItem>();
 			if (component != null)
 			{
-				TechnologyStageItem component2 = component.TechnologyStagesContainer.Children[0].GetComponent<TechnologyStageItem>();
-				if (component2 != null)
+				TechnologyStageItem firstStageItem = component.TechnologyStagesContainer.Children[0].GetComponent<TechnologyStageItem>();
+				if (firstStageItem != null)
 				{
 					// The highlight is a square whose side is the first stage's height ×
 					// MinRadius, expressed as percentages of the target group. Example: side 200
 					// in a 400 × 400 group gives left 25 and right 75.
-					float num = component2.AgeTransform.Height * component2.MinRadius;
-					float num2 = num / this.StageHighlightTargetsGroup.Height;
-					float num3 = num / this.StageHighlightTargetsGroup.Width;
-					float num4 = 100f * ((1f - num3) / 2f);
-					float num5 = 100f * ((1f - num2) / 2f);
-					ageTransform.PercentLeft = num4;
-					ageTransform.PercentRight = 100f - num4;
-					ageTransform.PercentTop = num5;
-					ageTransform.PercentBottom = 100f - num5;
+					float sideLength = firstStageItem.AgeTransform.Height * firstStageItem.MinRadius;
+					float heightFraction = sideLength / this.StageHighlightTargetsGroup.Height;
+					float widthFraction = sideLength / this.StageHighlightTargetsGroup.Width;
+					float horizontalMargin = 100f * ((1f - widthFraction) / 2f);
+					float verticalMargin = 100f * ((1f - heightFraction) / 2f);
+					ageTransform.PercentLeft = horizontalMargin;
+					ageTransform.PercentRight = 100f - horizontalMargin;
+					ageTransform.PercentTop = verticalMargin;
+					ageTransform.PercentBottom = 100f - verticalMargin;
 					this.Stage0HighlightTarget.Register();
 					return;
 				}
@@ -735,10 +735,10 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 		}
 		foreach (TechnologyQuadrantItem current in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
 		{
-			foreach (TechnologyStageItem current2 in current.TechnologyStagesContainer.GetChildren<TechnologyStageItem>(true))
+			foreach (TechnologyStageItem stageItem in current.TechnologyStagesContainer.GetChildren<TechnologyStageItem>(true))
 			{
-				current2.UnbindDeed();
-				current2.UnbindUnlocks();
+				stageItem.UnbindDeed();
+				stageItem.UnbindUnlocks();
 			}
 		}
 	}
@@ -759,14 +759,14 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	private void BindQuadrantIcon(AgeTransform item, TechnologyQuadrantGuiElement quadrantGuiElement, int index)
 	{
 		item.name = quadrantGuiElement.Name;
-		float num = this.CenterWheel.Width * 0.5f;
-		float num2 = this.CenterWheel.Height * 0.5f;
-		float num3 = this.CenterWheel.Width * 0.25f;
-		float num4 = this.CenterWheel.Height * 0.25f;
+		float wheelCenterX = this.CenterWheel.Width * 0.5f;
+		float wheelCenterY = this.CenterWheel.Height * 0.5f;
+		float radiusX = this.CenterWheel.Width * 0.25f;
+		float radiusY = this.CenterWheel.Height * 0.25f;
 		// Icons sit on a circle of a quarter of the wheel size around its centre, using the same
 		// clockwise-from-top angles as sector clicks.
-		item.CenterX = num + num3 * Mathf.Cos(0.0174532924f * (90f - quadrantGuiElement.CenterAngle));
-		item.CenterY = num2 - num4 * Mathf.Sin(0.0174532924f * (90f - quadrantGuiElement.CenterAngle));
+		item.CenterX = wheelCenterX + radiusX * Mathf.Cos(0.0174532924f * (90f - quadrantGuiElement.CenterAngle));
+		item.CenterY = wheelCenterY - radiusY * Mathf.Sin(0.0174532924f * (90f - quadrantGuiElement.CenterAngle));
 		item.GetComponent<AgePrimitiveImage>().Image = Gui.GetTexture(quadrantGuiElement, Gui.ImageSize.Small, null);
 		item.AgeTooltip.Content = quadrantGuiElement.Description;
 		// Angles in 45–135, 135–225 and 225–315 each get their own anchor. Everything else, the
@@ -803,62 +803,62 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	private void BindTechnologyLink(AgeTransform item, GuiTechnologyLink2 guiTechnologyLink, int index)
 	{
 		item.name = guiTechnologyLink.Title + " " + guiTechnologyLink.TechnologyLinkDefinition.Name;
-		TechnologyItem2 key = this.TechnologyItemByGuiTechnology[guiTechnologyLink.SourceGuiTechnology];
-		TechnologyQuadrantItem technologyQuadrantItem = this.quadrantsByName[key.GuiTechnology.GuiTechnologyStage.TechnologyQuadrantDefinition.Name];
-		TechnologyStageItem stageByName = technologyQuadrantItem.GetStageByName(key.GuiTechnology.GuiTechnologyStage.Name);
+		TechnologyItem2 sourceTechnologyItem = this.TechnologyItemByGuiTechnology[guiTechnologyLink.SourceGuiTechnology];
+		TechnologyQuadrantItem technologyQuadrantItem = this.quadrantsByName[sourceTechnologyItem.GuiTechnology.GuiTechnologyStage.TechnologyQuadrantDefinition.Name];
+		TechnologyStageItem sourceStage = technologyQuadrantItem.GetStageByName(sourceTechnologyItem.GuiTechnology.GuiTechnologyStage.Name);
 		// Each end sits at the middle of its stage ring, halfway between MinRadius and MaxRadius.
-		float num = 0.5f * (stageByName.MinRadius + stageByName.MaxRadius);
-		float technologyAngle = stageByName.GetTechnologyAngle(key);
-		TechnologyItem2 key2 = this.TechnologyItemByGuiTechnology[guiTechnologyLink.TargetGuiTechnology];
+		float sourceRadius = 0.5f * (sourceStage.MinRadius + sourceStage.MaxRadius);
+		float sourceAngle = sourceStage.GetTechnologyAngle(sourceTechnologyItem);
+		TechnologyItem2 targetTechnologyItem = this.TechnologyItemByGuiTechnology[guiTechnologyLink.TargetGuiTechnology];
 		// The target stage is looked up in the source technology's quadrant, so both ends of a
 		// link are placed using that quadrant.
-		TechnologyStageItem stageByName2 = technologyQuadrantItem.GetStageByName(key2.GuiTechnology.GuiTechnologyStage.Name);
-		float num2 = 0.5f * (stageByName2.MinRadius + stageByName2.MaxRadius);
-		float technologyAngle2 = stageByName2.GetTechnologyAngle(key2);
-		float num3 = Mathf.Min(technologyAngle, technologyAngle2);
-		float num4 = Mathf.Max(technologyAngle, technologyAngle2);
-		float num5 = Mathf.Min(num, num2);
-		float num6 = Mathf.Max(num, num2);
-		if (num == num2)
+		TechnologyStageItem targetStage = technologyQuadrantItem.GetStageByName(targetTechnologyItem.GuiTechnology.GuiTechnologyStage.Name);
+		float targetRadius = 0.5f * (targetStage.MinRadius + targetStage.MaxRadius);
+		float targetAngle = targetStage.GetTechnologyAngle(targetTechnologyItem);
+		float firstAngle = Mathf.Min(sourceAngle, targetAngle);
+		float secondAngle = Mathf.Max(sourceAngle, targetAngle);
+		float minRadius = Mathf.Min(sourceRadius, targetRadius);
+		float maxRadius = Mathf.Max(sourceRadius, targetRadius);
+		if (sourceRadius == targetRadius)
 		{
-			num3 = Mathf.Min(technologyAngle, technologyAngle2);
-			num4 = Mathf.Max(technologyAngle, technologyAngle2);
-			num5 = num;
-			num6 = num;
+			firstAngle = Mathf.Min(sourceAngle, targetAngle);
+			secondAngle = Mathf.Max(sourceAngle, targetAngle);
+			minRadius = sourceRadius;
+			maxRadius = sourceRadius;
 		}
-		else if (num < num2)
+		else if (sourceRadius < targetRadius)
 		{
-			// Across rings, the angle bounds follow the radius order rather than min/max: num3 is
-			// the angle at the inner end and num4 at the outer end. Only a same-ring link sorts
+			// Across rings, the angle bounds follow the radius order rather than min/max: firstAngle is
+			// the angle at the inner end and secondAngle at the outer end. Only a same-ring link sorts
 			// the angles.
-			num3 = technologyAngle;
-			num4 = technologyAngle2;
-			num5 = num;
-			num6 = num2;
+			firstAngle = sourceAngle;
+			secondAngle = targetAngle;
+			minRadius = sourceRadius;
+			maxRadius = targetRadius;
 		}
 		else
 		{
-			num3 = technologyAngle2;
-			num4 = technologyAngle;
-			num5 = num2;
-			num6 = num;
+			firstAngle = targetAngle;
+			secondAngle = sourceAngle;
+			minRadius = targetRadius;
+			maxRadius = sourceRadius;
 		}
 		TechnologyLinkItem2 component = item.GetComponent<TechnologyLinkItem2>();
 		// Thickness of one stage ring. Example: radii 0.25 and 0.85 with 6 stages give 0.1.
-		float num7 = (this.TechnologyScreenGuiElement.MaxQuadrantRadius - this.TechnologyScreenGuiElement.MinQuadrantRadius) / this.TechnologyScreenGuiElement.MaxTechnologyStages;
+		float interradius = (this.TechnologyScreenGuiElement.MaxQuadrantRadius - this.TechnologyScreenGuiElement.MinQuadrantRadius) / this.TechnologyScreenGuiElement.MaxTechnologyStages;
 		if (guiTechnologyLink.TechnologyLinkDefinition.SubCategory == TechnologyLinkDefinition.TechnologyLinkTypeCostReduction)
 		{
-			component.BindCostReductionLine(guiTechnologyLink, num5, num6, num3, num4, num7, this.zoomController);
+			component.BindCostReductionLine(guiTechnologyLink, minRadius, maxRadius, firstAngle, secondAngle, interradius, this.zoomController);
 			return;
 		}
 		if (guiTechnologyLink.TechnologyLinkDefinition.SubCategory == TechnologyLinkDefinition.TechnologyLinkTypeExclusion)
 		{
 			// An exclusion line is drawn at the source radius only.
-			component.BindExclusionLine(guiTechnologyLink, num, num3, num4, num7, this.zoomController);
+			component.BindExclusionLine(guiTechnologyLink, sourceRadius, firstAngle, secondAngle, interradius, this.zoomController);
 			return;
 		}
 		// Any other link subcategory is drawn as a cost reduction line.
-		component.BindCostReductionLine(guiTechnologyLink, num5, num6, num3, num4, num7, this.zoomController);
+		component.BindCostReductionLine(guiTechnologyLink, minRadius, maxRadius, firstAngle, secondAngle, interradius, this.zoomController);
 	}
 
 	private void OnApplyHighDefinition(float scale)
@@ -927,26 +927,26 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	{
 		if (this.zoomController.CurrentValue != 3f && !this.viewportModifierSet.ModifiersRunning)
 		{
-			float num = 2040f;
+			float zoomedSize = 2040f;
 			// Modifier values are in unscaled units, so viewport sizes and positions are divided
 			// by the upscale factor before they are used.
-			float num2 = this.Viewport.Width / AgeUtils.CurrentUpscaleFactor();
-			float num3 = this.Viewport.Height / AgeUtils.CurrentUpscaleFactor();
+			float viewportWidth = this.Viewport.Width / AgeUtils.CurrentUpscaleFactor();
+			float viewportHeight = this.Viewport.Height / AgeUtils.CurrentUpscaleFactor();
 			// The aim point is centre-relative and is clamped to half the current viewport size on
 			// each axis.
-			aimPoint.x = Mathf.Clamp(aimPoint.x, -0.5f * num2, 0.5f * num2);
-			aimPoint.y = Mathf.Clamp(aimPoint.y, -0.5f * num3, 0.5f * num3);
+			aimPoint.x = Mathf.Clamp(aimPoint.x, -0.5f * viewportWidth, 0.5f * viewportWidth);
+			aimPoint.y = Mathf.Clamp(aimPoint.y, -0.5f * viewportHeight, 0.5f * viewportHeight);
 			this.viewportModifierSet.ModifierItems[0].AnimationMode = AgeInterpolationMode.Lerp;
 			this.viewportModifierSet.ModifierItems[0].Duration = transitionDuration;
 			this.viewportModifierSet.ModifierItems[0].SetValue(0, this.Viewport.X / AgeUtils.CurrentUpscaleFactor());
 			// 2040 is the 680 size at zoom 3. The target centres the zoomed viewport in the
 			// container, then shifts it by the aim point scaled by 3. Example: container 1920
 			// wide, aim x 100: 0.5 × (1920 − 2040) − 300 = −360.
-			this.viewportModifierSet.ModifierItems[0].SetValue(1, 0.5f * (this.MainContainer.Width / AgeUtils.CurrentUpscaleFactor() - num) - aimPoint.x * 3f);
+			this.viewportModifierSet.ModifierItems[0].SetValue(1, 0.5f * (this.MainContainer.Width / AgeUtils.CurrentUpscaleFactor() - zoomedSize) - aimPoint.x * 3f);
 			this.viewportModifierSet.ModifierItems[1].AnimationMode = AgeInterpolationMode.Lerp;
 			this.viewportModifierSet.ModifierItems[1].Duration = transitionDuration;
 			this.viewportModifierSet.ModifierItems[1].SetValue(0, this.Viewport.Y / AgeUtils.CurrentUpscaleFactor());
-			this.viewportModifierSet.ModifierItems[1].SetValue(1, 0.5f * (this.MainContainer.Height / AgeUtils.CurrentUpscaleFactor() - num) - aimPoint.y * 3f);
+			this.viewportModifierSet.ModifierItems[1].SetValue(1, 0.5f * (this.MainContainer.Height / AgeUtils.CurrentUpscaleFactor() - zoomedSize) - aimPoint.y * 3f);
 			this.viewportModifierSet.ModifierItems[2].Duration = transitionDuration;
 			this.viewportModifierSet.ModifierItems[2].SetValue(0, 1f);
 			this.viewportModifierSet.ModifierItems[2].SetValue(1, 3f);
@@ -960,21 +960,21 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	{
 		if (!this.viewportModifierSet.ModifiersRunning)
 		{
-			float num = 2040f;
-			float num2 = this.Viewport.Width / AgeUtils.CurrentUpscaleFactor();
-			float num3 = this.Viewport.Height / AgeUtils.CurrentUpscaleFactor();
-			aimPoint.x = Mathf.Clamp(aimPoint.x, -0.5f * num2, 0.5f * num2);
-			aimPoint.y = Mathf.Clamp(aimPoint.y, -0.5f * num3, 0.5f * num3);
+			float zoomedSize = 2040f;
+			float viewportWidth = this.Viewport.Width / AgeUtils.CurrentUpscaleFactor();
+			float viewportHeight = this.Viewport.Height / AgeUtils.CurrentUpscaleFactor();
+			aimPoint.x = Mathf.Clamp(aimPoint.x, -0.5f * viewportWidth, 0.5f * viewportWidth);
+			aimPoint.y = Mathf.Clamp(aimPoint.y, -0.5f * viewportHeight, 0.5f * viewportHeight);
 			this.viewportModifierSet.ModifierItems[0].AnimationMode = AgeInterpolationMode.CatMullRom;
 			this.viewportModifierSet.ModifierItems[0].Duration = transitionDuration;
 			this.viewportModifierSet.ModifierItems[0].SetValue(0, this.Viewport.X / AgeUtils.CurrentUpscaleFactor());
 			// Unlike DoZoomIn, the aim point is not multiplied by 3 here; callers pass it already
 			// scaled to zoom 3.
-			this.viewportModifierSet.ModifierItems[0].SetValue(1, 0.5f * (this.MainContainer.Width / AgeUtils.CurrentUpscaleFactor() - num) - aimPoint.x);
+			this.viewportModifierSet.ModifierItems[0].SetValue(1, 0.5f * (this.MainContainer.Width / AgeUtils.CurrentUpscaleFactor() - zoomedSize) - aimPoint.x);
 			this.viewportModifierSet.ModifierItems[1].AnimationMode = AgeInterpolationMode.CatMullRom;
 			this.viewportModifierSet.ModifierItems[1].Duration = transitionDuration;
 			this.viewportModifierSet.ModifierItems[1].SetValue(0, this.Viewport.Y / AgeUtils.CurrentUpscaleFactor());
-			this.viewportModifierSet.ModifierItems[1].SetValue(1, 0.5f * (this.MainContainer.Height / AgeUtils.CurrentUpscaleFactor() - num) - aimPoint.y);
+			this.viewportModifierSet.ModifierItems[1].SetValue(1, 0.5f * (this.MainContainer.Height / AgeUtils.CurrentUpscaleFactor() - zoomedSize) - aimPoint.y);
 			this.viewportModifierSet.ModifierItems[2].Duration = transitionDuration;
 			this.viewportModifierSet.ModifierItems[2].SetValue(0, 3f);
 			// Start and end zoom are both 3, so this pans without zooming. SpecificUpdate tells a
@@ -989,17 +989,17 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	{
 		if (this.zoomController.CurrentValue != 1f && !this.viewportModifierSet.ModifiersRunning)
 		{
-			float num = 680f;
+			float wheelSize = 680f;
 			this.viewportModifierSet.ModifierItems[0].AnimationMode = AgeInterpolationMode.Lerp;
 			this.viewportModifierSet.ModifierItems[0].Duration = 0.3f;
 			this.viewportModifierSet.ModifierItems[0].SetValue(0, this.Viewport.X / AgeUtils.CurrentUpscaleFactor());
 			// With 680 as the size at zoom 1, this target centres the whole wheel in the
 			// container.
-			this.viewportModifierSet.ModifierItems[0].SetValue(1, 0.5f * (this.MainContainer.Width / AgeUtils.CurrentUpscaleFactor() - num));
+			this.viewportModifierSet.ModifierItems[0].SetValue(1, 0.5f * (this.MainContainer.Width / AgeUtils.CurrentUpscaleFactor() - wheelSize));
 			this.viewportModifierSet.ModifierItems[1].AnimationMode = AgeInterpolationMode.Lerp;
 			this.viewportModifierSet.ModifierItems[1].Duration = 0.3f;
 			this.viewportModifierSet.ModifierItems[1].SetValue(0, this.Viewport.Y / AgeUtils.CurrentUpscaleFactor());
-			this.viewportModifierSet.ModifierItems[1].SetValue(1, 0.5f * (this.MainContainer.Height / AgeUtils.CurrentUpscaleFactor() - num));
+			this.viewportModifierSet.ModifierItems[1].SetValue(1, 0.5f * (this.MainContainer.Height / AgeUtils.CurrentUpscaleFactor() - wheelSize));
 			this.viewportModifierSet.ModifierItems[2].Duration = 0.3f;
 			this.viewportModifierSet.ModifierItems[2].SetValue(0, 3f);
 			this.viewportModifierSet.ModifierItems[2].SetValue(1, 1f);
@@ -1019,15 +1019,15 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	private void ForceZoomOut()
 	{
 		this.intertialSpeed = Vector2.zero;
-		float num = 680f * AgeUtils.CurrentUpscaleFactor();
+		float scaledWheelSize = 680f * AgeUtils.CurrentUpscaleFactor();
 		// Extents are recomputed first so the centring below uses the container's current size.
 		// Resetting the modifiers keeps a running animation from overwriting the forced position.
 		this.MainContainer.ComputeExtents(0f, 0f);
 		this.viewportModifierSet.ResetModifiers(true, false);
 		// Unlike the animated paths, this writes scaled pixels directly: 680 × upscale is the
 		// viewport size at zoom 1.
-		this.Viewport.X = 0.5f * (this.MainContainer.Width - num);
-		this.Viewport.Y = 0.5f * (this.MainContainer.Height - num);
+		this.Viewport.X = 0.5f * (this.MainContainer.Width - scaledWheelSize);
+		this.Viewport.Y = 0.5f * (this.MainContainer.Height - scaledWheelSize);
 		this.zoomController.ForceValue(1f);
 	}
 
@@ -1163,9 +1163,9 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 			if (guiTechnology != null && this.TechnologyItemByGuiTechnology.TryGetValue(guiTechnology, out technologyItem))
 			{
 				technologyItem.Refresh();
-				GuiTechnologyStage guiTechnologyStage2 = guiTechnology.GuiTechnologyStage;
-				TechnologyQuadrantItem technologyQuadrantItem2 = this.quadrantsByName[guiTechnologyStage2.TechnologyQuadrantDefinition.Name];
-				technologyQuadrantItem2.Refresh();
+				GuiTechnologyStage technologyGuiStage = guiTechnology.GuiTechnologyStage;
+				TechnologyQuadrantItem technologyQuadrant = this.quadrantsByName[technologyGuiStage.TechnologyQuadrantDefinition.Name];
+				technologyQuadrant.Refresh();
 			}
 		}
 	}
