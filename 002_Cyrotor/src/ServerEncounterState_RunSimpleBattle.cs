@@ -56,51 +56,51 @@ using UnityEngine;
 		/// </summary>
 		public void RunSimplifiedEncounter(Encounter encounter)
 		{
-			EncounterGroup encounterGroup = encounter.GetGroupsByRole(EncounterGroupRole.Attacker).First<EncounterGroup>();
-			EncounterGroup encounterGroup2 = encounter.GetGroupsByRole(EncounterGroupRole.Defender).First<EncounterGroup>();
-			List<Ship> initialSetupShips = encounterGroup.GetInitialSetupShips();
-			List<Ship> initialSetupShips2 = encounterGroup2.GetInitialSetupShips();
-			// dictionary holds damage to defender ships and dictionary2 holds damage to attacker
+			EncounterGroup attackerGroup = encounter.GetGroupsByRole(EncounterGroupRole.Attacker).First<EncounterGroup>();
+			EncounterGroup defenderGroup = encounter.GetGroupsByRole(EncounterGroupRole.Defender).First<EncounterGroup>();
+			List<Ship> attackerShips = attackerGroup.GetInitialSetupShips();
+			List<Ship> defenderShips = defenderGroup.GetInitialSetupShips();
+			// defenderDamages holds damage to defender ships and attackerDamages holds damage to attacker
 			// ships.
-			Dictionary<GameEntityGUID, float> dictionary = null;
-			Dictionary<GameEntityGUID, float> dictionary2 = null;
-			EncounterGroup encounterGroup3 = this.CheckForRetreatingGroup(encounter, encounterGroup, encounterGroup2, initialSetupShips, initialSetupShips2);
+			Dictionary<GameEntityGUID, float> defenderDamages = null;
+			Dictionary<GameEntityGUID, float> attackerDamages = null;
+			EncounterGroup retreatingGroup = this.CheckForRetreatingGroup(encounter, attackerGroup, defenderGroup, attackerShips, defenderShips);
 
 			// check if one of the leader has to retreat
-			if (encounterGroup3 == encounterGroup)
+			if (retreatingGroup == attackerGroup)
 			{
 				// A retreating side takes the fixed retreat damage and the other side takes none.
-				dictionary2 = this.GetRetreatDamages(initialSetupShips);
-				dictionary = new Dictionary<GameEntityGUID, float>();
-				for (int i = 0; i < initialSetupShips2.Count; i++)
+				attackerDamages = this.GetRetreatDamages(attackerShips);
+				defenderDamages = new Dictionary<GameEntityGUID, float>();
+				for (int i = 0; i < defenderShips.Count; i++)
 				{
-					Ship ship = initialSetupShips2[i];
-					dictionary[ship.GUID] = 0f;
+					Ship ship = defenderShips[i];
+					defenderDamages[ship.GUID] = 0f;
 				}
 			}
-			else if (encounterGroup3 == encounterGroup2)
+			else if (retreatingGroup == defenderGroup)
 			{
-				dictionary = this.GetRetreatDamages(initialSetupShips2);
-				dictionary2 = new Dictionary<GameEntityGUID, float>();
-				for (int i = 0; i < initialSetupShips.Count; i++)
+				defenderDamages = this.GetRetreatDamages(defenderShips);
+				attackerDamages = new Dictionary<GameEntityGUID, float>();
+				for (int i = 0; i < attackerShips.Count; i++)
 				{
-					Ship ship = initialSetupShips[i];
-					dictionary2[ship.GUID] = 0f;
+					Ship ship = attackerShips[i];
+					attackerDamages[ship.GUID] = 0f;
 				}
 			}
 			else
 			{
-				float num;
-				float num2;
-				this.ComputeSimplifiedEffectiveDamagePercentage(encounterGroup, initialSetupShips, encounterGroup2, initialSetupShips2, out num, out num2);
+				float attackerDamagePercentage;
+				float defenderDamagePercentage;
+				this.ComputeSimplifiedEffectiveDamagePercentage(attackerGroup, attackerShips, defenderGroup, defenderShips, out attackerDamagePercentage, out defenderDamagePercentage);
 				// The attacker's percentage is applied to defender ships and the defender's
 				// percentage to attacker ships.
-				dictionary = this.ComputeSimplifiedDamageRepartition(initialSetupShips2, num);
-				dictionary2 = this.ComputeSimplifiedDamageRepartition(initialSetupShips, num2);
+				defenderDamages = this.ComputeSimplifiedDamageRepartition(defenderShips, attackerDamagePercentage);
+				attackerDamages = this.ComputeSimplifiedDamageRepartition(attackerShips, defenderDamagePercentage);
 			}
 
 			// The order takes attacker damages before defender damages.
-			OrderApplySimplifiedEncounter order = new OrderApplySimplifiedEncounter(encounter.GUID, dictionary2, dictionary);
+			OrderApplySimplifiedEncounter order = new OrderApplySimplifiedEncounter(encounter.GUID, attackerDamages, defenderDamages);
 			this.ServerEncounter.PostOrder(order, true);
 		}
 
@@ -122,32 +122,32 @@ using UnityEngine;
 			}
 
 			// check if defender(s) should automatically retreat
-			float num = this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.RelativeMilitaryPower, false);
-			float num2 = this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.RelativeMilitaryPower, false);
-			// Each side's fleet comes from its first ship, so both lists need at least one ship.
-			Fleet fleet = attackerShips[0].Garrison as Fleet;
-			Fleet fleet2 = defenderShips[0].Garrison as Fleet;
-			Player player = service.GetPlayerByEmpireIndex(defender.Leader.Empire.Index);
+			float attackerMilitaryPower = this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.RelativeMilitaryPower, false);
+			float defenderMilitaryPower = this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.RelativeMilitaryPower, false);
+			// Each side's attackerFleet comes from its first ship, so both lists need at least one ship.
+			Fleet attackerFleet = attackerShips[0].Garrison as Fleet;
+			Fleet defenderFleet = defenderShips[0].Garrison as Fleet;
+			Player defenderPlayer = service.GetPlayerByEmpireIndex(defender.Leader.Empire.Index);
 
-			if (player == null || player.Type == PlayerType.Headless || Cyrotor.Unity.Framework.Application.Preferences.ForceSimpleEncounter)
+			if (defenderPlayer == null || defenderPlayer.Type == PlayerType.Headless || Cyrotor.Unity.Framework.Application.Preferences.ForceSimpleEncounter)
 			{
-				if (this.ShouldRetreat(fleet2, num2, num))
+				if (this.ShouldRetreat(defenderFleet, defenderMilitaryPower, attackerMilitaryPower))
 				{
-					OrderSetEncounterContendersMode order = new OrderSetEncounterContendersMode(encounter.GUID, defender.Index, defender.Leader.Empire.Index, EncounterMode.Retreat);
-					this.ServerEncounter.PostOrder(order, true);
+					OrderSetEncounterContendersMode defenderRetreatOrder = new OrderSetEncounterContendersMode(encounter.GUID, defender.Index, defender.Leader.Empire.Index, EncounterMode.Retreat);
+					this.ServerEncounter.PostOrder(defenderRetreatOrder, true);
 					return defender;
 				}
 			}
 
 			// then check if attackers should automatically retreat
-			Player player2 = service.GetPlayerByEmpireIndex(attacker.Leader.Empire.Index);
+			Player attackerPlayer = service.GetPlayerByEmpireIndex(attacker.Leader.Empire.Index);
 
-			if (player2 == null || player2.Type == PlayerType.Headless || Cyrotor.Unity.Framework.Application.Preferences.ForceSimpleEncounter)
+			if (attackerPlayer == null || attackerPlayer.Type == PlayerType.Headless || Cyrotor.Unity.Framework.Application.Preferences.ForceSimpleEncounter)
 			{
-				if (this.ShouldRetreat(fleet, num, num2))
+				if (this.ShouldRetreat(attackerFleet, attackerMilitaryPower, defenderMilitaryPower))
 				{
-					OrderSetEncounterContendersMode order2 = new OrderSetEncounterContendersMode(encounter.GUID, attacker.Index, attacker.Leader.Empire.Index, EncounterMode.Retreat);
-					this.ServerEncounter.PostOrder(order2, true);
+					OrderSetEncounterContendersMode attackerRetreatOrder = new OrderSetEncounterContendersMode(encounter.GUID, attacker.Index, attacker.Leader.Empire.Index, EncounterMode.Retreat);
+					this.ServerEncounter.PostOrder(attackerRetreatOrder, true);
 					return attacker;
 				}
 			}
@@ -174,18 +174,17 @@ using UnityEngine;
 			}
 
 			// Should not retreat when the fleet is in bad shape
-			float float_ = this.SumSimulationProperty<Ship>(fleet.Ships, SimulationProperties.Ship.Health, false) / this.SumSimulationProperty<Ship>(fleet.Ships, SimulationProperties.Ship.MaximumHealth, false);
+			float healthRatio = this.SumSimulationProperty<Ship>(fleet.Ships, SimulationProperties.Ship.Health, false) / this.SumSimulationProperty<Ship>(fleet.Ships, SimulationProperties.Ship.MaximumHealth, false);
 			// For example, 700 of 1000 health gives 0.70, so the fleet may retreat; 600 of 1000
 			// gives 0.60, so it stays.
-			if (float_ <= 0.60f)
+			if (healthRatio <= 0.60f)
 			{
 				return false;
 			}
 
 			// For example, with a coefficient of 0.5, powers of 40 against 100 give 0.4, which
 			// retreats if an escape node exists.
-			bool flag = contenderMilitaryPower / oppositeMilitaryPower <= MilitaryPowerCoefficient;
-			return flag && fleet.GetEscapeNode(null) != null;
+			return contenderMilitaryPower / oppositeMilitaryPower <= MilitaryPowerCoefficient && fleet.GetEscapeNode(null) != null;
 		}
 
 		/// <summary>
@@ -194,53 +193,53 @@ using UnityEngine;
 		/// </summary>
 		private void ComputeSimplifiedEffectiveDamagePercentage(EncounterGroup attacker, List<Ship> attackerShips, EncounterGroup defender, List<Ship> defenderShips, out float attackerEffectiveDamagePercentage, out float defenderEffectiveDamagePercentage)
 		{
-			float num = 0.75f;
-			float num2 = this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.OffensiveMilitaryPower, true);
-			float num3 = this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.DefensiveMilitaryPower, true);
-			float num4 = this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.DamagePerSecondMissile, false) + this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.DamagePerSecondKinetic, false);
-			float num5 = this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.DamagePerSecondLaser, false) + this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.DamagePerSecondBeam, false);
-			float num6 = num4 + num5;
+			float baseFactor = 0.75f;
+			float attackerOffense = this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.OffensiveMilitaryPower, true);
+			float attackerDefense = this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.DefensiveMilitaryPower, true);
+			float attackerMissileKineticDamage = this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.DamagePerSecondMissile, false) + this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.DamagePerSecondKinetic, false);
+			float attackerLaserBeamDamage = this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.DamagePerSecondLaser, false) + this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.DamagePerSecondBeam, false);
+			float attackerTotalDamage = attackerMissileKineticDamage + attackerLaserBeamDamage;
 			// Shares are 0 when a side has no damage or absorption of that kind, which avoids 0/0.
-			float num7 = (num6 <= 0f) ? 0f : (num4 / num6);
-			float num8 = (num6 <= 0f) ? 0f : (num5 / num6);
-			float num9 = this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.HullPlatingAbsorption, false);
-			float num10 = this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.ShieldAbsorption, false);
-			float num11 = num9 + num10;
-			float num12 = (num11 <= 0f) ? 0f : (num9 / num11);
-			float num13 = (num11 <= 0f) ? 0f : (num10 / num11);
-			float num14 = this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.OffensiveMilitaryPower, true);
-			float num15 = this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.DefensiveMilitaryPower, true);
-			float num16 = this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.DamagePerSecondMissile, false) + this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.DamagePerSecondKinetic, false);
-			float num17 = this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.DamagePerSecondLaser, false) + this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.DamagePerSecondBeam, false);
-			float num18 = num16 + num17;
-			float num19 = (num18 <= 0f) ? 0f : (num16 / num18);
-			float num20 = (num18 <= 0f) ? 0f : (num17 / num18);
-			float num21 = this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.HullPlatingAbsorption, false);
-			float num22 = this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.ShieldAbsorption, false);
-			float num23 = num21 + num22;
-			float num24 = (num23 <= 0f) ? 0f : (num21 / num23);
-			float num25 = (num23 <= 0f) ? 0f : (num22 / num23);
+			float attackerMissileKineticShare = (attackerTotalDamage <= 0f) ? 0f : (attackerMissileKineticDamage / attackerTotalDamage);
+			float attackerLaserBeamShare = (attackerTotalDamage <= 0f) ? 0f : (attackerLaserBeamDamage / attackerTotalDamage);
+			float attackerHullPlating = this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.HullPlatingAbsorption, false);
+			float attackerShield = this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.ShieldAbsorption, false);
+			float attackerTotalAbsorption = attackerHullPlating + attackerShield;
+			float attackerHullPlatingShare = (attackerTotalAbsorption <= 0f) ? 0f : (attackerHullPlating / attackerTotalAbsorption);
+			float attackerShieldShare = (attackerTotalAbsorption <= 0f) ? 0f : (attackerShield / attackerTotalAbsorption);
+			float defenderOffense = this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.OffensiveMilitaryPower, true);
+			float defenderDefense = this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.DefensiveMilitaryPower, true);
+			float defenderMissileKineticDamage = this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.DamagePerSecondMissile, false) + this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.DamagePerSecondKinetic, false);
+			float defenderLaserBeamDamage = this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.DamagePerSecondLaser, false) + this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.DamagePerSecondBeam, false);
+			float defenderTotalDamage = defenderMissileKineticDamage + defenderLaserBeamDamage;
+			float defenderMissileKineticShare = (defenderTotalDamage <= 0f) ? 0f : (defenderMissileKineticDamage / defenderTotalDamage);
+			float defenderLaserBeamShare = (defenderTotalDamage <= 0f) ? 0f : (defenderLaserBeamDamage / defenderTotalDamage);
+			float defenderHullPlating = this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.HullPlatingAbsorption, false);
+			float defenderShield = this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.ShieldAbsorption, false);
+			float defenderTotalAbsorption = defenderHullPlating + defenderShield;
+			float defenderHullPlatingShare = (defenderTotalAbsorption <= 0f) ? 0f : (defenderHullPlating / defenderTotalAbsorption);
+			float defenderShieldShare = (defenderTotalAbsorption <= 0f) ? 0f : (defenderShield / defenderTotalAbsorption);
 			// The factor is 0.75 + 0.25 × (1 − match), where match pairs missile/kinetic with hull
 			// plating and laser/beam with shields. For example, 100 offense, match 0.6 and 50
 			// enemy defense give 100 × 0.85 / 50 = 1.7.
-			float num26 = num2 * (num + (1f - (num7 * num24 + num8 * num25)) / (1f / (1f - num))) / num15;
-			float num27 = num14 * (num + (1f - (num19 * num12 + num20 * num13)) / (1f / (1f - num))) / num3;
+			float attackerScore = attackerOffense * (baseFactor + (1f - (attackerMissileKineticShare * defenderHullPlatingShare + attackerLaserBeamShare * defenderShieldShare)) / (1f / (1f - baseFactor))) / defenderDefense;
+			float defenderScore = defenderOffense * (baseFactor + (1f - (defenderMissileKineticShare * attackerHullPlatingShare + defenderLaserBeamShare * attackerShieldShare)) / (1f / (1f - baseFactor))) / attackerDefense;
 
-			Cyrotor.Unity.Simulation.SimulationProperty empireSimplifiedBattleMultiplier = attacker.Leader.Empire.SimulationObject.GetProperty(SimulationProperties.Empire.SimplifiedBattleDamageMultiplier);
+			Cyrotor.Unity.Simulation.SimulationProperty attackerEmpireSimplifiedBattleMultiplier = attacker.Leader.Empire.SimulationObject.GetProperty(SimulationProperties.Empire.SimplifiedBattleDamageMultiplier);
 			float attackerEmpireSimplifiedBattleModifier = 1.0f;
-			if (empireSimplifiedBattleMultiplier != null)
-				attackerEmpireSimplifiedBattleModifier = empireSimplifiedBattleMultiplier.Value;
+			if (attackerEmpireSimplifiedBattleMultiplier != null)
+				attackerEmpireSimplifiedBattleModifier = attackerEmpireSimplifiedBattleMultiplier.Value;
 
-			Cyrotor.Unity.Simulation.SimulationProperty empireSimplifiedBattleMultiplier2 = defender.Leader.Empire.SimulationObject.GetProperty(SimulationProperties.Empire.SimplifiedBattleDamageMultiplier);
+			Cyrotor.Unity.Simulation.SimulationProperty defenderEmpireSimplifiedBattleMultiplier = defender.Leader.Empire.SimulationObject.GetProperty(SimulationProperties.Empire.SimplifiedBattleDamageMultiplier);
 			float defenderEmpireSimplifiedBattleModifier = 1.0f;
-			if (empireSimplifiedBattleMultiplier2 != null)
-				defenderEmpireSimplifiedBattleModifier = empireSimplifiedBattleMultiplier2.Value;
+			if (defenderEmpireSimplifiedBattleMultiplier != null)
+				defenderEmpireSimplifiedBattleModifier = defenderEmpireSimplifiedBattleMultiplier.Value;
 
 			// The result is capped at 1 before the empire multiplier, so a multiplier above 1 can
 			// push it past 1. For example, 1.7 against 0.5 gives 1 to the attacker and min(1,
 			// 1/1.7) × 0.5 ≈ 0.29 to the defender.
-			attackerEffectiveDamagePercentage = Mathf.Min(1f, Mathf.Min(1f, 1f / num27) * num26) * attackerEmpireSimplifiedBattleModifier;
-			defenderEffectiveDamagePercentage = Mathf.Min(1f, Mathf.Min(1f, 1f / num26) * num27) * defenderEmpireSimplifiedBattleModifier;
+			attackerEffectiveDamagePercentage = Mathf.Min(1f, Mathf.Min(1f, 1f / defenderScore) * attackerScore) * attackerEmpireSimplifiedBattleModifier;
+			defenderEffectiveDamagePercentage = Mathf.Min(1f, Mathf.Min(1f, 1f / attackerScore) * defenderScore) * defenderEmpireSimplifiedBattleModifier;
 		}
 
 		/// <summary>
@@ -250,8 +249,8 @@ using UnityEngine;
 		/// </summary>
 		private Dictionary<GameEntityGUID, float> ComputeSimplifiedDamageRepartition(List<Ship> ships, float damagePercentage)
 		{
-			float num = this.SumSimulationProperty<Ship>(ships, SimulationProperties.Ship.Health, false);
-			float num2 = damagePercentage * num;
+			float totalHealth = this.SumSimulationProperty<Ship>(ships, SimulationProperties.Ship.Health, false);
+			float remainingDamage = damagePercentage * totalHealth;
 
 			// A given seed always yields the same order and draws, so the same ships are hit for
 			// the same encounter.
@@ -261,29 +260,29 @@ using UnityEngine;
 			for (int i = 0; i < ships.Count; i++)
 			{
 				Ship ship = ships[i];
-				float num3 = 0f;
+				float damage = 0f;
 
 				// The first pass gives each ship a random part of the smaller of its health and
 				// what remains.
-				if (num2 > 0f)
+				if (remainingDamage > 0f)
 				{
-					float num4 = Mathf.Min((float)ship.Health, num2);
-					num3 = (float)random.NextDouble() * num4;
-					num2 -= num3;
+					float maximumDamage = Mathf.Min((float)ship.Health, remainingDamage);
+					damage = (float)random.NextDouble() * maximumDamage;
+					remainingDamage -= damage;
 				}
 
-				dictionary.Add(ship.GUID, num3);
+				dictionary.Add(ship.GUID, damage);
 			}
 
 			// The second pass tops ships up to their health, in the same order, until the total is
 			// used.
-			for (int i = 0; i < ships.Count && num2 > 0f; i++)
+			for (int i = 0; i < ships.Count && remainingDamage > 0f; i++)
 			{
 				Ship ship = ships[i];
-				float num3 = dictionary[ship.GUID];
-				float num4 = Mathf.Min((float)ship.Health - num3, num2);
-				dictionary[ship.GUID] += num4;
-				num2 -= num4;
+				float assignedDamage = dictionary[ship.GUID];
+				float topUp = Mathf.Min((float)ship.Health - assignedDamage, remainingDamage);
+				dictionary[ship.GUID] += topUp;
+				remainingDamage -= topUp;
 			}
 
 			return dictionary;
@@ -312,20 +311,20 @@ using UnityEngine;
 		/// </summary>
 		private float SumSimulationProperty<T>(List<T> simulationObjects, StaticString propertyName, bool multiplyByHealthRatio = false) where T : SimulationObjectWrapper
 		{
-			float num = 0f;
+			float sum = 0f;
 			for (int i = 0; i < simulationObjects.Count; i++)
 			{
 				SimulationObjectWrapper simulationObjectWrapper = simulationObjects[i];
-				float num2 = simulationObjectWrapper.GetPropertyValue(propertyName);
+				float value = simulationObjectWrapper.GetPropertyValue(propertyName);
 				if (multiplyByHealthRatio)
 				{
-					float num3 = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Ship.Health) / simulationObjectWrapper.GetPropertyValue(SimulationProperties.Ship.MaximumHealth);
-					num2 *= num3;
+					float healthRatio = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Ship.Health) / simulationObjectWrapper.GetPropertyValue(SimulationProperties.Ship.MaximumHealth);
+					value *= healthRatio;
 				}
-				num += num2;
+				sum += value;
 			}
 
-			return num;
+			return sum;
 		}
 
 
