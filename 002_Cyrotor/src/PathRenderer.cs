@@ -310,71 +310,71 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 		}
 		controlPoints.Add(new SerializableVector3(endPosition));
 		ICurvedLineRendererService service = Services.GetService<ICurvedLineRendererService>();
-		float num = 0f;
+		float startDistance = 0f;
 		Color encodedColor = GetEncodedColor(gpuColorSlot, 65535);
 		Color encodedColor_PortalsDisabled = Color.white;
 		for (int j = 0; j < controlPoints.Count - 1; j++)
 		{
-			Vector3 vector = (Vector3)controlPoints[j];
-			Vector3 vector2 = (Vector3)controlPoints[j + 1];
-			Vector3 vector3;
+			Vector3 segmentStart = (Vector3)controlPoints[j];
+			Vector3 segmentEnd = (Vector3)controlPoints[j + 1];
+			Vector3 startHandle;
 			// The first segment leaves the start along startOrientation. Its handle is 0.4 times
 			// the chord length, so a chord of 5 gives a handle of 2.
 			if (j == 0)
 			{
-				vector3 = startOrientation * Vector3.forward * Vector3.Distance(vector, vector2) * BezierHandleTangentScale;
+				startHandle = startOrientation * Vector3.forward * Vector3.Distance(segmentStart, segmentEnd) * BezierHandleTangentScale;
 			}
 			else
 			{
 				// Negates the previous line's Handle1 so this segment continues the tangent of the
 				// previous one across the shared point.
-				vector3 = -curvedLineToRenderToFill[curvedLineToRenderToFill.Count - 1].Handle1;
+				startHandle = -curvedLineToRenderToFill[curvedLineToRenderToFill.Count - 1].Handle1;
 			}
-			Vector3 vector4;
+			Vector3 endHandle;
 			if (j == controlPoints.Count - 2)
 			{
 				// The last segment arrives along endOrientation, so its end handle points
 				// backwards from the end.
-				vector4 = endOrientation * Vector3.back * Vector3.Distance(vector, vector2) * BezierHandleTangentScale;
+				endHandle = endOrientation * Vector3.back * Vector3.Distance(segmentStart, segmentEnd) * BezierHandleTangentScale;
 			}
 			else
 			{
-				Vector3 vector5 = (Vector3)controlPoints[j + 2];
+				Vector3 nextPoint = (Vector3)controlPoints[j + 2];
 				// At an inner joint the tangent runs parallel to the line from point j+2 to point
 				// j. Its length is 0.4 times the average of the two chords around the joint, so
 				// chords of 2 and 4 give 1.2.
-				vector4 = Vector3.Normalize(vector - vector5) * (((vector5 - vector2).magnitude + (vector2 - vector).magnitude) / 2f) * BezierHandleTangentScale;
+				endHandle = Vector3.Normalize(segmentStart - nextPoint) * (((nextPoint - segmentEnd).magnitude + (segmentEnd - segmentStart).magnitude) / 2f) * BezierHandleTangentScale;
 			}
-			Vector3 point = vector + vector3;
-			Vector3 point2 = vector2 + vector4;
-			float num2 = 0f;
-			Vector3 previous = vector;
-			float num3 = 0f;
+			Vector3 startControl = segmentStart + startHandle;
+			Vector3 endControl = segmentEnd + endHandle;
+			float segmentLength = 0f;
+			Vector3 previous = segmentStart;
+			float t = 0f;
 			// Approximates the segment's arc length by summing 200 chords, one per 0.005 step of
 			// t.
 			while (true)
 			{
 				// Clamping t to 1 makes sure the exact end point is sampled and the loop ends,
 				// however float steps accumulate.
-				num3 = Math.Min(1f, num3 + BezierPathPrecision);
-				float num4 = num3 * num3;
-				float num5 = num4 * num3;
-				float num6 = 1f - num3;
-				float num7 = num6 * num6;
-				float num8 = num7 * num6;
-				Vector3 vector6 = num8 * vector + 3f * num3 * num7 * point + 3f * num4 * num6 * point2 + num5 * vector2;
-				num2 += Vector3.Distance(vector6, previous);
-				if (num3 >= 1f)
+				t = Math.Min(1f, t + BezierPathPrecision);
+				float tSquared = t * t;
+				float tCubed = tSquared * t;
+				float oneMinusT = 1f - t;
+				float oneMinusTSquared = oneMinusT * oneMinusT;
+				float oneMinusTCubed = oneMinusTSquared * oneMinusT;
+				Vector3 sample = oneMinusTCubed * segmentStart + 3f * t * oneMinusTSquared * startControl + 3f * tSquared * oneMinusT * endControl + tCubed * segmentEnd;
+				segmentLength += Vector3.Distance(sample, previous);
+				if (t >= 1f)
 				{
 					break;
 				}
-				previous = vector6;
+				previous = sample;
 			}
 			// Start and end distances are cumulative along the whole route. Segments of length 2
 			// and 3 get ranges 0 to 2 and 2 to 5.
-			CurvedLineToRender curvedLineToRender = service.CreateLine(vector, num, vector3, vector2, num + num2, vector4, width, encodedColor, encodedColor_PortalsDisabled, materialIndex);
+			CurvedLineToRender curvedLineToRender = service.CreateLine(segmentStart, startDistance, startHandle, segmentEnd, startDistance + segmentLength, endHandle, width, encodedColor, encodedColor_PortalsDisabled, materialIndex);
 			curvedLineToRenderToFill.Add(curvedLineToRender);
-			num += num2;
+			startDistance += segmentLength;
 		}
 	}
 
@@ -385,9 +385,9 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 	/// </summary>
 	public static Color32 GetEncodedColor(int gpuColorSlot0, int gpuColorSlot1 = 65535)
 	{
-		int num = 255; // 0x000000FF
-		int num2 = 65280; // 0x0000FF00
-		return new Color32((byte)(gpuColorSlot0 & num), (byte)((gpuColorSlot0 & num2) >> 8), (byte)(gpuColorSlot1 & num), (byte)((gpuColorSlot1 & num2) >> 8));
+		int lowByteMask = 255; // 0x000000FF
+		int highByteMask = 65280; // 0x0000FF00
+		return new Color32((byte)(gpuColorSlot0 & lowByteMask), (byte)((gpuColorSlot0 & highByteMask) >> 8), (byte)(gpuColorSlot1 & lowByteMask), (byte)((gpuColorSlot1 & highByteMask) >> 8));
 	}
 
 	public override IEnumerator BindServices(IServiceContainer serviceContainer)
@@ -525,14 +525,14 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 			{
 				GameNode gameNode = this.positionningService.Target.GetGameNode(path.PathPositions[0]);
 				Game.AssertNotNull(gameNode);
-				GalaxyPosition pathCurveVisualStartPosition2 = this.GetPathCurveVisualStartPosition(path.PathPositions[0], path.PathPositions[1]);
-				GalaxyPosition position2 = this.positionningService.Target.Get3DPosition(path.PathPositions[0]);
+				GalaxyPosition firstLegVisualStart = this.GetPathCurveVisualStartPosition(path.PathPositions[0], path.PathPositions[1]);
+				GalaxyPosition firstNodePosition = this.positionningService.Target.Get3DPosition(path.PathPositions[0]);
 				this.pathDatasToDisplay.Add(new PathDataToDisplay
 				{
 					Type = PathRenderer.PathCurveTypeName,
-					Position0 = position2,
+					Position0 = firstNodePosition,
 					Position1 = value,
-					Position2 = pathCurveVisualStartPosition2,
+					Position2 = firstLegVisualStart,
 					Bool0 = path.UsesPortals
 				});
 			}
@@ -544,17 +544,17 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 			this.DisplayMovement(pathfindingRendererData, movement.Start, movement.Goal, movement.Settings, ref controlPointIndex, movement.Progress, path != null && path.UsesPortals);
 			if (path != null && path.PathPositions != null && path.PathPositions.Length > 1)
 			{
-				GalaxyPosition pathCurveVisualStartPosition3 = this.GetPathCurveVisualStartPosition(movement.Goal, movement.Start);
+				GalaxyPosition movementVisualEnd = this.GetPathCurveVisualStartPosition(movement.Goal, movement.Start);
 				// Joins the end of the ongoing movement to the path's second position with a curve
 				// around the movement's goal.
-				GalaxyPosition pathCurveVisualStartPosition4 = this.GetPathCurveVisualStartPosition(movement.Goal, path.PathPositions[1]);
-				GalaxyPosition position3 = this.positionningService.Target.Get3DPosition(movement.Goal);
+				GalaxyPosition nextLegVisualStart = this.GetPathCurveVisualStartPosition(movement.Goal, path.PathPositions[1]);
+				GalaxyPosition goalPosition = this.positionningService.Target.Get3DPosition(movement.Goal);
 				this.pathDatasToDisplay.Add(new PathDataToDisplay
 				{
 					Type = PathRenderer.PathCurveTypeName,
-					Position0 = position3,
-					Position1 = pathCurveVisualStartPosition3,
-					Position2 = pathCurveVisualStartPosition4,
+					Position0 = goalPosition,
+					Position1 = movementVisualEnd,
+					Position2 = nextLegVisualStart,
 					Bool0 = path.UsesPortals
 				});
 			}
@@ -576,15 +576,15 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 				// its outgoing leg.
 				for (int j = 0; j < path.PathPositions.Length - 2; j++)
 				{
-					GalaxyPosition pathCurveVisualStartPosition5 = this.GetPathCurveVisualStartPosition(path.PathPositions[j + 1], path.PathPositions[j]);
-					GalaxyPosition pathCurveVisualStartPosition6 = this.GetPathCurveVisualStartPosition(path.PathPositions[j + 1], path.PathPositions[j + 2]);
-					GalaxyPosition position4 = this.positionningService.Target.Get3DPosition(path.PathPositions[j + 1]);
+					GalaxyPosition incomingLegVisualEnd = this.GetPathCurveVisualStartPosition(path.PathPositions[j + 1], path.PathPositions[j]);
+					GalaxyPosition outgoingLegVisualStart = this.GetPathCurveVisualStartPosition(path.PathPositions[j + 1], path.PathPositions[j + 2]);
+					GalaxyPosition innerNodePosition = this.positionningService.Target.Get3DPosition(path.PathPositions[j + 1]);
 					this.pathDatasToDisplay.Add(new PathDataToDisplay
 					{
 						Type = PathRenderer.PathCurveTypeName,
-						Position0 = position4,
-						Position1 = pathCurveVisualStartPosition5,
-						Position2 = pathCurveVisualStartPosition6,
+						Position0 = innerNodePosition,
+						Position1 = incomingLegVisualEnd,
+						Position2 = outgoingLegVisualStart,
 						Bool0 = path.UsesPortals
 					});
 				}
@@ -594,17 +594,17 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 		// movement.
 		if (path != null && path.PathPositions != null && path.PathPositions.Length >= 2)
 		{
-			GameNode gameNode2 = this.positionningService.Target.GetGameNode(path.PathPositions[path.PathPositions.Length - 1]);
-			GalaxyPosition galaxyPosition = gameNode2.GalaxyPosition;
+			GameNode lastGameNode = this.positionningService.Target.GetGameNode(path.PathPositions[path.PathPositions.Length - 1]);
+			GalaxyPosition lastNodePosition = lastGameNode.GalaxyPosition;
 			GalaxyPosition endMovementPosition = this.GetPathCurveVisualStartPosition(path.PathPositions[path.PathPositions.Length - 1], path.PathPositions[path.PathPositions.Length - 2]);
-			this.DisplayPathEnd(endMovementPosition, galaxyPosition, controlPointIndex, path.UsesPortals);
+			this.DisplayPathEnd(endMovementPosition, lastNodePosition, controlPointIndex, path.UsesPortals);
 		}
 		else if (movement != null && movement.IsValid)
 		{
-			GameNode gameNode3 = this.positionningService.Target.GetGameNode(movement.Goal);
-			GalaxyPosition galaxyPosition2 = gameNode3.GalaxyPosition;
-			GalaxyPosition endMovementPosition2 = this.GetPathCurveVisualStartPosition(movement.Goal, movement.Start);
-			this.DisplayPathEnd(endMovementPosition2, galaxyPosition2, controlPointIndex, path != null && path.UsesPortals);
+			GameNode goalGameNode = this.positionningService.Target.GetGameNode(movement.Goal);
+			GalaxyPosition goalNodePosition = goalGameNode.GalaxyPosition;
+			GalaxyPosition movementEndPosition = this.GetPathCurveVisualStartPosition(movement.Goal, movement.Start);
+			this.DisplayPathEnd(movementEndPosition, goalNodePosition, controlPointIndex, path != null && path.UsesPortals);
 		}
 	}
 
@@ -638,55 +638,55 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 	public List<Vector3> ComputeControlPointsForArcAroundNode(Vector3 nodePosition, Vector3 startPosition, Vector3 endPosition, Quaternion startOrientation, Quaternion endOrientation, float uTurnMaxAngle, float uTurnRadius, float angleMinPrecision)
 	{
 		List<Vector3> list = new List<Vector3>();
-		Vector3 vector = startPosition - nodePosition;
-		Vector3 vector2 = endPosition - nodePosition;
-		float num = Vector3.Angle(vector, vector2);
+		Vector3 startArm = startPosition - nodePosition;
+		Vector3 endArm = endPosition - nodePosition;
+		float angle = Vector3.Angle(startArm, endArm);
 		// The sign of the angle comes from the turn direction about the up axis.
-		if (Vector3.Cross(vector, vector2).y < 0f)
+		if (Vector3.Cross(startArm, endArm).y < 0f)
 		{
-			num = -num;
+			angle = -angle;
 		}
 		// Only a turn within ±uTurnMaxAngle of a full reversal gets the loop (20 by default).
-		if (num < uTurnMaxAngle && num > -uTurnMaxAngle)
+		if (angle < uTurnMaxAngle && angle > -uTurnMaxAngle)
 		{
-			Vector3 a;
-			Vector3 lhs;
-			Vector3 lhs2;
+			Vector3 midpoint;
+			Vector3 towardNode;
+			Vector3 side;
 			// The arm that is longer when squared is replaced by the shorter arm rotated onto it.
 			// The midpoint between the two equal-length ends is then the loop's anchor.
-			if (vector.sqrMagnitude > vector2.sqrMagnitude)
+			if (startArm.sqrMagnitude > endArm.sqrMagnitude)
 			{
-				Vector3 b = nodePosition + Quaternion.AngleAxis(-num, Vector3.up) * vector2;
-				a = (b + endPosition) / 2f;
-				lhs = nodePosition - a;
-				lhs.Normalize();
-				lhs2 = b - a;
+				Vector3 rotatedEnd = nodePosition + Quaternion.AngleAxis(-angle, Vector3.up) * endArm;
+				midpoint = (rotatedEnd + endPosition) / 2f;
+				towardNode = nodePosition - midpoint;
+				towardNode.Normalize();
+				side = rotatedEnd - midpoint;
 			}
 			else
 			{
-				Vector3 b2 = nodePosition + Quaternion.AngleAxis(num, Vector3.up) * vector;
-				a = (startPosition + b2) / 2f;
-				lhs = nodePosition - a;
-				lhs.Normalize();
-				lhs2 = startPosition - a;
+				Vector3 rotatedStart = nodePosition + Quaternion.AngleAxis(angle, Vector3.up) * startArm;
+				midpoint = (startPosition + rotatedStart) / 2f;
+				towardNode = nodePosition - midpoint;
+				towardNode.Normalize();
+				side = startPosition - midpoint;
 			}
 			// Below angleMinPrecision the two ends almost coincide, so the side direction is taken
 			// as the XZ perpendicular of the direction toward the node.
-			if (Mathf.Abs(num) < angleMinPrecision)
+			if (Mathf.Abs(angle) < angleMinPrecision)
 			{
-				lhs2.x = -lhs.z;
-				lhs2.z = lhs.x;
+				side.x = -towardNode.z;
+				side.z = towardNode.x;
 			}
 			else
 			{
-				lhs2.Normalize();
+				side.Normalize();
 			}
 			// The loop centre lies two radii from the midpoint toward the node. The three points
 			// go side, tip and opposite side at one radius.
-			Vector3 b3 = a + lhs * (uTurnRadius * 2f);
-			list.Add(b3 + lhs2 * uTurnRadius);
-			list.Add(b3 + lhs * uTurnRadius);
-			list.Add(b3 - lhs2 * uTurnRadius);
+			Vector3 loopCenter = midpoint + towardNode * (uTurnRadius * 2f);
+			list.Add(loopCenter + side * uTurnRadius);
+			list.Add(loopCenter + towardNode * uTurnRadius);
+			list.Add(loopCenter - side * uTurnRadius);
 		}
 		return list;
 	}
@@ -705,7 +705,7 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 			this.discardedElementsRemovalDate = -1f;
 			this.ReleasePoints();
 			this.ReleaseCurves();
-			bool flag = false;
+			bool portalShown = false;
 			for (int i = 0; i < this.pathDatasToDisplay.Count; i++)
 			{
 				PathDataToDisplay pathDataToDisplay = this.pathDatasToDisplay[i];
@@ -717,30 +717,30 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 				}
 				else if (pathDataToDisplay.Type == PathRenderer.PathPointTypeName)
 				{
-					PathPointInstance pathPointInstance2 = this.GetPathPointInstance(pathDataToDisplay.Type, pathDataToDisplay.Bool0, -1);
-					pathPointInstance2.Position = (Vector3)pathDataToDisplay.Position0;
-					this.displayedPoints.Add(pathPointInstance2);
+					PathPointInstance pointInstance = this.GetPathPointInstance(pathDataToDisplay.Type, pathDataToDisplay.Bool0, -1);
+					pointInstance.Position = (Vector3)pathDataToDisplay.Position0;
+					this.displayedPoints.Add(pointInstance);
 				}
 				else if (pathDataToDisplay.Type == PathRenderer.PathNodeTypeName)
 				{
-					PathPointInstance pathPointInstance3 = this.GetPathPointInstance(pathDataToDisplay.Type, pathDataToDisplay.Bool0, -1);
-					pathPointInstance3.Position = (Vector3)pathDataToDisplay.Position0;
-					this.displayedPoints.Add(pathPointInstance3);
+					PathPointInstance nodeInstance = this.GetPathPointInstance(pathDataToDisplay.Type, pathDataToDisplay.Bool0, -1);
+					nodeInstance.Position = (Vector3)pathDataToDisplay.Position0;
+					this.displayedPoints.Add(nodeInstance);
 				}
 				else if (pathDataToDisplay.Type == PathRenderer.PathCurveTypeName)
 				{
-					GalaxyPosition position = pathDataToDisplay.Position0;
-					GalaxyPosition position2 = pathDataToDisplay.Position1;
-					GalaxyPosition position3 = pathDataToDisplay.Position2;
+					GalaxyPosition nodePosition = pathDataToDisplay.Position0;
+					GalaxyPosition entryPosition = pathDataToDisplay.Position1;
+					GalaxyPosition exitPosition = pathDataToDisplay.Position2;
 					Quaternion startOrientation;
 					Quaternion endOrientation;
-					Vector3 vector = (Vector3)(position - position2);
-					Vector3 vector2 = (Vector3)(position3 - position);
+					Vector3 incomingArm = (Vector3)(nodePosition - entryPosition);
+					Vector3 outgoingArm = (Vector3)(exitPosition - nodePosition);
 					List<Vector3> additionalControlPoints;
 					// With no outgoing direction the curve stays straight and gets no loop.
-					if (vector2 == Vector3.zero)
+					if (outgoingArm == Vector3.zero)
 					{
-						startOrientation = Quaternion.FromToRotation(Vector3.forward, vector);
+						startOrientation = Quaternion.FromToRotation(Vector3.forward, incomingArm);
 						endOrientation = startOrientation;
 						additionalControlPoints = new List<Vector3>();
 					}
@@ -748,20 +748,20 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 					{
 						// A longer incoming arm is cut to the outgoing arm's length by moving the
 						// entry point toward the node. An arm of 3 against 1.8 becomes 1.8.
-						if (vector.sqrMagnitude > vector2.sqrMagnitude)
+						if (incomingArm.sqrMagnitude > outgoingArm.sqrMagnitude)
 						{
-							vector *= vector2.magnitude / vector.magnitude;
-							position2 = position - (GalaxyPosition)vector;
+							incomingArm *= outgoingArm.magnitude / incomingArm.magnitude;
+							entryPosition = nodePosition - (GalaxyPosition)incomingArm;
 						}
-						startOrientation = Quaternion.FromToRotation(Vector3.forward, vector);
-						endOrientation = Quaternion.FromToRotation(Vector3.forward, vector2);
-						additionalControlPoints = this.ComputeControlPointsForArcAroundNode((Vector3)position, (Vector3)position2, (Vector3)position3, startOrientation, endOrientation, this.uTurnMaxAngle, this.uTurnRadius, this.angleMinPrecision);
+						startOrientation = Quaternion.FromToRotation(Vector3.forward, incomingArm);
+						endOrientation = Quaternion.FromToRotation(Vector3.forward, outgoingArm);
+						additionalControlPoints = this.ComputeControlPointsForArcAroundNode((Vector3)nodePosition, (Vector3)entryPosition, (Vector3)exitPosition, startOrientation, endOrientation, this.uTurnMaxAngle, this.uTurnRadius, this.angleMinPrecision);
 					}
-					PathRenderer.FillCurvedLineToRender((Vector3)position2, startOrientation, (Vector3)position3, endOrientation, this.gpuColorSlot, 10f, this.curveMaterialIndex, additionalControlPoints, this.displayedCurves, ref this.controlPointsCache);
+					PathRenderer.FillCurvedLineToRender((Vector3)entryPosition, startOrientation, (Vector3)exitPosition, endOrientation, this.gpuColorSlot, 10f, this.curveMaterialIndex, additionalControlPoints, this.displayedCurves, ref this.controlPointsCache);
 				}
 				else if (pathDataToDisplay.Type == PathRenderer.PathPortalTypeName)
 				{
-					flag = true;
+					portalShown = true;
 					GameObject gameObject = this.portalInstance.GameObject;
 					// The prefab's own rotation is captured the first time a portal is shown and
 					// then combined with every later orientation.
@@ -769,13 +769,13 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 					{
 						this.pathPortalInitialRotation = gameObject.transform.rotation;
 					}
-					Vector3 position4 = (Vector3)(pathDataToDisplay.Position0 + pathDataToDisplay.Position1) * 0.5f;
+					Vector3 portalCenter = (Vector3)(pathDataToDisplay.Position0 + pathDataToDisplay.Position1) * 0.5f;
 					Vector3 portalStepVector = (Vector3)(pathDataToDisplay.Position1 - pathDataToDisplay.Position0);
 					float portalStepMagnitude = portalStepVector.magnitude;
 					// Points the portal along the step between its two ends and centres it halfway
 					// between them.
 					Quaternion portalOrientation = Quaternion.FromToRotation(Vector3.forward, portalStepVector / portalStepMagnitude) * this.pathPortalInitialRotation;
-					gameObject.transform.position = position4;
+					gameObject.transform.position = portalCenter;
 					gameObject.transform.rotation = portalOrientation;
 					// Width comes from pathPortalWidth, height is the step length plus
 					// pathPortalHeightMargin, and depth is 0.
@@ -790,7 +790,7 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 			}
 			// Only one portal exists: it fades in if any portal record was queued this frame and
 			// fades out otherwise.
-			if (!flag && this.portalInstance != null && this.portalInstance.State != PathPortalInstance.PortalState.FadingOut)
+			if (!portalShown && this.portalInstance != null && this.portalInstance.State != PathPortalInstance.PortalState.FadingOut)
 			{
 				this.portalInstance.SetState(PathPortalInstance.PortalState.FadingOut);
 				if (this.colorEvolutionService != null)
@@ -798,7 +798,7 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 					this.colorEvolutionService.ChangeColorSlot(this.portalGPUColorSlot, new Color(0f, 0f, 0f, 0f), this.portalFadeOutSpeed);
 				}
 			}
-			else if (flag && this.portalInstance != null && this.portalInstance.State != PathPortalInstance.PortalState.Active)
+			else if (portalShown && this.portalInstance != null && this.portalInstance.State != PathPortalInstance.PortalState.Active)
 			{
 				this.portalInstance.SetState(PathPortalInstance.PortalState.Active);
 				if (this.colorEvolutionService != null)
@@ -857,10 +857,10 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 		}
 		PathfindingData pathFindingData = data.PathFindingData;
 		GalaxyPosition movementStartPosition = this.positionningService.Target.GetMovementStartPosition(start, end);
-		GalaxyPosition movementStartPosition2 = this.positionningService.Target.GetMovementStartPosition(end, start);
-		GalaxyPosition b = movementStartPosition2 - movementStartPosition;
-		// 1.401298E-45 is float.Epsilon, so anything at or below it counts as no points left.
-		if (pathFindingData.CurrentMovementPoints <= 1.401298E-45f)
+		GalaxyPosition movementEndPosition = this.positionningService.Target.GetMovementStartPosition(end, start);
+		GalaxyPosition legVector = movementEndPosition - movementStartPosition;
+		// Anything at or below float.Epsilon counts as no points left.
+		if (pathFindingData.CurrentMovementPoints <= float.Epsilon)
 		{
 			pathFindingData.CurrentMovementPoints += pathFindingData.MaximumMovementPoints;
 			// A leg that starts with no points starts a new turn, but it is marked only when the
@@ -887,7 +887,7 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 			{
 				pathFindingData.CurrentMovementPoints = data.MovementPointAtMoveStart;
 			}
-			else if (pathFindingData.CurrentMovementPoints <= 1.401298E-45f)
+			else if (pathFindingData.CurrentMovementPoints <= float.Epsilon)
 			{
 				pathFindingData.CurrentMovementPoints += pathFindingData.MaximumMovementPoints;
 			}
@@ -904,7 +904,7 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 			{
 				pathFindingData.CurrentMovementPoints = data.MovementPointAtMoveStart;
 			}
-			else if (pathFindingData.CurrentMovementPoints <= 1.401298E-45f)
+			else if (pathFindingData.CurrentMovementPoints <= float.Epsilon)
 			{
 				pathFindingData.CurrentMovementPoints += pathFindingData.MaximumMovementPoints;
 			}
@@ -913,7 +913,7 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 			{
 				Type = PathRenderer.PathPortalTypeName,
 				Position0 = movementStartPosition,
-				Position1 = movementStartPosition2,
+				Position1 = movementEndPosition,
 				Bool0 = usesPortals
 			});
 		}
@@ -924,41 +924,41 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 				return;
 			}
 			// Starts partway along the leg when the fleet has already moved.
-			float num = currentProgress * cost;
+			float spentCost = currentProgress * cost;
 			while (true)
 			{
-				float num3;
+				float step;
 				// Uses up the fractional part of the points first, then whole points, each step
 				// limited to the cost left. This puts markers on whole-point boundaries.
-				float num2 = pathFindingData.CurrentMovementPoints - (float)Math.Floor((double)pathFindingData.CurrentMovementPoints);
-				if (num2 >= 1.401298E-45f)
+				float fractionalPoints = pathFindingData.CurrentMovementPoints - (float)Math.Floor((double)pathFindingData.CurrentMovementPoints);
+				if (fractionalPoints >= float.Epsilon)
 				{
-					num3 = Math.Min(num2, cost - num);
+					step = Math.Min(fractionalPoints, cost - spentCost);
 				}
 				else
 				{
-					num3 = Math.Min(1f, cost - num);
+					step = Math.Min(1f, cost - spentCost);
 				}
-				pathFindingData.CurrentMovementPoints -= num3;
-				num += num3;
+				pathFindingData.CurrentMovementPoints -= step;
+				spentCost += step;
 				// The step that completes the leg adds no marker, because the node is drawn by its
 				// curve.
-				if (Math.Abs(num - cost) <= 0.001f)
+				if (Math.Abs(spentCost - cost) <= 0.001f)
 				{
 					break;
 				}
 				StaticString type = PathRenderer.PathPointTypeName;
-				if (pathFindingData.CurrentMovementPoints <= 1.401298E-45f)
+				if (pathFindingData.CurrentMovementPoints <= float.Epsilon)
 				{
 					pathFindingData.CurrentMovementPoints += pathFindingData.MaximumMovementPoints;
 					type = PathRenderer.PathControlPointTypeName;
 					controlPointIndex = Math.Min(controlPointIndex + 1, PathRenderer.MaxTurnDisplayable);
 				}
-				float scalar = num / cost;
+				float scalar = spentCost / cost;
 				this.pathDatasToDisplay.Add(new PathDataToDisplay
 				{
 					Type = type,
-					Position0 = movementStartPosition + scalar * b,
+					Position0 = movementStartPosition + scalar * legVector,
 					Index0 = controlPointIndex,
 					Bool0 = usesPortals
 				});
@@ -968,19 +968,19 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 
 	private void DisplayPathEnd(GalaxyPosition endMovementPosition, GalaxyPosition lastNodePosition, int controlPointIndex, bool usesPortals)
 	{
-		float y = FleetDockingController_DiplomaticState.FirstAlliedSlotAngle;
-		GalaxyPosition galaxyPosition = endMovementPosition;
-		GalaxyPosition galaxyPosition2;
+		float endAngle = FleetDockingController_DiplomaticState.FirstAlliedSlotAngle;
+		GalaxyPosition arrivalPosition = endMovementPosition;
+		GalaxyPosition endMarkerPosition;
 		if (this.showPathEndAtCenter)
 		{
-			galaxyPosition2 = lastNodePosition;
+			endMarkerPosition = lastNodePosition;
 		}
 		else
 		{
 			// Places the end marker on the circle around the node that passes through the arrival
 			// point, at the fixed angle FirstAlliedSlotAngle.
-			galaxyPosition2 = (GalaxyPosition)(Quaternion.AngleAxis(y, Vector3.up) * Vector3.back * (lastNodePosition - galaxyPosition).Magnitude);
-			galaxyPosition2 += lastNodePosition;
+			endMarkerPosition = (GalaxyPosition)(Quaternion.AngleAxis(endAngle, Vector3.up) * Vector3.back * (lastNodePosition - arrivalPosition).Magnitude);
+			endMarkerPosition += lastNodePosition;
 		}
 		// controlPointIndex is a copy here, so the end marker shows one more than the last turn
 		// number without changing the caller's count.
@@ -989,14 +989,14 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 		{
 			Type = PathRenderer.PathCurveTypeName,
 			Position0 = lastNodePosition,
-			Position1 = galaxyPosition,
-			Position2 = galaxyPosition2,
+			Position1 = arrivalPosition,
+			Position2 = endMarkerPosition,
 			Bool0 = usesPortals
 		});
 		this.pathDatasToDisplay.Add(new PathDataToDisplay
 		{
 			Type = PathRenderer.PathEndControlPointTypeName,
-			Position0 = galaxyPosition2,
+			Position0 = endMarkerPosition,
 			Index0 = controlPointIndex,
 			Bool0 = usesPortals
 		});
@@ -1017,10 +1017,10 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 		int count = this.pointInstancesPool.Count;
 		for (int i = 0; i < count; i++)
 		{
-			PathPointInstance pathPointInstance2 = this.pointInstancesPool[i];
-			if (pathPointInstance2.Type == type && pathPointInstance2.ControlPointIndex == controlPointIndex)
+			PathPointInstance pooledInstance = this.pointInstancesPool[i];
+			if (pooledInstance.Type == type && pooledInstance.ControlPointIndex == controlPointIndex)
 			{
-				pathPointInstance = pathPointInstance2;
+				pathPointInstance = pooledInstance;
 				// Swap-and-remove keeps removal O(1) but does not keep pool order.
 				this.pointInstancesPool[i] = this.pointInstancesPool[count - 1];
 				this.pointInstancesPool.RemoveAt(count - 1);
@@ -1056,10 +1056,10 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 	/// </summary>
 	private GalaxyPosition GetPathCurveVisualStartPosition(NodePosition start, NodePosition goal)
 	{
-		GalaxyPosition galaxyPosition = this.positionningService.Target.Get3DPosition(start);
-		GalaxyPosition galaxyPosition2 = this.positionningService.Target.Get3DPosition(goal);
-		GalaxyPosition normalized = (galaxyPosition2 - galaxyPosition).Normalized;
-		return galaxyPosition + this.visualOrbitRetractation * normalized;
+		GalaxyPosition startPosition = this.positionningService.Target.Get3DPosition(start);
+		GalaxyPosition goalPosition = this.positionningService.Target.Get3DPosition(goal);
+		GalaxyPosition normalized = (goalPosition - startPosition).Normalized;
+		return startPosition + this.visualOrbitRetractation * normalized;
 	}
 
 	private void ReleasePathPointInstance(PathPointInstance instance)
@@ -1098,22 +1098,22 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 	{
 		// The second slot is 65535 when portals are used and 0 otherwise.
 		Color32 encodedColor = PathRenderer.GetEncodedColor(gpuColorSlot, (!usesPortals) ? 0 : 65535);
-		QuadRenderer component = gameObject.GetComponent<QuadRenderer>();
-		if (component != null)
+		QuadRenderer quadRenderer = gameObject.GetComponent<QuadRenderer>();
+		if (quadRenderer != null)
 		{
-			component.Color = encodedColor;
+			quadRenderer.Color = encodedColor;
 		}
-		CircleRenderer component2 = gameObject.GetComponent<CircleRenderer>();
-		if (component2 != null)
+		CircleRenderer circleRenderer = gameObject.GetComponent<CircleRenderer>();
+		if (circleRenderer != null)
 		{
-			component2.Color = encodedColor;
+			circleRenderer.Color = encodedColor;
 		}
-		MeshRenderer component3 = gameObject.GetComponent<MeshRenderer>();
-		if (component3 != null && component3.materials != null)
+		MeshRenderer meshRenderer = gameObject.GetComponent<MeshRenderer>();
+		if (meshRenderer != null && meshRenderer.materials != null)
 		{
-			for (int i = 0; i < component3.materials.Length; i++)
+			for (int i = 0; i < meshRenderer.materials.Length; i++)
 			{
-				Material material = component3.materials[i];
+				Material material = meshRenderer.materials[i];
 				material.SetColor(this.colorSlotPropertyID, encodedColor);
 			}
 		}

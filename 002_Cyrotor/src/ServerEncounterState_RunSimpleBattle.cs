@@ -124,7 +124,7 @@ using UnityEngine;
 			// check if defender(s) should automatically retreat
 			float attackerMilitaryPower = this.SumSimulationProperty<Ship>(attackerShips, SimulationProperties.Ship.RelativeMilitaryPower, false);
 			float defenderMilitaryPower = this.SumSimulationProperty<Ship>(defenderShips, SimulationProperties.Ship.RelativeMilitaryPower, false);
-			// Each side's attackerFleet comes from its first ship, so both lists need at least one ship.
+			// Each side's fleet comes from its first ship, so both lists need at least one ship.
 			Fleet attackerFleet = attackerShips[0].Garrison as Fleet;
 			Fleet defenderFleet = defenderShips[0].Garrison as Fleet;
 			Player defenderPlayer = service.GetPlayerByEmpireIndex(defender.Leader.Empire.Index);
