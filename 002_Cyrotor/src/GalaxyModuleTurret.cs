@@ -345,18 +345,18 @@ public class GalaxyModuleTurret : GalaxyModule, IGalaxyModuleTurret
 		// Fraction of the shoot window already elapsed, clamped to 0..1. The window is floored at
 		// 0.1 so a zero-length window cannot divide by zero. Example: shooting from 2 to 4 at time
 		// 3 gives 0.5, and impacts from 5 to 7 then give an impact time of 6.
-		float num = (currentTime - nextTurretShootOrder.StartShootTime) / Math.Max(0.1f, nextTurretShootOrder.EndShootTime - nextTurretShootOrder.StartShootTime);
-		float num2 = Math.Max(0f, Math.Min(1f, num));
-		float num3 = nextTurretShootOrder.StartImpactTime;
-		float num4 = nextTurretShootOrder.EndImpactTime;
+		float elapsedFraction = (currentTime - nextTurretShootOrder.StartShootTime) / Math.Max(0.1f, nextTurretShootOrder.EndShootTime - nextTurretShootOrder.StartShootTime);
+		float progress = Math.Max(0f, Math.Min(1f, elapsedFraction));
+		float startTime = nextTurretShootOrder.StartImpactTime;
+		float endTime = nextTurretShootOrder.EndImpactTime;
 		// Beams hit while they fire, so the impact time follows the shoot window instead of the
 		// impact window.
 		if (nextTurretShootOrder.GalaxyWeaponDefinition.WeaponType == GalaxyWeaponDefinition.WeaponTypeEnum.Beam)
 		{
-			num3 = nextTurretShootOrder.StartShootTime;
-			num4 = nextTurretShootOrder.EndShootTime;
+			startTime = nextTurretShootOrder.StartShootTime;
+			endTime = nextTurretShootOrder.EndShootTime;
 		}
-		return num3 * (1f - num2) + num4 * num2;
+		return startTime * (1f - progress) + endTime * progress;
 	}
 
 	protected Vector3 PredictedPosition(TurretShootOrder nextTurretShootOrder, float currentTime)
@@ -372,10 +372,9 @@ public class GalaxyModuleTurret : GalaxyModule, IGalaxyModuleTurret
 			// target.
 			return base.transform.position + alignementDirection * 500f;
 		}
-		Vector3 vector;
 		float t = Math.Max(0f, Math.Min(1f, (currentTime - nextTurretShootOrder.StartShootTime) / Math.Max(0.0001f, nextTurretShootOrder.EndShootTime - nextTurretShootOrder.StartShootTime)));
-		Vector3 a = Vector3.Lerp(nextTurretShootOrder.StartRandomDispersion, nextTurretShootOrder.EndRandomDispersion, t);
-		Vector3 a2 = Vector3.zero;
+		Vector3 dispersion = Vector3.Lerp(nextTurretShootOrder.StartRandomDispersion, nextTurretShootOrder.EndRandomDispersion, t);
+		Vector3 aimPoint = Vector3.zero;
 		// Any order with a MissProportion above one half is aimed to miss. Lower values aim inside
 		// the target.
 		bool isMiss = nextTurretShootOrder.MissProportion > 0.5;
@@ -384,120 +383,119 @@ public class GalaxyModuleTurret : GalaxyModule, IGalaxyModuleTurret
 		if (isMiss)
 		{
 			Bounds outerBounds = nextTurretShootOrder.Target.GetOuterBounds(0f);
-			Vector3 lhs = predictedPositionInfo.MultiplyPoint(Vector3.zero);
-			Vector3 normalized = predictedPositionInfo.MultiplyVector(Vector3.right).normalized;
-			Vector3 normalized2 = predictedPositionInfo.MultiplyVector(Vector3.up).normalized;
-			Vector3 normalized3 = predictedPositionInfo.MultiplyVector(Vector3.forward).normalized;
+			Vector3 targetCenter = predictedPositionInfo.MultiplyPoint(Vector3.zero);
+			Vector3 axisX = predictedPositionInfo.MultiplyVector(Vector3.right).normalized;
+			Vector3 axisY = predictedPositionInfo.MultiplyVector(Vector3.up).normalized;
+			Vector3 axisZ = predictedPositionInfo.MultiplyVector(Vector3.forward).normalized;
 			// Direction from the predicted target centre to this turret, measured against the
 			// target's own axes. The axis with the largest absolute dot product is the side that
 			// faces the turret. On ties, x wins over y and y over z.
-			Vector3 lhs2 = (base.transform.position - lhs).normalized;
-			float num = Vector3.Dot(lhs2, normalized);
-			float num2 = Vector3.Dot(lhs2, normalized2);
-			float num3 = Vector3.Dot(lhs2, normalized3);
-			float num4 = Math.Abs(num);
-			float num5 = Math.Abs(num2);
-			float num6 = Math.Abs(num3);
-			bool flag = num4 >= num5 && num4 >= num6;
-			bool flag2 = num5 >= num4 && num5 >= num6;
-			bool flag3 = num6 >= num4 && num6 >= num5;
+			Vector3 toTurret = (base.transform.position - targetCenter).normalized;
+			float dotX = Vector3.Dot(toTurret, axisX);
+			float dotY = Vector3.Dot(toTurret, axisY);
+			float dotZ = Vector3.Dot(toTurret, axisZ);
+			float absDotX = Math.Abs(dotX);
+			float absDotY = Math.Abs(dotY);
+			float absDotZ = Math.Abs(dotZ);
+			bool facesX = absDotX >= absDotY && absDotX >= absDotZ;
+			bool facesY = absDotY >= absDotX && absDotY >= absDotZ;
+			bool facesZ = absDotZ >= absDotX && absDotZ >= absDotY;
 			Vector3 extents = outerBounds.extents;
 			Vector3 min = outerBounds.min;
 			Vector3 max = outerBounds.max;
-			Vector3 vector2 = min;
-			Vector3 vector3 = max;
+			Vector3 boxMin = min;
+			Vector3 boxMax = max;
 			// Shifts the box by plus or minus two half-extents, one full target width, along a
 			// side axis so the shot lands beside the hull. The sign comes from whether
 			// StartRandomDispersion.x is above 0.5.
-			float num7 = (float)((nextTurretShootOrder.StartRandomDispersion.x <= 0.5f) ? -2 : 2);
-			switch (((!flag) ? ((!flag2) ? ((!flag3) ? 0 : 3) : 2) : 1))
+			float sideShift = (float)((nextTurretShootOrder.StartRandomDispersion.x <= 0.5f) ? -2 : 2);
+			switch (((!facesX) ? ((!facesY) ? ((!facesZ) ? 0 : 3) : 2) : 1))
 			{
 			case 1:
 				// Collapses the bounds onto the face that points toward the turret, the max face
 				// if the turret lies on the positive side.
-				if (num > 0f)
+				if (dotX > 0f)
 				{
-					vector2.x = max.x;
+					boxMin.x = max.x;
 				}
 				else
 				{
-					vector3.x = min.x;
+					boxMax.x = min.x;
 				}
-				if (num5 > num6)
+				if (absDotY > absDotZ)
 				{
-					vector2.z += num7 * extents.z;
-					vector3.z += num7 * extents.z;
+					boxMin.z += sideShift * extents.z;
+					boxMax.z += sideShift * extents.z;
 				}
 				else
 				{
-					vector2.y += num7 * extents.y;
-					vector3.y += num7 * extents.y;
+					boxMin.y += sideShift * extents.y;
+					boxMax.y += sideShift * extents.y;
 				}
 				break;
 			case 2:
-				if (num2 > 0f)
+				if (dotY > 0f)
 				{
-					vector2.y = max.y;
+					boxMin.y = max.y;
 				}
 				else
 				{
-					vector3.y = min.y;
+					boxMax.y = min.y;
 				}
-				if (num4 > num6)
+				if (absDotX > absDotZ)
 				{
-					vector2.z += num7 * extents.z;
-					vector3.z += num7 * extents.z;
+					boxMin.z += sideShift * extents.z;
+					boxMax.z += sideShift * extents.z;
 				}
 				else
 				{
-					vector2.x += num7 * extents.x;
-					vector3.x += num7 * extents.x;
+					boxMin.x += sideShift * extents.x;
+					boxMax.x += sideShift * extents.x;
 				}
 				break;
 			case 3:
-				if (num3 > 0f)
+				if (dotZ > 0f)
 				{
-					vector2.z = max.z;
+					boxMin.z = max.z;
 				}
 				else
 				{
-					vector3.z = min.z;
+					boxMax.z = min.z;
 				}
-				if (num4 > num5)
+				if (absDotX > absDotY)
 				{
-					vector2.y += num7 * extents.y;
-					vector3.y += num7 * extents.y;
+					boxMin.y += sideShift * extents.y;
+					boxMax.y += sideShift * extents.y;
 				}
 				else
 				{
-					vector2.x += num7 * extents.x;
-					vector3.x += num7 * extents.x;
+					boxMin.x += sideShift * extents.x;
+					boxMax.x += sideShift * extents.x;
 				}
 				break;
 			}
-			Vector3 vector4 = vector3 - vector2;
+			Vector3 boxSize = boxMax - boxMin;
 			// Dispersion components scale the box size per axis, so 0 lands on the min corner and
 			// 1 on the max corner.
-			a2 = vector2 + new Vector3(vector4.x * a.x, vector4.y * a.y, vector4.z * a.z);
+			aimPoint = boxMin + new Vector3(boxSize.x * dispersion.x, boxSize.y * dispersion.y, boxSize.z * dispersion.z);
 		}
 		else
 		{
 			IGalaxyModuleSection targetSection = nextTurretShootOrder.TargetSection;
 			Bounds bounds = (targetSection == null) ? nextTurretShootOrder.Target.GetInnerBounds(0f) : targetSection.InnerBounds;
-			Vector3 min2 = bounds.min;
-			Vector3 vector5 = bounds.max - bounds.min;
-			a2 = min2 + new Vector3(vector5.x * a.x, vector5.y * a.y, vector5.z * a.z);
+			Vector3 boundsMin = bounds.min;
+			Vector3 boundsSize = bounds.max - bounds.min;
+			aimPoint = boundsMin + new Vector3(boundsSize.x * dispersion.x, boundsSize.y * dispersion.y, boundsSize.z * dispersion.z);
 			if (targetSection != null)
 			{
 				// Section bounds are in section space and are moved into the target's centre space
 				// before the predicted pose is applied.
-				a2 = targetSection.CenterToSectionMatrix.MultiplyPoint(a2);
+				aimPoint = targetSection.CenterToSectionMatrix.MultiplyPoint(aimPoint);
 			}
 		}
 		// The target's predicted pose at impact time turns the local aim point into a world
 		// position.
-		vector = predictedPositionInfo.MultiplyPoint(a2);
-		return vector;
+		return predictedPositionInfo.MultiplyPoint(aimPoint);
 	}
 
 	/// <summary>
@@ -506,17 +504,17 @@ public class GalaxyModuleTurret : GalaxyModule, IGalaxyModuleTurret
 	/// </summary>
 	private void RemoveOldShootOrder(float currentTime)
 	{
-		int num = 0;
-		while (num < this.turretShootOrders.Count)
+		int index = 0;
+		while (index < this.turretShootOrders.Count)
 		{
-			TurretShootOrder turretShootOrder = this.turretShootOrders[num];
+			TurretShootOrder turretShootOrder = this.turretShootOrders[index];
 			if (turretShootOrder.EndShootTime < currentTime)
 			{
-				this.turretShootOrders.RemoveAt(num);
+				this.turretShootOrders.RemoveAt(index);
 			}
 			else
 			{
-				num++;
+				index++;
 			}
 		}
 	}
