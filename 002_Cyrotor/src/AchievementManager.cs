@@ -202,12 +202,12 @@ public class AchievementManager : SteamAchievementManager
 			this.gameDifficulties.Add(gameSettingDefinition.ItemDefinitions[i].Name);
 		}
 
-		IDatabase<GalaxyGeneratorWeightTableDefinition> database2 = Databases.GetDatabase<GalaxyGeneratorWeightTableDefinition>(false);
-		Game.AssertNotNull(database2);
+		IDatabase<GalaxyGeneratorWeightTableDefinition> weightTableDatabase = Databases.GetDatabase<GalaxyGeneratorWeightTableDefinition>(false);
+		Game.AssertNotNull(weightTableDatabase);
 
 		GalaxyGeneratorWeightTableDefinition galaxyGeneratorWeightTableDefinition;
 
-		if (!database2.TryGetValue("ExistingPlanets", out galaxyGeneratorWeightTableDefinition))
+		if (!weightTableDatabase.TryGetValue("ExistingPlanets", out galaxyGeneratorWeightTableDefinition))
 		{
 			Data.LogError("Could not retrieve GalaxyGeneratorWeightTable 'ExistingPlanets'", new object[0]);
 			return;
@@ -319,38 +319,38 @@ public class AchievementManager : SteamAchievementManager
 
 		// Holds, for each property, the highest value over all colonized systems. It starts at 0,
 		// so negative values are never recorded, and an empire with no systems records nothing.
-		float[] array = new float[AchievementManager.SystemNetProperties.Length];
+		float[] maxSystemNetValues = new float[AchievementManager.SystemNetProperties.Length];
 
 		for (int i = 0; i < this.departmentOfTheInterior.ColonizedStarSystems.Count; i++)
 		{
 			ColonizedStarSystem colonizedStarSystem = this.departmentOfTheInterior.ColonizedStarSystems[i];
 
-			for (int j = 0; j < array.Length; j++)
+			for (int j = 0; j < maxSystemNetValues.Length; j++)
 			{
 				float propertyValue = colonizedStarSystem.GetPropertyValue(AchievementManager.SystemNetProperties[j]);
 
-				if (propertyValue > array[j])
+				if (propertyValue > maxSystemNetValues[j])
 				{
-					array[j] = propertyValue;
+					maxSystemNetValues[j] = propertyValue;
 				}
 			}
 		}
 
-		for (int k = 0; k < array.Length; k++)
+		for (int k = 0; k < maxSystemNetValues.Length; k++)
 		{
 			// Example: "NetSystemGrowth" becomes statistic "MAX_NETSYSTEMGROWTH".
 			string statisticName = "MAX_" + AchievementManager.SystemNetProperties[k].ToUpper();
 
-			if (array[k] > base.GetStatisticValue(statisticName))
+			if (maxSystemNetValues[k] > base.GetStatisticValue(statisticName))
 			{
-				base.SetStatisticValue(statisticName, array[k], false);
+				base.SetStatisticValue(statisticName, maxSystemNetValues[k], false);
 			}
 		}
 
 		// Starting minimum, set above any expected stock so the first stock read replaces it. A
 		// failed lookup forces 0, which can never exceed a stored value of zero or more, so that
 		// turn records nothing. Example: stocks 5, 3, 8, 2, 9, 4 give 2.
-		float num = 2.1474836E+09f;
+		float minimumStrategicStock = 2.1474836E+09f;
 
 		for (int l = 1; l <= 6; l++)
 		{
@@ -365,23 +365,23 @@ public class AchievementManager : SteamAchievementManager
 					this.activeEmpire,
 					propertyName
 				});
-				num = 0f;
+				minimumStrategicStock = 0f;
 
 				break;
 			}
 
-			if (propertyValue < num)
+			if (propertyValue < minimumStrategicStock)
 			{
-				num = propertyValue;
+				minimumStrategicStock = propertyValue;
 			}
 		}
 
-		if (num > base.GetStatisticValue("MIN_STRATEGIC_STOCK"))
+		if (minimumStrategicStock > base.GetStatisticValue("MIN_STRATEGIC_STOCK"))
 		{
-			base.SetStatisticValue("MIN_STRATEGIC_STOCK", num, false);
+			base.SetStatisticValue("MIN_STRATEGIC_STOCK", minimumStrategicStock, false);
 		}
 
-		int num2 = 0;
+		int highLevelCompanyCount = 0;
 		// Stays Invalid when there is no home system, so the Auriga route search then matches only
 		// companies whose headquarters also hold Invalid.
 		NodePosition homeNodePosition = NodePosition.Invalid;
@@ -401,7 +401,7 @@ public class AchievementManager : SteamAchievementManager
 			// Counts companies at Level 6 or above.
 			if (tradingCompany.Level >= 6)
 			{
-				num2++;
+				highLevelCompanyCount++;
 			}
 
 			if (!auriga)
@@ -438,9 +438,9 @@ public class AchievementManager : SteamAchievementManager
 			}
 		}
 
-		if (num2 > base.GetStatisticValue("TRADECOMPANIES_LEVEL_7"))
+		if (highLevelCompanyCount > base.GetStatisticValue("TRADECOMPANIES_LEVEL_7"))
 		{
-			base.SetStatisticValue("TRADECOMPANIES_LEVEL_7", (float)num2, false);
+			base.SetStatisticValue("TRADECOMPANIES_LEVEL_7", (float)highLevelCompanyCount, false);
 		}
 
 		if (auriga)
@@ -450,63 +450,63 @@ public class AchievementManager : SteamAchievementManager
 
 		if (this.activeFactionName == Faction.Names.Cravers.ToString().ToUpper())
 		{
-			int num3 = 0;
+			int depletedStolenSystemCount = 0;
 
-			for (int num4 = 0; num4 < this.departmentOfTheInterior.ColonizedStarSystems.Count; num4++)
+			for (int systemIndex = 0; systemIndex < this.departmentOfTheInterior.ColonizedStarSystems.Count; systemIndex++)
 			{
-				ColonizedStarSystem colonizedStarSystem2 = this.departmentOfTheInterior.ColonizedStarSystems[num4];
+				ColonizedStarSystem stolenSystem = this.departmentOfTheInterior.ColonizedStarSystems[systemIndex];
 
-				if (!colonizedStarSystem2.WasStolen)
+				if (!stolenSystem.WasStolen)
 				{
 					continue;
 				}
 
 				// A stolen system counts only if every planet is fully depleted. A system with no
 				// planets also counts, because the flag stays true.
-				bool flag = true;
+				bool allPlanetsDepleted = true;
 
-				for (int num5 = 0; num5 < colonizedStarSystem2.Node.Planets.Count; num5++)
+				for (int planetIndex = 0; planetIndex < stolenSystem.Node.Planets.Count; planetIndex++)
 				{
-					Planet planet2 = colonizedStarSystem2.Node.Planets[num5];
+					Planet stolenSystemPlanet = stolenSystem.Node.Planets[planetIndex];
 
-					if (planet2.GetDepletionState() != Planet.DepletionState.FullyDepleted)
+					if (stolenSystemPlanet.GetDepletionState() != Planet.DepletionState.FullyDepleted)
 					{
-						flag = false;
+						allPlanetsDepleted = false;
 
 						break;
 					}
 				}
 
-				if (flag)
+				if (allPlanetsDepleted)
 				{
-					num3++;
+					depletedStolenSystemCount++;
 				}
 			}
 
-			if (num3 > base.GetStatisticValue("INVADED_SYSTEMS_DEPLETED"))
+			if (depletedStolenSystemCount > base.GetStatisticValue("INVADED_SYSTEMS_DEPLETED"))
 			{
-				base.SetStatisticValue("INVADED_SYSTEMS_DEPLETED", (float)num3, false);
+				base.SetStatisticValue("INVADED_SYSTEMS_DEPLETED", (float)depletedStolenSystemCount, false);
 			}
 		}
 
 		if (!base.GetAchievement("COLONIZE_EACH_PLANET_TYPE"))
 		{
 			// An empty planetTypes table leaves the flag true, which grants the achievement.
-			bool flag2 = true;
+			bool allPlanetTypesColonized = true;
 
-			for (int num6 = 0; num6 < this.planetTypes.Length; num6++)
+			for (int planetTypeIndex = 0; planetTypeIndex < this.planetTypes.Length; planetTypeIndex++)
 			{
-				StaticString planetType = this.planetTypes[num6];
+				StaticString planetType = this.planetTypes[planetTypeIndex];
 
 				if (!this.departmentOfTheInterior.HasColonizedPlanetType(planetType))
 				{
-					flag2 = false;
+					allPlanetTypesColonized = false;
 
 					break;
 				}
 			}
 
-			if (flag2)
+			if (allPlanetTypesColonized)
 			{
 				base.SetAchievement("COLONIZE_EACH_PLANET_TYPE");
 			}
@@ -521,11 +521,11 @@ public class AchievementManager : SteamAchievementManager
 
 		// Largest number of the three listed abilities held with any single major empire, from 0
 		// to 3. Example: two abilities with one empire and three with another give 3.
-		int num7 = 0;
+		int maxAgreementCount = 0;
 
-		for (int num8 = 0; num8 < this.departmentOfForeignAffairs.DiplomaticRelations.Count; num8++)
+		for (int relationIndex = 0; relationIndex < this.departmentOfForeignAffairs.DiplomaticRelations.Count; relationIndex++)
 		{
-			DiplomaticRelation diplomaticRelation = this.departmentOfForeignAffairs.DiplomaticRelations[num8];
+			DiplomaticRelation diplomaticRelation = this.departmentOfForeignAffairs.DiplomaticRelations[relationIndex];
 			// Relations with non-major empires are skipped.
 			MajorEmpire majorEmpire = this.game.Empires[diplomaticRelation.OtherEmpireIndex] as MajorEmpire;
 
@@ -534,41 +534,41 @@ public class AchievementManager : SteamAchievementManager
 				continue;
 			}
 
-			int num9 = 0;
+			int agreementCount = 0;
 
 			if (diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.VisionSharing))
 			{
-				num9++;
+				agreementCount++;
 			}
 
 			if (diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.ScienceAgreement))
 			{
-				num9++;
+				agreementCount++;
 			}
 
 			if (diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.ShareTradingRouteBranches))
 			{
-				num9++;
+				agreementCount++;
 			}
 
-			if (num9 > num7)
+			if (agreementCount > maxAgreementCount)
 			{
-				num7 = num9;
+				maxAgreementCount = agreementCount;
 			}
 		}
 
-		if (num7 > base.GetStatisticValue("BENEFICIAL_DIPLOMATIC_AGREEMENTS"))
+		if (maxAgreementCount > base.GetStatisticValue("BENEFICIAL_DIPLOMATIC_AGREEMENTS"))
 		{
-			base.SetStatisticValue("BENEFICIAL_DIPLOMATIC_AGREEMENTS", (float)num7, false);
+			base.SetStatisticValue("BENEFICIAL_DIPLOMATIC_AGREEMENTS", (float)maxAgreementCount, false);
 		}
 
 		if (this.activeFactionName == Faction.Names.Unfallen.ToString().ToUpper())
 		{
-			int num10 = 0;
+			int peacefulRootCount = 0;
 
-			for (int num11 = 0; num11 < this.departmentOfTheInterior.Roots.Count; num11++)
+			for (int rootIndex = 0; rootIndex < this.departmentOfTheInterior.Roots.Count; rootIndex++)
 			{
-				SpaceRoots spaceRoots = this.departmentOfTheInterior.Roots[num11];
+				SpaceRoots spaceRoots = this.departmentOfTheInterior.Roots[rootIndex];
 
 				if (spaceRoots.ColonizedStarSystem == null)
 				{
@@ -584,20 +584,20 @@ public class AchievementManager : SteamAchievementManager
 					continue;
 				}
 
-				DiplomaticRelation diplomaticRelation2 = this.departmentOfForeignAffairs.GetDiplomaticRelation(empire);
-				Game.AssertNotNull(diplomaticRelation2);
+				DiplomaticRelation rootOwnerRelation = this.departmentOfForeignAffairs.GetDiplomaticRelation(empire);
+				Game.AssertNotNull(rootOwnerRelation);
 
-				if (!diplomaticRelation2.HasAbility(DiplomaticAbilityDefinition.Names.Peace))
+				if (!rootOwnerRelation.HasAbility(DiplomaticAbilityDefinition.Names.Peace))
 				{
 					continue;
 				}
 
-				num10++;
+				peacefulRootCount++;
 			}
 
-			if (num10 > base.GetStatisticValue("UNFALLEN_SYMBIOSES"))
+			if (peacefulRootCount > base.GetStatisticValue("UNFALLEN_SYMBIOSES"))
 			{
-				base.SetStatisticValue("UNFALLEN_SYMBIOSES", (float)num10, false);
+				base.SetStatisticValue("UNFALLEN_SYMBIOSES", (float)peacefulRootCount, false);
 			}
 		}
 
@@ -617,25 +617,25 @@ public class AchievementManager : SteamAchievementManager
 
 				if (!(hero.Definition.Name != "HeroOpbot01") && hero.Role != null)
 				{
-					ColonizedStarSystem colonizedStarSystem3 = hero.Role.Assignation as ColonizedStarSystem;
+					ColonizedStarSystem assignedSystem = hero.Role.Assignation as ColonizedStarSystem;
 
-					if (colonizedStarSystem3 != null)
+					if (assignedSystem != null)
 					{
-						bool flag3 = false;
+						bool holdsAuriga = false;
 
-						for (int num12 = 0; num12 < colonizedStarSystem3.PlanetsColonized.Count; num12++)
+						for (int colonizedPlanetIndex = 0; colonizedPlanetIndex < assignedSystem.PlanetsColonized.Count; colonizedPlanetIndex++)
 						{
-							ColonizedPlanet colonizedPlanet = colonizedStarSystem3.PlanetsColonized[num12];
+							ColonizedPlanet colonizedPlanet = assignedSystem.PlanetsColonized[colonizedPlanetIndex];
 
 							if (colonizedPlanet.Planet.UniquePlanetName == "UniquePlanetAuriga")
 							{
-								flag3 = true;
+								holdsAuriga = true;
 
 								break;
 							}
 						}
 
-						if (flag3)
+						if (holdsAuriga)
 						{
 							base.SetAchievement("VAULTERS_OPBOT_ON_AURIGA");
 							base.Commit();
@@ -676,9 +676,9 @@ public class AchievementManager : SteamAchievementManager
 		// Difficulty achievements are given only in single-player sessions.
 		if (this.sessionService.Session.SessionMode == SessionMode.Single)
 		{
-			int num = this.gameDifficulties.IndexOf(this.game.GameDifficulty);
+			int difficultyIndex = this.gameDifficulties.IndexOf(this.game.GameDifficulty);
 
-			if (num == -1)
+			if (difficultyIndex == -1)
 			{
 				Game.LogError("[Achievement] Couldn't get difficulty index for: " + this.game.GameDifficulty, new object[0]);
 			}
@@ -687,7 +687,7 @@ public class AchievementManager : SteamAchievementManager
 				// Winning at one difficulty also grants every lower one. The item order of the
 				// GameDifficulty setting is taken as rank. Example: a game at index 2 sets
 				// WIN_DIFFICULTY2_VICTORY, WIN_DIFFICULTY1_VICTORY and WIN_DIFFICULTY0_VICTORY.
-				for (int i = num; i >= 0; i--)
+				for (int i = difficultyIndex; i >= 0; i--)
 				{
 					base.SetAchievement((StaticString)string.Format("WIN_DIFFICULTY{0}_VICTORY", i.ToString()));
 				}
@@ -986,7 +986,7 @@ public class AchievementManager : SteamAchievementManager
 
 		if (this.activeFactionName == Faction.Names.TimeLords.ToString().ToUpper())
 		{
-			int num = 0;
+			int otherFactionMemberCount = 0;
 
 			IEnumerator<AllianceEmpire> enumerator = eventEmpireJoinedAlliance.Alliance.AllianceEmpires;
 
@@ -998,13 +998,13 @@ public class AchievementManager : SteamAchievementManager
 				// counted.
 				if (current.Empire.Faction.Name.ToString().ToUpper() != this.activeFactionName)
 				{
-					num++;
+					otherFactionMemberCount++;
 				}
 			}
 
-			if (num > base.GetStatisticValue("TIMELORD_ALLIANCE_NOT_TIMELORDS"))
+			if (otherFactionMemberCount > base.GetStatisticValue("TIMELORD_ALLIANCE_NOT_TIMELORDS"))
 			{
-				base.SetStatisticValue("TIMELORD_ALLIANCE_NOT_TIMELORDS", (float)num, false);
+				base.SetStatisticValue("TIMELORD_ALLIANCE_NOT_TIMELORDS", (float)otherFactionMemberCount, false);
 				base.Commit();
 			}
 		}
@@ -1059,20 +1059,20 @@ public class AchievementManager : SteamAchievementManager
 				return;
 			}
 
-			bool flag = false;
+			bool hullTechnologyBoughtThisTurn = false;
 			List<StaticString> technologyNamesByDescriptor = ScienceConstructibleElement.GetTechnologyNamesByDescriptor("TechnologyHull6Terrans");
 
 			for (int i = 0; i < technologyNamesByDescriptor.Count; i++)
 			{
 				if (this.departmentOfScience.HasBuyoutTechnologyThisTurn(technologyNamesByDescriptor[i]))
 				{
-					flag = true;
+					hullTechnologyBoughtThisTurn = true;
 
 					break;
 				}
 			}
 
-			if (flag)
+			if (hullTechnologyBoughtThisTurn)
 			{
 				base.SetAchievement("UNITEDEMPIRE_BUYOUT_CARRIER");
 				base.Commit();
@@ -1180,9 +1180,9 @@ public class AchievementManager : SteamAchievementManager
 
 			// Gap from the fleet to the edge of the academy's visibility radius. Example: distance
 			// 10 and radius 3 give 7, so a vision range of 8 counts.
-			float num = GalaxyPosition.Distance(fleet.GalaxyPosition, game.Academy.WorldAcademy.GalaxyPosition) - game.Academy.WorldAcademy.VisibilityRadius;
+			float gapToVisibilityRadius = GalaxyPosition.Distance(fleet.GalaxyPosition, game.Academy.WorldAcademy.GalaxyPosition) - game.Academy.WorldAcademy.VisibilityRadius;
 
-			if (fleet.VisionRange > num)
+			if (fleet.VisionRange > gapToVisibilityRadius)
 			{
 				base.SetAchievement("DISCOVER_ACADEMY_WITH_HERO");
 				base.Commit();
@@ -1310,7 +1310,7 @@ public class AchievementManager : SteamAchievementManager
 				return;
 			}
 
-			bool flag = false;
+			bool hasDestructionWeapons = false;
 
 			// At least one ship, hero included, needs destruction weapon modules.
 			foreach (Ship ship in eventPlanetDestroyed.Destroyer.ShipsIncludingHero)
@@ -1318,10 +1318,10 @@ public class AchievementManager : SteamAchievementManager
 				if (!ship.HasWeaponModulesOfType(WeaponType.Destruction))
 					continue;
 				
-				flag = true;
+				hasDestructionWeapons = true;
 			}
 
-			if (!flag)
+			if (!hasDestructionWeapons)
 			{
 				return;
 			}
