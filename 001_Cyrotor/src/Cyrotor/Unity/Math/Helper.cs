@@ -19,38 +19,38 @@ namespace Cyrotor.Unity.Math
 			{
 				throw new ArgumentException("angles must be a valid array of angles.", "angles");
 			}
-			float num = angles[0];
-			float num2 = angles[0];
-			float num3 = 0f;
+			float widestFirst = angles[0];
+			float widestSecond = angles[0];
+			float widestGap = 0f;
 			for (int i = 0; i < angles.Length; i++)
 			{
 				for (int j = i + 1; j < angles.Length; j++)
 				{
-					float num4 = Mathf.Abs(Mathf.DeltaAngle(angles[i] * 57.29578f, angles[j] * 57.29578f));
-					if (num4 > num3)
+					float gap = Mathf.Abs(Mathf.DeltaAngle(angles[i] * 57.29578f, angles[j] * 57.29578f));
+					if (gap > widestGap)
 					{
-						num3 = num4;
-						num = angles[i];
-						num2 = angles[j];
+						widestGap = gap;
+						widestFirst = angles[i];
+						widestSecond = angles[j];
 					}
 				}
 			}
-			minValueExtremity = Mathf.Min(num, num2);
-			maxValueExtremity = Mathf.Max(num, num2);
+			minValueExtremity = Mathf.Min(widestFirst, widestSecond);
+			maxValueExtremity = Mathf.Max(widestFirst, widestSecond);
 		}
 
 		public static float GetPositiveAngle(float angleInRad)
 		{
-			int num = Mathf.FloorToInt(angleInRad / TwoPi);
-			return angleInRad - (float)num * TwoPi;
+			int turns = Mathf.FloorToInt(angleInRad / TwoPi);
+			return angleInRad - (float)turns * TwoPi;
 		}
 
 		public static bool IsAngleBewteen(float extremity1, float extremity2, float angle)
 		{
-			float num = Mathf.Abs(Mathf.DeltaAngle(extremity1 * 57.29578f, extremity2 * 57.29578f));
-			float num2 = Mathf.Abs(Mathf.DeltaAngle(angle * 57.29578f, extremity1 * 57.29578f));
-			float num3 = Mathf.Abs(Mathf.DeltaAngle(angle * 57.29578f, extremity2 * 57.29578f));
-			return num2 <= num && num3 <= num;
+			float arcWidth = Mathf.Abs(Mathf.DeltaAngle(extremity1 * 57.29578f, extremity2 * 57.29578f));
+			float gapToFirst = Mathf.Abs(Mathf.DeltaAngle(angle * 57.29578f, extremity1 * 57.29578f));
+			float gapToSecond = Mathf.Abs(Mathf.DeltaAngle(angle * 57.29578f, extremity2 * 57.29578f));
+			return gapToFirst <= arcWidth && gapToSecond <= arcWidth;
 		}
 
 		public static bool IsHexagonIntersectArc(Arc arc, Vector2 hexagonCenter)
@@ -61,8 +61,8 @@ namespace Cyrotor.Unity.Math
 			}
 			for (int i = 0; i < Hexagon.One.Points.Length; i++)
 			{
-				Vector2 vector = hexagonCenter + Hexagon.One.Points[i];
-				if (arc.Contains(vector))
+				Vector2 corner = hexagonCenter + Hexagon.One.Points[i];
+				if (arc.Contains(corner))
 				{
 					return true;
 				}
@@ -72,20 +72,20 @@ namespace Cyrotor.Unity.Math
 
 		public static bool IsHexagonIntersectLine(Vector2 hexagonCenter, Segment lineSegment)
 		{
-			Vector2 vector = lineSegment.Vector;
-			Vector2 vector2 = hexagonCenter + Hexagon.One.Points[0] - lineSegment.ExtremityPoint1;
-			float num = Determinant(vector, vector2);
-			int num2 = (num > 0f) ? 1 : ((num < 0.0) ? (-1) : 0);
-			if (num2 == 0)
+			Vector2 lineVector = lineSegment.Vector;
+			Vector2 toCorner = hexagonCenter + Hexagon.One.Points[0] - lineSegment.ExtremityPoint1;
+			float cross = Determinant(lineVector, toCorner);
+			int firstSide = (cross > 0f) ? 1 : ((cross < 0.0) ? (-1) : 0);
+			if (firstSide == 0)
 			{
 				return true;
 			}
 			for (int i = 1; i < Hexagon.One.Points.Length; i++)
 			{
-				vector2 = hexagonCenter + Hexagon.One.Points[i] - lineSegment.ExtremityPoint1;
-				num = Determinant(vector, vector2);
-				int num3 = (num > 0f) ? 1 : ((num < 0.0) ? (-1) : 0);
-				if (num3 == 0 || num3 != num2)
+				toCorner = hexagonCenter + Hexagon.One.Points[i] - lineSegment.ExtremityPoint1;
+				cross = Determinant(lineVector, toCorner);
+				int side = (cross > 0f) ? 1 : ((cross < 0.0) ? (-1) : 0);
+				if (side == 0 || side != firstSide)
 				{
 					return true;
 				}
@@ -95,42 +95,42 @@ namespace Cyrotor.Unity.Math
 
 		public static bool IsHexagonIntersectSegment(Vector2 hexagonCenter, Segment segment)
 		{
-			float num = 0f;
-			float num2 = 1f;
-			Vector2 vector = segment.Vector;
+			float tEnter = 0f;
+			float tLeave = 1f;
+			Vector2 segmentVector = segment.Vector;
 			for (int i = 0; i < Hexagon.One.Points.Length; i++)
 			{
-				int num3 = (i + 1) % Hexagon.One.Points.Length;
-				Vector2 vector2 = hexagonCenter + Hexagon.One.Points[i];
-				Vector2 vector3 = Hexagon.One.Points[num3] - Hexagon.One.Points[i];
-				Vector2 vector4 = segment.ExtremityPoint1 - vector2;
-				float num4 = Determinant(vector3, vector4);
-				float num5 = (0f - Determinant(vector3, vector));
-				if (Mathf.Abs(num5) < 0.000000009999999939225290)
+				int nextIndex = (i + 1) % Hexagon.One.Points.Length;
+				Vector2 corner = hexagonCenter + Hexagon.One.Points[i];
+				Vector2 edge = Hexagon.One.Points[nextIndex] - Hexagon.One.Points[i];
+				Vector2 cornerToStart = segment.ExtremityPoint1 - corner;
+				float numerator = Determinant(edge, cornerToStart);
+				float denominator = (0f - Determinant(edge, segmentVector));
+				if (Mathf.Abs(denominator) < 0.000000009999999939225290)
 				{
-					if (num4 < 0f)
+					if (numerator < 0f)
 					{
 						return false;
 					}
 				}
 				else
 				{
-					float num6 = num4 / num5;
-					if (num5 < 0f)
+					float tHit = numerator / denominator;
+					if (denominator < 0f)
 					{
-						if (num6 > num)
+						if (tHit > tEnter)
 						{
-							num = num6;
-							if (num > num2)
+							tEnter = tHit;
+							if (tEnter > tLeave)
 							{
 								return false;
 							}
 						}
 					}
-					else if (num6 < num2)
+					else if (tHit < tLeave)
 					{
-						num2 = num6;
-						if (num2 < num)
+						tLeave = tHit;
+						if (tLeave < tEnter)
 						{
 							return false;
 						}
