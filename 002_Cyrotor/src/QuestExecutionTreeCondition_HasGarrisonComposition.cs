@@ -61,50 +61,42 @@ public class QuestExecutionTreeCondition_HasGarrisonComposition : QuestExecution
 	/// </summary>
 	public override bool Initialize(IQuestInitializationContext context)
 	{
-		bool flag = !base.Initialize(context);
+		bool baseInitializationFailed = !base.Initialize(context);
 		bool result;
-		if (flag)
+		if (baseInitializationFailed)
 		{
 			result = false;
 		}
 		else
 		{
-			bool flag2 = this.HullName != null;
-			if (flag2)
+			if (this.HullName != null)
 			{
 				this.HullName = new QuestInputArgument(this.HullName.VarName, context.RetrieveQuestVariableByName(this.HullName.VarName));
-				bool flag3 = !this.HullName.IsValid;
-				if (flag3)
+				if (!this.HullName.IsValid)
 				{
 					return false;
 				}
 			}
-			bool flag4 = this.ModuleName != null;
-			if (flag4)
+			if (this.ModuleName != null)
 			{
 				this.ModuleName = new QuestInputArgument(this.ModuleName.VarName, context.RetrieveQuestVariableByName(this.ModuleName.VarName));
-				bool flag5 = !this.ModuleName.IsValid;
-				if (flag5)
+				if (!this.ModuleName.IsValid)
 				{
 					return false;
 				}
 			}
-			bool flag6 = this.RoleName != null;
-			if (flag6)
+			if (this.RoleName != null)
 			{
 				this.RoleName = new QuestInputArgument(this.RoleName.VarName, context.RetrieveQuestVariableByName(this.RoleName.VarName));
-				bool flag7 = !this.RoleName.IsValid;
-				if (flag7)
+				if (!this.RoleName.IsValid)
 				{
 					return false;
 				}
 			}
-			bool flag8 = this.InputRequiredTag != null;
-			if (flag8)
+			if (this.InputRequiredTag != null)
 			{
 				this.InputRequiredTag = new QuestInputArgument(this.InputRequiredTag.VarName, context.RetrieveQuestVariableByName(this.InputRequiredTag.VarName));
-				bool flag9 = !this.InputRequiredTag.IsValid;
-				if (flag9)
+				if (!this.InputRequiredTag.IsValid)
 				{
 					return false;
 				}
@@ -118,9 +110,8 @@ public class QuestExecutionTreeCondition_HasGarrisonComposition : QuestExecution
 
 	public override QuestExecutionState Execute(IQuestExecutionContext context, GameEvent e)
 	{
-		IEnumerable<Garrison> enumerable;
-		bool flag = !this.Garrisons.TryGetEnumerableValue<Garrison>(out enumerable);
-		if (flag)
+		IEnumerable<Garrison> inputGarrisons;
+		if (!this.Garrisons.TryGetEnumerableValue<Garrison>(out inputGarrisons))
 		{
 			Quest.LogError("[Quests] in quest {0}, a {1} node has invalid garrisons !", new object[]
 			{
@@ -128,9 +119,8 @@ public class QuestExecutionTreeCondition_HasGarrisonComposition : QuestExecution
 				base.GetType().ToString()
 			});
 		}
-		int num;
-		bool flag2 = !this.MinimumAmount.TryGetValue<int>(out num);
-		if (flag2)
+		int requiredAmount;
+		if (!this.MinimumAmount.TryGetValue<int>(out requiredAmount))
 		{
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid minimum amount !", new object[]
 			{
@@ -139,16 +129,14 @@ public class QuestExecutionTreeCondition_HasGarrisonComposition : QuestExecution
 			});
 		}
 		// Filters left empty match every ship.
-		StaticString staticString = StaticString.Empty;
-		StaticString staticString2 = StaticString.Empty;
-		StaticString staticString3 = StaticString.Empty;
-		StaticString staticString4 = StaticString.Empty;
-		bool flag3 = this.HullName != null;
-		if (flag3)
+		StaticString hullFilter = StaticString.Empty;
+		StaticString moduleFilter = StaticString.Empty;
+		StaticString roleFilter = StaticString.Empty;
+		StaticString tagFilter = StaticString.Empty;
+		if (this.HullName != null)
 		{
-			string text;
-			bool flag4 = !this.HullName.TryGetValue<string>(out text);
-			if (flag4)
+			string hullNameValue;
+			if (!this.HullName.TryGetValue<string>(out hullNameValue))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid hull name !", new object[]
 				{
@@ -158,15 +146,13 @@ public class QuestExecutionTreeCondition_HasGarrisonComposition : QuestExecution
 			}
 			else
 			{
-				staticString = text;
+				hullFilter = hullNameValue;
 			}
 		}
-		bool flag5 = this.ModuleName != null;
-		if (flag5)
+		if (this.ModuleName != null)
 		{
-			string text2;
-			bool flag6 = !this.ModuleName.TryGetValue<string>(out text2);
-			if (flag6)
+			string moduleNameValue;
+			if (!this.ModuleName.TryGetValue<string>(out moduleNameValue))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid module name !", new object[]
 				{
@@ -176,15 +162,13 @@ public class QuestExecutionTreeCondition_HasGarrisonComposition : QuestExecution
 			}
 			else
 			{
-				staticString2 = text2;
+				moduleFilter = moduleNameValue;
 			}
 		}
-		bool flag7 = this.RoleName != null;
-		if (flag7)
+		if (this.RoleName != null)
 		{
-			string text3;
-			bool flag8 = !this.RoleName.TryGetValue<string>(out text3);
-			if (flag8)
+			string roleNameValue;
+			if (!this.RoleName.TryGetValue<string>(out roleNameValue))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid role name !", new object[]
 				{
@@ -194,15 +178,13 @@ public class QuestExecutionTreeCondition_HasGarrisonComposition : QuestExecution
 			}
 			else
 			{
-				staticString3 = text3;
+				roleFilter = roleNameValue;
 			}
 		}
-		bool flag9 = this.InputRequiredTag != null;
-		if (flag9)
+		if (this.InputRequiredTag != null)
 		{
-			string text4;
-			bool flag10 = !this.InputRequiredTag.TryGetValue<string>(out text4);
-			if (flag10)
+			string tagValue;
+			if (!this.InputRequiredTag.TryGetValue<string>(out tagValue))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid tag !", new object[]
 				{
@@ -212,36 +194,35 @@ public class QuestExecutionTreeCondition_HasGarrisonComposition : QuestExecution
 			}
 			else
 			{
-				staticString4 = text4;
+				tagFilter = tagValue;
 			}
 		}
-		bool flag11 = enumerable != null;
-		if (flag11)
+		if (inputGarrisons != null)
 		{
-			int num2 = 0;
-			foreach (Garrison garrison in enumerable)
+			int matchingShipCount = 0;
+			foreach (Garrison garrison in inputGarrisons)
 			{
 				// Hero ships are included. Ships without a design are never counted.
 				foreach (Ship ship in garrison.ShipsIncludingHero)
 				{
-					bool flag12 = ship.ShipDesign == null;
-					if (!flag12)
+					bool hasNoDesign = ship.ShipDesign == null;
+					if (!hasNoDesign)
 					{
-						bool flag13 = !StaticString.IsNullOrEmpty(staticString) && !ship.ShipDesign.Hull.Name.Equals(staticString);
-						if (!flag13)
+						bool hullMismatch = !StaticString.IsNullOrEmpty(hullFilter) && !ship.ShipDesign.Hull.Name.Equals(hullFilter);
+						if (!hullMismatch)
 						{
-							bool flag14 = !StaticString.IsNullOrEmpty(staticString2) && ship.GetModuleByName(staticString2) == null;
-							if (!flag14)
+							bool moduleMissing = !StaticString.IsNullOrEmpty(moduleFilter) && ship.GetModuleByName(moduleFilter) == null;
+							if (!moduleMissing)
 							{
-								bool flag15 = !StaticString.IsNullOrEmpty(staticString3) && !ship.ShipDesign.Role.Name.Equals(staticString3);
-								if (!flag15)
+								bool roleMismatch = !StaticString.IsNullOrEmpty(roleFilter) && !ship.ShipDesign.Role.Name.Equals(roleFilter);
+								if (!roleMismatch)
 								{
 									// The tag is looked up on the ship's simulation object, not on
 									// its design.
-									bool flag16 = !StaticString.IsNullOrEmpty(staticString4) && !ship.SimulationObject.Tags.Contains(staticString4);
-									if (!flag16)
+									bool tagMissing = !StaticString.IsNullOrEmpty(tagFilter) && !ship.SimulationObject.Tags.Contains(tagFilter);
+									if (!tagMissing)
 									{
-										num2++;
+										matchingShipCount++;
 									}
 								}
 							}
@@ -251,8 +232,7 @@ public class QuestExecutionTreeCondition_HasGarrisonComposition : QuestExecution
 			}
 			// Example: garrisons holding 3 and 2 matching ships give 5, which meets a minimum of 5
 			// but fails a minimum of 6.
-			bool flag17 = num2 < num;
-			if (flag17)
+			if (matchingShipCount < requiredAmount)
 			{
 				return QuestExecutionState.Failure;
 			}
