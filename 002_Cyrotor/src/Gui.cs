@@ -588,28 +588,28 @@ public static class Gui
                 {
                     text += "  ";
                 }
-                string text2 = string.Empty;
+                string costText = string.Empty;
                 if (float.IsPositiveInfinity(productionCostWithBonus) || float.IsNegativeInfinity(productionCostWithBonus))
                 {
                     // Infinite costs show the localized infinity title directly followed by the
                     // symbol, without the space used for numbers.
-                    text2 = Localize(InfiniteString) + GetSymbolString(cost.ResourceName, true);
+                    costText = Localize(InfiniteString) + GetSymbolString(cost.ResourceName, true);
                 }
                 else
                 {
-                    text2 = productionCostWithBonus.ToString(0, false, false) + " " + GetSymbolString(cost.ResourceName, true);
+                    costText = productionCostWithBonus.ToString(0, false, false) + " " + GetSymbolString(cost.ResourceName, true);
                 }
                 // The transfer check takes the amount by ref. The local copy keeps
                 // productionCostWithBonus unchanged.
-                float num2 = -productionCostWithBonus;
+                float transferAmount = -productionCostWithBonus;
                 if (cost.Instant || cost.InstantOnCompletion)
                 {
-                    if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref num2))
+                    if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref transferAmount))
                     {
-                        text2 = ColorizeText(text2, GetColor("UnaffordableCost"));
+                        costText = ColorizeText(costText, GetColor("UnaffordableCost"));
                     }
                 }
-                text += text2;
+                text += costText;
             }
         }
         return text;
@@ -676,20 +676,20 @@ public static class Gui
 
             CostProperties costProperties = pair.Key;
             float cost = pair.Value;
-            string text2 = cost.ToString(0, false, false) + " " + GetSymbolString(costProperties.ResourceName, true);
+            string costText = cost.ToString(0, false, false) + " " + GetSymbolString(costProperties.ResourceName, true);
 
             // The cost is negated because the transfer check is asked whether that much can be
             // withdrawn. Only instant costs are checked, so costs paid over time are never marked
             // unaffordable.
-            float num2 = -cost;
+            float transferAmount = -cost;
             if (costProperties.Instant || costProperties.InstantOnCompletion)
             {
-                if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, costProperties.ResourceName, ref num2))
+                if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, costProperties.ResourceName, ref transferAmount))
                 {
-                    text2 = ColorizeText(text2, GetColor("UnaffordableCost"));
+                    costText = ColorizeText(costText, GetColor("UnaffordableCost"));
                 }
             }
-            text += text2;
+            text += costText;
         }
         return text;
     }
@@ -759,19 +759,19 @@ public static class Gui
             }
             // The null is cast to the variables array type so that the variables overload is
             // chosen when no interpreter context is given.
-            float num = (interpreterContext != null) ? DepartmentOfTheTreasury.GetProductionCost(costResolutionContext, cost, interpreterContext) : DepartmentOfTheTreasury.GetProductionCost(costResolutionContext, cost, (KeyValuePair<StaticString, object>[])null);
-            if (Math.Abs(num) < float.Epsilon)
+            float productionCost = (interpreterContext != null) ? DepartmentOfTheTreasury.GetProductionCost(costResolutionContext, cost, interpreterContext) : DepartmentOfTheTreasury.GetProductionCost(costResolutionContext, cost, (KeyValuePair<StaticString, object>[])null);
+            if (Math.Abs(productionCost) < float.Epsilon)
             {
                 return string.Empty;
             }
-            string text2;
-            if (float.IsPositiveInfinity(num) || float.IsNegativeInfinity(num))
+            string costText;
+            if (float.IsPositiveInfinity(productionCost) || float.IsNegativeInfinity(productionCost))
             {
-                text2 = Localize(InfiniteString) + GetSymbolString(cost.ResourceName, true);
+                costText = Localize(InfiniteString) + GetSymbolString(cost.ResourceName, true);
             }
             else
             {
-                text2 = num.ToString(0, false, false) + " " + GetSymbolString(cost.ResourceName, colorizedOutput);
+                costText = productionCost.ToString(0, false, false) + " " + GetSymbolString(cost.ResourceName, colorizedOutput);
             }
             // The affordability check and the empire lookup happen only for colorized output. A
             // null empire in that path logs an error and yields an empty string rather than the
@@ -780,7 +780,7 @@ public static class Gui
             {
                 if (cost.Instant || cost.InstantOnCompletion)
                 {
-                    float num2 = -num;
+                    float transferAmount = -productionCost;
                     if (costResolutionContext.Empire == null)
                     {
                         LogError("The empire of the CostResolutionContext is null");
@@ -788,13 +788,13 @@ public static class Gui
                     }
                     DepartmentOfTheTreasury agency = costResolutionContext.Empire.GetAgency<DepartmentOfTheTreasury>();
                     Assert(agency != null);
-                    if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref num2))
+                    if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref transferAmount))
                     {
-                        text2 = ColorizeText(text2, GetColor("UnaffordableCost"));
+                        costText = ColorizeText(costText, GetColor("UnaffordableCost"));
                     }
                 }
             }
-            return text2;
+            return costText;
         }
     }
 
@@ -859,96 +859,96 @@ public static class Gui
     /// </summary>
     public static string FormatFailure(string baseDescription, string failureFlag, object failureParameter = null, ICostResolutionContext costResolutionContext = null, InterpreterContext interpreterContext = null)
     {
-        string empty = baseDescription;
-        if (IsLocalizationKey(empty))
+        string baseText = baseDescription;
+        if (IsLocalizationKey(baseText))
         {
-            empty = Localize(baseDescription);
+            baseText = Localize(baseDescription);
         }
         // Without a flag there is no failure text, so the description is returned uncoloured.
         if (string.IsNullOrEmpty(failureFlag))
         {
-            return empty;
+            return baseText;
         }
-        string empty2 = string.Empty;
+        string formattedText = string.Empty;
         // The blank-line separator depends on the raw baseDescription. An empty base therefore
         // starts directly with the red failure text.
         if (!string.IsNullOrEmpty(baseDescription))
         {
-            empty2 = empty + "\n\n";
+            formattedText = baseText + "\n\n";
         }
-        empty2 += "#E73C3C#";
-        string text = "%Failure" + failureFlag + "Description";
+        formattedText += "#E73C3C#";
+        string failureKey = "%Failure" + failureFlag + "Description";
         if (failureParameter == null)
         {
-            empty2 += Localize(text);
+            formattedText += Localize(failureKey);
         }
         else
         {
-            string text2;
+            string parameterText;
             if (failureParameter is float)
             {
                 float amount = (float)failureParameter;
-                text2 = amount.ToString(0, false, false);
-                empty2 += Localize(text, text2);
+                parameterText = amount.ToString(0, false, false);
+                formattedText += Localize(failureKey, parameterText);
             }
             else
             {
-                text2 = failureParameter.ToString();
-                ICost[] array = failureParameter as ICost[];
-                if (array != null)
+                parameterText = failureParameter.ToString();
+                ICost[] costArray = failureParameter as ICost[];
+                if (costArray != null)
                 {
                     // The cost list is wrapped in #REVERT# … #E73C3C# so that its own colours,
                     // including the unaffordable colour, show up, and the red resumes after it.
-                    empty2 += Localize(text, RevertString + FormatCosts(array, costResolutionContext, interpreterContext) + "#E73C3C#");
+                    formattedText += Localize(failureKey, RevertString + FormatCosts(costArray, costResolutionContext, interpreterContext) + "#E73C3C#");
                 }
                 else
                 {
                     // A string parameter is first treated as a technology descriptor, then as a
                     // GuiElement name, then as a localization key. Otherwise it is inserted as is.
-                    List<StaticString> technologyNamesByDescriptor = ScienceConstructibleElement.GetTechnologyNamesByDescriptor(text2);
+                    List<StaticString> technologyNamesByDescriptor = ScienceConstructibleElement.GetTechnologyNamesByDescriptor(parameterText);
                     if (technologyNamesByDescriptor != null && technologyNamesByDescriptor.Count > 0)
                     {
                         if (technologyNamesByDescriptor.Count == 1)
                         {
-                            text2 = VariableColorString + Localize(GetTitle(technologyNamesByDescriptor[0])) + "#E73C3C#";
+                            parameterText = VariableColorString + Localize(GetTitle(technologyNamesByDescriptor[0])) + "#E73C3C#";
                         }
                         else
                         {
-                            text2 = string.Empty;
+                            parameterText = string.Empty;
                             for (int i = 0; i < technologyNamesByDescriptor.Count; i++)
                             {
-                                string text3 = Localize(GetTitle(technologyNamesByDescriptor[i]));
+                                string technologyTitle = Localize(GetTitle(technologyNamesByDescriptor[i]));
                                 // Technologies whose localized title already appears in the joined
                                 // text are skipped, so several technologies sharing a title are
                                 // listed once. The match is a substring test.
-                                if (!text2.Contains(text3))
+                                if (!parameterText.Contains(technologyTitle))
                                 {
-                                    if (text2 != string.Empty)
+                                    if (parameterText != string.Empty)
                                     {
-                                        text2 += " " + Localize("%Or") + " ";
+                                        parameterText += " " + Localize("%Or") + " ";
                                     }
-                                    text2 += VariableColorString + Localize(GetTitle(technologyNamesByDescriptor[i])) + "#E73C3C#";
+                                    parameterText += VariableColorString + Localize(GetTitle(technologyNamesByDescriptor[i])) + "#E73C3C#";
                                 }
                             }
                         }
                     }
                     else
                     {
-                        GuiElement guiElement = GetGuiElement(text2);
+                        GuiElement guiElement = GetGuiElement(parameterText);
                         if (guiElement != null)
                         {
-                            text2 = Localize(guiElement.Title);
+                            parameterText = Localize(guiElement.Title);
                         }
-                        else if (IsLocalizationKey(text2))
+                        else if (IsLocalizationKey(parameterText))
                         {
-                            text2 = Localize(text2);
+                            parameterText = Localize(parameterText);
                         }
                     }
-                    empty2 += Localize(text, text2);
+                    formattedText += Localize(failureKey, parameterText);
                 }
             }
         }
-        return empty2 + RevertString;
+        return formattedText + RevertString;
     }
 
     /// <summary>
@@ -978,14 +978,14 @@ public static class Gui
                         List<StaticString> technologyNamesByDescriptor = ScienceConstructibleElement.GetTechnologyNamesByDescriptor(descriptor);
                         for (int j = 0; j < technologyNamesByDescriptor.Count; j++)
                         {
-                            GuiTechnology2 guiTechnology2 = GuiWrapperProviderService.GetGuiTechnology2(technologyNamesByDescriptor[j]);
+                            GuiTechnology2 guiTechnology = GuiWrapperProviderService.GetGuiTechnology2(technologyNamesByDescriptor[j]);
                             // PlayerEmpire is cast to SimulationObject here, so a null player
                             // empire reaches the prerequisite check as null.
-                            if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites((SimulationObject)PlayerEmpire, guiTechnology2.TechnologyDefinition, ConstructionFlags.Discard))
+                            if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites((SimulationObject)PlayerEmpire, guiTechnology.TechnologyDefinition, ConstructionFlags.Discard))
                             {
                                 if (component != null)
                                 {
-                                    component.GuiTechnology = guiTechnology2;
+                                    component.GuiTechnology = guiTechnology;
                                     button.Enable = true;
                                     if (manualFade)
                                     {
@@ -1027,12 +1027,12 @@ public static class Gui
                 List<StaticString> technologyNamesByDescriptor = ScienceConstructibleElement.GetTechnologyNamesByDescriptor(descriptor);
                 for (int j = 0; j < technologyNamesByDescriptor.Count; j++)
                 {
-                    GuiTechnology2 guiTechnology2 = GuiWrapperProviderService.GetGuiTechnology2(technologyNamesByDescriptor[j]);
-                    if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites((SimulationObject)PlayerEmpire, guiTechnology2.TechnologyDefinition, ConstructionFlags.Discard))
+                    GuiTechnology2 guiTechnology = GuiWrapperProviderService.GetGuiTechnology2(technologyNamesByDescriptor[j]);
+                    if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites((SimulationObject)PlayerEmpire, guiTechnology.TechnologyDefinition, ConstructionFlags.Discard))
                     {
                         if (component != null)
                         {
-                            component.GuiTechnology = guiTechnology2;
+                            component.GuiTechnology = guiTechnology;
                             button.Enable = true;
                             if (manualFade)
                             {
@@ -1095,22 +1095,22 @@ public static class Gui
         }
         DepartmentOfTheTreasury agency = costResolutionContext.Empire.GetAgency<DepartmentOfTheTreasury>();
         Assert(agency != null);
-        string empty = string.Empty;
+        string costText = string.Empty;
         float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, null, cost, interpreterVariables);
-        float num2 = -productionCostWithBonus;
-        if (!string.IsNullOrEmpty(empty))
+        float transferAmount = -productionCostWithBonus;
+        if (!string.IsNullOrEmpty(costText))
         {
-            empty += "  ";
+            costText += "  ";
         }
-        if ((cost.Instant || cost.InstantOnCompletion) && !agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref num2))
+        if ((cost.Instant || cost.InstantOnCompletion) && !agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref transferAmount))
         {
-            empty += ColorizeText_UnityGUI(productionCostWithBonus.ToString(0, false, false), GetColor("UnaffordableCost"));
+            costText += ColorizeText_UnityGUI(productionCostWithBonus.ToString(0, false, false), GetColor("UnaffordableCost"));
         }
         else
         {
-            empty += ColorizeText_UnityGUI(productionCostWithBonus.ToString(0, false, false), GetColor(cost.ResourceName));
+            costText += ColorizeText_UnityGUI(productionCostWithBonus.ToString(0, false, false), GetColor(cost.ResourceName));
         }
-        return empty;
+        return costText;
     }
 
     public static string FormatCosts_UnityGUI(ICostProvider costProvider, ICostResolutionContext costResolutionContext, KeyValuePair<StaticString, object>[] interpreterVariables = null)
@@ -1130,12 +1130,12 @@ public static class Gui
         {
             ICost cost = costProvider.Costs[i];
             float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, costProvider, cost, interpreterVariables);
-            float num2 = -productionCostWithBonus;
+            float transferAmount = -productionCostWithBonus;
             if (!string.IsNullOrEmpty(text))
             {
                 text += "  ";
             }
-            if ((cost.Instant || cost.InstantOnCompletion) && !agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref num2))
+            if ((cost.Instant || cost.InstantOnCompletion) && !agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref transferAmount))
             {
                 text += ColorizeText_UnityGUI(productionCostWithBonus.ToString(0, false, false), GetColor("UnaffordableCost"));
             }
@@ -1480,10 +1480,10 @@ public static class Gui
     {
         if (imagePrimitive.Image != null)
         {
-            float num = imagePrimitive.Image.width;
-            float num2 = imagePrimitive.Image.height;
-            imagePrimitive.AgeTransform.Width = num * (AgeUtils.CurrentUpscaleFactor() / 1.5f);
-            imagePrimitive.AgeTransform.Height = num2 * (AgeUtils.CurrentUpscaleFactor() / 1.5f);
+            float imageWidth = imagePrimitive.Image.width;
+            float imageHeight = imagePrimitive.Image.height;
+            imagePrimitive.AgeTransform.Width = imageWidth * (AgeUtils.CurrentUpscaleFactor() / 1.5f);
+            imagePrimitive.AgeTransform.Height = imageHeight * (AgeUtils.CurrentUpscaleFactor() / 1.5f);
             if (autoCenter)
             {
                 imagePrimitive.AgeTransform.PercentLeft = 50f;
@@ -1583,8 +1583,8 @@ public static class Gui
     public static bool CanSave(out StaticString failureFlag)
     {
         failureFlag = null;
-        IGameSerializationService service = Services.GetService<IGameSerializationService>();
-        if (service == null || !GuiGameWindowServiceAvailable || GuiGameWindowService.IsInLoadingWindow)
+        IGameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>();
+        if (gameSerializationService == null || !GuiGameWindowServiceAvailable || GuiGameWindowService.IsInLoadingWindow)
         {
             failureFlag = FailureFlags.NotReady;
             return false;
@@ -1604,8 +1604,8 @@ public static class Gui
             failureFlag = FailureFlags.EncounterInProgress;
             return false;
         }
-        IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
-        if (service2 != null && service2.ActivePlayerController != null && service2.ActivePlayerController.GameInterface != null && !(service2.ActivePlayerController.GameInterface.CurrentState is GameClientState_Turn_Main) && !(service2.ActivePlayerController.GameInterface.CurrentState is GameClientState_Turn_Finished))
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+        if (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null && playerControllerRepositoryService.ActivePlayerController.GameInterface != null && !(playerControllerRepositoryService.ActivePlayerController.GameInterface.CurrentState is GameClientState_Turn_Main) && !(playerControllerRepositoryService.ActivePlayerController.GameInterface.CurrentState is GameClientState_Turn_Finished))
         {
             failureFlag = FailureFlags.NotInStateTurnMain;
         }
@@ -1619,21 +1619,21 @@ public static class Gui
     public static bool CanLoad(out StaticString failureFlag)
     {
         failureFlag = null;
-        IGameSerializationService service = Services.GetService<IGameSerializationService>();
-        if (service == null || !GuiGameWindowServiceAvailable || !GuiGameWindowService.GuiWindowsLoaded || GuiGameWindowService.IsInLoadingWindow)
+        IGameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>();
+        if (gameSerializationService == null || !GuiGameWindowServiceAvailable || !GuiGameWindowService.GuiWindowsLoaded || GuiGameWindowService.IsInLoadingWindow)
         {
             failureFlag = FailureFlags.NotReady;
             return false;
         }
-        MessageBoxWindow window = GuiService.GetWindow<MessageBoxWindow>(true);
-        MessageBoxNonBlockingWindow window2 = GuiService.GetWindow<MessageBoxNonBlockingWindow>(true);
-        if (window.Visible || window2.Visible)
+        MessageBoxWindow messageBoxWindow = GuiService.GetWindow<MessageBoxWindow>(true);
+        MessageBoxNonBlockingWindow nonBlockingMessageBoxWindow = GuiService.GetWindow<MessageBoxNonBlockingWindow>(true);
+        if (messageBoxWindow.Visible || nonBlockingMessageBoxWindow.Visible)
         {
             failureFlag = FailureFlags.NotReady;
             return false;
         }
-        ISessionService service2 = Services.GetService<ISessionService>();
-        if (service2 != null && service2.Session != null && service2.Session.SessionMode != SessionMode.Single)
+        ISessionService sessionService = Services.GetService<ISessionService>();
+        if (sessionService != null && sessionService.Session != null && sessionService.Session.SessionMode != SessionMode.Single)
         {
             failureFlag = FailureFlags.InMultiplayerSession;
             return false;
@@ -1648,8 +1648,8 @@ public static class Gui
             failureFlag = FailureFlags.EncounterInProgress;
             return false;
         }
-        IPlayerControllerRepositoryService service3 = Services.GetService<IPlayerControllerRepositoryService>();
-        if (service3 != null && service3.ActivePlayerController != null && service3.ActivePlayerController.GameInterface != null && !(service3.ActivePlayerController.GameInterface.CurrentState is GameClientState_Turn_Main) && !(service3.ActivePlayerController.GameInterface.CurrentState is GameClientState_Turn_Finished))
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+        if (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null && playerControllerRepositoryService.ActivePlayerController.GameInterface != null && !(playerControllerRepositoryService.ActivePlayerController.GameInterface.CurrentState is GameClientState_Turn_Main) && !(playerControllerRepositoryService.ActivePlayerController.GameInterface.CurrentState is GameClientState_Turn_Finished))
         {
             failureFlag = FailureFlags.NotInStateTurnMain;
         }
@@ -1750,11 +1750,11 @@ public static class Gui
         }
         else
         {
-            foreach (LobbySlot lobbySlot2 in lobbySlotProvider)
+            foreach (LobbySlot humanLobbySlot in lobbySlotProvider)
             {
-                if (lobbySlot2.IsHuman)
+                if (humanLobbySlot.IsHuman)
                 {
-                    return lobbySlot2;
+                    return humanLobbySlot;
                 }
             }
         }
@@ -1770,17 +1770,17 @@ public static class Gui
         {
             return;
         }
-        bool flag = false;
+        bool scoreVictoryAchieved = false;
         foreach (MajorEmpire majorEmpire in Game.EnumerableMajorEmpires)
         {
             VictoryCondition victoryCondition = majorEmpire.GetVictoryCondition("VictoryScore");
             if (victoryCondition != null && victoryCondition.Achieved)
             {
-                flag = true;
+                scoreVictoryAchieved = true;
                 break;
             }
         }
-        if (flag)
+        if (scoreVictoryAchieved)
         {
             DisclaimerModalWindow window = GuiService.GetWindow<DisclaimerModalWindow>(true);
             window.ShowInformative("%EarlyAccessLongGameTitle", "%EarlyAccessLongGameDescription");
