@@ -184,8 +184,8 @@ public class GalaxySpaceShipTester : HxFxBehaviour
         totalDestructionTime = value;
         // Keep the divisor at least 1 so a ship with no sections doesn't divide by zero. For
         // example, 1 s over 4 sections gives 0.25 s per section.
-        int num = Math.Max(1, (moduleSections != null) ? moduleSections.Length : 0);
-        delayBetweenSectionsDestruction = totalDestructionTime / (float)num;
+        int sectionCount = Math.Max(1, (moduleSections != null) ? moduleSections.Length : 0);
+        delayBetweenSectionsDestruction = totalDestructionTime / (float)sectionCount;
       }
     }
   }
@@ -204,8 +204,8 @@ public class GalaxySpaceShipTester : HxFxBehaviour
         break;
       }
     }
-    int num = Math.Max(1, (moduleSections != null) ? moduleSections.Length : 0);
-    delayBetweenSectionsDestruction = totalDestructionTime / (float)num;
+    int sectionCount = Math.Max(1, (moduleSections != null) ? moduleSections.Length : 0);
+    delayBetweenSectionsDestruction = totalDestructionTime / (float)sectionCount;
   }
 
   /// <summary>
@@ -217,14 +217,14 @@ public class GalaxySpaceShipTester : HxFxBehaviour
     if (playDestruction)
     {
       remainingDurationBeforeNextSectionDestruction -= Time.deltaTime;
-      bool flag = false;
+      bool sectionDestroyed = false;
       if (remainingDurationBeforeNextSectionDestruction <= 0f)
       {
         for (int i = 0; i < moduleSections.Length; i++)
         {
           if (moduleSections[i] != hullSection && moduleSections[i].HealthProportion > 0f)
           {
-            flag = true;
+            sectionDestroyed = true;
             moduleSections[i].HealthProportion = 0f;
             break;
           }
@@ -232,7 +232,7 @@ public class GalaxySpaceShipTester : HxFxBehaviour
         // Add rather than reset, so any overshoot carries into the next wait. For example, -0.05
         // plus 0.25 leaves 0.2 s.
         remainingDurationBeforeNextSectionDestruction += delayBetweenSectionsDestruction;
-        if (!flag)
+        if (!sectionDestroyed)
         {
           if (hullSection != null)
           {
@@ -303,21 +303,21 @@ public class GalaxySpaceShipTester : HxFxBehaviour
   protected void InitDeployedStatus()
   {
     deployedEventCalled = deployed;
-    IGalaxyModuleTurret[] componentsInChildren = GetComponentsInChildren<IGalaxyModuleTurret>();
-    for (int i = 0; i < componentsInChildren.Length; i++)
+    IGalaxyModuleTurret[] turrets = GetComponentsInChildren<IGalaxyModuleTurret>();
+    for (int i = 0; i < turrets.Length; i++)
     {
       // A zero delay deploys at once. A very large delay keeps the modules stowed for the session.
-      componentsInChildren[i].DeployIn((!deployed) ? 100000 : 0);
+      turrets[i].DeployIn((!deployed) ? 100000 : 0);
     }
-    GalaxyModuleHull[] componentsInChildren2 = GetComponentsInChildren<GalaxyModuleHull>();
-    for (int j = 0; j < componentsInChildren2.Length; j++)
+    GalaxyModuleHull[] hulls = GetComponentsInChildren<GalaxyModuleHull>();
+    for (int j = 0; j < hulls.Length; j++)
     {
-      componentsInChildren2[j].DeployIn((!deployed) ? 10000 : 0);
+      hulls[j].DeployIn((!deployed) ? 10000 : 0);
     }
-    GalaxyModuleShield[] componentsInChildren3 = GetComponentsInChildren<GalaxyModuleShield>();
-    for (int k = 0; k < componentsInChildren3.Length; k++)
+    GalaxyModuleShield[] shields = GetComponentsInChildren<GalaxyModuleShield>();
+    for (int k = 0; k < shields.Length; k++)
     {
-      componentsInChildren3[k].DeployIn((!deployed) ? 10000 : 0);
+      shields[k].DeployIn((!deployed) ? 10000 : 0);
     }
   }
 
@@ -332,15 +332,15 @@ public class GalaxySpaceShipTester : HxFxBehaviour
       float delay = UnityEngine.Random.Range(1f, 3f);
       ApplyArrived(delay);
     }
-    GalaxyModuleHull componentInChildren = GetComponentInChildren<GalaxyModuleHull>();
-    if (componentInChildren != null)
+    GalaxyModuleHull hull = GetComponentInChildren<GalaxyModuleHull>();
+    if (hull != null)
     {
-      if ((componentInChildren.CurrentTime() < componentInChildren.ArriveInTime + ftlDuration))
+      if ((hull.CurrentTime() < hull.ArriveInTime + ftlDuration))
       {
         // Before arrival the ratio exceeds 1 and is clamped, so the full offset holds. With
         // ftlDuration 0.25, 0.1 s after arrival the ratio is 0.6, giving (0, 0, -90).
-        float num = (componentInChildren.ArriveInTime + ftlDuration - componentInChildren.CurrentTime()) / ftlDuration;
-        float value = Math.Max(0f, Math.Min(1f, num));
+        float remainingRatio = (hull.ArriveInTime + ftlDuration - hull.CurrentTime()) / ftlDuration;
+        float value = Math.Max(0f, Math.Min(1f, remainingRatio));
         Vector3 v = Vector3.Lerp(Vector3.zero, ftlOffset, value);
         shipContent.transform.localPosition = v;
       }
@@ -392,44 +392,44 @@ public class GalaxySpaceShipTester : HxFxBehaviour
 
   protected void ApplyDeployed(float delay)
   {
-    IGalaxyModuleTurret[] componentsInChildren = GetComponentsInChildren<IGalaxyModuleTurret>();
+    IGalaxyModuleTurret[] turrets = GetComponentsInChildren<IGalaxyModuleTurret>();
     if (deployed)
     {
-      int num = 2147483647;
-      int num2 = -2147483648;
-      for (int i = 0; i < componentsInChildren.Length; i++)
+      int minOrder = 2147483647;
+      int maxOrder = -2147483648;
+      for (int i = 0; i < turrets.Length; i++)
       {
-        num = Math.Min(num, componentsInChildren[i].OrderOfAppearance);
-        num2 = Math.Max(num2, componentsInChildren[i].OrderOfAppearance);
+        minOrder = Math.Min(minOrder, turrets[i].OrderOfAppearance);
+        maxOrder = Math.Max(maxOrder, turrets[i].OrderOfAppearance);
       }
-      float num3 = 0.25f;
-      for (int j = 0; j < componentsInChildren.Length; j++)
+      float delayPerOrder = 0.25f;
+      for (int j = 0; j < turrets.Length; j++)
       {
         // Turrets unfold in sequence: 2 s plus 0.25 s per OrderOfAppearance on top of the delay.
         // Order 3 with delay 1.5 gives 4.25 s.
-        float num4 = 2f + (float)componentsInChildren[j].OrderOfAppearance * num3;
-        componentsInChildren[j].DeployIn(delay + num4);
+        float unfoldDelay = 2f + (float)turrets[j].OrderOfAppearance * delayPerOrder;
+        turrets[j].DeployIn(delay + unfoldDelay);
       }
     }
     else
     {
-      for (int k = 0; k < componentsInChildren.Length; k++)
+      for (int k = 0; k < turrets.Length; k++)
       {
         // Shoot orders are dropped before a turret is stowed.
-        componentsInChildren[k].ClearAllShootOrder();
-        componentsInChildren[k].DeployIn(10000f);
+        turrets[k].ClearAllShootOrder();
+        turrets[k].DeployIn(10000f);
       }
     }
-    GalaxyModuleHull[] componentsInChildren2 = GetComponentsInChildren<GalaxyModuleHull>();
-    for (int l = 0; l < componentsInChildren2.Length; l++)
+    GalaxyModuleHull[] hulls = GetComponentsInChildren<GalaxyModuleHull>();
+    for (int l = 0; l < hulls.Length; l++)
     {
       // Hull and shield use fixed delays that do not include the random delay passed in.
-      componentsInChildren2[l].DeployIn(deployed ? 1 : 10000);
+      hulls[l].DeployIn(deployed ? 1 : 10000);
     }
-    GalaxyModuleShield[] componentsInChildren3 = GetComponentsInChildren<GalaxyModuleShield>();
-    for (int m = 0; m < componentsInChildren3.Length; m++)
+    GalaxyModuleShield[] shields = GetComponentsInChildren<GalaxyModuleShield>();
+    for (int m = 0; m < shields.Length; m++)
     {
-      componentsInChildren3[m].DeployIn(deployed ? 2 : 10000);
+      shields[m].DeployIn(deployed ? 2 : 10000);
     }
     deployedEventCalled = deployed;
   }
@@ -555,70 +555,70 @@ public class GalaxySpaceShipTester : HxFxBehaviour
     if (hasDestination)
     {
       float currentDeltaTime = hxFxSystemTimeParameter.CurrentDeltaTime;
-      Vector3 vector = destination - mainHolder.transform.position;
-      float magnitude = vector.magnitude;
-      Vector3 normalized = (magnitude > 0f) ? (vector / magnitude) : Vector3.zero;
+      Vector3 toDestination = destination - mainHolder.transform.position;
+      float distance = toDestination.magnitude;
+      Vector3 direction = (distance > 0f) ? (toDestination / distance) : Vector3.zero;
       // For a horizontal direction this is the same direction turned 90 degrees about Y, and it
       // carries the lateral thrust.
-      Vector3 vector2 = new Vector3(-normalized.z, normalized.y, normalized.x);
-      float maxValue = 0f;
+      Vector3 lateral = new Vector3(-direction.z, direction.y, direction.x);
+      float axialPower = 0f;
       // Along-axis power is proportional gain times distance plus the derivative term on speed
       // (negative by default, so it damps), clamped to plus or minus maxPowerFactor. For example,
       // distance 3 and speed 2 give -0.2 + 3 = 2.8, clamped to 1.
-      float num = derivativeFactor * Vector3.Dot(normalized, target.Speed);
-      float num2 = proportionalFactor * magnitude;
-      maxValue = Math.Max(-maxPowerFactor, Math.Min(maxPowerFactor, num + num2));
-      float maxValue2 = 0f;
+      float axialDamping = derivativeFactor * Vector3.Dot(direction, target.Speed);
+      float axialPull = proportionalFactor * distance;
+      axialPower = Math.Max(-maxPowerFactor, Math.Min(maxPowerFactor, axialDamping + axialPull));
+      float lateralPower = 0f;
       // The lateral axis has only the damping term, which cancels sideways drift.
-      float num3 = derivativeFactor * Vector3.Dot(vector2, target.Speed);
-      maxValue2 = Math.Max(-maxPowerFactor, Math.Min(maxPowerFactor, num3));
-      Vector3 vector3 = maxValue * normalized + maxValue2 * vector2;
-      float magnitude2 = vector3.magnitude;
-      Vector3 normalized2 = (magnitude2 > 0f) ? (vector3 / magnitude2) : normalized;
+      float lateralDamping = derivativeFactor * Vector3.Dot(lateral, target.Speed);
+      lateralPower = Math.Max(-maxPowerFactor, Math.Min(maxPowerFactor, lateralDamping));
+      Vector3 thrust = axialPower * direction + lateralPower * lateral;
+      float thrustMagnitude = thrust.magnitude;
+      Vector3 thrustDirection = (thrustMagnitude > 0f) ? (thrust / thrustMagnitude) : direction;
       // When both components saturate, this ratio can exceed 1. For a flat direction it reaches
       // about 1.41.
-      float thrustPowerforEffects = Math.Abs(magnitude2) / maxPowerFactor;
+      float thrustPowerforEffects = Math.Abs(thrustMagnitude) / maxPowerFactor;
       for (int i = 0; i < galaxyModuleThrusters.Count; i++)
       {
-        galaxyModuleThrusters[i].SetThrustData(normalized2, thrustPowerforEffects);
+        galaxyModuleThrusters[i].SetThrustData(thrustDirection, thrustPowerforEffects);
       }
-      float magnitude3 = target.Speed.magnitude;
-      Vector3 normalized3 = (magnitude3 > 0f) ? (target.Speed / magnitude3) : Vector3.zero;
+      float speed = target.Speed.magnitude;
+      Vector3 speedDirection = (speed > 0f) ? (target.Speed / speed) : Vector3.zero;
       // Solid friction is capped by the current speed, so it slows the ship without reversing it.
       // Fluid friction grows with speed.
-      float maxValue3 = Math.Min(solidFrictionFactor * (0.5f * currentDeltaTime), magnitude3);
-      float num4 = fluidFrictionFactor * magnitude3 * (0.5f * currentDeltaTime);
+      float halfStepSolidFriction = Math.Min(solidFrictionFactor * (0.5f * currentDeltaTime), speed);
+      float halfStepFluidFriction = fluidFrictionFactor * speed * (0.5f * currentDeltaTime);
       // This is the speed at the half step. Position moves with it, while stored speed takes the
       // full step from it.
-      Vector3 rhs = -(maxValue3 + num4) * normalized3 + vector3 * 0.5f * currentDeltaTime;
-      Vector3 vector4 = target.Speed + rhs;
-      float magnitude4 = vector4.magnitude;
-      Vector3 normalized4 = (magnitude4 > 0f) ? (vector4 / magnitude4) : Vector3.zero;
-      float maxValue4 = Math.Min(solidFrictionFactor * currentDeltaTime, magnitude4);
-      float num5 = fluidFrictionFactor * magnitude4 * currentDeltaTime;
-      Vector3 rhs2 = -(maxValue4 + num5) * normalized4 + vector3 * currentDeltaTime;
-      mainHolder.transform.position += vector4 * currentDeltaTime;
-      target.Speed = target.Speed + rhs2;
+      Vector3 halfStepSpeedChange = -(halfStepSolidFriction + halfStepFluidFriction) * speedDirection + thrust * 0.5f * currentDeltaTime;
+      Vector3 halfStepSpeed = target.Speed + halfStepSpeedChange;
+      float halfStepSpeedMagnitude = halfStepSpeed.magnitude;
+      Vector3 halfStepSpeedDirection = (halfStepSpeedMagnitude > 0f) ? (halfStepSpeed / halfStepSpeedMagnitude) : Vector3.zero;
+      float solidFriction = Math.Min(solidFrictionFactor * currentDeltaTime, halfStepSpeedMagnitude);
+      float fluidFriction = fluidFrictionFactor * halfStepSpeedMagnitude * currentDeltaTime;
+      Vector3 speedChange = -(solidFriction + fluidFriction) * halfStepSpeedDirection + thrust * currentDeltaTime;
+      mainHolder.transform.position += halfStepSpeed * currentDeltaTime;
+      target.Speed = target.Speed + speedChange;
       Matrix4x4 worldToLocalMatrix = mainHolder.transform.worldToLocalMatrix;
       // The wanted heading is taken into local space and flattened. Atan2(x, z) is the yaw error
       // in radians, 0 when it points along local +Z. Local (1, 0, 1) gives about 0.785.
-      Vector3 vector5 = worldToLocalMatrix.MultiplyVector(destinationDirection);
-      vector5.y = 0f;
-      float num6 = (float)Math.Atan2((double)vector5.x, (double)vector5.z);
-      float num7 = rotationalSpeed;
+      Vector3 localHeading = worldToLocalMatrix.MultiplyVector(destinationDirection);
+      localHeading.y = 0f;
+      float yawError = (float)Math.Atan2((double)localHeading.x, (double)localHeading.z);
+      float yawSpeed = rotationalSpeed;
       // Same PD law on yaw, clamped to plus or minus maxRotationPowerFactor. rotationalSpeed is in
-      // radians per second, and f is its half-step value.
-      float num8 = Math.Max(-maxRotationPowerFactor, Math.Min(maxRotationPowerFactor, rotationalD * num7 + rotationalP * num6));
-      float f = rotationalSpeed + num8 * currentDeltaTime * 0.5f;
-      rotationalSpeed = rotationalSpeed + num8 * currentDeltaTime;
+      // radians per second, and halfStepRotationalSpeed is its half-step value.
+      float yawPower = Math.Max(-maxRotationPowerFactor, Math.Min(maxRotationPowerFactor, rotationalD * yawSpeed + rotationalP * yawError));
+      float halfStepRotationalSpeed = rotationalSpeed + yawPower * currentDeltaTime * 0.5f;
+      rotationalSpeed = rotationalSpeed + yawPower * currentDeltaTime;
       // 180/pi converts the angle step from radians to degrees for Quaternion.Euler.
-      Quaternion quaternion = Quaternion.Euler(new Vector3(0f, f * currentDeltaTime * 180f / 3.14159274f, 0f));
+      Quaternion quaternion = Quaternion.Euler(new Vector3(0f, halfStepRotationalSpeed * currentDeltaTime * 180f / 3.14159274f, 0f));
       // Pre-multiplying turns the holder about its parent's Y axis.
       mainHolder.transform.localRotation = quaternion * mainHolder.transform.localRotation;
       for (int j = 0; j < galaxyModuleThrusters.Count; j++)
       {
         // Rotational thrust passed to the effects is normalised to the range -1 to 1.
-        galaxyModuleThrusters[j].SetRotationalThrustData(mainHolder.transform.up, num8 / maxRotationPowerFactor);
+        galaxyModuleThrusters[j].SetRotationalThrustData(mainHolder.transform.up, yawPower / maxRotationPowerFactor);
       }
     }
   }
@@ -986,11 +986,11 @@ public class GalaxySpaceShipTester : HxFxBehaviour
     {
       // This is the ray distance to the plane at height y. Origin y 10, direction y -0.5 and plane
       // 0 give 20. A parallel ray or a plane behind the camera returns collide false.
-      float num = (y - ray.origin.y) / ray.direction.y;
-      collide = (num > 0f);
+      float rayDistance = (y - ray.origin.y) / ray.direction.y;
+      collide = (rayDistance > 0f);
       if (collide)
       {
-        result = ray.origin + ray.direction * num;
+        result = ray.origin + ray.direction * rayDistance;
       }
     }
     return result;
@@ -1034,11 +1034,11 @@ public class GalaxySpaceShipTester : HxFxBehaviour
 
     while (hxFxSystem == null || scanViewBattleRender == null)
     {
-      bool loadSuccess1 = hxFxSystemLoader.TryGetService(out hxFxSystem, rendererContextIndex, this.gameObject);
-      bool loadSuccess2 = scanViewRendererLoader.TryGetService(out scanViewBattleRender, rendererContextIndex, this.gameObject);
+      bool hxFxSystemFound = hxFxSystemLoader.TryGetService(out hxFxSystem, rendererContextIndex, this.gameObject);
+      bool scanViewRendererFound = scanViewRendererLoader.TryGetService(out scanViewBattleRender, rendererContextIndex, this.gameObject);
 
       // Yields a frame only when a lookup fails, and keeps looping until both services are found.
-      if (!loadSuccess1 || !loadSuccess2)
+      if (!hxFxSystemFound || !scanViewRendererFound)
         yield return null;
     }
 
