@@ -187,14 +187,14 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 			{
 				XmlNamedReference.GetInstancesFromXmlReferences(XmlSerializableTraits, ref traits);
 				List<PopulationTrait> list = new List<PopulationTrait>(traits);
-				// Walking from the end means RemoveAt never shifts entries not yet visited. num
+				// Walking from the end means RemoveAt never shifts entries not yet visited. i
 				// still indexes the same position in traitsReferences for the warning.
-				for (int num = list.Count - 1; num >= 0; num--)
+				for (int i = list.Count - 1; i >= 0; i--)
 				{
-					if (list[num] == null)
+					if (list[i] == null)
 					{
-						Game.LogWarning("Removed trait '{0}' from Population '{1}' because it could not be found", traitsReferences[num].Name, Name);
-						list.RemoveAt(num);
+						Game.LogWarning("Removed trait '{0}' from Population '{1}' because it could not be found", traitsReferences[i].Name, Name);
+						list.RemoveAt(i);
 					}
 				}
 				traits = list.ToArray();
@@ -535,48 +535,48 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 		{
 			PopulationDefinition populationDefinition = new PopulationDefinition();
 			string[] array = encodedPop.Split(String.Separators);
-			// num is the read cursor and advances once per consumed field, so reads must follow
+			// cursor advances once per consumed field, so reads must follow
 			// Encode's write order exactly.
-			int num = 0;
-			populationDefinition.XmlSerializableName = array[num++];
-			populationDefinition.LocalizedName = array[num++];
-			int uniquePopulationId = int.Parse(array[num++]);
+			int cursor = 0;
+			populationDefinition.XmlSerializableName = array[cursor++];
+			populationDefinition.LocalizedName = array[cursor++];
+			int uniquePopulationId = int.Parse(array[cursor++]);
 			populationDefinition.UniquePopulationId = uniquePopulationId;
-			string text = array[num++];
-			if (!string.IsNullOrEmpty(text))
+			string affinityMappingName = array[cursor++];
+			if (!string.IsNullOrEmpty(affinityMappingName))
 			{
-				populationDefinition.AffinityMapping = new XmlNamedReference(text);
+				populationDefinition.AffinityMapping = new XmlNamedReference(affinityMappingName);
 			}
-			populationDefinition.SupervisorGains = new SupervisorGain[int.Parse(array[num++])];
+			populationDefinition.SupervisorGains = new SupervisorGain[int.Parse(array[cursor++])];
 			for (int i = 0; i < populationDefinition.SupervisorGains.Length; i++)
 			{
-				populationDefinition.SupervisorGains[i] = new SupervisorGain(array[num++], float.Parse(array[num++], CultureInfo.InvariantCulture));
-				num++;
+				populationDefinition.SupervisorGains[i] = new SupervisorGain(array[cursor++], float.Parse(array[cursor++], CultureInfo.InvariantCulture));
+				cursor++;
 			}
-			populationDefinition.DefaultPolitics = new PopulationPoliticsDefinition[int.Parse(array[num++])];
+			populationDefinition.DefaultPolitics = new PopulationPoliticsDefinition[int.Parse(array[cursor++])];
 			for (int j = 0; j < populationDefinition.DefaultPolitics.Length; j++)
 			{
-				populationDefinition.DefaultPolitics[j] = new PopulationPoliticsDefinition(array[num++], float.Parse(array[num++], CultureInfo.InvariantCulture), float.Parse(array[num++], CultureInfo.InvariantCulture));
+				populationDefinition.DefaultPolitics[j] = new PopulationPoliticsDefinition(array[cursor++], float.Parse(array[cursor++], CultureInfo.InvariantCulture), float.Parse(array[cursor++], CultureInfo.InvariantCulture));
 			}
-			populationDefinition.XmlSerializableTraits = new XmlNamedReference[int.Parse(array[num++])];
+			populationDefinition.XmlSerializableTraits = new XmlNamedReference[int.Parse(array[cursor++])];
 			for (int k = 0; k < populationDefinition.XmlSerializableTraits.Length; k++)
 			{
-				populationDefinition.XmlSerializableTraits[k] = new XmlNamedReference(array[num++]);
+				populationDefinition.XmlSerializableTraits[k] = new XmlNamedReference(array[cursor++]);
 			}
-			populationDefinition.Desires = new XmlNamedReference[int.Parse(array[num++])];
+			populationDefinition.Desires = new XmlNamedReference[int.Parse(array[cursor++])];
 			for (int l = 0; l < populationDefinition.Desires.Length; l++)
 			{
-				populationDefinition.Desires[l] = new XmlNamedReference(array[num++]);
+				populationDefinition.Desires[l] = new XmlNamedReference(array[cursor++]);
 			}
-			populationDefinition.Wills = new XmlNamedReference[int.Parse(array[num++])];
+			populationDefinition.Wills = new XmlNamedReference[int.Parse(array[cursor++])];
 			for (int m = 0; m < populationDefinition.Wills.Length; m++)
 			{
-				populationDefinition.Wills[m] = new XmlNamedReference(array[num++]);
+				populationDefinition.Wills[m] = new XmlNamedReference(array[cursor++]);
 			}
-			populationDefinition.GrowthBoostLuxuryOptions = new string[int.Parse(array[num++])];
+			populationDefinition.GrowthBoostLuxuryOptions = new string[int.Parse(array[cursor++])];
 			for (int n = 0; n < populationDefinition.GrowthBoostLuxuryOptions.Length; n++)
 			{
-				populationDefinition.GrowthBoostLuxuryOptions[n] = array[num++];
+				populationDefinition.GrowthBoostLuxuryOptions[n] = array[cursor++];
 			}
 			return populationDefinition;
 		}
@@ -694,12 +694,12 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 		List<XmlNamedReference> list = new List<XmlNamedReference>(XmlSerializableTraits.Length);
 		list.AddRange(XmlSerializableTraits);
 		PopulationTrait[] traits = Traits;
-		for (int num = list.Count - 1; num >= 0; num--)
+		for (int i = list.Count - 1; i >= 0; i--)
 		{
-			if (traits[num] == null)
+			if (traits[i] == null)
 			{
-				Data.LogWarning("Could not retrieve PopulationTrait '{0}', removing it from PopulationDefinition '{1}'", list[num].Name, Name);
-				list.RemoveAt(num);
+				Data.LogWarning("Could not retrieve PopulationTrait '{0}', removing it from PopulationDefinition '{1}'", list[i].Name, Name);
+				list.RemoveAt(i);
 			}
 		}
 		// Moves the trait whose SubCategory is PopulationModifiersTrait.SubCategoryCount to the
@@ -710,12 +710,12 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 			Game.Assert(countTrait != null);
 			if (countTrait != null)
 			{
-				int num2 = list.FindIndex((XmlNamedReference traitRef) => traitRef.Name == countTrait.Name);
-				Game.Assert(num2 != -1);
-				if (num2 != -1)
+				int countTraitIndex = list.FindIndex((XmlNamedReference traitRef) => traitRef.Name == countTrait.Name);
+				Game.Assert(countTraitIndex != -1);
+				if (countTraitIndex != -1)
 				{
-					XmlNamedReference item = list[num2];
-					list.RemoveAt(num2);
+					XmlNamedReference item = list[countTraitIndex];
+					list.RemoveAt(countTraitIndex);
 					list.Insert(0, item);
 				}
 			}
@@ -744,11 +744,11 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 			{
 				continue;
 			}
-			int num = 0;
-			while (num < trait.Subtraits.Length)
+			int subtraitIndex = 0;
+			while (subtraitIndex < trait.Subtraits.Length)
 			{
-				yield return trait.Subtraits[num];
-				num++;
+				yield return trait.Subtraits[subtraitIndex];
+				subtraitIndex++;
 			}
 		}
 	}
@@ -760,8 +760,8 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 	{
 		if (Wills != null)
 		{
-			IEnumerable<PopulationAspirationDefinition> aspirations2 = GetAvailablePopulationAspirationsForClassFromReferencesArray(Wills, simulationClass, activationContext);
-			foreach (PopulationAspirationDefinition aspiration in aspirations2)
+			IEnumerable<PopulationAspirationDefinition> aspirations = GetAvailablePopulationAspirationsForClassFromReferencesArray(Wills, simulationClass, activationContext);
+			foreach (PopulationAspirationDefinition aspiration in aspirations)
 			{
 				yield return aspiration;
 			}
@@ -845,8 +845,8 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 	{
 		if (Desires != null)
 		{
-			IEnumerable<PopulationAspirationDefinition> aspirations2 = GetAvailablePopulationAspirationsForClassFromReferencesArray(Desires, simulationClass);
-			foreach (PopulationAspirationDefinition aspiration in aspirations2)
+			IEnumerable<PopulationAspirationDefinition> aspirations = GetAvailablePopulationAspirationsForClassFromReferencesArray(Desires, simulationClass);
+			foreach (PopulationAspirationDefinition aspiration in aspirations)
 			{
 				yield return aspiration;
 			}
@@ -855,15 +855,15 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 
 	public IEnumerable<PopulationModifierDefinition> GetPopulationModifiersProvidersForClass(StaticString simulationClass)
 	{
-		PopulationModifierDefinition[] modifierDefinitions2 = PopulationModifiersProviders;
-		int num = 0;
-		while (num < modifierDefinitions2.Length)
+		PopulationModifierDefinition[] modifiersProviders = PopulationModifiersProviders;
+		int i = 0;
+		while (i < modifiersProviders.Length)
 		{
-			if (modifierDefinitions2[num].DefaultClass == simulationClass)
+			if (modifiersProviders[i].DefaultClass == simulationClass)
 			{
-				yield return modifierDefinitions2[num];
+				yield return modifiersProviders[i];
 			}
-			num++;
+			i++;
 		}
 	}
 
@@ -952,29 +952,29 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 		{
 			return;
 		}
-		List<PopulationPoliticalTraitDefinition> list = new List<PopulationPoliticalTraitDefinition>();
-		List<PopulationModifiersTrait> list2 = new List<PopulationModifiersTrait>();
+		List<PopulationPoliticalTraitDefinition> politicalTraitList = new List<PopulationPoliticalTraitDefinition>();
+		List<PopulationModifiersTrait> modifierTraitList = new List<PopulationModifiersTrait>();
 		PopulationTrait[] array = GetTraits().ToArray();
 		foreach (PopulationTrait populationTrait in array)
 		{
 			PopulationPoliticalTraitDefinition populationPoliticalTraitDefinition = populationTrait as PopulationPoliticalTraitDefinition;
 			if (populationPoliticalTraitDefinition != null)
 			{
-				list.Add(populationPoliticalTraitDefinition);
+				politicalTraitList.Add(populationPoliticalTraitDefinition);
 				continue;
 			}
 			PopulationModifiersTrait populationModifiersTrait = populationTrait as PopulationModifiersTrait;
 			if (populationModifiersTrait != null)
 			{
-				list2.Add(populationModifiersTrait);
+				modifierTraitList.Add(populationModifiersTrait);
 			}
 			else if (collectionBonusTrait == null)
 			{
 				collectionBonusTrait = (populationTrait as PopulationCollectionBonusTrait);
 			}
 		}
-		politicalTraits = list.ToArray();
-		modifierTraits = list2.ToArray();
+		politicalTraits = politicalTraitList.ToArray();
+		modifierTraits = modifierTraitList.ToArray();
 		if (politicalTraits == null)
 		{
 			politicalTraits = new PopulationPoliticalTraitDefinition[0];
@@ -995,8 +995,8 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 		{
 			return;
 		}
-		List<PopulationModifierDefinition> list = new List<PopulationModifierDefinition>();
-		List<PopulationModifierDefinition> list2 = new List<PopulationModifierDefinition>();
+		List<PopulationModifierDefinition> modifierList = new List<PopulationModifierDefinition>();
+		List<PopulationModifierDefinition> assimilatedModifierList = new List<PopulationModifierDefinition>();
 		if (modifierTraits == null)
 		{
 			InitializeTraitDefinitions();
@@ -1005,15 +1005,15 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 		{
 			if (modifierTraits[i].Modifiers != null)
 			{
-				list.AddRange(modifierTraits[i].Modifiers);
+				modifierList.AddRange(modifierTraits[i].Modifiers);
 			}
 			if (modifierTraits[i].AssimilatedModifiers != null)
 			{
-				list2.AddRange(modifierTraits[i].AssimilatedModifiers);
+				assimilatedModifierList.AddRange(modifierTraits[i].AssimilatedModifiers);
 			}
 		}
-		modifierDefinitions = list.ToArray();
-		assimilatedModifierDefinitions = list2.ToArray();
+		modifierDefinitions = modifierList.ToArray();
+		assimilatedModifierDefinitions = assimilatedModifierList.ToArray();
 		if (modifierDefinitions == null)
 		{
 			modifierDefinitions = new PopulationModifierDefinition[0];
