@@ -163,15 +163,15 @@ public class PlanetLabel_SystemManagementScanView : PlanetLabel
 		// The underline has three points. It runs from the right end, inset by the margin, to a
 		// corner at the left inset. It then heads toward the planet centre and stops planetRadius
 		// short, so it ends on the planet's edge.
-		Vector2 vector = new Vector2(PlanetTitleUnderline.AgeTransform.Width - this.UnderlineHorizontalMargin * AgeUtils.CurrentUpscaleFactor(), y);
-		Vector2 vector2 = new Vector2(this.UnderlineHorizontalMargin * AgeUtils.CurrentUpscaleFactor(), y);
-		Vector2 v = new Vector2(PlanetGroup.X + PlanetGroup.Width * 0.5f, PlanetGroup.Y + PlanetGroup.Height * 0.5f);
-		Vector2 normalized = (v - vector2).normalized;
-		float num = Vector2.Distance(v, vector2) - base.planetRadius;
-		Vector2 vector3 = vector2 + num * normalized;
-		PlanetTitleUnderline.SetPointPositionAt(0, vector);
-		PlanetTitleUnderline.SetPointPositionAt(1, vector2);
-		PlanetTitleUnderline.SetPointPositionAt(2, vector3);
+		Vector2 rightEnd = new Vector2(PlanetTitleUnderline.AgeTransform.Width - this.UnderlineHorizontalMargin * AgeUtils.CurrentUpscaleFactor(), y);
+		Vector2 corner = new Vector2(this.UnderlineHorizontalMargin * AgeUtils.CurrentUpscaleFactor(), y);
+		Vector2 planetCenter = new Vector2(PlanetGroup.X + PlanetGroup.Width * 0.5f, PlanetGroup.Y + PlanetGroup.Height * 0.5f);
+		Vector2 towardPlanet = (planetCenter - corner).normalized;
+		float lengthToEdge = Vector2.Distance(planetCenter, corner) - base.planetRadius;
+		Vector2 planetEdge = corner + lengthToEdge * towardPlanet;
+		PlanetTitleUnderline.SetPointPositionAt(0, rightEnd);
+		PlanetTitleUnderline.SetPointPositionAt(1, corner);
+		PlanetTitleUnderline.SetPointPositionAt(2, planetEdge);
 	}
 
 	private void RefreshFidsiSectorsRadius()
@@ -193,33 +193,33 @@ public class PlanetLabel_SystemManagementScanView : PlanetLabel
 
 	private void RefreshInitialFidsi()
 	{
-		float num = 0f;
-		int num2 = PlanetLabel_SystemManagementScanView.PlanetFidsiProperties.Length;
+		float totalYield = 0f;
+		int propertyCount = PlanetLabel_SystemManagementScanView.PlanetFidsiProperties.Length;
 		System.Array.Clear(this.fidsiTmpValues, 0, this.fidsiTmpValues.Length);
-		for (int i = 0; i < num2; i++)
+		for (int i = 0; i < propertyCount; i++)
 		{
 			float propertyValue = base.Planet.SimulationObject.GetPropertyValue(PlanetLabel_SystemManagementScanView.PlanetFidsiProperties[i]);
 			this.fidsiTmpValues[i] = propertyValue;
-			num += propertyValue;
+			totalYield += propertyValue;
 		}
-		float num3 = this.FidsiSectorsGroup.Width * 0.5f;
-		bool flag = base.Planet.Size == global::Planet.PlanetSizeHuge || base.Planet.Size == global::Planet.PlanetSizeLarge;
+		float ringRadius = this.FidsiSectorsGroup.Width * 0.5f;
+		bool isLargePlanet = base.Planet.Size == global::Planet.PlanetSizeHuge || base.Planet.Size == global::Planet.PlanetSizeLarge;
 		// Huge and large planets pull the miniatures inward by the inner delta; other sizes push
 		// them outward by the outer delta. With a group width of 200 and upscale 1, the ring
 		// radius is 100 - 24 = 76 or 100 + 16 = 116, before the 4 margin is added.
-		num3 += (float)((!flag) ? 1 : -1) * (float)((!flag) ? this.FidsiMinitatureOuterDeltaRadius : this.FidsiMiniatureInnerDeltaRadius) * AgeUtils.CurrentUpscaleFactor();
-		float num4 = 0f;
-		for (int j = 0; j < num2; j++)
+		ringRadius += (float)((!isLargePlanet) ? 1 : -1) * (float)((!isLargePlanet) ? this.FidsiMinitatureOuterDeltaRadius : this.FidsiMiniatureInnerDeltaRadius) * AgeUtils.CurrentUpscaleFactor();
+		float cumulativeAngle = 0f;
+		for (int j = 0; j < propertyCount; j++)
 		{
 			StarSystemManagementScanViewFidsiSector starSystemManagementScanViewFidsiSector = this.fidsiSectors[j];
 			ValueDuplet valueDuplet = this.fidsiMiniatures[j];
-			float num5 = num4;
+			float startAngle = cumulativeAngle;
 			// Each sector's arc is its share of the summed yields times 360 degrees, laid end to
 			// end. For yields 10, 5, 5, 0, 0 (total 20) the arcs are 0-180, 180-270 and 270-360,
 			// followed by two zero-width arcs at 360.
-			num4 += this.fidsiTmpValues[j] / num * 360f;
-			float num6 = num4;
-			starSystemManagementScanViewFidsiSector.Refresh(num5, num6);
+			cumulativeAngle += this.fidsiTmpValues[j] / totalYield * 360f;
+			float endAngle = cumulativeAngle;
+			starSystemManagementScanViewFidsiSector.Refresh(startAngle, endAngle);
 			AgeTransform ageTransform = valueDuplet.AgeTransform;
 			ageTransform.Visible = starSystemManagementScanViewFidsiSector.AgeTransform.Visible;
 			if (ageTransform.Visible)
@@ -227,16 +227,16 @@ public class PlanetLabel_SystemManagementScanView : PlanetLabel
 				valueDuplet.Value.Text = this.fidsiTmpValues[j].ToString(0, false, false);
 				ageTransform.ArrangeChildren(false);
 				// The sector's middle angle is shifted by -90 degrees before the trigonometry. A
-				// middle of 0 gives num10 = 0 and num11 = num9, placing the miniature at Y =
-				// centre - num9. A middle of 90 gives X = centre + num9.
-				float num7 = (num5 + num6) * 0.5f - 90f;
+				// middle of 0 gives offsetX = 0 and offsetY = miniatureRadius, placing the miniature at Y =
+				// centre - miniatureRadius. A middle of 90 gives X = centre + miniatureRadius.
+				float middleAngle = (startAngle + endAngle) * 0.5f - 90f;
 				// Degrees to radians (pi / 180).
-				float num8 = num7 * 0.017453292f;
-				float num9 = num3 + this.FidsiMiniatureMargin;
-				float num10 = num9 * Mathf.Cos(-num8);
-				float num11 = num9 * Mathf.Sin(-num8);
-				ageTransform.X = this.FidsiMiniaturesGroup.Width * 0.5f + num10;
-				ageTransform.Y = this.FidsiMiniaturesGroup.Height * 0.5f - num11;
+				float middleRadians = middleAngle * 0.017453292f;
+				float miniatureRadius = ringRadius + this.FidsiMiniatureMargin;
+				float offsetX = miniatureRadius * Mathf.Cos(-middleRadians);
+				float offsetY = miniatureRadius * Mathf.Sin(-middleRadians);
+				ageTransform.X = this.FidsiMiniaturesGroup.Width * 0.5f + offsetX;
+				ageTransform.Y = this.FidsiMiniaturesGroup.Height * 0.5f - offsetY;
 				// X and Y were computed for the miniature's centre, so they are moved back by half
 				// its size to give its corner.
 				ageTransform.X -= ageTransform.Width * 0.5f;
@@ -286,7 +286,7 @@ public class PlanetLabel_SystemManagementScanView : PlanetLabel
 	private void RefreshPlanetStatus()
 	{
 		bool isColonized = this.Planet.IsColonized;
-		bool flag = this.Planet.IsColonizable(Gui.PlayerEmpire, null);
+		bool isColonizable = this.Planet.IsColonizable(Gui.PlayerEmpire, null);
 		this.PlanetStatusIcon.Image = null;
 		if (isColonized)
 		{
@@ -294,12 +294,12 @@ public class PlanetLabel_SystemManagementScanView : PlanetLabel
 			ReadOnlyCollection<PlanetImprovement> planetImprovements = base.Planet.ColonizedPlanet.PlanetImprovements;
 			for (int i = 0; i < planetImprovements.Count; i++)
 			{
-				PlanetImprovementDefinition planetImprovementDefinition2 = planetImprovements[i].PlanetImprovementDefinition;
+				PlanetImprovementDefinition improvementDefinition = planetImprovements[i].PlanetImprovementDefinition;
 				// The first improvement that is not a resource extractor decides the icon. With
 				// none, the generic colonized icon is used.
-				if (planetImprovementDefinition2.SubCategory != PlanetImprovementDefinition.ResourceExtractorSubCategory)
+				if (improvementDefinition.SubCategory != PlanetImprovementDefinition.ResourceExtractorSubCategory)
 				{
-					planetImprovementDefinition = planetImprovementDefinition2;
+					planetImprovementDefinition = improvementDefinition;
 					break;
 				}
 			}
@@ -319,7 +319,7 @@ public class PlanetLabel_SystemManagementScanView : PlanetLabel
 			this.PlanetStatusIcon.Image = this.colonizableIcon;
 			// Every uncolonized planet shows colonizableIcon; only the tint tells colonizable from
 			// not.
-			this.PlanetStatusIcon.TintColor = ((!flag) ? this.uncolonizableColor : this.colonizableColor);
+			this.PlanetStatusIcon.TintColor = ((!isColonizable) ? this.uncolonizableColor : this.colonizableColor);
 		}
 	}
 
