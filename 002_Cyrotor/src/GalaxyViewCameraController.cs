@@ -76,11 +76,11 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 	/// </summary>
 	public void SetZoomStep(int zoomStep, bool silent = false)
 	{
-		int num = this.zoomStepCurrent;
+		int previousZoomStep = this.zoomStepCurrent;
 		this.zoomStepCurrent = zoomStep;
 		if (!silent)
 		{
-			this.OnZoomStepChanged(num, this.zoomStepCurrent);
+			this.OnZoomStepChanged(previousZoomStep, this.zoomStepCurrent);
 		}
 		this.zoomValueWanted = this.GetZoomValueFromZoomStep(zoomStep);
 	}
@@ -134,10 +134,10 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 		// As in StartZooming, the target is shifted so the world point under the mouse with
 		// cameraReference is also under the mouse at the new pose. This needs fakeCamera, which
 		// exists only after a first OnBindCamera.
-		Vector3 a = this.InterpolateMousePositionOnWorldPlane(Input.mousePosition, cameraReference);
-		Vector3 b = this.InterpolateMousePositionOnWorldPlane(Input.mousePosition, this.fakeCamera.GetComponent<Camera>());
-		Vector3 b2 = a - b;
-		this.cameraTargetInitialPosition = targetPosition + b2;
+		Vector3 mouseWorldPointBefore = this.InterpolateMousePositionOnWorldPlane(Input.mousePosition, cameraReference);
+		Vector3 mouseWorldPointAfter = this.InterpolateMousePositionOnWorldPlane(Input.mousePosition, this.fakeCamera.GetComponent<Camera>());
+		Vector3 mouseShift = mouseWorldPointBefore - mouseWorldPointAfter;
+		this.cameraTargetInitialPosition = targetPosition + mouseShift;
 		rotation = this.cameraTargetInitialRotation;
 		position = this.cameraTargetInitialPosition + this.cameraTargetInitialRotation * this.cameraOffsetCurrent;
 		fieldOfView = this.FieldOfView;
@@ -275,17 +275,17 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 		{
 			return null;
 		}
-		float num = this.DistanceMinToCatchFocusOnNode;
+		float nearestSqrDistance = this.DistanceMinToCatchFocusOnNode;
 		IGalaxyEntityWithFocus result = null;
 		for (int i = 0; i < availableEntities.Count; i++)
 		{
 			// Squared distance is compared with DistanceMinToCatchFocusOnNode, so that field acts
 			// as a squared radius. The default 2 catches entities within about 1.41 units. Strict
 			// less-than keeps the first of equally near entities, and an empty list returns null.
-			float num2 = Vector3.SqrMagnitude(this.cameraTargetTransform.position - availableEntities[i].Position);
-			if (num2 < num)
+			float sqrDistance = Vector3.SqrMagnitude(this.cameraTargetTransform.position - availableEntities[i].Position);
+			if (sqrDistance < nearestSqrDistance)
 			{
-				num = num2;
+				nearestSqrDistance = sqrDistance;
 				result = availableEntities[i];
 			}
 		}
@@ -428,11 +428,11 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 	{
 		this.verticalTranslation = 0f;
 		this.horizontalTranslation = 0f;
-		// flag gates mouse-button input, and flag2 gates the wheel and zoom keys. Losing mouse
+		// mouseInputAllowed gates mouse-button input, and wheelInputAllowed gates the wheel and zoom keys. Losing mouse
 		// input ends any drag or rotation in progress.
-		bool flag = !AgeManager.IsMouseCovered && !DebugUIController.IsVisible && !DragDropWindow.IsGalaxyDragAndDropInProgress;
-		bool flag2 = !AgeManager.IsWheelGrabbed && !DebugUIController.IsVisible;
-		if (!flag)
+		bool mouseInputAllowed = !AgeManager.IsMouseCovered && !DebugUIController.IsVisible && !DragDropWindow.IsGalaxyDragAndDropInProgress;
+		bool wheelInputAllowed = !AgeManager.IsWheelGrabbed && !DebugUIController.IsVisible;
+		if (!mouseInputAllowed)
 		{
 			if (this.isDragging)
 			{
@@ -454,12 +454,12 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 		{
 			this.StopDragging();
 		}
-		if (flag2)
+		if (wheelInputAllowed)
 		{
 			float axis = Input.GetAxis("Mouse ScrollWheel");
-			// 1.401298E-45 is float.Epsilon, the smallest positive float, so any nonzero wheel
+			// float.Epsilon is the smallest positive float, so any nonzero wheel
 			// movement counts.
-			if (Mathf.Abs(axis) > 1.401298E-45f)
+			if (Mathf.Abs(axis) > float.Epsilon)
 			{
 				this.HandleScrollwheel(axis);
 			}
@@ -516,36 +516,36 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 		this.InitializedInputs();
 		// A focused text field blocks keyboard panning only; the zoom keys above are not gated by
 		// it.
-		bool flag3 = AgeManager.Instance.FocusedControl != null && AgeManager.Instance.FocusedControl is AgeControlTextField;
+		bool textFieldFocused = AgeManager.Instance.FocusedControl != null && AgeManager.Instance.FocusedControl is AgeControlTextField;
 		if (this.inputsInitialized)
 		{
-			IGuiNotificationService service2 = Services.GetService<IGuiNotificationService>();
-			if (service2 == null || GuiNotificationService.CurrentGuiNotification == null)
+			IGuiNotificationService guiNotificationService = Services.GetService<IGuiNotificationService>();
+			if (guiNotificationService == null || GuiNotificationService.CurrentGuiNotification == null)
 			{
-				if (!flag3)
+				if (!textFieldFocused)
 				{
-					bool flag4 = false;
+					bool keyboardPanned = false;
 					if (this.IsInputPressed(this.inputBindingsUp))
 					{
 						this.verticalTranslation += 1f;
-						flag4 = true;
+						keyboardPanned = true;
 					}
 					if (this.IsInputPressed(this.inputBindingsDown))
 					{
 						this.verticalTranslation -= 1f;
-						flag4 = true;
+						keyboardPanned = true;
 					}
 					if (this.IsInputPressed(this.inputBindingsLeft))
 					{
 						this.horizontalTranslation -= 1f;
-						flag4 = true;
+						keyboardPanned = true;
 					}
 					if (this.IsInputPressed(this.inputBindingsRight))
 					{
 						this.horizontalTranslation += 1f;
-						flag4 = true;
+						keyboardPanned = true;
 					}
-					if (flag4)
+					if (keyboardPanned)
 					{
 						this.StopRecentering();
 					}
@@ -557,7 +557,7 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 	private void HandleScrollwheel(float scrollWheel)
 	{
 		GalaxyStarSystemCursorTarget galaxyStarSystemCursorTarget = null;
-		bool flag = false;
+		bool zoomingIn = false;
 		// The hovered star system is looked up only on the last two zoom steps, so centering on it
 		// applies only to zooming in from there.
 		if (this.zoomStepCurrent >= this.ZoomStepsCount - 2)
@@ -568,38 +568,38 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 				galaxyStarSystemCursorTarget = (service.HighlightedCursorTargets[0] as GalaxyStarSystemCursorTarget);
 			}
 		}
-		int num = this.zoomStepCurrent;
+		int zoomStep = this.zoomStepCurrent;
 		if (scrollWheel > 0f)
 		{
 			if (this.zoomStepCurrent < this.ZoomStepsCount - 1)
 			{
-				num++;
+				zoomStep++;
 			}
 			else if (galaxyStarSystemCursorTarget != null)
 			{
-				IViewService service2 = Services.GetService<IViewService>();
-				if (service2 != null)
+				IViewService viewService = Services.GetService<IViewService>();
+				if (viewService != null)
 				{
-					GalaxyView galaxyView = service2.CurrentView as GalaxyView;
+					GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
 					if (galaxyView != null)
 					{
 						galaxyView.SelectGameNode(galaxyStarSystemCursorTarget.GalaxyStarSystem);
 					}
 				}
 			}
-			flag = true;
+			zoomingIn = true;
 		}
 		else if (scrollWheel < 0f && this.zoomStepCurrent > 0)
 		{
-			num--;
+			zoomStep--;
 		}
-		if (flag && this.CenterOnHoveredStarSystemOnZoomIn && galaxyStarSystemCursorTarget != null)
+		if (zoomingIn && this.CenterOnHoveredStarSystemOnZoomIn && galaxyStarSystemCursorTarget != null)
 		{
-			this.StartZoomingOnPosition(num, this.GetTargetPositionFromGalaxyEntity(galaxyStarSystemCursorTarget.GalaxyStarSystem));
+			this.StartZoomingOnPosition(zoomStep, this.GetTargetPositionFromGalaxyEntity(galaxyStarSystemCursorTarget.GalaxyStarSystem));
 		}
 		else
 		{
-			this.StartZooming(num);
+			this.StartZooming(zoomStep);
 		}
 	}
 
@@ -772,11 +772,11 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 			// live camera, then again with fakeCamera posed at the new zoom. The target is moved
 			// by the difference, so that point stays under the cursor once the ease finishes. The
 			// second projection must come after ResetFakeCameraTransformFromZoomStep.
-			Vector3 a = this.InterpolateMousePositionOnWorldPlane(Input.mousePosition, null);
+			Vector3 mouseWorldPointBefore = this.InterpolateMousePositionOnWorldPlane(Input.mousePosition, null);
 			this.ResetFakeCameraTransformFromZoomStep(zoomStep);
-			Vector3 b = this.InterpolateMousePositionOnWorldPlane(Input.mousePosition, this.fakeCamera.GetComponent<Camera>());
-			Vector3 b2 = a - b;
-			this.StartRecentering(this.cameraTargetTransform.position + b2, this.ZoomValueDampingDuration);
+			Vector3 mouseWorldPointAfter = this.InterpolateMousePositionOnWorldPlane(Input.mousePosition, this.fakeCamera.GetComponent<Camera>());
+			Vector3 mouseShift = mouseWorldPointBefore - mouseWorldPointAfter;
+			this.StartRecentering(this.cameraTargetTransform.position + mouseShift, this.ZoomValueDampingDuration);
 		}
 	}
 
@@ -796,11 +796,11 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 	private void ResetFakeCameraTransformFromZoomStep(int zoomStep)
 	{
 		float zoomValue = this.GetZoomValueFromZoomStep(zoomStep);
-		Quaternion identity;
-		Vector3 a;
-		this.ComputeZoomTransformation(zoomValue, this.cameraTargetTransform, out identity, out a, !this.RotationVerticalEnabled);
-		this.fakeCameraTransform.rotation = identity;
-		this.fakeCameraTransform.position = this.cameraTargetTransform.position + identity * a;
+		Quaternion cameraRotation;
+		Vector3 cameraOffset;
+		this.ComputeZoomTransformation(zoomValue, this.cameraTargetTransform, out cameraRotation, out cameraOffset, !this.RotationVerticalEnabled);
+		this.fakeCameraTransform.rotation = cameraRotation;
+		this.fakeCameraTransform.position = this.cameraTargetTransform.position + cameraRotation * cameraOffset;
 		this.fakeCameraTransform.LookAt(this.cameraTargetTransform.position);
 	}
 
@@ -946,7 +946,7 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 		}
 		else
 		{
-			Vector3 a;
+			Vector3 targetMove;
 			if (this.isDragging)
 			{
 				if (!this.dragMouseKeyAdded)
@@ -966,16 +966,16 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 				if (this.UseScreenCoordinatesForDragging)
 				{
 					this.dragScreenPositionCurrent = Input.mousePosition;
-					a = this.dragScreenPositionStart - this.dragScreenPositionCurrent;
-					// rhs is the camera forward flattened onto the ground plane. It is not
-					// normalized, so it gets shorter as the camera pitches down. rhs2 is the
-					// horizontal direction perpendicular to it. Screen x maps to rhs2 and screen y
-					// maps to rhs.
-					Vector3 rhs = Vector3.Cross(Vector3.up, Vector3.Cross(this.cameraTargetTransform.forward, Vector3.up));
-					Vector3 rhs2 = Vector3.Cross(Vector3.up, rhs);
-					if (a.sqrMagnitude < 0.01f)
+					targetMove = this.dragScreenPositionStart - this.dragScreenPositionCurrent;
+					// flatForward is the camera forward flattened onto the ground plane. It is not
+					// normalized, so it gets shorter as the camera pitches down. flatRight is the
+					// horizontal direction perpendicular to it. Screen x maps to flatRight and screen y
+					// maps to flatForward.
+					Vector3 flatForward = Vector3.Cross(Vector3.up, Vector3.Cross(this.cameraTargetTransform.forward, Vector3.up));
+					Vector3 flatRight = Vector3.Cross(Vector3.up, flatForward);
+					if (targetMove.sqrMagnitude < 0.01f)
 					{
-						a = Vector3.zero;
+						targetMove = Vector3.zero;
 					}
 					else
 					{
@@ -983,22 +983,22 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 						// direction is flipped.
 						if (this.cameraTargetTransform.eulerAngles.x > 180f)
 						{
-							a.y = -a.y;
+							targetMove.y = -targetMove.y;
 						}
-						a = rhs2 * a.x + rhs * a.y;
-						float d = this.ScreenCoordinatesDragSpeedFactorCurve.Evaluate(this.cameraOffsetCurrent.magnitude / this.ZoomDistanceMax);
-						a *= this.ScreenCoordinatesDragSpeed * d;
+						targetMove = flatRight * targetMove.x + flatForward * targetMove.y;
+						float dragSpeedFactor = this.ScreenCoordinatesDragSpeedFactorCurve.Evaluate(this.cameraOffsetCurrent.magnitude / this.ZoomDistanceMax);
+						targetMove *= this.ScreenCoordinatesDragSpeed * dragSpeedFactor;
 					}
-					// Resetting the start each frame makes a the pixel delta for this frame rather
+					// Resetting the start each frame makes targetMove the pixel delta for this frame rather
 					// than the total since the drag began.
 					this.dragScreenPositionStart = this.dragScreenPositionCurrent;
-					this.cameraTargetVelocityCurrent = Vector3.SmoothDamp(this.cameraTargetVelocityCurrent, a, ref this.cameraTargetDampingVelocityCurrent, this.ScreenCoordinatesDragDampingDuration);
+					this.cameraTargetVelocityCurrent = Vector3.SmoothDamp(this.cameraTargetVelocityCurrent, targetMove, ref this.cameraTargetDampingVelocityCurrent, this.ScreenCoordinatesDragDampingDuration);
 				}
 				else
 				{
 					this.dragPositionCurrent = this.InterpolateMousePositionOnWorldPlane(Input.mousePosition, null);
-					a = this.dragPositionStart - this.dragPositionCurrent;
-					float magnitude = a.magnitude;
+					targetMove = this.dragPositionStart - this.dragPositionCurrent;
+					float magnitude = targetMove.magnitude;
 					if (magnitude < 0.01f)
 					{
 						this.cameraTargetVelocityCurrent = Vector3.zero;
@@ -1008,28 +1008,28 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 					// target by exactly this world delta. Since dragPositionStart stays fixed for
 					// the whole drag, the point grabbed at drag start stays under the cursor. The
 					// early return above skips both the move and the settle check.
-					a = a / Time.deltaTime;
-					this.cameraTargetVelocityCurrent = a;
+					targetMove = targetMove / Time.deltaTime;
+					this.cameraTargetVelocityCurrent = targetMove;
 				}
 			}
 			else
 			{
-				a = Vector3.zero;
+				targetMove = Vector3.zero;
 				if (Mathf.Abs(this.verticalTranslation) > 9.999999E-05f)
 				{
-					a = new Vector3(a.x, a.y, this.verticalTranslation);
+					targetMove = new Vector3(targetMove.x, targetMove.y, this.verticalTranslation);
 				}
 				if (Mathf.Abs(this.horizontalTranslation) > 9.999999E-05f)
 				{
-					a = new Vector3(this.horizontalTranslation, a.y, a.z);
+					targetMove = new Vector3(this.horizontalTranslation, targetMove.y, targetMove.z);
 				}
 				// Normalizing keeps diagonal key panning as fast as straight panning, and a zero
 				// vector stays zero. Panning runs along world x and z, not along the camera's yaw.
-				a = a.normalized;
-				float d2 = this.KeyboardCameraTranslationSpeedMax;
-				d2 *= this.KeyboardCameraTranslationSpeedFactorCurve.Evaluate(this.cameraOffsetCurrent.magnitude / this.ZoomDistanceMax);
-				a *= d2;
-				this.cameraTargetVelocityCurrent = Vector3.SmoothDamp(this.cameraTargetVelocityCurrent, a, ref this.cameraTargetDampingVelocityCurrent, this.DragDampingDuration);
+				targetMove = targetMove.normalized;
+				float keyboardSpeed = this.KeyboardCameraTranslationSpeedMax;
+				keyboardSpeed *= this.KeyboardCameraTranslationSpeedFactorCurve.Evaluate(this.cameraOffsetCurrent.magnitude / this.ZoomDistanceMax);
+				targetMove *= keyboardSpeed;
+				this.cameraTargetVelocityCurrent = Vector3.SmoothDamp(this.cameraTargetVelocityCurrent, targetMove, ref this.cameraTargetDampingVelocityCurrent, this.DragDampingDuration);
 			}
 			// Below a speed of about 0.032 (squared 0.001), velocity and damping are zeroed so the
 			// target does not creep indefinitely.
@@ -1073,38 +1073,38 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 
 	private void UpdateRotation()
 	{
-		float num = 0f;
-		float num2 = 0f;
+		float horizontalSpeed = 0f;
+		float verticalSpeed = 0f;
 		if (this.isRotating)
 		{
 			this.rotationPositionCurrent = Input.mousePosition;
-			Vector3 vector = this.rotationPositionStart - this.rotationPositionCurrent;
-			num = vector.x;
-			if (Mathf.Abs(num) < 0.01f)
+			Vector3 mouseDelta = this.rotationPositionStart - this.rotationPositionCurrent;
+			horizontalSpeed = mouseDelta.x;
+			if (Mathf.Abs(horizontalSpeed) < 0.01f)
 			{
-				num = 0f;
+				horizontalSpeed = 0f;
 			}
-			num *= this.RotationHorizontalSpeed;
-			this.rotationHorizontalSpeedCurrent = Mathf.SmoothDamp(this.rotationHorizontalSpeedCurrent, num, ref this.rotationHorizontalDampingVelocity, this.RotationDampingDuration);
+			horizontalSpeed *= this.RotationHorizontalSpeed;
+			this.rotationHorizontalSpeedCurrent = Mathf.SmoothDamp(this.rotationHorizontalSpeedCurrent, horizontalSpeed, ref this.rotationHorizontalDampingVelocity, this.RotationDampingDuration);
 			if (this.RotationVerticalEnabled)
 			{
-				num2 = vector.y;
-				if (Mathf.Abs(num2) < 0.01f)
+				verticalSpeed = mouseDelta.y;
+				if (Mathf.Abs(verticalSpeed) < 0.01f)
 				{
-					num2 = 0f;
+					verticalSpeed = 0f;
 				}
-				num2 *= this.RotationVerticalSpeed;
-				this.rotationVerticalSpeedCurrent = Mathf.SmoothDamp(this.rotationVerticalSpeedCurrent, num2, ref this.rotationVerticalDampingVelocity, this.RotationDampingDuration);
+				verticalSpeed *= this.RotationVerticalSpeed;
+				this.rotationVerticalSpeedCurrent = Mathf.SmoothDamp(this.rotationVerticalSpeedCurrent, verticalSpeed, ref this.rotationVerticalDampingVelocity, this.RotationDampingDuration);
 			}
-			// As in screen-space dragging, resetting the start makes vector a per-frame delta.
+			// As in screen-space dragging, resetting the start makes mouseDelta a per-frame delta.
 			this.rotationPositionStart = this.rotationPositionCurrent;
 		}
 		else
 		{
-			num = 0f;
-			this.rotationHorizontalSpeedCurrent = Mathf.SmoothDamp(this.rotationHorizontalSpeedCurrent, num, ref this.rotationHorizontalDampingVelocity, this.RotationDampingDuration);
-			num2 = 0f;
-			this.rotationVerticalSpeedCurrent = Mathf.SmoothDamp(this.rotationVerticalSpeedCurrent, num2, ref this.rotationVerticalDampingVelocity, this.RotationDampingDuration);
+			horizontalSpeed = 0f;
+			this.rotationHorizontalSpeedCurrent = Mathf.SmoothDamp(this.rotationHorizontalSpeedCurrent, horizontalSpeed, ref this.rotationHorizontalDampingVelocity, this.RotationDampingDuration);
+			verticalSpeed = 0f;
+			this.rotationVerticalSpeedCurrent = Mathf.SmoothDamp(this.rotationVerticalSpeedCurrent, verticalSpeed, ref this.rotationVerticalDampingVelocity, this.RotationDampingDuration);
 		}
 		if (Mathf.Abs(this.rotationHorizontalSpeedCurrent) > 0.001f)
 		{
@@ -1119,28 +1119,28 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 		}
 		if (Mathf.Abs(this.rotationVerticalSpeedCurrent) > 0.001f)
 		{
-			Vector3 eulerAngles2 = this.cameraTargetTransform.eulerAngles;
-			eulerAngles2.x += this.rotationVerticalSpeedCurrent * Time.deltaTime;
+			Vector3 pitchEulerAngles = this.cameraTargetTransform.eulerAngles;
+			pitchEulerAngles.x += this.rotationVerticalSpeedCurrent * Time.deltaTime;
 			// eulerAngles returns 0 to 360. Mapping values above 180 to negative (350 becomes -10)
 			// lets the limits be compared as signed pitch. Reaching either limit clears the
 			// vertical speed.
-			if (eulerAngles2.x > 180f)
+			if (pitchEulerAngles.x > 180f)
 			{
-				eulerAngles2.x -= 360f;
+				pitchEulerAngles.x -= 360f;
 			}
-			if (eulerAngles2.x > this.RotationVerticalAngleMax)
+			if (pitchEulerAngles.x > this.RotationVerticalAngleMax)
 			{
-				eulerAngles2.x = this.RotationVerticalAngleMax;
+				pitchEulerAngles.x = this.RotationVerticalAngleMax;
 				this.rotationVerticalDampingVelocity = 0f;
 				this.rotationVerticalSpeedCurrent = 0f;
 			}
-			else if (eulerAngles2.x < this.RotationVerticalAngleMin)
+			else if (pitchEulerAngles.x < this.RotationVerticalAngleMin)
 			{
-				eulerAngles2.x = this.RotationVerticalAngleMin;
+				pitchEulerAngles.x = this.RotationVerticalAngleMin;
 				this.rotationVerticalDampingVelocity = 0f;
 				this.rotationVerticalSpeedCurrent = 0f;
 			}
-			this.cameraTargetTransform.eulerAngles = eulerAngles2;
+			this.cameraTargetTransform.eulerAngles = pitchEulerAngles;
 		}
 		else
 		{
