@@ -309,14 +309,14 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		{
 			return true;
 		}
-		bool flag = false;
-		bool flag2 = false;
+		bool hasEngagedShip = false;
+		bool hasUncapturableDeactivatedShip = false;
 		foreach (EncounterShip encounterShip in this.GetEncounterShips())
 		{
 			if (encounterShip.Status == EncounterEntityStatus.Alive)
 			{
 				// One engaged ship settles the result as false, so the scan stops.
-				flag = true;
+				hasEngagedShip = true;
 				break;
 			}
 			if (encounterShip.Status != EncounterEntityStatus.Destroyed)
@@ -325,12 +325,12 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 				{
 					if (!encounterShip.Ship.CanBeCapturedAfterEncounter)
 					{
-						flag2 = true;
+						hasUncapturableDeactivatedShip = true;
 					}
 				}
 			}
 		}
-		return flag2 && !flag;
+		return hasUncapturableDeactivatedShip && !hasEngagedShip;
 	}
 
 	public void SetFinalSetup(EncounterGroupSetup setup)
@@ -362,61 +362,61 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 			throw new Cyrotor.Diagnostics.Exception("The setup does not provide a valid play.");
 		}
 		this.PlayDefinition = setup.PlayDefinition;
-		// Main flotillas fill the array first and reinforcements follow. The shared counter num
+		// Main flotillas fill the array first and reinforcements follow. The shared counter flotillaIndex
 		// keeps the positions contiguous.
 		this.Flotillas = new EncounterFlotilla[setup.FlotillaSetups.Count + setup.ReinforcementFlotillaSetups.Count];
-		bool flag = false;
+		bool hasMainShips = false;
 		for (int i = 0; i < this.Contenders.Count; i++)
 		{
 			EncounterContenderSetup contenderSetupByContenderIndex = setup.GetContenderSetupByContenderIndex(this.Contenders[i].Empire.Index);
 			this.Contenders[i].ParseSetup(contenderSetupByContenderIndex);
 		}
-		int num = 0;
-		int count = setup.FlotillaSetups.Count;
-		int num2 = 0;
+		int flotillaIndex = 0;
+		int theoreticalCount = setup.FlotillaSetups.Count;
+		int effectiveCount = 0;
 		for (int j = 0; j < setup.FlotillaSetups.Count; j++)
 		{
 			GameEntityGUID guid = (GameEntityGUID)encounterEntityRepository.GenerateEncounterEntityGUID();
 			EncounterFlotilla encounterFlotilla = new EncounterFlotilla(guid, setup.FlotillaSetups[j].FlotillaDefinition, j, this, false);
 			encounterEntityRepository.Register(encounterFlotilla);
 			encounterFlotilla.ParseSetup(setup.FlotillaSetups[j], encounterEntityRepository);
-			this.Flotillas[num] = encounterFlotilla;
+			this.Flotillas[flotillaIndex] = encounterFlotilla;
 			base.AddChild(encounterFlotilla);
 			if (encounterFlotilla.Ships.Length > 0)
 			{
-				num2++;
+				effectiveCount++;
 				// Only main flotillas with ships make the group Valid. Reinforcements alone leave
 				// it Invalid.
-				flag = true;
+				hasMainShips = true;
 				for (int k = 0; k < encounterFlotilla.Ships.Length; k++)
 				{
 					// Each ship goes to the first contender that accepts it into a garrison.
 					this.AddShipInGarrison(encounterFlotilla.Ships[k]);
 				}
 			}
-			num++;
+			flotillaIndex++;
 		}
-		int count2 = setup.ReinforcementFlotillaSetups.Count;
-		int num3 = 0;
+		int reinforcementTheoreticalCount = setup.ReinforcementFlotillaSetups.Count;
+		int reinforcementEffectiveCount = 0;
 		for (int l = 0; l < setup.ReinforcementFlotillaSetups.Count; l++)
 		{
-			GameEntityGUID guid2 = (GameEntityGUID)encounterEntityRepository.GenerateEncounterEntityGUID();
+			GameEntityGUID reinforcementGuid = (GameEntityGUID)encounterEntityRepository.GenerateEncounterEntityGUID();
 			// The reinforcement index restarts at 0, so it repeats main flotilla indices.
-			EncounterFlotilla encounterFlotilla2 = new EncounterFlotilla(guid2, setup.ReinforcementFlotillaSetups[l].FlotillaDefinition, l, this, true);
-			encounterEntityRepository.Register(encounterFlotilla2);
-			encounterFlotilla2.ParseSetup(setup.ReinforcementFlotillaSetups[l], encounterEntityRepository);
-			encounterFlotilla2.SetSpawnParametersDefinition(setup.PlayDefinition.GetReinforcementSpawnParameters(setup.ReinforcementSpawnParametersIndex));
-			this.Flotillas[num] = encounterFlotilla2;
-			base.AddChild(encounterFlotilla2);
-			if (encounterFlotilla2.Ships.Length > 0)
+			EncounterFlotilla reinforcementFlotilla = new EncounterFlotilla(reinforcementGuid, setup.ReinforcementFlotillaSetups[l].FlotillaDefinition, l, this, true);
+			encounterEntityRepository.Register(reinforcementFlotilla);
+			reinforcementFlotilla.ParseSetup(setup.ReinforcementFlotillaSetups[l], encounterEntityRepository);
+			reinforcementFlotilla.SetSpawnParametersDefinition(setup.PlayDefinition.GetReinforcementSpawnParameters(setup.ReinforcementSpawnParametersIndex));
+			this.Flotillas[flotillaIndex] = reinforcementFlotilla;
+			base.AddChild(reinforcementFlotilla);
+			if (reinforcementFlotilla.Ships.Length > 0)
 			{
-				num3++;
-				for (int m = 0; m < encounterFlotilla2.Ships.Length; m++)
+				reinforcementEffectiveCount++;
+				for (int m = 0; m < reinforcementFlotilla.Ships.Length; m++)
 				{
-					this.AddShipInGarrison(encounterFlotilla2.Ships[m]);
+					this.AddShipInGarrison(reinforcementFlotilla.Ships[m]);
 				}
 			}
-			num++;
+			flotillaIndex++;
 		}
 		this.UnassignedShips = setup.UnassignedShipList.BuildInactiveEncounterShips();
 		for (int n = 0; n < this.UnassignedShips.Length; n++)
@@ -424,39 +424,39 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 			this.AddShipInGarrison(this.UnassignedShips[n]);
 		}
 		this.UnassignedReinforcementShips = setup.UnassignedReinforcementShipList.BuildInactiveEncounterShips();
-		for (int num4 = 0; num4 < this.UnassignedReinforcementShips.Length; num4++)
+		for (int reinforcementShipIndex = 0; reinforcementShipIndex < this.UnassignedReinforcementShips.Length; reinforcementShipIndex++)
 		{
-			this.AddShipInGarrison(this.UnassignedReinforcementShips[num4]);
+			this.AddShipInGarrison(this.UnassignedReinforcementShips[reinforcementShipIndex]);
 		}
-		StaticString staticString = null;
+		StaticString modeDescriptorName = null;
 		switch (this.Leader.EncounterMode)
 		{
 		case EncounterMode.Auto:
-			staticString = EncounterGroup.modeAutoDescriptorName;
+			modeDescriptorName = EncounterGroup.modeAutoDescriptorName;
 			break;
 		case EncounterMode.Manual:
-			staticString = EncounterGroup.modeManualDescriptorName;
+			modeDescriptorName = EncounterGroup.modeManualDescriptorName;
 			break;
 		case EncounterMode.Retreat:
-			staticString = EncounterGroup.modeRetreatDescriptorName;
+			modeDescriptorName = EncounterGroup.modeRetreatDescriptorName;
 			break;
 		}
 		// The counts are stored before the mode descriptor is added and before the final Refresh.
 		// Main counts include empty flotillas in the theoretical figure but not in the effective
 		// one.
-		this.SetFlotillasCount(count, num2, count2, num3);
-		if (staticString != null)
+		this.SetFlotillasCount(theoreticalCount, effectiveCount, reinforcementTheoreticalCount, reinforcementEffectiveCount);
+		if (modeDescriptorName != null)
 		{
 			IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>();
 			global::Encounter.AssertNotNull(database);
 			SimulationDescriptor o;
-			if (database.TryGetValue(staticString, out o))
+			if (database.TryGetValue(modeDescriptorName, out o))
 			{
 				this.AddDescriptor(o, false);
 			}
 		}
 		this.Refresh(false);
-		if (flag)
+		if (hasMainShips)
 		{
 			this.GroupStatus = EncounterGroupStatus.Valid;
 		}
@@ -469,27 +469,27 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 			DepartmentOfTheTreasury agency = this.Leader.Empire.GetAgency<DepartmentOfTheTreasury>();
 			if (agency != null)
 			{
-				for (int k2 = 0; k2 < this.PlayDefinition.Costs.Length; k2++)
+				for (int costIndex = 0; costIndex < this.PlayDefinition.Costs.Length; costIndex++)
 				{
 					// The cost is passed negated so the transfer debits the leader's empire. It is
 					// evaluated in the same interpreter context that CanAffordPlay used.
-					agency.TryTransferResources(this.Leader.Empire, this.PlayDefinition.Costs[k2].ResourceName, -this.PlayDefinition.Costs[k2].GetValue(this.playPrerequisiteContext.InterpreterContext));
+					agency.TryTransferResources(this.Leader.Empire, this.PlayDefinition.Costs[costIndex].ResourceName, -this.PlayDefinition.Costs[costIndex].GetValue(this.playPrerequisiteContext.InterpreterContext));
 				}
 			}
 		}
 		if (this.Leader != null)
 		{
-			for (int k3 = 0; k3 < this.Leader.Garrisons.Length; k3++)
+			for (int garrisonIndex = 0; garrisonIndex < this.Leader.Garrisons.Length; garrisonIndex++)
 			{
-				if (!this.Leader.Garrisons[k3].Reinforcement)
+				if (!this.Leader.Garrisons[garrisonIndex].Reinforcement)
 				{
-					this.Leader.Garrisons[k3].Garrison.PreferredEncounterShipsDistributionMethod = setup.CurrentDistributionMethod;
+					this.Leader.Garrisons[garrisonIndex].Garrison.PreferredEncounterShipsDistributionMethod = setup.CurrentDistributionMethod;
 				}
 			}
-			DepartmentOfDefense agency2 = this.Leader.Empire.GetAgency<DepartmentOfDefense>();
-			if (agency2 != null)
+			DepartmentOfDefense departmentOfDefense = this.Leader.Empire.GetAgency<DepartmentOfDefense>();
+			if (departmentOfDefense != null)
 			{
-				agency2.LastSelectedEncounterShipDistributionMethod = setup.CurrentDistributionMethod;
+				departmentOfDefense.LastSelectedEncounterShipDistributionMethod = setup.CurrentDistributionMethod;
 			}
 		}
 	}
@@ -572,7 +572,7 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 	/// </summary>
 	public EncounterPlayDefinition GetBestFullyAvailablePlay()
 	{
-		int num = -1;
+		int bestSelectionsCount = -1;
 		EncounterPlayDefinition result = null;
 		for (int i = 0; i < this.availablePlays.Count; i++)
 		{
@@ -587,9 +587,9 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 						if (agency != null)
 						{
 							int playSelectionsCount = agency.GetPlaySelectionsCount(encounterPlayDefinition.Name);
-							if (playSelectionsCount > num)
+							if (playSelectionsCount > bestSelectionsCount)
 							{
-								num = playSelectionsCount;
+								bestSelectionsCount = playSelectionsCount;
 								result = encounterPlayDefinition;
 							}
 						}
@@ -652,8 +652,8 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 				for (int i = 0; i < this.availablePlays.Count; i++)
 				{
 					EncounterPlayDefinition encounterPlayDefinition = this.availablePlays[i];
-					float num = 0f;
-					float num2 = 0f;
+					float efficiencySum = 0f;
+					float shipCount = 0f;
 					// Each play is tried on aiSetup, never on the live setup, so scoring does not
 					// change the player's chosen play.
 					this.aiSetup.SetPlay(encounterPlayDefinition, this);
@@ -667,13 +667,13 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 							encounterShipSetup.Ship.ComputeRangeEfficiencies(dictionary);
 							// The indexer throws if the ship reports no efficiency for the
 							// flotilla's optimal range.
-							num += dictionary[encounterFlotillaSetup.FlotillaDefinition.OptimalRangeName];
-							num2 += 1f;
+							efficiencySum += dictionary[encounterFlotillaSetup.FlotillaDefinition.OptimalRangeName];
+							shipCount += 1f;
 						}
 					}
 					// This is the mean range fit per ship. For example, three ships scoring 1, 0.5
 					// and 0 give 0.5. With no ships this is 0/0 and yields NaN.
-					this.efficiencies.Add(num / num2);
+					this.efficiencies.Add(efficiencySum / shipCount);
 				}
 				result = this.efficiencies;
 			}
@@ -802,14 +802,14 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 	/// </summary>
 	public ModuleDefinition GetBestDefense()
 	{
-		float num = 0f;
+		float bestScore = 0f;
 		ModuleDefinition result = null;
 		Dictionary<ModuleDefinition, float> dictionary = this.ComputeDefenseScores();
 		foreach (KeyValuePair<ModuleDefinition, float> keyValuePair in dictionary)
 		{
-			if (keyValuePair.Value > num)
+			if (keyValuePair.Value > bestScore)
 			{
-				num = keyValuePair.Value;
+				bestScore = keyValuePair.Value;
 				result = keyValuePair.Key;
 			}
 		}
@@ -1133,7 +1133,7 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		{
 			return 0f;
 		}
-		float num = 0f;
+		float totalDamagePerSecond = 0f;
 		for (int i = 0; i < this.Flotillas.Length; i++)
 		{
 			EncounterFlotilla encounterFlotilla = this.Flotillas[i];
@@ -1149,13 +1149,13 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 						WeaponModuleDefinition weaponModuleDefinition = encounterModule.ModuleDefinition as WeaponModuleDefinition;
 						if (weaponModuleDefinition != null && weaponModuleDefinition.Type == weaponType)
 						{
-							num += encounterModule.GetPropertyValue(SimulationProperties.ShipModule_Weapon.DamagePerSecond);
+							totalDamagePerSecond += encounterModule.GetPropertyValue(SimulationProperties.ShipModule_Weapon.DamagePerSecond);
 						}
 					}
 				}
 			}
 		}
-		return num;
+		return totalDamagePerSecond;
 	}
 
 	private Dictionary<ModuleDefinition, float> ComputeDefenseScores()
