@@ -106,18 +106,18 @@ public class SkillTreeEditionPanel : SkillTreeBasePanel
 
 	public int GetPendingLevels(HeroSkillDefinition definition)
 	{
-		int num = 0;
+		int pendingLevels = 0;
 		if (leveledUpSkillDefinitions.Contains(definition))
 		{
 			for (int i = 0; i < leveledUpSkillDefinitions.Count; i++)
 			{
 				if (leveledUpSkillDefinitions[i] == definition)
 				{
-					num++;
+					pendingLevels++;
 				}
 			}
 		}
-		return num;
+		return pendingLevels;
 	}
 
 	public override int GetAvailableSkillPointsCount()
@@ -140,12 +140,12 @@ public class SkillTreeEditionPanel : SkillTreeBasePanel
 
 	public HeroSkillDefinition.HeroSkillLevelDefinition GetNextSkillLevelFromDefinition(HeroSkillDefinition definition)
 	{
-		int num = GetTotalSkillLevel(definition) + 1;
-		if (num >= definition.SkillLevels.Length)
+		int nextLevel = GetTotalSkillLevel(definition) + 1;
+		if (nextLevel >= definition.SkillLevels.Length)
 		{
 			return null;
 		}
-		return definition.SkillLevels[num];
+		return definition.SkillLevels[nextLevel];
 	}
 
 	public bool UnlevelSkillDefinition(HeroSkillDefinition definition)
@@ -198,24 +198,24 @@ public class SkillTreeEditionPanel : SkillTreeBasePanel
 	{
 		// This sort also sets the order the base Refresh walks when sizing stage highlights.
 		SortedStageItems.Sort();
-		List<HeroSkillDefinition> list = new List<HeroSkillDefinition>();
-		List<HeroSkillDefinition> list2 = new List<HeroSkillDefinition>();
-		int num = 0;
-		int num2 = 0;
-		int num3 = 0;
-		bool flag = false;
+		List<HeroSkillDefinition> countedSkills = new List<HeroSkillDefinition>();
+		List<HeroSkillDefinition> currentGroupSkills = new List<HeroSkillDefinition>();
+		int currentRequiredLevel = 0;
+		int pointsFromEarlierGroups = 0;
+		int currentGroupPoints = 0;
+		bool stageFailed = false;
 		for (int i = 0; i < SortedStageItems.Count; i++)
 		{
 			HeroSkillTreeStageItem heroSkillTreeStageItem = SortedStageItems[i];
 			int requiredLevel = heroSkillTreeStageItem.SkillTreeStage.RequiredLevel;
-			if (flag)
+			if (stageFailed)
 			{
 				heroSkillTreeStageItem.Disable();
 				for (int j = 0; j < leveledUpSkillDefinitions.Count; j++)
 				{
 					HeroSkillDefinition heroSkillDefinition = leveledUpSkillDefinitions[j];
 					// Skills already counted in an earlier group keep their queued levels.
-					if (heroSkillTreeStageItem.SkillItemDefinitions.Contains(heroSkillDefinition) && !list.Contains(heroSkillDefinition))
+					if (heroSkillTreeStageItem.SkillItemDefinitions.Contains(heroSkillDefinition) && !countedSkills.Contains(heroSkillDefinition))
 					{
 						UnlevelSkillDefinition(heroSkillDefinition);
 						base.Dirty = true;
@@ -223,24 +223,24 @@ public class SkillTreeEditionPanel : SkillTreeBasePanel
 				}
 				continue;
 			}
-			if (requiredLevel != num)
+			if (requiredLevel != currentRequiredLevel)
 			{
-				num2 += num3;
-				num3 = 0;
-				list.AddRange(list2);
-				list2.Clear();
-				num = requiredLevel;
+				pointsFromEarlierGroups += currentGroupPoints;
+				currentGroupPoints = 0;
+				countedSkills.AddRange(currentGroupSkills);
+				currentGroupSkills.Clear();
+				currentRequiredLevel = requiredLevel;
 			}
-			if (num2 < heroSkillTreeStageItem.SkillTreeStage.RequiredLevel)
+			if (pointsFromEarlierGroups < heroSkillTreeStageItem.SkillTreeStage.RequiredLevel)
 			{
-				flag = true;
+				stageFailed = true;
 				heroSkillTreeStageItem.Disable();
 				for (int k = 0; k < leveledUpSkillDefinitions.Count; k++)
 				{
-					HeroSkillDefinition heroSkillDefinition2 = leveledUpSkillDefinitions[k];
-					if (heroSkillTreeStageItem.SkillItemDefinitions.Contains(heroSkillDefinition2) && !list.Contains(heroSkillDefinition2))
+					HeroSkillDefinition queuedSkillDefinition = leveledUpSkillDefinitions[k];
+					if (heroSkillTreeStageItem.SkillItemDefinitions.Contains(queuedSkillDefinition) && !countedSkills.Contains(queuedSkillDefinition))
 					{
-						UnlevelSkillDefinition(heroSkillDefinition2);
+						UnlevelSkillDefinition(queuedSkillDefinition);
 						base.Dirty = true;
 					}
 				}
@@ -249,19 +249,19 @@ public class SkillTreeEditionPanel : SkillTreeBasePanel
 			heroSkillTreeStageItem.Enable();
 			for (int l = 0; l < heroSkillTreeStageItem.SkillItemDefinitions.Count; l++)
 			{
-				HeroSkillDefinition heroSkillDefinition3 = heroSkillTreeStageItem.SkillItemDefinitions[l];
-				if (!list.Contains(heroSkillDefinition3) && !list2.Contains(heroSkillDefinition3))
+				HeroSkillDefinition stageSkillDefinition = heroSkillTreeStageItem.SkillItemDefinitions[l];
+				if (!countedSkills.Contains(stageSkillDefinition) && !currentGroupSkills.Contains(stageSkillDefinition))
 				{
-					list2.Add(heroSkillDefinition3);
+					currentGroupSkills.Add(stageSkillDefinition);
 					// A skill at level 0 costs 1 point since -1 means not unlocked; e.g. skills at
 					// levels 0 and 1 in a level-0 stage give 3 points, enough for a stage
 					// requiring 3.
-					num3 += GetTotalSkillLevel(heroSkillDefinition3) + 1;
+					currentGroupPoints += GetTotalSkillLevel(stageSkillDefinition) + 1;
 				}
 			}
 		}
 		// Includes queued levels.
-		TotalPointsSpent = num2 + num3;
+		TotalPointsSpent = pointsFromEarlierGroups + currentGroupPoints;
 	}
 
 	protected override void RefreshSkillTrees()
@@ -282,51 +282,51 @@ public class SkillTreeEditionPanel : SkillTreeBasePanel
 
 	private void RefreshRequiredSkills()
 	{
-		int num = 0;
+		int lineCount = 0;
 		for (int i = 0; i < skillItemWithRequiredSkills.Count; i++)
 		{
-			num += skillItemWithRequiredSkills[i].HeroSkillTreeSkill.RequiredSkills.Length;
+			lineCount += skillItemWithRequiredSkills[i].HeroSkillTreeSkill.RequiredSkills.Length;
 		}
 		// One line per required-skill entry across all registered items; returning at zero also
 		// avoids reading the first item of an empty list.
-		RequiredSkillLinesTable.ReserveChildren(num, RequiredSkillLinePrefab, "RequiredSkillLine");
-		if (num <= 0)
+		RequiredSkillLinesTable.ReserveChildren(lineCount, RequiredSkillLinePrefab, "RequiredSkillLine");
+		if (lineCount <= 0)
 		{
 			return;
 		}
-		HeroSkillTreeSkillItem[] componentsInChildren = GetComponentsInChildren<HeroSkillTreeSkillItem>();
+		HeroSkillTreeSkillItem[] skillItems = GetComponentsInChildren<HeroSkillTreeSkillItem>();
 		HeroSkillTreeSkillItem heroSkillTreeSkillItem = skillItemWithRequiredSkills[0];
-		int num2 = 0;
-		int num3 = 0;
-		GuiLine[] componentsInChildren2 = RequiredSkillLinesTable.GetComponentsInChildren<GuiLine>();
-		for (int j = 0; j < componentsInChildren2.Length; j++)
+		int itemIndex = 0;
+		int requirementIndex = 0;
+		GuiLine[] lines = RequiredSkillLinesTable.GetComponentsInChildren<GuiLine>();
+		for (int j = 0; j < lines.Length; j++)
 		{
 			// Lines are handed out item by item in registration order, moving on once the current
 			// item's requirements are used.
-			if (num3 >= heroSkillTreeSkillItem.HeroSkillTreeSkill.RequiredSkills.Length)
+			if (requirementIndex >= heroSkillTreeSkillItem.HeroSkillTreeSkill.RequiredSkills.Length)
 			{
-				num2++;
-				heroSkillTreeSkillItem = skillItemWithRequiredSkills[num2];
-				num3 = 0;
+				itemIndex++;
+				heroSkillTreeSkillItem = skillItemWithRequiredSkills[itemIndex];
+				requirementIndex = 0;
 			}
-			HeroSkillDefinition requiredSkillDefinition = heroSkillTreeSkillItem.HeroSkillTreeSkill.RequiredSkills[num3];
-			HeroSkillTreeSkillItem heroSkillTreeSkillItem2 = Enumerable.FirstOrDefault(componentsInChildren, (HeroSkillTreeSkillItem match) => match.HeroSkillDefinition.Name == requiredSkillDefinition.Name);
-			GuiLine component = componentsInChildren2[j];
+			HeroSkillDefinition requiredSkillDefinition = heroSkillTreeSkillItem.HeroSkillTreeSkill.RequiredSkills[requirementIndex];
+			HeroSkillTreeSkillItem requiredSkillItem = Enumerable.FirstOrDefault(skillItems, (HeroSkillTreeSkillItem match) => match.HeroSkillDefinition.Name == requiredSkillDefinition.Name);
+			GuiLine requiredSkillLine = lines[j];
 			// Matched by name; the line is hidden when the required skill has no item in this
 			// panel.
-			if (heroSkillTreeSkillItem2 != null)
+			if (requiredSkillItem != null)
 			{
-				component.Link(heroSkillTreeSkillItem.AgeTransform, heroSkillTreeSkillItem2.AgeTransform, 0f, 0f);
-				component.AgeTransform.Visible = true;
-				component.Refresh();
+				requiredSkillLine.Link(heroSkillTreeSkillItem.AgeTransform, requiredSkillItem.AgeTransform, 0f, 0f);
+				requiredSkillLine.AgeTransform.Visible = true;
+				requiredSkillLine.Refresh();
 				// Lit when the required skill is unlocked, counting queued levels.
-				component.GetComponent<AgeControlToggle>().State = GetTotalSkillLevel(requiredSkillDefinition) > -1;
+				requiredSkillLine.GetComponent<AgeControlToggle>().State = GetTotalSkillLevel(requiredSkillDefinition) > -1;
 			}
 			else
 			{
-				component.AgeTransform.Visible = false;
+				requiredSkillLine.AgeTransform.Visible = false;
 			}
-			num3++;
+			requirementIndex++;
 		}
 	}
 
