@@ -113,29 +113,29 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 	/// </summary>
 	private void ProcessSynchronizationMessage(SynchronizationTypeByGuidMessage synchronizationTypeByGuidMessage)
 	{
-		var list = new List<ulong>();
-		var list2 = new System.Collections.Generic.List<string>();
+		var guids = new List<ulong>();
+		var typeNames = new System.Collections.Generic.List<string>();
 		try
 		{
 			IUriService service = Services.GetService<IUriService>();
 			IEnumerable<object> objects = service.GetObjects(synchronizationTypeByGuidMessage.Segments);
 			foreach (object current in objects)
 			{
-				ulong num = 0uL;
-				var type = current as IGameEntity;
-				if (type != null)
+				ulong id = 0uL;
+				var gameEntity = current as IGameEntity;
+				if (gameEntity != null)
 				{
-					num = (ulong)type.GUID;
+					id = (ulong)gameEntity.GUID;
 				}
 				else
 				{
 					var tradable = current as Tradable;
 					if (tradable != null)
 					{
-						num = tradable.UID;
+						id = tradable.UID;
 					}
 				}
-				if (num == 0uL)
+				if (id == 0uL)
 				{
 					Diagnostics.LogError(Diagnostics.Flags.All, "The element must be a game entity or a tradable. Type={0}", new object[]
 					{
@@ -144,8 +144,8 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 				}
 				else
 				{
-					list.Add(num);
-					list2.Add(current.GetType().Name);
+					guids.Add(id);
+					typeNames.Add(current.GetType().Name);
 				}
 			}
 		}
@@ -159,8 +159,8 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		}
 		// Assigned even after an exception, so the message carries whatever was gathered before
 		// the failure, possibly empty lists.
-		synchronizationTypeByGuidMessage.GameEntityGuid = list;
-		synchronizationTypeByGuidMessage.GameEntityType = list2;
+		synchronizationTypeByGuidMessage.GameEntityGuid = guids;
+		synchronizationTypeByGuidMessage.GameEntityType = typeNames;
 	}
 
 	/// <summary>
@@ -169,8 +169,8 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 	/// </summary>
 	private void ProcessSynchronizationMessage(SynchronizationDatatableElementsMessage synchronizationDatatableElementsMessage)
 	{
-		var list = new System.Collections.Generic.List<string>();
-		var list2 = new System.Collections.Generic.List<string>();
+		var names = new System.Collections.Generic.List<string>();
+		var typeNames = new System.Collections.Generic.List<string>();
 		try
 		{
 			IUriService service = Services.GetService<IUriService>();
@@ -184,8 +184,8 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 				}
 				else
 				{
-					list.Add(datatableElement.Name);
-					list2.Add(datatableElement.GetType().Name);
+					names.Add(datatableElement.Name);
+					typeNames.Add(datatableElement.GetType().Name);
 				}
 			}
 		}
@@ -197,8 +197,8 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 				synchronizationDatatableElementsMessage.Uri
 			});
 		}
-		synchronizationDatatableElementsMessage.DatatableElementName = list.ToArray();
-		synchronizationDatatableElementsMessage.DatatableElementType = list2.ToArray();
+		synchronizationDatatableElementsMessage.DatatableElementName = names.ToArray();
+		synchronizationDatatableElementsMessage.DatatableElementType = typeNames.ToArray();
 	}
 
 	/// <summary>
@@ -254,30 +254,30 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		{
 			return;
 		}
-		string name = synchronizationShipLayoutMessage.ShipHull;
-		string name2 = synchronizationShipLayoutMessage.ShipRole;
-		var database = Databases.GetDatabase<HullDefinition>(false);
-		if (database == null)
+		string hullName = synchronizationShipLayoutMessage.ShipHull;
+		string roleName = synchronizationShipLayoutMessage.ShipRole;
+		var hullDatabase = Databases.GetDatabase<HullDefinition>(false);
+		if (hullDatabase == null)
 		{
 			return;
 		}
-		var database2 = Databases.GetDatabase<ShipRoleDefinition>(false);
-		if (database2 == null)
+		var roleDatabase = Databases.GetDatabase<ShipRoleDefinition>(false);
+		if (roleDatabase == null)
 		{
 			return;
 		}
-		var database3 = Databases.GetDatabase<ModuleDefinition>(false);
-		if (database3 == null)
+		var moduleDatabase = Databases.GetDatabase<ModuleDefinition>(false);
+		if (moduleDatabase == null)
 		{
 			return;
 		}
-		HullDefinition definition;
-		if (!database.TryGetValue(name, out definition))
+		HullDefinition hullDefinition;
+		if (!hullDatabase.TryGetValue(hullName, out hullDefinition))
 		{
 			return;
 		}
-		ShipRoleDefinition definition2;
-		if (!database2.TryGetValue(name2, out definition2))
+		ShipRoleDefinition roleDefinition;
+		if (!roleDatabase.TryGetValue(roleName, out roleDefinition))
 		{
 			return;
 		}
@@ -292,16 +292,16 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 				// phantom garrison's current child count. Example: empire index 2 gives (1 << 2)
 				// << 30 = 4294967296, and with 3 children already bound the GUID is 4294967299.
 				// Empire index 0 with no children gives 1073741824.
-				ulong num = (ulong)(1 << empire.Index) << 30;
+				ulong temporaryGuid = (ulong)(1 << empire.Index) << 30;
 				// The count is read inside the lock and the ship is bound right after. The next
 				// design made under the same lock sees one more child and gets the next value.
-				num += (ulong)agency.PhantomGarrison.SimulationObject.Children.Count;
+				temporaryGuid += (ulong)agency.PhantomGarrison.SimulationObject.Children.Count;
 				// ModelInvalid marks this as a throwaway design, used only to read the layout for
 				// the requested hull and role.
-				shipDesign = agency.CreateShipDesign((GameEntityGUID)num, ShipDesign.ModelInvalid, 0u);
+				shipDesign = agency.CreateShipDesign((GameEntityGUID)temporaryGuid, ShipDesign.ModelInvalid, 0u);
 				agency.BindShipToPhantomGarrison(shipDesign.Ship, true);
-				shipDesign.SetHull(definition);
-				shipDesign.SetRole(definition2, false);
+				shipDesign.SetHull(hullDefinition);
+				shipDesign.SetRole(roleDefinition, false);
 				// AvailableSlots is indexed like Layout.Slots. SlotIndexes and LinkedSlots below
 				// refer to these same positions.
 				synchronizationShipLayoutMessage.AvailableSlots = new ShipLayoutSlotSnapshot[shipDesign.Layout.Slots.Count];
@@ -324,41 +324,41 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 							costsSnapshot.Costs[j] = new CostSnapshot(cost.ResourceName, DepartmentOfTheTreasury.GetProductionCostWithBonus(empire, slot.Definition, cost, null), true, false);
 						}
 					}
-					ShipLayoutSlotSnapshot.ModuleCategory[] array;
+					ShipLayoutSlotSnapshot.ModuleCategory[] categories;
 					// A slot with no restriction list gets an empty array, not null.
 					if (slot.Definition.RestrictedModuleCategories == null)
 					{
-						array = new ShipLayoutSlotSnapshot.ModuleCategory[0];
+						categories = new ShipLayoutSlotSnapshot.ModuleCategory[0];
 					}
 					else
 					{
-						array = new ShipLayoutSlotSnapshot.ModuleCategory[slot.Definition.RestrictedModuleCategories.Length];
+						categories = new ShipLayoutSlotSnapshot.ModuleCategory[slot.Definition.RestrictedModuleCategories.Length];
 						for (int k = 0; k < slot.Definition.RestrictedModuleCategories.Length; k++)
 						{
 							switch (slot.Definition.RestrictedModuleCategories[k])
 							{
 							case ModuleCategory.Weapon:
-								array[k] = ShipLayoutSlotSnapshot.ModuleCategory.Weapon;
+								categories[k] = ShipLayoutSlotSnapshot.ModuleCategory.Weapon;
 								break;
 							case ModuleCategory.Defense:
-								array[k] = ShipLayoutSlotSnapshot.ModuleCategory.Defense;
+								categories[k] = ShipLayoutSlotSnapshot.ModuleCategory.Defense;
 								break;
 							case ModuleCategory.Support:
-								array[k] = ShipLayoutSlotSnapshot.ModuleCategory.Support;
+								categories[k] = ShipLayoutSlotSnapshot.ModuleCategory.Support;
 								break;
 							// Bridge and the COUNT sentinel both map to None. Any other category
 							// leaves the default value at that index.
 							case ModuleCategory.Bridge:
-								array[k] = ShipLayoutSlotSnapshot.ModuleCategory.None;
+								categories[k] = ShipLayoutSlotSnapshot.ModuleCategory.None;
 								break;
 							case ModuleCategory.Destruction:
-								array[k] = ShipLayoutSlotSnapshot.ModuleCategory.Destruction;
+								categories[k] = ShipLayoutSlotSnapshot.ModuleCategory.Destruction;
 								break;
 							case ModuleCategory.Squadron:
-								array[k] = ShipLayoutSlotSnapshot.ModuleCategory.Squadron;
+								categories[k] = ShipLayoutSlotSnapshot.ModuleCategory.Squadron;
 								break;
 							case ModuleCategory.COUNT:
-								array[k] = ShipLayoutSlotSnapshot.ModuleCategory.None;
+								categories[k] = ShipLayoutSlotSnapshot.ModuleCategory.None;
 								break;
 							}
 						}
@@ -371,44 +371,43 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 						SlotName = slot.Definition.Name,
 						ModuleCostMultiplier = slot.Definition.ModuleCostMultiplier,
 						Costs = costsSnapshot,
-						Categories = array
+						Categories = categories
 					};
 				}
-				var list = new System.Collections.Generic.List<ShipLayoutModuleSnapshot>();
+				var availableModules = new System.Collections.Generic.List<ShipLayoutModuleSnapshot>();
 				var prerequisiteContext = new PrerequisiteContext(shipDesign.Ship.SimulationObject);
 				prerequisiteContext.InterpreterContext.Register(InterpreterContext.ContextName, shipDesign.Ship.SimulationObject);
-				var list2 = new System.Collections.Generic.List<int>();
+				var slotIndexes = new System.Collections.Generic.List<int>();
 				// A module is listed only if it is not hidden, its prerequisites pass against the
 				// temporary ship, and at least one slot can take it.
-				foreach (var current in database3)
+				foreach (var moduleDefinition in moduleDatabase)
 				{
-					if (!current.IsHidden)
+					if (!moduleDefinition.IsHidden)
 					{
-						bool areValid2 = Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, current);
-						if (areValid2)
+						if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(prerequisiteContext, moduleDefinition))
 						{
 							// The list is reused for every module. ToArray below copies it before
 							// the next Clear.
-							list2.Clear();
+							slotIndexes.Clear();
 							for (int l = 0; l < shipDesign.Layout.Slots.Count; l++)
 							{
-								if (shipDesign.Layout.Slots[l].Definition.CanModuleBeBound(current, shipDesign.SlotPrerequisitesContext))
+								if (shipDesign.Layout.Slots[l].Definition.CanModuleBeBound(moduleDefinition, shipDesign.SlotPrerequisitesContext))
 								{
-									list2.Add(l);
+									slotIndexes.Add(l);
 								}
 							}
-							if (list2.Count > 0)
+							if (slotIndexes.Count > 0)
 							{
-								list.Add(new ShipLayoutModuleSnapshot
+								availableModules.Add(new ShipLayoutModuleSnapshot
 								{
-									ModuleName = current.Name,
-									SlotIndexes = list2.ToArray()
+									ModuleName = moduleDefinition.Name,
+									SlotIndexes = slotIndexes.ToArray()
 								});
 							}
 						}
 					}
 				}
-				synchronizationShipLayoutMessage.AvailableModules = list.ToArray();
+				synchronizationShipLayoutMessage.AvailableModules = availableModules.ToArray();
 			}
 			catch (Exception ex)
 			{
@@ -475,20 +474,20 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 			DepartmentOfScience departmentOfScience = null;
 			if (syncTechnologies != null)
 			{
-				var empire2 = costResolutionContext as Empire;
-				if (empire2 == null)
+				var scienceEmpire = costResolutionContext as Empire;
+				if (scienceEmpire == null)
 				{
 					return;
 				}
-				departmentOfScience = empire2.GetAgency<DepartmentOfScience>();
+				departmentOfScience = scienceEmpire.GetAgency<DepartmentOfScience>();
 			}
 			foreach (object current in RestSegmentMethods.GetElements(syncPrerequisite.ElementType))
 			{
 				var constructibleElement = current as IConstructible;
-				string text = "unknown";
+				string elementName = "unknown";
 				if (constructibleElement != null)
 				{
-					text = constructibleElement.Name;
+					elementName = constructibleElement.Name;
 				}
 				else
 				{
@@ -501,7 +500,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 						});
 						continue;
 					}
-					text = datatableElement.Name;
+					elementName = datatableElement.Name;
 				}
 				// When filters are set, elements that are not prerequisite providers, or whose
 				// flagged prerequisites fail, are dropped entirely.
@@ -536,7 +535,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 					{
 						Diagnostics.LogError("Invalid prerequisite for {0}. Exception={1}.", new object[]
 						{
-							text,
+							elementName,
 							ex.ToString()
 						});
 						// An element whose prerequisite check throws is still listed, as not
@@ -593,12 +592,12 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 							costsSnapshot.Costs[i] = new CostSnapshot(resourceName, productionCostWithBonus, cost.Instant, cost.InstantOnCompletion);
 						}
 					}
-					catch (Exception ex2)
+					catch (Exception costException)
 					{
 						Diagnostics.LogError("Invalid cost for {0}. Exception={1}.", new object[]
 						{
-							text,
-							ex2.ToString()
+							elementName,
+							costException.ToString()
 						});
 						// After a cost failure the element is still listed, with -1 buyouts and no
 						// costs.
@@ -613,7 +612,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 				}
 				syncPrerequisite.ConstructibleDataSnapshots.Add(new ConstructibleDataSnapshot
 				{
-					Name = text,
+					Name = elementName,
 					CostsSnapshot = costsSnapshot,
 					IsBuildable = isBuildable
 				});
@@ -650,8 +649,8 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		{
 			return;
 		}
-		var service2 = Services.GetService<IGameService>();
-		var game = service2.Game as Game;
+		var gameService = Services.GetService<IGameService>();
+		var game = gameService.Game as Game;
 		var entityActionContext_EmpireWithRelation = new EntityActionContext_EmpireWithRelation();
 		var database = Databases.GetDatabase<EntityActionDefinition>(false);
 		// Index of the first pirate empire, or -1 when there is none. Every pirate action snapshot
@@ -695,9 +694,9 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 					costsSnapshot.Costs = new CostSnapshot[costs.Length];
 					for (int l = 0; l < costs.Length; l++)
 					{
-						ICost cost2 = costs[l];
-						float productionCostWithBonus2 = DepartmentOfTheTreasury.GetProductionCostWithBonus(majorEmpire, pirateDiplomaticActionDefinition, cost2, null);
-						costsSnapshot.Costs[l] = new CostSnapshot(cost2.ResourceName, productionCostWithBonus2, true, false);
+						ICost pirateCost = costs[l];
+						float pirateCostValue = DepartmentOfTheTreasury.GetProductionCostWithBonus(majorEmpire, pirateDiplomaticActionDefinition, pirateCost, null);
+						costsSnapshot.Costs[l] = new CostSnapshot(pirateCost.ResourceName, pirateCostValue, true, false);
 					}
 					diplomaticActionSnapshot.CostsSnapshot = costsSnapshot;
 				}
@@ -750,21 +749,21 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 					{
 						continue;
 					}
-					bool flag = true;
+					bool prerequisitesMet = true;
 					for (int j = 0; j < empireDiplomaticActionDefinition.DiplomacyPrerequisites.Length; j++)
 					{
 						EmpireDiplomaticRelationPrerequisite empireDiplomaticRelationPrerequisite = empireDiplomaticActionDefinition.DiplomacyPrerequisites[j];
 						if (!empireDiplomaticRelationPrerequisite.Check(majorEmpire, minorEmpire))
 						{
-							flag = false;
+							prerequisitesMet = false;
 							break;
 						}
 					}
-					if (flag)
+					if (prerequisitesMet)
 					{
-						var diplomaticActionSnapshot2 = new DiplomaticActionSnapshot();
-						diplomaticActionSnapshot2.ActionName = empireDiplomaticActionDefinition.Name;
-						diplomaticActionSnapshot2.ActionType = actionTypeFromDefinition;
+						var minorActionSnapshot = new DiplomaticActionSnapshot();
+						minorActionSnapshot.ActionName = empireDiplomaticActionDefinition.Name;
+						minorActionSnapshot.ActionType = actionTypeFromDefinition;
 						// Non-dynamic-cost actions pass a trend of 0. Dynamic-cost actions pass
 						// the minor's relation trend toward this major.
 						float objectValue = 0f;
@@ -777,25 +776,25 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 						try
 						{
 							ICost[] allCosts = empireDiplomaticActionDefinition.GetAllCosts(minorEmpire);
-							var costsSnapshot2 = new CostsSnapshot();
-							costsSnapshot2.Costs = new CostSnapshot[allCosts.Length];
+							var minorCostsSnapshot = new CostsSnapshot();
+							minorCostsSnapshot.Costs = new CostSnapshot[allCosts.Length];
 							for (int n = 0; n < allCosts.Length; n++)
 							{
-								ICost cost3 = allCosts[n];
-								float productionCostWithBonus3 = DepartmentOfTheTreasury.GetProductionCostWithBonus(majorEmpire, empireDiplomaticActionDefinition, cost3, additionalParameters);
-								costsSnapshot2.Costs[n] = new CostSnapshot(cost3.ResourceName, productionCostWithBonus3, true, false);
+								ICost actionCost = allCosts[n];
+								float actionCostValue = DepartmentOfTheTreasury.GetProductionCostWithBonus(majorEmpire, empireDiplomaticActionDefinition, actionCost, additionalParameters);
+								minorCostsSnapshot.Costs[n] = new CostSnapshot(actionCost.ResourceName, actionCostValue, true, false);
 							}
-							diplomaticActionSnapshot2.CostsSnapshot = costsSnapshot2;
+							minorActionSnapshot.CostsSnapshot = minorCostsSnapshot;
 						}
-						catch (Exception ex2)
+						catch (Exception costException)
 						{
 							Diagnostics.LogError("Invalid diplomatic action. Exception: {0}", new object[]
 							{
-								ex2.ToString()
+								costException.ToString()
 							});
 						}
-						diplomaticActionSnapshot2.EmpireIndex = minorEmpire.Index;
-						syncDiplomaticAction.DiplomaticActionSnapshots.Add(diplomaticActionSnapshot2);
+						minorActionSnapshot.EmpireIndex = minorEmpire.Index;
+						syncDiplomaticAction.DiplomaticActionSnapshots.Add(minorActionSnapshot);
 					}
 				}
 			}
@@ -912,14 +911,14 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 			return;
 		}
 		var database = Databases.GetDatabase<ForeignAffairsConstructibleElement>(false);
-		var service2 = Services.GetService<IGameService>();
-		var game = service2.Game as Game;
+		var gameService = Services.GetService<IGameService>();
+		var game = gameService.Game as Game;
 		for (int i = 0; i < game.Empires.Length; i++)
 		{
-			Empire empire2 = game.Empires[i];
-			if (empire.Index != empire2.Index)
+			Empire otherEmpire = game.Empires[i];
+			if (empire.Index != otherEmpire.Index)
 			{
-				if (empire2 is MajorEmpire)
+				if (otherEmpire is MajorEmpire)
 				{
 					foreach (var current in database)
 					{
@@ -933,9 +932,9 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 						var referenceProposesAndReceivesCost = new CostsSnapshot();
 						if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(empire, diplomaticTermDefinition, this.technologyPrerequisiteFlag))
 						{
-							referenceProposesAndProvidesCost = GenerateCostSnapshot(empire, empire, empire2, diplomaticTermDefinition);
+							referenceProposesAndProvidesCost = GenerateCostSnapshot(empire, empire, otherEmpire, diplomaticTermDefinition);
 							// Provider and receiver are swapped relative to the line above.
-							referenceProposesAndReceivesCost = GenerateCostSnapshot(empire, empire2, empire, diplomaticTermDefinition);
+							referenceProposesAndReceivesCost = GenerateCostSnapshot(empire, otherEmpire, empire, diplomaticTermDefinition);
 						}
 						else
 						{
@@ -1001,7 +1000,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		{
 			return;
 		}
-		IAIService service2 = Services.GetService<IAIService>();
+		IAIService aiService = Services.GetService<IAIService>();
 		QuestStep currentStep = quest.GetCurrentStep();
 		if (currentStep == null || currentStep.ObjectiveSets == null)
 		{
@@ -1012,16 +1011,16 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		for (int i = 0; i < currentStep.ObjectiveSets.Length; i++)
 		{
 			QuestObjectiveSet questObjectiveSet = currentStep.ObjectiveSets[i];
-			var array = new GainsSnapshot[(questObjectiveSet.StartActionsPreview != null) ? questObjectiveSet.StartActionsPreview.Count : 0];
+			var gainsPerAction = new GainsSnapshot[(questObjectiveSet.StartActionsPreview != null) ? questObjectiveSet.StartActionsPreview.Count : 0];
 			if (questObjectiveSet.StartActionsPreview != null)
 			{
 				for (int j = 0; j < questObjectiveSet.StartActionsPreview.Count; j++)
 				{
-					GainsSnapshot value = service2.ComputeQuestGains(questObjectiveSet.StartActionsPreview[j]);
-					array[j] = value;
+					GainsSnapshot value = aiService.ComputeQuestGains(questObjectiveSet.StartActionsPreview[j]);
+					gainsPerAction[j] = value;
 				}
 			}
-			message.GainsPerObjectiveSet.Add(array);
+			message.GainsPerObjectiveSet.Add(gainsPerAction);
 		}
 	}
 
@@ -1051,32 +1050,32 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 			var majorEmpire = game.Empires[i] as MajorEmpire;
 			if (majorEmpire != null)
 			{
-				int num = 1;
+				int priceCount = 1;
 				if (majorEmpire.CanBuyoutWithEmpirePoint)
 				{
-					num++;
+					priceCount++;
 				}
 				// The money price is always at index 0. The empire-point price follows at index 1,
 				// only for empires that can buy out with empire points.
-				var array = new TradableUnitaryPriceSnapshot.UnitaryPrice[num];
-				float tradablePrice = weakReference.Target.GetTradablePrice(transactionType, DepartmentOfTheTreasury.Resources.EmpireMoney, majorEmpire, tradable.Value);
-				array[0] = new TradableUnitaryPriceSnapshot.UnitaryPrice
+				var unitaryPrices = new TradableUnitaryPriceSnapshot.UnitaryPrice[priceCount];
+				float moneyPrice = weakReference.Target.GetTradablePrice(transactionType, DepartmentOfTheTreasury.Resources.EmpireMoney, majorEmpire, tradable.Value);
+				unitaryPrices[0] = new TradableUnitaryPriceSnapshot.UnitaryPrice
 				{
 					ResourceName = DepartmentOfTheTreasury.Resources.EmpireMoney,
-					Amount = tradablePrice
+					Amount = moneyPrice
 				};
 				if (majorEmpire.CanBuyoutWithEmpirePoint)
 				{
-					float tradablePrice2 = weakReference.Target.GetTradablePrice(transactionType, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, majorEmpire, tradable.Value);
-					array[1] = new TradableUnitaryPriceSnapshot.UnitaryPrice
+					float empirePointPrice = weakReference.Target.GetTradablePrice(transactionType, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, majorEmpire, tradable.Value);
+					unitaryPrices[1] = new TradableUnitaryPriceSnapshot.UnitaryPrice
 					{
 						ResourceName = DepartmentOfTheTreasury.Resources.EmpireEmpirePoint,
-						Amount = tradablePrice2
+						Amount = empirePointPrice
 					};
 				}
 				var tradableUnitaryPriceSnapshot = new TradableUnitaryPriceSnapshot
 				{
-					PricePerResource = array
+					PricePerResource = unitaryPrices
 				};
 				message.PricePerEmpireIndex[i] = tradableUnitaryPriceSnapshot;
 			}
@@ -1115,10 +1114,10 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 				}
 				else
 				{
-					var constructibleElement2 = current as IConstructible;
-					if (constructibleElement2 != null)
+					var constructibleItem = current as IConstructible;
+					if (constructibleItem != null)
 					{
-						nameToTest = constructibleElement2.Name;
+						nameToTest = constructibleItem.Name;
 					}
 					else
 					{
@@ -1167,23 +1166,23 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		{
 			return;
 		}
-		var costsSnapshot = new CostsSnapshot();
+		var repairCostsSnapshot = new CostsSnapshot();
 		// Repair is reported as a single EmpireMoney cost.
 		float repairCost = DepartmentOfTheTreasury.GetRepairCost(empire, ship);
 		try
 		{
-			costsSnapshot.Costs = new CostSnapshot[1];
-			costsSnapshot.Costs[0] = new CostSnapshot("EmpireMoney", repairCost, true, true);
+			repairCostsSnapshot.Costs = new CostSnapshot[1];
+			repairCostsSnapshot.Costs[0] = new CostSnapshot("EmpireMoney", repairCost, true, true);
 		}
-		catch (Exception ex)
+		catch (Exception repairException)
 		{
 			Diagnostics.LogError("Invalid cost. Exception: {0}", new object[]
 			{
-				ex.ToString()
+				repairException.ToString()
 			});
 		}
-		message.RepairCosts = costsSnapshot;
-		var costsSnapshot2 = new CostsSnapshot();
+		message.RepairCosts = repairCostsSnapshot;
+		var retrofitCostsSnapshot = new CostsSnapshot();
 		ShipDesign latestShipDesignOfModel = agency.GetLatestShipDesignOfModel(ship.ShipDesign.Model);
 		// Without a latest design for the ship's model, RetrofitCosts is a snapshot with Costs
 		// unset.
@@ -1192,21 +1191,21 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 			var retrofitCosts = DepartmentOfTheTreasury.GetRetrofitCosts(empire, ship, latestShipDesignOfModel);
 			try
 			{
-				costsSnapshot2.Costs = new CostSnapshot[retrofitCosts.Count];
+				retrofitCostsSnapshot.Costs = new CostSnapshot[retrofitCosts.Count];
 				for (int i = 0; i < retrofitCosts.Count; i++)
 				{
-					costsSnapshot2.Costs[i] = new CostSnapshot(retrofitCosts[i].ResourceName, retrofitCosts[i].Value, retrofitCosts[i].Instant, retrofitCosts[i].InstantOnCompletion);
+					retrofitCostsSnapshot.Costs[i] = new CostSnapshot(retrofitCosts[i].ResourceName, retrofitCosts[i].Value, retrofitCosts[i].Instant, retrofitCosts[i].InstantOnCompletion);
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception retrofitException)
 			{
 				Diagnostics.LogError("Cost. Exception: {0}", new object[]
 				{
-					ex2.ToString()
+					retrofitException.ToString()
 				});
 			}
 		}
-		message.RetrofitCosts = costsSnapshot2;
+		message.RetrofitCosts = retrofitCostsSnapshot;
 	}
 
 	private void ProcessSynchronizationMessage(SyncWreckedMotherShipCosts message)
@@ -1367,12 +1366,12 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		{
 			return new int[0];
 		}
-		var array = new int[slot.EditingListeners.Length];
+		var slotIndexes = new int[slot.EditingListeners.Length];
 		for (int i = 0; i < slot.EditingListeners.Length; i++)
 		{
-			array[i] = layout.Slots.IndexOf(slot.EditingListeners[i]);
+			slotIndexes[i] = layout.Slots.IndexOf(slot.EditingListeners[i]);
 		}
-		return array;
+		return slotIndexes;
 	}
 
 	/// <summary>
