@@ -38,20 +38,18 @@ public class QuestExecutionTreeCondition_HasHappiness : QuestExecutionTreeCondit
 
 	public override bool Initialize(IQuestInitializationContext context)
 	{
-		bool flag = !base.Initialize(context);
+		bool baseInitializationFailed = !base.Initialize(context);
 		bool result;
-		if (flag)
+		if (baseInitializationFailed)
 		{
 			result = false;
 		}
 		else
 		{
-			bool flag2 = this.System != null;
-			if (flag2)
+			if (this.System != null)
 			{
 				this.System = new QuestInputArgument(this.System.VarName, context.RetrieveQuestVariableByName(this.System.VarName));
-				bool flag3 = !this.System.IsValid;
-				if (flag3)
+				if (!this.System.IsValid)
 				{
 					return false;
 				}
@@ -66,8 +64,7 @@ public class QuestExecutionTreeCondition_HasHappiness : QuestExecutionTreeCondit
 	public override QuestExecutionState Execute(IQuestExecutionContext context, GameEvent e)
 	{
 		Empire empire = null;
-		bool flag = !this.Empire.TryGetValue<Empire>(out empire);
-		if (flag)
+		if (!this.Empire.TryGetValue<Empire>(out empire))
 		{
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid empire !", new object[]
 			{
@@ -75,13 +72,11 @@ public class QuestExecutionTreeCondition_HasHappiness : QuestExecutionTreeCondit
 				base.GetType().ToString()
 			});
 		}
-		bool flag2 = empire != null;
-		if (flag2)
+		if (empire != null)
 		{
 			StarSystemNode node = null;
 			// System is optional; node stays null when it is not set.
-			bool flag3 = this.System != null && !this.System.TryGetValue<StarSystemNode>(out node);
-			if (flag3)
+			if (this.System != null && !this.System.TryGetValue<StarSystemNode>(out node))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid system !", new object[]
 				{
@@ -90,12 +85,10 @@ public class QuestExecutionTreeCondition_HasHappiness : QuestExecutionTreeCondit
 				});
 			}
 			DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-			bool flag4 = agency != null;
-			if (flag4)
+			if (agency != null)
 			{
 				IHappinessProvider happinessProvider = null;
-				bool flag5 = node != null;
-				if (flag5)
+				if (node != null)
 				{
 					// A null result from this lookup leads to Failure below.
 					happinessProvider = agency.GetStarSystem(node.NodePosition, false);
@@ -106,31 +99,26 @@ public class QuestExecutionTreeCondition_HasHappiness : QuestExecutionTreeCondit
 					// yields null and fails.
 					happinessProvider = (empire as MajorEmpire);
 				}
-				bool flag6 = happinessProvider != null;
-				if (flag6)
+				if (happinessProvider != null)
 				{
 					float happinessValue = happinessProvider.HappinessValue;
-					int num;
+					int intMinimum;
 					// The minimum is read as an int first, and as a float only when that fails.
 					// Both comparisons are inclusive: happiness 49.5 fails a minimum of 50, and
 					// 50.0 passes.
-					bool flag7 = this.MinimumAmount.TryGetValue<int>(out num);
-					if (flag7)
+					if (this.MinimumAmount.TryGetValue<int>(out intMinimum))
 					{
-						bool flag8 = happinessValue >= (float)num;
-						if (flag8)
+						if (happinessValue >= (float)intMinimum)
 						{
 							return QuestExecutionState.Success;
 						}
 					}
 					else
 					{
-						float num2;
-						bool flag9 = this.MinimumAmount.TryGetValue<float>(out num2);
-						if (flag9)
+						float floatMinimum;
+						if (this.MinimumAmount.TryGetValue<float>(out floatMinimum))
 						{
-							bool flag10 = happinessValue >= num2;
-							if (flag10)
+							if (happinessValue >= floatMinimum)
 							{
 								return QuestExecutionState.Success;
 							}
