@@ -211,16 +211,16 @@ public partial class AnimatedPortraitRenderer : MonoBehaviour
 		if (cameraService != null)
 		{
 			Camera cam = cameraService.Camera;
-			int num = 1 << LayerIndex;
-			int num2 = 1 << InactiveLayerIndex;
-			if ((cam.cullingMask & num) == num)
+			int activeLayerMask = 1 << LayerIndex;
+			int inactiveLayerMask = 1 << InactiveLayerIndex;
+			if ((cam.cullingMask & activeLayerMask) == activeLayerMask)
 			{
 				Diagnostics.Log("Default camera renders active portrait layer (index: {0}). Renderer will disable this layer!!!", new object[1]
 				{
 					LayerIndex
 				});
 			}
-			if ((cam.cullingMask & num2) == num2)
+			if ((cam.cullingMask & inactiveLayerMask) == inactiveLayerMask)
 			{
 				Diagnostics.Log("Default camera renders inactive portrait layer (index: {0}). Renderer will disable this layer!!!", new object[1]
 				{
@@ -256,7 +256,7 @@ public partial class AnimatedPortraitRenderer : MonoBehaviour
 	/// </summary>
 	public void AddPortrait(AnimatedPortrait portrait)
 	{
-		bool flag = false;
+		bool portraitAdded = false;
 		if (portrait != null)
 		{
 			portrait.transform.parent = base.transform;
@@ -272,7 +272,7 @@ public partial class AnimatedPortraitRenderer : MonoBehaviour
 			{
 				portraits.Add(portrait);
 				portrait.Index = portraits.Count - 1;
-				flag = true;
+				portraitAdded = true;
 			}
 			portrait.Renderer = this;
 			portrait.ActivateRendering(activate: true);
@@ -283,7 +283,7 @@ public partial class AnimatedPortraitRenderer : MonoBehaviour
 				InternalShow();
 			}
 		}
-		if (flag && OnAddPortrait != null)
+		if (portraitAdded && OnAddPortrait != null)
 		{
 			OnAddPortrait(this, portrait);
 		}
@@ -312,10 +312,10 @@ public partial class AnimatedPortraitRenderer : MonoBehaviour
 
 	public void RemovePortrait(AnimatedPortrait portrait, bool forbidHide = false)
 	{
-		int num = portraits.IndexOf(portrait);
-		if (num >= 0)
+		int index = portraits.IndexOf(portrait);
+		if (index >= 0)
 		{
-			RemovePortraitAt(num, dontDestroy: false, forbidHide);
+			RemovePortraitAt(index, dontDestroy: false, forbidHide);
 		}
 	}
 
@@ -566,13 +566,13 @@ public partial class AnimatedPortraitRenderer : MonoBehaviour
 		{
 			return;
 		}
-		for (int num = portraits.Count - 1; num >= 0; num--)
+		for (int i = portraits.Count - 1; i >= 0; i--)
 		{
 			if (portraits.Count <= 0)
 			{
 				break;
 			}
-			RemovePortraitAt(num, dontDestroy: false, forbidHide: false);
+			RemovePortraitAt(i, dontDestroy: false, forbidHide: false);
 		}
 	}
 
@@ -619,15 +619,15 @@ public partial class AnimatedPortraitRenderer : MonoBehaviour
 
 	private int CountVisiblePortrait()
 	{
-		int num = 0;
+		int visibleCount = 0;
 		for (int i = 0; i < portraits.Count; i++)
 		{
 			if (portraits[i].IsShown)
 			{
-				num++;
+				visibleCount++;
 			}
 		}
-		return num;
+		return visibleCount;
 	}
 
 	/// <summary>
@@ -656,20 +656,20 @@ public partial class AnimatedPortraitRenderer : MonoBehaviour
 	private void CheckRenderTexture()
 	{
 		CheckActivePreset();
-		int num = ((portraits == null) ? 0 : portraits.Count);
-		widthCount = Mathf.Max(1, num);
+		int portraitCount = ((portraits == null) ? 0 : portraits.Count);
+		widthCount = Mathf.Max(1, portraitCount);
 		heightCount = 1;
-		int num2 = 16;
-		int num3 = 16;
+		int textureWidth = 16;
+		int textureHeight = 16;
 		Vector2 viewportSize = ViewportSize;
 		if (ActivePreset != null)
 		{
-			num2 = (int)((float)widthCount * viewportSize.x);
-			num3 = (int)((float)heightCount * viewportSize.y);
+			textureWidth = (int)((float)widthCount * viewportSize.x);
+			textureHeight = (int)((float)heightCount * viewportSize.y);
 		}
 		if (Rendering == RenderMode.RenderTarget)
 		{
-			if (renderTexture == null || renderTexture.width != num2 || renderTexture.height != num3)
+			if (renderTexture == null || renderTexture.width != textureWidth || renderTexture.height != textureHeight)
 			{
 				// The texture is detached while it is released and resized, then reattached. An
 				// existing texture is resized in place, and OnTextureChange fires on every size
@@ -678,13 +678,13 @@ public partial class AnimatedPortraitRenderer : MonoBehaviour
 				if (renderTexture != null)
 				{
 					renderTexture.Release();
-					renderTexture.width = num2;
-					renderTexture.height = num3;
+					renderTexture.width = textureWidth;
+					renderTexture.height = textureHeight;
 					renderTexture.Create();
 				}
 				else
 				{
-					renderTexture = new RenderTexture(num2, num3, 16);
+					renderTexture = new RenderTexture(textureWidth, textureHeight, 16);
 					renderTexture.name = "Cyrotor.AnimatedPortraitRT";
 					renderTexture.Create();
 				}
