@@ -69,22 +69,22 @@ public class PoliticsFilterSector : GuiBehaviour
         this.HighlightSector.MaxRadius = outerCircleRadius;
         // Radii are fractions of half the widget size. The base disk sits midway between the inner
         // and middle rings.
-        float num = 0.5f * (innerCircleRadius + middleCircleRadius);
+        float diskRadius = 0.5f * (innerCircleRadius + middleCircleRadius);
         this.BasePoliticsDisk.Bind(this.GuiPolitics, 1f);
-        float num2 = num * this.AgeTransform.Width * 0.5f;
-        float num3 = num * this.AgeTransform.Height * 0.5f;
-        float num4 = this.AgeTransform.Width * 0.5f;
-        float num5 = this.AgeTransform.Height * 0.5f;
+        float radiusX = diskRadius * this.AgeTransform.Width * 0.5f;
+        float radiusY = diskRadius * this.AgeTransform.Height * 0.5f;
+        float widgetCenterX = this.AgeTransform.Width * 0.5f;
+        float widgetCenterY = this.AgeTransform.Height * 0.5f;
         // 0.017453292 converts degrees to radians. Using 90 minus the angle and subtracting on Y
         // puts angle 0 straight up, with angles growing clockwise when screen Y grows downward.
-        this.BasePoliticsDisk.AgeTransform.CenterX = num4 + num2 * Mathf.Cos(0.017453292f * (90f - this.centerAngle));
-        this.BasePoliticsDisk.AgeTransform.CenterY = num5 - num3 * Mathf.Sin(0.017453292f * (90f - this.centerAngle));
+        this.BasePoliticsDisk.AgeTransform.CenterX = widgetCenterX + radiusX * Mathf.Cos(0.017453292f * (90f - this.centerAngle));
+        this.BasePoliticsDisk.AgeTransform.CenterY = widgetCenterY - radiusY * Mathf.Sin(0.017453292f * (90f - this.centerAngle));
         // The arrow sits 15% beyond the middle ring and is tilted to the wedge's angle.
-        float num6 = middleCircleRadius * 1.15f;
-        num2 = num6 * this.AgeTransform.Width * 0.5f;
-        num3 = num6 * this.AgeTransform.Height * 0.5f;
-        this.ImpactArrow.CenterX = num4 + num2 * Mathf.Cos(0.017453292f * (90f - this.centerAngle));
-        this.ImpactArrow.CenterY = num5 - num3 * Mathf.Sin(0.017453292f * (90f - this.centerAngle));
+        float arrowRadius = middleCircleRadius * 1.15f;
+        radiusX = arrowRadius * this.AgeTransform.Width * 0.5f;
+        radiusY = arrowRadius * this.AgeTransform.Height * 0.5f;
+        this.ImpactArrow.CenterX = widgetCenterX + radiusX * Mathf.Cos(0.017453292f * (90f - this.centerAngle));
+        this.ImpactArrow.CenterY = widgetCenterY - radiusY * Mathf.Sin(0.017453292f * (90f - this.centerAngle));
         this.ImpactArrow.TiltAngle = this.centerAngle;
         // Hover is routed to this object's own OnMouseEnter and OnMouseLeave, which relay the
         // politics name to Client.
@@ -102,13 +102,13 @@ public class PoliticsFilterSector : GuiBehaviour
         this.effectIntensities.Clear();
         // Only a GuiPopulation carries these properties. Any other population leaves the
         // dictionary empty, giving no disks and an empty tooltip.
-        GuiPopulation guiPopulation2 = this.impactedPopulation as GuiPopulation;
-        if (guiPopulation2 != null)
+        GuiPopulation concreteGuiPopulation = this.impactedPopulation as GuiPopulation;
+        if (concreteGuiPopulation != null)
         {
             string format = string.Empty;
             foreach (GuiPolitics guiPolitics in Gui.GuiWrapperProviderService.GuiPolitics)
             {
-                SimulationObjectWrapper population = guiPopulation2.Population;
+                SimulationObjectWrapper population = concreteGuiPopulation.Population;
                 // The property name pairs this wedge's politics with each listed politics. Only
                 // names present on the population add an entry, and a repeated politics has its
                 // values summed.
@@ -130,8 +130,8 @@ public class PoliticsFilterSector : GuiBehaviour
         // This is the total arc of the disks, started half of it before the centre so the row is
         // centred. E.g. 3 entries give 2*5 + 2*20 = 50, placing disks at centre-25, centre and
         // centre+25.
-        float num = angleJitter * (effectIntensities.Count - 1) + angleSpread * (effectIntensities.Count - 1);
-        this.currentAngle = this.centerAngle - 0.5f * num;
+        float totalArc = angleJitter * (effectIntensities.Count - 1) + angleSpread * (effectIntensities.Count - 1);
+        this.currentAngle = this.centerAngle - 0.5f * totalArc;
         // RefreshPoliticsImpactDisk advances currentAngle for each item, so currentAngle must be
         // reset before this call.
         this.PoliticsImpactContainer.ReserveChildren(this.effectIntensities.Count, this.PoliticsImpactDiskPrefab, "Item");
@@ -217,12 +217,12 @@ public class PoliticsFilterSector : GuiBehaviour
     {
         PoliticsImpactDisk component = item.GetComponent<PoliticsImpactDisk>();
         component.Bind(kvp.Key, kvp.Value);
-        float num = this.impactRadius * this.AgeTransform.Width * 0.5f;
-        float num2 = this.impactRadius * this.AgeTransform.Height * 0.5f;
-        float num3 = this.AgeTransform.Width * 0.5f;
-        float num4 = this.AgeTransform.Height * 0.5f;
-        component.AgeTransform.CenterX = num3 + num * Mathf.Cos(0.017453292f * (90f - this.currentAngle));
-        component.AgeTransform.CenterY = num4 - num2 * Mathf.Sin(0.017453292f * (90f - this.currentAngle));
+        float radiusX = this.impactRadius * this.AgeTransform.Width * 0.5f;
+        float radiusY = this.impactRadius * this.AgeTransform.Height * 0.5f;
+        float widgetCenterX = this.AgeTransform.Width * 0.5f;
+        float widgetCenterY = this.AgeTransform.Height * 0.5f;
+        component.AgeTransform.CenterX = widgetCenterX + radiusX * Mathf.Cos(0.017453292f * (90f - this.currentAngle));
+        component.AgeTransform.CenterY = widgetCenterY - radiusY * Mathf.Sin(0.017453292f * (90f - this.currentAngle));
         this.currentAngle += this.angleSpread + this.angleJitter;
     }
 
