@@ -190,18 +190,18 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 				}
 				if (FakeSimulationDescriptorReferences != null)
 				{
-					SimulationDescriptor[] descriptors2 = null;
-					SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(FakeSimulationDescriptorReferences, ref descriptors2);
-					Game.AssertNotNull(descriptors2);
-					SimulationDescriptor[] destinationArray = new SimulationDescriptor[descriptors.Length + descriptors2.Length];
+					SimulationDescriptor[] fakeDescriptors = null;
+					SimulationDescriptorReference.GetSimulationDescriptorsFromXmlReferences(FakeSimulationDescriptorReferences, ref fakeDescriptors);
+					Game.AssertNotNull(fakeDescriptors);
+					SimulationDescriptor[] destinationArray = new SimulationDescriptor[descriptors.Length + fakeDescriptors.Length];
 					for (int j = 0; j < descriptors.Length; j++)
 					{
 						destinationArray[j] = descriptors[j];
 					}
-					int num = descriptors.Length;
-					for (int k = 0; k < descriptors2.Length; k++)
+					int firstFakeIndex = descriptors.Length;
+					for (int k = 0; k < fakeDescriptors.Length; k++)
 					{
-						destinationArray[k + num] = descriptors2[k];
+						destinationArray[k + firstFakeIndex] = fakeDescriptors[k];
 					}
 					descriptors = destinationArray;
 				}
@@ -515,17 +515,17 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 
 	public static void IncludeSubTraits(List<FactionTrait> traits)
 	{
-		int num = 0;
-		bool flag;
+		int i = 0;
+		bool anyTraitIncluded;
 		do
 		{
-			flag = false;
-			num = 0;
+			anyTraitIncluded = false;
+			i = 0;
 			// traits.Count is reread on every step, so sub-traits appended by IncludeTrait are
 			// visited later in the same pass.
-			for (; num < traits.Count; num++)
+			for (; i < traits.Count; i++)
 			{
-				FactionTrait factionTrait = traits[num];
+				FactionTrait factionTrait = traits[i];
 				if (factionTrait == null)
 				{
 					continue;
@@ -533,17 +533,17 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 				if (factionTrait.SubTraitReferences != null && factionTrait.SubTraitReferences.Length > 0)
 				{
 					FactionTrait[] subTraits = factionTrait.SubTraits;
-					foreach (FactionTrait factionTrait2 in subTraits)
+					foreach (FactionTrait subTrait in subTraits)
 					{
 						// A sub-trait inherits its parent's Source, but only when that raises its
 						// own, since the setter never lowers it.
-						factionTrait2.Source = factionTrait.Source;
-						flag |= IncludeTrait(factionTrait2, traits);
+						subTrait.Source = factionTrait.Source;
+						anyTraitIncluded |= IncludeTrait(subTrait, traits);
 					}
 				}
 			}
 		}
-		while (flag);
+		while (anyTraitIncluded);
 	}
 
 	public IEnumerable<SimulationDescriptor> GetDescriptors()
@@ -553,15 +553,14 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 		while (index < Descriptors.Length)
 		{
 			yield return Descriptors[index];
-			int num = index + 1;
-			index = num;
+			index++;
 		}
 	}
 
 	[GuiAttribute]
 	public bool CheckPrerequisites(FactionAffinity affinity, FactionAffinityMapping affinityMapping, FactionTrait[] factionTraits, ref string failures)
 	{
-		bool flag = true;
+		bool valid = true;
 		if (Prerequisites != null && Prerequisites.Length != 0)
 		{
 			// The candidate set holds the affinity, the mapping, the given traits and all of their
@@ -602,50 +601,50 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 			while (subTraits.Count != 0);
 			List<string> availableTraits = list.Where((FactionTrait trait) => trait != null).Select((FactionTrait trait) => (string)trait.Name).ToList();
 			bool anyPrerequisiteMet = false;
-			bool flag2 = true;
+			bool allPrerequisitesMet = true;
 			for (int i = 0; i < Prerequisites.Length; i++)
 			{
-				string text = Prerequisites[i];
-				bool flag3 = true;
+				string prerequisiteName = Prerequisites[i];
+				bool mustBePresent = true;
 				// A leading "!" negates the entry: "!B" is met only when B is absent.
-				if (text.StartsWith("!"))
+				if (prerequisiteName.StartsWith("!"))
 				{
-					flag3 = false;
-					text = text.Substring(1);
+					mustBePresent = false;
+					prerequisiteName = prerequisiteName.Substring(1);
 				}
-				if (text.StartsWith("dlc:"))
+				if (prerequisiteName.StartsWith("dlc:"))
 				{
 					bool dlcInstalled = false;
-					if (flag3 != dlcInstalled)
+					if (mustBePresent != dlcInstalled)
 					{
 						if (!string.IsNullOrEmpty(failures))
 						{
 							failures += ",";
 						}
-						if (!flag3)
+						if (!mustBePresent)
 						{
 							failures += "!";
 						}
-						failures += text;
-						flag2 = false;
+						failures += prerequisiteName;
+						allPrerequisitesMet = false;
 					}
 					else
 					{
 						anyPrerequisiteMet = true;
 					}
 				}
-				else if (flag3 != availableTraits.Contains(text))
+				else if (mustBePresent != availableTraits.Contains(prerequisiteName))
 				{
 					if (!string.IsNullOrEmpty(failures))
 					{
 						failures += ",";
 					}
-					if (!flag3)
+					if (!mustBePresent)
 					{
 						failures += "!";
 					}
-					failures += text;
-					flag2 = false;
+					failures += prerequisiteName;
+					allPrerequisitesMet = false;
 				}
 				else
 				{
@@ -656,18 +655,18 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 			// completely, including text the caller passed in.
 			if (ValidWithAtLeastOnePrerequisite)
 			{
-				if (flag && anyPrerequisiteMet)
+				if (valid && anyPrerequisiteMet)
 				{
 					failures = string.Empty;
 				}
-				flag &= anyPrerequisiteMet;
+				valid &= anyPrerequisiteMet;
 			}
 			else
 			{
-				flag &= flag2;
+				valid &= allPrerequisitesMet;
 			}
 		}
-		return flag;
+		return valid;
 	}
 
 	public virtual Command[] GetCommands()
