@@ -107,39 +107,39 @@ public class GlobalIlluminationHolder : MonoBehaviour
 		{
 			this.vectorForConversion = new Vector4[3];
 		}
-		// The constants are band normalisations: num2 ≈ 0.2821, num3 ≈ 0.3257, num4 ≈ 0.2731, num5
-		// ≈ 0.0788, num6 ≈ 0.1366.
-		float num = (float)Math.Sqrt(3.1415926535897931);
-		float num2 = 1f / (2f * num);
-		float num3 = (float)Math.Sqrt(3.0) / (3f * num);
-		float num4 = (float)Math.Sqrt(15.0) / (8f * num);
-		float num5 = (float)Math.Sqrt(5.0) / (16f * num);
-		float num6 = 0.5f * num4;
+		// The constants are band normalisations: band0Scale ≈ 0.2821, band1Scale ≈ 0.3257,
+		// band2Scale ≈ 0.2731, band2ZzScale ≈ 0.0788, halfBand2Scale ≈ 0.1366.
+		float sqrtPi = (float)Math.Sqrt(Math.PI);
+		float band0Scale = 1f / (2f * sqrtPi);
+		float band1Scale = (float)Math.Sqrt(3.0) / (3f * sqrtPi);
+		float band2Scale = (float)Math.Sqrt(15.0) / (8f * sqrtPi);
+		float band2ZzScale = (float)Math.Sqrt(5.0) / (16f * sqrtPi);
+		float halfBand2Scale = 0.5f * band2Scale;
 		for (int i = 0; i < 3; i++)
 		{
-			this.vectorForConversion[i].x = -num3 * coloredShParameter[i + 9];
-			this.vectorForConversion[i].y = -num3 * coloredShParameter[i + 3];
-			this.vectorForConversion[i].z = num3 * coloredShParameter[i + 6];
+			this.vectorForConversion[i].x = -band1Scale * coloredShParameter[i + 9];
+			this.vectorForConversion[i].y = -band1Scale * coloredShParameter[i + 3];
+			this.vectorForConversion[i].z = band1Scale * coloredShParameter[i + 6];
 			// The z² coefficient (index 6) is split between A.w, as a subtracted constant, and
 			// B.z.
-			this.vectorForConversion[i].w = num2 * coloredShParameter[i] - num5 * coloredShParameter[i + 18];
+			this.vectorForConversion[i].w = band0Scale * coloredShParameter[i] - band2ZzScale * coloredShParameter[i + 18];
 		}
 		cAr = this.vectorForConversion[0];
 		cAg = this.vectorForConversion[1];
 		cAb = this.vectorForConversion[2];
 		for (int j = 0; j < 3; j++)
 		{
-			this.vectorForConversion[j].x = num4 * coloredShParameter[j + 12];
-			this.vectorForConversion[j].y = -num4 * coloredShParameter[j + 15];
-			this.vectorForConversion[j].z = 3f * num5 * coloredShParameter[j + 18];
-			this.vectorForConversion[j].w = -num4 * coloredShParameter[j + 21];
+			this.vectorForConversion[j].x = band2Scale * coloredShParameter[j + 12];
+			this.vectorForConversion[j].y = -band2Scale * coloredShParameter[j + 15];
+			this.vectorForConversion[j].z = 3f * band2ZzScale * coloredShParameter[j + 18];
+			this.vectorForConversion[j].w = -band2Scale * coloredShParameter[j + 21];
 		}
 		cBr = this.vectorForConversion[0];
 		cBg = this.vectorForConversion[1];
 		cBb = this.vectorForConversion[2];
-		cC.x = num6 * coloredShParameter[24];
-		cC.y = num6 * coloredShParameter[25];
-		cC.z = num6 * coloredShParameter[26];
+		cC.x = halfBand2Scale * coloredShParameter[24];
+		cC.y = halfBand2Scale * coloredShParameter[25];
+		cC.z = halfBand2Scale * coloredShParameter[26];
 		// w is set to 1 before scaling, so it ends up equal to the multiplier, for example 2 for a
 		// multiplier of 2.
 		cC.w = 1f;
