@@ -132,8 +132,8 @@ public class QuestExecutionTreeAction_SpawnFleet : QuestExecutionTreeAction
 	public override QuestExecutionState ApplyAction(IQuestExecutionContext context, GameEvent e)
 	{
 		Empire empire;
-		IEnumerable<IDroppable> enumerable = null;
-		StaticString empty = StaticString.Empty;
+		IEnumerable<IDroppable> droppedFleets = null;
+		StaticString fleetName = StaticString.Empty;
 		if (this.InputEmpire != null)
 		{
 			if (!this.InputEmpire.TryGetValue<Empire>(out empire))
@@ -164,7 +164,7 @@ public class QuestExecutionTreeAction_SpawnFleet : QuestExecutionTreeAction
 				});
 				return QuestExecutionState.Failure;
 			}
-			empty = value;
+			fleetName = value;
 		}
 		IEnumerable<GameNode> enumerableValue;
 		if (!this.InputLocations.TryGetEnumerableValue<GameNode>(out enumerableValue))
@@ -176,12 +176,12 @@ public class QuestExecutionTreeAction_SpawnFleet : QuestExecutionTreeAction
 			});
 			return QuestExecutionState.Failure;
 		}
-		string text = null;
+		string droplistName = null;
 		// A DroppableFleet input takes precedence; Input_DroplistName is read only when it is
 		// absent.
 		if (this.InputDroppableFleet != null)
 		{
-			if (!this.InputDroppableFleet.TryGetEnumerableValue<IDroppable>(out enumerable))
+			if (!this.InputDroppableFleet.TryGetEnumerableValue<IDroppable>(out droppedFleets))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_DroppableFleet !", new object[]
 				{
@@ -193,8 +193,8 @@ public class QuestExecutionTreeAction_SpawnFleet : QuestExecutionTreeAction
 		}
 		else if (this.InputDroplistName != null)
 		{
-			string value2;
-			if (!this.InputDroplistName.TryGetValue<string>(out value2))
+			string droplistNameValue;
+			if (!this.InputDroplistName.TryGetValue<string>(out droplistNameValue))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_DroplistName !", new object[]
 				{
@@ -203,22 +203,22 @@ public class QuestExecutionTreeAction_SpawnFleet : QuestExecutionTreeAction
 				});
 				return QuestExecutionState.Failure;
 			}
-			text = value2;
+			droplistName = droplistNameValue;
 		}
 		// Count defaults to one. A float count is truncated, so 2.9 gives 2; a count of zero or
 		// less spawns nothing but still succeeds.
-		int num = 1;
+		int batchCount = 1;
 		if (this.InputCount != null)
 		{
-			int value3;
-			if (this.InputCount.TryGetValue<int>(out value3))
+			int intCount;
+			if (this.InputCount.TryGetValue<int>(out intCount))
 			{
-				num = value3;
+				batchCount = intCount;
 			}
 			else
 			{
-				float value4;
-				if (!this.InputCount.TryGetValue<float>(out value4))
+				float floatCount;
+				if (!this.InputCount.TryGetValue<float>(out floatCount))
 				{
 					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_Count !", new object[]
 					{
@@ -227,24 +227,24 @@ public class QuestExecutionTreeAction_SpawnFleet : QuestExecutionTreeAction
 					});
 					return QuestExecutionState.Failure;
 				}
-				num = (int)value4;
+				batchCount = (int)floatCount;
 			}
 		}
-		IGameEntityRepositoryService service2 = Services.GetService<IGameEntityRepositoryService>();
-		Diagnostics.Assert(service2 != null);
-		IEndTurnService service3 = Services.GetService<IEndTurnService>();
-		Diagnostics.Assert(service3 != null);
-		IGameService service4 = Services.GetService<IGameService>();
-		Diagnostics.Assert(service4 != null);
-		Game game = service4.Game as Game;
-		Diagnostics.Assert(service4 != null);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Diagnostics.Assert(gameEntityRepositoryService != null);
+		IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+		Diagnostics.Assert(endTurnService != null);
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		Game game = gameService.Game as Game;
+		Diagnostics.Assert(gameService != null);
 		// The shuffle is seeded from the galaxy seed plus the current turn, so the location order
 		// depends only on those two values.
-		Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)((long)(ulong)game.Galaxy.Seed + service3.Turn));
-		List<GameNode> list = new List<GameNode>();
-		list.AddRange(enumerableValue);
-		list.Shuffle(random);
-		if (list.Count == 0 && num > 0)
+		Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)((long)(ulong)game.Galaxy.Seed + endTurnService.Turn));
+		List<GameNode> shuffledLocations = new List<GameNode>();
+		shuffledLocations.AddRange(enumerableValue);
+		shuffledLocations.Shuffle(random);
+		if (shuffledLocations.Count == 0 && batchCount > 0)
 		{
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an empty Input_Location !", new object[]
 			{
@@ -253,32 +253,32 @@ public class QuestExecutionTreeAction_SpawnFleet : QuestExecutionTreeAction
 			});
 			return QuestExecutionState.Failure;
 		}
-		List<IDroppable> list2 = new List<IDroppable>();
-		Dictionary<StaticString, int> dictionary = new Dictionary<StaticString, int>();
-		List<ulong> list3 = new List<ulong>();
-		int num2 = 0;
+		List<IDroppable> droppables = new List<IDroppable>();
+		Dictionary<StaticString, int> shipAmountsByName = new Dictionary<StaticString, int>();
+		List<ulong> fleetGuids = new List<ulong>();
+		int locationIndex = 0;
 		// Each iteration places one batch at the next shuffled location, wrapping round. With
 		// three locations and a count of 5, batches go to shuffled positions 0, 1, 2, 0, 1.
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < batchCount; i++)
 		{
-			list2.Clear();
-			if (enumerable != null)
+			droppables.Clear();
+			if (droppedFleets != null)
 			{
-				list2.AddRange(enumerable);
+				droppables.AddRange(droppedFleets);
 			}
 			else
 			{
-				IQuestManagementService service5 = Services.GetService<IQuestManagementService>();
+				IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
 				// The droplist is rolled again on every iteration, so batches can differ in
 				// content.
-				service5.Drop(text, list2, 0, empire, new object[0]);
-				if (list2.Count == 0)
+				questManagementService.Drop(droplistName, droppables, 0, empire, new object[0]);
+				if (droppables.Count == 0)
 				{
 					Quest.LogError("[Quests] in quest {0}, {1} node : the droplist {2} did not drop anything !", new object[]
 					{
 						context.QuestDefinition.Name,
 						base.GetType().ToString(),
-						text
+						droplistName
 					});
 					// An empty drop also skips the location advance, so the next batch reuses the
 					// same location.
@@ -287,7 +287,7 @@ public class QuestExecutionTreeAction_SpawnFleet : QuestExecutionTreeAction
 			}
 			// Every fleet in one batch spawns on the same node; non-fleet drops are logged and
 			// skipped.
-			foreach (IDroppable droppable in list2)
+			foreach (IDroppable droppable in droppables)
 			{
 				DroppableFleet droppableFleet = droppable as DroppableFleet;
 				if (droppableFleet == null)
@@ -303,25 +303,25 @@ public class QuestExecutionTreeAction_SpawnFleet : QuestExecutionTreeAction
 				{
 					// The map is shared across fleets, so it must be cleared or ship counts would
 					// add up.
-					dictionary.Clear();
-					droppableFleet.BuildShipAmountsByName(dictionary);
+					shipAmountsByName.Clear();
+					droppableFleet.BuildShipAmountsByName(shipAmountsByName);
 					// The GUID is chosen here and carried by the order, so the output list can be
 					// filled right after posting.
-					GameEntityGUID gameEntityGUID = service2.GenerateGUID();
+					GameEntityGUID gameEntityGUID = gameEntityRepositoryService.GenerateGUID();
 					Diagnostics.Assert(gameEntityGUID.IsValid);
-					list3.Add((ulong)gameEntityGUID);
-					GameNode gameNode = list[num2];
-					Order order = new OrderCreateFleetFromShipDesignName(empire.Index, gameNode.NodePosition, dictionary, (ulong)gameEntityGUID, this.LockShipsInTheFleet, empty, droppableFleet.HeroDefinitionName);
+					fleetGuids.Add((ulong)gameEntityGUID);
+					GameNode gameNode = shuffledLocations[locationIndex];
+					Order order = new OrderCreateFleetFromShipDesignName(empire.Index, gameNode.NodePosition, shipAmountsByName, (ulong)gameEntityGUID, this.LockShipsInTheFleet, fleetName, droppableFleet.HeroDefinitionName);
 					empire.PlayerControllers.Server.PostOrder(order);
 				}
 			}
-			num2 = (num2 + 1) % list.Count;
+			locationIndex = (locationIndex + 1) % shuffledLocations.Count;
 		}
 		if (this.OutputFleetGUIDs != null)
 		{
 			// The list holds one GUID per fleet posted, in posting order; it is empty when nothing
 			// spawned.
-			this.OutputFleetGUIDs.OutputVariable.Object = list3;
+			this.OutputFleetGUIDs.OutputVariable.Object = fleetGuids;
 		}
 		return QuestExecutionState.Success;
 	}
