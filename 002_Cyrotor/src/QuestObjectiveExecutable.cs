@@ -112,9 +112,9 @@ public class QuestObjectiveExecutable : ISerializable
 			{
 				ProgressEndVar = context.RetrieveQuestVariableByName(progressEndVarName);
 			}
-			bool num = root.Initialize(context);
-			IsValid = num;
-			if (!num)
+			bool initialized = root.Initialize(context);
+			IsValid = initialized;
+			if (!initialized)
 			{
 				Quest.LogError("[Quests] failed to initialize objective execution tree on quest {0}, objective {1}!", new object[2] { context.QuestDefinition.Name, Name });
 			}
@@ -136,33 +136,33 @@ public class QuestObjectiveExecutable : ISerializable
 	{
 		if (!string.IsNullOrEmpty(ProgressStart))
 		{
-			if (int.TryParse(ProgressStart, out var result))
+			if (int.TryParse(ProgressStart, out var startValue))
 			{
-				Progression.ProgressStartValue = result;
-				Progression.CurrentProgress = result;
+				Progression.ProgressStartValue = startValue;
+				Progression.CurrentProgress = startValue;
 			}
 			else
 			{
-				QuestVariable questVariable = context.RetrieveQuestVariableByName(ProgressStart);
-				bool flag = false;
-				if (questVariable != null)
+				QuestVariable startVariable = context.RetrieveQuestVariableByName(ProgressStart);
+				bool startResolved = false;
+				if (startVariable != null)
 				{
-					int value;
-					float value2;
-					if (questVariable.TryGetValue<int>(out value))
+					int intStart;
+					float floatStart;
+					if (startVariable.TryGetValue<int>(out intStart))
 					{
-						Progression.CurrentProgress = value;
-						Progression.ProgressStartValue = value;
-						flag = true;
+						Progression.CurrentProgress = intStart;
+						Progression.ProgressStartValue = intStart;
+						startResolved = true;
 					}
-					else if (questVariable.TryGetValue<float>(out value2))
+					else if (startVariable.TryGetValue<float>(out floatStart))
 					{
-						Progression.CurrentProgress = (int)value2;
-						Progression.ProgressStartValue = (int)value2;
-						flag = true;
+						Progression.CurrentProgress = (int)floatStart;
+						Progression.ProgressStartValue = (int)floatStart;
+						startResolved = true;
 					}
 				}
-				if (!flag && !preview)
+				if (!startResolved && !preview)
 				{
 					Quest.LogError("[Quests] in quest {0}, could not initialize objective {1} progress start value! Value is not a number.", new object[2] { context.QuestDefinition.Name, Name });
 				}
@@ -170,33 +170,33 @@ public class QuestObjectiveExecutable : ISerializable
 		}
 		if (!string.IsNullOrEmpty(ProgressEnd))
 		{
-			if (int.TryParse(ProgressEnd, out var result2))
+			if (int.TryParse(ProgressEnd, out var endValue))
 			{
-				Progression.ProgressEndValue = result2;
+				Progression.ProgressEndValue = endValue;
 			}
 			else
 			{
-				QuestVariable questVariable2 = context.RetrieveQuestVariableByName(ProgressEnd);
-				bool flag2 = false;
-				if (questVariable2 != null)
+				QuestVariable endVariable = context.RetrieveQuestVariableByName(ProgressEnd);
+				bool endResolved = false;
+				if (endVariable != null)
 				{
-					int value3;
-					float value4;
-					if (questVariable2.TryGetValue<int>(out value3))
+					int intEnd;
+					float floatEnd;
+					if (endVariable.TryGetValue<int>(out intEnd))
 					{
-						Progression.ProgressEndValue = value3;
-						flag2 = true;
+						Progression.ProgressEndValue = intEnd;
+						endResolved = true;
 					}
-					else if (questVariable2.TryGetValue<float>(out value4))
+					else if (endVariable.TryGetValue<float>(out floatEnd))
 					{
-						Progression.ProgressEndValue = (int)value4;
-						flag2 = true;
+						Progression.ProgressEndValue = (int)floatEnd;
+						endResolved = true;
 					}
 				}
-				if (flag2)
+				if (endResolved)
 				{
-					ProgressEndVar = questVariable2;
-					progressEndVarName = questVariable2.Name;
+					ProgressEndVar = endVariable;
+					progressEndVarName = endVariable.Name;
 				}
 				else if (!preview)
 				{
@@ -238,7 +238,7 @@ public class QuestObjectiveExecutable : ISerializable
 			QuestObjectiveDefinition objectiveDefinitionByName = stepDefinitionByName.GetObjectiveDefinitionByName(Name);
 			if (objectiveDefinitionByName != null && objectiveDefinitionByName.AIHint != null && objectiveDefinitionByName.AIHint.InputVariables != null)
 			{
-				List<GameEntityGUID> list = new List<GameEntityGUID>();
+				List<GameEntityGUID> aiHintTargets = new List<GameEntityGUID>();
 				for (int i = 0; i < objectiveDefinitionByName.AIHint.InputVariables.Length; i++)
 				{
 					QuestVariable questVariable = context.RetrieveQuestVariableByName(objectiveDefinitionByName.AIHint.InputVariables[i].VarName);
@@ -246,20 +246,20 @@ public class QuestObjectiveExecutable : ISerializable
 					{
 						continue;
 					}
-					IEnumerable<IGameEntity> value = null;
-					IEnumerable<ulong> value2 = null;
-					if (questVariable.TryGetEnumerableValue<IGameEntity>(out value))
+					IEnumerable<IGameEntity> hintEntities = null;
+					IEnumerable<ulong> hintGuids = null;
+					if (questVariable.TryGetEnumerableValue<IGameEntity>(out hintEntities))
 					{
-						foreach (IGameEntity gameEntity in value)
+						foreach (IGameEntity gameEntity in hintEntities)
 						{
-							list.Add(gameEntity.GUID);
+							aiHintTargets.Add(gameEntity.GUID);
 						}
 					}
-					else if (questVariable.TryGetEnumerableValue<ulong>(out value2))
+					else if (questVariable.TryGetEnumerableValue<ulong>(out hintGuids))
 					{
-						foreach (ulong guid in value2)
+						foreach (ulong guid in hintGuids)
 						{
-							list.Add((GameEntityGUID)guid);
+							aiHintTargets.Add((GameEntityGUID)guid);
 						}
 					}
 					else
@@ -269,7 +269,7 @@ public class QuestObjectiveExecutable : ISerializable
 				}
 				// The AI hint instruction is pushed before the initial progression instruction.
 				int[] memberIndexes = context.CurrentTeam.MemberIndexes;
-				context.PushInstruction(new QuestInstruction_UpdateObjectiveAIHint(memberIndexes, (string)Name, list.ToArray()));
+				context.PushInstruction(new QuestInstruction_UpdateObjectiveAIHint(memberIndexes, (string)Name, aiHintTargets.ToArray()));
 			}
 		}
 		root.Reset();
@@ -315,17 +315,17 @@ public class QuestObjectiveExecutable : ISerializable
 			{
 				context.RefreshInterpretedVariable(ProgressEndVar);
 			}
-			if (!ProgressEndVar.TryGetValue<int>(out var value))
+			if (!ProgressEndVar.TryGetValue<int>(out var endValue))
 			{
-				if (!ProgressEndVar.TryGetValue<float>(out var value2))
+				if (!ProgressEndVar.TryGetValue<float>(out var floatEndValue))
 				{
 					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid ProgressEndVar!", new object[2] { context.QuestDefinition.Name, GetType().ToString() });
 				}
-				value = (int)value2;
+				endValue = (int)floatEndValue;
 			}
-			if (value != Progression.ProgressEndValue)
+			if (endValue != Progression.ProgressEndValue)
 			{
-				Progression.ProgressEndValue = value;
+				Progression.ProgressEndValue = endValue;
 				ProgressionDirty = true;
 			}
 		}
