@@ -218,10 +218,10 @@ public class GuiPrimitiveRendererManager : Cyrotor.Unity.Framework.Behaviour
             // compiled in.
             if (guiPrimitiveToRender.MaterialType < materials.Length)
             {
-                int num = GetPass(guiPrimitiveToRender.Type);
+                int pass = GetPass(guiPrimitiveToRender.Type);
                 // Uses the identity model matrix. The GUI and projection matrices reach the shader
                 // only through the property block.
-                commandBuffer.DrawMesh(lineMesh, Matrix4x4.identity, materials[guiPrimitiveToRender.MaterialType], 0, num, materialPropertyBlock);
+                commandBuffer.DrawMesh(lineMesh, Matrix4x4.identity, materials[guiPrimitiveToRender.MaterialType], 0, pass, materialPropertyBlock);
             }
         }
     }
@@ -274,20 +274,20 @@ public class GuiPrimitiveRendererManager : Cyrotor.Unity.Framework.Behaviour
 
     private static int GetPass(GuiPrimitiveToRender.PrimitiveType primitiveType)
     {
-        int num = 0;
+        int pass = 0;
         switch (primitiveType)
         {
             case GuiPrimitiveToRender.PrimitiveType.Line:
-                num = LinePass;
+                pass = LinePass;
                 break;
             case GuiPrimitiveToRender.PrimitiveType.Circle:
-                num = CirclePass;
+                pass = CirclePass;
                 break;
             default:
                 // An unknown type yields pass -1.
                 return -1;
         }
-        return num;
+        return pass;
     }
 
     private void InitUnityMesh()
@@ -304,30 +304,30 @@ public class GuiPrimitiveRendererManager : Cyrotor.Unity.Framework.Behaviour
         // The strip has 4 segments, 2 * (4 + 1) = 10 vertices and 6 * 4 = 24 indices. Both
         // vertices of a pair sit at x = i / 4 and differ only in uv.x, which is +1 or -1. uv.y
         // runs from 0 to 1 along the strip.
-        int num = 4;
-        int num2 = 2 * (num + 1);
-        Vector3[] vertices = new Vector3[num2];
-        Vector2[] uv = new Vector2[num2];
-        int[] indices = new int[6 * num];
-        for (int i = 0; i <= num; i++)
+        int segmentCount = 4;
+        int vertexCount = 2 * (segmentCount + 1);
+        Vector3[] vertices = new Vector3[vertexCount];
+        Vector2[] uv = new Vector2[vertexCount];
+        int[] indices = new int[6 * segmentCount];
+        for (int i = 0; i <= segmentCount; i++)
         {
-            Vector3 vector = new Vector3((float)i / (float)num, 0f, 0f);
-            vertices[i * 2] = vector;
-            vertices[i * 2 + 1] = vector;
-            float y = (float)i / (float)num;
+            Vector3 vertex = new Vector3((float)i / (float)segmentCount, 0f, 0f);
+            vertices[i * 2] = vertex;
+            vertices[i * 2 + 1] = vertex;
+            float y = (float)i / (float)segmentCount;
             uv[i * 2] = new Vector2(1f, y);
             uv[i * 2 + 1] = new Vector2(-1f, y);
-            if (i < num)
+            if (i < segmentCount)
             {
                 // Two triangles per segment: (2i, 2i+3, 2i+1) and (2i, 2i+2, 2i+3). For example, i
                 // = 3 gives 6, 9, 7 and 6, 8, 9. The largest index is 9, so the modulo never
                 // wraps.
-                indices[i * 6] = i * 2 % num2;
-                indices[i * 6 + 1] = (i * 2 + 3) % num2;
-                indices[i * 6 + 2] = (i * 2 + 1) % num2;
-                indices[i * 6 + 3] = i * 2 % num2;
-                indices[i * 6 + 4] = (i * 2 + 2) % num2;
-                indices[i * 6 + 5] = (i * 2 + 3) % num2;
+                indices[i * 6] = i * 2 % vertexCount;
+                indices[i * 6 + 1] = (i * 2 + 3) % vertexCount;
+                indices[i * 6 + 2] = (i * 2 + 1) % vertexCount;
+                indices[i * 6 + 3] = i * 2 % vertexCount;
+                indices[i * 6 + 4] = (i * 2 + 2) % vertexCount;
+                indices[i * 6 + 5] = (i * 2 + 3) % vertexCount;
             }
         }
         lineMesh.vertices = vertices;
