@@ -30,26 +30,26 @@ public static class _DebugPsychoTraits
             // throws InvalidCastException.
             PopulationStarSystem populationStarSystem = (PopulationStarSystem)current.Value;
             stringBuilder.AppendFormat("\n\n#00C0FF#{0}#REVERT#\n", populationStarSystem.Affinity.ToString().ToUpper());
-            foreach (PopulationActivePolitics current2 in populationStarSystem.ActivePolitics)
+            foreach (PopulationActivePolitics activePolitics in populationStarSystem.ActivePolitics)
             {
                 // The score is scaled by population count: a score of 0.25 with 4 population
                 // prints 1.00. "*" marks the population's main politics.
-                stringBuilder.AppendFormat("  {0}: #00FF00#{1:0.00}#REVERT#{2} (", Gui.Localize(Gui.GetTitle(current2.Politics.Name)), current2.Score * ((float)populationStarSystem.Count), (current2 == populationStarSystem.MainPolitics) ? "*" : string.Empty);
-                bool flag = true;
-                foreach (KeyValuePair<StaticString, PopulationActivePolitics.ScoreModifier> current3 in current2.ScoreModifiers)
+                stringBuilder.AppendFormat("  {0}: #00FF00#{1:0.00}#REVERT#{2} (", Gui.Localize(Gui.GetTitle(activePolitics.Politics.Name)), activePolitics.Score * ((float)populationStarSystem.Count), (activePolitics == populationStarSystem.MainPolitics) ? "*" : string.Empty);
+                bool isFirstModifier = true;
+                foreach (KeyValuePair<StaticString, PopulationActivePolitics.ScoreModifier> scoreModifier in activePolitics.ScoreModifiers)
                 {
                     // Each modifier prints its unscaled score followed by "x" and the count. Only
                     // the first modifier has no leading ", ".
                     stringBuilder.AppendFormat("{4}#00FF00#+{0:0.00}#REVERT# x{1} from #FFFF80#{2}.{3}#REVERT#", new object[]
 					{
-						current3.Value.Score,
+						scoreModifier.Value.Score,
 						populationStarSystem.Count,
-						current3.Value.Category,
-						current3.Value.Name,
-						flag ? string.Empty : ", "
+						scoreModifier.Value.Category,
+						scoreModifier.Value.Name,
+						isFirstModifier ? string.Empty : ", "
 					});
                     // Cleared after the first modifier so every later one is preceded by a comma.
-                    flag = false;
+                    isFirstModifier = false;
                 }
                 stringBuilder.Append(")\n");
             }
@@ -78,9 +78,9 @@ public static class _DebugPsychoTraits
 					populationActivePolitics.Score,
 					populationActivePolitics.TargetedScore
 				});
-                foreach (KeyValuePair<StaticString, PopulationActivePolitics.ScoreModifier> current2 in populationActivePolitics.ScoreModifiers)
+                foreach (KeyValuePair<StaticString, PopulationActivePolitics.ScoreModifier> scoreModifier in populationActivePolitics.ScoreModifiers)
                 {
-                    stringBuilder.AppendFormat("    #00FF00#{0}#REVERT# from #FFFF80#{1}.{2}#REVERT#\n", current2.Value.Score.ToString(1, false, true), current2.Value.Category, current2.Value.Name);
+                    stringBuilder.AppendFormat("    #00FF00#{0}#REVERT# from #FFFF80#{1}.{2}#REVERT#\n", scoreModifier.Value.Score.ToString(1, false, true), scoreModifier.Value.Category, scoreModifier.Value.Name);
                 }
             }
         }
@@ -92,41 +92,41 @@ public static class _DebugPsychoTraits
     /// </summary>
     private static void GroupByCategory(List<PopulationPoliticalScoreEventModifier> list, ref StringBuilder output)
     {
-        Dictionary<StaticString, List<PopulationPoliticalScoreEventModifier>> dictionary = new Dictionary<StaticString, List<PopulationPoliticalScoreEventModifier>>();
-        foreach (PopulationPoliticalScoreEventModifier current in list)
+        Dictionary<StaticString, List<PopulationPoliticalScoreEventModifier>> modifiersByCategory = new Dictionary<StaticString, List<PopulationPoliticalScoreEventModifier>>();
+        foreach (PopulationPoliticalScoreEventModifier modifier in list)
         {
-            if (!dictionary.ContainsKey(current.Category))
+            if (!modifiersByCategory.ContainsKey(modifier.Category))
             {
-                dictionary.Add(current.Category, new List<PopulationPoliticalScoreEventModifier>());
+                modifiersByCategory.Add(modifier.Category, new List<PopulationPoliticalScoreEventModifier>());
             }
-            dictionary[current.Category].Add(current);
+            modifiersByCategory[modifier.Category].Add(modifier);
         }
-        foreach (KeyValuePair<StaticString, List<PopulationPoliticalScoreEventModifier>> current2 in dictionary)
+        foreach (KeyValuePair<StaticString, List<PopulationPoliticalScoreEventModifier>> categoryGroup in modifiersByCategory)
         {
-            output.AppendFormat("  {0}\n", current2.Key);
-            _DebugPsychoTraits.GroupBySubCategory(current2.Value, ref output);
+            output.AppendFormat("  {0}\n", categoryGroup.Key);
+            _DebugPsychoTraits.GroupBySubCategory(categoryGroup.Value, ref output);
         }
     }
 
     private static void GroupBySubCategory(List<PopulationPoliticalScoreEventModifier> list, ref StringBuilder output)
     {
-        Dictionary<StaticString, List<PopulationPoliticalScoreEventModifier>> dictionary = new Dictionary<StaticString, List<PopulationPoliticalScoreEventModifier>>();
-        foreach (PopulationPoliticalScoreEventModifier current in list)
+        Dictionary<StaticString, List<PopulationPoliticalScoreEventModifier>> modifiersBySubCategory = new Dictionary<StaticString, List<PopulationPoliticalScoreEventModifier>>();
+        foreach (PopulationPoliticalScoreEventModifier eventModifier in list)
         {
-            if (!dictionary.ContainsKey(current.SubCategory))
+            if (!modifiersBySubCategory.ContainsKey(eventModifier.SubCategory))
             {
-                dictionary.Add(current.SubCategory, new List<PopulationPoliticalScoreEventModifier>());
+                modifiersBySubCategory.Add(eventModifier.SubCategory, new List<PopulationPoliticalScoreEventModifier>());
             }
-            dictionary[current.SubCategory].Add(current);
+            modifiersBySubCategory[eventModifier.SubCategory].Add(eventModifier);
         }
-        foreach (KeyValuePair<StaticString, List<PopulationPoliticalScoreEventModifier>> current2 in dictionary)
+        foreach (KeyValuePair<StaticString, List<PopulationPoliticalScoreEventModifier>> subCategoryGroup in modifiersBySubCategory)
         {
             // Sums PowerAccordingToPopulation for the subcategory: modifiers of 1.5 and 2 print
             // "+3.5".
-            float sum = current2.Value.Sum((PopulationPoliticalScoreEventModifier modifier) => modifier.PowerAccordingToPopulation);
+            float sum = subCategoryGroup.Value.Sum((PopulationPoliticalScoreEventModifier modifier) => modifier.PowerAccordingToPopulation);
             // Scale and title come from the group's first modifier; every group holds at least
             // one, since groups are created only when a modifier is added.
-            output.AppendFormat("    #00FF00#+{0}#REVERT# from #FFFF80#{2}#REVERT# (Scale:{1})\n", sum, current2.Value[0].Definition.Scale, Gui.Localize(Gui.GetTitle(current2.Value[0].SubCategory)));
+            output.AppendFormat("    #00FF00#+{0}#REVERT# from #FFFF80#{2}#REVERT# (Scale:{1})\n", sum, subCategoryGroup.Value[0].Definition.Scale, Gui.Localize(Gui.GetTitle(subCategoryGroup.Value[0].SubCategory)));
         }
     }
 
