@@ -286,12 +286,12 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 		{
 			// Requires a simulation object. The fleet is blocked by the fleet-wide tag or by any
 			// single ship. With no ships, only the tag decides.
-			bool flag = !base.SimulationObject.Tags.Contains(Ship.CannotFightTag);
-			for (int i = 0; i < Ships.Count && flag; i++)
+			bool canFight = !base.SimulationObject.Tags.Contains(Ship.CannotFightTag);
+			for (int i = 0; i < Ships.Count && canFight; i++)
 			{
-				flag &= Ships[i].CanTakePartInBattle;
+				canFight &= Ships[i].CanTakePartInBattle;
 			}
-			return flag;
+			return canFight;
 		}
 	}
 
@@ -361,9 +361,9 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 		{
 			// The event fires only on a rename: the old name must be non-empty and different.
 			// Giving a name for the first time notifies no one.
-			bool flag = !StaticString.IsNullOrEmpty(privateUserName) && (StaticString)value != privateUserName;
+			bool renamed = !StaticString.IsNullOrEmpty(privateUserName) && (StaticString)value != privateUserName;
 			privateUserName = (StaticString)value;
-			if (flag)
+			if (renamed)
 			{
 				IEventService service = Services.GetService<IEventService>();
 				service?.Notify(new EventLocalizedNameChanged(this));
@@ -607,26 +607,26 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 
 	public float GetResourceCollectedPerTurn(StaticString resourceDefinitionName)
 	{
-		float num = 0f;
+		float totalCollected = 0f;
 		foreach (Ship ship in ShipsIncludingHero)
 		{
-			num += ship.GetResourceCollectedPerTurn(resourceDefinitionName);
+			totalCollected += ship.GetResourceCollectedPerTurn(resourceDefinitionName);
 		}
-		return num;
+		return totalCollected;
 	}
 
 	public float GetMaximumLifeforcePerTurn()
 	{
-		float num = 0f;
+		float totalLifeforce = 0f;
 		foreach (StaticString collectibleResource in GetCollectibleResources())
 		{
 			float quantityPerTurn = GetResourceCollectedPerTurn(collectibleResource);
 			// Each resource's per-turn yield is converted into empire lifeforce, and the converted
 			// amounts are summed.
 			DepartmentOfTheTreasury.TryConvertCostTo(DepartmentOfTheTreasury.Resources.EmpireLifeforce, collectibleResource, quantityPerTurn, Empire, out var convertedCostQuantityPerTurn);
-			num += convertedCostQuantityPerTurn;
+			totalLifeforce += convertedCostQuantityPerTurn;
 		}
-		return num;
+		return totalLifeforce;
 	}
 
 	public void FindNewMinigameTeams()
@@ -1009,14 +1009,14 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 	public Ship GetMostVisuallyImportantShip()
 	{
 		// An empty fleet gives null. On equal scores, the first ship wins.
-		float num = float.MinValue;
+		float bestScore = float.MinValue;
 		Ship result = null;
 		foreach (Ship item in ShipsIncludingHero)
 		{
 			float visualImportanceScore = item.VisualImportanceScore;
-			if (visualImportanceScore > num)
+			if (visualImportanceScore > bestScore)
 			{
-				num = visualImportanceScore;
+				bestScore = visualImportanceScore;
 				result = item;
 			}
 		}
@@ -1026,16 +1026,16 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 	public float GetHighestVisualScore()
 	{
 		// An empty fleet gives float.MinValue.
-		float num = float.MinValue;
+		float highestScore = float.MinValue;
 		foreach (Ship item in ShipsIncludingHero)
 		{
 			float visualImportanceScore = item.VisualImportanceScore;
-			if (visualImportanceScore > num)
+			if (visualImportanceScore > highestScore)
 			{
-				num = visualImportanceScore;
+				highestScore = visualImportanceScore;
 			}
 		}
-		return num;
+		return highestScore;
 	}
 
 	public NodePosition GetPreviousNodePosition()
@@ -1114,12 +1114,12 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 		{
 			militaryPowerType = SimulationProperties.Ship.MilitaryPower;
 		}
-		float num = 0f;
+		float totalMilitaryPower = 0f;
 		for (int i = 0; i < ShipsCount; i++)
 		{
-			num += Ships[i].GetPropertyValue(militaryPowerType);
+			totalMilitaryPower += Ships[i].GetPropertyValue(militaryPowerType);
 		}
-		return num;
+		return totalMilitaryPower;
 	}
 
 	/// <summary>
