@@ -123,24 +123,24 @@ public class SkillTreeBasePanel : GuiPanel
 		// Each highlight takes the next stage whose border radius is strictly larger than any seen
 		// so far; equal or smaller radii are skipped, and stages left over once highlights run out
 		// are ignored.
-		float num = float.MinValue;
-		int num2 = 0;
-		int num3 = 0;
-		while (num3 < SortedStageItems.Count && num2 < StageHighlights.Length)
+		float largestRadius = float.MinValue;
+		int highlightIndex = 0;
+		int stageIndex = 0;
+		while (stageIndex < SortedStageItems.Count && highlightIndex < StageHighlights.Length)
 		{
-			HeroSkillTreeStageItem heroSkillTreeStageItem = SortedStageItems[num3];
-			if (heroSkillTreeStageItem.Border.Radius > num)
+			HeroSkillTreeStageItem heroSkillTreeStageItem = SortedStageItems[stageIndex];
+			if (heroSkillTreeStageItem.Border.Radius > largestRadius)
 			{
-				num = heroSkillTreeStageItem.Border.Radius;
-				GuiHighlightBaseTarget guiHighlightBaseTarget = StageHighlights[num2];
+				largestRadius = heroSkillTreeStageItem.Border.Radius;
+				GuiHighlightBaseTarget guiHighlightBaseTarget = StageHighlights[highlightIndex];
 				// Size scales with the radius, e.g. radius 1.5 on a 100-wide border gives 150.
-				guiHighlightBaseTarget.AgeTransform.Width = num * heroSkillTreeStageItem.Border.AgeTransform.Width;
-				guiHighlightBaseTarget.AgeTransform.Height = num * heroSkillTreeStageItem.Border.AgeTransform.Height;
+				guiHighlightBaseTarget.AgeTransform.Width = largestRadius * heroSkillTreeStageItem.Border.AgeTransform.Width;
+				guiHighlightBaseTarget.AgeTransform.Height = largestRadius * heroSkillTreeStageItem.Border.AgeTransform.Height;
 				guiHighlightBaseTarget.AgeTransform.CenterOnParentHorizontally();
 				guiHighlightBaseTarget.AgeTransform.CenterOnParentVertically();
-				num2++;
+				highlightIndex++;
 			}
-			num3++;
+			stageIndex++;
 		}
 	}
 
@@ -196,12 +196,12 @@ public class SkillTreeBasePanel : GuiPanel
 		HeroSkillTreeItem component = tableItem.GetComponent<HeroSkillTreeItem>();
 		if (component != null)
 		{
-			int num = GuiHero.GetSkillTrees().Length;
+			int treeCount = GuiHero.GetSkillTrees().Length;
 			// Trees split the circle evenly, each shifted back by half a slice: with 4 trees each
 			// gets 90 degrees, tree 0 spans -45 to 45 and tree 1 spans 45 to 135.
-			float num2 = 360f / (float)num;
-			float num3 = ((float)index - 0.5f) * num2;
-			component.Bind(skillTree, GuiHero, num3, num3 + num2, this);
+			float sliceAngle = 360f / (float)treeCount;
+			float startAngle = ((float)index - 0.5f) * sliceAngle;
+			component.Bind(skillTree, GuiHero, startAngle, startAngle + sliceAngle, this);
 			component.Refresh();
 		}
 	}
