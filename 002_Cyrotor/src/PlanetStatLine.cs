@@ -113,43 +113,43 @@ public class PlanetStatLine : GuiBehaviour
 	private void SetRandomFloatValue()
 	{
 		this.DetailTitle.Visible = false;
-		float num = this.ComputeRandomValue();
-		this.Value.Text = num.ToString("########0.0000");
+		float randomValue = this.ComputeRandomValue();
+		this.Value.Text = randomValue.ToString("########0.0000");
 	}
 
 	private void SetDetailedPercentagesValue()
 	{
 		this.DetailTitle.Visible = true;
 		this.tmpStatDetails.Clear();
-		float num = 0f;
+		float totalWeight = 0f;
 		for (int i = 0; i < this.stat.StatDetails.Length; i++)
 		{
 			// Each component draws its own weight from the window's Random, in StatDetails order.
-			float num2 = Mathf.Lerp(this.stat.StatDetails[i].Min, this.stat.StatDetails[i].Max, (float)this.planetScanViewWindow.Random.NextDouble());
-			this.tmpStatDetails.Add(new KeyValuePair<string, float>(this.stat.StatDetails[i].Name, num2));
-			num += num2;
+			float weight = Mathf.Lerp(this.stat.StatDetails[i].Min, this.stat.StatDetails[i].Max, (float)this.planetScanViewWindow.Random.NextDouble());
+			this.tmpStatDetails.Add(new KeyValuePair<string, float>(this.stat.StatDetails[i].Name, weight));
+			totalWeight += weight;
 		}
 		this.DetailTitle.Text = string.Empty;
 		this.Value.Text = string.Empty;
-		float num3 = 1f;
+		float remainingShare = 1f;
 		this.tmpStatDetails.Sort(PlanetStatLine.statDetailsComparer);
 		for (int j = 0; j < this.tmpStatDetails.Count; j++)
 		{
 			// Share of the total. For example, weights 3 and 1 give 75.0% and 25.0%.
-			float num4 = this.tmpStatDetails[j].Value / num;
+			float share = this.tmpStatDetails[j].Value / totalWeight;
 			// Because of the descending sort, the first share under 1% ends the list. It and all
 			// smaller shares fold into one "other" line showing what remains of 100%.
-			if (num4 < 0.01f)
+			if (share < 0.01f)
 			{
 				this.DetailTitle.Text += Gui.Localize("%PlanetScanViewOtherComponents");
-				this.Value.Text += num3.ToString("########0.0%");
+				this.Value.Text += remainingShare.ToString("########0.0%");
 				return;
 			}
 			this.DetailTitle.Text += this.tmpStatDetails[j].Key;
 			this.DetailTitle.Text += "\n";
-			this.Value.Text += num4.ToString("########0.0%");
+			this.Value.Text += share.ToString("########0.0%");
 			this.Value.Text += "\n";
-			num3 -= num4;
+			remainingShare -= share;
 		}
 	}
 
@@ -159,17 +159,17 @@ public class PlanetStatLine : GuiBehaviour
 		{
 			this.stat.Name
 		});
-		float f = (float)this.planetScanViewWindow.Random.NextDouble();
+		float lerpFactor = (float)this.planetScanViewWindow.Random.NextDouble();
 		Gui.Log("nextFloat = {0}", new object[]
 		{
-			f
+			lerpFactor
 		});
-		float num = Mathf.Lerp(this.stat.Min, this.stat.Max, f);
+		float statValue = Mathf.Lerp(this.stat.Min, this.stat.Max, lerpFactor);
 		Gui.Log("value({0}, {1}) = {2}", new object[]
 		{
 			this.stat.Min,
 			this.stat.Max,
-			num
+			statValue
 		});
 		// All multipliers apply before any additions. For example, 10 with modifiers (x2, +1) and
 		// (x3, +0) gives 61.
@@ -177,19 +177,19 @@ public class PlanetStatLine : GuiBehaviour
 		{
 			for (int i = 0; i < this.statModifiers.Count; i++)
 			{
-				num *= this.statModifiers[i].Multiply;
+				statValue *= this.statModifiers[i].Multiply;
 			}
 			for (int j = 0; j < this.statModifiers.Count; j++)
 			{
-				num += this.statModifiers[j].Add;
+				statValue += this.statModifiers[j].Add;
 			}
 		}
 		if (this.stat.Name == "OrbitalPeriod")
 		{
 			// The orbital period triples per orbit index, so orbit 2 multiplies it by 9.
-			num *= Mathf.Pow(3f, (float)this.planetScanViewWindow.Planet.Orbit);
+			statValue *= Mathf.Pow(3f, (float)this.planetScanViewWindow.Planet.Orbit);
 		}
-		return num;
+		return statValue;
 	}
 
 	private void RefreshUnit(PlanetScanViewWindowGuiElement.PlanetStatsEntry statEntry)
