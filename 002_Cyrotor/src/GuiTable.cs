@@ -52,11 +52,11 @@ public class GuiTable : GuiBehaviour
 
 		public int Compare(AgeTransform left, AgeTransform right)
 		{
-			GuiTableLine component = left.GetComponent<GuiTableLine>();
-			Gui.AssertNotNull(component);
-			GuiTableLine component2 = right.GetComponent<GuiTableLine>();
-			Gui.AssertNotNull(component2);
-			return component.CompareTo(component2, fields, orders);
+			GuiTableLine leftLine = left.GetComponent<GuiTableLine>();
+			Gui.AssertNotNull(leftLine);
+			GuiTableLine rightLine = right.GetComponent<GuiTableLine>();
+			Gui.AssertNotNull(rightLine);
+			return leftLine.CompareTo(rightLine, fields, orders);
 		}
 
 		/// <summary>
@@ -84,9 +84,9 @@ public class GuiTable : GuiBehaviour
 				orders[0] = -orders[0];
 				return;
 			}
-			List<string> list = fields;
-			List<int> list2 = orders;
-			// list and list2 alias the old lists, so removing here also drops the field from what
+			List<string> previousFields = fields;
+			List<int> previousOrders = orders;
+			// previousFields and previousOrders alias the old lists, so removing here also drops the field from what
 			// is appended below. Without this the field would appear twice.
 			if (fields.Contains(field))
 			{
@@ -96,9 +96,9 @@ public class GuiTable : GuiBehaviour
 			fields = new List<string>();
 			orders = new List<int>();
 			fields.Add(field);
-			fields.AddRange(list);
+			fields.AddRange(previousFields);
 			orders.Add(1);
-			orders.AddRange(list2);
+			orders.AddRange(previousOrders);
 		}
 	}
 
@@ -161,16 +161,16 @@ public class GuiTable : GuiBehaviour
 		// Set through the field, not the property, so EnforceRadio does not run over lines left
 		// from an earlier bind.
 		selectedLine = null;
-		float num = 0f;
+		float totalWidth = 0f;
 		for (int i = 0; i < TableGuiElement.Columns.Length; i++)
 		{
-			num += TableGuiElement.Columns[i].Width * AgeUtils.CurrentUpscaleFactor();
+			totalWidth += TableGuiElement.Columns[i].Width * AgeUtils.CurrentUpscaleFactor();
 		}
 		base.AgeTransform.AttachLeft = true;
 		base.AgeTransform.PercentLeft = 50f;
 		base.AgeTransform.AttachRight = false;
-		base.AgeTransform.PixelOffsetLeft = -0.5f * num;
-		base.AgeTransform.Width = num;
+		base.AgeTransform.PixelOffsetLeft = -0.5f * totalWidth;
+		base.AgeTransform.Width = totalWidth;
 		if (FilterMenu != null)
 		{
 			FilterMenu.Initialize(tableGuiElement);
