@@ -291,11 +291,11 @@ public class GuiTable : GuiBehaviour
 		PreRefresh();
 		if (FilterMenu != null)
 		{
-			for (int num = objects.Count - 1; num >= 0; num--)
+			for (int objectIndex = objects.Count - 1; objectIndex >= 0; objectIndex--)
 			{
-				if (!FilterData(objects[num]))
+				if (!FilterData(objects[objectIndex]))
 				{
-					objects.RemoveAt(num);
+					objects.RemoveAt(objectIndex);
 				}
 			}
 		}
@@ -341,11 +341,11 @@ public class GuiTable : GuiBehaviour
 		PreRefresh();
 		if (FilterMenu != null)
 		{
-			for (int num = entries.Count - 1; num >= 0; num--)
+			for (int entryIndex = entries.Count - 1; entryIndex >= 0; entryIndex--)
 			{
-				if (!FilterData(entries[num].Data))
+				if (!FilterData(entries[entryIndex].Data))
 				{
-					entries.RemoveAt(num);
+					entries.RemoveAt(entryIndex);
 				}
 			}
 		}
