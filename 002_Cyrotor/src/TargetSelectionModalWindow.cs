@@ -166,32 +166,32 @@ public class TargetSelectionModalWindow : GuiModalWindow
 	{
 		// Reads Children[0], so at least one target is expected. Example: 6 cards, max 4, gives a
 		// width of 4 card widths plus 3 spacings.
-		int num = Math.Min(TotalCardCount, MaxCardNumber);
+		int shownCardCount = Math.Min(TotalCardCount, MaxCardNumber);
 		float width = EmpireCardsTable.Children[0].Width;
 		float horizontalSpacing = EmpireCardsTable.HorizontalSpacing;
-		EmpireCardsTable.Width = (float)num * width + (float)(num - 1) * horizontalSpacing;
+		EmpireCardsTable.Width = (float)shownCardCount * width + (float)(shownCardCount - 1) * horizontalSpacing;
 		for (int i = 0; i < EmpireCardsTable.Children.Count; i++)
 		{
-			EmpireCardsTable.Children[i].Visible = (i < num);
+			EmpireCardsTable.Children[i].Visible = (i < shownCardCount);
 		}
 		EmpireCardsTable.ArrangeChildren(false);
 		EmpireCardsTable.CenterOnParentHorizontally();
 		// All cards take the tallest required height, each capped at RealMaxCardHeight (372 times
 		// the upscale factor).
-		float num2 = 0f;
+		float cardHeight = 0f;
 		for (int j = 0; j < TotalCardCount; j++)
 		{
-			float num3 = Mathf.Min(RealMaxCardHeight, EmpireCardsTable.Children[j].GetComponent<EmpireFleetCard>().RequiredHeight);
-			if (num2 < num3)
+			float requiredHeight = Mathf.Min(RealMaxCardHeight, EmpireCardsTable.Children[j].GetComponent<EmpireFleetCard>().RequiredHeight);
+			if (cardHeight < requiredHeight)
 			{
-				num2 = num3;
+				cardHeight = requiredHeight;
 			}
 		}
 		for (int k = 0; k < TotalCardCount; k++)
 		{
-			EmpireCardsTable.Children[k].Height = num2;
+			EmpireCardsTable.Children[k].Height = cardHeight;
 		}
-		EmpireCardsTable.Height = num2;
+		EmpireCardsTable.Height = cardHeight;
 		EmpireCardsTable.CenterOnParentVertically();
 		RefreshSelector();
 	}
@@ -200,14 +200,14 @@ public class TargetSelectionModalWindow : GuiModalWindow
 	{
 		// This is the number of cards that don't fit, which is also the last valid first index.
 		// With 6 cards it is 2, so the label runs from "1/3" to "3/3".
-		int num = TotalCardCount - MaxCardNumber;
-		SelectorGroup.Visible = (num > 0);
+		int lastFirstIndex = TotalCardCount - MaxCardNumber;
+		SelectorGroup.Visible = (lastFirstIndex > 0);
 		if (SelectorGroup.Visible)
 		{
 			int firstCardShownIndex = GetFirstCardShownIndex();
-			PositionLabel.Text = string.Format(PositionFormat, firstCardShownIndex + 1, num + 1);
+			PositionLabel.Text = string.Format(PositionFormat, firstCardShownIndex + 1, lastFirstIndex + 1);
 			PreviousButton.Enable = (firstCardShownIndex > 0);
-			NextButton.Enable = (firstCardShownIndex < num);
+			NextButton.Enable = (firstCardShownIndex < lastFirstIndex);
 		}
 	}
 
@@ -273,10 +273,10 @@ public class TargetSelectionModalWindow : GuiModalWindow
 		{
 			// The shift is not clamped here; the buttons are disabled at either end, which keeps
 			// the window within range.
-			int num = firstCardShownIndex + delta;
+			int newFirstIndex = firstCardShownIndex + delta;
 			for (int i = 0; i < EmpireCardsTable.Children.Count; i++)
 			{
-				EmpireCardsTable.Children[i].Visible = (num <= i && i < num + MaxCardNumber);
+				EmpireCardsTable.Children[i].Visible = (newFirstIndex <= i && i < newFirstIndex + MaxCardNumber);
 			}
 		}
 		RefreshSelector();
