@@ -35,12 +35,12 @@ public class GuiSystemGrowth : GuiWrapper, ISystemGrowthProvider
 		{
 			if (this.ColonizedStarSystem.PopulationTypesWhichShouldGrowCount > 0)
 			{
-				float num;
-				float num2;
-				this.ColonizedStarSystem.GetGrowthLimits(out num, out num2);
+				float growthMinimum;
+				float growthMaximum;
+				this.ColonizedStarSystem.GetGrowthLimits(out growthMinimum, out growthMaximum);
 				// Stock is measured from the lower growth limit, so the bar starts at zero. For
 				// example, stock 130 with limits 100..200 shows 30 of 100.
-				return this.ColonizedStarSystem.SystemGrowthStock - num;
+				return this.ColonizedStarSystem.SystemGrowthStock - growthMinimum;
 			}
 			return this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemProductionStock);
 		}
@@ -50,18 +50,18 @@ public class GuiSystemGrowth : GuiWrapper, ISystemGrowthProvider
 	{
 		get
 		{
-			float num;
-			float num2;
+			float growthMinimum;
+			float growthMaximum;
 			if (this.ColonizedStarSystem.PopulationTypesWhichShouldGrowCount > 0)
 			{
-				this.ColonizedStarSystem.GetGrowthLimits(out num, out num2);
+				this.ColonizedStarSystem.GetGrowthLimits(out growthMinimum, out growthMaximum);
 			}
 			else
 			{
-				num = 0f;
-				num2 = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemProductionStock);
+				growthMinimum = 0f;
+				growthMaximum = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemProductionStock);
 			}
-			return num2 - num;
+			return growthMaximum - growthMinimum;
 		}
 	}
 
@@ -69,22 +69,22 @@ public class GuiSystemGrowth : GuiWrapper, ISystemGrowthProvider
 	{
 		get
 		{
-			float num = 0f;
+			float netGrowth = 0f;
 			if (this.ColonizedStarSystem.PopulationTypesWhichShouldGrowCount > 0)
 			{
-				num = this.ColonizedStarSystem.NetSystemGrowth;
+				netGrowth = this.ColonizedStarSystem.NetSystemGrowth;
 			}
 			else
 			{
-				num = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction);
+				netGrowth = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction);
 			}
 			// At or above maximum population, positive growth is clamped to zero so no gain is
 			// shown. A loss still shows.
 			if (this.ColonizedStarSystem.PopulationCount >= this.ColonizedStarSystem.MaximumPopulationCount)
 			{
-				num = Math.Min(num, 0f);
+				netGrowth = Math.Min(netGrowth, 0f);
 			}
-			return num;
+			return netGrowth;
 		}
 	}
 
@@ -104,22 +104,22 @@ public class GuiSystemGrowth : GuiWrapper, ISystemGrowthProvider
 			{
 				return this.ColonizedStarSystem.GetTurnsBeforePopulationChange();
 			}
-			float propertyValue = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemProductionStock);
-			float propertyValue2 = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemProductionStock);
-			float propertyValue3 = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction);
+			float productionStock = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemProductionStock);
+			float maximumProductionStock = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemProductionStock);
+			float netProduction = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction);
 			// Stays int.MaxValue when net production is exactly zero, meaning no change is coming.
 			int result = int.MaxValue;
-			if (propertyValue3 > 0f)
+			if (netProduction > 0f)
 			{
 				// Turns to fill is the missing stock over net production, rounded up and at least
 				// 1. For example, stock 40, max 100, net 25 gives ceil(2.4) = 3.
-				result = (int)Math.Max(1.0, Math.Ceiling((double)((propertyValue2 - propertyValue) / propertyValue3)));
+				result = (int)Math.Max(1.0, Math.Ceiling((double)((maximumProductionStock - productionStock) / netProduction)));
 			}
-			else if (propertyValue3 < 0f)
+			else if (netProduction < 0f)
 			{
 				// Turns to drain is the current stock over the loss per turn, rounded up and at
 				// least 1.
-				result = (int)Math.Max(1.0, Math.Ceiling((double)(propertyValue / -propertyValue3)));
+				result = (int)Math.Max(1.0, Math.Ceiling((double)(productionStock / -netProduction)));
 			}
 			return result;
 		}
