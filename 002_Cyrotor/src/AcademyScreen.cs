@@ -318,7 +318,7 @@ public class AcademyScreen : GuiScreen, IGameplayLockedScreen
 				float healCost = this.SelectedHero.GetHealCost();
 				// Negated because the check is for taking healCost out of EmpireMoney. It is
 				// passed by ref, so healCost is kept apart for the label.
-				float num = -healCost;
+				float negatedHealCost = -healCost;
 				this.HeroHealButtonLabel.Text = string.Format("{0} ({1} [dustColored])", Gui.Localize("%AcademyScreenHealButtonTitle"), healCost);
 				// A healing lock takes precedence over affordability in the tooltip.
 				if (this.departmentOfEducation.HeroHealingLocked)
@@ -326,7 +326,7 @@ public class AcademyScreen : GuiScreen, IGameplayLockedScreen
 					this.HeroHealButton.Enable = false;
 					this.HeroHealButton.AgeTooltip.Content = Gui.FormatFailure("%AcademyScreenHealButtonDescription", FailureFlags.HeroHealingIsCurrentlyLocked, null, null, null);
 				}
-				else if (!agency.IsTransferOfResourcePossible(this.inspectedEmpire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref num))
+				else if (!agency.IsTransferOfResourcePossible(this.inspectedEmpire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref negatedHealCost))
 				{
 					this.HeroHealButton.Enable = false;
 					this.HeroHealButton.AgeTooltip.Content = Gui.FormatFailureInfo("%AcademyScreenHealButtonDescription", new FailureInfo(FailureFlags.CannotAffordHeroHeal, healCost));
@@ -430,11 +430,11 @@ public class AcademyScreen : GuiScreen, IGameplayLockedScreen
 			// Shows a window of pills around the selection. With MaxPillsCount 8 and 20 heroes:
 			// index 10 shows pills 6 to 14, index 2 shows pills 0 to 7, and index 18 shows pills
 			// 13 to 19.
-			int num = Mathf.Abs(this.selectedHeroId - index);
-			bool flag = num <= this.MaxPillsCount / 2;
-			bool flag2 = index < this.MaxPillsCount && this.selectedHeroId < this.MaxPillsCount / 2;
-			bool flag3 = index > this.Heroes.Count - this.MaxPillsCount && this.selectedHeroId >= this.Heroes.Count - this.MaxPillsCount / 2;
-			if (flag || flag2 || flag3)
+			int distanceToSelection = Mathf.Abs(this.selectedHeroId - index);
+			bool nearSelection = distanceToSelection <= this.MaxPillsCount / 2;
+			bool inFirstWindow = index < this.MaxPillsCount && this.selectedHeroId < this.MaxPillsCount / 2;
+			bool inLastWindow = index > this.Heroes.Count - this.MaxPillsCount && this.selectedHeroId >= this.Heroes.Count - this.MaxPillsCount / 2;
+			if (nearSelection || inFirstWindow || inLastWindow)
 			{
 				component.AgeTransform.Visible = true;
 				component.Bind(hero, new AcademyHeroNavigationPill.SelectionDelegate(this.OnHeroPillCb), index);
@@ -525,12 +525,12 @@ public class AcademyScreen : GuiScreen, IGameplayLockedScreen
 		// Scrolls the row so the chosen card lands at the centred offset. Modifier item 0 must
 		// animate PixelOffsetLeft. For example, with centre 400, card X 1000 and factor 1, it
 		// animates from the current offset to 400 - 1000 = -600.
-		float num = (this.HeroCardsTableContainer.Width - card.AgeTransform.Width) / (2f * AgeUtils.CurrentUpscaleFactor());
+		float centredOffset = (this.HeroCardsTableContainer.Width - card.AgeTransform.Width) / (2f * AgeUtils.CurrentUpscaleFactor());
 		Gui.Assert(this.HeroCardsTable.AgeFirstModifierSet.ModifierItems.Length >= 1);
 		Gui.Assert(this.HeroCardsTable.AgeFirstModifierSet.ModifierItems[0].TargetPropertyName == "PixelOffsetLeft");
 		AgeModifierItem ageModifierItem = this.HeroCardsTable.AgeFirstModifierSet.ModifierItems[0];
 		ageModifierItem.SetValue(0, this.HeroCardsTable.PixelOffsetLeft / AgeUtils.CurrentUpscaleFactor());
-		ageModifierItem.SetValue(1, num - card.AgeTransform.X / AgeUtils.CurrentUpscaleFactor());
+		ageModifierItem.SetValue(1, centredOffset - card.AgeTransform.X / AgeUtils.CurrentUpscaleFactor());
 		ageModifierItem.StartAnimation();
 		this.Dirty = true;
 	}
@@ -560,25 +560,25 @@ public class AcademyScreen : GuiScreen, IGameplayLockedScreen
 
 	private void SelectNextCard(int delta)
 	{
-		int num = this.selectedHeroId + delta;
-		HeroDetailedCard[] componentsInChildren = this.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>();
+		int cardIndex = this.selectedHeroId + delta;
+		HeroDetailedCard[] heroCards = this.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>();
 		// Clamped to the card range, so pressing next on the last card reselects it. For example,
 		// index 4 of 5 cards stays 4.
-		if (num >= componentsInChildren.Length)
+		if (cardIndex >= heroCards.Length)
 		{
-			num = componentsInChildren.Length - 1;
+			cardIndex = heroCards.Length - 1;
 		}
-		if (num < 0)
+		if (cardIndex < 0)
 		{
-			num = 0;
+			cardIndex = 0;
 		}
-		Gui.Assert(num < componentsInChildren.Length);
+		Gui.Assert(cardIndex < heroCards.Length);
 		// The sound plays only when no scroll is already running.
 		if (!this.HeroCardsTable.ModifiersRunning)
 		{
 			Gui.PlaySound(1022530662u);
 		}
-		HeroDetailedCard card = componentsInChildren[num];
+		HeroDetailedCard card = heroCards[cardIndex];
 		this.OnHeroCardCb(card);
 	}
 
