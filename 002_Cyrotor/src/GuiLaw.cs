@@ -146,7 +146,7 @@ public class GuiLaw : GuiUnlock, IDescriptorEffectProviderExtended, IFinalCostsP
 	{
 		get
 		{
-			string str = string.Empty;
+			string upkeepText = string.Empty;
 			Dictionary<StaticString, float> upkeepValues = this.UpkeepValues;
 			if (upkeepValues == null || upkeepValues.Count == 0)
 			{
@@ -156,24 +156,22 @@ public class GuiLaw : GuiUnlock, IDescriptorEffectProviderExtended, IFinalCostsP
 			// 3, the result reads "5 [upkeepColored] 3 [prestigeColored]".
 			foreach (KeyValuePair<StaticString, float> pair in upkeepValues)
 			{
-				StaticString str2 = pair.Key;
-				if (str2 == SimulationProperties.Law.EmpireMoneyUpkeep)
+				if (pair.Key == SimulationProperties.Law.EmpireMoneyUpkeep)
 				{
-					float num = pair.Value;
-					if (num != 0f)
+					float moneyUpkeep = pair.Value;
+					if (moneyUpkeep != 0f)
 					{
-						str += string.Format("{0} [upkeepColored]", num.ToString(0));
+						upkeepText += string.Format("{0} [upkeepColored]", moneyUpkeep.ToString(0));
 					}
 					continue;
 				}
-				StaticString str3 = pair.Key;
-				if (str3 == SimulationProperties.Law.EmpireEmpirePointUpkeep)
+				if (pair.Key == SimulationProperties.Law.EmpireEmpirePointUpkeep)
 				{
-					float num2 = pair.Value;
-					str += string.Format(" {0} [prestigeColored]", num2.ToString(0));
+					float empirePointUpkeep = pair.Value;
+					upkeepText += string.Format(" {0} [prestigeColored]", empirePointUpkeep.ToString(0));
 				}
 			}
-			return (string.IsNullOrEmpty(str) ? "-" : str);
+			return (string.IsNullOrEmpty(upkeepText) ? "-" : upkeepText);
 		}
 	}
 
@@ -181,15 +179,15 @@ public class GuiLaw : GuiUnlock, IDescriptorEffectProviderExtended, IFinalCostsP
 	{
 		get
 		{
-			float num = 0f;
+			float total = 0f;
 			Dictionary<StaticString, float> upkeepValues = this.UpkeepValues;
 			// Money and empire-point upkeep are added as plain numbers, e.g. 5 money and 3 points
 			// give 8.
-			foreach (KeyValuePair<StaticString, float> pair2 in upkeepValues)
+			foreach (KeyValuePair<StaticString, float> pair in upkeepValues)
 			{
-				num += pair2.Value;
+				total += pair.Value;
 			}
-			return num;
+			return total;
 		}
 	}
 
@@ -313,11 +311,11 @@ public class GuiLaw : GuiUnlock, IDescriptorEffectProviderExtended, IFinalCostsP
 		}
 		if (this.LawDefinition.Descriptors != null)
 		{
-			foreach (SimulationDescriptor descriptor2 in this.LawDefinition.Descriptors)
+			foreach (SimulationDescriptor lawDescriptor in this.LawDefinition.Descriptors)
 			{
 				// Avoid displaying law upkeep descriptors
-				if (descriptor2.Type != LawDefinition.LawUpkeepDescriptorType)
-					yield return descriptor2;
+				if (lawDescriptor.Type != LawDefinition.LawUpkeepDescriptorType)
+					yield return lawDescriptor;
 			}
 		}
 	}
@@ -348,13 +346,13 @@ public class GuiLaw : GuiUnlock, IDescriptorEffectProviderExtended, IFinalCostsP
 		// enactment costs.
 		if (this.IsActive)
 		{
-			float num = Senate.ComputeLawCancellationCost(senate, this.ActiveLaw);
+			float cancellationCost = Senate.ComputeLawCancellationCost(senate, this.ActiveLaw);
 			// Costs within float epsilon of zero are shown as free.
-			if (Math.Abs(num) < float.Epsilon)
+			if (Math.Abs(cancellationCost) < float.Epsilon)
 			{
 				return "%FreeCost";
 			}
-			return Gui.FormatCost(new ConstructionCost(DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, num, true, false), senate, null, true);
+			return Gui.FormatCost(new ConstructionCost(DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, cancellationCost, true, false), senate, null, true);
 		}
 		return Gui.FormatCosts(this.LawDefinition, costResolutionContext, globalContext, null, 1f);
 	}
@@ -364,17 +362,17 @@ public class GuiLaw : GuiUnlock, IDescriptorEffectProviderExtended, IFinalCostsP
 	/// </summary>
 	public float GetPrestigeCost(InterpreterContext interpreterContext)
 	{
-		float num = 0f;
+		float prestigeCost = 0f;
 		if (this.LawDefinition.Costs != null && this.LawDefinition.Costs.Length > 0)
 		{
 			for (int i = 0; i < this.LawDefinition.Costs.Length; i++)
 			{
 				if (this.LawDefinition.Costs[i].ResourceName == DepartmentOfTheTreasury.Resources.EmpireEmpirePoint)
 				{
-					num += this.LawDefinition.Costs[i].GetValue(interpreterContext);
+					prestigeCost += this.LawDefinition.Costs[i].GetValue(interpreterContext);
 				}
 			}
 		}
-		return num;
+		return prestigeCost;
 	}
 }
