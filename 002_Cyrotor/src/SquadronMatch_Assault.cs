@@ -78,24 +78,24 @@ public class SquadronMatch_Assault : SquadronMatch
         // gives it 3.
         if (role == SquadronMatchGroup.GroupRole.Attacker)
         {
-            SquadronMatchGroup groupByRole = GetGroupByRole(SquadronMatchGroup.GroupRole.Defender);
-            if (groupByRole != null)
+            SquadronMatchGroup defenderGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Defender);
+            if (defenderGroup != null)
             {
                 int i = 0;
-                int count = groupByRole.InvolvedContenders.Count;
+                int count = defenderGroup.InvolvedContenders.Count;
                 while (i < count)
                 {
-                    groupByRole.InvolvedContenders[i].Contender.AddTargeters(1);
+                    defenderGroup.InvolvedContenders[i].Contender.AddTargeters(1);
                     i++;
                 }
             }
         }
         else if (role == SquadronMatchGroup.GroupRole.Defender)
         {
-            SquadronMatchGroup groupByRole2 = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
-            if (groupByRole2 != null)
+            SquadronMatchGroup attackerGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
+            if (attackerGroup != null)
             {
-                contender.AddTargeters(groupByRole2.InvolvedContenders.Count);
+                contender.AddTargeters(attackerGroup.InvolvedContenders.Count);
             }
         }
     }
@@ -122,80 +122,80 @@ public class SquadronMatch_Assault : SquadronMatch
         }
         // Setup time is the latest arrival among attackers: availability delay plus distance over
         // speed. Delays 2 and 0 with travel 30/10 and 40/10 give max(5, 4) = 5.
-        SquadronMatchGroup groupByRole = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
-        float num = 0f;
-        float num2 = 0f;
-        if (groupByRole != null)
+        SquadronMatchGroup attackerGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
+        float sequenceDuration = 0f;
+        float attackDuration = 0f;
+        if (attackerGroup != null)
         {
-            double num3 = 0.0;
+            double latestArrival = 0.0;
             int i = 0;
-            int count = groupByRole.InvolvedContenders.Count;
+            int count = attackerGroup.InvolvedContenders.Count;
             while (i < count)
             {
-                ISquadronMatchContender contender = groupByRole.InvolvedContenders[i].Contender;
-                float propertyValue = contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.Speed);
+                ISquadronMatchContender contender = attackerGroup.InvolvedContenders[i].Contender;
+                float contenderSpeed = contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.Speed);
                 double delayBeforeBeingAvailable = contender.GetDelayBeforeBeingAvailable(simulation.CurrentTime);
-                float num4 = Vector3.Distance(this.position, contender.Position);
-                double num5 = delayBeforeBeingAvailable + (double)(num4 / propertyValue);
-                if (num5 > num3)
+                float travelDistance = Vector3.Distance(this.position, contender.Position);
+                double arrivalTime = delayBeforeBeingAvailable + (double)(travelDistance / contenderSpeed);
+                if (arrivalTime > latestArrival)
                 {
-                    num3 = num5;
+                    latestArrival = arrivalTime;
                 }
-                float propertyValue2 = contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.AssaultSequenceDuration);
+                float contenderSequenceDuration = contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.AssaultSequenceDuration);
                 // Sequence and attack durations take the attacker maxima starting from 0, so no
                 // attackers or non-positive values leave them at 0.
-                if (propertyValue2 > num)
+                if (contenderSequenceDuration > sequenceDuration)
                 {
-                    num = propertyValue2;
+                    sequenceDuration = contenderSequenceDuration;
                 }
-                float propertyValue3 = contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.AssaultAttackDuration);
-                if (propertyValue3 > num2)
+                float contenderAttackDuration = contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.AssaultAttackDuration);
+                if (contenderAttackDuration > attackDuration)
                 {
-                    num2 = propertyValue3;
+                    attackDuration = contenderAttackDuration;
                 }
                 i++;
             }
             // Without an attacker group, setupDuration keeps its previous value until the clamp
             // below.
-            base.setupDuration = num3;
+            base.setupDuration = latestArrival;
         }
-        SquadronMatchGroup groupByRole2 = GetGroupByRole(SquadronMatchGroup.GroupRole.Defender);
-        if (groupByRole2 != null)
+        SquadronMatchGroup defenderGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Defender);
+        if (defenderGroup != null)
         {
-            for (int j = 0; j < groupByRole2.InvolvedContenders.Count; j++)
+            for (int j = 0; j < defenderGroup.InvolvedContenders.Count; j++)
             {
-                groupByRole2.SetContenderStatus(j, SquadronMatchGroup.ContenderStatus.Active);
+                defenderGroup.SetContenderStatus(j, SquadronMatchGroup.ContenderStatus.Active);
             }
         }
         // Never shorter than the minimum motion duration, even when every attacker is already in
         // place.
         base.setupDuration = Math.Max(base.setupDuration, (double)SquadronMotionDurationDefinition.MotionMinDuration);
-        base.SolvingPhaseDuration = (double)num;
-        base.SolvingPhaseAttackDuration = (double)num2;
+        base.SolvingPhaseDuration = (double)sequenceDuration;
+        base.SolvingPhaseAttackDuration = (double)attackDuration;
         base.Setup(simulation);
     }
 
     protected override void SetImminent(BattleSimulation simulation)
     {
-        SquadronMatchGroup groupByRole = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
-        if (groupByRole != null)
+        SquadronMatchGroup attackerGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
+        if (attackerGroup != null)
         {
-            SquadronMatchGroup groupByRole2 = GetGroupByRole(SquadronMatchGroup.GroupRole.Defender);
-            if (groupByRole2 != null)
+            SquadronMatchGroup defenderGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Defender);
+            if (defenderGroup != null)
             {
                 int i = 0;
-                int count = groupByRole.InvolvedContenders.Count;
-                while (i < count)
+                int attackerCount = attackerGroup.InvolvedContenders.Count;
+                while (i < attackerCount)
                 {
-                    SquadronMatchGroup.MatchContender matchContender = groupByRole.InvolvedContenders[i];
+                    SquadronMatchGroup.MatchContender attackerContender = attackerGroup.InvolvedContenders[i];
                     int j = 0;
-                    int count2 = groupByRole2.InvolvedContenders.Count;
-                    while (j < count2)
+                    int defenderCount = defenderGroup.InvolvedContenders.Count;
+                    while (j < defenderCount)
                     {
-                        SquadronMatchGroup.MatchContender matchContender2 = groupByRole2.InvolvedContenders[j];
+                        SquadronMatchGroup.MatchContender defenderContender = defenderGroup.InvolvedContenders[j];
                         // One event per attacker–defender pair: 2 attackers and 3 defenders raise
                         // 6.
-                        simulation.RaiseBattleSimulationEvent(EncounterEventType.Squadron_MatchImminent_Assault, matchContender.Contender, matchContender2.Contender, null, false, 0u);
+                        simulation.RaiseBattleSimulationEvent(EncounterEventType.Squadron_MatchImminent_Assault, attackerContender.Contender, defenderContender.Contender, null, false, 0u);
                         j++;
                     }
                     i++;
@@ -207,21 +207,21 @@ public class SquadronMatch_Assault : SquadronMatch
 
     protected override void ComputeSolvingPhase(BattleSimulation simulation)
     {
-        SquadronMatchGroup groupByRole = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
-        if (groupByRole != null)
+        SquadronMatchGroup attackerGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
+        if (attackerGroup != null)
         {
-            for (int i = 0; i < groupByRole.InvolvedContenders.Count; i++)
+            for (int i = 0; i < attackerGroup.InvolvedContenders.Count; i++)
             {
                 // Only attackers queue intentions here; defenders get none.
-                if (groupByRole.InvolvedContenders[i].CanTakePartInMatchSolvingPhase)
+                if (attackerGroup.InvolvedContenders[i].CanTakePartInMatchSolvingPhase)
                 {
-                    BattleSimulationModule_Squadron battleSimulationModule_Squadron = groupByRole.InvolvedContenders[i].Contender as BattleSimulationModule_Squadron;
-                    float propertyValue = battleSimulationModule_Squadron.GetPropertyValue(SimulationProperties.ShipModule_Squadron.AssaultAttackDuration);
+                    BattleSimulationModule_Squadron battleSimulationModule_Squadron = attackerGroup.InvolvedContenders[i].Contender as BattleSimulationModule_Squadron;
+                    float attackDuration = battleSimulationModule_Squadron.GetPropertyValue(SimulationProperties.ShipModule_Squadron.AssaultAttackDuration);
                     // Each attacker acts from now for its own attack duration, then repositions
                     // until the shared phase end. Attack 3 with phase 8 gives action [t, t+3] and
                     // repositioning [t+3, t+8].
-                    base.incomingSquadronMotionIntentionParameters.Add(new SquadronMatch.SquadronMotionIntentionParameters(battleSimulationModule_Squadron, new SquadronMotionIntention_MatchAction(simulation.CurrentTime, simulation.CurrentTime + (double)propertyValue, battleSimulationModule_Squadron, this)));
-                    base.incomingSquadronMotionIntentionParameters.Add(new SquadronMatch.SquadronMotionIntentionParameters(battleSimulationModule_Squadron, new SquadronMotionIntention_MatchRepositioning(simulation.CurrentTime + (double)propertyValue, simulation.CurrentTime + this.SolvingPhaseDuration, battleSimulationModule_Squadron, this)));
+                    base.incomingSquadronMotionIntentionParameters.Add(new SquadronMatch.SquadronMotionIntentionParameters(battleSimulationModule_Squadron, new SquadronMotionIntention_MatchAction(simulation.CurrentTime, simulation.CurrentTime + (double)attackDuration, battleSimulationModule_Squadron, this)));
+                    base.incomingSquadronMotionIntentionParameters.Add(new SquadronMatch.SquadronMotionIntentionParameters(battleSimulationModule_Squadron, new SquadronMotionIntention_MatchRepositioning(simulation.CurrentTime + (double)attackDuration, simulation.CurrentTime + this.SolvingPhaseDuration, battleSimulationModule_Squadron, this)));
                 }
             }
         }
@@ -234,24 +234,24 @@ public class SquadronMatch_Assault : SquadronMatch
         // are removed before the base handler runs.
         if (args.GroupRole == SquadronMatchGroup.GroupRole.Attacker)
         {
-            SquadronMatchGroup groupByRole = GetGroupByRole(SquadronMatchGroup.GroupRole.Defender);
-            if (groupByRole != null)
+            SquadronMatchGroup defenderGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Defender);
+            if (defenderGroup != null)
             {
                 int i = 0;
-                int count = groupByRole.InvolvedContenders.Count;
+                int count = defenderGroup.InvolvedContenders.Count;
                 while (i < count)
                 {
-                    groupByRole.InvolvedContenders[i].Contender.RemoveTargeters(1);
+                    defenderGroup.InvolvedContenders[i].Contender.RemoveTargeters(1);
                     i++;
                 }
             }
         }
         else if (args.GroupRole == SquadronMatchGroup.GroupRole.Defender)
         {
-            SquadronMatchGroup groupByRole2 = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
-            if (groupByRole2 != null)
+            SquadronMatchGroup attackerGroup = GetGroupByRole(SquadronMatchGroup.GroupRole.Attacker);
+            if (attackerGroup != null)
             {
-                args.Contender.RemoveTargeters(groupByRole2.InvolvedContenders.Count);
+                args.Contender.RemoveTargeters(attackerGroup.InvolvedContenders.Count);
             }
         }
         base.SquadronMatchGroup_ContenderLeft(sender, args);
