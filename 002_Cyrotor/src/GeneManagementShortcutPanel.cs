@@ -36,52 +36,52 @@ public class GeneManagementShortcutPanel : GuiPanel
 	protected override void Refresh()
 	{
 		base.Refresh();
-		int num = 0;
+		int largestCount = 0;
 		GuiPopulation guiPopulation = null;
 		List<IGuiPopulation> list = GuiPopulation.EnumerateGuiPopulations(this.InspectedEmpire, false, null);
 		// The candidate is the largest non-major population the empire can assimilate. Its count
 		// must be above 0, and on a tie the first one found is kept.
 		foreach (IGuiPopulation item in list)
 		{
-			GuiPopulation guiPopulation2 = item as GuiPopulation;
-			bool flag = guiPopulation2 != null;
-			bool flag2 = flag && guiPopulation2.Population.IsMajorPopulation;
-			bool flag3 = this.departmentOfTheInterior.CanAssimilatePopulation(item.AffinityName);
-			if (flag && !flag2 && flag3)
+			GuiPopulation itemPopulation = item as GuiPopulation;
+			bool isGuiPopulation = itemPopulation != null;
+			bool isMajor = isGuiPopulation && itemPopulation.Population.IsMajorPopulation;
+			bool canAssimilate = this.departmentOfTheInterior.CanAssimilatePopulation(item.AffinityName);
+			if (isGuiPopulation && !isMajor && canAssimilate)
 			{
 				int count = item.GetCount();
-				if (count > num)
+				if (count > largestCount)
 				{
-					num = item.GetCount();
-					guiPopulation = guiPopulation2;
+					largestCount = item.GetCount();
+					guiPopulation = itemPopulation;
 				}
 			}
 		}
 		// Rounded up away from zero, e.g. 2.1 becomes 3 and -2.1 becomes -3.
-		int num2 = (int)this.departmentOfTheInterior.AssimilationPopulationThreshold.CeilAwayFromZero();
-		int num3 = (int)this.departmentOfTheInterior.AssimilationPopulationNextThreshold.CeilAwayFromZero();
+		int assimilationThreshold = (int)this.departmentOfTheInterior.AssimilationPopulationThreshold.CeilAwayFromZero();
+		int nextAssimilationThreshold = (int)this.departmentOfTheInterior.AssimilationPopulationNextThreshold.CeilAwayFromZero();
 		this.ReadyIcon.Visible = false;
 		this.AssimilationStatusLabel.Visible = true;
 		// With no candidate, the label shows a count of 0 against the threshold.
 		if (guiPopulation == null)
 		{
-			this.AssimilationStatusLabel.Text = Gui.Localize("%AssimilationStatusAssimilationNotReadyTitle", string.Empty, 0, num2.ToString());
+			this.AssimilationStatusLabel.Text = Gui.Localize("%AssimilationStatusAssimilationNotReadyTitle", string.Empty, 0, assimilationThreshold.ToString());
 			this.AssimilationStatusLabel.AgeTransform.AgeTooltip.Content = "%AssimilationStatusNoCandidateDescription";
 		}
 		else if (this.departmentOfTheInterior.HasEnoughPopulationForAssimilation(guiPopulation.AffinityName))
 		{
-			this.ReadyIcon.AgeTransform.AgeTooltip.Content = Gui.Localize("%AssimilationStatusAssimilationReadyDescription", guiPopulation.GetFullTitle(true, false), num3);
+			this.ReadyIcon.AgeTransform.AgeTooltip.Content = Gui.Localize("%AssimilationStatusAssimilationReadyDescription", guiPopulation.GetFullTitle(true, false), nextAssimilationThreshold);
 			this.AssimilationStatusLabel.Visible = false;
 		}
 		else
 		{
-			this.AssimilationStatusLabel.Text = Gui.Localize("%AssimilationStatusAssimilationNotReadyTitle", guiPopulation.SymbolString, guiPopulation.GetCount().ToString(), num2.ToString());
+			this.AssimilationStatusLabel.Text = Gui.Localize("%AssimilationStatusAssimilationNotReadyTitle", guiPopulation.SymbolString, guiPopulation.GetCount().ToString(), assimilationThreshold.ToString());
 			this.AssimilationStatusLabel.AgeTransform.AgeTooltip.Content = Gui.Localize("%AssimilationStatusAssimilationNotReadyDescription", new object[4]
 			{
 				guiPopulation.GetFullTitle(true, false),
 				guiPopulation.GetCount().ToString(),
-				num2.ToString(),
-				num3.ToString()
+				assimilationThreshold.ToString(),
+				nextAssimilationThreshold.ToString()
 			});
 			this.AssimilationStatusLabel.AgeTransform.Alpha = 1f;
 		}
