@@ -455,70 +455,70 @@ public class AgeModifierItem
             Type type = Type.GetType(this.targetPropertyTypeName);
             if (this.InterpolateBetweenValues)
             {
-                // With NumValues entries the ratio spans NumValues - 1 intervals, so index and
-                // index2 are the entries on either side of the current point. Example: five
-                // entries and ratio 0.6 give 0.6 * 4 = 2.4, so index 2 and index2 3. At an exact
+                // With NumValues entries the ratio spans NumValues - 1 intervals, so lowerIndex and
+                // upperIndex are the entries on either side of the current point. Example: five
+                // entries and ratio 0.6 give 0.6 * 4 = 2.4, so lowerIndex 2 and upperIndex 3. At an exact
                 // entry, such as ratio 0.5 giving 2.0, both are equal and the single-value branch
                 // below applies that entry.
-                int index = Mathf.FloorToInt(ratio * ((float)this.NumValues - 1.0f));
-                int index2 = Mathf.CeilToInt(ratio * ((float)this.NumValues - 1.0f));
+                int lowerIndex = Mathf.FloorToInt(ratio * ((float)this.NumValues - 1.0f));
+                int upperIndex = Mathf.CeilToInt(ratio * ((float)this.NumValues - 1.0f));
 
                 // compute ratio local to the interval
                 float intervalDuration = 1.0f / ((float)this.NumValues - 1.0f);
-                float localRatio = (ratio - intervalDuration * ((float)index)) / intervalDuration;
+                float localRatio = (ratio - intervalDuration * ((float)lowerIndex)) / intervalDuration;
 
-                if ((index != index2) && (index2 < this.NumValues))
+                if ((lowerIndex != upperIndex) && (upperIndex < this.NumValues))
                 {
                     // Interpolation possible
                     if (this.runtimeProperty != null)
                     {
-                        set = this.runtimeProperty.InterpolateValue(index, index2, localRatio);
+                        set = this.runtimeProperty.InterpolateValue(lowerIndex, upperIndex, localRatio);
                     }
                     else if (type == typeof(float))
                     {
                         set = false;
-                        this.SetTargetValue(Mathf.Lerp((float)this.valuesFloat[index], this.valuesFloat[index2], localRatio));
+                        this.SetTargetValue(Mathf.Lerp((float)this.valuesFloat[lowerIndex], this.valuesFloat[upperIndex], localRatio));
                     }
                     else if (type == typeof(int))
                     {
                         set = false;
-                        this.SetTargetValue(Mathf.RoundToInt(Mathf.Lerp((float)this.valuesInt[index], (float)this.valuesInt[index2], localRatio)));
+                        this.SetTargetValue(Mathf.RoundToInt(Mathf.Lerp((float)this.valuesInt[lowerIndex], (float)this.valuesInt[upperIndex], localRatio)));
                     }
                     else if (type == typeof(Color))
                     {
                         set = false;
-                        this.SetTargetValue(Color.Lerp((Color)this.valuesColor[index], (Color)this.valuesColor[index2], localRatio));
+                        this.SetTargetValue(Color.Lerp((Color)this.valuesColor[lowerIndex], (Color)this.valuesColor[upperIndex], localRatio));
                     }
                 }
                 else
                 {
                     // FloorToInt of ratio * (NumValues - 1) cannot reach NumValues for a ratio of
                     // 1 or less. This guard only matters for curve modes that return more than 1.
-                    if (index == this.NumValues)
+                    if (lowerIndex == this.NumValues)
                     {
-                        index = this.NumValues - 1;
+                        lowerIndex = this.NumValues - 1;
                     }
 
                     if (this.runtimeProperty != null)
                     {
                         // Optimasation: When possible, interpolate directly in the terget object.
                         set = false;
-                        this.runtimeProperty.ApplyValue(index);
+                        this.runtimeProperty.ApplyValue(lowerIndex);
                     }
                     else if (type == typeof(float))
                     {
                         set = false;
-                        this.SetTargetValue(this.valuesFloat[index]);
+                        this.SetTargetValue(this.valuesFloat[lowerIndex]);
                     }
                     else if (type == typeof(int))
                     {
                         set = false;
-                        this.SetTargetValue(this.valuesInt[index]);
+                        this.SetTargetValue(this.valuesInt[lowerIndex]);
                     }
                     else if (type == typeof(Color))
                     {
                         set = false;
-                        this.SetTargetValue(this.valuesColor[index]);
+                        this.SetTargetValue(this.valuesColor[lowerIndex]);
                     }
                 }
             }
