@@ -88,18 +88,15 @@ public class MainMenuSubItem : GuiBehaviour
 				base.AgeTransform.Visible = true;
 				this.TitleLabel.Text = Gui.GetTitle(MainMenuSubEntry.Name);
 				this.Tooltip.Content = Gui.GetLocalizedDescription(MainMenuSubEntry.Name);
-				string registryValue = string.Empty;
-				string registryValue2 = string.Empty;
-				string registryValue3 = string.Empty;
-				string registryValue4 = string.Empty;
+				string lastPlayedFaction = string.Empty;
 				// Last-played settings are listed only if a faction was stored, and each setting
 				// line only if its own key exists. An unresolved faction is shown with a generic
 				// title.
-				if (Cyrotor.Unity.Framework.Application.Registry.TryGetValue<string>(EndlessSpace2Application.Registers.LastPlayedFaction, out registryValue))
+				if (Cyrotor.Unity.Framework.Application.Registry.TryGetValue<string>(EndlessSpace2Application.Registers.LastPlayedFaction, out lastPlayedFaction))
 				{
-					GuiFaction guiFaction = Gui.GuiWrapperProviderService.GetGuiFaction(registryValue, false);
-					string arg = (guiFaction != null) ? guiFaction.Title : Gui.Localize("%EmpireUnknownTitle");
-					this.Tooltip.Content += string.Format("\n- {0}: {1}", Gui.Localize("%NewGameEmpireSlotTitle"), Gui.HighlightText(arg));
+					GuiFaction guiFaction = Gui.GuiWrapperProviderService.GetGuiFaction(lastPlayedFaction, false);
+					string factionTitle = (guiFaction != null) ? guiFaction.Title : Gui.Localize("%EmpireUnknownTitle");
+					this.Tooltip.Content += string.Format("\n- {0}: {1}", Gui.Localize("%NewGameEmpireSlotTitle"), Gui.HighlightText(factionTitle));
 					this.AddLastPlayedSettingToTooltip(EndlessSpace2Application.Registers.LastPlayedCompetitorCount, "SettingCompetitorCount");
 					this.AddLastPlayedSettingToTooltip(EndlessSpace2Application.Registers.LastPlayedGameSpeed, "SettingGameSpeed");
 					this.AddLastPlayedSettingToTooltip(EndlessSpace2Application.Registers.LastPlayedGameDifficulty, "SettingGameDifficulty");
@@ -111,46 +108,46 @@ public class MainMenuSubItem : GuiBehaviour
 		else if (mainMenuSubEntry.Name == "MainMenuLastModConfiguration")
 		{
 			IRuntimeService service = Services.GetService<IRuntimeService>();
-			string registryValue5;
+			string lastModConfigurationUrl;
 			// Shown only when the stored mod list differs from the running one in count or in
 			// module name at the same position. The same mods in another order still count as
 			// different.
-			if (Cyrotor.Unity.Framework.Application.Registry.TryGetValue<string>(EndlessSpace2Application.Registers.LastModConfigurationUrl, out registryValue5))
+			if (Cyrotor.Unity.Framework.Application.Registry.TryGetValue<string>(EndlessSpace2Application.Registers.LastModConfigurationUrl, out lastModConfigurationUrl))
 			{
-				RuntimeModuleConfiguration[] array = service.ParseModConfigurationUrl(registryValue5);
-				bool flag = false;
-				if (array.Length != service.Runtime.Configuration.Length)
+				RuntimeModuleConfiguration[] storedConfiguration = service.ParseModConfigurationUrl(lastModConfigurationUrl);
+				bool configurationDiffers = false;
+				if (storedConfiguration.Length != service.Runtime.Configuration.Length)
 				{
-					flag = true;
+					configurationDiffers = true;
 				}
 				else
 				{
-					for (int i = 0; i < array.Length; i++)
+					for (int i = 0; i < storedConfiguration.Length; i++)
 					{
-						if (array[i].ModuleName != service.Runtime.Configuration[i].ModuleName)
+						if (storedConfiguration[i].ModuleName != service.Runtime.Configuration[i].ModuleName)
 						{
-							flag = true;
+							configurationDiffers = true;
 							break;
 						}
 					}
 				}
-				if (flag)
+				if (configurationDiffers)
 				{
 					base.AgeTransform.Visible = true;
-					string[] array2 = new string[array.Length];
-					for (int j = 0; j < array2.Length; j++)
+					string[] moduleNames = new string[storedConfiguration.Length];
+					for (int j = 0; j < moduleNames.Length; j++)
 					{
-						array2[j] = array[j].ModuleName;
+						moduleNames[j] = storedConfiguration[j].ModuleName;
 					}
-					IRuntimeModuleSubscriptionService service2 = Services.GetService<IRuntimeModuleSubscriptionService>();
-					string[] array3;
-					string[] array4;
-					RuntimeModuleConfigurationState runtimeModuleListState = service2.GetRuntimeModuleListState(array2, out array3, out array4);
+					IRuntimeModuleSubscriptionService subscriptionService = Services.GetService<IRuntimeModuleSubscriptionService>();
+					string[] missingWorkshopItems;
+					string[] missingNonWorkshopItems;
+					RuntimeModuleConfigurationState runtimeModuleListState = subscriptionService.GetRuntimeModuleListState(moduleNames, out missingWorkshopItems, out missingNonWorkshopItems);
 					// Enabled only if the list state is not Red and both lists returned by the
 					// subscription service are empty.
-					base.AgeTransform.Enable = (runtimeModuleListState != RuntimeModuleConfigurationState.Red && array3.Length == 0 && array4.Length == 0);
+					base.AgeTransform.Enable = (runtimeModuleListState != RuntimeModuleConfigurationState.Red && missingWorkshopItems.Length == 0 && missingNonWorkshopItems.Length == 0);
 					this.TitleLabel.Text = Gui.GetTitle(MainMenuSubEntry.Name);
-					this.Tooltip.Content = Gui.Localize(Gui.GetDescription(MainMenuSubEntry.Name), GuiMod.FormatRequiredMods(array2, true));
+					this.Tooltip.Content = Gui.Localize(Gui.GetDescription(MainMenuSubEntry.Name), GuiMod.FormatRequiredMods(moduleNames, true));
 				}
 				else
 				{
@@ -195,12 +192,12 @@ public class MainMenuSubItem : GuiBehaviour
 	/// </summary>
 	private void AddLastPlayedSettingToTooltip(StaticString settingRegistry, string settingName)
 	{
-		string registryValue = string.Empty;
-		if (Cyrotor.Unity.Framework.Application.Registry.TryGetValue<string>(settingRegistry, out registryValue))
+		string storedValue = string.Empty;
+		if (Cyrotor.Unity.Framework.Application.Registry.TryGetValue<string>(settingRegistry, out storedValue))
 		{
-			string arg = Gui.GetLocalizedTitle(settingName);
-			string arg2 = Gui.HighlightText(Gui.GetLocalizedTitle(settingName + registryValue));
-			this.Tooltip.Content += string.Format("\n- {0}: {1}", arg, arg2);
+			string settingTitle = Gui.GetLocalizedTitle(settingName);
+			string valueTitle = Gui.HighlightText(Gui.GetLocalizedTitle(settingName + storedValue));
+			this.Tooltip.Content += string.Format("\n- {0}: {1}", settingTitle, valueTitle);
 		}
 	}
 
