@@ -282,54 +282,52 @@ public class EncounterGarrison : IDisposable, IEncounterGarrisonRequestedData
             // to GUID, which keeps the order stable.
             neighbours.Sort(delegate(GameNode left, GameNode right)
             {
-                int result;
-                Empire empire = null;
+                Empire leftInfluencer = null;
                 if (left.SystemWhichInfluences != null)
                 {
-                    empire = left.SystemWhichInfluences.Empire;
+                    leftInfluencer = left.SystemWhichInfluences.Empire;
                 }
-                Empire empire1 = null;
+                Empire rightInfluencer = null;
                 if (right.SystemWhichInfluences != null)
                 {
-                    empire1 = right.SystemWhichInfluences.Empire;
+                    rightInfluencer = right.SystemWhichInfluences.Empire;
                 }
-                int num = EncounterGarrison.GetEmpireScoreForRetreat(fleet.Empire, empire);
-                int empireScoreForRetreat = EncounterGarrison.GetEmpireScoreForRetreat(fleet.Empire, empire1);
+                int leftScore = EncounterGarrison.GetEmpireScoreForRetreat(fleet.Empire, leftInfluencer);
+                int rightScore = EncounterGarrison.GetEmpireScoreForRetreat(fleet.Empire, rightInfluencer);
                 // Comparing right against left sorts by descending score. For example, scores 2,
                 // 1, 0 and -1 order own, friendly, neutral or unowned, then the rest.
-                int num1 = empireScoreForRetreat.CompareTo(num);
-                if (num1 == 0)
+                int comparison = rightScore.CompareTo(leftScore);
+                if (comparison == 0)
                 {
-                    Empire owner = null;
+                    Empire leftOwner = null;
                     foreach (ColonizedStarSystem valueAtPosition in service.GetValues(left.NodePosition))
                     {
                         if (valueAtPosition.State != StarSystemState.Colony)
                         {
                             continue;
                         }
-                        owner = valueAtPosition.Empire;
+                        leftOwner = valueAtPosition.Empire;
                         break;
                     }
-                    Empire empire2 = null;
+                    Empire rightOwner = null;
                     foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(right.NodePosition))
                     {
                         if (colonizedStarSystem.State != StarSystemState.Colony)
                         {
                             continue;
                         }
-                        empire2 = colonizedStarSystem.Empire;
+                        rightOwner = colonizedStarSystem.Empire;
                         break;
                     }
-                    int num2 = EncounterGarrison.GetEmpireScoreForRetreat(fleet.Empire, owner);
-                    int empireScoreForRetreat1 = EncounterGarrison.GetEmpireScoreForRetreat(fleet.Empire, empire2);
-                    num1 = empireScoreForRetreat1.CompareTo(num2);
-                    if (num1 == 0)
+                    int leftOwnerScore = EncounterGarrison.GetEmpireScoreForRetreat(fleet.Empire, leftOwner);
+                    int rightOwnerScore = EncounterGarrison.GetEmpireScoreForRetreat(fleet.Empire, rightOwner);
+                    comparison = rightOwnerScore.CompareTo(leftOwnerScore);
+                    if (comparison == 0)
                     {
-                        num1 = left.GUID.CompareTo(right.GUID);
+                        comparison = left.GUID.CompareTo(right.GUID);
                     }
                 }
-                result = num1;
-                return result;
+                return comparison;
             });
         }
     }

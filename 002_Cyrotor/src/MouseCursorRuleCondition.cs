@@ -46,33 +46,33 @@ public class MouseCursorRuleCondition
 		// A node with children ignores its own Key. An empty array counts as a leaf.
 		if (Conditions == null || Conditions.Length == 0)
 		{
-			bool flag = keys.Contains(keyStaticString);
-			return Not ? (!flag) : flag;
+			bool hasKey = keys.Contains(keyStaticString);
+			return Not ? (!hasKey) : hasKey;
 		}
 		if (And)
 		{
 			// And stops at the first false child, and Or stops at the first true child.
-			bool flag2 = true;
+			bool allValid = true;
 			for (int i = 0; i < Conditions.Length; i++)
 			{
-				flag2 = (flag2 && Conditions[i].Valid(keys));
-				if (!flag2)
+				allValid = (allValid && Conditions[i].Valid(keys));
+				if (!allValid)
 				{
 					break;
 				}
 			}
-			return Not ? (!flag2) : flag2;
+			return Not ? (!allValid) : allValid;
 		}
-		bool flag3 = false;
+		bool anyValid = false;
 		for (int j = 0; j < Conditions.Length; j++)
 		{
-			flag3 = (flag3 || Conditions[j].Valid(keys));
-			if (flag3)
+			anyValid = (anyValid || Conditions[j].Valid(keys));
+			if (anyValid)
 			{
 				break;
 			}
 		}
-		return Not ? (!flag3) : flag3;
+		return Not ? (!anyValid) : anyValid;
 	}
 
 	/// <summary>
