@@ -500,12 +500,12 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 		Vector3 position = lastPosition;
 		Bounds bounds = LocalBounds;
 		Quaternion rotation = lastRotation;
-		Vector3 localPosition2 = localPosition;
-		localPosition2.Scale(bounds.extents);
-		localPosition2 += bounds.center;
-		localPosition2 = rotation * localPosition2;
-		localPosition2 += position;
-		return localPosition2;
+		Vector3 mappedPosition = localPosition;
+		mappedPosition.Scale(bounds.extents);
+		mappedPosition += bounds.center;
+		mappedPosition = rotation * mappedPosition;
+		mappedPosition += position;
+		return mappedPosition;
 	}
 
 	private int GetPlayerEmpireIndex()
@@ -606,9 +606,9 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 			{
 				// One record per target GUID. The target's hull array is captured when the record
 				// is first created.
-				DamagesRecordsOnTarget damagesRecordsOnTarget2 = new DamagesRecordsOnTarget(target.EncounterEntityGUID, target.AvailableHulls);
-				damagesRecords.Add(damagesRecordsOnTarget2);
-				damagesRecordsOnTarget = damagesRecordsOnTarget2;
+				DamagesRecordsOnTarget newRecord = new DamagesRecordsOnTarget(target.EncounterEntityGUID, target.AvailableHulls);
+				damagesRecords.Add(newRecord);
+				damagesRecordsOnTarget = newRecord;
 			}
 			damagesRecordsOnTarget.RecordDamages(time, damagesValue);
 		}
@@ -651,13 +651,13 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 	/// </summary>
 	public void UpdateDamagesRecords(double time)
 	{
-		int num = damagesRecords.Count;
-		int num2 = (AvailableHulls != null) ? AvailableHulls.Length : 0;
-		for (int i = 0; i < num2; i++)
+		int recordCount = damagesRecords.Count;
+		int hullCount = (AvailableHulls != null) ? AvailableHulls.Length : 0;
+		for (int i = 0; i < hullCount; i++)
 		{
 			AvailableHulls[i].StartTargetPass();
 		}
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < recordCount; j++)
 		{
 			DamagesRecordsOnTarget damagesRecordsOnTarget = damagesRecords[j];
 			TimeSpanValuesRecorder damagesRecorder = damagesRecordsOnTarget.DamagesRecorder;
@@ -673,17 +673,17 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 				// Stepping back keeps the next record from being skipped after RemoveAt shifts the
 				// list.
 				j--;
-				num--;
+				recordCount--;
 			}
 			if (damagesRecordsOnTarget != null)
 			{
-				for (int k = 0; k < num2; k++)
+				for (int k = 0; k < hullCount; k++)
 				{
 					AvailableHulls[k].AddTarget(damagesRecordsOnTarget.TargetModuleHulls[0], damagesRecorder.AccumulatedValuePerSecond, damagesRecordsOnTarget.TotalDamageDone);
 				}
 			}
 		}
-		for (int l = 0; l < num2; l++)
+		for (int l = 0; l < hullCount; l++)
 		{
 			AvailableHulls[l].EndTargetPass();
 		}
@@ -884,10 +884,10 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 			}
 			else
 			{
-				SkinnedMeshRenderer componentInChildren2 = visualGameObject.GetComponentInChildren<SkinnedMeshRenderer>();
-				if (componentInChildren2 != null)
+				SkinnedMeshRenderer skinnedMeshRenderer = visualGameObject.GetComponentInChildren<SkinnedMeshRenderer>();
+				if (skinnedMeshRenderer != null)
 				{
-					LocalBounds = componentInChildren2.localBounds;
+					LocalBounds = skinnedMeshRenderer.localBounds;
 				}
 			}
 			Transform transform = visualGameObject.transform.FindChild(AvoidanceColliderObjectName);
@@ -944,11 +944,11 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 				interpreterContext.Clear();
 				interpreterContext.Register("TurretType", galaxyModuleTurret.TurretType);
 				string text = (string)EncounterShip.Ship.GetDescriptorNameFromType("ShipFaction");
-				string value = "ShipFaction";
-				View.Assert(text.StartsWith(value));
+				string factionPrefix = "ShipFaction";
+				View.Assert(text.StartsWith(factionPrefix));
 				// Keeps the part after the prefix. For example, "ShipFactionX" gives "X".
-				string value2 = text.Substring(value.Length);
-				interpreterContext.Register("ShortAffinityMapping", value2);
+				string shortAffinityMapping = text.Substring(factionPrefix.Length);
+				interpreterContext.Register("ShortAffinityMapping", shortAffinityMapping);
 				interpreterContext.Register("SpecialType", EncounterShip.Ship.ShipDesign.CustomSkinName);
 				GameObject prefab = mappingService.GetPrefab(null, "EncounterShipHatch", interpreterContext);
 				galaxyModuleTurret.SpawnHatchIFN(prefab);
@@ -1038,7 +1038,7 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 	public override void UpdatePositionAndRotation(double currentTime)
 	{
 		// This requires Ignite to have created MotionFollower.
-		Vector3 vector = MotionFollower.Position;
+		Vector3 followerPosition = MotionFollower.Position;
 		// The previous pose is saved first. PositionDelta, RotationDelta and WorldPosition rely on
 		// it.
 		lastPosition = Position;
@@ -1049,16 +1049,16 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 		}
 		else
 		{
-			Vector3 vector2 = vector - Position;
+			Vector3 moveStep = followerPosition - Position;
 			// Steps shorter than about 0.00316 keep the current rotation, which avoids
 			// LookRotation on a zero vector.
-			if (vector2.sqrMagnitude > 9.9999997473787516E-06)
+			if (moveStep.sqrMagnitude > 9.9999997473787516E-06)
 			{
-				vector2 = vector2.normalized;
-				Rotation = Quaternion.LookRotation(vector2, Vector3.up);
+				moveStep = moveStep.normalized;
+				Rotation = Quaternion.LookRotation(moveStep, Vector3.up);
 			}
 		}
-		Position = vector;
+		Position = followerPosition;
 		// LastMove keeps the last non-zero step, so a stationary ship still has a direction.
 		if (Position != lastPosition)
 		{
