@@ -54,45 +54,45 @@ public class TechnologyLinkItem2 : GuiBehaviour
 		// 0.4 and 0.6 with interradius 0.1 give 0.4833.
 		if (minRadius != maxRadius)
 		{
-			float num = 0.5f * (minRadius + maxRadius) - 0.16666666f * interradius;
+			float arcRadius = 0.5f * (minRadius + maxRadius) - 0.16666666f * interradius;
 			this.Line1.Angle = firstAngle;
 			this.Line1.MinRadius = minRadius + 0.023529412f;
-			this.Line1.MaxRadius = num;
+			this.Line1.MaxRadius = arcRadius;
 			this.Arc1.MinAngle = Mathf.Min(firstAngle, secondAngle);
 			this.Arc1.MaxAngle = Mathf.Max(firstAngle, secondAngle);
-			this.Arc1.Radius = num;
+			this.Arc1.Radius = arcRadius;
 			this.Line2.Angle = secondAngle;
-			this.Line2.MinRadius = num;
+			this.Line2.MinRadius = arcRadius;
 			this.Line2.MaxRadius = maxRadius - 0.023529412f;
 		}
 		else
 		{
 			// On the same ring, both lines dip inward to an arc a third of a stage below that
 			// ring.
-			float num = minRadius - 0.3333333f * interradius;
+			float arcRadius = minRadius - 0.3333333f * interradius;
 			this.Line1.Angle = firstAngle;
-			this.Line1.MinRadius = num;
+			this.Line1.MinRadius = arcRadius;
 			this.Line1.MaxRadius = minRadius - 0.023529412f;
 			this.Arc1.MinAngle = firstAngle;
 			this.Arc1.MaxAngle = secondAngle;
-			this.Arc1.Radius = num;
+			this.Arc1.Radius = arcRadius;
 			this.Line2.Angle = secondAngle;
-			this.Line2.MinRadius = num;
+			this.Line2.MinRadius = arcRadius;
 			this.Line2.MaxRadius = minRadius - 0.023529412f;
 		}
 		// The spark's waypoints are the two ends of each line. Waypoints 1 and 2 share the arc
 		// radius.
-		float[] array = new float[4];
+		float[] angles = new float[4];
 		float[] radiuses = new float[4];
-		array[0] = this.Line1.Angle;
+		angles[0] = this.Line1.Angle;
 		radiuses[0] = (minRadius != maxRadius) ? this.Line1.MinRadius : this.Line1.MaxRadius;
-		array[1] = this.Line1.Angle;
+		angles[1] = this.Line1.Angle;
 		radiuses[1] = (minRadius != maxRadius) ? this.Line1.MaxRadius : this.Line1.MinRadius;
-		array[2] = this.Line2.Angle;
+		angles[2] = this.Line2.Angle;
 		radiuses[2] = this.Line2.MinRadius;
-		array[3] = this.Line2.Angle;
+		angles[3] = this.Line2.Angle;
 		radiuses[3] = this.Line2.MaxRadius;
-		this.Spark.Bind(color, array, radiuses, zoomController);
+		this.Spark.Bind(color, angles, radiuses, zoomController);
 	}
 
 	public void Animate()
@@ -116,17 +116,17 @@ public class TechnologyLinkItem2 : GuiBehaviour
 		// A radial tick 0.12 of a stage long sits at the middle angle, with an arc on each side.
 		// Gap angles scale with 1/radius, so their arc length stays constant. Radius 0.5 gives
 		// 2.696 at the ends and 0.674 beside the tick.
-		float count = 0.12f * interradius;
+		float tickLength = 0.12f * interradius;
 		this.Line1.Angle = 0.5f * (minAngle + maxAngle);
-		this.Line1.MinRadius = radius - 0.5f * count;
-		this.Line1.MaxRadius = radius + 0.5f * count;
-		float num = 916.7325f / (radius * 680f);
-		float num2 = 229.18312f / (radius * 680f);
-		this.Arc1.MinAngle = minAngle + num;
-		this.Arc1.MaxAngle = this.Line1.Angle - num2;
+		this.Line1.MinRadius = radius - 0.5f * tickLength;
+		this.Line1.MaxRadius = radius + 0.5f * tickLength;
+		float endGap = 916.7325f / (radius * 680f);
+		float tickGap = 229.18312f / (radius * 680f);
+		this.Arc1.MinAngle = minAngle + endGap;
+		this.Arc1.MaxAngle = this.Line1.Angle - tickGap;
 		this.Arc1.Radius = radius;
-		this.Arc2.MinAngle = this.Line1.Angle + num2;
-		this.Arc2.MaxAngle = maxAngle - num;
+		this.Arc2.MinAngle = this.Line1.Angle + tickGap;
+		this.Arc2.MaxAngle = maxAngle - endGap;
 		this.Arc2.Radius = radius;
 		this.Spark.AgeTransform.Visible = false;
 	}
