@@ -27,27 +27,27 @@ public class MainMenuBackgroundPlane : Cyrotor.Unity.Framework.Behaviour
 		{
 			return;
 		}
-		float num = (float)Screen.width;
-		float num2 = (float)Screen.height;
-		Ray ray = this.mainCamera.ScreenPointToRay(new Vector3(num * 0.5f, num2 * 0.5f, 1f));
-		Ray ray2 = this.mainCamera.ScreenPointToRay(new Vector3(0f, num2 * 0.5f, 1f));
-		Ray ray3 = this.mainCamera.ScreenPointToRay(new Vector3(num * 0.5f, 0f, 1f));
+		float screenWidth = (float)Screen.width;
+		float screenHeight = (float)Screen.height;
+		Ray centerRay = this.mainCamera.ScreenPointToRay(new Vector3(screenWidth * 0.5f, screenHeight * 0.5f, 1f));
+		Ray leftEdgeRay = this.mainCamera.ScreenPointToRay(new Vector3(0f, screenHeight * 0.5f, 1f));
+		Ray bottomEdgeRay = this.mainCamera.ScreenPointToRay(new Vector3(screenWidth * 0.5f, 0f, 1f));
 		// These dot products are the cosines of the angles between the centre ray and the edge
 		// rays. Dividing cameraZ by them gives the length an edge ray needs to reach the plane at
 		// depth cameraZ. Example: a 30° half-angle gives cos ≈ 0.866, so cameraZ 10 becomes about
 		// 11.55.
-		float num3 = Vector3.Dot(ray.direction, ray2.direction);
-		float num4 = Vector3.Dot(ray.direction, ray3.direction);
-		Vector3 vector = this.mainCamera.transform.position + ray.direction * this.cameraZ;
-		Vector3 vector2 = this.mainCamera.transform.position + ray2.direction * this.cameraZ / num3;
-		Vector3 vector3 = this.mainCamera.transform.position + ray3.direction * this.cameraZ / num4;
+		float leftCosine = Vector3.Dot(centerRay.direction, leftEdgeRay.direction);
+		float bottomCosine = Vector3.Dot(centerRay.direction, bottomEdgeRay.direction);
+		Vector3 planeCenter = this.mainCamera.transform.position + centerRay.direction * this.cameraZ;
+		Vector3 leftEdgePoint = this.mainCamera.transform.position + leftEdgeRay.direction * this.cameraZ / leftCosine;
+		Vector3 bottomEdgePoint = this.mainCamera.transform.position + bottomEdgeRay.direction * this.cameraZ / bottomCosine;
 		base.transform.rotation = this.mainCamera.transform.rotation;
-		base.transform.position = vector;
+		base.transform.position = planeCenter;
 		// Half the view width at that depth, divided by the mesh's half-extent, makes the plane
 		// exactly cover the screen.
-		float x = (vector2 - vector).magnitude / this.meshBox.extents.x;
-		float y = (vector3 - vector).magnitude / this.meshBox.extents.y;
-		base.transform.localScale = new Vector3(x, y, 1f);
+		float scaleX = (leftEdgePoint - planeCenter).magnitude / this.meshBox.extents.x;
+		float scaleY = (bottomEdgePoint - planeCenter).magnitude / this.meshBox.extents.y;
+		base.transform.localScale = new Vector3(scaleX, scaleY, 1f);
 	}
 
 	/// <summary>
