@@ -21,21 +21,21 @@ public static class _DebugSenate
 	/// </summary>
 	public static void ShowLawCancellationCosts(Senate senate)
 	{
-		foreach (ActiveLaw current in senate.ActiveLaws)
+		foreach (ActiveLaw activeLaw in senate.ActiveLaws)
 		{
-			float num = 0f;
-			foreach (ICost current2 in current.LawDefinition.Costs)
+			float cancelCost = 0f;
+			foreach (ICost lawCost in activeLaw.LawDefinition.Costs)
 			{
                 // The bonus is applied first and the conversion second; swapping the two steps
                 // changes which value gets converted.
-                float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(senate, current.LawDefinition, current2, null);
-                productionCostWithBonus = DepartmentOfTheTreasury.ConvertCostsTo("CancelLaw", current2.ResourceName, productionCostWithBonus, senate);
-				num += productionCostWithBonus;
+                float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(senate, activeLaw.LawDefinition, lawCost, null);
+                productionCostWithBonus = DepartmentOfTheTreasury.ConvertCostsTo("CancelLaw", lawCost.ResourceName, productionCostWithBonus, senate);
+				cancelCost += productionCostWithBonus;
 			}
 			Diagnostics.Log("[_Debug] '{0}' has a cancel cost of {1} EmpirePoint.", new object[]
 			{
-				current,
-				num
+				activeLaw,
+				cancelCost
 			});
 		}
 	}
@@ -46,23 +46,23 @@ public static class _DebugSenate
 	/// </summary>
 	public static void ShowAvailableLaws(Senate senate)
 	{
-		foreach (Senator current in senate.Senators)
+		foreach (Senator senator in senate.Senators)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
-			stringBuilder.AppendFormat("{0} -> ", current.GUID);
-			foreach (LawDefinition current2 in current.Politics.LawDefinitions)
+			stringBuilder.AppendFormat("{0} -> ", senator.GUID);
+			foreach (LawDefinition lawDefinition in senator.Politics.LawDefinitions)
 			{
-				List<StaticString> list = new List<StaticString>();
-				Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(current, current2, ref list, LawDefinition.Tags.Prerequisite);
+				List<StaticString> failedTags = new List<StaticString>();
+				Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(senator, lawDefinition, ref failedTags, LawDefinition.Tags.Prerequisite);
 				// An empty list is treated as all prerequisites met.
-				if (list.Count == 0)
+				if (failedTags.Count == 0)
 				{
-					stringBuilder.AppendFormat("{0} {1}", current2.Name, _DebugSenate.FormatCost(senate, current2));
+					stringBuilder.AppendFormat("{0} {1}", lawDefinition.Name, _DebugSenate.FormatCost(senate, lawDefinition));
 				}
 				else
 				{
 					// The Prerequisite tag itself is left out of the printed list.
-					string[] value = list.Where(s => s != LawDefinition.Tags.Prerequisite).Select(x => x.ToString()).ToArray();
+					string[] value = failedTags.Where(s => s != LawDefinition.Tags.Prerequisite).Select(x => x.ToString()).ToArray();
 					stringBuilder.AppendFormat("({0}) ", string.Join(",", value));
 				}
 			}
@@ -76,13 +76,13 @@ public static class _DebugSenate
 	public static void LogSupportHistory(Senate senate)
 	{
 		StringBuilder stringBuilder = new StringBuilder("Political Support History");
-		foreach (PoliticalSupportHistoryRecord current in senate.PoliticalSupportHistory)
+		foreach (PoliticalSupportHistoryRecord record in senate.PoliticalSupportHistory)
 		{
-			stringBuilder.AppendFormat("\n[{0}]  ", current.Turn);
-			foreach (KeyValuePair<StaticString, float> current2 in current)
+			stringBuilder.AppendFormat("\n[{0}]  ", record.Turn);
+			foreach (KeyValuePair<StaticString, float> support in record)
 			{
 				// "#.00" drops the leading zero: 0.5 prints ".50" and 0 prints ".00".
-				stringBuilder.AppendFormat("'{0}' : {1:#.00}, ", current2.Key, current2.Value);
+				stringBuilder.AppendFormat("'{0}' : {1:#.00}, ", support.Key, support.Value);
 			}
 		}
 		Game.Log("[psh] " + stringBuilder, new object[0]);
