@@ -190,20 +190,20 @@ public class TrajectoryMotionController : IDisposable
 				}
 			}
 		}
-		Vector3 vector;
+		Vector3 curvePosition;
 		Quaternion quaternion;
 		// Example: checkpoint at 10, distance 9.5, speed 2, smooth delta 0.5 gives a step of 1
 		// clipped to 0.5, landing on 10. Once the gap is 0, no clamp applies and motion continues.
-		float num = this.nextCheckpointStartingDistance - this.distanceCurrent;
-		float num2 = this.SpeedCurrent * this.SmoothDeltaTime;
-		if (num > 0f && num2 > num)
+		float gapToCheckpoint = this.nextCheckpointStartingDistance - this.distanceCurrent;
+		float stepDistance = this.SpeedCurrent * this.SmoothDeltaTime;
+		if (gapToCheckpoint > 0f && stepDistance > gapToCheckpoint)
 		{
-			num2 = num;
+			stepDistance = gapToCheckpoint;
 		}
-		this.distanceCurrent += num2;
+		this.distanceCurrent += stepDistance;
 		// Only position plus offset is refreshed here. RotationCurrent is not set by this call.
-		bool result = this.Trajectory.GetCurvePositionAndRotation(this.distanceCurrent, ref this.arcCurrent, out vector, out quaternion);
-		this.PositionCurrent = vector + this.TrajectoryOffset;
+		bool result = this.Trajectory.GetCurvePositionAndRotation(this.distanceCurrent, ref this.arcCurrent, out curvePosition, out quaternion);
+		this.PositionCurrent = curvePosition + this.TrajectoryOffset;
 		return result;
 	}
 
@@ -211,7 +211,7 @@ public class TrajectoryMotionController : IDisposable
 	{
 		alterationStartingDistance = 0f;
 		// float.MaxValue as the best distance so far lets the first eligible trigger win.
-		float num = 3.40282347E+38f;
+		float bestDistance = float.MaxValue;
 		TrajectoryMotionControllerAlteration result = null;
 		for (int i = 0; this.alterations != null && i < this.alterations.Count; i++)
 		{
@@ -222,10 +222,10 @@ public class TrajectoryMotionController : IDisposable
 				{
 					// A trigger at exactly the current distance counts. On equal distances the
 					// earlier alteration in the list wins.
-					if (activationTrigger.StartingDistance >= distance && activationTrigger.StartingDistance < num)
+					if (activationTrigger.StartingDistance >= distance && activationTrigger.StartingDistance < bestDistance)
 					{
-						num = activationTrigger.StartingDistance;
-						alterationStartingDistance = num;
+						bestDistance = activationTrigger.StartingDistance;
+						alterationStartingDistance = bestDistance;
 						result = this.alterations[i];
 					}
 				}
