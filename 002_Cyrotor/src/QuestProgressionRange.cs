@@ -100,19 +100,19 @@ public class QuestProgressionRange : ISerializable
 			return false;
 		}
 		Dictionary<int, EmpireProgression>.Enumerator enumerator = this.CurrentProgressByEmpire.GetEnumerator();
-		Dictionary<int, EmpireProgression>.Enumerator enumerator2 = questProgressionRange.CurrentProgressByEmpire.GetEnumerator();
+		Dictionary<int, EmpireProgression>.Enumerator otherEnumerator = questProgressionRange.CurrentProgressByEmpire.GetEnumerator();
 		while (enumerator.MoveNext())
 		{
-			enumerator2.MoveNext();
-			if (enumerator.Current.Key != enumerator2.Current.Key)
+			otherEnumerator.MoveNext();
+			if (enumerator.Current.Key != otherEnumerator.Current.Key)
 			{
 				return false;
 			}
-			if (enumerator.Current.Value.Progress != enumerator2.Current.Value.Progress)
+			if (enumerator.Current.Value.Progress != otherEnumerator.Current.Value.Progress)
 			{
 				return false;
 			}
-			if (enumerator.Current.Value.ProgressStart != enumerator2.Current.Value.ProgressStart)
+			if (enumerator.Current.Value.ProgressStart != otherEnumerator.Current.Value.ProgressStart)
 			{
 				return false;
 			}
@@ -133,21 +133,21 @@ public class QuestProgressionRange : ISerializable
 		{
 			return false;
 		}
-		int num = this.CurrentProgressByEmpire[empireIndex].Progress - this.CurrentProgressByEmpire[empireIndex].ProgressStart;
-		participation = (float)num / (float)(this.ProgressEndValue - this.ProgressStartValue);
+		int ownGain = this.CurrentProgressByEmpire[empireIndex].Progress - this.CurrentProgressByEmpire[empireIndex].ProgressStart;
+		participation = (float)ownGain / (float)(this.ProgressEndValue - this.ProgressStartValue);
 		rank = 0;
 		if (this.ProgressionType == QuestProgressionType.Descending)
 		{
-			num = -num;
+			ownGain = -ownGain;
 		}
 		foreach (KeyValuePair<int, EmpireProgression> keyValuePair in this.CurrentProgressByEmpire)
 		{
-			int num2 = keyValuePair.Value.Progress - keyValuePair.Value.ProgressStart;
+			int gain = keyValuePair.Value.Progress - keyValuePair.Value.ProgressStart;
 			if (this.ProgressionType == QuestProgressionType.Descending)
 			{
-				num2 = -num2;
+				gain = -gain;
 			}
-			if (num2 > num)
+			if (gain > ownGain)
 			{
 				rank++;
 			}
@@ -197,12 +197,12 @@ public class QuestProgressionRange : ISerializable
 		EmpireProgression empireProgression;
 		if (this.ProgressStartValue != this.ProgressEndValue && this.CurrentProgressByEmpire.TryGetValue(empireIndex, out empireProgression))
 		{
-			int num = (!isIncrement) ? (value - empireProgression.Progress) : value;
-			empireProgression.Progress += num;
+			int progressDelta = (!isIncrement) ? (value - empireProgression.Progress) : value;
+			empireProgression.Progress += progressDelta;
 			this.CurrentProgressByEmpire[empireIndex] = empireProgression;
-			bool result = this.SetCurrentProgress(num, true);
+			bool result = this.SetCurrentProgress(progressDelta, true);
 			// A nonzero delta counts as a change, even if the overall total ends where it began.
-			return result || num != 0;
+			return result || progressDelta != 0;
 		}
 		return false;
 	}
