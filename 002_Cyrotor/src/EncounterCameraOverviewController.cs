@@ -129,13 +129,13 @@ public class EncounterCameraOverviewController : MonoBehaviour
 
 	public void GetTargetCameraPosition(float aspectRatio, out Vector3 targetCameraPosition, out Vector3 cameraTargetViewPoint)
 	{
-		float d = this.cameraBoundsMargin;
-		float d2 = this.editableFOV;
+		float margin = this.cameraBoundsMargin;
+		float verticalFov = this.editableFOV;
 		// editableFOV is the full vertical angle in degrees; this is its half-angle in radians.
 		// For example, 40 degrees gives 0.349 rad, and at 16:9 the horizontal half-angle is about
 		// 33 degrees.
-		float num = d2 * 3.14159274f / 360f;
-		float d3 = Mathf.Atan(aspectRatio * Mathf.Tan(num));
+		float verticalHalfAngle = verticalFov * Mathf.PI / 360f;
+		float horizontalHalfAngle = Mathf.Atan(aspectRatio * Mathf.Tan(verticalHalfAngle));
 		// default(Bounds) is a zero-size box at the origin, so the origin is always inside the
 		// framed area.
 		Bounds bounds = default(Bounds);
@@ -147,73 +147,73 @@ public class EncounterCameraOverviewController : MonoBehaviour
 				bounds.Encapsulate(encounterFlotillaMatch.Bounds);
 			}
 		}
-		bounds.extents += new Vector3(d, 0f, d);
+		bounds.extents += new Vector3(margin, 0f, margin);
 		// Corners are relative to the bounds centre at planeHeight, then brought into the view
 		// rotation's frame.
-		Vector3[] array = new Vector3[]
+		Vector3[] corners = new Vector3[]
 		{
 			new Vector3(-bounds.extents.x, this.planeHeight, -bounds.extents.z),
 			new Vector3(-bounds.extents.x, this.planeHeight, bounds.extents.z),
 			new Vector3(bounds.extents.x, this.planeHeight, -bounds.extents.z),
 			new Vector3(bounds.extents.x, this.planeHeight, bounds.extents.z)
 		};
-		Quaternion quaternion = Quaternion.Euler(this.rotation);
-		Quaternion quaternion2 = Quaternion.Inverse(quaternion);
-		Vector3 vector = this.offset;
-		for (int j = 0; j < array.Length; j++)
+		Quaternion viewRotation = Quaternion.Euler(this.rotation);
+		Quaternion inverseViewRotation = Quaternion.Inverse(viewRotation);
+		Vector3 viewOffset = this.offset;
+		for (int j = 0; j < corners.Length; j++)
 		{
-			array[j] = quaternion2 * (array[j] - vector);
+			corners[j] = inverseViewRotation * (corners[j] - viewOffset);
 		}
-		float num2 = 0f;
-		for (int k = 0; k < array.Length; k++)
+		float pullBack = 0f;
+		for (int k = 0; k < corners.Length; k++)
 		{
 			// Pull-back needed for this corner to fit horizontally and vertically. Starting from 0
 			// keeps the camera from passing the view point.
-			float num3 = Mathf.Abs(array[k].x) / Mathf.Tan(d3) - array[k].z;
-			float num4 = Mathf.Abs(array[k].y) / Mathf.Tan(num) - array[k].z;
-			num2 = Mathf.Max(new float[]
+			float horizontalPullBack = Mathf.Abs(corners[k].x) / Mathf.Tan(horizontalHalfAngle) - corners[k].z;
+			float verticalPullBack = Mathf.Abs(corners[k].y) / Mathf.Tan(verticalHalfAngle) - corners[k].z;
+			pullBack = Mathf.Max(new float[]
 			{
-				num2,
-				num3,
-				num4
+				pullBack,
+				horizontalPullBack,
+				verticalPullBack
 			});
 		}
-		Vector3 b = quaternion * Vector3.forward;
-		cameraTargetViewPoint = vector + new Vector3(bounds.center.x, this.planeHeight, bounds.center.z);
-		targetCameraPosition = cameraTargetViewPoint - b * num2;
+		Vector3 viewForward = viewRotation * Vector3.forward;
+		cameraTargetViewPoint = viewOffset + new Vector3(bounds.center.x, this.planeHeight, bounds.center.z);
+		targetCameraPosition = cameraTargetViewPoint - viewForward * pullBack;
 	}
 
 	public void Update()
 	{
 		if (this.isActive)
 		{
-			Vector3 a;
-			Vector3 a2;
-			this.GetTargetCameraPosition(this.aspectRatio, out a, out a2);
+			Vector3 targetPosition;
+			Vector3 targetViewPoint;
+			this.GetTargetCameraPosition(this.aspectRatio, out targetPosition, out targetViewPoint);
 			if (this.animationDuration > 0f && this.animationCurrentTime < this.animationDuration)
 			{
 				// Time advances before the check, so the frame that reaches the duration snaps
 				// exactly to the target.
 				this.animationCurrentTime += Cyrotor.Unity.Time.SmoothDeltaTimeOrFixedFramerate;
 			}
-			Quaternion quaternion = Quaternion.Euler(this.rotation);
+			Quaternion targetRotation = Quaternion.Euler(this.rotation);
 			if (this.animationDuration > 0f && this.animationCurrentTime < this.animationDuration)
 			{
 				float t = this.animationCurrentTime / this.animationDuration;
-				float t2 = this.positionAnimationCurve.Evaluate(t);
-				float t3 = this.rotationAnimationCurve.Evaluate(t);
-				this.CameraPosition = this.initialPosition + t2 * (a - this.initialPosition);
-				Vector3 vector = quaternion * Vector3.up;
-				Vector3 vector2 = this.initialRotation * Vector3.up;
-				Vector3 b = Vector3.Lerp(this.initialViewPoint, a2, t3);
-				Vector3 upwards = Vector3.Lerp(vector2, vector, t3);
-				this.CameraRotation = Quaternion.LookRotation(b - this.CameraPosition, upwards);
+				float positionProgress = this.positionAnimationCurve.Evaluate(t);
+				float rotationProgress = this.rotationAnimationCurve.Evaluate(t);
+				this.CameraPosition = this.initialPosition + positionProgress * (targetPosition - this.initialPosition);
+				Vector3 targetUp = targetRotation * Vector3.up;
+				Vector3 initialUp = this.initialRotation * Vector3.up;
+				Vector3 viewPoint = Vector3.Lerp(this.initialViewPoint, targetViewPoint, rotationProgress);
+				Vector3 upwards = Vector3.Lerp(initialUp, targetUp, rotationProgress);
+				this.CameraRotation = Quaternion.LookRotation(viewPoint - this.CameraPosition, upwards);
 				this.FieldOfView = this.editableFOV;
 			}
 			else
 			{
-				this.CameraPosition = a;
-				this.CameraRotation = quaternion;
+				this.CameraPosition = targetPosition;
+				this.CameraRotation = targetRotation;
 				this.FieldOfView = this.editableFOV;
 			}
 		}
