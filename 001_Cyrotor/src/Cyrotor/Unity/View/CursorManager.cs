@@ -232,14 +232,14 @@ namespace Cyrotor.Unity.View
 		public void Highlight(CursorTarget cursorTarget)
 		{
 			this.highlightedChangedTargets.Clear();
-			foreach (CursorTarget cursorTarget2 in this.HighlightedCursorTargets)
+			foreach (CursorTarget highlightedTarget in this.HighlightedCursorTargets)
 			{
 				// Compared with the UnityEngine.Object equality operator, so a destroyed target
 				// counts as equal to null.
-				if (!(cursorTarget2 == cursorTarget))
+				if (!(highlightedTarget == cursorTarget))
 				{
-					cursorTarget2.OnHighlightChanged(cursorTarget2.Highlighted, false);
-					this.highlightedChangedTargets.Add(cursorTarget2);
+					highlightedTarget.OnHighlightChanged(highlightedTarget.Highlighted, false);
+					this.highlightedChangedTargets.Add(highlightedTarget);
 				}
 			}
 			this.HighlightedCursorTargets.Clear();
@@ -268,12 +268,12 @@ namespace Cyrotor.Unity.View
 			// A null target is added here too, so clearing the selection still raises a change
 			// event and handlers may receive a null entry.
 			this.selectedChangedTargets.Add(cursorTarget);
-			foreach (CursorTarget cursorTarget2 in this.SelectedCursorTargets)
+			foreach (CursorTarget selectedTarget in this.SelectedCursorTargets)
 			{
-				if (!(cursorTarget2 == cursorTarget))
+				if (!(selectedTarget == cursorTarget))
 				{
-					cursorTarget2.OnSelectionChanged(cursorTarget2.Selected, false);
-					this.selectedChangedTargets.Add(cursorTarget2);
+					selectedTarget.OnSelectionChanged(selectedTarget.Selected, false);
+					this.selectedChangedTargets.Add(selectedTarget);
 				}
 			}
 			this.SelectedCursorTargets.Clear();
@@ -397,8 +397,8 @@ namespace Cyrotor.Unity.View
 				{
 					return;
 				}
-				float num = Vector3.Distance(UnityEngine.Input.mousePosition, this.cursorInfos[(int)mouseButton].MousePositionOnDown);
-				if (num > DragDelta)
+				float dragDistance = Vector3.Distance(UnityEngine.Input.mousePosition, this.cursorInfos[(int)mouseButton].MousePositionOnDown);
+				if (dragDistance > DragDelta)
 				{
 					this.cursorInfos[(int)mouseButton].HasDrag = true;
 				}
@@ -543,8 +543,8 @@ namespace Cyrotor.Unity.View
 							for (int j = this.SelectedCursorTargets.Count - 1; j >= 0; j--)
 							{
 								CursorTarget cursorTarget = this.SelectedCursorTargets[j];
-								bool flag = Array.Exists<CursorTarget>(cursorTargets, (CursorTarget item) => item == cursorTarget);
-								if (!flag)
+								bool isUnderPointer = Array.Exists<CursorTarget>(cursorTargets, (CursorTarget item) => item == cursorTarget);
+								if (!isUnderPointer)
 								{
 									this.selectedChangedTargets.Add(cursorTarget);
 									this.SelectedCursorTargets.Remove(cursorTarget);
@@ -560,8 +560,8 @@ namespace Cyrotor.Unity.View
 				for (int k = highlightedTargetsOnDown.Count - 1; k >= 0; k--)
 				{
 					CursorTarget cursorTarget = highlightedTargetsOnDown[k];
-					bool flag2 = Array.Exists<CursorTarget>(cursorTargets, (CursorTarget item) => item == cursorTarget);
-					if (!flag2)
+					bool isStillUnderPointer = Array.Exists<CursorTarget>(cursorTargets, (CursorTarget item) => item == cursorTarget);
+					if (!isStillUnderPointer)
 					{
 						highlightedTargetsOnDown.Remove(cursorTarget);
 					}
@@ -628,16 +628,16 @@ namespace Cyrotor.Unity.View
 				for (int i = 0; i < this.HoveredCursorTargets.Count; i++)
 				{
 					CursorTarget cursorTarget = this.HoveredCursorTargets[i];
-					bool flag = false;
+					bool stillHit = false;
 					for (int j = 0; j < this.lastRaycastHit.Count; j++)
 					{
 						if (this.lastRaycastHit[j].CursorTarget == cursorTarget)
 						{
-							flag = true;
+							stillHit = true;
 							break;
 						}
 					}
-					if (!flag)
+					if (!stillHit)
 					{
 						this.exitedTargets.Add(cursorTarget);
 						// Removing from the list while iterating forward skips the element that
@@ -649,24 +649,24 @@ namespace Cyrotor.Unity.View
 				for (int k = 0; k < this.lastRaycastHit.Count; k++)
 				{
 					CursorManager.CursorTargetRaycastHit cursorTargetRaycastHit = this.lastRaycastHit[k];
-					CursorTarget cursorTarget2 = cursorTargetRaycastHit.CursorTarget;
-					if (!(cursorTarget2 == null))
+					CursorTarget hitTarget = cursorTargetRaycastHit.CursorTarget;
+					if (!(hitTarget == null))
 					{
-						if (!this.HoveredCursorTargets.Contains(cursorTarget2))
+						if (!this.HoveredCursorTargets.Contains(hitTarget))
 						{
-							this.enteredTargets.Add(cursorTarget2);
-							this.HoveredCursorTargets.Add(cursorTarget2);
+							this.enteredTargets.Add(hitTarget);
+							this.HoveredCursorTargets.Add(hitTarget);
 						}
 					}
 				}
 				for (int l = 0; l < this.exitedTargets.Count; l++)
 				{
-					CursorTarget cursorTarget3 = this.exitedTargets[l];
-					if (this.HighlightedCursorTargets.Contains(cursorTarget3))
+					CursorTarget exitedTarget = this.exitedTargets[l];
+					if (this.HighlightedCursorTargets.Contains(exitedTarget))
 					{
-						cursorTarget3.OnHighlightChanged(cursorTarget3.Highlighted, false);
-						this.highlightedChangedTargets.Add(cursorTarget3);
-						this.HighlightedCursorTargets.Remove(cursorTarget3);
+						exitedTarget.OnHighlightChanged(exitedTarget.Highlighted, false);
+						this.highlightedChangedTargets.Add(exitedTarget);
+						this.HighlightedCursorTargets.Remove(exitedTarget);
 					}
 				}
 				// At most one target is highlighted automatically, and only once the previous
@@ -675,12 +675,12 @@ namespace Cyrotor.Unity.View
 				{
 					for (int m = 0; m < this.HoveredCursorTargets.Count; m++)
 					{
-						CursorTarget cursorTarget4 = this.HoveredCursorTargets[m];
-						if (!cursorTarget4.Highlighted && this.ValidateHighlight(cursorTarget4) && this.CurrentCursor.ValidateHighlight(cursorTarget4) && cursorTarget4.ValidateHighlight())
+						CursorTarget hoveredTarget = this.HoveredCursorTargets[m];
+						if (!hoveredTarget.Highlighted && this.ValidateHighlight(hoveredTarget) && this.CurrentCursor.ValidateHighlight(hoveredTarget) && hoveredTarget.ValidateHighlight())
 						{
-							cursorTarget4.OnHighlightChanged(cursorTarget4.Highlighted, true);
-							this.highlightedChangedTargets.Add(cursorTarget4);
-							this.HighlightedCursorTargets.Add(cursorTarget4);
+							hoveredTarget.OnHighlightChanged(hoveredTarget.Highlighted, true);
+							this.highlightedChangedTargets.Add(hoveredTarget);
+							this.HighlightedCursorTargets.Add(hoveredTarget);
 							break;
 						}
 					}
@@ -822,16 +822,16 @@ namespace Cyrotor.Unity.View
 		/// <summary>
 		/// Walks the stack from top to bottom. When it finds an entry of the current cursor's type
 		/// it pops that entry and everything above it. Example: with 4 entries and a match at depth
-		/// 1 (num 1), the loop pops down to 3 entries and the final Pop leaves 2.
+		/// 1 (entriesAbove 1), the loop pops down to 3 entries and the final Pop leaves 2.
 		/// </summary>
 		private void ChangeCursorBackUntilStaticCursor()
 		{
-			int num = 0;
+			int entriesAbove = 0;
 			foreach (CursorManager.Operation operation in this.stack)
 			{
 				if (operation.CursorType == this.CurrentCursor.GetType())
 				{
-					for (int i = 0; i < num; i++)
+					for (int i = 0; i < entriesAbove; i++)
 					{
 						this.stack.Pop();
 					}
@@ -842,7 +842,7 @@ namespace Cyrotor.Unity.View
 					this.stack.Pop();
 					break;
 				}
-				num++;
+				entriesAbove++;
 			}
 		}
 
