@@ -104,35 +104,35 @@ public class SupportHistorySidePanel : SidePanel
 			}
 		}
 		// Second pass: each series gets exactly one value per record, 0 where the politics is
-		// absent, so index num lines up across all series.
-		int num = 0;
-		foreach (PoliticalSupportHistoryRecord politicalSupportHistoryRecord2 in records)
+		// absent, so index recordIndex lines up across all series.
+		int recordIndex = 0;
+		foreach (PoliticalSupportHistoryRecord historyRecord in records)
 		{
-			float num2 = 0f;
-			foreach (StaticString staticString in this.supportedPolitics)
+			float recordTotal = 0f;
+			foreach (StaticString politicsName in this.supportedPolitics)
 			{
-				float num3 = 0f;
-				foreach (KeyValuePair<StaticString, float> keyValuePair2 in politicalSupportHistoryRecord2)
+				float support = 0f;
+				foreach (KeyValuePair<StaticString, float> entry in historyRecord)
 				{
-					if (keyValuePair2.Key == staticString)
+					if (entry.Key == politicsName)
 					{
-						num3 = keyValuePair2.Value;
+						support = entry.Value;
 						break;
 					}
 				}
-				num2 += num3;
-				this.supportHistoryByPolitics[staticString].Add(num3);
+				recordTotal += support;
+				this.supportHistoryByPolitics[politicsName].Add(support);
 			}
 			// Values are rescaled to shares of the non-neutral total. Example: 30 and 10 become
 			// 0.75 and 0.25. A record whose total is 0 keeps its zeros.
-			if (num2 > 0f)
+			if (recordTotal > 0f)
 			{
 				foreach (StaticString key in this.supportedPolitics)
 				{
-					this.supportHistoryByPolitics[key][num] /= num2;
+					this.supportHistoryByPolitics[key][recordIndex] /= recordTotal;
 				}
 			}
-			num++;
+			recordIndex++;
 		}
 		this.SupportHistoryContainer.StrictVisibility = true;
 		this.SupportHistoryContainer.ReserveChildren(this.supportedPolitics.Count, this.SupportHistoryPrefab, "Item");
