@@ -86,8 +86,8 @@ public class QuestExecutionTreeDecorator_ConstructionCancelled : QuestExecutionT
 		Game.AssertNotNull((object)constructibleElement);
 		if (this.TargetConstruction != null)
 		{
-			string text = null;
-			if (!this.TargetConstruction.TryGetValue<string>(out text))
+			string constructionFilter = null;
+			if (!this.TargetConstruction.TryGetValue<string>(out constructionFilter))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid target construction name !", new object[]
 				{
@@ -98,8 +98,8 @@ public class QuestExecutionTreeDecorator_ConstructionCancelled : QuestExecutionT
 				// system filter below does not reject the event in that way.
 				return QuestExecutionState.Running;
 			}
-			// Checked before text[0] is read, which would throw on an empty string.
-			if (string.IsNullOrEmpty(text))
+			// Checked before constructionFilter[0] is read, which would throw on an empty string.
+			if (string.IsNullOrEmpty(constructionFilter))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an empty target construction name !", new object[]
 				{
@@ -110,22 +110,22 @@ public class QuestExecutionTreeDecorator_ConstructionCancelled : QuestExecutionT
 			}
 			// A leading '!' negates the filter. "!Foo" accepts every construction except one named
 			// Foo, and a plain "Foo" accepts only Foo.
-			if (text[0] == '!')
+			if (constructionFilter[0] == '!')
 			{
-				if (constructibleElement.Name.Equals(text.Substring(1)))
+				if (constructibleElement.Name.Equals(constructionFilter.Substring(1)))
 				{
 					return QuestExecutionState.Running;
 				}
 			}
-			else if (!constructibleElement.Name.Equals(text))
+			else if (!constructibleElement.Name.Equals(constructionFilter))
 			{
 				return QuestExecutionState.Running;
 			}
 		}
 		if (this.TargetConstructionCategory != null)
 		{
-			string text2 = null;
-			if (!this.TargetConstructionCategory.TryGetValue<string>(out text2))
+			string categoryFilter = null;
+			if (!this.TargetConstructionCategory.TryGetValue<string>(out categoryFilter))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid target construction category !", new object[]
 				{
@@ -134,7 +134,7 @@ public class QuestExecutionTreeDecorator_ConstructionCancelled : QuestExecutionT
 				});
 				return QuestExecutionState.Running;
 			}
-			if (string.IsNullOrEmpty(text2))
+			if (string.IsNullOrEmpty(categoryFilter))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an empty target construction category !", new object[]
 				{
@@ -144,22 +144,22 @@ public class QuestExecutionTreeDecorator_ConstructionCancelled : QuestExecutionT
 				return QuestExecutionState.Running;
 			}
 			// Category uses the same '!' negation as the name filter.
-			if (text2[0] == '!')
+			if (categoryFilter[0] == '!')
 			{
-				if (constructibleElement.Category == text2.Substring(1))
+				if (constructibleElement.Category == categoryFilter.Substring(1))
 				{
 					return QuestExecutionState.Running;
 				}
 			}
-			else if (constructibleElement.Category != text2)
+			else if (constructibleElement.Category != categoryFilter)
 			{
 				return QuestExecutionState.Running;
 			}
 		}
 		if (this.TargetConstructionSubCategory != null)
 		{
-			string text3 = null;
-			if (!this.TargetConstructionSubCategory.TryGetValue<string>(out text3))
+			string subCategoryFilter = null;
+			if (!this.TargetConstructionSubCategory.TryGetValue<string>(out subCategoryFilter))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid target construction sub category !", new object[]
 				{
@@ -168,7 +168,7 @@ public class QuestExecutionTreeDecorator_ConstructionCancelled : QuestExecutionT
 				});
 				return QuestExecutionState.Running;
 			}
-			if (string.IsNullOrEmpty(text3))
+			if (string.IsNullOrEmpty(subCategoryFilter))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an empty target construction subcategory !", new object[]
 				{
@@ -177,14 +177,14 @@ public class QuestExecutionTreeDecorator_ConstructionCancelled : QuestExecutionT
 				});
 				return QuestExecutionState.Running;
 			}
-			if (text3[0] == '!')
+			if (subCategoryFilter[0] == '!')
 			{
-				if (constructibleElement.SubCategory == text3.Substring(1))
+				if (constructibleElement.SubCategory == subCategoryFilter.Substring(1))
 				{
 					return QuestExecutionState.Running;
 				}
 			}
-			else if (constructibleElement.SubCategory != text3)
+			else if (constructibleElement.SubCategory != subCategoryFilter)
 			{
 				return QuestExecutionState.Running;
 			}
