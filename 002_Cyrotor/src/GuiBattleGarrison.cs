@@ -52,12 +52,12 @@ public class GuiBattleGarrison : GuiWrapper
 	{
 		get
 		{
-			int num = 0;
+			int total = 0;
 			for (int i = 0; i < this.guiBattleShips.Count; i++)
 			{
-				num += this.guiBattleShips[i].CommandPoints;
+				total += this.guiBattleShips[i].CommandPoints;
 			}
-			return num;
+			return total;
 		}
 	}
 
@@ -65,12 +65,12 @@ public class GuiBattleGarrison : GuiWrapper
 	{
 		get
 		{
-			float num = 0f;
+			float total = 0f;
 			for (int i = 0; i < this.guiBattleShips.Count; i++)
 			{
-				num += this.guiBattleShips[i].MaximumHealth;
+				total += this.guiBattleShips[i].MaximumHealth;
 			}
-			return num;
+			return total;
 		}
 	}
 
@@ -81,15 +81,15 @@ public class GuiBattleGarrison : GuiWrapper
 	{
 		get
 		{
-			float num = 0f;
+			float total = 0f;
 			for (int i = 0; i < this.guiBattleShips.Count; i++)
 			{
 				if (!this.guiBattleShips[i].IsDestroyed)
 				{
-					num += this.guiBattleShips[i].MilitaryPower;
+					total += this.guiBattleShips[i].MilitaryPower;
 				}
 			}
-			return num;
+			return total;
 		}
 	}
 
@@ -97,15 +97,15 @@ public class GuiBattleGarrison : GuiWrapper
 	{
 		get
 		{
-			float num = 0f;
+			float total = 0f;
 			for (int i = 0; i < this.guiBattleShips.Count; i++)
 			{
 				if (!this.guiBattleShips[i].IsDestroyed)
 				{
-					num += this.guiBattleShips[i].RelativeMilitaryPower;
+					total += this.guiBattleShips[i].RelativeMilitaryPower;
 				}
 			}
-			return num;
+			return total;
 		}
 	}
 
