@@ -124,8 +124,8 @@ public class EncounterEntity : SimulationObjectWrapper, IEncounterEntity, IEncou
 			return;
 		}
 
-		for (int num = 0; num < this.SimulationObject.Properties.Count; num++) {
-			SimulationProperty simulationProperty = this.SimulationObject.Properties[num];
+		for (int i = 0; i < this.SimulationObject.Properties.Count; i++) {
+			SimulationProperty simulationProperty = this.SimulationObject.Properties[i];
 			// Only sealed properties are copied, as base values on the target.
 			if (simulationProperty != null && simulationProperty.PropertyDescriptor.IsSealed) {
 				target.SetPropertyBaseValue(simulationProperty.Name, simulationProperty.Value);
@@ -145,10 +145,10 @@ public class EncounterEntity : SimulationObjectWrapper, IEncounterEntity, IEncou
 		}
 		// The loop runs from the last tag down, so removals never shift tags that are still to be
 		// visited. It stops at index 1, so tag 0 is never removed.
-		for (int num = SimulationObject.Tags.Length - 1; num > 0; num--) {
-			StaticString text = SimulationObject.Tags[num];
-			if (!this.initialSimulationObject.Tags.Contains(text)) {
-				SimulationObject.RemoveDescriptorByName(text);
+		for (int tagIndex = SimulationObject.Tags.Length - 1; tagIndex > 0; tagIndex--) {
+			StaticString tagName = SimulationObject.Tags[tagIndex];
+			if (!this.initialSimulationObject.Tags.Contains(tagName)) {
+				SimulationObject.RemoveDescriptorByName(tagName);
 			}
 		}
 
@@ -156,8 +156,8 @@ public class EncounterEntity : SimulationObjectWrapper, IEncounterEntity, IEncou
 		// the reduced descriptor set.
 		SimulationObject.Refresh();
 
-		for (int num3 = 0; num3 < this.initialSimulationObject.Properties.Count; num3++) {
-			SimulationProperty simulationProperty = this.initialSimulationObject.Properties[num3];
+		for (int propertyIndex = 0; propertyIndex < this.initialSimulationObject.Properties.Count; propertyIndex++) {
+			SimulationProperty simulationProperty = this.initialSimulationObject.Properties[propertyIndex];
 			float propertyBaseValue = this.SimulationObject.GetPropertyBaseValue(simulationProperty.Name);
 			// Only base values that differ from the backup are written.
 			if (propertyBaseValue != simulationProperty.BaseValue) {
