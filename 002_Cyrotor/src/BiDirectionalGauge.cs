@@ -25,23 +25,23 @@ public class BiDirectionalGauge : ProgressGauge
 	{
 		// Values are scaled by 100 around a centre at 50. 0.4 becomes 40 and places the positive
 		// edge at 70.
-		float num = 100f * Mathf.Clamp(currentValue, minimumLimit, maximumLimit);
+		float scaledValue = 100f * Mathf.Clamp(currentValue, minimumLimit, maximumLimit);
 		// Magnitudes below 1 after scaling count as zero, so both bars collapse to the centre and
 		// are hidden.
-		if (num >= 1f || num <= -1f)
+		if (scaledValue >= 1f || scaledValue <= -1f)
 		{
-			if (num > 0f)
+			if (scaledValue > 0f)
 			{
 				PositiveGauge.Visible = true;
 				NegativeGauge.Visible = false;
-				float num2 = 50f + num * 0.5f;
+				float positiveEdge = 50f + scaledValue * 0.5f;
 				if (Vertical)
 				{
-					PositiveGauge.PercentTop = num2;
+					PositiveGauge.PercentTop = positiveEdge;
 				}
 				else
 				{
-					PositiveGauge.PercentRight = num2;
+					PositiveGauge.PercentRight = positiveEdge;
 				}
 				PositiveGauge.ComputeExtents();
 			}
@@ -50,14 +50,14 @@ public class BiDirectionalGauge : ProgressGauge
 				PositiveGauge.Visible = false;
 				NegativeGauge.Visible = true;
 				// -0.4 becomes -40 and places the negative edge at 30.
-				float num3 = 50f - Mathf.Abs(num) * 0.5f;
+				float negativeEdge = 50f - Mathf.Abs(scaledValue) * 0.5f;
 				if (Vertical)
 				{
-					NegativeGauge.PercentBottom = num3;
+					NegativeGauge.PercentBottom = negativeEdge;
 				}
 				else
 				{
-					NegativeGauge.PercentLeft = num3;
+					NegativeGauge.PercentLeft = negativeEdge;
 				}
 				NegativeGauge.ComputeExtents();
 			}
