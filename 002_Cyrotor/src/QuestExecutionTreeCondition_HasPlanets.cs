@@ -83,22 +83,22 @@ public class QuestExecutionTreeCondition_HasPlanets : QuestExecutionTreeConditio
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid empire or system !", new object[] { context.QuestDefinition.Name, base.GetType().ToString() });
         }
 
-        int num = 0;
-        if (!this.MinimumAmount.TryGetValue<int>(out num))
+        int requiredAmount = 0;
+        if (!this.MinimumAmount.TryGetValue<int>(out requiredAmount))
         {
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid minimum amount !", new object[] { context.QuestDefinition.Name, base.GetType().ToString() });
         }
 
         if (empire != null || system != null)
         {
-            Cyrotor.StaticString temp, temp2, temp3;
+            Cyrotor.StaticString typeFilter, gameplayTypeFilter, sizeFilter;
             string type;
             string size;
             string gameplayType;
 
             // An empty StaticString means that filter is not applied. A filter value that fails to
             // read is logged and also leaves that filter off.
-            temp = temp2 = temp3 = Cyrotor.StaticString.Empty;
+            typeFilter = gameplayTypeFilter = sizeFilter = Cyrotor.StaticString.Empty;
 
             if (this.PlanetType != null)
             {
@@ -108,7 +108,7 @@ public class QuestExecutionTreeCondition_HasPlanets : QuestExecutionTreeConditio
                 }
                 else
                 {
-                    temp = (Cyrotor.StaticString)type;
+                    typeFilter = (Cyrotor.StaticString)type;
                 }
             }
             if (this.PlanetGameplayType != null)
@@ -119,7 +119,7 @@ public class QuestExecutionTreeCondition_HasPlanets : QuestExecutionTreeConditio
                 }
                 else
                 {
-                    temp2 = (Cyrotor.StaticString)gameplayType;
+                    gameplayTypeFilter = (Cyrotor.StaticString)gameplayType;
                 }
             }
             if (this.PlanetSize != null)
@@ -130,11 +130,11 @@ public class QuestExecutionTreeCondition_HasPlanets : QuestExecutionTreeConditio
                 }
                 else
                 {
-                    temp3 = (Cyrotor.StaticString)size;
+                    sizeFilter = (Cyrotor.StaticString)size;
                 }
             }
 
-            int num2 = 0;
+            int planetCount = 0;
 
             if (empire != null)
             {
@@ -143,22 +143,22 @@ public class QuestExecutionTreeCondition_HasPlanets : QuestExecutionTreeConditio
                 {
                     for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
                     {
-                        ColonizedStarSystem system2 = agency.ColonizedStarSystems[i];
+                        ColonizedStarSystem colonizedStarSystem = agency.ColonizedStarSystems[i];
 
                         // Arguments go in the helper's order: type, gameplay type, size. The true
                         // flag skips uncolonized planets.
-                        num2 += this.GetNumberOfFilteredPlanetsOnSystem(system2.Node, temp, temp2, temp3, true);
+                        planetCount += this.GetNumberOfFilteredPlanetsOnSystem(colonizedStarSystem.Node, typeFilter, gameplayTypeFilter, sizeFilter, true);
                     }
                 }
             }
             else
             {
                 // The default colonizedOnly of false lets uncolonized planets of the node count.
-                num2 += this.GetNumberOfFilteredPlanetsOnSystem(system, temp, temp2, temp3);
+                planetCount += this.GetNumberOfFilteredPlanetsOnSystem(system, typeFilter, gameplayTypeFilter, sizeFilter);
             }            
 
             // Inclusive: three matching planets meet a minimum of 3.
-            if (num2 >= num)
+            if (planetCount >= requiredAmount)
             {
                 return QuestExecutionState.Success;
             }
@@ -173,7 +173,7 @@ public class QuestExecutionTreeCondition_HasPlanets : QuestExecutionTreeConditio
     /// </summary>
     private int GetNumberOfFilteredPlanetsOnSystem(StarSystemNode system, Cyrotor.StaticString planetType, Cyrotor.StaticString planetGameplayType, Cyrotor.StaticString planetSize, bool colonizedOnly = false)
     {
-        int num = 0;
+        int planetCount = 0;
 
         for (int i = 0; i < system.Planets.Count; i++)
         {
@@ -195,9 +195,9 @@ public class QuestExecutionTreeCondition_HasPlanets : QuestExecutionTreeConditio
             {
                 continue;
             }
-            num++;
+            planetCount++;
         }
 
-        return num;
+        return planetCount;
     }
 }
