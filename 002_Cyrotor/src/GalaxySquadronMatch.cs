@@ -154,20 +154,20 @@ public class GalaxySquadronMatch : IDisposable
 			}
 			Array.Sort<GalaxySquadronMatchTrajectory>(trajectoryHolder.Trajectories, delegate(GalaxySquadronMatchTrajectory left, GalaxySquadronMatchTrajectory right)
 			{
-				int num = left.FollowersCount.CompareTo(right.FollowersCount);
-				if (num == 0)
+				int comparison = left.FollowersCount.CompareTo(right.FollowersCount);
+				if (comparison == 0)
 				{
-					num = left.AccumulatedFollowersCount.CompareTo(right.AccumulatedFollowersCount);
-					if (num == 0 && option != GalaxySquadronMatchTrajectory.ResearchOption.None)
+					comparison = left.AccumulatedFollowersCount.CompareTo(right.AccumulatedFollowersCount);
+					if (comparison == 0 && option != GalaxySquadronMatchTrajectory.ResearchOption.None)
 					{
-						Vector3 startingPosition = left.GetStartingPosition();
-						float num2 = Vector3.SqrMagnitude(contender.Position - startingPosition);
-						Vector3 startingPosition2 = right.GetStartingPosition();
-						float num3 = Vector3.SqrMagnitude(contender.Position - startingPosition2);
-						num = (num2 * sign).CompareTo(num3 * sign);
+						Vector3 leftStart = left.GetStartingPosition();
+						float leftSqrDistance = Vector3.SqrMagnitude(contender.Position - leftStart);
+						Vector3 rightStart = right.GetStartingPosition();
+						float rightSqrDistance = Vector3.SqrMagnitude(contender.Position - rightStart);
+						comparison = (leftSqrDistance * sign).CompareTo(rightSqrDistance * sign);
 					}
 				}
-				return num;
+				return comparison;
 			});
 			return trajectoryHolder.Trajectories[0];
 		}
