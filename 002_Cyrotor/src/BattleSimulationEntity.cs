@@ -360,13 +360,13 @@ public abstract class BattleSimulationEntity : SimulationObjectWrapper, IBattleS
         {
             if (battleAction.EventPrerequisite != null)
             {
-                int num = (int)battleAction.EventPrerequisite.EventType;
-                if (battleActionsByEventType.ContainsKey(num))
+                int eventType = (int)battleAction.EventPrerequisite.EventType;
+                if (battleActionsByEventType.ContainsKey(eventType))
                 {
-                    battleActionsByEventType[num].Remove(battleAction);
-                    if (battleActionsByEventType[num].Count == 0)
+                    battleActionsByEventType[eventType].Remove(battleAction);
+                    if (battleActionsByEventType[eventType].Count == 0)
                     {
-                        battleActionsByEventType.Remove(num);
+                        battleActionsByEventType.Remove(eventType);
                     }
                 }
             }
@@ -562,38 +562,38 @@ public abstract class BattleSimulationEntity : SimulationObjectWrapper, IBattleS
                 targetPrerequisiteContext = battleSimulationEvent.Target.PrerequisiteContext;
                 this.battleActionPrerequisiteContext.InterpreterContext.Register(BattleSimulationEntity.prerequisiteContextActorEventTarget, battleSimulationEvent.Target.SimulationObject);
             }
-            List<BattleActionDefinition> list = null;
+            List<BattleActionDefinition> eventBattleActions = null;
             // No action is indexed for this event type, so nothing can fire.
-            if (!this.battleActionsByEventType.TryGetValue((int)battleSimulationEvent.Type, out list))
+            if (!this.battleActionsByEventType.TryGetValue((int)battleSimulationEvent.Type, out eventBattleActions))
             {
                 return;
             }
-            for (int i = 0; i < list.Count; i++)
+            for (int i = 0; i < eventBattleActions.Count; i++)
             {
-                BattleActionDefinition battleActionDefinition = list[i];
+                BattleActionDefinition battleActionDefinition = eventBattleActions[i];
                 if (battleActionDefinition != null)
                 {
-                    bool flag = false;
+                    bool prerequisitesMet = false;
                     // First stage: the event prerequisite checks event type and initiator/target
                     // type, tags and contexts.
                     if (battleActionDefinition.EventPrerequisite != null && battleActionDefinition.EventPrerequisite.CheckPrerequisites(battleSimulationEvent.Type, initiatorType, initiatorTags, targetType, targetTags, initiatorPrerequisiteContext, targetPrerequisiteContext))
                     {
-                        flag = true;
+                        prerequisitesMet = true;
                     }
                     // Second stage: every extra prerequisite must pass against the shared context.
                     // The first failure stops the check.
-                    if (flag && battleActionDefinition.Prerequisites != null)
+                    if (prerequisitesMet && battleActionDefinition.Prerequisites != null)
                     {
                         for (int j = 0; j < battleActionDefinition.Prerequisites.Length; j++)
                         {
                             if (!battleActionDefinition.Prerequisites[j].Check(this.battleActionPrerequisiteContext))
                             {
-                                flag = false;
+                                prerequisitesMet = false;
                                 break;
                             }
                         }
                     }
-                    if (flag)
+                    if (prerequisitesMet)
                     {
                         // The launched action receives the same context, holding Owner, Initiator
                         // and InitiatorTarget for this event.
