@@ -73,8 +73,8 @@ public class PopulationCensusArc : GuiBehaviour
 		startAngle = this.Arc.MaxAngle + 2f;
 		// Middle angle of the slice. After normalising to 0..360, a midpoint past 180 lies on the
 		// left half, so labels, tooltip and line origin mirror to that side.
-		float num = this.Arc.MinAngle + (this.Arc.MaxAngle - this.Arc.MinAngle) / 2f;
-		if ((num + 360f) % 360f > 180f)
+		float middleAngle = this.Arc.MinAngle + (this.Arc.MaxAngle - this.Arc.MinAngle) / 2f;
+		if ((middleAngle + 360f) % 360f > 180f)
 		{
 			this.LabelSide = PopulationCensusArc.Side.Left;
 			this.LabelsContainer.AttachLeft = true;
@@ -106,16 +106,16 @@ public class PopulationCensusArc : GuiBehaviour
 		this.CountLabel.AgeTransform.ComputeExtents(0f, 0f);
 		// 0.017453292 converts degrees to radians. The point lies on the ellipse inscribed in the
 		// arc's box. On a 200-wide box at X 0, a midpoint of 90 gives X 200 and 270 gives X 0.
-		this.ArcCenterX = this.Arc.AgeTransform.X + (1f + Mathf.Sin(num * 0.017453292f)) * 0.5f * this.Arc.AgeTransform.Width;
-		this.ArcCenterY = this.Arc.AgeTransform.Y + (1f - Mathf.Cos(num * 0.017453292f)) * 0.5f * this.Arc.AgeTransform.Height;
+		this.ArcCenterX = this.Arc.AgeTransform.X + (1f + Mathf.Sin(middleAngle * 0.017453292f)) * 0.5f * this.Arc.AgeTransform.Width;
+		this.ArcCenterY = this.Arc.AgeTransform.Y + (1f - Mathf.Cos(middleAngle * 0.017453292f)) * 0.5f * this.Arc.AgeTransform.Height;
 		this.Point.CenterX = this.ArcCenterX;
 		this.Point.CenterY = this.ArcCenterY;
-		bool flag = false;
+		bool hasCollectionMarkers = false;
 		IGuiPopulation guiPopulation = this.GuiPopulation as IGuiPopulation;
 		if (guiPopulation != null)
 		{
 			// Markers only appear for a single population with at least one collection bonus;
-			// groups and empty bonus lists leave flag false.
+			// groups and empty bonus lists leave hasCollectionMarkers false.
 			PopulationCollectionBonusTrait.Item[] collectionBonuses = guiPopulation.CollectionBonuses;
 			if (collectionBonuses != null && collectionBonuses.Length > 0)
 			{
@@ -127,12 +127,12 @@ public class PopulationCensusArc : GuiBehaviour
 				this.CollectionTable.RefreshChildrenArray<PopulationCollectionBonusTrait.Item>(collectionBonuses, new AgeTransform.RefreshTableItem<PopulationCollectionBonusTrait.Item>(this.RefreshCollectionMarker));
 				this.CollectionTable.ArrangeChildren(false);
 				this.RefreshBoostSpecifics(this.GuiPopulation as GuiPopulation, Gui.PlayerEmpire);
-				flag = true;
+				hasCollectionMarkers = true;
 			}
 		}
 		// Visibility is set once here, which overrides the earlier true whenever no markers were
 		// built.
-		this.CollectionTable.Visible = flag;
+		this.CollectionTable.Visible = hasCollectionMarkers;
 	}
 
 	/// <summary>
@@ -163,10 +163,10 @@ public class PopulationCensusArc : GuiBehaviour
 				{
 					this.PopulationBoostLabel.Visible = true;
 					this.PopulationBoostLabel.Text = Gui.GetSymbolString(populationBoostCost.ResourceName, true, false);
-					float num = -populationBoostCost.Stock;
+					float transferAmount = -populationBoostCost.Stock;
 					DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
 					Gui.AssertNotNull(agency);
-					if (!agency.IsTransferOfResourcePossible(empire, populationBoostCost.ResourceName, ref num))
+					if (!agency.IsTransferOfResourcePossible(empire, populationBoostCost.ResourceName, ref transferAmount))
 					{
 						this.PopulationBoostLabel.AgeTransform.Alpha = 0.5f;
 					}
