@@ -38,19 +38,18 @@ public class GuiTechnologyStage : GuiWrapper, ITechnologyUnlocksProvider, IPolit
 		{
 			DepartmentOfScience agency = Gui.PlayerEmpire.GetAgency<DepartmentOfScience>();
 			// True when the player's empire has not researched this stage.
-			bool flag = agency.GetTechnologyState(this.TechnologyStageDefinition.Name) != ScienceConstructibleElement.State.Researched;
-			bool flag2 = this.TechnologyStageDefinition.IsResearched(agency.ResearchSimulationObjectWrapper);
+			bool notResearched = agency.GetTechnologyState(this.TechnologyStageDefinition.Name) != ScienceConstructibleElement.State.Researched;
+			bool definitionResearched = this.TechnologyStageDefinition.IsResearched(agency.ResearchSimulationObjectWrapper);
 			// The special text applies only when the stage is researched, its definition does not
 			// count as researched, and the empire owns fewer technologies than
 			// UnlockTechnologyCount.
-			bool flag3 = this.CurrentTechnologyCount(Gui.PlayerEmpire) < this.UnlockTechnologyCount && !flag2 && !flag;
-			if (flag3)
+			if (this.CurrentTechnologyCount(Gui.PlayerEmpire) < this.UnlockTechnologyCount && !definitionResearched && !notResearched)
 			{
 				GuiLaw guiLaw = Gui.GuiWrapperProviderService.GetGuiLaw(DepartmentOfScience.AdvancedResearchLaw);
 				return string.Format(Gui.Localize("%TechnologyStageUnlockedSpecialDescription"), guiLaw.Title);
 			}
 			// These keys are returned unlocalized, unlike the special case above.
-			return (!flag) ? "%TechnologyStageUnlockedDescription" : "%TechnologyStageLockedDescription";
+			return (!notResearched) ? "%TechnologyStageUnlockedDescription" : "%TechnologyStageLockedDescription";
 		}
 	}
 
@@ -107,15 +106,15 @@ public class GuiTechnologyStage : GuiWrapper, ITechnologyUnlocksProvider, IPolit
 		get
 		{
 			StaticString result = StaticString.Empty;
-			float num = 0f;
+			float highestPower = 0f;
 			foreach (PopulationEventDefinition populationEventDefinition in this.TechnologyStageDefinition.PopulationEventDefinitions)
 			{
 				PopulationPoliticalEventDefinition populationPoliticalEventDefinition = populationEventDefinition as PopulationPoliticalEventDefinition;
 				if (populationPoliticalEventDefinition != null)
 				{
-					if (populationPoliticalEventDefinition.Power > num)
+					if (populationPoliticalEventDefinition.Power > highestPower)
 					{
-						num = populationPoliticalEventDefinition.Power;
+						highestPower = populationPoliticalEventDefinition.Power;
 						result = populationPoliticalEventDefinition.PoliticsDefinition.Name;
 					}
 				}
