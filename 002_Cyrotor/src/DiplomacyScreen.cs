@@ -558,9 +558,9 @@ public class DiplomacyScreen : GuiScreen, IGameplayLockedScreen, IAnimationDataP
 			// Every group holds at least one empire, and its members are contiguous in the sorted
 			// list. So the band spans from the first member's start angle to the last member's end
 			// angle.
-			EmpireSector empireSector = this.empireSectorByGuiEmpire[guiEmpiresGroup[0]];
-			EmpireSector empireSector2 = this.empireSectorByGuiEmpire[guiEmpiresGroup[guiEmpiresGroup.Count - 1]];
-			component.Bind(this.CenterGuiEmpire, guiEmpiresGroup, empireSector.StartAngle, empireSector2.EndAngle, this);
+			EmpireSector firstSector = this.empireSectorByGuiEmpire[guiEmpiresGroup[0]];
+			EmpireSector lastSector = this.empireSectorByGuiEmpire[guiEmpiresGroup[guiEmpiresGroup.Count - 1]];
+			component.Bind(this.CenterGuiEmpire, guiEmpiresGroup, firstSector.StartAngle, lastSector.EndAngle, this);
 			// Only the first band shows its first radial line.
 			component.FirstRadialLine.AgeTransform.Visible = (index == 0);
 			for (int i = 0; i < guiEmpiresGroup.Count; i++)
@@ -671,19 +671,19 @@ public class DiplomacyScreen : GuiScreen, IGameplayLockedScreen, IAnimationDataP
 	{
 		GuiEmpire hoveredGuiEmpire = this.HoveredGuiEmpire;
 		this.HoveredGuiEmpire = empireSector.InspectedGuiEmpire;
-		float num = (empireSector.StartAngle + empireSector.EndAngle) * 0.5f;
+		float middleAngle = (empireSector.StartAngle + empireSector.EndAngle) * 0.5f;
 		// Alpha 0 means the hover sector is hidden. In that case it jumps straight to the new
 		// angle and fades in. Otherwise it animates from its current angle and alpha. Sectors from
 		// 30 to 60 give a tilt of 45.
 		if (this.HoverSector.Alpha == 0f)
 		{
 			this.HoverSectorModifierSet.Animate("AgeTransform", "Alpha", 0f, 1f);
-			this.HoverSector.TiltAngle = num;
+			this.HoverSector.TiltAngle = middleAngle;
 		}
 		else
 		{
 			this.HoverSectorModifierSet.AnimateTo("AgeTransform", "Alpha", 1f);
-			this.HoverSectorModifierSet.AnimateTo("AgeTransform", "TiltAngle", num);
+			this.HoverSectorModifierSet.AnimateTo("AgeTransform", "TiltAngle", middleAngle);
 		}
 		// Portraits are told to re-query GetAnimationDatas only when the hovered empire actually
 		// changes.
@@ -744,47 +744,47 @@ public class DiplomacyScreen : GuiScreen, IGameplayLockedScreen, IAnimationDataP
 				}
 				else
 				{
-					EmpireSector empireSector2;
-					LeaderCard leaderCard2;
-					if (this.empireSectorByGuiEmpire.TryGetValue(this.HoveredGuiEmpire, out empireSector2) && this.leaderCardsByGuiEmpire.TryGetValue(this.HoveredGuiEmpire, out leaderCard2) && leaderCard2.InspectedGuiEmpire != null && leaderCard2.InspectedGuiEmpire.Empire != null)
+					EmpireSector hoveredSector;
+					LeaderCard hoveredLeaderCard;
+					if (this.empireSectorByGuiEmpire.TryGetValue(this.HoveredGuiEmpire, out hoveredSector) && this.leaderCardsByGuiEmpire.TryGetValue(this.HoveredGuiEmpire, out hoveredLeaderCard) && hoveredLeaderCard.InspectedGuiEmpire != null && hoveredLeaderCard.InspectedGuiEmpire.Empire != null)
 					{
-						foreach (GuiEmpire key2 in this.otherGuiEmpires)
+						foreach (GuiEmpire otherGuiEmpire in this.otherGuiEmpires)
 						{
-							EmpireSector empireSector3 = this.empireSectorByGuiEmpire[key2];
-							LeaderCard leaderCard3 = this.leaderCardsByGuiEmpire[key2];
-							RelationStateSector relationStateSector2 = this.relationSectorByGuiEmpire[key2];
+							EmpireSector otherSector = this.empireSectorByGuiEmpire[otherGuiEmpire];
+							LeaderCard otherLeaderCard = this.leaderCardsByGuiEmpire[otherGuiEmpire];
+							RelationStateSector otherRelationSector = this.relationSectorByGuiEmpire[otherGuiEmpire];
 							// Empires are matched by Index rather than by reference.
-							if (key2.Index == this.HoveredGuiEmpire.Index)
+							if (otherGuiEmpire.Index == this.HoveredGuiEmpire.Index)
 							{
-								leaderCard3.DisableDimming(false);
-								empireSector3.DisableDimming(false);
-								relationStateSector2.DisableDimming(false);
+								otherLeaderCard.DisableDimming(false);
+								otherSector.DisableDimming(false);
+								otherRelationSector.DisableDimming(false);
 								// The context menu opens only for a known, non-eliminated empire.
-								if (empireSector2.IsKnown && !leaderCard2.InspectedGuiEmpire.Empire.HasBeenEliminated)
+								if (hoveredSector.IsKnown && !hoveredLeaderCard.InspectedGuiEmpire.Empire.HasBeenEliminated)
 								{
-									leaderCard3.ShowContextMenu(true);
+									otherLeaderCard.ShowContextMenu(true);
 								}
 								else
 								{
-									leaderCard3.HideContextMenu(true);
+									otherLeaderCard.HideContextMenu(true);
 								}
 							}
 							else
 							{
-								leaderCard3.EnableDimming(false);
-								empireSector3.EnableDimming(false);
+								otherLeaderCard.EnableDimming(false);
+								otherSector.EnableDimming(false);
 								// A relation band stays lit when the hovered empire belongs to the
 								// same group, even though the other members' sectors and cards are
 								// dimmed.
-								if (!relationStateSector2.InspectedGuiEmpiresGroup.Contains(this.HoveredGuiEmpire))
+								if (!otherRelationSector.InspectedGuiEmpiresGroup.Contains(this.HoveredGuiEmpire))
 								{
-									relationStateSector2.EnableDimming(false);
+									otherRelationSector.EnableDimming(false);
 								}
 								else
 								{
-									relationStateSector2.DisableDimming(false);
+									otherRelationSector.DisableDimming(false);
 								}
-								leaderCard3.HideContextMenu(true);
+								otherLeaderCard.HideContextMenu(true);
 							}
 						}
 					}
@@ -892,9 +892,9 @@ public class DiplomacyScreen : GuiScreen, IGameplayLockedScreen, IAnimationDataP
 		/// </summary>
 		public int Compare(AgeTransform left, AgeTransform right)
 		{
-			LeaderCard component = left.GetComponent<LeaderCard>();
-			LeaderCard component2 = right.GetComponent<LeaderCard>();
-			return component2.EmpireSector.CenterAngle.CompareTo(component.EmpireSector.CenterAngle);
+			LeaderCard leftCard = left.GetComponent<LeaderCard>();
+			LeaderCard rightCard = right.GetComponent<LeaderCard>();
+			return rightCard.EmpireSector.CenterAngle.CompareTo(leftCard.EmpireSector.CenterAngle);
 		}
 	}
 }
