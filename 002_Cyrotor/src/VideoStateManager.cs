@@ -80,9 +80,9 @@ public class VideoStateManager : MonoBehaviour, IVideoStateService, IService
 			this.renderTexture.Create();
 		}
 		// Events fire only on a change, so a loss lasting several frames raises OnDeviceLost once.
-		Boolean flag = this.lastFrameDeviceLostDetected;
+		Boolean previousFrameDeviceLost = this.lastFrameDeviceLostDetected;
 		this.lastFrameDeviceLostDetected = this.thisFrameDeviceLostDetected;
-		if (flag != this.lastFrameDeviceLostDetected)
+		if (previousFrameDeviceLost != this.lastFrameDeviceLostDetected)
 		{
 			if (this.lastFrameDeviceLostDetected)
 			{
@@ -105,34 +105,34 @@ public class VideoStateManager : MonoBehaviour, IVideoStateService, IService
 		// warning is logged.
 		if (Input.GetKeyUp(KeyCode.F11))
 		{
-			string text = string.Format("{0}/screenshots", Cyrotor.Unity.Framework.Application.GameDirectory);
-			Boolean flag2 = true;
-			if (!Directory.Exists(text))
+			string screenshotDirectory = string.Format("{0}/screenshots", Cyrotor.Unity.Framework.Application.GameDirectory);
+			Boolean directoryReady = true;
+			if (!Directory.Exists(screenshotDirectory))
 			{
 				try
 				{
-					Directory.CreateDirectory(text);
+					Directory.CreateDirectory(screenshotDirectory);
 				}
 				catch (Exception ex)
 				{
-					flag2 = false;
+					directoryReady = false;
 					Diagnostics.LogWarning("Exception caught while trying to create game screen shot directory \"{0}\": {1}", new object[]
 					{
-						text,
+						screenshotDirectory,
 						ex.ToString()
 					});
 				}
 			}
-			if (flag2)
+			if (directoryReady)
 			{
 				// Names resolve to the second, so two captures within one second share one file
 				// name.
-				string text2 = string.Format("{0}/{1}.png", text, DateTime.Now.ToString("yyyy-MM-dd--HHmm-ss"));
+				string screenshotPath = string.Format("{0}/{1}.png", screenshotDirectory, DateTime.Now.ToString("yyyy-MM-dd--HHmm-ss"));
 				View.Log("Saving screen shot at {0}", new object[]
 				{
-					text2
+					screenshotPath
 				});
-				UnityEngine.Application.CaptureScreenshot(text2);
+				UnityEngine.Application.CaptureScreenshot(screenshotPath);
 			}
 		}
 		// Cleared last so detections made after this point count for the next frame.
