@@ -21,14 +21,14 @@ public class ShipDesignBaseSlotItem : GuiBehaviour
 	{
 		this.client = client;
 		this.GuiSlot = guiSlot;
-		float num = 1f;
+		float upscale = 1f;
 		if (guiSlot.Slot.Definition.IsLargeSlot)
 		{
-			num = ShipDesignBaseSlotItem.LargeSlotUpscale;
+			upscale = ShipDesignBaseSlotItem.LargeSlotUpscale;
 		}
-		float num2 = standardWidth * AgeUtils.CurrentUpscaleFactor() * num;
-		base.AgeTransform.Width = num2;
-		base.AgeTransform.Height = num2;
+		float slotSize = standardWidth * AgeUtils.CurrentUpscaleFactor() * upscale;
+		base.AgeTransform.Width = slotSize;
+		base.AgeTransform.Height = slotSize;
 		base.AgeTransform.X = position.x - 0.5f * base.AgeTransform.Width;
 		base.AgeTransform.Y = position.y - 0.5f * base.AgeTransform.Height;
 		this.SetCurrentFilter(filter);
@@ -69,7 +69,7 @@ public class ShipDesignBaseSlotItem : GuiBehaviour
 			return;
 		}
 		base.AgeTransform.Enable = false;
-		bool flag = false;
+		bool hasUnknownCategory = false;
 		ModuleCategory[] restrictedModuleCategories = this.GuiSlot.Slot.Definition.RestrictedModuleCategories;
 		if (restrictedModuleCategories == null)
 		{
@@ -110,13 +110,13 @@ public class ShipDesignBaseSlotItem : GuiBehaviour
 				}
 				break;
 			default:
-				flag = true;
+				hasUnknownCategory = true;
 				break;
 			}
 		}
 		// Reached only when no category matched. An unrecognised category then logs a warning and
 		// enables the slot.
-		if (flag)
+		if (hasUnknownCategory)
 		{
 			string text = string.Empty;
 			for (int j = 0; j < restrictedModuleCategories.Length; j++)
