@@ -49,15 +49,15 @@ public class NotificationTermLine : TermLine
 			GuiDiplomaticTerm guiDiplomaticTerm = base.GuiTerm as GuiDiplomaticTerm;
 			if (guiDiplomaticTerm != null)
 			{
-				string text = string.Empty;
-				string empty = "Simple";
+				string consequencesText = string.Empty;
+				string tooltipClass = "Simple";
 				object target = null;
 				// Only an alliance received by the player warns. It lists every empire on the
 				// opposite side of each war the proposer takes part in.
 				if (guiDiplomaticTerm.Term.EmpireWhichReceives.Index == Gui.PlayerEmpire.Index && guiDiplomaticTerm.Term is DiplomaticTermAlliance)
 				{
 					IDiplomaticWarRepositoryService service = Services.GetService<IDiplomaticWarRepositoryService>();
-					string text2 = string.Empty;
+					string opposingEmpires = string.Empty;
 					foreach (WarInstance warInstance in service)
 					{
 						WarGroup.Role role = warInstance.GetRole(guiDiplomaticTerm.Term.EmpireWhichProposes);
@@ -69,17 +69,17 @@ public class NotificationTermLine : TermLine
 								GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(warEmpire.Empire);
 								// Each name goes on its own line prefixed by "- ", building a
 								// bulleted list for the localized text.
-								text2 = text2 + "\n- " + guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
+								opposingEmpires = opposingEmpires + "\n- " + guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
 							}
 						}
 					}
 					// An empty list means the proposer is in no war, so no warning is shown.
-					if (!string.IsNullOrEmpty(text2))
+					if (!string.IsNullOrEmpty(opposingEmpires))
 					{
 						string tag = (!(guiDiplomaticTerm.Term is DiplomaticTermAlliance_JoinAlliance)) ? "%NotificationDiplomaticRelationChangeProposeAllianceConsequencesDescription" : "%NotificationDiplomaticRelationChangeJoinAllianceConsequencesDescription";
-						text = Gui.Localize(tag, new object[]
+						consequencesText = Gui.Localize(tag, new object[]
 						{
-							text2
+							opposingEmpires
 						});
 					}
 				}
@@ -94,9 +94,9 @@ public class NotificationTermLine : TermLine
 					// class to DiplomaticConsequences, with the consequences object as target.
 					if (!string.IsNullOrEmpty(factionPactUpkeepString))
 					{
-						empty = "DiplomaticConsequences";
+						tooltipClass = "DiplomaticConsequences";
 						target = guiDiplomaticConsequences;
-						text = Gui.Localize("%NegotiationModalWindowFactionPactConsequencesDescription", new object[]
+						consequencesText = Gui.Localize("%NegotiationModalWindowFactionPactConsequencesDescription", new object[]
 						{
 							Gui.HighlightText(factionPactUpkeepString)
 						});
@@ -104,36 +104,36 @@ public class NotificationTermLine : TermLine
 				}
 				else if (guiDiplomaticTerm.Term is DiplomaticTermStarSystemExchange)
 				{
-					IColonizedStarSystemRepositoryService service2 = Services.GetService<IColonizedStarSystemRepositoryService>();
-					Gui.AssertNotNull(service2);
+					IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+					Gui.AssertNotNull(colonizedStarSystemRepositoryService);
 					DiplomaticTermStarSystemExchange diplomaticTermStarSystemExchange = (DiplomaticTermStarSystemExchange)guiDiplomaticTerm.Term;
-					ColonizedStarSystem value = service2.GetValue(diplomaticTermStarSystemExchange.ColonizedStarSystemGUID);
-					if (value != null)
+					ColonizedStarSystem exchangedSystem = colonizedStarSystemRepositoryService.GetValue(diplomaticTermStarSystemExchange.ColonizedStarSystemGUID);
+					if (exchangedSystem != null)
 					{
-						bool flag = false;
+						bool hasTradeCompanyHeadquarters = false;
 						// Exchanging a system warns only when it holds a trade company
 						// headquarters; one match is enough.
-						for (int i = 0; i < value.StarSystemImprovements.Count; i++)
+						for (int i = 0; i < exchangedSystem.StarSystemImprovements.Count; i++)
 						{
-							if (value.StarSystemImprovements[i].StarSystemImprovementDefinition is TradeCompanyHeadquartersStarSystemImprovementDefinition)
+							if (exchangedSystem.StarSystemImprovements[i].StarSystemImprovementDefinition is TradeCompanyHeadquartersStarSystemImprovementDefinition)
 							{
-								flag = true;
+								hasTradeCompanyHeadquarters = true;
 								break;
 							}
 						}
-						if (flag)
+						if (hasTradeCompanyHeadquarters)
 						{
-							text = Gui.Localize("%NegotiationModalWindowExchangeSystemTradingCompanyConsequencesDescription");
+							consequencesText = Gui.Localize("%NegotiationModalWindowExchangeSystemTradingCompanyConsequencesDescription");
 						}
 					}
 				}
 				// Without consequence text the icon stays hidden and the tooltip drops its
 				// previous data, so a rebound line shows no stale warning.
-				if (!string.IsNullOrEmpty(text))
+				if (!string.IsNullOrEmpty(consequencesText))
 				{
 					this.ConsequencesIcon.Visible = true;
-					this.ConsequencesIcon.AgeTooltip.Class = empty;
-					this.ConsequencesIcon.AgeTooltip.Content = text;
+					this.ConsequencesIcon.AgeTooltip.Class = tooltipClass;
+					this.ConsequencesIcon.AgeTooltip.Content = consequencesText;
 					this.ConsequencesIcon.AgeTooltip.Target = target;
 				}
 				else
