@@ -230,25 +230,25 @@ public class GovernmentModalWindow : GuiModalWindow
         {
             failReasons.Add(failureInfo);
         }
-        bool flag;
-        string text = "%ChangeGovernmentButtonDescription";
+        bool noGeneralBlock;
+        string validateTooltip = "%ChangeGovernmentButtonDescription";
         if (failureInfo != null)
         {
-            flag = false;
-            text = Gui.FormatFailureInfo(text, failureInfo);
+            noGeneralBlock = false;
+            validateTooltip = Gui.FormatFailureInfo(validateTooltip, failureInfo);
         }
         else
         {
-            flag = true;
+            noGeneralBlock = true;
         }
         // A change also needs the client state to be ready, so the button stays off while the turn
         // is not in a state that accepts orders.
-        this.ValidateButton.Enable = (flag && Gui.GuiGameWindowService.IsCurrentClientStateReady());
-        this.ValidateButton.AgeTooltip.Content = text;
+        this.ValidateButton.Enable = (noGeneralBlock && Gui.GuiGameWindowService.IsCurrentClientStateReady());
+        this.ValidateButton.AgeTooltip.Content = validateTooltip;
         Gui.FormatButtonHint(this.ValidateControlButton.AgeTransform, failReasons, true);
         // With no general block and a selection, the tooltip and enable state from above are
         // replaced by the check against the chosen government.
-        if (flag && this.selectedGovernment != null)
+        if (noGeneralBlock && this.selectedGovernment != null)
         {
             this.ValidateTitle.AgeTransform.PercentBottom = 50f;
             this.AnarchyDurationGroup.Visible = true;
@@ -260,8 +260,8 @@ public class GovernmentModalWindow : GuiModalWindow
             this.AnarchyDurationValue.Text = string.Format("{0}[turnColored]", Mathf.RoundToInt(turns));
             // failureFlags is static, so every instance of this window shares it. Only its first
             // entry reaches the tooltip.
-            bool flag2 = Senate.CanChangeGovernment(this.Senate, this.Senate.Government.Definition, this.selectedGovernment.Definition, ref failureFlags);
-            if (!flag2)
+            bool canChangeGovernment = Senate.CanChangeGovernment(this.Senate, this.Senate.Government.Definition, this.selectedGovernment.Definition, ref failureFlags);
+            if (!canChangeGovernment)
             {
                 if (failureFlags != null && failureFlags.Count > 0)
                 {
@@ -276,7 +276,7 @@ public class GovernmentModalWindow : GuiModalWindow
             {
                 this.ValidateButton.AgeTooltip.Content = GovernmentModalWindow.GovernmentChangeValidateDescription;
             }
-            this.ValidateButton.Enable = (flag2 && Gui.GuiGameWindowService.IsCurrentClientStateReady());
+            this.ValidateButton.Enable = (canChangeGovernment && Gui.GuiGameWindowService.IsCurrentClientStateReady());
         }
         else
         {
@@ -284,7 +284,7 @@ public class GovernmentModalWindow : GuiModalWindow
             this.AnarchyDurationGroup.Visible = false;
             // If a general block exists, the button keeps the disabled state and failure tooltip
             // set above. Otherwise the only reason left is the empty selection.
-            if (flag)
+            if (noGeneralBlock)
             {
                 this.ValidateButton.Enable = false;
                 this.ValidateButton.AgeTooltip.Content = Gui.FormatFailure(GovernmentModalWindow.GovernmentChangeValidateDescription, FailureFlags.GovernmentSelectionEmpty, null, null, null);
