@@ -66,23 +66,23 @@ namespace Cyrotor.Xna.Simulation
       // This full pass expects an empty list, so it must run only once between Load and
       // ClientFinalize.
       Game.Assert(this.entityAlterations.Count == 0);
-      for (int index1 = 0; index1 < this.Definition.EntityFilters.Length; ++index1)
+      for (int filterIndex = 0; filterIndex < this.Definition.EntityFilters.Length; ++filterIndex)
       {
-        EntityFilterDefinition entityFilter = this.Definition.EntityFilters[index1];
+        EntityFilterDefinition entityFilter = this.Definition.EntityFilters[filterIndex];
         Game.AssertNotNull((object) entityFilter);
         if (entityFilter.AlterationDefinitions != null && entityFilter.AlterationDefinitions.Length != 0)
         {
           // Only entities that pass IsEntityValid are altered here.
           foreach (IGameEntity current in this.GetEntitiesFromFilter(entityFilter))
           {
-            for (int index2 = 0; index2 < entityFilter.AlterationDefinitions.Length; ++index2)
+            for (int alterationIndex = 0; alterationIndex < entityFilter.AlterationDefinitions.Length; ++alterationIndex)
             {
-              EntityAlterationDefinition alterationDefinition = entityFilter.AlterationDefinitions[index2];
+              EntityAlterationDefinition alterationDefinition = entityFilter.AlterationDefinitions[alterationIndex];
               Game.AssertNotNull((object) alterationDefinition);
               // The entry is recorded before applying, so RemoveAlterations covers every
               // alteration that was attempted.
-              this.entityAlterations.Add(new EntityAlteration(current, index1, index2));
-              alterationDefinition.ApplyAlteration(current, index2 == entityFilter.AlterationDefinitions.Length - 1);
+              this.entityAlterations.Add(new EntityAlteration(current, filterIndex, alterationIndex));
+              alterationDefinition.ApplyAlteration(current, alterationIndex == entityFilter.AlterationDefinitions.Length - 1);
             }
             // Each entity is refreshed once, after all the alterations of this filter.
             SimulationObjectWrapper simulationObjectWrapper = current as SimulationObjectWrapper;
@@ -101,9 +101,9 @@ namespace Cyrotor.Xna.Simulation
       if (this.Definition.EntityFilters == null)
         return;
       Game.AssertNotNull((object) this.entityAlterations);
-      for (int index1 = 0; index1 < this.Definition.EntityFilters.Length; ++index1)
+      for (int filterIndex = 0; filterIndex < this.Definition.EntityFilters.Length; ++filterIndex)
       {
-        EntityFilterDefinition entityFilter = this.Definition.EntityFilters[index1];
+        EntityFilterDefinition entityFilter = this.Definition.EntityFilters[filterIndex];
         Game.AssertNotNull((object) entityFilter);
         if (entityFilter.AlterationDefinitions != null)
         {
@@ -113,12 +113,12 @@ namespace Cyrotor.Xna.Simulation
           {
             if (current == gameEntity)
             {
-              for (int index2 = 0; index2 < entityFilter.AlterationDefinitions.Length; ++index2)
+              for (int alterationIndex = 0; alterationIndex < entityFilter.AlterationDefinitions.Length; ++alterationIndex)
               {
-                EntityAlterationDefinition alterationDefinition = entityFilter.AlterationDefinitions[index2];
+                EntityAlterationDefinition alterationDefinition = entityFilter.AlterationDefinitions[alterationIndex];
                 Game.AssertNotNull((object) alterationDefinition);
-                this.entityAlterations.Add(new EntityAlteration(gameEntity, index1, index2));
-                alterationDefinition.ApplyAlteration(gameEntity, index2 == entityFilter.AlterationDefinitions.Length - 1);
+                this.entityAlterations.Add(new EntityAlteration(gameEntity, filterIndex, alterationIndex));
+                alterationDefinition.ApplyAlteration(gameEntity, alterationIndex == entityFilter.AlterationDefinitions.Length - 1);
               }
             }
           }
@@ -221,16 +221,16 @@ namespace Cyrotor.Xna.Simulation
       }
       if ((entityLocationType & EntityLocationType.OrbitEntities) == EntityLocationType.OrbitEntities)
       {
-        IEntityActionContextProvider_OrbitEntities entityProvider = this.Initiator as IEntityActionContextProvider_OrbitEntities;
-        if (entityProvider != null)
-          entityProvider.OnOrbitEntitiesCollectionChanged += new CollectionChangeEventHandler(this.EntityProvider_OnEntitiesCollectionChange);
+        IEntityActionContextProvider_OrbitEntities orbitEntitiesProvider = this.Initiator as IEntityActionContextProvider_OrbitEntities;
+        if (orbitEntitiesProvider != null)
+          orbitEntitiesProvider.OnOrbitEntitiesCollectionChanged += new CollectionChangeEventHandler(this.EntityProvider_OnEntitiesCollectionChange);
       }
       if ((entityLocationType & EntityLocationType.DockedEntities) != EntityLocationType.DockedEntities)
         return;
-      IEntityActionContextProvider_DockedEntities entityProvider1 = this.Initiator as IEntityActionContextProvider_DockedEntities;
-      if (entityProvider1 == null)
+      IEntityActionContextProvider_DockedEntities dockedEntitiesProvider = this.Initiator as IEntityActionContextProvider_DockedEntities;
+      if (dockedEntitiesProvider == null)
         return;
-      entityProvider1.OnDockedEntitiesCollectionChanged += new CollectionChangeEventHandler(this.EntityProvider_OnEntitiesCollectionChange);
+      dockedEntitiesProvider.OnDockedEntitiesCollectionChanged += new CollectionChangeEventHandler(this.EntityProvider_OnEntitiesCollectionChange);
     }
 
     private void EntityProvider_OnEntitiesCollectionChange(object sender, CollectionChangeEventArgs eventArgs)
@@ -302,16 +302,16 @@ namespace Cyrotor.Xna.Simulation
       }
       if ((entityLocationType & EntityLocationType.OrbitEntities) == EntityLocationType.OrbitEntities)
       {
-        IEntityActionContextProvider_OrbitEntities entityProvider = this.Initiator as IEntityActionContextProvider_OrbitEntities;
-        if (entityProvider != null)
-          entityProvider.OnOrbitEntitiesCollectionChanged -= new CollectionChangeEventHandler(this.EntityProvider_OnEntitiesCollectionChange);
+        IEntityActionContextProvider_OrbitEntities orbitEntitiesProvider = this.Initiator as IEntityActionContextProvider_OrbitEntities;
+        if (orbitEntitiesProvider != null)
+          orbitEntitiesProvider.OnOrbitEntitiesCollectionChanged -= new CollectionChangeEventHandler(this.EntityProvider_OnEntitiesCollectionChange);
       }
       if ((entityLocationType & EntityLocationType.DockedEntities) != EntityLocationType.DockedEntities)
         return;
-      IEntityActionContextProvider_DockedEntities entityProvider1 = this.Initiator as IEntityActionContextProvider_DockedEntities;
-      if (entityProvider1 == null)
+      IEntityActionContextProvider_DockedEntities dockedEntitiesProvider = this.Initiator as IEntityActionContextProvider_DockedEntities;
+      if (dockedEntitiesProvider == null)
         return;
-      entityProvider1.OnDockedEntitiesCollectionChanged -= new CollectionChangeEventHandler(this.EntityProvider_OnEntitiesCollectionChange);
+      dockedEntitiesProvider.OnDockedEntitiesCollectionChanged -= new CollectionChangeEventHandler(this.EntityProvider_OnEntitiesCollectionChange);
     }
 
     public virtual bool SkipSerialization
@@ -425,18 +425,18 @@ namespace Cyrotor.Xna.Simulation
       this.initiatorGUID = (GameEntityGUID) reader.ReadUInt64();
       this.Id = reader.ReadUInt64();
       this.State = (EntityActionState) reader.ReadByte();
-      int length1 = reader.ReadInt32();
+      int costCount = reader.ReadInt32();
       // Each cost takes at least 5 bytes: a string length prefix of at least 1 byte and a 4-byte
       // float. With 100 bytes left, at most 20 costs are accepted. The check applies only to
       // seekable streams.
-      if (length1 < 0 || reader.BaseStream.CanSeek && (long) length1 > (reader.BaseStream.Length - reader.BaseStream.Position) / 5L)
-        throw new InvalidDataException(string.Format("Invalid cost count {0}.", (object) length1));
-      this.computedCosts = new EntityActionComputedCost[length1];
-      for (int index = 0; index < length1; ++index)
+      if (costCount < 0 || reader.BaseStream.CanSeek && (long) costCount > (reader.BaseStream.Length - reader.BaseStream.Position) / 5L)
+        throw new InvalidDataException(string.Format("Invalid cost count {0}.", (object) costCount));
+      this.computedCosts = new EntityActionComputedCost[costCount];
+      for (int index = 0; index < costCount; ++index)
       {
         string resourceName = reader.ReadString();
-        float num = reader.ReadSingle();
-        this.computedCosts[index] = new EntityActionComputedCost((StaticString) resourceName, num);
+        float costValue = reader.ReadSingle();
+        this.computedCosts[index] = new EntityActionComputedCost((StaticString) resourceName, costValue);
       }
       if (!reader.ReadBoolean())
         return;
@@ -546,10 +546,10 @@ namespace Cyrotor.Xna.Simulation
         {
           EntityActionComputedCost computedCost = this.computedCosts[index];
           Game.AssertNotNull((object) computedCost);
-          float num = computedCost.Value;
+          float refundAmount = computedCost.Value;
           // A failed transfer is logged, not thrown, and the remaining costs are still refunded.
-          if (!agency.TryTransferResources(resolutionContext.StockLocationSimulationObject, computedCost.ResourceName, num))
-            Game.LogWarning("The entity action {0} failed to refund {1} {2}.", (object) this.Definition.Name, (object) num, (object) computedCost.ResourceName);
+          if (!agency.TryTransferResources(resolutionContext.StockLocationSimulationObject, computedCost.ResourceName, refundAmount))
+            Game.LogWarning("The entity action {0} failed to refund {1} {2}.", (object) this.Definition.Name, (object) refundAmount, (object) computedCost.ResourceName);
         }
         if (GameManager.Preferences.EntityActionsCompleteLogs)
           Game.Log("[EntityActions] {0}.RefundedCosts = x{1}", (object) this.GetType(), (object) this.computedCosts.Length);
@@ -665,9 +665,9 @@ namespace Cyrotor.Xna.Simulation
           Game.AssertNotNull((object) computedCost);
           // The debit is a transfer of the negated value. The refund in CancelAction transfers the
           // positive value.
-          float num = -computedCost.Value;
-          if (!agency.TryTransferResources(initiator.StockLocationSimulationObject, computedCost.ResourceName, num))
-            Game.LogError("The entity action {0} failed to debit {1} {2}.", (object) this.Definition.Name, (object) num, (object) computedCost.ResourceName);
+          float debitAmount = -computedCost.Value;
+          if (!agency.TryTransferResources(initiator.StockLocationSimulationObject, computedCost.ResourceName, debitAmount))
+            Game.LogError("The entity action {0} failed to debit {1} {2}.", (object) this.Definition.Name, (object) debitAmount, (object) computedCost.ResourceName);
         }
         if (GameManager.Preferences.EntityActionsCompleteLogs)
           Game.Log("[EntityActions] {0}.DebitedCosts = x{1}", (object) this.GetType(), (object) this.computedCosts.Length);
