@@ -973,8 +973,8 @@ public partial class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClie
         }
 
         // Register to OnDepartmentTradingRoutesChange event for other departments.
-        Game game2 = (game as Cyrotor.Unity.Game.Game) as Game;
-        foreach (MajorEmpire empire in game2.EnumerableMajorEmpires)
+        Game concreteGame = (game as Cyrotor.Unity.Game.Game) as Game;
+        foreach (MajorEmpire empire in concreteGame.EnumerableMajorEmpires)
         {
             if (empire == this.empire)
             {
@@ -1303,7 +1303,7 @@ public partial class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClie
                 continue;
             }
 
-            float amount2 = 0f;
+            float experienceGain = 0f;
             for (int resourceIndex = 0; resourceIndex < DepartmentOfCommerce.TradingRouteIncomeResources.Length; resourceIndex++)
             {
                 StaticString resource = DepartmentOfCommerce.TradingRouteIncomeResources[resourceIndex];
@@ -1324,10 +1324,10 @@ public partial class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClie
                     continue;
                 }
 
-                amount2 += additionalExperience;
+                experienceGain += additionalExperience;
             }
 
-            if (amount2 > 0f)
+            if (experienceGain > 0f)
             {
                 float threshold = this.GetExperienceThreshold(tradingCompany);
 
@@ -1335,7 +1335,7 @@ public partial class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClie
                 // example, at a threshold of 100, experience 90 plus a gain of 30 gives 120, which
                 // raises the level by one. At most one level is gained per turn, even when several
                 // thresholds are passed.
-                if ((tradingCompany.Experience += amount2) >= threshold)
+                if ((tradingCompany.Experience += experienceGain) >= threshold)
                 {
                     tradingCompany.Level += 1;
                     // Refresh runs before the threshold is computed again, so the formula sees the
@@ -1373,22 +1373,22 @@ public partial class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClie
                 {
                     this.interpreterContext.Clear();
                     this.interpreterContext.Register(new StaticString("Empire"), this.empire.SimulationObject);
-                    float num = (float)Interpreter.Execute(TradingRoutesIncomeThresholdTokens, this.interpreterContext);
-                    this.empire.SetPropertyBaseValue(SimulationProperties.Empire.TradingRoutesIncomeThreshold, num);
+                    float incomeThreshold = (float)Interpreter.Execute(TradingRoutesIncomeThresholdTokens, this.interpreterContext);
+                    this.empire.SetPropertyBaseValue(SimulationProperties.Empire.TradingRoutesIncomeThreshold, incomeThreshold);
                     float tradingRoutesIncome = this.empire.GetPropertyValue(SimulationProperties.Empire.TradingRoutesIncomeAccumulator);
 
-                    while (tradingRoutesIncome >= num && availableHQ < hqMax)
+                    while (tradingRoutesIncome >= incomeThreshold && availableHQ < hqMax)
                     {
                         this.EventService.Notify(new EventTradingHeadquarterUnlocked(this.empire));
 
                         availableHQ++;
                         this.empire.SetPropertyBaseValue(SimulationProperties.Empire.AvailableNumberOfTradingCompanyHeadquarters, availableHQ);
-                        this.empire.SetPropertyBaseValue(SimulationProperties.Empire.TradingRoutesIncomePreviousThreshold, num);
+                        this.empire.SetPropertyBaseValue(SimulationProperties.Empire.TradingRoutesIncomePreviousThreshold, incomeThreshold);
                         this.empire.Refresh(true);
                         // The threshold is evaluated again after each unlock, because the formula
                         // depends on the new available count.
-                        num = (float)Interpreter.Execute(TradingRoutesIncomeThresholdTokens, this.interpreterContext);
-                        this.empire.SetPropertyBaseValue(SimulationProperties.Empire.TradingRoutesIncomeThreshold, num);
+                        incomeThreshold = (float)Interpreter.Execute(TradingRoutesIncomeThresholdTokens, this.interpreterContext);
+                        this.empire.SetPropertyBaseValue(SimulationProperties.Empire.TradingRoutesIncomeThreshold, incomeThreshold);
                     }
                 }
                 this.empire.Refresh(true);
@@ -1620,11 +1620,11 @@ public partial class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClie
 
     private TradingCompanyStructure CreateTradingCompanyStructure(TradingCompanyStructureType tradingCompanyStructureType, GameEntityGUID tradingCompanyStructureGuid, NodePosition nodePosition, GameEntityGUID starSystemImprovementGUID)
     {
-        IGameService gameService2 = Services.GetService<IGameService>();
-        Game.AssertNotNull(gameService2);
-        Game game2 = gameService2.Game as Game;
-        Game.AssertNotNull(game2);
-        TradingCompanyStructure component = new TradingCompanyStructure(tradingCompanyStructureType, tradingCompanyStructureGuid, nodePosition, game2.Turn, this.empire.Index, starSystemImprovementGUID);
+        IGameService gameService = Services.GetService<IGameService>();
+        Game.AssertNotNull(gameService);
+        Game game = gameService.Game as Game;
+        Game.AssertNotNull(game);
+        TradingCompanyStructure component = new TradingCompanyStructure(tradingCompanyStructureType, tradingCompanyStructureGuid, nodePosition, game.Turn, this.empire.Index, starSystemImprovementGUID);
 
         IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
         Game.AssertNotNull(colonizedStarSystemRepositoryService);
