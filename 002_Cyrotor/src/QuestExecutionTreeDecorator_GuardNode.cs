@@ -173,8 +173,8 @@ public class QuestExecutionTreeDecorator_GuardNode : QuestExecutionTreeDecorator
 					return QuestExecutionState.Failure;
 				}
 				// A GUID of 0 means no GUID filter, so a variable holding 0 matches any fleet.
-				ulong num = 0uL;
-				if (this.InputFleetGUID != null && !this.InputFleetGUID.TryGetValue<ulong>(out num))
+				ulong fleetGuid = 0uL;
+				if (this.InputFleetGUID != null && !this.InputFleetGUID.TryGetValue<ulong>(out fleetGuid))
 				{
 					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid input fleet GUID !", new object[]
 					{
@@ -196,30 +196,30 @@ public class QuestExecutionTreeDecorator_GuardNode : QuestExecutionTreeDecorator
 				// Fleet filters are applied per fleet: one guarding fleet must pass all the set
 				// filters at once. For example, a fleet that matches InputFleet but does not
 				// contain InputShip does not count.
-				if (ship != null || fleet != null || num != 0uL)
+				if (ship != null || fleet != null || fleetGuid != 0uL)
 				{
-					bool flag = false;
-					using (IEnumerator<Fleet> enumerator2 = guardEmpireLocalAction.Fleets.GetEnumerator())
+					bool matchingFleetFound = false;
+					using (IEnumerator<Fleet> guardingFleets = guardEmpireLocalAction.Fleets.GetEnumerator())
 					{
-						while (enumerator2.MoveNext())
+						while (guardingFleets.MoveNext())
 						{
-							Fleet fleet2 = enumerator2.Current;
-							if (fleet != null && fleet2 != fleet)
+							Fleet guardingFleet = guardingFleets.Current;
+							if (fleet != null && guardingFleet != fleet)
 							{
 								continue;
 							}
-							if (num != 0uL && fleet2.GUID != (GameEntityGUID)num)
+							if (fleetGuid != 0uL && guardingFleet.GUID != (GameEntityGUID)fleetGuid)
 							{
 								continue;
 							}
-							if (ship != null && !fleet2.Ships.Contains(ship))
+							if (ship != null && !guardingFleet.Ships.Contains(ship))
 							{
 								continue;
 							}
-							flag = true;
+							matchingFleetFound = true;
 						}
 					}
-					if (!flag)
+					if (!matchingFleetFound)
 					{
 						continue;
 					}
