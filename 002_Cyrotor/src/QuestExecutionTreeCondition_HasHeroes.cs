@@ -58,8 +58,8 @@ public class QuestExecutionTreeCondition_HasHeroes : QuestExecutionTreeCondition
 
         // Location inputs are read only from version 1 data onward. Older data does not contain
         // them, so no location filter applies to it.
-        uint num = versionProvider.GetVersionNumber();
-        if (num >= 1u)
+        uint versionNumber = versionProvider.GetVersionNumber();
+        if (versionNumber >= 1u)
         {
             this.TargetLocations = serializer.SerializeElement<QuestInputArgument>("TargetLocations", this.TargetLocations);
             this.TargetLocationGUIDs = serializer.SerializeElement<QuestInputArgument>("TargetLocationGUIDs", this.TargetLocationGUIDs);
@@ -118,8 +118,8 @@ public class QuestExecutionTreeCondition_HasHeroes : QuestExecutionTreeCondition
     public override QuestExecutionState Execute(IQuestExecutionContext context, Cyrotor.Unity.Event.GameEvent e)
     {
         Empire empire;
-        int num = 0;
-        int num2 = 0;
+        int requiredAmount = 0;
+        int requiredLevel = 0;
 
         if (!this.Empire.TryGetValue<Empire>(out empire))
         {
@@ -127,13 +127,13 @@ public class QuestExecutionTreeCondition_HasHeroes : QuestExecutionTreeCondition
             return QuestExecutionState.Failure;
         }
 
-        if (this.MinimumAmount != null && !this.MinimumAmount.TryGetValue<int>(out num))
+        if (this.MinimumAmount != null && !this.MinimumAmount.TryGetValue<int>(out requiredAmount))
         {
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid MinimumAmount !", new object[] { context.QuestDefinition.Name, base.GetType().ToString() });
             return QuestExecutionState.Failure;
         }
 
-        if (this.MinimumLevel != null && !this.MinimumLevel.TryGetValue<int>(out num2))
+        if (this.MinimumLevel != null && !this.MinimumLevel.TryGetValue<int>(out requiredLevel))
         {
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid MinimumLevel!", new object[] { context.QuestDefinition.Name, base.GetType().ToString() });
             return QuestExecutionState.Failure;
@@ -224,7 +224,7 @@ public class QuestExecutionTreeCondition_HasHeroes : QuestExecutionTreeCondition
             }
             // The level threshold is inclusive, e.g. MinimumLevel 3 keeps heroes of level 3 and
             // above.
-            if (this.MinimumLevel != null && hero.Level < num2)
+            if (this.MinimumLevel != null && hero.Level < requiredLevel)
             {
                 continue;
             }
@@ -256,7 +256,7 @@ public class QuestExecutionTreeCondition_HasHeroes : QuestExecutionTreeCondition
         numFilteredHeroes++;
         }
         
-        if (numFilteredHeroes < num)
+        if (numFilteredHeroes < requiredAmount)
         {
             return QuestExecutionState.Failure;
         }
