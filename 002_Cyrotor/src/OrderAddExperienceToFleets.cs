@@ -58,8 +58,8 @@ public class OrderAddExperienceToFleets : Cyrotor.Unity.Game.Orders.Order
 		this.Amount = reader.ReadSingle();
 		this.IncludeHeroShip = reader.ReadBoolean();
 		// Each GUID is read as UInt64, hence element size 8.
-		int num = OrderAddExperienceToFleets.ReadCount(reader, 8);
-		this.FleetGUIDs = new GameEntityGUID[num];
+		int fleetCount = OrderAddExperienceToFleets.ReadCount(reader, 8);
+		this.FleetGUIDs = new GameEntityGUID[fleetCount];
 		for (int i = 0; i < this.FleetGUIDs.Length; i++)
 		{
 			this.FleetGUIDs[i] = reader.ReadUInt64();
@@ -68,12 +68,12 @@ public class OrderAddExperienceToFleets : Cyrotor.Unity.Game.Orders.Order
 
 	private static int ReadCount(BinaryReader reader, int elementSize)
 	{
-		int num = reader.ReadInt32();
+		int count = reader.ReadInt32();
 		Stream baseStream = reader.BaseStream;
-		if (num < 0 || (baseStream.CanSeek && (long)num * elementSize > baseStream.Length - baseStream.Position))
+		if (count < 0 || (baseStream.CanSeek && (long)count * elementSize > baseStream.Length - baseStream.Position))
 		{
 			throw new InvalidDataException();
 		}
-		return num;
+		return count;
 	}
 }

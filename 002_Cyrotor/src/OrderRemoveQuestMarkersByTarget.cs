@@ -33,9 +33,9 @@ public class OrderRemoveQuestMarkersByTarget : Cyrotor.Unity.Game.Orders.Order
 	public override void Unpack(BinaryReader reader)
 	{
 		base.Unpack(reader);
-		int num = ReadCount(reader, sizeof(ulong));
-		TargetGUIDs = new GameEntityGUID[num];
-		for (int i = 0; i < num; i++)
+		int targetCount = ReadCount(reader, sizeof(ulong));
+		TargetGUIDs = new GameEntityGUID[targetCount];
+		for (int i = 0; i < targetCount; i++)
 		{
 			TargetGUIDs[i] = (GameEntityGUID)reader.ReadUInt64();
 		}
@@ -46,12 +46,12 @@ public class OrderRemoveQuestMarkersByTarget : Cyrotor.Unity.Game.Orders.Order
 	/// </summary>
 	private static int ReadCount(BinaryReader reader, int elementSize)
 	{
-		int num = reader.ReadInt32();
+		int elementCount = reader.ReadInt32();
 		Stream stream = reader.BaseStream;
-		if (num < 0 || (stream.CanSeek && num > (stream.Length - stream.Position) / elementSize))
+		if (elementCount < 0 || (stream.CanSeek && elementCount > (stream.Length - stream.Position) / elementSize))
 		{
 			throw new InvalidDataException("Invalid element count.");
 		}
-		return num;
+		return elementCount;
 	}
 }
