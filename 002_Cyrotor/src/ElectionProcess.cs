@@ -109,17 +109,17 @@ public class ElectionProcess : IDisposable
     public float ComputeDeterministicRatio()
     {
         DepartmentOfDomesticAffairs agency = this.Empire.GetAgency<DepartmentOfDomesticAffairs>();
-        float num = 1f - agency.Senate.GetPropertyValue(SimulationProperties.Senate.CandidateElectionDeterministicRatio);
+        float deterministicRatio = 1f - agency.Senate.GetPropertyValue(SimulationProperties.Senate.CandidateElectionDeterministicRatio);
         if (this.ElectionActionProvider.ElectionActionInfo.SelectedAction != null)
         {
-            num += this.ElectionActionProvider.ElectionActionInfo.SelectedAction.DeterministicRatioModifier;
-            if (num < 0f || num > 1f)
+            deterministicRatio += this.ElectionActionProvider.ElectionActionInfo.SelectedAction.DeterministicRatioModifier;
+            if (deterministicRatio < 0f || deterministicRatio > 1f)
             {
-                num = ((num >= 0f) ? 1f : 0f);
-                Data.LogWarning("candidatesRatioToProcess out of bounds [0,1]. Variable clamped to " + num, new object[0]);
+                deterministicRatio = ((deterministicRatio >= 0f) ? 1f : 0f);
+                Data.LogWarning("candidatesRatioToProcess out of bounds [0,1]. Variable clamped to " + deterministicRatio, new object[0]);
             }
         }
-        return num;
+        return deterministicRatio;
     }
 
     /// <summary>

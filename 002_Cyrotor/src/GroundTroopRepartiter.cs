@@ -149,22 +149,22 @@ public class GroundTroopRepartiter : GroundTroopParametrer
         this.currentWeight += delta;
         this.PositiveRatioGauge.AgeTransform.Visible = false;
         this.NegativeRatioGauge.AgeTransform.Visible = false;
-        float num = this.currentWeight / this.totalWeight;
-        float num2 = 360f * num;
+        float ratio = this.currentWeight / this.totalWeight;
+        float ratioAngle = 360f * ratio;
         // This compares against the angle stored at Reset, not the previous step, so the arcs show
         // the total change since Reset. Reset at 90 degrees and now at 120 shows a positive arc
         // from 90 to 120.
-        if (this.RatioGauge.MaxAngle < num2)
+        if (this.RatioGauge.MaxAngle < ratioAngle)
         {
-            this.PositiveRatioGauge.MaxAngle = num2;
+            this.PositiveRatioGauge.MaxAngle = ratioAngle;
             this.PositiveRatioGauge.AgeTransform.Visible = true;
         }
-        else if (num2 < this.RatioGauge.MaxAngle)
+        else if (ratioAngle < this.RatioGauge.MaxAngle)
         {
-            this.NegativeRatioGauge.MinAngle = num2;
+            this.NegativeRatioGauge.MinAngle = ratioAngle;
             this.NegativeRatioGauge.AgeTransform.Visible = true;
         }
-        this.RatioLabel.Text = num.ToString(0, true, false);
+        this.RatioLabel.Text = ratio.ToString(0, true, false);
         this.UpdateButtonsState();
     }
 

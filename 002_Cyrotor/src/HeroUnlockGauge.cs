@@ -86,13 +86,13 @@ public class HeroUnlockGauge : Cyrotor.Serialization.ISerializable
     /// </summary>
     public float GetNetPoints()
     {
-        float num = 0f;
+        float netPoints = 0f;
         for (int i = 0; i < this.Classes.Length; i++)
         {
-            num += this.Classes[i].GetNetPoints();
+            netPoints += this.Classes[i].GetNetPoints();
         }
 
-        return num;
+        return netPoints;
     }
 
     /// <summary>
@@ -102,29 +102,29 @@ public class HeroUnlockGauge : Cyrotor.Serialization.ISerializable
     /// </summary>
     public System.Collections.Generic.Dictionary<Cyrotor.StaticString, float> CalculateClassScores()
     {
-        System.Collections.Generic.Dictionary<Cyrotor.StaticString, float> dictionary = new System.Collections.Generic.Dictionary<Cyrotor.StaticString, float>();
-        float num = 0f;
+        System.Collections.Generic.Dictionary<Cyrotor.StaticString, float> classScores = new System.Collections.Generic.Dictionary<Cyrotor.StaticString, float>();
+        float totalStock = 0f;
         for (int i = 0; i < this.Classes.Length; i++)
         {
-            num += this.Classes[i].GetPointsStock();
+            totalStock += this.Classes[i].GetPointsStock();
         }
 
-        if (num > 0f)
+        if (totalStock > 0f)
         {
             for (int j = 0; j < this.Classes.Length; j++)
             {
-                dictionary.Add(this.Classes[j].UnlockedClass, (this.Classes[j].GetPointsStock() / num) * 100f);
+                classScores.Add(this.Classes[j].UnlockedClass, (this.Classes[j].GetPointsStock() / totalStock) * 100f);
             }
         }
         else
         {
             for (int k = 0; k < this.Classes.Length; k++)
             {
-                dictionary.Add(this.Classes[k].UnlockedClass, 0f);
+                classScores.Add(this.Classes[k].UnlockedClass, 0f);
             }
         }
 
-        return dictionary;
+        return classScores;
     }
 
     /// <summary>
