@@ -145,10 +145,10 @@ namespace Cyrotor.Unity.Graphics
             else
             {
                 int blockWidth = sortPass.BlockWidth;
-                int num1 = 0;
-                while (1 << num1 < this.maxSoundSource)
-                    ++num1;
-                for (int index = 0; index < num1; ++index)
+                int passCount = 0;
+                while (1 << passCount < this.maxSoundSource)
+                    ++passCount;
+                for (int index = 0; index < passCount; ++index)
                 {
                     // Switching before each pass makes the last pass's output the back buffer.
                     // That buffer is bound read-only as input, and the new front buffer receives
@@ -223,8 +223,7 @@ namespace Cyrotor.Unity.Graphics
         {
             get
             {
-                int num = this.soundSourceStatisticsBufferData[0];
-                return num;
+                return this.soundSourceStatisticsBufferData[0];
             }
         }
 
@@ -265,8 +264,8 @@ namespace Cyrotor.Unity.Graphics
         /// </summary>
         public T GetSortedParticle(int index)
         {
-            uint num = this.soundSourceSortComputeBufferData[index * 2];
-            return this.soundSourceComputeBufferData[num];
+            uint sourceSlot = this.soundSourceSortComputeBufferData[index * 2];
+            return this.soundSourceComputeBufferData[sourceSlot];
         }
 
         /// <summary>
