@@ -60,10 +60,10 @@ public class QuestExecutionTreeAction_DestroyFleet : QuestExecutionTreeAction
 
 	public override QuestExecutionState ApplyAction(IQuestExecutionContext context, GameEvent e)
 	{
-		IEnumerable<Fleet> enumerable;
+		IEnumerable<Fleet> fleetsToScrap;
 		if (this.Fleets != null && this.Fleets.IsValid)
 		{
-			if (!this.Fleets.TryGetEnumerableValue<Fleet>(out enumerable))
+			if (!this.Fleets.TryGetEnumerableValue<Fleet>(out fleetsToScrap))
 			{
 				global::Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_Fleets !", new object[]
 				{
@@ -82,8 +82,8 @@ public class QuestExecutionTreeAction_DestroyFleet : QuestExecutionTreeAction
 			{
 				return QuestExecutionState.Failure;
 			}
-			IEnumerable<ulong> arg;
-			if (!this.FleetGUIDs.TryGetEnumerableValue<ulong>(out arg))
+			IEnumerable<ulong> fleetGuids;
+			if (!this.FleetGUIDs.TryGetEnumerableValue<ulong>(out fleetGuids))
 			{
 				global::Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_FleetGUIDs! {2}", new object[]
 				{
@@ -95,17 +95,17 @@ public class QuestExecutionTreeAction_DestroyFleet : QuestExecutionTreeAction
 			}
 			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
 			Game.AssertNotNull(service);
-			List<Fleet> list = new List<Fleet>();
-			foreach (ulong num in arg)
+			List<Fleet> foundFleets = new List<Fleet>();
+			foreach (ulong fleetGuid in fleetGuids)
 			{
 				IGameEntity item;
-				if (!service.TryGetValue((GameEntityGUID)num, out item))
+				if (!service.TryGetValue((GameEntityGUID)fleetGuid, out item))
 				{
 					global::Quest.LogError("[Quests] in quest {0}, {1} node : Entity #{2} could not be found", new object[]
 					{
 						context.QuestDefinition.Name,
 						base.GetType().ToString(),
-						num
+						fleetGuid
 					});
 				}
 				else if (!(item is Fleet))
@@ -114,30 +114,30 @@ public class QuestExecutionTreeAction_DestroyFleet : QuestExecutionTreeAction
 					{
 						context.QuestDefinition.Name,
 						base.GetType().ToString(),
-						num
+						fleetGuid
 					});
 				}
 				else
 				{
-					list.Add(item as Fleet);
+					foundFleets.Add(item as Fleet);
 				}
 			}
-			enumerable = list;
+			fleetsToScrap = foundFleets;
 		}
-		foreach (Fleet fleet in enumerable)
+		foreach (Fleet fleet in fleetsToScrap)
 		{
 			// The array is sized from ShipsCount and filled from Ships, so the two must hold the
 			// same number of ships.
-			GameEntityGUID[] array = new GameEntityGUID[fleet.ShipsCount];
-			int num2 = 0;
+			GameEntityGUID[] shipGuids = new GameEntityGUID[fleet.ShipsCount];
+			int shipIndex = 0;
 			foreach (Ship ship in fleet.Ships)
 			{
-				array[num2] = ship.GUID;
-				num2++;
+				shipGuids[shipIndex] = ship.GUID;
+				shipIndex++;
 			}
 			// Each order carries the owning empire's index, so fleets of different empires get
 			// separate orders.
-			Order order = new OrderScrapShips(fleet.Empire.Index, array, false, true);
+			Order order = new OrderScrapShips(fleet.Empire.Index, shipGuids, false, true);
 			fleet.Empire.PlayerControllers.Server.PostOrder(order);
 		}
 		return QuestExecutionState.Success;
