@@ -30,13 +30,13 @@ public class PanelFeatureMilitaryPowerBalance : GuiPanelFeature
 		this.DefenseLabel.Text = provider.DefensiveMilitaryPower.ToString(0, false, false);
 		// Kinetic plus missile power forms one share of the offensive gauge and laser plus beam
 		// the other, e.g. 10+5 and 3+2 give a total of 20 split 15/5.
-		float value = provider.KineticPower + provider.MissilePower;
-		float value2 = provider.LaserPower + provider.BeamPower;
-		float value3 = value + value2;
-		this.OffensiveBalanceGauge.Refresh(value3, value, value2);
-		float value4 = provider.PlatingAbsorption + provider.ShieldAbsorption;
+		float kineticMissilePower = provider.KineticPower + provider.MissilePower;
+		float laserBeamPower = provider.LaserPower + provider.BeamPower;
+		float totalOffensivePower = kineticMissilePower + laserBeamPower;
+		this.OffensiveBalanceGauge.Refresh(totalOffensivePower, kineticMissilePower, laserBeamPower);
+		float totalAbsorption = provider.PlatingAbsorption + provider.ShieldAbsorption;
 		// The defensive gauge splits total absorption into its plating and shield parts.
-		this.DefensiveBalanceGauge.Refresh(value4, provider.PlatingAbsorption, provider.ShieldAbsorption);
+		this.DefensiveBalanceGauge.Refresh(totalAbsorption, provider.PlatingAbsorption, provider.ShieldAbsorption);
 		base.AgeTransform.ArrangeChildren(false);
 	}
 
