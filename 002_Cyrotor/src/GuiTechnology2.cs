@@ -188,7 +188,7 @@ public class GuiTechnology2 : GuiWrapper, IFinalCostsProvider, IDescriptorEffect
 		get
 		{
 			StaticString result = StaticString.Empty;
-			float num = 0f;
+			float highestPower = 0f;
 			// Picks the politics of the political event with the highest power. On a tie the first
 			// one wins. Stays Empty if no event has power above zero.
 			foreach (PopulationEventDefinition populationEventDefinition in this.TechnologyDefinition.PopulationEventDefinitions)
@@ -196,9 +196,9 @@ public class GuiTechnology2 : GuiWrapper, IFinalCostsProvider, IDescriptorEffect
 				PopulationPoliticalEventDefinition populationPoliticalEventDefinition = populationEventDefinition as PopulationPoliticalEventDefinition;
 				if (populationPoliticalEventDefinition != null)
 				{
-					if (populationPoliticalEventDefinition.Power > num)
+					if (populationPoliticalEventDefinition.Power > highestPower)
 					{
-						num = populationPoliticalEventDefinition.Power;
+						highestPower = populationPoliticalEventDefinition.Power;
 						result = populationPoliticalEventDefinition.PoliticsDefinition.Name;
 					}
 				}
@@ -238,18 +238,18 @@ public class GuiTechnology2 : GuiWrapper, IFinalCostsProvider, IDescriptorEffect
 		}
 		for (int i = 0; i < this.Construction.ConstructibleElement.Costs.Length; i++)
 		{
-			ICost cost2 = this.Construction.ConstructibleElement.Costs[i];
+			ICost elementCost = this.Construction.ConstructibleElement.Costs[i];
 			// Stocks are indexed in step with costs, so CurrentStocks must be at least as long as
 			// the costs array.
-			IStock stock2 = this.Construction.CurrentStocks[i];
+			IStock currentStock = this.Construction.CurrentStocks[i];
 			// Instant and instant-on-completion costs are skipped. Only progressive costs, with
 			// bonuses applied, add to the totals.
-			if (!cost2.Instant)
+			if (!elementCost.Instant)
 			{
-				if (!cost2.InstantOnCompletion)
+				if (!elementCost.InstantOnCompletion)
 				{
-					cost += DepartmentOfTheTreasury.GetProductionCostWithBonus(this.Construction.ConstructionContext, this.Construction.ConstructibleElement, cost2, null);
-					stock += stock2.Stock;
+					cost += DepartmentOfTheTreasury.GetProductionCostWithBonus(this.Construction.ConstructionContext, this.Construction.ConstructibleElement, elementCost, null);
+					stock += currentStock.Stock;
 				}
 			}
 		}
@@ -340,10 +340,10 @@ public class GuiTechnology2 : GuiWrapper, IFinalCostsProvider, IDescriptorEffect
 		{
 			if (this.categoryGuiSortingElement != null)
 			{
-				int num = this.categoryGuiSortingElement.Compare(x.Category, y.Category);
-				if (num != 0)
+				int categoryComparison = this.categoryGuiSortingElement.Compare(x.Category, y.Category);
+				if (categoryComparison != 0)
 				{
-					return num;
+					return categoryComparison;
 				}
 			}
 			return x.Name.CompareTo(y.Name);
