@@ -17,19 +17,19 @@ public class GovernmentItem : GuiBehaviour
 	/// </summary>
 	public static List<ElectionActionDefinition> FilterElectionActionsOfGovernment(GovernmentDefinition governmentDefinition, ElectionActionDefinition[] electionActionDefinitions)
 	{
-		List<ElectionActionDefinition> list = new List<ElectionActionDefinition>();
+		List<ElectionActionDefinition> filteredActions = new List<ElectionActionDefinition>();
 		DepartmentOfScience agency = Gui.PlayerEmpire.GetAgency<DepartmentOfScience>();
 		foreach (ElectionActionDefinition electionActionDefinition in electionActionDefinitions)
 		{
 			if (electionActionDefinition.Category == governmentDefinition.Name)
 			{
-				bool flag = true;
+				bool keepAction = true;
 				// With a Prerequisites array, an action is kept only if at least one technology
 				// prerequisite is met. Other prerequisite kinds are not checked, so an empty array
 				// or one with no technology prerequisite drops the action.
 				if (electionActionDefinition.Prerequisites != null)
 				{
-					flag = false;
+					keepAction = false;
 					for (int j = 0; j < electionActionDefinition.Prerequisites.Length; j++)
 					{
 						Prerequisite prerequisite = electionActionDefinition.Prerequisites[j];
@@ -39,22 +39,22 @@ public class GovernmentItem : GuiBehaviour
 							// A plain prerequisite needs the tag; an inverted one needs it absent.
 							if (!prerequisite.Inverted && agency.ResearchSimulationObjectWrapper.GetTags().Contains(prerequisiteContent))
 							{
-								flag = true;
+								keepAction = true;
 							}
 							else if (prerequisite.Inverted && !agency.ResearchSimulationObjectWrapper.GetTags().Contains(prerequisiteContent))
 							{
-								flag = true;
+								keepAction = true;
 							}
 						}
 					}
 				}
-				if (flag)
+				if (keepAction)
 				{
-					list.Add(electionActionDefinition);
+					filteredActions.Add(electionActionDefinition);
 				}
 			}
 		}
-		return list;
+		return filteredActions;
 	}
 
 	/// <summary>
@@ -79,9 +79,9 @@ public class GovernmentItem : GuiBehaviour
 		{
 			// True when the senate empire's current happiness reaches the required amount. Equal
 			// counts as enough.
-			bool flag = this.Senate.Empire.GetPropertyValue(SimulationProperties.Empire.Happiness) >= guiGovernment.Definition.GetRequiredHappiness(senate.Empire);
+			bool enoughHappiness = this.Senate.Empire.GetPropertyValue(SimulationProperties.Empire.Happiness) >= guiGovernment.Definition.GetRequiredHappiness(senate.Empire);
 			ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(SimulationProperties.Empire.Happiness);
-			if (flag)
+			if (enoughHappiness)
 			{
 				// Required amount, then the happiness symbol in its own colour. Each #REVERT#
 				// closes one colour key.
