@@ -40,8 +40,8 @@ public class EncounterPlayFlotillaCardContainer : EncounterPlayShipCardContainer
 		}
 		else if (shipCards.Count < flotillaCount)
 		{
-			int num = flotillaCount - shipCards.Count;
-			for (int j = 0; j < num; j++)
+			int missingCardCount = flotillaCount - shipCards.Count;
+			for (int j = 0; j < missingCardCount; j++)
 			{
 				AddShipCard();
 			}
@@ -107,12 +107,12 @@ public class EncounterPlayFlotillaCardContainer : EncounterPlayShipCardContainer
 	{
 		// Each card is a third of the container height and is centred at its position fraction.
 		// Height 600 and position 0.5 give height 200 and y 200.
-		float num = base.AgeTransform.Position.height / 3f;
-		float num2 = (Mirrored ? global::EncounterPlayScreen3D.FlotillaPositionsMirrored[index] : global::EncounterPlayScreen3D.FlotillaPositions[index]);
+		float cardHeight = base.AgeTransform.Position.height / 3f;
+		float positionFraction = (Mirrored ? global::EncounterPlayScreen3D.FlotillaPositionsMirrored[index] : global::EncounterPlayScreen3D.FlotillaPositions[index]);
 		flotillaCard3D.HideIfInvalid = HideInvalidFlotillas;
 		flotillaCard3D.FlotillaData = GetFlotillaDataAt(EncounterGroup, index);
 		flotillaCard3D.VisualFlotillaIndex = index + 1;
-		flotillaCard3D.AgeTransform.Position = new Rect(0f, num2 * base.AgeTransform.Position.height - 0.5f * num, base.AgeTransform.Width, num);
+		flotillaCard3D.AgeTransform.Position = new Rect(0f, positionFraction * base.AgeTransform.Position.height - 0.5f * cardHeight, base.AgeTransform.Width, cardHeight);
 		// Command point and unlock hints appear only during the setup state.
 		flotillaCard3D.ShowCommandPoints = this.EncounterGroup.Encounter.State == EncounterState.Setup;
 		Empire empire = ((EncounterGroup.Leader.Empire == Gui.PlayerEmpire) ? EncounterGroup.Leader.Empire : EncounterGroup.Leader.DisplayedEmpire);
