@@ -298,15 +298,15 @@ public class ChatLine : GuiPanel
 	{
 		this.chatMessage = chatMessage;
 		ForceOld = false;
-		IPlayerRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IPlayerRepositoryService>();
-		IAllianceRepositoryService service2 = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+		IPlayerRepositoryService playerRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IPlayerRepositoryService>();
+		IAllianceRepositoryService allianceRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
 		// The alliance is assigned only when the sender's empire belongs to one.
-		if (service != null && service2 != null && this.chatMessage.From != null)
+		if (playerRepositoryService != null && allianceRepositoryService != null && this.chatMessage.From != null)
 		{
-			Player playerBySteamID = service.GetPlayerBySteamID(this.chatMessage.From);
+			Player playerBySteamID = playerRepositoryService.GetPlayerBySteamID(this.chatMessage.From);
 			if (playerBySteamID != null)
 			{
-				Alliance alliance = service2.FindAllianceOf(playerBySteamID.Empire);
+				Alliance alliance = allianceRepositoryService.FindAllianceOf(playerBySteamID.Empire);
 				if (alliance != null)
 				{
 					AllianceMessage = alliance;
@@ -332,8 +332,8 @@ public class ChatLine : GuiPanel
 	protected override void Refresh()
 	{
 		Gui.AssertNotNull(chatMessage);
-		string text = string.Empty;
-		string text2 = string.Empty;
+		string senderPrefix = string.Empty;
+		string messageText = string.Empty;
 		Color color = Color.white;
 		// Precedence is system, then global, whisper, alliance and party. White is used when no
 		// flag matches.
@@ -359,19 +359,19 @@ public class ChatLine : GuiPanel
 		}
 		if ((chatMessage.Option & ChatMessageOption.TypeSystem) == ChatMessageOption.TypeSystem)
 		{
-			text = string.Empty;
-			text2 = Gui.ColorizeText(chatMessage.Text, color);
+			senderPrefix = string.Empty;
+			messageText = Gui.ColorizeText(chatMessage.Text, color);
 		}
 		else
 		{
 			// The colour index wraps around the palette. With 8 colours, index 10 uses colour 2.
-			text = Gui.ColorizeText($"[{chatMessage.PlayerName}]", Gui.GuiService.EmpireColors[chatMessage.PlayerColorIndex % Gui.GuiService.EmpireColors.Count]);
-			text2 = Gui.ColorizeText(chatMessage.Text, color);
+			senderPrefix = Gui.ColorizeText($"[{chatMessage.PlayerName}]", Gui.GuiService.EmpireColors[chatMessage.PlayerColorIndex % Gui.GuiService.EmpireColors.Count]);
+			messageText = Gui.ColorizeText(chatMessage.Text, color);
 		}
-		Gui.Assert(!string.IsNullOrEmpty(text2) && !string.IsNullOrEmpty(text2));
+		Gui.Assert(!string.IsNullOrEmpty(messageText) && !string.IsNullOrEmpty(messageText));
 		// A non-breaking space keeps the name and the text together.
-		MessageLabel.Text = text + "\u00a0" + text2;
-		AgeUtils.CleanLine(text, ref cleanText);
+		MessageLabel.Text = senderPrefix + "\u00a0" + messageText;
+		AgeUtils.CleanLine(senderPrefix, ref cleanText);
 		// The typewriter starts after the name prefix. System messages have no prefix, so they
 		// start at 0.
 		messageStartPosition = cleanText.Length;

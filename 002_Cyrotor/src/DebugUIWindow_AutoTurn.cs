@@ -128,17 +128,17 @@ public class DebugUIWindow_AutoTurn : DebugUIWindow_Draggable
 		GUILayout.EndHorizontal();
 		// The toggles are drawn with the default skin, then the content skin is restored.
 		GUI.skin = null;
-		bool flag = GUILayout.Toggle(this.blockOnError, "Block on error", new GUILayoutOption[0]);
-		bool flag2 = GUILayout.Toggle(this.blockOnDesync, "Block on desync", new GUILayoutOption[0]);
+		bool blockOnErrorToggle = GUILayout.Toggle(this.blockOnError, "Block on error", new GUILayoutOption[0]);
+		bool blockOnDesyncToggle = GUILayout.Toggle(this.blockOnDesync, "Block on desync", new GUILayoutOption[0]);
 		GUI.skin = DebugUIController.ContentSkin;
-		if (flag != this.blockOnError)
+		if (blockOnErrorToggle != this.blockOnError)
 		{
-			this.blockOnError = flag;
+			this.blockOnError = blockOnErrorToggle;
 			PlayerPrefs.SetInt(this.GetPlayerPrefKey("BlockOnError"), (!this.blockOnError) ? 0 : 1);
 		}
-		if (flag2 != this.blockOnDesync)
+		if (blockOnDesyncToggle != this.blockOnDesync)
 		{
-			this.blockOnDesync = flag2;
+			this.blockOnDesync = blockOnDesyncToggle;
 			PlayerPrefs.SetInt(this.GetPlayerPrefKey("BlockOnDesync"), (!this.blockOnDesync) ? 0 : 1);
 		}
 		GUI.enabled = this.IsEnabled;
