@@ -65,9 +65,9 @@ public class UnityGraphicObjectPool
 		}
 		this.releasedMeshdoubleBuffer1.Clear();
 		// Swapping the emptied buffer1 in as buffer0 reuses both lists without allocating.
-		List<KeyValuePair<PrimitiveLayer.Index, Mesh>> list = this.releasedMeshdoubleBuffer1;
+		List<KeyValuePair<PrimitiveLayer.Index, Mesh>> emptiedBuffer = this.releasedMeshdoubleBuffer1;
 		this.releasedMeshdoubleBuffer1 = this.releasedMeshdoubleBuffer0;
-		this.releasedMeshdoubleBuffer0 = list;
+		this.releasedMeshdoubleBuffer0 = emptiedBuffer;
 	}
 
 	/// <summary>
@@ -109,12 +109,11 @@ public class UnityGraphicObjectPool
 		if (this.materialPropertyBlockPoolContent.Count == 0)
 		{
 			this.materialPropertyBlockCreateCount++;
-			MaterialPropertyBlock result = new MaterialPropertyBlock();
-			return result;
+			return new MaterialPropertyBlock();
 		}
-		MaterialPropertyBlock result2 = this.materialPropertyBlockPoolContent[this.materialPropertyBlockPoolContent.Count - 1];
+		MaterialPropertyBlock pooledBlock = this.materialPropertyBlockPoolContent[this.materialPropertyBlockPoolContent.Count - 1];
 		this.materialPropertyBlockPoolContent.RemoveAt(this.materialPropertyBlockPoolContent.Count - 1);
-		return result2;
+		return pooledBlock;
 	}
 
 	/// <summary>
@@ -131,17 +130,16 @@ public class UnityGraphicObjectPool
 	/// </summary>
 	public Mesh GetOrCreateMesh(PrimitiveLayer.Index poolUsage)
 	{
-		Int32 num= (Int32)poolUsage;
-		if (this.meshPoolContents[num].Count == 0)
+		Int32 poolIndex= (Int32)poolUsage;
+		if (this.meshPoolContents[poolIndex].Count == 0)
 		{
 			this.meshCreateCount++;
-			Mesh result = new Mesh();
-			return result;
+			return new Mesh();
 		}
-		Int32 index = this.meshPoolContents[num].Count - 1;
-		Mesh result2 = this.meshPoolContents[num][index];
-		this.meshPoolContents[num].RemoveAt(index);
-		return result2;
+		Int32 index = this.meshPoolContents[poolIndex].Count - 1;
+		Mesh pooledMesh = this.meshPoolContents[poolIndex][index];
+		this.meshPoolContents[poolIndex].RemoveAt(index);
+		return pooledMesh;
 	}
 
 	/// <summary>
