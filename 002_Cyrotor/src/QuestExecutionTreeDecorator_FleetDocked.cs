@@ -215,16 +215,16 @@ public class QuestExecutionTreeDecorator_FleetDocked : QuestExecutionTreeDecorat
                 });
                 return QuestExecutionState.Running;
             }
-            bool flag = false;
+            bool nodeListed = false;
             foreach (GameNode current in nodes)
             {
                 if (gameNode == current)
                 {
-                    flag = true;
+                    nodeListed = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!nodeListed)
             {
                 return QuestExecutionState.Running;
             }
@@ -243,16 +243,16 @@ public class QuestExecutionTreeDecorator_FleetDocked : QuestExecutionTreeDecorat
                 });
                 return QuestExecutionState.Running;
             }
-            bool flag = false;
+            bool ownerListed = false;
             foreach (Empire current in empires)
             {
                 if (fleet != null && fleet.Empire == current)
                 {
-                    flag = true;
+                    ownerListed = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!ownerListed)
             {
                 return QuestExecutionState.Running;
             }
