@@ -210,17 +210,17 @@ public class PastEncounterRendererManager : GalaxyViewTechniqueAncillary, IPastE
 			usedCameraEvent = cameraEvent;
 			cameraPreRenderHookHandler.WorldCamera.AddCommandBuffer(usedCameraEvent, commandBuffer);
 		}
-		ulong num = GameManager.Preferences.GameGraphicSettings.PrimitiveLayerMask;
+		ulong primitiveMask = GameManager.Preferences.GameGraphicSettings.PrimitiveLayerMask;
 		if (primitiveMaskFilterService == null)
 		{
 			primitiveMaskFilterService = Cyrotor.Unity.Graphics.Services.GetService<IPrimitiveMaskFilterService>((int)rendererContextIndex);
 		}
 		if (primitiveMaskFilterService != null)
 		{
-			num &= primitiveMaskFilterService.GetCurrentPrimitiveMask();
+			primitiveMask &= primitiveMaskFilterService.GetCurrentPrimitiveMask();
 		}
-		bool flag = (num & 0x4000) != 0;
-		if (flag)
+		bool isVisible = (primitiveMask & 0x4000) != 0;
+		if (isVisible)
 		{
 			// The command buffer persists between frames, so it is rebuilt only when the count
 			// changed or the markers were hidden last frame; hiding clears it.
@@ -236,7 +236,7 @@ public class PastEncounterRendererManager : GalaxyViewTechniqueAncillary, IPastE
 		{
 			commandBuffer.Clear();
 		}
-		wasVisible = flag;
+		wasVisible = isVisible;
 	}
 
 	private void CreatePastEncounterDatasCB()
