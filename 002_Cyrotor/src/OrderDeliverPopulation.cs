@@ -49,11 +49,11 @@ public class OrderDeliverPopulation : Order
 		base.Unpack(reader);
 		this.FleetGUID = reader.ReadUInt64();
 		this.SystemGUID = reader.ReadUInt64();
-		int num = reader.ReadInt32();
+		int deliveryCount = reader.ReadInt32();
 		// Entries are collected in a list and then turned into an array, so the result has exactly
-		// num entries, or none when num is 0.
+		// deliveryCount entries, or none when deliveryCount is 0.
 		List<OrderDeliverPopulation.DeliveryInfo> deliveryInfos = new List<OrderDeliverPopulation.DeliveryInfo>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < deliveryCount; i++)
 		{
 			OrderDeliverPopulation.DeliveryInfo deliveryInfo = new OrderDeliverPopulation.DeliveryInfo();
 			deliveryInfo.Unpack(reader);
@@ -97,9 +97,9 @@ public class OrderDeliverPopulation : Order
 		{
 			this.ShipGUID = reader.ReadUInt64();
 			this.GrowthStock = reader.ReadSingle();
-			int num = reader.ReadInt32();
+			int populationCount = reader.ReadInt32();
 			List<TransitingPopulation> populations = new List<TransitingPopulation>();
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < populationCount; i++)
 			{
 				TransitingPopulation population = new TransitingPopulation();
 				population.Unpack(reader);
