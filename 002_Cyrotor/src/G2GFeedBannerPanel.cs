@@ -126,9 +126,9 @@ public class G2GFeedBannerPanel : GuiPanel
 			this.NewsLabel.Text = g2GNews.Text;
 			this.Travelator.Width = this.NewsLabel.AgeTransform.Width;
 			AgeModifierItem ageModifierItem = this.TravelatorModifierSet.ModifierItems[0];
-			float num = 0f - this.Travelator.Width;
-			float num2 = Mathf.Abs(num - this.Travelator.X);
-			ageModifierItem.Duration = num2 / this.TextSpeed;
+			float endX = 0f - this.Travelator.Width;
+			float travelDistance = Mathf.Abs(endX - this.Travelator.X);
+			ageModifierItem.Duration = travelDistance / this.TextSpeed;
 			ageModifierItem.AnimateTo(0f - this.NewsLabel.AgeTransform.Width, false);
 			this.lastStartupTime = Time.realtimeSinceStartup;
 			this.movingTime = 0f;
@@ -196,11 +196,11 @@ public class G2GFeedBannerPanel : GuiPanel
 	{
 		// Resumes from the current position to minus the width, so the duration covers only the
 		// remaining distance X + width.
-		float num = (this.Travelator.X + this.Travelator.Width) / AgeUtils.CurrentUpscaleFactor();
+		float remainingDistance = (this.Travelator.X + this.Travelator.Width) / AgeUtils.CurrentUpscaleFactor();
 		AgeModifierItem ageModifierItem = this.TravelatorModifierSet.ModifierItems[0];
 		ageModifierItem.SetValue(0, this.Travelator.X / AgeUtils.CurrentUpscaleFactor());
 		ageModifierItem.SetValue(1, (0f - this.Travelator.Width) / AgeUtils.CurrentUpscaleFactor());
-		ageModifierItem.Duration = num / this.TextSpeed;
+		ageModifierItem.Duration = remainingDistance / this.TextSpeed;
 		ageModifierItem.StartAnimation();
 		this.movingTime = 0f;
 		this.lastStartupTime = Time.realtimeSinceStartup;
