@@ -102,15 +102,15 @@ public class DiplomaticTermTechnologyExchange : DiplomaticTerm, IDiplomaticTermM
 		DiplomaticTermTechnologyExchangeDefinition diplomaticTermTechnologyExchangeDefinition = this.Definition as DiplomaticTermTechnologyExchangeDefinition;
 		Game.AssertNotNull(diplomaticTermTechnologyExchangeDefinition);
 		Game.AssertNotNull(this.EmpireWhichProvides != null && this.EmpireWhichReceives != null);
-		DepartmentOfScience agency = this.EmpireWhichProvides.GetAgency<DepartmentOfScience>();
-		DepartmentOfScience agency2 = this.EmpireWhichReceives.GetAgency<DepartmentOfScience>();
-		Game.Assert(agency != null && agency2 != null);
+		DepartmentOfScience providerScience = this.EmpireWhichProvides.GetAgency<DepartmentOfScience>();
+		DepartmentOfScience receiverScience = this.EmpireWhichReceives.GetAgency<DepartmentOfScience>();
+		Game.Assert(providerScience != null && receiverScience != null);
 		if (this.TechnologyDefinition == null)
 		{
 			Game.LogError("Cannot apply term DiplomaticTermTechnologyExchange. TechnologyDefinition is null.", new object[0]);
 			return;
 		}
-		ScienceConstructibleElement.State technologyState = agency.GetTechnologyState(this.TechnologyDefinition);
+		ScienceConstructibleElement.State technologyState = providerScience.GetTechnologyState(this.TechnologyDefinition);
 		// GetTerms checks this when listing, and it is checked again here at apply time.
 		if (technologyState != ScienceConstructibleElement.State.Researched)
 		{
@@ -119,13 +119,13 @@ public class DiplomaticTermTechnologyExchange : DiplomaticTerm, IDiplomaticTermM
 		}
 		// A technology already in the receiver's queue is completed through the queue. Otherwise
 		// it is unlocked directly.
-		if (agency2.ResearchQueue.Contains(this.TechnologyDefinition))
+		if (receiverScience.ResearchQueue.Contains(this.TechnologyDefinition))
 		{
-			agency2.CompletePendingResearch(this.TechnologyDefinition);
+			receiverScience.CompletePendingResearch(this.TechnologyDefinition);
 		}
 		else
 		{
-			agency2.UnlockTechnology(this.TechnologyDefinition, false, false, false, true, true, false);
+			receiverScience.UnlockTechnology(this.TechnologyDefinition, false, false, false, true, true, false);
 		}
 		INodesVisibilityManagementService service = Services.GetService<INodesVisibilityManagementService>();
 		Game.AssertNotNull(service);
@@ -144,27 +144,26 @@ public class DiplomaticTermTechnologyExchange : DiplomaticTerm, IDiplomaticTermM
 			if (this.pressureEffectFormulaTokens == null)
 			{
 				// The formula text comes from the runtime registry and defaults to "100".
-				string value = Runtime.Registry.GetValue<string>(new StaticString("Gameplay/Empire/Agencies/DepartmentOfForeignAffairs/DiplomaticTermTechnologyExchangePressureGain"), "100");
+				string formulaText = Runtime.Registry.GetValue<string>(new StaticString("Gameplay/Empire/Agencies/DepartmentOfForeignAffairs/DiplomaticTermTechnologyExchangePressureGain"), "100");
 				try
 				{
-					this.pressureEffectFormulaTokens = Interpreter.TokenizeToReversePolishNotation(value);
+					this.pressureEffectFormulaTokens = Interpreter.TokenizeToReversePolishNotation(formulaText);
 				}
 				catch (Exception ex)
 				{
-					Exception ex2 = ex;
-					Game.LogException(ex2);
+					Game.LogException(ex);
 					return 0f;
 				}
 			}
-			DepartmentOfScience agency = this.EmpireWhichProvides.GetAgency<DepartmentOfScience>();
-			Game.AssertNotNull(agency);
+			DepartmentOfScience departmentOfScience = this.EmpireWhichProvides.GetAgency<DepartmentOfScience>();
+			Game.AssertNotNull(departmentOfScience);
 			// The stage number stays 1 when the technology has no stage or quadrant.
-			int num = 1;
+			int currentStageNumber = 1;
 			if (this.TechnologyDefinition != null && this.TechnologyDefinition.TechnologyStage != null && this.TechnologyDefinition.TechnologyStage.TechnologyQuadrant != null)
 			{
-				num = agency.GetCurrentStageNumber(this.TechnologyDefinition.TechnologyStage.TechnologyQuadrant.Name);
+				currentStageNumber = departmentOfScience.GetCurrentStageNumber(this.TechnologyDefinition.TechnologyStage.TechnologyQuadrant.Name);
 			}
-			float num2 = 0f;
+			float formulaResult = 0f;
 			// The context is static and shared by all terms, so it is locked, cleared and refilled
 			// on every call.
 			lock (interpreterContext)
@@ -172,23 +171,22 @@ public class DiplomaticTermTechnologyExchange : DiplomaticTerm, IDiplomaticTermM
 				interpreterContext.Clear();
 				interpreterContext.Register(InterpreterContext.ContextName, this.EmpireWhichProvides.SimulationObject);
 				interpreterContext.Register("TechnologyDefinitionStageNumber", (this.TechnologyDefinition != null && this.TechnologyDefinition.TechnologyStage != null) ? this.TechnologyDefinition.TechnologyStage.StageNumber : 1);
-				interpreterContext.Register("CurrentTechnologyStageNumber", num);
+				interpreterContext.Register("CurrentTechnologyStageNumber", currentStageNumber);
 				try
 				{
 					// On an execution error the result stays 0.
-					num2 = (float)Interpreter.Execute(this.pressureEffectFormulaTokens, interpreterContext);
+					formulaResult = (float)Interpreter.Execute(this.pressureEffectFormulaTokens, interpreterContext);
 				}
-				catch (Exception ex3)
+				catch (Exception executeException)
 				{
-					Exception ex4 = ex3;
-					Game.LogException(ex4);
+					Game.LogException(executeException);
 				}
 			}
-			DepartmentOfForeignAffairs agency2 = this.EmpireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
-			Game.AssertNotNull(agency2);
-			float diplomaticPressureValueTowardEmpire = agency2.GetDiplomaticPressureValueTowardEmpire(this.EmpireWhichReceives);
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = this.EmpireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
+			Game.AssertNotNull(departmentOfForeignAffairs);
+			float diplomaticPressureValueTowardEmpire = departmentOfForeignAffairs.GetDiplomaticPressureValueTowardEmpire(this.EmpireWhichReceives);
 			// Example: a pressure of 0.5 toward the receiver and a formula result of 100 give -50.
-			return -diplomaticPressureValueTowardEmpire * num2;
+			return -diplomaticPressureValueTowardEmpire * formulaResult;
 		}
 	}
 
