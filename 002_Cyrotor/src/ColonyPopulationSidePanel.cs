@@ -130,16 +130,16 @@ public class ColonyPopulationSidePanel : SidePanel
 		this.GrowthGaugeItem.Unbind();
 		if (!string.IsNullOrEmpty(this.rebellionTutorialKey))
 		{
-			ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-			Gui.AssertNotNull(service);
-			service.RemoveKey(this.rebellionTutorialKey);
+			ITutorialManagementService rebellionTutorialService = Services.GetService<ITutorialManagementService>();
+			Gui.AssertNotNull(rebellionTutorialService);
+			rebellionTutorialService.RemoveKey(this.rebellionTutorialKey);
 			this.rebellionTutorialKey = null;
 		}
 		if (!string.IsNullOrEmpty(this.happinessTutorialKey))
 		{
-			ITutorialManagementService service2 = Services.GetService<ITutorialManagementService>();
-			Gui.AssertNotNull(service2);
-			service2.RemoveKey(this.happinessTutorialKey);
+			ITutorialManagementService happinessTutorialService = Services.GetService<ITutorialManagementService>();
+			Gui.AssertNotNull(happinessTutorialService);
+			happinessTutorialService.RemoveKey(this.happinessTutorialKey);
 			this.happinessTutorialKey = null;
 		}
 	}
@@ -174,17 +174,17 @@ public class ColonyPopulationSidePanel : SidePanel
 		{
 			if (string.IsNullOrEmpty(this.rebellionTutorialKey))
 			{
-				ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-				Gui.AssertNotNull(service);
+				ITutorialManagementService rebellionTutorialService = Services.GetService<ITutorialManagementService>();
+				Gui.AssertNotNull(rebellionTutorialService);
 				this.rebellionTutorialKey = "ColonyPopulationSidePanel_Rebellion";
-				service.AddKey(this.rebellionTutorialKey);
+				rebellionTutorialService.AddKey(this.rebellionTutorialKey);
 			}
 		}
 		else if (!string.IsNullOrEmpty(this.rebellionTutorialKey))
 		{
-			ITutorialManagementService service2 = Services.GetService<ITutorialManagementService>();
-			Gui.AssertNotNull(service2);
-			service2.RemoveKey(this.rebellionTutorialKey);
+			ITutorialManagementService rebellionRemovalService = Services.GetService<ITutorialManagementService>();
+			Gui.AssertNotNull(rebellionRemovalService);
+			rebellionRemovalService.RemoveKey(this.rebellionTutorialKey);
 			this.rebellionTutorialKey = null;
 		}
 		if (this.ColonizedStarSystem.CurrentHappinessStatus != null)
@@ -192,24 +192,24 @@ public class ColonyPopulationSidePanel : SidePanel
 			// The key is named after the status, e.g. a status "Content" gives
 			// "ColonyPopulationSidePanel_Content". A change of status withdraws the old key before
 			// the new one is added.
-			string text = string.Format("ColonyPopulationSidePanel_{0}", this.ColonizedStarSystem.CurrentHappinessStatus.Name);
-			ITutorialManagementService service3 = Services.GetService<ITutorialManagementService>();
-			Gui.AssertNotNull(service3);
-			if (!string.IsNullOrEmpty(this.happinessTutorialKey) && text != this.happinessTutorialKey)
+			string statusTutorialKey = string.Format("ColonyPopulationSidePanel_{0}", this.ColonizedStarSystem.CurrentHappinessStatus.Name);
+			ITutorialManagementService happinessTutorialService = Services.GetService<ITutorialManagementService>();
+			Gui.AssertNotNull(happinessTutorialService);
+			if (!string.IsNullOrEmpty(this.happinessTutorialKey) && statusTutorialKey != this.happinessTutorialKey)
 			{
-				service3.RemoveKey(this.happinessTutorialKey);
+				happinessTutorialService.RemoveKey(this.happinessTutorialKey);
 				this.happinessTutorialKey = null;
 			}
-			this.happinessTutorialKey = text;
-			service3.AddKey(this.happinessTutorialKey);
+			this.happinessTutorialKey = statusTutorialKey;
+			happinessTutorialService.AddKey(this.happinessTutorialKey);
 			return;
 		}
 		// With no happiness status, any earlier happiness hint is withdrawn.
 		if (!string.IsNullOrEmpty(this.happinessTutorialKey))
 		{
-			ITutorialManagementService service4 = Services.GetService<ITutorialManagementService>();
-			Gui.AssertNotNull(service4);
-			service4.RemoveKey(this.happinessTutorialKey);
+			ITutorialManagementService happinessRemovalService = Services.GetService<ITutorialManagementService>();
+			Gui.AssertNotNull(happinessRemovalService);
+			happinessRemovalService.RemoveKey(this.happinessTutorialKey);
 			this.happinessTutorialKey = null;
 		}
 	}
@@ -276,10 +276,10 @@ public class ColonyPopulationSidePanel : SidePanel
 		{
 			this.OutpostsGroup.Visible = true;
 			this.OutpostsLabel.Text = this.ColonizedStarSystem.OutpostMigrationDestinationSystems.Count.ToString();
-			string content2 = ColonyInfoSidePanel.FormatSystemList(this.ColonizedStarSystem.OutpostMigrationDestinationSystems);
+			string outpostList = ColonyInfoSidePanel.FormatSystemList(this.ColonizedStarSystem.OutpostMigrationDestinationSystems);
 			this.OutpostsGroup.AgeTooltip.Content = Gui.Localize("%StarSystemSideOutpostsDescription", new object[]
 			{
-				content2
+				outpostList
 			});
 		}
 		else
@@ -305,10 +305,10 @@ public class ColonyPopulationSidePanel : SidePanel
 		// Control is held, then refreshes the colony so the change shows.
 		if (GodGalaxyCursor.IsGuiInGodMode())
 		{
-			float num = this.ColonizedStarSystem.SimulationObject.GetPropertyBaseValue(SimulationProperties.StarSystem.Happiness);
-			int num2 = (!Input.GetKey(KeyCode.LeftControl)) ? 1 : -1;
-			num += 20f * (float)num2;
-			this.ColonizedStarSystem.SimulationObject.SetPropertyBaseValue(SimulationProperties.StarSystem.Happiness, num);
+			float baseHappiness = this.ColonizedStarSystem.SimulationObject.GetPropertyBaseValue(SimulationProperties.StarSystem.Happiness);
+			int direction = (!Input.GetKey(KeyCode.LeftControl)) ? 1 : -1;
+			baseHappiness += 20f * (float)direction;
+			this.ColonizedStarSystem.SimulationObject.SetPropertyBaseValue(SimulationProperties.StarSystem.Happiness, baseHappiness);
 			this.ColonizedStarSystem.Refresh(false);
 		}
 	}
