@@ -19,27 +19,27 @@ public class AuctionItem_Resource : IAuctionItem
 		/// </summary>
 		public int CompareTo(IAuctionItem auctionItem)
 		{
-			int num = this.Score.CompareTo(auctionItem.Score);
-			if (num == 0)
+			int comparison = this.Score.CompareTo(auctionItem.Score);
+			if (comparison == 0)
 			{
-				AuctionItem_Resource auctionItem_Resource = (object)auctionItem as AuctionItem_Resource;
-				if (auctionItem_Resource != null)
+				AuctionItem_Resource otherResource = (object)auctionItem as AuctionItem_Resource;
+				if (otherResource != null)
 				{
-					num = this.SalableAmount.CompareTo(auctionItem_Resource.SalableAmount);
+					comparison = this.SalableAmount.CompareTo(otherResource.SalableAmount);
 					// When the types differ, this check overrides the amount comparison above.
-					if (this.ResourceDefinition.ResourceType != auctionItem_Resource.ResourceDefinition.ResourceType)
+					if (this.ResourceDefinition.ResourceType != otherResource.ResourceDefinition.ResourceType)
 					{
 						if (this.ResourceDefinition.ResourceType == ResourceDefinition.Type.Strategic)
 						{
-							num = 1;
+							comparison = 1;
 						}
-						else if (auctionItem_Resource.ResourceDefinition.ResourceType == ResourceDefinition.Type.Strategic)
+						else if (otherResource.ResourceDefinition.ResourceType == ResourceDefinition.Type.Strategic)
 						{
-							num = -1;
+							comparison = -1;
 						}
 					}
 				}
 			}
-			return num;
+			return comparison;
 		}
 	}
