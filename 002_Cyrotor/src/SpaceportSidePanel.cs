@@ -142,12 +142,12 @@ public class SpaceportSidePanel : SidePanel, IDragDropTarget, IDragDropClient
 			this.DestinationLabel.TintColor = Gui.GetColor("ColorLabelVariable", false);
 			this.ButtonTooltip.Content = "%SpaceportSelectDestinationButtonDescription";
 		}
-		// num is the capacity the next system level grants, quoted in the locked-slot tooltip.
+		// nextLevelCapacity is the capacity the next system level grants, quoted in the locked-slot tooltip.
 		// Example: level 2 looks up "StarSystemImprovementLevel3" and takes the first
 		// SpaceportCapacity modifier whose value parses as an int. At max level, or with no
-		// descriptor or no parsable value, num stays 0.
+		// descriptor or no parsable value, nextLevelCapacity stays 0.
 		int count = this.SpaceportPopulationEnumerator.AgeTransform.Children.Count;
-		int num = 0;
+		int nextLevelCapacity = 0;
 		if (!this.Spaceport.StarSystem.IsLevelMax)
 		{
 			IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
@@ -158,7 +158,7 @@ public class SpaceportSidePanel : SidePanel, IDragDropTarget, IDragDropClient
 				for (int i = 0; i < simulationDescriptor.SimulationModifierDescriptors.Length; i++)
 				{
 					Cyrotor.Unity.Simulation.SimulationModifierDescriptors.SingleSimulationModifierDescriptor singleSimulationModifierDescriptor = simulationDescriptor.SimulationModifierDescriptors[i] as Cyrotor.Unity.Simulation.SimulationModifierDescriptors.SingleSimulationModifierDescriptor;
-					if (singleSimulationModifierDescriptor != null && singleSimulationModifierDescriptor.TargetPropertyName == SpaceportSidePanel.SpaceportCapacityProperty && int.TryParse(singleSimulationModifierDescriptor.Value, out num))
+					if (singleSimulationModifierDescriptor != null && singleSimulationModifierDescriptor.TargetPropertyName == SpaceportSidePanel.SpaceportCapacityProperty && int.TryParse(singleSimulationModifierDescriptor.Value, out nextLevelCapacity))
 					{
 						break;
 					}
@@ -174,7 +174,7 @@ public class SpaceportSidePanel : SidePanel, IDragDropTarget, IDragDropClient
 			{
 				if (component.Locked)
 				{
-					ageTooltip.Content = Gui.Localize("%SpacePortLockedPopulationSlotDescription", num);
+					ageTooltip.Content = Gui.Localize("%SpacePortLockedPopulationSlotDescription", nextLevelCapacity);
 				}
 				else
 				{
