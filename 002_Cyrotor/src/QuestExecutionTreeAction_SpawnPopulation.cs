@@ -68,9 +68,9 @@ public class QuestExecutionTreeAction_SpawnPopulation : QuestExecutionTreeAction
 				base.GetType().ToString()
 			});
 		}
-		int num;
+		int populationAmount;
 		// Amounts of zero or less are rejected; the order guard below checks this again.
-		if (!this.Amount.TryGetValue<int>(out num) || num <= 0)
+		if (!this.Amount.TryGetValue<int>(out populationAmount) || populationAmount <= 0)
 		{
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid amount !", new object[]
 			{
@@ -78,8 +78,8 @@ public class QuestExecutionTreeAction_SpawnPopulation : QuestExecutionTreeAction
 				base.GetType().ToString()
 			});
 		}
-		string text;
-		if (!this.PopulationAffinity.TryGetValue<string>(out text))
+		string affinityName;
+		if (!this.PopulationAffinity.TryGetValue<string>(out affinityName))
 		{
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid population affinity !", new object[]
 			{
@@ -88,7 +88,7 @@ public class QuestExecutionTreeAction_SpawnPopulation : QuestExecutionTreeAction
 			});
 		}
 		// Any bad input only logs; the step still succeeds without posting.
-		if (empire != null && starSystemNode != null && text != null && num > 0)
+		if (empire != null && starSystemNode != null && affinityName != null && populationAmount > 0)
 		{
 			DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
 			if (agency != null)
@@ -98,7 +98,7 @@ public class QuestExecutionTreeAction_SpawnPopulation : QuestExecutionTreeAction
 				ColonizedStarSystem starSystem = agency.GetStarSystem(starSystemNode.NodePosition, false);
 				if (starSystem != null)
 				{
-					Order order = new OrderTransferPopulationOnSystem(empire.Index, starSystem.GUID, text, num);
+					Order order = new OrderTransferPopulationOnSystem(empire.Index, starSystem.GUID, affinityName, populationAmount);
 					empire.PlayerControllers.Server.PostOrder(order);
 				}
 			}
