@@ -334,25 +334,25 @@ public class PlanetCard : GuiBehaviour
 	public void UpdateHover()
 	{
 		Rect globalPosition = base.AgeTransform.GetGlobalPosition();
-		bool flag = globalPosition.Contains(AgeManager.Instance.AgeCursor.ScreenPoint);
-		if (!this.hovered && flag)
+		bool cursorInside = globalPosition.Contains(AgeManager.Instance.AgeCursor.ScreenPoint);
+		if (!this.hovered && cursorInside)
 		{
 			this.HoverModifierSet.ModifierItems[0].SetValue(0, this.HoverValueController.CurrentValue);
 			this.HoverModifierSet.ModifierItems[0].SetValue(1, 1f);
 			this.HoverModifierSet.ModifierItems[0].Duration = 0.2f * (1f - this.HoverValueController.CurrentValue);
 			this.HoverModifierSet.StartModifiers(true);
-			this.hovered = flag;
+			this.hovered = cursorInside;
 			return;
 		}
 		// The leave animation spans 0 and the current value over 0.2 * current. For example, 0.5
 		// gives 0.1 s back to 0.
-		if (this.hovered && !flag)
+		if (this.hovered && !cursorInside)
 		{
 			this.HoverModifierSet.ModifierItems[0].SetValue(0, 0f);
 			this.HoverModifierSet.ModifierItems[0].SetValue(1, this.HoverValueController.CurrentValue);
 			this.HoverModifierSet.ModifierItems[0].Duration = 0.2f * this.HoverValueController.CurrentValue;
 			this.HoverModifierSet.StartModifiers(false);
-			this.hovered = flag;
+			this.hovered = cursorInside;
 			return;
 		}
 		// Once no modifier is running, the value is snapped to exactly 1 or 0 so it does not rest
