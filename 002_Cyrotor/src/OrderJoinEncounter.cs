@@ -74,8 +74,7 @@ public class OrderJoinEncounter : Cyrotor.Unity.Game.Orders.Order
 			// Enum values go over as raw ints and are cast back without range checks.
 			this.Role = (EncounterContenderRole)reader.ReadInt32();
 			this.DefaultState = (EncounterContenderState)reader.ReadInt32();
-			bool flag = reader.ReadBoolean();
-			if (flag)
+			if (reader.ReadBoolean())
 			{
 				this.DefaultSetup = new EncounterContenderSetup();
 				this.DefaultSetup.Unpack(reader);
@@ -124,12 +123,12 @@ public class OrderJoinEncounter : Cyrotor.Unity.Game.Orders.Order
 	{
 		base.Unpack(reader);
 		this.EncounterGUID = reader.ReadUInt64();
-		int num = reader.ReadInt32();
+		int contenderCount = reader.ReadInt32();
 		if (this.ContendersData == null)
 		{
 			this.ContendersData = new List<OrderJoinEncounter.EncounterContenderJoinData>();
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < contenderCount; i++)
 		{
 			OrderJoinEncounter.EncounterContenderJoinData encounterContenderJoinData = new OrderJoinEncounter.EncounterContenderJoinData();
 			encounterContenderJoinData.Unpack(reader);
