@@ -108,13 +108,13 @@ public class HeroSkillTreeStageItem : GuiBehaviour, IComparable
 			component.Refresh();
 			// Skills of a stage are spread evenly with a margin at each end: skill i of n sits at
 			// minAngle + (i+1)/(n+1) of the span. Two skills in 0..90 land at 30 and 60.
-			float num = this.minAngle + ((float)index + 1f) / ((float)this.SkillTreeStage.Skills.Length + 1f) * (this.maxAngle - this.minAngle);
-			double num2 = (double)((num - 90f) / 180f) * 3.1415926535897931;
-			Vector2 vector = new Vector2((float)Math.Cos(num2), (float)Math.Sin(num2));
-			vector.Normalize();
-			vector *= this.skillRadius;
-			component.AgeTransform.CenterX = (vector.x + 1f) / 2f * base.AgeTransform.Width;
-			component.AgeTransform.CenterY = (vector.y + 1f) / 2f * base.AgeTransform.Height;
+			float skillAngle = this.minAngle + ((float)index + 1f) / ((float)this.SkillTreeStage.Skills.Length + 1f) * (this.maxAngle - this.minAngle);
+			double skillRadians = (double)((skillAngle - 90f) / 180f) * Math.PI;
+			Vector2 offset = new Vector2((float)Math.Cos(skillRadians), (float)Math.Sin(skillRadians));
+			offset.Normalize();
+			offset *= this.skillRadius;
+			component.AgeTransform.CenterX = (offset.x + 1f) / 2f * base.AgeTransform.Width;
+			component.AgeTransform.CenterY = (offset.y + 1f) / 2f * base.AgeTransform.Height;
 			// Holds the hero-specific definitions in table order, only for rows that carry a skill
 			// item component.
 			this.SkillItemDefinitions.Add(component.HeroSkillDefinition);
