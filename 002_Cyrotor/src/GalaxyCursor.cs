@@ -156,77 +156,77 @@ public class GalaxyCursor : Cyrotor.Unity.View.Cursor
         }
         // Target kinds are tried in a fixed priority, not in hover order. A star system wins over
         // a special node even if the node is listed first.
-        GalaxyStarSystemCursorTarget firstHoveredCursorTarget = this.GetFirstHoveredCursorTarget<GalaxyStarSystemCursorTarget>(cursorTargets);
-        if (firstHoveredCursorTarget != null)
+        GalaxyStarSystemCursorTarget starSystemTarget = this.GetFirstHoveredCursorTarget<GalaxyStarSystemCursorTarget>(cursorTargets);
+        if (starSystemTarget != null)
         {
             IPlayerControllerRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
             View.AssertNotNull(service);
             // Exploration is indexed by the active player's empire. Unexplored systems fall
             // through to the next target kind instead of being selected.
-            if (firstHoveredCursorTarget.GalaxyStarSystem.Node.Exploration[service.ActivePlayerController.Empire.Index] >= EntityExploration.State.Explored)
+            if (starSystemTarget.GalaxyStarSystem.Node.Exploration[service.ActivePlayerController.Empire.Index] >= EntityExploration.State.Explored)
             {
-                IViewService service2 = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
-                if (service2 != null)
+                IViewService systemViewService = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+                if (systemViewService != null)
                 {
-                    GalaxyView galaxyView2 = service2.CurrentView as GalaxyView;
-                    if (galaxyView2 != null)
+                    GalaxyView systemGalaxyView = systemViewService.CurrentView as GalaxyView;
+                    if (systemGalaxyView != null)
                     {
-                        galaxyView2.SelectGameNode(firstHoveredCursorTarget.GalaxyStarSystem);
+                        systemGalaxyView.SelectGameNode(starSystemTarget.GalaxyStarSystem);
                         return;
                     }
                 }
             }
         }
-        GalaxySpecialNodeCursorTarget firstHoveredCursorTarget2 = this.GetFirstHoveredCursorTarget<GalaxySpecialNodeCursorTarget>(cursorTargets);
-        if (firstHoveredCursorTarget2 != null)
+        GalaxySpecialNodeCursorTarget specialNodeTarget = this.GetFirstHoveredCursorTarget<GalaxySpecialNodeCursorTarget>(cursorTargets);
+        if (specialNodeTarget != null)
         {
-            IPlayerControllerRepositoryService service3 = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
-            View.AssertNotNull(service3);
-            if (firstHoveredCursorTarget2.GalaxySpecialNode.Node.Exploration[service3.ActivePlayerController.Empire.Index] >= EntityExploration.State.Explored)
+            IPlayerControllerRepositoryService playerControllerService = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
+            View.AssertNotNull(playerControllerService);
+            if (specialNodeTarget.GalaxySpecialNode.Node.Exploration[playerControllerService.ActivePlayerController.Empire.Index] >= EntityExploration.State.Explored)
             {
-                IViewService service4 = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
-                if (service4 != null)
+                IViewService nodeViewService = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+                if (nodeViewService != null)
                 {
-                    GalaxyView galaxyView3 = service4.CurrentView as GalaxyView;
-                    if (galaxyView3 != null)
+                    GalaxyView nodeGalaxyView = nodeViewService.CurrentView as GalaxyView;
+                    if (nodeGalaxyView != null)
                     {
-                        galaxyView3.SelectGameNode(firstHoveredCursorTarget2.GalaxySpecialNode);
+                        nodeGalaxyView.SelectGameNode(specialNodeTarget.GalaxySpecialNode);
                         return;
                     }
                 }
             }
         }
-        WreckedMothershipCursorTarget firstHoveredCursorTarget3 = this.GetFirstHoveredCursorTarget<WreckedMothershipCursorTarget>(cursorTargets);
-        if (firstHoveredCursorTarget3 != null)
+        WreckedMothershipCursorTarget wreckedMothershipTarget = this.GetFirstHoveredCursorTarget<WreckedMothershipCursorTarget>(cursorTargets);
+        if (wreckedMothershipTarget != null)
         {
-            IViewService service5 = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
-            if (service5 != null)
+            IViewService mothershipViewService = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+            if (mothershipViewService != null)
             {
-                GalaxyView galaxyView4 = service5.CurrentView as GalaxyView;
-                if (galaxyView4 != null)
+                GalaxyView mothershipGalaxyView = mothershipViewService.CurrentView as GalaxyView;
+                if (mothershipGalaxyView != null)
                 {
-                    galaxyView4.ZoomInOnNode(firstHoveredCursorTarget3.GalaxyNode);
+                    mothershipGalaxyView.ZoomInOnNode(wreckedMothershipTarget.GalaxyNode);
                     return;
                 }
             }
         }
-        GalaxyGarrisonCursorTarget firstHoveredCursorTarget4 = this.GetFirstHoveredCursorTarget<GalaxyGarrisonCursorTarget>(cursorTargets);
-        if (firstHoveredCursorTarget4 != null)
+        GalaxyGarrisonCursorTarget garrisonTarget = this.GetFirstHoveredCursorTarget<GalaxyGarrisonCursorTarget>(cursorTargets);
+        if (garrisonTarget != null)
         {
-            this.ChangeCursorForTarget(firstHoveredCursorTarget4);
+            this.ChangeCursorForTarget(garrisonTarget);
             return;
         }
         // A hovered docking slot ends handling here, so a probe bay under the same click is never
         // reached.
-        DockingSlotCursorTarget firstHoveredCursorTarget5 = this.GetFirstHoveredCursorTarget<DockingSlotCursorTarget>(cursorTargets);
-        if (firstHoveredCursorTarget5 != null)
+        DockingSlotCursorTarget dockingSlotTarget = this.GetFirstHoveredCursorTarget<DockingSlotCursorTarget>(cursorTargets);
+        if (dockingSlotTarget != null)
         {
             return;
         }
-        ProbeBayCursorTarget firstHoveredCursorTarget6 = this.GetFirstHoveredCursorTarget<ProbeBayCursorTarget>(cursorTargets);
-        if (firstHoveredCursorTarget6 != null)
+        ProbeBayCursorTarget probeBayTarget = this.GetFirstHoveredCursorTarget<ProbeBayCursorTarget>(cursorTargets);
+        if (probeBayTarget != null)
         {
-            this.ChangeCursorForTarget(firstHoveredCursorTarget6);
+            this.ChangeCursorForTarget(probeBayTarget);
             return;
         }
     }
@@ -290,10 +290,10 @@ public class GalaxyCursor : Cyrotor.Unity.View.Cursor
     /// </summary>
     protected void RemoveMouseCursorKeyIFN(StaticString key)
     {
-        int num = this.addedMouseCursorKeys.IndexOf(key);
-        if (num >= 0)
+        int index = this.addedMouseCursorKeys.IndexOf(key);
+        if (index >= 0)
         {
-            this.addedMouseCursorKeys.RemoveAt(num);
+            this.addedMouseCursorKeys.RemoveAt(index);
             this.MouseCursorService.RemoveKey(key);
         }
     }
@@ -304,8 +304,8 @@ public class GalaxyCursor : Cyrotor.Unity.View.Cursor
     /// </summary>
     protected void SetMouseCursorKeyStatus(StaticString key, bool added)
     {
-        bool flag = this.addedMouseCursorKeys.IndexOf(key) >= 0;
-        if (added != flag)
+        bool isAdded = this.addedMouseCursorKeys.IndexOf(key) >= 0;
+        if (added != isAdded)
         {
             if (added)
             {
