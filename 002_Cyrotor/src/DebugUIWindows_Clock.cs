@@ -13,22 +13,22 @@ public class DebugUIWindows_Clock : DebugUIWindow_Draggable
 	protected override void RenderWindowBody()
 	{
 		// Wall-clock time, independent of the session.
-		string text = DateTime.Now.ToLocalTime().ToLongTimeString();
-		GUILayout.Label(text, DebugUIController.ContentSkin.GetStyle("h1"));
+		string wallClockText = DateTime.Now.ToLocalTime().ToLongTimeString();
+		GUILayout.Label(wallClockText, DebugUIController.ContentSkin.GetStyle("h1"));
 		// The session block is shown only when Session.Time is non-negative.
 		if (Session.Time >= 0.0)
 		{
 			GUILayout.BeginVertical();
 			// Hours wrap at 24 and days are not shown. For example, 90061.5 s shows 01:01:01.500.
 			TimeSpan timeSpan = TimeSpan.FromSeconds(Session.Time);
-			string text2 = string.Format("{0:D2}:{1:D2}:{2:D2}.{3:D3}", new object[]
+			string sessionTimeText = string.Format("{0:D2}:{1:D2}:{2:D2}.{3:D3}", new object[]
 			{
 				timeSpan.Hours,
 				timeSpan.Minutes,
 				timeSpan.Seconds,
 				timeSpan.Milliseconds
 			});
-			GUILayout.Label(text2, DebugUIController.ContentSkin.GetStyle("h1"));
+			GUILayout.Label(sessionTimeText, DebugUIController.ContentSkin.GetStyle("h1"));
 			GUILayout.BeginHorizontal();
 			// "#.000" drops the leading zero: 0.5 shows ".500".
 			GUILayout.Label(Session.TimeOffset.ToString("#.000"));
@@ -47,10 +47,10 @@ public class DebugUIWindows_Clock : DebugUIWindow_Draggable
 		if (service != null && service.TimerDuration > 0.0)
 		{
 			// The countdown appears only while a turn timer is configured and has not yet run out.
-			double num = service.TimerEndTime - Game.Time;
-			if (num > 0.0)
+			double remainingTime = service.TimerEndTime - Game.Time;
+			if (remainingTime > 0.0)
 			{
-				GUILayout.Label(string.Format("-{0:0.00}", num));
+				GUILayout.Label(string.Format("-{0:0.00}", remainingTime));
 			}
 		}
 	}
