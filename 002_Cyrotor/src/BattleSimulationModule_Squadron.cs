@@ -211,13 +211,13 @@ public class BattleSimulationModule_Squadron : BattleSimulationModule, IBattleSi
 		// MissionLoop takes SquadronMission by ref, and a SquadronMainMission field cannot be
 		// passed there directly. So the missions are copied into base-typed locals and cast back
 		// afterwards.
-		SquadronMission squadronMission = currentMainMission;
-		SquadronMission squadronMission2 = pendingMainMission;
+		SquadronMission currentMissionCopy = currentMainMission;
+		SquadronMission pendingMissionCopy = pendingMainMission;
 		// Passing the destroyed status as the lock stops a destroyed squadron from picking up any
 		// new mission.
-		MissionLoop(StanceDefinition.MainMissions, simulation, newMissionSelfStart: true, Status == EncounterEntityStatus.Destroyed, ref squadronMission, ref squadronMission2, out var currentMissionChanged);
-		currentMainMission = (squadronMission as SquadronMainMission);
-		pendingMainMission = (squadronMission2 as SquadronMainMission);
+		MissionLoop(StanceDefinition.MainMissions, simulation, newMissionSelfStart: true, Status == EncounterEntityStatus.Destroyed, ref currentMissionCopy, ref pendingMissionCopy, out var currentMissionChanged);
+		currentMainMission = (currentMissionCopy as SquadronMainMission);
+		pendingMainMission = (pendingMissionCopy as SquadronMainMission);
 		// The flag is only set when a pending mission was promoted, so currentMainMission is
 		// non-null here.
 		if (currentMissionChanged)
@@ -419,16 +419,16 @@ public class BattleSimulationModule_Squadron : BattleSimulationModule, IBattleSi
 		}
 		// A better candidate is searched for only when computation is unlocked and the current
 		// mission, if any, can be interrupted.
-		bool flag = !lockComputationOfNewMission;
+		bool mayComputeNewMission = !lockComputationOfNewMission;
 		int priorityLimit = int.MaxValue;
 		if (currentMission != null)
 		{
 			// Only missions with a strictly lower priority value than the current one are
 			// considered. A lower number therefore means a more important mission.
 			priorityLimit = currentMission.MissionAffectationDefinition.Priority;
-			flag &= currentMission.CanBeInterrupted;
+			mayComputeNewMission &= currentMission.CanBeInterrupted;
 		}
-		if (flag)
+		if (mayComputeNewMission)
 		{
 			if (pendingMission != null)
 			{
