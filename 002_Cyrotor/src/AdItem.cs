@@ -25,16 +25,16 @@ public class AdItem : GuiBehaviour
 		// Extents are refreshed before truncation measures the text against the label.
 		this.Label.AgeTransform.ComputeExtents(0f, 0f);
 		// Anonymous adverts replace the leader name with a localized placeholder.
-		string text = anonymous ? Gui.Localize(AdItem.AnonymousEmpireLoc) : empire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
-		string text2 = "#REVERT# " + Gui.Localize(AdItem.AdvertisementDescLoc, new object[]
+		string empireName = anonymous ? Gui.Localize(AdItem.AnonymousEmpireLoc) : empire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
+		string advertisementText = "#REVERT# " + Gui.Localize(AdItem.AdvertisementDescLoc, new object[]
 		{
 			(extendedGuiElement != null) ? Gui.ColorizeText(extendedGuiElement.SymbolString + " " + Gui.Localize(extendedGuiElement.Title), extendedGuiElement.Color) : Gui.Localize(itemName)
 		});
-		string text3 = string.Empty;
+		string truncatedText = string.Empty;
 		// Fits the empire name and the description into the label, using '.' as the truncation
 		// suffix character.
-		AgeUtils.TruncateStringWithSuffix(text, text2, this.Label, out text3, '.');
-		this.Label.Text = text3;
+		AgeUtils.TruncateStringWithSuffix(empireName, advertisementText, this.Label, out truncatedText, '.');
+		this.Label.Text = truncatedText;
 	}
 
 	public void Bind(MarketplaceAdvertisement advertisement, bool widthFitContent = false)
