@@ -95,15 +95,15 @@ public class PopulationAspirationDefinition : DatatableElement
 		{
 			return true;
 		}
-		bool flag = true;
+		bool conditionsMet = true;
 		for (int i = 0; i < conditionsArray.Length; i++)
 		{
-			flag &= conditionsArray[i].CheckCondition(context);
-			if (!flag)
+			conditionsMet &= conditionsArray[i].CheckCondition(context);
+			if (!conditionsMet)
 			{
 				return false;
 			}
 		}
-		return flag;
+		return conditionsMet;
 	}
 }

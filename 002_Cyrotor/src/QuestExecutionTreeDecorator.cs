@@ -160,7 +160,7 @@ public abstract class QuestExecutionTreeDecorator<T> : QuestExecutionTreeNode wh
 			}
 			return QuestExecutionState.Success;
 		}
-		bool flag = true;
+		bool allConditionsPassed = true;
 		for (int i = 0; i < Conditions.Length; i++)
 		{
 			QuestExecutionTreeCondition questExecutionTreeCondition = Conditions[i];
@@ -222,10 +222,10 @@ public abstract class QuestExecutionTreeDecorator<T> : QuestExecutionTreeNode wh
 				}
 				// Keep going so later conditions still run. A failure condition further on can
 				// still turn the result into Failure.
-				flag = false;
+				allConditionsPassed = false;
 			}
 		}
-		if (flag)
+		if (allConditionsPassed)
 		{
 			if (GameManager.Preferences.QuestVerboseMode)
 			{

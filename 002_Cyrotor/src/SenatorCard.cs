@@ -109,14 +109,14 @@ public class SenatorCard : SenatorBaseCard
 			}
 			base.AgeTransform.Enable = false;
 			this.MainGroup.Visible = false;
-			float num = (float)agePrimitiveImage.Image.width;
-			float num2 = (float)agePrimitiveImage.Image.height;
+			float imageWidth = (float)agePrimitiveImage.Image.width;
+			float imageHeight = (float)agePrimitiveImage.Image.height;
 			// The icon is sized from its texture times the upscale factor divided by 1.5, then
 			// offset by half its size to centre it. For example, 64 px at factor 1.5 gives width
 			// 64 and offset -32.
-			agePrimitiveImage.AgeTransform.Width = num * (AgeUtils.CurrentUpscaleFactor() / 1.5f);
+			agePrimitiveImage.AgeTransform.Width = imageWidth * (AgeUtils.CurrentUpscaleFactor() / 1.5f);
 			agePrimitiveImage.AgeTransform.PixelOffsetLeft = -0.5f * agePrimitiveImage.AgeTransform.Width;
-			agePrimitiveImage.AgeTransform.Height = num2 * (AgeUtils.CurrentUpscaleFactor() / 1.5f);
+			agePrimitiveImage.AgeTransform.Height = imageHeight * (AgeUtils.CurrentUpscaleFactor() / 1.5f);
 			agePrimitiveImage.AgeTransform.PixelOffsetTop = -0.5f * agePrimitiveImage.AgeTransform.Height;
 		}
 	}

@@ -17,12 +17,12 @@ public class UriManager : global::Cyrotor.Unity.Framework.Manager, IUriService, 
 	[UnitTestMethod("Application/Uri", TestMethodAttribute.Scope.Game)]
 	private static void UnitTest_GetGame()
 	{
-		WeakReference<IUriService> weakReference = Services.GetServiceWeakRef<IUriService>();
-		IEnumerable<object> objects = weakReference.Target.GetObjects("/game");
+		WeakReference<IUriService> uriServiceReference = Services.GetServiceWeakRef<IUriService>();
+		IEnumerable<object> objects = uriServiceReference.Target.GetObjects("/game");
 		Assert.AreEqual(1, objects.Count<object>());
 
-		WeakReference<global::Cyrotor.Unity.Game.IGameService> weakReference2 = Services.GetServiceWeakRef<global::Cyrotor.Unity.Game.IGameService>();
-		Assert.AreEqual(weakReference2.Target.Game, objects.FirstOrDefault<object>());
+		WeakReference<global::Cyrotor.Unity.Game.IGameService> gameServiceReference = Services.GetServiceWeakRef<global::Cyrotor.Unity.Game.IGameService>();
+		Assert.AreEqual(gameServiceReference.Target.Game, objects.FirstOrDefault<object>());
 	}
 
 	[UnitTestMethod("Application/Uri", TestMethodAttribute.Scope.Application)]
