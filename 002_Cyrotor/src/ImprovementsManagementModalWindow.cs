@@ -106,16 +106,16 @@ public class ImprovementsManagementModalWindow : GuiModalWindow
     else
     {
       this.ScrapButton.Enable = true;
-      float num = 0.0f;
+      float scrapValue = 0.0f;
       for (int index = 0; index < this.selectedImprovements.Count; ++index)
       {
         // Only destructible StarSystemImprovement entries add scrap value, but every selected
         // entry still goes into the scrap order.
         StarSystemImprovement improvement = this.selectedImprovements[index] as StarSystemImprovement;
         if (improvement != null && improvement.IsDestructible())
-          num += DepartmentOfTheTreasury.GetScrapValue((ICostResolutionContext) this.PlayerEmpire, improvement);
+          scrapValue += DepartmentOfTheTreasury.GetScrapValue((ICostResolutionContext) this.PlayerEmpire, improvement);
       }
-      this.ScrapButtonLabel.Text = Gui.Localize("%ImprovementsManagementScrapImprovementsButtonTitle", num.ToString(0, false, false) + Gui.GetSymbolString(SimulationProperties.StarSystem.NetSystemMoney, true, false));
+      this.ScrapButtonLabel.Text = Gui.Localize("%ImprovementsManagementScrapImprovementsButtonTitle", scrapValue.ToString(0, false, false) + Gui.GetSymbolString(SimulationProperties.StarSystem.NetSystemMoney, true, false));
     }
   }
 

@@ -79,16 +79,16 @@ public class OrderPutShipOnMarket : Cyrotor.Unity.Game.Orders.Order
 		this.ShipDesignModel = reader.ReadUInt32();
 		this.Level = reader.ReadInt32();
 		this.Count = reader.ReadInt32();
-		int num = reader.ReadInt32();
+		int uidCount = reader.ReadInt32();
 		List<ulong> uids = new List<ulong>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < uidCount; i++)
 		{
 			uids.Add(reader.ReadUInt64());
 		}
 		this.UIDs = uids.ToArray();
-		int num2 = reader.ReadInt32();
+		int shipCount = reader.ReadInt32();
 		List<GameEntityGUID> shipGUIDs = new List<GameEntityGUID>();
-		for (int i = 0; i < num2; i++)
+		for (int i = 0; i < shipCount; i++)
 		{
 			shipGUIDs.Add(reader.ReadUInt64());
 		}

@@ -63,9 +63,9 @@ public class OrderSubmitEncounterGroupSetup : Cyrotor.Unity.Game.Orders.Order
 		this.EncounterGUID = reader.ReadUInt64();
 		this.GroupIndex = reader.ReadInt32();
 		this.IsInitialSetup = reader.ReadBoolean();
-		bool flag = reader.ReadBoolean();
+		bool hasGroupSetup = reader.ReadBoolean();
 		// When the flag is false, nothing more is read and GroupSetup is left as it was.
-		if (flag)
+		if (hasGroupSetup)
 		{
 			this.GroupSetup = new EncounterGroupSetup();
 			this.GroupSetup.Unpack(reader);

@@ -41,12 +41,12 @@ public class PanelFeatureNodeRooting : GuiPanelFeature
 			Fleet fleet = gameEntity as Fleet;
 			if (fleet != null && fleet.GetTags().Contains("FleetActionRooting"))
 			{
-				float propertyValue = fleet.GetPropertyValue(SimulationProperties.Fleet.RootingIncreasePerTurn);
+				float rootingIncreasePerTurn = fleet.GetPropertyValue(SimulationProperties.Fleet.RootingIncreasePerTurn);
 				// Turns left is ceil((1 - rooting) / increase per turn), e.g. (1 - 0.4) / 0.25 =
 				// 2.4 gives 3.
-				float num = (1f - nodeRootsProvider.Roots.RootingValue) / propertyValue;
-				num = Mathf.CeilToInt(num);
-				this.RemainingTurnsLabel.Text = num.ToString() + "[turn]";
+				float remainingTurns = (1f - nodeRootsProvider.Roots.RootingValue) / rootingIncreasePerTurn;
+				remainingTurns = Mathf.CeilToInt(remainingTurns);
+				this.RemainingTurnsLabel.Text = remainingTurns.ToString() + "[turn]";
 				this.RemainingTurnsLine.Visible = true;
 				break;
 			}
