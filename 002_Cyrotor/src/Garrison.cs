@@ -479,16 +479,16 @@ public class Garrison : SimulationObjectWrapper, IEntityActionContextProvider_Do
 
   public bool CheckForManpowerPropertyChange()
   {
-    bool flag = false;
+    bool anyChanged = false;
     // Does not stop at the first change, so every ship is checked.
     for (int i = 0; i < this.Ships.Count; i++)
     {
       if (this.Ships[i].CheckForManpowerPropertyChange())
       {
-        flag = true;
+        anyChanged = true;
       }
     }
-    return flag;
+    return anyChanged;
   }
 
   protected override void OnRefreshed()
@@ -522,9 +522,9 @@ public class Garrison : SimulationObjectWrapper, IEntityActionContextProvider_Do
     {
       if (this.baseEmpireIndex >= 0)
       {
-        Cyrotor.Unity.Game.IGameService service2 = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-        Game game2 = service2.Game as Game;
-        this.BaseEmpire = game2.Empires[this.baseEmpireIndex];
+        Cyrotor.Unity.Game.IGameService baseEmpireGameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+        Game baseEmpireGame = baseEmpireGameService.Game as Game;
+        this.BaseEmpire = baseEmpireGame.Empires[this.baseEmpireIndex];
       }
     }
     // Walks backwards so removal during the loop is safe.
@@ -536,14 +536,14 @@ public class Garrison : SimulationObjectWrapper, IEntityActionContextProvider_Do
         this.Ships.RemoveAt(i);
       }
     }
-    IGameEntityRepositoryService service3 = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+    IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
     // Each ship is loaded, linked back to this garrison and registered in the entity repository.
     for (int j = 0; j < this.Ships.Count; j++)
     {
       Ship ship = this.Ships[j];
       ship.Load();
       ship.SetGarrison(this);
-      service3.Register(ship);
+      gameEntityRepositoryService.Register(ship);
     }
     this.Refresh(false);
   }
