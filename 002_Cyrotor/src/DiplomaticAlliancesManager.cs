@@ -254,19 +254,19 @@ public class DiplomaticAlliancesManager : GameAncillary, IAllianceRepositoryServ
       global::Game.AssertNotNull(service);
       // The highest team index bounds the loop below. Example: team indices 0,0,1,2,2 give 2.
       // Teams 0 and 2 get an OrderCreateTeam; team 1 has one player and gets none.
-      int num1 = 0;
+      int highestTeamIndex = 0;
       IList<Player> playerList = service.AsReadOnlyList();
       for (int index = 0; index < playerList.Count; ++index)
       {
         int teamIndex = playerList[index].TeamIndex;
-        if (teamIndex > num1)
-          num1 = teamIndex;
+        if (teamIndex > highestTeamIndex)
+          highestTeamIndex = teamIndex;
       }
       IPlayerControllerRepositoryControl controlRepositoryControl = (IPlayerControllerRepositoryControl) Services.GetService<IPlayerControllerRepositoryService>();
       // Team orders are posted through the "server" player controller.
       PlayerController playerControllerById = controlRepositoryControl.GetPlayerControllerById((StaticString) "server");
       global::Game.AssertNotNull(playerControllerById);
-      for (int teamIndex = 0; teamIndex <= num1; ++teamIndex)
+      for (int teamIndex = 0; teamIndex <= highestTeamIndex; ++teamIndex)
       {
         // A team with a single player forms no alliance.
         if (playerList.Count<Player>((Func<Player, bool>) (p => p.TeamIndex == teamIndex)) > 1)
@@ -351,13 +351,13 @@ public class DiplomaticAlliancesManager : GameAncillary, IAllianceRepositoryServ
     /// </summary>
     public StaticString GetAllianceGuiElement()
     {
-      int val1 = int.MaxValue;
+      int leastUses = int.MaxValue;
       for (int index = 0; index < this.allianceGuiDescriptors.Length; ++index)
       {
         if (!this.allianceGuiDescriptors[index].IsCurrentlyUsed)
-          val1 = Math.Min(val1, this.allianceGuiDescriptors[index].NumberOfUses);
+          leastUses = Math.Min(leastUses, this.allianceGuiDescriptors[index].NumberOfUses);
       }
-      if (val1 == int.MaxValue)
+      if (leastUses == int.MaxValue)
       {
         global::Game.LogError("Could not find the least used alliance gui element.", new object[0]);
         return (StaticString) null;
@@ -365,7 +365,7 @@ public class DiplomaticAlliancesManager : GameAncillary, IAllianceRepositoryServ
       List<DiplomaticAlliancesManager.AllianceGuiDescriptors> allianceGuiDescriptorsList = new List<DiplomaticAlliancesManager.AllianceGuiDescriptors>();
       for (int index = 0; index < this.allianceGuiDescriptors.Length; ++index)
       {
-        if (!this.allianceGuiDescriptors[index].IsCurrentlyUsed && this.allianceGuiDescriptors[index].NumberOfUses == val1)
+        if (!this.allianceGuiDescriptors[index].IsCurrentlyUsed && this.allianceGuiDescriptors[index].NumberOfUses == leastUses)
           allianceGuiDescriptorsList.Add(this.allianceGuiDescriptors[index]);
       }
       DiplomaticAlliancesManager.AllianceGuiDescriptors allianceGuiDescriptors = allianceGuiDescriptorsList[new Cyrotor.Utilities.Random().Next(0, allianceGuiDescriptorsList.Count - 1)];

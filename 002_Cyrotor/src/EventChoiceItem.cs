@@ -85,23 +85,23 @@ public class EventChoiceItem : GuiBehaviour
 				this.Tooltip.Content = quest.Localize(objectiveSetGuiElement.Description);
 			}
 		}
-		string text = string.Empty;
-		bool flag = true;
-		// Previews are joined with newlines and no trailing separator, and the flag skips the
+		string previewsText = string.Empty;
+		bool isFirstPreview = true;
+		// Previews are joined with newlines and no trailing separator, and isFirstPreview skips the
 		// separator before the first one.
 		for (int i = 0; i < questObjectiveSet.StartActionsPreview.Count; i++)
 		{
-			if (flag)
+			if (isFirstPreview)
 			{
-				flag = false;
+				isFirstPreview = false;
 			}
 			else
 			{
-				text += "\n";
+				previewsText += "\n";
 			}
-			text += questObjectiveSet.StartActionsPreview[i].ToGuiString(true);
+			previewsText += questObjectiveSet.StartActionsPreview[i].ToGuiString(true);
 		}
-		this.Description.Text = quest.Localize(text);
+		this.Description.Text = quest.Localize(previewsText);
 		this.Icon.Image = icon;
 		this.Icon.TintColor = color;
 		// Horizontal slot as a percentage: 3 items give 17, 50, 83 for ranks 0 to 2; 2 items give
