@@ -66,11 +66,11 @@ public class DebugUIWindow_Wars : DebugUIWindow_Draggable
 			DepartmentOfForeignAffairs agency = Gui.PlayerEmpire.GetAgency<DepartmentOfForeignAffairs>();
 			if (agency != null)
 			{
-				bool flag = agency.CanForceTruce(warInstance, null);
+				bool canForceTruce = agency.CanForceTruce(warInstance, null);
 				// The button is disabled rather than hidden, so its cooldown stays readable.
 				// GUI.enabled must be restored afterwards or every later control in the frame is
 				// disabled too.
-				GUI.enabled = flag;
+				GUI.enabled = canForceTruce;
 				if (GUILayout.Button(string.Format("ForceTruce2 ({0})", warInstance.GetWarGroup(Gui.PlayerEmpire.Index).ForceTruceCooldown)))
 				{
 					// The target is the first empire of the group that does not contain the
@@ -165,10 +165,10 @@ public class DebugUIWindow_Wars : DebugUIWindow_Draggable
 	{
 		GUILayout.BeginHorizontal();
 		GUILayout.Label(string.Empty, GUILayout.Width(35));
-		string text = string.Format("FT: {0} -> {1}: {2}", forceTruce.Initiator.EmpireIndex, forceTruce.Target.EmpireIndex, forceTruce.CurrentState);
-		GUILayout.Label(text);
-		string text2 = string.Format("Cost: {0} EP.", DepartmentOfTheTreasury.GetForceTruceRefusalCost(forceTruce.Target.Empire));
-		GUILayout.Label(text2);
+		string forceTruceText = string.Format("FT: {0} -> {1}: {2}", forceTruce.Initiator.EmpireIndex, forceTruce.Target.EmpireIndex, forceTruce.CurrentState);
+		GUILayout.Label(forceTruceText);
+		string refusalCostText = string.Format("Cost: {0} EP.", DepartmentOfTheTreasury.GetForceTruceRefusalCost(forceTruce.Target.Empire));
+		GUILayout.Label(refusalCostText);
 		GUILayout.BeginHorizontal();
 		GUILayout.EndHorizontal();
 		GUILayout.Label(string.Empty, GUILayout.Width(35));
@@ -180,15 +180,15 @@ public class DebugUIWindow_Wars : DebugUIWindow_Draggable
 		{
 			if (GUILayout.Button("Y"))
 			{
-				Cyrotor.Unity.Game.Orders.Order order = new OrderAnswerForceTruce(forceTruce.WarInstance, ForceTruce.State.Accepted);
-				Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
+				Cyrotor.Unity.Game.Orders.Order acceptOrder = new OrderAnswerForceTruce(forceTruce.WarInstance, ForceTruce.State.Accepted);
+				Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(acceptOrder);
 			}
 			// "N" is disabled when the target cannot pay the refusal cost shown above.
 			GUI.enabled = DepartmentOfTheTreasury.CanAffordForceTruceRefusalCost(forceTruce.Target.Empire);
 			if (GUILayout.Button("N"))
 			{
-				Cyrotor.Unity.Game.Orders.Order order2 = new OrderAnswerForceTruce(forceTruce.WarInstance, ForceTruce.State.Refused);
-				Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order2);
+				Cyrotor.Unity.Game.Orders.Order refuseOrder = new OrderAnswerForceTruce(forceTruce.WarInstance, ForceTruce.State.Refused);
+				Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(refuseOrder);
 			}
 			GUI.enabled = true;
 		}
