@@ -24,11 +24,11 @@ public class AuctionItem_GameEntity : IAuctionItem
 		/// </summary>
 		public int CompareTo(IAuctionItem item)
 		{
-			int num = this.Score.CompareTo(item.Score);
-			if (num == 0 && item is AuctionItem_GameEntity)
+			int comparison = this.Score.CompareTo(item.Score);
+			if (comparison == 0 && item is AuctionItem_GameEntity)
 			{
-				num = this.ItemGuid.CompareTo((item as AuctionItem_GameEntity).ItemGuid);
+				comparison = this.ItemGuid.CompareTo((item as AuctionItem_GameEntity).ItemGuid);
 			}
-			return num;
+			return comparison;
 		}
 	}

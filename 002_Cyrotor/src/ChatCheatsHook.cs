@@ -30,13 +30,13 @@ public class ChatCheatsHook : IChatMessageHook
 			}
 			if (message.Text.StartsWith("/tuto_disabler"))
 			{
-				string[] array2 = message.Text.Split(new char[]
+				string[] words = message.Text.Split(new char[]
 				{
 					','
 				});
-				if (array2.Length >= 3)
+				if (words.Length >= 3)
 				{
-					this.SetDisabledGui(array2[1], array2[2] == "0");
+					this.SetDisabledGui(words[1], words[2] == "0");
 				}
 				return ChatMessageHookResult.DropMessage;
 			}

@@ -44,9 +44,9 @@ public class CuriosityDroppableNeighboursReveal : Droppable, ICuriosityDroppable
 		Game.AssertNotNull(gameNode);
 		this.RevealNode(gameNode, empire);
 		// Wormhole links count as neighbours only for empires that have the wormhole technology.
-		foreach (GameNode gameNode2 in gameNode.GetNeighbours(empire.HasWormholeTechnology, empire.Index))
+		foreach (GameNode neighbour in gameNode.GetNeighbours(empire.HasWormholeTechnology, empire.Index))
 		{
-			this.RevealNode(gameNode2, empire);
+			this.RevealNode(neighbour, empire);
 		}
 	}
 
