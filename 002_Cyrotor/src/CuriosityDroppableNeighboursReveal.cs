@@ -62,9 +62,9 @@ public class CuriosityDroppableNeighboursReveal : Droppable, ICuriosityDroppable
 			return false;
 		}
 		// Allowed if any neighbour is still below Revealed. The node itself is not checked.
-		foreach (GameNode gameNode2 in gameNode.GetNeighbours(empire.HasWormholeTechnology, empire.Index))
+		foreach (GameNode neighbour in gameNode.GetNeighbours(empire.HasWormholeTechnology, empire.Index))
 		{
-			if (gameNode2.Exploration.GetState(empire) < EntityExploration.State.Revealed)
+			if (neighbour.Exploration.GetState(empire) < EntityExploration.State.Revealed)
 			{
 				return true;
 			}
@@ -115,12 +115,12 @@ public class CuriosityDroppableNeighboursReveal : Droppable, ICuriosityDroppable
 			{
 				if (colonizedStarSystem.State != global::StarSystemState.Lost)
 				{
-					Empire empire2 = colonizedStarSystem.Empire;
+					Empire ownerEmpire = colonizedStarSystem.Empire;
 					// Only non-major empires holding a system here that is not Lost are reported
 					// as seen.
-					if (!(empire2 == empire) && !(empire2 is MajorEmpire))
+					if (!(ownerEmpire == empire) && !(ownerEmpire is MajorEmpire))
 					{
-						agency.OnEmpireSeen(empire2, null);
+						agency.OnEmpireSeen(ownerEmpire, null);
 					}
 				}
 			}
