@@ -317,8 +317,8 @@ namespace Cyrotor.Unity.Audio
 				{
 					// Keep only the unelapsed silence, e.g. 10 s silence paused after 4 s leaves
 					// 6.
-					float num = Time.time - this.silenceStartTime;
-					this.silenceDuration -= num;
+					float elapsedSilence = Time.time - this.silenceStartTime;
+					this.silenceDuration -= elapsedSilence;
 					this.State = MusicLayerState.Pause;
 					return;
 				}
@@ -399,10 +399,10 @@ namespace Cyrotor.Unity.Audio
 						}
 						// Set before posting so the end callback can match this track.
 						this.CurrentlyPlayingMaterial = audioMaterial;
-						uint num = this.audioService.Post2DEvent(audioMaterial, Interop.Wwise.AkCallbackType.AK_EndOfEvent, new Interop.Wwise.AkCallbackManager.EventCallback(this.OnEventEnded), this);
+						uint playingId = this.audioService.Post2DEvent(audioMaterial, Interop.Wwise.AkCallbackType.AK_EndOfEvent, new Interop.Wwise.AkCallbackManager.EventCallback(this.OnEventEnded), this);
 						// Zero is a failed post; the null manager always returns it, so the layer
 						// stops right away.
-						if (num == 0u)
+						if (playingId == 0u)
 						{
 							Diagnostics.LogWarning(Diagnostics.Flags.Audio, "The playlist has been stopped because an event failed to be posted.", new object[0]);
 							this.CurrentlyPlayingMaterial = null;
