@@ -58,14 +58,14 @@ public class SquadronMotionBehaviour_MatchRepositioning : SquadronMotionBehaviou
 				// and heading move into the holder's local frame and are evaluated at endTime.
 				Vector3 startingPosition = this.trajectory.GetStartingPosition();
 				Vector3 position = this.trajectoryHolder.Position;
-				Quaternion quaternion = Quaternion.Inverse(this.trajectoryHolder.Rotation);
-				Vector3 offset = quaternion * (startingPosition - position);
-				Quaternion quaternion2 = quaternion * this.trajectory.GetStartingRotation();
-				Vector3 position2;
+				Quaternion inverseHolderRotation = Quaternion.Inverse(this.trajectoryHolder.Rotation);
+				Vector3 offset = inverseHolderRotation * (startingPosition - position);
+				Quaternion localStartRotation = inverseHolderRotation * this.trajectory.GetStartingRotation();
+				Vector3 trajectoryEndPosition;
 				Quaternion rotation;
-				this.trajectoryHolder.GetPositionAndRotationAtTimeWithOffset(this.endTime, offset, out position2, out rotation);
-				rotation *= quaternion2;
-				if (!this.squadron.GoToPosition(position2, rotation, this.startTime + this.elapsedTime, this.endTime))
+				this.trajectoryHolder.GetPositionAndRotationAtTimeWithOffset(this.endTime, offset, out trajectoryEndPosition, out rotation);
+				rotation *= localStartRotation;
+				if (!this.squadron.GoToPosition(trajectoryEndPosition, rotation, this.startTime + this.elapsedTime, this.endTime))
 				{
 					this.Interrupt();
 				}
@@ -73,20 +73,20 @@ public class SquadronMotionBehaviour_MatchRepositioning : SquadronMotionBehaviou
 		}
 		else
 		{
-			Vector3 position2;
-			bool flag;
+			Vector3 slotPosition;
+			bool isOriented;
 			Quaternion rotation;
 			// With no trajectory, asks the match for the slot and uses the rotation only when it
 			// is oriented.
-			this.match.GetPositionAndRotationAtTimeForEntity(this.endTime, this.squadron, out position2, out flag, out rotation);
-			if (flag)
+			this.match.GetPositionAndRotationAtTimeForEntity(this.endTime, this.squadron, out slotPosition, out isOriented, out rotation);
+			if (isOriented)
 			{
-				if (!this.squadron.GoToPosition(position2, rotation, this.startTime + this.elapsedTime, this.endTime))
+				if (!this.squadron.GoToPosition(slotPosition, rotation, this.startTime + this.elapsedTime, this.endTime))
 				{
 					this.Interrupt();
 				}
 			}
-			else if (!this.squadron.GoToPosition(position2, this.startTime + this.elapsedTime, this.endTime))
+			else if (!this.squadron.GoToPosition(slotPosition, this.startTime + this.elapsedTime, this.endTime))
 			{
 				this.Interrupt();
 			}

@@ -421,13 +421,13 @@ public class StarSystemQueuePanel : GuiPanel
 		ConstructionLinesTable.IsTable = false;
 		// While the client state is not ready, any drag is cancelled and the table is disabled, so
 		// no reorder or cancel can be started.
-		bool flag = Gui.GuiGameWindowService.IsCurrentClientStateReady();
-		if (!flag && IsDragInProgress())
+		bool clientStateReady = Gui.GuiGameWindowService.IsCurrentClientStateReady();
+		if (!clientStateReady && IsDragInProgress())
 		{
 			Gui.RemoveMouseCursorKey("DragDrop");
 			CancelDrag();
 		}
-		ConstructionLinesTable.Enable = flag;
+		ConstructionLinesTable.Enable = clientStateReady;
 	}
 
 	/// <summary>

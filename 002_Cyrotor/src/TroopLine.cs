@@ -56,11 +56,11 @@ public class TroopLine : GuiBehaviour
 				// give "10 (+3)". The right side shows the range "10 - 13".
 				if (guiTroop.IsOnLeft)
 				{
-					float num = finalUnitCount - initialUnitCount;
-					this.TroopCount.Text = string.Format("{0} (+{1})", initialUnitCount, num);
+					float unitBonus = finalUnitCount - initialUnitCount;
+					this.TroopCount.Text = string.Format("{0} (+{1})", initialUnitCount, unitBonus);
 					this.TroopCountTooltip.Content = Gui.Localize("%NotificationGroundBattleSetupTroopUnitCountWithBonusDescription", new object[]
 					{
-						num
+						unitBonus
 					});
 					return;
 				}
