@@ -99,10 +99,10 @@ public class QuestExecutionTreeDecorator_HeroLevelUp : QuestExecutionTreeDecorat
 		Game.AssertNotNull(hero);
 		if (this.TargetHero != null)
 		{
-			Hero hero2 = null;
-			// A failed read leaves hero2 null, which never equals the asserted non-null hero, so
+			Hero targetHero = null;
+			// A failed read leaves targetHero null, which never equals the asserted non-null hero, so
 			// this filter keeps the node Running.
-			if (!this.TargetHero.TryGetValue<Hero>(out hero2))
+			if (!this.TargetHero.TryGetValue<Hero>(out targetHero))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid target hero !", new object[]
 				{
@@ -110,16 +110,16 @@ public class QuestExecutionTreeDecorator_HeroLevelUp : QuestExecutionTreeDecorat
 					base.GetType()
 				});
 			}
-			if (hero2 != hero)
+			if (targetHero != hero)
 			{
 				return QuestExecutionState.Running;
 			}
 		}
 		if (this.TargetHeroClass != null)
 		{
-			string a = null;
-			// A failed read only logs, and the class comparison still runs with a left null.
-			if (!this.TargetHeroClass.TryGetValue<string>(out a))
+			string targetClass = null;
+			// A failed read only logs, and the class comparison still runs with targetClass left null.
+			if (!this.TargetHeroClass.TryGetValue<string>(out targetClass))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid target hero class !", new object[]
 				{
@@ -127,15 +127,15 @@ public class QuestExecutionTreeDecorator_HeroLevelUp : QuestExecutionTreeDecorat
 					base.GetType()
 				});
 			}
-			if (!hero.Definition.Class.Equals(a))
+			if (!hero.Definition.Class.Equals(targetClass))
 			{
 				return QuestExecutionState.Running;
 			}
 		}
 		if (this.MinimumLevel != null)
 		{
-			int num = 0;
-			if (!this.MinimumLevel.TryGetValue<int>(out num))
+			int requiredLevel = 0;
+			if (!this.MinimumLevel.TryGetValue<int>(out requiredLevel))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid minimum level !", new object[]
 				{
@@ -145,7 +145,7 @@ public class QuestExecutionTreeDecorator_HeroLevelUp : QuestExecutionTreeDecorat
 			}
 			// With MinimumLevel 3, reaching level 3 succeeds and level 2 waits. A failed read
 			// leaves the minimum at 0.
-			if (hero.Level < num)
+			if (hero.Level < requiredLevel)
 			{
 				return QuestExecutionState.Running;
 			}

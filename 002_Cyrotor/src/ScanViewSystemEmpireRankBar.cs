@@ -18,15 +18,15 @@ public class ScanViewSystemEmpireRankBar : GuiBehaviour
         });
         // rank counts the player's other systems with a higher value, so 0 is best. Rank 1 of 4
         // gives 0.25. With no other systems the bar is full (1).
-        float num = (maxValue <= 0) ? 1f : ((float)rank / (float)maxValue);
+        float rankFraction = (maxValue <= 0) ? 1f : ((float)rank / (float)maxValue);
         // Reset to 100 before being read as the animation start, so every refresh animates from
         // the same point.
         this.RankAnimation.AgeTransform.PercentTop = 100f;
         AgeModifierItem ageModifierItem = this.RankAnimation.ModifierItems[0];
         ageModifierItem.SetValue(0, this.RankAnimation.AgeTransform.PercentTop);
-        ageModifierItem.SetValue(1, 100f * num);
+        ageModifierItem.SetValue(1, 100f * rankFraction);
         ageModifierItem.StartAnimation();
-        this.BarImage.Visible = (num < 1f);
+        this.BarImage.Visible = (rankFraction < 1f);
         // Ranks are zero-based. The ribbon marks ranks 0 and 1, the circle marks ranks 0 and 2,
         // and labels show for ranks 0 to 3.
         this.RibbonImage.Visible = (rank < 2);

@@ -259,11 +259,11 @@ public class SpaceRoots : ISerializable, IGameEntityWithVision, IDisposable, IGa
 		// it drops to 0.05, then next turn 0.05 - 0.25 clamps to 0 and the roots unbind.
 		if (ColonizedStarSystem != null && ColonizedStarSystem.Empire != null && !IsRootFriendWith(ColonizedStarSystem.Empire))
 		{
-			float num = RootingValue - decreasePerTurn;
-			SetRootingValue(num);
+			float newRootingValue = RootingValue - decreasePerTurn;
+			SetRootingValue(newRootingValue);
 			// Tested on the unclamped value. The colony empire's UnrootedSystemsCount is raised by
 			// one before the roots are unbound.
-			if (num <= 0f)
+			if (newRootingValue <= 0f)
 			{
 				float propertyValue = ColonizedStarSystem.Empire.GetPropertyValue(SimulationProperties.Empire.UnrootedSystemsCount);
 				ColonizedStarSystem.Empire.SetPropertyBaseValue(SimulationProperties.Empire.UnrootedSystemsCount, propertyValue + 1f);
