@@ -34,21 +34,21 @@ public class MinorFleetMissionData : ISerializable
 		this.FleetMissionDefinition = serializer.SerializeElement<DatabaseElementSerializer<FleetMissionDefinition>>("FleetMissionDefinition", new DatabaseElementSerializer<FleetMissionDefinition>(this.FleetMissionDefinition, Databases.GetDatabase<FleetMissionDefinition>(false)));
 		// On write, ship designs become name references. On read, they are resolved back into
 		// designs.
-		XmlNamedReference[] array = null;
+		XmlNamedReference[] shipReferences = null;
 		if (serializer.Mode == Serializer.SerializationMode.Write)
 		{
-			array = new XmlNamedReference[this.NeededShips.Length];
+			shipReferences = new XmlNamedReference[this.NeededShips.Length];
 			for (int i = 0; i < this.NeededShips.Length; i++)
 			{
-				array[i] = new XmlNamedReference(this.NeededShips[i].Name);
+				shipReferences[i] = new XmlNamedReference(this.NeededShips[i].Name);
 			}
 		}
-		array = serializer.SerializeElement<XmlNamedReference>("NeededShipReferences", array);
+		shipReferences = serializer.SerializeElement<XmlNamedReference>("NeededShipReferences", shipReferences);
 		if (serializer.Mode == Serializer.SerializationMode.Read)
 		{
-			ShipDesignDefinition[] array2 = null;
-			XmlNamedReference.GetInstancesFromXmlReferences<ShipDesignDefinition>(array, ref array2);
-			this.NeededShips = array2;
+			ShipDesignDefinition[] neededShips = null;
+			XmlNamedReference.GetInstancesFromXmlReferences<ShipDesignDefinition>(shipReferences, ref neededShips);
+			this.NeededShips = neededShips;
 		}
 	}
 }

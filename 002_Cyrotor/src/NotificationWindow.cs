@@ -179,9 +179,9 @@ public class NotificationWindow : GuiWindow, IInputHandler, INotificationWindow
 		base.OnBeginShow(instant);
 		// E.g. factor 1.5 gives 1324 x 712 plus the title height; factor 1.0 gives 883 x 475
 		// (662.67 and 474.67 rounded up).
-		float num = AgeUtils.CurrentUpscaleFactor() / 1.5f;
-		this.MainContainer.Width = Mathf.Round(NotificationWindow.NotificationImageWidth * num);
-		this.MainContainer.Height = this.TitleGroup.Height + Mathf.Round(NotificationWindow.NotificationImageHeight * num);
+		float scale = AgeUtils.CurrentUpscaleFactor() / 1.5f;
+		this.MainContainer.Width = Mathf.Round(NotificationWindow.NotificationImageWidth * scale);
+		this.MainContainer.Height = this.TitleGroup.Height + Mathf.Round(NotificationWindow.NotificationImageHeight * scale);
 		bool hasLocation = this.GuiNotification.HasLocation;
 		this.ShowLocationButton.AgeTransform.Visible = hasLocation;
 		this.ShowLocationButton.AgeTransform.Enable = hasLocation;

@@ -60,13 +60,13 @@ public class PanelFeatureAdditionalGarrisons : GuiPanelFeature
         TitleLabel.TintColor = garrisonsListProvider.Garrisons[0].Empire.Color;
         TitleBackground.TintColor = TitleLabel.TintColor;
 
-        float num = 0f;
+        float commandPoints = 0f;
         // Starts at index 5, so only the garrisons after the first five are counted.
         for (int i = 5; i < garrisonsListProvider.Garrisons.Count; i++)
         {
-            num += garrisonsListProvider.Garrisons[i].CommandPoints;
+            commandPoints += garrisonsListProvider.Garrisons[i].CommandPoints;
         }
-        this.CommandValue.Text = num.ToString(0, false, false);
+        this.CommandValue.Text = commandPoints.ToString(0, false, false);
 
 
     }

@@ -41,9 +41,9 @@ public class PanelFeatureDuration : GuiPanelFeature
 		// A remaining-turns value of zero or more shows the remaining count under the
 		// remaining-turns key. A negative value falls back to the total duration under the
 		// duration key.
-		bool flag = durationProvider.RemainingTurns >= 0;
-		this.RemainingTurnLabel.Text = Gui.Localize(flag ? durationProvider.RemainingTurnsLocalizationKey : durationProvider.DurationLocalizationKey);
-		this.DurationLabel.Text = string.Format("{0}[turnColored]", (!flag) ? durationProvider.DurationTurns : durationProvider.RemainingTurns);
+		bool hasRemainingTurns = durationProvider.RemainingTurns >= 0;
+		this.RemainingTurnLabel.Text = Gui.Localize(hasRemainingTurns ? durationProvider.RemainingTurnsLocalizationKey : durationProvider.DurationLocalizationKey);
+		this.DurationLabel.Text = string.Format("{0}[turnColored]", (!hasRemainingTurns) ? durationProvider.DurationTurns : durationProvider.RemainingTurns);
 		base.AgeTransform.FitToLastVisibleChildVertically();
 		base.AgeTransform.Height = Mathf.Max(base.AgeTransform.Height, minimumHeight);
 	}

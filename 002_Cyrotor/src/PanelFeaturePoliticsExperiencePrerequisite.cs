@@ -73,12 +73,12 @@ public class PanelFeaturePoliticsExperiencePrerequisite : GuiPanelFeature
                   // Example: required 30, next rank 60 and current 20 give a gauge of 50 and a
                   // marker at about 33.3.
                   float percentPoliticsExperienceRequired = prerequisite.PoliticsExperienceRequired / experienceNeededForNextRank * 100f;
-                  float num = points / experienceNeededForNextRank * 100f;
+                  float percentCurrentExperience = points / experienceNeededForNextRank * 100f;
                   this.PoliticsExperienceGauge.PercentRight = percentPoliticsExperienceRequired;
-                  this.PoliticsCurrentExperienceMarker.PercentRight = num;
+                  this.PoliticsCurrentExperienceMarker.PercentRight = percentCurrentExperience;
                   // The current marker shows only while the current experience is below the
                   // requirement.
-                  this.PoliticsCurrentExperienceMarker.Visible = (double) percentPoliticsExperienceRequired > (double) num;
+                  this.PoliticsCurrentExperienceMarker.Visible = (double) percentPoliticsExperienceRequired > (double) percentCurrentExperience;
                   break;
                 }
                 break;

@@ -55,7 +55,7 @@ public class PlayerBattleGroupSetupPanel : BattleGroupSetupPanel
 			EncounterGroup groupByEmpireIndex = this.notificationBattleSetup.GetEncounter().GetGroupByEmpireIndex(Gui.PlayerEmpire.Index);
 			if (groupByEmpireIndex.Setup.ReinforcementFlotillaSetups != null && groupByEmpireIndex.Setup.ReinforcementFlotillaSetups.Count > 0)
 			{
-				List<FailureInfo> list2 = new List<FailureInfo>();
+				List<FailureInfo> reinforcementFailures = new List<FailureInfo>();
 				// Failures are collected only from invalid reinforcement flotillas. If any of them
 				// needs a technology, the tooltip says so instead.
 				for (int j = 0; j < groupByEmpireIndex.Setup.ReinforcementFlotillaSetups.Count; j++)
@@ -63,10 +63,10 @@ public class PlayerBattleGroupSetupPanel : BattleGroupSetupPanel
 					EncounterFlotillaSetup encounterFlotillaSetup = groupByEmpireIndex.Setup.ReinforcementFlotillaSetups[j];
 					if (!encounterFlotillaSetup.IsFlotillaValid)
 					{
-						encounterFlotillaSetup.FlotillaDefinition.IsFlotillaValid(groupByEmpireIndex.PlayPrerequisiteContext, list2);
+						encounterFlotillaSetup.FlotillaDefinition.IsFlotillaValid(groupByEmpireIndex.PlayPrerequisiteContext, reinforcementFailures);
 					}
 				}
-				if (FailureInfo.ContainsFlag(FailureFlags.MustHaveTechnology, list2))
+				if (FailureInfo.ContainsFlag(FailureFlags.MustHaveTechnology, reinforcementFailures))
 				{
 					this.ReinforcementReorderingGroup.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%NotificationBattleSetupReinforcementReorderingNoTechDescription"), FailureFlags.NotInEarlyAccess, null, null, null);
 				}
