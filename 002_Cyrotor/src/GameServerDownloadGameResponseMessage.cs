@@ -87,10 +87,10 @@ public class GameServerDownloadGameResponseMessage : GameServerMessage
         base.Unpack(reader);
         this.RequestedSaveType = (GameClientDownloadGameMessage.SaveType)reader.ReadByte();
         this.Title = reader.ReadString();
-        int num = reader.ReadInt32();
-        if (num > 0)
+        int binaryLength = reader.ReadInt32();
+        if (binaryLength > 0)
         {
-            this.Binary = reader.ReadBytes(num);
+            this.Binary = reader.ReadBytes(binaryLength);
         }
         else
         {

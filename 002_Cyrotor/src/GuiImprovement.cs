@@ -90,13 +90,13 @@ public class GuiImprovement : GuiWrapper, IDescriptorEffectProviderExtended, ISi
     {
         get 
         {
-            float num = 0f;
+            float total = 0f;
             Dictionary<StaticString, float> upkeepValues = this.UpkeepValues;
-            foreach (KeyValuePair<StaticString, float> current in upkeepValues)
+            foreach (KeyValuePair<StaticString, float> entry in upkeepValues)
             {
-                num += current.Value;
+                total += entry.Value;
             }
-            return num;
+            return total;
         }
     }
 

@@ -51,12 +51,12 @@ public class GuiTableCellHealth : GuiTableCellTextCurrentMax
 
 		// A zero or negative maximum leaves the gauge empty instead of dividing. For example, 30
 		// of 120 health gives 0.25, which sets PercentRight to 25.
-		float num = 0f;
+		float healthRatio = 0f;
 		if (this.GuiGarrison.MaximumHealth > 0f)
 		{
-			num = this.GuiGarrison.Health / this.GuiGarrison.MaximumHealth;
+			healthRatio = this.GuiGarrison.Health / this.GuiGarrison.MaximumHealth;
 		}
-		this.GaugeProgress.PercentRight = (100f * num);
+		this.GaugeProgress.PercentRight = (100f * healthRatio);
 	}
 
 	public override void Unbind()
