@@ -243,36 +243,36 @@ public class ElectionBeforePanel : ElectionPanel
     /// </summary>
     private void ExecuteDefaultSelection()
     {
-        float num = 0f;
+        float bestScore = 0f;
         CandidateCard candidateCard = null;
         foreach (CandidateCard child in CandidateCardsTable.GetChildren<CandidateCard>())
         {
-            float result = 0f;
+            float partyScore = 0f;
             if (child.GuiPolitics.Senator != null)
             {
-                result = child.GuiPolitics.Senator.GetPropertyValue(SimulationProperties.Senator.Support);
+                partyScore = child.GuiPolitics.Senator.GetPropertyValue(SimulationProperties.Senator.Support);
             }
-            else if (senate.LastSurveySnapshot == null || !senate.LastSurveySnapshot.TryGetScoreByPolitics(child.GuiPolitics.PoliticsDefinition.Name, out result))
+            else if (senate.LastSurveySnapshot == null || !senate.LastSurveySnapshot.TryGetScoreByPolitics(child.GuiPolitics.PoliticsDefinition.Name, out partyScore))
             {
                 // Logged when there is neither a senator nor a survey score for this party.
                 Gui.LogWarning("This election is held without any Survey before.");
             }
-            if (result > num)
+            if (partyScore > bestScore)
             {
-                num = result;
+                bestScore = partyScore;
                 candidateCard = child;
             }
         }
         SelectedCandidateCard = candidateCard;
-        foreach (CandidateCard child2 in CandidateCardsTable.GetChildren<CandidateCard>())
+        foreach (CandidateCard candidateCardChild in CandidateCardsTable.GetChildren<CandidateCard>())
         {
-            child2.Toggle.State = child2 == SelectedCandidateCard;
+            candidateCardChild.Toggle.State = candidateCardChild == SelectedCandidateCard;
         }
         // The campaign action defaults to the no-action entry captured during RefreshNow, if any.
         SelectedElectionActionDefinition = (electionActionToggleNone != null) ? electionActionToggleNone.ElectionActionDefinition : null;
-        foreach (ElectionActionToggle child3 in ElectionActionTogglesTable.GetChildren<ElectionActionToggle>())
+        foreach (ElectionActionToggle actionToggle in ElectionActionTogglesTable.GetChildren<ElectionActionToggle>())
         {
-            child3.Toggle.State = child3.ElectionActionDefinition == SelectedElectionActionDefinition;
+            actionToggle.Toggle.State = actionToggle.ElectionActionDefinition == SelectedElectionActionDefinition;
         }
         ElectionActionsGroup.Visible = true;
         ElectionActionsGroup.StartAllModifiers();
@@ -339,22 +339,21 @@ public class ElectionBeforePanel : ElectionPanel
         Gui.GuiWrapperProviderService.UpdateGuiLaws(senate);
         LawDefinition[] lawDefinitions = SelectedCandidateCard.GuiPolitics.PoliticsDefinition.LawDefinitions;
         List<GuiLaw> list = new List<GuiLaw>();
-        foreach (LawDefinition lawDefinition2 in lawDefinitions)
+        foreach (LawDefinition forcedLawCandidate in lawDefinitions)
         {
-            GuiLaw guiLaw = Gui.GuiWrapperProviderService.GetGuiLaw(lawDefinition2.Name);
-            if (lawDefinition2.IsForced && !guiLaw.ActivationFailureFlags.Contains(LawDefinition.Tags.FailureGovernment))
+            GuiLaw guiLaw = Gui.GuiWrapperProviderService.GetGuiLaw(forcedLawCandidate.Name);
+            if (forcedLawCandidate.IsForced && !guiLaw.ActivationFailureFlags.Contains(LawDefinition.Tags.FailureGovernment))
             {
-                list.Add(Gui.GuiWrapperProviderService.GetGuiLaw(lawDefinition2.Name));
+                list.Add(Gui.GuiWrapperProviderService.GetGuiLaw(forcedLawCandidate.Name));
                 break;
             }
         }
-        LawDefinition[] array = lawDefinitions;
-        foreach (LawDefinition lawDefinition3 in array)
+        foreach (LawDefinition lawDefinition in lawDefinitions)
         {
-            GuiLaw guiLaw2 = Gui.GuiWrapperProviderService.GetGuiLaw(lawDefinition3.Name);
-            if (!lawDefinition3.IsForced && !guiLaw2.ActivationFailureFlags.Contains(LawDefinition.Tags.Discard))
+            GuiLaw optionalGuiLaw = Gui.GuiWrapperProviderService.GetGuiLaw(lawDefinition.Name);
+            if (!lawDefinition.IsForced && !optionalGuiLaw.ActivationFailureFlags.Contains(LawDefinition.Tags.Discard))
             {
-                list.Add(guiLaw2);
+                list.Add(optionalGuiLaw);
             }
         }
         list.Sort(lawComparer);

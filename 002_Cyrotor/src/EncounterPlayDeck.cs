@@ -192,15 +192,15 @@ public class EncounterPlayDeck : IDisposable, ISerializable, ICostProvider
 	/// </summary>
 	public bool IsValid()
 	{
-		int num = 0;
+		int filledSlotCount = 0;
 		for (int i = 0; i < this.Slots.Length; i++)
 		{
 			if (this.Slots[i].State == EncounterPlayDeckSlot.SlotState.Filled)
 			{
-				num++;
+				filledSlotCount++;
 			}
 		}
-		return num > 0;
+		return filledSlotCount > 0;
 	}
 
 	public void OnRemoveAvailablePlay(EncounterPlayDefinition play)

@@ -125,14 +125,14 @@ public class EncounterShipListSetup : IDisposable
         bool result = true;
         IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
         Game.AssertNotNull(service);
-        int num = reader.ReadInt32();
+        int shipSetupCount = reader.ReadInt32();
         // ShipSetups is only null after Dispose. Existing entries are kept and unpacked ones are
         // appended, so clear the list first to replace its contents.
         if (this.ShipSetups == null)
         {
-            this.ShipSetups = new List<EncounterShipSetup>(num);
+            this.ShipSetups = new List<EncounterShipSetup>(shipSetupCount);
         }
-        for (int i = 0; i < num; i++)
+        for (int i = 0; i < shipSetupCount; i++)
         {
             EncounterShipSetup encounterShipSetup = new EncounterShipSetup();
             // A setup whose ship can't be found is still added and still consumes its bytes. Only
