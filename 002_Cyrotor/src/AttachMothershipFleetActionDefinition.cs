@@ -177,16 +177,16 @@ public class AttachMothershipFleetActionDefinition : FleetActionDefinition
 		}
 		DepartmentOfForeignAffairs agency = fleet.Empire.GetAgency<DepartmentOfForeignAffairs>();
 		Game.AssertNotNull(agency);
-		IColonizedStarSystemRepositoryService service2 = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Game.AssertNotNull(service2);
-		IEnumerable<ColonizedStarSystem> neighboursAndCloseSystems = service2.GetNeighboursAndCloseSystems(entityActionContext_StarSystemNode.GameNode);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Game.AssertNotNull(colonizedStarSystemRepositoryService);
+		IEnumerable<ColonizedStarSystem> neighboursAndCloseSystems = colonizedStarSystemRepositoryService.GetNeighboursAndCloseSystems(entityActionContext_StarSystemNode.GameNode);
 		// Other empires' systems nearby must allow colonizing next to them, while the fleet's own
 		// systems are skipped. The first refusal ends the check, and the agency records why.
-		foreach (ColonizedStarSystem current2 in neighboursAndCloseSystems)
+		foreach (ColonizedStarSystem nearbySystem in neighboursAndCloseSystems)
 		{
-			if (!(current2.Empire == fleet.Empire))
+			if (!(nearbySystem.Empire == fleet.Empire))
 			{
-				if (!agency.CanColonizeNeighbours(current2.Empire, failureInfos))
+				if (!agency.CanColonizeNeighbours(nearbySystem.Empire, failureInfos))
 				{
 					return false;
 				}

@@ -297,10 +297,10 @@ public class CompetitorSlot : GuiBehaviour
 			{
 				enables.Add(guiFaction.Faction.IsIncludedInDownloadableContent(out failureInfo));
 			}
-			string str = Gui.GetCenteredSymbolString(guiFaction.SymbolString);
-			factionNames.Add(Gui.ColorizeText(str, color) + " " + guiFaction.Title);
-			string str2 = Gui.FormatFailureInfo(guiFaction.Faction.LocalizedDescription, failureInfo);
-			factionDescriptions.Add((!string.IsNullOrEmpty(str2)) ? str2 : string.Empty);
+			string symbolString = Gui.GetCenteredSymbolString(guiFaction.SymbolString);
+			factionNames.Add(Gui.ColorizeText(symbolString, color) + " " + guiFaction.Title);
+			string factionDescription = Gui.FormatFailureInfo(guiFaction.Faction.LocalizedDescription, failureInfo);
+			factionDescriptions.Add((!string.IsNullOrEmpty(factionDescription)) ? factionDescription : string.Empty);
 		}
 		this.FactionDropList.SetLabels(factionNames);
 		this.FactionDropList.SetTooltips(factionDescriptions);

@@ -44,12 +44,12 @@ public class DamageGauge : GuiBehaviour
     /// </summary>
     public static float GetFlotillasPropertyValue(EncounterGroup encounterGroup, StaticString propertyName)
     {
-        float num = 0f;
+        float total = 0f;
         for (int i = 0; i < encounterGroup.Flotillas.Length; i++)
         {
-            num += encounterGroup.Flotillas[i].GetPropertyValue(propertyName);
+            total += encounterGroup.Flotillas[i].GetPropertyValue(propertyName);
         }
-        return num;
+        return total;
     }
 
     /// <summary>

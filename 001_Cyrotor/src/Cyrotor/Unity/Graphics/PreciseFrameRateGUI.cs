@@ -30,8 +30,8 @@ namespace Cyrotor.Unity.Graphics
 				// Each frame moves the smoothed value 1% toward the new time. For example, 16.0
 				// and 26.0 give 16.1. Because it starts at zero, it takes a few hundred frames to
 				// settle.
-				double num = 0.01;
-				this.lastFrameSmoothedTimeInms = this.lastFrameSmoothedTimeInms * (1.0 - num) + this.lastFrameTimeInms * num;
+				double smoothingFactor = 0.01;
+				this.lastFrameSmoothedTimeInms = this.lastFrameSmoothedTimeInms * (1.0 - smoothingFactor) + this.lastFrameTimeInms * smoothingFactor;
 				this.highPerfCounter.Clear();
 			}
 			this.highPerfCounter.Start();

@@ -142,17 +142,17 @@ namespace Cyrotor.Unity.View
                     {
                         // CullingMask is used as a layer index here, so a value of 8 gives bit
                         // 256.
-                        int num = 1 << this.CullingMask;
+                        int layerBit = 1 << this.CullingMask;
                         if (focused)
                         {
-                            cameraService.Camera.cullingMask |= num;
+                            cameraService.Camera.cullingMask |= layerBit;
                             // The whole hierarchy is moved to the named layer along with enabling
                             // the camera bit.
                             this.gameObject.SetLayerRecursively(LayerMask.NameToLayer(this.LayerMaskName));
                         }
                         else
                         {
-                            cameraService.Camera.cullingMask &= ~num;
+                            cameraService.Camera.cullingMask &= ~layerBit;
                         }
                     }
                 }

@@ -55,8 +55,8 @@ namespace Cyrotor.Unity.Quests
 		}
 		protected override QuestExecutionState Execute(IQuestExecutionContext context, EventMinigameObjectiveSecured e)
 		{
-			ulong num;
-			if (!this.GUID.TryGetValue<ulong>(out num))
+			ulong minigameGuid;
+			if (!this.GUID.TryGetValue<ulong>(out minigameGuid))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid input GUID !", new object[]
 				{
@@ -67,7 +67,7 @@ namespace Cyrotor.Unity.Quests
 			}
 			// The quest variable holds a raw ulong, so it is cast to GameEntityGUID before the
 			// comparison.
-			if ((GameEntityGUID)num != e.Objective.MinigameGUID)
+			if ((GameEntityGUID)minigameGuid != e.Objective.MinigameGUID)
 			{
 				return QuestExecutionState.Running;
 			}
