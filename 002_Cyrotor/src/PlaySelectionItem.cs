@@ -46,9 +46,9 @@ public class PlaySelectionItem : GuiBehaviour
         // 12 gives 0.25. An overall count of zero yields 0 rather than a division by zero.
         float playSelectionsCount = (float)agency.GetPlaySelectionsCount(this.PlayDefinition.Name);
         float playSelectionsCountOverall = (float)agency.PlaySelectionsCountOverall;
-        float num = (playSelectionsCountOverall > 0f) ? (playSelectionsCount / playSelectionsCountOverall) : 0f;
+        float selectionRate = (playSelectionsCountOverall > 0f) ? (playSelectionsCount / playSelectionsCountOverall) : 0f;
         // The tooltip key depends on whether the leader's empire is the local player's.
-        this.Tooltip.Content = Gui.Localize((this.Empire == Gui.PlayerEmpire) ? "%AdvancedPlayPlayerSelectionRateTitle" : "%AdvancedPlayEnemySelectionRateTitle", (object)num.ToString(0, true, false));
+        this.Tooltip.Content = Gui.Localize((this.Empire == Gui.PlayerEmpire) ? "%AdvancedPlayPlayerSelectionRateTitle" : "%AdvancedPlayEnemySelectionRateTitle", (object)selectionRate.ToString(0, true, false));
         this.Refresh(selected, otherPlayDefinition);
     }
 

@@ -97,15 +97,15 @@ public class QuestActionDescription_UnlockTechnology : QuestActionDescription
 		}
 		else
 		{
-			IDatabase<ConstructibleElement> database2 = Databases.GetDatabase<ConstructibleElement>(false);
-			Game.AssertNotNull(database2);
-			ConstructibleElement constructibleElement2 = null;
-			if (database2.TryGetValue(this.TechnologyDefinitionName, out constructibleElement2))
+			IDatabase<ConstructibleElement> constructibleDatabase = Databases.GetDatabase<ConstructibleElement>(false);
+			Game.AssertNotNull(constructibleDatabase);
+			ConstructibleElement unlockedConstructible = null;
+			if (constructibleDatabase.TryGetValue(this.TechnologyDefinitionName, out unlockedConstructible))
 			{
-				string text2 = Gui.Localize(Gui.GetTitle(this.ConstructibleName));
+				string constructibleTitle = Gui.Localize(Gui.GetTitle(this.ConstructibleName));
 				list.Add(new EffectDescription(Gui.Localize("%QuestActionDescriptionUnlockConstructibleTitle", new object[]
 				{
-					text2
+					constructibleTitle
 				})));
 			}
 			else

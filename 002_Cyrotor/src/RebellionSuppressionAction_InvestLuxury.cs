@@ -48,12 +48,12 @@ public class RebellionSuppressionAction_InvestLuxury : RebellionSuppressionActio
             departmentOfTheTreasury = StarSystem.Empire.GetAgency<DepartmentOfTheTreasury>();
         }
 
-        var num = GetCost();
+        var requiredCost = GetCost();
         float resourceStock;
         departmentOfTheTreasury.TryGetResourceStockValue(StarSystem.Empire.SimulationObject, ResourceName, out resourceStock, false);
 
         // Without a senate the cost is positive infinity, so this comparison is false.
-        return resourceStock >= num;
+        return resourceStock >= requiredCost;
     }
 
     public override float GetCost()

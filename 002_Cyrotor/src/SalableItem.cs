@@ -81,8 +81,8 @@ public class SalableItem : GuiBehaviour, ITradableItem
     {
         this.Toggle.State = true;
         // Middle click sends the same click step negated, so it removes what a click would add.
-        int num = MarketplacePanel.GetQuantityToAddFromClick(this.GuiTradable.Quantity) * -1;
-        this.Client.OnClickTradableItem(this, num);
+        int quantity = MarketplacePanel.GetQuantityToAddFromClick(this.GuiTradable.Quantity) * -1;
+        this.Client.OnClickTradableItem(this, quantity);
         Gui.PlaySound(3153801772u);
     }
 

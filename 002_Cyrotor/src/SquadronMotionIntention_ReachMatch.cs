@@ -58,10 +58,10 @@ public class SquadronMotionIntention_ReachMatch : SquadronMotionIntention
 		{
 			return;
 		}
-		float num = (float)(currentTime - this.StartTime);
+		float elapsed = (float)(currentTime - this.StartTime);
 		// At current time 4.0 in that example, t = 0.5, halfway from the start point to the match.
 		// The match position is re-read each update, so the end point can move.
-		float t = num / this.motionDuration;
+		float t = elapsed / this.motionDuration;
 		Vector3 vector = this.match.Position - squadron.Position;
 		// The threshold is the smallest positive float. A zero vector skips LookRotation and keeps
 		// the previous rotation.
