@@ -18,8 +18,8 @@ public class HappinessSidePanelItem : GuiBehaviour
 		ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(happinessProvider.CurrentHappinessStatus.Name);
 		Gui.Assert(extendedGuiElement != null);
 		// Scaled by 0.01 before formatting, so a happiness of 75 becomes 0.75.
-		float num = happinessProvider.HappinessValue * 0.01f;
-		this.HappinessValueLabel.Text = num.ToString(0, true, false);
+		float happinessRatio = happinessProvider.HappinessValue * 0.01f;
+		this.HappinessValueLabel.Text = happinessRatio.ToString(0, true, false);
 		this.HappinessValueLabel.TintColor = extendedGuiElement.Color;
 		this.HappinessStatusLabel.Text = extendedGuiElement.Title;
 		GuiHappiness guiHappiness = GuiHappiness.Create<T>(happinessProvider);

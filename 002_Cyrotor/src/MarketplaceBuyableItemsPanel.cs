@@ -297,11 +297,11 @@ public class MarketplaceBuyableItemsPanel : MarketplaceTradableItemsPanel
             this.BuyableItemsGuiTable.Refresh(this.currentBuyablesObjectList, this.currentDisabledBuyablesObjectList, null);
             if (base.SelectedGuiTradable != null)
             {
-                using (IEnumerator<GuiTableLineBuyable> enumerator2 = this.BuyableItemsGuiTable.LinesTable.GetChildren<GuiTableLineBuyable>(true).GetEnumerator())
+                using (IEnumerator<GuiTableLineBuyable> lineEnumerator = this.BuyableItemsGuiTable.LinesTable.GetChildren<GuiTableLineBuyable>(true).GetEnumerator())
                 {
-                    while (enumerator2.MoveNext())
+                    while (lineEnumerator.MoveNext())
                     {
-                        GuiTableLineBuyable guiTableLineBuyable = enumerator2.Current;
+                        GuiTableLineBuyable guiTableLineBuyable = lineEnumerator.Current;
                         if (guiTableLineBuyable != null && guiTableLineBuyable.GuiTradable.Name == base.SelectedGuiTradable.Name)
                         {
                             // The backing field is written directly, bypassing the setter, so

@@ -80,10 +80,10 @@ public class OrderCreateRecipe : Order
 		base.Unpack(reader);
 		this.RecipeGUID = reader.ReadUInt64();
 		this.SlotIndex = reader.ReadInt32();
-		int num = reader.ReadInt32();
+		int resourceCount = reader.ReadInt32();
 		// A fresh list replaces the old one, so a list obtained before Unpack is left unchanged.
 		this.Resources = new List<StaticString>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < resourceCount; i++)
 		{
 			int count = reader.ReadInt32();
 			string item = OrderCreateRecipe.ReadCharacters(reader, count);

@@ -74,22 +74,22 @@ public class OrderRetrofitShips : Order
   {
     base.Unpack(reader);
     // 16 bytes per entry: two 8-byte GUIDs.
-    int capacity1 = ReadLength(reader, 16);
-    this.ShipsToRetrofit = new List<OrderRetrofitShips.ShipRetrofitData>(capacity1);
-    for (int index = 0; index < capacity1; ++index)
+    int shipCount = ReadLength(reader, 16);
+    this.ShipsToRetrofit = new List<OrderRetrofitShips.ShipRetrofitData>(shipCount);
+    for (int index = 0; index < shipCount; ++index)
     {
       GameEntityGUID entityGuid = (GameEntityGUID) reader.ReadUInt64();
       GameEntityGUID newVersionOf = (GameEntityGUID) reader.ReadUInt64();
       this.ShipsToRetrofit.Add(new OrderRetrofitShips.ShipRetrofitData(entityGuid, newVersionOf));
     }
     // Each cost takes at least 5 bytes: a 1-byte name prefix plus a 4-byte float.
-    int capacity2 = ReadLength(reader, 5);
-    this.RetrofitCosts = new List<RetrofitCost>(capacity2);
-    for (int index = 0; index < capacity2; ++index)
+    int costCount = ReadLength(reader, 5);
+    this.RetrofitCosts = new List<RetrofitCost>(costCount);
+    for (int index = 0; index < costCount; ++index)
     {
       string name = reader.ReadString();
-      float num = reader.ReadSingle();
-      this.RetrofitCosts.Add(new RetrofitCost((StaticString) name, num));
+      float costValue = reader.ReadSingle();
+      this.RetrofitCosts.Add(new RetrofitCost((StaticString) name, costValue));
     }
   }
 

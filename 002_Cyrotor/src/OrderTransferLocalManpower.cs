@@ -51,8 +51,8 @@ public class OrderTransferLocalManpower : Cyrotor.Unity.Game.Orders.Order
 	{
 		base.Unpack(reader);
 		// Each GUID is 8 bytes, which bounds the count against the remaining stream.
-		int num = ReadCount(reader, sizeof(ulong));
-		GUIDs = new GameEntityGUID[num];
+		int guidCount = ReadCount(reader, sizeof(ulong));
+		GUIDs = new GameEntityGUID[guidCount];
 		for (int i = 0; i < GUIDs.Length; i++)
 		{
 			GUIDs[i] = reader.ReadUInt64();
