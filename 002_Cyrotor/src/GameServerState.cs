@@ -50,10 +50,10 @@ public class GameServerState : GameState
         {
             return;
         }
-        IJobSchedulerService service2 = Services.GetService<IJobSchedulerService>();
-        GameServer.AssertNotNull(service2);
-        bool flag = service2.JobStatus.Exists((JobStatus match) => match.Job is ArchiveJob && match.CurrentJobState == JobScheduler.JobState.InProgress && ((ArchiveJob)match.Job).FilePath == service.GameSaveDescriptor.SourceFileName);
-        if (flag)
+        IJobSchedulerService jobSchedulerService = Services.GetService<IJobSchedulerService>();
+        GameServer.AssertNotNull(jobSchedulerService);
+        bool archiveInProgress = jobSchedulerService.JobStatus.Exists((JobStatus match) => match.Job is ArchiveJob && match.CurrentJobState == JobScheduler.JobState.InProgress && ((ArchiveJob)match.Job).FilePath == service.GameSaveDescriptor.SourceFileName);
+        if (archiveInProgress)
         {
             return;
         }
@@ -82,21 +82,21 @@ public class GameServerState : GameState
 
     protected bool VerifyGameClientOrderProcessingSynchronization(bool allowZero = false)
     {
-        GameClientConnection gameClientConnection;
-        if (!this.GameServer.GameClientConnections.TryGetValue((ulong)this.GameServer.SteamIDUser, out gameClientConnection))
+        GameClientConnection hostConnection;
+        if (!this.GameServer.GameClientConnections.TryGetValue((ulong)this.GameServer.SteamIDUser, out hostConnection))
         {
             return false;
         }
-        foreach (GameClientConnection gameClientConnection2 in this.GameServer.GameClientConnections.Values)
+        foreach (GameClientConnection clientConnection in this.GameServer.GameClientConnections.Values)
         {
-            if ((gameClientConnection2.GameClientConnectionFlags & GameClientConnectionFlags.PendingConnection) == GameClientConnectionFlags.None)
+            if ((clientConnection.GameClientConnectionFlags & GameClientConnectionFlags.PendingConnection) == GameClientConnectionFlags.None)
             {
-                switch (gameClientConnection2.GameClientConnectionState)
+                switch (clientConnection.GameClientConnectionState)
                 {
                     case GameClientConnectionState.AuthenticatedToServer:
-                        if (!allowZero || gameClientConnection2.LastAcknowledgedOrderSerial != 0uL)
+                        if (!allowZero || clientConnection.LastAcknowledgedOrderSerial != 0uL)
                         {
-                            if (gameClientConnection2.LastAcknowledgedOrderSerial != gameClientConnection.LastAcknowledgedOrderSerial)
+                            if (clientConnection.LastAcknowledgedOrderSerial != hostConnection.LastAcknowledgedOrderSerial)
                             {
                                 return false;
                             }

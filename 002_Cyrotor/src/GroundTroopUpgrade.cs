@@ -93,7 +93,7 @@ public class GroundTroopUpgrade : GroundTroopParametrer
             this.ContentGroup.Alpha = ((!enable) ? this.ContentGroup.FadeOnDisableFactor : 1f);
             // Old toggle value is kept so forced changes (Locked clears, AutoUnlocked sets) raise
             // the same selection events as a click.
-            bool state2 = this.Toggle.State;
+            bool previousToggleState = this.Toggle.State;
             switch (state)
             {
                 case ManpowerUpgradeDefinition.State.Locked:
@@ -118,8 +118,8 @@ public class GroundTroopUpgrade : GroundTroopParametrer
             {
                 SimulationDescriptor[] descriptors = this.UpgradeDefinition.Descriptors;
                 int i = 0;
-                int num = descriptors.Length;
-                while (i < num)
+                int descriptorCount = descriptors.Length;
+                while (i < descriptorCount)
                 {
                     StaticString name = descriptors[i].Name;
                     if (this.Toggle.State)
@@ -134,7 +134,7 @@ public class GroundTroopUpgrade : GroundTroopParametrer
                 }
             }
             this.RefreshTooltip();
-            if (state2 != this.Toggle.State)
+            if (previousToggleState != this.Toggle.State)
             {
                 this.OnToggledCb(null);
             }
@@ -245,10 +245,10 @@ public class GroundTroopUpgrade : GroundTroopParametrer
         // check. If none passes, the label is left as it was and an error is logged.
         for (int i = 0; i < technologyNamesByDescriptor.Count; i++)
         {
-            GuiTechnology2 guiTechnology2 = Gui.GuiWrapperProviderService.GetGuiTechnology2(technologyNamesByDescriptor[i], false);
-            if (guiTechnology2 != null && Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(Gui.PlayerEmpire, guiTechnology2.TechnologyDefinition, ConstructionFlags.Discard))
+            GuiTechnology2 candidateTechnology = Gui.GuiWrapperProviderService.GetGuiTechnology2(technologyNamesByDescriptor[i], false);
+            if (candidateTechnology != null && Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(Gui.PlayerEmpire, candidateTechnology.TechnologyDefinition, ConstructionFlags.Discard))
             {
-                guiTechnology = guiTechnology2;
+                guiTechnology = candidateTechnology;
                 break;
             }
         }
