@@ -28,8 +28,8 @@ public class BailiffAuction_FactionPact : BailiffSimulationAuction<AuctionItem_F
 			{
 				DiplomaticFactionPactEffect diplomaticFactionPactEffect = agency.DiplomaticFactionPacts[i];
 				SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(diplomaticFactionPactEffect.Empire.Index);
-				float num = this.ComputeSimulationScore(diplomaticEmpireSimulationObject.SimulationObject);
-				base.AuctionItems.Add(new AuctionItem_FactionPact(diplomaticFactionPactEffect, num));
+				float score = this.ComputeSimulationScore(diplomaticEmpireSimulationObject.SimulationObject);
+				base.AuctionItems.Add(new AuctionItem_FactionPact(diplomaticFactionPactEffect, score));
 			}
 		}
 

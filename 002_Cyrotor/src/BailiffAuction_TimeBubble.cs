@@ -29,8 +29,8 @@ public class BailiffAuction_TimeBubble : BailiffSimulationAuction<AuctionItem_Ga
 			// it.
 			if (timeBubble.SimulationObject != null)
 			{
-				float num = this.ComputeSimulationScore(timeBubble.SimulationObject);
-				base.AuctionItems.Add(new AuctionItem_GameEntity(timeBubble, num));
+				float score = this.ComputeSimulationScore(timeBubble.SimulationObject);
+				base.AuctionItems.Add(new AuctionItem_GameEntity(timeBubble, score));
 			}
 		}
 	}

@@ -15,9 +15,9 @@ public abstract class CuriosityEffectInfo : ISerializable
 			// The key is built from the runtime type name, so CuriosityEffectInfo_Module gives
 			// "%CuriosityEffectModuleCategoryTitle". A type declared inside a namespace would keep
 			// that prefix in the key.
-			string text = this.GetType().ToString();
-			string text2 = text.Replace("CuriosityEffectInfo_", "CuriosityEffect");
-			return string.Format("%{0}CategoryTitle", text2);
+			string typeName = this.GetType().ToString();
+			string effectName = typeName.Replace("CuriosityEffectInfo_", "CuriosityEffect");
+			return string.Format("%{0}CategoryTitle", effectName);
 		}
 	}
 

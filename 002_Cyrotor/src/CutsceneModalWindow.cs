@@ -337,8 +337,7 @@ public class CutsceneModalWindow : GuiModalWindow
 				while (frameCount < FrameCountBeforeDisplay)
 				{
 					yield return null;
-					int num = frameCount + 1;
-					frameCount = num;
+					frameCount++;
 				}
 				BackgroundGroup.Visible = false;
 				AVProMovie.enabled = true;

@@ -51,12 +51,12 @@ public class EncounterPlayDeckCost : ICost
 			object obj = Interpreter.Execute(this.interpreterTokens, context);
 			if (obj == null || !(obj is float))
 			{
-				string arg = this.interpreterInitialFormula;
-				object obj2 = obj ?? "null";
+				string initialFormula = this.interpreterInitialFormula;
+				object printedValue = obj ?? "null";
 				Diagnostics.LogWarning("The interpreter has returned an invalid value ({1}), initial value was ({0}).", new object[]
 				{
-					arg,
-					obj2
+					initialFormula,
+					printedValue
 				});
 				return 0f;
 			}

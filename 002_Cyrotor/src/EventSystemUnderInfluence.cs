@@ -26,8 +26,8 @@ public class EventSystemUnderInfluence : EventOnSystemInfluenceCapture
 		{
 			// Progress runs up to 1. With stock 0.4 and net 0.25, that is 0.6 / 0.25 = 2.4,
 			// rounded up to 3 turns.
-			float num = 1f - this.ConversionStock;
-			return (int)Math.Ceiling((double)(num / this.NetConversion));
+			float remainingProgress = 1f - this.ConversionStock;
+			return (int)Math.Ceiling((double)(remainingProgress / this.NetConversion));
 		}
 	}
 

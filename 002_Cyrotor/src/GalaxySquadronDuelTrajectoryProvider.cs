@@ -167,8 +167,8 @@ public class GalaxySquadronDuelTrajectoryProvider : MonoBehaviour
 	/// </summary>
 	private GalaxySquadronDuelTrajectoryProvider.DuelChoreography GetBestChoreography()
 	{
-		int num = UnityEngine.Random.Range(0, this.choreographies.Length);
-		return this.choreographies[num];
+		int choreographyIndex = UnityEngine.Random.Range(0, this.choreographies.Length);
+		return this.choreographies[choreographyIndex];
 	}
 	private void Awake()
 	{
