@@ -824,9 +824,9 @@ public class CameraShotController : MonoBehaviour
 							int selectedIndex = this.Shot.Keys.IndexOf(this.selectedKey);
 
 							int unselectedIndex = -1;
-							for (int i1 = 0; i1 < this.Shot.Keys.Count; i1++)
+							for (int keyIndex = 0; keyIndex < this.Shot.Keys.Count; keyIndex++)
 							{
-								if (i1 == selectedIndex)
+								if (keyIndex == selectedIndex)
 								{
 									continue;
 								}
@@ -834,10 +834,10 @@ public class CameraShotController : MonoBehaviour
 								// Takes the first other key in list order that lies within 0.05 of
 								// the drag ratio. With snap held and no key that close, the
 								// dragged key does not move.
-								if (Mathf.Abs(this.Shot.Keys[i1].StartTimeRatio - DragRatio) < 0.05f)
+								if (Mathf.Abs(this.Shot.Keys[keyIndex].StartTimeRatio - DragRatio) < 0.05f)
 								{
 									// Get closest key
-									unselectedIndex = i1;
+									unselectedIndex = keyIndex;
 									break;
 								}
 							}

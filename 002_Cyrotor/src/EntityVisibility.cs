@@ -106,8 +106,8 @@ public class EntityVisibility : ISerializable
 		Game game = service.Game as Game;
 		this.gameEmpires = game.Empires;
 		this.gameEmpiresLength = game.Empires.Length;
-		ISessionService service2 = Services.GetService<ISessionService>();
-		this.isHosting = service2.Session.IsHosting;
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		this.isHosting = sessionService.Session.IsHosting;
 		if (this.isHosting)
 		{
 			// The snapshot array exists only on the host. ServerPreRefreshVisibility and
@@ -150,12 +150,12 @@ public class EntityVisibility : ISerializable
 		{
 			return;
 		}
-		EntityVisibility.Layer layer2 = this.layers[index];
+		EntityVisibility.Layer previousLayer = this.layers[index];
 		this.layers[index] = layer;
 		// With silent set, the layer still changes but no listener is told.
 		if (this.OnLayerChanged != null && !silent)
 		{
-			this.OnLayerChanged(this, new EntityVisibilityLayerChangedEventArgs(this.gameEntity, empire, layer2, layer));
+			this.OnLayerChanged(this, new EntityVisibilityLayerChangedEventArgs(this.gameEntity, empire, previousLayer, layer));
 		}
 	}
 
