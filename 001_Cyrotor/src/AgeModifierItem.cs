@@ -1043,13 +1043,13 @@ public class AgeModifierItem
             {
                 if (value is float)
                 {
-                    float toto = (float)value * AgeUtils.CurrentUpscaleFactor();
-                    value = toto;
+                    float scaledValue = (float)value * AgeUtils.CurrentUpscaleFactor();
+                    value = scaledValue;
                 }
                 else if (value is int)
                 {
-                    int toto = (int)value;
-                    value = Mathf.RoundToInt(AgeUtils.CurrentUpscaleFactor() * toto);
+                    int intValue = (int)value;
+                    value = Mathf.RoundToInt(AgeUtils.CurrentUpscaleFactor() * intValue);
                 }
             }
 
@@ -1420,14 +1420,14 @@ public class AgeModifierItem
             {
                 if (value is float)
                 {
-                    float toto = (float)value / AgeUtils.CurrentUpscaleFactor();
-                    value = toto;
+                    float unscaledValue = (float)value / AgeUtils.CurrentUpscaleFactor();
+                    value = unscaledValue;
                 }
                 else if (value is int)
                 {
-                    int toto = (int)value;
-                    int titi = Mathf.RoundToInt((float)toto / AgeUtils.CurrentUpscaleFactor()); // Cast to Float for round method.
-                    value = titi;
+                    int intValue = (int)value;
+                    int unscaledIntValue = Mathf.RoundToInt((float)intValue / AgeUtils.CurrentUpscaleFactor()); // Cast to Float for round method.
+                    value = unscaledIntValue;
                 }
             }
             return value;
