@@ -340,9 +340,9 @@ public class GalaxySpaceShipTester : HxFxBehaviour
         // Before arrival the ratio exceeds 1 and is clamped, so the full offset holds. With
         // ftlDuration 0.25, 0.1 s after arrival the ratio is 0.6, giving (0, 0, -90).
         float remainingRatio = (hull.ArriveInTime + ftlDuration - hull.CurrentTime()) / ftlDuration;
-        float value = Math.Max(0f, Math.Min(1f, remainingRatio));
-        Vector3 v = Vector3.Lerp(Vector3.zero, ftlOffset, value);
-        shipContent.transform.localPosition = v;
+        float clampedRatio = Math.Max(0f, Math.Min(1f, remainingRatio));
+        Vector3 contentOffset = Vector3.Lerp(Vector3.zero, ftlOffset, clampedRatio);
+        shipContent.transform.localPosition = contentOffset;
       }
       else
       {
@@ -837,9 +837,9 @@ public class GalaxySpaceShipTester : HxFxBehaviour
     {
       // The setter ignores an unchanged value. Going through null destroys and clears the old
       // ship, then respawns it.
-      GameObject b = this.ShipPrefab;
+      GameObject previousPrefab = this.ShipPrefab;
       this.ShipPrefab = null;
-      this.ShipPrefab = b;
+      this.ShipPrefab = previousPrefab;
       this.disableCalled = false;
     }
   }

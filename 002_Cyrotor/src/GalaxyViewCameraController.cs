@@ -399,14 +399,14 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 		}
 		// A ray that misses the plane, whether parallel or pointing away, returns Vector3.zero.
 		// Callers cannot tell this apart from a real hit at the origin.
-		Vector3 zero = Vector3.zero;
+		Vector3 planePoint = Vector3.zero;
 		Ray ray = camera.ScreenPointToRay(screenPosition);
-		float d = 0f;
-		if (plane.Raycast(ray, out d))
+		float hitDistance = 0f;
+		if (plane.Raycast(ray, out hitDistance))
 		{
-			zero = ray.GetPoint(d);
+			planePoint = ray.GetPoint(hitDistance);
 		}
-		return zero;
+		return planePoint;
 	}
 
 	private void InitializedInputs()
