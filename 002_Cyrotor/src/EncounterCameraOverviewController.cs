@@ -110,12 +110,12 @@ public class EncounterCameraOverviewController : MonoBehaviour
 				this.aspectRatio = camera.aspect;
 				this.initialPosition = this.CameraPosition;
 				this.initialRotation = this.CameraRotation;
-				Vector3 position;
-				Vector3 b;
-				this.GetTargetCameraPosition(this.aspectRatio, out position, out b);
+				Vector3 targetPosition;
+				Vector3 targetViewPoint;
+				this.GetTargetCameraPosition(this.aspectRatio, out targetPosition, out targetViewPoint);
 				// Starts the look-at point straight ahead at the target's distance, so the
 				// rotation blend begins from the current view without a jump.
-				this.initialViewPoint = this.CameraPosition + this.CameraRotation * Vector3.forward * (this.CameraPosition - b).magnitude;
+				this.initialViewPoint = this.CameraPosition + this.CameraRotation * Vector3.forward * (this.CameraPosition - targetViewPoint).magnitude;
 			}
 		}
 		else

@@ -187,10 +187,10 @@ public class QuestExecutionTreeDecorator_FleetDocked : QuestExecutionTreeDecorat
         // and also appear in the list.
         if (this.System != null)
         {
-            GameNode b = null;
+            GameNode targetSystem = null;
             // A value that fails to read is only logged here. Whether the event matches is decided
             // by the comparison that follows.
-            if (!this.System.TryGetValue<GameNode>(out b))
+            if (!this.System.TryGetValue<GameNode>(out targetSystem))
             {
                 Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid system !", new object[]
                 {
@@ -198,7 +198,7 @@ public class QuestExecutionTreeDecorator_FleetDocked : QuestExecutionTreeDecorat
                     base.GetType().ToString()
                 });
             }
-            if (gameNode == null || b != gameNode)
+            if (gameNode == null || targetSystem != gameNode)
             {
                 return QuestExecutionState.Running;
             }
@@ -261,8 +261,8 @@ public class QuestExecutionTreeDecorator_FleetDocked : QuestExecutionTreeDecorat
         // matches.
         if (this.Fleet != null)
         {
-            Fleet a = null;
-            if (!this.Fleet.TryGetValue<Fleet>(out a))
+            Fleet targetFleet = null;
+            if (!this.Fleet.TryGetValue<Fleet>(out targetFleet))
             {
                 Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid fleet !", new object[]
                 {
@@ -270,7 +270,7 @@ public class QuestExecutionTreeDecorator_FleetDocked : QuestExecutionTreeDecorat
                     base.GetType().ToString()
                 });
             }
-            if (fleet == null || a != fleet)
+            if (fleet == null || targetFleet != fleet)
             {
                 return QuestExecutionState.Running;
             }
