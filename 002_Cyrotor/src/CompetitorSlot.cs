@@ -256,14 +256,14 @@ public class CompetitorSlot : GuiBehaviour
 		for (int i = 0; i < Gui.GuiWrapperProviderService.GuiFactions.Count; i++)
 		{
 			GuiFaction guiFaction = Gui.GuiWrapperProviderService.GuiFactions[i];
-			Faction f = guiFaction.Faction;
+			Faction candidateFaction = guiFaction.Faction;
 
 			bool isCustomAndValid = false;
 			if (guiFaction.IsCustom && allowCustonFactions)
 			{
 				int count;
 				int index;
-				if (f.IsValidCustomFaction(out count, out index, false))
+				if (candidateFaction.IsValidCustomFaction(out count, out index, false))
 				{
 					// Without fullValidityCheck, passing IsValidCustomFaction is enough. The full
 					// check also needs non-negative count and index.
@@ -271,7 +271,7 @@ public class CompetitorSlot : GuiBehaviour
 				}
 			}
 
-			if (guiFaction.IsMajor && !f.IsHidden && ((!guiFaction.IsCustom || isCustomAndValid)))
+			if (guiFaction.IsMajor && !candidateFaction.IsHidden && ((!guiFaction.IsCustom || isCustomAndValid)))
 			{
 				this.filteredGuiFactions.Add(guiFaction);
 			}

@@ -119,7 +119,7 @@ public class GameServerState : GameState
         {
             this.gameClientStateQualifiedNames.Add(typeFromHandle, typeFromHandle.AssemblyQualifiedName);
         }
-        string b = this.gameClientStateQualifiedNames[typeFromHandle];
+        string expectedStateName = this.gameClientStateQualifiedNames[typeFromHandle];
         foreach (GameClientConnection gameClientConnection in this.GameServer.GameClientConnections.Values)
         {
             if ((gameClientConnection.GameClientConnectionFlags & GameClientConnectionFlags.PendingConnection) == GameClientConnectionFlags.None)
@@ -127,7 +127,7 @@ public class GameServerState : GameState
                 switch (gameClientConnection.GameClientConnectionState)
                 {
                     case GameClientConnectionState.AuthenticatedToServer:
-                        if (gameClientConnection.GameClientState != b)
+                        if (gameClientConnection.GameClientState != expectedStateName)
                         {
                             return false;
                         }

@@ -1667,22 +1667,22 @@ public static class Gui
         {
             return;
         }
-        string empty = string.Empty;
+        string shortcutsText = string.Empty;
         if (!inputBinding.PrimaryKeyCombination.Equals(KeyCombination.None))
         {
-            empty += HighlightText(inputBinding.PrimaryKeyCombination.ToLocalizedString());
+            shortcutsText += HighlightText(inputBinding.PrimaryKeyCombination.ToLocalizedString());
         }
         if (!inputBinding.SecondaryKeyCombination.Equals(KeyCombination.None))
         {
-            if (!string.IsNullOrEmpty(empty))
+            if (!string.IsNullOrEmpty(shortcutsText))
             {
-                empty = empty + " " + Localize("%Or") + " ";
+                shortcutsText = shortcutsText + " " + Localize("%Or") + " ";
             }
-            empty += HighlightText(inputBinding.SecondaryKeyCombination.ToLocalizedString());
+            shortcutsText += HighlightText(inputBinding.SecondaryKeyCombination.ToLocalizedString());
         }
-        if (!string.IsNullOrEmpty(empty))
+        if (!string.IsNullOrEmpty(shortcutsText))
         {
-            baseLocalizedString = baseLocalizedString + "\n" + Localize("%InputBindingsShortcutTitle", empty);
+            baseLocalizedString = baseLocalizedString + "\n" + Localize("%InputBindingsShortcutTitle", shortcutsText);
         }
     }
 

@@ -47,7 +47,7 @@ public class PanelFeaturePoliticsExperiencePrerequisite : GuiPanelFeature
           }
           else
           {
-            string empty = string.Empty;
+            string prerequisitesText = string.Empty;
             // Only the first PoliticsExperiencePrerequisite counts, because both branches below
             // leave the loop.
             for (int index = 0; index < prerequisiteProvider.Prerequisites.Length; ++index)
@@ -62,9 +62,9 @@ public class PanelFeaturePoliticsExperiencePrerequisite : GuiPanelFeature
                 guiPolitics.FindExperienceInformation(out points, out experienceNeededForNextRank, out title);
                 // The rank title comes from the required experience as a fraction of the next-rank
                 // amount. The politics symbol follows it.
-                string str = Gui.Localize(GuiPolitics.FindExperienceTitle(prerequisite.PoliticsExperienceRequired / experienceNeededForNextRank)) + " " + guiPolitics.SymbolString;
+                string rankTitle = Gui.Localize(GuiPolitics.FindExperienceTitle(prerequisite.PoliticsExperienceRequired / experienceNeededForNextRank)) + " " + guiPolitics.SymbolString;
                 // An unmet prerequisite is shown in the "FailedPrerequisite" colour.
-                empty = !Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite((SimulationObject) simulationObjectWrapper, (Prerequisite) prerequisite) ? empty + Gui.ColorizeText(str, Gui.GetColor((StaticString) "FailedPrerequisite", false)) : empty + str;
+                prerequisitesText = !Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite((SimulationObject) simulationObjectWrapper, (Prerequisite) prerequisite) ? prerequisitesText + Gui.ColorizeText(rankTitle, Gui.GetColor((StaticString) "FailedPrerequisite", false)) : prerequisitesText + rankTitle;
                 Gui.Assert(experienceNeededForNextRank > 0.0f);
                 // Keeps the gauge divisions below from dividing by a zero next-rank amount.
                 if ((double) experienceNeededForNextRank > 0.0)
@@ -86,13 +86,13 @@ public class PanelFeaturePoliticsExperiencePrerequisite : GuiPanelFeature
             }
             // With no experience prerequisite, the section shows the minimal experience title with
             // the neutral symbol and empties the gauge.
-            if (string.IsNullOrEmpty(empty))
+            if (string.IsNullOrEmpty(prerequisitesText))
             {
-              empty = Gui.Localize(Gui.GetTitle(PoliticsExperienceStatusDefinition.MinimalExperienceName)) + " " + Gui.GetSymbolString(PoliticsDefinition.NeutralPolitics, true, false);
+              prerequisitesText = Gui.Localize(Gui.GetTitle(PoliticsExperienceStatusDefinition.MinimalExperienceName)) + " " + Gui.GetSymbolString(PoliticsDefinition.NeutralPolitics, true, false);
               this.PoliticsExperienceGauge.PercentRight = 0.0f;
               this.PoliticsCurrentExperienceMarker.Visible = false;
             }
-            this.PoliticsExperienceValue.Text = empty;
+            this.PoliticsExperienceValue.Text = prerequisitesText;
           }
           // Visibility follows whatever text the value label holds.
           this.AgeTransform.Visible = !string.IsNullOrEmpty(this.PoliticsExperienceValue.Text);

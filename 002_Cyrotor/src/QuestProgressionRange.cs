@@ -274,8 +274,8 @@ public class QuestProgressionRange : ISerializable
 		{
 			return 0;
 		}
-		float f = ratio * (float)(this.ProgressEndValue - this.ProgressStartValue);
-		return (int)f.FloorTowardZero() + this.ProgressStartValue;
+		float progressOffset = ratio * (float)(this.ProgressEndValue - this.ProgressStartValue);
+		return (int)progressOffset.FloorTowardZero() + this.ProgressStartValue;
 	}
 
 	public class EmpireProgression : ISerializable

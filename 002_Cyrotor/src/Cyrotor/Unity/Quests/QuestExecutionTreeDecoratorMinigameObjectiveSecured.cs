@@ -73,8 +73,8 @@ namespace Cyrotor.Unity.Quests
 			}
 			if (this.TeamName != null)
 			{
-				string b;
-				if (!this.TeamName.TryGetValue<string>(out b))
+				string inputTeamName;
+				if (!this.TeamName.TryGetValue<string>(out inputTeamName))
 				{
 					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid input TeamName !", new object[]
 					{
@@ -84,7 +84,7 @@ namespace Cyrotor.Unity.Quests
 					return QuestExecutionState.Running;
 				}
 				// The team match is an exact string comparison against the objective's Winner.
-				if (e.Objective.Winner != b)
+				if (e.Objective.Winner != inputTeamName)
 				{
 					return QuestExecutionState.Running;
 				}
