@@ -612,9 +612,9 @@ public class GalaxySpaceShipTester : HxFxBehaviour
       float halfStepRotationalSpeed = rotationalSpeed + yawPower * currentDeltaTime * 0.5f;
       rotationalSpeed = rotationalSpeed + yawPower * currentDeltaTime;
       // 180/pi converts the angle step from radians to degrees for Quaternion.Euler.
-      Quaternion quaternion = Quaternion.Euler(new Vector3(0f, halfStepRotationalSpeed * currentDeltaTime * 180f / 3.14159274f, 0f));
+      Quaternion yawStep = Quaternion.Euler(new Vector3(0f, halfStepRotationalSpeed * currentDeltaTime * 180f / Mathf.PI, 0f));
       // Pre-multiplying turns the holder about its parent's Y axis.
-      mainHolder.transform.localRotation = quaternion * mainHolder.transform.localRotation;
+      mainHolder.transform.localRotation = yawStep * mainHolder.transform.localRotation;
       for (int j = 0; j < galaxyModuleThrusters.Count; j++)
       {
         // Rotational thrust passed to the effects is normalised to the range -1 to 1.
