@@ -433,12 +433,12 @@ public class DiplomacyScreen : GuiScreen, IGameplayLockedScreen, IAnimationDataP
 					this.CenterEmpireHologramAgeTransform.Visible = true;
 					this.CenterEmpireHologram.Bind(gameObject, null, true, true, null, this.PlayerGuiEmpire.Empire, this.CenterGuiEmpire.Empire);
 					Rect globalPosition = this.CenterRingIconDummy.GetGlobalPosition();
-					Vector2 vector = this.AgeScreen.LocalToCameraPoint(globalPosition.position);
+					Vector2 hologramPosition = this.AgeScreen.LocalToCameraPoint(globalPosition.position);
 					// This places the hologram's bottom-centre on the ring dummy's point. For a
 					// 200 by 300 hologram at (500, 400), the position becomes (400, 100).
-					vector.x -= 0.5f * this.CenterEmpireHologramAgeTransform.Width;
-					vector.y -= this.CenterEmpireHologramAgeTransform.Height;
-					this.CenterEmpireHologramAgeTransform.Position = new Rect(vector, this.CenterEmpireHologramAgeTransform.Position.size);
+					hologramPosition.x -= 0.5f * this.CenterEmpireHologramAgeTransform.Width;
+					hologramPosition.y -= this.CenterEmpireHologramAgeTransform.Height;
+					this.CenterEmpireHologramAgeTransform.Position = new Rect(hologramPosition, this.CenterEmpireHologramAgeTransform.Position.size);
 					this.CenterEmpireHologram.Refresh();
 				}
 			}

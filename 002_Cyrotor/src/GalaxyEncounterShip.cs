@@ -586,8 +586,8 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 
 	private Vector3 GetPositionInFormation()
 	{
-		Vector3 vector = GalaxyEncounterFlotilla.transform.rotation * encounterShip.FormationPosition;
-		return GalaxyEncounterFlotilla.transform.position + vector;
+		Vector3 rotatedOffset = GalaxyEncounterFlotilla.transform.rotation * encounterShip.FormationPosition;
+		return GalaxyEncounterFlotilla.transform.position + rotatedOffset;
 	}
 
 	public void InitAssaultTrajectories()

@@ -19,14 +19,14 @@ public class GuiHighlightProjectedCurveTarget : GuiHighlightProjectedBaseTarget
 		{
 			HarmonizePointsNumber(Curve, highlightCurve);
 			Rect rect = Curve.AgeTransform.GetGlobalPosition();
-			Vector2 vector = new Vector2(rect.xMin, rect.yMin);
+			Vector2 curveOrigin = new Vector2(rect.xMin, rect.yMin);
 			for (int i = 0; i < Curve.PointCount; i++)
 			{
 				// Model points are local to the curve's AgeTransform; adding its global top-left
 				// gives screen coordinates.
-				Vector2 p = vector + Curve.GetPointAt(i).Position;
-				p = ScreenToCameraPoint(p);
-				highlightCurve.SetPointPositionAt(i, p);
+				Vector2 point = curveOrigin + Curve.GetPointAt(i).Position;
+				point = ScreenToCameraPoint(point);
+				highlightCurve.SetPointPositionAt(i, point);
 			}
 		}
 	}

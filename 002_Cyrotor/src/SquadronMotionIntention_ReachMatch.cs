@@ -62,12 +62,12 @@ public class SquadronMotionIntention_ReachMatch : SquadronMotionIntention
 		// At current time 4.0 in that example, t = 0.5, halfway from the start point to the match.
 		// The match position is re-read each update, so the end point can move.
 		float t = elapsed / this.motionDuration;
-		Vector3 vector = this.match.Position - squadron.Position;
+		Vector3 toMatch = this.match.Position - squadron.Position;
 		// The threshold is the smallest positive float. A zero vector skips LookRotation and keeps
 		// the previous rotation.
-		if (vector.sqrMagnitude >= 1.401298E-45f)
+		if (toMatch.sqrMagnitude >= float.Epsilon)
 		{
-			squadron.SetRotation(Quaternion.LookRotation(vector));
+			squadron.SetRotation(Quaternion.LookRotation(toMatch));
 		}
 		squadron.SetPosition(Vector3.Lerp(this.startingPosition, this.match.Position, t));
 	}
