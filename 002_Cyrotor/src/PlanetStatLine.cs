@@ -78,7 +78,7 @@ public class PlanetStatLine : GuiBehaviour
 			return;
 		}
 		// A float.MinValue or float.MaxValue bound marks the range as unset.
-		if (this.stat.Min > -3.40282347E+38f && this.stat.Max < 3.40282347E+38f)
+		if (this.stat.Min > float.MinValue && this.stat.Max < float.MaxValue)
 		{
 			this.SetRandomFloatValue();
 		}
