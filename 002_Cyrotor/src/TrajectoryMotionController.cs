@@ -191,7 +191,7 @@ public class TrajectoryMotionController : IDisposable
 			}
 		}
 		Vector3 curvePosition;
-		Quaternion quaternion;
+		Quaternion curveRotation;
 		// Example: checkpoint at 10, distance 9.5, speed 2, smooth delta 0.5 gives a step of 1
 		// clipped to 0.5, landing on 10. Once the gap is 0, no clamp applies and motion continues.
 		float gapToCheckpoint = this.nextCheckpointStartingDistance - this.distanceCurrent;
@@ -202,7 +202,7 @@ public class TrajectoryMotionController : IDisposable
 		}
 		this.distanceCurrent += stepDistance;
 		// Only position plus offset is refreshed here. RotationCurrent is not set by this call.
-		bool result = this.Trajectory.GetCurvePositionAndRotation(this.distanceCurrent, ref this.arcCurrent, out curvePosition, out quaternion);
+		bool result = this.Trajectory.GetCurvePositionAndRotation(this.distanceCurrent, ref this.arcCurrent, out curvePosition, out curveRotation);
 		this.PositionCurrent = curvePosition + this.TrajectoryOffset;
 		return result;
 	}
