@@ -449,10 +449,10 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		{
 			IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>();
 			global::Encounter.AssertNotNull(database);
-			SimulationDescriptor o;
-			if (database.TryGetValue(modeDescriptorName, out o))
+			SimulationDescriptor modeDescriptor;
+			if (database.TryGetValue(modeDescriptorName, out modeDescriptor))
 			{
-				this.AddDescriptor(o, false);
+				this.AddDescriptor(modeDescriptor, false);
 			}
 		}
 		this.Refresh(false);
@@ -555,12 +555,12 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		}
 		if (this.availablePlays.Count == 0)
 		{
-			EncounterPlayDefinition o = null;
+			EncounterPlayDefinition fallbackPlay = null;
 			StaticString name = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue(EncounterGroup.FallbackPlayRegistryKey);
 			IDatabase<EncounterPlayDefinition> database = Databases.GetDatabase<EncounterPlayDefinition>();
-			if (database != null && database.TryGetValue(name, out o))
+			if (database != null && database.TryGetValue(name, out fallbackPlay))
 			{
-				this.availablePlays.Add(o);
+				this.availablePlays.Add(fallbackPlay);
 			}
 		}
 	}
@@ -1040,16 +1040,16 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		{
 			name = EncounterGroup.defenderDescriptorName;
 		}
-		SimulationDescriptor o;
-		if (name != null && database.TryGetValue(name, out o))
+		SimulationDescriptor roleDescriptor;
+		if (name != null && database.TryGetValue(name, out roleDescriptor))
 		{
 			if (add)
 			{
-				this.AddDescriptor(o, false);
+				this.AddDescriptor(roleDescriptor, false);
 			}
 			else
 			{
-				this.RemoveDescriptor(o);
+				this.RemoveDescriptor(roleDescriptor);
 			}
 		}
 	}
