@@ -594,10 +594,10 @@ public class GalaxyEncounterModule_Squadron : GalaxyEncounterModule, IMotionCont
         get
         {
             // A scale factor of 1 is used when there is no encounter module.
-            var e = encounterModule;
-            if (e != null)
+            var squadronModule = encounterModule;
+            if (squadronModule != null)
             {
-                return e.GetPropertyValue(SimulationProperties.EncounterModule_Squadron.GuiBattleCardScaleFactor);
+                return squadronModule.GetPropertyValue(SimulationProperties.EncounterModule_Squadron.GuiBattleCardScaleFactor);
             }
 
             return 1f;
