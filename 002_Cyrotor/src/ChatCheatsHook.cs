@@ -42,11 +42,11 @@ public class ChatCheatsHook : IChatMessageHook
 			}
 			if (message.Text.StartsWith("/testlockey"))
 			{
-				string str = message.Text.Replace("/testlockey", string.Empty).Replace(" ", string.Empty);
+				string locKey = message.Text.Replace("/testlockey", string.Empty).Replace(" ", string.Empty);
 				TestLocKeyDebugWindow window = Gui.GuiService.GetWindow<TestLocKeyDebugWindow>(true);
 				if (window != null)
 				{
-					window.LocKey = str;
+					window.LocKey = locKey;
 					if (window.Shown)
 					{
 						Gui.GuiService.HideWindow(window, true);

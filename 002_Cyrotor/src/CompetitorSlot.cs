@@ -319,12 +319,12 @@ public class CompetitorSlot : GuiBehaviour
 		{
 			// Separators are stripped before comparing with the stored name. Only a changed, valid
 			// name is saved and requested; otherwise Refresh restores the row.
-			string str = this.PlayerNameLabel.Text.RemoveSeparators(true);
-			string valueStr = Application.Registry.GetValue(LobbySlot.RegistryPathPrefix + LobbySlot.CustomUsernameSuffix);
-			if (this.session != null && str != valueStr && this.CheckCustomUsername(ref str))
+			string playerName = this.PlayerNameLabel.Text.RemoveSeparators(true);
+			string storedName = Application.Registry.GetValue(LobbySlot.RegistryPathPrefix + LobbySlot.CustomUsernameSuffix);
+			if (this.session != null && playerName != storedName && this.CheckCustomUsername(ref playerName))
 			{
-				Application.Registry.SetValue(LobbySlot.RegistryPathPrefix + LobbySlot.CustomUsernameSuffix, str);
-				SessionHelper.RequestChangeName(this.session, this.LobbySlot.Index, ref str);
+				Application.Registry.SetValue(LobbySlot.RegistryPathPrefix + LobbySlot.CustomUsernameSuffix, playerName);
+				SessionHelper.RequestChangeName(this.session, this.LobbySlot.Index, ref playerName);
 			}
 			else
 			{
@@ -335,9 +335,9 @@ public class CompetitorSlot : GuiBehaviour
 	
 	private void OnRenamingChangedCb(GameObject obj = null)
 	{
-		string str = this.PlayerNameLabel.Text;
+		string playerName = this.PlayerNameLabel.Text;
 		// This only tints the name while typing. The name is sent when focus leaves the field.
-		this.PlayerNameTextField.Label.TintColor = (this.CheckCustomUsername(ref str) ? CompetitorSlot.NameTintColor : CompetitorSlot.NameErrorTintColor);
+		this.PlayerNameTextField.Label.TintColor = (this.CheckCustomUsername(ref playerName) ? CompetitorSlot.NameTintColor : CompetitorSlot.NameErrorTintColor);
 	}
 	
 	private void OnRenamingValidatedCb(GameObject obj = null)

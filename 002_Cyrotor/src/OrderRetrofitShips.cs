@@ -108,11 +108,11 @@ public class OrderRetrofitShips : Order
 
   public override string ToString()
   {
-    string str = string.Empty;
+    string shipGuids = string.Empty;
     for (int index = 0; index < this.ShipsToRetrofit.Count; ++index)
-      str = str + (index == 0 ? string.Empty : ",") + this.ShipsToRetrofit[index].ShipGUID;
+      shipGuids = shipGuids + (index == 0 ? string.Empty : ",") + this.ShipsToRetrofit[index].ShipGUID;
     // Lists only ship GUIDs joined by commas, as in "a,b,c". Design GUIDs and costs are left out.
-    return string.Format("{0}, ShipsGUID: {1}", (object) base.ToString(), (object) str);
+    return string.Format("{0}, ShipsGUID: {1}", (object) base.ToString(), (object) shipGuids);
   }
 
   /// <summary>
