@@ -637,7 +637,7 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 	/// </summary>
 	public List<Vector3> ComputeControlPointsForArcAroundNode(Vector3 nodePosition, Vector3 startPosition, Vector3 endPosition, Quaternion startOrientation, Quaternion endOrientation, float uTurnMaxAngle, float uTurnRadius, float angleMinPrecision)
 	{
-		List<Vector3> list = new List<Vector3>();
+		List<Vector3> loopPoints = new List<Vector3>();
 		Vector3 startArm = startPosition - nodePosition;
 		Vector3 endArm = endPosition - nodePosition;
 		float angle = Vector3.Angle(startArm, endArm);
@@ -684,11 +684,11 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 			// The loop centre lies two radii from the midpoint toward the node. The three points
 			// go side, tip and opposite side at one radius.
 			Vector3 loopCenter = midpoint + towardNode * (uTurnRadius * 2f);
-			list.Add(loopCenter + side * uTurnRadius);
-			list.Add(loopCenter + towardNode * uTurnRadius);
-			list.Add(loopCenter - side * uTurnRadius);
+			loopPoints.Add(loopCenter + side * uTurnRadius);
+			loopPoints.Add(loopCenter + towardNode * uTurnRadius);
+			loopPoints.Add(loopCenter - side * uTurnRadius);
 		}
-		return list;
+		return loopPoints;
 	}
 
 	/// <summary>

@@ -256,7 +256,7 @@ using UnityEngine;
 			// the same encounter.
 			ships.Shuffle(this.random);
 
-			Dictionary<GameEntityGUID, float> dictionary = new Dictionary<GameEntityGUID, float>(ships.Count);
+			Dictionary<GameEntityGUID, float> damagesByShip = new Dictionary<GameEntityGUID, float>(ships.Count);
 			for (int i = 0; i < ships.Count; i++)
 			{
 				Ship ship = ships[i];
@@ -271,7 +271,7 @@ using UnityEngine;
 					remainingDamage -= damage;
 				}
 
-				dictionary.Add(ship.GUID, damage);
+				damagesByShip.Add(ship.GUID, damage);
 			}
 
 			// The second pass tops ships up to their health, in the same order, until the total is
@@ -279,13 +279,13 @@ using UnityEngine;
 			for (int i = 0; i < ships.Count && remainingDamage > 0f; i++)
 			{
 				Ship ship = ships[i];
-				float assignedDamage = dictionary[ship.GUID];
+				float assignedDamage = damagesByShip[ship.GUID];
 				float topUp = Mathf.Min((float)ship.Health - assignedDamage, remainingDamage);
-				dictionary[ship.GUID] += topUp;
+				damagesByShip[ship.GUID] += topUp;
 				remainingDamage -= topUp;
 			}
 
-			return dictionary;
+			return damagesByShip;
 		}
 
 		/// <summary>
@@ -294,15 +294,15 @@ using UnityEngine;
 		/// </summary>
 		private Dictionary<GameEntityGUID, float> GetRetreatDamages(List<Ship> ships)
 		{
-			Dictionary<GameEntityGUID, float> dictionary = new Dictionary<GameEntityGUID, float>();
+			Dictionary<GameEntityGUID, float> damagesByShip = new Dictionary<GameEntityGUID, float>();
 
 			for (int i = 0; i < ships.Count; i++)
 			{
 				Ship ship = ships[i];
-				dictionary.Add(ship.GUID, (float)ship.MaximumHealth * 0.60f);
+				damagesByShip.Add(ship.GUID, (float)ship.MaximumHealth * 0.60f);
 			}
 
-			return dictionary;
+			return damagesByShip;
 		}
 
 		/// <summary>
