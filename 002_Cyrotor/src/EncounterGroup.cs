@@ -648,7 +648,7 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 			}
 			else
 			{
-				Dictionary<StaticString, float> dictionary = new Dictionary<StaticString, float>();
+				Dictionary<StaticString, float> efficienciesByRange = new Dictionary<StaticString, float>();
 				for (int i = 0; i < this.availablePlays.Count; i++)
 				{
 					EncounterPlayDefinition encounterPlayDefinition = this.availablePlays[i];
@@ -663,11 +663,11 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 						for (int k = 0; k < encounterFlotillaSetup.ShipSetups.Count; k++)
 						{
 							EncounterShipSetup encounterShipSetup = encounterFlotillaSetup.ShipSetups[k];
-							dictionary.Clear();
-							encounterShipSetup.Ship.ComputeRangeEfficiencies(dictionary);
+							efficienciesByRange.Clear();
+							encounterShipSetup.Ship.ComputeRangeEfficiencies(efficienciesByRange);
 							// The indexer throws if the ship reports no efficiency for the
 							// flotilla's optimal range.
-							efficiencySum += dictionary[encounterFlotillaSetup.FlotillaDefinition.OptimalRangeName];
+							efficiencySum += efficienciesByRange[encounterFlotillaSetup.FlotillaDefinition.OptimalRangeName];
 							shipCount += 1f;
 						}
 					}
@@ -683,30 +683,30 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 
 	public List<Ship> GetInitialSetupShips()
 	{
-		List<Ship> list = new List<Ship>();
+		List<Ship> ships = new List<Ship>();
 		for (int i = 0; i < this.InitialSetup.FlotillaSetups.Count; i++)
 		{
 			EncounterFlotillaSetup encounterFlotillaSetup = this.InitialSetup.FlotillaSetups[i];
 			for (int j = 0; j < encounterFlotillaSetup.ShipSetups.Count; j++)
 			{
-				list.Add(encounterFlotillaSetup.ShipSetups[j].Ship);
+				ships.Add(encounterFlotillaSetup.ShipSetups[j].Ship);
 			}
 		}
-		return list;
+		return ships;
 	}
 
 	public List<EncounterShipSetup> GetInitialSetupShipSetups()
 	{
-		List<EncounterShipSetup> list = new List<EncounterShipSetup>();
+		List<EncounterShipSetup> shipSetups = new List<EncounterShipSetup>();
 		for (int i = 0; i < this.InitialSetup.FlotillaSetups.Count; i++)
 		{
 			EncounterFlotillaSetup encounterFlotillaSetup = this.InitialSetup.FlotillaSetups[i];
 			for (int j = 0; j < encounterFlotillaSetup.ShipSetups.Count; j++)
 			{
-				list.Add(encounterFlotillaSetup.ShipSetups[j]);
+				shipSetups.Add(encounterFlotillaSetup.ShipSetups[j]);
 			}
 		}
-		return list;
+		return shipSetups;
 	}
 
 	public IEnumerable<EncounterShip> GetNonHeroEncounterShips()
@@ -780,16 +780,16 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 	{
 		bestDPS = 0f;
 		WeaponType result = WeaponType.Undefined;
-		WeaponType[] array = Enum.GetValues(typeof(WeaponType)) as WeaponType[];
-		if (array != null)
+		WeaponType[] weaponTypes = Enum.GetValues(typeof(WeaponType)) as WeaponType[];
+		if (weaponTypes != null)
 		{
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < weaponTypes.Length; i++)
 			{
-				float dpsfromWeaponType = this.GetDPSFromWeaponType(array[i]);
+				float dpsfromWeaponType = this.GetDPSFromWeaponType(weaponTypes[i]);
 				if (dpsfromWeaponType > bestDPS)
 				{
 					bestDPS = dpsfromWeaponType;
-					result = array[i];
+					result = weaponTypes[i];
 				}
 			}
 		}
@@ -804,8 +804,8 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 	{
 		float bestScore = 0f;
 		ModuleDefinition result = null;
-		Dictionary<ModuleDefinition, float> dictionary = this.ComputeDefenseScores();
-		foreach (KeyValuePair<ModuleDefinition, float> keyValuePair in dictionary)
+		Dictionary<ModuleDefinition, float> defenseScores = this.ComputeDefenseScores();
+		foreach (KeyValuePair<ModuleDefinition, float> keyValuePair in defenseScores)
 		{
 			if (keyValuePair.Value > bestScore)
 			{
@@ -1160,7 +1160,7 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 
 	private Dictionary<ModuleDefinition, float> ComputeDefenseScores()
 	{
-		Dictionary<ModuleDefinition, float> dictionary = new Dictionary<ModuleDefinition, float>();
+		Dictionary<ModuleDefinition, float> defenseScores = new Dictionary<ModuleDefinition, float>();
 		for (int i = 0; i < this.Flotillas.Length; i++)
 		{
 			EncounterFlotilla encounterFlotilla = this.Flotillas[i];
@@ -1175,20 +1175,20 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 						EncounterModule encounterModule = encounterShipSection.Modules[l];
 						if (encounterModule.ModuleDefinition.Category == ModuleCategory.Defense)
 						{
-							if (!dictionary.ContainsKey(encounterModule.ModuleDefinition))
+							if (!defenseScores.ContainsKey(encounterModule.ModuleDefinition))
 							{
-								dictionary.Add(encounterModule.ModuleDefinition, encounterModule.GetPropertyValue(SimulationProperties.ShipModule_Defense.DefenseCore));
+								defenseScores.Add(encounterModule.ModuleDefinition, encounterModule.GetPropertyValue(SimulationProperties.ShipModule_Defense.DefenseCore));
 							}
 							else
 							{
-								dictionary[encounterModule.ModuleDefinition] += encounterModule.GetPropertyValue(SimulationProperties.ShipModule_Defense.DefenseCore);
+								defenseScores[encounterModule.ModuleDefinition] += encounterModule.GetPropertyValue(SimulationProperties.ShipModule_Defense.DefenseCore);
 							}
 						}
 					}
 				}
 			}
 		}
-		return dictionary;
+		return defenseScores;
 	}
 
 	/// <summary>
