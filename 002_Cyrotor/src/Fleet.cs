@@ -587,7 +587,7 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 	public IEnumerable<StaticString> GetCollectibleResources()
 	{
 		// Keeps the first-seen order and drops duplicates across ships and modules.
-		List<StaticString> list = new List<StaticString>();
+		List<StaticString> collectibleResources = new List<StaticString>();
 		foreach (Ship ship in ShipsIncludingHero)
 		{
 			foreach (LogisticsModuleDefinition item in ship.GetLogisticsModuleDefinitions())
@@ -595,14 +595,14 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 				for (int j = 0; j < item.CollectibleResources.Length; j++)
 				{
 					StaticString staticString = item.CollectibleResources[j];
-					if (!list.Contains(staticString))
+					if (!collectibleResources.Contains(staticString))
 					{
-						list.Add(staticString);
+						collectibleResources.Add(staticString);
 					}
 				}
 			}
 		}
-		return list;
+		return collectibleResources;
 	}
 
 	public float GetResourceCollectedPerTurn(StaticString resourceDefinitionName)

@@ -461,63 +461,63 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 	/// </summary>
 	public static string Encode(PopulationDefinition population)
 	{
-		List<string> list = new List<string>();
-		list.Add(population.XmlSerializableName);
-		list.Add(population.LocalizedName);
-		list.Add(population.UniquePopulationId.ToString());
-		list.Add((population.AffinityMapping != null) ? population.AffinityMapping.XmlSerializableName : string.Empty);
-		list.Add(((population.SupervisorGains != null) ? population.SupervisorGains.Length : 0).ToString());
+		List<string> fields = new List<string>();
+		fields.Add(population.XmlSerializableName);
+		fields.Add(population.LocalizedName);
+		fields.Add(population.UniquePopulationId.ToString());
+		fields.Add((population.AffinityMapping != null) ? population.AffinityMapping.XmlSerializableName : string.Empty);
+		fields.Add(((population.SupervisorGains != null) ? population.SupervisorGains.Length : 0).ToString());
 		if (population.SupervisorGains != null)
 		{
 			for (int i = 0; i < population.SupervisorGains.Length; i++)
 			{
 				SupervisorGain supervisorGain = population.SupervisorGains[i];
-				list.Add(supervisorGain.Name);
-				list.Add(supervisorGain.Weight.ToString(CultureInfo.InvariantCulture));
-				list.Add((supervisorGain.Tags != null) ? supervisorGain.ToString() : string.Empty);
+				fields.Add(supervisorGain.Name);
+				fields.Add(supervisorGain.Weight.ToString(CultureInfo.InvariantCulture));
+				fields.Add((supervisorGain.Tags != null) ? supervisorGain.ToString() : string.Empty);
 			}
 		}
-		list.Add(((population.DefaultPolitics != null) ? population.DefaultPolitics.Length : 0).ToString());
+		fields.Add(((population.DefaultPolitics != null) ? population.DefaultPolitics.Length : 0).ToString());
 		if (population.DefaultPolitics != null)
 		{
 			for (int j = 0; j < population.DefaultPolitics.Length; j++)
 			{
 				PopulationPoliticsDefinition populationPoliticsDefinition = population.DefaultPolitics[j];
-				list.Add(populationPoliticsDefinition.XmlSerializablePoliticsReference);
-				list.Add(populationPoliticsDefinition.BaseScore.ToString(CultureInfo.InvariantCulture));
-				list.Add(populationPoliticsDefinition.BaseTrend.ToString(CultureInfo.InvariantCulture));
+				fields.Add(populationPoliticsDefinition.XmlSerializablePoliticsReference);
+				fields.Add(populationPoliticsDefinition.BaseScore.ToString(CultureInfo.InvariantCulture));
+				fields.Add(populationPoliticsDefinition.BaseTrend.ToString(CultureInfo.InvariantCulture));
 			}
 		}
-		list.Add(((population.XmlSerializableTraits != null) ? population.XmlSerializableTraits.Length : 0).ToString());
+		fields.Add(((population.XmlSerializableTraits != null) ? population.XmlSerializableTraits.Length : 0).ToString());
 		if (population.XmlSerializableTraits != null)
 		{
 			for (int k = 0; k < population.XmlSerializableTraits.Length; k++)
 			{
-				list.Add(population.XmlSerializableTraits[k].Name);
+				fields.Add(population.XmlSerializableTraits[k].Name);
 			}
 		}
-		list.Add(((population.Desires != null) ? population.Desires.Length : 0).ToString());
+		fields.Add(((population.Desires != null) ? population.Desires.Length : 0).ToString());
 		if (population.Desires != null)
 		{
 			for (int l = 0; l < population.Desires.Length; l++)
 			{
-				list.Add(population.Desires[l].Name);
+				fields.Add(population.Desires[l].Name);
 			}
 		}
-		list.Add(((population.Wills != null) ? population.Wills.Length : 0).ToString());
+		fields.Add(((population.Wills != null) ? population.Wills.Length : 0).ToString());
 		if (population.Wills != null)
 		{
 			for (int m = 0; m < population.Wills.Length; m++)
 			{
-				list.Add(population.Wills[m].XmlSerializableName);
+				fields.Add(population.Wills[m].XmlSerializableName);
 			}
 		}
-		list.Add(((population.GrowthBoostLuxuryOptions != null) ? population.GrowthBoostLuxuryOptions.Length : 0).ToString());
+		fields.Add(((population.GrowthBoostLuxuryOptions != null) ? population.GrowthBoostLuxuryOptions.Length : 0).ToString());
 		if (population.GrowthBoostLuxuryOptions != null)
 		{
-			list.AddRange(population.GrowthBoostLuxuryOptions);
+			fields.AddRange(population.GrowthBoostLuxuryOptions);
 		}
-		return string.Join(",", list.ToArray());
+		return string.Join(",", fields.ToArray());
 	}
 
 	/// <summary>
@@ -775,9 +775,9 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 	/// </summary>
 	public List<SimulationDescriptor> GetDescriptors(StaticString defaultClass = null, bool assimilation = false, bool boosted = false)
 	{
-		List<SimulationDescriptor> list = new List<SimulationDescriptor>();
-		PopulationModifierDefinition[] array = (assimilation ? AssimilatedPopulationModifiersProviders : PopulationModifiersProviders);
-		foreach (PopulationModifierDefinition populationModifierDefinition in array)
+		List<SimulationDescriptor> descriptorList = new List<SimulationDescriptor>();
+		PopulationModifierDefinition[] modifierProviders = (assimilation ? AssimilatedPopulationModifiersProviders : PopulationModifiersProviders);
+		foreach (PopulationModifierDefinition populationModifierDefinition in modifierProviders)
 		{
 			if (populationModifierDefinition.Descriptors != null)
 			{
@@ -787,11 +787,11 @@ public class PopulationDefinition : ISerializable, IDatatableElement, ISuperviso
 				}
 				if (!populationModifierDefinition.DisplayWhenBoostedOnly || boosted)
 				{
-					list.AddRange(populationModifierDefinition.Descriptors);
+					descriptorList.AddRange(populationModifierDefinition.Descriptors);
 				}
 			}
 		}
-		return list;
+		return descriptorList;
 	}
 
 	/// <summary>

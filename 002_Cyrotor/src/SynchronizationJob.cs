@@ -211,11 +211,11 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		AIStreamHolderController.StreamHolders unusedStreamHolder = this.SafeStreamHolderRepository.GetUnusedStreamHolder(restRequestMessage);
 		try
 		{
-			var list = new System.Collections.Generic.List<object>();
+			var objects = new System.Collections.Generic.List<object>();
 			var service = Services.GetService<IUriService>();
 			IEnumerable<object> collection = service.GetObjects(restRequestMessage.Segments);
-			list.AddRange(collection);
-			Helper.SerializeResponseToStream(this.JsonRepository.JsonSerializer, unusedStreamHolder.GetStreamWriter(), list);
+			objects.AddRange(collection);
+			Helper.SerializeResponseToStream(this.JsonRepository.JsonSerializer, unusedStreamHolder.GetStreamWriter(), objects);
 		}
 		catch (Exception ex)
 		{
