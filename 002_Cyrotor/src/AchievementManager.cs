@@ -890,8 +890,8 @@ public class AchievementManager : SteamAchievementManager
 				// "FactionQuestHoratio" gives COMPLETE_FACTION_QUEST_HORATIO.
 				if (tags[i].ToString().StartsWith("FactionQuest"))
 				{
-					string text = tags[i].ToString().Replace("FactionQuest", string.Empty).ToUpper();
-					string achievementName = string.Format("COMPLETE_FACTION_QUEST_{0}", text);
+					string factionName = tags[i].ToString().Replace("FactionQuest", string.Empty).ToUpper();
+					string achievementName = string.Format("COMPLETE_FACTION_QUEST_{0}", factionName);
 
 					base.SetAchievement(achievementName);
 

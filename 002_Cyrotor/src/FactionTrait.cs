@@ -405,7 +405,7 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 		{
 			throw new ArgumentNullException("factionTraits");
 		}
-		List<FactionTrait> list = new List<FactionTrait>(factionTraits);
+		List<FactionTrait> traits = new List<FactionTrait>(factionTraits);
 		int startOfPreviousIteration = 0;
 		List<FactionTrait> subTraits = new List<FactionTrait>();
 		do
@@ -413,9 +413,9 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 			subTraits.Clear();
 			// The index carries over between passes, so each entry is scanned only once. A pass
 			// that adds nothing ends the loop, which also stops reference cycles.
-			for (; startOfPreviousIteration < list.Count; startOfPreviousIteration++)
+			for (; startOfPreviousIteration < traits.Count; startOfPreviousIteration++)
 			{
-				FactionTrait factionTrait = list[startOfPreviousIteration];
+				FactionTrait factionTrait = traits[startOfPreviousIteration];
 				if (factionTrait == null)
 				{
 					continue;
@@ -426,10 +426,10 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 				}
 			}
 			subTraits = subTraits.Distinct().ToList();
-			list.AddRange(subTraits.Except(list));
+			traits.AddRange(subTraits.Except(traits));
 		}
 		while (subTraits.Count != 0);
-		return list;
+		return traits;
 	}
 
 	/// <summary>
@@ -565,27 +565,27 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 		{
 			// The candidate set holds the affinity, the mapping, the given traits and all of their
 			// nested sub-traits. Entries are matched by name.
-			List<FactionTrait> list = new List<FactionTrait>();
+			List<FactionTrait> candidateTraits = new List<FactionTrait>();
 			if (affinity != null)
 			{
-				list.Add(affinity);
+				candidateTraits.Add(affinity);
 			}
 			if (affinityMapping != null)
 			{
-				list.Add(affinityMapping);
+				candidateTraits.Add(affinityMapping);
 			}
 			if (factionTraits != null)
 			{
-				list.AddRange(factionTraits);
+				candidateTraits.AddRange(factionTraits);
 			}
 			int startOfPreviousIteration = 0;
 			List<FactionTrait> subTraits = new List<FactionTrait>();
 			do
 			{
 				subTraits.Clear();
-				for (; startOfPreviousIteration < list.Count; startOfPreviousIteration++)
+				for (; startOfPreviousIteration < candidateTraits.Count; startOfPreviousIteration++)
 				{
-					FactionTrait factionTrait = list[startOfPreviousIteration];
+					FactionTrait factionTrait = candidateTraits[startOfPreviousIteration];
 					if (factionTrait == null)
 					{
 						continue;
@@ -596,10 +596,10 @@ public class FactionTrait : DatatableElement, IDescriptorEffectProvider, ICatego
 					}
 				}
 				subTraits = subTraits.Distinct().ToList();
-				list.AddRange(subTraits.Except(list));
+				candidateTraits.AddRange(subTraits.Except(candidateTraits));
 			}
 			while (subTraits.Count != 0);
-			List<string> availableTraits = list.Where((FactionTrait trait) => trait != null).Select((FactionTrait trait) => (string)trait.Name).ToList();
+			List<string> availableTraits = candidateTraits.Where((FactionTrait trait) => trait != null).Select((FactionTrait trait) => (string)trait.Name).ToList();
 			bool anyPrerequisiteMet = false;
 			bool allPrerequisitesMet = true;
 			for (int i = 0; i < Prerequisites.Length; i++)

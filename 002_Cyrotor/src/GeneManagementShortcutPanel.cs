@@ -38,10 +38,10 @@ public class GeneManagementShortcutPanel : GuiPanel
 		base.Refresh();
 		int largestCount = 0;
 		GuiPopulation guiPopulation = null;
-		List<IGuiPopulation> list = GuiPopulation.EnumerateGuiPopulations(this.InspectedEmpire, false, null);
+		List<IGuiPopulation> guiPopulations = GuiPopulation.EnumerateGuiPopulations(this.InspectedEmpire, false, null);
 		// The candidate is the largest non-major population the empire can assimilate. Its count
 		// must be above 0, and on a tie the first one found is kept.
-		foreach (IGuiPopulation item in list)
+		foreach (IGuiPopulation item in guiPopulations)
 		{
 			GuiPopulation itemPopulation = item as GuiPopulation;
 			bool isGuiPopulation = itemPopulation != null;
