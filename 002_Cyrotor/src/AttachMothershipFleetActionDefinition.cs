@@ -167,9 +167,9 @@ public class AttachMothershipFleetActionDefinition : FleetActionDefinition
 		IEnumerable<ColonizedStarSystem> values = service.GetValues(entityActionContext_StarSystemNode.StarSystemNode.NodePosition);
 		// Any colonized entry at this position that is not Lost blocks the attach. Lost entries
 		// are skipped, so a system an empire has lost can be taken again.
-		foreach (ColonizedStarSystem current in values)
+		foreach (ColonizedStarSystem colonizedStarSystem in values)
 		{
-			if (current.State != StarSystemState.Lost)
+			if (colonizedStarSystem.State != StarSystemState.Lost)
 			{
 				FailureInfo.Add(FailureFlags.SystemAlreadyColonized, failureInfos);
 				return false;

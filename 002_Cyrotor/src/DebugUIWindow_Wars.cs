@@ -86,9 +86,9 @@ public class DebugUIWindow_Wars : DebugUIWindow_Draggable
 				warInstance.ApplyWarPointsTrendsOnWarExhaust();
 			}
 			GUILayout.EndHorizontal();
-			foreach (WarGroup current in warInstance)
+			foreach (WarGroup warGroup in warInstance)
 			{
-				this.RenderWarGroup(current);
+				this.RenderWarGroup(warGroup);
 			}
 			if (warInstance.ForceTruce != null)
 			{
@@ -120,9 +120,9 @@ public class DebugUIWindow_Wars : DebugUIWindow_Draggable
 			}));
 		}
 		GUILayout.EndHorizontal();
-		foreach (WarEmpire current in warGroup)
+		foreach (WarEmpire warEmpire in warGroup)
 		{
-			this.RenderWarEmpire(current);
+			this.RenderWarEmpire(warEmpire);
 		}
 		this.RenderWarExhaustCompensation(warGroup);
 	}

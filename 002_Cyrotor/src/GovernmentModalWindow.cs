@@ -320,15 +320,15 @@ public class GovernmentModalWindow : GuiModalWindow
     {
         IDatabase<GovernmentDefinition> database = Databases.GetDatabase<GovernmentDefinition>(false);
         this.availableGovernments.Clear();
-        foreach (GovernmentDefinition current in database)
+        foreach (GovernmentDefinition governmentDefinition in database)
         {
-            if (!current.Hidden)
+            if (!governmentDefinition.Hidden)
             {
                 // The definition shown as active is excluded by reference. When the current
                 // government is hidden, this is the pending next government.
-                if (current != this.activeGovernment.Definition)
+                if (governmentDefinition != this.activeGovernment.Definition)
                 {
-                    this.availableGovernments.Add(Gui.GuiWrapperProviderService.GetGuiGovernment(current.Name));
+                    this.availableGovernments.Add(Gui.GuiWrapperProviderService.GetGuiGovernment(governmentDefinition.Name));
                 }
             }
         }

@@ -244,9 +244,9 @@ public class QuestExecutionTreeDecorator_FleetDocked : QuestExecutionTreeDecorat
                 return QuestExecutionState.Running;
             }
             bool ownerListed = false;
-            foreach (Empire current in empires)
+            foreach (Empire listedEmpire in empires)
             {
-                if (fleet != null && fleet.Empire == current)
+                if (fleet != null && fleet.Empire == listedEmpire)
                 {
                     ownerListed = true;
                     break;

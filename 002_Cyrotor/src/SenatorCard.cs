@@ -68,9 +68,9 @@ public class SenatorCard : SenatorBaseCard
 			this.EmptyGroup.Visible = false;
 			base.AgeTransform.Enable = true;
 			// Every existing skill item is unbound before the table is refilled.
-			foreach (SenatorSkillItem current in this.SenatorSkillsTable.GetChildren<SenatorSkillItem>(true))
+			foreach (SenatorSkillItem senatorSkillItem in this.SenatorSkillsTable.GetChildren<SenatorSkillItem>(true))
 			{
-				current.Unbind();
+				senatorSkillItem.Unbind();
 			}
 			if (this.RepresentativeGuiHero != null)
 			{

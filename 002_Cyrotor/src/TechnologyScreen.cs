@@ -385,9 +385,9 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 		this.researchStatusSidePanel = null;
 		this.researchKeySidePanel = null;
 		this.technologyRelatedSidePanels = null;
-		foreach (TechnologyQuadrantItem current in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
+		foreach (TechnologyQuadrantItem technologyQuadrantItem in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
 		{
-			current.Unbind();
+			technologyQuadrantItem.Unbind();
 		}
 		this.quadrantsByName = null;
 		this.GuiTechnologiesQueue = null;
@@ -446,9 +446,9 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	protected override void Refresh()
 	{
 		base.Refresh();
-		foreach (TechnologyQuadrantItem current in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
+		foreach (TechnologyQuadrantItem technologyQuadrantItem in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
 		{
-			current.Refresh();
+			technologyQuadrantItem.Refresh();
 		}
 		// All links are hidden, then shown again only when both ends are visible by definition and
 		// their prerequisites pass. Only shown links can be picked for animation.
@@ -658,9 +658,9 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 	private void UnbindTechnologies()
 	{
 		this.TechnologyLookupPanel.UnbindTechnologies();
-		foreach (TechnologyQuadrantItem current in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
+		foreach (TechnologyQuadrantItem technologyQuadrantItem in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
 		{
-			current.UnregisterTechnologies();
+			technologyQuadrantItem.UnregisterTechnologies();
 		}
 		foreach (AgeTransform technologyTransform in this.TechnologiesContainer.Children)
 		{
@@ -678,17 +678,17 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 
 	private void UnbindTechnologyLinks()
 	{
-		foreach (TechnologyLinkItem2 current in this.TechnologyLinksContainer.GetChildren<TechnologyLinkItem2>(true))
+		foreach (TechnologyLinkItem2 technologyLinkItem in this.TechnologyLinksContainer.GetChildren<TechnologyLinkItem2>(true))
 		{
-			current.Unbind();
+			technologyLinkItem.Unbind();
 		}
 	}
 
 	private void BindStages(Empire empire)
 	{
-		foreach (TechnologyQuadrantItem current in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
+		foreach (TechnologyQuadrantItem technologyQuadrantItem in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
 		{
-			foreach (TechnologyStageItem stageItem in current.TechnologyStagesContainer.GetChildren<TechnologyStageItem>(true))
+			foreach (TechnologyStageItem stageItem in technologyQuadrantItem.TechnologyStagesContainer.GetChildren<TechnologyStageItem>(true))
 			{
 				stageItem.FirstRefresh = true;
 				stageItem.BindUnlocks(empire);
@@ -733,9 +733,9 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 		{
 			this.Stage0HighlightTarget.Unregister();
 		}
-		foreach (TechnologyQuadrantItem current in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
+		foreach (TechnologyQuadrantItem technologyQuadrantItem in this.TechnologyQuadrantsContainer.GetChildren<TechnologyQuadrantItem>(true))
 		{
-			foreach (TechnologyStageItem stageItem in current.TechnologyStagesContainer.GetChildren<TechnologyStageItem>(true))
+			foreach (TechnologyStageItem stageItem in technologyQuadrantItem.TechnologyStagesContainer.GetChildren<TechnologyStageItem>(true))
 			{
 				stageItem.UnbindDeed();
 				stageItem.UnbindUnlocks();

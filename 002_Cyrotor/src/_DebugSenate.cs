@@ -95,20 +95,20 @@ public static class _DebugSenate
 	private static string FormatCost(Senate senate, LawDefinition lawDefinition)
 	{
 		StringBuilder stringBuilder = new StringBuilder();
-		foreach (ICost current in lawDefinition.Costs)
+		foreach (ICost lawCost in lawDefinition.Costs)
 		{
-			float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(senate, lawDefinition, current, null);
+			float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(senate, lawDefinition, lawCost, null);
 			string text = string.Empty;
-			ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(current.ResourceName);
+			ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(lawCost.ResourceName);
 			if (extendedGuiElement != null)
 			{
                 text = productionCostWithBonus + Gui.ColorizeText(extendedGuiElement.SymbolString, extendedGuiElement.Color);
 			}
 			else
 			{
-				text = productionCostWithBonus + (string)current.ResourceName;
+				text = productionCostWithBonus + (string)lawCost.ResourceName;
 			}
-			stringBuilder.AppendFormat("{0}", text, current.Instant ? "i" : string.Empty, current.InstantOnCompletion ? "ic" : string.Empty);
+			stringBuilder.AppendFormat("{0}", text, lawCost.Instant ? "i" : string.Empty, lawCost.InstantOnCompletion ? "ic" : string.Empty);
 		}
 		return stringBuilder.ToString();
 	}

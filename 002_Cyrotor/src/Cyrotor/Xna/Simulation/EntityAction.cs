@@ -73,7 +73,7 @@ namespace Cyrotor.Xna.Simulation
         if (entityFilter.AlterationDefinitions != null && entityFilter.AlterationDefinitions.Length != 0)
         {
           // Only entities that pass IsEntityValid are altered here.
-          foreach (IGameEntity current in this.GetEntitiesFromFilter(entityFilter))
+          foreach (IGameEntity filteredEntity in this.GetEntitiesFromFilter(entityFilter))
           {
             for (int alterationIndex = 0; alterationIndex < entityFilter.AlterationDefinitions.Length; ++alterationIndex)
             {
@@ -81,15 +81,15 @@ namespace Cyrotor.Xna.Simulation
               Game.AssertNotNull((object) alterationDefinition);
               // The entry is recorded before applying, so RemoveAlterations covers every
               // alteration that was attempted.
-              this.entityAlterations.Add(new EntityAlteration(current, filterIndex, alterationIndex));
-              alterationDefinition.ApplyAlteration(current, alterationIndex == entityFilter.AlterationDefinitions.Length - 1);
+              this.entityAlterations.Add(new EntityAlteration(filteredEntity, filterIndex, alterationIndex));
+              alterationDefinition.ApplyAlteration(filteredEntity, alterationIndex == entityFilter.AlterationDefinitions.Length - 1);
             }
             // Each entity is refreshed once, after all the alterations of this filter.
-            SimulationObjectWrapper simulationObjectWrapper = current as SimulationObjectWrapper;
+            SimulationObjectWrapper simulationObjectWrapper = filteredEntity as SimulationObjectWrapper;
             if (simulationObjectWrapper != null)
               simulationObjectWrapper.Refresh(false);
-            else if (current is ISimulationObjectProvider && ((ISimulationObjectProvider) current).SimulationObject != null)
-              ((ISimulationObjectProvider) current).SimulationObject.Refresh();
+            else if (filteredEntity is ISimulationObjectProvider && ((ISimulationObjectProvider) filteredEntity).SimulationObject != null)
+              ((ISimulationObjectProvider) filteredEntity).SimulationObject.Refresh();
           }
         }
       }
@@ -109,9 +109,9 @@ namespace Cyrotor.Xna.Simulation
         {
           // Entities added later are matched against the filtered list, with the same
           // IsEntityValid check. This method does not refresh them.
-          foreach (IGameEntity current in this.GetEntitiesFromFilter(entityFilter))
+          foreach (IGameEntity filteredEntity in this.GetEntitiesFromFilter(entityFilter))
           {
-            if (current == gameEntity)
+            if (filteredEntity == gameEntity)
             {
               for (int alterationIndex = 0; alterationIndex < entityFilter.AlterationDefinitions.Length; ++alterationIndex)
               {
