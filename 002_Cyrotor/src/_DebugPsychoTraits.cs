@@ -24,11 +24,11 @@ public static class _DebugPsychoTraits
     public static string FormatPoliticsScores(ColonizedStarSystem colonizedStarSystem)
     {
         StringBuilder stringBuilder = new StringBuilder();
-        foreach (KeyValuePair<StaticString, Population> current in colonizedStarSystem.CouncilPopulationsByAffinity)
+        foreach (KeyValuePair<StaticString, Population> councilPopulation in colonizedStarSystem.CouncilPopulationsByAffinity)
         {
             // This is a hard cast, so a council population that is not a PopulationStarSystem
             // throws InvalidCastException.
-            PopulationStarSystem populationStarSystem = (PopulationStarSystem)current.Value;
+            PopulationStarSystem populationStarSystem = (PopulationStarSystem)councilPopulation.Value;
             stringBuilder.AppendFormat("\n\n#00C0FF#{0}#REVERT#\n", populationStarSystem.Affinity.ToString().ToUpper());
             foreach (PopulationActivePolitics activePolitics in populationStarSystem.ActivePolitics)
             {
@@ -60,11 +60,11 @@ public static class _DebugPsychoTraits
     public static string FormatPoliticsScoreFeedback(ColonizedStarSystem colonizedStarSystem)
     {
         StringBuilder stringBuilder = new StringBuilder();
-        foreach (KeyValuePair<StaticString, Population> current in colonizedStarSystem.CouncilPopulationsByAffinity)
+        foreach (KeyValuePair<StaticString, Population> councilPopulation in colonizedStarSystem.CouncilPopulationsByAffinity)
         {
             // With as, a non-PopulationStarSystem value becomes null and the next line throws
             // NullReferenceException.
-            PopulationStarSystem populationStarSystem = current.Value as PopulationStarSystem;
+            PopulationStarSystem populationStarSystem = councilPopulation.Value as PopulationStarSystem;
             stringBuilder.AppendFormat("\n\n#00C0FF#{0}#REVERT# ({1})\n", populationStarSystem.Affinity.ToString().ToUpper(), populationStarSystem.Count);
             for (int i = 0; i < populationStarSystem.ActivePolitics.Count; i++)
             {
