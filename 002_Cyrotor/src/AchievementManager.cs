@@ -992,11 +992,11 @@ public class AchievementManager : SteamAchievementManager
 
 			while (enumerator.MoveNext())
 			{
-				AllianceEmpire current = enumerator.Current;
+				AllianceEmpire allianceEmpire = enumerator.Current;
 
 				// Counts members of other factions. The active TimeLords empire itself is never
 				// counted.
-				if (current.Empire.Faction.Name.ToString().ToUpper() != this.activeFactionName)
+				if (allianceEmpire.Empire.Faction.Name.ToString().ToUpper() != this.activeFactionName)
 				{
 					otherFactionMemberCount++;
 				}

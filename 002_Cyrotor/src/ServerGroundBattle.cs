@@ -314,8 +314,8 @@ public class ServerGroundBattle : ISerializable, IDisposable
 		Dictionary<StaticString, Population>.Enumerator enumerator = agency.PopulationsByAffinity.GetEnumerator();
 		while (enumerator.MoveNext())
 		{
-			KeyValuePair<StaticString, Population> current = enumerator.Current;
-			Population population = current.Value;
+			KeyValuePair<StaticString, Population> populationByAffinity = enumerator.Current;
+			Population population = populationByAffinity.Value;
 			// The affinity is reported with "Mapping" removed from the mapping name, so
 			// "FooMapping" is reported as "Foo".
 			StaticString affinity = population.PopulationDefinition.AffinityMapping.Name.ToString().Replace("Mapping", string.Empty);
