@@ -334,21 +334,21 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 		{
 			return;
 		}
-		int num = (CarouselParams.MaxSystemCount - 1) / 2;
-		num = Mathf.Min(num, systemData.Length / 2);
+		int halfWidth = (CarouselParams.MaxSystemCount - 1) / 2;
+		halfWidth = Mathf.Min(halfWidth, systemData.Length / 2);
 		// Offsets wrap through Mod. With an even count, both ends can hit the same entry (4
 		// entries, offsets ±2 both reach index 2); the later offset wins. Note the - sign here
 		// matches the one in ShowSystem.
-		for (int i = -num; i < num + 1; i++)
+		for (int i = -halfWidth; i < halfWidth + 1; i++)
 		{
-			int num2 = Mod(CurrentSystem + i, systemData.Length);
-			if (systemData[num2].Animation == null)
+			int dataIndex = Mod(CurrentSystem + i, systemData.Length);
+			if (systemData[dataIndex].Animation == null)
 			{
-				systemData[num2].Animation = new SystemAngleAnimation();
+				systemData[dataIndex].Animation = new SystemAngleAnimation();
 			}
-			systemData[num2].Animation.FromAngle = systemData[num2].CarouselAngle;
-			systemData[num2].Animation.ToAngle = (float)Math.PI / 2f - (float)i * CarouselParams.SpreadAngle;
-			systemData[num2].Animation.Progress = 0f;
+			systemData[dataIndex].Animation.FromAngle = systemData[dataIndex].CarouselAngle;
+			systemData[dataIndex].Animation.ToAngle = (float)Math.PI / 2f - (float)i * CarouselParams.SpreadAngle;
+			systemData[dataIndex].Animation.Progress = 0f;
 		}
 		systemData[0].Content.IsCurrentCarouselObject = true;
 	}
@@ -444,9 +444,9 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 	public void SetRandomRotation(ElectionCarouselStarSystem system)
 	{
 		Quaternion a = Quaternion.Euler(new Vector3(UnityEngine.Random.Range(0f - CarouselParams.RandomOrientation.x, CarouselParams.RandomOrientation.x), UnityEngine.Random.Range(0f - CarouselParams.RandomOrientation.y, CarouselParams.RandomOrientation.y), 0f));
-		Quaternion quaternion = Quaternion.Inverse(base.transform.rotation);
-		Quaternion quaternion2 = quaternion * Camera.transform.rotation;
-		Quaternion localRotation = Quaternion.Slerp(a, quaternion2, UnityEngine.Random.Range(0.2f, 0.4f));
+		Quaternion inverseRotation = Quaternion.Inverse(base.transform.rotation);
+		Quaternion cameraLocalRotation = inverseRotation * Camera.transform.rotation;
+		Quaternion localRotation = Quaternion.Slerp(a, cameraLocalRotation, UnityEngine.Random.Range(0.2f, 0.4f));
 		system.SetInitialLocalRotation(localRotation);
 	}
 
@@ -574,45 +574,45 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 	/// </summary>
 	public void ShowSystem(int showIndex, CarouselDirection direction)
 	{
-		int num = 0;
+		int directionSign = 0;
 		switch (direction)
 		{
 		case CarouselDirection.Left:
-			num = -1;
+			directionSign = -1;
 			break;
 		case CarouselDirection.Right:
-			num = 1;
+			directionSign = 1;
 			break;
 		}
 		// Half-width of the visible window, capped at half the entry count. Example:
 		// MaxSystemCount 5 with 3 entries gives min(2, 1) = 1, so 3 slots.
-		int num2 = (CarouselParams.MaxSystemCount - 1) / 2;
-		num2 = Mathf.Min(num2, systemData.Length / 2);
-		for (int i = -num2; i < num2 + 1; i++)
+		int halfWidth = (CarouselParams.MaxSystemCount - 1) / 2;
+		halfWidth = Mathf.Min(halfWidth, systemData.Length / 2);
+		for (int i = -halfWidth; i < halfWidth + 1; i++)
 		{
-			int num3 = CurrentSystem + num * i;
-			if (num3 >= 0 && num3 < systemData.Length)
+			int exitingIndex = CurrentSystem + directionSign * i;
+			if (exitingIndex >= 0 && exitingIndex < systemData.Length)
 			{
-				if (systemData[num3].Animation == null)
+				if (systemData[exitingIndex].Animation == null)
 				{
-					systemData[num3].Animation = new SystemAngleAnimation();
+					systemData[exitingIndex].Animation = new SystemAngleAnimation();
 				}
-				Animate(systemData[num3].Animation, systemData[num3].CarouselAngle, (float)Math.PI * 3f / 2f, CarouselParams.ExitingSpeed * (float)num, 0f);
+				Animate(systemData[exitingIndex].Animation, systemData[exitingIndex].CarouselAngle, (float)Math.PI * 3f / 2f, CarouselParams.ExitingSpeed * (float)directionSign, 0f);
 			}
 		}
-		for (int j = -num2; j < num2 + 1; j++)
+		for (int j = -halfWidth; j < halfWidth + 1; j++)
 		{
-			int num4 = showIndex + num * j;
-			if (num4 >= 0 && num4 < systemData.Length)
+			int enteringIndex = showIndex + directionSign * j;
+			if (enteringIndex >= 0 && enteringIndex < systemData.Length)
 			{
-				if (systemData[num4].Animation == null)
+				if (systemData[enteringIndex].Animation == null)
 				{
-					systemData[num4].Animation = new SystemAngleAnimation();
+					systemData[enteringIndex].Animation = new SystemAngleAnimation();
 				}
-				// num*j covers the same offsets in either direction, so entry showIndex+k always
+				// directionSign*j covers the same offsets in either direction, so entry showIndex+k always
 				// targets π/2 - k*SpreadAngle. Direction only sets the speed's sign. Indices past
 				// either end are skipped, not wrapped.
-				Animate(systemData[num4].Animation, systemData[num4].CarouselAngle, (float)Math.PI / 2f - (float)num * (float)j * CarouselParams.SpreadAngle, CarouselParams.Speed * (float)num, 0f);
+				Animate(systemData[enteringIndex].Animation, systemData[enteringIndex].CarouselAngle, (float)Math.PI / 2f - (float)directionSign * (float)j * CarouselParams.SpreadAngle, CarouselParams.Speed * (float)directionSign, 0f);
 			}
 		}
 		systemData[CurrentSystem].Content.IsCurrentCarouselObject = false;
@@ -622,30 +622,30 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 
 	internal static Mesh CreateQuadMesh()
 	{
-		int[] array = new int[6];
-		Vector3[] array2 = new Vector3[4];
-		Vector2[] array3 = new Vector2[4];
-		array2[0] = new Vector3(-0.5f, -0.5f, 0f);
-		array2[1] = new Vector3(-0.5f, 0.5f, 0f);
-		array2[2] = new Vector3(0.5f, -0.5f, 0f);
-		array2[3] = new Vector3(0.5f, 0.5f, 0f);
-		array3[0] = new Vector2(0f, 0f);
-		array3[1] = new Vector2(0f, 1f);
-		array3[2] = new Vector2(1f, 0f);
-		array3[3] = new Vector2(1f, 1f);
+		int[] quadTriangles = new int[6];
+		Vector3[] quadVertices = new Vector3[4];
+		Vector2[] quadUvs = new Vector2[4];
+		quadVertices[0] = new Vector3(-0.5f, -0.5f, 0f);
+		quadVertices[1] = new Vector3(-0.5f, 0.5f, 0f);
+		quadVertices[2] = new Vector3(0.5f, -0.5f, 0f);
+		quadVertices[3] = new Vector3(0.5f, 0.5f, 0f);
+		quadUvs[0] = new Vector2(0f, 0f);
+		quadUvs[1] = new Vector2(0f, 1f);
+		quadUvs[2] = new Vector2(1f, 0f);
+		quadUvs[3] = new Vector2(1f, 1f);
 		// Two triangles (0,1,3) and (0,3,2), clockwise seen looking along +Z, which Unity draws as
 		// the front face.
-		array[0] = 0;
-		array[1] = 1;
-		array[2] = 3;
-		array[3] = 0;
-		array[4] = 3;
-		array[5] = 2;
+		quadTriangles[0] = 0;
+		quadTriangles[1] = 1;
+		quadTriangles[2] = 3;
+		quadTriangles[3] = 0;
+		quadTriangles[4] = 3;
+		quadTriangles[5] = 2;
 		return new Mesh
 		{
-			vertices = array2,
-			triangles = array,
-			uv = array3
+			vertices = quadVertices,
+			triangles = quadTriangles,
+			uv = quadUvs
 		};
 	}
 
@@ -656,57 +656,57 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 	/// </summary>
 	internal static Mesh CreatePlanetMesh()
 	{
-		int num = 8;
-		int num2 = 3;
-		int num3 = num * num2;
-		int num4 = 2 * num2 - 1;
-		int num5 = num4 * num;
-		Vector3[] array = new Vector3[num3 + 1];
-		Vector2[] array2 = new Vector2[num3 + 1];
-		int[] array3 = new int[3 * num5];
-		array[num3] = Vector3.zero;
-		array2[num3] = Vector2.zero;
-		float num6 = (float)Math.PI * 2f / (float)num;
-		float num7 = 1f / (float)num2;
-		for (int i = 0; i < num; i++)
+		int segmentCount = 8;
+		int ringCount = 3;
+		int ringVertexCount = segmentCount * ringCount;
+		int trianglesPerSegment = 2 * ringCount - 1;
+		int triangleCount = trianglesPerSegment * segmentCount;
+		Vector3[] planetVertices = new Vector3[ringVertexCount + 1];
+		Vector2[] planetUvs = new Vector2[ringVertexCount + 1];
+		int[] planetTriangles = new int[3 * triangleCount];
+		planetVertices[ringVertexCount] = Vector3.zero;
+		planetUvs[ringVertexCount] = Vector2.zero;
+		float segmentAngle = (float)Math.PI * 2f / (float)segmentCount;
+		float ringSpacing = 1f / (float)ringCount;
+		for (int i = 0; i < segmentCount; i++)
 		{
-			for (int j = 0; j < num2; j++)
+			for (int j = 0; j < ringCount; j++)
 			{
-				int num8 = i + num * j;
-				float num9 = (float)i * num6;
-				float num10 = (float)(j + 1) * num7;
-				array[num8] = new Vector3(num10 * Mathf.Cos(num9), num10 * Mathf.Sin(num9), 0f);
-				array2[num8] = new Vector2((float)i * 1f / (float)num, (float)(j + 1) * 1f / (float)num2);
+				int vertexIndex = i + segmentCount * j;
+				float angle = (float)i * segmentAngle;
+				float radius = (float)(j + 1) * ringSpacing;
+				planetVertices[vertexIndex] = new Vector3(radius * Mathf.Cos(angle), radius * Mathf.Sin(angle), 0f);
+				planetUvs[vertexIndex] = new Vector2((float)i * 1f / (float)segmentCount, (float)(j + 1) * 1f / (float)ringCount);
 			}
 		}
-		for (int k = 0; k < num; k++)
+		for (int k = 0; k < segmentCount; k++)
 		{
-			int num11 = k * num4;
-			int num12 = k;
-			array3[3 * num11] = num3;
-			array3[3 * num11 + 1] = num12;
-			// % num joins the last segment back to the first.
-			array3[3 * num11 + 2] = (num12 + 1) % num;
-			for (int l = 0; l < num2 - 1; l++)
+			int firstTriangle = k * trianglesPerSegment;
+			int firstRingVertex = k;
+			planetTriangles[3 * firstTriangle] = ringVertexCount;
+			planetTriangles[3 * firstTriangle + 1] = firstRingVertex;
+			// % segmentCount joins the last segment back to the first.
+			planetTriangles[3 * firstTriangle + 2] = (firstRingVertex + 1) % segmentCount;
+			for (int l = 0; l < ringCount - 1; l++)
 			{
-				int num13 = num11 + 2 * l + 1;
-				int num14 = k + num * l;
-				int num15 = k + num * (l + 1);
-				int num16 = (k + 1) % num + num * l;
-				int num17 = (k + 1) % num + num * (l + 1);
-				array3[3 * num13] = num14;
-				array3[3 * num13 + 1] = num15;
-				array3[3 * num13 + 2] = num17;
-				array3[3 * num13 + 3] = num14;
-				array3[3 * num13 + 4] = num17;
-				array3[3 * num13 + 5] = num16;
+				int triangleIndex = firstTriangle + 2 * l + 1;
+				int innerVertex = k + segmentCount * l;
+				int outerVertex = k + segmentCount * (l + 1);
+				int nextInnerVertex = (k + 1) % segmentCount + segmentCount * l;
+				int nextOuterVertex = (k + 1) % segmentCount + segmentCount * (l + 1);
+				planetTriangles[3 * triangleIndex] = innerVertex;
+				planetTriangles[3 * triangleIndex + 1] = outerVertex;
+				planetTriangles[3 * triangleIndex + 2] = nextOuterVertex;
+				planetTriangles[3 * triangleIndex + 3] = innerVertex;
+				planetTriangles[3 * triangleIndex + 4] = nextOuterVertex;
+				planetTriangles[3 * triangleIndex + 5] = nextInnerVertex;
 			}
 		}
 		return new Mesh
 		{
-			vertices = array,
-			uv = array2,
-			triangles = array3
+			vertices = planetVertices,
+			uv = planetUvs,
+			triangles = planetTriangles
 		};
 	}
 
@@ -770,10 +770,10 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 			{
 				continue;
 			}
-			float num = Mathf.Abs(systemData[i].Animation.AngularVelocity);
+			float angularSpeed = Mathf.Abs(systemData[i].Animation.AngularVelocity);
 			// Progress uses the absolute speed, so direction comes only from how Animate placed
 			// FromAngle. Speed 2 finishes a move in 0.5 s.
-			systemData[i].Animation.Progress = Mathf.Min(1f, systemData[i].Animation.Progress + num * Time.deltaTime);
+			systemData[i].Animation.Progress = Mathf.Min(1f, systemData[i].Animation.Progress + angularSpeed * Time.deltaTime);
 			if (!(systemData[i].Animation.Progress < 0f))
 			{
 				systemData[i].CarouselAngle = LerpAngle(systemData[i].Animation.FromAngle, systemData[i].Animation.ToAngle, systemData[i].Animation.Progress, Mathf.Sign(systemData[i].Animation.AngularVelocity));
@@ -818,16 +818,16 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 
 	private float LerpAngle(float fromAngle, float toAngle, float t, float direction)
 	{
-		float t2;
+		float easedProgress;
 		if (Mathf.Abs(fromAngle - toAngle) > (float)Math.PI / 2f)
 		{
-			t2 = CarouselParams.LargeMoveCurve.Evaluate(t);
+			easedProgress = CarouselParams.LargeMoveCurve.Evaluate(t);
 		}
 		else
 		{
-			t2 = CarouselParams.SmallMoveCurve.Evaluate(t);
+			easedProgress = CarouselParams.SmallMoveCurve.Evaluate(t);
 		}
-		return (toAngle - fromAngle) * t2 + fromAngle;
+		return (toAngle - fromAngle) * easedProgress + fromAngle;
 	}
 
 	/// <summary>
@@ -836,20 +836,20 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 	/// </summary>
 	private bool IsInCarouselAround(int centerIdx, int checkIdx)
 	{
-		int num = (CarouselParams.MaxSystemCount - 1) / 2;
-		int num2 = Mod(centerIdx - num, systemData.Length);
-		int num3 = Mod(centerIdx + num, systemData.Length);
-		if (centerIdx + num >= systemData.Length || centerIdx - num < 0)
+		int halfWidth = (CarouselParams.MaxSystemCount - 1) / 2;
+		int firstVisible = Mod(centerIdx - halfWidth, systemData.Length);
+		int lastVisible = Mod(centerIdx + halfWidth, systemData.Length);
+		if (centerIdx + halfWidth >= systemData.Length || centerIdx - halfWidth < 0)
 		{
-			if (checkIdx < num2)
+			if (checkIdx < firstVisible)
 			{
-				return checkIdx <= num3;
+				return checkIdx <= lastVisible;
 			}
 			return true;
 		}
-		if (checkIdx >= num2)
+		if (checkIdx >= firstVisible)
 		{
-			return checkIdx <= num3;
+			return checkIdx <= lastVisible;
 		}
 		return false;
 	}
