@@ -269,8 +269,8 @@ public class RuntimeState_Lobby : RuntimeState
 				{
                     this.GameSaveDescriptor.GameSaveSessionDescriptor.GetLobbySlotDescriptor(i).ApplyOn(lobbySlotController[i]);
 				}
-                bool flag = this.AttributeSlotToUser(this.Session.SteamIDUser);
-				Runtime.Assert(flag, "Could not find a slot for host.");
+                bool slotAttributed = this.AttributeSlotToUser(this.Session.SteamIDUser);
+				Runtime.Assert(slotAttributed, "Could not find a slot for host.");
                 if (this.GameSaveDescriptor.GameSaveSessionDescriptor.SessionMode == SessionMode.Single)
 				{
                     this.Session.LocalPlayerReady = true;
@@ -279,17 +279,17 @@ public class RuntimeState_Lobby : RuntimeState
 			else
 			{
 				session.SetLobbyData(LobbyData.Turn, 0);
-                foreach (GameSettingDefinition gameSetting2 in Cyrotor.Unity.Framework.Databases.GetDatabase<GameSettingDefinition>())
+                foreach (GameSettingDefinition gameSetting in Cyrotor.Unity.Framework.Databases.GetDatabase<GameSettingDefinition>())
 				{
-					string settingValue = gameSettingService.GetSettingValue(gameSetting2, false);
+					string settingValue = gameSettingService.GetSettingValue(gameSetting, false);
 					if (!string.IsNullOrEmpty(settingValue))
 					{
-						this.Session.SetLobbyData(gameSetting2.LobbyDataName, settingValue);
+						this.Session.SetLobbyData(gameSetting.LobbyDataName, settingValue);
 					}
 				}
                 lobbySlotController.RefreshLobbySlotCount(this.Session.GetLobbyData<int>(LobbyData.CompetitorCount, 0));
-				bool flag2 = this.AttributeSlotToUser(this.Session.SteamIDUser);
-				Runtime.Assert(flag2, "Could not find a slot for host.");
+				bool slotAttributed = this.AttributeSlotToUser(this.Session.SteamIDUser);
+				Runtime.Assert(slotAttributed, "Could not find a slot for host.");
 			}
 		}
 		if (this.Session.SessionMode == SessionMode.Single && this.GameSaveDescriptor == null || this.Session.SessionMode != SessionMode.Single)
@@ -373,28 +373,28 @@ public class RuntimeState_Lobby : RuntimeState
 			}
 		}
         lobbySlotController.RefreshLobbySlotCount(count);
-		foreach (LobbySlot current2 in list)
+		foreach (LobbySlot occupiedSlot in list)
 		{
-			if (this.AttributeSlotToUser(current2.SteamIDMember))
+			if (this.AttributeSlotToUser(occupiedSlot.SteamIDMember))
 			{
 				Runtime.Log("User {0} relocated.", new object[]
 				{
-					current2.SteamIDMember
+					occupiedSlot.SteamIDMember
 				});
 			}
 			else
 			{
 				Runtime.LogWarning("Couldn't relocate user {0}. Kicking them.", new object[]
 				{
-					current2.SteamIDMember
+					occupiedSlot.SteamIDMember
 				});
-				string text = string.Format("k:/{0}/{1}", current2.SteamIDMember, "%KickReasonCouldNotRelocate");
+				string text = string.Format("k:/{0}/{1}", occupiedSlot.SteamIDMember, "%KickReasonCouldNotRelocate");
 				this.Session.SendLobbyChatMessage(text);
 			}
 		}
-        foreach (LobbySlot current3 in lobbySlotController)
+        foreach (LobbySlot lobbySlot in lobbySlotController)
 		{
-            this.Session.ReplicateLobbySlot(current3);
+            this.Session.ReplicateLobbySlot(lobbySlot);
 		}
 	}
 
@@ -606,138 +606,138 @@ public class RuntimeState_Lobby : RuntimeState
 				{
 					Runtime.Assert(array.Length == 2);
 					int wantedSlotIndex;
-					bool flag = int.TryParse(array[1], out wantedSlotIndex);
-					Runtime.Assert(flag);
+					bool parsed = int.TryParse(array[1], out wantedSlotIndex);
+					Runtime.Assert(parsed);
                     xACK = this.TryChangeSlot(e.SteamIDUser, wantedSlotIndex);
                 }
                 else if (string.CompareOrdinal(array[0], "name") == 0)
 				{
 					Runtime.Assert(array.Length == 3);
 					int slotIndex;
-					bool flag2 = int.TryParse(array[1], out slotIndex);
-					Runtime.Assert(flag2);
+					bool parsed = int.TryParse(array[1], out slotIndex);
+					Runtime.Assert(parsed);
                     xACK = this.TryChangeName(slotIndex, ref array[2]);
                 }
                 else if (string.CompareOrdinal(array[0], "faction") == 0)
 				{
 					Runtime.Assert(array.Length == 3);
-					int num;
-					bool flag3 = int.TryParse(array[1], out num);
-					Runtime.Assert(flag3);
+					int slotIndex;
+					bool parsed = int.TryParse(array[1], out slotIndex);
+					Runtime.Assert(parsed);
 					string factionDescription = null;
 					string factionLocDescription = null;
 					string populationDescription = null;
-                    if (num < customFactionCache.Length && num < this.customPopCache.Length && num < this.customFactionDescCache.Length)
+                    if (slotIndex < customFactionCache.Length && slotIndex < this.customPopCache.Length && slotIndex < this.customFactionDescCache.Length)
 					{
-                        factionDescription = this.customFactionCache[num];
-                        factionLocDescription = this.customFactionDescCache[num];
-                        populationDescription = this.customPopCache[num];
-                        this.customFactionCache[num] = null;
-                        this.customFactionDescCache[num] = null;
-                        this.customPopCache[num] = null;
+                        factionDescription = this.customFactionCache[slotIndex];
+                        factionLocDescription = this.customFactionDescCache[slotIndex];
+                        populationDescription = this.customPopCache[slotIndex];
+                        this.customFactionCache[slotIndex] = null;
+                        this.customFactionDescCache[slotIndex] = null;
+                        this.customPopCache[slotIndex] = null;
 					}
-                    xACK = this.TryChangeFaction(num, array[2], factionDescription, factionLocDescription, populationDescription);
+                    xACK = this.TryChangeFaction(slotIndex, array[2], factionDescription, factionLocDescription, populationDescription);
                 }
                 else if (string.CompareOrdinal(array[0], "customfaction") == 0)
                 {
                     Runtime.Assert(array.Length == 3);
-                    int num2;
-                    bool flag4 = int.TryParse(array[1], out num2);
-                    Runtime.Assert(flag4);
-                    if (this.customFactionCache.Length <= num2)
+                    int slotIndex;
+                    bool parsed = int.TryParse(array[1], out slotIndex);
+                    Runtime.Assert(parsed);
+                    if (this.customFactionCache.Length <= slotIndex)
                     {
                         Runtime.LogWarning("More than 12 LobbySlot?", new object[0]);
                         string[] destinationArray = new string[this.customFactionCache.Length * 2];
                         Array.Copy(this.customFactionCache, destinationArray, this.customFactionCache.Length);
                         this.customFactionCache = destinationArray;
                     }
-                    this.customFactionCache[num2] = array[2];
+                    this.customFactionCache[slotIndex] = array[2];
                     xACK = true;
                 }
                 else if (string.CompareOrdinal(array[0], "customfactiondesc") == 0)
                 {
                     Runtime.Assert(array.Length >= 3);
-                    int num3;
-                    bool flag7 = int.TryParse(array[1], out num3);
-                    Runtime.Assert(flag7);
-                    string[] array4 = new string[array.Length - 2];
-                    Array.Copy(array, 2, array4, 0, array4.Length);
-                    string value = string.Join("/", array4);
-                    if (this.customFactionDescCache.Length <= num3)
+                    int slotIndex;
+                    bool parsed = int.TryParse(array[1], out slotIndex);
+                    Runtime.Assert(parsed);
+                    string[] descriptionParts = new string[array.Length - 2];
+                    Array.Copy(array, 2, descriptionParts, 0, descriptionParts.Length);
+                    string value = string.Join("/", descriptionParts);
+                    if (this.customFactionDescCache.Length <= slotIndex)
                     {
                         Runtime.LogWarning("More than 12 LobbySlot?", new object[0]);
-                        string[] destinationArray2 = new string[this.customFactionDescCache.Length * 2];
-                        Array.Copy(this.customFactionDescCache, destinationArray2, this.customFactionDescCache.Length);
-                        this.customFactionDescCache = destinationArray2;
+                        string[] destinationArray = new string[this.customFactionDescCache.Length * 2];
+                        Array.Copy(this.customFactionDescCache, destinationArray, this.customFactionDescCache.Length);
+                        this.customFactionDescCache = destinationArray;
                     }
-                    this.customFactionDescCache[num3] = value;
+                    this.customFactionDescCache[slotIndex] = value;
                     xACK = true;
                 }
                 else if (string.CompareOrdinal(array[0], "custompop") == 0)
                 {
                     Runtime.Assert(array.Length > 2);
-                    int num4;
-                    bool flag9 = int.TryParse(array[1], out num4);
-                    Runtime.Assert(flag9);
-                    if (this.customPopCache.Length <= num4)
+                    int slotIndex;
+                    bool parsed = int.TryParse(array[1], out slotIndex);
+                    Runtime.Assert(parsed);
+                    if (this.customPopCache.Length <= slotIndex)
                     {
                         Runtime.LogWarning("More than 12 LobbySlot?", new object[0]);
-                        string[] destinationArray3 = new string[this.customPopCache.Length * 2];
-                        Array.Copy(this.customPopCache, destinationArray3, this.customPopCache.Length);
-                        this.customPopCache = destinationArray3;
+                        string[] destinationArray = new string[this.customPopCache.Length * 2];
+                        Array.Copy(this.customPopCache, destinationArray, this.customPopCache.Length);
+                        this.customPopCache = destinationArray;
                     }
-                    this.customPopCache[num4] = array[2];
+                    this.customPopCache[slotIndex] = array[2];
                     xACK = true;
                 }
                 else if (string.CompareOrdinal(array[0], "color") == 0)
 				{
 					Runtime.Assert(array.Length == 3);
-					int slotIndex2;
+					int slotIndex;
 					int colorIndex;
-					bool flag4 = int.TryParse(array[1], out slotIndex2);
-					flag4 &= int.TryParse(array[2], out colorIndex);
-					Runtime.Assert(flag4);
-                    xACK = this.TryChangeColor(slotIndex2, colorIndex);
+					bool parsed = int.TryParse(array[1], out slotIndex);
+					parsed &= int.TryParse(array[2], out colorIndex);
+					Runtime.Assert(parsed);
+                    xACK = this.TryChangeColor(slotIndex, colorIndex);
                 }
                 else if (string.CompareOrdinal(array[0], "lock") == 0)
 				{
 					Runtime.Assert(array.Length == 3);
-					int slotIndex3;
+					int slotIndex;
 					bool isLocked;
-					bool flag5 = int.TryParse(array[1], out slotIndex3);
-					flag5 &= bool.TryParse(array[2], out isLocked);
-					Runtime.Assert(flag5);
-                    xACK = this.TryLockSlot(slotIndex3, isLocked);
+					bool parsed = int.TryParse(array[1], out slotIndex);
+					parsed &= bool.TryParse(array[2], out isLocked);
+					Runtime.Assert(parsed);
+                    xACK = this.TryLockSlot(slotIndex, isLocked);
                 }
                 else if (string.CompareOrdinal(array[0], "ready") == 0)
 				{
 					Runtime.Assert(array.Length == 3);
-					int slotIndex4;
+					int slotIndex;
 					bool isReady;
-					bool flag6 = int.TryParse(array[1], out slotIndex4);
-					flag6 &= bool.TryParse(array[2], out isReady);
-					Runtime.Assert(flag6);
-                    xACK = this.TryReadySlot(slotIndex4, isReady);
+					bool parsed = int.TryParse(array[1], out slotIndex);
+					parsed &= bool.TryParse(array[2], out isReady);
+					Runtime.Assert(parsed);
+                    xACK = this.TryReadySlot(slotIndex, isReady);
                 }
                 else if (string.CompareOrdinal(array[0], "factionSkin") == 0)
 				{
 					Runtime.Assert(array.Length == 3);
-					int slotIndex5;
+					int slotIndex;
 					string factionCustomSkin;
-					bool flag7 = int.TryParse(array[1], out slotIndex5);
+					bool parsed = int.TryParse(array[1], out slotIndex);
 					factionCustomSkin = array[2];
-					Runtime.Assert(flag7);
-                    xACK = this.TryChangeFactionShipsCustomSkin(slotIndex5, factionCustomSkin);
+					Runtime.Assert(parsed);
+                    xACK = this.TryChangeFactionShipsCustomSkin(slotIndex, factionCustomSkin);
                 }
                 else if (string.CompareOrdinal(array[0], "heroSkin") == 0)
 				{
 					Runtime.Assert(array.Length == 3);
-					int slotIndex6;
+					int slotIndex;
 					string heroesCustomSkin;
-					bool flag8 = int.TryParse(array[1], out slotIndex6);
+					bool parsed = int.TryParse(array[1], out slotIndex);
 					heroesCustomSkin = array[2];
-					Runtime.Assert(flag8);
-                    xACK = this.TryChangeHeroShipsCustomSkin(slotIndex6, heroesCustomSkin);
+					Runtime.Assert(parsed);
+                    xACK = this.TryChangeHeroShipsCustomSkin(slotIndex, heroesCustomSkin);
                 }
 			}
 			catch (Exception ex)
@@ -753,8 +753,8 @@ public class RuntimeState_Lobby : RuntimeState
 			{
 				if (!xACK)
 				{
-					string text2 = string.Format("r:/{0}/{1}", e.SteamIDUser, e.Message);
-                    this.Session.SendLobbyChatMessage(text2);
+					string rejectMessage = string.Format("r:/{0}/{1}", e.SteamIDUser, e.Message);
+                    this.Session.SendLobbyChatMessage(rejectMessage);
 				}
 			}
         }
@@ -869,9 +869,9 @@ public class RuntimeState_Lobby : RuntimeState
 		if (!string.IsNullOrEmpty(customUsername) && customUsername != lobbySlot.CustomUsername)
 		{
 			IChatClientService service = Services.GetService<IChatClientService>();
-			string text = Gui.Localize("%LobbyChatRenamed", new object[0]);
-			string text2 = text.Replace("$OldName", customUsername).Replace("$NewName", lobbySlot.CustomUsername);
-			service.PostMessage(new ChatMessage(text2, ChatMessageOption.RecipientGlobal | ChatMessageOption.TypeSystem));
+			string renamedFormat = Gui.Localize("%LobbyChatRenamed", new object[0]);
+			string renamedMessage = renamedFormat.Replace("$OldName", customUsername).Replace("$NewName", lobbySlot.CustomUsername);
+			service.PostMessage(new ChatMessage(renamedMessage, ChatMessageOption.RecipientGlobal | ChatMessageOption.TypeSystem));
 		}
         this.Session.ReplicateLobbySlot(lobbySlot);
 		return true;
@@ -883,8 +883,8 @@ public class RuntimeState_Lobby : RuntimeState
 		Runtime.AssertNotNull(lobbySlot);
 		MajorFaction majorFaction = null;
 		PopulationDefinition populationDefinition = null;
-		bool flag = !string.IsNullOrEmpty(factionDescription) && !string.IsNullOrEmpty(populationDescription);
-		if (flag && !SessionHelper.TryAddCustomFactionIfNeeded(factionName, factionDescription, factionLocDescription, populationDescription, true))
+		bool hasCustomDescriptions = !string.IsNullOrEmpty(factionDescription) && !string.IsNullOrEmpty(populationDescription);
+		if (hasCustomDescriptions && !SessionHelper.TryAddCustomFactionIfNeeded(factionName, factionDescription, factionLocDescription, populationDescription, true))
 		{
 			return false;
 		}
@@ -902,7 +902,7 @@ public class RuntimeState_Lobby : RuntimeState
 		{
 			return false;
 		}
-		if (majorFaction.IsCustom && !flag)
+		if (majorFaction.IsCustom && !hasCustomDescriptions)
 		{
 			Runtime.LogWarning("{0} tried to change faction to custom but did not pass its description?", new object[]
 			{
@@ -923,13 +923,13 @@ public class RuntimeState_Lobby : RuntimeState
             {
                 for (int i = 0; i < lobbySlotController.Count; i++)
                 {
-                    LobbySlot lobbySlot2 = lobbySlotController[i];
-                    if (i != slotIndex && lobbySlot2.FactionName == factionName)
+                    LobbySlot otherSlot = lobbySlotController[i];
+                    if (i != slotIndex && otherSlot.FactionName == factionName)
                     {
-                        lobbySlot2.FactionDescription = factionDescription;
-                        lobbySlot2.FactionLocalizedDescription = factionLocDescription;
-                        lobbySlot2.PopulationDescription = populationDescription;
-                        this.Session.ReplicateLobbySlot(lobbySlot2);
+                        otherSlot.FactionDescription = factionDescription;
+                        otherSlot.FactionLocalizedDescription = factionLocDescription;
+                        otherSlot.PopulationDescription = populationDescription;
+                        this.Session.ReplicateLobbySlot(otherSlot);
                     }
                 }
             }
@@ -946,25 +946,25 @@ public class RuntimeState_Lobby : RuntimeState
 		{
 			return false;
 		}
-		LobbySlot lobbySlot2 = null;
+		LobbySlot slotWithColor = null;
         for (int i = 0; i < lobbySlotController.Count; i++)
 		{
             if (lobbySlotController[i].ColorIndex == colorIndex)
 			{
-                lobbySlot2 = lobbySlotController[i];
+                slotWithColor = lobbySlotController[i];
 				break;
 			}
 		}
-		if (lobbySlot2 != null)
+		if (slotWithColor != null)
 		{
-			if (!lobbySlot2.IsFree && lobbySlot2.IsHuman && lobbySlot.IsHuman)
+			if (!slotWithColor.IsFree && slotWithColor.IsHuman && lobbySlot.IsHuman)
 			{
 				return false;
 			}
-			lobbySlot2.ColorIndex = lobbySlot.ColorIndex;
+			slotWithColor.ColorIndex = lobbySlot.ColorIndex;
 			lobbySlot.ColorIndex = colorIndex;
             this.Session.ReplicateLobbySlot(lobbySlot);
-            this.Session.ReplicateLobbySlot(lobbySlot2);
+            this.Session.ReplicateLobbySlot(slotWithColor);
 			return true;
 		}
 		lobbySlot.ColorIndex = colorIndex;
@@ -1078,15 +1078,15 @@ public class RuntimeState_Lobby : RuntimeState
 
 	private void OnPlayerEntered(SteamID steamID)
 	{
-        string text = LobbySlot.FindUsername(lobbySlotController, steamID);
+        string username = LobbySlot.FindUsername(lobbySlotController, steamID);
 		Cyrotor.Diagnostics.Log(Cyrotor.Diagnostics.Flags.Lobby, "[Lobby] player '{0}' has joined the lobby", new object[]
 		{
-			text
+			username
 		});
 		if (!this.IsUserAllowedToJoin(steamID))
 		{
-			string text2 = string.Format("k:/{0}/{1}{2}", steamID, "%KickReasonNotAllowed", this.Session.SessionMode);
-			this.Session.SendLobbyChatMessage(text2);
+			string kickMessage = string.Format("k:/{0}/{1}{2}", steamID, "%KickReasonNotAllowed", this.Session.SessionMode);
+			this.Session.SendLobbyChatMessage(kickMessage);
 		}
 		if (this.Session.IsHosting)
 		{
@@ -1094,7 +1094,7 @@ public class RuntimeState_Lobby : RuntimeState
 			{
 				Cyrotor.Diagnostics.LogWarning(Cyrotor.Diagnostics.Flags.Lobby, "[Lobby] Ignoring update; player '{0}' has already entered the lobby.", new object[]
 				{
-					text
+					username
 				});
 				return;
 			}
@@ -1103,7 +1103,7 @@ public class RuntimeState_Lobby : RuntimeState
             {
 				Cyrotor.Diagnostics.Log(Cyrotor.Diagnostics.Flags.Lobby, "[Lobby] Player '{0}' has been affected to a slot.", new object[]
 				{
-					text
+					username
 				});
 				Gui.PlaySound(2151087825u);
                 using (IEnumerator<LobbySlot> enumerator = lobbySlotController.GetEnumerator())
@@ -1118,36 +1118,36 @@ public class RuntimeState_Lobby : RuntimeState
             }
 			Cyrotor.Diagnostics.LogWarning(Cyrotor.Diagnostics.Flags.Lobby, "[Lobby] Cannot find an free slot for player '{0}'.", new object[]
 			{
-				text
+				username
 			});
-			string text3 = string.Format("k:/{0}/{1}", steamID, "%KickReasonLobbyFull");
-            this.Session.SendLobbyChatMessage(text3);
+			string kickMessage = string.Format("k:/{0}/{1}", steamID, "%KickReasonLobbyFull");
+            this.Session.SendLobbyChatMessage(kickMessage);
 		}
 	}
 
 	private void OnPlayerLeft(SteamID steamID)
 	{
-        string text = LobbySlot.FindUsername(lobbySlotController, steamID);
+        string username = LobbySlot.FindUsername(lobbySlotController, steamID);
 		Cyrotor.Diagnostics.Log(Cyrotor.Diagnostics.Flags.Lobby, "[Lobby] Player '{0}' has left the lobby.", new object[]
 		{
-			text
+			username
 		});
         if (this.Session.IsHosting)
 		{
-			bool flag = false;
+			bool removedFromSlot = false;
             LobbySlot bySteamID = lobbySlotController.GetBySteamID(steamID);
 			if (bySteamID != null)
 			{
 				bySteamID.Assignation = LobbySlot.AssignationType.AI;
 				bySteamID.SteamIDMember = SteamID.Zero;
                 this.Session.ReplicateLobbySlot(bySteamID);
-				flag = true;
+				removedFromSlot = true;
 			}
-			if (flag)
+			if (removedFromSlot)
 			{
 				Cyrotor.Diagnostics.Log(Cyrotor.Diagnostics.Flags.Lobby, "[Lobby] Player '{0}' has been removed from slot '{1}'.", new object[]
 				{
-					text,
+					username,
 					bySteamID.Index
 				});
 				Gui.PlaySound(281587010u);
@@ -1156,7 +1156,7 @@ public class RuntimeState_Lobby : RuntimeState
 			{
 				Cyrotor.Diagnostics.LogWarning(Cyrotor.Diagnostics.Flags.Lobby, "[Lobby] Player '{0}' wasn't affected to any empire.", new object[]
 				{
-					text
+					username
 				});
 			}
 		}
@@ -1227,18 +1227,18 @@ public class RuntimeState_Lobby : RuntimeState
 		}
         if (lobbySlot == null)
         {
-            foreach (LobbySlot current2 in lobbySlotController)
+            foreach (LobbySlot slot in lobbySlotController)
 			{
-				if (current2.IsLocked)
+				if (slot.IsLocked)
 				{
 					continue;
 				}
-				if (current2.IsFree)
+				if (slot.IsFree)
 				{
-					current2.Assignation = LobbySlot.AssignationType.Human;
-					current2.SteamIDMember = steamIDUserChanged;
-					current2.ReservedSteamIDMember = steamIDUserChanged;
-					lobbySlot = current2;
+					slot.Assignation = LobbySlot.AssignationType.Human;
+					slot.SteamIDMember = steamIDUserChanged;
+					slot.ReservedSteamIDMember = steamIDUserChanged;
+					lobbySlot = slot;
 					break;
 				}
 			}
