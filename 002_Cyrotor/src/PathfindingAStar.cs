@@ -152,39 +152,39 @@ public class PathfindingAStar
 		}
 		Game.AssertNotNull(this.openSet);
 		this.openSet.Clear();
-		PathfindingAStar.Node node2 = this.astar[(int)start.NodeIndex];
-		Game.AssertNotNull(node2);
+		PathfindingAStar.Node startNode = this.astar[(int)start.NodeIndex];
+		Game.AssertNotNull(startNode);
 		// Zero or fewer current points is treated as a fresh turn, starting from
 		// MaximumMovementPoints.
-		node2.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
-		node2.Dist = 0f;
-		node2.Previous = null;
-		node2.Method = PathfindingTransitionMethod.None;
-		node2.PathfindingRequestId = this.pathfindingRequestId;
-		node2.Score = node2.Dist;
-		node2.State = PathfindingAStar.Node.NodeEvaluationState.Open;
-		this.openSet.Add(node2);
+		startNode.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
+		startNode.Dist = 0f;
+		startNode.Previous = null;
+		startNode.Method = PathfindingTransitionMethod.None;
+		startNode.PathfindingRequestId = this.pathfindingRequestId;
+		startNode.Score = startNode.Dist;
+		startNode.State = PathfindingAStar.Node.NodeEvaluationState.Open;
+		this.openSet.Add(startNode);
 		while (this.openSet.Count > 0)
 		{
-			PathfindingAStar.Node node3 = this.openSet.Remove();
+			PathfindingAStar.Node currentNode = this.openSet.Remove();
 			// The open set may hold a node more than once after its cost is lowered. Entries for a
 			// node already closed are stale and are skipped.
-			if (node3.State != PathfindingAStar.Node.NodeEvaluationState.Close)
+			if (currentNode.State != PathfindingAStar.Node.NodeEvaluationState.Close)
 			{
-				node3.State = PathfindingAStar.Node.NodeEvaluationState.Close;
+				currentNode.State = PathfindingAStar.Node.NodeEvaluationState.Close;
 				// NodePosition.Invalid is passed as goal, so the default stop predicate fires only
 				// for a node whose index equals that of Invalid. A custom StopPredicate is how a
 				// caller cuts the search short, and that exit returns false.
-				if (isGoalTarget(start, NodePosition.Invalid, this.pathfindingContext, node3.Position, settings))
+				if (isGoalTarget(start, NodePosition.Invalid, this.pathfindingContext, currentNode.Position, settings))
 				{
 					break;
 				}
 				// The start node is closed first with Dist 0. With the default ValidatePredicate
 				// this therefore returns true at once whenever maximumDistance is 0 or more. Dist
 				// includes waiting penalties, and maximumDistance is compared in the same units.
-				if (!float.IsPositiveInfinity(node3.Dist) && node3.Dist <= maximumDistance)
+				if (!float.IsPositiveInfinity(currentNode.Dist) && currentNode.Dist <= maximumDistance)
 				{
-					if (validPredicate(start, this.pathfindingContext, node3.Position, settings))
+					if (validPredicate(start, this.pathfindingContext, currentNode.Position, settings))
 					{
 						return true;
 					}
@@ -193,103 +193,103 @@ public class PathfindingAStar
 				// and IsNodeDockable below. The predicates above run before this update, so they
 				// see the value left by the previous expansion, or the copied value on the first
 				// pass.
-				this.pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-				bool flag = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node3.Position, settings);
-				float num = 0f;
+				this.pathfindingContext.CurrentMovementPoints = currentNode.CurrentMovementPoints;
+				bool isDockable = this.pathfindingService.IsNodeDockable(this.pathfindingContext, currentNode.Position, settings);
+				float undockedDistance = 0f;
 				// Sums the leg costs walking back along Previous from this node until a dockable
 				// node or the start is reached. This is the movement spent since the ship could
-				// last dock. Example: with legs of 1.5 and 2 since the last dock, num is 3.5.
-				if (!flag && node3.Previous != null)
+				// last dock. Example: with legs of 1.5 and 2 since the last dock, undockedDistance is 3.5.
+				if (!isDockable && currentNode.Previous != null)
 				{
-					PathfindingAStar.Node node4 = node3;
-					PathfindingAStar.Node previous = node3.Previous;
+					PathfindingAStar.Node backtrackNode = currentNode;
+					PathfindingAStar.Node previous = currentNode.Previous;
 					do
 					{
-						PathfindingTransitionCost transitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, previous.Position, node4.Position, settings);
-						num += transitionCost.Cost;
-						node4 = previous;
-						previous = node4.Previous;
+						PathfindingTransitionCost transitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, previous.Position, backtrackNode.Position, settings);
+						undockedDistance += transitionCost.Cost;
+						backtrackNode = previous;
+						previous = backtrackNode.Previous;
 					}
-					while (node4 != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, node4.Position, settings));
+					while (backtrackNode != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, backtrackNode.Position, settings));
 				}
 				// Every location on the map is tried as a neighbour. GetTransitionCost returning
 				// positive infinity is what rules out a pair, so each expansion makes one cost
 				// call per map node.
 				for (int j = 0; j < this.astar.Length; j++)
 				{
-					PathfindingAStar.Node node6 = this.astar[j];
-					if (node6.Position != node3.Position)
+					PathfindingAStar.Node neighbourNode = this.astar[j];
+					if (neighbourNode.Position != currentNode.Position)
 					{
 						// A node stamped by an earlier request counts as unvisited here even if
 						// its State is still Close from that request. Only nodes closed during
 						// this request are skipped.
-						if (node6.PathfindingRequestId != this.pathfindingRequestId || node6.State != PathfindingAStar.Node.NodeEvaluationState.Close)
+						if (neighbourNode.PathfindingRequestId != this.pathfindingRequestId || neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Close)
 						{
-							PathfindingTransitionCost transitionCost2 = this.pathfindingService.GetTransitionCost(this.pathfindingContext, node3.Position, node6.Position, settings);
-							float cost = transitionCost2.Cost;
+							PathfindingTransitionCost neighbourTransitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, currentNode.Position, neighbourNode.Position, settings);
+							float cost = neighbourTransitionCost.Cost;
 							if (!float.IsPositiveInfinity(cost))
 							{
-								float num2 = cost;
-								bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
-								float currentMovementPoints = node3.CurrentMovementPoints;
+								float legCost = cost;
+								bool isNeighbourDockable = this.pathfindingService.IsNodeDockable(this.pathfindingContext, neighbourNode.Position, settings);
+								float currentMovementPoints = currentNode.CurrentMovementPoints;
 								// Entering a non-dockable node with no more points than the leg
 								// costs adds the remaining points as a waiting penalty, and travel
 								// continues on a full refill. Example: 2 points left, leg cost 3,
-								// maximum 6: num2 becomes 5 and the neighbour arrives with 6 - 3 =
+								// maximum 6: legCost becomes 5 and the neighbour arrives with 6 - 3 =
 								// 3 points.
-								if (!flag2 && this.pathfindingContext.CurrentMovementPoints <= num2)
+								if (!isNeighbourDockable && this.pathfindingContext.CurrentMovementPoints <= legCost)
 								{
-									num2 += this.pathfindingContext.CurrentMovementPoints;
+									legCost += this.pathfindingContext.CurrentMovementPoints;
 									currentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
 								}
 								// From a dockable node every neighbour may be tried. From any
 								// other node, neighbours are tried only while the undocked stretch
 								// so far stays under MaximumMovementPoints. Example: with a
-								// maximum of 4, num 3.5 still expands; one more leg of 1 gives num
+								// maximum of 4, undockedDistance 3.5 still expands; one more leg of 1 gives undockedDistance
 								// 4.5, and that node then opens nothing.
-								if (flag || this.pathfindingContext.MaximumMovementPoints > num)
+								if (isDockable || this.pathfindingContext.MaximumMovementPoints > undockedDistance)
 								{
 									// Nodes are reset lazily. Instead of clearing the whole array
 									// for each search, a node carrying an older id is cleared the
 									// first time this search reaches it, so its leftover Dist and
 									// Open state cannot win the comparison below.
-									if (node6.PathfindingRequestId < this.pathfindingRequestId)
+									if (neighbourNode.PathfindingRequestId < this.pathfindingRequestId)
 									{
-										node6.Previous = null;
-										node6.Method = PathfindingTransitionMethod.None;
-										node6.Dist = float.PositiveInfinity;
-										node6.Score = float.PositiveInfinity;
-										node6.PathfindingRequestId = byte.MaxValue;
-										node6.State = PathfindingAStar.Node.NodeEvaluationState.None;
+										neighbourNode.Previous = null;
+										neighbourNode.Method = PathfindingTransitionMethod.None;
+										neighbourNode.Dist = float.PositiveInfinity;
+										neighbourNode.Score = float.PositiveInfinity;
+										neighbourNode.PathfindingRequestId = byte.MaxValue;
+										neighbourNode.State = PathfindingAStar.Node.NodeEvaluationState.None;
 									}
-									float num3 = node3.Dist + num2;
-									if (node6.State != PathfindingAStar.Node.NodeEvaluationState.Open || num3 < node6.Dist)
+									float tentativeDist = currentNode.Dist + legCost;
+									if (neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Open || tentativeDist < neighbourNode.Dist)
 									{
-										bool flag3 = node6.State == PathfindingAStar.Node.NodeEvaluationState.Open;
-										node6.State = PathfindingAStar.Node.NodeEvaluationState.Open;
-										node6.Previous = node3;
-										node6.Method = transitionCost2.Method;
-										node6.Dist = num3;
-										node6.CurrentMovementPoints = currentMovementPoints - cost;
+										bool wasOpen = neighbourNode.State == PathfindingAStar.Node.NodeEvaluationState.Open;
+										neighbourNode.State = PathfindingAStar.Node.NodeEvaluationState.Open;
+										neighbourNode.Previous = currentNode;
+										neighbourNode.Method = neighbourTransitionCost.Method;
+										neighbourNode.Dist = tentativeDist;
+										neighbourNode.CurrentMovementPoints = currentMovementPoints - cost;
 										// Arriving at a dockable node with nothing left refills to
 										// the maximum, so a stop there does not block the next
 										// leg.
-										if (node6.CurrentMovementPoints <= 0f && flag2)
+										if (neighbourNode.CurrentMovementPoints <= 0f && isNeighbourDockable)
 										{
-											node6.CurrentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
+											neighbourNode.CurrentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
 										}
 										// Score is the accumulated cost alone, with no estimate
 										// toward the goal added, so the open set orders nodes
 										// purely by cost so far.
-										node6.Score = node6.Dist;
-										node6.PathfindingRequestId = this.pathfindingRequestId;
-										if (flag3)
+										neighbourNode.Score = neighbourNode.Dist;
+										neighbourNode.PathfindingRequestId = this.pathfindingRequestId;
+										if (wasOpen)
 										{
-											this.openSet.AddOnce(node6);
+											this.openSet.AddOnce(neighbourNode);
 										}
 										else
 										{
-											this.openSet.Add(node6);
+											this.openSet.Add(neighbourNode);
 										}
 									}
 								}
@@ -345,24 +345,24 @@ public class PathfindingAStar
 		}
 		Game.AssertNotNull(this.openSet);
 		this.openSet.Clear();
-		PathfindingAStar.Node node2 = this.astar[(int)start.NodeIndex];
-		Game.AssertNotNull(node2);
-		node2.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
-		node2.Dist = 0f;
-		node2.Previous = null;
-		node2.Method = PathfindingTransitionMethod.None;
-		node2.PathfindingRequestId = this.pathfindingRequestId;
-		node2.Score = node2.Dist;
-		node2.State = PathfindingAStar.Node.NodeEvaluationState.Open;
-		this.openSet.Add(node2);
+		PathfindingAStar.Node startNode = this.astar[(int)start.NodeIndex];
+		Game.AssertNotNull(startNode);
+		startNode.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
+		startNode.Dist = 0f;
+		startNode.Previous = null;
+		startNode.Method = PathfindingTransitionMethod.None;
+		startNode.PathfindingRequestId = this.pathfindingRequestId;
+		startNode.Score = startNode.Dist;
+		startNode.State = PathfindingAStar.Node.NodeEvaluationState.Open;
+		this.openSet.Add(startNode);
 		List<PathfindingEvaluatedNode> list = new List<PathfindingEvaluatedNode>();
 		while (this.openSet.Count > 0)
 		{
-			PathfindingAStar.Node node3 = this.openSet.Remove();
-			if (node3.State != PathfindingAStar.Node.NodeEvaluationState.Close)
+			PathfindingAStar.Node currentNode = this.openSet.Remove();
+			if (currentNode.State != PathfindingAStar.Node.NodeEvaluationState.Close)
 			{
-				node3.State = PathfindingAStar.Node.NodeEvaluationState.Close;
-				if (isGoalTarget(start, NodePosition.Invalid, this.pathfindingContext, node3.Position, settings))
+				currentNode.State = PathfindingAStar.Node.NodeEvaluationState.Close;
+				if (isGoalTarget(start, NodePosition.Invalid, this.pathfindingContext, currentNode.Position, settings))
 				{
 					break;
 				}
@@ -370,12 +370,12 @@ public class PathfindingAStar
 				// minimumEvaluationCount entries. Example: budget 3 and minimum 5 with only two
 				// nodes within 3: the next three valid nodes are added at whatever distance they
 				// lie.
-				if (!float.IsPositiveInfinity(node3.Dist) && (node3.Dist <= maximumDistance || list.Count < minimumEvaluationCount) && validPredicate(start, this.pathfindingContext, node3.Position, settings))
+				if (!float.IsPositiveInfinity(currentNode.Dist) && (currentNode.Dist <= maximumDistance || list.Count < minimumEvaluationCount) && validPredicate(start, this.pathfindingContext, currentNode.Position, settings))
 				{
 					list.Add(new PathfindingEvaluatedNode
 					{
-						Position = node3.Position,
-						Distance = node3.Dist
+						Position = currentNode.Position,
+						Distance = currentNode.Dist
 					});
 				}
 				else
@@ -385,74 +385,74 @@ public class PathfindingAStar
 					// predicate refuses.
 					break;
 				}
-				this.pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-				bool flag = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node3.Position, settings);
-				float num = 0f;
-				if (!flag && node3.Previous != null)
+				this.pathfindingContext.CurrentMovementPoints = currentNode.CurrentMovementPoints;
+				bool isDockable = this.pathfindingService.IsNodeDockable(this.pathfindingContext, currentNode.Position, settings);
+				float undockedDistance = 0f;
+				if (!isDockable && currentNode.Previous != null)
 				{
-					PathfindingAStar.Node node4 = node3;
-					PathfindingAStar.Node previous = node3.Previous;
+					PathfindingAStar.Node backtrackNode = currentNode;
+					PathfindingAStar.Node previous = currentNode.Previous;
 					do
 					{
-						PathfindingTransitionCost transitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, previous.Position, node4.Position, settings);
-						num += transitionCost.Cost;
-						node4 = previous;
-						previous = node4.Previous;
+						PathfindingTransitionCost transitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, previous.Position, backtrackNode.Position, settings);
+						undockedDistance += transitionCost.Cost;
+						backtrackNode = previous;
+						previous = backtrackNode.Previous;
 					}
-					while (node4 != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, node4.Position, settings));
+					while (backtrackNode != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, backtrackNode.Position, settings));
 				}
 				for (int j = 0; j < this.astar.Length; j++)
 				{
-					PathfindingAStar.Node node6 = this.astar[j];
-					if (node6.Position != node3.Position)
+					PathfindingAStar.Node neighbourNode = this.astar[j];
+					if (neighbourNode.Position != currentNode.Position)
 					{
-						if (node6.PathfindingRequestId != this.pathfindingRequestId || node6.State != PathfindingAStar.Node.NodeEvaluationState.Close)
+						if (neighbourNode.PathfindingRequestId != this.pathfindingRequestId || neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Close)
 						{
-							PathfindingTransitionCost transitionCost2 = this.pathfindingService.GetTransitionCost(this.pathfindingContext, node3.Position, node6.Position, settings);
-							float cost = transitionCost2.Cost;
+							PathfindingTransitionCost neighbourTransitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, currentNode.Position, neighbourNode.Position, settings);
+							float cost = neighbourTransitionCost.Cost;
 							if (!float.IsPositiveInfinity(cost))
 							{
-								float num2 = cost;
-								bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
-								float currentMovementPoints = node3.CurrentMovementPoints;
-								if (!flag2 && this.pathfindingContext.CurrentMovementPoints <= num2)
+								float legCost = cost;
+								bool isNeighbourDockable = this.pathfindingService.IsNodeDockable(this.pathfindingContext, neighbourNode.Position, settings);
+								float currentMovementPoints = currentNode.CurrentMovementPoints;
+								if (!isNeighbourDockable && this.pathfindingContext.CurrentMovementPoints <= legCost)
 								{
-									num2 += this.pathfindingContext.CurrentMovementPoints;
+									legCost += this.pathfindingContext.CurrentMovementPoints;
 									currentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
 								}
-								if (flag || this.pathfindingContext.MaximumMovementPoints > num)
+								if (isDockable || this.pathfindingContext.MaximumMovementPoints > undockedDistance)
 								{
-									if (node6.PathfindingRequestId < this.pathfindingRequestId)
+									if (neighbourNode.PathfindingRequestId < this.pathfindingRequestId)
 									{
-										node6.Previous = null;
-										node6.Method = PathfindingTransitionMethod.None;
-										node6.Dist = float.PositiveInfinity;
-										node6.Score = float.PositiveInfinity;
-										node6.PathfindingRequestId = byte.MaxValue;
-										node6.State = PathfindingAStar.Node.NodeEvaluationState.None;
+										neighbourNode.Previous = null;
+										neighbourNode.Method = PathfindingTransitionMethod.None;
+										neighbourNode.Dist = float.PositiveInfinity;
+										neighbourNode.Score = float.PositiveInfinity;
+										neighbourNode.PathfindingRequestId = byte.MaxValue;
+										neighbourNode.State = PathfindingAStar.Node.NodeEvaluationState.None;
 									}
-									float num3 = node3.Dist + num2;
-									if (node6.State != PathfindingAStar.Node.NodeEvaluationState.Open || num3 < node6.Dist)
+									float tentativeDist = currentNode.Dist + legCost;
+									if (neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Open || tentativeDist < neighbourNode.Dist)
 									{
-										bool flag3 = node6.State == PathfindingAStar.Node.NodeEvaluationState.Open;
-										node6.State = PathfindingAStar.Node.NodeEvaluationState.Open;
-										node6.Previous = node3;
-										node6.Method = transitionCost2.Method;
-										node6.Dist = num3;
-										node6.CurrentMovementPoints = currentMovementPoints - cost;
-										if (node6.CurrentMovementPoints <= 0f && flag2)
+										bool wasOpen = neighbourNode.State == PathfindingAStar.Node.NodeEvaluationState.Open;
+										neighbourNode.State = PathfindingAStar.Node.NodeEvaluationState.Open;
+										neighbourNode.Previous = currentNode;
+										neighbourNode.Method = neighbourTransitionCost.Method;
+										neighbourNode.Dist = tentativeDist;
+										neighbourNode.CurrentMovementPoints = currentMovementPoints - cost;
+										if (neighbourNode.CurrentMovementPoints <= 0f && isNeighbourDockable)
 										{
-											node6.CurrentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
+											neighbourNode.CurrentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
 										}
-										node6.Score = node6.Dist;
-										node6.PathfindingRequestId = this.pathfindingRequestId;
-										if (flag3)
+										neighbourNode.Score = neighbourNode.Dist;
+										neighbourNode.PathfindingRequestId = this.pathfindingRequestId;
+										if (wasOpen)
 										{
-											this.openSet.AddOnce(node6);
+											this.openSet.AddOnce(neighbourNode);
 										}
 										else
 										{
-											this.openSet.Add(node6);
+											this.openSet.Add(neighbourNode);
 										}
 									}
 								}
@@ -511,104 +511,104 @@ public class PathfindingAStar
 		}
 		Game.AssertNotNull(this.openSet);
 		this.openSet.Clear();
-		PathfindingAStar.Node node2 = this.astar[(int)start.NodeIndex];
-		Game.AssertNotNull(node2);
-		node2.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
-		node2.Dist = 0f;
-		node2.Previous = null;
-		node2.Method = PathfindingTransitionMethod.None;
-		node2.PathfindingRequestId = this.pathfindingRequestId;
-		node2.Score = node2.Dist;
-		node2.State = PathfindingAStar.Node.NodeEvaluationState.Open;
-		this.openSet.Add(node2);
+		PathfindingAStar.Node startNode = this.astar[(int)start.NodeIndex];
+		Game.AssertNotNull(startNode);
+		startNode.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
+		startNode.Dist = 0f;
+		startNode.Previous = null;
+		startNode.Method = PathfindingTransitionMethod.None;
+		startNode.PathfindingRequestId = this.pathfindingRequestId;
+		startNode.Score = startNode.Dist;
+		startNode.State = PathfindingAStar.Node.NodeEvaluationState.Open;
+		this.openSet.Add(startNode);
 		while (this.openSet.Count > 0)
 		{
-			PathfindingAStar.Node node3 = this.openSet.Remove();
-			if (node3.State != PathfindingAStar.Node.NodeEvaluationState.Close)
+			PathfindingAStar.Node currentNode = this.openSet.Remove();
+			if (currentNode.State != PathfindingAStar.Node.NodeEvaluationState.Close)
 			{
-				node3.State = PathfindingAStar.Node.NodeEvaluationState.Close;
-				if (isGoalTarget(start, NodePosition.Invalid, this.pathfindingContext, node3.Position, settings))
+				currentNode.State = PathfindingAStar.Node.NodeEvaluationState.Close;
+				if (isGoalTarget(start, NodePosition.Invalid, this.pathfindingContext, currentNode.Position, settings))
 				{
 					break;
 				}
 				// A node failing this check is simply not recorded. The search still expands it
 				// and goes on until the open set empties or the stop predicate fires.
-				if (!float.IsPositiveInfinity(node3.Dist) && (node3.Dist <= maximumDistance || result.Count < minimumEvaluationCount) && validPredicate(start, this.pathfindingContext, node3.Position, settings))
+				if (!float.IsPositiveInfinity(currentNode.Dist) && (currentNode.Dist <= maximumDistance || result.Count < minimumEvaluationCount) && validPredicate(start, this.pathfindingContext, currentNode.Position, settings))
 				{
 					result.Add(new PathfindingEvaluatedNode
 					{
-						Position = node3.Position,
-						Distance = node3.Dist
+						Position = currentNode.Position,
+						Distance = currentNode.Dist
 					});
 				}
-				this.pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-				bool flag = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node3.Position, settings);
-				float num = 0f;
-				if (!flag && node3.Previous != null)
+				this.pathfindingContext.CurrentMovementPoints = currentNode.CurrentMovementPoints;
+				bool isDockable = this.pathfindingService.IsNodeDockable(this.pathfindingContext, currentNode.Position, settings);
+				float undockedDistance = 0f;
+				if (!isDockable && currentNode.Previous != null)
 				{
-					PathfindingAStar.Node node4 = node3;
-					PathfindingAStar.Node previous = node3.Previous;
+					PathfindingAStar.Node backtrackNode = currentNode;
+					PathfindingAStar.Node previous = currentNode.Previous;
 					do
 					{
-						PathfindingTransitionCost transitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, previous.Position, node4.Position, settings);
-						num += transitionCost.Cost;
-						node4 = previous;
-						previous = node4.Previous;
+						PathfindingTransitionCost transitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, previous.Position, backtrackNode.Position, settings);
+						undockedDistance += transitionCost.Cost;
+						backtrackNode = previous;
+						previous = backtrackNode.Previous;
 					}
-					while (node4 != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, node4.Position, settings));
+					while (backtrackNode != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, backtrackNode.Position, settings));
 				}
 				for (int j = 0; j < this.astar.Length; j++)
 				{
-					PathfindingAStar.Node node6 = this.astar[j];
-					if (node6.Position != node3.Position)
+					PathfindingAStar.Node neighbourNode = this.astar[j];
+					if (neighbourNode.Position != currentNode.Position)
 					{
-						if (node6.PathfindingRequestId != this.pathfindingRequestId || node6.State != PathfindingAStar.Node.NodeEvaluationState.Close)
+						if (neighbourNode.PathfindingRequestId != this.pathfindingRequestId || neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Close)
 						{
-							PathfindingTransitionCost transitionCost2 = this.pathfindingService.GetTransitionCost(this.pathfindingContext, node3.Position, node6.Position, settings);
-							float cost = transitionCost2.Cost;
+							PathfindingTransitionCost neighbourTransitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, currentNode.Position, neighbourNode.Position, settings);
+							float cost = neighbourTransitionCost.Cost;
 							if (!float.IsPositiveInfinity(cost))
 							{
-								float num2 = cost;
-								bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
-								float currentMovementPoints = node3.CurrentMovementPoints;
-								if (!flag2 && this.pathfindingContext.CurrentMovementPoints <= num2)
+								float legCost = cost;
+								bool isNeighbourDockable = this.pathfindingService.IsNodeDockable(this.pathfindingContext, neighbourNode.Position, settings);
+								float currentMovementPoints = currentNode.CurrentMovementPoints;
+								if (!isNeighbourDockable && this.pathfindingContext.CurrentMovementPoints <= legCost)
 								{
-									num2 += this.pathfindingContext.CurrentMovementPoints;
+									legCost += this.pathfindingContext.CurrentMovementPoints;
 									currentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
 								}
-								if (flag || this.pathfindingContext.MaximumMovementPoints > num)
+								if (isDockable || this.pathfindingContext.MaximumMovementPoints > undockedDistance)
 								{
-									if (node6.PathfindingRequestId < this.pathfindingRequestId)
+									if (neighbourNode.PathfindingRequestId < this.pathfindingRequestId)
 									{
-										node6.Previous = null;
-										node6.Method = PathfindingTransitionMethod.None;
-										node6.Dist = float.PositiveInfinity;
-										node6.Score = float.PositiveInfinity;
-										node6.PathfindingRequestId = byte.MaxValue;
-										node6.State = PathfindingAStar.Node.NodeEvaluationState.None;
+										neighbourNode.Previous = null;
+										neighbourNode.Method = PathfindingTransitionMethod.None;
+										neighbourNode.Dist = float.PositiveInfinity;
+										neighbourNode.Score = float.PositiveInfinity;
+										neighbourNode.PathfindingRequestId = byte.MaxValue;
+										neighbourNode.State = PathfindingAStar.Node.NodeEvaluationState.None;
 									}
-									float num3 = node3.Dist + num2;
-									if (node6.State != PathfindingAStar.Node.NodeEvaluationState.Open || num3 < node6.Dist)
+									float tentativeDist = currentNode.Dist + legCost;
+									if (neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Open || tentativeDist < neighbourNode.Dist)
 									{
-										bool flag3 = node6.State == PathfindingAStar.Node.NodeEvaluationState.Open;
-										node6.State = PathfindingAStar.Node.NodeEvaluationState.Open;
-										node6.Previous = node3;
-										node6.Method = transitionCost2.Method;
-										node6.Dist = num3;
-										node6.CurrentMovementPoints = currentMovementPoints - cost;
-										if (node6.CurrentMovementPoints <= 0f && flag2)
+										bool wasOpen = neighbourNode.State == PathfindingAStar.Node.NodeEvaluationState.Open;
+										neighbourNode.State = PathfindingAStar.Node.NodeEvaluationState.Open;
+										neighbourNode.Previous = currentNode;
+										neighbourNode.Method = neighbourTransitionCost.Method;
+										neighbourNode.Dist = tentativeDist;
+										neighbourNode.CurrentMovementPoints = currentMovementPoints - cost;
+										if (neighbourNode.CurrentMovementPoints <= 0f && isNeighbourDockable)
 										{
-											node6.CurrentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
+											neighbourNode.CurrentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
 										}
-										node6.Score = node6.Dist;
-										node6.PathfindingRequestId = this.pathfindingRequestId;
-										if (flag3)
+										neighbourNode.Score = neighbourNode.Dist;
+										neighbourNode.PathfindingRequestId = this.pathfindingRequestId;
+										if (wasOpen)
 										{
-											this.openSet.AddOnce(node6);
+											this.openSet.AddOnce(neighbourNode);
 										}
 										else
 										{
-											this.openSet.Add(node6);
+											this.openSet.Add(neighbourNode);
 										}
 									}
 								}
@@ -667,98 +667,98 @@ public class PathfindingAStar
 		}
 		Game.AssertNotNull(this.openSet);
 		this.openSet.Clear();
-		PathfindingAStar.Node node2 = this.astar[(int)start.NodeIndex];
-		Game.AssertNotNull(node2);
-		node2.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
-		node2.Dist = 0f;
-		node2.Previous = null;
-		node2.Method = PathfindingTransitionMethod.None;
-		node2.PathfindingRequestId = this.pathfindingRequestId;
-		node2.Score = node2.Dist;
-		node2.State = PathfindingAStar.Node.NodeEvaluationState.Open;
-		this.openSet.Add(node2);
+		PathfindingAStar.Node startNode = this.astar[(int)start.NodeIndex];
+		Game.AssertNotNull(startNode);
+		startNode.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
+		startNode.Dist = 0f;
+		startNode.Previous = null;
+		startNode.Method = PathfindingTransitionMethod.None;
+		startNode.PathfindingRequestId = this.pathfindingRequestId;
+		startNode.Score = startNode.Dist;
+		startNode.State = PathfindingAStar.Node.NodeEvaluationState.Open;
+		this.openSet.Add(startNode);
 		GalaxyPath result = null;
 		while (this.openSet.Count > 0)
 		{
-			PathfindingAStar.Node node3 = this.openSet.Remove();
-			if (node3.State != PathfindingAStar.Node.NodeEvaluationState.Close)
+			PathfindingAStar.Node currentNode = this.openSet.Remove();
+			if (currentNode.State != PathfindingAStar.Node.NodeEvaluationState.Close)
 			{
-				node3.State = PathfindingAStar.Node.NodeEvaluationState.Close;
-				if (isGoalTarget(start, goal, this.pathfindingContext, node3.Position, settings))
+				currentNode.State = PathfindingAStar.Node.NodeEvaluationState.Close;
+				if (isGoalTarget(start, goal, this.pathfindingContext, currentNode.Position, settings))
 				{
 					// The caller's pathfindingData goes into the path, not the context changed
 					// during the search.
-					result = this.BuildWorldPath(node2, node3, settings, pathfindingData);
+					result = this.BuildWorldPath(startNode, currentNode, settings, pathfindingData);
 					break;
 				}
-				this.pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-				bool flag = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node3.Position, settings);
-				float num = 0f;
-				if (!flag && node3.Previous != null)
+				this.pathfindingContext.CurrentMovementPoints = currentNode.CurrentMovementPoints;
+				bool isDockable = this.pathfindingService.IsNodeDockable(this.pathfindingContext, currentNode.Position, settings);
+				float undockedDistance = 0f;
+				if (!isDockable && currentNode.Previous != null)
 				{
-					PathfindingAStar.Node node4 = node3;
-					PathfindingAStar.Node previous = node3.Previous;
+					PathfindingAStar.Node backtrackNode = currentNode;
+					PathfindingAStar.Node previous = currentNode.Previous;
 					do
 					{
-						PathfindingTransitionCost transitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, previous.Position, node4.Position, settings);
-						num += transitionCost.Cost;
-						node4 = previous;
-						previous = node4.Previous;
+						PathfindingTransitionCost transitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, previous.Position, backtrackNode.Position, settings);
+						undockedDistance += transitionCost.Cost;
+						backtrackNode = previous;
+						previous = backtrackNode.Previous;
 					}
-					while (node4 != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, node4.Position, settings));
+					while (backtrackNode != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, backtrackNode.Position, settings));
 				}
 				for (int j = 0; j < this.astar.Length; j++)
 				{
-					PathfindingAStar.Node node6 = this.astar[j];
-					if (node6.Position != node3.Position)
+					PathfindingAStar.Node neighbourNode = this.astar[j];
+					if (neighbourNode.Position != currentNode.Position)
 					{
-						if (node6.PathfindingRequestId != this.pathfindingRequestId || node6.State != PathfindingAStar.Node.NodeEvaluationState.Close)
+						if (neighbourNode.PathfindingRequestId != this.pathfindingRequestId || neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Close)
 						{
-							PathfindingTransitionCost transitionCost2 = this.pathfindingService.GetTransitionCost(this.pathfindingContext, node3.Position, node6.Position, settings);
-							float cost = transitionCost2.Cost;
+							PathfindingTransitionCost neighbourTransitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, currentNode.Position, neighbourNode.Position, settings);
+							float cost = neighbourTransitionCost.Cost;
 							if (!float.IsPositiveInfinity(cost))
 							{
-								float num2 = cost;
-								bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
-								float currentMovementPoints = node3.CurrentMovementPoints;
-								if (!flag2 && this.pathfindingContext.CurrentMovementPoints <= num2)
+								float legCost = cost;
+								bool isNeighbourDockable = this.pathfindingService.IsNodeDockable(this.pathfindingContext, neighbourNode.Position, settings);
+								float currentMovementPoints = currentNode.CurrentMovementPoints;
+								if (!isNeighbourDockable && this.pathfindingContext.CurrentMovementPoints <= legCost)
 								{
-									num2 += this.pathfindingContext.CurrentMovementPoints;
+									legCost += this.pathfindingContext.CurrentMovementPoints;
 									currentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
 								}
-								if (flag || this.pathfindingContext.MaximumMovementPoints > num)
+								if (isDockable || this.pathfindingContext.MaximumMovementPoints > undockedDistance)
 								{
-									if (node6.PathfindingRequestId < this.pathfindingRequestId)
+									if (neighbourNode.PathfindingRequestId < this.pathfindingRequestId)
 									{
-										node6.Previous = null;
-										node6.Method = PathfindingTransitionMethod.None;
-										node6.Dist = float.PositiveInfinity;
-										node6.Score = float.PositiveInfinity;
-										node6.PathfindingRequestId = byte.MaxValue;
-										node6.State = PathfindingAStar.Node.NodeEvaluationState.None;
+										neighbourNode.Previous = null;
+										neighbourNode.Method = PathfindingTransitionMethod.None;
+										neighbourNode.Dist = float.PositiveInfinity;
+										neighbourNode.Score = float.PositiveInfinity;
+										neighbourNode.PathfindingRequestId = byte.MaxValue;
+										neighbourNode.State = PathfindingAStar.Node.NodeEvaluationState.None;
 									}
-									float num3 = node3.Dist + num2;
-									if (node6.State != PathfindingAStar.Node.NodeEvaluationState.Open || num3 < node6.Dist)
+									float tentativeDist = currentNode.Dist + legCost;
+									if (neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Open || tentativeDist < neighbourNode.Dist)
 									{
-										bool flag3 = node6.State == PathfindingAStar.Node.NodeEvaluationState.Open;
-										node6.State = PathfindingAStar.Node.NodeEvaluationState.Open;
-										node6.Previous = node3;
-										node6.Method = transitionCost2.Method;
-										node6.Dist = num3;
-										node6.CurrentMovementPoints = currentMovementPoints - cost;
-										if (node6.CurrentMovementPoints <= 0f && flag2)
+										bool wasOpen = neighbourNode.State == PathfindingAStar.Node.NodeEvaluationState.Open;
+										neighbourNode.State = PathfindingAStar.Node.NodeEvaluationState.Open;
+										neighbourNode.Previous = currentNode;
+										neighbourNode.Method = neighbourTransitionCost.Method;
+										neighbourNode.Dist = tentativeDist;
+										neighbourNode.CurrentMovementPoints = currentMovementPoints - cost;
+										if (neighbourNode.CurrentMovementPoints <= 0f && isNeighbourDockable)
 										{
-											node6.CurrentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
+											neighbourNode.CurrentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
 										}
-										node6.Score = node6.Dist;
-										node6.PathfindingRequestId = this.pathfindingRequestId;
-										if (flag3)
+										neighbourNode.Score = neighbourNode.Dist;
+										neighbourNode.PathfindingRequestId = this.pathfindingRequestId;
+										if (wasOpen)
 										{
-											this.openSet.AddOnce(node6);
+											this.openSet.AddOnce(neighbourNode);
 										}
 										else
 										{
-											this.openSet.Add(node6);
+											this.openSet.Add(neighbourNode);
 										}
 									}
 								}
@@ -808,99 +808,99 @@ public class PathfindingAStar
 		}
 		Game.AssertNotNull(this.openSet);
 		this.openSet.Clear();
-		PathfindingAStar.Node node2 = this.astar[(int)start.NodeIndex];
-		Game.AssertNotNull(node2);
-		node2.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
-		node2.Dist = 0f;
-		node2.Previous = null;
-		node2.Method = PathfindingTransitionMethod.None;
-		node2.PathfindingRequestId = this.pathfindingRequestId;
-		node2.Score = node2.Dist;
-		node2.State = PathfindingAStar.Node.NodeEvaluationState.Open;
-		this.openSet.Add(node2);
+		PathfindingAStar.Node startNode = this.astar[(int)start.NodeIndex];
+		Game.AssertNotNull(startNode);
+		startNode.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
+		startNode.Dist = 0f;
+		startNode.Previous = null;
+		startNode.Method = PathfindingTransitionMethod.None;
+		startNode.PathfindingRequestId = this.pathfindingRequestId;
+		startNode.Score = startNode.Dist;
+		startNode.State = PathfindingAStar.Node.NodeEvaluationState.Open;
+		this.openSet.Add(startNode);
 		while (this.openSet.Count > 0)
 		{
-			PathfindingAStar.Node node3 = this.openSet.Remove();
-			if (node3.State != PathfindingAStar.Node.NodeEvaluationState.Close)
+			PathfindingAStar.Node currentNode = this.openSet.Remove();
+			if (currentNode.State != PathfindingAStar.Node.NodeEvaluationState.Close)
 			{
-				node3.State = PathfindingAStar.Node.NodeEvaluationState.Close;
-				if (isGoalTarget(start, goal, this.pathfindingContext, node3.Position, settings))
+				currentNode.State = PathfindingAStar.Node.NodeEvaluationState.Close;
+				if (isGoalTarget(start, goal, this.pathfindingContext, currentNode.Position, settings))
 				{
 					return true;
 				}
-				this.pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-				bool flag = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node3.Position, settings);
-				float num = 0f;
-				if (!flag && node3.Previous != null)
+				this.pathfindingContext.CurrentMovementPoints = currentNode.CurrentMovementPoints;
+				bool isDockable = this.pathfindingService.IsNodeDockable(this.pathfindingContext, currentNode.Position, settings);
+				float undockedDistance = 0f;
+				if (!isDockable && currentNode.Previous != null)
 				{
-					PathfindingAStar.Node node4 = node3;
-					PathfindingAStar.Node previous = node3.Previous;
+					PathfindingAStar.Node backtrackNode = currentNode;
+					PathfindingAStar.Node previous = currentNode.Previous;
 					do
 					{
-						PathfindingTransitionCost transitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, previous.Position, node4.Position, settings);
-						num += transitionCost.Cost;
-						node4 = previous;
-						previous = node4.Previous;
+						PathfindingTransitionCost transitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, previous.Position, backtrackNode.Position, settings);
+						undockedDistance += transitionCost.Cost;
+						backtrackNode = previous;
+						previous = backtrackNode.Previous;
 					}
-					while (node4 != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, node4.Position, settings));
+					while (backtrackNode != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, backtrackNode.Position, settings));
 				}
 				for (int j = 0; j < this.astar.Length; j++)
 				{
-					PathfindingAStar.Node node6 = this.astar[j];
-					if (node6.Position != node3.Position)
+					PathfindingAStar.Node neighbourNode = this.astar[j];
+					if (neighbourNode.Position != currentNode.Position)
 					{
-						if (node6.PathfindingRequestId != this.pathfindingRequestId || node6.State != PathfindingAStar.Node.NodeEvaluationState.Close)
+						if (neighbourNode.PathfindingRequestId != this.pathfindingRequestId || neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Close)
 						{
 							// A neighbour already opened in this request keeps its first link and
 							// cost and is never relaxed. That is enough to tell whether the goal
 							// can be reached.
-							if (node6.PathfindingRequestId != this.pathfindingRequestId || node6.State != PathfindingAStar.Node.NodeEvaluationState.Open)
+							if (neighbourNode.PathfindingRequestId != this.pathfindingRequestId || neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Open)
 							{
-								PathfindingTransitionCost transitionCost2 = this.pathfindingService.GetTransitionCost(this.pathfindingContext, node3.Position, node6.Position, settings);
-								float cost = transitionCost2.Cost;
+								PathfindingTransitionCost neighbourTransitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, currentNode.Position, neighbourNode.Position, settings);
+								float cost = neighbourTransitionCost.Cost;
 								if (!float.IsPositiveInfinity(cost))
 								{
-									float num2 = cost;
-									bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
-									float currentMovementPoints = node3.CurrentMovementPoints;
-									if (!flag2 && this.pathfindingContext.CurrentMovementPoints <= num2)
+									float legCost = cost;
+									bool isNeighbourDockable = this.pathfindingService.IsNodeDockable(this.pathfindingContext, neighbourNode.Position, settings);
+									float currentMovementPoints = currentNode.CurrentMovementPoints;
+									if (!isNeighbourDockable && this.pathfindingContext.CurrentMovementPoints <= legCost)
 									{
-										num2 += this.pathfindingContext.CurrentMovementPoints;
+										legCost += this.pathfindingContext.CurrentMovementPoints;
 										currentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
 									}
-									if (flag || this.pathfindingContext.MaximumMovementPoints > num)
+									if (isDockable || this.pathfindingContext.MaximumMovementPoints > undockedDistance)
 									{
-										if (node6.PathfindingRequestId < this.pathfindingRequestId)
+										if (neighbourNode.PathfindingRequestId < this.pathfindingRequestId)
 										{
-											node6.Previous = null;
-											node6.Method = PathfindingTransitionMethod.None;
-											node6.Dist = float.PositiveInfinity;
-											node6.Score = float.PositiveInfinity;
-											node6.PathfindingRequestId = byte.MaxValue;
-											node6.State = PathfindingAStar.Node.NodeEvaluationState.None;
+											neighbourNode.Previous = null;
+											neighbourNode.Method = PathfindingTransitionMethod.None;
+											neighbourNode.Dist = float.PositiveInfinity;
+											neighbourNode.Score = float.PositiveInfinity;
+											neighbourNode.PathfindingRequestId = byte.MaxValue;
+											neighbourNode.State = PathfindingAStar.Node.NodeEvaluationState.None;
 										}
-										float num3 = node3.Dist + num2;
-										if (node6.State != PathfindingAStar.Node.NodeEvaluationState.Open || num3 < node6.Dist)
+										float tentativeDist = currentNode.Dist + legCost;
+										if (neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Open || tentativeDist < neighbourNode.Dist)
 										{
-											bool flag3 = node6.State == PathfindingAStar.Node.NodeEvaluationState.Open;
-											node6.State = PathfindingAStar.Node.NodeEvaluationState.Open;
-											node6.Previous = node3;
-											node6.Method = transitionCost2.Method;
-											node6.Dist = num3;
-											node6.CurrentMovementPoints = currentMovementPoints - cost;
-											if (node6.CurrentMovementPoints <= 0f && flag2)
+											bool wasOpen = neighbourNode.State == PathfindingAStar.Node.NodeEvaluationState.Open;
+											neighbourNode.State = PathfindingAStar.Node.NodeEvaluationState.Open;
+											neighbourNode.Previous = currentNode;
+											neighbourNode.Method = neighbourTransitionCost.Method;
+											neighbourNode.Dist = tentativeDist;
+											neighbourNode.CurrentMovementPoints = currentMovementPoints - cost;
+											if (neighbourNode.CurrentMovementPoints <= 0f && isNeighbourDockable)
 											{
-												node6.CurrentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
+												neighbourNode.CurrentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
 											}
-											node6.Score = node6.Dist;
-											node6.PathfindingRequestId = this.pathfindingRequestId;
-											if (flag3)
+											neighbourNode.Score = neighbourNode.Dist;
+											neighbourNode.PathfindingRequestId = this.pathfindingRequestId;
+											if (wasOpen)
 											{
-												this.openSet.AddOnce(node6);
+												this.openSet.AddOnce(neighbourNode);
 											}
 											else
 											{
-												this.openSet.Add(node6);
+												this.openSet.Add(neighbourNode);
 											}
 										}
 									}
@@ -992,92 +992,92 @@ public class PathfindingAStar
 		}
 		Game.AssertNotNull(this.openSet);
 		this.openSet.Clear();
-		PathfindingAStar.Node node2 = this.astar[(int)start.NodeIndex];
-		Game.AssertNotNull(node2);
-		node2.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
-		node2.Dist = 0f;
-		node2.Previous = null;
-		node2.Method = PathfindingTransitionMethod.None;
-		node2.PathfindingRequestId = this.pathfindingRequestId;
-		node2.Score = node2.Dist;
-		node2.State = PathfindingAStar.Node.NodeEvaluationState.Open;
-		this.openSet.Add(node2);
+		PathfindingAStar.Node startNode = this.astar[(int)start.NodeIndex];
+		Game.AssertNotNull(startNode);
+		startNode.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
+		startNode.Dist = 0f;
+		startNode.Previous = null;
+		startNode.Method = PathfindingTransitionMethod.None;
+		startNode.PathfindingRequestId = this.pathfindingRequestId;
+		startNode.Score = startNode.Dist;
+		startNode.State = PathfindingAStar.Node.NodeEvaluationState.Open;
+		this.openSet.Add(startNode);
 		float result = float.PositiveInfinity;
 		while (this.openSet.Count > 0)
 		{
-			PathfindingAStar.Node node3 = this.openSet.Remove();
-			if (node3.State != PathfindingAStar.Node.NodeEvaluationState.Close)
+			PathfindingAStar.Node currentNode = this.openSet.Remove();
+			if (currentNode.State != PathfindingAStar.Node.NodeEvaluationState.Close)
 			{
-				node3.State = PathfindingAStar.Node.NodeEvaluationState.Close;
-				if (isGoalTarget(start, goal, this.pathfindingContext, node3.Position, settings))
+				currentNode.State = PathfindingAStar.Node.NodeEvaluationState.Close;
+				if (isGoalTarget(start, goal, this.pathfindingContext, currentNode.Position, settings))
 				{
-					result = node3.Dist;
+					result = currentNode.Dist;
 					break;
 				}
-				this.pathfindingContext.CurrentMovementPoints = node3.CurrentMovementPoints;
-				bool flag = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node3.Position, settings);
-				float num = 0f;
-				if (!flag && node3.Previous != null)
+				this.pathfindingContext.CurrentMovementPoints = currentNode.CurrentMovementPoints;
+				bool isDockable = this.pathfindingService.IsNodeDockable(this.pathfindingContext, currentNode.Position, settings);
+				float undockedDistance = 0f;
+				if (!isDockable && currentNode.Previous != null)
 				{
-					PathfindingAStar.Node node4 = node3;
-					PathfindingAStar.Node previous = node3.Previous;
+					PathfindingAStar.Node backtrackNode = currentNode;
+					PathfindingAStar.Node previous = currentNode.Previous;
 					do
 					{
-						PathfindingTransitionCost transitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, previous.Position, node4.Position, settings);
-						num += transitionCost.Cost;
-						node4 = previous;
-						previous = node4.Previous;
+						PathfindingTransitionCost transitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, previous.Position, backtrackNode.Position, settings);
+						undockedDistance += transitionCost.Cost;
+						backtrackNode = previous;
+						previous = backtrackNode.Previous;
 					}
-					while (node4 != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, node4.Position, settings));
+					while (backtrackNode != null && previous != null && !this.pathfindingService.IsNodeDockable(this.pathfindingContext, backtrackNode.Position, settings));
 				}
 				for (int j = 0; j < this.astar.Length; j++)
 				{
-					PathfindingAStar.Node node6 = this.astar[j];
-					if (node6.Position != node3.Position)
+					PathfindingAStar.Node neighbourNode = this.astar[j];
+					if (neighbourNode.Position != currentNode.Position)
 					{
-						if (node6.PathfindingRequestId != this.pathfindingRequestId || node6.State != PathfindingAStar.Node.NodeEvaluationState.Close)
+						if (neighbourNode.PathfindingRequestId != this.pathfindingRequestId || neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Close)
 						{
-							PathfindingTransitionCost transitionCost2 = this.pathfindingService.GetTransitionCost(this.pathfindingContext, node3.Position, node6.Position, settings);
-							float cost = transitionCost2.Cost;
+							PathfindingTransitionCost neighbourTransitionCost = this.pathfindingService.GetTransitionCost(this.pathfindingContext, currentNode.Position, neighbourNode.Position, settings);
+							float cost = neighbourTransitionCost.Cost;
 							if (!float.IsPositiveInfinity(cost))
 							{
-								float num2 = cost;
-								bool flag2 = this.pathfindingService.IsNodeDockable(this.pathfindingContext, node6.Position, settings);
-								float currentMovementPoints = node3.CurrentMovementPoints;
-								if (!flag2 && this.pathfindingContext.CurrentMovementPoints <= num2)
+								float legCost = cost;
+								bool isNeighbourDockable = this.pathfindingService.IsNodeDockable(this.pathfindingContext, neighbourNode.Position, settings);
+								float currentMovementPoints = currentNode.CurrentMovementPoints;
+								if (!isNeighbourDockable && this.pathfindingContext.CurrentMovementPoints <= legCost)
 								{
-									num2 += this.pathfindingContext.CurrentMovementPoints;
+									legCost += this.pathfindingContext.CurrentMovementPoints;
 									currentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
 								}
-								if (flag || this.pathfindingContext.MaximumMovementPoints > num)
+								if (isDockable || this.pathfindingContext.MaximumMovementPoints > undockedDistance)
 								{
-									if (node6.PathfindingRequestId < this.pathfindingRequestId)
+									if (neighbourNode.PathfindingRequestId < this.pathfindingRequestId)
 									{
-										node6.Previous = null;
-										node6.Method = PathfindingTransitionMethod.None;
-										node6.Dist = float.PositiveInfinity;
-										node6.Score = float.PositiveInfinity;
-										node6.PathfindingRequestId = byte.MaxValue;
-										node6.State = PathfindingAStar.Node.NodeEvaluationState.None;
+										neighbourNode.Previous = null;
+										neighbourNode.Method = PathfindingTransitionMethod.None;
+										neighbourNode.Dist = float.PositiveInfinity;
+										neighbourNode.Score = float.PositiveInfinity;
+										neighbourNode.PathfindingRequestId = byte.MaxValue;
+										neighbourNode.State = PathfindingAStar.Node.NodeEvaluationState.None;
 									}
-									float num3 = node3.Dist + num2;
-									if (node6.State != PathfindingAStar.Node.NodeEvaluationState.Open || num3 < node6.Dist)
+									float tentativeDist = currentNode.Dist + legCost;
+									if (neighbourNode.State != PathfindingAStar.Node.NodeEvaluationState.Open || tentativeDist < neighbourNode.Dist)
 									{
-										node6.State = PathfindingAStar.Node.NodeEvaluationState.Open;
-										node6.Previous = node3;
-										node6.Method = transitionCost2.Method;
-										node6.Dist = num3;
-										node6.CurrentMovementPoints = currentMovementPoints - cost;
-										if (node6.CurrentMovementPoints <= 0f && flag2)
+										neighbourNode.State = PathfindingAStar.Node.NodeEvaluationState.Open;
+										neighbourNode.Previous = currentNode;
+										neighbourNode.Method = neighbourTransitionCost.Method;
+										neighbourNode.Dist = tentativeDist;
+										neighbourNode.CurrentMovementPoints = currentMovementPoints - cost;
+										if (neighbourNode.CurrentMovementPoints <= 0f && isNeighbourDockable)
 										{
-											node6.CurrentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
+											neighbourNode.CurrentMovementPoints = this.pathfindingContext.MaximumMovementPoints;
 										}
-										node6.Score = node6.Dist;
-										node6.PathfindingRequestId = this.pathfindingRequestId;
+										neighbourNode.Score = neighbourNode.Dist;
+										neighbourNode.PathfindingRequestId = this.pathfindingRequestId;
 										// Always Add here, even for a node that is already open.
 										// The extra heap entry is dropped by the Close check when
 										// it is popped.
-										this.openSet.Add(node6);
+										this.openSet.Add(neighbourNode);
 									}
 								}
 							}
