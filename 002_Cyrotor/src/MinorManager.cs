@@ -111,8 +111,8 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
         Game.AssertNotNull(minorEmpire);
         Game.AssertNotNull(minorData);
         // Ceiling turns a fractional maximum into a whole number of fleets. Example: 2.3 allows 3.
-        int num = (int)Math.Ceiling((double)minorEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumFleetCount));
-        if (num <= 0)
+        int maximumFleetCount = (int)Math.Ceiling((double)minorEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumFleetCount));
+        if (maximumFleetCount <= 0)
         {
             return;
         }
@@ -126,17 +126,17 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
         // still waits a full cooldown before the next try.
         Order item = new OrderTransferResource(minorData.EmpireIndex, "MinorFleetSpawnCooldown", propertyValue);
         minorEmpire.PlayerControllers.Server.PostOrder(item);
-        DepartmentOfTheInterior agency = minorEmpire.GetAgency<DepartmentOfTheInterior>();
-        Game.AssertNotNull(agency);
-        DepartmentOfTheTreasury agency2 = minorEmpire.GetAgency<DepartmentOfTheTreasury>();
-        Game.AssertNotNull(agency2);
-        DepartmentOfDefense agency3 = minorEmpire.GetAgency<DepartmentOfDefense>();
-        Game.AssertNotNull(agency3);
-        DepartmentOfAutomation agency4 = minorEmpire.GetAgency<DepartmentOfAutomation>();
-        Game.AssertNotNull(agency4);
-        ColonizedStarSystem homeSystem = agency.HomeSystem;
+        DepartmentOfTheInterior departmentOfTheInterior = minorEmpire.GetAgency<DepartmentOfTheInterior>();
+        Game.AssertNotNull(departmentOfTheInterior);
+        DepartmentOfTheTreasury departmentOfTheTreasury = minorEmpire.GetAgency<DepartmentOfTheTreasury>();
+        Game.AssertNotNull(departmentOfTheTreasury);
+        DepartmentOfDefense departmentOfDefense = minorEmpire.GetAgency<DepartmentOfDefense>();
+        Game.AssertNotNull(departmentOfDefense);
+        DepartmentOfAutomation departmentOfAutomation = minorEmpire.GetAgency<DepartmentOfAutomation>();
+        Game.AssertNotNull(departmentOfAutomation);
+        ColonizedStarSystem homeSystem = departmentOfTheInterior.HomeSystem;
         Game.AssertNotNull(homeSystem);
-        MinorStateDefinition currentMinorState = agency4.CurrentMinorState;
+        MinorStateDefinition currentMinorState = departmentOfAutomation.CurrentMinorState;
         Game.AssertNotNull(currentMinorState);
         if (minorData.PickedMission == null)
         {
@@ -146,18 +146,18 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                 return;
             }
         }
-        Hangar hangar = agency3.GetHangar<ColonizedStarSystem>(homeSystem);
+        Hangar hangar = departmentOfDefense.GetHangar<ColonizedStarSystem>(homeSystem);
         Game.AssertNotNull(hangar);
         // Ships already in the home hangar count toward the composition, so only the rest are
         // bought and built.
         List<ShipDesignDefinition> missingShipsFromComposition = this.GetMissingShipsFromComposition(hangar.Ships, minorData.PickedMission.NeededShips);
         // Costs are summed as a negative number because a withdrawal is a negative transfer.
         // Example: missing ships costing 40 and 60 give -100.
-        float num2 = 0f;
-        bool flag = true;
+        float shipsCost = 0f;
+        bool allDesignsAvailable = true;
         for (int i = 0; i < missingShipsFromComposition.Count; i++)
         {
-            ShipDesign shipDesignByDefinitionName = DepartmentOfDefense.GetShipDesignByDefinitionName(agency3.AvailableShipDesigns, missingShipsFromComposition[i].Name);
+            ShipDesign shipDesignByDefinitionName = DepartmentOfDefense.GetShipDesignByDefinitionName(departmentOfDefense.AvailableShipDesigns, missingShipsFromComposition[i].Name);
             if (shipDesignByDefinitionName == null)
             {
                 Game.LogWarning("[MinorManager] could not find ship design named {0} for empire {1}, unlocking it manually", new object[]
@@ -165,41 +165,41 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                     missingShipsFromComposition[i].Name,
                     minorEmpire.LocalizedName
                 });
-                Order item2 = new OrderUnlockShipDesign(minorEmpire.Index, missingShipsFromComposition[i].Name);
-                minorEmpire.PlayerControllers.Server.PostOrder(item2);
+                Order unlockOrder = new OrderUnlockShipDesign(minorEmpire.Index, missingShipsFromComposition[i].Name);
+                minorEmpire.PlayerControllers.Server.PostOrder(unlockOrder);
                 // Any missing design stops construction this turn. The unlock order lets a later
                 // attempt, after the next cooldown, find the design.
-                flag = false;
+                allDesignsAvailable = false;
             }
             else
             {
-                num2 -= DepartmentOfTheTreasury.GetBuyoutCostWithBonus(homeSystem, shipDesignByDefinitionName, DepartmentOfAutomation.ShipMoneyResourceName);
+                shipsCost -= DepartmentOfTheTreasury.GetBuyoutCostWithBonus(homeSystem, shipDesignByDefinitionName, DepartmentOfAutomation.ShipMoneyResourceName);
             }
         }
-        if (!flag)
+        if (!allDesignsAvailable)
         {
             return;
         }
-        bool flag2 = agency2.IsTransferOfResourcePossible(minorEmpire.SimulationObject, DepartmentOfAutomation.ShipMoneyResourceName, ref num2);
-        if (!flag2)
+        bool canAfford = departmentOfTheTreasury.IsTransferOfResourcePossible(minorEmpire.SimulationObject, DepartmentOfAutomation.ShipMoneyResourceName, ref shipsCost);
+        if (!canAfford)
         {
             return;
         }
-        int count = agency3.Fleets.Count;
+        int count = departmentOfDefense.Fleets.Count;
         // At the fleet cap, one fleet makes room: the first fleet in orbit, not in an encounter,
         // created under a different minor state. If there is no such fleet, nothing is built. The
         // scrap and the new fleet are posted in the same turn, and the count is not checked again.
-        if (count >= num)
+        if (count >= maximumFleetCount)
         {
             Fleet fleet = null;
-            for (int j = 0; j < agency3.Fleets.Count; j++)
+            for (int j = 0; j < departmentOfDefense.Fleets.Count; j++)
             {
-                Fleet fleet2 = agency3.Fleets[j];
-                if (fleet2.Position.IsInOrbit && !fleet2.IsInEncounter)
+                Fleet candidateFleet = departmentOfDefense.Fleets[j];
+                if (candidateFleet.Position.IsInOrbit && !candidateFleet.IsInEncounter)
                 {
-                    if (!(fleet2.EmpireStateAtCreation == currentMinorState.Name))
+                    if (!(candidateFleet.EmpireStateAtCreation == currentMinorState.Name))
                     {
-                        fleet = fleet2;
+                        fleet = candidateFleet;
                         break;
                     }
                 }
@@ -207,14 +207,14 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
             if (fleet != null)
             {
                 GameEntityGUID[] array = new GameEntityGUID[fleet.ShipsCount];
-                int num3 = 0;
+                int shipIndex = 0;
                 foreach (Ship ship in fleet.Ships)
                 {
-                    array[num3] = ship.GUID;
-                    num3++;
+                    array[shipIndex] = ship.GUID;
+                    shipIndex++;
                 }
-                OrderScrapShips item3 = new OrderScrapShips(minorEmpire.Index, array, false, true);
-                minorEmpire.PlayerControllers.Server.PostOrder(item3);
+                OrderScrapShips scrapOrder = new OrderScrapShips(minorEmpire.Index, array, false, true);
+                minorEmpire.PlayerControllers.Server.PostOrder(scrapOrder);
             }
             else
             {
@@ -234,8 +234,8 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
             {
                 dictionary[name] = 0;
             }
-            int num4 = dictionary[name] + 1;
-            dictionary[name] = num4;
+            int shipCount = dictionary[name] + 1;
+            dictionary[name] = shipCount;
         }
         // The GUID goes into the pending list before the create order is posted. When the new
         // fleet is added it raises FleetsCollectionChange, which runs
@@ -243,12 +243,12 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
         // fleet would get a second, randomly picked mission on top of the one posted below. The
         // GUID leaves the list when the mission Add event names the fleet.
         this.fleetsPendingMissionAssignment.Add(gameEntityGUID);
-        OrderCreateFleetFromShipDesignName item4 = new OrderCreateFleetFromShipDesignName(minorData.EmpireIndex, homeSystem.NodePosition, dictionary, (ulong)gameEntityGUID, currentMinorState.Name);
-        minorEmpire.PlayerControllers.Server.PostOrder(item4);
-        OrderTransferResource item5 = new OrderTransferResource(minorEmpire.Index, DepartmentOfAutomation.ShipMoneyResourceName, num2);
-        minorEmpire.PlayerControllers.Server.PostOrder(item5);
-        OrderCreateFleetMission item6 = new OrderCreateFleetMission(minorData.PickedMission.FleetMissionDefinition.Name, gameEntityGUID, new GameEntityGUID[0], new GameEntityGUID[0]);
-        minorEmpire.PlayerControllers.Server.PostOrder(item6);
+        OrderCreateFleetFromShipDesignName createFleetOrder = new OrderCreateFleetFromShipDesignName(minorData.EmpireIndex, homeSystem.NodePosition, dictionary, (ulong)gameEntityGUID, currentMinorState.Name);
+        minorEmpire.PlayerControllers.Server.PostOrder(createFleetOrder);
+        OrderTransferResource transferOrder = new OrderTransferResource(minorEmpire.Index, DepartmentOfAutomation.ShipMoneyResourceName, shipsCost);
+        minorEmpire.PlayerControllers.Server.PostOrder(transferOrder);
+        OrderCreateFleetMission missionOrder = new OrderCreateFleetMission(minorData.PickedMission.FleetMissionDefinition.Name, gameEntityGUID, new GameEntityGUID[0], new GameEntityGUID[0]);
+        minorEmpire.PlayerControllers.Server.PostOrder(missionOrder);
         minorData.PickedMission = this.PickMission(minorEmpire, minorData, null);
     }
 
@@ -260,29 +260,29 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
         {
             return;
         }
-        DepartmentOfDefense agency = minorEmpire.GetAgency<DepartmentOfDefense>();
-        Game.AssertNotNull(agency);
-        DepartmentOfAutomation agency2 = minorEmpire.GetAgency<DepartmentOfAutomation>();
-        Game.AssertNotNull(agency2);
-        StaticString name = agency2.CurrentMinorState.Name;
-        for (int i = 0; i < agency.Fleets.Count; i++)
+        DepartmentOfDefense departmentOfDefense = minorEmpire.GetAgency<DepartmentOfDefense>();
+        Game.AssertNotNull(departmentOfDefense);
+        DepartmentOfAutomation departmentOfAutomation = minorEmpire.GetAgency<DepartmentOfAutomation>();
+        Game.AssertNotNull(departmentOfAutomation);
+        StaticString name = departmentOfAutomation.CurrentMinorState.Name;
+        for (int i = 0; i < departmentOfDefense.Fleets.Count; i++)
         {
-            Fleet fleet = agency.Fleets[i];
+            Fleet fleet = departmentOfDefense.Fleets[i];
             // Only orbiting fleets of this empire, not in an encounter, are retrofitted.
             if (!(fleet.BaseEmpire != minorEmpire) && fleet.Position.IsInOrbit && !fleet.IsInEncounter)
             {
-                bool flag = false;
+                bool isSeenByMajorEmpire = false;
                 foreach (MajorEmpire majorEmpire in this.Game.EnumerableMajorEmpires)
                 {
                     if (fleet.Visibility.GetLayer(majorEmpire) >= EntityVisibility.Layer.Structure)
                     {
-                        flag = true;
+                        isSeenByMajorEmpire = true;
                         break;
                     }
                 }
                 // Fleets seen by any major empire at Structure layer or above are left as they
                 // are.
-                if (!flag)
+                if (!isSeenByMajorEmpire)
                 {
                     // Only fleets created under an earlier minor state are retrofitted. They are
                     // then stamped with the current state name.
@@ -296,16 +296,16 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                         minorData.PickedMission = minorFleetMissionData;
                         // Retrofitting never adds ships. Example: 5 needed designs and a fleet of
                         // 3 use the first 3 names.
-                        int num = Math.Min(minorData.PickedMission.NeededShips.Length, fleet.ShipsCount);
-                        StaticString[] array = new StaticString[num];
+                        int retrofitShipCount = Math.Min(minorData.PickedMission.NeededShips.Length, fleet.ShipsCount);
+                        StaticString[] array = new StaticString[retrofitShipCount];
                         for (int j = 0; j < array.Length; j++)
                         {
                             array[j] = minorData.PickedMission.NeededShips[j].Name;
                         }
                         Order item = new OrderRetrofitMinorFleet(minorEmpire.Index, fleet.GUID, array, name);
                         minorEmpire.PlayerControllers.Server.PostOrder(item);
-                        OrderCreateFleetMission item2 = new OrderCreateFleetMission(minorData.PickedMission.FleetMissionDefinition.Name, fleet.GUID, new GameEntityGUID[0], new GameEntityGUID[0]);
-                        minorEmpire.PlayerControllers.Server.PostOrder(item2);
+                        OrderCreateFleetMission missionOrder = new OrderCreateFleetMission(minorData.PickedMission.FleetMissionDefinition.Name, fleet.GUID, new GameEntityGUID[0], new GameEntityGUID[0]);
+                        minorEmpire.PlayerControllers.Server.PostOrder(missionOrder);
                     }
                 }
             }
@@ -322,13 +322,13 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
     {
         Game.AssertNotNull(minorEmpire);
         Game.AssertNotNull(minorData);
-        DepartmentOfTheInterior agency = minorEmpire.GetAgency<DepartmentOfTheInterior>();
-        DepartmentOfTheTreasury agency2 = minorEmpire.GetAgency<DepartmentOfTheTreasury>();
-        DepartmentOfIndustry agency3 = minorEmpire.GetAgency<DepartmentOfIndustry>();
-        Game.AssertNotNull(agency);
-        Game.AssertNotNull(agency2);
-        Game.AssertNotNull(agency3);
-        ColonizedStarSystem homeSystem = agency.HomeSystem;
+        DepartmentOfTheInterior departmentOfTheInterior = minorEmpire.GetAgency<DepartmentOfTheInterior>();
+        DepartmentOfTheTreasury departmentOfTheTreasury = minorEmpire.GetAgency<DepartmentOfTheTreasury>();
+        DepartmentOfIndustry departmentOfIndustry = minorEmpire.GetAgency<DepartmentOfIndustry>();
+        Game.AssertNotNull(departmentOfTheInterior);
+        Game.AssertNotNull(departmentOfTheTreasury);
+        Game.AssertNotNull(departmentOfIndustry);
+        ColonizedStarSystem homeSystem = departmentOfTheInterior.HomeSystem;
         Game.AssertNotNull(homeSystem);
         for (int i = 0; i < homeSystem.PlanetsColonized.Count; i++)
         {
@@ -347,10 +347,10 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                 }
                 else
                 {
-                    IDatabase<IndustryConstructibleElement> database2 = Databases.GetDatabase<IndustryConstructibleElement>(false);
-                    Game.AssertNotNull(database2);
+                    IDatabase<IndustryConstructibleElement> industryDatabase = Databases.GetDatabase<IndustryConstructibleElement>(false);
+                    Game.AssertNotNull(industryDatabase);
                     IndustryConstructibleElement industryConstructibleElement = null;
-                    if (!database2.TryGetValue(planetImprovementMappingDefinition.ImprovementName, out industryConstructibleElement))
+                    if (!industryDatabase.TryGetValue(planetImprovementMappingDefinition.ImprovementName, out industryConstructibleElement))
                     {
                         Data.LogError("PlanetImprovementMappingDefinition {0} references the improvement {1}, which does not exist in the database.", new object[]
                         {
@@ -367,39 +367,39 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
             }
         }
         List<StaticString> list = new List<StaticString>();
-        bool flag = true;
-        float num = 0f;
+        bool canBuyImprovements = true;
+        float totalWithdrawal = 0f;
         if (homeSystem.PopulationCount >= homeSystem.MaximumPopulationCount && homeSystem.PlanetsColonized.Count < homeSystem.Node.Planets.Count)
         {
-            int num2 = 2147483647;
+            int bestPriority = 2147483647;
             Planet planet = null;
             for (int j = 0; j < homeSystem.Node.Planets.Count; j++)
             {
-                Planet planet2 = homeSystem.Node.Planets[j];
-                if (!planet2.IsColonized)
+                Planet candidatePlanet = homeSystem.Node.Planets[j];
+                if (!candidatePlanet.IsColonized)
                 {
-                    StaticString type = planet2.Type;
+                    StaticString type = candidatePlanet.Type;
                     int colonizablePlanetPriority = minorEmpire.MinorFaction.GetColonizablePlanetPriority(type);
-                    // A lower priority value is better, and num2 starts at int.MaxValue so the
+                    // A lower priority value is better, and bestPriority starts at int.MaxValue so the
                     // first candidate always qualifies. Ties keep the earlier planet. The priority
                     // test comes before the affordability test, so an unaffordable better planet
-                    // leaves num2 unchanged and a worse planet that can be afforded may still win.
-                    if (colonizablePlanetPriority < num2)
+                    // leaves bestPriority unchanged and a worse planet that can be afforded may still win.
+                    if (colonizablePlanetPriority < bestPriority)
                     {
-                        PlanetColonizationConstructibleElement colonizationConstructible = planet2.GetColonizationConstructible(minorEmpire, null);
+                        PlanetColonizationConstructibleElement colonizationConstructible = candidatePlanet.GetColonizationConstructible(minorEmpire, null);
                         if (colonizationConstructible != null)
                         {
                             // Once any colonizable planet with a better priority turns up,
                             // improvement buying is off for this turn, even if that colonization
                             // cannot be afforded. Colonization then takes the whole improvement
                             // budget.
-                            flag = false;
-                            float num3 = -DepartmentOfTheTreasury.GetBuyoutCostWithBonus(homeSystem, colonizationConstructible, DepartmentOfAutomation.ImprovementMoneyResourceName);
-                            if (agency2.IsTransferOfResourcePossible(minorEmpire.SimulationObject, DepartmentOfAutomation.ImprovementMoneyResourceName, ref num3))
+                            canBuyImprovements = false;
+                            float colonizationCost = -DepartmentOfTheTreasury.GetBuyoutCostWithBonus(homeSystem, colonizationConstructible, DepartmentOfAutomation.ImprovementMoneyResourceName);
+                            if (departmentOfTheTreasury.IsTransferOfResourcePossible(minorEmpire.SimulationObject, DepartmentOfAutomation.ImprovementMoneyResourceName, ref colonizationCost))
                             {
-                                num2 = colonizablePlanetPriority;
-                                planet = planet2;
-                                num = num3;
+                                bestPriority = colonizablePlanetPriority;
+                                planet = candidatePlanet;
+                                totalWithdrawal = colonizationCost;
                             }
                         }
                     }
@@ -408,12 +408,12 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
             if (planet != null)
             {
                 OrderColonize orderColonize = new OrderColonize(minorEmpire.Index, planet.GUID);
-                // This colonization is paid for by the final transfer out of num.
+                // This colonization is paid for by the final transfer out of totalWithdrawal.
                 orderColonize.Context = ColonizationContext.ColonizationByImprovement;
                 minorEmpire.PlayerControllers.Server.PostOrder(orderColonize);
             }
         }
-        while (flag)
+        while (canBuyImprovements)
         {
             if (minorData.PickedImprovement == null)
             {
@@ -421,17 +421,17 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
             }
             if (minorData.PickedImprovement != null)
             {
-                float num4 = -DepartmentOfTheTreasury.GetBuyoutCostWithBonus(homeSystem, minorData.PickedImprovement, DepartmentOfAutomation.ImprovementMoneyResourceName);
-                // num4 is the total withdrawal so far, so the check covers every purchase already
+                float newTotalWithdrawal = -DepartmentOfTheTreasury.GetBuyoutCostWithBonus(homeSystem, minorData.PickedImprovement, DepartmentOfAutomation.ImprovementMoneyResourceName);
+                // newTotalWithdrawal is the total withdrawal so far, so the check covers every purchase already
                 // committed this turn plus this one. Example: -30 committed and a 50 improvement
                 // gives a check of -80.
-                num4 += num;
-                flag = agency2.IsTransferOfResourcePossible(minorEmpire.SimulationObject, DepartmentOfAutomation.ImprovementMoneyResourceName, ref num4);
+                newTotalWithdrawal += totalWithdrawal;
+                canBuyImprovements = departmentOfTheTreasury.IsTransferOfResourcePossible(minorEmpire.SimulationObject, DepartmentOfAutomation.ImprovementMoneyResourceName, ref newTotalWithdrawal);
                 // When the check fails, PickedImprovement stays set, so the same improvement is
                 // tried again next turn before anything new is picked.
-                if (flag)
+                if (canBuyImprovements)
                 {
-                    num = num4;
+                    totalWithdrawal = newTotalWithdrawal;
                     list.Add(minorData.PickedImprovement.Name);
                     minorData.PickedImprovement = null;
                 }
@@ -441,20 +441,20 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                 break;
             }
         }
-        // A single transfer withdraws the colonization cost kept in num together with every
-        // improvement in the list. Nothing is posted when num is zero, which includes the case
+        // A single transfer withdraws the colonization cost kept in totalWithdrawal together with every
+        // improvement in the list. Nothing is posted when totalWithdrawal is zero, which includes the case
         // where the colonization found nothing affordable.
-        if (num < 0f && minorEmpire.PlayerControllers.Server != null)
+        if (totalWithdrawal < 0f && minorEmpire.PlayerControllers.Server != null)
         {
             for (int k = 0; k < list.Count; k++)
             {
                 StaticString name = list[k];
                 // Bought improvements are spawned on the home system, not on a planet.
-                OrderSpawnImprovement item2 = new OrderSpawnImprovement(minorEmpire.Index, homeSystem.GUID, name);
-                minorEmpire.PlayerControllers.Server.PostOrder(item2);
+                OrderSpawnImprovement spawnOrder = new OrderSpawnImprovement(minorEmpire.Index, homeSystem.GUID, name);
+                minorEmpire.PlayerControllers.Server.PostOrder(spawnOrder);
             }
-            OrderTransferResource item3 = new OrderTransferResource(minorEmpire.Index, DepartmentOfAutomation.ImprovementMoneyResourceName, num);
-            minorEmpire.PlayerControllers.Server.PostOrder(item3);
+            OrderTransferResource transferOrder = new OrderTransferResource(minorEmpire.Index, DepartmentOfAutomation.ImprovementMoneyResourceName, totalWithdrawal);
+            minorEmpire.PlayerControllers.Server.PostOrder(transferOrder);
         }
     }
 
@@ -516,23 +516,23 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
         {
             if (fleetMissionItems.Length > 0)
             {
-                int num = 0;
+                int totalWeight = 0;
                 int i = 0;
                 MinorStateFleetMissionDefinition minorStateFleetMissionDefinition;
                 while (i < fleetMissionItems.Length)
                 {
                     minorStateFleetMissionDefinition = fleetMissionItems[i];
-                    num += minorStateFleetMissionDefinition.Weight;
+                    totalWeight += minorStateFleetMissionDefinition.Weight;
                     i++;
                 }
                 // Range(int, int) excludes its maximum, so the roll is in [0, total). Example:
                 // weights 3 and 1 give a total of 4; rolls 0 to 2 pick the first item and 3 picks
                 // the second.
-                int num2 = UnityEngine.Random.Range(0, num);
+                int roll = UnityEngine.Random.Range(0, totalWeight);
                 i = 0;
-                while (i < fleetMissionItems.Length && num2 >= fleetMissionItems[i].Weight)
+                while (i < fleetMissionItems.Length && roll >= fleetMissionItems[i].Weight)
                 {
-                    num2 -= fleetMissionItems[i].Weight;
+                    roll -= fleetMissionItems[i].Weight;
                     i++;
                 }
                 Game.Assert(i < fleetMissionItems.Length);
@@ -545,10 +545,10 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                     for (int j = 0; j < minorStateFleetMissionDefinition.FleetCompositions.Length; j++)
                     {
                         MinorStateFleetMissionDefinition.MinorStateFleetCompositionItem minorStateFleetCompositionItem = minorStateFleetMissionDefinition.FleetCompositions[j];
-                        bool flag = true;
+                        bool prerequisitesPassed = true;
                         if (minorStateFleetCompositionItem.Prerequisites != null)
                         {
-                            for (int k = 0; k < minorStateFleetCompositionItem.Prerequisites.Length && flag; k++)
+                            for (int k = 0; k < minorStateFleetCompositionItem.Prerequisites.Length && prerequisitesPassed; k++)
                             {
                                 // interpreterContext is static and shared, so it is locked,
                                 // cleared and filled again for every prerequisite check. That way
@@ -559,26 +559,26 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                                     interpreterContext.Register("Empire", minorEmpire);
                                     prerequisiteContext.InterpreterContext = interpreterContext;
                                     Prerequisite prerequisite = minorStateFleetCompositionItem.Prerequisites[k];
-                                    flag = prerequisite.Check(prerequisiteContext);
+                                    prerequisitesPassed = prerequisite.Check(prerequisiteContext);
                                 }
                             }
                         }
-                        bool flag2 = false;
-                        if (flag)
+                        bool compositionFits = false;
+                        if (prerequisitesPassed)
                         {
                             if (fleet != null)
                             {
                                 List<GameEntityGUID> shipsFittingComposition = this.GetShipsFittingComposition(fleet.Ships, minorStateFleetCompositionItem.NeededShips);
                                 // The fleet fits only if every needed ship was matched to a
                                 // distinct ship of the fleet.
-                                flag2 = (shipsFittingComposition.Count == minorStateFleetCompositionItem.NeededShips.Length);
+                                compositionFits = (shipsFittingComposition.Count == minorStateFleetCompositionItem.NeededShips.Length);
                             }
                             else
                             {
-                                flag2 = true;
+                                compositionFits = true;
                             }
                         }
-                        if (flag2)
+                        if (compositionFits)
                         {
                             return new MinorFleetMissionData(minorStateFleetCompositionItem.NeededShips, minorStateFleetMissionDefinition.FleetMissionDefinition);
                         }
@@ -675,12 +675,12 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
             if (minorData == null)
             {
                 this.minorDatas.Add(new MinorManager.MinorManagementData(minorEmpire.Index));
-                DepartmentOfDefense agency = minorEmpire.GetAgency<DepartmentOfDefense>();
-                Game.AssertNotNull(agency);
-                DepartmentOfAutomation agency2 = minorEmpire.GetAgency<DepartmentOfAutomation>();
-                Game.AssertNotNull(agency2);
-                agency.FleetsCollectionChange += this.Server_DefenseDepartment_FleetsCollectionChange;
-                agency2.MinorStateChanged += this.Server_AutomationDepartment_MinorStateChanged;
+                DepartmentOfDefense departmentOfDefense = minorEmpire.GetAgency<DepartmentOfDefense>();
+                Game.AssertNotNull(departmentOfDefense);
+                DepartmentOfAutomation departmentOfAutomation = minorEmpire.GetAgency<DepartmentOfAutomation>();
+                Game.AssertNotNull(departmentOfAutomation);
+                departmentOfDefense.FleetsCollectionChange += this.Server_DefenseDepartment_FleetsCollectionChange;
+                departmentOfAutomation.MinorStateChanged += this.Server_AutomationDepartment_MinorStateChanged;
             }
         }
     }
@@ -695,12 +695,12 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                 if (this.minorDatas[i].EmpireIndex == minorEmpire.Index)
                 {
                     this.minorDatas.RemoveAt(i);
-                    DepartmentOfDefense agency = minorEmpire.GetAgency<DepartmentOfDefense>();
-                    Game.AssertNotNull(agency);
-                    DepartmentOfAutomation agency2 = minorEmpire.GetAgency<DepartmentOfAutomation>();
-                    Game.AssertNotNull(agency2);
-                    agency.FleetsCollectionChange -= this.Server_DefenseDepartment_FleetsCollectionChange;
-                    agency2.MinorStateChanged -= this.Server_AutomationDepartment_MinorStateChanged;
+                    DepartmentOfDefense departmentOfDefense = minorEmpire.GetAgency<DepartmentOfDefense>();
+                    Game.AssertNotNull(departmentOfDefense);
+                    DepartmentOfAutomation departmentOfAutomation = minorEmpire.GetAgency<DepartmentOfAutomation>();
+                    Game.AssertNotNull(departmentOfAutomation);
+                    departmentOfDefense.FleetsCollectionChange -= this.Server_DefenseDepartment_FleetsCollectionChange;
+                    departmentOfAutomation.MinorStateChanged -= this.Server_AutomationDepartment_MinorStateChanged;
                     break;
                 }
             }
@@ -722,18 +722,18 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                 // A destroyed fleet's transfer is just dropped.
                 if (!fleet.Destroyed)
                 {
-                    DepartmentOfLabour agency = fleet.Empire.GetAgency<DepartmentOfLabour>();
-                    Game.AssertNotNull(agency);
+                    DepartmentOfLabour departmentOfLabour = fleet.Empire.GetAgency<DepartmentOfLabour>();
+                    Game.AssertNotNull(departmentOfLabour);
                     // The fleet's actions are cancelled while the old empire still owns it. It
                     // then moves between the defense departments, and its mission is unassigned so
                     // the new owner's automation can handle it.
-                    agency.ClientCancelActions((EntityAction action) => action.Initiator == fleet);
-                    DepartmentOfDefense agency2 = fleet.Empire.GetAgency<DepartmentOfDefense>();
-                    Game.AssertNotNull(agency2);
-                    agency2.RemoveFleet(fleet);
-                    DepartmentOfDefense agency3 = fleetPendingTransfer.DestinationEmpire.GetAgency<DepartmentOfDefense>();
-                    Game.AssertNotNull(agency3);
-                    agency3.AddFleet(fleet);
+                    departmentOfLabour.ClientCancelActions((EntityAction action) => action.Initiator == fleet);
+                    DepartmentOfDefense departmentOfDefense = fleet.Empire.GetAgency<DepartmentOfDefense>();
+                    Game.AssertNotNull(departmentOfDefense);
+                    departmentOfDefense.RemoveFleet(fleet);
+                    DepartmentOfDefense destinationDepartmentOfDefense = fleetPendingTransfer.DestinationEmpire.GetAgency<DepartmentOfDefense>();
+                    Game.AssertNotNull(destinationDepartmentOfDefense);
+                    destinationDepartmentOfDefense.AddFleet(fleet);
                     service.UnassignFleet(fleet.GUID);
                     fleet.RefreshInfluence();
                 }
@@ -814,17 +814,17 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                     }
                     else
                     {
-                        DepartmentOfAutomation agency2 = minorEmpire.GetAgency<DepartmentOfAutomation>();
-                        Game.AssertNotNull(agency2);
-                        if (agency2.CurrentMinorState == null)
+                        DepartmentOfAutomation departmentOfAutomation = minorEmpire.GetAgency<DepartmentOfAutomation>();
+                        Game.AssertNotNull(departmentOfAutomation);
+                        if (departmentOfAutomation.CurrentMinorState == null)
                         {
                             continue;
                         }
-                        if (agency2.CurrentMinorState.DefaultFleetMissionDefinition == null)
+                        if (departmentOfAutomation.CurrentMinorState.DefaultFleetMissionDefinition == null)
                         {
                             continue;
                         }
-                        staticString = agency2.CurrentMinorState.DefaultFleetMissionDefinition.Name;
+                        staticString = departmentOfAutomation.CurrentMinorState.DefaultFleetMissionDefinition.Name;
                     }
                     if (minorEmpire.PlayerControllers.Server != null)
                     {
@@ -849,29 +849,29 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
             {
                 minorData.PickedMission = null;
             }
-            bool flag = true;
+            bool noMissionCancelled = true;
             FleetMission[] array = Enumerable.ToArray<FleetMission>(this.fleetMissionRepositoryService.Target);
             for (int i = 0; i < array.Length; i++)
             {
                 FleetMission fleetMission = array[i];
                 if (fleetMission.OwnerEmpireGUID == empire.GUID)
                 {
-                    bool flag2 = !stateDefinition.AllowsMission(fleetMission.Definition);
-                    if (flag2)
+                    bool isDisallowed = !stateDefinition.AllowsMission(fleetMission.Definition);
+                    if (isDisallowed)
                     {
                         OrderCancelFleetMission item = new OrderCancelFleetMission(fleetMission.GUID);
                         if (empire.PlayerControllers.Server != null)
                         {
                             empire.PlayerControllers.Server.PostOrder(item);
                         }
-                        flag = false;
+                        noMissionCancelled = false;
                     }
                 }
             }
             // If any mission was cancelled, reassignment is left to the fleet mission Remove
             // event, which calls ServerUpdateMissionAssignment. Reassigning here would race with
             // fleets whose cancellation is still pending.
-            if (flag)
+            if (noMissionCancelled)
             {
                 this.ServerUpdateMissionAssignment(empire, minorData);
             }
@@ -989,26 +989,26 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
 
     public MinorDebugInfo RetrieveMinorDebugInfo(MinorEmpire minorEmpire)
     {
-        DepartmentOfAutomation agency = minorEmpire.GetAgency<DepartmentOfAutomation>();
-        DepartmentOfTheInterior agency2 = minorEmpire.GetAgency<DepartmentOfTheInterior>();
-        DepartmentOfTheTreasury agency3 = minorEmpire.GetAgency<DepartmentOfTheTreasury>();
-        DepartmentOfDefense agency4 = minorEmpire.GetAgency<DepartmentOfDefense>();
-        Game.AssertNotNull(agency2);
-        Game.AssertNotNull(agency3);
-        Game.AssertNotNull(agency4);
-        Game.AssertNotNull(agency);
+        DepartmentOfAutomation departmentOfAutomation = minorEmpire.GetAgency<DepartmentOfAutomation>();
+        DepartmentOfTheInterior departmentOfTheInterior = minorEmpire.GetAgency<DepartmentOfTheInterior>();
+        DepartmentOfTheTreasury departmentOfTheTreasury = minorEmpire.GetAgency<DepartmentOfTheTreasury>();
+        DepartmentOfDefense departmentOfDefense = minorEmpire.GetAgency<DepartmentOfDefense>();
+        Game.AssertNotNull(departmentOfTheInterior);
+        Game.AssertNotNull(departmentOfTheTreasury);
+        Game.AssertNotNull(departmentOfDefense);
+        Game.AssertNotNull(departmentOfAutomation);
         string stress = string.Empty;
         string stateName = string.Empty;
         string pickedImprovement = string.Empty;
         string[] array = new string[0];
         string pickedMission = string.Empty;
-        float num = 0f;
-        if (agency != null)
+        float shipsPrice = 0f;
+        if (departmentOfAutomation != null)
         {
-            stress = agency.GetStress().ToString();
-            if (agency.CurrentMinorState != null)
+            stress = departmentOfAutomation.GetStress().ToString();
+            if (departmentOfAutomation.CurrentMinorState != null)
             {
-                stateName = agency.CurrentMinorState.Name;
+                stateName = departmentOfAutomation.CurrentMinorState.Name;
             }
             else
             {
@@ -1029,18 +1029,18 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
             if (minorData.PickedMission != null && minorData.PickedMission.NeededShips != null)
             {
                 array = new string[minorData.PickedMission.NeededShips.Length];
-                ColonizedStarSystem homeSystem = agency2.HomeSystem;
+                ColonizedStarSystem homeSystem = departmentOfTheInterior.HomeSystem;
                 for (int i = 0; i < minorData.PickedMission.NeededShips.Length; i++)
                 {
                     array[i] = minorData.PickedMission.NeededShips[i].Name;
                     if (homeSystem != null)
                     {
-                        ShipDesign shipDesignByDefinitionName = DepartmentOfDefense.GetShipDesignByDefinitionName(agency4.AvailableShipDesigns, array[i]);
+                        ShipDesign shipDesignByDefinitionName = DepartmentOfDefense.GetShipDesignByDefinitionName(departmentOfDefense.AvailableShipDesigns, array[i]);
                         if (shipDesignByDefinitionName != null)
                         {
                             // ShipsPrice is the positive buyout total of all needed ships, not
                             // only the missing ones. Designs that are not available add nothing.
-                            num += DepartmentOfTheTreasury.GetBuyoutCostWithBonus(homeSystem, shipDesignByDefinitionName, DepartmentOfAutomation.ShipMoneyResourceName);
+                            shipsPrice += DepartmentOfTheTreasury.GetBuyoutCostWithBonus(homeSystem, shipDesignByDefinitionName, DepartmentOfAutomation.ShipMoneyResourceName);
                         }
                     }
                 }
@@ -1053,7 +1053,7 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
             PickedImprovement = pickedImprovement,
             PickedMission = pickedMission,
             PickedShips = array,
-            ShipsPrice = num
+            ShipsPrice = shipsPrice
         };
         return result;
     }
@@ -1112,11 +1112,11 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
             else if (e.RaisedEvent is EventEmpireEliminated)
             {
                 EventEmpireEliminated eventEmpireEliminated = e.RaisedEvent as EventEmpireEliminated;
-                MinorEmpire minorEmpire2 = eventEmpireEliminated.EliminatedEmpire as MinorEmpire;
-                if (minorEmpire2 != null && this.minorManagementService.IsAlive)
+                MinorEmpire eliminatedMinorEmpire = eventEmpireEliminated.EliminatedEmpire as MinorEmpire;
+                if (eliminatedMinorEmpire != null && this.minorManagementService.IsAlive)
                 {
-                    this.CancelMissions(minorEmpire2);
-                    this.minorManagementService.Target.UnregisterMinorEmpire(minorEmpire2);
+                    this.CancelMissions(eliminatedMinorEmpire);
+                    this.minorManagementService.Target.UnregisterMinorEmpire(eliminatedMinorEmpire);
                 }
             }
         }
@@ -1126,21 +1126,21 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
             EventGarrisonCompositionChanged eventGarrisonCompositionChanged = e.RaisedEvent as EventGarrisonCompositionChanged;
             if (!eventGarrisonCompositionChanged.Discreet)
             {
-                MinorEmpire minorEmpire3 = eventGarrisonCompositionChanged.Empire as MinorEmpire;
+                MinorEmpire garrisonOwner = eventGarrisonCompositionChanged.Empire as MinorEmpire;
                 Fleet fleet = eventGarrisonCompositionChanged.Garrison as Fleet;
-                if (minorEmpire3 != null && fleet != null)
+                if (garrisonOwner != null && fleet != null)
                 {
                     float commandPoints = fleet.CommandPoints;
-                    float propertyValue = minorEmpire3.GetPropertyValue(SimulationProperties.Empire.MaximumCommandPoints);
+                    float propertyValue = garrisonOwner.GetPropertyValue(SimulationProperties.Empire.MaximumCommandPoints);
                     // Any excess of the fleet's command points over the empire maximum is added to
                     // the extra maximum. Example: a fleet at 12 with a maximum of 10 raises it by
                     // 2. Refresh makes the new value take effect.
-                    float num = commandPoints - propertyValue;
-                    if (num > 0f)
+                    float excessCommandPoints = commandPoints - propertyValue;
+                    if (excessCommandPoints > 0f)
                     {
-                        float propertyValue2 = minorEmpire3.GetPropertyValue(SimulationProperties.PirateEmpire.AdditionalMaximumCommandPoints);
-                        minorEmpire3.SetPropertyBaseValue(SimulationProperties.PirateEmpire.AdditionalMaximumCommandPoints, propertyValue2 + num);
-                        minorEmpire3.Refresh(false);
+                        float additionalMaximumCommandPoints = garrisonOwner.GetPropertyValue(SimulationProperties.PirateEmpire.AdditionalMaximumCommandPoints);
+                        garrisonOwner.SetPropertyBaseValue(SimulationProperties.PirateEmpire.AdditionalMaximumCommandPoints, additionalMaximumCommandPoints + excessCommandPoints);
+                        garrisonOwner.Refresh(false);
                     }
                 }
             }
@@ -1160,26 +1160,26 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                 {
                     // A saved pick is dropped if its definition, its ship list or any ship is
                     // null, or if any needed design is not among the available ship designs.
-                    bool flag = minorManagementData.PickedMission.FleetMissionDefinition == null || minorManagementData.PickedMission.NeededShips == null;
-                    if (!flag)
+                    bool isCorrupted = minorManagementData.PickedMission.FleetMissionDefinition == null || minorManagementData.PickedMission.NeededShips == null;
+                    if (!isCorrupted)
                     {
                         ShipDesignDefinition[] neededShips = minorManagementData.PickedMission.NeededShips;
                         for (int j = 0; j < neededShips.Length; j++)
                         {
                             if (neededShips[j] == null)
                             {
-                                flag = true;
+                                isCorrupted = true;
                                 break;
                             }
                             ShipDesign shipDesignByDefinitionName = DepartmentOfDefense.GetShipDesignByDefinitionName(agency.AvailableShipDesigns, neededShips[j].Name);
                             if (shipDesignByDefinitionName == null)
                             {
-                                flag = true;
+                                isCorrupted = true;
                                 break;
                             }
                         }
                     }
-                    if (flag)
+                    if (isCorrupted)
                     {
                         Game.LogWarning("[MinorManager] minor picked fleet mission data was corrupted on loading, removing mission.", new object[0]);
                         minorManagementData.PickedMission = null;
@@ -1205,12 +1205,12 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                         {
                             MinorStateFleetMissionDefinition.MinorStateFleetCompositionItem minorStateFleetCompositionItem = minorStateFleetMissionDefinition.FleetCompositions[l];
                             Game.AssertNotNull(minorStateFleetCompositionItem);
-                            ShipDesignDefinition[] neededShips2 = minorStateFleetCompositionItem.NeededShips;
-                            if (neededShips2 != null)
+                            ShipDesignDefinition[] compositionShips = minorStateFleetCompositionItem.NeededShips;
+                            if (compositionShips != null)
                             {
-                                for (int m = 0; m < neededShips2.Length; m++)
+                                for (int m = 0; m < compositionShips.Length; m++)
                                 {
-                                    Data.Assert(neededShips2[m] != null, "[MinorManager] the ship design {0} referenced in minor state {1} does not exist.", new object[]
+                                    Data.Assert(compositionShips[m] != null, "[MinorManager] the ship design {0} referenced in minor state {1} does not exist.", new object[]
                                     {
                                         minorStateFleetCompositionItem.XmlSerializableNeededShips[m],
                                         current.Name
