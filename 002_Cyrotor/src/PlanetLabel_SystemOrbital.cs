@@ -281,13 +281,13 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
         this.MinorFactionButton.OnActivateObject = null;
         for (int i = 0; i < this.PlanetAnomaliesTable.Children.Count; i++)
         {
-            PlanetAnomalyItem component = this.PlanetAnomaliesTable.Children[i].GetComponent<PlanetAnomalyItem>();
-            component.Unbind();
+            PlanetAnomalyItem anomalyItem = this.PlanetAnomaliesTable.Children[i].GetComponent<PlanetAnomalyItem>();
+            anomalyItem.Unbind();
         }
         for (int j = 0; j < this.PlanetCuriositiesTable.Children.Count; j++)
         {
-            PlanetCuriosityItem component2 = this.PlanetCuriositiesTable.Children[j].GetComponent<PlanetCuriosityItem>();
-           component2.Unbind();
+            PlanetCuriosityItem curiosityItem = this.PlanetCuriositiesTable.Children[j].GetComponent<PlanetCuriosityItem>();
+           curiosityItem.Unbind();
         }
         // The tutorial key is dropped on unbind, so the tutorial never points at a button that no
         // longer belongs to a planet.
@@ -507,26 +507,26 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
         }
         else
         {
-            float propertyValue = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemProductionStock);
-            float propertyValue2 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemProductionStock);
-            float propertyValue3 = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction);
-            int num;
-            if (propertyValue3 > 0f)
+            float productionStock = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemProductionStock);
+            float maximumProductionStock = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemProductionStock);
+            float netProduction = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction);
+            int turnCount;
+            if (netProduction > 0f)
             {
                 // Turns until the outpost's production stock fills: ceil((max − stock) / net),
                 // never below 1. For example, max 100, stock 40 and net 25 give 60 / 25 = 2.4,
                 // shown as 3 turns.
-                num = (int)Math.Max(1.0, Math.Ceiling((double)((propertyValue2 - propertyValue) / propertyValue3)));
-                this.OutpostTimer.Text = num + "[turnColored]";
+                turnCount = (int)Math.Max(1.0, Math.Ceiling((double)((maximumProductionStock - productionStock) / netProduction)));
+                this.OutpostTimer.Text = turnCount + "[turnColored]";
                 this.OutpostCancelIcon.Visible = false;
             }
-            else if (propertyValue3 < 0f)
+            else if (netProduction < 0f)
             {
                 // Turns until the stock runs out at a negative net: ceil(stock / −net), never
                 // below 1. For example, stock 30 and net −8 give 3.75, shown as 4 turns. An empty
                 // stock still shows 1.
-                num = (int)Math.Max(1.0, Math.Ceiling((double)(propertyValue / -propertyValue3)));
-                this.OutpostTimer.Text = num + "[turnColored]";
+                turnCount = (int)Math.Max(1.0, Math.Ceiling((double)(productionStock / -netProduction)));
+                this.OutpostTimer.Text = turnCount + "[turnColored]";
                 this.OutpostCancelIcon.Visible = true;
                 this.OutpostCancelIcon.AgeTooltip.Content = "%OutpostBeingLostIndustryDescription";
             }
@@ -545,7 +545,7 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
         // clears the list again.
         this.failureInfos.Clear();
         IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-        bool flag = true;
+        bool noBlockingSystem = true;
         // For an empire with a super colonizer, any system on this node that is not Lost blocks
         // colonization. The first such system is enough.
         if (Gui.PlayerEmpire.HasSuperColonizer)
@@ -556,43 +556,43 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
                 if (current.State != StarSystemState.Lost)
                 {
                     FailureInfo.Add(FailureFlags.SystemAlreadyColonized, this.failureInfos);
-                    flag = false;
+                    noBlockingSystem = false;
                     break;
                 }
             }
         }
         // Because of short-circuiting, IsEmpireAllowedToColonize runs and adds its reasons only
-        // when the department can colonize. flag is last, so its SystemAlreadyColonized reason is
+        // when the department can colonize. noBlockingSystem is last, so its SystemAlreadyColonized reason is
         // already in the list either way.
-        bool flag2 = this.DepartmentOfTheInterior.CanColonize && this.Planet.IsEmpireAllowedToColonize(Gui.PlayerEmpire, this.failureInfos) && flag;
-        bool flag3 = service.GetNumberOfColonizedStarSystemsOnNode(this.Planet.StarSystemNode.NodePosition) > 0;
+        bool isEmpireAllowedToColonize = this.DepartmentOfTheInterior.CanColonize && this.Planet.IsEmpireAllowedToColonize(Gui.PlayerEmpire, this.failureInfos) && noBlockingSystem;
+        bool nodeHasColonizedSystem = service.GetNumberOfColonizedStarSystemsOnNode(this.Planet.StarSystemNode.NodePosition) > 0;
         // Always evaluated, so its habitability reasons are collected even when colonizing is not
         // allowed. The buyout path later uses them.
-        bool flag4 = this.Planet.IsEmpireAbleToColonize(Gui.PlayerEmpire, this.failureInfos);
-        bool flag5 = this.DepartmentOfTheInterior.CanBuyOutposts || this.DepartmentOfTheInterior.CanBuyAllOutposts;
-        bool flag6 = this.Planet.CanBeRootColonized(Gui.PlayerEmpire, true, this.failureInfos, this.DepartmentOfTheInterior);
-        bool flag7 = false;
+        bool isPlanetHabitable = this.Planet.IsEmpireAbleToColonize(Gui.PlayerEmpire, this.failureInfos);
+        bool canBuyOutposts = this.DepartmentOfTheInterior.CanBuyOutposts || this.DepartmentOfTheInterior.CanBuyAllOutposts;
+        bool canBeRootColonized = this.Planet.CanBeRootColonized(Gui.PlayerEmpire, true, this.failureInfos, this.DepartmentOfTheInterior);
+        bool colonizeButtonEnabled = false;
         // Over-colonization warning: it applies once the system count reaches the threshold. With
         // a threshold of 5, a fifth system already triggers it. The warning shows the constant
         // with its sign flipped, so a constant of −3 reads as 3.
-        int num = (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationThreshold);
-        int num2 = (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.SystemCount);
+        int overColonizationThreshold = (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationThreshold);
+        int systemCount = (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.SystemCount);
         int value = -1 * (int)Gui.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.OverColonizationConstant);
-        bool flag8 = num2 >= num;
+        bool isOverColonized = systemCount >= overColonizationThreshold;
         // The colonize button is used only by empires that cannot buy outposts. Those that can buy
         // outposts act through the buyout button instead.
-        if (flag2 && !flag5)
+        if (isEmpireAllowedToColonize && !canBuyOutposts)
         {
             this.ColonizeButton.Visible = true;
             this.VodyaniHintButton.Visible = false;
-            bool flag9 = false;
-            bool flag10 = false;
-            int num3 = Mathf.FloorToInt(this.DepartmentOfTheInterior.Empire.GetPropertyValue(SimulationProperties.Empire.TurnsBeforeNextFreeSuperColonization));
-            if (flag4)
+            bool canColonize = false;
+            bool canSuperColonize = false;
+            int turnsBeforeFreeSuperColonization = Mathf.FloorToInt(this.DepartmentOfTheInterior.Empire.GetPropertyValue(SimulationProperties.Empire.TurnsBeforeNextFreeSuperColonization));
+            if (isPlanetHabitable)
             {
-                if (flag6)
+                if (canBeRootColonized)
                 {
-                    flag9 = true;
+                    canColonize = true;
                 }
                 else if (this.DepartmentOfTheInterior.HasSuperColonizer && this.SuperColonizeFleet != null)
                 {
@@ -602,7 +602,7 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 					});
                     if (entityActionContext != null && PlanetLabelsWindow_SystemOrbital.SuperColonizeActionDefinition.CanBeExecuted(this.SuperColonizeFleet, entityActionContext, this.failureInfos))
                     {
-                        flag10 = true;
+                        canSuperColonize = true;
                     }
                 }
                 else
@@ -611,8 +611,8 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
                     {
                         // A rooting empire on a node that already has a colonized system, with no
                         // failure so far, gets the button hidden. The action check below still
-                        // runs and can still set flag9.
-                        if (this.DepartmentOfTheInterior.CanUseRoots() && !flag6 && flag3 && this.failureInfos.Count == 0)
+                        // runs and can still set canColonize.
+                        if (this.DepartmentOfTheInterior.CanUseRoots() && !canBeRootColonized && nodeHasColonizedSystem && this.failureInfos.Count == 0)
                         {
                             this.ColonizeButton.Visible = false;
                         }
@@ -622,7 +622,7 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 						});
                         if (entityActionContext != null && PlanetLabelsWindow_SystemOrbital.ColonizeActionDefinition.CanBeExecuted(this.ColonizeFleet, entityActionContext, this.failureInfos))
                         {
-                            flag9 = true;
+                            canColonize = true;
                         }
                     }
                     else
@@ -648,42 +648,42 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
                 }
                 else
                 {
-                    string str = Gui.FormatCosts(PlanetLabelsWindow_SystemOrbital.SuperColonizeActionDefinition.Costs, this.SuperColonizeFleet, null);
-                    string str2 = string.Empty;
-                    int num4 = -1;
+                    string superColonizeCosts = Gui.FormatCosts(PlanetLabelsWindow_SystemOrbital.SuperColonizeActionDefinition.Costs, this.SuperColonizeFleet, null);
+                    string chargeDescription = string.Empty;
+                    int goldenAgeDuration = -1;
                     SuperColonizeFleetActionDefinition.ColonizationTemporaryEffectReference colonizationTemporaryEffect = this.SuperColonizeActionDefinition.ColonizationTemporaryEffect;
                     if (!StaticString.IsNullOrEmpty(colonizationTemporaryEffect.DurationProperty))
                     {
-                        // num4 stays −1 when the effect has no duration property. Only a duration
+                        // goldenAgeDuration stays −1 when the effect has no duration property. Only a duration
                         // of exactly 0 drops the golden-age line from the tooltip.
-                        num4 = (int)Math.Floor((double)this.DepartmentOfTheInterior.Empire.GetPropertyValue(colonizationTemporaryEffect.DurationProperty));
+                        goldenAgeDuration = (int)Math.Floor((double)this.DepartmentOfTheInterior.Empire.GetPropertyValue(colonizationTemporaryEffect.DurationProperty));
                     }
-                    string str3 = Gui.Localize("%SuperColonizePlanetGoldenAgeDescription", new object[]
+                    string goldenAgeDescription = Gui.Localize("%SuperColonizePlanetGoldenAgeDescription", new object[]
                     {
-                        Gui.HighlightText(num4.ToString())
+                        Gui.HighlightText(goldenAgeDuration.ToString())
                     });
-                    // num3 is floored, so any value below 1 counts as fully charged.
-                    if (num3 <= 0)
+                    // turnsBeforeFreeSuperColonization is floored, so any value below 1 counts as fully charged.
+                    if (turnsBeforeFreeSuperColonization <= 0)
                     {
-                        str2 = Gui.Localize("%SuperColonizePlanetFullyChargedButtonDescription", new object[]
+                        chargeDescription = Gui.Localize("%SuperColonizePlanetFullyChargedButtonDescription", new object[]
 						{
-							str
+							superColonizeCosts
 						});
                     }
                     else
                     {
-                        str2 = Gui.Localize("%SuperColonizePlanetNotFullyChargedButtonDescription", new object[]
+                        chargeDescription = Gui.Localize("%SuperColonizePlanetNotFullyChargedButtonDescription", new object[]
 						{
-							str
+							superColonizeCosts
 						});
                     }
-                    if (num4 == 0)
+                    if (goldenAgeDuration == 0)
                     {
-                        text = str2;
+                        text = chargeDescription;
                     }
                     else
                     {
-                        text = string.Format("{0}{1}{2}", str2, "\n", str3);
+                        text = string.Format("{0}{1}{2}", chargeDescription, "\n", goldenAgeDescription);
                     }
                 }
             }
@@ -699,28 +699,28 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
             {
                 text = Gui.Localize("%ColonizePlanetButtonDescription");
             }
-            if (flag8)
+            if (isOverColonized)
             {
                 text = text + "\n" + Gui.Localize("%OverColonizationWarningDescription", new object[]
 				{
 					Gui.HighlightText(value.ToString())
 				});
             }
-            // Both success paths enable the button only while the client state is ready. flag7
+            // Both success paths enable the button only while the client state is ready. colonizeButtonEnabled
             // follows the final enable state and decides the tutorial key below.
-            if (flag10)
+            if (canSuperColonize)
             {
                 this.ColonizeButton.Enable = Gui.GuiGameWindowService.IsCurrentClientStateReady();
                 this.ColonizeWave.Visible = true;
                 this.ColonizeButton.AgeTransform.AgeTooltip.Content = text;
-                flag7 = this.ColonizeButton.Enable;
+                colonizeButtonEnabled = this.ColonizeButton.Enable;
             }
-            else if (flag9)
+            else if (canColonize)
             {
                 this.ColonizeButton.Enable = Gui.GuiGameWindowService.IsCurrentClientStateReady();
                 this.ColonizeWave.Visible = true;
                 this.ColonizeButton.AgeTransform.AgeTooltip.Content = text;
-                flag7 = this.ColonizeButton.Enable;
+                colonizeButtonEnabled = this.ColonizeButton.Enable;
             }
             else
             {
@@ -733,7 +733,7 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
             Gui.FormatButtonHint(this.ColonizeButton.AgeTransform, this.failureInfos, true);
             // A super colonizer that is not yet recharged shows the "with resources" icon. Every
             // other case shows the "without resources" icon.
-            if (this.DepartmentOfTheInterior.HasSuperColonizer && num3 > 0)
+            if (this.DepartmentOfTheInterior.HasSuperColonizer && turnsBeforeFreeSuperColonization > 0)
             {
                 this.ColonizeWithoutResourcesIcon.Visible = false;
                 this.ColonizeWithResourcesIcon.Visible = true;
@@ -744,20 +744,20 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
                 this.ColonizeWithResourcesIcon.Visible = false;
             }
         }
-        else if (this.DepartmentOfTheInterior.CanUseRoots() && !flag3)
+        else if (this.DepartmentOfTheInterior.CanUseRoots() && !nodeHasColonizedSystem)
         {
             this.ColonizeButton.Visible = true;
             this.VodyaniHintButton.Visible = false;
             this.ColonizeButton.Enable = false;
-            string text2 = Gui.Localize("%ColonizePlanetRootedButtonDescription");
-            if (flag8)
+            string rootedText = Gui.Localize("%ColonizePlanetRootedButtonDescription");
+            if (isOverColonized)
             {
-                text2 = text2 + "\n" + Gui.Localize("%OverColonizationWarningDescription", new object[]
+                rootedText = rootedText + "\n" + Gui.Localize("%OverColonizationWarningDescription", new object[]
 				{
 					Gui.HighlightText(value.ToString())
 				});
             }
-            this.ColonizeButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(text2, this.failureInfos);
+            this.ColonizeButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(rootedText, this.failureInfos);
         }
         else
         {
@@ -772,43 +772,43 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
                 Gui.FormatButtonHint(this.VodyaniHintButton.AgeTransform, this.failureInfos, true);
             }
         }
-        IColonizedStarSystemRepositoryService service2 = Services.GetService<IColonizedStarSystemRepositoryService>();
-        Game.AssertNotNull(service2);
+        IColonizedStarSystemRepositoryService starSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+        Game.AssertNotNull(starSystemRepositoryService);
         ColonizedStarSystem colonizedStarSystem;
         // If the player already holds a system on this node, buying an outpost is allowed only
-        // when that system is Lost. flag2 is changed only after the colonize button is set up, so
+        // when that system is Lost. isEmpireAllowedToColonize is changed only after the colonize button is set up, so
         // this affects the buyout button alone.
-        if (service2.TryGetValue(Gui.PlayerEmpire, this.Planet.StarSystemNode.NodePosition, out colonizedStarSystem))
+        if (starSystemRepositoryService.TryGetValue(Gui.PlayerEmpire, this.Planet.StarSystemNode.NodePosition, out colonizedStarSystem))
         {
-            flag2 &= (colonizedStarSystem.State == StarSystemState.Lost);
+            isEmpireAllowedToColonize &= (colonizedStarSystem.State == StarSystemState.Lost);
         }
-        this.RefreshLumerisColonizationBuyout(flag2, flag4, flag5);
-        if (flag7)
+        this.RefreshLumerisColonizationBuyout(isEmpireAllowedToColonize, isPlanetHabitable, canBuyOutposts);
+        if (colonizeButtonEnabled)
         {
             if (string.IsNullOrEmpty(this.colonizeButtonTutorialKey))
             {
-                ITutorialManagementService service3 = Services.GetService<ITutorialManagementService>();
-                Gui.AssertNotNull(service3);
+                ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+                Gui.AssertNotNull(tutorialManagementService);
                 // For this class the key reads "PlanetLabel_SystemOrbital_ColonizeButton". It is
                 // added only once while the button stays enabled, and removed as soon as it is
                 // not.
                 this.colonizeButtonTutorialKey = string.Format("{0}_ColonizeButton", base.GetType());
-                service3.AddKey(this.colonizeButtonTutorialKey);
+                tutorialManagementService.AddKey(this.colonizeButtonTutorialKey);
                 return;
             }
 
         }
         else if (!string.IsNullOrEmpty(this.colonizeButtonTutorialKey))
         {
-            ITutorialManagementService service4 = Services.GetService<ITutorialManagementService>();
-            Gui.AssertNotNull(service4);
-            service4.RemoveKey(this.colonizeButtonTutorialKey);
+            ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+            Gui.AssertNotNull(tutorialManagementService);
+            tutorialManagementService.RemoveKey(this.colonizeButtonTutorialKey);
             this.colonizeButtonTutorialKey = null;
         }
     }
 
     /// <summary>
-    /// The flags arrive as flag2, flag4 and flag5 from RefreshColonizationStatus, and flag2 may
+    /// The flags arrive as isEmpireAllowedToColonize, isPlanetHabitable and canBuyOutposts from RefreshColonizationStatus, and isEmpireAllowedToColonize may
     /// already have been narrowed by the Lost-system rule there.
     /// </summary>
     private void RefreshLumerisColonizationBuyout(bool isEmpireAllowedToColonize, bool isPlanetHabitable, bool isLumeris)
@@ -826,14 +826,14 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
             // An empire that can buy all outposts skips the habitability requirement.
             if (isPlanetHabitable || this.DepartmentOfTheInterior.CanBuyAllOutposts)
             {
-                bool flag = DepartmentOfTheTreasury.CanBuyoutOutpostInStarSystem(this.Planet.StarSystemNode, Gui.PlayerEmpire);
-                if (flag)
+                bool canBuyoutInStarSystem = DepartmentOfTheTreasury.CanBuyoutOutpostInStarSystem(this.Planet.StarSystemNode, Gui.PlayerEmpire);
+                if (canBuyoutInStarSystem)
                 {
                     // The cost is passed as a negative amount, meaning a withdrawal from empire
                     // money.
-                    float num = -outpostBuyoutCost;
+                    float buyoutWithdrawal = -outpostBuyoutCost;
                     DepartmentOfTheTreasury agency = Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
-                    if (agency.IsTransferOfResourcePossible(Gui.PlayerEmpire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref num))
+                    if (agency.IsTransferOfResourcePossible(Gui.PlayerEmpire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref buyoutWithdrawal))
                     {
                         this.BuyOutpostButton.Enable = Gui.GuiGameWindowService.IsCurrentClientStateReady();
                         this.BuyOutpostWave.Visible = true;
@@ -878,17 +878,17 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
             // Visibility depends only on the planet and the fleet's ability. Whether the button is
             // enabled is decided separately by the action check.
             this.DestroyButton.Visible = (!this.Planet.IsDestroyed && this.DestructionFleet.CanDestroyPlanets());
-            bool flag = false;
+            bool canDestroy = false;
             EntityActionContext entityActionContext = PlanetLabelsWindow_SystemOrbital.DestroyPlanetActionDefinition.BuildEntityActionContext(this.DestructionFleet, new object[]
             {
                 this.Planet
             });
             if (entityActionContext != null && PlanetLabelsWindow_SystemOrbital.DestroyPlanetActionDefinition.CanBeExecuted(this.DestructionFleet, entityActionContext, this.failureInfos))
             {
-                flag = true;
+                canDestroy = true;
             }
             string content = "%PlanetDestroyDescription";
-            if (flag)
+            if (canDestroy)
             {
                 this.DestroyButton.Enable = Gui.GuiGameWindowService.IsCurrentClientStateReady();
                 this.DestroyButton.AgeTransform.AgeTooltip.Content = content;
@@ -1028,23 +1028,23 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
     /// </summary>
     private void RefreshOrbitalContainersTable()
     {
-        int num = 0;
+        int visibleChildrenCount = 0;
         if (this.PlanetAnomaliesTable.Visible)
         {
-            num += this.PlanetAnomaliesTable.GetVisibleChildrenCount();
+            visibleChildrenCount += this.PlanetAnomaliesTable.GetVisibleChildrenCount();
         }
         if (this.PlanetCuriositiesTable.Visible)
         {
-            num += this.PlanetCuriositiesTable.GetVisibleChildrenCount();
+            visibleChildrenCount += this.PlanetCuriositiesTable.GetVisibleChildrenCount();
         }
         if (this.ResourceDepositsGroup.Visible)
         {
-            num += this.ResourceDepositsGroup.GetVisibleChildrenCount();
+            visibleChildrenCount += this.ResourceDepositsGroup.GetVisibleChildrenCount();
         }
-        this.OrbitalFeatureContainersTable.Visible = (num > 0);
+        this.OrbitalFeatureContainersTable.Visible = (visibleChildrenCount > 0);
         if (this.OrbitalFeatureContainersTable.Visible)
         {
-            this.OrbitalFeatureContainersTable.ReserveChildren(num, this.OrbitalFeatureContainerPrefab, "OrbitalFeatureContainer");
+            this.OrbitalFeatureContainersTable.ReserveChildren(visibleChildrenCount, this.OrbitalFeatureContainerPrefab, "OrbitalFeatureContainer");
             for (int i = this.containerIndex; i < this.OrbitalFeatureContainersTable.Children.Count; i++)
             {
                 this.OrbitalFeatureContainersTable.Children[i].Visible = true;
