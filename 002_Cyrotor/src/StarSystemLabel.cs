@@ -365,14 +365,14 @@ public class StarSystemLabel : GuiPanel
 			{
 				// Only a system in the Colony state may become the main system.
 				Gui.Assert(this.privateMainColonizedStarSystem.State == StarSystemState.Colony);
-				DepartmentOfIndustry agency2 = this.privateMainColonizedStarSystem.Empire.GetAgency<DepartmentOfIndustry>();
-				if (agency2 != null)
+				DepartmentOfIndustry departmentOfIndustry = this.privateMainColonizedStarSystem.Empire.GetAgency<DepartmentOfIndustry>();
+				if (departmentOfIndustry != null)
 				{
-					this.MainConstructionQueue = agency2.GetConstructionQueue(this.privateMainColonizedStarSystem);
+					this.MainConstructionQueue = departmentOfIndustry.GetConstructionQueue(this.privateMainColonizedStarSystem);
 				}
-				DepartmentOfDefense agency3 = this.privateMainColonizedStarSystem.Empire.GetAgency<DepartmentOfDefense>();
+				DepartmentOfDefense departmentOfDefense = this.privateMainColonizedStarSystem.Empire.GetAgency<DepartmentOfDefense>();
 				Hangar mainHangar;
-				if (agency3 != null && agency3.HangarsByGameEntityGUID.TryGetValue(this.MainColonizedStarSystem.GUID, out mainHangar))
+				if (departmentOfDefense != null && departmentOfDefense.HangarsByGameEntityGUID.TryGetValue(this.MainColonizedStarSystem.GUID, out mainHangar))
 				{
 					this.MainHangar = mainHangar;
 				}
@@ -380,9 +380,9 @@ public class StarSystemLabel : GuiPanel
 				// their interior department.
 				if (this.privateMainColonizedStarSystem.Empire is MinorEmpire)
 				{
-					DepartmentOfTheInterior agency4 = this.privateMainColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
-					agency4.OnPopulationCountChanged += this.DepartmentOfTheInterior_OnPopulationCountChanged;
-					agency4.ColonizedStarSystemCollectionChange += this.DepartmentOfTheInterior_ColonizedStarSystemCollectionChange;
+					DepartmentOfTheInterior departmentOfTheInterior = this.privateMainColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
+					departmentOfTheInterior.OnPopulationCountChanged += this.DepartmentOfTheInterior_OnPopulationCountChanged;
+					departmentOfTheInterior.ColonizedStarSystemCollectionChange += this.DepartmentOfTheInterior_ColonizedStarSystemCollectionChange;
 				}
 				if (this.privateMainColonizedStarSystem is ExploitedStarSystem)
 				{
@@ -715,31 +715,31 @@ public class StarSystemLabel : GuiPanel
 
 	public void RefreshPositionAndSize(Camera camera)
 	{
-		Vector3 vector = (Vector3)this.GameNode.GalaxyPosition;
+		Vector3 starPosition = (Vector3)this.GameNode.GalaxyPosition;
 		// This is the depth of the star along the camera's view direction, not its straight-line
 		// distance. Pole and label sizes are divided by it, so they shrink as the star moves away.
-		float num = Vector3.Dot(camera.transform.forward, vector - camera.transform.position);
+		float depth = Vector3.Dot(camera.transform.forward, starPosition - camera.transform.position);
 		StarSystemLabelsWindow parent = this.Parent;
 		// The pole's bottom offset is factor / depth, but never less than RealMaximumPoleHeight.
-		this.StarPole.PixelOffsetBottom = Mathf.Max(parent.RealStarPoleBottomOffsetFactor / num, parent.RealMaximumPoleHeight);
-		Vector3 vector2 = camera.WorldToScreenPoint(vector);
+		this.StarPole.PixelOffsetBottom = Mathf.Max(parent.RealStarPoleBottomOffsetFactor / depth, parent.RealMaximumPoleHeight);
+		Vector3 screenPoint = camera.WorldToScreenPoint(starPosition);
 		// Label height is inversely proportional to depth. For example, a factor of 2000 gives a
 		// 20 px label at depth 100 and a 10 px label at depth 200.
-		float num2 = parent.RealLabelHeightFactor / num;
+		float labelHeight = parent.RealLabelHeightFactor / depth;
 		Rect position = base.AgeTransform.Position;
 		// Centres the label horizontally on the star's projected point.
-		position.x = vector2.x - position.width * 0.5f;
+		position.x = screenPoint.x - position.width * 0.5f;
 		// Screen points count up from the bottom, while GUI rects count down from the top.
 		// Subtracting the height puts the label's bottom edge on the star.
-		position.y = (float)Screen.height - vector2.y - num2;
-		position.height = num2;
-		Rect position2 = position;
+		position.y = (float)Screen.height - screenPoint.y - labelHeight;
+		position.height = labelHeight;
+		Rect snappedPosition = position;
 		// The rect is snapped to whole pixels before it is applied.
-		position2.x = Mathf.Round(position.x);
-		position2.y = Mathf.Round(position.y);
-		position2.width = Mathf.Round(position.width);
-		position2.height = Mathf.Round(position.height);
-		base.AgeTransform.Position = position2;
+		snappedPosition.x = Mathf.Round(position.x);
+		snappedPosition.y = Mathf.Round(position.y);
+		snappedPosition.width = Mathf.Round(position.width);
+		snappedPosition.height = Mathf.Round(position.height);
+		base.AgeTransform.Position = snappedPosition;
 	}
 
 	public void ShowOrHideIfVisibleByEmpire(Empire lookingEmpire)
@@ -899,20 +899,20 @@ public class StarSystemLabel : GuiPanel
 		LabelMetaModifier component = this.StarSystemNameGroup.GetComponent<LabelMetaModifier>();
 		// Label width is the rendered name plus the label's margins and pixel offsets on both
 		// sides.
-		float num = this.StarSystemNameLabel.Font.ComputeTextWidth(this.GameNode.LocalizedName, this.StarSystemNameLabel.UsedSize, this.StarSystemNameLabel.ForceCaps, false) + this.StarSystemNameLabel.AgeTransform.PixelMarginLeft + this.StarSystemNameLabel.AgeTransform.PixelMarginRight + this.StarSystemNameLabel.AgeTransform.PixelOffsetLeft + this.StarSystemNameLabel.AgeTransform.PixelOffsetRight;
+		float labelWidth = this.StarSystemNameLabel.Font.ComputeTextWidth(this.GameNode.LocalizedName, this.StarSystemNameLabel.UsedSize, this.StarSystemNameLabel.ForceCaps, false) + this.StarSystemNameLabel.AgeTransform.PixelMarginLeft + this.StarSystemNameLabel.AgeTransform.PixelMarginRight + this.StarSystemNameLabel.AgeTransform.PixelOffsetLeft + this.StarSystemNameLabel.AgeTransform.PixelOffsetRight;
 		// For example, 120 px of text plus 20 px of margins gives 140, which stays as it is within
 		// a range of 80 to 200. A 250 px name would be cut to 200.
-		num = Mathf.Clamp(num, this.Parent.RealMinimumLabelWidth, this.Parent.RealMaximumLabelWidth);
+		labelWidth = Mathf.Clamp(labelWidth, this.Parent.RealMinimumLabelWidth, this.Parent.RealMaximumLabelWidth);
 		// Only the informative galaxy and constellation layers get the measured width. Both must
 		// be listed in LayerDescriptorNames: IndexOf returns -1 for a missing entry, and the list
 		// indexer then throws.
-		component.TargetPositionsWidth[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.InformativeGalaxyLayer)] = num;
-		component.TargetPositionsWidth[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.ConstellationLayer)] = num;
+		component.TargetPositionsWidth[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.InformativeGalaxyLayer)] = labelWidth;
+		component.TargetPositionsWidth[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.ConstellationLayer)] = labelWidth;
 		// A left offset of minus half the width centres the name group on its anchor, so 140 px
 		// gives -70.
-		component.TargetAnchorsLeftOffset[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.InformativeGalaxyLayer)] = num * -0.5f;
-		component.TargetAnchorsLeftOffset[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.ConstellationLayer)] = num * -0.5f;
-		this.StarSystemNameLabel.AgeTransform.Width = num;
+		component.TargetAnchorsLeftOffset[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.InformativeGalaxyLayer)] = labelWidth * -0.5f;
+		component.TargetAnchorsLeftOffset[component.LayerDescriptorNames.IndexOf(StarSystemLabel.LayerDescriptorNames.ConstellationLayer)] = labelWidth * -0.5f;
+		this.StarSystemNameLabel.AgeTransform.Width = labelWidth;
 	}
 
 	private void RefreshPlanetsLine()
@@ -1022,56 +1022,56 @@ public class StarSystemLabel : GuiPanel
 						// Stock and maximum are rounded, while net is floored and then capped at
 						// the stock. For example, stock 12.4, maximum 20 and net 15.7 give 12, 20
 						// and 12.
-						int num = (int)Math.Round((double)this.MainColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock));
-						int num2 = (int)Math.Round((double)this.MainColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpower));
-						int num3 = (int)Math.Floor((double)this.MainColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemManpower));
-						num3 = Math.Min(num3, num);
-						float num4 = 0f;
+						int manpowerStock = (int)Math.Round((double)this.MainColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock));
+						int maximumManpower = (int)Math.Round((double)this.MainColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpower));
+						int netManpower = (int)Math.Floor((double)this.MainColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemManpower));
+						netManpower = Math.Min(netManpower, manpowerStock);
+						float dockedFleetManpower = 0f;
 						for (int i = 0; i < this.MainColonizedStarSystem.Node.DockedEntities.Count; i++)
 						{
 							Fleet fleet = this.MainColonizedStarSystem.Node.DockedEntities[i];
 							if (fleet != null && fleet.Empire == this.MainColonizedStarSystem.Empire)
 							{
-								num4 += fleet.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
+								dockedFleetManpower += fleet.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
 							}
 						}
 						// Sums the manpower of the owner's docked fleets and truncates it. The
 						// longer text that mentions fleets is used only when this whole number is
 						// above zero.
-						int num5 = (int)num4;
-						if (num5 > 0)
+						int wholeFleetManpower = (int)dockedFleetManpower;
+						if (wholeFleetManpower > 0)
 						{
 							this.ContextualIconSiege.AgeTooltip.Content = Gui.Localize("%StarSystemLabelUnderSiegeWithFleetsDescription", new object[]
 							{
-								num,
-								num2,
-								num3,
-								num5
+								manpowerStock,
+								maximumManpower,
+								netManpower,
+								wholeFleetManpower
 							});
 						}
 						else
 						{
 							this.ContextualIconSiege.AgeTooltip.Content = Gui.Localize("%StarSystemLabelUnderSiegeDescription", new object[]
 							{
-								num,
-								num2,
-								num3
+								manpowerStock,
+								maximumManpower,
+								netManpower
 							});
 						}
 					}
 					else if (this.MainColonizedStarSystem.IsBeingConverted)
 					{
 						this.PacificConversionButton.Visible = true;
-						IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
-						Game.AssertNotNull(service2);
-						Empire empire = service2.ActivePlayerController.Empire as Empire;
+						IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+						Game.AssertNotNull(playerControllerRepositoryService);
+						Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
 						float influenceConversionProgress = this.MainColonizedStarSystem.GetInfluenceConversionProgress(this.MainColonizedStarSystem.SystemWhichInfluences.Empire);
 						float influenceConversionGain = DepartmentOfTheInterior.GetInfluenceConversionGain(this.MainColonizedStarSystem, this.MainColonizedStarSystem.SystemWhichInfluences.Empire);
 						bool isUnfallen = this.MainColonizedStarSystem.SystemWhichInfluences.Empire.Faction.Affinity.Name == FactionTrait.AffinityGameplayUnfallen;
 						DepartmentOfTheTreasury agency = this.MainColonizedStarSystem.SystemWhichInfluences.Empire.GetAgency<DepartmentOfTheTreasury>();
 						this.failureInfos.Clear();
-						float num6;
-						bool enable = agency.CanBuyout(this.MainColonizedStarSystem, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out num6, this.failureInfos);
+						float buyoutCost;
+						bool enable = agency.CanBuyout(this.MainColonizedStarSystem, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out buyoutCost, this.failureInfos);
 						this.PacificConversionButton.AgeTransform.AgeTooltip.Content = Gui.Localize(isUnfallen ? "%StarSystemLabelPacificConversionUnfallenDescription" : "%StarSystemLabelPacificConversionDescription", new object[]
 						{
 							influenceConversionProgress.ToString(0, true, false),
@@ -1089,7 +1089,7 @@ public class StarSystemLabel : GuiPanel
 							this.PacificConversionButton.AgeTransform.AgeTooltip.Content += "\n";
 							string text = Gui.Localize("%StarSystemLabelSystemBuyoutDescription", new object[]
 							{
-								Mathf.Ceil(num6)
+								Mathf.Ceil(buyoutCost)
 							});
 							if (!enable)
 							{
@@ -1117,17 +1117,17 @@ public class StarSystemLabel : GuiPanel
 					}
 					else if (this.MainColonizedStarSystem.Empire.Faction.Affinity.Name == FactionTrait.AffinityGameplayUnfallen)
 					{
-						IInfluenceService service3 = Services.GetService<IInfluenceService>();
-						Game.AssertNotNull(service3);
+						IInfluenceService influenceService = Services.GetService<IInfluenceService>();
+						Game.AssertNotNull(influenceService);
 						ColonizedStarSystem colonizedStarSystem;
 						// An Unfallen owner under another empire's influence gets a visible but
 						// disabled button, with "-" in place of progress and gain.
-						if (service3.TryGetInfluence(this.GameNode.GalaxyPosition, out colonizedStarSystem, true) && colonizedStarSystem.Empire.Index != this.MainColonizedStarSystem.Empire.Index)
+						if (influenceService.TryGetInfluence(this.GameNode.GalaxyPosition, out colonizedStarSystem, true) && colonizedStarSystem.Empire.Index != this.MainColonizedStarSystem.Empire.Index)
 						{
 							this.PacificConversionButton.Visible = true;
 							this.PacificConversionButton.Enable = false;
-							bool isUnfallen2 = colonizedStarSystem.Empire.Faction.Affinity.Name == FactionTrait.AffinityGameplayUnfallen;
-							this.PacificConversionButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize(isUnfallen2 ? "%StarSystemLabelPacificConversionUnfallenDescription" : "%StarSystemLabelPacificConversionDescription", new object[]
+							bool isInfluencerUnfallen = colonizedStarSystem.Empire.Faction.Affinity.Name == FactionTrait.AffinityGameplayUnfallen;
+							this.PacificConversionButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize(isInfluencerUnfallen ? "%StarSystemLabelPacificConversionUnfallenDescription" : "%StarSystemLabelPacificConversionDescription", new object[]
 							{
 								"-",
 								"-"
@@ -1243,11 +1243,11 @@ public class StarSystemLabel : GuiPanel
 			else if ((this.PirateMarkBuyoutButton.Hovered || this.PirateMarkBuyoutHoverArea.Hovered) && this.StarSystemNode.ActivePirateMark != null)
 			{
 				float value;
-				bool flag = this.StarSystemNode.ActivePirateMark.CanEmpireCancelMark(Gui.PlayerEmpire, out value, null);
+				bool canCancelMark = this.StarSystemNode.ActivePirateMark.CanEmpireCancelMark(Gui.PlayerEmpire, out value, null);
 				// The mark's cancel cost is rounded up and drawn in red when the player cannot pay
 				// it.
 				string text = Gui.FormatAmount(Mathf.Ceil(value), true, false, false);
-				if (!flag)
+				if (!canCancelMark)
 				{
 					text = "#E73C3C#" + text + "#REVERT#";
 				}
@@ -1392,13 +1392,13 @@ public class StarSystemLabel : GuiPanel
 					{
 						this.QueuedConstructionGroup.AgeTooltip.Context = construction.ConstructionContext;
 					}
-					int num;
-					float num2;
-					float num3;
-					bool flag;
+					int remainingTurns;
+					float worstStock;
+					float worstCost;
+					bool checkPrerequisites;
 					List<IStock> list = new List<IStock>();
-					DepartmentOfTheTreasury.GetRemainingTurns(this.MainColonizedStarSystem.Empire, construction.ConstructionContext, construction.ConstructibleElement, construction.ConstructibleElement, construction, list, out num, out num2, out num3, out flag, ConstructionFlags.PrerequisiteAsArray);
-					this.ConstructionTurnsLabel.Text = ConstructionLine.FormatNumberOfTurns(num);
+					DepartmentOfTheTreasury.GetRemainingTurns(this.MainColonizedStarSystem.Empire, construction.ConstructionContext, construction.ConstructibleElement, construction.ConstructibleElement, construction, list, out remainingTurns, out worstStock, out worstCost, out checkPrerequisites, ConstructionFlags.PrerequisiteAsArray);
+					this.ConstructionTurnsLabel.Text = ConstructionLine.FormatNumberOfTurns(remainingTurns);
 					// Centres the turn count in the space to the right of the image.
 					this.ConstructionTurnsLabel.AgeTransform.X = this.ConstructionImage.AgeTransform.Width + (this.SubConstructionGroup.Width - this.ConstructionImage.AgeTransform.Width) * 0.5f - this.ConstructionTurnsLabel.AgeTransform.Width * 0.5f;
 					this.ConstructionTurnsLabel.AgeTransform.Y = this.QueuedConstructionGroup.Height * 0.5f - this.ConstructionTurnsLabel.AgeTransform.Height * 0.5f;
@@ -1477,9 +1477,9 @@ public class StarSystemLabel : GuiPanel
 	private void RefreshRebellion()
 	{
 		// Ownership is compared by empire index.
-		bool flag = this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.Empire.Index == Gui.PlayerEmpire.Index;
-		this.RebellionGroup.RebellionStatusGroup.Visible = flag;
-		if (flag)
+		bool isPlayerSystem = this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.Empire.Index == Gui.PlayerEmpire.Index;
+		this.RebellionGroup.RebellionStatusGroup.Visible = isPlayerSystem;
+		if (isPlayerSystem)
 		{
 			this.RebellionGroup.Refresh(this.MainColonizedStarSystem);
 		}
@@ -1594,8 +1594,8 @@ public class StarSystemLabel : GuiPanel
 				// The main line takes as many deposits as it has items. The rest go to the
 				// secondary line, and any beyond both are not shown. For example, with 4 and 4
 				// items, 10 deposits give 4 main, 4 secondary and 2 not shown.
-				int num = Mathf.Min(this.mainDepositItems.Length, list.Count);
-				for (int m = 0; m < num; m++)
+				int mainCount = Mathf.Min(this.mainDepositItems.Length, list.Count);
+				for (int m = 0; m < mainCount; m++)
 				{
 					GuiResourceDepositGroup guiResourceDepositGroup;
 					if (this.MainColonizedStarSystem != null)
@@ -1615,19 +1615,19 @@ public class StarSystemLabel : GuiPanel
 			if (list.Count > this.mainDepositItems.Length)
 			{
 				this.DepositsSecondaryLine.Visible = true;
-				int num2 = Mathf.Min(this.secondaryDepositItems.Length, list.Count - this.mainDepositItems.Length);
-				for (int n = 0; n < num2; n++)
+				int secondaryCount = Mathf.Min(this.secondaryDepositItems.Length, list.Count - this.mainDepositItems.Length);
+				for (int n = 0; n < secondaryCount; n++)
 				{
-					GuiResourceDepositGroup guiResourceDepositGroup2;
+					GuiResourceDepositGroup guiResourceDepositGroup;
 					if (this.MainColonizedStarSystem != null)
 					{
-						guiResourceDepositGroup2 = new GuiResourceDepositGroup(this.StarSystemNode, list[this.mainDepositItems.Length + n].Definition, this.MainColonizedStarSystem.Empire);
+						guiResourceDepositGroup = new GuiResourceDepositGroup(this.StarSystemNode, list[this.mainDepositItems.Length + n].Definition, this.MainColonizedStarSystem.Empire);
 					}
 					else
 					{
-						guiResourceDepositGroup2 = new GuiResourceDepositGroup(this.StarSystemNode, list[this.mainDepositItems.Length + n].Definition, null);
+						guiResourceDepositGroup = new GuiResourceDepositGroup(this.StarSystemNode, list[this.mainDepositItems.Length + n].Definition, null);
 					}
-					this.secondaryDepositItems[n].Bind(this.StarSystemNode, guiResourceDepositGroup2);
+					this.secondaryDepositItems[n].Bind(this.StarSystemNode, guiResourceDepositGroup);
 				}
 				this.DepositsSecondaryTable.StrictVisibility = true;
 				this.DepositsSecondaryTable.ArrangeChildren(false);
@@ -1754,10 +1754,10 @@ public class StarSystemLabel : GuiPanel
 					}
 					else if (empireWhoCausedDecay != null && empireWhoCausedDecay.CanRootSystems)
 					{
-						string leaderName2 = Gui.GuiWrapperProviderService.GetGuiEmpire(empireWhoCausedDecay).GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
+						string leaderName = Gui.GuiWrapperProviderService.GetGuiEmpire(empireWhoCausedDecay).GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle");
 						this.DecayingSystemGroup.AgeTooltip.Content = Gui.Localize("%StarSystemLabelDecayingSystemUnfallenDescription", new object[]
 						{
-							leaderName2,
+							leaderName,
 							turnsUntilDecayIsOver,
 							populationCount,
 							destructibleImprovementsCount
@@ -1802,13 +1802,13 @@ public class StarSystemLabel : GuiPanel
 						this.HomeAndTradingLine.Visible = true;
 						this.TradingCompanyIconGroup.Visible = true;
 						this.TradingCompanyIcon.Image = Gui.GetTexture("TradingCompanySubsidiary", Gui.ImageSize.Small, null);
-						AgeTooltip ageTooltip2 = this.TradingCompanyIconGroup.AgeTooltip;
-						if (ageTooltip2 != null)
+						AgeTooltip ageTooltip = this.TradingCompanyIconGroup.AgeTooltip;
+						if (ageTooltip != null)
 						{
-							ageTooltip2.Class = "Simple";
-							ageTooltip2.Content = Gui.GetLocalizedDescription("TradingCompanySubsidiary");
-							ageTooltip2.Target = null;
-							ageTooltip2.Context = null;
+							ageTooltip.Class = "Simple";
+							ageTooltip.Content = Gui.GetLocalizedDescription("TradingCompanySubsidiary");
+							ageTooltip.Target = null;
+							ageTooltip.Context = null;
 						}
 					}
 				}
@@ -1817,9 +1817,9 @@ public class StarSystemLabel : GuiPanel
 				{
 					this.HomeAndTradingLine.Visible = true;
 					this.GoldenAgeIconGroup.Visible = true;
-					DepartmentOfDevelopment agency2 = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfDevelopment>();
-					Gui.AssertNotNull(agency2);
-					List<TemporaryEffect> visibleTemporaryEffectsOnSimulationObject = agency2.GetVisibleTemporaryEffectsOnSimulationObject(this.MainColonizedStarSystem.SimulationObject);
+					DepartmentOfDevelopment departmentOfDevelopment = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfDevelopment>();
+					Gui.AssertNotNull(departmentOfDevelopment);
+					List<TemporaryEffect> visibleTemporaryEffectsOnSimulationObject = departmentOfDevelopment.GetVisibleTemporaryEffectsOnSimulationObject(this.MainColonizedStarSystem.SimulationObject);
 					for (int i = 0; i < visibleTemporaryEffectsOnSimulationObject.Count; i++)
 					{
 						TemporaryEffect temporaryEffect = visibleTemporaryEffectsOnSimulationObject[i];
@@ -1953,8 +1953,8 @@ public class StarSystemLabel : GuiPanel
 				this.DiplomacyFactionIcon.TintColor = minorEmpire.Color;
 				DepartmentOfForeignAffairs agency = minorEmpire.GetAgency<DepartmentOfForeignAffairs>();
 				Game.AssertNotNull(agency);
-				float num = agency.GetMinorRelationPoints(Gui.PlayerEmpire as MajorEmpire);
-				float num2 = agency.GetMinorRelationTrend(Gui.PlayerEmpire as MajorEmpire);
+				float relationPoints = agency.GetMinorRelationPoints(Gui.PlayerEmpire as MajorEmpire);
+				float relationTrend = agency.GetMinorRelationTrend(Gui.PlayerEmpire as MajorEmpire);
 				MinorDiplomaticRelation minorDiplomaticRelation = agency.GetDiplomaticRelation(Gui.PlayerEmpire as MajorEmpire) as MinorDiplomaticRelation;
 				if (minorDiplomaticRelation.State.Name == DiplomaticRelationState.Names.Minor.Unknown)
 				{
@@ -1979,11 +1979,11 @@ public class StarSystemLabel : GuiPanel
 						this.MinorRelationGauge.MainGauge.TintColor = Gui.GetColor(MinorFactionDiplomacyModalWindow.ColorPositiveGreen, false);
 						// Relation points, clamped to 0..100, map onto 25..75. For example, 0
 						// gives 25, 60 gives 55 and 100 gives 75.
-						mainValue = Mathf.Clamp(num, 0f, 100f) / 2f + 25f;
+						mainValue = Mathf.Clamp(relationPoints, 0f, 100f) / 2f + 25f;
 						// The trend is halved and clamped so that main plus variation stays within
 						// 0..75. With a main value of 55, a trend of 60 would give 30 but is cut
 						// to 20.
-						secondaryVariation = Mathf.Clamp(num2 / 2f, -mainValue, 75f - mainValue);
+						secondaryVariation = Mathf.Clamp(relationTrend / 2f, -mainValue, 75f - mainValue);
 					}
 					this.MinorRelationGauge.Refresh(0f, 100f, mainValue, secondaryVariation);
 				}
@@ -2043,42 +2043,42 @@ public class StarSystemLabel : GuiPanel
 
 	private void RefreshModifierTargets()
 	{
-		LabelMetaModifier component = this.MainLinesContainer.GetComponent<LabelMetaModifier>();
-		LabelMetaModifier component2 = this.StarPole.GetComponent<LabelMetaModifier>();
-		LabelMetaModifier component3 = this.DiplomacyButton.GetComponent<LabelMetaModifier>();
-		LabelMetaModifier component4 = this.PlanetsLine.GetComponent<LabelMetaModifier>();
-		LabelMetaModifier component5 = this.PirateGroup.GetComponent<LabelMetaModifier>();
+		LabelMetaModifier containerModifier = this.MainLinesContainer.GetComponent<LabelMetaModifier>();
+		LabelMetaModifier poleModifier = this.StarPole.GetComponent<LabelMetaModifier>();
+		LabelMetaModifier diplomacyButtonModifier = this.DiplomacyButton.GetComponent<LabelMetaModifier>();
+		LabelMetaModifier planetsLineModifier = this.PlanetsLine.GetComponent<LabelMetaModifier>();
+		LabelMetaModifier pirateGroupModifier = this.PirateGroup.GetComponent<LabelMetaModifier>();
 		// The same index i addresses the container, the pole, the diplomacy button, the planets
 		// line and the pirate group. All five modifiers must therefore list the same layers, in
 		// the same order and count.
-		for (int i = 0; i < component.TargetPositionsY.Count; i++)
+		for (int i = 0; i < containerModifier.TargetPositionsY.Count; i++)
 		{
 			// Targets are rebuilt from the unscaled copies taken in Awake on every call. Adding
 			// the offsets below to the live lists instead would stack them on each refresh.
-			component.TargetPositionsY[i] = this.privateMainContainerTargetPositionY[i] * AgeUtils.CurrentUpscaleFactor();
-			component2.TargetAnchorsTopOffset[i] = this.privatePoleTargetAnchorsTopOffset[i] * AgeUtils.CurrentUpscaleFactor();
+			containerModifier.TargetPositionsY[i] = this.privateMainContainerTargetPositionY[i] * AgeUtils.CurrentUpscaleFactor();
+			poleModifier.TargetAnchorsTopOffset[i] = this.privatePoleTargetAnchorsTopOffset[i] * AgeUtils.CurrentUpscaleFactor();
 			if (this.MainColonizedStarSystem != null)
 			{
 				// The lines and the pole move by the button offset only on layers where the
 				// diplomacy button is actually drawn, that is, where its alpha is above zero.
-				if ((this.ShowMajorDiplomacyButton || this.ShowMinorDiplomacyButton) && component3.TargetAlphas[i] > 0f)
+				if ((this.ShowMajorDiplomacyButton || this.ShowMinorDiplomacyButton) && diplomacyButtonModifier.TargetAlphas[i] > 0f)
 				{
-					component.TargetPositionsY[i] += this.Parent.RealOffsetDueToMinorFactionButton;
-					component2.TargetAnchorsTopOffset[i] += this.Parent.RealOffsetDueToMinorFactionButton;
+					containerModifier.TargetPositionsY[i] += this.Parent.RealOffsetDueToMinorFactionButton;
+					poleModifier.TargetAnchorsTopOffset[i] += this.Parent.RealOffsetDueToMinorFactionButton;
 				}
 			}
 			// A pirate lair group adds the same offset. A layer showing both the diplomacy button
 			// and the lair group is shifted twice.
-			if (this.MainColonizedStarSystem != null && this.CanShowPirateLairGroup && component5.TargetAlphas[i] > 0f)
+			if (this.MainColonizedStarSystem != null && this.CanShowPirateLairGroup && pirateGroupModifier.TargetAlphas[i] > 0f)
 			{
-				component.TargetPositionsY[i] += this.Parent.RealOffsetDueToMinorFactionButton;
-				component2.TargetAnchorsTopOffset[i] += this.Parent.RealOffsetDueToMinorFactionButton;
+				containerModifier.TargetPositionsY[i] += this.Parent.RealOffsetDueToMinorFactionButton;
+				poleModifier.TargetAnchorsTopOffset[i] += this.Parent.RealOffsetDueToMinorFactionButton;
 			}
 			// A special node has no planet circles, so on layers where the planets line would
 			// show, the pole is shortened by that line's height.
-			if (this.GameNode is SpecialNode && component4.TargetAlphas[i] > 0f)
+			if (this.GameNode is SpecialNode && planetsLineModifier.TargetAlphas[i] > 0f)
 			{
-				component2.TargetAnchorsTopOffset[i] -= this.PlanetsLine.Height;
+				poleModifier.TargetAnchorsTopOffset[i] -= this.PlanetsLine.Height;
 			}
 		}
 	}
@@ -2365,15 +2365,15 @@ public class StarSystemLabel : GuiPanel
 		if (this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.IsBeingConverted)
 		{
 			DepartmentOfTheTreasury agency = this.MainColonizedStarSystem.SystemWhichInfluences.Empire.GetAgency<DepartmentOfTheTreasury>();
-			float num = 0f;
+			float buyoutCost = 0f;
 			// The confirmation opens only when the buyout is possible right now, and the cost is
 			// rounded up for display.
-			if (agency != null && agency.CanBuyout(this.MainColonizedStarSystem, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out num, null))
+			if (agency != null && agency.CanBuyout(this.MainColonizedStarSystem, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out buyoutCost, null))
 			{
 				Gui.GuiService.ShowMessage(Gui.Localize("%StarSystemBuyoutConfirmation", new object[]
 				{
 					Gui.HighlightText(this.GameNode.LocalizedName),
-					Gui.HighlightText(Mathf.Ceil(num).ToString())
+					Gui.HighlightText(Mathf.Ceil(buyoutCost).ToString())
 				}), MessageBoxType.IMPORTANT, new MessageBoxResultEventArgs.EventHandler(this.OnConfirmEmpirePointBuyoutCb), "%MessageBoxConfirmationTitle", "%MessageBoxOkTitle", "%MessageBoxCancelTitle", null);
 				Gui.PlaySound(3796197771u);
 			}
@@ -2402,8 +2402,8 @@ public class StarSystemLabel : GuiPanel
 		if (this.StarSystemNode.ActivePirateMark != null)
 		{
 			float value;
-			bool flag = this.StarSystemNode.ActivePirateMark.CanEmpireCancelMark(Gui.PlayerEmpire, out value, null);
-			if (flag)
+			bool canCancelMark = this.StarSystemNode.ActivePirateMark.CanEmpireCancelMark(Gui.PlayerEmpire, out value, null);
+			if (canCancelMark)
 			{
 				Gui.GuiService.ShowMessage(Gui.Localize("%PirateMarkBuyoutConfirmation", new object[]
 				{
@@ -2471,16 +2471,16 @@ public class StarSystemLabel : GuiPanel
 			}
 			if (this.MainColonizedStarSystem.Empire is MajorEmpire)
 			{
-				NegotiationModalWindow window2 = Gui.GuiService.GetWindow<NegotiationModalWindow>(true);
-				window2.Bind(Gui.PlayerGuiEmpire, Gui.GuiWrapperProviderService.GetGuiEmpire(this.MainColonizedStarSystem.Empire));
-				Gui.GuiService.ShowWindow(window2, false);
+				NegotiationModalWindow window = Gui.GuiService.GetWindow<NegotiationModalWindow>(true);
+				window.Bind(Gui.PlayerGuiEmpire, Gui.GuiWrapperProviderService.GetGuiEmpire(this.MainColonizedStarSystem.Empire));
+				Gui.GuiService.ShowWindow(window, false);
 				return;
 			}
 			if (this.MainColonizedStarSystem.Empire is PirateEmpire)
 			{
-				PirateDiplomacyModalWindow window3 = Gui.GuiService.GetWindow<PirateDiplomacyModalWindow>(true);
-				window3.Bind((PirateEmpire)this.MainColonizedStarSystem.Empire);
-				Gui.GuiService.ShowWindow(window3, false);
+				PirateDiplomacyModalWindow window = Gui.GuiService.GetWindow<PirateDiplomacyModalWindow>(true);
+				window.Bind((PirateEmpire)this.MainColonizedStarSystem.Empire);
+				Gui.GuiService.ShowWindow(window, false);
 			}
 		}
 	}
@@ -2501,9 +2501,9 @@ public class StarSystemLabel : GuiPanel
 		// entity's cursor target.
 		if (garrison is Fleet)
 		{
-			IVisibleDockingSlotRepositoryService service2 = Services.GetService<IVisibleDockingSlotRepositoryService>();
-			Gui.AssertNotNull(service2);
-			DockingSlotCursorTarget dockingSlotWithFleet = service2.GetDockingSlotWithFleet(fleet);
+			IVisibleDockingSlotRepositoryService dockingSlotRepositoryService = Services.GetService<IVisibleDockingSlotRepositoryService>();
+			Gui.AssertNotNull(dockingSlotRepositoryService);
+			DockingSlotCursorTarget dockingSlotWithFleet = dockingSlotRepositoryService.GetDockingSlotWithFleet(fleet);
 			service.Select(dockingSlotWithFleet);
 			return;
 		}
