@@ -116,8 +116,8 @@ namespace Cyrotor.Serialization
 				{
 				case SerializationMode.Read:
 				{
-					bool flag = SerializeAttribute_NoCheck("Null", value: false);
-					if (!flag && value == null && typeof(T) != typeof(string))
+					bool isNull = SerializeAttribute_NoCheck("Null", value: false);
+					if (!isNull && value == null && typeof(T) != typeof(string))
 					{
 						if ((serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
 						{
@@ -140,7 +140,7 @@ namespace Cyrotor.Serialization
 							return default(T);
 						}
 					}
-					if (flag)
+					if (isNull)
 					{
 						ReadStartElement(elementName);
 						value = default(T);
@@ -163,8 +163,8 @@ namespace Cyrotor.Serialization
 						}
 						else
 						{
-							string value2 = xmlReader.ReadString();
-							value = FromString(value2, value);
+							string content = xmlReader.ReadString();
+							value = FromString(content, value);
 						}
 						ReadEndElement(elementName);
 						ReleaseVersionProvider(versionProvider);
@@ -183,14 +183,14 @@ namespace Cyrotor.Serialization
 						{
 							SerializeAttribute_NoCheck("Type", GetAssemblyTypeName(value.GetType()));
 						}
-						ISerializable serializable2 = value as ISerializable;
-						if (serializable2 != null)
+						ISerializable serializable = value as ISerializable;
+						if (serializable != null)
 						{
-							VersionProvider versionProvider2 = GetVersionProvider(serializable2);
-							versionProvider2 = SerializeVersionAttribute(versionProvider2);
-							serializable2.SerializeAttributes(this, versionProvider2);
-							serializable2.SerializeElements(this, versionProvider2);
-							ReleaseVersionProvider(versionProvider2);
+							VersionProvider versionProvider = GetVersionProvider(serializable);
+							versionProvider = SerializeVersionAttribute(versionProvider);
+							serializable.SerializeAttributes(this, versionProvider);
+							serializable.SerializeElements(this, versionProvider);
+							ReleaseVersionProvider(versionProvider);
 						}
 						else if ((serializationOptions & SerializationOption.CData) != 0)
 						{
@@ -231,31 +231,31 @@ namespace Cyrotor.Serialization
 			{
 			case SerializationMode.Read:
 			{
-				int num = 0;
-				bool flag = SerializeAttribute_NoCheck("Null", value: false);
-				int num2 = SerializeAttribute_NoCheck("Count", 0);
-				if (flag)
+				int startIndex = 0;
+				bool isNull = SerializeAttribute_NoCheck("Null", value: false);
+				int count = SerializeAttribute_NoCheck("Count", 0);
+				if (isNull)
 				{
 					array = null;
 				}
 				else if ((serializationOptions & SerializationOption.AppendContent) == SerializationOption.AppendContent)
 				{
-					int num3 = ((array != null) ? array.Length : 0);
-					int newSize = num3 + num2;
+					int existingLength = ((array != null) ? array.Length : 0);
+					int newSize = existingLength + count;
 					Array.Resize(ref array, newSize);
-					num = num3;
+					startIndex = existingLength;
 				}
-				else if ((serializationOptions & SerializationOption.DontInstantiateElements) != SerializationOption.DontInstantiateElements && (array == null || array.Length != num2))
+				else if ((serializationOptions & SerializationOption.DontInstantiateElements) != SerializationOption.DontInstantiateElements && (array == null || array.Length != count))
 				{
-					array = new T[num2];
+					array = new T[count];
 				}
 				ReadStartElement(elementName);
 				if (array != null)
 				{
 					subElementName = subElementName ?? $"{elementName}Item";
-					int num4 = num;
-					int num5 = num;
-					for (int i = 0; i < num2; i++)
+					int elementIndex = startIndex;
+					int nextSearchIndex = startIndex;
+					for (int i = 0; i < count; i++)
 					{
 						if ((serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
 						{
@@ -264,20 +264,20 @@ namespace Cyrotor.Serialization
 							{
 								text = GetAssemblyTypeName(typeof(T));
 							}
-							for (num4 = num5; num4 < array.Length && (array[num4] == null || GetAssemblyTypeName(array[num4].GetType()) != text); num4++)
+							for (elementIndex = nextSearchIndex; elementIndex < array.Length && (array[elementIndex] == null || GetAssemblyTypeName(array[elementIndex].GetType()) != text); elementIndex++)
 							{
 							}
 						}
-						if (num4 < array.Length)
+						if (elementIndex < array.Length)
 						{
-							array[num4] = SerializeSubElement(subElementName, array[num4], serializationOptions);
-							num5 = num4 + 1;
+							array[elementIndex] = SerializeSubElement(subElementName, array[elementIndex], serializationOptions);
+							nextSearchIndex = elementIndex + 1;
 						}
 						else
 						{
 							xmlReader.Skip();
 						}
-						num4++;
+						elementIndex++;
 					}
 				}
 				ReadEndElement(elementName);
@@ -292,25 +292,25 @@ namespace Cyrotor.Serialization
 				}
 				else
 				{
-					int num5 = 0;
+					int itemsToWrite = 0;
 					for (int k = 0; k < array.Length; k++)
 					{
 						if (!(array[k] is ISerializationFilter serializationFilter) || !serializationFilter.SkipSerialization)
 						{
-							num5++;
+							itemsToWrite++;
 						}
 					}
-					SerializeAttribute_NoCheck("Count", num5);
+					SerializeAttribute_NoCheck("Count", itemsToWrite);
 					subElementName = subElementName ?? $"{elementName}Item";
-					for (int l = 0; l < array.Length && num5 > 0; l++)
+					for (int l = 0; l < array.Length && itemsToWrite > 0; l++)
 					{
 						T val = array[l];
-						if (val is ISerializationFilter serializationFilter2 && serializationFilter2.SkipSerialization)
+						if (val is ISerializationFilter serializationFilter && serializationFilter.SkipSerialization)
 						{
 							continue;
 						}
 						SerializeSubElement(subElementName, val, serializationOptions);
-						num5--;
+						itemsToWrite--;
 					}
 				}
 				xmlWriter.WriteEndElement();
@@ -334,9 +334,9 @@ namespace Cyrotor.Serialization
 			{
 			case SerializationMode.Read:
 			{
-				bool flag = SerializeAttribute_NoCheck("Null", value: false);
+				bool isNull = SerializeAttribute_NoCheck("Null", value: false);
 				int capacity = SerializeAttribute_NoCheck("Count", 0);
-				if (flag)
+				if (isNull)
 				{
 					list = null;
 				}
@@ -355,7 +355,7 @@ namespace Cyrotor.Serialization
 				if (list != null)
 				{
 					subElementName = subElementName ?? $"{elementName}Item";
-					int num3 = 0;
+					int nextSearchIndex = 0;
 					for (int i = 0; i < capacity; i++)
 					{
 						if ((serializationOptions & SerializationOption.DontInstantiateElements) == SerializationOption.DontInstantiateElements)
@@ -365,15 +365,15 @@ namespace Cyrotor.Serialization
 							{
 								text = GetAssemblyTypeName(typeof(T));
 							}
-							int num = num3;
-							while (num < list.Count && (list[num] == null || GetAssemblyTypeName(list[num].GetType()) != text))
+							int elementIndex = nextSearchIndex;
+							while (elementIndex < list.Count && (list[elementIndex] == null || GetAssemblyTypeName(list[elementIndex].GetType()) != text))
 							{
-								num++;
+								elementIndex++;
 							}
-							if (num < list.Count)
+							if (elementIndex < list.Count)
 							{
-								list[num] = SerializeSubElement(subElementName, list[num], serializationOptions);
-								num3 = num + 1;
+								list[elementIndex] = SerializeSubElement(subElementName, list[elementIndex], serializationOptions);
+								nextSearchIndex = elementIndex + 1;
 							}
 							else
 							{
@@ -398,25 +398,25 @@ namespace Cyrotor.Serialization
 				}
 				else
 				{
-					int num2 = 0;
+					int itemsToWrite = 0;
 					for (int j = 0; j < list.Count; j++)
 					{
 						if (!(list[j] is ISerializationFilter serializationFilter) || !serializationFilter.SkipSerialization)
 						{
-							num2++;
+							itemsToWrite++;
 						}
 					}
-					SerializeAttribute_NoCheck("Count", num2);
+					SerializeAttribute_NoCheck("Count", itemsToWrite);
 					subElementName = subElementName ?? $"{elementName}Item";
-					for (int k = 0; k < list.Count && num2 > 0; k++)
+					for (int k = 0; k < list.Count && itemsToWrite > 0; k++)
 					{
 						T val = list[k];
-						if (val is ISerializationFilter serializationFilter2 && serializationFilter2.SkipSerialization)
+						if (val is ISerializationFilter serializationFilter && serializationFilter.SkipSerialization)
 						{
 							continue;
 						}
 						SerializeSubElement(subElementName, val, serializationOptions);
-						num2--;
+						itemsToWrite--;
 					}
 				}
 				xmlWriter.WriteEndElement();
@@ -444,9 +444,9 @@ namespace Cyrotor.Serialization
 			{
 			case SerializationMode.Read:
 			{
-				bool flag = SerializeAttribute_NoCheck("Null", value: false);
+				bool isNull = SerializeAttribute_NoCheck("Null", value: false);
 				int capacity = SerializeAttribute_NoCheck("Count", 0);
-				if (flag)
+				if (isNull)
 				{
 					dictionary = null;
 				}
@@ -464,17 +464,17 @@ namespace Cyrotor.Serialization
 				ReadStartElement(elementName);
 				if (dictionary != null)
 				{
-					bool flag2 = CanSerializeTypeAsAttribute(typeof(TKey));
-					bool flag3 = flag2 && CanSerializeTypeAsAttribute(typeof(TValue));
+					bool keyAsAttribute = CanSerializeTypeAsAttribute(typeof(TKey));
+					bool valueAsAttribute = keyAsAttribute && CanSerializeTypeAsAttribute(typeof(TValue));
 					for (int i = 0; i < capacity; i++)
 					{
 						TKey key = default(TKey);
 						TValue val = default(TValue);
-						if (flag2)
+						if (keyAsAttribute)
 						{
 							key = SerializeAttribute_NoCheck("Key", key);
 						}
-						if (flag3)
+						if (valueAsAttribute)
 						{
 							if (!dictionary.TryGetValue(key, out val))
 							{
@@ -483,11 +483,11 @@ namespace Cyrotor.Serialization
 							val = SerializeAttribute_NoCheck("Value", val);
 						}
 						ReadStartElement("KeyValuePair");
-						if (!flag2)
+						if (!keyAsAttribute)
 						{
 							key = SerializeSubElement("Key", key, serializationOptions);
 						}
-						if (!flag3)
+						if (!valueAsAttribute)
 						{
 							if (!dictionary.TryGetValue(key, out val))
 							{
@@ -523,12 +523,12 @@ namespace Cyrotor.Serialization
 				else
 				{
 					SerializeAttribute_NoCheck("Count", dictionary.Count);
-					bool flag4 = CanSerializeTypeAsAttribute(typeof(TKey));
-					bool flag5 = flag4 && CanSerializeTypeAsAttribute(typeof(TValue));
+					bool keyAsAttribute = CanSerializeTypeAsAttribute(typeof(TKey));
+					bool valueAsAttribute = keyAsAttribute && CanSerializeTypeAsAttribute(typeof(TValue));
 					foreach (KeyValuePair<TKey, TValue> item in dictionary)
 					{
 						xmlWriter.WriteStartElement("KeyValuePair");
-						if (flag4)
+						if (keyAsAttribute)
 						{
 							SerializeAttribute_NoCheck("Key", item.Key);
 						}
@@ -536,7 +536,7 @@ namespace Cyrotor.Serialization
 						{
 							SerializeSubElement("Key", item.Key, serializationOptions);
 						}
-						if (flag5)
+						if (valueAsAttribute)
 						{
 							SerializeAttribute_NoCheck("Value", item.Value);
 						}
@@ -579,14 +579,14 @@ namespace Cyrotor.Serialization
 				using XmlSerializer xmlSerializer = new XmlSerializer(stream, SerializationMode.Write, new Settings("Test"));
 				testData = xmlSerializer.SerializeElement("Data", testData);
 			}
-			Serializer.TestData testData2 = null;
-			using (FileStream stream2 = new FileStream(text, FileMode.Open, FileAccess.Read))
+			Serializer.TestData readTestData = null;
+			using (FileStream readStream = new FileStream(text, FileMode.Open, FileAccess.Read))
 			{
-				using XmlSerializer xmlSerializer2 = new XmlSerializer(stream2, SerializationMode.Read, new Settings("Test"));
-				testData2 = xmlSerializer2.SerializeElement("Data", testData2);
+				using XmlSerializer readSerializer = new XmlSerializer(readStream, SerializationMode.Read, new Settings("Test"));
+				readTestData = readSerializer.SerializeElement("Data", readTestData);
 			}
 			File.Delete(text);
-			Test.Assert.AreEqual(testData, testData2);
+			Test.Assert.AreEqual(testData, readTestData);
 		}
 
 		protected override bool IsStartOfElement(string elementName)
