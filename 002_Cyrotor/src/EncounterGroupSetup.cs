@@ -40,12 +40,12 @@ public class EncounterGroupSetup : IDisposable
 			/// </summary>
 			public int CompareTo(RangeScore other)
 			{
-				int num = other.Score.CompareTo(this.Score);
-				if (num == 0)
+				int comparison = other.Score.CompareTo(this.Score);
+				if (comparison == 0)
 				{
-					num = this.sortingExternalParameter.CompareTo(other.sortingExternalParameter);
+					comparison = this.sortingExternalParameter.CompareTo(other.sortingExternalParameter);
 				}
-				return num;
+				return comparison;
 			}
 		}
 
@@ -91,19 +91,19 @@ public class EncounterGroupSetup : IDisposable
 			this.ShipSetup = shipSetup;
 			this.ResetForbiddenFlotillas();
 			this.RangeScores = new List<RangeScore>(3);
-			int num = 0;
+			int enumerationOrder = 0;
 			foreach (KeyValuePair<StaticString, float> rangeEfficiency in this.ShipSetup.RangeEfficiencies)
 			{
-				num++;
+				enumerationOrder++;
 				// The tie-break is 1, 2, 3… in enumeration order, negated for odd IndexInGarrison.
 				// On equal scores an even ship lists the first-enumerated range first and an odd
 				// ship the last, so neighbouring ships with equal scores favour different ranges.
-				int num2 = 1;
+				int tieBreakSign = 1;
 				if (this.ShipSetup.IndexInGarrison % 2 == 1)
 				{
-					num2 = -1;
+					tieBreakSign = -1;
 				}
-				this.RangeScores.Add(new RangeScore(rangeEfficiency.Key, rangeEfficiency.Value, num * num2));
+				this.RangeScores.Add(new RangeScore(rangeEfficiency.Key, rangeEfficiency.Value, enumerationOrder * tieBreakSign));
 			}
 			this.RangeScores.Sort();
 		}
@@ -138,8 +138,8 @@ public class EncounterGroupSetup : IDisposable
 		{
 			for (int i = 0; i < flotillaCount; i++)
 			{
-				bool flag = (this.ForbiddenFlotillas & (1 << i)) == 1 << i;
-				if (!flag)
+				bool isForbidden = (this.ForbiddenFlotillas & (1 << i)) == 1 << i;
+				if (!isForbidden)
 				{
 					return true;
 				}
@@ -195,18 +195,18 @@ public class EncounterGroupSetup : IDisposable
 	{
 		get
 		{
-			int num = 0;
+			int validCount = 0;
 			if (this.FlotillaSetups != null)
 			{
 				for (int i = 0; i < this.FlotillaSetups.Count; i++)
 				{
 					if (this.FlotillaSetups[i].IsFlotillaValid)
 					{
-						num++;
+						validCount++;
 					}
 				}
 			}
-			return num;
+			return validCount;
 		}
 	}
 
@@ -214,18 +214,18 @@ public class EncounterGroupSetup : IDisposable
 	{
 		get
 		{
-			int num = 0;
+			int validCount = 0;
 			if (this.ReinforcementFlotillaSetups != null)
 			{
 				for (int i = 0; i < this.ReinforcementFlotillaSetups.Count; i++)
 				{
 					if (this.ReinforcementFlotillaSetups[i].IsFlotillaValid)
 					{
-						num++;
+						validCount++;
 					}
 				}
 			}
-			return num;
+			return validCount;
 		}
 	}
 
@@ -273,15 +273,15 @@ public class EncounterGroupSetup : IDisposable
 			}
 			flotillaIndex++;
 		}
-		int shipIndex2 = 0;
-		while (shipIndex2 < this.UnassignedShipList.ShipSetups.Count)
+		int unassignedShipIndex = 0;
+		while (unassignedShipIndex < this.UnassignedShipList.ShipSetups.Count)
 		{
-			EncounterShipSetup encounterShipSetup2 = this.UnassignedShipList.ShipSetups[shipIndex2];
-			if (encounterShipSetup2.Ship is HeroShip)
+			EncounterShipSetup unassignedShipSetup = this.UnassignedShipList.ShipSetups[unassignedShipIndex];
+			if (unassignedShipSetup.Ship is HeroShip)
 			{
-				yield return encounterShipSetup2;
+				yield return unassignedShipSetup;
 			}
-			shipIndex2++;
+			unassignedShipIndex++;
 		}
 	}
 
@@ -375,9 +375,9 @@ public class EncounterGroupSetup : IDisposable
 		{
 			for (int j = 0; j < this.PlayDefinition.ReinforcementFlotillas.Length; j++)
 			{
-				EncounterFlotillaDefinition encounterFlotillaDefinition2 = this.PlayDefinition.ReinforcementFlotillas[j];
-				EncounterFlotillaSetup encounterFlotillaSetup2 = new EncounterFlotillaSetup(this.PlayDefinition, j, true, encounterFlotillaDefinition2.IsFlotillaValid(group.PlayPrerequisiteContext, null));
-				this.ReinforcementFlotillaSetups.Add(encounterFlotillaSetup2);
+				EncounterFlotillaDefinition reinforcementFlotillaDefinition = this.PlayDefinition.ReinforcementFlotillas[j];
+				EncounterFlotillaSetup reinforcementFlotillaSetup = new EncounterFlotillaSetup(this.PlayDefinition, j, true, reinforcementFlotillaDefinition.IsFlotillaValid(group.PlayPrerequisiteContext, null));
+				this.ReinforcementFlotillaSetups.Add(reinforcementFlotillaSetup);
 			}
 		}
 		// Set before autofill, so the default applies even when no ship fits.
@@ -473,8 +473,8 @@ public class EncounterGroupSetup : IDisposable
 			EncounterContenderSetup encounterContenderSetup = this.ContenderSetups[i];
 			for (int j = 0; j < encounterContenderSetup.GarrisonSetups.Count; j++)
 			{
-				EncounterGarrisonSetup encounterGarrisonSetup2 = encounterContenderSetup.GarrisonSetups[j];
-				if (!encounterGarrisonSetup2.Reinforcement)
+				EncounterGarrisonSetup contenderGarrisonSetup = encounterContenderSetup.GarrisonSetups[j];
+				if (!contenderGarrisonSetup.Reinforcement)
 				{
 					// A second non-reinforcement garrison in the same contender clears the
 					// candidate.
@@ -483,7 +483,7 @@ public class EncounterGroupSetup : IDisposable
 						encounterGarrisonSetup = null;
 						break;
 					}
-					encounterGarrisonSetup = encounterGarrisonSetup2;
+					encounterGarrisonSetup = contenderGarrisonSetup;
 				}
 			}
 		}
@@ -596,12 +596,12 @@ public class EncounterGroupSetup : IDisposable
 			}
 		}
 		this.PlayDefinition = encounterPlayDefinition;
-		int num = reader.ReadInt32();
+		int count = reader.ReadInt32();
 		if (this.ContenderSetups == null)
 		{
-			this.ContenderSetups = new List<EncounterContenderSetup>(num);
+			this.ContenderSetups = new List<EncounterContenderSetup>(count);
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < count; i++)
 		{
 			EncounterContenderSetup encounterContenderSetup = new EncounterContenderSetup();
 			// & rather than && makes every nested Unpack run even after a failure, so the reader
@@ -616,12 +616,12 @@ public class EncounterGroupSetup : IDisposable
 		}
 		bool flag2 = this.HasBeenProperlyUnpacked;
 		this.HasBeenProperlyUnpacked = (flag2 & this.UnassignedShipList.Unpack(reader));
-		num = reader.ReadInt32();
+		count = reader.ReadInt32();
 		if (this.FlotillaSetups == null)
 		{
-			this.FlotillaSetups = new List<EncounterFlotillaSetup>(num);
+			this.FlotillaSetups = new List<EncounterFlotillaSetup>(count);
 		}
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < count; j++)
 		{
 			EncounterFlotillaSetup encounterFlotillaSetup = new EncounterFlotillaSetup();
 			bool flag3 = this.HasBeenProperlyUnpacked;
@@ -634,17 +634,17 @@ public class EncounterGroupSetup : IDisposable
 		}
 		bool flag4 = this.HasBeenProperlyUnpacked;
 		this.HasBeenProperlyUnpacked = (flag4 & this.UnassignedReinforcementShipList.Unpack(reader));
-		num = reader.ReadInt32();
+		count = reader.ReadInt32();
 		if (this.ReinforcementFlotillaSetups == null)
 		{
-			this.ReinforcementFlotillaSetups = new List<EncounterFlotillaSetup>(num);
+			this.ReinforcementFlotillaSetups = new List<EncounterFlotillaSetup>(count);
 		}
-		for (int k = 0; k < num; k++)
+		for (int k = 0; k < count; k++)
 		{
-			EncounterFlotillaSetup encounterFlotillaSetup2 = new EncounterFlotillaSetup();
+			EncounterFlotillaSetup reinforcementFlotillaSetup = new EncounterFlotillaSetup();
 			bool flag5 = this.HasBeenProperlyUnpacked;
-			this.HasBeenProperlyUnpacked = (flag5 & encounterFlotillaSetup2.Unpack(reader));
-			this.ReinforcementFlotillaSetups.Add(encounterFlotillaSetup2);
+			this.HasBeenProperlyUnpacked = (flag5 & reinforcementFlotillaSetup.Unpack(reader));
+			this.ReinforcementFlotillaSetups.Add(reinforcementFlotillaSetup);
 		}
 		this.ReinforcementSpawnParametersIndex = reader.ReadInt32();
 		this.CurrentDistributionMethod = (ShipsDistributionMethod)reader.ReadInt32();
@@ -702,9 +702,9 @@ public class EncounterGroupSetup : IDisposable
 		// from the end keeps RemoveAt from shifting unvisited entries, and it handles the lowest
 		// Ranking first. Each ship goes to the first valid flotilla that accepts it, or stays
 		// unassigned.
-		for (int num = shipSetups.Count - 1; num >= 0; num--)
+		for (int shipIndex = shipSetups.Count - 1; shipIndex >= 0; shipIndex--)
 		{
-			EncounterShipSetup encounterShipSetup = shipSetups[num];
+			EncounterShipSetup encounterShipSetup = shipSetups[shipIndex];
 			for (int i = 0; i < this.ReinforcementFlotillaSetups.Count; i++)
 			{
 				if (!this.ReinforcementFlotillaSetups[i].IsFlotillaValid)
@@ -714,7 +714,7 @@ public class EncounterGroupSetup : IDisposable
 				bool flag = this.ReinforcementFlotillaSetups[i].AddShip(encounterShipSetup);
 				if (flag)
 				{
-					shipSetups.RemoveAt(num);
+					shipSetups.RemoveAt(shipIndex);
 					break;
 				}
 			}
@@ -912,12 +912,12 @@ public class EncounterGroupSetup : IDisposable
 		{
 			for (int i = 0; i < this.FlotillaSetups.Count; i++)
 			{
-				float num = (float)this.FlotillaSetups[i].CommandPoints / (float)this.shipsOverallCommandPoints;
+				float share = (float)this.FlotillaSetups[i].CommandPoints / (float)this.shipsOverallCommandPoints;
 				// Each minimum is the mean of the flotilla's share under BestRanges and an even
 				// third. For example, with 20 points in total and a flotilla that held 8, the
 				// share is 0.4, (0.4 + 0.333) / 2 = 0.367, and 0.367 × 20 truncates to 7.
-				float num2 = (num + 0.333333343f) / 2f;
-				int commandPointsMin = (int)(num2 * (float)this.shipsOverallCommandPoints);
+				float minimumShare = (share + 0.333333343f) / 2f;
+				int commandPointsMin = (int)(minimumShare * (float)this.shipsOverallCommandPoints);
 				this.FlotillaSetups[i].CommandPointsMin = commandPointsMin;
 			}
 			// false keeps LockedInFlotilla, so locked ships are placed back into their preferred
@@ -943,26 +943,26 @@ public class EncounterGroupSetup : IDisposable
 				EncounterShipSetup encounterShipSetup = null;
 				// Starting below zero lets a ship with no efficiency entry for the range, read as
 				// 0, still be picked.
-				float num = -1f;
-				EncounterFlotillaSetup encounterFlotillaSetup2 = null;
+				float bestEfficiency = -1f;
+				EncounterFlotillaSetup sourceFlotillaSetup = null;
 				for (int j = 0; j < this.FlotillaSetups.Count; j++)
 				{
 					if (j != i)
 					{
-						EncounterFlotillaSetup encounterFlotillaSetup3 = this.FlotillaSetups[j];
-						for (int k = 0; k < encounterFlotillaSetup3.ShipSetups.Count; k++)
+						EncounterFlotillaSetup otherFlotillaSetup = this.FlotillaSetups[j];
+						for (int k = 0; k < otherFlotillaSetup.ShipSetups.Count; k++)
 						{
-							EncounterShipSetup encounterShipSetup2 = encounterFlotillaSetup3.ShipSetups[k];
+							EncounterShipSetup candidateShipSetup = otherFlotillaSetup.ShipSetups[k];
 							// Ships locked into the flotilla they sit in are never taken.
-							if (!encounterShipSetup2.LockedInFlotilla || encounterShipSetup2.PreferredFlotillaIndex != j)
+							if (!candidateShipSetup.LockedInFlotilla || candidateShipSetup.PreferredFlotillaIndex != j)
 							{
 								float value = 0f;
-								encounterShipSetup2.RangeEfficiencies.TryGetValue(encounterFlotillaSetup.FlotillaDefinition.OptimalRangeName, out value);
-								if (value > num && encounterFlotillaSetup3.CanRemoveShip(encounterShipSetup2) && encounterFlotillaSetup.CanAddShip(encounterShipSetup2))
+								candidateShipSetup.RangeEfficiencies.TryGetValue(encounterFlotillaSetup.FlotillaDefinition.OptimalRangeName, out value);
+								if (value > bestEfficiency && otherFlotillaSetup.CanRemoveShip(candidateShipSetup) && encounterFlotillaSetup.CanAddShip(candidateShipSetup))
 								{
-									num = value;
-									encounterShipSetup = encounterShipSetup2;
-									encounterFlotillaSetup2 = encounterFlotillaSetup3;
+									bestEfficiency = value;
+									encounterShipSetup = candidateShipSetup;
+									sourceFlotillaSetup = otherFlotillaSetup;
 								}
 							}
 						}
@@ -970,7 +970,7 @@ public class EncounterGroupSetup : IDisposable
 				}
 				if (encounterShipSetup != null)
 				{
-					encounterFlotillaSetup2.RemoveShip(encounterShipSetup);
+					sourceFlotillaSetup.RemoveShip(encounterShipSetup);
 					encounterFlotillaSetup.AddShip(encounterShipSetup);
 					continue;
 				}
@@ -982,16 +982,16 @@ public class EncounterGroupSetup : IDisposable
 	private EncounterFlotillaSetup GetBestFlotillaForShipWithRange(StaticString rangeName, EncounterShipSetup ship)
 	{
 		EncounterFlotillaSetup result = null;
-		int num = int.MaxValue;
+		int lowestCommandPoints = int.MaxValue;
 		for (int i = 0; i < this.FlotillaSetups.Count; i++)
 		{
 			// Among flotillas whose optimal range matches and that accept the ship, picks the one
 			// with the fewest command points. Ties go to the lowest index. Returns null if none
 			// qualifies.
-			if (!(this.FlotillaSetups[i].FlotillaDefinition.OptimalRangeName != rangeName) && this.FlotillaSetups[i].CanAddShip(ship) && this.FlotillaSetups[i].CommandPoints < num)
+			if (!(this.FlotillaSetups[i].FlotillaDefinition.OptimalRangeName != rangeName) && this.FlotillaSetups[i].CanAddShip(ship) && this.FlotillaSetups[i].CommandPoints < lowestCommandPoints)
 			{
 				result = this.FlotillaSetups[i];
-				num = this.FlotillaSetups[i].CommandPoints;
+				lowestCommandPoints = this.FlotillaSetups[i].CommandPoints;
 			}
 		}
 		return result;
@@ -1018,7 +1018,7 @@ public class EncounterGroupSetup : IDisposable
 
 	private void RemoveInvolvedShip(EncounterShipSetup ship)
 	{
-		bool flag = false;
+		bool removed = false;
 		// Searches main lists first and reinforcement lists only if the ship was not found there.
 		// Removal stops at the first hit.
 		if (!this.UnassignedShipList.RemoveShip(ship))
@@ -1028,16 +1028,16 @@ public class EncounterGroupSetup : IDisposable
 				bool flag2 = this.FlotillaSetups[i].RemoveShip(ship);
 				if (flag2)
 				{
-					flag = true;
+					removed = true;
 					break;
 				}
 			}
 		}
 		else
 		{
-			flag = true;
+			removed = true;
 		}
-		if (!flag && !this.UnassignedReinforcementShipList.RemoveShip(ship))
+		if (!removed && !this.UnassignedReinforcementShipList.RemoveShip(ship))
 		{
 			for (int j = 0; j < this.ReinforcementFlotillaSetups.Count; j++)
 			{
