@@ -193,18 +193,18 @@ public class TechnologyQuadrantItem : GuiBehaviour
 		// The deed banner is centred at the sector's mid radius on its centre angle, turned 90
 		// degrees from that angle. With a 680 view and radii 0.3 to 0.9, it sits 204 from the
 		// centre and is 238 wide.
-		float num = 0.5f * this.ViewportNormalizedSize;
-		float num2 = num;
-		float num3 = 0.5f * (this.MinAngle + this.MaxAngle);
-		float num4 = 0.5f * (this.MinRadius + this.MaxRadius) * 0.5f * this.ViewportNormalizedSize;
+		float centerX = 0.5f * this.ViewportNormalizedSize;
+		float centerY = centerX;
+		float centerAngle = 0.5f * (this.MinAngle + this.MaxAngle);
+		float midRadius = 0.5f * (this.MinRadius + this.MaxRadius) * 0.5f * this.ViewportNormalizedSize;
 		GuiValueObserverMultiplier component = this.DeedBackground.GetComponent<GuiValueObserverMultiplier>();
 		component.NormalizedWidth = this.ViewportNormalizedSize * (1f - this.MinRadius) * 0.5f;
 		component.NormalizedHeight = 30f;
-		component.NormalizedX = num + num4 * Mathf.Cos(0.017453292f * (90f - num3));
+		component.NormalizedX = centerX + midRadius * Mathf.Cos(Mathf.Deg2Rad * (90f - centerAngle));
 		component.NormalizedX -= 0.5f * component.NormalizedWidth;
-		component.NormalizedY = num2 - num4 * Mathf.Sin(0.017453292f * (90f - num3));
+		component.NormalizedY = centerY - midRadius * Mathf.Sin(Mathf.Deg2Rad * (90f - centerAngle));
 		component.NormalizedY -= 0.5f * component.NormalizedHeight;
-		this.DeedBackground.TiltAngle = num3 + 90f;
+		this.DeedBackground.TiltAngle = centerAngle + 90f;
 	}
 
 	public void Unbind()
@@ -225,10 +225,10 @@ public class TechnologyQuadrantItem : GuiBehaviour
 	{
 		// Stage numbers start at 1. A technology whose stage has no matching child is dropped
 		// without notice.
-		int num = technologyItem.GuiTechnology.GuiTechnologyStage.StageNumber - 1;
-		if (num >= 0 && num < this.TechnologyStagesContainer.Children.Count)
+		int stageIndex = technologyItem.GuiTechnology.GuiTechnologyStage.StageNumber - 1;
+		if (stageIndex >= 0 && stageIndex < this.TechnologyStagesContainer.Children.Count)
 		{
-			TechnologyStageItem component = this.TechnologyStagesContainer.Children[num].GetComponent<TechnologyStageItem>();
+			TechnologyStageItem component = this.TechnologyStagesContainer.Children[stageIndex].GetComponent<TechnologyStageItem>();
 			component.RegisterTechnology(technologyItem);
 		}
 	}
@@ -260,76 +260,76 @@ public class TechnologyQuadrantItem : GuiBehaviour
 			this.CurrentHighlight = highlight;
 			float currentValue = this.TransparencyController.CurrentValue;
 			this.TransparencyModifier.ModifierItems[0].SetValue(0, currentValue);
-			float num = (!this.CurrentHighlight) ? 0f : 1f;
-			this.TransparencyModifier.ModifierItems[0].SetValue(1, num);
-			this.TransparencyModifier.ModifierItems[0].Duration = 0.3f * Mathf.Abs(num - currentValue);
+			float targetValue = (!this.CurrentHighlight) ? 0f : 1f;
+			this.TransparencyModifier.ModifierItems[0].SetValue(1, targetValue);
+			this.TransparencyModifier.ModifierItems[0].Duration = 0.3f * Mathf.Abs(targetValue - currentValue);
 			this.TransparencyModifier.StartModifiers(true);
 		}
-		float currentValue2 = this.TransparencyController.CurrentValue;
-		this.HighlightSector.AgeTransform.Visible = (currentValue2 > 0f);
-		this.CenterSelector.AgeTransform.Visible = (currentValue2 > 0f && !zoomInProgress);
+		float currentTransparency = this.TransparencyController.CurrentValue;
+		this.HighlightSector.AgeTransform.Visible = (currentTransparency > 0f);
+		this.CenterSelector.AgeTransform.Visible = (currentTransparency > 0f && !zoomInProgress);
 		// Centre art shows only when zoomFactor is not exactly 1 and no zoom is running. The
 		// colour and desaturated copies cross-fade, their alphas summing to 1.
 		this.CenterBackground.AgeTransform.Visible = (zoomFactor != 1f && !zoomInProgress);
-		this.CenterBackground.AgeTransform.Alpha = currentValue2;
+		this.CenterBackground.AgeTransform.Alpha = currentTransparency;
 		this.CenterBackgroundDesaturated.AgeTransform.Visible = (zoomFactor != 1f && !zoomInProgress);
-		this.CenterBackgroundDesaturated.AgeTransform.Alpha = 1f - currentValue2;
-		this.QuadrantBackground.Visible = (currentValue2 > 0f && zoomFactor != 1f && !zoomInProgress);
+		this.CenterBackgroundDesaturated.AgeTransform.Alpha = 1f - currentTransparency;
+		this.QuadrantBackground.Visible = (currentTransparency > 0f && zoomFactor != 1f && !zoomInProgress);
 		if (this.CenterBackground.AgeTransform.Visible)
 		{
 			// This is the pixel diameter of the disc inside the first stage. Dividing
 			// centerWheelSize by it makes the art's inner edge and the selector's outer edge match
 			// centerWheelSize. A 680 view, MinRadius 0.3, zoom 2 and upscale 1 give 408 px; a 102
 			// px centerWheelSize then gives 0.25.
-			float num2 = this.ViewportNormalizedSize * this.MinRadius * zoomFactor * AgeUtils.CurrentUpscaleFactor();
-			this.CenterBackground.MinRadius = centerWheelSize / num2;
-			this.CenterBackground.AgeTransform.Width = num2;
-			this.CenterBackground.AgeTransform.Height = num2;
-			this.CenterBackground.AgeTransform.PixelOffsetLeft = -0.5f * num2;
-			this.CenterBackground.AgeTransform.PixelOffsetTop = -0.5f * num2;
-			this.CenterBackgroundDesaturated.MinRadius = centerWheelSize / num2;
-			this.CenterBackgroundDesaturated.AgeTransform.Width = num2;
-			this.CenterBackgroundDesaturated.AgeTransform.Height = num2;
-			this.CenterBackgroundDesaturated.AgeTransform.PixelOffsetLeft = -0.5f * num2;
-			this.CenterBackgroundDesaturated.AgeTransform.PixelOffsetTop = -0.5f * num2;
-			this.CenterSelector.MaxRadius = centerWheelSize / num2;
-			this.CenterSelector.AgeTransform.Width = num2;
-			this.CenterSelector.AgeTransform.Height = num2;
-			this.CenterSelector.AgeTransform.PixelOffsetLeft = -0.5f * num2;
-			this.CenterSelector.AgeTransform.PixelOffsetTop = -0.5f * num2;
+			float innerDiscDiameter = this.ViewportNormalizedSize * this.MinRadius * zoomFactor * AgeUtils.CurrentUpscaleFactor();
+			this.CenterBackground.MinRadius = centerWheelSize / innerDiscDiameter;
+			this.CenterBackground.AgeTransform.Width = innerDiscDiameter;
+			this.CenterBackground.AgeTransform.Height = innerDiscDiameter;
+			this.CenterBackground.AgeTransform.PixelOffsetLeft = -0.5f * innerDiscDiameter;
+			this.CenterBackground.AgeTransform.PixelOffsetTop = -0.5f * innerDiscDiameter;
+			this.CenterBackgroundDesaturated.MinRadius = centerWheelSize / innerDiscDiameter;
+			this.CenterBackgroundDesaturated.AgeTransform.Width = innerDiscDiameter;
+			this.CenterBackgroundDesaturated.AgeTransform.Height = innerDiscDiameter;
+			this.CenterBackgroundDesaturated.AgeTransform.PixelOffsetLeft = -0.5f * innerDiscDiameter;
+			this.CenterBackgroundDesaturated.AgeTransform.PixelOffsetTop = -0.5f * innerDiscDiameter;
+			this.CenterSelector.MaxRadius = centerWheelSize / innerDiscDiameter;
+			this.CenterSelector.AgeTransform.Width = innerDiscDiameter;
+			this.CenterSelector.AgeTransform.Height = innerDiscDiameter;
+			this.CenterSelector.AgeTransform.PixelOffsetLeft = -0.5f * innerDiscDiameter;
+			this.CenterSelector.AgeTransform.PixelOffsetTop = -0.5f * innerDiscDiameter;
 			// The label sits at 0.7 of the inner disc's radius along the centre angle, measured
 			// from the centre of the scaled view.
-			float num3 = 0.35f * this.ViewportNormalizedSize * this.MinRadius * zoomFactor * AgeUtils.CurrentUpscaleFactor();
-			float num4 = 0.5f * this.ViewportNormalizedSize * zoomFactor * AgeUtils.CurrentUpscaleFactor();
-			float num5 = num4;
-			float num6 = 0.5f * (this.MinAngle + this.MaxAngle);
-			this.QuadrantBackground.AgeTransform.CenterX = num4 + num3 * Mathf.Cos(0.017453292f * (90f - num6));
-			this.QuadrantBackground.AgeTransform.CenterY = num5 - num3 * Mathf.Sin(0.017453292f * (90f - num6));
+			float labelDistance = 0.35f * this.ViewportNormalizedSize * this.MinRadius * zoomFactor * AgeUtils.CurrentUpscaleFactor();
+			float viewCenterX = 0.5f * this.ViewportNormalizedSize * zoomFactor * AgeUtils.CurrentUpscaleFactor();
+			float viewCenterY = viewCenterX;
+			float centerAngle = 0.5f * (this.MinAngle + this.MaxAngle);
+			this.QuadrantBackground.AgeTransform.CenterX = viewCenterX + labelDistance * Mathf.Cos(Mathf.Deg2Rad * (90f - centerAngle));
+			this.QuadrantBackground.AgeTransform.CenterY = viewCenterY - labelDistance * Mathf.Sin(Mathf.Deg2Rad * (90f - centerAngle));
 		}
 		else if (this.CenterSelector.AgeTransform.Visible)
 		{
-			float num2 = centerWheelSize;
+			float selectorSize = centerWheelSize;
 			this.CenterSelector.MaxRadius = 1f;
-			this.CenterSelector.AgeTransform.Width = num2;
-			this.CenterSelector.AgeTransform.Height = num2;
-			this.CenterSelector.AgeTransform.PixelOffsetLeft = -0.5f * num2;
-			this.CenterSelector.AgeTransform.PixelOffsetTop = -0.5f * num2;
+			this.CenterSelector.AgeTransform.Width = selectorSize;
+			this.CenterSelector.AgeTransform.Height = selectorSize;
+			this.CenterSelector.AgeTransform.PixelOffsetLeft = -0.5f * selectorSize;
+			this.CenterSelector.AgeTransform.PixelOffsetTop = -0.5f * selectorSize;
 		}
 		for (int i = 0; i < this.TechnologyStagesContainer.Children.Count; i++)
 		{
 			TechnologyStageItem component = this.TechnologyStagesContainer.Children[i].GetComponent<TechnologyStageItem>();
 			// The first stage always counts as open; each later one only when the previous stage
 			// is not Locked.
-			bool flag = false;
+			bool previousUnlocked = false;
 			if (i == 0)
 			{
-				flag = true;
+				previousUnlocked = true;
 			}
 			else
 			{
-				flag = !this.TechnologyStagesContainer.Children[i - 1].GetComponent<TechnologyStageItem>().Locked;
+				previousUnlocked = !this.TechnologyStagesContainer.Children[i - 1].GetComponent<TechnologyStageItem>().Locked;
 			}
-			component.Blend(currentValue2, zoomFactor, zoomInProgress, flag);
+			component.Blend(currentTransparency, zoomFactor, zoomInProgress, previousUnlocked);
 		}
 	}
 
@@ -353,10 +353,10 @@ public class TechnologyQuadrantItem : GuiBehaviour
 		TechnologyStageItem component = item.GetComponent<TechnologyStageItem>();
 		// Stage n spans the nth ring out from MinRadius; with the numbers above, stage 2 runs 0.45
 		// to 0.6. Only the first child shows its bottom arc, so the inner border is drawn once.
-		float num = this.MinRadius + this.InterRadius * (float)(guiTechnologyStage.StageNumber - 1);
-		float num2 = this.MinRadius + this.InterRadius * (float)guiTechnologyStage.StageNumber;
+		float innerRadius = this.MinRadius + this.InterRadius * (float)(guiTechnologyStage.StageNumber - 1);
+		float outerRadius = this.MinRadius + this.InterRadius * (float)guiTechnologyStage.StageNumber;
 		component.BottomArc.AgeTransform.Visible = (index == 0);
-		component.Bind(guiTechnologyStage, num, num2, this.MinAngle, this.MaxAngle, this.ViewportNormalizedSize, this.ZoomController, this.Client.HighlightFrameOverride);
+		component.Bind(guiTechnologyStage, innerRadius, outerRadius, this.MinAngle, this.MaxAngle, this.ViewportNormalizedSize, this.ZoomController, this.Client.HighlightFrameOverride);
 	}
 
 	private void OnSectorClickCb(GameObject obj)
