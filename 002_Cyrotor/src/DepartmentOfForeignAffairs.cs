@@ -116,14 +116,14 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             IForeignAffairsManagement foreignAffairsManagement = this.empire.GetAgency<DepartmentOfForeignAffairs>();
             for (int k = 0; k < list.Count; k++)
             {
-                Empire empire2 = list[k];
-                IForeignAffairsManagement foreignAffairsManagement2 = empire2.GetAgency<DepartmentOfForeignAffairs>();
-                GameClient.AssertNotNull(foreignAffairsManagement2);
-                foreignAffairsManagement.SetDiplomaticRelationState(empire2, newRelationStateName, false, null);
+                Empire listedEmpire = list[k];
+                IForeignAffairsManagement listedEmpireForeignAffairs = listedEmpire.GetAgency<DepartmentOfForeignAffairs>();
+                GameClient.AssertNotNull(listedEmpireForeignAffairs);
+                foreignAffairsManagement.SetDiplomaticRelationState(listedEmpire, newRelationStateName, false, null);
                 // The mirrored call keeps both relation arrays on the same state name.
                 // CheckPressureSynchronizationState only compares pressure for pairs whose state
                 // names match.
-                foreignAffairsManagement2.SetDiplomaticRelationState(this.empire, newRelationStateName, true, null);
+                listedEmpireForeignAffairs.SetDiplomaticRelationState(this.empire, newRelationStateName, true, null);
             }
         }
         this.possibleAllianceRenouncements.Clear();
@@ -205,14 +205,14 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             }
             else if ((groundBattleEvent = (gameEvent as EventGroundBattleSetup)) != null && groundBattleEvent.GroundBattle.AttackerEmpireGUID == this.empire.GUID)
             {
-                IAllianceRepositoryService service2 = global::Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-                Game.AssertNotNull(service2, null);
+                IAllianceRepositoryService service = global::Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+                Game.AssertNotNull(service, null);
                 for (int l = this.possibleAllianceRenouncements.Count - 1; l >= 0; l--)
                 {
-                    AllianceRenouncement allianceRenouncement2 = this.possibleAllianceRenouncements[l];
-                    if (this.IsEmpireConcernedByAllianceRenouncement(service2, allianceRenouncement2, groundBattleEvent.GroundBattle.DefenderEmpireGUID))
+                    AllianceRenouncement allianceRenouncement = this.possibleAllianceRenouncements[l];
+                    if (this.IsEmpireConcernedByAllianceRenouncement(service, allianceRenouncement, groundBattleEvent.GroundBattle.DefenderEmpireGUID))
                     {
-                        this.RemoveAllianceRenouncement(allianceRenouncement2);
+                        this.RemoveAllianceRenouncement(allianceRenouncement);
                     }
                 }
             }
@@ -332,8 +332,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             {
                 if (this.diplomaticEmpireSimulationObjects[i].HasProperty(SimulationProperties.DiplomaticEmpire.FactionPactCurrentTurn))
                 {
-                    int num = (int)Math.Round((double)this.diplomaticEmpireSimulationObjects[i].GetPropertyValue(SimulationProperties.DiplomaticEmpire.FactionPactCurrentTurn));
-                    this.diplomaticEmpireSimulationObjects[i].SetPropertyBaseValue(SimulationProperties.DiplomaticEmpire.FactionPactCurrentTurn, (float)(num + 1));
+                    int factionPactTurn = (int)Math.Round((double)this.diplomaticEmpireSimulationObjects[i].GetPropertyValue(SimulationProperties.DiplomaticEmpire.FactionPactCurrentTurn));
+                    this.diplomaticEmpireSimulationObjects[i].SetPropertyBaseValue(SimulationProperties.DiplomaticEmpire.FactionPactCurrentTurn, (float)(factionPactTurn + 1));
                     this.diplomaticEmpireSimulationObjects[i].Refresh(false);
                 }
             }
@@ -599,7 +599,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         {
             throw new ArgumentNullException("diplomaticTerm");
         }
-        float num = 0f;
+        float empirePointCost = 0f;
         IDiplomaticCost[] diplomaticCosts = diplomaticTerm.DiplomaticCosts;
         if (diplomaticCosts != null)
         {
@@ -609,11 +609,11 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 if (!(diplomaticCost.ResourceName != DepartmentOfTheTreasury.Resources.EmpireEmpirePoint))
                 {
                     float valueFor = diplomaticCost.GetValueFor(referenceEmpire, diplomaticTerm);
-                    num += Math.Max(0f, valueFor);
+                    empirePointCost += Math.Max(0f, valueFor);
                 }
             }
         }
-        return num;
+        return empirePointCost;
     }
 
     /// <summary>
@@ -628,21 +628,21 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         {
             throw new ArgumentNullException("diplomaticContract");
         }
-        float num = 0f;
+        float empirePointCost = 0f;
         for (int i = 0; i < diplomaticContract.Options[0].Terms.Count; i++)
         {
             DiplomaticTerm diplomaticTerm = diplomaticContract.Options[0].Terms[i];
-            num += DepartmentOfForeignAffairs.GetEmpirePointCost(diplomaticTerm, referenceEmpire);
+            empirePointCost += DepartmentOfForeignAffairs.GetEmpirePointCost(diplomaticTerm, referenceEmpire);
         }
         if (diplomaticContract.EmpireWhichProposes == referenceEmpire)
         {
-            num -= diplomaticContract.EmpireWhichProposesEmpirePointInvestment;
+            empirePointCost -= diplomaticContract.EmpireWhichProposesEmpirePointInvestment;
         }
         else
         {
-            num -= diplomaticContract.EmpireWhichReceivesEmpirePointInvestment;
+            empirePointCost -= diplomaticContract.EmpireWhichReceivesEmpirePointInvestment;
         }
-        return num;
+        return empirePointCost;
     }
 
     /// <summary>
@@ -722,8 +722,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 {
                     for (int j = 0; j < diplomaticAbilityDefinition.DiplomaticEmpireDescriptors.Length; j++)
                     {
-                        SimulationDescriptor simulationDescriptor2 = diplomaticAbilityDefinition.DiplomaticEmpireDescriptors[j];
-                        diplomaticEmpireSimulationObject.AddDescriptor(simulationDescriptor2, false);
+                        SimulationDescriptor diplomaticEmpireDescriptor = diplomaticAbilityDefinition.DiplomaticEmpireDescriptors[j];
+                        diplomaticEmpireSimulationObject.AddDescriptor(diplomaticEmpireDescriptor, false);
                     }
                 }
             }
@@ -794,8 +794,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             return;
         }
         DiplomaticRelation diplomaticRelation = this.diplomaticRelations[empireWithWhichTheAbilityChange.Index];
-        bool flag = ((IDiplomaticRelationManagment)diplomaticRelation).RemoveDiplomaticAbility(diplomaticAbilityDefinition);
-        if (flag)
+        bool abilityRemoved = ((IDiplomaticRelationManagment)diplomaticRelation).RemoveDiplomaticAbility(diplomaticAbilityDefinition);
+        if (abilityRemoved)
         {
             if (diplomaticAbilityDefinition.Descriptors != null)
             {
@@ -815,8 +815,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                     {
                         for (int j = 0; j < diplomaticAbilityDefinition.DiplomaticEmpireDescriptors.Length; j++)
                         {
-                            SimulationDescriptor simulationDescriptor2 = diplomaticAbilityDefinition.DiplomaticEmpireDescriptors[j];
-                            diplomaticEmpireSimulationObject.RemoveDescriptor(simulationDescriptor2);
+                            SimulationDescriptor diplomaticEmpireDescriptor = diplomaticAbilityDefinition.DiplomaticEmpireDescriptors[j];
+                            diplomaticEmpireSimulationObject.RemoveDescriptor(diplomaticEmpireDescriptor);
                         }
                     }
                 }
@@ -954,8 +954,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 DiplomaticRelation diplomaticRelation = this.GetDiplomaticRelation(i);
                 if (diplomaticRelation != null && diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.ScienceAgreement))
                 {
-                    int num = (int)Math.Round((double)this.diplomaticEmpireSimulationObjects[i].GetPropertyValue(SimulationProperties.Diplomacy.ScienceAgreementDuration));
-                    this.diplomaticEmpireSimulationObjects[i].SetPropertyBaseValue(SimulationProperties.Diplomacy.ScienceAgreementDuration, (float)(num + 1));
+                    int scienceAgreementDuration = (int)Math.Round((double)this.diplomaticEmpireSimulationObjects[i].GetPropertyValue(SimulationProperties.Diplomacy.ScienceAgreementDuration));
+                    this.diplomaticEmpireSimulationObjects[i].SetPropertyBaseValue(SimulationProperties.Diplomacy.ScienceAgreementDuration, (float)(scienceAgreementDuration + 1));
                     this.diplomaticEmpireSimulationObjects[i].Refresh(false);
                 }
             }
@@ -1056,9 +1056,9 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
     public float GetMinorRelationPoints(MajorEmpire majorEmpire)
     {
         SimulationObject minorRelationSimulationWrapper = this.GetMinorRelationSimulationWrapper(majorEmpire);
-        float propertyValue = minorRelationSimulationWrapper.GetPropertyValue(SimulationProperties.MinorRelation.RelationPoint);
-        float propertyValue2 = minorRelationSimulationWrapper.GetPropertyValue(SimulationProperties.MinorRelation.MinimumRelationPoint);
-        return Mathf.Max(propertyValue2, propertyValue);
+        float relationPoints = minorRelationSimulationWrapper.GetPropertyValue(SimulationProperties.MinorRelation.RelationPoint);
+        float minimumRelationPoints = minorRelationSimulationWrapper.GetPropertyValue(SimulationProperties.MinorRelation.MinimumRelationPoint);
+        return Mathf.Max(minimumRelationPoints, relationPoints);
     }
 
     /// <summary>
@@ -1109,18 +1109,18 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
     public float GetMinorRelationTrend(MajorEmpire majorEmpire)
     {
         SimulationObject minorRelationSimulationWrapper = this.GetMinorRelationSimulationWrapper(majorEmpire);
-        float propertyValue = minorRelationSimulationWrapper.GetPropertyValue(SimulationProperties.MinorRelation.Trend);
-        float propertyValue2 = minorRelationSimulationWrapper.GetPropertyValue(SimulationProperties.MinorRelation.MinimumTrend);
+        float minorTrend = minorRelationSimulationWrapper.GetPropertyValue(SimulationProperties.MinorRelation.Trend);
+        float minorMinimumTrend = minorRelationSimulationWrapper.GetPropertyValue(SimulationProperties.MinorRelation.MinimumTrend);
         DepartmentOfForeignAffairs agency = majorEmpire.GetAgency<DepartmentOfForeignAffairs>();
         Game.AssertNotNull(agency, null);
         SimulationObject majorRelationSimulationWrapper = agency.GetMajorRelationSimulationWrapper((MinorEmpire)this.empire);
-        float propertyValue3 = majorRelationSimulationWrapper.GetPropertyValue(SimulationProperties.MinorRelation.Trend);
-        float propertyValue4 = majorRelationSimulationWrapper.GetPropertyValue(SimulationProperties.MinorRelation.MinimumTrend);
+        float majorTrend = majorRelationSimulationWrapper.GetPropertyValue(SimulationProperties.MinorRelation.Trend);
+        float majorMinimumTrend = majorRelationSimulationWrapper.GetPropertyValue(SimulationProperties.MinorRelation.MinimumTrend);
         return Mathf.Max(new float[]
         {
-            propertyValue + propertyValue3,
-            propertyValue2,
-            propertyValue4
+            minorTrend + majorTrend,
+            minorMinimumTrend,
+            majorMinimumTrend
         });
     }
 
@@ -1186,8 +1186,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             }
             if (keyValuePair.Key != null)
             {
-                EventSuzerainChanged message2 = new EventSuzerainChanged(keyValuePair.Key, owner, keyValuePair.Key, minorEmpire);
-                this.eventService.Notify(message2);
+                EventSuzerainChanged message = new EventSuzerainChanged(keyValuePair.Key, owner, keyValuePair.Key, minorEmpire);
+                this.eventService.Notify(message);
             }
         }
     }
@@ -1216,8 +1216,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         }
         for (int i = 0; i < this.relationSimulationWrappers.Count; i++)
         {
-            SimulationObjectWrapper simulationObjectWrapper2 = this.relationSimulationWrappers[i];
-            this.empire.AddChild(simulationObjectWrapper2);
+            SimulationObjectWrapper relationWrapper = this.relationSimulationWrappers[i];
+            this.empire.AddChild(relationWrapper);
         }
     }
 
@@ -1259,12 +1259,12 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         if (DepartmentOfForeignAffairs.minorRelationStateDescriptors == null)
         {
             DepartmentOfForeignAffairs.minorRelationStateDescriptors = new List<SimulationDescriptor>();
-            SimulationDescriptor[] values2 = this.simulationDatabase.GetValues();
-            for (int j = 0; j < values2.Length; j++)
+            SimulationDescriptor[] allDescriptors = this.simulationDatabase.GetValues();
+            for (int j = 0; j < allDescriptors.Length; j++)
             {
-                if (values2[j].Type == DepartmentOfForeignAffairs.MinorRelationStateDescriptorType && !values2[j].Name.ToString().Contains("Advanced"))
+                if (allDescriptors[j].Type == DepartmentOfForeignAffairs.MinorRelationStateDescriptorType && !allDescriptors[j].Name.ToString().Contains("Advanced"))
                 {
-                    DepartmentOfForeignAffairs.minorRelationStateDescriptors.Add(values2[j]);
+                    DepartmentOfForeignAffairs.minorRelationStateDescriptors.Add(allDescriptors[j]);
                 }
             }
         }
@@ -1272,10 +1272,10 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         {
             DepartmentOfForeignAffairs.minorRelationLeechedDescriptor = this.simulationDatabase.GetValue("MinorRelationLeeched");
         }
-        Faction value2 = Databases.GetDatabase<Faction>(false).GetValue(this.empire.Faction.Name);
+        Faction empireFaction = Databases.GetDatabase<Faction>(false).GetValue(this.empire.Faction.Name);
         // The ideology descriptor name is the type prefix followed by the faction's major trait
         // name without "PersonalityTrait".
-        this.ideologyName = (value2 as MinorFaction).PersonalityDefinition.MajorTrait.Name.ToString().Replace("PersonalityTrait", string.Empty);
+        this.ideologyName = (empireFaction as MinorFaction).PersonalityDefinition.MajorTrait.Name.ToString().Replace("PersonalityTrait", string.Empty);
         this.ideologySimulationDescriptor = this.simulationDatabase.GetValue((string)DepartmentOfForeignAffairs.MinorIdeologyDescriptorType + (string)this.ideologyName);
         if (this.ideologySimulationDescriptor == null)
         {
@@ -1296,18 +1296,18 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         }
         for (int k = 0; k < this.relationSimulationWrappers.Count; k++)
         {
-            SimulationObjectWrapper simulationObjectWrapper2 = this.relationSimulationWrappers[k];
+            SimulationObjectWrapper relationWrapper = this.relationSimulationWrappers[k];
             // The ideology descriptor is replaced on every load, so only one descriptor of that
             // type remains. Integrated minors keep whatever they have.
             if (this.ideologySimulationDescriptor != null && minorEmpire.OwnershipType < MinorEmpireOwnershipType.Integration)
             {
-                simulationObjectWrapper2.SimulationObject.RemoveDescriptorsByType(DepartmentOfForeignAffairs.MinorIdeologyDescriptorType);
-                simulationObjectWrapper2.AddDescriptor(this.ideologySimulationDescriptor, false);
+                relationWrapper.SimulationObject.RemoveDescriptorsByType(DepartmentOfForeignAffairs.MinorIdeologyDescriptorType);
+                relationWrapper.AddDescriptor(this.ideologySimulationDescriptor, false);
             }
-            this.empire.SimulationObject.AddChild(simulationObjectWrapper2);
+            this.empire.SimulationObject.AddChild(relationWrapper);
             // Every refresh of a relation object pushes its sealed properties to the matching
             // major. The handler is unsubscribed in OnRelease.
-            simulationObjectWrapper2.Refreshed += this.MinorRelationWithMajor_Refreshed;
+            relationWrapper.Refreshed += this.MinorRelationWithMajor_Refreshed;
         }
         this.empire.Refresh(false);
     }
@@ -1326,12 +1326,12 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         // The influence descriptor is removed and re-added so that it stays only while this major
         // influences the home system. The removal result tells whether it was already there, so
         // the event only fires when influence is gained.
-        bool flag = simulationObjectWrapper.SimulationObject.RemoveDescriptor(DepartmentOfForeignAffairs.minorRelationUnderInfluenceDescriptor);
+        bool wasUnderInfluence = simulationObjectWrapper.SimulationObject.RemoveDescriptor(DepartmentOfForeignAffairs.minorRelationUnderInfluenceDescriptor);
         if (homeSystem != null && homeSystem.SystemWhichInfluences != null && homeSystem.SystemWhichInfluences.Empire == majorEmpire)
         {
             simulationObjectWrapper.AddDescriptor(DepartmentOfForeignAffairs.minorRelationUnderInfluenceDescriptor, false);
             simulationObjectWrapper.Refresh(false);
-            if (!flag)
+            if (!wasUnderInfluence)
             {
                 EventMinorEmpireUnderInfluence message = new EventMinorEmpireUnderInfluence(majorEmpire, minorEmpire, true);
                 this.eventService.Notify(message);
@@ -1340,9 +1340,9 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         SimulationProperty property = simulationObjectWrapper.SimulationObject.GetProperty(SimulationProperties.MinorRelation.RelationPoint);
         float value = property.Value;
         SimulationDescriptor descriptorFromType = simulationObjectWrapper.GetDescriptorFromType(DepartmentOfForeignAffairs.MinorRelationStateDescriptorType);
-        bool flag2 = this.CanTransitionFromMinorDiplomaticRelation(relation.State.Name);
+        bool canTransition = this.CanTransitionFromMinorDiplomaticRelation(relation.State.Name);
         SimulationDescriptor simulationDescriptor;
-        if (flag2)
+        if (canTransition)
         {
             // Points are read on a 0-100 scale split evenly across the tiers. For example, with 5
             // tiers, 65 points give floor(0.65 × 5) = 3. 100 points give 5, which is clamped to
@@ -1365,7 +1365,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             }
             simulationObjectWrapper.AddDescriptor(simulationDescriptor, false);
             simulationObjectWrapper.Refresh(false);
-            if (flag2)
+            if (canTransition)
             {
                 string diplomaticRelationStateName = "Diplomatic" + (string)simulationDescriptor.Name;
                 DepartmentOfForeignAffairs agency = majorEmpire.GetAgency<DepartmentOfForeignAffairs>();
@@ -1547,16 +1547,16 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             Game.LogWarning("Preprocessor failed because the TargetedEmpireIndex is out of range.", new object[0]);
             return false;
         }
-        bool flag = false;
+        bool pactFound = false;
         for (int i = 0; i < this.diplomaticFactionPacts.Count; i++)
         {
             if (this.diplomaticFactionPacts[i].Empire.Index == order.TargetEmpireIndex)
             {
-                flag = true;
+                pactFound = true;
                 break;
             }
         }
-        if (!flag)
+        if (!pactFound)
         {
             Game.LogWarning("Preprocessor failed because the empire#{0} has no faction pact with the empire#{1}", new object[]
             {
@@ -2005,8 +2005,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         {
             return;
         }
-        float propertyValue = this.diplomacySimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.BasePressure);
-        float propertyValue2 = this.diplomacySimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.BasePressureMultiplier);
+        float basePressure = this.diplomacySimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.BasePressure);
+        float basePressureMultiplier = this.diplomacySimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.BasePressureMultiplier);
         for (int i = 0; i < this.Game.Empires.Length; i++)
         {
             if (i != base.Empire.Index)
@@ -2021,8 +2021,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(base.Empire.Index);
                 if (!(diplomaticEmpireSimulationObject == null))
                 {
-                    diplomaticEmpireSimulationObject.SetPropertyBaseValue(SimulationProperties.Diplomacy.TheirBasePressure, propertyValue);
-                    diplomaticEmpireSimulationObject.SetPropertyBaseValue(SimulationProperties.Diplomacy.TheirBasePressureMultiplier, propertyValue2);
+                    diplomaticEmpireSimulationObject.SetPropertyBaseValue(SimulationProperties.Diplomacy.TheirBasePressure, basePressure);
+                    diplomaticEmpireSimulationObject.SetPropertyBaseValue(SimulationProperties.Diplomacy.TheirBasePressureMultiplier, basePressureMultiplier);
                     diplomaticEmpireSimulationObject.Refresh(false);
                 }
             }
@@ -2049,27 +2049,27 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                     DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
                     Game.AssertNotNull(agency, null);
                     SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(this.empire.Index);
-                    float propertyValue = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.PressureTrend);
-                    float propertyValue2 = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.PressureValue);
-                    float num = propertyValue2 + propertyValue;
-                    simulationObjectWrapper.SetPropertyBaseValue(SimulationProperties.Diplomacy.PressureValue, num);
-                    diplomaticEmpireSimulationObject.SetPropertyBaseValue(SimulationProperties.Diplomacy.PressureValue, -num);
+                    float pressureTrend = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.PressureTrend);
+                    float pressureValue = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.PressureValue);
+                    float newPressureValue = pressureValue + pressureTrend;
+                    simulationObjectWrapper.SetPropertyBaseValue(SimulationProperties.Diplomacy.PressureValue, newPressureValue);
+                    diplomaticEmpireSimulationObject.SetPropertyBaseValue(SimulationProperties.Diplomacy.PressureValue, -newPressureValue);
                 }
-                float propertyValue3 = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeNeighbourColonizationIsAllowed);
-                propertyValue3 -= 1f;
-                simulationObjectWrapper.SetPropertyBaseValue(SimulationProperties.Diplomacy.TurnsBeforeNeighbourColonizationIsAllowed, propertyValue3);
-                float propertyValue4 = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeAttackIsAllowed);
-                propertyValue4 -= 1f;
-                simulationObjectWrapper.SetPropertyBaseValue(SimulationProperties.Diplomacy.TurnsBeforeAttackIsAllowed, propertyValue4);
-                float propertyValue5 = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeLeechingIsAllowed);
-                propertyValue5 -= 1f;
-                simulationObjectWrapper.SetPropertyBaseValue(SimulationProperties.Diplomacy.TurnsBeforeLeechingIsAllowed, propertyValue5);
-                float propertyValue6 = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeTimeBubblesAreAllowed);
-                propertyValue6 -= 1f;
-                simulationObjectWrapper.SetPropertyBaseValue(SimulationProperties.Diplomacy.TurnsBeforeTimeBubblesAreAllowed, propertyValue6);
-                float propertyValue7 = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeRootingIsAllowed);
-                propertyValue7 -= 1f;
-                simulationObjectWrapper.SetPropertyBaseValue(SimulationProperties.Diplomacy.TurnsBeforeRootingIsAllowed, propertyValue7);
+                float turnsBeforeNeighbourColonization = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeNeighbourColonizationIsAllowed);
+                turnsBeforeNeighbourColonization -= 1f;
+                simulationObjectWrapper.SetPropertyBaseValue(SimulationProperties.Diplomacy.TurnsBeforeNeighbourColonizationIsAllowed, turnsBeforeNeighbourColonization);
+                float turnsBeforeAttack = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeAttackIsAllowed);
+                turnsBeforeAttack -= 1f;
+                simulationObjectWrapper.SetPropertyBaseValue(SimulationProperties.Diplomacy.TurnsBeforeAttackIsAllowed, turnsBeforeAttack);
+                float turnsBeforeLeeching = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeLeechingIsAllowed);
+                turnsBeforeLeeching -= 1f;
+                simulationObjectWrapper.SetPropertyBaseValue(SimulationProperties.Diplomacy.TurnsBeforeLeechingIsAllowed, turnsBeforeLeeching);
+                float turnsBeforeTimeBubbles = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeTimeBubblesAreAllowed);
+                turnsBeforeTimeBubbles -= 1f;
+                simulationObjectWrapper.SetPropertyBaseValue(SimulationProperties.Diplomacy.TurnsBeforeTimeBubblesAreAllowed, turnsBeforeTimeBubbles);
+                float turnsBeforeRooting = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeRootingIsAllowed);
+                turnsBeforeRooting -= 1f;
+                simulationObjectWrapper.SetPropertyBaseValue(SimulationProperties.Diplomacy.TurnsBeforeRootingIsAllowed, turnsBeforeRooting);
             }
         }
         this.empire.Refresh(false);
@@ -2094,30 +2094,30 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             Game.AssertNotNull(agency, null);
             if (!(this.GetDiplomaticRelation(empire).State.Name != agency.GetDiplomaticRelation(this.empire).State.Name))
             {
-                float propertyValue = this.diplomaticEmpireSimulationObjects[i].GetPropertyValue(SimulationProperties.Diplomacy.PressureValue);
-                float propertyValue2 = agency.diplomaticEmpireSimulationObjects[this.empire.Index].GetPropertyValue(SimulationProperties.Diplomacy.PressureValue);
-                float num = propertyValue + propertyValue2;
-                float propertyValue3 = this.diplomaticEmpireSimulationObjects[i].GetPropertyValue(SimulationProperties.Diplomacy.PressureTrend);
-                float propertyValue4 = agency.diplomaticEmpireSimulationObjects[this.empire.Index].GetPropertyValue(SimulationProperties.Diplomacy.PressureTrend);
-                float num2 = propertyValue3 + propertyValue4;
-                if (Math.Abs(num) > 0.01f)
+                float pressureValue = this.diplomaticEmpireSimulationObjects[i].GetPropertyValue(SimulationProperties.Diplomacy.PressureValue);
+                float theirPressureValue = agency.diplomaticEmpireSimulationObjects[this.empire.Index].GetPropertyValue(SimulationProperties.Diplomacy.PressureValue);
+                float pressureSum = pressureValue + theirPressureValue;
+                float pressureTrend = this.diplomaticEmpireSimulationObjects[i].GetPropertyValue(SimulationProperties.Diplomacy.PressureTrend);
+                float theirPressureTrend = agency.diplomaticEmpireSimulationObjects[this.empire.Index].GetPropertyValue(SimulationProperties.Diplomacy.PressureTrend);
+                float trendSum = pressureTrend + theirPressureTrend;
+                if (Math.Abs(pressureSum) > 0.01f)
                 {
                     Game.LogError("{0} and {1} do not have the same pressure value ({2} & {3})", new object[]
                     {
                         this.empire,
                         empire,
-                        propertyValue,
-                        -propertyValue2
+                        pressureValue,
+                        -theirPressureValue
                     });
                 }
-                if (Math.Abs(num2) > 0.01f)
+                if (Math.Abs(trendSum) > 0.01f)
                 {
                     Game.LogError("{0} and {1} do not have the same pressure trend ({2} & {3})", new object[]
                     {
                         this.empire,
                         empire,
-                        propertyValue3,
-                        -propertyValue4
+                        pressureTrend,
+                        -theirPressureTrend
                     });
                 }
             }
@@ -2215,11 +2215,11 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
     /// </summary>
     private void Empire_Refreshed(object sender)
     {
-        float num = this.diplomacySimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.BasePressure);
-        num *= this.diplomacySimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.BasePressureMultiplier);
-        if (num != this.lastObservedBasePressure)
+        float basePressure = this.diplomacySimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.BasePressure);
+        basePressure *= this.diplomacySimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.BasePressureMultiplier);
+        if (basePressure != this.lastObservedBasePressure)
         {
-            this.lastObservedBasePressure = num;
+            this.lastObservedBasePressure = basePressure;
             this.RefreshBasePressureOnOtherEmpires();
         }
     }
@@ -2334,19 +2334,19 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         {
             return this.GetDiplomaticRelation(minorEmpire.Owner);
         }
-        float num = float.MinValue;
+        float highestRelationPoints = float.MinValue;
         MinorDiplomaticRelation minorDiplomaticRelation = null;
         for (int i = 0; i < this.diplomaticRelations.Length; i++)
         {
             if (i != base.Empire.Index)
             {
-                MinorDiplomaticRelation minorDiplomaticRelation2 = this.diplomaticRelations[i] as MinorDiplomaticRelation;
-                if (minorDiplomaticRelation2 != null)
+                MinorDiplomaticRelation candidateRelation = this.diplomaticRelations[i] as MinorDiplomaticRelation;
+                if (candidateRelation != null)
                 {
-                    if (minorDiplomaticRelation2.RelationPoints > num)
+                    if (candidateRelation.RelationPoints > highestRelationPoints)
                     {
-                        num = minorDiplomaticRelation2.RelationPoints;
-                        minorDiplomaticRelation = minorDiplomaticRelation2;
+                        highestRelationPoints = candidateRelation.RelationPoints;
+                        minorDiplomaticRelation = candidateRelation;
                     }
                 }
             }
@@ -2507,8 +2507,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 FailureInfo.Add(1, FailureFlags.PrivateersCannotAttackPirates, failureInfos);
                 return false;
             }
-            DiplomaticRelation diplomaticRelation2 = agency.GetDiplomaticRelation(displayedEmpire);
-            if (!diplomaticRelation2.HasAbility(DiplomaticAbilityDefinition.Names.AttackOwnedFleets))
+            DiplomaticRelation displayedEmpireRelation = agency.GetDiplomaticRelation(displayedEmpire);
+            if (!displayedEmpireRelation.HasAbility(DiplomaticAbilityDefinition.Names.AttackOwnedFleets))
             {
                 FailureInfo.Add(1, FailureFlags.FleetIsAllied, failureInfos);
                 return false;
@@ -2569,8 +2569,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         {
             throw new ArgumentNullException("warInstance");
         }
-        float propertyValue = base.Empire.GetPropertyValue(SimulationProperties.Diplomacy.ForcedTruceLowThreshold);
-        float propertyValue2 = base.Empire.GetPropertyValue(SimulationProperties.Diplomacy.ForcedTruceHighThreshold);
+        float forcedTruceLowThreshold = base.Empire.GetPropertyValue(SimulationProperties.Diplomacy.ForcedTruceLowThreshold);
+        float forcedTruceHighThreshold = base.Empire.GetPropertyValue(SimulationProperties.Diplomacy.ForcedTruceHighThreshold);
         WarGroup warGroup = warInstance.GetWarGroup(this.empire.Index);
         if (warGroup == null)
         {
@@ -2581,7 +2581,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             return false;
         }
         float warExhaust = warGroup.WarExhaust;
-        if (warExhaust > propertyValue && warExhaust < propertyValue2)
+        if (warExhaust > forcedTruceLowThreshold && warExhaust < forcedTruceHighThreshold)
         {
             if (failureInfos != null)
             {
@@ -2675,10 +2675,10 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         {
             diplomaticRelation.State.Name
         };
-        bool flag = true;
-        while (flag)
+        bool transitionApplied = true;
+        while (transitionApplied)
         {
-            flag = false;
+            transitionApplied = false;
             for (int i = 0; i < diplomaticRelation.State.AutomaticTransitions.Length; i++)
             {
                 DiplomaticRelationStateTransition diplomaticRelationStateTransition = diplomaticRelation.State.AutomaticTransitions[i];
@@ -2686,7 +2686,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 {
                     this.SetDiplomaticRelationState(otherEmpire, diplomaticRelationStateTransition.DestinationState, false, null);
                     list.Add(diplomaticRelationStateTransition.DestinationState);
-                    flag = true;
+                    transitionApplied = true;
                     break;
                 }
             }
@@ -2719,14 +2719,14 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 {
                     if (!(majorEmpire == this.empire))
                     {
-                        OrderChangeDiplomaticRelationState order2 = new OrderChangeDiplomaticRelationState(this.empire.Index, majorEmpire.Index, DiplomaticRelationState.Names.Major.Dead, false);
-                        this.empire.PlayerControllers.Server.PostOrder(order2);
+                        OrderChangeDiplomaticRelationState deadRelationOrder = new OrderChangeDiplomaticRelationState(this.empire.Index, majorEmpire.Index, DiplomaticRelationState.Names.Major.Dead, false);
+                        this.empire.PlayerControllers.Server.PostOrder(deadRelationOrder);
                     }
                 }
                 foreach (MinorEmpire minorEmpire in this.Game.EnumerableMinorEmpires)
                 {
-                    OrderChangeDiplomaticRelationState order3 = new OrderChangeDiplomaticRelationState(this.empire.Index, minorEmpire.Index, DiplomaticRelationState.Names.Minor.Dead, false);
-                    this.empire.PlayerControllers.Server.PostOrder(order3);
+                    OrderChangeDiplomaticRelationState deadRelationOrder = new OrderChangeDiplomaticRelationState(this.empire.Index, minorEmpire.Index, DiplomaticRelationState.Names.Minor.Dead, false);
+                    this.empire.PlayerControllers.Server.PostOrder(deadRelationOrder);
                 }
             }
         }
@@ -2740,19 +2740,19 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 IDiplomaticWarRepositoryControl diplomaticWarRepositoryControl = service as IDiplomaticWarRepositoryControl;
                 Game.AssertNotNull(diplomaticWarRepositoryControl, null);
                 diplomaticWarRepositoryControl.DestroyWarInstance(warInstance.GUID, true);
-                float propertyValue = this.empire.GetPropertyValue(SimulationProperties.Empire.WarsWon);
-                this.empire.SetPropertyBaseValue(SimulationProperties.Empire.WarsWon, propertyValue + 1f);
+                float warsWon = this.empire.GetPropertyValue(SimulationProperties.Empire.WarsWon);
+                this.empire.SetPropertyBaseValue(SimulationProperties.Empire.WarsWon, warsWon + 1f);
                 this.empire.Refresh(false);
             }
         }
-        MajorEmpire majorEmpire2 = this.empire as MajorEmpire;
-        if (majorEmpire2 != null)
+        MajorEmpire thisMajorEmpire = this.empire as MajorEmpire;
+        if (thisMajorEmpire != null)
         {
-            foreach (MinorEmpire minorEmpire2 in this.Game.EnumerableNonIntegratedMinorEmpires)
+            foreach (MinorEmpire heldMinorEmpire in this.Game.EnumerableNonIntegratedMinorEmpires)
             {
-                if (minorEmpire2.Owner == majorEmpire2 && minorEmpire2.OwnershipType == MinorEmpireOwnershipType.Slavery)
+                if (heldMinorEmpire.Owner == thisMajorEmpire && heldMinorEmpire.OwnershipType == MinorEmpireOwnershipType.Slavery)
                 {
-                    minorEmpire2.SetOwner(minorEmpire2, MinorEmpireOwnershipType.Self);
+                    heldMinorEmpire.SetOwner(heldMinorEmpire, MinorEmpireOwnershipType.Self);
                 }
             }
         }
@@ -3048,8 +3048,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 if (service.TryGetWarInstanceOpposingEmpires(this.empire, empireWithWhichTheStatusChange, out warInstance))
                 {
                     WarGroup warGroup = warInstance.GetWarGroup(empire.Index);
-                    WarGroup warGroup2 = warInstance.GetWarGroup(empireWithWhichTheStatusChange.Index);
-                    this.eventService.Notify(new EventWarEnd(empire, empireWithWhichTheStatusChange, warGroup.WarExhaust, warGroup2.WarExhaust));
+                    WarGroup otherWarGroup = warInstance.GetWarGroup(empireWithWhichTheStatusChange.Index);
+                    this.eventService.Notify(new EventWarEnd(empire, empireWithWhichTheStatusChange, warGroup.WarExhaust, otherWarGroup.WarExhaust));
                 }
                 else
                 {
@@ -3145,19 +3145,19 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             EventResourcesTransferOnSystem eventResourcesTransferOnSystem = e.RaisedEvent as EventResourcesTransferOnSystem;
             if (eventResourcesTransferOnSystem != null && eventResourcesTransferOnSystem.GameNode == this.departmentOfTheInterior.HomeSystemNode)
             {
-                MajorEmpire majorEmpire2 = eventResourcesTransferOnSystem.Instigator as MajorEmpire;
-                if (majorEmpire2 != null)
+                MajorEmpire instigator = eventResourcesTransferOnSystem.Instigator as MajorEmpire;
+                if (instigator != null)
                 {
-                    SimulationObjectWrapper minorRelationSimulationWrapper2 = this.GetMinorRelationSimulationWrapper(majorEmpire2);
+                    SimulationObjectWrapper instigatorRelationWrapper = this.GetMinorRelationSimulationWrapper(instigator);
                     if (eventResourcesTransferOnSystem is EventResourcesTransferStartedOnSystem)
                     {
-                        minorRelationSimulationWrapper2.AddDescriptor(DepartmentOfForeignAffairs.minorRelationLeechedDescriptor, false);
+                        instigatorRelationWrapper.AddDescriptor(DepartmentOfForeignAffairs.minorRelationLeechedDescriptor, false);
                     }
                     else if (eventResourcesTransferOnSystem is EventResourcesTransferStoppedOnSystem)
                     {
-                        minorRelationSimulationWrapper2.RemoveDescriptor(DepartmentOfForeignAffairs.minorRelationLeechedDescriptor);
+                        instigatorRelationWrapper.RemoveDescriptor(DepartmentOfForeignAffairs.minorRelationLeechedDescriptor);
                     }
-                    minorRelationSimulationWrapper2.Refresh(false);
+                    instigatorRelationWrapper.Refresh(false);
                     return;
                 }
             }
