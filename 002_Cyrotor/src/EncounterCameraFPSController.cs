@@ -148,8 +148,8 @@ public class EncounterCameraFPSController : EncounterFreeCameraController
 		}
 		if (this.TargetToFollowFilter != null)
 		{
-			ICameraTarget cameraTarget2 = this.TargetToFollowFilter.GetCameraTarget(time, availableTargets, parameters);
-			this.SetTargetToFollow(cameraTarget2, this.TargetToFollowOffset);
+			ICameraTarget followTarget = this.TargetToFollowFilter.GetCameraTarget(time, availableTargets, parameters);
+			this.SetTargetToFollow(followTarget, this.TargetToFollowOffset);
 		}
 		else
 		{
@@ -271,43 +271,43 @@ public class EncounterCameraFPSController : EncounterFreeCameraController
 		{
 			this.isRotating = false;
 		}
-		Vector3 vector = Vector3.zero;
-		Vector3 vector2 = Vector3.zero;
+		Vector3 rotationDelta = Vector3.zero;
+		Vector3 cameraEuler = Vector3.zero;
 		if (this.isRotating)
 		{
-			Vector3 vector3 = Input.mousePosition;
-			Vector3 vector4 = vector3 - this.lastMousePosition;
+			Vector3 currentMousePosition = Input.mousePosition;
+			Vector3 mouseDelta = currentMousePosition - this.lastMousePosition;
 			// Vertical mouse movement is negated so that moving the mouse up pitches the view up.
-			float num = -vector4.y;
-			float num2 = vector4.x;
-			float x = num * this.verticalRotationSpeed;
-			float y = num2 * this.horizontalRotationSpeed;
+			float pitchInput = -mouseDelta.y;
+			float yawInput = mouseDelta.x;
+			float x = pitchInput * this.verticalRotationSpeed;
+			float y = yawInput * this.horizontalRotationSpeed;
 			// Speeds are in degrees per pixel per second. For example, a 5 px move at speed 10
 			// over 0.02 s turns 1 degree.
-			float num3 = x * Time.smoothDeltaTime;
-			float num4 = y * Time.smoothDeltaTime;
-			vector = new Vector3(num3, num4, 0f);
+			float pitchDelta = x * Time.smoothDeltaTime;
+			float yawDelta = y * Time.smoothDeltaTime;
+			rotationDelta = new Vector3(pitchDelta, yawDelta, 0f);
 			this.lastMousePosition = Input.mousePosition;
-			vector2 = this.CameraRotation.eulerAngles;
-			vector2 += vector;
-			this.CameraRotation = Quaternion.Euler(vector2);
+			cameraEuler = this.CameraRotation.eulerAngles;
+			cameraEuler += rotationDelta;
+			this.CameraRotation = Quaternion.Euler(cameraEuler);
 			// While aiming at a target, the new view ray is projected onto a plane through the
 			// target that faces the camera. The hit point becomes the aim offset in the target's
 			// local space.
 			if (this.target != null)
 			{
-				Vector3 vector5 = this.CameraRotation * Vector3.forward;
-				Vector3 vector6 = Vector3.Normalize(this.CameraPosition - this.TargetPosition);
-				Plane plane = new Plane(vector6, this.TargetPosition);
-				Ray ray = new Ray(this.CameraPosition, vector5);
+				Vector3 viewDirection = this.CameraRotation * Vector3.forward;
+				Vector3 planeNormal = Vector3.Normalize(this.CameraPosition - this.TargetPosition);
+				Plane plane = new Plane(planeNormal, this.TargetPosition);
+				Ray ray = new Ray(this.CameraPosition, viewDirection);
 				float distanceToActivatedTrajectoryControl = 0f;
 				// Raycast fails when the ray is parallel to the plane or points away from it; the
 				// offset then stays unchanged.
 				if (plane.Raycast(ray, out distanceToActivatedTrajectoryControl))
 				{
 					Vector3 point = ray.GetPoint(distanceToActivatedTrajectoryControl);
-					Vector3 vector7 = point - this.TargetPosition;
-					this.TargetOffset = Quaternion.Inverse(this.TargetRotation) * vector7;
+					Vector3 aimOffset = point - this.TargetPosition;
+					this.TargetOffset = Quaternion.Inverse(this.TargetRotation) * aimOffset;
 				}
 			}
 		}
@@ -315,58 +315,58 @@ public class EncounterCameraFPSController : EncounterFreeCameraController
 		float z = this.CameraRotation.eulerAngles.z;
 		if (this.target != null)
 		{
-			Vector3 vector8 = this.TargetPosition + this.TargetRotation * this.TargetOffset;
-			Vector3 vector9 = Vector3.Normalize(vector8 - this.CameraPosition);
-			this.CameraRotation = Quaternion.LookRotation(vector9);
+			Vector3 aimPoint = this.TargetPosition + this.TargetRotation * this.TargetOffset;
+			Vector3 lookDirection = Vector3.Normalize(aimPoint - this.CameraPosition);
+			this.CameraRotation = Quaternion.LookRotation(lookDirection);
 		}
-		vector2 = this.CameraRotation.eulerAngles;
+		cameraEuler = this.CameraRotation.eulerAngles;
 		// R clears the roll and skips any roll input for that frame.
 		if (Input.GetKeyDown(KeyCode.R))
 		{
-			vector2 = new Vector3(vector2.x, vector2.y, 0f);
+			cameraEuler = new Vector3(cameraEuler.x, cameraEuler.y, 0f);
 		}
 		else
 		{
 			float axis = -Input.GetAxis("RollRotation");
-			vector2 = new Vector3(vector2.x, vector2.y, z + axis * this.rollRotationSpeed * Time.smoothDeltaTime);
+			cameraEuler = new Vector3(cameraEuler.x, cameraEuler.y, z + axis * this.rollRotationSpeed * Time.smoothDeltaTime);
 		}
-		this.CameraRotation = Quaternion.Euler(vector2);
+		this.CameraRotation = Quaternion.Euler(cameraEuler);
 		if (this.CanMove)
 		{
-			float num5 = 0f;
-			float num6 = 0f;
-			float num7 = 0f;
-			num5 = Input.GetAxis("Horizontal");
-			num6 = Input.GetAxis("Vertical");
-			num7 = Input.GetAxis("Elevation");
+			float horizontalInput = 0f;
+			float verticalInput = 0f;
+			float elevationInput = 0f;
+			horizontalInput = Input.GetAxis("Horizontal");
+			verticalInput = Input.GetAxis("Vertical");
+			elevationInput = Input.GetAxis("Elevation");
 			// Horizontal maps to local x, Elevation to local y and Vertical to local z (forward).
-			Vector3 vector10 = new Vector3(num5 * this.horizontalSpeed, num7 * this.elevationSpeed, num6 * this.verticalSpeed);
+			Vector3 inputVelocity = new Vector3(horizontalInput * this.horizontalSpeed, elevationInput * this.elevationSpeed, verticalInput * this.verticalSpeed);
 			if (Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift))
 			{
 				// Either Shift multiplies the speed, by 10 with the default factor.
-				vector10 *= this.speedUpFactor;
+				inputVelocity *= this.speedUpFactor;
 			}
-			this.velocityCurrent = vector10;
-			Vector3 vector11 = this.velocityCurrent * Time.smoothDeltaTime;
+			this.velocityCurrent = inputVelocity;
+			Vector3 step = this.velocityCurrent * Time.smoothDeltaTime;
 			// While the local offset is being edited, movement goes into that offset and the
 			// camera's own motion is cancelled.
 			if (this.isEditingCameraLocalOffset)
 			{
-				this.CameraLocalOffset += vector11;
-				vector11 = Vector3.zero;
+				this.CameraLocalOffset += step;
+				step = Vector3.zero;
 			}
 			if (this.targetToFollow != null)
 			{
 				// The step is turned from camera space into the follow target's local space, so
 				// the offset moves with the target.
-				this.TargetToFollowOffset += Quaternion.Inverse(this.targetToFollow.Rotation) * (this.CameraRotation * vector11);
+				this.TargetToFollowOffset += Quaternion.Inverse(this.targetToFollow.Rotation) * (this.CameraRotation * step);
 				this.CameraPosition = this.targetToFollow.Position + this.targetToFollow.Rotation * this.TargetToFollowOffset;
 				// CameraLocalOffset is applied only in follow mode; free flight ignores it.
 				this.CameraPosition += this.CameraRotation * this.CameraLocalOffset;
 			}
 			else
 			{
-				this.CameraPosition += this.CameraRotation * vector11;
+				this.CameraPosition += this.CameraRotation * step;
 			}
 		}
 		// Every arena camera receives the same pose and field of view.
