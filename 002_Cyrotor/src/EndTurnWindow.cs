@@ -161,39 +161,39 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		{
 			if (this.privatePlayerEmpire != null)
 			{
-				DepartmentOfLabour agency = this.privatePlayerEmpire.GetAgency<DepartmentOfLabour>();
-				if (agency != null)
+				DepartmentOfLabour departmentOfLabour = this.privatePlayerEmpire.GetAgency<DepartmentOfLabour>();
+				if (departmentOfLabour != null)
 				{
-					agency.EntityActionsChanged -= new System.ComponentModel.CollectionChangeEventHandler(this.DepartmentOfLabour_EntityActionsChanged);
+					departmentOfLabour.EntityActionsChanged -= new System.ComponentModel.CollectionChangeEventHandler(this.DepartmentOfLabour_EntityActionsChanged);
 				}
-				DepartmentOfDefense agency2 = this.privatePlayerEmpire.GetAgency<DepartmentOfDefense>();
-				if (agency2 != null)
+				DepartmentOfDefense departmentOfDefense = this.privatePlayerEmpire.GetAgency<DepartmentOfDefense>();
+				if (departmentOfDefense != null)
 				{
-					agency2.FleetsCollectionChange -= new System.ComponentModel.CollectionChangeEventHandler(this.DepartmentOfDefense_FleetsCollectionChange);
+					departmentOfDefense.FleetsCollectionChange -= new System.ComponentModel.CollectionChangeEventHandler(this.DepartmentOfDefense_FleetsCollectionChange);
 				}
-				DepartmentOfEducation agency3 = this.privatePlayerEmpire.GetAgency<DepartmentOfEducation>();
-				if (agency3 != null)
+				DepartmentOfEducation departmentOfEducation = this.privatePlayerEmpire.GetAgency<DepartmentOfEducation>();
+				if (departmentOfEducation != null)
 				{
-					agency3.ActiveHeroesCollectionChange -= new System.ComponentModel.CollectionChangeEventHandler(this.DepartmentOfEducation_ActiveHeroesCollectionChange);
+					departmentOfEducation.ActiveHeroesCollectionChange -= new System.ComponentModel.CollectionChangeEventHandler(this.DepartmentOfEducation_ActiveHeroesCollectionChange);
 				}
 			}
 			this.privatePlayerEmpire = value;
 			if (this.privatePlayerEmpire != null)
 			{
-				DepartmentOfLabour agency4 = this.privatePlayerEmpire.GetAgency<DepartmentOfLabour>();
-				if (agency4 != null)
+				DepartmentOfLabour departmentOfLabour = this.privatePlayerEmpire.GetAgency<DepartmentOfLabour>();
+				if (departmentOfLabour != null)
 				{
-					agency4.EntityActionsChanged += new System.ComponentModel.CollectionChangeEventHandler(this.DepartmentOfLabour_EntityActionsChanged);
+					departmentOfLabour.EntityActionsChanged += new System.ComponentModel.CollectionChangeEventHandler(this.DepartmentOfLabour_EntityActionsChanged);
 				}
-				DepartmentOfDefense agency5 = this.privatePlayerEmpire.GetAgency<DepartmentOfDefense>();
-				if (agency5 != null)
+				DepartmentOfDefense departmentOfDefense = this.privatePlayerEmpire.GetAgency<DepartmentOfDefense>();
+				if (departmentOfDefense != null)
 				{
-					agency5.FleetsCollectionChange += new System.ComponentModel.CollectionChangeEventHandler(this.DepartmentOfDefense_FleetsCollectionChange);
+					departmentOfDefense.FleetsCollectionChange += new System.ComponentModel.CollectionChangeEventHandler(this.DepartmentOfDefense_FleetsCollectionChange);
 				}
-				DepartmentOfEducation agency6 = this.privatePlayerEmpire.GetAgency<DepartmentOfEducation>();
-				if (agency6 != null)
+				DepartmentOfEducation departmentOfEducation = this.privatePlayerEmpire.GetAgency<DepartmentOfEducation>();
+				if (departmentOfEducation != null)
 				{
-					agency6.ActiveHeroesCollectionChange += new System.ComponentModel.CollectionChangeEventHandler(this.DepartmentOfEducation_ActiveHeroesCollectionChange);
+					departmentOfEducation.ActiveHeroesCollectionChange += new System.ComponentModel.CollectionChangeEventHandler(this.DepartmentOfEducation_ActiveHeroesCollectionChange);
 				}
 			}
 		}
@@ -869,7 +869,7 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		}
 		FleetsScreen.GetIdleFleets(this.PlayerEmpire, ref this.idleFleets);
 		this.idleFleets.Sort(this.idleFleetsComparer);
-		bool flag = this.idleFleets.Count > 0;
+		bool hasIdleFleets = this.idleFleets.Count > 0;
 		// The count label holds at most one digit. Ten or more idle fleets show as "9+".
 		if (this.idleFleets.Count < 10)
 		{
@@ -884,16 +884,16 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		{
 			this.SelectIdleFleet(fleetToSelect);
 		}
-		this.IdleFleetsCountLabel.Visible = flag;
-		this.NextIdleFleetButton.Enable = flag;
-		if (!flag)
+		this.IdleFleetsCountLabel.Visible = hasIdleFleets;
+		this.NextIdleFleetButton.Enable = hasIdleFleets;
+		if (!hasIdleFleets)
 		{
 			this.NextIdleFleetBlinkingAnimation.ResetModifiers(false, true);
 			this.IdleFleetsCountLabel.AgeModifierSet.ResetModifiers(false, true);
 		}
 		// The blink starts only when it is not already running, so repeated updates do not restart
 		// it. It is reset above when no idle fleet is left.
-		if (!this.NextIdleFleetBlinkingAnimation.ModifiersRunning && flag)
+		if (!this.NextIdleFleetBlinkingAnimation.ModifiersRunning && hasIdleFleets)
 		{
 			this.NextIdleFleetBlinkingAnimation.StartModifiers(true);
 			this.IdleFleetsCountLabel.AgeModifierSet.StartModifiers(true);
@@ -923,24 +923,24 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		}
 		// Time left on the current timer. It goes negative once the end time has passed, and each
 		// arc below is hidden in that case.
-		double num = this.currentTimerEndTime - Game.Time;
-		this.LastPlayerTimerArc.AgeTransform.Visible = (this.currentTimerType == GameTimerType.LastPlayer && num > 0.0);
+		double timeLeft = this.currentTimerEndTime - Game.Time;
+		this.LastPlayerTimerArc.AgeTransform.Visible = (this.currentTimerType == GameTimerType.LastPlayer && timeLeft > 0.0);
 		if (this.LastPlayerTimerArc.AgeTransform.Visible)
 		{
-			float num2 = 360f;
+			float lastPlayerMaxAngle = 360f;
 			if (this.commonTimerDuration > 0.0)
 			{
 				// The last-player arc is scaled against the common timer's full length, not its
 				// own. For example, 30 s left of a 120 s common timer gives 90°. If no common
 				// duration is known, the arc stays a full 360°.
-				num2 = 360f * (float)(num / this.commonTimerDuration);
+				lastPlayerMaxAngle = 360f * (float)(timeLeft / this.commonTimerDuration);
 			}
-			this.RefreshTimerAnimation(this.LastPlayerTimerMaxAngleModifierItem, num2, 0f, (float)this.currentTimerDuration, (float)num, true);
+			this.RefreshTimerAnimation(this.LastPlayerTimerMaxAngleModifierItem, lastPlayerMaxAngle, 0f, (float)this.currentTimerDuration, (float)timeLeft, true);
 		}
 		// During the common timer (type None), the overtime arc is also shown when overtime mode
 		// is on and this player has overtime left. That way the bank appears next to the common
 		// arc.
-		this.OvertimeTimerArc.AgeTransform.Visible = ((this.currentTimerType == GameTimerType.Overtime && num > 0.0) || (this.currentTimerType == GameTimerType.None && this.session.GetLobbyData<bool>(LobbyData.GameSettings.OvertimeMode, false) && this.playerLobbySlot.OvertimeGameTimer > 0.0));
+		this.OvertimeTimerArc.AgeTransform.Visible = ((this.currentTimerType == GameTimerType.Overtime && timeLeft > 0.0) || (this.currentTimerType == GameTimerType.None && this.session.GetLobbyData<bool>(LobbyData.GameSettings.OvertimeMode, false) && this.playerLobbySlot.OvertimeGameTimer > 0.0));
 		if (this.OvertimeTimerArc.AgeTransform.Visible)
 		{
 			if (currentGameClientStateType == typeof(GameClientState_Turn_Main))
@@ -948,14 +948,14 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 				// The overtime arc takes the overtime bank's share of overtime plus common time.
 				// For example, 60 s of overtime and 180 s of common time give 360 × 60 / 240 =
 				// 90°.
-				float num3 = 360f * (float)(this.playerLobbySlot.OvertimeGameTimer / (this.playerLobbySlot.OvertimeGameTimer + this.commonTimerDuration));
+				float overtimeMaxAngle = 360f * (float)(this.playerLobbySlot.OvertimeGameTimer / (this.playerLobbySlot.OvertimeGameTimer + this.commonTimerDuration));
 				this.OvertimeTimerArc.MinAngle = 0f;
-				this.OvertimeTimerArc.MaxAngle = num3;
+				this.OvertimeTimerArc.MaxAngle = overtimeMaxAngle;
 				// The overtime arc animates only while overtime is actually running. Otherwise it
 				// shows a static share.
 				if (this.currentTimerType == GameTimerType.Overtime)
 				{
-					this.RefreshTimerAnimation(this.OvertimeTimerMaxAngleModifierItem, num3, 0f, (float)this.currentTimerDuration, (float)num, true);
+					this.RefreshTimerAnimation(this.OvertimeTimerMaxAngleModifierItem, overtimeMaxAngle, 0f, (float)this.currentTimerDuration, (float)timeLeft, true);
 				}
 			}
 			else if (currentGameClientStateType == typeof(GameClientState_Turn_Finished))
@@ -964,15 +964,15 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 				this.OvertimeTimerMaxAngleModifierItem.PauseAnimation();
 			}
 		}
-		this.CommonTimerArc.AgeTransform.Visible = (this.currentTimerType == GameTimerType.None && num > 0.0);
+		this.CommonTimerArc.AgeTransform.Visible = (this.currentTimerType == GameTimerType.None && timeLeft > 0.0);
 		if (this.CommonTimerArc.AgeTransform.Visible)
 		{
 			// The common arc starts where the overtime arc ends, so the two arcs together fill the
 			// circle. Without an overtime arc it starts at 0°.
-			float num4 = (!this.OvertimeTimerArc.AgeTransform.Visible) ? 0f : this.OvertimeTimerArc.MaxAngle;
-			this.CommonTimerArc.MinAngle = num4;
+			float commonMinAngle = (!this.OvertimeTimerArc.AgeTransform.Visible) ? 0f : this.OvertimeTimerArc.MaxAngle;
+			this.CommonTimerArc.MinAngle = commonMinAngle;
 			this.CommonTimerArc.MaxAngle = 360f;
-			this.RefreshTimerAnimation(this.CommonTimerMaxAngleModifierItem, 360f, num4, (float)this.currentTimerDuration, (float)num, true);
+			this.RefreshTimerAnimation(this.CommonTimerMaxAngleModifierItem, 360f, commonMinAngle, (float)this.currentTimerDuration, (float)timeLeft, true);
 		}
 		this.RefreshTimersDots();
 	}
@@ -1059,30 +1059,30 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		// Remaining global time is clamped at zero. For example, 3725 s splits into 1 h, 2 min and
 		// 5 s. Only the two largest non-zero units are used: hours show with minutes, minutes
 		// alone, otherwise seconds.
-		double num = System.Math.Max(this.gameClient.GlobalGameTimer.Duration - this.gameClient.GlobalGameTimer.ElapsedTime, 0.0);
-		int num2 = (int)(num / 3600.0);
-		int num3 = (int)(num % 3600.0 / 60.0);
-		int num4 = (int)(num % 60.0);
-		if (num2 > 0)
+		double remainingTime = System.Math.Max(this.gameClient.GlobalGameTimer.Duration - this.gameClient.GlobalGameTimer.ElapsedTime, 0.0);
+		int hours = (int)(remainingTime / 3600.0);
+		int minutes = (int)(remainingTime % 3600.0 / 60.0);
+		int seconds = (int)(remainingTime % 60.0);
+		if (hours > 0)
 		{
 			this.GlobalTimerLabel.Text = Gui.Localize("%GlobalTimerFormatWithHours", new object[]
 			{
-				num2,
-				num3
+				hours,
+				minutes
 			});
 		}
-		else if (num3 > 0)
+		else if (minutes > 0)
 		{
 			this.GlobalTimerLabel.Text = Gui.Localize("%GlobalTimerFormatWithMinutes", new object[]
 			{
-				num3
+				minutes
 			});
 		}
 		else
 		{
 			this.GlobalTimerLabel.Text = Gui.Localize("%GlobalTimerFormatWithSeconds", new object[]
 			{
-				num4
+				seconds
 			});
 		}
 		this.GlobalTimerLabel.Visible = !Gui.GuiGameWindowService.IsSaving;
@@ -1141,16 +1141,16 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 			{
 				return;
 			}
-			double num = this.currentTimerEndTime - Game.Time;
+			double timeLeft = this.currentTimerEndTime - Game.Time;
 			if (this.CommonTimerArc.AgeTransform.Visible && this.OvertimeTimerArc.AgeTransform.Visible)
 			{
 				// While both arcs are shown, the warning counts the overtime bank as well. For
 				// example, 5 s of common time plus 30 s of overtime gives 35 s, so no warning yet.
-				num += this.playerLobbySlot.OvertimeGameTimer;
+				timeLeft += this.playerLobbySlot.OvertimeGameTimer;
 			}
 			// Warning mode turns on as soon as the last-player timer is shown, or when fewer than
 			// 10 s remain.
-			if (this.LastPlayerTimerArc.AgeTransform.Visible || num < 10.0)
+			if (this.LastPlayerTimerArc.AgeTransform.Visible || timeLeft < 10.0)
 			{
 				// The flag ensures the tint change and the beep coroutine start only once per
 				// warning. The coroutine stops when the flag is cleared, either on leaving the
@@ -1369,14 +1369,14 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 	{
 		if (this.EndTurnService != null && this.EndTurnService.Target != null)
 		{
-			bool flag = this.EndTurnService.Target.CanEndTurn();
+			bool canEndTurn = this.EndTurnService.Target.CanEndTurn();
 			MajorEmpire majorEmpire = Gui.PlayerEmpire as MajorEmpire;
 			if (majorEmpire != null)
 			{
-				flag &= (!majorEmpire.HasBeenEliminated);
+				canEndTurn &= (!majorEmpire.HasBeenEliminated);
 			}
-			flag &= (!Gui.GuiGameWindowService.IsSaving);
-			return flag;
+			canEndTurn &= (!Gui.GuiGameWindowService.IsSaving);
+			return canEndTurn;
 		}
 		return false;
 	}
@@ -1422,8 +1422,8 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 						// When a fleet is put to sleep, the fleet after it in the sorted list is
 						// chosen, wrapping to the start. With a single idle fleet nothing is
 						// chosen. This list still holds the state before the update below runs.
-						int num = (i + 1) % this.idleFleets.Count;
-						fleetToSelect = this.idleFleets[num];
+						int nextIndex = (i + 1) % this.idleFleets.Count;
+						fleetToSelect = this.idleFleets[nextIndex];
 					}
 					break;
 				}
