@@ -1148,13 +1148,13 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 				// focused node first, otherwise the focused planet's system.
 				if (FocusedGameNode != null)
 				{
-					GalaxyStarSystem component2 = service[(ulong)FocusedGameNode.GUID].GetComponent<GalaxyStarSystem>();
-					galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_SystemManagement), component, component2);
+					GalaxyStarSystem startStarSystem = service[(ulong)FocusedGameNode.GUID].GetComponent<GalaxyStarSystem>();
+					galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_SystemManagement), component, startStarSystem);
 				}
 				else if (FocusedPlanet != null)
 				{
-					GalaxyStarSystem component3 = service[(ulong)FocusedPlanet.StarSystemNode.GUID].GetComponent<GalaxyStarSystem>();
-					galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_SystemManagement), component, component3);
+					GalaxyStarSystem startStarSystem = service[(ulong)FocusedPlanet.StarSystemNode.GUID].GetComponent<GalaxyStarSystem>();
+					galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_SystemManagement), component, startStarSystem);
 				}
 				else
 				{
@@ -1173,21 +1173,21 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		List<QuestMarker> markers = quest.GetMarkers(step);
 		if (markers.Count > 0)
 		{
-			int num = 0;
+			int markerIndex = 0;
 			if (markers.Count > 1)
 			{
 				// The key is the quest name followed by the step name. Only quests with several
 				// markers are tracked.
 				string key = (string)quest.Name + (string)step.Name;
 				// Steps through the markers on each call. With 3 markers the first call shows
-				// index 0 (a missing key leaves num at 0), then 1, 2, and back to 0.
-				if (lastShownMarkerIndexByQuest.TryGetValue(key, out num))
+				// index 0 (a missing key leaves markerIndex at 0), then 1, 2, and back to 0.
+				if (lastShownMarkerIndexByQuest.TryGetValue(key, out markerIndex))
 				{
-					num = (num + 1) % markers.Count;
+					markerIndex = (markerIndex + 1) % markers.Count;
 				}
-				lastShownMarkerIndexByQuest[key] = num;
+				lastShownMarkerIndexByQuest[key] = markerIndex;
 			}
-			GalaxyPosition galaxyPosition = markers[num].GalaxyPosition;
+			GalaxyPosition galaxyPosition = markers[markerIndex].GalaxyPosition;
 			RequestGalaxyOverviewViewLevel((Vector3)galaxyPosition);
 		}
 		// The visible screen is hidden even when the step has no marker.
@@ -1393,10 +1393,10 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		CurrentGameClientStateType = null;
 		EndTurnService = null;
 		// Hides at most 10 modals, so a modal that stays on top after hiding cannot loop forever.
-		int num = 10;
-		while (num > 0 && IsAnyModalVisible && (bool)ModalOnTop)
+		int hideAttemptsLeft = 10;
+		while (hideAttemptsLeft > 0 && IsAnyModalVisible && (bool)ModalOnTop)
 		{
-			num--;
+			hideAttemptsLeft--;
 			HideWindow(ModalOnTop, true);
 		}
 		if (IsAnyScreenVisible)
@@ -1468,28 +1468,28 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		SetGameWindowVisibility<GameScreenBackgroundWindow>(isInNormalView && IsAnyScreenVisible && VisibleScreen.HasVideoBackground);
 		SetGameWindowVisibility<ElectionModalWindow>(IsInElection);
 		// Galaxy labels appear only with no screen, no scan view and no battle.
-		bool flag = !IsAnyScreenVisible && !IsInScanView && !IsInBattle && !IsInGroundBattle;
-		SetGameWindowVisibility<ConstellationLabelsWindow>(flag && IsInGalaxyView);
-		SetGameWindowVisibility<StarSystemLabelsWindow>(flag && IsInGalaxyView);
-		SetGameWindowVisibility<DockLabelsWindow>(flag && IsInGalaxyView);
-		SetGameWindowVisibility<FleetLabelsWindow>(flag && IsInGalaxyView);
-		SetGameWindowVisibility<ProbeLabelsWindow>(flag && IsInGalaxyView);
-		SetGameWindowVisibility<CoordinationRequestLabelsWindow>(flag && IsInGalaxyView);
-		SetGameWindowVisibility<HangarLabelsWindow>(flag && IsInGalaxyView);
-		SetGameWindowVisibility<PlanetLabelsWindow_SystemOrbital>(flag && IsInGalaxyView && FocusedStarSystemNode != null);
-		SetGameWindowVisibility<PlanetLabelsWindow_SystemManagement>(flag && IsInAlignedView && FocusedStarSystemNode != null);
+		bool showGalaxyLabels = !IsAnyScreenVisible && !IsInScanView && !IsInBattle && !IsInGroundBattle;
+		SetGameWindowVisibility<ConstellationLabelsWindow>(showGalaxyLabels && IsInGalaxyView);
+		SetGameWindowVisibility<StarSystemLabelsWindow>(showGalaxyLabels && IsInGalaxyView);
+		SetGameWindowVisibility<DockLabelsWindow>(showGalaxyLabels && IsInGalaxyView);
+		SetGameWindowVisibility<FleetLabelsWindow>(showGalaxyLabels && IsInGalaxyView);
+		SetGameWindowVisibility<ProbeLabelsWindow>(showGalaxyLabels && IsInGalaxyView);
+		SetGameWindowVisibility<CoordinationRequestLabelsWindow>(showGalaxyLabels && IsInGalaxyView);
+		SetGameWindowVisibility<HangarLabelsWindow>(showGalaxyLabels && IsInGalaxyView);
+		SetGameWindowVisibility<PlanetLabelsWindow_SystemOrbital>(showGalaxyLabels && IsInGalaxyView && FocusedStarSystemNode != null);
+		SetGameWindowVisibility<PlanetLabelsWindow_SystemManagement>(showGalaxyLabels && IsInAlignedView && FocusedStarSystemNode != null);
 		SetGameWindowVisibility<PlanetLabelsWindow_SystemDiscovery>(IsInSystemDiscoveryView && !IsAnyScreenVisible);
-		SetGameWindowVisibility<WreckedMothershipLabelWindow>(flag && IsInGalaxyView && FocusedGameNode != null);
+		SetGameWindowVisibility<WreckedMothershipLabelWindow>(showGalaxyLabels && IsInGalaxyView && FocusedGameNode != null);
 		// Scan overlays need scan view with no screen, election or ground battle.
-		bool flag2 = IsInScanView && !IsAnyScreenVisible && !IsInElection && !IsInGroundBattle;
-		SetGameWindowVisibility<DiplomacyScanViewWindow>(flag2 && IsInGalaxyView);
-		SetGameWindowVisibility<TradeScanViewWindow>(flag2 && IsInGalaxyView);
-		SetGameWindowVisibility<EconomyScanViewWindow>(flag2 && IsInGalaxyView);
-		SetGameWindowVisibility<StarSystemOverviewScanViewWindow>(flag2 && IsInGalaxyView);
-		SetGameWindowVisibility<ScanNodeLabelsWindow>(flag2 && IsInGalaxyView);
-		SetGameWindowVisibility<StarSystemManagementScanViewWindow>(flag2 && IsInAlignedView);
-		SetGameWindowVisibility<PlanetScanViewWindow>(flag2 && IsInPlanet);
-		SetGameWindowVisibility<BattleScanViewWindow>(flag2 && IsInBattle);
+		bool showScanOverlays = IsInScanView && !IsAnyScreenVisible && !IsInElection && !IsInGroundBattle;
+		SetGameWindowVisibility<DiplomacyScanViewWindow>(showScanOverlays && IsInGalaxyView);
+		SetGameWindowVisibility<TradeScanViewWindow>(showScanOverlays && IsInGalaxyView);
+		SetGameWindowVisibility<EconomyScanViewWindow>(showScanOverlays && IsInGalaxyView);
+		SetGameWindowVisibility<StarSystemOverviewScanViewWindow>(showScanOverlays && IsInGalaxyView);
+		SetGameWindowVisibility<ScanNodeLabelsWindow>(showScanOverlays && IsInGalaxyView);
+		SetGameWindowVisibility<StarSystemManagementScanViewWindow>(showScanOverlays && IsInAlignedView);
+		SetGameWindowVisibility<PlanetScanViewWindow>(showScanOverlays && IsInPlanet);
+		SetGameWindowVisibility<BattleScanViewWindow>(showScanOverlays && IsInBattle);
 		SetGameWindowVisibility<AnimatedLoadingIconWindow>(IsSaving);
 		bool visible = true;
 		SetGameWindowVisibility<InGameChatWindow>(visible);
@@ -2181,9 +2181,9 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		}
 		// Shown windows get the action from front to back, and the first one that handles it ends
 		// the search.
-		for (int num = guiWindowsFromBackToFront.Count - 1; num >= 0; num--)
+		for (int windowIndex = guiWindowsFromBackToFront.Count - 1; windowIndex >= 0; windowIndex--)
 		{
-			if (guiWindowsFromBackToFront[num].Shown && guiWindowsFromBackToFront[num] is Cyrotor.Unity.Input.IInputHandler inputHandler && inputHandler.HandleInput(inputAction))
+			if (guiWindowsFromBackToFront[windowIndex].Shown && guiWindowsFromBackToFront[windowIndex] is Cyrotor.Unity.Input.IInputHandler inputHandler && inputHandler.HandleInput(inputAction))
 			{
 				return true;
 			}
@@ -2227,9 +2227,9 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		if (IsInNormalView && (inputAction == InputAction.EmpireScreen || inputAction == InputAction.SenateScreen || inputAction == InputAction.EconomyScreen || inputAction == InputAction.TechnologyScreen || inputAction == InputAction.MilitaryScreen || inputAction == InputAction.NarrativeScreen || inputAction == InputAction.AcademyScreen || inputAction == InputAction.DiplomacyScreen))
 		{
 			Gui.GuiService.GetWindow<GameOverlayWindow>(true).ControlBanner.ToggleScreen(inputAction.ToString());
-			if (Services.GetService<IPrismGameService>() is IPrismGameService service2)
+			if (Services.GetService<IPrismGameService>() is IPrismGameService prismGameService)
 			{
-				service2.Notify(PrismDataType.InputAction, (string)inputAction, null);
+				prismGameService.Notify(PrismDataType.InputAction, (string)inputAction, null);
 			}
 			return true;
 		}
@@ -2261,10 +2261,10 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 			}
 			if (!IsInGroundBattle)
 			{
-				GameMenuModalWindow window2 = GetWindow<GameMenuModalWindow>(true);
-				if (!window2.Showing && !window2.Hiding && !IsInLoadingWindow)
+				GameMenuModalWindow gameMenuWindow = GetWindow<GameMenuModalWindow>(true);
+				if (!gameMenuWindow.Showing && !gameMenuWindow.Hiding && !IsInLoadingWindow)
 				{
-					ShowWindow(window2);
+					ShowWindow(gameMenuWindow);
 					return true;
 				}
 			}
@@ -2453,8 +2453,8 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 	public void SendMessageToChat(string message)
 	{
 		Cyrotor.WeakReference<IChatClientService> serviceWeakRef = Services.GetServiceWeakRef<IChatClientService>();
-		ChatMessage message2 = new ChatMessage(message, ChatMessageOption.TypeSystem | ChatMessageOption.ScopeLocal);
-		serviceWeakRef.Target.PostMessage(message2);
+		ChatMessage chatMessage = new ChatMessage(message, ChatMessageOption.TypeSystem | ChatMessageOption.ScopeLocal);
+		serviceWeakRef.Target.PostMessage(chatMessage);
 	}
 
 	public void ShowMessage(string message, MessageBoxType type, MessageBoxResultEventArgs.EventHandler eventHandler, string title = "%MessageBoxConfirmationTitle", string validateTitle = "%MessageBoxValidateTitle", string cancelTitle = "%MessageBoxCancelTitle", string alternativeTitle = null)
@@ -2740,9 +2740,9 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 	private void DoQuickLoadAction()
 	{
 		Cyrotor.Unity.Gui.GuiWindow window = GetWindow((StaticString)"LoadSaveModalWindow");
-		Cyrotor.Unity.Gui.GuiWindow window2 = GetWindow((StaticString)"OutGameLoadModalWindow");
+		Cyrotor.Unity.Gui.GuiWindow outGameLoadWindow = GetWindow((StaticString)"OutGameLoadModalWindow");
 		// Quick load is refused while either load window is open.
-		if ((window != null && ((Cyrotor.Unity.Gui.GuiPanel)window).Visible) || (window2 != null && ((Cyrotor.Unity.Gui.GuiPanel)window2).Visible))
+		if ((window != null && ((Cyrotor.Unity.Gui.GuiPanel)window).Visible) || (outGameLoadWindow != null && ((Cyrotor.Unity.Gui.GuiPanel)outGameLoadWindow).Visible))
 		{
 			if (Services.GetService<ISessionService>() is ISessionService service && service.Session != null)
 			{
@@ -2750,7 +2750,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 			}
 			return;
 		}
-		IGameSerializationService service2 = Services.GetService<IGameSerializationService>();
+		IGameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>();
 		StaticString failureFlag;
 		if (Gui.CanLoad(out failureFlag))
 		{
@@ -2759,9 +2759,9 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 			{
 				Gui.GuiGameWindowService.ToggleScanView();
 			}
-			service2.QuickLoadGame();
+			gameSerializationService.QuickLoadGame();
 		}
-		else if (Services.GetService<ISessionService>() is ISessionService service3 && service3.Session != null)
+		else if (Services.GetService<ISessionService>() is ISessionService sessionService && sessionService.Session != null)
 		{
 			Gui.GuiService.SendMessageToChat(Gui.Localize("%QuickLoadFailedTitle"));
 		}
@@ -2872,14 +2872,14 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 			MajorEmpire majorEmpire = (MajorEmpire)(object)Gui.PlayerEmpire;
 			// Looks up by Empire.Index, not by array position. The current empire becomes headless
 			// and the target graphical before the active controller changes.
-			MajorEmpire majorEmpire2 = Array.Find(game.Empires, (Empire match) => match.Index == empireIndex) as MajorEmpire;
-			if (majorEmpire2 != null && majorEmpire2.PlayerControllers.Client != null && majorEmpire2 != null)
+			MajorEmpire targetEmpire = Array.Find(game.Empires, (Empire match) => match.Index == empireIndex) as MajorEmpire;
+			if (targetEmpire != null && targetEmpire.PlayerControllers.Client != null && targetEmpire != null)
 			{
 				majorEmpire.Player.Type = PlayerType.Headless;
-				majorEmpire2.Player.Type = PlayerType.Graphical;
-				IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
-				Gui.Assert(service2 != null);
-				service2.SetActivePlayerController(majorEmpire2.PlayerControllers.Client);
+				targetEmpire.Player.Type = PlayerType.Graphical;
+				IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+				Gui.Assert(playerControllerRepositoryService != null);
+				playerControllerRepositoryService.SetActivePlayerController(targetEmpire.PlayerControllers.Client);
 			}
 		}
 	}
@@ -3011,10 +3011,10 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 			{
 				continue;
 			}
-			string path2 = System.IO.Path.Combine(runtimeModule.ResourcesFolder.FullName, path);
+			string fullPath = System.IO.Path.Combine(runtimeModule.ResourcesFolder.FullName, path);
 			// The requested extension is replaced with png. "Gui/Icons/Fleet.dds" is read as
 			// "Gui/Icons/Fleet.png" under a module's resources folder and named "FLEET".
-			string text = System.IO.Path.ChangeExtension(path2, "png");
+			string text = System.IO.Path.ChangeExtension(fullPath, "png");
 			if (!File.Exists(text))
 			{
 				continue;
