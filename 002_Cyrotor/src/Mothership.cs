@@ -180,11 +180,11 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 			// 2.5 gives 2 and 3.5 gives 4.
 			return (int)Math.Round((double)((float)Interpreter.Execute(array, interpreterContext)));
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
 			Diagnostics.LogWarning("An exception has been raised while executing the StartingMothershipCountFormula : {0}", new object[]
 			{
-				ex2.ToString()
+				ex.ToString()
 			});
 			return 1;
 		}
@@ -249,8 +249,8 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		serializer.SerializeElement<StaticString, Population>("PopulationsByAffinity", this.populationsByAffinity, SerializationOption.Polymorphic);
 		// This flag is written before the queue. On read it decides whether a queue element
 		// follows, so both elements must stay in this order.
-		bool flag = serializer.SerializeElement<bool>("HasConstructionQueue", this.constructionQueue != null);
-		if (flag)
+		bool hasConstructionQueue = serializer.SerializeElement<bool>("HasConstructionQueue", this.constructionQueue != null);
+		if (hasConstructionQueue)
 		{
 			this.constructionQueue = serializer.SerializeElement<ConstructionQueue>("ConstructionQueue", this.constructionQueue);
 		}
@@ -258,8 +258,8 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		this.InstanceIndex = serializer.SerializeElement<uint>("InstanceIndex", this.InstanceIndex);
 		// Same pattern as the construction queue: the council element is present only when the
 		// flag is true.
-		bool flag2 = serializer.SerializeElement<bool>("HasACouncil", this.empirelessCouncil != null);
-		if (flag2)
+		bool hasCouncil = serializer.SerializeElement<bool>("HasACouncil", this.empirelessCouncil != null);
+		if (hasCouncil)
 		{
 			this.empirelessCouncil = serializer.SerializeElement<Council>("Council", this.empirelessCouncil);
 		}
@@ -268,18 +268,18 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 
 	public void UpdateMothershipLevel()
 	{
-		float num;
+		float mothershipLevel;
 		if (this.ExploitedStarSystem != null)
 		{
 			// When attached, the level is the system level minus one, so a level 3 system gives 2.
 			// When detached, it is the number of carried recipe improvements.
-			num = (float)(this.ExploitedStarSystem.Level - 1);
+			mothershipLevel = (float)(this.ExploitedStarSystem.Level - 1);
 		}
 		else
 		{
-			num = (float)this.recipeImprovements.Count;
+			mothershipLevel = (float)this.recipeImprovements.Count;
 		}
-		this.SetPropertyBaseValue(SimulationProperties.Mothership.MothershipLevel, num);
+		this.SetPropertyBaseValue(SimulationProperties.Mothership.MothershipLevel, mothershipLevel);
 		this.Refresh(false);
 		Fleet fleet = this.Garrison as Fleet;
 		if (fleet != null)
@@ -331,20 +331,20 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 			// the ship.
 			while (exploitedStarSystem.StarSystemImprovements.Count > 0)
 			{
-				StarSystemImprovement starSystemImprovement2 = exploitedStarSystem.StarSystemImprovements[0];
-				if (!starSystemImprovement2.IsEternal)
+				StarSystemImprovement starSystemImprovement = exploitedStarSystem.StarSystemImprovements[0];
+				if (!starSystemImprovement.IsEternal)
 				{
-					this.starSystemImprovements.Add(starSystemImprovement2);
-					base.AddChild(starSystemImprovement2);
+					this.starSystemImprovements.Add(starSystemImprovement);
+					base.AddChild(starSystemImprovement);
 				}
-				exploitedStarSystem.RemoveStarSystemImprovement(starSystemImprovement2, false);
+				exploitedStarSystem.RemoveStarSystemImprovement(starSystemImprovement, false);
 			}
 			while (exploitedStarSystem.RecipeImprovements.Count > 0)
 			{
-				RecipeImprovement recipeImprovement2 = exploitedStarSystem.RecipeImprovements[0];
-				this.recipeImprovements.Add(recipeImprovement2);
-				base.AddChild(recipeImprovement2);
-				exploitedStarSystem.RemoveRecipeImprovement(recipeImprovement2, false);
+				RecipeImprovement recipeImprovement = exploitedStarSystem.RecipeImprovements[0];
+				this.recipeImprovements.Add(recipeImprovement);
+				base.AddChild(recipeImprovement);
+				exploitedStarSystem.RemoveRecipeImprovement(recipeImprovement, false);
 			}
 		}
 	}
@@ -437,7 +437,7 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		int count = populationByAffinity.Count;
 		// SetPopulationCount returns the excess above the ship's cap. The value handed on is the
 		// amount actually added. Example: count 3, add 4, cap 5 gives excess 2, so 2 are added.
-		int num = this.SetPopulationCount(affinity, count + toAddCount, updateGrowth);
+		int excess = this.SetPopulationCount(affinity, count + toAddCount, updateGrowth);
 		if (newlyCreated)
 		{
 			Empire empire = this.Empire;
@@ -458,9 +458,9 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		if (agency != null)
 		{
 			// Collection bonuses count only the population that was actually added.
-			agency.UpdatePopulationCollectionBonuses(affinity, toAddCount - num, false);
+			agency.UpdatePopulationCollectionBonuses(affinity, toAddCount - excess, false);
 		}
-		return toAddCount - num;
+		return toAddCount - excess;
 	}
 
 	public int RemovePopulation(StaticString affinity, int toRemoveCount, bool updateGrowth = false)
@@ -476,8 +476,8 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 			return toRemoveCount;
 		}
 		int count = populationByAffinity.Count;
-		int num = this.SetPopulationCount(affinity, count - toRemoveCount, updateGrowth);
-		return toRemoveCount - num;
+		int excess = this.SetPopulationCount(affinity, count - toRemoveCount, updateGrowth);
+		return toRemoveCount - excess;
 	}
 
 	public void DestroyAllPopulationsButOne()
@@ -498,9 +498,9 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		{
 			return;
 		}
-		foreach (Population population2 in this.populationsByAffinity.Values)
+		foreach (Population population in this.populationsByAffinity.Values)
 		{
-			population2.Dispose();
+			population.Dispose();
 		}
 		this.populationsByAffinity.Clear();
 		this.AddPopulation(staticString, 1, true);
@@ -592,13 +592,13 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 
 	private void UpdateGrowthAccordingToPopulationCount()
 	{
-		float num;
-		float num2;
-		this.Empire.GetAgency<DepartmentOfTheInterior>().GetGrowthLimits(this.PopulationCount, out num, out num2, this.GrowthFormula);
+		float lowerLimit;
+		float upperLimit;
+		this.Empire.GetAgency<DepartmentOfTheInterior>().GetGrowthLimits(this.PopulationCount, out lowerLimit, out upperLimit, this.GrowthFormula);
 		// The growth stock is reset to the lower limit plus 1% of the span. Example: limits 100
 		// and 300 give 100 + 2 = 102.
-		float num3 = (num2 - num) / 100f;
-		this.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, num + num3);
+		float onePercentOfSpan = (upperLimit - lowerLimit) / 100f;
+		this.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemGrowthStock, lowerLimit + onePercentOfSpan);
 	}
 
 	private void UpdateSystemPopulation()
@@ -866,10 +866,10 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		this.UpdateSystemPopulation();
 		this.Empire.Refresh(false);
 		this.ExploitedStarSystem.OnMothershipAttached();
-		DepartmentOfCommerce agency2 = this.Empire.GetAgency<DepartmentOfCommerce>();
-		if (agency2 != null)
+		DepartmentOfCommerce departmentOfCommerce = this.Empire.GetAgency<DepartmentOfCommerce>();
+		if (departmentOfCommerce != null)
 		{
-			agency2.AttachMothershipToColonizedStarSystem(this);
+			departmentOfCommerce.AttachMothershipToColonizedStarSystem(this);
 		}
 		IEventService service = Services.GetService<IEventService>();
 		if (service != null)
@@ -895,10 +895,10 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		{
 			exploitedStarSystem.Node.DiscoveryStatuses[this.Empire.Index] = true;
 		}
-		DepartmentOfTheTreasury agency3 = this.Empire.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency3);
+		DepartmentOfTheTreasury departmentOfTheTreasury = this.Empire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(departmentOfTheTreasury);
 		// Stocks are clamped against the system once the attach has been applied.
-		agency3.ClampResourceStocks(this.ExploitedStarSystem);
+		departmentOfTheTreasury.ClampResourceStocks(this.ExploitedStarSystem);
 	}
 
 	public bool CanDetach(List<FailureInfo> failureInfos = null)
@@ -989,10 +989,10 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		this.RemoveDescriptorByName(Mothership.AttachedDescriptorName);
 		this.Refresh(false);
 		this.Empire.Refresh(false);
-		DepartmentOfCommerce agency2 = this.Empire.GetAgency<DepartmentOfCommerce>();
-		if (agency2 != null)
+		DepartmentOfCommerce departmentOfCommerce = this.Empire.GetAgency<DepartmentOfCommerce>();
+		if (departmentOfCommerce != null)
 		{
-			agency2.DetachMothershipFromColonizedStarSystem(this);
+			departmentOfCommerce.DetachMothershipFromColonizedStarSystem(this);
 		}
 		this.ExploitedStarSystem.OnMothershipDetached();
 		// This is cleared before UpdateMothershipLevel so the level falls back to the recipe
@@ -1019,19 +1019,19 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		// The council kept while wrecked is handed to the reclaiming empire.
 		agency.BindCouncilTo<Mothership>(this, this.empirelessCouncil);
 		this.empirelessCouncil = null;
-		DepartmentOfCommerce agency2 = empire.GetAgency<DepartmentOfCommerce>();
-		if (agency2 != null)
+		DepartmentOfCommerce departmentOfCommerce = empire.GetAgency<DepartmentOfCommerce>();
+		if (departmentOfCommerce != null)
 		{
-			agency2.ReclaimMothership(this);
+			departmentOfCommerce.ReclaimMothership(this);
 		}
 		StarSystemNode starSystemNode = node as StarSystemNode;
 		if (starSystemNode != null)
 		{
 			// The wreck count on the node goes down by one and the same value is written to every
 			// colonized system at that position. OnMothershipWrecked does the reverse.
-			float num = starSystemNode.SimulationObject.GetPropertyValue(SimulationProperties.StarSystem.WreckedMothershipCount);
-			num -= 1f;
-			starSystemNode.SimulationObject.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, num);
+			float wreckedMothershipCount = starSystemNode.SimulationObject.GetPropertyValue(SimulationProperties.StarSystem.WreckedMothershipCount);
+			wreckedMothershipCount -= 1f;
+			starSystemNode.SimulationObject.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, wreckedMothershipCount);
 			starSystemNode.Refresh(false);
 			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 			Game.AssertNotNull(service);
@@ -1040,7 +1040,7 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 			{
 				foreach (ColonizedStarSystem current in values)
 				{
-					current.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, num);
+					current.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, wreckedMothershipCount);
 					current.Refresh(false);
 				}
 			}
@@ -1061,15 +1061,15 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		DepartmentOfDomesticAffairs agency = this.Empire.GetAgency<DepartmentOfDomesticAffairs>();
 		// The council is held by the ship while wrecked, outside any empire, until reclaimed.
 		this.empirelessCouncil = agency.RemoveCouncilFrom<Mothership>(this);
-		DepartmentOfCommerce agency2 = this.Empire.GetAgency<DepartmentOfCommerce>();
-		if (agency2 != null)
+		DepartmentOfCommerce departmentOfCommerce = this.Empire.GetAgency<DepartmentOfCommerce>();
+		if (departmentOfCommerce != null)
 		{
-			agency2.WreckMothership(this);
+			departmentOfCommerce.WreckMothership(this);
 		}
 		if (this.constructionQueue != null)
 		{
-			DepartmentOfIndustry agency3 = this.Empire.GetAgency<DepartmentOfIndustry>();
-			agency3.ClearConstructionQueue(this.constructionQueue, null);
+			DepartmentOfIndustry departmentOfIndustry = this.Empire.GetAgency<DepartmentOfIndustry>();
+			departmentOfIndustry.ClearConstructionQueue(this.constructionQueue, null);
 		}
 		Fleet fleet = this.Garrison as Fleet;
 		Game.AssertNotNull(fleet);
@@ -1077,24 +1077,24 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		fleet.RemoveShip(this, true, false);
 		if (fleet.IsEmpty)
 		{
-			DepartmentOfDefense agency4 = fleet.Empire.GetAgency<DepartmentOfDefense>();
-			agency4.OnFleetEmptied(fleet);
+			DepartmentOfDefense departmentOfDefense = fleet.Empire.GetAgency<DepartmentOfDefense>();
+			departmentOfDefense.OnFleetEmptied(fleet);
 		}
 		StarSystemNode starSystemNode = node as StarSystemNode;
 		if (starSystemNode != null)
 		{
-			float num = starSystemNode.SimulationObject.GetPropertyValue(SimulationProperties.StarSystem.WreckedMothershipCount);
-			num += 1f;
-			starSystemNode.SimulationObject.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, num);
+			float wreckedMothershipCount = starSystemNode.SimulationObject.GetPropertyValue(SimulationProperties.StarSystem.WreckedMothershipCount);
+			wreckedMothershipCount += 1f;
+			starSystemNode.SimulationObject.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, wreckedMothershipCount);
 			starSystemNode.Refresh(false);
-			IColonizedStarSystemRepositoryService service2 = Services.GetService<IColonizedStarSystemRepositoryService>();
-			Game.AssertNotNull(service2);
-			IEnumerable<ColonizedStarSystem> values = service2.GetValues(node.NodePosition);
+			IColonizedStarSystemRepositoryService colonizedStarSystemRepository = Services.GetService<IColonizedStarSystemRepositoryService>();
+			Game.AssertNotNull(colonizedStarSystemRepository);
+			IEnumerable<ColonizedStarSystem> values = colonizedStarSystemRepository.GetValues(node.NodePosition);
 			if (values != null)
 			{
 				foreach (ColonizedStarSystem current in values)
 				{
-					current.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, num);
+					current.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, wreckedMothershipCount);
 					current.Refresh(false);
 				}
 			}
@@ -1147,11 +1147,11 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		Game.AssertNotNull(this.ExploitedStarSystem);
 		foreach (MothershipModuleDefinition mothershipModuleDefinition in this.GetMothershipModules())
 		{
-			int num = 0;
-			while (num < mothershipModuleDefinition.SystemDescriptors.Length)
+			int descriptorIndex = 0;
+			while (descriptorIndex < mothershipModuleDefinition.SystemDescriptors.Length)
 			{
-				this.ExploitedStarSystem.RemoveDescriptor(mothershipModuleDefinition.SystemDescriptors[num]);
-				num++;
+				this.ExploitedStarSystem.RemoveDescriptor(mothershipModuleDefinition.SystemDescriptors[descriptorIndex]);
+				descriptorIndex++;
 			}
 		}
 		this.Empire.Refresh(false);
@@ -1162,11 +1162,11 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		Game.AssertNotNull(this.ExploitedStarSystem);
 		foreach (MothershipModuleDefinition mothershipModuleDefinition in this.GetMothershipModules())
 		{
-			int num = 0;
-			while (num < mothershipModuleDefinition.SystemDescriptors.Length)
+			int descriptorIndex = 0;
+			while (descriptorIndex < mothershipModuleDefinition.SystemDescriptors.Length)
 			{
-				this.ExploitedStarSystem.AddDescriptor(mothershipModuleDefinition.SystemDescriptors[num], false);
-				num++;
+				this.ExploitedStarSystem.AddDescriptor(mothershipModuleDefinition.SystemDescriptors[descriptorIndex], false);
+				descriptorIndex++;
 			}
 		}
 		this.Empire.Refresh(false);
