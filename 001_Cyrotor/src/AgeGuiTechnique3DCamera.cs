@@ -104,12 +104,12 @@ public class AgeGuiTechnique3DCamera : AgeGuiTechnique
         get
         {
             Rect pixelViewport = Screen.Camera.PixelViewport;
-            float num = 1f / Mathf.Tan(Screen.Camera.FieldOfView * 0.017453292f * 0.5f);
-            float num2 = 2f * num / (pixelViewport.width * Screen.Camera.ProjectionMatrix[0, 0]);
-            float num3 = (-2f) * num / (pixelViewport.height * Screen.Camera.ProjectionMatrix[1, 1]);
+            float centeringDepth = 1f / Mathf.Tan(Screen.Camera.FieldOfView * Mathf.Deg2Rad * 0.5f);
+            float pixelScaleX = 2f * centeringDepth / (pixelViewport.width * Screen.Camera.ProjectionMatrix[0, 0]);
+            float pixelScaleY = (-2f) * centeringDepth / (pixelViewport.height * Screen.Camera.ProjectionMatrix[1, 1]);
             Matrix4x4 identity = Matrix4x4.identity;
-            identity[0, 0] = num2;
-            identity[1, 1] = num3;
+            identity[0, 0] = pixelScaleX;
+            identity[1, 1] = pixelScaleY;
             return identity;
         }
     }
@@ -117,57 +117,57 @@ public class AgeGuiTechnique3DCamera : AgeGuiTechnique
     public override Matrix4x4 ComputeGuiMatrix()
     {
         Rect pixelViewport = this.Screen.Camera.PixelViewport;
-        float num = 1f / Mathf.Tan(this.Screen.Camera.FieldOfView * 0.017453292f * 0.5f);
+        float centeringDepth = 1f / Mathf.Tan(this.Screen.Camera.FieldOfView * Mathf.Deg2Rad * 0.5f);
         float width = pixelViewport.width;
         float height = pixelViewport.height;
-        float num2 = this.Screen.Camera.ProjectionMatrix[0, 0];
-        float num3 = this.Screen.Camera.ProjectionMatrix[1, 1];
+        float projectionScaleX = this.Screen.Camera.ProjectionMatrix[0, 0];
+        float projectionScaleY = this.Screen.Camera.ProjectionMatrix[1, 1];
         Matrix4x4 identity = Matrix4x4.identity;
-        identity[0, 0] = 2f * num / (width * num2);
-        identity[1, 1] = (-2f * num) / (height * num3);
+        identity[0, 0] = 2f * centeringDepth / (width * projectionScaleX);
+        identity[1, 1] = (-2f * centeringDepth) / (height * projectionScaleY);
      
-        Matrix4x4 identity2 = Matrix4x4.identity;
-        identity2[0, 3] = (-num) / num2;
-        identity2[1, 3] = num / num3;
-        identity2[2, 3] = -num;
+        Matrix4x4 centeringMatrix = Matrix4x4.identity;
+        centeringMatrix[0, 3] = (-centeringDepth) / projectionScaleX;
+        centeringMatrix[1, 3] = centeringDepth / projectionScaleY;
+        centeringMatrix[2, 3] = -centeringDepth;
         // Order matters: pixels are scaled first, then offset and rotated, then moved to the
         // centring depth, so the rotation pivots around the top-left of the plane.
-        return identity2 * this.LocalToWorldMatrix * identity;
+        return centeringMatrix * this.LocalToWorldMatrix * identity;
     }
 
     public override Vector2 CameraToLocalPoint(Vector2 cameraPoint)
     {
         Rect pixelViewport = Screen.Camera.PixelViewport;
-        float num = 1f / Mathf.Tan(this.Screen.Camera.FieldOfView * 0.017453292f * 0.5f);
+        float centeringDepth = 1f / Mathf.Tan(this.Screen.Camera.FieldOfView * Mathf.Deg2Rad * 0.5f);
         float width = pixelViewport.width;
         float height = pixelViewport.height;
-        float num2 = this.Screen.Camera.ProjectionMatrix[0, 0];
-        float num3 = this.Screen.Camera.ProjectionMatrix[1, 1];
+        float projectionScaleX = this.Screen.Camera.ProjectionMatrix[0, 0];
+        float projectionScaleY = this.Screen.Camera.ProjectionMatrix[1, 1];
         Matrix4x4 worldToLocalMatrix = this.Screen.Camera.WorldToLocalMatrix;
         // Flips y from top-down interface pixels to the bottom-up screen space that
         // ScreenPointToRay expects.
         cameraPoint.y = height - cameraPoint.y;
         Ray ray = this.Screen.Camera.ScreenPointToRay(cameraPoint);
         // The ray is taken into camera space, the same space as the plane matrix.
-        Ray ray2 = new Ray(worldToLocalMatrix.MultiplyPoint(ray.origin), worldToLocalMatrix.MultiplyVector(ray.direction));
-        Matrix4x4 identity2 = Matrix4x4.identity;
-        identity2[0, 3] = (-num) / num2;
-        identity2[1, 3] = num / num3;
-        identity2[2, 3] = -num;
-        Matrix4x4 matrix4x = identity2 * this.LocalToWorldMatrix;
-        Matrix4x4 inverse = matrix4x.inverse;
+        Ray localRay = new Ray(worldToLocalMatrix.MultiplyPoint(ray.origin), worldToLocalMatrix.MultiplyVector(ray.direction));
+        Matrix4x4 centeringMatrix = Matrix4x4.identity;
+        centeringMatrix[0, 3] = (-centeringDepth) / projectionScaleX;
+        centeringMatrix[1, 3] = centeringDepth / projectionScaleY;
+        centeringMatrix[2, 3] = -centeringDepth;
+        Matrix4x4 planeMatrix = centeringMatrix * this.LocalToWorldMatrix;
+        Matrix4x4 inverse = planeMatrix.inverse;
         // Column 2 is the plane normal and column 3 a point on it; normalized because the dot
         // products below assume a unit normal.
-        Vector3 vector = matrix4x.GetColumn(2);
-        Vector3 vector2 = matrix4x.GetColumn(3);
-        vector.Normalize();
+        Vector3 planeNormal = planeMatrix.GetColumn(2);
+        Vector3 planePoint = planeMatrix.GetColumn(3);
+        planeNormal.Normalize();
         // Ray parameter of the plane hit; a ray parallel to the plane makes the divisor zero.
-        float d = Vector3.Dot(vector2 - ray2.origin, vector) / Vector3.Dot(ray2.direction, vector);
-        Vector3 vector3 = d * ray2.direction + ray2.origin;
-        Vector3 a = inverse * vector3.XYZ1();
+        float d = Vector3.Dot(planePoint - localRay.origin, planeNormal) / Vector3.Dot(localRay.direction, planeNormal);
+        Vector3 hitPoint = d * localRay.direction + localRay.origin;
+        Vector3 a = inverse * hitPoint.XYZ1();
         // Inverts the pixel scaling of ComputeGuiMatrix, turning uniform units back into pixels.
-        a.x = 0.5f * width * (a.x * num2 / num);
-        a.y = 0.5f * height * (-a.y * num3 / num);
+        a.x = 0.5f * width * (a.x * projectionScaleX / centeringDepth);
+        a.y = 0.5f * height * (-a.y * projectionScaleY / centeringDepth);
         return a;
     }
 
