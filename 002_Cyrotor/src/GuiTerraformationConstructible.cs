@@ -70,43 +70,43 @@ public class GuiTerraformationConstructible : GuiConstructibleElement, ITerrafor
 	/// </summary>
 	public string GetFidsiDelta(SimulationObject context, GuiSimulationProperty simulationProperty)
 	{
-		float num = 0f;
+		float totalValue = 0f;
 		for (int i = 0; i < this.TerraformationConstructible.Descriptors.Length; i++)
 		{
 			SimulationDescriptor descriptor = this.TerraformationConstructible.Descriptors[i];
-			num += this.GetValueFromDescriptor(descriptor, simulationProperty);
+			totalValue += this.GetValueFromDescriptor(descriptor, simulationProperty);
 		}
 		if (context != null)
 		{
-			float num2 = num;
+			float delta = totalValue;
 			// This list is reused, so it is cleared before each fill.
 			this.replacedDescriptors.Clear();
 			this.GetReplacedDescriptors(context, this.replacedDescriptors);
 			for (int j = 0; j < this.replacedDescriptors.Count; j++)
 			{
-				SimulationDescriptor descriptor2 = this.replacedDescriptors[j];
-				num2 -= this.GetValueFromDescriptor(descriptor2, simulationProperty);
+				SimulationDescriptor replacedDescriptor = this.replacedDescriptors[j];
+				delta -= this.GetValueFromDescriptor(replacedDescriptor, simulationProperty);
 			}
-			string arg = Gui.FormatAmount(num2, true, true, true);
-			string arg2;
+			string formattedDelta = Gui.FormatAmount(delta, true, true, true);
+			string colorKey;
 			// Rounded to the nearest whole number with banker's rounding, so deltas from -0.5 to
 			// 0.5 show in the neutral color.
-			if (Math.Round((double)num2) == 0.0)
+			if (Math.Round((double)delta) == 0.0)
 			{
-				arg2 = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorNonInteractiveText", false));
+				colorKey = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorNonInteractiveText", false));
 			}
-			else if (num2 > 0f)
+			else if (delta > 0f)
 			{
-				arg2 = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorGrowthPositive", false));
+				colorKey = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorGrowthPositive", false));
 			}
 			else
 			{
-				arg2 = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorGrowthNegative", false));
+				colorKey = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorGrowthNegative", false));
 			}
-			return arg2 + arg + Gui.RevertString;
+			return colorKey + formattedDelta + Gui.RevertString;
 		}
 		// Without a context it shows the plain sum, uncolored.
-		return Gui.FormatAmount(num, true, true, false);
+		return Gui.FormatAmount(totalValue, true, true, false);
 	}
 
 	/// <summary>
@@ -116,13 +116,13 @@ public class GuiTerraformationConstructible : GuiConstructibleElement, ITerrafor
 	/// </summary>
 	public string GetPopulationDelta(SimulationObject context)
 	{
-		float num = 0f;
-		float num2 = context.GetPropertyValue(SimulationProperties.Planet.RawMaximumPopulation);
+		float delta = 0f;
+		float maximumPopulation = context.GetPropertyValue(SimulationProperties.Planet.RawMaximumPopulation);
 		SimulationDescriptor descriptorFromType = context.GetDescriptorFromType(GuiTerraformationConstructible.ReadOnlyPlanetSize);
 		Gui.AssertNotNull(descriptorFromType);
-		SimulationDescriptor descriptorFromType2 = context.GetDescriptorFromType(GuiTerraformationConstructible.ReadOnlyPlanetType);
-		Gui.AssertNotNull(descriptorFromType2);
-		StaticString name = descriptorFromType2.Name;
+		SimulationDescriptor typeDescriptor = context.GetDescriptorFromType(GuiTerraformationConstructible.ReadOnlyPlanetType);
+		Gui.AssertNotNull(typeDescriptor);
+		StaticString name = typeDescriptor.Name;
 		StaticString planetType = this.PlanetType;
 		Gui.AssertNotNull(planetType);
 		for (int i = 0; i < descriptorFromType.SimulationModifierDescriptors.Length; i++)
@@ -130,8 +130,8 @@ public class GuiTerraformationConstructible : GuiConstructibleElement, ITerrafor
 			SingleSimulationModifierDescriptor singleSimulationModifierDescriptor = descriptorFromType.SimulationModifierDescriptors[i] as SingleSimulationModifierDescriptor;
 			if (singleSimulationModifierDescriptor != null)
 			{
-				float num3;
-				if (float.TryParse(singleSimulationModifierDescriptor.Value, out num3))
+				float modifierValue;
+				if (float.TryParse(singleSimulationModifierDescriptor.Value, out modifierValue))
 				{
 					string text = singleSimulationModifierDescriptor.Path.ToString();
 					// The current type is checked first, so a path naming both types is only
@@ -139,35 +139,35 @@ public class GuiTerraformationConstructible : GuiConstructibleElement, ITerrafor
 					// (+2)".
 					if (text.Contains(name))
 					{
-						num -= num3;
+						delta -= modifierValue;
 					}
 					else if (text.Contains(planetType))
 					{
-						num += num3;
+						delta += modifierValue;
 					}
 				}
 			}
 		}
 		// Shown total is the raw maximum population plus the delta.
-		num2 += num;
-		string arg;
-		if (Math.Round((double)num) == 0.0)
+		maximumPopulation += delta;
+		string colorKey;
+		if (Math.Round((double)delta) == 0.0)
 		{
-			arg = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorNonInteractiveText", false));
+			colorKey = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorNonInteractiveText", false));
 		}
-		else if (num > 0f)
+		else if (delta > 0f)
 		{
-			arg = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorGrowthPositive", false));
+			colorKey = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorGrowthPositive", false));
 		}
 		else
 		{
-			arg = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorGrowthNegative", false));
+			colorKey = AgeUtils.ColorToHexaKey(Gui.GetColor("ColorGrowthNegative", false));
 		}
 		return string.Format("{0} [Population] {1}({2}){3}", new object[]
 		{
-			Gui.FormatAmount(num2, true, true, false),
-			arg,
-			Gui.FormatAmount(num, true, true, true),
+			Gui.FormatAmount(maximumPopulation, true, true, false),
+			colorKey,
+			Gui.FormatAmount(delta, true, true, true),
 			Gui.RevertString
 		});
 	}
@@ -199,27 +199,27 @@ public class GuiTerraformationConstructible : GuiConstructibleElement, ITerrafor
 		{
 			return 0f;
 		}
-		float num = 0f;
+		float value = 0f;
 		for (int i = 0; i < descriptor.SimulationModifierDescriptors.Length; i++)
 		{
 			SingleSimulationModifierDescriptor singleSimulationModifierDescriptor = descriptor.SimulationModifierDescriptors[i] as SingleSimulationModifierDescriptor;
 			if (singleSimulationModifierDescriptor != null && singleSimulationModifierDescriptor.TargetPropertyName == simulationProperty.Name)
 			{
-				float num2;
-				if (float.TryParse(singleSimulationModifierDescriptor.Value, out num2))
+				float modifierValue;
+				if (float.TryParse(singleSimulationModifierDescriptor.Value, out modifierValue))
 				{
 					if (singleSimulationModifierDescriptor.Operation == SimulationModifierDescriptor.ModifierOperation.Addition)
 					{
-						num += num2;
+						value += modifierValue;
 					}
 					else if (singleSimulationModifierDescriptor.Operation != SimulationModifierDescriptor.ModifierOperation.Multiplication)
 					{
-						num -= num2;
+						value -= modifierValue;
 					}
 				}
 			}
 		}
-		return num;
+		return value;
 	}
 
 	private static readonly StaticString ReadOnlyPlanetSize = "PlanetSize";

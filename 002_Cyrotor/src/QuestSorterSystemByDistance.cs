@@ -84,52 +84,52 @@ public class QuestSorterSystemByDistance
 		}
 		PathfindingData pathfindingData = new PathfindingData(10f, 10f, moveCostSystem, moveCostEmpty, moveCostStargate, maxCost, -1, NodePosition.Invalid, NodePosition.Invalid);
 		PathfindingEvaluatedNode[] array = service.Explore(pathfindingData, origin.NodePosition, float.PositiveInfinity, MinimumCandidateCount + 1, new PathfindingRequestSettings(PathfindingFlags.IgnoreAll));
-		List<PathfindingEvaluatedNode> list2 = new List<PathfindingEvaluatedNode>();
-		List<StarSystemNode> list3 = new List<StarSystemNode>();
+		List<PathfindingEvaluatedNode> evaluatedNodes = new List<PathfindingEvaluatedNode>();
+		List<StarSystemNode> foundSystems = new List<StarSystemNode>();
 		for (int i = 0; i < array.Length; i++)
 		{
 			StarSystemNode starSystemNode = list.Find((StarSystemNode system) => array[i].Position == system.NodePosition);
 			PathfindingEvaluatedNode item = array[i];
 			if (starSystemNode != null)
 			{
-				list2.Add(item);
-				list3.Add(starSystemNode);
+				evaluatedNodes.Add(item);
+				foundSystems.Add(starSystemNode);
 			}
 		}
-		StarSystemNode[] array2 = list3.ToArray();
-		PathfindingEvaluatedNode[] array3 = list2.ToArray();
+		StarSystemNode[] sortedSystems = foundSystems.ToArray();
+		PathfindingEvaluatedNode[] sortedEvaluatedNodes = evaluatedNodes.ToArray();
 		// Sorting keys and items together keeps each system aligned with its evaluated node.
-		Array.Sort(array3, array2, new NearestNodeComparer());
-		int i2 = 0;
+		Array.Sort(sortedEvaluatedNodes, sortedSystems, new NearestNodeComparer());
+		int firstKept = 0;
 		// Skips leading systems closer than MinimumDistance, but stops once only
 		// MinimumCandidateCount would remain.
-		for (; i2 < array2.Length && !(array3[i2].Distance >= MinimumDistance) && array2.Length - i2 > MinimumCandidateCount; i2++)
+		for (; firstKept < sortedSystems.Length && !(sortedEvaluatedNodes[firstKept].Distance >= MinimumDistance) && sortedSystems.Length - firstKept > MinimumCandidateCount; firstKept++)
 		{
 		}
-		int num = array2.Length - 1;
+		int lastKept = sortedSystems.Length - 1;
 		// Drops trailing systems at or beyond MaximumDistance, with the same floor on the
 		// remaining count.
-		while (num >= i2 && !(array3[num].Distance < MaximumDistance) && num + 1 - i2 > MinimumCandidateCount)
+		while (lastKept >= firstKept && !(sortedEvaluatedNodes[lastKept].Distance < MaximumDistance) && lastKept + 1 - firstKept > MinimumCandidateCount)
 		{
-			num--;
+			lastKept--;
 		}
-		int num2 = num + 1 - i2;
-		StarSystemNode[] array4 = new StarSystemNode[num2];
-		if (num2 > 0)
+		int keptCount = lastKept + 1 - firstKept;
+		StarSystemNode[] result = new StarSystemNode[keptCount];
+		if (keptCount > 0)
 		{
 			if (SortBy == SortingType.Nearest)
 			{
-				Array.Copy(array2, i2, array4, 0, num2);
+				Array.Copy(sortedSystems, firstKept, result, 0, keptCount);
 			}
 			else
 			{
 				// Farthest returns the kept range in reverse, from largest distance down.
-				for (int j = 0; j < num2; j++)
+				for (int j = 0; j < keptCount; j++)
 				{
-					array4[j] = array2[num - j];
+					result[j] = sortedSystems[lastKept - j];
 				}
 			}
 		}
-		return array4;
+		return result;
 	}
 }
