@@ -80,8 +80,7 @@ public class SessionState : FiniteState
 	/// </summary>
 	protected void StartCountdown(bool restart = false)
 	{
-		bool flag = this.Session.GetLobbyData<bool>(LobbyData.Ready, false);
-		if (!flag || restart)
+		if (!this.Session.GetLobbyData<bool>(LobbyData.Ready, false) || restart)
 		{
 			this.LockLobbyUI(false);
 			this.Session.SetLobbyData(LobbyData.Ready, true);
@@ -91,8 +90,7 @@ public class SessionState : FiniteState
 
 	protected void StartLongCountdown(bool restart = false)
 	{
-		bool flag = this.Session.GetLobbyData<bool>(LobbyData.Ready, false);
-		if (!flag || restart)
+		if (!this.Session.GetLobbyData<bool>(LobbyData.Ready, false) || restart)
 		{
 			this.LockLobbyUI(false);
 			this.Session.SetLobbyData(LobbyData.Ready, true);
@@ -262,8 +260,7 @@ public class SessionState_Opened : SessionState
 			Session.PostStateChange(typeof(SessionState_Synchronizing));
 			return;
 		}
-		bool flag = Session.GetLobbyData<bool>(LobbyData.Ready, false);
-		if (flag)
+		if (Session.GetLobbyData<bool>(LobbyData.Ready, false))
 		{
 			Session.PostStateChange(typeof(SessionState_OpenedAndCounting));
 		}
@@ -273,8 +270,7 @@ public class SessionState_Opened : SessionState
 	{
 		if (e.Key == LobbyData.Ready)
 		{
-			bool flag = Session.GetLobbyData<bool>(LobbyData.Ready, false);
-			if (flag)
+			if (Session.GetLobbyData<bool>(LobbyData.Ready, false))
 			{
 				Session.PostStateChange(typeof(SessionState_OpenedAndCounting));
 			}
@@ -366,11 +362,11 @@ public class SessionState_OpenedAndCounting : SessionState
 			remainingSeconds = this.launchTime - this.timeSynchronizationService.Time;
 			if (threshold >= remainingSeconds)
 			{
-				int num = Mathf.RoundToInt((float)remainingSeconds);
-				if (num != this.lastDisplayValue && num != 0 && (num < 10 || num % 5 == 0))
+				int secondsLeft = Mathf.RoundToInt((float)remainingSeconds);
+				if (secondsLeft != this.lastDisplayValue && secondsLeft != 0 && (secondsLeft < 10 || secondsLeft % 5 == 0))
 				{
-					this.lastDisplayValue = num;
-					var chatMessage = new ChatMessage(Gui.Localize("%LobbyCountdownUpdate", num.ToString()), ChatMessageOption.TypeSystem | ChatMessageOption.ScopeLocal);
+					this.lastDisplayValue = secondsLeft;
+					var chatMessage = new ChatMessage(Gui.Localize("%LobbyCountdownUpdate", secondsLeft.ToString()), ChatMessageOption.TypeSystem | ChatMessageOption.ScopeLocal);
 					this.chatClientService.PostMessage(chatMessage);
 					IAudioService service = Services.GetService<IAudioService>();
 					Gui.AssertNotNull(service);
@@ -401,16 +397,14 @@ public class SessionState_OpenedAndCounting : SessionState
 	{
 		if (e.Key == Cyrotor.Unity.Session.LobbyData.Launching)
 		{
-			bool flag = Session.GetLobbyData<bool>(Cyrotor.Unity.Session.LobbyData.Launching, false);
-			if (flag)
+			if (Session.GetLobbyData<bool>(Cyrotor.Unity.Session.LobbyData.Launching, false))
 			{
 				Session.PostStateChange(typeof(SessionState_OpenedAndLaunching));
 			}
 		}
 		else if (e.Key == LobbyData.Ready || e.Key == LobbyData.ReadyTime)
 		{
-			bool flag = Session.GetLobbyData<bool>(LobbyData.Ready, false);
-			if (flag)
+			if (Session.GetLobbyData<bool>(LobbyData.Ready, false))
 			{
 				// The coroutine restarts only if ReadyTime moves by more than 0.1 s, so repeated
 				// Ready or ReadyTime updates with the same time keep the countdown running. Run
@@ -616,8 +610,7 @@ public class SessionState_OpenedAndReady : SessionState
 			}
 			else
 			{
-				bool flag2 = this.Session.GetLobbyData<bool>(LobbyData.Ready, false);
-				if (flag2)
+				if (this.Session.GetLobbyData<bool>(LobbyData.Ready, false))
 				{
 					this.Session.PostStateChange(typeof(SessionState_OpenedAndCounting));
 				}
@@ -662,8 +655,7 @@ public class SessionState_OpenedAndReady : SessionState
 	{
 		if (e.Key == LobbyData.Ready)
 		{
-			bool flag = this.Session.GetLobbyData<bool>(LobbyData.Ready, false);
-			if (flag)
+			if (this.Session.GetLobbyData<bool>(LobbyData.Ready, false))
 			{
 				this.Session.PostStateChange(typeof(SessionState_OpenedAndCounting));
 			}
@@ -726,8 +718,7 @@ public class SessionState_Synchronizing : SessionState
 	{
 		if (this.timeSyncService.PartiallySynchronized)
 		{
-			bool flag = this.Session.GetLobbyData<bool>(LobbyData.Ready, false);
-			if (flag)
+			if (this.Session.GetLobbyData<bool>(LobbyData.Ready, false))
 			{
 				this.Session.PostStateChange(typeof(SessionState_OpenedAndCounting));
 			}
