@@ -30,8 +30,8 @@ public class MainMenuPostProcess : MonoBehaviour
 		}
 		// Level0 maps to Parameters[0] and Level1 to Parameters[1], matching the two default
 		// slots.
-		int num = (int)(this.CurrentAttackLevel - MainMenuPostProcess.AttackLevel.Level0);
-		return this.Parameters[num];
+		int parameterIndex = (int)(this.CurrentAttackLevel - MainMenuPostProcess.AttackLevel.Level0);
+		return this.Parameters[parameterIndex];
 	}
 
 	private void InjectLabelOnMenuItems()
@@ -50,21 +50,21 @@ public class MainMenuPostProcess : MonoBehaviour
 				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.RandomLabelPrefab);
 				gameObject.transform.parent = child;
 				gameObject.name = "EndlessLabel";
-				AgeTransform component2 = gameObject.GetComponent<AgeTransform>();
-				component2.Init();
-				AgePrimitiveLabel component3 = gameObject.GetComponent<AgePrimitiveLabel>();
-				string s = string.Copy(component3.Text);
+				AgeTransform labelTransform = gameObject.GetComponent<AgeTransform>();
+				labelTransform.Init();
+				AgePrimitiveLabel label = gameObject.GetComponent<AgePrimitiveLabel>();
+				string s = string.Copy(label.Text);
 				// The prefab text is replaced with 10 characters picked at random from it.
-				int num = 10;
-				char[] array = new char[num];
-				for (int j = 0; j < num; j++)
+				int labelLength = 10;
+				char[] array = new char[labelLength];
+				for (int j = 0; j < labelLength; j++)
 				{
 					int index = UnityEngine.Random.Range(0, s.Length - 1);
 					array[j] = s[index];
 				}
-				component3.Text = new string(array);
-				component2.Position = new Rect(UnityEngine.Random.Range(0f, 100f), UnityEngine.Random.Range(0f, 20f), 0f, 0f);
-				this.labels.Add(component3);
+				label.Text = new string(array);
+				labelTransform.Position = new Rect(UnityEngine.Random.Range(0f, 100f), UnityEngine.Random.Range(0f, 20f), 0f, 0f);
+				this.labels.Add(label);
 			}
 		}
 	}
@@ -79,24 +79,24 @@ public class MainMenuPostProcess : MonoBehaviour
 			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.RandomLabelPrefab);
 			gameObject.transform.parent = ageTransform.transform;
 			gameObject.name = "EndlessLabel";
-			AgeTransform component = gameObject.GetComponent<AgeTransform>();
-			component.Init();
-			AgePrimitiveLabel component2 = gameObject.GetComponent<AgePrimitiveLabel>();
-			string s = string.Copy(component2.Text);
-			int num = 10;
-			char[] array = new char[num];
-			for (int j = 0; j < num; j++)
+			AgeTransform labelTransform = gameObject.GetComponent<AgeTransform>();
+			labelTransform.Init();
+			AgePrimitiveLabel label = gameObject.GetComponent<AgePrimitiveLabel>();
+			string s = string.Copy(label.Text);
+			int labelLength = 10;
+			char[] array = new char[labelLength];
+			for (int j = 0; j < labelLength; j++)
 			{
 				int index = UnityEngine.Random.Range(0, s.Length - 1);
 				array[j] = s[index];
 			}
-			component2.Text = new string(array);
-			component.Anchored = true;
-			component.AttachLeft = true;
-			component.PercentLeft = UnityEngine.Random.Range(0f, 40f);
-			component.AttachTop = true;
-			component.PercentTop = UnityEngine.Random.Range(0f, 100f);
-			this.labels.Add(component2);
+			label.Text = new string(array);
+			labelTransform.Anchored = true;
+			labelTransform.AttachLeft = true;
+			labelTransform.PercentLeft = UnityEngine.Random.Range(0f, 40f);
+			labelTransform.AttachTop = true;
+			labelTransform.PercentTop = UnityEngine.Random.Range(0f, 100f);
+			this.labels.Add(label);
 		}
 	}
 
@@ -105,16 +105,15 @@ public class MainMenuPostProcess : MonoBehaviour
 		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.LinkLabelPrefab);
 		gameObject.transform.parent = this.MainMenuContainer.transform;
 		gameObject.name = "EndlessLinkLabel";
-		AgeTransform component = gameObject.GetComponent<AgeTransform>();
-		component.Init();
-		AgePrimitiveLabel component2 = gameObject.GetComponent<AgePrimitiveLabel>();
-		this.labels.Add(component2);
+		AgeTransform linkTransform = gameObject.GetComponent<AgeTransform>();
+		linkTransform.Init();
+		AgePrimitiveLabel linkLabel = gameObject.GetComponent<AgePrimitiveLabel>();
+		this.labels.Add(linkLabel);
 	}
 
 	private bool ShouldBeActivated()
 	{
-		bool flag = this.MainMenuAvailable() && this.CurrentAttackLevel != MainMenuPostProcess.AttackLevel.Disabled;
-		return flag;
+		return this.MainMenuAvailable() && this.CurrentAttackLevel != MainMenuPostProcess.AttackLevel.Disabled;
 	}
 
 	private IEnumerator UpdateState()
@@ -158,12 +157,12 @@ public class MainMenuPostProcess : MonoBehaviour
 		{
 			// Phase within each cycle. Example: frequency 5 and duration 3 at t = 7.5 give 2.5/3 ≈
 			// 0.83. From t = 8 to 10 it stays clamped at 1.
-			float num = Mathf.Clamp01(Time.time % effectParamaters.EffectFrequency / effectParamaters.EffectDuration);
-			foreach (AgePrimitiveLabel agePrimitiveLabel2 in this.labels)
+			float phase = Mathf.Clamp01(Time.time % effectParamaters.EffectFrequency / effectParamaters.EffectDuration);
+			foreach (AgePrimitiveLabel agePrimitiveLabel in this.labels)
 			{
-				agePrimitiveLabel2.AgeTransform.Alpha = this.Impulse(num, effectParamaters.LabelImpulseDecay) * effectParamaters.LabelAlpha;
+				agePrimitiveLabel.AgeTransform.Alpha = this.Impulse(phase, effectParamaters.LabelImpulseDecay) * effectParamaters.LabelAlpha;
 			}
-			this.Material.SetFloat("_Amount", num);
+			this.Material.SetFloat("_Amount", phase);
 		}
 	}
 
@@ -173,8 +172,8 @@ public class MainMenuPostProcess : MonoBehaviour
 	/// </summary>
 	private float Impulse(float k, float x)
 	{
-		float num = k * x;
-		return num * Mathf.Exp(1f - num);
+		float kx = k * x;
+		return kx * Mathf.Exp(1f - kx);
 	}
 
 	private void OnRenderImage(RenderTexture source, RenderTexture destination)
