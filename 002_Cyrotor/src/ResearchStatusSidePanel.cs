@@ -151,7 +151,7 @@ public class ResearchStatusSidePanel : SidePanel
 	}
 
 	/// <summary>
-	/// Runs every frame during a drag. num is the target slot, and -1 means no valid slot. The
+	/// Runs every frame during a drag. targetSlot is the target slot, and -1 means no valid slot. The
 	/// dragged item is hidden, so the visible count is one less than the list count.
 	/// </summary>
 	protected override void SpecificUpdate()
@@ -161,7 +161,7 @@ public class ResearchStatusSidePanel : SidePanel
 		{
 			return;
 		}
-		int num = -1;
+		int targetSlot = -1;
 		if (this.ResearchQueue.GetVisibleChildrenCount() == 0)
 		{
 			this.CancelDrag();
@@ -179,50 +179,50 @@ public class ResearchStatusSidePanel : SidePanel
 			this.DragFrame.X = screenPoint.x - globalPosition.x + 4f;
 			this.DragFrame.Y = screenPoint.y - globalPosition.y + 4f;
 			this.InsertionMarker.Visible = false;
-			Rect globalPosition2 = this.ResearchQueueSW.Viewport.GetGlobalPosition();
-			if (globalPosition2.Contains(screenPoint))
+			Rect viewportPosition = this.ResearchQueueSW.Viewport.GetGlobalPosition();
+			if (viewportPosition.Contains(screenPoint))
 			{
 				// The cursor is converted to viewport space, then shifted by the scroll offset and
 				// the left margin. Dividing by the item pitch and rounding gives the nearest gap.
 				// Example: width 60, spacing 4, margin 2, no scroll, cursor x 100 gives (100 - 2)
 				// / 64 = 1.53, which rounds to slot 2.
-				screenPoint.x -= globalPosition2.x;
-				screenPoint.y -= globalPosition2.y;
+				screenPoint.x -= viewportPosition.x;
+				screenPoint.y -= viewportPosition.y;
 				// Assumes all items share the width of the first child.
 				float width = this.ResearchQueue.Children[0].Width;
-				float num2 = screenPoint.x - this.ResearchQueueSW.VirtualArea.X;
-				num2 -= this.ResearchQueue.HorizontalMargin;
-				num = Mathf.RoundToInt(num2 / (width + this.ResearchQueue.HorizontalSpacing));
+				float cursorOffset = screenPoint.x - this.ResearchQueueSW.VirtualArea.X;
+				cursorOffset -= this.ResearchQueue.HorizontalMargin;
+				targetSlot = Mathf.RoundToInt(cursorOffset / (width + this.ResearchQueue.HorizontalSpacing));
 				// Slots run from 0 to the visible count inclusive, where the top value means after
 				// the last item.
-				if (num >= 0 && num <= this.ResearchQueue.GetVisibleChildrenCount())
+				if (targetSlot >= 0 && targetSlot <= this.ResearchQueue.GetVisibleChildrenCount())
 				{
 					this.InsertionMarker.Visible = true;
-					// This is the left edge of item num. The marker is centred on it, and for num
+					// This is the left edge of item targetSlot. The marker is centred on it, and for targetSlot
 					// > 0 it is pulled back half a gap so it sits between two items. Example:
 					// margin 2, slot 2, spacing 4, width 60, marker 6, which gives 2 + 8 + 120 - 3
 					// - 2 = 125.
-					float num3 = this.ResearchQueue.HorizontalMargin + (float)num * this.ResearchQueue.HorizontalSpacing + (float)num * width + this.ResearchQueueSW.VirtualArea.X;
-					num3 -= this.InsertionMarker.Width * 0.5f;
-					if (num > 0)
+					float markerX = this.ResearchQueue.HorizontalMargin + (float)targetSlot * this.ResearchQueue.HorizontalSpacing + (float)targetSlot * width + this.ResearchQueueSW.VirtualArea.X;
+					markerX -= this.InsertionMarker.Width * 0.5f;
+					if (targetSlot > 0)
 					{
-						num3 -= this.ResearchQueue.HorizontalSpacing * 0.5f;
+						markerX -= this.ResearchQueue.HorizontalSpacing * 0.5f;
 					}
-					this.InsertionMarker.X = num3;
+					this.InsertionMarker.X = markerX;
 					this.InsertionMarker.Y = this.ResearchQueue.Y + this.ResearchQueue.VerticalMargin;
 				}
 				else
 				{
-					num = -1;
+					targetSlot = -1;
 				}
 			}
 		}
 		// A release outside any valid slot only cancels. A valid slot posts the move order and
-		// mirrors it in the local list right away. num counts visible items, which exclude the
+		// mirrors it in the local list right away. targetSlot counts visible items, which exclude the
 		// dragged one, so it indexes the list after Remove. A value past the end appends.
 		if (Input.GetMouseButtonUp(0))
 		{
-			if (num >= 0)
+			if (targetSlot >= 0)
 			{
 				PlayerController activePlayerController = Gui.GetActivePlayerController();
 				// The authoritative construction is matched by technology name. If no match is
@@ -230,16 +230,16 @@ public class ResearchStatusSidePanel : SidePanel
 				Construction construction = this.privateDepartmentOfScience.ResearchQueue.Get((Construction c) => c.ConstructibleElement.Name == this.draggedGuiTechnology.Name);
 				if (construction != null)
 				{
-					OrderMoveResearch order = new OrderMoveResearch(activePlayerController.Empire.Index, construction.GUID, num);
+					OrderMoveResearch order = new OrderMoveResearch(activePlayerController.Empire.Index, construction.GUID, targetSlot);
 					activePlayerController.PostOrder(order);
 					this.guiTechnologiesQueue.Remove(this.draggedGuiTechnology);
-					if (num >= this.guiTechnologiesQueue.Count)
+					if (targetSlot >= this.guiTechnologiesQueue.Count)
 					{
 						this.guiTechnologiesQueue.Add(this.draggedGuiTechnology);
 					}
 					else
 					{
-						this.guiTechnologiesQueue.Insert(num, this.draggedGuiTechnology);
+						this.guiTechnologiesQueue.Insert(targetSlot, this.draggedGuiTechnology);
 					}
 				}
 			}
@@ -256,16 +256,16 @@ public class ResearchStatusSidePanel : SidePanel
 		this.NetScienceTooltip.Target = guiSimulationProperty;
 		this.NetScienceTooltip.Context = this.InspectedEmpire.SimulationObject;
 		// The surplus is the stock capped at the maximum. Zero or less hides the surplus group.
-		float num = this.InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.EmpireResearchStock);
-		float propertyValue = this.InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireResearchStock);
-		num = Math.Min(num, propertyValue);
-		if (num <= 0f)
+		float scienceSurplus = this.InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.EmpireResearchStock);
+		float maximumStock = this.InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireResearchStock);
+		scienceSurplus = Math.Min(scienceSurplus, maximumStock);
+		if (scienceSurplus <= 0f)
 		{
 			this.ScienceSurplusGroup.Visible = false;
 			return;
 		}
 		this.ScienceSurplusGroup.Visible = true;
-		this.ScienceSurplusLabel.Text = num.ToString(0, false, false) + " " + symbolString;
+		this.ScienceSurplusLabel.Text = scienceSurplus.ToString(0, false, false) + " " + symbolString;
 		SimulationProperty property = this.InspectedEmpire.SimulationObject.GetProperty(SimulationProperties.Empire.MaximumEmpireResearchStock);
 		// The tooltip quotes the base value of the maximum stock, not its modified value.
 		this.ScienceSurplusGroup.AgeTooltip.Content = Gui.Localize("%ScienceSurplusDescription", property.BaseValue.ToString(0, false, false));
