@@ -46,66 +46,66 @@ public class SquadronMatch_Duel : SquadronMatch
         // Requires at least one involved contender across all groups; the slowest one is
         // dereferenced below.
         this.position = Vector3.zero;
-        float num = 0f;
-        int num2 = 0;
+        float meanSpeed = 0f;
+        int contenderCount = 0;
         // Starts at float max so the first contender becomes the slowest; on ties the earliest one
         // is kept.
-        float num3 = 3.40282347E+38f;
-        ISquadronMatchContender squadronMatchContender = null;
-        float num4 = 0f;
-        float num5 = 0f;
+        float slowestSpeed = float.MaxValue;
+        ISquadronMatchContender slowestContender = null;
+        float longestSequenceDuration = 0f;
+        float longestAttackDuration = 0f;
         for (int i = 0; i < base.groups.Count; i++)
         {
             SquadronMatchGroup squadronMatchGroup = base.groups[i];
             for (int j = 0; j < squadronMatchGroup.InvolvedContenders.Count; j++)
             {
                 SquadronMatchGroup.MatchContender matchContender = squadronMatchGroup.InvolvedContenders[j];
-                num2++;
-                float propertyValue = matchContender.Contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.Speed);
-                num += propertyValue;
-                if (propertyValue < num3)
+                contenderCount++;
+                float speed = matchContender.Contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.Speed);
+                meanSpeed += speed;
+                if (speed < slowestSpeed)
                 {
-                    num3 = propertyValue;
-                    squadronMatchContender = matchContender.Contender;
+                    slowestSpeed = speed;
+                    slowestContender = matchContender.Contender;
                 }
-                float propertyValue2 = matchContender.Contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.DuelSequenceDuration);
-                if (propertyValue2 > num4)
+                float sequenceDuration = matchContender.Contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.DuelSequenceDuration);
+                if (sequenceDuration > longestSequenceDuration)
                 {
-                    num4 = propertyValue2;
+                    longestSequenceDuration = sequenceDuration;
                 }
-                float propertyValue3 = matchContender.Contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.DuelAttackDuration);
-                if (propertyValue3 > num5)
+                float attackDuration = matchContender.Contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.DuelAttackDuration);
+                if (attackDuration > longestAttackDuration)
                 {
-                    num5 = propertyValue3;
+                    longestAttackDuration = attackDuration;
                 }
             }
         }
-        num /= (float)num2;
-        float num6 = 0f;
+        meanSpeed /= (float)contenderCount;
+        float weightSum = 0f;
         for (int k = 0; k < base.groups.Count; k++)
         {
-            SquadronMatchGroup squadronMatchGroup2 = base.groups[k];
-            for (int l = 0; l < squadronMatchGroup2.InvolvedContenders.Count; l++)
+            SquadronMatchGroup squadronMatchGroup = base.groups[k];
+            for (int l = 0; l < squadronMatchGroup.InvolvedContenders.Count; l++)
             {
-                SquadronMatchGroup.MatchContender matchContender2 = squadronMatchGroup2.InvolvedContenders[l];
+                SquadronMatchGroup.MatchContender matchContender = squadronMatchGroup.InvolvedContenders[l];
                 // Weight is speed over mean speed. The final division by the weight sum cancels
                 // the mean, so faster squadrons pull the point toward themselves. Speeds 10 and 30
                 // at x=0 and x=40: mean 20, weights 0.5 and 1.5, point (0 + 60) / 2 = 30.
-                float num7 = matchContender2.Contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.Speed) / num;
-                Vector3 b = matchContender2.Contender.Position * num7;
+                float weight = matchContender.Contender.SimulationObject.GetPropertyValue(SimulationProperties.ShipModule_Squadron.Speed) / meanSpeed;
+                Vector3 b = matchContender.Contender.Position * weight;
                 this.position += b;
-                num6 += num7;
+                weightSum += weight;
             }
         }
-        this.position /= num6;
+        this.position /= weightSum;
         // Setup time is based on the slowest squadron only. In the example that gives 30 / 10 = 3,
         // plus that squadron's availability delay.
-        float num8 = Vector3.Distance(this.position, squadronMatchContender.Position);
-        base.setupDuration = (double)(num8 / num3);
-        base.setupDuration += squadronMatchContender.GetDelayBeforeBeingAvailable(simulation.CurrentTime);
+        float distance = Vector3.Distance(this.position, slowestContender.Position);
+        base.setupDuration = (double)(distance / slowestSpeed);
+        base.setupDuration += slowestContender.GetDelayBeforeBeingAvailable(simulation.CurrentTime);
         base.setupDuration = Math.Max(base.setupDuration, (double)SquadronMotionDurationDefinition.MotionMinDuration);
-        base.SolvingPhaseDuration = (double)num4;
-        base.SolvingPhaseAttackDuration = (double)num5;
+        base.SolvingPhaseDuration = (double)longestSequenceDuration;
+        base.SolvingPhaseAttackDuration = (double)longestAttackDuration;
         base.Setup(simulation);
     }
 
@@ -123,11 +123,11 @@ public class SquadronMatch_Duel : SquadronMatch
                     // the same group raise none.
                     if (i != k)
                     {
-                        SquadronMatchGroup squadronMatchGroup2 = base.groups[k];
-                        for (int l = 0; l < squadronMatchGroup2.InvolvedContenders.Count; l++)
+                        SquadronMatchGroup otherGroup = base.groups[k];
+                        for (int l = 0; l < otherGroup.InvolvedContenders.Count; l++)
                         {
-                            SquadronMatchGroup.MatchContender matchContender2 = squadronMatchGroup2.InvolvedContenders[l];
-                            simulation.RaiseBattleSimulationEvent(EncounterEventType.Squadron_MatchImminent_Duel, matchContender.Contender, matchContender2.Contender, null, false, 0u);
+                            SquadronMatchGroup.MatchContender otherContender = otherGroup.InvolvedContenders[l];
+                            simulation.RaiseBattleSimulationEvent(EncounterEventType.Squadron_MatchImminent_Duel, matchContender.Contender, otherContender.Contender, null, false, 0u);
                         }
                     }
                 }
