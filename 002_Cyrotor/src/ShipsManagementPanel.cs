@@ -131,15 +131,15 @@ public partial class ShipsManagementPanel : GuiPanel
 	{
 		AgeTooltip ageTooltip = ((AgeControl)button).AgeTransform.AgeTooltip;
 		List<FailureInfo> list = new List<FailureInfo>();
-		((AgeControl)button).Enable = DepartmentOfDefense.CanRepairShips(Gui.PlayerEmpire, ships, out float num, list);
+		((AgeControl)button).Enable = DepartmentOfDefense.CanRepairShips(Gui.PlayerEmpire, ships, out float repairCost, list);
 		string text;
-		if (num == 0.0)
+		if (repairCost == 0.0)
 		{
 			text = Gui.Localize("%FleetRepairNoCostDescription");
 		}
 		else
 		{
-			text = Gui.Localize("%FleetRepairDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false));
+			text = Gui.Localize("%FleetRepairDescription", Cyrotor.Extensions.FloatExtensions.ToString(repairCost, 0, false, false));
 		}
 		((AgeControl)button).AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(text, list);
 	}
@@ -286,15 +286,15 @@ public partial class ShipsManagementPanel : GuiPanel
 			{
 				// Total ships over all selected garrisons. Only more than one picks the plural
 				// text, so 0 and 1 both use the single form.
-				int num = 0;
+				int shipCount = 0;
 				for (int i = 0; i < selectedGarrisons.Count; i++)
 				{
-					num += selectedGarrisons[i].ShipsCount;
+					shipCount += selectedGarrisons[i].ShipsCount;
 				}
 				string key = null;
 				string text = null;
 				string leaderAndFaction = Gui.GuiWrapperProviderService.GetGuiEmpire(empire).GetLeaderAndFaction(Gui.PlayerEmpire, false, true);
-				if (num > 1)
+				if (shipCount > 1)
 				{
 					key = "%FleetsScreenOtherEmpireShipsContentFormatPlural";
 					text = "%FleetsScreenOtherEmpireShipsContentDescriptionPlural";
@@ -317,7 +317,7 @@ public partial class ShipsManagementPanel : GuiPanel
 				{
 					leaderAndFaction = Gui.GuiWrapperProviderService.GetGuiEmpire(empire).GetLeaderAndFaction(Gui.PlayerEmpire, false, true);
 				}
-				OtherEmpireContent.Text = Gui.Localize(key, num, leaderAndFaction);
+				OtherEmpireContent.Text = Gui.Localize(key, shipCount, leaderAndFaction);
 				OtherEmpireBanner.AgeTooltip.Content = text;
 			}
 		}
@@ -581,16 +581,16 @@ public partial class ShipsManagementPanel : GuiPanel
 			CreateButton.Enable = false;
 			((AgeControl)CreateButton).AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfo("%FleetCreateFromShipsDescription", failureReason);
 		}
-		bool flag = false;
+		bool hasHangarSelection = false;
 		foreach (KeyValuePair<Garrison, List<Ship>> item in selectedShipsPerGarrison)
 		{
 			if (item.Key is Hangar)
 			{
-				flag = true;
+				hasHangarSelection = true;
 				break;
 			}
 		}
-		if (flag && CreateButton.Visible && CreateButton.Enable)
+		if (hasHangarSelection && CreateButton.Visible && CreateButton.Enable)
 		{
 			if (string.IsNullOrEmpty(createTutorialKey))
 			{
@@ -621,29 +621,29 @@ public partial class ShipsManagementPanel : GuiPanel
 	private void RefreshScrapButton()
 	{
 		List<Ship> selectedShips = GetSelectedShips(withHero: true);
-		float num = 0f;
+		float scrapValue = 0f;
 		for (int i = 0; i < selectedShips.Count; i++)
 		{
-			num += DepartmentOfTheTreasury.GetScrapValue(Gui.PlayerEmpire, selectedShips[i]);
+			scrapValue += DepartmentOfTheTreasury.GetScrapValue(Gui.PlayerEmpire, selectedShips[i]);
 		}
 		for (int j = 0; j < selectedShips.Count; j++)
 		{
 			if (!DepartmentOfDefense.CanScrapShip(selectedShips[j], out FailureInfo failureReason))
 			{
 				((AgeControl)ScrapButton).Enable = false;
-				((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = string.Format(Gui.FormatFailureInfo("%FleetScrapDescription", failureReason), Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false));
+				((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = string.Format(Gui.FormatFailureInfo("%FleetScrapDescription", failureReason), Cyrotor.Extensions.FloatExtensions.ToString(scrapValue, 0, false, false));
 				return;
 			}
 		}
 		if (selectedShips.Count > 0)
 		{
 			((AgeControl)ScrapButton).Enable = true;
-			((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetScrapDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false));
+			((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetScrapDescription", Cyrotor.Extensions.FloatExtensions.ToString(scrapValue, 0, false, false));
 		}
 		else
 		{
 			((AgeControl)ScrapButton).Enable = false;
-			((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetScrapDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false)), (string)FailureFlags.NoShipsSelected);
+			((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetScrapDescription", Cyrotor.Extensions.FloatExtensions.ToString(scrapValue, 0, false, false)), (string)FailureFlags.NoShipsSelected);
 		}
 	}
 
@@ -656,30 +656,30 @@ public partial class ShipsManagementPanel : GuiPanel
 		ITradingManagementService service = Services.GetService<ITradingManagementService>();
 		Gui.AssertNotNull(service);
 		List<Ship> selectedShips = GetSelectedShips();
-		float num = 0f;
+		float selloutPrice = 0f;
 		for (int i = 0; i < selectedShips.Count; i++)
 		{
 			float tradableShipValue = service.GetTradableShipValue(selectedShips[i]);
-			num += service.GetTradablePrice(TradableTransactionType.Sellout, DepartmentOfTheTreasury.Resources.EmpireMoney, Gui.PlayerEmpire, tradableShipValue);
+			selloutPrice += service.GetTradablePrice(TradableTransactionType.Sellout, DepartmentOfTheTreasury.Resources.EmpireMoney, Gui.PlayerEmpire, tradableShipValue);
 		}
 		for (int j = 0; j < selectedShips.Count; j++)
 		{
 			if (!DepartmentOfDefense.CanScrapShip(selectedShips[j], out FailureInfo failureReason))
 			{
 				((AgeControl)SellButton).Enable = false;
-				((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = string.Format(Gui.FormatFailureInfo("%FleetSellDescription", failureReason), Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false));
+				((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = string.Format(Gui.FormatFailureInfo("%FleetSellDescription", failureReason), Cyrotor.Extensions.FloatExtensions.ToString(selloutPrice, 0, false, false));
 				return;
 			}
 		}
 		if (selectedShips.Count > 0)
 		{
 			((AgeControl)SellButton).Enable = true;
-			((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetSellDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false));
+			((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetSellDescription", Cyrotor.Extensions.FloatExtensions.ToString(selloutPrice, 0, false, false));
 		}
 		else
 		{
 			((AgeControl)SellButton).Enable = false;
-			((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetSellDescription", Cyrotor.Extensions.FloatExtensions.ToString(num, 0, false, false)), (string)FailureFlags.NoShipsSelected);
+			((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetSellDescription", Cyrotor.Extensions.FloatExtensions.ToString(selloutPrice, 0, false, false)), (string)FailureFlags.NoShipsSelected);
 		}
 	}
 
@@ -697,7 +697,7 @@ public partial class ShipsManagementPanel : GuiPanel
 		}
 		if (Input.IsShiftKeyDown())
 		{
-			bool flag = !lastClickedShipGUID.IsValid;
+			bool inRange = !lastClickedShipGUID.IsValid;
 			foreach (Garrison key in selectedShipsPerGarrison.Keys)
 			{
 				for (int i = 0; i < key.Ships.Count; i++)
@@ -705,15 +705,15 @@ public partial class ShipsManagementPanel : GuiPanel
 					Ship ship = key.Ships[i];
 					// Keeps the range from closing on the same ship that opened it.
 					bool justStarted = false;
-					if (!flag && (ship.GUID == lastClickedShipGUID || ship == shipItem.GuiShip.Ship))
+					if (!inRange && (ship.GUID == lastClickedShipGUID || ship == shipItem.GuiShip.Ship))
 					{
-						flag = true;
+						inRange = true;
 						justStarted = true;
 					}
-					SelectShip(ship, flag);
-					if (!justStarted && flag && (ship.GUID == lastClickedShipGUID || ship == shipItem.GuiShip.Ship))
+					SelectShip(ship, inRange);
+					if (!justStarted && inRange && (ship.GUID == lastClickedShipGUID || ship == shipItem.GuiShip.Ship))
 					{
-						flag = false;
+						inRange = false;
 					}
 				}
 			}
