@@ -121,8 +121,8 @@ public class RealizationDiscoveryEnvironmentController : HxFxBehaviour
 		{
 			return;
 		}
-		float num = (float)this.HorizontalMargin;
-		GUI.Label(new Rect(num, startTop, (float)width, (float)this.TitleHeight), "Available env", "Title");
+		float left = (float)this.HorizontalMargin;
+		GUI.Label(new Rect(left, startTop, (float)width, (float)this.TitleHeight), "Available env", "Title");
 		startTop += (float)(this.TitleHeight + this.VerticalSeparator);
 		string text = "null";
 		if (this.SunPrefabs != null && this.SunPrefabIndex >= 0 && this.SunPrefabIndex < this.SunPrefabs.Length)
@@ -136,15 +136,15 @@ public class RealizationDiscoveryEnvironmentController : HxFxBehaviour
 			text = text.Substring(value.Length);
 		}
 		// Leaves room for the two buttons. With the defaults, 270 - 40 - 10 - 8 = 212.
-		float num2 = (float)(width - 2 * this.PlusButtonWidth - this.HorizontalSeparator * 2 - 2 * this.HorizontalMargin);
-		GUI.Label(new Rect(num, startTop, num2, (float)this.TitleHeight), text);
+		float labelWidth = (float)(width - 2 * this.PlusButtonWidth - this.HorizontalSeparator * 2 - 2 * this.HorizontalMargin);
+		GUI.Label(new Rect(left, startTop, labelWidth, (float)this.TitleHeight), text);
 		int sunPrefabIndex = this.SunPrefabIndex;
-		if (GUI.Button(new Rect(num + num2 + (float)this.HorizontalSeparator, startTop, (float)this.PlusButtonWidth, (float)this.TitleHeight), "+"))
+		if (GUI.Button(new Rect(left + labelWidth + (float)this.HorizontalSeparator, startTop, (float)this.PlusButtonWidth, (float)this.TitleHeight), "+"))
 		{
 			// Wraps around. "+" on the last prefab returns to 0.
 			sunPrefabIndex = (sunPrefabIndex + 1) % this.SunPrefabs.Length;
 		}
-		if (GUI.Button(new Rect(num + num2 + (float)(2 * this.HorizontalSeparator) + (float)this.PlusButtonWidth, startTop, (float)this.PlusButtonWidth, (float)this.TitleHeight), "-"))
+		if (GUI.Button(new Rect(left + labelWidth + (float)(2 * this.HorizontalSeparator) + (float)this.PlusButtonWidth, startTop, (float)this.PlusButtonWidth, (float)this.TitleHeight), "-"))
 		{
 			// Adding Length keeps the operand non-negative, so "-" on index 0 gives Length - 1
 			// rather than -1.
@@ -163,17 +163,17 @@ public class RealizationDiscoveryEnvironmentController : HxFxBehaviour
 			}
 		}
 		startTop += (float)(this.TitleHeight + this.VerticalSeparator);
-		float num3 = (float)(this.LineHeight + this.VerticalSeparator) * (float)this.availableSequenceDefinitions.Count;
-		this.entitiesScrollPosition = GUI.BeginScrollView(new Rect(num, startTop, (float)(width - 2), num3), this.entitiesScrollPosition, new Rect(num, startTop, (float)(width - 16), (float)(this.availableSequenceDefinitions.Count * this.LineHeight)));
-		float num4 = startTop;
+		float scrollHeight = (float)(this.LineHeight + this.VerticalSeparator) * (float)this.availableSequenceDefinitions.Count;
+		this.entitiesScrollPosition = GUI.BeginScrollView(new Rect(left, startTop, (float)(width - 2), scrollHeight), this.entitiesScrollPosition, new Rect(left, startTop, (float)(width - 16), (float)(this.availableSequenceDefinitions.Count * this.LineHeight)));
+		float lineTop = startTop;
 		SystemDiscoverySequenceDefinition next = this.selectedSequenceDefinition;
 		for (int i = 0; i < this.availableSequenceDefinitions.Count; i++)
 		{
-			if (GUI.Button(new Rect(num, num4, (float)(width - this.HorizontalMargin * 2), (float)this.LineHeight), (string)this.availableSequenceDefinitions[i].Name))
+			if (GUI.Button(new Rect(left, lineTop, (float)(width - this.HorizontalMargin * 2), (float)this.LineHeight), (string)this.availableSequenceDefinitions[i].Name))
 			{
 				next = this.availableSequenceDefinitions[i];
 			}
-			num4 += (float)(this.LineHeight + this.VerticalSeparator);
+			lineTop += (float)(this.LineHeight + this.VerticalSeparator);
 		}
 		// Clicking the row that is already selected leaves next unchanged and triggers no rebuild.
 		if (next != this.selectedSequenceDefinition)
@@ -184,7 +184,7 @@ public class RealizationDiscoveryEnvironmentController : HxFxBehaviour
 				this.RefreshEnvironment();
 			};
 		}
-		startTop = num4 + (float)this.VerticalSeparator;
+		startTop = lineTop + (float)this.VerticalSeparator;
 		GUI.EndScrollView();
 	}
 
@@ -292,17 +292,17 @@ public class RealizationDiscoveryEnvironmentController : HxFxBehaviour
 		for (int l = 0; l < this.selectedSequenceShipObjects.Length; l++)
 		{
 			this.selectedSequenceShipSelectorIndexes[l] = 0;
-			DiscoverySpaceShipController componentInChildren2 = this.selectedSequenceShipObjects[l].GetComponentInChildren<DiscoverySpaceShipController>();
-			if (componentInChildren2 != null)
+			DiscoverySpaceShipController shipController = this.selectedSequenceShipObjects[l].GetComponentInChildren<DiscoverySpaceShipController>();
+			if (shipController != null)
 			{
 				// The selector index is recorded even when it has no matching prefab, so saving
 				// writes it back unchanged. The prefab is applied only when the index is in range
 				// and its entry is set.
-				int num = this.selectedSequenceDefinition.ShipTransformations[l].SelectorIndex;
-				this.selectedSequenceShipSelectorIndexes[l] = num;
-				if (num < this.ShipPrefabs.Length && this.ShipPrefabs[num] != null)
+				int selectorIndex = this.selectedSequenceDefinition.ShipTransformations[l].SelectorIndex;
+				this.selectedSequenceShipSelectorIndexes[l] = selectorIndex;
+				if (selectorIndex < this.ShipPrefabs.Length && this.ShipPrefabs[selectorIndex] != null)
 				{
-					componentInChildren2.SetContentFromShipPrefab(this.ShipPrefabs[num]);
+					shipController.SetContentFromShipPrefab(this.ShipPrefabs[selectorIndex]);
 				}
 			}
 		}
@@ -315,8 +315,8 @@ public class RealizationDiscoveryEnvironmentController : HxFxBehaviour
 	/// </summary>
 	private void UpdatePlanetRadiusFromPlanetSizes()
 	{
-		int num = (this.selectedSequencePlanetTransforms != null) ? this.selectedSequencePlanetTransforms.Length : 0;
-		for (int i = 0; i < num; i++)
+		int planetCount = (this.selectedSequencePlanetTransforms != null) ? this.selectedSequencePlanetTransforms.Length : 0;
+		for (int i = 0; i < planetCount; i++)
 		{
 			PlanetoidRenderer componentInChildren = this.selectedSequencePlanetTransforms[i].GetComponentInChildren<PlanetoidRenderer>();
 			string a = this.PlanetSizes[this.selectedSequencePlanetSizes[i]];
