@@ -237,26 +237,26 @@ public class AdvancedEncounterReportModalWindow : GuiModalWindow, ISelectedEncou
 		PlayerDamageGauge.Refresh(PlayerEncounterGroup, EnemyEncounterGroup, ShowMissedDamageToggle.State, "Player");
 		PlayerTotalDamageLabel.TintColor = PlayerLeaderEmpire.Color;
 		PlayerTotalDamageFrame.TintColor = PlayerLeaderEmpire.Color;
-		float propertyValue = DamageGauge.GetFlotillasPropertyValue(PlayerEncounterGroup, SimulationProperties.Flotilla.DamageApplied);
-		PlayerTotalDamageLabel.Text = Gui.FormatAmount(propertyValue, true, true, false) + " [damageApplied]";
+		float playerDamage = DamageGauge.GetFlotillasPropertyValue(PlayerEncounterGroup, SimulationProperties.Flotilla.DamageApplied);
+		PlayerTotalDamageLabel.Text = Gui.FormatAmount(playerDamage, true, true, false) + " [damageApplied]";
 		// The tooltip shows the floored total, so 12.7 damage reads as 12 there.
-		PlayerTotalDamageTooltip.Content = Gui.Localize("%AdvancedReportModalWindowPlayerTotalDamageDescription", Mathf.Floor(propertyValue).ToString());
+		PlayerTotalDamageTooltip.Content = Gui.Localize("%AdvancedReportModalWindowPlayerTotalDamageDescription", Mathf.Floor(playerDamage).ToString());
 		EnemyDamageGauge.Refresh(EnemyEncounterGroup, PlayerEncounterGroup, ShowMissedDamageToggle.State, "Enemy");
 		EnemyTotalDamageLabel.TintColor = EnemyLeaderEmpire.Color;
 		EnemyTotalDamageFrame.TintColor = EnemyLeaderEmpire.Color;
-		float propertyValue2 = DamageGauge.GetFlotillasPropertyValue(EnemyEncounterGroup, SimulationProperties.Flotilla.DamageApplied);
-		EnemyTotalDamageLabel.Text = Gui.FormatAmount(propertyValue2, true, true, false) + " [damageReceived]";
-		EnemyTotalDamageTooltip.Content = Gui.Localize("%AdvancedReportModalWindowEnemyTotalDamageDescription", Mathf.Floor(propertyValue2).ToString());
+		float enemyDamage = DamageGauge.GetFlotillasPropertyValue(EnemyEncounterGroup, SimulationProperties.Flotilla.DamageApplied);
+		EnemyTotalDamageLabel.Text = Gui.FormatAmount(enemyDamage, true, true, false) + " [damageReceived]";
+		EnemyTotalDamageTooltip.Content = Gui.Localize("%AdvancedReportModalWindowEnemyTotalDamageDescription", Mathf.Floor(enemyDamage).ToString());
 		// The phase list must be filtered before the container binds one item per entry. Null
 		// entries become empty rows.
 		FilterPhaseReports();
 		AdvancedReportPhaseItemContainer.RefreshChildrenIList(filteredPhaseReports, RefreshAdvancedReportPhaseItems);
 		if (PlayerEncounterGroup != null && EnemyEncounterGroup != null)
 		{
-			bool propertyValue3 = PlayerEncounterGroup.HasRetreated();
-			bool propertyValue4 = EnemyEncounterGroup.HasRetreated();
+			bool playerRetreated = PlayerEncounterGroup.HasRetreated();
+			bool enemyRetreated = EnemyEncounterGroup.HasRetreated();
 			// The camouflage label is hidden as soon as either side has retreated.
-			RefreshCamouflageLabel(propertyValue3 || propertyValue4);
+			RefreshCamouflageLabel(playerRetreated || enemyRetreated);
 		}
 		// Content stays hidden until OnEndShow, so it only appears once the show transition has
 		// finished.
@@ -363,9 +363,9 @@ public class AdvancedEncounterReportModalWindow : GuiModalWindow, ISelectedEncou
 	{
 		// The label shows total and remaining command points. For example, 10 CP with 4 lost shows
 		// 10 and 6.
-		float propertyValue = encounterGroup.GetPropertyValue(SimulationProperties.EncounterGroup.CommandPoints);
-		float num = propertyValue - encounterGroup.GetPropertyValue(SimulationProperties.EncounterGroup.LostCP);
-		label.Text = Gui.Localize("%AdvancedReportModalWindowCommandPointsTitle", propertyValue, num);
+		float commandPoints = encounterGroup.GetPropertyValue(SimulationProperties.EncounterGroup.CommandPoints);
+		float remainingCommandPoints = commandPoints - encounterGroup.GetPropertyValue(SimulationProperties.EncounterGroup.LostCP);
+		label.Text = Gui.Localize("%AdvancedReportModalWindowCommandPointsTitle", commandPoints, remainingCommandPoints);
 		frame.TintColor = encounterGroup.Leader.Empire.Color;
 	}
 
@@ -410,47 +410,47 @@ public class AdvancedEncounterReportModalWindow : GuiModalWindow, ISelectedEncou
 	{
 		for (int i = 0; i < PlayerFlotillaCard2DContainer.Children.Count; i++)
 		{
-			EncounterPlayFlotillaCard2D component = PlayerFlotillaCard2DContainer.Children[i].GetComponent<EncounterPlayFlotillaCard2D>();
-			if (component.Card3D.VisualFlotillaIndex == flotillaStatItem.VisualFlotillaIndex)
+			EncounterPlayFlotillaCard2D playerCard = PlayerFlotillaCard2DContainer.Children[i].GetComponent<EncounterPlayFlotillaCard2D>();
+			if (playerCard.Card3D.VisualFlotillaIndex == flotillaStatItem.VisualFlotillaIndex)
 			{
-				AgeControlToggle component2 = component.Card3D.FlotillaIndex.GetComponent<AgeControlToggle>();
-				if (component2 != null)
+				AgeControlToggle toggle = playerCard.Card3D.FlotillaIndex.GetComponent<AgeControlToggle>();
+				if (toggle != null)
 				{
-					component2.State = state;
+					toggle.State = state;
 				}
-				component2 = component.RangeIconGroup.GetComponent<AgeControlToggle>();
-				if (component2 != null)
+				toggle = playerCard.RangeIconGroup.GetComponent<AgeControlToggle>();
+				if (toggle != null)
 				{
-					component2.State = state;
+					toggle.State = state;
 				}
 			}
 		}
 		for (int j = 0; j < EnemyFlotillaCard2DContainer.Children.Count; j++)
 		{
-			EncounterPlayFlotillaCard2D component3 = EnemyFlotillaCard2DContainer.Children[j].GetComponent<EncounterPlayFlotillaCard2D>();
-			if (component3.Card3D.VisualFlotillaIndex == flotillaStatItem.VisualFlotillaIndex)
+			EncounterPlayFlotillaCard2D enemyCard = EnemyFlotillaCard2DContainer.Children[j].GetComponent<EncounterPlayFlotillaCard2D>();
+			if (enemyCard.Card3D.VisualFlotillaIndex == flotillaStatItem.VisualFlotillaIndex)
 			{
-				AgeControlToggle component4 = component3.Card3D.FlotillaIndex.GetComponent<AgeControlToggle>();
-				if (component4 != null)
+				AgeControlToggle toggle = enemyCard.Card3D.FlotillaIndex.GetComponent<AgeControlToggle>();
+				if (toggle != null)
 				{
-					component4.State = state;
+					toggle.State = state;
 				}
-				component4 = component3.RangeIconGroup.GetComponent<AgeControlToggle>();
-				if (component4 != null)
+				toggle = enemyCard.RangeIconGroup.GetComponent<AgeControlToggle>();
+				if (toggle != null)
 				{
-					component4.State = state;
+					toggle.State = state;
 				}
 			}
 		}
 		for (int k = 0; k < AdvancedReportPhaseItemContainer.Children.Count; k++)
 		{
-			AdvancedReportPhaseItem component5 = AdvancedReportPhaseItemContainer.Children[k].GetComponent<AdvancedReportPhaseItem>();
-			if (component5.ItemIndex == flotillaStatItem.PhaseItemIndex)
+			AdvancedReportPhaseItem phaseItem = AdvancedReportPhaseItemContainer.Children[k].GetComponent<AdvancedReportPhaseItem>();
+			if (phaseItem.ItemIndex == flotillaStatItem.PhaseItemIndex)
 			{
-				AgeControlToggle component6 = component5.PhaseNameGroup.GetComponent<AgeControlToggle>();
-				if (component6 != null)
+				AgeControlToggle toggle = phaseItem.PhaseNameGroup.GetComponent<AgeControlToggle>();
+				if (toggle != null)
 				{
-					component6.State = state;
+					toggle.State = state;
 				}
 			}
 		}
