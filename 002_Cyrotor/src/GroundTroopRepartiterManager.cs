@@ -59,11 +59,11 @@ public class GroundTroopRepartiterManager
         {
             for (int index = 0; index < this.repartiters.Length; index++)
             {
-                GroundTroopRepartiter repartiter2 = this.repartiters[index];
-                repartiter2.FilterGroup.Enable = false;
+                GroundTroopRepartiter repartiter = this.repartiters[index];
+                repartiter.FilterGroup.Enable = false;
                 // Without a department each line is disabled and reset to 0 of 1, which keeps
                 // Reset's positive-total assertion true.
-                repartiter2.Reset(0f, 1f);
+                repartiter.Reset(0f, 1f);
             }
         }
         // Button blocking depends on every line, so it is recomputed only after all lines are
@@ -114,52 +114,52 @@ public class GroundTroopRepartiterManager
                 this.compensatorList.Add(repartiter);
             }
         }
-        float num = -delta;
-        float num2 = Mathf.Sign(num);
-        bool flag = false;
-        while (!flag && this.compensatorList.Count > 0)
+        float compensation = -delta;
+        float compensationSign = Mathf.Sign(compensation);
+        bool allAccepted = false;
+        while (!allAccepted && this.compensatorList.Count > 0)
         {
-            flag = true;
-            compensationDelta = Mathf.Abs(num / (float)this.compensatorList.Count);
+            allAccepted = true;
+            compensationDelta = Mathf.Abs(compensation / (float)this.compensatorList.Count);
             compensationDelta = Mathf.Max(compensationDelta, this.minimalDelta);
-            compensationDelta *= num2;
+            compensationDelta *= compensationSign;
             // One line is dropped per pass, and then the share is recomputed for the smaller set.
-            for (int index = this.compensatorList.Count - 1; index >= 0 && flag; index--)
+            for (int index = this.compensatorList.Count - 1; index >= 0 && allAccepted; index--)
             {
                 GroundTroopRepartiter repartiter = this.compensatorList[index];
                 if (!repartiter.CanApplyDelta(compensationDelta))
                 {
                     this.compensatorList.RemoveAt(index);
-                    flag = false;
+                    allAccepted = false;
                 }
             }
         }
         // With no compensators left this is 0, so any nonzero delta fails.
-        float num3 = Mathf.Abs((float)this.compensatorList.Count * compensationDelta);
-        return num3 >= Mathf.Abs(delta);
+        float absorbable = Mathf.Abs((float)this.compensatorList.Count * compensationDelta);
+        return absorbable >= Mathf.Abs(delta);
     }
 
     private void ApplyWeightChange(GroundTroopRepartiter target, float delta)
     {
-        float num = -delta;
-        float num2 = 0f;
-        if (this.PrepareWeightChange(target, delta, out num2))
+        float remainder = -delta;
+        float compensationDelta = 0f;
+        if (this.PrepareWeightChange(target, delta, out compensationDelta))
         {
             this.ApplyDelta(target, delta);
             // Stops once the remainder reaches 0. With 0.5 shares and delta 1, only the first two
             // of three lines move (-1, then -0.5, then 0).
-            for (int index = 0; index < this.compensatorList.Count && num != 0f; index++)
+            for (int index = 0; index < this.compensatorList.Count && remainder != 0f; index++)
             {
-                float share = Mathf.Abs(num) < Mathf.Abs(num2) ? num : num2;
+                float share = Mathf.Abs(remainder) < Mathf.Abs(compensationDelta) ? remainder : compensationDelta;
                 this.ApplyDelta(this.compensatorList[index], share);
-                num -= share;
+                remainder -= share;
             }
             this.compensatorList.Clear();
         }
         this.RefreshForceDisable();
         // When preparation fails nothing is applied and the remainder stays at -delta.
         // RefreshForceDisable blocks buttons whose step would fail.
-        Gui.Assert(num == 0f, "Weight not fully compensated ({0} balance)", num);
+        Gui.Assert(remainder == 0f, "Weight not fully compensated ({0} balance)", remainder);
     }
 
     private void ApplyDelta(GroundTroopRepartiter repartiter, float delta)
@@ -176,18 +176,18 @@ public class GroundTroopRepartiterManager
     private void RefreshForceDisable()
     {
         float delta = 0f;
-        float delta2 = 0f;
+        float compensationDelta = 0f;
         for (int index = 0; index < this.repartiters.Length; index++)
         {
             GroundTroopRepartiter repartiter = this.repartiters[index];
             if (!repartiter.IsLocked)
             {
                 delta = this.ComputePossibleDelta(repartiter, true);
-                repartiter.ForcePlusButtonDisable = (delta <= 0f || !this.PrepareWeightChange(repartiter, delta, out delta2));
+                repartiter.ForcePlusButtonDisable = (delta <= 0f || !this.PrepareWeightChange(repartiter, delta, out compensationDelta));
                 // PrepareWeightChange leaves its list filled, so it is cleared after every trial.
                 this.compensatorList.Clear();
                 delta = this.ComputePossibleDelta(repartiter, false);
-                repartiter.ForceMinusButtonDisable = (delta >= 0f || !this.PrepareWeightChange(repartiter, delta, out delta2));
+                repartiter.ForceMinusButtonDisable = (delta >= 0f || !this.PrepareWeightChange(repartiter, delta, out compensationDelta));
                 this.compensatorList.Clear();
             }
         }
