@@ -24,13 +24,13 @@ public class AgeGuiTechnique2D : AgeGuiTechnique
             Rect pixelViewport = Screen.Camera.PixelViewport;
             // Cotangent of half the vertical field of view; 0.017453292 converts degrees to
             // radians.
-            float num = 1f / Mathf.Tan(Screen.Camera.FieldOfView * 0.017453292f * 0.5f);
-            float num2 = 2f * num / (pixelViewport.width * Screen.Camera.ProjectionMatrix[0, 0]);
+            float centeringDepth = 1f / Mathf.Tan(Screen.Camera.FieldOfView * Mathf.Deg2Rad * 0.5f);
+            float pixelScaleX = 2f * centeringDepth / (pixelViewport.width * Screen.Camera.ProjectionMatrix[0, 0]);
             // Negative because interface y grows downward while camera y grows upward.
-            float num3 = (-2f) * num / (pixelViewport.height * Screen.Camera.ProjectionMatrix[1, 1]);
+            float pixelScaleY = (-2f) * centeringDepth / (pixelViewport.height * Screen.Camera.ProjectionMatrix[1, 1]);
             Matrix4x4 identity = Matrix4x4.identity;
-            identity[0, 0] = num2;
-            identity[1, 1] = num3;
+            identity[0, 0] = pixelScaleX;
+            identity[1, 1] = pixelScaleY;
             return identity;
         }
     }
@@ -38,23 +38,23 @@ public class AgeGuiTechnique2D : AgeGuiTechnique
     public override Matrix4x4 ComputeGuiMatrix()
     {
         Rect pixelViewport = Screen.Camera.PixelViewport;
-        float num = 1f / Mathf.Tan(Screen.Camera.FieldOfView * 0.017453292f * 0.5f);
+        float centeringDepth = 1f / Mathf.Tan(Screen.Camera.FieldOfView * Mathf.Deg2Rad * 0.5f);
         float width = pixelViewport.width;
         float height = pixelViewport.height;
-        float num2 = Screen.Camera.ProjectionMatrix[0, 0];
-        float num3 = Screen.Camera.ProjectionMatrix[1, 1];
+        float projectionScaleX = Screen.Camera.ProjectionMatrix[0, 0];
+        float projectionScaleY = Screen.Camera.ProjectionMatrix[1, 1];
         Matrix4x4 identity = Matrix4x4.identity;
-        // Scales pixels so the full viewport width spans the frustum at depth -num; dividing by
+        // Scales pixels so the full viewport width spans the frustum at depth -centeringDepth; dividing by
         // the projection term undoes its aspect scaling.
-        identity[0, 0] = 2f * num / (width * num2);
-        // Moves pixel 0 to the left frustum edge at that depth; for example, with num 2 and m00 1
+        identity[0, 0] = 2f * centeringDepth / (width * projectionScaleX);
+        // Moves pixel 0 to the left frustum edge at that depth; for example, with centeringDepth 2 and m00 1
         // the edge is x = -2.
-        identity[0, 3] = (-num) / num2;
-        identity[1, 1] = (-2f * num) / (height * num3);
-        identity[1, 3] = num / num3;
-        // At distance num the frustum height is 2 units, so one uniform unit maps to half the
+        identity[0, 3] = (-centeringDepth) / projectionScaleX;
+        identity[1, 1] = (-2f * centeringDepth) / (height * projectionScaleY);
+        identity[1, 3] = centeringDepth / projectionScaleY;
+        // At distance centeringDepth the frustum height is 2 units, so one uniform unit maps to half the
         // viewport.
-        identity[2, 3] = -num;
+        identity[2, 3] = -centeringDepth;
         return identity;
     }
     
