@@ -91,20 +91,20 @@ public class FleetActionMovementCost
 			}
 			if (this.CostsOnShipWithLowestMovementImpact != null)
 			{
-				bool flag = true;
+				bool canAfford = true;
 				ICostResolutionContext costResolutionContext = current;
 				for (int i = 0; i < this.CostsOnShipWithLowestMovementImpact.Length; i++)
 				{
 					ICost cost = this.CostsOnShipWithLowestMovementImpact[i];
 					float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, costProvider, cost, null);
-					float num = -productionCostWithBonus;
-					if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref num))
+					float withdrawal = -productionCostWithBonus;
+					if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref withdrawal))
 					{
-						flag = false;
+						canAfford = false;
 						break;
 					}
 				}
-				if (!flag)
+				if (!canAfford)
 				{
 					continue;
 				}
@@ -127,7 +127,7 @@ public class FleetActionMovementCost
 		GameEntityGUID ship = GameEntityGUID.Zero;
 		// Starting at float.MinValue lets a ship be chosen even when its cost exceeds its
 		// movement.
-		float num = float.MinValue;
+		float bestRemainingMovement = float.MinValue;
 		float movementPointsCost = 0f;
 		EntityActionComputedCost[] computedCosts = null;
 		List<EntityActionComputedCost> list = new List<EntityActionComputedCost>();
@@ -140,31 +140,31 @@ public class FleetActionMovementCost
 			}
 			if (this.CostsOnShipWithLowestMovementImpact != null)
 			{
-				bool flag = true;
+				bool canAfford = true;
 				list.Clear();
 				ICostResolutionContext costResolutionContext = current;
 				for (int i = 0; i < this.CostsOnShipWithLowestMovementImpact.Length; i++)
 				{
 					ICost cost = this.CostsOnShipWithLowestMovementImpact[i];
 					float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, costProvider, cost, null);
-					float num2 = -productionCostWithBonus;
-					if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref num2))
+					float withdrawal = -productionCostWithBonus;
+					if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref withdrawal))
 					{
-						flag = false;
+						canAfford = false;
 						break;
 					}
 					list.Add(new EntityActionComputedCost(cost.ResourceName, productionCostWithBonus));
 				}
-				if (!flag)
+				if (!canAfford)
 				{
 					continue;
 				}
 			}
-			float num3 = current.Movement - movementCostForShip;
-			if (num3 > num)
+			float remainingMovement = current.Movement - movementCostForShip;
+			if (remainingMovement > bestRemainingMovement)
 			{
 				movementPointsCost = movementCostForShip;
-				num = num3;
+				bestRemainingMovement = remainingMovement;
 				ship = current.GUID;
 				// Copied because the list is reused for the next ship. The array is empty when
 				// there are no resource costs.
@@ -198,20 +198,20 @@ public class FleetActionMovementCost
 			}
 			if (this.CostsOnShipWithLowestMovementImpact != null)
 			{
-				bool flag = true;
+				bool canAfford = true;
 				ICostResolutionContext costResolutionContext = current;
 				for (int i = 0; i < this.CostsOnShipWithLowestMovementImpact.Length; i++)
 				{
 					ICost cost = this.CostsOnShipWithLowestMovementImpact[i];
 					float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, costProvider, cost, null);
-					float num = -productionCostWithBonus;
-					if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref num))
+					float withdrawal = -productionCostWithBonus;
+					if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref withdrawal))
 					{
-						flag = false;
+						canAfford = false;
 						break;
 					}
 				}
-				if (!flag)
+				if (!canAfford)
 				{
 					FailureInfo.Add(2, FailureFlags.CannotAfford, this.CostsOnShipWithLowestMovementImpact, costResolutionContext, failureInfos);
 					continue;

@@ -64,24 +64,24 @@ public class QuestExecutionTreeCondition_HasManpower : QuestExecutionTreeConditi
     public override QuestExecutionState Execute(IQuestExecutionContext context, Cyrotor.Unity.Event.GameEvent e)
     {
         Empire empire = null;
-        int num = -1;
-        int num2 = -1;
+        int minimumAmount = -1;
+        int maximumAmount = -1;
         // Defaults to one, so any single matching system or ship is enough unless the quest asks
         // for more.
-        int num3 = 1;
+        int minimumValidLocations = 1;
 
         IEnumerable<ColonizedStarSystem> starSystems = null;
         IEnumerable<Ship> ships = null;
 
-        if (!this.MinimumAmount.TryGetValue<int>(out num))
+        if (!this.MinimumAmount.TryGetValue<int>(out minimumAmount))
         {
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid MinimumAmount !", new object[] { context.QuestDefinition.Name, base.GetType().ToString() });
             return QuestExecutionState.Failure;
         }
 
-        // Without MaximumAmount there is no upper bound. num2 is only compared when MaximumAmount
+        // Without MaximumAmount there is no upper bound. maximumAmount is only compared when MaximumAmount
         // is set.
-        if (this.MaximumAmount != null && !this.MaximumAmount.TryGetValue<int>(out num2))
+        if (this.MaximumAmount != null && !this.MaximumAmount.TryGetValue<int>(out maximumAmount))
         {
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid MaximumAmount !", new object[] { context.QuestDefinition.Name, base.GetType().ToString() });
             return QuestExecutionState.Failure;
@@ -95,17 +95,17 @@ public class QuestExecutionTreeCondition_HasManpower : QuestExecutionTreeConditi
                 Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid MinimumNumberOfValidLocations !", new object[] { context.QuestDefinition.Name, base.GetType().ToString() });
                 return QuestExecutionState.Failure;
             }
-            num3 = tempValue;
+            minimumValidLocations = tempValue;
         }
 
         // The order of the type tests matters: an empire is tried before the two collection kinds.
         // MinimumNumberOfValidLocations plays no part in the empire case.
         if (this.Location.TryGetValue<Empire>(out empire))
         {
-            float statik = ((Cyrotor.Unity.Simulation.SimulationObjectWrapper)empire).GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
-            if (statik >= num)
+            float empireManpowerStock = ((Cyrotor.Unity.Simulation.SimulationObjectWrapper)empire).GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
+            if (empireManpowerStock >= minimumAmount)
             {
-                if (this.MaximumAmount == null || statik <= num2)
+                if (this.MaximumAmount == null || empireManpowerStock <= maximumAmount)
                 {
                     return QuestExecutionState.Success;
                 }
@@ -116,19 +116,19 @@ public class QuestExecutionTreeCondition_HasManpower : QuestExecutionTreeConditi
             int validLocations = 0;
             foreach (ColonizedStarSystem starSystem in starSystems)
             {
-                float num4 = starSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
+                float manpowerStock = starSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
                 // Both bounds are inclusive. Example: minimum 10, maximum 50 and stocks 5, 20, 60
                 // give one valid location. An empty collection gives zero, which fails unless the
                 // required count is zero or less.
-                if (num4 >= num)
+                if (manpowerStock >= minimumAmount)
                 {
-                    if (this.MaximumAmount == null || num4 <= num2)
+                    if (this.MaximumAmount == null || manpowerStock <= maximumAmount)
                     {
                         validLocations++;
                     }
                 }
             }
-            if (validLocations >= num3)
+            if (validLocations >= minimumValidLocations)
             {
                 return QuestExecutionState.Success;
             }
@@ -138,16 +138,16 @@ public class QuestExecutionTreeCondition_HasManpower : QuestExecutionTreeConditi
             int validLocations = 0;
             foreach (Ship ship in ships)
             {
-                float num4 = ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
-                if (num4 >= num)
+                float manpowerStock = ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock);
+                if (manpowerStock >= minimumAmount)
                 {
-                    if (this.MaximumAmount == null || num4 <= num2)
+                    if (this.MaximumAmount == null || manpowerStock <= maximumAmount)
                     {
                         validLocations++;
                     }
                 }
             }
-            if (validLocations >= num3)
+            if (validLocations >= minimumValidLocations)
             {
                 return QuestExecutionState.Success;
             }
