@@ -310,12 +310,12 @@ public class BattleSimulationShip : BattleSimulationEntity, IEncounterEntityShip
 		double spawningDuration = this.GetSpawningDuration(arrivalDuration, delayBeforeModulesDeployment, modulesDeploymentDuration);
 		// The end time is the later of start plus duration and the preferred end. Example: start
 		// 10 with duration 4 gives 14, and a preferred 16 moves it to 16.
-		double num = startTime + spawningDuration;
-		if (spawingPreferredEndtime > num)
+		double spawningEnd = startTime + spawningDuration;
+		if (spawingPreferredEndtime > spawningEnd)
 		{
-			num = spawingPreferredEndtime;
+			spawningEnd = spawingPreferredEndtime;
 		}
-		this.spawningEndTime = num;
+		this.spawningEndTime = spawningEnd;
 		// The report instruction receives the raw durations, not the possibly extended end time.
 		EncounterReportInstruction_Spawn instruction = new EncounterReportInstruction_Spawn(startTime, this, arrivalDuration, delayBeforeHullDeployment, delayBeforeModulesDeployment, modulesDeploymentDuration, 0.0, 0.0, alreadyVisible);
 		simulation.AddInstruction(instruction);
@@ -352,26 +352,26 @@ public class BattleSimulationShip : BattleSimulationEntity, IEncounterEntityShip
 		else
 		{
 			BattleSimulationShipSection battleSimulationShipSection = null;
-			Vector3 vector;
-			Quaternion quaternion;
-			this.GetPositionAndRotationAtTime(hitTime, out vector, out quaternion);
-			Vector3 vector2;
-			Quaternion quaternion2;
-			attacker.GetPositionAndRotationAtTime(shootStartTime, out vector2, out quaternion2);
+			Vector3 shipPosition;
+			Quaternion shipRotation;
+			this.GetPositionAndRotationAtTime(hitTime, out shipPosition, out shipRotation);
+			Vector3 attackerPosition;
+			Quaternion attackerRotation;
+			attacker.GetPositionAndRotationAtTime(shootStartTime, out attackerPosition, out attackerRotation);
 			// The direction from the ship at hitTime to the attacker at shootStartTime is
 			// flattened onto the horizontal plane.
-			Vector3 vector3 = vector2 - vector;
-			vector3.y = 0f;
-			vector3 = Vector3.Normalize(vector3);
-			Vector3 vector4 = quaternion * Vector3.forward;
-			float num = Vector3.Angle(vector4, vector3);
+			Vector3 toAttacker = attackerPosition - shipPosition;
+			toAttacker.y = 0f;
+			toAttacker = Vector3.Normalize(toAttacker);
+			Vector3 shipForward = shipRotation * Vector3.forward;
+			float attackAngle = Vector3.Angle(shipForward, toAttacker);
 			// Signs the angle: an attacker on the right gives about +90 and one on the left about
 			// -90, within [-180, 180].
-			if (Vector3.Cross(vector4, vector3).y < 0f)
+			if (Vector3.Cross(shipForward, toAttacker).y < 0f)
 			{
-				num = -num;
+				attackAngle = -attackAngle;
 			}
-			SectionDefinition sectionFromAngle = this.SectionPatternDefinition.GetSectionFromAngle(num);
+			SectionDefinition sectionFromAngle = this.SectionPatternDefinition.GetSectionFromAngle(attackAngle);
 			if (sectionFromAngle != null)
 			{
 				battleSimulationShipSection = this.Sections[sectionFromAngle.Index];
