@@ -181,15 +181,15 @@ public class BattleLoadingWindow : GuiWindow, ISelectedEncounterPlayProvider
 		}
 		this.currentProgress = 0f;
 		Progress.ProgressChange += new EventHandler(this.Progress_ProgressChange);
-		int num = 0;
-		int num2 = 0;
+		int playerGroupIndex = 0;
+		int enemyGroupIndex = 0;
 		// If no group is led by the player empire, group 0 is treated as the player's. If several
 		// are, the last one wins.
 		for (int i = 0; i < this.Encounter.Groups.Length; i++)
 		{
 			if (this.Encounter.Groups[i].Leader.Empire == Gui.PlayerEmpire)
 			{
-				num = i;
+				playerGroupIndex = i;
 				this.localContender = this.Encounter.Groups[i].Leader;
 				this.localContender.StateChanged += new EventHandler<EncounterContenderStateChangedEventArgs>(this.EncounterContender_StateChanged);
 			}
@@ -200,9 +200,9 @@ public class BattleLoadingWindow : GuiWindow, ISelectedEncounterPlayProvider
 		}
 		// The enemy is whichever of groups 0 and 1 is not the player's. A player at index 0 faces
 		// group 1, and any other index faces group 0.
-		num2 = ((num == 0) ? 1 : 0);
-		this.PlayerEncounterGroup = this.Encounter.Groups[num];
-		this.EnemyEncounterGroup = this.Encounter.Groups[num2];
+		enemyGroupIndex = ((playerGroupIndex == 0) ? 1 : 0);
+		this.PlayerEncounterGroup = this.Encounter.Groups[playerGroupIndex];
+		this.EnemyEncounterGroup = this.Encounter.Groups[enemyGroupIndex];
 		this.LeftBattleGroupInfoPanel.Bind(this.PlayerEncounterGroup);
 		this.RightBattleGroupInfoPanel.Bind(this.EnemyEncounterGroup);
 		this.LeftBattleGroupInfoPanel.RefreshNow();
@@ -213,12 +213,12 @@ public class BattleLoadingWindow : GuiWindow, ISelectedEncounterPlayProvider
 		this.RightGuiBattleGarrison = this.CreateBattleGarrison(this.EnemyEncounterGroup.Leader);
 		// The third argument is true only when this is not the encounter's initial execution.
 		this.BattlePowerGauge.Refresh(this.PlayerEncounterGroup, this.EnemyEncounterGroup, !this.Encounter.IsInitialExecution, false);
-		GuiBattlePlaySlot slot = new GuiBattlePlaySlot(Gui.GuiWrapperProviderService.GetGuiBattlePlayCard(this.PlayerEncounterGroup.PlayDefinition));
+		GuiBattlePlaySlot playerSlot = new GuiBattlePlaySlot(Gui.GuiWrapperProviderService.GetGuiBattlePlayCard(this.PlayerEncounterGroup.PlayDefinition));
 		// Each card is given its own empire, the opposing empire and its own side's flotilla
 		// setups.
-		this.LeftPlayCard.Bind(this, slot, this.PlayerEncounterGroup.Leader.Empire, false, false, 0, null, this.EnemyEncounterGroup.Leader.Empire, this.PlayerEncounterGroup.Setup.FlotillaSetups);
-		GuiBattlePlaySlot slot2 = new GuiBattlePlaySlot(Gui.GuiWrapperProviderService.GetGuiBattlePlayCard(this.EnemyEncounterGroup.PlayDefinition));
-		this.RightPlayCard.Bind(this, slot2, this.EnemyEncounterGroup.Leader.Empire, false, false, 0, null, this.PlayerEncounterGroup.Leader.Empire, this.EnemyEncounterGroup.Setup.FlotillaSetups);
+		this.LeftPlayCard.Bind(this, playerSlot, this.PlayerEncounterGroup.Leader.Empire, false, false, 0, null, this.EnemyEncounterGroup.Leader.Empire, this.PlayerEncounterGroup.Setup.FlotillaSetups);
+		GuiBattlePlaySlot enemySlot = new GuiBattlePlaySlot(Gui.GuiWrapperProviderService.GetGuiBattlePlayCard(this.EnemyEncounterGroup.PlayDefinition));
+		this.RightPlayCard.Bind(this, enemySlot, this.EnemyEncounterGroup.Leader.Empire, false, false, 0, null, this.PlayerEncounterGroup.Leader.Empire, this.EnemyEncounterGroup.Setup.FlotillaSetups);
 		this.RefreshFightersStanceRatio();
 		this.EncounterPlayScreen3D.AgeTransform.Visible = true;
 		this.EncounterPlayScreen3D.OnShow(this, this.PlayerEncounterGroup, this.EnemyEncounterGroup, true, "BattleLoading");
@@ -310,10 +310,10 @@ public class BattleLoadingWindow : GuiWindow, ISelectedEncounterPlayProvider
 		GuiBattleGarrison guiBattleGarrison = null;
 		for (int i = 0; i < contender.Garrisons.Length; i++)
 		{
-			GuiBattleGarrison guiBattleGarrison2 = new GuiBattleGarrison(contender.Garrisons[i], contender.Group.Status == EncounterEntityStatus.Destroyed, true);
-			if (!guiBattleGarrison2.IsReinforcement)
+			GuiBattleGarrison candidateGarrison = new GuiBattleGarrison(contender.Garrisons[i], contender.Group.Status == EncounterEntityStatus.Destroyed, true);
+			if (!candidateGarrison.IsReinforcement)
 			{
-				guiBattleGarrison = guiBattleGarrison2;
+				guiBattleGarrison = candidateGarrison;
 			}
 		}
 		return guiBattleGarrison;
@@ -368,7 +368,7 @@ public class BattleLoadingWindow : GuiWindow, ISelectedEncounterPlayProvider
 	/// </summary>
 	private void RefreshFightersStanceRatio()
 	{
-		bool flag = false;
+		bool hasFighters = false;
 		IEncounterShipRequestedData[] shipsData = this.PlayerEncounterGroup.Setup.GetShipsData().ToArray();
 		IEncounterShipRequestedData[] array = shipsData;
 		for (int i = 0; i < array.Length; i++)
@@ -376,21 +376,21 @@ public class BattleLoadingWindow : GuiWindow, ISelectedEncounterPlayProvider
 			IEncounterShipRequestedData encounterShipRequestedData = array[i];
 			if (encounterShipRequestedData.GetPropertyValue(SimulationProperties.Ship.FighterUnitsCount) > 0f)
 			{
-				flag = true;
+				hasFighters = true;
 				break;
 			}
 		}
-		this.FightersStanceRatioLabel.Visible = (flag && this.SelectedPlayerPlayDefinition != null);
+		this.FightersStanceRatioLabel.Visible = (hasFighters && this.SelectedPlayerPlayDefinition != null);
 		if (this.FightersStanceRatioLabel.Visible)
 		{
-			float num = 0f;
-			float num2 = 0f;
+			float offensiveStanceRatio = 0f;
+			float defensiveStanceRatio = 0f;
 			// Passing null estimates the modifiers without knowing the enemy's play.
 			SimulationDescriptor[] estimatedModifiersFromEnemyPlay = this.SelectedPlayerPlayDefinition.GetEstimatedModifiersFromEnemyPlay(null).ToArray();
-			SimulationDescriptor[] array2 = estimatedModifiersFromEnemyPlay;
-			for (int j = 0; j < array2.Length; j++)
+			SimulationDescriptor[] estimatedDescriptors = estimatedModifiersFromEnemyPlay;
+			for (int j = 0; j < estimatedDescriptors.Length; j++)
 			{
-				SimulationDescriptor simulationDescriptor = array2[j];
+				SimulationDescriptor simulationDescriptor = estimatedDescriptors[j];
 				for (int k = 0; k < simulationDescriptor.SimulationModifierDescriptors.Length; k++)
 				{
 					SingleSimulationModifierDescriptor singleSimulationModifierDescriptor = simulationDescriptor.SimulationModifierDescriptors[k] as SingleSimulationModifierDescriptor;
@@ -398,11 +398,11 @@ public class BattleLoadingWindow : GuiWindow, ISelectedEncounterPlayProvider
 					{
 						if (singleSimulationModifierDescriptor.TargetPropertyName == SimulationProperties.EncounterGroup.FightersWithOffensiveStanceRatio)
 						{
-							num += singleSimulationModifierDescriptor.ValueAsFloat;
+							offensiveStanceRatio += singleSimulationModifierDescriptor.ValueAsFloat;
 						}
 						else if (singleSimulationModifierDescriptor.TargetPropertyName == SimulationProperties.EncounterGroup.FightersWithDefensiveStanceRatio)
 						{
-							num2 += singleSimulationModifierDescriptor.ValueAsFloat;
+							defensiveStanceRatio += singleSimulationModifierDescriptor.ValueAsFloat;
 						}
 					}
 				}
@@ -410,8 +410,8 @@ public class BattleLoadingWindow : GuiWindow, ISelectedEncounterPlayProvider
 			// Both ratios are shown with zero decimals.
 			this.FightersStanceRatioLabel.Text = Gui.Localize("%AdvancedPlayModalWindowFighterDistributionTitle", new object[]
 			{
-				Cyrotor.Extensions.FloatExtensions.ToString(num, 0, true, false),
-				Cyrotor.Extensions.FloatExtensions.ToString(num2, 0, true, false)
+				Cyrotor.Extensions.FloatExtensions.ToString(offensiveStanceRatio, 0, true, false),
+				Cyrotor.Extensions.FloatExtensions.ToString(defensiveStanceRatio, 0, true, false)
 			});
 		}
 	}

@@ -123,11 +123,11 @@ public class GuiTooltipWindow : GuiWindow, IGuiTooltipWindow
         }
         // A separator as the last entry is returned to its pool and dropped from the list, so it
         // is never laid out.
-        int num = visiblePanelFeatures.Count;
-        if (num > 0 && this.visiblePanelFeatures[num - 1].IsSeparator)
+        int featureCount = visiblePanelFeatures.Count;
+        if (featureCount > 0 && this.visiblePanelFeatures[featureCount - 1].IsSeparator)
         {
-            this.RemovePanelFeature(this.visiblePanelFeatures[num - 1]);
-            this.visiblePanelFeatures.RemoveAt(num - 1);
+            this.RemovePanelFeature(this.visiblePanelFeatures[featureCount - 1]);
+            this.visiblePanelFeatures.RemoveAt(featureCount - 1);
         }
         this.PanelFeaturesTable.Sort();
 
@@ -153,17 +153,17 @@ public class GuiTooltipWindow : GuiWindow, IGuiTooltipWindow
             if (!this.IsInCompactMode || !tooltipDescription.PanelFeaturesDescriptions[i].HideInCompactMode)
             {
                 this.AddPanelFeature(tooltipDescription.PanelFeaturesDescriptions[i], content, target, context);
-                int num = this.visiblePanelFeatures.Count;
-                if (num > 1 && this.visiblePanelFeatures[num - 1].IsSeparator && this.visiblePanelFeatures[num - 2].IsSeparator)
+                int featureCount = this.visiblePanelFeatures.Count;
+                if (featureCount > 1 && this.visiblePanelFeatures[featureCount - 1].IsSeparator && this.visiblePanelFeatures[featureCount - 2].IsSeparator)
                 {
-                    this.RemovePanelFeature(this.visiblePanelFeatures[num - 1]);
-                    this.visiblePanelFeatures.RemoveAt(num - 1);
+                    this.RemovePanelFeature(this.visiblePanelFeatures[featureCount - 1]);
+                    this.visiblePanelFeatures.RemoveAt(featureCount - 1);
                 }
-                num = this.visiblePanelFeatures.Count;
-                if (num > 1 && this.visiblePanelFeatures[num - 1].IsSpacing && this.visiblePanelFeatures[num - 2].IsSpacing)
+                featureCount = this.visiblePanelFeatures.Count;
+                if (featureCount > 1 && this.visiblePanelFeatures[featureCount - 1].IsSpacing && this.visiblePanelFeatures[featureCount - 2].IsSpacing)
                 {
-                    this.RemovePanelFeature(this.visiblePanelFeatures[num - 1]);
-                    this.visiblePanelFeatures.RemoveAt(num - 1);
+                    this.RemovePanelFeature(this.visiblePanelFeatures[featureCount - 1]);
+                    this.visiblePanelFeatures.RemoveAt(featureCount - 1);
                 }
             }
         }
