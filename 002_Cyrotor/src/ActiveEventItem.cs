@@ -25,25 +25,25 @@ public class ActiveEventItem : GuiBehaviour
 		string text = string.Empty;
 		// Longest duration among the ongoing actions. It stays -1 when none is ongoing, and that
 		// clears the duration label below.
-		int num = -1;
+		int longestDuration = -1;
 		for (int i = 0; i < step.ActionLog.Count; i++)
 		{
 			QuestActionDescription questActionDescription = step.ActionLog[i];
-			if (questActionDescription.IsOnGoing() && questActionDescription.Duration > num)
+			if (questActionDescription.IsOnGoing() && questActionDescription.Duration > longestDuration)
 			{
-				num = questActionDescription.Duration;
+				longestDuration = questActionDescription.Duration;
 			}
 		}
-		bool flag = true;
+		bool isFirstLine = true;
 		// Joins the ongoing action lines with newlines, with none before the first line.
 		for (int j = 0; j < step.ActionLog.Count; j++)
 		{
-			QuestActionDescription questActionDescription2 = step.ActionLog[j];
-			if (questActionDescription2.IsOnGoing())
+			QuestActionDescription ongoingAction = step.ActionLog[j];
+			if (ongoingAction.IsOnGoing())
 			{
-				if (flag)
+				if (isFirstLine)
 				{
-					flag = false;
+					isFirstLine = false;
 				}
 				else
 				{
@@ -51,7 +51,7 @@ public class ActiveEventItem : GuiBehaviour
 				}
 				// Passes true for actions that end before the longest one, e.g. durations 2 and 5
 				// give true for the 2.
-				text += questActionDescription2.ToGuiString(questActionDescription2.Duration < num);
+				text += ongoingAction.ToGuiString(ongoingAction.Duration < longestDuration);
 			}
 		}
 		// While the quest awaits a choice, only the must-choose tooltip is shown. The icon, effect
@@ -84,7 +84,7 @@ public class ActiveEventItem : GuiBehaviour
 			// objective-set or politics element is found.
 			Texture2D image = null;
 			Color color = Color.white;
-			string text2 = string.Empty;
+			string tooltipText = string.Empty;
 			if (objectiveSetGuiElement != null)
 			{
 				ExtendedGuiElement extendedGuiElement = Gui.GetExtendedGuiElement(objectiveSetGuiElement.PoliticsName);
@@ -97,31 +97,31 @@ public class ActiveEventItem : GuiBehaviour
 				{
 					image = Gui.GetTransparentTexture();
 				}
-				text2 = quest.Localize(objectiveSetGuiElement.Description);
+				tooltipText = quest.Localize(objectiveSetGuiElement.Description);
 			}
 			else
 			{
 				image = Gui.GetTransparentTexture();
-				text2 = string.Empty;
+				tooltipText = string.Empty;
 			}
 			this.TypeIcon.Image = image;
 			this.TypeIcon.TintColor = color;
-			this.TypeIcon.AgeTransform.AgeTooltip.Content = text2;
-			if (num > 0)
+			this.TypeIcon.AgeTransform.AgeTooltip.Content = tooltipText;
+			if (longestDuration > 0)
 			{
 				AgePrimitiveLabel durationValue = this.DurationValue;
-				string text3;
+				string durationText;
 				// Durations at or above the threshold show as the infinite symbol instead of a
 				// turn count.
-				if (num >= GuiQuest.InfiniteDurationThreshold)
+				if (longestDuration >= GuiQuest.InfiniteDurationThreshold)
 				{
-					text3 = "[infinite]";
+					durationText = "[infinite]";
 				}
 				else
 				{
-					text3 = num.ToString() + "[turnColored]";
+					durationText = longestDuration.ToString() + "[turnColored]";
 				}
-				durationValue.Text = text3;
+				durationValue.Text = durationText;
 				this.DurationValue.AgeTransform.AgeTooltip.Content = "%NarrativeScreenSideDurationDescription";
 			}
 			else

@@ -280,9 +280,9 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
             {
                 return "-";
             }
-            float num = 0f;
-            upkeepValues.TryGetValue(SimulationProperties.StarSystem.SystemMoneyUpkeep, out num);
-            return num.ToString(0, false, false) + " [upkeepColored]";
+            float moneyUpkeep = 0f;
+            upkeepValues.TryGetValue(SimulationProperties.StarSystem.SystemMoneyUpkeep, out moneyUpkeep);
+            return moneyUpkeep.ToString(0, false, false) + " [upkeepColored]";
         }
     }
 
@@ -293,13 +293,13 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
     {
         get
         {
-            float num = 0f;
+            float total = 0f;
             Dictionary<StaticString, float> upkeepValues = this.UpkeepValues;
             foreach (KeyValuePair<StaticString, float> current in upkeepValues)
             {
-                num += current.Value;
+                total += current.Value;
             }
-            return num;
+            return total;
         }
     }
 
@@ -795,9 +795,9 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
     {
         get
         {
-            float propertyValue = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullPlatingAbsorption);
-            float propertyValue2 = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
-            return propertyValue / (propertyValue + propertyValue2);
+            float absorption = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullPlatingAbsorption);
+            float hullWeakness = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
+            return absorption / (absorption + hullWeakness);
         }
     }
 
@@ -816,9 +816,9 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
     {
         get
         {
-            float propertyValue = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.ShieldAbsorption);
-            float propertyValue2 = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
-            return propertyValue / (propertyValue + propertyValue2);
+            float absorption = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.ShieldAbsorption);
+            float hullWeakness = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
+            return absorption / (absorption + hullWeakness);
         }
     }
 
@@ -891,7 +891,7 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
             IEnumerable<PopulationEventDefinition> populationEventDefinitions = ((IPopulationEventDefinitionProvider)this.Constructible).PopulationEventDefinitions;
             if (populationEventDefinitions != null)
             {
-                float num = 0f;
+                float highestPower = 0f;
                 foreach (PopulationEventDefinition item in populationEventDefinitions)
                 {
                     PopulationPoliticalEventDefinition populationPoliticalEventDefinition = item as PopulationPoliticalEventDefinition;
@@ -899,9 +899,9 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
                     {
                         continue;
                     }
-                    if (populationPoliticalEventDefinition.Power > num)
+                    if (populationPoliticalEventDefinition.Power > highestPower)
                     {
-                        num = populationPoliticalEventDefinition.Power;
+                        highestPower = populationPoliticalEventDefinition.Power;
                         result = populationPoliticalEventDefinition.PoliticsDefinition.Name;
                     }
                 }
@@ -1088,18 +1088,18 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
     /// </summary>
     public float GetIndustryCost(ICostResolutionContext context)
     {
-        float num = 0f;
+        float industryCost = 0f;
         if (((ICostProvider)this.Constructible).Costs != null)
         {
             for (int i = 0; i < ((ICostProvider)this.Constructible).Costs.Length; i++)
             {
                 if (((ICostProvider)this.Constructible).Costs[i].ResourceName == DepartmentOfTheTreasury.Resources.SystemProduction)
                 {
-                    num += DepartmentOfTheTreasury.GetProductionCost(context, ((ICostProvider)this.Constructible).Costs[i]);
+                    industryCost += DepartmentOfTheTreasury.GetProductionCost(context, ((ICostProvider)this.Constructible).Costs[i]);
                 }
             }
         }
-        return num;
+        return industryCost;
     }
 
     /// <summary>
@@ -1108,20 +1108,20 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
     /// </summary>
     public float GetEmpirePointGain(ICostResolutionContext costResolutionContext)
     {
-        float num = 0f;
+        float empirePointGain = 0f;
         if (((ICostProvider)this.Constructible).Costs != null)
         {
             for (int i = 0; i < ((ICostProvider)this.Constructible).Costs.Length; i++)
             {
                 float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, (ICostProvider)this.Constructible, ((ICostProvider)this.Constructible).Costs[i], null);
-                float num2;
-                if (DepartmentOfTheTreasury.TryConvertCostTo(DepartmentOfTheTreasury.EmpirePointGainOnConstructionConverterName, ((ICostProvider)this.Constructible).Costs[i].ResourceName, productionCostWithBonus, costResolutionContext, out num2))
+                float convertedCost;
+                if (DepartmentOfTheTreasury.TryConvertCostTo(DepartmentOfTheTreasury.EmpirePointGainOnConstructionConverterName, ((ICostProvider)this.Constructible).Costs[i].ResourceName, productionCostWithBonus, costResolutionContext, out convertedCost))
                 {
-                    num += num2;
+                    empirePointGain += convertedCost;
                 }
             }
         }
-        return num;
+        return empirePointGain;
     }
 
     /// <summary>
