@@ -76,8 +76,7 @@ public class BaseShaderEvolverComponent : MonoBehaviour
             }
             if (started)
             {
-                float num = GetCurrentValue();
-                HxGlobalShaderState.SetGlobalFloat(shaderPropertyName, num);
+                HxGlobalShaderState.SetGlobalFloat(shaderPropertyName, GetCurrentValue());
             }
             else
             {
@@ -106,13 +105,12 @@ public class BaseShaderEvolverComponent : MonoBehaviour
 
     public float GetCurrentValue()
     {
-        float num = Time.time;
+        float now = Time.time;
         // Evolve time is floored at 1 ms so a zero time cannot divide by zero. For example, T = 3
         // with 1.5 s elapsed past the delay gives 0.5, or 0.5 reversed.
-        float num2 = (num - startTime - shaderEvolveDelay) / System.Math.Max(0.001f, shaderEvolveTime);
-        float num3 = System.Math.Max(0f, System.Math.Min(1f, num2));
-        float num4 = forward ? num3 : (1f - num3);
-        return num4;
+        float progress = (now - startTime - shaderEvolveDelay) / System.Math.Max(0.001f, shaderEvolveTime);
+        float clampedProgress = System.Math.Max(0f, System.Math.Min(1f, progress));
+        return forward ? clampedProgress : (1f - clampedProgress);
     }
 
     protected void StartOrReverse(bool forward, float delay)
@@ -125,19 +123,19 @@ public class BaseShaderEvolverComponent : MonoBehaviour
         else if (this.forward != forward)
         {
             float currentValue = GetCurrentValue();
-            float num = Time.time;
+            float now = Time.time;
             // Moves startTime back so the value continues from where it is, now heading the other
             // way. For example, T = 3 and forward at 0.8 gives 0.6 s, and the reversed value
             // starts at 0.8.
-            float num2 = (this.forward ? (1f - currentValue) : currentValue) * System.Math.Max(0.001f, shaderEvolveTime);
-            if (num2 > 0f)
+            float remainingTime = (this.forward ? (1f - currentValue) : currentValue) * System.Math.Max(0.001f, shaderEvolveTime);
+            if (remainingTime > 0f)
             {
-                startTime = num - num2 - delay;
+                startTime = now - remainingTime - delay;
             }
             else
             {
                 // Nothing remains in the old direction, so the run restarts from now.
-                startTime = num;
+                startTime = now;
             }
             this.forward = !this.forward;
         }

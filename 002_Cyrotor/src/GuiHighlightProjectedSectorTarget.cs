@@ -28,29 +28,29 @@ public class GuiHighlightProjectedSectorTarget : GuiHighlightProjectedBaseTarget
 		if (screenSpaceOrigin != vector)
 		{
 			screenSpaceOrigin = vector;
-			float num = AgeTransform.Width * 0.5f;
-			float num2 = AgeTransform.Height * 0.5f;
+			float halfWidth = AgeTransform.Width * 0.5f;
+			float halfHeight = AgeTransform.Height * 0.5f;
 			// Both radii scale with the width only; the height only shifts the centre.
-			float num3 = AgeTransform.Width * 0.5f * Sector.MinRadius;
-			float num4 = AgeTransform.Width * 0.5f * Sector.MaxRadius;
+			float innerRadius = AgeTransform.Width * 0.5f * Sector.MinRadius;
+			float outerRadius = AgeTransform.Width * 0.5f * Sector.MaxRadius;
 			// Together with the negated angle, 0 degrees maps to (centre.x, centre.y - radius) and
 			// 90 degrees to (centre.x + radius, centre.y).
-			float num5 = (Sector.MinAngle - 90f) * ((float)Math.PI / 180f);
-			float num6 = (Sector.MaxAngle - 90f) * ((float)Math.PI / 180f);
-			Vector2 globalOrigin = new Vector2(rect.xMin + num, rect.yMin + num2);
-			int num7 = 0;
+			float minAngleRad = (Sector.MinAngle - 90f) * ((float)Math.PI / 180f);
+			float maxAngleRad = (Sector.MaxAngle - 90f) * ((float)Math.PI / 180f);
+			Vector2 globalOrigin = new Vector2(rect.xMin + halfWidth, rect.yMin + halfHeight);
+			int pointIndex = 0;
 			for (int i = 0; i <= InnerPointsCount; i++)
 			{
 				// The inner arc runs from MinAngle to MaxAngle and the outer arc back again, so
 				// the looped line closes the outline. InnerPointsCount and OuterPointsCount must
 				// be nonzero.
-				float angleRad = ((float)(InnerPointsCount - i) * num5 + (float)i * num6) / (float)InnerPointsCount;
-				highlightCurve.SetPointPositionAt(num7++, CreateGlobalPoint(ref globalOrigin, num3, 0f - angleRad));
+				float angleRad = ((float)(InnerPointsCount - i) * minAngleRad + (float)i * maxAngleRad) / (float)InnerPointsCount;
+				highlightCurve.SetPointPositionAt(pointIndex++, CreateGlobalPoint(ref globalOrigin, innerRadius, 0f - angleRad));
 			}
 			for (int j = 0; j <= OuterPointsCount; j++)
 			{
-				float angleRad2 = ((float)j * num5 + (float)(OuterPointsCount - j) * num6) / (float)OuterPointsCount;
-				highlightCurve.SetPointPositionAt(num7++, CreateGlobalPoint(ref globalOrigin, num4, 0f - angleRad2));
+				float angleRad = ((float)j * minAngleRad + (float)(OuterPointsCount - j) * maxAngleRad) / (float)OuterPointsCount;
+				highlightCurve.SetPointPositionAt(pointIndex++, CreateGlobalPoint(ref globalOrigin, outerRadius, 0f - angleRad));
 			}
 		}
 	}
