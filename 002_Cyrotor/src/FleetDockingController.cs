@@ -116,18 +116,18 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 		{
             View.Assert(this.playerControllerRepositoryService != null && this.playerControllerRepositoryService.IsAlive);
             Empire empire = this.playerControllerRepositoryService.Target.ActivePlayerController.Empire as Empire;
-            Empire empire2 = fleet.Empire;
+            Empire slotEmpire = fleet.Empire;
             // Uses the same empire choice as RefreshFleetPositions, so this returns the slot the
             // fleet was actually placed in.
-            if (empire2 != empire)
+            if (slotEmpire != empire)
             {
-                empire2 = fleet.DisplayedEmpire;
+                slotEmpire = fleet.DisplayedEmpire;
             }
             if (!fleet.IsAutomated)
             {
-                return this.GetDockingSlotByEmpire(empire2, createIFN, true);
+                return this.GetDockingSlotByEmpire(slotEmpire, createIFN, true);
             }
-            return this.GetAutomatedDockingSlotByEmpire(empire2, createIFN, true);
+            return this.GetAutomatedDockingSlotByEmpire(slotEmpire, createIFN, true);
 		}
 
 		/// <summary>
@@ -181,19 +181,19 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 				else if (!visible && dockingSlotCursorTarget.gameObject.activeSelf)
 				{
 					dockingSlotCursorTarget.gameObject.SetActive (false);
-					IVisibleDockingSlotRepositoryService service2 = Services.GetService<IVisibleDockingSlotRepositoryService> ();
-					Gui.AssertNotNull (service2);
-					service2.Unregister (dockingSlotCursorTarget);
+					IVisibleDockingSlotRepositoryService service = Services.GetService<IVisibleDockingSlotRepositoryService> ();
+					Gui.AssertNotNull (service);
+					service.Unregister (dockingSlotCursorTarget);
 				}
 			}
 			// Hangars follow the controller. Hiding forces them off, and showing lets each hangar
 			// work out its own visibility.
 			for (int i = 0; i < this.activeDockingSlots.Count; i++)
 			{
-				DockingSlotCursorTarget dockingSlotCursorTarget2 = this.activeDockingSlots [i];
-                DepartmentOfDefense agency = dockingSlotCursorTarget2.Empire.GetAgency<DepartmentOfDefense>();
+				DockingSlotCursorTarget dockingSlotCursorTarget = this.activeDockingSlots [i];
+                DepartmentOfDefense agency = dockingSlotCursorTarget.Empire.GetAgency<DepartmentOfDefense>();
                 View.AssertNotNull(agency);
-                Hangar hangar = agency.GetHangar(dockingSlotCursorTarget2.GameNode.NodePosition);
+                Hangar hangar = agency.GetHangar(dockingSlotCursorTarget.GameNode.NodePosition);
 				if (hangar != null)
 				{
 					GalaxyHangar galaxyHangar = GalaxyEntity.GetGalaxyEntity (hangar) as GalaxyHangar;
@@ -273,10 +273,10 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
                     // The active player's own fleets are grouped under their real empire. Other
                     // empires' fleets are grouped under DisplayedEmpire, so they may land in
                     // another empire's slot.
-                    Empire empire2 = (galaxyFleet.Fleet.Empire != empire) ? galaxyFleet.Fleet.DisplayedEmpire : empire;
+                    Empire slotEmpire = (galaxyFleet.Fleet.Empire != empire) ? galaxyFleet.Fleet.DisplayedEmpire : empire;
                     // organizeOnCreation is false because a new slot would otherwise call back
                     // into this method while it is still running.
-                    DockingSlotCursorTarget dockingSlotCursorTarget = (!galaxyFleet.Fleet.IsAutomated) ? this.GetDockingSlotByEmpire(empire2, true, false) : this.GetAutomatedDockingSlotByEmpire(empire2, true, false);
+                    DockingSlotCursorTarget dockingSlotCursorTarget = (!galaxyFleet.Fleet.IsAutomated) ? this.GetDockingSlotByEmpire(slotEmpire, true, false) : this.GetAutomatedDockingSlotByEmpire(slotEmpire, true, false);
                     dockingSlotCursorTarget.AddFleet(galaxyFleet);
                 }
             }
@@ -304,10 +304,10 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
             // Automated slots with no matching regular slot continue the ring after the regular
             // ones. With 3 regular slots, the first such automated slot goes at index 3 (108°) and
             // the next at index 4 (144°).
-            int num = this.activeDockingSlots.Count;
-            for (int num2 = 0; num2 < this.automatedDockingSlots.Count; num2++)
+            int nextRingIndex = this.activeDockingSlots.Count;
+            for (int automatedSlotIndex = 0; automatedSlotIndex < this.automatedDockingSlots.Count; automatedSlotIndex++)
             {
-                this.RefreshAutomatedDockingSlotPosition(this.automatedDockingSlots[num2], ref num);
+                this.RefreshAutomatedDockingSlotPosition(this.automatedDockingSlots[automatedSlotIndex], ref nextRingIndex);
             }
             // Visibility is applied after positions and visuals. The mothership slot comes last
             // because it reads the docked list and its own fleet on its own.
@@ -358,11 +358,11 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 			}
 			if (createIFN)
 			{
-				DockingSlotCursorTarget dockingSlotCursorTarget2 = this.CreateDockingSlotForEmpire (empire);
-				if (dockingSlotCursorTarget2 != null)
+				DockingSlotCursorTarget newDockingSlot = this.CreateDockingSlotForEmpire (empire);
+				if (newDockingSlot != null)
 				{
-					this.activeDockingSlots.Add (dockingSlotCursorTarget2);
-					return dockingSlotCursorTarget2;
+					this.activeDockingSlots.Add (newDockingSlot);
+					return newDockingSlot;
 				}
 			}
 			return null;
@@ -530,8 +530,8 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 			}
 			for (int j = 0; j < this.automatedDockingSlots.Count; j++)
 			{
-				DockingSlotCursorTarget dockingSlotCursorTarget2 = this.automatedDockingSlots [j];
-				dockingSlotCursorTarget2.SetVisible (visible && dockingSlotCursorTarget2.HasAnyGalaxyFleetToDisplay (), highVisibility);
+				DockingSlotCursorTarget dockingSlotCursorTarget = this.automatedDockingSlots [j];
+				dockingSlotCursorTarget.SetVisible (visible && dockingSlotCursorTarget.HasAnyGalaxyFleetToDisplay (), highVisibility);
 			}
 		}
 
@@ -549,20 +549,20 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 			}
 			GalaxyHangar galaxyHangar = GalaxyEntity.GetGalaxyEntity(hangar) as GalaxyHangar;
             View.AssertNotNull(galaxyHangar);
-            bool activeSelf = galaxyHangar.gameObject.activeSelf;
+            bool wasActive = galaxyHangar.gameObject.activeSelf;
             galaxyHangar.RefreshVisibility();
-            bool activeSelf2 = galaxyHangar.gameObject.activeSelf;
+            bool isActive = galaxyHangar.gameObject.activeSelf;
 			GalaxyHangarCursorTarget galaxyHangarCursorTarget = galaxyHangar.CursorTarget as GalaxyHangarCursorTarget;
             View.AssertNotNull(galaxyHangarCursorTarget);
             // Compares the hangar's active state before and after its refresh. If a selected
             // hangar just disappeared, selection moves to the empire's slot. If the selected
             // slot's hangar just appeared, selection moves to the hangar when it holds ships, and
             // otherwise falls back to the plain galaxy cursor.
-            if (galaxyHangarCursorTarget.Selected && activeSelf && !activeSelf2)
+            if (galaxyHangarCursorTarget.Selected && wasActive && !isActive)
 			{
                 this.cursorService.Target.Select(dockingSlotCursorTarget);
 			}
-			else if (dockingSlotCursorTarget.Selected && !activeSelf && activeSelf2)
+			else if (dockingSlotCursorTarget.Selected && !wasActive && isActive)
 			{
 				if (hangar.ShipsCount > 0)
 				{
@@ -616,10 +616,10 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 					}
 				}
 			}
-			ICursorService service2 = Services.GetService<ICursorService>();
-			if (service2 != null)
+			ICursorService activeCursorService = Services.GetService<ICursorService>();
+			if (activeCursorService != null)
 			{
-				service2.ChangeCursor(typeof(DockingGalaxyGarrisonCursor), new object[]
+				activeCursorService.ChangeCursor(typeof(DockingGalaxyGarrisonCursor), new object[]
 				{
 					list,
 					_dockingSlot,
@@ -714,7 +714,7 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 
             this.UpdateHangarVisibilityIFN(gameNode, empire, e.Action);
             GalaxyFleet galaxyFleet = GalaxyEntity.GetGalaxyEntity(fleet) as GalaxyFleet;
-			bool flag = Gui.GuiGameWindowService.CurrentGalaxyViewLevel is GalaxyViewLevel_GalaxyOverview;
+			bool isInGalaxyOverview = Gui.GuiGameWindowService.CurrentGalaxyViewLevel is GalaxyViewLevel_GalaxyOverview;
 
             // Order matters. A followed fleet that leaves without being destroyed keeps the
             // selection on itself. A selected fleet arriving in galaxy overview passes selection
@@ -723,7 +723,7 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 			{
 				this.SelectLeavingFleet (galaxyFleet);
 			}
-			else if (galaxyFleet != null && galaxyFleet.CursorTarget.Selected && e.Action == CollectionChangeAction.Add && flag)
+			else if (galaxyFleet != null && galaxyFleet.CursorTarget.Selected && e.Action == CollectionChangeAction.Add && isInGalaxyOverview)
 			{
 				this.SelectArrivingFleet (galaxyFleet);
 			}

@@ -136,12 +136,12 @@ public class ShipDesignRepository : GameAncillary, IShipDesignRepositoryService,
 		{
 			return false;
 		}
-		foreach (ShipDesign shipDesign2 in this.shipDesigns)
+		foreach (ShipDesign candidate in this.shipDesigns)
 		{
 			// The first match in registration order wins if several designs share a DefaultName.
-			if (shipDesign2.DefaultName == designName)
+			if (candidate.DefaultName == designName)
 			{
-				shipDesign = shipDesign2;
+				shipDesign = candidate;
 				return true;
 			}
 		}
@@ -243,17 +243,17 @@ public class ShipDesignRepository : GameAncillary, IShipDesignRepositoryService,
 		{
 			return;
 		}
-		bool flag = false;
+		bool hasNewerRevision = false;
 		for (int i = this.shipDesigns.Count - 1; i >= 0; i--)
 		{
-			ShipDesign shipDesign2 = this.shipDesigns[i];
-			if (shipDesign2.Model == shipDesign.Model && shipDesign2.Revision > shipDesign.Revision)
+			ShipDesign otherDesign = this.shipDesigns[i];
+			if (otherDesign.Model == shipDesign.Model && otherDesign.Revision > shipDesign.Revision)
 			{
-				flag = true;
+				hasNewerRevision = true;
 				break;
 			}
 		}
-		if (!flag)
+		if (!hasNewerRevision)
 		{
 			return;
 		}
@@ -265,7 +265,7 @@ public class ShipDesignRepository : GameAncillary, IShipDesignRepositoryService,
 
 	private void DisposeObsoleteUnusedShipDesignsIFN(ShipDesign mostRecent)
 	{
-		int num = 0;
+		int disposedCount = 0;
 		StringBuilder stringBuilder = new StringBuilder();
 		// Walking backwards keeps indices valid, because Unregister removes the current entry from
 		// this list.
@@ -278,9 +278,9 @@ public class ShipDesignRepository : GameAncillary, IShipDesignRepositoryService,
 				{
 					shipDesign.Dispose();
 					this.Unregister(shipDesign);
-					num++;
+					disposedCount++;
 					// Only the first name is written without a leading comma.
-					if (num > 1)
+					if (disposedCount > 1)
 					{
 						stringBuilder.AppendFormat(", {0} #{1} ({2})", shipDesign.LocalizedName, shipDesign.Revision, shipDesign.GUID);
 					}
@@ -291,11 +291,11 @@ public class ShipDesignRepository : GameAncillary, IShipDesignRepositoryService,
 				}
 			}
 		}
-		if (num > 0)
+		if (disposedCount > 0)
 		{
 			Game.Log("[Optim] Disposed {0} obsolete ship designs: {1}", new object[]
 			{
-				num,
+				disposedCount,
 				stringBuilder
 			});
 		}
@@ -303,30 +303,30 @@ public class ShipDesignRepository : GameAncillary, IShipDesignRepositoryService,
 
 	private void DisposeUnusedShipDesignsIFN()
 	{
-		int num = 0;
+		int disposedCount = 0;
 		StringBuilder stringBuilder = new StringBuilder();
 		for (int i = this.shipDesigns.Count - 1; i >= 0; i--)
 		{
 			ShipDesign shipDesign = this.shipDesigns[i];
 			if (shipDesign.UsageCount <= 1)
 			{
-				bool flag = false;
+				bool hasNewerRevision = false;
 				// Only entries after index i are searched for a higher revision of the same Model.
 				for (int j = this.shipDesigns.Count - 1; j > i; j--)
 				{
-					ShipDesign shipDesign2 = this.shipDesigns[j];
-					if (shipDesign2.Model == shipDesign.Model && shipDesign2.Revision > shipDesign.Revision)
+					ShipDesign otherDesign = this.shipDesigns[j];
+					if (otherDesign.Model == shipDesign.Model && otherDesign.Revision > shipDesign.Revision)
 					{
-						flag = true;
+						hasNewerRevision = true;
 						break;
 					}
 				}
-				if (flag)
+				if (hasNewerRevision)
 				{
 					shipDesign.Dispose();
 					this.Unregister(shipDesign);
-					num++;
-					if (num > 1)
+					disposedCount++;
+					if (disposedCount > 1)
 					{
 						stringBuilder.AppendFormat(", {0} #{1} ({2})", shipDesign.LocalizedName, shipDesign.Revision, shipDesign.GUID);
 					}
@@ -337,11 +337,11 @@ public class ShipDesignRepository : GameAncillary, IShipDesignRepositoryService,
 				}
 			}
 		}
-		if (num > 0)
+		if (disposedCount > 0)
 		{
 			Game.LogWarning("[Optim] Disposed {0} obsolete ship designs: {1}", new object[]
 			{
-				num,
+				disposedCount,
 				stringBuilder
 			});
 		}
