@@ -57,8 +57,7 @@ namespace Cyrotor.Unity.Graphics
 
 		public static int PropertyToId(string name)
 		{
-			int num = Shader.PropertyToID(name);
-			return num;
+			return Shader.PropertyToID(name);
 		}
 
 		/// <summary>
@@ -154,32 +153,32 @@ namespace Cyrotor.Unity.Graphics
 				{
 					content.GlobalShaderKeywordStack = new List<string>();
 				}
-				string text = CurrentShaderKeyword();
-				int num = -1;
+				string previousKeyword = CurrentShaderKeyword();
+				int keywordIndex = -1;
 				for (int i = 0; i < content.GlobalShaderKeywordStack.Count; i++)
 				{
 					if (content.GlobalShaderKeywordStack[i] == shaderKeyword)
 					{
-						num = i;
+						keywordIndex = i;
 					}
 				}
-				if (num >= 0)
+				if (keywordIndex >= 0)
 				{
-					content.GlobalShaderKeywordStack.RemoveAt(num);
+					content.GlobalShaderKeywordStack.RemoveAt(keywordIndex);
 				}
-				string text2 = CurrentShaderKeyword();
+				string newKeyword = CurrentShaderKeyword();
 				// The old keyword is disabled only when the active keyword actually changes.
 				// Disabling it in every case would turn off a keyword that is still on top.
-				if (text != text2)
+				if (previousKeyword != newKeyword)
 				{
-					// The logged target is the popped keyword, not the newly active text2.
-					Diagnostics.Log("Changing (pop) global shader keyword from {0} to {1}", text, shaderKeyword);
-					DisableKeywordIfNotNull(text);
-					EnableKeywordIfNotNull(text2);
+					// The logged target is the popped keyword, not the newly active newKeyword.
+					Diagnostics.Log("Changing (pop) global shader keyword from {0} to {1}", previousKeyword, shaderKeyword);
+					DisableKeywordIfNotNull(previousKeyword);
+					EnableKeywordIfNotNull(newKeyword);
 				}
 				else
 				{
-					EnableKeywordIfNotNull(text2);
+					EnableKeywordIfNotNull(newKeyword);
 				}
 			}
 		}
@@ -220,7 +219,7 @@ namespace Cyrotor.Unity.Graphics
 		/// </summary>
 		public static void SetGlobalBuffer(string materialPropertyName, ComputeBuffer value)
 		{
-			int num = PropertyToId(materialPropertyName);
+			int propertyId = PropertyToId(materialPropertyName);
 			Shader.SetGlobalBuffer(materialPropertyName, value);
 			if (content.GlobalBufferValue == null)
 			{
@@ -228,21 +227,21 @@ namespace Cyrotor.Unity.Graphics
 			}
 			if (value == null)
 			{
-				content.GlobalBufferValue.Remove(num);
+				content.GlobalBufferValue.Remove(propertyId);
 			}
 			else
 			{
-				content.GlobalBufferValue[num] = value;
+				content.GlobalBufferValue[propertyId] = value;
 			}
 		}
 
 		public static void ResetGlobalBuffer(string materialPropertyName)
 		{
-			int num = PropertyToId(materialPropertyName);
+			int propertyId = PropertyToId(materialPropertyName);
 			Shader.SetGlobalBuffer(materialPropertyName, null);
 			if (content.GlobalBufferValue != null)
 			{
-				content.GlobalBufferValue.Remove(num);
+				content.GlobalBufferValue.Remove(propertyId);
 			}
 		}
 
