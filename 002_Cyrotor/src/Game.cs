@@ -486,15 +486,15 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
         get
         {
             AssertNotNull(this.Empires);
-            int num = 0;
+            int count = 0;
             for (int i = 0; i < this.Empires.Length; ++i)
             {
                 if (this.Empires[i] is MajorEmpire)
                 {
-                    ++num;
+                    ++count;
                 }
             }
-            return num;
+            return count;
         }
     }
 
@@ -503,15 +503,15 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
         get
         {
             AssertNotNull(this.Empires);
-            int num = 0;
+            int count = 0;
             for (int i = 0; i < this.Empires.Length; ++i)
             {
                 if (this.Empires[i] is MinorEmpire)
                 {
-                    ++num;
+                    ++count;
                 }
             }
-            return num;
+            return count;
         }
     }
 
@@ -542,7 +542,7 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
         get
         {
             AssertNotNull(this.Empires);
-            int num = 0;
+            int count = 0;
             for (int i = 0; i < this.Empires.Length; ++i)
             {
                 MajorEmpire majorEmpire = this.Empires[i] as MajorEmpire;
@@ -554,9 +554,9 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
                 {
                     continue;
                 }
-                ++num;
+                ++count;
             }
-            return num;
+            return count;
         }
     }
 
@@ -584,16 +584,16 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
         get
         {
             AssertNotNull(this.Empires);
-            int num = 0;
+            int count = 0;
             for (int i = 0; i < this.Empires.Length; ++i)
             {
                 MinorEmpire minorEmpire = this.Empires[i] as MinorEmpire;
                 if (minorEmpire != null && minorEmpire.OwnershipType < MinorEmpireOwnershipType.Integration)
                 {
-                    ++num;
+                    ++count;
                 }
             }
-            return num;
+            return count;
         }
     }
 
@@ -1407,9 +1407,9 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
             // Each major empire works on the instance CreateInstance returns, not on the database
             // entry.
             MajorFaction asset = majorFactionDatabase.GetValue(this.Galaxy.MajorFactions[i]);
-            MajorFaction asset2 = (MajorFaction)asset.CreateInstance();
+            MajorFaction factionInstance = (MajorFaction)asset.CreateInstance();
             int colorIndex = lobbySlotProvider[i].ColorIndex;
-            Empire empire = this.CreateEmpire(empireGuids[i], string.Format("Empire#{0}", i), asset2, colorIndex);
+            Empire empire = this.CreateEmpire(empireGuids[i], string.Format("Empire#{0}", i), factionInstance, colorIndex);
             
             empires.Add(empire);
 
@@ -1659,16 +1659,16 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
                 continue;
             }
 
-            SimulationDescriptor simulationDescriptor2;
+            SimulationDescriptor traitDescriptor;
             for (int k = 0; k < factionTrait.SimulationDescriptorReferences.Length; k++)
             {
-                if (!simulationDescriptorDatabase.TryGetValue(factionTrait.SimulationDescriptorReferences[k], out simulationDescriptor2))
+                if (!simulationDescriptorDatabase.TryGetValue(factionTrait.SimulationDescriptorReferences[k], out traitDescriptor))
                 {
                     Data.LogError("Could not retrieve SimulationDescriptor '{0}'", factionTrait.SimulationDescriptorReferences[k]);
                 }
                 else
                 {
-                    empire.SimulationObject.AddDescriptor(simulationDescriptor2);
+                    empire.SimulationObject.AddDescriptor(traitDescriptor);
                 }
             }
         }

@@ -58,10 +58,10 @@ public class NameGeneratorDefinition : DatatableElement, IPrerequisiteProvider
 		NameGeneratorDefinition.FormatDefinition formatDefinition = null;
 		// The draw is scaled by the total, and the first format whose running total exceeds it
 		// wins. With totals 1 and 4, a draw of 2.5 picks the second format.
-		float num = (float)random.NextDouble() * this.totalWeight;
+		float draw = (float)random.NextDouble() * this.totalWeight;
 		for (int j = 0; j < this.FormatDefinitions.Length; j++)
 		{
-			if (num < this.FormatDefinitions[j].CumulatedWeight)
+			if (draw < this.FormatDefinitions[j].CumulatedWeight)
 			{
 				formatDefinition = this.FormatDefinitions[j];
 				break;
@@ -75,25 +75,25 @@ public class NameGeneratorDefinition : DatatableElement, IPrerequisiteProvider
 			// Strips the leading "$(" and the trailing ")" to get the list key, so "$(First)"
 			// gives "First".
 			string value = match.Value.Substring(2, match.Value.Length - 3);
-			NameListDefinition value2 = database.GetValue(value);
-			string text2 = value2.NameFragments[random.Next(value2.NameFragments.Length)];
-			Regex regex2 = new Regex(Regex.Escape(match.Value));
+			NameListDefinition nameList = database.GetValue(value);
+			string fragment = nameList.NameFragments[random.Next(nameList.NameFragments.Length)];
+			Regex occurrenceRegex = new Regex(Regex.Escape(match.Value));
 			// Matches come from the unmodified format, and each one replaces only the first
 			// remaining occurrence. A list named twice therefore gets two independent picks.
-			text = regex2.Replace(text, text2, 1);
+			text = occurrenceRegex.Replace(text, fragment, 1);
 		}
 		regex = new Regex("%\\(\\w+\\)");
 		matchCollection = regex.Matches(formatDefinition.Format);
-		foreach (Match match2 in matchCollection)
+		foreach (Match match in matchCollection)
 		{
-			string value3 = match2.Value.Substring(2, match2.Value.Length - 3);
-			string text3 = string.Empty;
+			string variableName = match.Value.Substring(2, match.Value.Length - 3);
+			string replacement = string.Empty;
 			// Only HomeStarSystem is substituted, and with fixed text; any other variable name
 			// throws.
-			switch (value3)
+			switch (variableName)
 			{
 			case "HomeStarSystem":
-				text3 = "UNKNOWN";
+				replacement = "UNKNOWN";
 				break;
 			case "EmpireStarSystem":
 				throw new NotSupportedException();
@@ -102,8 +102,8 @@ public class NameGeneratorDefinition : DatatableElement, IPrerequisiteProvider
 			default:
 				throw new ArgumentOutOfRangeException();
 			}
-			Regex regex3 = new Regex(Regex.Escape(match2.Value));
-			text = regex3.Replace(text, text3, 1);
+			Regex occurrenceRegex = new Regex(Regex.Escape(match.Value));
+			text = occurrenceRegex.Replace(text, replacement, 1);
 		}
 		if (!string.IsNullOrEmpty(formatDefinition.Tags))
 		{
@@ -115,8 +115,8 @@ public class NameGeneratorDefinition : DatatableElement, IPrerequisiteProvider
 			});
 			for (int k = 0; k < array.Length; k++)
 			{
-				string text5 = array[k];
-				context.Tags.AddTag(text5);
+				string tag = array[k];
+				context.Tags.AddTag(tag);
 			}
 		}
 		return text;

@@ -76,9 +76,9 @@ public class WinnerSenatorCard : SenatorBaseCard
     public override void Refresh()
     {
         base.Refresh();
-        float num = this.Senator.GetPropertyValue(SimulationProperties.Senator.Support);
+        float support = this.Senator.GetPropertyValue(SimulationProperties.Senator.Support);
         // Support is a fraction of the circle: 0.25 gives a 90 degree sector.
-        this.SupportCircularGaugeModifierSet.Animate("AgePrimitiveSector", "MaxAngle", 0f, 360f * num);
+        this.SupportCircularGaugeModifierSet.Animate("AgePrimitiveSector", "MaxAngle", 0f, 360f * support);
     }
     public void Refresh(ElectionFinalPanel.CandidateDataOffline data, List<ElectionResult.VoteRedirection> redirectedVotes=null)
     {
@@ -90,11 +90,11 @@ public class WinnerSenatorCard : SenatorBaseCard
         // Each duration is proportional to the arc it sweeps, so a full circle takes
         // GaugeAnimationDuration. With intermediate 0.3, final 0.5 and 1.2s, that is 0.36s and
         // then 0.24s.
-        float duration1 = data.IntermediateSupport * GaugeAnimationDuration;
-        float duration2 = (data.FinalSupport - data.IntermediateSupport) * GaugeAnimationDuration;
+        float primaryDuration = data.IntermediateSupport * GaugeAnimationDuration;
+        float secondaryDuration = (data.FinalSupport - data.IntermediateSupport) * GaugeAnimationDuration;
 
         AgeModifierItem modifierItem = this.SupportCircularGaugeModifierSet.GetModifierItem("AgePrimitiveSector", "MaxAngle");
-        modifierItem.Duration = duration1;
+        modifierItem.Duration = primaryDuration;
         modifierItem.Animate(0f, intermediateAngle, false);
 
         // Prepare the animation of the second gauge
@@ -102,9 +102,9 @@ public class WinnerSenatorCard : SenatorBaseCard
         // The secondary sector starts one degree past the primary one, leaving a visible gap
         // between them.
         item.MinAngle = intermediateAngle + 1f;
-        // The wait equals duration1, so the secondary sector starts once the primary one has
+        // The wait equals primaryDuration, so the secondary sector starts once the primary one has
         // finished.
-        this.animationCoroutine = StartCoroutine(this.PostponeSecondarySupportAnimation(intermediateAngle + 1f, maxAngle, duration2, duration1));
+        this.animationCoroutine = StartCoroutine(this.PostponeSecondarySupportAnimation(intermediateAngle + 1f, maxAngle, secondaryDuration, primaryDuration));
 
         GuiGovernment gov = Gui.GuiWrapperProviderService.GetGuiGovernment(Gui.PlayerEmpire.GetSenat().Government.Definition.Name);
         
@@ -127,22 +127,22 @@ public class WinnerSenatorCard : SenatorBaseCard
         this.PoliticsExperienceGaugeGain.Visible = false;
         if (data.ExperienceGain > 0)
         {
-            float num4 = (float)data.ExperienceGain;
-            if (num4 > 0.1f)
+            float experienceGain = (float)data.ExperienceGain;
+            if (experienceGain > 0.1f)
             {
-                float num5 = 0f;
-                float num6 = 0f;
+                float currentExperience = 0f;
+                float maximumExperience = 0f;
                 string text = string.Empty;
-                this.GuiPolitics.FindExperienceInformation(out num5, out num6, out text);
-                if (num6 > 0f)
+                this.GuiPolitics.FindExperienceInformation(out currentExperience, out maximumExperience, out text);
+                if (maximumExperience > 0f)
                 {
-                    // The gain as a percentage of num6, e.g. 20 of 200 gives 10. The gauge's right
+                    // The gain as a percentage of maximumExperience, e.g. 20 of 200 gives 10. The gauge's right
                     // edge moves in by that much, and the gain bar fills the slice between the new
                     // and the old edge.
-                    float num7 = 100f * (num4 / num6);
+                    float gainPercent = 100f * (experienceGain / maximumExperience);
                     this.PoliticsExperienceGaugeGain.Visible = true;
                     this.PoliticsExperienceGaugeGain.PercentRight = this.PoliticsExperienceGauge.PercentRight;
-                    PoliticsExperienceGauge.PercentRight -= num7;
+                    PoliticsExperienceGauge.PercentRight -= gainPercent;
                     this.PoliticsExperienceGaugeGain.PercentLeft = this.PoliticsExperienceGauge.PercentRight;
                 }
             }
