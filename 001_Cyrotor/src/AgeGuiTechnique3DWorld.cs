@@ -55,9 +55,9 @@ public class AgeGuiTechnique3DWorld : AgeGuiTechnique
             {
                 // Uniform ratio takes the scale from width alone, so height in world units follows
                 // the viewport aspect and WorldSize.y is not used here.
-                float num = this.WorldSize.x / pixelViewport.width;
-                matrix.m00 = num;
-                matrix.m11 = -num;
+                float pixelRatio = this.WorldSize.x / pixelViewport.width;
+                matrix.m00 = pixelRatio;
+                matrix.m11 = -pixelRatio;
             }
             else
             {
@@ -74,9 +74,9 @@ public class AgeGuiTechnique3DWorld : AgeGuiTechnique
         Rect pixelViewport = Screen.Camera.PixelViewport;
         if (settings.UniformPixelRatio)
         {
-            float num = this.WorldSize.x / pixelViewport.width;
-            matrix.m00 = num;
-            matrix.m11 = -num;
+            float pixelRatio = this.WorldSize.x / pixelViewport.width;
+            matrix.m00 = pixelRatio;
+            matrix.m11 = -pixelRatio;
         }
         else
         {
@@ -97,15 +97,15 @@ public class AgeGuiTechnique3DWorld : AgeGuiTechnique
         Ray ray = Screen.Camera.ScreenPointToRay(cameraPoint);
         Ray ray2 = ray;
         Matrix4x4 localToWorldMatrix = this.Transform.localToWorldMatrix;
-        Matrix4x4 worldToLocalMatrix2 = this.Transform.worldToLocalMatrix;
-        Vector3 vector = localToWorldMatrix.GetColumn(2);
-        Vector3 vector2 = localToWorldMatrix.GetColumn(3);
+        Matrix4x4 transformWorldToLocal = this.Transform.worldToLocalMatrix;
+        Vector3 planeNormal = localToWorldMatrix.GetColumn(2);
+        Vector3 planePoint = localToWorldMatrix.GetColumn(3);
         // Hits the Transform's local z plane; column 2 is not normalized here, and its length
         // cancels out between numerator and denominator.
-        float d = Vector3.Dot(vector2 - ray2.origin, vector) / Vector3.Dot(ray2.direction, vector);
-        Vector3 vector3 = d * ray2.direction + ray2.origin;
-        Vector4 vector4 = worldToLocalMatrix2 * new Vector4(vector3.x, vector3.y, vector3.z, 1f);
-        Vector2 result = vector4;
+        float d = Vector3.Dot(planePoint - ray2.origin, planeNormal) / Vector3.Dot(ray2.direction, planeNormal);
+        Vector3 hitPoint = d * ray2.direction + ray2.origin;
+        Vector4 localHit = transformWorldToLocal * new Vector4(hitPoint.x, hitPoint.y, hitPoint.z, 1f);
+        Vector2 result = localHit;
         result.x *= pixelViewport.width / this.WorldSize.x;
         // Negates y and uses the same scale as ComputeGuiMatrix, width alone when
         // UniformPixelRatio is set.
@@ -134,12 +134,12 @@ public class AgeGuiTechnique3DWorld : AgeGuiTechnique
         Gizmos.color = Color.green;
         Gizmos.DrawSphere(this.Transform.position, 0.3f);
         Vector3 position = this.Transform.position;
-        Vector3 b = this.WorldSize.x * this.Transform.right;
-        Vector3 b2 = this.WorldSize.y * this.Transform.up;
-        Gizmos.DrawLine(position, position + b);
-        Gizmos.DrawLine(position, position + b2);
-        Gizmos.DrawLine(position + b, position + b + b2);
-        Gizmos.DrawLine(position + b + b2, position + b2);
+        Vector3 widthEdge = this.WorldSize.x * this.Transform.right;
+        Vector3 heightEdge = this.WorldSize.y * this.Transform.up;
+        Gizmos.DrawLine(position, position + widthEdge);
+        Gizmos.DrawLine(position, position + heightEdge);
+        Gizmos.DrawLine(position + widthEdge, position + widthEdge + heightEdge);
+        Gizmos.DrawLine(position + widthEdge + heightEdge, position + heightEdge);
     }
 
     [Serializable]

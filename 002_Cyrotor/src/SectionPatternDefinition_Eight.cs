@@ -89,21 +89,21 @@ public class SectionPatternDefinition_Eight : SectionPatternDefinition
 	{
 		base.PostDeserialization();
 		// Sectors are numbered after the core, 1..8 in array order.
-		int num = this.CoreSection.Index + 1;
+		int nextIndex = this.CoreSection.Index + 1;
 		// Each sector spans 45°. The first runs from 337.5 to 22.5, so it is centred on 0. The
 		// second runs from 22.5 to 67.5, and the last from 292.5 to 337.5.
-		float num2 = 360f / (float)this.Sections.Length;
-		float num3 = 360f - num2 / 2f;
-		float num4 = num2 / 2f;
+		float sectorSpan = 360f / (float)this.Sections.Length;
+		float angleMin = 360f - sectorSpan / 2f;
+		float angleMax = sectorSpan / 2f;
 		for (int i = 0; i < this.Sections.Length; i++)
 		{
-			this.Sections[i].Index = num++;
-			this.Sections[i].AngleMin = num3;
-			this.Sections[i].AngleMax = num4;
+			this.Sections[i].Index = nextIndex++;
+			this.Sections[i].AngleMin = angleMin;
+			this.Sections[i].AngleMax = angleMax;
 			this.Sections[i].PostDeserialization();
 			// Each sector starts where the previous one ended.
-			num3 = num4;
-			num4 += num2;
+			angleMin = angleMax;
+			angleMax += sectorSpan;
 		}
 	}
 }

@@ -343,9 +343,9 @@ public class TransferResourcesFleetAction : FleetAction, ISerializable
 		// A single resource with a positive leechable amount is enough to keep draining.
 		foreach (StaticString current in this.Fleet.GetCollectibleResources())
 		{
-			float num;
-			num = TransferResourcesFleetAction.GetLeechableResourceAmount(this.ColonizedStarSystem, current);
-			if (num > 0f)
+			float leechableAmount;
+			leechableAmount = TransferResourcesFleetAction.GetLeechableResourceAmount(this.ColonizedStarSystem, current);
+			if (leechableAmount > 0f)
 			{
 				return;
 			}
@@ -485,26 +485,26 @@ public class TransferResourcesFleetAction : FleetAction, ISerializable
 		{
 			return;
 		}
-		float num = 0f;
+		float totalLeechable = 0f;
 		foreach (StaticString current in this.Fleet.GetCollectibleResources())
 		{
-			float num2 = TransferResourcesFleetAction.GetLeechableResourceAmount(this.ColonizedStarSystem, current);
+			float leechableAmount = TransferResourcesFleetAction.GetLeechableResourceAmount(this.ColonizedStarSystem, current);
 			if (!this.leechableAmountsByResourceName.ContainsKey(current))
 			{
 				this.leechableAmountsByResourceName[current] = -1f;
 			}
-			if (this.leechableAmountsByResourceName[current] != num2)
+			if (this.leechableAmountsByResourceName[current] != leechableAmount)
 			{
-				this.leechableAmountsByResourceName[current] = num2;
+				this.leechableAmountsByResourceName[current] = leechableAmount;
 				this.ColonizedStarSystem.LeechDirty = true;
 				return;
 			}
-			this.leechableAmountsByResourceName[current] = num2;
-			num += num2;
+			this.leechableAmountsByResourceName[current] = leechableAmount;
+			totalLeechable += leechableAmount;
 		}
 		// The transfer ends once the leechable amounts add up to zero or less. The flag suppresses
 		// the event only once and is cleared whenever the event was eligible to be sent.
-		if (num <= 0f)
+		if (totalLeechable <= 0f)
 		{
 			if (!string.IsNullOrEmpty(this.TransferResourcesFleetActionDefinition.StockEmptyEventName) && !this.Fleet.Destroyed)
 			{
