@@ -123,26 +123,26 @@ public class BattleSimulationSalvo : BattleSimulationEntity, IEncounterEntityMod
 			this.Destroy(simulation);
 			return;
 		}
-		double num = simulation.CurrentTime - this.LaunchTime;
-		float d = (float)(num / this.flightDuration);
-		float num2 = this.DistanceToTravel * d;
-		// num3 is the distance remaining before this tick and num4 the distance remaining after
+		double elapsed = simulation.CurrentTime - this.LaunchTime;
+		float d = (float)(elapsed / this.flightDuration);
+		float newDistanceTravelled = this.DistanceToTravel * d;
+		// remainingBefore is the distance remaining before this tick and remainingAfter the distance remaining after
 		// it.
-		float num3 = this.DistanceToTravel - this.DistanceTravelled;
-		float num4 = this.DistanceToTravel - num2;
+		float remainingBefore = this.DistanceToTravel - this.DistanceTravelled;
+		float remainingAfter = this.DistanceToTravel - newDistanceTravelled;
 		for (int i = 0; i < this.Target.ShieldData.Count; i++)
 		{
 			if (this.Target.ShieldData[i].IsActive)
 			{
 				// The threshold is the smallest positive float, so only shields with a non-zero
 				// maximum raise hit events.
-				if (this.Target.ShieldData[i].ShieldOwner.SimulationObject.GetPropertyValue(SimulationProperties.Ship.MaximumShield) > 1.401298E-45f)
+				if (this.Target.ShieldData[i].ShieldOwner.SimulationObject.GetPropertyValue(SimulationProperties.Ship.MaximumShield) > float.Epsilon)
 				{
 					float shieldRadius = this.Target.ShieldData[i].ShieldRadius;
 					// A shield fires only in the tick where the remaining distance crosses its
 					// radius, so each shield triggers once per salvo. Example: remaining 40 then
 					// 30 against radius 35 gives 30 <= 35 < 40, so the event is raised.
-					if (num4 <= shieldRadius && shieldRadius < num3)
+					if (remainingAfter <= shieldRadius && shieldRadius < remainingBefore)
 					{
 						simulation.RaiseBattleSimulationEvent(this.Target.ShieldData[i].HitAssociatedEvent, this, this.Target.ShieldData[i].ShieldOwner, null, false, 0U);
 					}
@@ -150,7 +150,7 @@ public class BattleSimulationSalvo : BattleSimulationEntity, IEncounterEntityMod
 			}
 		}
 		// This update must stay after the shield loop, which needs the previous DistanceTravelled.
-		this.DistanceTravelled = num2;
+		this.DistanceTravelled = newDistanceTravelled;
 		this.Position = this.StartingPosition + this.Rotation * Vector3.forward * this.DistanceTravelled;
 		// The hit is decided by time rather than by distance, so it lands at HitTime even if the
 		// target has moved.
@@ -167,11 +167,11 @@ public class BattleSimulationSalvo : BattleSimulationEntity, IEncounterEntityMod
 
 	public override void GetPositionAndRotationAtTime(double time, out Vector3 position, out Quaternion rotation)
 	{
-		double num = time - this.LaunchTime;
-		float d = (float)(num / this.flightDuration);
-		float d2 = this.DistanceToTravel * d;
+		double elapsed = time - this.LaunchTime;
+		float d = (float)(elapsed / this.flightDuration);
+		float distance = this.DistanceToTravel * d;
 		// No clamp is applied, so times past HitTime extrapolate beyond the predicted position.
-		position = this.StartingPosition + this.Rotation * Vector3.forward * d2;
+		position = this.StartingPosition + this.Rotation * Vector3.forward * distance;
 		rotation = this.Rotation;
 	}
 
@@ -227,9 +227,9 @@ public class BattleSimulationSalvo : BattleSimulationEntity, IEncounterEntityMod
 		{
 			throw new Cyrotor.Diagnostics.Exception("The salvo's launcher does not have any salvo definition.");
 		}
-		foreach (SimulationDescriptor descriptor2 in salvoDefinition.GetDescriptors())
+		foreach (SimulationDescriptor salvoDescriptor in salvoDefinition.GetDescriptors())
 		{
-			base.AddDescriptor(descriptor2, false);
+			base.AddDescriptor(salvoDescriptor, false);
 		}
 		// The refresh must run first so MaximumHealth reflects every descriptor before Health is
 		// set to it. The second refresh applies the new Health.

@@ -67,22 +67,22 @@ public class HeroSkillTreeSkillItem : HeroSkillTreeSkillItemBase
 		this.SkillTreeIcon = Gui.GetTexture(skillTreeName, Gui.ImageSize.Small, null);
 		this.ExtendedGuiElement = Gui.GetExtendedGuiElement(base.HeroSkillDefinition.Name);
 		Gui.Assert(this.ExtendedGuiElement != null);
-		int num = base.HeroSkillDefinition.SkillLevels.Length;
+		int levelCount = base.HeroSkillDefinition.SkillLevels.Length;
 		// Level arcs appear only for skills with more than one level.
-		this.LevelArcContainer.Visible = (num > 1);
+		this.LevelArcContainer.Visible = (levelCount > 1);
 		if (this.LevelArcContainer.Visible)
 		{
-			this.LevelArcContainer.ReserveChildren(num, this.LevelArcPrefab, "LevelArc");
+			this.LevelArcContainer.ReserveChildren(levelCount, this.LevelArcPrefab, "LevelArc");
 			// Arcs are 40 degrees wide and step by 45, which equals LevelAngleSpread plus
 			// LevelAngleJitter. For 3 levels the start is -0.5*(120 + 15 - 1) = -67, giving arcs
 			// -67..-27, -22..18 and 23..63.
-			float num2 = -0.5f * (40f * (float)num + 5f * (float)num - 1f);
-			for (int i = 0; i < num; i++)
+			float arcStart = -0.5f * (40f * (float)levelCount + 5f * (float)levelCount - 1f);
+			for (int i = 0; i < levelCount; i++)
 			{
 				AgePrimitiveArc component = this.LevelArcContainer.Children[i].GetComponent<AgePrimitiveArc>();
-				component.MinAngle = num2;
-				component.MaxAngle = num2 + 40f;
-				num2 += 45f;
+				component.MinAngle = arcStart;
+				component.MaxAngle = arcStart + 40f;
+				arcStart += 45f;
 			}
 		}
 		this.Icon.TintColor = Gui.GetColor(skillTreeName, false);
@@ -150,15 +150,15 @@ public class HeroSkillTreeSkillItem : HeroSkillTreeSkillItemBase
 		}
 		int heroSkillLevel = this.ParentWindow.GuiHero.GetHeroSkillLevel(base.HeroSkillDefinition);
 		int totalSkillLevel = this.ParentWindow.GetTotalSkillLevel(base.HeroSkillDefinition);
-		int num = base.HeroSkillDefinition.SkillLevels.Length;
+		int levelCount = base.HeroSkillDefinition.SkillLevels.Length;
 		// The toggle is on while this skill has pending levels.
 		this.Toggle.State = (this.ParentWindow.GetPendingLevels(base.HeroSkillDefinition) > 0);
 		// At the last level index the selection arc gives way to the ownership arc, and the item
 		// is disabled.
-		this.SelectionArc.AgeTransform.Visible = (heroSkillLevel < num - 1);
+		this.SelectionArc.AgeTransform.Visible = (heroSkillLevel < levelCount - 1);
 		this.OwnershipArc.AgeTransform.Visible = !this.SelectionArc.AgeTransform.Visible;
 		base.AgeTransform.Enable = base.AgeTransform.Enable && this.SelectionArc.AgeTransform.Visible;
-		for (int k = 0; k < num; k++)
+		for (int k = 0; k < levelCount; k++)
 		{
 			AgePrimitiveArc component = this.LevelArcContainer.Children[k].GetComponent<AgePrimitiveArc>();
 			// Arc k takes the tree colour when already owned, the pending colour when reached only

@@ -160,7 +160,7 @@ public class TechnologyLinkDefinition : DatatableElement, ICategoryProvider, IPr
 	/// </summary>
 	public bool IsResearched(SimulationObjectWrapper researchSimulationObjectWrapper)
 	{
-		bool flag = true;
+		bool allPathsValid = true;
 		if (this.Descriptors != null)
 		{
 			if (this.simulationPaths == null)
@@ -173,10 +173,10 @@ public class TechnologyLinkDefinition : DatatableElement, ICategoryProvider, IPr
 			}
 			for (int j = 0; j < this.simulationPaths.Length; j++)
 			{
-				flag &= this.simulationPaths[j].IsSimulationObjectValid(researchSimulationObjectWrapper, PathNavigatorSemantic.Default);
+				allPathsValid &= this.simulationPaths[j].IsSimulationObjectValid(researchSimulationObjectWrapper, PathNavigatorSemantic.Default);
 			}
 		}
-		return flag;
+		return allPathsValid;
 	}
 
 	public bool IsAvailable(Empire empire)
@@ -195,23 +195,23 @@ public class TechnologyLinkDefinition : DatatableElement, ICategoryProvider, IPr
 		{
 			// OR passes if any prerequisite passes, and an empty array gives false. Prerequisites
 			// must be non-null for OR and XOR.
-			bool flag = false;
+			bool anyPassed = false;
 			for (int i = 0; i < this.Prerequisites.Length; i++)
 			{
-				flag |= Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(empire, this.Prerequisites[i], ConstructionFlags.TechnologyLinkAvailability);
+				anyPassed |= Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(empire, this.Prerequisites[i], ConstructionFlags.TechnologyLinkAvailability);
 			}
-			return flag;
+			return anyPassed;
 		}
 		case TechnologyLinkDefinition.PrerequisiteResolutionType.XOR:
 		{
 			// XOR works on parity: it is true when an odd number pass. So three passing gives
 			// true, and two passing gives false.
-			bool flag2 = false;
+			bool oddCountPassed = false;
 			for (int j = 0; j < this.Prerequisites.Length; j++)
 			{
-				flag2 ^= Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(empire, this.Prerequisites[j], ConstructionFlags.TechnologyLinkAvailability);
+				oddCountPassed ^= Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(empire, this.Prerequisites[j], ConstructionFlags.TechnologyLinkAvailability);
 			}
-			return flag2;
+			return oddCountPassed;
 		}
 		default:
 			throw new ArgumentOutOfRangeException(this.PrerequisiteResolution.ToString());
@@ -276,16 +276,16 @@ public class TechnologyLinkDefinition : DatatableElement, ICategoryProvider, IPr
 		}
 		if (this.Prerequisites != null)
 		{
-			Prerequisite[] array2 = Array.FindAll<Prerequisite>(this.Prerequisites, (Prerequisite p) => p is TechnologyPrerequisite);
-			for (int k = 0; k < array2.Length; k++)
+			Prerequisite[] linkPrerequisites = Array.FindAll<Prerequisite>(this.Prerequisites, (Prerequisite p) => p is TechnologyPrerequisite);
+			for (int k = 0; k < linkPrerequisites.Length; k++)
 			{
-				TechnologyPrerequisite technologyPrerequisite2 = array2[k] as TechnologyPrerequisite;
+				TechnologyPrerequisite technologyPrerequisite = linkPrerequisites[k] as TechnologyPrerequisite;
 				for (int l = 0; l < values.Length; l++)
 				{
-					ScienceConstructibleElement scienceConstructibleElement2 = values[l];
-					if (Array.Exists<SimulationDescriptor>(scienceConstructibleElement2.Descriptors, (SimulationDescriptor d) => d.Name == technologyPrerequisite2.SimulationDescriptorReference))
+					ScienceConstructibleElement scienceConstructibleElement = values[l];
+					if (Array.Exists<SimulationDescriptor>(scienceConstructibleElement.Descriptors, (SimulationDescriptor d) => d.Name == technologyPrerequisite.SimulationDescriptorReference))
 					{
-						this.SourceTechnologyReferences.Add(scienceConstructibleElement2);
+						this.SourceTechnologyReferences.Add(scienceConstructibleElement);
 					}
 				}
 			}
