@@ -302,23 +302,23 @@ public class ConstellationStatusManager : GameAncillary, IConstellationOwnership
 		}
 		List<ConstellationOwnershipBonusDefinition> list = new List<ConstellationOwnershipBonusDefinition>();
 		Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)this.Game.Galaxy.Seed);
-		int num = 0;
-		int num2 = 0;
-		while (num < constellationCount && num2 < 10)
+		int filledCount = 0;
+		int attemptCount = 0;
+		while (filledCount < constellationCount && attemptCount < 10)
 		{
 			list.AddRange(values);
 			list.Shuffle(random);
-			for (int num3 = 0; num3 < list.Count; num3++)
+			for (int listIndex = 0; listIndex < list.Count; listIndex++)
 			{
-				result[num++] = list[num3];
-				if (num == constellationCount)
+				result[filledCount++] = list[listIndex];
+				if (filledCount == constellationCount)
 				{
 					break;
 				}
 			}
 		}
-		Game.Assert(num2 < 10);
-		if (num2 == 10)
+		Game.Assert(attemptCount < 10);
+		if (attemptCount == 10)
 		{
 			Array.Clear(result, 0, result.Length);
 		}

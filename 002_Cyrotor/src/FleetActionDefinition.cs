@@ -138,24 +138,24 @@ public abstract class FleetActionDefinition : EntityActionDefinition
 
 	private bool PayOrCheckCost(DepartmentOfTheTreasury departmentOfTheTreasury, SimulationObject referenceLocation, StaticString resourceName, float value, bool doPay, List<CheckedCost> checkedCosts)
 	{
-		float num = value;
+		float combinedCost = value;
 		// Combine merges in amounts already recorded in checkedCosts for this location and
 		// resource. Only the plain value is recorded afterwards, not the combined one.
-		num = CheckedCost.Combine(referenceLocation, resourceName, num, checkedCosts);
-		float num2 = -num;
-		bool flag;
+		combinedCost = CheckedCost.Combine(referenceLocation, resourceName, combinedCost, checkedCosts);
+		float withdrawal = -combinedCost;
+		bool canPay;
 		if (doPay)
 		{
-			flag = departmentOfTheTreasury.TryTransferResources(referenceLocation, resourceName, num2);
+			canPay = departmentOfTheTreasury.TryTransferResources(referenceLocation, resourceName, withdrawal);
 		}
 		else
 		{
-			flag = departmentOfTheTreasury.IsTransferOfResourcePossible(referenceLocation, resourceName, ref num2);
+			canPay = departmentOfTheTreasury.IsTransferOfResourcePossible(referenceLocation, resourceName, ref withdrawal);
 		}
-		if (flag)
+		if (canPay)
 		{
 			CheckedCost.Add(referenceLocation, resourceName, value, checkedCosts);
 		}
-		return flag;
+		return canPay;
 	}
 }

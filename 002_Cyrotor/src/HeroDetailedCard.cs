@@ -271,10 +271,10 @@ public class HeroDetailedCard : GuiBehaviour
     private void RefreshExperience()
     {
         // Values are truncated to whole numbers, so 37.8 of 100 shows as "37/100".
-        int num = (int)this.GuiHero.Experience;
-        int num2 = (int)this.GuiHero.NextLevelRequestedExperience;
-        this.ExperienceGauge.Refresh(num, num2);
-        this.ExperienceLabel.Text = string.Format("{0}/{1}", num, num2);
+        int experience = (int)this.GuiHero.Experience;
+        int requiredExperience = (int)this.GuiHero.NextLevelRequestedExperience;
+        this.ExperienceGauge.Refresh(experience, requiredExperience);
+        this.ExperienceLabel.Text = string.Format("{0}/{1}", experience, requiredExperience);
         this.LevelLabel.Text = this.GuiHero.Level.ToString();
         if (this.UnspentSkillsGroup != null)
         {
@@ -287,9 +287,9 @@ public class HeroDetailedCard : GuiBehaviour
                 // otherwise: 30/100 attaches left, 60/100 attaches right. With a zero requirement,
                 // float division does not throw. 5/0 is infinity and attaches right, while 0/0 is
                 // NaN and attaches to neither side.
-                float num3 = (float)num / (float)num2;
-                this.UnspentSkillsValue.AgeTransform.AttachLeft = (num3 < 0.5f);
-                this.UnspentSkillsValue.AgeTransform.AttachRight = (num3 >= 0.5f);
+                float gaugeFill = (float)experience / (float)requiredExperience;
+                this.UnspentSkillsValue.AgeTransform.AttachLeft = (gaugeFill < 0.5f);
+                this.UnspentSkillsValue.AgeTransform.AttachRight = (gaugeFill >= 0.5f);
             }
         }
     }

@@ -135,8 +135,8 @@ public class QuestExecutionTreeDecorator_ConstructionProgressed : QuestExecution
 		}
 		if (this.TargetConstructionCategory != null)
 		{
-			string text2 = null;
-			if (!this.TargetConstructionCategory.TryGetValue<string>(out text2))
+			string targetCategory = null;
+			if (!this.TargetConstructionCategory.TryGetValue<string>(out targetCategory))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid target construction category !", new object[]
 				{
@@ -145,7 +145,7 @@ public class QuestExecutionTreeDecorator_ConstructionProgressed : QuestExecution
 				});
 				return QuestExecutionState.Running;
 			}
-			if (string.IsNullOrEmpty(text2))
+			if (string.IsNullOrEmpty(targetCategory))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an empty target construction category !", new object[]
 				{
@@ -154,22 +154,22 @@ public class QuestExecutionTreeDecorator_ConstructionProgressed : QuestExecution
 				});
 				return QuestExecutionState.Running;
 			}
-			if (text2[0] == '!')
+			if (targetCategory[0] == '!')
 			{
-				if (constructibleElement.Category == text2.Substring(1))
+				if (constructibleElement.Category == targetCategory.Substring(1))
 				{
 					return QuestExecutionState.Running;
 				}
 			}
-			else if (constructibleElement.Category != text2)
+			else if (constructibleElement.Category != targetCategory)
 			{
 				return QuestExecutionState.Running;
 			}
 		}
 		if (this.TargetConstructionSubCategory != null)
 		{
-			string text3 = null;
-			if (!this.TargetConstructionSubCategory.TryGetValue<string>(out text3))
+			string targetSubCategory = null;
+			if (!this.TargetConstructionSubCategory.TryGetValue<string>(out targetSubCategory))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid target construction sub category !", new object[]
 				{
@@ -178,7 +178,7 @@ public class QuestExecutionTreeDecorator_ConstructionProgressed : QuestExecution
 				});
 				return QuestExecutionState.Running;
 			}
-			if (string.IsNullOrEmpty(text3))
+			if (string.IsNullOrEmpty(targetSubCategory))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an empty target construction subcategory !", new object[]
 				{
@@ -187,14 +187,14 @@ public class QuestExecutionTreeDecorator_ConstructionProgressed : QuestExecution
 				});
 				return QuestExecutionState.Running;
 			}
-			if (text3[0] == '!')
+			if (targetSubCategory[0] == '!')
 			{
-				if (constructibleElement.SubCategory == text3.Substring(1))
+				if (constructibleElement.SubCategory == targetSubCategory.Substring(1))
 				{
 					return QuestExecutionState.Running;
 				}
 			}
-			else if (constructibleElement.SubCategory != text3)
+			else if (constructibleElement.SubCategory != targetSubCategory)
 			{
 				return QuestExecutionState.Running;
 			}
