@@ -132,26 +132,26 @@ public class MarketplaceAdBanner : GuiPanel
 		{
 			// Wraps around and stays in range if the ad count shrank. For example, last index 4
 			// with 5 ads gives 0.
-			int num = (this.lastAdIndex + 1) % activeAdvertisementsCount;
-			AdItem adItem = this.InitializeItem(this.TradingManager.GetAdvertisement(num));
+			int adIndex = (this.lastAdIndex + 1) % activeAdvertisementsCount;
+			AdItem adItem = this.InitializeItem(this.TradingManager.GetAdvertisement(adIndex));
 			// Enters just past the right edge and leaves fully off the left. With a width of 800
 			// and an item of 200, it travels 1000 at 80 per second, taking 12.5 s.
 			adItem.AgeTransform.X = this.TravelatorParent.Width;
-			float num2 = -adItem.AgeTransform.Width;
-			float timer = Mathf.Abs(num2 - adItem.AgeTransform.X);
+			float exitX = -adItem.AgeTransform.Width;
+			float timer = Mathf.Abs(exitX - adItem.AgeTransform.X);
 			AgeModifierSet ageFirstModifierSet = adItem.AgeTransform.AgeFirstModifierSet;
 			AgeModifierItem ageModifierItem = ageFirstModifierSet.ModifierItems[0];
 			ageModifierItem.Duration = timer / this.TravelatorSpeed;
-			ageModifierItem.AnimateTo(num2, false);
-			float num3 = this.ComputeSpacing(adItem.AgeTransform.Width, (float)activeAdvertisementsCount);
+			ageModifierItem.AnimateTo(exitX, false);
+			float spacing = this.ComputeSpacing(adItem.AgeTransform.Width, (float)activeAdvertisementsCount);
 			// The next ad starts once this one has moved its own width plus the spacing. For
 			// example, (200 + 8) / 80 = 2.6 s.
-			float num4 = (num3 + adItem.AgeTransform.Width) / this.TravelatorSpeed;
-			if (num4 > 0f)
+			float delayBeforeNext = (spacing + adItem.AgeTransform.Width) / this.TravelatorSpeed;
+			if (delayBeforeNext > 0f)
 			{
-				this.nextAdCoroutine = base.StartCoroutine(this.LaunchNextAdCoroutine(num4));
+				this.nextAdCoroutine = base.StartCoroutine(this.LaunchNextAdCoroutine(delayBeforeNext));
 			}
-			this.lastAdIndex = num;
+			this.lastAdIndex = adIndex;
 		}
 	}
 

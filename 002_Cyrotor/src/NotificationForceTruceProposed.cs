@@ -111,12 +111,12 @@ public class NotificationForceTruceProposed : GuiNotification
     {
         get
         {
-            float num = 0f;
+            float total = 0f;
             for (int i = 0; i < this.DiplomaticTributes.Length; i++)
             {
-                num += this.DiplomaticTributes[i].ResourceAmountTotal;
+                total += this.DiplomaticTributes[i].ResourceAmountTotal;
             }
-            return Mathf.Round(num);
+            return Mathf.Round(total);
         }
     }
 
@@ -127,15 +127,15 @@ public class NotificationForceTruceProposed : GuiNotification
     {
         get
         {
-            float num = 0f;
+            float longestDuration = 0f;
             for (int i = 0; i < this.DiplomaticTributes.Length; i++)
             {
-                if (this.DiplomaticTributes[i].TotalDuration > num)
+                if (this.DiplomaticTributes[i].TotalDuration > longestDuration)
                 {
-                    num = this.DiplomaticTributes[i].TotalDuration;
+                    longestDuration = this.DiplomaticTributes[i].TotalDuration;
                 }
             }
-            return Mathf.Round(num);
+            return Mathf.Round(longestDuration);
         }
     }
 
@@ -259,7 +259,7 @@ public class NotificationForceTruceProposed : GuiNotification
     /// </summary>
     public float GetResourceAmountPerTurn(Empire empire, bool group, bool receive)
     {
-        float num = 0f;
+        float amountPerTurn = 0f;
         for (int i = 0; i < this.DiplomaticTributes.Length; i++)
         {
             DiplomaticTribute diplomaticTribute = this.DiplomaticTributes[i];
@@ -267,15 +267,15 @@ public class NotificationForceTruceProposed : GuiNotification
             {
                 if ((diplomaticTribute.EmpireWhichReceives == empire && receive) || diplomaticTribute.EmpireWhichProvides == empire)
                 {
-                    num += this.DiplomaticTributes[i].ResourceAmountPerTurn;
+                    amountPerTurn += this.DiplomaticTributes[i].ResourceAmountPerTurn;
                 }
             }
             else if ((this.EmpiresWhichReceives.Contains(empire) && receive) || this.EmpiresWhichProvides.Contains(empire))
             {
-                num += this.DiplomaticTributes[i].ResourceAmountPerTurn;
+                amountPerTurn += this.DiplomaticTributes[i].ResourceAmountPerTurn;
             }
         }
-        return Mathf.Round(num);
+        return Mathf.Round(amountPerTurn);
     }
 
     public override void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)

@@ -63,8 +63,8 @@ public class QuestExecutionTreeCondition_HasPoliticsScore : QuestExecutionTreeCo
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid empire !", new object[] { context.QuestDefinition.Name, base.GetType().ToString() });
         }
 
-        int num2 = 0;
-        if (!this.MinimumPercentage.TryGetValue<int>(out num2))
+        int minimumPercentage = 0;
+        if (!this.MinimumPercentage.TryGetValue<int>(out minimumPercentage))
         {
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid minimum percentage !", new object[] { context.QuestDefinition.Name, base.GetType().ToString() });
         }
@@ -83,7 +83,7 @@ public class QuestExecutionTreeCondition_HasPoliticsScore : QuestExecutionTreeCo
             {
                 int valids = 0;
                 // The default requirement is all councils.
-                int num6 = agency.CouncilCount;
+                int requiredCount = agency.CouncilCount;
 
                 if (this.MinimumSystemAmount != null)
                 {
@@ -94,7 +94,7 @@ public class QuestExecutionTreeCondition_HasPoliticsScore : QuestExecutionTreeCo
                     }
                     else
                     {
-                        num6 = minSysAmount;
+                        requiredCount = minSysAmount;
                     }
                 }
 
@@ -121,22 +121,22 @@ public class QuestExecutionTreeCondition_HasPoliticsScore : QuestExecutionTreeCo
                             // Each politics score is weighted by population size. Example: a
                             // population of 4 with score 30 for the named politics and 60 for
                             // another adds 120 to score and 360 to popScore.
-                            float num11 = populationStarSystem.ActivePolitics[i].Score * (float)populationStarSystem.Count;
+                            float weightedScore = populationStarSystem.ActivePolitics[i].Score * (float)populationStarSystem.Count;
                             if (activePolitic.Politics.Name.Equals(politics))
                             {
-                                score += num11;
+                                score += weightedScore;
                             }
-                            popScore += num11;
+                            popScore += weightedScore;
                         }
                     }
                     // The percentage is floored, e.g. 120 of 360 gives 33, which fails a minimum
                     // of 34.
-                    int num12 = Mathf.FloorToInt((score * 100f) / popScore);
-                    if (num12 >= num2)
+                    int percentage = Mathf.FloorToInt((score * 100f) / popScore);
+                    if (percentage >= minimumPercentage)
                     {
                         valids++;
                     }
-                    if (valids >= num6)
+                    if (valids >= requiredCount)
                     {
                         return QuestExecutionState.Success;
                     }

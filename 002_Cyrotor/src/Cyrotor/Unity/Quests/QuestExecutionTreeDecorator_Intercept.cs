@@ -185,8 +185,8 @@ namespace Cyrotor.Unity.Quests
 			}
 			// A GUID of 0 means no GUID filter. An input that resolves to 0 therefore matches any
 			// interceptor.
-			ulong num = 0uL;
-			if (this.InputInterceptorGUID != null && !this.InputInterceptorGUID.TryGetValue<ulong>(out num))
+			ulong interceptorGUID = 0uL;
+			if (this.InputInterceptorGUID != null && !this.InputInterceptorGUID.TryGetValue<ulong>(out interceptorGUID))
 			{
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid input fleet GUID !", new object[]
 				{
@@ -208,33 +208,33 @@ namespace Cyrotor.Unity.Quests
 			// All the interceptor filters that are set must hold for the same fleet in e.Fleets.
 			// Example: with both a fleet and a ship set, one intercepting fleet must be that fleet
 			// and also contain that ship.
-			if (ship != null || fleet != null || num != 0uL)
+			if (ship != null || fleet != null || interceptorGUID != 0uL)
 			{
-				bool flag = false;
-				foreach (Fleet fleet2 in e.Fleets)
+				bool interceptorMatched = false;
+				foreach (Fleet interceptor in e.Fleets)
 				{
-					if (fleet == null || fleet2 == fleet)
+					if (fleet == null || interceptor == fleet)
 					{
-						if (num == 0uL || fleet2.GUID == num)
+						if (interceptorGUID == 0uL || interceptor.GUID == interceptorGUID)
 						{
-							if (ship == null || fleet2.Ships.Contains(ship))
+							if (ship == null || interceptor.Ships.Contains(ship))
 							{
-								flag = true;
+								interceptorMatched = true;
 								break;
 							}
 						}
 					}
 				}
-				if (!flag)
+				if (!interceptorMatched)
 				{
 					return QuestExecutionState.Running;
 				}
 			}
 			// The victim filters test e.Fleet, the single intercepted fleet, not the interceptors.
-			Fleet fleet3 = null;
+			Fleet victim = null;
 			if (this.InputVictim != null)
 			{
-				if (!this.InputVictim.TryGetValue<Fleet>(out fleet3))
+				if (!this.InputVictim.TryGetValue<Fleet>(out victim))
 				{
 					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid input victim !", new object[]
 					{
@@ -243,15 +243,15 @@ namespace Cyrotor.Unity.Quests
 					});
 					return QuestExecutionState.Failure;
 				}
-				if (e.Fleet != fleet3)
+				if (e.Fleet != victim)
 				{
 					return QuestExecutionState.Running;
 				}
 			}
-			ulong num2 = 0uL;
+			ulong victimGUID = 0uL;
 			if (this.InputVictimGUID != null)
 			{
-				if (!this.InputVictimGUID.TryGetValue<ulong>(out num2))
+				if (!this.InputVictimGUID.TryGetValue<ulong>(out victimGUID))
 				{
 					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid input fleet GUID !", new object[]
 					{
@@ -260,15 +260,15 @@ namespace Cyrotor.Unity.Quests
 					});
 					return QuestExecutionState.Failure;
 				}
-				if (e.Fleet.GUID != num2)
+				if (e.Fleet.GUID != victimGUID)
 				{
 					return QuestExecutionState.Running;
 				}
 			}
-			Ship ship2 = null;
+			Ship victimShip = null;
 			if (this.InputVictimShip != null)
 			{
-				if (!this.InputVictimShip.TryGetValue<Ship>(out ship2))
+				if (!this.InputVictimShip.TryGetValue<Ship>(out victimShip))
 				{
 					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid input ship !", new object[]
 					{
@@ -277,7 +277,7 @@ namespace Cyrotor.Unity.Quests
 					});
 					return QuestExecutionState.Failure;
 				}
-				if (!e.Fleet.Ships.Contains(ship2))
+				if (!e.Fleet.Ships.Contains(victimShip))
 				{
 					return QuestExecutionState.Running;
 				}
