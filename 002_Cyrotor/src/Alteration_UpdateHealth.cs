@@ -55,24 +55,24 @@ public class Alteration_UpdateHealth : Alteration
 			{
 				return Alteration.EventResponse.Pass;
 			}
-			float num = 0f;
-			float num2 = 0f;
+			float newHealth = 0f;
+			float deltaHealth = 0f;
 			if (parameters.Length >= 2)
 			{
 				if (parameters[0] is float)
 				{
-					num = (float)parameters[0];
+					newHealth = (float)parameters[0];
 				}
 				if (parameters[1] is float)
 				{
-					num2 = (float)parameters[1];
+					deltaHealth = (float)parameters[1];
 				}
 				// A zero delta consumes the event without notifying the entity.
-				if (num2 != 0f)
+				if (deltaHealth != 0f)
 				{
 					// For example, 30 of 120 gives 0.25. Values outside 0..max are clamped.
-					float num3 = Mathf.Clamp01(num / maximumHealth);
-					this.Entity.OnUpdateHealth(num, num2, num3);
+					float newHealthRatio = Mathf.Clamp01(newHealth / maximumHealth);
+					this.Entity.OnUpdateHealth(newHealth, deltaHealth, newHealthRatio);
 				}
 				// Stop is returned only when at least two parameters are given; otherwise the
 				// event passes.

@@ -137,8 +137,8 @@ public class GalaxyQuestMarker : GalaxyEntity, IGalaxyEntityWithCulling
 
 	private void Update()
 	{
-		bool flag = this.IsMarkerOfPinnedQuest();
-		bool flag2 = false;
+		bool isPinned = this.IsMarkerOfPinnedQuest();
+		bool pushPinState = false;
 		// While the countdown runs, pin changes are not pushed. On reaching zero the current pin
 		// state is pushed unconditionally.
 		if (this.frameCountBeforeFadeIn > 0 && this.colorSlotIndex > 0)
@@ -146,16 +146,16 @@ public class GalaxyQuestMarker : GalaxyEntity, IGalaxyEntityWithCulling
 			this.frameCountBeforeFadeIn--;
 			if (this.frameCountBeforeFadeIn == 0)
 			{
-				flag2 = true;
+				pushPinState = true;
 			}
 		}
-		else if (this.pinnedStatus != flag)
+		else if (this.pinnedStatus != isPinned)
 		{
-			flag2 = true;
+			pushPinState = true;
 		}
-		if (flag2)
+		if (pushPinState)
 		{
-			this.pinnedStatus = flag;
+			this.pinnedStatus = isPinned;
 			Color color = default(Color);
 			// Red is 1 when pinned and 0 otherwise. The change is animated at animationSpeed.
 			color.r = (float)((!this.pinnedStatus) ? 0 : 1);
@@ -213,14 +213,14 @@ public class GalaxyQuestMarker : GalaxyEntity, IGalaxyEntityWithCulling
 
 	private void UpdateVisibility()
 	{
-		bool flag = false;
+		bool isVisible = false;
 		if (this.playerControllerRepository.IsAlive && this.playerControllerRepository.Target.ActivePlayerController != null)
 		{
 			// Shown only if the active player's empire is listed in the marker. With no active
 			// controller the marker is hidden.
-			flag = Array.Exists<Empire>(this.Marker.Empires, (Empire empire) => empire == this.playerControllerRepository.Target.ActivePlayerController.Empire);
+			isVisible = Array.Exists<Empire>(this.Marker.Empires, (Empire empire) => empire == this.playerControllerRepository.Target.ActivePlayerController.Empire);
 		}
-		base.gameObject.SetActive(flag);
+		base.gameObject.SetActive(isVisible);
 	}
 
 	private void IPlayerControllerRepositoryService_ActivePlayerControllerChange(object sender, ActivePlayerControllerChangeEventArgs e)

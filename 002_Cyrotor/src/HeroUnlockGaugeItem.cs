@@ -134,18 +134,18 @@ public class HeroUnlockGaugeItem : GuiBehaviour
 				// capped at 1, and net is capped so stock plus net never exceeds 1. With threshold
 				// 100, 60 stock and 50 net, the bars are 0.6 and 0.4, so the net bar covers 60% to
 				// 100%.
-				float num = Math.Min(this.gauge.GetPoints() / this.departmentOfEducation.HeroUnlockThreshold, 1f);
-				float num2 = Math.Min(this.gauge.GetNetPoints() / this.departmentOfEducation.HeroUnlockThreshold, 1f - num);
-				this.GaugeStockPoints.Visible = (num > 0f);
+				float stockFraction = Math.Min(this.gauge.GetPoints() / this.departmentOfEducation.HeroUnlockThreshold, 1f);
+				float netFraction = Math.Min(this.gauge.GetNetPoints() / this.departmentOfEducation.HeroUnlockThreshold, 1f - stockFraction);
+				this.GaugeStockPoints.Visible = (stockFraction > 0f);
 				if (this.GaugeStockPoints.Visible)
 				{
-					this.GaugeStockPoints.PercentRight = num * 100f;
+					this.GaugeStockPoints.PercentRight = stockFraction * 100f;
 				}
-				this.GaugeNetPoints.Visible = (num2 > 0f);
+				this.GaugeNetPoints.Visible = (netFraction > 0f);
 				if (this.GaugeNetPoints.Visible)
 				{
-					this.GaugeNetPoints.PercentLeft = num * 100f;
-					this.GaugeNetPoints.PercentRight = (num + num2) * 100f;
+					this.GaugeNetPoints.PercentLeft = stockFraction * 100f;
+					this.GaugeNetPoints.PercentRight = (stockFraction + netFraction) * 100f;
 				}
 				this.GaugeTooltip.Content = string.Concat(new string[]
 				{
@@ -159,7 +159,7 @@ public class HeroUnlockGaugeItem : GuiBehaviour
 					}), new object[0])
 				});
 				// The label shows only the stock fraction.
-				this.PercentageLabel.Text = num.ToString(0, true, false);
+				this.PercentageLabel.Text = stockFraction.ToString(0, true, false);
 			}
 			else
 			{

@@ -108,14 +108,14 @@ public class TechnologyLinkSpark : GuiBehaviour
 	/// </summary>
 	private void PositionSpark()
 	{
-		float num = 340f;
-		float num2 = 340f;
-		float f = 0.017453292f * (90f - this.currentSparkAngle);
-		float num3 = num + this.currentSparkRadius * 680f * 0.5f * Mathf.Cos(f);
-		float num4 = num2 - this.currentSparkRadius * 680f * 0.5f * Mathf.Sin(f);
-		num3 -= 2f;
-		num4 -= 2f;
-		this.SparkMultiplier.NormalizedX = num3;
-		this.SparkMultiplier.NormalizedY = num4;
+		float centerX = 340f;
+		float centerY = 340f;
+		float f = Mathf.Deg2Rad * (90f - this.currentSparkAngle);
+		float sparkX = centerX + this.currentSparkRadius * 680f * 0.5f * Mathf.Cos(f);
+		float sparkY = centerY - this.currentSparkRadius * 680f * 0.5f * Mathf.Sin(f);
+		sparkX -= 2f;
+		sparkY -= 2f;
+		this.SparkMultiplier.NormalizedX = sparkX;
+		this.SparkMultiplier.NormalizedY = sparkY;
 	}
 }
