@@ -258,10 +258,10 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
             // Ships are destroyed from the last index down, so each removal cannot shift the ships
             // not yet visited. The final argument is true for every ship except index 0, which is
             // destroyed last.
-            for (int num = fleet.Ships.Count - 1; num >= 0; num--)
+            for (int shipIndex = fleet.Ships.Count - 1; shipIndex >= 0; shipIndex--)
             {
-                Ship ship = fleet.Ships[num];
-                bool seamless = num == 0;
+                Ship ship = fleet.Ships[shipIndex];
+                bool seamless = shipIndex == 0;
                 agency.DestroyShip(ship, true, true, false, -1, !seamless);
             }
             if (fleet.AssignedHero != null)

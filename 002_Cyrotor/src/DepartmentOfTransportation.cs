@@ -120,7 +120,7 @@ public class DepartmentOfTransportation : Agency
 
     public int GetNumberOfMovableFleets()
     {
-        int num = 0;
+        int movableFleetCount = 0;
         for (int i = 0; i < this.departmentOfLabour.EntityActions.Count; i++)
         {
             EntityAction entityAction = this.departmentOfLabour.EntityActions[i];
@@ -129,11 +129,11 @@ public class DepartmentOfTransportation : Agency
             {
                 if (goToFleetAction.IsLocked)
                 {
-                    num++;
+                    movableFleetCount++;
                 }
             }
         }
-        return num;
+        return movableFleetCount;
     }
 
     public void AddNodeToAutoExplorationIgnoreList(NodePosition nodePosition)
@@ -188,12 +188,12 @@ public class DepartmentOfTransportation : Agency
                 current.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, 0f);
             }
         }
-        foreach (KeyValuePair<GameEntityGUID, Hangar> current2 in this.departmentOfDefense.HangarsByGameEntityGUID)
+        foreach (KeyValuePair<GameEntityGUID, Hangar> hangarEntry in this.departmentOfDefense.HangarsByGameEntityGUID)
         {
-            Hangar hangar = current2.Value;
-            foreach (Ship current3 in hangar.ShipsIncludingHero)
+            Hangar hangar = hangarEntry.Value;
+            foreach (Ship hangarShip in hangar.ShipsIncludingHero)
             {
-                current3.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, 0f);
+                hangarShip.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, 0f);
             }
         }
         yield break;

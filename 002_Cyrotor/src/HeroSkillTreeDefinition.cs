@@ -15,15 +15,15 @@ public class HeroSkillTreeDefinition : DatatableElement
 	
 	public int GetMaximumMasteryLevel(StaticString masteryName)
 	{
-		int num = 0;
+		int total = 0;
 		if (this.Stages != null)
 		{
 			for (int i = 0; i < this.Stages.Length; i++)
 			{
-				num += this.Stages[i].GetMaximumMasteryLevel(masteryName);
+				total += this.Stages[i].GetMaximumMasteryLevel(masteryName);
 			}
 		}
-		return num;
+		return total;
 	}
 
 	
@@ -33,29 +33,29 @@ public class HeroSkillTreeDefinition : DatatableElement
 	/// </summary>
 	public int GetMaximumLevel()
 	{
-		int num = 0;
+		int total = 0;
 		if (this.Stages != null)
 		{
 			for (int i = 0; i < this.Stages.Length; i++)
 			{
-				num += this.Stages[i].GetMaximumLevel();
+				total += this.Stages[i].GetMaximumLevel();
 			}
 		}
-		return num;
+		return total;
 	}
 
 	
 	public int GetHeroLevelInTree(Hero hero)
 	{
-		int num = 0;
+		int total = 0;
 		if (this.Stages != null)
 		{
 			for (int i = 0; i < this.Stages.Length; i++)
 			{
-				num += this.Stages[i].GetHeroLevelInStage(hero);
+				total += this.Stages[i].GetHeroLevelInStage(hero);
 			}
 		}
-		return num;
+		return total;
 	}
 
 	

@@ -144,42 +144,42 @@ public class OrderCreateShipDesign : Order
 		this.Model = reader.ReadUInt32();
 		this.Revision = reader.ReadUInt32();
 		this.DisplayedRevision = reader.ReadUInt32();
-		string text = reader.ReadString();
+		string userName = reader.ReadString();
 		// Empty strings are read back as null. Null and empty therefore both arrive as null.
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(userName))
 		{
 			this.UserName = null;
 		}
 		else
 		{
-			this.UserName = text;
+			this.UserName = userName;
 		}
-		string text2 = reader.ReadString();
-		if (string.IsNullOrEmpty(text2))
+		string defaultName = reader.ReadString();
+		if (string.IsNullOrEmpty(defaultName))
 		{
 			this.DefaultName = null;
 		}
 		else
 		{
-			this.DefaultName = text2;
+			this.DefaultName = defaultName;
 		}
-		string text3 = reader.ReadString();
-		if (string.IsNullOrEmpty(text3))
+		string hullName = reader.ReadString();
+		if (string.IsNullOrEmpty(hullName))
 		{
 			this.HullName = null;
 		}
 		else
 		{
-			this.HullName = text3;
+			this.HullName = hullName;
 		}
-		string text4 = reader.ReadString();
-		if (string.IsNullOrEmpty(text4))
+		string roleName = reader.ReadString();
+		if (string.IsNullOrEmpty(roleName))
 		{
 			this.RoleName = null;
 		}
 		else
 		{
-			this.RoleName = text4;
+			this.RoleName = roleName;
 		}
 		this.Layout = new ShipDesignLayout();
 		this.Layout.Unpack(reader);

@@ -90,21 +90,21 @@ public class SpecialNode : GameNode
 		// Events fire only when the influencing empire changes. The old empire gets a lost event.
 		// The new empire gets an owned event, except when the system's GUID already equals
 		// systemWhichInfluencesGUID.
-		Empire empire = ((SystemWhichInfluences != null) ? SystemWhichInfluences.Empire : null);
-		Empire empire2 = ((systemWhichInfluences != null) ? systemWhichInfluences.Empire : null);
-		if (empire != empire2)
+		Empire previousEmpire = ((SystemWhichInfluences != null) ? SystemWhichInfluences.Empire : null);
+		Empire newEmpire = ((systemWhichInfluences != null) ? systemWhichInfluences.Empire : null);
+		if (previousEmpire != newEmpire)
 		{
-			if (empire != null)
+			if (previousEmpire != null)
 			{
 				IEventService service = Services.GetService<IEventService>();
 				Game.AssertNotNull(service);
-				service.Notify(new EventSpecialNodeLost(empire, empire2, this));
+				service.Notify(new EventSpecialNodeLost(previousEmpire, newEmpire, this));
 			}
-			if (empire2 != null && systemWhichInfluences.GUID != systemWhichInfluencesGUID)
+			if (newEmpire != null && systemWhichInfluences.GUID != systemWhichInfluencesGUID)
 			{
-				IEventService service2 = Services.GetService<IEventService>();
-				Game.AssertNotNull(service2);
-				service2.Notify(new EventSpecialNodeOwned(empire2, empire, this));
+				IEventService service = Services.GetService<IEventService>();
+				Game.AssertNotNull(service);
+				service.Notify(new EventSpecialNodeOwned(newEmpire, previousEmpire, this));
 			}
 		}
 		// Descriptors must come off the old system before base assigns the new one and go on
@@ -136,9 +136,9 @@ public class SpecialNode : GameNode
 		{
 			yield return item;
 		}
-		foreach (EncounterEntityDefinition item2 in SpecialNodeDefinition.GetEncounterEntities())
+		foreach (EncounterEntityDefinition item in SpecialNodeDefinition.GetEncounterEntities())
 		{
-			yield return item2;
+			yield return item;
 		}
 	}
 
@@ -148,9 +148,9 @@ public class SpecialNode : GameNode
 		{
 			yield return item;
 		}
-		foreach (SimulationDescriptor item2 in SpecialNodeDefinition.GetEncounterGlobalEffectDescriptors())
+		foreach (SimulationDescriptor item in SpecialNodeDefinition.GetEncounterGlobalEffectDescriptors())
 		{
-			yield return item2;
+			yield return item;
 		}
 	}
 
