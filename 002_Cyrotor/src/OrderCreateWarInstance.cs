@@ -121,29 +121,29 @@ public class OrderCreateWarInstance : Cyrotor.Unity.Game.Orders.Order
 		this.OverrideDefenderForceTruceCooldown = reader.ReadInt32();
 		this.InitialWarExhaustValue = reader.ReadSingle();
 		this.InitialWarExhaustGroup = (WarGroup.Role)reader.ReadInt32();
-		int num = reader.ReadInt32();
+		int count = reader.ReadInt32();
 		this.AttackerEmpireDescriptors = new List<WarEmpireDescriptor>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < count; i++)
 		{
 			this.AttackerEmpireDescriptors.Add(WarEmpireDescriptor.Unpack(reader));
 		}
-		num = reader.ReadInt32();
+		count = reader.ReadInt32();
 		this.DefenderEmpireDescriptors = new List<WarEmpireDescriptor>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < count; i++)
 		{
 			this.DefenderEmpireDescriptors.Add(WarEmpireDescriptor.Unpack(reader));
 		}
-		num = reader.ReadInt32();
+		count = reader.ReadInt32();
 		this.AttackerWarExhaustCompensation = new Dictionary<GameEntityGUID, float>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < count; i++)
 		{
 			// C# evaluates arguments left to right, so the GUID is read before the float, matching
 			// Pack. Add throws on a duplicate key.
 			this.AttackerWarExhaustCompensation.Add(reader.ReadUInt64(), reader.ReadSingle());
 		}
-		num = reader.ReadInt32();
+		count = reader.ReadInt32();
 		this.DefenderWarExhaustCompensation = new Dictionary<GameEntityGUID, float>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < count; i++)
 		{
 			this.DefenderWarExhaustCompensation.Add(reader.ReadUInt64(), reader.ReadSingle());
 		}

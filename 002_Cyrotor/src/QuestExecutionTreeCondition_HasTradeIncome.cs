@@ -75,29 +75,29 @@ public class QuestExecutionTreeCondition_HasTradeIncome : QuestExecutionTreeCond
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_ResourceName !", context.QuestDefinition.Name, this.GetType().ToString());
 			return QuestExecutionState.Failure;
 		}
-		int num = 0;
-		if (this.MinimumAmount.TryGetValue<int>(out num) == false)
+		int minimumAmount = 0;
+		if (this.MinimumAmount.TryGetValue<int>(out minimumAmount) == false)
 		{
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_MinimumAmount !", context.QuestDefinition.Name, this.GetType().ToString());
 			return QuestExecutionState.Failure;
 		}
-		var DepartmentOfCommerce = empire.GetAgency<DepartmentOfCommerce>();
-		Game.AssertNotNull(DepartmentOfCommerce);
+		var departmentOfCommerce = empire.GetAgency<DepartmentOfCommerce>();
+		Game.AssertNotNull(departmentOfCommerce);
 		// With no trading companies the sum stays 0. Summed mode then passes only for a minimum of
 		// 0 or less, and unsummed mode always fails.
-		float num2 = 0f;
-		for (int i = 0; i < DepartmentOfCommerce.TradingCompanies.Count; i++)
+		float totalIncome = 0f;
+		for (int i = 0; i < departmentOfCommerce.TradingCompanies.Count; i++)
 		{
-			TradingCompany tradingCompany = DepartmentOfCommerce.TradingCompanies[i];
-			float propertyValue = tradingCompany.GetPropertyValue((StaticString)text);
-			// num is converted to float for this comparison.
-			if (SummedAmount == false && propertyValue >= num)
+			TradingCompany tradingCompany = departmentOfCommerce.TradingCompanies[i];
+			float income = tradingCompany.GetPropertyValue((StaticString)text);
+			// minimumAmount is converted to float for this comparison.
+			if (SummedAmount == false && income >= minimumAmount)
 			{
 				return QuestExecutionState.Success;
 			}
-			num2 += propertyValue;
+			totalIncome += income;
 		}
-		if (SummedAmount == true && num2 >= num)
+		if (SummedAmount == true && totalIncome >= minimumAmount)
 		{
 			return QuestExecutionState.Success;
 		}

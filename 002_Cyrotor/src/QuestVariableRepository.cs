@@ -69,22 +69,22 @@ public class QuestVariableRepository : ISerializable
 			}
 			return;
 		}
-		int num = 0;
-		num = serializer.SerializeElement("CountQuestVariables", num);
-		for (int i = 0; i < num; i++)
+		int variableCount = 0;
+		variableCount = serializer.SerializeElement("CountQuestVariables", variableCount);
+		for (int i = 0; i < variableCount; i++)
 		{
-			QuestVariable questVariable2 = new QuestVariable();
-			questVariable2.Name = serializer.SerializeElement("VarName", questVariable2.Name);
-			questVariable2.Object = service.SerializeVariable(serializer, versionProvider, questVariable2.Object);
+			QuestVariable loadedVariable = new QuestVariable();
+			loadedVariable.Name = serializer.SerializeElement("VarName", loadedVariable.Name);
+			loadedVariable.Object = service.SerializeVariable(serializer, versionProvider, loadedVariable.Object);
 			// Any value readable as GUIDs is deferred, so it is absent from QuestVariables until
 			// Load runs.
-			if (questVariable2.TryGetEnumerableValue<GameEntityGUID>(out var enumerableValue2))
+			if (loadedVariable.TryGetEnumerableValue<GameEntityGUID>(out var entityGUIDs))
 			{
-				variableGUIDsToLoad[questVariable2.Name] = enumerableValue2.ToList();
+				variableGUIDsToLoad[loadedVariable.Name] = entityGUIDs.ToList();
 			}
 			else
 			{
-				QuestVariables.Add(questVariable2);
+				QuestVariables.Add(loadedVariable);
 			}
 		}
 	}
@@ -115,9 +115,9 @@ public class QuestVariableRepository : ISerializable
 			{
 				// Entities that no longer exist are dropped, so a variable may come back shorter
 				// than saved, or empty.
-				if (service.TryGetValue(value[i], out var value2))
+				if (service.TryGetValue(value[i], out var entity))
 				{
-					list.Add(value2);
+					list.Add(entity);
 				}
 				else if (GameManager.Preferences.QuestVerboseMode)
 				{
@@ -125,8 +125,8 @@ public class QuestVariableRepository : ISerializable
 				}
 			}
 			// The value is always rebuilt as a list, even when a single entity was saved.
-			QuestVariable item2 = new QuestVariable(item.Key, list);
-			QuestVariables.Add(item2);
+			QuestVariable rebuiltVariable = new QuestVariable(item.Key, list);
+			QuestVariables.Add(rebuiltVariable);
 		}
 		// Cleared so a second Load adds no duplicate variables.
 		variableGUIDsToLoad.Clear();
