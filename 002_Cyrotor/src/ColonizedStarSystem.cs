@@ -4445,8 +4445,8 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
                 IDatabase<EntityActionDefinition> database = Databases.GetDatabase<EntityActionDefinition>(false);
                 Game.AssertNotNull(database);
                 EntityActionDefinition result;
-                bool flag = database.TryGetValue(SiegeStarSystemAction.ActionDefinitionReference, out result);
-                Game.Assert(flag, "Could not retrieve EntityActionDefinition '{0}'", new object[] { SiegeStarSystemAction.ActionDefinitionReference });
+                bool found = database.TryGetValue(SiegeStarSystemAction.ActionDefinitionReference, out result);
+                Game.Assert(found, "Could not retrieve EntityActionDefinition '{0}'", new object[] { SiegeStarSystemAction.ActionDefinitionReference });
                 this.privateSiegeStarSystemActionDefinition = (result as SiegeStarSystemActionDefinition);
             }
             return this.privateSiegeStarSystemActionDefinition;

@@ -235,16 +235,16 @@ public class EncounterFlotillaSetup : EncounterShipListSetup, IEncounterFlotilla
 
     public override bool Unpack(BinaryReader reader)
     {
-        bool flag = true;
+        bool unpacked = true;
         // Fields are read in the same order Pack writes them: base data, play name, index,
         // reinforcement, validity.
-        flag &= base.Unpack(reader);
+        unpacked &= base.Unpack(reader);
 
         string playDefinitionName = reader.ReadString();
         EncounterPlayDefinition playDefinition = null;
         if (string.IsNullOrEmpty(playDefinitionName))
         {
-            flag = false;
+            unpacked = false;
             Encounter.LogWarning("The EncounterPlayDefinition's name is empty");
         }
         else
@@ -252,12 +252,12 @@ public class EncounterFlotillaSetup : EncounterShipListSetup, IEncounterFlotilla
             IDatabase<EncounterPlayDefinition> encounterPlayDefinition = Databases.GetDatabase<EncounterPlayDefinition>(false);
             if (encounterPlayDefinition == null)
             {
-                flag = false;
+                unpacked = false;
                 Encounter.LogWarning("The EncounterPlayDefinition's database cannot be found");
             }
             else if (encounterPlayDefinition.TryGetValue(playDefinitionName, out playDefinition) == false)
             {
-                flag = false;
+                unpacked = false;
                 Encounter.LogWarning("The EncounterPlayDefinition '{0}' cannot be found", playDefinitionName);
             }
         }
@@ -272,13 +272,13 @@ public class EncounterFlotillaSetup : EncounterShipListSetup, IEncounterFlotilla
             this.FlotillaDefinition = this.PlayDefinition.GetFlotillaDefinition(this.FlotillaIndex, this.Reinforcement);
             if (this.FlotillaDefinition == null)
             {
-                flag = false;
+                unpacked = false;
                 Encounter.LogWarning("The play '{0}' does not define the flotilla #{1}", this.PlayDefinition.Name, this.FlotillaIndex);
             }
         }
         this.IsFlotillaValid = reader.ReadBoolean();
 
-        return flag;
+        return unpacked;
     }
 
     #endregion

@@ -18,7 +18,7 @@ public class GuiElectionAction : GuiWrapper
     {
         get
         {
-            bool flag = true;
+            bool canAfford = true;
             ICost[] costs = ElectionActionDefinition.Costs;
             if (costs != null)
             {
@@ -27,26 +27,26 @@ public class GuiElectionAction : GuiWrapper
                 {
                     if (!DepartmentOfTheTreasury.CanAffordCost(Gui.PlayerEmpire, ElectionActionDefinition, cost))
                     {
-                        flag = false;
+                        canAfford = false;
                         break;
                     }
                 }
             }
             string text = Gui.FormatCosts(ElectionActionDefinition, Gui.PlayerEmpire);
-            string text2;
+            string description;
             if (ElectionActionDefinition.Costs != null)
             {
-                text2 = Gui.Localize(guiElement.Description) + "\n" + Gui.Localize("%ElementActionCostSystemCountDependencyTitle");
+                description = Gui.Localize(guiElement.Description) + "\n" + Gui.Localize("%ElementActionCostSystemCountDependencyTitle");
             }
             else
             {
-                text2 = Gui.Localize(guiElement.Description);
+                description = Gui.Localize(guiElement.Description);
             }
-            if (flag)
+            if (canAfford)
             {
-                return text2;
+                return description;
             }
-            return text2 + "\n#E73C3C#" + Gui.Localize("%Failure" + (string)FailureFlags.CannotAfford + "Description", text);
+            return description + "\n#E73C3C#" + Gui.Localize("%Failure" + (string)FailureFlags.CannotAfford + "Description", text);
         }
     }
 

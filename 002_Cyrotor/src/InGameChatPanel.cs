@@ -542,25 +542,25 @@ public class InGameChatPanel : ChatPanel
 	{
 		// The panel counts as hovered if the cursor is inside its rectangle or the hovered
 		// transform is the panel or one of its children. The scrollbar is tested the same way.
-		bool flag = base.AgeTransform.GetGlobalPosition().Contains(AgeManager.Instance.AgeCursor.ScreenPoint);
+		bool isOverPanel = base.AgeTransform.GetGlobalPosition().Contains(AgeManager.Instance.AgeCursor.ScreenPoint);
 		if (AgeManager.Instance.OverrolledTransform == base.AgeTransform)
 		{
-			flag = true;
+			isOverPanel = true;
 		}
 		else if (AgeManager.Instance.OverrolledTransform != null && AgeManager.Instance.OverrolledTransform.IsChildOf(base.AgeTransform))
 		{
-			flag = true;
+			isOverPanel = true;
 		}
-		bool flag2 = this.ChatLinesScrollView.VerticalScrollBar.AgeTransform.GetGlobalPosition().Contains(AgeManager.Instance.AgeCursor.ScreenPoint);
+		bool isOverScrollBar = this.ChatLinesScrollView.VerticalScrollBar.AgeTransform.GetGlobalPosition().Contains(AgeManager.Instance.AgeCursor.ScreenPoint);
 		if (AgeManager.Instance.OverrolledTransform == this.ChatLinesScrollView.VerticalScrollBar.AgeTransform)
 		{
-			flag2 = true;
+			isOverScrollBar = true;
 		}
 		else if (AgeManager.Instance.OverrolledTransform != null && AgeManager.Instance.OverrolledTransform.IsChildOf(this.ChatLinesScrollView.VerticalScrollBar.AgeTransform))
 		{
-			flag2 = true;
+			isOverScrollBar = true;
 		}
-		return flag || flag2;
+		return isOverPanel || isOverScrollBar;
 	}
 
 	private IEnumerator HideNewMessageNotification()
