@@ -360,21 +360,21 @@ public class GroundBattleBattleReport : ISerializable
 			GroundBattleBattleReportPopulationCount item = additionalPopulations[i];
 			StaticString staticString = (StaticString)item.Affinity;
 			int count = item.Count;
-			bool flag = true;
+			bool isNewAffinity = true;
 			for (int j = 0; j < populations.Count; j++)
 			{
-				GroundBattleBattleReportPopulationCount item2 = populations[j];
-				if ((StaticString)item2.Affinity == staticString)
+				GroundBattleBattleReportPopulationCount existingEntry = populations[j];
+				if ((StaticString)existingEntry.Affinity == staticString)
 				{
-					item2.Count += count;
+					existingEntry.Count += count;
 					// The entry is a struct copy, so the summed count must be written back into
 					// the list.
-					populations[j] = item2;
-					flag = false;
+					populations[j] = existingEntry;
+					isNewAffinity = false;
 					break;
 				}
 			}
-			if (flag)
+			if (isNewAffinity)
 			{
 				populations.Add(item);
 			}

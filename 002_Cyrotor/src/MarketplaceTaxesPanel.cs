@@ -186,21 +186,21 @@ public class MarketplaceTaxesPanel : MarketplaceBasePanel
                 TaxRateTextField.ReplaceInputText(TaxRateToString);
             }
             TaxRateTextField.AgeTransform.Enable = true;
-            float num2 = TradingManagementService.Target.GetTaxRateChangeCost(taxRate, Gui.PlayerEmpire);
+            float taxRateChangeCost = TradingManagementService.Target.GetTaxRateChangeCost(taxRate, Gui.PlayerEmpire);
             // The cost is passed negated, as an amount taken from the empire's money. It goes by
-            // ref, so the label uses the untouched num2.
-            float num3 = -num2;
-            if (DepartmentOfTheTreasury.IsTransferOfResourcePossible(InspectedGuiEmpire.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref num3))
+            // ref, so the label uses the untouched taxRateChangeCost.
+            float withdrawal = -taxRateChangeCost;
+            if (DepartmentOfTheTreasury.IsTransferOfResourcePossible(InspectedGuiEmpire.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref withdrawal))
             {
                 // Applying needs an affordable cost, a rate different from the current one, and a
                 // rate inside the bounds.
                 ApplyTaxRateButton.Enable = (tax != taxRate) && IsTaxRateValid(taxRate);
-                ApplyTaxRateButtonLabel.Text = Gui.Localize("%MarketplaceSetTaxRateButtonTitle", num2.ToString(0, false));
+                ApplyTaxRateButtonLabel.Text = Gui.Localize("%MarketplaceSetTaxRateButtonTitle", taxRateChangeCost.ToString(0, false));
             }
             else
             {
                 ApplyTaxRateButton.Enable = false;
-                ApplyTaxRateButtonLabel.Text = Gui.Localize("%MarketplaceSetTaxRateButtonTitle", Gui.ColorizeText(num2.ToString(0, false), Gui.GetColor("UnaffordableCost", false)));
+                ApplyTaxRateButtonLabel.Text = Gui.Localize("%MarketplaceSetTaxRateButtonTitle", Gui.ColorizeText(taxRateChangeCost.ToString(0, false), Gui.GetColor("UnaffordableCost", false)));
             }
         }
     }

@@ -122,13 +122,13 @@ public class OrderSetEncounterContendersState : Cyrotor.Unity.Game.Orders.Order
 		base.Unpack(reader);
 		this.EncounterGUID = reader.ReadUInt64();
 		this.ContenderState = (EncounterContenderState)reader.ReadInt32();
-		int num = OrderSetEncounterContendersState.ReadCount(reader, 8);
+		int contenderCount = OrderSetEncounterContendersState.ReadCount(reader, 8);
 		// A list that already exists is kept, and the read entries are added after its contents.
 		if (this.ContendersData == null)
 		{
-			this.ContendersData = new List<OrderSetEncounterContendersState.EncounterContenderData>(num);
+			this.ContendersData = new List<OrderSetEncounterContendersState.EncounterContenderData>(contenderCount);
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < contenderCount; i++)
 		{
 			OrderSetEncounterContendersState.EncounterContenderData encounterContenderData = new OrderSetEncounterContendersState.EncounterContenderData();
 			encounterContenderData.Unpack(reader);
@@ -143,12 +143,12 @@ public class OrderSetEncounterContendersState : Cyrotor.Unity.Game.Orders.Order
 	/// </summary>
 	private static int ReadCount(BinaryReader reader, int elementSize)
 	{
-		int num = reader.ReadInt32();
+		int count = reader.ReadInt32();
 		Stream baseStream = reader.BaseStream;
-		if (num < 0 || (baseStream.CanSeek && (long)num * elementSize > baseStream.Length - baseStream.Position))
+		if (count < 0 || (baseStream.CanSeek && (long)count * elementSize > baseStream.Length - baseStream.Position))
 		{
 			throw new InvalidDataException();
 		}
-		return num;
+		return count;
 	}
 }

@@ -181,66 +181,66 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
             {
                 // The battle cases dereference context, so it must be the encounter. If no battle
                 // event exists for that GUID, the flag is dropped.
-                string name = PrismBattleEvent.Name + context.GUID;
-                PrismBattleEvent @event = base.GetEvent<PrismBattleEvent>(name);
-                if (@event != null)
+                string eventName = PrismBattleEvent.Name + context.GUID;
+                PrismBattleEvent battleEvent = base.GetEvent<PrismBattleEvent>(eventName);
+                if (battleEvent != null)
                 {
-                    @event.Watched = true.ToString();
+                    battleEvent.Watched = true.ToString();
                     return;
                 }
                 break;
             }
             case PrismDataType.BattleRewatched:
             {
-                string name2 = PrismBattleEvent.Name + context.GUID;
-                PrismBattleEvent event2 = base.GetEvent<PrismBattleEvent>(name2);
-                if (event2 != null)
+                string eventName = PrismBattleEvent.Name + context.GUID;
+                PrismBattleEvent battleEvent = base.GetEvent<PrismBattleEvent>(eventName);
+                if (battleEvent != null)
                 {
-                    event2.Rewatched = true.ToString();
+                    battleEvent.Rewatched = true.ToString();
                     return;
                 }
                 break;
             }
             case PrismDataType.BattleUsedAdvancedSetup:
             {
-                string name3 = PrismBattleEvent.Name + context.GUID;
-                PrismBattleEvent event3 = base.GetEvent<PrismBattleEvent>(name3);
-                if (event3 != null)
+                string eventName = PrismBattleEvent.Name + context.GUID;
+                PrismBattleEvent battleEvent = base.GetEvent<PrismBattleEvent>(eventName);
+                if (battleEvent != null)
                 {
-                    event3.UsedAdvancedSetup = true.ToString();
+                    battleEvent.UsedAdvancedSetup = true.ToString();
                     return;
                 }
                 break;
             }
             case PrismDataType.BattleScanviewActivated:
             {
-                string name4 = PrismBattleEvent.Name + context.GUID;
-                PrismBattleEvent event4 = base.GetEvent<PrismBattleEvent>(name4);
-                if (event4 != null)
+                string eventName = PrismBattleEvent.Name + context.GUID;
+                PrismBattleEvent battleEvent = base.GetEvent<PrismBattleEvent>(eventName);
+                if (battleEvent != null)
                 {
-                    event4.ScanviewActivated = true.ToString();
+                    battleEvent.ScanviewActivated = true.ToString();
                     return;
                 }
                 break;
             }
             case PrismDataType.BattleUsedAdvancedReport:
             {
-                string name5 = PrismBattleEvent.Name + context.GUID;
-                PrismBattleEvent event5 = base.GetEvent<PrismBattleEvent>(name5);
-                if (event5 != null)
+                string eventName = PrismBattleEvent.Name + context.GUID;
+                PrismBattleEvent battleEvent = base.GetEvent<PrismBattleEvent>(eventName);
+                if (battleEvent != null)
                 {
-                    event5.UsedAdvancedReport = true.ToString();
+                    battleEvent.UsedAdvancedReport = true.ToString();
                     return;
                 }
                 break;
             }
             case PrismDataType.BattleOverviewActivated:
             {
-                string name6 = PrismBattleEvent.Name + context.GUID;
-                PrismBattleEvent event6 = base.GetEvent<PrismBattleEvent>(name6);
-                if (event6 != null)
+                string eventName = PrismBattleEvent.Name + context.GUID;
+                PrismBattleEvent battleEvent = base.GetEvent<PrismBattleEvent>(eventName);
+                if (battleEvent != null)
                 {
-                    event6.OverviewActivated = true.ToString();
+                    battleEvent.OverviewActivated = true.ToString();
                     return;
                 }
                 break;
@@ -494,15 +494,15 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
             {
                 EventBattleReport eventBattleReport = e.RaisedEvent as EventBattleReport;
                 string name = PrismBattleEvent.Name + eventBattleReport.Encounter.GUID;
-                PrismBattleEvent event2 = base.GetEvent<PrismBattleEvent>(name);
-                if (event2 != null)
+                PrismBattleEvent battleEvent = base.GetEvent<PrismBattleEvent>(name);
+                if (battleEvent != null)
                 {
                     EncounterGroup groupByEmpireIndex = eventBattleReport.Encounter.GetGroupByEmpireIndex(this.Empire.Index);
                     // Any VictoryLevel above zero counts as a win. Otherwise Won is never set
                     // here.
                     if (groupByEmpireIndex.VictoryLevel > 0)
                     {
-                        event2.Won = true.ToString();
+                        battleEvent.Won = true.ToString();
                     }
                 }
             }

@@ -18,17 +18,17 @@ public class RepartitionHorizontalGauge : GuiBehaviour
         LeftGauge.Visible = true;
         RightGauge.Visible = true;
         // Both bars grow outward from the 50% centre line. For example, with max 200 and left 50,
-        // num is 0.25, the bar spans 37.5 to 50, and alpha is 0.625 with the default limits. A
+        // leftRatio is 0.25, the bar spans 37.5 to 50, and alpha is 0.625 with the default limits. A
         // zero value hides its bar.
-        float num = leftValue / maximumValue;
+        float leftRatio = leftValue / maximumValue;
         LeftGauge.PercentRight = 50f;
-        LeftGauge.PercentLeft = 50f - 50f * num;
-        LeftGauge.Alpha = MinimumAlpha + num * (MaximumAlpha - MinimumAlpha);
+        LeftGauge.PercentLeft = 50f - 50f * leftRatio;
+        LeftGauge.Alpha = MinimumAlpha + leftRatio * (MaximumAlpha - MinimumAlpha);
         LeftGauge.Visible = LeftGauge.PercentLeft != LeftGauge.PercentRight;
-        float num2 = rightValue / maximumValue;
+        float rightRatio = rightValue / maximumValue;
         RightGauge.PercentLeft = 50f;
-        RightGauge.PercentRight = 50f + 50f * num2;
-        RightGauge.Alpha = MinimumAlpha + num2 * (MaximumAlpha - MinimumAlpha);
+        RightGauge.PercentRight = 50f + 50f * rightRatio;
+        RightGauge.Alpha = MinimumAlpha + rightRatio * (MaximumAlpha - MinimumAlpha);
         RightGauge.Visible = RightGauge.PercentLeft != RightGauge.PercentRight;
     }
 }
