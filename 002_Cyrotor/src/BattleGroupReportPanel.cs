@@ -50,13 +50,13 @@ public class BattleGroupReportPanel : GuiPanel
 		// to them.
 		mainGuiBattleGarrisons.Clear();
 		reinforcementGuiBattleGarrisons.Clear();
-		bool flag = encounterGroup.HasRetreated();
-		bool flag2 = false;
+		bool hasRetreated = encounterGroup.HasRetreated();
+		bool enemyHasRetreated = false;
 		if (encounterGroup.Encounter.GetEnemyGroup(encounterGroup.Index) != null)
 		{
-			flag2 = encounterGroup.Encounter.GetEnemyGroup(encounterGroup.Index).HasRetreated();
+			enemyHasRetreated = encounterGroup.Encounter.GetEnemyGroup(encounterGroup.Index).HasRetreated();
 		}
-		bool showRetreatCivilian = flag2 || flag;
+		bool showRetreatCivilian = enemyHasRetreated || hasRetreated;
 		for (int i = 0; i < EncounterGroup.Contenders.Count; i++)
 		{
 			EncounterContender encounterContender = EncounterGroup.Contenders[i];
@@ -69,7 +69,7 @@ public class BattleGroupReportPanel : GuiPanel
 				EncounterGarrison encounterGarrison = encounterContender.Garrisons[j];
 				// A garrison counts as destroyed when its group was destroyed, or when this group
 				// retreated and the garrison has no estimated escape node.
-				GuiBattleGarrison guiBattleGarrison = new GuiBattleGarrison(encounterGarrison, encounterContender.Group.Status == EncounterEntityStatus.Destroyed || (flag && encounterGarrison.EstimatedEscapeNode == null), showRetreatCivilian);
+				GuiBattleGarrison guiBattleGarrison = new GuiBattleGarrison(encounterGarrison, encounterContender.Group.Status == EncounterEntityStatus.Destroyed || (hasRetreated && encounterGarrison.EstimatedEscapeNode == null), showRetreatCivilian);
 				// Garrisons with no ships are skipped and appear in neither list.
 				if (guiBattleGarrison.GetGuiBattleShips(true).Count() == 0)
 				{

@@ -61,26 +61,26 @@ public class CuriosityDroplist : DatatableElement
 			// A fresh generator with the same seed each round makes the result depend only on the
 			// seed and the remaining entries, so it is reproducible.
 			Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random(randomSeed);
-			int num = 0;
+			int totalWeight = 0;
 			for (int i = 0; i < list.Count; i++)
 			{
-				num += list[i].Weight;
+				totalWeight += list[i].Weight;
 			}
-			if (num <= 0)
+			if (totalWeight <= 0)
 			{
 				break;
 			}
 			// Walks the list subtracting weights. With weights 2 and 5 and a draw of 4, the draw
 			// is not below 2, becomes 2, and picks the second entry.
-			int num2 = random.Next(0, num);
+			int draw = random.Next(0, totalWeight);
 			for (int j = 0; j < list.Count; j++)
 			{
-				if (num2 < list[j].Weight)
+				if (draw < list[j].Weight)
 				{
 					droppable = list[j];
 					break;
 				}
-				num2 -= list[j].Weight;
+				draw -= list[j].Weight;
 			}
 			// Removed whether accepted or not, so each entry is tried at most once.
 			list.Remove(droppable);

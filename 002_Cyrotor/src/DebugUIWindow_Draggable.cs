@@ -145,7 +145,7 @@ public abstract class DebugUIWindow_Draggable : DebugUIWindow
 		this.windowRect = new Rect(this.currentAnchor.x, this.currentAnchor.y, this.currentSize.x, this.currentSize.y);
 		// Collects pin requests from the buttons. It is applied only after the layout groups are
 		// closed, so the whole frame is laid out with one pin state.
-		bool flag = this.IsPinned;
+		bool requestedPinned = this.IsPinned;
 		// Inside the GUI.Window callback, coordinates are window-relative, so the area starts at
 		// 0,0. A pinned window is drawn without GUI.Window, so it uses screen coordinates. In full
 		// screen the area is also anchored at 0,0.
@@ -193,7 +193,7 @@ public abstract class DebugUIWindow_Draggable : DebugUIWindow
 				GUILayout.Width(24f)
 			}))
 			{
-				flag = !this.IsPinned;
+				requestedPinned = !this.IsPinned;
 			}
 			if (!this.IsPinned)
 			{
@@ -202,7 +202,7 @@ public abstract class DebugUIWindow_Draggable : DebugUIWindow
 					GUILayout.Width(24f)
 				}))
 				{
-					flag = false;
+					requestedPinned = false;
 					base.Setvisible(false, null);
 				}
 			}
@@ -217,7 +217,7 @@ public abstract class DebugUIWindow_Draggable : DebugUIWindow
 					GUILayout.Width(24f)
 				}))
 				{
-					flag = false;
+					requestedPinned = false;
 					base.Setvisible(false, null);
 				}
 			}
@@ -226,7 +226,7 @@ public abstract class DebugUIWindow_Draggable : DebugUIWindow
 				GUILayout.Width(24f)
 			}))
 			{
-				flag = !this.IsPinned;
+				requestedPinned = !this.IsPinned;
 			}
 			if (!this.IsPinned)
 			{
@@ -253,9 +253,9 @@ public abstract class DebugUIWindow_Draggable : DebugUIWindow
 		{
 			GUI.DragWindow();
 		}
-		if (this.IsPinned != flag)
+		if (this.IsPinned != requestedPinned)
 		{
-			this.SetPinned(flag);
+			this.SetPinned(requestedPinned);
 		}
 	}
 

@@ -24,13 +24,13 @@ public class EncounterPlayFlotillaCardContainerInteractive : EncounterPlayFlotil
 		{
 			EncounterPlayFlotillaCard3DInteractive encounterPlayFlotillaCard3DInteractive = shipCards[i] as EncounterPlayFlotillaCard3DInteractive;
 			Gui.AssertNotNull(encounterPlayFlotillaCard3DInteractive);
-			bool flag = encounterPlayFlotillaCard3DInteractive.CardRect.Contains(anchorPoint);
-			bool flag2 = encounterPlayFlotillaCard3DInteractive.CanAddShipItem(shipItem);
-			if (flag && flag2)
+			bool isOverCard = encounterPlayFlotillaCard3DInteractive.CardRect.Contains(anchorPoint);
+			bool canAddShip = encounterPlayFlotillaCard3DInteractive.CanAddShipItem(shipItem);
+			if (isOverCard && canAddShip)
 			{
-				EncounterPlayFlotillaCard3DInteractive encounterPlayFlotillaCard3DInteractive2 = shipItem.Card as EncounterPlayFlotillaCard3DInteractive;
-				Gui.AssertNotNull(encounterPlayFlotillaCard3DInteractive2);
-				if (encounterPlayFlotillaCard3DInteractive2.RemoveShipItem(shipItem))
+				EncounterPlayFlotillaCard3DInteractive sourceCard = shipItem.Card as EncounterPlayFlotillaCard3DInteractive;
+				Gui.AssertNotNull(sourceCard);
+				if (sourceCard.RemoveShipItem(shipItem))
 				{
 					encounterPlayFlotillaCard3DInteractive.AddShipItem(shipItem);
 					return true;
@@ -71,12 +71,12 @@ public class EncounterPlayFlotillaCardContainerInteractive : EncounterPlayFlotil
 	protected override bool RefreshShipCards3D()
 	{
 		// 2D cards are rebuilt only when the base reports a change.
-		bool flag = base.RefreshShipCards3D();
-		if (flag)
+		bool refreshed = base.RefreshShipCards3D();
+		if (refreshed)
 		{
 			RefreshFlotillaCards2D();
 		}
-		return flag;
+		return refreshed;
 	}
 
 	/// <summary>
