@@ -64,22 +64,22 @@ public class GuiHighlightProjectedTarget : GuiHighlightBaseTarget
 
 	private void HarmonizePointsNumber(AgePrimitiveCurve modelCurve, AgePrimitiveCurve copycat)
 	{
-		int num = modelCurve.PointCount - copycat.PointCount;
-		if (num != 0)
+		int pointCountDifference = modelCurve.PointCount - copycat.PointCount;
+		if (pointCountDifference != 0)
 		{
-			if (num > 0)
+			if (pointCountDifference > 0)
 			{
-				for (int i = 0; i < num; i++)
+				for (int i = 0; i < pointCountDifference; i++)
 				{
 					copycat.AddPoint(default(AgePrimitiveCurve.CurvePoint));
 				}
 			}
 			else
 			{
-				num *= -1;
+				pointCountDifference *= -1;
 				// Surplus points are removed from the front; the loop below rewrites all
 				// positions.
-				copycat.RemovePointRange(0, num);
+				copycat.RemovePointRange(0, pointCountDifference);
 			}
 			Gui.Assert(modelCurve.PointCount == copycat.PointCount);
 		}

@@ -38,8 +38,8 @@ public class OrderRemoveAnomaly : Cyrotor.Unity.Game.Orders.Order
 	{
 		base.Unpack(reader);
 		AnomalyDefinitionName = (StaticString)reader.ReadString();
-		int num = ReadCount(reader, sizeof(ulong));
-		Targets = new GameEntityGUID[num];
+		int targetCount = ReadCount(reader, sizeof(ulong));
+		Targets = new GameEntityGUID[targetCount];
 		for (int i = 0; i < Targets.Length; i++)
 		{
 			Targets[i] = (GameEntityGUID)reader.ReadUInt64();
@@ -52,12 +52,12 @@ public class OrderRemoveAnomaly : Cyrotor.Unity.Game.Orders.Order
 	/// </summary>
 	private static int ReadCount(BinaryReader reader, int elementSize)
 	{
-		int num = reader.ReadInt32();
+		int count = reader.ReadInt32();
 		Stream stream = reader.BaseStream;
-		if (num < 0 || (stream.CanSeek && num > (stream.Length - stream.Position) / elementSize))
+		if (count < 0 || (stream.CanSeek && count > (stream.Length - stream.Position) / elementSize))
 		{
 			throw new InvalidDataException("Invalid element count.");
 		}
-		return num;
+		return count;
 	}
 }

@@ -20,17 +20,17 @@ public class PoliticsImpactDisk : GuiBehaviour
 	{
 		this.PoliticsLabel.Text = guiPolitics.SymbolString;
 		this.PoliticsLabel.TintColor = guiPolitics.Color;
-		float num = 1f;
+		float sizeFactor = 1f;
 		if (intensity > 1f)
 		{
-			num = 1.5f;
+			sizeFactor = 1.5f;
 		}
 		else if (intensity < 1f)
 		{
-			num = 0.5f;
+			sizeFactor = 0.5f;
 		}
-		this.PoliticsLabel.FontSize = Mathf.RoundToInt(this.DefaultFontSize * num);
-		base.AgeTransform.Width = (float)Mathf.RoundToInt(this.DefaultRadius * num * AgeUtils.CurrentUpscaleFactor());
-		base.AgeTransform.Height = (float)Mathf.RoundToInt(this.DefaultRadius * num * AgeUtils.CurrentUpscaleFactor());
+		this.PoliticsLabel.FontSize = Mathf.RoundToInt(this.DefaultFontSize * sizeFactor);
+		base.AgeTransform.Width = (float)Mathf.RoundToInt(this.DefaultRadius * sizeFactor * AgeUtils.CurrentUpscaleFactor());
+		base.AgeTransform.Height = (float)Mathf.RoundToInt(this.DefaultRadius * sizeFactor * AgeUtils.CurrentUpscaleFactor());
 	}
 }

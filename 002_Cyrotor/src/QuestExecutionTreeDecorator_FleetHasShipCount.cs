@@ -143,8 +143,8 @@ public class QuestExecutionTreeDecorator_FleetHasShipCount : QuestExecutionTreeD
         // the result.
         if (this.MaxCount != null)
         {
-            int num = 0;
-            if (!this.MaxCount.TryGetValue<int>(out num))
+            int maxCount = 0;
+            if (!this.MaxCount.TryGetValue<int>(out maxCount))
             {
                 Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid maximum count !", new object[]
                 {
@@ -152,15 +152,15 @@ public class QuestExecutionTreeDecorator_FleetHasShipCount : QuestExecutionTreeD
                     base.GetType().ToString()
                 });
             }
-            if (num < fleet.ShipsCount)
+            if (maxCount < fleet.ShipsCount)
             {
                 return QuestExecutionState.Running;
             }
         }
         if (this.MinCount != null)
         {
-            int num2 = 0;
-            if (!this.MinCount.TryGetValue<int>(out num2))
+            int minCount = 0;
+            if (!this.MinCount.TryGetValue<int>(out minCount))
             {
                 Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid minimum count !", new object[]
                 {
@@ -168,7 +168,7 @@ public class QuestExecutionTreeDecorator_FleetHasShipCount : QuestExecutionTreeD
                     base.GetType().ToString()
                 });
             }
-            if (num2 > fleet.ShipsCount)
+            if (minCount > fleet.ShipsCount)
             {
                 return QuestExecutionState.Running;
             }

@@ -56,18 +56,18 @@ using UnityEngine;
 			base.Run();
 
 			// early out if all contenders have already the requested states
-			bool flag = true;
+			bool allInRequestedState = true;
 			IEnumerable<EncounterContender> contenders = this.encounter.GetContenders();
 			foreach (EncounterContender encounterContender in contenders)
 			{
 				if (encounterContender.State != this.requestedContendersState)
 				{
-					flag = false;
+					allInRequestedState = false;
 					break;
 				}
 			}
 
-			if (flag)
+			if (allInRequestedState)
 			{
 				this.ServerEncounter.PostStateChange(this.nextStateRequest.StateType, this.nextStateRequest.Parameters);
 				return;
@@ -75,7 +75,7 @@ using UnityEngine;
 
 			// Set once the timeout runs out; from then on graphical players are answered
 			// automatically too.
-			bool flag2 = false;
+			bool timedOut = false;
 			// wait for contenders if asked to
 			if (this.waitingDuration > 0f)
 			{
@@ -83,7 +83,7 @@ using UnityEngine;
 				this.waitingDuration -= Time.deltaTime;
 				if (this.waitingDuration <= 0f)
 				{
-					flag2 = true;
+					timedOut = true;
 				}
 			}
 
@@ -102,7 +102,7 @@ using UnityEngine;
 			{
 				if (encounterContender.State != this.requestedContendersState)
 				{
-					if (!flag2)
+					if (!timedOut)
 					{
 						Player player = service.GetPlayerByEmpireIndex(encounterContender.Empire.Index);
 						if (player != null)
