@@ -78,27 +78,27 @@ public class AutoExploreFleetActionDefinition : GoToFleetActionDefinition
 		{
 			return null;
 		}
-		float num = float.MaxValue;
-		NodePosition invalid = NodePosition.Invalid;
+		float shortestDistance = float.MaxValue;
+		NodePosition targetPosition = NodePosition.Invalid;
 		for (int i = 0; i < this.pathFindingNodes.Count; i++)
 		{
 			PathfindingEvaluatedNode pathfindingEvaluatedNode = this.pathFindingNodes[i];
 			// Because the comparison is <=, a tie goes to the node evaluated later. For example,
 			// distances 3, 2, 2 select the third node.
-			if (pathfindingEvaluatedNode.Distance <= num)
+			if (pathfindingEvaluatedNode.Distance <= shortestDistance)
 			{
-				num = pathfindingEvaluatedNode.Distance;
-				invalid = pathfindingEvaluatedNode.Position;
+				shortestDistance = pathfindingEvaluatedNode.Distance;
+				targetPosition = pathfindingEvaluatedNode.Position;
 			}
 		}
 		// The node list belongs to the definition and is reused across calls, so it is emptied
 		// before any return below.
 		this.pathFindingNodes.Clear();
-		if (!invalid.IsValid)
+		if (!targetPosition.IsValid)
 		{
 			return null;
 		}
-		GalaxyPath galaxyPath = service.FindPath(pathfindingData, nextValidNodePosition, invalid, flags);
+		GalaxyPath galaxyPath = service.FindPath(pathfindingData, nextValidNodePosition, targetPosition, flags);
 		if (galaxyPath != null)
 		{
 			return new EntityActionContext_GalaxyPath(galaxyPath, true);
@@ -152,16 +152,16 @@ public class AutoExploreFleetActionDefinition : GoToFleetActionDefinition
 		}
 		else
 		{
-			bool flag = false;
+			bool hasExploredLink = false;
 			for (int i = 0; i < gameNode.Links.Count; i++)
 			{
 				if (gameNode.Links[i].Exploration[pathfindingContext.EmpireIndex] >= EntityExploration.State.Explored)
 				{
-					flag = true;
+					hasExploredLink = true;
 					break;
 				}
 			}
-			if (!flag)
+			if (!hasExploredLink)
 			{
 				return false;
 			}

@@ -51,19 +51,19 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 
 	public override void ApplyEffect(ContextualDiplomaticExchange exchange, Empire empireWithChoice, Empire otherEmpire, IGameEntity context)
 	{
-		DepartmentOfDefense agency = empireWithChoice.GetAgency<DepartmentOfDefense>();
-		Game.AssertNotNull(agency);
-		DepartmentOfTheInterior agency2 = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency2);
-		DepartmentOfLabour agency3 = empireWithChoice.GetAgency<DepartmentOfLabour>();
-		Game.AssertNotNull(agency3);
+		DepartmentOfDefense departmentOfDefense = empireWithChoice.GetAgency<DepartmentOfDefense>();
+		Game.AssertNotNull(departmentOfDefense);
+		DepartmentOfTheInterior departmentOfTheInterior = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
+		DepartmentOfLabour departmentOfLabour = empireWithChoice.GetAgency<DepartmentOfLabour>();
+		Game.AssertNotNull(departmentOfLabour);
 		IPositioningService service = Services.GetService<IPositioningService>();
 		Game.AssertNotNull(service);
 		// Destinations are tried in order: the nearest own colonized system, then the nearest
 		// visible node outside the other empire's influence, then the home system. If all of these
 		// fail, the fleet stays where it is.
-		for (var i = 0; i < agency.Fleets.Count; i++) {
-			Fleet fleet = agency.Fleets[i];
+		for (var i = 0; i < departmentOfDefense.Fleets.Count; i++) {
+			Fleet fleet = departmentOfDefense.Fleets[i];
 			if (fleet.IsAutomated) {
 				continue;
 			}
@@ -82,7 +82,7 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 					});
 				} else {
 					// If fleet is already inside star system kept, we don't need to move it
-					if (agency2.GetStarSystem(fleet.Position.NextValidNodePosition, false) != null) {
+					if (departmentOfTheInterior.GetStarSystem(fleet.Position.NextValidNodePosition, false) != null) {
 						continue;
 					}
 					// The prerequisite context is shared, so it is reset for each fleet. Without
@@ -94,16 +94,16 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 						continue;
 					}
 					NodePosition targetSystem = NodePosition.Invalid;
-					if (agency2.ColonizedStarSystems.Count > 0) {
+					if (departmentOfTheInterior.ColonizedStarSystems.Count > 0) {
 						// The search starts at MaxValue, so the first system always wins. The
 						// strict less-than keeps the earliest of several equally distant systems.
-						float num = float.MaxValue;
-						for (int i2 = 0; i2 < agency2.ColonizedStarSystems.Count; i2++) {
-							ColonizedStarSystem colonizedStarSystem = agency2.ColonizedStarSystems[i2];
-							float num2 = GalaxyPosition.Distance(fleet.GalaxyPosition, colonizedStarSystem.GalaxyPosition);
-							if (num2 < num) {
+						float closestDistance = float.MaxValue;
+						for (int systemIndex = 0; systemIndex < departmentOfTheInterior.ColonizedStarSystems.Count; systemIndex++) {
+							ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior.ColonizedStarSystems[systemIndex];
+							float distance = GalaxyPosition.Distance(fleet.GalaxyPosition, colonizedStarSystem.GalaxyPosition);
+							if (distance < closestDistance) {
 								targetSystem = colonizedStarSystem.NodePosition;
-								num = num2;
+								closestDistance = distance;
 							}
 						}
 					}
@@ -118,15 +118,15 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 						while (!targetSystem.IsValid && this.gameNodeQueue.Count > 0) {
 							GameNode node = this.gameNodeQueue.Dequeue();
 							IEnumerable<GameNode> neighbours = node.GetNeighbours(empireWithChoice);
-							foreach (GameNode gameNode2 in neighbours) {
-								if (!this.testedGameNodes.Contains(gameNode2.NodePosition) && !gameNode2.Visibility.IsInvisible(empireWithChoice)) {
-									if (gameNode2.Visibility[empireWithChoice] >= EntityVisibility.Layer.Known) {
-										if (gameNode2.SystemWhichInfluences == null || gameNode2.SystemWhichInfluences.Empire != otherEmpire) {
-											targetSystem = gameNode2.NodePosition;
+							foreach (GameNode neighbour in neighbours) {
+								if (!this.testedGameNodes.Contains(neighbour.NodePosition) && !neighbour.Visibility.IsInvisible(empireWithChoice)) {
+									if (neighbour.Visibility[empireWithChoice] >= EntityVisibility.Layer.Known) {
+										if (neighbour.SystemWhichInfluences == null || neighbour.SystemWhichInfluences.Empire != otherEmpire) {
+											targetSystem = neighbour.NodePosition;
 											break;
 										}
-										this.gameNodeQueue.Enqueue(gameNode2);
-										this.testedGameNodes.Add(gameNode2.NodePosition);
+										this.gameNodeQueue.Enqueue(neighbour);
+										this.testedGameNodes.Add(neighbour.NodePosition);
 									}
 								}
 							}
@@ -137,8 +137,8 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 						this.gameNodeQueue.Clear();
 						this.testedGameNodes.Clear();
 					}
-					if (!targetSystem.IsValid && agency2.HomeSystemNode != null) {
-						targetSystem = agency2.HomeSystemNode.NodePosition;
+					if (!targetSystem.IsValid && departmentOfTheInterior.HomeSystemNode != null) {
+						targetSystem = departmentOfTheInterior.HomeSystemNode.NodePosition;
 					}
 					if (!targetSystem.IsValid) {
 						Game.LogWarning("Failed to find a destination for {0}. It will not be moved.", new object[] {
@@ -147,7 +147,7 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 					} else {
 						Game.AssertNotNull(targetSystem);
 						// We need to cancel movement action...
-						agency3.ClientCancelActions((EntityAction match) => match.Initiator == fleet);
+						departmentOfLabour.ClientCancelActions((EntityAction match) => match.Initiator == fleet);
 						// Sanity check
 						if (fleet.Destroyed) {
 							continue;

@@ -17,13 +17,13 @@ public class ElectionProcessTask_ApplyExperienceGain : ElectionProcessTask
         {
             ','
         });
-        int num = array.Length;
-        this.experienceGains = new int[num];
-        for (int i = 0; i < num; i++)
+        int gainCount = array.Length;
+        this.experienceGains = new int[gainCount];
+        for (int i = 0; i < gainCount; i++)
         {
-            int num2 = 0;
-            int.TryParse(array[i], out num2);
-            this.experienceGains[i] = num2;
+            int experienceGain = 0;
+            int.TryParse(array[i], out experienceGain);
+            this.experienceGains[i] = experienceGain;
         }
     }
 

@@ -221,28 +221,28 @@ public class GalaxyViewLevel_SystemDiscovery : GalaxyViewLevel, IStarSystemGalax
 				return false;
 			}
 		}
-		IViewService service2 = Services.GetService<IViewService>();
-		if (service2 != null && service2.InScanViewMode)
+		IViewService viewService = Services.GetService<IViewService>();
+		if (viewService != null && viewService.InScanViewMode)
 		{
 			return false;
 		}
 		if (parameters[0] is GalaxyStarSystem)
 		{
-			bool flag = false;
+			bool playSequence = false;
 			GalaxyStarSystem galaxyStarSystem = parameters[0] as GalaxyStarSystem;
-			IPlayerControllerRepositoryService service3 = Services.GetService<IPlayerControllerRepositoryService>();
-			if (service3 != null && service3.ActivePlayerController != null && service3.ActivePlayerController.Empire != null && service3.ActivePlayerController.Empire is MajorEmpire)
+			IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+			if (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null && playerControllerRepositoryService.ActivePlayerController.Empire != null && playerControllerRepositoryService.ActivePlayerController.Empire is MajorEmpire)
 			{
-				MajorEmpire majorEmpire = service3.ActivePlayerController.Empire as MajorEmpire;
+				MajorEmpire majorEmpire = playerControllerRepositoryService.ActivePlayerController.Empire as MajorEmpire;
 				EntityExploration.State state = galaxyStarSystem.StarSystemNode.Exploration.GetState(majorEmpire);
 				EntityVisibility.Layer layer = galaxyStarSystem.StarSystemNode.Visibility[majorEmpire];
-				flag = (state >= EntityExploration.State.Revealed && layer >= EntityVisibility.Layer.Visible);
+				playSequence = (state >= EntityExploration.State.Revealed && layer >= EntityVisibility.Layer.Visible);
 				if (!Cyrotor.Unity.Framework.Application.Preferences.ForceSystemDiscoverySequence)
 				{
-					flag &= !galaxyStarSystem.StarSystemNode.DiscoveryStatuses[service3.ActivePlayerController.Empire.Index];
+					playSequence &= !galaxyStarSystem.StarSystemNode.DiscoveryStatuses[playerControllerRepositoryService.ActivePlayerController.Empire.Index];
 				}
 			}
-			if (flag)
+			if (playSequence)
 			{
 				IDatabase<SystemDiscoverySequenceDefinition> database = Databases.GetDatabase<SystemDiscoverySequenceDefinition>(false);
 				if (database != null)

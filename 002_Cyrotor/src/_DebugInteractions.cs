@@ -17,26 +17,26 @@ public static class _DebugInteractions
 		IDatabase<SenatorInteractionDefinition> database = Databases.GetDatabase<SenatorInteractionDefinition>(false);
 		DepartmentOfDomesticAffairs agency = empire.GetAgency<DepartmentOfDomesticAffairs>();
 		Senate senate = agency.Senate;
-		foreach (Senator current in senate.Senators)
+		foreach (Senator senator in senate.Senators)
 		{
 			// A new context is made per senator with only "Senator" registered, so cost formulas
 			// see that senator.
 			_DebugInteractions.interactionCostInterpretercontext = new InterpreterContext();
-            _DebugInteractions.interactionCostInterpretercontext.Register("Senator", current.SimulationObject);
-			foreach (SenatorInteractionDefinition current2 in database.GetValues())
+            _DebugInteractions.interactionCostInterpretercontext.Register("Senator", senator.SimulationObject);
+			foreach (SenatorInteractionDefinition interaction in database.GetValues())
 			{
-				bool prerequisitesMet = PrerequisiteHelper.CheckPrerequisites(current, current2);
+				bool prerequisitesMet = PrerequisiteHelper.CheckPrerequisites(senator, interaction);
 				// Only the first cost is reported; an interaction with no costs makes this index
 				// throw.
-				float visibleCostValue = current2.Costs[0].GetValue(_DebugInteractions.interactionCostInterpretercontext);
+				float visibleCostValue = interaction.Costs[0].GetValue(_DebugInteractions.interactionCostInterpretercontext);
                 // Cost is printed even when prerequisites fail; the <PrerequisiteFailure> tag
                 // marks those lines.
                 Diagnostics.Log("[Interaction][Cost] {4} '{1}' costs {2} {3} for senator '{0}'.", new object[]
 				{
-					current.GUID,
-					current2.Name,
+					senator.GUID,
+					interaction.Name,
 					visibleCostValue,
-					current2.Costs[0].ResourceName,
+					interaction.Costs[0].ResourceName,
 					prerequisitesMet ? string.Empty : "<PrerequisiteFailure>"
 				});
 			}
