@@ -220,16 +220,16 @@ public class ContextualDiplomaticTermChoice : ICostProvider, IPrerequisiteProvid
 		}
 		for (int k = 0; k < effectsCache.Count; k++)
 		{
-			string text2 = Gui.Localize(effectsCache[k]);
-			text2 = ContextualDiplomaticExchange.Format(empireWithChoice, otherEmpire, context, text2);
+			string effectText = Gui.Localize(effectsCache[k]);
+			effectText = ContextualDiplomaticExchange.Format(empireWithChoice, otherEmpire, context, effectText);
 			// The last effect gets no line break, so the text does not end in a blank line.
 			if (k < effectsCache.Count - 1)
 			{
-				stringBuilder.AppendLine(text2);
+				stringBuilder.AppendLine(effectText);
 			}
 			else
 			{
-				stringBuilder.Append(text2);
+				stringBuilder.Append(effectText);
 			}
 		}
 		return stringBuilder.ToString();

@@ -134,27 +134,27 @@ public class EconomyPanel : GuiPanel
 
 	public void OnGameCreated()
 	{
-		List<GuiResource> list = new List<GuiResource>();
-		List<GuiResource> list2 = new List<GuiResource>();
+		List<GuiResource> luxuryResources = new List<GuiResource>();
+		List<GuiResource> strategicResources = new List<GuiResource>();
 		// Resources are taken in provider order, and any beyond a cap are dropped. For example, 10
 		// luxuries give headers for the first 8 only.
 		foreach (GuiResource current in Gui.GuiWrapperProviderService.GuiResources)
 		{
-			if (current.ResourceType == ResourceDefinition.Type.Luxury && list.Count < 8)
+			if (current.ResourceType == ResourceDefinition.Type.Luxury && luxuryResources.Count < 8)
 			{
-				list.Add(current);
+				luxuryResources.Add(current);
 			}
-			if (current.ResourceType == ResourceDefinition.Type.Strategic && list2.Count < 6)
+			if (current.ResourceType == ResourceDefinition.Type.Strategic && strategicResources.Count < 6)
 			{
-				list2.Add(current);
+				strategicResources.Add(current);
 			}
 		}
 		// Reserve exactly one child per listed resource before filling, so the table and the list
 		// line up by index.
-		this.LuxuryResourcesHeaderTable.ReserveChildren(list.Count, this.ResourceHeaderPrefab, "LuxuryHeader");
-		this.LuxuryResourcesHeaderTable.RefreshChildrenIList<GuiResource>(list, new AgeTransform.RefreshTableItem<GuiResource>(this.RefreshResourceHeader));
-		this.StrategicResourcesHeaderTable.ReserveChildren(list2.Count, this.ResourceHeaderPrefab, "StrategicHeader");
-		this.StrategicResourcesHeaderTable.RefreshChildrenIList<GuiResource>(list2, new AgeTransform.RefreshTableItem<GuiResource>(this.RefreshResourceHeader));
+		this.LuxuryResourcesHeaderTable.ReserveChildren(luxuryResources.Count, this.ResourceHeaderPrefab, "LuxuryHeader");
+		this.LuxuryResourcesHeaderTable.RefreshChildrenIList<GuiResource>(luxuryResources, new AgeTransform.RefreshTableItem<GuiResource>(this.RefreshResourceHeader));
+		this.StrategicResourcesHeaderTable.ReserveChildren(strategicResources.Count, this.ResourceHeaderPrefab, "StrategicHeader");
+		this.StrategicResourcesHeaderTable.RefreshChildrenIList<GuiResource>(strategicResources, new AgeTransform.RefreshTableItem<GuiResource>(this.RefreshResourceHeader));
 	}
 
 	/// <summary>

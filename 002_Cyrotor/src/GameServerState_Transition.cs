@@ -23,7 +23,7 @@ public class GameServerState_Transition : GameServerState
 	{
 		base.Begin(parameters);
 		IChatClientService service = Services.GetService<IChatClientService>();
-		bool flag = false;
+		bool anyClientJoining = false;
 		foreach (KeyValuePair<ulong, GameClientConnection> keyValuePair in this.GameServer.GameClientConnections)
 		{
 			if ((keyValuePair.Value.GameClientConnectionFlags & GameClientConnectionFlags.PendingConnection) != 0)
@@ -40,10 +40,10 @@ public class GameServerState_Transition : GameServerState
 					arg
 				});
 				service.PostMessage(new ChatMessage(mValue, ChatMessageOption.TypeSystem));
-				flag = true;
+				anyClientJoining = true;
 			}
 		}
-		if (flag)
+		if (anyClientJoining)
 		{
 			// Set only when at least one client is joining; Run clears it once clients are synced.
 			this.GameServer.Session.SetLobbyData(LobbyData.PlayerInTransition, true);
@@ -108,7 +108,7 @@ public class GameServerState_Transition : GameServerState
 	private void ProcessPendingConnection(GameClientConnection gameClientConnection)
 	{
 		IPlayerRepositoryService service = Services.GetService<IPlayerRepositoryService>();
-		IChatClientService service2 = Services.GetService<IChatClientService>();
+		IChatClientService chatClientService = Services.GetService<IChatClientService>();
 		LobbySlot bySteamID = this.GameServer.Session.GetBySteamID(gameClientConnection.SteamIDRemote);
 		// When the slot is gone the flag is left set and nothing is sent.
 		if (bySteamID == null)
@@ -132,11 +132,11 @@ public class GameServerState_Transition : GameServerState
 		this.GameServer.SendMessageToClients(ref message);
 		if (this.GameServer.Game != null)
 		{
-			foreach (MajorEmpire majorEmpire2 in this.GameServer.Game.EnumerableMajorEmpires)
+			foreach (MajorEmpire empireToSend in this.GameServer.Game.EnumerableMajorEmpires)
 			{
 				// Every major empire's AI execution mode goes to the joining client only.
-				Message message2 = new GameServerAIExecutionModeMessage(majorEmpire2.Index, majorEmpire2.Player.AiExecutionMode);
-				this.GameServer.SendMessage(ref message2, new SteamID[]
+				Message aiModeMessage = new GameServerAIExecutionModeMessage(empireToSend.Index, empireToSend.Player.AiExecutionMode);
+				this.GameServer.SendMessage(ref aiModeMessage, new SteamID[]
 				{
 					gameClientConnection.SteamIDRemote
 				});
@@ -147,7 +147,7 @@ public class GameServerState_Transition : GameServerState
 			bySteamID.Username,
 			majorEmpire.LocalizedName
 		});
-		service2.PostMessage(new ChatMessage(mValue, ChatMessageOption.TypeSystem));
+		chatClientService.PostMessage(new ChatMessage(mValue, ChatMessageOption.TypeSystem));
 		// XOR clears the flag, because this is only called while PendingConnection is set.
 		gameClientConnection.GameClientConnectionFlags ^= GameClientConnectionFlags.PendingConnection;
 	}

@@ -98,7 +98,7 @@ public class MergedFleetLabels : BaseLabelWithPole
 		if (!this.isClearingAllLabels)
 		{
 			this.isClearingAllLabels = true;
-			int num = 0;
+			int passCount = 0;
 			do
 			{
 				// Goes backwards because RemoveLabel removes by index and may shrink the list
@@ -107,9 +107,9 @@ public class MergedFleetLabels : BaseLabelWithPole
 				{
 					this.RemoveLabel(i);
 				}
-				num++;
+				passCount++;
 			}
-			while (num < 10 && this.mergedLabels.Count > 0);
+			while (passCount < 10 && this.mergedLabels.Count > 0);
 			Gui.Assert(this.mergedLabels.Count == 0);
 		}
 		this.isClearingAllLabels = false;
@@ -127,14 +127,14 @@ public class MergedFleetLabels : BaseLabelWithPole
 	/// </summary>
 	public void ClearDissociatedLabels()
 	{
-		Rect rect = default(Rect);
-		Rect rect2 = default(Rect);
-		this.ComputeBoundingBox(ref rect);
+		Rect buttonsBox = default(Rect);
+		Rect labelBox = default(Rect);
+		this.ComputeBoundingBox(ref buttonsBox);
 		for (int i = this.mergedLabels.Count - 1; i >= 0; i--)
 		{
 			FleetLabel fleetLabel = this.mergedLabels[i];
-			fleetLabel.ComputeBoundingBox(ref rect2);
-			if (!rect.Overlaps(rect2))
+			fleetLabel.ComputeBoundingBox(ref labelBox);
+			if (!buttonsBox.Overlaps(labelBox))
 			{
 				this.RemoveLabel(i);
 				// Dropping to one label has already released the rest through RemoveLabel, so

@@ -95,10 +95,10 @@ public class OrderRetrofitPirateFleet : Cyrotor.Unity.Game.Orders.Order
     for (int index = 0; index < capacity; ++index)
     {
       StaticString key = (StaticString)reader.ReadString();
-      int num = reader.ReadInt32();
+      int shipAmount = reader.ReadInt32();
       // Assigning through the indexer lets a repeated key overwrite the earlier one instead of
       // throwing. The dictionary can then hold fewer entries than the count read.
-      this.ShipAmountsByName[key] = num;
+      this.ShipAmountsByName[key] = shipAmount;
     }
 
     this.ShipGUIDs = new GameEntityGUID[ReadLength(reader, 8)];

@@ -21,14 +21,14 @@ public class PlayerBattleGroupReportPanel : BattleGroupReportPanel
 		base.Refresh();
 		this.BattleFlotillasPanel.Unbind();
 		this.BattleFlotillasPanel.Hide(true);
-		bool flag = this.EncounterGroup.HasRetreated();
-		bool flag2 = false;
+		bool hasRetreated = this.EncounterGroup.HasRetreated();
+		bool enemyHasRetreated = false;
 		if (this.EncounterGroup.Encounter != null && this.EncounterGroup.Encounter.GetEnemyGroup(this.EncounterGroup.Index) != null)
 		{
-			flag2 = this.EncounterGroup.Encounter.GetEnemyGroup(this.EncounterGroup.Index).HasRetreated();
+			enemyHasRetreated = this.EncounterGroup.Encounter.GetEnemyGroup(this.EncounterGroup.Index).HasRetreated();
 		}
 		// Flotilla buttons are disabled if either side retreated.
-		bool buttonsDisabled = flag2 || flag;
+		bool buttonsDisabled = enemyHasRetreated || hasRetreated;
 		List<GuiFlotilla> list = new List<GuiFlotilla>();
 		for (int i = 0; i < this.EncounterGroup.Flotillas.Length; i++)
 		{

@@ -135,16 +135,16 @@ public class QuestExecutionTreeCondition_IsProgressionComplete : QuestExecutionT
 				Quest.Log("[Quests] in quest {0}, a {1} node's expression {2} returned {3}", context.QuestDefinition.Name, this.GetType().ToString(), s, result.ToString());
 			}
 
-			int num;
+			int progress;
 			// Floats are floored, not rounded: 2.7 gives 2 and -0.5 gives -1. Only float and int
 			// results are accepted; any other type gives Failure.
 			if (result is float)
 			{
-				num = Mathf.FloorToInt((float)Convert.ChangeType(result, typeof(float)));
+				progress = Mathf.FloorToInt((float)Convert.ChangeType(result, typeof(float)));
 			}
 			else if (result is int)
 			{
-				num = (int)Convert.ChangeType(result, typeof(int));
+				progress = (int)Convert.ChangeType(result, typeof(int));
 			}
 			else
 			{
@@ -157,14 +157,14 @@ public class QuestExecutionTreeCondition_IsProgressionComplete : QuestExecutionT
 			// setter returns true.
 			if (majorEmpire != null)
 			{
-				if (context.CurrentObjective.Progression.SetProgressForEmpire(num, majorEmpire.Index, false))
+				if (context.CurrentObjective.Progression.SetProgressForEmpire(progress, majorEmpire.Index, false))
 				{
 					context.CurrentObjective.ProgressionDirty = true;
 				}
 			}
 			else
 			{
-				if (context.CurrentObjective.Progression.SetCurrentProgress(num, false))
+				if (context.CurrentObjective.Progression.SetCurrentProgress(progress, false))
 				{
 					context.CurrentObjective.ProgressionDirty = true;
 				}

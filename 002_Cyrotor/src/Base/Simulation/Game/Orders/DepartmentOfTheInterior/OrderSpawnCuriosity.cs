@@ -83,17 +83,17 @@ namespace Base.Simulation.Game.Orders.DepartmentOfTheInterior
 			this.CuriosityDefinitionName = (StaticString)reader.ReadString();
 			// Only a positive count allocates the array. Zero or a negative count leaves
 			// AuthorizedEmpires untouched.
-			int num = reader.ReadInt32();
-			if (num > 0)
+			int empireCount = reader.ReadInt32();
+			if (empireCount > 0)
 			{
 				Stream stream = reader.BaseStream;
 				// Each entry is 4 bytes. For example, 12 bytes left allows at most 3 empires.
-				if (stream.CanSeek && num > (stream.Length - stream.Position) / sizeof(int))
+				if (stream.CanSeek && empireCount > (stream.Length - stream.Position) / sizeof(int))
 				{
 					throw new EndOfStreamException();
 				}
-				this.AuthorizedEmpires = new int[num];
-				for (int i = 0; i < num; i++)
+				this.AuthorizedEmpires = new int[empireCount];
+				for (int i = 0; i < empireCount; i++)
 				{
 					this.AuthorizedEmpires[i] = reader.ReadInt32();
 				}
