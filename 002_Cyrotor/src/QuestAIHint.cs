@@ -28,8 +28,7 @@ public class QuestAIHint : ISerializable
         this.ResolutionProbability = definition.ResolutionProbability;
         this.Motivation = definition.Motivation;
         this.TargetGUIDs = new GameEntityGUID[0];
-        bool flag = definition.Resources != null;
-        if (flag)
+        if (definition.Resources != null)
         {
             // Holds the definition's own array, not a copy, so changes to its entries show in both
             // places.
@@ -56,8 +55,7 @@ public class QuestAIHint : ISerializable
         // Saves older than version 1 have no Resources, so the value set by the constructor is
         // kept.
         uint versionNumber = versionProvider.GetVersionNumber();
-        bool flag = versionNumber >= 1U;
-        if (flag)
+        if (versionNumber >= 1U)
         {
             this.Resources = serializer.SerializeElement<QuestAIHintResources>("Resources", this.Resources);
         }

@@ -52,16 +52,16 @@ public class RankDefinition : DatatableElement, IDescriptorEffectProvider
 	/// </summary>
 	public bool IsLevelValid(int level)
 	{
-		bool flag = true;
+		bool isValid = true;
 		if (this.LevelMin >= 0)
 		{
-			flag &= (level >= this.LevelMin);
+			isValid &= (level >= this.LevelMin);
 		}
 		if (this.LevelMax >= 0)
 		{
-			flag &= (level <= this.LevelMax);
+			isValid &= (level <= this.LevelMax);
 		}
-		return flag;
+		return isValid;
 	}
 
 	

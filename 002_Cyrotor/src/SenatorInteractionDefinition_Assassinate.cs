@@ -31,9 +31,9 @@ public class SenatorInteractionDefinition_Assassinate : SenatorInteractionDefini
         for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
         {
             ColonizedStarSystem colonizedStarSystem = agency.ColonizedStarSystems[i];
-            float num = (float)colonizedStarSystem.GetPopulationCountByPolitics(targetedSenator.Politics) / (float)colonizedStarSystem.PopulationCount;
+            float politicsShare = (float)colonizedStarSystem.GetPopulationCountByPolitics(targetedSenator.Politics) / (float)colonizedStarSystem.PopulationCount;
             Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)System.DateTime.Now.Ticks);
-            if ((float)random.NextDouble() <= num)
+            if ((float)random.NextDouble() <= politicsShare)
             {
                 list.Add(colonizedStarSystem);
             }
@@ -58,13 +58,13 @@ public class SenatorInteractionDefinition_Assassinate : SenatorInteractionDefini
         {
             return false;
         }
-        float propertyValue = targetedSenator.GetPropertyValue(SimulationProperties.Senator.Support);
+        float removedSupport = targetedSenator.GetPropertyValue(SimulationProperties.Senator.Support);
         senate.RemoveSenator(targetedSenator, true);
         // Count is read after removal, so only the remaining senators share the support.
-        float num = propertyValue / (float)senate.Senators.Count;
+        float supportShare = removedSupport / (float)senate.Senators.Count;
         foreach (Senator senator in senate.Senators)
         {
-            senator.SetPropertyBaseValue(SimulationProperties.Senator.Support, senator.GetPropertyValue(SimulationProperties.Senator.Support) + num);
+            senator.SetPropertyBaseValue(SimulationProperties.Senator.Support, senator.GetPropertyValue(SimulationProperties.Senator.Support) + supportShare);
             senator.Refresh(false);
         }
         return true;

@@ -87,14 +87,14 @@ public class VictoryScreenGraph : GuiBehaviour
 	public void SetCurrentFigure(StaticString figureName, float minValue, float maxValue)
 	{
 		Gui.Assert(this.rawValues.ContainsKey(figureName));
-		float num = maxValue - minValue;
+		float valueRange = maxValue - minValue;
 		float[] array = this.rawValues[figureName];
 		Vector2[] points = this.Polyline.Points;
 		for (int i = 0; i < this.turnCount; i++)
 		{
 			// For example, min 0, max 200 and value 50 give 0.25, which is drawn at y 0.75.
-			float num2 = (array[i] - minValue) / num;
-			points[i].y = 1f - num2;
+			float normalizedValue = (array[i] - minValue) / valueRange;
+			points[i].y = 1f - normalizedValue;
 		}
 		this.Polyline.ApplyPoints(this.turnCount, this.AnimationDuration);
 	}
@@ -106,7 +106,7 @@ public class VictoryScreenGraph : GuiBehaviour
 		{
 			string snapshotName = string.Format(GameStatisticsManager.TurnSnapshotId, i);
 			Snapshot snapshot = null;
-			Snapshot snapshot2 = null;
+			Snapshot empireSnapshot = null;
 			float value = 0f;
 			// A missing turn or empire snapshot leaves the value at 0 and keeps it out of the
 			// min/max. A missing figure still records 0 and does count toward the min/max.
@@ -117,7 +117,7 @@ public class VictoryScreenGraph : GuiBehaviour
 					snapshotName
 				});
 			}
-			else if (!snapshot.TryGetSnapshot(this.empireName, out snapshot2))
+			else if (!snapshot.TryGetSnapshot(this.empireName, out empireSnapshot))
 			{
 				Gui.LogWarning("No data for {0}", new object[]
 				{
@@ -126,7 +126,7 @@ public class VictoryScreenGraph : GuiBehaviour
 			}
 			else
 			{
-				if (!snapshot2.TryRead(figureName, out value))
+				if (!empireSnapshot.TryRead(figureName, out value))
 				{
 					Gui.LogWarning("No data for {0}", new object[]
 					{
