@@ -475,15 +475,15 @@ public class JoinGameScreen : GuiWindow, IInputHandler
 		// object stays selected.
 		if (this.SelectedLobby != null)
 		{
-			bool flag = false;
-			for (int j = 0; j < this.validLobbyInfo.Count && !flag; j++)
+			bool isStillListed = false;
+			for (int j = 0; j < this.validLobbyInfo.Count && !isStillListed; j++)
 			{
 				if (((GuiLobbyInfo)this.validLobbyInfo[j]).LobbyInfo.SteamIDLobby == this.SelectedLobby.SteamIDLobby)
 				{
-					flag = true;
+					isStillListed = true;
 				}
 			}
-			if (!flag)
+			if (!isStillListed)
 			{
 				this.SelectedLobby = null;
 			}

@@ -120,9 +120,9 @@ public class OrderQueueConstruction : Order
 		this.ConstructionGameEntityGUID = reader.ReadUInt64();
 		this.ConstructibleElementName = reader.ReadString();
 		this.Position = (OrderQueueConstruction.QueuePosition)reader.ReadInt32();
-		int num = reader.ReadInt32();
+		int count = reader.ReadInt32();
 		List<ConstructionResourceStock> resourceStocks = new List<ConstructionResourceStock>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < count; i++)
 		{
 			resourceStocks.Add(new ConstructionResourceStock(reader.ReadString(), null)
 			{
@@ -130,9 +130,9 @@ public class OrderQueueConstruction : Order
 			});
 		}
 		this.ResourceStocks = resourceStocks.ToArray();
-		num = reader.ReadInt32();
+		count = reader.ReadInt32();
 		List<GameEntityGUID> additionalGUIDs = new List<GameEntityGUID>();
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < count; j++)
 		{
 			additionalGUIDs.Add(reader.ReadUInt64());
 		}

@@ -214,11 +214,11 @@ public partial class OutpostActionDefinition : StarSystemActionDefinition, IDesc
 		Game.AssertNotNull(colonizedStarSystem);
 		if (interpreterVariables != null)
 		{
-			KeyValuePair<Cyrotor.StaticString, object>[] array = this.GenerateInterpreterVariablesForCostEvaluation(colonizedStarSystem);
-			KeyValuePair<Cyrotor.StaticString, object>[] array2 = new KeyValuePair<Cyrotor.StaticString, object>[interpreterVariables.Length + array.Length];
-			Array.Copy(interpreterVariables, array2, interpreterVariables.Length);
-			Array.ConstrainedCopy(array, 0, array2, interpreterVariables.Length, array.Length);
-			interpreterVariables = array2;
+			KeyValuePair<Cyrotor.StaticString, object>[] costVariables = this.GenerateInterpreterVariablesForCostEvaluation(colonizedStarSystem);
+			KeyValuePair<Cyrotor.StaticString, object>[] mergedVariables = new KeyValuePair<Cyrotor.StaticString, object>[interpreterVariables.Length + costVariables.Length];
+			Array.Copy(interpreterVariables, mergedVariables, interpreterVariables.Length);
+			Array.ConstrainedCopy(costVariables, 0, mergedVariables, interpreterVariables.Length, costVariables.Length);
+			interpreterVariables = mergedVariables;
 		}
 		else
 		{

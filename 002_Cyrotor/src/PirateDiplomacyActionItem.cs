@@ -56,7 +56,7 @@ public class PirateDiplomacyActionItem : GuiBehaviour
 	{
 		// Prerequisites run first: a Discard failure hides the card entirely instead of showing it
 		// disabled.
-		bool flag = this.CheckPrerequisites();
+		bool prerequisitesMet = this.CheckPrerequisites();
 		if (FailureInfo.ContainsFlag("Discard", this.failureInfos))
 		{
 			base.AgeTransform.Visible = false;
@@ -86,11 +86,11 @@ public class PirateDiplomacyActionItem : GuiBehaviour
 			// No tooltip content when nothing fails.
 			this.Tooltip.Content = ((this.failureInfos.Count == 0) ? string.Empty : Gui.FormatFailureInfos(this.failureInfos));
 			Gui.FormatButtonHint(this.Button.AgeTransform, this.failureInfos, false);
-			this.Button.Enable = flag;
+			this.Button.Enable = prerequisitesMet;
 			// The hint button shows only when the action is blocked, and the enable group's
 			// interaction is reset then.
-			this.HintButton.Visible = !flag;
-			if (!flag)
+			this.HintButton.Visible = !prerequisitesMet;
+			if (!prerequisitesMet)
 			{
 				this.EnableGroup.OnResetInteraction();
 			}
