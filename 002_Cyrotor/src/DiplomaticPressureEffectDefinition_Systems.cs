@@ -72,20 +72,20 @@ public class DiplomaticPressureEffectDefinition_Systems : DiplomaticPressureEffe
         for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
         {
             ColonizedStarSystem system = agency.ColonizedStarSystems[i];
-            bool flag = false;
-            foreach (ColonizedStarSystem system2 in system.GetNeighbours(initiatorEmpire))
+            bool alreadyAdded = false;
+            foreach (ColonizedStarSystem neighbour in system.GetNeighbours(initiatorEmpire))
             {
-                if ((system2.State == StarSystemState.Lost) || (system2.Empire != targetEmpire))
+                if ((neighbour.State == StarSystemState.Lost) || (neighbour.Empire != targetEmpire))
                 {
                     continue;
                 }
 
                 // The flag keeps a system from being added twice when several of its neighbours
                 // match.
-                if (!flag)
+                if (!alreadyAdded)
                 {
                     ownerSystems.Add(system);
-                    flag = true;
+                    alreadyAdded = true;
                 }
             }
         }

@@ -32,7 +32,7 @@ public class GalaxySquadronMatch_Duel : GalaxySquadronMatch
 	{
 		base.Ignite();
 		Vector3 a = Vector3.zero;
-		int num = 0;
+		int contenderCount = 0;
 		GalaxySquadronDuelTrajectoryProvider.DuelChoreography duelChoreography = null;
 		for (int i = 0; i < this.groups.Count; i++)
 		{
@@ -65,10 +65,10 @@ public class GalaxySquadronMatch_Duel : GalaxySquadronMatch
 				IGalaxyEncounterEntity galaxyEncounterEntity = galaxySquadronMatchGroup.InvolvedEntities[j];
 				// Each contender counts once, so larger groups weigh more in the average.
 				a += Vector3.Normalize(startingPosition - galaxyEncounterEntity.Position) * d;
-				num++;
+				contenderCount++;
 			}
 		}
-		a /= (float)num;
+		a /= (float)contenderCount;
 		this.trajectoryProvider.LookDirection(a);
 	}
 
@@ -94,8 +94,8 @@ public class GalaxySquadronMatch_Duel : GalaxySquadronMatch
 				// Entities outside every group keep the base result as it is.
 				return;
 			}
-			Vector3 position2 = entityGroup.GetPosition();
-			rotation = Quaternion.LookRotation(position - position2);
+			Vector3 groupPosition = entityGroup.GetPosition();
+			rotation = Quaternion.LookRotation(position - groupPosition);
 			position += rotation * new Vector3(0f, 0f, -10f);
 			isOriented = true;
 			return;
@@ -104,12 +104,12 @@ public class GalaxySquadronMatch_Duel : GalaxySquadronMatch
 		{
 			isOriented = true;
 			Vector3 startingPosition = bestTrajectory.GetStartingPosition();
-			Vector3 position3 = galaxySquadronTrajectoryHolder.Position;
-			Quaternion quaternion = Quaternion.Inverse(galaxySquadronTrajectoryHolder.Rotation);
-			Vector3 offset = quaternion * (startingPosition - position3);
-			Quaternion quaternion2 = quaternion * bestTrajectory.GetStartingRotation();
+			Vector3 holderPosition = galaxySquadronTrajectoryHolder.Position;
+			Quaternion inverseHolderRotation = Quaternion.Inverse(galaxySquadronTrajectoryHolder.Rotation);
+			Vector3 offset = inverseHolderRotation * (startingPosition - holderPosition);
+			Quaternion localStartingRotation = inverseHolderRotation * bestTrajectory.GetStartingRotation();
 			galaxySquadronTrajectoryHolder.GetPositionAndRotationAtTimeWithOffset(time, offset, out position, out rotation);
-			rotation *= quaternion2;
+			rotation *= localStartingRotation;
 			bestTrajectory.RegisterFollower(contender);
 			return;
 		}

@@ -118,23 +118,23 @@ public class GuiWreckedMothership : GuiShip, IFinalCostsProvider, IDescriptorEff
 		{
 			list.AddRange(Definition.ExtraCosts);
 		}
-		string str = Gui.FormatCosts(list.ToArray(), costResolutionContext, null);
+		string improvementCostsText = Gui.FormatCosts(list.ToArray(), costResolutionContext, null);
 		// Without a latest mothership design there is nothing to retrofit, so only the base and
 		// extra costs are shown.
 		ShipDesign latestMothershipShipDesign = Mothership.GetLatestMothershipShipDesign(costResolutionContext.Empire);
 		if (latestMothershipShipDesign == null)
 		{
-			return str;
+			return improvementCostsText;
 		}
 		List<RetrofitCost> retrofitCosts = DepartmentOfTheTreasury.GetRetrofitCosts(costResolutionContext.Empire, base.Ship, latestMothershipShipDesign);
-		string str2 = Gui.FormatCosts(retrofitCosts.ToArray(), costResolutionContext, null);
+		string retrofitCostsText = Gui.FormatCosts(retrofitCosts.ToArray(), costResolutionContext, null);
 		// Joins the two parts with " + " only when both are non-empty, e.g. "A" and "B" give "A +
 		// B". Otherwise it returns whichever part is non-empty, or an empty string.
-		if (!string.IsNullOrEmpty(str) && !string.IsNullOrEmpty(str2))
+		if (!string.IsNullOrEmpty(improvementCostsText) && !string.IsNullOrEmpty(retrofitCostsText))
 		{
-			return str + " + " + str2;
+			return improvementCostsText + " + " + retrofitCostsText;
 		}
-		return str + str2;
+		return improvementCostsText + retrofitCostsText;
 	}
 
 	private static readonly StaticString WreckedMothershipDescriptorName = "FakeWreckedMothershipEffect";
