@@ -61,10 +61,10 @@ public class ContextualDiplomaticTermDynamicEffect_HeroLock : ContextualDiplomat
 		// full tie the earlier hero stays. Nothing is offered when there are no active heroes.
 		for (int i = 0; i < agency.ActiveHeroes.Count; i++)
 		{
-			Hero hero2 = agency.ActiveHeroes[i];
-			if (hero == null || hero.Level < hero2.Level || (hero.Level == hero2.Level && hero.Experience < hero2.Experience))
+			Hero candidate = agency.ActiveHeroes[i];
+			if (hero == null || hero.Level < candidate.Level || (hero.Level == candidate.Level && hero.Experience < candidate.Experience))
 			{
-				hero = hero2;
+				hero = candidate;
 			}
 		}
 		if (hero != null)
@@ -100,10 +100,10 @@ public class ContextualDiplomaticTermDynamicEffect_HeroLock : ContextualDiplomat
 			});
 			return;
 		}
-		float propertyValue = empireWithChoice.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+		float gameSpeedMultiplier = empireWithChoice.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
 		// Not rounded here, unlike the title. A Duration of 3 at 1.5 stores 4.5 while the title
 		// shows 5.
-		float num = (float)this.Duration * propertyValue;
+		float lockdownDuration = (float)this.Duration * gameSpeedMultiplier;
 		Game.AssertNotNull(hero);
 		// The role is cleared before the lockdown is set, so the hero is not left in an
 		// assignment.
@@ -111,7 +111,7 @@ public class ContextualDiplomaticTermDynamicEffect_HeroLock : ContextualDiplomat
 		{
 			hero.SetRole(null, false);
 		}
-		hero.SetPropertyBaseValue(SimulationProperties.Hero.AssignmentLockdownDuration, num);
+		hero.SetPropertyBaseValue(SimulationProperties.Hero.AssignmentLockdownDuration, lockdownDuration);
 		// Refreshed so the new base value is reflected in the hero's simulation.
 		hero.Refresh(false);
 	}
@@ -139,8 +139,8 @@ public class ContextualDiplomaticTermDynamicEffect_HeroLock : ContextualDiplomat
 			});
 			return string.Empty;
 		}
-		float propertyValue = empireWithChoice.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
-		int num = (int)Math.Ceiling((double)((float)this.Duration * propertyValue));
-		return string.Format(text, Gui.HighlightText(hero.LocalizedName), Gui.HighlightText(num.ToString()));
+		float gameSpeedMultiplier = empireWithChoice.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+		int shownDuration = (int)Math.Ceiling((double)((float)this.Duration * gameSpeedMultiplier));
+		return string.Format(text, Gui.HighlightText(hero.LocalizedName), Gui.HighlightText(shownDuration.ToString()));
 	}
 }

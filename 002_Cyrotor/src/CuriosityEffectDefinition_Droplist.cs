@@ -53,12 +53,12 @@ public class CuriosityEffectDefinition_Droplist : CuriosityEffectDefinition
 		Game.AssertNotNull(curiosity);
 		StarSystemNode node = curiosity.GetNode();
 		Game.AssertNotNull(node);
-		int num = 0;
+		int droplistIndex = 0;
 		// Droplists are tried in order, and the first non-null pick ends the loop, so at most one
 		// reward is granted per application. Returns null when every droplist gives nothing.
-		while (num < this.Droplists.Length)
+		while (droplistIndex < this.Droplists.Length)
 		{
-			CuriosityDroplist curiosityDroplist = this.Droplists[num];
+			CuriosityDroplist curiosityDroplist = this.Droplists[droplistIndex];
 			IDroppable droppable = curiosityDroplist.Pick(empire, applicationSeed, node, curiosity.GUID);
 			if (droppable != null)
 			{
@@ -81,7 +81,7 @@ public class CuriosityEffectDefinition_Droplist : CuriosityEffectDefinition
 			}
 			else
 			{
-				num++;
+				droplistIndex++;
 			}
 		}
 		return null;

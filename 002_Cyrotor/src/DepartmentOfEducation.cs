@@ -1393,20 +1393,20 @@ public class DepartmentOfEducation : Agency
 					{
 						interpreterContext.Clear();
 						interpreterContext.Register("Empire", this.empire.SimulationObject);
-						float num = 0f;
+						float eventPoints = 0f;
 
 						try
 						{
-							num = (float)Interpreter.Execute(tokens, interpreterContext);
+							eventPoints = (float)Interpreter.Execute(tokens, interpreterContext);
 						}
 						catch (Exception)
 						{
 							throw;
 						}
 
-						if (num != 0f)
+						if (eventPoints != 0f)
 						{
-							heroUnlockClassGauge.AddEventPoints(scoreProviderListDefinition.Name, num);
+							heroUnlockClassGauge.AddEventPoints(scoreProviderListDefinition.Name, eventPoints);
 						}
 					}
 				}
