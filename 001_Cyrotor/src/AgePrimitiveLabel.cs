@@ -1140,7 +1140,7 @@ public class AgePrimitiveLabel : AgePrimitive
         int numberOfChar = 0;
         if (!string.IsNullOrEmpty(TranslatedText))
         {
-            Vector2 offset1, offset2;
+            Vector2 charOffset, charSize;
             Rect texCoordRect;
             float advance;
 
@@ -1184,7 +1184,7 @@ public class AgePrimitiveLabel : AgePrimitive
 
                     char nextChar = charIndex + 1 < TextLines[lineIndex].Length ? TextLines[lineIndex][charIndex + 1] : '\0';
 
-                    bool hasInfo = Font.GetCharInfo(c, nextChar, UsedSize, out offset2, out offset1, out texCoordRect, out advance);
+                    bool hasInfo = Font.GetCharInfo(c, nextChar, UsedSize, out charSize, out charOffset, out texCoordRect, out advance);
 
                     if (hasInfo)
                     {
@@ -1318,7 +1318,7 @@ public class AgePrimitiveLabel : AgePrimitive
         if (!string.IsNullOrEmpty(TranslatedText))
         {
             float deltaY = 0f;
-            Vector2 offset1, offset2;
+            Vector2 charSize, charOffset;
             Rect texCoordRect;
             float advance;
 
@@ -1404,7 +1404,7 @@ public class AgePrimitiveLabel : AgePrimitive
 
                     char nextChar = charIndex + 1 < TextLines[lineIndex].Length ? TextLines[lineIndex][charIndex + 1] : '\0';
 
-                    bool hasInfo = Font.GetCharInfo(c, nextChar, UsedSize, out offset1, out offset2, out texCoordRect, out advance);
+                    bool hasInfo = Font.GetCharInfo(c, nextChar, UsedSize, out charSize, out charOffset, out texCoordRect, out advance);
 
                     if (hasInfo)
                     {
@@ -1413,11 +1413,11 @@ public class AgePrimitiveLabel : AgePrimitive
                         float charStopTexCoordY = texCoordRect.yMax; // Inverted in OpenGL.
                         float charStartTexCoordY = texCoordRect.yMin; // Inverted in OpenGL.
 
-                        float charOffsetX = offset2.x;
-                        float charOffsetY = offset2.y;
+                        float charOffsetX = charOffset.x;
+                        float charOffsetY = charOffset.y;
 
-                        float charWith = offset1.x;
-                        float charHeight = offset1.y;
+                        float charWith = charSize.x;
+                        float charHeight = charSize.y;
 
                         float charEndOffsetX = deltaX + charOffsetX;
                         float charStopOffsetX = deltaX + charOffsetX + charWith;
@@ -1601,7 +1601,7 @@ public class AgePrimitiveLabel : AgePrimitive
                 cachedDeltaX.Clear();
             }
 
-            Vector2 offset1, offset2;
+            Vector2 charSize, charOffset;
             Rect texCoordRect;
             float advance;
 
@@ -1705,7 +1705,7 @@ public class AgePrimitiveLabel : AgePrimitive
 
                     char nextChar = charIndex + 1 < TextLines[lineIndex].Length ? TextLines[lineIndex][charIndex + 1] : '\0';
                     
-                    bool hasInfo = Font.GetCharInfo(c, nextChar, UsedSize, out offset1, out offset2, out texCoordRect, out advance);
+                    bool hasInfo = Font.GetCharInfo(c, nextChar, UsedSize, out charSize, out charOffset, out texCoordRect, out advance);
 
                     if (hasInfo)
                     {
@@ -1714,11 +1714,11 @@ public class AgePrimitiveLabel : AgePrimitive
                         float charStopTexCoordY = texCoordRect.yMax; // Inverted in OpenGL.
                         float charStartTexCoordY = texCoordRect.yMin; // Inverted in OpenGL.
 
-                        float charOffsetX = offset2.x;
-                        float charOffsetY = offset2.y;
+                        float charOffsetX = charOffset.x;
+                        float charOffsetY = charOffset.y;
 
-                        float charWith = offset1.x;
-                        float charHeight = offset1.y;
+                        float charWith = charSize.x;
+                        float charHeight = charSize.y;
 
                         float charEndOffsetX = deltaX + charOffsetX;
                         float charStopOffsetX = deltaX + charOffsetX + charWith;

@@ -116,9 +116,9 @@ namespace Cyrotor.Unity.Framework
 
 						// Only the text between the first and second '=' is kept: "a=b=c" gives
 						// "b".
-						object value2 = Convert.ChangeType(args[i].Split('=')[1], argumentDescriptor.PropertyType);
+						object convertedValue = Convert.ChangeType(args[i].Split('=')[1], argumentDescriptor.PropertyType);
 
-						result.GetType().GetProperty(argumentDescriptor.PropertyName).SetValue(result, value2, null);
+						result.GetType().GetProperty(argumentDescriptor.PropertyName).SetValue(result, convertedValue, null);
 						break;
 					default:
 						throw new ArgumentOutOfRangeException();

@@ -202,11 +202,11 @@ namespace Cyrotor.Unity.Input
 			}
 			if (AgeLocalizer.Instance != null)
 			{
-				string text = "%KeyCode" + keyCode;
-				string text2 = AgeLocalizer.Instance.LocalizeString(text, keyCode);
-				if (text2 != text)
+				string localizationKey = "%KeyCode" + keyCode;
+				string localizedText = AgeLocalizer.Instance.LocalizeString(localizationKey, keyCode);
+				if (localizedText != localizationKey)
 				{
-					return text2;
+					return localizedText;
 				}
 			}
 			return keyCode;

@@ -242,14 +242,14 @@ namespace Cyrotor.Unity.View
                     // parameters are then dropped.
                     if (key.Static)
                     {
-                        int num = 0;
-                        // Enumerates from the top of the stack, so num counts the entries above
+                        int entriesAbove = 0;
+                        // Enumerates from the top of the stack, so entriesAbove counts the entries above
                         // the match.
-                        foreach (Operation operation2 in this.stack)
+                        foreach (Operation stackedOperation in this.stack)
                         {
-                            if (operation2.ViewType == key.GetType())
+                            if (stackedOperation.ViewType == key.GetType())
                             {
-                                for (int i = 0; i < num; i++)
+                                for (int i = 0; i < entriesAbove; i++)
                                 {
                                     this.stack.Pop();
                                 }
@@ -257,7 +257,7 @@ namespace Cyrotor.Unity.View
                                 this.PostViewChangeBack();
                                 return;
                             }
-                            num++;
+                            entriesAbove++;
                         }
                     }
                     // Transitions are only considered when a view is already showing. The first
