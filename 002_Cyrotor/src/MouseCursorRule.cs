@@ -76,18 +76,18 @@ public class MouseCursorRule : DatatableElement
 				accessibilityNames = Enum.GetNames(typeof(Accessibility));
 				accessibilityValues = (Accessibility[])Enum.GetValues(typeof(Accessibility));
 			}
-			bool flag = false;
+			bool found = false;
 			for (int i = 0; i < accessibilityNames.Length; i++)
 			{
 				if (AccessLevel == accessibilityNames[i])
 				{
 					accessibility = accessibilityValues[i];
-					flag = true;
+					found = true;
 					break;
 				}
 			}
 			// An unknown name is logged, and the level stays Completed.
-			if (!flag)
+			if (!found)
 			{
 				Diagnostics.LogError("Unable to find accessibility [{0}] of MouseCursorRule [{1}]", AccessLevel, Name);
 			}

@@ -58,14 +58,14 @@ public class OrderCaptureStarSystemWithGroundBattle : OrderSwapColonizedStarSyst
 
 	private static StaticString[] ReadDescriptors(BinaryReader reader)
 	{
-		int num = reader.ReadInt32();
+		int descriptorCount = reader.ReadInt32();
 		// A negative count means corrupt data, so it stops before looping.
-		if (num < 0)
+		if (descriptorCount < 0)
 		{
 			throw new InvalidDataException("Invalid descriptor count.");
 		}
 		List<StaticString> descriptors = new List<StaticString>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < descriptorCount; i++)
 		{
 			descriptors.Add(reader.ReadString());
 		}

@@ -123,14 +123,14 @@ public class OrderTransferShips : Order
 		Position = new NodePosition(reader.ReadInt16());
 		DestinationGarrisonGUID = reader.ReadUInt64();
 		MustCreateDestinationFleet = reader.ReadBoolean();
-		int num = ReadCount(reader, sizeof(ulong));
+		int shipCount = ReadCount(reader, sizeof(ulong));
 		// An existing list is reused and appended to. Otherwise a new list is created with
 		// capacity equal to the count.
 		if (ShipGUIDs == null)
 		{
-			ShipGUIDs = new List<GameEntityGUID>(num);
+			ShipGUIDs = new List<GameEntityGUID>(shipCount);
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < shipCount; i++)
 		{
 			ShipGUIDs.Add(reader.ReadUInt64());
 		}

@@ -38,7 +38,7 @@ public class PanelFeatureAssimiliationInfo : GuiPanelFeature
 				dictionary[localizedName]++;
 			}
 		}
-		int num2 = 0;
+		int entryIndex = 0;
 		// For providers from factions A, A, B this gives "A (2), B". The order is the dictionary's
 		// enumeration order.
 		foreach (KeyValuePair<string, int> current in dictionary)
@@ -56,11 +56,11 @@ public class PanelFeatureAssimiliationInfo : GuiPanelFeature
 				});
 			}
 			// The separator goes only between entries, never after the last.
-			if (num2 < dictionary.Count - 1)
+			if (entryIndex < dictionary.Count - 1)
 			{
 				value += ", ";
 			}
-			num2++;
+			entryIndex++;
 		}
 		// No trait providers means empty text, and the section hides.
 		if (string.IsNullOrEmpty(value))

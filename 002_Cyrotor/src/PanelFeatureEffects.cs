@@ -52,16 +52,16 @@ public class PanelFeatureEffects : GuiPanelFeature
 		{
 			for (int i = list.Count - 1; i >= 0; i--)
 			{
-				bool flag = false;
+				bool matchesFilter = false;
 				for (int j = 0; j < this.PropertyFilters.Length; j++)
 				{
 					if (list[i].TargetPropertyName == this.PropertyFilters[j].PropertyName)
 					{
-						flag = true;
+						matchesFilter = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!matchesFilter)
 				{
 					list.RemoveAt(i);
 				}

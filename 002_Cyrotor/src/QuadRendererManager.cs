@@ -277,10 +277,10 @@ public class QuadRendererManager : GalaxyViewTechniqueAncillary, IQuadRendererSe
         quadRenderers.Start();
         while (true)
         {
-            IQuadRenderer toto = quadRenderers.Next();
-            if (toto != null)
+            IQuadRenderer quadRenderer = quadRenderers.Next();
+            if (quadRenderer != null)
             {
-                toto.OnPreRender(camera);
+                quadRenderer.OnPreRender(camera);
             }
             else
             {

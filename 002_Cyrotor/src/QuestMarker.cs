@@ -171,12 +171,12 @@ public class QuestMarker : ISerializable, IGameEntityWithGalaxyPosition, IGalaxy
 			IVisibleEntity visibleEntity = this.Target as IVisibleEntity;
 			if (visibleEntity != null)
 			{
-				Empire[] empires2 = this.Empires;
-				foreach (Empire empire2 in empires2)
+				Empire[] markerEmpires = this.Empires;
+				foreach (Empire markerEmpire in markerEmpires)
 				{
-					if (empire2 is MajorEmpire)
+					if (markerEmpire is MajorEmpire)
 					{
-						visibleEntity.Visibility.SetLayer(empire2, EntityVisibility.Layer.Type, false);
+						visibleEntity.Visibility.SetLayer(markerEmpire, EntityVisibility.Layer.Type, false);
 					}
 				}
 			}

@@ -111,7 +111,7 @@ public class ServerEncounter : IDisposable
 		{
 			return this.EncounterGUID.GetHashCode();
 		}
-		ulong num = 0uL;
+		ulong guidSum = 0uL;
 		for (int i = 0; i < encounter.Groups.Length; i++)
 		{
 			EncounterGarrison mainGarrison = encounter.Groups[i].Leader.GetMainGarrison();
@@ -119,10 +119,10 @@ public class ServerEncounter : IDisposable
 			{
 				// The ulong sum wraps on overflow in the default unchecked context instead of
 				// throwing.
-				num += (ulong)mainGarrison.GarrisonGUID;
+				guidSum += (ulong)mainGarrison.GarrisonGUID;
 			}
 		}
-		return num.GetHashCode();
+		return guidSum.GetHashCode();
 	}
 
 	public void PostStateChange(Type type, params object[] parameters)

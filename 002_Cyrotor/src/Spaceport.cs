@@ -261,12 +261,12 @@ public class Spaceport : SimulationObjectWrapper, ICappedPopulationOwner<Populat
             population = AddPopulation(affinity, 0, true);
         }
 
-        int num = populationToTransferCount + population.Count;
+        int newPopulationCount = populationToTransferCount + population.Count;
         // A result of zero removes and disposes the entry, so empty affinities never stay in the
         // dictionary.
-        if (num != 0)
+        if (newPopulationCount != 0)
         {
-            population.SetPropertyBaseValue(SimulationProperties.Population.PopulationCount, num);
+            population.SetPropertyBaseValue(SimulationProperties.Population.PopulationCount, newPopulationCount);
             population.Refresh(false);
         }
         else

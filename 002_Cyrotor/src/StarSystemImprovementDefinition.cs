@@ -124,7 +124,7 @@ public class StarSystemImprovementDefinition : IndustryConstructibleElement, IEn
 	{
 		get
 		{
-			float num = 0f;
+			float moneyUpkeep = 0f;
 			StaticString systemMoneyUpkeep = SimulationProperties.StarSystem.SystemMoneyUpkeep;
 			for (int i = 0; i < this.Descriptors.Length; i++)
 			{
@@ -136,14 +136,14 @@ public class StarSystemImprovementDefinition : IndustryConstructibleElement, IEn
 					{
 						if (systemMoneyUpkeep.CompareHandleTo(simulationDescriptor.SimulationPropertyDescriptors[j].NameHandle) == 0)
 						{
-							num += simulationDescriptor.SimulationPropertyDescriptors[j].BaseValue;
+							moneyUpkeep += simulationDescriptor.SimulationPropertyDescriptors[j].BaseValue;
 							// Only the first matching property per descriptor counts.
 							break;
 						}
 					}
 				}
 			}
-			return num;
+			return moneyUpkeep;
 		}
 	}
 	public static readonly StaticString Indestructible = "Indestructible";

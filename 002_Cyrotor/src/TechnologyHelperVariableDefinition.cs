@@ -19,12 +19,12 @@ public class TechnologyHelperVariableDefinition : DatatableElement
 	/// </summary>
 	public float GetValue(TechnologyHelperOperationContext context)
 	{
-		float num = 0f;
+		float total = 0f;
 		for (int i = 0; i < this.Items.Length; i++)
 		{
-			num += this.Items[i].GetValue(context);
+			total += this.Items[i].GetValue(context);
 		}
-		return num;
+		return total;
 	}
 
 	public override void PostDeserialization()
