@@ -123,15 +123,15 @@ public class BattleFighterDuelCardPositionning : MonoBehaviour
 	{
 		float d = BattleFighterDuelCardController.ScaleFactor;
 		float distance = Vector3.Distance(this.transform.position, this.CameraTransform.position);
-		float num = d / distance;
+		float visibilitySinus = d / distance;
 
 		// Keeps scale/distance within [min, max]. For example, ScaleFactor 1 at distance 1000
 		// gives 0.001, so the scale becomes 1000 * 0.003 = 3.
-		if (num < this.RelativeVisibilityAngleSinusMin)
+		if (visibilitySinus < this.RelativeVisibilityAngleSinusMin)
 		{
 			d = distance * this.RelativeVisibilityAngleSinusMin;
 		}
-		else if (num > this.RelativeVisibilityAngleSinusMax)
+		else if (visibilitySinus > this.RelativeVisibilityAngleSinusMax)
 		{
 			d = distance * this.RelativeVisibilityAngleSinusMax;
 		}

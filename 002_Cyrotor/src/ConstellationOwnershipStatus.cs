@@ -696,13 +696,13 @@ public class ConstellationOwnershipStatus : ISerializable, IConstellationOwnersh
     private int UpdateOwnershipContestantsCount(IColonizedStarSystemRepositoryService colonizedStarSystemRepository)
     {
         Constellation constellation = this.Constellation;
-        int num = 0;
+        int nodeCount = 0;
         Array.ForEach<ConstellationOwnershipContestant>(this.contestants, c => c.ResetAcc());
         if (colonizedStarSystemRepository != null)
         {
             foreach (StarSystemNode node in constellation.StarSystemNodesToColonizeForConstellationOwnership)
             {
-                num++;
+                nodeCount++;
                 ColonizedStarSystem colony = null;
                 if (colonizedStarSystemRepository.TryGetColony(node.NodePosition, out colony))
                 {
@@ -717,7 +717,7 @@ public class ConstellationOwnershipStatus : ISerializable, IConstellationOwnersh
             }
         }
 
-        return num;
+        return nodeCount;
     }
 
     private void Constellation_OnExplorationChanged(object sender, EntityExplorationStateChangedEventArgs args)

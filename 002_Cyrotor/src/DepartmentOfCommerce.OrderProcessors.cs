@@ -138,8 +138,8 @@ public partial class DepartmentOfCommerce
         // transfer is not checked.
         if (order.PriceShareForOwner > 0f && this.TradingManagementService.Target.Owner != null)
         {
-            var departmentOfTheTreasury2 = this.TradingManagementService.Target.Owner.GetAgency<DepartmentOfTheTreasury>();
-            departmentOfTheTreasury2.TryTransferResources(this.TradingManagementService.Target.Owner.SimulationObject, order.CurrencyName, order.PriceShareForOwner);
+            var ownerTreasury = this.TradingManagementService.Target.Owner.GetAgency<DepartmentOfTheTreasury>();
+            ownerTreasury.TryTransferResources(this.TradingManagementService.Target.Owner.SimulationObject, order.CurrencyName, order.PriceShareForOwner);
         }
 
         // Notify UI
@@ -680,8 +680,8 @@ public partial class DepartmentOfCommerce
 
         if (priceShareForOwner > 0f && this.TradingManagementService.Target.Owner != null)
         {
-            var departmentOfTheTreasury2 = this.TradingManagementService.Target.Owner.GetAgency<DepartmentOfTheTreasury>();
-            departmentOfTheTreasury2.TryTransferResources(this.TradingManagementService.Target.Owner.SimulationObject, currency, priceShareForOwner);
+            var ownerTreasury = this.TradingManagementService.Target.Owner.GetAgency<DepartmentOfTheTreasury>();
+            ownerTreasury.TryTransferResources(this.TradingManagementService.Target.Owner.SimulationObject, currency, priceShareForOwner);
         }
     }
 

@@ -1776,17 +1776,17 @@ using System.Collections;
             PoliticsDefinition[] politics = politicsDatabase.GetValues();
             for (int i = 0; i < politics.Length; i++)
             {
-                PoliticsDefinition politics1 = politics[i];
+                PoliticsDefinition fromPolitics = politics[i];
                 // Dictionary.Add throws on a duplicate politics name, and also if OnLoad runs
                 // twice on the same instance.
-                this.politicsMultiplierPropertyNames.Add(politics1.Name, new Dictionary<StaticString, StaticString>());
+                this.politicsMultiplierPropertyNames.Add(fromPolitics.Name, new Dictionary<StaticString, StaticString>());
 
                 for (int j = 0; j < politics.Length; j++)
                 {
-                    PoliticsDefinition politics2 = politics[j];
+                    PoliticsDefinition toPolitics = politics[j];
                     // For politics P and Q this stores PToP, PToQ, QToP and QToQ. Every ordered
                     // pair gets an entry, including a politics paired with itself.
-                    this.politicsMultiplierPropertyNames[politics1.Name].Add(politics2.Name, (StaticString)string.Format("{0}To{1}", politics1.Name, politics2.Name));
+                    this.politicsMultiplierPropertyNames[fromPolitics.Name].Add(toPolitics.Name, (StaticString)string.Format("{0}To{1}", fromPolitics.Name, toPolitics.Name));
                 }
             }
         }

@@ -180,11 +180,11 @@ public class ElectionProcessTask_ComputeCandidatePolitics_Weighted : ElectionPro
             // a roll of 150 picks the second party.
             var rndValue = (float)populationElection.NextDouble() * totalScores;
             PoliticsDefinition selectedPolitics = null;
-            foreach (var item2 in politicsWeights)
+            foreach (var politicsWeight in politicsWeights)
             {
-                if(rndValue <= item2.Value)
+                if(rndValue <= politicsWeight.Value)
                 {
-                    selectedPolitics = item2.Key;
+                    selectedPolitics = politicsWeight.Key;
                     break;
                 }
             }

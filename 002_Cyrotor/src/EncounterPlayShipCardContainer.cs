@@ -281,14 +281,14 @@ public abstract class EncounterPlayShipCardContainer : EncounterPlayContainer
 			return false;
 		}
 
-		bool flag = false;
+		bool anyLaidOut = false;
 
 		for (int i = 0; i < this.shipCards.Count; ++i)
 		{
 			// True if any card was laid out; every card is refreshed regardless.
-			flag |= this.shipCards[i].Refresh(false);
+			anyLaidOut |= this.shipCards[i].Refresh(false);
 		}
 
-		return flag;
+		return anyLaidOut;
 	}
 }

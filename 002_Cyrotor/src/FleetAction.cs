@@ -81,9 +81,9 @@ public abstract class FleetAction : EntityAction {
 	public override void Deserialize(System.IO.BinaryReader reader)
 	{
 		base.Deserialize(reader);
-		int num = reader.ReadInt32();
-		this.computedExtraCosts = new FleetAction.ComputedExtraCost[num];
-		for (int i = 0; i < num; i++)
+		int extraCostCount = reader.ReadInt32();
+		this.computedExtraCosts = new FleetAction.ComputedExtraCost[extraCostCount];
+		for (int i = 0; i < extraCostCount; i++)
 		{
 			string resourceName = reader.ReadString();
 			float stockValue = reader.ReadSingle();

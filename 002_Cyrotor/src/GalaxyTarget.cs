@@ -121,10 +121,10 @@ public class GalaxyTarget : MonoBehaviour, IGalaxyTarget
     Matrix4x4 IGalaxyTarget.GetPredictedPositionInfo(float absoluteTime, float relativeTime)
     {
         Matrix4x4 result = base.transform.localToWorldMatrix;
-        Vector3 vector = this.speed * relativeTime;
-        Vector4 vector2 = result.GetColumn(3);
-        vector2 += new Vector4(vector.x, vector.y, vector.z, 0f);
-        result.SetColumn(3, vector2);
+        Vector3 displacement = this.speed * relativeTime;
+        Vector4 translation = result.GetColumn(3);
+        translation += new Vector4(displacement.x, displacement.y, displacement.z, 0f);
+        result.SetColumn(3, translation);
         return result;
     }
 

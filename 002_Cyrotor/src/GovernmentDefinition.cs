@@ -315,12 +315,12 @@ public class GovernmentDefinition : DatatableElement, IDescriptorEffectProvider,
 		{
 			for (int k = 0; k < this.OnEndGovernmentActions.Length; k++)
 			{
-				Tags tags2 = this.OnEndGovernmentActions[k].Tags;
-				if (tags2 != null)
+				Tags tags = this.OnEndGovernmentActions[k].Tags;
+				if (tags != null)
 				{
-					for (int l = 0; l < tags2.Length; l++)
+					for (int l = 0; l < tags.Length; l++)
 					{
-						this.Tags.AddTag(tags2[l] + "OnEnd");
+						this.Tags.AddTag(tags[l] + "OnEnd");
 					}
 				}
 			}
@@ -365,11 +365,11 @@ public class GovernmentDefinition : DatatableElement, IDescriptorEffectProvider,
 				this.Name
 			});
 		}
-		float num = 0f;
+		float nextRequiredHappiness = 0f;
 		// With no next government, the formula sees NextGovernmentRequiredHappiness as 0.
 		if (nextGovernmentDefinition != null)
 		{
-			num = nextGovernmentDefinition.GetRequiredHappiness(senate.Empire);
+			nextRequiredHappiness = nextGovernmentDefinition.GetRequiredHappiness(senate.Empire);
 		}
 		object obj = null;
 		// The context is cleared and refilled under the lock, so no value from an earlier call is
@@ -378,7 +378,7 @@ public class GovernmentDefinition : DatatableElement, IDescriptorEffectProvider,
 		{
 			this.interpreterContext.Clear();
 			this.interpreterContext.Register(InterpreterContext.ContextName, senate.Empire.SimulationObject);
-			this.interpreterContext.Register("NextGovernmentRequiredHappiness", num);
+			this.interpreterContext.Register("NextGovernmentRequiredHappiness", nextRequiredHappiness);
 			try
 			{
 				obj = Interpreter.Execute(this.interpreterTokens, this.interpreterContext);

@@ -335,15 +335,15 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 	{
 		get
 		{
-			float propertyValue = ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullPlatingAbsorption);
-			float propertyValue2 = ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
+			float absorption = ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullPlatingAbsorption);
+			float hullWeakness = ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
 			// This is the plating share of absorption plus weakness. Plating 30 and weakness 10
 			// give 0.75. A non-positive or NaN sum yields 0.
-			if (!(propertyValue + propertyValue2 > 0f))
+			if (!(absorption + hullWeakness > 0f))
 			{
 				return 0f;
 			}
-			return propertyValue / (propertyValue + propertyValue2);
+			return absorption / (absorption + hullWeakness);
 		}
 	}
 
@@ -351,13 +351,13 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 	{
 		get
 		{
-			float propertyValue = ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.ShieldAbsorption);
-			float propertyValue2 = ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
-			if (!(propertyValue + propertyValue2 > 0f))
+			float absorption = ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.ShieldAbsorption);
+			float hullWeakness = ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
+			if (!(absorption + hullWeakness > 0f))
 			{
 				return 0f;
 			}
-			return propertyValue / (propertyValue + propertyValue2);
+			return absorption / (absorption + hullWeakness);
 		}
 	}
 
@@ -495,19 +495,19 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 	{
 		// Only non-motherships show the design revision, and a null Ship counts as a
 		// non-mothership.
-		bool flag = Ship == null || !(Ship is Mothership);
+		bool showsRevision = Ship == null || !(Ship is Mothership);
 		string title = Title;
 		string truncString = title;
 		// When wrapping, the revision is appended without any truncation. Otherwise the title is
 		// truncated to fit the label, keeping the revision suffix when there is one.
 		if (wordWrap)
 		{
-			if (ShipDesign.DisplayedRevision > 1 && flag)
+			if (ShipDesign.DisplayedRevision > 1 && showsRevision)
 			{
 				truncString = title + " " + ShipDesign.DisplayedRevision;
 			}
 		}
-		else if (ShipDesign.DisplayedRevision > 1 && flag)
+		else if (ShipDesign.DisplayedRevision > 1 && showsRevision)
 		{
 			string suffix = ShipDesign.DisplayedRevision.ToString();
 			AgeUtils.TruncateStringWithSuffix(title, suffix, label, out truncString);

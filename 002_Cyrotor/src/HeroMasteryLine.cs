@@ -29,14 +29,14 @@ public class HeroMasteryLine : GuiBehaviour
         float maximumMasteryLevel = this.guiHero.HeroDefinition.GetMaximumMasteryLevel(this.guiHeroSkillMastery.Name);
         // The hero's current level is clamped to the definition's maximum. Without a Hero it reads
         // as 0.
-        float num = Math.Min((this.guiHero.Hero != null) ? ((float)this.guiHero.Hero.GetMasteryLevel(this.guiHeroSkillMastery.Name)) : 0f, maximumMasteryLevel);
-        this.LevelLabel.Text = string.Format("{0}/{1}", num, maximumMasteryLevel);
+        float masteryLevel = Math.Min((this.guiHero.Hero != null) ? ((float)this.guiHero.Hero.GetMasteryLevel(this.guiHeroSkillMastery.Name)) : 0f, maximumMasteryLevel);
+        this.LevelLabel.Text = string.Format("{0}/{1}", masteryLevel, maximumMasteryLevel);
         // Gauge shows this mastery's cap relative to the global cap, and GaugeStock shows the
         // current level within that cap. For example, with a global cap of 10, a cap of 6 and a
         // level of 3, Gauge is 60 and GaugeStock is 50. A zero divisor gives 0 instead of
         // dividing.
         this.Gauge.PercentRight = ((this.heroMaximumMaximumClassLevel > 0f) ? (100f * (maximumMasteryLevel / this.heroMaximumMaximumClassLevel)) : 0f);
-        this.GaugeStock.PercentRight = ((maximumMasteryLevel > 0f) ? (100f * (num / maximumMasteryLevel)) : 0f);
+        this.GaugeStock.PercentRight = ((maximumMasteryLevel > 0f) ? (100f * (masteryLevel / maximumMasteryLevel)) : 0f);
     }
     public void Unbind()
     {

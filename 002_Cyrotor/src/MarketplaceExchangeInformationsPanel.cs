@@ -37,19 +37,19 @@ public class MarketplaceExchangeInformationsPanel : MarketplaceBasePanel
             // With no owner they are always hidden.
             bool hideEmpireName = tradableTransaction.EmpireIndex != base.InspectedGuiEmpire.Empire.Index && (TradingManagementService.Target.Owner == null || (TradingManagementService.Target.Owner != null && TradingManagementService.Target.Owner.Index != base.InspectedGuiEmpire.Empire.Index));
             GuiTradableTransaction guiTradableTransaction = new GuiTradableTransaction(tradableTransaction, hideEmpireName);
-            bool flag = true;
+            bool isNewRow = true;
             for (int j = 0; j < this.guiTradableTransactions.Count; j++)
             {
-                GuiTradableTransaction guiTradableTransaction2 = this.guiTradableTransactions[j];
+                GuiTradableTransaction existingRow = this.guiTradableTransactions[j];
                 // Rows with the same turn, type, buyer, title and currency are merged instead of
                 // being added again.
-                if (guiTradableTransaction2.Turn == guiTradableTransaction.Turn && guiTradableTransaction2.TransactionType == guiTradableTransaction.TransactionType && guiTradableTransaction2.BuyersName == guiTradableTransaction.BuyersName && guiTradableTransaction2.TradableTitle == guiTradableTransaction.TradableTitle && guiTradableTransaction2.CurrencyName == guiTradableTransaction.CurrencyName)
+                if (existingRow.Turn == guiTradableTransaction.Turn && existingRow.TransactionType == guiTradableTransaction.TransactionType && existingRow.BuyersName == guiTradableTransaction.BuyersName && existingRow.TradableTitle == guiTradableTransaction.TradableTitle && existingRow.CurrencyName == guiTradableTransaction.CurrencyName)
                 {
-                    flag = false;
-                    guiTradableTransaction2.Merge(tradableTransaction);
+                    isNewRow = false;
+                    existingRow.Merge(tradableTransaction);
                 }
             }
-            if (flag)
+            if (isNewRow)
             {
                 this.guiTradableTransactions.Add(guiTradableTransaction);
             }

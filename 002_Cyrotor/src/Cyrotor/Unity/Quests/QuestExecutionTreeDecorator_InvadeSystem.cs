@@ -125,14 +125,14 @@ namespace Cyrotor.Unity.Quests
 		}
 		protected override QuestExecutionState Execute(IQuestExecutionContext context, EventGroundBattleWon e)
 		{
-			StarSystemNode starSystemNode = e.StarSystemNode;
-			Game.AssertNotNull(starSystemNode);
+			StarSystemNode invadedSystemNode = e.StarSystemNode;
+			Game.AssertNotNull(invadedSystemNode);
 			// The system input may hold either a StarSystemNode or a ColonizedStarSystem. The
 			// colonized system is compared through its Node.
 			if (this.InputSystem != null)
 			{
-				StarSystemNode starSystemNode2 = null;
-				if (!this.InputSystem.TryGetValue<StarSystemNode>(out starSystemNode2))
+				StarSystemNode inputSystemNode = null;
+				if (!this.InputSystem.TryGetValue<StarSystemNode>(out inputSystemNode))
 				{
 					ColonizedStarSystem colonizedStarSystem = null;
 					if (!this.InputSystem.TryGetValue<ColonizedStarSystem>(out colonizedStarSystem))
@@ -146,9 +146,9 @@ namespace Cyrotor.Unity.Quests
 						// failing.
 						return QuestExecutionState.Running;
 					}
-					starSystemNode2 = colonizedStarSystem.Node;
+					inputSystemNode = colonizedStarSystem.Node;
 				}
-				if (starSystemNode != starSystemNode2)
+				if (invadedSystemNode != inputSystemNode)
 				{
 					return QuestExecutionState.Running;
 				}
@@ -169,8 +169,8 @@ namespace Cyrotor.Unity.Quests
 				// matching entity is logged and treated as no match.
 				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
 				Game.AssertNotNull(service);
-				StarSystemNode starSystemNode3;
-				if (!service.TryGetValue<StarSystemNode>(guid, out starSystemNode3))
+				StarSystemNode guidSystemNode;
+				if (!service.TryGetValue<StarSystemNode>(guid, out guidSystemNode))
 				{
 					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid input system guid !", new object[]
 					{
@@ -179,7 +179,7 @@ namespace Cyrotor.Unity.Quests
 					});
 					return QuestExecutionState.Running;
 				}
-				if (starSystemNode != starSystemNode3)
+				if (invadedSystemNode != guidSystemNode)
 				{
 					return QuestExecutionState.Running;
 				}
@@ -197,7 +197,7 @@ namespace Cyrotor.Unity.Quests
 				}
 				// The type match is exact and case-sensitive. If the input could not be read, text
 				// stays null, Equals returns false, and the quest keeps running.
-				if (!starSystemNode.Type.Equals(text))
+				if (!invadedSystemNode.Type.Equals(text))
 				{
 					return QuestExecutionState.Running;
 				}
@@ -220,8 +220,8 @@ namespace Cyrotor.Unity.Quests
 			}
 			if (this.InputVictimEmpire != null)
 			{
-				Empire empire2 = null;
-				if (!this.InputVictimEmpire.TryGetValue<Empire>(out empire2))
+				Empire victimEmpire = null;
+				if (!this.InputVictimEmpire.TryGetValue<Empire>(out victimEmpire))
 				{
 					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid system type !", new object[]
 					{
@@ -229,7 +229,7 @@ namespace Cyrotor.Unity.Quests
 						base.GetType().ToString()
 					});
 				}
-				if (!e.InvadedEmpire.Equals(empire2))
+				if (!e.InvadedEmpire.Equals(victimEmpire))
 				{
 					return QuestExecutionState.Running;
 				}
@@ -243,7 +243,7 @@ namespace Cyrotor.Unity.Quests
 			}
 			if (this.OutputSystem != null && this.OutputSystem.IsValid)
 			{
-				this.OutputSystem.OutputVariable.Object = starSystemNode;
+				this.OutputSystem.OutputVariable.Object = invadedSystemNode;
 			}
 			if (this.OutputVictimEmpire != null && this.OutputVictimEmpire.IsValid)
 			{
