@@ -47,9 +47,9 @@ public class EncounterReportInstruction_FlotillaSpawn : EncounterReportInstructi
 		entityRepository.TryGetValue(this.EntityEncounterGUID, out value);
 		// Arrival time is the start time plus the delay; for example, 12.0 plus 2.5 gives 14.5.
 		// The debug line prints the same sum.
-		double num = this.StartTime + this.DelayBeforeArrival;
+		double arrivalTime = this.StartTime + this.DelayBeforeArrival;
 		// Uses the single-entity event overload, with no target.
-		eventsListToFill.Add(new EncounterRealizationEvent(EncounterReportInstruction_FlotillaSpawn.arrivalRealizationEventName, value, num, 0U));
+		eventsListToFill.Add(new EncounterRealizationEvent(EncounterReportInstruction_FlotillaSpawn.arrivalRealizationEventName, value, arrivalTime, 0U));
 	}
 
 	public override void Pack(BinaryWriter writer)

@@ -356,13 +356,13 @@ public class FactionChoiceModalWindow : GuiModalWindow
         // fully valid.
         this.ValidateButton.Enable = !this.SelectedGuiFaction.IsCustom || this.SelectedGuiFaction.Faction.IsFullyValidCustomFaction(true);
 
-        string description1 = Gui.Localize("%FactionChoiceValidateButtonDescription");
+        string validateDescription = Gui.Localize("%FactionChoiceValidateButtonDescription");
         if (!this.ValidateButton.Enable)
         {
-            description1 = Gui.ColorizeText(Gui.Localize("%FactionChoiceValidateButtonDescriptionPartialInvalidity"), "#E73C3C#");
+            validateDescription = Gui.ColorizeText(Gui.Localize("%FactionChoiceValidateButtonDescriptionPartialInvalidity"), "#E73C3C#");
         }
 
-        this.ValidateButton.AgeTransform.AgeTooltip.Content = description1;
+        this.ValidateButton.AgeTransform.AgeTooltip.Content = validateDescription;
     }
 
     private void RefreshStartingSituationInfo()

@@ -356,12 +356,12 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 		}
 		
 		// Specific failure message for hangar, reason: most player put a fleet in a hangar, so they select a hangar and not the fleet.
-		IGuiSelectedGarrisonsRepositoryService service2 = Services.GetService<IGuiSelectedGarrisonsRepositoryService>();
+		IGuiSelectedGarrisonsRepositoryService selectedGarrisonsService = Services.GetService<IGuiSelectedGarrisonsRepositoryService>();
 		// Only a single selected hangar with no selected fleet gives this message. Any other
 		// non-fleet selection ends the preview.
-		if (service2.Garrisons.Count == 1)
+		if (selectedGarrisonsService.Garrisons.Count == 1)
 		{
-			Hangar hangar = service2.Garrisons[0] as Hangar;
+			Hangar hangar = selectedGarrisonsService.Garrisons[0] as Hangar;
 			if (hangar != null)
 			{
 				this.movementPreviewFailureInfos.Clear();

@@ -98,8 +98,8 @@ public class HeroUnlockSidePanel : SidePanel
 		if (componentsInChildren != null)
 		{
 			int i = 0;
-			int num = componentsInChildren.Length;
-			while (i < num)
+			int gaugeItemCount = componentsInChildren.Length;
+			while (i < gaugeItemCount)
 			{
 				componentsInChildren[i].Unbind();
 				i++;

@@ -159,13 +159,13 @@ public class PlanetCuriosityItem : GuiIconAndTitle
 			// any other actor or state leaves it disabled.
 			this.Tooltip.Content = string.Empty;
 			base.AgeTransform.Enable = false;
-			ColonizedStarSystem colonizedStarSystem2 = this.Actor as ColonizedStarSystem;
-			if (colonizedStarSystem2 != null)
+			ColonizedStarSystem actorSystem = this.Actor as ColonizedStarSystem;
+			if (actorSystem != null)
 			{
-				if (colonizedStarSystem2.State == StarSystemState.Colony)
+				if (actorSystem.State == StarSystemState.Colony)
 				{
 					this.failureInfos.Clear();
-					if (!this.privateGuiCuriosity.Curiosity.CanBeSearched(colonizedStarSystem2.Empire, null, this.failureInfos))
+					if (!this.privateGuiCuriosity.Curiosity.CanBeSearched(actorSystem.Empire, null, this.failureInfos))
 					{
 						this.ShowLockIfNeeded();
 						this.Tooltip.Content = Gui.FormatFailureInfos("%PlanetCuriosityInteractionSystemDescription", this.failureInfos);
@@ -173,8 +173,8 @@ public class PlanetCuriosityItem : GuiIconAndTitle
 					}
 					else
 					{
-						bool flag = this.IsCuriosityQueued(colonizedStarSystem2);
-						if (flag)
+						bool isQueued = this.IsCuriosityQueued(actorSystem);
+						if (isQueued)
 						{
 							this.Tooltip.Content = Gui.FormatFailure("%PlanetCuriosityInteractionSystemDescription", FailureFlags.ConstructionAlreadyQueued, null, null);
 							base.AgeTransform.Enable = false;
@@ -191,18 +191,18 @@ public class PlanetCuriosityItem : GuiIconAndTitle
 					if (bestPlanetCuriosityExpeditionDefinition != null)
 					{
 						IGuiConstructible guiConstructible = Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(bestPlanetCuriosityExpeditionDefinition);
-						this.GuiCuriosity.ConstructionCost = guiConstructible.GetFinalCostsString(colonizedStarSystem2);
+						this.GuiCuriosity.ConstructionCost = guiConstructible.GetFinalCostsString(actorSystem);
 					}
 					else
 					{
 						this.GuiCuriosity.ConstructionCost = string.Empty;
 					}
 				}
-				else if (colonizedStarSystem2.State == StarSystemState.Outpost)
+				else if (actorSystem.State == StarSystemState.Outpost)
 				{
 					// An outpost never enables the item. The check runs only to fill failureInfos
 					// for the tooltip and the lock.
-					this.privateGuiCuriosity.Curiosity.CanBeSearched(colonizedStarSystem2.Empire, null, this.failureInfos);
+					this.privateGuiCuriosity.Curiosity.CanBeSearched(actorSystem.Empire, null, this.failureInfos);
 					this.ShowLockIfNeeded();
 					this.Tooltip.Content = Gui.FormatFailureInfos("%PlanetCuriosityInteractionSystemDescription", this.failureInfos);
 					base.AgeTransform.Enable = false;

@@ -52,8 +52,8 @@ public class PoliticalSupportHistory : ISerializable, IEnumerable<PoliticalSuppo
     public void AddRecord(int turn, Senate senate)
     {
         this.records.Add(new PoliticalSupportHistoryRecord(turn, senate));
-        var num = this.MaxSupportHistoryRecords;
-        while (this.records.Count > num)
+        var maxRecords = this.MaxSupportHistoryRecords;
+        while (this.records.Count > maxRecords)
         {
             this.records.RemoveAt(0);
         }

@@ -33,10 +33,10 @@ public class QuestExecutionTreeAction_RefreshInterpretedVariable : QuestExecutio
 	{
 		if (this.VariableToRefresh != null)
 		{
-			bool flag = context.RefreshInterpretedVariable(this.VariableToRefresh.OutputVariable);
+			bool refreshed = context.RefreshInterpretedVariable(this.VariableToRefresh.OutputVariable);
 			// A failed refresh, for example on a variable that is not interpreted, is only logged.
 			// The action still returns Success.
-			if (!flag)
+			if (!refreshed)
 			{
 				global::Quest.LogError("[Quests] in quest {0} objective {1}, a {2} node failed to refresh variable {3}. It may not be an interpreted variable.", new object[]
 				{

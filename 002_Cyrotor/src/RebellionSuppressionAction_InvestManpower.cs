@@ -33,10 +33,10 @@ public class RebellionSuppressionAction_InvestManpower : RebellionSuppressionAct
 
     public override bool CanAffordCost()
     {
-        float num = this.GetCost();
+        float cost = this.GetCost();
         // Reads the empire's manpower stock property, not a treasury stock.
-        float propertyValue = this.StarSystem.Empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
-        return propertyValue >= num;
+        float manpowerStock = this.StarSystem.Empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
+        return manpowerStock >= cost;
     }
 
     public override float GetCost()

@@ -1265,7 +1265,7 @@ public class ScanViewBattleRenderer : GalaxyViewTechniqueAncillary, IGraphicsSer
                     // handle. That is why indices 3k+3 and 3k+2 are swapped relative to the point
                     // list. TrajectoryCurve reads them back as Position0, Handle0, Position1 and
                     // Handle1.
-                    CurvedLineToRender line1 = this.curvedLineRenderer.CreateLine(
+                    CurvedLineToRender curvedLine = this.curvedLineRenderer.CreateLine(
                                                   encounterFlotilla.Trajectory.BezierPath.RefinedControlPoints[(int)(3 * curveIndex + 0)],
                                                   encounterFlotilla.Trajectory.BezierPath.RefinedControlPoints[(int)(3 * curveIndex + 1)],
                                                   encounterFlotilla.Trajectory.BezierPath.RefinedControlPoints[(int)(3 * curveIndex + 3)],
@@ -1274,7 +1274,7 @@ public class ScanViewBattleRenderer : GalaxyViewTechniqueAncillary, IGraphicsSer
                                                   gropupAndIndex,
                                                   targetId,
                                                   0);
-                    c.CurvedLines.Add(line1);
+                    c.CurvedLines.Add(curvedLine);
                 }
                 trajectories.Add(c);
             }
@@ -1305,12 +1305,12 @@ public class ScanViewBattleRenderer : GalaxyViewTechniqueAncillary, IGraphicsSer
                 trajectoryTipsDataBuffer[dataBufferIndex].OtherValue = i + 1;
                 trajectoryTipsDataBuffer[dataBufferIndex].IsPlayerEmpire = isPlayerEmpire;
 
-                int dataBufferIndex2 = dataBufferIndex + 1;
-                trajectoryTipsDataBuffer[dataBufferIndex2].Position = c.EndPosition;
-                trajectoryTipsDataBuffer[dataBufferIndex2].Direction = c.EndDirection;
-                trajectoryTipsDataBuffer[dataBufferIndex2].IsTipEnd = true;
-                trajectoryTipsDataBuffer[dataBufferIndex2].OtherValue = i + 1;
-                trajectoryTipsDataBuffer[dataBufferIndex2].IsPlayerEmpire = isPlayerEmpire;
+                int endTipIndex = dataBufferIndex + 1;
+                trajectoryTipsDataBuffer[endTipIndex].Position = c.EndPosition;
+                trajectoryTipsDataBuffer[endTipIndex].Direction = c.EndDirection;
+                trajectoryTipsDataBuffer[endTipIndex].IsTipEnd = true;
+                trajectoryTipsDataBuffer[endTipIndex].OtherValue = i + 1;
+                trajectoryTipsDataBuffer[endTipIndex].IsPlayerEmpire = isPlayerEmpire;
 
                 trajectoryIndex++;
             }

@@ -1644,9 +1644,9 @@ public class ShipDesign : IConstructible, ISerializable, IMedalHolder, IGameEnti
 
 			memoryStream.Seek(0L, SeekOrigin.Begin);
 
-			using (var serializer2 = new Cyrotor.Serialization.XmlSerializer(memoryStream, Serializer.SerializationMode.Read, new Cyrotor.Serialization.XmlSerializer.Settings("Root", false, false)))
+			using (var readSerializer = new Cyrotor.Serialization.XmlSerializer(memoryStream, Serializer.SerializationMode.Read, new Cyrotor.Serialization.XmlSerializer.Settings("Root", false, false)))
 			{
-				serializer2.SerializeElement("GameSaveDescriptor", targetShipDesigns);
+				readSerializer.SerializeElement("GameSaveDescriptor", targetShipDesigns);
 			}
 
 			for (int j = 0; j < targetShipDesigns.Count; j++)

@@ -67,10 +67,10 @@ public class SquadronMotionIntention_ReachTarget : SquadronMotionIntention
 		{
 			return;
 		}
-		float num = (float)(currentTime - this.StartTime);
+		float elapsed = (float)(currentTime - this.StartTime);
 		// With StartTime 10, EndTime 14 and current time 11, t = 0.25, a quarter of the way to the
 		// target.
-		float t = num / this.motionDuration;
+		float t = elapsed / this.motionDuration;
 		squadron.SetPosition(Vector3.Lerp(this.startingPosition, this.target.Position, t));
 		// Unity's Lerp clamps t to 0..1, so an update past the duration holds the target pose.
 		squadron.SetRotation(Quaternion.Lerp(this.startingRotation, this.target.Rotation, t));
