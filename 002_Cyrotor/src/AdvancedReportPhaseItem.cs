@@ -36,15 +36,15 @@ public class AdvancedReportPhaseItem : GuiBehaviour
 		{
 			base.AgeTransform.Enable = true;
 			string text = string.Empty;
-			float propertyValue = this.PlayerEncounterGroup.GetPropertyValue(SimulationProperties.EncounterGroup.MoraleBonus);
+			float playerMoraleBonus = this.PlayerEncounterGroup.GetPropertyValue(SimulationProperties.EncounterGroup.MoraleBonus);
 			// A happiness icon in each side's empire colour marks a positive morale bonus. The
 			// label is hidden when neither side has one.
-			if (propertyValue > 0f)
+			if (playerMoraleBonus > 0f)
 			{
 				text += Gui.ColorizeText("[happiness]", this.PlayerEncounterGroup.Leader.Empire.Color);
 			}
-			float propertyValue2 = this.EnemyEncounterGroup.GetPropertyValue(SimulationProperties.EncounterGroup.MoraleBonus);
-			if (propertyValue2 > 0f)
+			float enemyMoraleBonus = this.EnemyEncounterGroup.GetPropertyValue(SimulationProperties.EncounterGroup.MoraleBonus);
+			if (enemyMoraleBonus > 0f)
 			{
 				text += Gui.ColorizeText("[happiness]", this.EnemyEncounterGroup.Leader.Empire.Color);
 			}
@@ -82,8 +82,8 @@ public class AdvancedReportPhaseItem : GuiBehaviour
 			component.Refresh(this.client, this.PhaseReport.PhaseIndex, encounterFlotilla, this.filteredEnemyFlotillas[index], this.ItemIndex);
 			// Rows sit at fractional heights, centred on their own height, e.g. position 0.5 in a
 			// 300-high container with a 40-high row gives Y 130.
-			float num = EncounterPlayScreen3D.FlotillaPositions[index];
-			component.AgeTransform.Y = num * this.FlotillaStatItemContainer.Height - component.AgeTransform.Height * 0.5f;
+			float flotillaPosition = EncounterPlayScreen3D.FlotillaPositions[index];
+			component.AgeTransform.Y = flotillaPosition * this.FlotillaStatItemContainer.Height - component.AgeTransform.Height * 0.5f;
 		}
 	}
 

@@ -34,8 +34,8 @@ public class BailiffAuction_Hero : BailiffSimulationAuction<AuctionItem_GameEnti
 			// nothing.
 			if (hero.Role != null && hero.Upkeep > 0f)
 			{
-				float num = this.ComputeHeroScore(hero);
-				base.AuctionItems.Add(new AuctionItem_GameEntity(hero, num));
+				float heroScore = this.ComputeHeroScore(hero);
+				base.AuctionItems.Add(new AuctionItem_GameEntity(hero, heroScore));
 			}
 		}
 	}

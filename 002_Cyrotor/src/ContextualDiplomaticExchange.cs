@@ -283,12 +283,12 @@ public class ContextualDiplomaticExchange : ISerializable, IGameEntity
 		}
 		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
 		Game.AssertNotNull(service);
-		if (!service.TryGetValue(context, out var value2))
+		if (!service.TryGetValue(context, out var entity))
 		{
 			Game.LogError("Could not retrieve entity #{0}", context);
 			return null;
 		}
-		return value2;
+		return entity;
 	}
 
 	/// <summary>
@@ -354,20 +354,20 @@ public class ContextualDiplomaticExchange : ISerializable, IGameEntity
 	{
 		if (CurrentTermDefinition != null)
 		{
-			IForeignAffairsManagement agency = FirstEmpire.GetAgency<DepartmentOfForeignAffairs>();
-			Game.AssertNotNull(agency);
-			IForeignAffairsManagement agency2 = SecondEmpire.GetAgency<DepartmentOfForeignAffairs>();
-			Game.AssertNotNull(agency2);
+			IForeignAffairsManagement firstForeignAffairs = FirstEmpire.GetAgency<DepartmentOfForeignAffairs>();
+			Game.AssertNotNull(firstForeignAffairs);
+			IForeignAffairsManagement secondForeignAffairs = SecondEmpire.GetAgency<DepartmentOfForeignAffairs>();
+			Game.AssertNotNull(secondForeignAffairs);
 			for (int i = 0; i < CurrentTermDefinition.DiplomaticAbilitiesWhenActive.Length; i++)
 			{
 				ContextualDiplomaticTermDefinition.DiplomaticAbilityWhenActive diplomaticAbilityWhenActive = CurrentTermDefinition.DiplomaticAbilitiesWhenActive[i];
 				if (diplomaticAbilityWhenActive.ApplyOn != ContextualDiplomaticTermDefinition.DiplomaticAbilityWhenActive.ApplicationMode.SecondEmpireTowardsFirstEmpire)
 				{
-					agency.AddDiplomaticRelationAbility(SecondEmpire, diplomaticAbilityWhenActive.Name);
+					firstForeignAffairs.AddDiplomaticRelationAbility(SecondEmpire, diplomaticAbilityWhenActive.Name);
 				}
 				if (diplomaticAbilityWhenActive.ApplyOn != ContextualDiplomaticTermDefinition.DiplomaticAbilityWhenActive.ApplicationMode.FirstEmpireTowardsSecondEmpire)
 				{
-					agency2.AddDiplomaticRelationAbility(FirstEmpire, diplomaticAbilityWhenActive.Name);
+					secondForeignAffairs.AddDiplomaticRelationAbility(FirstEmpire, diplomaticAbilityWhenActive.Name);
 				}
 			}
 		}
@@ -381,22 +381,22 @@ public class ContextualDiplomaticExchange : ISerializable, IGameEntity
 	{
 		if (CurrentTermDefinition != null)
 		{
-			IForeignAffairsManagement agency = FirstEmpire.GetAgency<DepartmentOfForeignAffairs>();
-			if (agency != null)
+			IForeignAffairsManagement firstForeignAffairs = FirstEmpire.GetAgency<DepartmentOfForeignAffairs>();
+			if (firstForeignAffairs != null)
 			{
-				IForeignAffairsManagement agency2 = SecondEmpire.GetAgency<DepartmentOfForeignAffairs>();
-				if (agency2 != null)
+				IForeignAffairsManagement secondForeignAffairs = SecondEmpire.GetAgency<DepartmentOfForeignAffairs>();
+				if (secondForeignAffairs != null)
 				{
 					for (int i = 0; i < CurrentTermDefinition.DiplomaticAbilitiesWhenActive.Length; i++)
 					{
 						ContextualDiplomaticTermDefinition.DiplomaticAbilityWhenActive diplomaticAbilityWhenActive = CurrentTermDefinition.DiplomaticAbilitiesWhenActive[i];
 						if (diplomaticAbilityWhenActive.ApplyOn != ContextualDiplomaticTermDefinition.DiplomaticAbilityWhenActive.ApplicationMode.SecondEmpireTowardsFirstEmpire)
 						{
-							agency.RemoveDiplomaticRelationAbility(SecondEmpire, diplomaticAbilityWhenActive.Name);
+							firstForeignAffairs.RemoveDiplomaticRelationAbility(SecondEmpire, diplomaticAbilityWhenActive.Name);
 						}
 						if (diplomaticAbilityWhenActive.ApplyOn != ContextualDiplomaticTermDefinition.DiplomaticAbilityWhenActive.ApplicationMode.FirstEmpireTowardsSecondEmpire)
 						{
-							agency2.RemoveDiplomaticRelationAbility(FirstEmpire, diplomaticAbilityWhenActive.Name);
+							secondForeignAffairs.RemoveDiplomaticRelationAbility(FirstEmpire, diplomaticAbilityWhenActive.Name);
 						}
 					}
 					return;

@@ -38,14 +38,14 @@ public class DebugUIWindow_DiplomaticTributes : DebugUIWindow_Draggable
 		if (this.mineOnly)
 		{
 			this.RenderDiplomaticTributeHeader("Received Tributes");
-			foreach (DiplomaticTribute current in this.diplomaticTributeService.EnumerateDiplomaticTributes((DiplomaticTribute t) => t.EmpireWhichReceives == Gui.PlayerEmpire))
+			foreach (DiplomaticTribute receivedTribute in this.diplomaticTributeService.EnumerateDiplomaticTributes((DiplomaticTribute t) => t.EmpireWhichReceives == Gui.PlayerEmpire))
 			{
-				this.RenderDiplomaticTribute(current);
+				this.RenderDiplomaticTribute(receivedTribute);
 			}
 			this.RenderDiplomaticTributeHeader("Provided Tributes");
-			foreach (DiplomaticTribute current2 in this.diplomaticTributeService.EnumerateDiplomaticTributes((DiplomaticTribute t) => t.EmpireWhichProvides == Gui.PlayerEmpire))
+			foreach (DiplomaticTribute providedTribute in this.diplomaticTributeService.EnumerateDiplomaticTributes((DiplomaticTribute t) => t.EmpireWhichProvides == Gui.PlayerEmpire))
 			{
-				this.RenderDiplomaticTribute(current2);
+				this.RenderDiplomaticTribute(providedTribute);
 			}
 		}
 		else
@@ -94,14 +94,14 @@ public class DebugUIWindow_DiplomaticTributes : DebugUIWindow_Draggable
 			return;
 		}
 		// Each side shows as player name and empire index, e.g. "Name (Empire#2)".
-		string arg = string.Format("{0} (Empire#{1})", ((MajorEmpire)tribute.EmpireWhichProvides).Player.LocalizedName, tribute.EmpireWhichProvides.Index);
-		string arg2 = string.Format("{0} (Empire#{1})", ((MajorEmpire)tribute.EmpireWhichReceives).Player.LocalizedName, tribute.EmpireWhichReceives.Index);
+		string providerName = string.Format("{0} (Empire#{1})", ((MajorEmpire)tribute.EmpireWhichProvides).Player.LocalizedName, tribute.EmpireWhichProvides.Index);
+		string receiverName = string.Format("{0} (Empire#{1})", ((MajorEmpire)tribute.EmpireWhichReceives).Player.LocalizedName, tribute.EmpireWhichReceives.Index);
 		GUILayout.BeginHorizontal(new GUILayoutOption[0]);
-		GUILayout.Label(Gui.ColorizeText_UnityGUI(arg, tribute.EmpireWhichProvides.Color), new GUILayoutOption[]
+		GUILayout.Label(Gui.ColorizeText_UnityGUI(providerName, tribute.EmpireWhichProvides.Color), new GUILayoutOption[]
 		{
 			GUILayout.Width(220f)
 		});
-		GUILayout.Label(Gui.ColorizeText_UnityGUI(arg2, tribute.EmpireWhichReceives.Color), new GUILayoutOption[]
+		GUILayout.Label(Gui.ColorizeText_UnityGUI(receiverName, tribute.EmpireWhichReceives.Color), new GUILayoutOption[]
 		{
 			GUILayout.Width(220f)
 		});

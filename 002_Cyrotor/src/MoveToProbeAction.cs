@@ -152,8 +152,8 @@ public class MoveToProbeAction : EntityAction, ISerializable
 			return;
 		}
 		// At time 14.5 with departure 12 and arrival 17, this gives 0.5, halfway along.
-		float num = (float)((Game.Time - this.DepartureTime) / (this.ArrivalTime - this.DepartureTime));
-		this.Probe.UpdateMove(this.departure + (this.Context_GalaxyPosition.Position - this.departure) * num);
+		float travelFraction = (float)((Game.Time - this.DepartureTime) / (this.ArrivalTime - this.DepartureTime));
+		this.Probe.UpdateMove(this.departure + (this.Context_GalaxyPosition.Position - this.departure) * travelFraction);
 	}
 
 	public static readonly StaticString ActionDefinitionReference = "MoveToProbeAction";

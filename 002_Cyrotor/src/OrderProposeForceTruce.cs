@@ -81,9 +81,9 @@ public class OrderProposeForceTruce : Cyrotor.Unity.Game.Orders.Order
 		this.EmpireIndexWhichReceives = reader.ReadInt32();
 		// The count is an Int32 that prefixes the tributes. Each tribute reads its own fields, so
 		// DiplomaticTribute's Pack and Unpack must agree or the entries after it misread.
-		int num = reader.ReadInt32();
+		int count = reader.ReadInt32();
 		List<DiplomaticTribute> diplomaticTributes = new List<DiplomaticTribute>();
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < count; i++)
 		{
 			DiplomaticTribute diplomaticTribute = new DiplomaticTribute();
 			diplomaticTribute.Unpack(reader);

@@ -122,7 +122,7 @@ public class OrderSetEncounterContendersMode : Cyrotor.Unity.Game.Orders.Order
 		this.EncounterGUID = reader.ReadUInt64();
 		// The mode is cast back from the int without checking that it is a defined value.
 		this.EncounterMode = (EncounterMode)reader.ReadInt32();
-		int num = reader.ReadInt32();
+		int contenderCount = reader.ReadInt32();
 		// Clears entries from an earlier read so a reused instance holds only what this stream
 		// carried.
 		if (this.ContendersData == null)
@@ -133,7 +133,7 @@ public class OrderSetEncounterContendersMode : Cyrotor.Unity.Game.Orders.Order
 		{
 			this.ContendersData.Clear();
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < contenderCount; i++)
 		{
 			OrderSetEncounterContendersMode.EncounterContenderData encounterContenderData = new OrderSetEncounterContendersMode.EncounterContenderData();
 			encounterContenderData.Unpack(reader);
