@@ -606,16 +606,14 @@ public class EncounterGroupSetup : IDisposable
 			EncounterContenderSetup encounterContenderSetup = new EncounterContenderSetup();
 			// & rather than && makes every nested Unpack run even after a failure, so the reader
 			// stays aligned with what Pack wrote.
-			bool flag = this.HasBeenProperlyUnpacked;
-			this.HasBeenProperlyUnpacked = (flag & encounterContenderSetup.Unpack(reader));
+			this.HasBeenProperlyUnpacked = (this.HasBeenProperlyUnpacked & encounterContenderSetup.Unpack(reader));
 			this.ContenderSetups.Add(encounterContenderSetup);
 		}
 		if (this.UnassignedShipList == null)
 		{
 			this.UnassignedShipList = new EncounterShipListSetup();
 		}
-		bool flag2 = this.HasBeenProperlyUnpacked;
-		this.HasBeenProperlyUnpacked = (flag2 & this.UnassignedShipList.Unpack(reader));
+		this.HasBeenProperlyUnpacked = (this.HasBeenProperlyUnpacked & this.UnassignedShipList.Unpack(reader));
 		count = reader.ReadInt32();
 		if (this.FlotillaSetups == null)
 		{
@@ -624,16 +622,14 @@ public class EncounterGroupSetup : IDisposable
 		for (int j = 0; j < count; j++)
 		{
 			EncounterFlotillaSetup encounterFlotillaSetup = new EncounterFlotillaSetup();
-			bool flag3 = this.HasBeenProperlyUnpacked;
-			this.HasBeenProperlyUnpacked = (flag3 & encounterFlotillaSetup.Unpack(reader));
+			this.HasBeenProperlyUnpacked = (this.HasBeenProperlyUnpacked & encounterFlotillaSetup.Unpack(reader));
 			this.FlotillaSetups.Add(encounterFlotillaSetup);
 		}
 		if (this.UnassignedReinforcementShipList == null)
 		{
 			this.UnassignedReinforcementShipList = new EncounterShipListSetup();
 		}
-		bool flag4 = this.HasBeenProperlyUnpacked;
-		this.HasBeenProperlyUnpacked = (flag4 & this.UnassignedReinforcementShipList.Unpack(reader));
+		this.HasBeenProperlyUnpacked = (this.HasBeenProperlyUnpacked & this.UnassignedReinforcementShipList.Unpack(reader));
 		count = reader.ReadInt32();
 		if (this.ReinforcementFlotillaSetups == null)
 		{
@@ -642,8 +638,7 @@ public class EncounterGroupSetup : IDisposable
 		for (int k = 0; k < count; k++)
 		{
 			EncounterFlotillaSetup reinforcementFlotillaSetup = new EncounterFlotillaSetup();
-			bool flag5 = this.HasBeenProperlyUnpacked;
-			this.HasBeenProperlyUnpacked = (flag5 & reinforcementFlotillaSetup.Unpack(reader));
+			this.HasBeenProperlyUnpacked = (this.HasBeenProperlyUnpacked & reinforcementFlotillaSetup.Unpack(reader));
 			this.ReinforcementFlotillaSetups.Add(reinforcementFlotillaSetup);
 		}
 		this.ReinforcementSpawnParametersIndex = reader.ReadInt32();
@@ -711,8 +706,7 @@ public class EncounterGroupSetup : IDisposable
 				{
 					continue;
 				}
-				bool flag = this.ReinforcementFlotillaSetups[i].AddShip(encounterShipSetup);
-				if (flag)
+				if (this.ReinforcementFlotillaSetups[i].AddShip(encounterShipSetup))
 				{
 					shipSetups.RemoveAt(shipIndex);
 					break;
@@ -873,8 +867,7 @@ public class EncounterGroupSetup : IDisposable
 				}
 				for (int j = 0; j < shipDistributionScores.Count; j++)
 				{
-					bool flag = this.FlotillaSetups[i].AddShip(shipDistributionScores[j].ShipSetup);
-					if (flag)
+					if (this.FlotillaSetups[i].AddShip(shipDistributionScores[j].ShipSetup))
 					{
 						this.UnassignedShipList.ShipSetups.Remove(shipDistributionScores[j].ShipSetup);
 						shipDistributionScores[j].Dispose();
@@ -1025,8 +1018,7 @@ public class EncounterGroupSetup : IDisposable
 		{
 			for (int i = 0; i < this.FlotillaSetups.Count; i++)
 			{
-				bool flag2 = this.FlotillaSetups[i].RemoveShip(ship);
-				if (flag2)
+				if (this.FlotillaSetups[i].RemoveShip(ship))
 				{
 					removed = true;
 					break;
@@ -1041,8 +1033,7 @@ public class EncounterGroupSetup : IDisposable
 		{
 			for (int j = 0; j < this.ReinforcementFlotillaSetups.Count; j++)
 			{
-				bool flag3 = this.ReinforcementFlotillaSetups[j].RemoveShip(ship);
-				if (flag3)
+				if (this.ReinforcementFlotillaSetups[j].RemoveShip(ship))
 				{
 					break;
 				}
