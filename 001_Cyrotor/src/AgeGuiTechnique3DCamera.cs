@@ -86,8 +86,7 @@ public class AgeGuiTechnique3DCamera : AgeGuiTechnique
         get
         {
             // Unit scale keeps this rigid, so its inverse gives WorldToLocalMatrix exactly.
-            Matrix4x4 product = Matrix4x4.TRS(this.Offset3D, this.Rotation3D, Vector3.one);
-            return product;
+            return Matrix4x4.TRS(this.Offset3D, this.Rotation3D, Vector3.one);
         }
     }
 

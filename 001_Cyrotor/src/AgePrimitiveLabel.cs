@@ -741,8 +741,7 @@ public class AgePrimitiveLabel : AgePrimitive
 
             string tag = translatedText.Substring(i, length).ToUpper();
             string specialCharacter;
-            bool foundTag = AgePrimitiveLabel.SpecialCharacters.TryGetValue(tag, out specialCharacter);
-            if (foundTag)
+            if (AgePrimitiveLabel.SpecialCharacters.TryGetValue(tag, out specialCharacter))
             {
                 TextWithSpecialChars.Append(specialCharacter);
                 i += length - 1;

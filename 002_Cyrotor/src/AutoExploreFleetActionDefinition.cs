@@ -48,8 +48,7 @@ public class AutoExploreFleetActionDefinition : GoToFleetActionDefinition
 			Game.LogWarning("The EntityAction could not be created because the initiator is not a Fleet", new object[0]);
 			return null;
 		}
-		EntityAction entityAction = new AutoExploreFleetAction(entityActionID, this, initiator as Fleet, context as EntityActionContext_GalaxyPath);
-		return entityAction;
+		return new AutoExploreFleetAction(entityActionID, this, initiator as Fleet, context as EntityActionContext_GalaxyPath);
 	}
 
 	/// <summary>

@@ -3264,8 +3264,7 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
 
     public Council GetCouncil()
     {
-        Council council = this.Empire.GetAgency<DepartmentOfDomesticAffairs>().GetCouncil(this.CouncilOwner);
-        return council;
+        return this.Empire.GetAgency<DepartmentOfDomesticAffairs>().GetCouncil(this.CouncilOwner);
     }
 
     /// <summary>
@@ -5114,8 +5113,7 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
             Cyrotor.Unity.Game.Orders.Order order = new OrderUpdateAutoImprovements(this.GUID);
             this.Empire.PlayerControllers.Server.PostOrder(order);
         }
-        bool isCouncil = this.empire is MajorEmpire;
-        if (isCouncil)
+        if (this.empire is MajorEmpire)
         {
             this.UpdateCouncil(state);
         }

@@ -794,8 +794,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             return;
         }
         DiplomaticRelation diplomaticRelation = this.diplomaticRelations[empireWithWhichTheAbilityChange.Index];
-        bool abilityRemoved = ((IDiplomaticRelationManagment)diplomaticRelation).RemoveDiplomaticAbility(diplomaticAbilityDefinition);
-        if (abilityRemoved)
+        if (((IDiplomaticRelationManagment)diplomaticRelation).RemoveDiplomaticAbility(diplomaticAbilityDefinition))
         {
             if (diplomaticAbilityDefinition.Descriptors != null)
             {
@@ -2126,8 +2125,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
 
     public float GetPressureGainForResourceExchangeWithEmpire(Empire otherEmpire, StaticString resourceName, float amount)
     {
-        float num = 0f;
-        return num;
+        return 0f;
     }
 
     /// <summary>

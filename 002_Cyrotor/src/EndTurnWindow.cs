@@ -518,8 +518,7 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 			}
 			if (list.Count > 0)
 			{
-				string str = Gui.FormatFailureInfos(list);
-				return str;
+				return Gui.FormatFailureInfos(list);
 			}
 			return (!this.CanSeeRequest) ? Gui.Localize("%CoordinationToolsButtonRequestsShowTooltip") : Gui.Localize("%CoordinationToolsButtonRequestsHideTooltip");
 		}

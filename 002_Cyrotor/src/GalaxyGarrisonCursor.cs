@@ -571,8 +571,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 			// An infinite cost means the fleet's own flags forbid crossing this lane.
 			if (!float.IsInfinity(transitionCost))
 			{
-				bool success = galaxyPath.AddMovement(endOfNewPathPosition, pathfindingService);
-				if (!success)
+				if (!galaxyPath.AddMovement(endOfNewPathPosition, pathfindingService))
 				{
 					View.LogError("Could not add new movement to path");
 				}

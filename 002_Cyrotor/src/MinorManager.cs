@@ -856,8 +856,7 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                 FleetMission fleetMission = array[i];
                 if (fleetMission.OwnerEmpireGUID == empire.GUID)
                 {
-                    bool isDisallowed = !stateDefinition.AllowsMission(fleetMission.Definition);
-                    if (isDisallowed)
+                    if (!stateDefinition.AllowsMission(fleetMission.Definition))
                     {
                         OrderCancelFleetMission item = new OrderCancelFleetMission(fleetMission.GUID);
                         if (empire.PlayerControllers.Server != null)

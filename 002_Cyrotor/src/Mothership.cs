@@ -409,8 +409,7 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 
 	public Council GetCouncil()
 	{
-		Council council = this.Empire.GetAgency<DepartmentOfDomesticAffairs>().GetCouncil(this);
-		return council;
+		return this.Empire.GetAgency<DepartmentOfDomesticAffairs>().GetCouncil(this);
 	}
 
 	/// <summary>

@@ -145,8 +145,7 @@ public partial class OutpostActionDefinition : StarSystemActionDefinition, IDesc
 			Game.LogWarning("The EntityAction could not be created because the initiator is not a StarSystem", new object[0]);
 			return null;
 		}
-		EntityAction entityAction = new OutpostAction(entityActionID, this, (ColonizedStarSystem)initiator, null);
-		return entityAction;
+		return new OutpostAction(entityActionID, this, (ColonizedStarSystem)initiator, null);
 	}
 	/// <summary>
 	/// IsContextNeeded is false, so a request for a context is logged as an error and answered with

@@ -173,8 +173,7 @@ public class PlanetCuriosityItem : GuiIconAndTitle
 					}
 					else
 					{
-						bool isQueued = this.IsCuriosityQueued(actorSystem);
-						if (isQueued)
+						if (this.IsCuriosityQueued(actorSystem))
 						{
 							this.Tooltip.Content = Gui.FormatFailure("%PlanetCuriosityInteractionSystemDescription", FailureFlags.ConstructionAlreadyQueued, null, null);
 							base.AgeTransform.Enable = false;

@@ -826,8 +826,7 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
             // An empire that can buy all outposts skips the habitability requirement.
             if (isPlanetHabitable || this.DepartmentOfTheInterior.CanBuyAllOutposts)
             {
-                bool canBuyoutInStarSystem = DepartmentOfTheTreasury.CanBuyoutOutpostInStarSystem(this.Planet.StarSystemNode, Gui.PlayerEmpire);
-                if (canBuyoutInStarSystem)
+                if (DepartmentOfTheTreasury.CanBuyoutOutpostInStarSystem(this.Planet.StarSystemNode, Gui.PlayerEmpire))
                 {
                     // The cost is passed as a negative amount, meaning a withdrawal from empire
                     // money.

@@ -96,8 +96,7 @@ public class ScanViewBattleRenderer : GalaxyViewTechniqueAncillary, IGraphicsSer
 
     public int RegisterShipTargeting(GalaxyModuleHull.TargetInfos targeting)
     {
-        int result = shipTargetBuffer.Add(targeting);
-        return result;
+        return shipTargetBuffer.Add(targeting);
     }
 
     public void UnregisterShipTargeting(ref int index)

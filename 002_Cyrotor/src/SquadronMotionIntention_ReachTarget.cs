@@ -56,8 +56,7 @@ public class SquadronMotionIntention_ReachTarget : SquadronMotionIntention
 			target = this.Target.EncounterEntityGUID;
 		}
 		// The report carries the target's GUID and its position at the moment the report is built.
-		EncounterReportInstruction_SquadronMotionIntention result = new EncounterReportInstruction_SquadronMotionIntention(this.StartTime, squadron, this.Type, this.EndTime, this.Target.EncounterEntityGUID, this.Target.Position);
-		return result;
+		return new EncounterReportInstruction_SquadronMotionIntention(this.StartTime, squadron, this.Type, this.EndTime, this.Target.EncounterEntityGUID, this.Target.Position);
 	}
 
 	public override void Update(BattleSimulationModule_Squadron squadron, double currentTime)

@@ -2402,8 +2402,7 @@ public class StarSystemLabel : GuiPanel
 		if (this.StarSystemNode.ActivePirateMark != null)
 		{
 			float value;
-			bool canCancelMark = this.StarSystemNode.ActivePirateMark.CanEmpireCancelMark(Gui.PlayerEmpire, out value, null);
-			if (canCancelMark)
+			if (this.StarSystemNode.ActivePirateMark.CanEmpireCancelMark(Gui.PlayerEmpire, out value, null))
 			{
 				Gui.GuiService.ShowMessage(Gui.Localize("%PirateMarkBuyoutConfirmation", new object[]
 				{

@@ -360,8 +360,7 @@ public class VictoryManager : GameAncillary, IVictoryManagementService, Cyrotor.
 
 				this.SetupInterpreterContextForContender(contender);
 				var evaluator = contender.GetEvaluatorDefinition();
-				bool evaluation = evaluator.Evaluate(this.InterpreterContext);
-				if (evaluation)
+				if (evaluator.Evaluate(this.InterpreterContext))
 				{
 					for (int e = 0; e < contender.Empires.Length; e++)
 					{
@@ -453,8 +452,7 @@ public class VictoryManager : GameAncillary, IVictoryManagementService, Cyrotor.
 						//if the alert must be evaluated for this empire, check the evaluation
 						if (alertInfoArray[n] == 0 || alert.Repeat)
 						{
-							bool evaluation = alert.Evaluate(this.InterpreterContext);
-							if (evaluation)
+							if (alert.Evaluate(this.InterpreterContext))
 								alertInfoArray[n] = this.Game.Turn;
 							else if (alertInfoArray[n] > 0)
 								alertInfoArray[n] = -alertInfoArray[n]; // make it a one time alert check only

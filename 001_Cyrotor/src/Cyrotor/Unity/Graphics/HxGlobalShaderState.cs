@@ -65,8 +65,7 @@ namespace Cyrotor.Unity.Graphics
 		/// </summary>
 		public static string IdToProperty(int nameID)
 		{
-			string result = string.Empty;
-			return result;
+			return string.Empty;
 		}
 
 		/// <summary>
