@@ -82,9 +82,9 @@ public class FleetActionMovementCost
 	{
 		DepartmentOfTheTreasury agency = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
 		Game.AssertNotNull(agency);
-		foreach (Ship current in fleet.ShipsIncludingHero)
+		foreach (Ship ship in fleet.ShipsIncludingHero)
 		{
-			float movementCostForShip = this.GetMovementCostForShip(current);
+			float movementCostForShip = this.GetMovementCostForShip(ship);
 			if (movementCostForShip == 0f)
 			{
 				continue;
@@ -92,7 +92,7 @@ public class FleetActionMovementCost
 			if (this.CostsOnShipWithLowestMovementImpact != null)
 			{
 				bool canAfford = true;
-				ICostResolutionContext costResolutionContext = current;
+				ICostResolutionContext costResolutionContext = ship;
 				for (int i = 0; i < this.CostsOnShipWithLowestMovementImpact.Length; i++)
 				{
 					ICost cost = this.CostsOnShipWithLowestMovementImpact[i];
@@ -109,7 +109,7 @@ public class FleetActionMovementCost
 					continue;
 				}
 			}
-			return Math.Min(current.Movement, movementCostForShip);
+			return Math.Min(ship.Movement, movementCostForShip);
 		}
 		return 0f;
 	}
@@ -131,9 +131,9 @@ public class FleetActionMovementCost
 		float movementPointsCost = 0f;
 		EntityActionComputedCost[] computedCosts = null;
 		List<EntityActionComputedCost> list = new List<EntityActionComputedCost>();
-		foreach (Ship current in fleet.ShipsIncludingHero)
+		foreach (Ship candidateShip in fleet.ShipsIncludingHero)
 		{
-			float movementCostForShip = this.GetMovementCostForShip(current);
+			float movementCostForShip = this.GetMovementCostForShip(candidateShip);
 			if (movementCostForShip == 0f)
 			{
 				continue;
@@ -142,7 +142,7 @@ public class FleetActionMovementCost
 			{
 				bool canAfford = true;
 				list.Clear();
-				ICostResolutionContext costResolutionContext = current;
+				ICostResolutionContext costResolutionContext = candidateShip;
 				for (int i = 0; i < this.CostsOnShipWithLowestMovementImpact.Length; i++)
 				{
 					ICost cost = this.CostsOnShipWithLowestMovementImpact[i];
@@ -160,12 +160,12 @@ public class FleetActionMovementCost
 					continue;
 				}
 			}
-			float remainingMovement = current.Movement - movementCostForShip;
+			float remainingMovement = candidateShip.Movement - movementCostForShip;
 			if (remainingMovement > bestRemainingMovement)
 			{
 				movementPointsCost = movementCostForShip;
 				bestRemainingMovement = remainingMovement;
-				ship = current.GUID;
+				ship = candidateShip.GUID;
 				// Copied because the list is reused for the next ship. The array is empty when
 				// there are no resource costs.
 				computedCosts = list.ToArray();
@@ -189,9 +189,9 @@ public class FleetActionMovementCost
 	{
 		DepartmentOfTheTreasury agency = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
 		Game.AssertNotNull(agency);
-		foreach (Ship current in fleet.ShipsIncludingHero)
+		foreach (Ship ship in fleet.ShipsIncludingHero)
 		{
-			if (this.GetMovementCostForShip(current) == 0f)
+			if (this.GetMovementCostForShip(ship) == 0f)
 			{
 				FailureInfo.Add(1, (Cyrotor.StaticString)this.MovementPointsCostFailureFlag, failureInfos);
 				continue;
@@ -199,7 +199,7 @@ public class FleetActionMovementCost
 			if (this.CostsOnShipWithLowestMovementImpact != null)
 			{
 				bool canAfford = true;
-				ICostResolutionContext costResolutionContext = current;
+				ICostResolutionContext costResolutionContext = ship;
 				for (int i = 0; i < this.CostsOnShipWithLowestMovementImpact.Length; i++)
 				{
 					ICost cost = this.CostsOnShipWithLowestMovementImpact[i];

@@ -120,11 +120,11 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
         {
             return;
         }
-        float propertyValue = minorEmpire.GetPropertyValue(SimulationProperties.Empire.BaseMinorFleetSpawnCooldown);
+        float baseMinorFleetSpawnCooldown = minorEmpire.GetPropertyValue(SimulationProperties.Empire.BaseMinorFleetSpawnCooldown);
         // The cooldown is refilled before any of the checks below. A turn that then fails, because
         // no mission was picked, a design is locked, money is short or there is no fleet to scrap,
         // still waits a full cooldown before the next try.
-        Order item = new OrderTransferResource(minorData.EmpireIndex, "MinorFleetSpawnCooldown", propertyValue);
+        Order item = new OrderTransferResource(minorData.EmpireIndex, "MinorFleetSpawnCooldown", baseMinorFleetSpawnCooldown);
         minorEmpire.PlayerControllers.Server.PostOrder(item);
         DepartmentOfTheInterior departmentOfTheInterior = minorEmpire.GetAgency<DepartmentOfTheInterior>();
         Game.AssertNotNull(departmentOfTheInterior);
@@ -1130,11 +1130,11 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                 if (garrisonOwner != null && fleet != null)
                 {
                     float commandPoints = fleet.CommandPoints;
-                    float propertyValue = garrisonOwner.GetPropertyValue(SimulationProperties.Empire.MaximumCommandPoints);
+                    float maximumCommandPoints = garrisonOwner.GetPropertyValue(SimulationProperties.Empire.MaximumCommandPoints);
                     // Any excess of the fleet's command points over the empire maximum is added to
                     // the extra maximum. Example: a fleet at 12 with a maximum of 10 raises it by
                     // 2. Refresh makes the new value take effect.
-                    float excessCommandPoints = commandPoints - propertyValue;
+                    float excessCommandPoints = commandPoints - maximumCommandPoints;
                     if (excessCommandPoints > 0f)
                     {
                         float additionalMaximumCommandPoints = garrisonOwner.GetPropertyValue(SimulationProperties.PirateEmpire.AdditionalMaximumCommandPoints);
@@ -1190,13 +1190,13 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
         Game.AssertNotNull(database);
         // Checks every ship reference in every minor state composition. The XML name is reported
         // for an entry that did not resolve.
-        foreach (MinorStateDefinition current in database)
+        foreach (MinorStateDefinition minorStateDefinition in database)
         {
-            if (current.FleetMissionItems != null)
+            if (minorStateDefinition.FleetMissionItems != null)
             {
-                for (int k = 0; k < current.FleetMissionItems.Length; k++)
+                for (int k = 0; k < minorStateDefinition.FleetMissionItems.Length; k++)
                 {
-                    MinorStateFleetMissionDefinition minorStateFleetMissionDefinition = current.FleetMissionItems[k];
+                    MinorStateFleetMissionDefinition minorStateFleetMissionDefinition = minorStateDefinition.FleetMissionItems[k];
                     Game.AssertNotNull(minorStateFleetMissionDefinition);
                     if (minorStateFleetMissionDefinition.FleetCompositions != null)
                     {
@@ -1212,7 +1212,7 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                                     Data.Assert(compositionShips[m] != null, "[MinorManager] the ship design {0} referenced in minor state {1} does not exist.", new object[]
                                     {
                                         minorStateFleetCompositionItem.XmlSerializableNeededShips[m],
-                                        current.Name
+                                        minorStateDefinition.Name
                                     });
                                 }
                             }

@@ -1037,10 +1037,10 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 			IEnumerable<ColonizedStarSystem> values = service.GetValues(node.NodePosition);
 			if (values != null)
 			{
-				foreach (ColonizedStarSystem current in values)
+				foreach (ColonizedStarSystem colonizedStarSystem in values)
 				{
-					current.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, wreckedMothershipCount);
-					current.Refresh(false);
+					colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, wreckedMothershipCount);
+					colonizedStarSystem.Refresh(false);
 				}
 			}
 		}
@@ -1091,10 +1091,10 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 			IEnumerable<ColonizedStarSystem> values = colonizedStarSystemRepository.GetValues(node.NodePosition);
 			if (values != null)
 			{
-				foreach (ColonizedStarSystem current in values)
+				foreach (ColonizedStarSystem colonizedStarSystem in values)
 				{
-					current.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, wreckedMothershipCount);
-					current.Refresh(false);
+					colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, wreckedMothershipCount);
+					colonizedStarSystem.Refresh(false);
 				}
 			}
 		}

@@ -100,9 +100,9 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		get
 		{
 			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-			foreach (ColonizedStarSystem current in service.GetValues(base.Planet.StarSystemNode.NodePosition))
+			foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(base.Planet.StarSystemNode.NodePosition))
 			{
-				if (current.IsInDecay && current.GetColonizedPlanet(base.Planet) != null)
+				if (colonizedStarSystem.IsInDecay && colonizedStarSystem.GetColonizedPlanet(base.Planet) != null)
 				{
 					return true;
 				}
@@ -116,9 +116,9 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		get
 		{
 			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-			foreach (ColonizedStarSystem current in service.GetValues(base.Planet.StarSystemNode.NodePosition))
+			foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(base.Planet.StarSystemNode.NodePosition))
 			{
-				if (current.IsInDecay)
+				if (colonizedStarSystem.IsInDecay)
 				{
 					return true;
 				}
@@ -136,11 +136,11 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		get
 		{
 			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-			foreach (ColonizedStarSystem current in service.GetValues(base.Planet.StarSystemNode.NodePosition))
+			foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(base.Planet.StarSystemNode.NodePosition))
 			{
-				if (current.IsInDecay && current.GetColonizedPlanet(base.Planet) != null)
+				if (colonizedStarSystem.IsInDecay && colonizedStarSystem.GetColonizedPlanet(base.Planet) != null)
 				{
-					return current.EmpireWhoCausedDecay;
+					return colonizedStarSystem.EmpireWhoCausedDecay;
 				}
 			}
 			return null;
@@ -152,11 +152,11 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 		get
 		{
 			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-			foreach (ColonizedStarSystem current in service.GetValues(base.Planet.StarSystemNode.NodePosition))
+			foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(base.Planet.StarSystemNode.NodePosition))
 			{
-				if (current.IsInDecay && current.GetColonizedPlanet(base.Planet) != null)
+				if (colonizedStarSystem.IsInDecay && colonizedStarSystem.GetColonizedPlanet(base.Planet) != null)
 				{
-					return current.Empire;
+					return colonizedStarSystem.Empire;
 				}
 			}
 			return null;
@@ -551,9 +551,9 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
         if (Gui.PlayerEmpire.HasSuperColonizer)
         {
             IEnumerable<ColonizedStarSystem> values = service.GetValues(this.Planet.StarSystemNode.NodePosition);
-            foreach (ColonizedStarSystem current in values)
+            foreach (ColonizedStarSystem systemOnNode in values)
             {
-                if (current.State != StarSystemState.Lost)
+                if (systemOnNode.State != StarSystemState.Lost)
                 {
                     FailureInfo.Add(FailureFlags.SystemAlreadyColonized, this.failureInfos);
                     noBlockingSystem = false;
@@ -998,9 +998,9 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
         this.PlanetCuriositiesTable.Visible = (remainingCuriosities.Count > 0);
         if (this.PlanetCuriositiesTable.Visible)
         {
-            foreach (PlanetCuriosityItem current in this.PlanetCuriositiesTable.GetChildren<PlanetCuriosityItem>(true))
+            foreach (PlanetCuriosityItem planetCuriosityItem in this.PlanetCuriositiesTable.GetChildren<PlanetCuriosityItem>(true))
             {
-                current.Unbind();
+                planetCuriosityItem.Unbind();
             }
             this.PlanetCuriositiesTable.ReserveChildren(remainingCuriosities.Count, this.PlanetCuriosityItemPrefab, "PlanetCuriosityItem");
             this.PlanetCuriositiesTable.RefreshChildrenIList(remainingCuriosities, new AgeTransform.RefreshTableItem<Curiosity>(this.RefreshPlanetCuriosityItem));

@@ -255,9 +255,9 @@ public class RuntimeState_Lobby : RuntimeState
 			{
 				SessionSaveDescriptor gameSaveSessionDescriptor = this.GameSaveDescriptor.GameSaveSessionDescriptor;
 				IEnumerable<string> lobbyDataKeys = gameSaveSessionDescriptor.GetLobbyDataKeys();
-				foreach (string current in lobbyDataKeys)
+				foreach (string lobbyDataKey in lobbyDataKeys)
 				{
-					this.Session.SetLobbyData(current, gameSaveSessionDescriptor.GetLobbyData<string>(current, null));
+					this.Session.SetLobbyData(lobbyDataKey, gameSaveSessionDescriptor.GetLobbyData<string>(lobbyDataKey, null));
 				}
                 this.Session.SetLobbyData(Cyrotor.Unity.Session.LobbyData.Owner, (ulong)this.Session.LobbyOwnerSteamID);
                 this.Session.SetLobbyData(Cyrotor.Unity.Session.LobbyData.Version, Cyrotor.Unity.Framework.Application.Version.ToLong());
@@ -358,9 +358,9 @@ public class RuntimeState_Lobby : RuntimeState
         if (count >= lobbySlotController.Count)
 		{
             lobbySlotController.RefreshLobbySlotCount(count);
-            foreach (LobbySlot current in lobbySlotController)
+            foreach (LobbySlot lobbySlot in lobbySlotController)
 			{
-                this.Session.ReplicateLobbySlot(current);
+                this.Session.ReplicateLobbySlot(lobbySlot);
 			}
 			return;
 		}
@@ -1206,22 +1206,22 @@ public class RuntimeState_Lobby : RuntimeState
 			});
 			return true;
 		}
-        foreach (LobbySlot current in lobbySlotController)
+        foreach (LobbySlot reservedCandidate in lobbySlotController)
 		{
-			if (current.IsLocked)
+			if (reservedCandidate.IsLocked)
 			{
 				continue;
 			}
-			if (!current.IsFree)
+			if (!reservedCandidate.IsFree)
 			{
 				continue;
 			}
-			if (current.ReservedSteamIDMember != null && current.ReservedSteamIDMember.IsValid && current.ReservedSteamIDMember == steamIDUserChanged)
+			if (reservedCandidate.ReservedSteamIDMember != null && reservedCandidate.ReservedSteamIDMember.IsValid && reservedCandidate.ReservedSteamIDMember == steamIDUserChanged)
 			{
-				current.Assignation = LobbySlot.AssignationType.Human;
-				current.SteamIDMember = steamIDUserChanged;
-				current.ReservedSteamIDMember = steamIDUserChanged;
-				lobbySlot = current;
+				reservedCandidate.Assignation = LobbySlot.AssignationType.Human;
+				reservedCandidate.SteamIDMember = steamIDUserChanged;
+				reservedCandidate.ReservedSteamIDMember = steamIDUserChanged;
+				lobbySlot = reservedCandidate;
 				break;
 			}
 		}
