@@ -288,9 +288,9 @@ public class BattleLoadingWindow : GuiWindow, ISelectedEncounterPlayProvider
 			}
 			else
 			{
-				foreach (AgeModifierItem current in this.BlinkModifier.ModifierItems)
+				foreach (AgeModifierItem modifierItem in this.BlinkModifier.ModifierItems)
 				{
-					current.PauseAnimation();
+					modifierItem.PauseAnimation();
 					this.Caption.AgeTransform.Alpha = 1f;
 				}
 			}

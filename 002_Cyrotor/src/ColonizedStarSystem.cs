@@ -2284,11 +2284,11 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
     {
         float refillRate = this.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpowerRefillRate);
         float maximumManpower = this.GetPropertyValue(SimulationProperties.StarSystem.MaximumSystemManpower);
-        float propertyValue = this.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
-        bool result = refillRate != this.lastMaximumShipManpowerRefillRate || maximumManpower != this.lastMaximumShipManpower || propertyValue != this.lastShipManpowerStock;
+        float systemManpowerStock = this.GetPropertyValue(SimulationProperties.StarSystem.SystemManpowerStock);
+        bool result = refillRate != this.lastMaximumShipManpowerRefillRate || maximumManpower != this.lastMaximumShipManpower || systemManpowerStock != this.lastShipManpowerStock;
         this.lastMaximumShipManpowerRefillRate = refillRate;
         this.lastMaximumShipManpower = maximumManpower;
-        this.lastShipManpowerStock = propertyValue;
+        this.lastShipManpowerStock = systemManpowerStock;
         return result;
     }
 
@@ -3512,11 +3512,11 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
     public int GetPopulationCountByPolitics(PoliticsDefinition politics)
     {
         int count = 0;
-        foreach (PopulationStarSystem current in this.populationsByAffinity.Values)
+        foreach (PopulationStarSystem population in this.populationsByAffinity.Values)
         {
-            if (current.MainPolitics.Politics == politics)
+            if (population.MainPolitics.Politics == politics)
             {
-                count += current.Count;
+                count += population.Count;
             }
         }
         return count;
@@ -3525,11 +3525,11 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
     public int GetPopulationCountByPolitics(StaticString politicsName)
     {
         int count = 0;
-        foreach (PopulationStarSystem current in this.populationsByAffinity.Values)
+        foreach (PopulationStarSystem population in this.populationsByAffinity.Values)
         {
-            if (current.MainPolitics.Politics.Name == politicsName)
+            if (population.MainPolitics.Politics.Name == politicsName)
             {
-                count += current.Count;
+                count += population.Count;
             }
         }
         return count;
@@ -3815,18 +3815,18 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
         this.GetGrowthLimits(out min, out max);
 
         float netGrowth = this.NetSystemGrowth;
-        float propertyValue = this.SystemGrowthStock;
+        float systemGrowthStock = this.SystemGrowthStock;
 
         switch (this.GetNextPopulationChange())
         {
             case PopulationChange.Gain:
-                float delta = Math.Max(max - propertyValue, 0f);
+                float delta = Math.Max(max - systemGrowthStock, 0f);
                 return (int)Math.Ceiling(delta / netGrowth);
 
             case PopulationChange.Loss:
                 // Both the delta and the growth are negative here: a minimum of 10, a stock of 13
                 // and growth of -2 give Ceiling(-3 / -2) = 2.
-                delta = Math.Min(min - propertyValue, 0f);
+                delta = Math.Min(min - systemGrowthStock, 0f);
                 return (int)Math.Ceiling(delta / netGrowth);
 
             default:
@@ -5580,9 +5580,9 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
                 if (doI != null)
                 {
                     int rank = 0;
-                    foreach (ColonizedStarSystem current in doI.GetKnownColonizedStarSystems())
+                    foreach (ColonizedStarSystem knownSystem in doI.GetKnownColonizedStarSystems())
                     {
-                        if (current != this && current.State == StarSystemState.Colony && current.GlobalScore > this.GlobalScore)
+                        if (knownSystem != this && knownSystem.State == StarSystemState.Colony && knownSystem.GlobalScore > this.GlobalScore)
                         {
                             rank++;
                         }
@@ -5795,8 +5795,8 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
     {
         base.OnRefreshed();
         float baseIncome = this.GetPropertyValue(SimulationProperties.StarSystem.TradingRouteSystemBaseIncome);
-        float propertyValue = this.GetPropertyValue(SimulationProperties.StarSystem.TotalNetLuxury);
-        float tradingRouteIncome = baseIncome + propertyValue;
+        float totalNetLuxury = this.GetPropertyValue(SimulationProperties.StarSystem.TotalNetLuxury);
+        float tradingRouteIncome = baseIncome + totalNetLuxury;
         if (this.lastTradingRouteIncomeValues != tradingRouteIncome)
         {
             DepartmentOfCommerce.NotifyColonizedStarSystemIncomeChanged(this);

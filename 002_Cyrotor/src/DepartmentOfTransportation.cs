@@ -183,9 +183,9 @@ public class DepartmentOfTransportation : Agency
         for (int i = 0; i < this.departmentOfDefense.Fleets.Count; i++)
         {
             Fleet fleet = this.departmentOfDefense.Fleets[i];
-            foreach (Ship current in fleet.ShipsIncludingHero)
+            foreach (Ship ship in fleet.ShipsIncludingHero)
             {
-                current.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, 0f);
+                ship.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, 0f);
             }
         }
         foreach (KeyValuePair<GameEntityGUID, Hangar> hangarEntry in this.departmentOfDefense.HangarsByGameEntityGUID)

@@ -295,9 +295,9 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
         {
             float total = 0f;
             Dictionary<StaticString, float> upkeepValues = this.UpkeepValues;
-            foreach (KeyValuePair<StaticString, float> current in upkeepValues)
+            foreach (KeyValuePair<StaticString, float> upkeepEntry in upkeepValues)
             {
-                total += current.Value;
+                total += upkeepEntry.Value;
             }
             return total;
         }
@@ -382,13 +382,13 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
             {
                 if (this.Ship != null)
                 {
-                    float propertyValue = this.Ship.GetPropertyValue(SimulationProperties.Ship.ShipProbeStock);
-                    return propertyValue;
+                    float shipProbeStock = this.Ship.GetPropertyValue(SimulationProperties.Ship.ShipProbeStock);
+                    return shipProbeStock;
                 }
                 else
                 {
-                    float propertyValue = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.ShipProbeStock);
-                    return propertyValue;
+                    float shipProbeStock = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.ShipProbeStock);
+                    return shipProbeStock;
                 }
             }
             return -1f;
@@ -406,18 +406,18 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
             {
                 if (this.Ship != null)
                 {
-                    float propertyValue = this.Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipProbeStock);
-                    if (propertyValue > 0f)
+                    float maximumShipProbeStock = this.Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipProbeStock);
+                    if (maximumShipProbeStock > 0f)
                     {
-                        return propertyValue;
+                        return maximumShipProbeStock;
                     }
                 }
                 else
                 {
-                    float propertyValue = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipProbeStock);
-                    if (propertyValue > 0f)
+                    float maximumShipProbeStock = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipProbeStock);
+                    if (maximumShipProbeStock > 0f)
                     {
-                        return propertyValue;
+                        return maximumShipProbeStock;
                     }
                 }
             }
@@ -436,18 +436,18 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
             {
                 if (this.Ship != null)
                 {
-                    float propertyValue = this.Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipProbeStock);
-                    if (propertyValue > 0f)
+                    float maximumShipProbeStock = this.Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipProbeStock);
+                    if (maximumShipProbeStock > 0f)
                     {
-                        return propertyValue.ToString(0, false, false);
+                        return maximumShipProbeStock.ToString(0, false, false);
                     }
                 }
                 else
                 {
-                    float propertyValue = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipProbeStock);
-                    if (propertyValue > 0f)
+                    float maximumShipProbeStock = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipProbeStock);
+                    if (maximumShipProbeStock > 0f)
                     {
-                        return propertyValue.ToString(0, false, false);
+                        return maximumShipProbeStock.ToString(0, false, false);
                     }
                 }
             }

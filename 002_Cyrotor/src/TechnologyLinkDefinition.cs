@@ -134,17 +134,17 @@ public class TechnologyLinkDefinition : DatatableElement, ICategoryProvider, IPr
 	/// </summary>
 	public static void InitializeTechnologyReferences()
 	{
-		foreach (TechnologyLinkDefinition current in Databases.GetDatabase<TechnologyLinkDefinition>(true))
+		foreach (TechnologyLinkDefinition technologyLinkDefinition in Databases.GetDatabase<TechnologyLinkDefinition>(true))
 		{
-			current.RetrieveTechnologyReferences();
+			technologyLinkDefinition.RetrieveTechnologyReferences();
 		}
 	}
 
 	public static void UninitializeTechnologyReferences()
 	{
-		foreach (TechnologyLinkDefinition current in Databases.GetDatabase<TechnologyLinkDefinition>(true))
+		foreach (TechnologyLinkDefinition technologyLinkDefinition in Databases.GetDatabase<TechnologyLinkDefinition>(true))
 		{
-			current.ClearTechnologyReferences();
+			technologyLinkDefinition.ClearTechnologyReferences();
 		}
 	}
 

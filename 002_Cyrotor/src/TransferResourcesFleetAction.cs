@@ -341,10 +341,10 @@ public class TransferResourcesFleetAction : FleetAction, ISerializable
 			return;
 		}
 		// A single resource with a positive leechable amount is enough to keep draining.
-		foreach (StaticString current in this.Fleet.GetCollectibleResources())
+		foreach (StaticString resourceName in this.Fleet.GetCollectibleResources())
 		{
 			float leechableAmount;
-			leechableAmount = TransferResourcesFleetAction.GetLeechableResourceAmount(this.ColonizedStarSystem, current);
+			leechableAmount = TransferResourcesFleetAction.GetLeechableResourceAmount(this.ColonizedStarSystem, resourceName);
 			if (leechableAmount > 0f)
 			{
 				return;
@@ -486,20 +486,20 @@ public class TransferResourcesFleetAction : FleetAction, ISerializable
 			return;
 		}
 		float totalLeechable = 0f;
-		foreach (StaticString current in this.Fleet.GetCollectibleResources())
+		foreach (StaticString resourceName in this.Fleet.GetCollectibleResources())
 		{
-			float leechableAmount = TransferResourcesFleetAction.GetLeechableResourceAmount(this.ColonizedStarSystem, current);
-			if (!this.leechableAmountsByResourceName.ContainsKey(current))
+			float leechableAmount = TransferResourcesFleetAction.GetLeechableResourceAmount(this.ColonizedStarSystem, resourceName);
+			if (!this.leechableAmountsByResourceName.ContainsKey(resourceName))
 			{
-				this.leechableAmountsByResourceName[current] = -1f;
+				this.leechableAmountsByResourceName[resourceName] = -1f;
 			}
-			if (this.leechableAmountsByResourceName[current] != leechableAmount)
+			if (this.leechableAmountsByResourceName[resourceName] != leechableAmount)
 			{
-				this.leechableAmountsByResourceName[current] = leechableAmount;
+				this.leechableAmountsByResourceName[resourceName] = leechableAmount;
 				this.ColonizedStarSystem.LeechDirty = true;
 				return;
 			}
-			this.leechableAmountsByResourceName[current] = leechableAmount;
+			this.leechableAmountsByResourceName[resourceName] = leechableAmount;
 			totalLeechable += leechableAmount;
 		}
 		// The transfer ends once the leechable amounts add up to zero or less. The flag suppresses
