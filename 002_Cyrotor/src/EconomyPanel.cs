@@ -138,15 +138,15 @@ public class EconomyPanel : GuiPanel
 		List<GuiResource> strategicResources = new List<GuiResource>();
 		// Resources are taken in provider order, and any beyond a cap are dropped. For example, 10
 		// luxuries give headers for the first 8 only.
-		foreach (GuiResource current in Gui.GuiWrapperProviderService.GuiResources)
+		foreach (GuiResource guiResource in Gui.GuiWrapperProviderService.GuiResources)
 		{
-			if (current.ResourceType == ResourceDefinition.Type.Luxury && luxuryResources.Count < 8)
+			if (guiResource.ResourceType == ResourceDefinition.Type.Luxury && luxuryResources.Count < 8)
 			{
-				luxuryResources.Add(current);
+				luxuryResources.Add(guiResource);
 			}
-			if (current.ResourceType == ResourceDefinition.Type.Strategic && strategicResources.Count < 6)
+			if (guiResource.ResourceType == ResourceDefinition.Type.Strategic && strategicResources.Count < 6)
 			{
-				strategicResources.Add(current);
+				strategicResources.Add(guiResource);
 			}
 		}
 		// Reserve exactly one child per listed resource before filling, so the table and the list

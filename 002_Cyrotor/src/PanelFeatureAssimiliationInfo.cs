@@ -41,17 +41,17 @@ public class PanelFeatureAssimiliationInfo : GuiPanelFeature
 		int entryIndex = 0;
 		// For providers from factions A, A, B this gives "A (2), B". The order is the dictionary's
 		// enumeration order.
-		foreach (KeyValuePair<string, int> current in dictionary)
+		foreach (KeyValuePair<string, int> factionCount in dictionary)
 		{
-			value += current.Key;
-			if (current.Value > 1)
+			value += factionCount.Key;
+			if (factionCount.Value > 1)
 			{
 				string text = value;
 				value = string.Concat(new object[]
 				{
 					text,
 					" (",
-					current.Value,
+					factionCount.Value,
 					")"
 				});
 			}

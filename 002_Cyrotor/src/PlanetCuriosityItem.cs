@@ -290,11 +290,11 @@ public class PlanetCuriosityItem : GuiIconAndTitle
 	{
 		if (this.Lock != null)
 		{
-			foreach (FailureInfo current in this.failureInfos)
+			foreach (FailureInfo failureInfo in this.failureInfos)
 			{
-				if (!current.IsIgnorable)
+				if (!failureInfo.IsIgnorable)
 				{
-					if (current.Flag == FailureFlags.FleetExpeditionPowerTooLow || current.Flag == FailureFlags.EmpireExpeditionPowerTooLow)
+					if (failureInfo.Flag == FailureFlags.FleetExpeditionPowerTooLow || failureInfo.Flag == FailureFlags.EmpireExpeditionPowerTooLow)
 					{
 						this.Lock.Visible = true;
 						if (this.Icon != null)
@@ -318,9 +318,9 @@ public class PlanetCuriosityItem : GuiIconAndTitle
 		ConstructionQueue constructionQueue = agency.GetConstructionQueue(colonizedStarSystem);
 		if (constructionQueue != null)
 		{
-			foreach (Construction current in constructionQueue.PendingConstructions)
+			foreach (Construction construction in constructionQueue.PendingConstructions)
 			{
-				PlanetCuriosityExpeditionContext planetCuriosityExpeditionContext = current.ConstructionContext as PlanetCuriosityExpeditionContext;
+				PlanetCuriosityExpeditionContext planetCuriosityExpeditionContext = construction.ConstructionContext as PlanetCuriosityExpeditionContext;
 				if (planetCuriosityExpeditionContext != null && planetCuriosityExpeditionContext.Curiosity == this.privateGuiCuriosity.Curiosity)
 				{
 					return true;

@@ -1549,9 +1549,9 @@ public class ShipDesign : IConstructible, ISerializable, IMedalHolder, IGameEnti
 
     public Module FindFirstModuleBySlot(Slot slot)
     {
-        foreach (ShipSection current in this.Ship.Sections)
+        foreach (ShipSection section in this.Ship.Sections)
         {
-            Module firstModuleBySlot = current.GetFirstModuleBySlot(slot);
+            Module firstModuleBySlot = section.GetFirstModuleBySlot(slot);
             if (firstModuleBySlot != null)
             {
                 return firstModuleBySlot;
