@@ -482,12 +482,12 @@ public class BattleSimulationShip : BattleSimulationEntity, IEncounterEntityShip
 	protected override void InitializeShieldData()
 	{
 		base.InitializeShieldData();
-		float propertyValue = this.GetPropertyValue(SimulationProperties.Ship.ShieldRadius);
+		float shieldRadius = this.GetPropertyValue(SimulationProperties.Ship.ShieldRadius);
 		if (this.flotilla != null)
 		{
-			this.ShieldData.Add(new ShieldData(this.flotilla, propertyValue * this.flotilla.GetPropertyValue(SimulationProperties.Flotilla.ShieldRadiusFactor), EncounterEventType.Attack_HitShield));
+			this.ShieldData.Add(new ShieldData(this.flotilla, shieldRadius * this.flotilla.GetPropertyValue(SimulationProperties.Flotilla.ShieldRadiusFactor), EncounterEventType.Attack_HitShield));
 		}
-		this.ShieldData.Add(new ShieldData(this, propertyValue, EncounterEventType.Attack_HitShield));
+		this.ShieldData.Add(new ShieldData(this, shieldRadius, EncounterEventType.Attack_HitShield));
 	}
 
 	protected override void Initialize(global::BattleSimulation simulation, EncounterEntity referenceEntity)

@@ -1920,8 +1920,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             return;
         }
         SimulationObjectWrapper simulationObjectWrapper = this.diplomaticEmpireSimulationObjects[otherEmpireIndex];
-        float propertyValue = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.PressureValue);
-        simulationObjectWrapper.SetPropertyBaseValue(SimulationProperties.Diplomacy.PressureValue, propertyValue + value);
+        float pressureValue = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.PressureValue);
+        simulationObjectWrapper.SetPropertyBaseValue(SimulationProperties.Diplomacy.PressureValue, pressureValue + value);
         simulationObjectWrapper.Refresh(false);
     }
 
@@ -2519,11 +2519,11 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         SimulationObjectWrapper simulationObjectWrapper = this.GetDiplomaticEmpireSimulationObject(displayedEmpire.Index);
         if (simulationObjectWrapper != null)
         {
-            float propertyValue = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeAttackIsAllowed);
+            float turnsBeforeAttackIsAllowed = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeAttackIsAllowed);
             // A positive counter blocks the attack. ComputePressure lowers it by 1 each turn.
-            if (propertyValue > 0f)
+            if (turnsBeforeAttackIsAllowed > 0f)
             {
-                FailureInfo.Add(2, FailureFlags.CannotAttackEmpireBecauseContextualDiplomacy, propertyValue, failureInfos);
+                FailureInfo.Add(2, FailureFlags.CannotAttackEmpireBecauseContextualDiplomacy, turnsBeforeAttackIsAllowed, failureInfos);
                 return false;
             }
         }
@@ -2617,10 +2617,10 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         {
             return true;
         }
-        float propertyValue = diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeNeighbourColonizationIsAllowed);
-        if (propertyValue > 0f)
+        float turnsBeforeNeighbourColonizationIsAllowed = diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeNeighbourColonizationIsAllowed);
+        if (turnsBeforeNeighbourColonizationIsAllowed > 0f)
         {
-            FailureInfo.Add(FailureFlags.CannotColonizeNeighboursOfEmpire, propertyValue, failureInfos);
+            FailureInfo.Add(FailureFlags.CannotColonizeNeighboursOfEmpire, turnsBeforeNeighbourColonizationIsAllowed, failureInfos);
             return false;
         }
         return true;

@@ -407,8 +407,8 @@ public class GovernmentDefinition : DatatableElement, IDescriptorEffectProvider,
 	/// </summary>
 	public float GetRequiredHappiness(Empire empire)
 	{
-		float propertyValue = empire.GetPropertyValue(SimulationProperties.Empire.GovernmentChangeHappinessMultiplier);
-		return this.RequiredHappiness * propertyValue;
+		float happinessMultiplier = empire.GetPropertyValue(SimulationProperties.Empire.GovernmentChangeHappinessMultiplier);
+		return this.RequiredHappiness * happinessMultiplier;
 	}
 
 	public override string ToString()

@@ -141,8 +141,8 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 	{
 		get
 		{
-			float propertyValue = Ship.GetPropertyValue(SimulationProperties.Ship.ShipProbeStock);
-			return propertyValue;
+			float shipProbeStock = Ship.GetPropertyValue(SimulationProperties.Ship.ShipProbeStock);
+			return shipProbeStock;
 		}
 	}
 
@@ -150,11 +150,11 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 	{
 		get
 		{
-			float propertyValue = Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipProbeStock);
+			float maximumShipProbeStock = Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipProbeStock);
 			// -1 signals that the ship has no probe stock.
-			if (propertyValue > 0f)
+			if (maximumShipProbeStock > 0f)
 			{
-				return propertyValue;
+				return maximumShipProbeStock;
 			}
 			return -1f;
 		}
@@ -164,10 +164,10 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 	{
 		get
 		{
-			float propertyValue = Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipProbeStock);
-			if (propertyValue > 0f)
+			float maximumShipProbeStock = Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipProbeStock);
+			if (maximumShipProbeStock > 0f)
 			{
-				return propertyValue.ToString(0);
+				return maximumShipProbeStock.ToString(0);
 			}
 			return string.Empty;
 		}
@@ -179,11 +179,11 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 		{
 			if (Ship.IsAutomated)
 			{
-				float propertyValue = Ship.GetPropertyValue(SimulationProperties.Ship.AutomatedShipGrowthStock);
+				float automatedShipGrowthStock = Ship.GetPropertyValue(SimulationProperties.Ship.AutomatedShipGrowthStock);
 				// A positive growth stock takes precedence over listing the population on board.
-				if (propertyValue > 0f)
+				if (automatedShipGrowthStock > 0f)
 				{
-					return $"{propertyValue.ToString(0)}[foodColored]";
+					return $"{automatedShipGrowthStock.ToString(0)}[foodColored]";
 				}
 				string text = string.Empty;
 				for (int i = 0; i < Ship.PopulationOnBoard.Length; i++)
@@ -259,8 +259,8 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 				null,
 				null
 			};
-			float propertyValue = Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
-			obj[0] = propertyValue.ToString(0);
+			float maximumShipManpower = Ship.GetPropertyValue(SimulationProperties.Ship.MaximumShipManpower);
+			obj[0] = maximumShipManpower.ToString(0);
 			return string.Format("0 - {0}", obj);
 		}
 	}
@@ -274,10 +274,10 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 				null,
 				null
 			};
-			float propertyValue = Ship.GetPropertyValue(SimulationProperties.Ship.Movement);
-			obj[0] = propertyValue.ToString(0);
-			propertyValue = Ship.GetPropertyValue(SimulationProperties.Ship.MaximumMovement);
-			obj[1] = propertyValue.ToString(0);
+			float movement = Ship.GetPropertyValue(SimulationProperties.Ship.Movement);
+			obj[0] = movement.ToString(0);
+			movement = Ship.GetPropertyValue(SimulationProperties.Ship.MaximumMovement);
+			obj[1] = movement.ToString(0);
 			return string.Format("{0}/{1}", obj);
 		}
 	}

@@ -90,12 +90,12 @@ public class PlayerBattleGroupReportPanel : BattleGroupReportPanel
 			{
 				this.EncounterGroup.GetPropertyValue("EarnedExperience")
 			});
-			float propertyValue = this.EncounterGroup.GetPropertyValue("EarnedExperienceForHero");
+			float earnedExperience = this.EncounterGroup.GetPropertyValue("EarnedExperienceForHero");
 			// Hero experience is appended only when it is positive.
-			if (propertyValue > 0f)
+			if (earnedExperience > 0f)
 			{
 				AgePrimitiveLabel totalExperienceTitleLabel = this.TotalExperienceTitleLabel;
-				totalExperienceTitleLabel.Text += Gui.HighlightText(string.Format(" ([hero]{0})", propertyValue.ToString(0, false, false)));
+				totalExperienceTitleLabel.Text += Gui.HighlightText(string.Format(" ([hero]{0})", earnedExperience.ToString(0, false, false)));
 			}
 		}
 	}

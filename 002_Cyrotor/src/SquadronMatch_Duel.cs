@@ -150,9 +150,9 @@ public class SquadronMatch_Duel : SquadronMatch
                     if (squadronMatchGroup.InvolvedContenders[j].CanTakePartInMatchSolvingPhase)
                     {
                         BattleSimulationModule_Squadron battleSimulationModule_Squadron = squadronMatchGroup.InvolvedContenders[j].Contender as BattleSimulationModule_Squadron;
-                        float propertyValue = battleSimulationModule_Squadron.GetPropertyValue(SimulationProperties.ShipModule_Squadron.DuelAttackDuration);
-                        base.incomingSquadronMotionIntentionParameters.Add(new SquadronMatch.SquadronMotionIntentionParameters(battleSimulationModule_Squadron, new SquadronMotionIntention_MatchAction(simulation.CurrentTime, simulation.CurrentTime + (double)propertyValue, battleSimulationModule_Squadron, this)));
-                        base.incomingSquadronMotionIntentionParameters.Add(new SquadronMatch.SquadronMotionIntentionParameters(battleSimulationModule_Squadron, new SquadronMotionIntention_MatchRepositioning(simulation.CurrentTime + (double)propertyValue, simulation.CurrentTime + this.SolvingPhaseDuration, battleSimulationModule_Squadron, this)));
+                        float duelAttackDuration = battleSimulationModule_Squadron.GetPropertyValue(SimulationProperties.ShipModule_Squadron.DuelAttackDuration);
+                        base.incomingSquadronMotionIntentionParameters.Add(new SquadronMatch.SquadronMotionIntentionParameters(battleSimulationModule_Squadron, new SquadronMotionIntention_MatchAction(simulation.CurrentTime, simulation.CurrentTime + (double)duelAttackDuration, battleSimulationModule_Squadron, this)));
+                        base.incomingSquadronMotionIntentionParameters.Add(new SquadronMatch.SquadronMotionIntentionParameters(battleSimulationModule_Squadron, new SquadronMotionIntention_MatchRepositioning(simulation.CurrentTime + (double)duelAttackDuration, simulation.CurrentTime + this.SolvingPhaseDuration, battleSimulationModule_Squadron, this)));
                     }
                 }
             }
