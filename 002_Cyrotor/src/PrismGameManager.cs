@@ -377,44 +377,44 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
         if (e.RaisedEvent is EventOnColonizedStarSystem)
         {
             EventOnColonizedStarSystem eventOnColonizedStarSystem = e.RaisedEvent as EventOnColonizedStarSystem;
-            PrismColonizeEvent prismColonizeEvent2 = base.Instantiate<PrismColonizeEvent>(null);
-            prismColonizeEvent2.StarSystemName = eventOnColonizedStarSystem.ColonizedStarSystem.Name;
-            prismColonizeEvent2.PlanetName = string.Empty;
+            PrismColonizeEvent prismColonizeEvent = base.Instantiate<PrismColonizeEvent>(null);
+            prismColonizeEvent.StarSystemName = eventOnColonizedStarSystem.ColonizedStarSystem.Name;
+            prismColonizeEvent.PlanetName = string.Empty;
             // The same applies for system-level gains: an unmatched subtype still sends with the
             // context unset.
             if (e.RaisedEvent is EventSystemBuyout)
             {
-                prismColonizeEvent2.ColonizationContext = PrismColonizeEvent.ColonizationContextSystemBuyout;
+                prismColonizeEvent.ColonizationContext = PrismColonizeEvent.ColonizationContextSystemBuyout;
             }
             else if (e.RaisedEvent is EventColonizationByAssimilation)
             {
-                prismColonizeEvent2.ColonizationContext = PrismColonizeEvent.ColonizationContextMinorFactionAssimilated;
+                prismColonizeEvent.ColonizationContext = PrismColonizeEvent.ColonizationContextMinorFactionAssimilated;
             }
             else if (e.RaisedEvent is EventSystemExchange)
             {
-                prismColonizeEvent2.ColonizationContext = PrismColonizeEvent.ColonizationContextSystemExchange;
+                prismColonizeEvent.ColonizationContext = PrismColonizeEvent.ColonizationContextSystemExchange;
             }
-            base.SendEvent(prismColonizeEvent2.PrismManagerIdentifier, true, null);
+            base.SendEvent(prismColonizeEvent.PrismManagerIdentifier, true, null);
             return;
         }
         if (e.RaisedEvent is EventSystemGainedFromInfluence)
         {
             EventSystemGainedFromInfluence eventSystemGainedFromInfluence = e.RaisedEvent as EventSystemGainedFromInfluence;
-            PrismColonizeEvent prismColonizeEvent3 = base.Instantiate<PrismColonizeEvent>(null);
-            prismColonizeEvent3.ColonizationContext = PrismColonizeEvent.ColonizationContextInfluence;
-            prismColonizeEvent3.StarSystemName = eventSystemGainedFromInfluence.ColonizedStarSystem.Name;
-            prismColonizeEvent3.PlanetName = string.Empty;
-            base.SendEvent(prismColonizeEvent3.PrismManagerIdentifier, true, null);
+            PrismColonizeEvent prismColonizeEvent = base.Instantiate<PrismColonizeEvent>(null);
+            prismColonizeEvent.ColonizationContext = PrismColonizeEvent.ColonizationContextInfluence;
+            prismColonizeEvent.StarSystemName = eventSystemGainedFromInfluence.ColonizedStarSystem.Name;
+            prismColonizeEvent.PlanetName = string.Empty;
+            base.SendEvent(prismColonizeEvent.PrismManagerIdentifier, true, null);
             return;
         }
         if (e.RaisedEvent is EventSystemGainedFromGroundBattle)
         {
             EventSystemGainedFromGroundBattle eventSystemGainedFromGroundBattle = e.RaisedEvent as EventSystemGainedFromGroundBattle;
-            PrismColonizeEvent prismColonizeEvent4 = base.Instantiate<PrismColonizeEvent>(null);
-            prismColonizeEvent4.ColonizationContext = PrismColonizeEvent.ColonizationContextGroundBattle;
-            prismColonizeEvent4.StarSystemName = eventSystemGainedFromGroundBattle.ColonizedStarSystem.Name;
-            prismColonizeEvent4.PlanetName = string.Empty;
-            base.SendEvent(prismColonizeEvent4.PrismManagerIdentifier, true, null);
+            PrismColonizeEvent prismColonizeEvent = base.Instantiate<PrismColonizeEvent>(null);
+            prismColonizeEvent.ColonizationContext = PrismColonizeEvent.ColonizationContextGroundBattle;
+            prismColonizeEvent.StarSystemName = eventSystemGainedFromGroundBattle.ColonizedStarSystem.Name;
+            prismColonizeEvent.PlanetName = string.Empty;
+            base.SendEvent(prismColonizeEvent.PrismManagerIdentifier, true, null);
             return;
         }
         if (e.RaisedEvent is EventProbeLaunched)
@@ -426,9 +426,9 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
         }
         if (e.RaisedEvent is EventCuriosityDiscovered)
         {
-            PrismProbeEvent prismProbeEvent2 = base.Instantiate<PrismProbeEvent>(null);
-            prismProbeEvent2.Usage = "curiosity";
-            base.SendEvent(prismProbeEvent2.PrismManagerIdentifier, true, null);
+            PrismProbeEvent prismProbeEvent = base.Instantiate<PrismProbeEvent>(null);
+            prismProbeEvent.Usage = "curiosity";
+            base.SendEvent(prismProbeEvent.PrismManagerIdentifier, true, null);
             return;
         }
         if (e.RaisedEvent is EventTradingCompanyCreated)
@@ -447,7 +447,7 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
                 if (colonizedStarSystem != null && starSystemImprovementDefinition != null)
                 {
                     PrismConstructionEvent prismConstructionEvent = base.Instantiate<PrismConstructionEvent>(null);
-                    float num = 0f;
+                    float productionCost = 0f;
                     // Only SystemProduction costs are summed, each with the system's bonus
                     // applied. The total is truncated to an int, so 120.7 is sent as 120.
                     for (int i = 0; i < starSystemImprovementDefinition.Costs.Length; i++)
@@ -455,13 +455,13 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
                         ICost cost = starSystemImprovementDefinition.Costs[i];
                         if (cost.ResourceName == DepartmentOfTheTreasury.Resources.SystemProduction)
                         {
-                            num += DepartmentOfTheTreasury.GetProductionCostWithBonus(colonizedStarSystem, starSystemImprovementDefinition, cost);
+                            productionCost += DepartmentOfTheTreasury.GetProductionCostWithBonus(colonizedStarSystem, starSystemImprovementDefinition, cost);
                         }
                     }
                     prismConstructionEvent.ConstructionName = starSystemImprovementDefinition.Name;
                     prismConstructionEvent.ColonizedStarSystemGUID = colonizedStarSystem.GUID.ToString();
                     // The cast drops the fraction without rounding.
-                    prismConstructionEvent.ProductionCost = (int)num;
+                    prismConstructionEvent.ProductionCost = (int)productionCost;
                     // This is the number of improvements the system has when the event is handled.
                     prismConstructionEvent.ConstructionIndex = colonizedStarSystem.StarSystemImprovements.Count;
                     base.SendEvent(prismConstructionEvent.PrismManagerIdentifier, true, null);
@@ -526,17 +526,17 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
             }
             else if (e.RaisedEvent is EventQuestCompleted || e.RaisedEvent is EventNarrativeEventCompleted || e.RaisedEvent is EventDeedCompleted)
             {
-                EventOnQuest eventOnQuest2 = e.RaisedEvent as EventOnQuest;
-                if (eventOnQuest2 != null)
+                EventOnQuest eventOnQuest = e.RaisedEvent as EventOnQuest;
+                if (eventOnQuest != null)
                 {
                     PrismQuestFinishedEvent prismQuestFinishedEvent = base.Instantiate<PrismQuestFinishedEvent>(null);
-                    prismQuestFinishedEvent.QuestName = eventOnQuest2.Quest.QuestDefinition.Name;
-                    prismQuestFinishedEvent.Category = eventOnQuest2.Quest.QuestDefinition.Category;
-                    prismQuestFinishedEvent.Subcategory = eventOnQuest2.Quest.QuestDefinition.SubCategory;
-                    prismQuestFinishedEvent.State = eventOnQuest2.Quest.State.ToString();
-                    prismQuestFinishedEvent.QuestId = (ulong)eventOnQuest2.Quest.GUID;
+                    prismQuestFinishedEvent.QuestName = eventOnQuest.Quest.QuestDefinition.Name;
+                    prismQuestFinishedEvent.Category = eventOnQuest.Quest.QuestDefinition.Category;
+                    prismQuestFinishedEvent.Subcategory = eventOnQuest.Quest.QuestDefinition.SubCategory;
+                    prismQuestFinishedEvent.State = eventOnQuest.Quest.State.ToString();
+                    prismQuestFinishedEvent.QuestId = (ulong)eventOnQuest.Quest.GUID;
                     // The choice index is the one the quest reports for its first step.
-                    prismQuestFinishedEvent.ChoiceIndex = eventOnQuest2.Quest.GetFirstStepChoiceIndex();
+                    prismQuestFinishedEvent.ChoiceIndex = eventOnQuest.Quest.GetFirstStepChoiceIndex();
                     base.SendEvent(prismQuestFinishedEvent.PrismManagerIdentifier, true, null);
                 }
             }
@@ -690,7 +690,7 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
                 // shortened below. Two errors that differ only past the cut still count as
                 // distinct.
                 string b = message.Message + text;
-                bool flag = false;
+                bool alreadyBeingSent = false;
                 // An error is suppressed only if the same message plus stack trace is still
                 // waiting to be sent. Once the send callback removes it, the same error will be
                 // reported again.
@@ -700,12 +700,12 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
                     {
                         if (enumerator.Current.Value == b)
                         {
-                            flag = true;
+                            alreadyBeingSent = true;
                             break;
                         }
                     }
                 }
-                if (!flag)
+                if (!alreadyBeingSent)
                 {
                     PrismErrorEvent prismErrorEvent = base.Instantiate<PrismErrorEvent>(null);
                     prismErrorEvent.ErrorMessage = message.Message;
