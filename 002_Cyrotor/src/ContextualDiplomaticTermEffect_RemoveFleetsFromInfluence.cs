@@ -171,13 +171,13 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 		{
 			return false;
 		}
-		DepartmentOfDefense agency = empireWithChoice.GetAgency<DepartmentOfDefense>();
-		Game.AssertNotNull(agency);
-		DepartmentOfTheInterior agency2 = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency2);
-		for (var i = 0; i < agency.Fleets.Count; i++)
+		DepartmentOfDefense departmentOfDefense = empireWithChoice.GetAgency<DepartmentOfDefense>();
+		Game.AssertNotNull(departmentOfDefense);
+		DepartmentOfTheInterior departmentOfTheInterior = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
+		for (var i = 0; i < departmentOfDefense.Fleets.Count; i++)
 		{
-			Fleet fleet = agency.Fleets[i];
+			Fleet fleet = departmentOfDefense.Fleets[i];
 			if (fleet.IsAutomated)
 			{
 				continue;
@@ -187,12 +187,12 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 			{
 				continue;
 			}
-			ColonizedStarSystem systemWhichInfluences = agency.Fleets[i].SystemWhichInfluences;
+			ColonizedStarSystem systemWhichInfluences = departmentOfDefense.Fleets[i].SystemWhichInfluences;
 			if (systemWhichInfluences == null || systemWhichInfluences.Empire != otherEmpire)
 			{
 				continue;
 			}
-			if (agency2.GetStarSystem(fleet.Position.NextValidNodePosition, false) != null)
+			if (departmentOfTheInterior.GetStarSystem(fleet.Position.NextValidNodePosition, false) != null)
 			{
 				continue;
 			}

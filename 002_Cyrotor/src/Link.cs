@@ -213,8 +213,8 @@ public abstract class Link : ISerializable, IGameEntity, IGalaxyEntityMappingOve
         }
         // Only the crossing from below Revealed to Revealed or higher triggers the reveal, so
         // repeated changes at that level do nothing.
-        bool flag = e.PreviousState < EntityExploration.State.Revealed && e.State >= EntityExploration.State.Revealed;
-        if (!flag)
+        bool becameRevealed = e.PreviousState < EntityExploration.State.Revealed && e.State >= EntityExploration.State.Revealed;
+        if (!becameRevealed)
         {
             return;
         }
