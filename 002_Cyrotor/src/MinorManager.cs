@@ -371,7 +371,7 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
         float totalWithdrawal = 0f;
         if (homeSystem.PopulationCount >= homeSystem.MaximumPopulationCount && homeSystem.PlanetsColonized.Count < homeSystem.Node.Planets.Count)
         {
-            int bestPriority = 2147483647;
+            int bestPriority = int.MaxValue;
             Planet planet = null;
             for (int j = 0; j < homeSystem.Node.Planets.Count; j++)
             {
