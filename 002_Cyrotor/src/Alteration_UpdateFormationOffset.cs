@@ -70,7 +70,7 @@ public class Alteration_UpdateFormationOffset : Alteration
 	/// </summary>
 	public static float GetLerpFactor_Sinus(float durationRatio)
 	{
-		return Mathf.Sin(durationRatio * 3.14159274f / 2f);
+		return Mathf.Sin(durationRatio * Mathf.PI / 2f);
 	}
 
 	public override IEnumerator Ignite(AlterationController alterationController)

@@ -21,12 +21,12 @@ public abstract class BailiffAuction<T> : IBailiffAuction where T : IAuctionItem
 		}
 	}
 
-	[DefaultValue(2147483647), XmlAttribute]
+	[DefaultValue(int.MaxValue), XmlAttribute]
 	public int MaximumNumberOfSales { get; set; }
 
 	public BailiffAuction()
 	{
-		this.MaximumNumberOfSales = 2147483647;
+		this.MaximumNumberOfSales = int.MaxValue;
 	}
 
 	public virtual void GatherAuctionItems(Empire empire)

@@ -143,7 +143,7 @@ public class ConstructionCompletedNotificationLine : GuiBehaviour
 				int totalTurns = 0;
 				DepartmentOfTheTreasury.GetRemainingTurns(this.colonizedStarSystem.Empire, construction.ConstructionContext, construction.ConstructibleElement, construction.ConstructibleElement, construction, emptyStock, out remainingTurns, out costValue, out productionValue, out isProgressing, ConstructionFlags.PrerequisiteAsArray);
 				// int.MaxValue remaining turns or negative production leave totalTurns at 0.
-				if (productionValue >= 0f && remainingTurns != 2147483647)
+				if (productionValue >= 0f && remainingTurns != int.MaxValue)
 				{
 					totalTurns += remainingTurns;
 				}

@@ -357,17 +357,17 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 		Dictionary<int, ContextualDiplomacyManager.EmpireInteractionHistory> dictionary;
 		if (!this.empireInteractionHistory.TryGetValue(firstEmpire.Index, out dictionary))
 		{
-			return 2147483647;
+			return int.MaxValue;
 		}
 		ContextualDiplomacyManager.EmpireInteractionHistory empireInteractionHistory;
 		if (!dictionary.TryGetValue(secondEmpire.Index, out empireInteractionHistory))
 		{
-			return 2147483647;
+			return int.MaxValue;
 		}
 		int turnOfLastNeighbourColonization = empireInteractionHistory.TurnOfLastNeighbourColonization;
 		if (turnOfLastNeighbourColonization < 0)
 		{
-			return 2147483647;
+			return int.MaxValue;
 		}
 		return this.Game.Turn - turnOfLastNeighbourColonization;
 	}
@@ -380,17 +380,17 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 		Dictionary<int, ContextualDiplomacyManager.EmpireInteractionHistory> dictionary;
 		if (!this.empireInteractionHistory.TryGetValue(firstEmpire.Index, out dictionary))
 		{
-			return 2147483647;
+			return int.MaxValue;
 		}
 		ContextualDiplomacyManager.EmpireInteractionHistory empireInteractionHistory;
 		if (!dictionary.TryGetValue(secondEmpire.Index, out empireInteractionHistory))
 		{
-			return 2147483647;
+			return int.MaxValue;
 		}
 		int turnOfLastFleetAttack = empireInteractionHistory.TurnOfLastFleetAttack;
 		if (turnOfLastFleetAttack < 0)
 		{
-			return 2147483647;
+			return int.MaxValue;
 		}
 		return this.Game.Turn - turnOfLastFleetAttack;
 	}

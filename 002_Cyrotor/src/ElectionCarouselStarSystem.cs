@@ -106,7 +106,7 @@ public class ElectionCarouselStarSystem : ElectionCarouselContent
             this.Angle = (float)this.Orbit.OrbitIndex * angleStep + UnityEngine.Random.Range(-0.2f, 0.2f);
             // Angular speed falls with radius, so outer contents turn slower. For example, speed 2
             // at radius 4 gives 2/(4π) ≈ 0.16 rad/s.
-            this.Velocity = revolutionSpeed / (3.14159274f * (float)this.Orbit.OrbitRadius);
+            this.Velocity = revolutionSpeed / (Mathf.PI * (float)this.Orbit.OrbitRadius);
         }
 
         public abstract void Render();
@@ -341,7 +341,7 @@ public class ElectionCarouselStarSystem : ElectionCarouselContent
             return;
         }
         // Starts at float.MaxValue so the first orbit always replaces it.
-        float minRadius = 3.40282347E+38f;
+        float minRadius = float.MaxValue;
         float maxRadius = this.orbits[this.orbits.Length - 1].OrbitRadius;
         for (int i = 0; i < this.orbits.Length; i++)
         {
@@ -440,7 +440,7 @@ public class ElectionCarouselStarSystem : ElectionCarouselContent
         this.SunRenderer = ((this.GalaxyStarSystem != null) ? this.GalaxyStarSystem.GetComponentInChildren<SunRenderer>() : null);
         this.SunRadius = ((this.SunRenderer != null) ? this.SunRenderer.Radius : UnityEngine.Random.Range(0.2f, 0.5f));
         this.SunRadius *= this.View.RenderingParams.SunRadiusCoef;
-        this.currentRotationAngle = UnityEngine.Random.Range(-1f, 1f) * 3.14159274f;
+        this.currentRotationAngle = UnityEngine.Random.Range(-1f, 1f) * Mathf.PI;
         StarSystemNode node = this.ColonizedStarSystem.Node;
         int count = node.Planets.Count;
         // An exploited system adds one orbit for the mothership, always at the last index.

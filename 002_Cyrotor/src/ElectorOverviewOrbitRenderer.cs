@@ -85,7 +85,7 @@ public class ElectorOverviewOrbitRenderer
         // 12 vertices give 30 indices (10 triangles). The loop writes entries 0..23, and the caps
         // below write entries 18..29.
         int[] triangles = new int[3 * (vertexCount - 2)];
-        float halfStepAngle = 3.14159274f / (float)segmentCount;
+        float halfStepAngle = Mathf.PI / (float)segmentCount;
         // The strip starts at 22.5° (half a 45° step). Vertices land at 22.5°, 67.5°, 112.5° and
         // 157.5°, and the end caps fill in 0° and 180°.
         Vector3 startPoint = new Vector3(Mathf.Cos(halfStepAngle), Mathf.Sin(halfStepAngle));

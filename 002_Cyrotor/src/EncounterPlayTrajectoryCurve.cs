@@ -259,9 +259,8 @@ public class EncounterPlayTrajectoryCurve : GuiBehaviour
 			// Subtracting half the marker size centers the marker on the curve point.
 			this.StartPoint.X = startPosition.x * scale.x - 0.5f * this.StartPoint.Width;
 			this.StartPoint.Y = startPosition.y * scale.y - 0.5f * this.StartPoint.Height;
-			// 57.29578 converts radians to degrees. The start marker is turned 180 degrees from
-			// the curve's tangent.
-			this.StartPoint.TiltAngle = 180f + 57.29578f * startDirection.Angle();
+			// The start marker is turned 180 degrees from the curve's tangent.
+			this.StartPoint.TiltAngle = 180f + Mathf.Rad2Deg * startDirection.Angle();
 		}
 		if (this.EndArrow != null)
 		{
@@ -272,7 +271,7 @@ public class EncounterPlayTrajectoryCurve : GuiBehaviour
 			endDirection = (flipMatrix * endDirection.XY00()).XY();
 			this.EndArrow.X = endPosition.x * scale.x - 0.5f * this.EndArrow.Width;
 			this.EndArrow.Y = endPosition.y * scale.y - 0.5f * this.EndArrow.Height;
-			this.EndArrow.TiltAngle = 57.29578f * endDirection.Angle();
+			this.EndArrow.TiltAngle = Mathf.Rad2Deg * endDirection.Angle();
 		}
 		this.UpdateRenderData();
 		base.AgeTransform.Visible = true;

@@ -117,10 +117,10 @@ public class EventSystemGainedFromInfluence : EventOnSystemInfluenceCapture, ISc
 			"ColonizedStarSystem",
 			base.ColonizedStarSystem.SimulationObject
 		});
-		// 1.401298E-45f is float.Epsilon, the smallest positive float. Only an exact zero,
+		// float.Epsilon is the smallest positive float. Only an exact zero,
 		// including negative zero, passes this check, so tiny nonzero rewards are still
 		// transferred.
-		if (Math.Abs(value) < 1.401298E-45f)
+		if (Math.Abs(value) < float.Epsilon)
 		{
 			return false;
 		}

@@ -546,7 +546,7 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
                         // Atan2 gives radians, converted to degrees. Unity's yaw runs clockwise
                         // from forward, hence 90 minus the angle: a lane vector of (1, 0) gives 0°
                         // and a yaw of 90°.
-                        float laneAngle = Mathf.Atan2(laneVector.y, laneVector.x) * 57.29578f;
+                        float laneAngle = Mathf.Atan2(laneVector.y, laneVector.x) * Mathf.Rad2Deg;
                         this.Transform.eulerAngles = new Vector3(0f, 90f - laneAngle, 0f);
                         // The vision disk follows the ship while it moves along a lane.
                         this.diskRenderer.transform.position = this.Transform.position;
@@ -762,7 +762,7 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             GalaxyPosition position = service.Get3DPosition(movement.Start);
             GalaxyPosition goalPosition = service.Get3DPosition(movement.Goal);
             Vector2 laneVector = goalPosition - position;
-            float laneAngle = Mathf.Atan2(laneVector.y, laneVector.x) * 57.29578f;
+            float laneAngle = Mathf.Atan2(laneVector.y, laneVector.x) * Mathf.Rad2Deg;
             this.Transform.eulerAngles = new Vector3(0f, 90f - laneAngle, 0f);
             this.Transform.position = fleet.GalaxyPosition;
             this.diskRenderer.transform.position = this.Transform.position;
@@ -1020,7 +1020,7 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         GalaxyPosition startPosition = service.Get3DPosition(e.Start);
         GalaxyPosition goalPosition = service.Get3DPosition(e.Goal);
         Vector2 laneVector = goalPosition - startPosition;
-        float laneAngle = Mathf.Atan2(laneVector.y, laneVector.x) * 57.29578f;
+        float laneAngle = Mathf.Atan2(laneVector.y, laneVector.x) * Mathf.Rad2Deg;
         // The ship is placed at the arrival end's lane start, facing along the jump.
         this.Transform.position = arrivalLaneStart;
         this.Transform.eulerAngles = new Vector3(0f, 90f - laneAngle, 0f);

@@ -140,10 +140,10 @@ public class GalaxyProbe : GalaxyEntity, IGalaxyEntityWithCulling, IComparable, 
 		// The heading is set only on the first update. Later frames only move the probe.
 		if (!this.firstUpdateDone)
 		{
-			// Atan2 gives the angle from +x in degrees (57.29578 = 180/π). Unity yaw is measured
+			// Atan2 gives the angle from +x in degrees. Unity yaw is measured
 			// from +z, hence 90 - angle. For example (0,0,1) gives 90 and yaw 0, and (1,0,0) gives
 			// 0 and yaw 90.
-			float directionAngle = Mathf.Atan2(this.Probe.Direction.z, this.Probe.Direction.x) * 57.29578f;
+			float directionAngle = Mathf.Atan2(this.Probe.Direction.z, this.Probe.Direction.x) * Mathf.Rad2Deg;
 			this.Transform.eulerAngles = new Vector3(0f, 90f - directionAngle, 0f);
 			this.RefreshVisibility();
 			this.UpdateVisionRange();

@@ -395,8 +395,8 @@ public class GalaxySpaceShipTester : HxFxBehaviour
     IGalaxyModuleTurret[] turrets = GetComponentsInChildren<IGalaxyModuleTurret>();
     if (deployed)
     {
-      int minOrder = 2147483647;
-      int maxOrder = -2147483648;
+      int minOrder = int.MaxValue;
+      int maxOrder = int.MinValue;
       for (int i = 0; i < turrets.Length; i++)
       {
         minOrder = Math.Min(minOrder, turrets[i].OrderOfAppearance);

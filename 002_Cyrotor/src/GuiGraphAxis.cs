@@ -33,13 +33,13 @@ public class GuiGraphAxis : GuiBehaviour
 	/// <summary>
 	/// Sentinels: any real value replaces them. Reset and a failed Setup put them back.
 	/// </summary>
-	private float dataMinValue = 3.40282347E+38f;
+	private float dataMinValue = float.MaxValue;
 
-	private float dataMaxValue = -3.40282347E+38f;
+	private float dataMaxValue = float.MinValue;
 
-	private float stepMinValue = 3.40282347E+38f;
+	private float stepMinValue = float.MaxValue;
 
-	private float stepMaxValue = -3.40282347E+38f;
+	private float stepMaxValue = float.MinValue;
 
 	/// <summary>
 	/// With MinValueIsMinStep, the axis starts at the first mark instead of the data minimum.

@@ -47,7 +47,7 @@ public class GuiLine : GuiBehaviour
 		base.AgeTransform.CenterX = (lineStart.x + lineEnd.x) * 0.5f;
 		base.AgeTransform.CenterY = (lineStart.y + lineEnd.y) * 0.5f;
 		// Atan2 gives radians; the factor converts to degrees for TiltAngle.
-		base.AgeTransform.TiltAngle = Mathf.Atan2(line.y, line.x) * 57.29578f;
+		base.AgeTransform.TiltAngle = Mathf.Atan2(line.y, line.x) * Mathf.Rad2Deg;
 	}
 
 	protected override IEnumerator Start()

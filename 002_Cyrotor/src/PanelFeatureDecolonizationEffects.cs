@@ -77,7 +77,7 @@ public class PanelFeatureDecolonizationEffects : GuiPanelFeature
 	/// </summary>
 	private void AppendResource(StaticString resource, float value, ref string result)
 	{
-		if (Mathf.Abs(value) > 1.401298E-45f)
+		if (Mathf.Abs(value) > float.Epsilon)
 		{
 			if (!string.IsNullOrEmpty(result))
 			{

@@ -182,7 +182,7 @@ using UnityEngine;
                         {
                             // Dim while population is at or below largePopulation, full once above
                             // it.
-                            this.OverPopulationIcon.AgeTransform.Alpha = ((overpopulation <= 1.401298E-45f) ? this.OverPopulationMinAlpha : this.OverPopulationMaxAlpha) / 255f;
+                            this.OverPopulationIcon.AgeTransform.Alpha = ((overpopulation <= float.Epsilon) ? this.OverPopulationMinAlpha : this.OverPopulationMaxAlpha) / 255f;
                             // The singular text is used only when the range is exactly one slot.
                             StaticString message = (overpopulationRange != 1f) ? PlanetPopulationEnumeratorRadial.OverPopulationDescPlural : PlanetPopulationEnumeratorRadial.OverPopulationDesc;
                             this.OverPopulationIcon.AgeTransform.AgeTooltip.Content = Gui.Localize((string)message);
@@ -190,7 +190,7 @@ using UnityEngine;
                             // end, at the arc's mid radius. The radius is in units of half the
                             // sector height, then converted to radians.
                             float iconAngle = this.OverPopulationSector.MaxAngle + this.OverPopulationIconAngleDelta;
-                            float iconAngleRadians = iconAngle * 0.0174532924f;
+                            float iconAngleRadians = iconAngle * Mathf.Deg2Rad;
                             float iconRadius = this.OverPopulationSector.AgeTransform.Height * 0.5f * ((this.OverPopulationSector.MinRadius + this.OverPopulationSector.MaxRadius) * 0.5f);
                             float iconY = iconRadius * Mathf.Cos(-iconAngleRadians);
                             float iconX = iconRadius * Mathf.Sin(-iconAngleRadians);

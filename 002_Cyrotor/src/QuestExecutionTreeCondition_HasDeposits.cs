@@ -87,8 +87,8 @@ public class QuestExecutionTreeCondition_HasDeposits : QuestExecutionTreeConditi
   {
       Empire empire = null;
       // Unset bounds default to the full int range, so omitting both lets any count pass.
-      int minimumAmount = -2147483648;
-      int maximumAmount = 2147483647;
+      int minimumAmount = int.MinValue;
+      int maximumAmount = int.MaxValue;
       if (!this.Empire.TryGetValue(out empire))
       {
           Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid empire !", new object[]

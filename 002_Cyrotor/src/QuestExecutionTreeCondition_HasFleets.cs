@@ -45,11 +45,11 @@ public class QuestExecutionTreeCondition_HasFleets : QuestExecutionTreeCondition
 	}
 
 	[XmlAttribute(AttributeName = "Minimum")]
-	[DefaultValue(-2147483648)]
+	[DefaultValue(int.MinValue)]
 	public int InputMinimum { get; set; }
 
 	[XmlAttribute(AttributeName = "Maximum")]
-	[DefaultValue(2147483647)]
+	[DefaultValue(int.MaxValue)]
 	public int InputMaximum { get; set; }
 
 	[XmlElement(Type = typeof(QuestInputArgument), ElementName = "Input_Empire")]

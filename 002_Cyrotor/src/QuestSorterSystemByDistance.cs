@@ -33,7 +33,7 @@ public class QuestSorterSystemByDistance
 	public float MinimumDistance { get; set; }
 
 	[XmlAttribute("MaximumDistance")]
-	[DefaultValue(3.40282347E+38f)]
+	[DefaultValue(float.MaxValue)]
 	public float MaximumDistance { get; set; }
 
 	[XmlAttribute("MinimumCandidateCount")]

@@ -185,7 +185,7 @@ public class SquadronMainMission : SquadronMission
 	{
 		// With no side mission the threshold is int.MaxValue. A pending mission sets the threshold
 		// ahead of the running one.
-		int priorityThreshold = 2147483647;
+		int priorityThreshold = int.MaxValue;
 		if (this.pendingSideMission != null)
 		{
 			priorityThreshold = this.pendingSideMission.MissionAffectationDefinition.Priority;

@@ -242,7 +242,7 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 			// Angles run clockwise from the top: 0° maps to (0, −170) and 90° to (170, 0).
 			// Example: a quadrant spanning 0–90 aims at its 45° midline, about (120, −120).
 			float angle = 0.5f * (item.MinAngle + item.MaxAngle);
-			float radians = 0.0174532924f * (90f - angle);
+			float radians = Mathf.Deg2Rad * (90f - angle);
 			// 170 is a quarter of the 680 normalized size, which puts the aim point halfway out
 			// along the wheel radius.
 			float length = 170f;
@@ -765,8 +765,8 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 		float radiusY = this.CenterWheel.Height * 0.25f;
 		// Icons sit on a circle of a quarter of the wheel size around its centre, using the same
 		// clockwise-from-top angles as sector clicks.
-		item.CenterX = wheelCenterX + radiusX * Mathf.Cos(0.0174532924f * (90f - quadrantGuiElement.CenterAngle));
-		item.CenterY = wheelCenterY - radiusY * Mathf.Sin(0.0174532924f * (90f - quadrantGuiElement.CenterAngle));
+		item.CenterX = wheelCenterX + radiusX * Mathf.Cos(Mathf.Deg2Rad * (90f - quadrantGuiElement.CenterAngle));
+		item.CenterY = wheelCenterY - radiusY * Mathf.Sin(Mathf.Deg2Rad * (90f - quadrantGuiElement.CenterAngle));
 		item.GetComponent<AgePrimitiveImage>().Image = Gui.GetTexture(quadrantGuiElement, Gui.ImageSize.Small, null);
 		item.AgeTooltip.Content = quadrantGuiElement.Description;
 		// Angles in 45–135, 135–225 and 225–315 each get their own anchor. Everything else, the

@@ -52,7 +52,7 @@ public class UnlockableItem : GuiBehaviour
 		float chordDistance = (unlockRadius * unlockRadius - containerRadius * containerRadius + distance * distance) / (2f * distance);
 		float halfChord = Mathf.Sqrt(unlockRadius * unlockRadius - chordDistance * chordDistance);
 		float halfAngleRadians = Mathf.Abs(Mathf.Asin(halfChord / unlockRadius));
-		float halfAngle = halfAngleRadians * 57.29578f;
+		float halfAngle = halfAngleRadians * Mathf.Rad2Deg;
 		// The arc runs the long way round from facing-container-centre plus the half angle to
 		// minus it plus 360. This leaves out the span lying inside the container.
 		float facingAngle = Mathf.Repeat(angle + 180f, 360f);

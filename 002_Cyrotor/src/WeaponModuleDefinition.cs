@@ -210,7 +210,7 @@ public class WeaponModuleDefinition : ModuleDefinition, IWeaponTargetSortingCrit
 		{
 			// Stores the cosine of half the angle in radians. For example, a 90° override stores
 			// cos(45°) ≈ 0.707.
-			this.lineOfSightOverridenCosHalfAngle = Mathf.Cos(0.0174532924f * (this.lineOfSightOverridenAngle / 2f));
+			this.lineOfSightOverridenCosHalfAngle = Mathf.Cos(Mathf.Deg2Rad * (this.lineOfSightOverridenAngle / 2f));
 		}
 		// Tier 0 means it was never set, because DefaultValue does not assign the property. In
 		// that case it is derived from Level, or else from the digit after "Era" in the name.

@@ -26,7 +26,7 @@ namespace Cyrotor.Unity.Math
 			{
 				for (int j = i + 1; j < angles.Length; j++)
 				{
-					float gap = Mathf.Abs(Mathf.DeltaAngle(angles[i] * 57.29578f, angles[j] * 57.29578f));
+					float gap = Mathf.Abs(Mathf.DeltaAngle(angles[i] * Mathf.Rad2Deg, angles[j] * Mathf.Rad2Deg));
 					if (gap > widestGap)
 					{
 						widestGap = gap;
@@ -47,9 +47,9 @@ namespace Cyrotor.Unity.Math
 
 		public static bool IsAngleBewteen(float extremity1, float extremity2, float angle)
 		{
-			float arcWidth = Mathf.Abs(Mathf.DeltaAngle(extremity1 * 57.29578f, extremity2 * 57.29578f));
-			float gapToFirst = Mathf.Abs(Mathf.DeltaAngle(angle * 57.29578f, extremity1 * 57.29578f));
-			float gapToSecond = Mathf.Abs(Mathf.DeltaAngle(angle * 57.29578f, extremity2 * 57.29578f));
+			float arcWidth = Mathf.Abs(Mathf.DeltaAngle(extremity1 * Mathf.Rad2Deg, extremity2 * Mathf.Rad2Deg));
+			float gapToFirst = Mathf.Abs(Mathf.DeltaAngle(angle * Mathf.Rad2Deg, extremity1 * Mathf.Rad2Deg));
+			float gapToSecond = Mathf.Abs(Mathf.DeltaAngle(angle * Mathf.Rad2Deg, extremity2 * Mathf.Rad2Deg));
 			return gapToFirst <= arcWidth && gapToSecond <= arcWidth;
 		}
 
