@@ -49,10 +49,10 @@ public class AgeAssetData : IAgeDebugObject {
                 AtlasId = AgeAssetDataId.Invalid,
                 Uv = new Vector4(0.0f, 0.0f, 1.0f, 1.0f),
                 Size = new Vector4(
-                        (float)AgeAtlas.MegaTexture.width,
-                        (float)AgeAtlas.MegaTexture.height,
-                        (float)AgeAtlas.MegaTexture.width,
-                        (float)AgeAtlas.MegaTexture.height)
+                        AgeAtlas.MegaTexture.width,
+                        AgeAtlas.MegaTexture.height,
+                        AgeAtlas.MegaTexture.width,
+                        AgeAtlas.MegaTexture.height)
             };
         }
 

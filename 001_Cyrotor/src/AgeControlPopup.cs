@@ -287,7 +287,7 @@ public class AgeControlPopup : AgeControl
 		Rect globalPosition = this.AgeTransform.GetGlobalPosition();
 		// An oversized popup is aligned to the left edge; otherwise it is shifted left just
 		// enough. Example: xMax 1300 on a 1280 wide screen moves X by 20.
-		if (globalPosition.width >= (float)Screen.width)
+		if (globalPosition.width >= Screen.width)
 		{
 			this.AgeTransform.X -= globalPosition.xMin;
 			Age.LogWarning("The popup menu '{0}' is larger than the screen.", new object[]
@@ -295,11 +295,11 @@ public class AgeControlPopup : AgeControl
 				base.gameObject.GetPath(string.Empty)
 			});
 		}
-		else if (globalPosition.xMax > (float)Screen.width)
+		else if (globalPosition.xMax > Screen.width)
 		{
-			this.AgeTransform.X -= globalPosition.xMax - (float)Screen.width;
+			this.AgeTransform.X -= globalPosition.xMax - Screen.width;
 		}
-		if (globalPosition.height >= (float)Screen.height)
+		if (globalPosition.height >= Screen.height)
 		{
 			this.AgeTransform.Y -= globalPosition.yMin;
 			Age.LogWarning("The popup menu '{0}' is higher than the screen.", new object[]
@@ -307,9 +307,9 @@ public class AgeControlPopup : AgeControl
 				base.gameObject.GetPath(string.Empty)
 			});
 		}
-		else if (globalPosition.yMax > (float)Screen.height)
+		else if (globalPosition.yMax > Screen.height)
 		{
-			this.AgeTransform.Y -= globalPosition.yMax - (float)Screen.height;
+			this.AgeTransform.Y -= globalPosition.yMax - Screen.height;
 		}
 	}
 

@@ -19,7 +19,7 @@ public class AgeDistanceFieldGlyphRenderer : IAgeGlyphRenderer
         runtimeDistanceFieldGlyphMaterial = new Material(distanceFieldGlyphMaterial);
 
         // Starts with room for 0x400 curves; RenderGlyphs grows it as needed.
-        this.ReserveComputeBuffer((uint)0x400);
+        this.ReserveComputeBuffer(0x400);
     }
 
     public void ReleaseResources()
@@ -229,8 +229,8 @@ public class AgeDistanceFieldGlyphRenderer : IAgeGlyphRenderer
     {
         if (this.glyphShapeBuffer.Size < newSize)
         {
-            // Doubles to amortise growth; the long cast avoids uint overflow in the doubling.
-            this.ReserveComputeBuffer((uint)Math.Max(this.glyphShapeBuffer.Size * 2, (long)newSize));
+            // Doubles to amortise growth.
+            this.ReserveComputeBuffer((uint)Math.Max(this.glyphShapeBuffer.Size * 2, newSize));
         }
     }
 

@@ -12,7 +12,7 @@ public class AgeModifierCounter : AgeModifier
 	{
 		string text = string.Empty;
 		// Rounded to the nearest whole number before display, so the label shows integers only.
-		text += Mathf.RoundToInt(base.EvaluateValue((float)this.StartValue, (float)this.EndValue));
+		text += Mathf.RoundToInt(base.EvaluateValue(this.StartValue, this.EndValue));
 		if (this.controlLabel != null)
 		{
 			this.controlLabel.Text = text;

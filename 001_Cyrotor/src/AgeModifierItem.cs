@@ -460,12 +460,12 @@ public class AgeModifierItem
                 // entries and ratio 0.6 give 0.6 * 4 = 2.4, so lowerIndex 2 and upperIndex 3. At an exact
                 // entry, such as ratio 0.5 giving 2.0, both are equal and the single-value branch
                 // below applies that entry.
-                int lowerIndex = Mathf.FloorToInt(ratio * ((float)this.NumValues - 1.0f));
-                int upperIndex = Mathf.CeilToInt(ratio * ((float)this.NumValues - 1.0f));
+                int lowerIndex = Mathf.FloorToInt(ratio * (this.NumValues - 1.0f));
+                int upperIndex = Mathf.CeilToInt(ratio * (this.NumValues - 1.0f));
 
                 // compute ratio local to the interval
-                float intervalDuration = 1.0f / ((float)this.NumValues - 1.0f);
-                float localRatio = (ratio - intervalDuration * ((float)lowerIndex)) / intervalDuration;
+                float intervalDuration = 1.0f / (this.NumValues - 1.0f);
+                float localRatio = (ratio - intervalDuration * lowerIndex) / intervalDuration;
 
                 if ((lowerIndex != upperIndex) && (upperIndex < this.NumValues))
                 {
@@ -477,17 +477,17 @@ public class AgeModifierItem
                     else if (type == typeof(float))
                     {
                         set = false;
-                        this.SetTargetValue(Mathf.Lerp((float)this.valuesFloat[lowerIndex], this.valuesFloat[upperIndex], localRatio));
+                        this.SetTargetValue(Mathf.Lerp(this.valuesFloat[lowerIndex], this.valuesFloat[upperIndex], localRatio));
                     }
                     else if (type == typeof(int))
                     {
                         set = false;
-                        this.SetTargetValue(Mathf.RoundToInt(Mathf.Lerp((float)this.valuesInt[lowerIndex], (float)this.valuesInt[upperIndex], localRatio)));
+                        this.SetTargetValue(Mathf.RoundToInt(Mathf.Lerp(this.valuesInt[lowerIndex], this.valuesInt[upperIndex], localRatio)));
                     }
                     else if (type == typeof(Color))
                     {
                         set = false;
-                        this.SetTargetValue(Color.Lerp((Color)this.valuesColor[lowerIndex], (Color)this.valuesColor[upperIndex], localRatio));
+                        this.SetTargetValue(Color.Lerp(this.valuesColor[lowerIndex], this.valuesColor[upperIndex], localRatio));
                     }
                 }
                 else
@@ -558,11 +558,11 @@ public class AgeModifierItem
         }
         else if (type == typeof(int))
         {
-            float from = (float)this.valuesInt[0];
-            float to = (float)this.valuesInt[1];
+            float from = this.valuesInt[0];
+            float to = this.valuesInt[1];
             // Int values are lerped as floats and then rounded. Example: 0 to 3 at ratio 0.5 gives
             // 1.5, which rounds to 2 under Unity's round-half-to-even.
-            return (int)Mathf.RoundToInt(Mathf.Lerp(from, to, ratio));
+            return Mathf.RoundToInt(Mathf.Lerp(from, to, ratio));
         }
         else if (type == typeof(float))
         {
@@ -1426,7 +1426,7 @@ public class AgeModifierItem
                 else if (value is int)
                 {
                     int intValue = (int)value;
-                    int unscaledIntValue = Mathf.RoundToInt((float)intValue / AgeUtils.CurrentUpscaleFactor()); // Cast to Float for round method.
+                    int unscaledIntValue = Mathf.RoundToInt(intValue / AgeUtils.CurrentUpscaleFactor());
                     value = unscaledIntValue;
                 }
             }

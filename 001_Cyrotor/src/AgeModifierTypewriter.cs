@@ -138,7 +138,7 @@ public class AgeModifierTypewriter : AgeModifier
 				needToSkipFirstChars = false;
 				// Jumps time to the start fraction. With startingCharPosition 20, totalChars 100
 				// and Duration 2, CurrentTime becomes 0.4.
-				this.CurrentTime = ( (float) this.startingCharPosition / (float) this.totalChars ) * this.Duration;
+				this.CurrentTime = (this.startingCharPosition / (float) this.totalChars ) * this.Duration;
 			}
 
 

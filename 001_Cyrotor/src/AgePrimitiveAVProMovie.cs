@@ -89,7 +89,7 @@ public class AgePrimitiveAVProMovie : AgePrimitiveMovie
         {
             if (moviePlayer == null)
             {
-                GameObject obj = Instantiate(PlayerPrefab) as GameObject;
+                GameObject obj = Instantiate(PlayerPrefab);
                 obj.transform.SetParent(transform);
                 moviePlayer = obj.GetComponent(typeof(RenderHeads.Media.AVProVideo.MediaPlayer)) as RenderHeads.Media.AVProVideo.MediaPlayer;
             }

@@ -346,7 +346,7 @@ public class AgePrimitiveCurvedLabel : AgePrimitiveMesh
             Cyrotor.Unity.Graphics.FreeTypeFont.GlyphPositioningInformation info;
             Font.FreeTypeFont.GetGlyphPositioningInformation(c, FontSize, out info);
             totalWidth += advance + info.Width;
-            advance = info.Advance - (float)info.Width;
+            advance = info.Advance - info.Width;
         }
 
         return totalWidth / adjustedRadius;

@@ -35,7 +35,7 @@ public class AgePrimitiveFrame : AgePrimitive
     public bool UseDash
     {
         get { return privateDashSettings.x != 0; }
-        set { privateDashSettings.x = value == true ? (float)1 : (float)0; }
+        set { privateDashSettings.x = value == true ? 1 : 0; }
     }
 
     [AgeModifierTarget]

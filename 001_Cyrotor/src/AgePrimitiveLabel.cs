@@ -1454,7 +1454,7 @@ public class AgePrimitiveLabel : AgePrimitive
                                 }
                                 else if (charIndex > CurrentCharInLine - NumFadedChars && CurrentCharInLine - NumFadedChars >= 0f)
                                 {
-                                    currentColor.a = (1f / (float)NumFadedChars) * (CurrentCharInLine - charIndex);
+                                    currentColor.a = (1f / NumFadedChars) * (CurrentCharInLine - charIndex);
                                 }
                             }
                         }
@@ -1752,7 +1752,7 @@ public class AgePrimitiveLabel : AgePrimitive
                                 }
                                 else if (charIndex > CurrentCharInLine - NumFadedChars && CurrentCharInLine - NumFadedChars >= 0f)
                                 {
-                                    currentColor.a = (1f / (float)NumFadedChars) * (CurrentCharInLine - charIndex);
+                                    currentColor.a = (1f / NumFadedChars) * (CurrentCharInLine - charIndex);
                                 }
                             }
                         }

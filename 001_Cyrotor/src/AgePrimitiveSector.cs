@@ -363,7 +363,7 @@ public class AgePrimitiveSector : AgePrimitiveMesh
 
         // Partial sectors get one extra quad, e.g. 60 per revolution over 90 degrees gives 1 + 15
         // = 16 quads.
-        int quadCount = isComplete ? SegmentsPerRevolution : 1 + (int)((float)SegmentsPerRevolution * angleAmount / 360);
+        int quadCount = isComplete ? SegmentsPerRevolution : 1 + (int)(SegmentsPerRevolution * angleAmount / 360);
 
         // Topology is rebuilt only when the vertex count changes; vertex 2i is inner and 2i+1
         // outer, so quad i uses 2i..2i+3.

@@ -63,8 +63,8 @@ public class AgePrimitiveViewport : AgePrimitiveQuad
                 string.Format("RenderTexture Height is incorrect ({0} != {1})", RenderTexture.height, this.AgeTransform.Height));
             Age.Assert(usedAntialiasing == GetWantedAntialiasing(), string.Format("UsedAntialiasing {0} is not what is wanted {1}", usedAntialiasing, GetWantedAntialiasing()));
             Age.Assert(ViewportCamera.targetTexture == RenderTexture, "ViewportCamera.targetTexture is not RenderTexture");
-            Age.Assert(Math.Abs(ViewportCamera.aspect - (float)RenderTexture.width / (float)RenderTexture.height) < 0.01f,
-                string.Format("ViewportCamera.aspect = {0}, w({1})/h({2} = {3}", ViewportCamera.aspect, RenderTexture.width, RenderTexture.height,(float)RenderTexture.width / (float)RenderTexture.height));
+            Age.Assert(Math.Abs(ViewportCamera.aspect - RenderTexture.width / (float)RenderTexture.height) < 0.01f,
+                string.Format("ViewportCamera.aspect = {0}, w({1})/h({2} = {3}", ViewportCamera.aspect, RenderTexture.width, RenderTexture.height, RenderTexture.width / (float)RenderTexture.height));
 
         }
     }

@@ -2202,7 +2202,7 @@ public static class AgeProfiler
                 // Seconds are converted to milliseconds, for example 0.0042 s gives 4.2 ms.
                 return (float)counter.DurationLastClear * 1000f;
             case DataType.Call:
-                return (float)(counter.CountLastClear);
+                return counter.CountLastClear;
             case DataType.DurationPerCall:
                 return (float)counter.DurationPerCallLastClear * 1000f;
         }

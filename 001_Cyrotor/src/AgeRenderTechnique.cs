@@ -293,7 +293,7 @@ public class AgeRenderTechnique : AgeComponent, IAgeRenderTechnique
     public static Vector4 CompositionDataVectorFromQuadInfo(AgeQuadInfo quadInfo)
     {
         // The w component is left at zero by the three-argument constructor.
-        return new Vector4((float)quadInfo.RenderingMode, (float)quadInfo.CompositionIndex, 0f);
+        return new Vector4(quadInfo.RenderingMode, quadInfo.CompositionIndex, 0f);
     }
 
     public static Vector4 CompositionDataVectorFromMeshInfo(AgeMeshInfo meshInfo)

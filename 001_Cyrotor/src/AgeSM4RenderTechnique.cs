@@ -840,7 +840,7 @@ public class AgeSM4RenderTechnique : AgeRenderTechnique
 								// Each quad takes its own context slot, so the context buffer
 								// grows with the number of quads, not with the number of context
 								// changes.
-								cacheGPUQuad.ContextsIndex = (uint)this.currentRenderState.PushAllContexts();
+								cacheGPUQuad.ContextsIndex = this.currentRenderState.PushAllContexts();
 							}
 
 							// Specific To Atlas Render
@@ -896,7 +896,7 @@ public class AgeSM4RenderTechnique : AgeRenderTechnique
 										// geometry work is written here. Position, size, UVs and
 										// insets are filled later by BatchGPUQuad from
 										// quadToRenderBuffer.
-										gpuQuadBuffer.Buffer[bufferIndex].ContextsIndex = (uint)this.currentRenderState.PushAllContexts();
+										gpuQuadBuffer.Buffer[bufferIndex].ContextsIndex = this.currentRenderState.PushAllContexts();
 
 										// quadToRenderBuffer must track the shared quad buffer's
 										// length, because page reservation may have grown the
@@ -1363,8 +1363,8 @@ public class AgeSM4RenderTechnique : AgeRenderTechnique
 					drawCallProperties.SetVector(batchSettingsPropertyId, shaderBatchSettings);
 					// The shader reads quads from the shared buffer, starting at StartIndex and
 					// running for Length.
-					drawCallProperties.SetFloat(instanceOffsetPropertyId, (float)drawCall.StartIndex);
-					drawCallProperties.SetFloat(instanceCountPropertyId, (float)drawCall.Length);
+					drawCallProperties.SetFloat(instanceOffsetPropertyId, drawCall.StartIndex);
+					drawCallProperties.SetFloat(instanceCountPropertyId, drawCall.Length);
 					drawCallProperties.SetFloat(drawModePropertyId, (int)drawCall.DrawMode);
 					drawCallProperties.SetTexture(mainTexPropertyId, assetData.GetTextureOrAtlasTexture(drawCall.GraphicDeviceState.TextureOrAtlasId, true));
 					drawCallProperties.SetVector(texelOffsetPropertyId, assetData.GetTexelOffset(drawCall.GraphicDeviceState.TextureOrAtlasId));
@@ -1734,7 +1734,7 @@ public class AgeSM4RenderTechnique : AgeRenderTechnique
 		gpuQuad.BorderInset		= cacheRenderQuadInfo.BorderInset;
 		gpuQuad.TextureUV		= textureInfo.Uv;
 		gpuQuad.CompositionData = quadInfo.CompositionData;
-		gpuQuad.ContextsIndex	= (uint)this.currentRenderState.PushAllContexts();
+		gpuQuad.ContextsIndex	= this.currentRenderState.PushAllContexts();
 	}
 
 	private void MeshInfoToGPUMesh(AgeMeshInfo meshInfo, ref GPUMesh gpuMesh)
@@ -1743,7 +1743,7 @@ public class AgeSM4RenderTechnique : AgeRenderTechnique
 		gpuMesh.UnityMesh = meshInfo.Mesh;
 		gpuMesh.ObjectToWorld = meshInfo.ObjectToWorldMatrix;
 		gpuMesh.TextureUV = textureInfo.Uv;
-		gpuMesh.ContextsIndex = (uint)this.currentRenderState.PushAllContexts();
+		gpuMesh.ContextsIndex = this.currentRenderState.PushAllContexts();
 
 		gpuMesh.Composition = AgeRenderTechnique.CompositionDataVectorFromMeshInfo(meshInfo);
 	}

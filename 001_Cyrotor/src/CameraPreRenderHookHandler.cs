@@ -187,7 +187,7 @@ public class CameraPreRenderHookHandler
 
 			// A 1920 by 1080 target gives 1.7778; the camera aspect is reset only when off by more
 			// than 0.001.
-			float expectedAspect = (float)w / (float)h;
+			float expectedAspect = w / (float)h;
 			float actualAspect = this.worldCamera.aspect;
 
 			if (Math.Abs(actualAspect - expectedAspect) > 0.001f)

@@ -140,7 +140,7 @@ public class Registry
         foreach (KeyValuePair<StaticString, Register> pair in this.registers)
         {
             Register register = pair.Value;
-            KeyValuePair<StaticString, string> item = new KeyValuePair<StaticString, string>(pair.Key, ((string)register.Value));
+            KeyValuePair<StaticString, string> item = new KeyValuePair<StaticString, string>(pair.Key, register.Value);
             if (match(item))
             {
                 strList.Add(item.Value);
@@ -249,7 +249,7 @@ public class Registry
         {
             string value = pieces[i];
             object obj = Convert.ChangeType(value, typeof(T));
-            values[i] = (T)((object)obj);
+            values[i] = (T)obj;
         }
         return values;
     }

@@ -315,7 +315,7 @@ public class AIManager : global::Cyrotor.Unity.Framework.Manager, IAIService, IA
 
         // The loader service is registered before base.BindServices and before the game and
         // session services are bound.
-        Services.AddService<Cyrotor.Unity.AI.IAILoaderService>((Cyrotor.Unity.AI.IAILoaderService)this);
+        Services.AddService<Cyrotor.Unity.AI.IAILoaderService>(this);
 
         yield return base.BindServices();
 

@@ -247,7 +247,7 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
                     }
                     catch (Exception ex)
                     {
-                        Diagnostics.LogError("An exception has been raised while executing the HeroUnlockScore formula : {0}", (object)ex.ToString());
+                        Diagnostics.LogError("An exception has been raised while executing the HeroUnlockScore formula : {0}", ex.ToString());
                     }
                 }
             }
@@ -353,7 +353,7 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
             }
             catch (Exception ex)
             {
-                Diagnostics.LogError("An exception has been raised while executing the AcademyLevelThreshold formula : {0}", (object)ex.ToString());
+                Diagnostics.LogError("An exception has been raised while executing the AcademyLevelThreshold formula : {0}", ex.ToString());
                 this.AcademyLevelThreshold = 10f;
             }
         }
@@ -548,7 +548,7 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
             }
             catch (Exception ex)
             {
-                Diagnostics.LogError("An exception has been raised while executing the HeroUnlockScore formula : {0}", (object)ex.ToString());
+                Diagnostics.LogError("An exception has been raised while executing the HeroUnlockScore formula : {0}", ex.ToString());
             }
         }
         this.AcademyLevelPoints += levelPoints;

@@ -440,7 +440,7 @@ public class AchievementManager : SteamAchievementManager
 
 		if (highLevelCompanyCount > base.GetStatisticValue("TRADECOMPANIES_LEVEL_7"))
 		{
-			base.SetStatisticValue("TRADECOMPANIES_LEVEL_7", (float)highLevelCompanyCount, false);
+			base.SetStatisticValue("TRADECOMPANIES_LEVEL_7", highLevelCompanyCount, false);
 		}
 
 		if (auriga)
@@ -485,7 +485,7 @@ public class AchievementManager : SteamAchievementManager
 
 			if (depletedStolenSystemCount > base.GetStatisticValue("INVADED_SYSTEMS_DEPLETED"))
 			{
-				base.SetStatisticValue("INVADED_SYSTEMS_DEPLETED", (float)depletedStolenSystemCount, false);
+				base.SetStatisticValue("INVADED_SYSTEMS_DEPLETED", depletedStolenSystemCount, false);
 			}
 		}
 
@@ -559,7 +559,7 @@ public class AchievementManager : SteamAchievementManager
 
 		if (maxAgreementCount > base.GetStatisticValue("BENEFICIAL_DIPLOMATIC_AGREEMENTS"))
 		{
-			base.SetStatisticValue("BENEFICIAL_DIPLOMATIC_AGREEMENTS", (float)maxAgreementCount, false);
+			base.SetStatisticValue("BENEFICIAL_DIPLOMATIC_AGREEMENTS", maxAgreementCount, false);
 		}
 
 		if (this.activeFactionName == Faction.Names.Unfallen.ToString().ToUpper())
@@ -597,7 +597,7 @@ public class AchievementManager : SteamAchievementManager
 
 			if (peacefulRootCount > base.GetStatisticValue("UNFALLEN_SYMBIOSES"))
 			{
-				base.SetStatisticValue("UNFALLEN_SYMBIOSES", (float)peacefulRootCount, false);
+				base.SetStatisticValue("UNFALLEN_SYMBIOSES", peacefulRootCount, false);
 			}
 		}
 
@@ -782,9 +782,9 @@ public class AchievementManager : SteamAchievementManager
 		{
 			int propertyValue = (int)this.activeEmpire.GetPropertyValue(SimulationProperties.Empire.TechnologiesUnlockedFirst);
 
-			if (base.GetStatisticValue("SOPHONS_TECHNOLOGIES_RESEARCHED_FIRST") < (float)propertyValue)
+			if (base.GetStatisticValue("SOPHONS_TECHNOLOGIES_RESEARCHED_FIRST") < propertyValue)
 			{
-				base.SetStatisticValue("SOPHONS_TECHNOLOGIES_RESEARCHED_FIRST", (float)propertyValue, false);
+				base.SetStatisticValue("SOPHONS_TECHNOLOGIES_RESEARCHED_FIRST", propertyValue, false);
 				base.Commit();
 			}
 		}
@@ -925,7 +925,7 @@ public class AchievementManager : SteamAchievementManager
 
 			if (count > base.GetStatisticValue("POPULATIONS_SPLICED"))
 			{
-				base.SetStatisticValue("POPULATIONS_SPLICED", (float)count, false);
+				base.SetStatisticValue("POPULATIONS_SPLICED", count, false);
 				base.Commit();
 			}
 		}
@@ -1004,7 +1004,7 @@ public class AchievementManager : SteamAchievementManager
 
 			if (otherFactionMemberCount > base.GetStatisticValue("TIMELORD_ALLIANCE_NOT_TIMELORDS"))
 			{
-				base.SetStatisticValue("TIMELORD_ALLIANCE_NOT_TIMELORDS", (float)otherFactionMemberCount, false);
+				base.SetStatisticValue("TIMELORD_ALLIANCE_NOT_TIMELORDS", otherFactionMemberCount, false);
 				base.Commit();
 			}
 		}
@@ -1205,7 +1205,7 @@ public class AchievementManager : SteamAchievementManager
 
 		if (level > base.GetStatisticValue("MAX_HERO_LEVEL"))
 		{
-			base.SetStatisticValue("MAX_HERO_LEVEL", (float)level, false);
+			base.SetStatisticValue("MAX_HERO_LEVEL", level, false);
 			base.Commit();
 		}
 	}

@@ -84,7 +84,7 @@ public class Alteration_Arrival : Alteration
 			double lastTurretDeploymentTime = 0.0;
 			for (int k = 0; k < this.Ship.AvailableTurrets.Length; k++)
 			{
-				double orderOfAppearance = (double)(this.Ship.AvailableTurrets[k].OrderOfAppearance + this.Ship.EncounterShip.ModuleOrderOfAppearanceOffset);
+				double orderOfAppearance = this.Ship.AvailableTurrets[k].OrderOfAppearance + this.Ship.EncounterShip.ModuleOrderOfAppearanceOffset;
 				// Each turret deploys at arrival delay + turrets delay + order × spacing + its own
 				// deployment duration.
 				double turretDeploymentTime = arrivalDelay + turretsDeploymentDelay + orderOfAppearance * delayBetweenWeaponDeployments + (double)this.Ship.AvailableTurrets[k].DeploymentDuration;
@@ -153,7 +153,7 @@ public class Alteration_Arrival : Alteration
 		for (int i = 0; i < this.Ship.AvailableTurrets.Length; i++)
 		{
 			int orderOfAppearance = this.Ship.AvailableTurrets[i].OrderOfAppearance + this.Ship.EncounterShip.ModuleOrderOfAppearanceOffset;
-			double deploymentTime = (double)orderOfAppearance * preferredDelay + (double)this.Ship.AvailableTurrets[i].DeploymentDuration;
+			double deploymentTime = orderOfAppearance * preferredDelay + (double)this.Ship.AvailableTurrets[i].DeploymentDuration;
 			if (deploymentTime > maxDeploymentTime)
 			{
 				maxDeploymentTime = deploymentTime;
@@ -165,7 +165,7 @@ public class Alteration_Arrival : Alteration
 			return preferredDelay;
 		}
 		double overflow = maxDeploymentTime - modulesDeploymentDuration;
-		double availableTime = (double)maxOrderOfAppearance * preferredDelay;
+		double availableTime = maxOrderOfAppearance * preferredDelay;
 		// If even zero spacing cannot absorb the overflow, this logs an error and returns 0. That
 		// branch also covers order 0, so the division below never divides by zero.
 		if (overflow > availableTime)
@@ -177,6 +177,6 @@ public class Alteration_Arrival : Alteration
 			return 0.0;
 		}
 		availableTime -= overflow;
-		return availableTime / (double)maxOrderOfAppearance;
+		return availableTime / maxOrderOfAppearance;
 	}
 }

@@ -224,7 +224,7 @@ public class Alteration_Salvo : Alteration
 						float shootingDelay = turretIndex * (float)this.Weapon.EncounterModule.GetPropertyValue( SimulationProperties.ShipModule_Weapon.ShootingDuration ) * turretsShootingDelayFactor;
 
                         // shot order
-                        TurretShootOrder turretShootOrder = new TurretShootOrder((IGalaxyTarget)target, subTargetVisual, this.Weapon.GalaxyWeaponDefinition,
+                        TurretShootOrder turretShootOrder = new TurretShootOrder(target, subTargetVisual, this.Weapon.GalaxyWeaponDefinition,
                                                                                  startTime + shootingDelay, startTimeOffsetRange,
                                                                                  hitTime + shootingDelay, startTimeEnd + shootingDelay, hitTimeOffsetRange, hitTimeEnd + shootingDelay,
                                                                                  projectilesCount, missTarget ? 1.0f : 0.0f, turretSalvoBehaviour,

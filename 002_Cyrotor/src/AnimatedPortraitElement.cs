@@ -125,7 +125,7 @@ public class AnimatedPortraitElement : MonoBehaviour
 			// result is never checked again, even if a particle system is added later.
 			if (particleSystemAvailability == OptionalComponentAvailability.Unknown)
 			{
-				if ((UnityEngine.Object)particles == (UnityEngine.Object)null)
+				if (particles == null)
 				{
 					particles = GetComponent<ParticleSystem>();
 					particleSystemAvailability = ((particles != null) ? OptionalComponentAvailability.Available : OptionalComponentAvailability.NotAvailable);

@@ -140,7 +140,7 @@ public class AnimatedPortraitManager : Manager, IService
         }
         // Each new renderer sits 100 units further along x. For example, with two renderers
         // already present, the third is placed at x = 200.
-        Transform transform = Object.Instantiate<Transform>(AnimatedPortraitRendererPrefab, 100f * (float)renderers.Count * Vector3.right, Quaternion.identity);
+        Transform transform = Object.Instantiate<Transform>(AnimatedPortraitRendererPrefab, 100f * renderers.Count * Vector3.right, Quaternion.identity);
         AnimatedPortraitRenderer component = transform.GetComponent<AnimatedPortraitRenderer>();
         transform.parent = this.transform;
         transform.name = "AnimatedPortraitRenderer-" + preset.Name;

@@ -413,7 +413,7 @@ public partial class AnimatedPortraitRenderer : MonoBehaviour
 				portraits[i - 1].ActivateRendering(activate: false);
 			}
 			Vector2 viewportSize = ViewportSize;
-			renderCamera.pixelRect = new Rect((float)i * viewportSize.x, 0f, viewportSize.x, viewportSize.y);
+			renderCamera.pixelRect = new Rect(i * viewportSize.x, 0f, viewportSize.x, viewportSize.y);
 			portraits[i].ActivateRendering(activate: true);
 			renderCamera.Render();
 		}
@@ -473,7 +473,7 @@ public partial class AnimatedPortraitRenderer : MonoBehaviour
 		float screenHeight = Mathf.Max(1, Screen.height);
 		screenPos = new Vector4(screenRect.center.x / screenWidth, screenRect.center.y / screenHeight, screenRect.width / screenWidth, screenRect.height / screenHeight);
 		float columnWidth = 1f / Mathf.Max(1, widthCount);
-		portraitSize = new Vector4((float)index * columnWidth, 0f, columnWidth, 1f / Mathf.Max(1, heightCount));
+		portraitSize = new Vector4(index * columnWidth, 0f, columnWidth, 1f / Mathf.Max(1, heightCount));
 	}
 
 	/// <summary>
@@ -664,8 +664,8 @@ public partial class AnimatedPortraitRenderer : MonoBehaviour
 		Vector2 viewportSize = ViewportSize;
 		if (ActivePreset != null)
 		{
-			textureWidth = (int)((float)widthCount * viewportSize.x);
-			textureHeight = (int)((float)heightCount * viewportSize.y);
+			textureWidth = (int)(widthCount * viewportSize.x);
+			textureHeight = (int)(heightCount * viewportSize.y);
 		}
 		if (Rendering == RenderMode.RenderTarget)
 		{

@@ -146,7 +146,7 @@ public class ArchiveJob : IJob, IJobDebugInfo, IArchiveJobData
                     archive.Add(this.Operations[i].Filename, this.Operations[i].Stream, global::Cyrotor.IO.CompressionMethod.Deflate);
                     // Progress is updated after each entry. With 4 operations it reads 0.25, 0.5,
                     // 0.75 and 1.
-                    this.Progress = (float)(i + 1) / (float)this.Operations.Count;
+                    this.Progress = (i + 1) / (float)this.Operations.Count;
                 }
             }
 

@@ -294,7 +294,7 @@ public class AttackFleetActionDefinition : FleetActionDefinition
 		{
 			if (!this.CheckAttackingShipCost(ship, interpreterVariables))
 			{
-				FailureInfo.Add(1, FailureFlags.CannotAffordOnFleet, this.AttackingShipCost.Costs, (ICostResolutionContext)fleet, failureInfos);
+				FailureInfo.Add(1, FailureFlags.CannotAffordOnFleet, this.AttackingShipCost.Costs, fleet, failureInfos);
 				return false;
 			}
 		}

@@ -82,8 +82,8 @@ public partial class AttackSystemPirateDiplomaticActionDefinition : PirateDiplom
 	/// </summary>
 	public int GetDuration(Empire empire)
 	{
-		float propertyValue = ((SimulationObjectWrapper)empire).GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
-		return (int)Math.Ceiling((double)((float)this.Duration * propertyValue));
+		float propertyValue = empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+		return (int)Math.Ceiling((double)(this.Duration * propertyValue));
 	}
 	/// <summary>
 	/// Cancel cost of a mark. It is 0 when the target colony is gone, when there is no usable
@@ -110,9 +110,9 @@ public partial class AttackSystemPirateDiplomaticActionDefinition : PirateDiplom
 				// These four names are the only variables this method registers for the cancel
 				// cost formula.
 				this.interpreterContext.Register("MarkRemainingTurns", action.RemainingTurns);
-				this.interpreterContext.Register("PirateEmpire", ((SimulationObjectWrapper)action.PirateEmpire).SimulationObject);
-				this.interpreterContext.Register("EmpireWhoPlacedMark", ((SimulationObjectWrapper)action.Empire).SimulationObject);
-				this.interpreterContext.Register("TargetEmpire", ((SimulationObjectWrapper)targetColony.Empire).SimulationObject);
+				this.interpreterContext.Register("PirateEmpire", action.PirateEmpire.SimulationObject);
+				this.interpreterContext.Register("EmpireWhoPlacedMark", action.Empire.SimulationObject);
+				this.interpreterContext.Register("TargetEmpire", targetColony.Empire.SimulationObject);
 				result = (float)Cyrotor.Unity.Framework.Interpreter.Execute(this.CancelCostTokens, this.interpreterContext);
 			}
 		}

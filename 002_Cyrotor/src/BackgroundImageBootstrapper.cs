@@ -86,7 +86,7 @@ public class BackgroundImageBootstrapper : global::Cyrotor.Unity.Framework.Backg
 		{
 			// Each ignited manager adds an equal part, e.g. 5 managers give 0.05 each. With none,
 			// the whole share is added at once and no division by zero happens.
-			this.serviceLoadingProgressValue = this.servicesLoadingProgressValue / (float)this.managers.Count;
+			this.serviceLoadingProgressValue = this.servicesLoadingProgressValue / this.managers.Count;
 		}
 		else
 		{
@@ -105,13 +105,13 @@ public class BackgroundImageBootstrapper : global::Cyrotor.Unity.Framework.Backg
 		GUI.skin = this.currentSkin;
 		// The ratio places the gauge within the free space: a 1920 wide screen with an 800 gauge
 		// at 0.5 gives x = 560.
-		float x = this.progressGaugeXOffsetRatio * (float)(Screen.width - this.progressGaugeWidth);
-		float y = this.progressGaugeYOffsetRatio * (float)(Screen.height - this.progressGaugeHeight);
-		Rect position = new Rect(x, y, (float)this.progressGaugeWidth, (float)this.progressGaugeHeight);
+		float x = this.progressGaugeXOffsetRatio * (Screen.width - this.progressGaugeWidth);
+		float y = this.progressGaugeYOffsetRatio * (Screen.height - this.progressGaugeHeight);
+		Rect position = new Rect(x, y, this.progressGaugeWidth, this.progressGaugeHeight);
 		// The skin needs at least 12 custom styles. Style 10 draws the full-width track, style 11
 		// the fill scaled by currentProgress.
 		GUI.Label(position, string.Empty, GUI.skin.customStyles[10]);
-		Rect position2 = new Rect(x, y, (float)this.progressGaugeWidth * this.currentProgress, (float)this.progressGaugeHeight);
+		Rect position2 = new Rect(x, y, this.progressGaugeWidth * this.currentProgress, this.progressGaugeHeight);
 		GUI.Label(position2, string.Empty, GUI.skin.customStyles[11]);
 		GUI.skin = skin;
 	}

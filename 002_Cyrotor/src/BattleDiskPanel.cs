@@ -206,7 +206,7 @@ public class BattleDiskPanel : GuiPanel
 			{
 				for (int i = 2; i < 128; i *= 2)
 				{
-					if (Mathf.Abs(cachedEncounterSpeedScaleFactor - 1f / (float)i) < 1E-05f)
+					if (Mathf.Abs(cachedEncounterSpeedScaleFactor - 1f / i) < 1E-05f)
 					{
 						ResetButtonLabel.Text = "1/" + i;
 						break;

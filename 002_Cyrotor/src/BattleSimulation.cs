@@ -436,7 +436,7 @@ public class BattleSimulation : IBattleSimulationEntityRepository, IBattleSimula
   /// <summary>Ensure a start guid for the entities created during the simulation ignition.</summary>
   private void ResetNextEncounterEntityGUID(ulong lastEncounterEntityGUID)
   {
-    this.nextEncounterEntityGUID = (ulong)(lastEncounterEntityGUID + 1);
+    this.nextEncounterEntityGUID = lastEncounterEntityGUID + 1;
     this.hasNextEncounterEntityGUIDBeenReseted = true;
   }
 

@@ -26,11 +26,9 @@ public class BattleSimulationEvent : IDisposable, IEncounterReportInstructionsCo
         this.StartTime = startTime;
         this.InstructionsContainer = instructionsContainer;
 
-        // Initiator and target must implement IEncounterEntity or be null, since the explicit cast
-        // throws on any other non-null object.
         if (generateEventInstruction == true)
         {
-            this.AssociatedInstruction = new EncounterReportInstruction_Event(this.StartTime, this.Type, (IEncounterEntity)this.Initiator, (IEncounterEntity)this.Target, associatedActionId);
+            this.AssociatedInstruction = new EncounterReportInstruction_Event(this.StartTime, this.Type, this.Initiator, this.Target, associatedActionId);
         }
     }
 

@@ -392,7 +392,7 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 		}
 		if (aliveCount > 0)
 		{
-			barycenter /= (float)aliveCount;
+			barycenter /= aliveCount;
 		}
 		else
 		{
@@ -421,7 +421,7 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 		{
 			if (this.Ships[i].State == BattleSimulationShip.ShipState.Inactive)
 			{
-				double appearanceDelay = (double)this.Ships[i].OrderOfAppearance * shipSpawnParameters.DelayBetweenShips;
+				double appearanceDelay = this.Ships[i].OrderOfAppearance * shipSpawnParameters.DelayBetweenShips;
 				double arrivalTime = appearanceDelay + shipSpawnParameters.ShipArrivalDuration;
 				double spawningDuration = this.Ships[i].GetSpawningDuration(arrivalTime, shipSpawnParameters.DelayBeforeModuleDeployment, shipSpawnParameters.ModuleDeploymentDuration);
 				if (spawningDuration > longestDuration)
@@ -447,7 +447,7 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 		{
 			if (this.Ships[i].State == BattleSimulationShip.ShipState.Inactive)
 			{
-				double appearanceDelay = (double)this.Ships[i].OrderOfAppearance * shipSpawnParameters.DelayBetweenShips;
+				double appearanceDelay = this.Ships[i].OrderOfAppearance * shipSpawnParameters.DelayBetweenShips;
 				// The flotilla delay is added here but not in GetSpawningDuration.
 				double arrivalTime = appearanceDelay + shipSpawnParameters.ShipArrivalDuration + flotillaSpawningDelay;
 				double delayBeforeHullDeployment = shipSpawnParameters.DelayBeforeHullDeployment;
@@ -614,7 +614,7 @@ public class BattleSimulationFlotilla : BattleSimulationEntity, ILocalizedBattle
 		}
 		if (aliveCount > 0)
 		{
-			this.ShipsPositionBarycenter /= (float)aliveCount;
+			this.ShipsPositionBarycenter /= aliveCount;
 		}
 		else
 		{

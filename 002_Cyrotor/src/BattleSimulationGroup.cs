@@ -162,7 +162,7 @@ public class BattleSimulationGroup : BattleSimulationEntity
     List<SimulationDescriptor> simulationDescriptors = new List<SimulationDescriptor>(simulation.CurrentPhaseDefinition.GetDescriptors());
     for (int index = 0; index < simulationDescriptors.Count; index++)
     {
-      ((SimulationObjectWrapper)this).AddDescriptor(simulationDescriptors[index], false);
+            this.AddDescriptor(simulationDescriptors[index], false);
     }
 
     // The fighter stance split is fixed only at the first phase. Defensive is the remainder, so

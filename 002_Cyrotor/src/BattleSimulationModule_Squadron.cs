@@ -262,7 +262,7 @@ public class BattleSimulationModule_Squadron : BattleSimulationModule, IBattleSi
 
 	public void AddTargeters(int targetersCount)
 	{
-		SetPropertyBaseValue(SimulationProperties.EncounterTarget.TargetersCount, GetPropertyValue(SimulationProperties.EncounterTarget.TargetersCount) + (float)targetersCount);
+		SetPropertyBaseValue(SimulationProperties.EncounterTarget.TargetersCount, GetPropertyValue(SimulationProperties.EncounterTarget.TargetersCount) + targetersCount);
 		Refresh(false);
 	}
 
@@ -270,7 +270,7 @@ public class BattleSimulationModule_Squadron : BattleSimulationModule, IBattleSi
 	{
 		if (base.SimulationObject != null)
 		{
-			SetPropertyBaseValue(SimulationProperties.EncounterTarget.TargetersCount, GetPropertyValue(SimulationProperties.EncounterTarget.TargetersCount) - (float)targetersCount);
+			SetPropertyBaseValue(SimulationProperties.EncounterTarget.TargetersCount, GetPropertyValue(SimulationProperties.EncounterTarget.TargetersCount) - targetersCount);
 			Refresh(false);
 		}
 	}

@@ -146,13 +146,13 @@ public class BattleSimulationShip : BattleSimulationEntity, IEncounterEntityShip
 
 	public void AddTargeters(int targetersCount)
 	{
-		this.SetPropertyBaseValue(SimulationProperties.EncounterTarget.TargetersCount, this.GetPropertyValue(SimulationProperties.EncounterTarget.TargetersCount) + (float)targetersCount);
+		this.SetPropertyBaseValue(SimulationProperties.EncounterTarget.TargetersCount, this.GetPropertyValue(SimulationProperties.EncounterTarget.TargetersCount) + targetersCount);
 		this.Refresh(false);
 	}
 
 	public void RemoveTargeters(int targetersCount)
 	{
-		this.SetPropertyBaseValue(SimulationProperties.EncounterTarget.TargetersCount, this.GetPropertyValue(SimulationProperties.EncounterTarget.TargetersCount) - (float)targetersCount);
+		this.SetPropertyBaseValue(SimulationProperties.EncounterTarget.TargetersCount, this.GetPropertyValue(SimulationProperties.EncounterTarget.TargetersCount) - targetersCount);
 		this.Refresh(false);
 	}
 

@@ -36,7 +36,7 @@ public class BattleSquadronCardAttackerDetailed : BattleSquadronCardDetailed
 
 		this.GuiBattleCardHolder.SimulationPropertyChanged += GuiBattleCardHolder_SimulationPropertyChanged;
 
-		BattleScanViewWindow battleScanViewWindow = ((IGuiService)Gui.GuiService).GetWindow<BattleScanViewWindow>(true);
+		BattleScanViewWindow battleScanViewWindow = Gui.GuiService.GetWindow<BattleScanViewWindow>(true);
 		if (battleScanViewWindow != null)
 		{
 			// Cards for attackers already registered are added first; the handler subscribed next

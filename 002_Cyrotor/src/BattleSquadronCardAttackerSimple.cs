@@ -28,7 +28,7 @@ public class BattleSquadronCardAttackerSimple : BattleSquadronCardSimple
 
 		this.GuiBattleCardHolder.SimulationPropertyChanged += GuiBattleCardHolder_SimulationPropertyChanged;
 
-		BattleScanViewWindow battleScanViewWindow = ((IGuiService)Gui.GuiService).GetWindow<BattleScanViewWindow>(true);
+		BattleScanViewWindow battleScanViewWindow = Gui.GuiService.GetWindow<BattleScanViewWindow>(true);
 		if (battleScanViewWindow != null)
 		{
 			// Existing attackers are added before subscribing, so later events bring only changes

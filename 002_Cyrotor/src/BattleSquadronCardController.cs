@@ -151,7 +151,7 @@ public class BattleSquadronCardController : MonoBehaviour, IDockHolderEntityCard
 		this.GuiBattleCardHolder = battleCardHolder;
 		this.galaxyEncounter = galaxyEncounter;
 		this.visibilityObstacles = visibilityObstacles;
-		this.battleScanViewWindow = ((IGuiService)Gui.GuiService).GetWindow<BattleScanViewWindow>(true);
+		this.battleScanViewWindow = Gui.GuiService.GetWindow<BattleScanViewWindow>(true);
 		// Docking state and attackers start empty for the new holder.
 		this.DockingRole = GuiBattleCardHolderDockingRole.Undefined;
 		this.IsDocked = false;

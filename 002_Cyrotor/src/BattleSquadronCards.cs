@@ -60,7 +60,7 @@ public class BattleSquadronCardDetailed : BattleSquadronCardBase
 		targetUnitDamageAngles.Clear();
 		// The count is a float, so a fractional count rounds up to one more gauge (2.5 gives 3). A
 		// count of zero or less gives no gauges.
-		for (int i = 0; (float)i < baseUnitCount; i++)
+		for (int i = 0; i < baseUnitCount; i++)
 		{
 			targetUnitHealthAngles.Add(0f);
 			targetUnitDamageAngles.Add(0f);
@@ -133,7 +133,7 @@ public class BattleSquadronCardDetailed : BattleSquadronCardBase
 	protected override void UpdateHealthGaugeAnimationStates()
 	{
 		float currentTime = (float)galaxyEncounter.CurrentTime;
-		for (int i = 0; (float)i < baseUnitCount; i++)
+		for (int i = 0; i < baseUnitCount; i++)
 		{
 			float unitHealthAngle = GetUnitHealthAngle(i);
 			// The target is only reset when the value changes, so a running animation is not
@@ -155,7 +155,7 @@ public class BattleSquadronCardDetailed : BattleSquadronCardBase
 	protected override void UpdateAnimationsCurrentAngles()
 	{
 		float currentTime = (float)galaxyEncounter.CurrentTime;
-		for (int i = 0; (float)i < baseUnitCount; i++)
+		for (int i = 0; i < baseUnitCount; i++)
 		{
 			angleAnimationByName[currentUnitHealthNames[i]].UpdateCurrentAngle(currentTime);
 			angleAnimationByName[losingUnitHealthNames[i]].UpdateCurrentAngle(currentTime);
@@ -186,7 +186,7 @@ public class BattleSquadronCardDetailed : BattleSquadronCardBase
 	{
 		// Units fill in index order, so the highest-index unit drains first. With 100 health per
 		// unit and 250 current health, units 0 and 1 are full, unit 2 is half and unit 3 is empty.
-		float unitHealth = Mathf.Clamp(currentHealth - (float)unitIndex * baseMaxUnitHealth, 0f, baseMaxUnitHealth);
+		float unitHealth = Mathf.Clamp(currentHealth - unitIndex * baseMaxUnitHealth, 0f, baseMaxUnitHealth);
 		float fillRatio = Mathf.Clamp01(unitHealth / baseMaxUnitHealth);
 		float unitStartAngle = GetUnitStartAngle(unitIndex);
 		return unitStartAngle + baseUnitHealthAngle * fillRatio;
@@ -198,7 +198,7 @@ public class BattleSquadronCardDetailed : BattleSquadronCardBase
 		// between the health angle and this angle is drawn as losing health. This needs a recorder
 		// registered for DamageReceived.
 		float accumulatedValue = recentValuesRecorderByProperty[SimulationProperties.EncounterShip.DamageReceived].AccumulatedValue;
-		float unitHealth = Mathf.Clamp(currentHealth + accumulatedValue - (float)unitIndex * baseMaxUnitHealth, 0f, baseMaxUnitHealth);
+		float unitHealth = Mathf.Clamp(currentHealth + accumulatedValue - unitIndex * baseMaxUnitHealth, 0f, baseMaxUnitHealth);
 		float fillRatio = Mathf.Clamp01(unitHealth / baseMaxUnitHealth);
 		float unitStartAngle = GetUnitStartAngle(unitIndex);
 		return unitStartAngle + baseUnitHealthAngle * fillRatio;
@@ -216,7 +216,7 @@ public class BattleSquadronCardDetailed : BattleSquadronCardBase
 		{
 			// Each unit takes its arc plus two jitter gaps. With 4 units and a jitter of 4, the
 			// starts are 4, 94, 184 and 274, and each arc ends 82 degrees later.
-			return HealthGaugeJitter + (float)index * (baseUnitHealthAngle + HealthGaugeJitter * 2f);
+			return HealthGaugeJitter + index * (baseUnitHealthAngle + HealthGaugeJitter * 2f);
 		}
 		return 0f;
 	}

@@ -126,7 +126,7 @@ public class BattleStateShipItem : GuiBehaviour
 
 	private void OnClickCb(GameObject obj = null)
 	{
-		BattleScreen window = ((IGuiService)Gui.GuiService).GetWindow<BattleScreen>(true);
+		BattleScreen window = Gui.GuiService.GetWindow<BattleScreen>(true);
 		if (window != null)
 		{
 			window.SendMessage("OnBattleStateShipItemClicked", this);

@@ -33,7 +33,7 @@ public class CameraBackgroundController : HxFxBehaviour
 		CameraPreRenderHookHandler cameraToCopyHandler = global::Cyrotor.Unity.Graphics.Services.GetService<CameraPreRenderHookHandler>((int)cameraToCopyIndex);
 		CameraPreRenderHookHandler dstCameraHandler = global::Cyrotor.Unity.Graphics.Services.GetService<CameraPreRenderHookHandler>((int)dstCameraIndex);
 		
-		if ((UnityEngine.Object)actionEventCameraPreRenderHookHandler != (UnityEngine.Object)null)
+		if (actionEventCameraPreRenderHookHandler != null)
 		{
 			actionEventCameraPreRenderHookHandler.OnPreCullHook += OnPreCullEvent;
 		}
@@ -46,10 +46,10 @@ public class CameraBackgroundController : HxFxBehaviour
 			cameraToApply = dstCameraHandler.WorldCamera;
 		}
 		// Both cameras are required. If either is missing, the component disables itself.
-		if ((UnityEngine.Object)cameraToCopy == (UnityEngine.Object)null || (UnityEngine.Object)cameraToApply == (UnityEngine.Object)null)
+		if (cameraToCopy == null || cameraToApply == null)
 		{
 			Cyrotor.Diagnostics.LogError("Unable to use CameraBackgroundController");
-			if ((UnityEngine.Object)actionEventCameraPreRenderHookHandler != (UnityEngine.Object)null)
+			if (actionEventCameraPreRenderHookHandler != null)
 			{
 				actionEventCameraPreRenderHookHandler.OnPreCullHook -= OnPreCullEvent;
 			}
@@ -59,7 +59,7 @@ public class CameraBackgroundController : HxFxBehaviour
 
 	private void OnDestroy()
 	{
-		if ((UnityEngine.Object)actionEventCameraPreRenderHookHandler != (UnityEngine.Object)null)
+		if (actionEventCameraPreRenderHookHandler != null)
 		{
 			actionEventCameraPreRenderHookHandler.OnPreCullHook -= OnPreCullEvent;
 			actionEventCameraPreRenderHookHandler = null;
@@ -72,7 +72,7 @@ public class CameraBackgroundController : HxFxBehaviour
 	{
 		// Leaves the destination alone while it has a 1:1 aspect, a 90-degree field of view and a
 		// target texture, so that render setup is not overwritten.
-		if (cameraToApply.aspect == 1f && cameraToApply.fieldOfView == 90f && (UnityEngine.Object)cameraToApply.targetTexture != (UnityEngine.Object)null)
+		if (cameraToApply.aspect == 1f && cameraToApply.fieldOfView == 90f && cameraToApply.targetTexture != null)
 		{
 			return;
 		}

@@ -91,7 +91,7 @@ public class CameraPhaseTrajectoryDefinition : ICloneable
         // MemberwiseClone shares the CameraModifiers array with the copy. Only BezierPath is
         // cloned, so it must not be null here.
         var trajectory = (CameraPhaseTrajectoryDefinition)this.MemberwiseClone();
-        trajectory.BezierPath = (BezierPathDetailedInterpolation)((BezierPathDetailed)this.BezierPath).Clone();
+        trajectory.BezierPath = (BezierPathDetailedInterpolation)this.BezierPath.Clone();
         return trajectory;
     }
 
@@ -109,8 +109,8 @@ public class CameraPhaseTrajectoryDefinition : ICloneable
             throw new Cyrotor.Diagnostics.Exception("The trajectory does not define a bezier path.");
         }
 
-        ((BezierPathDetailed)this.BezierPath).InitCurve();
-        ((BezierPathDetailed)this.BezierPath).BuildCurve();
+        this.BezierPath.InitCurve();
+        this.BezierPath.BuildCurve();
     }
 
     #endregion

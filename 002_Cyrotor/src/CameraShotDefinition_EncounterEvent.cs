@@ -55,7 +55,7 @@ public class CameraShotDefinition_EncounterEvent : CameraShotDefinition
 			foreach (IGalaxyEncounterEntity entity in entities)
 			{
 				EncounterEntityType entityType = entity.Type;
-				EncounterEntityTags entityTags = EncounterEntity.GetEntityTags(entity, (IGalaxyEncounterEntity)directorOwner);
+				EncounterEntityTags entityTags = EncounterEntity.GetEntityTags(entity, directorOwner);
 				Cyrotor.Unity.Framework.PrerequisiteContext entityContext = entity.PrerequisiteContext;
 
 				if (this.EventPrerequisite.EventInitiatorFilter.IsEntityValid(entityType, entityTags, entityContext))
@@ -79,7 +79,7 @@ public class CameraShotDefinition_EncounterEvent : CameraShotDefinition
 			foreach (IGalaxyEncounterEntity entity in entities)
 			{
 				EncounterEntityType entityType = entity.Type;
-				EncounterEntityTags entityTags = EncounterEntity.GetEntityTags(entity, (IGalaxyEncounterEntity)directorOwner);
+				EncounterEntityTags entityTags = EncounterEntity.GetEntityTags(entity, directorOwner);
 				Cyrotor.Unity.Framework.PrerequisiteContext entityContext = entity.PrerequisiteContext;
 
 				if (this.EventPrerequisite.EventTargetFilter.IsEntityValid(entityType, entityTags, entityContext))

@@ -96,7 +96,7 @@ public class CameraTargetOffset : IDisposable
 	{
 		UnityEngine.Vector3 vector;
 		UnityEngine.Quaternion quaternion;
-		((IEncounterEntityWithPositionAtTime)target).GetPositionAndRotationAtTime(keyStartTime, out vector, out quaternion, !this.Definition.TargetFilter.LookAtTargetPositionAlteration, actionId);
+        target.GetPositionAndRotationAtTime(keyStartTime, out vector, out quaternion, !this.Definition.TargetFilter.LookAtTargetPositionAlteration, actionId);
 		this.initialTargetPosition = vector;
 		this.initialOffset = quaternion * (UnityEngine.Vector3)this.Definition.TargetOffset;
 	}

@@ -47,7 +47,7 @@ public class CameraTargetOffsetDefinition : ICloneable
 			actionId = encounterRealizationEvent.AssociatedActionId;
 		}
 		UnityEngine.Quaternion quaternion;
-		((IEncounterEntityWithPositionAtTime)target).GetPositionAndRotationAtTime(time, out targetPosition, out quaternion, false, actionId);
+        target.GetPositionAndRotationAtTime(time, out targetPosition, out quaternion, false, actionId);
 		return quaternion * (UnityEngine.Vector3)this.TargetOffset;
 	}
 

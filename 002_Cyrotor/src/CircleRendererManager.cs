@@ -162,7 +162,7 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
         // RegisterMaterialReturnMeshIndex copies maxCircleValues, the circle mesh and the lookup
         // texture into each instancing material.
         this.maxCircleValues = new Vector4(this.maxCircleRadius, this.maxCircleWidth, 0f, 0f);
-        this.max16And8BitValueOverCircleValues = new Vector4((float)UInt16.MaxValue / this.maxCircleValues.x, (float)UInt16.MaxValue / this.maxCircleValues.y, (float)Byte.MaxValue / this.maxCircleValues.x, (float)Byte.MaxValue / this.maxCircleValues.y);
+        this.max16And8BitValueOverCircleValues = new Vector4(ushort.MaxValue / this.maxCircleValues.x, ushort.MaxValue / this.maxCircleValues.y, byte.MaxValue / this.maxCircleValues.x, byte.MaxValue / this.maxCircleValues.y);
         this.InitUnityMesh();
         // Materials added before the instancing service was bound got mesh index -1. They are
         // registered now that the mesh, texture and limits exist.
@@ -379,7 +379,7 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
         }
         // The mask of layers ever used by a created circle only grows. Releasing circles never
         // clears a bit, so this early exit only triggers while no used layer is enabled.
-        if (((long)layerMask & (long)this.allCirclesLayerIndexMask) == 0L)
+        if (((long)layerMask & this.allCirclesLayerIndexMask) == 0L)
         {
             return;
         }
@@ -556,7 +556,7 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
         Vector3[] vertices = new Vector3[vertexCount];
         Vector2[] uvs = new Vector2[vertexCount];
         int[] indices = new int[6 * segmentCount];
-        float angleStep = 6.28318548f / (float)segmentCount;
+        float angleStep = 6.28318548f / segmentCount;
         float sinStep = (float)Math.Sin((double)angleStep);
         float cosStep = (float)Math.Cos((double)angleStep);
         Vector3 vector = new Vector3(1f, 0f, 0f);
@@ -569,7 +569,7 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
             // tells the shader which edge of the ring a vertex belongs to.
             vertices[i * 2] = vector;
             vertices[i * 2 + 1] = vector;
-            float vCoordinate = (float)i / (float)segmentCount;
+            float vCoordinate = i / (float)segmentCount;
             uvs[i * 2] = new Vector2(1f, vCoordinate);
             uvs[i * 2 + 1] = new Vector2(0f, vCoordinate);
             if (i < segmentCount)

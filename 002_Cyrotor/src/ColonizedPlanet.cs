@@ -1197,7 +1197,7 @@ public class ColonizedPlanet : SimulationObjectWrapper, IConstructibleContext, I
     {
         get
         {
-            return this.ColonizedStarSystem as IGameEntity;
+            return this.ColonizedStarSystem;
         }
     }
 

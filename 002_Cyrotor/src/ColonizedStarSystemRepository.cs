@@ -304,8 +304,8 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
         while (m < empireCount)
         {
             Empire empire = base.Game.Empires[m];
-            (empire as SimulationObjectWrapper).SetPropertyBaseValue(SimulationProperties.Empire.InfluencedSystemsCount, (float)this.influencedSystemsCount[m]);
-            (empire as SimulationObjectWrapper).Refresh(false);
+            empire.SetPropertyBaseValue(SimulationProperties.Empire.InfluencedSystemsCount, (float)this.influencedSystemsCount[m]);
+            empire.Refresh(false);
             // Counts are reset right after being published, so the array sized once above is
             // reused and each call starts from zero.
             this.influencedSystemsCount[m] = 0;

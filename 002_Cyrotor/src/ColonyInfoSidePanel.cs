@@ -205,7 +205,7 @@ public class ColonyInfoSidePanel : SidePanel
     public virtual void Unbind()
     {
         // Resets the mothership tooltip so it no longer targets a ship from the previous binding.
-        AgeTooltip ageTooltip = ((AgePrimitive)this.MothershipNameLabel).AgeTransform.AgeTooltip;
+        AgeTooltip ageTooltip = this.MothershipNameLabel.AgeTransform.AgeTooltip;
         if (ageTooltip != null)
         {
             ageTooltip.Class = "ShipDesign";
@@ -391,8 +391,8 @@ public class ColonyInfoSidePanel : SidePanel
         // Renaming needs all three conditions: the system is a Colony, it belongs to the local
         // player, and the client state is ready.
         bool isRenameButtonEnabled = this.ColonizedStarSystem.State == StarSystemState.Colony && this.ColonizedStarSystem.Empire == Gui.PlayerEmpire && Gui.GuiGameWindowService.IsCurrentClientStateReady();
-        ((AgeControl)this.RenameButton).AgeTransform.Enable = isRenameButtonEnabled;
-        ((AgeControl)this.RenameButton).AgeTransform.AgeTooltip.Content = isRenameButtonEnabled ? "%StarSystemSideRenameDescription" : "%StarSystemSideNoRenameDescription";
+        this.RenameButton.AgeTransform.Enable = isRenameButtonEnabled;
+        this.RenameButton.AgeTransform.AgeTooltip.Content = isRenameButtonEnabled ? "%StarSystemSideRenameDescription" : "%StarSystemSideNoRenameDescription";
 
         this.RefreshSpecialFeatures();
         this.RefreshPolicy();
@@ -517,7 +517,7 @@ public class ColonyInfoSidePanel : SidePanel
         {
             GuiShip guiShip = new GuiShip(this.ExploitedStarSystem.Mothership);
             this.MothershipNameLabel.Text = guiShip.Title;
-            AgeTooltip ageTooltip = ((AgePrimitive)this.MothershipNameLabel).AgeTransform.AgeTooltip;
+            AgeTooltip ageTooltip = this.MothershipNameLabel.AgeTransform.AgeTooltip;
             if (ageTooltip != null)
             {
                 ageTooltip.Class = guiShip.TooltipClass;
@@ -542,7 +542,7 @@ public class ColonyInfoSidePanel : SidePanel
                 this.PolicyDroplist.SelectedItem = this.itemNames.IndexOf(this.ColonizedStarSystem.Supervisor.Definition.Name);
             else
                 this.PolicyDroplist.SelectedItem = 0;
-            ((AgeControl)this.PolicyDroplist).AgeTransform.Enable = Gui.GuiGameWindowService.IsCurrentClientStateReady();
+            this.PolicyDroplist.AgeTransform.Enable = Gui.GuiGameWindowService.IsCurrentClientStateReady();
         }
     }
 
@@ -766,7 +766,7 @@ public class ColonyInfoSidePanel : SidePanel
         this.RefreshNow();
 
         //play level up ageFX
-        ((AgePrimitive)this.SystemBanner).AgeTransform.StartAllModifiers();
+        this.SystemBanner.AgeTransform.StartAllModifiers();
     }
 
     private void Queue_CollectionChanged(object sender, System.ComponentModel.CollectionChangeEventArgs e)

@@ -307,7 +307,7 @@ public class ColonyPopulationSidePanel : SidePanel
 		{
 			float baseHappiness = this.ColonizedStarSystem.SimulationObject.GetPropertyBaseValue(SimulationProperties.StarSystem.Happiness);
 			int direction = (!Input.GetKey(KeyCode.LeftControl)) ? 1 : -1;
-			baseHappiness += 20f * (float)direction;
+			baseHappiness += 20f * direction;
 			this.ColonizedStarSystem.SimulationObject.SetPropertyBaseValue(SimulationProperties.StarSystem.Happiness, baseHappiness);
 			this.ColonizedStarSystem.Refresh(false);
 		}

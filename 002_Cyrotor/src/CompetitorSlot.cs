@@ -166,7 +166,7 @@ public class CompetitorSlot : GuiBehaviour
 
 	protected virtual void OnEmpireColorDropListSelectionCb(GameObject obj = null)
 	{
-		int value = (int)this.EmpireColorDropList.SelectedItem;
+		int value = this.EmpireColorDropList.SelectedItem;
 		SessionHelper.RequestChangeColor(this.session, this.LobbySlot.Index, value);
 		Application.Registry.SetValue(GameSettingManager.CompetitorSlotRegistryPathPrefix + this.LobbySlot.Index + "/Color", value);
 	}

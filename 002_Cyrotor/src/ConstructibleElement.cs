@@ -587,7 +587,7 @@ public class ConstructibleElement : UnlockDatatableElement, IConstructible, IAIG
                 TechnologyPrerequisite techPrerequisite = this.Prerequisites[i] as TechnologyPrerequisite;
                 if (techPrerequisite != null)
                 {
-                    var listTech = ScienceConstructibleElement.GetTechnologyNamesByDescriptor((techPrerequisite as TechnologyPrerequisite).SimulationDescriptorReference);
+                    var listTech = ScienceConstructibleElement.GetTechnologyNamesByDescriptor(techPrerequisite.SimulationDescriptorReference);
                     if (listTech != null)
                     {
                         for (int j = 0; j < listTech.Count; j++)

@@ -268,7 +268,7 @@ public class Construction : ISerializable, IGameEntity, ICostProvider, IResource
         get
         {
             // This requires the element to implement ICostProvider.
-            return ((ICostProvider)this.ConstructibleElement).CostReductions;
+            return this.ConstructibleElement.CostReductions;
         }
     }
 
@@ -276,7 +276,7 @@ public class Construction : ISerializable, IGameEntity, ICostProvider, IResource
     {
         get
         {
-            return ((ICostProvider)this.ConstructibleElement).BuyoutCostModifier;
+            return this.ConstructibleElement.BuyoutCostModifier;
         }
     }
 

@@ -61,7 +61,7 @@ public class ConstructionQueue : ISerializable
     Game.AssertNotNull((object) service);
     Game.AssertNotNull((object) this.pendingConstructions);
     for (int index = 0; index < this.pendingConstructions.Count; ++index)
-      service.Register((IGameEntity) this.pendingConstructions[index]);
+      service.Register(this.pendingConstructions[index]);
   }
 
   public bool Contains(Construction construction)
@@ -70,7 +70,7 @@ public class ConstructionQueue : ISerializable
       throw new ArgumentNullException("construction", "The construction must be a valid non null argument.");
     // Matches by GUID, not by reference, so a separate instance with the same GUID counts as
     // present.
-    return this.pendingConstructions.Exists((Predicate<Construction>) (pendingConstruction => pendingConstruction.GUID == construction.GUID));
+    return this.pendingConstructions.Exists(pendingConstruction => pendingConstruction.GUID == construction.GUID);
   }
 
   public bool Contains(IConstructible constructibleElement)
@@ -92,7 +92,7 @@ public class ConstructionQueue : ISerializable
   {
     if (predicate == null)
       throw new ArgumentNullException("predicate");
-    return Enumerable.Any<Construction>((IEnumerable<Construction>) this.pendingConstructions, predicate);
+    return Enumerable.Any<Construction>(this.pendingConstructions, predicate);
   }
 
   public bool Exists(Predicate<Construction> predicate)
@@ -117,7 +117,7 @@ public class ConstructionQueue : ISerializable
   {
     if (constructibleElement == null)
       throw new ArgumentNullException("constructibleElement", "The constructible element must be a valid non null argument.");
-    return Enumerable.Count<Construction>((IEnumerable<Construction>) this.pendingConstructions, (Func<Construction, bool>) (construction => construction.ConstructibleElement.Name == constructibleElement.Name));
+    return Enumerable.Count<Construction>(this.pendingConstructions, construction => construction.ConstructibleElement.Name == constructibleElement.Name);
   }
 
   /// <summary>
@@ -126,10 +126,10 @@ public class ConstructionQueue : ISerializable
   public Construction Dequeue()
   {
     if (this.pendingConstructions.Count == 0)
-      return (Construction) null;
+      return null;
     Construction pendingConstruction = this.pendingConstructions[0];
     this.pendingConstructions.RemoveAt(0);
-    this.OnCollectionChanged(CollectionChangeAction.Remove, (object) pendingConstruction);
+    this.OnCollectionChanged(CollectionChangeAction.Remove, pendingConstruction);
     return pendingConstruction;
   }
 
@@ -138,7 +138,7 @@ public class ConstructionQueue : ISerializable
     if (construction == null)
       throw new ArgumentNullException("construction", "The construction must be a valid non null argument.");
     this.pendingConstructions.Add(construction);
-    this.OnCollectionChanged(CollectionChangeAction.Add, (object) construction);
+    this.OnCollectionChanged(CollectionChangeAction.Add, construction);
   }
 
   public Construction Get(IConstructible constructibleElement)
@@ -151,7 +151,7 @@ public class ConstructionQueue : ISerializable
       if (pendingConstruction.ConstructibleElement.Name == constructibleElement.Name)
         return pendingConstruction;
     }
-    return (Construction) null;
+    return null;
   }
 
   public Construction Get(Predicate<Construction> predicate)
@@ -170,13 +170,13 @@ public class ConstructionQueue : ISerializable
     // moving index 0 to 2 removes it and then inserts it at the end.
     if (destinationIndex < 0 || destinationIndex >= this.pendingConstructions.Count)
       throw new ArgumentOutOfRangeException("destinationIndex", "to index must be a valid index.");
-    int index = this.pendingConstructions.FindIndex((Predicate<Construction>) (pendingConstruction => pendingConstruction.GUID == construction.GUID));
+    int index = this.pendingConstructions.FindIndex(pendingConstruction => pendingConstruction.GUID == construction.GUID);
     if (index == destinationIndex)
     {
       Diagnostics.Log("The construction {0} is already at the index {1}.", new object[2]
       {
-        (object) construction.GUID,
-        (object) destinationIndex
+         construction.GUID,
+         destinationIndex
       });
     }
     else
@@ -184,14 +184,14 @@ public class ConstructionQueue : ISerializable
       this.pendingConstructions.RemoveAt(index);
       this.pendingConstructions.Insert(destinationIndex, construction);
       // Refresh is raised because the order changed, not the contents.
-      this.OnCollectionChanged(CollectionChangeAction.Refresh, (object) construction);
+      this.OnCollectionChanged(CollectionChangeAction.Refresh, construction);
     }
   }
 
   public Construction Peek()
   {
     if (this.pendingConstructions.Count == 0)
-      return (Construction) null;
+      return null;
     return this.pendingConstructions[0];
   }
 
@@ -226,7 +226,7 @@ public class ConstructionQueue : ISerializable
       {
         this.pendingConstructions.RemoveAt(index);
         // The event carries the argument passed in, not the removed list entry.
-        this.OnCollectionChanged(CollectionChangeAction.Remove, (object) construction);
+        this.OnCollectionChanged(CollectionChangeAction.Remove, construction);
         break;
       }
     }
@@ -245,7 +245,7 @@ public class ConstructionQueue : ISerializable
       if (pendingConstruction.ConstructibleElement.Name == constructibleElement.Name)
       {
         this.pendingConstructions.RemoveAt(index);
-        this.OnCollectionChanged(CollectionChangeAction.Remove, (object) pendingConstruction);
+        this.OnCollectionChanged(CollectionChangeAction.Remove, pendingConstruction);
         break;
       }
     }
@@ -295,6 +295,6 @@ public class ConstructionQueue : ISerializable
   {
     if (this.CollectionChanged == null)
       return;
-    this.CollectionChanged((object) this, new CollectionChangeEventArgs(action, element));
+    this.CollectionChanged(this, new CollectionChangeEventArgs(action, element));
   }
 }

@@ -100,7 +100,7 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 	{
 		ContextualDiplomaticExchange @object = new ContextualDiplomaticExchange(guid, firstEmpire, secondEmpire, context, definition, moodMessageOverride, dynamicEffectContexts);
 		this.activeExchanges.Add(@object);
-		((IRepositoryService<IGameEntity>)this.gameEntityRepositoryService).Register(@object);
+        this.gameEntityRepositoryService.Register(@object);
 		if (definition.Cooldown > 0)
 		{
 			GameEntityGUID contextGUID;
@@ -540,7 +540,7 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 		yield return base.LoadGame(game);
 		for (int index = 0; index < this.activeExchanges.Count; index++)
 		{
-			((IRepositoryService<IGameEntity>)this.gameEntityRepositoryService).Register(this.activeExchanges[index]);
+            this.gameEntityRepositoryService.Register(this.activeExchanges[index]);
 			this.activeExchanges[index].LoadGame(game);
 		}
 		// Built only for new games or saves without history. Keys run 0 to MajorEmpiresCount-1 on
@@ -718,7 +718,7 @@ public class ContextualDiplomacyManager : GameAncillary, IContextualDiplomacySer
 	private void ReleaseExchange(ContextualDiplomaticExchange exchange)
 	{
 		this.NotifyExchangeCollectionChanged(CollectionChangeAction.Remove, exchange);
-		((IRepositoryService<IGameEntity>)this.gameEntityRepositoryService).Unregister(exchange);
+        this.gameEntityRepositoryService.Unregister(exchange);
 		this.activeExchanges.Remove(exchange);
 		exchange.Release();
 	}

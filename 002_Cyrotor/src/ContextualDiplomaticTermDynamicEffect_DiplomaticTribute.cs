@@ -50,7 +50,7 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 		float gameSpeedMultiplier = empireWithChoice.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
 		// Duration is scaled by game speed and rounded up. A Duration of 10 gives 15 turns at 1.5
 		// and 13 turns at 1.25, since 12.5 rounds up.
-		int turnCount = (int)Math.Ceiling((double)((float)this.Duration * gameSpeedMultiplier));
+		int turnCount = (int)Math.Ceiling((double)(this.Duration * gameSpeedMultiplier));
 		IDiplomaticTributeService service = Services.GetService<IDiplomaticTributeService>();
 		Game.AssertNotNull(service);
 		for (int i = 0; i < this.Tributes.Length; i++)
@@ -70,8 +70,8 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 				// Per-turn share times turns. A net of 20 at Percentage 25 gives 5 per turn, and
 				// 75 over 15 turns. Negative net income clamps to zero, and zero totals are
 				// dropped.
-				float amountPerTurn = netResource / 100f * (float)tributeDefinition.Percentage;
-				float totalAmount = Math.Max(0f, amountPerTurn * (float)turnCount);
+				float amountPerTurn = netResource / 100f * tributeDefinition.Percentage;
+				float totalAmount = Math.Max(0f, amountPerTurn * turnCount);
 				if (totalAmount > 0f)
 				{
 					list.Add(new DiplomaticTribute(empireWithChoice, otherEmpire, tributeDefinition.ResourceName, totalAmount, turnCount, DiplomaticTribute.Source.Demand));
@@ -145,7 +145,7 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 		float gameSpeedMultiplier = empireWithChoice.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
 		// Same turn formula as FillAvailableParameters. The two must stay in step, or the shown
 		// turns differ from the tributes actually created.
-		int turnCount = (int)Math.Ceiling((double)((float)this.Duration * gameSpeedMultiplier));
+		int turnCount = (int)Math.Ceiling((double)(this.Duration * gameSpeedMultiplier));
 		return string.Format(text, stringBuilder.ToString(), Gui.HighlightText(turnCount.ToString()));
 	}
 

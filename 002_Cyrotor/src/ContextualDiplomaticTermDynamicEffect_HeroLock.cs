@@ -103,7 +103,7 @@ public class ContextualDiplomaticTermDynamicEffect_HeroLock : ContextualDiplomat
 		float gameSpeedMultiplier = empireWithChoice.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
 		// Not rounded here, unlike the title. A Duration of 3 at 1.5 stores 4.5 while the title
 		// shows 5.
-		float lockdownDuration = (float)this.Duration * gameSpeedMultiplier;
+		float lockdownDuration = this.Duration * gameSpeedMultiplier;
 		Game.AssertNotNull(hero);
 		// The role is cleared before the lockdown is set, so the hero is not left in an
 		// assignment.
@@ -140,7 +140,7 @@ public class ContextualDiplomaticTermDynamicEffect_HeroLock : ContextualDiplomat
 			return string.Empty;
 		}
 		float gameSpeedMultiplier = empireWithChoice.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
-		int shownDuration = (int)Math.Ceiling((double)((float)this.Duration * gameSpeedMultiplier));
+		int shownDuration = (int)Math.Ceiling((double)(this.Duration * gameSpeedMultiplier));
 		return string.Format(text, Gui.HighlightText(hero.LocalizedName), Gui.HighlightText(shownDuration.ToString()));
 	}
 }

@@ -35,7 +35,7 @@ public class ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect : Cont
     List<object> parameters)
     {
         // Always offered: the single null stands for one variant that takes no argument.
-        parameters.Add((object)null);
+        parameters.Add(null);
     }
 
     public override void FillEffectDescriptions(
@@ -116,7 +116,7 @@ public class ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect : Cont
         Game.AssertNotNull((object)this.DiplomaticPressureEffectDefinition);
         // The duration below comes from a cast to DiplomaticPressureEffectDefinition_Turns, which
         // throws for any other definition type.
-        Game.Assert((object) this.DiplomaticPressureEffectDefinition is DiplomaticPressureEffectDefinition_Turns, "{0} DiplomaticPressureEffects must be of type DiplomaticPressureEffectDefinition_Turns. {1} isn't.", (object) this.GetType(), (object) this.DiplomaticPressureEffectDefinition.Name);
+        Game.Assert(this.DiplomaticPressureEffectDefinition is DiplomaticPressureEffectDefinition_Turns, "{0} DiplomaticPressureEffects must be of type DiplomaticPressureEffectDefinition_Turns. {1} isn't.", this.GetType(), this.DiplomaticPressureEffectDefinition.Name);
         DiplomaticPressureEffectDefinition.EffectType outMilitaryValue;
         DiplomaticPressureEffectDefinition.EffectType outMilitaryTargetValue;
         this.DiplomaticPressureEffectDefinition.GetPressureEffectTypes(out outMilitaryValue, out outMilitaryTargetValue);
@@ -130,7 +130,7 @@ public class ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect : Cont
         // Fill descriptions.
         SimulationEffectParser simulationEffectParser = new SimulationEffectParser();
 
-        float gameSpeedMultiplier = ((SimulationObjectWrapper)empireWithChoice).GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+        float gameSpeedMultiplier = empireWithChoice.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
         // The duration scales with game speed and rounds up. Example: 10 turns at 1.5 gives 15; 10
         // turns at 1.25 gives 12.5, shown as 13.
         int durationInTurns = (int)System.Math.Ceiling((double)(((DiplomaticPressureEffectDefinition_Turns)(object)this.DiplomaticPressureEffectDefinition).Duration * gameSpeedMultiplier));
@@ -204,7 +204,7 @@ public class ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect : Cont
     public override void ApplyEffect(ContextualDiplomaticExchange exchange, Empire empireWithChoice, Empire otherEmpire, IGameEntity context)
     {
         Game.AssertNotNull((object)this.DiplomaticPressureEffectDefinition);
-        Game.Assert((object) this.DiplomaticPressureEffectDefinition is DiplomaticPressureEffectDefinition_Turns, "{0} DiplomaticPressureEffects must be of type DiplomaticPressureEffectDefinition_Turns. {1} isn't.", (object) this.GetType(), (object) this.DiplomaticPressureEffectDefinition.Name);
+        Game.Assert(this.DiplomaticPressureEffectDefinition is DiplomaticPressureEffectDefinition_Turns, "{0} DiplomaticPressureEffects must be of type DiplomaticPressureEffectDefinition_Turns. {1} isn't.", this.GetType(), this.DiplomaticPressureEffectDefinition.Name);
         DepartmentOfForeignAffairs agency1 = empireWithChoice.GetAgency<DepartmentOfForeignAffairs>();
         Game.AssertNotNull((object) agency1);
         DepartmentOfForeignAffairs agency2 = otherEmpire.GetAgency<DepartmentOfForeignAffairs>();
@@ -218,21 +218,21 @@ public class ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect : Cont
         switch (this.Target)
         {
             case ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect.DiplomaticEffectTargetType.CurrentEmpire:
-                agency1.ApplyDiplomaticPressureEffect((IDiplomaticPressureEffectProvider)this, empireWithChoice, otherEmpire);
+                agency1.ApplyDiplomaticPressureEffect(this, empireWithChoice, otherEmpire);
                 break;
             // Both parties are skipped, so only third empires are affected.
             case ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect.DiplomaticEffectTargetType.CurrentEmpireOnOtherEmpires:
                 foreach (MajorEmpire enumerableMajorEmpire in game.EnumerableMajorEmpires)
                 {
                     if (enumerableMajorEmpire != empireWithChoice && enumerableMajorEmpire != otherEmpire)
-                        agency1.ApplyDiplomaticPressureEffect((IDiplomaticPressureEffectProvider)this, empireWithChoice, (Empire)enumerableMajorEmpire);
+                        agency1.ApplyDiplomaticPressureEffect(this, empireWithChoice, enumerableMajorEmpire);
                 }
                 break;
             case ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect.DiplomaticEffectTargetType.OtherEmpireOnOtherEmpires:
                 foreach (MajorEmpire enumerableMajorEmpire in game.EnumerableMajorEmpires)
                 {
                     if (enumerableMajorEmpire != empireWithChoice && enumerableMajorEmpire != otherEmpire)
-                        agency2.ApplyDiplomaticPressureEffect((IDiplomaticPressureEffectProvider)this, otherEmpire, (Empire)enumerableMajorEmpire);
+                        agency2.ApplyDiplomaticPressureEffect(this, otherEmpire, enumerableMajorEmpire);
                 }
                 break;
             // Only the chooser is skipped, so otherEmpire is included.
@@ -240,7 +240,7 @@ public class ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect : Cont
                 foreach (MajorEmpire enumerableMajorEmpire in game.EnumerableMajorEmpires)
                 {
                     if (enumerableMajorEmpire != empireWithChoice)
-                        agency1.ApplyDiplomaticPressureEffect((IDiplomaticPressureEffectProvider)this, empireWithChoice, (Empire)enumerableMajorEmpire);
+                        agency1.ApplyDiplomaticPressureEffect(this, empireWithChoice, enumerableMajorEmpire);
                 }
                 break;
             // Only otherEmpire is skipped, so the chooser is included.
@@ -248,7 +248,7 @@ public class ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect : Cont
                 foreach (MajorEmpire enumerableMajorEmpire in game.EnumerableMajorEmpires)
                 {
                     if (enumerableMajorEmpire != otherEmpire)
-                        agency2.ApplyDiplomaticPressureEffect((IDiplomaticPressureEffectProvider)this, otherEmpire, (Empire)enumerableMajorEmpire);
+                        agency2.ApplyDiplomaticPressureEffect(this, otherEmpire, enumerableMajorEmpire);
                 }
                 break;
         }

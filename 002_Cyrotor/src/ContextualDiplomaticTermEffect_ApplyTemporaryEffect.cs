@@ -24,7 +24,7 @@ public class ContextualDiplomaticTermEffect_ApplyTemporaryEffect : ContextualDip
     Empire otherEmpire,
     List<object> parameters)
     {
-        parameters.Add((object)null);
+        parameters.Add(null);
     }
 
     public override void FillEffectDescriptions(
@@ -50,7 +50,7 @@ public class ContextualDiplomaticTermEffect_ApplyTemporaryEffect : ContextualDip
       object parameter,
       IGameEntity context)
     {
-        float fSpeedMultiplier = ((SimulationObjectWrapper) empireWithChoice).GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+        float fSpeedMultiplier = empireWithChoice.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
 
         // Duration in turns scaled by game speed and rounded up. Example: 4 turns at 1.5 gives 6.
         int gameSpeedMultiplier = (int)System.Math.Ceiling((double)(this.TemporaryEffectDefinition.Duration * fSpeedMultiplier));

@@ -90,7 +90,7 @@ public class CuriosityDefinition : DatatableElement, ICategoryProvider, IScorePr
 		}
 	}
 
-	[DefaultValue((string)null)]
+	[DefaultValue(null)]
 	[XmlElement(ElementName = "QuestPrerequisites", Type = typeof(QuestPrerequisitesDefinition))]
 	public QuestPrerequisitesDefinition[] QuestPrerequisites { get; set; }
 

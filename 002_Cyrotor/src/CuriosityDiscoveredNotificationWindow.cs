@@ -56,7 +56,7 @@ public class CuriosityDiscoveredNotificationWindow : NotificationWindow
         {
             // Staggers each item by one modifier duration. With itemDelay 1.0 and duration 0.3,
             // index 0 starts at 1.0 and index 1 at 1.3.
-            ageModifierSet.ModifierItems[i].StartDelay = this.itemDelay + ageModifierSet.ModifierItems[i].Duration * (float)index;
+            ageModifierSet.ModifierItems[i].StartDelay = this.itemDelay + ageModifierSet.ModifierItems[i].Duration * index;
         }
     }
 

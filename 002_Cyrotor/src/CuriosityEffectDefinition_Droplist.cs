@@ -67,9 +67,7 @@ public class CuriosityEffectDefinition_Droplist : CuriosityEffectDefinition
 					droppable.GetType()
 				});
 				ICuriosityDroppable curiosityDroppable = droppable as ICuriosityDroppable;
-				// Explicit cast: a curiosity droppable that lacks IDroppableWithRewardAllocation
-				// throws InvalidCastException here.
-				global::IDroppableWithRewardAllocation droppableWithRewardAllocation = (global::IDroppableWithRewardAllocation)curiosityDroppable;
+				global::IDroppableWithRewardAllocation droppableWithRewardAllocation = curiosityDroppable;
 				// Node first, then the curiosity GUID. The droppables' AllocateRewardTo methods
 				// read them in this order.
 				droppableWithRewardAllocation.AllocateRewardTo(empire, new object[]

@@ -294,8 +294,8 @@ public class CurvedLineRenderer : ICurvedLineRendererService
 		{
 			// Every vertex lies on the x axis with x in 0..1. The mesh is one shared flat strip,
 			// and each line's shape comes only from its material properties.
-			Vector3 vertexNormal = new Vector3((float)subDivisionLength / (float)subdivisionsLength, 0, 0);
-			float uvU = (float)subDivisionLength / (float)subdivisionsLength;
+			Vector3 vertexNormal = new Vector3(subDivisionLength / (float)subdivisionsLength, 0, 0);
+			float uvU = subDivisionLength / (float)subdivisionsLength;
 
 			for (int subDivisionWidth = 0; subDivisionWidth <= subdivisionsWidth; subDivisionWidth++)
 			{
@@ -303,7 +303,7 @@ public class CurvedLineRenderer : ICurvedLineRendererService
 
 				// Spans -1..1 across the width. With 4 subdivisions, the values are -1, -0.5, 0,
 				// 0.5, 1.
-				float vertexWidth = (float)subDivisionWidth / (float)subdivisionsWidth * 2 - 1;
+				float vertexWidth = subDivisionWidth / (float)subdivisionsWidth * 2 - 1;
 				vertices[index] = vertexNormal;
 				uv[index] = new Vector2(vertexWidth, uvU);
 

@@ -34,7 +34,7 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
       if (0 <= selectedItem && selectedItem < this.gameplayAffinities.Count) {
         return this.gameplayAffinities[selectedItem];
       }
-      return (FactionAffinity)null;
+      return null;
     }
   }
 
@@ -44,7 +44,7 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
       if (0 <= selectedItem && selectedItem < this.visualAffinities.Count) {
         return this.visualAffinities[selectedItem];
       }
-      return (PopulationDefinition)null;
+      return null;
     }
   }
 
@@ -60,7 +60,7 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
   public string LocalizedName {
     get {
       // Name and author are trimmed, but the description is returned as typed.
-      return ((AgeControlTextArea)this.NameTextField).Label.Text.Trim();
+      return this.NameTextField.Label.Text.Trim();
     }
   }
 
@@ -72,7 +72,7 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
 
   public string Author {
     get {
-      return ((AgeControlTextArea)this.AuthorTextField).Label.Text.Trim();
+      return this.AuthorTextField.Label.Text.Trim();
     }
   }
 
@@ -80,37 +80,37 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
     get {
       if (this.AffinityMapping != null) {
         AffinityGuiElement guiElement = Gui.GetGuiElement<AffinityGuiElement>(this.AffinityMapping.Name);
-        Gui.Assert((object)guiElement != null, "No AffinityGuiElement found for {0}", new object[1] {
-          (object)this.AffinityMapping.Name
+        Gui.Assert(guiElement != null, "No AffinityGuiElement found for {0}", new object[1] {
+          this.AffinityMapping.Name
         });
         return guiElement;
       }
-      return (AffinityGuiElement)null;
+      return null;
     }
   }
 
   public override void ResetFaction() {
-    int gameplayAffinityIndex = this.gameplayAffinities.FindIndex((Predicate<FactionAffinity>)(obj =>
+    int gameplayAffinityIndex = this.gameplayAffinities.FindIndex(obj =>
     {
-      if (obj != null)
-        return obj.Name == this.InitialFaction.Affinity.Name;
-      return false;
-    }));
+        if (obj != null)
+            return obj.Name == this.InitialFaction.Affinity.Name;
+        return false;
+    });
     Gui.Assert(gameplayAffinityIndex >= 0, "Invalid GameplayAffinity {0}", new object[1] {
-      (object)this.InitialFaction.Affinity.Name
+      this.InitialFaction.Affinity.Name
     });
     // A gameplay affinity that is not in the list falls back to the first entry.
     this.GameplayAffinityDroplist.SelectedItem = Mathf.Max(0, gameplayAffinityIndex);
     PopulationDefinition populationDefinition = this.InitialFaction.FindMajorPopulation();
     StaticString affinityMapping = (StaticString)populationDefinition.AffinityMapping;
-    int index = this.visualAffinities.FindIndex((Predicate<PopulationDefinition>)(obj => obj.AffinityMapping.Name == affinityMapping));
+    int index = this.visualAffinities.FindIndex(obj => obj.AffinityMapping.Name == affinityMapping);
     Gui.Assert(index >= 0, "Invalid VisualAffinity {0}", new object[1] {
-      (object)affinityMapping
+      affinityMapping
     });
     this.VisualAffinityDroplist.SelectedItem = index;
     // Drops the cached mapping so BindPortrait below resolves it from the newly selected visual
     // affinity, not the previous one.
-    this.affinityMapping = (FactionAffinityMapping)null;
+    this.affinityMapping = null;
     this.NameTextField.ReplaceInputText(this.CreationMode ? string.Empty : this.InitialFaction.LocalizedName);
     this.DescriptionTextField.Label.Text = this.CreationMode ? string.Empty : this.InitialFaction.LocalizedDescription;
     string text = this.InitialFaction.Author;
@@ -163,7 +163,7 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
                 GuiFactionTrait guiFactionTrait = Gui.GuiWrapperProviderService.GetGuiFactionTrait(factionTrait.Name);
                 this.gameplayAffinities.Add(factionTrait as FactionAffinity);
                 gameplayLabels.Add(guiFactionTrait.GetFullTitle(true, false));
-                gameplayTooltips.Add(new AgeTooltipTarget((object)guiFactionTrait, guiFactionTrait.TooltipClass, (object)null, Gui.FormatFailureInfo(string.Empty, failureInfo)));
+                gameplayTooltips.Add(new AgeTooltipTarget(guiFactionTrait, guiFactionTrait.TooltipClass, null, Gui.FormatFailureInfo(string.Empty, failureInfo)));
                 gameplayEnables.Add(isAvailable);
             }
         } else if (factionTrait.Category == FactionTrait.CategoryAffinityMapping && factionTrait.SubCategory == FactionAffinityMapping.SubCategoryMajor) {
@@ -173,10 +173,10 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
                 if (populationDefinition.IsStandard && populationDefinition.AffinityMapping.Name == factionTrait.Name) {
                     this.visualAffinities.Add(populationDefinition);
                     GuiPopulationDefinition guiPopulationDefinition = Gui.GuiWrapperProviderService.GetGuiPopulationDefinition(populationDefinition.Name);
-                    visualLabels.Add(string.Format(CustomFactionPanel.TraitCostFormat, (object)guiPopulationDefinition.GetFullTitle(true, true), (object)GuiFactionTrait.FormatCost(factionTrait.Cost)));
+                    visualLabels.Add(string.Format(CustomFactionPanel.TraitCostFormat, guiPopulationDefinition.GetFullTitle(true, true), GuiFactionTrait.FormatCost(factionTrait.Cost)));
                     // The failureInfo and isAvailable belong to the mapping trait, so every population
                     // under one mapping shares its content availability.
-                    visualTooltips.Add(new AgeTooltipTarget((object)guiPopulationDefinition, "PopulationModel", (object)null, Gui.FormatFailureInfo(string.Empty, failureInfo)));
+                    visualTooltips.Add(new AgeTooltipTarget(guiPopulationDefinition, "PopulationModel", null, Gui.FormatFailureInfo(string.Empty, failureInfo)));
                     visualEnables.Add(isAvailable);
                 }
             }
@@ -185,11 +185,11 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
 
     // Labels, tooltips and enables are parallel lists in cache order. Droplist index i must map to
     // gameplayAffinities[i] or visualAffinities[i], which the selection getters rely on.
-    this.GameplayAffinityDroplist.SetLabels((IEnumerable<string>)gameplayLabels);
-    this.GameplayAffinityDroplist.SetTooltipTargets((IEnumerable<AgeTooltipTarget>)gameplayTooltips);
+    this.GameplayAffinityDroplist.SetLabels(gameplayLabels);
+    this.GameplayAffinityDroplist.SetTooltipTargets(gameplayTooltips);
     this.GameplayAffinityDroplist.SetEnables(gameplayEnables, true);
-    this.VisualAffinityDroplist.SetLabels((IEnumerable<string>)visualLabels);
-    this.VisualAffinityDroplist.SetTooltipTargets((IEnumerable<AgeTooltipTarget>)visualTooltips);
+    this.VisualAffinityDroplist.SetLabels(visualLabels);
+    this.VisualAffinityDroplist.SetTooltipTargets(visualTooltips);
     this.VisualAffinityDroplist.SetEnables(visualEnables, true);
   }
 
@@ -202,9 +202,9 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
     // The still portrait is hidden and the animated one unbound before either is set up again.
     this.UnbindPortrait();
     AffinityGuiElement affinityGuiElement = this.AffinityGuiElement;
-    this.StillPortrait.Image = Gui.GetTexture((GuiElement)affinityGuiElement, Gui.ImageSize.LeaderPortrait, (Texture2D)null);
+    this.StillPortrait.Image = Gui.GetTexture(affinityGuiElement, Gui.ImageSize.LeaderPortrait, null);
     GameObject gameObject = affinityGuiElement.LoadModel();
-    if ((UnityEngine.Object)gameObject != (UnityEngine.Object)null) {
+    if (gameObject != null) {
       this.AnimatedPortrait.AgeTransform.Visible = true;
       this.AnimatedPortrait.Bind(gameObject, null, true, true, null, null, null);
     } else
@@ -220,12 +220,12 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
 
   private void OnLocalizedNameChangedCb(GameObject sender = null) {
     // The raw, untrimmed label text is sent, unlike LocalizedName.
-    this.Client.NotifyLocalizedNameChanged(((AgeControlTextArea)this.NameTextField).Label.Text);
+    this.Client.NotifyLocalizedNameChanged(this.NameTextField.Label.Text);
   }
 
   private void OnTextFieldValidateCb(GameObject sender = null) {
     // Clearing the focused control ends text entry when the field is validated.
-    AgeManager.Instance.FocusedControl = (AgeControl)null;
+    AgeManager.Instance.FocusedControl = null;
   }
 
   private void OnGameplayAffinityPickedCb(GameObject sender = null) {
@@ -235,7 +235,7 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
   private void OnVisualAffinityPickedCb(GameObject sender = null) {
     // The cache is cleared before notifying, so the client receives the mapping of the new
     // population.
-    this.affinityMapping = (FactionAffinityMapping)null;
+    this.affinityMapping = null;
     this.Client.NotifyVisualAffinityChanged(this.PopulationModel, this.AffinityMapping);
     this.BindPortrait();
   }

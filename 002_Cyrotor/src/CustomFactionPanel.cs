@@ -635,7 +635,7 @@ public class CustomFactionPanel : GuiPanel, ICustomFactionCreator
                     }
                     else if (politicsDef.Name == opponentInitialPolitics.Name)
                     {
-                        weight = (float)opponentSenatorCount;
+                        weight = opponentSenatorCount;
                     }
                     weights.Add(new FactionTraitStartingSenate.PoliticsWeight(politicsDef.Name, weight));
                 }

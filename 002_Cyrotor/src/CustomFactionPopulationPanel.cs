@@ -392,7 +392,7 @@ public class CustomFactionPopulationPanel : CustomFactionSubPanel
 
         for (int i = 0; i < traitsList.Count; i++)
         {
-            GuiPopulationTrait guitrait = (GuiPopulationTrait)traitsList[i];
+            GuiPopulationTrait guitrait = traitsList[i];
             FailureInfo failureInfo = null;
             // The None entry is always enabled. Traits not covered by owned downloadable content
             // are disabled, and the reason goes into their tooltip.

@@ -43,7 +43,7 @@ public class DamageGaugeCell : GuiBehaviour
         if (AgeTransform.Height >= Icon.AgeTransform.Height)
         {
             Icon.Visible = true;
-            Icon.Image = Gui.GetTexture(damageData.DamageType, Gui.ImageSize.Medium, (Texture2D)null);
+            Icon.Image = Gui.GetTexture(damageData.DamageType, Gui.ImageSize.Medium, null);
         }
         else
         {

@@ -133,7 +133,7 @@ public class DashRendererManager : GalaxyViewTechniqueAncillary, IService
 			int index = dashIndex;
 			// The dash index is stored in the vertex color: low byte in r, next byte in g.
 			// Example: dash 300 gives r = 44, g = 1.
-			Color32 color = new Color32((byte)(index & lowMask), (byte)((index & hightMask) >> 8), (byte)0, (byte)0);
+			Color32 color = new Color32((byte)(index & lowMask), (byte)((index & hightMask) >> 8), 0, 0);
 
 			// Four rows stacked in y: bottom edge, two coincident middle rows, and top edge. The
 			// middle quad has zero height, but its v jumps from 0 to 1, while the outer quads keep

@@ -52,31 +52,31 @@ public class DebugEmpireLine : GuiBehaviour
     /// </summary>
     private void OnSwapCb(Object obj = null)
     {
-        if ((Object)this.client != (Object)null)
-            this.client.SendMessage("OnSwapCenterEmpire", (object)this.OtherGuiEmpire);
+        if (this.client != null)
+            this.client.SendMessage("OnSwapCenterEmpire", this.OtherGuiEmpire);
     }
 
     private void OnWarCb(Object obj = null)
     {
-        if ((Object)this.client != (Object)null)
-            this.client.SendMessage("OnChangeStateToWar", (object)this);
+        if (this.client != null)
+            this.client.SendMessage("OnChangeStateToWar", this);
     }
 
     private void OnColdWarCb(Object obj = null)
     {
-        if ((Object)this.client != (Object)null)
-            this.client.SendMessage("OnChangeStateToColdWar", (object)this);
+        if (this.client != null)
+            this.client.SendMessage("OnChangeStateToColdWar", this);
     }
 
     private void OnPeaceCb(Object obj = null)
     {
-        if ((Object)this.client != (Object)null)
-            this.client.SendMessage("OnChangeStateToPeace", (object)this);
+        if (this.client != null)
+            this.client.SendMessage("OnChangeStateToPeace", this);
     }
 
     private void OnAllianceCb(Object obj = null)
     {
-        if ((Object)this.client != (Object)null)
-            this.client.SendMessage("OnChangeStateToAlliance", (object)this);
+        if (this.client != null)
+            this.client.SendMessage("OnChangeStateToAlliance", this);
     }
 }

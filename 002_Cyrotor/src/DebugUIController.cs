@@ -125,11 +125,11 @@ public class DebugUIController : Cyrotor.Unity.Framework.Behaviour, IDebugUIWind
 		{
 			if (this.Background != null)
 			{
-				GUI.DrawTexture(new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), this.Background);
+				GUI.DrawTexture(new Rect(0f, 0f, Screen.width, Screen.height), this.Background);
 			}
 			// A full-screen button behind the windows catches clicks on empty space. Hiding and
 			// then showing MainMenu runs its OnHide/OnShow again.
-			if (GUI.Button(new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), string.Empty, this.BackButtonStyle))
+			if (GUI.Button(new Rect(0f, 0f, Screen.width, Screen.height), string.Empty, this.BackButtonStyle))
 			{
 				this.MainMenu.Setvisible(false, null);
 				this.MainMenu.Setvisible(true, null);
@@ -146,11 +146,11 @@ public class DebugUIController : Cyrotor.Unity.Framework.Behaviour, IDebugUIWind
 			this.MainMenu.Setvisible(visible, null);
 			if (visible)
 			{
-				((IGuiService)Gui.GuiService).ShowWindow<DebugUIGlobalButtonWindow>(false);
+                Gui.GuiService.ShowWindow<DebugUIGlobalButtonWindow>(false);
 			}
 			else
 			{
-				((IGuiService)Gui.GuiService).HideWindow<DebugUIGlobalButtonWindow>(false);
+                Gui.GuiService.HideWindow<DebugUIGlobalButtonWindow>(false);
 			}
 		}
 		// This runs on every hide request, even when the overlay is already hidden. Pinned windows

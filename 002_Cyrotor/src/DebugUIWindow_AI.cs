@@ -38,7 +38,7 @@ public class DebugUIWindow_AI : DebugUIWindow_Draggable
 	protected override void Awake()
 	{
 		this.size = new Vector2(200, 300);
-		this.reloadButton = new GUIContent((Texture)this.reloadButtonTexture, "Reload AI dll");
+		this.reloadButton = new GUIContent(this.reloadButtonTexture, "Reload AI dll");
 	}
 
 	protected override void RenderWindowBody()

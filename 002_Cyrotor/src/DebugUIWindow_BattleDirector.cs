@@ -43,7 +43,7 @@ public class DebugUIWindow_BattleDirector : DebugUIWindow_Draggable
 		{
 			return false;
 		}
-		this.currentDirector = new WeakReference<Director>((Director)this.currentGalaxyEncounter.Target.Director);
+		this.currentDirector = new WeakReference<Director>(this.currentGalaxyEncounter.Target.Director);
 		return this.currentDirector != null && this.currentDirector.IsAlive;
 	}
 

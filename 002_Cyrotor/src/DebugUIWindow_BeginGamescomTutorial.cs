@@ -41,7 +41,7 @@ public class DebugUIWindow_BeginGamescomTutorial : DebugUIWindow_Draggable
 				this.DescriptorName
 			});
 		}
-		((SimulationObjectWrapper)Gui.PlayerEmpire).AddDescriptor(descriptor, false);
+        Gui.PlayerEmpire.AddDescriptor(descriptor, false);
 		IQuestManagementService service = Services.GetService<IQuestManagementService>();
 		Gui.AssertNotNull(service);
 		IDatabase<TutorialDefinition> database2 = Databases.GetDatabase<TutorialDefinition>(false);

@@ -58,7 +58,7 @@ public class DebugUIWindow_Diplomacy : DebugUIWindow_Draggable
 		{
 			Color color = GUI.color;
 			GUI.color = this.empire.Color;
-			GUILayout.Box(((SimulationObjectWrapper)this.empire).Name, DebugUIController.ContentSkin.GetStyle("ClearBox"), new GUILayoutOption[0]);
+			GUILayout.Box(this.empire.Name, DebugUIController.ContentSkin.GetStyle("ClearBox"), new GUILayoutOption[0]);
 			GUI.color = color;
 		}
 		this.scrollPosition = GUILayout.BeginScrollView(this.scrollPosition, new GUILayoutOption[0]);

@@ -134,7 +134,7 @@ public abstract class DebugUIWindow_Draggable : DebugUIWindow
 	{
 		if (this.isFullScreen)
 		{
-			this.currentSize = new Vector2((float)Screen.width, (float)Screen.height);
+			this.currentSize = new Vector2(Screen.width, Screen.height);
 			this.currentAnchor = new Vector2(0f, 0f);
 		}
 		else

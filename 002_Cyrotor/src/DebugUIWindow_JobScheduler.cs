@@ -80,7 +80,7 @@ public class DebugUIWindow_JobScheduler : DebugUIWindow_Draggable
     private void RenderJob(JobStatus jobStatus)
     {
         // The runtime type name of the job is shown, or "null" when the status has no job.
-        string jobTypeInfo = (jobStatus.Job != null) ? ((object)jobStatus.Job).GetType().ToString() : "null";
+        string jobTypeInfo = (jobStatus.Job != null) ? jobStatus.Job.GetType().ToString() : "null";
         var jobDebugInfo = jobStatus.Job as IJobDebugInfo;
         // Extra text is appended only when the job exposes a non-empty debug string, for example
         // "SomeJob (step 3)".

@@ -92,7 +92,7 @@ public class DebugUIWindow_QuestVariables : DebugUIWindow_Draggable
                             GUILayout.BeginHorizontal(GUILayout.Width(500f));
                             bool modified = false;
 
-                            var varDef = quest.QuestDefinition.GetVariableDefinitionByName(variable.Name, null, null) as QuestVariableDefinition;
+                            var varDef = quest.QuestDefinition.GetVariableDefinitionByName(variable.Name, null, null);
                             // SendToClient variables skip the int and float attempts. They can
                             // only be edited when they hold a string, and that edit is also pushed
                             // as a localization update. Other variables are offered as the first

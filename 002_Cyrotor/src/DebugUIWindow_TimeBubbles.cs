@@ -71,7 +71,7 @@ public class DebugUIWindow_TimeBubbles : DebugUIWindow_Draggable
 		base.Awake();
 		// Height follows the screen, less a 10 pixel margin. It is set once in Awake, so a later
 		// screen resize is not followed.
-		this.size = new Vector2(480f, (float)(Screen.height - 10));
+		this.size = new Vector2(480f, Screen.height - 10);
 	}
 
 	/// <summary>
@@ -93,7 +93,7 @@ public class DebugUIWindow_TimeBubbles : DebugUIWindow_Draggable
 				ColonizedStarSystem[] starSystems = agency.ColonizedStarSystems.OrderBy(starSystem => starSystem.LocalizedName).ToArray();
 				for (int index = 0; index < starSystems.Length; index++)
 				{
-					this.nodes.Add((GameNode)starSystems[index].Node);
+					this.nodes.Add(starSystems[index].Node);
 					this.nodeColors.Add(empire.Color);
 				}
 			}

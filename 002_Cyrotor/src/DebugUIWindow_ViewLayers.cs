@@ -66,8 +66,8 @@ public class DebugUIWindow_ViewLayers : DebugUIWindow_Draggable
 		Session session = (Session)sessionService.Session;
 		// Either side of the session may be absent. A missing side leaves its state null, and its
 		// line is then hidden.
-		this.serverState = (session.GameServer != null) ? ((IGameInterface)session.GameServer).CurrentState : null;
-		this.clientState = (session.GameClient != null) ? ((IGameInterface)session.GameClient).CurrentState : null;
+		this.serverState = (session.GameServer != null) ? session.GameServer.CurrentState : null;
+		this.clientState = (session.GameClient != null) ? session.GameClient.CurrentState : null;
 		return true;
 	}
 

@@ -101,7 +101,7 @@ public class DebugUIWindows_TemporaryEffects : DebugUIWindow_Draggable
 				{
 					var color = GUI.color;
 					GUI.color = Empire.Color;
-					GUILayout.Box(((SimulationObjectWrapper)this.Empire).Name, DebugUIController.ContentSkin.GetStyle("ClearBox"));
+					GUILayout.Box(this.Empire.Name, DebugUIController.ContentSkin.GetStyle("ClearBox"));
 					GUI.color = color;
 				}
 				this.RenderEmpire();

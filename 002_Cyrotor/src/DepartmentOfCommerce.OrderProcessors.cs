@@ -200,7 +200,7 @@ public partial class DepartmentOfCommerce
         if (tradingCompanyImprovementDefinition.Costs != null && tradingCompanyImprovementDefinition.Costs.Length > 0)
         {
             ConstructionResourceStock[] resourceStocks = new ConstructionResourceStock[tradingCompanyImprovementDefinition.Costs.Length];
-            ICostResolutionContext costResolutionContext = this.empire as ICostResolutionContext;
+            ICostResolutionContext costResolutionContext = this.empire;
             DepartmentOfTheTreasury treasury = this.empire.GetAgency<DepartmentOfTheTreasury>();
             Game.AssertNotNull(treasury);
 
@@ -244,7 +244,7 @@ public partial class DepartmentOfCommerce
         // Resources
         if (order.ResourceStocks != null && order.ResourceStocks.Length > 0)
         {
-            ICostResolutionContext costResolutionContext = this.empire as ICostResolutionContext;
+            ICostResolutionContext costResolutionContext = this.empire;
             DepartmentOfTheTreasury treasury = this.empire.GetAgency<DepartmentOfTheTreasury>();
             Game.AssertNotNull(treasury);
 

@@ -973,7 +973,7 @@ public partial class DepartmentOfCommerce : Agency, IGameStateUpdatable<GameClie
         }
 
         // Register to OnDepartmentTradingRoutesChange event for other departments.
-        Game concreteGame = (game as Cyrotor.Unity.Game.Game) as Game;
+        Game concreteGame = game as Game;
         foreach (MajorEmpire empire in concreteGame.EnumerableMajorEmpires)
         {
             if (empire == this.empire)

@@ -238,7 +238,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			for (int j = 0; j < shipDesign.UnlockPrerequisites.Length; j++)
 			{
 				Cyrotor.Unity.Framework.Prerequisite prerequisite = shipDesign.UnlockPrerequisites[j];
-				if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite((empire as SimulationObjectWrapper).SimulationObject, prerequisite))
+				if (!Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite(empire.SimulationObject, prerequisite))
 				{
 					// Any unmet prerequisite skips the design without recording it, so a later
 					// call can still upgrade it.
@@ -333,7 +333,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 	{
 		IEventService service = Services.GetService<IEventService>();
 		Game.AssertNotNull(service);
-		service.Notify(new EventGameplayUnlockedMilitary(empire as Empire));
+		service.Notify(new EventGameplayUnlockedMilitary(empire));
 	}
 
 	private void DepartmentOfDefense_ShipDesignConstructionchange(object sender, ConstructionChangeEventArgs e)

@@ -545,22 +545,22 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             }
             if (ships[i].Garrison != null && ships[i].Garrison.IsReadOnly)
             {
-                failureInfo = new FailureInfo(FailureFlags.OneOfFleetsCannotBeModified, (object)ships[i].Garrison.LocalizedName);
+                failureInfo = new FailureInfo(FailureFlags.OneOfFleetsCannotBeModified, ships[i].Garrison.LocalizedName);
                 return false;
             }
             if (ships[i].Garrison != null && ships[i].Garrison.IsLocked)
             {
-                failureInfo = new FailureInfo(FailureFlags.SystemIsBeingFrozen, (object)ships[i].Garrison.LocalizedName);
+                failureInfo = new FailureInfo(FailureFlags.SystemIsBeingFrozen, ships[i].Garrison.LocalizedName);
                 return false;
             }
             if (ships[i].Garrison != null && ships[i].Garrison.IsDisbandOnly)
             {
-                failureInfo = new FailureInfo(FailureFlags.OneOfFleetsCannotBeModified, (object)ships[i].Garrison.LocalizedName);
+                failureInfo = new FailureInfo(FailureFlags.OneOfFleetsCannotBeModified, ships[i].Garrison.LocalizedName);
                 return false;
             }
             if (ships[i].AlwaysInSameFleet)
             {
-                failureInfo = new FailureInfo(FailureFlags.ShipCannotBeReassigned, (object)ships[i].ShipDesign.LocalizedName);
+                failureInfo = new FailureInfo(FailureFlags.ShipCannotBeReassigned, ships[i].ShipDesign.LocalizedName);
                 return false;
             }
             if (ships[i].Garrison.IsLocked)
@@ -648,7 +648,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         }
         if (destinationGarrison.IsReadOnly || destinationGarrison.IsDisbandOnly)
         {
-            failureInfo = new FailureInfo(FailureFlags.OneOfFleetsCannotBeModified, (object)destinationGarrison.LocalizedName);
+            failureInfo = new FailureInfo(FailureFlags.OneOfFleetsCannotBeModified, destinationGarrison.LocalizedName);
             return false;
         }
         if (destinationGarrison.IsLocked)
@@ -665,13 +665,13 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             }
             if (ships[i].Garrison != null && ships[i].Garrison.IsReadOnly)
             {
-                failureInfo = new FailureInfo(FailureFlags.OneOfFleetsCannotBeModified, (object)ships[i].Garrison.LocalizedName);
+                failureInfo = new FailureInfo(FailureFlags.OneOfFleetsCannotBeModified, ships[i].Garrison.LocalizedName);
                 return false;
             }
             // Ships from a disband-only garrison may still move into a hangar.
             if (ships[i].Garrison != null && ships[i].Garrison.IsDisbandOnly && !(destinationGarrison is Hangar))
             {
-                failureInfo = new FailureInfo(FailureFlags.OneOfFleetsCannotBeModified, (object)ships[i].Garrison.LocalizedName);
+                failureInfo = new FailureInfo(FailureFlags.OneOfFleetsCannotBeModified, ships[i].Garrison.LocalizedName);
                 return false;
             }
             if (ships[i].Garrison.IsLocked)
@@ -690,17 +690,17 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             {
                 if (destinationGarrison is Fleet)
                 {
-                    failureInfo = new FailureInfo(FailureFlags.ShipCannotBeReassigned, (object)ships[i].ShipDesign.LocalizedName);
+                    failureInfo = new FailureInfo(FailureFlags.ShipCannotBeReassigned, ships[i].ShipDesign.LocalizedName);
                 }
                 else
                 {
-                    failureInfo = new FailureInfo(FailureFlags.ShipCannotBeInHangar, (object)ships[i].ShipDesign.LocalizedName);
+                    failureInfo = new FailureInfo(FailureFlags.ShipCannotBeInHangar, ships[i].ShipDesign.LocalizedName);
                 }
                 return false;
             }
             if (ships[i].AlwaysInAFleet && destinationGarrison is Hangar)
             {
-                failureInfo = new FailureInfo(FailureFlags.ShipCannotBeInHangar, (object)ships[i].ShipDesign.LocalizedName);
+                failureInfo = new FailureInfo(FailureFlags.ShipCannotBeInHangar, ships[i].ShipDesign.LocalizedName);
                 return false;
             }
         }
@@ -766,12 +766,12 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         }
         if (ship.Garrison.IsReadOnly || ship.Garrison.IsDisbandOnly)
         {
-            failureInfo = new FailureInfo(FailureFlags.OneOfFleetsCannotBeModified, (object)ship.Garrison.LocalizedName);
+            failureInfo = new FailureInfo(FailureFlags.OneOfFleetsCannotBeModified, ship.Garrison.LocalizedName);
             return false;
         }
         if (!ship.CanBeScrapped)
         {
-            failureInfo = new FailureInfo(FailureFlags.ShipCannotBeScrapped, (object)ship.ShipDesign.LocalizedName);
+            failureInfo = new FailureInfo(FailureFlags.ShipCannotBeScrapped, ship.ShipDesign.LocalizedName);
             return false;
         }
         if (ship.Garrison.IsInEncounter)

@@ -169,7 +169,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
             try
             {
-                while (((IEnumerator)enumerator).MoveNext())
+                while (enumerator.MoveNext())
                 {
                     EntityAction privateerAction = enumerator.Current;
                     Order privateerOrder = new OrderEntityAction(this.empire.Index, privateerAction.Definition.Name, order.DestinationGarrisonGUID);
@@ -180,7 +180,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             {
                 if (enumerator != null)
                 {
-                    ((IDisposable)enumerator).Dispose();
+                    enumerator.Dispose();
                 }
             }
         }

@@ -249,7 +249,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                 wr.Write(fleet.NodePosition.IsValid ? fleet.NodePosition.NodeIndex : (short)0);
                 wr.Write(fleet.GalaxyPosition.X);
                 wr.Write(fleet.GalaxyPosition.Y);
-                wr.Write(fleet.SystemWhichInfluences != null ? (ulong)fleet.SystemWhichInfluences.GUID : (ulong)0);
+                wr.Write(fleet.SystemWhichInfluences != null ? (ulong)fleet.SystemWhichInfluences.GUID : 0);
             }
 
             for (int i = 0; i < probes.Count; i++)
@@ -744,7 +744,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             float share = remainingBudget;
             if (openEntityCount > 1)
             {
-                share /= (float)openEntityCount;
+                share /= openEntityCount;
             }
 
             for (int n = 0; n < this.entitiesWithManpower.Count; n++)

@@ -54,7 +54,7 @@ public class DepartmentOfDevelopment : Agency
     // nothing.
     if (this.unlockedEmpireImprovements.Contains(empireImprovement.Name))
       return false;
-    if (!PrerequisiteHelper.CheckPrerequisites((SimulationObject) this.empire, (IPrerequisiteProvider) empireImprovement))
+    if (!PrerequisiteHelper.CheckPrerequisites((SimulationObject) this.empire, empireImprovement))
       return false;
     // Descriptors are added without refreshing, then the empire is refreshed once after the whole
     // set is in place.
@@ -86,7 +86,7 @@ public class DepartmentOfDevelopment : Agency
     base.DumpAsText(content, indent);
     if (this.ActiveTemporaryEffects.Count <= 0)
       return;
-    content.AppendFormat("{0}[ActiveTemporaryEffects]\r\n", (object) indent);
+    content.AppendFormat("{0}[ActiveTemporaryEffects]\r\n", indent);
     for (int index = 0; index < this.ActiveTemporaryEffects.Count; ++index)
     {
       TemporaryEffect activeTemporaryEffect = this.ActiveTemporaryEffects[index];
@@ -95,14 +95,14 @@ public class DepartmentOfDevelopment : Agency
         str = str + (i == 0 ? string.Empty : ", ") + (string) activeTemporaryEffect.Targets[i].Name;
       // Shows elapsed/total turns. Total is recomputed from the current game speed, so with
       // Duration 10, multiplier 1.5 and 4 turns left this prints 11/15.
-      content.AppendFormat("{0} [{5}] {1,-40} {2}/{3} ({4})\r\n", (object) indent, (object) activeTemporaryEffect.Definition.Name, (object) (activeTemporaryEffect.Definition.GetDuration(this.empire) - activeTemporaryEffect.RemainingTurns), (object) activeTemporaryEffect.Definition.GetDuration(this.empire), (object) str, (object) index);
+      content.AppendFormat("{0} [{5}] {1,-40} {2}/{3} ({4})\r\n", indent, activeTemporaryEffect.Definition.Name, activeTemporaryEffect.Definition.GetDuration(this.empire) - activeTemporaryEffect.RemainingTurns, activeTemporaryEffect.Definition.GetDuration(this.empire), str, index);
     }
   }
 
   public override byte[] DumpAsBytes()
   {
     MemoryStream output = new MemoryStream();
-    using (BinaryWriter binaryWriter = new BinaryWriter((Stream) output))
+    using (BinaryWriter binaryWriter = new BinaryWriter(output))
     {
       binaryWriter.Write(base.DumpAsBytes());
       // Each record is written as index, definition name, remaining turns and scaled duration,
@@ -153,18 +153,18 @@ public class DepartmentOfDevelopment : Agency
     TemporaryEffectDefinition temporaryEffectDefinition;
     if (!this.temporaryEffectDefinitionsDatabase.TryGetValue(order.DefinitionName, out temporaryEffectDefinition))
     {
-      Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve TemporaryEffectDefinition '{2}'", (object) this.empire, (object) order.GetType(), (object) order.DefinitionName);
+      Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve TemporaryEffectDefinition '{2}'", this.empire, order.GetType(), order.DefinitionName);
       return false;
     }
     IGameEntity gameEntity;
     if (!this.gameEntityRepositoryService.TryGetValue(order.TargetGUID, out gameEntity))
     {
-      Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", (object) this.empire, (object) order.GetType(), (object) order.TargetGUID);
+      Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", this.empire, order.GetType(), order.TargetGUID);
       return false;
     }
     if (!(gameEntity is SimulationObjectWrapper))
     {
-      Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is not a SimulationObjectWrapper.", (object) this.empire, (object) order.GetType(), (object) gameEntity);
+      Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is not a SimulationObjectWrapper.", this.empire, order.GetType(), gameEntity);
       return false;
     }
     return true;
@@ -179,13 +179,13 @@ public class DepartmentOfDevelopment : Agency
     IGameEntity gameEntity;
     if (!this.gameEntityRepositoryService.TryGetValue(order.TargetGUID, out gameEntity))
     {
-      Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity #{2}", (object) this.empire, (object) order.GetType(), (object) order.TargetGUID);
+      Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity #{2}", this.empire, order.GetType(), order.TargetGUID);
     }
     else
     {
       SimulationObjectWrapper context = gameEntity as SimulationObjectWrapper;
       if (context == null)
-        Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: {2} is not a SimulationObjectWrapper.", (object) this.empire, (object) order.GetType(), (object) gameEntity);
+        Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: {2} is not a SimulationObjectWrapper.", this.empire, order.GetType(), gameEntity);
       else
         this.StartTemporaryEffect(order.DefinitionName, context);
     }
@@ -272,7 +272,7 @@ public class DepartmentOfDevelopment : Agency
     {
       TemporaryEffectRelation temporaryEffect = this.temporaryEffects[index] as TemporaryEffectRelation;
       if (temporaryEffect != null)
-        this.EndTemporaryEffect((TemporaryEffect) temporaryEffect, false);
+        this.EndTemporaryEffect(temporaryEffect, false);
     }
   }
 
@@ -296,7 +296,7 @@ public class DepartmentOfDevelopment : Agency
 
   protected override IEnumerator OnInitialize()
   {
-    yield return (object) base.OnInitialize();
+    yield return base.OnInitialize();
     this.temporaryEffectDefinitionsDatabase = Databases.GetDatabase<TemporaryEffectDefinition>(false);
     this.EventService = Services.GetServiceWeakRef<IEventService>();
     Game.Assert(this.EventService.Target != null && this.EventService.IsAlive);
@@ -312,21 +312,21 @@ public class DepartmentOfDevelopment : Agency
   protected override void OnRelease()
   {
     base.OnRelease();
-    this.EventService = (Cyrotor.WeakReference<IEventService>) null;
+    this.EventService = null;
     if (this.temporaryEffects != null)
     {
       this.temporaryEffects.Clear();
-      this.temporaryEffects = (List<TemporaryEffect>) null;
+      this.temporaryEffects = null;
     }
     if (this.gameEntityRepositoryService == null)
       return;
     this.gameEntityRepositoryService.GameEntityRepositoryChange -= new EventHandler<GameEntityRepositoryChangeEventArgs>(this.GameEntityRepositoryService_GameEntityRepositoryChange);
-    this.gameEntityRepositoryService = (IGameEntityRepositoryService) null;
+    this.gameEntityRepositoryService = null;
   }
 
   protected override IEnumerator OnLoadGame(Cyrotor.Unity.Game.Game game)
   {
-    yield return (object) base.OnLoadGame(game);
+    yield return base.OnLoadGame(game);
     // Backwards walk because effects whose context or targets cannot be rebuilt are dropped.
     // Dropped effects raise no end notification.
     for (int index = this.temporaryEffects.Count - 1; index >= 0; --index)
@@ -373,16 +373,16 @@ public class DepartmentOfDevelopment : Agency
       switch (action)
       {
         case CollectionChangeAction.Add:
-          this.EventService.Target.Notify((GameEvent) new EventTemporaryEffectStarted(this.empire, element));
+          this.EventService.Target.Notify(new EventTemporaryEffectStarted(this.empire, element));
           break;
         case CollectionChangeAction.Remove:
-          this.EventService.Target.Notify((GameEvent) new EventTemporaryEffectEnded(this.empire, element));
+          this.EventService.Target.Notify(new EventTemporaryEffectEnded(this.empire, element));
           break;
       }
     }
     if (this.OnTemporaryEffectCollectionChanged == null)
       return;
-    this.OnTemporaryEffectCollectionChanged((object) this, new CollectionChangeEventArgs(action, (object) element));
+    this.OnTemporaryEffectCollectionChanged(this, new CollectionChangeEventArgs(action, element));
   }
 
   /// <summary>

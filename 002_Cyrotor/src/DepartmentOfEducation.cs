@@ -376,7 +376,7 @@ public class DepartmentOfEducation : Agency
 			var hero = this.activeHeroes[i];
 			if (hero.Ship == null || hero.Ship.SimulationObject == null)
 			{
-				Diagnostics.LogError("Trying to load a corrupted hero ship #{0} of empire {1}", (hero.Ship != null) ? (object)hero.Ship.GUID : null, this.empire.Index);
+				Diagnostics.LogError("Trying to load a corrupted hero ship #{0} of empire {1}", (hero.Ship != null) ? hero.Ship.GUID : null, this.empire.Index);
 				this.activeHeroes.RemoveAt(i);
 				hero.Dispose();
 			}
@@ -1366,7 +1366,7 @@ public class DepartmentOfEducation : Agency
 			// a threshold of 100 gives 2.5.
 			if (gaugePoints >= this.HeroUnlockThreshold)
 			{
-				this.Academy.QueueEmpireForHeroUnlock(this.empire as Empire, gauge.Index, gauge.GetPoints() / (float)this.HeroUnlockThreshold);
+				this.Academy.QueueEmpireForHeroUnlock(this.empire, gauge.Index, gauge.GetPoints() / this.HeroUnlockThreshold);
 			}
 		}
 		yield break;

@@ -1347,7 +1347,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             // tiers, 65 points give floor(0.65 × 5) = 3. 100 points give 5, which is clamped to
             // the last tier, 4.
             float f = value / 100f;
-            int index = Mathf.Min(Mathf.FloorToInt(f * (float)DepartmentOfForeignAffairs.minorRelationStateDescriptors.Count), DepartmentOfForeignAffairs.minorRelationStateDescriptors.Count - 1);
+            int index = Mathf.Min(Mathf.FloorToInt(f * minorRelationStateDescriptors.Count), DepartmentOfForeignAffairs.minorRelationStateDescriptors.Count - 1);
             simulationDescriptor = DepartmentOfForeignAffairs.minorRelationStateDescriptors[index];
         }
         else
@@ -2944,7 +2944,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 {
                     // Pirate relations with majors start from the pirates' average relation
                     // points.
-                    this.diplomaticRelations[l] = new PirateDiplomaticRelation(base.Empire.Index, l, 1f, (float)PiratesManager.AverageRelationPoints);
+                    this.diplomaticRelations[l] = new PirateDiplomaticRelation(base.Empire.Index, l, 1f, PiratesManager.AverageRelationPoints);
                 }
                 else if (this.empire is MinorEmpire && empire is MajorEmpire)
                 {
@@ -2989,7 +2989,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         {
             foreach (MajorEmpire majorEmpire in this.Game.EnumerableMajorEmpires)
             {
-                this.diplomaticRelations[majorEmpire.Index] = new PirateDiplomaticRelation(this.diplomaticRelations[majorEmpire.Index], (float)PiratesManager.AverageRelationPoints);
+                this.diplomaticRelations[majorEmpire.Index] = new PirateDiplomaticRelation(this.diplomaticRelations[majorEmpire.Index], PiratesManager.AverageRelationPoints);
             }
         }
         // The relation simulation is set up after the relations exist, because

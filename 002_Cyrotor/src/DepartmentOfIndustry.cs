@@ -2103,7 +2103,7 @@ public class DepartmentOfIndustry : Agency
                         constructible = bestConstructibleUpgrade;
                     }
                 }
-                if (categories.Contains(((ICategoryProvider)constructible).Category))
+                if (categories.Contains(constructible.Category))
                 {
                     if (!DepartmentOfIndustry.GetConstructiblesIgnoreList.Contains(constructible.Name))
                     {

@@ -429,7 +429,7 @@ public class DepartmentOfScience : Agency, ISerializable
 		{
 			Game.AssertNotNull(technologyStageDefinition.TechnologyQuadrant);
 			float actualStageNumber = this.researchSimulationObjectWrapper.GetPropertyValue(technologyStageDefinition.TechnologyQuadrant.ActualStageNumberPropertyName);
-			if (actualStageNumber < (float)technologyStageDefinition.StageNumber)
+			if (actualStageNumber < technologyStageDefinition.StageNumber)
 			{
 				this.researchSimulationObjectWrapper.SetPropertyBaseValue(technologyStageDefinition.TechnologyQuadrant.ActualStageNumberPropertyName, (float)technologyStageDefinition.StageNumber);
 			}
@@ -843,7 +843,7 @@ public class DepartmentOfScience : Agency, ISerializable
 	{
 		Game.AssertNotNull(this.ResearchQueue);
 		List<IStock> list = new List<IStock>();
-		Construction construction = this.ResearchQueue.Get(technologyDefinition) as Construction;
+		Construction construction = this.ResearchQueue.Get(technologyDefinition);
 		ICostProvider element = (ICostProvider)construction ?? technologyDefinition;
 		int result = 0;
 		float worstStock = 0f;
@@ -862,7 +862,7 @@ public class DepartmentOfScience : Agency, ISerializable
 		List<IStock> stocks = new List<IStock>();
 		for (int i = 0; i < technologyDefinitions.Length; i++)
 		{
-			Construction construction = this.ResearchQueue.Get(technologyDefinitions[i]) as Construction;
+			Construction construction = this.ResearchQueue.Get(technologyDefinitions[i]);
 			ICostProvider element = (ICostProvider)construction ?? technologyDefinitions[i];
 			int remainingTurns = 0;
 			float worstStock = 0f;
@@ -878,7 +878,7 @@ public class DepartmentOfScience : Agency, ISerializable
 	public int GetTechnologyRemainingTurn(TechnologyDefinition technologyDefinition, PrerequisiteContext prerequisiteContext)
 	{
 		Game.AssertNotNull(this.ResearchQueue);
-		Construction construction = this.ResearchQueue.Get(technologyDefinition) as Construction;
+		Construction construction = this.ResearchQueue.Get(technologyDefinition);
 		ICostProvider element = (ICostProvider)construction ?? technologyDefinition;
 		int result = 0;
 		DepartmentOfTheTreasury.GetRemainingTurns(this.empire, this.empire, technologyDefinition, technologyDefinition, element, prerequisiteContext, out result, ConstructionFlags.PrerequisiteAsArray);
@@ -893,10 +893,10 @@ public class DepartmentOfScience : Agency, ISerializable
 		}
 		Game.Assert(this.majorEmpiresCount > 0, "Invalid number of major empires");
 		int empiresTechnologyUnlocks = DepartmentOfScience.GetEmpiresTechnologyUnlocks(technologyDefinition.Name);
-		float unlockPercent = 100f * (float)empiresTechnologyUnlocks / (float)this.majorEmpiresCount;
+		float unlockPercent = 100f * empiresTechnologyUnlocks / this.majorEmpiresCount;
 		for (int i = 0; i < this.omniscienceThresholds.Length; i++)
 		{
-			if (unlockPercent <= (float)this.omniscienceThresholds[i])
+			if (unlockPercent <= this.omniscienceThresholds[i])
 			{
 				string text = "OmniscienceBonus" + this.omniscienceThresholds[i].ToString() + "PercentsOrLess";
 				SimulationDescriptor result;

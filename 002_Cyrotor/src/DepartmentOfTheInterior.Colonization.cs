@@ -353,7 +353,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			return null;
 		}
-		if (state == StarSystemState.Outpost && !this.colonizedStarSystemRepository.Target.CanSettleOutpost(this.empire, position, (List<FailureInfo>)null))
+		if (state == StarSystemState.Outpost && !this.colonizedStarSystemRepository.Target.CanSettleOutpost(this.empire, position, null))
 		{
 			return null;
 		}
@@ -423,7 +423,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				{
 					this.HomeSystemNode
 				});
-				if (entityActionContext != null && entityActionDefinition.CanBeExecuted(fleet, entityActionContext, (List<FailureInfo>)null))
+				if (entityActionContext != null && entityActionDefinition.CanBeExecuted(fleet, entityActionContext, null))
 				{
 					Order order = new OrderEntityAction(base.Empire.Index, entityActionDefinition, fleet, entityActionContext);
 					Ticket ticket = null;
@@ -494,7 +494,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			{
 				colonizedStarSystem.SetVisionActive(false, false);
 				colonizedStarSystem.SetVisionAndFogOfWarDirty();
-				base.Empire.GetAgency<DepartmentOfIndustry>().ClearConstructionQueue<ColonizedStarSystem>(colonizedStarSystem, (Construction)null);
+				base.Empire.GetAgency<DepartmentOfIndustry>().ClearConstructionQueue<ColonizedStarSystem>(colonizedStarSystem, null);
 			}
 		}
 		this.Empire.RemoveChild(colonizedStarSystem);

@@ -68,7 +68,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		}
 		// The empire simulation is refreshed before the node is told its colonization changed.
 		ColonizeExploitedStarSystemPlanet(order.ColonizedPlanetGUID, exploitedStarSystem, planet, mothership);
-		((SimulationObjectWrapper)empire).Refresh(false);
+        empire.Refresh(false);
 		planet.StarSystemNode.NotifyColonizationChanged();
 	}
 
@@ -104,7 +104,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		// transfer of -120 from EmpireMoney. The value is passed by ref, and the warning logs it
 		// as it stands after the call.
 		float value = 0f - order.MoneyCost;
-		if (!agency.IsTransferOfResourcePossible((SimulationObject)(SimulationObjectWrapper)base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref value))
+		if (!agency.IsTransferOfResourcePossible((SimulationObject)Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref value))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} {3}", base.Empire, order.GetType(), value, DepartmentOfTheTreasury.Resources.EmpireMoney);
 			return false;
@@ -131,14 +131,14 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			DepartmentOfTheTreasury agency = base.Empire.GetAgency<DepartmentOfTheTreasury>();
 			float moneyTransfer = 0f - order.MoneyCost;
-			if (!agency.TryTransferResources((SimulationObject)(SimulationObjectWrapper)base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, moneyTransfer))
+			if (!agency.TryTransferResources((SimulationObject)Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, moneyTransfer))
 			{
 				Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford {2} {3}", base.Empire, order.GetType(), moneyTransfer, DepartmentOfTheTreasury.Resources.EmpireMoney);
 				yield break;
 			}
 		}
-		((SimulationObjectWrapper)base.Empire).SetPropertyBaseValue(SimulationProperties.Empire.OutpostBuyoutCostTurnMalusStock, ((SimulationObjectWrapper)base.Empire).GetPropertyValue(SimulationProperties.Empire.MaximumOutpostBuyoutCostTurnMalus));
-		((SimulationObjectWrapper)base.Empire).Refresh(false);
+        Empire.SetPropertyBaseValue(SimulationProperties.Empire.OutpostBuyoutCostTurnMalusStock, Empire.GetPropertyValue(SimulationProperties.Empire.MaximumOutpostBuyoutCostTurnMalus));
+        Empire.Refresh(false);
 		IContextualDiplomacyService contextualDiplomacyService = Services.GetService<IContextualDiplomacyService>();
 		global::Game.AssertNotNull(contextualDiplomacyService);
 		contextualDiplomacyService.NotifySystemColonized(result);
@@ -313,7 +313,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			mothership.AttachToSystem(starSystem, owner);
 		}
-		((SimulationObjectWrapper)base.Empire).Refresh(false);
+        Empire.Refresh(false);
 		ITradingManagementService service = Services.GetService<ITradingManagementService>();
 		global::Game.AssertNotNull(service);
 		service.NotifyColonizationChanged();
@@ -547,7 +547,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			defenseAgency.BoardPopulationOnShip(ship, fleet);
 		}
 		// A failed refund is only logged, and the decolonization still goes ahead.
-		if (order.RefoundOutpostBuyout && !departmentOfTheTreasury.TryTransferResources((SimulationObject)(SimulationObjectWrapper)base.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, order.RefoundOutpostBuyoutAmount))
+		if (order.RefoundOutpostBuyout && !departmentOfTheTreasury.TryTransferResources((SimulationObject)Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, order.RefoundOutpostBuyoutAmount))
 		{
 			global::Game.LogError("Could not transfer {0} {1} to Empire#{2}.", order.RefoundOutpostBuyoutAmount, DepartmentOfTheTreasury.Resources.EmpireMoney, base.Empire.Index);
 		}

@@ -141,7 +141,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				}
 			}
 		}
-		return (float)reachedNodeCount / (float)countedNodeCount;
+		return reachedNodeCount / (float)countedNodeCount;
 	}
 
 	public void NotifyNodeExplorationStateChange(GameNode node, bool silent = false)
@@ -184,7 +184,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			for (int i = 0; i < this.discoveryMilestones.Length; i++)
 			{
 				int milestonePercent = this.discoveryMilestones[i];
-				if (previousProgressPercent < (float)milestonePercent && nodesExplorationProgressRatio * 100f >= (float)milestonePercent)
+				if (previousProgressPercent < milestonePercent && nodesExplorationProgressRatio * 100f >= milestonePercent)
 				{
 					IEventService service = Services.GetService<IEventService>();
 					Game.AssertNotNull(service);

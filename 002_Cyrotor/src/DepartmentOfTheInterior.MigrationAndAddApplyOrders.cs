@@ -5,7 +5,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     private void RetrieveManpowerFormulasTokensIFN() {
         if (enrollInfluenceCostFormulaTokens == null) {
             try {
-                string influenceCostFormula = (string)Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<string>(EnrollInfluenceCostFormulaRegistryKey);
+                string influenceCostFormula = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<string>(EnrollInfluenceCostFormulaRegistryKey);
                 enrollInfluenceCostFormulaTokens = Cyrotor.Unity.Framework.Interpreter.TokenizeToReversePolishNotation(influenceCostFormula);
             }
             catch (System.Exception ex) {
@@ -14,7 +14,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         if (enrollGrowthCostFormulaTokens == null) {
             try {
-                string growthCostFormula = (string)Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<string>(EnrollSystemGrowthCostFormulaRegistryKey);
+                string growthCostFormula = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<string>(EnrollSystemGrowthCostFormulaRegistryKey);
                 enrollGrowthCostFormulaTokens = Cyrotor.Unity.Framework.Interpreter.TokenizeToReversePolishNotation(growthCostFormula);
             }
             catch (System.Exception ex2) {
@@ -25,7 +25,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             return;
         }
         try {
-            string manpowerGainFormula = (string)Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<string>(EnrollManpowerGainFormulaRegistryKey);
+            string manpowerGainFormula = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<string>(EnrollManpowerGainFormulaRegistryKey);
             manpowerGainFormulaTokens = Cyrotor.Unity.Framework.Interpreter.TokenizeToReversePolishNotation(manpowerGainFormula);
         }
         catch (System.Exception ex3) {
@@ -96,7 +96,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             if (colonizedStarSystem.MigrationDestinationSystem != null && colonizedStarSystem.MovablePopulationCount > 0) {
                 colonizedStarSystem.GetGrowthLimits(out float minimumGrowth, out float maximumGrowth);
                 float growthThreshold = maximumGrowth - minimumGrowth;
-                global::Game.Assert(growthThreshold > 0f, "Invalid Growth threshold on {0}: {1}", (object)colonizedStarSystem, (object)growthThreshold);
+                global::Game.Assert(growthThreshold > 0f, "Invalid Growth threshold on {0}: {1}", colonizedStarSystem, growthThreshold);
                 if (colonizedStarSystem.SystemMigrationGrowthStock >= growthThreshold) {
                     Population populationWithHighestScoreOrHighestCount = GetPopulationWithHighestScoreOrHighestCount<Population>(colonizedStarSystem, null);
                     if (populationWithHighestScoreOrHighestCount != null) {
@@ -145,7 +145,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (HomeSystem == null) {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Empire has no HomeSystem.", new object[2] {
                 this.empire,
-                ((object)order).GetType()
+                order.GetType()
             });
             return false;
         }
@@ -154,7 +154,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (!database.TryGetValue(order.PoliticsName, out var _)) {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve PoliticsDefinition '{2}'", new object[3] {
                 this.empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 order.PoliticsName
             });
             return false;
@@ -162,7 +162,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (order.Count <= 0) {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Invalid count {2}", new object[3] {
                 this.empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 order.Count
             });
             return false;
@@ -175,7 +175,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (HomeSystem == null) {
             Cyrotor.Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Empire has no HomeSystem.", new object[2] {
                 this.empire,
-                ((object)order).GetType()
+                order.GetType()
             });
             yield break;
         }
@@ -184,7 +184,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (!database.TryGetValue(order.PoliticsName, out var value)) {
             Cyrotor.Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve PoliticsDefinition '{2}'", new object[3] {
                 this.empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 order.PoliticsName
             });
         }
@@ -200,7 +200,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (timeBubbleDefinition == null) {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve TimeBubbleDefinition '{2}'", new object[3] {
                 base.Empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 order.DefinitionName
             });
             return false;
@@ -208,7 +208,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (order.Count < 0 && (!TimeBubblesStock.TryGetValue(timeBubbleDefinition, out var value) || value + order.Count < 0)) {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Insufficient {2} stock", new object[3] {
                 base.Empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 order.DefinitionName
             });
             return false;
@@ -216,7 +216,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (TimeBubblesCount + order.Count > MaximumTimeBubblesCount) {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot add {2} {3} (max bubbles: {4})", new object[5] {
                 base.Empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 order.Count,
                 order.DefinitionName,
                 MaximumTimeBubblesCount
@@ -233,7 +233,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (value == null) {
             Cyrotor.Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve TimeBubbleDefinition '{2}'", new object[3] {
                 base.Empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 order.DefinitionName
             });
         }
@@ -246,7 +246,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (!PopulationsByAffinity.TryGetValue(order.PopulationName, out var value)) {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve population {2}", new object[3] {
                 this.empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 order.PopulationName
             });
             return false;
@@ -254,7 +254,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (value.Count <= 0) {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} count = 0", new object[3] {
                 this.empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 order.PopulationName
             });
             return false;
@@ -262,7 +262,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (!value.CanBeBoosted) {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} cannot be boosted", new object[3] {
                 this.empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 order.PopulationName
             });
             return false;
@@ -275,7 +275,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (!departmentOfTheTreasury.IsTransferOfResourcePossible(this.empire, populationBoostCost.ResourceName, ref stock)) {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} {3}", new object[4] {
                 this.empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 populationBoostCost.Stock,
                 populationBoostCost.ResourceName
             });
@@ -292,7 +292,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (!departmentOfTheTreasury.TryTransferResources(this.empire, order.ResourceName, order.Cost)) {
             Cyrotor.Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford {2} {3}", new object[4] {
                 this.empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 order.Cost,
                 order.ResourceName
             });
@@ -321,8 +321,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 Cyrotor.Diagnostics.LogError("Order preprocessing failed because the aspiration database can not be found.");
                 return false;
             }
-            if (name == (Cyrotor.StaticString)null || !database.TryGetValue(name, out value)) {
-                Cyrotor.Diagnostics.LogError("Order preprocessing failed because the desire '{0}' is not defined", (object)name);
+            if (name == null || !database.TryGetValue(name, out value)) {
+                Cyrotor.Diagnostics.LogError("Order preprocessing failed because the desire '{0}' is not defined", name);
                 return false;
             }
         }
@@ -332,7 +332,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         for (int index = 0; index < order.DesiresToApply.Count; index++) {
             OrderApplyPopulationDesires.DesireToApplyData desire = order.DesiresToApply[index];
             if (GetPopulationByAffinity(desire.Affinity) == null) {
-                Cyrotor.Diagnostics.LogWarning("Order processing failed because the affinity '{0}' is not present in the empire #{1}.", (object)desire.Affinity, (object)order.EmpireIndex);
+                Cyrotor.Diagnostics.LogWarning("Order processing failed because the affinity '{0}' is not present in the empire #{1}.", desire.Affinity, order.EmpireIndex);
                 yield break;
             }
             Cyrotor.StaticString name = desire.Name;
@@ -342,8 +342,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 Cyrotor.Diagnostics.LogWarning("Order processing failed because the aspiration database can not be found.");
                 yield break;
             }
-            if (name == (Cyrotor.StaticString)null || !aspirationsDatabase.TryGetValue(name, out aspiration)) {
-                Cyrotor.Diagnostics.LogWarning("Order processing failed because the desire '{0}' is not defined", (object)name);
+            if (name == null || !aspirationsDatabase.TryGetValue(name, out aspiration)) {
+                Cyrotor.Diagnostics.LogWarning("Order processing failed because the desire '{0}' is not defined", name);
                 yield break;
             }
             GetPopulationByAffinity(desire.Affinity).AddActiveAspiration(aspiration);
@@ -356,10 +356,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     private System.Collections.IEnumerator ApplyRebellionSuppressionActionProcessor(OrderApplyRebellionSuppressionAction order) {
         IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
         if (!service.TryGetValue<ColonizedStarSystem>(order.StarSystemGUID, out var value)) {
-            Cyrotor.Diagnostics.LogWarning("Order processing failed because StarSystemGUID '{0}' is unknown", (object)order.StarSystemGUID);
+            Cyrotor.Diagnostics.LogWarning("Order processing failed because StarSystemGUID '{0}' is unknown", order.StarSystemGUID);
         }
         else if (value.RebellionSuppressionActions == null) {
-            Cyrotor.Diagnostics.LogWarning("Order processing failed because RebellionSuppressionActions is uninitialized", (object)order.StarSystemGUID);
+            Cyrotor.Diagnostics.LogWarning("Order processing failed because RebellionSuppressionActions is uninitialized", order.StarSystemGUID);
         }
         else {
             for (int i = 0; i < value.RebellionSuppressionActions.Length; i++) {
@@ -371,21 +371,21 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 yield break;
             }
 
-            Cyrotor.Diagnostics.LogWarning("Order processing RebellionSuppressionAction '{0}' is unknown", (object)order.ActionName);
+            Cyrotor.Diagnostics.LogWarning("Order processing RebellionSuppressionAction '{0}' is unknown", order.ActionName);
         }
     }
     private bool AssimilatePopulationPreprocessor(OrderAssimilatePopulation order) {
         if (Cyrotor.StaticString.IsNullOrEmpty(order.AssimilatedPopulationAffinity)) {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Invalid AssimilatedPopulationAffinity", new object[2] {
                 this.empire,
-                ((object)order).GetType()
+                order.GetType()
             });
             return false;
         }
         if (!CanAssimilatePopulation(order.AssimilatedPopulationAffinity)) {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} cannot be assimilated.", new object[3] {
                 this.empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 order.AssimilatedPopulationAffinity
             });
             return false;
@@ -393,7 +393,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (!HasEnoughPopulationForAssimilation(order.AssimilatedPopulationAffinity)) {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Empire has not enough {2} population count.", new object[3] {
                 this.empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 order.AssimilatedPopulationAffinity
             });
             return false;
@@ -405,7 +405,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (Cyrotor.StaticString.IsNullOrEmpty(order.AssimilatedPopulationAffinity)) {
             Cyrotor.Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Invalid AssimilatedPopulationAffinity", new object[2] {
                 this.empire,
-                ((object)order).GetType()
+                order.GetType()
             });
         }
         else {
@@ -424,14 +424,14 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         Game game = service.Game as Game;
         global::Game.AssertNotNull(game);
         if (order.OldOwnerEmpireIndex < 0 || order.OldOwnerEmpireIndex >= game.Empires.Length) {
-            global::Game.LogWarning("Invalid old owner empire index ({0}).", (object)order.OldOwnerEmpireIndex);
+            global::Game.LogWarning("Invalid old owner empire index ({0}).", order.OldOwnerEmpireIndex);
             return false;
         }
         Empire empire = game.Empires[order.OldOwnerEmpireIndex];
         if (!DepartmentOfForeignAffairs.HasDiplomaticAbility(this.empire, empire, DiplomaticAbilityDefinition.Names.CaptureSystemsWithInfluence)) {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: DiplomaticAbility '{2}' required", new object[3] {
                 this.empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 DiplomaticAbilityDefinition.Names.CaptureSystemsWithInfluence
             });
             return false;
@@ -439,7 +439,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (!gameEntityRepository.Target.TryGetValue<ColonizedStarSystem>(order.ColonizedStarSystemGUID, out var value)) {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[3] {
                 this.empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 order.ColonizedStarSystemGUID
             });
             return false;
@@ -453,7 +453,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             if (!departmentOfTheTreasury.IsTransferOfResourcePossible(base.Empire.SimulationObject, order.ResourceName, ref stock)) {
                 Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} {3}", new object[4] {
                     this.empire,
-                    ((object)order).GetType(),
+                    order.GetType(),
                     order.BuyoutCost,
                     order.ResourceName
                 });
@@ -470,7 +470,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         if (!gameEntityRepository.Target.TryGetValue<ColonizedStarSystem>(order.ColonizedStarSystemGUID, out var value)) {
             Cyrotor.Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity #{2}", new object[3] {
                 this.empire,
-                ((object)order).GetType(),
+                order.GetType(),
                 order.ColonizedStarSystemGUID
             });
         }
@@ -478,7 +478,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             if (!order.Free && !departmentOfTheTreasury.TryTransferResources(base.Empire.SimulationObject, order.ResourceName, 0f - order.BuyoutCost)) {
                 Cyrotor.Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford {2} {3}", new object[4] {
                     this.empire,
-                    ((object)order).GetType(),
+                    order.GetType(),
                     order.BuyoutCost,
                     order.ResourceName
                 });

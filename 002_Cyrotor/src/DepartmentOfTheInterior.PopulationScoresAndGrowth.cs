@@ -115,7 +115,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		// A quarter of the system's population rebels, never less than one. Mathf.RoundToInt
 		// rounds halves to even: 10 pops gives round(2.5) = 2, 6 gives round(1.5) = 2, and 2 gives
 		// round(0.5) = 0, which is raised to 1.
-		int rebelCount = Mathf.Max(Mathf.RoundToInt((float)colonizedStarSystem.PopulationCount * 0.25f), 1);
+		int rebelCount = Mathf.Max(Mathf.RoundToInt(colonizedStarSystem.PopulationCount * 0.25f), 1);
 		if (rebelCount > 0)
 		{
 			// One entry per individual pop, so a random index favours affinities in proportion to
@@ -202,7 +202,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				DepartmentOfDomesticAffairs domesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
 				// The budget scales with the pops actually removed. Example: 3 pops at 50 power
 				// per population gives 150.
-				float powerBudget = (float)removedCount * domesticAffairs.Senate.GetPropertyValue(SimulationProperties.Senate.RebellionArmyMilitaryPowerPerPopulation);
+				float powerBudget = removedCount * domesticAffairs.Senate.GetPropertyValue(SimulationProperties.Senate.RebellionArmyMilitaryPowerPerPopulation);
 				List<ShipDesign> fleetDesigns = new List<ShipDesign>();
 				for (int l = 0; l < 2; l++)
 				{

@@ -678,7 +678,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         // Each rebellious system adds the Senate's per-turn increase, so 3 systems with an
         // increase of 2 give 6 per turn. With none, the value falls by a fixed amount.
         if (rebelliousSystemCount > 0)
-			return ((float)rebelliousSystemCount) * departmentOfDomesticAffairs.Senate.GetPropertyValue(SimulationProperties.Senate.RebellionEmpireIncreasePerTurn);
+			return rebelliousSystemCount * departmentOfDomesticAffairs.Senate.GetPropertyValue(SimulationProperties.Senate.RebellionEmpireIncreasePerTurn);
         else
 			return -departmentOfDomesticAffairs.Senate.GetPropertyValue(SimulationProperties.Senate.RebellionEmpireDecreasePerTurn);
 	}

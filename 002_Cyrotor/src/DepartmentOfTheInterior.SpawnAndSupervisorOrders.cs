@@ -303,7 +303,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		Game.AssertNotNull(game);
 		int empiresCount = game.EmpiresCount;
 		Curiosity curiosity = curiosityController.AddCuriosity(order.CuriosityGUID, curiosityDefinition, empiresCount, null);
-		((IRepositoryService<IGameEntity>)repository).Register(curiosity);
+        repository.Register(curiosity);
 		Game.Log("[Curiosities] Spawned Curiosity #{0} ({1}) on {2}", new object[]
 		{
 			curiosity.GUID,
@@ -562,7 +562,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		bool takesColony = colonizedStarSystem.PlanetsColonized.Count > 0 && agency.CanColonize && empire == displayedNewOwner;
 		// An empire that roots systems can take the colony only at a node linked to its root
 		// network. Otherwise the swap goes ahead without a colony.
-		if (takesColony && empire.CanRootSystems && !agency.IsNodeConnectedToRootNetwork((GameNode)colonizedStarSystem.Node))
+		if (takesColony && empire.CanRootSystems && !agency.IsNodeConnectedToRootNetwork(colonizedStarSystem.Node))
 		{
 			takesColony = false;
 		}

@@ -46,7 +46,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             // It is then disposed either way, so it is never left attached in a disposed state.
             if (base.Empire != null)
             {
-                ((SimulationObjectWrapper)base.Empire).RemoveChild(this.uniques);
+                Empire.RemoveChild(this.uniques);
             }
             this.uniques.Dispose();
             this.uniques = null;
@@ -312,9 +312,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 }
             }
         }
-        ((SimulationObjectWrapper)this.Empire).SetPropertyBaseValue<float>(SimulationProperties.Empire.NeighbouringMajorEmpiresCount, (float)knownMajorEmpires.Count);
-        ((SimulationObjectWrapper)this.Empire).SetPropertyBaseValue<float>(SimulationProperties.Empire.NeighbouringMinorEmpiresCount, (float)knownMinorEmpires.Count);
-        ((SimulationObjectWrapper)this.Empire).Refresh(false);
+        this.Empire.SetPropertyBaseValue<float>(SimulationProperties.Empire.NeighbouringMajorEmpiresCount, knownMajorEmpires.Count);
+        this.Empire.SetPropertyBaseValue<float>(SimulationProperties.Empire.NeighbouringMinorEmpiresCount, knownMinorEmpires.Count);
+        this.Empire.Refresh(false);
         yield break;
     }
 
@@ -354,7 +354,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         // Ceiling rounding means any part of a turn left still counts as a whole turn. For
         // example, 0.3 rounds to 1, so not free yet.
-        int turnsBeforeFreeSuperColonization = Mathf.CeilToInt(((SimulationObjectWrapper)this.Empire).GetPropertyValue(SimulationProperties.Empire.TurnsBeforeNextFreeSuperColonization));
+        int turnsBeforeFreeSuperColonization = Mathf.CeilToInt(this.Empire.GetPropertyValue(SimulationProperties.Empire.TurnsBeforeNextFreeSuperColonization));
         // Edge-triggered: notifies only on the turn the free colonization becomes available, not
         // on each turn it stays available.
         if (turnsBeforeFreeSuperColonization <= 0 && !this.superColonizationWasFree)
@@ -538,7 +538,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         lock (this.interpreterContext)
         {
             this.interpreterContext.Clear();
-            this.interpreterContext.Register("Empire", ((SimulationObjectWrapper)this.empire).SimulationObject);
+            this.interpreterContext.Register("Empire", this.empire.SimulationObject);
             try
             {
                 // Each formula is tokenized and run against the empire, and its result is given to
@@ -550,7 +550,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                     string name = (string)starSystemResourceImprovementDefinition.Resources[i].Name;
                     colonizedStarSystem.TryTransferResources(name, resourceAmount, false);
                 }
-                ((SimulationObjectWrapper)this.empire).Refresh(false);
+                this.empire.Refresh(false);
             }
             catch (Exception exc)
             {
@@ -591,7 +591,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     private void DepartmentOfIndustry_PlanetColonizationConstructionchange(object sender, ConstructionChangeEventArgs e)
     {
         global::Game.AssertNotNull(e.Construction.ConstructibleElement);
-        global::Game.Assert(((ICategoryProvider)e.Construction.ConstructibleElement).Category == PlanetColonizationConstructibleElement.ReadOnlyCategory);
+        global::Game.Assert(e.Construction.ConstructibleElement.Category == PlanetColonizationConstructibleElement.ReadOnlyCategory);
         global::Game.AssertNotNull(e.Construction.ConstructionContext);
         global::Game.Assert(e.Construction.ConstructionContext.GUID.IsValid);
         ConstructionChangeEventAction action = e.Action;

@@ -237,7 +237,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		// An affinity absent from PopulationsByAffinity counts as zero. The threshold is a float,
 		// so a threshold of 2.5 needs a count of 3.
 		int affinityCount = (PopulationsByAffinity.ContainsKey(affinity) ? PopulationsByAffinity[affinity].Count : 0);
-		return ((float)affinityCount >= AssimilationPopulationThreshold);
+		return (affinityCount >= AssimilationPopulationThreshold);
 	}
 
 	// Consumes one unit of the threshold per pass, each time from the system that currently has
@@ -623,12 +623,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		// Populations are scaled to fit. With a maximum of 5 and counts of 3 and 4, the ratio is
 		// 5/7: 2.14 rounds to 2 and 2.86 rounds to 3, giving 5. Mathf.RoundToInt rounds halves to
 		// even, so the rounded total can differ from the maximum.
-		if (maxPopulation < (float)movablePopulationCount)
+		if (maxPopulation < movablePopulationCount)
 		{
-			float scale = maxPopulation / (float)movablePopulationCount;
+			float scale = maxPopulation / movablePopulationCount;
 			for (int i = 0; i < list.Count; i++)
 			{
-				int scaledCount = Mathf.RoundToInt((float)list[i].Count * scale);
+				int scaledCount = Mathf.RoundToInt(list[i].Count * scale);
 				exploitedStarSystem.AddPopulationOnPlanet(list[i].Affinity, scaledCount, colonizedPlanet, false);
 			}
 		}

@@ -1139,7 +1139,7 @@ public class DepartmentOfTheTreasury : Agency
 					numberOfTurn = (float.IsPositiveInfinity(deficitToCompletion)) ? int.MaxValue : Mathf.CeilToInt(deficitToCompletion / income);
 					if (previousSurplusItem != null)
 					{
-						float expectedIncomeAtEnd = (float)numberOfTurn * income;
+						float expectedIncomeAtEnd = numberOfTurn * income;
 						int surplus = (int)Math.Floor(expectedIncomeAtEnd - deficitToCompletion);
 
 						previousSurplusItem.Stock = Mathf.Max(0, surplus);
@@ -3519,7 +3519,7 @@ public class DepartmentOfTheTreasury : Agency
 			locationDefinition.LocationPath.FillValidatedObjects(base.Empire, this.clampResourceLocationWorkingList);
 			for (int i = 0; i < this.clampResourceLocationWorkingList.Count; i++)
 			{
-				SimulationObject location = this.clampResourceLocationWorkingList[i] as global::Cyrotor.Unity.Simulation.SimulationObject;
+				SimulationObject location = this.clampResourceLocationWorkingList[i];
 				location.Refresh();
 				SimulationProperty netProperty = location.GetProperty(locationDefinition.NetResourcePropertyName);
 				if (netProperty == null)

@@ -214,7 +214,7 @@ public class DestroyPlanetFleetAction : FleetAction
                     GalaxyPlanet component = element.GetComponent<GalaxyPlanet>();
                     IViewService viewService = Services.GetService<IViewService>();
                     Game.AssertNotNull(viewService);
-                    GalaxyView galaxyView = ((Cyrotor.Unity.View.IViewService)viewService).CurrentView as GalaxyView;
+                    GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
                     galaxyView.PlayPlanetDestruction(component, dominantWeaponShip);
                     Gui.GuiGameWindowService.DisableNotificationAutoPopupUntilNextGalaxyViewLevelChange();
                 }

@@ -455,11 +455,11 @@ public class DiplomacyScreen : GuiScreen, IGameplayLockedScreen, IAnimationDataP
 		// DefaultSectorAngle. Beyond 7, the space left after two DefaultStartAngle margins is
 		// shared out evenly. With DefaultStartAngle 30 and 10 empires, each sector gets (360 - 60)
 		// / 10 = 30 degrees.
-		this.realSectorAngle = ((this.otherGuiEmpires.Count <= 7) ? this.DefaultSectorAngle : ((360f - this.DefaultStartAngle * 2f) / (float)this.otherGuiEmpires.Count));
+		this.realSectorAngle = ((this.otherGuiEmpires.Count <= 7) ? this.DefaultSectorAngle : ((360f - this.DefaultStartAngle * 2f) / this.otherGuiEmpires.Count));
 		this.currentSectorAngle = this.realSectorAngle;
 		// This centres the fan so the unused arc is split evenly on both sides. With 5 empires at
 		// 40 degrees, the start is (360 - 200) / 2 = 80. With no other empires it is 180.
-		this.realStartAngle = (360f - this.realSectorAngle * (float)this.otherGuiEmpires.Count) / 2f;
+		this.realStartAngle = (360f - this.realSectorAngle * this.otherGuiEmpires.Count) / 2f;
 		// currentStartAngle is reset here because RefreshEmpireSector advances it once per sector
 		// while the children are refreshed.
 		this.currentStartAngle = this.realStartAngle;

@@ -69,11 +69,11 @@ public class DiplomaticAlliancesManager : GameAncillary, IAllianceRepositoryServ
     }
     public IEnumerator<Alliance> GetEnumerator()
     {
-      return (IEnumerator<Alliance>)this.alliances.GetEnumerator();
+      return this.alliances.GetEnumerator();
     }
     IEnumerator IEnumerable.GetEnumerator()
     {
-      return (IEnumerator)this.GetEnumerator();
+      return this.GetEnumerator();
     }
     /// <summary>
     /// A duplicate is logged and ignored. The change event fires only when the list actually
@@ -120,7 +120,7 @@ public class DiplomaticAlliancesManager : GameAncillary, IAllianceRepositoryServ
       if (autoRegister)
       {
         this.Register(alliance);
-        ((IRepositoryService<IGameEntity>) this.gameEntityRepository.Target).Register((IGameEntity) alliance);
+            this.gameEntityRepository.Target.Register(alliance);
       }
       return alliance;
     }
@@ -137,7 +137,7 @@ public class DiplomaticAlliancesManager : GameAncillary, IAllianceRepositoryServ
       if (!autoUnregister)
         return;
       this.Unregister(alliance);
-      ((IRepositoryService<IGameEntity>) this.gameEntityRepository.Target).Unregister((IGameEntity) alliance);
+        this.gameEntityRepository.Target.Unregister(alliance);
     }
     /// <summary>
     /// A GUID that matches no alliance gives null here, which the overload rejects with an
@@ -163,23 +163,23 @@ public class DiplomaticAlliancesManager : GameAncillary, IAllianceRepositoryServ
         if (alliance.Contains(empire))
           return alliance;
       }
-      return (Alliance) null;
+      return null;
     }
     public Alliance GetAlliance(GameEntityGUID guid)
     {
       for (int index = 0; index < this.alliances.Count; ++index)
       {
-        if ((GameEntityGUID) this.alliances[index].GUID == guid)
+        if (this.alliances[index].GUID == guid)
           return this.alliances[index];
       }
-      return (Alliance) null;
+      return null;
     }
     public bool TryGetAlliance(GameEntityGUID guid, out Alliance alliance)
     {
-      alliance = (Alliance) null;
+      alliance = null;
       for (int index = 0; index < this.alliances.Count; ++index)
       {
-        if ((GameEntityGUID) this.alliances[index].GUID == guid)
+        if (this.alliances[index].GUID == guid)
         {
           alliance = this.alliances[index];
           return true;
@@ -269,9 +269,9 @@ public class DiplomaticAlliancesManager : GameAncillary, IAllianceRepositoryServ
       for (int teamIndex = 0; teamIndex <= highestTeamIndex; ++teamIndex)
       {
         // A team with a single player forms no alliance.
-        if (playerList.Count<Player>((Func<Player, bool>) (p => p.TeamIndex == teamIndex)) > 1)
+        if (playerList.Count<Player>(p => p.TeamIndex == teamIndex) > 1)
         {
-          Cyrotor.Unity.Game.Orders.Order order = (Cyrotor.Unity.Game.Orders.Order) new OrderCreateTeam(playerList.Where<Player>((Func<Player, bool>) (p => p.TeamIndex == teamIndex)).Select<Player, int>((Func<Player, int>) (p => p.Empire.Index)).ToArray<int>());
+          Cyrotor.Unity.Game.Orders.Order order = new OrderCreateTeam(playerList.Where<Player>(p => p.TeamIndex == teamIndex).Select<Player, int>(p => p.Empire.Index).ToArray<int>());
           playerControllerById.PostOrder(order);
         }
       }
@@ -293,7 +293,7 @@ public class DiplomaticAlliancesManager : GameAncillary, IAllianceRepositoryServ
     {
       if (this.OnAllianceCollectionChange == null)
         return;
-      this.OnAllianceCollectionChange((object) this, new CollectionChangeEventArgs(action, (object) alliance));
+      this.OnAllianceCollectionChange(this, new CollectionChangeEventArgs(action, alliance));
     }
     public override void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
     {
@@ -324,21 +324,21 @@ public class DiplomaticAlliancesManager : GameAncillary, IAllianceRepositoryServ
         }
         catch (Exception ex)
         {
-          Diagnostics.LogError("An exception has been raised while parsing the MaxEmpires formula : {0}", (object) ex.ToString());
+          Diagnostics.LogError("An exception has been raised while parsing the MaxEmpires formula : {0}", ex.ToString());
         }
       }
       // The context is static. The lock keeps concurrent callers from overwriting each other's
       // MajorEmpiresCount between Register and Execute.
       lock (DiplomaticAlliancesManager.maxEmpirePerAllianceInterpreterContext)
       {
-        DiplomaticAlliancesManager.maxEmpirePerAllianceInterpreterContext.Register((StaticString) "MajorEmpiresCount", (object) game.MajorEmpiresCount);
+        DiplomaticAlliancesManager.maxEmpirePerAllianceInterpreterContext.Register((StaticString) "MajorEmpiresCount", game.MajorEmpiresCount);
         try
         {
           return Mathf.RoundToInt((float) Cyrotor.Unity.Framework.Interpreter.Execute(DiplomaticAlliancesManager.maxEmpirePerAllianceFormulaTokens, DiplomaticAlliancesManager.maxEmpirePerAllianceInterpreterContext));
         }
         catch (Exception ex)
         {
-          Diagnostics.LogError("An exception has been raised while executing the MaxEmpiresPerAlliance formula : {0}", (object) ex.ToString());
+          Diagnostics.LogError("An exception has been raised while executing the MaxEmpiresPerAlliance formula : {0}", ex.ToString());
         }
       }
       return 0;
@@ -360,7 +360,7 @@ public class DiplomaticAlliancesManager : GameAncillary, IAllianceRepositoryServ
       if (leastUses == int.MaxValue)
       {
         global::Game.LogError("Could not find the least used alliance gui element.", new object[0]);
-        return (StaticString) null;
+        return null;
       }
       List<DiplomaticAlliancesManager.AllianceGuiDescriptors> allianceGuiDescriptorsList = new List<DiplomaticAlliancesManager.AllianceGuiDescriptors>();
       for (int index = 0; index < this.allianceGuiDescriptors.Length; ++index)
@@ -380,17 +380,17 @@ public class DiplomaticAlliancesManager : GameAncillary, IAllianceRepositoryServ
     {
       if (allianceGuiElement == null)
         throw new ArgumentNullException("allianceGuiElement");
-      DiplomaticAlliancesManager.AllianceGuiDescriptors allianceGuiDescriptors = (DiplomaticAlliancesManager.AllianceGuiDescriptors) null;
+      DiplomaticAlliancesManager.AllianceGuiDescriptors allianceGuiDescriptors = null;
       for (int index = 0; index < this.allianceGuiDescriptors.Length; ++index)
       {
-        if ((Cyrotor.StaticString) this.allianceGuiDescriptors[index].GuiElementName == (Cyrotor.StaticString) allianceGuiElement.Name)
+        if (this.allianceGuiDescriptors[index].GuiElementName == allianceGuiElement.Name)
           allianceGuiDescriptors = this.allianceGuiDescriptors[index];
       }
       if (allianceGuiDescriptors == null)
       {
         global::Game.LogError("No alliance gui descriptor bond to '{0}'.", new object[1]
         {
-          (object) allianceGuiElement.Name
+           allianceGuiElement.Name
         });
       }
       else
@@ -409,7 +409,7 @@ public class DiplomaticAlliancesManager : GameAncillary, IAllianceRepositoryServ
       AllianceGuiElement[] values = database.GetValues();
       this.allianceGuiDescriptors = new DiplomaticAlliancesManager.AllianceGuiDescriptors[values.Length];
       for (int index = 0; index < values.Length; ++index)
-        this.allianceGuiDescriptors[index] = new DiplomaticAlliancesManager.AllianceGuiDescriptors((StaticString) values[index].Name);
+        this.allianceGuiDescriptors[index] = new DiplomaticAlliancesManager.AllianceGuiDescriptors(values[index].Name);
     }
     /// <summary>
     /// The repository service is added only after the game entity repository is bound, because
@@ -417,9 +417,9 @@ public class DiplomaticAlliancesManager : GameAncillary, IAllianceRepositoryServ
     /// </summary>
     public override IEnumerator BindServices(IServiceContainer serviceContainer)
     {
-      yield return (object) base.BindServices(serviceContainer);
-      yield return (object) this.BindService<IGameEntityRepositoryService>((Action<Cyrotor.WeakReference<IGameEntityRepositoryService>>) (service => this.gameEntityRepository = service));
-      serviceContainer.AddService<IAllianceRepositoryService>((IAllianceRepositoryService) this);
+      yield return base.BindServices(serviceContainer);
+      yield return this.BindService<IGameEntityRepositoryService>(service => this.gameEntityRepository = service);
+      serviceContainer.AddService<IAllianceRepositoryService>(this);
     }
     public override void UnbindServices(IServiceContainer serviceContainer)
     {

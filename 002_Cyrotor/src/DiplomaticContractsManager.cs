@@ -479,7 +479,7 @@ public class DiplomaticContractsManager : GameAncillary, IDiplomaticContractRepo
 			// registration order. This order decides ties in the TryGet methods.
 			this.diplomaticContracts.Add(diplomaticContract);
 			diplomaticContract.LoadGame(game);
-			((IRepositoryService<IGameEntity>)gameEntityRepositoryService).Register(diplomaticContract);
+            gameEntityRepositoryService.Register(diplomaticContract);
 		}
 	}
 

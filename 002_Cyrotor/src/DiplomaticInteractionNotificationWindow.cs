@@ -127,7 +127,7 @@ public class DiplomaticInteractionNotificationWindow : NotificationWindow
 		}
 
 		ILocalizationService localizationService = Services.GetService<ILocalizationService>();
-		this.LocalizedMoodMessage = localizationService.Localize(messageKey, Gui.Localize(fallbackKey), (object)null);
+		this.LocalizedMoodMessage = localizationService.Localize(messageKey, Gui.Localize(fallbackKey), null);
 
 		if (!this.GuiNotification.AlreadyRead)
 		{
@@ -224,7 +224,7 @@ public class DiplomaticInteractionNotificationWindow : NotificationWindow
 		List<GuiDiplomaticTerm> guiTerms = new List<GuiDiplomaticTerm>();
 		for (int index = 0; index < terms.Count; index++)
 		{
-			guiTerms.Add(new GuiDiplomaticTerm(terms[index], (List<FailureInfo>)null));
+			guiTerms.Add(new GuiDiplomaticTerm(terms[index], null));
 		}
 		return ListExtension.FindLowest<GuiDiplomaticTerm>(guiTerms, term => term.Priority, null);
 	}
@@ -407,7 +407,7 @@ public class DiplomaticInteractionNotificationWindow : NotificationWindow
 				}
 				break;
 			case DiplomaticContract.PropositionMethod.Declaration:
-				if ((object)contract.EmpireWhichProposes == (object)this.MyGuiEmpire.Empire)
+				if (contract.EmpireWhichProposes == this.MyGuiEmpire.Empire)
 				{
 					dialogueType = DiplomaticDialogueType.DeclarationReceived;
 				}

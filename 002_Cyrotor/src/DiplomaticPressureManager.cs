@@ -48,7 +48,7 @@ public class DiplomaticPressureManager : GameAncillary, IDiplomaticPressureServi
           for (int index3 = 0; index3 < departmentOfTheInterior1.ColonizedStarSystems.Count; ++index3)
           {
             ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior1.ColonizedStarSystems[index3];
-            if (colonizedStarSystem.SystemWhichInfluences != null && (object) colonizedStarSystem.SystemWhichInfluences.Empire == (object) empire2)
+            if (colonizedStarSystem.SystemWhichInfluences != null && colonizedStarSystem.SystemWhichInfluences.Empire == empire2)
               --systemsUnderInfluence;
             else
               colonizedStarSystemList.Add(colonizedStarSystem);
@@ -56,7 +56,7 @@ public class DiplomaticPressureManager : GameAncillary, IDiplomaticPressureServi
           for (int index3 = 0; index3 < departmentOfTheInterior2.ColonizedStarSystems.Count; ++index3)
           {
             ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior2.ColonizedStarSystems[index3];
-            if (colonizedStarSystem.SystemWhichInfluences != null && (object) colonizedStarSystem.SystemWhichInfluences.Empire == (object) empire1)
+            if (colonizedStarSystem.SystemWhichInfluences != null && colonizedStarSystem.SystemWhichInfluences.Empire == empire1)
             {
               ++systemsUnderInfluence;
             }
@@ -124,13 +124,13 @@ public class DiplomaticPressureManager : GameAncillary, IDiplomaticPressureServi
     }
     public override IEnumerator BindServices(IServiceContainer serviceContainer)
     {
-      yield return (object) base.BindServices(serviceContainer);
+      yield return base.BindServices(serviceContainer);
 
       // The subscription made here is removed in UnbindServices.
-      yield return (object) this.BindService<IInfluenceService>((Action<IInfluenceService>) (service => this.influenceService = service));
+      yield return this.BindService<IInfluenceService>(service => this.influenceService = service);
       global::Game.AssertNotNull(this.influenceService);
       this.influenceService.InfluenceUpdated += new EventHandler(this.InfluenceService_InfluenceUpdated);
-      serviceContainer.AddService<IDiplomaticPressureService>((IDiplomaticPressureService) this);
+      serviceContainer.AddService<IDiplomaticPressureService>(this);
     }
     public override void UnbindServices(IServiceContainer serviceContainer)
     {
@@ -138,13 +138,13 @@ public class DiplomaticPressureManager : GameAncillary, IDiplomaticPressureServi
       if (this.influenceService != null)
       {
         this.influenceService.InfluenceUpdated -= new EventHandler(this.InfluenceService_InfluenceUpdated);
-        this.influenceService = (IInfluenceService) null;
+        this.influenceService = null;
       }
       serviceContainer.RemoveService<IDiplomaticPressureService>();
     }
     public override IEnumerator LoadGame(Game game)
     {
-      yield return (object) base.LoadGame(game);
+      yield return base.LoadGame(game);
 
       // Only the first MajorEmpiresCount empires are covered. Both arrays line up by index with
       // Game.Empires.
@@ -158,8 +158,8 @@ public class DiplomaticPressureManager : GameAncillary, IDiplomaticPressureServi
     }
     protected override void Releasing()
     {
-      this.departmentsOfForeignAffairs = (DepartmentOfForeignAffairs[]) null;
-      this.departmentsOfTheInterior = (DepartmentOfTheInterior[]) null;
+      this.departmentsOfForeignAffairs = null;
+      this.departmentsOfTheInterior = null;
       base.Releasing();
     }
     private void InfluenceService_InfluenceUpdated(object sender, EventArgs e)

@@ -62,7 +62,7 @@ public class DiplomaticRelation : ISerializable, IDiplomaticRelationManagment
 	{
 		get
 		{
-			return (float)(DiplomaticRelation.CurrentGame.Turn - this.TurnAtTheBeginningOfTheState);
+			return DiplomaticRelation.CurrentGame.Turn - this.TurnAtTheBeginningOfTheState;
 		}
 	}
 

@@ -220,7 +220,7 @@ public class DiplomaticTerm : IDiplomaticTermManagement, Cyrotor.Serialization.I
 
 	public virtual void SerializeElements(Cyrotor.Serialization.IElementsSerializer serializer, Cyrotor.Serialization.IVersionProvider versionProvider)
 	{
-		Cyrotor.Serialization.DatabaseElementSerializer<ForeignAffairsConstructibleElement> definitionElementSerializer = new Cyrotor.Serialization.DatabaseElementSerializer<ForeignAffairsConstructibleElement>((ForeignAffairsConstructibleElement)this.Definition, Cyrotor.Unity.Framework.Databases.GetDatabase<ForeignAffairsConstructibleElement>(false));
+		Cyrotor.Serialization.DatabaseElementSerializer<ForeignAffairsConstructibleElement> definitionElementSerializer = new Cyrotor.Serialization.DatabaseElementSerializer<ForeignAffairsConstructibleElement>(this.Definition, Cyrotor.Unity.Framework.Databases.GetDatabase<ForeignAffairsConstructibleElement>(false));
 		definitionElementSerializer = serializer.SerializeElement<Cyrotor.Serialization.DatabaseElementSerializer<ForeignAffairsConstructibleElement>>("Definition", definitionElementSerializer); //NON NLS
 		this.Definition = definitionElementSerializer.Element as DiplomaticTermDefinition;
 

@@ -27,7 +27,7 @@ public class DiplomaticTermDiplomaticRelationState : DiplomaticTerm, IDiplomatic
 	/// </summary>
 	public override bool Equals(DiplomaticTerm other)
 	{
-		return (object)other is DiplomaticTermDiplomaticRelationState;
+		return other is DiplomaticTermDiplomaticRelationState;
 	}
 
 	public override string ToString()

@@ -603,7 +603,7 @@ public class DirectorController : MonoBehaviour
 				Vector3 targetOffset = this.CameraController.TargetOffset;
 				// The offset goes by ref so the Reset button can zero it, and it is written back
 				// right after.
-				this.OnTargetFilterGUI(left, groupTop, groupWidth, 149f, (CameraTargetFilterDefinition)this.CameraController.TargetFilter, ref targetOffset);
+				this.OnTargetFilterGUI(left, groupTop, groupWidth, 149f, this.CameraController.TargetFilter, ref targetOffset);
 				this.CameraController.TargetOffset = targetOffset;
 			}
 		}
@@ -655,7 +655,7 @@ public class DirectorController : MonoBehaviour
 				groupTop += 20;
 
 				Vector3 targetToFollowOffset = this.CameraController.TargetToFollowOffset;
-				this.OnTargetFilterGUI(left, groupTop, groupWidth, 149f, (CameraTargetFilterDefinition)this.CameraController.TargetToFollowFilter, ref targetToFollowOffset);
+				this.OnTargetFilterGUI(left, groupTop, groupWidth, 149f, this.CameraController.TargetToFollowFilter, ref targetToFollowOffset);
 				this.CameraController.TargetToFollowOffset = targetToFollowOffset;
 			}
 		}
@@ -665,7 +665,7 @@ public class DirectorController : MonoBehaviour
 			{
 				this.CameraController.TargetToFollowFilter = new CameraTargetFilterDefinition();
 
-				CameraTargetFilterDefinition cameraTargetToFollowFilter = (CameraTargetFilterDefinition)this.CameraController.TargetToFollowFilter;
+				CameraTargetFilterDefinition cameraTargetToFollowFilter = this.CameraController.TargetToFollowFilter;
 
 				cameraTargetToFollowFilter.XmlSerializableSelectionMethod = new CameraTargetSelectionMethodDefinition[1];
 				cameraTargetToFollowFilter.XmlSerializableSelectionMethod[0] = this.CreateCameraTargetSelectionMethod();

@@ -374,7 +374,7 @@ public class DiscoveryRenderer : HxFxBehaviour, IDiscoveryRendererService, IServ
             {
                 // Only the last instance is kept here, so event 2 shows the FX on the last
                 // sequence planet only.
-                this.planetScanViewFxHolder = GameObject.Instantiate<GameObject>(planetScanViewFxHolderTemplate, this.sequencePlanetTransforms[iPlanet]) as GameObject;
+                this.planetScanViewFxHolder = GameObject.Instantiate<GameObject>(planetScanViewFxHolderTemplate, this.sequencePlanetTransforms[iPlanet]);
                 this.planetScanViewFxHolder.transform.localPosition = planetScanViewFxHolderTemplate.transform.localPosition;
                 this.planetScanViewFxHolder.transform.localRotation = planetScanViewFxHolderTemplate.transform.localRotation;
                 this.planetScanViewFxHolder.transform.localScale = planetScanViewFxHolderTemplate.transform.localScale;

@@ -75,7 +75,7 @@ public class DiscoverySpaceShipController : MonoBehaviour
 			// Remembering which prefab was built lets Update notice when the serialized field
 			// changes and rebuild the ship.
 			this.currentRealizationShipPrefab = this.realizationShipPrefab;
-			this.shipObject = (GameObject)UnityEngine.Object.Instantiate(this.realizationShipPrefab);
+			this.shipObject = UnityEngine.Object.Instantiate(this.realizationShipPrefab);
 			this.InitializeShipObject();
 			this.initialized = true;
 		}

@@ -1187,7 +1187,7 @@ public class DiskRendererManager : GalaxyViewTechniqueAncillary
 				{
 					// Vertices lie in the unit square on XZ, with cell corners at sector /
 					// subdivision. i = 0..3 gives corners (0,0), (1,0), (0,1), (1,1).
-					vertices[lStartVertexIndex + i] = new Vector3((float)(lSectorX + i % 2) / (float)lDiskSector, 0.0f, (float)(lSectorY + i / 2) / (float)lDiskSector);
+					vertices[lStartVertexIndex + i] = new Vector3((lSectorX + i % 2) / (float)lDiskSector, 0.0f, (lSectorY + i / 2) / (float)lDiskSector);
 					uvs[lStartVertexIndex + i] = new Vector2(i % 2, i / 2);
 					colors[lStartVertexIndex + i] = lColor;
 				}
@@ -1237,7 +1237,7 @@ public class DiskRendererManager : GalaxyViewTechniqueAncillary
 	{
 		Vector4 lMinBBox = this.boundingBoxMin;
 		Vector4 lMaxMinBBox = this.boundingBoxMax - this.boundingBoxMin;
-		float f16BitMax = (float)System.UInt16.MaxValue;
+		float f16BitMax = ushort.MaxValue;
 		int i16BitMax = System.UInt16.MaxValue;
 		Vector4 lDiskMapBoundMultiplier = new Vector4(
 			f16BitMax / lMaxMinBBox.x, f16BitMax / lMaxMinBBox.y, f16BitMax / lMaxMinBBox.z, f16BitMax / lMaxMinBBox.w);
@@ -1284,7 +1284,7 @@ public class DiskRendererManager : GalaxyViewTechniqueAncillary
 			uintBuffer[lUintIndex + 1] = (uint)r | (uint)r2 << 16; // Radius and exterior radius
 			uintBuffer[lUintIndex + 2] = (uint)w << 16; // Width + format not used + system sector/zone id
 			// Byte order from low to high is r, g, b, a.
-			uintBuffer[lUintIndex + 3] = (uint)lDebugDisk.Color.r | (uint)lDebugDisk.Color.g << 8 | (uint)lDebugDisk.Color.b << 16 | (uint)lDebugDisk.Color.a << 24; // R+G+B+A
+			uintBuffer[lUintIndex + 3] = lDebugDisk.Color.r | (uint)lDebugDisk.Color.g << 8 | (uint)lDebugDisk.Color.b << 16 | (uint)lDebugDisk.Color.a << 24; // R+G+B+A
 		}
 	}
 	#endregion

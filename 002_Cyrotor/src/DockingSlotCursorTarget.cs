@@ -705,7 +705,7 @@ public class DockingSlotCursorTarget : CursorTarget, IGalaxyGarrisonContainer, I
         this.visualPrefab = prefab;
         if (this.visualPrefab != null)
         {
-            this.visualObject = Instantiate(this.visualPrefab) as GameObject;
+            this.visualObject = Instantiate(this.visualPrefab);
             this.visualObject.name = galaxyEntityMappingService.LastInstanciedObjectAssetName;
             Transform t = this.visualObject.transform;
             t.parent = this.transform;
@@ -731,7 +731,7 @@ public class DockingSlotCursorTarget : CursorTarget, IGalaxyGarrisonContainer, I
         const int ShortMask = 65280;
         // Packs the color slot index into red (low byte) and green (high byte). For example, index
         // 300 gives red 44 and green 1. Indices above 65535 do not fit.
-        Color32 encodedInfoColor = new Color32((byte)(this.statusColorIndex & ByteMask), (byte)((this.statusColorIndex & ShortMask) >> 8), (byte)0, (byte)0);
+        Color32 encodedInfoColor = new Color32((byte)(this.statusColorIndex & ByteMask), (byte)((this.statusColorIndex & ShortMask) >> 8), 0, 0);
         if (this.visualObject != null)
         {
             // Inactive children are included, so hidden parts get the same colors.

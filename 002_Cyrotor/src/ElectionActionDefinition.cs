@@ -279,7 +279,7 @@ public class ElectionActionDefinition : DatatableElement, ICategoryProvider, IDe
             }
         }
         // Refresh the empire senate object
-        ((SimulationObjectWrapper)senate.Empire).Refresh(false);
+        senate.Empire.Refresh(false);
         // Return outcome results
         return new ElectionActionOutcome.OutcomeResult(this, this.ElectionActionOutcomes, successBit);
     }

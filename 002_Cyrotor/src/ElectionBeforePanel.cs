@@ -84,7 +84,7 @@ public class ElectionBeforePanel : ElectionPanel
         base.Show(onGuiReady, args);
         // The modal window is fetched again on each Show because Hide drops the reference. The
         // Next button is re-enabled every time.
-        electionModalWindow = ((IGuiService)Gui.GuiService).GetWindow<ElectionModalWindow>(true);
+        electionModalWindow = Gui.GuiService.GetWindow<ElectionModalWindow>(true);
         Gui.AssertNotNull(electionModalWindow);
         electionModalWindow.NextStepButton.Enable = true;
         DepartmentOfDomesticAffairs agency = electionModalWindow.InspectedEmpire.GetAgency<DepartmentOfDomesticAffairs>();

@@ -102,11 +102,11 @@ public class ElectionCarouselStarSystem : ElectionCarouselContent
             float revolutionSpeed = UnityEngine.Random.Range(this.CarouselStarSystem.View.CarouselParams.MinPlanetRevolutionSpeed, this.CarouselStarSystem.View.CarouselParams.MaxPlanetRevolutionSpeed);
             // Contents start evenly spaced around the circle with ±0.2 rad of jitter. For example,
             // 4 orbits give a step of π/2, so orbit 2 starts near π.
-            float angleStep = 6.28318548f / ((float)this.CarouselStarSystem.orbits.Length);
-            this.Angle = (float)this.Orbit.OrbitIndex * angleStep + UnityEngine.Random.Range(-0.2f, 0.2f);
+            float angleStep = 6.28318548f / this.CarouselStarSystem.orbits.Length;
+            this.Angle = this.Orbit.OrbitIndex * angleStep + UnityEngine.Random.Range(-0.2f, 0.2f);
             // Angular speed falls with radius, so outer contents turn slower. For example, speed 2
             // at radius 4 gives 2/(4π) ≈ 0.16 rad/s.
-            this.Velocity = revolutionSpeed / (Mathf.PI * (float)this.Orbit.OrbitRadius);
+            this.Velocity = revolutionSpeed / (Mathf.PI * this.Orbit.OrbitRadius);
         }
 
         public abstract void Render();
@@ -115,11 +115,11 @@ public class ElectionCarouselStarSystem : ElectionCarouselContent
 
         public virtual void Update()
         {
-            float radius = (float)this.Orbit.OrbitRadius;
+            float radius = this.Orbit.OrbitRadius;
             this.Angle += this.Velocity * Time.deltaTime;
             float angle = this.Angle;
             // Position lies in the system's local XY plane and scales with the carousel scale.
-            this.Position = new Vector3((float)this.CarouselStarSystem.Scale * radius * Mathf.Cos(angle), (float)this.CarouselStarSystem.Scale * radius * Mathf.Sin(angle), 0f);
+            this.Position = new Vector3(this.CarouselStarSystem.Scale * radius * Mathf.Cos(angle), this.CarouselStarSystem.Scale * radius * Mathf.Sin(angle), 0f);
             Vector3 offset = this.CarouselStarSystem.transform.rotation * this.Position + (Vector3)this.CarouselStarSystem.SunPosition - this.CarouselStarSystem.View.Camera.transform.position;
             // Depth is the distance along the camera's forward axis. The render sort reads it, so
             // it must be refreshed here before Render.
@@ -345,8 +345,8 @@ public class ElectionCarouselStarSystem : ElectionCarouselContent
         float maxRadius = this.orbits[this.orbits.Length - 1].OrbitRadius;
         for (int i = 0; i < this.orbits.Length; i++)
         {
-            maxRadius = ((maxRadius >= (float)this.orbits[i].OrbitRadius) ? maxRadius : this.orbits[i].OrbitRadius);
-            minRadius = ((minRadius <= (float)this.orbits[i].OrbitRadius) ? minRadius : this.orbits[i].OrbitRadius);
+            maxRadius = ((maxRadius >= this.orbits[i].OrbitRadius) ? maxRadius : this.orbits[i].OrbitRadius);
+            minRadius = ((minRadius <= this.orbits[i].OrbitRadius) ? minRadius : this.orbits[i].OrbitRadius);
         }
         this.OrbitMaxRadius = maxRadius;
         this.OrbitMinRadius = minRadius;
@@ -394,9 +394,9 @@ public class ElectionCarouselStarSystem : ElectionCarouselContent
             int sectionsPerPlanet = remainingSections / Math.Max(1, planets.Length);
             for (int i = 0; i < planets.Length - 1; i++)
             {
-                float populationRatio = (float)(((float)planets[i].PopulationCount) / ((float)Math.Max(1, this.ColonizedStarSystem.PopulationCount)));
-                int lowerSpread = (int)(populationRatio * (float)sectionsPerPlanet / 8f);
-                int upperSpread = (int)(populationRatio * (float)sectionsPerPlanet / 4f);
+                float populationRatio = (float)(planets[i].PopulationCount / ((float)Math.Max(1, this.ColonizedStarSystem.PopulationCount)));
+                int lowerSpread = (int)(populationRatio * sectionsPerPlanet / 8f);
+                int upperSpread = (int)(populationRatio * sectionsPerPlanet / 4f);
                 // Each planet but the last gets half the even share plus a population-weighted
                 // jitter, capped so remainingSections never goes negative. For example, 12 seats
                 // over 3 planets gives a share of 4. A ratio of 0.5 gives spreads of 0 and 0, so
@@ -405,12 +405,12 @@ public class ElectionCarouselStarSystem : ElectionCarouselContent
                 remainingSections -= sections;
                 // A planet's Orbit value must be a valid index into the orbits array.
                 int orbit = planets[i].Orbit;
-                this.orbits[orbit].Content.HighlighSections = (float)sections;
+                this.orbits[orbit].Content.HighlighSections = sections;
             }
             int lastOrbit = planets[planets.Length - 1].Orbit;
             // The most populous planet takes whatever is left. In the 12-seat example where the
             // first two get 2 each, it gets 8.
-            this.orbits[lastOrbit].Content.HighlighSections = (float)remainingSections;
+            this.orbits[lastOrbit].Content.HighlighSections = remainingSections;
             UnityEngine.Random.state = state;
         }
     }
@@ -462,7 +462,7 @@ public class ElectionCarouselStarSystem : ElectionCarouselContent
             {
                 // Planets are spaced evenly from min to max. For example, 3 planets with min 2 and
                 // max 6 sit at 2, 4 and 6.
-                orbitRadius = Mathf.Lerp(min, max, 1f * (float)i / (float)(count - 1));
+                orbitRadius = Mathf.Lerp(min, max, 1f * i / (count - 1));
             }
             else
             {

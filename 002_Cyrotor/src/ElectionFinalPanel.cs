@@ -255,7 +255,7 @@ public class ElectionFinalPanel : ElectionPanel
         {
             departmentOfDomesticAffairs.Election.ChangeState(Election.ElectionProcessingState.Acknowledged);
         }
-        ((IGuiService)Gui.GuiService).HideWindow<ElectionModalWindow>(false);
+        Gui.GuiService.HideWindow<ElectionModalWindow>(false);
         IEventService service = Services.GetService<IEventService>();
         service?.Notify(new EventTutorial_ElectionStepValidated(Gui.PlayerEmpire, 3));
     }

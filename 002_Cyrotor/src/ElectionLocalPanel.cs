@@ -332,8 +332,8 @@ public class ElectionLocalPanel : ElectionPanel
             // The bar is split into earlier owners, this owner and the remainder, as rounded
             // percentages of all electors. With 10 electors, 8 up to this owner and 5 local:
             // previous 0..30, this system 30..80, remaining 80..100.
-            float previousPercent = Mathf.Round(100f * (((float)representativesCountUpToSystem - (float)starSystemElectionInformation.LocalRepresentativesCount) / (float)this.cumulatedRepresentativesCount));
-            float upToSystemPercent = Mathf.Round(100f * ((float)representativesCountUpToSystem / (float)this.cumulatedRepresentativesCount));
+            float previousPercent = Mathf.Round(100f * ((representativesCountUpToSystem - (float)starSystemElectionInformation.LocalRepresentativesCount) / this.cumulatedRepresentativesCount));
+            float upToSystemPercent = Mathf.Round(100f * (representativesCountUpToSystem / (float)this.cumulatedRepresentativesCount));
             this.PreviousRepresentativesGauge.PercentRight = previousPercent;
             this.SystemRepresentativesGauge.PercentLeft = previousPercent;
             this.SystemRepresentativesGauge.PercentRight = upToSystemPercent;
@@ -428,7 +428,7 @@ public class ElectionLocalPanel : ElectionPanel
         {
             // Bar height is proportional to population relative to the most populous owner. It is
             // at least 2 units so small owners stay visible.
-            float populationRatio = (float)councilOwner.PopulationCount / (float)this.maximumPopulationCount;
+            float populationRatio = councilOwner.PopulationCount / (float)this.maximumPopulationCount;
             componentInChildren.AgeTransform.Height = Mathf.Max(tableItem.Height * populationRatio, 2f);
         }
     }

@@ -44,7 +44,7 @@ public class ElectionProcessTask_ComputeCandidatesCount_Senator : ElectionProces
         {
             // Support is a fraction from 0 to 1, so 3 of 8 representatives give 0.375. The
             // registry threshold is compared on this same scale.
-            politicsSortedSupport.Add((float)kvp.Value / (float)numberOfRepresentatives);
+            politicsSortedSupport.Add(kvp.Value / (float)numberOfRepresentatives);
         }
         
         // Sort the politics decreasingly by support

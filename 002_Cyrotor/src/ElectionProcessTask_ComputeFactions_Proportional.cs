@@ -55,7 +55,7 @@ public class ElectionProcessTask_ComputeFactions_Proportional : ElectionProcessT
 
             // Example: 10 candidates and a faction holding 3 of 10 population gives a ratio of
             // 0.3, which rounds to 3 candidates.
-            float populationRatio = (float)population.Count / (float)populationCount;
+            float populationRatio = population.Count / (float)populationCount;
             int populationCandidatesCount = Mathf.RoundToInt(candidatesCount * populationRatio);
             // Each faction reached gets at least 1 candidate, capped by what remains. With 3
             // candidates and populations of 5, 3 and 2, the factions get 2, 1 and then none.

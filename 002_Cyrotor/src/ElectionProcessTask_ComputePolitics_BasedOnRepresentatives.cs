@@ -58,7 +58,7 @@ public class ElectionProcessTask_ComputePolitics_BasedOnRepresentatives : Electi
 			// The share of representatives holding this politics, for example 3 of 8 gives 0.375.
 			// There is always at least one representative here, because the dictionary has an
 			// entry.
-			politicsSortedSupport.Add(new KeyValuePair<PoliticsDefinition, float>(p.Key, (float)p.Value / (float)numberOfRepresentatives));
+			politicsSortedSupport.Add(new KeyValuePair<PoliticsDefinition, float>(p.Key, p.Value / (float)numberOfRepresentatives));
 		}
 
 		// Sorts in descending order of share. List.Sort is not stable, so politics with equal

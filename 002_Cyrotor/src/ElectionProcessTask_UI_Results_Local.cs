@@ -42,7 +42,7 @@ public class ElectionProcessTask_UI_Results_Local : ElectionProcessTask
 			case Election.ElectionMode.Interactive:
 				// Interactive : display the GUI and wait for the user to validate.
 				this.validated = false;
-				this.electionModalWindow = ((IGuiService)Gui.GuiService).GetWindow<ElectionModalWindow>(true);
+				this.electionModalWindow = Gui.GuiService.GetWindow<ElectionModalWindow>(true);
 				Gui.AssertNotNull(this.electionModalWindow);
 				this.electionModalWindow.ShowElectionPanel(typeof(ElectionLocalPanel), 1, this.OnGuiValidated);
 				// Closing the window also counts as validation; see ElectionScreenOnClose.

@@ -63,7 +63,7 @@ public class ElectionProcessTask_ApplySupportMalus : ElectionProcessTask
             // selected party. Example: 4 representatives with 1 backing give 75, and all backing
             // give 0. The divisor is never zero because a council is only added once a
             // representative is counted for it.
-            malusByCouncil[pair.Key] = (1f - (((float) pair.Value[1])/((float) pair.Value[0]))) * 100f;
+            malusByCouncil[pair.Key] = (1f - (pair.Value[1] / ((float) pair.Value[0]))) * 100f;
         }
         electionContext.ElectionResult.SetSystemHappinessMalus(malusByCouncil);
     }

@@ -38,7 +38,7 @@ public class ElectorOverviewOrbitRenderer
         Mesh mesh = new Mesh();
         mesh = new Mesh();
         int segmentCount = 8;
-        float stepAngle = 6.28318548f / (float)segmentCount;
+        float stepAngle = 6.28318548f / segmentCount;
         float stepSin = Mathf.Sin(stepAngle);
         float stepCos = Mathf.Cos(stepAngle);
         int vertexCount = 2 * segmentCount;
@@ -52,8 +52,8 @@ public class ElectorOverviewOrbitRenderer
             // width therefore does not come from vertex positions.
             vertices[2 * i] = right;
             vertices[2 * i + 1] = right;
-            uvs[2 * i] = new Vector2(0f, (float)i / (float)segmentCount);
-            uvs[2 * i + 1] = new Vector2(1f, (float)i / (float)segmentCount);
+            uvs[2 * i] = new Vector2(0f, i / (float)segmentCount);
+            uvs[2 * i + 1] = new Vector2(1f, i / (float)segmentCount);
             // The modulo wraps the last quad back to vertices 0 and 1, which closes the ring. For
             // i = 7, 2*7+2 becomes 0.
             triangles[6 * i] = 2 * i % vertexCount;
@@ -76,7 +76,7 @@ public class ElectorOverviewOrbitRenderer
         Mesh mesh = new Mesh();
         mesh = new Mesh();
         int segmentCount = 8;
-        float stepAngle = 6.28318548f / (float)segmentCount;
+        float stepAngle = 6.28318548f / segmentCount;
         float stepSin = Mathf.Sin(stepAngle);
         float stepCos = Mathf.Cos(stepAngle);
         int vertexCount = segmentCount + 4;
@@ -85,7 +85,7 @@ public class ElectorOverviewOrbitRenderer
         // 12 vertices give 30 indices (10 triangles). The loop writes entries 0..23, and the caps
         // below write entries 18..29.
         int[] triangles = new int[3 * (vertexCount - 2)];
-        float halfStepAngle = Mathf.PI / (float)segmentCount;
+        float halfStepAngle = Mathf.PI / segmentCount;
         // The strip starts at 22.5° (half a 45° step). Vertices land at 22.5°, 67.5°, 112.5° and
         // 157.5°, and the end caps fill in 0° and 180°.
         Vector3 startPoint = new Vector3(Mathf.Cos(halfStepAngle), Mathf.Sin(halfStepAngle));
@@ -95,8 +95,8 @@ public class ElectorOverviewOrbitRenderer
         {
             vertices[2 * i] = point;
             vertices[2 * i + 1] = point;
-            uvs[2 * i] = new Vector2(0f, (float)i / (float)segmentCount);
-            uvs[2 * i + 1] = new Vector2(1f, (float)i / (float)segmentCount);
+            uvs[2 * i] = new Vector2(0f, i / (float)segmentCount);
+            uvs[2 * i + 1] = new Vector2(1f, i / (float)segmentCount);
             triangles[6 * i] = 2 * i % vertexCount;
             triangles[6 * i + 1] = (2 * i + 1) % vertexCount;
             triangles[6 * i + 2] = (2 * i + 2) % vertexCount;
@@ -110,11 +110,11 @@ public class ElectorOverviewOrbitRenderer
         vertices[capVertexStart + 1] = Vector3.right;
         vertices[capVertexStart + 2] = -Vector3.right;
         vertices[capVertexStart + 3] = -Vector3.right;
-        float halfSegmentCountFloat = (float)halfSegmentCount;
+        float halfSegmentCountFloat = halfSegmentCount;
         uvs[capVertexStart] = new Vector2(0f, 0.5f);
         uvs[capVertexStart + 1] = new Vector2(1f, 0.5f);
-        uvs[capVertexStart + 2] = new Vector2(0f, (halfSegmentCountFloat - 0.5f) / (float)segmentCount);
-        uvs[capVertexStart + 3] = new Vector2(1f, (halfSegmentCountFloat - 0.5f) / (float)segmentCount);
+        uvs[capVertexStart + 2] = new Vector2(0f, (halfSegmentCountFloat - 0.5f) / segmentCount);
+        uvs[capVertexStart + 3] = new Vector2(1f, (halfSegmentCountFloat - 0.5f) / segmentCount);
         // Cap triangles start at index entry 18. That overwrites the six entries from the last
         // loop pass, so the final mesh is three 45° quads plus two 22.5° end quads, spanning 0° to
         // 180°.

@@ -347,7 +347,7 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 				systemData[dataIndex].Animation = new SystemAngleAnimation();
 			}
 			systemData[dataIndex].Animation.FromAngle = systemData[dataIndex].CarouselAngle;
-			systemData[dataIndex].Animation.ToAngle = (float)Math.PI / 2f - (float)i * CarouselParams.SpreadAngle;
+			systemData[dataIndex].Animation.ToAngle = (float)Math.PI / 2f - i * CarouselParams.SpreadAngle;
 			systemData[dataIndex].Animation.Progress = 0f;
 		}
 		systemData[0].Content.IsCurrentCarouselObject = true;
@@ -537,7 +537,7 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 				OnRenderTextureChanged(this);
 			}
 		}
-		else if ((float)RenderTexture.width != RenderingParams.TextureSize.x || (float)RenderTexture.height != RenderingParams.TextureSize.y)
+		else if (RenderTexture.width != RenderingParams.TextureSize.x || RenderTexture.height != RenderingParams.TextureSize.y)
 		{
 			StartCoroutine(ResizeRenderTexture());
 		}
@@ -597,7 +597,7 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 				{
 					systemData[exitingIndex].Animation = new SystemAngleAnimation();
 				}
-				Animate(systemData[exitingIndex].Animation, systemData[exitingIndex].CarouselAngle, (float)Math.PI * 3f / 2f, CarouselParams.ExitingSpeed * (float)directionSign, 0f);
+				Animate(systemData[exitingIndex].Animation, systemData[exitingIndex].CarouselAngle, (float)Math.PI * 3f / 2f, CarouselParams.ExitingSpeed * directionSign, 0f);
 			}
 		}
 		for (int j = -halfWidth; j < halfWidth + 1; j++)
@@ -612,7 +612,7 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 				// directionSign*j covers the same offsets in either direction, so entry showIndex+k always
 				// targets π/2 - k*SpreadAngle. Direction only sets the speed's sign. Indices past
 				// either end are skipped, not wrapped.
-				Animate(systemData[enteringIndex].Animation, systemData[enteringIndex].CarouselAngle, (float)Math.PI / 2f - (float)directionSign * (float)j * CarouselParams.SpreadAngle, CarouselParams.Speed * (float)directionSign, 0f);
+				Animate(systemData[enteringIndex].Animation, systemData[enteringIndex].CarouselAngle, (float)Math.PI / 2f - directionSign * (float)j * CarouselParams.SpreadAngle, CarouselParams.Speed * directionSign, 0f);
 			}
 		}
 		systemData[CurrentSystem].Content.IsCurrentCarouselObject = false;
@@ -666,17 +666,17 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 		int[] planetTriangles = new int[3 * triangleCount];
 		planetVertices[ringVertexCount] = Vector3.zero;
 		planetUvs[ringVertexCount] = Vector2.zero;
-		float segmentAngle = (float)Math.PI * 2f / (float)segmentCount;
-		float ringSpacing = 1f / (float)ringCount;
+		float segmentAngle = (float)Math.PI * 2f / segmentCount;
+		float ringSpacing = 1f / ringCount;
 		for (int i = 0; i < segmentCount; i++)
 		{
 			for (int j = 0; j < ringCount; j++)
 			{
 				int vertexIndex = i + segmentCount * j;
-				float angle = (float)i * segmentAngle;
-				float radius = (float)(j + 1) * ringSpacing;
+				float angle = i * segmentAngle;
+				float radius = (j + 1) * ringSpacing;
 				planetVertices[vertexIndex] = new Vector3(radius * Mathf.Cos(angle), radius * Mathf.Sin(angle), 0f);
-				planetUvs[vertexIndex] = new Vector2((float)i * 1f / (float)segmentCount, (float)(j + 1) * 1f / (float)ringCount);
+				planetUvs[vertexIndex] = new Vector2(i * 1f / segmentCount, (j + 1) * 1f / ringCount);
 			}
 		}
 		for (int k = 0; k < segmentCount; k++)

@@ -1029,7 +1029,7 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 		yield return base.OnLoad();
 		// The empire is registered only after base loading has finished.
 		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		((IRepositoryService<IGameEntity>)service).Register(this);
+        service.Register(this);
 		yield break;
 	}
 

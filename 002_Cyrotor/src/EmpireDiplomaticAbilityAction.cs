@@ -62,10 +62,10 @@ public class EmpireDiplomaticAbilityAction : EmpireDiplomaticAction
         MinorEmpire minorEmpire = context.IGameEntity as MinorEmpire;
         MajorEmpire majorEmpire = this.Initiator as MajorEmpire;
 
-        IForeignAffairsManagement fam = minorEmpire.GetAgency<DepartmentOfForeignAffairs>() as IForeignAffairsManagement;
+        IForeignAffairsManagement fam = minorEmpire.GetAgency<DepartmentOfForeignAffairs>();
         // Added on both empires' foreign affairs so each side holds the ability toward the other.
         fam.AddDiplomaticRelationAbility(majorEmpire, diplomaticAbilityActionDefinition.DiplomaticAbilityReference);
-        fam = majorEmpire.GetAgency<DepartmentOfForeignAffairs>() as IForeignAffairsManagement;
+        fam = majorEmpire.GetAgency<DepartmentOfForeignAffairs>();
         fam.AddDiplomaticRelationAbility(minorEmpire, diplomaticAbilityActionDefinition.DiplomaticAbilityReference);
 
         // Bonuses are refreshed only after both sides have changed.
@@ -87,9 +87,9 @@ public class EmpireDiplomaticAbilityAction : EmpireDiplomaticAction
             MinorEmpire minorEmpire = context.IGameEntity as MinorEmpire;
             MajorEmpire majorEmpire = this.Empire as MajorEmpire;
 
-            IForeignAffairsManagement fam = minorEmpire.GetAgency<DepartmentOfForeignAffairs>() as IForeignAffairsManagement;
+            IForeignAffairsManagement fam = minorEmpire.GetAgency<DepartmentOfForeignAffairs>();
             fam.RemoveDiplomaticRelationAbility(majorEmpire, diplomaticAbilityActionDefinition.DiplomaticAbilityReference);
-            fam = majorEmpire.GetAgency<DepartmentOfForeignAffairs>() as IForeignAffairsManagement;
+            fam = majorEmpire.GetAgency<DepartmentOfForeignAffairs>();
             fam.RemoveDiplomaticRelationAbility(minorEmpire, diplomaticAbilityActionDefinition.DiplomaticAbilityReference);
 
             minorEmpire.UpdateEmpireBonuses(majorEmpire);

@@ -57,12 +57,12 @@ public class EmpireScreen : GuiScreen
 		{
 			if (privateInspectedEmpire != null)
 			{
-				((SimulationObjectWrapper)privateInspectedEmpire).Refreshed -= Empire_Refreshed;
+                privateInspectedEmpire.Refreshed -= Empire_Refreshed;
 			}
 			privateInspectedEmpire = value;
 			if (privateInspectedEmpire != null)
 			{
-				((SimulationObjectWrapper)privateInspectedEmpire).Refreshed += Empire_Refreshed;
+                privateInspectedEmpire.Refreshed += Empire_Refreshed;
 			}
 		}
 	}
@@ -132,7 +132,7 @@ public class EmpireScreen : GuiScreen
 		// With no major empire to inspect, the screen closes itself instead of drawing.
 		if (InspectedEmpire == null)
 		{
-			((IGuiService)Gui.GuiService).HideWindow(this, true);
+            Gui.GuiService.HideWindow(this, true);
 			return;
 		}
 		base.Refresh();

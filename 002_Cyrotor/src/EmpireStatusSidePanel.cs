@@ -102,7 +102,7 @@ public class EmpireStatusSidePanel : SidePanel
 			}
 			else
 			{
-				gaugeFill = (float)systemCount / (float)overColonizationThreshold;
+				gaugeFill = systemCount / (float)overColonizationThreshold;
 			}
 		}
 		this.OvercolonizationGauge.PercentRight = 100f * gaugeFill;

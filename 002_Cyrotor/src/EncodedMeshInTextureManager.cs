@@ -35,7 +35,7 @@ public class EncodedMeshInTextureManager : GalaxyViewTechniqueAncillary, IServic
 		{
 			// This is the share of texture pixels already used. For example, 16384 pixels in a
 			// 256x256 texture gives 0.25.
-			return (float)this.currentPixelIndex / (float)(this.encodedMeshTextureWidth * this.encodedMeshTextureHeight);
+			return this.currentPixelIndex / (float)(this.encodedMeshTextureWidth * this.encodedMeshTextureHeight);
 		}
 	}
 
@@ -69,12 +69,12 @@ public class EncodedMeshInTextureManager : GalaxyViewTechniqueAncillary, IServic
 		materialPropertyBlock.SetTexture(EncodedMeshInTextureManager.encodedMeshTextureMaterialPropertyId, texture2D);
 		// Texel info is (1/width, 1/height, width, height). For the default size that is
 		// (0.00390625, 0.00390625, 256, 256).
-		materialPropertyBlock.SetVector(EncodedMeshInTextureManager.encodedMeshTextureTexelInfoMaterialPropertyId, new Vector4(1f / (float)texture2D.width, 1f / (float)texture2D.height, (float)texture2D.width, (float)texture2D.height));
+		materialPropertyBlock.SetVector(EncodedMeshInTextureManager.encodedMeshTextureTexelInfoMaterialPropertyId, new Vector4(1f / texture2D.width, 1f / texture2D.height, texture2D.width, texture2D.height));
 		materialPropertyBlock.SetVector(EncodedMeshInTextureManager.bboxMinTextureMaterialPropertyId, encodedMesh.BBoxMin);
 		materialPropertyBlock.SetVector(EncodedMeshInTextureManager.bboxMaxTextureMaterialPropertyId, encodedMesh.BBoxMax);
 		// Start positions and counts are in pixels. IndexCount counts edge pixels, not triangle
 		// indices.
-		materialPropertyBlock.SetVector(EncodedMeshInTextureManager.meshInfoMaterialPropertyId, new Vector4((float)encodedMesh.VertexStartPixelIndex, (float)encodedMesh.VertexCount, (float)encodedMesh.IndexStartPixelIndex, (float)encodedMesh.IndexCount));
+		materialPropertyBlock.SetVector(EncodedMeshInTextureManager.meshInfoMaterialPropertyId, new Vector4(encodedMesh.VertexStartPixelIndex, encodedMesh.VertexCount, encodedMesh.IndexStartPixelIndex, encodedMesh.IndexCount));
 	}
 
 	public override IEnumerator BindServices(IServiceContainer serviceContainer)
@@ -131,9 +131,9 @@ public class EncodedMeshInTextureManager : GalaxyViewTechniqueAncillary, IServic
 	private static void EncodeVertex(Vector3 posBBoxMin, Vector3 max16BitValueOverPosBBoxExtent, Color32[] colorBuffer, Vector3 pos, Vector2 uv, Vector3 normal, int colorBufferIndex)
 	{
 		int maxByteValue = 255;
-		float maxByteValueFloat = (float)maxByteValue;
+		float maxByteValueFloat = maxByteValue;
 		int maxShortValue = 65535;
-		float maxShortValueFloat = (float)maxShortValue;
+		float maxShortValueFloat = maxShortValue;
 		// Position is quantized inside the bounding box, so min maps to 0 and max to 65535.
 		int encodedPosX = Math.Max(0, Math.Min(maxShortValue, (int)((pos.x - posBBoxMin.x) * max16BitValueOverPosBBoxExtent.x)));
 		int encodedPosY = Math.Max(0, Math.Min(maxShortValue, (int)((pos.y - posBBoxMin.y) * max16BitValueOverPosBBoxExtent.y)));

@@ -589,7 +589,7 @@ public class Encounter : IGameEntity, IDisposable, IGalaxyEntityMappingOverride,
 					// starting at -1), this gives x = -15, 15 and 45. The counters only advance
 					// when a match is created, so empty slots leave no space.
 					position += widthOffset;
-					position += Vector3.right * (this.flotillaMatches[j].Bounds.extents.x + (float)(20 * gapIndex));
+					position += Vector3.right * (this.flotillaMatches[j].Bounds.extents.x + 20 * gapIndex);
 					gapIndex++;
 					widthOffset += Vector3.right * this.flotillaMatches[j].Bounds.size.x;
 					this.flotillaMatches[j].SetPosition(position, true);

@@ -504,9 +504,9 @@ public class EncounterCameraFlyController : EncounterFreeCameraController
 		float t = Math.Min(1f, UnityEngine.Time.smoothDeltaTime);
 		this.fieldOfView = this.fieldOfView * (1f - t) + this.DefaultFieldOfView * t;
 		Vector3 clampedPosition = this.CameraPosition;
-		clampedPosition.x = (float)Math.Max((double)this.MinBBox.x, Math.Min((double)this.MaxBBox.x, (double)clampedPosition.x));
-		clampedPosition.y = (float)Math.Max((double)this.MinBBox.y, Math.Min((double)this.MaxBBox.y, (double)clampedPosition.y));
-		clampedPosition.z = (float)Math.Max((double)this.MinBBox.z, Math.Min((double)this.MaxBBox.z, (double)clampedPosition.z));
+		clampedPosition.x = (float)Math.Max(this.MinBBox.x, Math.Min(this.MaxBBox.x, (double)clampedPosition.x));
+		clampedPosition.y = (float)Math.Max(this.MinBBox.y, Math.Min(this.MaxBBox.y, (double)clampedPosition.y));
+		clampedPosition.z = (float)Math.Max(this.MinBBox.z, Math.Min(this.MaxBBox.z, (double)clampedPosition.z));
 		if (clampedPosition != this.CameraPosition)
 		{
 			// When anchored, the camera is pulled back along its line to the anchor instead of
@@ -561,10 +561,10 @@ public class EncounterCameraFlyController : EncounterFreeCameraController
 		float nearestDistance = 0f;
 		Vector3 nearestPoint = Vector3.zero;
 		Vector3 nearestNormal = Vector3.zero;
-		Vector3 screenCentre = new Vector3((float)Screen.width * 0.5f, (float)Screen.height * 0.5f, 0f);
+		Vector3 screenCentre = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
 		int autoFollowSearchStepCount = this.AutoFollowSearchStepCount;
-		float searchRadius = (float)Screen.height * this.AutoFollowSearchRadius;
-		float stepAngle = (float)(6.2831853071795862 / (double)autoFollowSearchStepCount);
+		float searchRadius = Screen.height * this.AutoFollowSearchRadius;
+		float stepAngle = (float)(6.2831853071795862 / autoFollowSearchStepCount);
 		float stepSin = (float)Math.Sin((double)stepAngle);
 		float stepCos = (float)Math.Cos((double)stepAngle);
 		Vector3 screenOffset = new Vector2(searchRadius, 0f);

@@ -23,7 +23,7 @@ public class EncounterFlotillaConfigurationDefinition
     /// DefaultValue(null) means an omitted attribute leaves TrajectoryName null, and
     /// GetTrajectoryName can then return null.
     /// </summary>
-    [XmlAttribute("TrajectoryName"), DefaultValue((string) null)]
+    [XmlAttribute("TrajectoryName"), DefaultValue(null)]
     public string XmlSerializableTrajectoryName { get { return this.TrajectoryName; } set { this.TrajectoryName = value; } }
 
     /// <summary>

@@ -905,12 +905,12 @@ public class EncounterGroupSetup : IDisposable
 		{
 			for (int i = 0; i < this.FlotillaSetups.Count; i++)
 			{
-				float share = (float)this.FlotillaSetups[i].CommandPoints / (float)this.shipsOverallCommandPoints;
+				float share = this.FlotillaSetups[i].CommandPoints / (float)this.shipsOverallCommandPoints;
 				// Each minimum is the mean of the flotilla's share under BestRanges and an even
 				// third. For example, with 20 points in total and a flotilla that held 8, the
 				// share is 0.4, (0.4 + 0.333) / 2 = 0.367, and 0.367 × 20 truncates to 7.
 				float minimumShare = (share + 0.333333343f) / 2f;
-				int commandPointsMin = (int)(minimumShare * (float)this.shipsOverallCommandPoints);
+				int commandPointsMin = (int)(minimumShare * this.shipsOverallCommandPoints);
 				this.FlotillaSetups[i].CommandPointsMin = commandPointsMin;
 			}
 			// false keeps LockedInFlotilla, so locked ships are placed back into their preferred

@@ -126,13 +126,13 @@ public class EncounterPlayFlotillaCard2D : GuiPanel
 		// that range gets the default pair, so the value is 0 and the gauge is empty.
 		if (CurrentDraggedShipItem != null && FlotillaData.IsFlotillaValid)
 		{
-			((AgePrimitive)CurrentDraggedShipEfficiencyGauge).AgeTransform.Visible = true;
+            CurrentDraggedShipEfficiencyGauge.AgeTransform.Visible = true;
 			GuiShip guiShip = new GuiShip(CurrentDraggedShipItem.ShipData.Ship);
 			CurrentDraggedShipEfficiencyGauge.MaxAngle = (guiShip.GetRangeEfficiencies().FirstOrDefault((KeyValuePair<StaticString, float> kvp) => kvp.Key == optimalRangeName)).Value * 360f;
 		}
 		else
 		{
-			((AgePrimitive)CurrentDraggedShipEfficiencyGauge).AgeTransform.Visible = false;
+            CurrentDraggedShipEfficiencyGauge.AgeTransform.Visible = false;
 		}
 		base.AgeTransform.AgeTooltip.Content = Gui.Localize("%AdvancedPlayFlotillaRangeAndEfficiencyDescription", Gui.GetLocalizedTitle("FlotillaRange" + optimalRangeName), averageRangeEfficiency.ToString(0, true, false));
 	}

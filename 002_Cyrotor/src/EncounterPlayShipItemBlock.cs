@@ -54,7 +54,7 @@ public class EncounterPlayShipItemBlock
 
 			// Full columns come first and the remainder goes last: 7 ships with height 3 give
 			// columns 3, 3, 1.
-			int columnCount = Mathf.CeilToInt((float)this.Block.ShipCount / (float)this.Block.MaxColumnShipCount);
+			int columnCount = Mathf.CeilToInt(this.Block.ShipCount / (float)this.Block.MaxColumnShipCount);
 			this.Block.Columns = new int[columnCount];
 
 			int shipIndex = 0;

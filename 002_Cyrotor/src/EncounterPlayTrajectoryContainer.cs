@@ -103,7 +103,7 @@ public class EncounterPlayTrajectoryContainer : EncounterPlayContainer
 		}
 
 		// create new curve
-		Transform curveTransform = Transform.Instantiate(this.TrajectoryPrefab) as Transform;
+		Transform curveTransform = Transform.Instantiate(this.TrajectoryPrefab);
 		curveTransform.parent = this.transform;
 		curveTransform.name = "TrajectoryCurve" + trajectoryIndex;
 		EncounterPlayTrajectoryCurve curve = curveTransform.GetComponentInChildren<EncounterPlayTrajectoryCurve>();

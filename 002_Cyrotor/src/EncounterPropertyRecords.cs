@@ -46,7 +46,7 @@ public class EncounterPropertyRecords : IDisposable
             if (count > 0)
             {
                 // Mean of all recorded values. For example, 2, 4 and 9 give 15 / 3 = 5.
-                return this.accumulatedValues / (float)count;
+                return this.accumulatedValues / count;
             }
             return 0f;
         }

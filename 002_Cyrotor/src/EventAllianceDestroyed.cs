@@ -12,7 +12,7 @@ public class EventAllianceDestroyed : EmpireEvent
     {
 			this.Alliance = alliance;
       this.EmpireWhoCausedDestructionGuid = (ulong) empireWhoCausedDestruction.GUID;
-      this.AllianceEmpiresGuids = new List<ulong>((IEnumerable<ulong>) alliance.AllianceEmpiresGuids);
+      this.AllianceEmpiresGuids = new List<ulong>(alliance.AllianceEmpiresGuids);
     }
     public Alliance Alliance { get; private set; }
     public List<ulong> AllianceEmpiresGuids { get; private set; }

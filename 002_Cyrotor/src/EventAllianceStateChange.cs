@@ -20,6 +20,6 @@ public class EventAllianceStateChange : EmpireEvent
     public StaticString StateName { get; private set; }
     public override string ToString()
     {
-      return string.Format("#FF80FF#{0} of {1} changed state to '{2}' toward {3}.\nDo you want to follow or leave the alliance?#REVERT#", (object) this.Initiator, (object) this.Alliance, (object) this.StateName, (object) this.Target);
+      return string.Format("#FF80FF#{0} of {1} changed state to '{2}' toward {3}.\nDo you want to follow or leave the alliance?#REVERT#", this.Initiator, this.Alliance, this.StateName, this.Target);
     }
 }

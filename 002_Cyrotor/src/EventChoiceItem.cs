@@ -108,11 +108,11 @@ public class EventChoiceItem : GuiBehaviour
 		// 33, 66; 1 item gives 50. Any other count leaves the previous value.
 		if (maxItems == 3)
 		{
-			this.percentLeft = 17f + 33f * (float)this.rank;
+			this.percentLeft = 17f + 33f * this.rank;
 		}
 		else if (maxItems == 2)
 		{
-			this.percentLeft = 33f + 33f * (float)this.rank;
+			this.percentLeft = 33f + 33f * this.rank;
 		}
 		else if (maxItems == 1)
 		{
@@ -136,7 +136,7 @@ public class EventChoiceItem : GuiBehaviour
 		{
 			// The fade is staggered by 0.1 per rank. For example, initialDelay 0.1 and rank 2
 			// start at 0.3.
-			this.FadeModifier.ModifierItems[i].StartDelay = this.initialDelay + 0.1f * (float)this.rank;
+			this.FadeModifier.ModifierItems[i].StartDelay = this.initialDelay + 0.1f * this.rank;
 		}
 		this.FadeModifier.StartModifiers(true);
 		// Both translate values are equal, so the item is placed in its slot without sliding.

@@ -16,17 +16,9 @@ public class EventConstructionCompleted : EmpireEvent, IPopulationEventProvider,
 
 	public IConstructible Constructible { get; private set; }
 
-	/// <summary>
-	/// Constructible must implement IScoreProviderProvider, or this cast throws
-	/// InvalidCastException.
-	/// </summary>
-	public StaticString ScoreProviderReferenceName => ((IScoreProviderProvider)Constructible).ScoreProviderReference;
+	public StaticString ScoreProviderReferenceName => Constructible.ScoreProviderReference;
 
-	/// <summary>
-	/// Likewise, Constructible must implement IPopulationEventDefinitionProvider for this cast to
-	/// succeed.
-	/// </summary>
-	public IEnumerable<PopulationEventDefinition> PopulationEventDefinitions => ((IPopulationEventDefinitionProvider)Constructible).PopulationEventDefinitions;
+	public IEnumerable<PopulationEventDefinition> PopulationEventDefinitions => Constructible.PopulationEventDefinitions;
 
 	public PopulationEventRaisingContext PopulationEventRaisingContext => populationEventRaisingContext;
 

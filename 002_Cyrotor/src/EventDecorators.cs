@@ -113,7 +113,7 @@ public class QuestExecutionTreeDecorator_ShipHasModule : QuestExecutionTreeDecor
 	/// </summary>
 	protected override QuestExecutionState Execute(IQuestExecutionContext context, EventShipLayoutChanged e)
 	{
-		EventShipLayoutChanged eventShipLayoutChanged = e as EventShipLayoutChanged;
+		EventShipLayoutChanged eventShipLayoutChanged = e;
 		Ship ship = eventShipLayoutChanged.Ship;
 
 		Game.AssertNotNull(ship);

@@ -11,7 +11,7 @@ public class EventLeaveAlliance : EmpireEvent
     {
 			this.Alliance = alliance;
 			this.LeavingEmpire = leavingEmpire;
-      this.AllianceEmpiresGuids = new List<ulong>((IEnumerable<ulong>) alliance.AllianceEmpiresGuids);
+      this.AllianceEmpiresGuids = new List<ulong>(alliance.AllianceEmpiresGuids);
     }
     public Alliance Alliance { get; private set; }
     public List<ulong> AllianceEmpiresGuids { get; private set; }

@@ -10,6 +10,6 @@ public class EventTemporaryEffectEnded : EventTemporaryEffect
   public override string ToString()
   {
     // Text names the effect's definition.
-    return string.Format("Effect '{0}' ended.", (object) this.Effect.Definition.Name);
+    return string.Format("Effect '{0}' ended.", this.Effect.Definition.Name);
   }
 }

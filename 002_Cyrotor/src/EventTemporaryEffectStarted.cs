@@ -10,6 +10,6 @@ public class EventTemporaryEffectStarted : EventTemporaryEffect
   public override string ToString()
   {
     // Duration is the definition's scaled duration at current game speed, not the turns remaining.
-    return string.Format("Effect '{0}' started.\nIt will last for {1} turn(s).", (object) this.Effect.Definition.Name, (object) this.Effect.Definition.GetDuration(this.Empire as Empire));
+    return string.Format("Effect '{0}' started.\nIt will last for {1} turn(s).", this.Effect.Definition.Name, this.Effect.Definition.GetDuration(this.Empire as Empire));
   }
 }

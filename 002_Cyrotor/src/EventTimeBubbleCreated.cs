@@ -15,8 +15,7 @@ public class EventTimeBubbleCreated : EventOnGameNode, IEventTimeBubble, ICondit
 	{
 		get
 		{
-			// Casting to object forces a reference comparison and bypasses any overloaded ==.
-			return (object)Empire == (object)Instigator;
+			return Empire == Instigator;
 		}
 	}
 

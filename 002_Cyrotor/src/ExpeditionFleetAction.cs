@@ -123,7 +123,7 @@ public class ExpeditionFleetAction : FleetActionWithFeedback {
 			DepartmentOfTheTreasury empireTreasury = Fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
 			Game.AssertNotNull(empireTreasury);
 
-			ICostResolutionContext initiatorAsContext = shipWhichWillPayCosts as ICostResolutionContext;
+			ICostResolutionContext initiatorAsContext = shipWhichWillPayCosts;
 			Game.AssertNotNull(shipWhichWillPayCosts);
 			for (int j = 0; j < fleetShipComputedCosts.ComputedCosts.Length; ++j)
 			{

@@ -21,7 +21,7 @@ public class ExplorationMinigame : Minigame
 		{
 			// The game ends once any team holds at least half the objectives. With 5 objectives
 			// the threshold is 2.5, so a score of 3 is needed.
-			if ((float)this.Teams[i].Score >= (float)this.Objectives.Length / 2f)
+			if (this.Teams[i].Score >= this.Objectives.Length / 2f)
 			{
 				hasWinningTeam = true;
 				break;

@@ -695,20 +695,20 @@ public class ExternalViewRenderer : HxFxBehaviour, IExternalViewRendererService,
 		int height = mainRenderTexture.height;
 		// The viewport is the fraction of the texture the view fills, capped at 1. Example: a
 		// 256x128 view in a 512x512 texture gives a rect of 0.5 x 0.25 and an aspect of 2.
-		float w = Math.Min(1f, (float)viewWidth / (float)width);
-		float h = Math.Min(1f, (float)viewHeight / (float)height);
+		float w = Math.Min(1f, viewWidth / (float)width);
+		float h = Math.Min(1f, viewHeight / (float)height);
 		Rect viewportRect = new Rect(0f, 0f, w, h);
 		mainCamera.rect = viewportRect;
-		mainCamera.aspect = (float)viewWidth / (float)viewHeight;
+		mainCamera.aspect = viewWidth / (float)viewHeight;
 		if (reflectionCamera != null)
 		{
 			reflectionCamera.rect = viewportRect;
-			reflectionCamera.aspect = (float)viewWidth / (float)viewHeight;
+			reflectionCamera.aspect = viewWidth / (float)viewHeight;
 		}
 		if (backgroundCamera != null)
 		{
 			backgroundCamera.rect = viewportRect;
-			backgroundCamera.aspect = (float)viewWidth / (float)viewHeight;
+			backgroundCamera.aspect = viewWidth / (float)viewHeight;
 		}
 	}
 

@@ -232,8 +232,8 @@ public class FOWRendererManager : FOWRendererService
                 {
                     // Positions are normalised to 0..1 on the XZ plane at y = 0. index % 2 steps X
                     // and index / 2 steps Z, giving corner order (0,0), (1,0), (0,1), (1,1).
-                    points[destinationIndex + index] = new Vector3((float)(sectorX + (index % 2)) / ((float)numberOfSubdivisionsPerXorY), 0, (float)(sectorY + (index / 2)) / ((float)numberOfSubdivisionsPerXorY));
-                    textureCoords[destinationIndex + index] = new Vector2((float)(index % 2), (float)(index / 2));
+                    points[destinationIndex + index] = new Vector3((sectorX + (index % 2)) / ((float)numberOfSubdivisionsPerXorY), 0, (sectorY + (index / 2)) / ((float)numberOfSubdivisionsPerXorY));
+                    textureCoords[destinationIndex + index] = new Vector2(index % 2, index / 2);
                     colors[destinationIndex + index] = color;
                 }
 

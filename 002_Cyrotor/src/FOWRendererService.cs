@@ -73,7 +73,7 @@ public class FOWRendererService : GalaxyViewTechniqueAncillary, IFOWRendererServ
 		{
 			for (int j = minColumn; j < maxColumn; j++)
 			{
-				Vector2 texelPosition = new Vector2(this.caseSize.x * (float)j, this.caseSize.y * (float)i) + gridOrigin;
+				Vector2 texelPosition = new Vector2(this.caseSize.x * j, this.caseSize.y * i) + gridOrigin;
 				float signedDistance = radius - (texelPosition - center).magnitude;
 				// Positive inside the disc. Edge maps to 0.5 (red 127), one distanceFieldRange
 				// inside to 255, one range outside to 0.
@@ -129,7 +129,7 @@ public class FOWRendererService : GalaxyViewTechniqueAncillary, IFOWRendererServ
 		{
 			for (int j = minColumn; j < maxColumn; j++)
 			{
-				Vector2 texelPosition = new Vector2(this.caseSize.x * (float)j, this.caseSize.y * (float)i) + gridOrigin;
+				Vector2 texelPosition = new Vector2(this.caseSize.x * j, this.caseSize.y * i) + gridOrigin;
 				Vector2 offset = texelPosition - midpoint;
 				float alongAxis = Vector2.Dot(offset, normalized);
 				float acrossAxis = Vector2.Dot(offset, perpendicular);
@@ -204,7 +204,7 @@ public class FOWRendererService : GalaxyViewTechniqueAncillary, IFOWRendererServ
 		this.boundingBoxMin = new Vector4(this.visibilityService.Target.GalaxyBounds.xMin, 0f, this.visibilityService.Target.GalaxyBounds.yMin, 0f);
 		this.boundingBoxMax = new Vector4(this.visibilityService.Target.GalaxyBounds.xMax, 0f, this.visibilityService.Target.GalaxyBounds.yMax, this.distanceFieldRange);
 		// One texel's world size. A 1024x1024 galaxy gives 2x2 per texel.
-		this.caseSize = new Vector2(this.boundingBoxMax.x - this.boundingBoxMin.x, this.boundingBoxMax.z - this.boundingBoxMin.z) / (float)FOWRendererService.DistanceToFOWLookupTextureResolution;
+		this.caseSize = new Vector2(this.boundingBoxMax.x - this.boundingBoxMin.x, this.boundingBoxMax.z - this.boundingBoxMin.z) / DistanceToFOWLookupTextureResolution;
 		// The distance field spans one texel diagonal, about 2.83 for the cell above. It must be
 		// set before the refresh below, which decodes with it.
 		this.distanceFieldRange = this.caseSize.magnitude;
@@ -267,12 +267,12 @@ public class FOWRendererService : GalaxyViewTechniqueAncillary, IFOWRendererServ
 		{
 			for (int j = 0; j < FOWRendererService.DistanceToFOWLookupTextureResolution; j++)
 			{
-				Vector2 texelPosition = new Vector2(this.caseSize.x * (float)j, this.caseSize.y * (float)i) + gridOrigin;
+				Vector2 texelPosition = new Vector2(this.caseSize.x * j, this.caseSize.y * i) + gridOrigin;
 				int texelIndex = j + i * FOWRendererService.DistanceToFOWLookupTextureResolution;
 				byte distanceByte = fogOfWarDistanceField[texelIndex];
 				// Decodes the byte to a signed distance: 0 is -range, 255 is +range, 128 is just
 				// inside the edge.
-				float signedDistance = ((float)distanceByte / 255f * 2f - 1f) * this.distanceFieldRange;
+				float signedDistance = (distanceByte / 255f * 2f - 1f) * this.distanceFieldRange;
 				byte distanceRed = distanceByte;
 				// Visible texels get full glow.
 				if (distanceByte >= 128)
@@ -300,7 +300,7 @@ public class FOWRendererService : GalaxyViewTechniqueAncillary, IFOWRendererServ
 					{
 						for (int l = minColumn; l < maxColumn; l++)
 						{
-							Vector2 neighbourPosition = new Vector2(this.caseSize.x * (float)l, this.caseSize.y * (float)k) + gridOrigin;
+							Vector2 neighbourPosition = new Vector2(this.caseSize.x * l, this.caseSize.y * k) + gridOrigin;
 							// The neighbour's distance is estimated from this texel's distance
 							// minus the offset between them.
 							float neighbourDistance = signedDistance - (neighbourPosition - texelPosition).magnitude;
@@ -354,7 +354,7 @@ public class FOWRendererService : GalaxyViewTechniqueAncillary, IFOWRendererServ
 		}
 		HxGlobalShaderState.SetGlobalTexture(FOWRendererService.distanceToFOWTextureMaterialPropertyId, texture);
 		// For 512 texels this is (1/512, 1/512, 512, 512).
-		HxGlobalShaderState.SetGlobalVector(FOWRendererService.distanceToFOWTexelInfoMaterialPropertyId, new Vector4(1f / (float)width, 1f / (float)height, (float)width, (float)height));
+		HxGlobalShaderState.SetGlobalVector(FOWRendererService.distanceToFOWTexelInfoMaterialPropertyId, new Vector4(1f / width, 1f / height, width, height));
 		HxGlobalShaderState.SetGlobalVector(FOWRendererService.distanceFieldRangeMaterialPropertyId, new Vector4(this.distanceFieldRange, this.glowRange, 0f, 0f));
 		HxGlobalShaderState.SetGlobalVector(FOWRendererService.minBBoxShaderParameterId, this.boundingBoxMin);
 		HxGlobalShaderState.SetGlobalVector(FOWRendererService.maxBBoxShaderParameterId, this.boundingBoxMax);

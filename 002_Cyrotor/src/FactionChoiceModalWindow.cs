@@ -487,7 +487,7 @@ public class FactionChoiceModalWindow : GuiModalWindow
 
     private void BindFactionMood()
     {
-        GameObject mood = SelectedGuiFaction.LoadModel(false) as GameObject;
+        GameObject mood = SelectedGuiFaction.LoadModel(false);
         if (mood != null)
         {
             this.MoodPortraitRenderer.SetMainPortrait(mood, true);

@@ -171,7 +171,7 @@ public class FactionTraitStartingSenate : FactionTrait, Serialization.ISerializa
 			if (j < this.PoliticsWeights.Length - 1 && this.PoliticsWeights[j + 1].Weight > 0f)
 			{
 				support = (float)Math.Round((double)(currentWeight.Weight / totalWeight), 2);
-				representatives = (int)(this.RepresentativeCount * support).ToInt();
+				representatives = (this.RepresentativeCount * support).ToInt();
 			}
 			else if (isUnlocked)
 			{

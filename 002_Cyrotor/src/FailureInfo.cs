@@ -56,7 +56,7 @@ public class FailureInfo
     /// failures carry.
     /// </summary>
     public FailureInfo(StaticString flag, ICost[] costs, ICostResolutionContext costResolutionContext)
-        : this(flag, (object)costs)
+        : this(flag, costs)
     {
         this.CostResolutionContext = costResolutionContext;
     }

@@ -65,7 +65,7 @@ public class FidsiCircularEnumerator : FidsiEnumerator
 			Game.AssertNotNull(component);
 			// With a zero or negative total the range is split evenly, which also avoids dividing
 			// by zero.
-			float sectorAngle = (total <= 0f ? angleRange / (float)this.fidsiProperties.Count : values[k] / total * angleRange);
+			float sectorAngle = (total <= 0f ? angleRange / this.fidsiProperties.Count : values[k] / total * angleRange);
 			// Swaps the bounds for negative sectors so MinAngle never exceeds MaxAngle.
 			component.Arc.MinAngle = (sectorAngle > 0f ? startAngle : startAngle + sectorAngle);
 			component.Arc.MaxAngle = (sectorAngle > 0f ? startAngle + sectorAngle : startAngle);

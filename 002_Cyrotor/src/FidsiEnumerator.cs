@@ -210,7 +210,7 @@ public class FidsiEnumerator : GuiBehaviour
 	public void ReleaseTooltips()
 	{
 		ValueDuplet[] componentsInChildren = this.FidsiGroup.GetComponentsInChildren<ValueDuplet>();
-		for (int i = 0; i < (int)componentsInChildren.Length; i++)
+		for (int i = 0; i < componentsInChildren.Length; i++)
 		{
 			componentsInChildren[i].GetComponentInChildren<AgeTooltip>().ReleaseData();
 		}

@@ -61,7 +61,7 @@ public class FleetActionButtonColonize : FleetActionButton
 	protected override void OnClickCb(global::UnityEngine.GameObject obj = null)
 	{
 		// This assumes the fleet stands on a star system node.
-		StarSystemNode starSystemNode = Gui.Game.Galaxy.GameNodes[(int)this.Fleet.Position.NodePosition.NodeIndex] as StarSystemNode;
+		StarSystemNode starSystemNode = Gui.Game.Galaxy.GameNodes[this.Fleet.Position.NodePosition.NodeIndex] as StarSystemNode;
 		Game.AssertNotNull(starSystemNode);
 		IViewService service = Services.GetService<IViewService>();
 		GalaxyView galaxyView = service.CurrentView as GalaxyView;

@@ -30,7 +30,7 @@ public class FleetActionButtonDestroyPlanet : FleetActionButton
 
 	protected override void OnClickCb(global::UnityEngine.GameObject obj = null)
 	{
-		StarSystemNode starSystemNode = Gui.Game.Galaxy.GameNodes[(int)this.Fleet.Position.NodePosition.NodeIndex] as StarSystemNode;
+		StarSystemNode starSystemNode = Gui.Game.Galaxy.GameNodes[this.Fleet.Position.NodePosition.NodeIndex] as StarSystemNode;
 		Game.AssertNotNull(starSystemNode);
 		IViewService service = Services.GetService<IViewService>();
 		GalaxyView galaxyView = service.CurrentView as GalaxyView;

@@ -82,13 +82,13 @@ public class FleetActionItem : GuiBehaviour
 	public void ToggleButtonBlink(bool toggle)
 	{
 		// Does nothing when no blink set is assigned or it has no modifier items.
-		if (this.ButtonBlink != null && (int)this.ButtonBlink.ModifierItems.Length > 0)
+		if (this.ButtonBlink != null && this.ButtonBlink.ModifierItems.Length > 0)
 		{
 			// Turning the blink on leaves running modifiers alone; turning it off always clears
 			// auto trigger.
 			if (!toggle || toggle && !this.ButtonBlink.ModifiersRunning)
 			{
-				for (int i = 0; i < (int)this.ButtonBlink.ModifierItems.Length; i++)
+				for (int i = 0; i < this.ButtonBlink.ModifierItems.Length; i++)
 				{
 					this.ButtonBlink.ModifierItems[i].AutoTrigger = toggle;
 				}

@@ -27,7 +27,7 @@ public class FleetActionToggleAttachMothership : FleetActionToggle
 	protected override EntityActionContext BuildEntityActionContext(List<FailureInfo> failureInfos = null)
 	{
 		// The context carries the star system node at the fleet's position as its only parameter.
-		StarSystemNode param = Gui.Game.Galaxy.GameNodes[(int)this.Fleet.Position.NodePosition.NodeIndex] as StarSystemNode;
+		StarSystemNode param = Gui.Game.Galaxy.GameNodes[this.Fleet.Position.NodePosition.NodeIndex] as StarSystemNode;
 		return this.EntityActionDefinition.BuildEntityActionContext(this.Fleet, new object[]
 		{
 			param
@@ -43,7 +43,7 @@ public class FleetActionToggleAttachMothership : FleetActionToggle
 		{
 			this.StartEntityAction();
 			// The node is stored after the start order is posted.
-			StarSystemNode starSystemNode = Gui.Game.Galaxy.GameNodes[(int)this.Fleet.Position.NodePosition.NodeIndex] as StarSystemNode;
+			StarSystemNode starSystemNode = Gui.Game.Galaxy.GameNodes[this.Fleet.Position.NodePosition.NodeIndex] as StarSystemNode;
 			this.focusedNode = starSystemNode;
 			Gui.PlaySound(3409835777u);
 		}

@@ -62,7 +62,7 @@ public class FleetActionToggleReclaimMothership : FleetActionToggle
 		{
 			// With no reclaim running, the click zooms the galaxy view onto the fleet's node
 			// instead.
-			GameNode gameNode = global::Gui.Game.Galaxy.GameNodes[(int)this.Fleet.Position.NodePosition.NodeIndex];
+			GameNode gameNode = global::Gui.Game.Galaxy.GameNodes[this.Fleet.Position.NodePosition.NodeIndex];
 			Game.AssertNotNull(gameNode);
 			IViewService service = Services.GetService<IViewService>();
 			Gui.AssertNotNull(service);

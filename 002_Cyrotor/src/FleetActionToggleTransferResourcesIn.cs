@@ -37,7 +37,7 @@ public class FleetActionToggleTransferResourcesIn : FleetActionToggle
 			return null;
 		}
 
-		GameNode gameNode = Gui.Game.Galaxy.GameNodes[(int)this.Fleet.Position.NodePosition.NodeIndex];
+		GameNode gameNode = Gui.Game.Galaxy.GameNodes[this.Fleet.Position.NodePosition.NodeIndex];
 		Game.AssertNotNull(gameNode);
 		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 		Game.AssertNotNull(service);

@@ -154,10 +154,10 @@ public class FleetLine : GuiBehaviour
 					this.highlightTargets = new GuiHighlightBaseTarget[0];
 				}
 			}
-			if (this.highlightTargets != null && (int)this.highlightTargets.Length > 0)
+			if (this.highlightTargets != null && this.highlightTargets.Length > 0)
 			{
 				this.highlightTargets[0].Specify(this.GuiGarrison.LocalizedName);
-				if ((int)this.highlightTargets.Length > 1)
+				if (this.highlightTargets.Length > 1)
 				{
 					// The second target separates hangars from fleets.
 					this.highlightTargets[1].Specify((garrison is Hangar ? "Hangar" : "AllFleets"));

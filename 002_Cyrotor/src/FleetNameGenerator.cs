@@ -47,7 +47,7 @@ public class FleetNameGenerator : ISerializable
             if (!database.TryGetValue(FleetNameGenerator.ReadOnlyDefaultDefinition, out nameMappingDefinition))
             {
                 Gui.LogError("AffinityMapping is null (save compatibility). No default definition either.");
-                return (FleetNameMappingDefinition)null;
+                return null;
             }
             Gui.LogWarning("AffinityMapping is null (save compatibility). Fallbacked to default definition.");
             return nameMappingDefinition;
@@ -59,10 +59,10 @@ public class FleetNameGenerator : ISerializable
             {
                 if (!database.TryGetValue(FleetNameGenerator.ReadOnlyDefaultDefinition, out nameMappingDefinition))
                 {
-                    Gui.LogError("No FleetNameMappingDefinition matching '{0}'. No default definition either.", new object[1] { (object)faction.AffinityMapping.Name });
-                    return (FleetNameMappingDefinition)null;
+                    Gui.LogError("No FleetNameMappingDefinition matching '{0}'. No default definition either.", new object[1] { faction.AffinityMapping.Name });
+                    return null;
                 }
-                Gui.LogWarning("No FleetNameMappingDefinition matching '{0}'. Fallbacked to default definition.", new object[1] { (object)faction.AffinityMapping.Name });
+                Gui.LogWarning("No FleetNameMappingDefinition matching '{0}'. Fallbacked to default definition.", new object[1] { faction.AffinityMapping.Name });
                 return nameMappingDefinition;
             }
             else
@@ -93,7 +93,7 @@ public class FleetNameGenerator : ISerializable
     public string GenerateLocalizedFleetName()
     {
         FleetNameGenerator.Result generateFleetName = this.GenerateFleetName();
-        return Gui.Localize("%FleetNameFormat", (object)Gui.Localize("%FleetNameDigit" + (object)generateFleetName.DigitIndex), (object)Gui.Localize((string)generateFleetName.AdjectiveLocalizationKey), (object)Gui.Localize((string)generateFleetName.TitleLocalizationKey));
+        return Gui.Localize("%FleetNameFormat", Gui.Localize("%FleetNameDigit" + generateFleetName.DigitIndex), Gui.Localize((string)generateFleetName.AdjectiveLocalizationKey), Gui.Localize((string)generateFleetName.TitleLocalizationKey));
     }
 
     public void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)

@@ -48,7 +48,7 @@ public class FleetOverviewCameraController : Cyrotor.Unity.Framework.Behaviour, 
 	{
 		orientation = Quaternion.Euler(new Vector3(this.AngularRotation, 0f, 0f));
 		position = fleet.Transform.position;
-		Vector3 direction = new Vector3(0f, -((float)Math.Sin((double)this.AngularRotation * 3.1415926535897931 / 180.0)), (float)Math.Cos((double)this.AngularRotation * 3.1415926535897931 / 180.0));
+		Vector3 direction = new Vector3(0f, -((float)Math.Sin(this.AngularRotation * 3.1415926535897931 / 180.0)), (float)Math.Cos(this.AngularRotation * 3.1415926535897931 / 180.0));
 		position = position - direction * this.DistanceToFleet;
 	}
 

@@ -119,7 +119,7 @@ public class FleetPosition : ISerializable
     IPositioningService positioningService = Services.GetService<IPositioningService>();
     Game.AssertNotNull(positioningService);
 
-    return positioningService.GetGameNode(this.nodePosition) as GameNode;
+    return positioningService.GetGameNode(this.nodePosition);
   }
 
   public void SetMovement (NodePosition start, NodePosition goal, PathfindingRequestSettings settings, float progress)

@@ -178,7 +178,7 @@ public class FleetSelectionModalWindow : GuiModalWindow
 	/// </summary>
 	private void ProcessSelection(GuiTableLine line)
 	{
-		((AgeControl)ValidateButton).AgeTransform.Enable = false;
+        ValidateButton.AgeTransform.Enable = false;
 		if (line != null)
 		{
 			GuiGarrison guiGarrison = line.Data as GuiGarrison;
@@ -190,7 +190,7 @@ public class FleetSelectionModalWindow : GuiModalWindow
 					FailureInfo failure;
 					if (fleet.CanHeroBeAssignedTo(Hero, out failure))
 					{
-						((AgeControl)ValidateButton).AgeTransform.Enable = Gui.GuiGameWindowService.IsCurrentClientStateReady();
+                        ValidateButton.AgeTransform.Enable = Gui.GuiGameWindowService.IsCurrentClientStateReady();
 						ValidateTooltip.Content = DefaultCaption;
 					}
 					else

@@ -61,7 +61,7 @@ public class FleetsManagementPanel : GuiPanel
 
 	public override void Load()
 	{
-		this.fleetsScreen = ((Cyrotor.Unity.Gui.IGuiService)Gui.GuiService).GetWindow<FleetsScreen>(true);
+		this.fleetsScreen = Gui.GuiService.GetWindow<FleetsScreen>(true);
 	}
 
 	public override void Unload()
@@ -159,7 +159,7 @@ public class FleetsManagementPanel : GuiPanel
 		// Only the last counted garrison's empire decides the banner. With an empty list it stays
 		// the player empire, so the action banner shows. Debug full control always shows the
 		// action banner.
-		this.OtherEmpireBanner.Visible = Gui.PlayerEmpire != empire && !((Cyrotor.Unity.Gui.IGuiService)Gui.GuiService).DebugFullControlEnabled;
+		this.OtherEmpireBanner.Visible = Gui.PlayerEmpire != empire && !Gui.GuiService.DebugFullControlEnabled;
 		this.ActionBanner.Visible = !this.OtherEmpireBanner.Visible;
 		if (this.OtherEmpireBanner.Visible)
 		{

@@ -1250,7 +1250,7 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
 						continue;
 					}
 
-					ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior.GetStarSystem(hangar.NodePosition, false) as ColonizedStarSystem;
+					ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior.GetStarSystem(hangar.NodePosition, false);
 					if (colonizedStarSystem.State != StarSystemState.Colony)
 					{
 						continue;

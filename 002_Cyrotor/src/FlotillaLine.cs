@@ -27,7 +27,7 @@ public class FlotillaLine : GuiBehaviour
 		{
 			this.EmptyLabel.Visible = true;
 			base.AgeTransform.Enable = false;
-			base.AgeTransform.Height = (float)FlotillaLine.MinimumSize;
+			base.AgeTransform.Height = MinimumSize;
 		}
 		else
 		{

@@ -43,8 +43,8 @@ public class ForceTruceBaseNotificationWindow : SimpleDescriptionNotificationWin
                     }
                 }
 
-                (label as AgePrimitive).AgeTransform.AgeTooltip.Content = string.Join(", ", leaderNames.ToArray());
-                (background as AgePrimitive).TintColor = isPlayer ? Gui.PlayerEmpire.Color : guiEmpire.Color;
+                label.AgeTransform.AgeTooltip.Content = string.Join(", ", leaderNames.ToArray());
+                background.TintColor = isPlayer ? Gui.PlayerEmpire.Color : guiEmpire.Color;
 
                 SetFontColor(title, label, isPlayer ? Gui.PlayerEmpire.Color : guiEmpire.Color);
             }
@@ -53,8 +53,8 @@ public class ForceTruceBaseNotificationWindow : SimpleDescriptionNotificationWin
                 // A single empire shows its leader name, with an empty tooltip so no alliance list
                 // from earlier lingers.
                 label.Text = guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, false, true, false, "%EmpireYouTitle");
-                (label as AgePrimitive).AgeTransform.AgeTooltip.Content = string.Empty;
-                (background as AgePrimitive).TintColor = guiEmpire.Color;
+                label.AgeTransform.AgeTooltip.Content = string.Empty;
+                background.TintColor = guiEmpire.Color;
 
                 SetFontColor(title, label, guiEmpire.Color);
             }
@@ -80,8 +80,8 @@ public class ForceTruceBaseNotificationWindow : SimpleDescriptionNotificationWin
 
 		if (tintTreshold >= 2)
 		{
-            (title as AgePrimitive).TintColor = TitleColorOverride;
-            (label as AgePrimitive).TintColor = LabelColorOverride;
+            title.TintColor = TitleColorOverride;
+            label.TintColor = LabelColorOverride;
         }
 	}
 }

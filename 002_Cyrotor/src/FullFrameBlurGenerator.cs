@@ -208,8 +208,8 @@ public class FullFrameBlurGenerator : MonoBehaviour
             for (int i = 0; i < 2; i++)
             {
                 // Vertex index is i + j*2: (0,0), (1,0), (0,1), (1,1), with matching UVs.
-                vertices[i + j * 2] = new Vector3((float) i, (float) j, 0);
-                uv[i + j * 2] = new Vector2((float) i, (float) j);
+                vertices[i + j * 2] = new Vector3(i, j, 0);
+                uv[i + j * 2] = new Vector2(i, j);
             }
         }
 

@@ -120,7 +120,7 @@ public class FullscreenAnimatedPortraitRenderer : AnimatedPortraitRenderer
 		float aspectRatio = viewportSize.x / viewportSize.y;
 		float width = PortraitDisplayImage.AgeTransform.Width;
 		float height = width / aspectRatio;
-		return new Vector2((float)(int)width, (float)(int)height);
+		return new Vector2((int)width, (int)height);
 	}
 
 	/// <summary>
@@ -140,7 +140,7 @@ public class FullscreenAnimatedPortraitRenderer : AnimatedPortraitRenderer
 			else
 			{
 				RenderTexture targetTexture = base.RenderCamera.targetTexture;
-				if ((float)targetTexture.width != wantedSize.x || (float)targetTexture.height != wantedSize.y)
+				if (targetTexture.width != wantedSize.x || targetTexture.height != wantedSize.y)
 				{
 					StartCoroutine(ResizeRenderTexture());
 				}

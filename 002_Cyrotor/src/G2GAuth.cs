@@ -605,7 +605,7 @@ public class G2GAuth : MonoBehaviour
 			HttpWebRequest request = (HttpWebRequest)asyncResult.AsyncState;
 			response = (HttpWebResponse)request.EndGetResponse(asyncResult);
 			Network.Log("[G2GAuth] Status: {0}({1}).", response.StatusCode, (int)response.StatusCode);
-			using (Stream stream = (Stream)response.GetResponseStream())
+			using (Stream stream = response.GetResponseStream())
 			using (StreamReader reader = new StreamReader(stream))
 			{
 				string result = reader.ReadToEnd();
@@ -670,7 +670,7 @@ public class G2GAuth : MonoBehaviour
 		{
 			HttpWebRequest request = (HttpWebRequest)asyncResult.AsyncState;
 			response = (HttpWebResponse)request.EndGetResponse(asyncResult);
-			using (Stream stream = (Stream)response.GetResponseStream())
+			using (Stream stream = response.GetResponseStream())
 			using (StreamReader reader = new StreamReader(stream))
 			{
 				string result = reader.ReadToEnd();

@@ -92,7 +92,7 @@ public class GPUColorEvolutionManager : GalaxyViewTechniqueAncillary, IGPUColorE
 				colorBuffer[newColorZeroIndex + 1] = zeroEvolutionSpeedColor;
 				
 				int newColorIndex = firstFreeColorIndex;
-				firstFreeColorIndex = oldFirstFreeIndexColor.r + (((int)oldFirstFreeIndexColor.g) << 8);
+				firstFreeColorIndex = oldFirstFreeIndexColor.r + (oldFirstFreeIndexColor.g << 8);
 				
 				allocatedIndexCount++;
 				
@@ -153,7 +153,7 @@ public class GPUColorEvolutionManager : GalaxyViewTechniqueAncillary, IGPUColorE
 			int highBits = 0xFF00;
 			Color32[] colorBuffer = this.colorEvolutionTextureHandler.ColorBuffer;
 
-			float maxEvolution = (float)0xFFFF;
+			float maxEvolution = 0xFFFF;
 
 			int evolutionSpeedLowBits = System.Math.Max(0, System.Math.Min(0xFFFF, (int)(evolutionSpeed * maxEvolution / maxEvolutionSpeed)));
 

@@ -231,7 +231,7 @@ public class Galaxy : ISerializable
 			// already in the repository.
 			if (!service.Contains(constellation.GUID))
 			{
-				((IRepositoryService<IGameEntity>)service).Register(constellation);
+                service.Register(constellation);
 			}
 		}
 		foreach (GameNode gameNode in this.GameNodes)
@@ -240,7 +240,7 @@ public class Galaxy : ISerializable
 			gameNode.Load(this);
 			if (!service.Contains(gameNode.GUID))
 			{
-				((IRepositoryService<IGameEntity>)service).Register(gameNode);
+                service.Register(gameNode);
 			}
 		}
 		// Empire i gets its home node discovered, so StartingPositions must be indexed by empire
@@ -260,7 +260,7 @@ public class Galaxy : ISerializable
 		{
 			if (!service.Contains(link2.GUID))
 			{
-				((IRepositoryService<IGameEntity>)service).Register(link2);
+                service.Register(link2);
 			}
 		}
 		foreach (KeyValuePair<StaticString, LuxuryInfo> keyValuePair in this.LuxuryInfos)
@@ -352,18 +352,18 @@ public class Galaxy : ISerializable
 	public bool IsPositionValid(NodePosition position)
 	{
 		Game.AssertNotNull(this.GameNodes);
-		return position.NodeIndex >= 0 && (int)position.NodeIndex < this.GameNodes.Length;
+		return position.NodeIndex >= 0 && position.NodeIndex < this.GameNodes.Length;
 	}
 
 	public GameNode GetGameNode(NodePosition position)
 	{
 		Game.AssertNotNull(this.GameNodes);
 		// Unlike IsPositionValid, this throws on an index out of range.
-		if (position.NodeIndex < 0 || (int)position.NodeIndex >= this.GameNodes.Length)
+		if (position.NodeIndex < 0 || position.NodeIndex >= this.GameNodes.Length)
 		{
 			throw new ArgumentException("The position must be valid.");
 		}
-		return this.GameNodes[(int)position.NodeIndex];
+		return this.GameNodes[position.NodeIndex];
 	}
 
 	public IEnumerable<string> GetLuxuryNames()

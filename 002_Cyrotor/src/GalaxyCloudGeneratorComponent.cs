@@ -31,9 +31,9 @@ public class GalaxyCloudGeneratorComponent : Cyrotor.Unity.Framework.Behaviour
 	protected void EncodeTo(Color32[] colorBuffer, Vector4 bboxMin, Vector4 max8BitValueOverBBoxExtent, Vector4 max16BitValueOverBBoxExtent, int particlePixelCount, int particleIndex, Vector3 sunPosition, Vector3 sunColor, float sunSize, float sunOpacity, byte sunType, float localOpacity)
 	{
 		int max16BitValue = 0xFFFF;
-		float max16BitValueFloat = (float)max16BitValue;
+		float max16BitValueFloat = max16BitValue;
 		int max8BitValue = 0xFF;
-		float max8BitValueFloat = (float)max8BitValue;
+		float max8BitValueFloat = max8BitValue;
 		int lowBits = 0xFF;
 		int highBits = 0xFF00;
 

@@ -78,9 +78,9 @@ public class GalaxyCloudGeneratorGameplaySunAdder : GalaxyCloudGeneratorComponen
 		this.lastRevision = this.planetoidRendererService.Revision;
 
 		int max16BitValue = 0xFFFF;
-		float max16BitValueFloat = (float)max16BitValue;
+		float max16BitValueFloat = max16BitValue;
 		int max8BitValue = 0xFF;
-		float max8BitValueFloat = (float)max8BitValue;
+		float max8BitValueFloat = max8BitValue;
 		Vector4 bboxExtent = bboxMax - bboxMin;
 		Vector4 max16BitValueOverBBoxExtent = new Vector4(max16BitValueFloat / bboxExtent.x, max16BitValueFloat / bboxExtent.y,	max16BitValueFloat / bboxExtent.z, max16BitValueFloat / bboxExtent.w);
 		Vector4 max8BitValueOverBBoxExtent = new Vector4(max8BitValueFloat / bboxExtent.x, max8BitValueFloat / bboxExtent.y, max8BitValueFloat / bboxExtent.z, max8BitValueFloat / bboxExtent.w);
@@ -104,7 +104,7 @@ public class GalaxyCloudGeneratorGameplaySunAdder : GalaxyCloudGeneratorComponen
 
 			float sunSize = 1.0f;
 			float galaxyOpacity = 0.0f;
-			byte sunType = (byte)0;
+			byte sunType = 0;
 			float localOpacity = 0.0f;
 
 			Vector3 wsSunPosition = sunToDraw.Position;

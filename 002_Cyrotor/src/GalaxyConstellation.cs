@@ -63,7 +63,7 @@ public class GalaxyConstellation : GalaxyEntity, IGalaxyEntityWithCulling, IComp
         {
             // Example: nodes at (0,0,0), (2,0,4) and (4,0,2) give (2,0,2). A constellation with no
             // nodes stays at the origin and logs a warning.
-            barycentre = this.Constellation.GameNodes.Aggregate(Vector3.zero, (current, t) => current + (Vector3)t.GalaxyPosition) / ((float)this.Constellation.GameNodes.Count);
+            barycentre = this.Constellation.GameNodes.Aggregate(Vector3.zero, (current, t) => current + (Vector3)t.GalaxyPosition) / this.Constellation.GameNodes.Count;
         }
         else
         {

@@ -92,7 +92,7 @@ public class GalaxyCoordinationRequest : GalaxyEntity, IGalaxyEntityWithCulling,
         {
             // The dashed outline glows in the owner empire's colour. Without a DashedMeshRenderer
             // child, the outline step is skipped.
-            dashedMeshRenderer.MaterialPropertyBlock.SetColor(DashedMeshRenderer.GlowColorMaterialPropertyId, (Color)this.CoordinationRequest.OwnerEmpire.Color);
+            dashedMeshRenderer.MaterialPropertyBlock.SetColor(DashedMeshRenderer.GlowColorMaterialPropertyId, this.CoordinationRequest.OwnerEmpire.Color);
         }
 
         // Visibility is applied before waiting on audio, so the marker does not stay hidden while

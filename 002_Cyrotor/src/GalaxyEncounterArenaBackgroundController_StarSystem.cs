@@ -97,7 +97,7 @@ public class GalaxyEncounterArenaBackgroundController_StarSystem : GalaxyEncount
                         // t = 232/255 ≈ 0.91, so with defaults the radius is about 270 + 8188 ≈
                         // 8459. Abs makes -1000 give the same result.
                         int positionHash = star.GalaxyPosition.GetHashCode();
-                        float t = (float)Mathf.Abs(positionHash % 256) / 255f;
+                        float t = Mathf.Abs(positionHash % 256) / 255f;
                         float radius = planetConfiguration.MinPlanetRadius * (1f - t) + planetConfiguration.MaxPlanetRadius * t;
                         planetRenderer.Radius = radius;
                     }

@@ -182,7 +182,7 @@ public abstract class GalaxyEncounterEntity : Cyrotor.Unity.Framework.Behaviour,
     {
         if (EncounterEntity != null)
         {
-            return global::EncounterEntity.GetEntityTags((IEncounterEntity)EncounterEntity, referenceEntity);
+            return global::EncounterEntity.GetEntityTags(EncounterEntity, referenceEntity);
         }
 
         return EncounterEntityTags.None;

@@ -96,7 +96,7 @@ public class GalaxyEncounterEntityPositioningController : IDisposable
     {
         this.entitiesUsedForPositionning.Clear();
 
-        foreach (IGalaxyEncounterEntity iEncounterEntity in ((IEncounterEntity)owner).GetFilteredSubEntities(owner.SubEntities, this.subEntityFilter, (IEncounterEntity)owner))
+        foreach (IGalaxyEncounterEntity iEncounterEntity in owner.GetFilteredSubEntities(owner.SubEntities, this.subEntityFilter, owner))
         {
             entitiesUsedForPositionning.Add(iEncounterEntity);
         }

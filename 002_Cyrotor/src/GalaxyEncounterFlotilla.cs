@@ -263,7 +263,7 @@ public class GalaxyEncounterFlotilla : GalaxyEncounterEntity, IMotionControllerH
                 galaxyEncounterShipPrefab.SetActive(false);
             }
 
-            GameObject shipGameObject = GameObject.Instantiate(galaxyEncounterShipPrefab) as GameObject;
+            GameObject shipGameObject = GameObject.Instantiate(galaxyEncounterShipPrefab);
             shipGameObject.name = "Ship#" + encounterShip.Ship.GUID;
             GalaxyEncounterShip galaxyShip = shipGameObject.GetComponent<GalaxyEncounterShip>();
             // Without the component the slot in ships stays null and the ship is not registered.
@@ -598,7 +598,7 @@ public class GalaxyEncounterFlotilla : GalaxyEncounterEntity, IMotionControllerH
         int offsetCorrectionIndex = 0; 
         for (int fakeTargetIdx = 0; fakeTargetIdx < fakeTargetsNumber; ++fakeTargetIdx)
         {
-            GameObject fakeTargetObject = GameObject.Instantiate(fakeTargetAoE, this.transform.parent) as GameObject;
+            GameObject fakeTargetObject = GameObject.Instantiate(fakeTargetAoE, this.transform.parent);
             FakeGalaxyTarget fakeTarget = fakeTargetObject.GetComponent<FakeGalaxyTarget>();
             Encounter.AssertNotNull(fakeTarget);
 

@@ -750,7 +750,7 @@ public class GalaxyEncounterModule_Squadron : GalaxyEncounterModule, IMotionCont
                 GalaxyModuleTurret galaxyModuleTurret = turrets[indexTurrent];
                 if (galaxyModuleTurret.InstanciedTurret == null)
                 {
-                    galaxyModuleTurret.InstanciedTurret = UnityEngine.Object.Instantiate(weaponVisualPrefab) as GameObject;
+                    galaxyModuleTurret.InstanciedTurret = UnityEngine.Object.Instantiate(weaponVisualPrefab);
                 }
             }
 

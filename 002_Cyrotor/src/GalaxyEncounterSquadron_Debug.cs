@@ -55,7 +55,7 @@ public class GalaxyEncounterSquadron_Debug : GalaxyEncounterEntity_Debug
             this.CurrentMotionBehaviourController.Dispose();
             this.CurrentMotionBehaviourController = null;
         }
-        if (trajectoryDefinition == null || trajectoryDefinition.BezierPath == null || !((Cyrotor.Math.BezierPathDetailed)trajectoryDefinition.BezierPath).IsValid)
+        if (trajectoryDefinition == null || trajectoryDefinition.BezierPath == null || !trajectoryDefinition.BezierPath.IsValid)
         {
             return;
         }

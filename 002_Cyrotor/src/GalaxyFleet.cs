@@ -595,7 +595,7 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             double time = Game.Time;
             // The arc to the lane start must end TransitionTimeMargin plus the start delay before
             // departure. With departure at 10.0 and a delay of 0.5, it ends at 9.3.
-            double transitionEndTime = estimatedTimeOfDeparture - (double)GalaxyFleet.TransitionTimeMargin - (double)startDelay;
+            double transitionEndTime = estimatedTimeOfDeparture - TransitionTimeMargin - (double)startDelay;
             bool overrideTransition = false;
             // If a transition is already heading to this lane start, it is kept and only its end
             // is brought forward. If it ends elsewhere, a new one replaces it as an override,

@@ -264,7 +264,7 @@ public class GalaxyLink : GalaxyEntity, ILineToRenderPickUtility
 
 		if (!isOriginNorDestinationPickable && !isAnEntryPoint)
 		{
-			EntityExploration.State state = this.Link.Exploration.GetState((Cyrotor.Unity.Game.Empire)(this.playerControllerRepository.Target.ActivePlayerController.Empire as MajorEmpire));
+			EntityExploration.State state = this.Link.Exploration.GetState(this.playerControllerRepository.Target.ActivePlayerController.Empire as MajorEmpire);
 			if (state >= EntityExploration.State.Revealed)
 			{
 				return false;
@@ -272,8 +272,8 @@ public class GalaxyLink : GalaxyEntity, ILineToRenderPickUtility
 		}
 
 		// Test both extremities.
-		EntityExploration.State explorationState1 = this.Link.ExtremityNode1.Exploration.GetState((Cyrotor.Unity.Game.Empire)(this.playerControllerRepository.Target.ActivePlayerController.Empire as MajorEmpire));
-		EntityExploration.State explorationState2 = this.Link.ExtremityNode2.Exploration.GetState((Cyrotor.Unity.Game.Empire)(this.playerControllerRepository.Target.ActivePlayerController.Empire as MajorEmpire));
+		EntityExploration.State explorationState1 = this.Link.ExtremityNode1.Exploration.GetState(this.playerControllerRepository.Target.ActivePlayerController.Empire as MajorEmpire);
+		EntityExploration.State explorationState2 = this.Link.ExtremityNode2.Exploration.GetState(this.playerControllerRepository.Target.ActivePlayerController.Empire as MajorEmpire);
 		bool pickableFromExtremity1 = Pickable(explorationState1);
 		bool pickableFromExtremity2 = Pickable(explorationState2);
 
@@ -381,7 +381,7 @@ public class GalaxyLink : GalaxyEntity, ILineToRenderPickUtility
 		bool displayInLayer = true;
 
 		// Get the exploration state to determine the link color
-		EntityExploration.State explorationState = this.Link.Exploration.GetState((Cyrotor.Unity.Game.Empire)(this.playerControllerRepository.Target.ActivePlayerController.Empire as MajorEmpire));
+		EntityExploration.State explorationState = this.Link.Exploration.GetState(this.playerControllerRepository.Target.ActivePlayerController.Empire as MajorEmpire);
 		// Both channels use the link state and blue is 1, giving (0,0,1,0) below PartiallyRevealed
 		// and (1,1,1,0) from PartiallyRevealed up.
 		UnityEngine.Color linkColor = this.GetColorFromState(explorationState, explorationState, displayInLayer);

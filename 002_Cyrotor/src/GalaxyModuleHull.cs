@@ -883,7 +883,7 @@ public class GalaxyModuleHull : GalaxyModule {
         // The collider index is written only once the collider reports it is loaded.
         baseBoneCollider.Load();
         if (baseBoneCollider.Loaded) {
-          materialPropertyBlock.SetFloat(colliderIndexMaterialPropertyNameId, (float) baseBoneCollider.ParameterIndex);
+          materialPropertyBlock.SetFloat(colliderIndexMaterialPropertyNameId, baseBoneCollider.ParameterIndex);
           ApplyMaterialPropertyBlockToRenderers();
         }
       }

@@ -326,7 +326,7 @@ public class GalaxyModuleTurret : GalaxyModule, IGalaxyModuleTurret
 		for (int i = 0; i < this.turretShootOrders.Count; i++)
 		{
 			// Compares by reference and removes only the first match.
-			if ((object)this.turretShootOrders[i] == (object)turretShootOrder)
+			if (this.turretShootOrders[i] == turretShootOrder)
 			{
 				this.turretShootOrders.RemoveAt(i);
 				break;
@@ -408,7 +408,7 @@ public class GalaxyModuleTurret : GalaxyModule, IGalaxyModuleTurret
 			// Shifts the box by plus or minus two half-extents, one full target width, along a
 			// side axis so the shot lands beside the hull. The sign comes from whether
 			// StartRandomDispersion.x is above 0.5.
-			float sideShift = (float)((nextTurretShootOrder.StartRandomDispersion.x <= 0.5f) ? -2 : 2);
+			float sideShift = (nextTurretShootOrder.StartRandomDispersion.x <= 0.5f) ? -2 : 2;
 			switch (((!facesX) ? ((!facesY) ? ((!facesZ) ? 0 : 3) : 2) : 1))
 			{
 			case 1:

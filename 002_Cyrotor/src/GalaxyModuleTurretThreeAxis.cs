@@ -1546,7 +1546,7 @@ public class GalaxyModuleTurretThreeAxis : GalaxyModuleTurret
 
         int redMask = 255;
         int greenMask = 255 << 8;
-        float scale16BitsResolution = ((float)0x0000FFFF);
+        float scale16BitsResolution = 0x0000FFFF;
         // The health share 0..1 is scaled to 0..65535 and clamped. Example: 0.5 gives 32767,
         // stored as low byte 0xFF and high byte 0x7F.
         int healthOnTwoBytes = Math.Max(0, Math.Min(0x0000FFFF, (int)(healthProportionToGetDestroyed * scale16BitsResolution)));

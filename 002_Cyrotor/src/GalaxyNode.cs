@@ -350,7 +350,7 @@ public class GalaxyNode : GalaxyEntity, IGalaxyEntityWithCulling ,IGalaxyEntityW
 		// harmless.
 		if (feedbackObject == null && feedbackPrefab != null)
 		{
-			feedbackObject = UnityEngine.Object.Instantiate(feedbackPrefab) as GameObject;
+			feedbackObject = UnityEngine.Object.Instantiate(feedbackPrefab);
 			feedbackObject.transform.parent = this.transform;
 			feedbackObject.transform.localPosition = Vector3.zero;
 			CircleRenderer[] circleRendererArray = feedbackObject.GetComponentsInChildren<CircleRenderer>();

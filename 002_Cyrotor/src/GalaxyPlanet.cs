@@ -179,7 +179,7 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
                             {
                                 prefab.SetActive(false);
                             }
-                            anomalyEntry.AnomalyGameObject = UnityEngine.Object.Instantiate(prefab) as GameObject;
+                            anomalyEntry.AnomalyGameObject = UnityEngine.Object.Instantiate(prefab);
                             anomalyEntry.AnomalyGameObject.name = mappingService.LastInstanciedObjectAssetName;
                             anomalyEntry.AnomalyGameObject.transform.parent = this.planetTypeObject.transform;
                             anomalyEntry.AnomalyGameObject.transform.localPosition = Vector3.zero;
@@ -1722,7 +1722,7 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
             {
                 // The max is floored at 0.1 to avoid dividing by zero, and the ratio is capped at
                 // 1. For example, 3 of 6 gives 0.5.
-                float max = Math.Max(0.1f, (float)this.Planet.ColonizedPlanet.MaxPopulation);
+                float max = Math.Max(0.1f, this.Planet.ColonizedPlanet.MaxPopulation);
                 float count = this.Planet.ColonizedPlanet.PopulationCount;
                 float popholdRatio = Math.Min(1.0f, count / max);
 
@@ -1778,7 +1778,7 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
         }
 
         this.cameraAnchorsPrefab = prefab;
-        this.cameraAnchorsObject = UnityEngine.Object.Instantiate(this.cameraAnchorsPrefab) as GameObject;
+        this.cameraAnchorsObject = UnityEngine.Object.Instantiate(this.cameraAnchorsPrefab);
         Game.AssertNotNull(this.cameraAnchorsObject);
         this.cameraAnchorsObject.name = mappingService.LastInstanciedObjectAssetName;
 
@@ -1824,7 +1824,7 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
         // through UpdateVisualAccordingToExplorationAndLayer, and the early return on an unchanged
         // prefab is what stops the recursion.
         this.planetTypePrefab = prefab;
-        this.planetTypeObject = UnityEngine.Object.Instantiate(this.planetTypePrefab) as GameObject;
+        this.planetTypeObject = UnityEngine.Object.Instantiate(this.planetTypePrefab);
         Game.AssertNotNull(this.planetTypeObject);
         this.planetTypeObject.name = this.Planet.ToString();
         Transform planetTypeTransform = this.planetTypeObject.transform;

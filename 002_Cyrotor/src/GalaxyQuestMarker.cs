@@ -158,7 +158,7 @@ public class GalaxyQuestMarker : GalaxyEntity, IGalaxyEntityWithCulling
 			this.pinnedStatus = isPinned;
 			Color color = default(Color);
 			// Red is 1 when pinned and 0 otherwise. The change is animated at animationSpeed.
-			color.r = (float)((!this.pinnedStatus) ? 0 : 1);
+			color.r = (!this.pinnedStatus) ? 0 : 1;
 			color.g = 1f;
 			color.b = 1f;
 			color.a = 1f;

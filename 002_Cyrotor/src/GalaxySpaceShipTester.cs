@@ -185,7 +185,7 @@ public class GalaxySpaceShipTester : HxFxBehaviour
         // Keep the divisor at least 1 so a ship with no sections doesn't divide by zero. For
         // example, 1 s over 4 sections gives 0.25 s per section.
         int sectionCount = Math.Max(1, (moduleSections != null) ? moduleSections.Length : 0);
-        delayBetweenSectionsDestruction = totalDestructionTime / (float)sectionCount;
+        delayBetweenSectionsDestruction = totalDestructionTime / sectionCount;
       }
     }
   }
@@ -205,7 +205,7 @@ public class GalaxySpaceShipTester : HxFxBehaviour
       }
     }
     int sectionCount = Math.Max(1, (moduleSections != null) ? moduleSections.Length : 0);
-    delayBetweenSectionsDestruction = totalDestructionTime / (float)sectionCount;
+    delayBetweenSectionsDestruction = totalDestructionTime / sectionCount;
   }
 
   /// <summary>
@@ -407,7 +407,7 @@ public class GalaxySpaceShipTester : HxFxBehaviour
       {
         // Turrets unfold in sequence: 2 s plus 0.25 s per OrderOfAppearance on top of the delay.
         // Order 3 with delay 1.5 gives 4.25 s.
-        float unfoldDelay = 2f + (float)turrets[j].OrderOfAppearance * delayPerOrder;
+        float unfoldDelay = 2f + turrets[j].OrderOfAppearance * delayPerOrder;
         turrets[j].DeployIn(delay + unfoldDelay);
       }
     }
@@ -604,7 +604,7 @@ public class GalaxySpaceShipTester : HxFxBehaviour
       // in radians, 0 when it points along local +Z. Local (1, 0, 1) gives about 0.785.
       Vector3 localHeading = worldToLocalMatrix.MultiplyVector(destinationDirection);
       localHeading.y = 0f;
-      float yawError = (float)Math.Atan2((double)localHeading.x, (double)localHeading.z);
+      float yawError = (float)Math.Atan2(localHeading.x, localHeading.z);
       float yawSpeed = rotationalSpeed;
       // Same PD law on yaw, clamped to plus or minus maxRotationPowerFactor. rotationalSpeed is in
       // radians per second, and halfStepRotationalSpeed is its half-step value.
@@ -966,7 +966,7 @@ public class GalaxySpaceShipTester : HxFxBehaviour
   {
     // Assigning transform.parent keeps the world scale and rewrites localScale. Restoring the
     // prefab's own localScale makes it relative to the holder.
-    shipContent = (GameObject)Instantiate(shipPrefab);
+    shipContent = Instantiate(shipPrefab);
 
     // holder scale adjustment to prefab
     Vector3 localScale = shipContent.transform.localScale;

@@ -76,7 +76,7 @@ public class GalaxySpecialNode : GalaxyNode, IComparable, IComparable<GalaxySpec
 			return;
 		}
 		this.nodeTypePrefab = prefab;
-		this.nodeTypeObject = (UnityEngine.Object.Instantiate(this.nodeTypePrefab) as GameObject);
+		this.nodeTypeObject = UnityEngine.Object.Instantiate(this.nodeTypePrefab);
 		Game.AssertNotNull(this.nodeTypeObject);
 		// Reads the name from the service right after GetPrefab, so no other mapping call may come
 		// between them.

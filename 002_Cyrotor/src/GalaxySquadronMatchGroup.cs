@@ -77,7 +77,7 @@ public class GalaxySquadronMatchGroup : IDisposable
 		{
 			zero += this.involvedEntities[i].Position;
 		}
-		zero /= (float)this.involvedEntities.Count;
+		zero /= this.involvedEntities.Count;
 		return zero;
 	}
 	/// <summary>

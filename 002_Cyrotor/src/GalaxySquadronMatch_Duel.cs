@@ -68,7 +68,7 @@ public class GalaxySquadronMatch_Duel : GalaxySquadronMatch
 				contenderCount++;
 			}
 		}
-		a /= (float)contenderCount;
+		a /= contenderCount;
 		this.trajectoryProvider.LookDirection(a);
 	}
 

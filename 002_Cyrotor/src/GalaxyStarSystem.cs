@@ -747,7 +747,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
         }
 
         this.starSystemTypePrefab = prefab;
-        this.starSystemTypeObject = UnityEngine.Object.Instantiate(this.starSystemTypePrefab) as GameObject;
+        this.starSystemTypeObject = UnityEngine.Object.Instantiate(this.starSystemTypePrefab);
         Game.AssertNotNull(this.starSystemTypeObject);
         this.starSystemTypeObject.name = mappingService.LastInstanciedObjectAssetName;
         this.starSystemTypeObject.transform.parent = base.transform;
@@ -1387,7 +1387,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
 
         if (this.galaxyLifePrefab != null)
         {
-            this.galaxyLifeObject = UnityEngine.Object.Instantiate(this.galaxyLifePrefab) as GameObject;
+            this.galaxyLifeObject = UnityEngine.Object.Instantiate(this.galaxyLifePrefab);
             this.galaxyLifeObject.name = mappingService.LastInstanciedObjectAssetName;
             this.galaxyLifeObject.transform.parent = base.transform;
             this.galaxyLifeObject.transform.localPosition = Vector3.zero;
@@ -1893,7 +1893,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             this.departmentOfIntelligence = this.empire.GetAgency<DepartmentOfIntelligence>();
             if (galaxyStarSystem.DiplomaticScanViewHomeSystemPrefab != null)
             {
-                this.homeSystemDiplomaticCircleInstance = UnityEngine.Object.Instantiate(galaxyStarSystem.DiplomaticScanViewHomeSystemPrefab) as GameObject;
+                this.homeSystemDiplomaticCircleInstance = UnityEngine.Object.Instantiate(galaxyStarSystem.DiplomaticScanViewHomeSystemPrefab);
                 this.homeSystemDiplomaticCircleInstance.transform.parent = galaxyStarSystem.transform;
                 this.homeSystemDiplomaticCircleInstance.transform.localPosition = Vector3.zero;
 
@@ -2013,7 +2013,7 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             service.ShowLine(this.lineToRender);
             if (galaxyStarSystem.DiplomaticScanViewOtherEmpireCenterPrefab != null)
             {
-                this.diplomaticScanViewOtherEmpireCenter = UnityEngine.Object.Instantiate(galaxyStarSystem.DiplomaticScanViewOtherEmpireCenterPrefab) as GameObject;
+                this.diplomaticScanViewOtherEmpireCenter = UnityEngine.Object.Instantiate(galaxyStarSystem.DiplomaticScanViewOtherEmpireCenterPrefab);
                 this.diplomaticScanViewOtherEmpireCenter.transform.parent = galaxyStarSystem.transform;
                 this.diplomaticScanViewOtherEmpireCenter.transform.position = otherEmpireCenter;
 
@@ -2088,15 +2088,15 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                     case MetaplotState.LostBack:
                         // The state reaches the spawned effect through the "State" entry of the
                         // interpreter context.
-                        context.Register((StaticString)"State", (object)"LostBack");
+                        context.Register((StaticString)"State", "LostBack");
                         break;
                     case MetaplotState.LostNotBack:
-                        context.Register((StaticString)"State", (object)"LostNotBack");
+                        context.Register((StaticString)"State", "LostNotBack");
                         break;
                 }
 
                 IGalaxyEntityMappingService service = Services.GetService<IGalaxyEntityMappingService>();
-                GameObject gameObject = service.Instantiate("ClassMetaplot", (SimulationObject)null, context);
+                GameObject gameObject = service.Instantiate("ClassMetaplot", null, context);
                 gameObject.transform.SetParent(base.transform, false);
             }
         }

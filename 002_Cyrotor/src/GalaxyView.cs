@@ -663,7 +663,7 @@ public class GalaxyView : Cyrotor.Unity.View.View
 
         this.ReleaseCurrentWorldViewTechnique();
 
-        GameObject currentWorldViewTechniqueObject = GameObject.Instantiate(worldViewTechniquePrefab) as GameObject;
+        GameObject currentWorldViewTechniqueObject = GameObject.Instantiate(worldViewTechniquePrefab);
         currentWorldViewTechniqueObject.transform.parent = this.gameObject.transform;
 
         GalaxyViewTechnique technique = currentWorldViewTechniqueObject.GetComponent<GalaxyViewTechnique>();

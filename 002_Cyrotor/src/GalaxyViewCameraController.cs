@@ -813,9 +813,9 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 	{
 		if (this.UseZoomStepsCurve)
 		{
-			return this.ZoomStepsCurve.Evaluate((float)this.zoomStepCurrent);
+			return this.ZoomStepsCurve.Evaluate(this.zoomStepCurrent);
 		}
-		return (float)this.zoomStepCurrent / (float)(this.ZoomStepsCount - 1);
+		return this.zoomStepCurrent / (float)(this.ZoomStepsCount - 1);
 	}
 
 	/// <summary>
@@ -952,7 +952,7 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 				if (!this.dragMouseKeyAdded)
 				{
 					Vector3 mousePosition = Input.mousePosition;
-					float pixelCountToDisplayDragMouseCursor = (float)GalaxyViewCameraController.PixelCountToDisplayDragMouseCursor;
+					float pixelCountToDisplayDragMouseCursor = PixelCountToDisplayDragMouseCursor;
 					if ((mousePosition - this.dragScreenPositionStart).sqrMagnitude > pixelCountToDisplayDragMouseCursor * pixelCountToDisplayDragMouseCursor)
 					{
 						this.dragMouseKeyAdded = true;

@@ -210,7 +210,7 @@ public class GalaxyViewLevel_PlanetDestruction : GalaxyViewLevel, IStarSystemGal
 		Transform transform = this.shipGameObject.transform.FindDeepChild(this.weaponAnchorName);
 		GameObject original = this.weaponPrefabPath.Resolve<GameObject>();
 		// worldPositionStays is false, so the weapon takes the anchor's local frame.
-		this.weaponGameObject = (UnityEngine.Object.Instantiate(original, transform.transform, false) as GameObject);
+		this.weaponGameObject = UnityEngine.Object.Instantiate(original, transform.transform, false);
 		this.weaponGameObject.transform.LookAt(this.targetPlanetGameObject.transform);
 		this.weaponGameObject.AddComponent<DiscoveryTarget>();
 		MeshRenderer componentInChildren = this.weaponGameObject.GetComponentInChildren<MeshRenderer>();
@@ -276,7 +276,7 @@ public class GalaxyViewLevel_PlanetDestruction : GalaxyViewLevel, IStarSystemGal
 		{
 			original = this.impactSolidPlanetPrefabPath.Resolve<GameObject>();
 		}
-		this.impactGameObject = (UnityEngine.Object.Instantiate(original) as GameObject);
+		this.impactGameObject = UnityEngine.Object.Instantiate(original);
 		this.impactGameObject.transform.SetParent(this.targetPlanetGameObject.transform, false);
 	}
 

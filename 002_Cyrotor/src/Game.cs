@@ -176,7 +176,7 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
         // refresh all Empire for better dump...
         for (int i = 0; i < Empires.Length; i++)
         {
-            Empire empire = Empires[i] as Empire;
+            Empire empire = Empires[i];
             empire.Refresh(true);
         }
 
@@ -197,13 +197,13 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
         content.AppendFormat("GameTurn = {0:D3}\r\n", Turn);
         for (int i = 0; i < Empires.Length; i++)
         {
-            Empire empire = Empires[i] as Empire;
+            Empire empire = Empires[i];
             content.AppendFormat("{0}[Empire#{1:D2}] {3,-6} '{2}'\r\n", indent, empire.Index, empire.Name, empire.IsControlledByAI ? "AI" : "Human");
         }
 
         for (int i = 0; i < Empires.Length; i++)
         {
-            Empire empire = Empires[i] as Empire;
+            Empire empire = Empires[i];
             addTitle(empire.ToString());
             
             foreach (Agency agency in empire.Agencies)
@@ -239,7 +239,7 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
         addTitle("simulation");
         for (int i = 0; i < Empires.Length; i++)
         {
-            Empire empire = Empires[i] as Empire;
+            Empire empire = Empires[i];
             empire.SimulationObject.DumpAsText(content, indent);
         }
 
@@ -279,7 +279,7 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
             // refresh all Empire for better dump...
             for (int i = 0; i < Empires.Length; i++)
             {
-                Empire empire = Empires[i] as Empire;
+                Empire empire = Empires[i];
                 empire.Refresh(true);
             }
 
@@ -303,7 +303,7 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
             writer.Write(Turn);
             for (int i = 0; i < Empires.Length; i++)
             {
-                Empire empire = Empires[i] as Empire;
+                Empire empire = Empires[i];
                 foreach (var agency in empire.Agencies)
                 {
                     // BinaryWriter.Write(byte[]) writes the raw bytes with no length prefix. The
@@ -330,7 +330,7 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
             // simulation...
             for (int i = 0; i < Empires.Length; i++)
             {
-                Empire empire = Empires[i] as Empire;
+                Empire empire = Empires[i];
                 writer.Write(empire.SimulationObject.DumpAsBytes());
             }
         }
@@ -673,7 +673,7 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
             List<FactionTrait.Command> commands = new List<FactionTrait.Command>();
             for (int i = 0; i < Empires.Length; i++)
             {
-                Empire empire = Empires[i] as Empire;
+                Empire empire = Empires[i];
                 
                 commands.Clear();
                 empire.Faction.FillFactionTraitCommands(commands);
@@ -1017,12 +1017,12 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
 
             // Every empire is released before any is disposed, so no empire is disposed while
             // another is still running its Release.
-            for (int i = 0; i < (int)this.Empires.Length; i++)
+            for (int i = 0; i < this.Empires.Length; i++)
             {
                 Empire empire = this.Empires[i];
                 empire.Release();
             }
-            for (int i = 0; i < (int)this.Empires.Length; i++)
+            for (int i = 0; i < this.Empires.Length; i++)
             {
                 Empire empire = this.Empires[i];
                 Cyrotor.Diagnostics.Log("Dispose Empire " + i);
@@ -2160,7 +2160,7 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
 
         StaticString definitionName = (StaticString)args[0];
 
-        DepartmentOfTheInterior doInterior = (DepartmentOfTheInterior)empire.GetAgency<DepartmentOfTheInterior>();
+        DepartmentOfTheInterior doInterior = empire.GetAgency<DepartmentOfTheInterior>();
         AssertNotNull(doInterior);
 
         if (sendOrder)
@@ -2357,7 +2357,7 @@ public class Game : Cyrotor.Unity.Game.Game, IDumpable
 
         DepartmentOfEducation doEducation = empire.GetAgency<DepartmentOfEducation>();
         AssertNotNull(doEducation);
-        Hero hero = doEducation.CreateHero((HeroDefinition)heroDefinition, heroGuid, heroFleetGuid, heroShipGuid, shipDesignId, level);
+        Hero hero = doEducation.CreateHero(heroDefinition, heroGuid, heroFleetGuid, heroShipGuid, shipDesignId, level);
 
         doEducation.RecruitHero(hero, -1);
 

@@ -308,7 +308,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
         // by zero. Experience is split evenly, so 100 across 4 ships gives 25 each.
         if (experience > 0f && ships.Count > 0)
         {
-            experience /= (float)ships.Count;
+            experience /= ships.Count;
             for (int index = 0; index < ships.Count; index++)
             {
                 Ship ship = ships[index];

@@ -143,7 +143,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
         IEventService eventService = Services.GetService<IEventService>();
         for (int i = 0; i < order.EmpireIndices.Length; i++)
         {
-            Empire empireAt = Game.Empires[(int)order.EmpireIndices[i]];
+            Empire empireAt = Game.Empires[order.EmpireIndices[i]];
             Game.AssertNotNull(empireAt);
             alliance.AddEmpire(empireAt);
         }

@@ -42,7 +42,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		groundBattle.Load();
 		IGroundBattleRepositoryService repositoryService = Services.GetService<IGroundBattleRepositoryService>();
 		Game.AssertNotNull(repositoryService);
-		((IRepositoryService<GroundBattle>)repositoryService).Register(groundBattle);
+        repositoryService.Register(groundBattle);
 		IEventService eventService = Services.GetService<IEventService>();
 		Game.AssertNotNull(eventService);
 		// Both the attacker's and the defender's empire are notified, then the AI event carries
@@ -178,7 +178,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		{
 			yield break;
 		}
-		((IRepositoryService<Encounter>)encounterRepositoryService).Unregister(encounter);
+        encounterRepositoryService.Unregister(encounter);
 		encounter.Dispose();
 		yield break;
 	}

@@ -128,7 +128,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity #{2}", new object[]
 			{
 				base.GetType(),
-				((object)order).GetType(),
+                order.GetType(),
 				order.FleetGUID
 			});
 		}
@@ -140,7 +140,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity #{2}", new object[]
 				{
 					base.GetType(),
-					((object)order).GetType(),
+                    order.GetType(),
 					order.MinigameGUID
 				});
 			}
@@ -152,7 +152,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: {2} has no team '{3}'", new object[]
 					{
 						base.GetType(),
-						((object)order).GetType(),
+                        order.GetType(),
 						minigame,
 						order.TeamName
 					});
@@ -276,7 +276,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford", new object[]
 				{
 					base.GetType(),
-					((object)order).GetType(),
+                    order.GetType(),
 					order.Cost,
 					DepartmentOfTheTreasury.Resources.EmpireMoney
 				});
@@ -360,7 +360,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: The action is no longer valid.", new object[]
 			{
 				base.GetType(),
-				((object)order).GetType()
+                order.GetType()
 			});
 		}
 		else
@@ -435,7 +435,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Failed to retrieve StarSystemNode #{2}", new object[]
 			{
 				base.GetType(),
-				((object)order).GetType(),
+                order.GetType(),
 				order.NodePosition
 			});
 		}
@@ -463,7 +463,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Invalid FirstEmpireIndex {2}", new object[]
 			{
 				base.GetType(),
-				((object)order).GetType(),
+                order.GetType(),
 				order.FirstEmpireIndex
 			});
 		}
@@ -475,7 +475,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Invalid SecondEmpireIndex {2}", new object[]
 				{
 					base.GetType(),
-					((object)order).GetType(),
+                    order.GetType(),
 					order.SecondEmpireIndex
 				});
 			}
@@ -490,7 +490,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Invalid DefinitionName {2}", new object[]
 					{
 						base.GetType(),
-						((object)order).GetType(),
+                        order.GetType(),
 						order.DefinitionName
 					});
 				}
@@ -505,7 +505,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 						Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity {2}", new object[]
 						{
 							base.GetType(),
-							((object)order).GetType(),
+                            order.GetType(),
 							order.ContextGUID
 						});
 					}

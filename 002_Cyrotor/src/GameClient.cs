@@ -500,7 +500,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			// one where k equals Amount - 1. For Amount 3 the calls pass true, true, false.
 			for (int k = 0; k < order.Amount; k++)
 			{
-				this.AddLevel(hero, (float)k != order.Amount - 1f);
+				this.AddLevel(hero, k != order.Amount - 1f);
 			}
 		}
 		yield break;

@@ -311,7 +311,7 @@ public class GameClientState_DealWithGameEndingConditions : GameClientState {
    } 
    private void Notify() { 
       this.coroutine           = 
-         new Cyrotor.Unity.UnityCoroutine(this.NotifyAsync(), (EventHandler<Cyrotor.CoroutineExceptionEventArgs>)null)          ; 
+         new Cyrotor.Unity.UnityCoroutine(this.NotifyAsync(), null)          ; 
    } 
    private IEnumerator NotifyAsync() { 
       string text =  this.GameClient.Session.GetLobbyData<string>             (VictoryConditionDefinition.ReadOnlyVictory, null)          ;       Cyrotor.Diagnostics.Log         ( "Reading lobby data (key: '{0}', value: '{1}')", 
@@ -599,7 +599,7 @@ public class GameClientState_GameLaunched : GameClientState {
       global::PlayerController playerController; 
       // The local controller's ID is "player#" plus the Steam account ID, e.g. "player#1234". The
       // lobby slot index is used directly as the empire index.
-      global::PlayerController createdController = new global::PlayerController             (this.GameClient);       createdController.PlayerID = string.Format("player#{0}", this.SessionService.Target.Session.SteamIDUser.AccountID);       createdController.Empire = (Cyrotor.Unity.Game.Empire)this.GameClient.Game.Empires[
+      global::PlayerController createdController = new global::PlayerController             (this.GameClient);       createdController.PlayerID = string.Format("player#{0}", this.SessionService.Target.Session.SteamIDUser.AccountID);       createdController.Empire = this.GameClient.Game.Empires[
          lobbySlot.Index];  
       // Empires and lobby slots share indices: empire i uses lobbySlotProvider[i], so there must
       // be a slot for every major empire's index.
@@ -638,7 +638,7 @@ public class GameClientState_GameLaunched : GameClientState {
       // Second pass: every empire, not just the local one, gets a client controller registered
       // under the empire's own PlayerID.
       for (int j = 0; j < this.GameClient.Game.Empires.Length; j++) { 
-         Empire empire =  this.GameClient.Game.Empires[j];          createdController = new PlayerController(this.GameClient);          createdController.PlayerID = empire.PlayerID;          createdController.Empire = (Cyrotor.Unity.Game.Empire)empire;          playerController = createdController;          this.PlayerControllerRepositoryService.Target.Register(playerController);         empire.PlayerControllers.Client = playerController; 
+         Empire empire =  this.GameClient.Game.Empires[j];          createdController = new PlayerController(this.GameClient);          createdController.PlayerID = empire.PlayerID;          createdController.Empire = empire;          playerController = createdController;          this.PlayerControllerRepositoryService.Target.Register(playerController);         empire.PlayerControllers.Client = playerController; 
       }       global::Ticket.ResetCounter(0uL);       Cyrotor.Unity.View.IViewService      service =  Cyrotor.Unity.Framework.Services.GetService          <Cyrotor.Unity.View.IViewService>();       GalaxyView galaxyView =          (GalaxyView)service.FindByType(typeof(GalaxyView));       if (galaxyView != null) { 
          // The handler is attached before PostViewChange so the view's Loaded is not missed. If
          // no GalaxyView is found, this state is never left through Loaded.

@@ -72,7 +72,7 @@ public class GameManager : Cyrotor.Unity.Game.GameManager
 			data.WeightTables.Add(table.TableName, table);
 		}
 
-		ILobbySlotProvider slots = (ILobbySlotProvider)session;
+		ILobbySlotProvider slots = session;
 		for (int index = 0; index < slots.Count; index++)
 		{
 			Generator.FactionData faction = new Generator.FactionData { Name = slots[index].FactionName };

@@ -87,7 +87,7 @@ public class GameMenuModalWindow : GuiModalWindow
 		Circle.AgeFirstModifierSet.ModifierItems[0].StartDelay = modalDelay * 0.5f;
 		// With no items this divides by zero, which gives infinity in float, but the loop below
 		// never runs.
-		float delaySpread = totalCircleDuration / (float)GameMenuItems.Length;
+		float delaySpread = totalCircleDuration / GameMenuItems.Length;
 		float currentDelay = modalDelay * 0.5f + delaySpread * 0.5f;
 		for (int i = 0; i < GameMenuItems.Length; i++)
 		{

@@ -1503,7 +1503,7 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
                 var experienceToAdd = fleet.AssignedHero.GetExperienceFromFormula(Hero.ExperienceFormulas.NodeDiscovered);
                 // The order carries the new absolute experience, computed now from the current
                 // value plus the formula result, rather than a delta.
-                Order order = new OrderSetHeroProperties(empire.Index, fleet.AssignedHero, (float?)(fleet.AssignedHero.Experience + experienceToAdd), null, null);
+                Order order = new OrderSetHeroProperties(empire.Index, fleet.AssignedHero, fleet.AssignedHero.Experience + experienceToAdd, null, null);
                 playerControllerServer.PostOrder(order);
             }
         }

@@ -83,7 +83,7 @@ public class GameObjectPoolManager : Manager, IGameObjectPoolService, IService
 		bool isNewInstance = goList.Count == 0;
 		if (isNewInstance)
 		{
-			gameObject = (UnityEngine.Object.Instantiate(prefab, position, rotation) as GameObject);
+			gameObject = UnityEngine.Object.Instantiate(prefab, position, rotation);
 		}
 		else
 		{

@@ -436,7 +436,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			// Seeding with the node index makes the pick repeatable: the same orbit with the same
 			// candidate list in the same order always gets the same arena, whichever server call
 			// makes the choice.
-			Random random = new Random((int)orbit.NodePosition.NodeIndex);
+			Random random = new Random(orbit.NodePosition.NodeIndex);
 			int index = random.Next(list.Count);
 			encounterArenaDefinition = list[index];
 			list.Clear();

@@ -67,7 +67,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// Dumps are requested only from human (Graphical) players whose own state is
 		// ChecksumMismatch, identified by Steam ID. If no player matches, an empty array is
 		// passed.
-		DownloadDumps(((IEnumerable<Player>)playerRepositoryService.Target).Where(p => p.Type == PlayerType.Graphical && p.SynchronizationState == SynchronizationState.ChecksumMismatch).Select(p => p.SteamID).ToArray());
+		DownloadDumps(playerRepositoryService.Target.Where(p => p.Type == PlayerType.Graphical && p.SynchronizationState == SynchronizationState.ChecksumMismatch).Select(p => p.SteamID).ToArray());
 	}
 
 	// Properties

@@ -160,7 +160,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			{
 				// The total tribute is split evenly over every pair, e.g. an amount of 120 with 2
 				// losers and 3 winners gives 20 per entry.
-				float amount = tributeAmount / (float)(winningWarGroup.EmpireCount * losingWarGroup.EmpireCount);
+				float amount = tributeAmount / (winningWarGroup.EmpireCount * losingWarGroup.EmpireCount);
 				order.DiplomaticTributes[tributeIndex++] = new DiplomaticTribute(losingEmpire.Empire, winningEmpire.Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, amount, tributeDuration, DiplomaticTribute.Source.ForceTruce);
 			}
 		}

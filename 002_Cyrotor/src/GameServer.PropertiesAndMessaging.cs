@@ -328,7 +328,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         {
             ISteamMatchMakingService service = Services.GetService<ISteamMatchMakingService>();
             // Zero address, port and ID detach the lobby from this game server.
-            service.SteamMatchMaking.SetLobbyGameServer(base.Session.SteamIDLobby, (uint)0, (ushort)0, SteamID.Zero);
+            service.SteamMatchMaking.SetLobbyGameServer(base.Session.SteamIDLobby, 0, 0, SteamID.Zero);
         }
         GameServer.Log("Disconnected!", new object[0]);
     }

@@ -30,14 +30,14 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// though the log text shows strict signs.
 		if (order.TaxRate < minimumOwnerTaxRate || order.TaxRate > maximumOwnerTaxRate)
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: TaxRate is invalid ({2} < TaxRate < {3})", GetType(), ((object)order).GetType(), minimumOwnerTaxRate, maximumOwnerTaxRate);
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: TaxRate is invalid ({2} < TaxRate < {3})", GetType(), order.GetType(), minimumOwnerTaxRate, maximumOwnerTaxRate);
 			return false;
 		}
 		// This is an exact float comparison. A rate that differs from the current one by any
 		// amount counts as a change.
 		if (order.TaxRate == service.OwnerTaxRate)
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: TaxRate is already equal to {2}", GetType(), ((object)order).GetType(), order.TaxRate);
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: TaxRate is already equal to {2}", GetType(), order.GetType(), order.TaxRate);
 			return false;
 		}
 		// An EmpireIndex of -1 skips the owner and cost checks, and order.Cost is then not set
@@ -45,9 +45,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		if (order.EmpireIndex != -1)
 		{
 			Empire owner = service.Owner;
-			if ((object)owner == null || owner.Index != order.EmpireIndex)
+			if (owner == null || owner.Index != order.EmpireIndex)
 			{
-				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: EmpireIndex is invalid.", GetType(), ((object)order).GetType());
+				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: EmpireIndex is invalid.", GetType(), order.GetType());
 				return false;
 			}
 			// The cost is worked out on the server and overwrites any cost the order carried in.
@@ -58,7 +58,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			DepartmentOfTheTreasury agency = owner.GetAgency<DepartmentOfTheTreasury>();
 			if (!agency.IsTransferOfResourcePossible(owner, DepartmentOfTheTreasury.Resources.EmpireMoney, ref costPaid))
 			{
-				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} {3}.", GetType(), ((object)order).GetType(), order.Cost, DepartmentOfTheTreasury.Resources.EmpireMoney);
+				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} {3}.", GetType(), order.GetType(), order.Cost, DepartmentOfTheTreasury.Resources.EmpireMoney);
 				return false;
 			}
 		}
@@ -120,14 +120,14 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// that has since been cleared or replaced is rejected.
 		if (activePirateMark == null || activePirateMark.Id != order.ActionId)
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: The action is no longer valid.", GetType(), ((object)order).GetType());
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: The action is no longer valid.", GetType(), order.GetType());
 			return false;
 		}
 		// The spawn is estimated from the current reinforcement stock. Nothing is written to the
 		// order unless this succeeds, so a failure leaves it untouched.
 		if (!service.TryGetEstimatedSpawn(service.PirateReinforcementsStock, out var spawnCounts, out var descriptorNames, out var shipCount))
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Failed to generate spawn data", GetType(), ((object)order).GetType());
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Failed to generate spawn data", GetType(), order.GetType());
 			return false;
 		}
 		order.ShipAmountsByName = spawnCounts;
@@ -173,7 +173,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		global::Game.AssertNotNull(order);
 		if (!order.NodePosition.IsValid)
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: NodePosition is invalid", GetType(), ((object)order).GetType());
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: NodePosition is invalid", GetType(), order.GetType());
 			return false;
 		}
 		IPositioningService service = Services.GetService<IPositioningService>();
@@ -181,7 +181,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// The position must resolve to a star system node. Any other node type is rejected.
 		if (!(service.GetGameNode(order.NodePosition) is StarSystemNode))
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Failed to retrieve StarSystemNode #{2}", GetType(), ((object)order).GetType(), order.NodePosition);
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Failed to retrieve StarSystemNode #{2}", GetType(), order.GetType(), order.NodePosition);
 			return false;
 		}
 		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
@@ -191,13 +191,13 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		order.LairGUID = gameEntityRepositoryService.GenerateGUID();
 		if (!order.LairGUID.IsValid)
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: LairGUID generation failed", GetType(), ((object)order).GetType());
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: LairGUID generation failed", GetType(), order.GetType());
 			return false;
 		}
 		order.HangarGUID = gameEntityRepositoryService.GenerateGUID();
 		if (!order.HangarGUID.IsValid)
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: HangarGUID generation failed", GetType(), ((object)order).GetType());
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: HangarGUID generation failed", GetType(), order.GetType());
 			return false;
 		}
 		return true;
@@ -234,41 +234,41 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// as self-interaction even when both are out of range.
 		if (order.FirstEmpireIndex == order.SecondEmpireIndex)
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Empire #{2} cannot interact with itself", GetType(), ((object)order).GetType(), order.FirstEmpireIndex);
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Empire #{2} cannot interact with itself", GetType(), order.GetType(), order.FirstEmpireIndex);
 			return false;
 		}
 		if (order.FirstEmpireIndex < 0 || order.FirstEmpireIndex >= Game.Empires.Length)
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Invalid FirstEmpireIndex {2}", GetType(), ((object)order).GetType(), order.FirstEmpireIndex);
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Invalid FirstEmpireIndex {2}", GetType(), order.GetType(), order.FirstEmpireIndex);
 			return false;
 		}
 		Empire firstEmpire = Game.Empires[order.FirstEmpireIndex];
 		if (firstEmpire.HasBeenEliminated)
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} has been eliminated.", GetType(), ((object)order).GetType(), firstEmpire);
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} has been eliminated.", GetType(), order.GetType(), firstEmpire);
 			return false;
 		}
 		if (order.SecondEmpireIndex < 0 || order.SecondEmpireIndex >= Game.Empires.Length)
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Invalid SecondEmpireIndex {2}", GetType(), ((object)order).GetType(), order.SecondEmpireIndex);
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Invalid SecondEmpireIndex {2}", GetType(), order.GetType(), order.SecondEmpireIndex);
 			return false;
 		}
 		Empire secondEmpire = Game.Empires[order.SecondEmpireIndex];
 		if (secondEmpire.HasBeenEliminated)
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} has been eliminated.", GetType(), ((object)order).GetType(), secondEmpire);
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} has been eliminated.", GetType(), order.GetType(), secondEmpire);
 			return false;
 		}
 		IDatabase<ContextualDiplomaticTermDefinition> database = Databases.GetDatabase<ContextualDiplomaticTermDefinition>(false);
 		global::Game.AssertNotNull(database);
 		if (!database.TryGetValue(order.DefinitionName, out var value))
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve ContextualDiplomaticTermDefinition {2}", GetType(), ((object)order).GetType(), order.DefinitionName);
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve ContextualDiplomaticTermDefinition {2}", GetType(), order.GetType(), order.DefinitionName);
 			return false;
 		}
 		if (value.IsSubterm)
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is a subterm.", GetType(), ((object)order).GetType(), order.DefinitionName);
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2} is a subterm.", GetType(), order.GetType(), order.DefinitionName);
 			return false;
 		}
 		IGameEntity entity = null;
@@ -276,12 +276,12 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// CheckContext as null. A valid GUID with no matching entity rejects the order.
 		if (order.ContextGUID.IsValid && !service.TryGetValue(order.ContextGUID, out entity))
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", GetType(), ((object)order).GetType(), order.ContextGUID);
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", GetType(), order.GetType(), order.ContextGUID);
 			return false;
 		}
 		if (!value.CheckContext(firstEmpire, secondEmpire, false, entity, order.DynamicContexts))
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: '{2}' cannot be executed between {3} and {4} with given parameters in current situation.", GetType(), ((object)order).GetType(), order.DefinitionName, firstEmpire, secondEmpire);
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: '{2}' cannot be executed between {3} and {4} with given parameters in current situation.", GetType(), order.GetType(), order.DefinitionName, firstEmpire, secondEmpire);
 			return false;
 		}
 		IContextualDiplomacyService contextualDiplomacyService = Services.GetService<IContextualDiplomacyService>();
@@ -290,12 +290,12 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// invalid.
 		if (contextualDiplomacyService.IsTermCoolingDown(order.DefinitionName, firstEmpire, secondEmpire, order.ContextGUID))
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Term is cooling down", GetType(), ((object)order).GetType());
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Term is cooling down", GetType(), order.GetType());
 			return false;
 		}
 		if (contextualDiplomacyService.IsContextActive(value, firstEmpire, secondEmpire, order.ContextGUID))
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Term is already active between {2} and {3} with context {4}", GetType(), ((object)order).GetType(), firstEmpire, secondEmpire, order.ContextGUID);
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Term is already active between {2} and {3} with context {4}", GetType(), order.GetType(), firstEmpire, secondEmpire, order.ContextGUID);
 			return false;
 		}
 		// The GUID is drawn last, only after every check has passed, so no identifier is used up
@@ -312,7 +312,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		global::Game.AssertNotNull(database);
 		if (!database.TryGetValue(order.EventName, out var value))
 		{
-			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve MarketplaceEventDefinition {2}", GetType(), ((object)order).GetType(), order.EventName);
+			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve MarketplaceEventDefinition {2}", GetType(), order.GetType(), order.EventName);
 			return false;
 		}
 		// The seed is the turn plus the galaxy seed, so the roll repeats for a given turn. Two
@@ -325,7 +325,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// Example: MinimumDuration 4, MaximumDuration 10 and a roll of 3 give 7 turns. A game
 		// speed multiplier of 1.5 turns that into 10.5, and Ceiling makes it 11. Rounding up means
 		// any fraction of a turn counts as a full turn.
-		order.Duration = (int)Math.Ceiling((double)((float)duration * propertyValue));
+		order.Duration = (int)Math.Ceiling((double)(duration * propertyValue));
 		return true;
 	}
 }

@@ -53,7 +53,7 @@ public class GameServerState_Turn_End : GameServerState<GameServerState_Turn_End
             // Empires run one after another. Each empire's passes finish, and its wrapper is
             // refreshed, before the next empire starts.
             yield return empire.DoPasses("GameServerState_Turn_End");
-            ((SimulationObjectWrapper)empire).Refresh();
+            empire.Refresh();
         }
 
         IPlayerControllerRepositoryControl playerControllerRepositoryControl = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;

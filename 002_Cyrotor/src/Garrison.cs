@@ -400,7 +400,7 @@ public class Garrison : SimulationObjectWrapper, IEntityActionContextProvider_Do
       {
         break;
       }
-      float manpowerPerShip = manpower / ((float)shipsToFill);
+      float manpowerPerShip = manpower / shipsToFill;
       // Stops when the share per ship becomes too small to make progress.
       if (manpowerPerShip <= 0.0001f)
       {
@@ -658,7 +658,7 @@ public class Garrison : SimulationObjectWrapper, IEntityActionContextProvider_Do
     }
     if (this.PositioningService.IsPositionValid(this.NodePosition))
     {
-      return this.PositioningService.GetGameNode(this.NodePosition) as GameNode;
+      return this.PositioningService.GetGameNode(this.NodePosition);
     }
     return null;
   }

@@ -22,14 +22,14 @@ public class GeneManagementShortcutPanel : GuiPanel
 	public void Bind(Empire inspectedEmpire)
 	{
 		this.InspectedEmpire = inspectedEmpire;
-		((SimulationObjectWrapper)this.InspectedEmpire).Refreshed += this.InspectedEmpire_Refreshed;
+        this.InspectedEmpire.Refreshed += this.InspectedEmpire_Refreshed;
 		this.departmentOfTheInterior = this.InspectedEmpire.GetAgency<DepartmentOfTheInterior>();
 	}
 
 	public void Unbind()
 	{
 		this.departmentOfTheInterior = null;
-		((SimulationObjectWrapper)this.InspectedEmpire).Refreshed -= this.InspectedEmpire_Refreshed;
+        this.InspectedEmpire.Refreshed -= this.InspectedEmpire_Refreshed;
 		this.InspectedEmpire = null;
 	}
 
@@ -91,7 +91,7 @@ public class GeneManagementShortcutPanel : GuiPanel
 
 	private void OnPopulationButtonClicked(GameObject sender = null)
 	{
-		((Cyrotor.Unity.Gui.IGuiService)Gui.GuiService).ShowWindow<PopulationModalWindow>(false);
+        Gui.GuiService.ShowWindow<PopulationModalWindow>(false);
 	}
 
 	private void InspectedEmpire_Refreshed(object sender)

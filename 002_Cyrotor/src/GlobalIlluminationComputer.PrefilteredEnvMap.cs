@@ -756,7 +756,7 @@ public partial class GlobalIlluminationComputer : GlobalIlluminationHolder
 					for (int i = 0; i < cumulatedFileteredPixelBuffer.Length; ++i)
                     {
 						Vector4 rgbe = new Vector4(curFilteredPixelBuffer[i].r, curFilteredPixelBuffer[i].g, curFilteredPixelBuffer[i].b, curFilteredPixelBuffer[i].a);
-						Vector3 rgb = new Vector3(rgbe.x, rgbe.y, rgbe.z) * (float)Math.Pow((float)rgbe.w, (float)encodingHDRParam.y);
+						Vector3 rgb = new Vector3(rgbe.x, rgbe.y, rgbe.z) * (float)Math.Pow(rgbe.w, encodingHDRParam.y);
 						rgb = rgb * encodingHDRParam.x;
 
 
@@ -806,9 +806,9 @@ public partial class GlobalIlluminationComputer : GlobalIlluminationHolder
                     // so rgb / rangeMult never exceeds 1 before dithering. With default parameters
                     // and a brightest channel of 1.0: 0.500 × 255 = 127.5, ceiling 128, rangeMult
                     // ≈ 1.009, stored value ≈ 0.991.
-                    float normalizedGamma = (float)Math.Pow((double)(rgbeMaxColor / encodingHDRParam.x), (double)(1.0f / (float)encodingHDRParam.y));
+                    float normalizedGamma = (float)Math.Pow((double)(rgbeMaxColor / encodingHDRParam.x), (double)(1.0f / encodingHDRParam.y));
                     float exponent = (float)Math.Ceiling(normalizedGamma * 255.0f) / 255.0f;
-                    float rangeMult = (float)((float)encodingHDRParam.x * Math.Pow((double)exponent, (double)(float)encodingHDRParam.y));
+                    float rangeMult = (float)(encodingHDRParam.x * Math.Pow((double)exponent, (double)encodingHDRParam.y));
 
                     // Dither values
                     // Exponent   :[-0.5;0.5] (corresponding values will be quantify on 1.0f/256.0 scale

@@ -127,7 +127,7 @@ public class GodGalaxyCursor : GalaxyCursor
 			{
 				float propertyBaseValue = starSystem.SimulationObject.GetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock);
 				int sign = key ? -1 : 1;
-				propertyBaseValue += propertyBaseValue * (float)sign * 0.5f;
+				propertyBaseValue += propertyBaseValue * sign * 0.5f;
 				starSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock, propertyBaseValue);
 				starSystem.Refresh(true);
 			}

@@ -53,10 +53,10 @@ public class GroundBattleScreen : GuiWindow
         }
         set
         {
-            if (this.viewer != (UnityEngine.Object)null)
+            if (this.viewer != null)
                 this.viewer.OnUnitUnregistered -= new GroundBattleViewer.UnitUnregisteredHandler(this.GroundBattleViewer_OnUnitUnregistered);
             this.viewer = value;
-            if (!(this.viewer != (UnityEngine.Object)null))
+            if (!(this.viewer != null))
                 return;
             this.viewer.OnUnitUnregistered += new GroundBattleViewer.UnitUnregisteredHandler(this.GroundBattleViewer_OnUnitUnregistered);
         }
@@ -144,12 +144,12 @@ public class GroundBattleScreen : GuiWindow
         // new battle's values.
         if (this.locationStack.Count > 0)
         {
-            string errorMessage = string.Format("Error : trying to spawn a ground battle at location {0} at turn {1} from attacker {2} on defender {3}, while another ground battle was started at location {4} at turn {5}, from attacker {6} on defender {7}", (object)groundBattle.DefenderColonizedStarSystemGUID, (object)this.EndTurnService.Turn, (object)groundBattle.AttackerEmpire.Index, (object)groundBattle.DefenderEmpire.Index, (object)this.locationStack.Peek(), (object)this.turnStack.Peek(), (object)this.attackerStack.Peek(), (object)this.defenderStack.Peek());
+            string errorMessage = string.Format("Error : trying to spawn a ground battle at location {0} at turn {1} from attacker {2} on defender {3}, while another ground battle was started at location {4} at turn {5}, from attacker {6} on defender {7}", groundBattle.DefenderColonizedStarSystemGUID, this.EndTurnService.Turn, groundBattle.AttackerEmpire.Index, groundBattle.DefenderEmpire.Index, this.locationStack.Peek(), this.turnStack.Peek(), this.attackerStack.Peek(), this.defenderStack.Peek());
             Jenkins.Log(errorMessage, new object[0]);
-            Jenkins.Log("Registered at {0}:{1}:{2}:{3}", (object)DateTime.Now.Hour.ToString("D2"), (object)DateTime.Now.Minute.ToString("D2"), (object)DateTime.Now.Second.ToString("D2"), (object)DateTime.Now.Millisecond.ToString("D3"));
+            Jenkins.Log("Registered at {0}:{1}:{2}:{3}", DateTime.Now.Hour.ToString("D2"), DateTime.Now.Minute.ToString("D2"), DateTime.Now.Second.ToString("D2"), DateTime.Now.Millisecond.ToString("D3"));
             Gui.LogError(errorMessage);
         }
-        this.locationStack.Push((GameEntityGUID)groundBattle.DefenderColonizedStarSystemGUID);
+        this.locationStack.Push(groundBattle.DefenderColonizedStarSystemGUID);
         this.turnStack.Push(this.EndTurnService.Turn);
         this.attackerStack.Push(groundBattle.AttackerEmpire.Index);
         this.defenderStack.Push(groundBattle.DefenderEmpire.Index);
@@ -180,10 +180,10 @@ public class GroundBattleScreen : GuiWindow
         if (this.GroundBattle != null && (this.GroundBattle.AttackerEmpire == null || this.GroundBattle.DefenderEmpire == null))
         {
             if (this.GroundBattle.AttackerEmpire == null)
-                Jenkins.Log("Trying to show Battle ID {0} at {1}, but its attacker empire is null", (object)this.GroundBattle.GUID, (object)this.GroundBattle.DefenderColonizedStarSystemGUID);
+                Jenkins.Log("Trying to show Battle ID {0} at {1}, but its attacker empire is null", this.GroundBattle.GUID, this.GroundBattle.DefenderColonizedStarSystemGUID);
             if (this.GroundBattle.DefenderEmpire == null)
-                Jenkins.Log("Trying to show Battle ID {0} at {1}, but its defender empire is null", (object)this.GroundBattle.GUID, (object)this.GroundBattle.DefenderColonizedStarSystemGUID);
-            Jenkins.Log("Can be replayed", (object)this.GroundBattle.CanBeReplayed);
+                Jenkins.Log("Trying to show Battle ID {0} at {1}, but its defender empire is null", this.GroundBattle.GUID, this.GroundBattle.DefenderColonizedStarSystemGUID);
+            Jenkins.Log("Can be replayed", this.GroundBattle.CanBeReplayed);
         }
         if (Gui.GuiGameWindowService.CurrentGalaxyViewLevel is GalaxyViewLevel_GroundBattle)
             this.GroundBattleViewer = (Gui.GuiGameWindowService.CurrentGalaxyViewLevel as GalaxyViewLevel_GroundBattle).GalaxyGroundBattle.Viewer;
@@ -196,7 +196,7 @@ public class GroundBattleScreen : GuiWindow
         if (this.GroundBattle == null)
         {
             Gui.LogError("Trying to show the GroundBattleScreen while the GroundBattle object is null.");
-            Gui.GuiService.HideWindow((GuiWindow)this, false);
+            Gui.GuiService.HideWindow(this, false);
             return;
         }
         // Screens hidden here are shown again in OnBeginHide.
@@ -209,9 +209,9 @@ public class GroundBattleScreen : GuiWindow
         this.IntroductionLeftStrategyNameLabel.Text = groundBattleStrategy1.Title;
         this.IntroductionRightStrategyNameLabel.Text = groundBattleStrategy2.Title;
         GuiEmpire guiEmpire1 = Gui.GuiWrapperProviderService.GetGuiEmpire(this.LeftEmpire);
-        this.IntroductionLeftEmpireNameLabel.Text = Gui.ColorizeText(guiEmpire1.GetLeaderName(this.GroundBattle.AttackerFleetGUID, (Empire)Gui.PlayerEmpire, false, false, true, "%EmpireYouTitle"), guiEmpire1.Empire.DefaultColor);
+        this.IntroductionLeftEmpireNameLabel.Text = Gui.ColorizeText(guiEmpire1.GetLeaderName(this.GroundBattle.AttackerFleetGUID, Gui.PlayerEmpire, false, false, true, "%EmpireYouTitle"), guiEmpire1.Empire.DefaultColor);
         GuiEmpire guiEmpire2 = Gui.GuiWrapperProviderService.GetGuiEmpire(this.DisplayedRightEmpire);
-        this.IntroductionRightEmpireNameLabel.Text = Gui.ColorizeText(guiEmpire2.GetLeaderName(this.GroundBattle.DefenderColonizedStarSystemGUID, (Empire)Gui.PlayerEmpire, false, false, true, "%EmpireYouTitle"), guiEmpire2.Empire.DefaultColor);
+        this.IntroductionRightEmpireNameLabel.Text = Gui.ColorizeText(guiEmpire2.GetLeaderName(this.GroundBattle.DefenderColonizedStarSystemGUID, Gui.PlayerEmpire, false, false, true, "%EmpireYouTitle"), guiEmpire2.Empire.DefaultColor);
         // Everything animated is hidden and its modifiers reset while the window is still
         // appearing. OnEndShow then reveals and starts them, so the introduction plays only once
         // the window is fully shown.

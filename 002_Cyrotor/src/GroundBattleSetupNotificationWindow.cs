@@ -167,7 +167,7 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 					{
 						// For example, 10 initial units plus a strategy granting 3 of this type
 						// previews 13.
-						initialCount = troopInitCount + (float)value[troopTypeIndex];
+						initialCount = troopInitCount + value[troopTypeIndex];
 					}
 				}
 			}
@@ -254,7 +254,7 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 	private IEnumerator UpdateTimer_Coroutine()
 	{
 		// The loop ends by itself once the panel is hidden.
-		while (((Cyrotor.Unity.Gui.GuiPanel)this).Shown)
+		while (this.Shown)
 		{
 			float remainingTimeRatio = NotificationGroundBattleSetup.GetTimeLeftRatio();
 			// The gauge closes from both sides toward the center. Ratio 1 spans 0 to 100, ratio

@@ -137,8 +137,8 @@ public class GroundBattleSpawnReport : ISerializable {
 		SimulationObject[] simulationObjects = new SimulationObject[GroundBattle.OpponentCount];
 		// Prerequisites see the attacker's displayed empire, while weights, costs and limits below
 		// read the real attacker empire.
-		simulationObjects[attackerIndex] = ((SimulationObjectWrapper)attackerDisplayedEmpire).SimulationObject;
-		simulationObjects[defenderIndex] = ((SimulationObjectWrapper)defender.Empire).SimulationObject;
+		simulationObjects[attackerIndex] = attackerDisplayedEmpire.SimulationObject;
+		simulationObjects[defenderIndex] = defender.Empire.SimulationObject;
 		groundBattleSpawnReport.AvailableStrategies = new GroundBattleSpawnReportAvailableStrategy[GroundBattle.OpponentCount][];
 		IDatabase<GroundBattleStrategyDefinition> strategyDatabase = Databases.GetDatabase<GroundBattleStrategyDefinition>(false);
 		Game.AssertNotNull(strategyDatabase);
@@ -241,7 +241,7 @@ public class GroundBattleSpawnReport : ISerializable {
 		{
 			// The limit is the empire's per-turn maximum plus a system bonus whose property name
 			// is built from the opponent's enum name.
-			groundBattleSpawnReport.OpponentManPowerLimits[i] = ((SimulationObjectWrapper)empires[i]).GetPropertyValue(SimulationProperties.Empire.MaximumManpowerPerGroundBattleTurn);
+			groundBattleSpawnReport.OpponentManPowerLimits[i] = empires[i].GetPropertyValue(SimulationProperties.Empire.MaximumManpowerPerGroundBattleTurn);
 			groundBattleSpawnReport.OpponentManPowerLimits[i] += defender.GetPropertyValue((StaticString)string.Format((string)SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimitBonus, opponentNames[i]));
 			// The start amount is capped by the per-turn limit. For example, a total of 120 with a
 			// limit of 100 starts at 100; the full 120 is kept in OpponentTotalManPowers.
@@ -271,7 +271,7 @@ public class GroundBattleSpawnReport : ISerializable {
 				// cost.
 				float weightRatio = groundBattleSpawnReport.OpponentTroopTypeWeights[opponentIndex][i] / groundBattleSpawnReport.OpponentTroopTypeTotalWeight[opponentIndex];
 				float troopManpower = spawnManpower * weightRatio;
-				float troopCost = ((SimulationObjectWrapper)opponentEmpire).GetPropertyValue((StaticString)string.Format(SimulationProperties.Empire.TroopTypeManpowerCost, propertyName));
+				float troopCost = opponentEmpire.GetPropertyValue((StaticString)string.Format(SimulationProperties.Empire.TroopTypeManpowerCost, propertyName));
 				groundBattleSpawnReport.OpponentTroopTypeInitCounts[opponentIndex][i] = Mathf.FloorToInt(troopManpower / troopCost);
 				if (previousTurntroopTypeCounts != null)
 				{
@@ -316,7 +316,7 @@ public class GroundBattleSpawnReport : ISerializable {
 					int[] initCounts = groundBattleSpawnReport.OpponentTroopTypeInitCounts[i];
 					float strategyInitManpower = groundBattleSpawnReport.OpponentInitManPowers[i];
 					float additionalManpower = 0f;
-					float manpowerLimit = ((SimulationObjectWrapper)empires[i]).GetPropertyValue(SimulationProperties.Empire.MaximumManpowerPerGroundBattleTurn);
+					float manpowerLimit = empires[i].GetPropertyValue(SimulationProperties.Empire.MaximumManpowerPerGroundBattleTurn);
 					manpowerLimit += defender.GetPropertyValue((StaticString)string.Format((string)SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimitBonus, opponentNames[i]));
 					// Extra manpower is how far this strategy raises the reachable amount above
 					// the current start. For example, the limit rises to 150 and the total is 200,
@@ -336,12 +336,12 @@ public class GroundBattleSpawnReport : ISerializable {
 						float permanentConversionRate = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationToManpowerPermanentConversionRate);
 						int permanentConversionCount = (int)defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationPermanentConversionCount);
 						permanentConversionCount = Math.Min(permanentConversionCount, population);
-						additionalManpower += (float)permanentConversionCount * permanentConversionRate;
+						additionalManpower += permanentConversionCount * permanentConversionRate;
 						population -= permanentConversionCount;
 						float temporaryConversionRate = defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationToManpowerTemporaryConversionRate);
 						int temporaryConversionCount = (int)defender.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationTemporaryConversionCount);
 						temporaryConversionCount = Math.Min(temporaryConversionCount, population);
-						additionalManpower += (float)temporaryConversionCount * temporaryConversionRate;
+						additionalManpower += temporaryConversionCount * temporaryConversionRate;
 					}
 					// Strategies that add nothing get no entry in either dictionary, so lookups
 					// for them find no key.
@@ -357,7 +357,7 @@ public class GroundBattleSpawnReport : ISerializable {
 							string troopTypeName = troopTypeNames[m];
 							float weightRatio = groundBattleSpawnReport.OpponentTroopTypeWeights[i][m] / groundBattleSpawnReport.OpponentTroopTypeTotalWeight[i];
 							float troopManpower = strategyTotalManpower * weightRatio;
-							float troopCost = ((SimulationObjectWrapper)empires[i]).GetPropertyValue((StaticString)string.Format(SimulationProperties.Empire.TroopTypeManpowerCost, troopTypeName));
+							float troopCost = empires[i].GetPropertyValue((StaticString)string.Format(SimulationProperties.Empire.TroopTypeManpowerCost, troopTypeName));
 							int troopCount = Mathf.FloorToInt(troopManpower / troopCost);
 							// This is relative to the start counts, which may include the previous
 							// turn's troops, so it can be negative; GetBestManpowerAdditionalCount
@@ -550,7 +550,7 @@ public class GroundBattleSpawnReport : ISerializable {
 			for (int j = 0; j < troopTypeNames.Length; j++)
 			{
 				string troopTypeName = troopTypeNames[j];
-				this.OpponentTroopTypeWeights[i][j] = ((SimulationObjectWrapper)empire).GetPropertyValue((StaticString)string.Format(SimulationProperties.Empire.TroopTypeManpowerWeight, troopTypeName));
+				this.OpponentTroopTypeWeights[i][j] = empire.GetPropertyValue((StaticString)string.Format(SimulationProperties.Empire.TroopTypeManpowerWeight, troopTypeName));
 				this.OpponentTroopTypeTotalWeight[i] += this.OpponentTroopTypeWeights[i][j];
 			}
 		}

@@ -355,10 +355,10 @@ public class GroundBattleTerrainRenderer : MonoBehaviour
     public static void GenerateTile( Vector2 cellCount, out TileMesh tileMesh )
     {
         int vertexCountPerRow = (int)cellCount.x + 1;
-        int vertexCount = (int)(((float)cellCount.x + 1.0f) * ((float)cellCount.y + 1.0f));
+        int vertexCount = (int)((cellCount.x + 1.0f) * (cellCount.y + 1.0f));
 
         // Counts triangles, two per cell.
-        int pointCount = (int)(2 * ((float)cellCount.x * (float)cellCount.y));
+        int pointCount = (int)(2 * (cellCount.x * cellCount.y));
         Vector3[] vertices = new Vector3[vertexCount];
         Vector2[] uv = new Vector2[vertexCount];
         int[] triangles = new int[3 * pointCount];
@@ -603,8 +603,8 @@ public class GroundBattleTerrainRenderer : MonoBehaviour
         int tileCountX = (int)this.Settings.TileCount.x;
         int tileCountY = (int)this.Settings.TileCount.y;
         int tileCount = tileCountY * tileCountX;
-        float uvStepX = 1.0f/(float)tileCountX;
-        float uvStepY = 1.0f/(float)tileCountY;
+        float uvStepX = 1.0f/ tileCountX;
+        float uvStepY = 1.0f/ tileCountY;
 
 
         this.tiles = new TileInfo[tileCount];

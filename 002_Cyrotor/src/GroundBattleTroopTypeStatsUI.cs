@@ -78,7 +78,7 @@ public class GroundBattleTroopTypeStatsUI : MonoBehaviour
         // 100, the width is 0.5.
         float size = GroundBattleViewer.Instance.Scale * capacity;
 
-        float scaleX = (float)this.maxValue / size;
+        float scaleX = this.maxValue / size;
         this.barContainer.localScale = new Vector3(scaleX, 1f, 1f);
 
         UpdateRatio();
@@ -132,7 +132,7 @@ public class GroundBattleTroopTypeStatsUI : MonoBehaviour
         // A max of 0 or less shows an empty bar instead of dividing by zero.
         if (this.maxValue > 0)
         {
-            float ratio = (float)this.value / (float)this.maxValue;
+            float ratio = this.value / (float)this.maxValue;
             SetRatio(ratio);
         }
         else

@@ -116,7 +116,7 @@ public class GroundBattleViewerTester : MonoBehaviour
         }
 
         // Start a new battle
-        var viewerInstance = Object.Instantiate(this.viewerPrefab, Vector3.zero, Quaternion.identity) as GameObject;
+        var viewerInstance = Object.Instantiate(this.viewerPrefab, Vector3.zero, Quaternion.identity);
         // The tester has no GroundBattle, so PrepareBattle gets null. RunBattle(false) then shows
         // the units without a transition.
         this.viewer = viewerInstance.GetComponent<GroundBattleViewer>();

@@ -120,7 +120,7 @@ public class GroundTroopRepartiterManager
         while (!allAccepted && this.compensatorList.Count > 0)
         {
             allAccepted = true;
-            compensationDelta = Mathf.Abs(compensation / (float)this.compensatorList.Count);
+            compensationDelta = Mathf.Abs(compensation / this.compensatorList.Count);
             compensationDelta = Mathf.Max(compensationDelta, this.minimalDelta);
             compensationDelta *= compensationSign;
             // One line is dropped per pass, and then the share is recomputed for the smaller set.
@@ -135,7 +135,7 @@ public class GroundTroopRepartiterManager
             }
         }
         // With no compensators left this is 0, so any nonzero delta fails.
-        float absorbable = Mathf.Abs((float)this.compensatorList.Count * compensationDelta);
+        float absorbable = Mathf.Abs(this.compensatorList.Count * compensationDelta);
         return absorbable >= Mathf.Abs(delta);
     }
 

@@ -59,7 +59,7 @@ public class GuardiansManager : GameAncillary, IGuardiansService, IService
 				// Adds count to the current value and stores the result as the new base, e.g. a
 				// value of 2 with count 3 gives a base of 5.
 				float propertyValue = majorEmpire.GetPropertyValue(SimulationProperties.Empire.GlobalGuardiansCount);
-				majorEmpire.SetPropertyBaseValue(SimulationProperties.Empire.GlobalGuardiansCount, propertyValue + (float)count);
+				majorEmpire.SetPropertyBaseValue(SimulationProperties.Empire.GlobalGuardiansCount, propertyValue + count);
 				majorEmpire.Refresh(false);
 			}
 		}

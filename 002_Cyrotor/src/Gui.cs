@@ -1900,7 +1900,7 @@ public static class Gui
         }
         if (StaticString.IsNullOrEmpty(tagName))
         {
-            LogWarning("Empty tag Name for GuiElement '{0}'", new object[] { ((GuiElement) guiElement).Name });
+            LogWarning("Empty tag Name for GuiElement '{0}'", new object[] { guiElement.Name });
             return null;
         }
         GuiElementSoundCollection sounds = guiElement.Sounds;
@@ -1983,10 +1983,10 @@ public static class Gui
     /// </summary>
     public static class ChromaColors
     {
-        public static Corale.Colore.Core.Color EndlessSpaceBlue = new Corale.Colore.Core.Color((byte)54, (byte)185, (byte)220);
-        public static Corale.Colore.Core.Color Active = new Corale.Colore.Core.Color((byte)255, (byte)255, (byte)255);
-        public static Corale.Colore.Core.Color Available = new Corale.Colore.Core.Color((byte)255, (byte)255, (byte)255);
-        public static Corale.Colore.Core.Color Disabled = new Corale.Colore.Core.Color((byte)0, (byte)0, (byte)0);
+        public static Corale.Colore.Core.Color EndlessSpaceBlue = new Corale.Colore.Core.Color(54, 185, 220);
+        public static Corale.Colore.Core.Color Active = new Corale.Colore.Core.Color(255, 255, 255);
+        public static Corale.Colore.Core.Color Available = new Corale.Colore.Core.Color(255, 255, 255);
+        public static Corale.Colore.Core.Color Disabled = new Corale.Colore.Core.Color(0, 0, 0);
 
         private static readonly StaticString EndlessSpaceBlueColorName = "ChromaEndlessSpaceBlueColor";
         private static readonly StaticString ActiveColorName = "ChromaActiveColor";

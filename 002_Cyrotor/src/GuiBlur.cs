@@ -350,11 +350,11 @@ public class GuiBlur
 		for (uint i = 0u; i < this.Preset.BlurPasses.Length; i += 1u)
 		{
 			blurSettings.x = (float)this.Preset.BlurPasses[i].Technique;
-			blurSettings.y = (float)this.Preset.BlurPasses[i].KernelSize;
+			blurSettings.y = this.Preset.BlurPasses[i].KernelSize;
 			// After the switch, the texture just written becomes the input (BlurTexture), and the
 			// other becomes the target.
 			this.SwitchRT();
-			blurSettings.z = (float)blurSettingsZ;
+			blurSettings.z = blurSettingsZ;
 			commandBuffer.SetRenderTarget(this.MainRenderTextureId);
 			this.propertyBlock.SetVector(GuiBlur.BlurSettingsShaderParamId, blurSettings);
 			this.propertyBlock.SetTexture(GuiBlur.BlurRTNameId, this.BlurTexture);
@@ -363,7 +363,7 @@ public class GuiBlur
 			if (this.Preset.BlurPasses[i].HasSeperatedKernel)
 			{
 				this.SwitchRT();
-				blurSettings.z = (float)blurSettingsZ;
+				blurSettings.z = blurSettingsZ;
 				commandBuffer.SetRenderTarget(this.MainRenderTextureId);
 				this.propertyBlock.SetVector(GuiBlur.BlurSettingsShaderParamId, blurSettings);
 				this.propertyBlock.SetTexture(GuiBlur.BlurRTNameId, this.BlurTexture);
@@ -403,8 +403,8 @@ public class GuiBlur
 		{
 			for (int i = 0; i < 2; i += 1)
 			{
-				vertices[i + j * 2] = new Vector3((float)i, (float)j, 0f);
-				uv[i + j * 2] = new Vector2((float)i, (float)j);
+				vertices[i + j * 2] = new Vector3(i, j, 0f);
+				uv[i + j * 2] = new Vector2(i, j);
 			}
 		}
 		triangles[0] = 0;

@@ -33,7 +33,7 @@ public class GuiConstructibleElement : GuiUnlock, IGuiConstructible, IPoliticalI
 	{
 		get
 		{
-			return (this.Constructible as IDescriptorEffectInQueueProvider).DefaultClassInQueue;
+			return this.Constructible.DefaultClassInQueue;
 		}
 	}
 
@@ -196,7 +196,7 @@ public class GuiConstructibleElement : GuiUnlock, IGuiConstructible, IPoliticalI
 			// Picks the politics of the political event with the greatest Power, and the first one
 			// on a tie. Since greatestPower starts at 0, events with Power of 0 or less are never
 			// picked; with none left, Empty is returned.
-			IEnumerable<PopulationEventDefinition> populationEventDefinitions = (this.Constructible as IPopulationEventDefinitionProvider).PopulationEventDefinitions;
+			IEnumerable<PopulationEventDefinition> populationEventDefinitions = this.Constructible.PopulationEventDefinitions;
 			if (populationEventDefinitions != null)
 			{
 				float greatestPower = 0f;

@@ -58,7 +58,7 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
             {
                 if (TermGuiElement.ConcatenateEmpire && Term.GetType() == typeof(DiplomaticTermProposal))
                 {
-                    Empire chosenEmpire = ((DiplomaticTermProposal)(Term as DiplomaticTerm)).ChosenEmpire;
+                    Empire chosenEmpire = ((DiplomaticTermProposal)Term).ChosenEmpire;
                     GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(chosenEmpire);
                     return Gui.Localize(TermGuiElement.Title, guiEmpire.GetLeaderName(Gui.PlayerEmpire, false, true, true, false, "%EmpireYouTitle"));
                 }
@@ -277,11 +277,11 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
             // wrapper. Other terms use this wrapper itself.
             if (Term is DiplomaticTermResourceExchange)
             {
-                return Gui.GuiWrapperProviderService.GetGuiResource(((DiplomaticTermResourceExchange)(Term as DiplomaticTerm)).ResourceName);
+                return Gui.GuiWrapperProviderService.GetGuiResource(((DiplomaticTermResourceExchange)Term).ResourceName);
             }
             if (Term is DiplomaticTermTechnologyExchange)
             {
-                return Gui.GuiWrapperProviderService.GetGuiTechnology2(((DiplomaticTermTechnologyExchange)(Term as DiplomaticTerm)).TechnologyDefinition.Name, true);
+                return Gui.GuiWrapperProviderService.GetGuiTechnology2(((DiplomaticTermTechnologyExchange)Term).TechnologyDefinition.Name, true);
             }
             return this;
         }

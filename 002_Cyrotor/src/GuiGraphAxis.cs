@@ -144,18 +144,18 @@ public class GuiGraphAxis : GuiBehaviour
 		int lastStep = Mathf.CeilToInt(this.dataMaxValue / increment);
 		// When the range follows the data, the outermost multiple on each side is dropped if it lies
 		// outside the data. In the example the marks become 5..45, so none fall outside 3..47.
-		if (!this.MinValueIsMinStep && (float)firstStep * increment < this.dataMinValue)
+		if (!this.MinValueIsMinStep && firstStep * increment < this.dataMinValue)
 		{
 			firstStep++;
 		}
-		if (!this.MaxValueIsMaxStep && (float)lastStep * increment > this.dataMaxValue)
+		if (!this.MaxValueIsMaxStep && lastStep * increment > this.dataMaxValue)
 		{
 			lastStep--;
 		}
 		this.values.Clear();
 		for (int i = firstStep; i <= lastStep; i++)
 		{
-			float markValue = (float)i * increment;
+			float markValue = i * increment;
 			// Inserts the data minimum once, just before the first mark above it.
 			if (this.ForceMinValueStep)
 			{
@@ -170,7 +170,7 @@ public class GuiGraphAxis : GuiBehaviour
 			this.values.Add(markValue);
 			// Inserts the data maximum right after the last mark below it, when the next multiple
 			// would exceed it.
-			if (this.ForceMaxValueStep && this.values[this.values.Count - 1] < this.dataMaxValue && this.dataMaxValue < (float)(i + 1) * increment)
+			if (this.ForceMaxValueStep && this.values[this.values.Count - 1] < this.dataMaxValue && this.dataMaxValue < (i + 1) * increment)
 			{
 				this.values.Add(this.dataMaxValue);
 			}
@@ -267,7 +267,7 @@ public class GuiGraphAxis : GuiBehaviour
 			}
 		}
 		// The layout is brought up to date before Bind, so the mark sees its new position.
-		base.AgeTransform.UpdateHierarchy(new Rect(0f, 0f, (float)Screen.width, (float)Screen.height), false);
+		base.AgeTransform.UpdateHierarchy(new Rect(0f, 0f, Screen.width, Screen.height), false);
 		component.Bind(value, this.MinValue, this.MaxValue, start, end);
 	}
 }

@@ -104,12 +104,12 @@ public abstract class GuiHighlightBaseTarget : GuiBaseTarget, IGuiHighlightTarge
 				// Mean side of the element. For a 40x60 element that is 50; on a 1920-wide screen
 				// the ratio is 38.4, capped to MaxUniformScale (5).
 				float meanSide = 0.5f * (base.AgeTransform.Width + base.AgeTransform.Height);
-				float screenRatio = (float)Screen.width / meanSide;
+				float screenRatio = Screen.width / meanSide;
 				ageFirstModifierSet.ModifierItems[i].SetValue(0, Mathf.Min(MaxUniformScale, screenRatio));
 			}
 			// Delays each modifier by 0.1 s per index so highlights pulse in order: index 2 starts
 			// 0.2 s late.
-			ageFirstModifierSet.ModifierItems[i].StartDelay = StartDelay * (float)index;
+			ageFirstModifierSet.ModifierItems[i].StartDelay = StartDelay * index;
 		}
 		activeHighlightTransform.StartAllModifiers(true, false);
 	}

@@ -44,12 +44,12 @@ public class GuiHighlightProjectedSectorTarget : GuiHighlightProjectedBaseTarget
 				// The inner arc runs from MinAngle to MaxAngle and the outer arc back again, so
 				// the looped line closes the outline. InnerPointsCount and OuterPointsCount must
 				// be nonzero.
-				float angleRad = ((float)(InnerPointsCount - i) * minAngleRad + (float)i * maxAngleRad) / (float)InnerPointsCount;
+				float angleRad = ((InnerPointsCount - i) * minAngleRad + i * maxAngleRad) / InnerPointsCount;
 				highlightCurve.SetPointPositionAt(pointIndex++, CreateGlobalPoint(ref globalOrigin, innerRadius, 0f - angleRad));
 			}
 			for (int j = 0; j <= OuterPointsCount; j++)
 			{
-				float angleRad = ((float)j * minAngleRad + (float)(OuterPointsCount - j) * maxAngleRad) / (float)OuterPointsCount;
+				float angleRad = (j * minAngleRad + (OuterPointsCount - j) * maxAngleRad) / OuterPointsCount;
 				highlightCurve.SetPointPositionAt(pointIndex++, CreateGlobalPoint(ref globalOrigin, outerRadius, 0f - angleRad));
 			}
 		}

@@ -273,12 +273,12 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		// Unless includeKeyboard is set, keyboard and keypad go to the disabled colour so that
 		// only per-binding key colours show on them.
 		Corale.Colore.Core.Color keyboardColor = includeKeyboard ? DefaultChromaColor : Gui.ChromaColors.Disabled;
-		((Corale.Colore.Core.IDevice)Chroma.Instance.Keyboard).SetAll(keyboardColor);
-		((Corale.Colore.Core.IDevice)Chroma.Instance.Keypad).SetAll(keyboardColor);
-		((Corale.Colore.Core.IDevice)Chroma.Instance.Mouse).SetAll(DefaultChromaColor);
-		((Corale.Colore.Core.IDevice)Chroma.Instance.Mousepad).SetAll(DefaultChromaColor);
-		((Corale.Colore.Core.IDevice)Chroma.Instance.Headset).SetAll(DefaultChromaColor);
-		((Corale.Colore.Core.IDevice)Chroma.Instance.ChromaLink).SetAll(DefaultChromaColor);
+        Chroma.Instance.Keyboard.SetAll(keyboardColor);
+        Chroma.Instance.Keypad.SetAll(keyboardColor);
+        Chroma.Instance.Mouse.SetAll(DefaultChromaColor);
+        Chroma.Instance.Mousepad.SetAll(DefaultChromaColor);
+        Chroma.Instance.Headset.SetAll(DefaultChromaColor);
+        Chroma.Instance.ChromaLink.SetAll(DefaultChromaColor);
 		// Marks the manager dirty so the next refresh reapplies the per-binding key colours on top
 		// of the new base colour.
 		Dirty = true;
@@ -505,11 +505,11 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		int mousepadIndex = 0;
 		int previousMousepadIndex = 0;
 		Corale.Colore.Razer.Mousepad.Effects.Custom mousepadCustom = Corale.Colore.Razer.Mousepad.Effects.Custom.Create();
-		((Corale.Colore.Core.IDevice)Chroma.Instance.Mousepad).SetAll(Gui.ChromaColors.Disabled);
+        Chroma.Instance.Mousepad.SetAll(Gui.ChromaColors.Disabled);
 		bool mouseLit = true;
 		int mouseBlinkCount = 0;
 		Corale.Colore.Razer.Mouse.Effects.CustomGrid mouseCustomGrid = Corale.Colore.Razer.Mouse.Effects.CustomGrid.Create();
-		((Corale.Colore.Core.IDevice)Chroma.Instance.Mouse).SetAll(Gui.ChromaColors.Disabled);
+        Chroma.Instance.Mouse.SetAll(Gui.ChromaColors.Disabled);
 		// Holds one slot more than the number of lit keys. Slot 0 is the key leaving the band and
 		// is switched off; slots 1 to 5 are lit. All slots start at 0, so the band grows from the
 		// first key over the first five ticks.
@@ -521,7 +521,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		int chromaLinkIndex = 0;
 		int previousChromaLinkIndex = 0;
 		int chromaLinkIntervalCount = 0;
-		((Corale.Colore.Core.IDevice)Chroma.Instance.ChromaLink).SetAll(Gui.ChromaColors.Disabled);
+        Chroma.Instance.ChromaLink.SetAll(Gui.ChromaColors.Disabled);
 		// Runs while the turn is locked. It stops once the client state is back to Turn_Main or
 		// Turn_Finished, and the stop call restores the default colours.
 		while (!IsCurrentClientStateReady())
@@ -826,9 +826,9 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		get
 		{
 			// True while any of the battle loading, loading or black curtain windows is visible.
-			if (!((Cyrotor.Unity.Gui.GuiPanel)Gui.GuiService.GetWindow<BattleLoadingWindow>(true)).Visible && !((Cyrotor.Unity.Gui.GuiPanel)Gui.GuiService.GetWindow<LoadingWindow>(true)).Visible)
+			if (!Gui.GuiService.GetWindow<BattleLoadingWindow>(true).Visible && !Gui.GuiService.GetWindow<LoadingWindow>(true).Visible)
 			{
-				return ((Cyrotor.Unity.Gui.GuiPanel)Gui.GuiService.GetWindow<BlackCurtainWindow>(true)).Visible;
+				return Gui.GuiService.GetWindow<BlackCurtainWindow>(true).Visible;
 			}
 			return true;
 		}
@@ -2710,7 +2710,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 				else
 				{
 					Cyrotor.Unity.Messaging.Message message = new GameClientDownloadGameMessage(GameClientDownloadGameMessage.SaveType.OnUserRequest, "%QuickSaveFileName");
-					((IGameInterface)session.GameClient).SendMessageToServer(ref message);
+                    session.GameClient.SendMessageToServer(ref message);
 				}
 				lastQuickSaveTime = Time.time;
 				Diagnostics.Log(Diagnostics.Flags.None | Diagnostics.Flags.Game | Diagnostics.Flags.Important, "Quick save done.");
@@ -2742,7 +2742,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		Cyrotor.Unity.Gui.GuiWindow window = GetWindow((StaticString)"LoadSaveModalWindow");
 		Cyrotor.Unity.Gui.GuiWindow outGameLoadWindow = GetWindow((StaticString)"OutGameLoadModalWindow");
 		// Quick load is refused while either load window is open.
-		if ((window != null && ((Cyrotor.Unity.Gui.GuiPanel)window).Visible) || (outGameLoadWindow != null && ((Cyrotor.Unity.Gui.GuiPanel)outGameLoadWindow).Visible))
+		if ((window != null && window.Visible) || (outGameLoadWindow != null && outGameLoadWindow.Visible))
 		{
 			if (Services.GetService<ISessionService>() is ISessionService service && service.Session != null)
 			{
@@ -3007,7 +3007,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		for (int i = 0; i < runtimeService.Runtime.RuntimeModules.Count; i++)
 		{
 			RuntimeModule runtimeModule = runtimeService.Runtime.RuntimeModules[i];
-			if ((object)runtimeModule.ResourcesFolder == null)
+			if (runtimeModule.ResourcesFolder == null)
 			{
 				continue;
 			}

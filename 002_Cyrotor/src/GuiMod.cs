@@ -351,7 +351,7 @@ public class GuiMod : GuiWrapper
 				// The 2x2 size is only a starting size, since LoadImage resizes the texture to the
 				// decoded image.
 				this.privatePortrait = new Texture2D(2, 2);
-				this.privatePortrait.name = (StaticString)this.Mod.Name + "_Portrait";
+				this.privatePortrait.name = this.Mod.Name + "_Portrait";
 				this.privatePortrait.LoadImage(data);
 			}
 		}

@@ -239,7 +239,7 @@ public class GuiModule : GuiUnlock, IModuleEffectsProvider, IFinalCostsProvider
 
 	public string GetFinalCostsString(ICostResolutionContext costResolutionContext)
 	{
-		return Gui.FormatCosts((ICostProvider)this.ModuleDefinition, costResolutionContext, null, null, 1f);
+		return Gui.FormatCosts(this.ModuleDefinition, costResolutionContext, null, null, 1f);
 	}
 
 	/// <summary>

@@ -370,9 +370,9 @@ public class GuiPlanet : GuiWrapper, IDescriptorEffectProvider, IDescriptorEffec
 	{
 		if (this.Planet.IsUnique)
 		{
-			return Gui.GetTexture(this.Planet.UniquePlanetName, size, (Texture2D)null);
+			return Gui.GetTexture(this.Planet.UniquePlanetName, size, null);
 		}
-		return Gui.GetTexture(PlanetType, size, (Texture2D)null);
+		return Gui.GetTexture(PlanetType, size, null);
 	}
 
 	public string GetColonizationStatus(Empire empire)

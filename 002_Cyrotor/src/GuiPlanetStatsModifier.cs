@@ -26,7 +26,7 @@ public class GuiPlanetStatsModifier : DatatableElement
 		{
 			get
 			{
-				return (StaticString)Name;
+				return Name;
 			}
 			set
 			{

@@ -17,7 +17,7 @@ public class GuiPlanetTypeBaseStats : DatatableElement
 		{
 			get
 			{
-				return (StaticString)Name;
+				return Name;
 			}
 			set
 			{

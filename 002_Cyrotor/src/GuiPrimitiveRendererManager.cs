@@ -311,10 +311,10 @@ public class GuiPrimitiveRendererManager : Cyrotor.Unity.Framework.Behaviour
         int[] indices = new int[6 * segmentCount];
         for (int i = 0; i <= segmentCount; i++)
         {
-            Vector3 vertex = new Vector3((float)i / (float)segmentCount, 0f, 0f);
+            Vector3 vertex = new Vector3(i / (float)segmentCount, 0f, 0f);
             vertices[i * 2] = vertex;
             vertices[i * 2 + 1] = vertex;
-            float y = (float)i / (float)segmentCount;
+            float y = i / (float)segmentCount;
             uv[i * 2] = new Vector2(1f, y);
             uv[i * 2 + 1] = new Vector2(-1f, y);
             if (i < segmentCount)

@@ -233,7 +233,7 @@ public class GuiRecipe : GuiWrapper, IGuiConstructible, IIngredientsProvider, ID
             StaticString systemMoneyUpkeep = SimulationProperties.StarSystem.SystemMoneyUpkeep;
             // Only descriptors of the upkeep type are read, and only their SystemMoneyUpkeep
             // property. The first matching property in each descriptor is used.
-            foreach (SimulationDescriptor simulationDescriptor in ((IDescriptorEffectProvider)this.Constructible).GetDescriptors())
+            foreach (SimulationDescriptor simulationDescriptor in this.Constructible.GetDescriptors())
             {
                 if (simulationDescriptor.Type != GuiConstructibleElement.ReadOnlyUpkeepDescriptorType)
                 {
@@ -315,13 +315,13 @@ public class GuiRecipe : GuiWrapper, IGuiConstructible, IIngredientsProvider, ID
         float industryCost = 0f;
         // Only SystemProduction costs count toward the result, each resolved in the given context.
         // Other resources are ignored, and null costs give 0.
-        if (((ICostProvider)this.Constructible).Costs != null)
+        if (this.Constructible.Costs != null)
         {
-            for (int i = 0; i < ((ICostProvider)this.Constructible).Costs.Length; i++)
+            for (int i = 0; i < this.Constructible.Costs.Length; i++)
             {
-                if (((ICostProvider)this.Constructible).Costs[i].ResourceName == DepartmentOfTheTreasury.Resources.SystemProduction)
+                if (this.Constructible.Costs[i].ResourceName == DepartmentOfTheTreasury.Resources.SystemProduction)
                 {
-                    industryCost += DepartmentOfTheTreasury.GetProductionCost(context, ((ICostProvider)this.Constructible).Costs[i]);
+                    industryCost += DepartmentOfTheTreasury.GetProductionCost(context, this.Constructible.Costs[i]);
                 }
             }
         }

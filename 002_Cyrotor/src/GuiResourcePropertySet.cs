@@ -44,7 +44,7 @@ public class GuiResourcePropertySetItem
 	[XmlAttribute("Name")]
 	public string XmlSerializableName
 	{
-		get { return (StaticString)this.Name; }
+		get { return this.Name; }
 		set { this.Name = value; }
 	}
 

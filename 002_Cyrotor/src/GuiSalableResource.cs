@@ -96,7 +96,7 @@ public class GuiSalableResource : GuiWrapper, IGuiTradable
                 });
             return 0f;
         }
-        float tradableResourceValue = this.tradingManagementService.Target.GetTradableResourceValue(TradableTransactionType.Sellout, this.GuiResource.Name, (int)quantity);
+        float tradableResourceValue = this.tradingManagementService.Target.GetTradableResourceValue(TradableTransactionType.Sellout, this.GuiResource.Name, quantity);
         // The whole quantity is valued in one call before conversion, so the total need not equal
         // the unit price times the quantity.
         return this.tradingManagementService.Target.GetTradablePrice(TradableTransactionType.Sellout, currency, Gui.PlayerEmpire, tradableResourceValue);

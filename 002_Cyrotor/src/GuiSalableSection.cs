@@ -20,7 +20,7 @@ public class GuiSalableSection : GuiWrapper, IGuiTradableSection
         get
         {
             // The text key is the element's description key with "Salable" appended.
-            return Gui.Localize(((Cyrotor.Unity.Gui.GuiElement)this.TradableSectionGuiElement).Description + "Salable");
+            return Gui.Localize(this.TradableSectionGuiElement.Description + "Salable");
         }
     }
 

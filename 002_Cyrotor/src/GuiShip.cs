@@ -471,7 +471,7 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 			Mothership mothership = ship as Mothership;
 			// The key cycles through 30 variants. For example, instance index 47 gives 47 % 30 =
 			// 17, which resolves "%MothershipShipDesignInstance17Title".
-			return Gui.Localize("%MothershipShipDesignInstance" + (ulong)mothership.InstanceIndex % (ulong)MothershipNameDigitModulo + "Title");
+			return Gui.Localize("%MothershipShipDesignInstance" + mothership.InstanceIndex % (ulong)MothershipNameDigitModulo + "Title");
 		}
 		if (design != null)
 		{

@@ -886,9 +886,7 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
         get
         {
             StaticString result = StaticString.Empty;
-            // The design must implement IPopulationEventDefinitionProvider, because this cast
-            // throws otherwise.
-            IEnumerable<PopulationEventDefinition> populationEventDefinitions = ((IPopulationEventDefinitionProvider)this.Constructible).PopulationEventDefinitions;
+            IEnumerable<PopulationEventDefinition> populationEventDefinitions = this.Constructible.PopulationEventDefinitions;
             if (populationEventDefinitions != null)
             {
                 float highestPower = 0f;
@@ -1089,13 +1087,13 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
     public float GetIndustryCost(ICostResolutionContext context)
     {
         float industryCost = 0f;
-        if (((ICostProvider)this.Constructible).Costs != null)
+        if (this.Constructible.Costs != null)
         {
-            for (int i = 0; i < ((ICostProvider)this.Constructible).Costs.Length; i++)
+            for (int i = 0; i < this.Constructible.Costs.Length; i++)
             {
-                if (((ICostProvider)this.Constructible).Costs[i].ResourceName == DepartmentOfTheTreasury.Resources.SystemProduction)
+                if (this.Constructible.Costs[i].ResourceName == DepartmentOfTheTreasury.Resources.SystemProduction)
                 {
-                    industryCost += DepartmentOfTheTreasury.GetProductionCost(context, ((ICostProvider)this.Constructible).Costs[i]);
+                    industryCost += DepartmentOfTheTreasury.GetProductionCost(context, this.Constructible.Costs[i]);
                 }
             }
         }
@@ -1109,13 +1107,13 @@ public class GuiShipDesign : GuiWrapper, IGuiConstructible, IShipInfoProvider, I
     public float GetEmpirePointGain(ICostResolutionContext costResolutionContext)
     {
         float empirePointGain = 0f;
-        if (((ICostProvider)this.Constructible).Costs != null)
+        if (this.Constructible.Costs != null)
         {
-            for (int i = 0; i < ((ICostProvider)this.Constructible).Costs.Length; i++)
+            for (int i = 0; i < this.Constructible.Costs.Length; i++)
             {
-                float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, (ICostProvider)this.Constructible, ((ICostProvider)this.Constructible).Costs[i], null);
+                float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, this.Constructible, this.Constructible.Costs[i], null);
                 float convertedCost;
-                if (DepartmentOfTheTreasury.TryConvertCostTo(DepartmentOfTheTreasury.EmpirePointGainOnConstructionConverterName, ((ICostProvider)this.Constructible).Costs[i].ResourceName, productionCostWithBonus, costResolutionContext, out convertedCost))
+                if (DepartmentOfTheTreasury.TryConvertCostTo(DepartmentOfTheTreasury.EmpirePointGainOnConstructionConverterName, this.Constructible.Costs[i].ResourceName, productionCostWithBonus, costResolutionContext, out convertedCost))
                 {
                     empirePointGain += convertedCost;
                 }

@@ -462,7 +462,7 @@ public class GuiTable : GuiBehaviour
 
 	private void RefreshLine<T>(AgeTransform tableItem, T data, int index)
 	{
-		tableItem.Height = (float)TableGuiElement.Height * AgeUtils.CurrentUpscaleFactor();
+		tableItem.Height = TableGuiElement.Height * AgeUtils.CurrentUpscaleFactor();
 		GuiTableLine component = tableItem.GetComponent<GuiTableLine>();
 		if (component != null)
 		{
@@ -472,7 +472,7 @@ public class GuiTable : GuiBehaviour
 
 	private void RefreshLineEntry(AgeTransform tableItem, GuiTableEntry entry, int index)
 	{
-		tableItem.Height = (float)TableGuiElement.Height * AgeUtils.CurrentUpscaleFactor();
+		tableItem.Height = TableGuiElement.Height * AgeUtils.CurrentUpscaleFactor();
 		GuiTableLine component = tableItem.GetComponent<GuiTableLine>();
 		if (component != null)
 		{

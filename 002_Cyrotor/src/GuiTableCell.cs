@@ -50,7 +50,7 @@ public class GuiTableCell : GuiBehaviour
 	public virtual void Bind(TableGuiElement.ColumnInfo columnInfo, object data, bool interactive = false)
 	{
 		// Floored so that fractional upscale factors still give whole-pixel widths.
-		base.AgeTransform.Width = Mathf.Floor((float)columnInfo.Width * AgeUtils.CurrentUpscaleFactor());
+		base.AgeTransform.Width = Mathf.Floor(columnInfo.Width * AgeUtils.CurrentUpscaleFactor());
 		ColumnInfo = columnInfo;
 		this.data = data;
 		if (ReflectionBased)

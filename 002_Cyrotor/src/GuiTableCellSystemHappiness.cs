@@ -66,7 +66,7 @@ public class GuiTableCellSystemHappiness : GuiTableCell
 			// The raw value is scaled down by 100 before formatting, so 250 becomes 2.5.
 			float happinessValue = target.HappinessValue * 0.01f;
 			this.HappinessValueLabel.Text = happinessValue.ToString(0, true);
-			((AgePrimitive)this.HappinessValueLabel).TintColor = happinessElement.Color;
+            this.HappinessValueLabel.TintColor = happinessElement.Color;
 			this.HappinessStatusLabel.Text = happinessElement.Title;
 
             // A new GuiHappiness is created on every refresh, so the tooltip always reflects the

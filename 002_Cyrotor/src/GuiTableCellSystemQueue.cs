@@ -130,10 +130,10 @@ public class GuiTableCellSystemQueue : GuiTableCell
 
 				this.ConstructionTitle.Text = guiConstructible.Title;
 				this.ConstructionImage.Image = guiConstructible.GetImage(Gui.ImageSize.Small);
-				((AgePrimitive)this.ConstructionImage).AgeTransform.AgeTooltip.Class = guiConstructible.TooltipClass;
-				((AgePrimitive)this.ConstructionImage).AgeTransform.AgeTooltip.Content = (string)guiConstructible.Name;
-				((AgePrimitive)this.ConstructionImage).AgeTransform.AgeTooltip.Target = (object)guiConstructible;
-				((AgePrimitive)this.ConstructionImage).AgeTransform.AgeTooltip.Context = (object)this.GuiColonizedStarSystem.ColonizedStarSystem;
+                this.ConstructionImage.AgeTransform.AgeTooltip.Class = guiConstructible.TooltipClass;
+                this.ConstructionImage.AgeTransform.AgeTooltip.Content = (string)guiConstructible.Name;
+                this.ConstructionImage.AgeTransform.AgeTooltip.Target = guiConstructible;
+                this.ConstructionImage.AgeTransform.AgeTooltip.Context = this.GuiColonizedStarSystem.ColonizedStarSystem;
 
 				int remainingTurns;
 				float rateOfChange;
@@ -143,7 +143,7 @@ public class GuiTableCellSystemQueue : GuiTableCell
 				// Reused buffer, cleared so GetRemainingTurns fills it fresh for this
 				// construction.
 				this.stocks.Clear();
-				DepartmentOfTheTreasury.GetRemainingTurns(this.GuiColonizedStarSystem.ColonizedStarSystem.Empire, firstQueuedConstruction.ConstructionContext, (IPrerequisiteProvider)firstQueuedConstruction.ConstructibleElement, (IMetaPrerequisiteProvider)firstQueuedConstruction.ConstructibleElement, (ICostProvider)firstQueuedConstruction, this.stocks, out remainingTurns, out currentAmount, out rateOfChange, out checkPrerequisites, ConstructionFlags.PrerequisiteAsArray);
+				DepartmentOfTheTreasury.GetRemainingTurns(this.GuiColonizedStarSystem.ColonizedStarSystem.Empire, firstQueuedConstruction.ConstructionContext, firstQueuedConstruction.ConstructibleElement, firstQueuedConstruction.ConstructibleElement, firstQueuedConstruction, this.stocks, out remainingTurns, out currentAmount, out rateOfChange, out checkPrerequisites, ConstructionFlags.PrerequisiteAsArray);
 				// int.MaxValue means no finite estimate and never enters the sum. Turns are added
 				// only while the rate of change is not negative.
 				if (rateOfChange >= 0f && remainingTurns != int.MaxValue)

@@ -64,7 +64,7 @@ public class GuiTableHeader : GuiBehaviour
         if (this.guiTable != null)
         {
             this.guiTable.SetSort(this.PropertyName);
-            Gui.PlaySound((uint)0xDF6555F3);
+            Gui.PlaySound(0xDF6555F3);
         }
     }
 

@@ -44,10 +44,10 @@ public class GuiTableLine : GuiBehaviour
                 int columnIndex = Array.FindIndex(this.TableGuiElement.Columns, element => element.Name == fields[i]);
                 if (columnIndex >= 0 && this.CellsTable.Children.Count > columnIndex && other.CellsTable.Children.Count > columnIndex)
                 {
-                    GuiTableCell cell = (this.CellsTable.Children[columnIndex] as AgeTransform).GetComponent<GuiTableCell>();
+                    GuiTableCell cell = this.CellsTable.Children[columnIndex].GetComponent<GuiTableCell>();
                     IComparable thisField = cell.Comparable;
 
-                    GuiTableCell otherCell = (other.CellsTable.Children[columnIndex] as AgeTransform).GetComponent<GuiTableCell>();
+                    GuiTableCell otherCell = other.CellsTable.Children[columnIndex].GetComponent<GuiTableCell>();
                     IComparable otherField = otherCell.Comparable;
 
                     if (thisField == null && otherField == null)
@@ -172,7 +172,7 @@ public class GuiTableLine : GuiBehaviour
         // the growth and upkeep cells.
         for (int i = 0; i < this.CellsTable.Children.Count; i++)
         {
-            GuiTableCell cell = (this.CellsTable.Children[i] as AgeTransform).GetComponent<GuiTableCell>();
+            GuiTableCell cell = this.CellsTable.Children[i].GetComponent<GuiTableCell>();
             cell.Unbind();
         }
 
@@ -192,7 +192,7 @@ public class GuiTableLine : GuiBehaviour
     {
         for (int i = 0; i < this.CellsTable.Children.Count; i++)
         {
-            GuiTableCell cell = (this.CellsTable.Children[i] as AgeTransform).GetComponent<GuiTableCell>();
+            GuiTableCell cell = this.CellsTable.Children[i].GetComponent<GuiTableCell>();
             cell.Refresh();
         }
     }
@@ -201,7 +201,7 @@ public class GuiTableLine : GuiBehaviour
     {
         for (int i = 0; i < this.CellsTable.Children.Count; i++)
         {
-            GuiTableCell cell = (this.CellsTable.Children[i] as AgeTransform).GetComponent<GuiTableCell>();
+            GuiTableCell cell = this.CellsTable.Children[i].GetComponent<GuiTableCell>();
             cell.BeginShow();
         }
     }
@@ -210,7 +210,7 @@ public class GuiTableLine : GuiBehaviour
     {
         for (int i = 0; i < this.CellsTable.Children.Count; i++)
         {
-            GuiTableCell cell = (this.CellsTable.Children[i] as AgeTransform).GetComponent<GuiTableCell>();
+            GuiTableCell cell = this.CellsTable.Children[i].GetComponent<GuiTableCell>();
             cell.BeginHide();
         }
     }
@@ -231,7 +231,7 @@ public class GuiTableLine : GuiBehaviour
         for (int i = 0; i < this.TableGuiElement.Columns.Length; i++)
         {
             TableGuiElement.ColumnInfo columnInfo = this.TableGuiElement.Columns[i];
-            GuiTableCell cell = (this.CellsTable.Children[i] as AgeTransform).GetComponent<GuiTableCell>();
+            GuiTableCell cell = this.CellsTable.Children[i].GetComponent<GuiTableCell>();
 
             if (cell.ColumnInfo != columnInfo)
             {
@@ -252,7 +252,7 @@ public class GuiTableLine : GuiBehaviour
     /// </summary>
     void BindCell(AgeTransform tableItem, TableGuiElement.ColumnInfo columnInfo, int index)
     {
-        GuiTableCell cell = (tableItem as AgeTransform).GetComponent<GuiTableCell>();
+        GuiTableCell cell = tableItem.GetComponent<GuiTableCell>();
         cell.Bind(columnInfo, this.Data, this.interactiveCells);
         cell.Refresh();
 
@@ -273,7 +273,7 @@ public class GuiTableLine : GuiBehaviour
 
         // As soon as we select line, we forget about any clicked cell (see OnCellClick)
         this.ClickedCell = null;
-        Gui.PlaySound((uint)0x940DFE59);
+        Gui.PlaySound(0x940DFE59);
     }
 
     void OnLineDoubleClickCb()

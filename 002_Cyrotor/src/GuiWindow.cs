@@ -27,9 +27,9 @@ public class GuiWindow : Cyrotor.Unity.Gui.GuiWindow
 		// window refreshes at once, and setting false does nothing.
 		set
 		{
-			if (((IGuiService)Gui.GuiService).UseDirtyFlag)
+			if (Gui.GuiService.UseDirtyFlag)
 			{
-				if (((IGuiService)Gui.GuiService).DebugMode)
+				if (Gui.GuiService.DebugMode)
 				{
 					Gui.LogDebug("Dirty '{0}'", new object[]
 					{

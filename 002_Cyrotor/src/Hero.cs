@@ -363,7 +363,7 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 		}
 		else
 		{
-			((SimulationObjectWrapper)Empire).AddChild(this);
+            Empire.AddChild(this);
 			Empire.GetAgency<DepartmentOfDefense>().BindShipToPhantomGarrison(this.HeroShip);
 		}
 	}
@@ -1245,9 +1245,9 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 					HeroSkillDefinition skillDefinitionForHero = heroSkillTreeSkill.GetSkillDefinitionForHero(this);
 					if (skillDefinitionForHero.IsShipSkill())
 					{
-						shipLevels += (float)skillDefinitionForHero.SkillLevels.Length;
+						shipLevels += skillDefinitionForHero.SkillLevels.Length;
 					}
-					totalLevels += (float)skillDefinitionForHero.SkillLevels.Length;
+					totalLevels += skillDefinitionForHero.SkillLevels.Length;
 				}
 			}
 		}
@@ -1363,7 +1363,7 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 		// With an empire, the refresh is done through the empire instead of on the hero alone.
 		if (Empire != null)
 		{
-			((SimulationObjectWrapper)Empire).Refresh(false);
+            Empire.Refresh(false);
 		}
 		else
 		{

@@ -287,7 +287,7 @@ public class HeroDetailedCard : GuiBehaviour
                 // otherwise: 30/100 attaches left, 60/100 attaches right. With a zero requirement,
                 // float division does not throw. 5/0 is infinity and attaches right, while 0/0 is
                 // NaN and attaches to neither side.
-                float gaugeFill = (float)experience / (float)requiredExperience;
+                float gaugeFill = experience / (float)requiredExperience;
                 this.UnspentSkillsValue.AgeTransform.AttachLeft = (gaugeFill < 0.5f);
                 this.UnspentSkillsValue.AgeTransform.AttachRight = (gaugeFill >= 0.5f);
             }

@@ -29,7 +29,7 @@ public class HeroMasteryLine : GuiBehaviour
         float maximumMasteryLevel = this.guiHero.HeroDefinition.GetMaximumMasteryLevel(this.guiHeroSkillMastery.Name);
         // The hero's current level is clamped to the definition's maximum. Without a Hero it reads
         // as 0.
-        float masteryLevel = Math.Min((this.guiHero.Hero != null) ? ((float)this.guiHero.Hero.GetMasteryLevel(this.guiHeroSkillMastery.Name)) : 0f, maximumMasteryLevel);
+        float masteryLevel = Math.Min((this.guiHero.Hero != null) ? this.guiHero.Hero.GetMasteryLevel(this.guiHeroSkillMastery.Name) : 0f, maximumMasteryLevel);
         this.LevelLabel.Text = string.Format("{0}/{1}", masteryLevel, maximumMasteryLevel);
         // Gauge shows this mastery's cap relative to the global cap, and GaugeStock shows the
         // current level within that cap. For example, with a global cap of 10, a cap of 6 and a

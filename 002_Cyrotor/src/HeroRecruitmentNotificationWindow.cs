@@ -164,7 +164,7 @@ public class HeroRecruitmentNotificationWindow : NotificationWindow
 		{
 			this.SelectedHeroDefinitionName = null;
 		}
-		((AgeControl)this.ValidateButton).AgeTransform.Enable = (this.SelectedHeroDefinitionName != null);
+        this.ValidateButton.AgeTransform.Enable = (this.SelectedHeroDefinitionName != null);
 		this.RecruitementCaption.Visible = false;
 		GuiPolitics guiPolitics = new GuiPolitics(heroCard.GuiHero.HeroPolitics.PoliticsDefinition);
 		// The caption appears only when the hero's politics has a senator with no representative
@@ -190,7 +190,7 @@ public class HeroRecruitmentNotificationWindow : NotificationWindow
 	private void OnHeroDoubleClickCb(HeroDetailedCard heroCard)
 	{
 		this.SelectedHeroDefinitionName = heroCard.GuiHero.Name;
-		this.OnValidateCb(((AgeControl)this.ValidateButton).gameObject);
+		this.OnValidateCb(this.ValidateButton.gameObject);
 	}
 
 	private void OnValidateCb(GameObject obj)

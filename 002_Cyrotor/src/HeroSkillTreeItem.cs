@@ -71,11 +71,11 @@ public class HeroSkillTreeItem : GuiBehaviour
 			// last. With CoreRadius 0.17, RadiusPerStage 0.2 and 3 stages, it spans 0.37 to 0.77,
 			// a length of 0.4.
 			float gaugeStart = this.CoreRadius + this.RadiusPerStage;
-			float gaugeEnd = this.CoreRadius + (float)this.SkillTreeDefinition.Stages.Length * this.RadiusPerStage;
+			float gaugeEnd = this.CoreRadius + this.SkillTreeDefinition.Stages.Length * this.RadiusPerStage;
 			float gaugeLength = gaugeEnd - gaugeStart;
 			// Progress is points spent over the last stage's RequiredLevel, and it is not clamped
 			// here. With 5 of 10 points spent the head sits at 0.37 + 0.4*0.5 = 0.57.
-			float progress = this.ParentWindow.TotalPointsSpent / (1f * (float)this.SkillTreeDefinition.Stages[this.SkillTreeDefinition.Stages.Length - 1].RequiredLevel);
+			float progress = this.ParentWindow.TotalPointsSpent / (1f * this.SkillTreeDefinition.Stages[this.SkillTreeDefinition.Stages.Length - 1].RequiredLevel);
 			// The 0.995 cap holds the head inside the unit radius even when progress exceeds 1.
 			float headRadius = Math.Min(gaugeStart + gaugeLength * progress, 0.995f);
 			Gui.Assert(this.PointsGaugeStock.AgeModifierSet.ModifierItems.Length >= 1);
@@ -182,7 +182,7 @@ public class HeroSkillTreeItem : GuiBehaviour
 		HeroSkillTreeStageItem component = tableItem.GetComponent<HeroSkillTreeStageItem>();
 		if (component != null)
 		{
-			float stageMinRadius = this.CoreRadius + (float)index * this.RadiusPerStage;
+			float stageMinRadius = this.CoreRadius + index * this.RadiusPerStage;
 			// The last stage gets no border.
 			component.Bind(stage, this.InspectedHero, this.ParentWindow, this.minAngle, this.maxAngle, stageMinRadius, stageMinRadius + this.RadiusPerStage, this.SkillTreeDefinition.Name, this.SkillTreeDefinition.Stages.Length - 1 != index);
 			component.Refresh();
@@ -195,7 +195,7 @@ public class HeroSkillTreeItem : GuiBehaviour
 	/// </summary>
 	private void UpdateBackgroundRadius()
 	{
-		float backgroundRadius = this.CoreRadius + (float)this.unlockedStagesCount * this.RadiusPerStage;
+		float backgroundRadius = this.CoreRadius + this.unlockedStagesCount * this.RadiusPerStage;
 		Gui.Assert(this.BackgroundSector.AgeModifierSet.ModifierItems.Length >= 1);
 		Gui.Assert(this.BackgroundSector.AgeModifierSet.ModifierItems[0].TargetPropertyName == "MaxRadius");
 		AgeModifierItem ageModifierItem = this.BackgroundSector.AgeModifierSet.ModifierItems[0];

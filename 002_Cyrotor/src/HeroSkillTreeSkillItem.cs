@@ -76,7 +76,7 @@ public class HeroSkillTreeSkillItem : HeroSkillTreeSkillItemBase
 			// Arcs are 40 degrees wide and step by 45, which equals LevelAngleSpread plus
 			// LevelAngleJitter. For 3 levels the start is -0.5*(120 + 15 - 1) = -67, giving arcs
 			// -67..-27, -22..18 and 23..63.
-			float arcStart = -0.5f * (40f * (float)levelCount + 5f * (float)levelCount - 1f);
+			float arcStart = -0.5f * (40f * levelCount + 5f * levelCount - 1f);
 			for (int i = 0; i < levelCount; i++)
 			{
 				AgePrimitiveArc component = this.LevelArcContainer.Children[i].GetComponent<AgePrimitiveArc>();

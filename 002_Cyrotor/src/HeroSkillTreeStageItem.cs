@@ -108,7 +108,7 @@ public class HeroSkillTreeStageItem : GuiBehaviour, IComparable
 			component.Refresh();
 			// Skills of a stage are spread evenly with a margin at each end: skill i of n sits at
 			// minAngle + (i+1)/(n+1) of the span. Two skills in 0..90 land at 30 and 60.
-			float skillAngle = this.minAngle + ((float)index + 1f) / ((float)this.SkillTreeStage.Skills.Length + 1f) * (this.maxAngle - this.minAngle);
+			float skillAngle = this.minAngle + (index + 1f) / (this.SkillTreeStage.Skills.Length + 1f) * (this.maxAngle - this.minAngle);
 			double skillRadians = (double)((skillAngle - 90f) / 180f) * Math.PI;
 			Vector2 offset = new Vector2((float)Math.Cos(skillRadians), (float)Math.Sin(skillRadians));
 			offset.Normalize();

@@ -26,15 +26,15 @@ public class HeroUpdateNotificationWindow : NotificationWindow
 	public void OnAcademyCb()
 	{
 		Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, false);
-		((IGuiService)Gui.GuiService).ShowWindow<AcademyScreen>(false);
+        Gui.GuiService.ShowWindow<AcademyScreen>(false);
 	}
 
 	public void OnInspectCb()
 	{
 		Gui.AssertNotNull(this.NotificationHeroUpdate.GuiHero.Hero);
-		HeroInspectionModalWindow window = ((IGuiService)Gui.GuiService).GetWindow<HeroInspectionModalWindow>(true);
+		HeroInspectionModalWindow window = Gui.GuiService.GetWindow<HeroInspectionModalWindow>(true);
 		window.Bind(this.NotificationHeroUpdate.GuiHero.Hero);
-		((IGuiService)Gui.GuiService).ShowWindow(window, false);
+        Gui.GuiService.ShowWindow(window, false);
 		// With unspent skill points, inspection opens straight on the skill tree.
 		if (this.NotificationHeroUpdate.GuiHero.AvailableSkillPoints > 0)
 		{
@@ -59,7 +59,7 @@ public class HeroUpdateNotificationWindow : NotificationWindow
 		GameObject gameObject = this.NotificationHeroUpdate.GuiHero.LoadModel();
 		if (gameObject != null)
 		{
-			((AgePrimitive)this.NotificationImage).AgeTransform.Visible = false;
+            this.NotificationImage.AgeTransform.Visible = false;
 			if (this.PortraitDisplay != null)
 			{
 				bool displayWounds = true;
@@ -70,7 +70,7 @@ public class HeroUpdateNotificationWindow : NotificationWindow
 		}
 		else
 		{
-			((AgePrimitive)this.NotificationImage).AgeTransform.Visible = true;
+            this.NotificationImage.AgeTransform.Visible = true;
 			if (this.PortraitDisplay != null)
 			{
 				this.PortraitDisplay.AgeTransform.Visible = false;

@@ -30,7 +30,7 @@ public class ImprovementsManagementModalWindow : GuiModalWindow
 
   protected override void Unload()
   {
-    this.selectedImprovements = (List<Improvement>) null;
+    this.selectedImprovements = null;
     base.Unload();
   }
 
@@ -57,7 +57,7 @@ public class ImprovementsManagementModalWindow : GuiModalWindow
     this.filteredImprovements.Clear();
     this.ColonizedStarSystem.StarSystemImprovementCollectionChange -= new CollectionChangeEventHandler(this.ColonizedStarSystem_StarSystemImprovementCollectionChange);
     this.ColonizedStarSystem.RecipeImprovementCollectionChange -= new CollectionChangeEventHandler(this.ColonizedStarSystem_RecipeImprovementCollectionChange);
-    this.ColonizedStarSystem = (ColonizedStarSystem) null;
+    this.ColonizedStarSystem = null;
     base.OnEndHide();
   }
 
@@ -67,9 +67,9 @@ public class ImprovementsManagementModalWindow : GuiModalWindow
     // Runs before the button refresh, so selections that have left the filtered list are dropped
     // from the scrap total and from the order.
     this.RefreshSelection();
-    this.UpkeepLabel.Text = Gui.Localize("%ImprovementsManagementTotalUpkeepTitle", (object) this.ColonizedStarSystem.LocalizedName, (object) this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemMoneyUpkeep));
+    this.UpkeepLabel.Text = Gui.Localize("%ImprovementsManagementTotalUpkeepTitle", this.ColonizedStarSystem.LocalizedName, this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.SystemMoneyUpkeep));
     this.ImprovementsTable.ReserveChildren(this.filteredImprovements.Count, this.StarSystemImprovementItemPrefab, "Improvement");
-    this.ImprovementsTable.RefreshChildrenIList<Improvement>((IList<Improvement>) this.filteredImprovements, new AgeTransform.RefreshTableItem<Improvement>(this.RefreshImprovementItem));
+    this.ImprovementsTable.RefreshChildrenIList<Improvement>(this.filteredImprovements, new AgeTransform.RefreshTableItem<Improvement>(this.RefreshImprovementItem));
     this.HeroGroup.Visible = this.ColonizedStarSystem.AssignedHero != null;
     if (this.HeroGroup.Visible)
     {
@@ -81,8 +81,8 @@ public class ImprovementsManagementModalWindow : GuiModalWindow
       this.HeroUpkeepLabel.Text = (upkeep < 10.0 ? upkeep.ToString(1, false, false) : upkeep.ToString(0, false, false)) + "[upkeepColored]";
       this.HeroTooltip.Class = guiHero.TooltipClass;
       this.HeroTooltip.Content = (string) guiHero.Name;
-      this.HeroTooltip.Target = (object) guiHero;
-      this.HeroTooltip.Context = (object) Gui.PlayerEmpire;
+      this.HeroTooltip.Target = guiHero;
+      this.HeroTooltip.Context = Gui.PlayerEmpire;
     }
     this.RefreshButton();
   }
@@ -113,7 +113,7 @@ public class ImprovementsManagementModalWindow : GuiModalWindow
         // entry still goes into the scrap order.
         StarSystemImprovement improvement = this.selectedImprovements[index] as StarSystemImprovement;
         if (improvement != null && improvement.IsDestructible())
-          scrapValue += DepartmentOfTheTreasury.GetScrapValue((ICostResolutionContext) this.PlayerEmpire, improvement);
+          scrapValue += DepartmentOfTheTreasury.GetScrapValue(this.PlayerEmpire, improvement);
       }
       this.ScrapButtonLabel.Text = Gui.Localize("%ImprovementsManagementScrapImprovementsButtonTitle", scrapValue.ToString(0, false, false) + Gui.GetSymbolString(SimulationProperties.StarSystem.NetSystemMoney, true, false));
     }
@@ -147,13 +147,13 @@ public class ImprovementsManagementModalWindow : GuiModalWindow
   private void OnToggleImprovementCb(GameObject obj)
   {
     ImprovementItem component = obj.GetComponent<ImprovementItem>();
-    if ((UnityEngine.Object) component != (UnityEngine.Object) null)
+    if (component != null)
     {
       // Adds only when toggled on and not yet present, so the selection holds no duplicates.
-      if (component.Toggle.State && !this.selectedImprovements.Contains((Improvement) component.Improvement))
-        this.selectedImprovements.Add((Improvement) component.Improvement);
-      else if (!component.Toggle.State && this.selectedImprovements.Contains((Improvement) component.Improvement))
-        this.selectedImprovements.Remove((Improvement) component.Improvement);
+      if (component.Toggle.State && !this.selectedImprovements.Contains(component.Improvement))
+        this.selectedImprovements.Add(component.Improvement);
+      else if (!component.Toggle.State && this.selectedImprovements.Contains(component.Improvement))
+        this.selectedImprovements.Remove(component.Improvement);
     }
     this.RefreshButton();
   }
@@ -172,8 +172,8 @@ public class ImprovementsManagementModalWindow : GuiModalWindow
     GameEntityGUID[] guids = new GameEntityGUID[this.selectedImprovements.Count];
     for (int index = 0; index < this.selectedImprovements.Count; ++index)
       guids[index] = this.selectedImprovements[index].GUID;
-    Order order = (Order) new OrderScrapStarSystemImprovements(this.PlayerEmpire.Index, this.ColonizedStarSystem.GUID, guids);
-    Gui.GetActivePlayerController().PostOrder((Cyrotor.Unity.Game.Orders.Order) order);
+    Order order = new OrderScrapStarSystemImprovements(this.PlayerEmpire.Index, this.ColonizedStarSystem.GUID, guids);
+    Gui.GetActivePlayerController().PostOrder(order);
   }
 
   private void OnPlayerEmpireChanged(Empire empire)
@@ -181,7 +181,7 @@ public class ImprovementsManagementModalWindow : GuiModalWindow
     // The scrap value and the order both depend on PlayerEmpire, so the window closes when it
     // changes.
     this.PlayerEmpire = empire;
-    ((IGuiService) Gui.GuiService).HideWindow((GuiWindow) this, false);
+        Gui.GuiService.HideWindow(this, false);
   }
 
   private void ColonizedStarSystem_StarSystemImprovementCollectionChange(object sender, CollectionChangeEventArgs e)

@@ -42,7 +42,7 @@ public class IngredientSlot : GuiBehaviour
 			// Affordability is tested as a withdrawal of the cost, hence the negated amount. The
 			// call takes it by ref and the result is not reused.
 			float iamount_neg = costInaRelevantResource * -1f;
-			if (!departmentOfTheTreasury.IsTransferOfResourcePossible((SimulationObject)(SimulationObjectWrapper)empire, guiIngredient.ResourceName, ref iamount_neg))
+			if (!departmentOfTheTreasury.IsTransferOfResourcePossible((SimulationObject)empire, guiIngredient.ResourceName, ref iamount_neg))
 			{
 				this.IngredientAmountLabel.TintColor = Gui.GetColor("UnaffordableCost", false);
 			}

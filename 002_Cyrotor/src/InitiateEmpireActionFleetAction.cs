@@ -41,7 +41,7 @@ public class InitiateEmpireActionFleetAction : FleetAction
       Game.AssertNotNull(entityActionDefinition);
       // The target entity and this definition are passed as build arguments so the empire action
       // can read both.
-      EntityActionContext _context = entityActionDefinition.BuildEntityActionContext((Empire)this.Fleet.Empire, new object[2]
+      EntityActionContext _context = entityActionDefinition.BuildEntityActionContext(this.Fleet.Empire, new object[2]
       {
         Context_IGameEntity.IGameEntity,
         this.InitiateEmpireActionFleetActionDefinition
@@ -50,7 +50,7 @@ public class InitiateEmpireActionFleetAction : FleetAction
         return false;
       // Checked here so a failing empire action makes this fleet action fail instead of posting an
       // order that cannot run.
-      if (!entityActionDefinition.CanBeExecuted((IEntityActionInitiator)this.Fleet.Empire, _context, (System.Collections.Generic.List<FailureInfo>) null))
+      if (!entityActionDefinition.CanBeExecuted(this.Fleet.Empire, _context, null))
       {
         Game.LogWarning("Could not initiate {0} because CanBeExecuted failed.", new object[1]
         {
@@ -58,7 +58,7 @@ public class InitiateEmpireActionFleetAction : FleetAction
         });
         return false;
       }
-      Order order = new OrderEntityAction(FleetEmpireIndex, entityActionDefinition, (IEntityActionInitiator)this.Fleet.Empire, _context);
+      Order order = new OrderEntityAction(FleetEmpireIndex, entityActionDefinition, this.Fleet.Empire, _context);
       // Returns true once the order is posted, whatever the empire action does later.
       this.Fleet.Empire.PlayerControllers.Server.PostOrder(order);
       return true;

@@ -51,7 +51,7 @@ public class InterpreterBasedVictoryConditionEvaluatorDefinition : VictoryCondit
 			this.expression = value;
 			// The expression is tokenized once, when set from XML. A null expression gives an
 			// empty token array rather than null.
-			this.compiledExpression = value != null ? (object[])Interpreter.TokenizeToReversePolishNotation(value) : new object[0];
+			this.compiledExpression = value != null ? Interpreter.TokenizeToReversePolishNotation(value) : new object[0];
 		}
 	}
 

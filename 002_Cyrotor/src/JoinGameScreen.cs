@@ -448,7 +448,7 @@ public class JoinGameScreen : GuiWindow, IInputHandler
 	{
 		Diagnostics.Log(Diagnostics.Flags.Steam, "Request Lobby List : " + e.Message.m_nLobbiesMatching + " result(s).");
 		// The lobby count is unsigned, so the loop compares both sides as long.
-		for (int i = 0; (long)i < (long)((ulong)e.Message.m_nLobbiesMatching); i++)
+		for (int i = 0; i < (long)((ulong)e.Message.m_nLobbiesMatching); i++)
 		{
 			Cyrotor.Interop.Steamworks.SteamID lobbyByIndex = this.MatchMakingService.SteamMatchMaking.GetLobbyByIndex(i);
 			if (lobbyByIndex != null && lobbyByIndex.IsValid)

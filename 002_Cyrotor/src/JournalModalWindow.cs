@@ -22,8 +22,8 @@ public class JournalModalWindow : GuiModalWindow
     // Right-click and Exit both return to the main menu and consume the input.
     if (inputAction == InputAction.RightClick || inputAction == InputAction.Exit)
     {
-      ((IGuiService) Gui.GuiService).HideWindow((GuiWindow) this, false);
-      ((IGuiService) Gui.GuiService).ShowWindow<MainMenuScreen>(false);
+            Gui.GuiService.HideWindow(this, false);
+            Gui.GuiService.ShowWindow<MainMenuScreen>(false);
       return true;
     }
     return false;
@@ -43,7 +43,7 @@ public class JournalModalWindow : GuiModalWindow
   {
     this.EndGameSummaryGuiTable.FilterChange -= new EventHandler(this.GuiTable_FilterChange);
     this.EndGameSummaryGuiTable.Unbind();
-    this.tableGuiElement = (TableGuiElement) null;
+    this.tableGuiElement = null;
     base.Unload();
   }
 
@@ -86,9 +86,9 @@ public class JournalModalWindow : GuiModalWindow
       bool showModdedGames = Cyrotor.Unity.Framework.Application.Registry.GetValue<bool>(EndlessSpace2Application.Registers.JournalShowModdedGames, true);
       if (!showModdedGames && gameSummary.EndGameSummary.IsModded)
         continue;
-      this.endGameSummaryObjectList.Add((object) gameSummary);
+      this.endGameSummaryObjectList.Add(gameSummary);
     }
-    this.EndGameSummaryGuiTable.Refresh(this.endGameSummaryObjectList, (List<object>) null, (object) null);
+    this.EndGameSummaryGuiTable.Refresh(this.endGameSummaryObjectList, null, null);
     // Counts visible rows, not list entries, so the no-data label also appears when the table's
     // own filter hides every line.
     if (this.EndGameSummaryGuiTable.LinesTable.GetVisibleChildrenCount() > 0)

@@ -50,13 +50,13 @@ public class KingOfTheHillScoreLine : GuiBehaviour
 		this.GaugePartsTable.ReserveChildren(numberOfTurns, this.GaugePartPrefab, "GaugePart");
 		// Example with 10 parts: score 40 fills 4 parts and net 20 animates the next 2. A frozen
 		// team animates none.
-		int filledParts = (score / 100f * (float)numberOfTurns).ToInt();
-		int animatedParts = (netScore / 100f * (float)numberOfTurns).ToInt();
+		int filledParts = (score / 100f * numberOfTurns).ToInt();
+		int animatedParts = (netScore / 100f * numberOfTurns).ToInt();
 		for (int i = 0; i < numberOfTurns; i++)
 		{
 			this.GaugePartsTable.Children[i].Visible = true;
 			// The width is floored so that all parts fit within the table width.
-			this.GaugePartsTable.Children[i].Width = Mathf.Floor(this.GaugePartsTable.Width / (float)numberOfTurns);
+			this.GaugePartsTable.Children[i].Width = Mathf.Floor(this.GaugePartsTable.Width / numberOfTurns);
 			if (i < filledParts)
 			{
 				this.GaugePartsTable.Children[i].ResetAllModifiers(false, false, true);

@@ -436,7 +436,7 @@ public class LawsManagementModalWindow : GuiModalWindow {
         foreach (LawCard card in this.LawCardsTable.GetChildren<LawCard>(true)) {
             // Reference comparison: exactly one card, the one holding the clicked wrapper, stays
             // toggled.
-            card.Toggle.State = ((object)card.GuiLaw == (object)this.SelectedGuiLaw);
+            card.Toggle.State = (card.GuiLaw == this.SelectedGuiLaw);
         }
         this.Dirty = true;
     }

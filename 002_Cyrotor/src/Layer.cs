@@ -128,7 +128,7 @@ public class Layer : Cyrotor.Unity.Framework.Behaviour
             // time moves by deltaTime in the fade direction and is clamped to 0 or
             // transitionDuration at the end it reaches. OnFade still runs on the completing frame,
             // after the completion callback.
-            this.time = this.time + UnityEngine.Time.deltaTime * (float)this.Direction;
+            this.time = this.time + UnityEngine.Time.deltaTime * this.Direction;
             if (this.Direction > 0)
             {
                 if (this.time >= this.transitionDuration)

@@ -478,11 +478,11 @@ public class LeaderCard : GuiPanel
         // Zero keeps the neutral colour and shows "-". Signed values take the pressure colour for
         // their sign.
         Color colorPressure = Gui.GetColor((StaticString)"ColorLabelVariable");
-        if (pressure > (float)0)
+        if (pressure > 0)
         {
             colorPressure = DiplomacyScreen.GetPressureColor(this.WatchingGuiEmpire, this.InspectedGuiEmpire, true);
         }
-        else if (pressure < (float)0)
+        else if (pressure < 0)
         {
             colorPressure = DiplomacyScreen.GetPressureColor(this.WatchingGuiEmpire, this.InspectedGuiEmpire, false);
         }

@@ -266,7 +266,7 @@ public class LoadingWindow : GuiWindow
 		component.Text = text;
 		// Older rows fade out: index 0 is opaque and index 4 is at 0.2 alpha. With at most 5 rows,
 		// none reaches zero.
-		item.Alpha = 1f - 0.2f * (float)index;
+		item.Alpha = 1f - 0.2f * index;
 	}
 
 

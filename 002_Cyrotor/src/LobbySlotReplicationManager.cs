@@ -354,7 +354,7 @@ public class LobbySlotReplicationMessage : Message
 		base.Pack(writer);
 
 		LobbySlot.Pack(writer);
-		((System.IO.BinaryWriter)writer).Write(NumberOfLobbySlots);
+        writer.Write(NumberOfLobbySlots);
 	}
 
 	protected override void Unpack(BinaryReader reader)
@@ -363,7 +363,7 @@ public class LobbySlotReplicationMessage : Message
 
 		this.LobbySlot = new LobbySlot();
 		LobbySlot.Unpack(reader);
-		this.NumberOfLobbySlots = ((System.IO.BinaryReader)reader).ReadInt32();
+		this.NumberOfLobbySlots = reader.ReadInt32();
 	}
 
 	#endregion

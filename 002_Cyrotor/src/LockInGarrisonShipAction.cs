@@ -35,7 +35,7 @@ public class LockInGarrisonShipAction : ShipAction
         }
         // Rounded up so scaling never cuts the lock short: 3 turns at multiplier 1.5 gives 4.5, so
         // 5 turns.
-        this.remainingTurns = Mathf.CeilToInt((float)definition.RequestedTurnsCount * gameSpeedMultiplier);
+        this.remainingTurns = Mathf.CeilToInt(definition.RequestedTurnsCount * gameSpeedMultiplier);
     }
 
     protected LockInGarrisonShipAction()

@@ -87,7 +87,7 @@ public class LodServiceImplementation : ILodService, IGraphicsService, Cyrotor.U
 	}
 	private void Load()
 	{
-		Array array = Enum.GetValues(typeof(LodContextIndex)) as Array;
+		Array array = Enum.GetValues(typeof(LodContextIndex));
 		this.lodContextValues = new int[array.Length];
 		int maxContextValue = -1;
 		for (int i = 0; i < this.lodContextValues.Length; i++)

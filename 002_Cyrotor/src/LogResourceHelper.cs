@@ -77,7 +77,7 @@ public static class LogResourceHelper
 
 			for (int i = 0; i < renderers.Length; i++)
 			{
-				Renderer renderer = renderers[i] as Renderer;
+				Renderer renderer = renderers[i];
 				if (renderer != null)
 				{
 					for (int j = 0; j < renderer.sharedMaterials.Length; j++)

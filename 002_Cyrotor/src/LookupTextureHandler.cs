@@ -291,7 +291,7 @@ public class LookupTextureHandler
 
 	public void ApplyMaterial(Material material)
 	{
-		ApplyMaterial(material, new Rect(0.0f, 0.0f, (float)this.RenderTextureWidth, (float)this.RenderTextureHeight), new Rect(0.0f, 0.0f, 1.0f, 1.0f));
+		ApplyMaterial(material, new Rect(0.0f, 0.0f, this.RenderTextureWidth, this.RenderTextureHeight), new Rect(0.0f, 0.0f, 1.0f, 1.0f));
 	}
 
 	public void ApplyMaterial(Material material, Rect screenRect, Rect uvRect)
@@ -428,7 +428,7 @@ public class LookupTextureHandler
 	#region Private methods
 	private void Blit(Texture source, RenderTexture destination, Material material)
 	{
-		Blit(source, destination, material, new Rect(0.0f, 0.0f, (float)destination.width, (float)destination.height), new Rect(0.0f, 0.0f, 1.0f, 1.0f));
+		Blit(source, destination, material, new Rect(0.0f, 0.0f, destination.width, destination.height), new Rect(0.0f, 0.0f, 1.0f, 1.0f));
 	}
 	private void Blit(Texture source, RenderTexture destination, Material material, Rect screenRect, Rect uvRect)
 	{

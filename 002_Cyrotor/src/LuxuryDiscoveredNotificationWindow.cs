@@ -33,6 +33,6 @@ public class LuxuryDiscoveredNotificationWindow : SimpleDescriptionNotificationW
 	private void OnEconomyScreenCb(GameObject source = null)
 	{
 		Gui.GuiNotificationService.ToggleGuiNotification(this.GuiNotification, false);
-		((IGuiService)Gui.GuiService).ShowWindow<EconomyScreen>(false);
+        Gui.GuiService.ShowWindow<EconomyScreen>(false);
 	}
 }

@@ -27,8 +27,8 @@ public class MainMenuBackgroundPlane : Cyrotor.Unity.Framework.Behaviour
 		{
 			return;
 		}
-		float screenWidth = (float)Screen.width;
-		float screenHeight = (float)Screen.height;
+		float screenWidth = Screen.width;
+		float screenHeight = Screen.height;
 		Ray centerRay = this.mainCamera.ScreenPointToRay(new Vector3(screenWidth * 0.5f, screenHeight * 0.5f, 1f));
 		Ray leftEdgeRay = this.mainCamera.ScreenPointToRay(new Vector3(0f, screenHeight * 0.5f, 1f));
 		Ray bottomEdgeRay = this.mainCamera.ScreenPointToRay(new Vector3(screenWidth * 0.5f, 0f, 1f));

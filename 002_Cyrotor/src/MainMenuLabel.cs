@@ -158,8 +158,8 @@ public class MainMenuLabel : Cyrotor.Unity.Framework.Behaviour
 		{
 			for (int j = 0; j <= 1; j++)
 			{
-				vertices[j + 2 * i] = new Vector3((float)j, (float)i, 0f);
-				uvs[j + 2 * i] = new Vector2((float)j, (float)i);
+				vertices[j + 2 * i] = new Vector3(j, i, 0f);
+				uvs[j + 2 * i] = new Vector2(j, i);
 			}
 		}
 		quadMesh.vertices = vertices;
@@ -218,7 +218,7 @@ public class MainMenuLabel : Cyrotor.Unity.Framework.Behaviour
 		Texture texture = AgeManager.Instance.GlyphManager.Texture(this.ageFont);
 		// (1/width, 1/height, width, height). The first two turn glyph pixel rects into 0..1 UVs;
 		// for example, x = 128 on a 512-wide texture becomes 0.25.
-		Vector4 texelInfo = new Vector4(1f / (float)texture.width, 1f / (float)texture.height, (float)texture.width, (float)texture.height);
+		Vector4 texelInfo = new Vector4(1f / texture.width, 1f / texture.height, texture.width, texture.height);
 		Matrix4x4 localToWorldMatrix = base.transform.localToWorldMatrix;
 		Mesh sharedMesh = this.meshFilter.sharedMesh;
 		this.materialPropertyBlock.SetTexture(MainMenuLabel.textureMaterialPropertyId, texture);
@@ -324,7 +324,7 @@ public class MainMenuLabel : Cyrotor.Unity.Framework.Behaviour
 						this.materialPropertyBlock.SetColor(MainMenuLabel.colorMaterialPropertyId, this.color);
 						// Index j counts escape characters too, so it is a position in the raw
 						// string rather than a glyph count.
-						this.materialPropertyBlock.SetVector(MainMenuLabel.characterInfoMaterialPropertyId, new Vector4((float)j, (float)stringToWrite.Length, this.boldModifier, 0f));
+						this.materialPropertyBlock.SetVector(MainMenuLabel.characterInfoMaterialPropertyId, new Vector4(j, stringToWrite.Length, this.boldModifier, 0f));
 						// One DrawMesh call per visible glyph, all using the same quad and
 						// transform; the shader places each glyph from the vectors above.
 						Graphics.DrawMesh(sharedMesh, localToWorldMatrix, this.material, base.gameObject.layer, this.mainCamera, 0, this.materialPropertyBlock);

@@ -30,7 +30,7 @@ public class MainMenuPostProcess : MonoBehaviour
 		}
 		// Level0 maps to Parameters[0] and Level1 to Parameters[1], matching the two default
 		// slots.
-		int parameterIndex = (int)(this.CurrentAttackLevel - MainMenuPostProcess.AttackLevel.Level0);
+		int parameterIndex = this.CurrentAttackLevel - MainMenuPostProcess.AttackLevel.Level0;
 		return this.Parameters[parameterIndex];
 	}
 

@@ -664,7 +664,7 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
     {
         // Only SystemProduction spent on constructions in the victory wonder subcategory is added
         // to the running base value.
-        if (((ICategoryProvider)e.Construction.ConstructibleElement).SubCategory == VictoryManager.ConstructibleSubCategoryVictoryWonder && e.ResourceName == DepartmentOfTheTreasury.Resources.SystemProduction)
+        if (e.Construction.ConstructibleElement.SubCategory == VictoryManager.ConstructibleSubCategoryVictoryWonder && e.ResourceName == DepartmentOfTheTreasury.Resources.SystemProduction)
         {
             float propertyBaseValue = base.SimulationObject.GetPropertyBaseValue(SimulationProperties.Empire.ProductionSpentOnVictoryWonders);
             base.SimulationObject.SetPropertyBaseValue(SimulationProperties.Empire.ProductionSpentOnVictoryWonders, propertyBaseValue + e.Amount);

@@ -242,8 +242,8 @@ public class ManpowerUpgradeDefinition : DatatableElement, ICostProvider, IPrere
         }
         var stocks = new ConstructionResourceStock[Costs.Length];
         interpreterContext.Clear();
-        interpreterContext.Register(InterpreterContext.ContextName, (object)empire);
-        interpreterContext.Register("StockLocation", (object)empire.SimulationObject);
+        interpreterContext.Register(InterpreterContext.ContextName, empire);
+        interpreterContext.Register("StockLocation", empire.SimulationObject);
         for (int i = 0; i < Costs.Length; i++)
         {
             ICost cost = Costs[i];

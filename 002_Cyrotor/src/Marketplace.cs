@@ -1261,7 +1261,7 @@ public class Marketplace : GameAncillary, ISerializable, ITradingManagementServi
     private void ServerRefillShipsStock(PlayerController serverPlayerController)
     {
         // We can't use the UnityEngine.Random class since we are inside a thread.
-        var random = new Cyrotor.Utilities.Random(((int)this.Game.Turn) + ((int)this.Game.Galaxy.Seed) + 10);
+        var random = new Cyrotor.Utilities.Random(this.Game.Turn + ((int)this.Game.Galaxy.Seed) + 10);
 
         int nonIntegratedMinorsEmpiresCount = this.Game.NonIntegratedMinorEmpiresCount;
         if (nonIntegratedMinorsEmpiresCount == 0)

@@ -143,7 +143,7 @@ public class MarketplaceAdBanner : GuiPanel
 			AgeModifierItem ageModifierItem = ageFirstModifierSet.ModifierItems[0];
 			ageModifierItem.Duration = timer / this.TravelatorSpeed;
 			ageModifierItem.AnimateTo(exitX, false);
-			float spacing = this.ComputeSpacing(adItem.AgeTransform.Width, (float)activeAdvertisementsCount);
+			float spacing = this.ComputeSpacing(adItem.AgeTransform.Width, activeAdvertisementsCount);
 			// The next ad starts once this one has moved its own width plus the spacing. For
 			// example, (200 + 8) / 80 = 2.6 s.
 			float delayBeforeNext = (spacing + adItem.AgeTransform.Width) / this.TravelatorSpeed;

@@ -26,11 +26,11 @@ public class MarketplaceEventDefinition : DatatableElement, IDescriptorEffectPro
     /// <summary>
     /// Omitted attributes read as 0.
     /// </summary>
-    [DefaultValue((int)0)]
+    [DefaultValue(0)]
     [XmlAttribute]
     public int MinimumTurn { get; set; }
 
-    [DefaultValue((int)0)]
+    [DefaultValue(0)]
     [XmlAttribute]
     public int PassIndex { get; set; }
 

@@ -137,7 +137,7 @@ public class MarketplaceEventsBanner : GuiPanel
             AgeModifierItem ageModifierItem = ageFirstModifierSet.ModifierItems[0];
             ageModifierItem.Duration = travelDistance / this.TravelatorSpeed;
             ageModifierItem.AnimateTo(target, false);
-            float spacing = this.ComputeSpacing(marketplaceEventItem.AgeTransform.Width, (float)this.affectedElements.Count);
+            float spacing = this.ComputeSpacing(marketplaceEventItem.AgeTransform.Width, this.affectedElements.Count);
             // The next item starts once this one has moved its own width plus the spacing. Width
             // 200 and spacing 8 give 2.6 s.
             float nextItemDelay = (spacing + marketplaceEventItem.AgeTransform.Width) / this.TravelatorSpeed;

@@ -59,11 +59,11 @@ public class MarketplacePanel : GuiPanel
             // Moves the refresh handler from the old empire to the new one. Without the detach,
             // the old empire would keep marking this panel dirty.
             if (this.inspectedGuiEmpire != null)
-                ((SimulationObjectWrapper)this.inspectedGuiEmpire.Empire).Refreshed -= new SimulationObjectWrapper.PropertiesRefreshedEventHandler(this.InspectedGuiEmpire_Refreshed);
+                this.inspectedGuiEmpire.Empire.Refreshed -= new SimulationObjectWrapper.PropertiesRefreshedEventHandler(this.InspectedGuiEmpire_Refreshed);
             this.inspectedGuiEmpire = value;
             if (this.inspectedGuiEmpire == null)
                 return;
-            ((SimulationObjectWrapper)this.inspectedGuiEmpire.Empire).Refreshed += new SimulationObjectWrapper.PropertiesRefreshedEventHandler(this.InspectedGuiEmpire_Refreshed);
+            this.inspectedGuiEmpire.Empire.Refreshed += new SimulationObjectWrapper.PropertiesRefreshedEventHandler(this.InspectedGuiEmpire_Refreshed);
         }
     }
 

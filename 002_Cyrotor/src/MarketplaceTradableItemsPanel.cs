@@ -95,7 +95,7 @@ public abstract class MarketplaceTradableItemsPanel : MarketplaceBasePanel {
 		}
 		set {
 			this.privateSelectedTradableQuantity = value;
-			this.QuantityTextField.ReplaceInputText(UnityEngine.Mathf.Floor((float)this.privateSelectedTradableQuantity).ToString());
+			this.QuantityTextField.ReplaceInputText(UnityEngine.Mathf.Floor(this.privateSelectedTradableQuantity).ToString());
 		}
 	}
 

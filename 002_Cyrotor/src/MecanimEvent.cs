@@ -1120,7 +1120,7 @@ public class MecanimEvent : ICloneable
                 return false;
             }
 
-            return ((object)this.GameObject).Equals(other.GameObject);
+            return this.GameObject.Equals(other.GameObject);
         }
 
         /// <summary>

@@ -85,7 +85,7 @@ public class MergedFleetLabels : BaseLabelWithPole
 		}
 		if (this.mergedLabels.Count > 0)
 		{
-			c /= (float)this.mergedLabels.Count;
+			c /= this.mergedLabels.Count;
 			this.RefreshPositionAndSize(c);
 		}
 		this.PositionDirty = false;

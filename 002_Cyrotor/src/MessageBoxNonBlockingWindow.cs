@@ -47,7 +47,7 @@ public class MessageBoxNonBlockingWindow : GuiWindow, IInputHandler
 		if (this.TimeoutDuration != 0)
 		{
 			this.TimeoutGroup.Visible = true;
-			this.TimeoutGaugeModifier.ModifierItems[0].Duration = (float)this.TimeoutDuration;
+			this.TimeoutGaugeModifier.ModifierItems[0].Duration = this.TimeoutDuration;
 			this.TimeoutGaugeModifier.StartModifiers(true);
 			// Started by name so that StopCoroutine("RefreshTimeout") in both callbacks can stop
 			// it.

@@ -134,7 +134,7 @@ public class MessageBoxWindow : GuiModalWindow
         if (this.TimeoutDuration != 0f)
         {
             this.TimeoutGroup.Visible = true;
-            this.TimeoutGaugeModifier.ModifierItems[0].Duration = (float)this.TimeoutDuration;
+            this.TimeoutGaugeModifier.ModifierItems[0].Duration = this.TimeoutDuration;
             this.TimeoutGaugeModifier.StartModifiers(true);
             base.StartCoroutine("RefreshTimeout");
         }

@@ -45,8 +45,8 @@ public class MinorEmpireMetNotificationWindow : SimpleDescriptionNotificationWin
 
 	private void OnOpenMinorFactionWindowCb(GameObject obj = null)
 	{
-		MinorFactionDiplomacyModalWindow window = ((IGuiService)Gui.GuiService).GetWindow<MinorFactionDiplomacyModalWindow>(true);
+		MinorFactionDiplomacyModalWindow window = Gui.GuiService.GetWindow<MinorFactionDiplomacyModalWindow>(true);
 		window.Bind(this.MinorEmpire, this.NotificationMinorEmpireMet.HomeSystem);
-		((IGuiService)Gui.GuiService).ShowWindow(window, false);
+        Gui.GuiService.ShowWindow(window, false);
 	}
 }

@@ -137,15 +137,15 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 		}
 		else if (minorDiplomaticRelation.State.Name == DiplomaticRelationState.Names.Minor.War)
 		{
-			((AgePrimitive)progressGauge.MainGauge.GetComponent<AgePrimitiveImage>()).TintColor = Gui.GetColor(MinorFactionDiplomacyModalWindow.ColorNegativeRed, false);
+            progressGauge.MainGauge.GetComponent<AgePrimitiveImage>().TintColor = Gui.GetColor(MinorFactionDiplomacyModalWindow.ColorNegativeRed, false);
 		}
 		else if (minorDiplomaticRelation.State.Name == DiplomaticRelationState.Names.Minor.Brainwashed)
 		{
-			((AgePrimitive)progressGauge.MainGauge.GetComponent<AgePrimitiveImage>()).TintColor = Gui.GetColor(MinorFactionDiplomacyModalWindow.ColorPositiveGreen, false);
+            progressGauge.MainGauge.GetComponent<AgePrimitiveImage>().TintColor = Gui.GetColor(MinorFactionDiplomacyModalWindow.ColorPositiveGreen, false);
 		}
 		else
 		{
-			((AgePrimitive)progressGauge.MainGauge.GetComponent<AgePrimitiveImage>()).TintColor = Gui.GetColor(MinorFactionDiplomacyModalWindow.ColorPositiveGreen, false);
+            progressGauge.MainGauge.GetComponent<AgePrimitiveImage>().TintColor = Gui.GetColor(MinorFactionDiplomacyModalWindow.ColorPositiveGreen, false);
 			progressValue = Mathf.Clamp(points, 0f, 100f);
 			gaugeTrend = trend;
 		}
@@ -161,7 +161,7 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 		this.GameNode = gameNode;
 		this.minorDepartmentOfForeignAffairs = this.MinorEmpire.GetAgency<DepartmentOfForeignAffairs>();
 		this.minorDepartmentOfForeignAffairs.OnRelationPointsChanged += this.MinorDepartmentOfForeignAffairs_OnRelationPointsChanged;
-		this.GuiMinorEmpire = (Gui.GuiWrapperProviderService.GetGuiEmpire(this.MinorEmpire) as GuiEmpire);
+		this.GuiMinorEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.MinorEmpire);
 		this.GuiPopulationDefinition = Gui.GuiWrapperProviderService.GetGuiPopulationDefinition(this.MinorEmpire.Faction.FindMajorPopulation().Name);
 	}
 
@@ -669,7 +669,7 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 		{
 			// A single click adds 100 money, or removes 100 with Left Control held.
 			int value = (global::UnityEngine.Input.GetKey(KeyCode.LeftControl) ? -1 : 1) * 100;
-			Order order = new OrderTransferResource(this.PlayerEmpire.Index, DepartmentOfTheTreasury.Resources.EmpireMoney, (float)value);
+			Order order = new OrderTransferResource(this.PlayerEmpire.Index, DepartmentOfTheTreasury.Resources.EmpireMoney, value);
 			this.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
 		}
 	}
@@ -680,7 +680,7 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 		{
 			// A double click moves 49900 money, in the direction set by Left Control.
 			int value = (global::UnityEngine.Input.GetKey(KeyCode.LeftControl) ? -1 : 1) * 49900;
-			Order order = new OrderTransferResource(this.PlayerEmpire.Index, DepartmentOfTheTreasury.Resources.EmpireMoney, (float)value);
+			Order order = new OrderTransferResource(this.PlayerEmpire.Index, DepartmentOfTheTreasury.Resources.EmpireMoney, value);
 			this.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
 		}
 	}
@@ -702,7 +702,7 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 			// The influence shortcuts mirror the treasury ones: 100 per click, with Left Control
 			// turning it into a removal.
 			int value = (global::UnityEngine.Input.GetKey(KeyCode.LeftControl) ? -1 : 1) * 100;
-			Order order = new OrderTransferResource(this.PlayerEmpire.Index, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, (float)value);
+			Order order = new OrderTransferResource(this.PlayerEmpire.Index, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, value);
 			this.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
 		}
 	}
@@ -712,7 +712,7 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 		if (GodGalaxyCursor.IsGuiInGodMode())
 		{
 			int value = (global::UnityEngine.Input.GetKey(KeyCode.LeftControl) ? -1 : 1) * 49900;
-			Order order = new OrderTransferResource(this.PlayerEmpire.Index, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, (float)value);
+			Order order = new OrderTransferResource(this.PlayerEmpire.Index, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, value);
 			this.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
 		}
 	}

@@ -629,7 +629,7 @@ public class ModdingScreen : GuiWindow, IInputHandler
 			{
 				// Guards against zero or unknown totals. For example, 512 of 2048 bytes gives
 				// 0.25. Only the first slot downloading that file ID is updated.
-				guiModSlot.Progress = (((float)e.BytesTotal > 0f) ? ((float)e.BytesDownloaded / (float)e.BytesTotal) : 0f);
+				guiModSlot.Progress = ((e.BytesTotal > 0f) ? (e.BytesDownloaded / (float)e.BytesTotal) : 0f);
 				AvailableModsPanel.RefreshProgress();
 				break;
 			}

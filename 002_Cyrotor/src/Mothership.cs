@@ -222,7 +222,7 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		Game.AssertNotNull<Game>(game);
 		// Each constructed mothership takes the game counter's current value, so indices are
 		// distinct and the first is 0. Loaded ships restore theirs from the save instead.
-		this.InstanceIndex = (uint)game.MothershipsDesignsCreated;
+		this.InstanceIndex = game.MothershipsDesignsCreated;
 		game.MothershipsDesignsCreated++;
 		this.WreckageNodePosition = NodePosition.Invalid;
 		this.EmpireWhichWreckedIndex = -1;
@@ -273,11 +273,11 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		{
 			// When attached, the level is the system level minus one, so a level 3 system gives 2.
 			// When detached, it is the number of carried recipe improvements.
-			mothershipLevel = (float)(this.ExploitedStarSystem.Level - 1);
+			mothershipLevel = this.ExploitedStarSystem.Level - 1;
 		}
 		else
 		{
-			mothershipLevel = (float)this.recipeImprovements.Count;
+			mothershipLevel = this.recipeImprovements.Count;
 		}
 		this.SetPropertyBaseValue(SimulationProperties.Mothership.MothershipLevel, mothershipLevel);
 		this.Refresh(false);

@@ -150,7 +150,7 @@ public class MusicAudioModule : AudioModule
 		{
 			return;
 		}
-		IMusicService musicService = (IMusicService)this.audioService;
+		IMusicService musicService = this.audioService;
 		if (eventName == Audio.ModuleEvents.GameStart)
 		{
 			this.InitializeAmbiantMusicLayer();
@@ -339,7 +339,7 @@ public class MusicAudioModule : AudioModule
 		EventOnVictoryCondition eventOnVictoryCondition = eventArgs.RaisedEvent as EventOnVictoryCondition;
 		if (eventOnVictoryCondition != null && this.imminentVictoryMusic != null)
 		{
-			((IMusicService)this.audioService).PlayMusic(2, this.imminentVictoryMusic, Cyrotor.Unity.Audio.PlayMode.Replace);
+            this.audioService.PlayMusic(2, this.imminentVictoryMusic, Cyrotor.Unity.Audio.PlayMode.Replace);
 		}
 	}
 
@@ -377,7 +377,7 @@ public class MusicAudioModule : AudioModule
 				factionAffinity
 			});
 		}
-		((IMusicService)this.audioService).StartMusicLayer(1);
+        this.audioService.StartMusicLayer(1);
 		if (factionMaterials != null && factionMaterials.AmbiantTrackMaterial != null)
 		{
 			this.ambianceMusicLayer.InsertTrackInPlaylist(factionMaterials.AmbiantTrackMaterial);
@@ -433,7 +433,7 @@ public class MusicAudioModule : AudioModule
 
 	private MusicLayer InitializeMusicLayer(int layerIndex, string name, bool repeat, bool insertSilenceBetweenTracks, bool shuffle)
 	{
-		MusicLayer musicLayer = ((IMusicService)this.audioService).GetOrCreateMusicLayer(layerIndex, name);
+		MusicLayer musicLayer = this.audioService.GetOrCreateMusicLayer(layerIndex, name);
 		if (insertSilenceBetweenTracks)
 		{
 			IAudioOptionsService audioOptionsService = Services.GetService<IAudioOptionsService>();

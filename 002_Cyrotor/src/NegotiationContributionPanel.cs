@@ -183,7 +183,7 @@ public class NegotiationContributionPanel : GuiPanel
 		// Every existing line is unbound before the lines are rebound to the new list.
 		for (int lineIndex = 0; lineIndex < SymmetricalTermsTable.Children.Count; lineIndex++)
 		{
-			((Component)SymmetricalTermsTable.Children[lineIndex]).GetComponent<TermLine>().Unbind();
+            SymmetricalTermsTable.Children[lineIndex].GetComponent<TermLine>().Unbind();
 		}
 		List<IGuiDiplomaticTerm> list = new List<IGuiDiplomaticTerm>();
 		// While a contextual term is selected, it replaces the contract's symmetrical terms in
@@ -215,7 +215,7 @@ public class NegotiationContributionPanel : GuiPanel
 	{
 		for (int lineIndex = 0; lineIndex < termsTable.Children.Count; lineIndex++)
 		{
-			((Component)termsTable.Children[lineIndex]).GetComponent<TermLine>().Unbind();
+            termsTable.Children[lineIndex].GetComponent<TermLine>().Unbind();
 		}
 		List<IGuiDiplomaticTerm> list = new List<IGuiDiplomaticTerm>();
 		if (SelectedGuiContextualDiplomaticTerm == null)
@@ -295,10 +295,10 @@ public class NegotiationContributionPanel : GuiPanel
 
 	private void RefreshTermLine(AgeTransform tableItem, IGuiDiplomaticTerm guiDiplomaticTerm, int index)
 	{
-		TermLine component = ((Component)tableItem).GetComponent<TermLine>();
+		TermLine component = tableItem.GetComponent<TermLine>();
 		if (component != null)
 		{
-			((Component)tableItem).gameObject.name = "ContributionTermLine_" + guiDiplomaticTerm.Name;
+            tableItem.gameObject.name = "ContributionTermLine_" + guiDiplomaticTerm.Name;
 			component.Bind(client, guiDiplomaticTerm, HisGuiEmpire.Empire.IsControlledByAI);
 			// Hidden terms keep a bound line but it is disabled.
 			component.AgeTransform.Enable = !guiDiplomaticTerm.Hidden;
@@ -307,10 +307,10 @@ public class NegotiationContributionPanel : GuiPanel
 
 	private void RefreshPlaceholderTermLine(AgeTransform tableItem, GuiElement placeholderGuiElement, int index)
 	{
-		PlaceholderTermLine component = ((Component)tableItem).GetComponent<PlaceholderTermLine>();
+		PlaceholderTermLine component = tableItem.GetComponent<PlaceholderTermLine>();
 		if (component != null)
 		{
-			((Component)tableItem).gameObject.name = "PlaceholderTermLine_" + Gui.GetLocalizedTitle(placeholderGuiElement.Name);
+            tableItem.gameObject.name = "PlaceholderTermLine_" + Gui.GetLocalizedTitle(placeholderGuiElement.Name);
 			component.Bind(client, placeholderGuiElement);
 		}
 	}

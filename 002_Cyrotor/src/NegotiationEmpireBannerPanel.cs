@@ -68,7 +68,7 @@ public class NegotiationEmpireBannerPanel : GuiPanel
 		{
 			// Attitude toward the local player. The tooltip lists one annotation per line.
 			AttitudeLabel.Text = GuiEmpire.GetLocalizedAttitudeNameWith(Gui.PlayerEmpire);
-			((AgePrimitive)AttitudeLabel).AgeTransform.AgeTooltip.Content = string.Join("\n", GuiEmpire.GetLocalizedAttitudeAnnotationsWith(Gui.PlayerEmpire));
+            AttitudeLabel.AgeTransform.AgeTooltip.Content = string.Join("\n", GuiEmpire.GetLocalizedAttitudeAnnotationsWith(Gui.PlayerEmpire));
 		}
 	}
 }

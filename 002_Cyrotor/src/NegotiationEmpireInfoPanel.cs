@@ -183,7 +183,7 @@ public class NegotiationEmpireInfoPanel : GuiPanel
 
 	private void RefreshRelationLine(AgeTransform tableItem, EmpireAndRelationStateData empireAndRelationStateData, int index)
 	{
-		DiplomaticRelationStateLine component = ((Component)tableItem).GetComponent<DiplomaticRelationStateLine>();
+		DiplomaticRelationStateLine component = tableItem.GetComponent<DiplomaticRelationStateLine>();
 		if (component != null)
 		{
 			component.Refresh(empireAndRelationStateData.WatchingGuiEmpire, empireAndRelationStateData.OtherGuiEmpire, empireAndRelationStateData.DiplomaticRelationState);
@@ -197,7 +197,7 @@ public class NegotiationEmpireInfoPanel : GuiPanel
 
 	private void RefreshPersonalityLine(AgeTransform tableItem, string personality, int index)
 	{
-		ValueDuplet component = ((Component)tableItem).GetComponent<ValueDuplet>();
+		ValueDuplet component = tableItem.GetComponent<ValueDuplet>();
 		if (component != null)
 		{
 			// Localization key is the prefix plus the personality, e.g. "Aggressive" gives

@@ -306,13 +306,13 @@ public class NegotiationTermsPanel : GuiPanel
 		}
 
 		this.availaibleGuiDiplomaticTerms.Clear();
-		TermTypeFilter[] termFilters = this.TermFiltersTable.GetComponentsInChildren<TermTypeFilter>() as TermTypeFilter[];
+		TermTypeFilter[] termFilters = this.TermFiltersTable.GetComponentsInChildren<TermTypeFilter>();
 		for (int i = 0; i < termFilters.Length; i++)
 		{
 			termFilters[i].Unbind();
 		}
 
-		TermLine[] termLines = this.TermsTable.GetComponentsInChildren<TermLine>() as TermLine[];
+		TermLine[] termLines = this.TermsTable.GetComponentsInChildren<TermLine>();
 		for (int i = 0; i < termLines.Length; i++)
 		{
 			termLines[i].Unbind();

@@ -49,8 +49,8 @@ public class NewGameCategoryPanel : GuiPanel
         this.newGameScreen = newGameScreen;
         // The category size is scaled by the current upscale factor. For example, a width of 300
         // at a factor of 1.5 gives 450.
-        base.AgeTransform.Width = (float)this.Category.Width * AgeUtils.CurrentUpscaleFactor();
-        base.AgeTransform.Height = (float)this.Category.Height * AgeUtils.CurrentUpscaleFactor();
+        base.AgeTransform.Width = this.Category.Width * AgeUtils.CurrentUpscaleFactor();
+        base.AgeTransform.Height = this.Category.Height * AgeUtils.CurrentUpscaleFactor();
         this.CategoryNameLabel.Text = Gui.GetTitle(this.Category.Name);
         this.CategoryTooltip.Content = Gui.GetDescription(this.Category.Name);
         if (this.Category.WithBanner)

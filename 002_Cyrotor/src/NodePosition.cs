@@ -89,7 +89,7 @@ public struct NodePosition : IEquatable<NodePosition>, IStringConvertible<NodePo
 
     public static implicit operator int(NodePosition nodePosition)
     {
-        return (int)nodePosition.NodeIndex;
+        return nodePosition.NodeIndex;
     }
 
     public static implicit operator short(NodePosition nodePosition)

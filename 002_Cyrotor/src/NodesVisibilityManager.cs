@@ -27,7 +27,7 @@ public class NodesVisibilityManager : GameAncillary, INodesVisibilityManagementS
     /// </summary>
     void INodesVisibilityManagementService.RefreshGameNodesVisibility()
     {
-        Game game = this.Game as Game;
+        Game game = this.Game;
         GameNode[] gameNodes = game.Galaxy.GameNodes;
         for (int i = 0; i < gameNodes.Length; i++)
         {

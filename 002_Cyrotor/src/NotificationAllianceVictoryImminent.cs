@@ -52,7 +52,7 @@ public class NotificationAllianceVictoryImminent : GuiNotification
         bool knowWinning = false;
         // Stops at the first member known to the player.
         foreach (AllianceEmpire allianceEmpire in this.WinningAlliance)
-            if (GuiEmpire.IsKnownByLookingPlayer(allianceEmpire.Empire, Gui.PlayerEmpire as Empire))
+            if (GuiEmpire.IsKnownByLookingPlayer(allianceEmpire.Empire, Gui.PlayerEmpire))
             {
                 knowWinning = true;
                 break;

@@ -125,8 +125,7 @@ public class NotificationDeedCompleted : NotificationQuest
 		// department's refund table, keyed by the wonder name.
 		DepartmentOfIndustry departmentOfIndustry = this.Empire.GetAgency<DepartmentOfIndustry>();
 		Gui.AssertNotNull(departmentOfIndustry);
-		// The explicit cast requires the deed wrapper to implement IWonderProvider.
-		IWonderProvider wonderProvider = (IWonderProvider)this.GuiDeed;
+		IWonderProvider wonderProvider = this.GuiDeed;
 		float refundAmount;
 		if (wonderProvider.Wonder != null && departmentOfIndustry.RefundAmountByCancelledConstructible.TryGetValue(wonderProvider.Wonder.Name, out refundAmount))
 		{

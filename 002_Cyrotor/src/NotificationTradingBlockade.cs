@@ -32,7 +32,7 @@ public class NotificationTradingBlockade : NotificationOnGameNode, IStackableNot
 
     public NotificationTradingBlockade()
     {
-        this.NotificationWindow = ((IGuiService)Gui.GuiService).GetWindow<TradingBlockadeNotificationWindow>(true);
+        this.NotificationWindow = Gui.GuiService.GetWindow<TradingBlockadeNotificationWindow>(true);
         Gui.AssertNotNull(this.NotificationWindow);
     }
 

@@ -13,7 +13,7 @@ public class NotificationTradingHeadquarterDestroyed : NotificationTradingStruct
 {
     public NotificationTradingHeadquarterDestroyed()
     {
-        this.NotificationWindow = ((IGuiService)Gui.GuiService).GetWindow<TradingNotificationWindow>(true);
+        this.NotificationWindow = Gui.GuiService.GetWindow<TradingNotificationWindow>(true);
         Gui.AssertNotNull(this.NotificationWindow);
     }
 

@@ -13,7 +13,7 @@ public class NotificationTradingHeadquarterLost : NotificationTradingStructureUp
 {
     public NotificationTradingHeadquarterLost()
     {
-        this.NotificationWindow = ((IGuiService)Gui.GuiService).GetWindow<TradingNotificationWindow>(true);
+        this.NotificationWindow = Gui.GuiService.GetWindow<TradingNotificationWindow>(true);
         Gui.AssertNotNull(this.NotificationWindow);
     }
 

@@ -9,7 +9,7 @@ public class NotificationTradingHeadquarterUnlocked : GuiNotification
 {
     public NotificationTradingHeadquarterUnlocked()
     {
-        this.NotificationWindow = ((IGuiService)Gui.GuiService).GetWindow<InformationNotificationWindow>(true);
+        this.NotificationWindow = Gui.GuiService.GetWindow<InformationNotificationWindow>(true);
         Gui.AssertNotNull(this.NotificationWindow);
     }
 }

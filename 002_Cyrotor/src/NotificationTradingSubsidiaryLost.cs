@@ -11,7 +11,7 @@ public class NotificationTradingSubsidiaryLost : NotificationTradingStructureUpd
 {
     public NotificationTradingSubsidiaryLost()
     {
-        this.NotificationWindow = ((IGuiService)Gui.GuiService).GetWindow<TradingNotificationWindow>(true);
+        this.NotificationWindow = Gui.GuiService.GetWindow<TradingNotificationWindow>(true);
         Gui.AssertNotNull(this.NotificationWindow);
     }
 

@@ -25,7 +25,7 @@ public class NotificationUniquePlanetDiscovered : GuiNotification
 
     public NotificationUniquePlanetDiscovered()
     {
-        this.NotificationWindow = ((IGuiService)Gui.GuiService).GetWindow<InformationNotificationWindow>(true);
+        this.NotificationWindow = Gui.GuiService.GetWindow<InformationNotificationWindow>(true);
         Gui.AssertNotNull(this.NotificationWindow);
         this.AddLifeIfTurnIsPending();
     }

@@ -17,7 +17,7 @@ public class NotificationVictoryImminent : GuiNotification
 
     public NotificationVictoryImminent()
     {
-        this.NotificationWindow = ((IGuiService)Gui.GuiService).GetWindow<InformationNotificationWindow>(true);
+        this.NotificationWindow = Gui.GuiService.GetWindow<InformationNotificationWindow>(true);
         Gui.AssertNotNull(this.NotificationWindow);
     }
 

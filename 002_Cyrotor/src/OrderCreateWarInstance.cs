@@ -61,7 +61,7 @@ public class OrderCreateWarInstance : Cyrotor.Unity.Game.Orders.Order
 	public override void Pack(System.IO.BinaryWriter writer)
 	{
 		base.Pack(writer);
-		writer.Write((ulong)((GameEntityGUID)this.GUID));
+		writer.Write((ulong)this.GUID);
 		// The fixed part after the base order is 28 bytes: an 8-byte GUID, three ints, a float and
 		// the group stored as an int.
 		writer.Write(this.OverrideDuration);

@@ -159,7 +159,7 @@ public class OrderEntityAction : Order
 
     public override string ToString()
     {
-        return string.Format("{0}, {1}", base.ToString(), this.EntityAction != null ? (object)this.EntityAction : this.ActionDefinitionName);
+        return string.Format("{0}, {1}", base.ToString(), this.EntityAction != null ? this.EntityAction : this.ActionDefinitionName);
     }
     #endregion
 }

@@ -108,6 +108,6 @@ public class OrderRespondToContextualDiplomaticExchange : Cyrotor.Unity.Game.Ord
   public override string ToString()
   {
     // Costs are not included in this text.
-    return string.Format("{0}; GUID: {1}; CurrentTermName: {2}; ChoiceName: {3}; Validate: {4}; MoodMessageOverride: {5}", (object)base.ToString(), (object)this.GUID, (object)this.CurrentTermName, (object)this.ChoiceName, (object)this.Validate, (object)this.MoodMessageOverride);
+    return string.Format("{0}; GUID: {1}; CurrentTermName: {2}; ChoiceName: {3}; Validate: {4}; MoodMessageOverride: {5}", base.ToString(), this.GUID, this.CurrentTermName, this.ChoiceName, this.Validate, this.MoodMessageOverride);
   }
 }

@@ -35,7 +35,7 @@ public class OrderRetrofitMinorFleet : Order
   public override string ToString()
   {
     // ShipDesigns is not included in this text.
-    return string.Format("{0}; FleetGUID: {1}; State: {2}", (object)base.ToString(), (object)this.FleetGUID, (object)this.State);
+    return string.Format("{0}; FleetGUID: {1}; State: {2}", base.ToString(), this.FleetGUID, this.State);
   }
 
   public override void Pack(System.IO.BinaryWriter writer)

@@ -112,7 +112,7 @@ public class OrderRetrofitShips : Order
     for (int index = 0; index < this.ShipsToRetrofit.Count; ++index)
       shipGuids = shipGuids + (index == 0 ? string.Empty : ",") + this.ShipsToRetrofit[index].ShipGUID;
     // Lists only ship GUIDs joined by commas, as in "a,b,c". Design GUIDs and costs are left out.
-    return string.Format("{0}, ShipsGUID: {1}", (object) base.ToString(), (object) shipGuids);
+    return string.Format("{0}, ShipsGUID: {1}", base.ToString(), shipGuids);
   }
 
   /// <summary>

@@ -76,6 +76,6 @@ public class OrderScrapShips : Order
     for (int index = 0; index < this.ShipsGUID.Length; ++index)
       str = str + (index == 0 ? string.Empty : ",") + this.ShipsGUID[index].ToString();
     // GUIDs are joined by commas with none before the first, as in "a,b".
-    return string.Format("{0}, ShipsGUID: {1}", (object) base.ToString(), (object) str);
+    return string.Format("{0}, ShipsGUID: {1}", base.ToString(), str);
   }
 }

@@ -66,6 +66,6 @@ public class OrderScrapStarSystemImprovements : Order
   public override string ToString()
   {
     // Only the base text is shown; neither the system GUID nor the improvement GUIDs appear.
-    return string.Format("{0}", (object)base.ToString());
+    return string.Format("{0}", base.ToString());
   }
 }

@@ -9,17 +9,17 @@ public class OutGameCircle : GuiBehaviour
 	/// </summary>
 	public float GetCenterX()
 	{
-		return (float)Screen.height * this.CenterXPercentage * 16f / 9f;
+		return Screen.height * this.CenterXPercentage * 16f / 9f;
 	}
 
 	public float GetCenterY()
 	{
-		return (float)Screen.height * 0.5f;
+		return Screen.height * 0.5f;
 	}
 
 	public float GetRadius()
 	{
-		return (float)Screen.height * this.RadiusPercentage;
+		return Screen.height * this.RadiusPercentage;
 	}
 
 	public void Draw()

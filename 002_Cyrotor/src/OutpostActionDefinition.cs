@@ -97,7 +97,7 @@ public partial class OutpostActionDefinition : StarSystemActionDefinition, IDesc
 	/// </summary>
 	public int GetDuration(Empire empire)
 	{
-		return (int)Math.Ceiling((double)((float)this.Duration * ((SimulationObjectWrapper)empire).GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier)));
+		return (int)Math.Ceiling((double)(this.Duration * empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier)));
 	}
 	/// <summary>
 	/// Yields the descriptors this action applies to the outpost. First come those from

@@ -33,7 +33,7 @@ public class OutpostMigrationFlux : SimulationObjectWrapper
 		{
 			this.AddDescriptor(descriptor, false);
 		}
-		this.TurnsBeforeAutomatedShipRequest = (float)destination.BaseTurnsBeforeAutomatedShipRequest;
+		this.TurnsBeforeAutomatedShipRequest = destination.BaseTurnsBeforeAutomatedShipRequest;
 	}
 
 	public ColonizedStarSystem Source { get; private set; }

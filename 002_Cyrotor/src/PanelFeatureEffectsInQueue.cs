@@ -402,7 +402,7 @@ public override void Bind (string content, object target, object context) {
             if (galacticStarSystem.ColonizedStarSystem != null && galacticStarSystem.ColonizedStarSystem.Empire == Gui.PlayerEmpire)
             {
                 this.FidsiEnumerator.LoadStarSystem();
-                this.FidsiEnumerator.Refresh((SimulationObjectWrapper)galacticStarSystem.ColonizedStarSystem);
+                this.FidsiEnumerator.Refresh(galacticStarSystem.ColonizedStarSystem);
             }
             else
             {
@@ -872,7 +872,7 @@ private string FormatTroops (Single manpower) {
         DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
         if (departmentOfDefense == null)
         {
-            Gui.LogWarning("Could not retrieve the DepartmentOfDefense of empire {0}", ((SimulationObjectWrapper)empire).Name);
+            Gui.LogWarning("Could not retrieve the DepartmentOfDefense of empire {0}", empire.Name);
             return string.Empty;
         }
 

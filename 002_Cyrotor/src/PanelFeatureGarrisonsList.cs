@@ -36,7 +36,7 @@ public class PanelFeatureGarrisonsList : GuiPanelFeatureContainer
       IGarrisonsListProvider garrisonsListProvider = target as IGarrisonsListProvider;
       if (garrisonsListProvider == null)
       {
-        this.FailAndHide("Target '{0}' is not a IGarrisonsListProvider.", (object) this.target);
+        this.FailAndHide("Target '{0}' is not a IGarrisonsListProvider.", this.target);
       }
       else
       {
@@ -58,16 +58,16 @@ public class PanelFeatureGarrisonsList : GuiPanelFeatureContainer
           }
           // After this call, list is treated as the defender set. Any garrison not in it is shown
           // under reinforcements further down.
-          DepartmentOfDefense.FilterDefenderFleets((Fleet) null, list, garrisonsListProvider.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumCommandPoints));
+          DepartmentOfDefense.FilterDefenderFleets(null, list, garrisonsListProvider.Empire.GetPropertyValue(SimulationProperties.Empire.MaximumCommandPoints));
           int displayedCount = 0;
           // Section titles appear only when the first garrison has a game node.
           if (garrisonsListProvider.Garrisons[0].GetGameNode() != null)
-            this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue((StaticString) "GarrisonListTitle"), (string) "%DefenderFleetsTitle", (object) null, this.context));
+            this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue((StaticString) "GarrisonListTitle"), "%DefenderFleetsTitle", null, this.context));
           foreach (Fleet defenderFleet in list)
           {
             if (displayedCount < MaxDisplayedGarrisons)
             {
-              GuiGarrison guiGarrison = new GuiGarrison((Garrison) defenderFleet);
+              GuiGarrison guiGarrison = new GuiGarrison(defenderFleet);
               if (defenderFleet.IsAutomated)
                 this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue((StaticString) "GarrisonInfoAutomatedFleet"), (string) guiGarrison.Name, guiGarrison, this.context));
               else
@@ -81,7 +81,7 @@ public class PanelFeatureGarrisonsList : GuiPanelFeatureContainer
           // outside the defender list. With 7 garrisons and 5 defenders the cap is already
           // reached, so no title is added.
           if (garrisonsListProvider.Garrisons[0].GetGameNode() != null && displayedCount < MaxDisplayedGarrisons && garrisonsListProvider.Garrisons.Count > list.Count)
-            this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue((StaticString) "GarrisonListTitle"), (string) "%ReinforcementFleetsTitle", (object) null, this.context));
+            this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue((StaticString) "GarrisonListTitle"), "%ReinforcementFleetsTitle", null, this.context));
           // Skips fleets already shown as defenders, while non-fleet garrisons always pass. displayedCount
           // carries over from the loop above, so both loops count against the same cap.
           foreach (Garrison current in garrisonsListProvider.Garrisons)

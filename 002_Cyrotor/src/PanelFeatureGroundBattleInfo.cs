@@ -22,7 +22,7 @@ public class PanelFeatureGroundBattleInfo : GuiPanelFeatureContainer
       IGroundBattleInfoProvider battleInfoProvider = target as IGroundBattleInfoProvider;
       if (battleInfoProvider == null)
       {
-        this.FailAndHide("Target '{0}' is not a IGroundBattleInfoProvider.", (object) this.target);
+        this.FailAndHide("Target '{0}' is not a IGroundBattleInfoProvider.", this.target);
       }
       else
       {

@@ -21,7 +21,7 @@ public class PanelFeatureHappiness : GuiPanelFeature
       IHappinessProvider happinessProvider = this.target as IHappinessProvider;
       if (happinessProvider == null)
       {
-        this.FailAndHide("Target '{0}' is not a IHappinessProvider.", (object) this.target);
+        this.FailAndHide("Target '{0}' is not a IHappinessProvider.", this.target);
       }
       else
         this.HappinessValue.Text = (0.01f * happinessProvider.HappinessValue).ToString(0, true, false) + "[happinessColored]";

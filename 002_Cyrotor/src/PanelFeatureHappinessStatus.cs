@@ -20,7 +20,7 @@ public class PanelFeatureHappinessStatus : GuiPanelFeature
       IHappinessProvider happinessProvider = this.target as IHappinessProvider;
       if (happinessProvider == null)
       {
-        this.FailAndHide("Target '{0}' is not a IHappinessProvider.", (object) this.target);
+        this.FailAndHide("Target '{0}' is not a IHappinessProvider.", this.target);
       }
       else
         this.HappinessStatusTitle.Text = Gui.GetTitle(happinessProvider.CurrentHappinessStatus.Name);

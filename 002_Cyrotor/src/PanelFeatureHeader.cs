@@ -47,7 +47,7 @@ public class PanelFeatureHeader : GuiPanelFeature
       ITitleProvider titleProvider = this.target as ITitleProvider;
       if (titleProvider == null)
       {
-        this.FailAndHide("Target '{0}' is not a ITitleProvider.", (object) this.target);
+        this.FailAndHide("Target '{0}' is not a ITitleProvider.", this.target);
       }
       else
       {
@@ -67,23 +67,23 @@ public class PanelFeatureHeader : GuiPanelFeature
           {
             largeTexture = image.GetImage(Gui.ImageSize.Large);
             // The small image is fetched only when there is no large one.
-            if ((Object) largeTexture == (Object) Texture2D.whiteTexture)
+            if (largeTexture == Texture2D.whiteTexture)
               smallTexture = image.GetImage(Gui.ImageSize.Small);
           }
         }
         else
         {
           // A target without IImageProvider fails the whole header, not just the image.
-          FailAndHide("Target '{0}' is not a IImageProvider.", (object) this.target);
+          FailAndHide("Target '{0}' is not a IImageProvider.", this.target);
           return;
         }
         IGuiCategoryProvider categoryProvider = this.target as IGuiCategoryProvider;
         if (categoryProvider != null && !string.IsNullOrEmpty(categoryProvider.Category))
         {
           // The category's large texture stands in only when the target supplied neither image.
-          if ((Object) largeTexture == (Object) Texture2D.whiteTexture && (Object) smallTexture == (Object) Texture2D.whiteTexture)
-            largeTexture = Gui.GetTexture((StaticString) categoryProvider.Category, Gui.ImageSize.Large, (Texture2D) null);
-          categoryTexture = Gui.GetTexture((StaticString) categoryProvider.Category, Gui.ImageSize.Small, (Texture2D) null);
+          if (largeTexture == Texture2D.whiteTexture && smallTexture == Texture2D.whiteTexture)
+            largeTexture = Gui.GetTexture((StaticString) categoryProvider.Category, Gui.ImageSize.Large, null);
+          categoryTexture = Gui.GetTexture((StaticString) categoryProvider.Category, Gui.ImageSize.Small, null);
           categoryTitle = categoryProvider.CategoryTitle;
           this.CategoryIcon.TintColor = Color.white;
           string subCategory = categoryProvider.SubCategory;
@@ -97,16 +97,16 @@ public class PanelFeatureHeader : GuiPanelFeature
             {
               Color color = extendedGuiElement.Color;
               if (categoryProvider.DisplaySubCategoryString)
-                categoryTitle = categoryTitle + string.Format(" ({0}{1}#REVERT#)", (object) AgeUtils.ColorToHexaKey(color), (object) Gui.Localize(extendedGuiElement.Title));
+                categoryTitle = categoryTitle + string.Format(" ({0}{1}#REVERT#)", AgeUtils.ColorToHexaKey(color), Gui.Localize(extendedGuiElement.Title));
               this.SubcategoryArc.TintColor = color;
             }
             else if (!categoryProvider.UseSubCategoryGuiElement)
             {
               if (categoryProvider.DisplaySubCategoryString)
-                categoryTitle = categoryTitle + string.Format(" ({0})", (object) subCategory);
+                categoryTitle = categoryTitle + string.Format(" ({0})", subCategory);
             }
             else if (categoryProvider.DisplaySubCategoryString)
-              categoryTitle = categoryTitle + string.Format(" (#FF0000#{0}#REVERT#)", (object) Gui.Localize(subCategory));
+              categoryTitle = categoryTitle + string.Format(" (#FF0000#{0}#REVERT#)", Gui.Localize(subCategory));
             // Aesthetics from the target override the arc colour and the category icon set above.
             IUnlockAestheticsProvider unlockAestheticsProvider = this.target as IUnlockAestheticsProvider;
             if (unlockAestheticsProvider != null)
@@ -119,14 +119,14 @@ public class PanelFeatureHeader : GuiPanelFeature
         }
         // The large image wins when present, and null and whiteTexture both count as absent. With
         // ShowImage off, both image groups are hidden.
-        if ((Object) largeTexture != (Object) null && (Object) largeTexture != (Object) Texture2D.whiteTexture && this.ShowImage)
+        if (largeTexture != null && largeTexture != Texture2D.whiteTexture && this.ShowImage)
         {
           this.LargeImageGroup.Visible = true;
           this.SmallImageGroup.Visible = false;
           this.LargeImage.Image = largeTexture;
           // The height keeps the texture's aspect ratio: a 400x200 image on a 300-wide panel gets
           // a height of 150.
-          float ratio = (float) largeTexture.width / (float) largeTexture.height;
+          float ratio = largeTexture.width / (float) largeTexture.height;
           this.LargeImageGroup.Height = this.AgeTransform.Width / ratio;
           IColorProvider colorProvider = this.target as IColorProvider;
           if (colorProvider != null && colorProvider.TintMainImage)
@@ -134,14 +134,14 @@ public class PanelFeatureHeader : GuiPanelFeature
           else
             this.LargeImage.TintColor = Color.white;
         }
-        else if ((Object) smallTexture != (Object) Texture2D.whiteTexture && this.ShowImage)
+        else if (smallTexture != Texture2D.whiteTexture && this.ShowImage)
         {
           this.LargeImageGroup.Visible = false;
           this.SmallImageGroup.Visible = true;
           this.SmallImage.Image = smallTexture;
           AgeTransform ageTransform = this.SmallImage.AgeTransform;
-          ageTransform.Width = (float) smallTexture.width * smallImageScale;
-          ageTransform.Height = (float) smallTexture.height * smallImageScale;
+          ageTransform.Width = smallTexture.width * smallImageScale;
+          ageTransform.Height = smallTexture.height * smallImageScale;
           // Negative half-size offsets centre the small image on its anchor.
           ageTransform.PixelOffsetLeft = -0.5f * ageTransform.Width;
           ageTransform.PixelOffsetTop = -0.5f * ageTransform.Height;
@@ -185,7 +185,7 @@ public class PanelFeatureHeader : GuiPanelFeature
           this.CategoryLabel.AgeTransform.ComputeExtents();
           // Without a category icon the label sits 4 units from the left instead of 32, both
           // scaled by the upscale factor.
-          if ((Object) categoryTexture != (Object) Texture2D.whiteTexture)
+          if (categoryTexture != Texture2D.whiteTexture)
           {
             this.CategoryIcon.Visible = true;
             this.CategoryIcon.Image = categoryTexture;
@@ -237,8 +237,8 @@ public class PanelFeatureHeader : GuiPanelFeature
   {
     // Drops the texture references so an unbound header holds none.
     base.Unbind();
-    this.LargeImage.Image = (Texture2D) null;
-    this.SmallImage.Image = (Texture2D) null;
+    this.LargeImage.Image = null;
+    this.SmallImage.Image = null;
   }
 
   protected override void FailAndHide(string format, params object[] args)

@@ -31,7 +31,7 @@ public class PanelFeatureHeaderEmbedded : GuiPanelFeature
       ITitleProvider titleProvider = this.target as ITitleProvider;
       if (titleProvider == null)
       {
-        Gui.LogWarning(this.GetType().ToString() + ": Target '{0}' is not a ITitleProvider.", (object) this.target);
+        Gui.LogWarning(this.GetType().ToString() + ": Target '{0}' is not a ITitleProvider.", this.target);
         this.TitleLabel.Text = this.target.ToString() + " Title";
       }
       else
@@ -44,7 +44,7 @@ public class PanelFeatureHeaderEmbedded : GuiPanelFeature
           this.TitleLabel.AgeTransform.PercentBottom = 35f;
           this.TitleLabel.Text = titleProvider.Title;
           this.CategoryGroup.Visible = true;
-          this.CategoryIcon.Image = Gui.GetTexture((StaticString) categoryProvider.Category, Gui.ImageSize.Small, (Texture2D) null);
+          this.CategoryIcon.Image = Gui.GetTexture((StaticString) categoryProvider.Category, Gui.ImageSize.Small, null);
           this.CategoryIcon.TintColor = Color.white;
           this.categoryLine = Gui.Localize(Gui.GetTitle((StaticString) categoryProvider.Category));
           if (!string.IsNullOrEmpty(categoryProvider.SubCategory))
@@ -54,8 +54,8 @@ public class PanelFeatureHeaderEmbedded : GuiPanelFeature
             {
               Color color = extendedGuiElement.Color;
               if (this.DisplaySubcategoryTitle)
-                this.categoryLine = this.categoryLine + string.Format(" ({0}{1}#REVERT#)", (object) AgeUtils.ColorToHexaKey(color), (object) Gui.Localize(extendedGuiElement.Title));
-              if ((UnityEngine.Object) this.SubcategoryArc != (UnityEngine.Object) null)
+                this.categoryLine = this.categoryLine + string.Format(" ({0}{1}#REVERT#)", AgeUtils.ColorToHexaKey(color), Gui.Localize(extendedGuiElement.Title));
+              if (this.SubcategoryArc != null)
                 this.SubcategoryArc.TintColor = color;
             }
           }
@@ -64,9 +64,9 @@ public class PanelFeatureHeaderEmbedded : GuiPanelFeature
           IUnlockAestheticsProvider unlockAestheticsProvider = this.target as IUnlockAestheticsProvider;
           if (unlockAestheticsProvider != null)
           {
-            if ((UnityEngine.Object) this.SubcategoryArc != (UnityEngine.Object) null)
+            if (this.SubcategoryArc != null)
               this.SubcategoryArc.TintColor = unlockAestheticsProvider.SubCategoryColor;
-            this.CategoryIcon.Texture = (Texture) unlockAestheticsProvider.CategoryIcon;
+            this.CategoryIcon.Texture = unlockAestheticsProvider.CategoryIcon;
             this.CategoryIcon.TintColor = unlockAestheticsProvider.CategoryColor;
           }
           this.CategoryTitle.Text = this.categoryLine;

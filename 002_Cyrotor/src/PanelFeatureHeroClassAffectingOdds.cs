@@ -17,7 +17,7 @@ public class PanelFeatureHeroClassAffectingOdds : GuiPanelFeature
       IHeroClassAffectingOddsProvider oddsProvider = this.target as IHeroClassAffectingOddsProvider;
       if (oddsProvider == null)
       {
-        this.FailAndHide("Target '{0}' is not a IPoliticsScoreModifiersProvider.", (object) this.target);
+        this.FailAndHide("Target '{0}' is not a IPoliticsScoreModifiersProvider.", this.target);
       }
       else
       {
@@ -32,7 +32,7 @@ public class PanelFeatureHeroClassAffectingOdds : GuiPanelFeature
           // The height wraps the label plus its top and bottom margins, and is never below
           // minimumHeight.
           this.AgeTransform.Height = this.ModifiersLabel.AgeTransform.PixelMarginTop + this.ModifiersLabel.AgeTransform.Height + this.ModifiersLabel.AgeTransform.PixelMarginBottom;
-          this.AgeTransform.Height = Mathf.Max(this.AgeTransform.Height, (float) this.minimumHeight);
+          this.AgeTransform.Height = Mathf.Max(this.AgeTransform.Height, this.minimumHeight);
         }
       }
     }

@@ -16,7 +16,7 @@ public class PanelFeatureHeroInfo : GuiPanelFeature
       GuiHero guiHero = this.target as GuiHero;
       if (guiHero == null)
       {
-        this.FailAndHide("Target '{0}' is not a GuiHero.", (object) this.target);
+        this.FailAndHide("Target '{0}' is not a GuiHero.", this.target);
       }
       else
       {

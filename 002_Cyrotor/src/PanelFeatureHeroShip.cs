@@ -19,7 +19,7 @@ public class PanelFeatureHeroShip : GuiPanelFeature
       IHeroShipProvider heroShipProvider = this.target as IHeroShipProvider;
       if (heroShipProvider == null)
       {
-        this.FailAndHide("Target '{0}' is not a IHeroShipProvider.", (object) this.target);
+        this.FailAndHide("Target '{0}' is not a IHeroShipProvider.", this.target);
       }
       else
       {

@@ -73,16 +73,16 @@ public class PanelFeatureHullInfo : GuiPanelFeature
   /// </summary>
   private PanelFeatureHullInfoGroup CreateGroup(StaticString groupName = null)
   {
-    AgeTransform component = this.AgeTransform.InstantiateChild((Object) this.GroupPrefab, "Child");
+    AgeTransform component = this.AgeTransform.InstantiateChild(this.GroupPrefab, "Child");
     PanelFeatureHullInfoGroup robustComponent = component.GetComponent<PanelFeatureHullInfoGroup>();
     Game.AssertNotNull(robustComponent);
-    if ((StaticString) null != groupName)
+    if (null != groupName)
     {
       GuiElement guiElement = Gui.GetGuiElement(groupName);
       robustComponent.Bind(guiElement);
     }
     else
-      robustComponent.Bind((GuiElement) null);
+      robustComponent.Bind(null);
     return robustComponent;
   }
 }

@@ -54,9 +54,9 @@ public class PanelFeatureHullInfoGroup : GuiBehaviour
   /// </summary>
   private T CreateItem<T>(GameObject prefab, string name)
   {
-    AgeTransform component = this.ItemsTable.InstantiateChild((Object) prefab, name);
+    AgeTransform component = this.ItemsTable.InstantiateChild(prefab, name);
     T typedComponent = component.GetComponent<T>();
-    Game.AssertNotNull((object) typedComponent);
+    Game.AssertNotNull(typedComponent);
     return typedComponent;
   }
 }

@@ -17,7 +17,7 @@ public class PanelFeatureImage : GuiPanelFeature
       IImageProvider imageProvider = this.target as IImageProvider;
       if (imageProvider == null)
       {
-        this.FailAndHide("Target '{0}' is not a IImageProvider.", (object) this.target);
+        this.FailAndHide("Target '{0}' is not a IImageProvider.", this.target);
       }
       else
       {
@@ -30,7 +30,7 @@ public class PanelFeatureImage : GuiPanelFeature
   {
     base.Unbind();
     // Releases the texture reference on unbind.
-    this.Image.Image = (Texture2D) null;
+    this.Image.Image = null;
   }
 
   protected override void FailAndHide(string format, params object[] args)

@@ -24,7 +24,7 @@ public class PanelFeatureIngredients : GuiPanelFeature
       IIngredientsProvider ingredientsProvider = this.target as IIngredientsProvider;
       if (ingredientsProvider == null)
       {
-        this.FailAndHide("Target '{0}' is not a IIngredientsProvider.", (object) this.target);
+        this.FailAndHide("Target '{0}' is not a IIngredientsProvider.", this.target);
       }
       else
       {
@@ -32,7 +32,7 @@ public class PanelFeatureIngredients : GuiPanelFeature
         // Slots are reserved to match the ingredient count before the refresh. The panel is hidden
         // for an empty list only after the layout has run.
         this.IngredientSlotsTable.ReserveChildren(ingredientsProvider.GuiIngredients.Count, this.IngredientSlotPrefab, "IngredientSlot");
-        this.IngredientSlotsTable.RefreshChildrenIList<GuiIngredient>((IList<GuiIngredient>) ingredientsProvider.GuiIngredients, new AgeTransform.RefreshTableItem<GuiIngredient>(this.RefreshIngredientSlot));
+        this.IngredientSlotsTable.RefreshChildrenIList<GuiIngredient>(ingredientsProvider.GuiIngredients, new AgeTransform.RefreshTableItem<GuiIngredient>(this.RefreshIngredientSlot));
         this.IngredientSlotsTable.ArrangeChildren(false);
         this.AgeTransform.FitToLastVisibleChildVertically();
         this.AgeTransform.Visible = ingredientsProvider.GuiIngredients.Count > 0;
@@ -44,7 +44,7 @@ public class PanelFeatureIngredients : GuiPanelFeature
   {
     IngredientSlot component = tableItem.GetComponent<IngredientSlot>();
     // Table items without an IngredientSlot component are left unbound.
-    if ((UnityEngine.Object) component != (UnityEngine.Object) null)
+    if (component != null)
       component.Bind(Gui.PlayerEmpire, guiIngredient, this.slotIndex, this.gameObject);
   }
 }

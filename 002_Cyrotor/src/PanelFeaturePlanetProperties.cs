@@ -37,7 +37,7 @@ public class PanelFeaturePlanetProperties : GuiPanelFeature
         planetGameplayTypes.Insert(0, planetPropertiesProvider.PlanetSize);
         // One child is reserved per entry, so every name gets its own row.
         this.PlanetPropertiesTable.ReserveChildren(planetGameplayTypes.Count, this.PlanetPropertyPrefab, "PlanetProperty");
-        this.PlanetPropertiesTable.RefreshChildrenIList<StaticString>((IList<StaticString>) planetGameplayTypes, new AgeTransform.RefreshTableItem<StaticString>(this.RefreshPlanetGameplayTypeItem));
+        this.PlanetPropertiesTable.RefreshChildrenIList<StaticString>(planetGameplayTypes, new AgeTransform.RefreshTableItem<StaticString>(this.RefreshPlanetGameplayTypeItem));
         this.PlanetPropertiesTable.ArrangeChildren(false);
         this.ColonizableStatusLabel.Text = planetPropertiesProvider.GetColonizationStatus(Gui.PlayerEmpire);
         this.AgeTransform.ArrangeChildren(false);
@@ -51,8 +51,8 @@ public class PanelFeaturePlanetProperties : GuiPanelFeature
   {
     PlanetGameplayTypeItem component = tableItem.GetComponent<PlanetGameplayTypeItem>();
     // Rows without a PlanetGameplayTypeItem are left as they are.
-    if (!((UnityEngine.Object) component != (UnityEngine.Object) null))
+    if (!(component != null))
       return;
-    component.Bind((string) planetGameplayTypeName, (GuiValueController) null);
+    component.Bind((string) planetGameplayTypeName, null);
   }
 }

@@ -26,8 +26,8 @@ public class PanelFeaturePlayItem : GuiPanelFeatureContainer
     for (int index = 0; index < this.Ranges.Length; ++index)
       this.Ranges[index].Text = Gui.GetLocalizedTitle((StaticString) strArray[guiBattlePlayCard.GetFlotillaOptimalRangeIndex(index)]);
     for (int index = 0; index < this.RangeIndicators.Length; ++index)
-      this.RangeIndicators[index].Refresh(guiBattlePlayCard.GetFlotillaOptimalRangeIndex(index), Gui.PlayerEmpire, (EncounterFlotillaSetup) null);
-    this.PlayTypeFamilyLeft.Image = Gui.GetTexture((StaticString) ("Play" + (string) guiBattlePlayCard.EncounterPlayDefinition.FamilyName), Gui.ImageSize.Small, (UnityEngine.Texture2D) null);
+      this.RangeIndicators[index].Refresh(guiBattlePlayCard.GetFlotillaOptimalRangeIndex(index), Gui.PlayerEmpire, null);
+    this.PlayTypeFamilyLeft.Image = Gui.GetTexture((StaticString) ("Play" + (string) guiBattlePlayCard.EncounterPlayDefinition.FamilyName), Gui.ImageSize.Small, null);
     // Both family icons show the same texture.
     this.PlayTypeFamilyRight.Image = this.PlayTypeFamilyLeft.Image;
     this.EffectsDescription.Text = guiBattlePlayCard.Description;

@@ -44,7 +44,7 @@ public class PanelFeaturePoliticalOpinion : GuiPanelFeature
         else
         {
           this.PoliticalOpinionTable.ReserveChildren(this.politicalImpacts.Count, this.PoliticalOpinionPrefab, "Item");
-          this.PoliticalOpinionTable.RefreshChildrenIList<string>((IList<string>) this.politicalImpacts, new AgeTransform.RefreshTableItem<string>(this.RefreshPoliticalOpinionLine));
+          this.PoliticalOpinionTable.RefreshChildrenIList<string>(this.politicalImpacts, new AgeTransform.RefreshTableItem<string>(this.RefreshPoliticalOpinionLine));
           this.PoliticalOpinionTable.ArrangeChildren(false);
           this.AgeTransform.FitToLastVisibleChildVertically();
           this.AgeTransform.Height = Mathf.Max(this.AgeTransform.Height, this.minimumHeight);
@@ -73,7 +73,7 @@ public class PanelFeaturePoliticalOpinion : GuiPanelFeature
     AgeTooltip ageTooltip = component.AgeTransform.AgeTooltip;
     ageTooltip.Class = guiPolitics.TooltipClass;
     ageTooltip.Content = (string) guiPolitics.Name;
-    ageTooltip.Target = (object) guiPolitics;
+    ageTooltip.Target = guiPolitics;
   }
 
   private class PoliticalOpinion

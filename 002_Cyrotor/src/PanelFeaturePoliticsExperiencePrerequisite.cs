@@ -64,7 +64,7 @@ public class PanelFeaturePoliticsExperiencePrerequisite : GuiPanelFeature
                 // amount. The politics symbol follows it.
                 string rankTitle = Gui.Localize(GuiPolitics.FindExperienceTitle(prerequisite.PoliticsExperienceRequired / experienceNeededForNextRank)) + " " + guiPolitics.SymbolString;
                 // An unmet prerequisite is shown in the "FailedPrerequisite" colour.
-                prerequisitesText = !Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite((SimulationObject) simulationObjectWrapper, (Prerequisite) prerequisite) ? prerequisitesText + Gui.ColorizeText(rankTitle, Gui.GetColor((StaticString) "FailedPrerequisite", false)) : prerequisitesText + rankTitle;
+                prerequisitesText = !Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisite((SimulationObject) simulationObjectWrapper, prerequisite) ? prerequisitesText + Gui.ColorizeText(rankTitle, Gui.GetColor((StaticString) "FailedPrerequisite", false)) : prerequisitesText + rankTitle;
                 Gui.Assert(experienceNeededForNextRank > 0.0f);
                 // Keeps the gauge divisions below from dividing by a zero next-rank amount.
                 if ((double) experienceNeededForNextRank > 0.0)

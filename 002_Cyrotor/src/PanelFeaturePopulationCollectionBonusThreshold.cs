@@ -14,7 +14,7 @@ public class PanelFeaturePopulationCollectionBonusThreshold : GuiBehaviour
     this.AgeTransform.Visible = true;
     this.AgeTransform.ArrangeChildren(false);
     // The threshold value fills the format argument of the title.
-    this.ThresholdLabel.Text = Gui.Localize("%PanelFeaturePopulationCollectionBonusThresholdTitle", (object) threshold.Threshold);
+    this.ThresholdLabel.Text = Gui.Localize("%PanelFeaturePopulationCollectionBonusThresholdTitle", threshold.Threshold);
     List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription> output = new List<Cyrotor.Unity.Gui.SimulationEffect.EffectDescription>();
     new SimulationEffectParser().ParseSimulationDescriptors(threshold.Descriptors, ref output, threshold.DefaultClass, null, null, true, false, 0, 1f);
     // A threshold whose descriptors yield no effects is hidden.

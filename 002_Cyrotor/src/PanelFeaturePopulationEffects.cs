@@ -20,7 +20,7 @@ public class PanelFeaturePopulationEffects : PanelFeatureEffects
       if (boostStatusProvider != null && boostStatusProvider.IsBoosted)
       {
         this.Label.Visible = true;
-        this.Label.Text = Gui.Localize("%PanelFeaturePopulationEffectsDuration", (object) boostStatusProvider.RemainingTurns);
+        this.Label.Text = Gui.Localize("%PanelFeaturePopulationEffectsDuration", boostStatusProvider.RemainingTurns);
       }
       else
       {

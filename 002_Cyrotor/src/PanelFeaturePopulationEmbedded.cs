@@ -36,7 +36,7 @@ public class PanelFeaturePopulationEmbedded : GuiPanelFeatureContainer
           this.PopulationTitle.Text = populationDefinition.GetFullTitle(false, true);
           // Adds a sub-section described by the "PopulationEmbedded" entry, bound to the same
           // definition and context.
-          this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue((StaticString) "PopulationEmbedded"), populationDefinition.Title, (object) populationDefinition, this.context));
+          this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue((StaticString) "PopulationEmbedded"), populationDefinition.Title, populationDefinition, this.context));
         }
       }
     }

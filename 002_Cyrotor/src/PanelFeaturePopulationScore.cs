@@ -27,11 +27,11 @@ public class PanelFeaturePopulationScore : GuiPanelFeature
         // The sign of the net score picks the format. Positive and negative values show both the
         // stock and the net score, while zero shows the stock alone.
         if ((double) netPopulationScore > 0.0)
-          this.ScoreLabel.Text = Gui.Localize("%PanelFeaturePopulationScorePositiveFormat", (object) FloatExtensions.ToString(populationScoreStock, 0, false, true), (object) FloatExtensions.ToString(netPopulationScore, 0, false, true));
+          this.ScoreLabel.Text = Gui.Localize("%PanelFeaturePopulationScorePositiveFormat", populationScoreStock.ToString(0, false, true), netPopulationScore.ToString(0, false, true));
         else if ((double) netPopulationScore < 0.0)
-          this.ScoreLabel.Text = Gui.Localize("%PanelFeaturePopulationScoreNegativeFormat", (object) FloatExtensions.ToString(populationScoreStock, 0, false, true), (object) FloatExtensions.ToString(netPopulationScore, 0, false, true));
+          this.ScoreLabel.Text = Gui.Localize("%PanelFeaturePopulationScoreNegativeFormat", populationScoreStock.ToString(0, false, true), netPopulationScore.ToString(0, false, true));
         else
-          this.ScoreLabel.Text = Gui.Localize("%PanelFeaturePopulationScoreNeutralFormat", (object) FloatExtensions.ToString(populationScoreStock, 0, false, true));
+          this.ScoreLabel.Text = Gui.Localize("%PanelFeaturePopulationScoreNeutralFormat", populationScoreStock.ToString(0, false, true));
       }
     }
   }

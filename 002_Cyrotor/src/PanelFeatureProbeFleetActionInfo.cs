@@ -24,11 +24,11 @@ public class PanelFeatureProbeFleetActionInfo : GuiPanelFeature
       else
       {
         // The stock and its maximum fill the two format arguments, as in 2 of 3.
-        this.ProbeStock.Text = string.Format(Gui.Localize("%ExecutionStockFormat"), (object) actionInfoProvider.ProbeStock, (object) actionInfoProvider.MaxProbeStock);
+        this.ProbeStock.Text = string.Format(Gui.Localize("%ExecutionStockFormat"), actionInfoProvider.ProbeStock, actionInfoProvider.MaxProbeStock);
         // A cooldown of 1000 turns or more prints the "[infinite]" token instead of a number. A
         // value of zero or less uses the no-cooldown text.
         if (actionInfoProvider.TurnsBeforeNextProbe > 0)
-          this.NextProbeCooldown.Text = string.Format(Gui.Localize("%ProbeCooldownFormat"), actionInfoProvider.TurnsBeforeNextProbe < 1000 ? (object) actionInfoProvider.TurnsBeforeNextProbe.ToString() : (object) "[infinite]");
+          this.NextProbeCooldown.Text = string.Format(Gui.Localize("%ProbeCooldownFormat"), actionInfoProvider.TurnsBeforeNextProbe < 1000 ? actionInfoProvider.TurnsBeforeNextProbe.ToString() : "[infinite]");
         else
           this.NextProbeCooldown.Text = string.Format(Gui.Localize("%ProbeNoCooldownFormat"));
       }

@@ -19,9 +19,9 @@ public class PanelFeatureQuestObjective : GuiPanelFeature
     {
       FailAndHide("{0} expected {1} as Target. Got {2}.", new object[3]
       {
-        (object) this.GetType(),
-        (object) typeof (IQuestObjectiveProvider),
-        (object) target.GetType()
+         this.GetType(),
+         typeof (IQuestObjectiveProvider),
+         target.GetType()
       });
     }
     else

@@ -16,9 +16,9 @@ public class PanelFeatureQuestObjectiveHint : GuiPanelFeature
     {
       FailAndHide("{0} was expecting {1}. Got {2} instead.", new object[3]
       {
-        (object) this.GetType(),
-        (object) typeof (IQuestObjectiveHintProvider),
-        (object) target.GetType()
+         this.GetType(),
+         typeof (IQuestObjectiveHintProvider),
+         target.GetType()
       });
     }
     else

@@ -104,19 +104,19 @@ public class PanelFeatureSlotInfo : GuiPanelFeature
             {
                 this.ModuleTypeRestrictionsTable.Visible = false;
                 this.ModuleTypeRestrictionsNoneLabel.Visible = true;
-                this.ModuleTypeRestrictionsGroup.Height = ((AgePrimitive)this.ModuleTypeRestrictionsNoneLabel).AgeTransform.PixelMarginTop + ((AgePrimitive)this.ModuleTypeRestrictionsNoneLabel).AgeTransform.Height;
+                this.ModuleTypeRestrictionsGroup.Height = this.ModuleTypeRestrictionsNoneLabel.AgeTransform.PixelMarginTop + this.ModuleTypeRestrictionsNoneLabel.AgeTransform.Height;
             }
             this.SlotLargeGroup.Visible = this.slotInfoProvider.IsLarge;
             if (this.SlotLargeGroup.Visible)
             {
                 this.SlotLargeLabel.Text = "%PanelFeatureSlotLargeDescription";
-                this.SlotLargeGroup.Height = ((AgePrimitive)this.SlotLargeLabel).AgeTransform.PixelMarginTop + ((AgePrimitive)this.SlotLargeLabel).AgeTransform.Height;
+                this.SlotLargeGroup.Height = this.SlotLargeLabel.AgeTransform.PixelMarginTop + this.SlotLargeLabel.AgeTransform.Height;
             }
             this.SlotSymetricalGroup.Visible = this.slotInfoProvider.IsSymetrical;
             if (this.SlotSymetricalGroup.Visible)
             {
                 this.SlotSymetricalLabel.Text = "%PanelFeatureSlotSymetricalDescription";
-                this.SlotSymetricalGroup.Height = ((AgePrimitive)this.SlotSymetricalLabel).AgeTransform.PixelMarginTop + ((AgePrimitive)this.SlotSymetricalLabel).AgeTransform.Height;
+                this.SlotSymetricalGroup.Height = this.SlotSymetricalLabel.AgeTransform.PixelMarginTop + this.SlotSymetricalLabel.AgeTransform.Height;
             }
             // Only multipliers above 1 show the group. The icons cover exactly 2, exactly 3, and 4
             // or more, so a value such as 2.5 shows the text with no icon.
@@ -136,7 +136,7 @@ public class PanelFeatureSlotInfo : GuiPanelFeature
                 {
                     arg
                 });
-                this.SlotMultiplierGroup.Height = ((AgePrimitive)this.SlotMultiplierLabel).AgeTransform.PixelMarginTop + ((AgePrimitive)this.SlotMultiplierLabel).AgeTransform.Height;
+                this.SlotMultiplierGroup.Height = this.SlotMultiplierLabel.AgeTransform.PixelMarginTop + this.SlotMultiplierLabel.AgeTransform.Height;
             }
             string specialCost = this.slotInfoProvider.SpecialCost;
             // A null or empty special cost hides the group and leaves the value label as it was.
@@ -210,7 +210,7 @@ public class PanelFeatureSlotSeparator : GuiPanelFeature
         // Height is the label height plus a top margin above and below it, with a floor of 20
         // scaled by the upscale factor. For example, a 12 px label with a 3 px margin gives 18,
         // which is raised to 20 at factor 1, or to 40 at factor 2.
-        base.AgeTransform.Height = ((AgePrimitive)this.Label).AgeTransform.Height + 2f * ((AgePrimitive)this.Label).AgeTransform.PixelMarginTop;
+        base.AgeTransform.Height = this.Label.AgeTransform.Height + 2f * this.Label.AgeTransform.PixelMarginTop;
         if (base.AgeTransform.Height < 20f * AgeUtils.CurrentUpscaleFactor())
         {
             base.AgeTransform.Height = 20f * AgeUtils.CurrentUpscaleFactor();
@@ -269,7 +269,7 @@ public class PanelFeatureSpecialEffects : GuiPanelFeature
         this.EffectMapper.LoadEffects(list, true, false, true);
         base.AgeTransform.FitToLastVisibleChildVertically();
         // The height never drops below minimumHeight, even when the fitted children are shorter.
-        base.AgeTransform.Height = Mathf.Max(base.AgeTransform.Height, (float)this.minimumHeight);
+        base.AgeTransform.Height = Mathf.Max(base.AgeTransform.Height, this.minimumHeight);
     }
 
     public AgePrimitiveLabel TitleLabel;
@@ -440,7 +440,7 @@ public class PanelFeatureSystemDefense : GuiPanelFeature
         // Renders as "ratio (troops)", with the ratio shown without decimals.
         this.Value.Text = string.Format("{0} ({1})", systemDefenseProvider.DefenseRatio.ToString(0, true, false), systemDefenseProvider.FormatTroops());
         base.AgeTransform.FitToLastVisibleChildVertically();
-        base.AgeTransform.Height = Mathf.Max(base.AgeTransform.Height, (float)this.minimumHeight);
+        base.AgeTransform.Height = Mathf.Max(base.AgeTransform.Height, this.minimumHeight);
     }
 
     public AgePrimitiveLabel Value;
@@ -710,7 +710,7 @@ public class PanelFeatureTechnologyStatus : GuiPanelFeature
         // "%TechnologyStatusResearchedTitle".
         this.StatusLabel.Text = Gui.Localize("%TechnologyStatus" + statusProvider.Status + "Title");
         base.AgeTransform.FitToLastVisibleChildVertically();
-        base.AgeTransform.Height = Mathf.Max(base.AgeTransform.Height, (float)this.minimumHeight);
+        base.AgeTransform.Height = Mathf.Max(base.AgeTransform.Height, this.minimumHeight);
     }
 
     public AgePrimitiveLabel StatusLabel;
@@ -818,7 +818,7 @@ public class PanelFeatureTerraformationEffects : GuiPanelFeature
             valueDuplet.Value.Text = terraformationConstructibleProvider.GetFidsiDelta(colonizedPlanet, this.FidsiEnumerator.FidsiProperties[fidsiIndex++]);
         }
         base.AgeTransform.ArrangeChildren(false);
-        base.AgeTransform.Height = Mathf.Max(base.AgeTransform.Height, (float)this.minimumHeight);
+        base.AgeTransform.Height = Mathf.Max(base.AgeTransform.Height, this.minimumHeight);
     }
 
     /// <summary>
@@ -873,7 +873,7 @@ public class PanelFeatureTimeBubbleHeader : GuiPanelFeature
         // Truncation is off while the text is set, so TextLines counts the full wrapped text. It
         // is turned back on only when the title needs more than two lines.
         this.TitleLabel.AutoTruncate = (this.TitleLabel.TextLines.Count > 2);
-        ((AgePrimitive)this.TitleLabel).AgeTransform.PercentBottom = 100f;
+        this.TitleLabel.AgeTransform.PercentBottom = 100f;
         IEmpireProvider empireProvider = this.target as IEmpireProvider;
         this.CreatedByLabel.Text = string.Empty;
         // A bubble still in stock (a definition only) has no empire yet.
@@ -945,7 +945,7 @@ public class PanelFeatureTitle : GuiPanelFeature
         }
         this.TitleLabel.Text = titleProvider.Title;
         base.AgeTransform.FitToLastVisibleChildVertically();
-        base.AgeTransform.Height = Mathf.Max(base.AgeTransform.Height, (float)this.minimumHeight);
+        base.AgeTransform.Height = Mathf.Max(base.AgeTransform.Height, this.minimumHeight);
     }
 
     public AgePrimitiveLabel TitleLabel;

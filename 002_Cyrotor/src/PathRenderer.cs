@@ -930,7 +930,7 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 				float step;
 				// Uses up the fractional part of the points first, then whole points, each step
 				// limited to the cost left. This puts markers on whole-point boundaries.
-				float fractionalPoints = pathFindingData.CurrentMovementPoints - (float)Math.Floor((double)pathFindingData.CurrentMovementPoints);
+				float fractionalPoints = pathFindingData.CurrentMovementPoints - (float)Math.Floor(pathFindingData.CurrentMovementPoints);
 				if (fractionalPoints >= float.Epsilon)
 				{
 					step = Math.Min(fractionalPoints, cost - spentCost);
@@ -1039,7 +1039,7 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 			{
 				QuadRenderer component = gameObject.GetComponent<QuadRenderer>();
 				// Quad width grows with the turn index: index 12 gives a width of 13.
-				component.Size = new Vector2((float)(1 + controlPointIndex), 1f);
+				component.Size = new Vector2(1 + controlPointIndex, 1f);
 			}
 			pathPointInstance = new PathPointInstance(type, gameObject, controlPointIndex);
 		}

@@ -133,7 +133,7 @@ public class PathfindingAStar
 		// stamped. The field starts at byte.MaxValue, so the very first search takes the else
 		// branch, restarts at 0 and clears every node. After that, every 255th search clears them
 		// again, so an older stamp never equals the new id.
-		if ((int)this.pathfindingRequestId + 1 < 255)
+		if (this.pathfindingRequestId + 1 < 255)
 		{
 			this.pathfindingRequestId += 1;
 		}
@@ -142,7 +142,7 @@ public class PathfindingAStar
 			this.pathfindingRequestId = 0;
 			for (short i = 0; i < (short)this.astar.Length; i += 1)
 			{
-				PathfindingAStar.Node node = this.astar[(int)i];
+				PathfindingAStar.Node node = this.astar[i];
 				node.Dist = float.PositiveInfinity;
 				node.Score = float.PositiveInfinity;
 				node.Previous = null;
@@ -152,7 +152,7 @@ public class PathfindingAStar
 		}
 		Game.AssertNotNull(this.openSet);
 		this.openSet.Clear();
-		PathfindingAStar.Node startNode = this.astar[(int)start.NodeIndex];
+		PathfindingAStar.Node startNode = this.astar[start.NodeIndex];
 		Game.AssertNotNull(startNode);
 		// Zero or fewer current points is treated as a fresh turn, starting from
 		// MaximumMovementPoints.
@@ -326,7 +326,7 @@ public class PathfindingAStar
 		{
 			validPredicate = settings.ValidatePredicate;
 		}
-		if ((int)this.pathfindingRequestId + 1 < 255)
+		if (this.pathfindingRequestId + 1 < 255)
 		{
 			this.pathfindingRequestId += 1;
 		}
@@ -335,7 +335,7 @@ public class PathfindingAStar
 			this.pathfindingRequestId = 0;
 			for (short i = 0; i < (short)this.astar.Length; i += 1)
 			{
-				PathfindingAStar.Node node = this.astar[(int)i];
+				PathfindingAStar.Node node = this.astar[i];
 				node.Dist = float.PositiveInfinity;
 				node.Score = float.PositiveInfinity;
 				node.Previous = null;
@@ -345,7 +345,7 @@ public class PathfindingAStar
 		}
 		Game.AssertNotNull(this.openSet);
 		this.openSet.Clear();
-		PathfindingAStar.Node startNode = this.astar[(int)start.NodeIndex];
+		PathfindingAStar.Node startNode = this.astar[start.NodeIndex];
 		Game.AssertNotNull(startNode);
 		startNode.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
 		startNode.Dist = 0f;
@@ -492,7 +492,7 @@ public class PathfindingAStar
 		{
 			validPredicate = settings.ValidatePredicate;
 		}
-		if ((int)this.pathfindingRequestId + 1 < 255)
+		if (this.pathfindingRequestId + 1 < 255)
 		{
 			this.pathfindingRequestId += 1;
 		}
@@ -501,7 +501,7 @@ public class PathfindingAStar
 			this.pathfindingRequestId = 0;
 			for (short i = 0; i < (short)this.astar.Length; i += 1)
 			{
-				PathfindingAStar.Node node = this.astar[(int)i];
+				PathfindingAStar.Node node = this.astar[i];
 				node.Dist = float.PositiveInfinity;
 				node.Score = float.PositiveInfinity;
 				node.Previous = null;
@@ -511,7 +511,7 @@ public class PathfindingAStar
 		}
 		Game.AssertNotNull(this.openSet);
 		this.openSet.Clear();
-		PathfindingAStar.Node startNode = this.astar[(int)start.NodeIndex];
+		PathfindingAStar.Node startNode = this.astar[start.NodeIndex];
 		Game.AssertNotNull(startNode);
 		startNode.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
 		startNode.Dist = 0f;
@@ -648,7 +648,7 @@ public class PathfindingAStar
 		{
 			isGoalTarget = settings.StopPredicate;
 		}
-		if ((int)this.pathfindingRequestId + 1 < 255)
+		if (this.pathfindingRequestId + 1 < 255)
 		{
 			this.pathfindingRequestId += 1;
 		}
@@ -657,7 +657,7 @@ public class PathfindingAStar
 			this.pathfindingRequestId = 0;
 			for (short i = 0; i < (short)this.astar.Length; i += 1)
 			{
-				PathfindingAStar.Node node = this.astar[(int)i];
+				PathfindingAStar.Node node = this.astar[i];
 				node.Dist = float.PositiveInfinity;
 				node.Score = float.PositiveInfinity;
 				node.Previous = null;
@@ -667,7 +667,7 @@ public class PathfindingAStar
 		}
 		Game.AssertNotNull(this.openSet);
 		this.openSet.Clear();
-		PathfindingAStar.Node startNode = this.astar[(int)start.NodeIndex];
+		PathfindingAStar.Node startNode = this.astar[start.NodeIndex];
 		Game.AssertNotNull(startNode);
 		startNode.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
 		startNode.Dist = 0f;
@@ -789,7 +789,7 @@ public class PathfindingAStar
 		{
 			isGoalTarget = settings.StopPredicate;
 		}
-		if ((int)this.pathfindingRequestId + 1 < 255)
+		if (this.pathfindingRequestId + 1 < 255)
 		{
 			this.pathfindingRequestId += 1;
 		}
@@ -798,7 +798,7 @@ public class PathfindingAStar
 			this.pathfindingRequestId = 0;
 			for (short i = 0; i < (short)this.astar.Length; i += 1)
 			{
-				PathfindingAStar.Node node = this.astar[(int)i];
+				PathfindingAStar.Node node = this.astar[i];
 				node.Dist = float.PositiveInfinity;
 				node.Score = float.PositiveInfinity;
 				node.Previous = null;
@@ -808,7 +808,7 @@ public class PathfindingAStar
 		}
 		Game.AssertNotNull(this.openSet);
 		this.openSet.Clear();
-		PathfindingAStar.Node startNode = this.astar[(int)start.NodeIndex];
+		PathfindingAStar.Node startNode = this.astar[start.NodeIndex];
 		Game.AssertNotNull(startNode);
 		startNode.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
 		startNode.Dist = 0f;
@@ -973,7 +973,7 @@ public class PathfindingAStar
 		{
 			isGoalTarget = settings.StopPredicate;
 		}
-		if ((int)this.pathfindingRequestId + 1 < 255)
+		if (this.pathfindingRequestId + 1 < 255)
 		{
 			this.pathfindingRequestId += 1;
 		}
@@ -982,7 +982,7 @@ public class PathfindingAStar
 			this.pathfindingRequestId = 0;
 			for (short i = 0; i < (short)this.astar.Length; i += 1)
 			{
-				PathfindingAStar.Node node = this.astar[(int)i];
+				PathfindingAStar.Node node = this.astar[i];
 				node.Dist = float.PositiveInfinity;
 				node.Score = float.PositiveInfinity;
 				node.Previous = null;
@@ -992,7 +992,7 @@ public class PathfindingAStar
 		}
 		Game.AssertNotNull(this.openSet);
 		this.openSet.Clear();
-		PathfindingAStar.Node startNode = this.astar[(int)start.NodeIndex];
+		PathfindingAStar.Node startNode = this.astar[start.NodeIndex];
 		Game.AssertNotNull(startNode);
 		startNode.CurrentMovementPoints = ((this.pathfindingContext.CurrentMovementPoints > 0f) ? this.pathfindingContext.CurrentMovementPoints : this.pathfindingContext.MaximumMovementPoints);
 		startNode.Dist = 0f;
@@ -1110,7 +1110,7 @@ public class PathfindingAStar
 		this.astar = new Node[galaxy.GameNodes.Length];
 		for (short i = 0; i < (short)this.astar.Length; i += 1)
 		{
-			this.astar[(int)i] = new Node(new NodePosition(i));
+			this.astar[i] = new Node(new NodePosition(i));
 		}
 		this.initialized = true;
 	}

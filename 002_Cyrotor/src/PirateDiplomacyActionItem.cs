@@ -112,7 +112,7 @@ public class PirateDiplomacyActionItem : GuiBehaviour
 			IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
 			Game.AssertNotNull(service);
 			Ticket ticket;
-			Order order = new OrderEntityAction((int)this.PlayerEmpire.Index, this.PirateDiplomaticActionDefinition, this.PlayerEmpire, entityActionContext);
+			Order order = new OrderEntityAction(this.PlayerEmpire.Index, this.PirateDiplomaticActionDefinition, this.PlayerEmpire, entityActionContext);
 			// The client is told through the ticket callback, once the order has been handled.
 			service.ActivePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnOrderEntityActionProcessed));
 			Gui.PlaySound(3860319225u);

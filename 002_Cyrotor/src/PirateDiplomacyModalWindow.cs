@@ -559,7 +559,7 @@ public class PirateDiplomacyModalWindow : GuiModalWindow
         // This runs only from the non-empty branch of RefreshNextFleetGroup, so the count is at
         // least 1. The table width is split evenly and rounded down, so 310 wide with 4 items
         // gives 77 each.
-        item.Width = (float)Mathf.FloorToInt(this.ReinforcementsThresholdsTable.Width / this.reinforcementsThresholds.Count);
+        item.Width = Mathf.FloorToInt(this.ReinforcementsThresholdsTable.Width / this.reinforcementsThresholds.Count);
         // The lower bound is the total of all earlier costs. The upper bound adds this item's
         // cost, so the bars chain end to end against a single reinforcement stock.
         float minValue = this.reinforcementThresholdSum;

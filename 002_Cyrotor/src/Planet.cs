@@ -924,7 +924,7 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
         this.OnCuriosityCollectionChanged(curiosity, CollectionChangeAction.Remove);
         IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
         Game.AssertNotNull(service);
-        ((IRepositoryService<IGameEntity>)service).Unregister(curiosity);
+        service.Unregister(curiosity);
         curiosity.Release();
     }
 
@@ -983,7 +983,7 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
             curiosity.Load(this);
             if (!service.Contains(curiosity.GUID))
             {
-                ((IRepositoryService<IGameEntity>)service).Register(curiosity);
+                service.Register(curiosity);
             }
         }
         // Deposits are matched elsewhere by Index and name, so duplicates from a save are repaired

@@ -243,7 +243,7 @@ public class PlanetConstructiblePanel : GuiPanel
 		if (!needsConfirmation)
 		{
 			PlayerController activePlayerController = Gui.GetActivePlayerController();
-			Order order = new OrderQueueConstruction(activePlayerController.Empire.Index, (GameEntityGUID)this.ColonizedPlanet.GUID, constructibleItem.GuiConstructible.Constructible.Name, (GameEntityGUID)this.ColonizedPlanet.GUID);
+			Order order = new OrderQueueConstruction(activePlayerController.Empire.Index, this.ColonizedPlanet.GUID, constructibleItem.GuiConstructible.Constructible.Name, this.ColonizedPlanet.GUID);
 			activePlayerController.PostOrder(order);
 			Gui.GuiService.GetWindow<StarSystemScreen>(true).AcknowledgeConstruction(constructibleItem.AgeTransform, constructibleItem.Icon.Image);
 			// Closing goes through SendMessage on Client, so Client must be set before any item is
@@ -258,7 +258,7 @@ public class PlanetConstructiblePanel : GuiPanel
 		if (e.Result == MessageBoxResult.Ok)
 		{
 			PlayerController activePlayerController = Gui.GetActivePlayerController();
-			Order order = new OrderQueueConstruction(activePlayerController.Empire.Index, (GameEntityGUID)this.ColonizedPlanet.GUID, this.selectedConstructibleItem.GuiConstructible.Constructible.Name, (GameEntityGUID)this.ColonizedPlanet.GUID);
+			Order order = new OrderQueueConstruction(activePlayerController.Empire.Index, this.ColonizedPlanet.GUID, this.selectedConstructibleItem.GuiConstructible.Constructible.Name, this.ColonizedPlanet.GUID);
 			activePlayerController.PostOrder(order);
 			Gui.GuiService.GetWindow<StarSystemScreen>(true).AcknowledgeConstruction(this.selectedConstructibleItem.AgeTransform, this.selectedConstructibleItem.Icon.Image);
 			this.Client.SendMessage("OnCloseConstructiblePanel");

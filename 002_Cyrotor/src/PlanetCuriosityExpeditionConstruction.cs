@@ -80,6 +80,6 @@ public class PlanetCuriosityExpeditionConstruction : Construction
     Game.AssertNotNull((object) agency);
     // Cancellation goes through the owning empire's DepartmentOfIndustry, using the colonized star
     // system from the context.
-    agency.ClientCancelConstruction((Construction) this, (IGameEntity) this.PlanetCuriosityExpeditionContext.ColonizedStarSystem);
+    agency.ClientCancelConstruction(this, this.PlanetCuriosityExpeditionContext.ColonizedStarSystem);
   }
 }

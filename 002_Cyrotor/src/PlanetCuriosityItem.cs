@@ -218,7 +218,7 @@ public class PlanetCuriosityItem : GuiIconAndTitle
 				for (int i = 0; i < ageFirstModifierSet.ModifierItems.Length; i++)
 				{
 					// For example, the third wave started (index 2) begins 0.4 s after the first.
-					ageFirstModifierSet.ModifierItems[i].StartDelay = 0.2f * (float)PlanetCuriosityItem.CuriosityIndex;
+					ageFirstModifierSet.ModifierItems[i].StartDelay = 0.2f * CuriosityIndex;
 				}
 				PlanetCuriosityItem.CuriosityIndex++;
 				ageFirstModifierSet.StartModifiers(true);

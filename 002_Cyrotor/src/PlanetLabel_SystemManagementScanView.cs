@@ -207,7 +207,7 @@ public class PlanetLabel_SystemManagementScanView : PlanetLabel
 		// Huge and large planets pull the miniatures inward by the inner delta; other sizes push
 		// them outward by the outer delta. With a group width of 200 and upscale 1, the ring
 		// radius is 100 - 24 = 76 or 100 + 16 = 116, before the 4 margin is added.
-		ringRadius += (float)((!isLargePlanet) ? 1 : -1) * (float)((!isLargePlanet) ? this.FidsiMinitatureOuterDeltaRadius : this.FidsiMiniatureInnerDeltaRadius) * AgeUtils.CurrentUpscaleFactor();
+		ringRadius += ((!isLargePlanet) ? 1 : -1) * (float)((!isLargePlanet) ? this.FidsiMinitatureOuterDeltaRadius : this.FidsiMiniatureInnerDeltaRadius) * AgeUtils.CurrentUpscaleFactor();
 		float cumulativeAngle = 0f;
 		for (int j = 0; j < propertyCount; j++)
 		{

@@ -173,8 +173,8 @@ using UnityEngine;
                         // Fill ratio of the overpopulation range. With largePopulation 4, popMax 7
                         // and 5 people: 1/3, giving alpha (100 + 1/3·120)/255 ≈ 0.55. A zero range
                         // gives 0, and a negative ratio is raised to 0.
-                        float overpopulationRange = (float)(popMax - largePopulation);
-                        float overpopulation = (float)(this.ColonizedPlanet.PopulationCount - largePopulation);
+                        float overpopulationRange = popMax - largePopulation;
+                        float overpopulation = this.ColonizedPlanet.PopulationCount - largePopulation;
                         float fillRatio = (!Mathf.Approximately(overpopulationRange, 0f)) ? (overpopulation / overpopulationRange) : 0f;
                         fillRatio = Mathf.Max(0f, fillRatio);
                         this.OverPopulationSector.AgeTransform.Alpha = (this.OverPopulationMinAlpha + fillRatio * (this.OverPopulationMaxAlpha - this.OverPopulationMinAlpha)) / 255f;

@@ -187,7 +187,7 @@ public class PlanetStatLine : GuiBehaviour
 		if (this.stat.Name == "OrbitalPeriod")
 		{
 			// The orbital period triples per orbit index, so orbit 2 multiplies it by 9.
-			statValue *= Mathf.Pow(3f, (float)this.planetScanViewWindow.Planet.Orbit);
+			statValue *= Mathf.Pow(3f, this.planetScanViewWindow.Planet.Orbit);
 		}
 		return statValue;
 	}

@@ -160,7 +160,7 @@ public class PlanetoidRendererManager : GalaxyViewTechniqueAncillary, IPlanetoid
         if (texture != null)
         {
           // The built-in white and black textures are shared and are never counted or unloaded.
-          if (texture != (UnityEngine.Texture)Texture2D.whiteTexture && texture != (UnityEngine.Texture)Texture2D.blackTexture)
+          if (texture != Texture2D.whiteTexture && texture != Texture2D.blackTexture)
           {
             int instanceId = texture.GetInstanceID();
             RefCountedTexture refCountedTexture = null;
@@ -192,7 +192,7 @@ public class PlanetoidRendererManager : GalaxyViewTechniqueAncillary, IPlanetoid
         Texture texture = material.GetTexture(textureToUnloadPropertyNames[a]);
         if (texture != null)
         {
-          if (texture != (UnityEngine.Texture)Texture2D.whiteTexture && texture != (UnityEngine.Texture)Texture2D.blackTexture)
+          if (texture != Texture2D.whiteTexture && texture != Texture2D.blackTexture)
           {
             int instanceId = texture.GetInstanceID();
             // The indexer throws if the texture was never registered, so a material must have gone
@@ -253,7 +253,7 @@ public class PlanetoidRendererManager : GalaxyViewTechniqueAncillary, IPlanetoid
     // {0:P} prints the ratio as a percentage, 1.25 giving about 125 %.
     if(isOverflow && !memoryBudgetOverflow)
     {
-      Cyrotor.Diagnostics.LogWarning("Planetoid : Memory budget overflow. {0:P}", ((float) memoryUsedInTexels) / ((float) memoryBudgetInTexels));
+      Cyrotor.Diagnostics.LogWarning("Planetoid : Memory budget overflow. {0:P}", memoryUsedInTexels / ((float) memoryBudgetInTexels));
     }
     memoryBudgetOverflow = isOverflow;
   }

@@ -44,11 +44,11 @@ public class PlaySelectionItem : GuiBehaviour
         DepartmentOfDefense agency = this.EncounterGroup.Leader.Empire.GetAgency<DepartmentOfDefense>();
         // The selection rate is this play's count divided by the empire's overall count, e.g. 3 of
         // 12 gives 0.25. An overall count of zero yields 0 rather than a division by zero.
-        float playSelectionsCount = (float)agency.GetPlaySelectionsCount(this.PlayDefinition.Name);
-        float playSelectionsCountOverall = (float)agency.PlaySelectionsCountOverall;
+        float playSelectionsCount = agency.GetPlaySelectionsCount(this.PlayDefinition.Name);
+        float playSelectionsCountOverall = agency.PlaySelectionsCountOverall;
         float selectionRate = (playSelectionsCountOverall > 0f) ? (playSelectionsCount / playSelectionsCountOverall) : 0f;
         // The tooltip key depends on whether the leader's empire is the local player's.
-        this.Tooltip.Content = Gui.Localize((this.Empire == Gui.PlayerEmpire) ? "%AdvancedPlayPlayerSelectionRateTitle" : "%AdvancedPlayEnemySelectionRateTitle", (object)selectionRate.ToString(0, true, false));
+        this.Tooltip.Content = Gui.Localize((this.Empire == Gui.PlayerEmpire) ? "%AdvancedPlayPlayerSelectionRateTitle" : "%AdvancedPlayEnemySelectionRateTitle", selectionRate.ToString(0, true, false));
         this.Refresh(selected, otherPlayDefinition);
     }
 

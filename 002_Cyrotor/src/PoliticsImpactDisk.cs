@@ -30,7 +30,7 @@ public class PoliticsImpactDisk : GuiBehaviour
 			sizeFactor = 0.5f;
 		}
 		this.PoliticsLabel.FontSize = Mathf.RoundToInt(this.DefaultFontSize * sizeFactor);
-		base.AgeTransform.Width = (float)Mathf.RoundToInt(this.DefaultRadius * sizeFactor * AgeUtils.CurrentUpscaleFactor());
-		base.AgeTransform.Height = (float)Mathf.RoundToInt(this.DefaultRadius * sizeFactor * AgeUtils.CurrentUpscaleFactor());
+		base.AgeTransform.Width = Mathf.RoundToInt(this.DefaultRadius * sizeFactor * AgeUtils.CurrentUpscaleFactor());
+		base.AgeTransform.Height = Mathf.RoundToInt(this.DefaultRadius * sizeFactor * AgeUtils.CurrentUpscaleFactor());
 	}
 }

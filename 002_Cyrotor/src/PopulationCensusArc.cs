@@ -69,7 +69,7 @@ public class PopulationCensusArc : GuiBehaviour
 		this.Tooltip.Content = this.BuildTooltipContent(guiPopulationRelated);
 		this.CountLabel.Text = this.GuiPopulation.GetCount().ToString();
 		this.Arc.MinAngle = startAngle;
-		this.Arc.MaxAngle = this.Arc.MinAngle + 360f * ((float)this.GuiPopulation.GetCount() / totalPopulationCount) - 2f;
+		this.Arc.MaxAngle = this.Arc.MinAngle + 360f * (this.GuiPopulation.GetCount() / totalPopulationCount) - 2f;
 		startAngle = this.Arc.MaxAngle + 2f;
 		// Middle angle of the slice. After normalising to 0..360, a midpoint past 180 lies on the
 		// left half, so labels, tooltip and line origin mirror to that side.

@@ -201,7 +201,7 @@ public class PopulationCensusPanel : GuiPanel
 			return;
 		}
 		// PopulationCount is positive here, because Refresh only rebuilds the list when it is.
-		float firstPopulationShare = (float)this.rawGuiPopulations[0].GetCount() / (float)this.DepartmentOfTheInterior.PopulationCount;
+		float firstPopulationShare = this.rawGuiPopulations[0].GetCount() / (float)this.DepartmentOfTheInterior.PopulationCount;
 		// When the first population is more than a quarter of the total, the ring start is pulled
 		// back by half the excess. For example, 50% gives -90 - (0.25 / 2) * 360 = -135 degrees.
 		if (firstPopulationShare > 0.25f)
@@ -222,10 +222,10 @@ public class PopulationCensusPanel : GuiPanel
 			return;
 		}
 		arcs.Sort((PopulationCensusArc x, PopulationCensusArc y) => x.ArcCenterY.CompareTo(y.ArcCenterY));
-		arcs[0].LabelsContainer.Y = (this.PopulationCensusArcsContainer.Height - arcs[0].LabelsContainer.Height * (float)arcs.Count) * 0.5f;
+		arcs[0].LabelsContainer.Y = (this.PopulationCensusArcsContainer.Height - arcs[0].LabelsContainer.Height * arcs.Count) * 0.5f;
 		for (int i = 0; i < arcs.Count; i++)
 		{
-			arcs[i].LabelsContainer.Y = arcs[0].LabelsContainer.Y + (float)i * arcs[i].LabelsContainer.Height;
+			arcs[i].LabelsContainer.Y = arcs[0].LabelsContainer.Y + i * arcs[i].LabelsContainer.Height;
 			arcs[i].LabelsContainer.ComputeExtents(0f, 0f);
 			arcs[i].MultiLine.AgeTransform.ComputeExtents(0f, 0f);
 			arcs[i].MultiLine.Refresh();

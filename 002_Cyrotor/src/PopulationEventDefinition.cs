@@ -63,7 +63,7 @@ public abstract class PopulationEventDefinition : DatatableElement, ICategoryPro
     /// The XML element name selects the stopping-condition subtype. Each modifier clones and binds
     /// its own copies.
     /// </summary>
-    [DefaultValue((string)null)]
+    [DefaultValue(null)]
     [XmlElement("StoppingCondition_HappinessChanged", typeof(PopulationEventModifierStoppingCondition_HappinessChanged))]
     [XmlElement("StoppingCondition_MothershipDetached", typeof(PopulationEventModifierStoppingCondition_MothershipDetached))]
     [XmlElement("StoppingCondition_DiplomaticAbilityChanged", typeof(PopulationEventModifierStoppingCondition_DiplomaticAbilityChanged))]

@@ -414,7 +414,7 @@ public class PopulationModalWindow : GuiModalWindow
     private void RefreshCollectionEffects()
     {
         List<SimulationEffect.EffectDescription> list = new List<SimulationEffect.EffectDescription>();
-        SimulationObjectWrapper simulationObjectWrapper = this.DepartmentOfTheInterior.GetPopulationByAffinity(this.SelectedGuiPopulation.AffinityName) as SimulationObjectWrapper;
+        SimulationObjectWrapper simulationObjectWrapper = this.DepartmentOfTheInterior.GetPopulationByAffinity(this.SelectedGuiPopulation.AffinityName);
         if (simulationObjectWrapper != null)
         {
             PopulationCollectionBonusTrait.Item[] collectionBonuses = this.SelectedGuiPopulation.CollectionBonuses;
@@ -479,7 +479,7 @@ public class PopulationModalWindow : GuiModalWindow
     private void RefreshPopulationThresholdItem(AgeTransform item, PopulationCollectionBonusTrait.Item collectionBonus, int index)
     {
         item.Width = Mathf.FloorToInt(this.PopulationThresholdsTable.Width / this.SelectedGuiPopulation.CollectionBonuses.Length);
-        float marginLeft = (float)(30 + 4 * index) * AgeUtils.CurrentUpscaleFactor();
+        float marginLeft = (30 + 4 * index) * AgeUtils.CurrentUpscaleFactor();
         int count = this.SelectedGuiPopulation.GetCount();
         ThresholdItem thresholdItem = item.GetComponent<ThresholdItem>();
         // Each item spans from the previous bonus's threshold to its own; the first one starts at
@@ -525,7 +525,7 @@ public class PopulationModalWindow : GuiModalWindow
             AgeModifierSet ageModifierSet = psychoTraitItem.AgeTransform.AgeFirstModifierSet;
             // Staggers the first modifier by index. With a 0.2 s duration, item 3 starts after 0.6
             // s, so the traits appear one after another.
-            ageModifierSet.ModifierItems[0].StartDelay = ageModifierSet.ModifierItems[0].Duration * (float)index;
+            ageModifierSet.ModifierItems[0].StartDelay = ageModifierSet.ModifierItems[0].Duration * index;
         }
     }
 

@@ -44,7 +44,7 @@ public class PopulationPoliticalEventDefinition : PopulationEventDefinition
     [XmlAttribute("UseMainPoliticsDefinition"), DefaultValue(false)]
     public bool UseMainPoliticsDefinition { get; set; }
 
-    [XmlElement("Politics"), DefaultValue((string)null)]
+    [XmlElement("Politics"), DefaultValue(null)]
     public XmlNamedReference XmlSerializablePoliticsDefinition { get; set; }
 
     [XmlIgnore]

@@ -86,7 +86,7 @@ public class PrimitiveMaskComputer : GalaxyViewTechniqueAncillary, IPrimitiveMas
 
 		this.galaxyLayerController = this.GetComponent<GalaxyLayerController>();
 
-		ulong knownMask = (ulong)0;
+		ulong knownMask = 0;
 
 		// Load all configurations
 		int length = this.layerConfigurations.Length;
@@ -207,7 +207,7 @@ public class PrimitiveMaskComputer : GalaxyViewTechniqueAncillary, IPrimitiveMas
 		{
 			this.layerNameStaticString = (StaticString)this.name;
 			this.timeOfDisappearence = -1f;
-			this.primitiveLayerMask = (ulong)0;
+			this.primitiveLayerMask = 0;
 
 			int length = this.primitiveLayerIndexes != null ? this.primitiveLayerIndexes.Length : 0;
 			for (int i = 0; i < length; i++)
@@ -221,7 +221,7 @@ public class PrimitiveMaskComputer : GalaxyViewTechniqueAncillary, IPrimitiveMas
 			this.visible = false;
 			this.timeOfDisappearence = -1f;
 			this.layerNameStaticString = (StaticString)string.Empty;
-			this.primitiveLayerMask = (ulong)0;
+			this.primitiveLayerMask = 0;
 		}
 
 		/// <summary>

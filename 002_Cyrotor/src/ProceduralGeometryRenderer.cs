@@ -48,8 +48,8 @@ public class ProceduralGeometryRenderer<T> : IProceduralGeometryRenderer
 		{
 			this.propertyBlock = new MaterialPropertyBlock();
 		}
-		this.propertyBlock.SetFloat(frequencyShaderPropertyId, (float)material.Frequency);
-		this.propertyBlock.SetFloat(instanceCountShaderPropertyId, (float)material.InstanceCount);
+		this.propertyBlock.SetFloat(frequencyShaderPropertyId, material.Frequency);
+		this.propertyBlock.SetFloat(instanceCountShaderPropertyId, material.InstanceCount);
 
 		this.camera = camera;
 		this.currentCameraEvent = material.CameraEvent;

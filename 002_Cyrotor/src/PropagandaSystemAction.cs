@@ -79,7 +79,7 @@ public class PropagandaSystemAction : StarSystemAction
             }
             catch (Exception e)
             {
-                Diagnostics.LogError("An exception has been raised while executing the PoliticsUnlockThreshold formula : {0}", ((object)e).ToString());
+                Diagnostics.LogError("An exception has been raised while executing the PoliticsUnlockThreshold formula : {0}", e.ToString());
             }
 
             return 0f;

@@ -361,7 +361,7 @@ public class QuadRenderer : Cyrotor.Unity.Framework.Behaviour, IQuadRenderer, II
 
     private void ExtractRendererService()
     {
-        quadRendererService = Cyrotor.Unity.Graphics.Services.GetService<IQuadRendererService>((int)RendererContextIndex);
+        quadRendererService = Cyrotor.Unity.Graphics.Services.GetService<IQuadRendererService>(RendererContextIndex);
         if (quadRendererService == null)
         {
             StartCoroutine(WaitForRendererService());
@@ -382,7 +382,7 @@ public class QuadRenderer : Cyrotor.Unity.Framework.Behaviour, IQuadRenderer, II
         int warnLoopWarning = 100;
         while (quadRendererService == null)
         {
-            quadRendererService = Cyrotor.Unity.Graphics.Services.GetService<IQuadRendererService>((int)RendererContextIndex);
+            quadRendererService = Cyrotor.Unity.Graphics.Services.GetService<IQuadRendererService>(RendererContextIndex);
             if (quadRendererService == null)
             {
                 ++warnIndex;

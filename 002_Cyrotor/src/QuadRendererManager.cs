@@ -317,7 +317,7 @@ public class QuadRendererManager : GalaxyViewTechniqueAncillary, IQuadRendererSe
             if (quad.AtlasElement != null)
             {
                 materialPropertyBlock.SetTexture(atlasPropertyId, quad.AtlasElement.Atlas.Texture);
-                materialPropertyBlock.SetFloat(atlasDistanceFieldSizePropertyId, (float)quad.AtlasElement.Atlas.DistanceFieldSizeInPixel);
+                materialPropertyBlock.SetFloat(atlasDistanceFieldSizePropertyId, quad.AtlasElement.Atlas.DistanceFieldSizeInPixel);
                 materialPropertyBlock.SetVector(atlasCoordinatesPropertyId, quad.AtlasElement.Coordinates);
             }
             // MaterialType must be an index returned by GetOrAddMaterialType.

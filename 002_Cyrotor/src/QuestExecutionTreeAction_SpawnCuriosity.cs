@@ -178,10 +178,10 @@ public class QuestExecutionTreeAction_SpawnCuriosity : QuestExecutionTreeAction
 				}
 
 				// The order names the active player's empire index.
-				order = new OrderSpawnCuriosity(playerControllerRepositoryService.ActivePlayerController.Empire.Index, (ICuriosityController)planet, (StaticString)definition, CuriosityGUID, guids);
+				order = new OrderSpawnCuriosity(playerControllerRepositoryService.ActivePlayerController.Empire.Index, planet, (StaticString)definition, CuriosityGUID, guids);
 			}
 			else
-				order = new OrderSpawnCuriosity(playerControllerRepositoryService.ActivePlayerController.Empire.Index, (ICuriosityController)planet, (StaticString)definition, CuriosityGUID, (int[])null);
+				order = new OrderSpawnCuriosity(playerControllerRepositoryService.ActivePlayerController.Empire.Index, planet, (StaticString)definition, CuriosityGUID, null);
 
 			IPlayerControllerRepositoryControl playerControllerRepositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
 			Game.AssertNotNull(playerControllerRepositoryControl);
@@ -194,7 +194,7 @@ public class QuestExecutionTreeAction_SpawnCuriosity : QuestExecutionTreeAction
 
 		// The GUIDs are published only after every order has been posted.
 		if (OutputCuriosityGUIDs != null && OutputCuriosityGUIDs.IsValid)
-				OutputCuriosityGUIDs.OutputVariable.Object = (IEnumerable<ulong>)CuriosityGUIDs;
+				OutputCuriosityGUIDs.OutputVariable.Object = CuriosityGUIDs;
 
 		return QuestExecutionState.Success;
 	}

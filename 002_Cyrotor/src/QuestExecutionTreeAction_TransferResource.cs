@@ -88,7 +88,7 @@ using Cyrotor;
             // Legacy values are the defaults and are overridden by whichever input argument is
             // set; with no amount input, a LegacyAmount of 3 gives 3.0f.
             string resourceName = this.LegacyResourceName;
-            float amount = (float)this.LegacyAmount;
+            float amount = this.LegacyAmount;
             if (this.InputResourceName != null) {
                 string testString;
                 if (!this.InputResourceName.TryGetValue<string>(out testString)) {
@@ -101,7 +101,7 @@ using Cyrotor;
                 int testInt;
                 // Int is tried before float, so an int 10 becomes 10.0f.
                 if (this.InputAmount.TryGetValue<int>(out testInt)) {
-                    amount = (float)testInt;
+                    amount = testInt;
                 } else {
                     float testFloat;
                     if (this.InputAmount.TryGetValue<float>(out testFloat)) {

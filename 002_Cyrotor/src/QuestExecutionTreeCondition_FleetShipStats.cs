@@ -260,7 +260,7 @@ public class QuestExecutionTreeCondition_FleetShipStats : QuestExecutionTreeCond
                     // This check always runs. With the default minimum of 0, any ship with a
                     // non-negative manpower stock passes; a minimum of 50 rejects a ship holding
                     // 49.5.
-                    if (ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) < (float)minimumManpowerAmount)
+                    if (ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) < minimumManpowerAmount)
                     {
                         return QuestExecutionState.Failure;
                     }

@@ -58,7 +58,7 @@ public class QuestExecutionTreeCondition_FleetShipStatsOnNode : QuestExecutionTr
   }
 
   [System.Xml.Serialization.XmlElement(ElementName = "Input_ModuleType", Type = typeof(QuestInputArgument))]
-  [DefaultValue((string)null)]
+  [DefaultValue(null)]
   public QuestInputArgument ModuleType
   {
     get;
@@ -66,14 +66,14 @@ public class QuestExecutionTreeCondition_FleetShipStatsOnNode : QuestExecutionTr
   }
 
   [System.Xml.Serialization.XmlElement(ElementName = "Input_ModuleName", Type = typeof(QuestInputArgument))]
-  [DefaultValue((string)null)]
+  [DefaultValue(null)]
   public QuestInputArgument ModuleName
   {
     get;
     set;
   }
 
-  [DefaultValue((string)null)]
+  [DefaultValue(null)]
   [System.Xml.Serialization.XmlElement(ElementName = "Input_RoleName", Type = typeof(QuestInputArgument))]
   public QuestInputArgument RoleName
   {
@@ -82,7 +82,7 @@ public class QuestExecutionTreeCondition_FleetShipStatsOnNode : QuestExecutionTr
   }
 
   [System.Xml.Serialization.XmlElement(ElementName = "Input_MinimumMilitaryPower", Type = typeof(QuestInputArgument))]
-  [DefaultValue((string)null)]
+  [DefaultValue(null)]
   public QuestInputArgument MinimumMilitaryPower
   {
     get;
@@ -90,7 +90,7 @@ public class QuestExecutionTreeCondition_FleetShipStatsOnNode : QuestExecutionTr
   }
 
   [System.Xml.Serialization.XmlElement(ElementName = "Input_MinimumOffensiveMilitaryPower", Type = typeof(QuestInputArgument))]
-  [DefaultValue((string)null)]
+  [DefaultValue(null)]
   public QuestInputArgument MinimumOffensiveMilitaryPower
   {
     get;
@@ -98,7 +98,7 @@ public class QuestExecutionTreeCondition_FleetShipStatsOnNode : QuestExecutionTr
   }
 
   [System.Xml.Serialization.XmlElement(ElementName = "Input_MinimumManpowerAmount", Type = typeof(QuestInputArgument))]
-  [DefaultValue((string)null)]
+  [DefaultValue(null)]
   public QuestInputArgument MinimumManpowerAmount
   {
     get;
@@ -375,15 +375,15 @@ public class QuestExecutionTreeCondition_FleetShipStatsOnNode : QuestExecutionTr
               }
               // Each threshold is compared as a float and passes when the ship's value is equal or
               // higher, so a threshold of zero only rejects negative values.
-              if (ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) < (float)minimumManpower)
+              if (ship.GetPropertyValue(SimulationProperties.Ship.ShipManpowerStock) < minimumManpower)
               {
                 continue;
               }
-              if (ship.GetPropertyValue(SimulationProperties.Ship.MilitaryPower) < (float)minimumMilitaryPower)
+              if (ship.GetPropertyValue(SimulationProperties.Ship.MilitaryPower) < minimumMilitaryPower)
               {
                 continue;
               }
-              if (ship.GetPropertyValue(SimulationProperties.Ship.OffensiveMilitaryPower) < (float)minimumOffensiveMilitaryPower)
+              if (ship.GetPropertyValue(SimulationProperties.Ship.OffensiveMilitaryPower) < minimumOffensiveMilitaryPower)
               {
                 continue;
               }

@@ -54,7 +54,7 @@ public class QuestExecutionTreeCondition_FleetStatsOnNode : QuestExecutionTreeCo
   }
 
   [System.Xml.Serialization.XmlElement(ElementName = "Input_MinimumMilitaryPower", Type = typeof(QuestInputArgument))]
-  [DefaultValue((string)null)]
+  [DefaultValue(null)]
   public QuestInputArgument MinimumMilitaryPower
   {
     get;
@@ -62,14 +62,14 @@ public class QuestExecutionTreeCondition_FleetStatsOnNode : QuestExecutionTreeCo
   }
 
   [System.Xml.Serialization.XmlElement(ElementName = "Input_MinimumOffensiveMilitaryPower", Type = typeof(QuestInputArgument))]
-  [DefaultValue((string)null)]
+  [DefaultValue(null)]
   public QuestInputArgument MinimumOffensiveMilitaryPower
   {
     get;
     set;
   }
 
-  [DefaultValue((string)null)]
+  [DefaultValue(null)]
   [System.Xml.Serialization.XmlElement(ElementName = "Input_MinimumDefensiveMilitaryPower", Type = typeof(QuestInputArgument))]
   public QuestInputArgument MinimumDefensiveMilitaryPower
   {
@@ -77,7 +77,7 @@ public class QuestExecutionTreeCondition_FleetStatsOnNode : QuestExecutionTreeCo
     set;
   }
 
-  [DefaultValue((string)null)]
+  [DefaultValue(null)]
   [System.Xml.Serialization.XmlElement(ElementName = "Input_MinimumManpowerAmount", Type = typeof(QuestInputArgument))]
   public QuestInputArgument MinimumManpowerAmount
   {
@@ -92,7 +92,7 @@ public class QuestExecutionTreeCondition_FleetStatsOnNode : QuestExecutionTreeCo
     set;
   }
 
-  [DefaultValue((string)null)]
+  [DefaultValue(null)]
   [System.Xml.Serialization.XmlElement(ElementName = "Output_Fleets", Type = typeof(QuestOutputArgument))]
   public QuestOutputArgument OutputFleets
   {
@@ -288,19 +288,19 @@ public class QuestExecutionTreeCondition_FleetStatsOnNode : QuestExecutionTreeCo
         {
           // These are fleet-wide properties, not per-ship values. A fleet passes a threshold when
           // its value is equal or higher.
-          if (fleet.GetPropertyValue(SimulationProperties.Fleet.ShipManpowerStock) < (float)minimumManpower)
+          if (fleet.GetPropertyValue(SimulationProperties.Fleet.ShipManpowerStock) < minimumManpower)
           {
             continue;
           }
-          if (fleet.GetPropertyValue(SimulationProperties.Garrison.MilitaryPower) < (float)minimumMilitaryPower)
+          if (fleet.GetPropertyValue(SimulationProperties.Garrison.MilitaryPower) < minimumMilitaryPower)
           {
             continue;
           }
-          if (fleet.GetPropertyValue(SimulationProperties.Garrison.OffensiveMilitaryPower) < (float)minimumOffensiveMilitaryPower)
+          if (fleet.GetPropertyValue(SimulationProperties.Garrison.OffensiveMilitaryPower) < minimumOffensiveMilitaryPower)
           {
             continue;
           }
-          if (fleet.GetPropertyValue(SimulationProperties.Garrison.DefensiveMilitaryPower) < (float)minimumDefensiveMilitaryPower)
+          if (fleet.GetPropertyValue(SimulationProperties.Garrison.DefensiveMilitaryPower) < minimumDefensiveMilitaryPower)
           {
             continue;
           }

@@ -262,7 +262,7 @@ public class QuestExecutionTreeCondition_HasFidsi : QuestExecutionTreeCondition
 				// The integer amount is widened to float to compare with the simulation property.
 				// The check is inclusive: an amount of 10 passes against 10.0 and fails against
 				// 9.5.
-				if ((float)amount > simObject.GetPropertyValue(resourcePropertyName))
+				if (amount > simObject.GetPropertyValue(resourcePropertyName))
 				{
 					return false;
 				}

@@ -108,7 +108,7 @@ public class QuestExecutionTreeCondition_HasHappiness : QuestExecutionTreeCondit
 					// 50.0 passes.
 					if (this.MinimumAmount.TryGetValue<int>(out intMinimum))
 					{
-						if (happinessValue >= (float)intMinimum)
+						if (happinessValue >= intMinimum)
 						{
 							return QuestExecutionState.Success;
 						}

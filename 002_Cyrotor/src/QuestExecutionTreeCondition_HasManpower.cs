@@ -102,7 +102,7 @@ public class QuestExecutionTreeCondition_HasManpower : QuestExecutionTreeConditi
         // MinimumNumberOfValidLocations plays no part in the empire case.
         if (this.Location.TryGetValue<Empire>(out empire))
         {
-            float empireManpowerStock = ((Cyrotor.Unity.Simulation.SimulationObjectWrapper)empire).GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
+            float empireManpowerStock = empire.GetPropertyValue(SimulationProperties.Empire.EmpireManpowerStock);
             if (empireManpowerStock >= minimumAmount)
             {
                 if (this.MaximumAmount == null || empireManpowerStock <= maximumAmount)

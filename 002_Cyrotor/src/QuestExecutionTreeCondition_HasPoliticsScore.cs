@@ -121,7 +121,7 @@ public class QuestExecutionTreeCondition_HasPoliticsScore : QuestExecutionTreeCo
                             // Each politics score is weighted by population size. Example: a
                             // population of 4 with score 30 for the named politics and 60 for
                             // another adds 120 to score and 360 to popScore.
-                            float weightedScore = populationStarSystem.ActivePolitics[i].Score * (float)populationStarSystem.Count;
+                            float weightedScore = populationStarSystem.ActivePolitics[i].Score * populationStarSystem.Count;
                             if (activePolitic.Politics.Name.Equals(politics))
                             {
                                 score += weightedScore;

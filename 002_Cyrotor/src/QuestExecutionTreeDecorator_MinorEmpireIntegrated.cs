@@ -71,7 +71,7 @@ public class QuestExecutionTreeDecorator_MinorEmpireIntegrated : QuestExecutionT
             }
             // This is a reference comparison, so the event's empire must be the very instance held
             // by the quest variable.
-            if ((object)empire != (object)majorEmpire)
+            if (empire != majorEmpire)
             {
                 return QuestExecutionState.Running;
             }
@@ -89,7 +89,7 @@ public class QuestExecutionTreeDecorator_MinorEmpireIntegrated : QuestExecutionT
             }
             // This is also a reference comparison: the integrated minor empire must be the same
             // instance that the input resolves to.
-            if ((object)integratedMinorEmpire != (object)minorEmpire)
+            if (integratedMinorEmpire != minorEmpire)
             {
                 return QuestExecutionState.Running;
             }

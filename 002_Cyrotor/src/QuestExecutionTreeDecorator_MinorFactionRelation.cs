@@ -193,7 +193,7 @@ public class QuestExecutionTreeDecorator_MinorFactionRelation : QuestExecutionTr
                 }
                 // Both bounds are inclusive. With a minimum of 10 and a maximum of 20, points of
                 // 10, 15 or 20 pass, while 9.5 or 20.5 do not.
-                if ((float)minimumPoints > relationPoints)
+                if (minimumPoints > relationPoints)
                 {
                     continue;
                 }
@@ -209,7 +209,7 @@ public class QuestExecutionTreeDecorator_MinorFactionRelation : QuestExecutionTr
                         GetType().ToString()
                     });
                 }
-                if ((float)maximumPoints < relationPoints)
+                if (maximumPoints < relationPoints)
                 {
                     continue;
                 }

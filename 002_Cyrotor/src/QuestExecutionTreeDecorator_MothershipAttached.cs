@@ -116,7 +116,7 @@ public class QuestExecutionTreeDecorator_MothershipAttached : QuestExecutionTree
             }
             // This is a reference comparison between the event's node and the node held by the
             // quest variable.
-            if ((object)exploitedStarSystem.Node != (object)targetSystem)
+            if (exploitedStarSystem.Node != targetSystem)
             {
                 return QuestExecutionState.Running;
             }
@@ -132,7 +132,7 @@ public class QuestExecutionTreeDecorator_MothershipAttached : QuestExecutionTree
             GetType().ToString()
                 });
             }
-            if (!((object)exploitedStarSystem.Node.Type).Equals((object)systemType))
+            if (!exploitedStarSystem.Node.Type.Equals(systemType))
             {
                 return QuestExecutionState.Running;
             }

@@ -92,7 +92,7 @@ public class QuestExecutionTreeDecorator_OutpostCreated : QuestExecutionTreeDeco
             }
             // The comparison is by reference against the Planet behind the colonized planet, not
             // the colonized planet wrapper.
-            if ((object)colonizedPlanet.Planet != (object)targetPlanet)
+            if (colonizedPlanet.Planet != targetPlanet)
             {
                 return QuestExecutionState.Running;
             }

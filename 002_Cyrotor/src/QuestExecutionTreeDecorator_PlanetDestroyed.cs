@@ -126,7 +126,7 @@ public class QuestExecutionTreeDecorator_PlanetDestroyed : QuestExecutionTreeDec
             }
             // This is a reference comparison: the destroyed planet must be the same instance held
             // by the quest variable.
-            if ((object)planet != (object)targetPlanet)
+            if (planet != targetPlanet)
             {
                 return QuestExecutionState.Running;
             }

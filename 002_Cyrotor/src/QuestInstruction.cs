@@ -254,7 +254,7 @@ public class QuestInstruction_SetVisibility : QuestInstruction
 		Game game = gameService.Game as Game;
 		Game.AssertNotNull(game);
 		Game.AssertNotNull(quest);
-		Empire empire = game.Empires[quest.EmpireIndex] as Empire;
+		Empire empire = game.Empires[quest.EmpireIndex];
 		DepartmentOfInternalAffairs agency = empire.GetAgency<DepartmentOfInternalAffairs>();
 		Game.AssertNotNull(agency);
 		agency.QuestJournal.SetQuestManualVisible(quest, this.Visible);

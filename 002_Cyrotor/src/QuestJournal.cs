@@ -443,7 +443,7 @@ public class QuestJournal : ISerializable
                 if (quest.Category == category)
                 {
                     // A null sub-category matches every sub-category of the given category.
-                    if (subCategory == (Cyrotor.StaticString)null || quest.SubCategory == subCategory)
+                    if (subCategory == null || quest.SubCategory == subCategory)
                     {
                         yield return quest;
                     }

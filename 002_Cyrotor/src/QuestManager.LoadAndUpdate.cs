@@ -29,7 +29,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			Quest quest = list[i];
 			if (quest.QuestDefinition != null)
 			{
-				((IRepositoryService<IGameEntity>)this.gameEntityRepositoryService.Target).Register(quest);
+                this.gameEntityRepositoryService.Target.Register(quest);
 				quest.Load();
 			}
 			else
@@ -51,7 +51,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 				QuestMarker questMarker = list[k];
 				if (questMarker.Load())
 				{
-					((IRepositoryService<IGameEntity>)this.gameEntityRepositoryService.Target).Register(questMarker);
+                    this.gameEntityRepositoryService.Target.Register(questMarker);
 				}
 				else
 				{
@@ -254,7 +254,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		Session session = (sessionService.Session as Session);
 		if (session != null && session.GameServer != null)
 		{
-			((IGameInterface)session.GameServer).StateChange -= this.GameServer_StateChange;
+            session.GameServer.StateChange -= this.GameServer_StateChange;
 		}
 		this.PlayerController = null;
 		base.Releasing();
@@ -719,7 +719,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random(randomSeed);
 			// Scaled to steps of 0.0001. Example: with probability 0.25, a draw of 2500 gives 0.25
 			// and passes, while 2501 gives 0.2501 and fails.
-			float draw = (float)random.Next(0, 10001) / 10000f;
+			float draw = random.Next(0, 10001) / 10000f;
 			if (draw > candidate.TriggeringProbability || candidate.TriggeringProbability == 0f)
 			{
 				Quest.Log("[Quests] {0} didn't trigger because its random check failed", candidate.Name);

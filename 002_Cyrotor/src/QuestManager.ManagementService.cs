@@ -287,7 +287,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			questMarkersByTarget.Add((ulong)questMarker.BoundTargetGUID, value);
 		}
 		value.Add(questMarker);
-		((IRepositoryService<IGameEntity>)gameEntityRepositoryService.Target).Register(questMarker);
+        gameEntityRepositoryService.Target.Register(questMarker);
 	}
 
 	void IQuestManagementService.RemoveMarkersOfQuest(ulong questInstanceID)

@@ -310,7 +310,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                 // while it is at least the number of turns elapsed. Example: Cooldown 3 with
                 // multiplier 1.5 gives 4.5, rounded to 5; completed on turn 10, it is blocked
                 // through turn 15 and may trigger on turn 16.
-                int cooldownTurns = (int)Math.Ceiling((double)((float)rules.Cooldown * this.cachedGameSpeedMultiplier));
+                int cooldownTurns = (int)Math.Ceiling((double)(rules.Cooldown * this.cachedGameSpeedMultiplier));
 
                 if (cooldownTurns >= elapsedTurns)
 
@@ -1907,7 +1907,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
                 // The draw is scaled by 1/10000, so probabilities are resolved in steps of 0.0001.
                 // Draws are taken in the dictionary's enumeration order, so that order decides
                 // which subcategory gets which value from the seeded generator.
-                float randomValue = (float)random.Next(0, 10001) / 10000f;
+                float randomValue = random.Next(0, 10001) / 10000f;
 
                 for (int i = 0; i < this.Game.EmpiresCount; i++)
 

@@ -141,7 +141,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		}
 		foreach (Quest questToUnregister in questValues)
 		{
-			((IRepositoryService<IGameEntity>)this.gameEntityRepositoryService.Target).Unregister(questToUnregister);
+            this.gameEntityRepositoryService.Target.Unregister(questToUnregister);
 		}
 		this.State.VariableRepository.Release();
 		foreach (KeyValuePair<int, QuestVariableRepository> keyValuePair in this.State.GlobalQuestVariables)

@@ -97,7 +97,7 @@ public class QuestObjectiveSetDefinition
 			for (int i = 0; i < this.Objectives.Length; i++)
 			{
 				QuestObjectiveDefinition questObjectiveDefinition = this.Objectives[i];
-				if (((object)questObjectiveDefinition.Name).Equals((object)name))
+				if (questObjectiveDefinition.Name.Equals(name))
 				{
 					return questObjectiveDefinition;
 				}

@@ -283,7 +283,7 @@ public class QuestObjectiveSetExecutable : ISerializable
 					progressDone = questObjectiveExecutable.Progression.CurrentProgress - questObjectiveExecutable.Progression.ProgressStartValue;
 				}
 				// IsValid ensures end != start, so this cannot divide by zero.
-				objectiveProgress = (float)progressDone / (float)(questObjectiveExecutable.Progression.ProgressEndValue - questObjectiveExecutable.Progression.ProgressStartValue);
+				objectiveProgress = progressDone / (float)(questObjectiveExecutable.Progression.ProgressEndValue - questObjectiveExecutable.Progression.ProgressStartValue);
 			}
 			else if (questObjectiveExecutable.State == QuestState.Completed)
 			{
@@ -300,7 +300,7 @@ public class QuestObjectiveSetExecutable : ISerializable
 		}
 		if (this.Objectives.Count > 0)
 		{
-			progressIndicator /= (float)this.Objectives.Count;
+			progressIndicator /= this.Objectives.Count;
 		}
 		return progressIndicator;
 	}

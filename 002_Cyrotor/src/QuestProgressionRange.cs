@@ -70,7 +70,7 @@ public class QuestProgressionRange : ISerializable
 	/// </summary>
 	public float GetCurrentProgressRatio()
 	{
-		return (this.ProgressEndValue != this.ProgressStartValue) ? ((float)(this.CurrentProgress - this.ProgressStartValue) / (float)(this.ProgressEndValue - this.ProgressStartValue)) : 0f;
+		return (this.ProgressEndValue != this.ProgressStartValue) ? ((this.CurrentProgress - this.ProgressStartValue) / (float)(this.ProgressEndValue - this.ProgressStartValue)) : 0f;
 	}
 
 	public bool TryGetProgressRatio(int empireIndex, out float ratio)
@@ -79,7 +79,7 @@ public class QuestProgressionRange : ISerializable
 		EmpireProgression empireProgression;
 		if (this.ProgressEndValue != this.ProgressStartValue && this.CurrentProgressByEmpire.TryGetValue(empireIndex, out empireProgression))
 		{
-			ratio = (float)(empireProgression.Progress - empireProgression.ProgressStart) / (float)(this.ProgressEndValue - this.ProgressStartValue);
+			ratio = (empireProgression.Progress - empireProgression.ProgressStart) / (float)(this.ProgressEndValue - this.ProgressStartValue);
 			return true;
 		}
 		return false;
@@ -134,7 +134,7 @@ public class QuestProgressionRange : ISerializable
 			return false;
 		}
 		int ownGain = this.CurrentProgressByEmpire[empireIndex].Progress - this.CurrentProgressByEmpire[empireIndex].ProgressStart;
-		participation = (float)ownGain / (float)(this.ProgressEndValue - this.ProgressStartValue);
+		participation = ownGain / (float)(this.ProgressEndValue - this.ProgressStartValue);
 		rank = 0;
 		if (this.ProgressionType == QuestProgressionType.Descending)
 		{
@@ -274,7 +274,7 @@ public class QuestProgressionRange : ISerializable
 		{
 			return 0;
 		}
-		float progressOffset = ratio * (float)(this.ProgressEndValue - this.ProgressStartValue);
+		float progressOffset = ratio * (this.ProgressEndValue - this.ProgressStartValue);
 		return (int)progressOffset.FloorTowardZero() + this.ProgressStartValue;
 	}
 

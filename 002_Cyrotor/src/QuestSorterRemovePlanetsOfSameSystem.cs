@@ -20,7 +20,7 @@ public class QuestSorterRemovePlanetsOfSameSystem
 			StarSystemNode starSystemNode = list[i].StarSystemNode;
 			for (int j = 0; j < i; j++)
 			{
-				if ((object)list[j].StarSystemNode == (object)starSystemNode)
+				if (list[j].StarSystemNode == starSystemNode)
 				{
 					list.RemoveAt(i);
 					break;

@@ -668,7 +668,7 @@ public class QuestVariable : ISerializable, ICloneable
 
     public bool IsEmpty()
     {
-        return this.Object == (object)QuestVariable.Null;
+        return this.Object == Null;
     }
 
     /// <summary>

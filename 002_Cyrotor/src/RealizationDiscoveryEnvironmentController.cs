@@ -121,9 +121,9 @@ public class RealizationDiscoveryEnvironmentController : HxFxBehaviour
 		{
 			return;
 		}
-		float left = (float)this.HorizontalMargin;
-		GUI.Label(new Rect(left, startTop, (float)width, (float)this.TitleHeight), "Available env", "Title");
-		startTop += (float)(this.TitleHeight + this.VerticalSeparator);
+		float left = this.HorizontalMargin;
+		GUI.Label(new Rect(left, startTop, width, this.TitleHeight), "Available env", "Title");
+		startTop += this.TitleHeight + this.VerticalSeparator;
 		string text = "null";
 		if (this.SunPrefabs != null && this.SunPrefabIndex >= 0 && this.SunPrefabIndex < this.SunPrefabs.Length)
 		{
@@ -136,15 +136,15 @@ public class RealizationDiscoveryEnvironmentController : HxFxBehaviour
 			text = text.Substring(value.Length);
 		}
 		// Leaves room for the two buttons. With the defaults, 270 - 40 - 10 - 8 = 212.
-		float labelWidth = (float)(width - 2 * this.PlusButtonWidth - this.HorizontalSeparator * 2 - 2 * this.HorizontalMargin);
-		GUI.Label(new Rect(left, startTop, labelWidth, (float)this.TitleHeight), text);
+		float labelWidth = width - 2 * this.PlusButtonWidth - this.HorizontalSeparator * 2 - 2 * this.HorizontalMargin;
+		GUI.Label(new Rect(left, startTop, labelWidth, this.TitleHeight), text);
 		int sunPrefabIndex = this.SunPrefabIndex;
-		if (GUI.Button(new Rect(left + labelWidth + (float)this.HorizontalSeparator, startTop, (float)this.PlusButtonWidth, (float)this.TitleHeight), "+"))
+		if (GUI.Button(new Rect(left + labelWidth + this.HorizontalSeparator, startTop, this.PlusButtonWidth, this.TitleHeight), "+"))
 		{
 			// Wraps around. "+" on the last prefab returns to 0.
 			sunPrefabIndex = (sunPrefabIndex + 1) % this.SunPrefabs.Length;
 		}
-		if (GUI.Button(new Rect(left + labelWidth + (float)(2 * this.HorizontalSeparator) + (float)this.PlusButtonWidth, startTop, (float)this.PlusButtonWidth, (float)this.TitleHeight), "-"))
+		if (GUI.Button(new Rect(left + labelWidth + 2 * this.HorizontalSeparator + this.PlusButtonWidth, startTop, this.PlusButtonWidth, this.TitleHeight), "-"))
 		{
 			// Adding Length keeps the operand non-negative, so "-" on index 0 gives Length - 1
 			// rather than -1.
@@ -162,18 +162,18 @@ public class RealizationDiscoveryEnvironmentController : HxFxBehaviour
 				};
 			}
 		}
-		startTop += (float)(this.TitleHeight + this.VerticalSeparator);
-		float scrollHeight = (float)(this.LineHeight + this.VerticalSeparator) * (float)this.availableSequenceDefinitions.Count;
-		this.entitiesScrollPosition = GUI.BeginScrollView(new Rect(left, startTop, (float)(width - 2), scrollHeight), this.entitiesScrollPosition, new Rect(left, startTop, (float)(width - 16), (float)(this.availableSequenceDefinitions.Count * this.LineHeight)));
+		startTop += this.TitleHeight + this.VerticalSeparator;
+		float scrollHeight = (this.LineHeight + this.VerticalSeparator) * (float)this.availableSequenceDefinitions.Count;
+		this.entitiesScrollPosition = GUI.BeginScrollView(new Rect(left, startTop, width - 2, scrollHeight), this.entitiesScrollPosition, new Rect(left, startTop, width - 16, this.availableSequenceDefinitions.Count * this.LineHeight));
 		float lineTop = startTop;
 		SystemDiscoverySequenceDefinition next = this.selectedSequenceDefinition;
 		for (int i = 0; i < this.availableSequenceDefinitions.Count; i++)
 		{
-			if (GUI.Button(new Rect(left, lineTop, (float)(width - this.HorizontalMargin * 2), (float)this.LineHeight), (string)this.availableSequenceDefinitions[i].Name))
+			if (GUI.Button(new Rect(left, lineTop, width - this.HorizontalMargin * 2, this.LineHeight), (string)this.availableSequenceDefinitions[i].Name))
 			{
 				next = this.availableSequenceDefinitions[i];
 			}
-			lineTop += (float)(this.LineHeight + this.VerticalSeparator);
+			lineTop += this.LineHeight + this.VerticalSeparator;
 		}
 		// Clicking the row that is already selected leaves next unchanged and triggers no rebuild.
 		if (next != this.selectedSequenceDefinition)
@@ -184,7 +184,7 @@ public class RealizationDiscoveryEnvironmentController : HxFxBehaviour
 				this.RefreshEnvironment();
 			};
 		}
-		startTop = lineTop + (float)this.VerticalSeparator;
+		startTop = lineTop + this.VerticalSeparator;
 		GUI.EndScrollView();
 	}
 

@@ -121,7 +121,7 @@ public class RealizationEventController : MonoBehaviour
 				{
 					// Rows are 20 high in an 80-high view. Ten squadrons give 200 units of
 					// content, with about four rows visible at once.
-					this.squadronsScrollPosition = GUI.BeginScrollView(new Rect(left, top, width - 2f, 80f), this.squadronsScrollPosition, new Rect(left, top, width - 16f, (float)this.squadrons.Count * 20f));
+					this.squadronsScrollPosition = GUI.BeginScrollView(new Rect(left, top, width - 2f, 80f), this.squadronsScrollPosition, new Rect(left, top, width - 16f, this.squadrons.Count * 20f));
 					float rowTop = top;
 					int newSelectedIndex = this.selectedSquadronIndex;
 					for (int i = 0; i < this.squadrons.Count; i++)
@@ -288,7 +288,7 @@ public class RealizationEventController : MonoBehaviour
 				top += 50f;
 				if (this.flotillas.Count > 0)
 				{
-					this.flotillasScrollPosition = GUI.BeginScrollView(new Rect(left, top, width - 2f, 80f), this.flotillasScrollPosition, new Rect(left, top, width - 16f, (float)this.flotillas.Count * 20f));
+					this.flotillasScrollPosition = GUI.BeginScrollView(new Rect(left, top, width - 2f, 80f), this.flotillasScrollPosition, new Rect(left, top, width - 16f, this.flotillas.Count * 20f));
 					float rowTop = top;
 					int newSelectedIndex = this.selectedFlotillaIndex;
 					for (int i = 0; i < this.flotillas.Count; i++)
@@ -472,7 +472,7 @@ public class RealizationEventController : MonoBehaviour
 			top += 50f;
 			if (this.ships.Count != 0)
 			{
-				this.shipsScrollPosition = GUI.BeginScrollView(new Rect(left, top, width - 2f, 120f), this.shipsScrollPosition, new Rect(left, top, width - 16f, (float)this.ships.Count * 20f));
+				this.shipsScrollPosition = GUI.BeginScrollView(new Rect(left, top, width - 2f, 120f), this.shipsScrollPosition, new Rect(left, top, width - 16f, this.ships.Count * 20f));
 				float rowTop = top;
 				int newSelectedIndex = this.selectedShipIndex;
 				for (int i = 0; i < this.ships.Count; i++)
@@ -569,7 +569,7 @@ public class RealizationEventController : MonoBehaviour
 		top += 25f;
 		if (this.selectedShipSubEntitiesByType.ContainsKey(encounterEntityType))
 		{
-			this.entitiesScrollPosition = GUI.BeginScrollView(new Rect(left, top, width - 2f, 140f), this.entitiesScrollPosition, new Rect(left, top, width - 16f, (float)this.selectedShipSubEntitiesByType[encounterEntityType].Count * 20f));
+			this.entitiesScrollPosition = GUI.BeginScrollView(new Rect(left, top, width - 2f, 140f), this.entitiesScrollPosition, new Rect(left, top, width - 16f, this.selectedShipSubEntitiesByType[encounterEntityType].Count * 20f));
 			float rowTop = top;
 			int newSelectedIndex = this.selectedSubEntityIndex;
 			for (int i = 0; i < this.selectedShipSubEntitiesByType[encounterEntityType].Count; i++)

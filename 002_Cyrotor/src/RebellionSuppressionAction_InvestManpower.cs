@@ -26,7 +26,7 @@ public class RebellionSuppressionAction_InvestManpower : RebellionSuppressionAct
         // The cost is rounded to whole manpower before it is posted. For example, 12.6 posts -13.
         // CanAffordCost compares the unrounded cost.
         int value = UnityEngine.Mathf.RoundToInt(this.GetCost());
-        var orderTransferResource = new OrderTransferResource(this.StarSystem.Empire.Index, ResourceName, (float)-value);
+        var orderTransferResource = new OrderTransferResource(this.StarSystem.Empire.Index, ResourceName, -value);
         IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
         service.ActivePlayerController.PostOrder(orderTransferResource);
     }

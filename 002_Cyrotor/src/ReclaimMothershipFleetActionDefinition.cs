@@ -63,7 +63,7 @@ public class ReclaimMothershipFleetActionDefinition : FleetActionDefinition
 	/// </summary>
 	public int GetDuration(Empire empire)
 	{
-		return (int)Math.Ceiling((double)((float)this.Duration * empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier)));
+		return (int)Math.Ceiling((double)(this.Duration * empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier)));
 	}
 
 	/// <summary>
@@ -80,7 +80,7 @@ public class ReclaimMothershipFleetActionDefinition : FleetActionDefinition
 		Game.Assert(fleet.Position.IsInOrbit, "Fleet shouldn't be moving");
 		// Looks the node up by the fleet's node index; CheckInitiator above already required the
 		// fleet to be in orbit.
-		GameNode gameNode = Gui.Game.Galaxy.GameNodes[(int)fleet.Position.NodePosition.NodeIndex];
+		GameNode gameNode = Gui.Game.Galaxy.GameNodes[fleet.Position.NodePosition.NodeIndex];
 		Game.AssertNotNull(gameNode);
 		if (!gameNode.HasWreckedMotherships)
 		{

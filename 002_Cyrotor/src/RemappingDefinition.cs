@@ -132,7 +132,7 @@ public class RemappingDefinition : DatatableElement
 					{
 						Color32 color32 = pixels[i];
 						color32.a = color32.r;
-						color32.b = (color32.r = (byte)0);
+						color32.b = (color32.r = 0);
 						pixels[i] = color32;
 					}
 					texture.SetPixels32(pixels);

@@ -202,7 +202,7 @@ public class ResearchStatusSidePanel : SidePanel
 					// > 0 it is pulled back half a gap so it sits between two items. Example:
 					// margin 2, slot 2, spacing 4, width 60, marker 6, which gives 2 + 8 + 120 - 3
 					// - 2 = 125.
-					float markerX = this.ResearchQueue.HorizontalMargin + (float)targetSlot * this.ResearchQueue.HorizontalSpacing + (float)targetSlot * width + this.ResearchQueueSW.VirtualArea.X;
+					float markerX = this.ResearchQueue.HorizontalMargin + targetSlot * this.ResearchQueue.HorizontalSpacing + targetSlot * width + this.ResearchQueueSW.VirtualArea.X;
 					markerX -= this.InsertionMarker.Width * 0.5f;
 					if (targetSlot > 0)
 					{
@@ -249,7 +249,7 @@ public class ResearchStatusSidePanel : SidePanel
 
 	private void RefreshScienceInfo()
 	{
-		string symbolString = Gui.GetSymbolString((StaticString)SimulationProperties.Empire.EmpireResearch, true, false);
+		string symbolString = Gui.GetSymbolString(SimulationProperties.Empire.EmpireResearch, true, false);
 		this.NetScienceLabel.Text = string.Format("{0} {1}[blue-gray]/[turn]", this.InspectedEmpire.GetPropertyValue(SimulationProperties.Empire.NetEmpireResearch).ToString(0, false, false), symbolString);
 		GuiSimulationProperty guiSimulationProperty = new GuiSimulationProperty(SimulationProperties.Empire.NetEmpireResearch);
 		this.NetScienceTooltip.Class = guiSimulationProperty.TooltipClass;

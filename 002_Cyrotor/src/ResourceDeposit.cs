@@ -15,7 +15,7 @@ public class ResourceDeposit : SimulationObjectWrapper, ISerializable
     /// The index only feeds the object name, so index 3 gives "ResourceDeposit#3".
     /// </summary>
     public ResourceDeposit(Planet planet, ResourceDepositDefinition depositDefinition, int index)
-      : base((StaticString)("ResourceDeposit#" + (object)index))
+      : base((StaticString)("ResourceDeposit#" + index))
     {
         if (planet == null)
             throw new ArgumentNullException("planet");
@@ -89,6 +89,6 @@ public class ResourceDeposit : SimulationObjectWrapper, ISerializable
 
     public void Release()
     {
-        this.Planet = (Planet)null;
+        this.Planet = null;
     }
 }

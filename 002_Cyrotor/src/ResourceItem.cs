@@ -137,8 +137,8 @@ public class ResourceItem : GuiBehaviour
             int decimals = chosenDecimals;
             // This floors to that many decimals. With 1 decimal, 7.46 becomes 74.6, then 74, then 7.4.
             // Floor rounds negatives down, so -0.35 becomes -0.4.
-            float scale = Mathf.Pow(10f, (float)decimals);
-            flooredStock *= Mathf.Pow(10f, (float)decimals);
+            float scale = Mathf.Pow(10f, decimals);
+            flooredStock *= Mathf.Pow(10f, decimals);
             flooredStock = Mathf.Floor(flooredStock);
             flooredStock /= scale;
             this.StockLabelGuiValueField.ValueDecimals = decimals;
@@ -239,7 +239,7 @@ public class ResourceItem : GuiBehaviour
             return;
         }
         int sign = (!Input.GetKey(KeyCode.LeftControl)) ? 1 : -1;
-        Order order = new OrderTransferResource(Gui.PlayerEmpire.Index, this.GuiLocatedResource.Name, 10f * (float)sign);
+        Order order = new OrderTransferResource(Gui.PlayerEmpire.Index, this.GuiLocatedResource.Name, 10f * sign);
         Gui.GetActivePlayerController().PostOrder(order);
     }
 
@@ -251,7 +251,7 @@ public class ResourceItem : GuiBehaviour
         }
         // Same rule as a single click, but the step is 90.
         int sign = (!Input.GetKey(KeyCode.LeftControl)) ? 1 : -1;
-        Order order = new OrderTransferResource(Gui.PlayerEmpire.Index, this.GuiLocatedResource.Name, 90f * (float)sign);
+        Order order = new OrderTransferResource(Gui.PlayerEmpire.Index, this.GuiLocatedResource.Name, 90f * sign);
         Gui.GetActivePlayerController().PostOrder(order);
     }
 

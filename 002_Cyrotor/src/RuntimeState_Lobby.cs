@@ -300,7 +300,7 @@ public class RuntimeState_Lobby : RuntimeState
             }
             else
             {
-                ((Cyrotor.Unity.Gui.IGuiService)Gui.GuiService).ShowWindow<NewGameScreen>(false);
+                Gui.GuiService.ShowWindow<NewGameScreen>(false);
             }
 		}
 	}

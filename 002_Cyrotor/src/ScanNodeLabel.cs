@@ -402,7 +402,7 @@ public class ScanNodeLabel : GuiBehaviour
         base.Awake();
         // Modifiers are collected once. Child modifiers added after Awake are not reset or
         // animated.
-        this.metaModifiers = (LabelMetaModifier[])base.GetComponentsInChildren<LabelMetaModifier>();
+        this.metaModifiers = base.GetComponentsInChildren<LabelMetaModifier>();
        
     }
 
@@ -454,11 +454,11 @@ public class ScanNodeLabel : GuiBehaviour
         // Width is the text width plus the label's margins and offsets, clamped to the provider's
         // range. Example: text 80 with margins 4+4 and offsets 2+2 gives 92, then that is clamped.
         float width = this.NameLabel.Font.ComputeTextWidth(this.GameNode.LocalizedName, this.NameLabel.UsedSize, this.NameLabel.ForceCaps, false);
-        width += ((AgePrimitive)this.NameLabel).AgeTransform.PixelMarginLeft + ((AgePrimitive)this.NameLabel).AgeTransform.PixelMarginRight + ((AgePrimitive)this.NameLabel).AgeTransform.PixelOffsetLeft
-                                                                          + ((AgePrimitive)this.NameLabel).AgeTransform.PixelOffsetRight;
+        width += this.NameLabel.AgeTransform.PixelMarginLeft + this.NameLabel.AgeTransform.PixelMarginRight + this.NameLabel.AgeTransform.PixelOffsetLeft
+                                                                          + this.NameLabel.AgeTransform.PixelOffsetRight;
         width = UnityEngine.Mathf.Clamp(width, this.StarLabelInfoProvider.RealMinimumLabelWidth, this.StarLabelInfoProvider.RealMaximumLabelWidth);
 
-        ((AgePrimitive)this.NameLabel).AgeTransform.Width = width;
+        this.NameLabel.AgeTransform.Width = width;
     }
 
     /// <summary>
@@ -484,22 +484,22 @@ public class ScanNodeLabel : GuiBehaviour
         {
             this.NameLabel.Text = "???";
         }
-        ((AgePrimitive)this.NameLabel).AgeTransform.CenterOnParentHorizontally();
-        ((AgePrimitive)this.NameLabel).AgeTransform.CenterOnParentVertically();
+        this.NameLabel.AgeTransform.CenterOnParentHorizontally();
+        this.NameLabel.AgeTransform.CenterOnParentVertically();
 
         switch (ownerShip)
         {
             case ScanNodeOwnership.Own:
-                ((AgePrimitive)this.RelationBar).TintColor = this.StarLabelInfoProvider.OwnedSystemColorProperty;
+                this.RelationBar.TintColor = this.StarLabelInfoProvider.OwnedSystemColorProperty;
                 break;
             case ScanNodeOwnership.Ally:
-                ((AgePrimitive)this.RelationBar).TintColor = this.StarLabelInfoProvider.AlliedSystemColorProperty;
+                this.RelationBar.TintColor = this.StarLabelInfoProvider.AlliedSystemColorProperty;
                 break;
             case ScanNodeOwnership.Neutral:
-                ((AgePrimitive)this.RelationBar).TintColor = this.StarLabelInfoProvider.NeutralSystemColorProperty;
+                this.RelationBar.TintColor = this.StarLabelInfoProvider.NeutralSystemColorProperty;
                 break;
             case ScanNodeOwnership.Enemy:
-                ((AgePrimitive)this.RelationBar).TintColor = this.StarLabelInfoProvider.EnemySystemColorProperty;
+                this.RelationBar.TintColor = this.StarLabelInfoProvider.EnemySystemColorProperty;
                 break;
         }
     }

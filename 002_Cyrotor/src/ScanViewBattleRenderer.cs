@@ -1258,17 +1258,17 @@ public class ScanViewBattleRenderer : GalaxyViewTechniqueAncillary, IGraphicsSer
                     // The 16-bit curve index is split across two bytes, low byte in b and high
                     // byte in a. For example, curve 300 gives b = 44 and a = 1.
                     gropupAndIndex.b = (byte)(curveIndex & 255);
-                    gropupAndIndex.a = (byte)(((int)curveIndex & 65280) >> 8);
+                    gropupAndIndex.a = (byte)((curveIndex & 65280) >> 8);
 
                     // The arguments go in the order start point, start handle, end point, end
                     // handle. That is why indices 3k+3 and 3k+2 are swapped relative to the point
                     // list. TrajectoryCurve reads them back as Position0, Handle0, Position1 and
                     // Handle1.
                     CurvedLineToRender curvedLine = this.curvedLineRenderer.CreateLine(
-                                                  encounterFlotilla.Trajectory.BezierPath.RefinedControlPoints[(int)(3 * curveIndex + 0)],
-                                                  encounterFlotilla.Trajectory.BezierPath.RefinedControlPoints[(int)(3 * curveIndex + 1)],
-                                                  encounterFlotilla.Trajectory.BezierPath.RefinedControlPoints[(int)(3 * curveIndex + 3)],
-                                                  encounterFlotilla.Trajectory.BezierPath.RefinedControlPoints[(int)(3 * curveIndex + 2)],
+                                                  encounterFlotilla.Trajectory.BezierPath.RefinedControlPoints[3 * curveIndex + 0],
+                                                  encounterFlotilla.Trajectory.BezierPath.RefinedControlPoints[3 * curveIndex + 1],
+                                                  encounterFlotilla.Trajectory.BezierPath.RefinedControlPoints[3 * curveIndex + 3],
+                                                  encounterFlotilla.Trajectory.BezierPath.RefinedControlPoints[3 * curveIndex + 2],
                                                   1.0f,
                                                   gropupAndIndex,
                                                   targetId,

@@ -18,7 +18,7 @@ public class ScanViewCaptionGroupGuiElement : GuiElement
 		{
 			for (int i = 0; i < this.ScanViewCaptionItemGuiElements.Length; i++)
 			{
-				if (((GuiElement)this.ScanViewCaptionItemGuiElements[i]).Name == name)
+				if (this.ScanViewCaptionItemGuiElements[i].Name == name)
 				{
 					return this.ScanViewCaptionItemGuiElements[i];
 				}

@@ -10,8 +10,8 @@ public class ScanViewCaptionItem : GuiBehaviour
 		this.Icon.Image = texture2D;
 		// Both sides come from the texture width times upscale factor / 1.5. For example, a
 		// 32-pixel texture at factor 1.5 is drawn 32 by 32.
-		this.Icon.AgeTransform.Width = (float)texture2D.width * (AgeUtils.CurrentUpscaleFactor() / 1.5f);
-		this.Icon.AgeTransform.Height = (float)texture2D.width * (AgeUtils.CurrentUpscaleFactor() / 1.5f);
+		this.Icon.AgeTransform.Width = texture2D.width * (AgeUtils.CurrentUpscaleFactor() / 1.5f);
+		this.Icon.AgeTransform.Height = texture2D.width * (AgeUtils.CurrentUpscaleFactor() / 1.5f);
 		this.Icon.AgeTransform.CenterOnParentHorizontally();
 		this.Icon.AgeTransform.CenterOnParentVertically();
 		this.Icon.TintColor = captionItemGuiElement.Color;

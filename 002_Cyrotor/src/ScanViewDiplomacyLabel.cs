@@ -238,7 +238,7 @@ public class ScanViewDiplomacyLabel : GuiPanel
 				return;
 			}
 
-			this.VisibilityLayer = (EntityVisibility.Layer)this.GameNode.Visibility[lookingEmpire];
+			this.VisibilityLayer = this.GameNode.Visibility[lookingEmpire];
 			this.ExplorationState = this.GameNode.Exploration[lookingEmpire];
 			// A label is shown only when the node is at least Uncharted and its layer is Known,
 			// Visible or Exposed. Showing replays the current layer, because hiding reset the

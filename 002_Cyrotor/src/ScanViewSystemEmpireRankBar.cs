@@ -18,7 +18,7 @@ public class ScanViewSystemEmpireRankBar : GuiBehaviour
         });
         // rank counts the player's other systems with a higher value, so 0 is best. Rank 1 of 4
         // gives 0.25. With no other systems the bar is full (1).
-        float rankFraction = (maxValue <= 0) ? 1f : ((float)rank / (float)maxValue);
+        float rankFraction = (maxValue <= 0) ? 1f : (rank / (float)maxValue);
         // Reset to 100 before being read as the animation start, so every refresh animates from
         // the same point.
         this.RankAnimation.AgeTransform.PercentTop = 100f;

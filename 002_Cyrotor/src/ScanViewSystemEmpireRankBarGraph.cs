@@ -66,7 +66,7 @@ public class ScanViewSystemEmpireRankBarGraph : GuiBehaviour
         }
         // The axis runs from 0 to the number of other systems. Graph visibility comes from Setup's
         // result.
-        base.AgeTransform.Visible = this.OrdinateAxis.Setup(0f, (float)otherSystemCount);
+        base.AgeTransform.Visible = this.OrdinateAxis.Setup(0f, otherSystemCount);
     }
 
     public void Unbind()

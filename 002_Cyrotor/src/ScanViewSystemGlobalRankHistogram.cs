@@ -111,7 +111,7 @@ public class ScanViewSystemGlobalRankHistogram : GuiBehaviour
 		{
 			ordinateMax = Mathf.Max(ordinateMax, this.knownSystemsHistory[i]);
 		}
-		if (turnCount <= 0 || !this.AbscisseAxis.Setup(0f, (float)turnCount) || !this.OrdinateAxis.Setup(ordinateMin, ordinateMax))
+		if (turnCount <= 0 || !this.AbscisseAxis.Setup(0f, turnCount) || !this.OrdinateAxis.Setup(ordinateMin, ordinateMax))
 		{
 			this.AbscisseAxis.Reset();
 			this.OrdinateAxis.Reset();
@@ -130,7 +130,7 @@ public class ScanViewSystemGlobalRankHistogram : GuiBehaviour
 		this.KnownEmpiresHistogram.Resize(turn + 1);
 		for (int i = 0; i <= turn; i++)
 		{
-			this.KnownEmpiresHistogram.Points[i].x = (float)i / (float)turn;
+			this.KnownEmpiresHistogram.Points[i].x = i / (float)turn;
 			this.KnownEmpiresHistogram.Points[i].y = 1f;
 		}
 		this.KnownEmpiresHistogram.ApplyPoints(turn + 1, 0f);
@@ -155,7 +155,7 @@ public class ScanViewSystemGlobalRankHistogram : GuiBehaviour
 			{
 				// x is offset by the discovery turn so the rank line starts at the turn the system
 				// first has a rank.
-				this.GlobalRankHistogram.Points[i].x = (float)(this.systemDiscoveryTurn + i) / (float)turnCount;
+				this.GlobalRankHistogram.Points[i].x = (this.systemDiscoveryTurn + i) / (float)turnCount;
 				this.GlobalRankHistogram.Points[i].y = 1f;
 			}
 			this.GlobalRankHistogram.ApplyPoints(array.Length, 0f);

@@ -96,7 +96,7 @@ public class ScanViewSystemOverviewInfoPanel : GuiPanel
 		// Screen y counts up from the bottom. It is flipped to top-down and made relative to this
 		// panel. For example, height 1080 and y 300 give 780 before the offset.
 		Vector2 position = Gui.GetCamera().WorldToScreenPoint(colonizedStarSystem.GalaxyPosition);
-		position.y = (float)Screen.height - position.y;
+		position.y = Screen.height - position.y;
 		position.x -= base.AgeTransform.X;
 		position.y -= base.AgeTransform.Y;
 		this.NameUnderline.SetPointPositionAt(this.NameUnderline.PointCount - 1, position);

@@ -92,7 +92,7 @@ public class SectionPatternDefinition_Eight : SectionPatternDefinition
 		int nextIndex = this.CoreSection.Index + 1;
 		// Each sector spans 45°. The first runs from 337.5 to 22.5, so it is centred on 0. The
 		// second runs from 22.5 to 67.5, and the last from 292.5 to 337.5.
-		float sectorSpan = 360f / (float)this.Sections.Length;
+		float sectorSpan = 360f / this.Sections.Length;
 		float angleMin = 360f - sectorSpan / 2f;
 		float angleMax = sectorSpan / 2f;
 		for (int i = 0; i < this.Sections.Length; i++)

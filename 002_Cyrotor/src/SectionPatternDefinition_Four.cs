@@ -92,7 +92,7 @@ public class SectionPatternDefinition_Four : SectionPatternDefinition
 		int sectionIndex = this.CoreSection.Index + 1;
 		// Each sector spans 90°. The sectors are 315..45 (wrapping through 0), 45..135, 135..225
 		// and 225..315. An angle of -170 becomes 190, which falls in the third.
-		float sectorSpan = 360f / (float)this.Sections.Length;
+		float sectorSpan = 360f / this.Sections.Length;
 		float angleMin = 360f - sectorSpan / 2f;
 		float angleMax = sectorSpan / 2f;
 		for (int i = 0; i < this.Sections.Length; i++)

@@ -988,7 +988,7 @@ public partial class Senate : SimulationObjectWrapper, ISenatePasses, IRepresent
 			if (candidate.ExperienceGain != 0)
 			{
 				StaticString experience = candidate.Politics.ExperiencePropertyName;
-				base.SetPropertyBaseValue(experience, base.GetPropertyBaseValue(experience) + (float)candidate.ExperienceGain);
+				base.SetPropertyBaseValue(experience, base.GetPropertyBaseValue(experience) + candidate.ExperienceGain);
 			}
 		}
 		this.LastElectionSnapshot.ParseElectionResult(electionResult);

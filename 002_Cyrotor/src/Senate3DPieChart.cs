@@ -403,7 +403,7 @@ public class Senate3DPieChart : MonoBehaviour
 				properties.SetFloat("_PieStartAngle", sector.StartAngle);
 				properties.SetFloat("_PieEndAngle", sector.EndAngle);
 				properties.SetFloat("_PieElevation", sector.Elevation);
-				properties.SetFloat("_PolygonVertexCount", (float)vertexCount);
+				properties.SetFloat("_PolygonVertexCount", vertexCount);
 				properties.SetVector("_PieViewport", vec);
 				properties.SetColor("_PieColors", sector.EncodedColorIndexes);
 				properties.SetColor("_PieAngleIndexes", sector.EncodedAngleIndexes);

@@ -317,7 +317,7 @@ public class SenateScreen : GuiScreen, IGameplayLockedScreen
 			this.governmentTypeSidePanel.Bind(this.Senate);
 			this.nextElectionSidePanel.Bind(this.Senate);
 			this.supportHistorySidePanel.Bind(this.Senate);
-			this.PoliticalAssemblyPanel.Bind(this.Senate, (GuiWindow)this);
+			this.PoliticalAssemblyPanel.Bind(this.Senate, this);
 			this.SenatorsPanel.Bind(this.Senate);
 			this.ActiveLawsPanel.Bind(this.Senate);
 			this.PopulationCensusPanel.Bind(this.InspectedEmpire);

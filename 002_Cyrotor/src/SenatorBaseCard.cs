@@ -62,7 +62,7 @@ public class SenatorBaseCard : GuiBehaviour
 		}
 		list.Sort();
 		// Needs at least one law definition, because Last throws on an empty list.
-		float highestThreshold = (float)list.Last<int>();
+		float highestThreshold = list.Last<int>();
 		// One marker per gap between consecutive thresholds.
 		group.ReserveChildren(list.Count - 1, markerPrefab, "PoliticsExperienceMarker");
 		// Hidden with fewer than two thresholds or a highest threshold of zero, which also keeps
@@ -73,8 +73,8 @@ public class SenatorBaseCard : GuiBehaviour
 			for (int j = 0; j < list.Count - 1; j++)
 			{
 				AgeTransform ageTransform = group.Children[j];
-				float markerStart = (float)list[j];
-				float markerEnd = (float)list[j + 1];
+				float markerStart = list[j];
+				float markerEnd = list[j + 1];
 				ageTransform.PercentLeft = markerStart / highestThreshold * 100f;
 				ageTransform.PercentRight = markerEnd / highestThreshold * 100f;
 			}
@@ -87,7 +87,7 @@ public class SenatorBaseCard : GuiBehaviour
 	/// </summary>
 	public static void FormatSupportMarkers(AgeTransform[] supportMarkers)
 	{
-		SenateScreen window = ((IGuiService)Gui.GuiService).GetWindow<SenateScreen>(true);
+		SenateScreen window = Gui.GuiService.GetWindow<SenateScreen>(true);
 		float[] supportThresholds = window.SupportThresholds;
 		Gui.Assert(supportThresholds != null);
 		Gui.Assert(supportThresholds.Length == supportMarkers.Length);

@@ -109,8 +109,8 @@ public class SenatorCard : SenatorBaseCard
 			}
 			base.AgeTransform.Enable = false;
 			this.MainGroup.Visible = false;
-			float imageWidth = (float)agePrimitiveImage.Image.width;
-			float imageHeight = (float)agePrimitiveImage.Image.height;
+			float imageWidth = agePrimitiveImage.Image.width;
+			float imageHeight = agePrimitiveImage.Image.height;
 			// The icon is sized from its texture times the upscale factor divided by 1.5, then
 			// offset by half its size to centre it. For example, 64 px at factor 1.5 gives width
 			// 64 and offset -32.

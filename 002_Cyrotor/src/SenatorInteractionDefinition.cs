@@ -82,8 +82,8 @@ public abstract class SenatorInteractionDefinition : DatatableElement, IPrerequi
             primeSenatorSupporters += colonizedStarSystem.GetPopulationCountByPolitics(senate.PrimeSenator.Politics);
             totalPopulation += colonizedStarSystem.PopulationCount;
         }
-        float senatorPopulationPoliticsSupport = (float)senatorSupporters / (float)totalPopulation;
-        float primeSenatorPopulationPoliticsSupport = (float)primeSenatorSupporters / (float)totalPopulation;
+        float senatorPopulationPoliticsSupport = senatorSupporters / (float)totalPopulation;
+        float primeSenatorPopulationPoliticsSupport = primeSenatorSupporters / (float)totalPopulation;
         lock (SenatorInteractionDefinition.InteractionCostInterpretercontext)
         {
             SenatorInteractionDefinition.InteractionCostInterpretercontext.Clear();

@@ -31,7 +31,7 @@ public class SenatorInteractionDefinition_Assassinate : SenatorInteractionDefini
         for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
         {
             ColonizedStarSystem colonizedStarSystem = agency.ColonizedStarSystems[i];
-            float politicsShare = (float)colonizedStarSystem.GetPopulationCountByPolitics(targetedSenator.Politics) / (float)colonizedStarSystem.PopulationCount;
+            float politicsShare = colonizedStarSystem.GetPopulationCountByPolitics(targetedSenator.Politics) / (float)colonizedStarSystem.PopulationCount;
             Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)System.DateTime.Now.Ticks);
             if ((float)random.NextDouble() <= politicsShare)
             {
@@ -61,7 +61,7 @@ public class SenatorInteractionDefinition_Assassinate : SenatorInteractionDefini
         float removedSupport = targetedSenator.GetPropertyValue(SimulationProperties.Senator.Support);
         senate.RemoveSenator(targetedSenator, true);
         // Count is read after removal, so only the remaining senators share the support.
-        float supportShare = removedSupport / (float)senate.Senators.Count;
+        float supportShare = removedSupport / senate.Senators.Count;
         foreach (Senator senator in senate.Senators)
         {
             senator.SetPropertyBaseValue(SimulationProperties.Senator.Support, senator.GetPropertyValue(SimulationProperties.Senator.Support) + supportShare);

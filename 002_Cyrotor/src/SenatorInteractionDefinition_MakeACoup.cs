@@ -33,7 +33,7 @@ public class SenatorInteractionDefinition_MakeACoup : SenatorInteractionDefiniti
         for (int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
         {
             ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior.ColonizedStarSystems[i];
-            float primeSenatorShare = (float)colonizedStarSystem.GetPopulationCountByPolitics(senate.PrimeSenator.Politics) / (float)colonizedStarSystem.PopulationCount;
+            float primeSenatorShare = colonizedStarSystem.GetPopulationCountByPolitics(senate.PrimeSenator.Politics) / (float)colonizedStarSystem.PopulationCount;
             Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)System.DateTime.Now.Ticks);
             if ((float)random.NextDouble() <= primeSenatorShare)
             {

@@ -251,7 +251,7 @@ public class ServerEncounterController : IDisposable
 			{
 				this.Simulation.PhaseDurationPerFrame = ServerEncounterController.phaseDurationPerFrameAuto;
 				// Phase durations are summed here for each phase run.
-				this.accumulatedPhasesDuration += (double)encounterPhases[this.currentPhaseIndex].Duration;
+				this.accumulatedPhasesDuration += encounterPhases[this.currentPhaseIndex].Duration;
 				this.CurrentPhaseReport = new EncounterPhaseReport(this.currentPhaseIndex);
 				bool lastPhase = this.currentPhaseIndex == encounterPhases.Length - 1;
 				if (this.currentPhaseIndex == 0)

@@ -392,7 +392,7 @@ public class ServerGroundBattle : ISerializable, IDisposable
 			this.BattleReport.OpponentTotalManPowers[i] = this.SpawnReport.OpponentTotalManPowers[i];
 			// The limit is the empire's per-turn maximum plus the system's bonus for that
 			// opponent. The property name is a format string filled with the opponent name.
-			this.BattleReport.OpponentManPowerLimits[i] = ((SimulationObjectWrapper)opponentEmpires[i]).GetPropertyValue(SimulationProperties.Empire.MaximumManpowerPerGroundBattleTurn);
+			this.BattleReport.OpponentManPowerLimits[i] = opponentEmpires[i].GetPropertyValue(SimulationProperties.Empire.MaximumManpowerPerGroundBattleTurn);
 			this.BattleReport.OpponentManPowerLimits[i] += colonizedStarSystem.GetPropertyValue(string.Format(SimulationProperties.StarSystem.GroundBattleOpponentManpowerLimitBonus, opponentNames[i]));
 			this.BattleReport.OpponentInitPopulationManPowers[i] = this.opponentPopulationManpower[i];
 			this.BattleReport.OpponentTroopTypeInitCounts[i].Array = new int[troopTypeNames.Length];
@@ -451,7 +451,7 @@ public class ServerGroundBattle : ISerializable, IDisposable
 			// 403 keeps the total handed to TransferPopulation within what availablePopulations
 			// holds.
 			permanentConversionCount = Mathf.Min(permanentConversionCount, remainingPopulationCount);
-			permanentConversionManpower = (float)permanentConversionCount * permanentConversionRate;
+			permanentConversionManpower = permanentConversionCount * permanentConversionRate;
 			// Conversion manpower is added after the limit has been applied, so converted
 			// population is not capped by OpponentManPowerLimits.
 			this.BattleReport.OpponentInitManPowers[defenderIndex] += permanentConversionManpower;
@@ -466,7 +466,7 @@ public class ServerGroundBattle : ISerializable, IDisposable
 			float temporaryConversionRate = colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationToManpowerTemporaryConversionRate);
 			int temporaryConversionCount = (int)colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattlePopulationTemporaryConversionCount);
 			temporaryConversionCount = Mathf.Min(temporaryConversionCount, remainingPopulationCount);
-			temporaryConversionManpower = (float)temporaryConversionCount * temporaryConversionRate;
+			temporaryConversionManpower = temporaryConversionCount * temporaryConversionRate;
 			this.BattleReport.OpponentInitManPowers[defenderIndex] += temporaryConversionManpower;
 			this.BattleReport.OpponentInitPopulationManPowers[defenderIndex] += temporaryConversionManpower;
 			this.opponentTotalManpower[defenderIndex] += temporaryConversionManpower;
@@ -515,7 +515,7 @@ public class ServerGroundBattle : ISerializable, IDisposable
 				int troopCount = this.BattleReport.OpponentTroopTypeInitCounts[attackerIndex].Array[troopTypeIndex];
 				// The attacker's pre-bombardment troop counts raise the chance. Each troop adds
 				// its type's bonus to the system's base probability.
-				improvementDestructionProbability += (float)troopCount * this.GetEmpireTroopTypePropertyValue(opponentEmpires[attackerIndex], SimulationProperties.Empire.TroopTypeImprovementDestructionProbabilityBonus, troopTypeName);
+				improvementDestructionProbability += troopCount * this.GetEmpireTroopTypePropertyValue(opponentEmpires[attackerIndex], SimulationProperties.Empire.TroopTypeImprovementDestructionProbabilityBonus, troopTypeName);
 			}
 			// The roll is evaluated before the improvement-count test, so a draw is used even when
 			// nothing can be destroyed. This keeps later draws in the same place whether or not
@@ -542,7 +542,7 @@ public class ServerGroundBattle : ISerializable, IDisposable
 			{
 				string troopTypeName = troopTypeNames[troopTypeIndex];
 				int troopCount = this.BattleReport.OpponentTroopTypeInitCounts[attackerIndex].Array[troopTypeIndex];
-				populationDestructionProbability += (float)troopCount * this.GetEmpireTroopTypePropertyValue(opponentEmpires[attackerIndex], SimulationProperties.Empire.TroopTypePopulationDestructionProbabilityBonus, troopTypeName);
+				populationDestructionProbability += troopCount * this.GetEmpireTroopTypePropertyValue(opponentEmpires[attackerIndex], SimulationProperties.Empire.TroopTypePopulationDestructionProbabilityBonus, troopTypeName);
 			}
 			if (this.RandomRange(0f, 1f, random) <= populationDestructionProbability)
 			{
@@ -600,7 +600,7 @@ public class ServerGroundBattle : ISerializable, IDisposable
 									// and target type pair, times the multiplier against the
 									// target type. Example: 4 troops rolling 5 with multiplier 1.5
 									// deal 30.
-									float inflictedDamages = (float)this.BattleReport.Rounds[round].OpponentTroopTypeInitCounts[opponentIndex].Array[troopTypeIndex] * randomRange;
+									float inflictedDamages = this.BattleReport.Rounds[round].OpponentTroopTypeInitCounts[opponentIndex].Array[troopTypeIndex] * randomRange;
 									inflictedDamages *= this.GetEmpireTroopTypePropertyValue(empire, SimulationProperties.Empire.TroopTypeDamagesMultiplierAgainstTroopType, troopType1Name, troopType2Name);
 									this.BattleReport.Rounds[round].OpponentTroopTypeInflictedDamages[opponentIndex].Array[troopTypeIndex].Array[targetTroopTypeIndex] = inflictedDamages;
 									// Damage to each target troop type is summed over every
@@ -640,7 +640,7 @@ public class ServerGroundBattle : ISerializable, IDisposable
 						// Final manpower is rebuilt from survivors times cost, so manpower that
 						// flooring left unused at 418 counts as lost. Only the last round's value
 						// is kept, because it is reset to zero at the start of each round's pass.
-						this.BattleReport.OpponentFinalManPowers[opponentIndex] += (float)this.BattleReport.Rounds[round].OpponentTroopTypeFinalCounts[opponentIndex].Array[troopTypeIndex] * manpowerCost;
+						this.BattleReport.OpponentFinalManPowers[opponentIndex] += this.BattleReport.Rounds[round].OpponentTroopTypeFinalCounts[opponentIndex].Array[troopTypeIndex] * manpowerCost;
 						if (round < this.BattleReport.RoundsCount - 1)
 						{
 							// Survivors of this round are the starting counts of the next round.
@@ -1165,7 +1165,7 @@ public class ServerGroundBattle : ISerializable, IDisposable
 
 	private float GetEmpireTroopTypePropertyValue(Empire opponentEmpire, StaticString propertyName, string troopTypeName)
 	{
-		return ((SimulationObjectWrapper)opponentEmpire).GetPropertyValue(string.Format(propertyName, troopTypeName));
+		return opponentEmpire.GetPropertyValue(string.Format(propertyName, troopTypeName));
 	}
 
 	/// <summary>
@@ -1173,7 +1173,7 @@ public class ServerGroundBattle : ISerializable, IDisposable
 	/// </summary>
 	private float GetEmpireTroopTypePropertyValue(Empire opponentEmpire, StaticString propertyName, string troopType1Name, string troopType2Name)
 	{
-		return ((SimulationObjectWrapper)opponentEmpire).GetPropertyValue(string.Format(propertyName, troopType1Name, troopType2Name));
+		return opponentEmpire.GetPropertyValue(string.Format(propertyName, troopType1Name, troopType2Name));
 	}
 
 	private void OnOrderTicketRaised(object sender, TicketRaisedEventArgs e)

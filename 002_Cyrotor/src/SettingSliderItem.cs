@@ -161,7 +161,7 @@ public class SettingSliderItem : SettingItem
 			// with MaxValue 4 maps to 3.0. Outside the slider the fraction leaves 0..1 and is
 			// clamped later.
 			float cursorFraction = (AgeManager.Instance.Cursor.x - globalPosition.xMin) / (globalPosition.xMax - globalPosition.xMin);
-			return (float)MinValue + cursorFraction * (float)(this.MaxValue - this.MinValue);
+			return MinValue + cursorFraction * (this.MaxValue - this.MinValue);
 		}
 		// A zero-width slider maps to 0, which equals MinValue.
 		return 0f;

@@ -159,7 +159,7 @@ public class Ship : SimulationObjectWrapper, ICostResolutionContext, IRankHolder
         var destructionModule = GetModuleByCategoryName(ModuleCategory.Destruction.ToString());
         if(destructionModule != null)
         {
-            destructionModule.SetPropertyBaseValue(SimulationProperties.ShipModule_Destruction.StartChargeTurn,(int)startChargeTurn);
+            destructionModule.SetPropertyBaseValue(SimulationProperties.ShipModule_Destruction.StartChargeTurn, startChargeTurn);
         }
     }
 

@@ -1503,7 +1503,7 @@ public class ShipDesign : IConstructible, ISerializable, IMedalHolder, IGameEnti
 			this.hullGuiElementCustomName = serializer.SerializeElement<string>("HullGuiElementCustomName", this.hullGuiElementCustomName);
 			this.hasCustomSkinBeenInitialized = serializer.SerializeElement<bool>("CustomSkinInitialized", this.hasCustomSkinBeenInitialized);
 		}
-		else if ((Serializer.SerializationMode)serializer.Mode == Serializer.SerializationMode.Read)
+		else if (serializer.Mode == Serializer.SerializationMode.Read)
 		{
 			this.hasCustomSkinBeenInitialized = false;
 		}
@@ -1657,7 +1657,7 @@ public class ShipDesign : IConstructible, ISerializable, IMedalHolder, IGameEnti
 			}
 		}
 
-		Assert.AreEqual((float)sourceShipDesigns.Count, (float)targetShipDesigns.Count, float.Epsilon);
+		Assert.AreEqual(sourceShipDesigns.Count, targetShipDesigns.Count, float.Epsilon);
 		for (int k = 0; k < sourceShipDesigns.Count; k++)
 		{
 			var sourceShipDesign = sourceShipDesigns[k];

@@ -64,7 +64,7 @@ public class ShipDesignRepository : GameAncillary, IShipDesignRepositoryService,
 				// again nor announced.
 				if (!this.gameEntityRepositoryService.Target.Contains(shipDesign.GUID))
 				{
-					((IRepositoryService<IGameEntity>)this.gameEntityRepositoryService.Target).Register(shipDesign);
+                    this.gameEntityRepositoryService.Target.Register(shipDesign);
 					this.OnShipDesignRepositoryChange(ShipDesignRepositoryChangeAction.Add, shipDesign);
 				}
 				i++;
@@ -162,7 +162,7 @@ public class ShipDesignRepository : GameAncillary, IShipDesignRepositoryService,
 				this.shipDesigns.Add(instance);
 				if (this.gameEntityRepositoryService.IsAlive)
 				{
-					((IRepositoryService<IGameEntity>)this.gameEntityRepositoryService.Target).Register(instance);
+                    this.gameEntityRepositoryService.Target.Register(instance);
 				}
 				this.OnShipDesignRepositoryChange(ShipDesignRepositoryChangeAction.Add, instance);
 			}
@@ -184,7 +184,7 @@ public class ShipDesignRepository : GameAncillary, IShipDesignRepositoryService,
 			{
 				if (this.gameEntityRepositoryService.IsAlive)
 				{
-					((IRepositoryService<IGameEntity>)this.gameEntityRepositoryService.Target).Unregister(instance);
+                    this.gameEntityRepositoryService.Target.Unregister(instance);
 				}
 				this.OnShipDesignRepositoryChange(ShipDesignRepositoryChangeAction.Remove, instance);
 			}

@@ -156,7 +156,7 @@ public class ShipDesignsListPanel : GuiPanel
 		if (!shipDesignModalWindow.Shown)
 		{
 			// A null design opens the modal to create a new one.
-			shipDesignModalWindow.Bind((GuiShipDesign)null, true);
+			shipDesignModalWindow.Bind(null, true);
 			Gui.GuiService.ShowWindow(shipDesignModalWindow, false);
 			IEventService service = Services.GetService<IEventService>();
 			Gui.AssertNotNull(service);

@@ -106,7 +106,7 @@ public partial class ShipsManagementPanel : GuiPanel
 	/// </summary>
 	public static void RefreshRetrofitButton(AgeControlButton retrofitButton, List<Ship> ships)
 	{
-		AgeTooltip ageTooltip = ((AgeControl)retrofitButton).AgeTransform.AgeTooltip;
+		AgeTooltip ageTooltip = retrofitButton.AgeTransform.AgeTooltip;
 		List<RetrofitCost> retrofitCosts;
 		List<FailureInfo> list = new List<FailureInfo>();
 		((AgeControl)retrofitButton).Enable = DepartmentOfDefense.CanRetrofitShips(Gui.PlayerEmpire, ships, out retrofitCosts, list);
@@ -129,7 +129,7 @@ public partial class ShipsManagementPanel : GuiPanel
 	/// </summary>
 	public static void RefreshRepairButton(AgeControlButton button, List<Ship> ships)
 	{
-		AgeTooltip ageTooltip = ((AgeControl)button).AgeTransform.AgeTooltip;
+		AgeTooltip ageTooltip = button.AgeTransform.AgeTooltip;
 		List<FailureInfo> list = new List<FailureInfo>();
 		((AgeControl)button).Enable = DepartmentOfDefense.CanRepairShips(Gui.PlayerEmpire, ships, out float repairCost, list);
 		string text;
@@ -141,7 +141,7 @@ public partial class ShipsManagementPanel : GuiPanel
 		{
 			text = Gui.Localize("%FleetRepairDescription", Cyrotor.Extensions.FloatExtensions.ToString(repairCost, 0, false, false));
 		}
-		((AgeControl)button).AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(text, list);
+        button.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfos(text, list);
 	}
 
 	public override void Load()
@@ -151,7 +151,7 @@ public partial class ShipsManagementPanel : GuiPanel
 		{
 			GuiGarrisonsHandler.SelectedGarrisonsCollectionChanged += GuiGarrisonsHandler_SelectedGarrisonsCollectionChanged;
 		}
-		if ((Object)FleetHeroPanel != (Object)null)
+		if (FleetHeroPanel != null)
 		{
 			FleetHeroPanel.OnHeroShipToggled += FleetHeroPanel_OnHeroShipToggled;
 			FleetHeroPanel.OnHeroShipRefreshed += FleetHeroPanel_OnShipRefreshed;
@@ -160,7 +160,7 @@ public partial class ShipsManagementPanel : GuiPanel
 
 	public override void Unload()
 	{
-		if ((Object)FleetHeroPanel != (Object)null)
+		if (FleetHeroPanel != null)
 		{
 			FleetHeroPanel.OnHeroShipToggled -= FleetHeroPanel_OnHeroShipToggled;
 			FleetHeroPanel.OnHeroShipRefreshed -= FleetHeroPanel_OnShipRefreshed;
@@ -169,7 +169,7 @@ public partial class ShipsManagementPanel : GuiPanel
 		{
 			GuiGarrisonsHandler.SelectedGarrisonsCollectionChanged -= GuiGarrisonsHandler_SelectedGarrisonsCollectionChanged;
 		}
-		((AgeControl)RetrofitButton).AgeTransform.AgeTooltip.ReleaseData();
+        RetrofitButton.AgeTransform.AgeTooltip.ReleaseData();
 		base.Unload();
 	}
 
@@ -184,7 +184,7 @@ public partial class ShipsManagementPanel : GuiPanel
 		{
 			list.AddRange(item.Value);
 		}
-		if (withHero && (Object)FleetHeroPanel != (Object)null && FleetHeroPanel.IsHeroShipSelected)
+		if (withHero && FleetHeroPanel != null && FleetHeroPanel.IsHeroShipSelected)
 		{
 			list.Add(FleetHeroPanel.HeroGuiShip.Ship);
 		}
@@ -199,7 +199,7 @@ public partial class ShipsManagementPanel : GuiPanel
 	{
 		base.OnBeginShow(instant);
 		EndTurnService = Services.GetService<IEndTurnService>();
-		if ((Object)ScrapSellButtonDisabler != (Object)null)
+		if (ScrapSellButtonDisabler != null)
 		{
 			if (!ScrapSellButtonDisabler.Initialized)
 			{
@@ -279,7 +279,7 @@ public partial class ShipsManagementPanel : GuiPanel
 		{
 			empire = selectedGarrisons[0].DisplayedEmpire;
 		}
-		if ((Object)OtherEmpireBanner != (Object)null)
+		if (OtherEmpireBanner != null)
 		{
 			OtherEmpireBanner.Visible = (Gui.PlayerEmpire != empire);
 			if (OtherEmpireBanner.Visible)
@@ -356,7 +356,7 @@ public partial class ShipsManagementPanel : GuiPanel
 		}
 		// With a disabler, scrap/sell are refreshed through it so its rules are applied on top;
 		// otherwise they are refreshed directly.
-		if ((Object)ScrapSellButtonDisabler != (Object)null)
+		if (ScrapSellButtonDisabler != null)
 		{
 			ScrapSellButtonDisabler.Refresh();
 		}
@@ -373,8 +373,8 @@ public partial class ShipsManagementPanel : GuiPanel
 	/// </summary>
 	private void RefreshScrapSellButtons()
 	{
-		((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetSellDescription");
-		((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetScrapDescription");
+        SellButton.AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetSellDescription");
+        ScrapButton.AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetScrapDescription");
 		ITradingManagementService service = Services.GetService<ITradingManagementService>();
 		Gui.AssertNotNull(service);
 		if (service.CanSellShips(Gui.PlayerEmpire, null))
@@ -398,7 +398,7 @@ public partial class ShipsManagementPanel : GuiPanel
 	private void BindGarrisonPanel(AgeTransform tableItem, Garrison garrison, int index)
 	{
 		GarrisonPanel component = tableItem.GetComponent<GarrisonPanel>();
-		if ((Object)component != (Object)null)
+		if (component != null)
 		{
 			component.AgeTransform.ComputeExtents();
 			component.ShowHeroShip = ShowHeroShips;
@@ -505,7 +505,7 @@ public partial class ShipsManagementPanel : GuiPanel
 				SelectShip(selectedGarrisons[i].Ships[j], select);
 			}
 		}
-		if ((Object)FleetHeroPanel != (Object)null)
+		if (FleetHeroPanel != null)
 		{
 			FleetHeroPanel.SelectHeroShip(select);
 		}
@@ -529,7 +529,7 @@ public partial class ShipsManagementPanel : GuiPanel
 		if (!(ship is HeroShip))
 		{
 			selectedShipsPerGarrison[ship.Garrison].Add(ship);
-			if ((Object)FleetHeroPanel != (Object)null)
+			if (FleetHeroPanel != null)
 			{
 				FleetHeroPanel.SelectHeroShip(select: false);
 			}
@@ -547,7 +547,7 @@ public partial class ShipsManagementPanel : GuiPanel
 	/// </summary>
 	private void RefreshSelectAllButton()
 	{
-		if ((Object)FleetHeroPanel != (Object)null && FleetHeroPanel.HasHeroShip && !FleetHeroPanel.IsHeroShipSelected)
+		if (FleetHeroPanel != null && FleetHeroPanel.HasHeroShip && !FleetHeroPanel.IsHeroShipSelected)
 		{
 			SelectAllButton.Enable = true;
 			return;
@@ -570,16 +570,16 @@ public partial class ShipsManagementPanel : GuiPanel
 	private void RefreshCreateButton()
 	{
 		List<Ship> selectedShips = GetSelectedShips();
-		Hero hero = ((Object)FleetHeroPanel != (Object)null && FleetHeroPanel.IsHeroShipSelected) ? FleetHeroPanel.GuiHero.Hero : null;
+		Hero hero = (FleetHeroPanel != null && FleetHeroPanel.IsHeroShipSelected) ? FleetHeroPanel.GuiHero.Hero : null;
 		if (DepartmentOfDefense.CanCreateFleet(selectedShips, hero, out FailureInfo failureReason))
 		{
 			CreateButton.Enable = true;
-			((AgeControl)CreateButton).AgeTransform.AgeTooltip.Content = "%FleetCreateFromShipsDescription";
+            CreateButton.AgeTransform.AgeTooltip.Content = "%FleetCreateFromShipsDescription";
 		}
 		else
 		{
 			CreateButton.Enable = false;
-			((AgeControl)CreateButton).AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfo("%FleetCreateFromShipsDescription", failureReason);
+            CreateButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailureInfo("%FleetCreateFromShipsDescription", failureReason);
 		}
 		bool hasHangarSelection = false;
 		foreach (KeyValuePair<Garrison, List<Ship>> item in selectedShipsPerGarrison)
@@ -631,19 +631,19 @@ public partial class ShipsManagementPanel : GuiPanel
 			if (!DepartmentOfDefense.CanScrapShip(selectedShips[j], out FailureInfo failureReason))
 			{
 				((AgeControl)ScrapButton).Enable = false;
-				((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = string.Format(Gui.FormatFailureInfo("%FleetScrapDescription", failureReason), Cyrotor.Extensions.FloatExtensions.ToString(scrapValue, 0, false, false));
+                ScrapButton.AgeTransform.AgeTooltip.Content = string.Format(Gui.FormatFailureInfo("%FleetScrapDescription", failureReason), Cyrotor.Extensions.FloatExtensions.ToString(scrapValue, 0, false, false));
 				return;
 			}
 		}
 		if (selectedShips.Count > 0)
 		{
 			((AgeControl)ScrapButton).Enable = true;
-			((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetScrapDescription", Cyrotor.Extensions.FloatExtensions.ToString(scrapValue, 0, false, false));
+            ScrapButton.AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetScrapDescription", Cyrotor.Extensions.FloatExtensions.ToString(scrapValue, 0, false, false));
 		}
 		else
 		{
 			((AgeControl)ScrapButton).Enable = false;
-			((AgeControl)ScrapButton).AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetScrapDescription", Cyrotor.Extensions.FloatExtensions.ToString(scrapValue, 0, false, false)), (string)FailureFlags.NoShipsSelected);
+            ScrapButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetScrapDescription", Cyrotor.Extensions.FloatExtensions.ToString(scrapValue, 0, false, false)), (string)FailureFlags.NoShipsSelected);
 		}
 	}
 
@@ -667,19 +667,19 @@ public partial class ShipsManagementPanel : GuiPanel
 			if (!DepartmentOfDefense.CanScrapShip(selectedShips[j], out FailureInfo failureReason))
 			{
 				((AgeControl)SellButton).Enable = false;
-				((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = string.Format(Gui.FormatFailureInfo("%FleetSellDescription", failureReason), Cyrotor.Extensions.FloatExtensions.ToString(selloutPrice, 0, false, false));
+                SellButton.AgeTransform.AgeTooltip.Content = string.Format(Gui.FormatFailureInfo("%FleetSellDescription", failureReason), Cyrotor.Extensions.FloatExtensions.ToString(selloutPrice, 0, false, false));
 				return;
 			}
 		}
 		if (selectedShips.Count > 0)
 		{
 			((AgeControl)SellButton).Enable = true;
-			((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetSellDescription", Cyrotor.Extensions.FloatExtensions.ToString(selloutPrice, 0, false, false));
+            SellButton.AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetSellDescription", Cyrotor.Extensions.FloatExtensions.ToString(selloutPrice, 0, false, false));
 		}
 		else
 		{
 			((AgeControl)SellButton).Enable = false;
-			((AgeControl)SellButton).AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetSellDescription", Cyrotor.Extensions.FloatExtensions.ToString(selloutPrice, 0, false, false)), (string)FailureFlags.NoShipsSelected);
+            SellButton.AgeTransform.AgeTooltip.Content = Gui.FormatFailure(Gui.Localize("%FleetSellDescription", Cyrotor.Extensions.FloatExtensions.ToString(selloutPrice, 0, false, false)), (string)FailureFlags.NoShipsSelected);
 		}
 	}
 
@@ -786,7 +786,7 @@ public partial class ShipsManagementPanel : GuiPanel
 	private void OnCreateCb(GameObject obj = null)
 	{
 		List<Ship> selectedShips = GetSelectedShips();
-		Hero hero = ((Object)FleetHeroPanel != (Object)null && FleetHeroPanel.IsHeroShipSelected) ? FleetHeroPanel.GuiHero.Hero : null;
+		Hero hero = (FleetHeroPanel != null && FleetHeroPanel.IsHeroShipSelected) ? FleetHeroPanel.GuiHero.Hero : null;
 		FailureInfo failureReason;
 		if (DepartmentOfDefense.CanCreateFleet(selectedShips, hero, out failureReason))
 		{
@@ -801,7 +801,7 @@ public partial class ShipsManagementPanel : GuiPanel
 	private void OnRepairCb(GameObject obj = null)
 	{
 		List<Ship> selectedShips = GetSelectedShips();
-		if ((Object)FleetHeroPanel != (Object)null && FleetHeroPanel.IsHeroShipSelected)
+		if (FleetHeroPanel != null && FleetHeroPanel.IsHeroShipSelected)
 		{
 			selectedShips.Add(FleetHeroPanel.HeroGuiShip.Ship);
 		}
@@ -954,7 +954,7 @@ public partial class ShipsManagementPanel : GuiPanel
 		{
 			return;
 		}
-		if ((Object)FleetHeroPanel != (Object)null && FleetHeroPanel.IsHeroShipSelected && !Input.IsControlKeyDown() && !Input.IsShiftKeyDown())
+		if (FleetHeroPanel != null && FleetHeroPanel.IsHeroShipSelected && !Input.IsControlKeyDown() && !Input.IsShiftKeyDown())
 		{
 			SelectShipRadioMode(FleetHeroPanel.HeroGuiShip.Ship);
 		}
@@ -964,8 +964,8 @@ public partial class ShipsManagementPanel : GuiPanel
 	private void ScrapSellButtonDisabler_OnRefresh(IGuiTutorialDisablerTarget target)
 	{
 		RefreshScrapSellButtons();
-		target.ApplyTargetProcess(((AgeControl)ScrapButton).AgeTransform, ((AgeControl)ScrapButton).AgeTransform.AgeTooltip);
-		target.ApplyTargetProcess(((AgeControl)SellButton).AgeTransform, ((AgeControl)SellButton).AgeTransform.AgeTooltip);
+		target.ApplyTargetProcess(ScrapButton.AgeTransform, ScrapButton.AgeTransform.AgeTooltip);
+		target.ApplyTargetProcess(SellButton.AgeTransform, SellButton.AgeTransform.AgeTooltip);
 	}
 
 	/// <summary>

@@ -199,8 +199,8 @@ public class SkillTreeBasePanel : GuiPanel
 			int treeCount = GuiHero.GetSkillTrees().Length;
 			// Trees split the circle evenly, each shifted back by half a slice: with 4 trees each
 			// gets 90 degrees, tree 0 spans -45 to 45 and tree 1 spans 45 to 135.
-			float sliceAngle = 360f / (float)treeCount;
-			float startAngle = ((float)index - 0.5f) * sliceAngle;
+			float sliceAngle = 360f / treeCount;
+			float startAngle = (index - 0.5f) * sliceAngle;
 			component.Bind(skillTree, GuiHero, startAngle, startAngle + sliceAngle, this);
 			component.Refresh();
 		}

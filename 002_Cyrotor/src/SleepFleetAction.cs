@@ -68,7 +68,7 @@ public class SleepFleetAction : FleetAction
 		{
 			Fleet fleet = gameNode.DockedEntities[i];
 			// Any fleet of another empire is recorded here, allied or not.
-			if (!((object)fleet.Empire == (object)Fleet.Empire))
+			if (!(fleet.Empire == Fleet.Empire))
 			{
 				enemyFleetsSeenAtStart.Add(fleet.GUID);
 			}

@@ -193,7 +193,7 @@ public class SquadronMatchGroup : IDisposable
             {
                 position += this.involvedContenders[contenderIndex].Contender.Position;
             }
-            position /= (float)involvedContenderCount;
+            position /= involvedContenderCount;
         }
         return position;
     }

@@ -169,7 +169,7 @@ public class SquadronMatch_Assault : SquadronMatch
         }
         // Never shorter than the minimum motion duration, even when every attacker is already in
         // place.
-        base.setupDuration = Math.Max(base.setupDuration, (double)SquadronMotionDurationDefinition.MotionMinDuration);
+        base.setupDuration = Math.Max(base.setupDuration, SquadronMotionDurationDefinition.MotionMinDuration);
         base.SolvingPhaseDuration = (double)sequenceDuration;
         base.SolvingPhaseAttackDuration = (double)attackDuration;
         base.Setup(simulation);

@@ -160,7 +160,7 @@ public class SquadronMatch_Chase : SquadronMatch
             }
         }
         // Clamped up to the minimum motion duration.
-        base.setupDuration = Math.Max(base.setupDuration, (double)SquadronMotionDurationDefinition.MotionMinDuration);
+        base.setupDuration = Math.Max(base.setupDuration, SquadronMotionDurationDefinition.MotionMinDuration);
         base.SolvingPhaseDuration = (double)longestChaseDuration;
         base.Setup(simulation);
     }

@@ -80,7 +80,7 @@ public class SquadronMatch_Duel : SquadronMatch
                 }
             }
         }
-        meanSpeed /= (float)contenderCount;
+        meanSpeed /= contenderCount;
         float weightSum = 0f;
         for (int k = 0; k < base.groups.Count; k++)
         {
@@ -101,9 +101,9 @@ public class SquadronMatch_Duel : SquadronMatch
         // Setup time is based on the slowest squadron only. In the example that gives 30 / 10 = 3,
         // plus that squadron's availability delay.
         float distance = Vector3.Distance(this.position, slowestContender.Position);
-        base.setupDuration = (double)(distance / slowestSpeed);
+        base.setupDuration = distance / slowestSpeed;
         base.setupDuration += slowestContender.GetDelayBeforeBeingAvailable(simulation.CurrentTime);
-        base.setupDuration = Math.Max(base.setupDuration, (double)SquadronMotionDurationDefinition.MotionMinDuration);
+        base.setupDuration = Math.Max(base.setupDuration, SquadronMotionDurationDefinition.MotionMinDuration);
         base.SolvingPhaseDuration = (double)longestSequenceDuration;
         base.SolvingPhaseAttackDuration = (double)longestAttackDuration;
         base.Setup(simulation);

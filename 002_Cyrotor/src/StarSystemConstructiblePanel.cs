@@ -58,9 +58,7 @@ public class StarSystemConstructiblePanel : GuiPanel
 		{
 			if (subCategoryGuiSortingElement != null)
 			{
-				// Both items must implement IGuiCategoryProvider; otherwise the cast throws during
-				// Sort.
-				int subCategoryComparison = subCategoryGuiSortingElement.Compare((StaticString)((IGuiCategoryProvider)x).SubCategory, (StaticString)((IGuiCategoryProvider)y).SubCategory);
+				int subCategoryComparison = subCategoryGuiSortingElement.Compare((StaticString)x.SubCategory, (StaticString)y.SubCategory);
 				if (subCategoryComparison != 0)
 				{
 					return subCategoryComparison;

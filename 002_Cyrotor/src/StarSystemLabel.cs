@@ -731,7 +731,7 @@ public class StarSystemLabel : GuiPanel
 		position.x = screenPoint.x - position.width * 0.5f;
 		// Screen points count up from the bottom, while GUI rects count down from the top.
 		// Subtracting the height puts the label's bottom edge on the star.
-		position.y = (float)Screen.height - screenPoint.y - labelHeight;
+		position.y = Screen.height - screenPoint.y - labelHeight;
 		position.height = labelHeight;
 		Rect snappedPosition = position;
 		// The rect is snapped to whole pixels before it is applied.

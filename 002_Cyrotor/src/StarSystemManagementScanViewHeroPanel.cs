@@ -242,7 +242,7 @@ public class StarSystemManagementScanViewHeroPanel : GuiPanel
 		}
 
 		// No counted skills gives 0°, which avoids dividing by zero and shows an empty ring.
-		float efficiencyAngle = potentialSkillCount > 0 ? (float)validSkillCount / (float)potentialSkillCount * 360f : 0f;
+		float efficiencyAngle = potentialSkillCount > 0 ? validSkillCount / (float)potentialSkillCount * 360f : 0f;
 		this.EfficiencySector.MaxAngle = efficiencyAngle;
 		this.EmptySector.MinAngle = efficiencyAngle;
 	}

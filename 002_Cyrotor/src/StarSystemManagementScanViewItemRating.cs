@@ -54,7 +54,7 @@ public class StarSystemManagementScanViewItemRating : GuiBehaviour
     {
         this.thresholdsLines[index] = child.GetComponent<AgePrimitiveLineRadial>();
         // Lines are spread evenly: 4 thresholds give 0, 90, 180 and 270 degrees.
-        this.thresholdsLines[index].Angle = (float)index / (float)this.thresholds.Length * 360f;
+        this.thresholdsLines[index].Angle = index / (float)this.thresholds.Length * 360f;
     }
 
     public AgePrimitiveSector EmptySector;

@@ -904,7 +904,7 @@ public class StarSystemNode : GameNode, IWarExhaustCompensationProvider, ISimula
             // The special type is the descriptor name with the "UniqueStarSystem" prefix cut off.
             // For example, "UniqueStarSystemX" gives "X". Substring throws if the name is shorter
             // than that prefix.
-            string specialType = ((StaticString)uniqueStarSystemDescriptor.Name).ToString().Substring(((StaticString)StarSystemNode.UniqueStarSystemDescriptorType).ToString().Length);
+            string specialType = uniqueStarSystemDescriptor.Name.ToString().Substring(UniqueStarSystemDescriptorType.ToString().Length);
             this.encounterArenaSelectionPrerequisiteContext.InterpreterContext.Register("SpecialType", specialType);
         }
         else
@@ -922,7 +922,7 @@ public class StarSystemNode : GameNode, IWarExhaustCompensationProvider, ISimula
         SimulationDescriptor uniqueStarSystemDescriptor = this.SimulationObject.GetDescriptorFromType(StarSystemNode.UniqueStarSystemDescriptorType);
         if (uniqueStarSystemDescriptor != null)
         {
-            string specialType = ((StaticString)uniqueStarSystemDescriptor.Name).ToString().Substring(((StaticString)StarSystemNode.UniqueStarSystemDescriptorType).ToString().Length);
+            string specialType = uniqueStarSystemDescriptor.Name.ToString().Substring(UniqueStarSystemDescriptorType.ToString().Length);
             // A per-special-type maximum is used only when the registry has that key. Otherwise
             // the generic star system key applies.
             this.encounterArenaBackgroundVariationMaxRegistryKey = string.Format("{0}StarSystem{1}{2}", GameNode.ArenaBackgroundVariationMaxPath, specialType, GameNode.ArenaBackgroundVariationMaxSuffix);

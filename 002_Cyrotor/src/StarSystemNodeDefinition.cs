@@ -111,9 +111,7 @@ public class StarSystemNodeDefinition : DatatableElement
             {
                 get
                 {
-                    // The object cast makes this a plain reference check, skipping any == operator
-                    // the type may define.
-                    if ((object)this.cachedSizeDescriptor == null)
+                    if (this.cachedSizeDescriptor == null)
                     {
                         Cyrotor.Unity.Xml.XmlNamedReference.GetInstanceFromXmlReference<SimulationDescriptor>(this.XmlSerializableSizeDescriptorReference, ref this.cachedSizeDescriptor);
                     }

@@ -99,7 +99,7 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 	{
 		yield return base.Load();
 		// The screen centre is computed once at load and scaled by the upscale factor.
-		this.screenCenter = new Vector3((float)Screen.width * 0.5f, (float)Screen.height * 0.5f, 0f);
+		this.screenCenter = new Vector3(Screen.width * 0.5f, Screen.height * 0.5f, 0f);
 		this.screenCenter *= AgeUtils.CurrentUpscaleFactor();
 		this.InfoPanel.Load(this.SystemOverviewGuiElement);
 	}

@@ -82,7 +82,7 @@ public class SupportHistorySidePanel : SidePanel
 		this.turnsBetweenElections = (int)this.Senate.GetPropertyValue(SimulationProperties.Senate.TurnsBetweenElections);
 		// The chart width is the fraction of the term elapsed. Example: 5 records out of 10 turns
 		// gives 50 percent.
-		this.SupportHistoryContainer.PercentRight = 100f * ((float)records.Count / (float)this.turnsBetweenElections);
+		this.SupportHistoryContainer.PercentRight = 100f * (records.Count / (float)this.turnsBetweenElections);
 		this.SupportHistoryContainer.ComputeExtents(0f, 0f);
 		this.supportedPolitics.Clear();
 		this.supportHistoryByPolitics.Clear();

@@ -169,7 +169,7 @@ public class TargetSelectionModalWindow : GuiModalWindow
 		int shownCardCount = Math.Min(TotalCardCount, MaxCardNumber);
 		float width = EmpireCardsTable.Children[0].Width;
 		float horizontalSpacing = EmpireCardsTable.HorizontalSpacing;
-		EmpireCardsTable.Width = (float)shownCardCount * width + (float)(shownCardCount - 1) * horizontalSpacing;
+		EmpireCardsTable.Width = shownCardCount * width + (shownCardCount - 1) * horizontalSpacing;
 		for (int i = 0; i < EmpireCardsTable.Children.Count; i++)
 		{
 			EmpireCardsTable.Children[i].Visible = (i < shownCardCount);

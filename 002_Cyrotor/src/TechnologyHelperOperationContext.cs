@@ -221,7 +221,7 @@ public class TechnologyHelperOperationContext
                     // by zero.
                     if (colonizedStarSystem.MaximumPopulationCount > 0)
                     {
-                        totalFullness += (((float)colonizedStarSystem.PopulationCount) / ((float)colonizedStarSystem.MaximumPopulationCount));
+                        totalFullness += (colonizedStarSystem.PopulationCount / ((float)colonizedStarSystem.MaximumPopulationCount));
                     }
                 }
 

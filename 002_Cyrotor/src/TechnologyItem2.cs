@@ -462,8 +462,8 @@ public class TechnologyItem2 : GuiBehaviour
 		offUnlocksNumber = availableGuiUnlocks.Count % 2 == 1;
 		leftUnlocksNumber = availableGuiUnlocks.Count / 2 + (offUnlocksNumber ? 1 : 0);
 		rightUnlocksNumber = availableGuiUnlocks.Count / 2;
-		leftUnlockAngle = 270f + 22.5f * (float)(leftUnlocksNumber - 1);
-		rightUnlockAngle = 90f - 22.5f * (float)(rightUnlocksNumber - 1);
+		leftUnlockAngle = 270f + 22.5f * (leftUnlocksNumber - 1);
+		rightUnlockAngle = 90f - 22.5f * (rightUnlocksNumber - 1);
 		TechnologyUnlocksContainer.ReserveChildren(availableGuiUnlocks.Count, TechnologyUnlockItemPrefab, "TechnologyUnlock");
 		TechnologyUnlocksContainer.RefreshChildrenIList(availableGuiUnlocks, BindTechnologyUnlock);
 	}

@@ -62,7 +62,7 @@ public class TechnologyLookupPanel : GuiPanel
 		{
 			foreach (GuiUnlock current in technology.GuiTechnology.TechnologyUnlocks)
 			{
-				GuiUnlock unlock = current as GuiUnlock;
+				GuiUnlock unlock = current;
 				// An unlock title may be a localization key or plain text; only keys are
 				// localized.
 				string unlockTitle = Gui.IsLocalizationKey(unlock.Title) ? Gui.Localize(unlock.Title).ToUpper() : unlock.Title.ToUpper();

@@ -118,7 +118,7 @@ public class TechnologyQuadrantItem : GuiBehaviour
 		this.MaxAngle = maxAngle;
 		// Each stage gets an equal ring: radii 0.3 to 0.9 over 4 stages give 0.15. Zero stages
 		// gives a float infinity, not an exception.
-		this.InterRadius = (this.MaxRadius - this.MinRadius) / (float)this.MaxTechnologyStages;
+		this.InterRadius = (this.MaxRadius - this.MinRadius) / this.MaxTechnologyStages;
 		this.ViewportNormalizedSize = viewportNormalizedSize;
 		this.ZoomController = zoomController;
 		this.BackgroundSector.MinRadius = 0f;
@@ -138,7 +138,7 @@ public class TechnologyQuadrantItem : GuiBehaviour
 		for (int i = 0; i < Gui.GuiWrapperProviderService.GuiTechnologyStages.Count; i++)
 		{
 			GuiTechnologyStage guiTechnologyStage = Gui.GuiWrapperProviderService.GuiTechnologyStages[i];
-			if (guiTechnologyStage.TechnologyQuadrantDefinition.Name == ((GuiElement)this.QuadrantGuiElement).Name)
+			if (guiTechnologyStage.TechnologyQuadrantDefinition.Name == this.QuadrantGuiElement.Name)
 			{
 				list.Add(guiTechnologyStage);
 			}
@@ -353,8 +353,8 @@ public class TechnologyQuadrantItem : GuiBehaviour
 		TechnologyStageItem component = item.GetComponent<TechnologyStageItem>();
 		// Stage n spans the nth ring out from MinRadius; with the numbers above, stage 2 runs 0.45
 		// to 0.6. Only the first child shows its bottom arc, so the inner border is drawn once.
-		float innerRadius = this.MinRadius + this.InterRadius * (float)(guiTechnologyStage.StageNumber - 1);
-		float outerRadius = this.MinRadius + this.InterRadius * (float)guiTechnologyStage.StageNumber;
+		float innerRadius = this.MinRadius + this.InterRadius * (guiTechnologyStage.StageNumber - 1);
+		float outerRadius = this.MinRadius + this.InterRadius * guiTechnologyStage.StageNumber;
 		component.BottomArc.AgeTransform.Visible = (index == 0);
 		component.Bind(guiTechnologyStage, innerRadius, outerRadius, this.MinAngle, this.MaxAngle, this.ViewportNormalizedSize, this.ZoomController, this.Client.HighlightFrameOverride);
 	}

@@ -340,7 +340,7 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 		Gui.AssertNotNull(this.TechnologyScreenGuiElement);
 		// The 360° wheel is split evenly among quadrants, so 4 quadrants span 90° each and 6 span
 		// 60°.
-		this.quadrantAngle = 360f / (float)this.TechnologyScreenGuiElement.QuadrantGuiElements.Length;
+		this.quadrantAngle = 360f / this.TechnologyScreenGuiElement.QuadrantGuiElements.Length;
 		this.quadrantsByName = new Dictionary<string, TechnologyQuadrantItem>();
 		this.TechnologyQuadrantsContainer.ReserveChildren(this.TechnologyScreenGuiElement.QuadrantGuiElements.Length, this.TechnologyQuadrantPrefab, "Item");
 		this.TechnologyQuadrantsContainer.RefreshChildrenArray<TechnologyQuadrantGuiElement>(this.TechnologyScreenGuiElement.QuadrantGuiElements, new AgeTransform.RefreshTableItem<TechnologyQuadrantGuiElement>(this.BindQuadrant));

@@ -15,7 +15,7 @@ public class TemporaryEffect : ISerializable
   {
     this.Definition = definition;
     // Rounded up, e.g. Duration 5 with multiplier 1.25 gives 6.25, so 7 turns.
-    this.RemainingTurns = (int) Math.Ceiling((double) ((float) definition.Duration * durationMultiplier));
+    this.RemainingTurns = (int) Math.Ceiling((double) (definition.Duration * durationMultiplier));
     this.Context = context;
     // With no Path, Targets stays null and SetActive does nothing.
     if (this.Definition.Path == null)
@@ -74,16 +74,16 @@ public class TemporaryEffect : ISerializable
         }
       }
       else
-        this.Context = (SimulationObjectWrapper) empire;
+        this.Context = empire;
       if (this.Context == null)
-        Game.LogError("[TemporaryEffect] missing context for temporaryEffect {0} (context guid:{1})", (object) this.Definition, (object) this.contextGuid);
+        Game.LogError("[TemporaryEffect] missing context for temporaryEffect {0} (context guid:{1})", this.Definition, this.contextGuid);
     }
     if (this.Definition.Path != null && this.Context != null)
     {
       this.Targets = this.Definition.Path.GetValidatedObjects(this.Context.SimulationObject);
       return true;
     }
-    this.Targets = (SimulationObject[]) null;
+    this.Targets = null;
     return false;
   }
 

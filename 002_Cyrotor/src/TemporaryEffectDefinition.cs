@@ -129,11 +129,11 @@ public class TemporaryEffectDefinition : DatatableElement, ICategoryProvider, ID
   /// </summary>
   public int GetDuration(Empire empire)
   {
-    return (int) Math.Ceiling((double) ((float) this.Duration * empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier)));
+    return (int) Math.Ceiling((double) (this.Duration * empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier)));
   }
 
   public IEnumerable<SimulationDescriptor> GetDescriptors()
   {
-    return (IEnumerable<SimulationDescriptor>) this.Descriptors;
+    return this.Descriptors;
   }
 }

@@ -19,9 +19,9 @@ public class TemporaryEffectMinorRelationDefinition : TemporaryEffectDefinition
     if (parameters.Length == 0)
     {
       Diagnostics.LogError("Cannot create a TemporaryEffectRelation without the empire parameter");
-      return (TemporaryEffect) null;
+      return null;
     }
     MajorEmpire empire = parameters[0] as MajorEmpire;
-    return (TemporaryEffect) new TemporaryEffectRelation((TemporaryEffectDefinition) this, context, durationMultiplier, empire.Index);
+    return new TemporaryEffectRelation(this, context, durationMultiplier, empire.Index);
   }
 }

@@ -41,13 +41,13 @@ public class TemporaryEffectRelation : TemporaryEffect
     MajorEmpire majorEmpire = game.Empires[this.majorEmpireIndex] as MajorEmpire;
     DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
     // The context is set before calling the base, so the base's GUID lookup is skipped.
-    this.Context = (SimulationObjectWrapper) agency.GetMinorRelationSimulationWrapper(majorEmpire);
+    this.Context = agency.GetMinorRelationSimulationWrapper(majorEmpire);
     if (!base.OnLoadGame(game, empire))
       return false;
     // Unlike the base, an empty target set counts as a failed load and is logged.
     if (this.Targets == null || this.Targets.Length == 0)
     {
-      Diagnostics.LogError("Empire #{0} failed to load TemporaryEffectRelation '{1}'", (object) empire.Index, (object) this.Definition.Name);
+      Diagnostics.LogError("Empire #{0} failed to load TemporaryEffectRelation '{1}'", empire.Index, this.Definition.Name);
       return false;
     }
     return true;

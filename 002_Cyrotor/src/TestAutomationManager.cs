@@ -397,7 +397,7 @@ public class TestAutomationManager : Cyrotor.Unity.Framework.Manager, ITestAutom
 
             // Seconds is the seconds part of the span, not the total. For example, 125 seconds
             // logs as "2 mins and 5 seconds, total 125 seconds".
-            Cyrotor.Jenkins.Log("Turn computation has lasted {0} mins and {1} seconds, total {2} seconds", Mathf.FloorToInt((float)duration.TotalMinutes), Mathf.FloorToInt((float)duration.Seconds), Mathf.FloorToInt((float)duration.TotalSeconds));
+            Cyrotor.Jenkins.Log("Turn computation has lasted {0} mins and {1} seconds, total {2} seconds", Mathf.FloorToInt((float)duration.TotalMinutes), Mathf.FloorToInt(duration.Seconds), Mathf.FloorToInt((float)duration.TotalSeconds));
 			CloseWindowsAsNeeded();
 
             --remainingTurns;

@@ -139,12 +139,12 @@ public class TradableResource : Tradable
 		{
 			// If category or subcategory cannot be found, the quote falls back to a flat value
 			// times quantity.
-			return this.Value * (float)quantity;
+			return this.Value * quantity;
 		}
 		TradableSubCategory tradableSubCategory;
 		if (!service.TryGetTradableSubCategory(this.SubCategory.Name, out tradableSubCategory))
 		{
-			return this.Value * (float)quantity;
+			return this.Value * quantity;
 		}
 		float totalValue = this.Value;
 		int initialQuantity = this.Quantity;

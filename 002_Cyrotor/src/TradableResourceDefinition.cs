@@ -173,8 +173,8 @@ public class TradableResourceDefinition : TradableDefinition
 			totalNetEmpireMoney += majorEmpire.GetPropertyValue(SimulationProperties.Empire.NetEmpireMoney);
 		}
 		// With no major empires this is 0/0, which gives NaN in float rather than throwing.
-		float averageBankAccount = totalBankAccount / (float)game.MajorEmpiresCount;
-		float averageNetEmpireMoney = totalNetEmpireMoney / (float)game.MajorEmpiresCount;
+		float averageBankAccount = totalBankAccount / game.MajorEmpiresCount;
+		float averageNetEmpireMoney = totalNetEmpireMoney / game.MajorEmpiresCount;
 		// Counts all empires, not only major ones, and only those holding a positive stock.
 		for (int k = 0; k < game.Empires.Length; k++)
 		{

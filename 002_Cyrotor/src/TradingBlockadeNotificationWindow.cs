@@ -37,7 +37,7 @@ public class TradingBlockadeNotificationWindow : NotificationWindow
 
 	private void BindLine(AgeTransform tableItem, KeyValuePair<TradingRoute, TradingRouteBlockadedNodeInfo> kvp, int index)
 	{
-		TradingBlockadeNotificationLine component = ((Component)tableItem).GetComponent<TradingBlockadeNotificationLine>();
+		TradingBlockadeNotificationLine component = tableItem.GetComponent<TradingBlockadeNotificationLine>();
 		Game.AssertNotNull(component);
 		component.Bind(kvp.Key, kvp.Value);
 	}

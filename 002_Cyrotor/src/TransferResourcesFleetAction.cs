@@ -46,7 +46,7 @@ public class TransferResourcesFleetAction : FleetAction, ISerializable
 	/// </summary>
 	private Dictionary<StaticString, float> leechableAmountsByResourceName = new Dictionary<StaticString, float>();
 
-	public TransferResourcesFleetAction(ulong entityActionID, TransferResourcesFleetActionDefinition definition, Fleet initiator, EntityActionContext_ColonizedStarSystem context) : base(entityActionID, (FleetActionDefinition)definition, initiator, (EntityActionContext)context)
+	public TransferResourcesFleetAction(ulong entityActionID, TransferResourcesFleetActionDefinition definition, Fleet initiator, EntityActionContext_ColonizedStarSystem context) : base(entityActionID, definition, initiator, context)
 	{
 
 	}
@@ -154,7 +154,7 @@ public class TransferResourcesFleetAction : FleetAction, ISerializable
 		// The system is refreshed before its empire so the empire totals see the new Leeched
 		// values. Each fleet's NetLifeforce base value is then overwritten, not added to.
 		colonizedStarSystem.Refresh();
-		((SimulationObjectWrapper)colonizedStarSystem.Empire).Refresh(false);
+        colonizedStarSystem.Empire.Refresh(false);
 		
 		// Update the lifeforce for each fleet.
 		for (int i = 0; i < leechInfos.Count; i++)
@@ -164,7 +164,7 @@ public class TransferResourcesFleetAction : FleetAction, ISerializable
 			fleet.SetPropertyBaseValue(SimulationProperties.Fleet.NetLifeforce, leechInfo.LeechedLifeforce);
 			fleet.Refresh();
 		}
-		((SimulationObjectWrapper)empire).Refresh(false);
+        empire.Refresh(false);
 	}
 
 	/// <summary>
@@ -420,7 +420,7 @@ public class TransferResourcesFleetAction : FleetAction, ISerializable
 			// only for fleets whose action is still running.
 			this.Fleet.SetPropertyBaseValue(SimulationProperties.Fleet.NetLifeforce, 0f);
 			this.Fleet.Refresh();
-			((SimulationObjectWrapper)this.FleetEmpire).Refresh(false);
+            this.FleetEmpire.Refresh(false);
 		}
 
 		IContextualDiplomacyService service = Services.GetService<IContextualDiplomacyService>();

@@ -39,11 +39,11 @@ public class TutorialGuiElement : QuestGuiElement
 		[System.Xml.Serialization.XmlElement(Type = typeof(QuestStatePrerequisite), ElementName = "QuestStatePrerequisite")]
 		[System.Xml.Serialization.XmlElement(Type = typeof(GameSettingPrerequisite), ElementName = "GameSettingPrerequisite")]
 		[System.Xml.Serialization.XmlElement(Type = typeof(TutorialLevelPrerequisite), ElementName = "TutorialLevelPrerequisite")]
-		[System.ComponentModel.DefaultValue((string)null)]
+		[System.ComponentModel.DefaultValue(null)]
 		public Prerequisite[] Prerequisites { get; set; }
 
 		[System.Xml.Serialization.XmlElement]
-		[System.ComponentModel.DefaultValue((string)null)]
+		[System.ComponentModel.DefaultValue(null)]
 		public string Title { get; set; }
 
 		[System.Xml.Serialization.XmlElement]
@@ -101,7 +101,7 @@ public class TutorialGuiElement : QuestGuiElement
 		}
 
 		[System.Xml.Serialization.XmlAttribute("Persistent")]
-		[System.ComponentModel.DefaultValue((string)null)]
+		[System.ComponentModel.DefaultValue(null)]
 		public string XmlSerializablePersistent { get; set; }
 
 		/// <summary>

@@ -10,7 +10,7 @@ using Cyrotor.Unity.Game.Orders;
 /// </summary>
 public class UsePortalFleetAction : FleetAction, ISerializable
 {
-	public UsePortalFleetAction(ulong entityActionID, UsePortalFleetActionDefinition definition, Fleet fleet, EntityActionContext_Movement context) : base(entityActionID, definition, fleet, (EntityActionContext)context)
+	public UsePortalFleetAction(ulong entityActionID, UsePortalFleetActionDefinition definition, Fleet fleet, EntityActionContext_Movement context) : base(entityActionID, definition, fleet, context)
 	{
 
 	}

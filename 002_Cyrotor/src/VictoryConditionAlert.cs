@@ -31,7 +31,7 @@ public class VictoryConditionAlert
 		{
 			this.expression = value;
 			// Tokenized when set from XML. A null value gives an empty token array.
-			this.tokens = value != null ? (object[])Interpreter.TokenizeToReversePolishNotation(value) : new object[0];
+			this.tokens = value != null ? Interpreter.TokenizeToReversePolishNotation(value) : new object[0];
 		}
 	}
 

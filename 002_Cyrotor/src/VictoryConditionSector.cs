@@ -194,14 +194,14 @@ public class VictoryConditionSector : GuiBehaviour
 		// Each hex is placed 15 degrees after the previous one, starting from the angle computed
 		// in Bind.
 		this.PlaceItem(tableItem, this.performanceRadius, this.performanceAngle);
-		EmpirePerformanceHex component = ((Component)tableItem).GetComponent<EmpirePerformanceHex>();
+		EmpirePerformanceHex component = tableItem.GetComponent<EmpirePerformanceHex>();
 		component.Bind(empirePerformance);
 		this.performanceAngle += this.performanceAngleSpread;
 	}
 
 	private void RefreshEmpirePerformanceHex(AgeTransform tableItem, EmpirePerformanceTracker empirePerformance, int index)
 	{
-		EmpirePerformanceHex component = ((Component)tableItem).GetComponent<EmpirePerformanceHex>();
+		EmpirePerformanceHex component = tableItem.GetComponent<EmpirePerformanceHex>();
 		component.Refresh(empirePerformance);
 	}
 

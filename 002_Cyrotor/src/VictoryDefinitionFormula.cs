@@ -24,7 +24,7 @@ public class VictoryDefinitionFormula
             this.expression = value;
             if (value != null)
             {
-                this.tokens = (object[])Interpreter.TokenizeToReversePolishNotation(value);
+                this.tokens = Interpreter.TokenizeToReversePolishNotation(value);
             }
             else
             {

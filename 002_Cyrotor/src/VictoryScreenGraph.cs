@@ -56,7 +56,7 @@ public class VictoryScreenGraph : GuiBehaviour
 		for (int i = 0; i < this.turnCount; i++)
 		{
 			// For example, turnCount 5 gives x = 0, 0.25, 0.5, 0.75 and 1.
-			points[i].x = (float)i / (float)(this.turnCount - 1);
+			points[i].x = i / (float)(this.turnCount - 1);
 			points[i].y = 0f;
 		}
 		// The line stays flat at y 0, with no animation, until a figure is chosen.

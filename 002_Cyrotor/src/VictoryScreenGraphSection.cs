@@ -48,7 +48,7 @@ public class VictoryScreenGraphSection : GuiBehaviour
 				OfflineEmpire offlineEmpire = endGameSummary.Empires[i];
 				this.empireColors[i] = new Pair<StaticString, Color>(offlineEmpire.Name, offlineEmpire.Color);
 			}
-			this.XAxis.Setup(0f, (float)endGameSummary.TurnNb);
+			this.XAxis.Setup(0f, endGameSummary.TurnNb);
 			// Graphs must be bound before figures, because BindFigure calls AddFigure on every
 			// graph.
 			this.BindEmpireGraphs();
@@ -114,7 +114,7 @@ public class VictoryScreenGraphSection : GuiBehaviour
 
 	private void BindGraph(AgeTransform child, OfflineEmpire empire, int index)
 	{
-		VictoryScreenGraph component = ((Component)child).GetComponent<VictoryScreenGraph>();
+		VictoryScreenGraph component = child.GetComponent<VictoryScreenGraph>();
 		component.Bind(empire, this.endGameSummary.EndGameSnapshot, this.endGameSummary.TurnNb);
 		this.graphsByEmpireIdx[index] = component;
 	}
@@ -130,7 +130,7 @@ public class VictoryScreenGraphSection : GuiBehaviour
 
 	private void BindFigure(AgeTransform child, GameStatisticDefinition statistics, int index)
 	{
-		VictoryScreenFigureToggle component = ((Component)child).GetComponent<VictoryScreenFigureToggle>();
+		VictoryScreenFigureToggle component = child.GetComponent<VictoryScreenFigureToggle>();
 		component.Bind(statistics.Name);
 		this.toggles[index] = component;
 		// The lower bound starts at 0 rather than float.MaxValue, so the range always includes 0.

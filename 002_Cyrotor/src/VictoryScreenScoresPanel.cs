@@ -118,7 +118,7 @@ public class VictoryScreenScoresPanel : VictoryScreenPanel
 
 	private void BindEmpire(AgeTransform toggle, OfflineEmpire empire)
 	{
-		VictoryScreenEmpireToggle component = ((Component)toggle).GetComponent<VictoryScreenEmpireToggle>();
+		VictoryScreenEmpireToggle component = toggle.GetComponent<VictoryScreenEmpireToggle>();
 		Gui.AssertNotNull(component);
 		// The winner icon appears only once the game is no longer in progress.
 		component.Bind(empire, !base.EndGameSummary.GameInProgress && empire.HasWon(base.EndGameSummary.AchievedVictory.Name));
@@ -212,7 +212,7 @@ public class VictoryScreenScoresPanel : VictoryScreenPanel
 		{
 			OfflineEmpire.TriviaType triviaType = (OfflineEmpire.TriviaType)i;
 			AgeTransform child = this.TriviasTable.InstantiateChild(this.TriviaPrefab, "Trivia_" + triviaType.ToString());
-			VictoryScreenTriviaItem component = ((Component)child).GetComponent<VictoryScreenTriviaItem>();
+			VictoryScreenTriviaItem component = child.GetComponent<VictoryScreenTriviaItem>();
 			this.trivias[i] = component;
 		}
 	}

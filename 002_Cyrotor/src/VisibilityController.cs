@@ -184,7 +184,7 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 			this.galaxy.Size.z / -2f * VisibilityController.GalaxyBoundsScaleFactor,
 			this.galaxy.Size.x * VisibilityController.GalaxyBoundsScaleFactor,
 			this.galaxy.Size.z * VisibilityController.GalaxyBoundsScaleFactor);
-		this.caseSize = this.GalaxyBounds.size / (float)VisibilityController.Resolution;
+		this.caseSize = this.GalaxyBounds.size / Resolution;
 		this.distanceFieldRange = this.caseSize.magnitude * VisibilityController.SpreadFactor;
 	}
 
@@ -454,8 +454,8 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 		byte value01 = fogOfWarDistanceField[xFloor + ((yFloor + 1) * VisibilityController.Resolution)];
 		byte value10 = fogOfWarDistanceField[xFloor + 1 + (yFloor * VisibilityController.Resolution)];
 		byte value11 = fogOfWarDistanceField[xFloor + 1 + ((yFloor + 1) * VisibilityController.Resolution)];
-		float interpolateX0 = (float) value00 + xRatio * (value10 - value00);
-		float interpolateX1 = (float) value01 + xRatio * (value11 - value01);
+		float interpolateX0 = value00 + xRatio * (value10 - value00);
+		float interpolateX1 = value01 + xRatio * (value11 - value01);
 		float interpolateY = interpolateX0 + yRatio * (interpolateX1 - interpolateX0);
 
 		// The stored byte is 255 * (0.5 * d / range + 0.5), where d is the distance inside the

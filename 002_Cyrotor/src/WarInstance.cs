@@ -73,7 +73,7 @@ public class WarGroup : ISerializable, IEnumerable<WarEmpire>, IEnumerable, IDis
             ulong barCode = 0uL;
             for (int i = 0; i < this.warEmpires.Count; i++)
             {
-                barCode |= 1uL << (int)this.warEmpires[i].Empire.Index;
+                barCode |= 1uL << this.warEmpires[i].Empire.Index;
             }
             return barCode;
         }

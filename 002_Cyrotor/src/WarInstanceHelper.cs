@@ -236,7 +236,7 @@ public static class WarInstanceHelper
 				// The empire takes an even 1/n share of its group's compensations, where n is the
 				// group's empire count. The enemy side's compensations are copied whole into each
 				// new war.
-				float leavingShare = 1f / (float)ownGroup.EmpireCount;
+				float leavingShare = 1f / ownGroup.EmpireCount;
 				foreach (KeyValuePair<GameEntityGUID, float> ownCompensation in ownGroup.EnumerateCompensationsPerEntity())
 				{
 					if (GameManager.Preferences.DiplomacyCompleteLogs)
@@ -310,7 +310,7 @@ public static class WarInstanceHelper
 			}
 			// The remaining empires get (n - 1)/n of the compensations. With 3 empires, 1/3 goes
 			// to the leaving one and 2/3 stay.
-			float remainingShare = (float)(ownGroup.EmpireCount - 1) / (float)ownGroup.EmpireCount;
+			float remainingShare = (ownGroup.EmpireCount - 1) / (float)ownGroup.EmpireCount;
 			remainingOrder.AttackerWarExhaustCompensation = new Dictionary<GameEntityGUID, float>();
 			foreach (KeyValuePair<GameEntityGUID, float> remainingOwnCompensation in ownGroup.EnumerateCompensationsPerEntity())
 			{

@@ -98,7 +98,7 @@ public class WinnerSenatorCard : SenatorBaseCard
         modifierItem.Animate(0f, intermediateAngle, false);
 
         // Prepare the animation of the second gauge
-        AgePrimitiveSector item = ((Component)this.SecondarySupportCircularGaugeModifierSet).GetComponent<AgePrimitiveSector>();
+        AgePrimitiveSector item = this.SecondarySupportCircularGaugeModifierSet.GetComponent<AgePrimitiveSector>();
         // The secondary sector starts one degree past the primary one, leaving a visible gap
         // between them.
         item.MinAngle = intermediateAngle + 1f;
@@ -127,7 +127,7 @@ public class WinnerSenatorCard : SenatorBaseCard
         this.PoliticsExperienceGaugeGain.Visible = false;
         if (data.ExperienceGain > 0)
         {
-            float experienceGain = (float)data.ExperienceGain;
+            float experienceGain = data.ExperienceGain;
             if (experienceGain > 0.1f)
             {
                 float currentExperience = 0f;

@@ -86,7 +86,7 @@ public class WreckedMothership : ISerializable, IGameEntity
         Mothership.Load();
         Mothership.LoadCouncil();
 
-        ((IRepositoryService<IGameEntity>)gameEntityRepositoryService).Register(Mothership);
+        gameEntityRepositoryService.Register(Mothership);
     }
 
     public void Release()

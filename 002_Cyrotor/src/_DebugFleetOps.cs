@@ -61,7 +61,7 @@ public static class _DebugFleetOps
 		ShipDesign design = svc.GetValues()[0];
 
 		StarSystemNode starSystemNode = empire.GetAgency<DepartmentOfTheInterior>().HomeSystemNode;
-		Fleet targetFleet = starSystemNode.DockedEntities[0] as Fleet;
+		Fleet targetFleet = starSystemNode.DockedEntities[0];
 		if (targetFleet == null) { return; }
 
 		Order order = new OrderCreateShip(empire.Index, design, targetFleet);

@@ -34,7 +34,7 @@ public static class _DebugPsychoTraits
             {
                 // The score is scaled by population count: a score of 0.25 with 4 population
                 // prints 1.00. "*" marks the population's main politics.
-                stringBuilder.AppendFormat("  {0}: #00FF00#{1:0.00}#REVERT#{2} (", Gui.Localize(Gui.GetTitle(activePolitics.Politics.Name)), activePolitics.Score * ((float)populationStarSystem.Count), (activePolitics == populationStarSystem.MainPolitics) ? "*" : string.Empty);
+                stringBuilder.AppendFormat("  {0}: #00FF00#{1:0.00}#REVERT#{2} (", Gui.Localize(Gui.GetTitle(activePolitics.Politics.Name)), activePolitics.Score * populationStarSystem.Count, (activePolitics == populationStarSystem.MainPolitics) ? "*" : string.Empty);
                 bool isFirstModifier = true;
                 foreach (KeyValuePair<StaticString, PopulationActivePolitics.ScoreModifier> scoreModifier in activePolitics.ScoreModifiers)
                 {

@@ -18,7 +18,7 @@ namespace Cyrotor {
 
 		public BitField(uint numberOfBits) {
 			// Rounds up to whole bytes: 16 bits gives 2 bytes, 17 gives 3.
-			uint bytes = (uint)(((numberOfBits-1)/8) + 1);
+			uint bytes = ((numberOfBits - 1) / 8) + 1;
 			bits = new byte[bytes];
 			Clear();
 		}
@@ -30,10 +30,10 @@ namespace Cyrotor {
 			bf.SetOn(1);
 			bf.SetOn(8);
 
-			Assert.IsTrue(bf.IsOn((int)1));
-			Assert.IsTrue(bf.IsOn((int)8));
-			Assert.IsFalse(bf.IsOn((int)4));
-			Assert.IsFalse(bf.IsOn((int)150));
+			Assert.IsTrue(bf.IsOn(1));
+			Assert.IsTrue(bf.IsOn(8));
+			Assert.IsFalse(bf.IsOn(4));
+			Assert.IsFalse(bf.IsOn(150));
 		}
 
 		[UnitTestMethod("Framework", TestMethodAttribute.Scope.Global)]
@@ -85,7 +85,7 @@ namespace Cyrotor {
 			set {
 				// Same rounding as the constructor, so Size reads back in multiples of 8: setting
 				// 17 yields 24. Shrinking drops the high bytes and their bits.
-				uint bytes = (uint)(((value-1)/8) + 1);
+				uint bytes = ((value - 1) / 8) + 1;
 				System.Array.Resize(ref bits, (int)bytes);
 			}
 		}
@@ -119,7 +119,7 @@ namespace Cyrotor {
 			// Bit position within the byte; bit 0 is the low bit of byte 0, e.g. index 10 is byte
 			// 1, mask 0x04.
 			byte bitMask = (byte)(bitIndex-byteIndex*8);
-			byte mask = (byte)((int)0x01 << (int)bitMask);
+			byte mask = (byte)(0x01 << bitMask);
 			return (byte)(bits[byteIndex]&mask) == mask;
 		}
 
@@ -133,7 +133,7 @@ namespace Cyrotor {
 				Array.Resize(ref bits, byteIndex+1);
 			}
 			byte bitMask = (byte)(bitIndex-byteIndex*8);
-			byte mask = (byte)((int)0x01 << (int)bitMask);
+			byte mask = (byte)(0x01 << bitMask);
 
 			bits[byteIndex] = (byte)(bits[byteIndex] & ~mask);
 		}
@@ -147,7 +147,7 @@ namespace Cyrotor {
 				Array.Resize(ref bits, byteIndex+1);
 			}
 			byte bitMask = (byte)(bitIndex-byteIndex*8);
-			byte mask = (byte)((int)0x01 << (int)bitMask);
+			byte mask = (byte)(0x01 << bitMask);
 
 			bits[byteIndex] = (byte)(bits[byteIndex] | mask);
 		}

@@ -322,7 +322,7 @@ namespace Cyrotor
 			if (value is string)
 			{
 				StaticString staticString = (string)value;
-				return staticString as object;
+				return staticString;
 			}
 			else
 			{
@@ -347,7 +347,7 @@ namespace Cyrotor
 			if (destinationType == typeof(string) && value is StaticString)
 			{
 				string text = (StaticString)value;
-				return text as object;
+				return text;
 			}
 			else
 			{

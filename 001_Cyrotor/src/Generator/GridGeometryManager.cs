@@ -398,7 +398,7 @@ namespace Generator
                     filled++;
                 }
             }
-            ShapeFillFactor = (float)filled / (float)samples;
+            ShapeFillFactor = filled / (float)samples;
             DebugTrace.Log(string.Format("ShapeFillFactor : {0}", ShapeFillFactor));
         }
 

@@ -117,7 +117,7 @@ namespace Cyrotor.Path
 
 			T firstObject;
 			firstObject = default(T);
-			PathNavigator<T> navigator = semantic == PathNavigatorSemantic.CheckValidity ? this.simulationObjectValidNavigator : new PathNavigator<T>((Func<T, int, PathNavigator<T>.Result>)null, semantic);
+			PathNavigator<T> navigator = semantic == PathNavigatorSemantic.CheckValidity ? this.simulationObjectValidNavigator : new PathNavigator<T>(null, semantic);
 			firstObject = navigator.FindFirst(start, this, 0, firstObject);
 
 			return firstObject;
@@ -193,7 +193,7 @@ namespace Cyrotor.Path
 			if (Internaltokens == null || Internaltokens.Length == 0)
 				return true;
 
-			PathNavigator<T> navigator = semantic == PathNavigatorSemantic.CheckValidity ? this.simulationObjectValidNavigator : new PathNavigator<T>((Func<T, int, PathNavigator<T>.Result>)null, semantic);
+			PathNavigator<T> navigator = semantic == PathNavigatorSemantic.CheckValidity ? this.simulationObjectValidNavigator : new PathNavigator<T>(null, semantic);
 			bool exist = navigator.Exists(start, this, 0);
 
 			return exist;
@@ -381,7 +381,7 @@ namespace Cyrotor.Path
 		private const int ModuloMask = (1 << 3) - 1;
 
 		// Shared navigator instance to avoid delegate (and finally class) creation each time a path is used.
-		private PathNavigator<T> simulationObjectValidNavigator = new PathNavigator<T>((Func<T, int, PathNavigator<T>.Result>)null, PathNavigatorSemantic.CheckValidity);
+		private PathNavigator<T> simulationObjectValidNavigator = new PathNavigator<T>(null, PathNavigatorSemantic.CheckValidity);
 
 		#endregion
 	}

@@ -66,7 +66,7 @@ namespace Cyrotor.Path
             this.InternalLength = this.InternalPathTokens.Length;
 
             // One flag byte per eight tokens, e.g. 9 tokens give CeilToInt(9/8) = 2 bytes.
-            int modolo = Mathf.CeilToInt((float)inputTokens.Length/(float)(ModuloMask + 1));
+            int modolo = Mathf.CeilToInt(inputTokens.Length / (float)(ModuloMask + 1));
             this.InternalInvertedTokens = new byte[modolo];
             this.InternalGlobalTokens = new byte[modolo];
             this.InternalClassTokens = new byte[modolo];

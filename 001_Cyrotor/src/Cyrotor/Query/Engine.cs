@@ -135,7 +135,7 @@ namespace Cyrotor.Query
             }
             // The wrapper casts both arguments, so a filter registered for a base input type still
             // gets derived items.
-            dictionary.Add(typeof(T), ((object f, object t) => filter((F)((object)f), (T)((object)t))));
+            dictionary.Add(typeof(T), ((object f, object t) => filter((F)f, (T)t)));
             return true;
         }
 
@@ -265,7 +265,7 @@ namespace Cyrotor.Query
                 Diagnostics.LogWarning("A parametized enumerator was already registered for keyword '{0}' and type of '{1}'.", keyword, typeof(T));
                 return false;
             }
-            dictionary.Add(typeof(T), ((object t) => enumerator((T)((object)t))));
+            dictionary.Add(typeof(T), ((object t) => enumerator((T)t)));
             return true;
         }
 

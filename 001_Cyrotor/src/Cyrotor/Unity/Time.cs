@@ -13,7 +13,7 @@ namespace Cyrotor.Unity
                 // 30 gives about 0.0333 s instead of the smoothed value.
                 if (UnityEngine.Time.captureFramerate > 0)
                 {
-                    smoothDeltaTime = 1f / ((float) UnityEngine.Time.captureFramerate);
+                    smoothDeltaTime = 1f / UnityEngine.Time.captureFramerate;
                 }
                 return smoothDeltaTime;
             }

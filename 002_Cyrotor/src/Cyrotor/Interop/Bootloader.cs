@@ -152,7 +152,7 @@ namespace Cyrotor.Interop {
 						"Endless Space 2 has detected an issue related to freetype.dll. The game will not be able to start correctly. Please click \"OK\" to be taken to a forum thread showing how you can fix it.";
 				uint messageBoxType = 0x00001010;
 
-				var result = User32.MessageBox((IntPtr)0, text, Unity.Framework.Application.Name, messageBoxType);
+				var result = User32.MessageBox(0, text, Unity.Framework.Application.Name, messageBoxType);
 				if (result == 1)
 					System.Diagnostics.Process.Start(
 							"https://forums.example/tech-support/threads/common-issues-guides-and-solutions");
@@ -219,7 +219,7 @@ namespace Cyrotor.Interop {
 					string param_openglMinor = OpenGLMinorMin.ToString();
 					string formattedText = string.Format(text, param_major, param_minor, param_appName, param_osxMin, param_openglMajor, param_openglMinor);
 					uint messageBoxType = 0x00001010;
-					User32.MessageBox((IntPtr)0, formattedText, Unity.Framework.Application.Name, messageBoxType);
+					User32.MessageBox(0, formattedText, Unity.Framework.Application.Name, messageBoxType);
 					UnityEngine.Application.Quit();
 				}
 			}

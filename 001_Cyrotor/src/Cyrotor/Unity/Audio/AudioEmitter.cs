@@ -461,7 +461,7 @@ namespace Cyrotor.Unity.Audio
                             soundOcclusion += AudioEmitter.ComputeRayOcclusionValue(this.Position, rotationDirection, distance);
                         }
 
-                        soundOcclusion /= (float)OcclusionMultipleRaysCount;
+                        soundOcclusion /= OcclusionMultipleRaysCount;
 
                         // Obstruction attenuation is sent only when the rays disagree, meaning the
                         // sound is partly blocked; in SingleRay mode it is always zero.

@@ -1505,7 +1505,7 @@ namespace Cyrotor.Unity.Audio
             // the cookie's hash code as the lookup key.
             object cookie = AkCallbackManager.EventCallbackPackage.Create(this.DynamicSequenceCallback, dialogueCookie, ref callbackFlags);
 
-            uint sequenceId = AkSoundEngine.DynamicSequenceOpen((uint)this.audioManagerGUID, callbackFlags, callbackFlags != 0 ? (IntPtr)1 : (IntPtr)0, (cookie != null) ? (IntPtr)cookie.GetHashCode() : (IntPtr)0);
+            uint sequenceId = AkSoundEngine.DynamicSequenceOpen((uint)this.audioManagerGUID, callbackFlags, callbackFlags != 0 ? 1 : 0, (cookie != null) ? cookie.GetHashCode() : 0);
             // The cookie learns its sequence id only after the open call. DynamicSequenceCallback
             // needs this id to find and close the sequence.
             dialogueCookie.SequenceId = sequenceId;
@@ -1529,14 +1529,14 @@ namespace Cyrotor.Unity.Audio
 
             // The playlist is locked for the enqueue and unlocked before playing.
             IntPtr playlist = AkSoundEngine.DynamicSequenceLockPlaylist(sequenceId);
-            AKRESULT akresult = (AKRESULT)AkSoundEngine.Playlist_Enqueue(playlist, playingId);
+            AKRESULT akresult = AkSoundEngine.Playlist_Enqueue(playlist, playingId);
             if (akresult != AKRESULT.AK_Success)
             {
                 Diagnostics.LogWarning(Diagnostics.Flags.Audio, "Error while enqueuing dialogue to sequence: '{0}'", akresult);
             }
 
 
-            akresult = (AKRESULT)AkSoundEngine.DynamicSequenceUnlockPlaylist(sequenceId);
+            akresult = AkSoundEngine.DynamicSequenceUnlockPlaylist(sequenceId);
             if (akresult != AKRESULT.AK_Success)
             {
                 Diagnostics.LogWarning(Diagnostics.Flags.Audio, "Error while unlocking sequence: '{0}'", akresult);
@@ -1718,7 +1718,7 @@ namespace Cyrotor.Unity.Audio
                 this.tagsByAudioEntityGuid.Add(audioEntityGUID, tags);
             }
 
-            AKRESULT akresult = (AKRESULT)AkSoundEngine.RegisterGameObjInternal_WithName_WithMask((uint)audioEntityGUID, audioEntityName, (byte)listenerMask);
+            AKRESULT akresult = AkSoundEngine.RegisterGameObjInternal_WithName_WithMask((uint)audioEntityGUID, audioEntityName, (byte)listenerMask);
             return akresult;
         }
 
@@ -1729,7 +1729,7 @@ namespace Cyrotor.Unity.Audio
                 return AKRESULT.AK_Fail;
             }
 
-            return (AKRESULT)AkSoundEngine.SetObjectPosition((uint)audioEntityGUID, position.x, position.y, position.z, forward.x, forward.y, forward.z, top.x, top.y, top.z);
+            return AkSoundEngine.SetObjectPosition((uint)audioEntityGUID, position.x, position.y, position.z, forward.x, forward.y, forward.z, top.x, top.y, top.z);
         }
 
         public AKRESULT UnregisterAudioEntity(AudioEntityGUID audioEntityGUID)
@@ -1739,7 +1739,7 @@ namespace Cyrotor.Unity.Audio
                 return AKRESULT.AK_Fail;
             }
 
-            return (AKRESULT)AkSoundEngine.UnregisterGameObjInternal((uint)audioEntityGUID);
+            return AkSoundEngine.UnregisterGameObjInternal((uint)audioEntityGUID);
         }
 
         /// <summary>
@@ -1760,7 +1760,7 @@ namespace Cyrotor.Unity.Audio
                 return AKRESULT.AK_Fail;
             }
 
-            return (AKRESULT)AkSoundEngine.GetObjectObstructionAndOcclusion((uint)audioEntityGUID, listenerID, out obstructionLevel, out occlusionLevel);
+            return AkSoundEngine.GetObjectObstructionAndOcclusion((uint)audioEntityGUID, listenerID, out obstructionLevel, out occlusionLevel);
         }
 
         public void SetDopplerFactor(AudioEntityGUID audioEntityGUID, float dopplerFactorValue)
@@ -1825,7 +1825,7 @@ namespace Cyrotor.Unity.Audio
         {
             if (this.Initialized && this.CheckTags(this.audioManagerGUID))
             {
-                return (AKRESULT)AkSoundEngine.ExecuteActionOnEvent(eventID, (int)actionOnEventType, (uint)audioManagerGUID, transitionDurationInMilliseconds, (int)curveInterpolation);
+                return AkSoundEngine.ExecuteActionOnEvent(eventID, (int)actionOnEventType, (uint)audioManagerGUID, transitionDurationInMilliseconds, (int)curveInterpolation);
             }
             return AKRESULT.AK_Cancelled;
         }
@@ -1846,11 +1846,11 @@ namespace Cyrotor.Unity.Audio
             // logged and AK_Fail is returned.
             if (audioMaterial.IsIDValid)
             {
-                return (AKRESULT)AkSoundEngine.ExecuteActionOnEvent(audioMaterial.EventID, (int)actionOnEventType, (uint)audioManagerGUID, transitionDurationInMilliseconds, (int)curveInterpolation);
+                return AkSoundEngine.ExecuteActionOnEvent(audioMaterial.EventID, (int)actionOnEventType, (uint)audioManagerGUID, transitionDurationInMilliseconds, (int)curveInterpolation);
             }
             else if (audioMaterial.IsNameValid)
             {
-                return (AKRESULT)AkSoundEngine.ExecuteActionOnEvent(audioMaterial.EventName, (int)actionOnEventType, (uint)audioManagerGUID, transitionDurationInMilliseconds, (int)curveInterpolation);
+                return AkSoundEngine.ExecuteActionOnEvent(audioMaterial.EventName, (int)actionOnEventType, (uint)audioManagerGUID, transitionDurationInMilliseconds, (int)curveInterpolation);
             }
             else
             {
@@ -1863,7 +1863,7 @@ namespace Cyrotor.Unity.Audio
         {
             if (this.Initialized && this.CheckTags(emmitterAudioEntityGUID))
             {
-                return (AKRESULT)AkSoundEngine.ExecuteActionOnEvent(eventID, (int)actionOnEventType, (uint)emmitterAudioEntityGUID, transitionDurationInMilliseconds, (int)curveInterpolation);
+                return AkSoundEngine.ExecuteActionOnEvent(eventID, (int)actionOnEventType, (uint)emmitterAudioEntityGUID, transitionDurationInMilliseconds, (int)curveInterpolation);
             }
             return AKRESULT.AK_Cancelled;
         }
@@ -1882,11 +1882,11 @@ namespace Cyrotor.Unity.Audio
 
             if (audioMaterial.IsIDValid)
             {
-                return (AKRESULT)AkSoundEngine.ExecuteActionOnEvent(audioMaterial.EventID, (int)actionOnEventType, (uint)emmitterAudioEntityGUID, transitionDurationInMilliseconds, (int)curveInterpolation);
+                return AkSoundEngine.ExecuteActionOnEvent(audioMaterial.EventID, (int)actionOnEventType, (uint)emmitterAudioEntityGUID, transitionDurationInMilliseconds, (int)curveInterpolation);
             }
             else if (audioMaterial.IsNameValid)
             {
-                return (AKRESULT)AkSoundEngine.ExecuteActionOnEvent(audioMaterial.EventName, (int)actionOnEventType, (uint)emmitterAudioEntityGUID, transitionDurationInMilliseconds, (int)curveInterpolation);
+                return AkSoundEngine.ExecuteActionOnEvent(audioMaterial.EventName, (int)actionOnEventType, (uint)emmitterAudioEntityGUID, transitionDurationInMilliseconds, (int)curveInterpolation);
             }
             else
             {
@@ -2021,7 +2021,7 @@ namespace Cyrotor.Unity.Audio
             // back, and SetLastAddedPlayingID then ties it to the returned playing id.
             cookie = AkCallbackManager.EventCallbackPackage.Create(callback, cookie, ref akCallbackType);
 
-            uint playingId = AkSoundEngine.PostEvent(eventID, (uint)emmitterAudioEntityGUID, akCallbackType, akCallbackType != 0 ? (IntPtr)1 : (IntPtr)0, (cookie != null) ? (IntPtr)cookie.GetHashCode() : (IntPtr)0);
+            uint playingId = AkSoundEngine.PostEvent(eventID, (uint)emmitterAudioEntityGUID, akCallbackType, akCallbackType != 0 ? 1 : 0, (cookie != null) ? cookie.GetHashCode() : 0);
             AkCallbackManager.SetLastAddedPlayingID(playingId);
 
             if (playingId == AkSoundEngine.AK_INVALID_UNIQUE_ID)
@@ -2048,11 +2048,11 @@ namespace Cyrotor.Unity.Audio
             uint playingId = AkSoundEngine.AK_INVALID_UNIQUE_ID;
             if (audioMaterial.IsIDValid)
             {
-                playingId = AkSoundEngine.PostEvent(audioMaterial.EventID, (uint)emmitterAudioEntityGUID, akCallbackType, akCallbackType != 0 ? (IntPtr)1 : (IntPtr)0, (cookie != null) ? (IntPtr)cookie.GetHashCode() : (IntPtr)0);
+                playingId = AkSoundEngine.PostEvent(audioMaterial.EventID, (uint)emmitterAudioEntityGUID, akCallbackType, akCallbackType != 0 ? 1 : 0, (cookie != null) ? cookie.GetHashCode() : 0);
             }
             else if (audioMaterial.IsNameValid)
             {
-                playingId = AkSoundEngine.PostEvent(audioMaterial.EventName, (uint)emmitterAudioEntityGUID, akCallbackType, akCallbackType != 0 ? (IntPtr)1 : (IntPtr)0, (cookie != null) ? (IntPtr)cookie.GetHashCode() : (IntPtr)0);
+                playingId = AkSoundEngine.PostEvent(audioMaterial.EventName, (uint)emmitterAudioEntityGUID, akCallbackType, akCallbackType != 0 ? 1 : 0, (cookie != null) ? cookie.GetHashCode() : 0);
             }
             else
             {

@@ -96,7 +96,7 @@ namespace Cyrotor.Unity.Framework
             // whenever it is missing.
             if (moviePlayer == null)
             {
-                var gameObject = (GameObject) Instantiate(PlayerPrefab);
+                var gameObject = Instantiate(PlayerPrefab);
                 moviePlayer = gameObject.GetComponent<MediaPlayer>();
             }
 

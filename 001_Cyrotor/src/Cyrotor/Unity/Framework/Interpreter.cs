@@ -327,7 +327,7 @@ namespace Cyrotor.Unity.Framework
 					{
 						throw new InterpreterException("A path needs a simulation object registered as Context.");
 					}
-					return this.count ? (object)this.path.CountValidatedObjects(start) : this.path.IsSimulationObjectValid(start);
+					return this.count ? this.path.CountValidatedObjects(start) : this.path.IsSimulationObjectValid(start);
 				}
 				object value = context.GetValue(this.name);
 				if (StaticString.IsNullOrEmpty(this.property))

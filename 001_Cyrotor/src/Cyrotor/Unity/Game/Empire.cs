@@ -285,7 +285,7 @@ namespace Cyrotor.Unity.Game
         public IEnumerator Initialize(int index)
         {
             this.Index = index;
-            this.Bits = (long)((long)1 << this.Index);
+            this.Bits = (long)1 << this.Index;
 
             yield return this.OnInitialize();
 

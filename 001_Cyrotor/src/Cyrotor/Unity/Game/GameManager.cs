@@ -141,7 +141,7 @@ namespace Cyrotor.Unity.Game
                 throw new System.Exception("Invalid null game prefab, please set a game prefab on the game manager.");
             }
 
-            this.currentGame = GameObject.Instantiate(this.GamePrefab) as GameObject;
+            this.currentGame = GameObject.Instantiate(this.GamePrefab);
 
             if (this.currentGame == null)
             {

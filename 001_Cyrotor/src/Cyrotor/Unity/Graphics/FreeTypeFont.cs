@@ -224,7 +224,7 @@ namespace Cyrotor.Unity.Graphics
 		{
 			// For example, 1000 font units at size 32 with a 2048-unit em gives 1000 * 32 / 2048 =
 			// 15.625 pixels.
-			float pixelRatio = (float)fontSize / (float)EMSize();
+			float pixelRatio = fontSize / (float)EMSize();
 			return fontUnit * pixelRatio;
 		}
 
@@ -244,7 +244,7 @@ namespace Cyrotor.Unity.Graphics
 			CheckGlyphAvailability(unicode);
 
 			// Load the glyph
-			int error = FreeType.FT_Load_Char(currentFace, unicode, (int)FreeType.FT_LOAD_NO_SCALE);
+			int error = FreeType.FT_Load_Char(currentFace, unicode, FreeType.FT_LOAD_NO_SCALE);
 			if(error != 0)
 			{
 				Cyrotor.Diagnostics.LogError("Failed to load glyph for '{0}'.", unicode);
@@ -313,7 +313,7 @@ namespace Cyrotor.Unity.Graphics
 			{
 				error = FreeType.FT_Set_Pixel_Sizes(currentFace, 0, size);
 			}
-			error = FreeType.FT_Load_Char(currentFace, unicode, isFontOutlineConstantWidth ? (int)FreeType.FT_LOAD_NO_SCALE : FreeType.FT_LOAD_DEFAULT);
+			error = FreeType.FT_Load_Char(currentFace, unicode, isFontOutlineConstantWidth ? FreeType.FT_LOAD_NO_SCALE : FreeType.FT_LOAD_DEFAULT);
 			if(error != 0)
 			{
 				Cyrotor.Diagnostics.LogError("Failed to load glyph for '{0}'.", unicode);
@@ -361,7 +361,7 @@ namespace Cyrotor.Unity.Graphics
 			uint rightCharIndex = FreeType.FT_Get_Char_Index(currentFace, rightCharUnicode);
 
 			// Load the left glyph
-			FreeType.FT_Load_Glyph(currentFace, leftCharIndex, (int)FreeType.FT_LOAD_NO_SCALE);
+			FreeType.FT_Load_Glyph(currentFace, leftCharIndex, FreeType.FT_LOAD_NO_SCALE);
 
 			// Get the Kerning amount for the pair of character. Depending the font we need to use the unfitted mode or unscaled mode 
 			FreeType.FT_Kerning_Mode kerningMode = isFontOutlineConstantWidth ? FreeType.FT_Kerning_Mode.FT_KERNING_UNSCALED : FreeType.FT_Kerning_Mode.FT_KERNING_UNFITTED;
@@ -398,7 +398,7 @@ namespace Cyrotor.Unity.Graphics
 			int error = FreeType.FT_Set_Pixel_Sizes(currentFace, 0, size);
 
 			// Load the glyph
-			error = FreeType.FT_Load_Char(currentFace, unicode, (int)FreeType.FT_LOAD_DEFAULT);
+			error = FreeType.FT_Load_Char(currentFace, unicode, FreeType.FT_LOAD_DEFAULT);
 			if(error != 0)
 			{
 				Cyrotor.Diagnostics.LogError("Failed to load glyph for '{0}'.", unicode);

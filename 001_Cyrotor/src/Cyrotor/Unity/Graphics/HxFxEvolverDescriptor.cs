@@ -46,7 +46,7 @@ namespace Cyrotor.Unity.Graphics
 			/// bits 16 to 31, otherwise bits 0 to 15.
 			/// </summary>
 			public override UInt32 GetBitCount() { return 16; }
-			public override UInt32 GetBitIndex() { return HighBits ? (UInt32)16 : (UInt32)0; }
+			public override UInt32 GetBitIndex() { return HighBits ? 16 : (UInt32)0; }
 		}
 
 		[Serializable]
@@ -77,7 +77,7 @@ namespace Cyrotor.Unity.Graphics
 			public int[] PredefinedMeshIndex;
 
 			public override UInt32 GetBitCount() { return 16; }
-			public override UInt32 GetBitIndex() { return HighBits ? (UInt32)16 : (UInt32)0; }
+			public override UInt32 GetBitIndex() { return HighBits ? 16 : (UInt32)0; }
 		}
 
 		[Serializable]
@@ -130,7 +130,7 @@ namespace Cyrotor.Unity.Graphics
 			}
 
 			public override UInt32 GetBitCount() { return 16; }
-			public override UInt32 GetBitIndex() { return HighBits ? (UInt32)16 : (UInt32)0; }
+			public override UInt32 GetBitIndex() { return HighBits ? 16 : (UInt32)0; }
 		}
 
 		[Serializable]
@@ -173,7 +173,7 @@ namespace Cyrotor.Unity.Graphics
 			/// With BitLength 0 the flag uses one bit; a nonzero BitLength widens it into an index
 			/// of that many bits.
 			/// </summary>
-			public override uint GetBitCount() { return this.BitLength > 0 ? this.BitLength : (uint)1; }
+			public override uint GetBitCount() { return this.BitLength > 0 ? this.BitLength : 1; }
 			public override uint GetBitIndex() { return this.BitIndex; }
 			/// <summary>
 			/// IsBound is false only when NotBound is set; every other property kind reports bound.
@@ -189,7 +189,7 @@ namespace Cyrotor.Unity.Graphics
 			public int Identation;
 
 			public override uint GetBitCount() { return 16; }
-			public override uint GetBitIndex() { return HighBits ? (UInt32)16 : (UInt32)0; }
+			public override uint GetBitIndex() { return HighBits ? 16 : (UInt32)0; }
 		}
 
 		[Serializable]
@@ -199,7 +199,7 @@ namespace Cyrotor.Unity.Graphics
 			public int Identation;
 
 			public override uint GetBitCount() { return 16; }
-			public override uint GetBitIndex() { return HighBits ? (UInt32)16 : (UInt32)0; }
+			public override uint GetBitIndex() { return HighBits ? 16 : (UInt32)0; }
 		}
 
 		/// <summary>

@@ -126,9 +126,9 @@ namespace Cyrotor.Unity.Graphics
         private void PreSortPass()
         {
             int blockWidth = this.preSortPass.BlockWidth;
-            this.preSortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.inputSoundSourceBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.InputSoundSourceBufferName, (HxFxAbstractRWBuffer)this.soundSourceComputeBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.gpuReadonly);
-            this.preSortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.soundStatisticsBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.SoundStatisticsBufferName, (HxFxAbstractRWBuffer)this.soundSourceStatisticsBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.gpuReadonly);
-            this.preSortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.outputSortSoundSourceIndicesBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.OutputSortSoundSourceIndicesBufferName, (HxFxAbstractRWBuffer)this.soundSourceSortComputeBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
+            this.preSortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.inputSoundSourceBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.InputSoundSourceBufferName, this.soundSourceComputeBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.gpuReadonly);
+            this.preSortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.soundStatisticsBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.SoundStatisticsBufferName, this.soundSourceStatisticsBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.gpuReadonly);
+            this.preSortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.outputSortSoundSourceIndicesBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.OutputSortSoundSourceIndicesBufferName, this.soundSourceSortComputeBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
             this.preSortPass.Dispatch((this.maxSoundSource + blockWidth - 1) / blockWidth, 1, 1);
         }
 
@@ -156,9 +156,9 @@ namespace Cyrotor.Unity.Graphics
                     this.soundSourceSortComputeBuffer.Switch();
                     // The shader uses the pass index to pick the merge width for this level.
                     sortPass.SetInt(HxFxSystemComponentAbstractSoundManager<T>.passIndexShaderParameterNameId, HxFxSystemComponentAbstractSoundManager<T>.PassIndexShaderParameterName, index, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
-                    sortPass.SetBackBuffer(HxFxSystemComponentAbstractSoundManager<T>.inputSortSoundSourceIndicesBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.InputSortSoundSourceIndicesBufferName, (HxFxAbstractRWBuffer)this.soundSourceSortComputeBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.gpuReadonly);
-                    sortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.outputSortSoundSourceIndicesBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.OutputSortSoundSourceIndicesBufferName, (HxFxAbstractRWBuffer)this.soundSourceSortComputeBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
-                    sortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.soundStatisticsBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.SoundStatisticsBufferName, (HxFxAbstractRWBuffer)this.soundSourceStatisticsBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
+                    sortPass.SetBackBuffer(HxFxSystemComponentAbstractSoundManager<T>.inputSortSoundSourceIndicesBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.InputSortSoundSourceIndicesBufferName, this.soundSourceSortComputeBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.gpuReadonly);
+                    sortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.outputSortSoundSourceIndicesBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.OutputSortSoundSourceIndicesBufferName, this.soundSourceSortComputeBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
+                    sortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.soundStatisticsBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.SoundStatisticsBufferName, this.soundSourceStatisticsBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
                     sortPass.Dispatch((this.maxSoundSource + blockWidth - 1) / blockWidth, 1, 1);
                 }
             }
@@ -172,8 +172,8 @@ namespace Cyrotor.Unity.Graphics
             }
             else
             {
-                sortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.outputSortSoundSourceIndicesBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.OutputSortSoundSourceIndicesBufferName, (HxFxAbstractRWBuffer)this.soundSourceSortComputeBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
-                sortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.soundStatisticsBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.SoundStatisticsBufferName, (HxFxAbstractRWBuffer)this.soundSourceStatisticsBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.gpuReadonly);
+                sortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.outputSortSoundSourceIndicesBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.OutputSortSoundSourceIndicesBufferName, this.soundSourceSortComputeBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
+                sortPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.soundStatisticsBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.SoundStatisticsBufferName, this.soundSourceStatisticsBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.gpuReadonly);
                 sortPass.SetFrontBuffer(HxFxSystemManager.AssertBufferNameId, HxFxSystemManager.AssertBufferName, hxFxSystemManager.GetHxFxRWBuffer(HxFxSystemBufferType.Assert), HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
                 sortPass.Dispatch(1, 1, 1);
             }
@@ -211,7 +211,7 @@ namespace Cyrotor.Unity.Graphics
             if (this.soundSourceSortComputeBuffer == null)
                 return;
             this.soundSourceSortComputeBuffer.Release();
-            this.soundSourceSortComputeBuffer = (HxFxRWBuffer<uint>)null;
+            this.soundSourceSortComputeBuffer = null;
         }
 
         /// <summary>
@@ -305,7 +305,7 @@ namespace Cyrotor.Unity.Graphics
         /// </summary>
         public override void AddEvolveParameters(IHxFxSystem hxFxSystemManager, HxFxSystemManager.EvolvePart evolvePart)
         {
-            evolvePart.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.outputSoundSourceBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.OutputSoundSourceBufferName, (HxFxAbstractRWBuffer)this.soundSourceComputeBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
+            evolvePart.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.outputSoundSourceBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.OutputSoundSourceBufferName, this.soundSourceComputeBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
             evolvePart.SetVector(HxFxSystemComponentAbstractSoundManager<T>.listenerPositionParameterNameId, HxFxSystemComponentAbstractSoundManager<T>.ListenerPositionParameterName, this.listenerPosition, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
             evolvePart.SetVector(HxFxSystemComponentAbstractSoundManager<T>.listenerRotationParameterNameId, HxFxSystemComponentAbstractSoundManager<T>.ListenerRotationParameterName, this.listenerRotation, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
         }
@@ -320,7 +320,7 @@ namespace Cyrotor.Unity.Graphics
             // The global index buffer holds the counter the emitters advanced during the evolve.
             // It is read-only here.
             this.getSoundSourceCountPass.SetFrontBuffer(HxFxSystemManager.GlobalIndexBufferNameId, HxFxSystemManager.GlobalIndexBufferName, hxFxRwBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.gpuReadonly);
-            this.getSoundSourceCountPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.soundStatisticsBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.SoundStatisticsBufferName, (HxFxAbstractRWBuffer)this.soundSourceStatisticsBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
+            this.getSoundSourceCountPass.SetFrontBuffer(HxFxSystemComponentAbstractSoundManager<T>.soundStatisticsBufferNameId, HxFxSystemComponentAbstractSoundManager<T>.SoundStatisticsBufferName, this.soundSourceStatisticsBuffer, HxFxSystemManager.EvolvePart.SetUniformOptions.noOption);
             this.getSoundSourceCountPass.Dispatch(1, 1, 1);
             this.PostEvolveSort(hxFxSystemManager);
             // Only from the next PreEvolve on are there GPU results worth reading back.
@@ -355,7 +355,7 @@ namespace Cyrotor.Unity.Graphics
             if (this.getSoundSourceCountPass != null)
                 this.getSoundSourceCountPass.Load(false);
             else
-                Diagnostics.LogError("In {0} property getSoundSourceCountPass,should be defined", new object[1] { (object)this.name });
+                Diagnostics.LogError("In {0} property getSoundSourceCountPass,should be defined", new object[1] { this.name });
             // The sort setup comes last. Its pre-sort pass binds the source and statistics buffers
             // created above.
             this.LoadSort();
@@ -369,13 +369,13 @@ namespace Cyrotor.Unity.Graphics
             {
                 this.soundSourceComputeBuffer.Release();
                 this.soundSourceStatisticsBuffer.Release();
-                this.soundSourceComputeBuffer = (HxFxRWBuffer<T>)null;
-                this.soundSourceStatisticsBuffer = (HxFxRWBuffer<int>)null;
+                this.soundSourceComputeBuffer = null;
+                this.soundSourceStatisticsBuffer = null;
             }
             // The cached arrays are cleared even if the buffers were never created, so query
             // properties read null after unload.
-            this.soundSourceComputeBufferData = (T[])null;
-            this.soundSourceStatisticsBufferData = (int[])null;
+            this.soundSourceComputeBufferData = null;
+            this.soundSourceStatisticsBufferData = null;
             this.UnloadSort();
         }
 
@@ -389,9 +389,9 @@ namespace Cyrotor.Unity.Graphics
             this.disableSoundReadback = !this.disableSoundReadback;
             Diagnostics.Log("[{0}]/[{1}] toggle disableSoundReadback to [{2}]", new object[3]
       {
-        (object) this.GetType(),
-        (object) this.gameObject.name,
-        (object) this.disableSoundReadback
+         this.GetType(),
+         this.gameObject.name,
+         this.disableSoundReadback
       });
         }
     }

@@ -490,7 +490,7 @@ namespace Cyrotor.Unity.Graphics
 			{
 				foreach (KeyValuePair<int, ComputeBuffer> globalBufferValue in content.GlobalBufferValue)
 				{
-					Shader.SetGlobalBuffer(globalBufferValue.Key, (ComputeBuffer)null);
+					Shader.SetGlobalBuffer(globalBufferValue.Key, null);
 				}
 				content.GlobalBufferValue.Clear();
 			}

@@ -496,7 +496,7 @@ namespace Cyrotor.Unity.Gui
 		/// </summary>
 		public static Color ColorFrom255Based(int r, int g, int b, int a)
 		{
-			return new Color((float)r / 255f, (float)g / 255f, (float)b / 255f, (float)a / 255f);
+			return new Color(r / 255f, g / 255f, b / 255f, a / 255f);
 		}
 	}
 }

@@ -36,7 +36,7 @@ namespace Cyrotor.Unity.Gui
 		{
 			get
 			{
-				if (this.defaultSize != (StaticString)null)
+				if (this.defaultSize != null)
 				{
 					return this.defaultSize.ToString();
 				}

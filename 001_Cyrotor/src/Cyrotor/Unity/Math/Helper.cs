@@ -42,7 +42,7 @@ namespace Cyrotor.Unity.Math
 		public static float GetPositiveAngle(float angleInRad)
 		{
 			int turns = Mathf.FloorToInt(angleInRad / TwoPi);
-			return angleInRad - (float)turns * TwoPi;
+			return angleInRad - turns * TwoPi;
 		}
 
 		public static bool IsAngleBewteen(float extremity1, float extremity2, float angle)

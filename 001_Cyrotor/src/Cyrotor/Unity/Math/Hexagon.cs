@@ -22,8 +22,8 @@ namespace Cyrotor.Unity.Math
 		public static Vector2 GetGeometryPosition(short row, short column)
 		{
 			Vector2 zero = Vector2.zero;
-			zero.x += (float)column * One.Apothem * 2f + One.Apothem;
-			zero.y += (float)row * One.Side + One.Radius;
+			zero.x += column * One.Apothem * 2f + One.Apothem;
+			zero.y += row * One.Side + One.Radius;
 			if (row % 2 != 0)
 			{
 				zero.x += One.Apothem;
@@ -41,7 +41,7 @@ namespace Cyrotor.Unity.Math
 			Points = new Vector2[6];
 			for (int i = 0; i < 6; i++)
 			{
-				float angle = (float)System.Math.PI / 6f + 1.0471976f * (float)i;
+				float angle = (float)System.Math.PI / 6f + 1.0471976f * i;
 				float x = Radius * Mathf.Cos(angle);
 				float y = Radius * Mathf.Sin(angle);
 				Points[i] = new Vector2(x, y);

@@ -263,7 +263,7 @@ namespace Cyrotor.Unity.Options
         public static Option[] GetOptions<T>(bool sortByPriority = false) where T : class, IService
         {
             T service = Services.GetService<T>();
-            return GetOptions((IService)service, sortByPriority);
+            return GetOptions(service, sortByPriority);
         }
 
         /// <summary>

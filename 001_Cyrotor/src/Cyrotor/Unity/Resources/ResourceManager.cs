@@ -39,7 +39,7 @@ namespace Cyrotor.Unity.Resources
 		/// </summary>
 		IEnumerator LoadAssetBundle(string url)
         {
-			SetLastError((int)Error.Success, "Loading asset bundle from url '{0}'...", url);
+			SetLastError(Error.Success, "Loading asset bundle from url '{0}'...", url);
 
 			WWW www = new WWW(url);
 			yield return www;

@@ -205,7 +205,7 @@ namespace Cyrotor.Unity.Runtime
 					continue;
 				}
 
-				chars[i] = (char)'?';
+				chars[i] = '?';
 			}
 
 			message = string.Empty;

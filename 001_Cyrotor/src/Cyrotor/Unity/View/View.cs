@@ -230,7 +230,7 @@ namespace Cyrotor.Unity.View
                 // On a load failure the error is logged and HasBeenLoaded stays false.
                 if (coroutine.LastException != null)
                 {
-                    Diagnostics.LogError("Exception while loading view: {0}. Exception:{1}", new object[] { ((object)base.GetType()).ToString(), ((object)coroutine.LastException).ToString() });
+                    Diagnostics.LogError("Exception while loading view: {0}. Exception:{1}", new object[] { base.GetType().ToString(), coroutine.LastException.ToString() });
                     yield break;
                 }
                 this.HasBeenLoaded = true;

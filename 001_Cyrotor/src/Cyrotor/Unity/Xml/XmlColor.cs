@@ -20,7 +20,7 @@ namespace Cyrotor.Unity.Xml
         public byte Red { get; set; }
         public static implicit operator Color(XmlColor color)
         {
-            return new Color(((float) color.Red) / 255f, ((float) color.Green) / 255f, ((float) color.Blue) / 255f, ((float) color.Alpha) / 255f);
+            return new Color(color.Red / 255f, color.Green / 255f, color.Blue / 255f, color.Alpha / 255f);
         }
 
         public static implicit operator XmlColor(Color color)
@@ -32,7 +32,7 @@ namespace Cyrotor.Unity.Xml
 
         public Color ToColor()
         {
-            return new Color(((float) this.Red) / 255f, ((float) this.Green) / 255f, ((float) this.Blue) / 255f, ((float) this.Alpha) / 255f);
+            return new Color(this.Red / 255f, this.Green / 255f, this.Blue / 255f, this.Alpha / 255f);
         }
     }
 }

@@ -3,7 +3,7 @@ namespace Cyrotor.Xna.Simulation
   public abstract class EmpireAction : EntityAction
   {
     public EmpireAction(ulong entityActionID, EmpireActionDefinition definition, Empire empire, EntityActionContext context)
-      : base(entityActionID, (EntityActionDefinition) definition, (IEntityActionInitiator) empire, context)
+      : base(entityActionID, definition, empire, context)
     {
     }
 

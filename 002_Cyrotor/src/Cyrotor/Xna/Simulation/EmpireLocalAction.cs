@@ -27,7 +27,7 @@ namespace Cyrotor.Xna.Simulation
     private List<Fleet> fleets = new List<Fleet>();
 
     public EmpireLocalAction(ulong entityActionID, EmpireLocalActionDefinition definition, Empire initiator, EntityActionContext_InitiatedAction context)
-      : base(entityActionID, (EmpireActionDefinition) definition, initiator, (EntityActionContext) context)
+      : base(entityActionID, definition, initiator, context)
     {
     }
 
@@ -222,7 +222,7 @@ namespace Cyrotor.Xna.Simulation
             EntityAlterationDefinition alterationDefinition = alterationListDefinition.AlterationDefinitions[index2];
             Game.AssertNotNull((object) alterationDefinition);
             // The flag passed is true only for the last alteration of each list.
-            alterationDefinition.ApplyAlteration((IGameEntity) fleet, index2 == alterationListDefinition.AlterationDefinitions.Length - 1);
+            alterationDefinition.ApplyAlteration(fleet, index2 == alterationListDefinition.AlterationDefinitions.Length - 1);
           }
         }
       }
@@ -246,7 +246,7 @@ namespace Cyrotor.Xna.Simulation
             {
               EntityAlterationDefinition alterationDefinition = alterationListDefinition.AlterationDefinitions[index2];
               Game.AssertNotNull((object) alterationDefinition);
-              alterationDefinition.RemoveAlteration((IGameEntity) fleet, false);
+              alterationDefinition.RemoveAlteration(fleet, false);
             }
           }
         }

@@ -37,11 +37,11 @@ namespace Cyrotor.Xna.Simulation
     public EntityAction(ulong entityActionID, EntityActionDefinition definition, IEntityActionInitiator initiator, EntityActionContext context)
     {
       if (GameManager.Preferences.EntityActionsCompleteLogs)
-        Game.Log("[EntityActions] {0}.ctor", (object) this.GetType());
+        Game.Log("[EntityActions] {0}.ctor", this.GetType());
       Game.AssertNotNull((object) definition);
       Game.AssertNotNull((object) initiator);
       // A null context is allowed only when the definition does not need one.
-      Game.Assert(context != null || !definition.IsContextNeeded, "{0} requires a context", (object) this.GetType());
+      Game.Assert(context != null || !definition.IsContextNeeded, "{0} requires a context", this.GetType());
       this.Id = entityActionID;
       this.Definition = definition;
       this.Initiator = initiator;
@@ -255,7 +255,7 @@ namespace Cyrotor.Xna.Simulation
       switch (filterDefinition.Location)
       {
         case EntityLocationType.Self:
-          yield return (IGameEntity) this.Initiator;
+          yield return this.Initiator;
           break;
         case EntityLocationType.OrbitEntities:
           IEnumerable<IGameEntity> orbitEntities = this.GetOrbitEntities();
@@ -370,18 +370,18 @@ namespace Cyrotor.Xna.Simulation
       if (this.Context != null)
         return string.Format("{0}#{1} GameEntity: {2} State: {3} Context: {4}", new object[5]
         {
-          (object) this.Definition.Name,
-          (object) this.Id,
-          (object) this.initiatorGUID,
-          (object) this.State,
-          (object) this.Context
+           this.Definition.Name,
+           this.Id,
+           this.initiatorGUID,
+           this.State,
+           this.Context
         });
       return string.Format("{0}#{1} GameEntity: {2} State: {3} Context: null", new object[4]
       {
-        (object) this.Definition.Name,
-        (object) this.Id,
-        (object) this.initiatorGUID,
-        (object) this.State
+         this.Definition.Name,
+         this.Id,
+         this.initiatorGUID,
+         this.State
       });
     }
 
@@ -393,7 +393,7 @@ namespace Cyrotor.Xna.Simulation
     public virtual void Serialize(BinaryWriter writer)
     {
       if (GameManager.Preferences.EntityActionsCompleteLogs)
-        Game.Log("[EntityActions] {0}.Serialize()", (object) this.GetType());
+        Game.Log("[EntityActions] {0}.Serialize()", this.GetType());
       writer.Write((string) this.Definition.Name);
       writer.Write((ulong) this.initiatorGUID);
       writer.Write(this.Id);
@@ -418,7 +418,7 @@ namespace Cyrotor.Xna.Simulation
     public virtual void Deserialize(BinaryReader reader)
     {
       if (GameManager.Preferences.EntityActionsCompleteLogs)
-        Game.Log("[EntityActions] {0}.Deserialize()", (object) this.GetType());
+        Game.Log("[EntityActions] {0}.Deserialize()", this.GetType());
       string name = reader.ReadString();
       this.Definition = EntityActionDefinition.GetEntityActionDefinition((StaticString) name);
       Game.AssertNotNull((object) this.Definition);
@@ -429,8 +429,8 @@ namespace Cyrotor.Xna.Simulation
       // Each cost takes at least 5 bytes: a string length prefix of at least 1 byte and a 4-byte
       // float. With 100 bytes left, at most 20 costs are accepted. The check applies only to
       // seekable streams.
-      if (costCount < 0 || reader.BaseStream.CanSeek && (long) costCount > (reader.BaseStream.Length - reader.BaseStream.Position) / 5L)
-        throw new InvalidDataException(string.Format("Invalid cost count {0}.", (object) costCount));
+      if (costCount < 0 || reader.BaseStream.CanSeek && costCount > (reader.BaseStream.Length - reader.BaseStream.Position) / 5L)
+        throw new InvalidDataException(string.Format("Invalid cost count {0}.", costCount));
       this.computedCosts = new EntityActionComputedCost[costCount];
       for (int index = 0; index < costCount; ++index)
       {
@@ -446,7 +446,7 @@ namespace Cyrotor.Xna.Simulation
       Game.AssertNotNull((object) type);
       // Only a concrete EntityActionContext subtype is instantiated.
       if (type == null || type.IsAbstract || !typeof(EntityActionContext).IsAssignableFrom(type))
-        throw new InvalidDataException(string.Format("Unexpected context type {0}.", (object) typeName));
+        throw new InvalidDataException(string.Format("Unexpected context type {0}.", typeName));
       // No constructor runs, so Context.Deserialize must set all the state the context needs.
       this.Context = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(type) as EntityActionContext;
       Game.AssertNotNull((object) this.Context);
@@ -463,7 +463,7 @@ namespace Cyrotor.Xna.Simulation
     public virtual bool Load()
     {
       if (GameManager.Preferences.EntityActionsCompleteLogs)
-        Game.Log("[EntityActions] {0}.Load()", (object) this.GetType());
+        Game.Log("[EntityActions] {0}.Load()", this.GetType());
       IGameEntity gameEntity;
       // When the initiator cannot be found, Load returns false and nothing is applied or bound.
       if (Services.GetService<IGameEntityRepositoryService>().TryGetValue(this.initiatorGUID, out gameEntity))
@@ -472,7 +472,7 @@ namespace Cyrotor.Xna.Simulation
       }
       else
       {
-        Game.LogWarning("Could not retrieve entity #{0}.", (object) this.initiatorGUID);
+        Game.LogWarning("Could not retrieve entity #{0}.", this.initiatorGUID);
         return false;
       }
       for (int index = 0; index < this.entityAlterations.Count; ++index)
@@ -492,12 +492,12 @@ namespace Cyrotor.Xna.Simulation
     /// </summary>
     public virtual void Release()
     {
-      this.Definition = (EntityActionDefinition) null;
-      this.Initiator = (IEntityActionInitiator) null;
+      this.Definition = null;
+      this.Initiator = null;
       if (this.Context != null)
       {
         this.Context.Dispose();
-        this.Context = (EntityActionContext) null;
+        this.Context = null;
       }
     }
 
@@ -505,7 +505,7 @@ namespace Cyrotor.Xna.Simulation
     {
       List<ICost> costList = new List<ICost>();
       if (this.Definition.Costs != null)
-        costList.AddRange((IEnumerable<ICost>) this.Definition.Costs);
+        costList.AddRange(this.Definition.Costs);
       return costList;
     }
 
@@ -538,7 +538,7 @@ namespace Cyrotor.Xna.Simulation
       if (refund && this.computedCosts != null && this.computedCosts.Length > 0)
       {
         ICostResolutionContext resolutionContext = this.Initiator as ICostResolutionContext;
-        Game.AssertNotNull(!(resolutionContext == (ICostResolutionContext) null));
+        Game.AssertNotNull(!(resolutionContext == null));
         Game.AssertNotNull((object) resolutionContext.Empire);
         DepartmentOfTheTreasury agency = resolutionContext.Empire.GetAgency<DepartmentOfTheTreasury>();
         Game.AssertNotNull((object) agency);
@@ -549,10 +549,10 @@ namespace Cyrotor.Xna.Simulation
           float refundAmount = computedCost.Value;
           // A failed transfer is logged, not thrown, and the remaining costs are still refunded.
           if (!agency.TryTransferResources(resolutionContext.StockLocationSimulationObject, computedCost.ResourceName, refundAmount))
-            Game.LogWarning("The entity action {0} failed to refund {1} {2}.", (object) this.Definition.Name, (object) refundAmount, (object) computedCost.ResourceName);
+            Game.LogWarning("The entity action {0} failed to refund {1} {2}.", this.Definition.Name, refundAmount, computedCost.ResourceName);
         }
         if (GameManager.Preferences.EntityActionsCompleteLogs)
-          Game.Log("[EntityActions] {0}.RefundedCosts = x{1}", (object) this.GetType(), (object) this.computedCosts.Length);
+          Game.Log("[EntityActions] {0}.RefundedCosts = x{1}", this.GetType(), this.computedCosts.Length);
       }
       this.State = EntityActionState.Cancelled;
       // Runs ClientCancel and then ClientFinalize, which releases the action.
@@ -579,7 +579,7 @@ namespace Cyrotor.Xna.Simulation
     public virtual bool ServerInitialize()
     {
       if (GameManager.Preferences.EntityActionsCompleteLogs)
-        Game.Log("[EntityActions] {0}.ServerInitialize()", (object) this.GetType());
+        Game.Log("[EntityActions] {0}.ServerInitialize()", this.GetType());
       List<ICost> costs = this.GetCosts();
       ICostResolutionContext initiator = this.Initiator as ICostResolutionContext;
       if (costs != null && initiator != null)
@@ -588,17 +588,17 @@ namespace Cyrotor.Xna.Simulation
         for (int index = 0; index < costs.Count; ++index)
         {
           ICost cost = costs[index];
-          float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(initiator, (ICostProvider) this.Definition, cost, (KeyValuePair<StaticString, object>[]) null);
+          float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(initiator, this.Definition, cost, null);
           this.computedCosts[index] = new EntityActionComputedCost(cost.ResourceName, productionCostWithBonus);
         }
         if (GameManager.Preferences.EntityActionsCompleteLogs)
-          Game.Log("[EntityActions] {0}.Costs = x{1}", (object) this.GetType(), (object) costs.Count);
+          Game.Log("[EntityActions] {0}.Costs = x{1}", this.GetType(), costs.Count);
       }
       else
       {
         this.computedCosts = new EntityActionComputedCost[0];
         if (GameManager.Preferences.EntityActionsCompleteLogs)
-          Game.Log("[EntityActions] {0}.Costs = x0", (object) this.GetType());
+          Game.Log("[EntityActions] {0}.Costs = x0", this.GetType());
       }
       return true;
     }
@@ -623,14 +623,14 @@ namespace Cyrotor.Xna.Simulation
     {
       if (!GameManager.Preferences.EntityActionsCompleteLogs)
         return;
-      Game.Log("[EntityActions] {0}.ServerTerminate()", (object) this.GetType());
+      Game.Log("[EntityActions] {0}.ServerTerminate()", this.GetType());
     }
 
     public virtual void ServerCancel()
     {
       if (!GameManager.Preferences.EntityActionsCompleteLogs)
         return;
-      Game.Log("[EntityActions] {0}.ServerCancel()", (object) this.GetType());
+      Game.Log("[EntityActions] {0}.ServerCancel()", this.GetType());
     }
 
     public virtual void ClientEndTurn()
@@ -644,18 +644,18 @@ namespace Cyrotor.Xna.Simulation
     protected virtual void ClientInitialize()
     {
       if (GameManager.Preferences.EntityActionsCompleteLogs)
-        Game.Log("[EntityActions] {0}.ClientInitialize()", (object) this.GetType());
+        Game.Log("[EntityActions] {0}.ClientInitialize()", this.GetType());
       this.State = EntityActionState.Initialized;
     }
 
     protected virtual void ClientStart()
     {
       if (GameManager.Preferences.EntityActionsCompleteLogs)
-        Game.Log("[EntityActions] {0}.ClientStart()", (object) this.GetType());
+        Game.Log("[EntityActions] {0}.ClientStart()", this.GetType());
       if (this.computedCosts != null && this.computedCosts.Length > 0)
       {
         ICostResolutionContext initiator = this.Initiator as ICostResolutionContext;
-        Game.AssertNotNull(!(initiator == (ICostResolutionContext) null));
+        Game.AssertNotNull(!(initiator == null));
         Game.AssertNotNull((object) initiator.Empire);
         DepartmentOfTheTreasury agency = initiator.Empire.GetAgency<DepartmentOfTheTreasury>();
         Game.AssertNotNull((object) agency);
@@ -667,13 +667,13 @@ namespace Cyrotor.Xna.Simulation
           // positive value.
           float debitAmount = -computedCost.Value;
           if (!agency.TryTransferResources(initiator.StockLocationSimulationObject, computedCost.ResourceName, debitAmount))
-            Game.LogError("The entity action {0} failed to debit {1} {2}.", (object) this.Definition.Name, (object) debitAmount, (object) computedCost.ResourceName);
+            Game.LogError("The entity action {0} failed to debit {1} {2}.", this.Definition.Name, debitAmount, computedCost.ResourceName);
         }
         if (GameManager.Preferences.EntityActionsCompleteLogs)
-          Game.Log("[EntityActions] {0}.DebitedCosts = x{1}", (object) this.GetType(), (object) this.computedCosts.Length);
+          Game.Log("[EntityActions] {0}.DebitedCosts = x{1}", this.GetType(), this.computedCosts.Length);
       }
       else if (GameManager.Preferences.EntityActionsCompleteLogs)
-        Game.Log("[EntityActions] {0}.DebitedCosts = x0", (object) this.GetType());
+        Game.Log("[EntityActions] {0}.DebitedCosts = x0", this.GetType());
       // Actions without ActionOverTime skip Main and go straight to Terminated.
       this.State = this.Definition.ActionOverTime ? EntityActionState.Main : EntityActionState.Terminated;
     }
@@ -685,21 +685,21 @@ namespace Cyrotor.Xna.Simulation
     protected virtual void ClientTerminate()
     {
       if (GameManager.Preferences.EntityActionsCompleteLogs)
-        Game.Log("[EntityActions] {0}.ClientTerminate()", (object) this.GetType());
+        Game.Log("[EntityActions] {0}.ClientTerminate()", this.GetType());
       this.State = EntityActionState.WaitingForFinalization;
     }
 
     protected virtual void ClientCancel()
     {
       if (GameManager.Preferences.EntityActionsCompleteLogs)
-        Game.Log("[EntityActions] {0}.ClientCancel()", (object) this.GetType());
+        Game.Log("[EntityActions] {0}.ClientCancel()", this.GetType());
       this.State = EntityActionState.WaitingForFinalization;
     }
 
     protected virtual void ClientFinalize()
     {
       if (GameManager.Preferences.EntityActionsCompleteLogs)
-        Game.Log("[EntityActions] {0}.ClientFinalize()", (object) this.GetType());
+        Game.Log("[EntityActions] {0}.ClientFinalize()", this.GetType());
       // Unbinding first keeps collection events from adding alterations while they are being
       // removed. Both steps run before Release, because they need Definition and Initiator.
       this.UnbindEntityFilters();

@@ -160,7 +160,7 @@ namespace Cyrotor.Unity.Game.Orders
         {
             // The ticket is shown only when nonzero. X8 pads to at least eight hex digits, for
             // example Serial 255 prints "#000000FF".
-            if (this.TicketNumber != (ulong)0)
+            if (this.TicketNumber != 0)
             {
                 return string.Format("[Order] {0}::{1}#{2:X8}, Ticket: {3:X8}", this.GetType().ToString(), this.Path, this.Serial, this.TicketNumber);
             }

@@ -46,7 +46,7 @@ namespace Cyrotor.Unity.Gui.Proxies
             {
                 return;
             }
-            ((IMusicService)this.audioService).PlayMusic(layerIndex, (string)eventName, PlayMode.Discard);
+            this.audioService.PlayMusic(layerIndex, (string)eventName, PlayMode.Discard);
         }
     }
 }
