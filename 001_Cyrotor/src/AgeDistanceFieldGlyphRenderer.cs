@@ -42,10 +42,10 @@ public class AgeDistanceFieldGlyphRenderer : IAgeGlyphRenderer
             // Every slot has the same height, distanceFieldSlotSize, and its width follows the
             // glyph aspect; for example, with width 10, height 20 and size 32 the shape is 16x32
             // and the slot 24x40 with thickness 4.
-            float r0 = glyph.Width / glyph.Height;
+            float glyphAspectRatio = glyph.Width / glyph.Height;
 
             int desiredGlyphHeightInPixels = distanceFieldSlotSize;
-            int desiredGlyphWidthInPixels = Mathf.CeilToInt(distanceFieldSlotSize * r0);
+            int desiredGlyphWidthInPixels = Mathf.CeilToInt(distanceFieldSlotSize * glyphAspectRatio);
 
             int glyphHeightInPixels = desiredGlyphHeightInPixels + distanceFieldTickness * 2;
             int glyphWidthInPixels  = desiredGlyphWidthInPixels  + distanceFieldTickness * 2;

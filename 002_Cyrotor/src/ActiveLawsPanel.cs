@@ -229,9 +229,9 @@ public class ActiveLawsPanel : GuiPanel
         }
 
         // Keeps at most one card toggled, matching cards by law name.
-        foreach (LawCard lawCard1 in this.LawCardsTable.GetChildren<LawCard>(true))
+        foreach (LawCard tableLawCard in this.LawCardsTable.GetChildren<LawCard>(true))
         {
-            lawCard1.Toggle.State = this.SelectedGuiLaw != null && lawCard1.GuiLaw != null && lawCard1.GuiLaw.Name == this.SelectedGuiLaw.Name;
+            tableLawCard.Toggle.State = this.SelectedGuiLaw != null && tableLawCard.GuiLaw != null && tableLawCard.GuiLaw.Name == this.SelectedGuiLaw.Name;
         }
 
         this.RefreshButtons();

@@ -180,10 +180,10 @@ public class AnimatedPortraitManager : Manager, IService
         animatedPortraitsPool = new List<AnimatedPortrait>();
         for (int j = 0; j < affinityGuiElements.Count; j++)
         {
-            AffinityGuiElement affinityGuiElement2 = affinityGuiElements[j];
-            for (int k = 0; k < affinityGuiElement2.PreloadCount; k++)
+            AffinityGuiElement affinityGuiElement = affinityGuiElements[j];
+            for (int k = 0; k < affinityGuiElement.PreloadCount; k++)
             {
-                AddAnimatedPortaitToPool(affinityGuiElement2);
+                AddAnimatedPortaitToPool(affinityGuiElement);
             }
         }
         // Entries before this index come from data loading. Entries after it belong to the current
@@ -249,24 +249,24 @@ public class AnimatedPortraitManager : Manager, IService
                     dictionary[staticString]++;
                 }
             }
-            using (Dictionary<StaticString, int>.Enumerator enumerator2 = dictionary.GetEnumerator())
+            using (Dictionary<StaticString, int>.Enumerator enumerator = dictionary.GetEnumerator())
             {
-                while (enumerator2.MoveNext())
+                while (enumerator.MoveNext())
                 {
-                    KeyValuePair<StaticString, int> keyValuePair = enumerator2.Current;
-                    GuiElement guiElement2;
-                    if (!database.TryGetValue(keyValuePair.Key, out guiElement2))
+                    KeyValuePair<StaticString, int> keyValuePair = enumerator.Current;
+                    GuiElement guiElement;
+                    if (!database.TryGetValue(keyValuePair.Key, out guiElement))
                     {
                         continue;
                     }
-                    AffinityGuiElement affinityGuiElement2 = guiElement2 as AffinityGuiElement;
-                    if (affinityGuiElement2 == null)
+                    AffinityGuiElement affinityGuiElement = guiElement as AffinityGuiElement;
+                    if (affinityGuiElement == null)
                     {
                         continue;
                     }
                     for (int i = 0; i < keyValuePair.Value; i++)
                     {
-                        AddAnimatedPortaitToPool(affinityGuiElement2);
+                        AddAnimatedPortaitToPool(affinityGuiElement);
                     }
                 }
                 // Returning here skips the unloading check once creation has been handled.

@@ -73,10 +73,10 @@ public abstract class BaseLabel : GuiPanel
         // camera.
         float dotProduct = Vector3.Dot(camera.transform.forward, worldPosition - camera.transform.position);
         this.AgeTransform.Height = this.client.RealLabelHeightFactor / Mathf.Sqrt(dotProduct);
-        Vector3 worldPosition2 = camera.WorldToScreenPoint(worldPosition);
+        Vector3 screenPosition = camera.WorldToScreenPoint(worldPosition);
         // Screen points start at the bottom left and GUI rects at the top left, hence the flip.
         // Subtracting Height puts the label's bottom edge on the anchor, centred horizontally.
-        this.AgeTransform.Position = new Rect(worldPosition2.x - this.AgeTransform.Width * 0.5f, Screen.height - worldPosition2.y - this.AgeTransform.Height, this.AgeTransform.Position.width, this.AgeTransform.Position.height);
+        this.AgeTransform.Position = new Rect(screenPosition.x - this.AgeTransform.Width * 0.5f, Screen.height - screenPosition.y - this.AgeTransform.Height, this.AgeTransform.Position.width, this.AgeTransform.Position.height);
         if (this.PositionAndSizeRefreshed != null)
         {
             this.PositionAndSizeRefreshed(this);

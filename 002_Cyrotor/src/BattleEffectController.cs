@@ -191,12 +191,12 @@ public class BattleEffectController : IDisposable
 			encounterEntityType = args.Event.Initiator.Type;
 			prerequisiteContext = args.Event.Initiator.PrerequisiteContext;
 		}
-		EncounterEntityType encounterEntityType2 = EncounterEntityType.Undefined;
-		PrerequisiteContext prerequisiteContext2 = null;
+		EncounterEntityType targetEntityType = EncounterEntityType.Undefined;
+		PrerequisiteContext targetPrerequisiteContext = null;
 		if (args.Event.Target != null)
 		{
-			encounterEntityType2 = args.Event.Target.Type;
-			prerequisiteContext2 = args.Event.Target.PrerequisiteContext;
+			targetEntityType = args.Event.Target.Type;
+			targetPrerequisiteContext = args.Event.Target.PrerequisiteContext;
 		}
 		// Goes over a copy because a cancellation removes the context from this same list, once
 		// per matching prerequisite.
@@ -224,22 +224,22 @@ public class BattleEffectController : IDisposable
 						encounterEntityTags |= EncounterEntityTags.EffectTarget;
 					}
 				}
-				EncounterEntityTags encounterEntityTags2 = EncounterEntityTags.None;
+				EncounterEntityTags targetEntityTags = EncounterEntityTags.None;
 				if (args.Event.Target != null)
 				{
 					if (args.Event.Target == battleEffectApplicationContext.Initiator)
 					{
-						encounterEntityTags2 |= EncounterEntityTags.EffectInitiator;
+						targetEntityTags |= EncounterEntityTags.EffectInitiator;
 					}
 					if (args.Event.Target == battleEffectApplicationContext.Target)
 					{
-						encounterEntityTags2 |= EncounterEntityTags.EffectTarget;
+						targetEntityTags |= EncounterEntityTags.EffectTarget;
 					}
 				}
 				for (int j = 0; j < battleEffectApplicationContext.BattleEffectDefinition.CancellationEventPrerequisites.Length; j++)
 				{
 					EncounterEventPrerequisiteDefinition encounterEventPrerequisiteDefinition = battleEffectApplicationContext.BattleEffectDefinition.CancellationEventPrerequisites[j];
-					if (encounterEventPrerequisiteDefinition.CheckPrerequisites(args.Event.Type, encounterEntityType, encounterEntityTags, encounterEntityType2, encounterEntityTags2, prerequisiteContext, prerequisiteContext2))
+					if (encounterEventPrerequisiteDefinition.CheckPrerequisites(args.Event.Type, encounterEntityType, encounterEntityTags, targetEntityType, targetEntityTags, prerequisiteContext, targetPrerequisiteContext))
 					{
 						// The event serves as the instructions container, and its start time is
 						// the cancellation time.

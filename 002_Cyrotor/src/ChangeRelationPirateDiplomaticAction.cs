@@ -79,10 +79,10 @@ public class ChangeRelationPirateDiplomaticAction : PirateDiplomaticAction
         relation.IsStateLocked = true;
         this.RemainingTurns = diplomaticActionDefinition.GetDuration(this.Empire);
 
-        var dfa2 = this.Empire.GetAgency<DepartmentOfForeignAffairs>();
-        Game.AssertNotNull(dfa2);
+        var empireDfa = this.Empire.GetAgency<DepartmentOfForeignAffairs>();
+        Game.AssertNotNull(empireDfa);
 
-        dfa2.SetDiplomaticRelationState(this.PirateEmpire, relationStateName, notify: false);
+        empireDfa.SetDiplomaticRelationState(this.PirateEmpire, relationStateName, notify: false);
         dfa.SetDiplomaticRelationState(this.Empire, relationStateName, notify: false);
     }
 

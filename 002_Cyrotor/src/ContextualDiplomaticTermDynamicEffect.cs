@@ -81,30 +81,30 @@ public class ContextualDiplomaticTermDynamicEffect : ContextualDiplomaticTermEff
 
 	public override void FillEffectDescriptions(ContextualDiplomaticExchange exchange, ContextualDiplomaticTermChoice choice, Empire empireWithChoice, Empire otherEmpire, IGameEntity context, List<string> effectDescriptions)
 	{
-		ContextualDiplomaticTermDynamicEffectContext context2;
+		ContextualDiplomaticTermDynamicEffectContext dynamicEffectContext;
 		// Nothing is described when the exchange holds no context for this effect's name.
-		if (!exchange.TryGetDynamicEffectContext(this.Name, out context2))
+		if (!exchange.TryGetDynamicEffectContext(this.Name, out dynamicEffectContext))
 		{
 			return;
 		}
 
-		Game.Assert(context2.EffectIndex >= 0 && context2.EffectIndex < this.Effects.Length, "Invalid index");
-		ContextualDiplomaticTermSubDynamicEffect contextualDiplomaticTermSubDynamicEffect = this.Effects[context2.EffectIndex];
-		contextualDiplomaticTermSubDynamicEffect.FillEffectDescriptions(empireWithChoice, otherEmpire, context, context2.Parameter, effectDescriptions);
+		Game.Assert(dynamicEffectContext.EffectIndex >= 0 && dynamicEffectContext.EffectIndex < this.Effects.Length, "Invalid index");
+		ContextualDiplomaticTermSubDynamicEffect contextualDiplomaticTermSubDynamicEffect = this.Effects[dynamicEffectContext.EffectIndex];
+		contextualDiplomaticTermSubDynamicEffect.FillEffectDescriptions(empireWithChoice, otherEmpire, context, dynamicEffectContext.Parameter, effectDescriptions);
 	}
 
 	public override void ApplyEffect(ContextualDiplomaticExchange exchange, Empire empireWithChoice, Empire otherEmpire, IGameEntity context)
 	{
-		ContextualDiplomaticTermDynamicEffectContext context2;
-		if (!exchange.TryGetDynamicEffectContext(this.Name, out context2))
+		ContextualDiplomaticTermDynamicEffectContext dynamicEffectContext;
+		if (!exchange.TryGetDynamicEffectContext(this.Name, out dynamicEffectContext))
 		{
 			return;
 		}
-		Game.Assert(context2.EffectIndex >= 0 && context2.EffectIndex < this.Effects.Length, "Invalid index");
-		ContextualDiplomaticTermSubDynamicEffect contextualDiplomaticTermSubDynamicEffect = this.Effects[context2.EffectIndex];
+		Game.Assert(dynamicEffectContext.EffectIndex >= 0 && dynamicEffectContext.EffectIndex < this.Effects.Length, "Invalid index");
+		ContextualDiplomaticTermSubDynamicEffect contextualDiplomaticTermSubDynamicEffect = this.Effects[dynamicEffectContext.EffectIndex];
 		// The exchange's first empire is passed apart from the choice holder, as in
 		// FillAvailableDynamicContexts.
-		contextualDiplomaticTermSubDynamicEffect.ApplyEffect(exchange.FirstEmpire, empireWithChoice, otherEmpire, context, context2.Parameter);
+		contextualDiplomaticTermSubDynamicEffect.ApplyEffect(exchange.FirstEmpire, empireWithChoice, otherEmpire, context, dynamicEffectContext.Parameter);
 	}
 
 	public override void PostDeserialization(ContextualDiplomaticTermDefinition definition)
@@ -128,14 +128,14 @@ public class ContextualDiplomaticTermDynamicEffect : ContextualDiplomaticTermEff
 	{
 		if (base.IsValid(exchange, empireWithChoice, otherEmpire, context, failureInfos))
 		{
-			ContextualDiplomaticTermDynamicEffectContext context2;
-			if (!exchange.TryGetDynamicEffectContext(this.Name, out context2))
+			ContextualDiplomaticTermDynamicEffectContext dynamicEffectContext;
+			if (!exchange.TryGetDynamicEffectContext(this.Name, out dynamicEffectContext))
 			{
 				return true;
 			}
-			Game.Assert(context2.EffectIndex >= 0 && context2.EffectIndex < this.Effects.Length, "Invalid index");
-			ContextualDiplomaticTermSubDynamicEffect contextualDiplomaticTermSubDynamicEffect = this.Effects[context2.EffectIndex];
-			return contextualDiplomaticTermSubDynamicEffect.IsValid(exchange, empireWithChoice, otherEmpire, context, failureInfos, context2.Parameter);
+			Game.Assert(dynamicEffectContext.EffectIndex >= 0 && dynamicEffectContext.EffectIndex < this.Effects.Length, "Invalid index");
+			ContextualDiplomaticTermSubDynamicEffect contextualDiplomaticTermSubDynamicEffect = this.Effects[dynamicEffectContext.EffectIndex];
+			return contextualDiplomaticTermSubDynamicEffect.IsValid(exchange, empireWithChoice, otherEmpire, context, failureInfos, dynamicEffectContext.Parameter);
 		}
 		else
 		{

@@ -205,10 +205,10 @@ public class ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect : Cont
     {
         Game.AssertNotNull((object)this.DiplomaticPressureEffectDefinition);
         Game.Assert(this.DiplomaticPressureEffectDefinition is DiplomaticPressureEffectDefinition_Turns, "{0} DiplomaticPressureEffects must be of type DiplomaticPressureEffectDefinition_Turns. {1} isn't.", this.GetType(), this.DiplomaticPressureEffectDefinition.Name);
-        DepartmentOfForeignAffairs agency1 = empireWithChoice.GetAgency<DepartmentOfForeignAffairs>();
-        Game.AssertNotNull((object) agency1);
-        DepartmentOfForeignAffairs agency2 = otherEmpire.GetAgency<DepartmentOfForeignAffairs>();
-        Game.AssertNotNull((object) agency2);
+        DepartmentOfForeignAffairs empireWithChoiceForeignAffairs = empireWithChoice.GetAgency<DepartmentOfForeignAffairs>();
+        Game.AssertNotNull((object) empireWithChoiceForeignAffairs);
+        DepartmentOfForeignAffairs otherEmpireForeignAffairs = otherEmpire.GetAgency<DepartmentOfForeignAffairs>();
+        Game.AssertNotNull((object) otherEmpireForeignAffairs);
         IGameService service = Services.GetService<IGameService>();
         Game.AssertNotNull((object) service);
         Game game = service.Game as Game;
@@ -218,21 +218,21 @@ public class ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect : Cont
         switch (this.Target)
         {
             case ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect.DiplomaticEffectTargetType.CurrentEmpire:
-                agency1.ApplyDiplomaticPressureEffect(this, empireWithChoice, otherEmpire);
+                empireWithChoiceForeignAffairs.ApplyDiplomaticPressureEffect(this, empireWithChoice, otherEmpire);
                 break;
             // Both parties are skipped, so only third empires are affected.
             case ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect.DiplomaticEffectTargetType.CurrentEmpireOnOtherEmpires:
                 foreach (MajorEmpire enumerableMajorEmpire in game.EnumerableMajorEmpires)
                 {
                     if (enumerableMajorEmpire != empireWithChoice && enumerableMajorEmpire != otherEmpire)
-                        agency1.ApplyDiplomaticPressureEffect(this, empireWithChoice, enumerableMajorEmpire);
+                        empireWithChoiceForeignAffairs.ApplyDiplomaticPressureEffect(this, empireWithChoice, enumerableMajorEmpire);
                 }
                 break;
             case ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect.DiplomaticEffectTargetType.OtherEmpireOnOtherEmpires:
                 foreach (MajorEmpire enumerableMajorEmpire in game.EnumerableMajorEmpires)
                 {
                     if (enumerableMajorEmpire != empireWithChoice && enumerableMajorEmpire != otherEmpire)
-                        agency2.ApplyDiplomaticPressureEffect(this, otherEmpire, enumerableMajorEmpire);
+                        otherEmpireForeignAffairs.ApplyDiplomaticPressureEffect(this, otherEmpire, enumerableMajorEmpire);
                 }
                 break;
             // Only the chooser is skipped, so otherEmpire is included.
@@ -240,7 +240,7 @@ public class ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect : Cont
                 foreach (MajorEmpire enumerableMajorEmpire in game.EnumerableMajorEmpires)
                 {
                     if (enumerableMajorEmpire != empireWithChoice)
-                        agency1.ApplyDiplomaticPressureEffect(this, empireWithChoice, enumerableMajorEmpire);
+                        empireWithChoiceForeignAffairs.ApplyDiplomaticPressureEffect(this, empireWithChoice, enumerableMajorEmpire);
                 }
                 break;
             // Only otherEmpire is skipped, so the chooser is included.
@@ -248,7 +248,7 @@ public class ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect : Cont
                 foreach (MajorEmpire enumerableMajorEmpire in game.EnumerableMajorEmpires)
                 {
                     if (enumerableMajorEmpire != otherEmpire)
-                        agency2.ApplyDiplomaticPressureEffect(this, otherEmpire, enumerableMajorEmpire);
+                        otherEmpireForeignAffairs.ApplyDiplomaticPressureEffect(this, otherEmpire, enumerableMajorEmpire);
                 }
                 break;
         }

@@ -72,11 +72,11 @@ public class ContextualDiplomaticTermEffect_ResetInfluenceConversion : Contextua
 		}
 
 
-		DepartmentOfForeignAffairs agency2 = empireWithChoice.GetAgency<DepartmentOfForeignAffairs>();
-		Game.AssertNotNull(agency2);
+		DepartmentOfForeignAffairs foreignAffairs = empireWithChoice.GetAgency<DepartmentOfForeignAffairs>();
+		Game.AssertNotNull(foreignAffairs);
 
 		// The parameters are passed in order: choosing empire, then other empire.
-		agency2.ApplyDiplomaticPressureEffect(this, new object[]
+		foreignAffairs.ApplyDiplomaticPressureEffect(this, new object[]
 		{
 			empireWithChoice,
 			otherEmpire

@@ -141,9 +141,9 @@ public class ControlBanner : GuiPanel
 		IEventService service = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
 		Gui.AssertNotNull(service);
 		service.EventRaised += new EventHandler<EventRaisedEventArgs>(this.EventService_EventRaised);
-		ICursorService service2 = Cyrotor.Unity.Framework.Services.GetService<ICursorService>();
-		Gui.AssertNotNull(service2);
-		service2.CursorChanged += new EventHandler<CursorChangeEventArgs>(this.CursorService_CursorChanged);
+		ICursorService cursorService = Cyrotor.Unity.Framework.Services.GetService<ICursorService>();
+		Gui.AssertNotNull(cursorService);
+		cursorService.CursorChanged += new EventHandler<CursorChangeEventArgs>(this.CursorService_CursorChanged);
 	}
 
 	public override void Unload()
@@ -162,11 +162,11 @@ public class ControlBanner : GuiPanel
 		}
 		this.toggles.Clear();
 		this.TogglesTable.DestroyAllChildren();
-		IEventService service2 = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+		IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
 		// Unload tolerates a missing event service.
-		if (service2 != null)
+		if (eventService != null)
 		{
-			service2.EventRaised -= new EventHandler<EventRaisedEventArgs>(this.EventService_EventRaised);
+			eventService.EventRaised -= new EventHandler<EventRaisedEventArgs>(this.EventService_EventRaised);
 		}
 		base.Unload();
 	}

@@ -59,18 +59,18 @@ public class CuriosityDroppableEnemyFleet : DroppableFleet
 			empire = pirateEmpire;
 			break;
 		}
-		IGameEntityRepositoryService service2 = Services.GetService<IGameEntityRepositoryService>();
-		Game.AssertNotNull(service2);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.AssertNotNull(gameEntityRepositoryService);
 		// The GUID is generated here so the mission order below can name a fleet that only the
 		// earlier order creates. Post the fleet order first.
-		GameEntityGUID gameEntityGUID = service2.GenerateGUID();
+		GameEntityGUID gameEntityGUID = gameEntityRepositoryService.GenerateGUID();
 		OrderCreateFleetFromShipDesignName order = new OrderCreateFleetFromShipDesignName(empire.Index, gameNode.NodePosition, dictionary, this.HeroDefinitionName, gameEntityGUID);
 		empire.PlayerControllers.Server.PostOrder(order);
 		if (this.XmlSerializableMission != null)
 		{
 			Game.AssertNotNull(this.Mission);
-			OrderCreateFleetMission order2 = new OrderCreateFleetMission(this.XmlSerializableMission.Name, gameEntityGUID, new GameEntityGUID[0], new GameEntityGUID[0]);
-			empire.PlayerControllers.Server.PostOrder(order2);
+			OrderCreateFleetMission missionOrder = new OrderCreateFleetMission(this.XmlSerializableMission.Name, gameEntityGUID, new GameEntityGUID[0], new GameEntityGUID[0]);
+			empire.PlayerControllers.Server.PostOrder(missionOrder);
 		}
 	}
 

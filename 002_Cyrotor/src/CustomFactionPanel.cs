@@ -426,8 +426,8 @@ public class CustomFactionPanel : GuiPanel, ICustomFactionCreator
             this.invalidFactionNames.Add(faction.LocalizedName);
         }
         this.invalidPopulationNames.Clear();
-        IDatabase<PopulationDefinition> database2 = Databases.GetDatabase<PopulationDefinition>(false);
-        foreach (PopulationDefinition pop in database2)
+        IDatabase<PopulationDefinition> populationDatabase = Databases.GetDatabase<PopulationDefinition>(false);
+        foreach (PopulationDefinition pop in populationDatabase)
         {
             this.invalidPopulationNames.Add(pop.LocalizedName);
         }

@@ -92,12 +92,12 @@ public class DebugUIGlobalButtonWindow : GuiWindow, IInputHandler
 			{
 				// The current player empire is cast to MajorEmpire. It is made headless before the
 				// target becomes graphical, and then the active controller is switched.
-				MajorEmpire majorEmpire2 = ((MajorEmpire)Gui.PlayerEmpire);
-				majorEmpire2.Player.Type = PlayerType.Headless;
+				MajorEmpire playerMajorEmpire = ((MajorEmpire)Gui.PlayerEmpire);
+				playerMajorEmpire.Player.Type = PlayerType.Headless;
 				majorEmpire.Player.Type = PlayerType.Graphical;
-				IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
-				Gui.Assert(service2 != null);
-				service2.SetActivePlayerController(majorEmpire.PlayerControllers.Client);
+				IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+				Gui.Assert(playerControllerRepositoryService != null);
+				playerControllerRepositoryService.SetActivePlayerController(majorEmpire.PlayerControllers.Client);
 			}
 		}
 	}

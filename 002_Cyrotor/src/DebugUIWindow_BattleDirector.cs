@@ -70,22 +70,22 @@ public class DebugUIWindow_BattleDirector : DebugUIWindow_Draggable
 	{
 		GUI.skin = DebugUIController.ContentSkin;
 		Director target = this.currentDirector.Target;
-		GalaxyEncounter target2 = this.currentGalaxyEncounter.Target;
+		GalaxyEncounter galaxyEncounter = this.currentGalaxyEncounter.Target;
 		this.scrollPosition = GUILayout.BeginScrollView(this.scrollPosition, new GUILayoutOption[0]);
 		GUILayout.BeginVertical(new GUILayoutOption[0]);
 		this.RunDirectorDebugger = GUILayout.Toggle(this.RunDirectorDebugger, "Run Director debugger", new GUILayoutOption[0]);
 		// Progress is the elapsed fraction of the current shot. A shot starting at 10 s and
 		// lasting 4 s gives 0.25 at 11 s.
 		double currentTime = 0.0;
-		CameraShot cameraShotAtTime = target.GetCameraShotAtTime(target2.CurrentTime, out currentTime);
+		CameraShot cameraShotAtTime = target.GetCameraShotAtTime(galaxyEncounter.CurrentTime, out currentTime);
 		float value = 0f;
 		if (cameraShotAtTime != null)
 		{
 			double duration = cameraShotAtTime.Duration;
-			value = (float)((target2.CurrentTime - currentTime) / duration);
+			value = (float)((galaxyEncounter.CurrentTime - currentTime) / duration);
 		}
 		GUILayout.BeginHorizontal(new GUILayoutOption[0]);
-		GUILayout.Label(string.Format("{0:000.0}", target2.CurrentTime), new GUILayoutOption[]
+		GUILayout.Label(string.Format("{0:000.0}", galaxyEncounter.CurrentTime), new GUILayoutOption[]
 		{
 			GUILayout.Width(50f)
 		});

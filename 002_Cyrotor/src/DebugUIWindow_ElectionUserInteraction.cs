@@ -123,10 +123,10 @@ public class DebugUIWindow_ElectionUserInteraction : DebugUIWindow_Draggable
             }
             else if (i == this.selectedCandidateTargetIndex)
             {
-                Color color2 = GUI.color;
+                Color previousColor = GUI.color;
                 GUI.color = Color.red;
                 GUILayout.Box(this.electionProcess.ElectionResult.Candidates[i].Support.ToString("0.00"));
-                GUI.color = color2;
+                GUI.color = previousColor;
             }
             else if (GUILayout.Button(this.electionProcess.ElectionResult.Candidates[i].Support.ToString("0.00")))
             {

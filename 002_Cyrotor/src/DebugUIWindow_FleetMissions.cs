@@ -53,7 +53,7 @@ public class DebugUIWindow_FleetMissions : DebugUIWindow_Draggable
         GUI.skin = DebugUIController.ContentSkin;
         Color color = GUI.color;
         // Grey, half-transparent tint used for cells whose entity cannot be resolved.
-        Color color2 = new Color(0.7f, 0.7f, 0.7f, 0.5f);
+        Color unresolvedColor = new Color(0.7f, 0.7f, 0.7f, 0.5f);
         GUILayout.BeginHorizontal("Box", new GUILayoutOption[0]);
         GUILayout.Label("Mission name", new GUILayoutOption[]
         {
@@ -106,7 +106,7 @@ public class DebugUIWindow_FleetMissions : DebugUIWindow_Draggable
                 }
                 else
                 {
-                    GUI.color = color2;
+                    GUI.color = unresolvedColor;
                     GUILayout.Label(string.Empty, new GUILayoutOption[]
                     {
                         GUILayout.Width(100f)
@@ -135,7 +135,7 @@ public class DebugUIWindow_FleetMissions : DebugUIWindow_Draggable
                 }
                 else
                 {
-                    GUI.color = color2;
+                    GUI.color = unresolvedColor;
                     GUILayout.Label(string.Empty, new GUILayoutOption[]
                     {
                         GUILayout.Width(100f)
@@ -145,24 +145,24 @@ public class DebugUIWindow_FleetMissions : DebugUIWindow_Draggable
                 if (this.gameEntityRepositoryService.IsAlive && fleetMission.TargetGUIDs != null && fleetMission.TargetGUIDs.Length > 0)
                 {
                     // Same joining rules as the target empire column.
-                    StringBuilder stringBuilder2 = new StringBuilder();
+                    StringBuilder targetsStringBuilder = new StringBuilder();
                     for (int j = 0; j < fleetMission.TargetGUIDs.Length; j++)
                     {
                         if (this.gameEntityRepositoryService.Target.TryGetValue(fleetMission.TargetGUIDs[j], out gameEntity))
                         {
-                            stringBuilder2.Append(gameEntity.ToString());
+                            targetsStringBuilder.Append(gameEntity.ToString());
                         }
                     }
 
                     GUI.color = color;
-                    GUILayout.Label(stringBuilder2.ToString(), new GUILayoutOption[]
+                    GUILayout.Label(targetsStringBuilder.ToString(), new GUILayoutOption[]
                     {
                         GUILayout.Width(100f)
                     });
                 }
                 else
                 {
-                    GUI.color = color2;
+                    GUI.color = unresolvedColor;
                     GUILayout.Label(string.Empty, new GUILayoutOption[]
                     {
                         GUILayout.Width(100f)
@@ -189,7 +189,7 @@ public class DebugUIWindow_FleetMissions : DebugUIWindow_Draggable
                     }
                     else
                     {
-                        GUI.color = color2;
+                        GUI.color = unresolvedColor;
                         GUILayout.Label(string.Empty, new GUILayoutOption[]
                         {
                             GUILayout.Width(280f)

@@ -248,8 +248,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				}
 				for (int i = 0; i < order.TransitingPopulation.Length; i++)
 				{
-					Population populationByAffinity2 = originSystem.Spaceport.GetPopulationByAffinity(order.TransitingPopulation[i].Affinity);
-					if (populationByAffinity2 == null || populationByAffinity2.Count < order.TransitingPopulation[i].Count)
+					Population spaceportPopulation = originSystem.Spaceport.GetPopulationByAffinity(order.TransitingPopulation[i].Affinity);
+					if (spaceportPopulation == null || spaceportPopulation.Count < order.TransitingPopulation[i].Count)
 					{
 						Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot transfer {2} {3}", empire, order.GetType(), order.TransitingPopulation[i].Count, order.TransitingPopulation[i].Affinity);
 						return false;
@@ -271,8 +271,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				}
 				for (int k = 0; k < order.TransitingPopulation.Length; k++)
 				{
-					Population populationByAffinity3 = originSystem.GetPopulationByAffinity(order.TransitingPopulation[k].Affinity);
-					if (populationByAffinity3 == null || populationByAffinity3.Count < order.TransitingPopulation[k].Count)
+					Population systemPopulation = originSystem.GetPopulationByAffinity(order.TransitingPopulation[k].Affinity);
+					if (systemPopulation == null || systemPopulation.Count < order.TransitingPopulation[k].Count)
 					{
 						Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot transfer {2} {3}", empire, order.GetType(), order.TransitingPopulation[k].Count, order.TransitingPopulation[k].Affinity);
 						return false;
@@ -326,8 +326,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		FactionAffinity factionAffinity = factionTrait as FactionAffinity;
 		Game.AssertNotNull(factionAffinity);
-		IDatabase<ShipDesignDefinition> database2 = Databases.GetDatabase<ShipDesignDefinition>();
-		if (!database2.TryGetValue(factionAffinity.AutomatedShipShipDesignName, out var shipDesignDefinition))
+		IDatabase<ShipDesignDefinition> shipDesignDatabase = Databases.GetDatabase<ShipDesignDefinition>();
+		if (!shipDesignDatabase.TryGetValue(factionAffinity.AutomatedShipShipDesignName, out var shipDesignDefinition))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not find ShipDesignDefinition {2}", empire, order.GetType(), factionAffinity.AutomatedShipShipDesignName);
 			return false;
@@ -365,8 +365,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		// Posted during preprocessing, this refers to the fleet that this order's processor will
 		// create under FleetGUID.
-		Order order2 = new OrderStartAutomatedFleetAction(empire.Index, order.FleetGUID, order.DestinationSystemGUID);
-		empire.PlayerControllers.Server.PostOrder(order2);
+		Order startAutomatedFleetOrder = new OrderStartAutomatedFleetAction(empire.Index, order.FleetGUID, order.DestinationSystemGUID);
+		empire.PlayerControllers.Server.PostOrder(startAutomatedFleetOrder);
 		return true;
 	}
 

@@ -368,10 +368,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             this.starSystemsLost.Clear();
             for (int index2 = 0; index2 < this.starSystemsLostGuids.Count; index2++)
             {
-                ColonizedStarSystem colonizedStarSystem2;
+                ColonizedStarSystem lostStarSystem;
                 // Unlike starSystemGuids, an unresolved lost GUID is only logged and skipped. It
                 // is not removed from starSystemsLostGuids.
-                if (!this.gameEntityRepository.Target.TryGetValue<ColonizedStarSystem>(this.starSystemsLostGuids[index2], out colonizedStarSystem2))
+                if (!this.gameEntityRepository.Target.TryGetValue<ColonizedStarSystem>(this.starSystemsLostGuids[index2], out lostStarSystem))
                 {
                     global::Game.LogError("ColonizedStarSystem#{0} is not in the game entity repository!", new object[]
                     {
@@ -380,20 +380,20 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 }
                 else
                 {
-                    if (colonizedStarSystem2.State != StarSystemState.Lost)
+                    if (lostStarSystem.State != StarSystemState.Lost)
                     {
                         global::Game.LogError("ColonizedStarSystem {0} is in the lost list, but is in state {1}! ({2})", new object[]
                         {
                             this.starSystemsLostGuids[index2],
-                            colonizedStarSystem2.State,
+                            lostStarSystem.State,
                             base.Empire
                         });
                         // Membership in the lost list wins over the saved state, so the system is
                         // forced back to Lost rather than dropped.
-                        colonizedStarSystem2.SetState(StarSystemState.Lost);
+                        lostStarSystem.SetState(StarSystemState.Lost);
                     }
-                    this.starSystemsLost.Add(colonizedStarSystem2);
-                    this.lostSystemsSimulationWrapper.AddChild(colonizedStarSystem2);
+                    this.starSystemsLost.Add(lostStarSystem);
+                    this.lostSystemsSimulationWrapper.AddChild(lostStarSystem);
                 }
             }
         }

@@ -174,17 +174,17 @@ public class DiplomacyAllianceSidePanel : SidePanel
 		});
 		List<SimulationEffect.EffectDescription> list = new List<SimulationEffect.EffectDescription>();
 		SimulationEffectParser simulationEffectParser = new SimulationEffectParser();
-		foreach (AllianceEmpire allianceEmpire2 in this.InspectedAlliance)
+		foreach (AllianceEmpire allianceEmpire in this.InspectedAlliance)
 		{
 			// Pact effects come from the inspected empire's relation with each other member. The
 			// empire itself is skipped, and members with no pact ability add nothing.
-			if (allianceEmpire2.Empire.Index != this.InspectedGuiEmpire.Index)
+			if (allianceEmpire.Empire.Index != this.InspectedGuiEmpire.Index)
 			{
-				DiplomaticRelation diplomaticRelation = this.InspectedGuiEmpire.DepartmentOfForeignAffairs.GetDiplomaticRelation(allianceEmpire2.Empire);
+				DiplomaticRelation diplomaticRelation = this.InspectedGuiEmpire.DepartmentOfForeignAffairs.GetDiplomaticRelation(allianceEmpire.Empire);
 				DiplomaticAbility abilityValue;
 				if (diplomaticRelation != null && diplomaticRelation.TryFindDiplomaticAbility(GuiDiplomaticAbility.FactionPactAbilityName, out abilityValue))
 				{
-					GuiDiplomaticAbility sourceEffectProvider = new GuiDiplomaticAbility(abilityValue, this.InspectedGuiEmpire.Empire, allianceEmpire2.Empire);
+					GuiDiplomaticAbility sourceEffectProvider = new GuiDiplomaticAbility(abilityValue, this.InspectedGuiEmpire.Empire, allianceEmpire.Empire);
 					simulationEffectParser.ParseDescriptorEffectProvider(sourceEffectProvider, ref list, null, true, false);
 				}
 			}

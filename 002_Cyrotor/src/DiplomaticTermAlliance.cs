@@ -57,13 +57,13 @@ public abstract class DiplomaticTermAlliance : DiplomaticTerm, IDiplomaticTermMa
         DiplomaticTermAllianceDefinition definition = base.Definition as DiplomaticTermAllianceDefinition;
         Game.AssertNotNull(definition);
         Game.Assert(EmpireWhichProvides != null && EmpireWhichProvides != null);
-        DepartmentOfForeignAffairs agency = EmpireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
-        DepartmentOfForeignAffairs agency2 = EmpireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
-        IForeignAffairsManagement foreignAffairsManagement = agency;
-        IForeignAffairsManagement foreignAffairsManagement2 = agency2;
-        Game.Assert(foreignAffairsManagement != null && foreignAffairsManagement2 != null);
-        foreignAffairsManagement.SetDiplomaticRelationState(EmpireWhichReceives, definition.DiplomaticRelationStateReference, false, null);
-        foreignAffairsManagement2.SetDiplomaticRelationState(EmpireWhichProvides, definition.DiplomaticRelationStateReference, false, null);
+        DepartmentOfForeignAffairs providerForeignAffairs = EmpireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
+        DepartmentOfForeignAffairs receiverForeignAffairs = EmpireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
+        IForeignAffairsManagement providerForeignAffairsManagement = providerForeignAffairs;
+        IForeignAffairsManagement receiverForeignAffairsManagement = receiverForeignAffairs;
+        Game.Assert(providerForeignAffairsManagement != null && receiverForeignAffairsManagement != null);
+        providerForeignAffairsManagement.SetDiplomaticRelationState(EmpireWhichReceives, definition.DiplomaticRelationStateReference, false, null);
+        receiverForeignAffairsManagement.SetDiplomaticRelationState(EmpireWhichProvides, definition.DiplomaticRelationStateReference, false, null);
         // Existing members other than the two parties get the alliance state toward both parties,
         // in both directions.
         if (allianceInvolved != null)
@@ -72,11 +72,11 @@ public abstract class DiplomaticTermAlliance : DiplomaticTerm, IDiplomaticTermMa
             {
                 if (!(allianceEmpire.Empire == EmpireWhichProvides) && !(allianceEmpire.Empire == EmpireWhichReceives))
                 {
-                    IForeignAffairsManagement foreignAffairsManagement3 = allianceEmpire.Empire.GetAgency<DepartmentOfForeignAffairs>();
-                    foreignAffairsManagement2.SetDiplomaticRelationState(allianceEmpire.Empire, definition.DiplomaticRelationStateReference, false, null);
-                    foreignAffairsManagement.SetDiplomaticRelationState(allianceEmpire.Empire, definition.DiplomaticRelationStateReference, false, null);
-                    foreignAffairsManagement3.SetDiplomaticRelationState(EmpireWhichReceives, definition.DiplomaticRelationStateReference, false, null);
-                    foreignAffairsManagement3.SetDiplomaticRelationState(EmpireWhichProvides, definition.DiplomaticRelationStateReference, false, null);
+                    IForeignAffairsManagement memberForeignAffairsManagement = allianceEmpire.Empire.GetAgency<DepartmentOfForeignAffairs>();
+                    receiverForeignAffairsManagement.SetDiplomaticRelationState(allianceEmpire.Empire, definition.DiplomaticRelationStateReference, false, null);
+                    providerForeignAffairsManagement.SetDiplomaticRelationState(allianceEmpire.Empire, definition.DiplomaticRelationStateReference, false, null);
+                    memberForeignAffairsManagement.SetDiplomaticRelationState(EmpireWhichReceives, definition.DiplomaticRelationStateReference, false, null);
+                    memberForeignAffairsManagement.SetDiplomaticRelationState(EmpireWhichProvides, definition.DiplomaticRelationStateReference, false, null);
                 }
             }
         }
@@ -107,32 +107,32 @@ public abstract class DiplomaticTermAlliance : DiplomaticTerm, IDiplomaticTermMa
                     }
                     else
                     {
-                        DepartmentOfForeignAffairs agency3 = majorEmpire.GetAgency<DepartmentOfForeignAffairs>();
-                        IForeignAffairsManagement foreignAffairsManagement4 = agency3;
-                        foreignAffairsManagement.SetDiplomaticRelationState(majorEmpire, state.Name, false, null);
-                        foreignAffairsManagement4.SetDiplomaticRelationState(EmpireWhichProvides, state.Name, false, null);
+                        DepartmentOfForeignAffairs outsiderForeignAffairs = majorEmpire.GetAgency<DepartmentOfForeignAffairs>();
+                        IForeignAffairsManagement outsiderForeignAffairsManagement = outsiderForeignAffairs;
+                        providerForeignAffairsManagement.SetDiplomaticRelationState(majorEmpire, state.Name, false, null);
+                        outsiderForeignAffairsManagement.SetDiplomaticRelationState(EmpireWhichProvides, state.Name, false, null);
                         // The start turn is copied from the worst relation, so each pair's
                         // relation keeps that relation's age rather than its own.
-                        agency.GetDiplomaticRelation(majorEmpire).TurnAtTheBeginningOfTheState = worstDiplomaticRelation.TurnAtTheBeginningOfTheState;
-                        agency3.GetDiplomaticRelation(EmpireWhichProvides).TurnAtTheBeginningOfTheState = worstDiplomaticRelation.TurnAtTheBeginningOfTheState;
-                        foreignAffairsManagement2.SetDiplomaticRelationState(majorEmpire, state.Name, false, null);
-                        foreignAffairsManagement4.SetDiplomaticRelationState(EmpireWhichReceives, state.Name, false, null);
-                        agency2.GetDiplomaticRelation(majorEmpire).TurnAtTheBeginningOfTheState = worstDiplomaticRelation.TurnAtTheBeginningOfTheState;
-                        agency3.GetDiplomaticRelation(EmpireWhichReceives).TurnAtTheBeginningOfTheState = worstDiplomaticRelation.TurnAtTheBeginningOfTheState;
+                        providerForeignAffairs.GetDiplomaticRelation(majorEmpire).TurnAtTheBeginningOfTheState = worstDiplomaticRelation.TurnAtTheBeginningOfTheState;
+                        outsiderForeignAffairs.GetDiplomaticRelation(EmpireWhichProvides).TurnAtTheBeginningOfTheState = worstDiplomaticRelation.TurnAtTheBeginningOfTheState;
+                        receiverForeignAffairsManagement.SetDiplomaticRelationState(majorEmpire, state.Name, false, null);
+                        outsiderForeignAffairsManagement.SetDiplomaticRelationState(EmpireWhichReceives, state.Name, false, null);
+                        receiverForeignAffairs.GetDiplomaticRelation(majorEmpire).TurnAtTheBeginningOfTheState = worstDiplomaticRelation.TurnAtTheBeginningOfTheState;
+                        outsiderForeignAffairs.GetDiplomaticRelation(EmpireWhichReceives).TurnAtTheBeginningOfTheState = worstDiplomaticRelation.TurnAtTheBeginningOfTheState;
                         if (allianceInvolved != null)
                         {
-                            foreach (AllianceEmpire allianceEmpire2 in allianceInvolved)
+                            foreach (AllianceEmpire allianceEmpire in allianceInvolved)
                             {
-                                if (!(allianceEmpire2.Empire == EmpireWhichProvides) && !(allianceEmpire2.Empire == EmpireWhichReceives))
+                                if (!(allianceEmpire.Empire == EmpireWhichProvides) && !(allianceEmpire.Empire == EmpireWhichReceives))
                                 {
-                                    DepartmentOfForeignAffairs agency4 = allianceEmpire2.Empire.GetAgency<DepartmentOfForeignAffairs>();
-                                    IForeignAffairsManagement foreignAffairsManagement5 = agency4;
+                                    DepartmentOfForeignAffairs memberForeignAffairs = allianceEmpire.Empire.GetAgency<DepartmentOfForeignAffairs>();
+                                    IForeignAffairsManagement memberForeignAffairsManagement = memberForeignAffairs;
                                     // These two calls pass true for the third argument, where
                                     // every other call in this method passes false.
-                                    foreignAffairsManagement5.SetDiplomaticRelationState(majorEmpire, state.Name, true, null);
-                                    foreignAffairsManagement4.SetDiplomaticRelationState(allianceEmpire2.Empire, state.Name, true, null);
-                                    agency4.GetDiplomaticRelation(majorEmpire).TurnAtTheBeginningOfTheState = worstDiplomaticRelation.TurnAtTheBeginningOfTheState;
-                                    agency3.GetDiplomaticRelation(allianceEmpire2.Empire).TurnAtTheBeginningOfTheState = worstDiplomaticRelation.TurnAtTheBeginningOfTheState;
+                                    memberForeignAffairsManagement.SetDiplomaticRelationState(majorEmpire, state.Name, true, null);
+                                    outsiderForeignAffairsManagement.SetDiplomaticRelationState(allianceEmpire.Empire, state.Name, true, null);
+                                    memberForeignAffairs.GetDiplomaticRelation(majorEmpire).TurnAtTheBeginningOfTheState = worstDiplomaticRelation.TurnAtTheBeginningOfTheState;
+                                    outsiderForeignAffairs.GetDiplomaticRelation(allianceEmpire.Empire).TurnAtTheBeginningOfTheState = worstDiplomaticRelation.TurnAtTheBeginningOfTheState;
                                 }
                             }
                         }
@@ -158,18 +158,18 @@ public abstract class DiplomaticTermAlliance : DiplomaticTerm, IDiplomaticTermMa
             // the worst.
             if (agency.GetDiplomaticRelation(targetedEmpire) != null)
             {
-                DiplomaticRelation diplomaticRelation2 = agency.GetDiplomaticRelation(targetedEmpire);
+                DiplomaticRelation candidateRelation = agency.GetDiplomaticRelation(targetedEmpire);
                 if (diplomaticRelation == null)
                 {
-                    diplomaticRelation = diplomaticRelation2;
+                    diplomaticRelation = candidateRelation;
                 }
-                else if (diplomaticRelation2.State.StateEvaluation < diplomaticRelation.State.StateEvaluation)
+                else if (candidateRelation.State.StateEvaluation < diplomaticRelation.State.StateEvaluation)
                 {
-                    diplomaticRelation = diplomaticRelation2;
+                    diplomaticRelation = candidateRelation;
                 }
-                else if (diplomaticRelation2.State.Name == diplomaticRelation.State.Name && diplomaticRelation2.TurnAtTheBeginningOfTheState > diplomaticRelation.TurnAtTheBeginningOfTheState)
+                else if (candidateRelation.State.Name == diplomaticRelation.State.Name && candidateRelation.TurnAtTheBeginningOfTheState > diplomaticRelation.TurnAtTheBeginningOfTheState)
                 {
-                    diplomaticRelation = diplomaticRelation2;
+                    diplomaticRelation = candidateRelation;
                 }
             }
         }

@@ -28,14 +28,14 @@ public class DiplomaticTermAlliance_CreateAlliance : DiplomaticTermAlliance
         }
         IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
         Alliance alliance = service.FindAllianceOf(EmpireWhichProvides);
-        Alliance alliance2 = service.FindAllianceOf(EmpireWhichReceives);
+        Alliance receiverAlliance = service.FindAllianceOf(EmpireWhichReceives);
         // An allied provider fails without adding a failure reason; only the receiver's membership
         // is reported.
         if (alliance != null)
         {
             return false;
         }
-        if (alliance2 != null)
+        if (receiverAlliance != null)
         {
             FailureInfo.Add(FailureFlags.EmpireAlreadyInAnAlliance, failureInfos);
             return false;

@@ -75,10 +75,10 @@ public class DiplomaticTermBreakAlliance_Generic : DiplomaticTermBreakAlliance
             // Members are matched by Index so the leaver itself is skipped.
             if (this.EmpireThatLeavesTheAlliance.Index != allianceEmpire.Empire.Index)
             {
-                IForeignAffairsManagement foreignAffairsManagement2 = allianceEmpire.Empire.GetAgency<DepartmentOfForeignAffairs>();
-                Game.Assert(foreignAffairsManagement != null && foreignAffairsManagement2 != null);
+                IForeignAffairsManagement memberForeignAffairsManagement = allianceEmpire.Empire.GetAgency<DepartmentOfForeignAffairs>();
+                Game.Assert(foreignAffairsManagement != null && memberForeignAffairsManagement != null);
                 foreignAffairsManagement.SetDiplomaticRelationState(allianceEmpire.Empire, diplomaticTermAllianceDefinition.DiplomaticRelationStateReference, false, null);
-                foreignAffairsManagement2.SetDiplomaticRelationState(this.EmpireThatLeavesTheAlliance, diplomaticTermAllianceDefinition.DiplomaticRelationStateReference, false, null);
+                memberForeignAffairsManagement.SetDiplomaticRelationState(this.EmpireThatLeavesTheAlliance, diplomaticTermAllianceDefinition.DiplomaticRelationStateReference, false, null);
             }
         }
         // Membership changes only through the server order, posted after the relations. With no

@@ -57,9 +57,9 @@ public class DiplomaticTermPressureIncrease : DiplomaticTerm, IDiplomaticTermMan
   void IDiplomaticTermManagement.ApplyEffects(IDiplomaticContract diplomaticContract, IDiplomaticOption diplomaticOption)
   {
 		DepartmentOfForeignAffairs agency = this.EmpireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
-		DepartmentOfForeignAffairs agency2 = this.EmpireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
-    Game.Assert(agency2 != null && agency != null);
+		DepartmentOfForeignAffairs receiverForeignAffairs = this.EmpireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
+    Game.Assert(receiverForeignAffairs != null && agency != null);
     agency.AddDiplomaticPressureValueTowardEmpire(this.EmpireWhichReceives.Index, this.Value);
-    agency2.AddDiplomaticPressureValueTowardEmpire(this.EmpireWhichProvides.Index, this.Value);
+    receiverForeignAffairs.AddDiplomaticPressureValueTowardEmpire(this.EmpireWhichProvides.Index, this.Value);
   }
 }

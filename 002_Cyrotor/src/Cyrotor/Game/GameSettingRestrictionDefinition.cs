@@ -151,10 +151,10 @@ namespace Cyrotor.Game
                     }
                     for (int j = 0; j < this.DisabledValues.Length; j++)
                     {
-                        GameSettingDefinition.ItemDefinition definition2 = restrictedSetting.GetItemDefinitionByName(this.DisabledValues[j].Value);
-                        if (definition2 != null)
+                        GameSettingDefinition.ItemDefinition disabledItemDefinition = restrictedSetting.GetItemDefinitionByName(this.DisabledValues[j].Value);
+                        if (disabledItemDefinition != null)
                         {
-                            this.DisabledSettingItems.Add(definition2);
+                            this.DisabledSettingItems.Add(disabledItemDefinition);
                         }
                         else
                         {

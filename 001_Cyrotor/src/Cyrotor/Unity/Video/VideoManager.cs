@@ -257,8 +257,8 @@ namespace Cyrotor.Unity.Video
 
                             if ((width != this.resolution.width) || (height != this.resolution.height) || (refreshRate != this.resolution.refreshRate))
                             {
-                                Resolution[] resolutions2 = Screen.resolutions;
-                                foreach (Resolution r in resolutions2)
+                                Resolution[] screenResolutions = Screen.resolutions;
+                                foreach (Resolution r in screenResolutions)
                                 {
                                     // Only a mode Unity lists is accepted. Parse errors or no
                                     // match keep the current resolution.
@@ -451,8 +451,8 @@ namespace Cyrotor.Unity.Video
 
                     if (width != Screen.currentResolution.width || height != Screen.currentResolution.height || refreshRate != Screen.currentResolution.refreshRate)
                     {
-                        Resolution[] resolutions2 = Screen.resolutions;
-                        foreach (Resolution r in resolutions2)
+                        Resolution[] screenResolutions = Screen.resolutions;
+                        foreach (Resolution r in screenResolutions)
                         {
                             // This matches on the rate already loaded, not the one parsed from the
                             // string.
