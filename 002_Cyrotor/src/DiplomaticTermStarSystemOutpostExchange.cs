@@ -41,9 +41,9 @@ public class DiplomaticTermStarSystemOutpostExchange : DiplomaticTermStarSystemE
 		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 		Game.AssertNotNull(service);
 		Game.AssertNotNull(this.EmpireWhichReceives);
-		ColonizedStarSystem colonizedStarSystem2;
+		ColonizedStarSystem receiverStarSystem;
 		// Refused when the receiver already holds a system at the same node position.
-		if (service.TryGetValue(this.EmpireWhichReceives, colonizedStarSystem.NodePosition, out colonizedStarSystem2))
+		if (service.TryGetValue(this.EmpireWhichReceives, colonizedStarSystem.NodePosition, out receiverStarSystem))
 		{
 			FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
 			return false;
@@ -67,9 +67,9 @@ public class DiplomaticTermStarSystemOutpostExchange : DiplomaticTermStarSystemE
 			FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
 			return false;
 		}
-		DepartmentOfTheInterior departmentOfTheInterior2 = this.EmpireWhichReceives.GetAgency<DepartmentOfTheInterior>();
+		DepartmentOfTheInterior receiverDepartmentOfTheInterior = this.EmpireWhichReceives.GetAgency<DepartmentOfTheInterior>();
 		// A receiver that can use roots is refused. A receiver without this agency passes.
-		if (departmentOfTheInterior2 != null && departmentOfTheInterior2.CanUseRoots())
+		if (receiverDepartmentOfTheInterior != null && receiverDepartmentOfTheInterior.CanUseRoots())
 		{
 			FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
 			return false;

@@ -120,9 +120,9 @@ public class DroppableBlueprint : DroppableReferenceTechnology
         {
             return false;
         }
-        DroppableBlueprint other2 = other as DroppableBlueprint;
+        DroppableBlueprint otherBlueprint = other as DroppableBlueprint;
         // Blueprints compare equal by constructible name alone.
-        return this.ConstructibleName == other2.ConstructibleName;
+        return this.ConstructibleName == otherBlueprint.ConstructibleName;
     }
 
     public override void Serialize(BinaryWriter writer)

@@ -110,9 +110,9 @@ public class EncounterPlayFlotillaCard2D : GuiPanel
 				base.AgeTransform.Enable = false;
 				if (!string.IsNullOrEmpty(tutorialKey))
 				{
-					ITutorialManagementService service2 = Services.GetService<ITutorialManagementService>();
-					Gui.AssertNotNull(service2);
-					service2.RemoveKey(tutorialKey);
+					ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+					Gui.AssertNotNull(tutorialManagementService);
+					tutorialManagementService.RemoveKey(tutorialKey);
 					tutorialKey = null;
 				}
 			}

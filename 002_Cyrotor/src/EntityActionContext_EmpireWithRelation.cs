@@ -70,10 +70,10 @@ public class EntityActionContext_EmpireWithRelation : EntityActionContext_IGameE
 		{
 			this.MinorEmpire = (game.Empires[index] as MinorEmpire);
 		}
-		int index2 = reader.ReadInt32();
+		int majorEmpireIndex = reader.ReadInt32();
 		if (this.MajorEmpire == null)
 		{
-			this.MajorEmpire = (game.Empires[index2] as MajorEmpire);
+			this.MajorEmpire = (game.Empires[majorEmpireIndex] as MajorEmpire);
 		}
 	}
 }

@@ -844,13 +844,13 @@ public class QuestExecutionTreeDecorator_TechnologyUnlocked : QuestExecutionTree
 			// so 2.9 matches stage 2, not 3. If neither type reads, the event does not match.
 			if (!TechnologyStage.TryGetValue<int>(out techStage))
             {
-				float techStage2;
-				if (!TechnologyStage.TryGetValue<float>(out techStage2))
+				float floatTechStage;
+				if (!TechnologyStage.TryGetValue<float>(out floatTechStage))
 				{
 					Game.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_TechnologyStage!", new object[] { context.QuestDefinition.Name, base.GetType().ToString() });
 					return QuestExecutionState.Running;
 				}
-				techStage = (int)techStage2;
+				techStage = (int)floatTechStage;
 			}
 
 			// The stage must be equal, not merely reached, so a filter of 3 ignores a stage 4

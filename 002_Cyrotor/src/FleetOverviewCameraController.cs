@@ -150,13 +150,13 @@ public class FleetOverviewCameraController : Cyrotor.Unity.Framework.Behaviour, 
 				this.StopDragging();
 				return;
 			}
-			IViewService service2 = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
-			if (service2 != null && service2.CurrentView != null)
+			IViewService viewService = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+			if (viewService != null && viewService.CurrentView != null)
 			{
-				GalaxyView galaxyView2 = service2.CurrentView as GalaxyView;
-				if (galaxyView2 != null)
+				GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
+				if (galaxyView != null)
 				{
-					galaxyView2.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_GalaxyOverview), new object[]
+					galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_GalaxyOverview), new object[]
 					{
 						true
 					});

@@ -36,10 +36,10 @@ public class Galaxy : ISerializable
 		this.Scale = serializer.SerializeElement<SerializableVector3>("Scale", new SerializableVector3(this.Scale));
 		// Bounds are stored as min and max and rebuilt with SetMinMax, which keeps center and
 		// extents consistent.
-		SerializableVector3 serializableVector = serializer.SerializeElement<SerializableVector3>("BoundsMin", this.Bounds.min);
-		SerializableVector3 serializableVector2 = serializer.SerializeElement<SerializableVector3>("BoundsMax", this.Bounds.max);
+		SerializableVector3 boundsMin = serializer.SerializeElement<SerializableVector3>("BoundsMin", this.Bounds.min);
+		SerializableVector3 boundsMax = serializer.SerializeElement<SerializableVector3>("BoundsMax", this.Bounds.max);
 		Bounds bounds = this.Bounds;
-		bounds.SetMinMax(serializableVector, serializableVector2);
+		bounds.SetMinMax(boundsMin, boundsMax);
 		this.Bounds = bounds;
 		uint versionNumber = versionProvider.GetVersionNumber();
 		if (versionNumber >= 1u)
@@ -247,20 +247,20 @@ public class Galaxy : ISerializable
 		// index. Each value must be a valid GameNodes index.
 		for (int i = 0; i < this.StartingPositions.Length; i++)
 		{
-			GameNode gameNode2 = this.GameNodes[this.StartingPositions[i]];
-			gameNode2.DiscoveryStatuses[i] = true;
+			GameNode homeNode = this.GameNodes[this.StartingPositions[i]];
+			homeNode.DiscoveryStatuses[i] = true;
 		}
 		// Constellations are loaded only after every node has been loaded and registered.
-		foreach (Constellation constellation2 in this.Constellations)
+		foreach (Constellation constellation in this.Constellations)
 		{
-			Game.AssertNotNull(constellation2);
-			constellation2.Load(this);
+			Game.AssertNotNull(constellation);
+			constellation.Load(this);
 		}
-		foreach (Link link2 in this.Links)
+		foreach (Link link in this.Links)
 		{
-			if (!service.Contains(link2.GUID))
+			if (!service.Contains(link.GUID))
 			{
-                service.Register(link2);
+                service.Register(link);
 			}
 		}
 		foreach (KeyValuePair<StaticString, LuxuryInfo> keyValuePair in this.LuxuryInfos)

@@ -248,9 +248,9 @@ public class GalaxyEncounterEntity_Debug : MonoBehaviour, IGalaxyEncounterEntity
         }
         else if (filterDefinition.EntityType > this.type + 1)
         {
-            foreach (IEncounterEntity subEntity2 in subEntities)
+            foreach (IEncounterEntity subEntity in subEntities)
             {
-                foreach (IEncounterEntity filteredSubEntity in subEntity2.GetFilteredSubEntitiesAtTime(time, subEntity2.SubEntities, filterDefinition, referenceEntity))
+                foreach (IEncounterEntity filteredSubEntity in subEntity.GetFilteredSubEntitiesAtTime(time, subEntity.SubEntities, filterDefinition, referenceEntity))
                 {
                     yield return filteredSubEntity;
                 }
@@ -279,9 +279,9 @@ public class GalaxyEncounterEntity_Debug : MonoBehaviour, IGalaxyEncounterEntity
         }
         else
         {
-            foreach (IEncounterEntity subEntity2 in subEntities)
+            foreach (IEncounterEntity subEntity in subEntities)
             {
-                foreach (IEncounterEntity filteredSubEntity in subEntity2.GetFilteredSubEntities(subEntity2.SubEntities, filterDefinition, referenceEntity))
+                foreach (IEncounterEntity filteredSubEntity in subEntity.GetFilteredSubEntities(subEntity.SubEntities, filterDefinition, referenceEntity))
                 {
                     yield return filteredSubEntity;
                 }
@@ -393,12 +393,12 @@ public class GalaxyEncounterEntity_Debug : MonoBehaviour, IGalaxyEncounterEntity
         }
         else
         {
-            foreach (IEncounterEntity subEntity2 in subEntities)
+            foreach (IEncounterEntity subEntity in subEntities)
             {
-                EncounterEntityTags subEntityTags = subEntity2.GetEntityTagsAtTime(time, referenceEntity);
-                if (filterDefinition.IsEntityValid(subEntity2.Type, subEntityTags, subEntity2.PrerequisiteContext))
+                EncounterEntityTags subEntityTags = subEntity.GetEntityTagsAtTime(time, referenceEntity);
+                if (filterDefinition.IsEntityValid(subEntity.Type, subEntityTags, subEntity.PrerequisiteContext))
                 {
-                    yield return subEntity2;
+                    yield return subEntity;
                 }
             }
         }
@@ -420,12 +420,12 @@ public class GalaxyEncounterEntity_Debug : MonoBehaviour, IGalaxyEncounterEntity
         }
         else
         {
-            foreach (IEncounterEntity subEntity2 in subEntities)
+            foreach (IEncounterEntity subEntity in subEntities)
             {
-                EncounterEntityTags subEntityTags = subEntity2.GetEntityTags(referenceEntity);
-                if (filterDefinition.IsEntityValid(subEntity2.Type, subEntityTags, subEntity2.PrerequisiteContext))
+                EncounterEntityTags subEntityTags = subEntity.GetEntityTags(referenceEntity);
+                if (filterDefinition.IsEntityValid(subEntity.Type, subEntityTags, subEntity.PrerequisiteContext))
                 {
-                    yield return subEntity2;
+                    yield return subEntity;
                 }
             }
         }

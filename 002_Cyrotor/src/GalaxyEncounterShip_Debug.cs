@@ -52,10 +52,10 @@ public class GalaxyEncounterShip_Debug : GalaxyEncounterEntity_Debug
         StaticString staticString = null;
         if (GalaxyEncounterShip_Debug.shipSizeEncounterDescriptors.TryGetValue(this.ShipSize, out staticString))
         {
-            SimulationDescriptor descriptor2 = null;
-            if (database.TryGetValue(staticString, out descriptor2))
+            SimulationDescriptor shipSizeDescriptor = null;
+            if (database.TryGetValue(staticString, out shipSizeDescriptor))
             {
-                this.SimulationObject.AddDescriptor(descriptor2);
+                this.SimulationObject.AddDescriptor(shipSizeDescriptor);
             }
         }
         this.SimulationObject.Refresh();

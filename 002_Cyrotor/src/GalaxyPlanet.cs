@@ -1327,13 +1327,13 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
     {
         // The status index is 0 when no star system is set.
         int statusIndex = this.GalaxyStarSystem != null ? this.GalaxyStarSystem.StatusColorIndex : 0;
-        int intMask = 0xff;
-        int intMask2 = 0xff00;
+        int lowByteMask = 0xff;
+        int highByteMask = 0xff00;
         // Layout: orbitColorIndex in red/green and the status index in blue/alpha, each low byte
         // first. For example, orbitColorIndex 258 gives r = 2 and g = 1. An unregistered index of
         // -1 encodes as 255/255. UpdatePlanetoidToRender builds the same layout and must stay in
         // step with this.
-        var encodedInfo = new UnityEngine.Color32((byte)(this.orbitColorIndex & intMask), (byte)((this.orbitColorIndex & intMask2) >> 8), (byte)(statusIndex & intMask), (byte)((statusIndex & intMask2) >> 8));
+        var encodedInfo = new UnityEngine.Color32((byte)(this.orbitColorIndex & lowByteMask), (byte)((this.orbitColorIndex & highByteMask) >> 8), (byte)(statusIndex & lowByteMask), (byte)((statusIndex & highByteMask) >> 8));
 
         return encodedInfo;
     }
@@ -1736,11 +1736,11 @@ public class GalaxyPlanet : AbstractGalaxyPlanet
             // The higher of the two quality levels wins.
             this.planetoidRenderer.QualityLevel = Math.Max(this.internalPlanetoidQualityLevel, this.starSystemPlanetoidQualityLevel);
 
-            int intMask = 0xff;
-            int intMask2 = 0xff00;
+            int lowByteMask = 0xff;
+            int highByteMask = 0xff00;
             var statusIndex = this.GalaxyStarSystem != null ? this.GalaxyStarSystem.StatusColorIndex : 0;
             // This is the same encoding as GetEncodedInfoColor.
-            Color32 encodedInfo = new Color32((byte)(this.orbitColorIndex & intMask), (byte)((this.orbitColorIndex & intMask2) >> 8), (byte)(statusIndex & intMask), (byte)((statusIndex & intMask2) >> 8));
+            Color32 encodedInfo = new Color32((byte)(this.orbitColorIndex & lowByteMask), (byte)((this.orbitColorIndex & highByteMask) >> 8), (byte)(statusIndex & lowByteMask), (byte)((statusIndex & highByteMask) >> 8));
             this.planetoidRenderer.EncodedInfoColor = encodedInfo;
 
             if (this.GalaxyStarSystem != null)

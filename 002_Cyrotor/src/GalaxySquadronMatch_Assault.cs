@@ -39,16 +39,16 @@ public class GalaxySquadronMatch_Assault : GalaxySquadronMatch
 		}
 		isOriented = true;
 		Vector3 startingPosition = bestTrajectory.GetStartingPosition();
-		Vector3 position2 = galaxySquadronTrajectoryHolder.Position;
+		Vector3 holderPosition = galaxySquadronTrajectoryHolder.Position;
 		// The inverse holder rotation moves the gap between the trajectory start and the holder
 		// into the holder's local frame. The offset then keeps its shape as the holder turns.
 		Quaternion quaternion = Quaternion.Inverse(galaxySquadronTrajectoryHolder.Rotation);
-		Vector3 offset = quaternion * (startingPosition - position2);
-		Quaternion quaternion2 = quaternion * bestTrajectory.GetStartingRotation();
+		Vector3 offset = quaternion * (startingPosition - holderPosition);
+		Quaternion relativeStartingRotation = quaternion * bestTrajectory.GetStartingRotation();
 		galaxySquadronTrajectoryHolder.GetPositionAndRotationAtTimeWithOffset(time, offset, out position, out rotation);
 		// Adds the trajectory's starting heading, relative to the holder, on top of the holder's
 		// rotation at that time.
-		rotation *= quaternion2;
+		rotation *= relativeStartingRotation;
 		// Runs on every query, so each call registers the contender as a follower again.
 		bestTrajectory.RegisterFollower(contender);
 	}

@@ -127,9 +127,9 @@ using Debug = UnityEngine.Debug;
 				}
 				else
 				{
-					IFleetMissionRepositoryService service2 = Services.GetService<IFleetMissionRepositoryService>();
-					global::Game.AssertNotNull<IFleetMissionRepositoryService>(service2);
-					service2.Unregister(order.MissionGUID);
+					IFleetMissionRepositoryService fleetMissionRepositoryService = Services.GetService<IFleetMissionRepositoryService>();
+					global::Game.AssertNotNull<IFleetMissionRepositoryService>(fleetMissionRepositoryService);
+					fleetMissionRepositoryService.Unregister(order.MissionGUID);
 				}
 			}
 			yield break;

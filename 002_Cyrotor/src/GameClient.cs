@@ -371,14 +371,14 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		VictoryAchievedModalWindow window = Gui.GuiService.GetWindow<VictoryAchievedModalWindow>(true);
 		window.Bind(null);
 		Gui.GuiService.ShowWindow(window, false);
-		IPrismGameService service2 = Services.GetService<IPrismGameService>();
-		global::Game.AssertNotNull(service2);
-		IPlayerControllerRepositoryService service3 = Services.GetService<IPlayerControllerRepositoryService>();
-		global::Game.AssertNotNull(service3);
-		global::Game.AssertNotNull(service3.ActivePlayerController);
-		global::Game.AssertNotNull(service3.ActivePlayerController.Empire);
+		IPrismGameService prismGameService = Services.GetService<IPrismGameService>();
+		global::Game.AssertNotNull(prismGameService);
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		global::Game.AssertNotNull(playerControllerRepositoryService);
+		global::Game.AssertNotNull(playerControllerRepositoryService.ActivePlayerController);
+		global::Game.AssertNotNull(playerControllerRepositoryService.ActivePlayerController.Empire);
 		// The active player is matched by empire index against the order's empire list.
-		int activePlayer = service3.ActivePlayerController.Empire.Index;
+		int activePlayer = playerControllerRepositoryService.ActivePlayerController.Empire.Index;
 		bool isVictory = false;
 		string victoryType = string.Empty;
 		// If the active player's empire is in the order, victoryType keeps that entry's type.
@@ -407,7 +407,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		}
 		// This runs on both outcomes. The string passed is a victory type on a win and the "Defeat
 		// (...)" text on a loss.
-		service2.OnGameEnded(victoryType);
+		prismGameService.OnGameEnded(victoryType);
 	}
 
 	// Adds order.Amount experience to each fleet in the order. The hero ship is included only when

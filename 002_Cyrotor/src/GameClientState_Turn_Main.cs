@@ -47,8 +47,8 @@ public class GameClientState_Turn_Main : GameClientState<GameClientState_Turn_Ma
 					});
 				}
 			}
-			IAudioModulesService service2 = Services.GetService<IAudioModulesService>();
-			service2.SendEventToAudioModules(Audio.ModuleEvents.GameStart);
+			IAudioModulesService audioModulesService = Services.GetService<IAudioModulesService>();
+			audioModulesService.SendEventToAudioModules(Audio.ModuleEvents.GameStart);
 			Gui.ShowGalaxyForOptimization();
 		}
 	}
