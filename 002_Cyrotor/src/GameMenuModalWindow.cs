@@ -202,11 +202,11 @@ public class GameMenuModalWindow : GuiModalWindow
 		{
 			SaveGameButton.AgeTooltip.Content = Gui.Localize("%GameMenuSaveGameDescription");
 		}
-		Cyrotor.StaticString caption2;
-		LoadGameButton.Enable = Gui.CanLoad(out caption2);
-		if (caption2 != null)
+		Cyrotor.StaticString loadFailureReason;
+		LoadGameButton.Enable = Gui.CanLoad(out loadFailureReason);
+		if (loadFailureReason != null)
 		{
-			LoadGameButton.AgeTooltip.Content = Gui.FormatFailure("%GameMenuLoadGameDescription", caption2);
+			LoadGameButton.AgeTooltip.Content = Gui.FormatFailure("%GameMenuLoadGameDescription", loadFailureReason);
 		}
 		else
 		{

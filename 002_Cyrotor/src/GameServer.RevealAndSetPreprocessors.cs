@@ -28,10 +28,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             Diagnostics.LogError(PreprocessorLogFlags, "The game entity repository cannot be found");
             return false;
         }
-        IGameService service2 = Services.GetService<IGameService>();
+        IGameService gameService = Services.GetService<IGameService>();
         // The game service and its Game are dereferenced below, so the service must be registered
         // and hold a Game.
-        Game game = service2.Game as Game;
+        Game game = gameService.Game as Game;
         for (int i = 0; i < order.EmpireIndexes.Length; i++)
         {
             int index = order.EmpireIndexes[i];
@@ -374,8 +374,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             Diagnostics.LogError(PreprocessorLogFlags, "The game entity repository cannot be found");
             return false;
         }
-        IGameService service2 = Services.GetService<IGameService>();
-        Game game = service2.Game as Game;
+        IGameService gameService = Services.GetService<IGameService>();
+        Game game = gameService.Game as Game;
         for (int i = 0; i < order.EmpireIndexes.Length; i++)
         {
             int index = order.EmpireIndexes[i];

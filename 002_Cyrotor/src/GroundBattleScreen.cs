@@ -204,14 +204,14 @@ public class GroundBattleScreen : GuiWindow
         this.LeftCard.Bind(this.GroundBattle, this.BattleReport, this.GroundBattleViewer, this.LeftEmpire);
         this.RightCard.Bind(this.GroundBattle, this.BattleReport, this.GroundBattleViewer, this.RightEmpire, this.DisplayedRightEmpire);
         this.IntroductionLocationLabel.Text = Gui.Localize("%GroundBattleScreenLocationFormat", this.GroundBattle.DefenderNode.LocalizedName);
-        GuiGroundBattleStrategy groundBattleStrategy1 = new GuiGroundBattleStrategy(this.GroundBattle.GetStrategyNameOfEmpire(this.LeftEmpire), null);
-        GuiGroundBattleStrategy groundBattleStrategy2 = new GuiGroundBattleStrategy(this.GroundBattle.GetStrategyNameOfEmpire(this.RightEmpire), null);
-        this.IntroductionLeftStrategyNameLabel.Text = groundBattleStrategy1.Title;
-        this.IntroductionRightStrategyNameLabel.Text = groundBattleStrategy2.Title;
-        GuiEmpire guiEmpire1 = Gui.GuiWrapperProviderService.GetGuiEmpire(this.LeftEmpire);
-        this.IntroductionLeftEmpireNameLabel.Text = Gui.ColorizeText(guiEmpire1.GetLeaderName(this.GroundBattle.AttackerFleetGUID, Gui.PlayerEmpire, false, false, true, "%EmpireYouTitle"), guiEmpire1.Empire.DefaultColor);
-        GuiEmpire guiEmpire2 = Gui.GuiWrapperProviderService.GetGuiEmpire(this.DisplayedRightEmpire);
-        this.IntroductionRightEmpireNameLabel.Text = Gui.ColorizeText(guiEmpire2.GetLeaderName(this.GroundBattle.DefenderColonizedStarSystemGUID, Gui.PlayerEmpire, false, false, true, "%EmpireYouTitle"), guiEmpire2.Empire.DefaultColor);
+        GuiGroundBattleStrategy leftStrategy = new GuiGroundBattleStrategy(this.GroundBattle.GetStrategyNameOfEmpire(this.LeftEmpire), null);
+        GuiGroundBattleStrategy rightStrategy = new GuiGroundBattleStrategy(this.GroundBattle.GetStrategyNameOfEmpire(this.RightEmpire), null);
+        this.IntroductionLeftStrategyNameLabel.Text = leftStrategy.Title;
+        this.IntroductionRightStrategyNameLabel.Text = rightStrategy.Title;
+        GuiEmpire leftGuiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.LeftEmpire);
+        this.IntroductionLeftEmpireNameLabel.Text = Gui.ColorizeText(leftGuiEmpire.GetLeaderName(this.GroundBattle.AttackerFleetGUID, Gui.PlayerEmpire, false, false, true, "%EmpireYouTitle"), leftGuiEmpire.Empire.DefaultColor);
+        GuiEmpire rightGuiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.DisplayedRightEmpire);
+        this.IntroductionRightEmpireNameLabel.Text = Gui.ColorizeText(rightGuiEmpire.GetLeaderName(this.GroundBattle.DefenderColonizedStarSystemGUID, Gui.PlayerEmpire, false, false, true, "%EmpireYouTitle"), rightGuiEmpire.Empire.DefaultColor);
         // Everything animated is hidden and its modifiers reset while the window is still
         // appearing. OnEndShow then reveals and starts them, so the introduction plays only once
         // the window is fully shown.

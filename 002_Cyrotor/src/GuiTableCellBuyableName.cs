@@ -83,11 +83,11 @@ public class GuiTableCellBuyableName : GuiTableCellBuyable
 			else if (this.guiBuyable is GuiBuyableHero)
 			{
 				GuiBuyableHero guiBuyableHero = (GuiBuyableHero)this.guiBuyable;
-				HeroInspectionModalWindow window2 = Gui.GuiService.GetWindow<HeroInspectionModalWindow>(true);
-				if (!window2.Visible && !window2.Showing)
+				HeroInspectionModalWindow heroInspectionWindow = Gui.GuiService.GetWindow<HeroInspectionModalWindow>(true);
+				if (!heroInspectionWindow.Visible && !heroInspectionWindow.Showing)
 				{
-					window2.Bind(guiBuyableHero.GuiHero.Hero);
-					Gui.GuiService.ShowWindow(window2, false);
+					heroInspectionWindow.Bind(guiBuyableHero.GuiHero.Hero);
+					Gui.GuiService.ShowWindow(heroInspectionWindow, false);
 				}
 			}
 		}

@@ -67,10 +67,10 @@ public class HeroShip : Ship, IParallelRankHolder, IRankHolder, ILevelHolder
         else
         {
             float experience = this.SimulationObject.GetPropertyValue(this.ExperiencePropertyName);
-            float experience2 = experience + (float)value;
+            float newExperience = experience + (float)value;
             // Writes through SimulationObject, not this.SetPropertyBaseValue, so the gain is not
             // sent back to the Hero in a loop.
-            this.SimulationObject.SetPropertyBaseValue(this.ExperiencePropertyName, experience2);
+            this.SimulationObject.SetPropertyBaseValue(this.ExperiencePropertyName, newExperience);
             this.Refresh(true);
             this.UpdateLevel();
         }
@@ -83,8 +83,8 @@ public class HeroShip : Ship, IParallelRankHolder, IRankHolder, ILevelHolder
         if (!this.Garrison.IsInEncounter && this.UnreceivedExperience != 0)
         {
             float experience = this.SimulationObject.GetPropertyValue(this.ExperiencePropertyName);
-            float experience2 = experience + (float)this.UnreceivedExperience;
-            this.SimulationObject.SetPropertyBaseValue(this.ExperiencePropertyName, experience2);
+            float newExperience = experience + (float)this.UnreceivedExperience;
+            this.SimulationObject.SetPropertyBaseValue(this.ExperiencePropertyName, newExperience);
             this.Refresh(true);
             this.UpdateLevel();
             this.UnreceivedExperience = 0;

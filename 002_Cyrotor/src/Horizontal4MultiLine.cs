@@ -34,19 +34,19 @@ public class Horizontal4MultiLine : GuiBehaviour
 		}
 
 		Rect localPositionInParentSpace = base.AgeTransform.GetLocalPositionInParentSpace(this.OriginAgeTransform);
-		Rect localPositionInParentSpace2 = base.AgeTransform.GetLocalPositionInParentSpace(this.DestinationAgeTransform);
+		Rect destinationLocalRect = base.AgeTransform.GetLocalPositionInParentSpace(this.DestinationAgeTransform);
 		Vector2 anchorPositionInRect = AgeUtils.GetAnchorPositionInRect(localPositionInParentSpace, this.OriginAnchor);
-		Vector2 anchorPositionInRect2 = AgeUtils.GetAnchorPositionInRect(localPositionInParentSpace2, this.DestinationAnchor);
-		Vector2 v = anchorPositionInRect2 - anchorPositionInRect;
+		Vector2 destinationAnchorPosition = AgeUtils.GetAnchorPositionInRect(destinationLocalRect, this.DestinationAnchor);
+		Vector2 v = destinationAnchorPosition - anchorPositionInRect;
 		// Both offsets are measured along the straight origin-to-destination direction, not
 		// horizontally, so they pull the end points toward each other.
 		Vector2 P = anchorPositionInRect + v / v.magnitude * this.OriginOffset;
-		Vector2 v2 = anchorPositionInRect2 - v / v.magnitude * this.DestinationOffset;
+		Vector2 endPoint = destinationAnchorPosition - v / v.magnitude * this.DestinationOffset;
 		// If the destination is left of or level with the origin, both runs go left; otherwise
 		// right. Example: P.x 100, destination x 300, StartLength 20, MiddleLength 40 gives x 100,
 		// 120, 160, 300.
-		Vector2 position = (P.x >= v2.x) ? new Vector2(P.x - this.StartLength, P.y) : new Vector2(P.x + this.StartLength, P.y);
-		Vector2 position2 = (P.x >= v2.x) ? new Vector2(position.x - this.MiddleLength, v2.y) : new Vector2(position.x + this.MiddleLength, v2.y);
+		Vector2 position = (P.x >= endPoint.x) ? new Vector2(P.x - this.StartLength, P.y) : new Vector2(P.x + this.StartLength, P.y);
+		Vector2 middleRunEnd = (P.x >= endPoint.x) ? new Vector2(position.x - this.MiddleLength, endPoint.y) : new Vector2(position.x + this.MiddleLength, endPoint.y);
 		this.Curve.ClearPoints();
 		this.Curve.AddPoint(new AgePrimitiveCurve.CurvePoint
 		{
@@ -58,11 +58,11 @@ public class Horizontal4MultiLine : GuiBehaviour
 		});
 		this.Curve.AddPoint(new AgePrimitiveCurve.CurvePoint
 		{
-			Position = position2
+			Position = middleRunEnd
 		});
 		this.Curve.AddPoint(new AgePrimitiveCurve.CurvePoint
 		{
-			Position = v2
+			Position = endPoint
 		});
 	}
 

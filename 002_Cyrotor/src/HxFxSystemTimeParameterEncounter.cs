@@ -89,12 +89,12 @@ public class HxFxSystemTimeParameterEncounter : HxFxSystemAbstractTimeParameter
 	{
 		if (this.encounter != null)
 		{
-			double currentTime2 = this.encounter.CurrentTime;
+			double encounterTime = this.encounter.CurrentTime;
 			// The delta follows the encounter clock. It is zero while that clock stands still and
 			// negative if it goes back.
-			deltaTime = (float)(currentTime2 - this.previousTime);
-			currentTime = currentTime2;
-			this.previousTime = currentTime2;
+			deltaTime = (float)(encounterTime - this.previousTime);
+			currentTime = encounterTime;
+			this.previousTime = encounterTime;
 		}
 		else
 		{

@@ -90,22 +90,22 @@ public class ImageInformationWindow : GuiWindow
 			return;
 		}
 		this.stringBuilder.Length = 0;
-		float single = 0f;
+		float maxTextWidth = 0f;
 		for (int k = 0; k < this.textureCache.Count; k++)
 		{
 			Texture2D item = this.textureCache[k];
 			string str = string.Format("{0} ({1}x{2})", item.name, item.width, item.height);
-			float single1 = this.Label.Font.ComputeTextWidth(str, this.Label.UsedSize, this.Label.ForceCaps, true);
-			if (single1 > single)
+			float textWidth = this.Label.Font.ComputeTextWidth(str, this.Label.UsedSize, this.Label.ForceCaps, true);
+			if (textWidth > maxTextWidth)
 			{
-				single = single1;
+				maxTextWidth = textWidth;
 			}
 			this.stringBuilder.AppendLine(str);
 		}
 		base.Visible = true;
 		this.Label.Text = this.stringBuilder.ToString();
 		// Sized to the widest line plus 12 so no name is clipped.
-		base.AgeTransform.Width = single + 12f;
+		base.AgeTransform.Width = maxTextWidth + 12f;
 		base.AgeTransform.Height = this.Label.AgeTransform.Height + 12f;
 	}
 }

@@ -1269,8 +1269,8 @@ public class InputManager : Cyrotor.Unity.Input.InputManager, IInputOptionsServi
 				{
 					return base.HandleInput(inputAction);
 				}
-				InputBinding inputBinding2 = GetInputBinding(inputAction);
-				if (inputBinding2.PrimaryKeyCombination.KeyCodes.Contains(KeyCode.Escape) || inputBinding2.SecondaryKeyCombination.KeyCodes.Contains(KeyCode.Escape))
+				InputBinding inputBinding = GetInputBinding(inputAction);
+				if (inputBinding.PrimaryKeyCombination.KeyCodes.Contains(KeyCode.Escape) || inputBinding.SecondaryKeyCombination.KeyCodes.Contains(KeyCode.Escape))
 				{
 					return base.HandleInput(inputAction);
 				}

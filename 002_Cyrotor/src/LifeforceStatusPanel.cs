@@ -112,12 +112,12 @@ public class LifeforceStatusPanel : GuiPanel
 		{
 			return;
 		}
-		float propertyValue = this.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireLifeforceStock);
+		float maximumLifeForceStock = this.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.MaximumEmpireLifeforceStock);
 		// Stock is clamped to the cap, so a stock of 130 with a cap of 120 shows as 120. This also
 		// makes the at-cap branch of SetLifeForceText fire.
-		float lifeForceStock = Math.Min(this.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.EmpireLifeforceStock), propertyValue);
-		float propertyValue2 = this.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.NetEmpireLifeforce);
-		this.SetLifeForceText(propertyValue, lifeForceStock, propertyValue2);
+		float lifeForceStock = Math.Min(this.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.EmpireLifeforceStock), maximumLifeForceStock);
+		float netLifeForce = this.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.NetEmpireLifeforce);
+		this.SetLifeForceText(maximumLifeForceStock, lifeForceStock, netLifeForce);
 		this.MothershipValue.Text = this.PlayerEmpire.GetPropertyValue(SimulationProperties.Empire.MothershipCount).ToString(0, false, false);
 		GuiSimulationProperty guiSimulationProperty = new GuiSimulationProperty(SimulationProperties.Empire.NetEmpireLifeforce);
 		this.LifeforceTooltip.Class = guiSimulationProperty.TooltipClass;

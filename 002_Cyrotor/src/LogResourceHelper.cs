@@ -93,8 +93,8 @@ public static class LogResourceHelper
 
 							if (material != null && material.shader != null)
 							{
-								string desc2 = material.shader.name;
-								if (desc2 == "Standard")
+								string shaderName = material.shader.name;
+								if (shaderName == "Standard")
 								{
 									Cyrotor.Diagnostics.Log("Invalid material usage : {0}", material.name);
 								}

@@ -82,17 +82,17 @@ public class MinorFactionCard : GuiBehaviour
 		// The label then reads title, then (points, trend/turn).
 		if (minorDiplomaticRelation.State.Name != DiplomaticRelationState.Names.Minor.Unknown && agency.CanTransitionFromMinorDiplomaticRelation(minorDiplomaticRelation.State.Name))
 		{
-			string arg = (minorDiplomaticRelation.State.Name != DiplomaticRelationState.Names.Minor.Unknown) ? minorRelationPoints.ToString(0, false, false) : "?";
-			string arg2 = minorRelationTrend.ToString(0, false, true);
+			string pointsText = (minorDiplomaticRelation.State.Name != DiplomaticRelationState.Names.Minor.Unknown) ? minorRelationPoints.ToString(0, false, false) : "?";
+			string trendText = minorRelationTrend.ToString(0, false, true);
 			AgePrimitiveLabel label = this.RelationLabel;
 			string text = label.Text;
 			label.Text = string.Concat(new string[]
 			{
 				text,
 				" (",
-				arg,
+				pointsText,
 				", ",
-				arg2,
+				trendText,
 				"[blue-gray]/[turn])"
 			});
 		}
@@ -102,8 +102,8 @@ public class MinorFactionCard : GuiBehaviour
 		// than Self (an empire that owns itself).
 		if (minorEmpire.Owner != null && minorEmpire.OwnershipType != MinorEmpireOwnershipType.Self)
 		{
-			GuiEmpire guiEmpire2 = new GuiEmpire(minorEmpire.Owner);
-			this.AllyLabel.Text = guiEmpire2.GetLeaderAndFaction(minorEmpire.Owner, false, true);
+			GuiEmpire ownerGuiEmpire = new GuiEmpire(minorEmpire.Owner);
+			this.AllyLabel.Text = ownerGuiEmpire.GetLeaderAndFaction(minorEmpire.Owner, false, true);
 		}
 		else
 		{

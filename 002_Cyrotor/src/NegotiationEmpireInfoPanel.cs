@@ -175,8 +175,8 @@ public class NegotiationEmpireInfoPanel : GuiPanel
 				{
 					continue;
 				}
-				DiplomaticRelationState relationStateWith2 = InspectedGuiEmpire.GetRelationStateWith(guiEmpire);
-				empireAndRelationStateDatas.Add(new EmpireAndRelationStateData(WatchingGuiEmpire, guiEmpire, relationStateWith2));
+				DiplomaticRelationState inspectedRelationState = InspectedGuiEmpire.GetRelationStateWith(guiEmpire);
+				empireAndRelationStateDatas.Add(new EmpireAndRelationStateData(WatchingGuiEmpire, guiEmpire, inspectedRelationState));
 			}
 		}
 	}

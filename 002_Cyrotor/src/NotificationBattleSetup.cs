@@ -242,8 +242,8 @@ public class NotificationBattleSetup : NotificationBattleSetupCommon
 				Gui.GetActivePlayerController().PostOrder(order);
 				if (groupByEmpireIndex.Leader.Empire.Index == empire.Index)
 				{
-					OrderSubmitEncounterGroupSetup order2 = new OrderSubmitEncounterGroupSetup(encounter.GUID, groupByEmpireIndex.Index, groupByEmpireIndex.Setup, false);
-					Gui.GetActivePlayerController().PostOrder(order2);
+					OrderSubmitEncounterGroupSetup groupSetupOrder = new OrderSubmitEncounterGroupSetup(encounter.GUID, groupByEmpireIndex.Index, groupByEmpireIndex.Setup, false);
+					Gui.GetActivePlayerController().PostOrder(groupSetupOrder);
 				}
 				// BattleWatched is reported with the cached Encounter, not the one just looked up.
 				if (this.WatchBattle)
@@ -275,8 +275,8 @@ public class NotificationBattleSetup : NotificationBattleSetupCommon
 				Gui.GetActivePlayerController().PostOrder(order);
 				if (groupByEmpireIndex.Leader.Empire.Index == empire.Index)
 				{
-					OrderSubmitEncounterGroupSetup order2 = new OrderSubmitEncounterGroupSetup(encounter.GUID, groupByEmpireIndex.Index, groupByEmpireIndex.Setup, false);
-					Gui.GetActivePlayerController().PostOrder(order2);
+					OrderSubmitEncounterGroupSetup groupSetupOrder = new OrderSubmitEncounterGroupSetup(encounter.GUID, groupByEmpireIndex.Index, groupByEmpireIndex.Setup, false);
+					Gui.GetActivePlayerController().PostOrder(groupSetupOrder);
 				}
 				return true;
 			}
