@@ -122,8 +122,8 @@ public class OptionKeyMappingItem : OptionItem
 				optionWithKeyAlreadyBinded = GetOptionWithAlreadyBindedKey(newSecondaryKeyCombination);
 				if (optionWithKeyAlreadyBinded != null)
 				{
-					string message2 = Gui.Localize("%OptionBindingAlreadyBindedConfirmation", Gui.HighlightText(Gui.Localize("%Option" + optionWithKeyAlreadyBinded.OptionTypeAttribute.Name + "Title")));
-					Gui.GuiService.ShowMessage(message2, MessageBoxType.IMPORTANT, OnChangeOptionValueConfirmation, "%MessageBoxConfirmationTitle", "%MessageBoxValidateTitle", "%MessageBoxCancelTitle", null);
+					string message = Gui.Localize("%OptionBindingAlreadyBindedConfirmation", Gui.HighlightText(Gui.Localize("%Option" + optionWithKeyAlreadyBinded.OptionTypeAttribute.Name + "Title")));
+					Gui.GuiService.ShowMessage(message, MessageBoxType.IMPORTANT, OnChangeOptionValueConfirmation, "%MessageBoxConfirmationTitle", "%MessageBoxValidateTitle", "%MessageBoxCancelTitle", null);
 				}
 				else
 				{

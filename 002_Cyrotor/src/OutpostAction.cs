@@ -122,11 +122,11 @@ public class OutpostAction : StarSystemAction
         this.StartTurn = service.Turn;
         // The duration can differ per empire.
         this.EndTurn = service.Turn + this.OutpostActionDefinition.GetDuration(this.ColonizedStarSystem.Empire);
-        IEventService service2 = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
-        if (service2 != null)
+        IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+        if (eventService != null)
         {
             // Reads the first colonized planet, so the system must have at least one.
-            service2.Notify(new EventOutpostActionStarted(this.ColonizedStarSystem.Empire, this.ColonizedStarSystem, this.ColonizedStarSystem.PlanetsColonized[0], this.OutpostActionDefinition));
+            eventService.Notify(new EventOutpostActionStarted(this.ColonizedStarSystem.Empire, this.ColonizedStarSystem, this.ColonizedStarSystem.PlanetsColonized[0], this.OutpostActionDefinition));
         }
     }
 

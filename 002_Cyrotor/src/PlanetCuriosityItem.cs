@@ -243,17 +243,17 @@ public class PlanetCuriosityItem : GuiIconAndTitle
 			// enabled and removed as soon as the item is disabled or unbound.
 			if (string.IsNullOrEmpty(this.tutorialKey) && this.Client != null)
 			{
-				ITutorialManagementService service2 = Services.GetService<ITutorialManagementService>();
-				Gui.AssertNotNull(service2);
+				ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+				Gui.AssertNotNull(tutorialManagementService);
 				this.tutorialKey = string.Format("{0}_CuriosityButton", this.Client.name);
-				service2.AddKey(this.tutorialKey);
+				tutorialManagementService.AddKey(this.tutorialKey);
 			}
 		}
 		else if (!string.IsNullOrEmpty(this.tutorialKey))
 		{
-			ITutorialManagementService service3 = Services.GetService<ITutorialManagementService>();
-			Gui.AssertNotNull(service3);
-			service3.RemoveKey(this.tutorialKey);
+			ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+			Gui.AssertNotNull(tutorialManagementService);
+			tutorialManagementService.RemoveKey(this.tutorialKey);
 			this.tutorialKey = null;
 		}
 	}

@@ -1109,9 +1109,9 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
         this.PirateLairGroup.Visible = (service.IsShared(DownloadableContent9.ReadOnlyName) && !this.ColonizeButton.Visible && this.Planet.IsPlanetInPirateLairStarSystem() && this.Planet.IsPirateLairHolder);
         if (this.PirateLairGroup.Visible)
         {
-            IPiratesManagementService service2 = Services.GetService<IPiratesManagementService>();
-            Gui.AssertNotNull(service2);
-            GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(service2.PirateEmpire);
+            IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+            Gui.AssertNotNull(piratesManagementService);
+            GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(piratesManagementService.PirateEmpire);
             this.PirateIcon.Image = guiEmpire.GetImage(Gui.ImageSize.Medium);
         }
     }

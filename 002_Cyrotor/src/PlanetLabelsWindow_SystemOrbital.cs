@@ -104,12 +104,12 @@ public class PlanetLabelsWindow_SystemOrbital : PlanetLabelsWindow
         StarTooltip.Context = guiStarSystem;
 
         GameObject gameObject;
-        IGalaxyEntityFactoryService service2 = Services.GetService<IGalaxyEntityFactoryService>();
-        Gui.Assert(!object.ReferenceEquals(service2, null));
+        IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
+        Gui.Assert(!object.ReferenceEquals(galaxyEntityFactoryService, null));
 
         // When the entity is missing, galaxyStarSystem stays null (OnEndHide cleared it) and
         // SpecificUpdate does not move the star tooltip.
-        if (!service2.TryGetValue(this.StarSystemNode.GUID, out gameObject))
+        if (!galaxyEntityFactoryService.TryGetValue(this.StarSystemNode.GUID, out gameObject))
         {
             Gui.LogError("GalaxyEntity(StarSystem) #{0} Not Found.", this.StarSystemNode.GUID);
             return;
@@ -192,17 +192,17 @@ public class PlanetLabelsWindow_SystemOrbital : PlanetLabelsWindow
         ColonizedStarSystem colonizedStarSystem;
         if (service.TryGetValue(Gui.GetActivePlayerController().Empire as Empire, this.StarSystemNode.NodePosition, out colonizedStarSystem))
         {
-            IViewService service2 = Services.GetService<IViewService>();
-            GalaxyView galaxyView = service2.CurrentView as GalaxyView;
+            IViewService viewService = Services.GetService<IViewService>();
+            GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
             Gui.AssertNotNull(galaxyView);
-            Gui.AssertNotNull(service2);
-            Gui.AssertNotNull(service2.CurrentView);
+            Gui.AssertNotNull(viewService);
+            Gui.AssertNotNull(viewService.CurrentView);
 
-            IGalaxyEntityFactoryService service3 = Services.GetService<IGalaxyEntityFactoryService>();
-            Gui.AssertNotNull(service3);
+            IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
+            Gui.AssertNotNull(galaxyEntityFactoryService);
 
             GameObject gameObject = null;
-            if (!service3.TryGetValue(this.StarSystemNode.GUID, out gameObject))
+            if (!galaxyEntityFactoryService.TryGetValue(this.StarSystemNode.GUID, out gameObject))
             {
                 // Without a galaxy entity the view level cannot change, so the window stays open.
                 return;

@@ -27,13 +27,13 @@ public class PoliticsMiniature : GuiBehaviour
 		GuiPolitics guiPolitics = Gui.GuiWrapperProviderService.GetGuiPolitics(politicsName);
 		this.Label.Text = "+" + guiPolitics.SymbolString;
 		this.Label.TintColor = guiPolitics.Color;
-		GuiPolitics guiPolitics2 = Gui.GuiWrapperProviderService.GetGuiPolitics(targetPoliticsName);
+		GuiPolitics targetGuiPolitics = Gui.GuiWrapperProviderService.GetGuiPolitics(targetPoliticsName);
 		// The redirected party's title is the first argument and the target party's title is the
 		// second.
 		this.Tooltip.Content = Gui.Localize("%ElectionFinalVoteRedirectionDescription", new object[]
 		{
 			guiPolitics.Title,
-			guiPolitics2.Title
+			targetGuiPolitics.Title
 		});
 	}
 }

@@ -60,8 +60,8 @@ public class QuestExecutionTreeAction_EliminateEmpire : QuestExecutionTreeAction
 		}
 		else
 		{
-			Cyrotor.Unity.Game.Orders.Order order2 = new OrderMarkEmpireForElimination(empire.Index);
-			empire.PlayerControllers.Server.PostOrder(order2);
+			Cyrotor.Unity.Game.Orders.Order markForEliminationOrder = new OrderMarkEmpireForElimination(empire.Index);
+			empire.PlayerControllers.Server.PostOrder(markForEliminationOrder);
 		}
 		return QuestExecutionState.Success;
 	}

@@ -111,8 +111,8 @@ public class QuestExecutionTreeAction_StartMinigame : QuestExecutionTreeAction
 		}
 		// The order carries no empire index and is posted through the "server" controller.
 		Cyrotor.Unity.Game.Orders.Order order = new OrderStartMinigame(gameEntityGUID, text, list.ToArray());
-		IPlayerControllerRepositoryService service2 = Services.GetService<IPlayerControllerRepositoryService>();
-		IPlayerControllerRepositoryControl playerControllerRepositoryControl = service2 as IPlayerControllerRepositoryControl;
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		IPlayerControllerRepositoryControl playerControllerRepositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
 		Diagnostics.AssertNotNull(playerControllerRepositoryControl);
 		PlayerController playerControllerById = playerControllerRepositoryControl.GetPlayerControllerById("server");
 		Diagnostics.AssertNotNull(playerControllerById);

@@ -52,14 +52,14 @@ public class QuestExecutionTreeCondition_CheckInterpreter : QuestExecutionTreeCo
         string expression = null;
         if (this.Context != null)
         {
-            Cyrotor.Unity.Simulation.SimulationObject simulationObject2 = null;
+            Cyrotor.Unity.Simulation.SimulationObject contextSimulationObject = null;
             Cyrotor.Unity.Simulation.SimulationObjectWrapper simulationObjectWrapper = null;
             ISimulationObjectProvider simulationObjectProvider = null;
             // Three forms of Context are accepted and tried in order: a SimulationObject, a
             // wrapper, then a provider. The first that reads wins. Anything else gives Failure.
-            if (this.Context.TryGetValue<Cyrotor.Unity.Simulation.SimulationObject>(out simulationObject2))
+            if (this.Context.TryGetValue<Cyrotor.Unity.Simulation.SimulationObject>(out contextSimulationObject))
             {
-                simulationObject = simulationObject2;
+                simulationObject = contextSimulationObject;
             }
             else
             {

@@ -168,7 +168,7 @@ public class QuestExecutionTreeCondition_MinorFactionRelationship : QuestExecuti
 
         if (empire != null)
         {
-            int nb2 = 0;
+            int matchingMinorCount = 0;
             IGameService gameService = Services.GetService<IGameService>();
             Game.AssertNotNull(gameService);
             Game game = gameService.Game as Game;
@@ -195,11 +195,11 @@ public class QuestExecutionTreeCondition_MinorFactionRelationship : QuestExecuti
                 {
                     continue;
                 }
-                nb2++;
+                matchingMinorCount++;
             }
             // A required count of zero or less succeeds whenever the empire resolves, even with no
             // minor empires.
-            if (nb2 >= nb)
+            if (matchingMinorCount >= nb)
             {
                 return QuestExecutionState.Success;
             }

@@ -145,12 +145,12 @@ public class QuestExecutionTreeDecorator_ShipDesignCreated : QuestExecutionTreeD
 			bool hasModuleType = false;
 			for (int j = 0; j < shipDesign.Layout.Slots.Count; j++)
 			{
-				ModuleDefinition moduleDefinition2 = shipDesign.Layout.Slots[j].ModuleDefinition;
-				if (moduleDefinition2 != null)
+				ModuleDefinition slotModuleDefinition = shipDesign.Layout.Slots[j].ModuleDefinition;
+				if (slotModuleDefinition != null)
 				{
 					// The category is matched by its ToString text, so the input must equal that
 					// text exactly.
-					string categoryName = moduleDefinition2.Category.ToString();
+					string categoryName = slotModuleDefinition.Category.ToString();
 					if (categoryName == moduleType)
 					{
 						hasModuleType = true;

@@ -325,9 +325,9 @@ public class Senator : SimulationObjectWrapper, ISerializable, IGameEntity
         this.CurrentPoliticsSupportStatusDefinition = politicsSupportStatusDefinition;
         if (this.CurrentPoliticsSupportStatusDefinition != null)
         {
-            foreach (SimulationDescriptor descriptor2 in this.CurrentPoliticsSupportStatusDefinition.GetDescriptors())
+            foreach (SimulationDescriptor supportStatusDescriptor in this.CurrentPoliticsSupportStatusDefinition.GetDescriptors())
             {
-                base.AddDescriptor(descriptor2, false);
+                base.AddDescriptor(supportStatusDescriptor, false);
             }
         }
     }

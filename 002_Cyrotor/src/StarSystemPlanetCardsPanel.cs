@@ -273,13 +273,13 @@ public class StarSystemPlanetCardsPanel : GuiPanel
 		if (colonizedPlanet.GUID.IsValid)
 		{
 			PlayerController activePlayerController = Gui.GetActivePlayerController();
-			ColonizedPlanet colonizedPlanet2 = PopulationEnumerator.DragInfo.SourcePopulationOwner as ColonizedPlanet;
-			if (colonizedPlanet2 == null)
+			ColonizedPlanet sourcePlanet = PopulationEnumerator.DragInfo.SourcePopulationOwner as ColonizedPlanet;
+			if (sourcePlanet == null)
 			{
 				Gui.LogError("Trying to drop population from a source that is not a ColonizedPlanet.");
 				return;
 			}
-			Order order = new OrderTransferPopulationFromPlanetToPlanet(activePlayerController.Empire.Index, colonizedPlanet2.GUID, colonizedPlanet.GUID, PopulationEnumerator.DragInfo.GuiPopulation.AffinityName, PopulationEnumerator.DragInfo.Quantity, PopulationEnumerator.DragInfo.ReplacedPopulationAffinity);
+			Order order = new OrderTransferPopulationFromPlanetToPlanet(activePlayerController.Empire.Index, sourcePlanet.GUID, colonizedPlanet.GUID, PopulationEnumerator.DragInfo.GuiPopulation.AffinityName, PopulationEnumerator.DragInfo.Quantity, PopulationEnumerator.DragInfo.ReplacedPopulationAffinity);
 			activePlayerController.PostOrder(order);
 		}
 	}

@@ -185,8 +185,8 @@ public class TradableHistoryCurvesPanel : GuiPanel {
 			var values = new UnityEngine.Vector2[valueCount];
 			if (guiBuyable.History.Count > 0) {
 				for (var k = 0; k < valueCount; k++) {
-					var index1 = UnityEngine.Mathf.Clamp(guiBuyable.History.Count - 1 - k, 0, guiBuyable.History.Count - 1);
-					var tradableSnapshot = guiBuyable.History[index1];
+					var historyIndex = UnityEngine.Mathf.Clamp(guiBuyable.History.Count - 1 - k, 0, guiBuyable.History.Count - 1);
+					var tradableSnapshot = guiBuyable.History[historyIndex];
 					var x = (float)(this.maxTurn - this.minTurn);
 					// x and y are normalized to 0..1. With window 2..12, a snapshot at turn 7 gets
 					// x = 0.5.

@@ -107,9 +107,9 @@ public class TransferResourcesPirateDiplomaticAction : PirateDiplomaticAction
 
         if (transferResourcesPirateDiplomaticActionDefinition.TemporaryEffectReference != null)
         {
-            DepartmentOfDevelopment agency2 = this.PirateEmpire.GetAgency<DepartmentOfDevelopment>();
-            Game.AssertNotNull(agency2);
-            agency2.StartTemporaryEffect(transferResourcesPirateDiplomaticActionDefinition.TemporaryEffectReference.Name, this.PirateEmpire, new object[0]);
+            DepartmentOfDevelopment pirateDevelopment = this.PirateEmpire.GetAgency<DepartmentOfDevelopment>();
+            Game.AssertNotNull(pirateDevelopment);
+            pirateDevelopment.StartTemporaryEffect(transferResourcesPirateDiplomaticActionDefinition.TemporaryEffectReference.Name, this.PirateEmpire, new object[0]);
         }
 
         this.PirateEmpire.Refresh(false);
