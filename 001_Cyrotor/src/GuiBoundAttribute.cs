@@ -25,11 +25,11 @@ public class GuiBoundAttribute : Attribute
 				{
 					// Names match exactly and the first depth-first match wins. With no matching
 					// child or component, the property keeps its value.
-					Transform transform2 = GuiBoundAttribute.FindInChildren(transform, member[i].Name);
-					if (transform2 != null)
+					Transform boundTransform = GuiBoundAttribute.FindInChildren(transform, member[i].Name);
+					if (boundTransform != null)
 					{
 						Type propertyType = propertyInfo.PropertyType;
-						Component component = transform2.gameObject.GetComponent(propertyType);
+						Component component = boundTransform.gameObject.GetComponent(propertyType);
 						if (component != null)
 						{
 							propertyInfo.SetValue(rootComponent, component, null);
@@ -57,10 +57,10 @@ public class GuiBoundAttribute : Attribute
 			{
 				return child;
 			}
-			Transform transform2 = GuiBoundAttribute.FindInChildren(child, name);
-			if (transform2 != null)
+			Transform found = GuiBoundAttribute.FindInChildren(child, name);
+			if (found != null)
 			{
-				return transform2;
+				return found;
 			}
 		}
 		return null;

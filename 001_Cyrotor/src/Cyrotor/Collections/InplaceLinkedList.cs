@@ -69,10 +69,10 @@ namespace Cyrotor.Collections
 			}
 			else
 			{
-				T val2 = first;
+				T oldFirst = first;
 				first = element;
-				val2.Previous = element;
-				element.Next = val2;
+				oldFirst.Previous = element;
+				element.Next = oldFirst;
 			}
 			// An element appended after the walk has gone past the end becomes the next one
 			// visited. An element added at the front is never visited during the current walk.

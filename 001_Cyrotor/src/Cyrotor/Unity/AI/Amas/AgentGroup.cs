@@ -306,10 +306,10 @@ namespace Cyrotor.Unity.AI.Amas
                     // A missing path is treated as empty and passed to the navigator as such.
                     string path = influenceDefinition.Path ?? string.Empty;
                     AgentGroup.currentInfluenceDefinition = influenceDefinition;
-                    Path<AgentGroup> path1 = new Path<AgentGroup>(path); //methode path : construire l'influence avec l'agent. préparation pour les prochains agents.
+                    Path<AgentGroup> influencePath = new Path<AgentGroup>(path); //methode path : construire l'influence avec l'agent. préparation pour les prochains agents.
                     // PathNavigator_Found is called for each group the path reaches and adds
                     // influences using the static fields set above.
-                    AgentGroup.pathNavigator.Traverse(this, path1, 0); //	action du path. si on trouve une influence renseigné on vérifie que l'influence n'existe pas déja avec add influence	
+                    AgentGroup.pathNavigator.Traverse(this, influencePath, 0); //	action du path. si on trouve une influence renseigné on vérifie que l'influence n'existe pas déja avec add influence	
                 }
             }
 
