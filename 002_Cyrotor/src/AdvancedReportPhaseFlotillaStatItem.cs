@@ -26,8 +26,8 @@ public class AdvancedReportPhaseFlotillaStatItem : GuiBehaviour
 		this.PhaseItemIndex = phaseItemIndex;
 		// Display index is one-based, e.g. flotilla 0 shows as 1.
 		this.VisualFlotillaIndex = playerFlotilla.Index + 1;
-		Color color = (playerFlotilla.Parent as EncounterGroup).Leader.Empire.Color;
-		Color color2 = (enemyFlotilla.Parent as EncounterGroup).Leader.Empire.Color;
+		Color playerColor = (playerFlotilla.Parent as EncounterGroup).Leader.Empire.Color;
+		Color enemyColor = (enemyFlotilla.Parent as EncounterGroup).Leader.Empire.Color;
 		string text = string.Empty;
 		if (playerFlotilla.AvailableTargetingRanges != null)
 		{
@@ -53,18 +53,18 @@ public class AdvancedReportPhaseFlotillaStatItem : GuiBehaviour
 			this.RangeIcon.Image = null;
 		}
 		// Property names are one-based, e.g. item index 0 reads "DamageAppliedPhase1".
-		float propertyValue = playerFlotilla.GetPropertyValue("DamageAppliedPhase" + (this.PhaseItemIndex + 1).ToString());
-		float propertyValue2 = enemyFlotilla.GetPropertyValue("DamageAppliedPhase" + (this.PhaseItemIndex + 1).ToString());
-		this.PowerGauge.Refresh(propertyValue, color, propertyValue2, color2, 0.5f, false);
+		float playerDamage = playerFlotilla.GetPropertyValue("DamageAppliedPhase" + (this.PhaseItemIndex + 1).ToString());
+		float enemyDamage = enemyFlotilla.GetPropertyValue("DamageAppliedPhase" + (this.PhaseItemIndex + 1).ToString());
+		this.PowerGauge.Refresh(playerDamage, playerColor, enemyDamage, enemyColor, 0.5f, false);
 		Color white = Color.white;
 		// The range icon takes the colour of whichever side dealt more damage. A tie keeps white.
-		if (propertyValue > propertyValue2)
+		if (playerDamage > enemyDamage)
 		{
-			white = color;
+			white = playerColor;
 		}
-		else if (propertyValue2 > propertyValue)
+		else if (enemyDamage > playerDamage)
 		{
-			white = color2;
+			white = enemyColor;
 		}
 		Gui.OverrideTintColorRGBAtRank(this.RangeIconModifierSet, "AgePrimitiveImage", white.r, white.g, white.b, 3);
 		// The tooltip shows damage rounded down.
@@ -73,8 +73,8 @@ public class AdvancedReportPhaseFlotillaStatItem : GuiBehaviour
 			this.VisualFlotillaIndex.ToString(),
 			Gui.GetLocalizedTitle("FlotillaRange" + text),
 			(this.PhaseItemIndex + 1).ToString(),
-			Mathf.Floor(propertyValue).ToString(),
-			Mathf.Floor(propertyValue2).ToString()
+			Mathf.Floor(playerDamage).ToString(),
+			Mathf.Floor(enemyDamage).ToString()
 		});
 	}
 

@@ -74,13 +74,13 @@ public class AttackFleetActionDefinition : FleetActionDefinition
 		}
 		GameNode orbit = fleet.Position.GetOrbit();
 		Game.AssertNotNull(orbit);
-		foreach (Fleet fleet2 in orbit.DockedEntities)
+		foreach (Fleet dockedFleet in orbit.DockedEntities)
 		{
-			if (!fleet2.Destroyed && !(fleet2 == fleet))
+			if (!dockedFleet.Destroyed && !(dockedFleet == fleet))
 			{
 				EntityActionContext_Garrison entityActionContext_Garrison = (EntityActionContext_Garrison)this.BuildEntityActionContext(fleet, new object[]
 				{
-					fleet2
+					dockedFleet
 				});
 				if (this.CheckContext(fleet, entityActionContext_Garrison, null))
 				{
@@ -175,13 +175,13 @@ public class AttackFleetActionDefinition : FleetActionDefinition
 		Fleet fleet = (Fleet)initiator;
 		GameNode orbit = fleet.Position.GetOrbit();
 		Game.AssertNotNull(orbit);
-		foreach (Fleet fleet2 in orbit.DockedEntities)
+		foreach (Fleet dockedFleet in orbit.DockedEntities)
 		{
-			if (!fleet2.Destroyed)
+			if (!dockedFleet.Destroyed)
 			{
 				EntityActionContext_Garrison entityActionContext_Garrison = (EntityActionContext_Garrison)this.BuildEntityActionContext(fleet, new object[]
 				{
-					fleet2
+					dockedFleet
 				});
 				if (this.CheckContext(initiator, entityActionContext_Garrison, failureInfos))
 				{
@@ -240,29 +240,29 @@ public class AttackFleetActionDefinition : FleetActionDefinition
 		Fleet fleet = (Fleet)initiator;
 		EntityActionContext_Garrison entityActionContext_Garrison = (EntityActionContext_Garrison)context;
 		// Only fleets can be targeted. Any other garrison kind is reported as a hangar.
-		Fleet fleet2 = entityActionContext_Garrison.Garrison as Fleet;
-		if (fleet2 == null)
+		Fleet targetFleet = entityActionContext_Garrison.Garrison as Fleet;
+		if (targetFleet == null)
 		{
 			FailureInfo.Add(-1, FailureFlags.CannotAttackHangar, failureInfos);
 			return false;
 		}
 		DepartmentOfForeignAffairs agency = fleet.Empire.GetAgency<DepartmentOfForeignAffairs>();
-		if (agency != null && !agency.CanAttack(fleet, fleet2, failureInfos))
+		if (agency != null && !agency.CanAttack(fleet, targetFleet, failureInfos))
 		{
 			return false;
 		}
-		if (!fleet2.CanTakePartInBattle)
+		if (!targetFleet.CanTakePartInBattle)
 		{
 			FailureInfo.Add(0, FailureFlags.EnemyFleetCannotFight, failureInfos);
 			return false;
 		}
-		if (fleet2.IsColonizing || fleet2.IsMoving)
+		if (targetFleet.IsColonizing || targetFleet.IsMoving)
 		{
 			FailureInfo.Add(0, FailureFlags.FleetIsBusy, failureInfos);
 			return false;
 		}
 		// Both fleets must be at the same node position. A target with no game node fails as well.
-		GameNode gameNode = fleet2.GetGameNode();
+		GameNode gameNode = targetFleet.GetGameNode();
 		if (gameNode == null || gameNode.NodePosition != fleet.NodePosition)
 		{
 			FailureInfo.Add(-2, FailureFlags.FleetsNotInSameOrbit, failureInfos);
@@ -270,12 +270,12 @@ public class AttackFleetActionDefinition : FleetActionDefinition
 		}
 		// A target attached to a system is looked up under its own empire at its position. While
 		// that system is being invaded, its fleet cannot be attacked separately.
-		if (fleet2.IsAttachedToSystem)
+		if (targetFleet.IsAttachedToSystem)
 		{
 			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 			Game.AssertNotNull(service);
 			ColonizedStarSystem colonizedStarSystem;
-			service.TryGetValue(fleet2.Empire, fleet2.NodePosition, out colonizedStarSystem);
+			service.TryGetValue(targetFleet.Empire, targetFleet.NodePosition, out colonizedStarSystem);
 			Game.AssertNotNull(colonizedStarSystem);
 			if (colonizedStarSystem.IsBeingInvaded)
 			{
@@ -286,7 +286,7 @@ public class AttackFleetActionDefinition : FleetActionDefinition
 		// Cost formulas see the defending fleet's simulation object under the name "Target".
 		KeyValuePair<StaticString, object>[] interpreterVariables = new KeyValuePair<StaticString, object>[]
 		{
-			new KeyValuePair<StaticString, object>("Target", fleet2.SimulationObject)
+			new KeyValuePair<StaticString, object>("Target", targetFleet.SimulationObject)
 		};
 		// Every ship, the hero included, must afford the attacking cost. The first ship that
 		// cannot fails the whole check.

@@ -111,8 +111,8 @@ public class BackgroundImageBootstrapper : global::Cyrotor.Unity.Framework.Backg
 		// The skin needs at least 12 custom styles. Style 10 draws the full-width track, style 11
 		// the fill scaled by currentProgress.
 		GUI.Label(position, string.Empty, GUI.skin.customStyles[10]);
-		Rect position2 = new Rect(x, y, this.progressGaugeWidth * this.currentProgress, this.progressGaugeHeight);
-		GUI.Label(position2, string.Empty, GUI.skin.customStyles[11]);
+		Rect fillRect = new Rect(x, y, this.progressGaugeWidth * this.currentProgress, this.progressGaugeHeight);
+		GUI.Label(fillRect, string.Empty, GUI.skin.customStyles[11]);
 		GUI.skin = skin;
 	}
 	protected void Update()

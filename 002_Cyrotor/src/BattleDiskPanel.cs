@@ -168,12 +168,12 @@ public class BattleDiskPanel : GuiPanel
 			LeftPowerGauge.TintColor = LeftEncounterGroup.Leader.Empire.Color;
 			RightPowerGauge.TintColor = RightEncounterGroup.Leader.DisplayedEmpire.Color;
 		}
-		float propertyValue = LeftEncounterGroup.GetPropertyValue(SimulationProperties.Ship.MainRelativeMilitaryPower);
-		float propertyValue2 = RightEncounterGroup.GetPropertyValue(SimulationProperties.Ship.MainRelativeMilitaryPower);
+		float leftPower = LeftEncounterGroup.GetPropertyValue(SimulationProperties.Ship.MainRelativeMilitaryPower);
+		float rightPower = RightEncounterGroup.GetPropertyValue(SimulationProperties.Ship.MainRelativeMilitaryPower);
 		// Each gauge spans its share of 180 degrees plus 89. For example, powers 3 and 1 give
 		// 180*0.75+89 = 224 on the left and 180*0.25+89 = 134 on the right.
-		LeftPowerGauge.MaxAngle = 180f * (propertyValue / (propertyValue + propertyValue2)) + 89f;
-		RightPowerGauge.MaxAngle = 180f * (propertyValue2 / (propertyValue + propertyValue2)) + 89f;
+		LeftPowerGauge.MaxAngle = 180f * (leftPower / (leftPower + rightPower)) + 89f;
+		RightPowerGauge.MaxAngle = 180f * (rightPower / (leftPower + rightPower)) + 89f;
 		RefreshTimeFlowGroup();
 	}
 

@@ -356,29 +356,29 @@ public class BattleShipCardController : MonoBehaviour, IDockHolderEntityCardProv
     {
         for (int i = 0; i < this.visibilityObstacles.Count; ++i)
         {
-            var battleCardHolder2 = this.visibilityObstacles[i];
+            var obstacle = this.visibilityObstacles[i];
             // The bound holder and inactive holders never occlude.
-            if (battleCardHolder2 == this.GuiBattleCardHolder)
+            if (obstacle == this.GuiBattleCardHolder)
             {
                 continue;
             }
 
-            if (!battleCardHolder2.IsActive)
+            if (!obstacle.IsActive)
             {
                 continue;
             }
 
-            Vector3 position2 = battleCardHolder2.Position;
-            Quaternion rotation2 = battleCardHolder2.Rotation;
-            Quaternion invRotation2 = Quaternion.Inverse(rotation2);
+            Vector3 obstaclePosition = obstacle.Position;
+            Quaternion obstacleRotation = obstacle.Rotation;
+            Quaternion inverseObstacleRotation = Quaternion.Inverse(obstacleRotation);
 
             // The camera ray is moved into the obstacle's local frame (translated, then
             // inverse-rotated) so it can be tested against the local axis-aligned bounds. Only
             // rotation is undone; no scale is applied.
-            Vector3 newStart = cameraPosition - position2;
-            newStart = invRotation2 * newStart;
+            Vector3 newStart = cameraPosition - obstaclePosition;
+            newStart = inverseObstacleRotation * newStart;
 
-            Vector3 newDir = invRotation2 * cameraToNewPositionDirection;
+            Vector3 newDir = inverseObstacleRotation * cameraToNewPositionDirection;
 
             Ray rayTest = new Ray(newStart, newDir);
 
@@ -386,7 +386,7 @@ public class BattleShipCardController : MonoBehaviour, IDockHolderEntityCardProv
             // Bounds are shrunk to 80% of their size around the same centre. For example, a size
             // of 10 becomes 8, so only rays through the inner part of the obstacle count as
             // blocking.
-            Bounds properBounds = new Bounds(battleCardHolder2.LocalBounds.center, battleCardHolder2.LocalBounds.size * 0.8f);
+            Bounds properBounds = new Bounds(obstacle.LocalBounds.center, obstacle.LocalBounds.size * 0.8f);
             bool hit = properBounds.IntersectRay(rayTest, out newDistance);
 
             // An obstacle counts only if the ray enters it before reaching the card, so ships

@@ -239,11 +239,11 @@ public class CameraShot : IDisposable
 					float effectiveRatioInKey = (durationRatio - startOfTransitionRatio) / (nextKey.StartTimeRatio - startOfTransitionRatio);
 					float blendFactor = positionTransitionLayer.GetTransitionBlendFactor(effectiveRatioInKey);
 
-					Vector3 pos2 = nextKey.GetCameraPosition();
-					cameraPosition = Vector3.Lerp(cameraPosition, pos2, blendFactor);
+					Vector3 nextPosition = nextKey.GetCameraPosition();
+					cameraPosition = Vector3.Lerp(cameraPosition, nextPosition, blendFactor);
 
-					Vector3 localOffset2 = nextKey.CameraLocalOffset;
-					cameraLocalOffset = Vector3.Lerp(cameraLocalOffset, localOffset2, blendFactor);
+					Vector3 nextLocalOffset = nextKey.CameraLocalOffset;
+					cameraLocalOffset = Vector3.Lerp(cameraLocalOffset, nextLocalOffset, blendFactor);
 				}
 			}
 
@@ -260,15 +260,15 @@ public class CameraShot : IDisposable
 
 					// Rotation is blended after position, so the next key's look rotation is aimed
 					// from the already blended position.
-					Quaternion rot2 = nextKey.GetCameraRotation(cameraPosition);
+					Quaternion nextRotation = nextKey.GetCameraRotation(cameraPosition);
 					// SphericalRotation selects Slerp; otherwise Lerp is used.
 					if ((rotationTransitionLayer.LayerOptions & CameraShotKeyTransitionLayerOptions.SphericalRotation) != 0)
 					{
-						cameraRotation = Quaternion.Slerp(cameraRotation, rot2, blendFactor);
+						cameraRotation = Quaternion.Slerp(cameraRotation, nextRotation, blendFactor);
 					}
 					else
 					{
-						cameraRotation = Quaternion.Lerp(cameraRotation, rot2, blendFactor);
+						cameraRotation = Quaternion.Lerp(cameraRotation, nextRotation, blendFactor);
 					}
 				}
 			}
