@@ -85,9 +85,9 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTerm : ContextualDi
 		DiplomaticContract diplomaticContract = new DiplomaticContract(GameEntityGUID.Zero, diplomaticTerm.EmpireWhichProposes, (diplomaticTerm.EmpireWhichProposes != diplomaticTerm.EmpireWhichProvides) ? diplomaticTerm.EmpireWhichProvides : diplomaticTerm.EmpireWhichReceives, 1);
 		// Seeding the contract first means the candidate is judged against a contract that already
 		// holds the required terms.
-		foreach (DiplomaticTerm diplomaticTerm2 in this.RequiredTerm.GetTerms(diplomaticContract, diplomaticContract.Options[0], empireWithChoice, otherEmpire, true))
+		foreach (DiplomaticTerm requiredDiplomaticTerm in this.RequiredTerm.GetTerms(diplomaticContract, diplomaticContract.Options[0], empireWithChoice, otherEmpire, true))
 		{
-			diplomaticContract.ApplyDiplomaticTermChange(DiplomaticTermChange.Add(diplomaticTerm2, 0));
+			diplomaticContract.ApplyDiplomaticTermChange(DiplomaticTermChange.Add(requiredDiplomaticTerm, 0));
 		}
 		return diplomaticTerm.CanApply(diplomaticContract, diplomaticContract.Options[0], null);
 	}
@@ -199,10 +199,10 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTerm : ContextualDi
 		{
 			DiplomaticTermStarSystemExchange diplomaticTermStarSystemExchange = diplomaticTerm as DiplomaticTermStarSystemExchange;
 			Gui.AssertNotNull(diplomaticTermStarSystemExchange);
-			IGameEntityRepositoryService service2 = Services.GetService<IGameEntityRepositoryService>();
-			Gui.AssertNotNull(service2);
+			IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+			Gui.AssertNotNull(gameEntityRepositoryService);
 			ColonizedStarSystem colonizedStarSystem;
-			if (!service2.TryGetValue<ColonizedStarSystem>(diplomaticTermStarSystemExchange.ColonizedStarSystemGUID, out colonizedStarSystem))
+			if (!gameEntityRepositoryService.TryGetValue<ColonizedStarSystem>(diplomaticTermStarSystemExchange.ColonizedStarSystemGUID, out colonizedStarSystem))
 			{
 				Gui.LogError("Could not retrieve entity #{0}", new object[]
 				{

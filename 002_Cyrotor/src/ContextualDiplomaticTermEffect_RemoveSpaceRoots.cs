@@ -16,15 +16,15 @@ public class ContextualDiplomaticTermEffect_RemoveSpaceRoots : ContextualDiploma
 
 	public override void ApplyEffect(ContextualDiplomaticExchange exchange, Empire empireWithChoice, Empire otherEmpire, IGameEntity context)
 	{
-		DepartmentOfLabour agency = empireWithChoice.GetAgency<DepartmentOfLabour>();
-		Game.AssertNotNull(agency);
+		DepartmentOfLabour departmentOfLabour = empireWithChoice.GetAgency<DepartmentOfLabour>();
+		Game.AssertNotNull(departmentOfLabour);
 		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 		Game.AssertNotNull(service);
 		// Walking backwards keeps the indices valid if cancelling removes the action from the
 		// list.
-		for (var i = agency.EntityActions.Count - 1; 0 <= i; i--)
+		for (var i = departmentOfLabour.EntityActions.Count - 1; 0 <= i; i--)
 		{
-			RootNodeFleetAction rootNodeFleetAction = agency.EntityActions[i] as RootNodeFleetAction;
+			RootNodeFleetAction rootNodeFleetAction = departmentOfLabour.EntityActions[i] as RootNodeFleetAction;
 			if (rootNodeFleetAction == null)
 			{
 				continue;
@@ -40,14 +40,14 @@ public class ContextualDiplomaticTermEffect_RemoveSpaceRoots : ContextualDiploma
 			}
 			rootNodeFleetAction.CancelAction(false);
 		}
-		DepartmentOfTheInterior agency2 = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency2);
+		DepartmentOfTheInterior departmentOfTheInterior = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
 		// Backwards for the same reason, in case Unbind removes the root from Roots.
-		for (var j = agency2.Roots.Count - 1; 0 <= j; j--)
+		for (var j = departmentOfTheInterior.Roots.Count - 1; 0 <= j; j--)
 		{
-			SpaceRoots spaceRoots = agency2.Roots[j];
-			ColonizedStarSystem colonizedStarSystem2;
-			if (!service.TryGetValue(otherEmpire, spaceRoots.Node.NodePosition, out colonizedStarSystem2))
+			SpaceRoots spaceRoots = departmentOfTheInterior.Roots[j];
+			ColonizedStarSystem rootedStarSystem;
+			if (!service.TryGetValue(otherEmpire, spaceRoots.Node.NodePosition, out rootedStarSystem))
 			{
 				continue;
 			}

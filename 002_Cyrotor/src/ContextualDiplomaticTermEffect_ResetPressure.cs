@@ -16,13 +16,13 @@ public class ContextualDiplomaticTermEffect_ResetPressure : ContextualDiplomatic
 
 	public override void ApplyEffect(ContextualDiplomaticExchange exchange, Empire empireWithChoice, Empire otherEmpire, IGameEntity context)
 	{
-		DepartmentOfForeignAffairs agency = empireWithChoice.GetAgency<DepartmentOfForeignAffairs>();
-		Game.AssertNotNull(agency);
-		agency.ResetDiplomaticPressureValueTowardEmpire(otherEmpire);
+		DepartmentOfForeignAffairs foreignAffairs = empireWithChoice.GetAgency<DepartmentOfForeignAffairs>();
+		Game.AssertNotNull(foreignAffairs);
+		foreignAffairs.ResetDiplomaticPressureValueTowardEmpire(otherEmpire);
 
-		DepartmentOfForeignAffairs agency2 = otherEmpire.GetAgency<DepartmentOfForeignAffairs>();
-		Game.AssertNotNull(agency2);
-		agency2.ResetDiplomaticPressureValueTowardEmpire(empireWithChoice);
+		DepartmentOfForeignAffairs otherForeignAffairs = otherEmpire.GetAgency<DepartmentOfForeignAffairs>();
+		Game.AssertNotNull(otherForeignAffairs);
+		otherForeignAffairs.ResetDiplomaticPressureValueTowardEmpire(empireWithChoice);
 	}
 
 	private StaticString effectDescription = "%ContextualDiplomacyResetPressureEffectTitle";

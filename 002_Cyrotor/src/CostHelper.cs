@@ -40,8 +40,8 @@ public static class CostHelper
 
         // Costs merge only when type, resource name and both instant flags all match, e.g. two
         // non-instant ConstructionCosts of 30 and 20 on one resource give one entry of 50.
-        ICost cost1 = finalCosts.Find((ICost match) => match.GetType() == cost.GetType() && match.ResourceName == cost.ResourceName && match.Instant == cost.Instant && match.InstantOnCompletion == cost.InstantOnCompletion);
-        if (cost1 == null)
+        ICost matchingCost = finalCosts.Find((ICost match) => match.GetType() == cost.GetType() && match.ResourceName == cost.ResourceName && match.Instant == cost.Instant && match.InstantOnCompletion == cost.InstantOnCompletion);
+        if (matchingCost == null)
         {
             finalCosts.Add(cost.Clone());
             return;
@@ -49,9 +49,9 @@ public static class CostHelper
         ConstructionCost constructionCost = cost as ConstructionCost;
         if (constructionCost != null)
         {
-            ConstructionCost constructionCost2 = cost1 as ConstructionCost;
-            Game.AssertNotNull(constructionCost2);
-            constructionCost2.Value += constructionCost.Value;
+            ConstructionCost matchingConstructionCost = matchingCost as ConstructionCost;
+            Game.AssertNotNull(matchingConstructionCost);
+            matchingConstructionCost.Value += constructionCost.Value;
             return;
         }
         Game.LogWarning("Unknown cost! Will be merged.", new object[0]);

@@ -28,12 +28,12 @@ public class CuriosityEffectDefinition_RevealCuriosities : CuriosityEffectDefini
 			{
 				for (int j = node.Planets[i].Curiosities.Count - 1; j >= 0; j--)
 				{
-					Curiosity curiosity2 = node.Planets[i].Curiosities[j];
+					Curiosity otherCuriosity = node.Planets[i].Curiosities[j];
 					// Same filter as CuriosityDroppableCuriosityReveal, except that the triggering
 					// curiosity is excluded by reference, not by GUID.
-					if (!(curiosity2 == curiosity) && !curiosity2.IsInProgress && curiosity2.IsEmpireAuthorized(empire) && curiosity2.CheckQuestPrerequisites(empire, null, null))
+					if (!(otherCuriosity == curiosity) && !otherCuriosity.IsInProgress && otherCuriosity.IsEmpireAuthorized(empire) && otherCuriosity.CheckQuestPrerequisites(empire, null, null))
 					{
-						list.Add(curiosity2.GUID);
+						list.Add(otherCuriosity.GUID);
 					}
 				}
 			}

@@ -131,19 +131,19 @@ public class CustomSerializableConstructionContext : ISerializableConstructibleC
 
     public void Unpack(BinaryReader reader)
     {
-        GameEntityGUID gameEntityGUID = (GameEntityGUID)reader.ReadUInt64();
-        GameEntityGUID gameEntityGUID2 = (GameEntityGUID)reader.ReadUInt64();
-        Game.Assert(gameEntityGUID.IsValid);
-        Game.Assert(gameEntityGUID2.IsValid);
+        GameEntityGUID targetEntityGuid = (GameEntityGUID)reader.ReadUInt64();
+        GameEntityGUID stockLocationEntityGuid = (GameEntityGUID)reader.ReadUInt64();
+        Game.Assert(targetEntityGuid.IsValid);
+        Game.Assert(stockLocationEntityGuid.IsValid);
         IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-        this.targetGuid = gameEntityGUID;
-        this.stockLocationGuid = gameEntityGUID2;
+        this.targetGuid = targetEntityGuid;
+        this.stockLocationGuid = stockLocationEntityGuid;
         // If the target is not found, the stock location is not looked up.
-        if (!service.TryGetValue(gameEntityGUID, out this.target))
+        if (!service.TryGetValue(targetEntityGuid, out this.target))
         {
             return;
         }
-        if (!service.TryGetValue<ICostResolutionContext>(gameEntityGUID2, out this.stockLocation))
+        if (!service.TryGetValue<ICostResolutionContext>(stockLocationEntityGuid, out this.stockLocation))
         {
             return;
         }
