@@ -49,25 +49,25 @@ public class DebugUIWindow_Achievements : DebugUIWindow_Draggable
 
 		if (this.achievements == null)
 		{
-			IDatabase<AchievementDefinition> database = Databases.GetDatabase<AchievementDefinition>(false);
-			AchievementDefinition[] values = database.GetValues();
+			IDatabase<AchievementDefinition> achievementDatabase = Databases.GetDatabase<AchievementDefinition>(false);
+			AchievementDefinition[] achievementDefinitions = achievementDatabase.GetValues();
 
-			this.achievements = new StaticString[values.Length];
-			for (int i = 0; i < values.Length; i++)
+			this.achievements = new StaticString[achievementDefinitions.Length];
+			for (int i = 0; i < achievementDefinitions.Length; i++)
 			{
-				this.achievements[i] = values[i].Name;
+				this.achievements[i] = achievementDefinitions[i].Name;
 			}
 		}
 
 		if (this.statistics == null)
 		{
-			IDatabase<AchievementStatisticDefinition> database2 = Databases.GetDatabase<AchievementStatisticDefinition>(false);
-			AchievementStatisticDefinition[] values2 = database2.GetValues();
+			IDatabase<AchievementStatisticDefinition> statisticDatabase = Databases.GetDatabase<AchievementStatisticDefinition>(false);
+			AchievementStatisticDefinition[] statisticDefinitions = statisticDatabase.GetValues();
 
-			this.statistics = new StaticString[values2.Length];
-			for (int i = 0; i < values2.Length; i++)
+			this.statistics = new StaticString[statisticDefinitions.Length];
+			for (int i = 0; i < statisticDefinitions.Length; i++)
 			{
-				this.statistics[i] = values2[i].Name;
+				this.statistics[i] = statisticDefinitions[i].Name;
 			}
 		}
 

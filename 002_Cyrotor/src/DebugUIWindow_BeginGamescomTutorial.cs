@@ -30,11 +30,11 @@ public class DebugUIWindow_BeginGamescomTutorial : DebugUIWindow_Draggable
 	{
 		base.OnShow();
 		base.Setvisible(false, null);
-		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
-		Game.AssertNotNull(database);
+		IDatabase<SimulationDescriptor> descriptorDatabase = Databases.GetDatabase<SimulationDescriptor>(false);
+		Game.AssertNotNull(descriptorDatabase);
 		SimulationDescriptor descriptor;
 		// A missing entry is only logged, and execution continues.
-		if (!database.TryGetValue(this.DescriptorName, out descriptor))
+		if (!descriptorDatabase.TryGetValue(this.DescriptorName, out descriptor))
 		{
 			Game.LogError("Could not retrieve Descriptor '{0}'", new object[]
 			{
@@ -44,10 +44,10 @@ public class DebugUIWindow_BeginGamescomTutorial : DebugUIWindow_Draggable
         Gui.PlayerEmpire.AddDescriptor(descriptor, false);
 		IQuestManagementService service = Services.GetService<IQuestManagementService>();
 		Gui.AssertNotNull(service);
-		IDatabase<TutorialDefinition> database2 = Databases.GetDatabase<TutorialDefinition>(false);
-		Game.AssertNotNull(database2);
+		IDatabase<TutorialDefinition> tutorialDatabase = Databases.GetDatabase<TutorialDefinition>(false);
+		Game.AssertNotNull(tutorialDatabase);
 		TutorialDefinition tutorialDefinition;
-		if (!database2.TryGetValue(this.QuestName, out tutorialDefinition))
+		if (!tutorialDatabase.TryGetValue(this.QuestName, out tutorialDefinition))
 		{
 			Game.LogError("Could not retrieve Tutorial '{0}'", new object[]
 			{

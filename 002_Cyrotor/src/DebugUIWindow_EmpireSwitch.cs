@@ -87,12 +87,12 @@ public class DebugUIWindow_EmpireSwitch : DebugUIWindow_Draggable
                 GUILayout.Height(32f)
             }))
             {
-                MajorEmpire majorEmpire = (MajorEmpire)Gui.PlayerEmpire;
-                MajorEmpire majorEmpire2 = (MajorEmpire)empire;
+                MajorEmpire previousPlayerEmpire = (MajorEmpire)Gui.PlayerEmpire;
+                MajorEmpire selectedEmpire = (MajorEmpire)empire;
                 // The controlled empire becomes headless and the clicked one graphical before the
                 // clicked empire's client controller is made active.
-                majorEmpire.Player.Type = PlayerType.Headless;
-                majorEmpire2.Player.Type = PlayerType.Graphical;
+                previousPlayerEmpire.Player.Type = PlayerType.Headless;
+                selectedEmpire.Player.Type = PlayerType.Graphical;
                 IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
                 service.SetActivePlayerController(empire.PlayerControllers.Client);
             }

@@ -49,18 +49,18 @@ public class DebugUIWindow_G2GAuth : DebugUIWindow_Draggable
             {
                 if (this.auth.State == G2GAuth.AuthState.BadPassword)
                 {
-                    Color color = GUI.color;
+                    Color previousColor = GUI.color;
                     GUI.color = Color.red;
                     // The numeric value of the state is appended to the message.
                     GUILayout.Label(string.Format("Wrong username or password ({0}).", (int)this.auth.State));
-                    GUI.color = color;
+                    GUI.color = previousColor;
                 }
                 else if (this.auth.State == G2GAuth.AuthState.Error)
                 {
-                    Color color2 = GUI.color;
+                    Color previousColor = GUI.color;
                     GUI.color = Color.red;
                     GUILayout.Label(string.Format("An error occurred ({0}).", (int)this.auth.State));
-                    GUI.color = color2;
+                    GUI.color = previousColor;
                 }
             }
             GUILayout.FlexibleSpace();

@@ -759,9 +759,9 @@ public class DepartmentOfScience : Agency, ISerializable
 			}
 		}
 		List<Construction> pendingConstructions = new List<Construction>(this.ResearchQueue.PendingConstructions);
-		for (int i2 = 0; i2 < pendingConstructions.Count; i2++)
+		for (int i = 0; i < pendingConstructions.Count; i++)
 		{
-			Construction construction = pendingConstructions[i2];
+			Construction construction = pendingConstructions[i];
 			construction.OnLoad();
 			if (construction.ConstructibleElement == null)
 			{

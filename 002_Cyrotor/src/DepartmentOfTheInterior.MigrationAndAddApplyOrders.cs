@@ -17,8 +17,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 string growthCostFormula = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<string>(EnrollSystemGrowthCostFormulaRegistryKey);
                 enrollGrowthCostFormulaTokens = Cyrotor.Unity.Framework.Interpreter.TokenizeToReversePolishNotation(growthCostFormula);
             }
-            catch (System.Exception ex2) {
-                global::Game.LogException(ex2);
+            catch (System.Exception ex) {
+                global::Game.LogException(ex);
             }
         }
         if (manpowerGainFormulaTokens != null) {
@@ -28,8 +28,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             string manpowerGainFormula = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<string>(EnrollManpowerGainFormulaRegistryKey);
             manpowerGainFormulaTokens = Cyrotor.Unity.Framework.Interpreter.TokenizeToReversePolishNotation(manpowerGainFormula);
         }
-        catch (System.Exception ex3) {
-            global::Game.LogException(ex3);
+        catch (System.Exception ex) {
+            global::Game.LogException(ex);
         }
     }
     public bool AllMigrationDirty
@@ -460,8 +460,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 return false;
             }
         }
-        OrderCaptureStarSystemWithInfluence order2 = new OrderCaptureStarSystemWithInfluence(order.OldOwnerEmpireIndex, value, this.empire);
-        this.empire.PlayerControllers.Server.PostOrder(order2);
+        OrderCaptureStarSystemWithInfluence captureOrder = new OrderCaptureStarSystemWithInfluence(order.OldOwnerEmpireIndex, value, this.empire);
+        this.empire.PlayerControllers.Server.PostOrder(captureOrder);
         return true;
     }
     private System.Collections.IEnumerator BuyoutSystemProcessor(OrderBuyoutSystem order) {

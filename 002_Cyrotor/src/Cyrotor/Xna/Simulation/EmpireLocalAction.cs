@@ -211,18 +211,18 @@ namespace Cyrotor.Xna.Simulation
     private void ApplyAlterationsOnFleet(Fleet fleet)
     {
       this.alteredFleets.Add(fleet);
-      for (int index1 = 0; index1 < this.EmpireLocalActionDefinition.FleetEntityAlterations.Length; ++index1)
+      for (int alterationListIndex = 0; alterationListIndex < this.EmpireLocalActionDefinition.FleetEntityAlterations.Length; ++alterationListIndex)
       {
-        EntityAlterationListDefinition alterationListDefinition = this.EmpireLocalActionDefinition.FleetEntityAlterations[index1];
+        EntityAlterationListDefinition alterationListDefinition = this.EmpireLocalActionDefinition.FleetEntityAlterations[alterationListIndex];
         Game.AssertNotNull((object) alterationListDefinition);
         if (alterationListDefinition.AlterationDefinitions != null && alterationListDefinition.AlterationDefinitions.Length != 0)
         {
-          for (int index2 = 0; index2 < alterationListDefinition.AlterationDefinitions.Length; ++index2)
+          for (int alterationIndex = 0; alterationIndex < alterationListDefinition.AlterationDefinitions.Length; ++alterationIndex)
           {
-            EntityAlterationDefinition alterationDefinition = alterationListDefinition.AlterationDefinitions[index2];
+            EntityAlterationDefinition alterationDefinition = alterationListDefinition.AlterationDefinitions[alterationIndex];
             Game.AssertNotNull((object) alterationDefinition);
             // The flag passed is true only for the last alteration of each list.
-            alterationDefinition.ApplyAlteration(fleet, index2 == alterationListDefinition.AlterationDefinitions.Length - 1);
+            alterationDefinition.ApplyAlteration(fleet, alterationIndex == alterationListDefinition.AlterationDefinitions.Length - 1);
           }
         }
       }
@@ -236,15 +236,15 @@ namespace Cyrotor.Xna.Simulation
       // still dropped from tracking.
       if (!fleet.Destroyed)
       {
-        for (int index1 = 0; index1 < this.EmpireLocalActionDefinition.FleetEntityAlterations.Length; ++index1)
+        for (int alterationListIndex = 0; alterationListIndex < this.EmpireLocalActionDefinition.FleetEntityAlterations.Length; ++alterationListIndex)
         {
-          EntityAlterationListDefinition alterationListDefinition = this.EmpireLocalActionDefinition.FleetEntityAlterations[index1];
+          EntityAlterationListDefinition alterationListDefinition = this.EmpireLocalActionDefinition.FleetEntityAlterations[alterationListIndex];
           Game.AssertNotNull((object) alterationListDefinition);
           if (alterationListDefinition.AlterationDefinitions != null && alterationListDefinition.AlterationDefinitions.Length != 0)
           {
-            for (int index2 = 0; index2 < alterationListDefinition.AlterationDefinitions.Length; ++index2)
+            for (int alterationIndex = 0; alterationIndex < alterationListDefinition.AlterationDefinitions.Length; ++alterationIndex)
             {
-              EntityAlterationDefinition alterationDefinition = alterationListDefinition.AlterationDefinitions[index2];
+              EntityAlterationDefinition alterationDefinition = alterationListDefinition.AlterationDefinitions[alterationIndex];
               Game.AssertNotNull((object) alterationDefinition);
               alterationDefinition.RemoveAlteration(fleet, false);
             }
