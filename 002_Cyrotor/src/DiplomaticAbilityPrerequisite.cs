@@ -36,16 +36,16 @@ public class DiplomaticAbilityPrerequisite : DiplomaticPrerequisite, IDiplomatic
 	{
 		if (TargetRelation == PrerequisiteTargetRelation.ProviderToReceiver)
 		{
-			DepartmentOfForeignAffairs agency = empireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
-			DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(empireWhichReceives);
+			DepartmentOfForeignAffairs providerForeignAffairs = empireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
+			DiplomaticRelation providerRelation = providerForeignAffairs.GetDiplomaticRelation(empireWhichReceives);
 			// Inverted flips the result: with Inverted set, a missing ability passes.
-			return base.Inverted ^ diplomaticRelation.HasAbility(DiplomaticAbilityName);
+			return base.Inverted ^ providerRelation.HasAbility(DiplomaticAbilityName);
 		}
 		if (TargetRelation == PrerequisiteTargetRelation.ReceiverToProvider)
 		{
-			DepartmentOfForeignAffairs agency2 = empireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
-			DiplomaticRelation diplomaticRelation2 = agency2.GetDiplomaticRelation(empireWhichProvides);
-			return base.Inverted ^ diplomaticRelation2.HasAbility(DiplomaticAbilityName);
+			DepartmentOfForeignAffairs receiverForeignAffairs = empireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
+			DiplomaticRelation receiverRelation = receiverForeignAffairs.GetDiplomaticRelation(empireWhichProvides);
+			return base.Inverted ^ receiverRelation.HasAbility(DiplomaticAbilityName);
 		}
 		// Any other direction fails even when Inverted is set.
 		Diagnostics.LogError("Invalid RelationTarget.");

@@ -50,22 +50,22 @@ public class DiplomaticPressurePrerequisite : DiplomaticPrerequisite, IDiplomati
 		switch (Relation)
 		{
 		case RelationType.ProviderToReceiver:
-			DepartmentOfForeignAffairs doFA1 = empireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
-			if (doFA1 == null)
+			DepartmentOfForeignAffairs providerForeignAffairs = empireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
+			if (providerForeignAffairs == null)
 			{
 				Game.LogError("Empire#{0} has no DepartmentOfForeignAffairs.", empireWhichProvides.Index);
 				return false;
 			}
-			diplomaticPressure = doFA1.GetDiplomaticPressureValueTowardEmpire(empireWhichReceives);
+			diplomaticPressure = providerForeignAffairs.GetDiplomaticPressureValueTowardEmpire(empireWhichReceives);
 			break;
 		case RelationType.ReceiverToProvider:
-			DepartmentOfForeignAffairs doFA2 = empireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
-			if (doFA2 == null)
+			DepartmentOfForeignAffairs receiverForeignAffairs = empireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
+			if (receiverForeignAffairs == null)
 			{
 				Game.LogError("Empire#{0} has no DepartmentOfForeignAffairs.", empireWhichReceives.Index);
 				return false;
 			}
-			diplomaticPressure = doFA2.GetDiplomaticPressureValueTowardEmpire(empireWhichProvides);
+			diplomaticPressure = receiverForeignAffairs.GetDiplomaticPressureValueTowardEmpire(empireWhichProvides);
 			break;
 		default:
 			// This is reached only for a RelationType value outside the declared members.

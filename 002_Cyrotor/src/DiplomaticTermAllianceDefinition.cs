@@ -57,19 +57,19 @@ public class DiplomaticTermAllianceDefinition : DiplomaticTermDefinition
     public override DiplomaticTerm InstantiateTerm(Empire empireWhichProposes, Empire empireWhichProvides, Empire empireWhichReceives, bool strict = true)
     {
         IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-        Alliance alliance = service.FindAllianceOf(empireWhichProvides);
-        Alliance alliance2 = service.FindAllianceOf(empireWhichReceives);
+        Alliance providerAlliance = service.FindAllianceOf(empireWhichProvides);
+        Alliance receiverAlliance = service.FindAllianceOf(empireWhichReceives);
         if (strict)
         {
-            if (alliance == null && alliance2 == null)
+            if (providerAlliance == null && receiverAlliance == null)
             {
                 return new DiplomaticTermAlliance_CreateAlliance(this, empireWhichProposes, empireWhichProvides, empireWhichReceives);
             }
-            if (alliance != null && alliance2 == null)
+            if (providerAlliance != null && receiverAlliance == null)
             {
                 return new DiplomaticTermAlliance_InviteToAlliance(this, empireWhichProposes, empireWhichProvides, empireWhichReceives);
             }
-            if (alliance == null && alliance2 != null)
+            if (providerAlliance == null && receiverAlliance != null)
             {
                 return new DiplomaticTermAlliance_JoinAlliance(this, empireWhichProposes, empireWhichProvides, empireWhichReceives);
             }
@@ -77,9 +77,9 @@ public class DiplomaticTermAllianceDefinition : DiplomaticTermDefinition
         }
         else
         {
-            if (alliance == null)
+            if (providerAlliance == null)
             {
-                if (alliance2 != null)
+                if (receiverAlliance != null)
                 {
                     return new DiplomaticTermAlliance_JoinAlliance(this, empireWhichProposes, empireWhichProvides, empireWhichReceives);
                 }

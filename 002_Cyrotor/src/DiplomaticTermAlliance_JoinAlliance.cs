@@ -28,21 +28,21 @@ public class DiplomaticTermAlliance_JoinAlliance : DiplomaticTermAlliance
             return false;
         }
         IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-        Alliance alliance = service.FindAllianceOf(EmpireWhichProvides);
-        // Both membership mismatches are recorded with Discard. Only a full alliance gets a
+        Alliance providerAlliance = service.FindAllianceOf(EmpireWhichProvides);
+        // Both membership mismatches are recorded with Discard. Only a full providerAlliance gets a
         // failure reason, and unlike the invite term it carries no limit.
-        if (alliance != null)
+        if (providerAlliance != null)
         {
             FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
             return false;
         }
-        Alliance alliance2 = service.FindAllianceOf(EmpireWhichReceives);
-        if (alliance2 == null)
+        Alliance receiverAlliance = service.FindAllianceOf(EmpireWhichReceives);
+        if (receiverAlliance == null)
         {
             FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
             return false;
         }
-        if (alliance2.EmpireCount == alliance2.MaxEmpireCount)
+        if (receiverAlliance.EmpireCount == receiverAlliance.MaxEmpireCount)
         {
             FailureInfo.Add(FailureFlags.AllianceIsFull, failureInfos);
             return false;

@@ -14,12 +14,12 @@ public class DiplomaticTermMapSharing : DiplomaticTerm, IDiplomaticTermManagemen
 
 	void IDiplomaticTermManagement.ApplyEffects(IDiplomaticContract diplomaticContract, IDiplomaticOption diplomaticOption)
 	{
-		Cyrotor.Unity.Game.IGameService service = Services.GetService<Cyrotor.Unity.Game.IGameService>();
-		Game.AssertNotNull(service);
-		Game game = service.Game as Game;
+		Cyrotor.Unity.Game.IGameService gameService = Services.GetService<Cyrotor.Unity.Game.IGameService>();
+		Game.AssertNotNull(gameService);
+		Game game = gameService.Game as Game;
 		Game.AssertNotNull(game);
-		IColonizedStarSystemRepositoryService service2 = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Game.AssertNotNull(service2);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepository = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Game.AssertNotNull(colonizedStarSystemRepository);
 		DepartmentOfForeignAffairs agency = this.EmpireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
 		for (int i = 0; i < game.Galaxy.GameNodes.Length; i++)
 		{
@@ -45,7 +45,7 @@ public class DiplomaticTermMapSharing : DiplomaticTerm, IDiplomaticTermManagemen
 						// updates but no empires are marked as seen.
 						if (agency != null)
 						{
-							foreach (ColonizedStarSystem colonizedStarSystem in service2.GetValues(gameNode.NodePosition))
+							foreach (ColonizedStarSystem colonizedStarSystem in colonizedStarSystemRepository.GetValues(gameNode.NodePosition))
 							{
 								if (colonizedStarSystem.State != StarSystemState.Lost)
 								{
@@ -67,8 +67,8 @@ public class DiplomaticTermMapSharing : DiplomaticTerm, IDiplomaticTermManagemen
 			}
 		}
 		// The fog merge happens after every node has been updated.
-		IVisibilityService service3 = Services.GetService<IVisibilityService>();
-		Game.AssertNotNull(service3);
-		service3.CombineFogOfWar(this.EmpireWhichProvides.Index, this.EmpireWhichReceives.Index);
+		IVisibilityService visibilityService = Services.GetService<IVisibilityService>();
+		Game.AssertNotNull(visibilityService);
+		visibilityService.CombineFogOfWar(this.EmpireWhichProvides.Index, this.EmpireWhichReceives.Index);
 	}
 }

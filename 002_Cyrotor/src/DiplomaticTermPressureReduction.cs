@@ -24,10 +24,10 @@ public class DiplomaticTermPressureReduction : DiplomaticTerm, IDiplomaticTermMa
 	/// </summary>
 	void IDiplomaticTermManagement.ApplyEffects(IDiplomaticContract diplomaticContract, IDiplomaticOption diplomaticOption)
   {
-		DepartmentOfForeignAffairs agency = this.EmpireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
-		DepartmentOfForeignAffairs agency2 = this.EmpireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
-		Game.Assert(agency2 != null && agency != null);
-		agency.ResetDiplomaticPressureValueTowardEmpire(this.EmpireWhichReceives);
-		agency2.ResetDiplomaticPressureValueTowardEmpire(this.EmpireWhichProvides);
+		DepartmentOfForeignAffairs providerForeignAffairs = this.EmpireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
+		DepartmentOfForeignAffairs receiverForeignAffairs = this.EmpireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
+		Game.Assert(receiverForeignAffairs != null && providerForeignAffairs != null);
+		providerForeignAffairs.ResetDiplomaticPressureValueTowardEmpire(this.EmpireWhichReceives);
+		receiverForeignAffairs.ResetDiplomaticPressureValueTowardEmpire(this.EmpireWhichProvides);
   }
 }

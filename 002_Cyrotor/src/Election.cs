@@ -396,13 +396,13 @@ public class Election : IDisposable, IElectionActionProvider
     {
         ElectionActionDefinition electionActionDefinition = null;
         IDatabase<ElectionActionDefinition> database = Databases.GetDatabase<ElectionActionDefinition>(false);
-        foreach (ElectionActionDefinition electionActionDefinition2 in database.GetValues())
+        foreach (ElectionActionDefinition candidateDefinition in database.GetValues())
         {
-            if (electionActionDefinition2.Category != ElectionActionDefinition.ReadOnlyDefaultCategory)
+            if (candidateDefinition.Category != ElectionActionDefinition.ReadOnlyDefaultCategory)
             {
-                if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.Senate, electionActionDefinition2, ElectionActionDefinition.Tags.Prerequisite))
+                if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(this.Senate, candidateDefinition, ElectionActionDefinition.Tags.Prerequisite))
                 {
-                    electionActionDefinition = electionActionDefinition2;
+                    electionActionDefinition = candidateDefinition;
                     break;
                 }
             }

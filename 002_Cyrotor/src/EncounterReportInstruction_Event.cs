@@ -96,19 +96,19 @@ public class EncounterReportInstruction_Event : EncounterReportInstruction
 				{
 					return;
 				}
-				IGalaxyEncounterEntity galaxyEncounterEntity = null;
-				entityRepository.TryGetValue(this.InitiatorEncounterGUID, out galaxyEncounterEntity);
-				if (galaxyEncounterEntity != null && !galaxyEncounterEntity.IsTrackedByDirector)
+				IGalaxyEncounterEntity initiatorEncounterEntity = null;
+				entityRepository.TryGetValue(this.InitiatorEncounterGUID, out initiatorEncounterEntity);
+				if (initiatorEncounterEntity != null && !initiatorEncounterEntity.IsTrackedByDirector)
 				{
 					return;
 				}
-				IGalaxyEncounterEntity galaxyEncounterEntity2 = null;
-				entityRepository.TryGetValue(this.TargetEncounterGUID, out galaxyEncounterEntity2);
-				if (galaxyEncounterEntity2 != null && !galaxyEncounterEntity2.IsTrackedByDirector)
+				IGalaxyEncounterEntity targetEncounterEntity = null;
+				entityRepository.TryGetValue(this.TargetEncounterGUID, out targetEncounterEntity);
+				if (targetEncounterEntity != null && !targetEncounterEntity.IsTrackedByDirector)
 				{
 					return;
 				}
-				eventsListToFill.Add(new EncounterRealizationEvent(staticString, galaxyEncounterEntity, galaxyEncounterEntity2, this.StartTime, base.AssociatedActionId));
+				eventsListToFill.Add(new EncounterRealizationEvent(staticString, initiatorEncounterEntity, targetEncounterEntity, this.StartTime, base.AssociatedActionId));
 			}
 		}
 	}

@@ -124,9 +124,9 @@ public class EntityExploration : ISerializable
 		Game.AssertNotNull(this.states);
 		Game.AssertNotNull(empire);
 		Game.Assert(empire.Index < this.states.Length);
-		EntityExploration.State state2 = this.states[empire.Index];
+		EntityExploration.State previousState = this.states[empire.Index];
 		// States never go down. A state that is equal or lower is ignored and raises no event.
-		if (state <= state2)
+		if (state <= previousState)
 		{
 			return;
 		}
@@ -134,7 +134,7 @@ public class EntityExploration : ISerializable
 		if (this.OnStateChanged != null)
 		{
 			// The event carries both the new state and the previous state.
-			this.OnStateChanged(this, new EntityExplorationStateChangedEventArgs(this.gameEntity, empire, state, state2));
+			this.OnStateChanged(this, new EntityExplorationStateChangedEventArgs(this.gameEntity, empire, state, previousState));
 		}
 	}
 
