@@ -39,21 +39,21 @@ public class EventTradingRouteBlockadeTick : EmpireEvent, IWarPointsProvider
 		}
 		var warPointsRewardDefinitionDatabase = Databases.GetDatabase<WarPointsRewardDefinition>(false);
 		Game.AssertNotNull(warPointsRewardDefinitionDatabase);
-		WarPointsRewardDefinition warPointsRewardDefinition1;
-		if (!warPointsRewardDefinitionDatabase.TryGetValue(RouteRewardDefinitionName, out warPointsRewardDefinition1))
+		WarPointsRewardDefinition routeRewardDefinition;
+		if (!warPointsRewardDefinitionDatabase.TryGetValue(RouteRewardDefinitionName, out routeRewardDefinition))
 		{
 			Data.LogError("Could not retrieve WarPointsRewardDefinition '{0}' from database.", RouteRewardDefinitionName);
 			return false;
 		}
-		var warPointsForRoute = warPointsRewardDefinition1.ComputeValue();
-		WarPointsRewardDefinition warPointsRewardDefinition2;
+		var warPointsForRoute = routeRewardDefinition.ComputeValue();
+		WarPointsRewardDefinition structureRewardDefinition;
 		// A missing structure entry aborts the whole gain, even when only routes are blockaded.
-		if (!warPointsRewardDefinitionDatabase.TryGetValue(StructureRewardDefinitionName, out warPointsRewardDefinition2))
+		if (!warPointsRewardDefinitionDatabase.TryGetValue(StructureRewardDefinitionName, out structureRewardDefinition))
 		{
 			Data.LogError("Could not retrieve WarPointsRewardDefinition '{0}' from database.", StructureRewardDefinitionName);
 			return false;
 		}
-		var warPointsForStructure = warPointsRewardDefinition2.ComputeValue();
+		var warPointsForStructure = structureRewardDefinition.ComputeValue();
 		// Negative totals clamp to zero. For example, 2 routes at 1.5 plus 1 structure at -5 gives
 		// -2, so 0 is transferred.
 		var warPointsTotal = Math.Max(0f, warPointsForRoute * this.RoutesBlockadeCount + warPointsForStructure * this.StructuresBlockadeCount);

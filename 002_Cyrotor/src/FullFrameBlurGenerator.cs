@@ -173,17 +173,17 @@ public class FullFrameBlurGenerator : MonoBehaviour
 
         GL.PushMatrix();
         GL.LoadPixelMatrix(0, skyTempSmall.width, skyTempSmall.height, 0);
-        Rect rect1 = new Rect(0, 0, skyTempSmall.width, skyTempSmall.height);
+        Rect firstPassRect = new Rect(0, 0, skyTempSmall.width, skyTempSmall.height);
         Rect UVrectTex1 = new Rect(0, 0, 1, 1);
         // The white texture is only a source; the first-pass material produces the output.
-        Graphics.DrawTexture(rect1, Texture2D.whiteTexture, UVrectTex1, 0, 0, 0, 0, blurFirstPassMaterial);
+        Graphics.DrawTexture(firstPassRect, Texture2D.whiteTexture, UVrectTex1, 0, 0, 0, 0, blurFirstPassMaterial);
 
 
         RenderTexture.active = blurResult;
         GL.LoadPixelMatrix(0, blurResult.width, blurResult.height, 0);
-        Rect rect2 = new Rect(0, 0, blurResult.width, blurResult.height);
+        Rect secondPassRect = new Rect(0, 0, blurResult.width, blurResult.height);
         Rect UVrectTex2 = new Rect(0, 0, 1, 1);
-        Graphics.DrawTexture(rect2, skyTempSmall, UVrectTex2, 0, 0, 0, 0, blurSecondPassMaterial);
+        Graphics.DrawTexture(secondPassRect, skyTempSmall, UVrectTex2, 0, 0, 0, 0, blurSecondPassMaterial);
 
 
         GL.PopMatrix();

@@ -437,11 +437,11 @@ public class GalaxyEncounterModule_Squadron : GalaxyEncounterModule, IMotionCont
                 if (dotCT > 0f)
                 {
                     // We check if we don't need more control point for the angle calculation
-                    float dotCD2 = Vector3.Dot(currentDir, dir * cToDist);
+                    float scaledDotCD = Vector3.Dot(currentDir, dir * cToDist);
 
-                    if (isinitialAngleCalculation && dotCD2 / 2f < discreteJump)
+                    if (isinitialAngleCalculation && scaledDotCD / 2f < discreteJump)
                     {
-                        discreteJump = dotCD2 * 0.4f;
+                        discreteJump = scaledDotCD * 0.4f;
                     }
 
                     if (!isinitialAngleCalculation && dotCT < 0.8f)
@@ -463,10 +463,10 @@ public class GalaxyEncounterModule_Squadron : GalaxyEncounterModule, IMotionCont
                 // Target dir is zero
                 hadDiscretPoint = false;
 
-                float dotCD2 = Vector3.Dot(currentDir, dir * cToDist);
-                if (isinitialAngleCalculation && dotCD2 / 2f < discreteJump)
+                float scaledDotCD = Vector3.Dot(currentDir, dir * cToDist);
+                if (isinitialAngleCalculation && scaledDotCD / 2f < discreteJump)
                 {
-                    discreteJump = dotCD2 * 0.4f;
+                    discreteJump = scaledDotCD * 0.4f;
                 }
 
                 numPoints = 3;
@@ -848,9 +848,9 @@ public class GalaxyEncounterModule_Squadron : GalaxyEncounterModule, IMotionCont
             // staggers turrets relative to each other.
             float penalty = UnityEngine.Random.Range(0f, 0.3f);
 
-            Vector3 seed1 = new Vector3(UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f));
-            Vector3 seed2 = new Vector3(UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f));
-            TurretShootOrder shootOrder = new TurretShootOrder(galaxyTarget, targetSection, galaxyWeaponDefinition, (float)startTime + penalty, seed1, (float)hitTime + penalty, (float)attackDetonationTime + penalty, seed2, (float)attackHitTime + penalty, totalProjectilesCount, 0, 0, 0, 0, 0);
+            Vector3 startRandomDispersion = new Vector3(UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f));
+            Vector3 endRandomDispersion = new Vector3(UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f));
+            TurretShootOrder shootOrder = new TurretShootOrder(galaxyTarget, targetSection, galaxyWeaponDefinition, (float)startTime + penalty, startRandomDispersion, (float)hitTime + penalty, (float)attackDetonationTime + penalty, endRandomDispersion, (float)attackHitTime + penalty, totalProjectilesCount, 0, 0, 0, 0, 0);
 
             turrets[i].AddTurretShootOrder(shootOrder);
         }

@@ -53,22 +53,22 @@ public class GalaxyGroundBattle : GalaxyEntity
 	/// </summary>
 	public static void ShutdownRunningGalaxyGroundBattle(Empire empire)
 	{
-		IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
-		if (service == null)
+		IGalaxyEntityFactoryService entityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
+		if (entityFactoryService == null)
 		{
 			return;
 		}
-		IGroundBattleRepositoryService service2 = Services.GetService<IGroundBattleRepositoryService>();
-		if (service2 == null)
+		IGroundBattleRepositoryService groundBattleRepository = Services.GetService<IGroundBattleRepositoryService>();
+		if (groundBattleRepository == null)
 		{
 			return;
 		}
-		foreach (GroundBattle groundBattle in service2.GroundBattles)
+		foreach (GroundBattle groundBattle in groundBattleRepository.GroundBattles)
 		{
 			if (groundBattle.AttackerEmpire == empire || groundBattle.DefenderEmpire == empire)
 			{
 				GameObject gameObject = null;
-				if (service.TryGetValue(groundBattle.GUID, out gameObject))
+				if (entityFactoryService.TryGetValue(groundBattle.GUID, out gameObject))
 				{
 					GalaxyGroundBattle component = gameObject.GetComponent<GalaxyGroundBattle>();
 					if (component != null && component.Viewer != null)
@@ -82,17 +82,17 @@ public class GalaxyGroundBattle : GalaxyEntity
 
 	public void AskTransitionToBattle()
 	{
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		Empire empire = service.ActivePlayerController.Empire as Empire;
+		IPlayerControllerRepositoryService playerControllerRepository = Services.GetService<IPlayerControllerRepositoryService>();
+		Empire empire = playerControllerRepository.ActivePlayerController.Empire as Empire;
 		// Closes every other encounter and battle of this empire first, so only one viewer runs at
 		// a time.
 		GalaxyEncounter.ShutdownRunningGalaxyEncounters(empire);
 		GalaxyGroundBattle.ShutdownRunningGalaxyGroundBattle(empire);
-		IViewService service2 = Services.GetService<IViewService>();
+		IViewService viewService = Services.GetService<IViewService>();
 		this.battleReport = this.groundBattle.BattleReport;
 		Gui.GuiService.GetWindow<GroundBattleScreen>(true).Bind(this.groundBattle, this.battleReport);
-		IAudioModulesService service3 = Services.GetService<IAudioModulesService>();
-		service3.SendEventToAudioModules(Audio.ModuleEvents.GroundBattleStart, new object[0]);
+		IAudioModulesService audioModulesService = Services.GetService<IAudioModulesService>();
+		audioModulesService.SendEventToAudioModules(Audio.ModuleEvents.GroundBattleStart, new object[0]);
 		// Any empire that is not the attacker is shown as the defender.
 		GroundBattleOpponent opponent = (empire == this.groundBattle.AttackerEmpire) ? GroundBattleOpponent.Attacker : GroundBattleOpponent.Defender;
 		// An existing viewer is reused. The exit handler is subscribed only when a viewer is
@@ -106,7 +106,7 @@ public class GalaxyGroundBattle : GalaxyEntity
 		// The viewer must be prepared before the view level switches, since DisplayViewer then
 		// runs it.
 		this.Viewer.PrepareBattle(this.battleReport, opponent, this.GroundBattle);
-		GalaxyView galaxyView = service2.CurrentView as GalaxyView;
+		GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
 		galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_GroundBattle), new object[]
 		{
 			this
@@ -148,11 +148,11 @@ public class GalaxyGroundBattle : GalaxyEntity
 		// Unsubscribe before HideViewer destroys the viewer, so a later viewer does not call a
 		// stale handler.
 		this.Viewer.OnExited -= this.GroundBattleViewer_OnExited;
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		GroundBattleOpponent opponent = (service.ActivePlayerController.Empire != this.groundBattle.AttackerEmpire) ? GroundBattleOpponent.Defender : GroundBattleOpponent.Attacker;
+		IPlayerControllerRepositoryService playerControllerRepository = Services.GetService<IPlayerControllerRepositoryService>();
+		GroundBattleOpponent opponent = (playerControllerRepository.ActivePlayerController.Empire != this.groundBattle.AttackerEmpire) ? GroundBattleOpponent.Defender : GroundBattleOpponent.Attacker;
 		GroundBattleResult opponentResult = this.battleReport.GetOpponentResult(opponent);
-		IAudioModulesService service2 = Services.GetService<IAudioModulesService>();
-		service2.SendEventToAudioModules(Audio.ModuleEvents.GroundBattleStop, new object[]
+		IAudioModulesService audioModulesService = Services.GetService<IAudioModulesService>();
+		audioModulesService.SendEventToAudioModules(Audio.ModuleEvents.GroundBattleStop, new object[]
 		{
 			opponentResult
 		});

@@ -199,14 +199,14 @@ public class GalaxySquadronMatchTrajectory : BezierPathBuilder
 		{
 			return;
 		}
-		Quaternion controlPointWorldRotation = this.GetControlPointWorldRotation(this.initialRotation);
-		Quaternion controlPointWorldRotation2 = this.GetControlPointWorldRotation(this.finalRotation);
+		Quaternion initialWorldRotation = this.GetControlPointWorldRotation(this.initialRotation);
+		Quaternion finalWorldRotation = this.GetControlPointWorldRotation(this.finalRotation);
 		for (int i = 0; i < this.serializedControlPoints.Count; i++)
 		{
-			Quaternion rotation = controlPointWorldRotation2;
+			Quaternion rotation = finalWorldRotation;
 			if (i == 0)
 			{
-				rotation = controlPointWorldRotation;
+				rotation = initialWorldRotation;
 			}
 			Vector3 controlPointWorldPosition = this.GetControlPointWorldPosition(this.serializedControlPoints[i]);
 			this.CreateControlPointGameObject(controlPointWorldPosition, rotation);
@@ -214,14 +214,14 @@ public class GalaxySquadronMatchTrajectory : BezierPathBuilder
 		}
 		for (int j = 0; j < this.serializedHandles.Count; j++)
 		{
-			Vector3 controlPointWorldPosition2 = this.GetControlPointWorldPosition(this.serializedHandles[j]);
-			this.CreateHandleGameObject(controlPointWorldPosition2);
-			this.BezierPath.Handles[j] = controlPointWorldPosition2;
+			Vector3 handleWorldPosition = this.GetControlPointWorldPosition(this.serializedHandles[j]);
+			this.CreateHandleGameObject(handleWorldPosition);
+			this.BezierPath.Handles[j] = handleWorldPosition;
 		}
 		this.RefreshHandleConstraints();
 		if (this.controlPoints.Count >= 2)
 		{
-			this.BezierPath.SetConstructionParameters(this.precision, controlPointWorldRotation, controlPointWorldRotation2);
+			this.BezierPath.SetConstructionParameters(this.precision, initialWorldRotation, finalWorldRotation);
 			this.BezierPath.BuildCurve();
 		}
 		this.RefreshTransformScale();
