@@ -54,11 +54,11 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			});
 			yield break;
 		}
-		WarEmpire warEmpire = warInstance.GetWarGroup(order.EmpireIndexWhichInitiates).GetWarEmpire(order.EmpireIndexWhichInitiates);
-		WarEmpire warEmpire2 = warInstance.GetWarGroup(order.EmpireIndexWhichReceives).GetWarEmpire(order.EmpireIndexWhichReceives);
+		WarEmpire initiatingWarEmpire = warInstance.GetWarGroup(order.EmpireIndexWhichInitiates).GetWarEmpire(order.EmpireIndexWhichInitiates);
+		WarEmpire receivingWarEmpire = warInstance.GetWarGroup(order.EmpireIndexWhichReceives).GetWarEmpire(order.EmpireIndexWhichReceives);
 		// The new truce is stored on the war before its state change is tried. A failure below
 		// exits without restoring the previous ForceTruce.
-		warInstance.ForceTruce = new ForceTruce(warInstance, warEmpire, warEmpire2)
+		warInstance.ForceTruce = new ForceTruce(warInstance, initiatingWarEmpire, receivingWarEmpire)
 		{
 			DiplomaticTributes = order.DiplomaticTributes
 		};
@@ -79,10 +79,10 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			});
 			yield break;
 		}
-		IEventService service2 = Services.GetService<IEventService>();
+		IEventService eventService = Services.GetService<IEventService>();
 		// Without an event service the truce stays Proposed with its client effect applied, but no
 		// one is notified.
-		if (service2 != null)
+		if (eventService != null)
 		{
 			// The group with more war exhaust becomes warGroup and the other becomes warGroup2. On
 			// a tie, warGroup is the defender and warGroup2 the attacker.
@@ -96,7 +96,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			float compensationDelta = Mathf.Max(Mathf.Abs(warGroup2.WarExhaust) - (warGroup2.GetTotalWarExhaustCompensation() - warGroup.GetTotalWarExhaustCompensation()), 0f);
 			// The event goes to the receiving empire. warGroup2's compensations and exhaust come
 			// before warGroup's compensations.
-			service2.Notify(new EventForceTruceProposed(warEmpire2.Empire, warInstance.ForceTruce.Initiator.Empire, warInstance.GUID, order.DiplomaticTributes, perEntityCompensations2, perEntityCompensations, warGroup2.WarExhaust, compensationDelta));
+			eventService.Notify(new EventForceTruceProposed(receivingWarEmpire.Empire, warInstance.ForceTruce.Initiator.Empire, warInstance.GUID, order.DiplomaticTributes, perEntityCompensations2, perEntityCompensations, warGroup2.WarExhaust, compensationDelta));
 		}
 		yield break;
 	}

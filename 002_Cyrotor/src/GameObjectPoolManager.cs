@@ -99,15 +99,15 @@ public class GameObjectPoolManager : Manager, IGameObjectPoolService, IService
 			transform.rotation = rotation;
 		}
 		gameObject.SetActive(true);
-		Transform transform2 = prefab.transform;
+		Transform prefabTransform = prefab.transform;
 		// Scale and UI size are reset from the prefab, since a reused object may have been
 		// changed. A RectTransform instance expects a RectTransform prefab.
-		transform.localScale = transform2.localScale;
+		transform.localScale = prefabTransform.localScale;
 		RectTransform rectTransform = transform as RectTransform;
 		if (rectTransform != null)
 		{
-			RectTransform rectTransform2 = transform2 as RectTransform;
-			rectTransform.sizeDelta = rectTransform2.sizeDelta;
+			RectTransform prefabRectTransform = prefabTransform as RectTransform;
+			rectTransform.sizeDelta = prefabRectTransform.sizeDelta;
 		}
 		// Reparenting keeps the world position set above.
 		transform.SetParent(parentTfm);
