@@ -227,8 +227,8 @@ public class GraphicsDiagnostics
         if (!hasSucceeded)
         {
             {
-                var regex2 = new Regex(parsingCpuNameWith3Gh);
-                myMatch = regex2.Match(systemInformation.Processor);
+                var regexWith3Gh = new Regex(parsingCpuNameWith3Gh);
+                myMatch = regexWith3Gh.Match(systemInformation.Processor);
                 hasSucceeded = myMatch.Success;
             }
         }
@@ -928,12 +928,12 @@ public class GraphicsDiagnostics
                 // Memory:  492 GB
                 // Display Memory:    65536 MB
                 string parsingExpressionGB = @"\s*(?<memory>\d+\.?\d*)\s*[Gg][Bb].*";
-                var regex2 = new Regex(parsingExpressionGB);
-                var myMatch2 = regex2.Match(memoryAsString);
-                if (myMatch2.Success)
+                var regexGB = new Regex(parsingExpressionGB);
+                var matchGB = regexGB.Match(memoryAsString);
+                if (matchGB.Success)
                 {
                     float memoryInGb = 0.0f;
-                    valid = Single.TryParse(myMatch2.Groups["memory"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out memoryInGb);
+                    valid = Single.TryParse(matchGB.Groups["memory"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out memoryInGb);
                     if (valid)
                     {
                         // The cast truncates toward zero: "0.3 GB" is 307.2 and gives 307.

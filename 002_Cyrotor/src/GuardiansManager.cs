@@ -117,10 +117,10 @@ public class GuardiansManager : GameAncillary, IGuardiansService, IService
 				this.UpdateGuardiansDiplomacyDescriptor(populationByAffinity, isAtWar);
 				foreach (ColonizedPlanet colonizedPlanet in colonizedStarSystem.PlanetsColonized)
 				{
-					Population populationByAffinity2 = colonizedPlanet.GetPopulationByAffinity(GuardiansManager.GuardianAffinityName);
-					if (populationByAffinity2 != null)
+					Population planetGuardianPopulation = colonizedPlanet.GetPopulationByAffinity(GuardiansManager.GuardianAffinityName);
+					if (planetGuardianPopulation != null)
 					{
-						this.UpdateGuardiansDiplomacyDescriptor(populationByAffinity2, isAtWar);
+						this.UpdateGuardiansDiplomacyDescriptor(planetGuardianPopulation, isAtWar);
 					}
 				}
 			}
@@ -183,17 +183,17 @@ public class GuardiansManager : GameAncillary, IGuardiansService, IService
 	private void DepartmentOfForeignAffairs_DiplomaticRelationStateChange(object sender, DiplomaticRelationStateChangeEventArgs e)
 	{
 		MajorEmpire majorEmpire = e.Empire as MajorEmpire;
-		MajorEmpire majorEmpire2 = e.EmpireWithWhichTheStatusChange as MajorEmpire;
-		if (majorEmpire == null || majorEmpire2 == null)
+		MajorEmpire otherMajorEmpire = e.EmpireWithWhichTheStatusChange as MajorEmpire;
+		if (majorEmpire == null || otherMajorEmpire == null)
 		{
 			return;
 		}
 		// Both sides are updated because either may own guardian populations. Each side recomputes
 		// its war state across all guardian empires, not just this one relation.
-		if (majorEmpire.Faction.HasTrait(GuardiansManager.GuardianTrait) || majorEmpire2.Faction.HasTrait(GuardiansManager.GuardianTrait))
+		if (majorEmpire.Faction.HasTrait(GuardiansManager.GuardianTrait) || otherMajorEmpire.Faction.HasTrait(GuardiansManager.GuardianTrait))
 		{
 			this.UpdateGuardiansDiplomacyDescriptors(majorEmpire);
-			this.UpdateGuardiansDiplomacyDescriptors(majorEmpire2);
+			this.UpdateGuardiansDiplomacyDescriptors(otherMajorEmpire);
 		}
 	}
 

@@ -442,10 +442,10 @@ public class GuiBattleShip : GuiWrapper, IShipInfoProvider, IShipResourceTransfe
 				Gui.LogError("Trying to get the PlatingAbsorption of a GuiBattleShip with no ShipDesign.");
 				return 0f;
 			}
-			float propertyValue = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullPlatingAbsorption);
-			float propertyValue2 = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
+			float absorption = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullPlatingAbsorption);
+			float weakness = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
 			// Share of absorption in absorption plus weakness. Example: 30 and 10 give 0.75.
-			return propertyValue / (propertyValue + propertyValue2);
+			return absorption / (absorption + weakness);
 		}
 	}
 
@@ -458,9 +458,9 @@ public class GuiBattleShip : GuiWrapper, IShipInfoProvider, IShipResourceTransfe
 				Gui.LogError("Trying to get the ShieldAbsorption of a GuiBattleShip with no ShipDesign.");
 				return 0f;
 			}
-			float propertyValue = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.ShieldAbsorption);
-			float propertyValue2 = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
-			return propertyValue / (propertyValue + propertyValue2);
+			float absorption = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.ShieldAbsorption);
+			float weakness = this.ShipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.HullWeakness);
+			return absorption / (absorption + weakness);
 		}
 	}
 

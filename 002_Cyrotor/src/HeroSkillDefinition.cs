@@ -314,17 +314,17 @@ public class HeroSkillDefinition : DatatableElement
 			{
 				yield return descriptor;
 			}
-			foreach (SimulationDescriptor descriptor2 in this.SenateDescriptors)
+			foreach (SimulationDescriptor descriptor in this.SenateDescriptors)
 			{
-				yield return descriptor2;
+				yield return descriptor;
 			}
-			foreach (SimulationDescriptor descriptor3 in this.ShipDescriptors)
+			foreach (SimulationDescriptor descriptor in this.ShipDescriptors)
 			{
-				yield return descriptor3;
+				yield return descriptor;
 			}
-			foreach (SimulationDescriptor descriptor4 in this.SystemDescriptors)
+			foreach (SimulationDescriptor descriptor in this.SystemDescriptors)
 			{
-				yield return descriptor4;
+				yield return descriptor;
 			}
 			yield break;
 		}

@@ -260,10 +260,10 @@ public class InGameSettingsPanel : GuiPanel, ISettingObserver
 		{
 			if (gameSettingRestrictionDefinition.RestrictingSetting.LobbyDataName == lobbyDataName)
 			{
-				SettingItem settingItemFromLobbyDataName2 = this.GetSettingItemFromLobbyDataName(gameSettingRestrictionDefinition.RestrictedSetting.LobbyDataName);
-				if (settingItemFromLobbyDataName2 != null)
+				SettingItem restrictedSettingItem = this.GetSettingItemFromLobbyDataName(gameSettingRestrictionDefinition.RestrictedSetting.LobbyDataName);
+				if (restrictedSettingItem != null)
 				{
-					settingItemFromLobbyDataName2.ApplyRestrictions();
+					restrictedSettingItem.ApplyRestrictions();
 				}
 			}
 		}
