@@ -27,19 +27,19 @@ public class LogDebugClientSpawner : Cyrotor.Unity.Framework.Behaviour
 			{
 				yield break;
 			}
-			NetworkDebug.LogDebugClientConfig logDebugClient2 = NetworkDebug.Instance.LogDebugClient;
-			logDebugClient.RemoteHost = logDebugClient2.Host;
-			logDebugClient.RemotePort = logDebugClient2.Port;
-			logDebugClient.AnonymousMode = logDebugClient2.Anonymous;
-			logDebugClient.AllowError = logDebugClient2.AllowErrors;
-			logDebugClient.AllowWarning = logDebugClient2.AllowWarnings;
-			logDebugClient.AllowLog = logDebugClient2.AllowLogs;
+			NetworkDebug.LogDebugClientConfig clientConfig = NetworkDebug.Instance.LogDebugClient;
+			logDebugClient.RemoteHost = clientConfig.Host;
+			logDebugClient.RemotePort = clientConfig.Port;
+			logDebugClient.AnonymousMode = clientConfig.Anonymous;
+			logDebugClient.AllowError = clientConfig.AllowErrors;
+			logDebugClient.AllowWarning = clientConfig.AllowWarnings;
+			logDebugClient.AllowLog = clientConfig.AllowLogs;
 			// StackLevel must exactly match None, Error, Warning or All; Enum.Parse throws on any
 			// other value and on null.
-			logDebugClient.StackLevel = (LogDebugClient.StackMode)Enum.Parse(typeof(LogDebugClient.StackMode), logDebugClient2.StackLevel);
+			logDebugClient.StackLevel = (LogDebugClient.StackMode)Enum.Parse(typeof(LogDebugClient.StackMode), clientConfig.StackLevel);
 			// Fields are set right after AddComponent, before the client's own Start connects and
 			// splits these joined flags again.
-			logDebugClient.Flags = string.Join(",", logDebugClient2.Flags);
+			logDebugClient.Flags = string.Join(",", clientConfig.Flags);
 		}
 		yield break;
 	}

@@ -83,8 +83,8 @@ public class NarrativeEventsSidePanel : SidePanel
 			{
 				for (int j = 0; j < this.currentEvents.Length; j++)
 				{
-					Quest quest2 = this.CurrentEvents[j];
-					quest2.LogChanged += new Quest.OnQuestLogChangedDelegate(this.Quest_LogChanged);
+					Quest quest = this.CurrentEvents[j];
+					quest.LogChanged += new Quest.OnQuestLogChangedDelegate(this.Quest_LogChanged);
 				}
 			}
 		}

@@ -273,10 +273,10 @@ public class NewGameScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler, ISett
 		{
 			if (!(current.RestrictingSetting.LobbyDataName != lobbyDataName))
 			{
-				SettingItem settingItem2;
-				if (this.settingItemsByLobbyData.TryGetValue(current.RestrictedSetting.LobbyDataName, out settingItem2))
+				SettingItem restrictedSettingItem;
+				if (this.settingItemsByLobbyData.TryGetValue(current.RestrictedSetting.LobbyDataName, out restrictedSettingItem))
 				{
-					settingItem2.ApplyRestrictions();
+					restrictedSettingItem.ApplyRestrictions();
 				}
 			}
 		}

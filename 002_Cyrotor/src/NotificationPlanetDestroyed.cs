@@ -79,10 +79,10 @@ public class NotificationPlanetDestroyed : GuiNotification
 		}
 		if (this.planetGUID.IsValid)
 		{
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-			Game.AssertNotNull(service);
+			IGameEntityRepositoryService gameEntityRepository = Services.GetService<IGameEntityRepositoryService>();
+			Game.AssertNotNull(gameEntityRepository);
 			Planet planet;
-			if (service.TryGetValue<Planet>(this.planetGUID, out planet))
+			if (gameEntityRepository.TryGetValue<Planet>(this.planetGUID, out planet))
 			{
 				this.DestroyedPlanet = planet;
 			}
@@ -97,10 +97,10 @@ public class NotificationPlanetDestroyed : GuiNotification
 		}
 		if (this.empireGUID.IsValid)
 		{
-			IGameEntityRepositoryService service2 = Services.GetService<IGameEntityRepositoryService>();
-			Game.AssertNotNull(service2);
+			IGameEntityRepositoryService gameEntityRepository = Services.GetService<IGameEntityRepositoryService>();
+			Game.AssertNotNull(gameEntityRepository);
 			Empire empire;
-			if (service2.TryGetValue<Empire>(this.empireGUID, out empire))
+			if (gameEntityRepository.TryGetValue<Empire>(this.empireGUID, out empire))
 			{
 				this.Destroyer = empire;
 			}
@@ -115,10 +115,10 @@ public class NotificationPlanetDestroyed : GuiNotification
 		}
 		if (this.destroyerFleetGUID.IsValid)
 		{
-			IGameEntityRepositoryService service3 = Services.GetService<IGameEntityRepositoryService>();
-			Game.AssertNotNull(service3);
+			IGameEntityRepositoryService gameEntityRepository = Services.GetService<IGameEntityRepositoryService>();
+			Game.AssertNotNull(gameEntityRepository);
 			Fleet fleet;
-			if (service3.TryGetValue<Fleet>(this.destroyerFleetGUID, out fleet))
+			if (gameEntityRepository.TryGetValue<Fleet>(this.destroyerFleetGUID, out fleet))
 			{
 				this.DestroyerFleet = fleet;
 			}

@@ -45,15 +45,15 @@ public class OrderRevealEntities : Cyrotor.Unity.Game.Orders.Order
   {
     base.Unpack(reader);
     // 4 bytes per int index is the lower bound checked against the bytes left.
-    int length1 = ReadLength(reader, 4);
-    this.EmpireIndexes = new int[length1];
+    int empireIndexCount = ReadLength(reader, 4);
+    this.EmpireIndexes = new int[empireIndexCount];
     for (int index = 0; index < this.EmpireIndexes.Length; ++index)
       this.EmpireIndexes[index] = reader.ReadInt32();
     // Any int is accepted and cast as is to State.
     this.ExplorationState = (EntityExploration.State) reader.ReadInt32();
     // Each target is an 8-byte GUID.
-    int length2 = ReadLength(reader, 8);
-    this.Targets = new GameEntityGUID[length2];
+    int targetCount = ReadLength(reader, 8);
+    this.Targets = new GameEntityGUID[targetCount];
     for (int index = 0; index < this.Targets.Length; ++index)
       this.Targets[index] = (GameEntityGUID) reader.ReadUInt64();
   }

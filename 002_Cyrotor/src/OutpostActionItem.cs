@@ -65,10 +65,10 @@ public class OutpostActionItem : GuiBehaviour
 				this.DurationGroup.Visible = false;
 				this.CostGroup.Visible = true;
 				this.ProgressSymbol.Visible = false;
-				GuiOutpostAction guiOutpostAction2 = new GuiOutpostAction(this.Definition, colonizedStarSystem);
-				ageTooltip.Target = guiOutpostAction2;
-				ageTooltip.Class = guiOutpostAction2.TooltipClass;
-				this.CostLabel.Text = guiOutpostAction2.GetFinalCostsString(colonizedStarSystem);
+				GuiOutpostAction guiOutpostAction = new GuiOutpostAction(this.Definition, colonizedStarSystem);
+				ageTooltip.Target = guiOutpostAction;
+				ageTooltip.Class = guiOutpostAction.TooltipClass;
+				this.CostLabel.Text = guiOutpostAction.GetFinalCostsString(colonizedStarSystem);
 				AgeTransform ageTransform = this.CostLabel.AgeTransform;
 				// The cost group is resized to the label plus its side margins, and the label is
 				// placed at its left margin, so costs of any length fit.

@@ -65,12 +65,12 @@ public class PirateMarkCursor : GalaxyCursor
 			this.cameraController = null;
 			// Path and failure feedback from hovering is cleared so none of it stays after the
 			// cursor closes.
-			IPathRendererService service = Services.GetService<IPathRendererService>();
-			Game.AssertNotNull(service);
-			service.ClearPathData();
-			IGuiService service2 = Services.GetService<IGuiService>();
-			Game.AssertNotNull(service2);
-			service2.ClearFailureInfos();
+			IPathRendererService pathRendererService = Services.GetService<IPathRendererService>();
+			Game.AssertNotNull(pathRendererService);
+			pathRendererService.ClearPathData();
+			IGuiService guiService = Services.GetService<IGuiService>();
+			Game.AssertNotNull(guiService);
+			guiService.ClearFailureInfos();
 		}
 		Gui.PlaySound(3747960307u);
 	}
@@ -124,12 +124,12 @@ public class PirateMarkCursor : GalaxyCursor
 	protected override void OnCursorExit(Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorExit(cursorTargets);
-		IPathRendererService service = Services.GetService<IPathRendererService>();
-		Game.AssertNotNull(service);
-		service.ClearPathData();
-		IGuiService service2 = Services.GetService<IGuiService>();
-		Game.AssertNotNull(service2);
-		service2.ClearFailureInfos();
+		IPathRendererService pathRendererService = Services.GetService<IPathRendererService>();
+		Game.AssertNotNull(pathRendererService);
+		pathRendererService.ClearPathData();
+		IGuiService guiService = Services.GetService<IGuiService>();
+		Game.AssertNotNull(guiService);
+		guiService.ClearFailureInfos();
 	}
 
 	private bool CanSeeSystem(GameNode gameNode)

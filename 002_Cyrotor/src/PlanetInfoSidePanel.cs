@@ -103,8 +103,8 @@ public class PlanetInfoSidePanel : SidePanel
 		ResourceDepositItem component = tableItem.GetComponent<ResourceDepositItem>();
 		if (component != null)
 		{
-			GuiResourceDeposit resourceDeposit2 = new GuiResourceDeposit(resourceDeposit);
-			component.Refresh(resourceDeposit2);
+			GuiResourceDeposit guiResourceDeposit = new GuiResourceDeposit(resourceDeposit);
+			component.Refresh(guiResourceDeposit);
 		}
 	}
 
@@ -113,8 +113,8 @@ public class PlanetInfoSidePanel : SidePanel
 		ResourceDepositItem component = tableItem.GetComponent<ResourceDepositItem>();
 		if (component != null)
 		{
-			GuiResourceDeposit resourceDeposit2 = new GuiResourceDeposit(resourceDeposit);
-			component.Refresh(resourceDeposit2);
+			GuiResourceDeposit guiResourceDeposit = new GuiResourceDeposit(resourceDeposit);
+			component.Refresh(guiResourceDeposit);
 		}
 	}
 
