@@ -973,12 +973,12 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
             TechnologyDefinition technologyDefinition = scienceConstructibleElement as TechnologyDefinition;
             if (technologyDefinition != null)
             {
-                GuiTechnology2 guiTechnology2 = new GuiTechnology2(technologyDefinition);
+                GuiTechnology2 guiTechnology = new GuiTechnology2(technologyDefinition);
                 // Technologies whose Visibility is Hidden go only to the hidden list and are never
                 // attached to a stage.
                 if (technologyDefinition.Visibility != TechnologyDefinitionVisibility.Hidden)
                 {
-                    this.guiTechnologies2.Add(guiTechnology2);
+                    this.guiTechnologies2.Add(guiTechnology);
                     if (StaticString.IsNullOrEmpty(technologyDefinition.TechnologyStageReference) == false)
                     {
                         // A stage name that resolves to nothing leaves the technology listed
@@ -986,20 +986,20 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
                         GuiTechnologyStage guiTechnologyStage = this.GetGuiTechnologyStage(technologyDefinition.TechnologyStageReference);
                         if (guiTechnologyStage != null)
                         {
-                            guiTechnology2.GuiTechnologyStage = guiTechnologyStage;
-                            guiTechnologyStage.GuiTechnologies.Add(guiTechnology2);
+                            guiTechnology.GuiTechnologyStage = guiTechnologyStage;
+                            guiTechnologyStage.GuiTechnologies.Add(guiTechnology);
                         }
                     }
-                    else if (!guiTechnology2.TechnologyDefinition.Hidden)
+                    else if (!guiTechnology.TechnologyDefinition.Hidden)
                     {
                         // This warning is skipped when the definition's Hidden flag is set, even
                         // though the technology is still listed.
-                        Gui.LogWarning("Missing TechnologyStageReference in the '{0}' TechnologyGuiElement2", new object[] { guiTechnology2.Name });
+                        Gui.LogWarning("Missing TechnologyStageReference in the '{0}' TechnologyGuiElement2", new object[] { guiTechnology.Name });
                     }
                 }
                 else
                 {
-                    this.hiddenGuiTechnologies2.Add(guiTechnology2);
+                    this.hiddenGuiTechnologies2.Add(guiTechnology);
                 }
             }
         }
@@ -1013,8 +1013,8 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
             // still added and only warned about.
             if (guiSource != null && guiTarget != null)
             {
-                GuiTechnologyLink2 guiTechnologyLink2 = new GuiTechnologyLink2(technologyLinkDefinition, guiSource, guiTarget);
-                this.guiTechnologyLinks.Add(guiTechnologyLink2);
+                GuiTechnologyLink2 guiTechnologyLink = new GuiTechnologyLink2(technologyLinkDefinition, guiSource, guiTarget);
+                this.guiTechnologyLinks.Add(guiTechnologyLink);
                 if (guiSource.Name == guiTarget.Name)
                 {
                     Gui.LogWarning("Link '{0}' connects identical technologies names : {1}", new object[]

@@ -61,11 +61,11 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
       {
         // When the drop replaces a population, the replaced affinity is posted first with quantity
         // -1, then the dragged affinity; the two orders always go in this sequence.
-        OrderTransferSpaceportPopulation spaceport = new OrderTransferSpaceportPopulation(playerController.Empire.Index, PopulationEnumerator.DragInfo.ReplacedPopulationAffinity, -1, colonizedPlanet.GUID);
-        playerController.PostOrder(spaceport);
+        OrderTransferSpaceportPopulation transferReplacedOrder = new OrderTransferSpaceportPopulation(playerController.Empire.Index, PopulationEnumerator.DragInfo.ReplacedPopulationAffinity, -1, colonizedPlanet.GUID);
+        playerController.PostOrder(transferReplacedOrder);
 
-        OrderTransferSpaceportPopulation spaceport2 = new OrderTransferSpaceportPopulation(playerController.Empire.Index, PopulationEnumerator.DragInfo.GuiPopulation.AffinityName, PopulationEnumerator.DragInfo.Quantity, colonizedPlanet.GUID);
-        playerController.PostOrder(spaceport2);
+        OrderTransferSpaceportPopulation transferDraggedOrder = new OrderTransferSpaceportPopulation(playerController.Empire.Index, PopulationEnumerator.DragInfo.GuiPopulation.AffinityName, PopulationEnumerator.DragInfo.Quantity, colonizedPlanet.GUID);
+        playerController.PostOrder(transferDraggedOrder);
       }
       Gui.PlaySound(3995056779u);
     }
@@ -192,15 +192,14 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
   {
     List<IDragDropTarget> dragDropTargets = new List<IDragDropTarget>();
     IEnumerator<IDragDropTarget> enumerator = this.GetPopulationDragDropTargets().GetEnumerator();
-    IEnumerator<IDragDropTarget> enumerator2 = enumerator;
-    while (enumerator2.MoveNext())
+    while (enumerator.MoveNext())
     {
-      IDragDropTarget current = enumerator2.Current;
+      IDragDropTarget current = enumerator.Current;
       dragDropTargets.Add(current);
     }
 
-    StarSystemScreen window = Gui.GuiService.GetWindow<StarSystemScreen>(true);
-    SpaceportSidePanel spaceportSidePanel = window.GetSpaceportSidePanel();
+    StarSystemScreen starSystemScreen = Gui.GuiService.GetWindow<StarSystemScreen>(true);
+    SpaceportSidePanel spaceportSidePanel = starSystemScreen.GetSpaceportSidePanel();
     if (spaceportSidePanel != null && spaceportSidePanel.Shown)
     {
       dragDropTargets.Add(spaceportSidePanel);
@@ -208,8 +207,8 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
 
     this.HideConstructiblePanel(false);
     this.MouseCatchingBackground.Visible = true;
-    DragDropWindow window2 = Gui.GuiService.GetWindow<DragDropWindow>(true);
-    window2.StartDragDrop(this, this.dragDropWindow.PopulationDraggedItem, dragDropTargets, null, false);
+    DragDropWindow openedDragDropWindow = Gui.GuiService.GetWindow<DragDropWindow>(true);
+    openedDragDropWindow.StartDragDrop(this, this.dragDropWindow.PopulationDraggedItem, dragDropTargets, null, false);
     Gui.PlaySound(1470023274u);
   }
 

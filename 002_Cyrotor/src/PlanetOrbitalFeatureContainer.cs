@@ -4,11 +4,11 @@ public class PlanetOrbitalFeatureContainer : GuiBehaviour
 {
 	public void Bind(AgeTransform host)
 	{
-		Rect globalPosition = base.AgeTransform.Parent.GetGlobalPosition();
-		Rect globalPosition2 = host.Parent.GetGlobalPosition();
+		Rect parentPosition = base.AgeTransform.Parent.GetGlobalPosition();
+		Rect hostParentPosition = host.Parent.GetGlobalPosition();
 		// Moves this item's centre into the host parent's space by adding the offset between the
 		// two parents' global positions.
-		host.CenterX = globalPosition.x - globalPosition2.x + base.AgeTransform.CenterX;
-		host.CenterY = globalPosition.y - globalPosition2.y + base.AgeTransform.CenterY;
+		host.CenterX = parentPosition.x - hostParentPosition.x + base.AgeTransform.CenterX;
+		host.CenterY = parentPosition.y - hostParentPosition.y + base.AgeTransform.CenterY;
 	}
 }

@@ -1144,16 +1144,16 @@ public class PlanetoidRendererManager : GalaxyViewTechniqueAncillary, IPlanetoid
     for (int optionMask = 0; optionMask < optionMaskCount; ++optionMask)
     {
       s.Clear();
-      for (int i1 = 0; i1 < this.shaderKeywords.Length; ++i1)
+      for (int keywordIndex = 0; keywordIndex < this.shaderKeywords.Length; ++keywordIndex)
       {
-        s.Add(this.shaderKeywords[i1]);
+        s.Add(this.shaderKeywords[keywordIndex]);
       }
 
-      for (int i2 = 0; i2 < optionnalKeywordsCount; ++i2)
+      for (int optionBit = 0; optionBit < optionnalKeywordsCount; ++optionBit)
       {
-        if ((optionMask & (1 << i2)) != 0)
+        if ((optionMask & (1 << optionBit)) != 0)
         {
-          s.Add(optionnalShaderKeywords[i2]);
+          s.Add(optionnalShaderKeywords[optionBit]);
         }
       }
 

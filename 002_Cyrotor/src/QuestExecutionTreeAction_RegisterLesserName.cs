@@ -80,12 +80,12 @@ public class QuestExecutionTreeAction_RegisterLesserName : QuestExecutionTreeAct
 		// For example, two fleets in Entities plus one value in GUIDs make an order for three
 		// GUIDs.
 		List<GameEntityGUID> list = new List<GameEntityGUID>();
-		IEnumerable<IGameEntity> enumerable = null;
-		IEnumerable<ulong> enumerable2 = null;
+		IEnumerable<IGameEntity> gameEntities = null;
+		IEnumerable<ulong> guidValues = null;
 		string text = null;
 		if (this.Entities != null)
 		{
-			if (!this.Entities.TryGetEnumerableValue<IGameEntity>(out enumerable))
+			if (!this.Entities.TryGetEnumerableValue<IGameEntity>(out gameEntities))
 			{
 				global::Quest.LogError("[Quests] in quest {0} a {1} node has an invalid entities variable {2}!", new object[]
 				{
@@ -95,12 +95,12 @@ public class QuestExecutionTreeAction_RegisterLesserName : QuestExecutionTreeAct
 				});
 				return QuestExecutionState.Failure;
 			}
-			list.AddRange(from entity in enumerable
+			list.AddRange(from entity in gameEntities
 			select entity.GUID);
 		}
 		if (this.GUIDs != null)
 		{
-			if (!this.GUIDs.TryGetEnumerableValue<ulong>(out enumerable2))
+			if (!this.GUIDs.TryGetEnumerableValue<ulong>(out guidValues))
 			{
 				global::Quest.LogError("[Quests] in quest {0} a {1} node has an invalid guids variable {2}!", new object[]
 				{
@@ -112,7 +112,7 @@ public class QuestExecutionTreeAction_RegisterLesserName : QuestExecutionTreeAct
 			}
 			// Raw ulong values are cast to GameEntityGUID without checking that a matching entity
 			// exists.
-			list.AddRange(from guid in enumerable2
+			list.AddRange(from guid in guidValues
 			select (GameEntityGUID)guid);
 		}
 		// The name is checked only after both GUID sources are gathered. A name that does not

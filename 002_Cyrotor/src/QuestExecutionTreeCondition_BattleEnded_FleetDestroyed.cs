@@ -125,27 +125,27 @@ public class QuestExecutionTreeCondition_BattleEnded_FleetDestroyed : QuestExecu
                     for (int l = 0; l < contender.Garrisons.Length; l++)
                     {
                         EncounterGarrison encounterGarrison = contender.Garrisons[l];
-                        bool isRelevant2 = false;
-                        foreach (ulong garrisonGUID2 in garrisonGUIDs)
+                        bool isRelevant = false;
+                        foreach (ulong garrisonGUID in garrisonGUIDs)
                         {
-                            if ((GameEntityGUID)garrisonGUID2 == encounterGarrison.GarrisonGUID)
+                            if ((GameEntityGUID)garrisonGUID == encounterGarrison.GarrisonGUID)
                             {
-                                isRelevant2 = true;
+                                isRelevant = true;
                                 break;
                             }
                         }
-                        if (isRelevant2)
+                        if (isRelevant)
                         {
-                            bool shipsAreAllDead2 = true;
-                            foreach (IEncounterShipRequestedData shipData2 in encounterGarrison.ShipsData)
+                            bool shipsAreAllDead = true;
+                            foreach (IEncounterShipRequestedData shipData in encounterGarrison.ShipsData)
                             {
-                                if (shipData2.Status == EncounterEntityStatus.Alive)
+                                if (shipData.Status == EncounterEntityStatus.Alive)
                                 {
-                                    shipsAreAllDead2 = false;
+                                    shipsAreAllDead = false;
                                     break;
                                 }
                             }
-                            if (shipsAreAllDead2)
+                            if (shipsAreAllDead)
                             {
                                 return QuestExecutionState.Success;
                             }

@@ -222,25 +222,25 @@ public class QuestExecutionTreeCondition_HasSystems : QuestExecutionTreeConditio
 
 		// Lost systems never count. Outposts count unless IgnoreOutposts is set.
 		var starSystemCounted = new List<ColonizedStarSystem>();
-		foreach (var system2 in colonizedStarSystems)
+		foreach (var system in colonizedStarSystems)
 		{
-			if (system2.Level < minimumLevel)
+			if (system.Level < minimumLevel)
 			{
 				continue;
 			}
-			if (StaticString.IsNullOrEmpty(systemType) == false && !system2.Node.Type.Equals(systemType))
+			if (StaticString.IsNullOrEmpty(systemType) == false && !system.Node.Type.Equals(systemType))
 			{
 				continue;
 			}
-			if (system2.State == StarSystemState.Lost)
+			if (system.State == StarSystemState.Lost)
 			{
 				continue;
 			}
-			if (system2.State == StarSystemState.Outpost && this.IgnoreOutposts)
+			if (system.State == StarSystemState.Outpost && this.IgnoreOutposts)
 			{
 				continue;
 			}
-			starSystemCounted.Add(system2);
+			starSystemCounted.Add(system);
 		}
 
 		int counts = 0;

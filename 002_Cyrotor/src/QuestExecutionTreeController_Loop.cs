@@ -102,10 +102,10 @@ public class QuestExecutionTreeController_Loop : QuestExecutionTreeController_Se
 
 			if (InputCount != null)
 			{
-				int number2;
+				int countFromInput;
 				// If the variable is not an int, the error is logged and the fixed LoopCount is
 				// used instead.
-				if (!InputCount.TryGetValue<int>(out number2))
+				if (!InputCount.TryGetValue<int>(out countFromInput))
 				{
 					Quest.LogError(
 						"[Quests] in quest {0} objective {1}, a {2} node has an Input_Count which is not an int, but a {3}.",
@@ -116,7 +116,7 @@ public class QuestExecutionTreeController_Loop : QuestExecutionTreeController_Se
 				}
 				else
 				{
-					number = number2;
+					number = countFromInput;
 				}
 			}
 
