@@ -863,13 +863,13 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
             }
         }
         
-        List<IDroppable> testList2 = new List<IDroppable>();
+        List<IDroppable> testDroppableList = new List<IDroppable>();
         // The list mixes two IDroppable types, so each element is serialized through its own
         // type's handler.
-        testList2.Add(new DroppableResource("EmpireMoney", 100));
-        testList2.Add(new DroppableInteger());
+        testDroppableList.Add(new DroppableResource("EmpireMoney", 100));
+        testDroppableList.Add(new DroppableInteger());
 
-        QuestVariable qv7 = new QuestVariable("testInt", testList2);
+        QuestVariable qv7 = new QuestVariable("testInt", testDroppableList);
         QuestVariable qv8 = new QuestVariable();
 
         qms = Services.GetService<IQuestManagementService>();

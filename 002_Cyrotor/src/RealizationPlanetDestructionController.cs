@@ -95,14 +95,14 @@ public class RealizationPlanetDestructionController : HxFxBehaviour, IPlanetDest
 						this.weaponFxGameObjects.Add(gameObject);
 					}
 				}
-				Transform transform = this.shipGameObject.transform.FindDeepChild(this.weaponAnchorName);
+				Transform weaponAnchor = this.shipGameObject.transform.FindDeepChild(this.weaponAnchorName);
 				// Parented without keeping its world pose, then moved to the anchor and aimed at
 				// the planet. BigWeaponAnchor is moved to the same point.
 				this.weaponGameObject.transform.SetParent(this.shipGameObject.transform, false);
-				this.weaponGameObject.transform.position = transform.position;
+				this.weaponGameObject.transform.position = weaponAnchor.position;
 				this.weaponGameObject.transform.LookAt(this.targetPlanetGameObject.transform);
-				Transform transform2 = this.shipGameObject.transform.FindChild("BigWeaponAnchor");
-				transform2.position = transform.position;
+				Transform bigWeaponAnchor = this.shipGameObject.transform.FindChild("BigWeaponAnchor");
+				bigWeaponAnchor.position = weaponAnchor.position;
 			}
 		}
 	}

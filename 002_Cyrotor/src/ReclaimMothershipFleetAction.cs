@@ -199,13 +199,13 @@ public class ReclaimMothershipFleetAction : FleetAction
             if (!this.MothershipFleetGUID.IsValid)
             {
                 // To mitigate certain desync / faulty game states.
-                Order order = new OrderFixReclaimMothershipFleetAction(this.Fleet.Empire.Index, this.Id);
-                this.Fleet.Empire.PlayerControllers.Server.PostOrder(order);
+                Order fixOrder = new OrderFixReclaimMothershipFleetAction(this.Fleet.Empire.Index, this.Id);
+                this.Fleet.Empire.PlayerControllers.Server.PostOrder(fixOrder);
             }
 
             // Let's terminate.
-            Order order2 = new OrderTerminateEntityAction(this.FleetEmpireIndex, this.Id);
-            this.Fleet.Empire.PlayerControllers.Server.PostOrder(order2);
+            Order terminateOrder = new OrderTerminateEntityAction(this.FleetEmpireIndex, this.Id);
+            this.Fleet.Empire.PlayerControllers.Server.PostOrder(terminateOrder);
         }
     }
 

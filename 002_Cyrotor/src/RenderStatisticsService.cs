@@ -157,9 +157,9 @@ public class RenderStatisticsService : GalaxyViewTechniqueAncillary, IRenderStat
                     ColonizedStarSystem colonizedStarSystem = null;
                     // The first entry in Colony state decides the owner and any others at the node
                     // are ignored. A node holding systems but no colony counts as neutral.
-                    for (int i2 = 0; i2 < listLength; i2++)
+                    for (int systemIndex = 0; systemIndex < listLength; systemIndex++)
                     {
-                        ColonizedStarSystem currentStarSystem = colonizedStarSystemList[i2];
+                        ColonizedStarSystem currentStarSystem = colonizedStarSystemList[systemIndex];
                         if (currentStarSystem.State == StarSystemState.Colony)
                         {
                             colonizedStarSystem = currentStarSystem;

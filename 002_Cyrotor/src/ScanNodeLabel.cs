@@ -524,11 +524,11 @@ public class ScanNodeLabel : GuiBehaviour
                     // income entry.
                     this.CompanyIncomeGroup.Visible = false;
                     TradingCompany tradingCompany = null;
-                    foreach (TradingCompany tradingCompany2 in this.StarLabelInfoProvider.PlayerDepartmentOfCommerce.TradingCompanies)
+                    foreach (TradingCompany candidateCompany in this.StarLabelInfoProvider.PlayerDepartmentOfCommerce.TradingCompanies)
                     {
-                        if (tradingCompany2.Headquarters == tradingCompanyHeadquarter)
+                        if (candidateCompany.Headquarters == tradingCompanyHeadquarter)
                         {
-                            tradingCompany = tradingCompany2;
+                            tradingCompany = candidateCompany;
                             break;
                         }
                     }

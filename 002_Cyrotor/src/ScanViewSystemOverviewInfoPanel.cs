@@ -42,10 +42,10 @@ public class ScanViewSystemOverviewInfoPanel : GuiPanel
 		// = 0, and a last point that Refresh moves to the system's screen position.
 		AgePrimitiveCurve.CurvePoint point = default(AgePrimitiveCurve.CurvePoint);
 		point.Position = new Vector2(this.SystemNameLabel.AgeTransform.X + this.SystemNameLabel.AgeTransform.Width, this.SystemNameLabel.AgeTransform.Y + this.SystemNameLabel.AgeTransform.Height);
-		AgePrimitiveCurve.CurvePoint point2 = default(AgePrimitiveCurve.CurvePoint);
-		point2.Position = new Vector2(0f, this.SystemNameLabel.AgeTransform.Y + this.SystemNameLabel.AgeTransform.Height);
+		AgePrimitiveCurve.CurvePoint leftEdgePoint = default(AgePrimitiveCurve.CurvePoint);
+		leftEdgePoint.Position = new Vector2(0f, this.SystemNameLabel.AgeTransform.Y + this.SystemNameLabel.AgeTransform.Height);
 		this.NameUnderline.AddPoint(point);
-		this.NameUnderline.AddPoint(point2);
+		this.NameUnderline.AddPoint(leftEdgePoint);
 		this.NameUnderline.AddPoint(default(AgePrimitiveCurve.CurvePoint));
 	}
 

@@ -95,8 +95,8 @@ public class SleepFleetAction : FleetAction
 		}
 		if (!startedWithDestructionAvailable && IsActionAvailable(DestroyPlanetFleetActionDefinition.ActionDefinitionReference))
 		{
-			OrderTerminateSleepFleetAction order2 = new OrderTerminateSleepFleetAction(FleetEmpireIndex, Id, InterruptionCause.PlanetDestructionAvailable);
-			serverPlayerController.PostOrder(order2);
+			OrderTerminateSleepFleetAction order = new OrderTerminateSleepFleetAction(FleetEmpireIndex, Id, InterruptionCause.PlanetDestructionAvailable);
+			serverPlayerController.PostOrder(order);
 		}
 	}
 
