@@ -185,18 +185,18 @@ public class ColonizedPlanet : SimulationObjectWrapper, IConstructibleContext, I
 
             // Find in subsequents deposits for dupplicated data and rename
 
-            for (int index2 = index + 1; index2 < this.colonizedResourceDeposits.Count; index2++)
+            for (int laterIndex = index + 1; laterIndex < this.colonizedResourceDeposits.Count; laterIndex++)
             {
-                if (deposidName == this.colonizedResourceDeposits[index2].Name)
+                if (deposidName == this.colonizedResourceDeposits[laterIndex].Name)
                 {
                     Game.LogWarning("Found deposits with the same name on '{0}'. Renaming.", this);
-                    this.colonizedResourceDeposits[index2].Rename(deposidName + "BIS");
+                    this.colonizedResourceDeposits[laterIndex].Rename(deposidName + "BIS");
                 }
 
-                if (resourceDepositIndex == this.colonizedResourceDeposits[index2].Index)
+                if (resourceDepositIndex == this.colonizedResourceDeposits[laterIndex].Index)
                 {
                     Game.LogWarning("Found deposits with the same index on '{0}'. Changing.", this);
-                    this.colonizedResourceDeposits[index2].Index++;
+                    this.colonizedResourceDeposits[laterIndex].Index++;
                 }
             }
         }

@@ -187,12 +187,12 @@ public class SystemManagementCameraController : Cyrotor.Unity.Framework.Behaviou
 				GalaxyView galaxyView = service.CurrentView as GalaxyView;
 				if (galaxyView != null)
 				{
-					ICursorTargetService service2 = Services.GetService<ICursorTargetService>();
+					ICursorTargetService cursorTargetService = Services.GetService<ICursorTargetService>();
 					// Zooming in only works when the first highlighted target is a planet;
 					// otherwise nothing happens.
-					if (service2 != null && service2.HighlightedCursorTargets != null && service2.HighlightedCursorTargets.Count > 0 && service2.HighlightedCursorTargets[0] is GalaxyPlanetCursorTarget)
+					if (cursorTargetService != null && cursorTargetService.HighlightedCursorTargets != null && cursorTargetService.HighlightedCursorTargets.Count > 0 && cursorTargetService.HighlightedCursorTargets[0] is GalaxyPlanetCursorTarget)
 					{
-						GalaxyPlanetCursorTarget galaxyPlanetCursorTarget = service2.HighlightedCursorTargets[0] as GalaxyPlanetCursorTarget;
+						GalaxyPlanetCursorTarget galaxyPlanetCursorTarget = cursorTargetService.HighlightedCursorTargets[0] as GalaxyPlanetCursorTarget;
 						galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_PlanetOverview), new object[]
 						{
 							galaxyPlanetCursorTarget.GalaxyPlanet

@@ -346,7 +346,7 @@ public class TradeRouteRenderer : GalaxyViewTechniqueAncillary
 		}
 
 		// Lines beyond this pass's count are hidden but kept for reuse, not released.
-		for (int count2 = lineToRenders.Count, y = usedLineCount; y < count2; y++)
+		for (int lineToRenderCount = lineToRenders.Count, y = usedLineCount; y < lineToRenderCount; y++)
 		{
 			if (lineToRenders[y].Visible)
 			{

@@ -102,16 +102,16 @@ public class TutorialSelectionModalWindow : GuiModalWindow
 
 	private void SetupTutorial(StaticString optionValue)
 	{
-		ISessionService service = Services.GetService<ISessionService>();
-		Gui.AssertNotNull(service);
-		Gui.AssertNotNull(service.Session);
-		IGameplayOptionsService service2 = Services.GetService<IGameplayOptionsService>();
-		Gui.AssertNotNull(service2);
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		Gui.AssertNotNull(sessionService);
+		Gui.AssertNotNull(sessionService.Session);
+		IGameplayOptionsService gameplayOptionsService = Services.GetService<IGameplayOptionsService>();
+		Gui.AssertNotNull(gameplayOptionsService);
 		// Lobby data is written before NewGameScreen is refreshed, so the screen shows the new
 		// value.
-		service.Session.SetLobbyData(tutorialSettingDefinition.LobbyDataName, optionValue);
+		sessionService.Session.SetLobbyData(tutorialSettingDefinition.LobbyDataName, optionValue);
 		Gui.GuiService.GetWindow<NewGameScreen>(true).RefreshNow();
-		service2.TutorialMode = optionValue;
+		gameplayOptionsService.TutorialMode = optionValue;
 	}
 
 	private void OnToggleBeginnerCb(GameObject obj = null)
