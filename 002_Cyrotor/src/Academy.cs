@@ -501,9 +501,9 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
 
     private void CalculateHeroUnlockScores(Empire empire, int gaugeIndex, out Dictionary<StaticString, float> classScores, out Dictionary<StaticString, float> affinityScores, out Dictionary<StaticString, float> politicsScores)
     {
-        DepartmentOfEducation agency = empire.GetAgency<DepartmentOfEducation>();
-        Game.AssertNotNull(agency);
-        classScores = agency.GetGaugeClassScores(gaugeIndex);
+        DepartmentOfEducation departmentOfEducation = empire.GetAgency<DepartmentOfEducation>();
+        Game.AssertNotNull(departmentOfEducation);
+        classScores = departmentOfEducation.GetGaugeClassScores(gaugeIndex);
         DepartmentOfTheInterior interiorDepartment = empire.GetAgency<DepartmentOfTheInterior>();
         if (interiorDepartment != null)
         {
@@ -885,15 +885,15 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
 
     public void LoadEmpire(Empire empire)
     {
-        DepartmentOfEducation agency = empire.GetAgency<DepartmentOfEducation>();
-        if (agency == null)
+        DepartmentOfEducation departmentOfEducation = empire.GetAgency<DepartmentOfEducation>();
+        if (departmentOfEducation == null)
         {
             return;
         }
 
-        for (int i = 0; i < agency.ActiveHeroes.Count; i++)
+        for (int i = 0; i < departmentOfEducation.ActiveHeroes.Count; i++)
         {
-            this.AddActiveHero(agency.ActiveHeroes[i]);
+            this.AddActiveHero(departmentOfEducation.ActiveHeroes[i]);
         }
     }
 
