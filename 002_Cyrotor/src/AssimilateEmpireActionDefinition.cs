@@ -61,14 +61,14 @@ public class AssimilateEmpireActionDefinition : EmpireDiplomaticActionDefinition
         if (relation != null)
         {
             Empire empire = relation.MinorEmpire;
-            DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
+            DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
             // Every minor empire is expected to carry a DepartmentOfTheInterior.
-            Game.AssertNotNull(agency);
-            if ((agency.HomeSystem == null))
+            Game.AssertNotNull(departmentOfTheInterior);
+            if ((departmentOfTheInterior.HomeSystem == null))
             {
                 return false;
             }
-            if (agency.HomeSystem.IsUnderSiege)
+            if (departmentOfTheInterior.HomeSystem.IsUnderSiege)
             {
                 FailureInfo.Add(FailureFlags.SiegeInProgress, failureInfos);
                 return false;
