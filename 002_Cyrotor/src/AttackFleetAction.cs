@@ -342,9 +342,9 @@ public class AttackFleetAction : FleetAction
 	{
 		base.ClientInitialize();
 		this.MarkOrbitingFleetsAsInEncounter(true);
-		DepartmentOfForeignAffairs agency = this.AttackedEmpire.GetAgency<DepartmentOfForeignAffairs>();
-		Game.AssertNotNull(agency);
-		Cyrotor.Unity.Simulation.SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(this.FleetEmpireIndex);
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = this.AttackedEmpire.GetAgency<DepartmentOfForeignAffairs>();
+		Game.AssertNotNull(departmentOfForeignAffairs);
+		Cyrotor.Unity.Simulation.SimulationObjectWrapper diplomaticEmpireSimulationObject = departmentOfForeignAffairs.GetDiplomaticEmpireSimulationObject(this.FleetEmpireIndex);
 		if (diplomaticEmpireSimulationObject != null)
 		{
 			// Attacking clears any remaining TurnsBeforeAttackIsAllowed on the attacked empire's
@@ -379,8 +379,8 @@ public class AttackFleetAction : FleetAction
 			GameNode gameNode = this.AttackedFleet.GetGameNode();
 			Game.AssertNotNull(gameNode);
 			Empire displayedEmpire = this.AttackedFleet.DisplayedEmpire;
-			DepartmentOfDefense agency = displayedEmpire.GetAgency<DepartmentOfDefense>();
-			Game.AssertNotNull(agency);
+			DepartmentOfDefense departmentOfDefense = displayedEmpire.GetAgency<DepartmentOfDefense>();
+			Game.AssertNotNull(departmentOfDefense);
 			float moneyGain = 0f;
 			int destroyedCount = 0;
 			// Iterating backwards keeps the indices still to be visited valid should
@@ -393,7 +393,7 @@ public class AttackFleetAction : FleetAction
 					++destroyedCount;
 					moneyGain += fleet.GetPropertyValue(SimulationProperties.Fleet.AutomatedFleetMoneyGainOnDestruction);
 					service.Notify(new EventAutomatedFleetLost(fleet.Empire, this.AttackingEmpire, fleet));
-					agency.OnFleetEmptied(fleet);
+					departmentOfDefense.OnFleetEmptied(fleet);
 				}
 			}
 			DepartmentOfTheTreasury treasury = this.AttackingEmpire.GetAgency<DepartmentOfTheTreasury>();
@@ -481,8 +481,8 @@ public class AttackFleetAction : FleetAction
 		if (ship != null && shipStock != null)
 		{
 			Game.AssertNotNull(ship.Empire);
-			DepartmentOfTheTreasury agency = ship.Empire.GetAgency<DepartmentOfTheTreasury>();
-			Game.AssertNotNull(agency);
+			DepartmentOfTheTreasury departmentOfTheTreasury = ship.Empire.GetAgency<DepartmentOfTheTreasury>();
+			Game.AssertNotNull(departmentOfTheTreasury);
 			for (int index = 0; index < shipStock.Length; index++)
 			{
 				EntityActionComputedCost entityActionComputedCost = shipStock[index];
@@ -490,7 +490,7 @@ public class AttackFleetAction : FleetAction
 				// The value is negated so the transfer debits the ship's stock. A failed debit is
 				// only logged, and the remaining costs are still attempted.
 				float amount = -entityActionComputedCost.Value;
-				if (!agency.TryTransferResources(ship.StockLocationSimulationObject, entityActionComputedCost.ResourceName, amount))
+				if (!departmentOfTheTreasury.TryTransferResources(ship.StockLocationSimulationObject, entityActionComputedCost.ResourceName, amount))
 				{
 					Game.LogWarning("The entity action {0} failed to debit cost {1}: {2}.", new object[]
 					{
