@@ -17,14 +17,14 @@ public class BailiffAuction_Improvement : BailiffSimulationAuction<AuctionItem_G
 	public override void GatherAuctionItems(Empire empire)
 	{
 		base.GatherAuctionItems(empire);
-		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-		if (agency == null)
+		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior == null)
 		{
 			return;
 		}
-		for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
+		for (int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
 		{
-			ColonizedStarSystem colonizedStarSystem = agency.ColonizedStarSystems[i];
+			ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior.ColonizedStarSystems[i];
 			for (int j = 0; j < colonizedStarSystem.StarSystemImprovements.Count; j++)
 			{
 				StarSystemImprovement starSystemImprovement = colonizedStarSystem.StarSystemImprovements[j];
