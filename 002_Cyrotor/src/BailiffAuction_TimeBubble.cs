@@ -17,14 +17,14 @@ public class BailiffAuction_TimeBubble : BailiffSimulationAuction<AuctionItem_Ga
 	public override void GatherAuctionItems(Empire empire)
 	{
 		base.GatherAuctionItems(empire);
-		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-		if (agency == null)
+		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior == null)
 		{
 			return;
 		}
-		for (int i = 0; i < agency.TimeBubbles.Count; i++)
+		for (int i = 0; i < departmentOfTheInterior.TimeBubbles.Count; i++)
 		{
-			TimeBubble timeBubble = agency.TimeBubbles[i];
+			TimeBubble timeBubble = departmentOfTheInterior.TimeBubbles[i];
 			// Bubbles without a simulation object are skipped, since both scoring and upkeep read
 			// it.
 			if (timeBubble.SimulationObject != null)
