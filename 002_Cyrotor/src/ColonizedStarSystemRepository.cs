@@ -790,8 +790,8 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
         {
             return false;
         }
-        DepartmentOfTheTreasury agency = value.Empire.GetAgency<DepartmentOfTheTreasury>();
-        return agency.TryGetResourceStockValue(value, resourceName, out stockValue, silent);
+        DepartmentOfTheTreasury departmentOfTheTreasury = value.Empire.GetAgency<DepartmentOfTheTreasury>();
+        return departmentOfTheTreasury.TryGetResourceStockValue(value, resourceName, out stockValue, silent);
     }
 
     public float GetPropertyValue(Empire referenceEmpire, NodePosition position, StaticString propertyName, ColonizedStarSystemRepository.GetPropertyMethod method = ColonizedStarSystemRepository.GetPropertyMethod.ReferenceValue)
