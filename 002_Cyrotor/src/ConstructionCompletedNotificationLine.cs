@@ -123,9 +123,9 @@ public class ConstructionCompletedNotificationLine : GuiBehaviour
 		else
 		{
 			Empire empire = this.colonizedStarSystem.Empire;
-			DepartmentOfIndustry agency = empire.GetAgency<DepartmentOfIndustry>();
-			Gui.AssertNotNull(agency);
-			ConstructionQueue constructionQueue = agency.GetConstructionQueue(this.colonizedStarSystem.GUID);
+			DepartmentOfIndustry departmentOfIndustry = empire.GetAgency<DepartmentOfIndustry>();
+			Gui.AssertNotNull(departmentOfIndustry);
+			ConstructionQueue constructionQueue = departmentOfIndustry.GetConstructionQueue(this.colonizedStarSystem.GUID);
 			Gui.AssertNotNull(constructionQueue);
 			// Peek reads the head of the queue without removing it.
 			Construction construction = constructionQueue.Peek();
