@@ -108,12 +108,12 @@ public class ControlBannerToggle : GuiBehaviour
 
         this.ContextualAlertGroup.Visible = false;
         IGameplayLockedScreen lockedScreen = this.Screen as IGameplayLockedScreen;
-        DepartmentOfDomesticAffairs agency;
+        DepartmentOfDomesticAffairs departmentOfDomesticAffairs;
         if (this.Screen.GetType() == typeof(SenateScreen))
         {
-            agency = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
-            Gui.AssertNotNull(agency);
-            Senator primeSenator = agency.Senate.PrimeSenator;
+            departmentOfDomesticAffairs = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
+            Gui.AssertNotNull(departmentOfDomesticAffairs);
+            Senator primeSenator = departmentOfDomesticAffairs.Senate.PrimeSenator;
             if (primeSenator != null)
             {
                 this.AdditionalIcon.Visible = true;
@@ -121,7 +121,7 @@ public class ControlBannerToggle : GuiBehaviour
                 this.AdditionalIcon.TintColor = Gui.GetColor(primeSenator.Politics.Name, false);
                 this.AdditionalIcon.AgeTransform.AgeTooltip.Content = "%SenateScreenAdditionalIconDescription";
             }
-            if (agency.Senate.NumberOfNewlyActiveLawSlots > 0 && lockedScreen.IsAccessible)
+            if (departmentOfDomesticAffairs.Senate.NumberOfNewlyActiveLawSlots > 0 && lockedScreen.IsAccessible)
             {
                 this.ContextualAlertGroup.Visible = true;
             }
