@@ -98,7 +98,7 @@ public class CuriosityDroppableNeighboursReveal : Droppable, ICuriosityDroppable
 	/// </summary>
 	private void RevealNode(GameNode gameNode, Empire empire)
 	{
-		DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
 		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 		Game.AssertNotNull(service);
 		if (gameNode.Exploration.GetState(empire) < EntityExploration.State.Revealed)
@@ -109,7 +109,7 @@ public class CuriosityDroppableNeighboursReveal : Droppable, ICuriosityDroppable
 		{
 			gameNode.Visibility.SetLayer(empire, EntityVisibility.Layer.Partial, false);
 		}
-		if (agency != null)
+		if (departmentOfForeignAffairs != null)
 		{
 			foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(gameNode.NodePosition))
 			{
@@ -120,7 +120,7 @@ public class CuriosityDroppableNeighboursReveal : Droppable, ICuriosityDroppable
 					// as seen.
 					if (!(ownerEmpire == empire) && !(ownerEmpire is MajorEmpire))
 					{
-						agency.OnEmpireSeen(ownerEmpire, null);
+						departmentOfForeignAffairs.OnEmpireSeen(ownerEmpire, null);
 					}
 				}
 			}
