@@ -155,15 +155,15 @@ public class CuriosityDroppablePopulation : Droppable, ICuriosityDroppable, IDro
 		}
 		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 		Game.AssertNotNull(service);
-		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency);
+		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
 		ColonizedStarSystem colonizedStarSystem;
 		// A direct transfer needs a non-exploited Colony owned by the empire at the node with at
 		// least one free slot. Amount is not checked against the free room. This path runs before
 		// the server check, on any peer.
 		if (service.TryGetValue(empire, gameNode.NodePosition, out colonizedStarSystem) && !(colonizedStarSystem is ExploitedStarSystem) && colonizedStarSystem.State == global::StarSystemState.Colony && colonizedStarSystem.PopulationCount < colonizedStarSystem.MaximumPopulationCount)
 		{
-			agency.TransferPopulationOnStarSystem(colonizedStarSystem, this.Affinity, this.Amount, null, false);
+			departmentOfTheInterior.TransferPopulationOnStarSystem(colonizedStarSystem, this.Affinity, this.Amount, null, false);
 			return;
 		}
 		// Below this point, only the server peer posts the automated ship order.
@@ -174,9 +174,9 @@ public class CuriosityDroppablePopulation : Droppable, ICuriosityDroppable, IDro
 		// Starts at float.MaxValue, so any reachable colony has a smaller distance.
 		float nearestDistance = float.MaxValue;
 		ColonizedStarSystem nearestSystem = null;
-		for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
+		for (int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
 		{
-			colonizedStarSystem = agency.ColonizedStarSystems[i];
+			colonizedStarSystem = departmentOfTheInterior.ColonizedStarSystems[i];
 			float distance;
 			if (!this.IsSystemSuitableForAutomatedShip(gameNode, colonizedStarSystem, out distance))
 			{
@@ -227,11 +227,11 @@ public class CuriosityDroppablePopulation : Droppable, ICuriosityDroppable, IDro
 		{
 			return true;
 		}
-		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency);
-		for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
+		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
+		for (int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
 		{
-			colonizedStarSystem = agency.ColonizedStarSystems[i];
+			colonizedStarSystem = departmentOfTheInterior.ColonizedStarSystems[i];
 			if (this.IsSystemSuitableForAutomatedShip(gameNode, colonizedStarSystem))
 			{
 				return true;
