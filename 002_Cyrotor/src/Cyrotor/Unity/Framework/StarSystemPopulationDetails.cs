@@ -150,9 +150,9 @@ namespace Cyrotor.Unity.Framework
                     populationCount.Background.AgeTransform.PercentTop = 100f * (1f - ratio);
                     populationCount.Count.Text = populationStarSystem.Count.ToString();
 
-                    DepartmentOfTheInterior agency = this.ColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
-                    Gui.AssertNotNull(agency);
-                    PopulationEmpire populationEmpire = agency.GetPopulationByAffinity(populationStarSystem.Affinity) as PopulationEmpire;
+                    DepartmentOfTheInterior departmentOfTheInterior = this.ColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
+                    Gui.AssertNotNull(departmentOfTheInterior);
+                    PopulationEmpire populationEmpire = departmentOfTheInterior.GetPopulationByAffinity(populationStarSystem.Affinity) as PopulationEmpire;
                     Gui.AssertNotNull(populationEmpire);
                     GuiPopulation guiPopulation = new GuiPopulation(populationStarSystem, populationEmpire, this.ColonizedStarSystem.Empire);
                     populationCount.Symbol.Image = guiPopulation.GetImage(Gui.ImageSize.Small);
