@@ -47,12 +47,12 @@ public class DebugUIWindow_Politics : DebugUIWindow_Draggable
 		{
 			return false;
 		}
-		DepartmentOfDomesticAffairs agency = this.empire.GetAgency<DepartmentOfDomesticAffairs>();
-		if (agency == null)
+		DepartmentOfDomesticAffairs departmentOfDomesticAffairs = this.empire.GetAgency<DepartmentOfDomesticAffairs>();
+		if (departmentOfDomesticAffairs == null)
 		{
 			return false;
 		}
-		this.Senate = agency.Senate;
+		this.Senate = departmentOfDomesticAffairs.Senate;
 		if (this.Senate == null)
 		{
 			return false;
