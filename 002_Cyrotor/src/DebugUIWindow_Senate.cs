@@ -117,14 +117,14 @@ public class DebugUIWindow_Senate : DebugUIWindow_Draggable
 
     private void DrawRepresentatives()
     {
-        DepartmentOfDomesticAffairs agency = this.empire.GetAgency<DepartmentOfDomesticAffairs>();
+        DepartmentOfDomesticAffairs departmentOfDomesticAffairs = this.empire.GetAgency<DepartmentOfDomesticAffairs>();
 
         UnityEngine.GUILayout.BeginHorizontal();
         // "+" and "-" switch the display on or off for every council owner at once, not only for
         // star systems.
         if (UnityEngine.GUILayout.Button("+", UnityEngine.GUILayout.Width(24f)))
         {
-            foreach (ICouncilOwner councilOwner in agency.CouncilOwners)
+            foreach (ICouncilOwner councilOwner in departmentOfDomesticAffairs.CouncilOwners)
             {
                 councilOwner.DebugDisplayRepresentatives = true;
             }
@@ -132,7 +132,7 @@ public class DebugUIWindow_Senate : DebugUIWindow_Draggable
 
         if (UnityEngine.GUILayout.Button("-", UnityEngine.GUILayout.Width(24f)))
         {
-            foreach (ICouncilOwner councilOwner in agency.CouncilOwners)
+            foreach (ICouncilOwner councilOwner in departmentOfDomesticAffairs.CouncilOwners)
             {
                 councilOwner.DebugDisplayRepresentatives = false;
             }
@@ -142,7 +142,7 @@ public class DebugUIWindow_Senate : DebugUIWindow_Draggable
 
         // The scroll position lives in a field so that it survives between IMGUI frames.
         this.representativesScrollPosition = UnityEngine.GUILayout.BeginScrollView(this.representativesScrollPosition);
-        foreach (Council council in agency.Councils)
+        foreach (Council council in departmentOfDomesticAffairs.Councils)
         {
             ColonizedStarSystem starSystem = council.Owner as ColonizedStarSystem;
             // A council whose owner is not a colonized star system gets no row.
