@@ -298,9 +298,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		// empire pool and sets the local stock to 100.
 		if (!(excessManpower <= 0.01f))
 		{
-			DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-			Game.AssertNotNull(agency);
-			agency.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireManpower, excessManpower);
+			DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+			Game.AssertNotNull(departmentOfTheTreasury);
+			departmentOfTheTreasury.TryTransferResources(empire, DepartmentOfTheTreasury.Resources.EmpireManpower, excessManpower);
 			manpowerHolder.SetLocalManpowerStock(maximumLocalManpower);
 		}
 	}
@@ -558,8 +558,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			}
 			if (!StaticString.IsNullOrEmpty(order.HeroDefinitionName))
 			{
-				DepartmentOfEducation agency = department.empire.GetAgency<DepartmentOfEducation>();
-				Game.AssertNotNull(agency);
+				DepartmentOfEducation departmentOfEducation = department.empire.GetAgency<DepartmentOfEducation>();
+				Game.AssertNotNull(departmentOfEducation);
 				IDatabase<HeroDefinition> database = Databases.GetDatabase<HeroDefinition>(false);
 				Game.AssertNotNull(database);
 				if (!database.TryGetValue(order.HeroDefinitionName, out HeroDefinition value))
@@ -567,8 +567,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 					Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve HeroDefinition {2}", department.empire, order.GetType(), order.HeroDefinitionName);
 					return false;
 				}
-				Hero hero = agency.CreateHero(value, order.HeroGUID, order.HeroShipGUID, order.HeroShipDesignGUID, order.HeroShipModel, 1);
-				agency.RecruitHero(hero, -1);
+				Hero hero = departmentOfEducation.CreateHero(value, order.HeroGUID, order.HeroShipGUID, order.HeroShipDesignGUID, order.HeroShipModel, 1);
+				departmentOfEducation.RecruitHero(hero, -1);
 				hero.SetRole(new HeroRole(fleet), false);
 			}
 			if (order.MinigameGUID.IsValid)
