@@ -99,12 +99,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		// order.MoneyCost instead of recomputing it, so the amount checked is the amount paid.
 		float outpostBuyoutCost = DepartmentOfTheTreasury.GetOutpostBuyoutCost(result, base.Empire);
 		order.MoneyCost = outpostBuyoutCost;
-		DepartmentOfTheTreasury agency = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+		DepartmentOfTheTreasury empireTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
 		// The check is made on a withdrawal, so the cost is negated: a cost of 120 is tested as a
 		// transfer of -120 from EmpireMoney. The value is passed by ref, and the warning logs it
 		// as it stands after the call.
 		float value = 0f - order.MoneyCost;
-		if (!agency.IsTransferOfResourcePossible((SimulationObject)Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref value))
+		if (!empireTreasury.IsTransferOfResourcePossible((SimulationObject)Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref value))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} {3}", base.Empire, order.GetType(), value, DepartmentOfTheTreasury.Resources.EmpireMoney);
 			return false;
@@ -129,9 +129,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		// A zero cost skips the treasury call entirely.
 		if (order.MoneyCost != 0f)
 		{
-			DepartmentOfTheTreasury agency = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+			DepartmentOfTheTreasury empireTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
 			float moneyTransfer = 0f - order.MoneyCost;
-			if (!agency.TryTransferResources((SimulationObject)Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, moneyTransfer))
+			if (!empireTreasury.TryTransferResources((SimulationObject)Empire, DepartmentOfTheTreasury.Resources.EmpireMoney, moneyTransfer))
 			{
 				Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford {2} {3}", base.Empire, order.GetType(), moneyTransfer, DepartmentOfTheTreasury.Resources.EmpireMoney);
 				yield break;
@@ -348,10 +348,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: {2}.Visibility = {3}", empire, order.GetType(), result.LocalizedName, result.Visibility[empire]);
 			return false;
 		}
-		DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-		global::Game.AssertNotNull(agency);
+		DepartmentOfForeignAffairs empireForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+		global::Game.AssertNotNull(empireForeignAffairs);
 		int remainingDuration = 0;
-		if (!agency.CanPlaceTimeBubble(result, out remainingDuration))
+		if (!empireForeignAffairs.CanPlaceTimeBubble(result, out remainingDuration))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Contextual Diplomacy forbids it for {2} turns.", empire, order.GetType(), remainingDuration);
 			return false;
@@ -427,14 +427,14 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				global::Game.LogError("Preprocessor failed because there's not generic colony ship design set in registry.");
 				return false;
 			}
-			DepartmentOfDefense agency = base.Empire.GetAgency<DepartmentOfDefense>();
+			DepartmentOfDefense departmentOfDefense = base.Empire.GetAgency<DepartmentOfDefense>();
 			// The preprocessor reserves what the processor needs to build the colony ship design.
 			// If no available design has the generic name, a new GUID and a fresh model number are
 			// taken; ShipDesign.NextModel is post-incremented, so the next caller gets the
 			// following number. If the design exists with Revision above 0, a new GUID is taken
 			// but its Model is kept. If it exists at revision 0, ShipDesignGUID is left unset and
 			// the processor reuses that design.
-			ShipDesign shipDesignByDefinitionName = DepartmentOfDefense.GetShipDesignByDefinitionName(agency.AvailableShipDesigns, value);
+			ShipDesign shipDesignByDefinitionName = DepartmentOfDefense.GetShipDesignByDefinitionName(departmentOfDefense.AvailableShipDesigns, value);
 			if (shipDesignByDefinitionName == null)
 			{
 				order.ShipDesignGUID = gameEntityRepository.Target.GenerateGUID();
