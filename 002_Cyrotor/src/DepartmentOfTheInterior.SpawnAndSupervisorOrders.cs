@@ -555,14 +555,14 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		}
 		Empire empire = game.Empires[order.NewOwnerEmpireIndex];
 		Empire displayedNewOwner = game.Empires[order.DisplayedNewOwnerEmpireIndex];
-		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
+		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
 		// The new owner keeps a colony only if the system has at least one colonized planet, the
 		// new owner can colonize, and the displayed owner is the real new owner. When this stays
 		// false, no system or hangar GUIDs are written into the order.
-		bool takesColony = colonizedStarSystem.PlanetsColonized.Count > 0 && agency.CanColonize && empire == displayedNewOwner;
+		bool takesColony = colonizedStarSystem.PlanetsColonized.Count > 0 && departmentOfTheInterior.CanColonize && empire == displayedNewOwner;
 		// An empire that roots systems can take the colony only at a node linked to its root
 		// network. Otherwise the swap goes ahead without a colony.
-		if (takesColony && empire.CanRootSystems && !agency.IsNodeConnectedToRootNetwork(colonizedStarSystem.Node))
+		if (takesColony && empire.CanRootSystems && !departmentOfTheInterior.IsNodeConnectedToRootNetwork(colonizedStarSystem.Node))
 		{
 			takesColony = false;
 		}
@@ -574,7 +574,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			// system is reused when the swapped system is a Colony. Any other pairing at that
 			// position rejects the whole order. For example, a Colony meeting an existing Colony
 			// fails.
-			foreach (ColonizedStarSystem ownerSystem in agency.AllColonizedStarSystems)
+			foreach (ColonizedStarSystem ownerSystem in departmentOfTheInterior.AllColonizedStarSystems)
 			{
 				if (ownerSystem.NodePosition != colonizedStarSystem.NodePosition)
 				{
