@@ -269,10 +269,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             {
                 // Trading structures are destroyed by node position before the system is removed,
                 // while that position is still at hand.
-                DepartmentOfCommerce agency = this.empire.GetAgency<DepartmentOfCommerce>();
-                if (agency != null)
+                DepartmentOfCommerce departmentOfCommerce = this.empire.GetAgency<DepartmentOfCommerce>();
+                if (departmentOfCommerce != null)
                 {
-                    agency.DestroyTradingCompanyStructuresAtNodePosition(colonizedStarSystem.NodePosition);
+                    departmentOfCommerce.DestroyTradingCompanyStructuresAtNodePosition(colonizedStarSystem.NodePosition);
                 }
                 this.RemoveColonizedStarSystemAndPlanets(colonizedStarSystem);
             }
