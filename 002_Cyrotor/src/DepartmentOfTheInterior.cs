@@ -467,8 +467,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		else
 		{
 			colonizedStarSystemGUID = colonizedStarSystem.GUID;
-			DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-			Hangar hangar = agency.GetHangar(colonizedStarSystem);
+			DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+			Hangar hangar = departmentOfDefense.GetHangar(colonizedStarSystem);
 			if (hangar == null)
 			{
 				hangarGUID = gameEntityRepository.Target.GenerateGUID();
