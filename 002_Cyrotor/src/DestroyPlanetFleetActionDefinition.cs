@@ -269,10 +269,10 @@ public class DestroyPlanetFleetActionDefinition : FleetActionDefinition
 			if (system_influencer != empire)
 			{
 				// target planet is in influence area of other empire
-				var agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-				if (agency != null)
+				var departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+				if (departmentOfForeignAffairs != null)
 				{
-					var diplomaticRelation = agency.GetDiplomaticRelation(system_influencer);
+					var diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(system_influencer);
 					// The influence check is needed only when a relation exists and lacks
 					// CanDestroyInfluencedPlanets. With no agency or no relation, the planet is
 					// treated as not influenced.
@@ -352,10 +352,10 @@ public class DestroyPlanetFleetActionDefinition : FleetActionDefinition
 			}
 
 			// Without an agency or a relation to the owner, destruction is allowed.
-			var agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-			if (agency != null)
+			var departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+			if (departmentOfForeignAffairs != null)
 			{
-				var diplomaticRelation = agency.GetDiplomaticRelation(owner);
+				var diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(owner);
 				if (diplomaticRelation != null && !diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.CanDestroyOwnedPlanets))
 				{
 					FailureInfo.Add(FailureFlags.CannotDestroyOwnedPlanets, failureInfos);
