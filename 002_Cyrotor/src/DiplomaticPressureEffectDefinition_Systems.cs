@@ -67,11 +67,11 @@ public class DiplomaticPressureEffectDefinition_Systems : DiplomaticPressureEffe
     /// </summary>
     public void FillSystems(Empire initiatorEmpire, Empire targetEmpire, List<ColonizedStarSystem> ownerSystems)
     {
-        DepartmentOfTheInterior agency = initiatorEmpire.GetAgency<DepartmentOfTheInterior>();
-        Game.AssertNotNull(agency);
-        for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
+        DepartmentOfTheInterior departmentOfTheInterior = initiatorEmpire.GetAgency<DepartmentOfTheInterior>();
+        Game.AssertNotNull(departmentOfTheInterior);
+        for (int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
         {
-            ColonizedStarSystem system = agency.ColonizedStarSystems[i];
+            ColonizedStarSystem system = departmentOfTheInterior.ColonizedStarSystems[i];
             bool alreadyAdded = false;
             foreach (ColonizedStarSystem neighbour in system.GetNeighbours(initiatorEmpire))
             {
