@@ -98,11 +98,11 @@ public class DiplomaticRelationStateEmpirePrerequisite : IDiplomaticPrerequisite
 			break;
 		case PrerequisiteResponsible.RelationOfEmpireWhichProvides:
 			{
-				DepartmentOfForeignAffairs agency = empireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
-				Game.AssertNotNull(agency);
+				DepartmentOfForeignAffairs departmentOfForeignAffairs = empireWhichProvides.GetAgency<DepartmentOfForeignAffairs>();
+				Game.AssertNotNull(departmentOfForeignAffairs);
 				// This is the provider's relation object toward the receiver. The next case
 				// mirrors it from the receiver's side.
-				SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(empireWhichReceives.Index);
+				SimulationObjectWrapper diplomaticEmpireSimulationObject = departmentOfForeignAffairs.GetDiplomaticEmpireSimulationObject(empireWhichReceives.Index);
 				Game.AssertNotNull(diplomaticEmpireSimulationObject);
 				prerequisitesMet = this.CheckPrerequisites(diplomaticEmpireSimulationObject);
 				break;
