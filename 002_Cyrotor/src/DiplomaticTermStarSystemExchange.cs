@@ -33,11 +33,11 @@ public abstract class DiplomaticTermStarSystemExchange : DiplomaticTerm, IDiplom
 			return false;
 		}
 		Game.AssertNotNull(this.EmpireWhichProvides);
-		DepartmentOfTheInterior agency = this.EmpireWhichProvides.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency);
+		DepartmentOfTheInterior departmentOfTheInterior = this.EmpireWhichProvides.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
 		// The lookup covers only the provider's own systems, so a system it does not own fails
 		// with Discard.
-		ColonizedStarSystem colonizedStarSystem = agency.ColonizedStarSystems.FirstOrDefault(new Func<ColonizedStarSystem, bool>((css) => {
+		ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior.ColonizedStarSystems.FirstOrDefault(new Func<ColonizedStarSystem, bool>((css) => {
 			return css.GUID == this.ColonizedStarSystemGUID;
 		}));
 		if (colonizedStarSystem == null)
