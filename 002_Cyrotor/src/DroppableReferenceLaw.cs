@@ -72,10 +72,10 @@ public class DroppableReferenceLaw : DroppableReference<TechnologyDefinition>, I
 		{
 			throw new ArgumentNullException("empire");
 		}
-		DepartmentOfDomesticAffairs agency = empire.GetAgency<DepartmentOfDomesticAffairs>();
-		if (agency != null)
+		DepartmentOfDomesticAffairs departmentOfDomesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
+		if (departmentOfDomesticAffairs != null)
 		{
-			agency.UnlockLaw(this.Name);
+			departmentOfDomesticAffairs.UnlockLaw(this.Name);
 		}
 	}
 
@@ -89,10 +89,10 @@ public class DroppableReferenceLaw : DroppableReference<TechnologyDefinition>, I
 		{
 			return false;
 		}
-		DepartmentOfDomesticAffairs agency = empire.GetAgency<DepartmentOfDomesticAffairs>();
-		for (int i = 0; i < agency.Senate.UnlockedLaws.Count; i++)
+		DepartmentOfDomesticAffairs departmentOfDomesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
+		for (int i = 0; i < departmentOfDomesticAffairs.Senate.UnlockedLaws.Count; i++)
 		{
-			LawDefinition lawDefinition = agency.Senate.UnlockedLaws[i];
+			LawDefinition lawDefinition = departmentOfDomesticAffairs.Senate.UnlockedLaws[i];
 			if (lawDefinition.Name == this.Name)
 			{
 				return false;
