@@ -74,12 +74,12 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 	{
 		get
 		{
-			DepartmentOfEducation agency = base.GetAgency<DepartmentOfEducation>();
+			DepartmentOfEducation departmentOfEducation = base.GetAgency<DepartmentOfEducation>();
 			// Returns a new list on each call, empty when there are no pending choices.
 			List<DepartmentOfEducation.HeroChoice> list = new List<DepartmentOfEducation.HeroChoice>();
-			if (agency.PendingHeroChoices != null)
+			if (departmentOfEducation.PendingHeroChoices != null)
 			{
-				list.AddRange(from heroChoice in agency.PendingHeroChoices
+				list.AddRange(from heroChoice in departmentOfEducation.PendingHeroChoices
 					select heroChoice);
 			}
 			return list;
@@ -90,11 +90,11 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 	{
 		get
 		{
-			DepartmentOfDefense agency = base.GetAgency<DepartmentOfDefense>();
-			if (agency != null)
+			DepartmentOfDefense departmentOfDefense = base.GetAgency<DepartmentOfDefense>();
+			if (departmentOfDefense != null)
 			{
 				// Returns 0 when the empire has no defense department.
-				return agency.PlayDeck.UnlockedSlotsCount;
+				return departmentOfDefense.PlayDeck.UnlockedSlotsCount;
 			}
 			return 0;
 		}
@@ -104,9 +104,9 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 	{
 		get
 		{
-			DepartmentOfTheInterior agency = base.GetAgency<DepartmentOfTheInterior>();
-			Game.AssertNotNull(agency);
-			return !(agency.HomeSystemNode == null);
+			DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+			Game.AssertNotNull(departmentOfTheInterior);
+			return !(departmentOfTheInterior.HomeSystemNode == null);
 		}
 	}
 
@@ -165,8 +165,8 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 	{
 		get
 		{
-			DepartmentOfScience agency = base.GetAgency<DepartmentOfScience>();
-			return agency != null && agency.HasLinkVision;
+			DepartmentOfScience departmentOfScience = base.GetAgency<DepartmentOfScience>();
+			return departmentOfScience != null && departmentOfScience.HasLinkVision;
 		}
 	}
 
@@ -174,8 +174,8 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 	{
 		get
 		{
-			DepartmentOfDefense agency = base.GetAgency<DepartmentOfDefense>();
-			return agency != null && agency.HasMotherships;
+			DepartmentOfDefense departmentOfDefense = base.GetAgency<DepartmentOfDefense>();
+			return departmentOfDefense != null && departmentOfDefense.HasMotherships;
 		}
 	}
 
@@ -183,8 +183,8 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 	{
 		get
 		{
-			DepartmentOfScience agency = base.GetAgency<DepartmentOfScience>();
-			return agency != null && agency.HasOmniscience;
+			DepartmentOfScience departmentOfScience = base.GetAgency<DepartmentOfScience>();
+			return departmentOfScience != null && departmentOfScience.HasOmniscience;
 		}
 	}
 
@@ -242,8 +242,8 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 	{
 		get
 		{
-			DepartmentOfTheInterior agency = base.GetAgency<DepartmentOfTheInterior>();
-			return agency != null && agency.IsGeneHunter();
+			DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+			return departmentOfTheInterior != null && departmentOfTheInterior.IsGeneHunter();
 		}
 	}
     
@@ -396,10 +396,10 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 		// null.
 		if (resourceName == DepartmentOfTheTreasury.Resources.EmpireResearch)
 		{
-			DepartmentOfScience agency = base.GetAgency<DepartmentOfScience>();
-			if (agency != null)
+			DepartmentOfScience departmentOfScience = base.GetAgency<DepartmentOfScience>();
+			if (departmentOfScience != null)
 			{
-				return agency.ResearchQueue.PendingConstructions;
+				return departmentOfScience.ResearchQueue.PendingConstructions;
 			}
 		}
 		return null;
@@ -409,10 +409,10 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 	{
 		if (resourceName == DepartmentOfTheTreasury.Resources.EmpireResearch)
 		{
-			DepartmentOfScience agency = base.GetAgency<DepartmentOfScience>();
-			if (agency != null)
+			DepartmentOfScience departmentOfScience = base.GetAgency<DepartmentOfScience>();
+			if (departmentOfScience != null)
 			{
-				return agency.ResearchesInProgress;
+				return departmentOfScience.ResearchesInProgress;
 			}
 		}
 		return null;
@@ -420,129 +420,129 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 
 	public ReadOnlyCollection<RecipeSlot> GetAvailableRecipeSlots()
 	{
-		DepartmentOfTheTreasury agency = base.GetAgency<DepartmentOfTheTreasury>();
-		if (agency != null)
+		DepartmentOfTheTreasury departmentOfTheTreasury = base.GetAgency<DepartmentOfTheTreasury>();
+		if (departmentOfTheTreasury != null)
 		{
-			return agency.AvailableRecipeSlots;
+			return departmentOfTheTreasury.AvailableRecipeSlots;
 		}
 		return null;
 	}
 
 	public ReadOnlyCollection<ActiveLaw> GetActiveLaws()
 	{
-		DepartmentOfDomesticAffairs agency = base.GetAgency<DepartmentOfDomesticAffairs>();
-		if (agency != null)
+		DepartmentOfDomesticAffairs departmentOfDomesticAffairs = base.GetAgency<DepartmentOfDomesticAffairs>();
+		if (departmentOfDomesticAffairs != null)
 		{
-			return agency.Senate.ActiveLaws;
+			return departmentOfDomesticAffairs.Senate.ActiveLaws;
 		}
 		return null;
 	}
 
 	public Senate GetSenat()
 	{
-		DepartmentOfDomesticAffairs agency = base.GetAgency<DepartmentOfDomesticAffairs>();
-		if (agency != null)
+		DepartmentOfDomesticAffairs departmentOfDomesticAffairs = base.GetAgency<DepartmentOfDomesticAffairs>();
+		if (departmentOfDomesticAffairs != null)
 		{
-			return agency.Senate;
+			return departmentOfDomesticAffairs.Senate;
 		}
 		return null;
 	}
 
 	public Election GetElection()
 	{
-		DepartmentOfDomesticAffairs agency = base.GetAgency<DepartmentOfDomesticAffairs>();
-		if (agency != null)
+		DepartmentOfDomesticAffairs departmentOfDomesticAffairs = base.GetAgency<DepartmentOfDomesticAffairs>();
+		if (departmentOfDomesticAffairs != null)
 		{
-			return agency.Election;
+			return departmentOfDomesticAffairs.Election;
 		}
 		return null;
 	}
 
 	public ReadOnlyCollection<DiplomaticRelation> GetDiplomaticRelations()
 	{
-		DepartmentOfForeignAffairs agency = base.GetAgency<DepartmentOfForeignAffairs>();
-		if (agency != null)
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = base.GetAgency<DepartmentOfForeignAffairs>();
+		if (departmentOfForeignAffairs != null)
 		{
-			return agency.DiplomaticRelations;
+			return departmentOfForeignAffairs.DiplomaticRelations;
 		}
 		return null;
 	}
 
 	public ReadOnlyCollection<EntityAction> GetEntityActions()
 	{
-		DepartmentOfLabour agency = base.GetAgency<DepartmentOfLabour>();
-		return agency.EntityActions;
+		DepartmentOfLabour departmentOfLabour = base.GetAgency<DepartmentOfLabour>();
+		return departmentOfLabour.EntityActions;
 	}
 
 	public float GetInfantryRepartitionCost()
 	{
-		DepartmentOfDefense agency = base.GetAgency<DepartmentOfDefense>();
-		if (agency != null)
+		DepartmentOfDefense departmentOfDefense = base.GetAgency<DepartmentOfDefense>();
+		if (departmentOfDefense != null)
 		{
-			return agency.ComputeWeightUnitaryManpowerCost(GroundBattleTroopType.Infantry);
+			return departmentOfDefense.ComputeWeightUnitaryManpowerCost(GroundBattleTroopType.Infantry);
 		}
 		return 0f;
 	}
 
 	public float GetTankRepartitionCost()
 	{
-		DepartmentOfDefense agency = base.GetAgency<DepartmentOfDefense>();
-		if (agency != null)
+		DepartmentOfDefense departmentOfDefense = base.GetAgency<DepartmentOfDefense>();
+		if (departmentOfDefense != null)
 		{
-			return agency.ComputeWeightUnitaryManpowerCost(GroundBattleTroopType.Tank);
+			return departmentOfDefense.ComputeWeightUnitaryManpowerCost(GroundBattleTroopType.Tank);
 		}
 		return 0f;
 	}
 
 	public float GetPlaneRepartitionCost()
 	{
-		DepartmentOfDefense agency = base.GetAgency<DepartmentOfDefense>();
-		if (agency != null)
+		DepartmentOfDefense departmentOfDefense = base.GetAgency<DepartmentOfDefense>();
+		if (departmentOfDefense != null)
 		{
-			return agency.ComputeWeightUnitaryManpowerCost(GroundBattleTroopType.Plane);
+			return departmentOfDefense.ComputeWeightUnitaryManpowerCost(GroundBattleTroopType.Plane);
 		}
 		return 0f;
 	}
 
 	public IEnumerable<Population> GetEmpirePopulation()
 	{
-		DepartmentOfTheInterior agency = base.GetAgency<DepartmentOfTheInterior>();
-		if (agency != null)
+		DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior != null)
 		{
-			return agency.PopulationsByAffinity.Values;
+			return departmentOfTheInterior.PopulationsByAffinity.Values;
 		}
 		return null;
 	}
 
 	public List<StaticString> GetAssimilatedPopulationAffinities()
 	{
-		DepartmentOfTheInterior agency = base.GetAgency<DepartmentOfTheInterior>();
-		if (agency != null)
+		DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior != null)
 		{
-			return agency.AssimilatedPopulationAffinitiesForAI;
+			return departmentOfTheInterior.AssimilatedPopulationAffinitiesForAI;
 		}
 		return null;
 	}
 
 	public float GetAssimilationPopulationThreshold()
 	{
-		DepartmentOfTheInterior agency = base.GetAgency<DepartmentOfTheInterior>();
-		if (agency != null)
+		DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior != null)
 		{
-			return agency.AssimilationPopulationThreshold;
+			return departmentOfTheInterior.AssimilationPopulationThreshold;
 		}
 		return 0f;
 	}
 
 	public List<string> GetAvailablePlay()
 	{
-		DepartmentOfDefense agency = base.GetAgency<DepartmentOfDefense>();
+		DepartmentOfDefense departmentOfDefense = base.GetAgency<DepartmentOfDefense>();
 		List<string> list = new List<string>();
-		if (agency != null)
+		if (departmentOfDefense != null)
 		{
-			for (int i = 0; i < agency.PlayDeckController.AvailablePlays.Count; i++)
+			for (int i = 0; i < departmentOfDefense.PlayDeckController.AvailablePlays.Count; i++)
 			{
-				EncounterPlayDefinition encounterPlayDefinition = agency.PlayDeckController.AvailablePlays[i];
+				EncounterPlayDefinition encounterPlayDefinition = departmentOfDefense.PlayDeckController.AvailablePlays[i];
 				list.Add(encounterPlayDefinition.Name);
 			}
 		}
@@ -555,13 +555,13 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 	/// </summary>
 	public List<string> GetPlayDeck()
 	{
-		DepartmentOfDefense agency = base.GetAgency<DepartmentOfDefense>();
+		DepartmentOfDefense departmentOfDefense = base.GetAgency<DepartmentOfDefense>();
 		List<string> list = new List<string>();
-		if (agency != null)
+		if (departmentOfDefense != null)
 		{
-			for (int i = 0; i < agency.PlayDeck.Slots.Length; i++)
+			for (int i = 0; i < departmentOfDefense.PlayDeck.Slots.Length; i++)
 			{
-				EncounterPlayDeckSlot encounterPlayDeckSlot = agency.PlayDeck.Slots[i];
+				EncounterPlayDeckSlot encounterPlayDeckSlot = departmentOfDefense.PlayDeck.Slots[i];
 				if (encounterPlayDeckSlot.State == EncounterPlayDeckSlot.SlotState.Filled)
 				{
 					list.Add(encounterPlayDeckSlot.Play.Name);
@@ -577,48 +577,48 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 
 	public float GetPlayDeckChangeCost()
 	{
-		DepartmentOfDefense agency = base.GetAgency<DepartmentOfDefense>();
-		if (agency != null)
+		DepartmentOfDefense departmentOfDefense = base.GetAgency<DepartmentOfDefense>();
+		if (departmentOfDefense != null)
 		{
-			return agency.GetPlaydeckChangeCost();
+			return departmentOfDefense.GetPlaydeckChangeCost();
 		}
 		return 0f;
 	}
 
 	public float GetRebellionValue()
 	{
-		DepartmentOfTheInterior agency = base.GetAgency<DepartmentOfTheInterior>();
-		if (agency != null)
+		DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior != null)
 		{
-			return agency.RebellionValue;
+			return departmentOfTheInterior.RebellionValue;
 		}
 		return 0f;
 	}
 
 	public float GetRebellionProgressPerTurn()
 	{
-		DepartmentOfTheInterior agency = base.GetAgency<DepartmentOfTheInterior>();
-		if (agency != null)
+		DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior != null)
 		{
-			return agency.GetRebellionProgressPerTurn();
+			return departmentOfTheInterior.GetRebellionProgressPerTurn();
 		}
 		return 0f;
 	}
 
 	public float GetRebellionTriggerValue()
 	{
-		DepartmentOfTheInterior agency = base.GetAgency<DepartmentOfTheInterior>();
-		if (agency != null)
+		DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior != null)
 		{
-			return agency.GetRebellionTriggerValue();
+			return departmentOfTheInterior.GetRebellionTriggerValue();
 		}
 		return 0f;
 	}
 
 	public bool CanManipulateTimeBubble()
 	{
-		DepartmentOfTheInterior agency = base.GetAgency<DepartmentOfTheInterior>();
-		return agency != null && agency.CanManipulateTimeBubble();
+		DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+		return departmentOfTheInterior != null && departmentOfTheInterior.CanManipulateTimeBubble();
 	}
 
 	/// <summary>
@@ -627,11 +627,11 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 	public List<string> GetTimeBubbleStock()
 	{
 		List<string> list = new List<string>();
-		DepartmentOfTheInterior agency = base.GetAgency<DepartmentOfTheInterior>();
-		if (agency != null)
+		DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior != null)
 		{
 			list.Clear();
-			foreach (KeyValuePair<TimeBubbleDefinition, int> keyValuePair in agency.TimeBubblesStock)
+			foreach (KeyValuePair<TimeBubbleDefinition, int> keyValuePair in departmentOfTheInterior.TimeBubblesStock)
 			{
 				for (int i = 0; i < keyValuePair.Value; i++)
 				{
@@ -645,13 +645,13 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 	public List<ulong> GetActiveTimeBubblesGuid()
 	{
 		List<ulong> list = new List<ulong>();
-		DepartmentOfTheInterior agency = base.GetAgency<DepartmentOfTheInterior>();
-		if (agency != null)
+		DepartmentOfTheInterior departmentOfTheInterior = base.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior != null)
 		{
 			list.Clear();
-			for (int i = 0; i < agency.TimeBubbles.Count; i++)
+			for (int i = 0; i < departmentOfTheInterior.TimeBubbles.Count; i++)
 			{
-				TimeBubble timeBubble = agency.TimeBubbles[i];
+				TimeBubble timeBubble = departmentOfTheInterior.TimeBubbles[i];
 				list.Add(timeBubble.GUID);
 			}
 		}
@@ -733,10 +733,10 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 
 	public virtual void OnFactionTraitCommandsExecuted()
 	{
-		DepartmentOfDefense agency = base.GetAgency<DepartmentOfDefense>();
-		if (agency != null)
+		DepartmentOfDefense departmentOfDefense = base.GetAgency<DepartmentOfDefense>();
+		if (departmentOfDefense != null)
 		{
-			agency.PostFactionTraitCommandsExecution();
+			departmentOfDefense.PostFactionTraitCommandsExecution();
 		}
 	}
 
@@ -936,10 +936,10 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 		{
 			this.IgnoresTradingRouteBlockade = ignoresBlockade;
 			this.IgnoresColdWarTradingRouteBlockade = ignoresColdWarBlockade;
-			DepartmentOfCommerce agency = base.GetAgency<DepartmentOfCommerce>();
-			if (agency != null)
+			DepartmentOfCommerce departmentOfCommerce = base.GetAgency<DepartmentOfCommerce>();
+			if (departmentOfCommerce != null)
 			{
-				agency.NotifyBlockadeAbilityChanged();
+				departmentOfCommerce.NotifyBlockadeAbilityChanged();
 			}
 		}
 		this.IgnoresColdWarRules = (this.GetPropertyValue(SimulationProperties.Empire.IgnoresColdWarRules) > 0f);
