@@ -166,14 +166,14 @@ public class EncounterGarrison : IDisposable, IEncounterGarrisonRequestedData
         {
             return false;
         }
-        DepartmentOfForeignAffairs agency = fleet.DisplayedEmpire.GetAgency<DepartmentOfForeignAffairs>();
+        DepartmentOfForeignAffairs departmentOfForeignAffairs = fleet.DisplayedEmpire.GetAgency<DepartmentOfForeignAffairs>();
         ColonizedStarSystem systemWhichInfluences = target.SystemWhichInfluences;
         if (systemWhichInfluences != null)
         {
             Empire empire = systemWhichInfluences.Empire;
-            if (empire.Index != fleet.Empire.Index && agency != null)
+            if (empire.Index != fleet.Empire.Index && departmentOfForeignAffairs != null)
             {
-                DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(empire);
+                DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(empire);
                 if (!diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.WelcomeFleetsAfterRetreat))
                 {
                     return false;
@@ -347,9 +347,9 @@ public class EncounterGarrison : IDisposable, IEncounterGarrisonRequestedData
         {
             return 2;
         }
-        DepartmentOfForeignAffairs agency = otherEmpire.GetAgency<DepartmentOfForeignAffairs>();
-        Game.AssertNotNull(agency);
-        DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(source);
+        DepartmentOfForeignAffairs departmentOfForeignAffairs = otherEmpire.GetAgency<DepartmentOfForeignAffairs>();
+        Game.AssertNotNull(departmentOfForeignAffairs);
+        DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(source);
         Game.AssertNotNull(diplomaticRelation);
         if (diplomaticRelation.HasAbility(DiplomaticAbilityDefinition.Names.FriendlyInfluence))
         {
