@@ -493,10 +493,10 @@ public class EncounterGroupSetup : IDisposable
 		}
 		else
 		{
-			DepartmentOfDefense agency = leaderEmpire.GetAgency<DepartmentOfDefense>();
-			if (agency != null && agency.LastSelectedEncounterShipDistributionMethod != ShipsDistributionMethod.Undefined)
+			DepartmentOfDefense departmentOfDefense = leaderEmpire.GetAgency<DepartmentOfDefense>();
+			if (departmentOfDefense != null && departmentOfDefense.LastSelectedEncounterShipDistributionMethod != ShipsDistributionMethod.Undefined)
 			{
-				this.CurrentDistributionMethod = agency.LastSelectedEncounterShipDistributionMethod;
+				this.CurrentDistributionMethod = departmentOfDefense.LastSelectedEncounterShipDistributionMethod;
 			}
 		}
 		// Undefined reaches here, for example, from an unpacked value of 0.
