@@ -854,8 +854,8 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		}
 		else
 		{
-			DepartmentOfTransportation agency = this.PlayerEmpire.GetAgency<DepartmentOfTransportation>();
-			int numberOfMovableFleets = agency.GetNumberOfMovableFleets();
+			DepartmentOfTransportation departmentOfTransportation = this.PlayerEmpire.GetAgency<DepartmentOfTransportation>();
+			int numberOfMovableFleets = departmentOfTransportation.GetNumberOfMovableFleets();
 			this.ApplyMovementsButton.Enable = (numberOfMovableFleets > 0);
 		}
 	}
