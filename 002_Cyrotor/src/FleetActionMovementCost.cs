@@ -80,8 +80,8 @@ public class FleetActionMovementCost
 	/// </summary>
 	public float GetMovementCost(Fleet fleet, ICostProvider costProvider)
 	{
-		DepartmentOfTheTreasury agency = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency);
+		DepartmentOfTheTreasury departmentOfTheTreasury = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(departmentOfTheTreasury);
 		foreach (Ship ship in fleet.ShipsIncludingHero)
 		{
 			float movementCostForShip = this.GetMovementCostForShip(ship);
@@ -98,7 +98,7 @@ public class FleetActionMovementCost
 					ICost cost = this.CostsOnShipWithLowestMovementImpact[i];
 					float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, costProvider, cost, null);
 					float withdrawal = -productionCostWithBonus;
-					if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref withdrawal))
+					if (!departmentOfTheTreasury.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref withdrawal))
 					{
 						canAfford = false;
 						break;
@@ -122,8 +122,8 @@ public class FleetActionMovementCost
 	public bool ComputeShipCost(Fleet fleet, ICostProvider costProvider, out FleetActionShipComputedCosts computedCost)
 	{
 		computedCost = null;
-		DepartmentOfTheTreasury agency = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency);
+		DepartmentOfTheTreasury departmentOfTheTreasury = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(departmentOfTheTreasury);
 		GameEntityGUID ship = GameEntityGUID.Zero;
 		// Starting at float.MinValue lets a ship be chosen even when its cost exceeds its
 		// movement.
@@ -148,7 +148,7 @@ public class FleetActionMovementCost
 					ICost cost = this.CostsOnShipWithLowestMovementImpact[i];
 					float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, costProvider, cost, null);
 					float withdrawal = -productionCostWithBonus;
-					if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref withdrawal))
+					if (!departmentOfTheTreasury.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref withdrawal))
 					{
 						canAfford = false;
 						break;
@@ -187,8 +187,8 @@ public class FleetActionMovementCost
 	/// </summary>
 	public bool CheckInitiator(Fleet fleet, ICostProvider costProvider, List<FailureInfo> failureInfos = null)
 	{
-		DepartmentOfTheTreasury agency = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency);
+		DepartmentOfTheTreasury departmentOfTheTreasury = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(departmentOfTheTreasury);
 		foreach (Ship ship in fleet.ShipsIncludingHero)
 		{
 			if (this.GetMovementCostForShip(ship) == 0f)
@@ -205,7 +205,7 @@ public class FleetActionMovementCost
 					ICost cost = this.CostsOnShipWithLowestMovementImpact[i];
 					float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, costProvider, cost, null);
 					float withdrawal = -productionCostWithBonus;
-					if (!agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref withdrawal))
+					if (!departmentOfTheTreasury.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref withdrawal))
 					{
 						canAfford = false;
 						break;
