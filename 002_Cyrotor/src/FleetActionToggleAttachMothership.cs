@@ -49,8 +49,8 @@ public class FleetActionToggleAttachMothership : FleetActionToggle
 		}
 		else
 		{
-			DepartmentOfDefense agency = this.Fleet.Empire.GetAgency<DepartmentOfDefense>();
-			Hangar hangar = agency.GetHangar(this.Fleet.NodePosition);
+			DepartmentOfDefense departmentOfDefense = this.Fleet.Empire.GetAgency<DepartmentOfDefense>();
+			Hangar hangar = departmentOfDefense.GetHangar(this.Fleet.NodePosition);
 			// Ships in the hangar at the fleet's node are turned into fleets first, and that order
 			// is posted before the cancel. This step is skipped when there is no hangar or it is
 			// empty.
