@@ -191,9 +191,9 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 			for (int i = 0; i < this.activeDockingSlots.Count; i++)
 			{
 				DockingSlotCursorTarget dockingSlotCursorTarget = this.activeDockingSlots [i];
-                DepartmentOfDefense agency = dockingSlotCursorTarget.Empire.GetAgency<DepartmentOfDefense>();
-                View.AssertNotNull(agency);
-                Hangar hangar = agency.GetHangar(dockingSlotCursorTarget.GameNode.NodePosition);
+                DepartmentOfDefense departmentOfDefense = dockingSlotCursorTarget.Empire.GetAgency<DepartmentOfDefense>();
+                View.AssertNotNull(departmentOfDefense);
+                Hangar hangar = departmentOfDefense.GetHangar(dockingSlotCursorTarget.GameNode.NodePosition);
 				if (hangar != null)
 				{
 					GalaxyHangar galaxyHangar = GalaxyEntity.GetGalaxyEntity (hangar) as GalaxyHangar;
@@ -541,8 +541,8 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 			// target to move the selection to.
 			DockingSlotCursorTarget dockingSlotCursorTarget = this.GetDockingSlotByEmpire (_empire, true, false);
             View.AssertNotNull(dockingSlotCursorTarget);
-            DepartmentOfDefense agency = _empire.GetAgency<DepartmentOfDefense>();
-			Hangar hangar = agency.GetHangar(_node.NodePosition);
+            DepartmentOfDefense departmentOfDefense = _empire.GetAgency<DepartmentOfDefense>();
+			Hangar hangar = departmentOfDefense.GetHangar(_node.NodePosition);
 			if (hangar == null)
 			{
 				return;
@@ -577,8 +577,8 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 
 		private void UpdateHangarVisibilityIFN (GameNode _node, Empire _empire, CollectionChangeAction _action)
 		{
-            DepartmentOfDefense agency = _empire.GetAgency<DepartmentOfDefense>();
-            Hangar hangar = agency.GetHangar(_node.NodePosition);
+            DepartmentOfDefense departmentOfDefense = _empire.GetAgency<DepartmentOfDefense>();
+            Hangar hangar = departmentOfDefense.GetHangar(_node.NodePosition);
 			if (hangar == null)
 			{
 				return;
@@ -603,8 +603,8 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 			// The hangar is left out when the slot's first fleet carries an attached mothership.
 			if (mothership == null || !mothership.IsAttached)
 			{
-                DepartmentOfDefense agency = _dockingSlot.Empire.GetAgency<DepartmentOfDefense>();
-				Hangar hangar = agency.GetHangar(_dockingSlot.GameNode.NodePosition);
+                DepartmentOfDefense departmentOfDefense = _dockingSlot.Empire.GetAgency<DepartmentOfDefense>();
+				Hangar hangar = departmentOfDefense.GetHangar(_dockingSlot.GameNode.NodePosition);
 				if (hangar != null)
 				{
                     IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
