@@ -399,14 +399,14 @@ public class FleetHeroPanel : GuiPanel
                 this.UnbindHeroShipItem();
 
                 // Assign/Unassign button
-                DepartmentOfEducation agency = this.SelectedFleet.Empire.GetAgency<DepartmentOfEducation>();
+                DepartmentOfEducation departmentOfEducation = this.SelectedFleet.Empire.GetAgency<DepartmentOfEducation>();
                 this.AssignIcon.Visible = true;
                 this.UnassignIcon.Visible = !this.AssignIcon.Visible;
 
                 FailureInfo failureInfo;
                 // With no active heroes, a fixed NoHeroesInDepartment reason is shown instead of
                 // checking each hero.
-                if (agency.ActiveHeroes.Count == 0)
+                if (departmentOfEducation.ActiveHeroes.Count == 0)
                 {
                     this.HeroImageContainer.Alpha = 0.5f;
 
@@ -456,12 +456,12 @@ public class FleetHeroPanel : GuiPanel
             return false;
         }
 
-        DepartmentOfEducation agency = this.SelectedFleet.Empire.GetAgency<DepartmentOfEducation>();
+        DepartmentOfEducation departmentOfEducation = this.SelectedFleet.Empire.GetAgency<DepartmentOfEducation>();
         FailureInfo localFailureInfo = null;
 
-        for (int i = 0; i < agency.ActiveHeroes.Count; i++)
+        for (int i = 0; i < departmentOfEducation.ActiveHeroes.Count; i++)
         {
-            if (this.SelectedFleet.CanHeroBeAssignedTo(agency.ActiveHeroes[i], out localFailureInfo))
+            if (this.SelectedFleet.CanHeroBeAssignedTo(departmentOfEducation.ActiveHeroes[i], out localFailureInfo))
             {
                 failureInfo = null;
                 return true;
