@@ -128,8 +128,8 @@ public partial class GameClient : GameInterface, IGameClient
             // The cost is charged to whichever empire is currently active in the exchange.
             Empire empire = exchange.FirstEmpireIsActive ? exchange.FirstEmpire : exchange.SecondEmpire;
 
-            DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-            global::Game.AssertNotNull(agency);
+            DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+            global::Game.AssertNotNull(departmentOfTheTreasury);
 
             for (int i = 0; i < order.Costs.Length; ++i)
             {
@@ -138,7 +138,7 @@ public partial class GameClient : GameInterface, IGameClient
 
                 // Stops at the first cost that cannot be transferred, so RespondToExchange is
                 // reached only when every listed cost went through.
-                if (!agency.TryTransferResources(empire, resourceName, stock))
+                if (!departmentOfTheTreasury.TryTransferResources(empire, resourceName, stock))
                 {
                     Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford {2} {3}.", new object[]
                     {
