@@ -267,11 +267,11 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		if (order.EmpireIndex != -1)
 		{
 			Empire empire = this.Game.Empires[order.EmpireIndex];
-			DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-			Game.AssertNotNull(agency);
+			DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+			Game.AssertNotNull(departmentOfTheTreasury);
 			// Cost is negated so the transfer takes money away. A Cost of 50 moves -50
 			// EmpireMoney.
-			if (!agency.TryTransferResources((SimulationObject)empire, DepartmentOfTheTreasury.Resources.EmpireMoney, -order.Cost))
+			if (!departmentOfTheTreasury.TryTransferResources((SimulationObject)empire, DepartmentOfTheTreasury.Resources.EmpireMoney, -order.Cost))
 			{
 				Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford", new object[]
 				{
@@ -367,9 +367,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		{
 			PirateEmpire pirateEmpire = piratesManagementService.PirateEmpire;
 			Game.AssertNotNull(pirateEmpire);
-			DepartmentOfDefense agency = pirateEmpire.GetAgency<DepartmentOfDefense>();
-			Game.AssertNotNull(agency);
-			Fleet fleet = agency.CreateFleet(order.FleetGUID, order.NodePosition, false, null);
+			DepartmentOfDefense departmentOfDefense = pirateEmpire.GetAgency<DepartmentOfDefense>();
+			Game.AssertNotNull(departmentOfDefense);
+			Fleet fleet = departmentOfDefense.CreateFleet(order.FleetGUID, order.NodePosition, false, null);
 			Game.AssertNotNull(fleet);
 			IDatabase<SimulationDescriptor> databaseSimulationDescriptor = Databases.GetDatabase<SimulationDescriptor>(false);
 			Game.AssertNotNull(databaseSimulationDescriptor);
@@ -392,12 +392,12 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			int shipIndex = 0;
 			foreach (KeyValuePair<StaticString, int> keyValuePair in order.ShipAmountsByName)
 			{
-				ShipDesign shipDesignByDefinitionName = DepartmentOfDefense.GetShipDesignByDefinitionName(agency.AvailableShipDesigns, keyValuePair.Key);
+				ShipDesign shipDesignByDefinitionName = DepartmentOfDefense.GetShipDesignByDefinitionName(departmentOfDefense.AvailableShipDesigns, keyValuePair.Key);
 				Game.AssertNotNull(shipDesignByDefinitionName);
 				for (int j = 0; j < keyValuePair.Value; j++)
 				{
 					GameEntityGUID shipGUID = order.ShipGUIDs[shipIndex];
-					Ship item = agency.CreateShipInGarrison(shipGUID, shipDesignByDefinitionName, fleet, true);
+					Ship item = departmentOfDefense.CreateShipInGarrison(shipGUID, shipDesignByDefinitionName, fleet, true);
 					shipIndex++;
 				}
 			}
