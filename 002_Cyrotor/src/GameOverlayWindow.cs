@@ -395,8 +395,8 @@ public class GameOverlayWindow : GuiWindow
 			this.GeneManagementShortcutPanel.Hide(true);
 			return;
 		}
-		DepartmentOfTheInterior agency = this.InspectedEmpire.GetAgency<DepartmentOfTheInterior>();
-		if (!Gui.GuiGameWindowServiceAvailable || Gui.GuiGameWindowService.IsAnyScreenVisible || agency == null || !agency.IsGeneHunter())
+		DepartmentOfTheInterior departmentOfTheInterior = this.InspectedEmpire.GetAgency<DepartmentOfTheInterior>();
+		if (!Gui.GuiGameWindowServiceAvailable || Gui.GuiGameWindowService.IsAnyScreenVisible || departmentOfTheInterior == null || !departmentOfTheInterior.IsGeneHunter())
 		{
 			this.GeneManagementShortcutPanel.Hide();
 			return;
@@ -411,8 +411,8 @@ public class GameOverlayWindow : GuiWindow
 			this.TimeBubbleStockPanel.Hide(true);
 			return;
 		}
-		DepartmentOfTheInterior agency = this.InspectedEmpire.GetAgency<DepartmentOfTheInterior>();
-		if (!Gui.GuiGameWindowServiceAvailable || Gui.GuiGameWindowService.IsAnyScreenVisible || agency == null || !agency.CanManipulateTimeBubble())
+		DepartmentOfTheInterior departmentOfTheInterior = this.InspectedEmpire.GetAgency<DepartmentOfTheInterior>();
+		if (!Gui.GuiGameWindowServiceAvailable || Gui.GuiGameWindowService.IsAnyScreenVisible || departmentOfTheInterior == null || !departmentOfTheInterior.CanManipulateTimeBubble())
 		{
 			this.TimeBubbleStockPanel.Hide();
 			return;
@@ -427,8 +427,8 @@ public class GameOverlayWindow : GuiWindow
 			this.GoldenAgePanel.Hide(true);
 			return;
 		}
-		DepartmentOfTheInterior agency = this.InspectedEmpire.GetAgency<DepartmentOfTheInterior>();
-		if (!Gui.GuiGameWindowServiceAvailable || Gui.GuiGameWindowService.IsAnyScreenVisible || agency == null || !agency.HasSuperColonizer)
+		DepartmentOfTheInterior departmentOfTheInterior = this.InspectedEmpire.GetAgency<DepartmentOfTheInterior>();
+		if (!Gui.GuiGameWindowServiceAvailable || Gui.GuiGameWindowService.IsAnyScreenVisible || departmentOfTheInterior == null || !departmentOfTheInterior.HasSuperColonizer)
 		{
 			this.GoldenAgePanel.Hide();
 			return;
