@@ -372,15 +372,15 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// checked above.
 		Empire activeEmpire = exchangeByGUID.FirstEmpireIsActive ? exchangeByGUID.FirstEmpire : exchangeByGUID.SecondEmpire;
 		order.Costs = choice.GetCostsAsResourceStocks(activeEmpire);
-		DepartmentOfTheTreasury agency = activeEmpire.GetAgency<DepartmentOfTheTreasury>();
-		global::Game.AssertNotNull(agency);
+		DepartmentOfTheTreasury departmentOfTheTreasury = activeEmpire.GetAgency<DepartmentOfTheTreasury>();
+		global::Game.AssertNotNull(departmentOfTheTreasury);
 		for (int i = 0; i < order.Costs.Length; i++)
 		{
 			StaticString resourceName = order.Costs[i].ResourceName;
 			float transferAmount = order.Costs[i].Stock;
 			// transferAmount is passed by ref and the call may rewrite it, which is why the warning logs -transferAmount
 			// rather than the original cost.
-			if (!agency.IsTransferOfResourcePossible(activeEmpire.SimulationObject, resourceName, ref transferAmount))
+			if (!departmentOfTheTreasury.IsTransferOfResourcePossible(activeEmpire.SimulationObject, resourceName, ref transferAmount))
 			{
 				global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} {3}.", new object[]
 				{
