@@ -136,8 +136,8 @@ public class GodGalaxyCursor : GalaxyCursor
 		{
 			Empire empire = this.GetTargetEmpire();
 			Gui.AssertNotNull(empire);
-			DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-			Gui.AssertNotNull(agency);
+			DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+			Gui.AssertNotNull(departmentOfTheInterior);
 			bool canRootSystems = empire.CanRootSystems;
 			GalaxyNode hoveredRootNode = this.GetFirstHoveredGalaxyNode(cursorTargets);
 			if (hoveredRootNode != null && canRootSystems)
