@@ -15,9 +15,9 @@ public class GovernmentAction_TriggerTemporaryEffect : GovernmentAction
 		{
 			throw new ArgumentNullException("senate");
 		}
-		DepartmentOfDevelopment agency = senate.Empire.GetAgency<DepartmentOfDevelopment>();
+		DepartmentOfDevelopment departmentOfDevelopment = senate.Empire.GetAgency<DepartmentOfDevelopment>();
 		// The temporary effect is keyed by Name and targets the senate's empire, with no extra
 		// arguments.
-		agency.StartTemporaryEffect(this.Name, senate.Empire, new object[0]);
+		departmentOfDevelopment.StartTemporaryEffect(this.Name, senate.Empire, new object[0]);
 	}
 }
