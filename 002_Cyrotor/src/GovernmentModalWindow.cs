@@ -385,9 +385,9 @@ public class GovernmentModalWindow : GuiModalWindow
         this.InspectedEmpire = playerEmpire;
         if (this.InspectedEmpire != null)
         {
-            DepartmentOfDomesticAffairs agency = this.InspectedEmpire.GetAgency<DepartmentOfDomesticAffairs>();
-            Gui.AssertNotNull(agency);
-            this.BindSenate(agency.Senate);
+            DepartmentOfDomesticAffairs inspectedDomesticAffairs = this.InspectedEmpire.GetAgency<DepartmentOfDomesticAffairs>();
+            Gui.AssertNotNull(inspectedDomesticAffairs);
+            this.BindSenate(inspectedDomesticAffairs.Senate);
             this.Dirty = true;
         }
     }
