@@ -18,10 +18,10 @@ public class GroundTroopUpgradeList : GroundTroopParametrer
     public void BindEmpire(Empire empire)
     {
         this.upgradesCache.Clear();
-        DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
+        DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
         ManpowerUpgradeDefinition item;
         // Upgrade indices start at 1. Reading stops at the first missing index.
-        for (int i = 1; agency.TryGetManpowerUpgrade(base.TroopType, i, out item); i++)
+        for (int i = 1; departmentOfDefense.TryGetManpowerUpgrade(base.TroopType, i, out item); i++)
         {
             this.upgradesCache.Add(item);
         }
