@@ -84,8 +84,8 @@ public class GuiFleetGroup : GuiWrapper, IGarrisonsListProvider
 			}
 			else
 			{
-				DepartmentOfForeignAffairs agency = Gui.PlayerEmpire.GetAgency<DepartmentOfForeignAffairs>();
-				DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(this.Empire);
+				DepartmentOfForeignAffairs departmentOfForeignAffairs = Gui.PlayerEmpire.GetAgency<DepartmentOfForeignAffairs>();
+				DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(this.Empire);
 				// Relies on state values being ordered. Up to ColdWar counts as enemy, up to Peace
 				// as neutral, and anything above as allied.
 				if (DiplomaticRelationState.GetDiplomaticRelationStateValue(diplomaticRelation.State.Name) <= DiplomaticRelationState.GetDiplomaticRelationStateValue(DiplomaticRelationState.Names.Major.ColdWar))
