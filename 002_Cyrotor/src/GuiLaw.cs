@@ -236,10 +236,10 @@ public class GuiLaw : GuiUnlock, IDescriptorEffectProviderExtended, IFinalCostsP
 		{
 			// Without a domestic affairs agency there is no senate to price the cancellation, so
 			// the cost reads as 0.
-			DepartmentOfDomesticAffairs agency = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
-			if (agency != null)
+			DepartmentOfDomesticAffairs departmentOfDomesticAffairs = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
+			if (departmentOfDomesticAffairs != null)
 			{
-				Senate senate = agency.Senate;
+				Senate senate = departmentOfDomesticAffairs.Senate;
 				return Senate.ComputeLawCancellationCost(senate, this.ActiveLaw);
 			}
 			return 0f;
