@@ -867,14 +867,14 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 			{
 				return false;
 			}
-			DepartmentOfDomesticAffairs agency = PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
-			if (agency == null)
+			DepartmentOfDomesticAffairs departmentOfDomesticAffairs = PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
+			if (departmentOfDomesticAffairs == null)
 			{
 				return false;
 			}
 			// An election counts only when it is interactive and its processing state is neither the
 			// zero value nor Acknowledged.
-			return agency.Election.Mode == Election.ElectionMode.Interactive && agency.Election.CurrentElectionProcessingState != 0 && agency.Election.CurrentElectionProcessingState != Election.ElectionProcessingState.Acknowledged;
+			return departmentOfDomesticAffairs.Election.Mode == Election.ElectionMode.Interactive && departmentOfDomesticAffairs.Election.CurrentElectionProcessingState != 0 && departmentOfDomesticAffairs.Election.CurrentElectionProcessingState != Election.ElectionProcessingState.Acknowledged;
 		}
 	}
 
@@ -1138,11 +1138,11 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 			Gui.AssertNotNull(service);
 			GalaxyNode component = service[(ulong)nodeGUID].GetComponent<GalaxyNode>();
 			Gui.AssertNotNull(component);
-			DepartmentOfTheInterior agency = Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>();
-			Gui.AssertNotNull(agency);
+			DepartmentOfTheInterior departmentOfTheInterior = Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>();
+			Gui.AssertNotNull(departmentOfTheInterior);
 			// Only systems the player owns open in management view. Any other node falls back to
 			// the overview centred on it.
-			if (agency.GetStarSystem(component.Node.NodePosition, false) != null)
+			if (departmentOfTheInterior.GetStarSystem(component.Node.NodePosition, false) != null)
 			{
 				// The current focus is passed as the starting system for the transition: the
 				// focused node first, otherwise the focused planet's system.
@@ -2845,11 +2845,11 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	private void DoUnlockTechnology(string technologyName)
 	{
-		DepartmentOfScience agency = PlayerEmpire.GetAgency<DepartmentOfScience>();
-		if (agency != null)
+		DepartmentOfScience departmentOfScience = PlayerEmpire.GetAgency<DepartmentOfScience>();
+		if (departmentOfScience != null)
 		{
-			Order order = new OrderUnlockTechnology(agency.Empire.Index, technologyName, false);
-			((Empire)agency.Empire).PlayerControllers.Client.PostOrder(order);
+			Order order = new OrderUnlockTechnology(departmentOfScience.Empire.Index, technologyName, false);
+			((Empire)departmentOfScience.Empire).PlayerControllers.Client.PostOrder(order);
 		}
 	}
 
