@@ -28,8 +28,8 @@ public class GuiPolitics : GuiWrapper, IPoliticsAffectingEventsProvider, ICompar
 	{
 		get
 		{
-			DepartmentOfDomesticAffairs agency = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
-			Senate senate = agency.Senate;
+			DepartmentOfDomesticAffairs departmentOfDomesticAffairs = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
+			Senate senate = departmentOfDomesticAffairs.Senate;
 			// Linear search of the player's senate. Returns null when no senator represents this
 			// party.
 			foreach (Senator senator in senate.Senators)
