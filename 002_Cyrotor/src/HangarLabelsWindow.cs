@@ -134,10 +134,10 @@ public class HangarLabelsWindow : BaseGarrisonsLabelsWindow<HangarLabel>
 
     private Hangar GetHangarFromDockingSlot(DockingSlotCursorTarget dockingSlot)
     {
-        DepartmentOfDefense agency = dockingSlot.Empire.GetAgency<DepartmentOfDefense>();
-        if (agency != null)
+        DepartmentOfDefense departmentOfDefense = dockingSlot.Empire.GetAgency<DepartmentOfDefense>();
+        if (departmentOfDefense != null)
         {
-            return agency.GetHangar(dockingSlot.GameNode.NodePosition);
+            return departmentOfDefense.GetHangar(dockingSlot.GameNode.NodePosition);
         }
 
         return null;
