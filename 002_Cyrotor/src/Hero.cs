@@ -413,14 +413,14 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 		// Any change of role, including unassignment, restarts the count of turns since the last
 		// assignment.
 		TurnSinceLastAssigned = 0;
-		DepartmentOfEducation agency = Empire.GetAgency<DepartmentOfEducation>();
+		DepartmentOfEducation departmentOfEducation = Empire.GetAgency<DepartmentOfEducation>();
 		if (Role != null)
 		{
-			agency.OnHeroAssigned(this, Role.Assignation);
+			departmentOfEducation.OnHeroAssigned(this, Role.Assignation);
 		}
 		else
 		{
-			agency.OnHeroUnAssigned(this);
+			departmentOfEducation.OnHeroUnAssigned(this);
 		}
 		if (this.OnAssigned != null)
 		{
