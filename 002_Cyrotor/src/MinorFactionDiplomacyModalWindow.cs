@@ -443,11 +443,11 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 		}
 		// The list is rebuilt on every refresh, so expired effects drop out.
 		this.temporaryEffects.Clear();
-		DepartmentOfDevelopment agency = this.MinorEmpire.GetAgency<DepartmentOfDevelopment>();
+		DepartmentOfDevelopment departmentOfDevelopment = this.MinorEmpire.GetAgency<DepartmentOfDevelopment>();
 		SimulationObject simulationObject = this.minorDepartmentOfForeignAffairs.GetMinorRelationSimulationWrapper(this.PlayerEmpire).SimulationObject;
-		for (int i = 0; i < agency.ActiveTemporaryEffects.Count; i++)
+		for (int i = 0; i < departmentOfDevelopment.ActiveTemporaryEffects.Count; i++)
 		{
-			TemporaryEffect temporaryEffect = agency.ActiveTemporaryEffects[i];
+			TemporaryEffect temporaryEffect = departmentOfDevelopment.ActiveTemporaryEffects[i];
 			// Keeps only minor-relation effects whose targets include the player's relation object
 			// with this minor. When two share a definition name, only the one with more turns left
 			// is shown: effects with 2 and 5 turns left show as one line with 5. On a tie the
@@ -511,8 +511,8 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 	{
 		List<KeyValuePair<StaticString, float>> list = new List<KeyValuePair<StaticString, float>>();
 		Cyrotor.Unity.Framework.IDatabase<ResourceDefinition> database = Databases.GetDatabase<ResourceDefinition>(false);
-		DepartmentOfForeignAffairs agency = Gui.PlayerEmpire.GetAgency<DepartmentOfForeignAffairs>();
-		SimulationObjectWrapper majorRelationSimulationWrapper = agency.GetMajorRelationSimulationWrapper(this.MinorEmpire);
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = Gui.PlayerEmpire.GetAgency<DepartmentOfForeignAffairs>();
+		SimulationObjectWrapper majorRelationSimulationWrapper = departmentOfForeignAffairs.GetMajorRelationSimulationWrapper(this.MinorEmpire);
 		foreach (SimulationProperty simulationProperty in majorRelationSimulationWrapper.SimulationObject.Properties)
 		{
 			if (simulationProperty != null)
@@ -621,10 +621,10 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 			{
 				pointsDelta *= -1f;
 			}
-			DepartmentOfForeignAffairs agency = this.MinorEmpire.GetAgency<DepartmentOfForeignAffairs>();
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = this.MinorEmpire.GetAgency<DepartmentOfForeignAffairs>();
 			// Posts an order setting the relation to the current points plus 25, or minus 25 with
 			// Left Control held: 60 becomes 85 or 35. No clamping is done here.
-			OrderSetMinorRelationPoints order = new OrderSetMinorRelationPoints(Gui.PlayerEmpire.Index, this.MinorEmpire.Index, agency.GetMinorRelationPoints(Gui.PlayerEmpire as MajorEmpire) + pointsDelta);
+			OrderSetMinorRelationPoints order = new OrderSetMinorRelationPoints(Gui.PlayerEmpire.Index, this.MinorEmpire.Index, departmentOfForeignAffairs.GetMinorRelationPoints(Gui.PlayerEmpire as MajorEmpire) + pointsDelta);
 			Gui.PlayerEmpire.PlayerControllers.Client.PostOrder(order);
 		}
 	}
