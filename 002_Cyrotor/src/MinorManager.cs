@@ -507,10 +507,10 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
     {
         Game.AssertNotNull(minorEmpire);
         Game.AssertNotNull(minorData);
-        DepartmentOfAutomation agency = minorEmpire.GetAgency<DepartmentOfAutomation>();
-        Game.AssertNotNull(agency);
-        Game.AssertNotNull(agency.CurrentMinorState);
-        MinorStateFleetMissionDefinition[] fleetMissionItems = agency.CurrentMinorState.FleetMissionItems;
+        DepartmentOfAutomation departmentOfAutomation = minorEmpire.GetAgency<DepartmentOfAutomation>();
+        Game.AssertNotNull(departmentOfAutomation);
+        Game.AssertNotNull(departmentOfAutomation.CurrentMinorState);
+        MinorStateFleetMissionDefinition[] fleetMissionItems = departmentOfAutomation.CurrentMinorState.FleetMissionItems;
 
         if (fleetMissionItems != null)
         {
@@ -654,9 +654,9 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                 // Integrated minors and minors without a home system are skipped. For the rest,
                 // idle fleets get missions before improvements and new fleets.
                 MinorEmpire minorEmpire = this.Game.Empires[this.minorDatas[i].EmpireIndex] as MinorEmpire;
-                DepartmentOfTheInterior agency = minorEmpire.GetAgency<DepartmentOfTheInterior>();
-                Game.AssertNotNull(agency);
-                if (minorEmpire.OwnershipType != MinorEmpireOwnershipType.Integration && agency.HomeSystem != null)
+                DepartmentOfTheInterior departmentOfTheInterior = minorEmpire.GetAgency<DepartmentOfTheInterior>();
+                Game.AssertNotNull(departmentOfTheInterior);
+                if (minorEmpire.OwnershipType != MinorEmpireOwnershipType.Integration && departmentOfTheInterior.HomeSystem != null)
                 {
                     this.ServerUpdateMissionAssignment(minorEmpire, this.minorDatas[i]);
                     this.ServerUpdateImprovementConstruction(minorEmpire, this.minorDatas[i]);
@@ -794,13 +794,13 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
     private void ServerUpdateMissionAssignment(MinorEmpire minorEmpire, MinorManager.MinorManagementData minorData)
     {
         Game.AssertNotNull(minorData);
-        DepartmentOfDefense agency = minorEmpire.GetAgency<DepartmentOfDefense>();
-        Game.AssertNotNull(agency);
+        DepartmentOfDefense departmentOfDefense = minorEmpire.GetAgency<DepartmentOfDefense>();
+        Game.AssertNotNull(departmentOfDefense);
         IFleetMissionManagementService service = Services.GetService<IFleetMissionManagementService>();
         Game.AssertNotNull(service);
-        for (int i = 0; i < agency.Fleets.Count; i++)
+        for (int i = 0; i < departmentOfDefense.Fleets.Count; i++)
         {
-            Fleet fleet = agency.Fleets[i];
+            Fleet fleet = departmentOfDefense.Fleets[i];
             if (!this.fleetsPendingMissionAssignment.Contains(fleet.GUID))
             {
                 FleetMission fleetMission = service.GetFleetMission(fleet.GUID);
@@ -1154,7 +1154,7 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
             {
                 MinorManager.MinorManagementData minorManagementData = this.minorDatas[i];
                 MinorEmpire minorEmpire = this.Game.Empires[minorManagementData.EmpireIndex] as MinorEmpire;
-                DepartmentOfDefense agency = minorEmpire.GetAgency<DepartmentOfDefense>();
+                DepartmentOfDefense departmentOfDefense = minorEmpire.GetAgency<DepartmentOfDefense>();
                 if (minorManagementData.PickedMission != null)
                 {
                     // A saved pick is dropped if its definition, its ship list or any ship is
@@ -1170,7 +1170,7 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                                 isCorrupted = true;
                                 break;
                             }
-                            ShipDesign shipDesignByDefinitionName = DepartmentOfDefense.GetShipDesignByDefinitionName(agency.AvailableShipDesigns, neededShips[j].Name);
+                            ShipDesign shipDesignByDefinitionName = DepartmentOfDefense.GetShipDesignByDefinitionName(departmentOfDefense.AvailableShipDesigns, neededShips[j].Name);
                             if (shipDesignByDefinitionName == null)
                             {
                                 isCorrupted = true;
