@@ -192,14 +192,14 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 
 	public static ShipDesign GetLatestMothershipShipDesign(Empire empire)
 	{
-		DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-		Game.AssertNotNull(agency);
-		for (int i = 0; i < agency.AvailableShipDesigns.Count; i++)
+		DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+		Game.AssertNotNull(departmentOfDefense);
+		for (int i = 0; i < departmentOfDefense.AvailableShipDesigns.Count; i++)
 		{
-			ShipDesign shipDesign = agency.AvailableShipDesigns[i];
+			ShipDesign shipDesign = departmentOfDefense.AvailableShipDesigns[i];
 			if (shipDesign.IsMothershipDesign)
 			{
-				return agency.GetLatestShipDesignOfModel(shipDesign.Model);
+				return departmentOfDefense.GetLatestShipDesignOfModel(shipDesign.Model);
 			}
 		}
 		return null;
@@ -453,11 +453,11 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 			// attached and otherwise against the ship.
 			PopulationStateHelper.ScanAllStatesAndRaiseEvents(empire, guid, populationByAffinity);
 		}
-		DepartmentOfTheInterior agency = this.Empire.GetAgency<DepartmentOfTheInterior>();
-		if (agency != null)
+		DepartmentOfTheInterior departmentOfTheInterior = this.Empire.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior != null)
 		{
 			// Collection bonuses count only the population that was actually added.
-			agency.UpdatePopulationCollectionBonuses(affinity, toAddCount - excess, false);
+			departmentOfTheInterior.UpdatePopulationCollectionBonuses(affinity, toAddCount - excess, false);
 		}
 		return toAddCount - excess;
 	}
@@ -519,8 +519,8 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 	/// </summary>
 	private int SetPopulationCount(StaticString affinity, int populationCount, bool updateGrowth)
 	{
-		DepartmentOfTheInterior agency = this.Empire.GetAgency<DepartmentOfTheInterior>();
-		agency.CreatePopulation(affinity);
+		DepartmentOfTheInterior departmentOfTheInterior = this.Empire.GetAgency<DepartmentOfTheInterior>();
+		departmentOfTheInterior.CreatePopulation(affinity);
 		PopulationMothership populationMothership = this.GetPopulationByAffinity(affinity) as PopulationMothership;
 		if (populationMothership == null)
 		{
@@ -814,9 +814,9 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 			assignedHero.SetRole(null, false);
 			assignedHero.Injure();
 		}
-		DepartmentOfLabour agency = this.Empire.GetAgency<DepartmentOfLabour>();
+		DepartmentOfLabour departmentOfLabour = this.Empire.GetAgency<DepartmentOfLabour>();
 		// The lambda captures this, so Garrison is read when each action is matched.
-		agency.ClientCancelActions((EntityAction match) => match is AttachMothershipFleetAction && match.Initiator.GUID == this.Garrison.GUID);
+		departmentOfLabour.ClientCancelActions((EntityAction match) => match is AttachMothershipFleetAction && match.Initiator.GUID == this.Garrison.GUID);
 		IsMarkedForWreckage = true;
 		if (this.Empire.PlayerControllers.Server != null)
 		{
@@ -840,17 +840,17 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		exploitedStarSystem.RebellionValue = this.RebellionValue;
 		exploitedStarSystem.StarSystemImprovementCollectionChange += this.ExploitedStarSystem_StarSystemImprovementCollectionChange;
 		exploitedStarSystem.RecipeImprovementCollectionChange += this.ExploitedStarSystem_RecipeImprovementCollectionChange;
-		DepartmentOfIndustry agency = this.Empire.GetAgency<DepartmentOfIndustry>();
+		DepartmentOfIndustry departmentOfIndustry = this.Empire.GetAgency<DepartmentOfIndustry>();
 		// A queue saved on the ship from a previous detach is rebound to the system. Otherwise the
 		// system gets a fresh queue.
 		if (this.constructionQueue != null)
 		{
-			agency.BindQueueTo<ExploitedStarSystem>(exploitedStarSystem, this.Empire, this.constructionQueue);
+			departmentOfIndustry.BindQueueTo<ExploitedStarSystem>(exploitedStarSystem, this.Empire, this.constructionQueue);
 			this.constructionQueue = null;
 		}
 		else
 		{
-			agency.AddQueueTo<ExploitedStarSystem>(exploitedStarSystem);
+			departmentOfIndustry.AddQueueTo<ExploitedStarSystem>(exploitedStarSystem);
 		}
 		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
 		SimulationDescriptor simulationDescriptor;
@@ -950,10 +950,10 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		{
 			this.ExploitedStarSystem.AssignedHero.SetRole(new HeroRole(fleet), true);
 		}
-		DepartmentOfIndustry agency = this.ExploitedStarSystem.Empire.GetAgency<DepartmentOfIndustry>();
-		Game.AssertNotNull(agency);
+		DepartmentOfIndustry departmentOfIndustry = this.ExploitedStarSystem.Empire.GetAgency<DepartmentOfIndustry>();
+		Game.AssertNotNull(departmentOfIndustry);
 		// The system's queue is kept on the ship so AttachToSystem can rebind it later.
-		this.constructionQueue = agency.GetConstructionQueue(this.ExploitedStarSystem);
+		this.constructionQueue = departmentOfIndustry.GetConstructionQueue(this.ExploitedStarSystem);
 		Game.AssertNotNull(this.constructionQueue);
 		// Planet improvements, anomaly reductions and curiosity expeditions are cancelled because
 		// they target this system. The loop runs backward in case a cancel removes the entry from
@@ -964,18 +964,18 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 			if (construction is PlanetCuriosityExpeditionConstruction)
 			{
 				PlanetCuriosityExpeditionConstruction planetCuriosityExpeditionConstruction = construction as PlanetCuriosityExpeditionConstruction;
-				agency.ClientCancelConstruction(construction, planetCuriosityExpeditionConstruction.PlanetCuriosityExpeditionContext.ColonizedStarSystem);
+				departmentOfIndustry.ClientCancelConstruction(construction, planetCuriosityExpeditionConstruction.PlanetCuriosityExpeditionContext.ColonizedStarSystem);
 			}
 			else if (construction.ConstructibleElement is PlanetImprovementDefinition)
 			{
-				agency.ClientCancelConstruction(construction, construction.ConstructionContext.StockLocation);
+				departmentOfIndustry.ClientCancelConstruction(construction, construction.ConstructionContext.StockLocation);
 			}
 			else if (construction.ConstructibleElement is AnomalyReductionDefinition)
 			{
-				agency.ClientCancelConstruction(construction, construction.ConstructionContext.StockLocation);
+				departmentOfIndustry.ClientCancelConstruction(construction, construction.ConstructionContext.StockLocation);
 			}
 		}
-		agency.UnbindQueueFrom<ExploitedStarSystem>(this.ExploitedStarSystem);
+		departmentOfIndustry.UnbindQueueFrom<ExploitedStarSystem>(this.ExploitedStarSystem);
 		// Handlers are detached before improvements are pulled off the system. Otherwise every
 		// removal would fire UpdateSystemPopulation and the quality copy.
 		this.ExploitedStarSystem.StarSystemImprovementCollectionChange -= this.ExploitedStarSystem_StarSystemImprovementCollectionChange;
@@ -1002,8 +1002,8 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 
 	public void OnExploitedStarSystemLost(ExploitedStarSystem exploitedStarSystem)
 	{
-		DepartmentOfLabour agency = this.Empire.GetAgency<DepartmentOfLabour>();
-		agency.ClientCancelActions((EntityAction match) => match is AttachMothershipFleetAction && match.Initiator.GUID == this.Garrison.GUID);
+		DepartmentOfLabour departmentOfLabour = this.Empire.GetAgency<DepartmentOfLabour>();
+		departmentOfLabour.ClientCancelActions((EntityAction match) => match is AttachMothershipFleetAction && match.Initiator.GUID == this.Garrison.GUID);
 		if (this.Empire.PlayerControllers.Server != null)
 		{
 			OrderWreckMothership order = new OrderWreckMothership(this.Empire.Index, this);
@@ -1014,9 +1014,9 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 	public void OnMothershipReclaimed(GameNode node, Empire empire)
 	{
 		this.WreckageNodePosition = NodePosition.Invalid;
-		DepartmentOfDomesticAffairs agency = empire.GetAgency<DepartmentOfDomesticAffairs>();
+		DepartmentOfDomesticAffairs departmentOfDomesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
 		// The council kept while wrecked is handed to the reclaiming empire.
-		agency.BindCouncilTo<Mothership>(this, this.empirelessCouncil);
+		departmentOfDomesticAffairs.BindCouncilTo<Mothership>(this, this.empirelessCouncil);
 		this.empirelessCouncil = null;
 		DepartmentOfCommerce departmentOfCommerce = empire.GetAgency<DepartmentOfCommerce>();
 		if (departmentOfCommerce != null)
@@ -1057,9 +1057,9 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		{
 			population.ClearActivePopulationEventModifiers();
 		}
-		DepartmentOfDomesticAffairs agency = this.Empire.GetAgency<DepartmentOfDomesticAffairs>();
+		DepartmentOfDomesticAffairs departmentOfDomesticAffairs = this.Empire.GetAgency<DepartmentOfDomesticAffairs>();
 		// The council is held by the ship while wrecked, outside any empire, until reclaimed.
-		this.empirelessCouncil = agency.RemoveCouncilFrom<Mothership>(this);
+		this.empirelessCouncil = departmentOfDomesticAffairs.RemoveCouncilFrom<Mothership>(this);
 		DepartmentOfCommerce departmentOfCommerce = this.Empire.GetAgency<DepartmentOfCommerce>();
 		if (departmentOfCommerce != null)
 		{
