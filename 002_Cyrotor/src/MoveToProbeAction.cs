@@ -130,9 +130,9 @@ public class MoveToProbeAction : EntityAction, ISerializable
 		{
 			IVisibilityService service = Services.GetService<IVisibilityService>();
 			service.ForceRefresh(0L);
-			DepartmentOfDefense agency = this.Probe.Empire.GetAgency<DepartmentOfDefense>();
-			Game.AssertNotNull(agency);
-			agency.DestroyProbe(this.Probe);
+			DepartmentOfDefense departmentOfDefense = this.Probe.Empire.GetAgency<DepartmentOfDefense>();
+			Game.AssertNotNull(departmentOfDefense);
+			departmentOfDefense.DestroyProbe(this.Probe);
 		}
 		base.ClientFinalize();
 	}
