@@ -21,9 +21,9 @@ public class NotificationSimpleLaw : GuiNotification
 	{
 		get
 		{
-			DepartmentOfDomesticAffairs agency = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
-			Gui.AssertNotNull(agency);
-			return agency.Senate;
+			DepartmentOfDomesticAffairs departmentOfDomesticAffairs = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
+			Gui.AssertNotNull(departmentOfDomesticAffairs);
+			return departmentOfDomesticAffairs.Senate;
 		}
 	}
 
