@@ -771,8 +771,8 @@ public class PlanetCard : GuiBehaviour
 	/// </summary>
 	private bool IsQueuedForColonization(IGameEntity location)
 	{
-		DepartmentOfIndustry agency = Gui.PlayerEmpire.GetAgency<DepartmentOfIndustry>();
-		ConstructionQueue constructionQueue = agency.GetConstructionQueue(location);
+		DepartmentOfIndustry departmentOfIndustry = Gui.PlayerEmpire.GetAgency<DepartmentOfIndustry>();
+		ConstructionQueue constructionQueue = departmentOfIndustry.GetConstructionQueue(location);
 		if (constructionQueue == null)
 		{
 			return false;
