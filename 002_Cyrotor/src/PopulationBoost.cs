@@ -50,15 +50,15 @@ public class PopulationBoost : ISerializable
 		Game.AssertNotNull(game);
 		Game.Assert(this.EmpireIndex < game.Empires.Length);
 		Empire empire = game.Empires[this.EmpireIndex];
-		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-		if (agency == null)
+		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior == null)
 		{
 			Game.LogError("Tried to apply a PopulationBoost on an empire without a DepartmentOfTheInterior. This should not happen.", new object[0]);
 			return;
 		}
 		Population population;
 		// A missing population or descriptor is logged, and the empire is left untouched.
-		if (!agency.PopulationsByAffinity.TryGetValue(this.PopulationName, out population))
+		if (!departmentOfTheInterior.PopulationsByAffinity.TryGetValue(this.PopulationName, out population))
 		{
 			Game.LogError("{0} does not have a population '{1}' on the empire", new object[]
 			{
@@ -92,10 +92,10 @@ public class PopulationBoost : ISerializable
 		Game.AssertNotNull(game);
 		Game.Assert(this.EmpireIndex < game.Empires.Length);
 		Empire empire = game.Empires[this.EmpireIndex];
-		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency);
+		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
 		Population population;
-		if (!agency.PopulationsByAffinity.TryGetValue(this.PopulationName, out population))
+		if (!departmentOfTheInterior.PopulationsByAffinity.TryGetValue(this.PopulationName, out population))
 		{
 			// Returns silently if the population is gone, while ApplyEffects logs an error in that
 			// case.
