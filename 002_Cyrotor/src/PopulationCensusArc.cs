@@ -164,9 +164,9 @@ public class PopulationCensusArc : GuiBehaviour
 					this.PopulationBoostLabel.Visible = true;
 					this.PopulationBoostLabel.Text = Gui.GetSymbolString(populationBoostCost.ResourceName, true, false);
 					float transferAmount = -populationBoostCost.Stock;
-					DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-					Gui.AssertNotNull(agency);
-					if (!agency.IsTransferOfResourcePossible(empire, populationBoostCost.ResourceName, ref transferAmount))
+					DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+					Gui.AssertNotNull(departmentOfTheTreasury);
+					if (!departmentOfTheTreasury.IsTransferOfResourcePossible(empire, populationBoostCost.ResourceName, ref transferAmount))
 					{
 						this.PopulationBoostLabel.AgeTransform.Alpha = 0.5f;
 					}
