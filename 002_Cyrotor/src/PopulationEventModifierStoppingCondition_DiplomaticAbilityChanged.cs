@@ -37,20 +37,20 @@ public class PopulationEventModifierStoppingCondition_DiplomaticAbilityChanged :
 		// The event must come from another empire. An instigator equal to the current empire fails
 		// the assert.
 		Game.Assert(this.context.Instigator != null && this.context.Instigator != this.context.CurrentEmpire);
-		DepartmentOfForeignAffairs agency = this.context.CurrentEmpire.GetAgency<DepartmentOfForeignAffairs>();
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = this.context.CurrentEmpire.GetAgency<DepartmentOfForeignAffairs>();
 		// Without a foreign affairs agency no handler is hooked, so this condition never fires.
-		if (agency != null)
+		if (departmentOfForeignAffairs != null)
 		{
-			agency.OnDiplomaticAbilityChanged += this.DepartmentOfForeignAffairs_OnDiplomaticAbilityChanged;
+			departmentOfForeignAffairs.OnDiplomaticAbilityChanged += this.DepartmentOfForeignAffairs_OnDiplomaticAbilityChanged;
 		}
 	}
 
 	public override void Unbind()
 	{
-		DepartmentOfForeignAffairs agency = this.context.CurrentEmpire.GetAgency<DepartmentOfForeignAffairs>();
-		if (agency != null)
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = this.context.CurrentEmpire.GetAgency<DepartmentOfForeignAffairs>();
+		if (departmentOfForeignAffairs != null)
 		{
-			agency.OnDiplomaticAbilityChanged -= this.DepartmentOfForeignAffairs_OnDiplomaticAbilityChanged;
+			departmentOfForeignAffairs.OnDiplomaticAbilityChanged -= this.DepartmentOfForeignAffairs_OnDiplomaticAbilityChanged;
 		}
 		base.Unbind();
 	}
