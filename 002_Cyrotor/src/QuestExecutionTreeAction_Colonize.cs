@@ -160,18 +160,18 @@ public class QuestExecutionTreeAction_Colonize : QuestExecutionTreeAction
 			Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid target empire !", context.QuestDefinition.Name, GetType().ToString());
 			return QuestExecutionState.Failure;
 		}
-		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency);
+		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
         GameEntityGUID starSystemGuid,
             colonizedPlanetGUID,
             supportingOutpostGUID,
             armyGUID;
         // An outpost is made only when asked for and the empire cannot use roots. For example,
         // Outpost set to true with roots available still yields Colonized.
-        var starSystemState = Outpost && !agency.CanUseRoots() ? StarSystemState.Outpost : StarSystemState.Colony;
+        var starSystemState = Outpost && !departmentOfTheInterior.CanUseRoots() ? StarSystemState.Outpost : StarSystemState.Colony;
         // The GUIDs are reserved before any order is posted, so the same values go into the order
         // and into the outputs. If they cannot be had, the action fails and nothing is posted.
-        if (agency.GetOrGenerateGUIDsForColonization(planet, out starSystemGuid, out colonizedPlanetGUID, out supportingOutpostGUID, out armyGUID))
+        if (departmentOfTheInterior.GetOrGenerateGUIDsForColonization(planet, out starSystemGuid, out colonizedPlanetGUID, out supportingOutpostGUID, out armyGUID))
 		{
 			// A planet already colonized by another empire, inside a star system, is transferred
 			// with an owner swap instead of a new colonization. The reserved star system GUID
