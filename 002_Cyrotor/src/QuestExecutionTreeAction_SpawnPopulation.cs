@@ -90,12 +90,12 @@ public class QuestExecutionTreeAction_SpawnPopulation : QuestExecutionTreeAction
 		// Any bad input only logs; the step still succeeds without posting.
 		if (empire != null && starSystemNode != null && affinityName != null && populationAmount > 0)
 		{
-			DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-			if (agency != null)
+			DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+			if (departmentOfTheInterior != null)
 			{
 				// The node must be a system colonized by this same empire; otherwise nothing is
 				// posted and no error is logged.
-				ColonizedStarSystem starSystem = agency.GetStarSystem(starSystemNode.NodePosition, false);
+				ColonizedStarSystem starSystem = departmentOfTheInterior.GetStarSystem(starSystemNode.NodePosition, false);
 				if (starSystem != null)
 				{
 					Order order = new OrderTransferPopulationOnSystem(empire.Index, starSystem.GUID, affinityName, populationAmount);
