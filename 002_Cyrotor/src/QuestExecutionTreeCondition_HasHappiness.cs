@@ -84,14 +84,14 @@ public class QuestExecutionTreeCondition_HasHappiness : QuestExecutionTreeCondit
 					base.GetType().ToString()
 				});
 			}
-			DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-			if (agency != null)
+			DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+			if (departmentOfTheInterior != null)
 			{
 				IHappinessProvider happinessProvider = null;
 				if (node != null)
 				{
 					// A null result from this lookup leads to Failure below.
-					happinessProvider = agency.GetStarSystem(node.NodePosition, false);
+					happinessProvider = departmentOfTheInterior.GetStarSystem(node.NodePosition, false);
 				}
 				else
 				{
