@@ -78,12 +78,12 @@ public class QuestExecutionTreeCondition_HasPoliticsScore : QuestExecutionTreeCo
         if (empire != null && !string.IsNullOrEmpty(polName))
         {
             StaticString politics = (StaticString)polName;
-            DepartmentOfDomesticAffairs agency = empire.GetAgency<DepartmentOfDomesticAffairs>();   
-            if (agency != null)
+            DepartmentOfDomesticAffairs departmentOfDomesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();   
+            if (departmentOfDomesticAffairs != null)
             {
                 int valids = 0;
                 // The default requirement is all councils.
-                int requiredCount = agency.CouncilCount;
+                int requiredCount = departmentOfDomesticAffairs.CouncilCount;
 
                 if (this.MinimumSystemAmount != null)
                 {
@@ -101,7 +101,7 @@ public class QuestExecutionTreeCondition_HasPoliticsScore : QuestExecutionTreeCo
                 // Success returns as soon as the required count is reached, so later owners are
                 // not visited. With no owners at all the result is Failure, whatever the
                 // threshold.
-                foreach (ICouncilOwner owner in agency.CouncilOwners)
+                foreach (ICouncilOwner owner in departmentOfDomesticAffairs.CouncilOwners)
                 {
                     Mothership mothership = owner as Mothership;
                     // A mothership that is not attached is skipped and never counts toward the
