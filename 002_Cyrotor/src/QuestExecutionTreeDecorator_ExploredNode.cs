@@ -162,12 +162,12 @@ public class QuestExecutionTreeDecorator_ExploredNode : QuestExecutionTreeDecora
                 return QuestExecutionState.Running;
             }
         }
-        DepartmentOfTheInterior agency = majorEmpire.GetAgency<DepartmentOfTheInterior>();
-        Game.AssertNotNull(agency);
+        DepartmentOfTheInterior departmentOfTheInterior = majorEmpire.GetAgency<DepartmentOfTheInterior>();
+        Game.AssertNotNull(departmentOfTheInterior);
         // The ratio covers the empire's whole map at MinimumState, not only this node. It is
         // computed before the empire and state filters, so OutputPercentage is written even when a
         // later filter rejects the event.
-        float percentage = agency.GetNodesExplorationProgressRatio(MinimumState);
+        float percentage = departmentOfTheInterior.GetNodesExplorationProgressRatio(MinimumState);
         // This floors rather than rounds. A ratio of 0.4999 gives 49, and 1.0 gives 100.
         int percentageInt = Mathf.FloorToInt(percentage * 100);
         if (OutputPercentage != null) {
