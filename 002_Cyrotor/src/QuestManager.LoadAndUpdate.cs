@@ -580,8 +580,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		{
 			Empire empire = this.Game.Empires[quest.EmpireIndex];
 			global::Game.AssertNotNull(empire);
-			DepartmentOfInternalAffairs agency = empire.GetAgency<DepartmentOfInternalAffairs>();
-			agency.QuestJournal.SetQuestAutomaticVisible(quest, true);
+			DepartmentOfInternalAffairs departmentOfInternalAffairs = empire.GetAgency<DepartmentOfInternalAffairs>();
+			departmentOfInternalAffairs.QuestJournal.SetQuestAutomaticVisible(quest, true);
 			return;
 		}
 		if (!keysVisible && quest.Visible)
