@@ -938,11 +938,11 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
     /// </summary>
     private IEnumerable<ActiveLaw> QueryActiveLawsFromEmpire(MajorEmpire empire)
     {
-        DepartmentOfDomesticAffairs agency = empire.GetAgency<DepartmentOfDomesticAffairs>();
+        DepartmentOfDomesticAffairs departmentOfDomesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
         int indexActiveLaw = 0;
-        while (indexActiveLaw < agency.Senate.ActiveLaws.Count)
+        while (indexActiveLaw < departmentOfDomesticAffairs.Senate.ActiveLaws.Count)
         {
-            ActiveLaw activeLaw = agency.Senate.ActiveLaws[indexActiveLaw];
+            ActiveLaw activeLaw = departmentOfDomesticAffairs.Senate.ActiveLaws[indexActiveLaw];
             var target = new QuestTargetEntity { GUID = activeLaw.GUID };
             if (this.questManagementService.Target.IsQuestTargetFree(target))
             {
@@ -981,8 +981,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
     private IEnumerable<ColonizedStarSystem> QueryColonizedStarSystemsFromEmpire(MajorEmpire majorEmpire)
     {
         Game.AssertNotNull(majorEmpire);
-        DepartmentOfTheInterior agency = majorEmpire.GetAgency<DepartmentOfTheInterior>();
-        ReadOnlyCollection<ColonizedStarSystem> colonizedStarSystems = agency.ColonizedStarSystems;
+        DepartmentOfTheInterior departmentOfTheInterior = majorEmpire.GetAgency<DepartmentOfTheInterior>();
+        ReadOnlyCollection<ColonizedStarSystem> colonizedStarSystems = departmentOfTheInterior.ColonizedStarSystems;
         int indexColonizedStarSystem = 0;
         while (indexColonizedStarSystem < colonizedStarSystems.Count)
         {
