@@ -57,10 +57,10 @@ public abstract class RebellionSuppressionAction
             // on the next read.
             if (this.senate == null && this.StarSystem != null && this.StarSystem.Empire != null)
             {
-                DepartmentOfDomesticAffairs agency = this.StarSystem.Empire.GetAgency<DepartmentOfDomesticAffairs>();
-                if (agency != null)
+                DepartmentOfDomesticAffairs departmentOfDomesticAffairs = this.StarSystem.Empire.GetAgency<DepartmentOfDomesticAffairs>();
+                if (departmentOfDomesticAffairs != null)
                 {
-                    this.senate = agency.Senate;
+                    this.senate = departmentOfDomesticAffairs.Senate;
                 }
             }
             return this.senate;
