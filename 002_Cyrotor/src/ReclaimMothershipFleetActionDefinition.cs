@@ -192,8 +192,8 @@ public class ReclaimMothershipFleetActionDefinition : FleetActionDefinition
 		if (costResolutionContext != null)
 		{
 			Empire empire = initiator.GetEmpire();
-			DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-			Game.AssertNotNull(agency);
+			DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+			Game.AssertNotNull(departmentOfTheTreasury);
 			List<CheckedCost> list = new List<CheckedCost>();
 			for (int i = 0; i < this.Costs.Length; i++)
 			{
@@ -215,7 +215,7 @@ public class ReclaimMothershipFleetActionDefinition : FleetActionDefinition
 				CheckedCost checkedCost = list[k];
 				// A negative amount asks whether that much can be taken from the stock.
 				float amount = -checkedCost.Value;
-				if (!agency.IsTransferOfResourcePossible(checkedCost.Location, checkedCost.ResourceName, ref amount))
+				if (!departmentOfTheTreasury.IsTransferOfResourcePossible(checkedCost.Location, checkedCost.ResourceName, ref amount))
 				{
 					// The failure carries the whole cost list, not only the unaffordable entry.
 					FailureInfo.Add(FailureFlags.CannotAffordRetrofit, CheckedCost.ToICostArray(list), costResolutionContext, failureInfos);
