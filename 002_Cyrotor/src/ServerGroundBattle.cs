@@ -194,10 +194,10 @@ public class ServerGroundBattle : ISerializable, IDisposable
 		if (gameEntityRepositoryService.TryGetValue<Empire>(this.AttackerDisplayedEmpireGUID, out attackerDisplayedEmpire))
 		{
 			this.AttackerDisplayedEmpire = attackerDisplayedEmpire;
-			DepartmentOfForeignAffairs agency = this.AttackerDisplayedEmpire.GetAgency<DepartmentOfForeignAffairs>();
-			if (agency != null)
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = this.AttackerDisplayedEmpire.GetAgency<DepartmentOfForeignAffairs>();
+			if (departmentOfForeignAffairs != null)
 			{
-				agency.DiplomaticRelationStateChange += new EventHandler<DiplomaticRelationStateChangeEventArgs>(this.DepartmentOfForeignAffairs_DiplomaticRelationStateChange);
+				departmentOfForeignAffairs.DiplomaticRelationStateChange += new EventHandler<DiplomaticRelationStateChangeEventArgs>(this.DepartmentOfForeignAffairs_DiplomaticRelationStateChange);
 			}
 		}
 		if (this.finiteStateMachine == null)
@@ -310,8 +310,8 @@ public class ServerGroundBattle : ISerializable, IDisposable
 		colonizedStarSystem.Refresh(false);
 		// Any positive surrender property makes the defender surrender.
 		this.BattleReport.DefenderSurrendered = (colonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.GroundBattleDefenderSurrender) > 0f);
-		DepartmentOfTheInterior agency = this.AttackerDisplayedEmpire.GetAgency<DepartmentOfTheInterior>();
-		Dictionary<StaticString, Population>.Enumerator enumerator = agency.PopulationsByAffinity.GetEnumerator();
+		DepartmentOfTheInterior departmentOfTheInterior = this.AttackerDisplayedEmpire.GetAgency<DepartmentOfTheInterior>();
+		Dictionary<StaticString, Population>.Enumerator enumerator = departmentOfTheInterior.PopulationsByAffinity.GetEnumerator();
 		while (enumerator.MoveNext())
 		{
 			KeyValuePair<StaticString, Population> populationByAffinity = enumerator.Current;
@@ -1134,10 +1134,10 @@ public class ServerGroundBattle : ISerializable, IDisposable
 				}
 				if (this.AttackerDisplayedEmpire != null)
 				{
-					DepartmentOfForeignAffairs agency = this.AttackerDisplayedEmpire.GetAgency<DepartmentOfForeignAffairs>();
-					if (agency != null)
+					DepartmentOfForeignAffairs departmentOfForeignAffairs = this.AttackerDisplayedEmpire.GetAgency<DepartmentOfForeignAffairs>();
+					if (departmentOfForeignAffairs != null)
 					{
-						agency.DiplomaticRelationStateChange -= new EventHandler<DiplomaticRelationStateChangeEventArgs>(this.DepartmentOfForeignAffairs_DiplomaticRelationStateChange);
+						departmentOfForeignAffairs.DiplomaticRelationStateChange -= new EventHandler<DiplomaticRelationStateChangeEventArgs>(this.DepartmentOfForeignAffairs_DiplomaticRelationStateChange);
 					}
 				}
 				this.AttackerEmpire = null;
@@ -1216,9 +1216,9 @@ public class ServerGroundBattle : ISerializable, IDisposable
 	{
 		if (this.AttackerDisplayedEmpire != null && this.DefenderEmpire != null)
 		{
-			DepartmentOfForeignAffairs agency = this.AttackerDisplayedEmpire.GetAgency<DepartmentOfForeignAffairs>();
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = this.AttackerDisplayedEmpire.GetAgency<DepartmentOfForeignAffairs>();
 			ColonizedStarSystem colonizedStarSystem = this.TryRetrieveDefenderSystem();
-			if (agency != null && colonizedStarSystem != null && !agency.CanAttack(colonizedStarSystem, null, null))
+			if (departmentOfForeignAffairs != null && colonizedStarSystem != null && !departmentOfForeignAffairs.CanAttack(colonizedStarSystem, null, null))
 			{
 				this.Finish(GroundBattleState.Aborted_DiplomaticRelationChange);
 			}
