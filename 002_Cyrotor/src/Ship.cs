@@ -724,9 +724,9 @@ public class Ship : SimulationObjectWrapper, ICostResolutionContext, IRankHolder
         // skipped.
         if (this.Empire != null && this.CheckForManpowerPropertyChange())
         {
-            DepartmentOfDefense agency = this.Empire.GetAgency<DepartmentOfDefense>();
-            Game.AssertNotNull(agency);
-            agency.ManpowerRefillDirty = true;
+            DepartmentOfDefense departmentOfDefense = this.Empire.GetAgency<DepartmentOfDefense>();
+            Game.AssertNotNull(departmentOfDefense);
+            departmentOfDefense.ManpowerRefillDirty = true;
         }
     }
 
@@ -828,10 +828,10 @@ public class Ship : SimulationObjectWrapper, ICostResolutionContext, IRankHolder
             Fleet fleet = this.Garrison as Fleet;
             if (fleet != null && fleet.Position.IsInOrbit)
             {
-                DepartmentOfTheInterior agency = fleet.Empire.GetAgency<DepartmentOfTheInterior>();
-                Game.AssertNotNull(agency);
+                DepartmentOfTheInterior departmentOfTheInterior = fleet.Empire.GetAgency<DepartmentOfTheInterior>();
+                Game.AssertNotNull(departmentOfTheInterior);
 
-                ColonizedStarSystem starSystem = agency.GetStarSystem(fleet.NodePosition, false);
+                ColonizedStarSystem starSystem = departmentOfTheInterior.GetStarSystem(fleet.NodePosition, false);
                 if (starSystem != null)
                 {
                     flatHealthRegeneration += starSystem.DockedFleetsFlatHealthRegeneration;
@@ -851,10 +851,10 @@ public class Ship : SimulationObjectWrapper, ICostResolutionContext, IRankHolder
             Fleet fleet = this.Garrison as Fleet;
             if (fleet != null && fleet.Position.IsInOrbit)
             {
-                DepartmentOfTheInterior agency = fleet.Empire.GetAgency<DepartmentOfTheInterior>();
-                Game.AssertNotNull(agency);
+                DepartmentOfTheInterior departmentOfTheInterior = fleet.Empire.GetAgency<DepartmentOfTheInterior>();
+                Game.AssertNotNull(departmentOfTheInterior);
 
-                ColonizedStarSystem starSystem = agency.GetStarSystem(fleet.NodePosition, false);
+                ColonizedStarSystem starSystem = departmentOfTheInterior.GetStarSystem(fleet.NodePosition, false);
                 if (starSystem != null)
                 {
                     healthRegeneratioRatio += starSystem.DockedFleetsHealthRegenerationRatio;
