@@ -275,9 +275,9 @@ public class Spaceport : SimulationObjectWrapper, ICappedPopulationOwner<Populat
             population.Dispose();
         }
 
-        DepartmentOfTheInterior agency = StarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
+        DepartmentOfTheInterior empireInterior = StarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
         // The planet side receives the opposite of what the spaceport gained.
-        agency.TransferPopulationOnStarSystem(StarSystem, affinity, -populationToTransferCount, planet, false);
+        empireInterior.TransferPopulationOnStarSystem(StarSystem, affinity, -populationToTransferCount, planet, false);
         if (OnPopulationChanged != null)
         {
             OnPopulationChanged();
