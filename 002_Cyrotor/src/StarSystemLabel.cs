@@ -350,11 +350,11 @@ public class StarSystemLabel : GuiPanel
 				}
 				if (this.privateMainColonizedStarSystem.Empire is MinorEmpire)
 				{
-					DepartmentOfTheInterior agency = this.privateMainColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
-					if (agency != null)
+					DepartmentOfTheInterior departmentOfTheInterior = this.privateMainColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
+					if (departmentOfTheInterior != null)
 					{
-						agency.OnPopulationCountChanged -= this.DepartmentOfTheInterior_OnPopulationCountChanged;
-						agency.ColonizedStarSystemCollectionChange -= this.DepartmentOfTheInterior_ColonizedStarSystemCollectionChange;
+						departmentOfTheInterior.OnPopulationCountChanged -= this.DepartmentOfTheInterior_OnPopulationCountChanged;
+						departmentOfTheInterior.ColonizedStarSystemCollectionChange -= this.DepartmentOfTheInterior_ColonizedStarSystemCollectionChange;
 					}
 				}
 				this.privateMainColonizedStarSystem.OnInfluenceConversionChanged -= this.ColonizedStarSystem_OnInfluenceConversionChanged;
@@ -1068,10 +1068,10 @@ public class StarSystemLabel : GuiPanel
 						float influenceConversionProgress = this.MainColonizedStarSystem.GetInfluenceConversionProgress(this.MainColonizedStarSystem.SystemWhichInfluences.Empire);
 						float influenceConversionGain = DepartmentOfTheInterior.GetInfluenceConversionGain(this.MainColonizedStarSystem, this.MainColonizedStarSystem.SystemWhichInfluences.Empire);
 						bool isUnfallen = this.MainColonizedStarSystem.SystemWhichInfluences.Empire.Faction.Affinity.Name == FactionTrait.AffinityGameplayUnfallen;
-						DepartmentOfTheTreasury agency = this.MainColonizedStarSystem.SystemWhichInfluences.Empire.GetAgency<DepartmentOfTheTreasury>();
+						DepartmentOfTheTreasury departmentOfTheTreasury = this.MainColonizedStarSystem.SystemWhichInfluences.Empire.GetAgency<DepartmentOfTheTreasury>();
 						this.failureInfos.Clear();
 						float buyoutCost;
-						bool enable = agency.CanBuyout(this.MainColonizedStarSystem, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out buyoutCost, this.failureInfos);
+						bool enable = departmentOfTheTreasury.CanBuyout(this.MainColonizedStarSystem, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out buyoutCost, this.failureInfos);
 						this.PacificConversionButton.AgeTransform.AgeTooltip.Content = Gui.Localize(isUnfallen ? "%StarSystemLabelPacificConversionUnfallenDescription" : "%StarSystemLabelPacificConversionDescription", new object[]
 						{
 							influenceConversionProgress.ToString(0, true, false),
@@ -1421,10 +1421,10 @@ public class StarSystemLabel : GuiPanel
 			this.MinorRelationQuestStartedGroup.Visible = false;
 			if (this.MainColonizedStarSystem.Empire is MinorEmpire)
 			{
-				DepartmentOfDevelopment agency = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfDevelopment>();
-				for (int i = 0; i < agency.ActiveTemporaryEffects.Count; i++)
+				DepartmentOfDevelopment departmentOfDevelopment = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfDevelopment>();
+				for (int i = 0; i < departmentOfDevelopment.ActiveTemporaryEffects.Count; i++)
 				{
-					TemporaryEffect temporaryEffect = agency.ActiveTemporaryEffects[i];
+					TemporaryEffect temporaryEffect = departmentOfDevelopment.ActiveTemporaryEffects[i];
 					if (temporaryEffect.Definition.Name == MinorFactionDiplomacyModalWindow.MinorRelationWithMajorPraise)
 					{
 						this.MinorRelationPraiseGroup.Visible = true;
@@ -1776,11 +1776,11 @@ public class StarSystemLabel : GuiPanel
 			}
 			if (this.MainColonizedStarSystem != null)
 			{
-				DepartmentOfCommerce agency = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfCommerce>();
-				if (agency != null)
+				DepartmentOfCommerce departmentOfCommerce = this.MainColonizedStarSystem.Empire.GetAgency<DepartmentOfCommerce>();
+				if (departmentOfCommerce != null)
 				{
-					TradingCompany tradingCompanyAtNodePosition = agency.GetTradingCompanyAtNodePosition(this.GameNode.NodePosition);
-					TradingCompanyStructure tradingCompanySubsidiaryAtNodePosition = agency.GetTradingCompanySubsidiaryAtNodePosition(this.GameNode.NodePosition);
+					TradingCompany tradingCompanyAtNodePosition = departmentOfCommerce.GetTradingCompanyAtNodePosition(this.GameNode.NodePosition);
+					TradingCompanyStructure tradingCompanySubsidiaryAtNodePosition = departmentOfCommerce.GetTradingCompanySubsidiaryAtNodePosition(this.GameNode.NodePosition);
 					// A headquarters takes the icon over a subsidiary on the same node.
 					if (tradingCompanyAtNodePosition != null)
 					{
@@ -1951,11 +1951,11 @@ public class StarSystemLabel : GuiPanel
 				this.DiplomacyButton.Visible = true;
 				this.DiplomacyFactionIcon.Image = guiFaction.GetImage(Gui.ImageSize.Medium);
 				this.DiplomacyFactionIcon.TintColor = minorEmpire.Color;
-				DepartmentOfForeignAffairs agency = minorEmpire.GetAgency<DepartmentOfForeignAffairs>();
-				Game.AssertNotNull(agency);
-				float relationPoints = agency.GetMinorRelationPoints(Gui.PlayerEmpire as MajorEmpire);
-				float relationTrend = agency.GetMinorRelationTrend(Gui.PlayerEmpire as MajorEmpire);
-				MinorDiplomaticRelation minorDiplomaticRelation = agency.GetDiplomaticRelation(Gui.PlayerEmpire as MajorEmpire) as MinorDiplomaticRelation;
+				DepartmentOfForeignAffairs departmentOfForeignAffairs = minorEmpire.GetAgency<DepartmentOfForeignAffairs>();
+				Game.AssertNotNull(departmentOfForeignAffairs);
+				float relationPoints = departmentOfForeignAffairs.GetMinorRelationPoints(Gui.PlayerEmpire as MajorEmpire);
+				float relationTrend = departmentOfForeignAffairs.GetMinorRelationTrend(Gui.PlayerEmpire as MajorEmpire);
+				MinorDiplomaticRelation minorDiplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(Gui.PlayerEmpire as MajorEmpire) as MinorDiplomaticRelation;
 				if (minorDiplomaticRelation.State.Name == DiplomaticRelationState.Names.Minor.Unknown)
 				{
 					this.MinorRelationGauge.AgeTransform.Visible = false;
@@ -2364,11 +2364,11 @@ public class StarSystemLabel : GuiPanel
 	{
 		if (this.MainColonizedStarSystem != null && this.MainColonizedStarSystem.IsBeingConverted)
 		{
-			DepartmentOfTheTreasury agency = this.MainColonizedStarSystem.SystemWhichInfluences.Empire.GetAgency<DepartmentOfTheTreasury>();
+			DepartmentOfTheTreasury departmentOfTheTreasury = this.MainColonizedStarSystem.SystemWhichInfluences.Empire.GetAgency<DepartmentOfTheTreasury>();
 			float buyoutCost = 0f;
 			// The confirmation opens only when the buyout is possible right now, and the cost is
 			// rounded up for display.
-			if (agency != null && agency.CanBuyout(this.MainColonizedStarSystem, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out buyoutCost, null))
+			if (departmentOfTheTreasury != null && departmentOfTheTreasury.CanBuyout(this.MainColonizedStarSystem, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out buyoutCost, null))
 			{
 				Gui.GuiService.ShowMessage(Gui.Localize("%StarSystemBuyoutConfirmation", new object[]
 				{
