@@ -186,12 +186,12 @@ public class StarSystemManagementScanViewWindow : GuiLayeredScanViewWindow
 		if (this.CanPerformTransition())
 		{
 			Empire empire = this.inspectedSystem.Empire;
-			DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-			if (agency == null)
+			DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+			if (departmentOfTheInterior == null)
 			{
 				return;
 			}
-			var colonizedStarSystems = agency.ColonizedStarSystems;
+			var colonizedStarSystems = departmentOfTheInterior.ColonizedStarSystems;
 			int index = colonizedStarSystems.IndexOf(this.inspectedSystem);
 			// Wraps from the last colonized system back to the first.
 			int nextIndex = (index + 1) % colonizedStarSystems.Count;
