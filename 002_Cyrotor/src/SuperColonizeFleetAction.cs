@@ -69,13 +69,13 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 			// when the definition has no temporary effect.
 			temporaryEffectDuration = (int)Math.Floor(Fleet.Empire.GetPropertyValue(colonizationTemporaryEffect.DurationProperty));
 		}
-		DepartmentOfTheInterior agency = Fleet.Empire.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency);
+		DepartmentOfTheInterior departmentOfTheInterior = Fleet.Empire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
 		DepartmentOfDefense departmentOfDefense = Fleet.Empire.GetAgency<DepartmentOfDefense>();
 		Game.AssertNotNull(departmentOfDefense);
 		// An empire without a home system settles this one as its home. Otherwise it becomes a
 		// regular colony.
-		if (agency.HomeSystemNode == null)
+		if (departmentOfTheInterior.HomeSystemNode == null)
 		{
 			if (!ColonizeHome(planet, temporaryEffectDuration))
 			{
@@ -145,16 +145,16 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 		StarSystemNode starSystemNode = planet.StarSystemNode;
 		starSystemNode.SimulationObject.AddDescriptor(majorHomeSystemDescriptor);
 		starSystemNode.SimulationObject.AddDescriptor(homeSystemDescriptor);
-		DepartmentOfTheInterior agency = Fleet.Empire.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency);
-		if (!agency.ColonizeHome(planet, ColonizedStarSystemGUID, ColonizedPlanetGUID, HangarGUID, ColonizationContext.ManualHome))
+		DepartmentOfTheInterior departmentOfTheInterior = Fleet.Empire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
+		if (!departmentOfTheInterior.ColonizeHome(planet, ColonizedStarSystemGUID, ColonizedPlanetGUID, HangarGUID, ColonizationContext.ManualHome))
 		{
 			return false;
 		}
-		Game.AssertNotNull(agency.HomeSystem);
-		StartTemporaryEffect(agency.HomeSystem, temporaryEffectDuration);
+		Game.AssertNotNull(departmentOfTheInterior.HomeSystem);
+		StartTemporaryEffect(departmentOfTheInterior.HomeSystem, temporaryEffectDuration);
 		IEventService service = Services.GetService<IEventService>();
-		service.Notify(new EventColonyEstablished(Fleet.Empire, agency.HomeSystem));
+		service.Notify(new EventColonyEstablished(Fleet.Empire, departmentOfTheInterior.HomeSystem));
 		DepartmentOfDefense departmentOfDefense = Fleet.Empire.GetAgency<DepartmentOfDefense>();
 		Game.AssertNotNull(departmentOfDefense);
 		// Manpower-empty events stay blocked until the unblocking order posted below is processed.
@@ -169,18 +169,18 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 
 	private bool Colonize(Planet planet, int temporaryEffectDuration)
 	{
-		DepartmentOfTheInterior agency = Fleet.Empire.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency);
+		DepartmentOfTheInterior departmentOfTheInterior = Fleet.Empire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
 		// The colony starts with one population unit of the faction's major affinity.
 		TransitingPopulation[] transitingPopulations = new TransitingPopulation[1]
 		{
 			new TransitingPopulation(Fleet.Empire.Faction.MajorPopulationAffinity.Affinity, 1, false)
 		};
-		if (!agency.ColonizePlanetAndStarSystem(planet, ColonizedStarSystemGUID, ColonizedPlanetGUID, HangarGUID, transitingPopulations, StarSystemState.Colony, null, ColonizationContext.ColonizationByFleet, false))
+		if (!departmentOfTheInterior.ColonizePlanetAndStarSystem(planet, ColonizedStarSystemGUID, ColonizedPlanetGUID, HangarGUID, transitingPopulations, StarSystemState.Colony, null, ColonizationContext.ColonizationByFleet, false))
 		{
 			return false;
 		}
-		ColonizedStarSystem starSystem = agency.GetStarSystem(planet.StarSystemNode.NodePosition, false);
+		ColonizedStarSystem starSystem = departmentOfTheInterior.GetStarSystem(planet.StarSystemNode.NodePosition, false);
 		Game.AssertNotNull(starSystem);
 		starSystem.SetFullOwnership();
 		StartTemporaryEffect(starSystem, temporaryEffectDuration);
@@ -199,8 +199,8 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 		SuperColonizeFleetActionDefinition.ColonizationTemporaryEffectReference colonizationTemporaryEffect = superColonizeFleetActionDefinition.ColonizationTemporaryEffect;
 		if (colonizationTemporaryEffect != null)
 		{
-			DepartmentOfDevelopment agency = Fleet.Empire.GetAgency<DepartmentOfDevelopment>();
-			Game.AssertNotNull(agency);
+			DepartmentOfDevelopment departmentOfDevelopment = Fleet.Empire.GetAgency<DepartmentOfDevelopment>();
+			Game.AssertNotNull(departmentOfDevelopment);
 			float propertyValue = Fleet.Empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
 			IDatabase<TemporaryEffectDefinition> database = Databases.GetDatabase<TemporaryEffectDefinition>(false);
 			Game.AssertNotNull(database);
@@ -216,7 +216,7 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 			{
 				temporaryEffect.OverrideRemainingTurns(temporaryEffectDuration);
 			}
-			agency.StartTemporaryEffect(temporaryEffect);
+			departmentOfDevelopment.StartTemporaryEffect(temporaryEffect);
 		}
 	}
 }
