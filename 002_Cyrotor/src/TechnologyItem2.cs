@@ -27,8 +27,8 @@ public class TechnologyItem2 : GuiBehaviour
 
 		public OmniscienceInfo(Empire empire, TechnologyDefinition technologyDefinition)
 		{
-			DepartmentOfScience agency = empire.GetAgency<DepartmentOfScience>();
-			Game.AssertNotNull(agency);
+			DepartmentOfScience departmentOfScience = empire.GetAgency<DepartmentOfScience>();
+			Game.AssertNotNull(departmentOfScience);
 			if (technologyDefinition.Tags.Contains(ConstructibleTags.TagNoOmniscience))
 			{
 				Description = "%PanelFeatureOmniscienceBonusDisabledDescription";
@@ -38,13 +38,13 @@ public class TechnologyItem2 : GuiBehaviour
 			// This count feeds every localized message below, including those for the researched
 			// and no-bonus cases.
 			int empiresTechnologyUnlocks = global::DepartmentOfScience.GetEmpiresTechnologyUnlocks(technologyDefinition.Name);
-			if (agency.GetTechnologyState(technologyDefinition) == ScienceConstructibleElement.State.Researched)
+			if (departmentOfScience.GetTechnologyState(technologyDefinition) == ScienceConstructibleElement.State.Researched)
 			{
 				Description = Gui.Localize("%PanelFeatureOmniscienceBonusShortDescription", empiresTechnologyUnlocks, Gui.Game.MajorEmpiresCount);
 				Descriptor = null;
 				return;
 			}
-			SimulationDescriptor omniscienceDescriptor = agency.GetOmniscienceDescriptor(technologyDefinition);
+			SimulationDescriptor omniscienceDescriptor = departmentOfScience.GetOmniscienceDescriptor(technologyDefinition);
 			if (omniscienceDescriptor == null)
 			{
 				Description = Gui.Localize("%PanelFeatureOmniscienceBonusNoneDescription", empiresTechnologyUnlocks, Gui.Game.MajorEmpiresCount);
