@@ -39,9 +39,9 @@ public class TemporaryEffectRelation : TemporaryEffect
     if (minorEmpire != null && minorEmpire.OwnershipType == MinorEmpireOwnershipType.Integration)
       return false;
     MajorEmpire majorEmpire = game.Empires[this.majorEmpireIndex] as MajorEmpire;
-    DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
+    DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
     // The context is set before calling the base, so the base's GUID lookup is skipped.
-    this.Context = agency.GetMinorRelationSimulationWrapper(majorEmpire);
+    this.Context = departmentOfForeignAffairs.GetMinorRelationSimulationWrapper(majorEmpire);
     if (!base.OnLoadGame(game, empire))
       return false;
     // Unlike the base, an empty target set counts as a failed load and is logged.
