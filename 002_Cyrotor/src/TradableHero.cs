@@ -49,14 +49,14 @@ public class TradableHero : Tradable
 
 	public override bool TryAllocateTo(Empire empire, int quantity, GameEntityGUID generatedGUID, NodePosition contextPosition)
 	{
-		DepartmentOfEducation agency;
-		if ((agency = empire.GetAgency<DepartmentOfEducation>()) != null)
+		DepartmentOfEducation departmentOfEducation;
+		if ((departmentOfEducation = empire.GetAgency<DepartmentOfEducation>()) != null)
 		{
 			// Hero and ship are detached from the listing before the hero is handed to the buying
 			// empire's education agency.
 			base.RemoveChild(this.Hero);
 			base.RemoveChild(this.Hero.Ship);
-			agency.RecruitHero(this.Hero, -1);
+			departmentOfEducation.RecruitHero(this.Hero, -1);
 			IEventService service = Services.GetService<IEventService>();
 			service.Notify(new EventHeroRecruited(empire, this.Hero, false));
 			this.Hero = null;
