@@ -53,8 +53,8 @@ public class TradableShip : Tradable
 
 	public override bool TryAllocateTo(Empire empire, int quantity, GameEntityGUID generatedGUID, NodePosition contextPosition)
 	{
-		DepartmentOfDefense agency;
-		if ((agency = empire.GetAgency<DepartmentOfDefense>()) != null)
+		DepartmentOfDefense departmentOfDefense;
+		if ((departmentOfDefense = empire.GetAgency<DepartmentOfDefense>()) != null)
 		{
 			// Order: detach from the listing, register with the entity repository, then place the
 			// ship in a new fleet created with generatedGUID at contextPosition.
@@ -62,7 +62,7 @@ public class TradableShip : Tradable
 			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
 			Game.AssertNotNull(service);
 			service.Register(this.Ship);
-			Fleet fleet = agency.CreateFleet(generatedGUID, contextPosition, false, null);
+			Fleet fleet = departmentOfDefense.CreateFleet(generatedGUID, contextPosition, false, null);
 			fleet.AddShip(this.Ship, false);
 			// Bought ships get the mercenary descriptor once; a ship already tagged is left as is.
 			if (!this.Ship.GetTags().Contains(TradableShip.MercenaryShipTag))
