@@ -260,8 +260,8 @@ public class TradeCompaniesPanel : GuiPanel
         // always the inspected one.
         if (!InspectedEmpire.CanHaveTradingCompanies && GodGalaxyCursor.IsGuiInGodMode())
         {
-            DepartmentOfScience agency = Gui.PlayerEmpire.GetAgency<DepartmentOfScience>();
-            agency.UnlockTechnology((string)technologyName, false, false, false, false, true, false);
+            DepartmentOfScience departmentOfScience = Gui.PlayerEmpire.GetAgency<DepartmentOfScience>();
+            departmentOfScience.UnlockTechnology((string)technologyName, false, false, false, false, true, false);
             this.Dirty = true;
         }
     }
