@@ -99,9 +99,9 @@ public class TransferResourcesPirateDiplomaticActionDefinition : PirateDiplomati
 		{
 			this.interpreterContext.Register("Empire", empire.SimulationObject);
 			this.interpreterContext.Register("PirateEmpire", pirateEmpire.SimulationObject);
-			DepartmentOfForeignAffairs agency = pirateEmpire.GetAgency<DepartmentOfForeignAffairs>();
-			Game.AssertNotNull(agency);
-			Cyrotor.Unity.Simulation.SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(empire.Index);
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = pirateEmpire.GetAgency<DepartmentOfForeignAffairs>();
+			Game.AssertNotNull(departmentOfForeignAffairs);
+			Cyrotor.Unity.Simulation.SimulationObjectWrapper diplomaticEmpireSimulationObject = departmentOfForeignAffairs.GetDiplomaticEmpireSimulationObject(empire.Index);
 			Game.AssertNotNull(diplomaticEmpireSimulationObject);
 			this.interpreterContext.Register("Relation", diplomaticEmpireSimulationObject.SimulationObject);
 			try
