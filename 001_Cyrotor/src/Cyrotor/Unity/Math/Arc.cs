@@ -129,12 +129,12 @@ namespace Cyrotor.Unity.Math
 		/// <returns>True if the point is contained in this arc.</returns>
 		public bool Contains(Vector2 point)
 		{
-			Vector2 vector = point - Center;
-			if (vector.sqrMagnitude > squareRadius)
+			Vector2 offset = point - Center;
+			if (offset.sqrMagnitude > squareRadius)
 			{
 				return false;
 			}
-			float positiveAngle = Helper.GetPositiveAngle(Mathf.Atan2(vector.y, vector.x));
+			float positiveAngle = Helper.GetPositiveAngle(Mathf.Atan2(offset.y, offset.x));
 			if (StartAngleInRad > EndAngleInRad)
 			{
 				return positiveAngle >= StartAngleInRad || positiveAngle <= EndAngleInRad;
