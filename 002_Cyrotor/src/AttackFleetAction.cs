@@ -349,8 +349,8 @@ public class AttackFleetAction : FleetAction
 		{
 			// Attacking clears any remaining TurnsBeforeAttackIsAllowed on the attacked empire's
 			// diplomatic view of the attacker, and both empires are told.
-			float propertyValue = diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeAttackIsAllowed);
-			if (propertyValue > 0f)
+			float turnsBeforeAttackIsAllowed = diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeAttackIsAllowed);
+			if (turnsBeforeAttackIsAllowed > 0f)
 			{
 				diplomaticEmpireSimulationObject.SetPropertyBaseValue(SimulationProperties.Diplomacy.TurnsBeforeAttackIsAllowed, 0f);
 				this.AttackedEmpire.Refresh(false);
