@@ -379,8 +379,8 @@ public abstract class BattleSimulationEntity : SimulationObjectWrapper, IBattleS
     {
         // The old value is read before the base value is written. For example, old 10 and new 25
         // give valueUpdate 15.
-        float propertyValue = GetPropertyValue(propertyName);
-        float valueUpdate = value - propertyValue;
+        float oldValue = GetPropertyValue(propertyName);
+        float valueUpdate = value - oldValue;
         SetPropertyBaseValue(propertyName, value);
         // Refresh runs before reporting, so UpdateStatus sees the recomputed values. Unlike
         // SetStatus, instructionsContainer must not be null here.
