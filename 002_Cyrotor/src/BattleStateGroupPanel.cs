@@ -261,9 +261,9 @@ public class BattleStateGroupPanel : GuiPanel
 
 	private void RefreshMoralBonus()
 	{
-		float propertyValue = EncounterGroup.GetPropertyValue(SimulationProperties.EncounterGroup.MoraleBonus);
+		float moraleBonus = EncounterGroup.GetPropertyValue(SimulationProperties.EncounterGroup.MoraleBonus);
 		// An unchanged value does not restart the show animation.
-		if (previousMoralBonus == propertyValue)
+		if (previousMoralBonus == moraleBonus)
 		{
 			return;
 		}
@@ -273,16 +273,16 @@ public class BattleStateGroupPanel : GuiPanel
 		{
 			return;
 		}
-		previousMoralBonus = propertyValue;
-		if (propertyValue > 0f)
+		previousMoralBonus = moraleBonus;
+		if (moraleBonus > 0f)
 		{
 			MoraleBonusLabel.Text = "[happiness]";
 			// A bonus of exactly 1 shows only the icon. Any other positive value adds an "x"
 			// multiplier line.
-			if (propertyValue != 1f)
+			if (moraleBonus != 1f)
 			{
 				AgePrimitiveLabel moraleBonusLabel = MoraleBonusLabel;
-				moraleBonusLabel.Text = moraleBonusLabel.Text + "\nx" + propertyValue.ToString(1, false, false);
+				moraleBonusLabel.Text = moraleBonusLabel.Text + "\nx" + moraleBonus.ToString(1, false, false);
 			}
 			// Hiding instantly before Show restarts the show animation on each change.
 			MoraleBonusPanel.Hide(true);
