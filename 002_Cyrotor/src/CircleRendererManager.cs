@@ -559,16 +559,16 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
         float angleStep = 6.28318548f / segmentCount;
         float sinStep = (float)Math.Sin((double)angleStep);
         float cosStep = (float)Math.Cos((double)angleStep);
-        Vector3 vector = new Vector3(1f, 0f, 0f);
+        Vector3 point = new Vector3(1f, 0f, 0f);
         for (int i = 0; i <= segmentCount; i++)
         {
             // Each point is the previous one rotated by the fixed step, so sin and cos are
             // computed only once.
-            Vector3 nextVector = new Vector3(vector.x * cosStep - vector.z * sinStep, 0f, vector.z * cosStep + vector.x * sinStep);
+            Vector3 nextPoint = new Vector3(point.x * cosStep - point.z * sinStep, 0f, point.z * cosStep + point.x * sinStep);
             // Both vertices of a pair sit on the unit circle in the XZ plane. Only u (1 or 0)
             // tells the shader which edge of the ring a vertex belongs to.
-            vertices[i * 2] = vector;
-            vertices[i * 2 + 1] = vector;
+            vertices[i * 2] = point;
+            vertices[i * 2 + 1] = point;
             float vCoordinate = i / (float)segmentCount;
             uvs[i * 2] = new Vector2(1f, vCoordinate);
             uvs[i * 2 + 1] = new Vector2(0f, vCoordinate);
@@ -583,7 +583,7 @@ public class CircleRendererManager : GalaxyViewTechniqueAncillary, ICircleRender
                 indices[i * 6 + 4] = (i * 2 + 2) % vertexCount;
                 indices[i * 6 + 5] = (i * 2 + 3) % vertexCount;
             }
-            vector = nextVector;
+            point = nextPoint;
         }
         circleMesh.name = "CircleMesh";
         circleMesh.vertices = vertices;
