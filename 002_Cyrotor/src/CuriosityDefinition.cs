@@ -161,8 +161,8 @@ public class CuriosityDefinition : DatatableElement, ICategoryProvider, IScorePr
 		}
 		// Raised by one on every call, even when no effect yields info. Two empires discovering
 		// the same curiosity each count it.
-		float propertyValue = empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.CuriositiesDiscovered);
-		empire.SetPropertyBaseValue(SimulationProperties.Empire.CuriositiesDiscovered, propertyValue + 1f);
+		float curiositiesDiscovered = empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.CuriositiesDiscovered);
+		empire.SetPropertyBaseValue(SimulationProperties.Empire.CuriositiesDiscovered, curiositiesDiscovered + 1f);
 		empire.Refresh(false);
 		return list;
 	}
