@@ -95,7 +95,7 @@ public class DebugUIWindow_Politics : DebugUIWindow_Draggable
 	{
 		// Each politics is tracked by a property named after it with the "UnlockScore" suffix.
 		StaticString unlockProperty = politicsDefinition.Name + "UnlockScore";
-		float propertyValue = this.Senate.GetPropertyValue(unlockProperty);
+		float currentUnlockScore = this.Senate.GetPropertyValue(unlockProperty);
 		// The threshold is computed from how many politics are already available, so it changes
 		// after each unlock.
 		float val = Senate.ComputePoliticsUnlockThreshold(this.Senate.AvailablePolitics.Count);
@@ -107,7 +107,7 @@ public class DebugUIWindow_Politics : DebugUIWindow_Draggable
 		if (!this.Senate.AvailablePolitics.Contains(politicsDefinition))
 		{
 			GUILayout.FlexibleSpace();
-			GUILayout.Label(string.Format("{0}/{1}", propertyValue, val), new GUILayoutOption[]
+			GUILayout.Label(string.Format("{0}/{1}", currentUnlockScore, val), new GUILayoutOption[]
 			{
 				GUILayout.Width(100f)
 			});
@@ -152,7 +152,7 @@ public class DebugUIWindow_Politics : DebugUIWindow_Draggable
 			// The progress ratio is clamped to [0,1]. Red fades out over the upper half and green
 			// fills in over the lower half. For example, 0.25 gives (1, 0.5), 0.5 gives yellow and
 			// 0.75 gives (0.5, 1).
-			float progressRatio = Mathf.Clamp01(propertyValue / val);
+			float progressRatio = Mathf.Clamp01(currentUnlockScore / val);
 			Color backgroundColor = GUI.backgroundColor;
 			GUI.backgroundColor = new Color(Mathf.Clamp01(2f - progressRatio * 2f), Mathf.Clamp01(progressRatio * 2f), 0f, 1f);
 			GUILayout.Box(string.Empty, "ClearBox", new GUILayoutOption[]
