@@ -61,10 +61,10 @@ public class DiscoverySpaceShipController : MonoBehaviour
 	protected void InitArrivedStatus()
 	{
 		bool arrived = true;
-		IGalaxyModule[] componentsInChildren = base.GetComponentsInChildren<IGalaxyModule>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		IGalaxyModule[] galaxyModules = base.GetComponentsInChildren<IGalaxyModule>();
+		for (int i = 0; i < galaxyModules.Length; i++)
 		{
-			componentsInChildren[i].SetInitialStatus(arrived, GalaxyModuleStatusModifier.None);
+			galaxyModules[i].SetInitialStatus(arrived, GalaxyModuleStatusModifier.None);
 		}
 	}
 
@@ -136,10 +136,10 @@ public class DiscoverySpaceShipController : MonoBehaviour
 
 	private void ForceLoadModule()
 	{
-		IGalaxyModule[] componentsInChildren = base.GetComponentsInChildren<IGalaxyModule>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		IGalaxyModule[] galaxyModules = base.GetComponentsInChildren<IGalaxyModule>();
+		for (int i = 0; i < galaxyModules.Length; i++)
 		{
-			componentsInChildren[i].ForceLoadIFN();
+			galaxyModules[i].ForceLoadIFN();
 		}
 	}
 }
