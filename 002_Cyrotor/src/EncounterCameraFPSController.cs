@@ -203,8 +203,8 @@ public class EncounterCameraFPSController : EncounterFreeCameraController
 			{
 				// The offset is stored in the target's local space, so the camera keeps its
 				// relative pose as the target turns.
-				Vector3 vector = this.CameraPosition - target.Position;
-				this.TargetToFollowOffset = Quaternion.Inverse(target.Rotation) * vector;
+				Vector3 worldOffset = this.CameraPosition - target.Position;
+				this.TargetToFollowOffset = Quaternion.Inverse(target.Rotation) * worldOffset;
 			}
 		}
 	}
