@@ -408,14 +408,14 @@ public class ExternalViewRenderer : HxFxBehaviour, IExternalViewRendererService,
 			Diagnostics.LogWarning(Diagnostics.Flags.Graphics, "In {0} ExternalViewPrefab {1}, the top game object should ne be enabled.", base.name, externalViewPrefab);
 		}
 		externalViewGameObject.transform.parent = base.transform;
-		Camera[] componentsInChildren = externalViewGameObject.GetComponentsInChildren<Camera>(includeInactive: true);
-		if (componentsInChildren == null || componentsInChildren.Length == 0)
+		Camera[] cameras = externalViewGameObject.GetComponentsInChildren<Camera>(includeInactive: true);
+		if (cameras == null || cameras.Length == 0)
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Graphics, "In {0} externalViewPrefab {1}, should contains a camera objet in his hierarchy.", base.name, externalViewPrefab);
 		}
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		for (int i = 0; i < cameras.Length; i++)
 		{
-			CameraPreRenderHookHandler component = componentsInChildren[i].GetComponent<CameraPreRenderHookHandler>();
+			CameraPreRenderHookHandler component = cameras[i].GetComponent<CameraPreRenderHookHandler>();
 			if (!(component != null))
 			{
 				continue;
@@ -425,14 +425,14 @@ public class ExternalViewRenderer : HxFxBehaviour, IExternalViewRendererService,
 			switch ((RendererContextIndex)component.RendererContextIndex)
 			{
 			case RendererContextIndex.Battle:
-				mainCamera = componentsInChildren[i];
+				mainCamera = cameras[i];
 				mainAudioReceiver = mainCamera.GetComponentInChildren<AudioReceiver>();
 				break;
 			case RendererContextIndex.BattleBackground:
-				backgroundCamera = componentsInChildren[i];
+				backgroundCamera = cameras[i];
 				break;
 			case RendererContextIndex.ShipDesignReflection:
-				reflectionCamera = componentsInChildren[i];
+				reflectionCamera = cameras[i];
 				reflectionComponent = reflectionCamera.GetComponent<ShipDesignRendererReflection>();
 				break;
 			}
@@ -525,11 +525,11 @@ public class ExternalViewRenderer : HxFxBehaviour, IExternalViewRendererService,
 
 	private void UnloadGalaxyViewTechniqueAncillary()
 	{
-		GalaxyViewTechniqueAncillary[] componentsInChildren = GetComponentsInChildren<GalaxyViewTechniqueAncillary>();
-		int ancillaryCount = ((componentsInChildren != null) ? componentsInChildren.Length : 0);
+		GalaxyViewTechniqueAncillary[] galaxyViewTechniqueAncillaries = GetComponentsInChildren<GalaxyViewTechniqueAncillary>();
+		int ancillaryCount = ((galaxyViewTechniqueAncillaries != null) ? galaxyViewTechniqueAncillaries.Length : 0);
 		for (int i = 0; i < ancillaryCount; i++)
 		{
-			componentsInChildren[i].Unload();
+			galaxyViewTechniqueAncillaries[i].Unload();
 		}
 	}
 
