@@ -140,18 +140,18 @@ public class FidsiEnumerator : GuiBehaviour
 			AgeTransform child = this.FidsiGroup.Children[i];
 			child.Visible = true;
 			ValueDuplet component = child.GetComponent<ValueDuplet>();
-			float propertyValue = simulationObject.GetPropertyValue(this.fidsiProperties[i].Name);
+			float fidsiValue = simulationObject.GetPropertyValue(this.fidsiProperties[i].Name);
 			GuiValueField valueField = component.Value.GetComponent<GuiValueField>();
 			if (valueField != null)
 			{
 				// Only the first refresh after a load is passed static mode true; later refreshes
 				// pass false.
 				valueField.SetStaticMode(this.firstRefresh);
-				valueField.TargetValue = propertyValue;
+				valueField.TargetValue = fidsiValue;
 			}
 			else
 			{
-				component.Value.Text = Gui.FormatAmount(propertyValue, true, false, false);
+				component.Value.Text = Gui.FormatAmount(fidsiValue, true, false, false);
 			}
 			AgeTooltip tooltip = component.GetComponentInChildren<AgeTooltip>();
 			if (tooltip != null)
@@ -209,10 +209,10 @@ public class FidsiEnumerator : GuiBehaviour
 	/// </summary>
 	public void ReleaseTooltips()
 	{
-		ValueDuplet[] componentsInChildren = this.FidsiGroup.GetComponentsInChildren<ValueDuplet>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		ValueDuplet[] valueDuplets = this.FidsiGroup.GetComponentsInChildren<ValueDuplet>();
+		for (int i = 0; i < valueDuplets.Length; i++)
 		{
-			componentsInChildren[i].GetComponentInChildren<AgeTooltip>().ReleaseData();
+			valueDuplets[i].GetComponentInChildren<AgeTooltip>().ReleaseData();
 		}
 	}
 
