@@ -379,10 +379,10 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 				else
 				{
 					this.mothershipDockingSlot.Init (this.MothershipGalaxyFleet.Fleet.DisplayedEmpire, this.Dock as GameNode);
-					DashedMeshRenderer[] componentsInChildren = this.mothershipDockingSlot.GetComponentsInChildren<DashedMeshRenderer> (true);
-					for (int i = 0; i < componentsInChildren.Length; i++)
+					DashedMeshRenderer[] dashedMeshRenderers = this.mothershipDockingSlot.GetComponentsInChildren<DashedMeshRenderer> (true);
+					for (int i = 0; i < dashedMeshRenderers.Length; i++)
 					{
-						componentsInChildren [i].MaterialPropertyBlock.SetColor (DashedMeshRenderer.GlowColorMaterialPropertyId, this.mothershipDockingSlot.Empire.Color);
+						dashedMeshRenderers [i].MaterialPropertyBlock.SetColor (DashedMeshRenderer.GlowColorMaterialPropertyId, this.mothershipDockingSlot.Empire.Color);
 					}
 				}
 				this.mothershipDockingSlot.ClearFleet ();
@@ -458,10 +458,10 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 			GameObject gameObject = UnityEngine.Object.Instantiate (_prefab) as GameObject;
             View.AssertNotNull(gameObject);
             gameObject.name = _name;
-			DashedMeshRenderer[] componentsInChildren = gameObject.GetComponentsInChildren<DashedMeshRenderer> (true);
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			DashedMeshRenderer[] dashedMeshRenderers = gameObject.GetComponentsInChildren<DashedMeshRenderer> (true);
+			for (int i = 0; i < dashedMeshRenderers.Length; i++)
 			{
-				componentsInChildren [i].MaterialPropertyBlock.SetColor (DashedMeshRenderer.GlowColorMaterialPropertyId, _empire.Color);
+				dashedMeshRenderers [i].MaterialPropertyBlock.SetColor (DashedMeshRenderer.GlowColorMaterialPropertyId, _empire.Color);
 			}
 			DockingSlotCursorTarget component = gameObject.GetComponent<DockingSlotCursorTarget> ();
             View.AssertNotNull(component);
