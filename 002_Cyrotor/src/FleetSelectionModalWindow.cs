@@ -234,8 +234,8 @@ public class FleetSelectionModalWindow : GuiModalWindow
 	/// </summary>
 	private void RegisterHighlights()
 	{
-		GuiTableLine[] componentsInChildren = GuiTable.GetComponentsInChildren<GuiTableLine>();
-		foreach (GuiTableLine guiTableLine in componentsInChildren)
+		GuiTableLine[] guiTableLines = GuiTable.GetComponentsInChildren<GuiTableLine>();
+		foreach (GuiTableLine guiTableLine in guiTableLines)
 		{
 			GuiGarrison guiGarrison = guiTableLine.Data as GuiGarrison;
 			if (guiGarrison != null && !string.IsNullOrEmpty(guiGarrison.LocalizedName))
@@ -251,8 +251,8 @@ public class FleetSelectionModalWindow : GuiModalWindow
 
 	private void UnregisterHighlights()
 	{
-		GuiTableLine[] componentsInChildren = GuiTable.GetComponentsInChildren<GuiTableLine>();
-		foreach (GuiTableLine guiTableLine in componentsInChildren)
+		GuiTableLine[] guiTableLines = GuiTable.GetComponentsInChildren<GuiTableLine>();
+		foreach (GuiTableLine guiTableLine in guiTableLines)
 		{
 			if (!string.IsNullOrEmpty(guiTableLine.HighlightableElementName))
 			{
