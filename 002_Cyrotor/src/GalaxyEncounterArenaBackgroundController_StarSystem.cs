@@ -47,12 +47,12 @@ public class GalaxyEncounterArenaBackgroundController_StarSystem : GalaxyEncount
             if (starObject != null)
             {
                 sunAnchor.Attach(starObject);
-                SunRenderer[] componentsInChildren = starObject.GetComponentsInChildren<SunRenderer>(includeInactive: true);
-                if (componentsInChildren != null && componentsInChildren.Length > 0)
+                SunRenderer[] sunRenderers = starObject.GetComponentsInChildren<SunRenderer>(includeInactive: true);
+                if (sunRenderers != null && sunRenderers.Length > 0)
                 {
                     // The first SunRenderer, inactive ones included, lights the planets. If there
                     // is none, planets and anomalies keep their own Sun.
-                    sunObject = componentsInChildren[0].gameObject;
+                    sunObject = sunRenderers[0].gameObject;
                 }
             }
         }
