@@ -13,8 +13,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 	{
 		// Experience is set to the next-level threshold rather than added to, so any experience
 		// above the current value is overwritten.
-		float propertyValue = hero.GetPropertyValue(SimulationProperties.Hero.NextLevelRequestedExperience);
-		hero.SetPropertyBaseValue(SimulationProperties.Hero.Experience, propertyValue);
+		float nextLevelRequestedExperience = hero.GetPropertyValue(SimulationProperties.Hero.NextLevelRequestedExperience);
+		hero.SetPropertyBaseValue(SimulationProperties.Hero.Experience, nextLevelRequestedExperience);
 		// The refresh comes before UpdateLevel so the level is computed from the new experience.
 		hero.Refresh(false);
 		hero.UpdateLevel(silent);
