@@ -63,8 +63,8 @@ public class GodGalaxyCursor : GalaxyCursor
 			View.AssertNotNull(cameraService);
 			GalaxyViewCameraController galaxyViewCameraController = cameraService.CameraController as GalaxyViewCameraController;
 			View.AssertNotNull(galaxyViewCameraController);
-			Vector3 vector = galaxyViewCameraController.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
-			GalaxyPosition position = new GalaxyPosition(vector);
+			Vector3 mouseWorldPosition = galaxyViewCameraController.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
+			GalaxyPosition position = new GalaxyPosition(mouseWorldPosition);
 			OrderRevealAround order = new OrderRevealAround(empire.Index, position, 5f);
 			Gui.GetActivePlayerController().PostOrder(order);
 		}
