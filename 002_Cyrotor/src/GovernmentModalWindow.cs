@@ -409,10 +409,10 @@ public class GovernmentModalWindow : GuiModalWindow
         // table. RefreshNow updates the anarchy duration and button at once instead of waiting for
         // Dirty.
         this.ActiveGovernmentItem.Toggle.State = (this.ActiveGovernmentItem == governmentItem);
-        GovernmentItem[] componentsInChildren = this.AvailableGovernmentsTable.GetComponentsInChildren<GovernmentItem>();
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        GovernmentItem[] governmentItems = this.AvailableGovernmentsTable.GetComponentsInChildren<GovernmentItem>();
+        for (int i = 0; i < governmentItems.Length; i++)
         {
-            componentsInChildren[i].Toggle.State = (componentsInChildren[i] == governmentItem);
+            governmentItems[i].Toggle.State = (governmentItems[i] == governmentItem);
         }
         this.RefreshNow();
     }
