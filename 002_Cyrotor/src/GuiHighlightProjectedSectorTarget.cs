@@ -22,12 +22,12 @@ public class GuiHighlightProjectedSectorTarget : GuiHighlightProjectedBaseTarget
 	protected override void UpdateCurve(AgePrimitiveCurve highlightCurve)
 	{
 		Rect rect = AgeTransform.GetGlobalPosition();
-		Vector2 vector = ScreenToCameraPoint(new Vector2(rect.xMin, rect.yMin));
+		Vector2 projectedOrigin = ScreenToCameraPoint(new Vector2(rect.xMin, rect.yMin));
 		// Rebuilt only when the projected top-left moves; a change of size or sector angles alone
 		// does not trigger it.
-		if (screenSpaceOrigin != vector)
+		if (screenSpaceOrigin != projectedOrigin)
 		{
-			screenSpaceOrigin = vector;
+			screenSpaceOrigin = projectedOrigin;
 			float halfWidth = AgeTransform.Width * 0.5f;
 			float halfHeight = AgeTransform.Height * 0.5f;
 			// Both radii scale with the width only; the height only shifts the centre.
