@@ -1747,8 +1747,8 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		{
 			Register(component);
 		}
-		GuiPlayerEmpireChangeNotifier[] componentsInChildren = Gui.GuiService.GuiRoot.GetComponentsInChildren<GuiPlayerEmpireChangeNotifier>();
-		foreach (GuiPlayerEmpireChangeNotifier instance in componentsInChildren)
+		GuiPlayerEmpireChangeNotifier[] guiPlayerEmpireChangeNotifiers = Gui.GuiService.GuiRoot.GetComponentsInChildren<GuiPlayerEmpireChangeNotifier>();
+		foreach (GuiPlayerEmpireChangeNotifier instance in guiPlayerEmpireChangeNotifiers)
 		{
 			Register(instance);
 		}
