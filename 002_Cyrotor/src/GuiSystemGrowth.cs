@@ -153,12 +153,12 @@ public class GuiSystemGrowth : GuiWrapper, ISystemGrowthProvider
 			// reports None.
 			if (this.ColonizedStarSystem.State == StarSystemState.Outpost)
 			{
-				float propertyValue = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction);
-				if (propertyValue > 0f)
+				float netSystemProduction = this.ColonizedStarSystem.GetPropertyValue(SimulationProperties.StarSystem.NetSystemProduction);
+				if (netSystemProduction > 0f)
 				{
 					return PopulationChange.Gain;
 				}
-				if (propertyValue < 0f)
+				if (netSystemProduction < 0f)
 				{
 					return PopulationChange.Loss;
 				}
