@@ -232,8 +232,8 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 			Game.LogError("Hero has no property named '{0}'", SimulationProperties.Hero.AssignmentCooldownBaseDuration);
 			return;
 		}
-		float propertyValue = GetPropertyValue(SimulationProperties.Hero.AssignmentCooldownBaseDuration);
-		SetAssignmentCooldown(propertyValue);
+		float assignmentCooldownBaseDuration = GetPropertyValue(SimulationProperties.Hero.AssignmentCooldownBaseDuration);
+		SetAssignmentCooldown(assignmentCooldownBaseDuration);
 	}
 
 	public void SetAssignmentCooldown(float duration)
@@ -508,8 +508,8 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 
 	public void ReceiveExperienceFromOtherHalf(float value)
 	{
-		float propertyValue = base.SimulationObject.GetPropertyValue(ExperiencePropertyName);
-		float newValue = propertyValue + value;
+		float currentExperience = base.SimulationObject.GetPropertyValue(ExperiencePropertyName);
+		float newValue = currentExperience + value;
 		// Written on the simulation object directly, so this gain is not sent back to the ship
 		// that just sent it. Otherwise the two halves would pass the same experience back and
 		// forth.
@@ -524,8 +524,8 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 		// ship. It is cleared only after it has been applied.
 		if (UnreceivedExperience != 0f)
 		{
-			float propertyValue = base.SimulationObject.GetPropertyValue(ExperiencePropertyName);
-			float value = propertyValue + UnreceivedExperience;
+			float currentExperience = base.SimulationObject.GetPropertyValue(ExperiencePropertyName);
+			float value = currentExperience + UnreceivedExperience;
 			base.SimulationObject.SetPropertyBaseValue(ExperiencePropertyName, value);
 			Refresh(true);
 			UpdateLevel();
