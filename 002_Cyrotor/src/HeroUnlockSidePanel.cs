@@ -94,14 +94,14 @@ public class HeroUnlockSidePanel : SidePanel
 	{
 		base.OnEndHide();
 		// Every gauge item unbinds on hide, so hidden rows stop tracking their gauges.
-		HeroUnlockGaugeItem[] componentsInChildren = this.HeroUnlockGaugesTable.GetComponentsInChildren<HeroUnlockGaugeItem>();
-		if (componentsInChildren != null)
+		HeroUnlockGaugeItem[] heroUnlockGaugeItems = this.HeroUnlockGaugesTable.GetComponentsInChildren<HeroUnlockGaugeItem>();
+		if (heroUnlockGaugeItems != null)
 		{
 			int i = 0;
-			int gaugeItemCount = componentsInChildren.Length;
+			int gaugeItemCount = heroUnlockGaugeItems.Length;
 			while (i < gaugeItemCount)
 			{
-				componentsInChildren[i].Unbind();
+				heroUnlockGaugeItems[i].Unbind();
 				i++;
 			}
 		}
