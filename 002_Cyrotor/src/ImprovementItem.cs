@@ -23,9 +23,9 @@ public class ImprovementItem : GuiBehaviour
 		this.Toggle.Enable = this.guiImprovement.IsDestructible;
 		this.Icon.Image = this.guiImprovement.GetImage(Gui.ImageSize.Small);
 		this.Title.Text = this.guiImprovement.Title;
-		float propertyValue = improvement.GetPropertyValue(SimulationProperties.StarSystem.SystemMoneyUpkeep);
+		float moneyUpkeep = improvement.GetPropertyValue(SimulationProperties.StarSystem.SystemMoneyUpkeep);
 		// Upkeep of 10 or more is shown with no decimal places; smaller values are shown with one.
-		this.Upkeep.Text = string.Format("{0}[upkeepColored]", (propertyValue >= 10f) ? propertyValue.ToString(0, false, false) : propertyValue.ToString(1, false, false));
+		this.Upkeep.Text = string.Format("{0}[upkeepColored]", (moneyUpkeep >= 10f) ? moneyUpkeep.ToString(0, false, false) : moneyUpkeep.ToString(1, false, false));
 		AgeTooltip ageTooltip = base.AgeTransform.AgeTooltip;
 		ageTooltip.Class = this.guiImprovement.TooltipClass;
 		ageTooltip.Content = this.guiImprovement.Title;
