@@ -101,8 +101,8 @@ public class LaunchProbeFleetActionDefinition : FleetActionDefinition
         {
             float x = (float)parameters[0];
             float z = (float)parameters[1];
-            Vector3 vector = new Vector3(x, 0, z);
-            return new EntityActionContext_Vector(vector);
+            Vector3 direction = new Vector3(x, 0, z);
+            return new EntityActionContext_Vector(direction);
         }
 
         Game.LogWarning("The given parameters did not allow the function to build the requested context.");
