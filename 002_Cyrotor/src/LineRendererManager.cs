@@ -410,9 +410,9 @@ public class LineRendererManager : GalaxyViewTechniqueAncillary, ILineRendererSe
 		int[] indices = new int[indexCount];
 		for (int i = 0; i <= segmentCount; i++)
 		{
-			Vector3 vector = new Vector3(i / (float)segmentCount, 0f, 0f);
-			vertices[i * 2] = vector;
-			vertices[i * 2 + 1] = vector;
+			Vector3 vertex = new Vector3(i / (float)segmentCount, 0f, 0f);
+			vertices[i * 2] = vertex;
+			vertices[i * 2 + 1] = vertex;
 			float y = i / (float)segmentCount;
 			uvs[i * 2] = new Vector2(1f, y);
 			uvs[i * 2 + 1] = new Vector2(-1f, y);
