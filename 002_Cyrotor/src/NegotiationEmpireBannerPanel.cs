@@ -61,8 +61,8 @@ public class NegotiationEmpireBannerPanel : GuiPanel
 		}
 		if (InfluenceStockLabel != null)
 		{
-			float propertyValue = GuiEmpire.Empire.GetPropertyValue(SimulationProperties.Empire.EmpireEmpirePointStock);
-			InfluenceStockLabel.Text = Gui.FormatAmount(propertyValue, true, false, false) + " " + Gui.GetSymbolString("EmpirePoint");
+			float empirePointStock = GuiEmpire.Empire.GetPropertyValue(SimulationProperties.Empire.EmpireEmpirePointStock);
+			InfluenceStockLabel.Text = Gui.FormatAmount(empirePointStock, true, false, false) + " " + Gui.GetSymbolString("EmpirePoint");
 		}
 		if (AttitudeLabel != null)
 		{
