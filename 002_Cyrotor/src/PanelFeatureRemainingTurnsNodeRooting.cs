@@ -25,8 +25,8 @@ public class PanelFeatureRemainingTurnsNodeRooting : PanelFeatureRemainingTurns
             // No game node means no count, which hides the section.
             return -1;
         }
-        float propertyValue = fleet.GetPropertyValue(SimulationProperties.Fleet.RootingIncreasePerTurn);
+        float rootingIncreasePerTurn = fleet.GetPropertyValue(SimulationProperties.Fleet.RootingIncreasePerTurn);
         // Turns to reach full rooting at 1: a rooting of 0.4 at 0.25 per turn gives ceil(2.4) = 3.
-        return Mathf.CeilToInt((1f - gameNode.RootingValue) / propertyValue);
+        return Mathf.CeilToInt((1f - gameNode.RootingValue) / rootingIncreasePerTurn);
     }
 }
