@@ -91,10 +91,10 @@ public class PanelFeatureSimulationProperty : GuiPanelFeature
 			this.StockGroup.Visible = false;
 			if (guiSimulationProperty.StockProperty != null)
 			{
-				float propertyValue = simulationObject.GetPropertyValue(guiSimulationProperty.StockProperty);
-				if (propertyValue > this.MinimalStockValue)
+				float stockValue = simulationObject.GetPropertyValue(guiSimulationProperty.StockProperty);
+				if (stockValue > this.MinimalStockValue)
 				{
-					this.StockLabel.Text = string.Concat(Gui.GetSymbolString(guiSimulationProperty.StockProperty, true, false), propertyValue.ToString(0, false, false));
+					this.StockLabel.Text = string.Concat(Gui.GetSymbolString(guiSimulationProperty.StockProperty, true, false), stockValue.ToString(0, false, false));
 					this.StockGroup.Visible = true;
 				}
 			}
