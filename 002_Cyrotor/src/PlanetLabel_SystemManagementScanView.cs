@@ -198,9 +198,9 @@ public class PlanetLabel_SystemManagementScanView : PlanetLabel
 		System.Array.Clear(this.fidsiTmpValues, 0, this.fidsiTmpValues.Length);
 		for (int i = 0; i < propertyCount; i++)
 		{
-			float propertyValue = base.Planet.SimulationObject.GetPropertyValue(PlanetLabel_SystemManagementScanView.PlanetFidsiProperties[i]);
-			this.fidsiTmpValues[i] = propertyValue;
-			totalYield += propertyValue;
+			float fidsiValue = base.Planet.SimulationObject.GetPropertyValue(PlanetLabel_SystemManagementScanView.PlanetFidsiProperties[i]);
+			this.fidsiTmpValues[i] = fidsiValue;
+			totalYield += fidsiValue;
 		}
 		float ringRadius = this.FidsiSectorsGroup.Width * 0.5f;
 		bool isLargePlanet = base.Planet.Size == global::Planet.PlanetSizeHuge || base.Planet.Size == global::Planet.PlanetSizeLarge;
