@@ -940,8 +940,8 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 		// level reaches 2.
 		if (this.GuiShipDesign != null && this.GuiShipDesign.ShipDesign != null && this.GuiShipDesign.ShipDesign.IsMothershipDesign && guiModule.ModuleCategory == ModuleCategory.Destruction)
 		{
-			float propertyValue = this.GuiShipDesign.Ship.GetPropertyValue(SimulationProperties.Mothership.MaximumMothershipLevel);
-			if (propertyValue < 2f)
+			float maximumMothershipLevel = this.GuiShipDesign.Ship.GetPropertyValue(SimulationProperties.Mothership.MaximumMothershipLevel);
+			if (maximumMothershipLevel < 2f)
 			{
 				return false;
 			}
@@ -1196,10 +1196,10 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 		if (this.GuiShipDesign.ShipDesign.IsMothershipDesign)
 		{
 			Ship ship = this.GuiShipDesign.ShipDesign.Ship;
-			float propertyValue = ship.GetPropertyValue(SimulationProperties.Mothership.MaximumMothershipLevel);
-			if (propertyValue > 0f)
+			float maximumMothershipLevel = ship.GetPropertyValue(SimulationProperties.Mothership.MaximumMothershipLevel);
+			if (maximumMothershipLevel > 0f)
 			{
-				ship.SetPropertyBaseValue(SimulationProperties.Mothership.MothershipLevel, propertyValue);
+				ship.SetPropertyBaseValue(SimulationProperties.Mothership.MothershipLevel, maximumMothershipLevel);
 				ship.Refresh(true);
 				AgePrimitiveLabel kineticPowerLabel = this.KineticPowerLabel;
 				kineticPowerLabel.Text = kineticPowerLabel.Text + "-" + this.GuiShipDesign.KineticPower.ToString(0, false, false);
