@@ -201,7 +201,7 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 		{
 			DepartmentOfDevelopment departmentOfDevelopment = Fleet.Empire.GetAgency<DepartmentOfDevelopment>();
 			Game.AssertNotNull(departmentOfDevelopment);
-			float propertyValue = Fleet.Empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+			float gameSpeedMultiplier = Fleet.Empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
 			IDatabase<TemporaryEffectDefinition> database = Databases.GetDatabase<TemporaryEffectDefinition>(false);
 			Game.AssertNotNull(database);
 			if (!database.TryGetValue(colonizationTemporaryEffect.Name, out var value))
@@ -211,7 +211,7 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 			}
 			// The game speed multiplier scales the effect. The remaining turns are then replaced
 			// by the duration read from the empire.
-			TemporaryEffect temporaryEffect = value.CreateTemporaryEffect(colonizedStarSystem, propertyValue);
+			TemporaryEffect temporaryEffect = value.CreateTemporaryEffect(colonizedStarSystem, gameSpeedMultiplier);
 			if (temporaryEffectDuration > 0)
 			{
 				temporaryEffect.OverrideRemainingTurns(temporaryEffectDuration);
