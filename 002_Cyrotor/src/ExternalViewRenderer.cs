@@ -752,11 +752,11 @@ public class ExternalViewRenderer : HxFxBehaviour, IExternalViewRendererService,
 		if (externalViewGameObject != null)
 		{
 			// The prefab's own effects system is unloaded before its GameObject is destroyed.
-			IHxFxSystem componentInChildren = externalViewGameObject.GetComponentInChildren<IHxFxSystem>();
-			if (componentInChildren != null)
+			IHxFxSystem effectsSystem = externalViewGameObject.GetComponentInChildren<IHxFxSystem>();
+			if (effectsSystem != null)
 			{
-				componentInChildren.Unload();
-				componentInChildren = null;
+				effectsSystem.Unload();
+				effectsSystem = null;
 			}
 			UnityEngine.Object.DestroyImmediate(externalViewGameObject);
 			externalViewGameObject = null;
