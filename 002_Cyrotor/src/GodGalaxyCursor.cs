@@ -125,10 +125,10 @@ public class GodGalaxyCursor : GalaxyCursor
 			ColonizedStarSystem starSystem = this.GetStarSystem(cursorTargets);
 			if (starSystem != null)
 			{
-				float propertyBaseValue = starSystem.SimulationObject.GetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock);
+				float systemInfluenceStock = starSystem.SimulationObject.GetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock);
 				int sign = key ? -1 : 1;
-				propertyBaseValue += propertyBaseValue * sign * 0.5f;
-				starSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock, propertyBaseValue);
+				systemInfluenceStock += systemInfluenceStock * sign * 0.5f;
+				starSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock, systemInfluenceStock);
 				starSystem.Refresh(true);
 			}
 		}
