@@ -109,13 +109,13 @@ public class HeroUnlockSidePanel : SidePanel
 
 	private void BindGaugeItem(AgeTransform tableItem, HeroUnlockGauge gauge, int index)
 	{
-		HeroUnlockGaugeItem componentInChildren = tableItem.GetComponentInChildren<HeroUnlockGaugeItem>();
-		if (componentInChildren != null)
+		HeroUnlockGaugeItem heroUnlockGaugeItem = tableItem.GetComponentInChildren<HeroUnlockGaugeItem>();
+		if (heroUnlockGaugeItem != null)
 		{
-			componentInChildren.Bind(gauge);
-			componentInChildren.Refresh();
+			heroUnlockGaugeItem.Bind(gauge);
+			heroUnlockGaugeItem.Refresh();
 			// Only the last row hides its separator. With 3 gauges, index 2 hides it.
-			componentInChildren.Separator.Visible = (index != this.DepartmentOfEducation.HeroUnlockGauges.Length - 1);
+			heroUnlockGaugeItem.Separator.Visible = (index != this.DepartmentOfEducation.HeroUnlockGauges.Length - 1);
 		}
 	}
 
