@@ -238,11 +238,11 @@ public class GalaxySpaceShipTester : HxFxBehaviour
           {
             hullSection.HealthProportion = 0f;
           }
-          GalaxyModuleHull[] componentsInChildren = GetComponentsInChildren<GalaxyModuleHull>(true);
+          GalaxyModuleHull[] hulls = GetComponentsInChildren<GalaxyModuleHull>(true);
           float delay = 0f;
-          if (componentsInChildren.Length > 0)
+          if (hulls.Length > 0)
           {
-            delay = (float)componentsInChildren[0].DisappearanceDelayAfterDestruction;
+            delay = (float)hulls[0].DisappearanceDelayAfterDestruction;
           }
           // ApplyArrived also sets arrivedEventCalled to false, so UpdateArrivedStatus does not
           // replay the departure with its own random delay.
@@ -293,10 +293,10 @@ public class GalaxySpaceShipTester : HxFxBehaviour
     // Mark the current state as already applied, so the first update does not replay it with a
     // random delay.
     arrivedEventCalled = arrived;
-    IGalaxyModule[] componentsInChildren = GetComponentsInChildren<IGalaxyModule>();
-    for (int i = 0; i < componentsInChildren.Length; i++)
+    IGalaxyModule[] modules = GetComponentsInChildren<IGalaxyModule>();
+    for (int i = 0; i < modules.Length; i++)
     {
-      componentsInChildren[i].SetInitialStatus(arrived, GalaxyModuleStatusModifier.None);
+      modules[i].SetInitialStatus(arrived, GalaxyModuleStatusModifier.None);
     }
   }
 
@@ -366,19 +366,19 @@ public class GalaxySpaceShipTester : HxFxBehaviour
 
   protected void ApplyArrived(float delay)
   {
-    IGalaxyModule[] componentsInChildren = GetComponentsInChildren<IGalaxyModule>();
+    IGalaxyModule[] modules = GetComponentsInChildren<IGalaxyModule>();
     if (arrived)
     {
-      for (int i = 0; i < componentsInChildren.Length; i++)
+      for (int i = 0; i < modules.Length; i++)
       {
-        componentsInChildren[i].ArriveIn(delay, GalaxyModuleStatusModifier.None);
+        modules[i].ArriveIn(delay, GalaxyModuleStatusModifier.None);
       }
     }
     else
     {
-      for (int j = 0; j < componentsInChildren.Length; j++)
+      for (int j = 0; j < modules.Length; j++)
       {
-        componentsInChildren[j].LeaveIn(delay);
+        modules[j].LeaveIn(delay);
       }
       GalaxyModuleTurretTester[] components = GetComponents<GalaxyModuleTurretTester>();
       for (int k = 0; k < components.Length; k++)
@@ -454,11 +454,11 @@ public class GalaxySpaceShipTester : HxFxBehaviour
     usedMainLogoName = mainLogoName;
     usedMainLogoColor = mainLogoColor;
     usedIsPlayerEmpire = isPlayerEmpire;
-    GalaxyModuleHull[] componentsInChildren = transform.GetComponentsInChildren<GalaxyModuleHull>(true);
-    for (int count = ((componentsInChildren != null) ? componentsInChildren.Length : 0), i = 0; i < count; i++)
+    GalaxyModuleHull[] hulls = transform.GetComponentsInChildren<GalaxyModuleHull>(true);
+    for (int count = ((hulls != null) ? hulls.Length : 0), i = 0; i < count; i++)
     {
       // A player empire maps to 0 and any other empire to 1.
-      componentsInChildren[i].SetMainLogoInformation(mainLogoName, mainLogoColor, (!isPlayerEmpire) ? 1 : 0);
+      hulls[i].SetMainLogoInformation(mainLogoName, mainLogoColor, (!isPlayerEmpire) ? 1 : 0);
     }
   }
 
@@ -478,10 +478,10 @@ public class GalaxySpaceShipTester : HxFxBehaviour
 
   private void AffectScanView()
   {
-    GalaxyModuleHull[] componentsInChildren = transform.GetComponentsInChildren<GalaxyModuleHull>(true);
-    for (int count = ((componentsInChildren != null) ? componentsInChildren.Length : 0), i = 0; i < count; i++)
+    GalaxyModuleHull[] hulls = transform.GetComponentsInChildren<GalaxyModuleHull>(true);
+    for (int count = ((hulls != null) ? hulls.Length : 0), i = 0; i < count; i++)
     {
-      componentsInChildren[i].SetScanViewIcon(scanViewPrefab);
+      hulls[i].SetScanViewIcon(scanViewPrefab);
     }
     scanViewPrefabUsed = scanViewPrefab;
   }
@@ -512,29 +512,29 @@ public class GalaxySpaceShipTester : HxFxBehaviour
 
   private void DoShieldBlink()
   {
-    GalaxyModuleShield[] componentsInChildren = GetComponentsInChildren<GalaxyModuleShield>(true);
-    for (int i = 0; i < componentsInChildren.Length; i++)
+    GalaxyModuleShield[] shields = GetComponentsInChildren<GalaxyModuleShield>(true);
+    for (int i = 0; i < shields.Length; i++)
     {
-      componentsInChildren[i].Blink();
+      shields[i].Blink();
     }
   }
 
   private void SetShieldStatus(bool shieldPowered)
   {
-    GalaxyModuleShield[] componentsInChildren = GetComponentsInChildren<GalaxyModuleShield>(true);
-    for (int i = 0; i < componentsInChildren.Length; i++)
+    GalaxyModuleShield[] shields = GetComponentsInChildren<GalaxyModuleShield>(true);
+    for (int i = 0; i < shields.Length; i++)
     {
-      componentsInChildren[i].ShieldPowered = this.shieldPowered;
+      shields[i].ShieldPowered = this.shieldPowered;
     }
     usedShieldPowered = shieldPowered;
   }
 
   private void SetShieldData(HxFxShieldData shieldData)
   {
-    GalaxyModuleShield[] componentsInChildren = GetComponentsInChildren<GalaxyModuleShield>(true);
-    for (int i = 0; i < componentsInChildren.Length; i++)
+    GalaxyModuleShield[] shields = GetComponentsInChildren<GalaxyModuleShield>(true);
+    for (int i = 0; i < shields.Length; i++)
     {
-      componentsInChildren[i].ShieldData = shieldData;
+      shields[i].ShieldData = shieldData;
     }
     usedShieldData = shieldData;
   }
@@ -625,11 +625,11 @@ public class GalaxySpaceShipTester : HxFxBehaviour
 
   private void InitGalaxyThrusters()
   {
-    GalaxyModuleThruster[] componentsInChildren = GetComponentsInChildren<GalaxyModuleThruster>(true);
+    GalaxyModuleThruster[] thrusters = GetComponentsInChildren<GalaxyModuleThruster>(true);
     galaxyModuleThrusters.Clear();
-    for (int i = 0; i < componentsInChildren.Length; i++)
+    for (int i = 0; i < thrusters.Length; i++)
     {
-      GalaxyModuleThruster galaxyModuleThruster = componentsInChildren[i];
+      GalaxyModuleThruster galaxyModuleThruster = thrusters[i];
       galaxyModuleThrusters.Add(galaxyModuleThruster);
     }
   }
@@ -641,8 +641,8 @@ public class GalaxySpaceShipTester : HxFxBehaviour
 
   private void InitGalaxyTurretHatches()
   {
-    GalaxyModuleTurret[] componentsInChildren = GetComponentsInChildren<GalaxyModuleTurret>(true);
-    foreach (GalaxyModuleTurret galaxyModuleTurret in componentsInChildren)
+    GalaxyModuleTurret[] turrets = GetComponentsInChildren<GalaxyModuleTurret>(true);
+    foreach (GalaxyModuleTurret galaxyModuleTurret in turrets)
     {
       if (hatches != null)
       {
