@@ -174,8 +174,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			for (int k = 0; k < 2; k++)
 			{
 				Empire empire = ((k == 0) ? this.empire : pirateEmpire);
-				DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-				foreach (ShipDesign availableShipDesign in agency.AvailableShipDesigns)
+				DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+				foreach (ShipDesign availableShipDesign in departmentOfDefense.AvailableShipDesigns)
 				{
 					if ((base.Empire != empire || availableShipDesign.CanBeEditedBy(this.empire)) && availableShipDesign.Ship.GetTags().Contains(RebellionShipNeededTagName) && !availableShipDesign.Ship.GetTags().Contains(RebellionShipForbiddenTagName))
 					{
@@ -219,11 +219,11 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 						for (int designIndex = candidateDesigns.Count - 1; designIndex >= 0; designIndex--)
 						{
 							ShipDesign shipDesign = candidateDesigns[designIndex];
-							float propertyValue = shipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.MilitaryPower);
-							if (propertyValue <= powerBudget)
+							float militaryPower = shipDesign.Ship.GetPropertyValue(SimulationProperties.Ship.MilitaryPower);
+							if (militaryPower <= powerBudget)
 							{
 								fleetDesigns.Add(shipDesign);
-								powerBudget -= propertyValue;
+								powerBudget -= militaryPower;
 							}
 							else
 							{
@@ -361,20 +361,20 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				{
 					if (colonizedPlanet.HasProperty(reserveDefinition.StockPropertyName))
 					{
-						float propertyValue = colonizedPlanet.GetPropertyValue(reserveDefinition.StockPropertyName);
+						float reserveStock = colonizedPlanet.GetPropertyValue(reserveDefinition.StockPropertyName);
 						if (colonizedPlanet.HasProperty(reserveDefinition.PerTurnPropertyName))
 						{
-							propertyValue += colonizedPlanet.GetPropertyValue(reserveDefinition.PerTurnPropertyName);
+							reserveStock += colonizedPlanet.GetPropertyValue(reserveDefinition.PerTurnPropertyName);
 						}
 						if (colonizedPlanet.HasProperty(reserveDefinition.MinimumPropertyName))
 						{
-							propertyValue = Math.Max(colonizedPlanet.GetPropertyValue(reserveDefinition.MinimumPropertyName), propertyValue);
+							reserveStock = Math.Max(colonizedPlanet.GetPropertyValue(reserveDefinition.MinimumPropertyName), reserveStock);
 						}
 						if (colonizedPlanet.HasProperty(reserveDefinition.MaximumPropertyName))
 						{
-							propertyValue = Math.Min(colonizedPlanet.GetPropertyValue(reserveDefinition.MaximumPropertyName), propertyValue);
+							reserveStock = Math.Min(colonizedPlanet.GetPropertyValue(reserveDefinition.MaximumPropertyName), reserveStock);
 						}
-						colonizedPlanet.SetPropertyBaseValue(reserveDefinition.StockPropertyName, propertyValue);
+						colonizedPlanet.SetPropertyBaseValue(reserveDefinition.StockPropertyName, reserveStock);
 					}
 				}
 				// Refreshes so that level computation sees the new stock values.
@@ -505,12 +505,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		foreach (KeyValuePair<StaticString, T> item in dictionary)
 		{
 			T value = item.Value;
-			float propertyValue = value.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
+			float populationScore = value.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
 			// The highest score stock wins, and a tie keeps the earlier entry in enumeration
 			// order.
-			if (propertyValue > highestScore && (ignoredPopulation == null || !ignoredPopulation.Contains(value)))
+			if (populationScore > highestScore && (ignoredPopulation == null || !ignoredPopulation.Contains(value)))
 			{
-				highestScore = propertyValue;
+				highestScore = populationScore;
 				result = value;
 			}
 		}
@@ -565,14 +565,14 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		foreach (KeyValuePair<StaticString, T> item in dictionary)
 		{
 			T value = item.Value;
-			float propertyValue = value.GetPropertyValue(SimulationProperties.Population.PopulationCount);
-			if (propertyValue < lowestCount && (ignoredPopulation == null || !ignoredPopulation.Contains(value)))
+			float populationCount = value.GetPropertyValue(SimulationProperties.Population.PopulationCount);
+			if (populationCount < lowestCount && (ignoredPopulation == null || !ignoredPopulation.Contains(value)))
 			{
 				tiedCount = 1;
-				lowestCount = propertyValue;
+				lowestCount = populationCount;
 				result = value;
 			}
-			else if (propertyValue == lowestCount)
+			else if (populationCount == lowestCount)
 			{
 				tiedCount++;
 			}
@@ -631,10 +631,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			// Empty populations are skipped, and the lowest score stock wins.
 			if (value.Count != 0 && (ignoredPopulation == null || !ignoredPopulation.Contains(value)))
 			{
-				float propertyValue = value.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
-				if (propertyValue < lowestScore)
+				float populationScore = value.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
+				if (populationScore < lowestScore)
 				{
-					lowestScore = propertyValue;
+					lowestScore = populationScore;
 					result = value;
 				}
 			}
@@ -677,10 +677,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			// Candidates must be tagged as parasited, non-empty and not invincible.
 			if (value.SimulationObject.Tags.Contains("PopulationParasited") && value.Count != 0 && !value.PopulationDefinition.IsInvincible)
 			{
-				float propertyValue = value.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
-				if (propertyValue < lowestScore)
+				float populationScore = value.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
+				if (populationScore < lowestScore)
 				{
-					lowestScore = propertyValue;
+					lowestScore = populationScore;
 					result = value;
 				}
 			}
@@ -754,12 +754,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				bool cannotMigrate = value.GetPropertyValue(SimulationProperties.Population.CannotMigrate) > 0f;
 				if (!cannotMigrate)
 				{
-					float propertyValue = value.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
+					float populationScore = value.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock);
 					// A score tie goes to the larger count.
-					if (propertyValue > highestScore || (propertyValue == highestScore && count > highestCount))
+					if (populationScore > highestScore || (populationScore == highestScore && count > highestCount))
 					{
 						result = value;
-						highestScore = propertyValue;
+						highestScore = populationScore;
 						highestCount = count;
 					}
 				}
