@@ -402,17 +402,17 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 
 	public void UnassignHero(Hero hero)
 	{
-		DepartmentOfDefense agency = base.Empire.GetAgency<DepartmentOfDefense>();
-		Diagnostics.AssertNotNull(agency);
+		DepartmentOfDefense departmentOfDefense = base.Empire.GetAgency<DepartmentOfDefense>();
+		Diagnostics.AssertNotNull(departmentOfDefense);
 		AssignedHero = null;
 		base.HeroShip = null;
-		agency.BindShipToPhantomGarrison(hero.HeroShip, false);
+		departmentOfDefense.BindShipToPhantomGarrison(hero.HeroShip, false);
 		hero.Empire.Refresh();
 		Refresh();
 		// The defense department is told when removing the hero leaves the fleet empty.
 		if (IsEmpty)
 		{
-			agency.OnFleetEmptied(this);
+			departmentOfDefense.OnFleetEmptied(this);
 		}
 		OnAssignedHeroChanged();
 		OnCompositionChanged();
@@ -431,8 +431,8 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 	public void UnbindHeroSimulation(Hero hero)
 	{
 		hero.Empire.AddChild(hero);
-		DepartmentOfDefense agency = base.Empire.GetAgency<DepartmentOfDefense>();
-		agency.BindShipToPhantomGarrison(hero.HeroShip, false);
+		DepartmentOfDefense departmentOfDefense = base.Empire.GetAgency<DepartmentOfDefense>();
+		departmentOfDefense.BindShipToPhantomGarrison(hero.HeroShip, false);
 		hero.RemoveDescriptor(AssignedHeroDescriptor);
 		Refresh();
 		hero.Empire.Refresh();
@@ -914,14 +914,14 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 	protected override void OnRefreshed()
 	{
 		base.OnRefreshed();
-		float propertyValue = GetPropertyValue(SimulationProperties.Fleet.TradingRouteBlockadePower);
+		float blockadePower = GetPropertyValue(SimulationProperties.Fleet.TradingRouteBlockadePower);
 		// The event is raised before the field is updated. The initial -1 makes the first refresh
 		// raise it unless the property itself is -1.
-		if (tradingRouteBlockadePower != propertyValue)
+		if (tradingRouteBlockadePower != blockadePower)
 		{
 			OnTradingRouteBlockadePowerChanged();
 		}
-		tradingRouteBlockadePower = propertyValue;
+		tradingRouteBlockadePower = blockadePower;
 		// These flags are read from tags only on refresh, so they can lag behind tag changes until
 		// the next Refresh.
 		IsPrivateering = base.SimulationObject.Tags.Contains(EntityActionTags.FleetActionPrivateer);
@@ -1127,10 +1127,10 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 	/// </summary>
 	public ulong RetriveEntityActionGuid(StaticString entityActionDefinitionName)
 	{
-		DepartmentOfLabour agency = Empire.GetAgency<DepartmentOfLabour>();
-		for (int i = 0; i < agency.EntityActions.Count; i++)
+		DepartmentOfLabour departmentOfLabour = Empire.GetAgency<DepartmentOfLabour>();
+		for (int i = 0; i < departmentOfLabour.EntityActions.Count; i++)
 		{
-			EntityAction entityAction = agency.EntityActions[i];
+			EntityAction entityAction = departmentOfLabour.EntityActions[i];
 			if (entityAction.Initiator == null)
 			{
 				continue;
@@ -1146,10 +1146,10 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 
 	public ulong RetriveEntityActionGuid(Type entityActionDefinitionType)
 	{
-		DepartmentOfLabour agency = Empire.GetAgency<DepartmentOfLabour>();
-		for (int i = 0; i < agency.EntityActions.Count; i++)
+		DepartmentOfLabour departmentOfLabour = Empire.GetAgency<DepartmentOfLabour>();
+		for (int i = 0; i < departmentOfLabour.EntityActions.Count; i++)
 		{
-			EntityAction entityAction = agency.EntityActions[i];
+			EntityAction entityAction = departmentOfLabour.EntityActions[i];
 			if (entityAction.Initiator == null)
 			{
 				continue;
@@ -1201,8 +1201,8 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 		// influence, one of the empire's own star systems at the next valid node is enough.
 		if ((hero == null || !hero.CanBeAssignedOutOfTerritory) && InfluenceState != InfluenceStates.Friendly && InfluenceState != InfluenceStates.Owner)
 		{
-			DepartmentOfTheInterior agency = Empire.GetAgency<DepartmentOfTheInterior>();
-			if (agency == null || agency.GetStarSystem(Position.NextValidNodePosition, false) == null)
+			DepartmentOfTheInterior departmentOfTheInterior = Empire.GetAgency<DepartmentOfTheInterior>();
+			if (departmentOfTheInterior == null || departmentOfTheInterior.GetStarSystem(Position.NextValidNodePosition, false) == null)
 			{
 				failureInfo = new FailureInfo(FailureFlags.FleetNotInFriendlyOrbit);
 				return false;
@@ -1385,8 +1385,8 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 			{
 				if (Ships[i] != null)
 				{
-					float propertyValue = Ships[i].GetPropertyValue(SimulationProperties.Ship.MaximumMovement);
-					float value = propertyValue - 1f;
+					float maximumMovement = Ships[i].GetPropertyValue(SimulationProperties.Ship.MaximumMovement);
+					float value = maximumMovement - 1f;
 					Ships[i].SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, value);
 				}
 			}
