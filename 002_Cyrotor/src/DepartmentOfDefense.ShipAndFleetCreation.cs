@@ -41,9 +41,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		cost = DepartmentOfTheTreasury.GetRepairCost(empire, ships);
 		// The transfer check takes a signed amount, so a payment is passed as a negative value.
 		float signedCost = -cost;
-		DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency);
-		if (!agency.IsTransferOfResourcePossible(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, ref signedCost))
+		DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(departmentOfTheTreasury);
+		if (!departmentOfTheTreasury.IsTransferOfResourcePossible(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, ref signedCost))
 		{
 			if (failureInfos != null)
 			{
@@ -86,8 +86,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			// star system at that node.
 			if (fleet.InfluenceState != Fleet.InfluenceStates.Owner && fleet.InfluenceState != Fleet.InfluenceStates.Friendly)
 			{
-				DepartmentOfTheInterior agency = fleet.Empire.GetAgency<DepartmentOfTheInterior>();
-				if (agency == null || agency.GetStarSystem(fleet.Position.NextValidNodePosition, false) == null)
+				DepartmentOfTheInterior fleetDepartmentOfTheInterior = fleet.Empire.GetAgency<DepartmentOfTheInterior>();
+				if (fleetDepartmentOfTheInterior == null || fleetDepartmentOfTheInterior.GetStarSystem(fleet.Position.NextValidNodePosition, false) == null)
 				{
 					FailureInfo.Add(FailureFlags.FleetNotInFriendlyOrbit, failureInfos);
 					return false;
@@ -113,9 +113,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			costs = null;
 			return false;
 		}
-		DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-		Game.AssertNotNull(agency);
-		List<Ship> retrofittableShips = agency.GetRetrofittableShips(initialShips);
+		DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+		Game.AssertNotNull(departmentOfDefense);
+		List<Ship> retrofittableShips = departmentOfDefense.GetRetrofittableShips(initialShips);
 		if (retrofittableShips.Count == 0)
 		{
 			FailureInfo.Add(FailureFlags.AllShipsUpToDate, failureInfos);
@@ -207,15 +207,15 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			FailureInfo.Add(FailureFlags.SystemIsBeingFrozen, failureInfos);
 			return false;
 		}
-		DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-		if (agency != null)
+		DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+		if (departmentOfTheTreasury != null)
 		{
 			costs = DepartmentOfTheTreasury.GetRetrofitCosts(empire, ship, shipDesign);
 			for (int i = 0; i < costs.Count; i++)
 			{
 				RetrofitCost retrofitCost = costs[i];
 				float signedCost = -retrofitCost.Value;
-				if (!agency.IsTransferOfResourcePossible(empire.SimulationObject, retrofitCost.ResourceName, ref signedCost))
+				if (!departmentOfTheTreasury.IsTransferOfResourcePossible(empire.SimulationObject, retrofitCost.ResourceName, ref signedCost))
 				{
 					if (failureInfos != null)
 					{
@@ -697,9 +697,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				if (enumerator.MoveNext())
 				{
 					pirateEmpire = enumerator.Current;
-					DepartmentOfDefense agency = pirateEmpire.GetAgency<DepartmentOfDefense>();
-					Game.AssertNotNull(agency);
-					fleet.PrivateerName = agency.fleetNameGenerator.GenerateLocalizedFleetName();
+					DepartmentOfDefense pirateDepartmentOfDefense = pirateEmpire.GetAgency<DepartmentOfDefense>();
+					Game.AssertNotNull(pirateDepartmentOfDefense);
+					fleet.PrivateerName = pirateDepartmentOfDefense.fleetNameGenerator.GenerateLocalizedFleetName();
 				}
 			}
 		}
@@ -767,8 +767,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		{
 			Ship shipByGUID = sourceGarrison.GetShipByGUID(shipGUIDs[i]);
 			Game.AssertNotNull(shipByGUID);
-			float propertyValue = shipByGUID.GetPropertyValue(SimulationProperties.Garrison.CommandPoints);
-			if (currentCommandPoints + propertyValue > maximumCommandPoints)
+			float shipCommandPoints = shipByGUID.GetPropertyValue(SimulationProperties.Garrison.CommandPoints);
+			if (currentCommandPoints + shipCommandPoints > maximumCommandPoints)
 			{
 				GameEntityGUID gameEntityGUID = this.gameEntityRepositoryService.Target.GenerateGUID();
 				if (!gameEntityGUID.IsValid)
@@ -780,7 +780,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				currentShipGUIDs.Clear();
 				currentCommandPoints = 0f;
 			}
-			currentCommandPoints += propertyValue;
+			currentCommandPoints += shipCommandPoints;
 			currentShipGUIDs.Add(shipByGUID.GUID);
 		}
 		if (currentShipGUIDs.Count > 0)
