@@ -249,8 +249,8 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		{
 			return;
 		}
-		var agency = empire.GetAgency<DepartmentOfDefense>();
-		if (agency == null)
+		var departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+		if (departmentOfDefense == null)
 		{
 			return;
 		}
@@ -283,7 +283,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		}
 		// Held across GUID computation, binding and unbinding. Two layout syncs for the same
 		// empire therefore cannot read the same child count and create two designs with one GUID.
-		lock (agency.PhantomGarrison)
+		lock (departmentOfDefense.PhantomGarrison)
 		{
 			ShipDesign shipDesign = null;
 			try
@@ -295,11 +295,11 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 				ulong temporaryGuid = (ulong)(1 << empire.Index) << 30;
 				// The count is read inside the lock and the ship is bound right after. The next
 				// design made under the same lock sees one more child and gets the next value.
-				temporaryGuid += (ulong)agency.PhantomGarrison.SimulationObject.Children.Count;
+				temporaryGuid += (ulong)departmentOfDefense.PhantomGarrison.SimulationObject.Children.Count;
 				// ModelInvalid marks this as a throwaway design, used only to read the layout for
 				// the requested hull and role.
-				shipDesign = agency.CreateShipDesign((GameEntityGUID)temporaryGuid, ShipDesign.ModelInvalid, 0u);
-				agency.BindShipToPhantomGarrison(shipDesign.Ship, true);
+				shipDesign = departmentOfDefense.CreateShipDesign((GameEntityGUID)temporaryGuid, ShipDesign.ModelInvalid, 0u);
+				departmentOfDefense.BindShipToPhantomGarrison(shipDesign.Ship, true);
 				shipDesign.SetHull(hullDefinition);
 				shipDesign.SetRole(roleDefinition, false);
 				// AvailableSlots is indexed like Layout.Slots. SlotIndexes and LinkedSlots below
@@ -417,9 +417,9 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 			// Monitor locks are reentrant, so taking the same lock again on this thread does not
 			// block. Unbind and Dispose come after the catch, so a design created here is detached
 			// and released even when the slot or module scan throws.
-			lock (agency.PhantomGarrison)
+			lock (departmentOfDefense.PhantomGarrison)
 			{
-				agency.UnbindShipFromPhantomGarrison(shipDesign.Ship, true);
+				departmentOfDefense.UnbindShipFromPhantomGarrison(shipDesign.Ship, true);
 			}
 			shipDesign.Dispose();
 		}
@@ -813,8 +813,8 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		{
 			return;
 		}
-		var agency = empire.GetAgency<DepartmentOfTheInterior>();
-		if (agency != null && agency.CanBuyOutposts)
+		var departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior != null && departmentOfTheInterior.CanBuyOutposts)
 		{
 			// Only the money buyout is reported. Costs stays null and the empire-point buyout is
 			// 0.
@@ -1156,8 +1156,8 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		{
 			return;
 		}
-		var agency = empire.GetAgency<DepartmentOfDefense>();
-		if (agency == null)
+		var departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+		if (departmentOfDefense == null)
 		{
 			return;
 		}
@@ -1183,7 +1183,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		}
 		message.RepairCosts = repairCostsSnapshot;
 		var retrofitCostsSnapshot = new CostsSnapshot();
-		ShipDesign latestShipDesignOfModel = agency.GetLatestShipDesignOfModel(ship.ShipDesign.Model);
+		ShipDesign latestShipDesignOfModel = departmentOfDefense.GetLatestShipDesignOfModel(ship.ShipDesign.Model);
 		// Without a latest design for the ship's model, RetrofitCosts is a snapshot with Costs
 		// unset.
 		if (latestShipDesignOfModel != null)
