@@ -116,14 +116,14 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
             if (Math.Abs(happinessAfterRefresh - previousHappinessValue) > float.Epsilon || Math.Abs(happinessBeforeRefresh - happinessAfterRefresh) > float.Epsilon)
             {
                 RefreshHappinessStatus();
-                DepartmentOfTheInterior agency = GetAgency<DepartmentOfTheInterior>();
-                for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
+                DepartmentOfTheInterior departmentOfTheInterior = GetAgency<DepartmentOfTheInterior>();
+                for (int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
                 {
                     // Destroyed systems are skipped, and the market is not refreshed for each
                     // system.
-                    if (!agency.ColonizedStarSystems[i].Destroyed)
+                    if (!departmentOfTheInterior.ColonizedStarSystems[i].Destroyed)
                     {
-                        agency.ColonizedStarSystems[i].RefreshHappinessStatus(false);
+                        departmentOfTheInterior.ColonizedStarSystems[i].RefreshHappinessStatus(false);
                     }
                 }
             }
@@ -519,9 +519,9 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
     {
         get
         {
-            DepartmentOfTheInterior agency = GetAgency<DepartmentOfTheInterior>();
-            global::Game.AssertNotNull(agency);
-            return agency.AllColonizedStarSystemsCount;
+            DepartmentOfTheInterior departmentOfTheInterior = GetAgency<DepartmentOfTheInterior>();
+            global::Game.AssertNotNull(departmentOfTheInterior);
+            return departmentOfTheInterior.AllColonizedStarSystemsCount;
         }
     }
 
@@ -529,9 +529,9 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
     {
         get
         {
-            DepartmentOfTheInterior agency = GetAgency<DepartmentOfTheInterior>();
-            global::Game.AssertNotNull(agency);
-            return agency.ColonizedStarSystems.Count;
+            DepartmentOfTheInterior departmentOfTheInterior = GetAgency<DepartmentOfTheInterior>();
+            global::Game.AssertNotNull(departmentOfTheInterior);
+            return departmentOfTheInterior.ColonizedStarSystems.Count;
         }
     }
 
@@ -704,8 +704,8 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
     public override void OnFactionTraitCommandsExecuted()
     {
         base.OnFactionTraitCommandsExecuted();
-        DepartmentOfScience agency = GetAgency<DepartmentOfScience>();
-        agency.PostFactionTraitCommandsExecution();
+        DepartmentOfScience departmentOfScience = GetAgency<DepartmentOfScience>();
+        departmentOfScience.PostFactionTraitCommandsExecution();
     }
 
     /// <summary>
