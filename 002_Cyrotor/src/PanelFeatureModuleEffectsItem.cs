@@ -31,10 +31,10 @@ public class PanelFeatureModuleEffectsItem : GuiBehaviour
 		// when it lies within the item's interval.
 		if (!this.ExceptionUpdate(item, moduleEffectsProvider))
 		{
-			float propertyValue = moduleEffectsProvider.GetPropertyValue(item.Name);
-			if (item.Interval.Contains(propertyValue))
+			float effectValue = moduleEffectsProvider.GetPropertyValue(item.Name);
+			if (item.Interval.Contains(effectValue))
 			{
-				string text = string.Format(item.Format, propertyValue.ToString(item.DecimalCount, item.IsPercentage, false));
+				string text = string.Format(item.Format, effectValue.ToString(item.DecimalCount, item.IsPercentage, false));
 				if (!string.IsNullOrEmpty(item.UnitLocalizationKey))
 				{
 					text += Gui.Localize(item.UnitLocalizationKey);
@@ -57,26 +57,26 @@ public class PanelFeatureModuleEffectsItem : GuiBehaviour
 
 	private bool ExceptionUpdate(PanelFeatureModuleEffectsDefinition.Item item, IModuleEffectsProvider moduleEffectsProvider)
 	{
-		float propertyValue = moduleEffectsProvider.GetPropertyValue(item.Name);
+		float effectValue = moduleEffectsProvider.GetPropertyValue(item.Name);
 		// Range penalties always take this path, even when nothing is shown: a penalty of 1 or
 		// more leaves the value empty, which hides the item.
 		if (SimulationProperties.ShipModule_Weapon.LongRangePenalty == item.Name || SimulationProperties.ShipModule_Weapon.MediumRangePenalty == item.Name || SimulationProperties.ShipModule_Weapon.ShortRangePenalty == item.Name)
 		{
-			if (propertyValue < 1f)
+			if (effectValue < 1f)
 			{
 				string text;
 				// Bands are 0 or less optimal, up to 0.25 effective, up to 0.5 average, above that
 				// inadequate; the percent shown is 1 minus the penalty, e.g. 0.3 reads "average
 				// (70%)".
-				if (propertyValue <= 0f)
+				if (effectValue <= 0f)
 				{
 					text = PanelFeatureModuleEffectsItem.RangeOptimalKey;
 				}
-				else if (propertyValue <= 0.25)
+				else if (effectValue <= 0.25)
 				{
 					text = PanelFeatureModuleEffectsItem.RangeEffectiveKey;
 				}
-				else if (propertyValue <= 0.5)
+				else if (effectValue <= 0.5)
 				{
 					text = PanelFeatureModuleEffectsItem.RangeAverageKey;
 				}
@@ -85,15 +85,15 @@ public class PanelFeatureModuleEffectsItem : GuiBehaviour
 					text = PanelFeatureModuleEffectsItem.RangeInadequateKey;
 				}
 				text = Gui.Localize(text);
-				this.ValueLabel.Text = string.Format("{0} ({1}%)", text, Mathf.RoundToInt((1f - propertyValue) * 100f));
+				this.ValueLabel.Text = string.Format("{0} ({1}%)", text, Mathf.RoundToInt((1f - effectValue) * 100f));
 			}
 			return true;
 		}
 		// The probe value is shown inverted, e.g. 0.25 displays as 4; zero, negative or
 		// out-of-interval results fall back to the general path.
-		if (SimulationProperties.ShipModule_Support.NetShipProbe == item.Name && propertyValue > 0f)
+		if (SimulationProperties.ShipModule_Support.NetShipProbe == item.Name && effectValue > 0f)
 		{
-			float invertedProbe = 1f / propertyValue;
+			float invertedProbe = 1f / effectValue;
 			if (item.Interval.Contains(invertedProbe))
 			{
 				this.ValueLabel.Text = string.Format(item.Format, invertedProbe.ToString());
