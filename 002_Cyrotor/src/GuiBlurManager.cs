@@ -110,23 +110,23 @@ public class GuiBlurManager : Manager, IService
         /// </summary>
         private Rect ComputeZone()
         {
-            Vector4 vector = new Vector4(float.MaxValue, float.MaxValue, float.MinValue, float.MinValue);
+            Vector4 zoneBounds = new Vector4(float.MaxValue, float.MaxValue, float.MinValue, float.MinValue);
             for (int i = 0; i < zones.Count; i++)
             {
-                vector.x = Math.Min(vector.x, zones[i].Zone.xMin);
-                vector.y = Math.Min(vector.y, zones[i].Zone.yMin);
-                vector.z = Math.Max(vector.z, zones[i].Zone.xMax);
-                vector.w = Math.Max(vector.w, zones[i].Zone.yMax);
+                zoneBounds.x = Math.Min(zoneBounds.x, zones[i].Zone.xMin);
+                zoneBounds.y = Math.Min(zoneBounds.y, zones[i].Zone.yMin);
+                zoneBounds.z = Math.Max(zoneBounds.z, zones[i].Zone.xMax);
+                zoneBounds.w = Math.Max(zoneBounds.w, zones[i].Zone.yMax);
             }
 
             // Clamping keeps the blurred area inside the screen even when a zone extends past an
             // edge.
-            vector.x = Math.Max(vector.x, 0f);
-            vector.y = Math.Max(vector.y, 0f);
-            vector.z = Math.Min(vector.z, Screen.width);
-            vector.w = Math.Min(vector.w, Screen.height);
+            zoneBounds.x = Math.Max(zoneBounds.x, 0f);
+            zoneBounds.y = Math.Max(zoneBounds.y, 0f);
+            zoneBounds.z = Math.Min(zoneBounds.z, Screen.width);
+            zoneBounds.w = Math.Min(zoneBounds.w, Screen.height);
 
-            return new Rect(vector.x, vector.y, vector.z - vector.x, vector.w - vector.y);
+            return new Rect(zoneBounds.x, zoneBounds.y, zoneBounds.z - zoneBounds.x, zoneBounds.w - zoneBounds.y);
         }
     }
 
