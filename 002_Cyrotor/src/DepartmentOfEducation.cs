@@ -189,14 +189,14 @@ public class DepartmentOfEducation : Agency
 	/// </summary>
 	public Hero CreateHero(HeroDefinition heroDefinition, GameEntityGUID heroGUID, GameEntityGUID shipGUID, GameEntityGUID shipDesignGUID, uint shipDesignModel, int level)
 	{
-		DepartmentOfDefense agency = this.empire.GetAgency<DepartmentOfDefense>();
-		Game.AssertNotNull(agency);
+		DepartmentOfDefense departmentOfDefense = this.empire.GetAgency<DepartmentOfDefense>();
+		Game.AssertNotNull(departmentOfDefense);
 
 		Game.Assert(!string.IsNullOrEmpty(heroDefinition.ShipDesignReference));
-		ShipDesign shipDesign = agency.CreateShipDesignFromDefinitionName(shipDesignGUID, shipDesignModel, 0, heroDefinition.ShipDesignReference);
-		agency.RegisterShipDesign(shipDesign);
-		agency.AddShipDesign(shipDesign, DepartmentOfDefense.ShipDesignState.Available);
-		HeroShip heroShip = agency.CreateHeroShip(shipGUID, shipDesign);
+		ShipDesign shipDesign = departmentOfDefense.CreateShipDesignFromDefinitionName(shipDesignGUID, shipDesignModel, 0, heroDefinition.ShipDesignReference);
+		departmentOfDefense.RegisterShipDesign(shipDesign);
+		departmentOfDefense.AddShipDesign(shipDesign, DepartmentOfDefense.ShipDesignState.Available);
+		HeroShip heroShip = departmentOfDefense.CreateHeroShip(shipGUID, shipDesign);
 
 		return new Hero(heroDefinition, heroGUID, heroShip, level, this.Academy.GetHeroInstanceNumber(heroDefinition));
 	}
@@ -703,8 +703,8 @@ public class DepartmentOfEducation : Agency
 	{
 		Game.AssertNotNull(order);
 
-		DepartmentOfEducation agency = this.empire.GetAgency<DepartmentOfEducation>();
-		if (agency.HeroHealingLocked)
+		DepartmentOfEducation departmentOfEducation = this.empire.GetAgency<DepartmentOfEducation>();
+		if (departmentOfEducation.HeroHealingLocked)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Hero healing is locked", this.empire, typeof(OrderHealHero));
 			return false;
@@ -1434,9 +1434,9 @@ public class DepartmentOfEducation : Agency
 					continue;
 				}
 
-				DepartmentOfTheInterior agency = this.Empire.GetAgency<DepartmentOfTheInterior>();
+				DepartmentOfTheInterior departmentOfTheInterior = this.Empire.GetAgency<DepartmentOfTheInterior>();
 				// Without a home system node the hero is not reported.
-				if (agency == null || agency.HomeSystemNode == null)
+				if (departmentOfTheInterior == null || departmentOfTheInterior.HomeSystemNode == null)
 				{
 					continue;
 				}
