@@ -695,15 +695,15 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
         // yet. CanColonizeNeighbours adds its own failure reasons.
         if (!ownsSystem && (empire is MajorEmpire))
         {
-            DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-            Game.AssertNotNull(agency);
+            DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+            Game.AssertNotNull(departmentOfForeignAffairs);
             foreach (ColonizedStarSystem neighbour in service.GetNeighboursAndCloseSystems(this.StarSystemNode))
             {
                 if (neighbour.Empire == empire)
                 {
                     continue;
                 }
-                if (!agency.CanColonizeNeighbours(neighbour.Empire, failureInfos))
+                if (!departmentOfForeignAffairs.CanColonizeNeighbours(neighbour.Empire, failureInfos))
                 {
                     return false;
                 }
@@ -892,12 +892,12 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
         // gets the same new value as this planet, so both stay in step. For example, a count of 2
         // becomes 3 on both.
         string propertyName = string.Format(SimulationProperties.Planet.CuriosityCountFormat, curiosity.CuriosityDefinition.Difficulty);
-        float propertyValue = this.GetPropertyValue(propertyName);
-        this.SetPropertyBaseValue(propertyName, propertyValue + 1f);
+        float curiosityCount = this.GetPropertyValue(propertyName);
+        this.SetPropertyBaseValue(propertyName, curiosityCount + 1f);
         this.Refresh(false);
         if (this.ColonizedPlanet != null)
         {
-            this.ColonizedPlanet.SetPropertyBaseValue(propertyName, (float)(propertyValue + 1f));
+            this.ColonizedPlanet.SetPropertyBaseValue(propertyName, (float)(curiosityCount + 1f));
             this.ColonizedPlanet.Refresh(false);
         }
         return curiosity;
@@ -912,12 +912,12 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
     {
         Game.AssertNotNull(curiosity);
         string propertyName = string.Format(SimulationProperties.Planet.CuriosityCountFormat, curiosity.CuriosityDefinition.Difficulty);
-        float propertyValue = this.GetPropertyValue(propertyName);
-        this.SetPropertyBaseValue(propertyName, propertyValue - 1f);
+        float curiosityCount = this.GetPropertyValue(propertyName);
+        this.SetPropertyBaseValue(propertyName, curiosityCount - 1f);
         this.Refresh(false);
         if (this.ColonizedPlanet != null)
         {
-            this.ColonizedPlanet.SetPropertyBaseValue(propertyName, propertyValue - 1f);
+            this.ColonizedPlanet.SetPropertyBaseValue(propertyName, curiosityCount - 1f);
             this.ColonizedPlanet.Refresh(false);
         }
         this.curiosities.Remove(curiosity);
