@@ -794,22 +794,22 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 
 	private void BuildSubParts()
 	{
-		HxFxParticleShooter[] componentsInChildren = GetComponentsInChildren<HxFxParticleShooter>(true);
-		if (componentsInChildren != null)
+		HxFxParticleShooter[] particleShooters = GetComponentsInChildren<HxFxParticleShooter>(true);
+		if (particleShooters != null)
 		{
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			for (int i = 0; i < particleShooters.Length; i++)
 			{
 				// Shooters tagged Destruction are never stopped or toggled here. A shooter can end
 				// up in both lists.
-				if (!componentsInChildren[i].ContainsTag("Destruction"))
+				if (!particleShooters[i].ContainsTag("Destruction"))
 				{
-					if (componentsInChildren[i].ContainsTag("Hull"))
+					if (particleShooters[i].ContainsTag("Hull"))
 					{
-						particleShootersToStopOnDeactivation.Add(componentsInChildren[i]);
+						particleShootersToStopOnDeactivation.Add(particleShooters[i]);
 					}
-					if (componentsInChildren[i].ContainsTag("ShieldDeactivation"))
+					if (particleShooters[i].ContainsTag("ShieldDeactivation"))
 					{
-						particleShootersShieldDeactivation.Add(componentsInChildren[i]);
+						particleShootersShieldDeactivation.Add(particleShooters[i]);
 					}
 				}
 			}
