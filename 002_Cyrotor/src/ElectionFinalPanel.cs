@@ -97,12 +97,12 @@ public class ElectionFinalPanel : ElectionPanel
         {
             electionActionOutcomes.Add(new GuiElectionActionOutcome(outcomeResult.ElectionAction, outcomeResult[i], outcomeResult.Succeed(i)));
         }
-        float propertyValue = senate.GetPropertyValue(SimulationProperties.Empire.UnhappyPopulationPercent);
+        float unhappyPopulationPercent = senate.GetPropertyValue(SimulationProperties.Empire.UnhappyPopulationPercent);
         // The unhappiness malus adds one extra outcome line, and only when its value is not zero.
         // Example: 12.5 adds a line, 0 does not.
-        if (Mathf.Abs(propertyValue) > float.Epsilon)
+        if (Mathf.Abs(unhappyPopulationPercent) > float.Epsilon)
         {
-            string text = Gui.Localize(ReadOnlySystemHappinessMalusKey, propertyValue.ToString(0, false, false));
+            string text = Gui.Localize(ReadOnlySystemHappinessMalusKey, unhappyPopulationPercent.ToString(0, false, false));
             electionActionOutcomes.Add(new GuiElectionActionOutcome(outcomeResult.ElectionAction, text));
         }
         // Copied to an array so later card bindings read a fixed set of redirections.
@@ -135,10 +135,10 @@ public class ElectionFinalPanel : ElectionPanel
         candidateToData.Clear();
         filteredRedirections.Clear();
         departmentOfDomesticAffairs = null;
-        WinnerSenatorCard[] componentsInChildren = WinnerSenatorCardsTable.GetComponentsInChildren<WinnerSenatorCard>();
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        WinnerSenatorCard[] winnerSenatorCards = WinnerSenatorCardsTable.GetComponentsInChildren<WinnerSenatorCard>();
+        for (int i = 0; i < winnerSenatorCards.Length; i++)
         {
-            componentsInChildren[i].Unbind();
+            winnerSenatorCards[i].Unbind();
         }
         Senate = null;
         Gui.PlaySound(793554696u);
@@ -153,10 +153,10 @@ public class ElectionFinalPanel : ElectionPanel
             return;
         }
         Senate senate = departmentOfDomesticAffairs.Senate;
-        WinnerSenatorCard[] componentsInChildren = WinnerSenatorCardsTable.GetComponentsInChildren<WinnerSenatorCard>();
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        WinnerSenatorCard[] winnerSenatorCards = WinnerSenatorCardsTable.GetComponentsInChildren<WinnerSenatorCard>();
+        for (int i = 0; i < winnerSenatorCards.Length; i++)
         {
-            componentsInChildren[i].Unbind();
+            winnerSenatorCards[i].Unbind();
         }
         // One card per senator. BindWinnerSenatorCard indexes candidateToData by senator GUID, so
         // every senator must be a candidate in this result or the lookup throws.
