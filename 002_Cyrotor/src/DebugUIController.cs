@@ -49,10 +49,10 @@ public class DebugUIController : Cyrotor.Unity.Framework.Behaviour, IDebugUIWind
 
 	void IDebugUIWindowManager.HideWindow<TWindow>()
 	{
-		TWindow[] componentsInChildren = base.GetComponentsInChildren<TWindow>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		TWindow[] windows = base.GetComponentsInChildren<TWindow>();
+		for (int i = 0; i < windows.Length; i++)
 		{
-			TWindow tWindow = componentsInChildren[i];
+			TWindow tWindow = windows[i];
 			tWindow.Setvisible(false, null);
 		}
 	}
@@ -69,10 +69,10 @@ public class DebugUIController : Cyrotor.Unity.Framework.Behaviour, IDebugUIWind
 	/// </summary>
 	void IDebugUIWindowManager.ShowWindow<TWindow>(Vector2 position, bool pinned)
 	{
-		TWindow[] componentsInChildren = base.GetComponentsInChildren<TWindow>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		TWindow[] windows = base.GetComponentsInChildren<TWindow>();
+		for (int i = 0; i < windows.Length; i++)
 		{
-			TWindow tWindow = componentsInChildren[i];
+			TWindow tWindow = windows[i];
 			tWindow.Anchor = position;
 			tWindow.Setvisible(true, null);
 			DebugUIWindow_Draggable debugUIWindowDraggable = tWindow as DebugUIWindow_Draggable;
@@ -170,10 +170,10 @@ public class DebugUIController : Cyrotor.Unity.Framework.Behaviour, IDebugUIWind
 		}
 		// The search includes inactive children. GetComponentsInChildren also returns the window
 		// itself, which is skipped to avoid endless recursion.
-		DebugUIWindow[] componentsInChildren = window.GetComponentsInChildren<DebugUIWindow>(true);
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		DebugUIWindow[] childWindows = window.GetComponentsInChildren<DebugUIWindow>(true);
+		for (int i = 0; i < childWindows.Length; i++)
 		{
-			DebugUIWindow debugUIWindow = componentsInChildren[i];
+			DebugUIWindow debugUIWindow = childWindows[i];
 			if (!(debugUIWindow == window))
 			{
 				if (this.AtLeastOnePinnedWindowInHierarchy(debugUIWindow))
