@@ -17,17 +17,17 @@ public class BailiffAuction_FactionPact : BailiffSimulationAuction<AuctionItem_F
 		public override void GatherAuctionItems(Empire empire)
 		{
 			base.GatherAuctionItems(empire);
-			DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-			if (agency == null)
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+			if (departmentOfForeignAffairs == null)
 			{
 				return;
 			}
 			// Every pact is listed. There is no upkeep filter here, unlike for heroes,
 			// improvements and laws.
-			for (int i = 0; i < agency.DiplomaticFactionPacts.Count; i++)
+			for (int i = 0; i < departmentOfForeignAffairs.DiplomaticFactionPacts.Count; i++)
 			{
-				DiplomaticFactionPactEffect diplomaticFactionPactEffect = agency.DiplomaticFactionPacts[i];
-				SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(diplomaticFactionPactEffect.Empire.Index);
+				DiplomaticFactionPactEffect diplomaticFactionPactEffect = departmentOfForeignAffairs.DiplomaticFactionPacts[i];
+				SimulationObjectWrapper diplomaticEmpireSimulationObject = departmentOfForeignAffairs.GetDiplomaticEmpireSimulationObject(diplomaticFactionPactEffect.Empire.Index);
 				float score = this.ComputeSimulationScore(diplomaticEmpireSimulationObject.SimulationObject);
 				base.AuctionItems.Add(new AuctionItem_FactionPact(diplomaticFactionPactEffect, score));
 			}
@@ -41,9 +41,9 @@ public class BailiffAuction_FactionPact : BailiffSimulationAuction<AuctionItem_F
 		{
 			DiplomaticFactionPactEffect factionPact = auctionItem.FactionPact;
 			Game.AssertNotNull(factionPact);
-			DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-			Game.AssertNotNull(agency);
-			SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(factionPact.Empire.Index);
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+			Game.AssertNotNull(departmentOfForeignAffairs);
+			SimulationObjectWrapper diplomaticEmpireSimulationObject = departmentOfForeignAffairs.GetDiplomaticEmpireSimulationObject(factionPact.Empire.Index);
 
 			AuctionInstruction.AuctionLocationType locationType = AuctionInstruction.AuctionLocationType.Empire;
 			AuctionInstruction.AuctionAction action = AuctionInstruction.AuctionAction.Destroy;
