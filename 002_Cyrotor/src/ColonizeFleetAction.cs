@@ -90,9 +90,9 @@ public class ColonizeFleetAction : FleetActionWithFeedback
             return false;
         }
         Planet planet = Context_Planet.Planet;
-        DepartmentOfTheInterior agency = Fleet.Empire.GetAgency<DepartmentOfTheInterior>();
-        Game.AssertNotNull(agency);
-        if (!agency.GetOrGenerateGUIDsForColonization(planet, out var colonizedStarSystemGuid, out var colonizedPlanetGuid, out var hangarGuid, out var propagandaGuid))
+        DepartmentOfTheInterior departmentOfTheInterior = Fleet.Empire.GetAgency<DepartmentOfTheInterior>();
+        Game.AssertNotNull(departmentOfTheInterior);
+        if (!departmentOfTheInterior.GetOrGenerateGUIDsForColonization(planet, out var colonizedStarSystemGuid, out var colonizedPlanetGuid, out var hangarGuid, out var propagandaGuid))
         {
             return false;
         }
@@ -102,7 +102,7 @@ public class ColonizeFleetAction : FleetActionWithFeedback
         PropagandaGUID = propagandaGuid;
         // When no colony is suitable, GrowthProviderGUID keeps its default value, and
         // ColonizePlanet skips the migration link because of its IsValid check.
-        ColonizedStarSystem mostSuitableColonyForOutpostMigration = agency.GetMostSuitableColonyForOutpostMigration(planet.StarSystemNode);
+        ColonizedStarSystem mostSuitableColonyForOutpostMigration = departmentOfTheInterior.GetMostSuitableColonyForOutpostMigration(planet.StarSystemNode);
         if (mostSuitableColonyForOutpostMigration != null)
         {
             GrowthProviderGUID = mostSuitableColonyForOutpostMigration.GUID;
@@ -149,10 +149,10 @@ public class ColonizeFleetAction : FleetActionWithFeedback
             Game.LogError("Could not retrieve Colony ship in {0}", Fleet);
             return false;
         }
-        DepartmentOfTheInterior agency = Fleet.Empire.GetAgency<DepartmentOfTheInterior>();
-        Game.AssertNotNull(agency);
+        DepartmentOfTheInterior departmentOfTheInterior = Fleet.Empire.GetAgency<DepartmentOfTheInterior>();
+        Game.AssertNotNull(departmentOfTheInterior);
         TransitingPopulation[] populationOnBoard = colonizer.PopulationOnBoard;
-        if (!agency.ColonizePlanetAndStarSystem(planet, ColonizedStarSystemGUID, ColonizedPlanetGUID, HangarGUID, populationOnBoard, StarSystemState.Outpost, null, ColonizationContext.ColonizationByFleet))
+        if (!departmentOfTheInterior.ColonizePlanetAndStarSystem(planet, ColonizedStarSystemGUID, ColonizedPlanetGUID, HangarGUID, populationOnBoard, StarSystemState.Outpost, null, ColonizationContext.ColonizationByFleet))
         {
             return false;
         }
