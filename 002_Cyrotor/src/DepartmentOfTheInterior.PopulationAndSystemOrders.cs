@@ -39,8 +39,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         {
             OrderDeliverPopulation.DeliveryInfo deliveryInfo = new OrderDeliverPopulation.DeliveryInfo();
             deliveryInfo.ShipGUID = ship.GUID;
-            float propertyValue = ship.GetPropertyValue(SimulationProperties.Ship.AutomatedShipGrowthStock);
-            float deliveredGrowthStock = Math.Min(freeGrowthStock, propertyValue);
+            float automatedShipGrowthStock = ship.GetPropertyValue(SimulationProperties.Ship.AutomatedShipGrowthStock);
+            float deliveredGrowthStock = Math.Min(freeGrowthStock, automatedShipGrowthStock);
             deliveryInfo.GrowthStock = deliveredGrowthStock;
             freeGrowthStock -= deliveredGrowthStock;
             deliveredPopulations.Clear();
@@ -100,9 +100,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             yield break;
         }
-        DepartmentOfLabour agency = fleet.Empire.GetAgency<DepartmentOfLabour>();
-        Game.AssertNotNull(agency);
-        AutomatedDeliveryFleetAction fleetAction = agency.GetEntityActionByEntityAndType<AutomatedDeliveryFleetAction>(fleet);
+        DepartmentOfLabour departmentOfLabour = fleet.Empire.GetAgency<DepartmentOfLabour>();
+        Game.AssertNotNull(departmentOfLabour);
+        AutomatedDeliveryFleetAction fleetAction = departmentOfLabour.GetEntityActionByEntityAndType<AutomatedDeliveryFleetAction>(fleet);
         if (fleetAction != null)
         {
             fleetAction.IsDelivering = true;
@@ -165,8 +165,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 ship.SetPropertyBaseValue(SimulationProperties.Ship.AutomatedShipPopulationCount, (float)populationOnBoardCount);
             }
             star.TryTransferResources(DepartmentOfTheTreasury.Resources.SystemGrowth, deliveryInfo.GrowthStock, true);
-            float propertyValue = ship.GetPropertyValue(SimulationProperties.Ship.AutomatedShipGrowthStock);
-            ship.SetPropertyBaseValue(SimulationProperties.Ship.AutomatedShipGrowthStock, propertyValue - deliveryInfo.GrowthStock);
+            float automatedShipGrowthStock = ship.GetPropertyValue(SimulationProperties.Ship.AutomatedShipGrowthStock);
+            ship.SetPropertyBaseValue(SimulationProperties.Ship.AutomatedShipGrowthStock, automatedShipGrowthStock - deliveryInfo.GrowthStock);
         }
         fleet.Refresh(false);
         fleet.OnVisualChanged();
