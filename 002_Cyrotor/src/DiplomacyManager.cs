@@ -107,11 +107,11 @@ public class DiplomacyManager : GameAncillary, IDiplomaticTributeService, IDiplo
 
 	public int GetCurrentStatusDuration(Empire empireWhichReceives, Empire empireWhichProvides)
 	{
-		DepartmentOfForeignAffairs agency = empireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = empireWhichReceives.GetAgency<DepartmentOfForeignAffairs>();
 		DiplomaticRelation diplomaticRelation = null;
-		if (agency != null)
+		if (departmentOfForeignAffairs != null)
 		{
-			diplomaticRelation = agency.GetDiplomaticRelation(empireWhichProvides);
+			diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(empireWhichProvides);
 		}
 		// -1 when the receiver has no foreign affairs agency or no relation toward the provider.
 		return (diplomaticRelation != null) ? diplomaticRelation.GetRemainingTurn() : (-1);
@@ -178,14 +178,14 @@ public class DiplomacyManager : GameAncillary, IDiplomaticTributeService, IDiplo
 		for (int i = 0; i < empires.Length; i++)
 		{
 			Empire empire = empires[i];
-			DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-			if (agency == null)
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+			if (departmentOfForeignAffairs == null)
 			{
 				continue;
 			}
-			for (int j = 0; j < agency.DiplomaticRelations.Count; j++)
+			for (int j = 0; j < departmentOfForeignAffairs.DiplomaticRelations.Count; j++)
 			{
-				DiplomaticRelation diplomaticRelation = agency.DiplomaticRelations[j];
+				DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.DiplomaticRelations[j];
 				if (diplomaticRelation.State == null || diplomaticRelation.State.AutomaticTransitions == null)
 				{
 					continue;
