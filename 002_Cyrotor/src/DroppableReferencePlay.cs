@@ -87,23 +87,23 @@ public class DroppableReferencePlay : DroppableReference<EncounterPlayDefinition
 
 	void IDroppableWithRewardAllocation.AllocateRewardTo(Empire empire, params object[] parameters)
 	{
-		DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-		Game.AssertNotNull(agency);
+		DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+		Game.AssertNotNull(departmentOfDefense);
 		// Asserts the play is not known yet, the same test CanBePicked uses.
-		Game.Assert(!agency.PlayDeckController.AvailablePlays.Contains(this.EncounterPlayDefinition), "{0} already knows {1}", new object[]
+		Game.Assert(!departmentOfDefense.PlayDeckController.AvailablePlays.Contains(this.EncounterPlayDefinition), "{0} already knows {1}", new object[]
 		{
 			empire,
 			this.Name
 		});
-		agency.UnlockPlay(this.EncounterPlayDefinition);
+		departmentOfDefense.UnlockPlay(this.EncounterPlayDefinition);
 	}
 
 	bool IDroppableWithConstraint.CanBePicked(Empire empire, params object[] parameters)
 	{
-		DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-		Game.AssertNotNull(agency);
+		DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+		Game.AssertNotNull(departmentOfDefense);
 		// Pickable only while the play is absent from the empire's available plays.
-		return !agency.PlayDeckController.AvailablePlays.Contains(this.EncounterPlayDefinition);
+		return !departmentOfDefense.PlayDeckController.AvailablePlays.Contains(this.EncounterPlayDefinition);
 	}
 
 	public override string ToGuiString()
