@@ -202,15 +202,15 @@ public class DroppableReferenceUnlock : DroppableReference<UnlockDatatableElemen
         }
         else
         {
-            var agency = empire.GetAgency<DepartmentOfInternalAffairs>();
+            var departmentOfInternalAffairs = empire.GetAgency<DepartmentOfInternalAffairs>();
 
-            if (agency == null)
+            if (departmentOfInternalAffairs == null)
             {
                 Quest.LogError("[Quests] Trying to give an unlock reward to an empire with no DepartmentOfInternalAffairs! (has a quest been triggered on anything else than a major empire ?");
                 return;
             }
 
-            targetSimulationObjectWrapper = agency.QuestUnlocksSimulationObjectWrapper;
+            targetSimulationObjectWrapper = departmentOfInternalAffairs.QuestUnlocksSimulationObjectWrapper;
         }
 
         if (!StaticString.IsNullOrEmpty(this.DescriptorName))
@@ -268,14 +268,14 @@ public class DroppableReferenceUnlock : DroppableReference<UnlockDatatableElemen
         }
         else
         {
-            var agency = empire.GetAgency<DepartmentOfInternalAffairs>();
-            if (agency == null)
+            var departmentOfInternalAffairs = empire.GetAgency<DepartmentOfInternalAffairs>();
+            if (departmentOfInternalAffairs == null)
             {
                 Quest.LogError("[Quests] Trying to give an unlock reward to an empire with no DepartmentOfInternalAffairs! (has a quest been triggered on anything else than a major empire ?");
                 return false;
             }
 
-            targetSimulationObjectWrapper = agency.QuestUnlocksSimulationObjectWrapper;
+            targetSimulationObjectWrapper = departmentOfInternalAffairs.QuestUnlocksSimulationObjectWrapper;
         }
         
         if (this.Prerequisites != null && this.Prerequisites.Length > 0)
