@@ -287,8 +287,8 @@ public class FleetLine : GuiBehaviour
 				}
 				else
 				{
-					float propertyValue = ship.GetPropertyValue(SimulationProperties.Ship.MaximumMovement);
-					ship.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, propertyValue);
+					float maximumMovement = ship.GetPropertyValue(SimulationProperties.Ship.MaximumMovement);
+					ship.SetPropertyBaseValue(SimulationProperties.Ship.SpentMovement, maximumMovement);
 				}
 				ship.Refresh(false);
 			}
@@ -306,7 +306,7 @@ public class FleetLine : GuiBehaviour
 		}
 		if (GodGalaxyCursor.IsGuiInGodMode() && this.GuiGarrison.Garrison != null && this.GuiGarrison.Garrison.Ships != null)
 		{
-			DepartmentOfDefense agency = this.GuiGarrison.Empire.GetAgency<DepartmentOfDefense>();
+			DepartmentOfDefense departmentOfDefense = this.GuiGarrison.Empire.GetAgency<DepartmentOfDefense>();
 			foreach (Ship ship in this.GuiGarrison.Garrison.ShipsIncludingHero)
 			{
 				float healthRatio = ship.Health / ship.MaximumHealth;
@@ -316,7 +316,7 @@ public class FleetLine : GuiBehaviour
 				healthRatio = healthRatio + delta;
 				if (healthRatio <= 0f)
 				{
-					agency.DestroyShip(ship, true, true, true, -1, false);
+					departmentOfDefense.DestroyShip(ship, true, true, true, -1, false);
 				}
 				else
 				{
@@ -397,10 +397,10 @@ public class FleetLine : GuiBehaviour
 		this.HealthGaugeImage.TintColor = Gui.GetColor(string.Concat("ColorLife", colorIndex), false);
 		if (!isHangar)
 		{
-			float propertyValue = this.GuiGarrison.Garrison.GetPropertyValue(SimulationProperties.Garrison.ActionPointStock);
+			float actionPointStock = this.GuiGarrison.Garrison.GetPropertyValue(SimulationProperties.Garrison.ActionPointStock);
 			// Below one action point the icon is dimmed. This is the last step, so the early
 			// return skips nothing.
-			if (propertyValue < 1f)
+			if (actionPointStock < 1f)
 			{
 				this.ActionPointIcon.AgeTransform.Alpha = 0.25f;
 				this.ActionPointIcon.AgeTransform.AgeTooltip.Content = "%FleetLineActionPointNoneDescription";
