@@ -1897,10 +1897,10 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                 this.homeSystemDiplomaticCircleInstance.transform.parent = galaxyStarSystem.transform;
                 this.homeSystemDiplomaticCircleInstance.transform.localPosition = Vector3.zero;
 
-                CircleRenderer[] componentsInChildren = this.homeSystemDiplomaticCircleInstance.GetComponentsInChildren<CircleRenderer>();
-                for (int i = componentsInChildren != null ? componentsInChildren.Length : 0, j = 0; j < i; j++)
+                CircleRenderer[] circleRenderers = this.homeSystemDiplomaticCircleInstance.GetComponentsInChildren<CircleRenderer>();
+                for (int i = circleRenderers != null ? circleRenderers.Length : 0, j = 0; j < i; j++)
                 {
-                    CircleRenderer circleRenderer = componentsInChildren[j];
+                    CircleRenderer circleRenderer = circleRenderers[j];
                     circleRenderer.Color = this.defaultWhiteEncodedColor;
                     circleRenderer.Draw(Vector3.zero, circleRenderer.Radius);
                     circleRenderer.Hidden = false;
@@ -2017,10 +2017,10 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                 this.diplomaticScanViewOtherEmpireCenter.transform.parent = galaxyStarSystem.transform;
                 this.diplomaticScanViewOtherEmpireCenter.transform.position = otherEmpireCenter;
 
-                CircleRenderer[] componentsInChildren = this.diplomaticScanViewOtherEmpireCenter.GetComponentsInChildren<CircleRenderer>();
-                for (int i = componentsInChildren != null ? componentsInChildren.Length : 0, j = 0; j < i; j++)
+                CircleRenderer[] circleRenderers = this.diplomaticScanViewOtherEmpireCenter.GetComponentsInChildren<CircleRenderer>();
+                for (int i = circleRenderers != null ? circleRenderers.Length : 0, j = 0; j < i; j++)
                 {
-                    CircleRenderer circleRenderer = componentsInChildren[j];
+                    CircleRenderer circleRenderer = circleRenderers[j];
                     circleRenderer.Color = defaultWhiteEncodedColor;
                     circleRenderer.Draw(Vector3.zero, circleRenderer.Radius);
                     circleRenderer.Hidden = false;
