@@ -100,12 +100,12 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				}
 			}
             Game.Assert(diplomaticContract.EmpireWhichProposes != null && diplomaticContract.EmpireWhichReceives != null);
-			DepartmentOfTheTreasury agency = diplomaticContract.EmpireWhichProposes.GetAgency<DepartmentOfTheTreasury>();
-            Game.Assert(!(agency == null));
+			DepartmentOfTheTreasury departmentOfTheTreasury = diplomaticContract.EmpireWhichProposes.GetAgency<DepartmentOfTheTreasury>();
+            Game.Assert(!(departmentOfTheTreasury == null));
 			// The net cost is negated and checked as a withdrawal, so a net cost of 15 tests a
 			// transfer of -15. A net cost of zero or less is checked as a deposit.
 			float signedCost = -proposerNetCost;
-			if (!agency.IsTransferOfResourcePossible(diplomaticContract.EmpireWhichProposes.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref signedCost))
+			if (!departmentOfTheTreasury.IsTransferOfResourcePossible(diplomaticContract.EmpireWhichProposes.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref signedCost))
 			{
 				Game.LogWarning("Can't change the status of the diplomatic contract {0} to {1} because the empire which proposes can't afford the cost of {2} empire points.", new object[]
 				{
@@ -115,10 +115,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				});
 				return false;
 			}
-			agency = diplomaticContract.EmpireWhichReceives.GetAgency<DepartmentOfTheTreasury>();
-            Game.Assert(!(agency == null));
+			departmentOfTheTreasury = diplomaticContract.EmpireWhichReceives.GetAgency<DepartmentOfTheTreasury>();
+            Game.Assert(!(departmentOfTheTreasury == null));
 			signedCost = -receiverNetCost;
-			if (!agency.IsTransferOfResourcePossible(diplomaticContract.EmpireWhichReceives.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref signedCost))
+			if (!departmentOfTheTreasury.IsTransferOfResourcePossible(diplomaticContract.EmpireWhichReceives.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, ref signedCost))
 			{
 				Game.LogWarning("Can't change the status of the diplomatic contract {0} to {1} because the empire which receives can't afford the cost of {2} empire points.", new object[]
 				{
