@@ -203,7 +203,7 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 
 	private void RefreshReadyState(bool state)
 	{
-		GroundBattlePlayCard[] componentsInChildren = GroundBattlePlayCardTable.GetComponentsInChildren<GroundBattlePlayCard>();
+		GroundBattlePlayCard[] groundBattlePlayCards = GroundBattlePlayCardTable.GetComponentsInChildren<GroundBattlePlayCard>();
 		// Once ready, the start button and every card are disabled. Otherwise each card returns to
 		// its own IsEnabled state.
 		if (state)
@@ -212,9 +212,9 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 			ReadyLabel.Visible = true;
 			StartBattleButton.Enable = false;
 			StartBattleButton.AgeTooltip.Content = Gui.Localize("%NotificationBattleSetupReadyDescription");
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			for (int i = 0; i < groundBattlePlayCards.Length; i++)
 			{
-				componentsInChildren[i].AgeTransform.Enable = false;
+				groundBattlePlayCards[i].AgeTransform.Enable = false;
 			}
 		}
 		else
@@ -223,9 +223,9 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 			ReadyLabel.Visible = false;
 			StartBattleButton.Enable = true;
 			StartBattleButton.AgeTooltip.Content = Gui.Localize("%NotificationBattleSetupStartBattleDescription");
-			for (int j = 0; j < componentsInChildren.Length; j++)
+			for (int j = 0; j < groundBattlePlayCards.Length; j++)
 			{
-				componentsInChildren[j].AgeTransform.Enable = componentsInChildren[j].IsEnabled;
+				groundBattlePlayCards[j].AgeTransform.Enable = groundBattlePlayCards[j].IsEnabled;
 			}
 		}
 		// The aligner follows whichever label is visible.
@@ -285,10 +285,10 @@ public class GroundBattleSetupNotificationWindow : GroundBattleNotificationWindo
 
 	private void ResetPlayCards()
 	{
-		GroundBattlePlayCard[] componentsInChildren = GroundBattlePlayCardTable.GetComponentsInChildren<GroundBattlePlayCard>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		GroundBattlePlayCard[] groundBattlePlayCards = GroundBattlePlayCardTable.GetComponentsInChildren<GroundBattlePlayCard>();
+		for (int i = 0; i < groundBattlePlayCards.Length; i++)
 		{
-			componentsInChildren[i].Reset();
+			groundBattlePlayCards[i].Reset();
 		}
 	}
 
