@@ -154,9 +154,9 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
             if (Category == TermCategoryResource)
             {
                 DiplomaticTermResourceExchange diplomaticTermResourceExchange = Term as DiplomaticTermResourceExchange;
-                DepartmentOfTheTreasury agency = Term.EmpireWhichProvides.GetAgency<DepartmentOfTheTreasury>();
+                DepartmentOfTheTreasury departmentOfTheTreasury = Term.EmpireWhichProvides.GetAgency<DepartmentOfTheTreasury>();
                 float value;
-                if (!agency.TryGetResourceStockValue(Term.EmpireWhichProvides.SimulationObject, diplomaticTermResourceExchange.ResourceName, out value, true))
+                if (!departmentOfTheTreasury.TryGetResourceStockValue(Term.EmpireWhichProvides.SimulationObject, diplomaticTermResourceExchange.ResourceName, out value, true))
                 {
                     Diagnostics.LogWarning("Could not get the available quantity of the resource {0}.", diplomaticTermResourceExchange.ResourceName);
                     return 0f;
@@ -176,9 +176,9 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
             if (IsQuantified)
             {
                 DiplomaticTermResourceExchange diplomaticTermResourceExchange = Term as DiplomaticTermResourceExchange;
-                DepartmentOfTheTreasury agency = Term.EmpireWhichReceives.GetAgency<DepartmentOfTheTreasury>();
+                DepartmentOfTheTreasury departmentOfTheTreasury = Term.EmpireWhichReceives.GetAgency<DepartmentOfTheTreasury>();
                 float value;
-                if (!agency.TryGetResourceStockValue(Term.EmpireWhichReceives.SimulationObject, diplomaticTermResourceExchange.ResourceName, out value, true))
+                if (!departmentOfTheTreasury.TryGetResourceStockValue(Term.EmpireWhichReceives.SimulationObject, diplomaticTermResourceExchange.ResourceName, out value, true))
                 {
                     Diagnostics.LogWarning("Could not get the available quantity of the resource {0}.", diplomaticTermResourceExchange.ResourceName);
                     return 0f;
@@ -199,8 +199,8 @@ public class GuiDiplomaticTerm : GuiWrapper, IComparable<IGuiDiplomaticTerm>, IC
             if (IsQuantified)
             {
                 DiplomaticTermResourceExchange diplomaticTermResourceExchange = Term as DiplomaticTermResourceExchange;
-                DepartmentOfTheTreasury agency = Term.EmpireWhichReceives.GetAgency<DepartmentOfTheTreasury>();
-                if (!agency.TryGetResourceMaximumValue(Term.EmpireWhichReceives.SimulationObject, diplomaticTermResourceExchange.ResourceName, out var value, true))
+                DepartmentOfTheTreasury departmentOfTheTreasury = Term.EmpireWhichReceives.GetAgency<DepartmentOfTheTreasury>();
+                if (!departmentOfTheTreasury.TryGetResourceMaximumValue(Term.EmpireWhichReceives.SimulationObject, diplomaticTermResourceExchange.ResourceName, out var value, true))
                 {
                     value = float.MaxValue;
                 }
