@@ -165,12 +165,12 @@ public class PirateDiplomaticActionDefinition : EmpireActionDefinition
 		{
 			this.interpreterContext.Register("Empire", empire.SimulationObject);
 			this.interpreterContext.Register("PirateEmpire", pirateEmpire.SimulationObject);
-			DepartmentOfForeignAffairs agency = pirateEmpire.GetAgency<DepartmentOfForeignAffairs>();
-			Game.AssertNotNull(agency);
-			SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(empire.Index);
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = pirateEmpire.GetAgency<DepartmentOfForeignAffairs>();
+			Game.AssertNotNull(departmentOfForeignAffairs);
+			SimulationObjectWrapper diplomaticEmpireSimulationObject = departmentOfForeignAffairs.GetDiplomaticEmpireSimulationObject(empire.Index);
 			Game.AssertNotNull(diplomaticEmpireSimulationObject);
 			this.interpreterContext.Register("Relation", diplomaticEmpireSimulationObject.SimulationObject);
-			PirateDiplomaticRelation pirateDiplomaticRelation = agency.GetDiplomaticRelation(empire) as PirateDiplomaticRelation;
+			PirateDiplomaticRelation pirateDiplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(empire) as PirateDiplomaticRelation;
 			Game.AssertNotNull(pirateDiplomaticRelation);
 			this.interpreterContext.Register("RelationPoints", pirateDiplomaticRelation.RelationPoints);
 			try
@@ -284,9 +284,9 @@ public class PirateDiplomaticActionDefinition : EmpireActionDefinition
 				this.prerequisiteContext.InterpreterContext.Register(InterpreterContext.ContextName, pirateEmpire.SimulationObject);
 				this.prerequisiteContext.InterpreterContext.Register("Empire", empire.SimulationObject);
 				this.prerequisiteContext.InterpreterContext.Register("PirateEmpire", pirateEmpire.SimulationObject);
-				DepartmentOfForeignAffairs agency = pirateEmpire.GetAgency<DepartmentOfForeignAffairs>();
-				Game.AssertNotNull(agency);
-				PirateDiplomaticRelation pirateDiplomaticRelation = agency.GetDiplomaticRelation(empire) as PirateDiplomaticRelation;
+				DepartmentOfForeignAffairs departmentOfForeignAffairs = pirateEmpire.GetAgency<DepartmentOfForeignAffairs>();
+				Game.AssertNotNull(departmentOfForeignAffairs);
+				PirateDiplomaticRelation pirateDiplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(empire) as PirateDiplomaticRelation;
 				Game.AssertNotNull(pirateDiplomaticRelation);
 				this.prerequisiteContext.InterpreterContext.Register("RelationPoints", pirateDiplomaticRelation.RelationPoints);
 				hasFailed |= !this.CheckPrerequisites(this.prerequisiteContext, this.PiratePrerequisites, failureInfos);
