@@ -121,9 +121,9 @@ public class ProbeLaunchingCursor : GalaxyCursor
 			// node's status colour.
 			originPosition = component.Position;
 			originStatusColorIndex = component.StatusColorIndex;
-			float propertyValue = ProbeOriginFleet.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.ProbeVisionRange);
+			float probeVisionRange = ProbeOriginFleet.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.ProbeVisionRange);
 			Vector3 endPos = cameraController.InterpolateMousePositionOnWorldPlane(Input.mousePosition);
-			probeLaunchingInstance = probeLaunchingRenderer.Target.CreateProbeLaunchingInstance(originPosition, endPos, propertyValue, originStatusColorIndex, Color.grey);
+			probeLaunchingInstance = probeLaunchingRenderer.Target.CreateProbeLaunchingInstance(originPosition, endPos, probeVisionRange, originStatusColorIndex, Color.grey);
 		}
 		else
 		{
@@ -167,12 +167,12 @@ public class ProbeLaunchingCursor : GalaxyCursor
 				Order order = new OrderEntityAction(ProbeOriginFleet.Empire.Index, entityActionDefinition, ProbeOriginFleet, entityActionContext);
 				playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 			}
-			DepartmentOfTheTreasury agency = ProbeOriginFleet.Empire.GetAgency<DepartmentOfTheTreasury>();
-			View.AssertNotNull(agency);
+			DepartmentOfTheTreasury departmentOfTheTreasury = ProbeOriginFleet.Empire.GetAgency<DepartmentOfTheTreasury>();
+			View.AssertNotNull(departmentOfTheTreasury);
 			float probeStock = 0f;
 			foreach (Ship shipsIncludingHero in ProbeOriginFleet.ShipsIncludingHero)
 			{
-				if (agency.TryGetResourceStockValue(shipsIncludingHero, DepartmentOfTheTreasury.Resources.ShipProbe, out var value))
+				if (departmentOfTheTreasury.TryGetResourceStockValue(shipsIncludingHero, DepartmentOfTheTreasury.Resources.ShipProbe, out var value))
 				{
 					probeStock += Mathf.Floor(value);
 				}
@@ -205,9 +205,9 @@ public class ProbeLaunchingCursor : GalaxyCursor
 
 	private void InstanciateProbLaunchingInstance()
 	{
-		float propertyValue = ProbeOriginFleet.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.ProbeVisionRange);
+		float probeVisionRange = ProbeOriginFleet.Empire.SimulationObject.GetPropertyValue(SimulationProperties.Empire.ProbeVisionRange);
 		Vector3 endPos = (cameraService.Target.CameraController as GalaxyViewCameraController).InterpolateMousePositionOnWorldPlane(Input.mousePosition);
-		probeLaunchingInstance = probeLaunchingRenderer.Target.CreateProbeLaunchingInstance(originPosition, endPos, propertyValue, originStatusColorIndex, Color.grey);
+		probeLaunchingInstance = probeLaunchingRenderer.Target.CreateProbeLaunchingInstance(originPosition, endPos, probeVisionRange, originStatusColorIndex, Color.grey);
 	}
 
 	/// <summary>
