@@ -306,9 +306,9 @@ public class SenateScreen : GuiScreen, IGameplayLockedScreen
 		this.InspectedEmpire = playerEmpire;
 		if (this.InspectedEmpire != null)
 		{
-			DepartmentOfDomesticAffairs agency = this.InspectedEmpire.GetAgency<DepartmentOfDomesticAffairs>();
-			Gui.AssertNotNull(agency);
-			this.Senate = agency.Senate;
+			DepartmentOfDomesticAffairs departmentOfDomesticAffairs = this.InspectedEmpire.GetAgency<DepartmentOfDomesticAffairs>();
+			Gui.AssertNotNull(departmentOfDomesticAffairs);
+			this.Senate = departmentOfDomesticAffairs.Senate;
 					
 			// The treasury and interior come from the senate's own empire, which keeps all bound
 			// sources on one empire.
@@ -385,15 +385,15 @@ public class SenateScreen : GuiScreen, IGameplayLockedScreen
 		// Debug shortcut that works only in god mode. It adds the descriptor named below to the
 		// player's senate.
 		if(GodGalaxyCursor.IsGuiInGodMode()){
-			DepartmentOfDomesticAffairs agency = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
+			DepartmentOfDomesticAffairs departmentOfDomesticAffairs = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
 			SimulationDescriptor value = Databases.GetDatabase<SimulationDescriptor>(false).GetValue((StaticString)"GovernmentCheatUnlockLawSlots");
 			// Nothing happens if the database has no descriptor by that name.
 			if (value != null)
 			{
-				agency.Senate.AddDescriptor(value, false);
+				departmentOfDomesticAffairs.Senate.AddDescriptor(value, false);
 				// The senate is refreshed so the added descriptor takes effect. Its Refreshed
 				// event then marks the laws panel dirty.
-				agency.Senate.Refresh(false);
+				departmentOfDomesticAffairs.Senate.Refresh(false);
 			}
 		}
 	}
