@@ -175,11 +175,11 @@ public class AgeGuiTechnique3DCamera : AgeGuiTechnique
         Rect pixelViewport = Screen.Camera.PixelViewport;
         float width = pixelViewport.width;
         float height = pixelViewport.height;
-        Vector4 vector = this.GuiMatrix * new Vector4(localPoint.x, localPoint.y, 0f, 1f);
-        vector = Screen.Camera.ProjectionMatrix * vector;
+        Vector4 clipPoint = this.GuiMatrix * new Vector4(localPoint.x, localPoint.y, 0f, 1f);
+        clipPoint = Screen.Camera.ProjectionMatrix * clipPoint;
         // Perspective divide gives normalized device coordinates in -1..1.
-        vector /= vector.w;
-        Vector2 a = 0.5f * new Vector2(vector.x + 1f, vector.y + 1f);
+        clipPoint /= clipPoint.w;
+        Vector2 a = 0.5f * new Vector2(clipPoint.x + 1f, clipPoint.y + 1f);
         // Flips back to top-down pixels to match CameraToLocalPoint.
         a.y = 1f - a.y;
         return new Vector2(width * a.x, height * a.y);
