@@ -175,8 +175,8 @@ public class AttachMothershipFleetActionDefinition : FleetActionDefinition
 				return false;
 			}
 		}
-		DepartmentOfForeignAffairs agency = fleet.Empire.GetAgency<DepartmentOfForeignAffairs>();
-		Game.AssertNotNull(agency);
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = fleet.Empire.GetAgency<DepartmentOfForeignAffairs>();
+		Game.AssertNotNull(departmentOfForeignAffairs);
 		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
 		Game.AssertNotNull(colonizedStarSystemRepositoryService);
 		IEnumerable<ColonizedStarSystem> neighboursAndCloseSystems = colonizedStarSystemRepositoryService.GetNeighboursAndCloseSystems(entityActionContext_StarSystemNode.GameNode);
@@ -186,7 +186,7 @@ public class AttachMothershipFleetActionDefinition : FleetActionDefinition
 		{
 			if (!(nearbySystem.Empire == fleet.Empire))
 			{
-				if (!agency.CanColonizeNeighbours(nearbySystem.Empire, failureInfos))
+				if (!departmentOfForeignAffairs.CanColonizeNeighbours(nearbySystem.Empire, failureInfos))
 				{
 					return false;
 				}
