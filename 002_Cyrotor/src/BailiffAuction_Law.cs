@@ -18,14 +18,14 @@ public class BailiffAuction_Law : BailiffSimulationAuction<AuctionItem_GameEntit
 	public override void GatherAuctionItems(Empire empire)
 	{
 		base.GatherAuctionItems(empire);
-		DepartmentOfDomesticAffairs agency = empire.GetAgency<DepartmentOfDomesticAffairs>();
-		if (agency == null)
+		DepartmentOfDomesticAffairs departmentOfDomesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
+		if (departmentOfDomesticAffairs == null)
 		{
 			return;
 		}
-		for (int i = 0; i < agency.Senate.ActiveLaws.Count; i++)
+		for (int i = 0; i < departmentOfDomesticAffairs.Senate.ActiveLaws.Count; i++)
 		{
-			ActiveLaw activeLaw = agency.Senate.ActiveLaws[i];
+			ActiveLaw activeLaw = departmentOfDomesticAffairs.Senate.ActiveLaws[i];
 			// Laws marked NoCancel are never offered.
 			if (!activeLaw.NoCancel)
 			{
