@@ -54,14 +54,14 @@ public class ContextualDiplomaticTermDynamicEffect_HeroLock : ContextualDiplomat
 
 	public override void FillAvailableParameters(Empire firstEmpire, Empire empireWithChoice, Empire otherEmpire, List<object> parameters)
 	{
-		DepartmentOfEducation agency = empireWithChoice.GetAgency<DepartmentOfEducation>();
-		Game.AssertNotNull(agency);
+		DepartmentOfEducation departmentOfEducation = empireWithChoice.GetAgency<DepartmentOfEducation>();
+		Game.AssertNotNull(departmentOfEducation);
 		Hero hero = null;
 		// Only one hero is offered: the highest level, with ties broken by more experience. On a
 		// full tie the earlier hero stays. Nothing is offered when there are no active heroes.
-		for (int i = 0; i < agency.ActiveHeroes.Count; i++)
+		for (int i = 0; i < departmentOfEducation.ActiveHeroes.Count; i++)
 		{
-			Hero candidate = agency.ActiveHeroes[i];
+			Hero candidate = departmentOfEducation.ActiveHeroes[i];
 			if (hero == null || hero.Level < candidate.Level || (hero.Level == candidate.Level && hero.Experience < candidate.Experience))
 			{
 				hero = candidate;
