@@ -73,11 +73,11 @@ public class ContextualDiplomaticTermDynamicEffect_MinorFactionTransfer : Contex
 			});
 			return;
 		}
-		DepartmentOfForeignAffairs agency = minorEmpire.GetAgency<DepartmentOfForeignAffairs>();
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = minorEmpire.GetAgency<DepartmentOfForeignAffairs>();
 		// otherEmpire receives empireWithChoice's current points plus one, so 40 becomes 41. Both
 		// casts throw unless both empires are major empires.
-		float minorRelationPoints = agency.GetMinorRelationPoints((MajorEmpire)empireWithChoice);
-		agency.SetMinorRelationPoint(minorRelationPoints + 1f, (MajorEmpire)otherEmpire, true, null, null);
+		float minorRelationPoints = departmentOfForeignAffairs.GetMinorRelationPoints((MajorEmpire)empireWithChoice);
+		departmentOfForeignAffairs.SetMinorRelationPoint(minorRelationPoints + 1f, (MajorEmpire)otherEmpire, true, null, null);
 	}
 
 	public override string GetLocalizedTitle(Empire empireWithChoice, Empire otherEmpire, object parameter, IGameEntity context)
@@ -118,8 +118,8 @@ public class ContextualDiplomaticTermDynamicEffect_MinorFactionTransfer : Contex
 		{
 			return false;
 		}
-		DepartmentOfForeignAffairs agency = minorEmpire.GetAgency<DepartmentOfForeignAffairs>();
-		Game.AssertNotNull(agency);
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = minorEmpire.GetAgency<DepartmentOfForeignAffairs>();
+		Game.AssertNotNull(departmentOfForeignAffairs);
 		return DepartmentOfForeignAffairs.HasDiplomaticAbility(minorEmpire, otherEmpire, DiplomaticAbilityDefinition.Names.IsKnown);
 	}
 }
