@@ -148,24 +148,24 @@ public class ContextualDiplomaticTermEffect_ApplyTemporaryEffect : ContextualDip
 
     public override void ApplyEffect(ContextualDiplomaticExchange exchange, Empire empireWithChoice, Empire otherEmpire, IGameEntity context)
     {
-        DepartmentOfDevelopment agency = null;
+        DepartmentOfDevelopment departmentOfDevelopment = null;
         SimulationObjectWrapper target = null;
         // For a Context target, the department comes from the context's owning empire, while the
         // effect starts on the context object itself.
         switch (this.Target)
         {
             case TemporaryEffectTargetType.CurrentEmpire:
-                agency = empireWithChoice.GetAgency<DepartmentOfDevelopment>();
+                departmentOfDevelopment = empireWithChoice.GetAgency<DepartmentOfDevelopment>();
                 target = empireWithChoice;
                 break;
             case TemporaryEffectTargetType.OtherEmpire:
-                agency = otherEmpire.GetAgency<DepartmentOfDevelopment>();
+                departmentOfDevelopment = otherEmpire.GetAgency<DepartmentOfDevelopment>();
                 target = otherEmpire;
                 break;
             case TemporaryEffectTargetType.Context:
                 IEmpireProvider disambiguatedContext = context as IEmpireProvider;
                 Game.AssertNotNull(disambiguatedContext);
-                agency = disambiguatedContext.Empire.GetAgency<DepartmentOfDevelopment>();
+                departmentOfDevelopment = disambiguatedContext.Empire.GetAgency<DepartmentOfDevelopment>();
                 target = context as SimulationObjectWrapper;
                 Game.AssertNotNull(target);
                 break;
@@ -174,8 +174,8 @@ public class ContextualDiplomaticTermEffect_ApplyTemporaryEffect : ContextualDip
                 throw new System.ArgumentException("TemporaryEffectTargetType");
         }
 
-        Game.AssertNotNull((object)agency);
-        agency.StartTemporaryEffect(this.TemporaryEffectDefinition, target);
+        Game.AssertNotNull((object)departmentOfDevelopment);
+        departmentOfDevelopment.StartTemporaryEffect(this.TemporaryEffectDefinition, target);
     }
 
     public override void FillEffectDescriptions(ContextualDiplomaticExchange exchange, ContextualDiplomaticTermChoice choice, Empire empireWithChoice, Empire otherEmpire, IGameEntity context, List<string> effectDescriptions)
