@@ -89,8 +89,8 @@ public class DebugUIWindow_TimeBubbles : DebugUIWindow_Draggable
 			this.nodeColors = new List<Color>();
 			foreach (Empire empire in game.Empires)
 			{
-				DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-				ColonizedStarSystem[] starSystems = agency.ColonizedStarSystems.OrderBy(starSystem => starSystem.LocalizedName).ToArray();
+				DepartmentOfTheInterior empireDepartmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+				ColonizedStarSystem[] starSystems = empireDepartmentOfTheInterior.ColonizedStarSystems.OrderBy(starSystem => starSystem.LocalizedName).ToArray();
 				for (int index = 0; index < starSystems.Length; index++)
 				{
 					this.nodes.Add(starSystems[index].Node);
@@ -184,10 +184,10 @@ public class DebugUIWindow_TimeBubbles : DebugUIWindow_Draggable
 		foreach (MajorEmpire majorEmpire in game.EnumerableMajorEmpires)
 		{
 			GUI.skin.button.normal.textColor = majorEmpire.Color;
-			DepartmentOfTheInterior agency = majorEmpire.GetAgency<DepartmentOfTheInterior>();
-			for (int index = 0; index < agency.TimeBubbles.Count; index++)
+			DepartmentOfTheInterior empireDepartmentOfTheInterior = majorEmpire.GetAgency<DepartmentOfTheInterior>();
+			for (int index = 0; index < empireDepartmentOfTheInterior.TimeBubbles.Count; index++)
 			{
-				TimeBubble timeBubble = agency.TimeBubbles[index];
+				TimeBubble timeBubble = empireDepartmentOfTheInterior.TimeBubbles[index];
 				string text = string.Format("{0} on {1}", timeBubble.Definition.Name.ToString().Replace("TimeBubble", string.Empty), timeBubble.GameNode.LocalizedName);
 				if (GUILayout.Button(text, new GUILayoutOption[0]))
 				{
