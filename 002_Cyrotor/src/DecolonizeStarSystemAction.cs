@@ -21,10 +21,10 @@ public class DecolonizeStarSystemAction : StarSystemAction
     {
         base.ServerEndTurn();
         Game.AssertNotNull(ColonizedStarSystem.Empire.PlayerControllers.Server);
-        DepartmentOfTheInterior agency = ColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
+        DepartmentOfTheInterior departmentOfTheInterior = ColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
         // A missing agency counts as false for both abilities.
-        bool canBuyOutposts = agency != null && agency.CanBuyOutposts;
-        bool canUseRoots = agency != null && agency.CanUseRoots();
+        bool canBuyOutposts = departmentOfTheInterior != null && departmentOfTheInterior.CanBuyOutposts;
+        bool canUseRoots = departmentOfTheInterior != null && departmentOfTheInterior.CanUseRoots();
         // The third argument is true only when the empire can neither buy outposts nor use roots.
         // The fourth argument passes canBuyOutposts.
         OrderDecolonize order = new OrderDecolonize(ColonizedStarSystem.Empire.Index, ColonizedStarSystem.GUID, !canBuyOutposts && !canUseRoots, canBuyOutposts);
