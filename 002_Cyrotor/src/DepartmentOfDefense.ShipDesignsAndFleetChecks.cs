@@ -102,13 +102,13 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
     private void OnPlayDeckChanged()
     {
-        DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
+        DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
         ICost[] costs = playDeckController.Deck.Costs;
         for (int i = 0; i < costs.Length; i++)
         {
             // A negative amount deducts the cost, valued in the same interpreter context used by
             // GetPlaydeckChangeCost.
-            agency.TryTransferResources(empire.SimulationObject, costs[i].ResourceName, 0f - costs[i].GetValue(playDeckCostInterpreterContext));
+            departmentOfTheTreasury.TryTransferResources(empire.SimulationObject, costs[i].ResourceName, 0f - costs[i].GetValue(playDeckCostInterpreterContext));
         }
         // The cooldown restarts at the maximum only after charging. Refresh runs before the
         // controller is told, so it sees the updated properties.
@@ -796,9 +796,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         // The check is made on a negative transfer, i.e. a deduction of the repair cost, passed by
         // reference.
         float value = 0f - cost;
-        DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-        Game.AssertNotNull(agency);
-        if (!agency.IsTransferOfResourcePossible(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, ref value))
+        DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+        Game.AssertNotNull(departmentOfTheTreasury);
+        if (!departmentOfTheTreasury.IsTransferOfResourcePossible(empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, ref value))
         {
             // failureInfos is optional; without it, the failure is only reported through the
             // return value.
