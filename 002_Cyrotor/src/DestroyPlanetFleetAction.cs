@@ -153,9 +153,9 @@ public class DestroyPlanetFleetAction : FleetAction
                     }
                     else
                     {
-                        DepartmentOfTheInterior agency = colonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
-                        Game.AssertNotNull(agency);
-                        agency.RemoveColonizedStarSystemAndPlanets(colonizedStarSystem);
+                        DepartmentOfTheInterior departmentOfTheInterior = colonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
+                        Game.AssertNotNull(departmentOfTheInterior);
+                        departmentOfTheInterior.RemoveColonizedStarSystemAndPlanets(colonizedStarSystem);
                     }
                 }
                 else
