@@ -50,10 +50,10 @@ public class ElectionProcessMetaTask_CreateSenators : ElectionProcessMetaTask
             Game game = service.Game as Game;
             Game.AssertNotNull(game);
             Empire empire = game.Empires[orderApplySenateElectionResult.EmpireIndex];
-            DepartmentOfDomesticAffairs agency = empire.GetAgency<DepartmentOfDomesticAffairs>();
-            Game.AssertNotNull(agency);
-            Game.AssertNotNull(agency.Election);
-            agency.Election.OnTicketRaised(sender, e);
+            DepartmentOfDomesticAffairs departmentOfDomesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
+            Game.AssertNotNull(departmentOfDomesticAffairs);
+            Game.AssertNotNull(departmentOfDomesticAffairs.Election);
+            departmentOfDomesticAffairs.Election.OnTicketRaised(sender, e);
         }
         else
         {
