@@ -54,10 +54,10 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
             try
             {
                 Empire empire = this.Game.Empires[quest.EmpireIndex];
-                DepartmentOfInternalAffairs agency = empire.GetAgency<DepartmentOfInternalAffairs>();
-                if (agency != null)
+                DepartmentOfInternalAffairs departmentOfInternalAffairs = empire.GetAgency<DepartmentOfInternalAffairs>();
+                if (departmentOfInternalAffairs != null)
                 {
-                    agency.QuestJournal.Complete(quest);
+                    departmentOfInternalAffairs.QuestJournal.Complete(quest);
                     IEventService eventService = Services.GetService<IEventService>();
                     // The empire counters below are only updated when the event service exists,
                     // not just the notifications.
@@ -74,8 +74,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
                             // Narrative events never change a counter.
                             if (quest.State == QuestState.Completed)
                             {
-                                float propertyValue = empire.GetPropertyValue(SimulationProperties.Empire.DeedsAchieved);
-                                empire.SetPropertyBaseValue(SimulationProperties.Empire.DeedsAchieved, propertyValue + 1f);
+                                float deedsAchieved = empire.GetPropertyValue(SimulationProperties.Empire.DeedsAchieved);
+                                empire.SetPropertyBaseValue(SimulationProperties.Empire.DeedsAchieved, deedsAchieved + 1f);
                                 // The base value is set directly, so the empire is refreshed for
                                 // derived properties to pick up the new count.
                                 empire.Refresh(false);
