@@ -97,9 +97,9 @@ public partial class GameClient : GameInterface, IGameClient
 					}
 					Empire empire = fleet.Empire;
 					global::Game.AssertNotNull(empire);
-					DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-					global::Game.AssertNotNull(agency);
-					agency.HealFleet(fleet, order.Amount, order.IncludeHeroShip);
+					DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+					global::Game.AssertNotNull(departmentOfDefense);
+					departmentOfDefense.HealFleet(fleet, order.Amount, order.IncludeHeroShip);
 				}
 			}
 		}
