@@ -85,10 +85,10 @@ public class GroundTroopUpgrade : GroundTroopParametrer
             ManpowerUpgradeDefinition.State state = this.UpgradeDefinition.ComputeState(Gui.PlayerEmpire, tmpUnlockedDescriptors);
             this.UnlockedGroup.Visible = (ManpowerUpgradeDefinition.State.Unlocked == state);
             this.RequirementGroup.Visible = !this.UnlockedGroup.Visible;
-            DepartmentOfDefense agency = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>();
+            DepartmentOfDefense departmentOfDefense = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>();
             // A locked upgrade keeps an enabled header when its troop type is unlocked and a
             // technology requirement is shown.
-            bool enable = state != ManpowerUpgradeDefinition.State.Locked || (agency.HasUnlockedTroopType(base.TroopType, null) && this.TechnologyGroup.Visible);
+            bool enable = state != ManpowerUpgradeDefinition.State.Locked || (departmentOfDefense.HasUnlockedTroopType(base.TroopType, null) && this.TechnologyGroup.Visible);
             this.HeaderGroup.Enable = enable;
             this.ContentGroup.Alpha = ((!enable) ? this.ContentGroup.FadeOnDisableFactor : 1f);
             // Old toggle value is kept so forced changes (Locked clears, AutoUnlocked sets) raise
@@ -198,8 +198,8 @@ public class GroundTroopUpgrade : GroundTroopParametrer
             }
             else
             {
-                DepartmentOfDefense agency = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>();
-                if (!agency.HasUnlockedTroopType(base.TroopType, null))
+                DepartmentOfDefense departmentOfDefense = Gui.PlayerEmpire.GetAgency<DepartmentOfDefense>();
+                if (!departmentOfDefense.HasUnlockedTroopType(base.TroopType, null))
                 {
                     ageTooltip.Content = Gui.Localize((string)GroundTroopUpgrade.LockedTroopTypePrereq);
                 }
