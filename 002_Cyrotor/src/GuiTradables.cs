@@ -259,12 +259,12 @@ public class GuiBuyableSection : GuiWrapper, IGuiTradableSection
 	{
 		if (this.Name == MarketplacePanel.TradableCategoryNames.TradableCategoryHero)
 		{
-			DepartmentOfEducation agency = empire.GetAgency<DepartmentOfEducation>();
-			Gui.AssertNotNull(agency);
-			Gui.AssertNotNull(agency.Academy);
+			DepartmentOfEducation departmentOfEducation = empire.GetAgency<DepartmentOfEducation>();
+			Gui.AssertNotNull(departmentOfEducation);
+			Gui.AssertNotNull(departmentOfEducation.Academy);
 			// The hero section needs a discovered academy. This check returns before the
 			// prerequisites are checked, so only this failure is reported.
-			if (!agency.Academy.HasBeenDiscovered)
+			if (!departmentOfEducation.Academy.HasBeenDiscovered)
 			{
 				FailureInfo.Add(FailureFlags.AcademyNotDiscovered, failureInfos);
 				return false;
