@@ -40,8 +40,8 @@ public class MinorDiplomaticRelation : DiplomaticRelation
     {
         get
         {
-            DepartmentOfForeignAffairs agency = base.GetOwnerEmpire().GetAgency<DepartmentOfForeignAffairs>();
-            return agency.GetMinorRelationTrend(this.GetOtherEmpire() as MajorEmpire);
+            DepartmentOfForeignAffairs departmentOfForeignAffairs = base.GetOwnerEmpire().GetAgency<DepartmentOfForeignAffairs>();
+            return departmentOfForeignAffairs.GetMinorRelationTrend(this.GetOtherEmpire() as MajorEmpire);
         }
     }
 
@@ -68,8 +68,8 @@ public class MinorDiplomaticRelation : DiplomaticRelation
         Game game = gameService.Game as Game;
         Empire empire = game.Empires[this.OtherEmpireIndex];
         MinorEmpire minorEmpire = game.Empires[this.OwnerEmpireIndex] as MinorEmpire;
-        DepartmentOfDomesticAffairs agency = empire.GetAgency<DepartmentOfDomesticAffairs>();
-        return agency.Senate.MainPoliticsName == minorEmpire.MinorFaction.MainPoliticsReference;
+        DepartmentOfDomesticAffairs departmentOfDomesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
+        return departmentOfDomesticAffairs.Senate.MainPoliticsName == minorEmpire.MinorFaction.MainPoliticsReference;
     }
 
     /// <summary>
