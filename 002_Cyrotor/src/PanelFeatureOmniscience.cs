@@ -34,8 +34,8 @@ public class PanelFeatureOmniscience : GuiPanelFeature
 			});
 			return;
 		}
-		DepartmentOfScience agency = empire.GetAgency<DepartmentOfScience>();
-		if (agency == null)
+		DepartmentOfScience departmentOfScience = empire.GetAgency<DepartmentOfScience>();
+		if (departmentOfScience == null)
 		{
 			this.FailAndHide("Context '{0}' doesn't contain any DepartmentOfScience.", new object[]
 			{
@@ -44,12 +44,12 @@ public class PanelFeatureOmniscience : GuiPanelFeature
 			return;
 		}
 		// Technologies already researched hide the panel, as does an empire without omniscience.
-		if (agency.GetTechnologyState(guiTechnology.TechnologyDefinition) == ScienceConstructibleElement.State.Researched)
+		if (departmentOfScience.GetTechnologyState(guiTechnology.TechnologyDefinition) == ScienceConstructibleElement.State.Researched)
 		{
 			base.AgeTransform.Visible = false;
 			return;
 		}
-		if (!agency.HasOmniscience)
+		if (!departmentOfScience.HasOmniscience)
 		{
 			base.AgeTransform.Visible = false;
 			return;
@@ -66,7 +66,7 @@ public class PanelFeatureOmniscience : GuiPanelFeature
 		// Number of empires that already unlocked the technology; the texts show it against the
 		// major empire count.
 		int numberOfEmpiresHavingUnlockedIt = guiTechnology.NumberOfEmpiresHavingUnlockedIt;
-		SimulationDescriptor omniscienceDescriptor = agency.GetOmniscienceDescriptor(guiTechnology.TechnologyDefinition);
+		SimulationDescriptor omniscienceDescriptor = departmentOfScience.GetOmniscienceDescriptor(guiTechnology.TechnologyDefinition);
 		// Without a descriptor no bonus applies, and the text only reports how many major empires
 		// unlocked the technology.
 		if (omniscienceDescriptor == null)
