@@ -79,9 +79,9 @@ public class QuestExecutionTreeCondition_ExplorationProgress : QuestExecutionTre
                 base.GetType()
             });
         }
-        DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-        Game.AssertNotNull(agency);
-        float ratio = agency.GetNodesExplorationProgressRatio(this.MinimumState);
+        DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+        Game.AssertNotNull(departmentOfTheInterior);
+        float ratio = departmentOfTheInterior.GetNodesExplorationProgressRatio(this.MinimumState);
         // The ratio is floored, not rounded: 0.499 gives 49, which fails a 50 percent threshold,
         // while 0.5 gives 50 and passes.
         int percentage = Mathf.FloorToInt(ratio * 100f);
