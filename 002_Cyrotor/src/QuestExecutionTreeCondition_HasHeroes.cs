@@ -139,8 +139,8 @@ public class QuestExecutionTreeCondition_HasHeroes : QuestExecutionTreeCondition
             return QuestExecutionState.Failure;
         }
 
-        var agency = empire.GetAgency<DepartmentOfEducation>();
-        if (agency == null)
+        var departmentOfEducation = empire.GetAgency<DepartmentOfEducation>();
+        if (departmentOfEducation == null)
         {
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Empire ! (no DepartmentOfEducation)", new object[] { context.QuestDefinition.Name, base.GetType().ToString() });
             return QuestExecutionState.Failure;
@@ -194,9 +194,9 @@ public class QuestExecutionTreeCondition_HasHeroes : QuestExecutionTreeCondition
         }
 
         int numFilteredHeroes = 0;
-        for (int i = 0; i < agency.ActiveHeroes.Count; i++)
+        for (int i = 0; i < departmentOfEducation.ActiveHeroes.Count; i++)
         {
-            Hero hero = agency.ActiveHeroes[i];
+            Hero hero = departmentOfEducation.ActiveHeroes[i];
             Game.AssertNotNull(hero);
 
             switch (this.AssignationFilter)
