@@ -87,13 +87,13 @@ public class QuestExecutionTreeCondition_HasPopulationDiversity : QuestExecution
 				}
 			}
 
-			DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-			if (agency != null)
+			DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+			if (departmentOfTheInterior != null)
 			{
 				IPopulationOwner<Population> populationOwner = null;
 				if(starSystemNode != null)
 				{
-					populationOwner = agency.GetStarSystem(starSystemNode.NodePosition, false);
+					populationOwner = departmentOfTheInterior.GetStarSystem(starSystemNode.NodePosition, false);
 				}
 				else if(planet != null)
 				{
@@ -101,7 +101,7 @@ public class QuestExecutionTreeCondition_HasPopulationDiversity : QuestExecution
 				}
 				else
 				{
-					populationOwner = agency;
+					populationOwner = departmentOfTheInterior;
 				}
 
 				if (populationOwner != null)
