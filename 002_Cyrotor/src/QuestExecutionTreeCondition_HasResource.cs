@@ -125,12 +125,12 @@ public class QuestExecutionTreeCondition_HasResource : QuestExecutionTreeConditi
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_MaximumAmount !", new object[] { context.QuestDefinition.Name, this.GetType().ToString() });
 			}
 		}
-		DepartmentOfTheTreasury agency = location.Empire.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency);
+		DepartmentOfTheTreasury departmentOfTheTreasury = location.Empire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(departmentOfTheTreasury);
 		float stock = 0f;
 		// If the stock cannot be read, the error is logged and the check fails. The bounds are
 		// never evaluated.
-		if (!agency.TryGetResourceStockValue(location.StockLocationSimulationObject, resource, out stock, false))
+		if (!departmentOfTheTreasury.TryGetResourceStockValue(location.StockLocationSimulationObject, resource, out stock, false))
 		{
 			Game.LogError("Could not retrieve stock value of '{0}' in {1}", new object[]
 			{
