@@ -255,9 +255,9 @@ public class QuestInstruction_SetVisibility : QuestInstruction
 		Game.AssertNotNull(game);
 		Game.AssertNotNull(quest);
 		Empire empire = game.Empires[quest.EmpireIndex];
-		DepartmentOfInternalAffairs agency = empire.GetAgency<DepartmentOfInternalAffairs>();
-		Game.AssertNotNull(agency);
-		agency.QuestJournal.SetQuestManualVisible(quest, this.Visible);
+		DepartmentOfInternalAffairs departmentOfInternalAffairs = empire.GetAgency<DepartmentOfInternalAffairs>();
+		Game.AssertNotNull(departmentOfInternalAffairs);
+		departmentOfInternalAffairs.QuestJournal.SetQuestManualVisible(quest, this.Visible);
 	}
 
 	public override void Pack(BinaryWriter writer)
