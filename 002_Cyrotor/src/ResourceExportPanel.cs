@@ -812,14 +812,14 @@ public class ResourceExportPanel : GuiPanel, IJob
         submeshCount = 0;
         vertexCount = 0;
         triangleCount = 0;
-        SkinnedMeshRenderer[] componentsInChildren = prefab.GetComponentsInChildren<SkinnedMeshRenderer>(true);
-        if (componentsInChildren == null)
+        SkinnedMeshRenderer[] skinnedMeshRenderers = prefab.GetComponentsInChildren<SkinnedMeshRenderer>(true);
+        if (skinnedMeshRenderers == null)
         {
             return;
         }
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        for (int i = 0; i < skinnedMeshRenderers.Length; i++)
         {
-            SkinnedMeshRenderer skinnedMeshRenderer = componentsInChildren[i];
+            SkinnedMeshRenderer skinnedMeshRenderer = skinnedMeshRenderers[i];
             submeshCount += skinnedMeshRenderer.sharedMesh.subMeshCount;
             vertexCount += skinnedMeshRenderer.sharedMesh.vertexCount;
             triangleCount += skinnedMeshRenderer.sharedMesh.triangles.Length / 3;
