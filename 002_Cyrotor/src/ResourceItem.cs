@@ -233,8 +233,8 @@ public class ResourceItem : GuiBehaviour
         {
             return;
         }
-        DepartmentOfTheTreasury agency = Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
-        if (agency == null)
+        DepartmentOfTheTreasury departmentOfTheTreasury = Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
+        if (departmentOfTheTreasury == null)
         {
             return;
         }
@@ -261,10 +261,10 @@ public class ResourceItem : GuiBehaviour
         {
             return;
         }
-        DepartmentOfTheTreasury agency = Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
-        Gui.AssertNotNull(agency);
+        DepartmentOfTheTreasury departmentOfTheTreasury = Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
+        Gui.AssertNotNull(departmentOfTheTreasury);
         float stock;
-        agency.TryGetResourceStockValue(Gui.PlayerEmpire, this.GuiLocatedResource.Name, out stock, false);
+        departmentOfTheTreasury.TryGetResourceStockValue(Gui.PlayerEmpire, this.GuiLocatedResource.Name, out stock, false);
         // Removes at most 5 and never more than the stock: stock 3 posts -3, and stock 12 posts
         // -5.
         if (stock < 5f)
