@@ -124,11 +124,11 @@ public class RootNodeFleetActionDefinition : FleetActionDefinition
 				SimulationObjectWrapper diplomaticEmpireSimulationObject = foreignAffairs.GetDiplomaticEmpireSimulationObject(colonizedStarSystem.Empire.Index);
 				if (diplomaticEmpireSimulationObject != null)
 				{
-					float propertyValue = diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeRootingIsAllowed);
-					if (propertyValue > 0f)
+					float turnsBeforeRootingIsAllowed = diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.TurnsBeforeRootingIsAllowed);
+					if (turnsBeforeRootingIsAllowed > 0f)
 					{
 						// The remaining turns go with the flag, e.g. 3 turns left reports 3.
-						FailureInfo.Add(FailureFlags.CannotRootEmpireBecauseContextualDiplomacy, propertyValue, failureInfos);
+						FailureInfo.Add(FailureFlags.CannotRootEmpireBecauseContextualDiplomacy, turnsBeforeRootingIsAllowed, failureInfos);
 						return false;
 					}
 				}
