@@ -226,9 +226,9 @@ public class SpaceRoots : ISerializable, IGameEntityWithVision, IDisposable, IGa
 		if (IsBeingRooted)
 		{
 			Game.AssertNotNull(Owner);
-			DepartmentOfLabour agency = Owner.GetAgency<DepartmentOfLabour>();
-			Game.AssertNotNull(agency);
-			agency.ClientCancelActions((EntityAction action) => action is RootNodeFleetAction && ((RootNodeFleetAction)action).Fleet.NodePosition == Node.NodePosition);
+			DepartmentOfLabour departmentOfLabour = Owner.GetAgency<DepartmentOfLabour>();
+			Game.AssertNotNull(departmentOfLabour);
+			departmentOfLabour.ClientCancelActions((EntityAction action) => action is RootNodeFleetAction && ((RootNodeFleetAction)action).Fleet.NodePosition == Node.NodePosition);
 		}
 		SetRootingValue(1f);
 		Bind(owner);
@@ -265,8 +265,8 @@ public class SpaceRoots : ISerializable, IGameEntityWithVision, IDisposable, IGa
 			// one before the roots are unbound.
 			if (newRootingValue <= 0f)
 			{
-				float propertyValue = ColonizedStarSystem.Empire.GetPropertyValue(SimulationProperties.Empire.UnrootedSystemsCount);
-				ColonizedStarSystem.Empire.SetPropertyBaseValue(SimulationProperties.Empire.UnrootedSystemsCount, propertyValue + 1f);
+				float unrootedSystemsCount = ColonizedStarSystem.Empire.GetPropertyValue(SimulationProperties.Empire.UnrootedSystemsCount);
+				ColonizedStarSystem.Empire.SetPropertyBaseValue(SimulationProperties.Empire.UnrootedSystemsCount, unrootedSystemsCount + 1f);
 				ColonizedStarSystem.Empire.Refresh();
 				Unbind();
 			}
