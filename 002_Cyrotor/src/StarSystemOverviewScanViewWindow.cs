@@ -190,9 +190,9 @@ public class StarSystemOverviewScanViewWindow : GuiLayeredScanViewWindow
 
 		// z is dropped so only the on-screen distance is compared. Unexplored systems never count
 		// as focused.
-		Vector3 vector = this.CameraService.Camera.WorldToScreenPoint(colonizedStarSystem.GalaxyPosition);
-		vector.z = 0f;
+		Vector3 screenPosition = this.CameraService.Camera.WorldToScreenPoint(colonizedStarSystem.GalaxyPosition);
+		screenPosition.z = 0f;
 
-		return Vector3.Distance(this.screenCenter, vector) < this.MaxDistanceToScreenCenter * AgeUtils.CurrentUpscaleFactor();
+		return Vector3.Distance(this.screenCenter, screenPosition) < this.MaxDistanceToScreenCenter * AgeUtils.CurrentUpscaleFactor();
 	}
 }
