@@ -82,8 +82,8 @@ public partial class AttackSystemPirateDiplomaticActionDefinition : PirateDiplom
 	/// </summary>
 	public int GetDuration(Empire empire)
 	{
-		float propertyValue = empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
-		return (int)Math.Ceiling((double)(this.Duration * propertyValue));
+		float gameSpeedMultiplier = empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+		return (int)Math.Ceiling((double)(this.Duration * gameSpeedMultiplier));
 	}
 	/// <summary>
 	/// Cancel cost of a mark. It is 0 when the target colony is gone, when there is no usable
