@@ -87,8 +87,8 @@ public class BattleSimulationSalvo : BattleSimulationEntity, IEncounterEntityMod
 		this.StartingPosition = this.Launcher.Position;
 		this.Position = this.StartingPosition;
 		// The heading is fixed here, so the salvo does not track a target that moves after launch.
-		Vector3 vector = Vector3.Normalize(targetPredictedPosition - this.Launcher.Position);
-		this.Rotation = Quaternion.LookRotation(vector);
+		Vector3 heading = Vector3.Normalize(targetPredictedPosition - this.Launcher.Position);
+		this.Rotation = Quaternion.LookRotation(heading);
 		this.Miss = miss;
 		this.LaunchTime = currentTime;
 		this.DistanceToTravel = Vector3.Distance(targetPredictedPosition, this.Launcher.Position);
