@@ -244,11 +244,11 @@ public class ColonyHeroSidePanel : SidePanel
 	{
 		if (this.ColonizedStarSystem != null)
 		{
-			DepartmentOfEducation agency = this.ColonizedStarSystem.Empire.GetAgency<DepartmentOfEducation>();
+			DepartmentOfEducation departmentOfEducation = this.ColonizedStarSystem.Empire.GetAgency<DepartmentOfEducation>();
 			FailureInfo failureInfo;
 			// This is checked first, so the empty-department reason is shown ahead of any reason
 			// from CanHeroBeAssignedTo.
-			if (agency.ActiveHeroes.Count == 0)
+			if (departmentOfEducation.ActiveHeroes.Count == 0)
 			{
 				this.AssignButton.Enable = false;
 				failureInfo = new FailureInfo(FailureFlags.NoHeroesInDepartment);
