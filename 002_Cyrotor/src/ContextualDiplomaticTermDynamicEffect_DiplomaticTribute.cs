@@ -42,8 +42,8 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 	public override void FillAvailableParameters(Empire firstEmpire, Empire empireWithChoice, Empire otherEmpire, List<object> parameters)
 	{
 		List<DiplomaticTribute> list = new List<DiplomaticTribute>();
-		DepartmentOfTheTreasury agency = empireWithChoice.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency);
+		DepartmentOfTheTreasury departmentOfTheTreasury = empireWithChoice.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(departmentOfTheTreasury);
 		// Refreshed first so the net resource values and the game speed multiplier reflect the
 		// current state.
 		empireWithChoice.Refresh(true);
@@ -57,7 +57,7 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 		{
 			ContextualDiplomaticTermDynamicEffect_DiplomaticTribute.TributeDefinition tributeDefinition = this.Tributes[i];
 			float netResource;
-			if (!agency.TryGetNetResourceValue(empireWithChoice, tributeDefinition.ResourceName, out netResource, true))
+			if (!departmentOfTheTreasury.TryGetNetResourceValue(empireWithChoice, tributeDefinition.ResourceName, out netResource, true))
 			{
 				Game.LogError("Could not retrieve {0} net on {1}", new object[]
 				{
