@@ -36,7 +36,7 @@ public class CuriosityEffectDefinition_RevealNeighbours : CuriosityEffectDefinit
 	/// </summary>
 	private void RevealNode(GameNode gameNode, global::Empire empire)
 	{
-		DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
 		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 		Game.AssertNotNull(service);
 		if (gameNode.Exploration.GetState(empire) < EntityExploration.State.Revealed)
@@ -47,7 +47,7 @@ public class CuriosityEffectDefinition_RevealNeighbours : CuriosityEffectDefinit
 		{
 			gameNode.Visibility.SetLayer(empire, EntityVisibility.Layer.Partial, false);
 		}
-		if (agency != null)
+		if (departmentOfForeignAffairs != null)
 		{
 			foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(gameNode.NodePosition))
 			{
@@ -57,7 +57,7 @@ public class CuriosityEffectDefinition_RevealNeighbours : CuriosityEffectDefinit
 					// Reports only non-major empires that hold a system here that is not Lost.
 					if (!(systemEmpire == empire) && !(systemEmpire is MajorEmpire))
 					{
-						agency.OnEmpireSeen(systemEmpire, null);
+						departmentOfForeignAffairs.OnEmpireSeen(systemEmpire, null);
 					}
 				}
 			}
