@@ -76,8 +76,8 @@ public class DebugUIWindow_RevealGalaxy : DebugUIWindow
     private static void AddVisionToHomeSystem(Empire empire)
     {
         Game.AssertNotNull(empire);
-        DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-        ColonizedStarSystem homeSystem = agency.HomeSystem;
+        DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+        ColonizedStarSystem homeSystem = departmentOfTheInterior.HomeSystem;
         if (homeSystem != null)
         {
             // The base value is overwritten, not added to, so showing the window again leaves the
