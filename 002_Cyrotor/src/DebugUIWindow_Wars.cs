@@ -63,10 +63,10 @@ public class DebugUIWindow_Wars : DebugUIWindow_Draggable
 			GUILayout.BeginHorizontal();
 			GUILayout.Label("#" + warInstance.GUID + " (" + warInstance.Duration + ")", GUILayout.Width(100));
 			GUILayout.FlexibleSpace();
-			DepartmentOfForeignAffairs agency = Gui.PlayerEmpire.GetAgency<DepartmentOfForeignAffairs>();
-			if (agency != null)
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = Gui.PlayerEmpire.GetAgency<DepartmentOfForeignAffairs>();
+			if (departmentOfForeignAffairs != null)
 			{
-				bool canForceTruce = agency.CanForceTruce(warInstance, null);
+				bool canForceTruce = departmentOfForeignAffairs.CanForceTruce(warInstance, null);
 				// The button is disabled rather than hidden, so its cooldown stays readable.
 				// GUI.enabled must be restored afterwards or every later control in the frame is
 				// disabled too.
