@@ -333,11 +333,11 @@ public class DiplomaticContractsManager : GameAncillary, IDiplomaticContractRepo
 	{
 		var state = diplomaticContract.State;
 
-		DepartmentOfForeignAffairs agency = diplomaticContract.EmpireWhichProposes.GetAgency<DepartmentOfForeignAffairs>();
-		Game.AssertNotNull(agency);
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = diplomaticContract.EmpireWhichProposes.GetAgency<DepartmentOfForeignAffairs>();
+		Game.AssertNotNull(departmentOfForeignAffairs);
 		// The relation name is read before the state changes and then passed to both
 		// notifications.
-		var relationName = agency.GetDiplomaticRelation(diplomaticContract.EmpireWhichReceives).State.Name;
+		var relationName = departmentOfForeignAffairs.GetDiplomaticRelation(diplomaticContract.EmpireWhichReceives).State.Name;
 
 		// An impossible transition is only logged; the state below is still applied.
 		if (!diplomaticContract.IsTransitionPossible(destinationState, optionIndex))
