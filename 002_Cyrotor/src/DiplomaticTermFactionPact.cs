@@ -89,9 +89,9 @@ public class DiplomaticTermFactionPact : DiplomaticTerm, IDiplomaticTermManageme
 		DiplomaticFactionPactEffectDefinition factionPactEffectDefinitionFromEmpire = DepartmentOfForeignAffairs.GetFactionPactEffectDefinitionFromEmpire(otherEmpire);
 		if (factionPactEffectDefinitionFromEmpire != null)
 		{
-			DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-			Game.AssertNotNull(agency);
-			agency.AddFactionPactEffect(new DiplomaticFactionPactEffect(factionPactEffectDefinitionFromEmpire, otherEmpire));
+			DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+			Game.AssertNotNull(departmentOfForeignAffairs);
+			departmentOfForeignAffairs.AddFactionPactEffect(new DiplomaticFactionPactEffect(factionPactEffectDefinitionFromEmpire, otherEmpire));
 			return;
 		}
 		Game.LogError("[Diplo] There is no DiplomaticFactionPactEffectDefinition for population affinity {0}", new object[]
