@@ -183,8 +183,8 @@ public class ElectionLocalPanel : ElectionPanel
         base.Show(onGuiReady, args);
         this.electionModalWindow = Gui.GuiService.GetWindow<ElectionModalWindow>(true);
         Gui.AssertNotNull(this.electionModalWindow);
-        DepartmentOfTheInterior agency = this.electionModalWindow.InspectedEmpire.GetAgency<DepartmentOfTheInterior>();
-        if (agency == null)
+        DepartmentOfTheInterior inspectedDepartmentOfTheInterior = this.electionModalWindow.InspectedEmpire.GetAgency<DepartmentOfTheInterior>();
+        if (inspectedDepartmentOfTheInterior == null)
         {
             Gui.LogError("Empire {0} does not contain any DepartmentOfTheInterior", new object[]
             {
@@ -223,7 +223,7 @@ public class ElectionLocalPanel : ElectionPanel
             return;
         }
         this.currentStarSystemIndex = 0;
-        this.ShowSystemView(agency);
+        this.ShowSystemView(inspectedDepartmentOfTheInterior);
         // One graduation per owner. The table is arranged and its extents computed before the
         // cursor is placed, because the cursor reads the child's X position.
         this.ElectionSystemGraduationsTable.ReserveChildren(this.councilOwners.Count, this.ElectionSystemGraduationPrefab, "SystemGraduation");
