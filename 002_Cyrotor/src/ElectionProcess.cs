@@ -108,8 +108,8 @@ public class ElectionProcess : IDisposable
     /// </summary>
     public float ComputeDeterministicRatio()
     {
-        DepartmentOfDomesticAffairs agency = this.Empire.GetAgency<DepartmentOfDomesticAffairs>();
-        float deterministicRatio = 1f - agency.Senate.GetPropertyValue(SimulationProperties.Senate.CandidateElectionDeterministicRatio);
+        DepartmentOfDomesticAffairs departmentOfDomesticAffairs = this.Empire.GetAgency<DepartmentOfDomesticAffairs>();
+        float deterministicRatio = 1f - departmentOfDomesticAffairs.Senate.GetPropertyValue(SimulationProperties.Senate.CandidateElectionDeterministicRatio);
         if (this.ElectionActionProvider.ElectionActionInfo.SelectedAction != null)
         {
             deterministicRatio += this.ElectionActionProvider.ElectionActionInfo.SelectedAction.DeterministicRatioModifier;
