@@ -24,8 +24,8 @@ public class EncounterEmpireReward_Resource : EncounterEmpireReward
     // METHODS
     public override void ClientApplyReward(Empire empire, Encounter encounter)
     {
-        DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-        agency.TryTransferResources(empire.SimulationObject, this.ResourceName, this.Amount);
+        DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+        departmentOfTheTreasury.TryTransferResources(empire.SimulationObject, this.ResourceName, this.Amount);
     }
     public override void ServerApplyReward(Empire empire, Encounter encounter)
     { }
