@@ -122,9 +122,9 @@ public class FastForwardTimeBubble : TimeBubble
         {
             return;
         }
-        var agency = colonizedStarSystem.Empire.GetAgency<DepartmentOfIndustry>();
-        Game.AssertNotNull(agency);
-        var constructionQueue = agency.GetConstructionQueue(colonizedStarSystem.GUID);
+        var departmentOfIndustry = colonizedStarSystem.Empire.GetAgency<DepartmentOfIndustry>();
+        Game.AssertNotNull(departmentOfIndustry);
+        var constructionQueue = departmentOfIndustry.GetConstructionQueue(colonizedStarSystem.GUID);
         if (constructionQueue == null)
         {
             return;
