@@ -43,7 +43,7 @@ public class GUILayoutDiplomacyTool
 
 	public void DrawEmpireDiplomaticRelationTool(Empire empire, bool includeDiplomaticAbilities = false, bool includeTurnsTransitions = false)
 	{
-		DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
 		for (int i = 0; i < this.game.Empires.Length; i++)
 		{
 			Empire otherEmpire = this.game.Empires[i];
@@ -52,7 +52,7 @@ public class GUILayoutDiplomacyTool
 				continue;
 			}
 
-			DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(otherEmpire);
+			DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(otherEmpire);
 			Game.AssertNotNull(diplomaticRelation);
 
 			DiplomaticRelationState state = diplomaticRelation.State;
