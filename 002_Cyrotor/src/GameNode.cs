@@ -1587,10 +1587,10 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
         for (int i = 0; i < game.Empires.Length; i++)
         {
             var empire = game.Empires[i];
-            var agency = empire.GetAgency<DepartmentOfTheInterior>();
-            if (agency != null)
+            var departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+            if (departmentOfTheInterior != null)
             {
-                var starSystem = agency.GetStarSystem(NodePosition);
+                var starSystem = departmentOfTheInterior.GetStarSystem(NodePosition);
                 if (starSystem != null)
                 {
                     eventService.Notify(new ScoreProviderEvent(empire, ScoreProviderEvent.OwnedNodeGotDockedTo));
