@@ -411,8 +411,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			MajorEmpire majorEmpire = this.Game.Empires[i] as MajorEmpire;
 			if (majorEmpire != null)
 			{
-				float propertyValue = majorEmpire.GetPropertyValue(SimulationProperties.Empire.NetEmpireMoney);
-				totalNetMoney += propertyValue;
+				float netEmpireMoney = majorEmpire.GetPropertyValue(SimulationProperties.Empire.NetEmpireMoney);
+				totalNetMoney += netEmpireMoney;
 			}
 		}
 		// The total is computed once here and carried in the order, so the order holds one agreed
