@@ -497,9 +497,9 @@ public class Garrison : SimulationObjectWrapper, IEntityActionContextProvider_Do
     // A manpower change on any ship marks the empire's refill as needing recomputation.
     if (this.Empire != null && this.CheckForManpowerPropertyChange())
     {
-      DepartmentOfDefense agency = this.Empire.GetAgency<DepartmentOfDefense>();
-      Game.AssertNotNull(agency);
-      agency.ManpowerRefillDirty = true;
+      DepartmentOfDefense departmentOfDefense = this.Empire.GetAgency<DepartmentOfDefense>();
+      Game.AssertNotNull(departmentOfDefense);
+      departmentOfDefense.ManpowerRefillDirty = true;
     }
   }
 
