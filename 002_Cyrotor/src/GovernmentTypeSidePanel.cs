@@ -98,8 +98,8 @@ public class GovernmentTypeSidePanel : SidePanel
 	{
 		if (GodGalaxyCursor.IsGuiInGodMode() && !this.GovernmentChangeButton.AgeTransform.Enable)
 		{
-			DepartmentOfScience agency = Gui.PlayerEmpire.GetAgency<DepartmentOfScience>();
-			agency.UnlockTechnology("TechnologyDefinitionEmpireDevelopment6", false, false, false, false, true, false);
+			DepartmentOfScience departmentOfScience = Gui.PlayerEmpire.GetAgency<DepartmentOfScience>();
+			departmentOfScience.UnlockTechnology("TechnologyDefinitionEmpireDevelopment6", false, false, false, false, true, false);
 			this.Dirty = true;
 		}
 	}
