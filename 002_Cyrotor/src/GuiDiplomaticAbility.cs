@@ -91,8 +91,8 @@ public class GuiDiplomaticAbility : GuiWrapper, IDescriptorEffectProvider, IDesc
 				// zero.
 				if (baseValue > 0f)
 				{
-					float propertyValue = diplomaticEmpireSimulationObject.GetPropertyValue(FactionPactBonusValuePropertyName);
-					return propertyValue / baseValue;
+					float factionPactBonusValue = diplomaticEmpireSimulationObject.GetPropertyValue(FactionPactBonusValuePropertyName);
+					return factionPactBonusValue / baseValue;
 				}
 				break;
 			}
