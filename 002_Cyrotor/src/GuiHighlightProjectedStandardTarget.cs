@@ -22,8 +22,8 @@ public class GuiHighlightProjectedStandardTarget : GuiHighlightProjectedBaseTarg
 	protected override void UpdateCurve(AgePrimitiveCurve highlightCurve)
 	{
 		Rect rect = AgeTransform.GetGlobalPosition();
-		Vector2 vector = ScreenToCameraPoint(new Vector2(rect.xMin, rect.yMin));
-		if (lastScreenSpacePosition != vector)
+		Vector2 topLeftCorner = ScreenToCameraPoint(new Vector2(rect.xMin, rect.yMin));
+		if (lastScreenSpacePosition != topLeftCorner)
 		{
 			int pointIndex = 0;
 			// Corners go (xMin,yMin), (xMax,yMin), (xMax,yMax), (xMin,yMax), so the loop traces
