@@ -33,9 +33,9 @@ public class GuiRecipe : GuiWrapper, IGuiConstructible, IIngredientsProvider, ID
         IGameService gameService = Services.GetService<IGameService>();
         Game game = gameService.Game as Game;
         // recipe.EmpireIndex must be a valid index into game.Empires.
-        DepartmentOfTheTreasury agency = game.Empires[recipe.EmpireIndex].GetAgency<DepartmentOfTheTreasury>();
-        Gui.AssertNotNull(agency);
-        Gui.AssertNotNull(this.SlotIndex >= 0 && this.SlotIndex < agency.AvailableRecipeSlots.Count);
+        DepartmentOfTheTreasury departmentOfTheTreasury = game.Empires[recipe.EmpireIndex].GetAgency<DepartmentOfTheTreasury>();
+        Gui.AssertNotNull(departmentOfTheTreasury);
+        Gui.AssertNotNull(this.SlotIndex >= 0 && this.SlotIndex < departmentOfTheTreasury.AvailableRecipeSlots.Count);
 
         RecipeSlotDefinition recipeSlotDefinition = RecipeSlotDefinition.GetRecipeSlotDefinition(this.SlotIndex);
         RecipeSlotGuiElement element = Gui.GetGuiElement(recipeSlotDefinition.Name) as RecipeSlotGuiElement;
