@@ -139,8 +139,8 @@ public class GuiResourceDepositGroup : GuiWrapper, IResourceDepositInfoProvider,
         // Luxury groups show the player's ingredient effects, not the deposit's own.
         if (this.Definition.SubCategory == "Luxury")
         {
-            DepartmentOfTheTreasury agency = Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
-            RecipeIngredientDefinition ingredientFromResourceName = agency.GetIngredientFromResourceName(this.Definition.RelatedResourceDefinition.Name);
+            DepartmentOfTheTreasury departmentOfTheTreasury = Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
+            RecipeIngredientDefinition ingredientFromResourceName = departmentOfTheTreasury.GetIngredientFromResourceName(this.Definition.RelatedResourceDefinition.Name);
             GuiIngredient guiIngredient = Gui.GuiWrapperProviderService.GetGuiIngredient(ingredientFromResourceName.Name);
             return guiIngredient.GetDescriptors();
         }
