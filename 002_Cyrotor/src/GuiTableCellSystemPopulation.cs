@@ -123,10 +123,10 @@ public class GuiTableCellSystemPopulation : GuiTableCell
 
 				this.NextPopulationIcon.Visible = true;
 
-				DepartmentOfTheInterior agency = this.GuiColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
-				Gui.AssertNotNull(agency);
+				DepartmentOfTheInterior departmentOfTheInterior = this.GuiColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
+				Gui.AssertNotNull(departmentOfTheInterior);
 				// GuiPopulation needs the empire-wide population with the same affinity.
-				PopulationEmpire populationEmpire = agency.GetPopulationByAffinity(nextChangingPopulation.Affinity) as PopulationEmpire;
+				PopulationEmpire populationEmpire = departmentOfTheInterior.GetPopulationByAffinity(nextChangingPopulation.Affinity) as PopulationEmpire;
 				Gui.AssertNotNull(populationEmpire);
 
 				GuiPopulation guiPopulation = new GuiPopulation(nextChangingPopulation, populationEmpire, this.GuiColonizedStarSystem.Empire);
