@@ -243,10 +243,10 @@ public class JoinGameScreen : GuiWindow, IInputHandler
 		}
 		this.CurrentState = State.Idle;
 		this.GameLogo.SetActive(false);
-		GuiButtonAligner[] componentsInChildren = base.GetComponentsInChildren<GuiButtonAligner>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		GuiButtonAligner[] guiButtonAligners = base.GetComponentsInChildren<GuiButtonAligner>();
+		for (int i = 0; i < guiButtonAligners.Length; i++)
 		{
-			componentsInChildren[i].Align();
+			guiButtonAligners[i].Align();
 		}
 		// This places Fix Mods just left of Join with the same gap. For example, a margin of 10
 		// and a width of 120 give a right margin of 140.
