@@ -147,10 +147,10 @@ public class ModdingAvailableModsPanel : GuiPanel, IModdingPanel
         base.OnBeginShow(instant);
         // Buttons are aligned before ArrangeChildren below, so the table is laid out with their
         // final sizes.
-        GuiButtonAligner[] componentsInChildren = this.FolderFiltersTable.GetComponentsInChildren<GuiButtonAligner>();
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        GuiButtonAligner[] guiButtonAligners = this.FolderFiltersTable.GetComponentsInChildren<GuiButtonAligner>();
+        for (int i = 0; i < guiButtonAligners.Length; i++)
         {
-            componentsInChildren[i].Align();
+            guiButtonAligners[i].Align();
         }
         bool showLocalMods;
         // A missing registry value means the filter is on. Both filters therefore start enabled on
