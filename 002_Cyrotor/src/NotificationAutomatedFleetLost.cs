@@ -31,8 +31,8 @@ public class NotificationAutomatedFleetLost : NotificationOnGameNode
 		Fleet fleet = eventAutomatedFleetLost.Fleet;
 		// A growth stock above float.Epsilon is shown as that amount with the food symbol.
 		// Otherwise the loss is the population carried by the ships.
-		float propertyValue = fleet.GetPropertyValue(SimulationProperties.Fleet.AutomatedShipGrowthStock);
-		if (propertyValue <= float.Epsilon)
+		float automatedShipGrowthStock = fleet.GetPropertyValue(SimulationProperties.Fleet.AutomatedShipGrowthStock);
+		if (automatedShipGrowthStock <= float.Epsilon)
 		{
 			// Counts are summed per affinity across all ships. For example, 3 and 2 of one
 			// affinity on two ships give one entry of 5. Ships whose PopulationOnBoard is null add
@@ -69,7 +69,7 @@ public class NotificationAutomatedFleetLost : NotificationOnGameNode
 		}
 		else
 		{
-			this.Loss = string.Format("{0}[foodColored]", propertyValue.ToString(0, false, false));
+			this.Loss = string.Format("{0}[foodColored]", automatedShipGrowthStock.ToString(0, false, false));
 		}
 		return true;
 	}
