@@ -100,8 +100,8 @@ public class NotificationFactionSwitched : GuiNotification
     /// </summary>
     private GuiPopulation GetMajorGuiPopulation()
     {
-        DepartmentOfTheInterior agency = Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>();
-        foreach (System.Collections.Generic.KeyValuePair<StaticString, Population> current in agency.PopulationsByAffinity)
+        DepartmentOfTheInterior departmentOfTheInterior = Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>();
+        foreach (System.Collections.Generic.KeyValuePair<StaticString, Population> current in departmentOfTheInterior.PopulationsByAffinity)
         {
             PopulationEmpire populationEmpire = current.Value as PopulationEmpire;
             if (populationEmpire.IsMajorPopulation)
