@@ -25,8 +25,8 @@ public class PanelFeatureBoostablePopulation : GuiPanelFeature
 		this.PopulationListLabel.Text = string.Empty;
 		// The player empire must be a MajorEmpire here.
 		MajorEmpire majorEmpire = Gui.PlayerEmpire as MajorEmpire;
-		DepartmentOfTheInterior agency = majorEmpire.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull<DepartmentOfTheInterior>(agency);
+		DepartmentOfTheInterior departmentOfTheInterior = majorEmpire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull<DepartmentOfTheInterior>(departmentOfTheInterior);
 		// Luxuries below the Known state list no populations.
 		if (majorEmpire.GetLuxuryState(boosterProvider.BoosterName) < LuxuryState.Known)
 		{
@@ -37,7 +37,7 @@ public class PanelFeatureBoostablePopulation : GuiPanelFeature
 		for (int i = 0; i < populationAffinities.Length; i++)
 		{
 			StaticString populationAffinity = populationAffinities[i];
-			Population populationByAffinity = agency.GetPopulationByAffinity(populationAffinity);
+			Population populationByAffinity = departmentOfTheInterior.GetPopulationByAffinity(populationAffinity);
 			// A symbol is added only for a population the empire has for that affinity and that
 			// can be boosted. Each symbol is preceded by a space.
 			if (populationByAffinity != null && populationByAffinity.CanBeBoosted)
