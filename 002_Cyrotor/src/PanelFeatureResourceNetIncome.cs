@@ -66,7 +66,7 @@ public class PanelFeatureResourceNetIncome : GuiPanelFeature
 		}
 		// The property name is built from the resource name: a resource named X reads property
 		// "NetX".
-		float propertyValue = simulationObject.GetPropertyValue(string.Format("Net{0}", guiResource.Name));
-		this.NetIncomeLabel.Text = string.Format("{0} {1}", propertyValue.ToString(1, false, true), Gui.GetSymbolString(guiResource.Name, true, false));
+		float netIncome = simulationObject.GetPropertyValue(string.Format("Net{0}", guiResource.Name));
+		this.NetIncomeLabel.Text = string.Format("{0} {1}", netIncome.ToString(1, false, true), Gui.GetSymbolString(guiResource.Name, true, false));
 	}
 }
