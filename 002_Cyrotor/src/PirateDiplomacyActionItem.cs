@@ -135,9 +135,9 @@ public class PirateDiplomacyActionItem : GuiBehaviour
 			FailureInfo.Add(FailureFlags.NotInStateTurnMain, this.failureInfos);
 		}
 
-		DepartmentOfTheInterior agency = this.PlayerEmpire.GetAgency<DepartmentOfTheInterior>();
-		Gui.AssertNotNull(agency);
-		if (agency.HomeSystemNode == null)
+		DepartmentOfTheInterior departmentOfTheInterior = this.PlayerEmpire.GetAgency<DepartmentOfTheInterior>();
+		Gui.AssertNotNull(departmentOfTheInterior);
+		if (departmentOfTheInterior.HomeSystemNode == null)
 		{
 			FailureInfo.Add(FailureFlags.NoHomeSystemForAction, this.failureInfos);
 		}
