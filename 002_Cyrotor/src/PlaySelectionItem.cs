@@ -41,11 +41,11 @@ public class PlaySelectionItem : GuiBehaviour
         this.Empire = this.EncounterGroup.Leader.Empire;
         this.Toggle.OnSwitchObject = this.Client.gameObject;
         this.PlayTitleLabel.Text = Gui.GetLocalizedTitle(playDefinition.Name);
-        DepartmentOfDefense agency = this.EncounterGroup.Leader.Empire.GetAgency<DepartmentOfDefense>();
+        DepartmentOfDefense departmentOfDefense = this.EncounterGroup.Leader.Empire.GetAgency<DepartmentOfDefense>();
         // The selection rate is this play's count divided by the empire's overall count, e.g. 3 of
         // 12 gives 0.25. An overall count of zero yields 0 rather than a division by zero.
-        float playSelectionsCount = agency.GetPlaySelectionsCount(this.PlayDefinition.Name);
-        float playSelectionsCountOverall = agency.PlaySelectionsCountOverall;
+        float playSelectionsCount = departmentOfDefense.GetPlaySelectionsCount(this.PlayDefinition.Name);
+        float playSelectionsCountOverall = departmentOfDefense.PlaySelectionsCountOverall;
         float selectionRate = (playSelectionsCountOverall > 0f) ? (playSelectionsCount / playSelectionsCountOverall) : 0f;
         // The tooltip key depends on whether the leader's empire is the local player's.
         this.Tooltip.Content = Gui.Localize((this.Empire == Gui.PlayerEmpire) ? "%AdvancedPlayPlayerSelectionRateTitle" : "%AdvancedPlayEnemySelectionRateTitle", selectionRate.ToString(0, true, false));
