@@ -447,15 +447,15 @@ public class PopulationsManager : GameAncillary, IPopulationsManagementService, 
 	/// </summary>
 	ResourceStock IPopulationsManagementService.GetPopulationBoostCost(Empire empire, StaticString populationName)
 	{
-		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-		if (agency == null)
+		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior == null)
 		{
 			Game.LogError("Tried to apply a PopulationBoost on an empire without a DepartmentOfTheInterior. This should not happen.");
 			return null;
 		}
 
 		Population population;
-		if (agency.PopulationsByAffinity.TryGetValue(populationName, out population) == false)
+		if (departmentOfTheInterior.PopulationsByAffinity.TryGetValue(populationName, out population) == false)
 		{
 			Game.LogError("{0} does not have a population '{1}' on the empire", empire, populationName);
 			return null;
