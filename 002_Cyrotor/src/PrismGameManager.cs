@@ -517,9 +517,9 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
                     prismQuestStartedEvent.Subcategory = eventOnQuest.Quest.QuestDefinition.SubCategory;
                     // The quest GUID is sent as an unsigned 64-bit id.
                     prismQuestStartedEvent.QuestId = (ulong)eventOnQuest.Quest.GUID;
-                    DepartmentOfScience agency = eventOnQuest.Empire.GetAgency<DepartmentOfScience>();
+                    DepartmentOfScience departmentOfScience = eventOnQuest.Empire.GetAgency<DepartmentOfScience>();
                     // Records how many technologies the empire had unlocked when the quest began.
-                    prismQuestStartedEvent.TechnologyCount = agency.UnlockedTechnologyCount;
+                    prismQuestStartedEvent.TechnologyCount = departmentOfScience.UnlockedTechnologyCount;
                     base.SendEvent(prismQuestStartedEvent.PrismManagerIdentifier, true, null);
                     return;
                 }
