@@ -119,8 +119,8 @@ public class ResourcesExportScreen : GuiWindow, IInputHandler
 		base.Unload();
 		this.resources.Clear();
 		this.ResourceExportPanel.Unload();
-		ResourceExportItem[] componentsInChildren = this.ResourcesTable.GetComponentsInChildren<ResourceExportItem>();
-		foreach (ResourceExportItem resourceExportItem in componentsInChildren)
+		ResourceExportItem[] resourceExportItems = this.ResourcesTable.GetComponentsInChildren<ResourceExportItem>();
+		foreach (ResourceExportItem resourceExportItem in resourceExportItems)
 		{
 			resourceExportItem.Unbind();
 		}
