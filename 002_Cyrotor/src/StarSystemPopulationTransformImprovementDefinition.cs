@@ -85,7 +85,7 @@ public class StarSystemPopulationTransformImprovementDefinition : StarSystemImpr
 				}
 			}
 		}
-		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
+		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
 		for (int i = 0; i < populationAffinities.Count; i++)
 		{
 			Population population = populationOwner.GetPopulationByAffinity(populationAffinities[i]);
@@ -96,7 +96,7 @@ public class StarSystemPopulationTransformImprovementDefinition : StarSystemImpr
 				// Creation only happens for an affinity the owner has no population for.
 				if (population == null && createIfNotAvailable)
 				{
-					population = agency.CreatePopulation(populationAffinities[i]);
+					population = departmentOfTheInterior.CreatePopulation(populationAffinities[i]);
 				}
 				if (population != null)
 				{
