@@ -45,8 +45,8 @@ public static class _DebugExploration
 	private static void AddVisionToHomeSystem(Empire empire)
 	{
 		Game.AssertNotNull(empire);
-		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-		ColonizedStarSystem colonizedStarSystem = agency.HomeSystem;
+		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+		ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior.HomeSystem;
 		if (colonizedStarSystem != null)
 		{
 			// Order: set the base value, refresh so derived values follow it, then flag vision for
