@@ -94,10 +94,10 @@ public class CameraTargetOffset : IDisposable
 
 	private void InitInitialTargetPositionAndRotation(double keyStartTime, ICameraTarget target, uint actionId)
 	{
-		UnityEngine.Vector3 vector;
+		UnityEngine.Vector3 targetPosition;
 		UnityEngine.Quaternion quaternion;
-        target.GetPositionAndRotationAtTime(keyStartTime, out vector, out quaternion, !this.Definition.TargetFilter.LookAtTargetPositionAlteration, actionId);
-		this.initialTargetPosition = vector;
+        target.GetPositionAndRotationAtTime(keyStartTime, out targetPosition, out quaternion, !this.Definition.TargetFilter.LookAtTargetPositionAlteration, actionId);
+		this.initialTargetPosition = targetPosition;
 		this.initialOffset = quaternion * (UnityEngine.Vector3)this.Definition.TargetOffset;
 	}
 
