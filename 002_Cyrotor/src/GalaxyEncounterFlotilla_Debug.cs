@@ -163,11 +163,11 @@ public class GalaxyEncounterFlotilla_Debug : GalaxyEncounterEntity_Debug
         // Requires Ignite, the only place positioningController is set. When no pose can be
         // computed, the last pose is kept and still pushed to VisualTransform.
         this.positioningController.RefreshSubEntitiesUsedForPositionning();
-        Vector3 vector;
+        Vector3 computedPosition;
         Quaternion quaternion;
-        if (this.positioningController.ComputePositionAndRotation(out vector, out quaternion))
+        if (this.positioningController.ComputePositionAndRotation(out computedPosition, out quaternion))
         {
-            this.Position = vector;
+            this.Position = computedPosition;
             this.Rotation = quaternion;
         }
         this.VisualTransform.position = this.Position;
