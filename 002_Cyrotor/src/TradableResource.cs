@@ -286,8 +286,8 @@ public class TradableResource : Tradable
 	{
 		// Stock and bought counters change first, whatever the transfer result.
 		this.AddQuantity(-quantity);
-		DepartmentOfTheTreasury agency;
-		return (agency = empire.GetAgency<DepartmentOfTheTreasury>()) != null && agency.TryTransferResources(empire, this.ResourceName, quantity);
+		DepartmentOfTheTreasury departmentOfTheTreasury;
+		return (departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>()) != null && departmentOfTheTreasury.TryTransferResources(empire, this.ResourceName, quantity);
 	}
 
 	public override string GetReferenceName()
