@@ -383,12 +383,12 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         {
             throw new ArgumentNullException("diplomaticAbilityName");
         }
-        DepartmentOfForeignAffairs agency = ownerEmpire.GetAgency<DepartmentOfForeignAffairs>();
-        if (agency == null)
+        DepartmentOfForeignAffairs departmentOfForeignAffairs = ownerEmpire.GetAgency<DepartmentOfForeignAffairs>();
+        if (departmentOfForeignAffairs == null)
         {
             return false;
         }
-        DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(otherEmpireIndex);
+        DiplomaticRelation diplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(otherEmpireIndex);
         return diplomaticRelation != null && diplomaticRelation.HasAbility(diplomaticAbilityName);
     }
 
@@ -482,11 +482,11 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
     /// </summary>
     public static DiplomaticFactionPactEffectDefinition GetFactionPactEffectDefinitionFromEmpire(Empire empire)
     {
-        DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-        if (agency != null && agency.DiplomaticFactionPactEffectDatabase != null)
+        DepartmentOfForeignAffairs empireForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+        if (empireForeignAffairs != null && empireForeignAffairs.DiplomaticFactionPactEffectDatabase != null)
         {
             string populationAffinityName = empire.Faction.FindMajorPopulation().GetPopulationAffinityName();
-            foreach (DiplomaticFactionPactEffectDefinition diplomaticFactionPactEffectDefinition in agency.DiplomaticFactionPactEffectDatabase.GetValues())
+            foreach (DiplomaticFactionPactEffectDefinition diplomaticFactionPactEffectDefinition in empireForeignAffairs.DiplomaticFactionPactEffectDatabase.GetValues())
             {
                 if (diplomaticFactionPactEffectDefinition.PopulationAffinity == (StaticString)populationAffinityName)
                 {
@@ -714,10 +714,10 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         }
         if (diplomaticAbilityDefinition.DiplomaticEmpireDescriptors != null)
         {
-            DepartmentOfForeignAffairs agency = empireWithWhichTheAbilityChange.GetAgency<DepartmentOfForeignAffairs>();
-            if (agency != null)
+            DepartmentOfForeignAffairs otherForeignAffairs = empireWithWhichTheAbilityChange.GetAgency<DepartmentOfForeignAffairs>();
+            if (otherForeignAffairs != null)
             {
-                SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(this.empire.Index);
+                SimulationObjectWrapper diplomaticEmpireSimulationObject = otherForeignAffairs.GetDiplomaticEmpireSimulationObject(this.empire.Index);
                 if (diplomaticEmpireSimulationObject != null)
                 {
                     for (int j = 0; j < diplomaticAbilityDefinition.DiplomaticEmpireDescriptors.Length; j++)
@@ -806,10 +806,10 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             }
             if (diplomaticAbilityDefinition.DiplomaticEmpireDescriptors != null)
             {
-                DepartmentOfForeignAffairs agency = empireWithWhichTheAbilityChange.GetAgency<DepartmentOfForeignAffairs>();
-                if (agency != null)
+                DepartmentOfForeignAffairs otherForeignAffairs = empireWithWhichTheAbilityChange.GetAgency<DepartmentOfForeignAffairs>();
+                if (otherForeignAffairs != null)
                 {
-                    SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(this.empire.Index);
+                    SimulationObjectWrapper diplomaticEmpireSimulationObject = otherForeignAffairs.GetDiplomaticEmpireSimulationObject(this.empire.Index);
                     if (diplomaticEmpireSimulationObject != null)
                     {
                         for (int j = 0; j < diplomaticAbilityDefinition.DiplomaticEmpireDescriptors.Length; j++)
@@ -887,17 +887,17 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 {
                     minorEmpire.SetOwner(minorEmpire, MinorEmpireOwnershipType.Self);
                 }
-                DepartmentOfDevelopment agency = this.empire.GetAgency<DepartmentOfDevelopment>();
+                DepartmentOfDevelopment departmentOfDevelopment = this.empire.GetAgency<DepartmentOfDevelopment>();
                 // The list is copied because EndTemporaryEffect may change ActiveTemporaryEffects
                 // while it is being walked.
-                List<TemporaryEffect> list = new List<TemporaryEffect>(agency.ActiveTemporaryEffects);
+                List<TemporaryEffect> list = new List<TemporaryEffect>(departmentOfDevelopment.ActiveTemporaryEffects);
                 for (int i = 0; i < list.Count; i++)
                 {
                     TemporaryEffect temporaryEffect = list[i];
                     TemporaryEffectMinorRelationDefinition temporaryEffectMinorRelationDefinition = temporaryEffect.Definition as TemporaryEffectMinorRelationDefinition;
                     if (temporaryEffectMinorRelationDefinition != null && temporaryEffectMinorRelationDefinition.StopOnWar)
                     {
-                        agency.EndTemporaryEffect(temporaryEffect, false);
+                        departmentOfDevelopment.EndTemporaryEffect(temporaryEffect, false);
                     }
                 }
             }
@@ -1110,9 +1110,9 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         SimulationObject minorRelationSimulationWrapper = this.GetMinorRelationSimulationWrapper(majorEmpire);
         float minorTrend = minorRelationSimulationWrapper.GetPropertyValue(SimulationProperties.MinorRelation.Trend);
         float minorMinimumTrend = minorRelationSimulationWrapper.GetPropertyValue(SimulationProperties.MinorRelation.MinimumTrend);
-        DepartmentOfForeignAffairs agency = majorEmpire.GetAgency<DepartmentOfForeignAffairs>();
-        Game.AssertNotNull(agency, null);
-        SimulationObject majorRelationSimulationWrapper = agency.GetMajorRelationSimulationWrapper((MinorEmpire)this.empire);
+        DepartmentOfForeignAffairs majorForeignAffairs = majorEmpire.GetAgency<DepartmentOfForeignAffairs>();
+        Game.AssertNotNull(majorForeignAffairs, null);
+        SimulationObject majorRelationSimulationWrapper = majorForeignAffairs.GetMajorRelationSimulationWrapper((MinorEmpire)this.empire);
         float majorTrend = majorRelationSimulationWrapper.GetPropertyValue(SimulationProperties.MinorRelation.Trend);
         float majorMinimumTrend = majorRelationSimulationWrapper.GetPropertyValue(SimulationProperties.MinorRelation.MinimumTrend);
         return Mathf.Max(new float[]
@@ -1367,8 +1367,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             if (canTransition)
             {
                 string diplomaticRelationStateName = "Diplomatic" + (string)simulationDescriptor.Name;
-                DepartmentOfForeignAffairs agency = majorEmpire.GetAgency<DepartmentOfForeignAffairs>();
-                agency.SetDiplomaticRelationState(this.empire, diplomaticRelationStateName, true, null);
+                DepartmentOfForeignAffairs majorForeignAffairs = majorEmpire.GetAgency<DepartmentOfForeignAffairs>();
+                majorForeignAffairs.SetDiplomaticRelationState(this.empire, diplomaticRelationStateName, true, null);
                 this.SetDiplomaticRelationState(majorEmpire, diplomaticRelationStateName, false, null);
             }
         }
@@ -1437,8 +1437,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         {
             return;
         }
-        DepartmentOfForeignAffairs agency = majorEmpire.GetAgency<DepartmentOfForeignAffairs>();
-        SimulationObject majorRelationSimulationWrapper = agency.GetMajorRelationSimulationWrapper(base.Empire as MinorEmpire);
+        DepartmentOfForeignAffairs majorForeignAffairs = majorEmpire.GetAgency<DepartmentOfForeignAffairs>();
+        SimulationObject majorRelationSimulationWrapper = majorForeignAffairs.GetMajorRelationSimulationWrapper(base.Empire as MinorEmpire);
         foreach (object obj in majorRelationSimulationWrapper.Properties)
         {
             SimulationProperty simulationProperty = (SimulationProperty)obj;
@@ -1603,8 +1603,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 };
                 IForeignAffairsManagement foreignAffairsManagement = this;
                 foreignAffairsManagement.ApplyDiplomaticRelationAbilityChange(empire, diplomaticAbilityChange, this.prerequisiteContext);
-                IForeignAffairsManagement agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-                agency.ApplyDiplomaticRelationAbilityChange(this.empire, diplomaticAbilityChange, this.prerequisiteContext);
+                IForeignAffairsManagement otherForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+                otherForeignAffairs.ApplyDiplomaticRelationAbilityChange(this.empire, diplomaticAbilityChange, this.prerequisiteContext);
                 IEventService service = global::Cyrotor.Unity.Framework.Services.GetService<IEventService>();
                 if (service != null)
                 {
@@ -1724,10 +1724,10 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             minorEmpire.SetOwner(this.empire, order.OwnershipType);
             MajorEmpire majorEmpire = this.empire as MajorEmpire;
             Game.AssertNotNull(majorEmpire, null);
-            DepartmentOfForeignAffairs agency = minorEmpire.GetAgency<DepartmentOfForeignAffairs>();
-            agency.SetDiplomaticRelationState(majorEmpire, order.RelationState, false, null);
+            DepartmentOfForeignAffairs minorForeignAffairs = minorEmpire.GetAgency<DepartmentOfForeignAffairs>();
+            minorForeignAffairs.SetDiplomaticRelationState(majorEmpire, order.RelationState, false, null);
             this.SetDiplomaticRelationState(minorEmpire, order.RelationState, false, null);
-            agency.RefreshMinorRelationsSimulation(majorEmpire);
+            minorForeignAffairs.RefreshMinorRelationsSimulation(majorEmpire);
         }
         yield break;
     }
@@ -1783,9 +1783,9 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             }
             else
             {
-                DepartmentOfForeignAffairs agency = minorEmpire.GetAgency<DepartmentOfForeignAffairs>();
-                Game.AssertNotNull(agency, null);
-                agency.SetMinorRelationPoint(order.RelationPoints, this.empire as MajorEmpire, true, null, null);
+                DepartmentOfForeignAffairs minorForeignAffairs = minorEmpire.GetAgency<DepartmentOfForeignAffairs>();
+                Game.AssertNotNull(minorForeignAffairs, null);
+                minorForeignAffairs.SetMinorRelationPoint(order.RelationPoints, this.empire as MajorEmpire, true, null, null);
             }
         }
         yield break;
@@ -1831,8 +1831,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         }
         else
         {
-            DepartmentOfForeignAffairs agency = this.Game.Empires[order.EmpireIndex].GetAgency<DepartmentOfForeignAffairs>();
-            DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(order.TargetEmpireIndex);
+            DepartmentOfForeignAffairs senderForeignAffairs = this.Game.Empires[order.EmpireIndex].GetAgency<DepartmentOfForeignAffairs>();
+            DiplomaticRelation diplomaticRelation = senderForeignAffairs.GetDiplomaticRelation(order.TargetEmpireIndex);
             diplomaticRelation.AttitudeName = order.AttitudeName;
             diplomaticRelation.AttitudeAnnotations = order.Annotations;
             diplomaticRelation.OnAttitudeChanged();
@@ -2015,9 +2015,9 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 {
                     break;
                 }
-                DepartmentOfForeignAffairs agency = majorEmpire.GetAgency<DepartmentOfForeignAffairs>();
-                Game.AssertNotNull(agency, null);
-                SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(base.Empire.Index);
+                DepartmentOfForeignAffairs majorForeignAffairs = majorEmpire.GetAgency<DepartmentOfForeignAffairs>();
+                Game.AssertNotNull(majorForeignAffairs, null);
+                SimulationObjectWrapper diplomaticEmpireSimulationObject = majorForeignAffairs.GetDiplomaticEmpireSimulationObject(base.Empire.Index);
                 if (!(diplomaticEmpireSimulationObject == null))
                 {
                     diplomaticEmpireSimulationObject.SetPropertyBaseValue(SimulationProperties.Diplomacy.TheirBasePressure, basePressure);
@@ -2045,9 +2045,9 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 if (i > this.empire.Index)
                 {
                     Empire empire = this.Game.Empires[i];
-                    DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-                    Game.AssertNotNull(agency, null);
-                    SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(this.empire.Index);
+                    DepartmentOfForeignAffairs otherForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+                    Game.AssertNotNull(otherForeignAffairs, null);
+                    SimulationObjectWrapper diplomaticEmpireSimulationObject = otherForeignAffairs.GetDiplomaticEmpireSimulationObject(this.empire.Index);
                     float pressureTrend = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.PressureTrend);
                     float pressureValue = simulationObjectWrapper.GetPropertyValue(SimulationProperties.Diplomacy.PressureValue);
                     float newPressureValue = pressureValue + pressureTrend;
@@ -2089,15 +2089,15 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         for (int i = this.empire.Index + 1; i < this.diplomaticEmpireSimulationObjects.Count; i++)
         {
             Empire empire = this.Game.Empires[i];
-            DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-            Game.AssertNotNull(agency, null);
-            if (!(this.GetDiplomaticRelation(empire).State.Name != agency.GetDiplomaticRelation(this.empire).State.Name))
+            DepartmentOfForeignAffairs otherForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+            Game.AssertNotNull(otherForeignAffairs, null);
+            if (!(this.GetDiplomaticRelation(empire).State.Name != otherForeignAffairs.GetDiplomaticRelation(this.empire).State.Name))
             {
                 float pressureValue = this.diplomaticEmpireSimulationObjects[i].GetPropertyValue(SimulationProperties.Diplomacy.PressureValue);
-                float theirPressureValue = agency.diplomaticEmpireSimulationObjects[this.empire.Index].GetPropertyValue(SimulationProperties.Diplomacy.PressureValue);
+                float theirPressureValue = otherForeignAffairs.diplomaticEmpireSimulationObjects[this.empire.Index].GetPropertyValue(SimulationProperties.Diplomacy.PressureValue);
                 float pressureSum = pressureValue + theirPressureValue;
                 float pressureTrend = this.diplomaticEmpireSimulationObjects[i].GetPropertyValue(SimulationProperties.Diplomacy.PressureTrend);
-                float theirPressureTrend = agency.diplomaticEmpireSimulationObjects[this.empire.Index].GetPropertyValue(SimulationProperties.Diplomacy.PressureTrend);
+                float theirPressureTrend = otherForeignAffairs.diplomaticEmpireSimulationObjects[this.empire.Index].GetPropertyValue(SimulationProperties.Diplomacy.PressureTrend);
                 float trendSum = pressureTrend + theirPressureTrend;
                 if (Math.Abs(pressureSum) > 0.01f)
                 {
@@ -2498,20 +2498,20 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         }
         else
         {
-            DepartmentOfForeignAffairs agency = attackerFleet.DisplayedEmpire.GetAgency<DepartmentOfForeignAffairs>();
-            Game.AssertNotNull(agency, null);
+            DepartmentOfForeignAffairs displayedForeignAffairs = attackerFleet.DisplayedEmpire.GetAgency<DepartmentOfForeignAffairs>();
+            Game.AssertNotNull(displayedForeignAffairs, null);
             if (attackerFleet.DisplayedEmpire == opponentFleet.DisplayedEmpire)
             {
                 FailureInfo.Add(1, FailureFlags.PrivateersCannotAttackPirates, failureInfos);
                 return false;
             }
-            DiplomaticRelation displayedEmpireRelation = agency.GetDiplomaticRelation(displayedEmpire);
+            DiplomaticRelation displayedEmpireRelation = displayedForeignAffairs.GetDiplomaticRelation(displayedEmpire);
             if (!displayedEmpireRelation.HasAbility(DiplomaticAbilityDefinition.Names.AttackOwnedFleets))
             {
                 FailureInfo.Add(1, FailureFlags.FleetIsAllied, failureInfos);
                 return false;
             }
-            if (!agency.CanAttackUnderSystemInfluence(attackerFleet.SystemWhichInfluences, DiplomaticAbilityDefinition.Names.AttackInfluencedFleets, failureInfos))
+            if (!displayedForeignAffairs.CanAttackUnderSystemInfluence(attackerFleet.SystemWhichInfluences, DiplomaticAbilityDefinition.Names.AttackInfluencedFleets, failureInfos))
             {
                 return false;
             }
@@ -3135,8 +3135,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 {
                     SimulationObjectWrapper minorRelationSimulationWrapper = this.GetMinorRelationSimulationWrapper(majorEmpire);
                     TemporaryEffectRelation temporaryEffectRelation = new TemporaryEffectRelation(DepartmentOfForeignAffairs.temporaryEffectCuriosityDiscovered, minorRelationSimulationWrapper, this.empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier), majorEmpire.Index);
-                    DepartmentOfDevelopment agency = this.empire.GetAgency<DepartmentOfDevelopment>();
-                    agency.StartTemporaryEffect(temporaryEffectRelation);
+                    DepartmentOfDevelopment departmentOfDevelopment = this.empire.GetAgency<DepartmentOfDevelopment>();
+                    departmentOfDevelopment.StartTemporaryEffect(temporaryEffectRelation);
                     return;
                 }
             }
