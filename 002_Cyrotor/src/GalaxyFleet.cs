@@ -365,17 +365,17 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         // The colour-slot index is split into two bytes, low byte in red and high byte in green,
         // for the shader to decode. Index 300 becomes R=44, G=1. Only indices 0 to 65535 fit.
         Color32 encodedInfoColor = new Color32((byte)(this.statusColorIndex & lowBits), (byte)((this.statusColorIndex & highBits) >> 8), 0, 0);
-        DashedMeshRenderer[] componentsInChildren = this.visualObject.GetComponentsInChildren<DashedMeshRenderer>(true);
-        if (componentsInChildren.Length > 0)
+        DashedMeshRenderer[] dashedMeshRenderers = this.visualObject.GetComponentsInChildren<DashedMeshRenderer>(true);
+        if (dashedMeshRenderers.Length > 0)
         {
             // The first dashed renderer's object is taken as the mesh. Its local offset places the
             // ship in docking slots.
-            this.meshObject = componentsInChildren[0].gameObject;
+            this.meshObject = dashedMeshRenderers[0].gameObject;
         }
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        for (int i = 0; i < dashedMeshRenderers.Length; i++)
         {
-            componentsInChildren[i].MaterialPropertyBlock.SetColor(GalaxyFleet.EncodedInfoColorMaterialPropertyId, encodedInfoColor);
-            componentsInChildren[i].MaterialPropertyBlock.SetColor(DashedMeshRenderer.GlowColorMaterialPropertyId, empireColor);
+            dashedMeshRenderers[i].MaterialPropertyBlock.SetColor(GalaxyFleet.EncodedInfoColorMaterialPropertyId, encodedInfoColor);
+            dashedMeshRenderers[i].MaterialPropertyBlock.SetColor(DashedMeshRenderer.GlowColorMaterialPropertyId, empireColor);
         }
         Transform engineStartAnimationTransform = this.visualObject.transform.FindChild(GalaxyFleet.EngineStartAnimationObjectName);
         if (engineStartAnimationTransform != null)
@@ -662,7 +662,7 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             // The arc starts from the planned lane destination rather than the current transform.
             // StartTransition still receives the current position, so any gap between the two
             // becomes a straight run-up.
-            Vector3 vector = (this.moveData != null) ? this.moveData.Destination : this.Transform.position;
+            Vector3 arcStartPosition = (this.moveData != null) ? this.moveData.Destination : this.Transform.position;
             Quaternion quaternion = this.Transform.rotation;
             Vector3 endPositionForPath;
             Quaternion endOrientationForPath;
@@ -725,8 +725,8 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             }
             IFleetTrajectoryComputingService trajectoryService = Services.GetService<IFleetTrajectoryComputingService>();
             Game.AssertNotNull(trajectoryService);
-            List<Vector3> additionalControlPoints = trajectoryService.ComputeControlPointsForArcAroundNode(galaxyPosition, vector, endPositionForPath, quaternion, endOrientationForPath, GalaxyFleet.UTurnMaxAngle, GalaxyFleet.UTurnRadius, GalaxyFleet.AngleMinPrecision);
-            this.StartTransition(type, startTime, endTime, position, vector, quaternion, endPositionForPath, endOrientationForPath, additionalControlPoints, false);
+            List<Vector3> additionalControlPoints = trajectoryService.ComputeControlPointsForArcAroundNode(galaxyPosition, arcStartPosition, endPositionForPath, quaternion, endOrientationForPath, GalaxyFleet.UTurnMaxAngle, GalaxyFleet.UTurnRadius, GalaxyFleet.AngleMinPrecision);
+            this.StartTransition(type, startTime, endTime, position, arcStartPosition, quaternion, endPositionForPath, endOrientationForPath, additionalControlPoints, false);
         }
         // Planned move data is dropped on every move end, including while the fleet is still
         // moving.
@@ -746,10 +746,10 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         {
             DockingSlotCursorTarget dockingSlot = this.GetDockingSlot(this.Fleet.Position.GetOrbit());
             View.AssertNotNull(dockingSlot);
-            Vector3 vector;
+            Vector3 slotPosition;
             Quaternion quaternion;
-            this.GetDockingSlotPositionAndOrientation(dockingSlot, out vector, out quaternion);
-            this.Transform.position = vector;
+            this.GetDockingSlotPositionAndOrientation(dockingSlot, out slotPosition, out quaternion);
+            this.Transform.position = slotPosition;
             this.Transform.rotation = quaternion;
             this.diskRenderer.transform.position = fleet.Position.GetOrbit().GalaxyPosition;
         }
@@ -871,9 +871,9 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         {
             // The mesh's local offset is negated and taken into slot space, so the mesh, not the
             // root, sits on the slot.
-            Vector3 vector = -this.meshObject.transform.localPosition;
-            vector = dockingSlot.transform.TransformVector(vector);
-            position = dockingSlot.transform.position + vector;
+            Vector3 meshOffset = -this.meshObject.transform.localPosition;
+            meshOffset = dockingSlot.transform.TransformVector(meshOffset);
+            position = dockingSlot.transform.position + meshOffset;
             orientation = dockingSlot.transform.rotation;
         }
         else
@@ -896,13 +896,13 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
                 // as if it began on time. Visibility is checked at play time, not at scheduling
                 // time.
                 float time = (float)(Game.Time - playAnimTime);
-                ParticleSystem[] componentsInChildren = gameObject.GetComponentsInChildren<ParticleSystem>();
-                if (componentsInChildren != null)
+                ParticleSystem[] particleSystems = gameObject.GetComponentsInChildren<ParticleSystem>();
+                if (particleSystems != null)
                 {
-                    for (int i = 0; i < componentsInChildren.Length; i++)
+                    for (int i = 0; i < particleSystems.Length; i++)
                     {
-                        componentsInChildren[i].Simulate(time);
-                        componentsInChildren[i].Play();
+                        particleSystems[i].Simulate(time);
+                        particleSystems[i].Play();
                     }
                 }
             }
@@ -978,12 +978,12 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
     {
         if (gameObject != null && this.IsMeshVisible)
         {
-            ParticleSystem[] componentsInChildren = gameObject.GetComponentsInChildren<ParticleSystem>();
-            if (componentsInChildren != null)
+            ParticleSystem[] particleSystems = gameObject.GetComponentsInChildren<ParticleSystem>();
+            if (particleSystems != null)
             {
-                for (int i = 0; i < componentsInChildren.Length; i++)
+                for (int i = 0; i < particleSystems.Length; i++)
                 {
-                    componentsInChildren[i].Stop();
+                    particleSystems[i].Stop();
                 }
             }
         }
@@ -1025,10 +1025,10 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         this.Transform.position = arrivalLaneStart;
         this.Transform.eulerAngles = new Vector3(0f, 90f - laneAngle, 0f);
         // Trails are cleared so no streak is drawn across the map from the departure side.
-        TrailRenderer[] componentsInChildren = base.GetComponentsInChildren<TrailRenderer>();
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        TrailRenderer[] trailRenderers = base.GetComponentsInChildren<TrailRenderer>();
+        for (int i = 0; i < trailRenderers.Length; i++)
         {
-            componentsInChildren[i].Clear();
+            trailRenderers[i].Clear();
         }
         this.diskRenderer.transform.position = this.Transform.position;
         this.diskRenderer.ForceDiskPosition();
@@ -1089,10 +1089,10 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             }
             View.AssertNotNull(node);
             DockingSlotCursorTarget dockingSlot = this.GetDockingSlot(node);
-            Vector3 vector;
+            Vector3 slotPosition;
             Quaternion quaternion;
-            this.GetDockingSlotPositionAndOrientation(dockingSlot, out vector, out quaternion);
-            this.Transform.position = vector;
+            this.GetDockingSlotPositionAndOrientation(dockingSlot, out slotPosition, out quaternion);
+            this.Transform.position = slotPosition;
             this.Transform.rotation = quaternion;
         }
     }
