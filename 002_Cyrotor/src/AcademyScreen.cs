@@ -115,9 +115,9 @@ public class AcademyScreen : GuiScreen, IGameplayLockedScreen
 	{
 		get
 		{
-			DepartmentOfEducation agency = Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>();
-			Gui.AssertNotNull(agency);
-			return this.Academy != null && (agency.HeroRecruitmentUnlocked || this.Academy.HasBeenDiscovered || agency.ActiveHeroes.Count != 0);
+			DepartmentOfEducation playerEducation = Gui.PlayerEmpire.GetAgency<DepartmentOfEducation>();
+			Gui.AssertNotNull(playerEducation);
+			return this.Academy != null && (playerEducation.HeroRecruitmentUnlocked || this.Academy.HasBeenDiscovered || playerEducation.ActiveHeroes.Count != 0);
 		}
 	}
 
@@ -197,8 +197,8 @@ public class AcademyScreen : GuiScreen, IGameplayLockedScreen
 		base.RefreshNow();
 		if (this.selectedHeroId >= 0 && this.selectedHeroId < this.Heroes.Count)
 		{
-			HeroDetailedCard[] componentsInChildren = this.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>();
-			HeroDetailedCard card = componentsInChildren[this.selectedHeroId];
+			HeroDetailedCard[] heroCards = this.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>();
+			HeroDetailedCard card = heroCards[this.selectedHeroId];
 			this.OnHeroCardCb(card);
 		}
 	}
@@ -312,7 +312,7 @@ public class AcademyScreen : GuiScreen, IGameplayLockedScreen
 				this.HeroCreateFleetButton.Enable = enable;
 				this.HeroCreateFleetButton.AgeTooltip.Content = Gui.FormatFailureInfo("%AcademyScreenCreateFleetButtonDescription", failureInfo);
 			}
-			DepartmentOfTheTreasury agency = this.inspectedEmpire.GetAgency<DepartmentOfTheTreasury>();
+			DepartmentOfTheTreasury inspectedTreasury = this.inspectedEmpire.GetAgency<DepartmentOfTheTreasury>();
 			if (this.SelectedHero.IsInjured())
 			{
 				float healCost = this.SelectedHero.GetHealCost();
@@ -326,7 +326,7 @@ public class AcademyScreen : GuiScreen, IGameplayLockedScreen
 					this.HeroHealButton.Enable = false;
 					this.HeroHealButton.AgeTooltip.Content = Gui.FormatFailure("%AcademyScreenHealButtonDescription", FailureFlags.HeroHealingIsCurrentlyLocked, null, null, null);
 				}
-				else if (!agency.IsTransferOfResourcePossible(this.inspectedEmpire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref negatedHealCost))
+				else if (!inspectedTreasury.IsTransferOfResourcePossible(this.inspectedEmpire, DepartmentOfTheTreasury.Resources.EmpireMoney, ref negatedHealCost))
 				{
 					this.HeroHealButton.Enable = false;
 					this.HeroHealButton.AgeTooltip.Content = Gui.FormatFailureInfo("%AcademyScreenHealButtonDescription", new FailureInfo(FailureFlags.CannotAffordHeroHeal, healCost));
@@ -371,10 +371,10 @@ public class AcademyScreen : GuiScreen, IGameplayLockedScreen
 			this.academyInfoSidePanel
 		};
 		this.academyInfoSidePanel.Load();
-		GuiButtonAligner[] componentsInChildren = base.GetComponentsInChildren<GuiButtonAligner>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		GuiButtonAligner[] buttonAligners = base.GetComponentsInChildren<GuiButtonAligner>();
+		for (int i = 0; i < buttonAligners.Length; i++)
 		{
-			GuiButtonAligner guiButtonAligner = componentsInChildren[i];
+			GuiButtonAligner guiButtonAligner = buttonAligners[i];
 			guiButtonAligner.Align();
 		}
 		IGameService gameService = Services.GetService<IGameService>();
@@ -449,25 +449,25 @@ public class AcademyScreen : GuiScreen, IGameplayLockedScreen
 
 	private void UnbindHeroCards()
 	{
-		HeroDetailedCard[] componentsInChildren = this.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>();
-		if (componentsInChildren != null)
+		HeroDetailedCard[] heroCards = this.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>();
+		if (heroCards != null)
 		{
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			for (int i = 0; i < heroCards.Length; i++)
 			{
-				componentsInChildren[i].Unbind();
-				componentsInChildren[i].UnbindPortrait();
+				heroCards[i].Unbind();
+				heroCards[i].UnbindPortrait();
 			}
 		}
 	}
 
 	private void UnbindHeroPills()
 	{
-		AcademyHeroNavigationPill[] componentsInChildren = this.HeroPillsTable.GetComponentsInChildren<AcademyHeroNavigationPill>();
-		if (componentsInChildren != null)
+		AcademyHeroNavigationPill[] heroPills = this.HeroPillsTable.GetComponentsInChildren<AcademyHeroNavigationPill>();
+		if (heroPills != null)
 		{
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			for (int i = 0; i < heroPills.Length; i++)
 			{
-				componentsInChildren[i].Unbind();
+				heroPills[i].Unbind();
 			}
 		}
 	}
@@ -484,8 +484,8 @@ public class AcademyScreen : GuiScreen, IGameplayLockedScreen
 		this.inspectedEmpire = playerEmpire;
 		if (this.inspectedEmpire != null)
 		{
-			DepartmentOfDomesticAffairs agency = this.inspectedEmpire.GetAgency<DepartmentOfDomesticAffairs>();
-			Gui.AssertNotNull(agency);
+			DepartmentOfDomesticAffairs inspectedDomesticAffairs = this.inspectedEmpire.GetAgency<DepartmentOfDomesticAffairs>();
+			Gui.AssertNotNull(inspectedDomesticAffairs);
 			this.departmentOfEducation = this.inspectedEmpire.GetAgency<DepartmentOfEducation>();
 			Game.Assert(this.departmentOfEducation != null);
 			this.departmentOfEducation.ActiveHeroesCollectionChange += this.DepartmentOfEducation_ActiveHeroesCollectionChange;
@@ -544,17 +544,17 @@ public class AcademyScreen : GuiScreen, IGameplayLockedScreen
 
 	private void OnHeroPillCb(AcademyHeroNavigationPill pill)
 	{
-		HeroDetailedCard[] componentsInChildren = this.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>();
-		Gui.Assert(pill.PillIndex < componentsInChildren.Length);
-		HeroDetailedCard card = componentsInChildren[pill.PillIndex];
+		HeroDetailedCard[] heroCards = this.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>();
+		Gui.Assert(pill.PillIndex < heroCards.Length);
+		HeroDetailedCard card = heroCards[pill.PillIndex];
 		this.OnHeroCardCb(card);
 	}
 
 	private void OnHeroPillCb(int pillIndex)
 	{
-		HeroDetailedCard[] componentsInChildren = this.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>();
-		Gui.Assert(pillIndex < componentsInChildren.Length);
-		HeroDetailedCard card = componentsInChildren[pillIndex];
+		HeroDetailedCard[] heroCards = this.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>();
+		Gui.Assert(pillIndex < heroCards.Length);
+		HeroDetailedCard card = heroCards[pillIndex];
 		this.OnHeroCardCb(card);
 	}
 
