@@ -143,7 +143,7 @@ public class MinorEmpire : Empire
 		// The owner is set before any diplomacy change, so the color and colonization refresh
 		// already see the integrated state.
 		SetOwner(newOwnerEmpire, MinorEmpireOwnershipType.Integration);
-		DepartmentOfForeignAffairs agency = GetAgency<DepartmentOfForeignAffairs>();
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = GetAgency<DepartmentOfForeignAffairs>();
 		IGameService service = Services.GetService<IGameService>();
 		Game.Assert(service != null);
 		Game game = service.Game as Game;
@@ -162,14 +162,14 @@ public class MinorEmpire : Empire
 				// Read before the state becomes Dead, so the event reports whether the minor was
 				// known beforehand.
 				bool isKnown = DepartmentOfForeignAffairs.HasDiplomaticAbility(item, this, DiplomaticAbilityDefinition.Names.IsKnown);
-				agency.SetDiplomaticRelationState(item, DiplomaticRelationState.Names.Minor.Dead, false, null);
+				departmentOfForeignAffairs.SetDiplomaticRelationState(item, DiplomaticRelationState.Names.Minor.Dead, false, null);
 				otherForeignAffairs.SetDiplomaticRelationState(this, DiplomaticRelationState.Names.Minor.Dead, false, null);
 				// The owner is passed as null when it is not a MajorEmpire.
 				eventService.Notify(new EventMinorEmpireDead(item, newOwnerEmpire as MajorEmpire, this, isKnown));
 			}
 			else
 			{
-				agency.SetDiplomaticRelationState(item, DiplomaticRelationState.Names.Minor.Integrated, false, null);
+				departmentOfForeignAffairs.SetDiplomaticRelationState(item, DiplomaticRelationState.Names.Minor.Integrated, false, null);
 				otherForeignAffairs.SetDiplomaticRelationState(this, DiplomaticRelationState.Names.Minor.Integrated, false, null);
 				eventService.Notify(new EventMinorEmpireIntegrated(item, this));
 			}
@@ -218,10 +218,10 @@ public class MinorEmpire : Empire
 		// map state here.
 		if (OwnershipType == MinorEmpireOwnershipType.Integration)
 		{
-			DepartmentOfTheInterior agency = GetAgency<DepartmentOfTheInterior>();
-			for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
+			DepartmentOfTheInterior departmentOfTheInterior = GetAgency<DepartmentOfTheInterior>();
+			for (int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
 			{
-				agency.ColonizedStarSystems[i].Node.NotifyColonizationChanged();
+				departmentOfTheInterior.ColonizedStarSystems[i].Node.NotifyColonizationChanged();
 			}
 		}
 	}
@@ -273,8 +273,8 @@ public class MinorEmpire : Empire
 		{
 			RemoveFactionBonusesFromEmpire(empire);
 		}
-		DepartmentOfForeignAffairs agency = GetAgency<DepartmentOfForeignAffairs>();
-		if (agency.GetDiplomaticRelation(empire).HasAbility(DiplomaticAbilityDefinition.Names.SharedEmpireTraits))
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = GetAgency<DepartmentOfForeignAffairs>();
+		if (departmentOfForeignAffairs.GetDiplomaticRelation(empire).HasAbility(DiplomaticAbilityDefinition.Names.SharedEmpireTraits))
 		{
 			ApplyFactionBonusesOnEmpire(empire);
 		}
@@ -318,11 +318,11 @@ public class MinorEmpire : Empire
 		IMinorManagementService service = Services.GetService<IMinorManagementService>();
 		Game.AssertNotNull(service);
 		service.UnregisterMinorEmpire(this);
-		DepartmentOfForeignAffairs agency = GetAgency<DepartmentOfForeignAffairs>();
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = GetAgency<DepartmentOfForeignAffairs>();
 		// The agency may be absent at release, so the unsubscribe is guarded.
-		if (agency != null)
+		if (departmentOfForeignAffairs != null)
 		{
-			agency.DiplomaticRelationStateChange -= DepartmentOfForeignAffairs_DiplomaticRelationStateChange;
+			departmentOfForeignAffairs.DiplomaticRelationStateChange -= DepartmentOfForeignAffairs_DiplomaticRelationStateChange;
 		}
 		IEventService eventService = Services.GetService<IEventService>();
 		Game.AssertNotNull(eventService);
@@ -357,7 +357,7 @@ public class MinorEmpire : Empire
 		{
 			RemoveFactionBonusesFromEmpire(game.Empires[empiresWithBonus[i]]);
 		}
-		DepartmentOfForeignAffairs agency = GetAgency<DepartmentOfForeignAffairs>();
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = GetAgency<DepartmentOfForeignAffairs>();
 		for (int j = 0; j < game.Empires.Length; j++)
 		{
 			Empire empire = game.Empires[j];
@@ -366,7 +366,7 @@ public class MinorEmpire : Empire
 			{
 				continue;
 			}
-			if (agency.GetDiplomaticRelation(empire).HasAbility(DiplomaticAbilityDefinition.Names.SharedEmpireTraits))
+			if (departmentOfForeignAffairs.GetDiplomaticRelation(empire).HasAbility(DiplomaticAbilityDefinition.Names.SharedEmpireTraits))
 			{
 				ApplyFactionBonusesOnEmpire(empire);
 			}

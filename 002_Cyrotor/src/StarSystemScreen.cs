@@ -119,19 +119,19 @@ public class StarSystemScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler, 
         if (StarSystemScreen.CanCycleStarSystem(viewService))
         {
             Empire empire = current.Empire;
-            DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
+            DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
             // With fewer than two systems there is nothing to cycle to. Returning false also stops
             // the caller from keeping the constructible filter.
-            if (agency == null || agency.ColonizedStarSystems.Count <= 1)
+            if (departmentOfTheInterior == null || departmentOfTheInterior.ColonizedStarSystems.Count <= 1)
             {
                 return false;
             }
-            int currentIndex = agency.ColonizedStarSystems.IndexOf(current);
+            int currentIndex = departmentOfTheInterior.ColonizedStarSystems.IndexOf(current);
             // Wraps around both ways. With 3 systems, going back from index 0 gives 2 and going
             // forward from index 2 gives (2 + 1) % 3 = 0. If current is not in the list, IndexOf
             // gives -1, so forward lands on 0 and backward on the last system.
-            int index = (!forward) ? ((currentIndex - 1 >= 0) ? (currentIndex - 1) : (agency.ColonizedStarSystems.Count - 1)) : ((currentIndex + 1) % agency.ColonizedStarSystems.Count);
-            Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(agency.ColonizedStarSystems[index].Node.GUID);
+            int index = (!forward) ? ((currentIndex - 1 >= 0) ? (currentIndex - 1) : (departmentOfTheInterior.ColonizedStarSystems.Count - 1)) : ((currentIndex + 1) % departmentOfTheInterior.ColonizedStarSystems.Count);
+            Gui.GuiGameWindowService.RequestStarSystemManagementViewLevel(departmentOfTheInterior.ColonizedStarSystems[index].Node.GUID);
             Gui.PlaySound(0x103ABD5);
             return true;
         }
@@ -186,10 +186,10 @@ public class StarSystemScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler, 
 
     public void SetupFrameExpanders(bool expand)
     {
-        GuiFrameExpander[] componentsInChildren = GetComponentsInChildren<GuiFrameExpander>();
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        GuiFrameExpander[] frameExpanders = GetComponentsInChildren<GuiFrameExpander>();
+        for (int i = 0; i < frameExpanders.Length; i++)
         {
-            GuiFrameExpander guiFrameExpander = componentsInChildren[i];
+            GuiFrameExpander guiFrameExpander = frameExpanders[i];
             guiFrameExpander.ForceExpansion(expand);
         }
     }
@@ -613,11 +613,11 @@ public class StarSystemScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler, 
     {
         base.Refresh();
 
-        DepartmentOfTheInterior agency = this.ColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
+        DepartmentOfTheInterior departmentOfTheInterior = this.ColonizedStarSystem.Empire.GetAgency<DepartmentOfTheInterior>();
         // Both buttons are disabled when the empire has a single system, which matches
         // CycleStarSystemHelper refusing to cycle.
-        PreviousSystemButton.Enable = agency.ColonizedStarSystems.Count > 1;
-        NextSystemButton.Enable = agency.ColonizedStarSystems.Count > 1;
+        PreviousSystemButton.Enable = departmentOfTheInterior.ColonizedStarSystems.Count > 1;
+        NextSystemButton.Enable = departmentOfTheInterior.ColonizedStarSystems.Count > 1;
     }
     #endregion
 
@@ -646,10 +646,10 @@ public class StarSystemScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler, 
 
     private void SelectHangarGarrison()
     {
-       DepartmentOfDefense agency = this.ColonizedStarSystem.Empire.GetAgency<DepartmentOfDefense>();
-       if (agency != null)
+       DepartmentOfDefense departmentOfDefense = this.ColonizedStarSystem.Empire.GetAgency<DepartmentOfDefense>();
+       if (departmentOfDefense != null)
        {
-            Hangar hangar = agency.GetHangar(this.ColonizedStarSystem);
+            Hangar hangar = departmentOfDefense.GetHangar(this.ColonizedStarSystem);
             Garrisons.Add(hangar);
             SelectedGarrisons.Add(hangar);
             OnSelectedGarrisonsCollectionChanged(CollectionChangeAction.Add, hangar);
@@ -761,10 +761,10 @@ public class StarSystemScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler, 
 
     private void OnExpandCb(GameObject obj = null)
     {
-        GuiFrameExpander[] componentsInChildren = GetComponentsInChildren<GuiFrameExpander>();
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        GuiFrameExpander[] frameExpanders = GetComponentsInChildren<GuiFrameExpander>();
+        for (int i = 0; i < frameExpanders.Length; i++)
         {
-            GuiFrameExpander guiFrameExpander = componentsInChildren[i];
+            GuiFrameExpander guiFrameExpander = frameExpanders[i];
             guiFrameExpander.ToggleExpansion();
         }
 
