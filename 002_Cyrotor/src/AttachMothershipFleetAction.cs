@@ -60,10 +60,10 @@ public class AttachMothershipFleetAction : FleetAction
 		{
 			return false;
 		}
-		DepartmentOfLabour agency = empire.GetAgency<DepartmentOfLabour>();
-		for (int index = 0; index < agency.EntityActions.Count; index++)
+		DepartmentOfLabour departmentOfLabour = empire.GetAgency<DepartmentOfLabour>();
+		for (int index = 0; index < departmentOfLabour.EntityActions.Count; index++)
 		{
-			EntityAction entityAction = agency.EntityActions[index];
+			EntityAction entityAction = departmentOfLabour.EntityActions[index];
 			if (entityAction is AttachMothershipFleetAction)
 			{
 				AttachMothershipFleetAction attachMothershipFleetAction = entityAction as AttachMothershipFleetAction;
@@ -154,10 +154,10 @@ public class AttachMothershipFleetAction : FleetAction
 			Game game = service.Game as Game;
 			if (game != null)
 			{
-				DepartmentOfTheInterior agency = game.Empires[FleetEmpireIndex].GetAgency<DepartmentOfTheInterior>();
-				if (agency != null)
+				DepartmentOfTheInterior departmentOfTheInterior = game.Empires[FleetEmpireIndex].GetAgency<DepartmentOfTheInterior>();
+				if (departmentOfTheInterior != null)
 				{
-					ColonizedStarSystem star = agency.GetStarSystem(Context_StarSystemNode.StarSystemNode.NodePosition, true);
+					ColonizedStarSystem star = departmentOfTheInterior.GetStarSystem(Context_StarSystemNode.StarSystemNode.NodePosition, true);
 					// A colony-state system with no colonized planets left counts as lost, so the
 					// action cancels itself at the start of the turn.
 					if ((star != null) && (star.PlanetsColonized.Count == 0) && (star.State == StarSystemState.Colony))
@@ -175,9 +175,9 @@ public class AttachMothershipFleetAction : FleetAction
 		Game.AssertNotNull(service);
 		Game game = service.Game as Game;
 		Game.AssertNotNull(game);
-		DepartmentOfTheInterior agency = game.Empires[FleetEmpireIndex].GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency);
-		ColonizedStarSystem starSystem = agency.GetStarSystem(Context_StarSystemNode.StarSystemNode.NodePosition, true);
+		DepartmentOfTheInterior departmentOfTheInterior = game.Empires[FleetEmpireIndex].GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
+		ColonizedStarSystem starSystem = departmentOfTheInterior.GetStarSystem(Context_StarSystemNode.StarSystemNode.NodePosition, true);
 		Game.AssertNotNull(starSystem);
 		ExploitedStarSystem exploitedStarSystem = starSystem as ExploitedStarSystem;
 		Game.AssertNotNull(exploitedStarSystem);
@@ -187,7 +187,7 @@ public class AttachMothershipFleetAction : FleetAction
 		Mothership mothership = GetMothership();
 		Game.AssertNotNull(mothership);
 		mothership.DetachFromSystem();
-		agency.RemoveColonizedStarSystemAndPlanets(exploitedStarSystem);
+		departmentOfTheInterior.RemoveColonizedStarSystemAndPlanets(exploitedStarSystem);
 
 		base.ClientFinalize();
 	}

@@ -270,12 +270,12 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			manpowerOperation.ComputeCost(this.empire, true);
 		}
 		order.Cost = ManpowerOperation.AggregateCosts(order.Operations);
-		DepartmentOfTheTreasury agency = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+		DepartmentOfTheTreasury departmentOfTheTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
 		for (int j = 0; j < order.Cost.Length; j++)
 		{
 			ConstructionResourceStock constructionResourceStock = order.Cost[j];
 			float pValue = -constructionResourceStock.Stock;
-			if (!agency.IsTransferOfResourcePossible(this.empire.SimulationObject, constructionResourceStock.PropertyName, ref pValue))
+			if (!departmentOfTheTreasury.IsTransferOfResourcePossible(this.empire.SimulationObject, constructionResourceStock.PropertyName, ref pValue))
 			{
 				Game.LogWarning("[{0}] {1} aborted: Cannot afford cost", new object[]
 				{
@@ -295,13 +295,13 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			throw new ArgumentNullException("order");
 		}
 		order.Log();
-		DepartmentOfTheTreasury agency = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+		DepartmentOfTheTreasury departmentOfTheTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
 		if (order.Cost != null)
 		{
 			for (int i = 0; i < order.Cost.Length; i++)
 			{
 				ConstructionResourceStock constructionResourceStock = order.Cost[i];
-				if (!agency.TryTransferResources(this.empire.SimulationObject, constructionResourceStock.PropertyName, -constructionResourceStock.Stock))
+				if (!departmentOfTheTreasury.TryTransferResources(this.empire.SimulationObject, constructionResourceStock.PropertyName, -constructionResourceStock.Stock))
 				{
 					Game.LogError("Cannot afford ManageManpower order ({0} {1})", new object[]
 					{
@@ -689,9 +689,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			});
 			yield break;
 		}
-		DepartmentOfTheTreasury agency = base.Empire.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency);
-		if (!agency.TryTransferResources(this.empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, -repairCost))
+		DepartmentOfTheTreasury departmentOfTheTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(departmentOfTheTreasury);
+		if (!departmentOfTheTreasury.TryTransferResources(this.empire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireMoney, -repairCost))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} processor failed: Cannot afford {2} {3}", new object[]
 			{
@@ -794,12 +794,12 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			Ship ship = fleet.Ships[i];
 			ship.BindShipDesign(shipDesignByDefinitionName);
 		}
-		DepartmentOfDefense agency = fleet.Empire.GetAgency<DepartmentOfDefense>();
-		Game.AssertNotNull(agency);
+		DepartmentOfDefense fleetOwnerDefense = fleet.Empire.GetAgency<DepartmentOfDefense>();
+		Game.AssertNotNull(fleetOwnerDefense);
 		for (int i = fleet.ShipsCount - 1; i >= order.ShipDesigns.Length; i--)
 		{
 			bool isLastRemoved = i == order.ShipDesigns.Length;
-			agency.DestroyShip(fleet.Ships[i], true, true, true, -1, !isLastRemoved);
+			fleetOwnerDefense.DestroyShip(fleet.Ships[i], true, true, true, -1, !isLastRemoved);
 		}
 		fleet.EmpireStateAtCreation = order.State;
 		fleet.Refresh(false);
@@ -864,14 +864,14 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			});
 			return false;
 		}
-		DepartmentOfTheTreasury agency = base.Empire.GetAgency<DepartmentOfTheTreasury>();
-		if (agency != null)
+		DepartmentOfTheTreasury departmentOfTheTreasury = base.Empire.GetAgency<DepartmentOfTheTreasury>();
+		if (departmentOfTheTreasury != null)
 		{
 			for (int j = 0; j < list.Count; j++)
 			{
 				RetrofitCost retrofitCost = list[j];
 				float distantReserveContribution = -retrofitCost.Value;
-				if (!agency.IsTransferOfResourcePossible(this.empire.SimulationObject, retrofitCost.ResourceName, ref distantReserveContribution))
+				if (!departmentOfTheTreasury.IsTransferOfResourcePossible(this.empire.SimulationObject, retrofitCost.ResourceName, ref distantReserveContribution))
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford costs", new object[]
 					{

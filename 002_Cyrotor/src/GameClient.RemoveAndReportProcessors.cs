@@ -111,8 +111,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			// handler is told the new relation state.
 			yield return this.LeaveAllianceProcessor(order);
 		}
-		DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-		agency.OnAllianceRenounce(order.NewRelationStateName);
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+		departmentOfForeignAffairs.OnAllianceRenounce(order.NewRelationStateName);
 		yield break;
 	}
 
@@ -205,8 +205,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				if (empire == null) {
 					continue;
 				}
-				DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-				if (agency == null) {
+				DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+				if (departmentOfDefense == null) {
 					continue;
 				}
 				List<Fleet> groupFleets = null;
@@ -217,7 +217,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					createdFleetsByGroupIndex.Add(groupFleetsGUID.GroupIndex, groupFleets);
 				}
 				for (int k = 0; k < groupFleetsGUID.FleetGUIDs.Count; k++) {
-					Fleet item = agency.CreateFleet(groupFleetsGUID.FleetGUIDs[k], encounter.Orbit.NodePosition, false, null);
+					Fleet item = departmentOfDefense.CreateFleet(groupFleetsGUID.FleetGUIDs[k], encounter.Orbit.NodePosition, false, null);
 					groupFleets.Add(item);
 				}
 			}
@@ -226,13 +226,13 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		global::Game.AssertNotNull(service);
 		for (int l = 0; l < encounter.Groups.Length; l++) {
 			EncounterGroup currentGroup = encounter.Groups[l];
-			DepartmentOfDefense agency = currentGroup.Leader.Empire.GetAgency<DepartmentOfDefense>();
+			DepartmentOfDefense leaderDefense = currentGroup.Leader.Empire.GetAgency<DepartmentOfDefense>();
 			EncounterContender opponentLeader = currentGroup.GetOpponentLeader();
 			EncounterGroup enemyGroup = encounter.GetEnemyGroup(currentGroup.Index);
 			// Simple encounters skip play selection validation, as do groups without a defense
 			// agency or opposing leader.
-			if (agency != null && opponentLeader != null && !encounter.IsSimpleEncounter) {
-				agency.ValidatePlaySelectionAgainstEmpire(currentGroup.PlayDefinition.Name, opponentLeader.Empire.Index);
+			if (leaderDefense != null && opponentLeader != null && !encounter.IsSimpleEncounter) {
+				leaderDefense.ValidatePlaySelectionAgainstEmpire(currentGroup.PlayDefinition.Name, opponentLeader.Empire.Index);
 			}
 			bool anyShipCaptured = false;
 			foreach (EncounterShip nonHeroShip in currentGroup.GetNonHeroEncounterShips()) {
@@ -280,11 +280,11 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 						// The capturing fleet's empire gets a transfer of the negated action point
 						// stock; a stock of 2 is transferred as -2. Nothing is transferred for a
 						// zero or negative stock.
-						float propertyValue = nonHeroShip.Ship.GetPropertyValue("ActionPointStock");
-						if (propertyValue > 0f) {
+						float actionPointStock = nonHeroShip.Ship.GetPropertyValue("ActionPointStock");
+						if (actionPointStock > 0f) {
 							DepartmentOfTheTreasury treasury = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
 							if (treasury != null) {
-								treasury.TryTransferResources(nonHeroShip.Ship.StockLocationSimulationObject, DepartmentOfTheTreasury.Resources.ActionPoint, -propertyValue);
+								treasury.TryTransferResources(nonHeroShip.Ship.StockLocationSimulationObject, DepartmentOfTheTreasury.Resources.ActionPoint, -actionPointStock);
 							}
 						}
 						anyShipCaptured = true;
