@@ -87,16 +87,16 @@ public class ElectionBeforePanel : ElectionPanel
         electionModalWindow = Gui.GuiService.GetWindow<ElectionModalWindow>(true);
         Gui.AssertNotNull(electionModalWindow);
         electionModalWindow.NextStepButton.Enable = true;
-        DepartmentOfDomesticAffairs agency = electionModalWindow.InspectedEmpire.GetAgency<DepartmentOfDomesticAffairs>();
+        DepartmentOfDomesticAffairs departmentOfDomesticAffairs = electionModalWindow.InspectedEmpire.GetAgency<DepartmentOfDomesticAffairs>();
         // Without a domestic affairs agency there is no senate to read, so the panel closes itself
         // and nothing below runs.
-        if (agency == null)
+        if (departmentOfDomesticAffairs == null)
         {
             Gui.LogError("Empire {0} does not contain any DepartmentOfDomesticAffairs", electionModalWindow.InspectedEmpire.Name);
             Hide(true);
             return;
         }
-        senate = agency.Senate;
+        senate = departmentOfDomesticAffairs.Senate;
         lawComparer = new LawsManagementModalWindow.LawComparer(senate);
         // The action list is rebuilt on each Show. Default-category actions are never offered, and
         // an action appears only when its prerequisites pass against the current senate. A missing
@@ -124,10 +124,10 @@ public class ElectionBeforePanel : ElectionPanel
         PoliticsLawsGroup.Visible = false;
         // Cards are unbound before rebinding so none keeps a binding to an earlier senate or
         // party.
-        CandidateCard[] componentsInChildren = CandidateCardsTable.GetComponentsInChildren<CandidateCard>();
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        CandidateCard[] candidateCards = CandidateCardsTable.GetComponentsInChildren<CandidateCard>();
+        for (int i = 0; i < candidateCards.Length; i++)
         {
-            componentsInChildren[i].Unbind();
+            candidateCards[i].Unbind();
         }
         // One card per available party, each bound through BindCandidateCard in list order.
         CandidateCardsTable.ReserveChildren(senate.AvailablePolitics.Count, CandidateCardPrefab, "CandidateCard");
@@ -144,10 +144,10 @@ public class ElectionBeforePanel : ElectionPanel
     public override void Hide(bool instant)
     {
         base.Hide(instant);
-        CandidateCard[] componentsInChildren = CandidateCardsTable.GetComponentsInChildren<CandidateCard>();
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        CandidateCard[] candidateCards = CandidateCardsTable.GetComponentsInChildren<CandidateCard>();
+        for (int i = 0; i < candidateCards.Length; i++)
         {
-            componentsInChildren[i].Unbind();
+            candidateCards[i].Unbind();
         }
         lawComparer = null;
         senate = null;

@@ -36,10 +36,10 @@ public class GuiTechnologyStage : GuiWrapper, ITechnologyUnlocksProvider, IPolit
 	{
 		get
 		{
-			DepartmentOfScience agency = Gui.PlayerEmpire.GetAgency<DepartmentOfScience>();
+			DepartmentOfScience departmentOfScience = Gui.PlayerEmpire.GetAgency<DepartmentOfScience>();
 			// True when the player's empire has not researched this stage.
-			bool notResearched = agency.GetTechnologyState(this.TechnologyStageDefinition.Name) != ScienceConstructibleElement.State.Researched;
-			bool definitionResearched = this.TechnologyStageDefinition.IsResearched(agency.ResearchSimulationObjectWrapper);
+			bool notResearched = departmentOfScience.GetTechnologyState(this.TechnologyStageDefinition.Name) != ScienceConstructibleElement.State.Researched;
+			bool definitionResearched = this.TechnologyStageDefinition.IsResearched(departmentOfScience.ResearchSimulationObjectWrapper);
 			// The special text applies only when the stage is researched, its definition does not
 			// count as researched, and the empire owns fewer technologies than
 			// UnlockTechnologyCount.
@@ -156,10 +156,10 @@ public class GuiTechnologyStage : GuiWrapper, ITechnologyUnlocksProvider, IPolit
 	{
 		Quest result = null;
 		StaticString name = this.TechnologyStageDefinition.Name;
-		DepartmentOfInternalAffairs agency = empire.GetAgency<DepartmentOfInternalAffairs>();
-		if (agency != null)
+		DepartmentOfInternalAffairs departmentOfInternalAffairs = empire.GetAgency<DepartmentOfInternalAffairs>();
+		if (departmentOfInternalAffairs != null)
 		{
-			foreach (Quest quest in agency.QuestJournal.GetQuestByCategory(QuestDefinition.CategoryDeed, null))
+			foreach (Quest quest in departmentOfInternalAffairs.QuestJournal.GetQuestByCategory(QuestDefinition.CategoryDeed, null))
 			{
 				if (quest.State != QuestState.Invalid)
 				{
@@ -182,9 +182,9 @@ public class GuiTechnologyStage : GuiWrapper, ITechnologyUnlocksProvider, IPolit
 		{
 			return 0;
 		}
-		DepartmentOfScience agency = empire.GetAgency<DepartmentOfScience>();
+		DepartmentOfScience departmentOfScience = empire.GetAgency<DepartmentOfScience>();
 		// The property value is truncated toward zero.
-		return (int)agency.ResearchSimulationObjectWrapper.GetPropertyValue(this.TechnologyStageDefinition.CountPropertyName);
+		return (int)departmentOfScience.ResearchSimulationObjectWrapper.GetPropertyValue(this.TechnologyStageDefinition.CountPropertyName);
 	}
 
 	private void BuildListOfUnlockedGuiUnlocks()

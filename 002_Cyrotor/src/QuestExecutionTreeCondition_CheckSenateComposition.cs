@@ -170,10 +170,10 @@ public class QuestExecutionTreeCondition_CheckSenateComposition : QuestExecution
             });
             return QuestExecutionState.Failure;
         }
-        DepartmentOfDomesticAffairs agency = majorEmpire.GetAgency<DepartmentOfDomesticAffairs>();
-        Game.AssertNotNull(agency);
+        DepartmentOfDomesticAffairs departmentOfDomesticAffairs = majorEmpire.GetAgency<DepartmentOfDomesticAffairs>();
+        Game.AssertNotNull(departmentOfDomesticAffairs);
         // Anarchy always fails, whatever the other inputs.
-        if (agency.Senate != null && agency.Senate.Government != null && agency.Senate.Government.Definition.Name == GovernmentDefinition.ReadOnlyAnarchyName)
+        if (departmentOfDomesticAffairs.Senate != null && departmentOfDomesticAffairs.Senate.Government != null && departmentOfDomesticAffairs.Senate.Government.Definition.Name == GovernmentDefinition.ReadOnlyAnarchyName)
         {
             return QuestExecutionState.Failure;
         }
@@ -192,7 +192,7 @@ public class QuestExecutionTreeCondition_CheckSenateComposition : QuestExecution
                 return QuestExecutionState.Failure;
             }
             // Holding exactly the minimum number of senators passes.
-            if (agency.Senate.Senators.Count < minimumSenators)
+            if (departmentOfDomesticAffairs.Senate.Senators.Count < minimumSenators)
             {
                 return QuestExecutionState.Failure;
             }
@@ -261,9 +261,9 @@ public class QuestExecutionTreeCondition_CheckSenateComposition : QuestExecution
         }
         int validPoliticsCount = 0;
         // Each available politics is counted at most once.
-        for (int i = 0; i < agency.Senate.AvailablePolitics.Count; i++)
+        for (int i = 0; i < departmentOfDomesticAffairs.Senate.AvailablePolitics.Count; i++)
         {
-            PoliticsDefinition politicsDefinition = agency.Senate.AvailablePolitics[i];
+            PoliticsDefinition politicsDefinition = departmentOfDomesticAffairs.Senate.AvailablePolitics[i];
             if (this.Politics != null)
             {
                 // With InvertPoliticsCheck, every politics except the named one is a candidate.
@@ -282,7 +282,7 @@ public class QuestExecutionTreeCondition_CheckSenateComposition : QuestExecution
                 // The score is multiplied by 100 before comparison. For example, 0.35 becomes 35,
                 // which passes a MinimumScore of 35 and fails a MaximumScore of 34.
                 float score = 0f;
-                agency.Senate.LastElectionSnapshot.TryGetScoreByPolitics(politicsDefinition.Name, out score);
+                departmentOfDomesticAffairs.Senate.LastElectionSnapshot.TryGetScoreByPolitics(politicsDefinition.Name, out score);
                 if (score * 100f < minimumScore)
                 {
                     continue;
@@ -291,7 +291,7 @@ public class QuestExecutionTreeCondition_CheckSenateComposition : QuestExecution
             if (this.MaximumScore != null)
             {
                 float score = 0f;
-                agency.Senate.LastElectionSnapshot.TryGetScoreByPolitics(politicsDefinition.Name, out score);
+                departmentOfDomesticAffairs.Senate.LastElectionSnapshot.TryGetScoreByPolitics(politicsDefinition.Name, out score);
                 // A score equal to MaximumScore still passes; both bounds are inclusive.
                 if (score * 100f > maximumScore)
                 {
@@ -302,7 +302,7 @@ public class QuestExecutionTreeCondition_CheckSenateComposition : QuestExecution
             {
                 int representativeCount = 0;
                 // Representatives are matched against the politics under test.
-                foreach (Representative representative in agency.Senate.Representatives)
+                foreach (Representative representative in departmentOfDomesticAffairs.Senate.Representatives)
                 {
                     if (representative.Politics.Name != politicsDefinition.Name)
                     {

@@ -1123,13 +1123,13 @@ public class RealizationEventController : MonoBehaviour
 				GalaxyEncounterSquadronUnit_Debug galaxyEncounterSquadronUnit_Debug = unitObject.AddComponent<GalaxyEncounterSquadronUnit_Debug>();
 				GameObject unitVisual = UnityEngine.Object.Instantiate<GameObject>(unitPrefab);
 				unitVisual.transform.parent = galaxyEncounterSquadronUnit_Debug.transform;
-				IGalaxyModule[] componentsInChildren = unitVisual.GetComponentsInChildren<IGalaxyModule>();
-				if (componentsInChildren != null)
+				IGalaxyModule[] galaxyModules = unitVisual.GetComponentsInChildren<IGalaxyModule>();
+				if (galaxyModules != null)
 				{
-					for (int j = 0; j < componentsInChildren.Length; j++)
+					for (int j = 0; j < galaxyModules.Length; j++)
 					{
-						componentsInChildren[j].ForceLoadIFN();
-						componentsInChildren[j].SetInitialStatus(true, GalaxyModuleStatusModifier.None);
+						galaxyModules[j].ForceLoadIFN();
+						galaxyModules[j].SetInitialStatus(true, GalaxyModuleStatusModifier.None);
 					}
 				}
 				galaxyEncounterSquadron_Debug.AddSquadronUnit(galaxyEncounterSquadronUnit_Debug);
@@ -1161,13 +1161,13 @@ public class RealizationEventController : MonoBehaviour
 			galaxyEncounterShip_Debug.Ignite();
 			gameObject.transform.position = Vector3.zero;
 			gameObject.transform.rotation = Quaternion.identity;
-			IGalaxyModule[] componentsInChildren = gameObject.GetComponentsInChildren<IGalaxyModule>();
-			if (componentsInChildren != null)
+			IGalaxyModule[] galaxyModules = gameObject.GetComponentsInChildren<IGalaxyModule>();
+			if (galaxyModules != null)
 			{
-				for (int i = 0; i < componentsInChildren.Length; i++)
+				for (int i = 0; i < galaxyModules.Length; i++)
 				{
-					componentsInChildren[i].ForceLoadIFN();
-					componentsInChildren[i].SetInitialStatus(true, GalaxyModuleStatusModifier.None);
+					galaxyModules[i].ForceLoadIFN();
+					galaxyModules[i].SetInitialStatus(true, GalaxyModuleStatusModifier.None);
 				}
 			}
 			this.ships.Add(galaxyEncounterShip_Debug);
