@@ -154,14 +154,14 @@ public class DebugUIWindow_Population : DebugUIWindow_Draggable
 			GUILayout.Label(this.currentStarSystem.LocalizedName);
 			if (GUILayout.Button("Add", GUILayout.Width(75)))
 			{
-				DepartmentOfTheInterior agency = this.empire.GetAgency<DepartmentOfTheInterior>();
-				agency.TransferPopulationOnStarSystem(colonizedStarSystem, new TransitingPopulation(selectedAffinity, populationsCount, true), null, true, false);
+				DepartmentOfTheInterior departmentOfTheInterior = this.empire.GetAgency<DepartmentOfTheInterior>();
+				departmentOfTheInterior.TransferPopulationOnStarSystem(colonizedStarSystem, new TransitingPopulation(selectedAffinity, populationsCount, true), null, true, false);
 			}
 			if (GUILayout.Button("Remove", GUILayout.Width(75)))
 			{
-				DepartmentOfTheInterior agency = this.empire.GetAgency<DepartmentOfTheInterior>();
+				DepartmentOfTheInterior departmentOfTheInterior = this.empire.GetAgency<DepartmentOfTheInterior>();
 				// Remove uses the same transfer call with the count negated.
-				agency.TransferPopulationOnStarSystem(colonizedStarSystem, new TransitingPopulation(selectedAffinity, -populationsCount, true), null, true, false);
+				departmentOfTheInterior.TransferPopulationOnStarSystem(colonizedStarSystem, new TransitingPopulation(selectedAffinity, -populationsCount, true), null, true, false);
 			}
 			GUILayout.EndHorizontal();
 		}
@@ -189,8 +189,8 @@ public class DebugUIWindow_Population : DebugUIWindow_Draggable
 			if (planet.ColonizedPlanet != null  && 
                  planet.IsColonized == true)
 			{
-				DepartmentOfTheInterior agency = this.empire.GetAgency<DepartmentOfTheInterior>();
-				agency.TransferPopulationOnStarSystem(planet.ColonizedPlanet.ColonizedStarSystem, new TransitingPopulation(selectedAffinity, populationsCount, false), planet.ColonizedPlanet, true, false);
+				DepartmentOfTheInterior departmentOfTheInterior = this.empire.GetAgency<DepartmentOfTheInterior>();
+				departmentOfTheInterior.TransferPopulationOnStarSystem(planet.ColonizedPlanet.ColonizedStarSystem, new TransitingPopulation(selectedAffinity, populationsCount, false), planet.ColonizedPlanet, true, false);
 			}
 			else
 			{
@@ -203,8 +203,8 @@ public class DebugUIWindow_Population : DebugUIWindow_Draggable
 		// There is no count check here, so a negative count makes Remove add population.
 		if (GUILayout.Button("Remove", GUILayout.Width(75)) && planet.ColonizedPlanet != null)
 		{
-			DepartmentOfTheInterior agency = this.empire.GetAgency<DepartmentOfTheInterior>();
-			agency.TransferPopulationOnStarSystem(planet.ColonizedPlanet.ColonizedStarSystem, new TransitingPopulation(selectedAffinity, -populationsCount, false), planet.ColonizedPlanet, true, false);
+			DepartmentOfTheInterior departmentOfTheInterior = this.empire.GetAgency<DepartmentOfTheInterior>();
+			departmentOfTheInterior.TransferPopulationOnStarSystem(planet.ColonizedPlanet.ColonizedStarSystem, new TransitingPopulation(selectedAffinity, -populationsCount, false), planet.ColonizedPlanet, true, false);
 		}
 		GUILayout.EndHorizontal();
 	}

@@ -79,8 +79,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                     // The lair counter is read, incremented and written back as a base value.
                     // Refresh comes before the pirates service is notified, so the new count is
                     // already in place for that call.
-                    float propertyValue = newOwner.GetPropertyValue(SimulationProperties.Empire.PirateLairsDestroyed);
-                    newOwner.SetPropertyBaseValue(SimulationProperties.Empire.PirateLairsDestroyed, propertyValue + 1f);
+                    float pirateLairsDestroyed = newOwner.GetPropertyValue(SimulationProperties.Empire.PirateLairsDestroyed);
+                    newOwner.SetPropertyBaseValue(SimulationProperties.Empire.PirateLairsDestroyed, pirateLairsDestroyed + 1f);
                     newOwner.Refresh(false);
                     IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
                     global::Game.AssertNotNull(piratesManagementService);
@@ -96,11 +96,11 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 // Nested coroutine. Everything below runs only after the ownership swap has been
                 // processed.
                 yield return this.SwapColonizedStarSystemOwnerProcessor(order);
-                DepartmentOfTheInterior agency = newOwner.GetAgency<DepartmentOfTheInterior>();
+                DepartmentOfTheInterior newOwnerInterior = newOwner.GetAgency<DepartmentOfTheInterior>();
                 // The new owner may have no system at this position after the swap. In that case
                 // the stolen flag, population and attacker descriptors are skipped, and the
                 // node-based EventGroundBattleWon is sent further down.
-                ColonizedStarSystem capturedSystem = agency.GetStarSystem(nodePosition, false);
+                ColonizedStarSystem capturedSystem = newOwnerInterior.GetStarSystem(nodePosition, false);
                 if (capturedSystem != null)
                 {
                     capturedSystem.WasStolen = true;
@@ -108,7 +108,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                     // has one.
                     if (newOwner.Faction.MajorPopulationAffinity != null)
                     {
-                        agency.TransferPopulationOnStarSystem(capturedSystem, newOwner.Faction.MajorPopulationAffinity.Affinity, 0, null, false);
+                        newOwnerInterior.TransferPopulationOnStarSystem(capturedSystem, newOwner.Faction.MajorPopulationAffinity.Affinity, 0, null, false);
                     }
                 }
                 IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
@@ -250,8 +250,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                     exploitedStarSystem.Mothership.EmpireWhichWreckedIndex = newOwner.Index;
                 }
                 yield return this.SwapColonizedStarSystemOwnerProcessor(order);
-                DepartmentOfTheInterior agency = newOwner.GetAgency<DepartmentOfTheInterior>();
-                ColonizedStarSystem capturedSystem = agency.GetStarSystem(nodePosition, false);
+                DepartmentOfTheInterior newOwnerInterior = newOwner.GetAgency<DepartmentOfTheInterior>();
+                ColonizedStarSystem capturedSystem = newOwnerInterior.GetStarSystem(nodePosition, false);
                 if (capturedSystem != null)
                 {
                     capturedSystem.WasStolen = true;
@@ -636,8 +636,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                         // new system was retrieved.
                         if (ship != null)
                         {
-                            DepartmentOfDefense agency = this.empire.GetAgency<DepartmentOfDefense>();
-                            agency.DestroyShip(ship, true, true, true, -1, false);
+                            DepartmentOfDefense departmentOfDefense = this.empire.GetAgency<DepartmentOfDefense>();
+                            departmentOfDefense.DestroyShip(ship, true, true, true, -1, false);
                         }
                         if (order.GrowthProviderGUID.IsValid)
                         {

@@ -466,14 +466,14 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		}
 		if (this.PlayDefinition != null && this.PlayDefinition.Costs != null)
 		{
-			DepartmentOfTheTreasury agency = this.Leader.Empire.GetAgency<DepartmentOfTheTreasury>();
-			if (agency != null)
+			DepartmentOfTheTreasury leaderTreasury = this.Leader.Empire.GetAgency<DepartmentOfTheTreasury>();
+			if (leaderTreasury != null)
 			{
 				for (int costIndex = 0; costIndex < this.PlayDefinition.Costs.Length; costIndex++)
 				{
 					// The cost is passed negated so the transfer debits the leader's empire. It is
 					// evaluated in the same interpreter context that CanAffordPlay used.
-					agency.TryTransferResources(this.Leader.Empire, this.PlayDefinition.Costs[costIndex].ResourceName, -this.PlayDefinition.Costs[costIndex].GetValue(this.playPrerequisiteContext.InterpreterContext));
+					leaderTreasury.TryTransferResources(this.Leader.Empire, this.PlayDefinition.Costs[costIndex].ResourceName, -this.PlayDefinition.Costs[costIndex].GetValue(this.playPrerequisiteContext.InterpreterContext));
 				}
 			}
 		}
@@ -506,10 +506,10 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 		{
 			return;
 		}
-		DepartmentOfDefense agency = sourceEmpire.GetAgency<DepartmentOfDefense>();
-		if (agency != null)
+		DepartmentOfDefense sourceDefense = sourceEmpire.GetAgency<DepartmentOfDefense>();
+		if (sourceDefense != null)
 		{
-			EncounterPlayDeck playDeck = agency.PlayDeck;
+			EncounterPlayDeck playDeck = sourceDefense.PlayDeck;
 			if (playDeck != null)
 			{
 				for (int i = 0; i < playDeck.Slots.Length; i++)
@@ -583,10 +583,10 @@ public class EncounterGroup : EncounterEntity, IEncounterEmpireRewardHolder, IBa
 				{
 					if (this.Leader != null)
 					{
-						DepartmentOfDefense agency = this.Leader.Empire.GetAgency<DepartmentOfDefense>();
-						if (agency != null)
+						DepartmentOfDefense leaderDefense = this.Leader.Empire.GetAgency<DepartmentOfDefense>();
+						if (leaderDefense != null)
 						{
-							int playSelectionsCount = agency.GetPlaySelectionsCount(encounterPlayDefinition.Name);
+							int playSelectionsCount = leaderDefense.GetPlaySelectionsCount(encounterPlayDefinition.Name);
 							if (playSelectionsCount > bestSelectionsCount)
 							{
 								bestSelectionsCount = playSelectionsCount;

@@ -128,15 +128,15 @@ public class FleetDockingController_DiplomaticState : FleetDockingController
             }
             else
             {
-                DepartmentOfForeignAffairs agency = dockingSlot.Empire.GetAgency<DepartmentOfForeignAffairs>();
-                if (agency == null)
+                DepartmentOfForeignAffairs slotEmpireForeignAffairs = dockingSlot.Empire.GetAgency<DepartmentOfForeignAffairs>();
+                if (slotEmpireForeignAffairs == null)
                 {
                     dockingSlot.DiplomaticGroup = FleetDockingDiplomaticGroup.Enemy;
                 }
                 else
                 {
                     // The relation is read from the other empire's side, toward the active empire.
-                    DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(this.ActiveEmpire);
+                    DiplomaticRelation diplomaticRelation = slotEmpireForeignAffairs.GetDiplomaticRelation(this.ActiveEmpire);
                     // Alliance, Team, Peace and Truce all count as Allied.
                     if (diplomaticRelation.State.Name == DiplomaticRelationState.Names.Major.Alliance)
                     {
@@ -219,10 +219,10 @@ public class FleetDockingController_DiplomaticState : FleetDockingController
 
         // The empire's hangar at this slot's node is turned to the same angle. The step is skipped
         // when there is no defense agency, no hangar, or the entity is not a GalaxyHangar.
-        DepartmentOfDefense agency = dockingSlot.Empire.GetAgency<DepartmentOfDefense>();
-        if (agency != null)
+        DepartmentOfDefense slotEmpireDefense = dockingSlot.Empire.GetAgency<DepartmentOfDefense>();
+        if (slotEmpireDefense != null)
         {
-            Hangar hangar = agency.GetHangar(dockingSlot.GameNode.NodePosition);
+            Hangar hangar = slotEmpireDefense.GetHangar(dockingSlot.GameNode.NodePosition);
             if (hangar != null)
             {
                 var alienHangar = GalaxyEntity.GetGalaxyEntity(hangar) as GalaxyHangar;

@@ -142,13 +142,13 @@ public class HeroRecruitmentNotificationWindow : NotificationWindow
 
 	private void UnbindHeroCards()
 	{
-		HeroDetailedCard[] componentsInChildren = this.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>();
-		if (componentsInChildren != null)
+		HeroDetailedCard[] heroCards = this.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>();
+		if (heroCards != null)
 		{
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			for (int i = 0; i < heroCards.Length; i++)
 			{
-				componentsInChildren[i].Unbind();
-				componentsInChildren[i].UnbindPortrait();
+				heroCards[i].Unbind();
+				heroCards[i].UnbindPortrait();
 			}
 		}
 	}
@@ -177,10 +177,10 @@ public class HeroRecruitmentNotificationWindow : NotificationWindow
 				guiPolitics.Title
 			});
 		}
-		HeroDetailedCard[] componentsInChildren = this.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		HeroDetailedCard[] heroCards = this.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>();
+		for (int i = 0; i < heroCards.Length; i++)
 		{
-			componentsInChildren[i].Toggle.State = (componentsInChildren[i].GuiHero != null && componentsInChildren[i].GuiHero.Name == this.SelectedHeroDefinitionName);
+			heroCards[i].Toggle.State = (heroCards[i].GuiHero != null && heroCards[i].GuiHero.Name == this.SelectedHeroDefinitionName);
 		}
 		// Posted on every click, including one that deselects, with the clicked card's index.
 		Order order = new OrderPrepareHeroChoice(Gui.PlayerEmpire.Index, this.Choice.GaugeIndex, heroCard.CardIndex);
