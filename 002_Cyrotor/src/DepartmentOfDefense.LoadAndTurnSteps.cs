@@ -302,10 +302,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				}
 			}
 		}
-		DepartmentOfDomesticAffairs agency = base.empire.GetAgency<DepartmentOfDomesticAffairs>();
-		if (agency != null && agency.Senate != null)
+		DepartmentOfDomesticAffairs departmentOfDomesticAffairs = base.empire.GetAgency<DepartmentOfDomesticAffairs>();
+		if (departmentOfDomesticAffairs != null && departmentOfDomesticAffairs.Senate != null)
 		{
-			this.senate = agency.Senate;
+			this.senate = departmentOfDomesticAffairs.Senate;
 			this.senate.OnActiveLawCollectionChanged += this.Senate_OnActiveLawCollectionChanged;
 		}
 		if (this.playDeckController == null)
@@ -666,12 +666,12 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				value.Ships[k].AutoRepair();
 			}
 		}
-		DepartmentOfEducation agency = base.empire.GetAgency<DepartmentOfEducation>();
-		if (agency != null)
+		DepartmentOfEducation departmentOfEducation = base.empire.GetAgency<DepartmentOfEducation>();
+		if (departmentOfEducation != null)
 		{
-			for (int l = 0; l < agency.ActiveHeroes.Count; l++)
+			for (int l = 0; l < departmentOfEducation.ActiveHeroes.Count; l++)
 			{
-				agency.ActiveHeroes[l].Ship.AutoRepair();
+				departmentOfEducation.ActiveHeroes[l].Ship.AutoRepair();
 			}
 		}
 		yield break;

@@ -24,8 +24,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         // The empire-wide senate rebellion comes first, then one order per flagged system.
         if (this.shouldTriggeRebellion)
         {
-            DepartmentOfDomesticAffairs agency = this.empire.GetAgency<DepartmentOfDomesticAffairs>();
-            agency.Senate.TriggerRebellion();
+            DepartmentOfDomesticAffairs domesticAffairs = this.empire.GetAgency<DepartmentOfDomesticAffairs>();
+            domesticAffairs.Senate.TriggerRebellion();
         }
 
         for (int i = 0; i < this.ColonizedStarSystems.Count; i++)
@@ -225,7 +225,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     {
         if (this.CanUseRoots())
         {
-            float propertyValue = base.Empire.GetPropertyValue(SimulationProperties.Empire.RootingDecreasePerTurn);
+            float rootingDecreasePerTurn = base.Empire.GetPropertyValue(SimulationProperties.Empire.RootingDecreasePerTurn);
             // Walked backward so the index stays valid should an entry leave roots during the
             // pass.
             for (int j = this.roots.Count - 1; j >= 0; j--)
@@ -234,7 +234,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 // The home system never decays.
                 if (spaceRoots.Node != this.HomeSystemNode)
                 {
-                    spaceRoots.UpdateRootsDecay(propertyValue);
+                    spaceRoots.UpdateRootsDecay(rootingDecreasePerTurn);
                 }
             }
 
@@ -743,10 +743,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             }
             if (starSystemImprovement.StarSystemImprovementDefinition.TemporaryEffects != null)
             {
-                DepartmentOfDevelopment agency = base.Empire.GetAgency<DepartmentOfDevelopment>();
+                DepartmentOfDevelopment departmentOfDevelopment = base.Empire.GetAgency<DepartmentOfDevelopment>();
                 // Without a DepartmentOfDevelopment the temporary effects are logged and skipped,
                 // and the rest still runs.
-                if (agency == null)
+                if (departmentOfDevelopment == null)
                 {
                     Diagnostics.LogError("Empire {0} cannot apply the temporary effects of improvement {1} as it has no DepartmentOfDevelopment", new object[]
                     {
@@ -758,7 +758,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
                 {
                     for (int j = 0; j < starSystemImprovement.StarSystemImprovementDefinition.TemporaryEffects.Length; j++)
                     {
-                        agency.StartTemporaryEffect(starSystemImprovement.StarSystemImprovementDefinition.TemporaryEffects[j], colonizedStarSystem, new object[0]);
+                        departmentOfDevelopment.StartTemporaryEffect(starSystemImprovement.StarSystemImprovementDefinition.TemporaryEffects[j], colonizedStarSystem, new object[0]);
                     }
                 }
             }

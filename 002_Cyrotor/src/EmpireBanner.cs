@@ -494,8 +494,8 @@ public class EmpireBanner : GuiPanel
     /// </summary>
     private void RefreshResearchArea()
     {
-        DepartmentOfScience agency = this.InspectedEmpire.GetAgency<DepartmentOfScience>();
-        Construction currentTechnology = agency.ResearchQueue.Peek();
+        DepartmentOfScience departmentOfScience = this.InspectedEmpire.GetAgency<DepartmentOfScience>();
+        Construction currentTechnology = departmentOfScience.ResearchQueue.Peek();
 
         AgeTooltip tooltip = this.ResearchLabel.AgeTransform.AgeTooltip;
         // Release first so the previous technology's tooltip data cannot linger.
@@ -511,7 +511,7 @@ public class EmpireBanner : GuiPanel
             // state.
             if (guiWrapper != null)
             {
-                int turn = agency.GetTechnologyRemainingTurn(technologyDefinition);
+                int turn = departmentOfScience.GetTechnologyRemainingTurn(technologyDefinition);
                 tooltip.Class = guiWrapper.TooltipClass;
                 tooltip.Content = guiWrapper.Title;
                 tooltip.Target = guiWrapper;
@@ -587,8 +587,8 @@ public class EmpireBanner : GuiPanel
         // Built from the button's enum. A Resource whose name is EmpirePoint gives
         // "EmpireEmpirePoint", the value compared against Resources.EmpireEmpirePoint below.
         string resourceName = "Empire" + buyoutButton.Resource.ToString();
-        DepartmentOfTheTreasury agency = this.InspectedEmpire.GetAgency<DepartmentOfTheTreasury>();
-        bool canBuyout = agency.CanBuyoutTechnology(currentTechnology, resourceName, out buyoutCost, this.failureInfos);
+        DepartmentOfTheTreasury departmentOfTheTreasury = this.InspectedEmpire.GetAgency<DepartmentOfTheTreasury>();
+        bool canBuyout = departmentOfTheTreasury.CanBuyoutTechnology(currentTechnology, resourceName, out buyoutCost, this.failureInfos);
 
         if (!canBuyout)
         {
@@ -766,11 +766,11 @@ public class EmpireBanner : GuiPanel
     /// </summary>
     private void OnExecuteBuyout(StaticString resourceName)
     {
-        DepartmentOfTheTreasury agency = this.InspectedEmpire.GetAgency<DepartmentOfTheTreasury>();
+        DepartmentOfTheTreasury departmentOfTheTreasury = this.InspectedEmpire.GetAgency<DepartmentOfTheTreasury>();
         float cost = 0f;
         Construction currentTechnology = this.DepartmentOfScience.ResearchQueue.Peek();
 
-        if (agency.CanBuyoutTechnology(currentTechnology, resourceName, out cost))
+        if (departmentOfTheTreasury.CanBuyoutTechnology(currentTechnology, resourceName, out cost))
         {
             PlayerController activePlayerController = Gui.GetActivePlayerController();
             Order order = new OrderBuyoutTechnology(activePlayerController.Empire.Index, currentTechnology.GUID, resourceName, false);

@@ -126,9 +126,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
             ApplyExperience(ships, experience);
             for (int n = 0; n < ships.Count; n++)
             {
-                float propertyValue = ships[n].GetPropertyValue(SimulationProperties.Ship.RelativeMilitaryPower);
-                finalPowerRatios[m] += propertyValue;
-                totalFinalPower += propertyValue;
+                float relativeMilitaryPower = ships[n].GetPropertyValue(SimulationProperties.Ship.RelativeMilitaryPower);
+                finalPowerRatios[m] += relativeMilitaryPower;
+                totalFinalPower += relativeMilitaryPower;
                 // A retreating ship left with no movement gets its spent movement set one below
                 // its maximum, so a maximum of 4 stores 3.
                 if (group.Leader.EncounterMode == EncounterMode.Retreat && ships[n].GetPropertyValue(SimulationProperties.Ship.Movement) <= float.Epsilon)
@@ -312,8 +312,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
             for (int index = 0; index < ships.Count; index++)
             {
                 Ship ship = ships[index];
-                float propertyValue = ship.GetPropertyValue(SimulationProperties.Ship.Experience);
-                ship.SetPropertyBaseValue(SimulationProperties.Ship.Experience, propertyValue + experience);
+                float shipExperience = ship.GetPropertyValue(SimulationProperties.Ship.Experience);
+                ship.SetPropertyBaseValue(SimulationProperties.Ship.Experience, shipExperience + experience);
                 // The level is recomputed right after each ship's experience changes.
                 ship.UpdateLevel();
             }
@@ -328,8 +328,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
         for (int i = 0; i < ship.Sections.Length; i++)
         {
             ShipSection shipSection = ship.Sections[i];
-            float propertyValue = shipSection.GetPropertyValue(SimulationProperties.ShipSection.MaximumHealth);
-            shipSection.SetPropertyBaseValue(SimulationProperties.ShipModule.Health, healthRatio * propertyValue);
+            float maximumHealth = shipSection.GetPropertyValue(SimulationProperties.ShipSection.MaximumHealth);
+            shipSection.SetPropertyBaseValue(SimulationProperties.ShipModule.Health, healthRatio * maximumHealth);
             for (int j = 0; j < shipSection.Modules.Count; j++)
             {
                 Module module = shipSection.Modules[j];

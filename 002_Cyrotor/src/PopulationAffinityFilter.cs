@@ -97,16 +97,16 @@ public class PopulationAffinityFilter : GuiBehaviour
 
 	private void BindGeneHunterSpecifics(IGuiPopulation guiPopulation, Empire empire)
 	{
-		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-		if (agency.IsGeneHunter())
+		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+		if (departmentOfTheInterior.IsGeneHunter())
 		{
 			this.AssimilatedGroup.Visible = guiPopulation.IsAssimilatedBy(empire);
 			// The ready icon needs the affinity to be assimilable and enough population; the
 			// highlight below needs only the first.
-			this.ReadyForAssimilationIcon.Visible = (agency.CanAssimilatePopulation(guiPopulation.AffinityName) && agency.HasEnoughPopulationForAssimilation(guiPopulation.AffinityName));
+			this.ReadyForAssimilationIcon.Visible = (departmentOfTheInterior.CanAssimilatePopulation(guiPopulation.AffinityName) && departmentOfTheInterior.HasEnoughPopulationForAssimilation(guiPopulation.AffinityName));
 			// This reads the property rather than the parameter, so GuiPopulation must be assigned
 			// before this runs.
-			if (agency.CanAssimilatePopulation(this.GuiPopulation.AffinityName))
+			if (departmentOfTheInterior.CanAssimilatePopulation(this.GuiPopulation.AffinityName))
 			{
 				this.AssimilableHighlightTarget.Specify("Assimilable");
 			}
@@ -156,11 +156,11 @@ public class PopulationAffinityFilter : GuiBehaviour
 				else
 				{
 					string costText = populationBoostCost.Stock.ToString(0, false, false) + Gui.GetSymbolString(populationBoostCost.ResourceName, true, false);
-					DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
-					Gui.AssertNotNull(agency);
+					DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
+					Gui.AssertNotNull(departmentOfTheTreasury);
 					// The cost is checked as a withdrawal, so it is passed negated by ref.
 					float amount = -populationBoostCost.Stock;
-					if (agency.IsTransferOfResourcePossible(empire, populationBoostCost.ResourceName, ref amount))
+					if (departmentOfTheTreasury.IsTransferOfResourcePossible(empire, populationBoostCost.ResourceName, ref amount))
 					{
 						// An affordable boost still stays disabled until the client state is
 						// ready.

@@ -166,10 +166,10 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			for (int i = 0; i < this.Game.Empires.Length; i++)
 			{
 				Empire empire = this.Game.Empires[i];
-				DepartmentOfInternalAffairs agency = empire.GetAgency<DepartmentOfInternalAffairs>();
-				if (agency != null)
+				DepartmentOfInternalAffairs departmentOfInternalAffairs = empire.GetAgency<DepartmentOfInternalAffairs>();
+				if (departmentOfInternalAffairs != null)
 				{
-					agency.QuestJournal.ClearQuests();
+					departmentOfInternalAffairs.QuestJournal.ClearQuests();
 				}
 			}
 		}
@@ -781,15 +781,15 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			for (int i = 0; i < candidates.Length; i++)
 			{
 				Empire empire = candidates[i];
-				DepartmentOfScience agency = empire.GetAgency<DepartmentOfScience>();
+				DepartmentOfScience departmentOfScience = empire.GetAgency<DepartmentOfScience>();
 				// The candidate with the highest TechnologyTotalStageUnlocked wins, and on a tie
 				// the earlier candidate is kept. Starting from -1 lets an empire at 0 be chosen.
 				// Empires without a science agency are skipped, so a null array or all-skipped
 				// candidates give null.
-				if (agency != null && agency.TechnologyTotalStageUnlocked > highestStageUnlocked)
+				if (departmentOfScience != null && departmentOfScience.TechnologyTotalStageUnlocked > highestStageUnlocked)
 				{
 					result = empire;
-					highestStageUnlocked = agency.TechnologyTotalStageUnlocked;
+					highestStageUnlocked = departmentOfScience.TechnologyTotalStageUnlocked;
 				}
 			}
 		}
