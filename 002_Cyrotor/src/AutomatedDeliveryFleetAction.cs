@@ -226,7 +226,7 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
         IsDelivering = true;
         Game.AssertNotNull(DestinationSystem);
         // Population is handed to the agency of the destination's empire, not the fleet's.
-        DepartmentOfTheInterior agency = DestinationSystem.Empire.GetAgency<DepartmentOfTheInterior>();
+        DepartmentOfTheInterior destinationInterior = DestinationSystem.Empire.GetAgency<DepartmentOfTheInterior>();
         foreach (Ship ship in Fleet.ShipsIncludingHero)
         {
             if (ship.PopulationOnBoard != null && ship.PopulationOnBoard.Length > 0)
@@ -234,7 +234,7 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
                 for (int j = 0; j < ship.PopulationOnBoard.Length; j++)
                 {
                     TransitingPopulation transitingPopulation = ship.PopulationOnBoard[j];
-                    agency.TransferPopulationOnStarSystem(DestinationSystem, transitingPopulation.Affinity, transitingPopulation.Count);
+                    destinationInterior.TransferPopulationOnStarSystem(DestinationSystem, transitingPopulation.Affinity, transitingPopulation.Count);
                 }
             }
             // Growth is moved ship by ship, including the hero's ship.
@@ -254,7 +254,7 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
         if (!fleet.Destroyed)
         {
             fleet.MarkAsDestroyed();
-            DepartmentOfDefense agency = fleet.Empire.GetAgency<DepartmentOfDefense>();
+            DepartmentOfDefense fleetOwnerDefense = fleet.Empire.GetAgency<DepartmentOfDefense>();
             // Ships are destroyed from the last index down, so each removal cannot shift the ships
             // not yet visited. The final argument is true for every ship except index 0, which is
             // destroyed last.
@@ -262,13 +262,13 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
             {
                 Ship ship = fleet.Ships[shipIndex];
                 bool seamless = shipIndex == 0;
-                agency.DestroyShip(ship, true, true, false, -1, !seamless);
+                fleetOwnerDefense.DestroyShip(ship, true, true, false, -1, !seamless);
             }
             if (fleet.AssignedHero != null)
             {
                 fleet.AssignedHero.SetRole(null);
             }
-            agency.OnFleetEmptied(fleet);
+            fleetOwnerDefense.OnFleetEmptied(fleet);
         }
         // This undoes the increment made in ClientInitialize. It is skipped if the system is
         // already gone.

@@ -97,10 +97,10 @@ public class EconomyScreen : GuiScreen
 	protected override IEnumerator Load()
 	{
 		yield return base.Load();
-		GuiButtonAligner[] componentsInChildren = GetComponentsInChildren<GuiButtonAligner>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		GuiButtonAligner[] buttonAligners = GetComponentsInChildren<GuiButtonAligner>();
+		for (int i = 0; i < buttonAligners.Length; i++)
 		{
-			componentsInChildren[i].Align();
+			buttonAligners[i].Align();
 		}
 		inflationSidePanel = sidePanelsWindow.AddSidePanel<InflationSidePanel>(InflationSidePanelPrefab);
 		tradeOverviewSidePanel = sidePanelsWindow.AddSidePanel<TradeOverviewSidePanel>(TradeOverviewSidePanelPrefab);
@@ -249,9 +249,9 @@ public class EconomyScreen : GuiScreen
 		// marketplace becomes accessible.
 		if (GodGalaxyCursor.IsGuiInGodMode() && !MarketplacePanel.IsAccessible(InspectedEmpire, out var _))
 		{
-			DepartmentOfScience agency = Gui.PlayerEmpire.GetAgency<DepartmentOfScience>();
-			agency.UnlockTechnology("TechnologyDefinitionEconomyAndTrade3", silent: false);
-			agency.UnlockTechnology("TechnologyDefinitionEconomyAndTrade6", silent: false);
+			DepartmentOfScience departmentOfScience = Gui.PlayerEmpire.GetAgency<DepartmentOfScience>();
+			departmentOfScience.UnlockTechnology("TechnologyDefinitionEconomyAndTrade3", silent: false);
+			departmentOfScience.UnlockTechnology("TechnologyDefinitionEconomyAndTrade6", silent: false);
 			base.Dirty = true;
 		}
 	}

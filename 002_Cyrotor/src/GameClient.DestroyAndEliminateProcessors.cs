@@ -105,9 +105,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			{
 				if (member != otherMember)
 				{
-					DepartmentOfForeignAffairs agency = member.Empire.GetAgency<DepartmentOfForeignAffairs>();
-					AssertNotNull(agency);
-					agency.SetDiplomaticRelationState(otherMember.Empire, DiplomaticRelationState.Names.Major.Team, false, null);
+					DepartmentOfForeignAffairs memberForeignAffairs = member.Empire.GetAgency<DepartmentOfForeignAffairs>();
+					AssertNotNull(memberForeignAffairs);
+					memberForeignAffairs.SetDiplomaticRelationState(otherMember.Empire, DiplomaticRelationState.Names.Major.Team, false, null);
 				}
 			}
 		}
@@ -420,12 +420,12 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		groundBattle.SetBattleReport(order.BattleReport);
 		if (order.BattleReport.AttackerLoot.Count > 0)
 		{
-			DepartmentOfTheTreasury agency = groundBattle.AttackerEmpire.GetAgency<DepartmentOfTheTreasury>();
-			Game.AssertNotNull(agency);
+			DepartmentOfTheTreasury attackerTreasury = groundBattle.AttackerEmpire.GetAgency<DepartmentOfTheTreasury>();
+			Game.AssertNotNull(attackerTreasury);
 			// Loot goes only to the attacker, one transfer per resource entry.
 			foreach (KeyValuePair<StaticString, float> keyValuePair in order.BattleReport.AttackerLoot)
 			{
-				agency.TryTransferResources(groundBattle.AttackerEmpire, keyValuePair.Key, keyValuePair.Value);
+				attackerTreasury.TryTransferResources(groundBattle.AttackerEmpire, keyValuePair.Key, keyValuePair.Value);
 			}
 		}
 		yield break;

@@ -470,25 +470,25 @@ public class GoToFleetAction : FleetAction
 
 		if (transitionCost.Method != PathfindingTransitionMethod.Portal)
 		{
-			float registryValue;
+			float fleetSpeed;
 			if (transitionCost.Method == PathfindingTransitionMethod.Wormhole)
 			{
-				registryValue = Runtime.Registry.GetValue<float>(FleetBaseWormholeSpeedRegistryKey);
+				fleetSpeed = Runtime.Registry.GetValue<float>(FleetBaseWormholeSpeedRegistryKey);
 			}
 			else
 			{
-				registryValue = Runtime.Registry.GetValue<float>(FleetBaseSpeedRegistryKey);
+				fleetSpeed = Runtime.Registry.GetValue<float>(FleetBaseSpeedRegistryKey);
 			}
 			// When the scaled speed is not above float.Epsilon, arrival stays at the start date.
-			registryValue *= fleetSpeedMultiplier;
+			fleetSpeed *= fleetSpeedMultiplier;
 			GalaxyPosition movementStartPosition = positioningService.GetMovementStartPosition(start, goal);
 			// Swapping the arguments gives the far end of the edge. Distance covers only the
 			// progress made, e.g. 0.8 - 0.4 = 0.4 of the edge length.
 			GalaxyPosition movementEndPosition = positioningService.GetMovementStartPosition(goal, start);
 			float distance = ((movementEndPosition - movementStartPosition) * (goalProgress - start_progress)).Magnitude;
-			if (registryValue > float.Epsilon)
+			if (fleetSpeed > float.Epsilon)
 			{
-				time_arrival += (double)(distance / registryValue);
+				time_arrival += (double)(distance / fleetSpeed);
 			}
 
 			EntityActionDefinition entityActionDefinition = EntityActionDefinition.GetEntityActionDefinition(MoveToFleetActionDefinition.ActionDefinitionReference);

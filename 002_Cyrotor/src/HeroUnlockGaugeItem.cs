@@ -51,10 +51,10 @@ public class HeroUnlockGaugeItem : GuiBehaviour
 	{
 		this.gauge = null;
 		this.departmentOfEducation = null;
-		HeroUnlockGaugeLineItem[] componentsInChildren = this.ClassOddsTable.GetComponentsInChildren<HeroUnlockGaugeLineItem>();
-		if (componentsInChildren != null)
+		HeroUnlockGaugeLineItem[] lineItems = this.ClassOddsTable.GetComponentsInChildren<HeroUnlockGaugeLineItem>();
+		if (lineItems != null)
 		{
-			foreach (HeroUnlockGaugeLineItem heroUnlockGaugeLineItem in componentsInChildren)
+			foreach (HeroUnlockGaugeLineItem heroUnlockGaugeLineItem in lineItems)
 			{
 				heroUnlockGaugeLineItem.Unbind();
 			}
@@ -107,9 +107,9 @@ public class HeroUnlockGaugeItem : GuiBehaviour
 				List<StaticString> technologyNamesByDescriptor = ScienceConstructibleElement.GetTechnologyNamesByDescriptor(DepartmentOfEducation.UnlockTechnologyDescriptor);
 				if (technologyNamesByDescriptor != null && technologyNamesByDescriptor.Count > 0)
 				{
-					DepartmentOfScience agency = this.departmentOfEducation.Empire.GetAgency<DepartmentOfScience>();
-					Game.AssertNotNull(agency);
-					if (agency.GetTechnologyState(technologyNamesByDescriptor[0]) < ScienceConstructibleElement.State.Available)
+					DepartmentOfScience departmentOfScience = this.departmentOfEducation.Empire.GetAgency<DepartmentOfScience>();
+					Game.AssertNotNull(departmentOfScience);
+					if (departmentOfScience.GetTechnologyState(technologyNamesByDescriptor[0]) < ScienceConstructibleElement.State.Available)
 					{
 						failureInfo = new FailureInfo(FailureFlags.MustHaveTechnologyOrFindAcademy, DepartmentOfEducation.UnlockTechnologyDescriptor);
 					}

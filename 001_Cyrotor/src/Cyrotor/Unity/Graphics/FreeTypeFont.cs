@@ -463,17 +463,17 @@ namespace Cyrotor.Unity.Graphics
 		private int OutlineMoveTo(IntPtr to, IntPtr user)
 		{
 			// Read the move to curve parameters
-			FreeType.FT_Vector vector = (FreeType.FT_Vector)Marshal.PtrToStructure(to, typeof(FreeType.FT_Vector));
-			currentOutlinePoint.x = vector.x;
-			currentOutlinePoint.y = vector.y;
+			FreeType.FT_Vector targetPoint = (FreeType.FT_Vector)Marshal.PtrToStructure(to, typeof(FreeType.FT_Vector));
+			currentOutlinePoint.x = targetPoint.x;
+			currentOutlinePoint.y = targetPoint.y;
 			return 0;
 		}
 
 		private int OutlineLineTo(IntPtr to, IntPtr user)
 		{
 			// Read the line to curve parameters
-			FreeType.FT_Vector vector = (FreeType.FT_Vector)Marshal.PtrToStructure(to, typeof(FreeType.FT_Vector));
-			Vector2 endPoint = new Vector2(vector.x, vector.y);
+			FreeType.FT_Vector targetPoint = (FreeType.FT_Vector)Marshal.PtrToStructure(to, typeof(FreeType.FT_Vector));
+			Vector2 endPoint = new Vector2(targetPoint.x, targetPoint.y);
 
 			// Add the line to the curve if it is not a degenerated line
 			if(endPoint != currentOutlinePoint)

@@ -540,15 +540,15 @@ namespace Cyrotor.Xna.Simulation
         ICostResolutionContext resolutionContext = this.Initiator as ICostResolutionContext;
         Game.AssertNotNull(!(resolutionContext == null));
         Game.AssertNotNull((object) resolutionContext.Empire);
-        DepartmentOfTheTreasury agency = resolutionContext.Empire.GetAgency<DepartmentOfTheTreasury>();
-        Game.AssertNotNull((object) agency);
+        DepartmentOfTheTreasury departmentOfTheTreasury = resolutionContext.Empire.GetAgency<DepartmentOfTheTreasury>();
+        Game.AssertNotNull((object) departmentOfTheTreasury);
         for (int index = 0; index < this.computedCosts.Length; ++index)
         {
           EntityActionComputedCost computedCost = this.computedCosts[index];
           Game.AssertNotNull((object) computedCost);
           float refundAmount = computedCost.Value;
           // A failed transfer is logged, not thrown, and the remaining costs are still refunded.
-          if (!agency.TryTransferResources(resolutionContext.StockLocationSimulationObject, computedCost.ResourceName, refundAmount))
+          if (!departmentOfTheTreasury.TryTransferResources(resolutionContext.StockLocationSimulationObject, computedCost.ResourceName, refundAmount))
             Game.LogWarning("The entity action {0} failed to refund {1} {2}.", this.Definition.Name, refundAmount, computedCost.ResourceName);
         }
         if (GameManager.Preferences.EntityActionsCompleteLogs)
@@ -657,8 +657,8 @@ namespace Cyrotor.Xna.Simulation
         ICostResolutionContext initiator = this.Initiator as ICostResolutionContext;
         Game.AssertNotNull(!(initiator == null));
         Game.AssertNotNull((object) initiator.Empire);
-        DepartmentOfTheTreasury agency = initiator.Empire.GetAgency<DepartmentOfTheTreasury>();
-        Game.AssertNotNull((object) agency);
+        DepartmentOfTheTreasury departmentOfTheTreasury = initiator.Empire.GetAgency<DepartmentOfTheTreasury>();
+        Game.AssertNotNull((object) departmentOfTheTreasury);
         for (int index = 0; index < this.computedCosts.Length; ++index)
         {
           EntityActionComputedCost computedCost = this.computedCosts[index];
@@ -666,7 +666,7 @@ namespace Cyrotor.Xna.Simulation
           // The debit is a transfer of the negated value. The refund in CancelAction transfers the
           // positive value.
           float debitAmount = -computedCost.Value;
-          if (!agency.TryTransferResources(initiator.StockLocationSimulationObject, computedCost.ResourceName, debitAmount))
+          if (!departmentOfTheTreasury.TryTransferResources(initiator.StockLocationSimulationObject, computedCost.ResourceName, debitAmount))
             Game.LogError("The entity action {0} failed to debit {1} {2}.", this.Definition.Name, debitAmount, computedCost.ResourceName);
         }
         if (GameManager.Preferences.EntityActionsCompleteLogs)
