@@ -221,15 +221,15 @@ public class BattlePlayCard : GuiBehaviour, IDragDropItem
 		switch (this.GuiBattlePlaySlot.Status)
 		{
 			case EncounterPlayDeckSlot.SlotState.Filled:
-				DepartmentOfDefense agency = this.Empire.GetAgency<DepartmentOfDefense>();
-				float playSelectionsCount = agency.GetPlaySelectionsCount(this.GuiBattlePlaySlot.GuiCard.EncounterPlayDefinition.Name);
-				float playSelectionsCountOverall = agency.PlaySelectionsCountOverall;
+				DepartmentOfDefense departmentOfDefense = this.Empire.GetAgency<DepartmentOfDefense>();
+				float playSelectionsCount = departmentOfDefense.GetPlaySelectionsCount(this.GuiBattlePlaySlot.GuiCard.EncounterPlayDefinition.Name);
+				float playSelectionsCountOverall = departmentOfDefense.PlaySelectionsCountOverall;
 				// With no selections recorded the rate is 0 rather than a division by zero.
 				float overallRate = (playSelectionsCountOverall > 0f) ? (playSelectionsCount / playSelectionsCountOverall) : 0f;
 				if (this.OpposingEmpire != null)
 				{
-					float playSelectionsCountAgainstEmpire = agency.GetPlaySelectionsCountAgainstEmpire(this.GuiBattlePlaySlot.GuiCard.EncounterPlayDefinition.Name, this.OpposingEmpire.Index);
-					float playSelectionsCountOverallAgainstEmpire = agency.GetPlaySelectionsCountOverallAgainstEmpire(this.OpposingEmpire.Index);
+					float playSelectionsCountAgainstEmpire = departmentOfDefense.GetPlaySelectionsCountAgainstEmpire(this.GuiBattlePlaySlot.GuiCard.EncounterPlayDefinition.Name, this.OpposingEmpire.Index);
+					float playSelectionsCountOverallAgainstEmpire = departmentOfDefense.GetPlaySelectionsCountOverallAgainstEmpire(this.OpposingEmpire.Index);
 					float rateAgainstEmpire = (playSelectionsCountOverallAgainstEmpire > 0f) ? (playSelectionsCountAgainstEmpire / playSelectionsCountOverallAgainstEmpire) : 0f;
 					// The player's own card shows its overall rate and its rate against this
 					// opponent. The other empire's card shows only its rate against the opposing

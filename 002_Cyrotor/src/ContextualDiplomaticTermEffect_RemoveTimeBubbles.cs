@@ -15,21 +15,21 @@ public class ContextualDiplomaticTermEffect_RemoveTimeBubbles : ContextualDiplom
 
 	public override void ApplyEffect(ContextualDiplomaticExchange exchange, Empire empireWithChoice, Empire otherEmpire, IGameEntity context)
 	{
-		DepartmentOfTheInterior agency = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency);
+		DepartmentOfTheInterior departmentOfTheInterior = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
 		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
 		Game.AssertNotNull(service);
 		// Backwards so the indices stay valid if DestroyTimeBubble removes the bubble from
 		// TimeBubbles.
-		for (var i = agency.TimeBubbles.Count - 1; 0 <= i; i--)
+		for (var i = departmentOfTheInterior.TimeBubbles.Count - 1; 0 <= i; i--)
 		{
-			TimeBubble timeBubble = agency.TimeBubbles[i];
+			TimeBubble timeBubble = departmentOfTheInterior.TimeBubbles[i];
 			ColonizedStarSystem colonizedStarSystem;
 			if (!service.TryGetValue(otherEmpire, timeBubble.NodePosition, out colonizedStarSystem))
 			{
 				continue;
 			}
-			agency.DestroyTimeBubble(timeBubble);
+			departmentOfTheInterior.DestroyTimeBubble(timeBubble);
 		}
 	}
 

@@ -92,7 +92,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 		Empire displayedNewOwner = game.Empires[order.DisplayedNewOwnerEmpireIndex];
 		Empire previousOwner = value.Empire;
 		// Read before the transfer so it can be set on the new system once that system exists.
-		float propertyValue = value.GetPropertyValue(SimulationProperties.StarSystem.SystemInfluenceForInvader);
+		float systemInfluenceForInvader = value.GetPropertyValue(SimulationProperties.StarSystem.SystemInfluenceForInvader);
 		if (HomeSystem == value && empire is MinorEmpire)
 		{
 			IEventService notifyingEventService = Services.GetService<IEventService>();
@@ -106,14 +106,14 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 		// the system's node. This happens before the system is unbound.
 		if (!order.DestroyShips)
 		{
-			DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-			Hangar hangar = agency.GetHangar(value);
+			DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+			Hangar hangar = departmentOfDefense.GetHangar(value);
 			global::Game.Log("[Colonization] {0}'s owner is changing so the ships in its hangar are moved into {1} fleets", new object[2]
 			{
 				value,
 				order.FleetsFromHangar.Length
 			});
-			agency.CreateFleetsFromDescriptions(hangar, order.FleetsFromHangar, value.NodePosition);
+			departmentOfDefense.CreateFleetsFromDescriptions(hangar, order.FleetsFromHangar, value.NodePosition);
 		}
 		if (order.DestroyTradingCompanyImprovements)
 		{
@@ -158,7 +158,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			{
 				colonizedStarSystem.SetFullOwnership(false);
 			}
-			colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock, propertyValue);
+			colonizedStarSystem.SetPropertyBaseValue(SimulationProperties.StarSystem.SystemInfluenceStock, systemInfluenceForInvader);
 		}
 		else
 		{

@@ -139,13 +139,13 @@ public class HeroSelectionModalWindow : GuiModalWindow
 
     private void UnbindHeroCards()
     {
-        HeroDetailedCard[] componentsInChildren = this.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>();
-        if (componentsInChildren != null)
+        HeroDetailedCard[] heroCards = this.HeroCardsTable.GetComponentsInChildren<HeroDetailedCard>();
+        if (heroCards != null)
         {
-            for (int i = 0; i < componentsInChildren.Length; i++)
+            for (int i = 0; i < heroCards.Length; i++)
             {
-                componentsInChildren[i].Unbind();
-                componentsInChildren[i].UnbindPortrait();
+                heroCards[i].Unbind();
+                heroCards[i].UnbindPortrait();
             }
         }
     }

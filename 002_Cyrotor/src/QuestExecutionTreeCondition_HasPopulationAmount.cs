@@ -117,15 +117,15 @@ public class QuestExecutionTreeCondition_HasPopulationAmount : QuestExecutionTre
 				}
 			}
 
-			DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-			if (agency != null)
+			DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+			if (departmentOfTheInterior != null)
 			{
 				IPopulationOwner<Population> populationOwner = null;
 				// The system is looked up through this empire's interior agency. A null result is
 				// logged below and leads to Failure.
 				if(starSystemNode != null)
 				{
-					populationOwner = agency.GetStarSystem(starSystemNode.NodePosition, false);
+					populationOwner = departmentOfTheInterior.GetStarSystem(starSystemNode.NodePosition, false);
 				}
 				else if(planet != null)
 				{
@@ -133,7 +133,7 @@ public class QuestExecutionTreeCondition_HasPopulationAmount : QuestExecutionTre
 				}
 				else
 				{
-					populationOwner = agency;
+					populationOwner = departmentOfTheInterior;
 				}
 
 				if (populationOwner != null)

@@ -27,10 +27,10 @@ public class SenatorInteractionDefinition_Assassinate : SenatorInteractionDefini
         Diagnostics.Log("[Interaction] SenatorInteractionDefinition_Assassinate.PreProcess");
         OrderExecuteSenatorInteraction_Assassinate orderExecuteSenatorInteraction_Assassinate = order as OrderExecuteSenatorInteraction_Assassinate;
         List<ColonizedStarSystem> list = new List<ColonizedStarSystem>();
-        DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-        for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
+        DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+        for (int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
         {
-            ColonizedStarSystem colonizedStarSystem = agency.ColonizedStarSystems[i];
+            ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior.ColonizedStarSystems[i];
             float politicsShare = colonizedStarSystem.GetPopulationCountByPolitics(targetedSenator.Politics) / (float)colonizedStarSystem.PopulationCount;
             Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)System.DateTime.Now.Ticks);
             if ((float)random.NextDouble() <= politicsShare)
@@ -51,8 +51,8 @@ public class SenatorInteractionDefinition_Assassinate : SenatorInteractionDefini
     {
         Diagnostics.Log("[Interaction] SenatorInteractionDefinition_Assassinate.Process");
         OrderExecuteSenatorInteraction_Assassinate orderExecuteSenatorInteraction_Assassinate = order as OrderExecuteSenatorInteraction_Assassinate;
-        DepartmentOfDomesticAffairs agency = empire.GetAgency<DepartmentOfDomesticAffairs>();
-        Senate senate = agency.Senate;
+        DepartmentOfDomesticAffairs departmentOfDomesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
+        Senate senate = departmentOfDomesticAffairs.Senate;
         IDatabase<PoliticsDefinition> database = Databases.GetDatabase<PoliticsDefinition>(false);
         if (!this.TryTransferResources(empire, targetedSenator))
         {

@@ -27,9 +27,9 @@ public class SenatorInteractionDefinition_Dismiss : SenatorInteractionDefinition
         Diagnostics.Log("[Interaction] SenatorInteractionDefinition_Dismiss.PreProcess");
         OrderExecuteSenatorInteraction_Dismiss orderExecuteSenatorInteraction_Dismiss = order as OrderExecuteSenatorInteraction_Dismiss;
         IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        float propertyValue = targetedSenator.GetPropertyValue(SimulationProperties.Senator.Support);
+        float support = targetedSenator.GetPropertyValue(SimulationProperties.Senator.Support);
         Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)System.DateTime.Now.Ticks);
-        orderExecuteSenatorInteraction_Dismiss.Success = (random.NextDouble() > propertyValue);
+        orderExecuteSenatorInteraction_Dismiss.Success = (random.NextDouble() > support);
         if (orderExecuteSenatorInteraction_Dismiss.Success)
         {
             orderExecuteSenatorInteraction_Dismiss.NewSenatorGUID = service.GenerateGUID();
@@ -50,8 +50,8 @@ public class SenatorInteractionDefinition_Dismiss : SenatorInteractionDefinition
     {
         Diagnostics.Log("[Interaction] SenatorInteractionDefinition_Dismiss.Process");
         OrderExecuteSenatorInteraction_Dismiss orderExecuteSenatorInteraction_Dismiss = order as OrderExecuteSenatorInteraction_Dismiss;
-        DepartmentOfDomesticAffairs agency = empire.GetAgency<DepartmentOfDomesticAffairs>();
-        Senate senate = agency.Senate;
+        DepartmentOfDomesticAffairs departmentOfDomesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
+        Senate senate = departmentOfDomesticAffairs.Senate;
         IDatabase<PoliticsDefinition> database = Databases.GetDatabase<PoliticsDefinition>(false);
         // Costs are charged whether or not the dismissal succeeded. A failed roll still returns
         // true.

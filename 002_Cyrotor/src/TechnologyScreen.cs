@@ -248,18 +248,18 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 			float length = 170f;
 			float aimX = length * Mathf.Cos(radians);
 			float aimY = -length * Mathf.Sin(radians);
-			Vector2 vector;
-			vector = new Vector2(aimX, aimY);
+			Vector2 aimPoint;
+			aimPoint = new Vector2(aimX, aimY);
 			if (this.zoomController.CurrentValue != 3f)
 			{
-				this.DoZoomIn(vector, 0.3f);
+				this.DoZoomIn(aimPoint, 0.3f);
 			}
 			else
 			{
 				// Already at zoom 3, the aim point is scaled here because DoTranslate does not
 				// scale it.
-				vector *= 3f;
-				this.DoTranslate(vector, 0.3f);
+				aimPoint *= 3f;
+				this.DoTranslate(aimPoint, 0.3f);
 			}
 		}
 	}
