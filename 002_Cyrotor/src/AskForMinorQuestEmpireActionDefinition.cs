@@ -40,10 +40,10 @@ public class AskForMinorQuestEmpireActionDefinition : EmpireDiplomaticActionDefi
     /// </summary>
     public Quest GetQuestInProgress(Empire empire, MinorEmpire minorEmpire)
     {
-        DepartmentOfInternalAffairs agency = empire.GetAgency<DepartmentOfInternalAffairs>();
-        if (agency != null)
+        DepartmentOfInternalAffairs departmentOfInternalAffairs = empire.GetAgency<DepartmentOfInternalAffairs>();
+        if (departmentOfInternalAffairs != null)
         {
-            ReadOnlyCollection<Quest> collection = agency.QuestJournal.Read(QuestState.InProgress);
+            ReadOnlyCollection<Quest> collection = departmentOfInternalAffairs.QuestJournal.Read(QuestState.InProgress);
             for (int i = 0; i < collection.Count; i++)
             {
                 Quest quest = collection[i];

@@ -22,14 +22,14 @@ public class BailiffAuction_Hero : BailiffSimulationAuction<AuctionItem_GameEnti
 	public override void GatherAuctionItems(Empire empire)
 	{
 		base.GatherAuctionItems(empire);
-		DepartmentOfEducation agency = empire.GetAgency<DepartmentOfEducation>();
-		if (agency == null)
+		DepartmentOfEducation departmentOfEducation = empire.GetAgency<DepartmentOfEducation>();
+		if (departmentOfEducation == null)
 		{
 			return;
 		}
-		for (int i = 0; i < agency.ActiveHeroes.Count; i++)
+		for (int i = 0; i < departmentOfEducation.ActiveHeroes.Count; i++)
 		{
-			Hero hero = agency.ActiveHeroes[i];
+			Hero hero = departmentOfEducation.ActiveHeroes[i];
 			// A hero without a role has nothing to unassign, and one with zero upkeep would save
 			// nothing.
 			if (hero.Role != null && hero.Upkeep > 0f)

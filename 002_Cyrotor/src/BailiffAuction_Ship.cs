@@ -18,13 +18,13 @@ public class BailiffAuction_Ship : BailiffSimulationAuction<AuctionItem_GameEnti
 	{
 		base.GatherAuctionItems(empire);
 
-		DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-		if (agency == null)
+		DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+		if (departmentOfDefense == null)
 		{
 			return;
 		}
 
-		foreach (Fleet fleet in agency.Fleets)
+		foreach (Fleet fleet in departmentOfDefense.Fleets)
 		{
 			// Read-only and disband-only fleets are skipped whole, even when they hold scrappable
 			// ships.
@@ -46,7 +46,7 @@ public class BailiffAuction_Ship : BailiffSimulationAuction<AuctionItem_GameEnti
 		}
 
 		// Hangar ships are gathered as well, so one sorted list mixes fleet and hangar ships.
-		foreach (KeyValuePair<GameEntityGUID, Hangar> kvp in agency.HangarsByGameEntityGUID)
+		foreach (KeyValuePair<GameEntityGUID, Hangar> kvp in departmentOfDefense.HangarsByGameEntityGUID)
 		{
 			Hangar hangar = kvp.Value;
 

@@ -54,8 +54,8 @@ public class ContextualDiplomaticTermEffect_RemoveNeighbours : ContextualDiploma
 		{
 			return;
 		}
-		DepartmentOfTheInterior agency = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency);
+		DepartmentOfTheInterior departmentOfTheInterior = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
 		DepartmentOfTheInterior otherInterior = otherEmpire.GetAgency<DepartmentOfTheInterior>();
 		Game.AssertNotNull(otherInterior);
 		foreach (ColonizedStarSystem colonizedStarSystem in GetAffectedSystems(empireWithChoice, otherEmpire))
@@ -79,8 +79,8 @@ public class ContextualDiplomaticTermEffect_RemoveNeighbours : ContextualDiploma
 			{
 				// The third order flag is true only when the empire can neither buy outposts nor
 				// use roots. The fourth flag passes CanBuyOutposts.
-				bool canBuyOutposts = agency != null && agency.CanBuyOutposts;
-				bool canUseRoots = agency != null && agency.CanUseRoots();
+				bool canBuyOutposts = departmentOfTheInterior != null && departmentOfTheInterior.CanBuyOutposts;
+				bool canUseRoots = departmentOfTheInterior != null && departmentOfTheInterior.CanUseRoots();
 				Order decolonizeOrder = new OrderDecolonize(empireWithChoice.Index, colonizedStarSystem.GUID, !canBuyOutposts && !canUseRoots, canBuyOutposts);
 				empireWithChoice.PlayerControllers.Server.PostOrder(decolonizeOrder);
 			}

@@ -145,11 +145,11 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		if (e.DiplomaticAbilityDefinition.Name == DiplomaticAbilityDefinition.Names.Migration)
 		{
 			this.AllMigrationDirty = true;
-			DepartmentOfTheInterior agency = e.EmpireWithWhichTheAbilityChanged.GetAgency<DepartmentOfTheInterior>();
+			DepartmentOfTheInterior otherInterior = e.EmpireWithWhichTheAbilityChanged.GetAgency<DepartmentOfTheInterior>();
 			// The other empire may have no interior agency; it is then skipped.
-			if (agency != null)
+			if (otherInterior != null)
 			{
-				agency.AllMigrationDirty = true;
+				otherInterior.AllMigrationDirty = true;
 			}
 		}
 	}

@@ -573,12 +573,12 @@ public class DiplomacyScreen : GuiScreen, IGameplayLockedScreen, IAnimationDataP
 
 	private void UnbindLeaderCards()
 	{
-		LeaderCard[] componentsInChildren = this.LeaderCardsContainer.GetComponentsInChildren<LeaderCard>();
-		if (componentsInChildren != null)
+		LeaderCard[] leaderCards = this.LeaderCardsContainer.GetComponentsInChildren<LeaderCard>();
+		if (leaderCards != null)
 		{
-			for (int i = 0; i < componentsInChildren.Length; i++)
+			for (int i = 0; i < leaderCards.Length; i++)
 			{
-				componentsInChildren[i].Unbind();
+				leaderCards[i].Unbind();
 			}
 		}
 	}

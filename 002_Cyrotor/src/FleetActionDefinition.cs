@@ -74,8 +74,8 @@ public abstract class FleetActionDefinition : EntityActionDefinition
 	private bool PayOrCheckExtraCost(Fleet fleet, IActionExtraCost cost, List<FailureInfo> failureInfos, bool doPay, List<CheckedCost> checkedCosts = null)
 	{
 		Game.AssertNotNull(fleet.Empire);
-		DepartmentOfTheTreasury agency = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
-		Game.AssertNotNull(agency);
+		DepartmentOfTheTreasury departmentOfTheTreasury = fleet.Empire.GetAgency<DepartmentOfTheTreasury>();
+		Game.AssertNotNull(departmentOfTheTreasury);
 		// With AllShips every ship, hero included, must pay. With OneShip the first ship in
 		// enumeration order that can pay is used.
 		switch (cost.Location)
@@ -86,7 +86,7 @@ public abstract class FleetActionDefinition : EntityActionDefinition
 				while (enumerator.MoveNext())
 				{
 					Ship current = enumerator.Current;
-					if (!this.PayOrCheckCost(agency, current.SimulationObject, cost.ResourceName, cost.Value, doPay, checkedCosts))
+					if (!this.PayOrCheckCost(departmentOfTheTreasury, current.SimulationObject, cost.ResourceName, cost.Value, doPay, checkedCosts))
 					{
 						if (cost.Flags == null)
 						{
@@ -112,7 +112,7 @@ public abstract class FleetActionDefinition : EntityActionDefinition
 				while (enumerator.MoveNext())
 				{
 					Ship current = enumerator.Current;
-					if (this.PayOrCheckCost(agency, current.SimulationObject, cost.ResourceName, cost.Value, doPay, checkedCosts))
+					if (this.PayOrCheckCost(departmentOfTheTreasury, current.SimulationObject, cost.ResourceName, cost.Value, doPay, checkedCosts))
 					{
 						return true;
 					}

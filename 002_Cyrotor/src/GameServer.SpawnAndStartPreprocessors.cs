@@ -55,8 +55,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			// The cost goes in negated because the transfer is a withdrawal. It is passed by ref
 			// through a local copy, so whatever the check does to it leaves order.Cost unchanged.
 			float costPaid = -order.Cost;
-			DepartmentOfTheTreasury agency = owner.GetAgency<DepartmentOfTheTreasury>();
-			if (!agency.IsTransferOfResourcePossible(owner, DepartmentOfTheTreasury.Resources.EmpireMoney, ref costPaid))
+			DepartmentOfTheTreasury ownerTreasury = owner.GetAgency<DepartmentOfTheTreasury>();
+			if (!ownerTreasury.IsTransferOfResourcePossible(owner, DepartmentOfTheTreasury.Resources.EmpireMoney, ref costPaid))
 			{
 				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot afford {2} {3}.", GetType(), order.GetType(), order.Cost, DepartmentOfTheTreasury.Resources.EmpireMoney);
 				return false;
@@ -320,12 +320,12 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random(Game.Turn + (int)Game.Galaxy.Seed);
 		ITradingManagementService service = Services.GetService<ITradingManagementService>();
 		global::Game.AssertNotNull(service);
-		float propertyValue = service.SimulationObject.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+		float gameSpeedMultiplier = service.SimulationObject.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
 		int duration = value.MinimumDuration + random.Next(value.MaximumDuration - value.MinimumDuration);
 		// Example: MinimumDuration 4, MaximumDuration 10 and a roll of 3 give 7 turns. A game
 		// speed multiplier of 1.5 turns that into 10.5, and Ceiling makes it 11. Rounding up means
 		// any fraction of a turn counts as a full turn.
-		order.Duration = (int)Math.Ceiling((double)(duration * propertyValue));
+		order.Duration = (int)Math.Ceiling((double)(duration * gameSpeedMultiplier));
 		return true;
 	}
 }

@@ -99,8 +99,8 @@ public class GuiDeed : GuiQuest, IWonderProvider
 	public bool IsDeedAvailable()
 	{
 		GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.Quest.EmpireIndex);
-		DepartmentOfScience agency = guiEmpire.Empire.GetAgency<DepartmentOfScience>();
-		return agency != null && agency.GetTechnologyState(this.RelatedTechnologyStage.TechnologyStageDefinition) == ScienceConstructibleElement.State.Researched;
+		DepartmentOfScience departmentOfScience = guiEmpire.Empire.GetAgency<DepartmentOfScience>();
+		return departmentOfScience != null && departmentOfScience.GetTechnologyState(this.RelatedTechnologyStage.TechnologyStageDefinition) == ScienceConstructibleElement.State.Researched;
 	}
 
 	public bool IsDeedVisible()
@@ -108,8 +108,8 @@ public class GuiDeed : GuiQuest, IWonderProvider
 		// Visible once any major empire has researched the related stage.
 		foreach (MajorEmpire majorEmpire in Gui.Game.EnumerableMajorEmpires)
 		{
-			DepartmentOfScience agency = majorEmpire.GetAgency<DepartmentOfScience>();
-			if (agency != null && agency.GetTechnologyState(this.RelatedTechnologyStage.TechnologyStageDefinition) == ScienceConstructibleElement.State.Researched)
+			DepartmentOfScience departmentOfScience = majorEmpire.GetAgency<DepartmentOfScience>();
+			if (departmentOfScience != null && departmentOfScience.GetTechnologyState(this.RelatedTechnologyStage.TechnologyStageDefinition) == ScienceConstructibleElement.State.Researched)
 			{
 				return true;
 			}

@@ -106,11 +106,11 @@ public class HeroSkillTreeItem : GuiBehaviour
 		// The unlocked count is the index of the first disabled stage item, which relies on child
 		// order matching stage order. The background is re-animated only when that count changes,
 		// except when every stage is enabled, where it is re-animated on each call.
-		HeroSkillTreeStageItem[] componentsInChildren = base.GetComponentsInChildren<HeroSkillTreeStageItem>();
+		HeroSkillTreeStageItem[] stageItems = base.GetComponentsInChildren<HeroSkillTreeStageItem>();
 		bool allStagesEnabled = true;
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		for (int i = 0; i < stageItems.Length; i++)
 		{
-			HeroSkillTreeStageItem heroSkillTreeStageItem = componentsInChildren[i];
+			HeroSkillTreeStageItem heroSkillTreeStageItem = stageItems[i];
 			if (!heroSkillTreeStageItem.AgeTransform.Enable)
 			{
 				allStagesEnabled = false;
@@ -124,7 +124,7 @@ public class HeroSkillTreeItem : GuiBehaviour
 		}
 		if (allStagesEnabled)
 		{
-			this.unlockedStagesCount = componentsInChildren.Length;
+			this.unlockedStagesCount = stageItems.Length;
 			this.UpdateBackgroundRadius();
 		}
 	}

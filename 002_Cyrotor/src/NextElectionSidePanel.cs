@@ -141,9 +141,9 @@ public class NextElectionSidePanel : SidePanel
 			{
 				this.surveyCost.ToString()
 			});
-			DepartmentOfTheTreasury agency = Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
+			DepartmentOfTheTreasury departmentOfTheTreasury = Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
 			float empirePointStock = 0f;
-			agency.TryGetResourceStockValue(Gui.PlayerEmpire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out empirePointStock, false);
+			departmentOfTheTreasury.TryGetResourceStockValue(Gui.PlayerEmpire.SimulationObject, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, out empirePointStock, false);
 			// Enable doubles as the per-turn flag: turn begin sets it, and a survey or turn finish
 			// clears it. While set, it stays set only if the stock covers the cost. Once cleared
 			// it is not restored here.
@@ -164,10 +164,10 @@ public class NextElectionSidePanel : SidePanel
 
 	private void OnSurveyCb(object sender = null)
 	{
-		DepartmentOfDomesticAffairs agency = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
+		DepartmentOfDomesticAffairs departmentOfDomesticAffairs = Gui.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
 		// The survey process runs to completion before the cost is deducted as a negative transfer
 		// order.
-		Cyrotor.Coroutine coroutine = Cyrotor.Coroutine.StartCoroutine(agency.StartSurveyElectionProcess(), null);
+		Cyrotor.Coroutine coroutine = Cyrotor.Coroutine.StartCoroutine(departmentOfDomesticAffairs.StartSurveyElectionProcess(), null);
 		coroutine.RunUntilIsFinished();
 		OrderTransferResource order = new OrderTransferResource(Gui.PlayerEmpire.Index, DepartmentOfTheTreasury.Resources.EmpireEmpirePoint, -this.surveyCost);
 		Gui.GetActivePlayerController().PostOrder(order);

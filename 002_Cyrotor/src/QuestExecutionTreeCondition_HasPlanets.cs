@@ -138,12 +138,12 @@ public class QuestExecutionTreeCondition_HasPlanets : QuestExecutionTreeConditio
 
             if (empire != null)
             {
-                var agency = empire.GetAgency<DepartmentOfTheInterior>();
-                if (agency != null)
+                var departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+                if (departmentOfTheInterior != null)
                 {
-                    for (int i = 0; i < agency.ColonizedStarSystems.Count; i++)
+                    for (int i = 0; i < departmentOfTheInterior.ColonizedStarSystems.Count; i++)
                     {
-                        ColonizedStarSystem colonizedStarSystem = agency.ColonizedStarSystems[i];
+                        ColonizedStarSystem colonizedStarSystem = departmentOfTheInterior.ColonizedStarSystems[i];
 
                         // Arguments go in the helper's order: type, gameplay type, size. The true
                         // flag skips uncolonized planets.

@@ -75,15 +75,15 @@ public class QuestExecutionTreeCondition_HasPopulationSlots : QuestExecutionTree
 		{
 			if(node != null || planet != null)
 			{
-				DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-				if (agency != null)
+				DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+				if (departmentOfTheInterior != null)
 				{
 					int populationSlots = 0;
 					// A node takes precedence over a planet. A system the agency does not return
 					// leaves the slots at 0.
 					if(node != null)
 					{
-						ColonizedStarSystem starSystem = agency.GetStarSystem(node.NodePosition, false);
+						ColonizedStarSystem starSystem = departmentOfTheInterior.GetStarSystem(node.NodePosition, false);
 						if(starSystem != null)
 						{
 							// A maximum of 8 with 5 present gives 3 free slots.

@@ -146,13 +146,13 @@ public class ServerEncounterController : IDisposable
 			{
 				EncounterShip es = flotilla.Ships[j];
 				Ship ship = es.Ship;
-				float propertyValue = ship.GetPropertyValue(propertyName);
+				float shipValue = ship.GetPropertyValue(propertyName);
 				if (multiplyByHealthRatio)
 				{
 					float healthRatio = ship.Health / ship.MaximumHealth;
-					propertyValue *= healthRatio;
+					shipValue *= healthRatio;
 				}
-				sum += propertyValue;
+				sum += shipValue;
 			}
 		}
 		return sum;

@@ -32,10 +32,10 @@ public class TestLocKeyDebugWindow : GuiWindow, IInputHandler
         {
             this.OnCloseCb(null);
         }
-        GuiButtonAligner[] componentsInChildren = base.GetComponentsInChildren<GuiButtonAligner>();
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        GuiButtonAligner[] buttonAligners = base.GetComponentsInChildren<GuiButtonAligner>();
+        for (int i = 0; i < buttonAligners.Length; i++)
         {
-            componentsInChildren[i].Align();
+            buttonAligners[i].Align();
         }
         // LocKey must be set before the window is shown.
         this.Label.Text = Gui.Localize(this.LocKey);

@@ -130,10 +130,10 @@ public class WreckedMothershipItem : GuiBehaviour
 
     private ReclaimMothershipFleetAction GetOngoingAction()
     {
-        DepartmentOfLabour agency = Gui.PlayerEmpire.GetAgency<DepartmentOfLabour>();
-        Game.AssertNotNull(agency);
+        DepartmentOfLabour departmentOfLabour = Gui.PlayerEmpire.GetAgency<DepartmentOfLabour>();
+        Game.AssertNotNull(departmentOfLabour);
 
-        foreach (EntityAction entityAction in agency.EntityActions)
+        foreach (EntityAction entityAction in departmentOfLabour.EntityActions)
         {
             ReclaimMothershipFleetAction reclaimMothershipFleetAction = entityAction as ReclaimMothershipFleetAction;
             // Only actions at or before the Main state count as in progress. Later states are
