@@ -170,9 +170,9 @@ public class ColonizeFleetActionDefinition : FleetActionWithFeedbackDefinition
 			FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
 			return false;
 		}
-		DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency);
-		if (!agency.CanColonize)
+		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
+		if (!departmentOfTheInterior.CanColonize)
 		{
 			FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
 			FailureInfo.Add(FailureFlags.EmpireCannotColonize, failureInfos);

@@ -73,9 +73,9 @@ public class ContextualDiplomaticTermEffect_RestrictInteraction : ContextualDipl
 
 	public override void ApplyEffect(ContextualDiplomaticExchange exchange, Empire empireWithChoice, Empire otherEmpire, IGameEntity context)
 	{
-		DepartmentOfForeignAffairs agency = empireWithChoice.GetAgency<DepartmentOfForeignAffairs>();
-		Game.AssertNotNull(agency);
-		SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(otherEmpire.Index);
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = empireWithChoice.GetAgency<DepartmentOfForeignAffairs>();
+		Game.AssertNotNull(departmentOfForeignAffairs);
+		SimulationObjectWrapper diplomaticEmpireSimulationObject = departmentOfForeignAffairs.GetDiplomaticEmpireSimulationObject(otherEmpire.Index);
 		if (diplomaticEmpireSimulationObject == null)
 		{
 			Game.LogError("Could not retrieve DiplomaticEmpire between Empires {0} and {1}", new object[]

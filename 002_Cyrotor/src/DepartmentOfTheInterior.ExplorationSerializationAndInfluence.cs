@@ -519,10 +519,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			return 0f;
 		}
 		float gainMultiplier = 1f;
-		DepartmentOfForeignAffairs agency = colonizedStarSystem.Empire.GetAgency<DepartmentOfForeignAffairs>();
-		if (agency != null)
+		DepartmentOfForeignAffairs systemOwnerForeignAffairs = colonizedStarSystem.Empire.GetAgency<DepartmentOfForeignAffairs>();
+		if (systemOwnerForeignAffairs != null)
 		{
-			SimulationObjectWrapper diplomaticEmpireSimulationObject = agency.GetDiplomaticEmpireSimulationObject(otherEmpire.Index);
+			SimulationObjectWrapper diplomaticEmpireSimulationObject = systemOwnerForeignAffairs.GetDiplomaticEmpireSimulationObject(otherEmpire.Index);
 			if (diplomaticEmpireSimulationObject != null)
 			{
 				gainMultiplier = diplomaticEmpireSimulationObject.GetPropertyValue(SimulationProperties.Diplomacy.InfluenceConversionGainMultiplier);

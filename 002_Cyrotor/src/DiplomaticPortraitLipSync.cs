@@ -139,12 +139,12 @@ public class DiplomaticPortraitLipSync : PortraitLipSync
         // side toward the watcher.
         if (this.empireWatched != this.empireWatching && this.empireWatched != null && this.empireWatching != null)
         {
-            DepartmentOfForeignAffairs agency = this.empireWatched.GetAgency<DepartmentOfForeignAffairs>();
-            if (agency == null)
+            DepartmentOfForeignAffairs watchedForeignAffairs = this.empireWatched.GetAgency<DepartmentOfForeignAffairs>();
+            if (watchedForeignAffairs == null)
             {
                 return;
             }
-            DiplomaticRelation diplomaticRelation = agency.GetDiplomaticRelation(this.empireWatching);
+            DiplomaticRelation diplomaticRelation = watchedForeignAffairs.GetDiplomaticRelation(this.empireWatching);
             if (diplomaticRelation == null || string.IsNullOrEmpty(diplomaticRelation.AttitudeName))
             {
                 return;

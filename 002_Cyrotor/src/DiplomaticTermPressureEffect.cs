@@ -112,9 +112,9 @@ public class DiplomaticTermPressureEffect : DiplomaticTerm, IDiplomaticTermManag
 
 		// The proposer's department applies the effect, with the proposer and the receiver passed
 		// in that order.
-		DepartmentOfForeignAffairs agency = diplomaticContract.EmpireWhichProposes.GetAgency<DepartmentOfForeignAffairs>();
-		Game.AssertNotNull(agency);
-		agency.ApplyDiplomaticPressureEffect(this, new object[]
+		DepartmentOfForeignAffairs proposerForeignAffairs = diplomaticContract.EmpireWhichProposes.GetAgency<DepartmentOfForeignAffairs>();
+		Game.AssertNotNull(proposerForeignAffairs);
+		proposerForeignAffairs.ApplyDiplomaticPressureEffect(this, new object[]
 		{
 			diplomaticContract.EmpireWhichProposes,
 			diplomaticContract.EmpireWhichReceives

@@ -16,9 +16,9 @@ public class ElectionProcessMetaTask_Survey : ElectionProcessMetaTask
         yield return base.Execute(electionContext);
         IEventService eventService = Services.GetService<IEventService>();
         eventService.Notify(new EventElectionSurvey(electionContext.Empire, electionContext.ElectionResult));
-        DepartmentOfDomesticAffairs agency = electionContext.Empire.GetAgency<DepartmentOfDomesticAffairs>();
-        Game.AssertNotNull(agency);
-        agency.Senate.LastSurveySnapshot.ParseElectionResult(electionContext.ElectionResult);
+        DepartmentOfDomesticAffairs departmentOfDomesticAffairs = electionContext.Empire.GetAgency<DepartmentOfDomesticAffairs>();
+        Game.AssertNotNull(departmentOfDomesticAffairs);
+        departmentOfDomesticAffairs.Senate.LastSurveySnapshot.ParseElectionResult(electionContext.ElectionResult);
         yield break;
     }
 }

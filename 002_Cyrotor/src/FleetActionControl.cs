@@ -209,10 +209,10 @@ public abstract class FleetActionControl : GuiBehaviour
 		}
 		// Searches the active player's running actions and returns the first one whose initiator
 		// GUID and definition both match.
-		DepartmentOfLabour agency = (Gui.GetActivePlayerController().Empire as Empire).GetAgency<DepartmentOfLabour>();
-		for (int i = 0; i < agency.EntityActions.Count; i++)
+		DepartmentOfLabour departmentOfLabour = (Gui.GetActivePlayerController().Empire as Empire).GetAgency<DepartmentOfLabour>();
+		for (int i = 0; i < departmentOfLabour.EntityActions.Count; i++)
 		{
-			EntityAction entityAction = agency.EntityActions[i];
+			EntityAction entityAction = departmentOfLabour.EntityActions[i];
 			if (entityAction.Initiator != null)
 			{
 				if (entityAction.Initiator.GUID == this.Entity.GUID && entityAction.Definition == this.EntityActionDefinition)

@@ -33,11 +33,11 @@ public class GalaxyEncounterGroup_Debug : GalaxyEncounterEntity_Debug
     {
         // Requires Ignite. The last pose is kept when none can be computed.
         this.positioningController.RefreshSubEntitiesUsedForPositionning();
-        Vector3 vector;
+        Vector3 groupPosition;
         Quaternion quaternion;
-        if (this.positioningController.ComputePositionAndRotation(out vector, out quaternion))
+        if (this.positioningController.ComputePositionAndRotation(out groupPosition, out quaternion))
         {
-            this.Position = vector;
+            this.Position = groupPosition;
             this.Rotation = quaternion;
         }
         this.VisualTransform.position = this.Position;

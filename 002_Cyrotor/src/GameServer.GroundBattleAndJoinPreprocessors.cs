@@ -190,8 +190,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				});
 				return false;
 			}
-			DepartmentOfDefense agency = empire.GetAgency<DepartmentOfDefense>();
-			if (agency == null)
+			DepartmentOfDefense departmentOfDefense = empire.GetAgency<DepartmentOfDefense>();
+			if (departmentOfDefense == null)
 			{
 				Diagnostics.LogError(Diagnostics.Flags.Gameplay, "The empire has not defense department", new object[]
 				{
@@ -201,7 +201,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			}
 			// The fleet must be listed by its own empire's defense department, not just exist in
 			// the repository.
-			if (!agency.Fleets.Contains(fleet))
+			if (!departmentOfDefense.Fleets.Contains(fleet))
 			{
 				Diagnostics.LogError(Diagnostics.Flags.Gameplay, "The fleet is not in the defense department", new object[]
 				{

@@ -18,7 +18,7 @@ public class GovernmentItem : GuiBehaviour
 	public static List<ElectionActionDefinition> FilterElectionActionsOfGovernment(GovernmentDefinition governmentDefinition, ElectionActionDefinition[] electionActionDefinitions)
 	{
 		List<ElectionActionDefinition> filteredActions = new List<ElectionActionDefinition>();
-		DepartmentOfScience agency = Gui.PlayerEmpire.GetAgency<DepartmentOfScience>();
+		DepartmentOfScience departmentOfScience = Gui.PlayerEmpire.GetAgency<DepartmentOfScience>();
 		foreach (ElectionActionDefinition electionActionDefinition in electionActionDefinitions)
 		{
 			if (electionActionDefinition.Category == governmentDefinition.Name)
@@ -37,11 +37,11 @@ public class GovernmentItem : GuiBehaviour
 						{
 							string prerequisiteContent = (prerequisite as TechnologyPrerequisite).PrerequisiteContent;
 							// A plain prerequisite needs the tag; an inverted one needs it absent.
-							if (!prerequisite.Inverted && agency.ResearchSimulationObjectWrapper.GetTags().Contains(prerequisiteContent))
+							if (!prerequisite.Inverted && departmentOfScience.ResearchSimulationObjectWrapper.GetTags().Contains(prerequisiteContent))
 							{
 								keepAction = true;
 							}
-							else if (prerequisite.Inverted && !agency.ResearchSimulationObjectWrapper.GetTags().Contains(prerequisiteContent))
+							else if (prerequisite.Inverted && !departmentOfScience.ResearchSimulationObjectWrapper.GetTags().Contains(prerequisiteContent))
 							{
 								keepAction = true;
 							}

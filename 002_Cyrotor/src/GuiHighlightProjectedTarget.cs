@@ -45,12 +45,12 @@ public class GuiHighlightProjectedTarget : GuiHighlightBaseTarget
 		{
 			HarmonizePointsNumber(Curve, curve);
 			Rect rect = Curve.AgeTransform.GetGlobalPosition();
-			Vector2 vector = new Vector2(rect.xMin, rect.yMin);
+			Vector2 topLeft = new Vector2(rect.xMin, rect.yMin);
 			for (int i = 0; i < Curve.PointCount; i++)
 			{
 				// Model point plus the model's global top-left gives a screen position before
 				// projection.
-				Vector2 point = vector + Curve.GetPointAt(i).Position;
+				Vector2 point = topLeft + Curve.GetPointAt(i).Position;
 				point = ProjectionScreen.LocalToCameraPoint(point);
 				curve.SetPointPositionAt(i, point);
 			}

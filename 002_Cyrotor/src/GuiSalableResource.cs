@@ -24,12 +24,12 @@ public class GuiSalableResource : GuiWrapper, IGuiTradable
     {
         get
         {
-            DepartmentOfTheTreasury agency = Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
-            if (agency != null)
+            DepartmentOfTheTreasury departmentOfTheTreasury = Gui.PlayerEmpire.GetAgency<DepartmentOfTheTreasury>();
+            if (departmentOfTheTreasury != null)
             {
                 // The stock is floored for display; 12.7 shows as 12. The result is 0 when the
                 // player has no treasury.
-                return UnityEngine.Mathf.FloorToInt(this.GuiResource.GetStockValue(Gui.PlayerEmpire.SimulationObject, agency));
+                return UnityEngine.Mathf.FloorToInt(this.GuiResource.GetStockValue(Gui.PlayerEmpire.SimulationObject, departmentOfTheTreasury));
             }
             return 0;
         }

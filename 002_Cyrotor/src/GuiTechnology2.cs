@@ -174,10 +174,10 @@ public class GuiTechnology2 : GuiWrapper, IFinalCostsProvider, IDescriptorEffect
 	{
 		get
 		{
-			DepartmentOfScience agency = Gui.PlayerEmpire.GetAgency<DepartmentOfScience>();
-			if (agency != null)
+			DepartmentOfScience departmentOfScience = Gui.PlayerEmpire.GetAgency<DepartmentOfScience>();
+			if (departmentOfScience != null)
 			{
-				return agency.GetTechnologyState(this.TechnologyDefinition).ToString();
+				return departmentOfScience.GetTechnologyState(this.TechnologyDefinition).ToString();
 			}
 			return string.Empty;
 		}

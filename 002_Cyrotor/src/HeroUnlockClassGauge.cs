@@ -186,8 +186,8 @@ public class HeroUnlockClassGauge : Cyrotor.Serialization.ISerializable, IDescri
     /// </summary>
     private void AddPoints(Cyrotor.StaticString eventName, float points)
     {
-        float propertyValue = this.resourceLocation.GetPropertyValue(this.GaugeClassPointsBaseStockPropertyName);
-        this.resourceLocation.SetPropertyBaseValue(this.GaugeClassPointsBaseStockPropertyName, propertyValue + points);
+        float classPointsStock = this.resourceLocation.GetPropertyValue(this.GaugeClassPointsBaseStockPropertyName);
+        this.resourceLocation.SetPropertyBaseValue(this.GaugeClassPointsBaseStockPropertyName, classPointsStock + points);
         this.resourceLocation.Refresh();
         for (int i = 0; i < this.Details.Count; i++)
         {

@@ -169,9 +169,9 @@ public class LawsManagementModalWindow : GuiModalWindow {
         this.InspectedEmpire = playerEmpire;
 
         if (this.InspectedEmpire != null) {
-            DepartmentOfDomesticAffairs agency = this.InspectedEmpire.GetAgency<DepartmentOfDomesticAffairs>();
-            Gui.AssertNotNull(agency);
-            this.Senate = agency.Senate;
+            DepartmentOfDomesticAffairs departmentOfDomesticAffairs = this.InspectedEmpire.GetAgency<DepartmentOfDomesticAffairs>();
+            Gui.AssertNotNull(departmentOfDomesticAffairs);
+            this.Senate = departmentOfDomesticAffairs.Senate;
             this.lawComparer = new LawComparer(this.Senate);
             Gui.GuiWrapperProviderService.UpdateGuiLaws(null);
             this.Dirty = true;

@@ -366,10 +366,10 @@ public class ModdingScreen : GuiWindow, IInputHandler
 	{
 		base.OnBeginShow(instant);
 		GameLogo.SetActive(false);
-		GuiButtonAligner[] componentsInChildren = ButtonsGroup.GetComponentsInChildren<GuiButtonAligner>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		GuiButtonAligner[] buttonAligners = ButtonsGroup.GetComponentsInChildren<GuiButtonAligner>();
+		for (int i = 0; i < buttonAligners.Length; i++)
 		{
-			componentsInChildren[i].Align();
+			buttonAligners[i].Align();
 		}
 		// The pending set is rebuilt on every show, from the custom configuration if the panel has
 		// one, or else from the running configuration. Order is kept, so HasChanged starts false

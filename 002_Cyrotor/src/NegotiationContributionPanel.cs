@@ -74,8 +74,8 @@ public class NegotiationContributionPanel : GuiPanel
 		DiplomaticContract = null;
 		MyGuiEmpire = null;
 		HisGuiEmpire = null;
-		TermLine[] componentsInChildren = GetComponentsInChildren<TermLine>();
-		foreach (TermLine termLine in componentsInChildren)
+		TermLine[] termLines = GetComponentsInChildren<TermLine>();
+		foreach (TermLine termLine in termLines)
 		{
 			termLine.Unbind();
 		}

@@ -110,9 +110,9 @@ public class NotificationMinorEmpireCommon : GuiNotification
 		// was bound.
 		this.minorEmpireIdx = this.minorEmpire.Index;
 
-		DepartmentOfTheInterior agency = this.minorEmpire.GetAgency<DepartmentOfTheInterior>();
-		Game.AssertNotNull(agency);
-		this.homeSystem = agency.HomeSystemNode;
+		DepartmentOfTheInterior departmentOfTheInterior = this.minorEmpire.GetAgency<DepartmentOfTheInterior>();
+		Game.AssertNotNull(departmentOfTheInterior);
+		this.homeSystem = departmentOfTheInterior.HomeSystemNode;
 
 		Game.AssertNotNull(this.homeSystem);
 		// A new wrapper is created here rather than taken from the wrapper provider service.

@@ -80,8 +80,8 @@ public class OrderStartContextualDiplomaticExchange : Cyrotor.Unity.Game.Orders.
 		}
 		// firstEmpireIndex must be a valid index into Empires.
 		Empire empire = (service.Game as global::Game).Empires[firstEmpireIndex];
-		DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-		MajorDiplomaticRelation majorDiplomaticRelation = agency.GetDiplomaticRelation(secondEmpireIndex) as MajorDiplomaticRelation;
+		DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+		MajorDiplomaticRelation majorDiplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(secondEmpireIndex) as MajorDiplomaticRelation;
 		if (majorDiplomaticRelation == null)
 		{
 			return;

@@ -24,9 +24,9 @@ public class PanelFeaturePopulationBooster : GuiPanelFeature
       else
       {
         MajorEmpire playerEmpire = Gui.PlayerEmpire as MajorEmpire;
-        DepartmentOfTheInterior agency = playerEmpire.GetAgency<DepartmentOfTheInterior>();
-        Gui.AssertNotNull(agency);
-        Population populationByAffinity = agency.GetPopulationByAffinity(boostablePopulationProvider.AffinityName);
+        DepartmentOfTheInterior departmentOfTheInterior = playerEmpire.GetAgency<DepartmentOfTheInterior>();
+        Gui.AssertNotNull(departmentOfTheInterior);
+        Population populationByAffinity = departmentOfTheInterior.GetPopulationByAffinity(boostablePopulationProvider.AffinityName);
         // Hidden when the player has no population of this affinity, or when that population
         // cannot be boosted.
         if (populationByAffinity == null || !populationByAffinity.CanBeBoosted)

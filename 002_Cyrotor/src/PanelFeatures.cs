@@ -496,13 +496,13 @@ public class PanelFeatureSystemDefenseDetailed : GuiPanelFeature
         // The list is reused across binds, so it is emptied first to avoid piling up troop types.
         this.troopsTypes.Clear();
         // ColonizedStarSystem was checked for null above, so its empire can be reached here.
-        DepartmentOfDefense agency = this.defenseProvider.ColonizedStarSystem.Empire.GetAgency<DepartmentOfDefense>();
+        DepartmentOfDefense departmentOfDefense = this.defenseProvider.ColonizedStarSystem.Empire.GetAgency<DepartmentOfDefense>();
         // Walks the troop type values 0 to TroopTypeCount - 1 by casting the index, which relies
         // on those values being contiguous from zero.
         for (int i = 0; i < GroundBattle.TroopTypeCount; i++)
         {
             GroundBattleTroopType item = (GroundBattleTroopType)i;
-            if (agency.HasUnlockedTroopType(item, null))
+            if (departmentOfDefense.HasUnlockedTroopType(item, null))
             {
                 this.troopsTypes.Add(item);
             }

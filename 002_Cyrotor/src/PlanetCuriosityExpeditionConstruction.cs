@@ -76,10 +76,10 @@ public class PlanetCuriosityExpeditionConstruction : Construction
       return;
     Empire empire = this.ConstructionContext.Empire;
     Game.AssertNotNull((object) empire);
-    DepartmentOfIndustry agency = empire.GetAgency<DepartmentOfIndustry>();
-    Game.AssertNotNull((object) agency);
+    DepartmentOfIndustry departmentOfIndustry = empire.GetAgency<DepartmentOfIndustry>();
+    Game.AssertNotNull((object) departmentOfIndustry);
     // Cancellation goes through the owning empire's DepartmentOfIndustry, using the colonized star
     // system from the context.
-    agency.ClientCancelConstruction(this, this.PlanetCuriosityExpeditionContext.ColonizedStarSystem);
+    departmentOfIndustry.ClientCancelConstruction(this, this.PlanetCuriosityExpeditionContext.ColonizedStarSystem);
   }
 }

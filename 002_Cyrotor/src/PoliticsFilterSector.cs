@@ -115,14 +115,14 @@ public class PoliticsFilterSector : GuiBehaviour
                 format = string.Format(Population.PoliticsEffectsPropertiesFormat, this.GuiPolitics.Name, guiPolitics.Name);
                 if (population.HasProperty(format))
                 {
-                    float propertyValue = population.GetPropertyValue(format);
+                    float effectIntensity = population.GetPropertyValue(format);
                     if (!this.effectIntensities.ContainsKey(guiPolitics))
                     {
-                        this.effectIntensities.Add(guiPolitics, propertyValue);
+                        this.effectIntensities.Add(guiPolitics, effectIntensity);
                     }
                     else
                     {
-                        this.effectIntensities[guiPolitics] += propertyValue;
+                        this.effectIntensities[guiPolitics] += effectIntensity;
                     }
                 }
             }

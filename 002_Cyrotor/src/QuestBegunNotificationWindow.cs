@@ -123,9 +123,9 @@ public class QuestBegunNotificationWindow : QuestNotificationWindow
 
         NotificationQuestBegun = this.GuiNotification as NotificationQuestBegun;
         Gui.AssertNotNull(NotificationQuestBegun);
-        DepartmentOfInternalAffairs agency = NotificationQuestBegun.Empire.GetAgency<DepartmentOfInternalAffairs>();
-        Gui.AssertNotNull(agency);
-        QuestJournal = agency.QuestJournal;
+        DepartmentOfInternalAffairs departmentOfInternalAffairs = NotificationQuestBegun.Empire.GetAgency<DepartmentOfInternalAffairs>();
+        Gui.AssertNotNull(departmentOfInternalAffairs);
+        QuestJournal = departmentOfInternalAffairs.QuestJournal;
         Gui.AssertNotNull(QuestJournal);
 
         // Must be reset before SetupPanels, because RefreshObjectiveStatus reads it to pick the

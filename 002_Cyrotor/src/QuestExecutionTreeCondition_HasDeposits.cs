@@ -118,9 +118,9 @@ public class QuestExecutionTreeCondition_HasDeposits : QuestExecutionTreeConditi
           });
           return QuestExecutionState.Failure;
       }
-      DepartmentOfTheInterior agency = empire.GetAgency<DepartmentOfTheInterior>();
-      Game.AssertNotNull(agency);
-      IEnumerable<ColonizedStarSystem> colonizedStarSystems = agency.ColonizedStarSystems;
+      DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
+      Game.AssertNotNull(departmentOfTheInterior);
+      IEnumerable<ColonizedStarSystem> colonizedStarSystems = departmentOfTheInterior.ColonizedStarSystems;
       Game.AssertNotNull(colonizedStarSystems);
       int depositCount = 0;
       foreach (ColonizedStarSystem starSystem in colonizedStarSystems)

@@ -98,8 +98,8 @@ public class QuestExecutionTreeCondition_Pressure : QuestExecutionTreeCondition
             return QuestExecutionState.Failure;
         }
         // Pressure is read from this department, so an empire without one cannot be evaluated.
-        DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
-        if (agency == null)
+        DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
+        if (departmentOfForeignAffairs == null)
         {
             Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Empire (no DepartmentOfForeignAffairs) !", new object[]
 				{
@@ -170,7 +170,7 @@ public class QuestExecutionTreeCondition_Pressure : QuestExecutionTreeCondition
                             return otherEmpire == target;
                         }))
                     {
-                        float diplomaticPressureValueTowardEmpire = agency.GetDiplomaticPressureValueTowardEmpire(otherEmpire);
+                        float diplomaticPressureValueTowardEmpire = departmentOfForeignAffairs.GetDiplomaticPressureValueTowardEmpire(otherEmpire);
                         // The float pressure is compared with int bounds, and both bounds are
                         // inclusive. For example, with bounds 10 and 20, pressures of 9.5, 10, 20
                         // and 20.5 count 2.

@@ -157,9 +157,9 @@ public class QuestExecutionTreeDecorator_MinorFactionRelation : QuestExecutionTr
         for (int i = 0; i < minorEmpires.Length; i++)
         {
             Empire empire = minorEmpires[i];
-            DepartmentOfForeignAffairs agency = empire.GetAgency<DepartmentOfForeignAffairs>();
+            DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
             // The relation is read from the minor empire's side, directed toward the major empire.
-            MinorDiplomaticRelation relation = agency.GetDiplomaticRelation(majorEmpire) as MinorDiplomaticRelation;
+            MinorDiplomaticRelation relation = departmentOfForeignAffairs.GetDiplomaticRelation(majorEmpire) as MinorDiplomaticRelation;
             Game.AssertNotNull(relation);
             // Filters run in the order state, minimum, maximum. The first one that fails skips to
             // the next minor empire.

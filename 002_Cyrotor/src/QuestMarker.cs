@@ -228,9 +228,9 @@ public class QuestMarker : ISerializable, IGameEntityWithGalaxyPosition, IGalaxy
 	{
 		if (empire != null)
 		{
-			DepartmentOfInternalAffairs agency = empire.GetAgency<DepartmentOfInternalAffairs>();
-			View.AssertNotNull(agency);
-			Quest activeQuest = agency.QuestJournal.ActiveQuest;
+			DepartmentOfInternalAffairs departmentOfInternalAffairs = empire.GetAgency<DepartmentOfInternalAffairs>();
+			View.AssertNotNull(departmentOfInternalAffairs);
+			Quest activeQuest = departmentOfInternalAffairs.QuestJournal.ActiveQuest;
 			IQuestManagementService service = Cyrotor.Unity.Framework.Services.GetService<IQuestManagementService>();
 			if (service != null)
 			{

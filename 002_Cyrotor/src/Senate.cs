@@ -274,8 +274,8 @@ public partial class Senate : SimulationObjectWrapper, ISenatePasses, IRepresent
 	{
 		get
 		{
-			DepartmentOfDomesticAffairs agency = this.Empire.GetAgency<DepartmentOfDomesticAffairs>();
-			foreach (Council council in agency.Councils)
+			DepartmentOfDomesticAffairs departmentOfDomesticAffairs = this.Empire.GetAgency<DepartmentOfDomesticAffairs>();
+			foreach (Council council in departmentOfDomesticAffairs.Councils)
 			{
 				foreach (Representative representative in council.Representatives)
 				{

@@ -100,8 +100,8 @@ public class TargetSelectionModalWindow : GuiModalWindow
 
 	protected override void OnEndHide()
 	{
-		EmpireFleetCard[] componentsInChildren = CardRadioGroup.TogglesTable.GetComponentsInChildren<EmpireFleetCard>();
-		foreach (EmpireFleetCard empireFleetCard in componentsInChildren)
+		EmpireFleetCard[] fleetCards = CardRadioGroup.TogglesTable.GetComponentsInChildren<EmpireFleetCard>();
+		foreach (EmpireFleetCard empireFleetCard in fleetCards)
 		{
 			empireFleetCard.Unbind();
 		}

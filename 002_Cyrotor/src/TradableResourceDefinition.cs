@@ -179,9 +179,9 @@ public class TradableResourceDefinition : TradableDefinition
 		for (int k = 0; k < game.Empires.Length; k++)
 		{
 			Empire empire = game.Empires[k];
-			DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
+			DepartmentOfTheTreasury departmentOfTheTreasury = empire.GetAgency<DepartmentOfTheTreasury>();
 			float stockValue;
-			if (agency != null && agency.TryGetResourceStockValue(empire, resourceName, out stockValue, false) && stockValue > 0f)
+			if (departmentOfTheTreasury != null && departmentOfTheTreasury.TryGetResourceStockValue(empire, resourceName, out stockValue, false) && stockValue > 0f)
 			{
 				empiresWithResourceCount++;
 			}

@@ -15,8 +15,8 @@ public static class _DebugInteractions
 	public static void PrintInteractionCosts(Empire empire)
 	{
 		IDatabase<SenatorInteractionDefinition> database = Databases.GetDatabase<SenatorInteractionDefinition>(false);
-		DepartmentOfDomesticAffairs agency = empire.GetAgency<DepartmentOfDomesticAffairs>();
-		Senate senate = agency.Senate;
+		DepartmentOfDomesticAffairs departmentOfDomesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
+		Senate senate = departmentOfDomesticAffairs.Senate;
 		foreach (Senator senator in senate.Senators)
 		{
 			// A new context is made per senator with only "Senator" registered, so cost formulas

@@ -344,10 +344,10 @@ namespace Cyrotor.Game
             }
             else
             {
-                string registryValue;
-                if (Cyrotor.Unity.Framework.Application.Registry.TryGetValue(setting.RegistryPath, out registryValue))
+                string settingValue;
+                if (Cyrotor.Unity.Framework.Application.Registry.TryGetValue(setting.RegistryPath, out settingValue))
                 {
-                    str = registryValue;
+                    str = settingValue;
                 }
                 else if (setting.IsEditable)
                 {
