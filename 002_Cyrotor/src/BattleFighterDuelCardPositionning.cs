@@ -88,7 +88,7 @@ public class BattleFighterDuelCardPositionning : MonoBehaviour
 	private void DisplayCardOnTheTop()
 	{
 		Vector3 fromTargetPoint = this.CameraTransform.position - this.duelPosition;
-		Vector3 vector = Vector3.up;
+		Vector3 heightOffset = Vector3.up;
 
 		this.transform.rotation = Quaternion.LookRotation(fromTargetPoint);
 		float angle = Vector3.Angle(this.transform.rotation * Vector3.up, Vector3.up);
@@ -96,7 +96,7 @@ public class BattleFighterDuelCardPositionning : MonoBehaviour
 
 		// Sits one unit above the duel; unlike the side offset, this is not multiplied by
 		// ScaleFactor.
-		this.transform.position = this.duelPosition + vector;
+		this.transform.position = this.duelPosition + heightOffset;
 	}
 
 	private void DisplayCardOnTheSide()

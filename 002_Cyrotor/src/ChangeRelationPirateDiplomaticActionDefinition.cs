@@ -53,8 +53,8 @@ public partial class ChangeRelationPirateDiplomaticActionDefinition : PirateDipl
 	/// </summary>
 	public int GetDuration(Empire empire)
 	{
-		float propertyValue = empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
-		return (int)Math.Ceiling((double)(this.Duration * propertyValue));
+		float gameSpeedMultiplier = empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+		return (int)Math.Ceiling((double)(this.Duration * gameSpeedMultiplier));
 	}
 	/// <summary>
 	/// The initiator's type is not checked and the context is ignored. The action is bound to the

@@ -112,8 +112,8 @@ public class ContextualDiplomaticExchangeUpdateNotificationWindow : Notification
         }
         // The relation comes from the other empire's foreign affairs, looked at toward us. The
         // status and attitude shown are therefore his stance toward me.
-        DepartmentOfForeignAffairs agency = this.HisGuiEmpire.Empire.GetAgency<DepartmentOfForeignAffairs>();
-        this.DiplomaticRelation = agency.GetDiplomaticRelation(this.MyGuiEmpire.Empire);
+        DepartmentOfForeignAffairs hisForeignAffairs = this.HisGuiEmpire.Empire.GetAgency<DepartmentOfForeignAffairs>();
+        this.DiplomaticRelation = hisForeignAffairs.GetDiplomaticRelation(this.MyGuiEmpire.Empire);
         this.BindPortrait();
         this.NotificationDescription.TintColor = this.HisGuiEmpire.Color;
         // Each first show on this instance starts its typewriter 0.2 s later than the one before.

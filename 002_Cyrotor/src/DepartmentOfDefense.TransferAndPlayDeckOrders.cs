@@ -727,8 +727,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         // removed and the ship is destroyed outright.
         if (nodePosition == NodePosition.Invalid)
         {
-            DepartmentOfDomesticAffairs agency = base.Empire.GetAgency<DepartmentOfDomesticAffairs>();
-            agency.RemoveCouncilFrom<Mothership>(mothership);
+            DepartmentOfDomesticAffairs departmentOfDomesticAffairs = base.Empire.GetAgency<DepartmentOfDomesticAffairs>();
+            departmentOfDomesticAffairs.RemoveCouncilFrom<Mothership>(mothership);
             this.DestroyShip(mothership, true, false, true, -1, false);
             yield break;
         }

@@ -123,8 +123,8 @@ public class EmpireStatusSidePanel : SidePanel
 		// status in place of its current happiness status.
 		if (this.MajorEmpire.Faction.HasTrait(FactionTrait.ManualHomeSystem))
 		{
-			DepartmentOfTheInterior agency = this.MajorEmpire.GetAgency<DepartmentOfTheInterior>();
-			lacksHomeSystem = (agency != null && agency.HomeSystemNode == null);
+			DepartmentOfTheInterior majorEmpireInterior = this.MajorEmpire.GetAgency<DepartmentOfTheInterior>();
+			lacksHomeSystem = (majorEmpireInterior != null && majorEmpireInterior.HomeSystemNode == null);
 		}
 		if (lacksHomeSystem)
 		{

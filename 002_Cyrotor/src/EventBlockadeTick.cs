@@ -47,8 +47,8 @@ public class EventBlockadeTick : EmpireEvent, IWarPointsProvider
 					WarInstance warInstance = null;
 					if (warRepositoryService.TryGetWarInstanceOpposingEmpires(empire, opponentEmpire, out warInstance))
 					{
-						DepartmentOfTheInterior agency = opponentEmpire.GetAgency<DepartmentOfTheInterior>();
-						Game.AssertNotNull(agency);
+						DepartmentOfTheInterior opponentInterior = opponentEmpire.GetAgency<DepartmentOfTheInterior>();
+						Game.AssertNotNull(opponentInterior);
 						float warPoints = warPointsRewardDefinition.ComputeValue("OpponentTotalSystems");
 						// Values within float.Epsilon of zero count as no gain: nothing is
 						// transferred and the result is not set.

@@ -16,10 +16,10 @@ public class GalaxyEncounterShipSubEntity_Debug : GalaxyEncounterEntity_Debug
         rotation = this.Rotation;
         if (this.GalaxyEncounterShip != null)
         {
-            Vector3 vector = this.Position - this.GalaxyEncounterShip.Position;
+            Vector3 offsetFromShip = this.Position - this.GalaxyEncounterShip.Position;
             Quaternion quaternion = Quaternion.Inverse(this.GalaxyEncounterShip.Rotation) * this.Rotation;
             this.GalaxyEncounterShip.GetPositionAndRotationAtTime(time, out position, out rotation, ignoreAlteration, 0u);
-            position += vector;
+            position += offsetFromShip;
             rotation *= quaternion;
         }
     }

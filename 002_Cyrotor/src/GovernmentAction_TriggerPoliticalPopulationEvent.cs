@@ -25,7 +25,7 @@ public class GovernmentAction_TriggerPoliticalPopulationEvent : GovernmentAction
 		// The senate's empire fills all three roles of the raising context.
 		PopulationEventRaisingContext raisingContext = new PopulationEventRaisingContext(senate.Empire, senate.Empire, senate.Empire);
 		var modifiers = politicalEventDefinition.CreatePopulationEventModifiers(raisingContext);
-		DepartmentOfDomesticAffairs agency = senate.Empire.GetAgency<DepartmentOfDomesticAffairs>();
-		agency.StartPopulationEventModifiers(modifiers);
+		DepartmentOfDomesticAffairs departmentOfDomesticAffairs = senate.Empire.GetAgency<DepartmentOfDomesticAffairs>();
+		departmentOfDomesticAffairs.StartPopulationEventModifiers(modifiers);
 	}
 }

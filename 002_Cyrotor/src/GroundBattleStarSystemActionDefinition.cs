@@ -266,8 +266,8 @@ public class GroundBattleStarSystemActionDefinition : StarSystemActionDefinition
             return false;
         }
         Empire displayedEmpire = initiatorFleet.DisplayedEmpire;
-        DepartmentOfForeignAffairs agency = displayedEmpire.GetAgency<DepartmentOfForeignAffairs>();
-        if ((agency != null) && !agency.CanAttack(initiatorStarSystem, initiatorFleet, failureInfos))
+        DepartmentOfForeignAffairs displayedForeignAffairs = displayedEmpire.GetAgency<DepartmentOfForeignAffairs>();
+        if ((displayedForeignAffairs != null) && !displayedForeignAffairs.CanAttack(initiatorStarSystem, initiatorFleet, failureInfos))
         {
             FailureInfo.Add(-1, FailureFlags.NoAttackableSystem, failureInfos);
             return false;
