@@ -86,9 +86,9 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 	{
 		Position = new FleetPosition();
 		SetVisionActive(true, true);
-		IGameService service = Services.GetService<IGameService>();
+		IGameService gameService = Services.GetService<IGameService>();
 		// Visibility is sized to the number of empires in the current game.
-		Visibility = new EntityVisibility(((Game)service.Game).EmpiresCount);
+		Visibility = new EntityVisibility(((Game)gameService.Game).EmpiresCount);
 		EmpireStateAtCreation = StaticString.Empty;
 	}
 
@@ -365,8 +365,8 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 			privateUserName = (StaticString)value;
 			if (renamed)
 			{
-				IEventService service = Services.GetService<IEventService>();
-				service?.Notify(new EventLocalizedNameChanged(this));
+				IEventService eventService = Services.GetService<IEventService>();
+				eventService?.Notify(new EventLocalizedNameChanged(this));
 			}
 		}
 	}
@@ -635,11 +635,11 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 		{
 			return;
 		}
-		IMinigamesManagementService service = Services.GetService<IMinigamesManagementService>();
-		Diagnostics.AssertNotNull(service);
-		for (int i = 0; i < service.ActiveMinigames.Count; i++)
+		IMinigamesManagementService minigamesManagementService = Services.GetService<IMinigamesManagementService>();
+		Diagnostics.AssertNotNull(minigamesManagementService);
+		for (int i = 0; i < minigamesManagementService.ActiveMinigames.Count; i++)
 		{
-			Minigame minigame = service.ActiveMinigames[i];
+			Minigame minigame = minigamesManagementService.ActiveMinigames[i];
 			Diagnostics.AssertNotNull(minigame);
 			// Minigames that already have a team are left as they are. Only new ones get the
 			// empire's current team.
@@ -718,11 +718,11 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 		if (TeamByMinigameGUID.Count != serializableTeamByMinigameGUID.Count)
 		{
 			TeamByMinigameGUID.Clear();
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-			Diagnostics.AssertNotNull(service);
+			IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+			Diagnostics.AssertNotNull(gameEntityRepositoryService);
 			foreach (KeyValuePair<GameEntityGUID, StaticString> item in serializableTeamByMinigameGUID.ToList())
 			{
-				if (!service.TryGetValue<Minigame>(item.Key, out var value))
+				if (!gameEntityRepositoryService.TryGetValue<Minigame>(item.Key, out var value))
 				{
 					Diagnostics.LogError("Could not retrieve entity #{0}", item.Key);
 					serializableTeamByMinigameGUID.Remove(item.Key);
@@ -857,9 +857,9 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 		// event.
 		if (!(e.MajorEmpire == base.Empire) && e.Layer >= EntityVisibility.Layer.Firewall)
 		{
-			IEventService service = Services.GetService<IEventService>();
-			Diagnostics.AssertNotNull(service);
-			service.Notify(new EventEmpireSeen(e.MajorEmpire, DisplayedEmpire, this, this));
+			IEventService eventService = Services.GetService<IEventService>();
+			Diagnostics.AssertNotNull(eventService);
+			eventService.Notify(new EventEmpireSeen(e.MajorEmpire, DisplayedEmpire, this, this));
 		}
 	}
 
@@ -942,12 +942,12 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 
 	public void RefreshDestructionCharge()
 	{
-		IEndTurnService service = Services.GetService<IEndTurnService>();
-		if (service != null)
+		IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+		if (endTurnService != null)
 		{
 			foreach (Ship item in ShipsIncludingHero)
 			{
-				item.RefreshDestructionCharge(service.Turn);
+				item.RefreshDestructionCharge(endTurnService.Turn);
 			}
 		}
 		Refresh();
@@ -1268,10 +1268,10 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 			influenceServiceReference = Services.GetServiceWeakRef<IInfluenceService>();
 			if (serializeSystemWhichInfluencesGUID != GameEntityGUID.Zero)
 			{
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-				Diagnostics.AssertNotNull(service);
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+				Diagnostics.AssertNotNull(gameEntityRepositoryService);
 				// If the saved system no longer exists, SystemWhichInfluences stays null.
-				if (service.TryGetValue<ColonizedStarSystem>(serializeSystemWhichInfluencesGUID, out var value))
+				if (gameEntityRepositoryService.TryGetValue<ColonizedStarSystem>(serializeSystemWhichInfluencesGUID, out var value))
 				{
 					SystemWhichInfluences = value;
 				}
@@ -1339,8 +1339,8 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 	public void OnGoToStart(GalaxyPath path)
 	{
 		SetPath(path);
-		IEventService service = Services.GetService<IEventService>();
-		service?.Notify(new EventFleetMoveStarted(Empire, this, path));
+		IEventService eventService = Services.GetService<IEventService>();
+		eventService?.Notify(new EventFleetMoveStarted(Empire, this, path));
 	}
 
 	public void OnGoToEnd()
@@ -1394,10 +1394,10 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 		GameNode escapeNode = GetEscapeNode(estimatedEscapeNode);
 		if (escapeNode != null)
 		{
-			IPathfindingService service = Services.GetService<IPathfindingService>();
+			IPathfindingService pathfindingService = Services.GetService<IPathfindingService>();
 			PathfindingRequestSettings settings = new PathfindingRequestSettings(GetPathfindingFlags());
 			// The path starts at the encounter's orbit, not at the fleet's own position.
-			GalaxyPath path = service.FindPath(this, encounter.Orbit.NodePosition, escapeNode.NodePosition, settings);
+			GalaxyPath path = pathfindingService.FindPath(this, encounter.Orbit.NodePosition, escapeNode.NodePosition, settings);
 			EntityActionContext context = new EntityActionContext_GalaxyPath(path, true);
 			OrderEntityAction order = new OrderEntityAction(Empire.Index, GoToFleetActionDefinition.RetreatActionDefinitionReference, this, context);
 			Empire.PlayerControllers.Server.PostOrder(order);
@@ -1508,12 +1508,12 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 		if (!Destroyed)
 		{
 			RefreshInfluence();
-			IVisibilityService service = Services.GetService<IVisibilityService>();
+			IVisibilityService visibilityService = Services.GetService<IVisibilityService>();
 			SetVisionAndFogOfWarDirty();
 			// Vision and fog are marked dirty both before and after the forced refresh for this
 			// empire, so the fleet is still flagged for the next regular visibility pass after the
 			// forced one has run.
-			service.ForceRefresh(Empire.Bits);
+			visibilityService.ForceRefresh(Empire.Bits);
 			SetVisionAndFogOfWarDirty();
 		}
 		NotifyMoveToFinished();
@@ -1622,11 +1622,11 @@ public class Fleet : Garrison, ICostResolutionContext, IHeroAssignation, IMovabl
 			Ship ship = mostVisuallyImportantShip;
 			if (IsCamouflaged)
 			{
-				IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-				Diagnostics.AssertNotNull(service);
+				IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+				Diagnostics.AssertNotNull(playerControllerRepositoryService);
 				// The camouflaged design is shown to every viewer except the owning empire's
 				// active player, and also when there is no active player.
-				if (service.ActivePlayerController == null || service.ActivePlayerController.Empire != Empire)
+				if (playerControllerRepositoryService.ActivePlayerController == null || playerControllerRepositoryService.ActivePlayerController.Empire != Empire)
 				{
 					IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
 					Diagnostics.AssertNotNull(piratesManagementService);

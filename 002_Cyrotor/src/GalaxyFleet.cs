@@ -271,10 +271,10 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         GameNode node = this.Fleet.Position.GetOrbit();
         if (node != null)
         {
-            IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
-            View.AssertNotNull(service);
+            IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
+            View.AssertNotNull(galaxyEntityFactoryService);
             GameObject gameObject = null;
-            if (service.TryGetValue(node.GUID, out gameObject))
+            if (galaxyEntityFactoryService.TryGetValue(node.GUID, out gameObject))
             {
                 GalaxyNode component = gameObject.GetComponent<GalaxyNode>();
                 if (component != null)
@@ -321,14 +321,14 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
 
     public void UpdateVisual()
     {
-        IGalaxyEntityMappingService service = Services.GetService<IGalaxyEntityMappingService>();
-        Game.AssertNotNull(service);
+        IGalaxyEntityMappingService galaxyEntityMappingService = Services.GetService<IGalaxyEntityMappingService>();
+        Game.AssertNotNull(galaxyEntityMappingService);
 
         IGalaxyEntityMappingOverride mappingOverride = this.Fleet;
         InterpreterContext interpreterContext = null;
         mappingOverride.TryResolve(out interpreterContext);
 
-        GameObject prefab = service.GetPrefab(this.Fleet, "ClassGarrisonFleet.Body", interpreterContext);
+        GameObject prefab = galaxyEntityMappingService.GetPrefab(this.Fleet, "ClassGarrisonFleet.Body", interpreterContext);
 
         // An unchanged prefab returns early without reapplying colours. Callers that need the
         // colours refreshed set visualPrefab to null first.
@@ -348,7 +348,7 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         if (this.visualPrefab != null)
         {
             this.visualObject = UnityEngine.Object.Instantiate<GameObject>(this.visualPrefab);
-            this.visualObject.name = service.LastInstanciedObjectAssetName;
+            this.visualObject.name = galaxyEntityMappingService.LastInstanciedObjectAssetName;
             Transform transform = this.visualObject.transform;
             transform.parent = this.Transform;
             transform.localPosition = Vector3.zero;
@@ -539,9 +539,9 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
                         {
                             this.Transform.position = this.Fleet.Position.GalaxyPosition;
                         }
-                        IPositioningService service = Services.GetService<IPositioningService>();
-                        GalaxyPosition startPosition = service.Get3DPosition(movement.Start);
-                        GalaxyPosition goalPosition = service.Get3DPosition(movement.Goal);
+                        IPositioningService positioningService = Services.GetService<IPositioningService>();
+                        GalaxyPosition startPosition = positioningService.Get3DPosition(movement.Start);
+                        GalaxyPosition goalPosition = positioningService.Get3DPosition(movement.Goal);
                         Vector2 laneVector = goalPosition - startPosition;
                         // Atan2 gives radians, converted to degrees. Unity's yaw runs clockwise
                         // from forward, hence 90 minus the angle: a lane vector of (1, 0) gives 0°
@@ -560,12 +560,12 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
     {
         View.AssertNotNull(fleet);
         View.Assert(fleet == this.Fleet);
-        IPositioningService service = Services.GetService<IPositioningService>();
-        Game.AssertNotNull(service);
+        IPositioningService positioningService = Services.GetService<IPositioningService>();
+        Game.AssertNotNull(positioningService);
         FleetPosition position = fleet.Position;
-        Vector3 startNodePosition = service.Get3DPosition(start);
-        Vector3 laneStart = service.GetMovementStartPosition(start, goal);
-        Vector3 laneEnd = service.GetMovementStartPosition(goal, start);
+        Vector3 startNodePosition = positioningService.Get3DPosition(start);
+        Vector3 laneStart = positioningService.GetMovementStartPosition(start, goal);
+        Vector3 laneEnd = positioningService.GetMovementStartPosition(goal, start);
         Vector3 currentPosition = this.Transform.position;
         Vector3 currentPositionForPath = laneStart;
         Quaternion rotation = this.Transform.rotation;
@@ -684,9 +684,9 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
                 }
                 if (next != NodePosition.Invalid)
                 {
-                    IPathfindingService service = Services.GetService<IPathfindingService>();
-                    View.AssertNotNull(service);
-                    transitionCost = service.GetTransitionCost(fleet.GeneratePathfindingData(), fleet.NodePosition, next, fleet.Path.Settings).Cost;
+                    IPathfindingService pathfindingService = Services.GetService<IPathfindingService>();
+                    View.AssertNotNull(pathfindingService);
+                    transitionCost = pathfindingService.GetTransitionCost(fleet.GeneratePathfindingData(), fleet.NodePosition, next, fleet.Path.Settings).Cost;
                 }
             }
             // The fleet docks when it was intercepted, has no path, has arrived, has no movement
@@ -758,9 +758,9 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             Movement movement = fleet.Position.Movement;
             View.AssertNotNull(movement);
             View.Assert(movement.IsValid);
-            IPositioningService service = Services.GetService<IPositioningService>();
-            GalaxyPosition position = service.Get3DPosition(movement.Start);
-            GalaxyPosition goalPosition = service.Get3DPosition(movement.Goal);
+            IPositioningService positioningService = Services.GetService<IPositioningService>();
+            GalaxyPosition position = positioningService.Get3DPosition(movement.Start);
+            GalaxyPosition goalPosition = positioningService.Get3DPosition(movement.Goal);
             Vector2 laneVector = goalPosition - position;
             float laneAngle = Mathf.Atan2(laneVector.y, laneVector.x) * Mathf.Rad2Deg;
             this.Transform.eulerAngles = new Vector3(0f, 90f - laneAngle, 0f);
@@ -771,8 +771,8 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
 
     private void StartTransition(GalaxyFleet.TransitionType transitionType, double startTime, double endTime, Vector3 currentPosition, Vector3 startPosition, Quaternion startOrientation, Vector3 endPosition, Quaternion endOrientation, List<Vector3> additionalControlPoints = null, bool overrideOldTransition = false)
     {
-        IPositioningService service = Services.GetService<IPositioningService>();
-        Game.AssertNotNull(service);
+        IPositioningService positioningService = Services.GetService<IPositioningService>();
+        Game.AssertNotNull(positioningService);
         // Control points are ordered start, then the computed arc points, then end.
         List<SerializableVector3> list = new List<SerializableVector3>();
         list.Add(new SerializableVector3(startPosition));
@@ -850,10 +850,10 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         DockingSlotCursorTarget result = null;
         if (node != null)
         {
-            IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
-            View.AssertNotNull(service);
+            IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
+            View.AssertNotNull(galaxyEntityFactoryService);
             GameObject gameObject = null;
-            service.TryGetValue(node.GUID, out gameObject);
+            galaxyEntityFactoryService.TryGetValue(node.GUID, out gameObject);
             View.AssertNotNull(gameObject);
             GalaxyNode component = gameObject.GetComponent<GalaxyNode>();
             View.AssertNotNull(component);
@@ -942,9 +942,9 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             }
             if (emitter.Initialized)
             {
-                IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
+                IPlayerControllerRepositoryService playerControllerRepository = Services.GetService<IPlayerControllerRepositoryService>();
                 // The sound plays only for the active player's own fleets.
-                if (service != null && service.ActivePlayerController != null && service.ActivePlayerController.Empire == this.Fleet.Empire)
+                if (playerControllerRepository != null && playerControllerRepository.ActivePlayerController != null && playerControllerRepository.ActivePlayerController.Empire == this.Fleet.Empire)
                 {
                     emitter.PostEvent(this.fleetStartMovementAudioMaterial);
                 }
@@ -964,8 +964,8 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             }
             if (emitter.Initialized)
             {
-                IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-                if (service != null && service.ActivePlayerController != null && service.ActivePlayerController.Empire == this.Fleet.Empire)
+                IPlayerControllerRepositoryService playerControllerRepository = Services.GetService<IPlayerControllerRepositoryService>();
+                if (playerControllerRepository != null && playerControllerRepository.ActivePlayerController != null && playerControllerRepository.ActivePlayerController.Empire == this.Fleet.Empire)
                 {
                     emitter.PostEvent(this.teleportFleetDeparture);
                 }
@@ -1012,13 +1012,13 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         Fleet fleet = e.Fleet;
         View.AssertNotNull(fleet);
         View.Assert(fleet == this.Fleet);
-        IPositioningService service = Services.GetService<IPositioningService>();
-        Game.AssertNotNull(service);
+        IPositioningService positioningService = Services.GetService<IPositioningService>();
+        Game.AssertNotNull(positioningService);
         FleetPosition position = fleet.Position;
-        Vector3 departureLaneStart = service.GetMovementStartPosition(e.Start, e.Goal);
-        Vector3 arrivalLaneStart = service.GetMovementStartPosition(e.Goal, e.Start);
-        GalaxyPosition startPosition = service.Get3DPosition(e.Start);
-        GalaxyPosition goalPosition = service.Get3DPosition(e.Goal);
+        Vector3 departureLaneStart = positioningService.GetMovementStartPosition(e.Start, e.Goal);
+        Vector3 arrivalLaneStart = positioningService.GetMovementStartPosition(e.Goal, e.Start);
+        GalaxyPosition startPosition = positioningService.Get3DPosition(e.Start);
+        GalaxyPosition goalPosition = positioningService.Get3DPosition(e.Goal);
         Vector2 laneVector = goalPosition - startPosition;
         float laneAngle = Mathf.Atan2(laneVector.y, laneVector.x) * Mathf.Rad2Deg;
         // The ship is placed at the arrival end's lane start, facing along the jump.
@@ -1051,12 +1051,12 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         this.RefreshVisibility();
         if (this.IsMeshVisible)
         {
-            IPositioningService service = Services.GetService<IPositioningService>();
-            Game.AssertNotNull(service);
-            Vector3 startPosition = service.Get3DPosition(e.Start);
-            Vector3 goalPosition = service.Get3DPosition(e.Goal);
-            Vector3 departureLaneStart = service.GetMovementStartPosition(e.Start, e.Goal);
-            Vector3 arrivalLaneStart = service.GetMovementStartPosition(e.Goal, e.Start);
+            IPositioningService positioningService = Services.GetService<IPositioningService>();
+            Game.AssertNotNull(positioningService);
+            Vector3 startPosition = positioningService.Get3DPosition(e.Start);
+            Vector3 goalPosition = positioningService.Get3DPosition(e.Goal);
+            Vector3 departureLaneStart = positioningService.GetMovementStartPosition(e.Start, e.Goal);
+            Vector3 arrivalLaneStart = positioningService.GetMovementStartPosition(e.Goal, e.Start);
             Vector3 direction = (arrivalLaneStart - departureLaneStart).normalized;
             Vector3 reverseDirection = (departureLaneStart - arrivalLaneStart).normalized;
             // Portal opening effects play now; the use effects and departure sound wait for the
@@ -1074,14 +1074,14 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
         // A playing transition is left alone so it is not cut off mid-curve.
         if (!this.IsPlayingTransition)
         {
-            IPositioningService service = Services.GetService<IPositioningService>();
-            View.AssertNotNull(service);
+            IPositioningService positioningService = Services.GetService<IPositioningService>();
+            View.AssertNotNull(positioningService);
             GameNode node;
             // While moving, the dock used is the movement's start node; otherwise it is the orbit
             // node.
             if (this.Fleet.Position.Movement.IsValid)
             {
-                node = service.GetGameNode(this.Fleet.Position.Movement.Start);
+                node = positioningService.GetGameNode(this.Fleet.Position.Movement.Start);
             }
             else
             {
@@ -1229,9 +1229,9 @@ public class GalaxyFleet : GalaxyGarrison, IPathfindingRendererDataProvider
             if (!this.IsLabelVisible)
             {
                 this.IsLabelVisible = true;
-                IVisibleGalaxyFleetRepositoryService service = Services.GetService<IVisibleGalaxyFleetRepositoryService>();
-                View.AssertNotNull(service);
-                service.Register(this);
+                IVisibleGalaxyFleetRepositoryService visibleGalaxyFleetRepositoryService = Services.GetService<IVisibleGalaxyFleetRepositoryService>();
+                View.AssertNotNull(visibleGalaxyFleetRepositoryService);
+                visibleGalaxyFleetRepositoryService.Register(this);
                 this.NotifyVisibilityChanged();
             }
             this.IsMeshVisible = (this.Fleet.Visibility[majorEmpire] >= EntityVisibility.Layer.Visible);

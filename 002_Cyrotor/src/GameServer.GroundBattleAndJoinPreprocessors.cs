@@ -14,8 +14,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	/// </summary>
 	private bool ForceQuestCompletionPreprocessor(OrderForceQuestCompletion order)
 	{
-		IQuestRepositoryService service = Services.GetService<IQuestRepositoryService>();
-		if (service == null)
+		IQuestRepositoryService questRepositoryService = Services.GetService<IQuestRepositoryService>();
+		if (questRepositoryService == null)
 		{
 			global::Game.LogWarning("preprocessor failed because the quest repository service is not available.");
 			return false;
@@ -26,7 +26,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			global::Game.LogWarning("preprocessor failed because the quest management service is not available.");
 			return false;
 		}
-		QuestExecutable questExecutable = service.GetQuestExecutable(order.QuestInstanceID);
+		QuestExecutable questExecutable = questRepositoryService.GetQuestExecutable(order.QuestInstanceID);
 		if (questExecutable == null)
 		{
 			global::Game.LogWarning("preprocessor failed because the quest executable #{0} does not exist.", new object[]
@@ -129,16 +129,16 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		{
 			return false;
 		}
-		ISessionService service = Services.GetService<ISessionService>();
-		if (service != null && service.Session != null)
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		if (sessionService != null && sessionService.Session != null)
 		{
-			bool lobbyData = service.Session.GetLobbyData<bool>(LobbyData.GameSettings.BattleAutoStartTimer, false);
+			bool lobbyData = sessionService.Session.GetLobbyData<bool>(LobbyData.GameSettings.BattleAutoStartTimer, false);
 			if (lobbyData)
 			{
 				// The limit is an absolute game time. With Game.Time at 120 and a duration of 30,
 				// TimeLimit becomes 150. When the setting is off or there is no session, TimeLimit
 				// stays as sent and the order still passes.
-				order.TimeLimit = global::Game.Time + service.Session.GetLobbyData<float>(LobbyData.GameSettings.BattleAutoStartTimerDuration, 0f);
+				order.TimeLimit = global::Game.Time + sessionService.Session.GetLobbyData<float>(LobbyData.GameSettings.BattleAutoStartTimerDuration, 0f);
 			}
 		}
 		return true;
@@ -146,8 +146,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
 	private bool HealFleetsPreprocessor(OrderHealFleets order)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (service == null)
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Gameplay, "The game entity repository cannot be found");
 			return false;
@@ -167,7 +167,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				return false;
 			}
 			IGameEntity gameEntity;
-			if (!service.TryGetValue(gameEntityGUID, out gameEntity))
+			if (!gameEntityRepositoryService.TryGetValue(gameEntityGUID, out gameEntity))
 			{
 				Diagnostics.LogError(Diagnostics.Flags.Gameplay, "The fleet could not be found in the repository");
 				return false;
@@ -250,9 +250,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		IAllianceRepositoryService service = Services.GetService<IAllianceRepositoryService>();
+		IAllianceRepositoryService allianceRepositoryService = Services.GetService<IAllianceRepositoryService>();
 		Alliance alliance = null;
-		if (!service.TryGetAlliance(order.GUID, out alliance))
+		if (!allianceRepositoryService.TryGetAlliance(order.GUID, out alliance))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve Alliance #{2}", new object[]
 			{
@@ -308,9 +308,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		int[] array = new int[alliance.EmpireCount + 1];
 		int slotIndex = 0;
 		array[slotIndex++] = order.EmpireIndex;
-		foreach (AllianceEmpire current in alliance)
+		foreach (AllianceEmpire allianceEmpire in alliance)
 		{
-			array[slotIndex++] = current.Empire.Index;
+			array[slotIndex++] = allianceEmpire.Empire.Index;
 		}
 		// Merge orders are collected first and posted only once generation succeeds, so a failed
 		// merge posts none of them.
@@ -337,8 +337,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
 	private bool JoinEncounterPreprocessor(OrderJoinEncounter order)
 	{
-		IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
-		if (service == null)
+		IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+		if (encounterRepositoryService == null)
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Gameplay, "The game entity repository cannot be found");
 			return false;
@@ -349,7 +349,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		Encounter encounter = null;
-		if (!service.TryGetValue(order.EncounterGUID, out encounter))
+		if (!encounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter))
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Gameplay, "The encounter with GUID {0} is not registered", new object[]
 			{
@@ -403,9 +403,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		IDiplomaticWarRepositoryService service = Services.GetService<IDiplomaticWarRepositoryService>();
+		IDiplomaticWarRepositoryService diplomaticWarRepositoryService = Services.GetService<IDiplomaticWarRepositoryService>();
 		WarInstance warInstance = null;
-		if (!service.TryGetWarInstance(order.WarInstanceGUID, out warInstance))
+		if (!diplomaticWarRepositoryService.TryGetWarInstance(order.WarInstanceGUID, out warInstance))
 		{
 			global::Game.LogError("Order preprocessor failed because the war instance #{0} could not be found in the repository.", new object[]
 			{
@@ -459,7 +459,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			LogWarning("Order preprocessor failed because no empire index have been passed through the order.", new object[0]);
 			return false;
 		}
-		IAllianceRepositoryService service = Services.GetService<IAllianceRepositoryService>();
+		IAllianceRepositoryService allianceRepositoryService = Services.GetService<IAllianceRepositoryService>();
 		// A new relation state name is required only when the order asks for relation state
 		// changes.
 		if (order.HandleRelationStateChanges && StaticString.IsNullOrEmpty(order.NewRelationStateName))
@@ -484,7 +484,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			}
 			if (i == 0)
 			{
-				alliance = service.FindAllianceOf(empire);
+				alliance = allianceRepositoryService.FindAllianceOf(empire);
 				if (alliance == null)
 				{
 					LogWarning("Order preprocessor failed because the empire is not in an alliance.", new object[0]);
@@ -493,7 +493,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			}
 			else
 			{
-				Alliance empireAlliance = service.FindAllianceOf(empire);
+				Alliance empireAlliance = allianceRepositoryService.FindAllianceOf(empire);
 				if (empireAlliance == null)
 				{
 					LogWarning("Order preprocessor failed because the empire is not in an alliance.", new object[0]);

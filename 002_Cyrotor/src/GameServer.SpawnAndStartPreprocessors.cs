@@ -22,10 +22,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	// that it is the current owner and can pay for the change.
 	private bool SetMarketplaceTaxRatePreprocessor(OrderSetMarketplaceTaxRate order)
 	{
-		ITradingManagementService service = Services.GetService<ITradingManagementService>();
-		global::Game.AssertNotNull(service);
-		float minimumOwnerTaxRate = service.MinimumOwnerTaxRate;
-		float maximumOwnerTaxRate = service.MaximumOwnerTaxRate;
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		global::Game.AssertNotNull(tradingManagementService);
+		float minimumOwnerTaxRate = tradingManagementService.MinimumOwnerTaxRate;
+		float maximumOwnerTaxRate = tradingManagementService.MaximumOwnerTaxRate;
 		// Both bounds are inclusive, so a rate exactly at the minimum or maximum is accepted, even
 		// though the log text shows strict signs.
 		if (order.TaxRate < minimumOwnerTaxRate || order.TaxRate > maximumOwnerTaxRate)
@@ -35,7 +35,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		// This is an exact float comparison. A rate that differs from the current one by any
 		// amount counts as a change.
-		if (order.TaxRate == service.OwnerTaxRate)
+		if (order.TaxRate == tradingManagementService.OwnerTaxRate)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: TaxRate is already equal to {2}", GetType(), order.GetType(), order.TaxRate);
 			return false;
@@ -44,14 +44,14 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// here.
 		if (order.EmpireIndex != -1)
 		{
-			Empire owner = service.Owner;
+			Empire owner = tradingManagementService.Owner;
 			if (owner == null || owner.Index != order.EmpireIndex)
 			{
 				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: EmpireIndex is invalid.", GetType(), order.GetType());
 				return false;
 			}
 			// The cost is worked out on the server and overwrites any cost the order carried in.
-			order.Cost = service.GetTaxRateChangeCost(order.TaxRate, owner);
+			order.Cost = tradingManagementService.GetTaxRateChangeCost(order.TaxRate, owner);
 			// The cost goes in negated because the transfer is a withdrawal. It is passed by ref
 			// through a local copy, so whatever the check does to it leaves order.Cost unchanged.
 			float costPaid = -order.Cost;
@@ -113,9 +113,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	private bool SpawnPirateFleetForAttackPreprocessor(OrderSpawnPirateFleetForAttack order)
 	{
 		global::Game.AssertNotNull(order);
-		IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
-		global::Game.AssertNotNull(service);
-		AttackSystemPirateDiplomaticAction activePirateMark = service.GetActivePirateMark(order.EmpireIndex);
+		IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+		global::Game.AssertNotNull(piratesManagementService);
+		AttackSystemPirateDiplomaticAction activePirateMark = piratesManagementService.GetActivePirateMark(order.EmpireIndex);
 		// The mark must still be active and carry the same action id. An order aimed at a mark
 		// that has since been cleared or replaced is rejected.
 		if (activePirateMark == null || activePirateMark.Id != order.ActionId)
@@ -125,7 +125,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		// The spawn is estimated from the current reinforcement stock. Nothing is written to the
 		// order unless this succeeds, so a failure leaves it untouched.
-		if (!service.TryGetEstimatedSpawn(service.PirateReinforcementsStock, out var spawnCounts, out var descriptorNames, out var shipCount))
+		if (!piratesManagementService.TryGetEstimatedSpawn(piratesManagementService.PirateReinforcementsStock, out var spawnCounts, out var descriptorNames, out var shipCount))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Failed to generate spawn data", GetType(), order.GetType());
 			return false;
@@ -146,10 +146,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	private bool SpawnPirateFleetsPreprocessor(OrderSpawnPirateFleets order)
 	{
 		global::Game.AssertNotNull(order);
-		IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
-		global::Game.AssertNotNull(service);
+		IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+		global::Game.AssertNotNull(piratesManagementService);
 		// Every out value is copied onto the order only when generation succeeds.
-		if (!service.ServerGenerateFleetSpawnData(out var shipAmountsByGUID, out var lairGUIDs, out var fleetGUIDs, out var missionGUIDs, out var shipGUIDs, out var descriptorNames, out var missionName, out var nextFleetSpawnPowerLevelName, out var nextFleetSpawnIndex))
+		if (!piratesManagementService.ServerGenerateFleetSpawnData(out var shipAmountsByGUID, out var lairGUIDs, out var fleetGUIDs, out var missionGUIDs, out var shipGUIDs, out var descriptorNames, out var missionName, out var nextFleetSpawnPowerLevelName, out var nextFleetSpawnIndex))
 		{
 			Diagnostics.LogWarning("The Pirate service failed to generate fleet spawn data.");
 			return false;
@@ -176,10 +176,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: NodePosition is invalid", GetType(), order.GetType());
 			return false;
 		}
-		IPositioningService service = Services.GetService<IPositioningService>();
-		global::Game.AssertNotNull(service);
+		IPositioningService positioningService = Services.GetService<IPositioningService>();
+		global::Game.AssertNotNull(positioningService);
 		// The position must resolve to a star system node. Any other node type is rejected.
-		if (!(service.GetGameNode(order.NodePosition) is StarSystemNode))
+		if (!(positioningService.GetGameNode(order.NodePosition) is StarSystemNode))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Failed to retrieve StarSystemNode #{2}", GetType(), order.GetType(), order.NodePosition);
 			return false;
@@ -211,9 +211,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			Diagnostics.LogError("The serverGroundBattle GUID is not valid");
 			return false;
 		}
-		IServerGroundBattleRepositoryService service = Services.GetService<IServerGroundBattleRepositoryService>();
-		global::Game.AssertNotNull(service);
-		if (!service.TryGetValue(order.ServerGroundBattleGUID, out var item))
+		IServerGroundBattleRepositoryService serverGroundBattleRepositoryService = Services.GetService<IServerGroundBattleRepositoryService>();
+		global::Game.AssertNotNull(serverGroundBattleRepositoryService);
+		if (!serverGroundBattleRepositoryService.TryGetValue(order.ServerGroundBattleGUID, out var item))
 		{
 			Diagnostics.LogError("The server serverGroundBattle with GUID {0} is not registered", order.ServerGroundBattleGUID);
 			return false;
@@ -228,8 +228,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	// existing activity before giving the exchange a new GUID.
 	private bool StartContextualDiplomaticExchangePreprocessor(OrderStartContextualDiplomaticExchange order)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		global::Game.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		global::Game.AssertNotNull(gameEntityRepositoryService);
 		// The self-interaction test comes before the range tests. Two equal indices are rejected
 		// as self-interaction even when both are out of range.
 		if (order.FirstEmpireIndex == order.SecondEmpireIndex)
@@ -274,7 +274,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		IGameEntity entity = null;
 		// The context is optional. An invalid ContextGUID leaves entity null and passes it to
 		// CheckContext as null. A valid GUID with no matching entity rejects the order.
-		if (order.ContextGUID.IsValid && !service.TryGetValue(order.ContextGUID, out entity))
+		if (order.ContextGUID.IsValid && !gameEntityRepositoryService.TryGetValue(order.ContextGUID, out entity))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", GetType(), order.GetType(), order.ContextGUID);
 			return false;
@@ -300,7 +300,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		// The GUID is drawn last, only after every check has passed, so no identifier is used up
 		// for a rejected order.
-		order.GUID = service.GenerateGUID();
+		order.GUID = gameEntityRepositoryService.GenerateGUID();
 		return true;
 	}
 
@@ -318,9 +318,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// The seed is the turn plus the galaxy seed, so the roll repeats for a given turn. Two
 		// events of the same definition started in one turn get the same duration.
 		Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random(Game.Turn + (int)Game.Galaxy.Seed);
-		ITradingManagementService service = Services.GetService<ITradingManagementService>();
-		global::Game.AssertNotNull(service);
-		float gameSpeedMultiplier = service.SimulationObject.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		global::Game.AssertNotNull(tradingManagementService);
+		float gameSpeedMultiplier = tradingManagementService.SimulationObject.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier);
 		int duration = value.MinimumDuration + random.Next(value.MaximumDuration - value.MinimumDuration);
 		// Example: MinimumDuration 4, MaximumDuration 10 and a roll of 3 give 7 turns. A game
 		// speed multiplier of 1.5 turns that into 10.5, and Ceiling makes it 11. Rounding up means
