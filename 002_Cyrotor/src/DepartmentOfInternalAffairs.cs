@@ -66,8 +66,8 @@ public class DepartmentOfInternalAffairs : Agency
     /// </summary>
     public void CancelInvalidTutorials()
     {
-        IQuestManagementService service = Cyrotor.Unity.Framework.Services.GetService<IQuestManagementService>();
-        Diagnostics.Assert(service != null);
+        IQuestManagementService questManagementService = Cyrotor.Unity.Framework.Services.GetService<IQuestManagementService>();
+        Diagnostics.Assert(questManagementService != null);
         // The property value is truncated to an int before it is compared.
         int currentLevel = (int)base.Empire.GetPropertyValue(SimulationProperties.Empire.TutorialLevel);
         ReadOnlyCollection<Quest> inProgressQuests = this.QuestJournal[QuestState.InProgress];
@@ -90,7 +90,7 @@ public class DepartmentOfInternalAffairs : Agency
             // example, level 1 with a minimum of 2 cancels it, while level 2 keeps it.
             if (currentLevel < (int)tutorialDefinition.MinimumTutorialLevel)
             {
-                service.TryCancelQuest(this.empire, tutorialDefinition.Name);
+                questManagementService.TryCancelQuest(this.empire, tutorialDefinition.Name);
             }
         }
     }
@@ -168,10 +168,10 @@ public class DepartmentOfInternalAffairs : Agency
             Diagnostics.LogWarning("The quest entity guid should be valid.");
             return false;
         }
-        IQuestRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IQuestRepositoryService>();
-        Diagnostics.Assert(service != null);
+        IQuestRepositoryService questRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IQuestRepositoryService>();
+        Diagnostics.Assert(questRepositoryService != null);
         Quest quest;
-        if (!service.TryGetValue(order.QuestGUID, out quest))
+        if (!questRepositoryService.TryGetValue(order.QuestGUID, out quest))
         {
             Diagnostics.LogWarning("The quest entity is not in the quest repository.");
             return false;
@@ -221,7 +221,7 @@ public class DepartmentOfInternalAffairs : Agency
             });
             return false;
         }
-        QuestExecutable questExecutable = service.GetQuestExecutable(quest.QuestInstanceID);
+        QuestExecutable questExecutable = questRepositoryService.GetQuestExecutable(quest.QuestInstanceID);
         if (questExecutable == null)
         {
             Diagnostics.LogWarning("The guid is not a QuestExecutable entity guid!");
@@ -274,10 +274,10 @@ public class DepartmentOfInternalAffairs : Agency
             Diagnostics.LogError("The quest entity guid should be valid.");
             yield break;
         }
-        IQuestRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IQuestRepositoryService>();
-        Diagnostics.Assert(service != null);
+        IQuestRepositoryService questRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IQuestRepositoryService>();
+        Diagnostics.Assert(questRepositoryService != null);
         Quest quest;
-        if (!service.TryGetValue(order.QuestGUID, out quest))
+        if (!questRepositoryService.TryGetValue(order.QuestGUID, out quest))
         {
             Diagnostics.LogError("The quest entity is not in the quest repository.");
             yield break;
@@ -361,10 +361,10 @@ public class DepartmentOfInternalAffairs : Agency
             Diagnostics.LogWarning("The quest entity guid should be valid.");
             return false;
         }
-        IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-        Diagnostics.Assert(service != null);
+        IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+        Diagnostics.Assert(gameEntityRepositoryService != null);
         IGameEntity gameEntity;
-        if (!service.TryGetValue(order.QuestGUID, out gameEntity))
+        if (!gameEntityRepositoryService.TryGetValue(order.QuestGUID, out gameEntity))
         {
             Diagnostics.LogWarning("The quest entity is not in the game entity repository.");
             return false;
@@ -415,10 +415,10 @@ public class DepartmentOfInternalAffairs : Agency
             Diagnostics.LogError("The quest entity guid should be valid.");
             yield break;
         }
-        IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-        Diagnostics.Assert(service != null);
+        IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+        Diagnostics.Assert(gameEntityRepositoryService != null);
         IGameEntity gameEntity;
-        if (!service.TryGetValue(order.QuestGUID, out gameEntity))
+        if (!gameEntityRepositoryService.TryGetValue(order.QuestGUID, out gameEntity))
         {
             Diagnostics.LogError("The quest entity is not in the game entity repository.");
             yield break;

@@ -109,15 +109,15 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (service == null)
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
 		{
 			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "The game entity repository cannot be found");
 			return false;
 		}
 		// This GUID identifies the replayed encounter, and an invalid value means generation
 		// failed.
-		GameEntityGUID gameEntityGUID = service.GenerateGUID();
+		GameEntityGUID gameEntityGUID = gameEntityRepositoryService.GenerateGUID();
 		if (!gameEntityGUID.IsValid)
 		{
 			global::Cyrotor.Diagnostics.LogError(global::Cyrotor.Diagnostics.Flags.BehaviourTrees, "Encounter GUID is invalid");
@@ -152,10 +152,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		{
 			return false;
 		}
-		IServerGroundBattleRepositoryService service = Services.GetService<IServerGroundBattleRepositoryService>();
-		global::Game.AssertNotNull(service);
+		IServerGroundBattleRepositoryService serverGroundBattleRepositoryService = Services.GetService<IServerGroundBattleRepositoryService>();
+		global::Game.AssertNotNull(serverGroundBattleRepositoryService);
 		ServerGroundBattle serverGroundBattle;
-		if (!service.TryGetValue(order.GroundBattleGUID, out serverGroundBattle) || serverGroundBattle == null)
+		if (!serverGroundBattleRepositoryService.TryGetValue(order.GroundBattleGUID, out serverGroundBattle) || serverGroundBattle == null)
 		{
 			return false;
 		}
@@ -230,8 +230,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		{
 			encounterEmpireRewardHolder.ServerApplyRewards(encounter);
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Encounter.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Encounter.AssertNotNull(gameEntityRepositoryService);
 		for (int i = 0; i < encounter.Groups.Length; i++)
 		{
 			EncounterGroup encounterGroup = encounter.Groups[i];
@@ -247,7 +247,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 					{
 						// The fleet GUID is generated here and stored on the order, so applying
 						// the order uses this identifier.
-						order.RegisterFleetToCreateForGroup(enemyGroup.Index, service.GenerateGUID());
+						order.RegisterFleetToCreateForGroup(enemyGroup.Index, gameEntityRepositoryService.GenerateGUID());
 					}
 					else
 					{
@@ -299,9 +299,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	private bool RespondToContextualDiplomaticExchangePreprocessor(OrderRespondToContextualDiplomaticExchange order)
 	{
 		global::Game.AssertNotNull(order);
-		IContextualDiplomacyService service = Services.GetService<IContextualDiplomacyService>();
-		global::Game.AssertNotNull(service);
-		ContextualDiplomaticExchange exchangeByGUID = service.GetExchangeByGUID(order.GUID);
+		IContextualDiplomacyService contextualDiplomacyService = Services.GetService<IContextualDiplomacyService>();
+		global::Game.AssertNotNull(contextualDiplomacyService);
+		ContextualDiplomaticExchange exchangeByGUID = contextualDiplomacyService.GetExchangeByGUID(order.GUID);
 		if (exchangeByGUID == null)
 		{
 			global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve ContextualDiplomaticExchange {2}", new object[]
@@ -402,10 +402,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	private bool RetrofitPirateFleetPreprocessor(OrderRetrofitPirateFleet order)
 	{
 		global::Game.AssertNotNull(order);
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		global::Game.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		global::Game.AssertNotNull(gameEntityRepositoryService);
 		Fleet fleet;
-		if (!service.TryGetValue<Fleet>(order.FleetGUID, out fleet))
+		if (!gameEntityRepositoryService.TryGetValue<Fleet>(order.FleetGUID, out fleet))
 		{
 			global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[]
 			{
@@ -437,7 +437,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		global::Game.AssertNotNull(piratesManagementService.SelectedPowerLevelDefinition);
 		global::Game.AssertNotNull(piratesManagementService.SelectedPowerLevelDefinition.FleetMissionDefinition);
 		order.MissionName = piratesManagementService.SelectedPowerLevelDefinition.FleetMissionDefinition.Name;
-		order.MissionGUID = service.GenerateGUID();
+		order.MissionGUID = gameEntityRepositoryService.GenerateGUID();
 		if (!order.MissionGUID.IsValid)
 		{
 			global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: GUID generation failed", new object[]
@@ -462,7 +462,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			{
 				// A failed generation aborts the whole order, even if some GUIDs were already
 				// assigned.
-				order.ShipGUIDs[i] = service.GenerateGUID();
+				order.ShipGUIDs[i] = gameEntityRepositoryService.GenerateGUID();
 				if (!order.ShipGUIDs[i].IsValid)
 				{
 					global::Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: GUID generation failed", new object[]

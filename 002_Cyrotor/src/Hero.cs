@@ -289,9 +289,9 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 				}
 				if (wasHealthy)
 				{
-					IEventService service = Services.GetService<IEventService>();
-					Game.AssertNotNull(service);
-					service.Notify(new EventHeroInjured(Empire, this));
+					IEventService eventService = Services.GetService<IEventService>();
+					Game.AssertNotNull(eventService);
+					eventService.Notify(new EventHeroInjured(Empire, this));
 				}
 			}
 			else
@@ -299,9 +299,9 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 				RemoveDescriptor(HeroInjuredDescriptor);
 				if (!wasHealthy)
 				{
-					IEventService service = Services.GetService<IEventService>();
-					Game.AssertNotNull(service);
-					service.Notify(new EventHeroRecovered(Empire, this));
+					IEventService eventService = Services.GetService<IEventService>();
+					Game.AssertNotNull(eventService);
+					eventService.Notify(new EventHeroRecovered(Empire, this));
 				}
 			}
 			Refresh();
@@ -620,8 +620,8 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 				Refresh();
 				if (!silent)
 				{
-					IEventService service = Services.GetService<IEventService>();
-					service.Notify(new EventHeroLevelup(Empire, this));
+					IEventService eventService = Services.GetService<IEventService>();
+					eventService.Notify(new EventHeroLevelup(Empire, this));
 				}
 				OnLevelup(previousLevel, newLevel);
 			}
@@ -895,11 +895,11 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 	private void LoadShip()
 	{
 		Game.Assert(HeroShip != null);
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Game.Assert(service != null);
-		if (!service.Contains(HeroShip.GUID))
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.Assert(gameEntityRepositoryService != null);
+		if (!gameEntityRepositoryService.Contains(HeroShip.GUID))
 		{
-			service.Register(HeroShip);
+			gameEntityRepositoryService.Register(HeroShip);
 		}
 		HeroShip.Load(this);
 		HeroShip.ShipDesign.BindHero(this);
@@ -908,9 +908,9 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 	private void UnloadShip()
 	{
 		Game.Assert(HeroShip != null);
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Game.Assert(service != null);
-		service.Unregister(HeroShip);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.Assert(gameEntityRepositoryService != null);
+		gameEntityRepositoryService.Unregister(HeroShip);
 		HeroShip.Unload();
 		// After unloading, the ship stays attached to the hero as a child.
 		AddChild(HeroShip);
@@ -1426,10 +1426,10 @@ public class Hero : SimulationObjectWrapper, IComparable, IComparable<Hero>, IPa
 			userName = value;
 			if (renamed)
 			{
-				Cyrotor.Unity.Event.IEventService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Event.IEventService>();
-				if (service != null)
+				Cyrotor.Unity.Event.IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Event.IEventService>();
+				if (eventService != null)
 				{
-					service.Notify(new EventLocalizedNameChanged(this));
+					eventService.Notify(new EventLocalizedNameChanged(this));
 				}
 				if (this.OnRenamed != null)
 				{

@@ -222,9 +222,9 @@ public partial class ShipsManagementPanel : GuiPanel
 		base.OnEndHide();
 		if (!string.IsNullOrEmpty(repairTutorialKey))
 		{
-			ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-			Gui.AssertNotNull(service);
-			service.RemoveKey(repairTutorialKey);
+			ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+			Gui.AssertNotNull(tutorialManagementService);
+			tutorialManagementService.RemoveKey(repairTutorialKey);
 			repairTutorialKey = null;
 		}
 		if (!string.IsNullOrEmpty(retrofitTutorialKey))
@@ -342,10 +342,10 @@ public partial class ShipsManagementPanel : GuiPanel
 		RefreshRetrofitButton(RetrofitButton, GetSelectedShips(true));
 		if (((AgeControl)RepairButton).Enable && string.IsNullOrEmpty(repairTutorialKey))
 		{
-			ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-			Gui.AssertNotNull(service);
+			ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+			Gui.AssertNotNull(tutorialManagementService);
 			repairTutorialKey = $"{GetType()}_RepairButton";
-			service.AddKey(repairTutorialKey);
+			tutorialManagementService.AddKey(repairTutorialKey);
 		}
 		if (((AgeControl)RetrofitButton).Enable && string.IsNullOrEmpty(retrofitTutorialKey))
 		{
@@ -375,9 +375,9 @@ public partial class ShipsManagementPanel : GuiPanel
 	{
         SellButton.AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetSellDescription");
         ScrapButton.AgeTransform.AgeTooltip.Content = Gui.Localize("%FleetScrapDescription");
-		ITradingManagementService service = Services.GetService<ITradingManagementService>();
-		Gui.AssertNotNull(service);
-		if (service.CanSellShips(Gui.PlayerEmpire, null))
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		Gui.AssertNotNull(tradingManagementService);
+		if (tradingManagementService.CanSellShips(Gui.PlayerEmpire, null))
 		{
 			ScrapButton.Visible = false;
 			SellButton.Visible = true;
@@ -594,10 +594,10 @@ public partial class ShipsManagementPanel : GuiPanel
 		{
 			if (string.IsNullOrEmpty(createTutorialKey))
 			{
-				ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-				Gui.AssertNotNull(service);
+				ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+				Gui.AssertNotNull(tutorialManagementService);
 				createTutorialKey = $"{GetType()}_CreateFleetButton";
-				service.AddKey(createTutorialKey);
+				tutorialManagementService.AddKey(createTutorialKey);
 			}
 		}
 		else if (!string.IsNullOrEmpty(createTutorialKey))
@@ -653,14 +653,14 @@ public partial class ShipsManagementPanel : GuiPanel
 	/// </summary>
 	private void RefreshSellButton()
 	{
-		ITradingManagementService service = Services.GetService<ITradingManagementService>();
-		Gui.AssertNotNull(service);
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		Gui.AssertNotNull(tradingManagementService);
 		List<Ship> selectedShips = GetSelectedShips();
 		float selloutPrice = 0f;
 		for (int i = 0; i < selectedShips.Count; i++)
 		{
-			float tradableShipValue = service.GetTradableShipValue(selectedShips[i]);
-			selloutPrice += service.GetTradablePrice(TradableTransactionType.Sellout, DepartmentOfTheTreasury.Resources.EmpireMoney, Gui.PlayerEmpire, tradableShipValue);
+			float tradableShipValue = tradingManagementService.GetTradableShipValue(selectedShips[i]);
+			selloutPrice += tradingManagementService.GetTradablePrice(TradableTransactionType.Sellout, DepartmentOfTheTreasury.Resources.EmpireMoney, Gui.PlayerEmpire, tradableShipValue);
 		}
 		for (int j = 0; j < selectedShips.Count; j++)
 		{
