@@ -226,7 +226,7 @@ public class DepartmentOfScience : Agency, ISerializable
 			for (int i = 0; i < this.ResearchQueue.Length; i++)
 			{
 				Construction construction = this.ResearchQueue.PeekAt(i);
-				string resourceStocks = construction.CurrentStocks.Aggregate(string.Empty, (string current, ResourceStock resourceStock) => current + string.Format("{0} {1}, ", resourceStock.Stock.ToString("R"), resourceStock.ResourceName));
+				string resourceStocks = construction.CurrentStocks.Aggregate(string.Empty, (string accumulated, ResourceStock resourceStock) => accumulated + string.Format("{0} {1}, ", resourceStock.Stock.ToString("R"), resourceStock.ResourceName));
 				if (resourceStocks.Length > 0)
 				{
 					resourceStocks = resourceStocks.Substring(0, resourceStocks.Length - 2);
@@ -290,14 +290,14 @@ public class DepartmentOfScience : Agency, ISerializable
 		serializer.SerializeElement<Construction>("ResearchesInProgress", this.researchesInProgress, "Research");
 		if (serializer.Mode == Serializer.SerializationMode.Load)
 		{
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+			IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 			for (int j = 0; j < this.researchesInProgress.Count; j++)
 			{
 				Construction inProgressConstruction = this.researchesInProgress[j];
 				inProgressConstruction.SetContext(this.empire.SimulationObject, this.empire);
-				if (!service.Contains(inProgressConstruction.GUID))
+				if (!gameEntityRepositoryService.Contains(inProgressConstruction.GUID))
 				{
-					service.Register(inProgressConstruction);
+					gameEntityRepositoryService.Register(inProgressConstruction);
 				}
 			}
 		}
@@ -1736,9 +1736,9 @@ public class DepartmentOfScience : Agency, ISerializable
 		this.gameEntityRepository.Target.Unregister(construction);
 		this.OnResearchQueueChanged(construction, ConstructionChangeEventAction.Buyout);
 		this.UnlockTechnology(construction.ConstructibleElement as ScienceConstructibleElement, false, false, true, true, true, true);
-		INodesVisibilityManagementService service = Services.GetService<INodesVisibilityManagementService>();
-		Game.AssertNotNull(service);
-		service.RefreshGameNodesVisibility();
+		INodesVisibilityManagementService nodesVisibilityManagementService = Services.GetService<INodesVisibilityManagementService>();
+		Game.AssertNotNull(nodesVisibilityManagementService);
+		nodesVisibilityManagementService.RefreshGameNodesVisibility();
 		this.technologiesBuyoutsThisTurn.Add(construction.ConstructibleElement.Name);
 		yield break;
 	}
@@ -2149,10 +2149,10 @@ public class DepartmentOfScience : Agency, ISerializable
 			});
 		}
 		this.OnResearchQueueChanged(construction, ConstructionChangeEventAction.Started);
-		Cyrotor.Unity.Event.IEventService service = Services.GetService<Cyrotor.Unity.Event.IEventService>();
-		if (service != null)
+		Cyrotor.Unity.Event.IEventService currentEventService = Services.GetService<Cyrotor.Unity.Event.IEventService>();
+		if (currentEventService != null)
 		{
-			service.Notify(new EventResearchQueued(base.Empire, this.ResearchQueue, construction));
+			currentEventService.Notify(new EventResearchQueued(base.Empire, this.ResearchQueue, construction));
 		}
 		yield break;
 	}
@@ -2191,8 +2191,8 @@ public class DepartmentOfScience : Agency, ISerializable
 			yield break;
 		}
 		this.UnlockTechnology(technology, false, order.Notify, true, true, true, false);
-		INodesVisibilityManagementService service = Services.GetService<INodesVisibilityManagementService>();
-		service.RefreshGameNodesVisibility();
+		INodesVisibilityManagementService nodesVisibilityManagementService = Services.GetService<INodesVisibilityManagementService>();
+		nodesVisibilityManagementService.RefreshGameNodesVisibility();
 		yield break;
 	}
 }

@@ -16,10 +16,10 @@ public partial class GameClient : GameInterface, IGameClient
 		{
 			yield break;
 		}
-		IGroundBattleRepositoryService service = Services.GetService<IGroundBattleRepositoryService>();
-		Game.AssertNotNull(service);
+		IGroundBattleRepositoryService groundBattleRepositoryService = Services.GetService<IGroundBattleRepositoryService>();
+		Game.AssertNotNull(groundBattleRepositoryService);
 		GroundBattle entity;
-		service.TryGetValue(order.GroundBattleGUID, out entity);
+		groundBattleRepositoryService.TryGetValue(order.GroundBattleGUID, out entity);
 		Game.AssertNotNull(entity);
 		entity.SetDefenderStrategy(order.DefenderStrategyName);
 		yield break;
@@ -131,16 +131,16 @@ public partial class GameClient : GameInterface, IGameClient
 						yield break;
 					}
 				}
-				IEventService service = Services.GetService<IEventService>();
+				IEventService eventService = Services.GetService<IEventService>();
 				IGameService gameService = Services.GetService<IGameService>();
-				global::Game.AssertNotNull(service);
+				global::Game.AssertNotNull(eventService);
 				global::Game.AssertNotNull(gameService);
 				Game game = gameService.Game as Game;
 				global::Game.AssertNotNull(game);
 				for (int i = 0; i < order.EmpireIndexes.Length; i++)
 				{
 					Empire empire = game.Empires[order.EmpireIndexes[i]];
-					service.Notify(new EventInformationMessage(empire, order.MessageReference));
+					eventService.Notify(new EventInformationMessage(empire, order.MessageReference));
 				}
 			}
 		}
@@ -182,7 +182,7 @@ public partial class GameClient : GameInterface, IGameClient
 				}
 				AllianceEmpire allianceEmpire = alliance.AddEmpire(empire);
 				allianceRepositoryService.RefreshAlliance(alliance);
-				IEventService service = Services.GetService<IEventService>();
+				IEventService eventService = Services.GetService<IEventService>();
 				using (IEnumerator<MajorEmpire> enumerator = this.Game.EnumerableNonEliminatedMajorEmpires.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
@@ -190,7 +190,7 @@ public partial class GameClient : GameInterface, IGameClient
 						Empire observer = enumerator.Current;
 						// Every non-eliminated major empire is notified, including the one that
 						// joined.
-						service.Notify(new EventEmpireJoinedAlliance(observer, alliance, allianceEmpire));
+						eventService.Notify(new EventEmpireJoinedAlliance(observer, alliance, allianceEmpire));
 					}
 					// Leaving from inside the using block still disposes the enumerator.
 					yield break;
@@ -221,15 +221,15 @@ public partial class GameClient : GameInterface, IGameClient
 		{
 			yield break;
 		}
-		IEventService service = Services.GetService<IEventService>();
-		if (service != null)
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
 		{
 			foreach (EncounterContender encounterContender in encounter.GetContenders())
 			{
-				service.Notify(new EventBattleSetup(encounterContender.Empire, encounter));
+				eventService.Notify(new EventBattleSetup(encounterContender.Empire, encounter));
 			}
 			// The AI event is raised once per encounter, after the per-contender events.
-			service.Notify(new AIEventBattleSetup(encounter));
+			eventService.Notify(new AIEventBattleSetup(encounter));
 		}
 		yield break;
 	}

@@ -158,9 +158,9 @@ public class ShipDesignsListPanel : GuiPanel
 			// A null design opens the modal to create a new one.
 			shipDesignModalWindow.Bind(null, true);
 			Gui.GuiService.ShowWindow(shipDesignModalWindow, false);
-			IEventService service = Services.GetService<IEventService>();
-			Gui.AssertNotNull(service);
-			service.Notify(new EventTutorial_SimpleActionExecuted(Gui.PlayerEmpire, "MilitaryScreenClickCreate"));
+			IEventService eventService = Services.GetService<IEventService>();
+			Gui.AssertNotNull(eventService);
+			eventService.Notify(new EventTutorial_SimpleActionExecuted(Gui.PlayerEmpire, "MilitaryScreenClickCreate"));
 		}
 	}
 
@@ -170,9 +170,9 @@ public class ShipDesignsListPanel : GuiPanel
 		{
 			shipDesignModalWindow.Bind(SelectedGuiShipDesign, true);
 			Gui.GuiService.ShowWindow(shipDesignModalWindow, false);
-			IEventService service = Services.GetService<IEventService>();
-			Gui.AssertNotNull(service);
-			service.Notify(new EventTutorial_SimpleActionExecuted(Gui.PlayerEmpire, "MilitaryScreenClickEdit"));
+			IEventService eventService = Services.GetService<IEventService>();
+			Gui.AssertNotNull(eventService);
+			eventService.Notify(new EventTutorial_SimpleActionExecuted(Gui.PlayerEmpire, "MilitaryScreenClickEdit"));
 		}
 	}
 
@@ -200,9 +200,9 @@ public class ShipDesignsListPanel : GuiPanel
 			PlayerController activePlayerController = Gui.GetActivePlayerController();
 			OrderDeleteShipDesign order = new OrderDeleteShipDesign(activePlayerController.Empire.Index, SelectedGuiShipDesign.ShipDesign);
 			activePlayerController.PostOrder(order);
-			IEventService service = Services.GetService<IEventService>();
-			Gui.AssertNotNull(service);
-			service.Notify(new EventTutorial_SimpleActionExecuted(Gui.PlayerEmpire, "MilitaryScreenClickDelete"));
+			IEventService eventService = Services.GetService<IEventService>();
+			Gui.AssertNotNull(eventService);
+			eventService.Notify(new EventTutorial_SimpleActionExecuted(Gui.PlayerEmpire, "MilitaryScreenClickDelete"));
 		}
 	}
 }

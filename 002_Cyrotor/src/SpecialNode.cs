@@ -66,12 +66,12 @@ public class SpecialNode : GameNode
 		elementName = elementName.Remove(0, mask.Length);
 		context.Register("Category", elementName);
 		context.Register("Type", elementName);
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		Game.AssertNotNull(service);
-		Game.AssertNotNull(service.ActivePlayerController);
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		Game.AssertNotNull(playerControllerRepositoryService);
+		Game.AssertNotNull(playerControllerRepositoryService.ActivePlayerController);
 		// Uses the active player's exploration state, and that empire must be a MajorEmpire for
 		// the cast.
-		context.Register("ExplorationState", Exploration[(MajorEmpire)service.ActivePlayerController.Empire]);
+		context.Register("ExplorationState", Exploration[(MajorEmpire)playerControllerRepositoryService.ActivePlayerController.Empire]);
 		return true;
 	}
 
@@ -96,15 +96,15 @@ public class SpecialNode : GameNode
 		{
 			if (previousEmpire != null)
 			{
-				IEventService service = Services.GetService<IEventService>();
-				Game.AssertNotNull(service);
-				service.Notify(new EventSpecialNodeLost(previousEmpire, newEmpire, this));
+				IEventService eventService = Services.GetService<IEventService>();
+				Game.AssertNotNull(eventService);
+				eventService.Notify(new EventSpecialNodeLost(previousEmpire, newEmpire, this));
 			}
 			if (newEmpire != null && systemWhichInfluences.GUID != systemWhichInfluencesGUID)
 			{
-				IEventService service = Services.GetService<IEventService>();
-				Game.AssertNotNull(service);
-				service.Notify(new EventSpecialNodeOwned(newEmpire, previousEmpire, this));
+				IEventService eventService = Services.GetService<IEventService>();
+				Game.AssertNotNull(eventService);
+				eventService.Notify(new EventSpecialNodeOwned(newEmpire, previousEmpire, this));
 			}
 		}
 		// Descriptors must come off the old system before base assigns the new one and go on
@@ -194,13 +194,13 @@ public class SpecialNode : GameNode
 	protected override void NotifyDiscovery(Empire empire, EntityExploration.State previousState)
 	{
 		base.NotifyDiscovery(empire, previousState);
-		IEventService service = Services.GetService<IEventService>();
-		service.Notify(new EventSpecialNodeDiscovered(empire, this, previousState));
+		IEventService eventService = Services.GetService<IEventService>();
+		eventService.Notify(new EventSpecialNodeDiscovered(empire, this, previousState));
 		// Discovered fires on every call. Revealed fires only on the call that moves the empire
 		// from below Visited to Visited or beyond.
 		if (previousState < EntityExploration.State.Visited && Exploration.GetState(empire) >= EntityExploration.State.Visited)
 		{
-			service.Notify(new EventSpecialNodeRevealed(empire, this));
+			eventService.Notify(new EventSpecialNodeRevealed(empire, this));
 		}
 	}
 }
