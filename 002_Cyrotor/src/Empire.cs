@@ -910,8 +910,8 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 		{
 			this.OnFactionChanged();
 		}
-		IEventService service = Services.GetService<IEventService>();
-		service.Notify(new EventFactionSwitched(this));
+		IEventService eventService = Services.GetService<IEventService>();
+		eventService.Notify(new EventFactionSwitched(this));
 	}
 
 	public Empire GetEmpire()
@@ -1028,8 +1028,8 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 	{
 		yield return base.OnLoad();
 		// The empire is registered only after base loading has finished.
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        service.Register(this);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        gameEntityRepositoryService.Register(this);
 		yield break;
 	}
 
@@ -1044,10 +1044,10 @@ public class Empire : Cyrotor.Unity.Game.Empire, IComparable, ICostResolutionCon
 				Diagnostics.LogError("Invalid color index; must be a positive integer.");
 				return;
 			}
-			IGuiOptionsService service = Services.GetService<IGuiOptionsService>();
-			if (service != null)
+			IGuiOptionsService guiOptionsService = Services.GetService<IGuiOptionsService>();
+			if (guiOptionsService != null)
 			{
-				string empireColorPalette = service.EmpireColorPalette;
+				string empireColorPalette = guiOptionsService.EmpireColorPalette;
 				IDatabase<Palette> database = Databases.GetDatabase<Palette>(false);
 				Palette value;
 				if (database != null && database.TryGetValue(empireColorPalette, out value))

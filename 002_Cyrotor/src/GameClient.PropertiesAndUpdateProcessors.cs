@@ -299,9 +299,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					Diagnostics.LogError("The quest entity guid should be valid.");
 				}
 			}
-			Cyrotor.Unity.Event.IEventService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Event.IEventService>();
+			Cyrotor.Unity.Event.IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Event.IEventService>();
 			IGuiNotificationService guiNotificationService = Cyrotor.Unity.Framework.Services.GetService<IGuiNotificationService>();
-			if (service != null)
+			if (eventService != null)
 			{
 				for (int k = 0; k < order.QuestGUIDs.Length; k++)
 				{
@@ -314,14 +314,14 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 						QuestStepState newStepState = updatedQuest.GetCurrentStep().StepState;
 						bool isParticipantActive = updatedQuest.IsParticipantActive;
 						Empire item = this.Game.Empires[updatedQuest.EmpireIndex];
-						service.Notify(new EventQuestUpdated(item, updatedQuest));
+						eventService.Notify(new EventQuestUpdated(item, updatedQuest));
 						updatedQuest.NotifyQuestUpdated();
 						// Participant activation takes precedence: a quest that just became active
 						// gets no choice-ended event in the same order. Narrative events get
 						// neither.
 						if (!wasParticipantActive && isParticipantActive && updatedQuest.Category != QuestDefinition.CategoryNarrativeEvent)
 						{
-							service.Notify(new EventQuestParticipantActivated(item, updatedQuest, updatedQuest.GetCurrentStep()));
+							eventService.Notify(new EventQuestParticipantActivated(item, updatedQuest, updatedQuest.GetCurrentStep()));
 						}
 						else if ((newStepState == QuestStepState.ExecutingObjectives || newStepState == QuestStepState.Finished) && (previousStepState == QuestStepState.WaitingForChoice || previousStepState == QuestStepState.ChoiceValidated) && guiNotificationService != null)
 						{
@@ -339,7 +339,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 							}
 							if (!hasBegunNotification && updatedQuest.Category != QuestDefinition.CategoryNarrativeEvent)
 							{
-								service.Notify(new EventQuestChoiceEnded(item, updatedQuest, updatedQuest.GetCurrentStep()));
+								eventService.Notify(new EventQuestChoiceEnded(item, updatedQuest, updatedQuest.GetCurrentStep()));
 							}
 						}
 					}
@@ -361,8 +361,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		{
 			yield break;
 		}
-		IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-		if (service == null)
+		IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
 		{
 			GameClient.LogError("UpdateVisibilityProcessor failed because the IGameEntityRepositoryService is null.", new object[0]);
 			yield break;
@@ -372,7 +372,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			OrderUpdateVisibility.VisibilityOperation operation = order.Operations[i];
 			IGameEntity gameEntity = null;
 			// Unknown GUIDs and entities without visibility are skipped without logging.
-			if (!service.TryGetValue(operation.GUID, out gameEntity))
+			if (!gameEntityRepositoryService.TryGetValue(operation.GUID, out gameEntity))
 			{
 				continue;
 			}
@@ -387,8 +387,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 
 	private IEnumerator WarnQuestCompetitorsProcessor(OrderWarnQuestCompetitors order)
 	{
-		IQuestManagementService service = Cyrotor.Unity.Framework.Services.GetService<IQuestManagementService>();
-		if (service != null)
+		IQuestManagementService questManagementService = Cyrotor.Unity.Framework.Services.GetService<IQuestManagementService>();
+		if (questManagementService != null)
 		{
 			Cyrotor.Unity.Event.IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Event.IEventService>();
 			if (eventService == null)
@@ -424,7 +424,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 					for (int j = 0; j < order.EmpireIndexes.Length; j++)
 					{
 						Empire item = game.Empires[order.EmpireIndexes[j]];
-						Quest questByInstanceIdAndEmpire = service.GetQuestByInstanceIdAndEmpire(order.QuestInstanceId, item.Index);
+						Quest questByInstanceIdAndEmpire = questManagementService.GetQuestByInstanceIdAndEmpire(order.QuestInstanceId, item.Index);
 						eventService.Notify(new EventCompetitiveQuestWarning(item, questByInstanceIdAndEmpire, order.RemainingTurns));
 					}
 				}

@@ -42,9 +42,9 @@ public class GuiHero : GuiWrapper, IHeroShipProvider, IImageProvider, IDescripto
             Gui.LogError("Could not find Hero definition '{0}'", new object[] { heroDefinitionName });
         }
         this.HeroDefinition = heroDefinition;
-        IGameService service = Services.GetService<IGameService>();
-        Gui.Assert(service != null);
-        Game game = service.Game as Game;
+        IGameService gameService = Services.GetService<IGameService>();
+        Gui.Assert(gameService != null);
+        Game game = gameService.Game as Game;
         Gui.Assert(game != null);
         Academy academy = game.Academy;
         Gui.Assert(academy != null);
@@ -88,9 +88,9 @@ public class GuiHero : GuiWrapper, IHeroShipProvider, IImageProvider, IDescripto
             }
             if (this.HeroDefinition != null)
             {
-                IShipDesignRepositoryService service = Services.GetService<IShipDesignRepositoryService>();
+                IShipDesignRepositoryService shipDesignRepositoryService = Services.GetService<IShipDesignRepositoryService>();
                 ShipDesign result = null;
-                if (service.TryGetValue(this.HeroDefinition.ShipDesignReference, out result))
+                if (shipDesignRepositoryService.TryGetValue(this.HeroDefinition.ShipDesignReference, out result))
                 {
                     return result;
                 }
@@ -231,8 +231,8 @@ public class GuiHero : GuiWrapper, IHeroShipProvider, IImageProvider, IDescripto
                 NodePosition nextValidNodePosition = this.Hero.GetNextValidNodePosition();
                 if (nextValidNodePosition != NodePosition.Invalid)
                 {
-                    IPositioningService service = Services.GetService<IPositioningService>();
-                    GameNode gameNode = service.GetGameNode(nextValidNodePosition);
+                    IPositioningService positioningService = Services.GetService<IPositioningService>();
+                    GameNode gameNode = positioningService.GetGameNode(nextValidNodePosition);
                     if (gameNode != null)
                     {
                         return Gui.Localize(gameNode.Name.ToString());

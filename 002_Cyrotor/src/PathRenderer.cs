@@ -309,7 +309,7 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 			}
 		}
 		controlPoints.Add(new SerializableVector3(endPosition));
-		ICurvedLineRendererService service = Services.GetService<ICurvedLineRendererService>();
+		ICurvedLineRendererService curvedLineRendererService = Services.GetService<ICurvedLineRendererService>();
 		float startDistance = 0f;
 		Color encodedColor = GetEncodedColor(gpuColorSlot, 65535);
 		Color encodedColor_PortalsDisabled = Color.white;
@@ -372,7 +372,7 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 			}
 			// Start and end distances are cumulative along the whole route. Segments of length 2
 			// and 3 get ranges 0 to 2 and 2 to 5.
-			CurvedLineToRender curvedLineToRender = service.CreateLine(segmentStart, startDistance, startHandle, segmentEnd, startDistance + segmentLength, endHandle, width, encodedColor, encodedColor_PortalsDisabled, materialIndex);
+			CurvedLineToRender curvedLineToRender = curvedLineRendererService.CreateLine(segmentStart, startDistance, startHandle, segmentEnd, startDistance + segmentLength, endHandle, width, encodedColor, encodedColor_PortalsDisabled, materialIndex);
 			curvedLineToRenderToFill.Add(curvedLineToRender);
 			startDistance += segmentLength;
 		}
@@ -782,11 +782,11 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 					gameObject.transform.localScale = new Vector3(this.pathPortalWidth, portalStepMagnitude + this.pathPortalHeightMargin, 0f);
 				}
 			}
-			ICurvedLineRendererService service = Services.GetService<ICurvedLineRendererService>();
+			ICurvedLineRendererService curvedLineRendererService = Services.GetService<ICurvedLineRendererService>();
 			int count = this.displayedCurves.Count;
 			for (int j = 0; j < count; j++)
 			{
-				service.ShowLine(this.displayedCurves[j]);
+				curvedLineRendererService.ShowLine(this.displayedCurves[j]);
 			}
 			// Only one portal exists: it fades in if any portal record was queued this frame and
 			// fades out otherwise.
@@ -1084,12 +1084,12 @@ public class PathRenderer : GalaxyViewTechniqueAncillary, IPathRendererService, 
 
 	private void ReleaseCurves()
 	{
-		ICurvedLineRendererService service = Services.GetService<ICurvedLineRendererService>();
+		ICurvedLineRendererService curvedLineRendererService = Services.GetService<ICurvedLineRendererService>();
 		int count = this.displayedCurves.Count;
 		for (int i = 0; i < count; i++)
 		{
-			service.HideLine(this.displayedCurves[i]);
-			service.ReleaseLine(this.displayedCurves[i]);
+			curvedLineRendererService.HideLine(this.displayedCurves[i]);
+			curvedLineRendererService.ReleaseLine(this.displayedCurves[i]);
 		}
 		this.displayedCurves.Clear();
 	}
