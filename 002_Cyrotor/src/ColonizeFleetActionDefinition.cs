@@ -63,8 +63,8 @@ public class ColonizeFleetActionDefinition : FleetActionWithFeedbackDefinition
 			{
 				GameEntityGUID guid = (GameEntityGUID)((ulong)parameters[0]);
 				Planet planet;
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-				if (service.TryGetValue(guid, out planet))
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+				if (gameEntityRepositoryService.TryGetValue(guid, out planet))
 				{
 					return new EntityActionContext_Planet(planet);
 				}
@@ -115,10 +115,10 @@ public class ColonizeFleetActionDefinition : FleetActionWithFeedbackDefinition
 			FailureInfo.Add(FailureFlags.NodeIsNotStarSystem, failureInfos);
 			return null;
 		}
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
 		// SystemAlreadyColonized is added after whatever reasons CanSettleOutpost has already
 		// recorded.
-		if (!service.CanSettleOutpost(fleet.Empire, starSystemNode.NodePosition, failureInfos))
+		if (!colonizedStarSystemRepositoryService.CanSettleOutpost(fleet.Empire, starSystemNode.NodePosition, failureInfos))
 		{
 			FailureInfo.Add(FailureFlags.SystemAlreadyColonized, failureInfos);
 			return null;
@@ -211,9 +211,9 @@ public class ColonizeFleetActionDefinition : FleetActionWithFeedbackDefinition
 				initiator.GetType()
 			});
 		}
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
 		// The final check is made against the planet itself, while GetAvailableContext first
 		// checks the system position.
-		return service.CanSettleOutpost(fleet.Empire, entityActionContext_Planet.Planet, failureInfos);
+		return colonizedStarSystemRepositoryService.CanSettleOutpost(fleet.Empire, entityActionContext_Planet.Planet, failureInfos);
 	}
 }

@@ -34,7 +34,7 @@ public class QuestVariableRepository : ISerializable
 
 	public virtual void SerializeElements(IElementsSerializer serializer, IVersionProvider versionProvider)
 	{
-		IQuestManagementService service = Services.GetService<IQuestManagementService>();
+		IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
 		if (serializer.Mode == Serializer.SerializationMode.Write)
 		{
 			serializer.SerializeElement("CountQuestVariables", QuestVariables.Count);
@@ -60,11 +60,11 @@ public class QuestVariableRepository : ISerializable
 					{
 						list.Add(value.GUID);
 					}
-					service.SerializeVariable(serializer, versionProvider, list);
+					questManagementService.SerializeVariable(serializer, versionProvider, list);
 				}
 				else
 				{
-					service.SerializeVariable(serializer, versionProvider, questVariable.Object);
+					questManagementService.SerializeVariable(serializer, versionProvider, questVariable.Object);
 				}
 			}
 			return;
@@ -75,7 +75,7 @@ public class QuestVariableRepository : ISerializable
 		{
 			QuestVariable loadedVariable = new QuestVariable();
 			loadedVariable.Name = serializer.SerializeElement("VarName", loadedVariable.Name);
-			loadedVariable.Object = service.SerializeVariable(serializer, versionProvider, loadedVariable.Object);
+			loadedVariable.Object = questManagementService.SerializeVariable(serializer, versionProvider, loadedVariable.Object);
 			// Any value readable as GUIDs is deferred, so it is absent from QuestVariables until
 			// Load runs.
 			if (loadedVariable.TryGetEnumerableValue<GameEntityGUID>(out var entityGUIDs))
@@ -105,8 +105,8 @@ public class QuestVariableRepository : ISerializable
 
 	public virtual void Load()
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Game.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.AssertNotNull(gameEntityRepositoryService);
 		foreach (KeyValuePair<string, List<GameEntityGUID>> item in variableGUIDsToLoad)
 		{
 			List<object> list = new List<object>();
@@ -115,7 +115,7 @@ public class QuestVariableRepository : ISerializable
 			{
 				// Entities that no longer exist are dropped, so a variable may come back shorter
 				// than saved, or empty.
-				if (service.TryGetValue(value[i], out var entity))
+				if (gameEntityRepositoryService.TryGetValue(value[i], out var entity))
 				{
 					list.Add(entity);
 				}

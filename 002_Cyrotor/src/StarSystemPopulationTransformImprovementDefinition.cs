@@ -63,11 +63,11 @@ public class StarSystemPopulationTransformImprovementDefinition : StarSystemImpr
 		}
 		else if (populationName == StarSystemPopulationTransformImprovementDefinition.PopulationMinor)
 		{
-			foreach (KeyValuePair<StaticString, Population> current in populationOwner.PopulationsByAffinity)
+			foreach (KeyValuePair<StaticString, Population> pair in populationOwner.PopulationsByAffinity)
 			{
-				if (current.Key != empire.Faction.MajorPopulationAffinity.Affinity)
+				if (pair.Key != empire.Faction.MajorPopulationAffinity.Affinity)
 				{
-					populationAffinities.Add(current.Key);
+					populationAffinities.Add(pair.Key);
 				}
 			}
 		}
@@ -126,15 +126,15 @@ public class StarSystemPopulationTransformImprovementDefinition : StarSystemImpr
 			throw new NotImplementedException(string.Format("Heuristic '{0}' is not implemented", heuristic.ToString()));
 		}
 		Population population = null;
-		foreach (Population current in populations)
+		foreach (Population candidate in populations)
 		{
-			if (population == null || current.Count < population.Count)
+			if (population == null || candidate.Count < population.Count)
 			{
-				population = current;
+				population = candidate;
 			}
-			else if (current.Count == population.Count && current.SimulationObject.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock) < population.SimulationObject.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock))
+			else if (candidate.Count == population.Count && candidate.SimulationObject.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock) < population.SimulationObject.GetPropertyValue(SimulationProperties.Population.PopulationScoreStock))
 			{
-				population = current;
+				population = candidate;
 			}
 		}
 		return population;

@@ -147,10 +147,10 @@ public class VictoryScreen : GuiScreen, IInputHandler
             this.BackToPreviousMenu();
             return;
         }
-        IAudioModulesService service = Services.GetService<IAudioModulesService>();
-        if (service != null)
+        IAudioModulesService audioModulesService = Services.GetService<IAudioModulesService>();
+        if (audioModulesService != null)
         {
-            service.SendEventToAudioModules(Audio.ModuleEvents.VictoryScreenShow);
+            audioModulesService.SendEventToAudioModules(Audio.ModuleEvents.VictoryScreenShow);
         }
         Gui.GuiService.HideWindow<BlackCurtainWindow>(false);
         OfflineEmpire playerEmpire = this.endGameSummary.PlayerEmpire;
@@ -176,10 +176,10 @@ public class VictoryScreen : GuiScreen, IInputHandler
     {
         base.OnBeginHide(instant);
         this.victory = false;
-        IAudioModulesService service = Services.GetService<IAudioModulesService>();
-        if (service != null)
+        IAudioModulesService audioModulesService = Services.GetService<IAudioModulesService>();
+        if (audioModulesService != null)
         {
-            service.SendEventToAudioModules(Audio.ModuleEvents.VictoryScreenHide);
+            audioModulesService.SendEventToAudioModules(Audio.ModuleEvents.VictoryScreenHide);
         }
     }
 
