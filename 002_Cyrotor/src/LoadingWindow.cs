@@ -108,8 +108,8 @@ public class LoadingWindow : GuiWindow
 		{
 			this.PlayerLoadStatusGroup.Visible = false;
 		}
-		IAudioService service = Services.GetService<IAudioService>();
-		service.SetState(985442775u, 3573931707u);
+		IAudioService audioService = Services.GetService<IAudioService>();
+		audioService.SetState(985442775u, 3573931707u);
 		if (Gui.ChromaService.SdkAvailable)
 		{
 			// Indexes the colour table by the slot's ColorIndex, so a lobby slot must exist here.
@@ -120,8 +120,8 @@ public class LoadingWindow : GuiWindow
 
 	protected override void OnEndHide()
 	{
-		IAudioService service = Services.GetService<IAudioService>();
-		service.SetState(985442775u, 782826392u);
+		IAudioService audioService = Services.GetService<IAudioService>();
+		audioService.SetState(985442775u, 782826392u);
 		Progress.ProgressChange -= this.Progress_ProgressChange;
 		MultiplayerProgress.ProgressChange -= this.MultiplayerProgress_ProgressChange;
 		base.OnEndHide();

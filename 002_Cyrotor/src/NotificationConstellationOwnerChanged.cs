@@ -28,9 +28,9 @@ public class NotificationConstellationOwnerChanged : GuiNotification
 			// which is tried again on the next access.
 			if (this.privateConstellation == null)
 			{
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 				IGameEntity gameEntity;
-				if (!service.TryGetValue(this.constellationGUID, out gameEntity))
+				if (!gameEntityRepositoryService.TryGetValue(this.constellationGUID, out gameEntity))
 				{
 					Diagnostics.LogError("Could not retrieve entity '{0}'", new object[]
 					{
@@ -79,8 +79,8 @@ public class NotificationConstellationOwnerChanged : GuiNotification
 		}
 		EventConstellationOwnerChanged eventConstellationOwnerChanged = gameEvent as EventConstellationOwnerChanged;
 		Gui.AssertNotNull(eventConstellationOwnerChanged);
-		IAllianceRepositoryService service = Services.GetService<IAllianceRepositoryService>();
-		Gui.AssertNotNull(service);
+		IAllianceRepositoryService allianceRepositoryService = Services.GetService<IAllianceRepositoryService>();
+		Gui.AssertNotNull(allianceRepositoryService);
 		this.PlayerLostControl = eventConstellationOwnerChanged.ContestantLostControl;
 		this.HadPreviousContestant = eventConstellationOwnerChanged.HadPreviousContestant;
 		this.Constellation = eventConstellationOwnerChanged.Constellation;

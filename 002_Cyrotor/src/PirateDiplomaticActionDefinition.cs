@@ -217,9 +217,9 @@ public class PirateDiplomaticActionDefinition : EmpireActionDefinition
 		}
 		Empire empire = initiator.GetEmpire();
 		Game.AssertNotNull(empire);
-		IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
-		Game.AssertNotNull(service);
-		PirateEmpire pirateEmpire = service.PirateEmpire;
+		IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+		Game.AssertNotNull(piratesManagementService);
+		PirateEmpire pirateEmpire = piratesManagementService.PirateEmpire;
 		Game.AssertNotNull(pirateEmpire);
 		return this.CheckDiplomacyPrerequisites(empire, pirateEmpire, failureInfo);
 	}
@@ -232,11 +232,11 @@ public class PirateDiplomaticActionDefinition : EmpireActionDefinition
 	{
 		Empire empire = initiator.GetEmpire();
 		Game.AssertNotNull(empire);
-		IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
-		Game.AssertNotNull(service);
-		PirateEmpire pirateEmpire = service.PirateEmpire;
+		IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+		Game.AssertNotNull(piratesManagementService);
+		PirateEmpire pirateEmpire = piratesManagementService.PirateEmpire;
 		Game.AssertNotNull(pirateEmpire);
-		float relationPoints = service.GetRelationPoints(empire);
+		float relationPoints = piratesManagementService.GetRelationPoints(empire);
 		return new KeyValuePair<StaticString, object>[]
 		{
 			new KeyValuePair<StaticString, object>("Empire", empire.SimulationObject),

@@ -44,9 +44,9 @@ public class PopulationBoost : ISerializable
 
 	public void ApplyEffects()
 	{
-		IGameService service = Services.GetService<IGameService>();
-		Game.AssertNotNull(service);
-		Game game = service.Game as Game;
+		IGameService gameService = Services.GetService<IGameService>();
+		Game.AssertNotNull(gameService);
+		Game game = gameService.Game as Game;
 		Game.AssertNotNull(game);
 		Game.Assert(this.EmpireIndex < game.Empires.Length);
 		Empire empire = game.Empires[this.EmpireIndex];
@@ -86,9 +86,9 @@ public class PopulationBoost : ISerializable
 
 	public void RemoveEffects()
 	{
-		IGameService service = Services.GetService<IGameService>();
-		Game.AssertNotNull(service);
-		Game game = service.Game as Game;
+		IGameService gameService = Services.GetService<IGameService>();
+		Game.AssertNotNull(gameService);
+		Game game = gameService.Game as Game;
 		Game.AssertNotNull(game);
 		Game.Assert(this.EmpireIndex < game.Empires.Length);
 		Empire empire = game.Empires[this.EmpireIndex];
