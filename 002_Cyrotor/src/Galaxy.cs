@@ -218,7 +218,7 @@ public class Galaxy : ISerializable
 	public void Load(Game game)
 	{
 		this.EmpireCount = game.EmpiresCount;
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		foreach (Link link in this.Links)
 		{
 			Game.AssertNotNull(link);
@@ -229,18 +229,18 @@ public class Galaxy : ISerializable
 			Game.AssertNotNull(constellation);
 			// The Contains check stops an entity from being registered a second time when it is
 			// already in the repository.
-			if (!service.Contains(constellation.GUID))
+			if (!gameEntityRepositoryService.Contains(constellation.GUID))
 			{
-                service.Register(constellation);
+                gameEntityRepositoryService.Register(constellation);
 			}
 		}
 		foreach (GameNode gameNode in this.GameNodes)
 		{
 			Game.AssertNotNull(gameNode);
 			gameNode.Load(this);
-			if (!service.Contains(gameNode.GUID))
+			if (!gameEntityRepositoryService.Contains(gameNode.GUID))
 			{
-                service.Register(gameNode);
+                gameEntityRepositoryService.Register(gameNode);
 			}
 		}
 		// Empire i gets its home node discovered, so StartingPositions must be indexed by empire
@@ -258,9 +258,9 @@ public class Galaxy : ISerializable
 		}
 		foreach (Link link in this.Links)
 		{
-			if (!service.Contains(link.GUID))
+			if (!gameEntityRepositoryService.Contains(link.GUID))
 			{
-                service.Register(link);
+                gameEntityRepositoryService.Register(link);
 			}
 		}
 		foreach (KeyValuePair<StaticString, LuxuryInfo> keyValuePair in this.LuxuryInfos)
@@ -399,9 +399,9 @@ public class Galaxy : ISerializable
 		// above, not on later changes.
 		if (luxuryInfo.GetState(empire) < LuxuryState.Owned && luxuryState >= LuxuryState.Owned)
 		{
-			IEventService service = Services.GetService<IEventService>();
-			Game.AssertNotNull(service);
-			service.Notify(new EventLuxuryDiscovered(empire, luxuryName));
+			IEventService eventService = Services.GetService<IEventService>();
+			Game.AssertNotNull(eventService);
+			eventService.Notify(new EventLuxuryDiscovered(empire, luxuryName));
 		}
 		luxuryInfo.SetState(empire, luxuryState);
 	}

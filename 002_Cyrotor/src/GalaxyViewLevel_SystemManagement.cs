@@ -71,16 +71,16 @@ public class GalaxyViewLevel_SystemManagement : GalaxyViewLevel, IStarSystemGala
 		{
 			this.cameraController.enabled = focused;
 		}
-		ICursorService service = Services.GetService<ICursorService>();
-		if (service != null)
+		ICursorService cursorService = Services.GetService<ICursorService>();
+		if (cursorService != null)
 		{
 			if (focused)
 			{
-				service.ChangeCursor(typeof(StarSystemCursor), new object[0]);
+				cursorService.ChangeCursor(typeof(StarSystemCursor), new object[0]);
 			}
 			else
 			{
-				service.ResetCursorToNull();
+				cursorService.ResetCursorToNull();
 			}
 		}
 		if (this.cameraController != null)
@@ -130,8 +130,8 @@ public class GalaxyViewLevel_SystemManagement : GalaxyViewLevel, IStarSystemGala
 		if (parameters[0] is GalaxyStarSystem)
 		{
 			GalaxyStarSystem galaxyStarSystem = parameters[0] as GalaxyStarSystem;
-			IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-			if (service != null && service.ActivePlayerController != null && service.ActivePlayerController.Empire != null && service.ActivePlayerController.Empire is MajorEmpire)
+			IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+			if (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null && playerControllerRepositoryService.ActivePlayerController.Empire != null && playerControllerRepositoryService.ActivePlayerController.Empire is MajorEmpire)
 			{
 				IColonizedStarSystemRepositoryService starSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
 				Gui.Assert(!(starSystemRepositoryService == null));

@@ -11,17 +11,17 @@ public class GameOverlayTooltipPanel : GuiPanel
 	/// </summary>
 	public void OnParentShow()
 	{
-		IGuiService service = Services.GetService<IGuiService>();
-		Gui.AssertNotNull(service);
-		service.OverlayFailureInfosChanged += GuiService_OverlayFailureInfosChanged;
+		IGuiService guiService = Services.GetService<IGuiService>();
+		Gui.AssertNotNull(guiService);
+		guiService.OverlayFailureInfosChanged += GuiService_OverlayFailureInfosChanged;
 	}
 
 	public void OnParentHide()
 	{
-		IGuiService service = Services.GetService<IGuiService>();
-		if (service != null)
+		IGuiService guiService = Services.GetService<IGuiService>();
+		if (guiService != null)
 		{
-			service.OverlayFailureInfosChanged -= GuiService_OverlayFailureInfosChanged;
+			guiService.OverlayFailureInfosChanged -= GuiService_OverlayFailureInfosChanged;
 		}
 	}
 

@@ -80,12 +80,12 @@ public class GuiWindow : Cyrotor.Unity.Gui.GuiWindow
 		// Cleared before hiding so a pending refresh is not carried into the hidden state.
 		this.Dirty = false;
 		base.OnBeginHide(instant);
-		ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
+		ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
 
-		if (service != null)
+		if (tutorialManagementService != null)
 		{
 			// The key is the runtime type's full name, matching the key added on show.
-			service.RemoveKey(base.GetType().ToString());
+			tutorialManagementService.RemoveKey(base.GetType().ToString());
 		}
 	}
 
@@ -99,11 +99,11 @@ public class GuiWindow : Cyrotor.Unity.Gui.GuiWindow
 		{
 			VisibilityChanged(this, new EventArgs());
 		}
-		ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
+		ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
 
-		if (service != null)
+		if (tutorialManagementService != null)
 		{
-			service.AddKey(base.GetType().ToString());
+			tutorialManagementService.AddKey(base.GetType().ToString());
 		}
 	}
 
