@@ -169,7 +169,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		DepartmentOfTheTreasury agency = empire.GetAgency<DepartmentOfTheTreasury>();
 		Game.AssertNotNull(agency);
-		IEventService service = Services.GetService<IEventService>();
+		IEventService eventService = Services.GetService<IEventService>();
 		for (int k = 0; k < ships.Count; k++)
 		{
 			Ship scrappedShip = ships[k];
@@ -179,7 +179,7 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 				dictionary[scrappedShip.Garrison.GUID]--;
 				isLastShipOfGarrison = dictionary[scrappedShip.Garrison.GUID] == 0;
 			}
-			service.Notify(new EventShipScrapped(empire, scrappedShip));
+			eventService.Notify(new EventShipScrapped(empire, scrappedShip));
 			// The last argument is true for every scrapped ship except the final one of its
 			// garrison.
 			DestroyShip(scrappedShip, true, true, true, -1, !isLastShipOfGarrison);
@@ -310,9 +310,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		// The path only proves that the destination is reachable while ignoring closed borders. It
 		// is not stored on the order.
 		PathfindingRequestSettings settings = new PathfindingRequestSettings(PathfindingFlags.IgnoreCloseBorder);
-		IPathfindingService service = Services.GetService<IPathfindingService>();
-		Game.AssertNotNull(service);
-		GalaxyPath path = service.FindPath(data, originNodePosition, destinationSystem.NodePosition, settings);
+		IPathfindingService pathfindingService = Services.GetService<IPathfindingService>();
+		Game.AssertNotNull(pathfindingService);
+		GalaxyPath path = pathfindingService.FindPath(data, originNodePosition, destinationSystem.NodePosition, settings);
 		if (path == null)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not find a path between GameNode#{2} and {3}", empire, order.GetType(), originNodePosition, destinationSystem.Node);

@@ -20,10 +20,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 {
 	private void ShowColonizationVideo(ColonizedPlanet colonizedPlanet)
 	{
-		IGameplayOptionsService service = Services.GetService<IGameplayOptionsService>();
+		IGameplayOptionsService gameplayOptionsService = Services.GetService<IGameplayOptionsService>();
 		// Without an options service the cutscene still plays. Only an explicit setting or the
 		// no-video command-line flag suppresses it.
-		if (service != null && (!service.EnableColonizationCutscenes || EndlessSpace2Application.CommandLineArguments.NoVideo))
+		if (gameplayOptionsService != null && (!gameplayOptionsService.EnableColonizationCutscenes || EndlessSpace2Application.CommandLineArguments.NoVideo))
 		{
 			return;
 		}
@@ -186,9 +186,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				int milestonePercent = this.discoveryMilestones[i];
 				if (previousProgressPercent < milestonePercent && nodesExplorationProgressRatio * 100f >= milestonePercent)
 				{
-					IEventService service = Services.GetService<IEventService>();
-					Game.AssertNotNull(service);
-					service.Notify(new EventGalaxyDiscoveryMilestoneReached(this.empire, milestonePercent));
+					IEventService currentEventService = Services.GetService<IEventService>();
+					Game.AssertNotNull(currentEventService);
+					currentEventService.Notify(new EventGalaxyDiscoveryMilestoneReached(this.empire, milestonePercent));
 				}
 			}
 		}

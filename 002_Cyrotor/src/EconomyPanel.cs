@@ -179,11 +179,11 @@ public class EconomyPanel : GuiPanel
 		}
 		this.RecipesPanel.Show();
 		this.TradeCompaniesPanel.Show();
-		ITutorialManagementService service = Cyrotor.Unity.Framework.Services.GetService<ITutorialManagementService>();
-		Gui.AssertNotNull(service);
+		ITutorialManagementService tutorialManagementService = Cyrotor.Unity.Framework.Services.GetService<ITutorialManagementService>();
+		Gui.AssertNotNull(tutorialManagementService);
 		// The tutorial key is the panel's type name. It is added on show and removed only at the
 		// end of hide.
-		service.AddKey(base.GetType().ToString());
+		tutorialManagementService.AddKey(base.GetType().ToString());
 		this.Dirty = true;
 	}
 
@@ -203,9 +203,9 @@ public class EconomyPanel : GuiPanel
 	protected override void OnEndHide()
 	{
 		base.OnEndHide();
-		ITutorialManagementService service = Cyrotor.Unity.Framework.Services.GetService<ITutorialManagementService>();
-		Gui.AssertNotNull(service);
-		service.RemoveKey(base.GetType().ToString());
+		ITutorialManagementService tutorialManagementService = Cyrotor.Unity.Framework.Services.GetService<ITutorialManagementService>();
+		Gui.AssertNotNull(tutorialManagementService);
+		tutorialManagementService.RemoveKey(base.GetType().ToString());
 	}
 
 	protected override void Refresh()

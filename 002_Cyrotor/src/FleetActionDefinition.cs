@@ -85,12 +85,12 @@ public abstract class FleetActionDefinition : EntityActionDefinition
 			{
 				while (enumerator.MoveNext())
 				{
-					Ship current = enumerator.Current;
-					if (!this.PayOrCheckCost(departmentOfTheTreasury, current.SimulationObject, cost.ResourceName, cost.Value, doPay, checkedCosts))
+					Ship ship = enumerator.Current;
+					if (!this.PayOrCheckCost(departmentOfTheTreasury, ship.SimulationObject, cost.ResourceName, cost.Value, doPay, checkedCosts))
 					{
 						if (cost.Flags == null)
 						{
-							FailureInfo.Add(FailureFlags.CannotAffordExtraCostsOnAllShips, cost, current, failureInfos);
+							FailureInfo.Add(FailureFlags.CannotAffordExtraCostsOnAllShips, cost, ship, failureInfos);
 						}
 						else
 						{
@@ -111,8 +111,8 @@ public abstract class FleetActionDefinition : EntityActionDefinition
 			{
 				while (enumerator.MoveNext())
 				{
-					Ship current = enumerator.Current;
-					if (this.PayOrCheckCost(departmentOfTheTreasury, current.SimulationObject, cost.ResourceName, cost.Value, doPay, checkedCosts))
+					Ship ship = enumerator.Current;
+					if (this.PayOrCheckCost(departmentOfTheTreasury, ship.SimulationObject, cost.ResourceName, cost.Value, doPay, checkedCosts))
 					{
 						return true;
 					}
