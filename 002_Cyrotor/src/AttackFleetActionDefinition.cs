@@ -128,8 +128,8 @@ public class AttackFleetActionDefinition : FleetActionDefinition
 			{
 				GameEntityGUID guid = (GameEntityGUID)((ulong)parameters[0]);
 				Garrison garrison;
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-				if (service.TryGetValue(guid, out garrison))
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+				if (gameEntityRepositoryService.TryGetValue(guid, out garrison))
 				{
 					return new EntityActionContext_Garrison(garrison);
 				}
@@ -272,10 +272,10 @@ public class AttackFleetActionDefinition : FleetActionDefinition
 		// that system is being invaded, its fleet cannot be attacked separately.
 		if (targetFleet.IsAttachedToSystem)
 		{
-			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-			Game.AssertNotNull(service);
+			IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+			Game.AssertNotNull(colonizedStarSystemRepositoryService);
 			ColonizedStarSystem colonizedStarSystem;
-			service.TryGetValue(targetFleet.Empire, targetFleet.NodePosition, out colonizedStarSystem);
+			colonizedStarSystemRepositoryService.TryGetValue(targetFleet.Empire, targetFleet.NodePosition, out colonizedStarSystem);
 			Game.AssertNotNull(colonizedStarSystem);
 			if (colonizedStarSystem.IsBeingInvaded)
 			{

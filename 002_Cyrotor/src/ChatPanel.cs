@@ -164,29 +164,29 @@ public class ChatPanel : GuiPanel, Cyrotor.Unity.Input.IInputHandler
 	protected ChatMessage SetMessageOptionFromTab(string messageString, ChatTab tab)
 	{
 		ChatMessage result = null;
-		IPlayerRepositoryService service = Services.GetService<IPlayerRepositoryService>();
-		Gui.AssertNotNull(service);
+		IPlayerRepositoryService playerRepositoryService = Services.GetService<IPlayerRepositoryService>();
+		Gui.AssertNotNull(playerRepositoryService);
 		// The exact type is compared, so a ChatTab subclass other than ChatTabAlliance yields
 		// null.
 		if (tab.GetType() == typeof(ChatTabAlliance))
 		{
-			result = new ChatMessage(service.GetPlayerByEmpireIndex(Gui.PlayerEmpire.Index).SteamID, null, messageString, ChatMessageOption.RecipientAlliance);
+			result = new ChatMessage(playerRepositoryService.GetPlayerByEmpireIndex(Gui.PlayerEmpire.Index).SteamID, null, messageString, ChatMessageOption.RecipientAlliance);
 		}
 		else if (tab.GetType() == typeof(ChatTab))
 		{
-			result = new ChatMessage(service.GetPlayerByEmpireIndex(Gui.PlayerEmpire.Index).SteamID, null, messageString, ChatMessageOption.RecipientGlobal);
+			result = new ChatMessage(playerRepositoryService.GetPlayerByEmpireIndex(Gui.PlayerEmpire.Index).SteamID, null, messageString, ChatMessageOption.RecipientGlobal);
 		}
 		return result;
 	}
 
 	protected virtual bool CanShowLineFromTab(ChatLine chatLine, ChatTab chatTab)
 	{
-		IAllianceRepositoryService service;
+		IAllianceRepositoryService allianceRepositoryService;
 		// An alliance line in an alliance tab is shown only when the player's current alliance is
 		// the line's alliance. Every other line is shown when any filter bit overlaps its options.
-		if ((chatTab.MessageFilters & ChatMessageOption.RecipientAlliance) != 0 && (chatLine.ChatMessage.Option & ChatMessageOption.RecipientAlliance) != 0 && chatLine.AllianceMessage != null && (service = Services.GetService<IAllianceRepositoryService>()) != null)
+		if ((chatTab.MessageFilters & ChatMessageOption.RecipientAlliance) != 0 && (chatLine.ChatMessage.Option & ChatMessageOption.RecipientAlliance) != 0 && chatLine.AllianceMessage != null && (allianceRepositoryService = Services.GetService<IAllianceRepositoryService>()) != null)
 		{
-			return service.FindAllianceOf(Gui.PlayerEmpire) == chatLine.AllianceMessage;
+			return allianceRepositoryService.FindAllianceOf(Gui.PlayerEmpire) == chatLine.AllianceMessage;
 		}
 		return (chatTab.MessageFilters & chatLine.ChatMessage.Option) != 0;
 	}

@@ -23,20 +23,20 @@ public class CreditScreen : GuiScreen, IInputHandler
     protected override void OnBeginShow(bool instant)
     {
         base.OnBeginShow(instant);
-        IAudioModulesService service = Services.GetService<IAudioModulesService>();
-        if (service != null)
+        IAudioModulesService audioModulesService = Services.GetService<IAudioModulesService>();
+        if (audioModulesService != null)
         {
-            service.SendEventToAudioModules(Audio.ModuleEvents.CreditScreenShow);
+            audioModulesService.SendEventToAudioModules(Audio.ModuleEvents.CreditScreenShow);
         }
     }
 
     protected override void OnBeginHide(bool instant)
     {
         base.OnBeginHide(instant);
-        IAudioModulesService service = Services.GetService<IAudioModulesService>();
-        if (service != null)
+        IAudioModulesService audioModulesService = Services.GetService<IAudioModulesService>();
+        if (audioModulesService != null)
         {
-            service.SendEventToAudioModules(Audio.ModuleEvents.CreditScreenHide);
+            audioModulesService.SendEventToAudioModules(Audio.ModuleEvents.CreditScreenHide);
         }
     }
 }

@@ -728,12 +728,12 @@ public class TutorialPopupPanel : GuiPanel
 		{
 			Gui.LogWarning("[Tutorial] Current tutorial is {0} and should not be closable.", (tutorial == null) ? "null" : tutorial.Name.ToString());
 		}
-		IGameplayOptionsService service = Services.GetService<IGameplayOptionsService>();
-		Gui.Assert(service != null, "GameplayOptionService not available. Tutorial could not be disabled.");
-		if (service != null)
+		IGameplayOptionsService gameplayOptionsService = Services.GetService<IGameplayOptionsService>();
+		Gui.Assert(gameplayOptionsService != null, "GameplayOptionService not available. Tutorial could not be disabled.");
+		if (gameplayOptionsService != null)
 		{
 			// Confirming switches tutorials off entirely, not only this popup.
-			service.TutorialMode = GameSettingsConstants.TutorialNone;
+			gameplayOptionsService.TutorialMode = GameSettingsConstants.TutorialNone;
 			TutorialManager.ApplyTutorialMode();
 		}
 	}
