@@ -26,13 +26,13 @@ public class SenatorInteractionDefinition_Dismiss : SenatorInteractionDefinition
     {
         Diagnostics.Log("[Interaction] SenatorInteractionDefinition_Dismiss.PreProcess");
         OrderExecuteSenatorInteraction_Dismiss orderExecuteSenatorInteraction_Dismiss = order as OrderExecuteSenatorInteraction_Dismiss;
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
         float support = targetedSenator.GetPropertyValue(SimulationProperties.Senator.Support);
         Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)System.DateTime.Now.Ticks);
         orderExecuteSenatorInteraction_Dismiss.Success = (random.NextDouble() > support);
         if (orderExecuteSenatorInteraction_Dismiss.Success)
         {
-            orderExecuteSenatorInteraction_Dismiss.NewSenatorGUID = service.GenerateGUID();
+            orderExecuteSenatorInteraction_Dismiss.NewSenatorGUID = gameEntityRepositoryService.GenerateGUID();
             // An invalid generated GUID fails preprocessing.
             if (!orderExecuteSenatorInteraction_Dismiss.NewSenatorGUID.IsValid)
             {

@@ -119,9 +119,9 @@ public class SleepFleetAction : FleetAction
 		// A destroyed or missing fleet gets no finished-sleep event.
 		if (Fleet != null && !Fleet.Destroyed)
 		{
-			IEventService service = Services.GetService<IEventService>();
-			Game.AssertNotNull(service);
-			service.Notify(new EventFleetFinishedSleep(Fleet.Empire, Fleet, interruptionCause));
+			IEventService eventService = Services.GetService<IEventService>();
+			Game.AssertNotNull(eventService);
+			eventService.Notify(new EventFleetFinishedSleep(Fleet.Empire, Fleet, interruptionCause));
 		}
 		base.ClientTerminate();
 	}

@@ -1248,9 +1248,9 @@ public class SystemSupervisor : Cyrotor.Serialization.ISerializable
             return;
         }
 
-        IEndTurnService service = global::Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>();
-        Game.AssertNotNull(service);
-        IEndTurnControl endTurnControl = service as IEndTurnControl;
+        IEndTurnService currentEndTurnService = global::Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>();
+        Game.AssertNotNull(currentEndTurnService);
+        IEndTurnControl endTurnControl = currentEndTurnService as IEndTurnControl;
         Game.AssertNotNull(endTurnControl);
 
         // wait for the server end turn when the turn is ending

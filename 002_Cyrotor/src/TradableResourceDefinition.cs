@@ -115,12 +115,12 @@ public class TradableResourceDefinition : TradableDefinition
 	/// </summary>
 	private void BindInterpreterContext(StaticString resourceName)
 	{
-		ITradingManagementService service = Services.GetService<ITradingManagementService>();
-		Game.AssertNotNull(service);
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		Game.AssertNotNull(tradingManagementService);
 		TradableDefinition tradableDefinition = TradableResourceDefinition.GetTradableDefinition(resourceName);
 		Game.AssertNotNull(tradableDefinition);
 		TradableSubCategory subCategory;
-		if (!service.TryGetTradableSubCategory(tradableDefinition.SubCategory.Name, out subCategory))
+		if (!tradingManagementService.TryGetTradableSubCategory(tradableDefinition.SubCategory.Name, out subCategory))
 		{
 			Game.LogError("Could not retrieve Category {0}", new object[]
 			{
@@ -189,7 +189,7 @@ public class TradableResourceDefinition : TradableDefinition
 		// These names are the variables formulas in data can reference; renaming one breaks those
 		// formulas.
 		TradableDefinition.InterpreterContext.Clear();
-		TradableDefinition.InterpreterContext.Register("Marketplace", service.SimulationObject);
+		TradableDefinition.InterpreterContext.Register("Marketplace", tradingManagementService.SimulationObject);
 		TradableDefinition.InterpreterContext.Register("SubCategory", subCategory.SimulationObject);
 		TradableDefinition.InterpreterContext.Register("DiscoveredDepositCount", discoveredDepositCount);
 		TradableDefinition.InterpreterContext.Register("ExploitedDepositCount", exploitedDepositCount);
