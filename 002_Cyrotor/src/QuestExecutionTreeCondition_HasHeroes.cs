@@ -176,15 +176,15 @@ public class QuestExecutionTreeCondition_HasHeroes : QuestExecutionTreeCondition
             else
             {
                 systemFilter = new List<IGameEntity>();
-                IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+                IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
                 // GUIDs that do not resolve are dropped without a log. With no repository service
                 // the filter stays empty and rejects every hero.
-                if (service != null)
+                if (gameEntityRepositoryService != null)
                 {
                     IGameEntity ent;
                     foreach (ulong guid in args)
                     {
-                        if (service.TryGetValue((GameEntityGUID)guid, out ent))
+                        if (gameEntityRepositoryService.TryGetValue((GameEntityGUID)guid, out ent))
                         {
                             systemFilter.Add(ent);
                         }

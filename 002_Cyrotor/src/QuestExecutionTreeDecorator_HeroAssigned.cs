@@ -243,13 +243,13 @@ public class QuestExecutionTreeDecorator_HeroAssigned : QuestExecutionTreeDecora
 			bool guidMatched = false;
 			// GUIDs are resolved through the entity repository on every event. A GUID with no live
 			// entity, or a missing repository service, never matches.
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-			if (service != null)
+			IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+			if (gameEntityRepositoryService != null)
 			{
 				IGameEntity gameEntity;
                 foreach (ulong guid in locationGUIDs)
 				{ 
-                    if (service.TryGetValue((GameEntityGUID)guid, out gameEntity) && gameEntity == e.HeroAssignation)
+                    if (gameEntityRepositoryService.TryGetValue((GameEntityGUID)guid, out gameEntity) && gameEntity == e.HeroAssignation)
 					{
 						guidMatched = true;
 						break;

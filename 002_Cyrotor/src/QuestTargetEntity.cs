@@ -34,8 +34,8 @@ public struct QuestTargetEntity : IQuestTarget, ISerializable
 		// leaves it out.
 		if (GameManager.Preferences.QuestVerboseMode)
 		{
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-			if (service != null && service.TryGetValue(GUID, out var value))
+			IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+			if (gameEntityRepositoryService != null && gameEntityRepositoryService.TryGetValue(GUID, out var value))
 			{
 				text = ": " + value.ToString();
 			}

@@ -31,9 +31,9 @@ public class Representative : ISerializable
 		// the GUID is not found, the council is left as it was.
 		if (this.Council == null || this.Council.Owner.GUID != this.ownerGuid)
 		{
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+			IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 			IGameEntity gameEntity;
-			if (service.TryGetValue(this.ownerGuid, out gameEntity))
+			if (gameEntityRepositoryService.TryGetValue(this.ownerGuid, out gameEntity))
 			{
 				this.Council = ((ICouncilOwner)gameEntity).GetCouncil();
 			}
