@@ -93,8 +93,8 @@ public class QuestExecutionTreeAction_CompetitiveQuestWarning : QuestExecutionTr
                 return QuestExecutionState.Failure;
             }
             
-            IEndTurnService service = Services.GetService<IEndTurnService>();
-            Game.AssertNotNull(service);
+            IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+            Game.AssertNotNull(endTurnService);
             
             // The timer must be exactly two integers joined by ':', startTurn then duration.
             // Anything else, including extra parts or blank values, fails the node.
@@ -114,7 +114,7 @@ public class QuestExecutionTreeAction_CompetitiveQuestWarning : QuestExecutionTr
             
             // Turns left until startTurn + duration. For example, timer "10:5" at turn 12 gives 10
             // + 5 - 12 = 3.
-            remainingTurns = startTurn + duration - service.Turn;
+            remainingTurns = startTurn + duration - endTurnService.Turn;
         }
         else
         {

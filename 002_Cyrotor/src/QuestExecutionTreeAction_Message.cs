@@ -56,8 +56,8 @@ public class QuestExecutionTreeAction_Message : QuestExecutionTreeAction
 		// Empires are sent by index only. An empty set still posts an order with no recipients.
 		int[] empireIndexes = enumerable.Select((Empire empire) => empire.Index).ToArray<int>();
 		OrderInformEmpires order = new OrderInformEmpires(empireIndexes, this.InputMessageReference);
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		IPlayerControllerRepositoryControl playerControllerRepositoryControl = service as IPlayerControllerRepositoryControl;
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		IPlayerControllerRepositoryControl playerControllerRepositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
 		Game.AssertNotNull(playerControllerRepositoryControl);
 		// The order is not tied to one empire, so it goes through the "server" controller.
 		PlayerController playerControllerById = playerControllerRepositoryControl.GetPlayerControllerById("server");

@@ -56,8 +56,8 @@ public class QuestExecutionTreeAction_RemoveQuestEffect : QuestExecutionTreeActi
         }
 
         Cyrotor.Unity.Game.Orders.Order order = new OrderRemoveQuestEffect(GUID);
-        IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-        IPlayerControllerRepositoryControl repositoryControl = service as IPlayerControllerRepositoryControl;
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+        IPlayerControllerRepositoryControl repositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
         Game.AssertNotNull(repositoryControl);
         PlayerController playerControllerById = repositoryControl.GetPlayerControllerById((StaticString)"server");
         Game.AssertNotNull(playerControllerById);

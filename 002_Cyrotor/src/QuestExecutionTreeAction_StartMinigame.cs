@@ -100,10 +100,10 @@ public class QuestExecutionTreeAction_StartMinigame : QuestExecutionTreeAction
 			}
 			list.Add(gameNode.NodePosition);
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Diagnostics.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Diagnostics.AssertNotNull(gameEntityRepositoryService);
 		// The GUID is reserved before posting so the quest variable can hold it at once.
-		GameEntityGUID gameEntityGUID = service.GenerateGUID();
+		GameEntityGUID gameEntityGUID = gameEntityRepositoryService.GenerateGUID();
 		Diagnostics.Assert(gameEntityGUID.IsValid);
 		if (this.OutputMinigameGUID != null && this.OutputMinigameGUID.IsValid)
 		{
