@@ -41,8 +41,8 @@ public class PlanetScanViewWindow : GuiScanViewWindow
 		}
 		if (inputAction == InputAction.Next || inputAction == InputAction.Previous)
 		{
-			IViewService service = Services.GetService<IViewService>();
-			PlanetScreen.CyclePlanetHelper(service, this.Planet, inputAction == InputAction.Next);
+			IViewService viewService = Services.GetService<IViewService>();
+			PlanetScreen.CyclePlanetHelper(viewService, this.Planet, inputAction == InputAction.Next);
 			return true;
 		}
 		return false;

@@ -146,9 +146,9 @@ public class PopulationCensusArc : GuiBehaviour
 		this.PopulationBoostLabel.AgeTransform.Alpha = 1f;
 		if (guiPopulation != null && guiPopulation.CanBeBoosted)
 		{
-			IPopulationsManagementService service = Services.GetService<IPopulationsManagementService>();
-			Gui.AssertNotNull(service);
-			PopulationBoost populationBoost = service.GetPopulationBoost(empire, guiPopulation.AffinityName);
+			IPopulationsManagementService populationsManagementService = Services.GetService<IPopulationsManagementService>();
+			Gui.AssertNotNull(populationsManagementService);
+			PopulationBoost populationBoost = populationsManagementService.GetPopulationBoost(empire, guiPopulation.AffinityName);
 			if (populationBoost != null)
 			{
 				this.PopulationBoostLabel.Visible = true;
@@ -158,7 +158,7 @@ public class PopulationCensusArc : GuiBehaviour
 			{
 				MajorEmpire majorEmpire = empire as MajorEmpire;
 				int count = guiPopulation.GetCount();
-				ResourceStock populationBoostCost = service.GetPopulationBoostCost(empire, guiPopulation.AffinityName);
+				ResourceStock populationBoostCost = populationsManagementService.GetPopulationBoostCost(empire, guiPopulation.AffinityName);
 				if (populationBoostCost != null && count > 0 && majorEmpire != null && (int)majorEmpire.GetLuxuryState(populationBoostCost.ResourceName) >= 1)
 				{
 					this.PopulationBoostLabel.Visible = true;

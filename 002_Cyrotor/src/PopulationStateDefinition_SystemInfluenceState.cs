@@ -6,8 +6,8 @@ public class PopulationStateDefinition_SystemInfluenceState : PopulationStateDef
 	public override void TryRaisePopulationEvent(Empire empire, IGameEntity context, Population population)
 	{
 		global::Cyrotor.Unity.Framework.IDatabase<PopulationEventDefinition> database = global::Cyrotor.Unity.Framework.Databases.GetDatabase<PopulationEventDefinition>(false);
-		global::Cyrotor.Unity.Event.IEventService service = global::Cyrotor.Unity.Framework.Services.GetService<global::Cyrotor.Unity.Event.IEventService>();
-		Game.Assert(service != null);
+		global::Cyrotor.Unity.Event.IEventService eventService = global::Cyrotor.Unity.Framework.Services.GetService<global::Cyrotor.Unity.Event.IEventService>();
+		Game.Assert(eventService != null);
 		ColonizedStarSystem colonizedStarSystem = context as ColonizedStarSystem;
 		if (colonizedStarSystem == null)
 		{
@@ -27,7 +27,7 @@ public class PopulationStateDefinition_SystemInfluenceState : PopulationStateDef
 		PopulationEventDefinition populationEventDefinition = null;
 		if (database.TryGetValue(text, out populationEventDefinition))
 		{
-			service.Notify(new EventPopulationStateCatchup(empire, colonizedStarSystem, population, populationEventDefinition));
+			eventService.Notify(new EventPopulationStateCatchup(empire, colonizedStarSystem, population, populationEventDefinition));
 			return;
 		}
 		global::Cyrotor.Diagnostics.LogWarning((global::Cyrotor.Diagnostics.Flags)8, "'{0}' not found in database.", new object[]

@@ -135,8 +135,8 @@ public class QuestExecutionTreeAction_AddLevelsToHeroes : QuestExecutionTreeActi
 		}
 		GameEntityGUID[] heroGUIDs = list.ToArray();
 		OrderAddLevelsToHeroes order_ = new OrderAddLevelsToHeroes(heroGUIDs, amount);
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		IPlayerControllerRepositoryControl playerControllerRepositoryControl = service as IPlayerControllerRepositoryControl;
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		IPlayerControllerRepositoryControl playerControllerRepositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
 		Game.AssertNotNull(playerControllerRepositoryControl);
 		PlayerController playerControllerById = playerControllerRepositoryControl.GetPlayerControllerById("server");
 		Game.AssertNotNull(playerControllerById);
