@@ -22,9 +22,9 @@ public class NotificationHeroUpdate : GuiNotification
 			// error and is retried on the next access.
 			if (this.guiHero == null && this.serializableHeroGuid.IsValid)
 			{
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 				IGameEntity gameEntity;
-				if (service.TryGetValue(this.serializableHeroGuid, out gameEntity))
+				if (gameEntityRepositoryService.TryGetValue(this.serializableHeroGuid, out gameEntity))
 				{
 					Hero hero = gameEntity as Hero;
 					Gui.AssertNotNull(hero);

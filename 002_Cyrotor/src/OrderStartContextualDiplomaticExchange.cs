@@ -73,13 +73,13 @@ public class OrderStartContextualDiplomaticExchange : Cyrotor.Unity.Game.Orders.
 		this.ContextGUID = contextGUID;
 		this.MoodMessageOverride = moodMessageOverride;
 		this.DynamicContexts = new Dictionary<StaticString, ContextualDiplomaticTermDynamicEffectContext>();
-		IGameService service = Services.GetService<IGameService>();
-		if (service == null || service.Game == null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService == null || gameService.Game == null)
 		{
 			return;
 		}
 		// firstEmpireIndex must be a valid index into Empires.
-		Empire empire = (service.Game as global::Game).Empires[firstEmpireIndex];
+		Empire empire = (gameService.Game as global::Game).Empires[firstEmpireIndex];
 		DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
 		MajorDiplomaticRelation majorDiplomaticRelation = departmentOfForeignAffairs.GetDiplomaticRelation(secondEmpireIndex) as MajorDiplomaticRelation;
 		if (majorDiplomaticRelation == null)

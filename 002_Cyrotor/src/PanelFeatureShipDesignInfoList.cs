@@ -38,13 +38,13 @@ public class PanelFeatureShipDesignInfoList : GuiPanelFeatureContainer
             base.AgeTransform.Visible = false;
             return;
         }
-        IShipDesignRepositoryService service = Services.GetService<IShipDesignRepositoryService>();
+        IShipDesignRepositoryService shipDesignRepositoryService = Services.GetService<IShipDesignRepositoryService>();
         int count = 0;
         for (int i = 0; i < shipDesignInfoListProvider.ShipDesignDefinitions.Length; i++)
         {
             ShipDesign shipDesign = null;
             // Designs missing from the repository are skipped and do not count toward the cap.
-            if (!service.TryGetValue(shipDesignInfoListProvider.ShipDesignDefinitions[i].Name, out shipDesign))
+            if (!shipDesignRepositoryService.TryGetValue(shipDesignInfoListProvider.ShipDesignDefinitions[i].Name, out shipDesign))
             {
                 continue;
             }

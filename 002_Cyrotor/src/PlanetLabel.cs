@@ -362,10 +362,10 @@ public abstract class PlanetLabel : GuiPanel
 		this.DepartmentOfTheInterior = Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>();
 		this.cameraService = Services.GetServiceWeakRef<ICameraService>();
 		Gui.Assert(this.cameraService.IsAlive && this.cameraService.Target != null);
-		IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
-		Gui.Assert(!(service == null));
+		IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
+		Gui.Assert(!(galaxyEntityFactoryService == null));
 		GameObject gameObject;
-		if (!service.TryGetValue(this.Planet.GUID, out gameObject))
+		if (!galaxyEntityFactoryService.TryGetValue(this.Planet.GUID, out gameObject))
 		{
 			Gui.LogError("GalaxyEntity(Planet) #{0} Not Found.", new object[]
 			{
@@ -376,7 +376,7 @@ public abstract class PlanetLabel : GuiPanel
 		this.galaxyPlanet = gameObject.GetComponent<AbstractGalaxyPlanet>();
 		Gui.AssertNotNull(this.galaxyPlanet);
 		GameObject starSystemObject;
-		if (!service.TryGetValue(this.Planet.StarSystemNode.GUID, out starSystemObject))
+		if (!galaxyEntityFactoryService.TryGetValue(this.Planet.StarSystemNode.GUID, out starSystemObject))
 		{
 			Gui.LogError("GalaxyEntity(StarSystem) #{0} Not Found.", new object[]
 			{
