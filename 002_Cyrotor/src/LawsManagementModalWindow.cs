@@ -118,9 +118,9 @@ public class LawsManagementModalWindow : GuiModalWindow {
         this.SelectedGuiLaw = null;
         this.RefreshNow();
 
-        IPrismGameService service = Services.GetService<IPrismGameService>();
-        if (service != null) {
-            service.Notify(PrismDataType.ScreenOpened, name, null);
+        IPrismGameService prismGameService = Services.GetService<IPrismGameService>();
+        if (prismGameService != null) {
+            prismGameService.Notify(PrismDataType.ScreenOpened, name, null);
         }
 
         this.EndTurnService = Services.GetService<IEndTurnService>();

@@ -276,10 +276,10 @@ public class MergedFleetLabels : BaseLabelWithPole
 			{
 				array[k] = selectedGarrisons[k].CursorTarget;
 			}
-			ICursorService service = Services.GetService<ICursorService>();
-			Gui.AssertNotNull(service);
-			service.SelectMultiple(array);
-			service.ChangeCursor(typeof(GalaxyGarrisonCursor), new object[]
+			ICursorService cursorService = Services.GetService<ICursorService>();
+			Gui.AssertNotNull(cursorService);
+			cursorService.SelectMultiple(array);
+			cursorService.ChangeCursor(typeof(GalaxyGarrisonCursor), new object[]
 			{
 				selectedGarrisons
 			});

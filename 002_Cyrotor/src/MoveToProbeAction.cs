@@ -128,8 +128,8 @@ public class MoveToProbeAction : EntityAction, ISerializable
 		probe.RemainingLifetime = remainingLifetime - 1;
 		if (remainingLifetime <= 0)
 		{
-			IVisibilityService service = Services.GetService<IVisibilityService>();
-			service.ForceRefresh(0L);
+			IVisibilityService visibilityService = Services.GetService<IVisibilityService>();
+			visibilityService.ForceRefresh(0L);
 			DepartmentOfDefense departmentOfDefense = this.Probe.Empire.GetAgency<DepartmentOfDefense>();
 			Game.AssertNotNull(departmentOfDefense);
 			departmentOfDefense.DestroyProbe(this.Probe);

@@ -18,8 +18,8 @@ public class NotificationComponentFleet : GuiNotificationComponent
             if (this.fleet == null)
             {
                 Gui.Assert(this.fleetGuid.IsValid);
-                IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-                service.TryGetValue<Fleet>(this.fleetGuid, out this.fleet);
+                IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+                gameEntityRepositoryService.TryGetValue<Fleet>(this.fleetGuid, out this.fleet);
                 // A fleet missing from the repository trips this assert, and the getter returns
                 // null.
                 Gui.AssertNotNull(this.fleet);
