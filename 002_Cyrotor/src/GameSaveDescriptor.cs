@@ -148,10 +148,10 @@ public class GameSaveDescriptor : ISerializable
             {
                 int lobbySlotCount = this.GameSaveSessionDescriptor.GetLobbySlotCount();
                 ulong localSteamId = 0UL;
-                ISteamService service = Cyrotor.Unity.Framework.Services.GetService<ISteamService>();
-                if (service.IsSteamRunning)
+                ISteamService steamService = Cyrotor.Unity.Framework.Services.GetService<ISteamService>();
+                if (steamService.IsSteamRunning)
                 {
-                    localSteamId = (ulong)service.SteamUser.SteamID;
+                    localSteamId = (ulong)steamService.SteamUser.SteamID;
                 }
                 // When Steam is not running the ID stays 0 and no slot is searched. The result is
                 // then an empty string, the same as when no slot matches.

@@ -13,10 +13,10 @@ public class GameVersionInfoItem : GuiBehaviour
 	public void Refresh()
 	{
 		this.VersionLabel.Text = Cyrotor.Unity.Framework.Application.Version.ToString("V{0}.{1}.{2} S{4} {5}");
-		IRuntimeService service = Services.GetService<IRuntimeService>();
+		IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
 		// The mods label is hidden only when exactly one module is configured and it is the
 		// vanilla one.
-		if (service.Runtime.Configuration.Length == 1 && service.Runtime.Configuration[0].ModuleName == service.VanillaModuleName)
+		if (runtimeService.Runtime.Configuration.Length == 1 && runtimeService.Runtime.Configuration[0].ModuleName == runtimeService.VanillaModuleName)
 		{
 			this.ModsLabel.Visible = false;
 		}

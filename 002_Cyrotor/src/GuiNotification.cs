@@ -337,9 +337,9 @@ public abstract class GuiNotification : ISerializable, ISerializationFilter
     /// </summary>
     protected void Dismiss()
     {
-        IGuiNotificationService service = Services.GetService<IGuiNotificationService>();
-        Game.AssertNotNull(service);
-        service.DismissGuiNotification(this, false);
+        IGuiNotificationService guiNotificationService = Services.GetService<IGuiNotificationService>();
+        Game.AssertNotNull(guiNotificationService);
+        guiNotificationService.DismissGuiNotification(this, false);
     }
 
     protected T RegisterComponent<T>() where T : GuiNotificationComponent, new()

@@ -81,9 +81,9 @@ public class Hangar : Garrison, IGalaxyEntityMappingOverride
         base.Load();
         if (this.serializeOwnerEntityGUID != GameEntityGUID.Zero)
         {
-            IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+            IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
             IGameEntity gameEntity;
-            if (service.TryGetValue(this.serializeOwnerEntityGUID, out gameEntity))
+            if (gameEntityRepositoryService.TryGetValue(this.serializeOwnerEntityGUID, out gameEntity))
             {
                 this.OwnerEntity = gameEntity as IGameEntityWithPosition;
             }
