@@ -32,11 +32,11 @@ public class FleetActionButtonDestroyPlanet : FleetActionButton
 	{
 		StarSystemNode starSystemNode = Gui.Game.Galaxy.GameNodes[this.Fleet.Position.NodePosition.NodeIndex] as StarSystemNode;
 		Game.AssertNotNull(starSystemNode);
-		IViewService service = Services.GetService<IViewService>();
-		GalaxyView galaxyView = service.CurrentView as GalaxyView;
+		IViewService viewService = Services.GetService<IViewService>();
+		GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
 		Gui.AssertNotNull(galaxyView);
-		Gui.AssertNotNull(service);
-		Gui.AssertNotNull(service.CurrentView);
+		Gui.AssertNotNull(viewService);
+		Gui.AssertNotNull(viewService.CurrentView);
 		// The toggle is switched off before zooming so the item does not stay on.
 		this.fleetActionItem.Toggle.State = false;
 		Gui.PlaySound(2880363973u);

@@ -129,10 +129,10 @@ public class FleetOverviewCameraController : Cyrotor.Unity.Framework.Behaviour, 
 			float axis = Input.GetAxis("Mouse ScrollWheel");
 			if (Mathf.Abs(axis) > Mathf.Epsilon)
 			{
-				IViewService service = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
-				if (service != null && service.CurrentView != null)
+				IViewService viewService = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+				if (viewService != null && viewService.CurrentView != null)
 				{
-					GalaxyView galaxyView = service.CurrentView as GalaxyView;
+					GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
 					if (galaxyView != null)
 					{
 						if (axis < 0f)

@@ -175,13 +175,13 @@ public class GalaxyGroundBattle : GalaxyEntity
 		// viewer.
 		UnityEngine.Object.Destroy(this.Viewer.gameObject);
 		this.viewer = null;
-		IViewService service = Services.GetService<IViewService>();
-		if (service != null)
+		IViewService viewService = Services.GetService<IViewService>();
+		if (viewService != null)
 		{
-			if (service.CurrentView is GalaxyView)
+			if (viewService.CurrentView is GalaxyView)
 			{
 				Gui.ShowGalaxyForOptimization();
-				(service.CurrentView as GalaxyView).RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_GalaxyOverview), new object[0]);
+				(viewService.CurrentView as GalaxyView).RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_GalaxyOverview), new object[0]);
 			}
 			if (Gui.GuiGameWindowService.IsInScanView)
 			{

@@ -131,10 +131,10 @@ public partial class GameClient : GameInterface, IGameClient
                 {
                     this.Session.LobbyDataChange -= new EventHandler<LobbyDataChangeEventArgs>(this.Session_LobbyDatachange);
                 }
-                IGameService service = Services.GetService<IGameService>();
-                if (service != null)
+                IGameService gameService = Services.GetService<IGameService>();
+                if (gameService != null)
                 {
-                    service.ReleaseGame();
+                    gameService.ReleaseGame();
                 }
                 this.PlayerRepository = null;
             }
