@@ -497,10 +497,10 @@ public class ElectionLocalPanel : ElectionPanel
         {
             this.onGuiReady(new object[0]);
         }
-        IEventService service = Services.GetService<IEventService>();
-        if (service != null)
+        IEventService eventService = Services.GetService<IEventService>();
+        if (eventService != null)
         {
-            service.Notify(new EventTutorial_ElectionStepValidated(Gui.PlayerEmpire, 2));
+            eventService.Notify(new EventTutorial_ElectionStepValidated(Gui.PlayerEmpire, 2));
         }
     }
 

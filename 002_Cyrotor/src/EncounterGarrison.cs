@@ -276,7 +276,7 @@ public class EncounterGarrison : IDisposable, IEncounterGarrisonRequestedData
         }
         if (neighbours.Count > 0)
         {
-            IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
+            IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
             // Nodes are ranked by the retreat score of the empire whose system influences them.
             // Ties go to the score of the first colony owner at that position. Remaining ties go
             // to GUID, which keeps the order stable.
@@ -300,7 +300,7 @@ public class EncounterGarrison : IDisposable, IEncounterGarrisonRequestedData
                 if (comparison == 0)
                 {
                     Empire leftOwner = null;
-                    foreach (ColonizedStarSystem valueAtPosition in service.GetValues(left.NodePosition))
+                    foreach (ColonizedStarSystem valueAtPosition in colonizedStarSystemRepositoryService.GetValues(left.NodePosition))
                     {
                         if (valueAtPosition.State != StarSystemState.Colony)
                         {
@@ -310,7 +310,7 @@ public class EncounterGarrison : IDisposable, IEncounterGarrisonRequestedData
                         break;
                     }
                     Empire rightOwner = null;
-                    foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(right.NodePosition))
+                    foreach (ColonizedStarSystem colonizedStarSystem in colonizedStarSystemRepositoryService.GetValues(right.NodePosition))
                     {
                         if (colonizedStarSystem.State != StarSystemState.Colony)
                         {

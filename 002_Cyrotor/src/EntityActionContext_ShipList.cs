@@ -43,13 +43,13 @@ public class EntityActionContext_ShipList : EntityActionContext
 		for (int i = 0; i < shipCount; i++)
 		{
 			GameEntityGUID guid = (GameEntityGUID)reader.ReadUInt64();
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+			IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 			// If the repository service is absent, the GUIDs are still read but no ships are
 			// added. An unknown GUID or a non-ship entity throws.
-			if (service != null)
+			if (gameEntityRepositoryService != null)
 			{
 				IGameEntity iGameEntity = null;
-				if (!service.TryGetValue(guid, out iGameEntity))
+				if (!gameEntityRepositoryService.TryGetValue(guid, out iGameEntity))
 				{
 					throw new Cyrotor.Diagnostics.Exception("The game entity #{0} cannot be found.", new object[]
 					{
