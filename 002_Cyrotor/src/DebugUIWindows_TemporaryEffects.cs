@@ -56,12 +56,12 @@ public class DebugUIWindows_TemporaryEffects : DebugUIWindow_Draggable
 		{
 			return false;
 		}
-		var service = Services.GetService<IPlayerControllerRepositoryService>();
-		if (service == null || service.ActivePlayerController == null)
+		var playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		if (playerControllerRepositoryService == null || playerControllerRepositoryService.ActivePlayerController == null)
 		{
 			return false;
 		}
-		this.Empire = (service.ActivePlayerController.Empire as Empire);
+		this.Empire = (playerControllerRepositoryService.ActivePlayerController.Empire as Empire);
 		if (this.Empire == null)
 		{
 			return false;

@@ -250,12 +250,12 @@ public class DiplomaticAlliancesManager : GameAncillary, IAllianceRepositoryServ
     {
       if (this.teamsCreated)
         return;
-      IPlayerRepositoryService service = Services.GetService<IPlayerRepositoryService>();
-      global::Game.AssertNotNull(service);
+      IPlayerRepositoryService playerRepositoryService = Services.GetService<IPlayerRepositoryService>();
+      global::Game.AssertNotNull(playerRepositoryService);
       // The highest team index bounds the loop below. Example: team indices 0,0,1,2,2 give 2.
       // Teams 0 and 2 get an OrderCreateTeam; team 1 has one player and gets none.
       int highestTeamIndex = 0;
-      IList<Player> playerList = service.AsReadOnlyList();
+      IList<Player> playerList = playerRepositoryService.AsReadOnlyList();
       for (int index = 0; index < playerList.Count; ++index)
       {
         int teamIndex = playerList[index].TeamIndex;

@@ -291,8 +291,8 @@ public class DiplomaticTermProposal : DiplomaticTerm, IDiplomaticTermManagement
 				this.availableDiplomaticTermDefinition[i] = (DiplomaticTermDefinition)foreignAffairsConstructibleElement;
 			}
 		}
-		IGameService service = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
-		this.game = (service.Game as Game);
+		IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
+		this.game = (gameService.Game as Game);
 		if (this.ChosenEmpireIndex >= 0)
 		{
 			this.ChangeEmpire(null, null, this.game.Empires[this.ChosenEmpireIndex]);

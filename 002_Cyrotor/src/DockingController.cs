@@ -82,11 +82,11 @@ public class DockingController<T, C> : Cyrotor.Unity.Framework.Behaviour where T
 
 	protected C GetGalaxyEntityFromEntity(T entity)
 	{
-		IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
+		IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
 		// The factory service is required; lookups cannot work without it.
-		View.AssertNotNull(service);
+		View.AssertNotNull(galaxyEntityFactoryService);
 		GameObject gameObject = null;
-		if (!service.TryGetValue(entity.GUID, out gameObject))
+		if (!galaxyEntityFactoryService.TryGetValue(entity.GUID, out gameObject))
 		{
 			return (C)((object)null);
 		}
