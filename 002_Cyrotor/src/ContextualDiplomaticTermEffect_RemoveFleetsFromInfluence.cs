@@ -57,8 +57,8 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 		Game.AssertNotNull(departmentOfTheInterior);
 		DepartmentOfLabour departmentOfLabour = empireWithChoice.GetAgency<DepartmentOfLabour>();
 		Game.AssertNotNull(departmentOfLabour);
-		IPositioningService service = Services.GetService<IPositioningService>();
-		Game.AssertNotNull(service);
+		IPositioningService positioningService = Services.GetService<IPositioningService>();
+		Game.AssertNotNull(positioningService);
 		// Destinations are tried in order: the nearest own colonized system, then the nearest
 		// visible node outside the other empire's influence, then the home system. If all of these
 		// fail, the fleet stays where it is.
@@ -112,7 +112,7 @@ public class ContextualDiplomaticTermEffect_RemoveFleetsFromInfluence : Contextu
 						// or better) that are still under the other empire's influence are
 						// expanded. The first one outside that influence becomes the target, which
 						// also ends the while loop.
-						GameNode gameNode = service.GetGameNode(fleet.Position.NextValidNodePosition);
+						GameNode gameNode = positioningService.GetGameNode(fleet.Position.NextValidNodePosition);
 						this.gameNodeQueue.Enqueue(gameNode);
 						this.testedGameNodes.Add(gameNode.NodePosition);
 						while (!targetSystem.IsValid && this.gameNodeQueue.Count > 0) {

@@ -99,8 +99,8 @@ public class CuriosityDroppableNeighboursReveal : Droppable, ICuriosityDroppable
 	private void RevealNode(GameNode gameNode, Empire empire)
 	{
 		DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Game.AssertNotNull(service);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Game.AssertNotNull(colonizedStarSystemRepositoryService);
 		if (gameNode.Exploration.GetState(empire) < EntityExploration.State.Revealed)
 		{
 			gameNode.Exploration.SetState(empire, EntityExploration.State.Revealed);
@@ -111,7 +111,7 @@ public class CuriosityDroppableNeighboursReveal : Droppable, ICuriosityDroppable
 		}
 		if (departmentOfForeignAffairs != null)
 		{
-			foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(gameNode.NodePosition))
+			foreach (ColonizedStarSystem colonizedStarSystem in colonizedStarSystemRepositoryService.GetValues(gameNode.NodePosition))
 			{
 				if (colonizedStarSystem.State != global::StarSystemState.Lost)
 				{

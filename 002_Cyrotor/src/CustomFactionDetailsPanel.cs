@@ -115,10 +115,10 @@ public class CustomFactionDetailsPanel : CustomFactionSubPanel {
     this.DescriptionTextField.Label.Text = this.CreationMode ? string.Empty : this.InitialFaction.LocalizedDescription;
     string text = this.InitialFaction.Author;
     if (this.CreationMode) {
-      ISessionService service = Services.GetService<ISessionService>();
+      ISessionService sessionService = Services.GetService<ISessionService>();
       // Creation mode uses the local Steam persona name as the default author. If the Steam
       // friends interface is unavailable, the author is left empty.
-      text = SteamAPI.SteamFriends != null ? SteamAPI.SteamFriends.GetFriendPersonaName(service.Session.SteamIDUser) : string.Empty;
+      text = SteamAPI.SteamFriends != null ? SteamAPI.SteamFriends.GetFriendPersonaName(sessionService.Session.SteamIDUser) : string.Empty;
     }
     this.AuthorTextField.ReplaceInputText(text);
     this.BindPortrait();

@@ -47,11 +47,11 @@ public class DebugUIWindow_DiscoverCuriosities : DebugUIWindow_Draggable
 			Gui.PlayerEmpire
 		};
 		Galaxy galaxy = Gui.Game.Galaxy;
-		foreach (StarSystemNode current in galaxy.StarSystemNodes)
+		foreach (StarSystemNode starSystemNode in galaxy.StarSystemNodes)
 		{
-			for (int i = 0; i < current.Planets.Count; i++)
+			for (int i = 0; i < starSystemNode.Planets.Count; i++)
 			{
-				ICuriosityController curiosityController = current.Planets[i];
+				ICuriosityController curiosityController = starSystemNode.Planets[i];
 				for (int j = 0; j < curiosityController.Curiosities.Count; j++)
 				{
 					Curiosity curiosity = curiosityController.Curiosities[j];
