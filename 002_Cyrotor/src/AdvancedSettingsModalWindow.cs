@@ -84,8 +84,8 @@ public class AdvancedSettingsModalWindow : GuiModalWindow
 	protected override void Unload()
 	{
 		base.Unload();
-		IGameSettingService service = Services.GetService<IGameSettingService>();
-		service.ClearCachedData();
+		IGameSettingService gameSettingService = Services.GetService<IGameSettingService>();
+		gameSettingService.ClearCachedData();
 		settingsTableByCategory.Clear();
 		allSettings = null;
 		settingItemsByLobbyData.Clear();

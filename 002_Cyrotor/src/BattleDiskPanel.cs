@@ -140,11 +140,11 @@ public class BattleDiskPanel : GuiPanel
 		cachedEncounterSpeedScaleFactor = 1f;
 		Gui.GuiGameWindowService.ScanViewSwitched += GuiGameWindowService_ScanViewSwitched;
 		base.Dirty = true;
-		IInputOptionsService service = Services.GetService<IInputOptionsService>();
-		SlowerButtonTooltip.Content = Gui.LocalizeWithShortcut("%BattleScreenSlowSpeedDescription", service.InputBindingsEncounterSlowDown);
-		ResetButtonTooltip.Content = Gui.LocalizeWithShortcut("%BattleScreenResetSpeedDescription", service.InputBindingsEncounterResetSpeed);
-		FasterButtonTooltip.Content = Gui.LocalizeWithShortcut("%BattleScreenIncreaseSpeedDescription", service.InputBindingsEncounterSpeedUp);
-		PlayPauseButtonTooltip.Content = Gui.LocalizeWithShortcut("%BattleScreenPauseSpeedDescription", service.InputBindingsEncounterPause);
+		IInputOptionsService inputOptionsService = Services.GetService<IInputOptionsService>();
+		SlowerButtonTooltip.Content = Gui.LocalizeWithShortcut("%BattleScreenSlowSpeedDescription", inputOptionsService.InputBindingsEncounterSlowDown);
+		ResetButtonTooltip.Content = Gui.LocalizeWithShortcut("%BattleScreenResetSpeedDescription", inputOptionsService.InputBindingsEncounterResetSpeed);
+		FasterButtonTooltip.Content = Gui.LocalizeWithShortcut("%BattleScreenIncreaseSpeedDescription", inputOptionsService.InputBindingsEncounterSpeedUp);
+		PlayPauseButtonTooltip.Content = Gui.LocalizeWithShortcut("%BattleScreenPauseSpeedDescription", inputOptionsService.InputBindingsEncounterPause);
 	}
 
 	protected override void OnBeginHide(bool instant)

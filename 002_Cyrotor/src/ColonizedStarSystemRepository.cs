@@ -952,8 +952,8 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
                     colonizedStarSystem.Empire.PlayerControllers.Server.PostOrder(order);
                     Order clearQueueOrder = new OrderClearConstructionQueue(colonizedStarSystem.Empire.Index, colonizedStarSystem);
                     colonizedStarSystem.Empire.PlayerControllers.Server.PostOrder(clearQueueOrder);
-                    IEventService service = Services.GetService<IEventService>();
-                    global::Game.AssertNotNull(service);
+                    IEventService eventService = Services.GetService<IEventService>();
+                    global::Game.AssertNotNull(eventService);
                     // Every other empire with a system on the node, outpost or not, is treated as
                     // a loser. The winner and each loser get the same event.
                     List<Empire> loserEmpires = new List<Empire>();
@@ -964,13 +964,13 @@ public class ColonizedStarSystemRepository : GameAncillary, IInfluenceService, I
                             loserEmpires.Add(otherSystem.Empire);
                         }
                     }
-                    service.Notify(new EventOutpostCompetitionEnded(colonizedStarSystem.Empire, colonizedStarSystem, colonizedStarSystem.Empire, loserEmpires));
+                    eventService.Notify(new EventOutpostCompetitionEnded(colonizedStarSystem.Empire, colonizedStarSystem, colonizedStarSystem.Empire, loserEmpires));
                     using (List<Empire>.Enumerator loserEnumerator = loserEmpires.GetEnumerator())
                     {
                         while (loserEnumerator.MoveNext())
                         {
                             Empire ignoredByEmpire = loserEnumerator.Current;
-                            service.Notify(new EventOutpostCompetitionEnded(ignoredByEmpire, colonizedStarSystem, colonizedStarSystem.Empire, loserEmpires));
+                            eventService.Notify(new EventOutpostCompetitionEnded(ignoredByEmpire, colonizedStarSystem, colonizedStarSystem.Empire, loserEmpires));
                         }
                         // Skips the transfer below for the winner. Every other eligible outpost is
                         // handed to the winner's empire.

@@ -96,10 +96,10 @@ namespace Cyrotor.Unity.View.Mapping.Xml
             {
                 foreach (var child in node.Nodes)
                 {
-                    XmlMappingNode current = child;
-                    if (current != null)
+                    XmlMappingNode xmlMappingNode = child;
+                    if (xmlMappingNode != null)
                     {
-                        this.Traverse(ref current);
+                        this.Traverse(ref xmlMappingNode);
                     }
                 }
             }
