@@ -43,10 +43,10 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
     public void AddAllianceRenouncement(AllianceRenouncement allianceRenouncement)
     {
         Game.Assert(!this.possibleAllianceRenouncements.Contains(allianceRenouncement), null);
-        IGameEntityRepositoryService service = global::Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-        Game.AssertNotNull(service, null);
+        IGameEntityRepositoryService gameEntityRepositoryService = global::Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(gameEntityRepositoryService, null);
         Empire empire;
-        if (service.TryGetValue<Empire>(allianceRenouncement.InitiatorGUID, out empire))
+        if (gameEntityRepositoryService.TryGetValue<Empire>(allianceRenouncement.InitiatorGUID, out empire))
         {
             this.possibleAllianceRenouncements.Add(allianceRenouncement);
             IForeignAffairsManagement foreignAffairsManagement = this;
@@ -177,8 +177,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             EventGroundBattleSetup groundBattleEvent;
             if ((encounterEvent = (gameEvent as EventBattleSetup)) != null)
             {
-                IAllianceRepositoryService service = global::Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-                Game.AssertNotNull(service, null);
+                IAllianceRepositoryService allianceRepositoryService = global::Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+                Game.AssertNotNull(allianceRepositoryService, null);
                 EncounterGroup groupByEmpireIndex = encounterEvent.Encounter.GetGroupByEmpireIndex(this.empire.Index);
                 if (groupByEmpireIndex != null && groupByEmpireIndex.Role == EncounterGroupRole.Attacker)
                 {
@@ -192,7 +192,7 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                             for (int k = this.possibleAllianceRenouncements.Count - 1; k >= 0; k--)
                             {
                                 AllianceRenouncement allianceRenouncement = this.possibleAllianceRenouncements[k];
-                                if (this.IsEmpireConcernedByAllianceRenouncement(service, allianceRenouncement, empireGUID))
+                                if (this.IsEmpireConcernedByAllianceRenouncement(allianceRepositoryService, allianceRenouncement, empireGUID))
                                 {
                                     this.RemoveAllianceRenouncement(allianceRenouncement);
                                 }
@@ -205,12 +205,12 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             }
             else if ((groundBattleEvent = (gameEvent as EventGroundBattleSetup)) != null && groundBattleEvent.GroundBattle.AttackerEmpireGUID == this.empire.GUID)
             {
-                IAllianceRepositoryService service = global::Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-                Game.AssertNotNull(service, null);
+                IAllianceRepositoryService allianceRepositoryService = global::Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+                Game.AssertNotNull(allianceRepositoryService, null);
                 for (int l = this.possibleAllianceRenouncements.Count - 1; l >= 0; l--)
                 {
                     AllianceRenouncement allianceRenouncement = this.possibleAllianceRenouncements[l];
-                    if (this.IsEmpireConcernedByAllianceRenouncement(service, allianceRenouncement, groundBattleEvent.GroundBattle.DefenderEmpireGUID))
+                    if (this.IsEmpireConcernedByAllianceRenouncement(allianceRepositoryService, allianceRenouncement, groundBattleEvent.GroundBattle.DefenderEmpireGUID))
                     {
                         this.RemoveAllianceRenouncement(allianceRenouncement);
                     }
@@ -738,8 +738,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         this.NotifyDiplomaticAbilityChange(empireWithWhichTheAbilityChange, diplomaticAbilityDefinition, DiplomaticAbilityChangeEventArgs.ChangeAction.Add);
         if (diplomaticAbilityDefinition.NotifyVisibilityHasChanged)
         {
-            IVisibilityService service = global::Cyrotor.Unity.Framework.Services.GetService<IVisibilityService>();
-            service.NotifyVisibilityHasChanged(base.Empire as Empire);
+            IVisibilityService visibilityService = global::Cyrotor.Unity.Framework.Services.GetService<IVisibilityService>();
+            visibilityService.NotifyVisibilityHasChanged(base.Empire as Empire);
         }
     }
 
@@ -823,8 +823,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             empireWithWhichTheAbilityChange.Refresh(false);
             if (diplomaticAbilityDefinition.NotifyVisibilityHasChanged)
             {
-                IVisibilityService service = global::Cyrotor.Unity.Framework.Services.GetService<IVisibilityService>();
-                service.NotifyVisibilityHasChanged(empireWithWhichTheAbilityChange);
+                IVisibilityService visibilityService = global::Cyrotor.Unity.Framework.Services.GetService<IVisibilityService>();
+                visibilityService.NotifyVisibilityHasChanged(empireWithWhichTheAbilityChange);
             }
             this.NotifyDiplomaticAbilityChange(empireWithWhichTheAbilityChange, diplomaticAbilityDefinition, DiplomaticAbilityChangeEventArgs.ChangeAction.Remove);
         }
@@ -934,8 +934,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         }
         if (action == DiplomaticAbilityChangeEventArgs.ChangeAction.Add)
         {
-            IEventService service = global::Cyrotor.Unity.Framework.Services.GetService<IEventService>();
-            service.Notify(new EventDiplomaticAbilityGained(this.empire, empireWithWhichTheAbilityChange, diplomaticAbilityDefinition));
+            IEventService globalEventService = global::Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+            globalEventService.Notify(new EventDiplomaticAbilityGained(this.empire, empireWithWhichTheAbilityChange, diplomaticAbilityDefinition));
         }
     }
 
@@ -1605,10 +1605,10 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
                 foreignAffairsManagement.ApplyDiplomaticRelationAbilityChange(empire, diplomaticAbilityChange, this.prerequisiteContext);
                 IForeignAffairsManagement otherForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
                 otherForeignAffairs.ApplyDiplomaticRelationAbilityChange(this.empire, diplomaticAbilityChange, this.prerequisiteContext);
-                IEventService service = global::Cyrotor.Unity.Framework.Services.GetService<IEventService>();
-                if (service != null)
+                IEventService globalEventService = global::Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+                if (globalEventService != null)
                 {
-                    service.Notify(new EventFactionPactCancelled(empire, this.empire));
+                    globalEventService.Notify(new EventFactionPactCancelled(empire, this.empire));
                 }
             }
         }
@@ -1652,8 +1652,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         else
         {
             Empire empire = this.Game.Empires[order.TargetEmpireIndex];
-            IEventService service = global::Cyrotor.Unity.Framework.Services.GetService<IEventService>();
-            service.Notify(new EventDiplomaticMoodMessage(empire, this.Game.Empires[order.EmpireIndex], order.MoodMessageID));
+            IEventService globalEventService = global::Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+            globalEventService.Notify(new EventDiplomaticMoodMessage(empire, this.Game.Empires[order.EmpireIndex], order.MoodMessageID));
         }
         yield break;
     }
@@ -2542,10 +2542,10 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
     /// </summary>
     public bool CanForceTruce(Empire otherEmpire, List<FailureInfo> failureInfos = null)
     {
-        IDiplomaticWarRepositoryService service = global::Cyrotor.Unity.Framework.Services.GetService<IDiplomaticWarRepositoryService>();
-        Game.AssertNotNull(service, null);
+        IDiplomaticWarRepositoryService diplomaticWarRepositoryService = global::Cyrotor.Unity.Framework.Services.GetService<IDiplomaticWarRepositoryService>();
+        Game.AssertNotNull(diplomaticWarRepositoryService, null);
         WarInstance warInstance = null;
-        if (!service.TryGetWarInstanceOpposingEmpires(this.empire, otherEmpire, out warInstance))
+        if (!diplomaticWarRepositoryService.TryGetWarInstanceOpposingEmpires(this.empire, otherEmpire, out warInstance))
         {
             if (failureInfos != null)
             {
@@ -2633,9 +2633,9 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
     /// </summary>
     public bool CanPlaceTimeBubble(GameNode node, out int turnsBeforeTimeBubblesAreAllowed)
     {
-        IColonizedStarSystemRepositoryService service = global::Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
-        Game.AssertNotNull(service, null);
-        foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(node.NodePosition))
+        IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = global::Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
+        Game.AssertNotNull(colonizedStarSystemRepositoryService, null);
+        foreach (ColonizedStarSystem colonizedStarSystem in colonizedStarSystemRepositoryService.GetValues(node.NodePosition))
         {
             if (colonizedStarSystem.State != StarSystemState.Lost)
             {
@@ -2730,12 +2730,12 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
         }
         else if (!authorized)
         {
-            IDiplomaticWarRepositoryService service = global::Cyrotor.Unity.Framework.Services.GetService<IDiplomaticWarRepositoryService>();
-            Game.AssertNotNull(service, null);
+            IDiplomaticWarRepositoryService diplomaticWarRepositoryService = global::Cyrotor.Unity.Framework.Services.GetService<IDiplomaticWarRepositoryService>();
+            Game.AssertNotNull(diplomaticWarRepositoryService, null);
             WarInstance warInstance;
-            if (service.TryGetWarInstanceOpposingEmpires(this.empire, empire, out warInstance) && warInstance.AttackerGroup.EmpireCount == 1 && warInstance.GetWarGroup((WarGroup warGroup) => warGroup.GetWarEmpire(empire) != null) != null)
+            if (diplomaticWarRepositoryService.TryGetWarInstanceOpposingEmpires(this.empire, empire, out warInstance) && warInstance.AttackerGroup.EmpireCount == 1 && warInstance.GetWarGroup((WarGroup warGroup) => warGroup.GetWarEmpire(empire) != null) != null)
             {
-                IDiplomaticWarRepositoryControl diplomaticWarRepositoryControl = service as IDiplomaticWarRepositoryControl;
+                IDiplomaticWarRepositoryControl diplomaticWarRepositoryControl = diplomaticWarRepositoryService as IDiplomaticWarRepositoryControl;
                 Game.AssertNotNull(diplomaticWarRepositoryControl, null);
                 diplomaticWarRepositoryControl.DestroyWarInstance(warInstance.GUID, true);
                 float warsWon = this.empire.GetPropertyValue(SimulationProperties.Empire.WarsWon);
@@ -2772,23 +2772,23 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             this.NotifyDiplomacyGameplayUnlocked();
         }
         this.OnEmpireMet(empireSeen);
-        IEventService service = global::Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+        IEventService globalEventService = global::Cyrotor.Unity.Framework.Services.GetService<IEventService>();
         if (empireSeen is BasicEmpire)
         {
             return;
         }
         if (empireSeen is MinorEmpire)
         {
-            service.Notify(new EventMinorEmpireMet(this.empire, empireSeen, witness));
+            globalEventService.Notify(new EventMinorEmpireMet(this.empire, empireSeen, witness));
         }
         else if (this.empire is MinorEmpire)
         {
-            service.Notify(new EventMajorEmpireMet(this.empire, empireSeen, witness));
+            globalEventService.Notify(new EventMajorEmpireMet(this.empire, empireSeen, witness));
         }
         else if (GuiEmpire.IsKnownByLookingPlayer(this.empire, empireSeen) && GuiEmpire.IsKnownByLookingPlayer(empireSeen, this.empire))
         {
-            service.Notify(new EventMajorEmpireMet(this.empire, empireSeen, witness));
-            service.Notify(new EventMajorEmpireMet(empireSeen, this.empire, witness));
+            globalEventService.Notify(new EventMajorEmpireMet(this.empire, empireSeen, witness));
+            globalEventService.Notify(new EventMajorEmpireMet(empireSeen, this.empire, witness));
         }
     }
 
@@ -2846,8 +2846,8 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
     protected override void OnRelease()
     {
         base.OnRelease();
-        IEventService service = global::Cyrotor.Unity.Framework.Services.GetService<IEventService>();
-        service.EventRaised -= this.EventService_EventRaised;
+        IEventService globalEventService = global::Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+        globalEventService.EventRaised -= this.EventService_EventRaised;
         this.OnDiplomaticAbilityChanged -= this.FactionPacts_OnDiplomaticAbilityChanged;
         this.gameEntityRepositoryService = null;
         this.allianceRepositoryService = null;
@@ -3007,16 +3007,16 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
 
     private void NotifyDiplomacyGameplayUnlocked()
     {
-        IEventService service = global::Cyrotor.Unity.Framework.Services.GetService<IEventService>();
-        Game.AssertNotNull(service, null);
-        service.Notify(new EventGameplayUnlockedDiplomacy(this.empire));
+        IEventService globalEventService = global::Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+        Game.AssertNotNull(globalEventService, null);
+        globalEventService.Notify(new EventGameplayUnlockedDiplomacy(this.empire));
     }
 
     private void NotifyMinorFactionGameplayUnlocked()
     {
-        IEventService service = global::Cyrotor.Unity.Framework.Services.GetService<IEventService>();
-        Game.AssertNotNull(service, null);
-        service.Notify(new EventGameplayUnlockedMinorFaction(this.empire));
+        IEventService globalEventService = global::Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+        Game.AssertNotNull(globalEventService, null);
+        globalEventService.Notify(new EventGameplayUnlockedMinorFaction(this.empire));
     }
 
     /// <summary>
@@ -3040,10 +3040,10 @@ public class DepartmentOfForeignAffairs : Agency, IForeignAffairsManagement
             this.eventService.Notify(new EventDiplomaticRelationChange(empire, empireWithWhichTheStatusChange, diplomaticRelationState.Name, previousRelationState.Name, notify, initiator));
             if (previousRelationState.IsWarState)
             {
-                IDiplomaticWarRepositoryService service = global::Cyrotor.Unity.Framework.Services.GetService<IDiplomaticWarRepositoryService>();
-                Game.AssertNotNull(service, null);
+                IDiplomaticWarRepositoryService diplomaticWarRepositoryService = global::Cyrotor.Unity.Framework.Services.GetService<IDiplomaticWarRepositoryService>();
+                Game.AssertNotNull(diplomaticWarRepositoryService, null);
                 WarInstance warInstance;
-                if (service.TryGetWarInstanceOpposingEmpires(this.empire, empireWithWhichTheStatusChange, out warInstance))
+                if (diplomaticWarRepositoryService.TryGetWarInstanceOpposingEmpires(this.empire, empireWithWhichTheStatusChange, out warInstance))
                 {
                     WarGroup warGroup = warInstance.GetWarGroup(empire.Index);
                     WarGroup otherWarGroup = warInstance.GetWarGroup(empireWithWhichTheStatusChange.Index);

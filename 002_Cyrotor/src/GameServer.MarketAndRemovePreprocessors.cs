@@ -73,9 +73,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		IDiplomaticWarRepositoryService service = Services.GetService<IDiplomaticWarRepositoryService>();
+		IDiplomaticWarRepositoryService diplomaticWarRepositoryService = Services.GetService<IDiplomaticWarRepositoryService>();
 		WarInstance warInstance;
-		if (!service.TryGetWarInstance(order.WarInstanteGUID, out warInstance))
+		if (!diplomaticWarRepositoryService.TryGetWarInstance(order.WarInstanteGUID, out warInstance))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve WarInstance {2}", new object[]
 			{
@@ -173,9 +173,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	/// </summary>
 	private bool PutHeroOnMarketPreprocessor(OrderPutHeroOnMarket order)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		global::Game.AssertNotNull(service);
-		order.HeroGUID = service.GenerateGUID();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		global::Game.AssertNotNull(gameEntityRepositoryService);
+		order.HeroGUID = gameEntityRepositoryService.GenerateGUID();
 		if (!order.HeroGUID.IsValid)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: GUID generation failed", new object[]
@@ -185,7 +185,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		order.ShipDesignGUID = service.GenerateGUID();
+		order.ShipDesignGUID = gameEntityRepositoryService.GenerateGUID();
 		if (!order.ShipDesignGUID.IsValid)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: GUID generation failed", new object[]
@@ -195,7 +195,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		order.ShipGUID = service.GenerateGUID();
+		order.ShipGUID = gameEntityRepositoryService.GenerateGUID();
 		if (!order.ShipGUID.IsValid)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: GUID generation failed", new object[]
@@ -223,9 +223,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
 	private bool PutResourceOnMarketPreprocessor(OrderPutResourceOnMarket order)
 	{
-		ITradingManagementService service = Services.GetService<ITradingManagementService>();
-		global::Game.AssertNotNull(service);
-		order.UID = service.GenerateUID();
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		global::Game.AssertNotNull(tradingManagementService);
+		order.UID = tradingManagementService.GenerateUID();
 		TradableResourceDefinition tradableDefinition = TradableResourceDefinition.GetTradableDefinition(order.ResourceName);
 		global::Game.AssertNotNull(tradableDefinition);
 		// The quantity always comes from the resource definition, overwriting whatever value the
@@ -236,11 +236,11 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
 	private bool PutShipOnMarketPreprocessor(OrderPutShipOnMarket order)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		global::Game.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		global::Game.AssertNotNull(gameEntityRepositoryService);
 		// One entity GUID and one trade UID are generated per ship, both arrays sized by
 		// order.Count.
-		order.ShipGUIDs = service.GenerateGUID(order.Count);
+		order.ShipGUIDs = gameEntityRepositoryService.GenerateGUID(order.Count);
 		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
 		global::Game.AssertNotNull(tradingManagementService);
 		order.UIDs = tradingManagementService.GenerateUID(order.Count);
@@ -249,8 +249,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
 	private bool RegisterLesserNamePreprocessor(OrderRegisterLesserName order)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (service == null)
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
 		{
 			Diagnostics.LogWarning(Diagnostics.Flags.Game, "The game entity repository cannot be found", new object[0]);
 			return false;
@@ -270,7 +270,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				return false;
 			}
 			IGameEntity gameEntity;
-			if (!service.TryGetValue(order.GUIDs[i], out gameEntity))
+			if (!gameEntityRepositoryService.TryGetValue(order.GUIDs[i], out gameEntity))
 			{
 				Diagnostics.LogWarning(Diagnostics.Flags.Game, "Order preprocessing failed because entity #{0} is not in the repository", new object[]
 				{
@@ -290,8 +290,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
 	private bool RemoveAnomalyPreprocessor(OrderRemoveAnomaly order)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (service == null)
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Game, "The game entity repository cannot be found");
 			return false;
@@ -326,7 +326,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				return false;
 			}
 			IGameEntity gameEntity = null;
-			if (!service.TryGetValue(guid, out gameEntity))
+			if (!gameEntityRepositoryService.TryGetValue(guid, out gameEntity))
 			{
 				Diagnostics.LogError(Diagnostics.Flags.Game, "The entity #{0} could not be found in the repository", new object[]
 				{
@@ -351,9 +351,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
 	private bool RemoveCoordinationRequestPreprocessor(OrderRemoveCoordinationRequest order)
 	{
-		ICoordinationRequestRepositoryService service = Services.GetService<ICoordinationRequestRepositoryService>();
-		global::Game.AssertNotNull(service);
-		CoordinationRequest coordinationRequest = service.GetCoordinationRequest(order.CoordinationRequestGUID);
+		ICoordinationRequestRepositoryService coordinationRequestRepositoryService = Services.GetService<ICoordinationRequestRepositoryService>();
+		global::Game.AssertNotNull(coordinationRequestRepositoryService);
+		CoordinationRequest coordinationRequest = coordinationRequestRepositoryService.GetCoordinationRequest(order.CoordinationRequestGUID);
 		if (coordinationRequest == null)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not find the Coordination Request Game Entity", new object[]
@@ -368,8 +368,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
 	private bool RemoveCuriosityPreprocessor(OrderRemoveCuriosity order)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (service == null)
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Game, "The game entity repository cannot be found");
 			return false;
@@ -380,7 +380,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		IGameEntity gameEntity = null;
-		if (!service.TryGetValue(order.CuriosityGUID, out gameEntity))
+		if (!gameEntityRepositoryService.TryGetValue(order.CuriosityGUID, out gameEntity))
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Game, "The curiosity entity could not be found in the repository");
 			return false;
@@ -397,14 +397,14 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
 	private bool RemoveNodeEffectPreprocessor(OrderRemoveNodeEffect order)
 	{
-		INodeEffectRepositoryService service = Services.GetService<INodeEffectRepositoryService>();
-		if (service == null)
+		INodeEffectRepositoryService nodeEffectRepositoryService = Services.GetService<INodeEffectRepositoryService>();
+		if (nodeEffectRepositoryService == null)
 		{
 			Diagnostics.LogWarning(Diagnostics.Flags.Game, "The node effect repository cannot be found", new object[0]);
 			return false;
 		}
 		NodeEffect nodeEffect;
-		if (!service.TryGetValue(order.GUID, out nodeEffect))
+		if (!nodeEffectRepositoryService.TryGetValue(order.GUID, out nodeEffect))
 		{
 			Diagnostics.LogWarning(Diagnostics.Flags.Game, "The node effect #{0} is not in the repository.", new object[]
 			{
@@ -422,9 +422,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			Diagnostics.LogWarning(Diagnostics.Flags.Game, "The GUID is not valid", new object[0]);
 			return false;
 		}
-		IQuestManagementService service = Services.GetService<IQuestManagementService>();
-		global::Game.AssertNotNull(service);
-		QuestEffect effect = service.GetEffect(order.GUID);
+		IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
+		global::Game.AssertNotNull(questManagementService);
+		QuestEffect effect = questManagementService.GetEffect(order.GUID);
 		if (effect == null)
 		{
 			Diagnostics.LogWarning(Diagnostics.Flags.Game, "Cannot remove effect #{0}, it does not exist", new object[]
@@ -445,8 +445,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			Diagnostics.LogWarning(Diagnostics.Flags.Game, "The GUID is not valid", new object[0]);
 			return false;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		global::Game.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		global::Game.AssertNotNull(gameEntityRepositoryService);
 		for (int i = 0; i < order.GUIDs.Length; i++)
 		{
 			if (!order.GUIDs[i].IsValid)

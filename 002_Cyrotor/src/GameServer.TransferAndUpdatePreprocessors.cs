@@ -58,8 +58,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		IPositioningService service = Services.GetService<IPositioningService>();
-		global::Game.AssertNotNull(service);
+		IPositioningService positioningService = Services.GetService<IPositioningService>();
+		global::Game.AssertNotNull(positioningService);
 		// An empty NodePositions array passes, since the loop never runs.
 		for (int i = 0; i < order.NodePositions.Length; i++)
 		{
@@ -73,7 +73,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				});
 				return false;
 			}
-			GameNode gameNode = service.GetGameNode(order.NodePositions[i]);
+			GameNode gameNode = positioningService.GetGameNode(order.NodePositions[i]);
 			if (gameNode == null)
 			{
 				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve GameNode {2}", new object[]
@@ -90,8 +90,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
 	private bool SubmitEncounterGroupSetupPreprocessor(OrderSubmitEncounterGroupSetup order)
 	{
-		IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
-		if (service == null)
+		IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+		if (encounterRepositoryService == null)
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Game, "The game entity repository cannot be found");
 			return false;
@@ -114,7 +114,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		Encounter encounter = null;
-		if (!service.TryGetValue(order.EncounterGUID, out encounter))
+		if (!encounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter))
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Game, "The encounter with GUID {0} is not registered", new object[]
 			{
@@ -184,8 +184,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
 	private bool TransferLocalManpowerPreprocessor(OrderTransferLocalManpower order)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (service == null)
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
 		{
 			Diagnostics.LogWarning(Diagnostics.Flags.Game, "The game entity repository cannot be found", new object[0]);
 			return false;
@@ -206,7 +206,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 				return false;
 			}
 			IGameEntity gameEntity;
-			if (!service.TryGetValue(gameEntityGUID, out gameEntity))
+			if (!gameEntityRepositoryService.TryGetValue(gameEntityGUID, out gameEntity))
 			{
 				Diagnostics.LogWarning(Diagnostics.Flags.Game, "The entity#{0} is not in the repository", new object[]
 				{
@@ -230,7 +230,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	private bool TransferWarPointsPreprocessor(OrderTransferWarPoints order)
 	{
 		global::Game.AssertNotNull(order);
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		if (!order.WarInstanceGUID.IsValid)
 		{
 			global::Game.LogError("Order preprocessor failed because the GUID is not valid.", new object[0]);
@@ -262,8 +262,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
 	private bool TriggerPopulationEventPreprocessor(OrderTriggerPopulationEvent order)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (service == null)
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
 		{
 			Diagnostics.LogWarning(Diagnostics.Flags.Game, "[OrderTriggerPopulationEvent] The game entity repository cannot be found", new object[0]);
 			return false;
@@ -274,7 +274,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		IGameEntity gameEntity = null;
-		if (!service.TryGetValue(order.ContextGUID, out gameEntity))
+		if (!gameEntityRepositoryService.TryGetValue(order.ContextGUID, out gameEntity))
 		{
 			Diagnostics.LogWarning(Diagnostics.Flags.Game, "[OrderTriggerPopulationEvent] The entity with context GUID {0} cannot be found", new object[]
 			{
@@ -321,9 +321,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	private bool UpdateAutoImprovementsPreprocessor(OrderUpdateAutoImprovements order)
 	{
 		global::Game.AssertNotNull(order);
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		ColonizedStarSystem colonizedStarSystem;
-		if (!service.TryGetValue<ColonizedStarSystem>(order.ColonizedStarSystemGUID, out colonizedStarSystem))
+		if (!gameEntityRepositoryService.TryGetValue<ColonizedStarSystem>(order.ColonizedStarSystemGUID, out colonizedStarSystem))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[]
 			{
@@ -344,7 +344,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			for (int i = 0; i < autoImprovements.Length; i++)
 			{
 				order.StarSystemImprovementsToAdd[i] = autoImprovements[i].Name;
-				order.StarSystemImprovementsGuidToAdd[i] = service.GenerateGUID();
+				order.StarSystemImprovementsGuidToAdd[i] = gameEntityRepositoryService.GenerateGUID();
 				if (!order.StarSystemImprovementsGuidToAdd[i].IsValid)
 				{
 					Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: GUID generation failed", new object[]
@@ -383,8 +383,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
 	private bool UpdateCoordinationRequestPreprocessor(OrderUpdateCoordinationRequest order)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		global::Game.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		global::Game.AssertNotNull(gameEntityRepositoryService);
 		ICoordinationRequestRepositoryService coordinationRequestRepositoryService = Services.GetService<ICoordinationRequestRepositoryService>();
 		global::Game.AssertNotNull(coordinationRequestRepositoryService);
 		// Only checks that the request exists; its contents are not validated here.
@@ -424,12 +424,12 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	private bool UpdatePiratePhantomGarrisonPreprocessor(OrderUpdatePiratePhantomGarrison order)
 	{
 		global::Game.AssertNotNull(order);
-		IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
-		global::Game.AssertNotNull(service);
+		IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+		global::Game.AssertNotNull(piratesManagementService);
 		Dictionary<StaticString, int> shipAmountsByName;
 		StaticString[] descriptorNames;
 		int spawnShipCount;
-		if (!service.TryGetEstimatedSpawn(service.PirateReinforcementsStock, out shipAmountsByName, out descriptorNames, out spawnShipCount))
+		if (!piratesManagementService.TryGetEstimatedSpawn(piratesManagementService.PirateReinforcementsStock, out shipAmountsByName, out descriptorNames, out spawnShipCount))
 		{
 			Diagnostics.LogWarning(Diagnostics.Flags.Game, "The Pirate service failed to generate fleet spawn data.", new object[0]);
 			return false;
@@ -440,7 +440,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		order.DescriptorNames = descriptorNames;
 		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		global::Game.AssertNotNull(gameEntityRepositoryService);
-		Garrison piratePhantomGarrison = service.PiratePhantomGarrison;
+		Garrison piratePhantomGarrison = piratesManagementService.PiratePhantomGarrison;
 		if (piratePhantomGarrison != null)
 		{
 			order.FleetGUID = piratePhantomGarrison.GUID;

@@ -94,10 +94,10 @@ public class MainMenuScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
 	/// </summary>
 	public static GameSaveDescriptor GetLastSave()
 	{
-		IGameSerializationService service = Services.GetService<IGameSerializationService>();
-		if (service != null)
+		IGameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>();
+		if (gameSerializationService != null)
 		{
-			var allGameSaveDescriptor = service.GetAllGameSaveDescriptors(false).ToList();
+			var allGameSaveDescriptor = gameSerializationService.GetAllGameSaveDescriptors(false).ToList();
 			if (allGameSaveDescriptor.Count > 0)
 			{
 				// The comparison is negated, so the sort is newest first and index 0 is the latest
@@ -131,9 +131,9 @@ public class MainMenuScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
 
 	public void OpenLobbyAndWatchSessionOpening(SessionMode sessionMode, bool autoStart)
 	{
-		Cyrotor.Unity.Runtime.IRuntimeService service = Services.GetService<Cyrotor.Unity.Runtime.IRuntimeService>();
-		Gui.Assert(!(service == null));
-		service.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_Lobby), sessionMode, autoStart);
+		Cyrotor.Unity.Runtime.IRuntimeService runtimeService = Services.GetService<Cyrotor.Unity.Runtime.IRuntimeService>();
+		Gui.Assert(!(runtimeService == null));
+		runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_Lobby), sessionMode, autoStart);
 	}
 
 	protected override IEnumerator Load()
@@ -243,8 +243,8 @@ public class MainMenuScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
 			var steamId = new Cyrotor.Interop.Steamworks.SteamID(EndlessSpace2Application.CommandLineArguments.ConnectLobby);
 			if (steamId.IsValid)
 			{
-				Cyrotor.Unity.Runtime.IRuntimeService service = Services.GetService<Cyrotor.Unity.Runtime.IRuntimeService>();
-				service.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_Lobby), steamId);
+				Cyrotor.Unity.Runtime.IRuntimeService runtimeService = Services.GetService<Cyrotor.Unity.Runtime.IRuntimeService>();
+				runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_Lobby), steamId);
 				EndlessSpace2Application.CommandLineArguments.ConnectLobby = 0;
 			}
 		}
@@ -332,11 +332,11 @@ public class MainMenuScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
 	protected override void OnBeginHide(bool instant)
 	{
 		// Scan view is left before hiding, so the menu is not hidden while that view is on.
-		IViewService service = Services.GetService<IViewService>();
-		Gui.AssertNotNull(service);
-		if (service.InScanViewMode)
+		IViewService viewService = Services.GetService<IViewService>();
+		Gui.AssertNotNull(viewService);
+		if (viewService.InScanViewMode)
 		{
-			service.OnScanViewToggle();
+			viewService.OnScanViewToggle();
 		}
 		base.OnBeginHide(instant);
 
@@ -602,10 +602,10 @@ public class MainMenuScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
 		}
 		// Input is disabled before loading, so the load cannot be triggered twice.
 		this.AgeTransform.Enable = false;
-		IGameSerializationService service = Services.GetService<IGameSerializationService>();
-		if (service != null)
+		IGameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>();
+		if (gameSerializationService != null)
 		{
-			service.LoadGame(lastSave);
+			gameSerializationService.LoadGame(lastSave);
 		}
 	}
 
@@ -721,18 +721,18 @@ public class MainMenuScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler
 		}
 		else
 		{
-			Cyrotor.Unity.Runtime.IRuntimeService service = Services.GetService<Cyrotor.Unity.Runtime.IRuntimeService>();
-			Gui.Assert(!(service == null));
+			Cyrotor.Unity.Runtime.IRuntimeService runtimeService = Services.GetService<Cyrotor.Unity.Runtime.IRuntimeService>();
+			Gui.Assert(!(runtimeService == null));
 			// Cancelling returns to the out-game state.
-			service.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame), new object[0]);
+			runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame), new object[0]);
 		}
 	}
 
 	private void OnOpenScanViewCb(GameObject obj = null)
 	{
-		IViewService service = Services.GetService<IViewService>();
-		Gui.AssertNotNull(service);
-		service.OnScanViewToggle();
+		IViewService viewService = Services.GetService<IViewService>();
+		Gui.AssertNotNull(viewService);
+		viewService.OnScanViewToggle();
 	}
 
 	private void ViewManager_ScanViewSwitched(object sender, ScanViewSwitchedEventArgs e)
