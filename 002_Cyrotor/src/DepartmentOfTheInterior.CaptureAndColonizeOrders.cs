@@ -30,9 +30,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         else
         {
-            IGameService service = Services.GetService<IGameService>();
-            global::Game.AssertNotNull(service);
-            Game game = service.Game as Game;
+            IGameService gameService = Services.GetService<IGameService>();
+            global::Game.AssertNotNull(gameService);
+            Game game = gameService.Game as Game;
             global::Game.AssertNotNull(game);
             // The new owner index has to fall in [0, Empires.Length). For example, with 8 empires,
             // only 0 through 7 pass.
@@ -209,9 +209,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         else
         {
-            IGameService service = Services.GetService<IGameService>();
-            global::Game.AssertNotNull(service);
-            Game game = service.Game as Game;
+            IGameService gameService = Services.GetService<IGameService>();
+            global::Game.AssertNotNull(gameService);
+            Game game = gameService.Game as Game;
             global::Game.AssertNotNull(game);
             if (order.NewOwnerEmpireIndex < 0 || order.NewOwnerEmpireIndex >= game.Empires.Length)
             {
@@ -460,12 +460,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             return false;
         }
-        IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
+        IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
         // Fleet colonization needs outpost settlement to be allowed. Quest colonization skips the
         // colonizability check entirely. Every other context needs IsColonizable.
         if (order.Context == ColonizationContext.ColonizationByFleet)
         {
-            if (!service.CanSettleOutpost(this.empire, planet, null))
+            if (!colonizedStarSystemRepositoryService.CanSettleOutpost(this.empire, planet, null))
             {
                 Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Cannot settle an outpost on {2}", new object[]
                 {
@@ -559,12 +559,12 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         // affinity.
         if (order.ColonizedStarSystemGUID.IsValid && planet.CanBeRootColonized(this.empire, true, null, null))
         {
-            IEnumerable<ColonizedStarSystem> values = service.GetValues(planet.StarSystemNode.NodePosition);
-            foreach (ColonizedStarSystem current in values)
+            IEnumerable<ColonizedStarSystem> values = colonizedStarSystemRepositoryService.GetValues(planet.StarSystemNode.NodePosition);
+            foreach (ColonizedStarSystem colonizedStarSystem in values)
             {
-                if (current.State == StarSystemState.Outpost && current.Empire != this.Empire)
+                if (colonizedStarSystem.State == StarSystemState.Outpost && colonizedStarSystem.Empire != this.Empire)
                 {
-                    OrderSwapColonizedStarSystemOwner swapOrder = new OrderSwapColonizedStarSystemOwner(current.Empire.Index, current, this.empire, this.empire, false, false, false, false);
+                    OrderSwapColonizedStarSystemOwner swapOrder = new OrderSwapColonizedStarSystemOwner(colonizedStarSystem.Empire.Index, colonizedStarSystem, this.empire, this.empire, false, false, false, false);
                     this.empire.PlayerControllers.Server.PostOrder(swapOrder);
                 }
             }
@@ -694,9 +694,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             Diagnostics.LogError("Order preprocessing failed because the planet guid is not valid.");
             return false;
         }
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
         IGameEntity gameEntity;
-        if (!service.TryGetValue(order.PlanetGUID, out gameEntity))
+        if (!gameEntityRepositoryService.TryGetValue(order.PlanetGUID, out gameEntity))
         {
             global::Game.LogError("Order preprocessing failed because the entity is not referenced.", new object[0]);
             return false;

@@ -56,8 +56,8 @@ public class GodGalaxyCursor : GalaxyCursor
 		base.LateUpdate();
 		if (Input.GetMouseButtonDown(2))
 		{
-			IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-			Empire empire = service.ActivePlayerController.Empire as Empire;
+			IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+			Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
 			View.AssertNotNull(empire);
 			ICameraService cameraService = Services.GetService<ICameraService>();
 			View.AssertNotNull(cameraService);
@@ -97,7 +97,7 @@ public class GodGalaxyCursor : GalaxyCursor
 
 	protected override void OnCursorClick(MouseButton mouseButton, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
 		bool key = Input.GetKey(KeyCode.LeftControl);
 		if (mouseButton == MouseButton.Left)
 		{
@@ -111,12 +111,12 @@ public class GodGalaxyCursor : GalaxyCursor
 						GodGalaxyCursor.defaultShipDesignsToCreate = GodGalaxyCursor.GetDefaultShipDesignsToCreateFromRegistry();
 					}
 					Order order = new OrderCreateFleetFromShipDesignName(this.GetTargetEmpire().Index, firstHoveredGalaxyNode.Node.NodePosition, GodGalaxyCursor.defaultShipDesignsToCreate);
-					service.ActivePlayerController.PostOrder(order, out Ticket _, new System.EventHandler<TicketRaisedEventArgs>(this.OnGodFleetCreated));
+					playerControllerRepositoryService.ActivePlayerController.PostOrder(order, out Ticket _, new System.EventHandler<TicketRaisedEventArgs>(this.OnGodFleetCreated));
 				}
 				else
 				{
 					OrderCreateFleet createFleetOrder = new OrderCreateFleet(GodGalaxyCursor.SelectedEmpireForFleetCreation, firstHoveredGalaxyNode.Node.NodePosition, GodGalaxyCursor.ShipDesignsToCreate);
-					service.ActivePlayerController.PostOrder(createFleetOrder, out Ticket _, new System.EventHandler<TicketRaisedEventArgs>(this.OnGodFleetCreated));
+					playerControllerRepositoryService.ActivePlayerController.PostOrder(createFleetOrder, out Ticket _, new System.EventHandler<TicketRaisedEventArgs>(this.OnGodFleetCreated));
 				}
 			}
 		}
@@ -166,10 +166,10 @@ public class GodGalaxyCursor : GalaxyCursor
 				{
 					if (value.PopulationCount == value.MaximumPopulationCount)
 					{
-						this.ColonizePlanet(empire, firstHoveredGalaxyStarSystem.StarSystemNode, service);
+						this.ColonizePlanet(empire, firstHoveredGalaxyStarSystem.StarSystemNode, playerControllerRepositoryService);
 					}
 					Order transferPopulationOrder = new OrderTransferPopulationOnSystem(empire.Index, value.GUID, (StaticString)empire.Faction.MajorPopulationAffinity.Affinity, 1);
-					service.ActivePlayerController.PostOrder(transferPopulationOrder);
+					playerControllerRepositoryService.ActivePlayerController.PostOrder(transferPopulationOrder);
 				}
 				if (value.State == StarSystemState.Outpost)
 				{
@@ -178,18 +178,18 @@ public class GodGalaxyCursor : GalaxyCursor
 						if (outpost.Empire.Index != empire.Index && outpost.State == StarSystemState.Outpost)
 						{
 							Order swapOutpostOrder = new OrderSwapColonizedStarSystemOwner(outpost.Empire.Index, outpost, empire, empire, false, false, false, false);
-							service.ActivePlayerController.PostOrder(swapOutpostOrder);
+							playerControllerRepositoryService.ActivePlayerController.PostOrder(swapOutpostOrder);
 						}
 					}
 					Order changeStateOrder = new OrderChangeStarSystemState(empire.Index, value.GUID, StarSystemState.Colony);
-					service.ActivePlayerController.PostOrder(changeStateOrder);
+					playerControllerRepositoryService.ActivePlayerController.PostOrder(changeStateOrder);
 					Order clearQueueOrder = new OrderClearConstructionQueue(empire.Index, value);
-					service.ActivePlayerController.PostOrder(clearQueueOrder);
+					playerControllerRepositoryService.ActivePlayerController.PostOrder(clearQueueOrder);
 				}
 			}
 			else if (starSystemRepositoryService.CanSettleOutpost(empire, firstHoveredGalaxyStarSystem.StarSystemNode.NodePosition))
 			{
-				this.ColonizePlanet(empire, firstHoveredGalaxyStarSystem.StarSystemNode, service);
+				this.ColonizePlanet(empire, firstHoveredGalaxyStarSystem.StarSystemNode, playerControllerRepositoryService);
 			}
 			else
 			{
@@ -198,7 +198,7 @@ public class GodGalaxyCursor : GalaxyCursor
 					if (otherSystem.Empire != empire && otherSystem.State != StarSystemState.Lost)
 					{
 						Order swapOwnerOrder = new OrderSwapColonizedStarSystemOwner(otherSystem.Empire.Index, otherSystem, empire, empire, true, false, false, false);
-						service.ActivePlayerController.PostOrder(swapOwnerOrder);
+						playerControllerRepositoryService.ActivePlayerController.PostOrder(swapOwnerOrder);
 						break;
 					}
 				}
@@ -280,8 +280,8 @@ public class GodGalaxyCursor : GalaxyCursor
 		GalaxyStarSystem firstHoveredGalaxyStarSystem = this.GetFirstHoveredGalaxyStarSystem(cursorTargets);
 		if (firstHoveredGalaxyStarSystem != null)
 		{
-			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-			if (service.TryGetValue(Gui.PlayerEmpire, firstHoveredGalaxyStarSystem.StarSystemNode.NodePosition, out ColonizedStarSystem value) && value.State != StarSystemState.Lost)
+			IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+			if (colonizedStarSystemRepositoryService.TryGetValue(Gui.PlayerEmpire, firstHoveredGalaxyStarSystem.StarSystemNode.NodePosition, out ColonizedStarSystem value) && value.State != StarSystemState.Lost)
 			{
 				return value;
 			}
@@ -313,8 +313,8 @@ public class GodGalaxyCursor : GalaxyCursor
 		{
 			return;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (service.TryGetValue(gameEntityGUID, out Fleet value))
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService.TryGetValue(gameEntityGUID, out Fleet value))
 		{
 			for (int i = 0; i < value.ShipsCount; i++)
 			{
@@ -332,9 +332,9 @@ public class GodGalaxyCursor : GalaxyCursor
 			int empireIndex = i - (int)KeyCode.Keypad0;
 			if (Input.GetKey((KeyCode)i))
 			{
-				IGameService service = Services.GetService<IGameService>();
-				Gui.AssertNotNull(service);
-				Game game = service.Game as Game;
+				IGameService gameService = Services.GetService<IGameService>();
+				Gui.AssertNotNull(gameService);
+				Game game = gameService.Game as Game;
 				Gui.AssertNotNull(game);
 				if (empireIndex < game.EmpiresCount)
 				{

@@ -272,9 +272,9 @@ public class ServerGroundBattle : ISerializable, IDisposable
 		// Strategy choices reset each turn, so each side may choose again.
 		this.IsAttackerStrategySelected = false;
 		this.IsDefenderStrategySelected = false;
-		IGameService service = Services.GetService<IGameService>();
-		Game.Assert(service != null);
-		Game game = service.Game as Game;
+		IGameService gameService = Services.GetService<IGameService>();
+		Game.Assert(gameService != null);
+		Game game = gameService.Game as Game;
 		Game.Assert(game != null);
 		this.CurrentTurn = game.Turn;
 	}
@@ -810,13 +810,13 @@ public class ServerGroundBattle : ISerializable, IDisposable
 			}
 			if (colonizedStarSystem is PirateLair)
 			{
-				IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
-				Game.AssertNotNull(service);
-				Game.AssertNotNull(service.PowerLevel);
-				if (service.PowerLevel.Droplist != null)
+				IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+				Game.AssertNotNull(piratesManagementService);
+				Game.AssertNotNull(piratesManagementService.PowerLevel);
+				if (piratesManagementService.PowerLevel.Droplist != null)
 				{
 					// Loot goes to the real attacker empire, not the displayed one.
-					Dictionary<StaticString, float> loot = service.PowerLevel.Droplist.GetLoot((PirateLair)colonizedStarSystem, this.AttackerEmpire);
+					Dictionary<StaticString, float> loot = piratesManagementService.PowerLevel.Droplist.GetLoot((PirateLair)colonizedStarSystem, this.AttackerEmpire);
 					this.BattleReport.AttackerLoot = loot;
 				}
 			}
@@ -869,9 +869,9 @@ public class ServerGroundBattle : ISerializable, IDisposable
 		{
 			return false;
 		}
-		IServerGroundBattleRepositoryService service = Services.GetService<IServerGroundBattleRepositoryService>();
-		Game.AssertNotNull(service);
-		service.Unregister(this);
+		IServerGroundBattleRepositoryService serverGroundBattleRepositoryService = Services.GetService<IServerGroundBattleRepositoryService>();
+		Game.AssertNotNull(serverGroundBattleRepositoryService);
+		serverGroundBattleRepositoryService.Unregister(this);
 		this.Dispose();
 		return true;
 	}
@@ -882,8 +882,8 @@ public class ServerGroundBattle : ISerializable, IDisposable
 	/// </summary>
 	public void PostOrder(Cyrotor.Unity.Game.Orders.Order order, bool catchError = true)
 	{
-		IPlayerControllerRepositoryControl service = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
-		PlayerController playerControllerById = service.GetPlayerControllerById("server");
+		IPlayerControllerRepositoryControl playerControllerRepositoryControl = Services.GetService<IPlayerControllerRepositoryService>() as IPlayerControllerRepositoryControl;
+		PlayerController playerControllerById = playerControllerRepositoryControl.GetPlayerControllerById("server");
 		if (catchError)
 		{
 			Ticket ticket;
@@ -1075,8 +1075,8 @@ public class ServerGroundBattle : ISerializable, IDisposable
 	public void OnReplayAccepted(int initiatorEmpireIndex)
 	{
 		this.CanBeReplayed = false;
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		GameEntityGUID guid = service.GenerateGUID();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		GameEntityGUID guid = gameEntityRepositoryService.GenerateGUID();
 		OrderCreateGroundBattle order = new OrderCreateGroundBattle(guid, this.TryRetrieveDefenderSystem(), this.AttackerFleetGUID, this.AttackerStrategyName, this.DefenderStrategyName);
 		this.AttackerEmpire.PlayerControllers.Server.PostOrder(order);
 	}
@@ -1234,9 +1234,9 @@ public class ServerGroundBattle : ISerializable, IDisposable
 
 	private ColonizedStarSystem TryRetrieveDefenderSystem()
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		ColonizedStarSystem result = null;
-		if (service.TryGetValue<ColonizedStarSystem>(this.DefenderColonizedStarSystemGUID, out result))
+		if (gameEntityRepositoryService.TryGetValue<ColonizedStarSystem>(this.DefenderColonizedStarSystemGUID, out result))
 		{
 			return result;
 		}

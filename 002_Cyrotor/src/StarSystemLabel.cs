@@ -854,8 +854,8 @@ public class StarSystemLabel : GuiPanel
 	{
 		this.ClearColonizedStarSystems();
 		// Every colonized system at this node position is tracked, outposts included.
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		IEnumerable<ColonizedStarSystem> values = service.GetValues(this.GameNode.NodePosition);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		IEnumerable<ColonizedStarSystem> values = colonizedStarSystemRepositoryService.GetValues(this.GameNode.NodePosition);
 		if (values != null)
 		{
 			this.colonizedStarSystems.AddRange(values);
@@ -1001,10 +1001,10 @@ public class StarSystemLabel : GuiPanel
 					if (this.MainColonizedStarSystem.IsBeingInvaded)
 					{
 						this.ContextualIconInvasion.Visible = true;
-						IGroundBattleRepositoryService service = Services.GetService<IGroundBattleRepositoryService>();
+						IGroundBattleRepositoryService groundBattleRepositoryService = Services.GetService<IGroundBattleRepositoryService>();
 						// The ground battle is looked up on every refresh, but the setter rewires
 						// handlers only when the battle changes.
-						this.CurrentGroundBattle = service.GetBestCandidateOnSystem(this.MainColonizedStarSystem);
+						this.CurrentGroundBattle = groundBattleRepositoryService.GetBestCandidateOnSystem(this.MainColonizedStarSystem);
 						if (this.CurrentGroundBattle != null)
 						{
 							this.ContextualIconInvasion.AgeTooltip.Class = "GroundBattle";
@@ -1684,8 +1684,8 @@ public class StarSystemLabel : GuiPanel
 						this.AcademyIcon.TintColor = Color.white;
 					}
 				}
-				IEternalImprovementManagementService service = Services.GetService<IEternalImprovementManagementService>();
-				if (service.IsMarketplaceBuiltOnSystem(this.StarSystemNode))
+				IEternalImprovementManagementService eternalImprovementManagementService = Services.GetService<IEternalImprovementManagementService>();
+				if (eternalImprovementManagementService.IsMarketplaceBuiltOnSystem(this.StarSystemNode))
 				{
 					this.HomeAndTradingLine.Visible = true;
 					this.MarketplaceIconGroup.Visible = true;
@@ -1998,9 +1998,9 @@ public class StarSystemLabel : GuiPanel
 			if (this.ShowMajorDiplomacyButton)
 			{
 				GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(this.MainColonizedStarSystem.Empire);
-				IDiplomaticContractRepositoryService service = Services.GetService<IDiplomaticContractRepositoryService>();
+				IDiplomaticContractRepositoryService diplomaticContractRepositoryService = Services.GetService<IDiplomaticContractRepositoryService>();
 				DiplomaticContract diplomaticContract;
-				service.TryGetProposedDiplomaticContract(Gui.PlayerEmpire, this.MainColonizedStarSystem.Empire, out diplomaticContract);
+				diplomaticContractRepositoryService.TryGetProposedDiplomaticContract(Gui.PlayerEmpire, this.MainColonizedStarSystem.Empire, out diplomaticContract);
 				// The button stays clickable unless a proposed contract already holds more than
 				// one option.
 				this.DiplomacyButton.Enable = (diplomaticContract == null || diplomaticContract.Options.Count <= 1);
@@ -2491,8 +2491,8 @@ public class StarSystemLabel : GuiPanel
 
 	private void OnGarrisonClicked(List<Garrison> garrisons)
 	{
-		ICursorService service = Services.GetService<ICursorService>();
-		Gui.AssertNotNull(service);
+		ICursorService cursorService = Services.GetService<ICursorService>();
+		Gui.AssertNotNull(cursorService);
 		// Only the first garrison of the click is selected.
 		Garrison garrison = garrisons[0];
 		Fleet fleet = garrison as Fleet;
@@ -2503,13 +2503,13 @@ public class StarSystemLabel : GuiPanel
 			IVisibleDockingSlotRepositoryService dockingSlotRepositoryService = Services.GetService<IVisibleDockingSlotRepositoryService>();
 			Gui.AssertNotNull(dockingSlotRepositoryService);
 			DockingSlotCursorTarget dockingSlotWithFleet = dockingSlotRepositoryService.GetDockingSlotWithFleet(fleet);
-			service.Select(dockingSlotWithFleet);
+			cursorService.Select(dockingSlotWithFleet);
 			return;
 		}
 		if (garrison is Hangar)
 		{
 			GalaxyHangar galaxyHangar = GalaxyEntity.GetGalaxyEntity(garrison) as GalaxyHangar;
-			service.Select(galaxyHangar.CursorTarget);
+			cursorService.Select(galaxyHangar.CursorTarget);
 		}
 	}
 }
