@@ -267,9 +267,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             return false;
         }
-        IPopulationsManagementService service = Cyrotor.Unity.Framework.Services.GetService<IPopulationsManagementService>();
-        Gui.AssertNotNull(service);
-        ResourceStock populationBoostCost = service.GetPopulationBoostCost(this.empire, order.PopulationName);
+        IPopulationsManagementService populationsManagementService = Cyrotor.Unity.Framework.Services.GetService<IPopulationsManagementService>();
+        Gui.AssertNotNull(populationsManagementService);
+        ResourceStock populationBoostCost = populationsManagementService.GetPopulationBoostCost(this.empire, order.PopulationName);
         global::Game.AssertNotNull(departmentOfTheTreasury);
         float stock = 0f - populationBoostCost.Stock;
         if (!departmentOfTheTreasury.IsTransferOfResourcePossible(this.empire, populationBoostCost.ResourceName, ref stock)) {
@@ -283,7 +283,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         }
         order.ResourceName = populationBoostCost.ResourceName;
         order.Cost = stock;
-        order.Duration = service.GetPopulationBoostDuration(this.empire);
+        order.Duration = populationsManagementService.GetPopulationBoostDuration(this.empire);
         return true;
     }
     private System.Collections.IEnumerator ApplyPopulationBoostProcessor(OrderApplyPopulationBoost order) {
@@ -298,9 +298,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             yield break;
         }
-        IPopulationsManagementService service = Cyrotor.Unity.Framework.Services.GetService<IPopulationsManagementService>();
-        Gui.AssertNotNull(service);
-        service.ApplyPopulationBoost(this.empire, order.PopulationName, order.Duration);
+        IPopulationsManagementService populationsManagementService = Cyrotor.Unity.Framework.Services.GetService<IPopulationsManagementService>();
+        Gui.AssertNotNull(populationsManagementService);
+        populationsManagementService.ApplyPopulationBoost(this.empire, order.PopulationName, order.Duration);
         this.empire.Refresh(false);
         eventService.Target.Notify((Cyrotor.Unity.Event.GameEvent)(object)new EventPopulationBoostApplied(this.empire, order.PopulationName));
     }
@@ -354,8 +354,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             agency.Election.ChangeState(Election.ElectionProcessingState.ProcessedPopulationDesires);
     }
     private System.Collections.IEnumerator ApplyRebellionSuppressionActionProcessor(OrderApplyRebellionSuppressionAction order) {
-        IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-        if (!service.TryGetValue<ColonizedStarSystem>(order.StarSystemGUID, out var value)) {
+        IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+        if (!gameEntityRepositoryService.TryGetValue<ColonizedStarSystem>(order.StarSystemGUID, out var value)) {
             Cyrotor.Diagnostics.LogWarning("Order processing failed because StarSystemGUID '{0}' is unknown", order.StarSystemGUID);
         }
         else if (value.RebellionSuppressionActions == null) {
@@ -419,9 +419,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             global::Game.LogWarning("The old owner must be an other empire that the current owner.");
             return false;
         }
-        Cyrotor.Unity.Game.IGameService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-        global::Game.AssertNotNull(service);
-        Game game = service.Game as Game;
+        Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+        global::Game.AssertNotNull(gameService);
+        Game game = gameService.Game as Game;
         global::Game.AssertNotNull(game);
         if (order.OldOwnerEmpireIndex < 0 || order.OldOwnerEmpireIndex >= game.Empires.Length) {
             global::Game.LogWarning("Invalid old owner empire index ({0}).", order.OldOwnerEmpireIndex);

@@ -13,9 +13,9 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 	/// contenders. Joining is left to later orders.
 	/// </summary>
 	private bool CreateAndInitEncounterPreprocessor(OrderCreateAndInitEncounter order) {
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		
-		if (service == null)
+		if (gameEntityRepositoryService == null)
 		{
 			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The game entity repository cannot be found", new object[0]);
 			
@@ -44,7 +44,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		
 		IGameEntity item = null;
-		if (!service.TryGetValue(order.AttackerGUID, out item))
+		if (!gameEntityRepositoryService.TryGetValue(order.AttackerGUID, out item))
 		{
 			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The attacking game entity with GUID {0} is not registered", new object[] { order.AttackerGUID });
 			
@@ -52,7 +52,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		
 		IGameEntity defenderEntity = null;
-		if (!service.TryGetValue(order.DefenderGUID, out defenderEntity))
+		if (!gameEntityRepositoryService.TryGetValue(order.DefenderGUID, out defenderEntity))
 		{
 			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The defending game entity with GUID {0} is not registered", new object[] { order.DefenderGUID });
 			
@@ -60,7 +60,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		
 		IGameEntity orbitEntity = null;
-		if (!service.TryGetValue(order.OrbitGUID, out orbitEntity))
+		if (!gameEntityRepositoryService.TryGetValue(order.OrbitGUID, out orbitEntity))
 		{
 			Diagnostics.LogWarning((Diagnostics.Flags) 128, "The orbit game entity with GUID {0} is not registered", new object[] { order.OrbitGUID });
 			
@@ -117,7 +117,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// rejected if an encounter already uses it.
 		if (!order.EncounterGUID.IsValid)
 		{
-			order.EncounterGUID = service.GenerateGUID();
+			order.EncounterGUID = gameEntityRepositoryService.GenerateGUID();
 		}
 		
 		ServerEncounter serverEncounter = null;
@@ -153,10 +153,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
 	private bool CreateCoordinationRequestPreprocessor(OrderCreateCoordinationRequest order)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		global::Game.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		global::Game.AssertNotNull(gameEntityRepositoryService);
 		// Any GUID already on the order is always replaced.
-		order.CoordinationRequestGUID = service.GenerateGUID();
+		order.CoordinationRequestGUID = gameEntityRepositoryService.GenerateGUID();
 		if (!order.CoordinationRequestGUID.IsValid)
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not generate valid GUID", new object[]
@@ -188,12 +188,12 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			});
 			return false;
 		}
-		IDiplomaticContractRepositoryService service = Services.GetService<IDiplomaticContractRepositoryService>();
-		global::Game.AssertNotNull(service);
+		IDiplomaticContractRepositoryService diplomaticContractRepositoryService = Services.GetService<IDiplomaticContractRepositoryService>();
+		global::Game.AssertNotNull(diplomaticContractRepositoryService);
 		DiplomaticContract diplomaticContract;
 		// Only one active contract is allowed for this pair of empires. A new one is refused while
 		// an active one exists.
-		if (service.TryGetActiveDiplomaticContract(empire, receivingEmpire, out diplomaticContract))
+		if (diplomaticContractRepositoryService.TryGetActiveDiplomaticContract(empire, receivingEmpire, out diplomaticContract))
 		{
 			Diagnostics.LogWarning("Can't create a new contract between {0} and {1} because an active contract already exist.", new object[]
 			{
@@ -211,8 +211,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
 	private bool CreateEncounterPreprocessor(OrderCreateEncounter order)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (service == null)
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
 		{
 			Diagnostics.LogWarning((Diagnostics.Flags)128, "The game entity repository cannot be found", new object[0]);
 			return false;
@@ -233,7 +233,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		IGameEntity gameEntity = null;
-		if (!service.TryGetValue(order.AttackerGUID, out gameEntity))
+		if (!gameEntityRepositoryService.TryGetValue(order.AttackerGUID, out gameEntity))
 		{
 			Diagnostics.LogWarning((Diagnostics.Flags)128, "The attacking game entity with GUID {0} is not registered", new object[]
 			{
@@ -242,7 +242,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		IGameEntity defenderEntity = null;
-		if (!service.TryGetValue(order.DefenderGUID, out defenderEntity))
+		if (!gameEntityRepositoryService.TryGetValue(order.DefenderGUID, out defenderEntity))
 		{
 			Diagnostics.LogWarning((Diagnostics.Flags)128, "The defending game entity with GUID {0} is not registered", new object[]
 			{
@@ -251,7 +251,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			return false;
 		}
 		IGameEntity orbitEntity = null;
-		if (!service.TryGetValue(order.OrbitGUID, out orbitEntity))
+		if (!gameEntityRepositoryService.TryGetValue(order.OrbitGUID, out orbitEntity))
 		{
 			Diagnostics.LogWarning((Diagnostics.Flags)128, "The orbit game entity with GUID {0} is not registered", new object[]
 			{
@@ -301,7 +301,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// against the registered encounters.
 		if (!order.EncounterGUID.IsValid)
 		{
-			order.EncounterGUID = service.GenerateGUID();
+			order.EncounterGUID = gameEntityRepositoryService.GenerateGUID();
 		}
 		ServerEncounter serverEncounter = null;
 		if (this.TryGetValue(order.EncounterGUID, out serverEncounter))

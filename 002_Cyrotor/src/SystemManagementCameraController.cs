@@ -35,16 +35,16 @@ public class SystemManagementCameraController : Cyrotor.Unity.Framework.Behaviou
 	public void BindStarSystem(GalaxyStarSystem starSystem)
 	{
 		this.StarSystem = starSystem;
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		if (service != null)
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		if (colonizedStarSystemRepositoryService != null)
 		{
 			if (this.StarSystem != null)
 			{
-				service.OnColonizedStarSystemCollectionChanged += this.ColonizedStarSystemRepository_OnColonizedStarSystemCollectionChanged;
+				colonizedStarSystemRepositoryService.OnColonizedStarSystemCollectionChanged += this.ColonizedStarSystemRepository_OnColonizedStarSystemCollectionChanged;
 			}
 			else
 			{
-				service.OnColonizedStarSystemCollectionChanged -= this.ColonizedStarSystemRepository_OnColonizedStarSystemCollectionChanged;
+				colonizedStarSystemRepositoryService.OnColonizedStarSystemCollectionChanged -= this.ColonizedStarSystemRepository_OnColonizedStarSystemCollectionChanged;
 			}
 		}
 	}
@@ -135,16 +135,16 @@ public class SystemManagementCameraController : Cyrotor.Unity.Framework.Behaviou
 	/// </summary>
 	private void UnselectAll()
 	{
-		ICursorTargetService service = Services.GetService<ICursorTargetService>();
-		if (service != null)
+		ICursorTargetService cursorTargetService = Services.GetService<ICursorTargetService>();
+		if (cursorTargetService != null)
 		{
-			if (service.SelectedCursorTargets.Count > 0)
+			if (cursorTargetService.SelectedCursorTargets.Count > 0)
 			{
-				while (service.SelectedCursorTargets.Count > 0)
+				while (cursorTargetService.SelectedCursorTargets.Count > 0)
 				{
-					int count = service.SelectedCursorTargets.Count;
-					service.UnselectSilent(service.SelectedCursorTargets[0]);
-					if (count <= service.SelectedCursorTargets.Count)
+					int count = cursorTargetService.SelectedCursorTargets.Count;
+					cursorTargetService.UnselectSilent(cursorTargetService.SelectedCursorTargets[0]);
+					if (count <= cursorTargetService.SelectedCursorTargets.Count)
 					{
 						break;
 					}
@@ -157,12 +157,12 @@ public class SystemManagementCameraController : Cyrotor.Unity.Framework.Behaviou
 	{
 		// The selection is cleared before leaving the system view.
 		this.UnselectAll();
-		IViewService service = Services.GetService<IViewService>();
-		if (service != null)
+		IViewService viewService = Services.GetService<IViewService>();
+		if (viewService != null)
 		{
-			if (service.CurrentView != null)
+			if (viewService.CurrentView != null)
 			{
-				GalaxyView galaxyView = service.CurrentView as GalaxyView;
+				GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
 				if (galaxyView != null)
 				{
 					// The argument order must match what the overview level reads:
@@ -179,12 +179,12 @@ public class SystemManagementCameraController : Cyrotor.Unity.Framework.Behaviou
 
 	private void MoveToPlanetOverviewViewLevel()
 	{
-		IViewService service = Services.GetService<IViewService>();
-		if (service != null)
+		IViewService viewService = Services.GetService<IViewService>();
+		if (viewService != null)
 		{
-			if (service.CurrentView != null)
+			if (viewService.CurrentView != null)
 			{
-				GalaxyView galaxyView = service.CurrentView as GalaxyView;
+				GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
 				if (galaxyView != null)
 				{
 					ICursorTargetService cursorTargetService = Services.GetService<ICursorTargetService>();

@@ -112,11 +112,11 @@ public class VictoryAndPerformancePanel : GuiPanel
 			}
 		}
 		activeVictoryConditionDefinitions.Clear();
-		foreach (VictoryConditionDefinition current in victoryManagementService.VictoryConditionsEnabledThisGame)
+		foreach (VictoryConditionDefinition victoryConditionDefinition in victoryManagementService.VictoryConditionsEnabledThisGame)
 		{
-			if (!current.Hidden)
+			if (!victoryConditionDefinition.Hidden)
 			{
-				activeVictoryConditionDefinitions.Add(current);
+				activeVictoryConditionDefinitions.Add(victoryConditionDefinition);
 			}
 		}
 		// Keeps the first MaxVictoryCount definitions in database order; the rest get no sector.
@@ -159,9 +159,9 @@ public class VictoryAndPerformancePanel : GuiPanel
 		base.OnBeginShow(instant);
 		RefreshNow();
 		StartCoroutine(RefreshVictory());
-		ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-		Gui.AssertNotNull(service);
-		service.AddKey(GetType().ToString());
+		ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+		Gui.AssertNotNull(tutorialManagementService);
+		tutorialManagementService.AddKey(GetType().ToString());
 	}
 
 	protected override void OnBeginHide(bool instant)
@@ -173,9 +173,9 @@ public class VictoryAndPerformancePanel : GuiPanel
 	protected override void OnEndHide()
 	{
 		base.OnEndHide();
-		ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-		Gui.AssertNotNull(service);
-		service.RemoveKey(GetType().ToString());
+		ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+		Gui.AssertNotNull(tutorialManagementService);
+		tutorialManagementService.RemoveKey(GetType().ToString());
 	}
 
 	protected override void Refresh()
