@@ -65,10 +65,10 @@ public class Encounter : IGameEntity, IDisposable, IGalaxyEntityMappingOverride,
 		this.BindArenaAdditionalEntities(this.Arena, orbit);
 		this.ApplyArenaGlobalEffects(orbit);
 		this.EncounterMode = EncounterMode.Auto;
-		IGameService service = Services.GetService<IGameService>();
-		if (service != null && service.Game is Game)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService != null && gameService.Game is Game)
 		{
-			this.GameTurn = (service.Game as Game).Turn;
+			this.GameTurn = (gameService.Game as Game).Turn;
 		}
 		this.IsInitialExecution = true;
 		this.CanBeReplayed = canBeReplayed;
@@ -253,8 +253,8 @@ public class Encounter : IGameEntity, IDisposable, IGalaxyEntityMappingOverride,
 
 	public EncounterContender GetLocalContender()
 	{
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		return this.GetContenderByEmpireIndex(service.ActivePlayerController.Empire.Index);
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		return this.GetContenderByEmpireIndex(playerControllerRepositoryService.ActivePlayerController.Empire.Index);
 	}
 
 	public EncounterGroup GetGroupByEmpireIndex(int empireIndex)
@@ -949,8 +949,8 @@ public class Encounter : IGameEntity, IDisposable, IGalaxyEntityMappingOverride,
 		{
 			return;
 		}
-		IPlayerRepositoryService service = Services.GetService<IPlayerRepositoryService>();
-		if (service == null)
+		IPlayerRepositoryService playerRepositoryService = Services.GetService<IPlayerRepositoryService>();
+		if (playerRepositoryService == null)
 		{
 			Diagnostics.LogError("IPlayerRepositoryService is null");
 			return;
@@ -961,7 +961,7 @@ public class Encounter : IGameEntity, IDisposable, IGalaxyEntityMappingOverride,
 			for (int i = 0; i < this.Groups.Length; i++)
 			{
 				EncounterGroup encounterGroup = this.Groups[i];
-				Player player = service.GetPlayerByEmpireIndex(encounterGroup.Leader.Empire.Index);
+				Player player = playerRepositoryService.GetPlayerByEmpireIndex(encounterGroup.Leader.Empire.Index);
 				// One retreated group, or one leader whose player type is Graphical, turns the
 				// simple mode off. Each group needs a leader for this lookup.
 				if (encounterGroup.HasRetreated() || (player != null && player.Type == PlayerType.Graphical))

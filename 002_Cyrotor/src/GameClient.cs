@@ -298,9 +298,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 
 	private IEnumerator AIClientStateChangeProcessor(OrderAIClientStateChange order)
 	{
-		IAIService service = Services.GetService<IAIService>();
-		global::Game.AssertNotNull(service);
-		service.ChangeAIClientState(order.AIClientState);
+		IAIService aiService = Services.GetService<IAIService>();
+		global::Game.AssertNotNull(aiService);
+		aiService.ChangeAIClientState(order.AIClientState);
 		yield break;
 	}
 
@@ -364,9 +364,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		for (int j = 0; j < order.EmpireIndexes.Length; j++)
 		{
 			MajorEmpire majorEmpire = this.Game.Empires[order.EmpireIndexes[j]] as MajorEmpire;
-			IEventService service = Services.GetService<IEventService>();
+			IEventService eventService = Services.GetService<IEventService>();
 			EventVictoryAchieved gameEvent = new EventVictoryAchieved(majorEmpire, order.VictoryTypes[j]);
-			service.Notify(gameEvent);
+			eventService.Notify(gameEvent);
 		}
 		VictoryAchievedModalWindow window = Gui.GuiService.GetWindow<VictoryAchievedModalWindow>(true);
 		window.Bind(null);

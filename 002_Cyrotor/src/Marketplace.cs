@@ -789,19 +789,19 @@ public class Marketplace : GameAncillary, ISerializable, ITradingManagementServi
         // An empire therefore keeps at most one anonymous and one named advertisement.
         for (int index = 0; index < this.activeAdvertisements.Count; index++)
         {
-            MarketplaceAdvertisement current = this.activeAdvertisements[index];
-            if (current.EmpireIndex != advertisement.EmpireIndex)
+            MarketplaceAdvertisement marketplaceAdvertisement = this.activeAdvertisements[index];
+            if (marketplaceAdvertisement.EmpireIndex != advertisement.EmpireIndex)
             {
                 continue;
             }
 
-            if (current.IsAnonymous != advertisement.IsAnonymous)
+            if (marketplaceAdvertisement.IsAnonymous != advertisement.IsAnonymous)
             {
                 continue;
             }
 
             this.activeAdvertisements.RemoveAt(index);
-            this.ActiveAdvertisementsChanged?.Invoke(current, false);
+            this.ActiveAdvertisementsChanged?.Invoke(marketplaceAdvertisement, false);
             break;
         }
 
@@ -996,14 +996,14 @@ public class Marketplace : GameAncillary, ISerializable, ITradingManagementServi
 
     bool ITradingManagementService.TryGetTradableByUID(ulong uid, out Tradable tradable)
     {
-        foreach (Tradable current in this.Tradables)
+        foreach (Tradable candidate in this.Tradables)
         {
-            if (current.UID != uid)
+            if (candidate.UID != uid)
             {
                 continue;
             }
 
-            tradable = current;
+            tradable = candidate;
             return true;
         }
 
@@ -1013,14 +1013,14 @@ public class Marketplace : GameAncillary, ISerializable, ITradingManagementServi
 
     bool ITradingManagementService.TryGetTradableByDefinitionName(StaticString tradableDefinitionName, out Tradable tradable)
     {
-        foreach (Tradable current in this.Tradables)
+        foreach (Tradable candidate in this.Tradables)
         {
-            if (current.Definition.Name != tradableDefinitionName)
+            if (candidate.Definition.Name != tradableDefinitionName)
             {
                 continue;
             }
 
-            tradable = current;
+            tradable = candidate;
             return true;
         }
 

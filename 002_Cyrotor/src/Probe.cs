@@ -20,8 +20,8 @@ public class Probe : SimulationObjectWrapper, IMovableGameEntityWithVision, IVis
 	{
 		this.Empire = empire;
 		this.GUID = guid;
-		IGameService service = Services.GetService<IGameService>();
-		this.Visibility = new EntityVisibility(((Game)service.Game).EmpiresCount);
+		IGameService gameService = Services.GetService<IGameService>();
+		this.Visibility = new EntityVisibility(((Game)gameService.Game).EmpiresCount);
 		this.BuildSimulationObject();
 	}
 
@@ -151,9 +151,9 @@ public class Probe : SimulationObjectWrapper, IMovableGameEntityWithVision, IVis
 	{
 		if (this.FogOfWarDirty)
 		{
-			IVisibilityService service = Services.GetService<IVisibilityService>();
-			Game.AssertNotNull(service);
-			service.ForceRefreshFogOfWar(this);
+			IVisibilityService visibilityService = Services.GetService<IVisibilityService>();
+			Game.AssertNotNull(visibilityService);
+			visibilityService.ForceRefreshFogOfWar(this);
 		}
 		this.FogOfWarDiffData = fogOfWarDiff;
 		this.FogOfWarDirty = true;
@@ -163,9 +163,9 @@ public class Probe : SimulationObjectWrapper, IMovableGameEntityWithVision, IVis
 	{
 		if (this.FogOfWarDirty)
 		{
-			IVisibilityService service = Services.GetService<IVisibilityService>();
-			Game.AssertNotNull(service);
-			service.ForceRefreshFogOfWar(this);
+			IVisibilityService visibilityService = Services.GetService<IVisibilityService>();
+			Game.AssertNotNull(visibilityService);
+			visibilityService.ForceRefreshFogOfWar(this);
 		}
 		// The new diff runs from the last pending new radius and position to the given ones; e.g.
 		// pending radius 4 then 6 gives a 4 to 6 diff.
