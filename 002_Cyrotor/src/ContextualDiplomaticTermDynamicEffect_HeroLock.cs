@@ -28,10 +28,10 @@ public class ContextualDiplomaticTermDynamicEffect_HeroLock : ContextualDiplomat
 			return false;
 		}
 		GameEntityGUID entityGUID = (GameEntityGUID)parameter;
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Game.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.AssertNotNull(gameEntityRepositoryService);
 		Hero hero;
-		if (!service.TryGetValue<Hero>(entityGUID, out hero))
+		if (!gameEntityRepositoryService.TryGetValue<Hero>(entityGUID, out hero))
 		{
 			Game.LogError("Could not retrieve entity #{0}", new object[]
 			{
@@ -89,10 +89,10 @@ public class ContextualDiplomaticTermDynamicEffect_HeroLock : ContextualDiplomat
 			return;
 		}
 		GameEntityGUID entityGUID = (GameEntityGUID)parameter;
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Game.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.AssertNotNull(gameEntityRepositoryService);
 		Hero hero;
-		if (!service.TryGetValue<Hero>(entityGUID, out hero))
+		if (!gameEntityRepositoryService.TryGetValue<Hero>(entityGUID, out hero))
 		{
 			Game.LogError("Could not retrieve entity #{0}", new object[]
 			{
@@ -128,10 +128,10 @@ public class ContextualDiplomaticTermDynamicEffect_HeroLock : ContextualDiplomat
 			return string.Empty;
 		}
 		GameEntityGUID entityGUID = (GameEntityGUID)parameter;
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Game.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.AssertNotNull(gameEntityRepositoryService);
 		Hero hero;
-		if (!service.TryGetValue<Hero>(entityGUID, out hero))
+		if (!gameEntityRepositoryService.TryGetValue<Hero>(entityGUID, out hero))
 		{
 			Game.LogError("Could not retrieve entity #{0}", new object[]
 			{

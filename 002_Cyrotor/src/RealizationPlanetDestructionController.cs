@@ -109,17 +109,17 @@ public class RealizationPlanetDestructionController : HxFxBehaviour, IPlanetDest
 
 	public void LaunchShot()
 	{
-		foreach (GameObject current in this.weaponFxGameObjects)
+		foreach (GameObject weaponFxGameObject in this.weaponFxGameObjects)
 		{
-			current.SetActive(true);
+			weaponFxGameObject.SetActive(true);
 		}
 	}
 
 	public void StopShot()
 	{
-		foreach (GameObject current in this.weaponFxGameObjects)
+		foreach (GameObject weaponFxGameObject in this.weaponFxGameObjects)
 		{
-			current.SetActive(false);
+			weaponFxGameObject.SetActive(false);
 		}
 	}
 

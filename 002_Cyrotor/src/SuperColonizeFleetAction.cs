@@ -94,8 +94,8 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 			Fleet.Empire.Refresh(false);
 		}
 		Garrison entity = null;
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (service != null)
+		IGameEntityRepositoryService gameEntityRepository = Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepository != null)
 		{
 			Ship ship = null;
 			for (int i = 0; i < Fleet.Ships.Count; i++)
@@ -108,7 +108,7 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 					break;
 				}
 			}
-			if (ship != null && service.TryGetValue(HangarGUID, out entity))
+			if (ship != null && gameEntityRepository.TryGetValue(HangarGUID, out entity))
 			{
 				Fleet.RemoveShip(ship, true, false);
 				entity.AddShip(ship, false);
@@ -153,8 +153,8 @@ public class SuperColonizeFleetAction : ColonizeFleetAction
 		}
 		Game.AssertNotNull(departmentOfTheInterior.HomeSystem);
 		StartTemporaryEffect(departmentOfTheInterior.HomeSystem, temporaryEffectDuration);
-		IEventService service = Services.GetService<IEventService>();
-		service.Notify(new EventColonyEstablished(Fleet.Empire, departmentOfTheInterior.HomeSystem));
+		IEventService eventService = Services.GetService<IEventService>();
+		eventService.Notify(new EventColonyEstablished(Fleet.Empire, departmentOfTheInterior.HomeSystem));
 		DepartmentOfDefense departmentOfDefense = Fleet.Empire.GetAgency<DepartmentOfDefense>();
 		Game.AssertNotNull(departmentOfDefense);
 		// Manpower-empty events stay blocked until the unblocking order posted below is processed.

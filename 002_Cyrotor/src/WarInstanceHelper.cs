@@ -23,15 +23,15 @@ public static class WarInstanceHelper
 			throw new ArgumentNullException("orders");
 		}
 		orders.Clear();
-		IDiplomaticWarRepositoryService service = Services.GetService<IDiplomaticWarRepositoryService>();
-		GameServer.AssertNotNull(service);
+		IDiplomaticWarRepositoryService diplomaticWarRepositoryService = Services.GetService<IDiplomaticWarRepositoryService>();
+		GameServer.AssertNotNull(diplomaticWarRepositoryService);
 		// Keyed by the bar code of the opposing group, so wars against the same enemy group fall
 		// together. The Contains check keeps a war shared by two listed empires from being counted
 		// twice.
 		Dictionary<ulong, List<WarInstance>> warsByEnemyBarCode = new Dictionary<ulong, List<WarInstance>>();
 		for (int i = 0; i < empireIndices.Length; i++)
 		{
-			foreach (WarInstance item in service)
+			foreach (WarInstance item in diplomaticWarRepositoryService)
 			{
 				if (!item.Contains(empireIndices[i]))
 				{
@@ -186,10 +186,10 @@ public static class WarInstanceHelper
 			throw new ArgumentNullException("orders");
 		}
 		orders.Clear();
-		IDiplomaticWarRepositoryService service = Services.GetService<IDiplomaticWarRepositoryService>();
-		GameServer.AssertNotNull(service);
+		IDiplomaticWarRepositoryService diplomaticWarRepositoryService = Services.GetService<IDiplomaticWarRepositoryService>();
+		GameServer.AssertNotNull(diplomaticWarRepositoryService);
 		List<WarInstance> empireWars = new List<WarInstance>();
-		foreach (WarInstance item in service)
+		foreach (WarInstance item in diplomaticWarRepositoryService)
 		{
 			if (item.Contains(empireIndex))
 			{
