@@ -184,9 +184,9 @@ public class MarketplacePanel : GuiPanel
         this.BuyableItemsPanel.Show(true);
         this.EventsBanner.Show(true);
         // The tutorial key is this type's name. OnEndHide removes the same key.
-        ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-        Gui.AssertNotNull(service);
-        service.AddKey(((StaticString)base.GetType().ToString()));
+        ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+        Gui.AssertNotNull(tutorialManagementService);
+        tutorialManagementService.AddKey(((StaticString)base.GetType().ToString()));
         this.Dirty = true;
     }
 
@@ -198,9 +198,9 @@ public class MarketplacePanel : GuiPanel
         this.TaxesPanel.Hide(true);
         this.ExchangeInformationsPanel.Hide(true);
         this.BuyableItemsPanel.Hide(true);
-        ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-        Gui.AssertNotNull(service);
-        service.RemoveKey(((StaticString)base.GetType().ToString()));
+        ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+        Gui.AssertNotNull(tutorialManagementService);
+        tutorialManagementService.RemoveKey(((StaticString)base.GetType().ToString()));
     }
 
     protected override void Refresh()

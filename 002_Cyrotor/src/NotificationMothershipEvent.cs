@@ -36,12 +36,12 @@ public abstract class NotificationMothershipEvent : GuiNotification
 			// repeat on the next access.
 			if (this.privateGameNode == null)
 			{
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 
-				Game.AssertNotNull(service);
+				Game.AssertNotNull(gameEntityRepositoryService);
 
 				IGameEntity gameEntity;
-				if (!service.TryGetValue(this.gameNodeGUID, out gameEntity))
+				if (!gameEntityRepositoryService.TryGetValue(this.gameNodeGUID, out gameEntity))
 				{
 					Game.LogError("Could not retrieve entity {0}", new object[]
 					{
@@ -66,12 +66,12 @@ public abstract class NotificationMothershipEvent : GuiNotification
 		{
 			if (this.privateMothership == null)
 			{
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 
-				Game.AssertNotNull(service);
+				Game.AssertNotNull(gameEntityRepositoryService);
 
 				IGameEntity gameEntity;
-				if (!service.TryGetValue(this.mothershipGUID, out gameEntity))
+				if (!gameEntityRepositoryService.TryGetValue(this.mothershipGUID, out gameEntity))
 				{
 					Game.LogError("Could not retrieve entity {0}", new object[]
 					{

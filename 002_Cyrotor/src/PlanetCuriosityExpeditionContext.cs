@@ -104,14 +104,14 @@ public class PlanetCuriosityExpeditionContext : ISerializableConstructibleContex
 
     public void OnLoadGame(Game game)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 
         // Writes straight into the backing fields, bypassing the setters, so the GUID fields keep
         // the values read from the save.
-        bool retrievedEntity = service.TryGetValue(this.curiosityGuid, out this.privateCuriosity);
+        bool retrievedEntity = gameEntityRepositoryService.TryGetValue(this.curiosityGuid, out this.privateCuriosity);
         Game.Assert(retrievedEntity, "Could not retrieve entity #{0}", this.curiosityGuid);
 
-        retrievedEntity = service.TryGetValue(this.colonizedStarSystemGuid, out this.privateColonizedStarSystem);
+        retrievedEntity = gameEntityRepositoryService.TryGetValue(this.colonizedStarSystemGuid, out this.privateColonizedStarSystem);
         Game.Assert(retrievedEntity, "Could not retrieve entity #{0}", this.colonizedStarSystemGuid);
 
         Game.AssertNotNull(this.Curiosity);
@@ -147,15 +147,15 @@ public class PlanetCuriosityExpeditionContext : ISerializableConstructibleContex
         Game.Assert(curiosityGuid.IsValid);
         Game.Assert(colonizedStarSystemGuid.IsValid);
 
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
         // On a failed lookup the method returns; a curiosity already found stays assigned, and the
         // GUID fields are never updated here.
-        if (!service.TryGetValue(curiosityGuid, out this.privateCuriosity))
+        if (!gameEntityRepositoryService.TryGetValue(curiosityGuid, out this.privateCuriosity))
         {
             return;
         }
 
-        if (!service.TryGetValue(colonizedStarSystemGuid, out this.privateColonizedStarSystem))
+        if (!gameEntityRepositoryService.TryGetValue(colonizedStarSystemGuid, out this.privateColonizedStarSystem))
         {
             return;
         }

@@ -15,19 +15,19 @@ public class PopulationEventModifierStoppingCondition_AcademyOwnerChanged : Popu
 	public override void Bind(PopulationEventModifier populationEventModifier, PopulationEventRaisingContext populationEventRaisingContext)
 	{
 		base.Bind(populationEventModifier, populationEventRaisingContext);
-		global::Cyrotor.Unity.Game.IGameService service = global::Cyrotor.Unity.Framework.Services.GetService<global::Cyrotor.Unity.Game.IGameService>();
+		global::Cyrotor.Unity.Game.IGameService gameService = global::Cyrotor.Unity.Framework.Services.GetService<global::Cyrotor.Unity.Game.IGameService>();
 		// Binding requires a running game, because the handler is hooked on that game's academy.
-		Game.Assert(service != null && service.Game != null);
-		((Game)service.Game).Academy.OwnerChanged += this.Academy_OwnerChanged;
+		Game.Assert(gameService != null && gameService.Game != null);
+		((Game)gameService.Game).Academy.OwnerChanged += this.Academy_OwnerChanged;
 	}
 
 	public override void Unbind()
 	{
-		global::Cyrotor.Unity.Game.IGameService service = global::Cyrotor.Unity.Framework.Services.GetService<global::Cyrotor.Unity.Game.IGameService>();
+		global::Cyrotor.Unity.Game.IGameService gameService = global::Cyrotor.Unity.Framework.Services.GetService<global::Cyrotor.Unity.Game.IGameService>();
 		// Tolerates a game or academy that is already gone, and still clears the base references.
-		if (service != null && service.Game != null)
+		if (gameService != null && gameService.Game != null)
 		{
-			Academy academy = ((Game)service.Game).Academy;
+			Academy academy = ((Game)gameService.Game).Academy;
 			if (academy != null)
 			{
 				academy.OwnerChanged -= this.Academy_OwnerChanged;
