@@ -136,10 +136,10 @@ public class GalaxyCursor : Cyrotor.Unity.View.Cursor
         // right-click.
         if (mouseButton == MouseButton.Right)
         {
-            IViewService service = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
-            if (service != null)
+            IViewService viewService = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+            if (viewService != null)
             {
-                GalaxyView galaxyView = service.CurrentView as GalaxyView;
+                GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
                 if (galaxyView != null)
                 {
                     GalaxyViewLevel_GalaxyOverview galaxyViewLevel_GalaxyOverview = galaxyView.GalaxyViewLevelCurrent as GalaxyViewLevel_GalaxyOverview;
@@ -159,11 +159,11 @@ public class GalaxyCursor : Cyrotor.Unity.View.Cursor
         GalaxyStarSystemCursorTarget starSystemTarget = this.GetFirstHoveredCursorTarget<GalaxyStarSystemCursorTarget>(cursorTargets);
         if (starSystemTarget != null)
         {
-            IPlayerControllerRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
-            View.AssertNotNull(service);
+            IPlayerControllerRepositoryService playerControllerRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
+            View.AssertNotNull(playerControllerRepositoryService);
             // Exploration is indexed by the active player's empire. Unexplored systems fall
             // through to the next target kind instead of being selected.
-            if (starSystemTarget.GalaxyStarSystem.Node.Exploration[service.ActivePlayerController.Empire.Index] >= EntityExploration.State.Explored)
+            if (starSystemTarget.GalaxyStarSystem.Node.Exploration[playerControllerRepositoryService.ActivePlayerController.Empire.Index] >= EntityExploration.State.Explored)
             {
                 IViewService systemViewService = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
                 if (systemViewService != null)

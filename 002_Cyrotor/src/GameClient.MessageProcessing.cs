@@ -243,15 +243,15 @@ public partial class GameClient : GameInterface, IGameClient
                 var executionModeMessage = message as GameServerAIExecutionModeMessage;
                 AssertNotNull(executionModeMessage);
 
-                var service = Services.GetService<IPlayerRepositoryService>();
-                if (service == null)
+                var playerRepositoryService = Services.GetService<IPlayerRepositoryService>();
+                if (playerRepositoryService == null)
                 {
                     LogWarning(
                         "Could not process AIExecutionMode message. Client has no IPlayerRepositoryService (probably joining a game in progress).");
                     break;
                 }
 
-                var aiPlayer = service.GetPlayerByEmpireIndex(executionModeMessage.EmpireIndex);
+                var aiPlayer = playerRepositoryService.GetPlayerByEmpireIndex(executionModeMessage.EmpireIndex);
                 if (aiPlayer != null)
                 {
                     aiPlayer.AiExecutionMode = executionModeMessage.AIExecutionMode;
@@ -432,12 +432,12 @@ public partial class GameClient : GameInterface, IGameClient
     private void ProcessPlayerUpdateMessage(GameServerPlayerUpdateMessage message)
     {
         Assert(this.PlayerRepository.IsAlive);
-        var service = this.PlayerRepository.Target;
+        var playerRepositoryService = this.PlayerRepository.Target;
 
         switch (message.Action)
         {
             case GameServerPlayerUpdateMessage.PlayerAction.StateUpdate:
-                var player = service.GetPlayerBySteamID(message.SteamIDUser);
+                var player = playerRepositoryService.GetPlayerBySteamID(message.SteamIDUser);
                 if (player != null)
                 {
                     // Only the type name before the first comma is kept, so "X, Assembly,
@@ -447,11 +447,11 @@ public partial class GameClient : GameInterface, IGameClient
                     {
                         player.LocalizedName = message.Name;
                     }
-                    service.NotifyChange(PlayerRepositoryChangeAction.Change, player);
+                    playerRepositoryService.NotifyChange(PlayerRepositoryChangeAction.Change, player);
                 }
                 break;
             case GameServerPlayerUpdateMessage.PlayerAction.Left:
-                var leavingPlayer = service.GetPlayerBySteamID(message.SteamIDUser);
+                var leavingPlayer = playerRepositoryService.GetPlayerBySteamID(message.SteamIDUser);
                 if (leavingPlayer != null)
                 {
                     // A leaving player is replaced by a headless AI player that keeps the same
@@ -481,7 +481,7 @@ public partial class GameClient : GameInterface, IGameClient
                 var joinedEmpire = this.Game.Empires[message.EmpireIndex] as MajorEmpire;
                 AssertNotNull(joinedEmpire);
                 // An already registered player is only logged; the empire is rebound anyway.
-                if (service.GetPlayerBySteamID(message.SteamIDUser) != null)
+                if (playerRepositoryService.GetPlayerBySteamID(message.SteamIDUser) != null)
                 {
                     Log("[Net] Player 0x{0:x8} is already registered in this game. This warning can be ignored.", message.SteamIDUser.AccountID);
                 }

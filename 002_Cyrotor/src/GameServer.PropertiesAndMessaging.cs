@@ -168,13 +168,13 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
     /// </summary>
     private bool WarnQuestCompetitorsPreprocessor(OrderWarnQuestCompetitors order)
     {
-        IQuestRepositoryService service = Services.GetService<IQuestRepositoryService>();
-        if (service == null)
+        IQuestRepositoryService questRepositoryService = Services.GetService<IQuestRepositoryService>();
+        if (questRepositoryService == null)
         {
             global::Game.LogWarning("Order preprocessor failed because the IQuestRepositoryService is not accessible.", new object[0]);
             return false;
         }
-        if (service.GetQuestExecutable(order.QuestInstanceId) == null)
+        if (questRepositoryService.GetQuestExecutable(order.QuestInstanceId) == null)
         {
             global::Game.LogWarning("Order preprocessor failed because QuestExecutable with quest instance id {0} does not exist.", new object[] { order.QuestInstanceId });
             return false;

@@ -1331,8 +1331,8 @@ public class GuiWrapperProvider : Manager, IGuiWrapperProviderService, IService
     {
         this.guiEndGameSummaries.Clear();
         this.guiEndGameSummariesReadOnly = null;
-        IGameStatisticsManagementService service = Services.GetService<IGameStatisticsManagementService>();
-        foreach (EndGameSummary endGameSummary in service.GetEndGameSummaries())
+        IGameStatisticsManagementService gameStatisticsManagementService = Services.GetService<IGameStatisticsManagementService>();
+        foreach (EndGameSummary endGameSummary in gameStatisticsManagementService.GetEndGameSummaries())
         {
             this.guiEndGameSummaries.Add(new GuiEndGameSummary(endGameSummary));
         }
