@@ -687,9 +687,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		// Otherwise it stays empty.
 		if (this.empire is MajorEmpire)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			Game.AssertNotNull(service);
-			Game game = service.Game as Game;
+			IGameService gameService = Services.GetService<IGameService>();
+			Game.AssertNotNull(gameService);
+			Game game = gameService.Game as Game;
 			Game.AssertNotNull(game);
 			Empire pirateEmpire;
 			using (IEnumerator<PirateEmpire> enumerator = game.EnumerablePirateEmpires.GetEnumerator())
@@ -835,8 +835,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			Diagnostics.LogError("Destroying a Hero Ship is forbidden");
 			return;
 		}
-		IEventService service = Services.GetService<IEventService>();
-		service.Notify(new EventShipDestroyed(base.Empire as Empire, ship));
+		IEventService eventService = Services.GetService<IEventService>();
+		eventService.Notify(new EventShipDestroyed(base.Empire as Empire, ship));
 		// The destruction event fires even for motherships, which are wrecked and kept instead of
 		// being removed.
 		Mothership mothership = ship as Mothership;

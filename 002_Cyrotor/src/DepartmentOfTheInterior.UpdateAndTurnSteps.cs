@@ -196,9 +196,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
     private bool EndTurnValidator(bool force)
     {
         bool canEndTurn = true;
-        IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-        global::Game.Assert(service != null);
-        if (service.ActivePlayerController.Empire == base.Empire && !force)
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+        global::Game.Assert(playerControllerRepositoryService != null);
+        if (playerControllerRepositoryService.ActivePlayerController.Empire == base.Empire && !force)
         {
             for (int i = 0; i < this.ColonizedStarSystems.Count; i++)
             {
@@ -359,8 +359,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         // on each turn it stays available.
         if (turnsBeforeFreeSuperColonization <= 0 && !this.superColonizationWasFree)
         {
-            IEventService service = Services.GetService<IEventService>();
-            service.Notify(new EventEmpireFreeSuperColonization(this.empire));
+            IEventService eventService = Services.GetService<IEventService>();
+            eventService.Notify(new EventEmpireFreeSuperColonization(this.empire));
         }
         this.superColonizationWasFree = (turnsBeforeFreeSuperColonization <= 0);
         yield break;

@@ -121,8 +121,8 @@ public class ElectionFinalPanel : ElectionPanel
         // from being sent twice.
         if (ElectionModalWindow.ElectionMusicPlaying)
         {
-            IAudioModulesService service = Services.GetService<IAudioModulesService>();
-            service.SendEventToAudioModules(Audio.ModuleEvents.ElectionStop);
+            IAudioModulesService audioModulesService = Services.GetService<IAudioModulesService>();
+            audioModulesService.SendEventToAudioModules(Audio.ModuleEvents.ElectionStop);
             ElectionModalWindow.ElectionMusicPlaying = false;
         }
         Gui.PlaySound(3489468506u);
@@ -256,8 +256,8 @@ public class ElectionFinalPanel : ElectionPanel
             departmentOfDomesticAffairs.Election.ChangeState(Election.ElectionProcessingState.Acknowledged);
         }
         Gui.GuiService.HideWindow<ElectionModalWindow>(false);
-        IEventService service = Services.GetService<IEventService>();
-        service?.Notify(new EventTutorial_ElectionStepValidated(Gui.PlayerEmpire, 3));
+        IEventService eventService = Services.GetService<IEventService>();
+        eventService?.Notify(new EventTutorial_ElectionStepValidated(Gui.PlayerEmpire, 3));
     }
 
     private void AddPortraitToRenderer(WinnerSenatorCard winnerSenatorCard)

@@ -33,9 +33,9 @@ public class FleetActionToggleAutoExplore : FleetActionToggle
 				// checked, so NextNodeUnknown can be reported.
 				if (!this.Fleet.Position.IsInOrbit)
 				{
-					IPositioningService service = Services.GetService<IPositioningService>();
-					Gui.AssertNotNull(service);
-					GameNode gameNode = service.GetGameNode(this.Fleet.Position.NextValidNodePosition);
+					IPositioningService positioningService = Services.GetService<IPositioningService>();
+					Gui.AssertNotNull(positioningService);
+					GameNode gameNode = positioningService.GetGameNode(this.Fleet.Position.NextValidNodePosition);
 					Gui.AssertNotNull(gameNode);
 					if ((byte)gameNode.Exploration[this.Fleet.Empire] < 3)
 					{
@@ -77,7 +77,7 @@ public class FleetActionToggleAutoExplore : FleetActionToggle
 		EntityActionContext actionContext = new EntityActionContext_GalaxyPath(context_GalaxyPath.Path, false);
 		Game.AssertNotNull(actionContext);
 		Order order = new OrderEntityAction(PlayerEmpire.Index, GoToFleetActionDefinition.ActionDefinitionReference, this.Fleet, actionContext);
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		service.ActivePlayerController.PostOrder(order);
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 	}
 }
