@@ -27,9 +27,9 @@ public class AutoExploreFleetAction : GoToFleetAction
 	{
 		if (this.Fleet != null && !this.Fleet.Destroyed)
 		{
-			IEventService service = Services.GetService<IEventService>();
-			Game.AssertNotNull(service);
-			service.Notify(new EventFleetFinishedAutoExplore(this.Fleet.Empire, this.Fleet));
+			IEventService eventService = Services.GetService<IEventService>();
+			Game.AssertNotNull(eventService);
+			eventService.Notify(new EventFleetFinishedAutoExplore(this.Fleet.Empire, this.Fleet));
 		}
 		base.ClientTerminate();
 	}
@@ -79,9 +79,9 @@ public class AutoExploreFleetAction : GoToFleetAction
 		{
 			return;
 		}
-		IGameService service = Services.GetService<IGameService>();
-		Game.AssertNotNull(service);
-		Game game = service.Game as Game;
+		IGameService gameService = Services.GetService<IGameService>();
+		Game.AssertNotNull(gameService);
+		Game game = gameService.Game as Game;
 		Game.AssertNotNull(game);
 		Empire empire = game.Empires[this.empireIndex];
 		DepartmentOfTransportation agency = empire.GetAgency<DepartmentOfTransportation>();

@@ -147,9 +147,9 @@ public class Construction : ISerializable, IGameEntity, ICostProvider, IResource
             {
                 if (this.constructibleElement == null || this.constructibleElement.Name != this.constructibleElementName)
                 {
-                    IConstructibleRepositoryService service = Services.GetService<IConstructibleRepositoryService>();
+                    IConstructibleRepositoryService constructibleRepositoryService = Services.GetService<IConstructibleRepositoryService>();
                     IConstructible newConstructibleElement;
-                    if (!service.TryGetValue(this.constructibleElementName, out newConstructibleElement))
+                    if (!constructibleRepositoryService.TryGetValue(this.constructibleElementName, out newConstructibleElement))
                     {
                         Game.LogWarning("Could not retrieve Constructible {0}", new object[] { this.constructibleElementName });
                     }

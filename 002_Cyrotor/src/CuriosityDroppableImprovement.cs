@@ -97,12 +97,12 @@ public class CuriosityDroppableImprovement : DroppableReference<IndustryConstruc
 		}
 		GameNode gameNode = parameters[0] as GameNode;
 		Game.AssertNotNull(gameNode);
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Game.AssertNotNull(service);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Game.AssertNotNull(colonizedStarSystemRepositoryService);
 		ColonizedStarSystem colonizedStarSystem;
 		// The empire must own a colonized system at this node. Otherwise this logs a warning and
 		// posts nothing.
-		if (!service.TryGetValue(empire, gameNode.NodePosition, out colonizedStarSystem))
+		if (!colonizedStarSystemRepositoryService.TryGetValue(empire, gameNode.NodePosition, out colonizedStarSystem))
 		{
 			Game.LogWarning("Cannot allocate Improvement to {0} on {1}: empire has no system.", new object[]
 			{
@@ -130,10 +130,10 @@ public class CuriosityDroppableImprovement : DroppableReference<IndustryConstruc
 		{
 			return false;
 		}
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Game.AssertNotNull(service);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Game.AssertNotNull(colonizedStarSystemRepositoryService);
 		ColonizedStarSystem colonizedStarSystem;
-		if (!service.TryGetValue(empire, gameNode.NodePosition, out colonizedStarSystem))
+		if (!colonizedStarSystemRepositoryService.TryGetValue(empire, gameNode.NodePosition, out colonizedStarSystem))
 		{
 			return false;
 		}

@@ -58,9 +58,9 @@ public class VictoryAchievedModalWindow : GuiModalWindow
 	{
 		winnersAndVictories.Clear();
 		alliancesAndVictories.Clear();
-		IGameService service = Services.GetService<IGameService>();
-		Gui.AssertNotNull(service);
-		game = (service.Game as Game);
+		IGameService gameService = Services.GetService<IGameService>();
+		Gui.AssertNotNull(gameService);
+		game = (gameService.Game as Game);
 		Gui.AssertNotNull(game);
 		IVictoryManagementService victoryManagementService = Services.GetService<IVictoryManagementService>();
 		Gui.Assert(victoryManagementService != null);
