@@ -88,10 +88,10 @@ public class ServerEncounter : IDisposable
 
 	public Encounter GetEncounter()
 	{
-		IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
-		Encounter.AssertNotNull(service);
+		IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+		Encounter.AssertNotNull(encounterRepositoryService);
 		Encounter result;
-		if (!service.TryGetValue(this.EncounterGUID, out result))
+		if (!encounterRepositoryService.TryGetValue(this.EncounterGUID, out result))
 		{
 			// Null once the repository no longer holds this encounter.
 			return null;

@@ -334,10 +334,10 @@ public class SpaceRoots : ISerializable, IGameEntityWithVision, IDisposable, IGa
 	{
 		if (Node != null)
 		{
-			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-			Game.AssertNotNull(service);
+			IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+			Game.AssertNotNull(colonizedStarSystemRepositoryService);
 			ColonizedStarSystem tryGetColony;
-			service.TryGetColony(Node.NodePosition, out tryGetColony);
+			colonizedStarSystemRepositoryService.TryGetColony(Node.NodePosition, out tryGetColony);
 			ColonizedStarSystem = tryGetColony;
 		}
 	}

@@ -60,9 +60,9 @@ public class TechnologyLookupPanel : GuiPanel
 
 		if (technology.GuiTechnology.TechnologyUnlocks != null && technology.GuiTechnology.TechnologyUnlocks.Count > 0)
 		{
-			foreach (GuiUnlock current in technology.GuiTechnology.TechnologyUnlocks)
+			foreach (GuiUnlock guiUnlock in technology.GuiTechnology.TechnologyUnlocks)
 			{
-				GuiUnlock unlock = current;
+				GuiUnlock unlock = guiUnlock;
 				// An unlock title may be a localization key or plain text; only keys are
 				// localized.
 				string unlockTitle = Gui.IsLocalizationKey(unlock.Title) ? Gui.Localize(unlock.Title).ToUpper() : unlock.Title.ToUpper();

@@ -59,9 +59,9 @@ public class TradableShip : Tradable
 			// Order: detach from the listing, register with the entity repository, then place the
 			// ship in a new fleet created with generatedGUID at contextPosition.
 			base.RemoveChild(this.Ship);
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-			Game.AssertNotNull(service);
-			service.Register(this.Ship);
+			IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+			Game.AssertNotNull(gameEntityRepositoryService);
+			gameEntityRepositoryService.Register(this.Ship);
 			Fleet fleet = departmentOfDefense.CreateFleet(generatedGUID, contextPosition, false, null);
 			fleet.AddShip(this.Ship, false);
 			// Bought ships get the mercenary descriptor once; a ship already tagged is left as is.
