@@ -151,9 +151,9 @@ public class QuestExecutionTreeCondition_Pressure : QuestExecutionTreeCondition
 				});
             return QuestExecutionState.Failure;
         }
-        IGameService service = Services.GetService<IGameService>();
-        Game.AssertNotNull(service);
-        Game game = service.Game as Game;
+        IGameService gameService = Services.GetService<IGameService>();
+        Game.AssertNotNull(gameService);
+        Game game = gameService.Game as Game;
         Game.AssertNotNull(game);
         int count = 0;
         // The source empire itself and all non-major empires are never counted.

@@ -148,9 +148,9 @@ public class QuestExecutionTreeDecorator_MinorFactionRelation : QuestExecutionTr
         }
         else
         {
-            IGameService service = Services.GetService<IGameService>();
-            Game.AssertNotNull(service);
-            Game game = service.Game as Game;
+            IGameService gameService = Services.GetService<IGameService>();
+            Game.AssertNotNull(gameService);
+            Game game = gameService.Game as Game;
             Game.AssertNotNull(game);
             minorEmpires = game.EnumerableMinorEmpires.ToArray<MinorEmpire>();
         }

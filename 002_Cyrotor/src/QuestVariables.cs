@@ -131,10 +131,10 @@ public class QuestVariableRepositoryExtended : QuestVariableRepository
 
         if ((this.TargetEmpires != null) && (this.TargetEmpires.Length > 0))
         {
-            IQuestManagementService service = Services.GetService<IQuestManagementService>();
-            Game.AssertNotNull(service);
+            IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
+            Game.AssertNotNull(questManagementService);
 
-            QuestVariable variable = service.State.RetrieveGlobalVariable(this.TargetEmpires[0].Index, globalVariableName);
+            QuestVariable variable = questManagementService.State.RetrieveGlobalVariable(this.TargetEmpires[0].Index, globalVariableName);
             Game.AssertNotNull(variable);
 
             variable.ValueChanged += new QuestVariable.OnValueChanged(this.GlobalVariable_ValueChanged);

@@ -13,10 +13,10 @@ public static class RestSegmentMethods
 	[Rest("/game", HttpMethod.GET)]
 	public static IEnumerable<object> GetGame()
 	{
-		Cyrotor.Unity.Game.IGameService service = Services.GetService<Cyrotor.Unity.Game.IGameService>();
-		if (service != null && service.Game != null)
+		Cyrotor.Unity.Game.IGameService gameService = Services.GetService<Cyrotor.Unity.Game.IGameService>();
+		if (gameService != null && gameService.Game != null)
 		{
-			yield return service.Game;
+			yield return gameService.Game;
 		}
 	}
 
