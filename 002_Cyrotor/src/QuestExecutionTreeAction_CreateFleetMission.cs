@@ -140,13 +140,13 @@ public class QuestExecutionTreeAction_CreateFleetMission : QuestExecutionTreeAct
                                select entity.GUID).ToArray<GameEntityGUID>();
             }
         }
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        Game.AssertNotNull(service);
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(gameEntityRepositoryService);
         // One mission per fleet. A fresh GUID is generated for every entry, even when no order is
         // posted for it.
         foreach (ulong fleetGUID in fleetGUIDs)
         {
-            ulong missionGUID = (ulong)service.GenerateGUID();
+            ulong missionGUID = (ulong)gameEntityRepositoryService.GenerateGUID();
             // No order is posted for an empty mission name, a zero mission GUID or a zero fleet
             // GUID.
             if (StaticString.IsNullOrEmpty((StaticString)missionDefinitionName) == false && missionGUID > 0UL && fleetGUID > 0UL)

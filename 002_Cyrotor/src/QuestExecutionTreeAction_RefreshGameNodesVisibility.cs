@@ -13,8 +13,8 @@ public class QuestExecutionTreeAction_RefreshGameNodesVisibility : QuestExecutio
 	public override QuestExecutionState ApplyAction(IQuestExecutionContext context, GameEvent e)
 	{
 		OrderRefreshGameNodesVisibility order = new OrderRefreshGameNodesVisibility();
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		IPlayerControllerRepositoryControl playerControllerRepositoryControl = service as IPlayerControllerRepositoryControl;
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		IPlayerControllerRepositoryControl playerControllerRepositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
 		Game.AssertNotNull(playerControllerRepositoryControl);
 		PlayerController playerControllerById = playerControllerRepositoryControl.GetPlayerControllerById("server");
 		Game.AssertNotNull(playerControllerById);

@@ -112,11 +112,11 @@ public class QuestExecutionTreeAction_RenameSystem : QuestExecutionTreeAction
                 return QuestExecutionState.Failure;
             }
 
-            IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-            Game.AssertNotNull(service);
+            IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+            Game.AssertNotNull(gameEntityRepositoryService);
             // Overwrites any system taken from Input_System. Fails when the repository lookup for
             // that GUID does not succeed.
-            if (!service.TryGetValue(system_GUID, out System))
+            if (!gameEntityRepositoryService.TryGetValue(system_GUID, out System))
             {
                 Quest.LogError("[Quests] in quest {0} a {1} node has an invalid Input_GUID variable {2}!", context.QuestDefinition.Name, base.GetType(), this.GUID.VarName);
                 return QuestExecutionState.Failure;

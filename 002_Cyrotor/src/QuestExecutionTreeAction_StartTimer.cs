@@ -67,10 +67,10 @@ public class QuestExecutionTreeAction_StartTimer : QuestExecutionTreeAction
 			duration = (int)floatDuration;
 		}
 		this.UpdateTimerLocalization(context, duration);
-		IEndTurnService service = Services.GetService<IEndTurnService>();
-		Diagnostics.AssertNotNull(service);
+		IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+		Diagnostics.AssertNotNull(endTurnService);
 		// The timer value is "turn:duration", e.g. "12:5" for a 5-turn timer started on turn 12.
-		this.Timer.OutputVariable.Object = string.Format("{0}:{1}", service.Turn, duration);
+		this.Timer.OutputVariable.Object = string.Format("{0}:{1}", endTurnService.Turn, duration);
 		return QuestExecutionState.Success;
 	}
 
