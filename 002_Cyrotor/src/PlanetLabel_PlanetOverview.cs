@@ -333,12 +333,12 @@ public class PlanetLabel_PlanetOverview : PlanetLabel
 		PlanetCuriosityItem planetCuriosityItem = tableItem.GetComponent<PlanetCuriosityItem>();
 		if (planetCuriosityItem != null)
 		{
-			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
+			IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
 			ColonizedStarSystem colonizedStarSystem = null;
 
 			// A curiosity row is bound only when the player empire has a colonized system at this
 			// planet's node. Otherwise it stays unbound, as RefreshPlanetCuriosities left it.
-			if (service.TryGetValue(Gui.PlayerEmpire, this.Planet.StarSystemNode.NodePosition, out colonizedStarSystem))
+			if (colonizedStarSystemRepositoryService.TryGetValue(Gui.PlayerEmpire, this.Planet.StarSystemNode.NodePosition, out colonizedStarSystem))
 			{
 				planetCuriosityItem.Bind(planetCuriosity, this.Client, PlanetCuriosityItem.CuriosityInteraction.System, colonizedStarSystem, false, null);
 				planetCuriosityItem.Refresh();

@@ -79,10 +79,10 @@ public class PlanetScreen : GuiWindow, IInputHandler
 		// management level.
 		if (inputAction == InputAction.RightClick || inputAction == InputAction.Exit)
 		{
-			IViewService service = Services.GetService<IViewService>();
-			if (service != null && service.CurrentView != null)
+			IViewService viewService = Services.GetService<IViewService>();
+			if (viewService != null && viewService.CurrentView != null)
 			{
-				GalaxyView galaxyView = service.CurrentView as GalaxyView;
+				GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
 				if (galaxyView != null)
 				{
 					galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_SystemManagement), new object[] { true, this.Planet });

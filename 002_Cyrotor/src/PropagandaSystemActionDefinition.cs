@@ -117,8 +117,8 @@ public class PropagandaSystemActionDefinition : StarSystemActionDefinition
 				// Only boxed ulong values reach here; a boxed int or long fails the test above.
 				GameEntityGUID gameEntityGUID = (GameEntityGUID)((ulong)parameters[0]);
 				IGameEntity gameEntity;
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-				if (service.TryGetValue(gameEntityGUID, out gameEntity))
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+				if (gameEntityRepositoryService.TryGetValue(gameEntityGUID, out gameEntity))
 				{
 					Construction construction = gameEntity as Construction;
 					if (construction != null)

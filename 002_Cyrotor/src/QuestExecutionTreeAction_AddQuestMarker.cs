@@ -197,11 +197,11 @@ public class QuestExecutionTreeAction_AddQuestMarker : QuestExecutionTreeAction
 			});
 			return QuestExecutionState.Failure;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Game.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.AssertNotNull(gameEntityRepositoryService);
 		// One new GUID is generated per target in list order, so marker i belongs to list[i].
 		// Example: 3 targets yield 3 marker GUIDs.
-		GameEntityGUID[] markerGUIDs = service.GenerateGUID(list.Count);
+		GameEntityGUID[] markerGUIDs = gameEntityRepositoryService.GenerateGUID(list.Count);
 		int[] empireIndexes = (from empire in empires
 		select empire.Index).ToArray<int>();
 		// The marker GUIDs travel inside the order, so the output variable below can refer to them
