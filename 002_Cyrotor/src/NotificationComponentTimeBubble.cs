@@ -20,8 +20,8 @@ public class NotificationComponentTimeBubble : GuiNotificationComponent
         {
             if (this.timeBubble == null && this.timeBubbleGuid != GameEntityGUID.Zero)
             {
-                IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-                service.TryGetValue<TimeBubble>(this.timeBubbleGuid, out this.timeBubble);
+                IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+                gameEntityRepositoryService.TryGetValue<TimeBubble>(this.timeBubbleGuid, out this.timeBubble);
             }
             return this.timeBubble;
         }

@@ -64,10 +64,10 @@ public class NotificationNarrativeEventBegun : NotificationQuest
 		this.HasChoice = questStep.HasChoice();
 		this.IsMulti = (this.Quest.QuestDefinition.QuestTriggeringContext.Type == QuestTriggeringContextType.Multi);
 		this.ChoiceState = NotificationNarrativeEventBegun.ChoiceProcessingState.NotChosen;
-		IEndTurnService service = Services.GetService<IEndTurnService>();
-		Gui.AssertNotNull(service);
+		IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+		Gui.AssertNotNull(endTurnService);
 		// Records the turn of binding. It is saved with the notification, so it survives a reload.
-		this.TurnWhenReceived = service.Turn;
+		this.TurnWhenReceived = endTurnService.Turn;
 		return true;
 	}
 

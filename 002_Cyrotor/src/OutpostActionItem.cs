@@ -32,10 +32,10 @@ public class OutpostActionItem : GuiBehaviour
 		{
 			this.Toggle.State = true;
 			base.AgeTransform.Visible = true;
-			IEndTurnService service = Services.GetService<IEndTurnService>();
+			IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
 			// A running action can be switched only by its initiator's empire, and only on the
 			// turn it started.
-			base.AgeTransform.Enable = (this.Action.Initiator.GetEmpire() == empireLooking && service.Turn == this.Action.StartTurn);
+			base.AgeTransform.Enable = (this.Action.Initiator.GetEmpire() == empireLooking && endTurnService.Turn == this.Action.StartTurn);
 			this.ProgressSymbol.Visible = true;
 			this.CostGroup.Visible = false;
 			this.DurationGroup.Visible = true;
@@ -43,7 +43,7 @@ public class OutpostActionItem : GuiBehaviour
 			ageTooltip.Target = guiOutpostAction;
 			ageTooltip.Class = guiOutpostAction.TooltipClass;
 			// Remaining turns: an action ending on turn 12, seen on turn 9, shows 3.
-			this.DurationLabel.Text = string.Empty + (this.Action.EndTurn - service.Turn) + "[turnColored]";
+			this.DurationLabel.Text = string.Empty + (this.Action.EndTurn - endTurnService.Turn) + "[turnColored]";
 			this.DurationLabel.Visible = true;
 		}
 		else if (colonizedStarSystem.Empire == empireLooking)

@@ -109,12 +109,12 @@ public class PirateDiplomacyActionItem : GuiBehaviour
 		});
 		if (this.PirateDiplomaticActionDefinition.CanBeExecuted(this.PlayerEmpire, entityActionContext, null))
 		{
-			IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-			Game.AssertNotNull(service);
+			IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+			Game.AssertNotNull(playerControllerRepositoryService);
 			Ticket ticket;
 			Order order = new OrderEntityAction(this.PlayerEmpire.Index, this.PirateDiplomaticActionDefinition, this.PlayerEmpire, entityActionContext);
 			// The client is told through the ticket callback, once the order has been handled.
-			service.ActivePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnOrderEntityActionProcessed));
+			playerControllerRepositoryService.ActivePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnOrderEntityActionProcessed));
 			Gui.PlaySound(3860319225u);
 		}
 		else
