@@ -62,10 +62,10 @@ public class GuiPlayerEmpireChangeNotifier : Cyrotor.Unity.Framework.Behaviour
     /// </summary>
     protected override void OnDestroy()
     {
-        IGuiPlayerEmpireChangeNotifierRepositoryService service = Services.GetService<IGuiPlayerEmpireChangeNotifierRepositoryService>();
-        if (service != null)
+        IGuiPlayerEmpireChangeNotifierRepositoryService guiPlayerEmpireChangeNotifierRepositoryService = Services.GetService<IGuiPlayerEmpireChangeNotifierRepositoryService>();
+        if (guiPlayerEmpireChangeNotifierRepositoryService != null)
         {
-            service.Unregister(this);
+            guiPlayerEmpireChangeNotifierRepositoryService.Unregister(this);
         }
     }
 

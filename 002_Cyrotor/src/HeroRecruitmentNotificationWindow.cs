@@ -207,10 +207,10 @@ public class HeroRecruitmentNotificationWindow : NotificationWindow
 			return;
 		}
 		this.ChoiceIsBeingProcessed = true;
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
 		Ticket ticket;
 		Order order = new OrderRecruitHero(Gui.PlayerEmpire.Index, this.SelectedHeroDefinitionName, this.Choice.GaugeIndex);
-		service.ActivePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnOrderProcessed));
+		playerControllerRepositoryService.ActivePlayerController.PostOrder(order, out ticket, new EventHandler<TicketRaisedEventArgs>(this.OnOrderProcessed));
 		// Dismissed right after posting. The order's outcome arrives later through the ticket
 		// callback.
 		Gui.GuiNotificationService.DismissGuiNotification(this.GuiNotification, false);

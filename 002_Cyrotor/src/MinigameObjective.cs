@@ -73,9 +73,9 @@ public abstract class MinigameObjective : ISerializable
         // The node is looked up from NodePosition only once, and later loads keep it.
         if (this.GameNode == null)
         {
-            IPositioningService service = Services.GetService<IPositioningService>();
-            Game.AssertNotNull(service);
-            this.GameNode = service.GetGameNode(this.NodePosition);
+            IPositioningService positioningService = Services.GetService<IPositioningService>();
+            Game.AssertNotNull(positioningService);
+            this.GameNode = positioningService.GetGameNode(this.NodePosition);
             Game.AssertNotNull(this.GameNode);
         }
         this.Minigame = minigame;

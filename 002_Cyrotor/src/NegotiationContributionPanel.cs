@@ -155,11 +155,11 @@ public class NegotiationContributionPanel : GuiPanel
 		{
 			return;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Gui.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Gui.AssertNotNull(gameEntityRepositoryService);
 		// An invalid GUID leaves contextEntity null silently. A valid GUID that cannot be found
 		// logs an error and continues with null.
-		if (SelectedGuiContextualDiplomaticTerm.ContextGUID.IsValid && !service.TryGetValue(SelectedGuiContextualDiplomaticTerm.ContextGUID, out contextEntity))
+		if (SelectedGuiContextualDiplomaticTerm.ContextGUID.IsValid && !gameEntityRepositoryService.TryGetValue(SelectedGuiContextualDiplomaticTerm.ContextGUID, out contextEntity))
 		{
 			Gui.LogError("Could not retrieve entity #{0}", SelectedGuiContextualDiplomaticTerm.ContextGUID);
 		}
