@@ -284,8 +284,8 @@ public class FleetsScreen : GuiWindow, IGuiGarrisonsHandler, IInputHandler
 
 	public static Fleet GetAnyInitiatorFleetForAction(EntityActionDefinition entityActionDefinition, GameNode orbit)
 	{
-		IGuiSelectedGarrisonsRepositoryService service = Services.GetService<IGuiSelectedGarrisonsRepositoryService>();
-		ReadOnlyCollection<Garrison> garrisons = service.Garrisons;
+		IGuiSelectedGarrisonsRepositoryService guiSelectedGarrisonsRepositoryService = Services.GetService<IGuiSelectedGarrisonsRepositoryService>();
+		ReadOnlyCollection<Garrison> garrisons = guiSelectedGarrisonsRepositoryService.Garrisons;
 		for (int index = 0; index < garrisons.Count; index++)
 		{
 			Fleet fleet = garrisons[index] as Fleet;

@@ -521,10 +521,10 @@ public class GalaxyModuleTurret : GalaxyModule, IGalaxyModuleTurret
 
 	private bool TryToGetServiceThenLoad()
 	{
-		IHxFxSystem service = Services.GetService<IHxFxSystem>(this.rendererContextIndex);
-		if (service != null)
+		IHxFxSystem hxFxSystem = Services.GetService<IHxFxSystem>(this.rendererContextIndex);
+		if (hxFxSystem != null)
 		{
-			this.Load(service);
+			this.Load(hxFxSystem);
 			return true;
 		}
 		return false;

@@ -71,8 +71,8 @@ public partial class GameClient : GameInterface, IGameClient
 			}
 			GameClient.Log("SynchronizationState = {0}", gameSyncState);
 			GameClient.Log("PlayerInTransition = {0}", playerInTransition);
-			var service = Services.GetService<ISynchronizationService>();
-			service.NotifySynchronizationStateChanged(this, new SynchronizationStateChangedArgs(gameSyncState, 0, playerInTransition));
+			var synchronizationService = Services.GetService<ISynchronizationService>();
+			synchronizationService.NotifySynchronizationStateChanged(this, new SynchronizationStateChangedArgs(gameSyncState, 0, playerInTransition));
 		}
 		if (this.Game != null)
 		{

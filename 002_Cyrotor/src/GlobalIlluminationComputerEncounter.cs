@@ -40,8 +40,8 @@ public class GlobalIlluminationComputerEncounter : GlobalIlluminationComputer
 		{
 			return true;
 		}
-		IPlanetoidRendererService service = Services.GetService<IPlanetoidRendererService>(this.rendererContextIndex);
-		if (service != null)
+		IPlanetoidRendererService planetoidRendererService = Services.GetService<IPlanetoidRendererService>(this.rendererContextIndex);
+		if (planetoidRendererService != null)
 		{
 			// These counters only advance while the service exists and are never reset.
 			this.frameCountWithRendererServiceReady++;
