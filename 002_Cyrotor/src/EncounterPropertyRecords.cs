@@ -95,9 +95,9 @@ public class EncounterPropertyRecords : IDisposable
     public override string ToString()
     {
         string text = string.Format("{0}\n", this.PropertyName);
-        foreach (KeyValuePair<double, float> current in this.ValueRecordsOvertime)
+        foreach (KeyValuePair<double, float> record in this.ValueRecordsOvertime)
         {
-            text += string.Format("    {0:000}: {1:0.00}\n", current.Key, current.Value);
+            text += string.Format("    {0:000}: {1:0.00}\n", record.Key, record.Value);
         }
         return text;
     }

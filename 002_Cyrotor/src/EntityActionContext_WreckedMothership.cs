@@ -89,9 +89,9 @@ public class EntityActionContext_WreckedMothership : EntityActionContext
 		{
 			return false;
 		}
-		IPositioningService service = Services.GetService<IPositioningService>();
-		Game.AssertNotNull(service);
-		this.privateGameNode = service.GetGameNode(this.nodePosition);
+		IPositioningService positioningService = Services.GetService<IPositioningService>();
+		Game.AssertNotNull(positioningService);
+		this.privateGameNode = positioningService.GetGameNode(this.nodePosition);
 		Game.AssertNotNull(this.privateGameNode);
 		Game.AssertNotNull(this.WreckedMothership);
 		Game.AssertNotNull(this.Mothership);

@@ -29,9 +29,9 @@ public class ExplorationMinigame : Minigame
 		}
 		if (hasWinningTeam)
 		{
-			IMinigamesManagementService service = Services.GetService<IMinigamesManagementService>();
-			Game.AssertNotNull(service);
-			service.OnMinigameFinished(this);
+			IMinigamesManagementService minigamesManagementService = Services.GetService<IMinigamesManagementService>();
+			Game.AssertNotNull(minigamesManagementService);
+			minigamesManagementService.OnMinigameFinished(this);
 		}
 	}
 }

@@ -58,11 +58,11 @@ public class FleetActionButtonExpedition : FleetActionButton
 	{
 		StarSystemNode starSystemNode = Gui.Game.Galaxy.GameNodes[this.Fleet.Position.NodePosition.NodeIndex] as StarSystemNode;
 		Game.AssertNotNull(starSystemNode);
-		IViewService service = Services.GetService<IViewService>();
-		GalaxyView galaxyView = service.CurrentView as GalaxyView;
+		IViewService viewService = Services.GetService<IViewService>();
+		GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
 		Gui.AssertNotNull(galaxyView);
-		Gui.AssertNotNull(service);
-		Gui.AssertNotNull(service.CurrentView);
+		Gui.AssertNotNull(viewService);
+		Gui.AssertNotNull(viewService.CurrentView);
 		Gui.PlaySound(2487123267u);
 		galaxyView.SelectGameNode(starSystemNode);
 		// Refreshes after the selection so that the enable state and tooltip are re-evaluated.
