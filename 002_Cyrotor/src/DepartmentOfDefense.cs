@@ -810,10 +810,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             float thresholdRatio = Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<float>(LowManpowerRelativeThresholdPath);
             if (projectedStock < maximumManpowerStock * thresholdRatio)
             {
-                IEventService service = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
-                if (service != null)
+                IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+                if (eventService != null)
                 {
-                    service.Notify(new EventLowEmpireManpower(base.Empire));
+                    eventService.Notify(new EventLowEmpireManpower(base.Empire));
                 }
 
                 this.lowManpowerNotified = true;

@@ -80,9 +80,9 @@ public abstract class DiplomaticTermAlliance : DiplomaticTerm, IDiplomaticTermMa
                 }
             }
         }
-        IGameService service = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
-        Game.AssertNotNull(service);
-        Game game = (Game)service.Game;
+        IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
+        Game.AssertNotNull(gameService);
+        Game game = (Game)gameService.Game;
         // Outsiders end up in one relation with the whole group. Example: an outsider at war with
         // the receiver and at peace with the provider ends at war with both.
         foreach (MajorEmpire majorEmpire in game.EnumerableMajorEmpires)

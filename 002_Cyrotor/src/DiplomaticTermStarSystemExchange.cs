@@ -133,8 +133,8 @@ public abstract class DiplomaticTermStarSystemExchange : DiplomaticTerm, IDiplom
 			OrderSwapColonizedStarSystemOwner order = new OrderSwapColonizedStarSystemOwner(this.EmpireWhichProvides.Index, colonizedStarSystem, this.EmpireWhichReceives, this.EmpireWhichReceives, false, false, false, true);
 			this.EmpireWhichProvides.PlayerControllers.Server.PostOrder(order);
 		}
-		IEventService service = Services.GetService<IEventService>();
-		service.Notify(new EventSystemExchange(this.EmpireWhichReceives, colonizedStarSystem));
+		IEventService eventService = Services.GetService<IEventService>();
+		eventService.Notify(new EventSystemExchange(this.EmpireWhichReceives, colonizedStarSystem));
 	}
 
 	// Properties

@@ -45,9 +45,9 @@ public class ElectionProcessMetaTask_CreateSenators : ElectionProcessMetaTask
         if (orderApplySenateElectionResult != null)
         {
             this.applySenationElectionResultOrderProcessed = true;
-            IGameService service = Services.GetService<IGameService>();
-            Game.AssertNotNull(service);
-            Game game = service.Game as Game;
+            IGameService gameService = Services.GetService<IGameService>();
+            Game.AssertNotNull(gameService);
+            Game game = gameService.Game as Game;
             Game.AssertNotNull(game);
             Empire empire = game.Empires[orderApplySenateElectionResult.EmpireIndex];
             DepartmentOfDomesticAffairs departmentOfDomesticAffairs = empire.GetAgency<DepartmentOfDomesticAffairs>();
