@@ -37,8 +37,8 @@ public class CuriosityEffectDefinition_RevealNeighbours : CuriosityEffectDefinit
 	private void RevealNode(GameNode gameNode, global::Empire empire)
 	{
 		DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Game.AssertNotNull(service);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Game.AssertNotNull(colonizedStarSystemRepositoryService);
 		if (gameNode.Exploration.GetState(empire) < EntityExploration.State.Revealed)
 		{
 			gameNode.Exploration.SetState(empire, EntityExploration.State.Revealed);
@@ -49,7 +49,7 @@ public class CuriosityEffectDefinition_RevealNeighbours : CuriosityEffectDefinit
 		}
 		if (departmentOfForeignAffairs != null)
 		{
-			foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(gameNode.NodePosition))
+			foreach (ColonizedStarSystem colonizedStarSystem in colonizedStarSystemRepositoryService.GetValues(gameNode.NodePosition))
 			{
 				if (colonizedStarSystem.State != global::StarSystemState.Lost)
 				{

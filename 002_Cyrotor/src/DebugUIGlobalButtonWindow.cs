@@ -82,9 +82,9 @@ public class DebugUIGlobalButtonWindow : GuiWindow, IInputHandler
 	/// </summary>
 	private void DoSwitchToEmpireAction(int empireIndex)
 	{
-		IGameService service = Services.GetService<IGameService>();
-		Gui.Assert(service != null);
-		Game game = service.Game as Game;
+		IGameService gameService = Services.GetService<IGameService>();
+		Gui.Assert(gameService != null);
+		Game game = gameService.Game as Game;
 		if (game != null && game.Empires != null)
 		{
 			MajorEmpire majorEmpire = Array.Find<Empire>(game.Empires, (Empire match) => match.Index == empireIndex) as MajorEmpire;

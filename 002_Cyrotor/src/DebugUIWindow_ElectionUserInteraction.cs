@@ -43,13 +43,13 @@ public class DebugUIWindow_ElectionUserInteraction : DebugUIWindow_Draggable
             return false;
         }
 
-        IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-        if (service == null || service.ActivePlayerController == null)
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+        if (playerControllerRepositoryService == null || playerControllerRepositoryService.ActivePlayerController == null)
         {
             return false;
         }
 
-        Empire empire = service.ActivePlayerController.Empire as Empire;
+        Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
         if (empire == null)
         {
             return false;

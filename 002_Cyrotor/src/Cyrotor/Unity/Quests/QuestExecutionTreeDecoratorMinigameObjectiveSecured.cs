@@ -96,9 +96,9 @@ namespace Cyrotor.Unity.Quests
 				// through the positioning service.
 				if (gameNode == null)
 				{
-					IPositioningService service = Services.GetService<IPositioningService>();
-					Game.AssertNotNull(service);
-					gameNode = service.GetGameNode(e.Objective.NodePosition);
+					IPositioningService positioningService = Services.GetService<IPositioningService>();
+					Game.AssertNotNull(positioningService);
+					gameNode = positioningService.GetGameNode(e.Objective.NodePosition);
 					Game.AssertNotNull(gameNode);
 				}
 				// No IsValid check is needed here, because Initialize already rejects an invalid
