@@ -50,14 +50,14 @@ public class AllianceRenouncement : Cyrotor.Serialization.ISerializable
     /// </summary>
     public void LoadGame()
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        Game.AssertNotNull(service);
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(gameEntityRepositoryService);
         Game.AssertNotNull(this.OtherEmpireGUIDs);
         Game.Assert(this.InitiatorGUID.IsValid);
         Game.Assert(this.OtherEmpireGUIDs.Length > 0);
         // Reused for every lookup; each TryGetValue overwrites it.
         Empire instance = null;
-        if (service.TryGetValue<Empire>(this.InitiatorGUID, out instance))
+        if (gameEntityRepositoryService.TryGetValue<Empire>(this.InitiatorGUID, out instance))
         {
             this.Initiator = instance;
         }
@@ -70,7 +70,7 @@ public class AllianceRenouncement : Cyrotor.Serialization.ISerializable
         for (int i = 0; i < this.OtherEmpireGUIDs.Length; i++)
         {
             GameEntityGUID gameEntityGUID = this.OtherEmpireGUIDs[i];
-            if (service.TryGetValue<Empire>(gameEntityGUID, out instance))
+            if (gameEntityRepositoryService.TryGetValue<Empire>(gameEntityGUID, out instance))
             {
                 this.OtherEmpires[i] = instance;
             }

@@ -477,10 +477,10 @@ public class ChatTabAlliance : ChatTab
 	/// </summary>
 	protected override bool CanShow()
 	{
-		IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-		if (service != null)
+		IAllianceRepositoryService allianceRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+		if (allianceRepositoryService != null)
 		{
-			return service.FindAllianceOf(Gui.PlayerEmpire) != null;
+			return allianceRepositoryService.FindAllianceOf(Gui.PlayerEmpire) != null;
 		}
 		return false;
 	}

@@ -175,12 +175,12 @@ public class Constellation : Serialization.ISerializable, IGameEntity, IGalaxyEn
 		this.Exploration.Load(this);
 		if (this.serializeNodeGuids != null)
 		{
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+			IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 			for (int i = 0; i < this.serializeNodeGuids.Count; i++)
 			{
 				GameEntityGUID key = this.serializeNodeGuids[i];
 				IGameEntity gameEntity;
-				if (!service.TryGetValue(key, out gameEntity))
+				if (!gameEntityRepositoryService.TryGetValue(key, out gameEntity))
 				{
 					Game.LogWarning("Can't retrieve game entity {0}.", new object[] { key });
 				}

@@ -18,8 +18,8 @@ public class ContextualDiplomaticTermEffect_RemoveSpaceRoots : ContextualDiploma
 	{
 		DepartmentOfLabour departmentOfLabour = empireWithChoice.GetAgency<DepartmentOfLabour>();
 		Game.AssertNotNull(departmentOfLabour);
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Game.AssertNotNull(service);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Game.AssertNotNull(colonizedStarSystemRepositoryService);
 		// Walking backwards keeps the indices valid if cancelling removes the action from the
 		// list.
 		for (var i = departmentOfLabour.EntityActions.Count - 1; 0 <= i; i--)
@@ -34,7 +34,7 @@ public class ContextualDiplomaticTermEffect_RemoveSpaceRoots : ContextualDiploma
 			GameNode gameNode = ((Fleet)rootNodeFleetAction.Initiator).GetGameNode();
 			Game.AssertNotNull(gameNode);
 			ColonizedStarSystem colonizedStarSystem;
-			if (!service.TryGetValue(otherEmpire, gameNode.NodePosition, out colonizedStarSystem))
+			if (!colonizedStarSystemRepositoryService.TryGetValue(otherEmpire, gameNode.NodePosition, out colonizedStarSystem))
 			{
 				continue;
 			}
@@ -47,7 +47,7 @@ public class ContextualDiplomaticTermEffect_RemoveSpaceRoots : ContextualDiploma
 		{
 			SpaceRoots spaceRoots = departmentOfTheInterior.Roots[j];
 			ColonizedStarSystem rootedStarSystem;
-			if (!service.TryGetValue(otherEmpire, spaceRoots.Node.NodePosition, out rootedStarSystem))
+			if (!colonizedStarSystemRepositoryService.TryGetValue(otherEmpire, spaceRoots.Node.NodePosition, out rootedStarSystem))
 			{
 				continue;
 			}
