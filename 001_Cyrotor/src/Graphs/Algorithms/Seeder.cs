@@ -59,14 +59,14 @@ namespace Graphs.Algorithms
                 // Claims apply only after the scan, so one round grows each region by one ring.
                 Dictionary<int, int> seeded = new Dictionary<int, int>();
 
-                foreach (int current in blanks)
+                foreach (int blankNode in blanks)
                 {
-                    int seed = (from adj in Graph.Adjacents(current).Where(a => this.SeededGraph[a] > 0).
+                    int seed = (from adj in Graph.Adjacents(blankNode).Where(a => this.SeededGraph[a] > 0).
                         OrderBy(a => seedCounter[SeededGraph[a] - 1]) select SeededGraph[adj]).FirstOrDefault();
 
                     if (seed > 0)
                     {
-                        seeded.Add(current, seed);
+                        seeded.Add(blankNode, seed);
                         b = true;
                     }
                 }

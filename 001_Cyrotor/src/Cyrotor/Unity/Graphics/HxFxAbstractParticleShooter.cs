@@ -597,16 +597,16 @@ namespace Cyrotor.Unity.Graphics
 					if (warnIndex % 100 == 0)
 					{
 						string path = string.Empty;
-						Transform current = transform;
-						while (current != null)
+						Transform ancestor = transform;
+						while (ancestor != null)
 						{
 							if (path != string.Empty)
 							{
 								path = '/' + path;
 							}
 
-							path = current.gameObject.name + path;
-							current = current.parent;
+							path = ancestor.gameObject.name + path;
+							ancestor = ancestor.parent;
 						}
 
 						Diagnostics.LogWarning("Still waiting service {0} with context {1} by component {2} in {3} for {4} iterations.", typeof(IHxFxSystem).ToString(), RendererContext.ToString(RendererContextIndex), this.GetType().ToString(), path, warnIndex);
