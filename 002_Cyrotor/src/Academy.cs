@@ -133,18 +133,18 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
         if (GameManager.Preferences.HeroRecruitmentCompleteLogs)
             Game.Log("[HeroRecruitment] {0} heroes will be picked.", this.heroChoiceCount);
 
-        IGameService service = Services.GetService<IGameService>();
-        Game.AssertNotNull(service);
+        IGameService gameService = Services.GetService<IGameService>();
+        Game.AssertNotNull(gameService);
 
-        Game game = service.Game as Game;
+        Game game = gameService.Game as Game;
         Game.AssertNotNull(game);
         // The seed depends only on the galaxy seed and the turn. Calls on the same turn start from
         // the same sequence, and the result varies only through the current state of
         // availableHeroes and the scores.
         Cyrotor.Utilities.Random random = new Cyrotor.Utilities.Random((int)game.Galaxy.Seed + game.Turn);
         float totalClassScore = 0f;
-        foreach (KeyValuePair<StaticString, float> current in classScores)
-            totalClassScore += current.Value;
+        foreach (KeyValuePair<StaticString, float> classEntry in classScores)
+            totalClassScore += classEntry.Value;
 
         // Never happens unless someone messed with the default configuration.
         if (float.IsNaN(totalClassScore) || totalClassScore <= 0f)
@@ -153,16 +153,16 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
         if (GameManager.Preferences.HeroRecruitmentCompleteLogs)
         {
             string log = string.Empty;
-            foreach (KeyValuePair<StaticString, float> current in classScores)
-                log += current.Key + " " + (int)current.Value + "%; ";
+            foreach (KeyValuePair<StaticString, float> classEntry in classScores)
+                log += classEntry.Key + " " + (int)classEntry.Value + "%; ";
             Game.Log("[HeroRecruitment] ClassScores: {0}", log);
             log = string.Empty;
-            foreach (KeyValuePair<StaticString, float> current in affinityScores)
-                log += current.Key + " " + (int)current.Value + "%; ";
+            foreach (KeyValuePair<StaticString, float> affinityEntry in affinityScores)
+                log += affinityEntry.Key + " " + (int)affinityEntry.Value + "%; ";
             Game.Log("[HeroRecruitment] AffinityScores: {0}", log);
             log = string.Empty;
-            foreach (KeyValuePair<StaticString, float> current in politicsScores)
-                log += current.Key + " " + (int)current.Value + "%; ";
+            foreach (KeyValuePair<StaticString, float> politicsEntry in politicsScores)
+                log += politicsEntry.Key + " " + (int)politicsEntry.Value + "%; ";
             Game.Log("[HeroRecruitment] PoliticsScores: {0}", log);
         }
 
@@ -173,12 +173,12 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
             // scores {A: 50, B: 30, C: 20} and a draw of 65: 65 is more than 50, so 15 is left; 15
             // is at most 30, so B is chosen. The total is truncated to int before the draw.
             float randomIndex = random.Next((int)totalClassScore);
-            foreach (KeyValuePair<StaticString, float> current in classScores)
+            foreach (KeyValuePair<StaticString, float> classEntry in classScores)
             {
-                float classScore = current.Value;
+                float classScore = classEntry.Value;
                 if (randomIndex <= classScore)
                 {
-                    classReference = current.Key;
+                    classReference = classEntry.Key;
                     break;
                 }
                 randomIndex -= classScore;
@@ -559,9 +559,9 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
         if (this.AcademyLevelPoints > this.AcademyLevelThreshold)
         {
             this.Level++;
-            IGameService service = Services.GetService<IGameService>();
-            Game.AssertNotNull(service);
-            Game game = service.Game as Game;
+            IGameService gameService = Services.GetService<IGameService>();
+            Game.AssertNotNull(gameService);
+            Game game = gameService.Game as Game;
             Game.AssertNotNull(game);
             int majorEmpiresCount = game.MajorEmpiresCount;
             this.UpdateLevelThreshold(majorEmpiresCount);
@@ -652,18 +652,18 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
 
     private void RetrieveWorldAcademy()
     {
-        IGameService service = Services.GetService<IGameService>();
-        Game.AssertNotNull(service);
+        IGameService gameService = Services.GetService<IGameService>();
+        Game.AssertNotNull(gameService);
 
-        Game game = service.Game as Game;
+        Game game = gameService.Game as Game;
         Game.AssertNotNull(game);
         Game.AssertNotNull(game.Galaxy);
 
-        foreach (StarSystemNode current in game.Galaxy.StarSystemNodes)
+        foreach (StarSystemNode starSystemNode in game.Galaxy.StarSystemNodes)
         {
-            if (current.SimulationObject.Tags.Contains(Academy.WorldAcademyTag))
+            if (starSystemNode.SimulationObject.Tags.Contains(Academy.WorldAcademyTag))
             {
-                this.WorldAcademy = current;
+                this.WorldAcademy = starSystemNode;
                 return;
             }
         }
@@ -703,8 +703,8 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
                 this.OwnerEmpire = colonizedStarSystem.Empire;
                 if (notify)
                 {
-                    IEventService service = Services.GetService<IEventService>();
-                    service.Notify(new EventAcademyColonized(this.OwnerEmpire, this.WorldAcademy));
+                    IEventService eventService = Services.GetService<IEventService>();
+                    eventService.Notify(new EventAcademyColonized(this.OwnerEmpire, this.WorldAcademy));
                 }
                 if (this.OwnerChanged != null)
                 {
@@ -760,7 +760,7 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
         {
             if (this.Exploration[e.Empire.Index] < EntityExploration.State.BaseLocationDiscovered && e.State >= EntityExploration.State.BaseLocationDiscovered)
             {
-                IEventService service = Services.GetService<IEventService>();
+                IEventService eventService = Services.GetService<IEventService>();
                 IGameService gameService = Services.GetService<IGameService>();
                 Game.AssertNotNull(gameService);
                 Game game = gameService.Game as Game;
@@ -769,12 +769,12 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
                 if (!this.HasBeenDiscovered)
                 {
                     foreach (var majorEmpire in game.EnumerableMajorEmpires)
-                        service.Notify(new EventAcademyDiscovered(majorEmpire, e.Empire, this.WorldAcademy));
+                        eventService.Notify(new EventAcademyDiscovered(majorEmpire, e.Empire, this.WorldAcademy));
                 }
                 // Otherwise only the discovering empire is notified.
                 else
                 {
-                    service.Notify(new EventAcademyDiscovered(e.Empire, e.Empire, this.WorldAcademy));
+                    eventService.Notify(new EventAcademyDiscovered(e.Empire, e.Empire, this.WorldAcademy));
                 }
                 // This is raised for each major empire that reaches BaseLocationDiscovered, not
                 // only the first one.
@@ -1001,8 +1001,8 @@ public class Academy : Cyrotor.Unity.Framework.IDumpable, Cyrotor.Serialization.
             {
                 if (this.empire == null)
                 {
-                    IGameService service = Services.GetService<IGameService>();
-                    Game game = (service.Game as Game);
+                    IGameService gameService = Services.GetService<IGameService>();
+                    Game game = (gameService.Game as Game);
                     Game.Assert((this.serializedEmpireIndex >= 0) && (this.serializedEmpireIndex < game.Empires.Length));
                     this.empire = game.Empires[this.serializedEmpireIndex];
                 }

@@ -159,8 +159,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		if (notify)
 		{
-			IEventService service = Services.GetService<IEventService>();
-			service.Notify(new EventFleetDestroyed(base.Empire as Empire, fleet));
+			IEventService eventService = Services.GetService<IEventService>();
+			eventService.Notify(new EventFleetDestroyed(base.Empire as Empire, fleet));
 		}
 		// With Empire cleared, a repeated call returns at the ownership guard.
 		fleet.Empire = null;
@@ -331,9 +331,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
 	private void NotifyGameplayUnlocked()
 	{
-		IEventService service = Services.GetService<IEventService>();
-		Game.AssertNotNull(service);
-		service.Notify(new EventGameplayUnlockedMilitary(empire));
+		IEventService eventService = Services.GetService<IEventService>();
+		Game.AssertNotNull(eventService);
+		eventService.Notify(new EventGameplayUnlockedMilitary(empire));
 	}
 
 	private void DepartmentOfDefense_ShipDesignConstructionchange(object sender, ConstructionChangeEventArgs e)
@@ -369,8 +369,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 					ship = CreateShipInGarrison(e.Construction.AdditionalGUIDs[0], shipDesign, hangar, false);
 					BoardPopulationOnShip(ship, hangar);
 				}
-				IEventService service = Services.GetService<IEventService>();
-				service.Notify(new EventShipConstructed(base.Empire as Empire, ship));
+				IEventService eventService = Services.GetService<IEventService>();
+				eventService.Notify(new EventShipConstructed(base.Empire as Empire, ship));
 				break;
 			}
 		}
@@ -388,9 +388,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		}
 		if (empire.PlayerControllers.Server != null)
 		{
-			IEndTurnService service = Services.GetService<IEndTurnService>();
-			Game.AssertNotNull(service);
-			IEndTurnControl endTurnControl = service as IEndTurnControl;
+			IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+			Game.AssertNotNull(endTurnService);
+			IEndTurnControl endTurnControl = endTurnService as IEndTurnControl;
 			Game.AssertNotNull(endTurnControl);
 			// Auto-upgrade runs only on the server and not while the last client state is the end
 			// of a turn.
@@ -430,15 +430,15 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 		// Only a rise of exactly one slot notifies. Larger jumps and decreases stay silent.
 		if (e.NewCount - e.OldCount == 1)
 		{
-			IEventService service = Services.GetService<IEventService>();
-			service.Notify(new EventPlayDeckNewSlot(base.Empire as Empire));
+			IEventService eventService = Services.GetService<IEventService>();
+			eventService.Notify(new EventPlayDeckNewSlot(base.Empire as Empire));
 		}
 	}
 
 	private IEnumerator GameClientState_Turn_Finished_RefuseEncountersReplay(string context, string name)
 	{
-		IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
-		foreach (Encounter item in service)
+		IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+		foreach (Encounter item in encounterRepositoryService)
 		{
 			// Refuses replay for each reported, replayable encounter this empire contended in. The
 			// coroutine finishes in a single step.

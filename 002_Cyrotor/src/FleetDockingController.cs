@@ -174,16 +174,16 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 				if (visible && !dockingSlotCursorTarget.gameObject.activeSelf)
 				{
 					dockingSlotCursorTarget.gameObject.SetActive (true);
-					IVisibleDockingSlotRepositoryService service = Services.GetService<IVisibleDockingSlotRepositoryService> ();
-					Gui.AssertNotNull (service);
-					service.Register (dockingSlotCursorTarget);
+					IVisibleDockingSlotRepositoryService visibleDockingSlotRepositoryService = Services.GetService<IVisibleDockingSlotRepositoryService> ();
+					Gui.AssertNotNull (visibleDockingSlotRepositoryService);
+					visibleDockingSlotRepositoryService.Register (dockingSlotCursorTarget);
 				}
 				else if (!visible && dockingSlotCursorTarget.gameObject.activeSelf)
 				{
 					dockingSlotCursorTarget.gameObject.SetActive (false);
-					IVisibleDockingSlotRepositoryService service = Services.GetService<IVisibleDockingSlotRepositoryService> ();
-					Gui.AssertNotNull (service);
-					service.Unregister (dockingSlotCursorTarget);
+					IVisibleDockingSlotRepositoryService visibleDockingSlotRepositoryService = Services.GetService<IVisibleDockingSlotRepositoryService> ();
+					Gui.AssertNotNull (visibleDockingSlotRepositoryService);
+					visibleDockingSlotRepositoryService.Unregister (dockingSlotCursorTarget);
 				}
 			}
 			// Hangars follow the controller. Hiding forces them off, and showing lets each hangar
@@ -252,7 +252,7 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 		{
             View.Assert(this.playerControllerRepositoryService != null && this.playerControllerRepositoryService.IsAlive);
             Empire empire = this.playerControllerRepositoryService.Target.ActivePlayerController.Empire as Empire;
-            IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
+            IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
             GameNode gameNode = this.Dock as GameNode;
             // Slots are only emptied here, never removed. A slot whose empire has left keeps its
             // place in the list and its ring index, and RefreshSlotsVisibility decides whether it
@@ -284,7 +284,7 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
             // even with no fleet docked, so its hangar has a slot to pair with.
             if (gameNode is StarSystemNode)
             {
-                foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(gameNode.NodePosition))
+                foreach (ColonizedStarSystem colonizedStarSystem in colonizedStarSystemRepositoryService.GetValues(gameNode.NodePosition))
                 {
                     this.GetDockingSlotByEmpire(colonizedStarSystem.Empire, true, false);
                 }
@@ -469,11 +469,11 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
             gameObject.transform.parent = base.transform;
 			component.Init (_empire, this.Dock as GameNode);
 			component.SelectionChanged += new EventHandler<CursorTargetEventArgs>(this.CursorTarget_SelectionChanged);
-			IVisibleDockingSlotRepositoryService service = Services.GetService<IVisibleDockingSlotRepositoryService> ();
-			Gui.AssertNotNull (service);
+			IVisibleDockingSlotRepositoryService visibleDockingSlotRepositoryService = Services.GetService<IVisibleDockingSlotRepositoryService> ();
+			Gui.AssertNotNull (visibleDockingSlotRepositoryService);
 			// Every new slot is registered at creation, matching its freshly instantiated active
 			// state.
-			service.Register (component);
+			visibleDockingSlotRepositoryService.Register (component);
 			return component;
 		}
 
@@ -485,9 +485,9 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 			GameObject gameObject = _dockingSlot.gameObject;
 			gameObject.transform.eulerAngles = new Vector3(0f, y, 0f);
 			gameObject.transform.localPosition = gameObject.transform.forward * -4f;
-			IVisibleDockingSlotRepositoryService service = Services.GetService<IVisibleDockingSlotRepositoryService> ();
-			Gui.AssertNotNull (service);
-			service.NotifyPositionChanged (_dockingSlot);
+			IVisibleDockingSlotRepositoryService visibleDockingSlotRepositoryService = Services.GetService<IVisibleDockingSlotRepositoryService> ();
+			Gui.AssertNotNull (visibleDockingSlotRepositoryService);
+			visibleDockingSlotRepositoryService.NotifyPositionChanged (_dockingSlot);
 		}
 
 		private void RefreshAutomatedDockingSlotPosition (DockingSlotCursorTarget _dockingSlot, ref int _additionalSlotIndex)
@@ -511,9 +511,9 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 			}
 			_dockingSlot.transform.eulerAngles = new Vector3(0f, y, 0f);
 			_dockingSlot.transform.localPosition = _dockingSlot.transform.forward * d;
-			IVisibleDockingSlotRepositoryService service = Services.GetService<IVisibleDockingSlotRepositoryService> ();
-			Gui.AssertNotNull (service);
-			service.NotifyPositionChanged (_dockingSlot);
+			IVisibleDockingSlotRepositoryService visibleDockingSlotRepositoryService = Services.GetService<IVisibleDockingSlotRepositoryService> ();
+			Gui.AssertNotNull (visibleDockingSlotRepositoryService);
+			visibleDockingSlotRepositoryService.NotifyPositionChanged (_dockingSlot);
 		}
 
 		private void RefreshSlotsVisibility ()
@@ -607,9 +607,9 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 				Hangar hangar = departmentOfDefense.GetHangar(_dockingSlot.GameNode.NodePosition);
 				if (hangar != null)
 				{
-                    IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
+                    IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
 					GameObject gameObject;
-					if (service.TryGetValue(hangar.GUID, out gameObject))
+					if (galaxyEntityFactoryService.TryGetValue(hangar.GUID, out gameObject))
 					{
 						GalaxyHangar component = gameObject.GetComponent<GalaxyHangar>();
 						list.Add(component);

@@ -269,12 +269,12 @@ public class NewGameScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler, ISett
 			settingItem.Refresh();
 		}
 		
-		foreach (GameSettingRestrictionDefinition current in this.settingRestrictionDefinitionDatabase)
+		foreach (GameSettingRestrictionDefinition restrictionDefinition in this.settingRestrictionDefinitionDatabase)
 		{
-			if (!(current.RestrictingSetting.LobbyDataName != lobbyDataName))
+			if (!(restrictionDefinition.RestrictingSetting.LobbyDataName != lobbyDataName))
 			{
 				SettingItem restrictedSettingItem;
-				if (this.settingItemsByLobbyData.TryGetValue(current.RestrictedSetting.LobbyDataName, out restrictedSettingItem))
+				if (this.settingItemsByLobbyData.TryGetValue(restrictionDefinition.RestrictedSetting.LobbyDataName, out restrictedSettingItem))
 				{
 					restrictedSettingItem.ApplyRestrictions();
 				}
@@ -325,9 +325,9 @@ public class NewGameScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler, ISett
 	protected override IEnumerator Load()
 	{
 		yield return base.Load();
-		yield return Gui.WaitForServiceThenAssign<ISessionService>(delegate(ISessionService service)
+		yield return Gui.WaitForServiceThenAssign<ISessionService>(delegate(ISessionService sessionService)
 		{
-			this.SessionService = service;
+			this.SessionService = sessionService;
 		});
 		
 		Gui.StartProfiling("NewGameScreen.Load()", true);
@@ -345,10 +345,10 @@ public class NewGameScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler, ISett
 		childInputHandlers.Clear();
 		settingItemsByLobbyData.Clear();
 		
-		foreach (NewGameCategoryPanel current in CategoryPanelsContainer.GetChildren<NewGameCategoryPanel>(false))
+		foreach (NewGameCategoryPanel categoryPanel in CategoryPanelsContainer.GetChildren<NewGameCategoryPanel>(false))
 		{
-			current.Unload();
-			current.Unbind();
+			categoryPanel.Unload();
+			categoryPanel.Unbind();
 		}
 		
 		NewGameScreenGuiElement = null;
@@ -376,17 +376,17 @@ public class NewGameScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler, ISett
 		
 		SessionState.OnLockLobbyUI += new SessionState.LockLobbyGUIEventHandler(this.SessionState_OnLockLobbyUI);
 
-		IGameSettingService service = Services.GetService<IGameSettingService>();
-		if (service != null)
+		IGameSettingService gameSettingService = Services.GetService<IGameSettingService>();
+		if (gameSettingService != null)
 		{
-			service.ClearUnrandomizedSettings();
+			gameSettingService.ClearUnrandomizedSettings();
 		}
 		
 		this.Session.SetLobbyData(LobbyData.WorldSettings.GalaxyGenerationSeed, EndlessSpace2Application.CommandLineArguments.GalaxyGenerationSeed);
 
-		foreach (NewGameCategoryPanel current in CategoryPanelsContainer.GetChildren<NewGameCategoryPanel>(false))
+		foreach (NewGameCategoryPanel categoryPanel in CategoryPanelsContainer.GetChildren<NewGameCategoryPanel>(false))
 		{
-			current.Show();
+			categoryPanel.Show();
 		}
 		
 		Dirty = true;
@@ -414,9 +414,9 @@ public class NewGameScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler, ISett
 		}
 		
 		ShowOrHideGameLogo(true);
-		foreach (NewGameCategoryPanel current in CategoryPanelsContainer.GetChildren<NewGameCategoryPanel>(true))
+		foreach (NewGameCategoryPanel categoryPanel in CategoryPanelsContainer.GetChildren<NewGameCategoryPanel>(true))
 		{
-			current.Hide(instant);
+			categoryPanel.Hide(instant);
 		}
 		
 		SessionState.OnLockLobbyUI -= new SessionState.LockLobbyGUIEventHandler(this.SessionState_OnLockLobbyUI);
@@ -431,10 +431,10 @@ public class NewGameScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler, ISett
 		}
 		
 		base.Refresh();
-		foreach (SettingItem current in this.settingItemsByLobbyData.Values)
+		foreach (SettingItem settingItem in this.settingItemsByLobbyData.Values)
 		{
-			current.ApplyRestrictions();
-			current.Refresh();
+			settingItem.ApplyRestrictions();
+			settingItem.Refresh();
 		}
 		
 		this.RefreshButtons();
@@ -531,9 +531,9 @@ public class NewGameScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler, ISett
 
 	private void ExitScreen()
 	{
-		IRuntimeService service = Services.GetService<IRuntimeService>();
-		Gui.Assert(service != null);
-		service.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
+		IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
+		Gui.Assert(runtimeService != null);
+		runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
 		if (Gui.ChromaService != null && Gui.ChromaService.SdkAvailable)
 		{
 			Gui.ChromaService.UpdateDefaultChromaColor(Gui.ChromaColors.EndlessSpaceBlue, true);
@@ -596,9 +596,9 @@ public class NewGameScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler, ISett
 				}
 				
 				Gui.GuiService.ShowMessage(text, MessageBoxType.INFORMATIVE, null, "%KickedFromLobbyTitle", "%MessageBoxOkTitle", string.Empty);
-				IRuntimeService service = Services.GetService<IRuntimeService>();
-				Gui.AssertNotNull(service);
-				service.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
+				IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
+				Gui.AssertNotNull(runtimeService);
+				runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
 			}
 		}
 		else if (e.Message.StartsWith("r:/"))
@@ -613,10 +613,10 @@ public class NewGameScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler, ISett
 		if (this.settingItemsByLobbyData.TryGetValue(e.Key, out settingItem))
 		{
 			settingItem.Refresh();
-			foreach (SettingItem current in this.settingItemsByLobbyData.Values)
+			foreach (SettingItem item in this.settingItemsByLobbyData.Values)
 			{
-				current.ApplyRestrictions();
-				current.Refresh();
+				item.ApplyRestrictions();
+				item.Refresh();
 			}
 		}
 	}
