@@ -177,12 +177,12 @@ public class AttackFleetAction : FleetAction
 		{
 			return false;
 		}
-		IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
+		IEncounterRepositoryService encounterRepository = Services.GetService<IEncounterRepositoryService>();
 		// The handler is attached before the lookup, so an encounter that is not yet in the
 		// repository is still picked up when it is added.
-		service.EncounterRepositoryChange += this.EncounterRepositoryService_EncounterRepositoryChange;
+		encounterRepository.EncounterRepositoryChange += this.EncounterRepositoryService_EncounterRepositoryChange;
 		Encounter encounter = null;
-		if (service.TryGetValue(this.encounterGUID, out encounter))
+		if (encounterRepository.TryGetValue(this.encounterGUID, out encounter))
 		{
 			this.Encounter = encounter;
 			this.Encounter.StateChanged += this.Encounter_StateChanged;
@@ -296,9 +296,9 @@ public class AttackFleetAction : FleetAction
 		// initialization.
 		if (!this.IsInstantaneous)
 		{
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-			Game.AssertNotNull(service);
-			this.encounterGUID = service.GenerateGUID();
+			IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+			Game.AssertNotNull(gameEntityRepositoryService);
+			this.encounterGUID = gameEntityRepositoryService.GenerateGUID();
 			if (!this.encounterGUID.IsValid)
 			{
 				return false;
@@ -354,10 +354,10 @@ public class AttackFleetAction : FleetAction
 			{
 				diplomaticEmpireSimulationObject.SetPropertyBaseValue(SimulationProperties.Diplomacy.TurnsBeforeAttackIsAllowed, 0f);
 				this.AttackedEmpire.Refresh(false);
-				IEventService service = Services.GetService<IEventService>();
-				Game.AssertNotNull(service);
-				service.Notify(new EventEmpireCancelledAttackRestriction(this.Fleet.Empire, this.Fleet.Empire, this.AttackedEmpire));
-				service.Notify(new EventEmpireCancelledAttackRestriction(this.AttackedEmpire, this.Fleet.Empire, this.AttackedEmpire));
+				IEventService eventService = Services.GetService<IEventService>();
+				Game.AssertNotNull(eventService);
+				eventService.Notify(new EventEmpireCancelledAttackRestriction(this.Fleet.Empire, this.Fleet.Empire, this.AttackedEmpire));
+				eventService.Notify(new EventEmpireCancelledAttackRestriction(this.AttackedEmpire, this.Fleet.Empire, this.AttackedEmpire));
 			}
 		}
 		// This is recorded here and reported in the attack event at finalization.
@@ -366,10 +366,10 @@ public class AttackFleetAction : FleetAction
 
 	protected override void ClientFinalize()
 	{
-		IEventService service = Services.GetService<IEventService>();
-		Game.AssertNotNull(service);
-		service.Notify(new EventFleetHasAttackedAnEnemy(this.AttackingEmpire, this.Fleet, this.AttackedEmpire, this.involvesPrivateers));
-		service.Notify(new EventFleetGotAttackedByAnEnemy(this.AttackedEmpire, this.AttackedFleet));
+		IEventService eventService = Services.GetService<IEventService>();
+		Game.AssertNotNull(eventService);
+		eventService.Notify(new EventFleetHasAttackedAnEnemy(this.AttackingEmpire, this.Fleet, this.AttackedEmpire, this.involvesPrivateers));
+		eventService.Notify(new EventFleetGotAttackedByAnEnemy(this.AttackedEmpire, this.AttackedFleet));
 		this.MarkOrbitingFleetsAsInEncounter(false);
 		// When the attacked fleet survives and is automated, every automated fleet of its
 		// displayed empire docked on that node is emptied. The attacker receives the sum of their
@@ -392,14 +392,14 @@ public class AttackFleetAction : FleetAction
 				{
 					++destroyedCount;
 					moneyGain += fleet.GetPropertyValue(SimulationProperties.Fleet.AutomatedFleetMoneyGainOnDestruction);
-					service.Notify(new EventAutomatedFleetLost(fleet.Empire, this.AttackingEmpire, fleet));
+					eventService.Notify(new EventAutomatedFleetLost(fleet.Empire, this.AttackingEmpire, fleet));
 					departmentOfDefense.OnFleetEmptied(fleet);
 				}
 			}
 			DepartmentOfTheTreasury treasury = this.AttackingEmpire.GetAgency<DepartmentOfTheTreasury>();
 			Game.AssertNotNull(treasury);
 			treasury.TryTransferResources(this.AttackingEmpire, DepartmentOfTheTreasury.Resources.EmpireMoney, moneyGain);
-			service.Notify(new EventEnemyAutomatedFleetsDestroyed(this.AttackingEmpire, displayedEmpire, gameNode, destroyedCount, moneyGain));
+			eventService.Notify(new EventEnemyAutomatedFleetsDestroyed(this.AttackingEmpire, displayedEmpire, gameNode, destroyedCount, moneyGain));
 		}
 		// The orbit is read before base.ClientFinalize because Release clears Orbit.
 		GameNode orbit = this.Orbit;
@@ -519,10 +519,10 @@ public class AttackFleetAction : FleetAction
 		else if (e.Order is OrderCreateEncounter)
 		{
 			OrderCreateEncounter orderCreateEncounter = e.Order as OrderCreateEncounter;
-			IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
-			Game.AssertNotNull(service);
+			IEncounterRepositoryService encounterRepository = Services.GetService<IEncounterRepositoryService>();
+			Game.AssertNotNull(encounterRepository);
 			Encounter encounter;
-			if (!service.TryGetValue(orderCreateEncounter.EncounterGUID, out encounter))
+			if (!encounterRepository.TryGetValue(orderCreateEncounter.EncounterGUID, out encounter))
 			{
 				mustCancel = true;
 			}

@@ -41,8 +41,8 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			});
 			yield break;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (!service.TryGetValue<ColonizedStarSystem>(order.ColonizedStarSystemGUID, out var value))
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (!gameEntityRepositoryService.TryGetValue<ColonizedStarSystem>(order.ColonizedStarSystemGUID, out var value))
 		{
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: failed to retrieve planet with GUID {2}", new object[3]
 			{
@@ -255,8 +255,8 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 				ColonizedPlanet detachedPlanet = modelStarSystem.PlanetsColonized[i];
 				detachedPlanet.Planet.SetColonizedPlanet(null);
 			}
-			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-			ColonizedStarSystem[] values = service.GetValues(modelStarSystem.NodePosition).ToArray();
+			IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+			ColonizedStarSystem[] values = colonizedStarSystemRepositoryService.GetValues(modelStarSystem.NodePosition).ToArray();
 			// Planets of Lost, non-exploited systems at the same node are moved first. Their
 			// orbits win over the exploited system's planets on the same orbit.
 			foreach (ColonizedStarSystem lostSystem in values)
@@ -376,8 +376,8 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			global::Game.LogError("Order preprocessing failed because the source planet guid is not valid.");
 			return false;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (!service.TryGetValue(order.SourcePlanetGUID, out var sourceEntity))
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (!gameEntityRepositoryService.TryGetValue(order.SourcePlanetGUID, out var sourceEntity))
 		{
 			global::Game.LogError("Order preprocessing failed because the source game entity is not referenced.");
 			return false;
@@ -392,7 +392,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			global::Game.LogError("Order preprocessing failed because the target planet guid is not valid.");
 			return false;
 		}
-		if (!service.TryGetValue(order.TargetPlanetGUID, out var targetEntity))
+		if (!gameEntityRepositoryService.TryGetValue(order.TargetPlanetGUID, out var targetEntity))
 		{
 			global::Game.LogError("Order preprocessing failed because the target game entity is not referenced.");
 			return false;
@@ -437,8 +437,8 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 		{
 			yield break;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (!service.TryGetValue(order.SourcePlanetGUID, out var sourceEntity) || !(sourceEntity is ColonizedPlanet source))
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (!gameEntityRepositoryService.TryGetValue(order.SourcePlanetGUID, out var sourceEntity) || !(sourceEntity is ColonizedPlanet source))
 		{
 			yield break;
 		}
@@ -446,7 +446,7 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 		{
 			yield break;
 		}
-		if (!service.TryGetValue(order.TargetPlanetGUID, out var targetEntity) || !(targetEntity is ColonizedPlanet target))
+		if (!gameEntityRepositoryService.TryGetValue(order.TargetPlanetGUID, out var targetEntity) || !(targetEntity is ColonizedPlanet target))
 		{
 			yield break;
 		}
@@ -553,8 +553,8 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			});
 			return false;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (!service.TryGetValue<ColonizedPlanet>(order.SourcePlanetGUID, out var value))
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (!gameEntityRepositoryService.TryGetValue<ColonizedPlanet>(order.SourcePlanetGUID, out var value))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: failed to retrieve planet with GUID {2}", new object[3]
 			{
@@ -625,8 +625,8 @@ public partial class DepartmentOfTheInterior : Agency, IEnumerable<SpaceRoots>, 
 			});
 			yield break;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (!service.TryGetValue<ColonizedPlanet>(order.SourcePlanetGUID, out var value))
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (!gameEntityRepositoryService.TryGetValue<ColonizedPlanet>(order.SourcePlanetGUID, out var value))
 		{
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: failed to retrieve planet with GUID {2}", new object[3]
 			{

@@ -44,9 +44,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			global::Game.LogError("Processor failed becauses there are no tributes.", new object[0]);
 			yield break;
 		}
-		IDiplomaticWarRepositoryService service = Services.GetService<IDiplomaticWarRepositoryService>();
+		IDiplomaticWarRepositoryService diplomaticWarRepositoryService = Services.GetService<IDiplomaticWarRepositoryService>();
 		WarInstance warInstance;
-		if (!service.TryGetWarInstance(order.WarInstanteGUID, out warInstance))
+		if (!diplomaticWarRepositoryService.TryGetWarInstance(order.WarInstanteGUID, out warInstance))
 		{
 			global::Game.LogError("Processor failed because WarInstance#{0} could not be found in repository.", new object[]
 			{
@@ -125,11 +125,11 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			yield break;
 		}
 		shipDesign.BuildShipDesignFromDefinition(definition);
-		IShipDesignRepositoryService service = Services.GetService<IShipDesignRepositoryService>();
-		Diagnostics.Assert(service != null);
+		IShipDesignRepositoryService shipDesignRepositoryService = Services.GetService<IShipDesignRepositoryService>();
+		Diagnostics.Assert(shipDesignRepositoryService != null);
 		// The design stays registered even if the tradable definition or the collection step fails
 		// afterwards.
-		service.Register(shipDesign);
+		shipDesignRepositoryService.Register(shipDesign);
 		HeroShip heroShip = new HeroShip(order.ShipGUID);
 		heroShip.Load();
 		DepartmentOfDefense.ApplyShipDesignToShip(heroShip, shipDesign);
@@ -393,13 +393,13 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 	{
 		global::Game.Assert(order != null);
 		order.Log();
-		ICoordinationRequestRepositoryService service = Services.GetService<ICoordinationRequestRepositoryService>();
-		global::Game.Assert(service != null);
-		CoordinationRequest coordinationRequest = service.GetCoordinationRequest(order.CoordinationRequestGUID);
+		ICoordinationRequestRepositoryService coordinationRequestRepositoryService = Services.GetService<ICoordinationRequestRepositoryService>();
+		global::Game.Assert(coordinationRequestRepositoryService != null);
+		CoordinationRequest coordinationRequest = coordinationRequestRepositoryService.GetCoordinationRequest(order.CoordinationRequestGUID);
 		// The request is only asserted to exist before it is destroyed. There is no logged early
 		// exit as in the other processors.
 		global::Game.Assert(coordinationRequest != null);
-		service.DestroyCoordinationRequest(coordinationRequest);
+		coordinationRequestRepositoryService.DestroyCoordinationRequest(coordinationRequest);
 		yield break;
 	}
 
@@ -410,13 +410,13 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		{
 			yield break;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (service == null)
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (gameEntityRepositoryService == null)
 		{
 			yield break;
 		}
 		IGameEntity gameEntity = null;
-		if (!service.TryGetValue(order.CuriosityGUID, out gameEntity))
+		if (!gameEntityRepositoryService.TryGetValue(order.CuriosityGUID, out gameEntity))
 		{
 			yield break;
 		}
@@ -431,8 +431,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 
 	private IEnumerator RemoveNodeEffectProcessor(OrderRemoveNodeEffect order)
 	{
-		INodeEffectRepositoryService service = Services.GetService<INodeEffectRepositoryService>();
-		if (service == null)
+		INodeEffectRepositoryService nodeEffectRepositoryService = Services.GetService<INodeEffectRepositoryService>();
+		if (nodeEffectRepositoryService == null)
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Games, "The node effect repository cannot be found");
 			yield break;
@@ -440,7 +440,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 		NodeEffect item;
 		// An effect that is not in the repository is logged and left alone. Only registered
 		// effects are unregistered.
-		if (!service.TryGetValue(order.GUID, out item))
+		if (!nodeEffectRepositoryService.TryGetValue(order.GUID, out item))
 		{
 			Diagnostics.LogError(Diagnostics.Flags.Games, "The node effect #{0} is not in the repository.", new object[]
 			{
@@ -448,7 +448,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			});
 			yield break;
 		}
-		service.Unregister(item);
+		nodeEffectRepositoryService.Unregister(item);
 		yield break;
 	}
 }

@@ -468,9 +468,9 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
             // resource whenever a luxury deposit appears.
             if (resourceDeposit.Definition.RelatedResourceDefinition.ResourceType == ResourceDefinition.Type.Luxury)
             {
-                IGameService service = Services.GetService<IGameService>();
-                Game.AssertNotNull(service);
-                Game objA = service.Game as Game;
+                IGameService gameService = Services.GetService<IGameService>();
+                Game.AssertNotNull(gameService);
+                Game objA = gameService.Game as Game;
                 Game.AssertNotNull(objA);
                 if (objA.Empires != null)
                 {
@@ -658,9 +658,9 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
             FailureInfo.Add(FailureFlags.CannotColonizeSystem, failureInfos);
             return false;
         }
-        IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-        Game.AssertNotNull(service);
-        IEnumerable<ColonizedStarSystem> systems = service.GetValues(this.StarSystemNode.NodePosition);
+        IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+        Game.AssertNotNull(colonizedStarSystemRepositoryService);
+        IEnumerable<ColonizedStarSystem> systems = colonizedStarSystemRepositoryService.GetValues(this.StarSystemNode.NodePosition);
         bool ownsSystem = false;
         if (systems != null)
         {
@@ -697,7 +697,7 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
         {
             DepartmentOfForeignAffairs departmentOfForeignAffairs = empire.GetAgency<DepartmentOfForeignAffairs>();
             Game.AssertNotNull(departmentOfForeignAffairs);
-            foreach (ColonizedStarSystem neighbour in service.GetNeighboursAndCloseSystems(this.StarSystemNode))
+            foreach (ColonizedStarSystem neighbour in colonizedStarSystemRepositoryService.GetNeighboursAndCloseSystems(this.StarSystemNode))
             {
                 if (neighbour.Empire == empire)
                 {
@@ -922,9 +922,9 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
         }
         this.curiosities.Remove(curiosity);
         this.OnCuriosityCollectionChanged(curiosity, CollectionChangeAction.Remove);
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        Game.AssertNotNull(service);
-        service.Unregister(curiosity);
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(gameEntityRepositoryService);
+        gameEntityRepositoryService.Unregister(curiosity);
         curiosity.Release();
     }
 
@@ -975,15 +975,15 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
     public void Load(StarSystemNode starSystemNode)
     {
         this.StarSystemNode = starSystemNode;
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        Game.AssertNotNull(service);
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(gameEntityRepositoryService);
         for (int i = 0; i < this.curiosities.Count; i++)
         {
             Curiosity curiosity = this.curiosities[i];
             curiosity.Load(this);
-            if (!service.Contains(curiosity.GUID))
+            if (!gameEntityRepositoryService.Contains(curiosity.GUID))
             {
-                service.Register(curiosity);
+                gameEntityRepositoryService.Register(curiosity);
             }
         }
         // Deposits are matched elsewhere by Index and name, so duplicates from a save are repaired
@@ -1067,9 +1067,9 @@ public class Planet : SimulationObjectWrapper, IAnomalyHolder, IConstructibleCon
 
     public bool IsPlanetInPirateLairStarSystem()
     {
-        IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-        Gui.AssertNotNull(service);
-        IEnumerable<ColonizedStarSystem> values = service.GetValues(this.StarSystemNode.NodePosition);
+        IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+        Gui.AssertNotNull(colonizedStarSystemRepositoryService);
+        IEnumerable<ColonizedStarSystem> values = colonizedStarSystemRepositoryService.GetValues(this.StarSystemNode.NodePosition);
         foreach (ColonizedStarSystem system in values)
         {
             if (system is PirateLair)
