@@ -50,19 +50,19 @@ public class CutsceneModalWindow : GuiModalWindow
 
 	public static void AddCursorKeyVideo()
 	{
-		IMouseCursorService service = Services.GetService<IMouseCursorService>();
-		if (service != null)
+		IMouseCursorService mouseCursorService = Services.GetService<IMouseCursorService>();
+		if (mouseCursorService != null)
 		{
-			service.AddKey("Video");
+			mouseCursorService.AddKey("Video");
 		}
 	}
 
 	public static void RemoveCursorKeyVideo()
 	{
-		IMouseCursorService service = Services.GetService<IMouseCursorService>();
-		if (service != null)
+		IMouseCursorService mouseCursorService = Services.GetService<IMouseCursorService>();
+		if (mouseCursorService != null)
 		{
-			service.RemoveKey("Video");
+			mouseCursorService.RemoveKey("Video");
 		}
 	}
 
@@ -175,8 +175,8 @@ public class CutsceneModalWindow : GuiModalWindow
 		StartCoroutine("PlayMovie");
 		if (muteAll)
 		{
-			IAudioService service = Services.GetService<IAudioService>();
-			service.SetState(2982943478u, 2982943478u);
+			IAudioService audioService = Services.GetService<IAudioService>();
+			audioService.SetState(2982943478u, 2982943478u);
 		}
 	}
 
@@ -197,9 +197,9 @@ public class CutsceneModalWindow : GuiModalWindow
 		CurrentSubtitleIndex = 0;
 		DisplaySubtitles = false;
 		StopCoroutine("PlayMovie");
-		IAudioService service = Services.GetService<IAudioService>();
+		IAudioService audioService = Services.GetService<IAudioService>();
 		// Sets the same state group as LoadVideo, and does so even when muteAll was false.
-		service.SetState(2982943478u, 702482391u);
+		audioService.SetState(2982943478u, 702482391u);
 		if (OverlayGroup != null)
 		{
 			OverlayGroup.DestroyAllChildren();

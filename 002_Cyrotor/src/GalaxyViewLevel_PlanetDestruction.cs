@@ -77,13 +77,13 @@ public class GalaxyViewLevel_PlanetDestruction : GalaxyViewLevel, IStarSystemGal
 			// played is shown again.
 			if (this.discoveryAnimationLaunched || this.discoveryAnimationPrepared)
 			{
-				IDiscoveryRendererService service = Services.GetService<IDiscoveryRendererService>();
-				if (service != null)
+				IDiscoveryRendererService discoveryRendererService = Services.GetService<IDiscoveryRendererService>();
+				if (discoveryRendererService != null)
 				{
-					service.Reset();
+					discoveryRendererService.Reset();
 					if (this.discoveryRendererOnSequenceEndRegistered)
 					{
-						service.OnSequenceEnd -= this.OnSequenceEnd;
+						discoveryRendererService.OnSequenceEnd -= this.OnSequenceEnd;
 						this.discoveryRendererOnSequenceEndRegistered = false;
 					}
 				}
@@ -351,11 +351,11 @@ public class GalaxyViewLevel_PlanetDestruction : GalaxyViewLevel, IStarSystemGal
 	{
 		if (this.sequenceDefinition != null && !this.discoveryAnimationPrepared)
 		{
-			IDiscoveryRendererService service = Services.GetService<IDiscoveryRendererService>();
-			if (service != null)
+			IDiscoveryRendererService discoveryRendererService = Services.GetService<IDiscoveryRendererService>();
+			if (discoveryRendererService != null)
 			{
 				GameObject original = this.shipPrefabPath.Resolve<GameObject>();
-				service.SetupPlanetDestructionStatusForSystem(this.planet, original, this.starSystem, this.sequenceDefinition, out this.planetTransform, out this.shipTransform);
+				discoveryRendererService.SetupPlanetDestructionStatusForSystem(this.planet, original, this.starSystem, this.sequenceDefinition, out this.planetTransform, out this.shipTransform);
 				// A sequence with no camera shot is dropped by the renderer, which then gives no transforms.
 				if (this.shipTransform != null)
 				{
@@ -366,7 +366,7 @@ public class GalaxyViewLevel_PlanetDestruction : GalaxyViewLevel, IStarSystemGal
 				}
 				if (preWarmIFN)
 				{
-					service.StartWarmingDiscoverySequence();
+					discoveryRendererService.StartWarmingDiscoverySequence();
 				}
 			}
 			// Marked prepared even when the renderer service is absent, so later calls do not
@@ -380,16 +380,16 @@ public class GalaxyViewLevel_PlanetDestruction : GalaxyViewLevel, IStarSystemGal
 		this.PrepareDiscoveryAnimationIFN(0f, false);
 		if (!this.discoveryAnimationLaunched)
 		{
-			IDiscoveryRendererService service = Services.GetService<IDiscoveryRendererService>();
-			if (service != null)
+			IDiscoveryRendererService discoveryRendererService = Services.GetService<IDiscoveryRendererService>();
+			if (discoveryRendererService != null)
 			{
 				// The flag keeps the handler from being added twice across repeated focus.
 				if (!this.discoveryRendererOnSequenceEndRegistered)
 				{
-					service.OnSequenceEnd += this.OnSequenceEnd;
+					discoveryRendererService.OnSequenceEnd += this.OnSequenceEnd;
 					this.discoveryRendererOnSequenceEndRegistered = true;
 				}
-				service.StartPlayingDiscoverySequence(false);
+				discoveryRendererService.StartPlayingDiscoverySequence(false);
 				Gui.HideGalaxyForOptimization();
 				// Set only when the service exists, so a later Focus can start the sequence.
 				this.discoveryAnimationLaunched = true;
@@ -403,10 +403,10 @@ public class GalaxyViewLevel_PlanetDestruction : GalaxyViewLevel, IStarSystemGal
 	/// </summary>
 	private void ExitToGalaxyViewLevel()
 	{
-		IAudioModulesService service = Services.GetService<IAudioModulesService>();
-		if (service != null)
+		IAudioModulesService audioModulesService = Services.GetService<IAudioModulesService>();
+		if (audioModulesService != null)
 		{
-			service.SendEventToAudioModules(Audio.ModuleEvents.PlanetDestructionStop);
+			audioModulesService.SendEventToAudioModules(Audio.ModuleEvents.PlanetDestructionStop);
 		}
 		IViewService viewService = Services.GetService<IViewService>();
 		if (viewService != null && viewService.CurrentView != null)

@@ -285,10 +285,10 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     {
         if (this.QuestDefinition.QuestTriggeringContext.Type == QuestTriggeringContextType.Multi)
         {
-            IQuestManagementService service = Services.GetService<IQuestManagementService>();
-            if (service != null)
+            IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
+            if (questManagementService != null)
             {
-                List<Quest> list = service.GetQuestsByInstanceId(this.QuestInstanceID);
+                List<Quest> list = questManagementService.GetQuestsByInstanceId(this.QuestInstanceID);
                 return list.ToArray();
             }
         }
@@ -316,10 +316,10 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
                     QuestObjectiveSet ownObjectiveSet = this.GetCurrentStep().GetOwnObjectiveSet();
                     if (ownObjectiveSet != null)
                     {
-                        IQuestManagementService service = Services.GetService<IQuestManagementService>();
-                        if (service != null)
+                        IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
+                        if (questManagementService != null)
                         {
-                            List<Quest> list = service.GetQuestsByInstanceId(this.QuestInstanceID);
+                            List<Quest> list = questManagementService.GetQuestsByInstanceId(this.QuestInstanceID);
                             // Walks backwards so RemoveAt does not shift entries that are still to
                             // be checked.
                             for (int i = list.Count - 1; i >= 0; i--)
@@ -353,10 +353,10 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     /// </summary>
     public Quest[] GetWinners()
     {
-        IQuestManagementService service = Services.GetService<IQuestManagementService>();
-        if (service != null)
+        IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
+        if (questManagementService != null)
         {
-            List<Quest> quests = service.GetQuestsByInstanceId(this.QuestInstanceID);
+            List<Quest> quests = questManagementService.GetQuestsByInstanceId(this.QuestInstanceID);
             if (quests != null)
             {
                 for (int i = quests.Count - 1; i >= 0; i--)
@@ -602,8 +602,8 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     public List<QuestMarker> GetMarkers(QuestStep step)
     {
         List<QuestMarker> list = new List<QuestMarker>();
-        IQuestManagementService service = Services.GetService<IQuestManagementService>();
-        foreach (QuestMarker questMarker in service.GetMarkers(this.QuestInstanceID, this.EmpireIndex))
+        IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
+        foreach (QuestMarker questMarker in questManagementService.GetMarkers(this.QuestInstanceID, this.EmpireIndex))
         {
             if (questMarker.StepName.Equals(step.Name))
             {

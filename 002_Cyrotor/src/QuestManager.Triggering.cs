@@ -926,11 +926,11 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
         {
 
-            IQuestManagementService service = Services.GetService<IQuestManagementService>();
+            IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
 
-            global::Game.AssertNotNull(service);
+            global::Game.AssertNotNull(questManagementService);
 
-            Empire bestEmpireForRewardEvaluation = service.GetBestEmpireForRewardEvaluation(empires);
+            Empire bestEmpireForRewardEvaluation = questManagementService.GetBestEmpireForRewardEvaluation(empires);
 
             for (int i = 0; i < questDefinition.Steps.Length; i++)
 
@@ -1226,9 +1226,9 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
         global::Game.AssertNotNull(stepDefinition);
 
-        IQuestManagementService service = Services.GetService<IQuestManagementService>();
+        IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
 
-        global::Game.AssertNotNull(service);
+        global::Game.AssertNotNull(questManagementService);
 
         int[] empireIndices = Enumerable.ToArray<int>(Enumerable.Select<Empire, int>(empires, (Empire empire) => empire.Index));
 
@@ -1243,7 +1243,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
         }
 
-        QuestReward questReward = service.EvaluateReward(questDefinition, stepDefinition.Name, objectiveSetIndex, rewardItemDefinition, variableRepositories, defaultEvaluator, QuestReward.State.Preview, ignoreDynamicRewards);
+        QuestReward questReward = questManagementService.EvaluateReward(questDefinition, stepDefinition.Name, objectiveSetIndex, rewardItemDefinition, variableRepositories, defaultEvaluator, QuestReward.State.Preview, ignoreDynamicRewards);
 
         if (questReward != null)
 
@@ -1499,9 +1499,9 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
         global::Game.AssertNotNull(pendingInstructions);
 
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 
-        global::Game.AssertNotNull(service);
+        global::Game.AssertNotNull(gameEntityRepositoryService);
 
         // Post-increment: this call uses the current value and the next call gets one higher.
         ulong result = this.nextInstanceID++;
@@ -1583,7 +1583,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
             }
 
-            GameEntityGUID guid = service.GenerateGUID();
+            GameEntityGUID guid = gameEntityRepositoryService.GenerateGUID();
 
             Quest quest = new Quest(guid, questDefinition, questGuiName, result, contextGUID);
 
