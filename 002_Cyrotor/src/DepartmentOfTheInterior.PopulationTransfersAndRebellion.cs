@@ -106,8 +106,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			}
 			populationDesiresWithOutputProviders.Clear();
 		}
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		service.ActivePlayerController.PostOrder(orderApplyPopulationDesires);
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		playerControllerRepositoryService.ActivePlayerController.PostOrder(orderApplyPopulationDesires);
 	}
 
     /// <summary>
@@ -212,9 +212,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				// Starting populations of the faction do not raise the new-population event.
 				if (!this.empire.Faction.IsOneOfStartingPopulation(affinity))
 				{
-					IEventService service = Services.GetService<IEventService>();
-					Game.AssertNotNull(service);
-					service.Notify(new EventNewPopulationInEmpire(this.empire, affinity));
+					IEventService eventService = Services.GetService<IEventService>();
+					Game.AssertNotNull(eventService);
+					eventService.Notify(new EventNewPopulationInEmpire(this.empire, affinity));
 				}
 			}
 			else
@@ -315,9 +315,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 						populationEmpire.AddDescriptor(item.Descriptors[j], false);
 						if (!silent)
 						{
-							IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-							Game.AssertNotNull(service);
-							if (base.Empire.Index == service.ActivePlayerController.Empire.Index)
+							IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+							Game.AssertNotNull(playerControllerRepositoryService);
+							if (base.Empire.Index == playerControllerRepositoryService.ActivePlayerController.Empire.Index)
 							{
 								// Each threshold is notified at most once per affinity, and only
 								// for the active player's empire. Entries are never cleared, so

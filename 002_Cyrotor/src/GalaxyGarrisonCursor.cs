@@ -234,9 +234,9 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 
 	protected virtual GalaxyPath TryToMoveFleet(Fleet fleet, Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
 		// Only the active player's fleets get orders, unless debug full control is on.
-		if (fleet.Empire != service.ActivePlayerController.Empire && !Gui.GuiService.DebugFullControlEnabled)
+		if (fleet.Empire != playerControllerRepositoryService.ActivePlayerController.Empire && !Gui.GuiService.DebugFullControlEnabled)
 		{
 			return null;
 		}
@@ -267,7 +267,7 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 		Ticket ticket;
 		Order order = new OrderEntityAction(fleet.Empire.Index, entityActionDefinition, fleet, entityActionContext);
 
-		service.ActivePlayerController.PostOrder(order, out ticket, this.OnGoToFleetEntityActionOrderComplete);
+		playerControllerRepositoryService.ActivePlayerController.PostOrder(order, out ticket, this.OnGoToFleetEntityActionOrderComplete);
 
 		return galaxyPath;
 	}
@@ -332,12 +332,12 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 
 			if (selectedFleet != null)
 			{
-				var service = Services.GetService<IPlayerControllerRepositoryService>();
-				View.AssertNotNull(service);
+				var playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+				View.AssertNotNull(playerControllerRepositoryService);
 
 				// Fleets of other empires are chosen but never drawn, yet the method still returns
 				// true.
-				if (selectedFleet.Empire == service.ActivePlayerController.Empire)
+				if (selectedFleet.Empire == playerControllerRepositoryService.ActivePlayerController.Empire)
 				{
 					this.ClearPath();
 					this.RenderPath(selectedFleet, selectedGalaxyPath);
@@ -383,8 +383,8 @@ public class GalaxyGarrisonCursor : GalaxyCursor
 	{
 		var fleets = new List<Fleet>();
 
-		IGuiSelectedGarrisonsRepositoryService service = Services.GetService<IGuiSelectedGarrisonsRepositoryService>();
-		var selectedGarrisons = service.Garrisons;
+		IGuiSelectedGarrisonsRepositoryService guiSelectedGarrisonsRepositoryService = Services.GetService<IGuiSelectedGarrisonsRepositoryService>();
+		var selectedGarrisons = guiSelectedGarrisonsRepositoryService.Garrisons;
 
 		if (selectedGarrisons.Count > 0)
 		{

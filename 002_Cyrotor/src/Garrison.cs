@@ -513,8 +513,8 @@ public class Garrison : SimulationObjectWrapper, IEntityActionContextProvider_Do
     {
       if (this.empireIndex >= 0)
       {
-        Cyrotor.Unity.Game.IGameService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-        Game game = service.Game as Game;
+        Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+        Game game = gameService.Game as Game;
         this.Empire = game.Empires[this.empireIndex];
       }
     }
@@ -584,8 +584,8 @@ public class Garrison : SimulationObjectWrapper, IEntityActionContextProvider_Do
     }
     this.NotifyShipCollectionChange(CollectionChangeAction.Add, ship);
 
-    IEventService service = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
-    service.Notify(new EventGarrisonCompositionChanged(this.Empire, this, discreet));
+    IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+    eventService.Notify(new EventGarrisonCompositionChanged(this.Empire, this, discreet));
   }
 
   /// <summary>
@@ -616,8 +616,8 @@ public class Garrison : SimulationObjectWrapper, IEntityActionContextProvider_Do
     this.NotifyShipCollectionChange(CollectionChangeAction.Remove, ship);
     if (notify)
     {
-      IEventService service = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
-      service.Notify(new EventGarrisonCompositionChanged(this.Empire, this, discreet));
+      IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+      eventService.Notify(new EventGarrisonCompositionChanged(this.Empire, this, discreet));
     }
   }
 

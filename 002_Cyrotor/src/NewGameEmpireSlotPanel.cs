@@ -76,8 +76,8 @@ public class NewGameEmpireSlotPanel : GuiPanel, INewGameCustomPanel
 	protected override void OnBeginShow(bool instant)
 	{
 		base.OnBeginShow(instant);
-		ISessionService service = Services.GetService<ISessionService>();
-		this.Session = (service.Session as Session);
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		this.Session = (sessionService.Session as Session);
 		if (this.Session == null)
 		{
 			Gui.LogWarning("Trying to show a NewGameEmpireSlotPanel with no Session");
@@ -143,18 +143,18 @@ public class NewGameEmpireSlotPanel : GuiPanel, INewGameCustomPanel
 		}
 		// Renaming is refused without Steam because the other players are told apart by Steam ID
 		// below.
-		Cyrotor.Unity.Steam.ISteamService service = Services.GetService<Cyrotor.Unity.Steam.ISteamService>();
-		if (service == null || !service.IsSteamRunning)
+		Cyrotor.Unity.Steam.ISteamService steamService = Services.GetService<Cyrotor.Unity.Steam.ISteamService>();
+		if (steamService == null || !steamService.IsSteamRunning)
 		{
 			Gui.LogWarning("Not connected to Steam, no player renaming allowed.");
 			return false;
 		}
-		foreach (LobbySlot current in this.LobbySlotProvider)
+		foreach (LobbySlot lobbySlot in this.LobbySlotProvider)
 		{
 			// The player's own slot is skipped, so re-entering the current name is accepted.
-			if (current.SteamIDMember != this.Session.SteamIDUser)
+			if (lobbySlot.SteamIDMember != this.Session.SteamIDUser)
 			{
-				if (current.Username == name)
+				if (lobbySlot.Username == name)
 				{
 					return false;
 				}
