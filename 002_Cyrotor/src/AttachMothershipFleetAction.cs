@@ -95,12 +95,12 @@ public class AttachMothershipFleetAction : FleetAction
 	public Mothership GetMothership()
 	{
 		Game.Assert(mothershipGUID.IsValid, "Invalid MothershipGUID");
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Game.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.AssertNotNull(gameEntityRepositoryService);
 		IGameEntity gameEntity;
 		// When the GUID is not in the repository, this logs an error and returns null rather than
 		// throwing.
-		if (!service.TryGetValue(mothershipGUID, out gameEntity))
+		if (!gameEntityRepositoryService.TryGetValue(mothershipGUID, out gameEntity))
 		{
 			Game.LogError("Could not find game entity #{0}", new object[]
 			{
@@ -148,10 +148,10 @@ public class AttachMothershipFleetAction : FleetAction
 	public override void ClientBeginTurn()
 	{
 		base.ClientBeginTurn();
-		IGameService service = Services.GetService<IGameService>();
-		if (service != null)
+		IGameService gameService = Services.GetService<IGameService>();
+		if (gameService != null)
 		{
-			Game game = service.Game as Game;
+			Game game = gameService.Game as Game;
 			if (game != null)
 			{
 				DepartmentOfTheInterior departmentOfTheInterior = game.Empires[FleetEmpireIndex].GetAgency<DepartmentOfTheInterior>();
@@ -171,9 +171,9 @@ public class AttachMothershipFleetAction : FleetAction
 
 	protected override void ClientFinalize()
 	{
-		IGameService service = Services.GetService<IGameService>();
-		Game.AssertNotNull(service);
-		Game game = service.Game as Game;
+		IGameService gameService = Services.GetService<IGameService>();
+		Game.AssertNotNull(gameService);
+		Game game = gameService.Game as Game;
 		Game.AssertNotNull(game);
 		DepartmentOfTheInterior departmentOfTheInterior = game.Empires[FleetEmpireIndex].GetAgency<DepartmentOfTheInterior>();
 		Game.AssertNotNull(departmentOfTheInterior);

@@ -98,8 +98,8 @@ public class QuestExecutionTreeAction_RemoveQuestMarker : QuestExecutionTreeActi
             // no GUIDs.
             Cyrotor.Unity.Game.Orders.Order order = new OrderRemoveQuestMarkers(target.ToArray());
 
-            IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-            IPlayerControllerRepositoryControl repositoryControl = service as IPlayerControllerRepositoryControl;
+            IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+            IPlayerControllerRepositoryControl repositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
             Game.AssertNotNull(repositoryControl);
             PlayerController playerControllerById = repositoryControl.GetPlayerControllerById((StaticString)"server");
             Game.AssertNotNull(playerControllerById);
@@ -153,8 +153,8 @@ public class QuestExecutionTreeAction_RemoveQuestMarker : QuestExecutionTreeActi
 
             Cyrotor.Unity.Game.Orders.Order order = new OrderRemoveQuestMarkersByTarget(targets.ToArray());
 
-            IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-            IPlayerControllerRepositoryControl repositoryControl = service as IPlayerControllerRepositoryControl;
+            IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+            IPlayerControllerRepositoryControl repositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
             Game.AssertNotNull(repositoryControl);
             PlayerController playerControllerById = repositoryControl.GetPlayerControllerById((StaticString)"server");
             Game.AssertNotNull(playerControllerById);

@@ -92,10 +92,10 @@ public class ShipItem : GuiBehaviour
         // removes it.
         if (this.client != null && string.IsNullOrEmpty(this.tutorialKey))
         {
-            ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-            Gui.AssertNotNull(service);
+            ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+            Gui.AssertNotNull(tutorialManagementService);
             this.tutorialKey = string.Format("{0}_ShipItem", this.client.name);
-            service.AddKey(this.tutorialKey);
+            tutorialManagementService.AddKey(this.tutorialKey);
         }
 
         // Refresh reads GuiShip with no null check, so guiShip must not be null.
@@ -118,9 +118,9 @@ public class ShipItem : GuiBehaviour
 
         if (string.IsNullOrEmpty(this.tutorialKey) == false)
         {
-            ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-            Gui.AssertNotNull(service);
-            service.RemoveKey(this.tutorialKey);
+            ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+            Gui.AssertNotNull(tutorialManagementService);
+            tutorialManagementService.RemoveKey(this.tutorialKey);
             this.tutorialKey = null;
         }
     }

@@ -56,12 +56,12 @@ public class TransferResourcesPirateDiplomaticAction : PirateDiplomaticAction
         var transferResourcesPirateDiplomaticActionDefinition = this.Definition as TransferResourcesPirateDiplomaticActionDefinition;
         Game.AssertNotNull(transferResourcesPirateDiplomaticActionDefinition);
 
-        var service = Services.GetService<IPiratesManagementService>();
-        Game.AssertNotNull(service);
+        var piratesManagementService = Services.GetService<IPiratesManagementService>();
+        Game.AssertNotNull(piratesManagementService);
 
         // Computed only on the server, so every client applies the same amount instead of
         // recomputing it.
-        this.amount = transferResourcesPirateDiplomaticActionDefinition.GetAmount(this.Empire, service.PirateEmpire);
+        this.amount = transferResourcesPirateDiplomaticActionDefinition.GetAmount(this.Empire, piratesManagementService.PirateEmpire);
         return true;
     }
 
@@ -122,9 +122,9 @@ public class TransferResourcesPirateDiplomaticAction : PirateDiplomaticAction
                 float propertyValue = this.Empire.GetPropertyValue(SimulationProperties.Empire.PirateMarksBought);
                 this.Empire.SetPropertyBaseValue(SimulationProperties.Empire.PirateMarksBought, propertyValue + this.amount);
                 this.Empire.Refresh(false);
-                IEventService service = Services.GetService<IEventService>();
-                Game.AssertNotNull(service);
-                service.Notify(new EventPirateMarkBought(this.Empire));
+                IEventService eventService = Services.GetService<IEventService>();
+                Game.AssertNotNull(eventService);
+                eventService.Notify(new EventPirateMarkBought(this.Empire));
             }
         }
     }
