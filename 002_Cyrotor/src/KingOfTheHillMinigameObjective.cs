@@ -125,9 +125,9 @@ public class KingOfTheHillMinigameObjective : MinigameObjective, ISerializable
 				this.scoreByTeam[minigameTeam.Name] = 100f;
 				this.Winner = minigameTeam.Name;
 				minigameTeam.Score++;
-				IEventService service = Services.GetService<IEventService>();
-				Game.AssertNotNull(service);
-				service.Notify(new EventMinigameObjectiveSecured(empire, this));
+				IEventService eventService = Services.GetService<IEventService>();
+				Game.AssertNotNull(eventService);
+				eventService.Notify(new EventMinigameObjectiveSecured(empire, this));
 			}
 			this.GameNode.NotifyRelatedMinigameUpdated();
 		}
@@ -174,7 +174,7 @@ public class KingOfTheHillMinigameObjective : MinigameObjective, ISerializable
 		StringBuilder stringBuilder = new StringBuilder();
 		stringBuilder.Append(base.ToString());
 		string str = string.Empty;
-		foreach (KeyValuePair<StaticString, float> current in this.scoreByTeam)
+		foreach (KeyValuePair<StaticString, float> teamScore in this.scoreByTeam)
 		{
 			if (!string.IsNullOrEmpty(str))
 			{
@@ -182,7 +182,7 @@ public class KingOfTheHillMinigameObjective : MinigameObjective, ISerializable
 			}
 			// Scores are rounded to one decimal and joined with a slash. For example, 12.34 and 50
 			// give 12.3/50.
-			str += (Math.Round((double)(current.Value * 10f)) / 10.0).ToString();
+			str += (Math.Round((double)(teamScore.Value * 10f)) / 10.0).ToString();
 		}
 		stringBuilder.Append(str);
 		return stringBuilder.ToString();

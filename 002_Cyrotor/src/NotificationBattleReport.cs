@@ -44,8 +44,8 @@ public class NotificationBattleReport : GuiNotification
 		{
 			if (this.encounter == null)
 			{
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-				service.TryGetValue<Encounter>(this.EncounterGUID, out this.encounter);
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+				gameEntityRepositoryService.TryGetValue<Encounter>(this.EncounterGUID, out this.encounter);
 			}
 			return this.encounter;
 		}
@@ -187,9 +187,9 @@ public class NotificationBattleReport : GuiNotification
 
 	public Encounter GetEncounter()
 	{
-		IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
+		IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
 		Encounter result;
-		if (service != null && service.TryGetValue(this.EncounterGUID, out result))
+		if (encounterRepositoryService != null && encounterRepositoryService.TryGetValue(this.EncounterGUID, out result))
 		{
 			return result;
 		}

@@ -203,17 +203,17 @@ public class NotificationWindow : GuiWindow, IInputHandler, INotificationWindow
 			}
 		}
 		this.NotifyVisibilityChanged();
-		ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-		if (service != null)
+		ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+		if (tutorialManagementService != null)
 		{
 			// The previous key is removed first, so each window holds at most one key, named after
 			// the notification type.
 			if (!string.IsNullOrEmpty(this.tutorialKey))
 			{
-				service.RemoveKey(this.tutorialKey);
+				tutorialManagementService.RemoveKey(this.tutorialKey);
 			}
 			this.tutorialKey = this.GuiNotification.GetType().ToString();
-			service.AddKey(this.tutorialKey);
+			tutorialManagementService.AddKey(this.tutorialKey);
 		}
 	}
 
@@ -243,10 +243,10 @@ public class NotificationWindow : GuiWindow, IInputHandler, INotificationWindow
 	{
 		if (!string.IsNullOrEmpty(this.tutorialKey))
 		{
-			ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-			if (service != null)
+			ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+			if (tutorialManagementService != null)
 			{
-				service.RemoveKey(this.tutorialKey);
+				tutorialManagementService.RemoveKey(this.tutorialKey);
 			}
 		}
 		// Cleared on hide so the next notification shown in this window does not display the

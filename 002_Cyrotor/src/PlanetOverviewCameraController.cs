@@ -141,10 +141,10 @@ public class PlanetOverviewCameraController : Cyrotor.Unity.Framework.Behaviour,
 	private void MoveToGalaxyOverviewViewLevel(ColonizedStarSystem starSystem, bool returnToLastPosition)
 	{
 		// The request is dropped silently when the current view is not a GalaxyView.
-		IViewService service = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
-		if (service != null && service.CurrentView != null)
+		IViewService viewService = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+		if (viewService != null && viewService.CurrentView != null)
 		{
-			GalaxyView galaxyView = service.CurrentView as GalaxyView;
+			GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
 			if (galaxyView != null)
 			{
 				// Argument order is the return-to-last-position flag first, then the star system.
@@ -159,10 +159,10 @@ public class PlanetOverviewCameraController : Cyrotor.Unity.Framework.Behaviour,
 
 	private void MoveToSystemManagementViewLevel()
 	{
-		IViewService service = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
-		if (service != null && service.CurrentView != null)
+		IViewService viewService = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+		if (viewService != null && viewService.CurrentView != null)
 		{
-			GalaxyView galaxyView = service.CurrentView as GalaxyView;
+			GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
 			if (galaxyView != null)
 			{
 				galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_SystemManagement), new object[]
