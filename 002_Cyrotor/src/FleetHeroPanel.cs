@@ -193,10 +193,10 @@ public class FleetHeroPanel : GuiPanel
         // If the tutorial service is missing, the flag stays set so removal is tried again later.
         if (this.registeredToTutorial)
         {
-            ITutorialManagementService service = Cyrotor.Unity.Framework.Services.GetService<ITutorialManagementService>();
-            if (service != null)
+            ITutorialManagementService tutorialManagementService = Cyrotor.Unity.Framework.Services.GetService<ITutorialManagementService>();
+            if (tutorialManagementService != null)
             {
-                service.RemoveKey("FleetHeroPanel_AssignedHero");
+                tutorialManagementService.RemoveKey("FleetHeroPanel_AssignedHero");
                 this.registeredToTutorial = false;
             }
         }
@@ -237,10 +237,10 @@ public class FleetHeroPanel : GuiPanel
         {
             if (!this.registeredToTutorial)
             {
-                ITutorialManagementService service = Cyrotor.Unity.Framework.Services.GetService<ITutorialManagementService>();
-                if (service != null)
+                ITutorialManagementService tutorialManagementService = Cyrotor.Unity.Framework.Services.GetService<ITutorialManagementService>();
+                if (tutorialManagementService != null)
                 {
-                    service.AddKey("FleetHeroPanel_AssignedHero");
+                    tutorialManagementService.AddKey("FleetHeroPanel_AssignedHero");
                     this.registeredToTutorial = true;
                 }
             }

@@ -141,8 +141,8 @@ public class GalaxyTarget : MonoBehaviour, IGalaxyTarget
 
     public void OnDrawGizmosSelected()
     {
-        Camera current = Camera.current;
-        if (current.name == "SceneCamera")
+        Camera currentCamera = Camera.current;
+        if (currentCamera.name == "SceneCamera")
         {
             Gizmos.color = new Color(0.5f, 1f, 0.5f, 1f);
             Gizmos.matrix = base.transform.localToWorldMatrix;
@@ -207,8 +207,8 @@ public class GalaxyTarget : MonoBehaviour, IGalaxyTarget
                 // Pushes any speed that was set before the collider was found.
                 this.hxFxCollider.Speed = this.speed;
                 this.hxFxCollider.Load();
-                IHxFxSystem service = Cyrotor.Unity.Graphics.Services.GetService<IHxFxSystem>(this.hxFxCollider.RendererContextIndex);
-                this.hxFxCollider.CreateColliderImpactUniqueId(service);
+                IHxFxSystem hxFxSystem = Cyrotor.Unity.Graphics.Services.GetService<IHxFxSystem>(this.hxFxCollider.RendererContextIndex);
+                this.hxFxCollider.CreateColliderImpactUniqueId(hxFxSystem);
             }
         }
     }

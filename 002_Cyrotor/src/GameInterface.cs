@@ -176,11 +176,11 @@ public abstract class GameInterface : IGameInterface, IDisposable
                 }
             }
 
-            IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-            if (service != null)
+            IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+            if (colonizedStarSystemRepositoryService != null)
             {
                 Snapshot starSystemSnapshot = null;
-                foreach (ColonizedStarSystem starSystem in service.GetValues())
+                foreach (ColonizedStarSystem starSystem in colonizedStarSystemRepositoryService.GetValues())
                 {
                     starSystemSnapshot = snapshot.TakeSnapshot(starSystem.Name);
                     // Ranks are refreshed for every empire index before any of them is read.

@@ -171,14 +171,14 @@ public class GuiContextualDiplomaticTerm : GuiWrapper, IGuiDiplomaticTerm
 		{
 			// While the context is active, the definition's full cooldown is reported; otherwise
 			// the service's value is used. -1 means no service is available.
-			IContextualDiplomacyService service = Services.GetService<IContextualDiplomacyService>();
-			if (service != null)
+			IContextualDiplomacyService contextualDiplomacyService = Services.GetService<IContextualDiplomacyService>();
+			if (contextualDiplomacyService != null)
 			{
-				if (service.IsContextActive(this.ContextualTermDefinition, this.FirstEmpire, this.SecondEmpire, this.ContextGUID))
+				if (contextualDiplomacyService.IsContextActive(this.ContextualTermDefinition, this.FirstEmpire, this.SecondEmpire, this.ContextGUID))
 				{
 					return this.ContextualTermDefinition.Cooldown;
 				}
-				return service.GetTermCooldown(this.ContextualTermDefinition, this.FirstEmpire, this.SecondEmpire, this.ContextGUID);
+				return contextualDiplomacyService.GetTermCooldown(this.ContextualTermDefinition, this.FirstEmpire, this.SecondEmpire, this.ContextGUID);
 			}
 			else
 			{
@@ -209,8 +209,8 @@ public class GuiContextualDiplomaticTerm : GuiWrapper, IGuiDiplomaticTerm
 	{
 		get
 		{
-			IContextualDiplomacyService service = Services.GetService<IContextualDiplomacyService>();
-			return service != null && service.IsTermNewlyAvailable(this.ContextualTermDefinition.Name, this.FirstEmpire, this.SecondEmpire, this.ContextGUID);
+			IContextualDiplomacyService contextualDiplomacyService = Services.GetService<IContextualDiplomacyService>();
+			return contextualDiplomacyService != null && contextualDiplomacyService.IsTermNewlyAvailable(this.ContextualTermDefinition.Name, this.FirstEmpire, this.SecondEmpire, this.ContextGUID);
 		}
 	}
 
