@@ -33,13 +33,13 @@ public class DebugUIWindow_EmpireSwitch : DebugUIWindow_Draggable
             return false;
         }
 
-        IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-        if (service == null || service.ActivePlayerController == null)
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+        if (playerControllerRepositoryService == null || playerControllerRepositoryService.ActivePlayerController == null)
         {
             return false;
         }
 
-        this.activeEmpire = (service.ActivePlayerController.Empire as Empire);
+        this.activeEmpire = (playerControllerRepositoryService.ActivePlayerController.Empire as Empire);
         if (this.activeEmpire == null)
         {
             return false;
@@ -93,8 +93,8 @@ public class DebugUIWindow_EmpireSwitch : DebugUIWindow_Draggable
                 // clicked empire's client controller is made active.
                 previousPlayerEmpire.Player.Type = PlayerType.Headless;
                 selectedEmpire.Player.Type = PlayerType.Graphical;
-                IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-                service.SetActivePlayerController(empire.PlayerControllers.Client);
+                IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+                playerControllerRepositoryService.SetActivePlayerController(empire.PlayerControllers.Client);
             }
         }
 

@@ -68,9 +68,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		colonizedStarSystem.Release();
 		colonizedStarSystem.Dispose();
 		this.empire.Refresh(false);
-		ITradingManagementService service = Services.GetService<ITradingManagementService>();
-		Game.AssertNotNull(service);
-		service.NotifyColonizationChanged();
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		Game.AssertNotNull(tradingManagementService);
+		tradingManagementService.NotifyColonizationChanged();
 	}
 
 	public bool ColonizePlanetAndStarSystem(Planet planet, GameEntityGUID colonizedStarSystemGUID, GameEntityGUID colonizedPlanetGUID, GameEntityGUID hangarGUID, TransitingPopulation[] populationToTransfer = null, StarSystemState starSystemState = StarSystemState.Outpost, TransitingPopulation[] additionalPopulation = null, ColonizationContext context = ColonizationContext.None, bool silent = false)
@@ -500,9 +500,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		this.Empire.RemoveChild(colonizedStarSystem);
 		this.RemoveStarSystem(colonizedStarSystem);
 		this.empire.Refresh(false);
-		ITradingManagementService service = Services.GetService<ITradingManagementService>();
-		Game.AssertNotNull(service);
-		service.NotifyColonizationChanged();
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		Game.AssertNotNull(tradingManagementService);
+		tradingManagementService.NotifyColonizationChanged();
 	}
 
 	private void SetColonizedStarSystemInLostState(ColonizedStarSystem colonizedStarSystem)

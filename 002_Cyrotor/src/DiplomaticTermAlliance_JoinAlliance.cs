@@ -27,8 +27,8 @@ public class DiplomaticTermAlliance_JoinAlliance : DiplomaticTermAlliance
         {
             return false;
         }
-        IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-        Alliance providerAlliance = service.FindAllianceOf(EmpireWhichProvides);
+        IAllianceRepositoryService allianceRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+        Alliance providerAlliance = allianceRepositoryService.FindAllianceOf(EmpireWhichProvides);
         // Both membership mismatches are recorded with Discard. Only a full providerAlliance gets a
         // failure reason, and unlike the invite term it carries no limit.
         if (providerAlliance != null)
@@ -36,7 +36,7 @@ public class DiplomaticTermAlliance_JoinAlliance : DiplomaticTermAlliance
             FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
             return false;
         }
-        Alliance receiverAlliance = service.FindAllianceOf(EmpireWhichReceives);
+        Alliance receiverAlliance = allianceRepositoryService.FindAllianceOf(EmpireWhichReceives);
         if (receiverAlliance == null)
         {
             FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
@@ -54,8 +54,8 @@ public class DiplomaticTermAlliance_JoinAlliance : DiplomaticTermAlliance
     {
         DiplomaticTermAllianceDefinition definition = base.Definition as DiplomaticTermAllianceDefinition;
         Game.AssertNotNull(definition);
-        IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-        Alliance alliance = service.FindAllianceOf(EmpireWhichReceives);
+        IAllianceRepositoryService allianceRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+        Alliance alliance = allianceRepositoryService.FindAllianceOf(EmpireWhichReceives);
         Game.AssertNotNull(alliance);
         // The receiver's alliance is passed so its other members pair up with the provider as
         // well.

@@ -68,8 +68,8 @@ public class EncounterShipListSetup : IDisposable
 
     public EncounterShip[] BuildEncounterShips(IEncounterEntityRepository encounterEntityRepository, IEncounterEntity parent, GameEntityGUID flotillaGUID, GameEntityGUID groupGUID)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        Game.AssertNotNull(service);
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(gameEntityRepositoryService);
         EncounterShip[] array = new EncounterShip[this.ShipSetups.Count];
         for (int i = 0; i < this.ShipSetups.Count; i++)
         {
@@ -123,8 +123,8 @@ public class EncounterShipListSetup : IDisposable
     public virtual bool Unpack(BinaryReader reader)
     {
         bool result = true;
-        IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-        Game.AssertNotNull(service);
+        IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(gameEntityRepositoryService);
         int shipSetupCount = reader.ReadInt32();
         // ShipSetups is only null after Dispose. Existing entries are kept and unpacked ones are
         // appended, so clear the list first to replace its contents.
@@ -137,7 +137,7 @@ public class EncounterShipListSetup : IDisposable
             EncounterShipSetup encounterShipSetup = new EncounterShipSetup();
             // A setup whose ship can't be found is still added and still consumes its bytes. Only
             // the returned false reports it.
-            result &= encounterShipSetup.Unpack(reader, service);
+            result &= encounterShipSetup.Unpack(reader, gameEntityRepositoryService);
             this.ShipSetups.Add(encounterShipSetup);
         }
         return result;
