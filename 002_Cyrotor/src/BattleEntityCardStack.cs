@@ -290,16 +290,16 @@ public class BattleEntityCardStack : GuiPanel, ITargetingArrowProvider
     protected virtual float GetHealthAngle()
     {
         // Clamp01 keeps the angle in [0, 360].
-        float current = UnityEngine.Mathf.Clamp01(this.currentHealth / this.maximumHealth);
-        return 360.0f * current;
+        float healthRatio = UnityEngine.Mathf.Clamp01(this.currentHealth / this.maximumHealth);
+        return 360.0f * healthRatio;
     }
 
     protected virtual float GetDamageAngle()
     {
         // This is the damage accumulated inside the tracking window, not the total damage.
         float damageValue = this.recentValuesRecorderByProperty[SimulationProperties.EncounterShip.DamageReceived].AccumulatedValue;
-        float current = UnityEngine.Mathf.Clamp01(damageValue / this.maximumHealth);
-        return 360.0f * current;
+        float damageRatio = UnityEngine.Mathf.Clamp01(damageValue / this.maximumHealth);
+        return 360.0f * damageRatio;
     }
 
     protected virtual void GuiBattleCardHolder_SimulationPropertyChanged(object sender, GalaxyEncounterEntitySimulationPropertyChangedEventArgs args)

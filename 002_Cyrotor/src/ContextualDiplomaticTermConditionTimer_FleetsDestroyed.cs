@@ -9,9 +9,9 @@ public class ContextualDiplomaticTermConditionTimer_FleetsDestroyed : Contextual
 	/// </summary>
 	public override bool Check(Empire firstEmpire, Empire secondEmpire, List<GameEntityGUID> availableContexts)
 	{
-		IContextualDiplomacyService service = Services.GetService<IContextualDiplomacyService>();
-		Game.AssertNotNull(service);
-		if (service.GetTurnsSinceLastFleetAttack(firstEmpire, secondEmpire) > MaximumDelay)
+		IContextualDiplomacyService contextualDiplomacyService = Services.GetService<IContextualDiplomacyService>();
+		Game.AssertNotNull(contextualDiplomacyService);
+		if (contextualDiplomacyService.GetTurnsSinceLastFleetAttack(firstEmpire, secondEmpire) > MaximumDelay)
 		{
 			return false;
 		}
@@ -21,8 +21,8 @@ public class ContextualDiplomaticTermConditionTimer_FleetsDestroyed : Contextual
 
 	public override bool CheckContext(Empire firstEmpire, Empire secondEmpire, IGameEntity context)
 	{
-		IContextualDiplomacyService service = Services.GetService<IContextualDiplomacyService>();
-		Game.AssertNotNull(service);
-		return service.GetTurnsSinceLastFleetAttack(firstEmpire, secondEmpire) <= MaximumDelay;
+		IContextualDiplomacyService contextualDiplomacyService = Services.GetService<IContextualDiplomacyService>();
+		Game.AssertNotNull(contextualDiplomacyService);
+		return contextualDiplomacyService.GetTurnsSinceLastFleetAttack(firstEmpire, secondEmpire) <= MaximumDelay;
 	}
 }

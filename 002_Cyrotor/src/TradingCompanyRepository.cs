@@ -105,11 +105,11 @@ public class TradingCompanyRepository : GameAncillary, ITradingCompanyRepository
 
 	public bool TryGetNextTradingCompanyDefinitionName(int empireIndex, out StaticString tradingCompanyDefinitionName)
 	{
-		ISessionService service = Services.GetService<ISessionService>();
-		Game.AssertNotNull(service);
-		Game.AssertNotNull(service.Session);
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		Game.AssertNotNull(sessionService);
+		Game.AssertNotNull(sessionService.Session);
 		// Host-only, because the per-empire name lists are mutated here.
-		Game.Assert(service.Session.IsHosting, "Server-side function");
+		Game.Assert(sessionService.Session.IsHosting, "Server-side function");
 		if (!this.availableCompanyNamesByEmpireIndex.ContainsKey(empireIndex))
 		{
 			this.availableCompanyNamesByEmpireIndex[empireIndex] = new List<StaticString>();

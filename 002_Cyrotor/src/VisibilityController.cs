@@ -31,10 +31,10 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 	public override IEnumerator BindServices(IServiceContainer serviceContainer)
 	{
 		yield return base.BindServices(serviceContainer);
-		yield return this.BindService<ISessionService>((ISessionService service) =>
+		yield return this.BindService<ISessionService>((ISessionService sessionService) =>
 		{
 			// The hosting role is read once at bind time.
-			this.isHosting = service.Session.IsHosting;
+			this.isHosting = sessionService.Session.IsHosting;
 		});
 		yield return this.BindService<IGameEntityRepositoryService>((IGameEntityRepositoryService service) =>
 		{
@@ -1292,8 +1292,8 @@ public class VisibilityController : GameAncillary, IVisibilityService, IDumpable
 
 	private void OnDrawGizmos()
 	{
-		Camera current = Camera.current;
-		if (current.name == "Default Camera")
+		Camera currentCamera = Camera.current;
+		if (currentCamera.name == "Default Camera")
 		{
 			float x = this.GalaxyBounds.position.x;
 			float y = this.GalaxyBounds.position.y;
