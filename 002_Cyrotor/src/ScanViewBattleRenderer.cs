@@ -1360,10 +1360,10 @@ public class ScanViewBattleRenderer : GalaxyViewTechniqueAncillary, IGraphicsSer
     {
         // This falls back to 0 when there is no active player controller or empire.
         int playerEmpireIndex = 0;
-        IPlayerControllerRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
-        if (service != null && service.ActivePlayerController != null)
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
+        if (playerControllerRepositoryService != null && playerControllerRepositoryService.ActivePlayerController != null)
         {
-            Empire empire = service.ActivePlayerController.Empire as Empire;
+            Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
             if (empire != null)
             {
                 playerEmpireIndex = empire.Index;

@@ -10,9 +10,9 @@ public class ServerGroundBattleState_WaitForNextTurn : ServerGroundBattleState
 	public override void Run()
 	{
 		base.Run();
-		IGameService service = Services.GetService<IGameService>();
-		Game.Assert(service != null);
-		Game game = (service.Game as Game);
+		IGameService gameService = Services.GetService<IGameService>();
+		Game.Assert(gameService != null);
+		Game game = (gameService.Game as Game);
 		Game.Assert(game != null);
 		// Polled on each run. A new setup starts only once the game turn has passed the battle's
 		// current turn.

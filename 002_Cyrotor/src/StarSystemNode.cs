@@ -141,9 +141,9 @@ public class StarSystemNode : GameNode, IWarExhaustCompensationProvider, ISimula
             {
                 this.NotifyNameChanged();
 
-                var service = Services.GetService<IEventService>();
-                if (service != null)
-                    service.Notify(new EventLocalizedNameChanged(this));
+                var eventService = Services.GetService<IEventService>();
+                if (eventService != null)
+                    eventService.Notify(new EventLocalizedNameChanged(this));
             }
         }
     }

@@ -57,8 +57,8 @@ public class TradableHero : Tradable
 			base.RemoveChild(this.Hero);
 			base.RemoveChild(this.Hero.Ship);
 			departmentOfEducation.RecruitHero(this.Hero, -1);
-			IEventService service = Services.GetService<IEventService>();
-			service.Notify(new EventHeroRecruited(empire, this.Hero, false));
+			IEventService eventService = Services.GetService<IEventService>();
+			eventService.Notify(new EventHeroRecruited(empire, this.Hero, false));
 			this.Hero = null;
 			return true;
 		}
