@@ -201,14 +201,14 @@ public class QuestExecutionTreeCondition_FleetHasHero : QuestExecutionTreeCondit
                 });
                 return QuestExecutionState.Failure;
             }
-            IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-            Game.AssertNotNull(service);
+            IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+            Game.AssertNotNull(gameEntityRepositoryService);
             foreach (ulong guid in fleetsByGUID)
             {
                 IGameEntity gameEntity;
                 // A GUID that is missing from the repository, or that names something other than a
                 // fleet, fails the whole condition instead of being skipped.
-                if (!service.TryGetValue((GameEntityGUID)guid, out gameEntity))
+                if (!gameEntityRepositoryService.TryGetValue((GameEntityGUID)guid, out gameEntity))
                 {
                     Quest.LogError("[Quests] in quest {0}, a {1} node failed to retrieve the fleet. GUID {2} is not in the repository.", new object[]
                     {

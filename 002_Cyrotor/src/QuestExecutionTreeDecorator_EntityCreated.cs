@@ -84,10 +84,10 @@ public class QuestExecutionTreeDecorator_EntityCreated : QuestExecutionTreeDecor
         {
             // The entity is looked up by GUID in the repository service because the event carries
             // only the GUID.
-            IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+            IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
             IGameEntity val;
 
-            if (service.TryGetValue((GameEntityGUID)e.GUID, out val))
+            if (gameEntityRepositoryService.TryGetValue((GameEntityGUID)e.GUID, out val))
             {
                 this.OuputEntity.OutputVariable.Object = val;
             }

@@ -58,9 +58,9 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		}
 		if (questExecutable == null)
 		{
-			IGameService service = Services.GetService<IGameService>();
-			global::Game.AssertNotNull(service);
-			Game game = service.Game as global::Game;
+			IGameService gameService = Services.GetService<IGameService>();
+			global::Game.AssertNotNull(gameService);
+			Game game = gameService.Game as global::Game;
 			global::Game.AssertNotNull(game);
 			Empire[] empires = new Empire[1] { initiator };
 			RefreshSubcategoriesEligibility();

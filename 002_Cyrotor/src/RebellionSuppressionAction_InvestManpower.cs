@@ -27,8 +27,8 @@ public class RebellionSuppressionAction_InvestManpower : RebellionSuppressionAct
         // CanAffordCost compares the unrounded cost.
         int value = UnityEngine.Mathf.RoundToInt(this.GetCost());
         var orderTransferResource = new OrderTransferResource(this.StarSystem.Empire.Index, ResourceName, -value);
-        IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-        service.ActivePlayerController.PostOrder(orderTransferResource);
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+        playerControllerRepositoryService.ActivePlayerController.PostOrder(orderTransferResource);
     }
 
     public override bool CanAffordCost()
