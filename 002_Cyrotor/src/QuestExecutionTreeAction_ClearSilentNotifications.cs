@@ -14,10 +14,10 @@ public class QuestExecutionTreeAction_ClearSilentNotifications : QuestExecutionT
     /// </summary>
     public override QuestExecutionState ApplyAction(IQuestExecutionContext context, GameEvent e)
     {
-        var service = Services.GetService<ITutorialNotificationSilencer>();
-        if (service != null)
+        var tutorialNotificationSilencer = Services.GetService<ITutorialNotificationSilencer>();
+        if (tutorialNotificationSilencer != null)
         {
-            service.ClearSilentNotifications();
+            tutorialNotificationSilencer.ClearSilentNotifications();
         }
 
         return QuestExecutionState.Success;

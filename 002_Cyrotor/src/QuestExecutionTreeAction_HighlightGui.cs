@@ -32,12 +32,12 @@ public class QuestExecutionTreeAction_HighlightGui : QuestExecutionTreeAction
 
 	public override QuestExecutionState ApplyAction(IQuestExecutionContext context, GameEvent e)
 	{
-		IGuiService service = Services.GetService<IGuiService>();
+		IGuiService guiService = Services.GetService<IGuiService>();
 		// With no GUI service or tutorial window, nothing happens and Success is still returned,
 		// so a missing interface never fails the quest.
-		if (service != null)
+		if (guiService != null)
 		{
-			TutorialWindow window = service.GetWindow<TutorialWindow>(true);
+			TutorialWindow window = guiService.GetWindow<TutorialWindow>(true);
 			if (window != null)
 			{
 				if (this.Highlighted)

@@ -53,8 +53,8 @@ public class QuestExecutionTreeAction_RemoveCuriosity : QuestExecutionTreeAction
 
         Cyrotor.Unity.Game.Orders.Order order = new OrderRemoveCuriosity(curiosityGUID);
 
-        IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-        IPlayerControllerRepositoryControl repositoryControl = service as IPlayerControllerRepositoryControl;
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+        IPlayerControllerRepositoryControl repositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
         Game.AssertNotNull(repositoryControl);
         PlayerController playerControllerById = repositoryControl.GetPlayerControllerById((StaticString)"server");
         Game.AssertNotNull(playerControllerById);

@@ -111,9 +111,9 @@ public class QuestExecutionTreeAction_SpawnHero : QuestExecutionTreeAction
 				text
 			});
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Diagnostics.Assert(service != null);
-		gameEntityGUID = service.GenerateGUID();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Diagnostics.Assert(gameEntityRepositoryService != null);
+		gameEntityGUID = gameEntityRepositoryService.GenerateGUID();
 		// The order goes out only when the empire, the definition and the GUID are all usable.
 		if (empire != null && heroDefinition != null && gameEntityGUID.IsValid)
 		{
