@@ -194,8 +194,8 @@ public class PlanetLabelsWindow_SystemManagement : PlanetLabelsWindow, IDragDrop
     IEnumerator<IDragDropTarget> enumerator = this.GetPopulationDragDropTargets().GetEnumerator();
     while (enumerator.MoveNext())
     {
-      IDragDropTarget current = enumerator.Current;
-      dragDropTargets.Add(current);
+      IDragDropTarget dragDropTarget = enumerator.Current;
+      dragDropTargets.Add(dragDropTarget);
     }
 
     StarSystemScreen starSystemScreen = Gui.GuiService.GetWindow<StarSystemScreen>(true);

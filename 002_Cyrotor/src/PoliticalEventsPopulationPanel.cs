@@ -173,9 +173,9 @@ public class PoliticalEventsPopulationPanel : GuiPanel
             else
             {
                 float totalScore = 0;
-                foreach (TableGuiElement.ColumnInfo current in this.PopulationGuiTable.TableGuiElement.Columns)
+                foreach (TableGuiElement.ColumnInfo column in this.PopulationGuiTable.TableGuiElement.Columns)
                 {
-                    totalScore += guiPoliticsInfoByPopulation.GetScoreForPopulation(current.Name);
+                    totalScore += guiPoliticsInfoByPopulation.GetScoreForPopulation(column.Name);
                 }
                 if (totalScore > 0)
                 {

@@ -176,14 +176,14 @@ public class QuestEffectContextEntities : QuestEffectContext
 
     private List<IGameEntity> RetrieveEntities()
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        Game.AssertNotNull(service);
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(gameEntityRepositoryService);
 
         List<IGameEntity> gameEntities = new List<IGameEntity>();
         for (int i = 0; i < this.entityGUIDs.Length; i++)
         {
             IGameEntity gameEntity;
-            if (service.TryGetValue(this.entityGUIDs[i], out gameEntity))
+            if (gameEntityRepositoryService.TryGetValue(this.entityGUIDs[i], out gameEntity))
             {
                 gameEntities.Add(gameEntity);
             }
