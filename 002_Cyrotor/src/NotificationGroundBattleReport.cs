@@ -30,10 +30,10 @@ public class NotificationGroundBattleReport : GuiNotification
 			// leaves it null.
 			if (this.groundBattle == null)
 			{
-				IGroundBattleRepositoryService service = Services.GetService<IGroundBattleRepositoryService>();
-				if (service != null)
+				IGroundBattleRepositoryService groundBattleRepositoryService = Services.GetService<IGroundBattleRepositoryService>();
+				if (groundBattleRepositoryService != null)
 				{
-					service.TryGetValue(this.GroundBattleGUID, out this.groundBattle);
+					groundBattleRepositoryService.TryGetValue(this.GroundBattleGUID, out this.groundBattle);
 				}
 			}
 			return this.groundBattle;

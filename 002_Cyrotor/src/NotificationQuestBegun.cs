@@ -114,11 +114,11 @@ public class NotificationQuestBegun : NotificationQuest
 		this.HasChoice = this.Quest.IsInChoice();
 		this.IsMultiQuest = (this.Quest.QuestDefinition.QuestTriggeringContext.Type == QuestTriggeringContextType.Multi);
 		this.ChoiceState = NotificationQuestBegun.ChoiceProcessingState.NotChosen;
-		IEndTurnService service = Services.GetService<IEndTurnService>();
-		Gui.AssertNotNull(service);
+		IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+		Gui.AssertNotNull(endTurnService);
 		// The turn is taken from the end-turn service at bind time and is saved with the
 		// notification.
-		this.TurnWhenReceived = service.Turn;
+		this.TurnWhenReceived = endTurnService.Turn;
 		return true;
 	}
 

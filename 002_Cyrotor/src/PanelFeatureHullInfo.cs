@@ -58,9 +58,9 @@ public class PanelFeatureHullInfo : GuiPanelFeature
     // hasNoWeapon stays true while no weapon has been added. An empty weapon list hides the whole headed
     // group.
     bool hasNoWeapon = true;
-    foreach (StaticString current in hull.AvailableWeapons)
+    foreach (StaticString weaponName in hull.AvailableWeapons)
     {
-      weaponGroup.AddWeaponAvailability(Gui.GetGuiElement(current));
+      weaponGroup.AddWeaponAvailability(Gui.GetGuiElement(weaponName));
       hasNoWeapon = false;
     }
     if (!hasNoWeapon)

@@ -45,14 +45,14 @@ public class PirateMarkInventoryPanel : GuiPanel
 	protected override void Refresh()
 	{
 		base.Refresh();
-		IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
+		IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
 		// With no bound empire or no pirates service, the refresh stops here and the previous
 		// display stays as it was.
-		if (this.InspectedEmpire == null || service == null)
+		if (this.InspectedEmpire == null || piratesManagementService == null)
 		{
 			return;
 		}
-		this.ActivePirateMark = service.GetActivePirateMark(this.InspectedEmpire.Index);
+		this.ActivePirateMark = piratesManagementService.GetActivePirateMark(this.InspectedEmpire.Index);
 		// Only a mark in the Main state counts as active. Any other state falls through to the
 		// idle or targeting display.
 		if (this.ActivePirateMark != null && this.ActivePirateMark.State == EntityActionState.Main)
