@@ -33,10 +33,10 @@ public class MainMenuGlobalShaderEvolver : BaseShaderEvolverComponent
 		if (this.scanViewSwitchedEventRegistered)
 		{
 			this.scanViewSwitchedEventRegistered = false;
-			IViewService service = Services.GetService<IViewService>();
-			if (service != null)
+			IViewService viewService = Services.GetService<IViewService>();
+			if (viewService != null)
 			{
-				service.ScanViewSwitched -= this.ViewService_ScanViewSwitched;
+				viewService.ScanViewSwitched -= this.ViewService_ScanViewSwitched;
 			}
 		}
 	}

@@ -319,9 +319,9 @@ public class MinorFactionDiplomacyModalWindow : GuiModalWindow
 
 	private void ToggleGaugeTooltips(bool toggle)
 	{
-		foreach (AgeTransform current in this.GaugeTooltipsTransformList)
+		foreach (AgeTransform gaugeTooltipTransform in this.GaugeTooltipsTransformList)
 		{
-			current.Visible = toggle;
+			gaugeTooltipTransform.Visible = toggle;
 		}
 	}
 

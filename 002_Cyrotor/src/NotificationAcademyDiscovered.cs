@@ -27,9 +27,9 @@ public class NotificationAcademyDiscovered : NotificationOnGameNode
 	{
 		get
 		{
-			IGameService service = Services.GetService<IGameService>();
-			Game.Assert(service != null);
-			Game game = service.Game as Game;
+			IGameService gameService = Services.GetService<IGameService>();
+			Game.Assert(gameService != null);
+			Game game = gameService.Game as Game;
 			Game.Assert(game != null);
 			Academy academy = game.Academy;
 			return academy.WorldAcademy;
