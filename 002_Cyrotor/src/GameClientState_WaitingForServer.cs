@@ -33,14 +33,14 @@ public class GameClientState_WaitingForServer : GameClientState
 		}
 		else
 		{
-			ISteamMatchMakingService service = Services.GetService<ISteamMatchMakingService>();
+			ISteamMatchMakingService steamMatchMakingService = Services.GetService<ISteamMatchMakingService>();
 			uint serverIP;
 			ushort serverPort;
 			Steam.SteamID steamID;
 			// Only the server SteamID is used; the address and port outputs are ignored. Run
 			// checks Session.SteamIDServer on every call, so an ID set here or later ends the
 			// wait.
-			service.SteamMatchMaking.GetLobbyGameServer(this.GameClient.Session.SteamIDLobby, out serverIP, out serverPort, out steamID);
+			steamMatchMakingService.SteamMatchMaking.GetLobbyGameServer(this.GameClient.Session.SteamIDLobby, out serverIP, out serverPort, out steamID);
 			if (steamID != null && steamID.IsValid)
 			{
 				this.GameClient.Session.SteamIDServer = steamID;

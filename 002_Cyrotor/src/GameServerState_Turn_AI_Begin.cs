@@ -60,10 +60,10 @@ public class GameServerState_Turn_AI_Begin : GameServerState<GameServerState_Tur
 		{
 			yield return null;
 		}
-		IVisibilityService service = Services.GetService<IVisibilityService>();
-		Game.AssertNotNull(service);
+		IVisibilityService visibilityService = Services.GetService<IVisibilityService>();
+		Game.AssertNotNull(visibilityService);
 		// Orders are allowed only after every client has reached the turn.
-		service.AllowSendOrders(true);
+		visibilityService.AllowSendOrders(true);
 		yield break;
 	}
 }

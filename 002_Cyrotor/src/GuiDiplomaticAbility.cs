@@ -108,8 +108,8 @@ public class GuiDiplomaticAbility : GuiWrapper, IDescriptorEffectProvider, IDesc
 			// A negative duration keeps the plain description.
 			if (DiplomaticAbility.Definition.Name == TruceAbilityName)
 			{
-				IDiplomaticTributeService service = Services.GetService<IDiplomaticTributeService>();
-				int currentStatusDuration = service.GetCurrentStatusDuration(Gui.PlayerEmpire, OtherEmpire);
+				IDiplomaticTributeService diplomaticTributeService = Services.GetService<IDiplomaticTributeService>();
+				int currentStatusDuration = diplomaticTributeService.GetCurrentStatusDuration(Gui.PlayerEmpire, OtherEmpire);
 				if (currentStatusDuration >= 0)
 				{
 					return Gui.Localize(guiElement.Description, currentStatusDuration.ToString());

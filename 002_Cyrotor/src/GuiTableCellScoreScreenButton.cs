@@ -64,12 +64,12 @@ public class GuiTableCellScoreScreenButton : GuiTableCell
 		{
 			return;
 		}
-		IGameStatisticsManagementService service = Services.GetService<IGameStatisticsManagementService>();
-		if (service == null)
+		IGameStatisticsManagementService gameStatisticsManagementService = Services.GetService<IGameStatisticsManagementService>();
+		if (gameStatisticsManagementService == null)
 		{
 			return;
 		}
-		service.DeleteEndGameSummary(this.endGameSummary);
+		gameStatisticsManagementService.DeleteEndGameSummary(this.endGameSummary);
 		// After deleting, the GuiWindow on MotherClient is flagged dirty.
 		GuiWindow component = MotherClient.GetComponent<GuiWindow>();
 		if (component != null)
