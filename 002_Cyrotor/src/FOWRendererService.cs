@@ -225,10 +225,10 @@ public class FOWRendererService : GalaxyViewTechniqueAncillary, IFOWRendererServ
 			Services.RemoveService<IFOWRendererService>();
 			this.serviceRegistered = false;
 		}
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		if (service != null)
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		if (playerControllerRepositoryService != null)
 		{
-			service.ActivePlayerControllerChange -= this.PlayerControllerRepositoryService_ActivePlayerControllerChange;
+			playerControllerRepositoryService.ActivePlayerControllerChange -= this.PlayerControllerRepositoryService_ActivePlayerControllerChange;
 		}
 		this.loaded = false;
 		base.Unload();

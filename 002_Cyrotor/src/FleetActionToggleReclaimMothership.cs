@@ -64,9 +64,9 @@ public class FleetActionToggleReclaimMothership : FleetActionToggle
 			// instead.
 			GameNode gameNode = global::Gui.Game.Galaxy.GameNodes[this.Fleet.Position.NodePosition.NodeIndex];
 			Game.AssertNotNull(gameNode);
-			IViewService service = Services.GetService<IViewService>();
-			Gui.AssertNotNull(service);
-			GalaxyView galaxyView = service.CurrentView as GalaxyView;
+			IViewService viewService = Services.GetService<IViewService>();
+			Gui.AssertNotNull(viewService);
+			GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
 			Gui.AssertNotNull(galaxyView);
 			Gui.PlaySound(625534513u);
 			galaxyView.ZoomInOnNode(gameNode);

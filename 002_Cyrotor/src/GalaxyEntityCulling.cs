@@ -231,9 +231,9 @@ public class GalaxyEntityCulling : GalaxyViewTechniqueAncillary, IGalaxyEntityCu
 	/// </summary>
 	private bool LoadNow()
 		{
-			CameraPreRenderHookHandler service;
-			service = Cyrotor.Unity.Graphics.Services.GetService<CameraPreRenderHookHandler>(this.rendererContextIndex);
-			if (service == null)
+			CameraPreRenderHookHandler cameraPreRenderHookHandler;
+			cameraPreRenderHookHandler = Cyrotor.Unity.Graphics.Services.GetService<CameraPreRenderHookHandler>(this.rendererContextIndex);
+			if (cameraPreRenderHookHandler == null)
 			{
 				return false;
 			}
@@ -243,7 +243,7 @@ public class GalaxyEntityCulling : GalaxyViewTechniqueAncillary, IGalaxyEntityCu
 			// The index reserved here is kept and not given to any entity. Register and Unregister
 			// treat an InternalIndex of 0 or less as unregistered.
 			int reservedIndex = this.cullingIndexAllocator.ReserveIndex();
-			this.cullingGroup.targetCamera = service.WorldCamera;
+			this.cullingGroup.targetCamera = cameraPreRenderHookHandler.WorldCamera;
 			this.cullingGroup.SetBoundingSpheres(this.cullingBoundingSphere);
 			this.cullingGroup.SetBoundingSphereCount(this.cullingIndexAllocator.Count);
 			this.cullingGroup.onStateChanged += this.CullingGroupOnStateChanged;

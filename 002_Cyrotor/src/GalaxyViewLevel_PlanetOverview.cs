@@ -49,16 +49,16 @@ public class GalaxyViewLevel_PlanetOverview : GalaxyViewLevel, IPlanetGalaxyView
 		{
 			this.cameraController.enabled = focused;
 		}
-		ICursorService service = Services.GetService<ICursorService>();
-		if (service != null)
+		ICursorService cursorService = Services.GetService<ICursorService>();
+		if (cursorService != null)
 		{
 			if (focused)
 			{
-				service.ChangeCursor(typeof(StarSystemCursor), new object[0]);
+				cursorService.ChangeCursor(typeof(StarSystemCursor), new object[0]);
 			}
 			else
 			{
-				service.ResetCursorToNull();
+				cursorService.ResetCursorToNull();
 			}
 		}
 		if (this.cameraController != null)
