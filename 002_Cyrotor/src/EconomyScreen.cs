@@ -236,10 +236,10 @@ public class EconomyScreen : GuiScreen
 		}
 		// The notification is sent only if the service is registered. The tab name is appended, as
 		// in "EconomyScreenTabMarketplace".
-		global::IPrismGameService service = global::Cyrotor.Unity.Framework.Services.GetService<global::IPrismGameService>();
-		if (service != null)
+		global::IPrismGameService prismGameService = global::Cyrotor.Unity.Framework.Services.GetService<global::IPrismGameService>();
+		if (prismGameService != null)
 		{
-			service.Notify(global::PrismDataType.ScreenOpened, "EconomyScreenTab" + CurrentTabName, null);
+			prismGameService.Notify(global::PrismDataType.ScreenOpened, "EconomyScreenTab" + CurrentTabName, null);
 		}
 	}
 

@@ -259,13 +259,13 @@ public class ElectorOverviewSystemsView : MonoBehaviour
 	public void BuildCarouselContent(List<ICouncilOwner> councilOwners)
 	{
 		RemoveAllSystems();
-		IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
+		IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
 		systemData = new ViewSystemData[councilOwners.Count];
 		for (int i = 0; i < councilOwners.Count; i++)
 		{
 			// -π/2 is the same point as the exit angle 3π/2, so new entries rise from the bottom.
 			systemData[i].CarouselAngle = -(float)Math.PI / 2f;
-			systemData[i].Content = CreateNewCarouselContentFromCouncilOwner(i, councilOwners[i], service);
+			systemData[i].Content = CreateNewCarouselContentFromCouncilOwner(i, councilOwners[i], galaxyEntityFactoryService);
 			if (systemData[i].Content != null)
 			{
 				systemData[i].Content.Init();

@@ -29,8 +29,8 @@ public class EntityActionContext_Garrison : EntityActionContext_IGameEntity, ILo
 		{
 			return null;
 		}
-		IPositioningService service = Services.GetService<IPositioningService>();
-		return service.GetGameNode(this.Garrison.NodePosition);
+		IPositioningService positioningService = Services.GetService<IPositioningService>();
+		return positioningService.GetGameNode(this.Garrison.NodePosition);
 	}
 
 	/// <summary>

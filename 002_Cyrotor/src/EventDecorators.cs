@@ -432,8 +432,8 @@ public class QuestExecutionTreeDecorator_SystemDecolonized : QuestExecutionTreeD
 				Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_SystemGUIDs !", new object[] { context.QuestDefinition.Name, base.GetType().ToString() });
 				return QuestExecutionState.Running;
 			}
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-            if (service == null)
+			IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+            if (gameEntityRepositoryService == null)
             {
 				// Without the entity repository no GUID can be resolved, so the event is treated
 				// as not matching.
@@ -442,7 +442,7 @@ public class QuestExecutionTreeDecorator_SystemDecolonized : QuestExecutionTreeD
 			foreach (ulong guid in targetGUIDs)
             {
 				StarSystemNode node = null;
-				if (!service.TryGetValue<StarSystemNode>(guid, out node))
+				if (!gameEntityRepositoryService.TryGetValue<StarSystemNode>(guid, out node))
                 {
 					Quest.LogError("[Quests] in quest {0}, a {1} node failed to retrieve entity#{2} !", new object[] { context.QuestDefinition.Name, base.GetType().ToString(), guid });
 					// A GUID that does not resolve is logged and dropped, and the remaining
