@@ -43,11 +43,11 @@ public class DebugUIWindows_Clock : DebugUIWindow_Draggable
 			GUILayout.EndHorizontal();
 			GUILayout.EndVertical();
 		}
-		IEndTurnService service = Services.GetService<IEndTurnService>();
-		if (service != null && service.TimerDuration > 0.0)
+		IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+		if (endTurnService != null && endTurnService.TimerDuration > 0.0)
 		{
 			// The countdown appears only while a turn timer is configured and has not yet run out.
-			double remainingTime = service.TimerEndTime - Game.Time;
+			double remainingTime = endTurnService.TimerEndTime - Game.Time;
 			if (remainingTime > 0.0)
 			{
 				GUILayout.Label(string.Format("-{0:0.00}", remainingTime));

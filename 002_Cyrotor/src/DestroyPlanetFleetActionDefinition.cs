@@ -89,8 +89,8 @@ public class DestroyPlanetFleetActionDefinition : FleetActionDefinition
 			{
 				GameEntityGUID guid = (GameEntityGUID)((ulong)parameters[0]);
 				IGameEntity entity;
-				IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-				if (service.TryGetValue(guid, out entity))
+				IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+				if (gameEntityRepositoryService.TryGetValue(guid, out entity))
 				{
 					return new EntityActionContext_Planet((Planet)entity);
 				}

@@ -31,12 +31,12 @@ public class DiplomaticTermDeclareWar : DiplomaticTerm, IDiplomaticTermManagemen
     {
         DiplomaticTermDeclareWarDefinition definition = base.Definition as DiplomaticTermDeclareWarDefinition;
         Game.AssertNotNull(definition);
-        IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+        IAllianceRepositoryService allianceRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
         List<Empire> attackers = new List<Empire>();
         List<Empire> defenders = new List<Empire>();
         // The attacker side is every member of the proposer's alliance, proposer included; without
         // an alliance it is the provider alone.
-        Alliance alliance = service.FindAllianceOf(EmpireWhichProposes);
+        Alliance alliance = allianceRepositoryService.FindAllianceOf(EmpireWhichProposes);
         if (alliance != null)
         {
             foreach (AllianceEmpire allianceEmpire in alliance)
@@ -49,7 +49,7 @@ public class DiplomaticTermDeclareWar : DiplomaticTerm, IDiplomaticTermManagemen
             attackers.Add(EmpireWhichProvides);
         }
         // The defender side is every member of the receiver's alliance, or the receiver alone.
-        Alliance defenderAlliance = service.FindAllianceOf(EmpireWhichReceives);
+        Alliance defenderAlliance = allianceRepositoryService.FindAllianceOf(EmpireWhichReceives);
         if (defenderAlliance != null)
         {
             foreach (AllianceEmpire defenderAllianceEmpire in defenderAlliance)

@@ -83,8 +83,8 @@ public class DiscoverySpaceShipController : MonoBehaviour
 
 	private void InitializeFromShip(global::Ship ship)
 	{
-		IGalaxyEntityMappingService service = Services.GetService<IGalaxyEntityMappingService>();
-		if (service == null)
+		IGalaxyEntityMappingService galaxyEntityMappingService = Services.GetService<IGalaxyEntityMappingService>();
+		if (galaxyEntityMappingService == null)
 		{
 			throw new global::Cyrotor.Diagnostics.Exception("The IGalaxyEntityMappingService could not be found...");
 		}
@@ -92,7 +92,7 @@ public class DiscoverySpaceShipController : MonoBehaviour
 		ship.AddMappingInfo(ref interpreterContext, null);
 		// When no "EncounterShip" mapping exists, no ship child is created and initialized stays
 		// false.
-		this.shipObject = service.Instantiate("EncounterShip", ship.SimulationObject, interpreterContext);
+		this.shipObject = galaxyEntityMappingService.Instantiate("EncounterShip", ship.SimulationObject, interpreterContext);
 		if (this.shipObject == null)
 		{
 			global::Cyrotor.Diagnostics.LogWarning("Mapping not found for encounter ship: {0}", new object[]
