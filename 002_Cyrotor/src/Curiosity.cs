@@ -412,8 +412,8 @@ public class Curiosity : ISerializable, IGameEntity
 	/// </summary>
 	private void Discover(Empire empire, int applicationSeed, Fleet discoverer = null)
 	{
-		IEventService service = Services.GetService<IEventService>();
-		Game.AssertNotNull(service);
+		IEventService eventService = Services.GetService<IEventService>();
+		Game.AssertNotNull(eventService);
 		List<CuriosityEffectInfo> list = this.ApplyEffect(empire, this.CuriosityController, applicationSeed);
 		Planet planet = this.CuriosityController as Planet;
 		if (planet == null)
@@ -445,28 +445,28 @@ public class Curiosity : ISerializable, IGameEntity
 		// colonized planet is also told the guardian awoke.
 		if (this.CuriosityDefinition.DisplayedType == GuardiansManager.GuardianCuriosityType)
 		{
-			service.Notify(new EventCuriosityGuardian(empire, this));
+			eventService.Notify(new EventCuriosityGuardian(empire, this));
 			ColonizedPlanet colonizedPlanet = planet.ColonizedPlanet;
 			if (colonizedPlanet != null)
 			{
-				service.Notify(new EventGuardianAwaken(colonizedPlanet.Empire, colonizedPlanet.ColonizedStarSystem, colonizedPlanet, empire));
+				eventService.Notify(new EventGuardianAwaken(colonizedPlanet.Empire, colonizedPlanet.ColonizedStarSystem, colonizedPlanet, empire));
 			}
 		}
 		else if (list != null && list.Count > 0)
 		{
 			if (discoverer != null)
 			{
-				service.Notify(new EventCuriosityDiscoveredWithFleet(empire, this, list, this.TriggerPopulationEvents, discoverer));
+				eventService.Notify(new EventCuriosityDiscoveredWithFleet(empire, this, list, this.TriggerPopulationEvents, discoverer));
 			}
 			else
 			{
-				service.Notify(new EventCuriosityDiscovered(empire, this, list, this.TriggerPopulationEvents));
+				eventService.Notify(new EventCuriosityDiscovered(empire, this, list, this.TriggerPopulationEvents));
 			}
 		}
 		else
 		{
 			// No effect produced info, so the search counts as failed for notification.
-			service.Notify(new EventCuriosityFailed(empire, this));
+			eventService.Notify(new EventCuriosityFailed(empire, this));
 		}
 		if (discoverer != null && discoverer.AssignedHero != null)
 		{

@@ -39,10 +39,10 @@ public class CuriosityEffectInfo_ResourceDeposit : CuriosityEffectInfo
 			// cached.
 			if (this.privateResourceDeposit == null)
 			{
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-				Game.AssertNotNull(service);
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+				Game.AssertNotNull(gameEntityRepositoryService);
 				IGameEntity gameEntity;
-				if (!service.TryGetValue(this.resourceDepositPlanetGUID, out gameEntity))
+				if (!gameEntityRepositoryService.TryGetValue(this.resourceDepositPlanetGUID, out gameEntity))
 				{
 					Game.LogError("Could not retrieve entity #{0}", new object[]
 					{

@@ -105,9 +105,9 @@ namespace Cyrotor.Xna.Simulation
     {
       get
       {
-        foreach (Fleet current in this.Fleets)
+        foreach (Fleet fleet in this.Fleets)
         {
-          if (!current.Destroyed && !current.IsEmpty)
+          if (!fleet.Destroyed && !fleet.IsEmpty)
             return true;
         }
         return false;
