@@ -386,11 +386,11 @@ public class AcademyScreen : GuiScreen, IGameplayLockedScreen
 
 	protected override void Unload()
 	{
-		IGameService service = Services.GetService<IGameService>();
+		IGameService gameService = Services.GetService<IGameService>();
 		// The service may already be gone when unloading.
-		if (service != null)
+		if (gameService != null)
 		{
-			service.GameChange -= this.GameService_GameChange;
+			gameService.GameChange -= this.GameService_GameChange;
 		}
 		this.academyInfoSidePanel.Unload();
 		this.sidePanelsWindow.RemoveSidePanel(this.academyInfoSidePanel);

@@ -76,9 +76,9 @@ public class AutomatedDeliveryFleetActionDefinition : GoToFleetActionDefinition
 		Game.AssertNotNull(fleet);
 		ColonizedStarSystem colonizedStarSystem = parameters[0] as ColonizedStarSystem;
 		Game.AssertNotNull(colonizedStarSystem);
-		IPathfindingService service = Services.GetService<IPathfindingService>();
-		Game.AssertNotNull(service);
-		GalaxyPath galaxyPath = service.FindPath(fleet, fleet.NodePosition, colonizedStarSystem.NodePosition, new PathfindingRequestSettings(PathfindingFlags.IgnoreCloseBorder));
+		IPathfindingService pathfindingService = Services.GetService<IPathfindingService>();
+		Game.AssertNotNull(pathfindingService);
+		GalaxyPath galaxyPath = pathfindingService.FindPath(fleet, fleet.NodePosition, colonizedStarSystem.NodePosition, new PathfindingRequestSettings(PathfindingFlags.IgnoreCloseBorder));
 		if (galaxyPath != null)
 		{
 			return new EntityActionContext_GalaxyPathAndSystem(colonizedStarSystem, galaxyPath);

@@ -154,9 +154,9 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTerm : ContextualDi
 			string text = Gui.GetLocalizedTitle(diplomaticTerm.Definition.Name);
 			if (diplomaticTerm is DiplomaticTermBreakAlliance)
 			{
-				IAllianceRepositoryService service = Services.GetService<IAllianceRepositoryService>();
-				Gui.AssertNotNull(service);
-				Alliance alliance = service.FindAllianceOf(empireWithChoice);
+				IAllianceRepositoryService allianceRepositoryService = Services.GetService<IAllianceRepositoryService>();
+				Gui.AssertNotNull(allianceRepositoryService);
+				Alliance alliance = allianceRepositoryService.FindAllianceOf(empireWithChoice);
 				if (alliance != null)
 				{
 					text = string.Format(text, alliance.LocalizedName);
