@@ -163,8 +163,8 @@ public class AgeControlToggle : AgeControl {
 	private void HandleMouseUpOrDown(AgeMouseEventData mouseEventData) {
         switch (mouseEventData.MouseButtonIndex) {
             case 0:
-                DateTime current = DateTime.Now;
-                TimeSpan elapsed = current - this.timeSinceLastClick;
+                DateTime now = DateTime.Now;
+                TimeSpan elapsed = now - this.timeSinceLastClick;
                 // Hours and days are ignored, so clicks a whole hour apart plus a short gap could
                 // count as a double click.
                 float time = elapsed.Minutes * 60 + elapsed.Seconds + elapsed.Milliseconds * 0.001f;
@@ -182,7 +182,7 @@ public class AgeControlToggle : AgeControl {
                         OnSwitchObject.SendMessage(OnSwitchMethod, gameObject, SendMessageOptions.RequireReceiver);
                     }
 
-                    this.timeSinceLastClick = current;
+                    this.timeSinceLastClick = now;
 
                     this.NotifyChange(this.interactionState);
                     

@@ -40,19 +40,19 @@ namespace Cyrotor.Unity.Simulation.Advanced
             while (left <= right)
             {
                 middle = (left + right) >> 1;
-                var current = this.Data[middle];
-                var comparison = current.InternalModifierDescriptor.Priority.CompareTo(other.InternalModifierDescriptor.Priority);
+                var middleItem = this.Data[middle];
+                var comparison = middleItem.InternalModifierDescriptor.Priority.CompareTo(other.InternalModifierDescriptor.Priority);
                 if (comparison == 0)
                 {
-                    comparison = ((int)current.InternalModifierDescriptor.Operation).CompareTo((int)other.InternalModifierDescriptor.Operation);
+                    comparison = ((int)middleItem.InternalModifierDescriptor.Operation).CompareTo((int)other.InternalModifierDescriptor.Operation);
                     if (comparison == 0)
                     {
-                        comparison = current.InternalModifierDescriptor.ModifierId.CompareTo(other.InternalModifierDescriptor.ModifierId);
+                        comparison = middleItem.InternalModifierDescriptor.ModifierId.CompareTo(other.InternalModifierDescriptor.ModifierId);
                         if (comparison == 0)
                         {
                             // The ordinal comparison makes the final tie-break independent of the
                             // current culture.
-                            comparison = string.Compare(current.InternalDescriptorHolder.InternalContext.InternalNameAsString, other.InternalDescriptorHolder.InternalContext.InternalNameAsString, StringComparison.Ordinal);
+                            comparison = string.Compare(middleItem.InternalDescriptorHolder.InternalContext.InternalNameAsString, other.InternalDescriptorHolder.InternalContext.InternalNameAsString, StringComparison.Ordinal);
                         }
                     }
                 }
