@@ -333,9 +333,9 @@ public static class Gui
     [Conditional("ENABLE_DIAGNOSTICS"), Conditional("UNITY_EDITOR")]
     public static void LogDebug(string format, params object[] args)
     {
-        IGuiService service = Services.GetService<IGuiService>();
+        IGuiService guiService = Services.GetService<IGuiService>();
 
-        if (service != null && service.DebugMode)
+        if (guiService != null && guiService.DebugMode)
         {
             StackTrace stackTrace = new StackTrace(1, true);
             Diagnostics.LogInternal(LogType.Log, DiagnosticsFlags, "[Debug] " + string.Format(format, args), stackTrace.GetFrames(), false, null, 0);
@@ -345,9 +345,9 @@ public static class Gui
     [Conditional("ENABLE_DIAGNOSTICS"), Conditional("UNITY_EDITOR")]
     public static void LogProfiling(string format, params object[] args)
     {
-        IGuiService service = Services.GetService<IGuiService>();
+        IGuiService guiService = Services.GetService<IGuiService>();
 
-        if (service != null && service.DebugMode)
+        if (guiService != null && guiService.DebugMode)
         {
             StackTrace stackTrace = new StackTrace(1, true);
             Diagnostics.LogInternal(LogType.Log, DiagnosticsFlags, "[Profiling] " + string.Format(format, args), stackTrace.GetFrames(), false, null, 0);
@@ -1191,9 +1191,9 @@ public static class Gui
     {
         get
         {
-            IGuiService service = Services.GetService<IGuiService>();
-            AssertNotNull(service);
-            return service;
+            IGuiService guiService = Services.GetService<IGuiService>();
+            AssertNotNull(guiService);
+            return guiService;
         }
     }
 
@@ -1209,9 +1209,9 @@ public static class Gui
     {
         get
         {
-            IGuiGameWindowService service = Services.GetService<IGuiGameWindowService>();
-            AssertNotNull(service);
-            return service;
+            IGuiGameWindowService guiGameWindowService = Services.GetService<IGuiGameWindowService>();
+            AssertNotNull(guiGameWindowService);
+            return guiGameWindowService;
         }
     }
 
@@ -1227,9 +1227,9 @@ public static class Gui
     {
         get
         {
-            IGuiNotificationService service = Services.GetService<IGuiNotificationService>();
-            AssertNotNull(service);
-            return service;
+            IGuiNotificationService guiNotificationService = Services.GetService<IGuiNotificationService>();
+            AssertNotNull(guiNotificationService);
+            return guiNotificationService;
         }
     }
 
@@ -1237,9 +1237,9 @@ public static class Gui
     {
         get
         {
-            IGuiNotificationOptionsService service = Services.GetService<IGuiNotificationOptionsService>();
-            AssertNotNull(service);
-            return service;
+            IGuiNotificationOptionsService guiNotificationOptionsService = Services.GetService<IGuiNotificationOptionsService>();
+            AssertNotNull(guiNotificationOptionsService);
+            return guiNotificationOptionsService;
         }
     }
 
@@ -1247,9 +1247,9 @@ public static class Gui
     {
         get
         {
-            IGuiWrapperProviderService service = Services.GetService<IGuiWrapperProviderService>();
-            AssertNotNull(service);
-            return service;
+            IGuiWrapperProviderService guiWrapperProviderService = Services.GetService<IGuiWrapperProviderService>();
+            AssertNotNull(guiWrapperProviderService);
+            return guiWrapperProviderService;
         }
     }
 
@@ -1257,9 +1257,9 @@ public static class Gui
     {
         get
         {
-            IInputOptionsService service = Services.GetService<IInputOptionsService>();
-            AssertNotNull(service);
-            return service;
+            IInputOptionsService inputOptionsService = Services.GetService<IInputOptionsService>();
+            AssertNotNull(inputOptionsService);
+            return inputOptionsService;
         }
     }
 
@@ -1282,9 +1282,9 @@ public static class Gui
     {
         get
         {
-            IGameService service = Services.GetService<IGameService>();
-            AssertNotNull(service);
-            return service.Game as Game;
+            IGameService gameService = Services.GetService<IGameService>();
+            AssertNotNull(gameService);
+            return gameService.Game as Game;
         }
     }
 
@@ -1378,9 +1378,9 @@ public static class Gui
 
     public static PlayerController GetActivePlayerController()
     {
-        IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-        AssertNotNull(service);
-        return service.ActivePlayerController;
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+        AssertNotNull(playerControllerRepositoryService);
+        return playerControllerRepositoryService.ActivePlayerController;
     }
 
     public static GuiElement GetGuiElement(StaticString guiElementName)
@@ -1524,33 +1524,33 @@ public static class Gui
 
     public static Camera GetCamera()
     {
-        ICameraService service = Services.GetService<ICameraService>();
-        AssertNotNull(service);
-        return service.Camera;
+        ICameraService cameraService = Services.GetService<ICameraService>();
+        AssertNotNull(cameraService);
+        return cameraService.Camera;
     }
 
     public static Cyrotor.Unity.View.Cursor GetCursor()
     {
-        ICursorService service = Services.GetService<ICursorService>();
-        AssertNotNull(service);
-        return service.CurrentCursor;
+        ICursorService cursorService = Services.GetService<ICursorService>();
+        AssertNotNull(cursorService);
+        return cursorService.CurrentCursor;
     }
 
     public static void AddMouseCursorKey(StaticString mouseCursorKey)
     {
-        IMouseCursorService service = Services.GetService<IMouseCursorService>();
-        if (service != null)
+        IMouseCursorService mouseCursorService = Services.GetService<IMouseCursorService>();
+        if (mouseCursorService != null)
         {
-            service.AddKey(mouseCursorKey);
+            mouseCursorService.AddKey(mouseCursorKey);
         }
     }
 
     public static void RemoveMouseCursorKey(StaticString mouseCursorKey)
     {
-        IMouseCursorService service = Services.GetService<IMouseCursorService>();
-        if (service != null)
+        IMouseCursorService mouseCursorService = Services.GetService<IMouseCursorService>();
+        if (mouseCursorService != null)
         {
-            service.RemoveKey(mouseCursorKey);
+            mouseCursorService.RemoveKey(mouseCursorKey);
         }
     }
 
@@ -1737,8 +1737,8 @@ public static class Gui
             LogWarning("Could not get the lobby slot provider.");
             return null;
         }
-        ISteamService service = Services.GetService<ISteamService>();
-        if (service != null && service.IsSteamRunning)
+        ISteamService steamService = Services.GetService<ISteamService>();
+        if (steamService != null && steamService.IsSteamRunning)
         {
             foreach (LobbySlot lobbySlot in lobbySlotProvider)
             {
@@ -1947,9 +1947,9 @@ public static class Gui
 
     public static void PlaySound(uint wwiseEvent)
     {
-        IAudioService service = Services.GetService<IAudioService>();
-        AssertNotNull(service);
-        service.Post2DEvent(wwiseEvent);
+        IAudioService audioService = Services.GetService<IAudioService>();
+        AssertNotNull(audioService);
+        audioService.Post2DEvent(wwiseEvent);
     }
 
     public static void PlaySound(AudioMaterial audioMaterial)
@@ -1959,16 +1959,16 @@ public static class Gui
             LogWarning("The AudioMaterial is null.");
             return;
         }
-        IAudioService service = Services.GetService<IAudioService>();
-        AssertNotNull(service);
-        service.Post2DEvent(audioMaterial);
+        IAudioService audioService = Services.GetService<IAudioService>();
+        AssertNotNull(audioService);
+        audioService.Post2DEvent(audioMaterial);
     }
 
     public static void SetSwitch(uint wwiseSwitchGroup, uint wwiseSwitchState)
     {
-        IAudioService service = Services.GetService<IAudioService>();
-        AssertNotNull(service);
-        service.Set2DSwitch(wwiseSwitchGroup, wwiseSwitchState);
+        IAudioService audioService = Services.GetService<IAudioService>();
+        AssertNotNull(audioService);
+        audioService.Set2DSwitch(wwiseSwitchGroup, wwiseSwitchState);
     }
 
     public static class Colors
