@@ -87,10 +87,10 @@ public class RuntimeState_Lobby : RuntimeState
                 }
 			}
 		}
-		IGameSerializationService service = Services.GetService<IGameSerializationService>();
-		if (service != null)
+		IGameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>();
+		if (gameSerializationService != null)
 		{
-			service.GameSaveDescriptor = this.GameSaveDescriptor;
+			gameSerializationService.GameSaveDescriptor = this.GameSaveDescriptor;
 		}
 		this.DownloadableContentService = Services.GetService<IDownloadableContentService>();
 		this.SessionService = Services.GetServiceWeakRef<ISessionService>();
@@ -153,10 +153,10 @@ public class RuntimeState_Lobby : RuntimeState
                 return;
 			}
 			this.Session.Close();
-            IRuntimeService service = Services.GetService<IRuntimeService>();
-            if (service != null)
+            IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
+            if (runtimeService != null)
             {
-                service.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame), new object[] { e.Message.m_steamIDLobby });
+                runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame), new object[] { e.Message.m_steamIDLobby });
             }
 		}, "%ConfirmLobbyJoinRequestTitle", "%MessageBoxValidateTitle", "%MessageBoxCancelTitle", null);
 	}
@@ -784,9 +784,9 @@ public class RuntimeState_Lobby : RuntimeState
         if (!this.Session.IsHosting)
 		{
 			SteamID steamIDLobby = new SteamID((ulong)e.SteamIDLobby);
-			ISteamMatchMakingService service = Services.GetService<ISteamMatchMakingService>();
-			Runtime.AssertNotNull(service);
-			LobbyInfo lobbyInfo = new LobbyInfo(service, steamIDLobby);
+			ISteamMatchMakingService steamMatchMakingService = Services.GetService<ISteamMatchMakingService>();
+			Runtime.AssertNotNull(steamMatchMakingService);
+			LobbyInfo lobbyInfo = new LobbyInfo(steamMatchMakingService, steamIDLobby);
 			if (!lobbyInfo.IsValidAndAccessible)
 			{
 				Runtime.LogWarning("[LobbyInfo] Not allowed to join. Closing session...", new object[0]);
@@ -868,10 +868,10 @@ public class RuntimeState_Lobby : RuntimeState
 		lobbySlot.CustomUsername = name;
 		if (!string.IsNullOrEmpty(customUsername) && customUsername != lobbySlot.CustomUsername)
 		{
-			IChatClientService service = Services.GetService<IChatClientService>();
+			IChatClientService chatClientService = Services.GetService<IChatClientService>();
 			string renamedFormat = Gui.Localize("%LobbyChatRenamed", new object[0]);
 			string renamedMessage = renamedFormat.Replace("$OldName", customUsername).Replace("$NewName", lobbySlot.CustomUsername);
-			service.PostMessage(new ChatMessage(renamedMessage, ChatMessageOption.RecipientGlobal | ChatMessageOption.TypeSystem));
+			chatClientService.PostMessage(new ChatMessage(renamedMessage, ChatMessageOption.RecipientGlobal | ChatMessageOption.TypeSystem));
 		}
         this.Session.ReplicateLobbySlot(lobbySlot);
 		return true;
@@ -1110,8 +1110,8 @@ public class RuntimeState_Lobby : RuntimeState
                 {
                     while (enumerator.MoveNext())
                     {
-                        LobbySlot current = enumerator.Current;
-                        this.Session.ReplicateLobbySlot(current);
+                        LobbySlot lobbySlot = enumerator.Current;
+                        this.Session.ReplicateLobbySlot(lobbySlot);
                     }
                     return;
                 }
