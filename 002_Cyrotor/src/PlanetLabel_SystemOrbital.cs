@@ -99,8 +99,8 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 	{
 		get
 		{
-			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-			foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(base.Planet.StarSystemNode.NodePosition))
+			IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+			foreach (ColonizedStarSystem colonizedStarSystem in colonizedStarSystemRepositoryService.GetValues(base.Planet.StarSystemNode.NodePosition))
 			{
 				if (colonizedStarSystem.IsInDecay && colonizedStarSystem.GetColonizedPlanet(base.Planet) != null)
 				{
@@ -115,8 +115,8 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 	{
 		get
 		{
-			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-			foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(base.Planet.StarSystemNode.NodePosition))
+			IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+			foreach (ColonizedStarSystem colonizedStarSystem in colonizedStarSystemRepositoryService.GetValues(base.Planet.StarSystemNode.NodePosition))
 			{
 				if (colonizedStarSystem.IsInDecay)
 				{
@@ -135,8 +135,8 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 	{
 		get
 		{
-			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-			foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(base.Planet.StarSystemNode.NodePosition))
+			IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+			foreach (ColonizedStarSystem colonizedStarSystem in colonizedStarSystemRepositoryService.GetValues(base.Planet.StarSystemNode.NodePosition))
 			{
 				if (colonizedStarSystem.IsInDecay && colonizedStarSystem.GetColonizedPlanet(base.Planet) != null)
 				{
@@ -151,8 +151,8 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
 	{
 		get
 		{
-			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-			foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(base.Planet.StarSystemNode.NodePosition))
+			IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+			foreach (ColonizedStarSystem colonizedStarSystem in colonizedStarSystemRepositoryService.GetValues(base.Planet.StarSystemNode.NodePosition))
 			{
 				if (colonizedStarSystem.IsInDecay && colonizedStarSystem.GetColonizedPlanet(base.Planet) != null)
 				{
@@ -293,9 +293,9 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
         // longer belongs to a planet.
         if (!string.IsNullOrEmpty(this.colonizeButtonTutorialKey))
         {
-            ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-            Gui.AssertNotNull(service);
-            service.RemoveKey(this.colonizeButtonTutorialKey);
+            ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+            Gui.AssertNotNull(tutorialManagementService);
+            tutorialManagementService.RemoveKey(this.colonizeButtonTutorialKey);
             this.colonizeButtonTutorialKey = null;
         }
         this.EncounterRepositoryService = null;
@@ -544,13 +544,13 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
         // buyout refresh reads the same list, so it has to run before RefreshDestructionStatus
         // clears the list again.
         this.failureInfos.Clear();
-        IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
+        IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
         bool noBlockingSystem = true;
         // For an empire with a super colonizer, any system on this node that is not Lost blocks
         // colonization. The first such system is enough.
         if (Gui.PlayerEmpire.HasSuperColonizer)
         {
-            IEnumerable<ColonizedStarSystem> values = service.GetValues(this.Planet.StarSystemNode.NodePosition);
+            IEnumerable<ColonizedStarSystem> values = colonizedStarSystemRepositoryService.GetValues(this.Planet.StarSystemNode.NodePosition);
             foreach (ColonizedStarSystem systemOnNode in values)
             {
                 if (systemOnNode.State != StarSystemState.Lost)
@@ -565,7 +565,7 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
         // when the department can colonize. noBlockingSystem is last, so its SystemAlreadyColonized reason is
         // already in the list either way.
         bool isEmpireAllowedToColonize = this.DepartmentOfTheInterior.CanColonize && this.Planet.IsEmpireAllowedToColonize(Gui.PlayerEmpire, this.failureInfos) && noBlockingSystem;
-        bool nodeHasColonizedSystem = service.GetNumberOfColonizedStarSystemsOnNode(this.Planet.StarSystemNode.NodePosition) > 0;
+        bool nodeHasColonizedSystem = colonizedStarSystemRepositoryService.GetNumberOfColonizedStarSystemsOnNode(this.Planet.StarSystemNode.NodePosition) > 0;
         // Always evaluated, so its habitability reasons are collected even when colonizing is not
         // allowed. The buyout path later uses them.
         bool isPlanetHabitable = this.Planet.IsEmpireAbleToColonize(Gui.PlayerEmpire, this.failureInfos);
@@ -1165,14 +1165,14 @@ public class PlanetLabel_SystemOrbital : PlanetLabel
         {
             return;
         }
-        IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
-        if (service == null || service.PirateEmpire == null)
+        IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+        if (piratesManagementService == null || piratesManagementService.PirateEmpire == null)
         {
             Gui.LogError("Couldn't found Pirate Empire using Pirate Service.");
             return;
         }
         PirateDiplomacyModalWindow window = Gui.GuiService.GetWindow<PirateDiplomacyModalWindow>(true);
-        window.Bind(service.PirateEmpire);
+        window.Bind(piratesManagementService.PirateEmpire);
         Gui.GuiService.ShowWindow(window, false);
     }
 
