@@ -818,10 +818,10 @@ public class AdvancedEncounterPlayModalWindow : GuiModalWindow, ISelectedEncount
 			RefreshFightersStanceRatio();
 		}
 
-		EventService service = Services.GetService<EventService>();
-		if (service != null)
+		EventService eventService = Services.GetService<EventService>();
+		if (eventService != null)
 		{
-			service.Notify(new EventTutorial_AdvancedBattleSetupElementSelected(Gui.PlayerEmpire, EventTutorial_AdvancedBattleSetupElementSelected.ElementName.BattlePlan));
+			eventService.Notify(new EventTutorial_AdvancedBattleSetupElementSelected(Gui.PlayerEmpire, EventTutorial_AdvancedBattleSetupElementSelected.ElementName.BattlePlan));
 		}
 
 		Dirty = true;
@@ -848,10 +848,10 @@ public class AdvancedEncounterPlayModalWindow : GuiModalWindow, ISelectedEncount
 		{
 			PlayerBattleGroupSetupPanel.Show();
 
-			EventService service = Services.GetService<EventService>();
-			if (service != null)
+			EventService eventService = Services.GetService<EventService>();
+			if (eventService != null)
 			{
-				service.Notify(new EventTutorial_AdvancedBattleSetupElementSelected(Gui.PlayerEmpire, EventTutorial_AdvancedBattleSetupElementSelected.ElementName.Reinforcements));
+				eventService.Notify(new EventTutorial_AdvancedBattleSetupElementSelected(Gui.PlayerEmpire, EventTutorial_AdvancedBattleSetupElementSelected.ElementName.Reinforcements));
 			}
 		}
 		else
@@ -866,10 +866,10 @@ public class AdvancedEncounterPlayModalWindow : GuiModalWindow, ISelectedEncount
 		{
 			EnemyBattleGroupSetupPanel.Show();
 
-			EventService service = Services.GetService<EventService>();
-			if (service != null)
+			EventService eventService = Services.GetService<EventService>();
+			if (eventService != null)
 			{
-				service.Notify(new EventTutorial_AdvancedBattleSetupElementSelected(Gui.PlayerEmpire, EventTutorial_AdvancedBattleSetupElementSelected.ElementName.EnemyFleets));
+				eventService.Notify(new EventTutorial_AdvancedBattleSetupElementSelected(Gui.PlayerEmpire, EventTutorial_AdvancedBattleSetupElementSelected.ElementName.EnemyFleets));
 			}
 		}
 		else
@@ -912,10 +912,10 @@ public class AdvancedEncounterPlayModalWindow : GuiModalWindow, ISelectedEncount
 		Dirty = true;
 		Gui.PlaySound(904478815u);
 
-		EventService service = Services.GetService<EventService>();
-		if (service != null)
+		EventService eventService = Services.GetService<EventService>();
+		if (eventService != null)
 		{
-			service.Notify(new EventTutorial_AdvancedBattleSetupElementSelected(Gui.PlayerEmpire, EventTutorial_AdvancedBattleSetupElementSelected.ElementName.Sorting));
+			eventService.Notify(new EventTutorial_AdvancedBattleSetupElementSelected(Gui.PlayerEmpire, EventTutorial_AdvancedBattleSetupElementSelected.ElementName.Sorting));
 		}
 	}
 
@@ -927,10 +927,10 @@ public class AdvancedEncounterPlayModalWindow : GuiModalWindow, ISelectedEncount
 		Dirty = true;
 		Gui.PlaySound(904478815u);
 
-		EventService service = Services.GetService<EventService>();
-		if (service != null)
+		EventService eventService = Services.GetService<EventService>();
+		if (eventService != null)
 		{
-			service.Notify(new EventTutorial_AdvancedBattleSetupElementSelected(Gui.PlayerEmpire, EventTutorial_AdvancedBattleSetupElementSelected.ElementName.Sorting));
+			eventService.Notify(new EventTutorial_AdvancedBattleSetupElementSelected(Gui.PlayerEmpire, EventTutorial_AdvancedBattleSetupElementSelected.ElementName.Sorting));
 		}
 	}
 
@@ -942,10 +942,10 @@ public class AdvancedEncounterPlayModalWindow : GuiModalWindow, ISelectedEncount
 		Dirty = true;
 		Gui.PlaySound(904478815u);
 
-		EventService service = Services.GetService<EventService>();
-		if (service != null)
+		EventService eventService = Services.GetService<EventService>();
+		if (eventService != null)
 		{
-			service.Notify(new EventTutorial_AdvancedBattleSetupElementSelected(Gui.PlayerEmpire, EventTutorial_AdvancedBattleSetupElementSelected.ElementName.Sorting));
+			eventService.Notify(new EventTutorial_AdvancedBattleSetupElementSelected(Gui.PlayerEmpire, EventTutorial_AdvancedBattleSetupElementSelected.ElementName.Sorting));
 		}
 	}
 
@@ -957,10 +957,10 @@ public class AdvancedEncounterPlayModalWindow : GuiModalWindow, ISelectedEncount
 		Dirty = true;
 		Gui.PlaySound(990316616u);
 
-		EventService service = Services.GetService<EventService>();
-		if (service != null)
+		EventService eventService = Services.GetService<EventService>();
+		if (eventService != null)
 		{
-			service.Notify(new EventTutorial_AdvancedBattleSetupElementSelected(Gui.PlayerEmpire, EventTutorial_AdvancedBattleSetupElementSelected.ElementName.Sorting));
+			eventService.Notify(new EventTutorial_AdvancedBattleSetupElementSelected(Gui.PlayerEmpire, EventTutorial_AdvancedBattleSetupElementSelected.ElementName.Sorting));
 		}
 	}
 
@@ -1019,10 +1019,10 @@ public class AdvancedEncounterPlayModalWindow : GuiModalWindow, ISelectedEncount
 			StatsToggles[selectedStatsPanelIndex].State = true;
 			StatsPanels[selectedStatsPanelIndex].Visible = true;
 
-			EventService service = Services.GetService<EventService>();
-			if (service != null)
+			EventService eventService = Services.GetService<EventService>();
+			if (eventService != null)
 			{
-				service.Notify(new EventTutorial_AdvancedBattleSetupElementSelected(Gui.PlayerEmpire, EventTutorial_AdvancedBattleSetupElementSelected.ElementName.Stats));
+				eventService.Notify(new EventTutorial_AdvancedBattleSetupElementSelected(Gui.PlayerEmpire, EventTutorial_AdvancedBattleSetupElementSelected.ElementName.Stats));
 			}
 		}
 
