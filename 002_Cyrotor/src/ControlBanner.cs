@@ -119,11 +119,11 @@ public class ControlBanner : GuiPanel
 		}
 		// The element order in the data is the order of toggles and separators in the table. Types
 		// other than Button and Separator are ignored, and so are windows that are not GuiScreens.
-		foreach (ControlBannerGuiElement.ControlBannerElement current in controlBannerGuiElement.ControlBannerElements)
+		foreach (ControlBannerGuiElement.ControlBannerElement controlBannerElement in controlBannerGuiElement.ControlBannerElements)
 		{
-			if (current.Type == "Button")
+			if (controlBannerElement.Type == "Button")
 			{
-				GuiScreen guiScreen = Gui.GuiService.GetWindow(current.WindowName) as GuiScreen;
+				GuiScreen guiScreen = Gui.GuiService.GetWindow(controlBannerElement.WindowName) as GuiScreen;
 				if (guiScreen != null)
 				{
 					this.AddScreenToggle(guiScreen);
@@ -131,16 +131,16 @@ public class ControlBanner : GuiPanel
 			}
 			else
 			{
-				if (current.Type == "Separator")
+				if (controlBannerElement.Type == "Separator")
 				{
 					AgeTransform ageTransform = this.TogglesTable.InstantiateChild(this.SeparatorPrefab, "Separator");
 					Gui.AssertNotNull(ageTransform);
 				}
 			}
 		}
-		IEventService service = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
-		Gui.AssertNotNull(service);
-		service.EventRaised += new EventHandler<EventRaisedEventArgs>(this.EventService_EventRaised);
+		IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+		Gui.AssertNotNull(eventService);
+		eventService.EventRaised += new EventHandler<EventRaisedEventArgs>(this.EventService_EventRaised);
 		ICursorService cursorService = Cyrotor.Unity.Framework.Services.GetService<ICursorService>();
 		Gui.AssertNotNull(cursorService);
 		cursorService.CursorChanged += new EventHandler<CursorChangeEventArgs>(this.CursorService_CursorChanged);
@@ -148,9 +148,9 @@ public class ControlBanner : GuiPanel
 
 	public override void Unload()
 	{
-		ICursorService service = Cyrotor.Unity.Framework.Services.GetService<ICursorService>();
-		Gui.AssertNotNull(service);
-		service.CursorChanged -= new EventHandler<CursorChangeEventArgs>(this.CursorService_CursorChanged);
+		ICursorService cursorService = Cyrotor.Unity.Framework.Services.GetService<ICursorService>();
+		Gui.AssertNotNull(cursorService);
+		cursorService.CursorChanged -= new EventHandler<CursorChangeEventArgs>(this.CursorService_CursorChanged);
 		// Detach each screen's VisibilityChanged before clearing the list, or the screens would
 		// keep calling into an unloaded banner.
 		for (int i = 0; i < this.toggles.Count; i++)
@@ -196,10 +196,10 @@ public class ControlBanner : GuiPanel
 		{
 			Gui.GuiService.ShowWindow(guiScreen, false);
 			// Only openings are reported, never closings.
-			IPrismGameService service = Cyrotor.Unity.Framework.Services.GetService<IPrismGameService>();
-			if (service != null)
+			IPrismGameService prismGameService = Cyrotor.Unity.Framework.Services.GetService<IPrismGameService>();
+			if (prismGameService != null)
 			{
-				service.Notify(PrismDataType.ScreenOpened, guiScreen.name, null);
+				prismGameService.Notify(PrismDataType.ScreenOpened, guiScreen.name, null);
 			}
 		}
 	}
@@ -210,9 +210,9 @@ public class ControlBanner : GuiPanel
 		// Acts only when an enabled toggle for that screen exists. A disabled toggle blocks
 		// toggling by name as well. An unknown name matches no toggle, because toggles are bound
 		// to real screens.
-		foreach (ControlBannerToggle current in this.TogglesTable.GetChildren<ControlBannerToggle>(true))
+		foreach (ControlBannerToggle controlBannerToggle in this.TogglesTable.GetChildren<ControlBannerToggle>(true))
 		{
-			if (current.Screen == targetGuiScreen && current.Toggle.Enable)
+			if (controlBannerToggle.Screen == targetGuiScreen && controlBannerToggle.Toggle.Enable)
 			{
 				this.OnControlBannerToggle(targetGuiScreen);
 			}
@@ -232,17 +232,17 @@ public class ControlBanner : GuiPanel
 			this.DepartmentOfTheInterior = this.PlayerEmpire.GetAgency<DepartmentOfTheInterior>();
 			this.DepartmentOfDomesticAffairs = this.PlayerEmpire.GetAgency<DepartmentOfDomesticAffairs>();
 		}
-		IContextualDiplomacyService service = Cyrotor.Unity.Framework.Services.GetService<IContextualDiplomacyService>();
-		Gui.AssertNotNull(service);
-		service.OnTermNoLongerNewlyAvailable += new EventHandler<EventArgs>(this.ContextualDiplomacyService_OnTermNoLongerNewlyAvailable);
+		IContextualDiplomacyService contextualDiplomacyService = Cyrotor.Unity.Framework.Services.GetService<IContextualDiplomacyService>();
+		Gui.AssertNotNull(contextualDiplomacyService);
+		contextualDiplomacyService.OnTermNoLongerNewlyAvailable += new EventHandler<EventArgs>(this.ContextualDiplomacyService_OnTermNoLongerNewlyAvailable);
 		this.Dirty = true;
 	}
 
 	public void UnbindInspectedEmpire()
 	{
-		IContextualDiplomacyService service = Cyrotor.Unity.Framework.Services.GetService<IContextualDiplomacyService>();
-		Gui.AssertNotNull(service);
-		service.OnTermNoLongerNewlyAvailable -= new EventHandler<EventArgs>(this.ContextualDiplomacyService_OnTermNoLongerNewlyAvailable);
+		IContextualDiplomacyService contextualDiplomacyService = Cyrotor.Unity.Framework.Services.GetService<IContextualDiplomacyService>();
+		Gui.AssertNotNull(contextualDiplomacyService);
+		contextualDiplomacyService.OnTermNoLongerNewlyAvailable -= new EventHandler<EventArgs>(this.ContextualDiplomacyService_OnTermNoLongerNewlyAvailable);
 		this.DepartmentOfForeignAffairs = null;
 		this.DepartmentOfTheInterior = null;
 		this.DepartmentOfDomesticAffairs = null;
