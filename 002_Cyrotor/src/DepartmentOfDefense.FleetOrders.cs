@@ -20,9 +20,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 {
 	private IEnumerator DeleteShipDesignProcessor(OrderDeleteShipDesign order)
 	{
-		IShipDesignRepositoryService service = Services.GetService<IShipDesignRepositoryService>();
+		IShipDesignRepositoryService shipDesignRepository = Services.GetService<IShipDesignRepositoryService>();
 		ShipDesign shipDesign;
-		if (!service.TryGetValue(order.ShipDesignGUID, out shipDesign))
+		if (!shipDesignRepository.TryGetValue(order.ShipDesignGUID, out shipDesign))
 		{
 			Game.LogError("The ship design couldn't be fetched from the repository.");
 		}
@@ -244,10 +244,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			sourceFleet.RemoveShip(disbandedShip, true, !destroyEmptyFleet);
 			bool autoMerge = count == 0;
 			targetHangar.AddShip(disbandedShip, !autoMerge);
-			IEventService service = Services.GetService<IEventService>();
-			if (service != null)
+			IEventService eventService = Services.GetService<IEventService>();
+			if (eventService != null)
 			{
-				service.Notify(new EventShipDisbanded(disbandedShip.Empire, disbandedShip, targetHangar, sourceFleet));
+				eventService.Notify(new EventShipDisbanded(disbandedShip.Empire, disbandedShip, targetHangar, sourceFleet));
 			}
 			if (sourceFleet.IsEmpty)
 			{
@@ -505,9 +505,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			Game.LogError("The fleet GUID is not valid");
 			return false;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepository = Services.GetService<IGameEntityRepositoryService>();
 		IGameEntity gameEntity;
-		if (!service.TryGetValue(order.FleetGUID, out gameEntity))
+		if (!gameEntityRepository.TryGetValue(order.FleetGUID, out gameEntity))
 		{
 			Game.LogError("The fleet couldn't be fetched from the entity repository.");
 			return false;
@@ -523,9 +523,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
 	private IEnumerator RenameFleetProcessor(OrderRenameFleet order)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepository = Services.GetService<IGameEntityRepositoryService>();
 		IGameEntity gameEntity;
-		if (!service.TryGetValue(order.FleetGUID, out gameEntity))
+		if (!gameEntityRepository.TryGetValue(order.FleetGUID, out gameEntity))
 		{
 			Game.LogWarning("The fleet couldn't be fetched from the entity repository.");
 		}
@@ -551,9 +551,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 			Game.LogError("The fleet GUID is not valid");
 			return false;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepository = Services.GetService<IGameEntityRepositoryService>();
 		IGameEntity gameEntity;
-		if (!service.TryGetValue(order.ShipGUID, out gameEntity))
+		if (!gameEntityRepository.TryGetValue(order.ShipGUID, out gameEntity))
 		{
 			Game.LogError("The fleet couldn't be fetched from the entity repository.");
 			return false;
@@ -569,9 +569,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
 
 	private IEnumerator RenameShipProcessor(OrderRenameShip order)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepository = Services.GetService<IGameEntityRepositoryService>();
 		IGameEntity gameEntity;
-		if (!service.TryGetValue(order.ShipGUID, out gameEntity))
+		if (!gameEntityRepository.TryGetValue(order.ShipGUID, out gameEntity))
 		{
 			Game.LogWarning("The fleet couldn't be fetched from the entity repository.");
 		}
