@@ -216,9 +216,9 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 	public Mothership(GameEntityGUID guid, Empire empire) : base(guid, default(Cyrotor.Path.ModifierForwardType))
 	{
 		this.creatorEmpire = empire;
-		IGameService service = Services.GetService<IGameService>();
-		Game.AssertNotNull<IGameService>(service);
-		Game game = service.Game as Game;
+		IGameService gameService = Services.GetService<IGameService>();
+		Game.AssertNotNull<IGameService>(gameService);
+		Game game = gameService.Game as Game;
 		Game.AssertNotNull<Game>(game);
 		// Each constructed mothership takes the game counter's current value, so indices are
 		// distinct and the first is 0. Loaded ships restore theirs from the save instead.
@@ -726,8 +726,8 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 				construction.OnLoad();
 			}
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		this.RetrieveExploitedStarSystem(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		this.RetrieveExploitedStarSystem(gameEntityRepositoryService);
 		if (this.ExploitedStarSystem != null)
 		{
 			this.ExploitedStarSystem.StarSystemImprovementCollectionChange += this.ExploitedStarSystem_StarSystemImprovementCollectionChange;
@@ -870,17 +870,17 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		{
 			departmentOfCommerce.AttachMothershipToColonizedStarSystem(this);
 		}
-		IEventService service = Services.GetService<IEventService>();
-		if (service != null)
+		IEventService eventService = Services.GetService<IEventService>();
+		if (eventService != null)
 		{
 			// When another empire caused the attach, its GUID is carried in the event.
 			if (empireWhoCausedDecay != null)
 			{
-				service.Notify(new EventMothershipAttached(this.Empire, exploitedStarSystem, this, (ulong)empireWhoCausedDecay.GUID));
+				eventService.Notify(new EventMothershipAttached(this.Empire, exploitedStarSystem, this, (ulong)empireWhoCausedDecay.GUID));
 			}
 			else
 			{
-				service.Notify(new EventMothershipAttached(this.Empire, exploitedStarSystem, this));
+				eventService.Notify(new EventMothershipAttached(this.Empire, exploitedStarSystem, this));
 			}
 		}
 		Fleet fleet = this.Garrison as Fleet;
@@ -1032,9 +1032,9 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 			wreckedMothershipCount -= 1f;
 			starSystemNode.SimulationObject.SetPropertyBaseValue(SimulationProperties.StarSystem.WreckedMothershipCount, wreckedMothershipCount);
 			starSystemNode.Refresh(false);
-			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-			Game.AssertNotNull(service);
-			IEnumerable<ColonizedStarSystem> values = service.GetValues(node.NodePosition);
+			IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+			Game.AssertNotNull(colonizedStarSystemRepositoryService);
+			IEnumerable<ColonizedStarSystem> values = colonizedStarSystemRepositoryService.GetValues(node.NodePosition);
 			if (values != null)
 			{
 				foreach (ColonizedStarSystem colonizedStarSystem in values)
@@ -1051,8 +1051,8 @@ public class Mothership : Ship, IHappinessProvider, ICouncilOwner, IGameEntity, 
 		this.IsMarkedForWreckage = false;
 		this.WreckageNodePosition = node.NodePosition;
 		Game.AssertNotNull(this.Empire);
-		IEventService service = Services.GetService<IEventService>();
-		service.Notify(new EventMothershipLost(this.Empire, node, this));
+		IEventService eventService = Services.GetService<IEventService>();
+		eventService.Notify(new EventMothershipLost(this.Empire, node, this));
 		foreach (Population population in this.PopulationsByAffinity.Values)
 		{
 			population.ClearActivePopulationEventModifiers();
