@@ -56,17 +56,17 @@ using Debug = UnityEngine.Debug;
 				});
 				yield break;
 			}
-			IMinigamesManagementService service = Services.GetService<IMinigamesManagementService>();
-			global::Game.AssertNotNull<IMinigamesManagementService>(service);
-			service.BuildMinigameTeam(order.MinigameGUID, order.TeamName, order.Empires);
+			IMinigamesManagementService minigamesManagementService = Services.GetService<IMinigamesManagementService>();
+			global::Game.AssertNotNull<IMinigamesManagementService>(minigamesManagementService);
+			minigamesManagementService.BuildMinigameTeam(order.MinigameGUID, order.TeamName, order.Empires);
 			yield break;
 		}
 
 		private IEnumerator CancelAttackSystemPirateDiplomaticActionProcessor(OrderCancelAttackSystemPirateDiplomaticAction order)
 		{
-			IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
-			global::Game.AssertNotNull<IPiratesManagementService>(service);
-			AttackSystemPirateDiplomaticAction attackSystemPirateDiplomaticAction = service.GetActivePirateMark(order.ActionEmpireIndex);
+			IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+			global::Game.AssertNotNull<IPiratesManagementService>(piratesManagementService);
+			AttackSystemPirateDiplomaticAction attackSystemPirateDiplomaticAction = piratesManagementService.GetActivePirateMark(order.ActionEmpireIndex);
 			if (attackSystemPirateDiplomaticAction == null)
 			{
 				Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve Pirate mark for Empire#{2}.", new object[]
@@ -104,8 +104,8 @@ using Debug = UnityEngine.Debug;
 
 		private IEnumerator CancelFleetMissionProcessor(OrderCancelFleetMission order)
 		{
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-			if (service == null)
+			IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+			if (gameEntityRepositoryService == null)
 			{
 				Diagnostics.LogError(Diagnostics.Flags.GameEntityService, "The game entity repository cannot be found");
 			}
@@ -118,7 +118,7 @@ using Debug = UnityEngine.Debug;
 				IGameEntity value;
 				// The mission must exist as a game entity before it is unregistered from the fleet
 				// mission repository. Each failure is only logged, and the processor never throws.
-				if (!service.TryGetValue(order.MissionGUID, out value))
+				if (!gameEntityRepositoryService.TryGetValue(order.MissionGUID, out value))
 				{
 					Diagnostics.LogError(Diagnostics.Flags.GameEntityService, "The fleet mission game entity #{0} is not in the repository", new object[]
 					{
@@ -167,12 +167,12 @@ using Debug = UnityEngine.Debug;
 			// name the alliance had before this order.
 			string localizedName = alliance.LocalizedName;
 			alliance.UserLocalizedName = order.LocalizedName;
-			IEventService service = Services.GetService<IEventService>();
-			AssertNotNull(service);
+			IEventService eventService = Services.GetService<IEventService>();
+			AssertNotNull(eventService);
 			// One event is sent to each major empire that has not been eliminated.
 			foreach (MajorEmpire empire in this.Game.EnumerableNonEliminatedMajorEmpires)
 			{
-				service.Notify(new EventAllianceRenamed(empire, alliance, localizedName));
+				eventService.Notify(new EventAllianceRenamed(empire, alliance, localizedName));
 			}
 			yield break;
 		}
@@ -280,7 +280,7 @@ using Debug = UnityEngine.Debug;
 			// the repository control.
 			contract.SelectedOptionIndex = order.OptionIndex;
 			diplomaticContractRepositoryControl.SetDiplomaticContractState(contract, order.DiplomaticContractNewState, order.OptionIndex);
-			IAllianceRepositoryService service = Services.GetService<IAllianceRepositoryService>();
+			IAllianceRepositoryService allianceRepositoryService = Services.GetService<IAllianceRepositoryService>();
 			// The new state is already applied at this point. Proposed takes the alliance locks,
 			// Signed, Refused and Ignored release them, and Inactive and Negotiation leave them as
 			// they are.
@@ -290,12 +290,12 @@ using Debug = UnityEngine.Debug;
 			case DiplomaticContractState.Negotiation:
 				yield break;
 			case DiplomaticContractState.Proposed:
-				service.GetLockOnAlliances(contract);
+				allianceRepositoryService.GetLockOnAlliances(contract);
 				yield break;
 			case DiplomaticContractState.Signed:
 			case DiplomaticContractState.Refused:
 			case DiplomaticContractState.Ignored:
-				service.ReleaseLockOnAlliances(contract);
+				allianceRepositoryService.ReleaseLockOnAlliances(contract);
 				yield break;
 			case DiplomaticContractState.AllianceReview:
 			case DiplomaticContractState.Acknowledged:
