@@ -92,9 +92,9 @@ public class PirateMarkCursor : GalaxyCursor
 		{
 			return;
 		}
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		View.AssertNotNull(service);
-		Empire empire = service.ActivePlayerController.Empire as Empire;
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		View.AssertNotNull(playerControllerRepositoryService);
+		Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
 		View.AssertNotNull(empire);
 		// The context is rebuilt and checked again at click time, because the game state may have
 		// changed since the hover check.
@@ -102,7 +102,7 @@ public class PirateMarkCursor : GalaxyCursor
 		if (actionDefinition.CanBeExecuted(empire, entityActionContext))
 		{
 			Order order = new OrderEntityAction(empire.Index, actionDefinition, empire, entityActionContext);
-			service.ActivePlayerController.PostOrder(order);
+			playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 			Gui.PlaySound(2635548046u);
 			// One attack per activation: after posting, control returns to the galaxy cursor.
 			CursorService.ChangeCursor(typeof(GalaxyCursor), this);
@@ -112,13 +112,13 @@ public class PirateMarkCursor : GalaxyCursor
 	protected override void OnCursorEnter(Cyrotor.Unity.View.CursorTarget[] cursorTargets)
 	{
 		base.OnCursorEnter(cursorTargets);
-		IGuiService service = Services.GetService<IGuiService>();
-		Game.AssertNotNull(service);
+		IGuiService guiService = Services.GetService<IGuiService>();
+		Game.AssertNotNull(guiService);
 		// The list is reused, so it is emptied first and shows only the reasons for the current
 		// hover.
 		failureInfos.Clear();
 		GetValidTarget(cursorTargets, failureInfos);
-		service.SetFailureInfos(failureInfos);
+		guiService.SetFailureInfos(failureInfos);
 	}
 
 	protected override void OnCursorExit(Cyrotor.Unity.View.CursorTarget[] cursorTargets)
@@ -134,9 +134,9 @@ public class PirateMarkCursor : GalaxyCursor
 
 	private bool CanSeeSystem(GameNode gameNode)
 	{
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		View.AssertNotNull(service);
-		Empire empire = service.ActivePlayerController.Empire as Empire;
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		View.AssertNotNull(playerControllerRepositoryService);
+		Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
 		View.AssertNotNull(empire);
 		// A system below Sighted visibility for the active empire counts as not visible.
 		if (gameNode.Visibility[empire] < EntityVisibility.Layer.Sighted)
@@ -155,9 +155,9 @@ public class PirateMarkCursor : GalaxyCursor
 		{
 			return null;
 		}
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		View.AssertNotNull(service);
-		Empire empire = service.ActivePlayerController.Empire as Empire;
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		View.AssertNotNull(playerControllerRepositoryService);
+		Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
 		View.AssertNotNull(empire);
 		StarSystemNode starSystemNode = firstHoveredCursorTarget.GalaxyStarSystem.StarSystemNode;
 		View.AssertNotNull(starSystemNode);
