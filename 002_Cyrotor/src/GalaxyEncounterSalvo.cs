@@ -58,8 +58,8 @@ public class GalaxyEncounterSalvo : GalaxyEncounterEntity
 		this.EncounterEntityGUID = encounterEntityGUID;
 		this.Launcher = weapon;
 		this.MaximumHealth = maximumHealth;
-		IGalaxyEncounterSalvoAlterationService service = Services.GetService<IGalaxyEncounterSalvoAlterationService>();
-		this.salvoId = service.GetSalvoId(encounterEntityGUID);
+		IGalaxyEncounterSalvoAlterationService galaxyEncounterSalvoAlterationService = Services.GetService<IGalaxyEncounterSalvoAlterationService>();
+		this.salvoId = galaxyEncounterSalvoAlterationService.GetSalvoId(encounterEntityGUID);
 		// Clears both destruction flags so the salvo starts alive.
 		this.HasBeenDestroyed = false;
 		this.IsBeingDestroyed = false;
@@ -71,12 +71,12 @@ public class GalaxyEncounterSalvo : GalaxyEncounterEntity
 		// A zero delta adds no alteration, but the base handler still runs.
 		if (deltaHealth != 0.0f)
 		{
-			IGalaxyEncounterSalvoAlterationService service = Services.GetService<IGalaxyEncounterSalvoAlterationService>();
-			if (service != null)
+			IGalaxyEncounterSalvoAlterationService galaxyEncounterSalvoAlterationService = Services.GetService<IGalaxyEncounterSalvoAlterationService>();
+			if (galaxyEncounterSalvoAlterationService != null)
 			{
 				// The delta is sent as a fraction of maximum health, so a delta of -25 against 100
 				// gives -0.25.
-				service.AddAlteration(new GalaxyEncounterSalvoAlteration_UpdateHealth(salvoId, serverTime, newHealthRatio, deltaHealth / MaximumHealth));
+				galaxyEncounterSalvoAlterationService.AddAlteration(new GalaxyEncounterSalvoAlteration_UpdateHealth(salvoId, serverTime, newHealthRatio, deltaHealth / MaximumHealth));
 			}
 		}
 		base.OnUpdateHealth(newHealth, deltaHealth, newHealthRatio);
@@ -86,12 +86,12 @@ public class GalaxyEncounterSalvo : GalaxyEncounterEntity
 	{
 		this.Launcher = null;
 		this.EncounterEntityGUID = GameEntityGUID.Zero;
-		IGalaxyEncounterSalvoAlterationService service = Services.GetService<IGalaxyEncounterSalvoAlterationService>();
+		IGalaxyEncounterSalvoAlterationService galaxyEncounterSalvoAlterationService = Services.GetService<IGalaxyEncounterSalvoAlterationService>();
 		// An id of -1 means nothing is registered, and resetting it after removal keeps a second
 		// call from removing it again.
-		if (service != null && this.salvoId != -1)
+		if (galaxyEncounterSalvoAlterationService != null && this.salvoId != -1)
 		{
-			service.RemoveSalvo(this.salvoId);
+			galaxyEncounterSalvoAlterationService.RemoveSalvo(this.salvoId);
 			this.salvoId = -1;
 		}
 		base.OnDestructionComplete();
@@ -114,16 +114,16 @@ public class GalaxyEncounterSalvo : GalaxyEncounterEntity
 			return;
 		}
 
-		IGalaxyEncounterSalvoAlterationService service = Services.GetService<IGalaxyEncounterSalvoAlterationService>();
-		if (service != null)
+		IGalaxyEncounterSalvoAlterationService galaxyEncounterSalvoAlterationService = Services.GetService<IGalaxyEncounterSalvoAlterationService>();
+		if (galaxyEncounterSalvoAlterationService != null)
 		{
 			// Falls back to material index 0 when the definition or its material is missing.
 			int projectileMaterial = (weaponDefinition != null && weaponDefinition.ProjectileMaterial != null) ? weaponDefinition.ProjectileMaterial.Index : 0;
 
-			int otherSalvoId = service.GetSalvoId(salvoEncounterGUID);
+			int otherSalvoId = galaxyEncounterSalvoAlterationService.GetSalvoId(salvoEncounterGUID);
 
 			// The effect spans the firing window: a hit at 10.0 lasting 1.5 ends at 11.5.
-			service.AddAlteration(new GalaxyEncounterSalvoAlteration_Attacked(this.salvoId, projectileMaterial, hitTime, hitTime + shootingDuration, otherSalvoId));
+			galaxyEncounterSalvoAlterationService.AddAlteration(new GalaxyEncounterSalvoAlteration_Attacked(this.salvoId, projectileMaterial, hitTime, hitTime + shootingDuration, otherSalvoId));
 		}
 	}
 
