@@ -171,10 +171,10 @@ public class BattleReportNotificationWindow : global::BattleCommonNotificationWi
 		// Rewatching stays allowed when there is no session, and the lobby lookup also falls back
 		// to true.
 		bool isRewatchAllowed = true;
-		ISessionService service = Services.GetService<ISessionService>();
-		if (service != null && service.Session != null)
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		if (sessionService != null && sessionService.Session != null)
 		{
-			isRewatchAllowed = service.Session.GetLobbyData<bool>(LobbyData.GameSettings.AllowSpaceBattleRewatch, true);
+			isRewatchAllowed = sessionService.Session.GetLobbyData<bool>(LobbyData.GameSettings.AllowSpaceBattleRewatch, true);
 		}
 		EncounterContender playerContender = this.Encounter.GetContenderByEmpireIndex(this.PlayerEncounterGroup.Leader.Empire.Index);
 		EncounterContender enemyContender = this.Encounter.GetContenderByEmpireIndex(this.EnemyEncounterGroup.Leader.Empire.Index);
@@ -262,10 +262,10 @@ public class BattleReportNotificationWindow : global::BattleCommonNotificationWi
 	private void RefreshWarPressureGroup()
 	{
 		float trendDifference = this.NotificationBattleReport.Encounter.WarExhaustTrendDifference;
-		IDiplomaticWarRepositoryService service = Services.GetService<IDiplomaticWarRepositoryService>();
-		Game.AssertNotNull(service);
+		IDiplomaticWarRepositoryService diplomaticWarRepositoryService = Services.GetService<IDiplomaticWarRepositoryService>();
+		Game.AssertNotNull(diplomaticWarRepositoryService);
 		WarInstance warInstance;
-		if (!service.TryGetWarInstanceOpposingEmpires(this.PlayerEncounterGroup.Leader.Empire, this.EnemyEncounterGroup.Leader.Empire, out warInstance))
+		if (!diplomaticWarRepositoryService.TryGetWarInstanceOpposingEmpires(this.PlayerEncounterGroup.Leader.Empire, this.EnemyEncounterGroup.Leader.Empire, out warInstance))
 		{
 			return;
 		}
@@ -376,21 +376,21 @@ public class BattleReportNotificationWindow : global::BattleCommonNotificationWi
 		global::AdvancedEncounterReportModalWindow window = Gui.GuiService.GetWindow<global::AdvancedEncounterReportModalWindow>(true);
 		window.NotificationBattleReport = this.NotificationBattleReport;
 		Gui.GuiService.ShowWindow(window, false);
-		IPrismGameService service = Services.GetService<IPrismGameService>();
-		if (service != null)
+		IPrismGameService prismGameService = Services.GetService<IPrismGameService>();
+		if (prismGameService != null)
 		{
-			service.Notify(PrismDataType.BattleUsedAdvancedReport, null, this.Encounter);
+			prismGameService.Notify(PrismDataType.BattleUsedAdvancedReport, null, this.Encounter);
 		}
 	}
 
 	private void OnWatchCb(GameObject obj)
 	{
 		GalaxyEncounter galaxyEncounter = null;
-		IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
+		IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
 		GameObject gameObject;
 		// This finds the galaxy object for the encounter by its GUID. If none is found, an error
 		// is logged and no watch starts or is reported.
-		if (service.TryGetValue(this.Encounter.GUID, out gameObject))
+		if (galaxyEntityFactoryService.TryGetValue(this.Encounter.GUID, out gameObject))
 		{
 			galaxyEncounter = gameObject.GetComponent<GalaxyEncounter>();
 		}
