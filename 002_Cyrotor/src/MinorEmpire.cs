@@ -144,9 +144,9 @@ public class MinorEmpire : Empire
 		// already see the integrated state.
 		SetOwner(newOwnerEmpire, MinorEmpireOwnershipType.Integration);
 		DepartmentOfForeignAffairs departmentOfForeignAffairs = GetAgency<DepartmentOfForeignAffairs>();
-		IGameService service = Services.GetService<IGameService>();
-		Game.Assert(service != null);
-		Game game = service.Game as Game;
+		IGameService gameService = Services.GetService<IGameService>();
+		Game.Assert(gameService != null);
+		Game game = gameService.Game as Game;
 		IEventService eventService = Services.GetService<IEventService>();
 		Game.AssertNotNull(eventService);
 		foreach (Empire item in game.Empires as IEnumerable<Empire>)
@@ -291,9 +291,9 @@ public class MinorEmpire : Empire
 	{
 		yield return base.OnLoadGame(gameLoaded);
 		Game game = gameLoaded as Game;
-		IEventService service = Services.GetService<IEventService>();
-		Game.AssertNotNull(service);
-		service.EventRaised += EventService_EventRaised;
+		IEventService eventService = Services.GetService<IEventService>();
+		Game.AssertNotNull(eventService);
+		eventService.EventRaised += EventService_EventRaised;
 		// Bonuses recorded at save time are rebuilt from current relations before the relation
 		// handler is attached.
 		UpdateAllEmpireBonuses(game);
@@ -315,9 +315,9 @@ public class MinorEmpire : Empire
 
 	protected override void OnRelease()
 	{
-		IMinorManagementService service = Services.GetService<IMinorManagementService>();
-		Game.AssertNotNull(service);
-		service.UnregisterMinorEmpire(this);
+		IMinorManagementService minorManagementService = Services.GetService<IMinorManagementService>();
+		Game.AssertNotNull(minorManagementService);
+		minorManagementService.UnregisterMinorEmpire(this);
 		DepartmentOfForeignAffairs departmentOfForeignAffairs = GetAgency<DepartmentOfForeignAffairs>();
 		// The agency may be absent at release, so the unsubscribe is guarded.
 		if (departmentOfForeignAffairs != null)

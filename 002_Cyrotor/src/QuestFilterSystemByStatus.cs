@@ -44,8 +44,8 @@ public class QuestFilterSystemByStatus
 	public bool CheckOwnerEmpire(StarSystemNode system, Empire owner)
 	{
 		ColonizedStarSystem colonizedStarSystem;
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		return service.TryGetValue(owner, system.NodePosition, out colonizedStarSystem) && colonizedStarSystem.State != StarSystemState.Lost;
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		return colonizedStarSystemRepositoryService.TryGetValue(owner, system.NodePosition, out colonizedStarSystem) && colonizedStarSystem.State != StarSystemState.Lost;
 	}
 
 	/// <summary>
@@ -53,8 +53,8 @@ public class QuestFilterSystemByStatus
 	/// </summary>
 	public bool CheckStarSystemState(StarSystemNode system, StarSystemState state)
 	{
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(system.NodePosition))
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		foreach (ColonizedStarSystem colonizedStarSystem in colonizedStarSystemRepositoryService.GetValues(system.NodePosition))
 		{
 			if (colonizedStarSystem.State == state)
 			{
@@ -66,9 +66,9 @@ public class QuestFilterSystemByStatus
 
 	public bool CheckColonizationState(StarSystemNode system, ColonizationState state)
 	{
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
 		bool colonized = false;
-		foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(system.NodePosition))
+		foreach (ColonizedStarSystem colonizedStarSystem in colonizedStarSystemRepositoryService.GetValues(system.NodePosition))
 		{
 			if (colonizedStarSystem.State != StarSystemState.Lost)
 			{
