@@ -19,8 +19,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 {
     private bool CreateFleetMissionPreprocessor(OrderCreateFleetMission order)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        if (service == null)
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        if (gameEntityRepositoryService == null)
         {
             Diagnostics.LogWarning(PreprocessorLogFlags, "The game entity repository cannot be found", new object[0]);
             return false;
@@ -29,7 +29,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         // kept as is.
         if (!order.MissionGUID.IsValid)
         {
-            order.MissionGUID = service.GenerateGUID();
+            order.MissionGUID = gameEntityRepositoryService.GenerateGUID();
             if (!order.MissionGUID.IsValid)
             {
                 Diagnostics.LogWarning(PreprocessorLogFlags, "The guid generation failed", new object[0]);
@@ -45,7 +45,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         // This variable is scratch storage for the lookups below. Targets are checked only for
         // presence in the repository, never for type.
         IGameEntity entity;
-        if (!service.TryGetValue(order.FleetGUID, out entity))
+        if (!gameEntityRepositoryService.TryGetValue(order.FleetGUID, out entity))
         {
             Diagnostics.LogWarning(PreprocessorLogFlags, "The fleet game entity #{0} is not in the repository", new object[] { order.FleetGUID });
             return false;
@@ -71,7 +71,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         {
             for (int i = 0; i < order.TargetEmpiresGUIDs.Length; i++)
             {
-                if (!service.TryGetValue(order.TargetEmpiresGUIDs[i], out entity))
+                if (!gameEntityRepositoryService.TryGetValue(order.TargetEmpiresGUIDs[i], out entity))
                 {
                     Diagnostics.LogWarning(PreprocessorLogFlags, "The target empire game entity #{0} is not in the repository", new object[] { order.TargetEmpiresGUIDs[i] });
                     return false;
@@ -82,7 +82,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
         {
             for (int j = 0; j < order.TargetGUIDs.Length; j++)
             {
-                if (!service.TryGetValue(order.TargetGUIDs[j], out entity))
+                if (!gameEntityRepositoryService.TryGetValue(order.TargetGUIDs[j], out entity))
                 {
                     Diagnostics.LogWarning(PreprocessorLogFlags, "The target game entity #{0} is not in the repository", new object[] { order.TargetGUIDs[j] });
                     return false;
@@ -304,19 +304,19 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
     {
         Game.Assert(order.EmpireIndex >= 0 && order.EmpireIndex < this.Game.Empires.Length, "Invalid Empire index");
         Empire empire = this.Game.Empires[order.EmpireIndex];
-        IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
-        if (service == null)
+        IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+        if (piratesManagementService == null)
         {
             Game.LogWarning("Preprocessor failed because the IPiratesManagementService is not available.");
             return false;
         }
         // This is a reference comparison, so only the exact pirate empire instance passes.
-        if (service.PirateEmpire != empire)
+        if (piratesManagementService.PirateEmpire != empire)
         {
             Game.LogWarning("Preprocessor failed because the provided empire is not the pirate empire.");
             return false;
         }
-        if (service.PirateEmpire.HasBeenEliminated)
+        if (piratesManagementService.PirateEmpire.HasBeenEliminated)
         {
             Game.LogWarning("Preprocessor failed because the pirate empire is already eliminated.");
             return false;
@@ -326,8 +326,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
     private bool FinalizeEncounterPreprocessor(OrderFinalizeEncounter order)
     {
-        IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
-        if (service == null)
+        IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+        if (encounterRepositoryService == null)
         {
             Diagnostics.LogError(PreprocessorLogFlags, "The game entity repository cannot be found");
             return false;
@@ -338,7 +338,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             return false;
         }
         Encounter encounter = null;
-        if (!service.TryGetValue(order.EncounterGUID, out encounter))
+        if (!encounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter))
         {
             Diagnostics.LogError(PreprocessorLogFlags, "The encounter with GUID {0} is not registered", new object[] { order.EncounterGUID });
             return false;
