@@ -165,11 +165,11 @@ public abstract class FleetActionControl : GuiBehaviour
 		}
 		if (this.EntityActionDefinition.CanBeExecuted(this.Fleet, entityActionContext, this.failureInfos))
 		{
-			IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-			Game.AssertNotNull(service);
+			IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+			Game.AssertNotNull(playerControllerRepositoryService);
 			// The order is issued for the player's empire with the fleet as the acting entity.
 			Order order = new OrderEntityAction(this.PlayerEmpire.Index, this.EntityActionDefinition, this.Fleet, entityActionContext);
-			service.ActivePlayerController.PostOrder(order);
+			playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 			Gui.PlaySound(3860319225u);
 		}
 	}
@@ -256,10 +256,10 @@ public abstract class FleetActionControl : GuiBehaviour
 			return;
 		}
 		Gui.AssertNotNull(this.EntityActionDefinition);
-		ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-		Gui.AssertNotNull(service);
+		ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+		Gui.AssertNotNull(tutorialManagementService);
 		this.tutorialKey = string.Format("FleetsScreen_{0}", this.EntityActionDefinition.Name);
-		service.AddKey(this.tutorialKey);
+		tutorialManagementService.AddKey(this.tutorialKey);
 	}
 
 	protected void RemoveTutorialKeyIFN()
@@ -268,11 +268,11 @@ public abstract class FleetActionControl : GuiBehaviour
 		{
 			return;
 		}
-		ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
+		ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
 		// Without the service the key is kept, so a later call can remove it.
-		if (service != null)
+		if (tutorialManagementService != null)
 		{
-			service.RemoveKey(this.tutorialKey);
+			tutorialManagementService.RemoveKey(this.tutorialKey);
 			this.tutorialKey = null;
 		}
 	}
