@@ -314,9 +314,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			mothership.AttachToSystem(starSystem, owner);
 		}
         Empire.Refresh(false);
-		ITradingManagementService service = Services.GetService<ITradingManagementService>();
-		global::Game.AssertNotNull(service);
-		service.NotifyColonizationChanged();
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		global::Game.AssertNotNull(tradingManagementService);
+		tradingManagementService.NotifyColonizationChanged();
 	}
 
 	private bool CreateTimeBubblePreprocessor(OrderCreateTimeBubble order)
@@ -336,8 +336,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Insufficient {2} stock", base.Empire, order.GetType(), order.DefinitionName);
 			return false;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (!service.TryGetValue<GameNode>(order.NodeGUID, out var result))
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (!gameEntityRepositoryService.TryGetValue<GameNode>(order.NodeGUID, out var result))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", empire, order.GetType(), order.NodeGUID);
 			return false;
@@ -551,20 +551,20 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		{
 			global::Game.LogError("Could not transfer {0} {1} to Empire#{2}.", order.RefoundOutpostBuyoutAmount, DepartmentOfTheTreasury.Resources.EmpireMoney, base.Empire.Index);
 		}
-		IEventService service = Services.GetService<IEventService>();
+		IEventService notifyingEventService = Services.GetService<IEventService>();
 		ScoreProviderEvent item = new ScoreProviderEvent(starSystem.Empire, ScoreProviderEvent.SystemDecolonized);
-		service.Notify(item);
+		notifyingEventService.Notify(item);
 		// A non-negative index names the empire that captured the outpost and selects the
 		// outpost-abandoned event. A negative index sends the plain decolonized event. The index
 		// is used directly into the game's Empires list.
 		if (order.EmpireThatCapturedTheOutpostIndex >= 0)
 		{
 			Empire capturingEmpire = ((global::Game)gameService.Target.Game).Empires[order.EmpireThatCapturedTheOutpostIndex];
-			service.Notify(new EventOutpostAbandonned(empire, capturingEmpire, starSystem));
+			notifyingEventService.Notify(new EventOutpostAbandonned(empire, capturingEmpire, starSystem));
 		}
 		else
 		{
-			service.Notify(new EventSystemDecolonized(empire, starSystem));
+			notifyingEventService.Notify(new EventSystemDecolonized(empire, starSystem));
 		}
 		// Removal comes last, after the score and decolonization events have been built from the
 		// star system.
