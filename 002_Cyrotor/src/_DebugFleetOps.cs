@@ -78,9 +78,9 @@ public static class _DebugFleetOps
 		GalaxyGarrisonCursor galaxyGarrisonCursor = (cursorService.CurrentCursor as GalaxyGarrisonCursor);
 		if (galaxyGarrisonCursor != null)
 		{
-			IGuiSelectedGarrisonsRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGuiSelectedGarrisonsRepositoryService>();
+			IGuiSelectedGarrisonsRepositoryService guiSelectedGarrisonsRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGuiSelectedGarrisonsRepositoryService>();
 
-			var garrisons = service.Garrisons;
+			var garrisons = guiSelectedGarrisonsRepositoryService.Garrisons;
 			for (int i = 0; i < garrisons.Count; ++i)
 			{
 				shipGuids.AddRange(garrisons[i].Ships);
@@ -93,13 +93,13 @@ public static class _DebugFleetOps
 	private static GameEntityGUID[] GetSelectedFleetsGUID()
 	{
 		var cursorService = Cyrotor.Unity.Framework.Services.GetService<ICursorService>();
-		var service = Cyrotor.Unity.Framework.Services.GetService<IGuiSelectedGarrisonsRepositoryService>();
+		var guiSelectedGarrisonsRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGuiSelectedGarrisonsRepositoryService>();
 
 		// Unlike the ship lookup, the cursor type is not checked here, and an empty selection
 		// gives null.
-		if (service != null)
+		if (guiSelectedGarrisonsRepositoryService != null)
 		{
-			var garrisons = service.Garrisons;
+			var garrisons = guiSelectedGarrisonsRepositoryService.Garrisons;
 			if (garrisons.Count > 0)
 			{
 				return garrisons.Select(f => f.GUID).ToArray();
