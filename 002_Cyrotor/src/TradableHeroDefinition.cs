@@ -44,9 +44,9 @@ public class TradableHeroDefinition : TradableDefinition
 		if (parameter is HeroDefinition)
 		{
 			HeroDefinition heroDefinition = parameter as HeroDefinition;
-			IGameService service = Services.GetService<IGameService>();
-			Game.AssertNotNull(service);
-			Game game = service.Game as Game;
+			IGameService gameService = Services.GetService<IGameService>();
+			Game.AssertNotNull(gameService);
+			Game game = gameService.Game as Game;
 			Game.AssertNotNull(game);
 			Academy academy = game.Academy;
 			Game.AssertNotNull(academy);
@@ -69,12 +69,12 @@ public class TradableHeroDefinition : TradableDefinition
 
 	private float GetHeroBaseValue(HeroDefinition heroDefinition, int level)
 	{
-		ITradingManagementService service = Services.GetService<ITradingManagementService>();
-		Game.AssertNotNull(service);
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		Game.AssertNotNull(tradingManagementService);
 		TradableHeroDefinition tradableDefinition = TradableHeroDefinition.GetTradableDefinition(heroDefinition);
 		Game.AssertNotNull(tradableDefinition);
 		TradableSubCategory subCategory;
-		if (!service.TryGetTradableSubCategory(tradableDefinition.SubCategory.Name, out subCategory))
+		if (!tradingManagementService.TryGetTradableSubCategory(tradableDefinition.SubCategory.Name, out subCategory))
 		{
 			return 0f;
 		}
@@ -85,7 +85,7 @@ public class TradableHeroDefinition : TradableDefinition
 		lock (interpreterContext)
 		{
 			TradableDefinition.InterpreterContext.Clear();
-			TradableDefinition.InterpreterContext.Register("Marketplace", service.SimulationObject);
+			TradableDefinition.InterpreterContext.Register("Marketplace", tradingManagementService.SimulationObject);
 			TradableDefinition.InterpreterContext.Register("SubCategory", subCategory.SimulationObject);
 			TradableDefinition.InterpreterContext.Register("Level", level);
 			try
