@@ -198,7 +198,7 @@ public class Senator : SimulationObjectWrapper, ISerializable, IGameEntity
     public override void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
     {
         base.SerializeAttributes(serializer, versionProvider);
-        IGameService service = Services.GetService<IGameService>();
+        IGameService gameService = Services.GetService<IGameService>();
         this.GUID = (GameEntityGUID)serializer.SerializeAttribute<ulong>("GUID", (ulong)this.GUID);
     }
 
@@ -263,10 +263,10 @@ public class Senator : SimulationObjectWrapper, ISerializable, IGameEntity
     {
         if (this.serializableHeroGUID != GameEntityGUID.Zero)
         {
-            IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-            Game.Assert(service != null);
+            IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+            Game.Assert(gameEntityRepositoryService != null);
             IGameEntity gameEntity;
-            if (!service.TryGetValue(this.serializableHeroGUID, out gameEntity))
+            if (!gameEntityRepositoryService.TryGetValue(this.serializableHeroGUID, out gameEntity))
             {
                 Game.LogError("Could not retrieve entity #{0}", new object[]
                 {
