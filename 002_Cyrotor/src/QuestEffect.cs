@@ -29,8 +29,8 @@ public class QuestEffect : ISerializable, IDurationProvider, IGameEntity
         Game.AssertNotNull(definition);
         Game.AssertNotNull(context);
 
-        IEndTurnService service = Services.GetService<IEndTurnService>();
-        Game.AssertNotNull(service);
+        IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+        Game.AssertNotNull(endTurnService);
 
         this.GUID = guid;
         this.QuestInstanceID = questInstanceID;
@@ -38,7 +38,7 @@ public class QuestEffect : ISerializable, IDurationProvider, IGameEntity
         this.Context = context;
         // Fixed at creation as an absolute turn. On turn 12 with a Duration of 3, TargetTurn is
         // 15.
-        this.TargetTurn = service.Turn + this.EffectDefinition.Duration;
+        this.TargetTurn = endTurnService.Turn + this.EffectDefinition.Duration;
     }
 
     #region ISerializable Members
@@ -103,9 +103,9 @@ public class QuestEffect : ISerializable, IDurationProvider, IGameEntity
     {
         get
         {
-            IEndTurnService service = Services.GetService<IEndTurnService>();
-            Game.AssertNotNull(service);
-            return this.TargetTurn - service.Turn;
+            IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+            Game.AssertNotNull(endTurnService);
+            return this.TargetTurn - endTurnService.Turn;
         }
     }
 
