@@ -92,11 +92,11 @@ public class PlanetLabelsWindow_SystemOrbital : PlanetLabelsWindow
         // rather than those from an earlier showing.
         this.RefreshInitiatorFleets();
         base.OnBeginShow(instant);
-        IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
+        IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
         ColonizedStarSystem colonizedStarSystem = null;
         // The return value is ignored, so GuiStarSystem is also built when the player has no
         // colony here.
-        service.TryGetValue(Gui.PlayerEmpire, this.StarSystemNode.NodePosition, out colonizedStarSystem);
+        colonizedStarSystemRepositoryService.TryGetValue(Gui.PlayerEmpire, this.StarSystemNode.NodePosition, out colonizedStarSystem);
         var guiStarSystem = new GuiStarSystem(this.StarSystemNode, colonizedStarSystem);
         StarTooltip.Class = guiStarSystem.TooltipClass;
         StarTooltip.Content = (string)guiStarSystem.Name;
@@ -186,11 +186,11 @@ public class PlanetLabelsWindow_SystemOrbital : PlanetLabelsWindow
     protected override void StarSystemNodeOnColonizationChanged(object sender)
     {
         base.StarSystemNodeOnColonizationChanged(sender);
-        IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-        Gui.AssertNotNull(service);
+        IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+        Gui.AssertNotNull(colonizedStarSystemRepositoryService);
 
         ColonizedStarSystem colonizedStarSystem;
-        if (service.TryGetValue(Gui.GetActivePlayerController().Empire as Empire, this.StarSystemNode.NodePosition, out colonizedStarSystem))
+        if (colonizedStarSystemRepositoryService.TryGetValue(Gui.GetActivePlayerController().Empire as Empire, this.StarSystemNode.NodePosition, out colonizedStarSystem))
         {
             IViewService viewService = Services.GetService<IViewService>();
             GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
