@@ -35,10 +35,10 @@ public abstract class NotificationShipLocked : GuiNotification
 			// stays null, so the next read tries again.
 			if (this.privateGameNode == null)
 			{
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-				Game.AssertNotNull(service);
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+				Game.AssertNotNull(gameEntityRepositoryService);
 				IGameEntity entity;
-				if (!service.TryGetValue(this.gameNodeGUID, out entity))
+				if (!gameEntityRepositoryService.TryGetValue(this.gameNodeGUID, out entity))
 				{
 					Game.LogError("Could not retrieve entity {0}", new object[]
 					{
@@ -64,10 +64,10 @@ public abstract class NotificationShipLocked : GuiNotification
 		{
 			if (this.privateShip == null)
 			{
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-				Game.AssertNotNull(service);
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+				Game.AssertNotNull(gameEntityRepositoryService);
 				IGameEntity entity;
-				if (!service.TryGetValue(this.shipGUID, out entity))
+				if (!gameEntityRepositoryService.TryGetValue(this.shipGUID, out entity))
 				{
 					Game.LogError("Could not retrieve entity {0}", new object[]
 					{
