@@ -129,14 +129,14 @@ public class ModdingAvailableModsPanel : GuiPanel, IModdingPanel
         }
         // Installed downloads are skipped, so they never get a second, download-only slot. Count
         // is read once before the loop.
-        IRuntimeModuleSubscriptionService service = Services.GetService<IRuntimeModuleSubscriptionService>();
+        IRuntimeModuleSubscriptionService runtimeModuleSubscriptionService = Services.GetService<IRuntimeModuleSubscriptionService>();
         int i = 0;
-        int count = service.Downloads.Count;
+        int count = runtimeModuleSubscriptionService.Downloads.Count;
         while (i < count)
         {
-            if (!service.IsInstalled(service.Downloads[i]))
+            if (!runtimeModuleSubscriptionService.IsInstalled(runtimeModuleSubscriptionService.Downloads[i]))
             {
-                this.availableGuiModSlots.Add(new GuiModSlot(service.Downloads[i]));
+                this.availableGuiModSlots.Add(new GuiModSlot(runtimeModuleSubscriptionService.Downloads[i]));
             }
             i++;
         }
@@ -169,14 +169,14 @@ public class ModdingAvailableModsPanel : GuiPanel, IModdingPanel
         this.FolderFiltersTable.ArrangeChildren(false);
         if (this.CustomConfiguration != null)
         {
-            IRuntimeModuleSubscriptionService service = Services.GetService<IRuntimeModuleSubscriptionService>();
-            if (service != null)
+            IRuntimeModuleSubscriptionService runtimeModuleSubscriptionService = Services.GetService<IRuntimeModuleSubscriptionService>();
+            if (runtimeModuleSubscriptionService != null)
             {
                 string[] missingWorkshopItems;
                 string[] missingNonWorkshopItems;
                 // Only the first out array is used. Each entry is the workshop affix followed by a
                 // numeric id.
-                service.GetRuntimeModuleListState(this.CustomConfiguration, out missingWorkshopItems, out missingNonWorkshopItems);
+                runtimeModuleSubscriptionService.GetRuntimeModuleListState(this.CustomConfiguration, out missingWorkshopItems, out missingNonWorkshopItems);
                 int i = 0;
                 int missingItemCount = missingWorkshopItems.Length;
                 while (i < missingItemCount)
@@ -186,9 +186,9 @@ public class ModdingAvailableModsPanel : GuiPanel, IModdingPanel
                     ulong workshopItemId = ulong.Parse(missingWorkshopItems[i].Replace(RuntimeManager.Folders.Workshop.Affix, string.Empty));
                     // Ids that are already subscribed are skipped, so repeating a show does not
                     // subscribe twice.
-                    if (!service.IsSubscribed(workshopItemId))
+                    if (!runtimeModuleSubscriptionService.IsSubscribed(workshopItemId))
                     {
-                        service.Subscribe(workshopItemId);
+                        runtimeModuleSubscriptionService.Subscribe(workshopItemId);
                     }
                     i++;
                 }
