@@ -304,8 +304,8 @@ public class JoinGameScreen : GuiWindow, IInputHandler
 		{
 			StaticString staticString = null;
             FixModsButton.Visible = false;
-			ISteamService service = Services.GetService<ISteamService>();
-			if (service.IsSteamRunning)
+			ISteamService steamService = Services.GetService<ISteamService>();
+			if (steamService.IsSteamRunning)
 			{
 				if (this.SelectedLobby == null)
 				{
@@ -418,8 +418,8 @@ public class JoinGameScreen : GuiWindow, IInputHandler
 		// The old results are dropped even when no request is made.
 		this.validLobbyInfo.Clear();
 		this.invalidLobbyInfo.Clear();
-		ISteamService service = Services.GetService<ISteamService>();
-		if (this.MatchMakingService != null && service.IsSteamRunning)
+		ISteamService steamService = Services.GetService<ISteamService>();
+		if (this.MatchMakingService != null && steamService.IsSteamRunning)
 		{
 			// The result count comes from the registry and defaults to int.MaxValue when the key
 			// is absent.
