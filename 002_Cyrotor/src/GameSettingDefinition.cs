@@ -451,9 +451,9 @@ public class GameSettingDefinition : DatatableElement
 
 	public static void ApplyRecommendedSettings()
 	{
-		ISessionService service = Services.GetService<ISessionService>();
-		Game.AssertNotNull(service);
-		Game.AssertNotNull(service.Session);
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		Game.AssertNotNull(sessionService);
+		Game.AssertNotNull(sessionService.Session);
 		IDatabase<GameSettingDefinition> database = Databases.GetDatabase<GameSettingDefinition>();
 		Game.AssertNotNull(database);
 		foreach (GameSettingDefinition item in database)
@@ -469,7 +469,7 @@ public class GameSettingDefinition : DatatableElement
 				// lowercased setting name.
 				if (itemDefinition.IsRecommended)
 				{
-					service.Session.SetLobbyData(item.LobbyDataName, itemDefinition.Name);
+					sessionService.Session.SetLobbyData(item.LobbyDataName, itemDefinition.Name);
 					break;
 				}
 			}
@@ -480,7 +480,7 @@ public class GameSettingDefinition : DatatableElement
 		{
 			// The recommended faction is requested for player slot 0, and only if that faction
 			// exists in the database.
-			SessionHelper.RequestChangeFaction(service.Session as Session, 0, majorFaction);
+			SessionHelper.RequestChangeFaction(sessionService.Session as Session, 0, majorFaction);
 		}
 	}
 
