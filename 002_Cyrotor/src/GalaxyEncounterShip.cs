@@ -472,10 +472,10 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 
 	private void InitFeeback()
 	{
-		ProceduralGeometryRendererManager service = Cyrotor.Unity.Graphics.Services.GetService<ProceduralGeometryRendererManager>();
+		ProceduralGeometryRendererManager proceduralGeometryRendererManager = Cyrotor.Unity.Graphics.Services.GetService<ProceduralGeometryRendererManager>();
 		// Every ship gets the same renderer by name, and each selected ship adds its own writer to
 		// it.
-		lineRenderer = service.GetOrCreateRenderer<LineInfo>("ShipSelection");
+		lineRenderer = proceduralGeometryRendererManager.GetOrCreateRenderer<LineInfo>("ShipSelection");
 		unitCubeCorners[0] = new Vector3(-1f, -1f, -1f);
 		unitCubeCorners[1] = new Vector3(1f, -1f, -1f);
 		unitCubeCorners[2] = new Vector3(1f, -1f, 1f);
@@ -511,10 +511,10 @@ public class GalaxyEncounterShip : GalaxyEncounterEntity, ISquadronMotionTarget,
 	private int GetPlayerEmpireIndex()
 	{
 		int result = 0;
-		IPlayerControllerRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
-		if (service != null)
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
+		if (playerControllerRepositoryService != null)
 		{
-			global::Empire empire = service.ActivePlayerController.Empire as global::Empire;
+			global::Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as global::Empire;
 			if (empire != null)
 			{
 				result = empire.Index;
