@@ -212,10 +212,10 @@ public class FleetDockingController_DiplomaticState : FleetDockingController
         gameObject.transform.localPosition = gameObject.transform.forward * FleetDockingController_DiplomaticState.SlotForwardDelta;
 
         // update the nave position by notifying the IVisibleDockingSlotRepositoryService
-        IVisibleDockingSlotRepositoryService service = Services.GetService<IVisibleDockingSlotRepositoryService>();
-        View.AssertNotNull(service);
+        IVisibleDockingSlotRepositoryService visibleDockingSlotRepositoryService = Services.GetService<IVisibleDockingSlotRepositoryService>();
+        View.AssertNotNull(visibleDockingSlotRepositoryService);
         // Notify only after the transform is final, so the listener reads the new position.
-        service.NotifyPositionChanged(dockingSlot);
+        visibleDockingSlotRepositoryService.NotifyPositionChanged(dockingSlot);
 
         // The empire's hangar at this slot's node is turned to the same angle. The step is skipped
         // when there is no defense agency, no hangar, or the entity is not a GalaxyHangar.
@@ -283,9 +283,9 @@ public class FleetDockingController_DiplomaticState : FleetDockingController
         automatedDockingSlot.transform.localPosition = automatedDockingSlot.transform.forward * slotForwardDelta;
 
         // update the nave position by notifying the IVisibleDockingSlotRepositoryService
-        IVisibleDockingSlotRepositoryService service = Services.GetService<IVisibleDockingSlotRepositoryService>();
-        Gui.AssertNotNull(service);
-        service.NotifyPositionChanged(automatedDockingSlot);
+        IVisibleDockingSlotRepositoryService visibleDockingSlotRepositoryService = Services.GetService<IVisibleDockingSlotRepositoryService>();
+        Gui.AssertNotNull(visibleDockingSlotRepositoryService);
+        visibleDockingSlotRepositoryService.NotifyPositionChanged(automatedDockingSlot);
     }
     /// <summary>
     /// A new active empire changes every slot's group, so the whole layout is recomputed.
