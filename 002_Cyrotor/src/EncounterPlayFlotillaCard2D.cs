@@ -65,10 +65,10 @@ public class EncounterPlayFlotillaCard2D : GuiPanel
 		// The key is cleared only when the service is found; otherwise it is kept.
 		if (!string.IsNullOrEmpty(tutorialKey))
 		{
-			ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-			if (service != null)
+			ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+			if (tutorialManagementService != null)
 			{
-				service.RemoveKey(tutorialKey);
+				tutorialManagementService.RemoveKey(tutorialKey);
 				tutorialKey = null;
 			}
 		}
@@ -100,9 +100,9 @@ public class EncounterPlayFlotillaCard2D : GuiPanel
 				if (string.IsNullOrEmpty(tutorialKey))
 				{
 					tutorialKey = $"{TutorialKeyPrefix}_EncounterPlayFlotillaCard{Index + 1}";
-					ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-					Gui.AssertNotNull(service);
-					service.AddKey(tutorialKey);
+					ITutorialManagementService tutorialService = Services.GetService<ITutorialManagementService>();
+					Gui.AssertNotNull(tutorialService);
+					tutorialService.AddKey(tutorialKey);
 				}
 			}
 			else
