@@ -26,15 +26,15 @@ public class DiplomaticTermAlliance_InviteToAlliance : DiplomaticTermAlliance
         {
             return false;
         }
-        IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-        Alliance alliance = service.FindAllianceOf(EmpireWhichProvides);
+        IAllianceRepositoryService allianceRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+        Alliance alliance = allianceRepositoryService.FindAllianceOf(EmpireWhichProvides);
         // A provider with no alliance is recorded with the Discard flag, not as a failure reason.
         if (alliance == null)
         {
             FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
             return false;
         }
-        Alliance receiverAlliance = service.FindAllianceOf(EmpireWhichReceives);
+        Alliance receiverAlliance = allianceRepositoryService.FindAllianceOf(EmpireWhichReceives);
         if (receiverAlliance != null)
         {
             FailureInfo.Add(FailureFlags.EmpireAlreadyInAnAlliance, failureInfos);
@@ -44,7 +44,7 @@ public class DiplomaticTermAlliance_InviteToAlliance : DiplomaticTermAlliance
         // per-alliance limit.
         if (alliance.EmpireCount == alliance.MaxEmpireCount)
         {
-            FailureInfo.Add(FailureFlags.AllianceIsFull, service.MaxEmpiresPerAlliance, failureInfos);
+            FailureInfo.Add(FailureFlags.AllianceIsFull, allianceRepositoryService.MaxEmpiresPerAlliance, failureInfos);
             return false;
         }
         return true;
@@ -54,8 +54,8 @@ public class DiplomaticTermAlliance_InviteToAlliance : DiplomaticTermAlliance
     {
         DiplomaticTermAllianceDefinition definition = base.Definition as DiplomaticTermAllianceDefinition;
         Game.AssertNotNull(definition);
-        IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-        Alliance alliance = service.FindAllianceOf(EmpireWhichProvides);
+        IAllianceRepositoryService allianceRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+        Alliance alliance = allianceRepositoryService.FindAllianceOf(EmpireWhichProvides);
         Game.AssertNotNull(alliance);
         // Current members pair up with the receiver before the join order is posted.
         base.ApplyDiplomaticRelationStateChanges(alliance);
