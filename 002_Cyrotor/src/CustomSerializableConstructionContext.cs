@@ -100,10 +100,10 @@ public class CustomSerializableConstructionContext : ISerializableConstructibleC
     /// </summary>
     public void OnLoadGame(Game game)
     {
-        IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-        service.TryGetValue(this.targetGuid, out this.target);
+        IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+        gameEntityRepositoryService.TryGetValue(this.targetGuid, out this.target);
         Game.AssertNotNull(this.target);
-        service.TryGetValue<ICostResolutionContext>(this.stockLocationGuid, out this.stockLocation);
+        gameEntityRepositoryService.TryGetValue<ICostResolutionContext>(this.stockLocationGuid, out this.stockLocation);
         Game.AssertNotNull(this.stockLocation);
     }
 
@@ -135,15 +135,15 @@ public class CustomSerializableConstructionContext : ISerializableConstructibleC
         GameEntityGUID stockLocationEntityGuid = (GameEntityGUID)reader.ReadUInt64();
         Game.Assert(targetEntityGuid.IsValid);
         Game.Assert(stockLocationEntityGuid.IsValid);
-        IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+        IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
         this.targetGuid = targetEntityGuid;
         this.stockLocationGuid = stockLocationEntityGuid;
         // If the target is not found, the stock location is not looked up.
-        if (!service.TryGetValue(targetEntityGuid, out this.target))
+        if (!gameEntityRepositoryService.TryGetValue(targetEntityGuid, out this.target))
         {
             return;
         }
-        if (!service.TryGetValue<ICostResolutionContext>(stockLocationEntityGuid, out this.stockLocation))
+        if (!gameEntityRepositoryService.TryGetValue<ICostResolutionContext>(stockLocationEntityGuid, out this.stockLocation))
         {
             return;
         }
