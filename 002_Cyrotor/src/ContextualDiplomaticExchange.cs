@@ -238,9 +238,9 @@ public class ContextualDiplomaticExchange : ISerializable, IGameEntity
 	/// </summary>
 	public IGameEntity GetContext()
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Game.AssertNotNull(service);
-		if (service.TryGetValue(ContextGUID, out var value) && value is ColonizedStarSystem && ((ColonizedStarSystem)value).State == StarSystemState.Lost)
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.AssertNotNull(gameEntityRepositoryService);
+		if (gameEntityRepositoryService.TryGetValue(ContextGUID, out var value) && value is ColonizedStarSystem && ((ColonizedStarSystem)value).State == StarSystemState.Lost)
 		{
 			value = null;
 		}
@@ -281,9 +281,9 @@ public class ContextualDiplomaticExchange : ISerializable, IGameEntity
 		{
 			return null;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Game.AssertNotNull(service);
-		if (!service.TryGetValue(context, out var entity))
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.AssertNotNull(gameEntityRepositoryService);
+		if (!gameEntityRepositoryService.TryGetValue(context, out var entity))
 		{
 			Game.LogError("Could not retrieve entity #{0}", context);
 			return null;
