@@ -974,9 +974,9 @@ public class DepartmentOfEducation : Agency
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: The fleet GUID is not valid.", this.empire, typeof(OrderRenameHero));
 			return false;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepository = Services.GetService<IGameEntityRepositoryService>();
 		IGameEntity gameEntity;
-		if (!service.TryGetValue(order.HeroGUID, out gameEntity))
+		if (!gameEntityRepository.TryGetValue(order.HeroGUID, out gameEntity))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: The fleet couldn't be fetched from the entity repository.", this.empire, typeof(OrderRenameHero));
 			return false;
@@ -1006,9 +1006,9 @@ public class DepartmentOfEducation : Agency
 
 	private IEnumerator RenameHeroProcessor(OrderRenameHero order)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepository = Services.GetService<IGameEntityRepositoryService>();
 		IGameEntity gameEntity;
-		if (service.TryGetValue(order.HeroGUID, out gameEntity))
+		if (gameEntityRepository.TryGetValue(order.HeroGUID, out gameEntity))
 		{
 			Hero hero = gameEntity as Hero;
 			if (hero != null)
