@@ -162,16 +162,16 @@ public class BankAudioModule : AudioModule
 		{
 			return;
 		}
-		foreach (AudioBankDefinition current in audioBankDefinitions)
+		foreach (AudioBankDefinition audioBankDefinition in audioBankDefinitions)
 		{
-			if (current != null && !(current.AudioBank == null))
+			if (audioBankDefinition != null && !(audioBankDefinition.AudioBank == null))
 			{
-				this.bankService.UnloadBank(current.AudioBank);
+				this.bankService.UnloadBank(audioBankDefinition.AudioBank);
 				// ReferenceCount is never decremented below zero. The service unload call above
 				// still runs in that case.
-				if (current.ReferenceCount > 0)
+				if (audioBankDefinition.ReferenceCount > 0)
 				{
-					current.ReferenceCount--;
+					audioBankDefinition.ReferenceCount--;
 				}
 				else
 				{
@@ -208,22 +208,22 @@ public class BankAudioModule : AudioModule
 			}
 			audioBankDefinition.ReferenceCount++;
 		};
-		foreach (AudioBankDefinition current in audioBankDefinitions)
+		foreach (AudioBankDefinition bankDefinition in audioBankDefinitions)
 		{
-			if (current != null && !(current.AudioBank == null))
+			if (bankDefinition != null && !(bankDefinition.AudioBank == null))
 			{
 				// Async loads are counted only when the callback reports success. Unloading before
 				// then finds the count at 0.
-				if (current.LoadAsync)
+				if (bankDefinition.LoadAsync)
 				{
-					this.bankService.LoadBankAsync(current.AudioBank, bankCallback);
+					this.bankService.LoadBankAsync(bankDefinition.AudioBank, bankCallback);
 				}
 				else
 				{
-					this.bankService.LoadBank(current.AudioBank);
+					this.bankService.LoadBank(bankDefinition.AudioBank);
 					// A synchronous load is counted at once. Each load must be matched by one
 					// unload to bring the count back to 0.
-					current.ReferenceCount++;
+					bankDefinition.ReferenceCount++;
 				}
 			}
 		}
