@@ -373,11 +373,11 @@ public class GameClientState_DisconnectedFromServer : GameClientState {
             this.guiRedirection = GameClientState_DisconnectedFromServer.GuiRedirection.           Lobby; 
             // acknowledged is set before the message box opens, so the redirect in Run does not
             // wait for the player to close the box.
-            this.acknowledged = true;             Cyrotor.Unity.Session.ISessionService      service = Cyrotor.Unity.Framework.Services.GetService          <Cyrotor.Unity.Session.ISessionService>();             if (service != null) { 
-               if (service.Session != null) { 
+            this.acknowledged = true;             Cyrotor.Unity.Session.ISessionService      sessionService = Cyrotor.Unity.Framework.Services.GetService          <Cyrotor.Unity.Session.ISessionService>();             if (sessionService != null) { 
+               if (sessionService.Session != null) { 
                   // A host that desyncs gets no box; clients that desync and everyone whose host
                   // left do.
-                  if ((gameDisconnectionReason == GameDisconnectionReason.Desync && !service.Session.IsHosting) ||                   gameDisconnectionReason == GameDisconnectionReason.HostLeft) { 
+                  if ((gameDisconnectionReason == GameDisconnectionReason.Desync && !sessionService.Session.IsHosting) ||                   gameDisconnectionReason == GameDisconnectionReason.HostLeft) { 
                      Gui.GuiService.ShowMessageNonBlocking                   (localizedMessage, MessageBoxType.IMPORTANT, new MessageBoxResultEventArgs.EventHandler(this.        DisconnectionNotified), 
                         "%SessionMessageBoxWarningTitle", "%MessageBoxOkTitle", 
                         string.Empty 
@@ -525,8 +525,8 @@ public class GameClientState_DownloadGame : GameClientState {
    public override void Run() {       base.Run();       if (this.GameDownloadFailed) {          MainMenuScreen mainMenuScreen =  Gui.GuiService.GetWindow<MainMenuScreen>(true);          Gui.AssertNotNull(mainMenuScreen); 
          mainMenuScreen.ExceptionShownAtEndShow             =             AgeLocalizer.Instance             .LocalizeString(                      "%WarningSaveTestFailedDescription",                 null) + "\n\n\n" 
                                       +          AgeLocalizer.Instance             .LocalizeString(                      "%WarningSaveServerFailedToSendSaveDescription",                 null)             ; 
-         Cyrotor.Unity.Session.ISessionService      service =  Cyrotor.Unity.Framework.Services.GetService          <Cyrotor.Unity.Session.ISessionService>()       ; 
-         GameClient gameClient =           (GameClient)(object)((Session)(object)service.Session)           .GameClient       ;         gameClient.Disconnect( 
+         Cyrotor.Unity.Session.ISessionService      sessionService =  Cyrotor.Unity.Framework.Services.GetService          <Cyrotor.Unity.Session.ISessionService>()       ; 
+         GameClient gameClient =           (GameClient)(object)((Session)(object)sessionService.Session)           .GameClient       ;         gameClient.Disconnect( 
             GameDisconnectionReason.ClientLeft, 0, null, null); 
          return; 
       }       if (!this.DownloadGameMessageAcknowledgedByServer) { 
@@ -588,9 +588,9 @@ public class GameClientState_GameLaunched : GameClientState {
       global::ILobbySlotProvider lobbySlotProvider =  (global::ILobbySlotProvider)this.SessionService.Target.Session;       if (Cyrotor.Interop.Steamworks.SteamAPI.IsSteamRunning) { 
          lobbySlot = lobbySlotProvider.GetBySteamID(steamIDUser); 
       } else { 
-         foreach (LobbySlot current in lobbySlotProvider) { 
-            if (current.Assignation == LobbySlot.AssignationType.Human) { 
-               lobbySlot = current; 
+         foreach (LobbySlot candidateSlot in lobbySlotProvider) { 
+            if (candidateSlot.Assignation == LobbySlot.AssignationType.Human) { 
+               lobbySlot = candidateSlot; 
                break; 
             } 
          } 
@@ -639,11 +639,11 @@ public class GameClientState_GameLaunched : GameClientState {
       // under the empire's own PlayerID.
       for (int j = 0; j < this.GameClient.Game.Empires.Length; j++) { 
          Empire empire =  this.GameClient.Game.Empires[j];          createdController = new PlayerController(this.GameClient);          createdController.PlayerID = empire.PlayerID;          createdController.Empire = empire;          playerController = createdController;          this.PlayerControllerRepositoryService.Target.Register(playerController);         empire.PlayerControllers.Client = playerController; 
-      }       global::Ticket.ResetCounter(0uL);       Cyrotor.Unity.View.IViewService      service =  Cyrotor.Unity.Framework.Services.GetService          <Cyrotor.Unity.View.IViewService>();       GalaxyView galaxyView =          (GalaxyView)service.FindByType(typeof(GalaxyView));       if (galaxyView != null) { 
+      }       global::Ticket.ResetCounter(0uL);       Cyrotor.Unity.View.IViewService      viewService =  Cyrotor.Unity.Framework.Services.GetService          <Cyrotor.Unity.View.IViewService>();       GalaxyView galaxyView =          (GalaxyView)viewService.FindByType(typeof(GalaxyView));       if (galaxyView != null) { 
          // The handler is attached before PostViewChange so the view's Loaded is not missed. If
          // no GalaxyView is found, this state is never left through Loaded.
          galaxyView.GalaxyViewTechniqueChange += new EventHandler<             GalaxyViewTechniqueChangeEventArgs>(this.GalaxyView_GalaxyViewTechniqueChange);       } 
-      service.PostViewChange(typeof(GalaxyView)); 
+      viewService.PostViewChange(typeof(GalaxyView)); 
    } 
    /// <summary>
    /// End also detaches the handler, for the case where Loaded never arrived.
@@ -651,8 +651,8 @@ public class GameClientState_GameLaunched : GameClientState {
    public override void End(bool abort) { 
       base.End(abort); 
       // TakeSnapshot runs after base.End and before the services are released.
-      this.GameClient.TakeSnapshot();       Cyrotor.Unity.View.IViewService service =          Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.IViewService>      ();       if (service != null) { 
-         GalaxyView galaxyView =             (GalaxyView)service.FindByType(typeof(GalaxyView));          if (galaxyView != null) { 
+      this.GameClient.TakeSnapshot();       Cyrotor.Unity.View.IViewService viewService =          Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.IViewService>      ();       if (viewService != null) { 
+         GalaxyView galaxyView =             (GalaxyView)viewService.FindByType(typeof(GalaxyView));          if (galaxyView != null) { 
             galaxyView.GalaxyViewTechniqueChange -= new EventHandler            <GalaxyViewTechniqueChangeEventArgs>(this.GalaxyView_GalaxyViewTechniqueChange);         } 
       } 
       this.PlayerControllerRepositoryService = null; 
