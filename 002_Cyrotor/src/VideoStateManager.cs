@@ -50,8 +50,8 @@ public class VideoStateManager : MonoBehaviour, IVideoStateService, IService
 	{
 		if (this.optionalVideoStateManager)
 		{
-			IVideoStateService service = Services.GetService<IVideoStateService>();
-			if (service != null)
+			IVideoStateService videoStateService = Services.GetService<IVideoStateService>();
+			if (videoStateService != null)
 			{
 				base.enabled = false;
 				return;
