@@ -133,8 +133,8 @@ public class TradeRouteRenderer : GalaxyViewTechniqueAncillary
 		// The flags stop a second Load from subscribing the same handler twice.
 		if (!scanViewChangeRegistered)
 		{
-			IViewService service = global::Cyrotor.Unity.Framework.Services.GetService<IViewService>();
-			service.ScanViewSwitched += ViewService_ScanViewSwitched;
+			IViewService viewService = global::Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+			viewService.ScanViewSwitched += ViewService_ScanViewSwitched;
 			scanViewChangeRegistered = true;
 		}
 
