@@ -107,9 +107,9 @@ public class TopTitlePanel : GuiPanel
         }
 
         // Setup Tooltip
-        IInputOptionsService service = Services.GetService<IInputOptionsService>();
+        IInputOptionsService inputOptionsService = Services.GetService<IInputOptionsService>();
         // The tooltip is rebuilt on every Setup, so it shows the current key binding.
-        this.ScanGroup.AgeTooltip.Content = Gui.LocalizeWithShortcut("%GameOverlayScanDescription", service.InputBindingsToggleScanView);
+        this.ScanGroup.AgeTooltip.Content = Gui.LocalizeWithShortcut("%GameOverlayScanDescription", inputOptionsService.InputBindingsToggleScanView);
 
         // Update Size
         this.AgeTransform.Width = this.TitleGroup.Width;
