@@ -154,11 +154,11 @@ public class StarSystemManagementScanViewWindow : GuiLayeredScanViewWindow
 		{
 			return;
 		}
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
 		ColonizedStarSystem colonizedStarSystem;
 		// Only a system the player empire holds at the focused node is bound. Otherwise the
 		// current binding is left as it is.
-		if (service.TryGetValue(playerEmpire, Gui.GuiGameWindowService.FocusedStarSystemNode.NodePosition, out colonizedStarSystem))
+		if (colonizedStarSystemRepositoryService.TryGetValue(playerEmpire, Gui.GuiGameWindowService.FocusedStarSystemNode.NodePosition, out colonizedStarSystem))
 		{
 			this.Bind(colonizedStarSystem);
 		}
