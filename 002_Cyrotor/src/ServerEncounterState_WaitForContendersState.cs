@@ -88,9 +88,9 @@ using UnityEngine;
 			}
 
 			// force validating non player owned contenders that are not ready yet
-			IPlayerRepositoryService service = Services.GetService<IPlayerRepositoryService>();
+			IPlayerRepositoryService playerRepositoryService = Services.GetService<IPlayerRepositoryService>();
 
-			if (service == null)
+			if (playerRepositoryService == null)
 			{
 				this.ServerEncounter.RaiseError();
 				return;
@@ -104,7 +104,7 @@ using UnityEngine;
 				{
 					if (!timedOut)
 					{
-						Player player = service.GetPlayerByEmpireIndex(encounterContender.Empire.Index);
+						Player player = playerRepositoryService.GetPlayerByEmpireIndex(encounterContender.Empire.Index);
 						if (player != null)
 						{
 							// Before the timeout only graphical players are waited for. Contenders
