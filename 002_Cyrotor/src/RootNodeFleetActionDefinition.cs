@@ -105,11 +105,11 @@ public class RootNodeFleetActionDefinition : FleetActionDefinition
 			FailureInfo.Add(FailureFlags.IsRooting, failureInfos);
 			return false;
 		}
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Game.AssertNotNull(service);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Game.AssertNotNull(colonizedStarSystemRepositoryService);
 		DepartmentOfForeignAffairs foreignAffairs = fleet.Empire.GetAgency<DepartmentOfForeignAffairs>();
 		Game.AssertNotNull(foreignAffairs);
-		foreach (ColonizedStarSystem colonizedStarSystem in service.GetValues(fleet.NodePosition))
+		foreach (ColonizedStarSystem colonizedStarSystem in colonizedStarSystemRepositoryService.GetValues(fleet.NodePosition))
 		{
 			// The fleet's own systems and lost systems never block. With no relation or no
 			// diplomatic object, that check is skipped.
