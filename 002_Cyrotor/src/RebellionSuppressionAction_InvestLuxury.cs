@@ -31,8 +31,8 @@ public class RebellionSuppressionAction_InvestLuxury : RebellionSuppressionActio
         base.TriggerAction();
         float value = this.GetCost();
         var orderTransferResource = new OrderTransferResource(this.StarSystem.Empire.Index, ResourceName, -value);
-        IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-        service.ActivePlayerController.PostOrder(orderTransferResource);
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+        playerControllerRepositoryService.ActivePlayerController.PostOrder(orderTransferResource);
     }
 
     public override bool CanAffordCost()
