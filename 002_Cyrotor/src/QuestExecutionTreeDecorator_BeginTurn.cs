@@ -39,9 +39,9 @@ public class QuestExecutionTreeDecorator_BeginTurn : QuestExecutionTreeDecorator
 		// original start turn instead of taking the turn it was loaded on.
 		if (InitializationTurn == -1)
 		{
-			IEndTurnService service = Services.GetService<IEndTurnService>();
-			Game.AssertNotNull(service);
-			InitializationTurn = service.Turn;
+			IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+			Game.AssertNotNull(endTurnService);
+			InitializationTurn = endTurnService.Turn;
 		}
 		return true;
 	}
