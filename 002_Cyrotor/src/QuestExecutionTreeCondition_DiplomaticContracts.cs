@@ -141,10 +141,10 @@ public class QuestExecutionTreeCondition_DiplomaticContracts : QuestExecutionTre
             return QuestExecutionState.Failure;
         }
 
-        var service = Services.GetService<IDiplomaticContractRepositoryService>();
-        Game.AssertNotNull(service);
+        var diplomaticContractRepositoryService = Services.GetService<IDiplomaticContractRepositoryService>();
+        Game.AssertNotNull(diplomaticContractRepositoryService);
         // A contract counts whether the empire proposed it or received it.
-        var contracts = service.FindAll((contract) => contract.EmpireWhichProposes == empire || contract.EmpireWhichReceives == empire).ToArray();
+        var contracts = diplomaticContractRepositoryService.FindAll((contract) => contract.EmpireWhichProposes == empire || contract.EmpireWhichReceives == empire).ToArray();
         int counter = 0;
         for (int i = 0; i < contracts.Length; i++)
         {
