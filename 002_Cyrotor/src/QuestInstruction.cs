@@ -534,10 +534,10 @@ public class QuestInstruction_UpdateObjectiveProgression : QuestInstruction
 		{
 			while (enumerator.MoveNext())
 			{
-				KeyValuePair<int, QuestProgressionRange.EmpireProgression> current = enumerator.Current;
-				writer.Write(current.Key);
-				writer.Write(current.Value.ProgressStart);
-				writer.Write(current.Value.Progress);
+				KeyValuePair<int, QuestProgressionRange.EmpireProgression> empireProgressionEntry = enumerator.Current;
+				writer.Write(empireProgressionEntry.Key);
+				writer.Write(empireProgressionEntry.Value.ProgressStart);
+				writer.Write(empireProgressionEntry.Value.Progress);
 			}
 		}
 		writer.Write(this.Progression.ProgressStartValue);
