@@ -149,8 +149,8 @@ public class QuestExecutionTreeAction_SpawnFleet : QuestExecutionTreeAction
 		else
 		{
 			// Without Input_Empire, the fleets go to the quest service's LesserEmpire.
-			IQuestManagementService service = Services.GetService<IQuestManagementService>();
-			empire = service.LesserEmpire;
+			IQuestManagementService questService = Services.GetService<IQuestManagementService>();
+			empire = questService.LesserEmpire;
 		}
 		if (this.InputFleetName != null)
 		{
