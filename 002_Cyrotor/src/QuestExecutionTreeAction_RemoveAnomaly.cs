@@ -68,8 +68,8 @@ public class QuestExecutionTreeAction_RemoveAnomaly : QuestExecutionTreeAction
 			// order.
 			GameEntityGUID[] orbitalObjectIds = enumerable.Select((Planet planet) => planet.GUID).ToArray<GameEntityGUID>();
 			global::Cyrotor.Unity.Game.Orders.Order order = new OrderRemoveAnomaly(value, orbitalObjectIds);
-			IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-			IPlayerControllerRepositoryControl playerControllerRepositoryControl = service as IPlayerControllerRepositoryControl;
+			IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+			IPlayerControllerRepositoryControl playerControllerRepositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
 			Game.AssertNotNull(playerControllerRepositoryControl);
 			PlayerController playerControllerById = playerControllerRepositoryControl.GetPlayerControllerById("server");
 			Game.AssertNotNull(playerControllerById);
