@@ -81,8 +81,8 @@ public class QuestExecutionTreeAction_HealFleets : QuestExecutionTreeAction
 		// One order covers every fleet. An empty fleet set still posts an order with no GUIDs.
 		GameEntityGUID[] guids = value.Select((Fleet fleet) => fleet.GUID).ToArray<GameEntityGUID>();
 		Cyrotor.Unity.Game.Orders.Order order = new OrderHealFleets(guids, amount, this.IncludeHeroShip);
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		IPlayerControllerRepositoryControl playerControllerRepositoryControl = service as IPlayerControllerRepositoryControl;
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		IPlayerControllerRepositoryControl playerControllerRepositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
 		Game.AssertNotNull(playerControllerRepositoryControl);
 		// The heal order carries no empire index, so it goes through the "server" controller
 		// rather than an empire's own controller.
