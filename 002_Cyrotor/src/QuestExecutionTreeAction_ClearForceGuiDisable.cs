@@ -13,10 +13,10 @@ public class QuestExecutionTreeAction_ClearForceGuiDisable : QuestExecutionTreeA
     /// </summary>
     public override QuestExecutionState ApplyAction(IQuestExecutionContext context, GameEvent e)
     {
-        var service = Services.GetService<ITutorialGuiDisabler>();
-        if (service != null)
+        var tutorialGuiDisabler = Services.GetService<ITutorialGuiDisabler>();
+        if (tutorialGuiDisabler != null)
         {
-            service.RemoveAllDisabledKeys();
+            tutorialGuiDisabler.RemoveAllDisabledKeys();
         }
 
         return QuestExecutionState.Success;
