@@ -53,11 +53,11 @@ public class QuestEffectContextConstellation : QuestEffectContext
             // missing from the repository, or that is not a Constellation, yields null.
             if (cachedConstellation == null)
             {
-                IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-                Game.AssertNotNull(service);
+                IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+                Game.AssertNotNull(gameEntityRepositoryService);
 
                 IGameEntity entity;
-                if (service.TryGetValue(this.constellationGUID, out entity))
+                if (gameEntityRepositoryService.TryGetValue(this.constellationGUID, out entity))
                 {
                     this.cachedConstellation = entity as Constellation;
                 }
