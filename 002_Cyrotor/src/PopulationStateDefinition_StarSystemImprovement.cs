@@ -6,8 +6,8 @@ public class PopulationStateDefinition_StarSystemImprovement : PopulationStateDe
 	/// </summary>
 	public override void TryRaisePopulationEvent(Empire empire, IGameEntity context, Population population)
 	{
-		global::Cyrotor.Unity.Event.IEventService service = global::Cyrotor.Unity.Framework.Services.GetService<global::Cyrotor.Unity.Event.IEventService>();
-		Game.Assert(service != null);
+		global::Cyrotor.Unity.Event.IEventService eventService = global::Cyrotor.Unity.Framework.Services.GetService<global::Cyrotor.Unity.Event.IEventService>();
+		Game.Assert(eventService != null);
 		ColonizedStarSystem colonizedStarSystem = context as ColonizedStarSystem;
 		if (colonizedStarSystem == null)
 		{
@@ -39,7 +39,7 @@ public class PopulationStateDefinition_StarSystemImprovement : PopulationStateDe
 						}
 						else
 						{
-							service.Notify(new EventPopulationStateCatchup(empire, colonizedStarSystem, population, populationEventDefinition));
+							eventService.Notify(new EventPopulationStateCatchup(empire, colonizedStarSystem, population, populationEventDefinition));
 						}
 					}
 				}
