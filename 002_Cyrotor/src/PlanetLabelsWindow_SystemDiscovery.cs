@@ -40,10 +40,10 @@ public class PlanetLabelsWindow_SystemDiscovery : GuiWindow
   {
     base.OnBeginShow(instant);
 
-    var service = Services.GetService<IViewService>();
-    if (service != null)
+    var viewService = Services.GetService<IViewService>();
+    if (viewService != null)
     {
-      var galaxyView = service.CurrentView as GalaxyView;
+      var galaxyView = viewService.CurrentView as GalaxyView;
       if (galaxyView != null)
       {
         this.systemDiscoveryViewLevel = galaxyView.GalaxyViewLevelCurrent as GalaxyViewLevel_SystemDiscovery;
