@@ -24,8 +24,8 @@ public class NotificationPirateEmpireEliminated : GuiNotification
 		{
 			if (this.privateEliminatedPirateEmpire == null)
 			{
-				IGameService service = Services.GetService<IGameService>();
-				Game game = service.Game as Game;
+				IGameService gameService = Services.GetService<IGameService>();
+				Game game = gameService.Game as Game;
 				this.privateEliminatedPirateEmpire = (game.Empires[this.eliminatedPirateEmpireIndex] as PirateEmpire);
 			}
 			return this.privateEliminatedPirateEmpire;
