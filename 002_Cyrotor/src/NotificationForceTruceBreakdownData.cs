@@ -12,9 +12,9 @@ public class NotificationForceTruceBreakdownData
 	/// </summary>
 	public NotificationForceTruceBreakdownData(Pair<GameEntityGUID, float> kvp)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		IGameEntity gameEntity;
-		if (service.TryGetValue(kvp.First, out gameEntity))
+		if (gameEntityRepositoryService.TryGetValue(kvp.First, out gameEntity))
 		{
 			if (gameEntity is ILocalizedNameProvider)
 			{
