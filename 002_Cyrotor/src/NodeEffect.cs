@@ -63,15 +63,15 @@ public class NodeEffect : ISerializable, IGameEntity
 	/// </summary>
 	public void Load()
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Game.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.AssertNotNull(gameEntityRepositoryService);
 		Game.AssertNotNull(TargetGUIDs);
 		Targets = new GameNode[TargetGUIDs.Length];
 		for (int i = 0; i < TargetGUIDs.Length; i++)
 		{
 			GameEntityGUID guid = TargetGUIDs[i];
 			GameNode value;
-			if (!service.TryGetValue<GameNode>(guid, out value))
+			if (!gameEntityRepositoryService.TryGetValue<GameNode>(guid, out value))
 			{
 				Game.LogError("Could not find GameNode with GUID#{0} in repository", guid);
 			}
