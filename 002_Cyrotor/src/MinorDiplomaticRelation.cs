@@ -85,7 +85,7 @@ public class MinorDiplomaticRelation : DiplomaticRelation
         }
         MinorEmpire minorEmpire = this.GetOwnerEmpire() as MinorEmpire;
         Game.AssertNotNull(minorEmpire);
-        IEventService service = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
-        service.Notify(new EventMinorFactionRelationChanged(majorEmpire, minorEmpire));
+        IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
+        eventService.Notify(new EventMinorFactionRelationChanged(majorEmpire, minorEmpire));
     }
 }
