@@ -519,9 +519,9 @@ public class PoliticalAssemblyPanel : GuiPanel
                 populations = this.ColonizedStarSystem.PopulationsByAffinity;
             }
 
-            foreach (KeyValuePair<StaticString, Population> current in populations)
+            foreach (KeyValuePair<StaticString, Population> populationEntry in populations)
             {
-                PopulationStarSystem populationStarSystem = current.Value as PopulationStarSystem;
+                PopulationStarSystem populationStarSystem = populationEntry.Value as PopulationStarSystem;
                 for (int i = 0; i < populationStarSystem.ActivePolitics.Count; i++)
                 {
                     PopulationActivePolitics activePolitics = populationStarSystem.ActivePolitics[i];
