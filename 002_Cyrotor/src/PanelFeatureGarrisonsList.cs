@@ -84,14 +84,14 @@ public class PanelFeatureGarrisonsList : GuiPanelFeatureContainer
             this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue((StaticString) "GarrisonListTitle"), "%ReinforcementFleetsTitle", null, this.context));
           // Skips fleets already shown as defenders, while non-fleet garrisons always pass. displayedCount
           // carries over from the loop above, so both loops count against the same cap.
-          foreach (Garrison current in garrisonsListProvider.Garrisons)
+          foreach (Garrison garrison in garrisonsListProvider.Garrisons)
           {
-            Fleet fleet = current as Fleet;
+            Fleet fleet = garrison as Fleet;
             if (!(fleet != null) || !list.Contains(fleet))
             {
               if (displayedCount < MaxDisplayedGarrisons)
               {
-                GuiGarrison guiGarrison = new GuiGarrison(current);
+                GuiGarrison guiGarrison = new GuiGarrison(garrison);
                 if (fleet != null && fleet.IsAutomated)
                   this.subPanelFeaturesParams.Add(new GuiPanelFeature.SubPanelFeatureInfo(this.tooltipDescriptionsDatabase.GetValue((StaticString) "GarrisonInfoAutomatedFleet"), (string) guiGarrison.Name, guiGarrison, this.context));
                 else
