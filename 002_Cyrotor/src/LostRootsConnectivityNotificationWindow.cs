@@ -38,8 +38,8 @@ public class LostRootsConnectivityNotificationWindow : NotificationWindow
 		{
 			while (enumerator.MoveNext())
 			{
-				LostRootsConnectivityNodeLine current = enumerator.Current;
-				current.Unbind();
+				LostRootsConnectivityNodeLine nodeLine = enumerator.Current;
+				nodeLine.Unbind();
 			}
 		}
 		base.OnEndHide();
