@@ -48,8 +48,8 @@ public class GuiBattleShip : GuiWrapper, IShipInfoProvider, IShipResourceTransfe
 		{
 			if (this.camouflagedDesign == null)
 			{
-				IMinorManagementService service = Services.GetService<IMinorManagementService>();
-				Game.AssertNotNull(service);
+				IMinorManagementService minorManagementService = Services.GetService<IMinorManagementService>();
+				Game.AssertNotNull(minorManagementService);
 				this.camouflagedDesign = this.GetShipDesignFromGUID(this.ShipData.CamouflagedShipDesignGUID);
 			}
 			return this.camouflagedDesign;
