@@ -32,10 +32,10 @@ public class GameClientState_Turn_Main : GameClientState<GameClientState_Turn_Ma
 			this.RunOnce = false;
 			Gui.GuiService.HideWindow<LoadingWindow>(false);
 			base.RemoveMouseCursorKey("Loading");
-			IViewService service = Services.GetService<IViewService>();
-			if (service != null)
+			IViewService viewService = Services.GetService<IViewService>();
+			if (viewService != null)
 			{
-				GalaxyView galaxyView = (GalaxyView)service.FindByType(typeof(GalaxyView));
+				GalaxyView galaxyView = (GalaxyView)viewService.FindByType(typeof(GalaxyView));
 				if (galaxyView != null)
 				{
 					// This re-requests the current target view level, centred on the local
