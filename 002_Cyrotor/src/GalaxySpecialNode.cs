@@ -54,9 +54,9 @@ public class GalaxySpecialNode : GalaxyNode, IComparable, IComparable<GalaxySpec
 	protected override void UpdateVisualAccordingToExploration()
 	{
 		base.UpdateVisualAccordingToExploration();
-		IGalaxyEntityMappingService service = Services.GetService<IGalaxyEntityMappingService>();
-		Game.AssertNotNull(service);
-		GameObject prefab = service.GetPrefab(base.Node, "ClassSpecialNode.Body", null);
+		IGalaxyEntityMappingService galaxyEntityMappingService = Services.GetService<IGalaxyEntityMappingService>();
+		Game.AssertNotNull(galaxyEntityMappingService);
+		GameObject prefab = galaxyEntityMappingService.GetPrefab(base.Node, "ClassSpecialNode.Body", null);
 		// Same prefab as the current body, so the instance is kept instead of being rebuilt.
 		if (prefab == this.nodeTypePrefab)
 		{
@@ -80,7 +80,7 @@ public class GalaxySpecialNode : GalaxyNode, IComparable, IComparable<GalaxySpec
 		Game.AssertNotNull(this.nodeTypeObject);
 		// Reads the name from the service right after GetPrefab, so no other mapping call may come
 		// between them.
-		this.nodeTypeObject.name = service.LastInstanciedObjectAssetName;
+		this.nodeTypeObject.name = galaxyEntityMappingService.LastInstanciedObjectAssetName;
 		this.nodeTypeObject.transform.parent = base.transform;
 		this.nodeTypeObject.transform.localPosition = Vector3.zero;
 		this.nodeTypeObject.transform.localScale = Vector3.one;
