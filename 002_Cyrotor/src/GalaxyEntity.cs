@@ -18,10 +18,10 @@ public class GalaxyEntity : Cyrotor.Unity.Framework.Behaviour
     public static GalaxyEntity GetGalaxyEntity(IGameEntity entity)
     {
         GameObject gameObject;
-        IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
+        IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
         // Returns null when the factory has no object for the entity's GUID, or when that object
         // has no GalaxyEntity.
-        if (!service.TryGetValue(entity.GUID, out gameObject))
+        if (!galaxyEntityFactoryService.TryGetValue(entity.GUID, out gameObject))
         {
             return null;
         }
