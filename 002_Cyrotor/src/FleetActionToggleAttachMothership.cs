@@ -36,8 +36,8 @@ public class FleetActionToggleAttachMothership : FleetActionToggle
 
 	protected override void OnToggleCb(global::UnityEngine.GameObject obj = null)
 	{
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		Game.AssertNotNull(service);
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		Game.AssertNotNull(playerControllerRepositoryService);
 		EntityAction entityAction = this.GetEntityAction();
 		if (entityAction == null)
 		{
@@ -57,7 +57,7 @@ public class FleetActionToggleAttachMothership : FleetActionToggle
 			if (hangar != null && hangar.Ships != null && hangar.Ships.Count > 0)
 			{
 				Order order = new OrderCreateFleetsFromGarrison(this.Fleet.Empire.Index, hangar.GUID, hangar.Ships.ConvertAll<GameEntityGUID>((Ship match) => match.GUID).ToArray(), this.Fleet.NodePosition);
-				service.ActivePlayerController.PostOrder(order);
+				playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 			}
 			this.CancelEntityAction(entityAction);
 		}
