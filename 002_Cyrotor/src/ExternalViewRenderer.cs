@@ -95,12 +95,12 @@ public class ExternalViewRenderer : HxFxBehaviour, IExternalViewRendererService,
 		/// </summary>
 		private void ActivateDeactivateComponent(bool enabled)
 		{
-			CameraPreRenderHookHandler service = Cyrotor.Unity.Graphics.Services.GetService<CameraPreRenderHookHandler>((int)RendererContextIndex);
-			if (!(service != null))
+			CameraPreRenderHookHandler cameraPreRenderHookHandler = Cyrotor.Unity.Graphics.Services.GetService<CameraPreRenderHookHandler>((int)RendererContextIndex);
+			if (!(cameraPreRenderHookHandler != null))
 			{
 				return;
 			}
-			Camera worldCamera = service.WorldCamera;
+			Camera worldCamera = cameraPreRenderHookHandler.WorldCamera;
 			if (worldCamera != null)
 			{
 				int i = 0;
