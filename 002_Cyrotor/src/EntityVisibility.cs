@@ -102,8 +102,8 @@ public class EntityVisibility : ISerializable
 	public void Load(IVisibleEntity gameEntity)
 	{
 		this.gameEntity = gameEntity;
-		IGameService service = Services.GetService<IGameService>();
-		Game game = service.Game as Game;
+		IGameService gameService = Services.GetService<IGameService>();
+		Game game = gameService.Game as Game;
 		this.gameEmpires = game.Empires;
 		this.gameEmpiresLength = game.Empires.Length;
 		ISessionService sessionService = Services.GetService<ISessionService>();
