@@ -58,9 +58,9 @@ public class EntityActionContext_GalaxyPathAndSystem : EntityActionContext_Galax
 		{
 			base.GetType()
 		});
-		IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
 		ColonizedStarSystem colonizedStarSystem;
-		if (service.TryGetValue<ColonizedStarSystem>(this.ColonizedStarSystemGUID, out colonizedStarSystem))
+		if (gameEntityRepositoryService.TryGetValue<ColonizedStarSystem>(this.ColonizedStarSystemGUID, out colonizedStarSystem))
 		{
 			this.ColonizedStarSystem = colonizedStarSystem;
 		}
