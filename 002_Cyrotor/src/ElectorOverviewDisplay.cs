@@ -38,10 +38,10 @@ public class ElectorOverviewDisplay : MonoBehaviour
     public void Show()
     {
         // If there is no camera service, the previously set TargetCamera is kept.
-        Cyrotor.Unity.View.ICameraService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICameraService>();
-        if (service != null)
+        Cyrotor.Unity.View.ICameraService cameraService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICameraService>();
+        if (cameraService != null)
         {
-            this.TargetCamera = service.Camera;
+            this.TargetCamera = cameraService.Camera;
         }
         if (this.AgeTransform == null)
         {
