@@ -297,8 +297,8 @@ public class DroppableFleet : Droppable, ICuriosityDroppable, IDroppableWithRewa
 	/// </summary>
 	protected StaticString GetShipDesignName()
 	{
-		IShipDesignRepositoryService service = Services.GetService<IShipDesignRepositoryService>();
-		Game.AssertNotNull(service);
+		IShipDesignRepositoryService shipDesignRepositoryService = Services.GetService<IShipDesignRepositoryService>();
+		Game.AssertNotNull(shipDesignRepositoryService);
 		StaticString staticString;
 		if (this.ShipDesignNames != null && this.ShipDesignNames.Length > 0)
 		{
