@@ -127,9 +127,9 @@ public class DiplomaticTermTechnologyExchange : DiplomaticTerm, IDiplomaticTermM
 		{
 			receiverScience.UnlockTechnology(this.TechnologyDefinition, false, false, false, true, true, false);
 		}
-		INodesVisibilityManagementService service = Services.GetService<INodesVisibilityManagementService>();
-		Game.AssertNotNull(service);
-		service.RefreshGameNodesVisibility();
+		INodesVisibilityManagementService nodesVisibilityManagementService = Services.GetService<INodesVisibilityManagementService>();
+		Game.AssertNotNull(nodesVisibilityManagementService);
+		nodesVisibilityManagementService.RefreshGameNodesVisibility();
 	}
 
 	// Properties
