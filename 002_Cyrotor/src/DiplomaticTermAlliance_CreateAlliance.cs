@@ -26,9 +26,9 @@ public class DiplomaticTermAlliance_CreateAlliance : DiplomaticTermAlliance
         {
             return false;
         }
-        IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-        Alliance alliance = service.FindAllianceOf(EmpireWhichProvides);
-        Alliance receiverAlliance = service.FindAllianceOf(EmpireWhichReceives);
+        IAllianceRepositoryService allianceRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+        Alliance alliance = allianceRepositoryService.FindAllianceOf(EmpireWhichProvides);
+        Alliance receiverAlliance = allianceRepositoryService.FindAllianceOf(EmpireWhichReceives);
         // An allied provider fails without adding a failure reason; only the receiver's membership
         // is reported.
         if (alliance != null)
@@ -41,7 +41,7 @@ public class DiplomaticTermAlliance_CreateAlliance : DiplomaticTermAlliance
             return false;
         }
         // A new alliance needs room for at least two empires.
-        if (!service.CanCreateAlliance || service.MaxEmpiresPerAlliance < 2)
+        if (!allianceRepositoryService.CanCreateAlliance || allianceRepositoryService.MaxEmpiresPerAlliance < 2)
         {
             FailureInfo.Add(FailureFlags.NotEnoughPlayersForAlliance, failureInfos);
             return false;
