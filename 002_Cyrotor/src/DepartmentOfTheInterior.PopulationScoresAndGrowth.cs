@@ -163,8 +163,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 				empire.PlayerControllers.Server.PostOrder(transferOrder);
 				removedCount += tally.Value;
 			}
-			IGameService service = Services.GetService<IGameService>();
-			PirateEmpire pirateEmpire = (service.Game as Game).EnumerablePirateEmpires.FirstOrDefault();
+			IGameService currentGameService = Services.GetService<IGameService>();
+			PirateEmpire pirateEmpire = (currentGameService.Game as Game).EnumerablePirateEmpires.FirstOrDefault();
 			List<ShipDesign> ownDesigns = new List<ShipDesign>();
 			List<ShipDesign> pirateDesigns = new List<ShipDesign>();
 			// Pass 0 collects this empire's designs, which must also be editable by it. Pass 1
