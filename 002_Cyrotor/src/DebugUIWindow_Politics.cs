@@ -37,12 +37,12 @@ public class DebugUIWindow_Politics : DebugUIWindow_Draggable
 
 		// The empire and Senate are re-resolved on every call, so the window follows the active
 		// player. Any missing link returns false.
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		if (service == null || service.ActivePlayerController == null)
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		if (playerControllerRepositoryService == null || playerControllerRepositoryService.ActivePlayerController == null)
 		{
 			return false;
 		}
-		this.empire = (service.ActivePlayerController.Empire as Empire);
+		this.empire = (playerControllerRepositoryService.ActivePlayerController.Empire as Empire);
 		if (this.empire == null)
 		{
 			return false;
