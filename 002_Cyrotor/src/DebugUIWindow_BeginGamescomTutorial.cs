@@ -42,8 +42,8 @@ public class DebugUIWindow_BeginGamescomTutorial : DebugUIWindow_Draggable
 			});
 		}
         Gui.PlayerEmpire.AddDescriptor(descriptor, false);
-		IQuestManagementService service = Services.GetService<IQuestManagementService>();
-		Gui.AssertNotNull(service);
+		IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
+		Gui.AssertNotNull(questManagementService);
 		IDatabase<TutorialDefinition> tutorialDatabase = Databases.GetDatabase<TutorialDefinition>(false);
 		Game.AssertNotNull(tutorialDatabase);
 		TutorialDefinition tutorialDefinition;
@@ -54,7 +54,7 @@ public class DebugUIWindow_BeginGamescomTutorial : DebugUIWindow_Draggable
 				this.QuestName
 			});
 		}
-		service.TryTriggerTutorial(tutorialDefinition, null, null, Gui.PlayerEmpire, true);
+		questManagementService.TryTriggerTutorial(tutorialDefinition, null, null, Gui.PlayerEmpire, true);
 	}
 
 	protected override void RenderWindowBody()
