@@ -69,9 +69,9 @@ namespace Cyrotor.Unity.Quests
 			// The search covers ShipsIncludingHero, so a hero ship in the garrison also counts as
 			// present.
 			bool shipFound = false;
-			foreach (Ship current in garrison.ShipsIncludingHero)
+			foreach (Ship garrisonShip in garrison.ShipsIncludingHero)
 			{
-				if (current == ship)
+				if (garrisonShip == ship)
 				{
 					shipFound = true;
 					break;
