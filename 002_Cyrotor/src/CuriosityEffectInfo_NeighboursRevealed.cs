@@ -26,9 +26,9 @@ public class CuriosityEffectInfo_NeighboursRevealed : CuriosityEffectInfo
 			// service for the node and caches it.
 			if (this.gameNode == null)
 			{
-				IPositioningService service = Services.GetService<IPositioningService>();
-				Gui.AssertNotNull(service);
-				this.gameNode = service.GetGameNode(this.nodePosition);
+				IPositioningService positioningService = Services.GetService<IPositioningService>();
+				Gui.AssertNotNull(positioningService);
+				this.gameNode = positioningService.GetGameNode(this.nodePosition);
 			}
 			return this.gameNode;
 		}
