@@ -31,16 +31,16 @@ public class ContextualDiplomaticTermEffect_ResetEmpireHistory : ContextualDiplo
 
 	public override void ApplyEffect(ContextualDiplomaticExchange exchange, Empire empireWithChoice, Empire otherEmpire, IGameEntity context)
 	{
-		IContextualDiplomacyService service = Services.GetService<IContextualDiplomacyService>();
-		Game.AssertNotNull(service);
+		IContextualDiplomacyService contextualDiplomacyService = Services.GetService<IContextualDiplomacyService>();
+		Game.AssertNotNull(contextualDiplomacyService);
 		if (ResetAttack)
 		{
 			// The other empire is passed first in both reset calls.
-			service.ResetTurnOfLastFleetAttack(otherEmpire, empireWithChoice);
+			contextualDiplomacyService.ResetTurnOfLastFleetAttack(otherEmpire, empireWithChoice);
 		}
 		if (ResetColonization)
 		{
-			service.ResetTurnOfLastNeighbourColonization(otherEmpire, empireWithChoice);
+			contextualDiplomacyService.ResetTurnOfLastNeighbourColonization(otherEmpire, empireWithChoice);
 		}
 	}
 
