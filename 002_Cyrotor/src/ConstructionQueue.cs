@@ -57,11 +57,11 @@ public class ConstructionQueue : ISerializable
     // element pass.
     if (serializer.Mode != Serializer.SerializationMode.Create)
       return;
-    IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-    Game.AssertNotNull((object) service);
+    IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+    Game.AssertNotNull((object) gameEntityRepositoryService);
     Game.AssertNotNull((object) this.pendingConstructions);
     for (int index = 0; index < this.pendingConstructions.Count; ++index)
-      service.Register(this.pendingConstructions[index]);
+      gameEntityRepositoryService.Register(this.pendingConstructions[index]);
   }
 
   public bool Contains(Construction construction)
