@@ -90,10 +90,10 @@ public class ChatCheatsHook : IChatMessageHook
 
 	private void SetDisabledGui(string key, bool disabled)
 	{
-		ITutorialGuiDisabler service = Cyrotor.Unity.Framework.Services.GetService<global::ITutorialGuiDisabler>();
-		if (service != null)
+		ITutorialGuiDisabler tutorialGuiDisabler = Cyrotor.Unity.Framework.Services.GetService<global::ITutorialGuiDisabler>();
+		if (tutorialGuiDisabler != null)
 		{
-			service.UpdateDisabledKey(key, disabled);
+			tutorialGuiDisabler.UpdateDisabledKey(key, disabled);
 		}
 	}
 }
