@@ -326,9 +326,9 @@ public class AutomatedDeliveryFleetAction : GoToFleetAction
         {
             return;
         }
-        IEndTurnService service = Services.GetService<IEndTurnService>();
-        Game.AssertNotNull(service);
-        IEndTurnControl endTurnControl = service as IEndTurnControl;
+        IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
+        Game.AssertNotNull(endTurnService);
+        IEndTurnControl endTurnControl = endTurnService as IEndTurnControl;
         Game.AssertNotNull(endTurnControl);
         // Nothing is posted once the client's last state is the end of the turn.
         if (endTurnControl.LastGameClientState is GameClientState_Turn_End)
