@@ -80,9 +80,9 @@ public class AcademyInfoSidePanel : SidePanel
 	{
 		this.DepartmentOfEducation = empire.GetAgency<DepartmentOfEducation>();
 		this.activePlayerEmpireIndex = empire.Index;
-		IGameService service = Services.GetService<IGameService>();
-		Diagnostics.Assert(service != null);
-		global::Game game = service.Game as global::Game;
+		IGameService gameService = Services.GetService<IGameService>();
+		Diagnostics.Assert(gameService != null);
+		global::Game game = gameService.Game as global::Game;
 		Diagnostics.Assert(game != null);
 		this.Academy = game.Academy;
 		Diagnostics.Assert(this.Academy != null);
