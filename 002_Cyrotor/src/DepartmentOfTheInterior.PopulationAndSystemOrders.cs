@@ -188,8 +188,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             return false;
         }
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        if (!service.TryGetValue(order.TimeBubbleGUID, out TimeBubble timeBubble))
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        if (!gameEntityRepositoryService.TryGetValue(order.TimeBubbleGUID, out TimeBubble timeBubble))
         {
             Cyrotor.Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[]
             {
@@ -225,8 +225,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             });
             yield break;
         }
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        if (!service.TryGetValue(order.TimeBubbleGUID, out TimeBubble timeBubble))
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        if (!gameEntityRepositoryService.TryGetValue(order.TimeBubbleGUID, out TimeBubble timeBubble))
         {
             Cyrotor.Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve entity #{2}", new object[]
             {
@@ -360,8 +360,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             Game.LogError("The planet GUID is not valid", new object[0]);
             return false;
         }
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        if (!service.TryGetValue(order.PlanetGUID, out IGameEntity gameEntity))
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        if (!gameEntityRepositoryService.TryGetValue(order.PlanetGUID, out IGameEntity gameEntity))
         {
             Game.LogError("The planet couldn't be fetched from the entity repository.", new object[0]);
             return false;
@@ -377,8 +377,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 
     private IEnumerator RenamePlanetProcessor(OrderRenamePlanet order)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        if (!service.TryGetValue(order.PlanetGUID, out IGameEntity gameEntity))
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        if (!gameEntityRepositoryService.TryGetValue(order.PlanetGUID, out IGameEntity gameEntity))
         {
             Game.LogWarning("The planet couldn't be fetched from the entity repository.", new object[0]);
             yield break;
@@ -400,8 +400,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             Game.LogError("The system GUID is not valid", new object[0]);
             return false;
         }
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        if (!service.TryGetValue(order.SystemGUID, out IGameEntity gameEntity))
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        if (!gameEntityRepositoryService.TryGetValue(order.SystemGUID, out IGameEntity gameEntity))
         {
             Game.LogError("The star system node couldn't be fetched from the entity repository.", new object[0]);
             return false;
@@ -417,8 +417,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 
     private IEnumerator RenameStarSystemProcessor(OrderRenameStarSystem order)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        if (!service.TryGetValue(order.SystemGUID, out IGameEntity gameEntity))
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        if (!gameEntityRepositoryService.TryGetValue(order.SystemGUID, out IGameEntity gameEntity))
         {
             Game.LogWarning("The star system couldn't be fetched from the entity repository.", new object[0]);
             yield break;
@@ -441,10 +441,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             Game.LogError("Preprocessor failed because the provided GUID is not valid.", new object[0]);
             return false;
         }
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        Game.AssertNotNull(service);
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(gameEntityRepositoryService);
         IGameEntity entity = null;
-        if (!service.TryGetValue(order.StarSystemGUID, out entity))
+        if (!gameEntityRepositoryService.TryGetValue(order.StarSystemGUID, out entity))
         {
             Game.LogWarning("Preprocessor failed because the star system could not be retrieved from the repository.", new object[0]);
             return false;
@@ -507,10 +507,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             Game.LogError("Processor failed because the provided GUID is not valid.", new object[0]);
             yield break;
         }
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        Game.AssertNotNull(service);
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(gameEntityRepositoryService);
         IGameEntity starSystem = null;
-        if (!service.TryGetValue(order.StarSystemGUID, out starSystem))
+        if (!gameEntityRepositoryService.TryGetValue(order.StarSystemGUID, out starSystem))
         {
             Game.LogError("Processor failed because the star system could not be retrieved from the repository.", new object[0]);
             yield break;
@@ -634,8 +634,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
             Game.LogWarning("The game node GUID is not valid", new object[0]);
             return false;
         }
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        if (!service.TryGetValue(order.NodeGUID, out IGameEntity gameEntity))
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        if (!gameEntityRepositoryService.TryGetValue(order.NodeGUID, out IGameEntity gameEntity))
         {
             Game.LogWarning("The game node couldn't be fetched from the entity repository.", new object[0]);
             return false;
@@ -659,8 +659,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 
     private IEnumerator SetGameNodeDiscoveryStatusProcessor(OrderSetGameNodeDiscoveryStatus order)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        if (!service.TryGetValue(order.NodeGUID, out IGameEntity gameEntity))
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        if (!gameEntityRepositoryService.TryGetValue(order.NodeGUID, out IGameEntity gameEntity))
         {
             Game.LogError("The game node couldn't be fetched from the entity repository.", new object[0]);
             yield break;

@@ -637,13 +637,13 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             {
                 this.colonizedStarSystems = new ColonizedStarSystem[systemCount];
                 int systemIndex = 0;
-                foreach (ColonizedStarSystem current in values)
+                foreach (ColonizedStarSystem colonizedStarSystem in values)
                 {
-                    this.colonizedStarSystems[systemIndex] = current;
-                    current.Refreshed += new SimulationObjectWrapper.PropertiesRefreshedEventHandler(this.StarSystem_Refreshed);
-                    current.OnStarSystemStateChanged += new EventHandler<StarSystemStateChangedEventArgs>(this.ColonizedStarSystem_OnStarSystemStateChanged);
-                    current.OnSiegeStateChanged += new EventHandler<EventArgs>(this.ColonizedStarSystem_OnSiegeStateChanged);
-                    ExploitedStarSystem exploitedStarSystem = current as ExploitedStarSystem;
+                    this.colonizedStarSystems[systemIndex] = colonizedStarSystem;
+                    colonizedStarSystem.Refreshed += new SimulationObjectWrapper.PropertiesRefreshedEventHandler(this.StarSystem_Refreshed);
+                    colonizedStarSystem.OnStarSystemStateChanged += new EventHandler<StarSystemStateChangedEventArgs>(this.ColonizedStarSystem_OnStarSystemStateChanged);
+                    colonizedStarSystem.OnSiegeStateChanged += new EventHandler<EventArgs>(this.ColonizedStarSystem_OnSiegeStateChanged);
+                    ExploitedStarSystem exploitedStarSystem = colonizedStarSystem as ExploitedStarSystem;
                     // Only the first exploited system's mothership is attached. With none, the
                     // mothership is detached.
                     if (!isMothershipAttached && exploitedStarSystem != null)
@@ -669,15 +669,15 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
 
     private void FetchPlanets()
     {
-        IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
+        IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
         List<AbstractGalaxyPlanet> list = new List<AbstractGalaxyPlanet>();
         // Sorted by Orbit, so galaxyPlanets runs from inner to outer. Planets the factory has no
         // object for are left out, and an object without AbstractGalaxyPlanet throws.
         IEnumerable<Planet> enumerable = this.StarSystemNode.Planets.OrderBy((Planet p) => p.Orbit);
-        foreach (Planet current in enumerable)
+        foreach (Planet planet in enumerable)
         {
             GameObject gameObject;
-            if (service.TryGetValue(current.GUID, out gameObject))
+            if (galaxyEntityFactoryService.TryGetValue(planet.GUID, out gameObject))
             {
                 AbstractGalaxyPlanet component = gameObject.GetComponent<AbstractGalaxyPlanet>();
                 if (component == null)
@@ -966,9 +966,9 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
 
         if (visible && this.victoryWonderFeedbackObject == null)
         {
-            IGalaxyEntityMappingService service = Services.GetService<IGalaxyEntityMappingService>();
-            Game.AssertNotNull(service);
-            this.victoryWonderFeedbackObject = service.Instantiate("VictoryWonderFeedback", null);
+            IGalaxyEntityMappingService galaxyEntityMappingService = Services.GetService<IGalaxyEntityMappingService>();
+            Game.AssertNotNull(galaxyEntityMappingService);
+            this.victoryWonderFeedbackObject = galaxyEntityMappingService.Instantiate("VictoryWonderFeedback", null);
             this.victoryWonderFeedbackObject.transform.SetParent(base.transform);
             this.victoryWonderFeedbackObject.transform.localPosition = Vector3.zero;
             this.victoryWonderFeedbackObject.GetComponent<GalaxyWonderVictoryFeedback>().Init();
@@ -1922,9 +1922,9 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
 
         public void Update()
         {
-            IGameService service = Services.GetService<IGameService>();
-            View.AssertNotNull(service);
-            Game game = service.Game as Game;
+            IGameService gameService = Services.GetService<IGameService>();
+            View.AssertNotNull(gameService);
+            Game game = gameService.Game as Game;
             View.AssertNotNull(game);
             View.AssertNotNull(this.departmentOfIntelligence);
 
@@ -2006,11 +2006,11 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
 
         public LinkBetweenAnotherEmpire(Vector3 playerEmpireCenter, Vector3 otherEmpireCenter, UnityEngine.Color32 defaultWhiteEncodedColor, GalaxyStarSystem galaxyStarSystem)
         {
-            ILineRendererService service = Cyrotor.Unity.Framework.Services.GetService<ILineRendererService>();
+            ILineRendererService lineRendererService = Cyrotor.Unity.Framework.Services.GetService<ILineRendererService>();
             // The line is shown as soon as it is created. Update only moves its ends and the
             // marker.
-            this.lineToRender = service.CreateLine(playerEmpireCenter, otherEmpireCenter, galaxyStarSystem.DiplomaticScanViewLinkWidth, defaultWhiteEncodedColor, defaultWhiteEncodedColor, galaxyStarSystem.DiplomaticScanViewLinkMaterialType);
-            service.ShowLine(this.lineToRender);
+            this.lineToRender = lineRendererService.CreateLine(playerEmpireCenter, otherEmpireCenter, galaxyStarSystem.DiplomaticScanViewLinkWidth, defaultWhiteEncodedColor, defaultWhiteEncodedColor, galaxyStarSystem.DiplomaticScanViewLinkMaterialType);
+            lineRendererService.ShowLine(this.lineToRender);
             if (galaxyStarSystem.DiplomaticScanViewOtherEmpireCenterPrefab != null)
             {
                 this.diplomaticScanViewOtherEmpireCenter = UnityEngine.Object.Instantiate(galaxyStarSystem.DiplomaticScanViewOtherEmpireCenterPrefab);
@@ -2043,8 +2043,8 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
             // The null checks make repeated Clear calls do nothing.
             if (this.lineToRender != null)
             {
-                ILineRendererService service = Cyrotor.Unity.Framework.Services.GetService<ILineRendererService>();
-                service.ReleaseLine(this.lineToRender);
+                ILineRendererService lineRendererService = Cyrotor.Unity.Framework.Services.GetService<ILineRendererService>();
+                lineRendererService.ReleaseLine(this.lineToRender);
                 this.lineToRender = null;
             }
 
@@ -2095,8 +2095,8 @@ public class GalaxyStarSystem : GalaxyNode, IComparable, IComparable<GalaxyStarS
                         break;
                 }
 
-                IGalaxyEntityMappingService service = Services.GetService<IGalaxyEntityMappingService>();
-                GameObject gameObject = service.Instantiate("ClassMetaplot", null, context);
+                IGalaxyEntityMappingService galaxyEntityMappingService = Services.GetService<IGalaxyEntityMappingService>();
+                GameObject gameObject = galaxyEntityMappingService.Instantiate("ClassMetaplot", null, context);
                 gameObject.transform.SetParent(base.transform, false);
             }
         }

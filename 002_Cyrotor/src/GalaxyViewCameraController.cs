@@ -411,15 +411,15 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 
 	private void InitializedInputs()
 	{
-		IInputOptionsService service = Services.GetService<IInputOptionsService>();
-		if (service != null)
+		IInputOptionsService inputOptionsService = Services.GetService<IInputOptionsService>();
+		if (inputOptionsService != null)
 		{
-			this.inputBindingsUp = service.InputBindingsGalaxyCameraUp;
-			this.inputBindingsDown = service.InputBindingsGalaxyCameraDown;
-			this.inputBindingsLeft = service.InputBindingsGalaxyCameraLeft;
-			this.inputBindingsRight = service.InputBindingsGalaxyCameraRight;
-			this.inputBindingsZoomIn = service.InputBindingsZoomIn;
-			this.inputBindingsZoomOut = service.InputBindingsZoomOut;
+			this.inputBindingsUp = inputOptionsService.InputBindingsGalaxyCameraUp;
+			this.inputBindingsDown = inputOptionsService.InputBindingsGalaxyCameraDown;
+			this.inputBindingsLeft = inputOptionsService.InputBindingsGalaxyCameraLeft;
+			this.inputBindingsRight = inputOptionsService.InputBindingsGalaxyCameraRight;
+			this.inputBindingsZoomIn = inputOptionsService.InputBindingsZoomIn;
+			this.inputBindingsZoomOut = inputOptionsService.InputBindingsZoomOut;
 		}
 		this.inputsInitialized = true;
 	}
@@ -465,10 +465,10 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 			}
 			if (this.inputsInitialized)
 			{
-				IGuiNotificationService service = Services.GetService<IGuiNotificationService>();
+				IGuiNotificationService guiNotificationService = Services.GetService<IGuiNotificationService>();
 				// Keyboard zoom is ignored while a GUI notification is shown, and the same check
 				// below applies to panning.
-				if (service == null || GuiNotificationService.CurrentGuiNotification == null)
+				if (guiNotificationService == null || GuiNotificationService.CurrentGuiNotification == null)
 				{
 					if (this.KeyboardZoomStepByStep)
 					{
@@ -562,10 +562,10 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 		// applies only to zooming in from there.
 		if (this.zoomStepCurrent >= this.ZoomStepsCount - 2)
 		{
-			ICursorTargetService service = Services.GetService<ICursorTargetService>();
-			if (service != null && service.HighlightedCursorTargets != null && service.HighlightedCursorTargets.Count > 0 && service.HighlightedCursorTargets[0] is GalaxyStarSystemCursorTarget)
+			ICursorTargetService cursorTargetService = Services.GetService<ICursorTargetService>();
+			if (cursorTargetService != null && cursorTargetService.HighlightedCursorTargets != null && cursorTargetService.HighlightedCursorTargets.Count > 0 && cursorTargetService.HighlightedCursorTargets[0] is GalaxyStarSystemCursorTarget)
 			{
-				galaxyStarSystemCursorTarget = (service.HighlightedCursorTargets[0] as GalaxyStarSystemCursorTarget);
+				galaxyStarSystemCursorTarget = (cursorTargetService.HighlightedCursorTargets[0] as GalaxyStarSystemCursorTarget);
 			}
 		}
 		int zoomStep = this.zoomStepCurrent;
@@ -697,10 +697,10 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 		View.Assert(this.isDragging, string.Empty);
 		if (this.dragMouseKeyAdded)
 		{
-			IMouseCursorService service = Services.GetService<IMouseCursorService>();
-			if (service != null)
+			IMouseCursorService mouseCursorService = Services.GetService<IMouseCursorService>();
+			if (mouseCursorService != null)
 			{
-				service.RemoveKey("CameraDrag");
+				mouseCursorService.RemoveKey("CameraDrag");
 			}
 			this.dragMouseKeyAdded = false;
 		}
@@ -887,16 +887,16 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 		{
 			return;
 		}
-		ILayerService service = Services.GetService<ILayerService>();
-		if (service != null)
+		ILayerService layerService = Services.GetService<ILayerService>();
+		if (layerService != null)
 		{
 			if (newZoomStep < this.LayerDescriptorNamesByZoomIndex.Length)
 			{
-				service.SwapLayerDescriptor(this.LayerDescriptorNamesByZoomIndex[newZoomStep]);
+				layerService.SwapLayerDescriptor(this.LayerDescriptorNamesByZoomIndex[newZoomStep]);
 			}
 			else
 			{
-				service.SwapLayerDescriptor(this.LayerDescriptorNamesByZoomIndex[this.LayerDescriptorNamesByZoomIndex.Length - 1]);
+				layerService.SwapLayerDescriptor(this.LayerDescriptorNamesByZoomIndex[this.LayerDescriptorNamesByZoomIndex.Length - 1]);
 			}
 		}
 	}
@@ -956,10 +956,10 @@ public partial class GalaxyViewCameraController : Cyrotor.Unity.Framework.Behavi
 					if ((mousePosition - this.dragScreenPositionStart).sqrMagnitude > pixelCountToDisplayDragMouseCursor * pixelCountToDisplayDragMouseCursor)
 					{
 						this.dragMouseKeyAdded = true;
-						IMouseCursorService service = Services.GetService<IMouseCursorService>();
-						if (service != null)
+						IMouseCursorService mouseCursorService = Services.GetService<IMouseCursorService>();
+						if (mouseCursorService != null)
 						{
-							service.AddKey("CameraDrag");
+							mouseCursorService.AddKey("CameraDrag");
 						}
 					}
 				}

@@ -131,14 +131,14 @@ public class GalaxyViewLevel_SystemDiscovery : GalaxyViewLevel, IStarSystemGalax
 			// or launched a sequence.
 			if (this.discoveryAnimationLaunched || this.discoveryAnimationPrepared)
 			{
-				IDiscoveryRendererService service = Services.GetService<IDiscoveryRendererService>();
-				if (service != null)
+				IDiscoveryRendererService discoveryRendererService = Services.GetService<IDiscoveryRendererService>();
+				if (discoveryRendererService != null)
 				{
-					service.Reset();
+					discoveryRendererService.Reset();
 					if (this.discoveryRendererOnSequenceEndRegistered)
 					{
-						service.OnSequenceEnd -= this.OnSequenceEnd;
-						service.OnFocusedPlanetIndexChange -= this.OnFocusedPlanetIndexChange;
+						discoveryRendererService.OnSequenceEnd -= this.OnSequenceEnd;
+						discoveryRendererService.OnFocusedPlanetIndexChange -= this.OnFocusedPlanetIndexChange;
 					}
 				}
 				this.discoveryRendererOnSequenceEndRegistered = false;
@@ -213,10 +213,10 @@ public class GalaxyViewLevel_SystemDiscovery : GalaxyViewLevel, IStarSystemGalax
 	/// </summary>
 	public override bool CanBeActivated(params object[] parameters)
 	{
-		IGameplayOptionsService service = Services.GetService<IGameplayOptionsService>();
-		if (service != null)
+		IGameplayOptionsService gameplayOptionsService = Services.GetService<IGameplayOptionsService>();
+		if (gameplayOptionsService != null)
 		{
-			if (!service.EnableDiscoveryCutscenes || Cyrotor.Unity.Framework.Application.Preferences.DisableSystemDiscoverySequence)
+			if (!gameplayOptionsService.EnableDiscoveryCutscenes || Cyrotor.Unity.Framework.Application.Preferences.DisableSystemDiscoverySequence)
 			{
 				return false;
 			}
@@ -292,8 +292,8 @@ public class GalaxyViewLevel_SystemDiscovery : GalaxyViewLevel, IStarSystemGalax
 		}
 		if (inputAction == InputAction.LeftClick)
 		{
-			IDiscoveryRendererService service = Services.GetService<IDiscoveryRendererService>();
-			if (service != null && !service.SkipToNextSequenceStep())
+			IDiscoveryRendererService discoveryRendererService = Services.GetService<IDiscoveryRendererService>();
+			if (discoveryRendererService != null && !discoveryRendererService.SkipToNextSequenceStep())
 			{
 				this.ExitToGalaxyViewLevel();
 			}
@@ -356,20 +356,20 @@ public class GalaxyViewLevel_SystemDiscovery : GalaxyViewLevel, IStarSystemGalax
 		// deactivation. The Academy system uses its own setup call.
 		if (this.sequenceDefinition != null && !this.discoveryAnimationPrepared)
 		{
-			IDiscoveryRendererService service = Services.GetService<IDiscoveryRendererService>();
-			if (service != null)
+			IDiscoveryRendererService discoveryRendererService = Services.GetService<IDiscoveryRendererService>();
+			if (discoveryRendererService != null)
 			{
 				if (this.StarSystem.StarSystemNode.ContainsTheAcademy)
 				{
-					service.SetupAcademyDiscoveryStatusForSystem(this.StarSystem, this.sequenceDefinition);
+					discoveryRendererService.SetupAcademyDiscoveryStatusForSystem(this.StarSystem, this.sequenceDefinition);
 				}
 				else
 				{
-					service.SetupDiscoveryStatusForSystem(this.StarSystem, this.sequenceDefinition);
+					discoveryRendererService.SetupDiscoveryStatusForSystem(this.StarSystem, this.sequenceDefinition);
 				}
 				if (preWarmIFN)
 				{
-					service.StartWarmingDiscoverySequence();
+					discoveryRendererService.StartWarmingDiscoverySequence();
 				}
 			}
 			// Set even when the renderer service is missing, so preparation is not retried in that
@@ -383,16 +383,16 @@ public class GalaxyViewLevel_SystemDiscovery : GalaxyViewLevel, IStarSystemGalax
 		this.PrepareDiscoveryAnimationIFN(0f, false);
 		if (!this.discoveryAnimationLaunched)
 		{
-			IDiscoveryRendererService service = Services.GetService<IDiscoveryRendererService>();
-			if (service != null)
+			IDiscoveryRendererService discoveryRendererService = Services.GetService<IDiscoveryRendererService>();
+			if (discoveryRendererService != null)
 			{
 				if (!this.discoveryRendererOnSequenceEndRegistered)
 				{
-					service.OnSequenceEnd += this.OnSequenceEnd;
-					service.OnFocusedPlanetIndexChange += this.OnFocusedPlanetIndexChange;
+					discoveryRendererService.OnSequenceEnd += this.OnSequenceEnd;
+					discoveryRendererService.OnFocusedPlanetIndexChange += this.OnFocusedPlanetIndexChange;
 					this.discoveryRendererOnSequenceEndRegistered = true;
 				}
-				service.StartPlayingDiscoverySequence(this.loopDiscoverySequence);
+				discoveryRendererService.StartPlayingDiscoverySequence(this.loopDiscoverySequence);
 				Gui.HideGalaxyForOptimization();
 				// Stays false when the service is missing, so a later Focus tries again.
 				this.discoveryAnimationLaunched = true;
@@ -402,10 +402,10 @@ public class GalaxyViewLevel_SystemDiscovery : GalaxyViewLevel, IStarSystemGalax
 
 	private void ExitToGalaxyViewLevel()
 	{
-		IViewService service = Services.GetService<IViewService>();
-		if (service != null && service.CurrentView != null)
+		IViewService viewService = Services.GetService<IViewService>();
+		if (viewService != null && viewService.CurrentView != null)
 		{
-			GalaxyView galaxyView = service.CurrentView as GalaxyView;
+			GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
 			if (galaxyView != null)
 			{
 				galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_GalaxyOverview), new object[]
@@ -431,8 +431,8 @@ public class GalaxyViewLevel_SystemDiscovery : GalaxyViewLevel, IStarSystemGalax
 		// An index outside the system's planet range, such as -1, leaves the focus null.
 		if (nextIndex >= 0 && nextIndex < this.StarSystem.Planets.Length)
 		{
-			IDiscoveryRendererService service = Services.GetService<IDiscoveryRendererService>();
-			abstractGalaxyPlanet = service.SequencePlanets[nextIndex];
+			IDiscoveryRendererService discoveryRendererService = Services.GetService<IDiscoveryRendererService>();
+			abstractGalaxyPlanet = discoveryRendererService.SequencePlanets[nextIndex];
 		}
 		// The event fires only when the focused planet actually changes.
 		if (this.focusedPlanet != abstractGalaxyPlanet)

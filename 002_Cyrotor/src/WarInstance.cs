@@ -193,9 +193,9 @@ public class WarGroup : ISerializable, IEnumerable<WarEmpire>, IEnumerable, IDis
     public float GetTotalWarExhaustCompensation()
     {
         float totalCompensation = 0f;
-        foreach (KeyValuePair<GameEntityGUID, float> current in this.compensationsPerEntity)
+        foreach (KeyValuePair<GameEntityGUID, float> entityCompensation in this.compensationsPerEntity)
         {
-            totalCompensation += current.Value;
+            totalCompensation += entityCompensation.Value;
         }
         return totalCompensation;
     }
@@ -558,9 +558,9 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
     {
         // Sums NetEmpireMoney across every empire of the losing group. An empty group gives 0.
         float losingWarGroupDustIncome = 0f;
-        foreach (WarEmpire current in losingWarGroup)
+        foreach (WarEmpire warEmpire in losingWarGroup)
         {
-            losingWarGroupDustIncome += current.Empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireMoney);
+            losingWarGroupDustIncome += warEmpire.Empire.GetPropertyValue(SimulationProperties.Empire.NetEmpireMoney);
         }
         if (WarInstance.dustTributeDurationInterpreterContext == null)
         {
@@ -775,9 +775,9 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
 
     public void LoadGame(Game game)
     {
-        foreach (WarGroup current in this)
+        foreach (WarGroup warGroup in this)
         {
-            current.LoadGame(game, this);
+            warGroup.LoadGame(game, this);
         }
         // A war with no forced truce stores a null ForceTruce, so this step is skipped.
         if (this.ForceTruce != null)
@@ -790,8 +790,8 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
         {
             while (enumerator.MoveNext())
             {
-                WarGroup current = enumerator.Current;
-                if (current.Contains(empire))
+                WarGroup warGroup = enumerator.Current;
+                if (warGroup.Contains(empire))
                 {
                     return true;
                 }
@@ -806,8 +806,8 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
         {
             while (enumerator.MoveNext())
             {
-                WarGroup current = enumerator.Current;
-                if (current.Contains(empireIndex))
+                WarGroup warGroup = enumerator.Current;
+                if (warGroup.Contains(empireIndex))
                 {
                     return true;
                 }
@@ -822,10 +822,10 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
         {
             while (enumerator.MoveNext())
             {
-                WarGroup current = enumerator.Current;
-                if (current.Contains(empireIndex))
+                WarGroup warGroup = enumerator.Current;
+                if (warGroup.Contains(empireIndex))
                 {
-                    return current.GetWarEmpire(empireIndex);
+                    return warGroup.GetWarEmpire(empireIndex);
                 }
             }
         }
@@ -841,10 +841,10 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
         {
             while (enumerator.MoveNext())
             {
-                WarGroup current = enumerator.Current;
-                if (current.Contains(empire))
+                WarGroup warGroup = enumerator.Current;
+                if (warGroup.Contains(empire))
                 {
-                    return current.GroupRole;
+                    return warGroup.GroupRole;
                 }
             }
         }
@@ -857,10 +857,10 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
         {
             while (enumerator.MoveNext())
             {
-                WarGroup current = enumerator.Current;
-                if (predicate(current))
+                WarGroup warGroup = enumerator.Current;
+                if (predicate(warGroup))
                 {
-                    return current;
+                    return warGroup;
                 }
             }
         }
@@ -873,10 +873,10 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
         {
             while (enumerator.MoveNext())
             {
-                WarGroup current = enumerator.Current;
-                if (current.GroupRole == role)
+                WarGroup warGroup = enumerator.Current;
+                if (warGroup.GroupRole == role)
                 {
-                    return current;
+                    return warGroup;
                 }
             }
         }
@@ -889,10 +889,10 @@ public class WarInstance : ISerializable, IGameEntity, IEnumerable<WarGroup>, IE
         {
             while (enumerator.MoveNext())
             {
-                WarGroup current = enumerator.Current;
-                if (current.Contains(empireIndex))
+                WarGroup warGroup = enumerator.Current;
+                if (warGroup.Contains(empireIndex))
                 {
-                    return current;
+                    return warGroup;
                 }
             }
         }
