@@ -301,8 +301,8 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                 return false;
             }
         }
-        IPositioningService service = Services.GetService<IPositioningService>();
-        GameNode gameNode = service.GetGameNode(order.Position);
+        IPositioningService positioningService = Services.GetService<IPositioningService>();
+        GameNode gameNode = positioningService.GetGameNode(order.Position);
         if (gameNode == null)
         {
             Game.LogError("Node position is invalid", new object[0]);
@@ -714,9 +714,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             Game.LogError("The ship GUID generation failed.", new object[0]);
             return false;
         }
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+        IGameEntityRepositoryService entityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
         IGameEntity gameEntity;
-        if (!service.TryGetValue(order.GarrisonGUID, out gameEntity))
+        if (!entityRepositoryService.TryGetValue(order.GarrisonGUID, out gameEntity))
         {
             Game.LogError("The garrison couldn't be fetched from the entity repository.", new object[0]);
             return false;
@@ -770,9 +770,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
         }
         else
         {
-            IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+            IGameEntityRepositoryService entityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
             IGameEntity garrisonEntity;
-            if (!service.TryGetValue(order.GarrisonGUID, out garrisonEntity))
+            if (!entityRepositoryService.TryGetValue(order.GarrisonGUID, out garrisonEntity))
             {
                 Game.LogError("Processor failed: The garrison couldn't be fetched from the entity repository.", new object[0]);
             }
@@ -932,10 +932,10 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
                         // notification.
                         this.RegisterShipDesign(shipDesign);
                         this.AddShipDesign(shipDesign, DepartmentOfDefense.ShipDesignState.Available);
-                        IEventService service = Services.GetService<IEventService>();
-                        if (service != null)
+                        IEventService eventService = Services.GetService<IEventService>();
+                        if (eventService != null)
                         {
-                            service.Notify(new EventShipDesignCreated(this.empire, shipDesign));
+                            eventService.Notify(new EventShipDesignCreated(this.empire, shipDesign));
                         }
                     }
                 }
@@ -955,9 +955,9 @@ public partial class DepartmentOfDefense : Agency, IBattleActionProvider, IGameS
             Game.LogError("The ship design GUID is not valid", new object[0]);
             return false;
         }
-        IShipDesignRepositoryService service = Services.GetService<IShipDesignRepositoryService>();
+        IShipDesignRepositoryService designRepositoryService = Services.GetService<IShipDesignRepositoryService>();
         ShipDesign shipDesign;
-        if (!service.TryGetValue(order.ShipDesignGUID, out shipDesign))
+        if (!designRepositoryService.TryGetValue(order.ShipDesignGUID, out shipDesign))
         {
             Game.LogError("The ship design couldn't be fetched from the repository.", new object[0]);
             return false;

@@ -32,8 +32,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
         {
             var guid = order.QuestGUIDs[i];
             Game.Assert(guid.IsValid, "The quest entity guid should be valid.");
-            IQuestRepositoryService service = Services.GetService<IQuestRepositoryService>();
-            if (service != null && service.TryGetValue(guid, out Quest quest))
+            IQuestRepositoryService questRepositoryService = Services.GetService<IQuestRepositoryService>();
+            if (questRepositoryService != null && questRepositoryService.TryGetValue(guid, out Quest quest))
             {
                 // This is the first quest actually found, not always the one at index 0. It alone
                 // decides the metaplot check below.
@@ -121,7 +121,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
             throw new ArgumentNullException("order");
         }
         order.Log();
-        IAllianceRepositoryService service = Services.GetService<IAllianceRepositoryService>();
+        IAllianceRepositoryService allianceRepositoryService = Services.GetService<IAllianceRepositoryService>();
         if (!order.GUID.IsValid)
         {
             Game.LogError("Order processor failed because the GUID is not valid.", new object[0]);
@@ -139,7 +139,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
         }
         // The alliance is created before members are added. RefreshAlliance runs once, after the
         // whole member list is in place.
-        Alliance alliance = service.CreateAlliance(order.GUID, element, false, true);
+        Alliance alliance = allianceRepositoryService.CreateAlliance(order.GUID, element, false, true);
         IEventService eventService = Services.GetService<IEventService>();
         for (int i = 0; i < order.EmpireIndices.Length; i++)
         {
@@ -147,7 +147,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
             Game.AssertNotNull(empireAt);
             alliance.AddEmpire(empireAt);
         }
-        service.RefreshAlliance(alliance);
+        allianceRepositoryService.RefreshAlliance(alliance);
         // Every non-eliminated major empire is told, not only the members.
         using (IEnumerator<MajorEmpire> enumerator = Game.EnumerableNonEliminatedMajorEmpires.GetEnumerator())
         {
@@ -240,9 +240,9 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
         Game.AssertNotNull(order);
         order.Log();
         Empire issuingEmpire = Game.Empires[order.EmpireIndex];
-        ICoordinationRequestRepositoryService service = Services.GetService<ICoordinationRequestRepositoryService>();
-        Game.AssertNotNull(service);
-        service.CreateCoordinationRequest(order.CoordinationRequestGUID, issuingEmpire, order.RequestType, order.GalaxyPosition, order.Message, true);
+        ICoordinationRequestRepositoryService coordinationRequestRepositoryService = Services.GetService<ICoordinationRequestRepositoryService>();
+        Game.AssertNotNull(coordinationRequestRepositoryService);
+        coordinationRequestRepositoryService.CreateCoordinationRequest(order.CoordinationRequestGUID, issuingEmpire, order.RequestType, order.GalaxyPosition, order.Message, true);
         yield break;
     }
 
@@ -328,8 +328,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 
     private IEnumerator CreateFleetMissionProcessor(OrderCreateFleetMission order)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        if (service == null)
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        if (gameEntityRepositoryService == null)
         {
             Diagnostics.LogError(FleetMissionDiagnosticsFlags, "The game entity repository cannot be found");
             yield break;
@@ -347,7 +347,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
             yield break;
         }
         IGameEntity gameEntity;
-        if (!service.TryGetValue(order.FleetGUID, out gameEntity))
+        if (!gameEntityRepositoryService.TryGetValue(order.FleetGUID, out gameEntity))
         {
             Diagnostics.LogError(FleetMissionDiagnosticsFlags, "The fleet game entity #{0} is not in the repository", new object[]
             {
@@ -379,7 +379,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
         {
             for (int i = 0; i < order.TargetEmpiresGUIDs.Length; i++)
             {
-                if (!service.TryGetValue(order.TargetEmpiresGUIDs[i], out gameEntity))
+                if (!gameEntityRepositoryService.TryGetValue(order.TargetEmpiresGUIDs[i], out gameEntity))
                 {
                     Diagnostics.LogError(FleetMissionDiagnosticsFlags, "The target empire game entity #{0} is not in the repository", new object[]
                     {
@@ -393,7 +393,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
         {
             for (int j = 0; j < order.TargetGUIDs.Length; j++)
             {
-                if (!service.TryGetValue(order.TargetGUIDs[j], out gameEntity))
+                if (!gameEntityRepositoryService.TryGetValue(order.TargetGUIDs[j], out gameEntity))
                 {
                     Diagnostics.LogError(FleetMissionDiagnosticsFlags, "The target game entity #{0} is not in the repository", new object[]
                     {

@@ -16,10 +16,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			Game.LogError("ContractGUID is invalid.", new object[0]);
 			return false;
 		}
-		IDiplomaticContractRepositoryService service = Services.GetService<IDiplomaticContractRepositoryService>();
-        Game.Assert(!(service == null));
+		IDiplomaticContractRepositoryService diplomaticContractRepositoryService = Services.GetService<IDiplomaticContractRepositoryService>();
+        Game.Assert(!(diplomaticContractRepositoryService == null));
 		DiplomaticContract diplomaticContract;
-		if (!service.TryGetValue(order.ContractGUID, out diplomaticContract))
+		if (!diplomaticContractRepositoryService.TryGetValue(order.ContractGUID, out diplomaticContract))
 		{
 			Game.LogError("Can't retrieve the contract {0}.", new object[]
 			{
@@ -149,7 +149,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			if (propositionMethod == DiplomaticContract.PropositionMethod.Ultimatum)
 			{
 				DiplomaticContract proposedUltimatum = null;
-				if (service.TryGetProposedDiplomaticContract(diplomaticContract.EmpireWhichProposes, diplomaticContract.EmpireWhichReceives, out proposedUltimatum) && proposedUltimatum.GetPropositionMethod() == DiplomaticContract.PropositionMethod.Ultimatum)
+				if (diplomaticContractRepositoryService.TryGetProposedDiplomaticContract(diplomaticContract.EmpireWhichProposes, diplomaticContract.EmpireWhichReceives, out proposedUltimatum) && proposedUltimatum.GetPropositionMethod() == DiplomaticContract.PropositionMethod.Ultimatum)
 				{
 					Game.LogWarning("Ultimatum cannot go in state {0} while another ultimatum is in state Proposed.", new object[]
 					{
@@ -242,10 +242,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 			Game.LogError("OrderChangeDiplomaticContractTermsCollection constains no diplomatic term changes.", new object[0]);
 			return false;
 		}
-		IDiplomaticContractRepositoryService service = Services.GetService<IDiplomaticContractRepositoryService>();
-        Game.Assert(!(service == null));
+		IDiplomaticContractRepositoryService diplomaticContractRepositoryService = Services.GetService<IDiplomaticContractRepositoryService>();
+        Game.Assert(!(diplomaticContractRepositoryService == null));
 		DiplomaticContract diplomaticContract;
-		if (!service.TryGetValue(order.ContractGUID, out diplomaticContract))
+		if (!diplomaticContractRepositoryService.TryGetValue(order.ContractGUID, out diplomaticContract))
 		{
 			Game.LogError("Can't retrieve the contract {0}.", new object[]
 			{
@@ -328,8 +328,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
 	private bool CheckIfMinorQuestAvailablePreprocessor(OrderCheckIfMinorQuestAvailable order)
 	{
-		IQuestManagementService service = Services.GetService<IQuestManagementService>();
-		if (service == null)
+		IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
+		if (questManagementService == null)
 		{
 			Game.LogWarning("preprocessor failed because the quest management service is not available.", new object[0]);
 			return false;
@@ -384,31 +384,31 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		}
 		// Quest availability is decided on the server and written onto the order. A successful
 		// preprocess therefore returns true even when no quest is available.
-		order.QuestAvailable = service.HandleMinorFactionQuestRequest(majorEmpire, minorEmpire, true);
+		order.QuestAvailable = questManagementService.HandleMinorFactionQuestRequest(majorEmpire, minorEmpire, true);
 		return true;
 	}
 
 	private bool CompleteQuestPreprocessor(OrderCompleteQuest order)
 	{
-		IEndTurnService service = Services.GetService<IEndTurnService>();
+		IEndTurnService endTurnService = Services.GetService<IEndTurnService>();
 		// The completion turn is stamped by the server, and any turn sent in the order is
 		// overwritten.
-		order.Turn = service.Turn;
+		order.Turn = endTurnService.Turn;
 		return true;
 	}
 
 	private bool CreateAlliancePreprocessor(OrderCreateAlliance order)
 	{
 		Game.AssertNotNull(order);
-		IAllianceRepositoryService service = Services.GetService<IAllianceRepositoryService>();
+		IAllianceRepositoryService allianceRepositoryService = Services.GetService<IAllianceRepositoryService>();
 		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
-		if (!service.CanCreateAlliance)
+		if (!allianceRepositoryService.CanCreateAlliance)
 		{
 			Game.LogError("Order preprocessor failed because the alliance could not be created.", new object[0]);
 			return false;
 		}
 		// An alliance of exactly the maximum size is allowed. Only larger ones are rejected.
-		if (order.EmpireIndices.Length > service.MaxEmpiresPerAlliance)
+		if (order.EmpireIndices.Length > allianceRepositoryService.MaxEmpiresPerAlliance)
 		{
 			Game.LogError("Order preprocessor failed because the number of empires overcomes the alliance max size.", new object[0]);
 			return false;
@@ -422,7 +422,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 		// The GUID is written to the order before the name and war merge steps. It is not released
 		// if those steps fail.
 		order.GUID = gUID;
-		StaticString allianceGuiElement = service.GetAllianceGuiElement();
+		StaticString allianceGuiElement = allianceRepositoryService.GetAllianceGuiElement();
 		if (StaticString.IsNullOrEmpty(allianceGuiElement))
 		{
 			GameServer.LogError("Could not generate a name for alliance.", new object[0]);

@@ -23,8 +23,8 @@ public class QuestMarker : ISerializable, IGameEntityWithGalaxyPosition, IGalaxy
 		// GalaxyPosition.Zero.
 		get
 		{
-			IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-			if (service != null && service.TryGetValue(this.BoundTargetGUID, out var value))
+			IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+			if (gameEntityRepositoryService != null && gameEntityRepositoryService.TryGetValue(this.BoundTargetGUID, out var value))
 			{
 				IGameEntityWithGalaxyPosition gameEntityWithGalaxyPosition = value as IGameEntityWithGalaxyPosition;
 				if (gameEntityWithGalaxyPosition != null)
@@ -67,9 +67,9 @@ public class QuestMarker : ISerializable, IGameEntityWithGalaxyPosition, IGalaxy
 			// null while EmpireIndexes is null.
 			if (this.cachedEmpires == null && this.EmpireIndexes != null)
 			{
-				IGameService service = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
-				Game.AssertNotNull(service);
-				Game game = service.Game as Game;
+				IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<IGameService>();
+				Game.AssertNotNull(gameService);
+				Game game = gameService.Game as Game;
 				Game.AssertNotNull(game);
 				this.cachedEmpires = new Empire[this.EmpireIndexes.Length];
 				for (int i = 0; i < this.EmpireIndexes.Length; i++)
@@ -183,14 +183,14 @@ public class QuestMarker : ISerializable, IGameEntityWithGalaxyPosition, IGalaxy
 		}
 		else
 		{
-			IVisibilityService service = Cyrotor.Unity.Framework.Services.GetService<IVisibilityService>();
-			if (service != null)
+			IVisibilityService visibilityService = Cyrotor.Unity.Framework.Services.GetService<IVisibilityService>();
+			if (visibilityService != null)
 			{
 				// This branch reveals for every listed empire, major or not, using the omniscience
 				// vision radius.
 				for (int j = 0; j < this.Empires.Length; j++)
 				{
-					service.RevealAround(this.GalaxyPosition, Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<float>(GameNode.OmniscienceNodesVisionRadiusKey), this.Empires[j]);
+					visibilityService.RevealAround(this.GalaxyPosition, Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<float>(GameNode.OmniscienceNodesVisionRadiusKey), this.Empires[j]);
 				}
 			}
 		}
@@ -204,10 +204,10 @@ public class QuestMarker : ISerializable, IGameEntityWithGalaxyPosition, IGalaxy
 	{
 		if (this.Target == null)
 		{
-			IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-			Game.AssertNotNull(service);
+			IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+			Game.AssertNotNull(gameEntityRepositoryService);
 			IGameEntity value = null;
-			if (service.TryGetValue(this.BoundTargetGUID, out value))
+			if (gameEntityRepositoryService.TryGetValue(this.BoundTargetGUID, out value))
 			{
 				this.Target = value;
 			}
@@ -231,10 +231,10 @@ public class QuestMarker : ISerializable, IGameEntityWithGalaxyPosition, IGalaxy
 			DepartmentOfInternalAffairs departmentOfInternalAffairs = empire.GetAgency<DepartmentOfInternalAffairs>();
 			View.AssertNotNull(departmentOfInternalAffairs);
 			Quest activeQuest = departmentOfInternalAffairs.QuestJournal.ActiveQuest;
-			IQuestManagementService service = Cyrotor.Unity.Framework.Services.GetService<IQuestManagementService>();
-			if (service != null)
+			IQuestManagementService questManagementService = Cyrotor.Unity.Framework.Services.GetService<IQuestManagementService>();
+			if (questManagementService != null)
 			{
-				Quest questByInstanceIdAndEmpire = service.GetQuestByInstanceIdAndEmpire(this.QuestInstanceID, empire.Index);
+				Quest questByInstanceIdAndEmpire = questManagementService.GetQuestByInstanceIdAndEmpire(this.QuestInstanceID, empire.Index);
 				if (questByInstanceIdAndEmpire != null && questByInstanceIdAndEmpire == activeQuest)
 				{
 					return true;

@@ -678,10 +678,10 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 		base.AgeTransform.ComputeExtents(0f, 0f);
 		this.RefreshNow();
 		this.OnSwitchShowDetailedStatsCb(null);
-		IPrismGameService service = Services.GetService<IPrismGameService>();
-		if (service != null)
+		IPrismGameService prismGameService = Services.GetService<IPrismGameService>();
+		if (prismGameService != null)
 		{
-			service.Notify(PrismDataType.ScreenOpened, base.name, null);
+			prismGameService.Notify(PrismDataType.ScreenOpened, base.name, null);
 		}
 	}
 
@@ -1516,9 +1516,9 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 		ModuleDefinition moduleDefinition = this.dragDropWindow.ShipDesignModuleDraggedItem.GuiModule.ModuleDefinition;
 		Gui.AssertNotNull<ModuleDefinition>(moduleDefinition);
 		this.AddModuleToSlot(destinationSlotItem, moduleDefinition, true);
-		IEventService service = Services.GetService<IEventService>();
-		Gui.AssertNotNull<IEventService>(service);
-		service.Notify(new EventTutorial_SimpleActionExecuted(Gui.PlayerEmpire, "ShipDesignEditionPlaceModule"));
+		IEventService eventService = Services.GetService<IEventService>();
+		Gui.AssertNotNull<IEventService>(eventService);
+		eventService.Notify(new EventTutorial_SimpleActionExecuted(Gui.PlayerEmpire, "ShipDesignEditionPlaceModule"));
 	}
 
 	/// <summary>
@@ -1579,9 +1579,9 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 			if (this.slotItems[i] != null && this.slotItems[i].GuiSlot.Slot.ModuleDefinition == null && this.slotItems[i].GuiSlot.Slot.Definition.CanModuleBeBound(moduleDefinition, this.GuiShipDesign.ShipDesign.SlotPrerequisitesContext))
 			{
 				this.AddModuleToSlot(this.slotItems[i], moduleDefinition, true);
-				IEventService service = Services.GetService<IEventService>();
-				Gui.AssertNotNull<IEventService>(service);
-				service.Notify(new EventTutorial_SimpleActionExecuted(Gui.PlayerEmpire, "ShipDesignEditionPlaceModule"));
+				IEventService eventService = Services.GetService<IEventService>();
+				Gui.AssertNotNull<IEventService>(eventService);
+				eventService.Notify(new EventTutorial_SimpleActionExecuted(Gui.PlayerEmpire, "ShipDesignEditionPlaceModule"));
 				return;
 			}
 		}
@@ -1766,9 +1766,9 @@ public class ShipDesignEditionPanel : ShipDesignBasePanel, IDragDropClient
 		this.GuiShipDesign.ShipDesign.Refresh();
 		this.IsDesignModified = true;
 		this.Dirty = true;
-		IEventService service = Services.GetService<IEventService>();
-		Gui.AssertNotNull<IEventService>(service);
-		service.Notify(new EventTutorial_SimpleActionExecuted(Gui.PlayerEmpire, "ShipDesignEditionSelectHull"));
+		IEventService eventService = Services.GetService<IEventService>();
+		Gui.AssertNotNull<IEventService>(eventService);
+		eventService.Notify(new EventTutorial_SimpleActionExecuted(Gui.PlayerEmpire, "ShipDesignEditionSelectHull"));
 	}
 
 	private void OnSwitchShowObsoleteModulesCb(GameObject obj = null)
