@@ -77,9 +77,9 @@ public class DepartmentOfIntelligence : Agency
 	public List<Encounter> GetOngoingEncountersOnGameNode(GameNode gameNode)
 	{
 		List<Encounter> list = new List<Encounter>();
-		IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
-		Game.AssertNotNull<IEncounterRepositoryService>(service);
-		foreach (Encounter encounter in service.Encounters)
+		IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+		Game.AssertNotNull<IEncounterRepositoryService>(encounterRepositoryService);
+		foreach (Encounter encounter in encounterRepositoryService.Encounters)
 		{
 			if (encounter.Orbit == gameNode)
 			{
@@ -97,9 +97,9 @@ public class DepartmentOfIntelligence : Agency
 
 	public IEnumerable<GameNode> GetIdentifiedNodes()
 	{
-		IGameService service = Services.GetService<IGameService>();
-		Game.AssertNotNull<IGameService>(service);
-		Game game = service.Game as Game;
+		IGameService gameService = Services.GetService<IGameService>();
+		Game.AssertNotNull<IGameService>(gameService);
+		Game game = gameService.Game as Game;
 		Game.AssertNotNull<Game>(game);
 		int nodeIndex = 0;
 		while (nodeIndex < game.Galaxy.GameNodes.Length)
@@ -198,11 +198,11 @@ public class DepartmentOfIntelligence : Agency
                 this.RefreshEmpirePosition(empire);
             }
 		}
-		IEventService service = Services.GetService<IEventService>();
-		Game.AssertNotNull<IEventService>(service);
+		IEventService eventService = Services.GetService<IEventService>();
+		Game.AssertNotNull<IEventService>(eventService);
 		// These four subscriptions are made on load and removed in OnRelease. Keep the two lists
 		// matching.
-		service.EventRaised += this.EventService_EventRaised;
+		eventService.EventRaised += this.EventService_EventRaised;
 	    ColonizedStarSystemRepository.OnColonizedStarSystemVisibilityChanged += this.ColonizedStarSystemRepository_OnVisibilityChanged;
 	    ColonizedStarSystemRepository.OnColonizedStarSystemCollectionChanged += this.ColonizedStarSystemRepository_OnColonizedStarSystemCollectionChanged;
 	    ColonizedStarSystemRepository.OnColonizedStarSystemStateChanged += this.ColonizedStarSystemRepository_OnStateChanged;
@@ -214,9 +214,9 @@ public class DepartmentOfIntelligence : Agency
 	    ColonizedStarSystemRepository.OnColonizedStarSystemVisibilityChanged -= new EventHandler<EntityVisibilityLayerChangedEventArgs>(this.ColonizedStarSystemRepository_OnVisibilityChanged);
 	    ColonizedStarSystemRepository.OnColonizedStarSystemCollectionChanged -= new CollectionChangeEventHandler(this.ColonizedStarSystemRepository_OnColonizedStarSystemCollectionChanged);
 	    ColonizedStarSystemRepository.OnColonizedStarSystemStateChanged -= new EventHandler<StarSystemStateChangedEventArgs>(this.ColonizedStarSystemRepository_OnStateChanged);
-		IEventService service = Services.GetService<IEventService>();
-		Game.AssertNotNull<IEventService>(service);
-		service.EventRaised -= new EventHandler<EventRaisedEventArgs>(this.EventService_EventRaised);
+		IEventService eventService = Services.GetService<IEventService>();
+		Game.AssertNotNull<IEventService>(eventService);
+		eventService.EventRaised -= new EventHandler<EventRaisedEventArgs>(this.EventService_EventRaised);
 	}
 
 	private IEnumerator GameClientState_Turn_End_UpdateKnownSystemCount(string context, string name)

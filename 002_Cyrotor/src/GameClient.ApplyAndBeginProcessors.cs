@@ -98,10 +98,10 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
             }
         }
 
-        IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
-        global::Game.AssertNotNull(service);
+        IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+        global::Game.AssertNotNull(piratesManagementService);
         // Pirates are notified after damage and before experience is shared out.
-        service.NotifySimplifiedEncounterApplied(encounter, attackerDamagedShips, attackerDestroyedShips, defenderDamagedShips, defenderDestroyedShips);
+        piratesManagementService.NotifySimplifiedEncounterApplied(encounter, attackerDamagedShips, attackerDestroyedShips, defenderDamagedShips, defenderDestroyedShips);
         for (int m = 0; m < encounter.Groups.Length; m++)
         {
             EncounterGroup group = encounter.Groups[m];
@@ -216,7 +216,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 
     private void ApplyDamage(Encounter encounter, Dictionary<GameEntityGUID, float> damagePerShip, Empire otherEmpire, out float experienceReward, out List<Ship> survivingShips, out List<Ship> damagedShips, out List<Ship> destroyedShips)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
         DepartmentOfDefense departmentOfDefense = null;
         experienceReward = 0f;
         survivingShips = new List<Ship>();
@@ -228,7 +228,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
         {
             Ship ship = null;
             // Unknown ships are logged and skipped; they count toward no list and no experience.
-            if (!service.TryGetValue<Ship>(item.Key, out ship))
+            if (!gameEntityRepositoryService.TryGetValue<Ship>(item.Key, out ship))
             {
                 Diagnostics.LogError("Cannot find Ship #{0}", item.Key);
                 continue;
@@ -359,8 +359,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
             yield break;
         }
 
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        if (service == null)
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        if (gameEntityRepositoryService == null)
         {
             global::Game.LogError("Preprocessor failed because the game entity repository could not be found.");
             yield break;
@@ -381,7 +381,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 
         for (int i = 0; i < order.NodeGUIDs.Length; i++)
         {
-            if (!service.TryGetValue<StarSystemNode>(order.NodeGUIDs[i], out var node))
+            if (!gameEntityRepositoryService.TryGetValue<StarSystemNode>(order.NodeGUIDs[i], out var node))
             {
                 global::Game.LogError("Preprocessor failed because the star system node #{0} could not be found.", order.NodeGUIDs[i]);
                 // Processing stops at the first missing node. Nodes before it keep the definition

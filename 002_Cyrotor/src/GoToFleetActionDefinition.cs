@@ -68,9 +68,9 @@ public class GoToFleetActionDefinition : FleetActionDefinition
 				initiator.GetType()
 			});
 		}
-		IPositioningService service =  Cyrotor.Unity.Framework.Services.GetService<IPositioningService>();
-		Game.AssertNotNull(service);
-		GameNode node = service.GetGameNode(fleet.Position.NextValidNodePosition);
+		IPositioningService positioningService =  Cyrotor.Unity.Framework.Services.GetService<IPositioningService>();
+		Game.AssertNotNull(positioningService);
+		GameNode node = positioningService.GetGameNode(fleet.Position.NextValidNodePosition);
 		Game.AssertNotNull(node);
 		return this.BuildEntityActionContext(fleet, new object[]
 		{
@@ -113,8 +113,8 @@ public class GoToFleetActionDefinition : FleetActionDefinition
 			{
 				GameEntityGUID value = (parameters[0] is GameEntityGUID) ? (GameEntityGUID)parameters[0] : (GameEntityGUID)(ulong)parameters[0];
 				IGameEntity gameEntity;
-				IGameEntityRepositoryService service =  Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-				if (service.TryGetValue(value, out gameEntity))
+				IGameEntityRepositoryService gameEntityRepositoryService =  Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+				if (gameEntityRepositoryService.TryGetValue(value, out gameEntity))
 				{
 					INodePositionProvider nodePositionProvider = gameEntity as INodePositionProvider;
 					Fleet fleet = initiator as Fleet;
@@ -188,10 +188,10 @@ public class GoToFleetActionDefinition : FleetActionDefinition
 				context.GetType()
 			});
 		}
-		IPathfindingService service =  Cyrotor.Unity.Framework.Services.GetService<IPathfindingService>();
-		Game.AssertNotNull(service);
+		IPathfindingService pathfindingService =  Cyrotor.Unity.Framework.Services.GetService<IPathfindingService>();
+		Game.AssertNotNull(pathfindingService);
 		// An invalid path fails with CannotFollowPath before its start is compared.
-		if (!service.IsGalaxyPathValid(entityActionContext_GalaxyPath.Path))
+		if (!pathfindingService.IsGalaxyPathValid(entityActionContext_GalaxyPath.Path))
 		{
 			FailureInfo.Add(FailureFlags.CannotFollowPath, failureInfos);
 			return false;

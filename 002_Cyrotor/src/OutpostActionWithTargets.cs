@@ -41,9 +41,9 @@ public class OutpostActionWithTargets : OutpostAction
         {
             return false;
         }
-        IColonizedStarSystemRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
-        Game.AssertNotNull(service);
-        service.OnColonizedStarSystemCollectionChanged += this.ColonizedStarSystemRepositoryService_OnColonizedStarSystemCollectionChanged;
+        IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
+        Game.AssertNotNull(colonizedStarSystemRepositoryService);
+        colonizedStarSystemRepositoryService.OnColonizedStarSystemCollectionChanged += this.ColonizedStarSystemRepositoryService_OnColonizedStarSystemCollectionChanged;
         // Targets are refreshed before the once-only self descriptors are added. In
         // once-per-target mode, RefreshTargets adds the self descriptors instead.
         this.RefreshTargets();
@@ -63,9 +63,9 @@ public class OutpostActionWithTargets : OutpostAction
     /// </summary>
     protected override void ClientFinalize()
     {
-        IColonizedStarSystemRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
-        Game.AssertNotNull(service);
-        service.OnColonizedStarSystemCollectionChanged -= this.ColonizedStarSystemRepositoryService_OnColonizedStarSystemCollectionChanged;
+        IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
+        Game.AssertNotNull(colonizedStarSystemRepositoryService);
+        colonizedStarSystemRepositoryService.OnColonizedStarSystemCollectionChanged -= this.ColonizedStarSystemRepositoryService_OnColonizedStarSystemCollectionChanged;
         this.ClearTargets();
         if (this.OutpostActionWithTargetsDefinition.SelfDescriptors != null && !this.OutpostActionWithTargetsDefinition.ApplySelfDescriptorsOncePerTarget)
         {
@@ -111,10 +111,10 @@ public class OutpostActionWithTargets : OutpostAction
             // Starting from an empty array makes the first diff treat every chosen system as new.
             this.Targets = new ColonizedStarSystem[0];
         }
-        IColonizedStarSystemRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
-        Game.AssertNotNull(service);
+        IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
+        Game.AssertNotNull(colonizedStarSystemRepositoryService);
         List<ColonizedStarSystem> list = new List<ColonizedStarSystem>();
-        foreach (ColonizedStarSystem value in service.GetValues(this.ColonizedStarSystem.NodePosition)) 
+        foreach (ColonizedStarSystem value in colonizedStarSystemRepositoryService.GetValues(this.ColonizedStarSystem.NodePosition)) 
         {
             // Only other systems that are currently outposts can be targets.
             if (value == this.ColonizedStarSystem || value.State != StarSystemState.Outpost)

@@ -98,9 +98,9 @@ public class ResourceExportPanel : GuiPanel, IJob
 
     public void OnJobFinished()
     {
-        IJobSchedulerService service = Services.GetService<IJobSchedulerService>();
-        Gui.AssertNotNull(service);
-        service.UnregisterJob(this);
+        IJobSchedulerService jobSchedulerService = Services.GetService<IJobSchedulerService>();
+        Gui.AssertNotNull(jobSchedulerService);
+        jobSchedulerService.UnregisterJob(this);
     }
 
     /// <summary>
@@ -228,9 +228,9 @@ public class ResourceExportPanel : GuiPanel, IJob
         base.OnEndHide();
         selectedResource = null;
         ResourceMaterialsTable.DestroyAllChildren();
-        IJobSchedulerService service = Services.GetService<IJobSchedulerService>();
-        Gui.AssertNotNull(service);
-        service.UnregisterJob(this);
+        IJobSchedulerService jobSchedulerService = Services.GetService<IJobSchedulerService>();
+        Gui.AssertNotNull(jobSchedulerService);
+        jobSchedulerService.UnregisterJob(this);
     }
 
     private void RefreshSelectedResourceTexture(AgeTransform child, KeyValuePair<string, List<ResourceTexture>> kvp, int index)
@@ -258,8 +258,8 @@ public class ResourceExportPanel : GuiPanel, IJob
         {
             while (enumerator.MoveNext())
             {
-                KeyValuePair<string, ResourceTexture> current = enumerator.Current;
-                ResourceTexture resourceTexture = current.Value;
+                KeyValuePair<string, ResourceTexture> pair = enumerator.Current;
+                ResourceTexture resourceTexture = pair.Value;
                 lastMessage = Gui.Localize("%TexturesExportPreparationDescription", new object[3]
                 {
                     resourceTexture.TextureName,
