@@ -145,10 +145,10 @@ public partial class AttackSystemPirateDiplomaticActionDefinition : PirateDiplom
 			if (parameters[0] is ulong)
 			{
 				GameEntityGUID guid = (GameEntityGUID)((ulong)parameters[0]);
-				IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-				Game.AssertNotNull(service);
+				IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+				Game.AssertNotNull(gameEntityRepositoryService);
 				StarSystemNode node;
-				if (service.TryGetValue<StarSystemNode>(guid, out node))
+				if (gameEntityRepositoryService.TryGetValue<StarSystemNode>(guid, out node))
 				{
 					return new EntityActionContext_StarSystemNode(node);
 				}
@@ -192,10 +192,10 @@ public partial class AttackSystemPirateDiplomaticActionDefinition : PirateDiplom
 		{
 			return false;
 		}
-		IColonizedStarSystemRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
-		Game.AssertNotNull(service);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
+		Game.AssertNotNull(colonizedStarSystemRepositoryService);
 		ColonizedStarSystem colonizedStarSystem;
-		if (!service.TryGetColony(entityActionContext_StarSystemNode.StarSystemNode.NodePosition, out colonizedStarSystem))
+		if (!colonizedStarSystemRepositoryService.TryGetColony(entityActionContext_StarSystemNode.StarSystemNode.NodePosition, out colonizedStarSystem))
 		{
 			// only colonzed star system can be marked
 			FailureInfo.Add(FailureFlags.StarSystemStateIsntColony, failureInfos);
@@ -259,9 +259,9 @@ public partial class AttackSystemPirateDiplomaticActionDefinition : PirateDiplom
 		}
 		// The pirate service and pirate empire are only asserted here; their absence does not add
 		// a failure.
-		IPiratesManagementService service = Cyrotor.Unity.Framework.Services.GetService<IPiratesManagementService>();
-		Game.AssertNotNull(service);
-		PirateEmpire pirateEmpire = service.PirateEmpire;
+		IPiratesManagementService piratesManagementService = Cyrotor.Unity.Framework.Services.GetService<IPiratesManagementService>();
+		Game.AssertNotNull(piratesManagementService);
+		PirateEmpire pirateEmpire = piratesManagementService.PirateEmpire;
 		Game.AssertNotNull(pirateEmpire);
 		return true;
 	}

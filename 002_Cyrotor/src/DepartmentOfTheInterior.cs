@@ -543,7 +543,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 	public ExploitedStarSystem CreateExploitedStarSystem(StarSystemNode node, Mothership mothership, GameEntityGUID systemGuid, GameEntityGUID hangarGUID, GameEntityGUID[] planetsGUID, out Empire decayingSystemOwnerEmpire)
 	{
 		decayingSystemOwnerEmpire = null;
-		IColonizedStarSystemRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
+		IColonizedStarSystemRepositoryService systemRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
 		// planetsGUID must hold at least one GUID. One GUID is used per planet colonized below.
 		if (systemGuid == GameEntityGUID.Zero || hangarGUID == GameEntityGUID.Zero || planetsGUID.Length == 0)
 		{
@@ -656,9 +656,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		pirateLair.SetLocalManpowerStock(pirateLair.GetMaximumLocalManpower());
 		node.NotifyColonizationChanged();
 		node.NotifyOrbitEntitiesCollectionChanged(CollectionChangeAction.Add, pirateLair);
-		IColonizedStarSystemRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IColonizedStarSystemRepositoryService>();
 		// Every other system on the node is marked as decaying, with this empire as the cause.
-		foreach (ColonizedStarSystem value in service.GetValues(node.NodePosition))
+		foreach (ColonizedStarSystem value in colonizedStarSystemRepositoryService.GetValues(node.NodePosition))
 		{
 			if (value != pirateLair)
 			{

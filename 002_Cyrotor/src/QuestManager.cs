@@ -173,9 +173,9 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 				}
 			}
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService entityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		IDatabase<SimulationDescriptor> database = Databases.GetDatabase<SimulationDescriptor>(false);
-		if (service != null && database != null)
+		if (entityRepositoryService != null && database != null)
 		{
 			// Descriptors granted to targets are removed from their simulation objects before the
 			// maps are cleared below. Clearing first would leave them applied. Targets that no
@@ -183,7 +183,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			foreach (KeyValuePair<ulong, List<StaticString>> targetDescriptors in this.questDescriptorsByTarget)
 			{
 				IGameEntity gameEntity;
-				if (service.TryGetValue((GameEntityGUID)targetDescriptors.Key, out gameEntity) && targetDescriptors.Value.Count > 0)
+				if (entityRepositoryService.TryGetValue((GameEntityGUID)targetDescriptors.Key, out gameEntity) && targetDescriptors.Value.Count > 0)
 				{
 					SimulationObject simulationObject = null;
 					SimulationObjectWrapper simulationObjectWrapper = gameEntity as SimulationObjectWrapper;
@@ -214,7 +214,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			foreach (KeyValuePair<ulong, List<StaticString>> technologyDescriptors in this.technoDescriptors)
 			{
 				IGameEntity technologyEntity;
-				if (service.TryGetValue((GameEntityGUID)technologyDescriptors.Key, out technologyEntity) && technologyDescriptors.Value.Count > 0)
+				if (entityRepositoryService.TryGetValue((GameEntityGUID)technologyDescriptors.Key, out technologyEntity) && technologyDescriptors.Value.Count > 0)
 				{
 					Empire targetEmpire = technologyEntity as Empire;
 					if (targetEmpire != null)
@@ -248,11 +248,11 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		// Only the host builds and posts these orders. Elsewhere the call does nothing.
 		if (this.isHosting)
 		{
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+			IGameEntityRepositoryService entityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 			IEndTurnService turnService = Services.GetService<IEndTurnService>();
-			if (service != null)
+			if (entityRepositoryService != null)
 			{
-				GameEntityGUID gameEntityGUID = service.GenerateGUID();
+				GameEntityGUID gameEntityGUID = entityRepositoryService.GenerateGUID();
 				// Reserves a fresh instance ID. The same ID links the begin and complete orders.
 				ulong instanceId = this.nextInstanceID;
 				this.nextInstanceID += 1UL;

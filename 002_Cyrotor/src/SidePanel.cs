@@ -45,19 +45,19 @@ public class SidePanel : GuiPanel
 	protected override void OnBeginShow(bool instant)
 	{
 		base.OnBeginShow(instant);
-		ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-		Gui.AssertNotNull(service);
+		ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+		Gui.AssertNotNull(tutorialManagementService);
 		// The runtime type name is the tutorial key. It is added when showing begins and removed
 		// only when hiding ends.
-		service.AddKey(base.GetType().ToString());
+		tutorialManagementService.AddKey(base.GetType().ToString());
 	}
 
 	protected override void OnEndHide()
 	{
 		base.OnEndHide();
-		ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-		Gui.AssertNotNull(service);
-		service.RemoveKey(base.GetType().ToString());
+		ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+		Gui.AssertNotNull(tutorialManagementService);
+		tutorialManagementService.RemoveKey(base.GetType().ToString());
 	}
 
 	public AgeTransform ContentGroup;

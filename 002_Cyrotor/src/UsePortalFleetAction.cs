@@ -102,8 +102,8 @@ public class UsePortalFleetAction : FleetAction, ISerializable
 			// Destroyed is checked again after UsePortal, before any ship is touched.
 			if (!this.Fleet.Destroyed)
 			{
-				IEventService service = Services.GetService<IEventService>();
-				Game.AssertNotNull(service);
+				IEventService eventService = Services.GetService<IEventService>();
+				Game.AssertNotNull(eventService);
 				GameNode gameNode = this.Fleet.GetGameNode();
 
 				if (this.Fleet.HasBeenIntercepted)
@@ -126,7 +126,7 @@ public class UsePortalFleetAction : FleetAction, ISerializable
 					Galaxy galaxy = game.Galaxy;
 					Game.AssertNotNull(galaxy);
 					Link link = galaxy.GetLink(this.Context_Movement.StartPosition, this.Context_Movement.GoalPosition);
-					service.Notify(new EventFleetMovementRefilledByTimeBubble(this.Fleet.Empire, this.Fleet, link));
+					eventService.Notify(new EventFleetMovementRefilledByTimeBubble(this.Fleet.Empire, this.Fleet, link));
 				}
 				else
 				{
@@ -138,7 +138,7 @@ public class UsePortalFleetAction : FleetAction, ISerializable
 					}
 					this.Fleet.Refresh();
 				}
-				service.Notify(new EventFleetUsedPortal(this.Fleet.Empire, this.Fleet, this.Context_Movement.StartPosition, this.Context_Movement.GoalPosition));
+				eventService.Notify(new EventFleetUsedPortal(this.Fleet.Empire, this.Fleet, this.Context_Movement.StartPosition, this.Context_Movement.GoalPosition));
 			}
 		}
 		base.ClientTerminate();
@@ -146,9 +146,9 @@ public class UsePortalFleetAction : FleetAction, ISerializable
 	
 	protected override void ClientFinalize()
 	{
-		IContextualDiplomacyService service = Services.GetService<IContextualDiplomacyService>();
-		Game.AssertNotNull(service);
-		service.NotifyEntityActionFinished(this);
+		IContextualDiplomacyService contextualDiplomacyService = Services.GetService<IContextualDiplomacyService>();
+		Game.AssertNotNull(contextualDiplomacyService);
+		contextualDiplomacyService.NotifyEntityActionFinished(this);
 		base.ClientFinalize();
 	}
 	
