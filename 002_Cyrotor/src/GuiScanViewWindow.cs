@@ -36,9 +36,9 @@ public abstract class GuiScanViewWindow : GuiWindow, IInputHandler
 		// Both inputs toggle the scan view through the view service and are reported as handled.
 		if (inputAction == InputAction.RightClick || inputAction == InputAction.Exit)
 		{
-			IViewService service = Services.GetService<IViewService>();
-			Gui.AssertNotNull(service);
-			service.OnScanViewToggle();
+			IViewService viewService = Services.GetService<IViewService>();
+			Gui.AssertNotNull(viewService);
+			viewService.OnScanViewToggle();
 			return true;
 		}
 		return false;
@@ -125,9 +125,9 @@ public abstract class GuiScanViewWindow : GuiWindow, IInputHandler
 
 	private void OnCloseViewCb(GameObject obj = null)
 	{
-		IViewService service = Services.GetService<IViewService>();
-		Gui.AssertNotNull(service);
-		service.OnScanViewToggle();
+		IViewService viewService = Services.GetService<IViewService>();
+		Gui.AssertNotNull(viewService);
+		viewService.OnScanViewToggle();
 	}
 
 	public Transform ScanViewCaptionGroupPrefab;

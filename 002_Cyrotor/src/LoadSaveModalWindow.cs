@@ -238,9 +238,9 @@ public class LoadSaveModalWindow : GuiModalWindow
             this.GameSaveDescriptors.AddRange(this.gameSerializationService.Target.GetAllGameSaveDescriptors(this.LoadSaveMode == LoadSaveType.Save));
         }
         this.saveObjectsList.Clear();
-        foreach (GameSaveDescriptor current in this.GameSaveDescriptors)
+        foreach (GameSaveDescriptor gameSaveDescriptor in this.GameSaveDescriptors)
         {
-            this.saveObjectsList.Add(current);
+            this.saveObjectsList.Add(gameSaveDescriptor);
         }
         this.GuiTable.Refresh(this.saveObjectsList, null, null);
         if (this.MainContainer != null)
@@ -446,8 +446,8 @@ public class LoadSaveModalWindow : GuiModalWindow
             {
                 saveFilePath = gameSaveDescriptor.SourceFileName;
             }
-            ISessionService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Session.ISessionService>();
-            global::Session session = service.Session as global::Session;
+            ISessionService sessionService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Session.ISessionService>();
+            global::Session session = sessionService.Session as global::Session;
             // A hosting session writes the file itself, with completion and error callbacks. Any
             // other client sends a download message carrying the title to the server.
             if (session.IsHosting)

@@ -214,9 +214,9 @@ public class NotificationBattleSetup : NotificationBattleSetupCommon
 		{
 			return this.Encounter;
 		}
-		IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
+		IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
 		Encounter result;
-		if (service != null && service.TryGetValue(this.EncounterGUID, out result))
+		if (encounterRepositoryService != null && encounterRepositoryService.TryGetValue(this.EncounterGUID, out result))
 		{
 			this.Encounter = result;
 			return result;
@@ -248,10 +248,10 @@ public class NotificationBattleSetup : NotificationBattleSetupCommon
 				// BattleWatched is reported with the cached Encounter, not the one just looked up.
 				if (this.WatchBattle)
 				{
-					IPrismGameService service = Services.GetService<IPrismGameService>();
-					if (service != null)
+					IPrismGameService prismGameService = Services.GetService<IPrismGameService>();
+					if (prismGameService != null)
 					{
-						service.Notify(PrismDataType.BattleWatched, null, this.Encounter);
+						prismGameService.Notify(PrismDataType.BattleWatched, null, this.Encounter);
 					}
 				}
 				return true;

@@ -104,11 +104,11 @@ public class OutpostAction : StarSystemAction
     public override void ClientBeginTurn()
     {
         base.ClientBeginTurn();
-        IEndTurnService service = Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>();
-        Game.AssertNotNull(service);
+        IEndTurnService endTurnService = Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>();
+        Game.AssertNotNull(endTurnService);
         // Uses >=, so the action ends on the turn equal to EndTurn. Example: started on turn 10
         // with duration 3 gives EndTurn 13, and it terminates when turn 13 begins.
-        if (service.Turn >= this.EndTurn)
+        if (endTurnService.Turn >= this.EndTurn)
         {
             this.TerminateAction();
         }
@@ -117,11 +117,11 @@ public class OutpostAction : StarSystemAction
     protected override void ClientInitialize()
     {
         base.ClientInitialize();
-        IEndTurnService service = Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>();
-        Game.AssertNotNull(service);
-        this.StartTurn = service.Turn;
+        IEndTurnService endTurnService = Cyrotor.Unity.Framework.Services.GetService<IEndTurnService>();
+        Game.AssertNotNull(endTurnService);
+        this.StartTurn = endTurnService.Turn;
         // The duration can differ per empire.
-        this.EndTurn = service.Turn + this.OutpostActionDefinition.GetDuration(this.ColonizedStarSystem.Empire);
+        this.EndTurn = endTurnService.Turn + this.OutpostActionDefinition.GetDuration(this.ColonizedStarSystem.Empire);
         IEventService eventService = Cyrotor.Unity.Framework.Services.GetService<IEventService>();
         if (eventService != null)
         {

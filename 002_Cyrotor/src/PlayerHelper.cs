@@ -38,8 +38,8 @@ public abstract class PlayerHelper
         }
         else if (player.Type == PlayerType.Headless)
         {
-            IAIService service = Services.GetService<IAIService>();
-            Game.AssertNotNull(service);
+            IAIService aiService = Services.GetService<IAIService>();
+            Game.AssertNotNull(aiService);
             player.State = (forceAIReady ? PlayerState.Ready : PlayerState.Playing);
         }
 
@@ -58,8 +58,8 @@ public abstract class PlayerHelper
 
     private static bool IsEmpireInvolvedInEncounter(int empireIndex)
     {
-        IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
-        foreach (Encounter encounter in service)
+        IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+        foreach (Encounter encounter in encounterRepositoryService)
         {
             if (encounter.State != EncounterState.Finished && encounter.GetContenderByEmpireIndex(empireIndex) != null)
             {
