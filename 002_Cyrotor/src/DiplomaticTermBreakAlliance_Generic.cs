@@ -37,8 +37,8 @@ public class DiplomaticTermBreakAlliance_Generic : DiplomaticTermBreakAlliance
         {
             return false;
         }
-        IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-        Alliance alliance = service.FindAllianceOf(this.EmpireThatLeavesTheAlliance);
+        IAllianceRepositoryService allianceRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+        Alliance alliance = allianceRepositoryService.FindAllianceOf(this.EmpireThatLeavesTheAlliance);
         if (alliance == null)
         {
             FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
@@ -57,8 +57,8 @@ public class DiplomaticTermBreakAlliance_Generic : DiplomaticTermBreakAlliance
     {
         DiplomaticTermBreakAllianceDefinition definition = base.Definition as DiplomaticTermBreakAllianceDefinition;
         Game.AssertNotNull(definition);
-        IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-        Alliance alliance = service.FindAllianceOf(this.EmpireThatLeavesTheAlliance);
+        IAllianceRepositoryService allianceRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+        Alliance alliance = allianceRepositoryService.FindAllianceOf(this.EmpireThatLeavesTheAlliance);
         Game.AssertNotNull(alliance);
         this.LeaveAlliance(definition, alliance);
     }

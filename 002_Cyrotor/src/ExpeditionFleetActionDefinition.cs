@@ -55,8 +55,8 @@ public class ExpeditionFleetActionDefinition : FleetActionWithFeedbackDefinition
 			{
 				GameEntityGUID value = (GameEntityGUID)(ulong)parameters[0];
 				Curiosity entity;
-				IGameEntityRepositoryService service =  Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-				if (service.TryGetValue(value, out entity))
+				IGameEntityRepositoryService gameEntityRepositoryService =  Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+				if (gameEntityRepositoryService.TryGetValue(value, out entity))
 				{
 					return new EntityActionContext_Curiosity(entity);
 				}
@@ -107,10 +107,10 @@ public class ExpeditionFleetActionDefinition : FleetActionWithFeedbackDefinition
 			{
 				while (enumerator.MoveNext())
 				{
-					Curiosity current = enumerator.Current;
+					Curiosity curiosity = enumerator.Current;
 					EntityActionContext entityActionContext = this.BuildEntityActionContext(fleet, new object[]
 					{
-						current
+						curiosity
 					});
 					// Cleared for each curiosity so one curiosity's failures never carry into the
 					// next.

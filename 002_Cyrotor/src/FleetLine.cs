@@ -125,8 +125,8 @@ public class FleetLine : GuiBehaviour
 	{
 		this.GuiGarrison = new GuiGarrison(garrison);
 		this.client = client;
-		ICursorService service = Services.GetService<ICursorService>();
-		service.CursorChanged += new EventHandler<CursorChangeEventArgs>(this.CursorService_CursorChanged);
+		ICursorService cursorService = Services.GetService<ICursorService>();
+		cursorService.CursorChanged += new EventHandler<CursorChangeEventArgs>(this.CursorService_CursorChanged);
 		// The movement and action point controls are clickable only in god mode; the cursor
 		// handler keeps this in step.
 		bool godMode = GodGalaxyCursor.IsGuiInGodMode();
@@ -193,8 +193,8 @@ public class FleetLine : GuiBehaviour
 				this.highlightTargets[i].Unregister();
 			}
 		}
-		ICursorService service = Services.GetService<ICursorService>();
-		service.CursorChanged -= new EventHandler<CursorChangeEventArgs>(this.CursorService_CursorChanged);
+		ICursorService cursorService = Services.GetService<ICursorService>();
+		cursorService.CursorChanged -= new EventHandler<CursorChangeEventArgs>(this.CursorService_CursorChanged);
 		this.FleetTooltip.ReleaseData();
 		this.GuiGarrison = null;
 		this.client = null;

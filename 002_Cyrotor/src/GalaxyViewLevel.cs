@@ -164,24 +164,24 @@ public abstract class GalaxyViewLevel : Cyrotor.Unity.Framework.Behaviour, IView
     /// </summary>
     public void ActivateCameraController(bool active)
     {
-        ICameraService service = Services.GetService<ICameraService>();
+        ICameraService cameraService = Services.GetService<ICameraService>();
 
-        if (service != null)
+        if (cameraService != null)
         {
-            service.CameraController = active ? this.CameraController : null;
+            cameraService.CameraController = active ? this.CameraController : null;
 
-            if (service.Camera != null && this.CullingMask >= 0 && !string.IsNullOrEmpty(this.LayerMaskName))
+            if (cameraService.Camera != null && this.CullingMask >= 0 && !string.IsNullOrEmpty(this.LayerMaskName))
             {
                 int cullingMask = 1 << this.CullingMask;
                 if (active)
                 {
-                    service.Camera.cullingMask |= cullingMask;
+                    cameraService.Camera.cullingMask |= cullingMask;
 
                     this.gameObject.SetLayerRecursively(LayerMask.NameToLayer(this.LayerMaskName));
                 }
                 else
                 {
-                    service.Camera.cullingMask &= ~cullingMask;
+                    cameraService.Camera.cullingMask &= ~cullingMask;
                 }
             }
         }
@@ -280,8 +280,8 @@ public abstract class GalaxyViewLevel : Cyrotor.Unity.Framework.Behaviour, IView
             return;
         }
 
-        ICursorService service = Services.GetService<ICursorService>();
-        if (service != null)
+        ICursorService cursorService = Services.GetService<ICursorService>();
+        if (cursorService != null)
         {
             // Ignore the god cursor toggle while a text field has focus
             bool isAgeFormationInFocus = false;
@@ -289,7 +289,7 @@ public abstract class GalaxyViewLevel : Cyrotor.Unity.Framework.Behaviour, IView
             { isAgeFormationInFocus = true; }
             if (!isAgeFormationInFocus)
             {
-                Cyrotor.Unity.View.Cursor currentCursor = service.CurrentCursor;
+                Cyrotor.Unity.View.Cursor currentCursor = cursorService.CurrentCursor;
                 // Cheat for galaxy view
                 if (Input.GetKeyUp(KeyCode.G))
                 {
@@ -302,11 +302,11 @@ public abstract class GalaxyViewLevel : Cyrotor.Unity.Framework.Behaviour, IView
                         // galaxy cursor.
                         if (currentCursor is GodGalaxyCursor)
                         {
-                            service.ChangeCursor(typeof(GalaxyCursor));
+                            cursorService.ChangeCursor(typeof(GalaxyCursor));
                         }
                         else
                         {
-                            service.ChangeCursor(typeof(GodGalaxyCursor));
+                            cursorService.ChangeCursor(typeof(GodGalaxyCursor));
                         }
                     }
                 }

@@ -116,10 +116,10 @@ public class GameMenuModalWindow : GuiModalWindow
 			EndTurnService = serviceWeakRef;
 		});
 		yield return Gui.WaitForService<IGuiGameWindowService>();
-		ISessionService service = Services.GetService<ISessionService>();
-		if (service != null)
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		if (sessionService != null)
 		{
-			session = (service.Session as Session);
+			session = (sessionService.Session as Session);
 		}
 	}
 
@@ -333,8 +333,8 @@ public class GameMenuModalWindow : GuiModalWindow
 			}
 			Gui.GuiService.HideWindow(this);
 			Gui.GuiService.ShowWindow<BlackCurtainWindow>();
-			ISessionService service = Services.GetService<ISessionService>();
-			GameClient gameClient = (GameClient)(object)((Session)(object)service.Session).GameClient;
+			ISessionService sessionService = Services.GetService<ISessionService>();
+			GameClient gameClient = (GameClient)(object)((Session)(object)sessionService.Session).GameClient;
 			gameClient.Disconnect(GameDisconnectionReason.ClientLeft);
 		}
 	}
