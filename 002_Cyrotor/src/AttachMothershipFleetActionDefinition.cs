@@ -69,8 +69,8 @@ public class AttachMothershipFleetActionDefinition : FleetActionDefinition
 			{
 				GameEntityGUID guid = (GameEntityGUID)((ulong)parameters[0]);
 				IGameEntity gameEntity;
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-				if (service.TryGetValue(guid, out gameEntity))
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+				if (gameEntityRepositoryService.TryGetValue(guid, out gameEntity))
 				{
 					return new EntityActionContext_StarSystemNode((StarSystemNode)gameEntity);
 				}
@@ -163,8 +163,8 @@ public class AttachMothershipFleetActionDefinition : FleetActionDefinition
 				initiator.GetType()
 			});
 		}
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		IEnumerable<ColonizedStarSystem> values = service.GetValues(entityActionContext_StarSystemNode.StarSystemNode.NodePosition);
+		IColonizedStarSystemRepositoryService systemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		IEnumerable<ColonizedStarSystem> values = systemRepositoryService.GetValues(entityActionContext_StarSystemNode.StarSystemNode.NodePosition);
 		// Any colonized entry at this position that is not Lost blocks the attach. Lost entries
 		// are skipped, so a system an empire has lost can be taken again.
 		foreach (ColonizedStarSystem colonizedStarSystem in values)

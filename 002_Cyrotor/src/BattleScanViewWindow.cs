@@ -65,9 +65,9 @@ public class BattleScanViewWindow : GuiScanViewWindow
 	{
 		if (inputAction == InputAction.Exit)
 		{
-			IViewService service = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
-			Gui.AssertNotNull(service);
-			service.OnScanViewToggle();
+			IViewService viewService = Cyrotor.Unity.Framework.Services.GetService<IViewService>();
+			Gui.AssertNotNull(viewService);
+			viewService.OnScanViewToggle();
 			return true;
 		}
 		return false;
@@ -533,10 +533,10 @@ public class BattleScanViewWindow : GuiScanViewWindow
 	{
 		// Falls back to index 0 when there is no service or the active empire is not an Empire.
 		int result = 0;
-		IPlayerControllerRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
-		if (service != null)
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IPlayerControllerRepositoryService>();
+		if (playerControllerRepositoryService != null)
 		{
-			Empire empire = service.ActivePlayerController.Empire as Empire;
+			Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
 			if (empire != null)
 			{
 				result = empire.Index;

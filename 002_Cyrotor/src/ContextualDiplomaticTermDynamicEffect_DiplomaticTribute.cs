@@ -51,8 +51,8 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 		// Duration is scaled by game speed and rounded up. A Duration of 10 gives 15 turns at 1.5
 		// and 13 turns at 1.25, since 12.5 rounds up.
 		int turnCount = (int)Math.Ceiling((double)(this.Duration * gameSpeedMultiplier));
-		IDiplomaticTributeService service = Services.GetService<IDiplomaticTributeService>();
-		Game.AssertNotNull(service);
+		IDiplomaticTributeService diplomaticTributeService = Services.GetService<IDiplomaticTributeService>();
+		Game.AssertNotNull(diplomaticTributeService);
 		for (int i = 0; i < this.Tributes.Length; i++)
 		{
 			ContextualDiplomaticTermDynamicEffect_DiplomaticTribute.TributeDefinition tributeDefinition = this.Tributes[i];
@@ -102,8 +102,8 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 			});
 			return;
 		}
-		IDiplomaticTributeService service = Services.GetService<IDiplomaticTributeService>();
-		Game.AssertNotNull(service);
+		IDiplomaticTributeService diplomaticTributeService = Services.GetService<IDiplomaticTributeService>();
+		Game.AssertNotNull(diplomaticTributeService);
 		Game game = Game.GetGame();
 		Game.AssertNotNull(game);
 		for (int i = 0; i < diplomaticTributeList.Tributes.Count; i++)
@@ -111,7 +111,7 @@ public class ContextualDiplomaticTermDynamicEffect_DiplomaticTribute : Contextua
 			DiplomaticTribute diplomaticTribute = diplomaticTributeList.Tributes[i];
 			// Each tribute is bound to the current game before the service starts it.
 			diplomaticTribute.LoadGame(game);
-			service.StartNewDiplomaticTribute(diplomaticTribute);
+			diplomaticTributeService.StartNewDiplomaticTribute(diplomaticTribute);
 		}
 	}
 

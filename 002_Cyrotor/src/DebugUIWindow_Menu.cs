@@ -23,12 +23,12 @@ public class DebugUIWindow_Menu : DebugUIWindow
 	{
 		base.OnHide();
 
-		foreach (DebugUIWindow current in menuItems)
+		foreach (DebugUIWindow debugUIWindow in menuItems)
 		{
 			// Only nested menus are hidden. Draggable windows opened from this menu stay open.
-			if (current is DebugUIWindow_Menu)
+			if (debugUIWindow is DebugUIWindow_Menu)
 			{
-				current.Setvisible(false);
+				debugUIWindow.Setvisible(false);
 			}
 		}
 	}
@@ -43,13 +43,13 @@ public class DebugUIWindow_Menu : DebugUIWindow
 
 		GUILayout.Label(Title, DebugUIController.SharedSkin.GetStyle("MenuTitle"));
 
-		foreach (DebugUIWindow current in menuItems)
+		foreach (DebugUIWindow debugUIWindow in menuItems)
 		{
 			// BuildContext runs for every item on every GUI pass. A false result greys out that
 			// item's button.
-			GUI.enabled = current.BuildContext();
+			GUI.enabled = debugUIWindow.BuildContext();
 
-			DebugUIWindow_Draggable draggableItem = current as DebugUIWindow_Draggable;
+			DebugUIWindow_Draggable draggableItem = debugUIWindow as DebugUIWindow_Draggable;
 			if (draggableItem != null && (draggableItem.Hidden == true))
 			{
 				continue;
@@ -57,12 +57,12 @@ public class DebugUIWindow_Menu : DebugUIWindow
 
 			// Builds skin style names such as "MenuItemFolderVisible" or "MenuItemButton".
 			string style = "MenuItem";
-			style += current is DebugUIWindow_Menu ? "Folder" : "Button";
-			style += current.IsVisible ? "Visible" : string.Empty;
+			style += debugUIWindow is DebugUIWindow_Menu ? "Folder" : "Button";
+			style += debugUIWindow.IsVisible ? "Visible" : string.Empty;
 
-			if (GUILayout.Button(current.Title, DebugUIController.SharedSkin.GetStyle(style)))
+			if (GUILayout.Button(debugUIWindow.Title, DebugUIController.SharedSkin.GetStyle(style)))
 			{
-				OnMenuItemClick(current);
+				OnMenuItemClick(debugUIWindow);
 			}
 
 			GUI.enabled = true;

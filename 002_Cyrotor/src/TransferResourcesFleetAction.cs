@@ -423,9 +423,9 @@ public class TransferResourcesFleetAction : FleetAction, ISerializable
             this.FleetEmpire.Refresh(false);
 		}
 
-		IContextualDiplomacyService service = Services.GetService<IContextualDiplomacyService>();
-		Game.AssertNotNull(service);
-		service.NotifyEntityActionFinished(this);
+		IContextualDiplomacyService contextualDiplomacyService = Services.GetService<IContextualDiplomacyService>();
+		Game.AssertNotNull(contextualDiplomacyService);
+		contextualDiplomacyService.NotifyEntityActionFinished(this);
 
 		base.ClientFinalize();
 	}
