@@ -116,8 +116,8 @@ public class ReclaimMothershipFleetActionDefinition : FleetActionDefinition
 			{
 				GameEntityGUID gameEntityGUID = (GameEntityGUID)((ulong)parameters[0]);
 				IGameEntity gameEntity;
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-				if (service.TryGetValue(gameEntityGUID, out gameEntity))
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+				if (gameEntityRepositoryService.TryGetValue(gameEntityGUID, out gameEntity))
 				{
 					return new EntityActionContext_WreckedMothership(gameEntity as WreckedMothership);
 				}

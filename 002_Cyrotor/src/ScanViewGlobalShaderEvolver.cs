@@ -36,10 +36,10 @@ public class ScanViewGlobalShaderEvolver : BaseShaderEvolverComponent
 		if (this.scanViewSwitchedEventRegistered)
 		{
 			this.scanViewSwitchedEventRegistered = false;
-			IViewService service = Services.GetService<IViewService>();
-			if (service != null)
+			IViewService viewService = Services.GetService<IViewService>();
+			if (viewService != null)
 			{
-				service.ScanViewSwitched -= this.ViewService_ScanViewSwitched;
+				viewService.ScanViewSwitched -= this.ViewService_ScanViewSwitched;
 			}
 		}
 	}

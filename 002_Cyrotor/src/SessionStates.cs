@@ -368,9 +368,9 @@ public class SessionState_OpenedAndCounting : SessionState
 					this.lastDisplayValue = secondsLeft;
 					var chatMessage = new ChatMessage(Gui.Localize("%LobbyCountdownUpdate", secondsLeft.ToString()), ChatMessageOption.TypeSystem | ChatMessageOption.ScopeLocal);
 					this.chatClientService.PostMessage(chatMessage);
-					IAudioService service = Services.GetService<IAudioService>();
-					Gui.AssertNotNull(service);
-					service.Post2DEvent(502788058u);
+					IAudioService audioService = Services.GetService<IAudioService>();
+					Gui.AssertNotNull(audioService);
+					audioService.Post2DEvent(502788058u);
 				}
 				// Lowering the threshold by one second means the rounded value is checked about
 				// once per second, not every frame.

@@ -364,9 +364,9 @@ public class StarSystemQueuePanel : GuiPanel
 		// On a real move the panel is not marked dirty here. The table keeps the dragged layout
 		// until a change event sets Dirty.
 		Order order = new OrderMoveConstruction(ColonizedStarSystem.Empire.Index, ColonizedStarSystem.GUID, draggedConstructionLine.Construction.GUID, siblingIndex);
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		Gui.AssertNotNull(service);
-		service.ActivePlayerController.PostOrder(order);
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		Gui.AssertNotNull(playerControllerRepositoryService);
+		playerControllerRepositoryService.ActivePlayerController.PostOrder(order);
 		draggedConstructionLine = null;
 	}
 

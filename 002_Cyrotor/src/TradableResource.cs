@@ -132,17 +132,17 @@ public class TradableResource : Tradable
 		{
 			return this.Value;
 		}
-		ITradingManagementService service = Services.GetService<ITradingManagementService>();
-		Game.AssertNotNull(service);
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		Game.AssertNotNull(tradingManagementService);
 		TradableCategory tradableCategory;
-		if (!service.TryGetTradableCategory(this.Category.Name, out tradableCategory))
+		if (!tradingManagementService.TryGetTradableCategory(this.Category.Name, out tradableCategory))
 		{
 			// If category or subcategory cannot be found, the quote falls back to a flat value
 			// times quantity.
 			return this.Value * quantity;
 		}
 		TradableSubCategory tradableSubCategory;
-		if (!service.TryGetTradableSubCategory(this.SubCategory.Name, out tradableSubCategory))
+		if (!tradingManagementService.TryGetTradableSubCategory(this.SubCategory.Name, out tradableSubCategory))
 		{
 			return this.Value * quantity;
 		}
