@@ -52,8 +52,8 @@ public class QuestExecutionTreeAction_RemoveNodeEffect : QuestExecutionTreeActio
 
         Cyrotor.Unity.Game.Orders.Order order = new OrderRemoveNodeEffect(effectGUID);
 
-        IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-        IPlayerControllerRepositoryControl repositoryControl = service as IPlayerControllerRepositoryControl;
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+        IPlayerControllerRepositoryControl repositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
         Game.AssertNotNull(repositoryControl);
         PlayerController playerControllerById = repositoryControl.GetPlayerControllerById((StaticString)"server");
         Game.AssertNotNull(playerControllerById);

@@ -62,8 +62,8 @@ public class QuestExecutionTreeAction_SpawnImprovement : QuestExecutionTreeActio
 		{
 			// The order is issued under the system's current owner, not under an empire input.
 			Order order = new OrderSpawnImprovement(colonizedStarSystem.Empire.Index, colonizedStarSystem.GUID, text);
-			IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-			IPlayerControllerRepositoryControl playerControllerRepositoryControl = service as IPlayerControllerRepositoryControl;
+			IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+			IPlayerControllerRepositoryControl playerControllerRepositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
 			Diagnostics.AssertNotNull(playerControllerRepositoryControl);
 			// Posted through the controller registered as "server" rather than through an empire's
 			// own controllers.

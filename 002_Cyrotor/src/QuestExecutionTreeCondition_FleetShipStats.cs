@@ -131,15 +131,15 @@ public class QuestExecutionTreeCondition_FleetShipStats : QuestExecutionTreeCond
         // read as GUIDs, the direct fleet input is tried instead.
         if (this.FleetGUIDs != null && this.FleetGUIDs.TryGetEnumerableValue<ulong>(out fleetGUIDs))
         {
-            IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-            Game.AssertNotNull(service);
+            IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+            Game.AssertNotNull(gameEntityRepositoryService);
             List<Fleet> results = new List<Fleet>();
             foreach (ulong guid in fleetGUIDs)
             {
                 Fleet fleet;
                 // An unknown GUID is logged as a warning and skipped, and the remaining fleets are
                 // still checked.
-                if (service.TryGetValue<Fleet>((GameEntityGUID)guid, out fleet))
+                if (gameEntityRepositoryService.TryGetValue<Fleet>((GameEntityGUID)guid, out fleet))
                 {
                     results.Add(fleet);
                 }

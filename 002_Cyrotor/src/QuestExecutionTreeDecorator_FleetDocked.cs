@@ -216,9 +216,9 @@ public class QuestExecutionTreeDecorator_FleetDocked : QuestExecutionTreeDecorat
                 return QuestExecutionState.Running;
             }
             bool nodeListed = false;
-            foreach (GameNode current in nodes)
+            foreach (GameNode listedNode in nodes)
             {
-                if (gameNode == current)
+                if (gameNode == listedNode)
                 {
                     nodeListed = true;
                     break;

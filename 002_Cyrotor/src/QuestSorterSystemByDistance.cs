@@ -66,8 +66,8 @@ public class QuestSorterSystemByDistance
 		{
 			list.Remove(origin as StarSystemNode);
 		}
-		IPathfindingService service = Services.GetService<IPathfindingService>();
-		Game.AssertNotNull(service);
+		IPathfindingService pathfindingService = Services.GetService<IPathfindingService>();
+		Game.AssertNotNull(pathfindingService);
 		float moveCostSystem = 1f;
 		float moveCostStargate = 1f;
 		float maxCost = float.MaxValue;
@@ -83,7 +83,7 @@ public class QuestSorterSystemByDistance
 			moveCostEmpty = 0f;
 		}
 		PathfindingData pathfindingData = new PathfindingData(10f, 10f, moveCostSystem, moveCostEmpty, moveCostStargate, maxCost, -1, NodePosition.Invalid, NodePosition.Invalid);
-		PathfindingEvaluatedNode[] array = service.Explore(pathfindingData, origin.NodePosition, float.PositiveInfinity, MinimumCandidateCount + 1, new PathfindingRequestSettings(PathfindingFlags.IgnoreAll));
+		PathfindingEvaluatedNode[] array = pathfindingService.Explore(pathfindingData, origin.NodePosition, float.PositiveInfinity, MinimumCandidateCount + 1, new PathfindingRequestSettings(PathfindingFlags.IgnoreAll));
 		List<PathfindingEvaluatedNode> evaluatedNodes = new List<PathfindingEvaluatedNode>();
 		List<StarSystemNode> foundSystems = new List<StarSystemNode>();
 		for (int i = 0; i < array.Length; i++)
