@@ -122,9 +122,9 @@ public class PopulationAffinityFilter : GuiBehaviour
 	{
 		if (guiPopulation != null && guiPopulation.CanBeBoosted)
 		{
-			IPopulationsManagementService service = Services.GetService<IPopulationsManagementService>();
-			Gui.AssertNotNull(service);
-			PopulationBoost populationBoost = service.GetPopulationBoost(empire, guiPopulation.AffinityName);
+			IPopulationsManagementService populationsManagementService = Services.GetService<IPopulationsManagementService>();
+			Gui.AssertNotNull(populationsManagementService);
+			PopulationBoost populationBoost = populationsManagementService.GetPopulationBoost(empire, guiPopulation.AffinityName);
 			if (populationBoost != null)
 			{
 				this.PopulationBoostButton.AgeTooltip.Content = Gui.Localize("%PopulationBoostOngoingButtonDescription", new object[]
@@ -140,9 +140,9 @@ public class PopulationAffinityFilter : GuiBehaviour
 				int count = guiPopulation.GetCount();
 				this.PopulationBoostButton.AgeTooltip.Content = Gui.Localize("%PopulationBoostButtonDescription", new object[]
 				{
-					service.GetPopulationBoostDuration(empire)
+					populationsManagementService.GetPopulationBoostDuration(empire)
 				});
-				ResourceStock populationBoostCost = service.GetPopulationBoostCost(empire, guiPopulation.AffinityName);
+				ResourceStock populationBoostCost = populationsManagementService.GetPopulationBoostCost(empire, guiPopulation.AffinityName);
 				if (populationBoostCost == null || count <= 0)
 				{
 					this.PopulationBoostButton.Enable = false;

@@ -82,8 +82,8 @@ public class QuestExecutionTreeAction_AddExperienceToFleets : QuestExecutionTree
 		GameEntityGUID[] fleetGUIDs = (from fleet in enumerable
 		select fleet.GUID).ToArray<GameEntityGUID>();
 		OrderAddExperienceToFleets order_ = new OrderAddExperienceToFleets(fleetGUIDs, amount, this.IncludeHeroShip);
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		IPlayerControllerRepositoryControl playerControllerRepositoryControl = service as IPlayerControllerRepositoryControl;
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		IPlayerControllerRepositoryControl playerControllerRepositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
 		Game.AssertNotNull(playerControllerRepositoryControl);
 		// The change is not applied here but through the order posted to the "server" controller.
 		// Success therefore means the order was posted, not that experience was already granted.

@@ -133,9 +133,9 @@ public class QuestExecutionTreeAction_Colonize : QuestExecutionTreeAction
 				questTargetedGUID = (GameEntityGUID)planetGUID;
 				// A GUID that is not in the entity repository still sets questTargetedGUID but
 				// leaves planet null, so the check below fails it.
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-				Game.AssertNotNull(service);
-				if (service.TryGetValue<Planet>((GameEntityGUID)planetGUID, out planet) == false)
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+				Game.AssertNotNull(gameEntityRepositoryService);
+				if (gameEntityRepositoryService.TryGetValue<Planet>((GameEntityGUID)planetGUID, out planet) == false)
 				{
 					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid Input_PlanetGUID of #{2}, but no planet has been found in the repository !", context.QuestDefinition.Name, GetType().ToString(), questTargetedGUID);
 				}

@@ -44,10 +44,10 @@ public class QuestExecutionTreeAction_LockTargets : QuestExecutionTreeAction
 			});
 			return QuestExecutionState.Failure;
 		}
-		IQuestManagementService service = Services.GetService<IQuestManagementService>();
+		IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
 		// Without the quest management service, no target changes, yet the action still reports
 		// Success.
-		if (service != null)
+		if (questManagementService != null)
 		{
 			foreach (IGameEntity gameEntity in enumerable)
 			{
@@ -58,11 +58,11 @@ public class QuestExecutionTreeAction_LockTargets : QuestExecutionTreeAction
 				// Any value other than Lock unlocks.
 				if (this.LockOption == QuestExecutionTreeAction_LockTargets.QuestTargetLockOption.Lock)
 				{
-					service.LockQuestTarget(inTarget);
+					questManagementService.LockQuestTarget(inTarget);
 				}
 				else
 				{
-					service.UnlockQuestTarget(inTarget);
+					questManagementService.UnlockQuestTarget(inTarget);
 				}
 			}
 		}
