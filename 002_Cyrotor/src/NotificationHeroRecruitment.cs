@@ -42,9 +42,9 @@ public class NotificationHeroRecruitment : GuiNotification
 		{
 			return false;
 		}
-		IGameService service = Services.GetService<IGameService>();
-		Game.AssertNotNull(service);
-		Game game = service.Game as Game;
+		IGameService gameService = Services.GetService<IGameService>();
+		Game.AssertNotNull(gameService);
+		Game game = gameService.Game as Game;
 		Game.AssertNotNull(game);
 		// EmpireIndex comes from Bind or from saved attributes and must be a valid index into
 		// game.Empires.

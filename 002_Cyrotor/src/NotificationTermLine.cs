@@ -56,9 +56,9 @@ public class NotificationTermLine : TermLine
 				// opposite side of each war the proposer takes part in.
 				if (guiDiplomaticTerm.Term.EmpireWhichReceives.Index == Gui.PlayerEmpire.Index && guiDiplomaticTerm.Term is DiplomaticTermAlliance)
 				{
-					IDiplomaticWarRepositoryService service = Services.GetService<IDiplomaticWarRepositoryService>();
+					IDiplomaticWarRepositoryService diplomaticWarRepositoryService = Services.GetService<IDiplomaticWarRepositoryService>();
 					string opposingEmpires = string.Empty;
-					foreach (WarInstance warInstance in service)
+					foreach (WarInstance warInstance in diplomaticWarRepositoryService)
 					{
 						WarGroup.Role role = warInstance.GetRole(guiDiplomaticTerm.Term.EmpireWhichProposes);
 						if (role != WarGroup.Role.None)

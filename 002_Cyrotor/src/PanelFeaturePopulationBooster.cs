@@ -16,8 +16,8 @@ public class PanelFeaturePopulationBooster : GuiPanelFeature
     }
     else
     {
-      IPopulationsManagementService service = Cyrotor.Unity.Framework.Services.GetService<IPopulationsManagementService>();
-      if (service == null)
+      IPopulationsManagementService populationsManagementService = Cyrotor.Unity.Framework.Services.GetService<IPopulationsManagementService>();
+      if (populationsManagementService == null)
       {
         this.AgeTransform.Visible = false;
       }
@@ -35,7 +35,7 @@ public class PanelFeaturePopulationBooster : GuiPanelFeature
         }
         else
         {
-          StaticString populationLuxury = service.GetPopulationLuxury(populationByAffinity.Affinity);
+          StaticString populationLuxury = populationsManagementService.GetPopulationLuxury(populationByAffinity.Affinity);
           // Hidden when the population has no luxury.
           if (StaticString.IsNullOrEmpty(populationLuxury))
           {

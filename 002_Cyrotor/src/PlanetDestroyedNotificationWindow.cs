@@ -38,10 +38,10 @@ public class PlanetDestroyedNotificationWindow : SimpleDescriptionNotificationWi
         {
             var galaxyView = viewService.CurrentView as GalaxyView;
 
-            var service = Cyrotor.Unity.Framework.Services.GetService<IGalaxyEntityFactoryService>();
+            var galaxyEntityFactoryService = Cyrotor.Unity.Framework.Services.GetService<IGalaxyEntityFactoryService>();
             UnityEngine.GameObject gameObject;
             // The replay runs only when the planet's galaxy entity can be found.
-            if (service != null && service.TryGetValue(destroyedPlanet.GUID, out gameObject))
+            if (galaxyEntityFactoryService != null && galaxyEntityFactoryService.TryGetValue(destroyedPlanet.GUID, out gameObject))
             {
                 var galaxyPlanet = gameObject.GetComponent<GalaxyPlanet>();
                 galaxyView.PlayPlanetDestruction(galaxyPlanet, shipWithPlanetKillerWeapon);

@@ -212,18 +212,18 @@ public class PlanetRemappingDefinition : DatatableElement
 	/// </summary>
 	private static Texture2D GetTextureFromFileName(string fileName)
 	{
-		IRuntimeService service = Services.GetService<IRuntimeService>();
-		View.AssertNotNull(service);
-		for (int i = service.Runtime.RuntimeModules.Count - 1; i >= 0; i--)
+		IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
+		View.AssertNotNull(runtimeService);
+		for (int i = runtimeService.Runtime.RuntimeModules.Count - 1; i >= 0; i--)
 		{
 			string fullPath = fileName;
-			if (service.Runtime.RuntimeModules[i].ResourcesFolder == null)
+			if (runtimeService.Runtime.RuntimeModules[i].ResourcesFolder == null)
 			{
 				fullPath = Cyrotor.Unity.Framework.Path.GetFullPath(fileName);
 			}
 			else
 			{
-				fullPath = System.IO.Path.Combine(service.Runtime.RuntimeModules[i].ResourcesFolder.FullName, fileName);
+				fullPath = System.IO.Path.Combine(runtimeService.Runtime.RuntimeModules[i].ResourcesFolder.FullName, fileName);
 			}
 			if (File.Exists(fullPath))
 			{
