@@ -146,9 +146,9 @@ public class GuiTradingCompany : GuiWrapper
 				ownerColor = fleet.DisplayedEmpire.Color;
 				return;
 			}
-			IPositioningService service = Services.GetService<IPositioningService>();
-			Gui.AssertNotNull(service);
-			GameNode gameNode = service.GetGameNode(mothership.WreckageNodePosition);
+			IPositioningService positioningService = Services.GetService<IPositioningService>();
+			Gui.AssertNotNull(positioningService);
+			GameNode gameNode = positioningService.GetGameNode(mothership.WreckageNodePosition);
 			Gui.AssertNotNull(gameNode);
 			location = gameNode;
 			ownerColor = Color.grey;

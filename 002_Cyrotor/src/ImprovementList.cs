@@ -76,10 +76,10 @@ public class ImprovementList : ISerializable
         // remove the improvement from the list
         improvements.RemoveAt(index);
         IConstructible constructible = null;
-        var service = Services.GetService<IConstructibleRepositoryService>();
-        Game.AssertNotNull(service);
+        var constructibleRepositoryService = Services.GetService<IConstructibleRepositoryService>();
+        Game.AssertNotNull(constructibleRepositoryService);
         IndustryConstructibleElement improvement = null;
-        if (!service.TryGetValue(improvementName, out constructible))
+        if (!constructibleRepositoryService.TryGetValue(improvementName, out constructible))
         {
             Data.LogWarning("[ImprovementListDefinition] In list {0} an item has an invalid improvement name {1}", this.ImprovementListDefinition.Name, improvementName);
             return this.Pick();

@@ -107,16 +107,16 @@ public class MainMenuSubItem : GuiBehaviour
 		}
 		else if (mainMenuSubEntry.Name == "MainMenuLastModConfiguration")
 		{
-			IRuntimeService service = Services.GetService<IRuntimeService>();
+			IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
 			string lastModConfigurationUrl;
 			// Shown only when the stored mod list differs from the running one in count or in
 			// module name at the same position. The same mods in another order still count as
 			// different.
 			if (Cyrotor.Unity.Framework.Application.Registry.TryGetValue<string>(EndlessSpace2Application.Registers.LastModConfigurationUrl, out lastModConfigurationUrl))
 			{
-				RuntimeModuleConfiguration[] storedConfiguration = service.ParseModConfigurationUrl(lastModConfigurationUrl);
+				RuntimeModuleConfiguration[] storedConfiguration = runtimeService.ParseModConfigurationUrl(lastModConfigurationUrl);
 				bool configurationDiffers = false;
-				if (storedConfiguration.Length != service.Runtime.Configuration.Length)
+				if (storedConfiguration.Length != runtimeService.Runtime.Configuration.Length)
 				{
 					configurationDiffers = true;
 				}
@@ -124,7 +124,7 @@ public class MainMenuSubItem : GuiBehaviour
 				{
 					for (int i = 0; i < storedConfiguration.Length; i++)
 					{
-						if (storedConfiguration[i].ModuleName != service.Runtime.Configuration[i].ModuleName)
+						if (storedConfiguration[i].ModuleName != runtimeService.Runtime.Configuration[i].ModuleName)
 						{
 							configurationDiffers = true;
 							break;

@@ -173,9 +173,9 @@ public class MoveToFleetAction : FleetAction, ISerializable
 
 	protected override void ClientFinalize()
 	{
-		IContextualDiplomacyService service = Cyrotor.Unity.Framework.Services.GetService<IContextualDiplomacyService>();
-		Game.AssertNotNull(service);
-		service.NotifyEntityActionFinished(this);
+		IContextualDiplomacyService contextualDiplomacyService = Cyrotor.Unity.Framework.Services.GetService<IContextualDiplomacyService>();
+		Game.AssertNotNull(contextualDiplomacyService);
+		contextualDiplomacyService.NotifyEntityActionFinished(this);
 		base.ClientFinalize();
 	}
 

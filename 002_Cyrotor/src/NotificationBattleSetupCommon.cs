@@ -13,10 +13,10 @@ public abstract class NotificationBattleSetupCommon : GuiNotification
 	{
 		this.HasBattleStarted = false;
 		this.CanBeDelayed = false;
-		ISessionService service = Services.GetService<ISessionService>();
-		Game.AssertNotNull(service);
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		Game.AssertNotNull(sessionService);
 		// The cast yields null when the session is not a Session, which the assert then reports.
-		this.session = (service.Session as Session);
+		this.session = (sessionService.Session as Session);
 		Game.AssertNotNull(this.session);
 	}
 
