@@ -63,11 +63,11 @@ public class FleetActionButtonColonize : FleetActionButton
 		// This assumes the fleet stands on a star system node.
 		StarSystemNode starSystemNode = Gui.Game.Galaxy.GameNodes[this.Fleet.Position.NodePosition.NodeIndex] as StarSystemNode;
 		Game.AssertNotNull(starSystemNode);
-		IViewService service = Services.GetService<IViewService>();
-		GalaxyView galaxyView = service.CurrentView as GalaxyView;
+		IViewService viewService = Services.GetService<IViewService>();
+		GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
 		Gui.AssertNotNull(galaxyView);
-		Gui.AssertNotNull(service);
-		Gui.AssertNotNull(service.CurrentView);
+		Gui.AssertNotNull(viewService);
+		Gui.AssertNotNull(viewService.CurrentView);
 		Gui.PlaySound(2880363973u);
 		galaxyView.SelectGameNode(starSystemNode);
 	}

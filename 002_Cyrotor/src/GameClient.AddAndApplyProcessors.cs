@@ -39,8 +39,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			Diagnostics.LogError(Diagnostics.Flags.gameClient, "The step name is empty");
 			yield break;
 		}
-		IQuestManagementService service = Services.GetService<IQuestManagementService>();
-		global::Game.AssertNotNull(service);
+		IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
+		global::Game.AssertNotNull(questManagementService);
 		for (int i = 0; i < order.MarkerGUIDs.Length; i++)
 		{
 			QuestMarker questMarker = new QuestMarker();
@@ -55,7 +55,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			// The marker is loaded and initialized before it is registered with the quest service.
 			questMarker.Load();
 			questMarker.Initialize();
-			service.Register(questMarker);
+			questManagementService.Register(questMarker);
 		}
 	}
 

@@ -241,9 +241,9 @@ public class GameOverlayWindow : GuiWindow
 		yield return base.OnGameCreated();
 		// The pirate service belongs to a running game, so it is taken here and released in
 		// OnGameReleasing, which also detaches its collection handler.
-		yield return Gui.WaitForServiceThenAssign<IPiratesManagementService>(delegate(IPiratesManagementService service)
+		yield return Gui.WaitForServiceThenAssign<IPiratesManagementService>(delegate(IPiratesManagementService piratesManagementService)
 		{
-			this.PirateService = service;
+			this.PirateService = piratesManagementService;
 		});
 	}
 
@@ -443,10 +443,10 @@ public class GameOverlayWindow : GuiWindow
 			this.PirateMarkPanel.Hide(true);
 			return;
 		}
-		IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
+		IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
 		// Shown while the empire holds any pirate mark stock (above 0) or has an active mark;
 		// hidden only when both are absent.
-		if (!Gui.GuiGameWindowServiceAvailable || Gui.GuiGameWindowService.IsAnyScreenVisible || (this.InspectedEmpire.GetPropertyValue(PirateMarkInventoryPanel.PirateMarksStockPropertyName) <= 0f && service.GetActivePirateMark(this.InspectedEmpire.Index) == null))
+		if (!Gui.GuiGameWindowServiceAvailable || Gui.GuiGameWindowService.IsAnyScreenVisible || (this.InspectedEmpire.GetPropertyValue(PirateMarkInventoryPanel.PirateMarksStockPropertyName) <= 0f && piratesManagementService.GetActivePirateMark(this.InspectedEmpire.Index) == null))
 		{
 			this.PirateMarkPanel.Hide();
 			return;

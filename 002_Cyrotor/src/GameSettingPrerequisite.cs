@@ -66,8 +66,8 @@ public class GameSettingPrerequisite : Prerequisite
             return true;
         }
 
-        IGameSettingService service = Services.GetService<IGameSettingService>();
-        Game.AssertNotNull(service);
+        IGameSettingService gameSettingService = Services.GetService<IGameSettingService>();
+        Game.AssertNotNull(gameSettingService);
 
         IDatabase<GameSettingDefinition> database = Databases.GetDatabase<GameSettingDefinition>(false);
         GameSettingDefinition gameSettingDefinition;
@@ -75,7 +75,7 @@ public class GameSettingPrerequisite : Prerequisite
         {
             // The comparison is by StaticString equality with the value the setting service
             // reports.
-            return (StaticString)service.GetSettingValue(gameSettingDefinition, false) == this.SelectedItem;
+            return (StaticString)gameSettingService.GetSettingValue(gameSettingDefinition, false) == this.SelectedItem;
         }
 
         // A missing database or unknown setting fails the prerequisite instead of passing it.

@@ -20,10 +20,10 @@ public class GuiGalaxyScreen : AgeScreen
 		{
 			if (this.camera == null)
 			{
-				CameraPreRenderHookHandler service = Cyrotor.Unity.Graphics.Services.GetService<CameraPreRenderHookHandler>(this.RendererContextIndex);
-				if (service != null)
+				CameraPreRenderHookHandler cameraPreRenderHookHandler = Cyrotor.Unity.Graphics.Services.GetService<CameraPreRenderHookHandler>(this.RendererContextIndex);
+				if (cameraPreRenderHookHandler != null)
 				{
-					this.camera = service.WorldCamera;
+					this.camera = cameraPreRenderHookHandler.WorldCamera;
 					base.Camera = new AgeUnityCameraWrapper(this.camera);
 				}
 			}
