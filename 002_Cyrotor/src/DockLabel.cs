@@ -133,9 +133,9 @@ public class DockLabel : BaseLabelWithPole
 		// again.
 		if (!this.DockingSlot.Selected)
 		{
-			Cyrotor.Unity.View.ICursorService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>();
-			Gui.AssertNotNull<Cyrotor.Unity.View.ICursorService>(service);
-			service.Select(this.DockingSlot);
+			Cyrotor.Unity.View.ICursorService cursorService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>();
+			Gui.AssertNotNull<Cyrotor.Unity.View.ICursorService>(cursorService);
+			cursorService.Select(this.DockingSlot);
 		}
 	}
 

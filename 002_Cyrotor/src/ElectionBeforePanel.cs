@@ -420,7 +420,7 @@ public class ElectionBeforePanel : ElectionPanel
             args[1] = (SelectedCandidateCard != null) ? SelectedCandidateCard.GuiPolitics.PoliticsDefinition : null;
             onGuiReady(args);
         }
-        IEventService service = Services.GetService<IEventService>();
-        service?.Notify(new EventTutorial_ElectionStepValidated(Gui.PlayerEmpire, 1));
+        IEventService eventService = Services.GetService<IEventService>();
+        eventService?.Notify(new EventTutorial_ElectionStepValidated(Gui.PlayerEmpire, 1));
     }
 }

@@ -235,15 +235,15 @@ public class EncounterCameraFlyController : EncounterFreeCameraController
 		bool result;
 		if (!this.inputsInitialized)
 		{
-			IInputOptionsService service = Cyrotor.Unity.Framework.Services.GetService<IInputOptionsService>();
-			if (service != null)
+			IInputOptionsService inputOptionsService = Cyrotor.Unity.Framework.Services.GetService<IInputOptionsService>();
+			if (inputOptionsService != null)
 			{
-				this.inputBindingsUp = service.InputBindingsEncounterCameraUp;
-				this.inputBindingsDown = service.InputBindingsEncounterCameraDown;
-				this.inputBindingsLeft = service.InputBindingsEncounterCameraLeft;
-				this.inputBindingsRight = service.InputBindingsEncounterCameraRight;
-				this.inputBindingsElevationUp = service.InputBindingsEncounterCameraElevationUp;
-				this.inputBindingsElevationDown = service.InputBindingsEncounterCameraElevationDown;
+				this.inputBindingsUp = inputOptionsService.InputBindingsEncounterCameraUp;
+				this.inputBindingsDown = inputOptionsService.InputBindingsEncounterCameraDown;
+				this.inputBindingsLeft = inputOptionsService.InputBindingsEncounterCameraLeft;
+				this.inputBindingsRight = inputOptionsService.InputBindingsEncounterCameraRight;
+				this.inputBindingsElevationUp = inputOptionsService.InputBindingsEncounterCameraElevationUp;
+				this.inputBindingsElevationDown = inputOptionsService.InputBindingsEncounterCameraElevationDown;
 				this.inputsInitialized = true;
 			}
 			else

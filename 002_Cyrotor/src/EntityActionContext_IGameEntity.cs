@@ -65,9 +65,9 @@ public class EntityActionContext_IGameEntity : EntityActionContext
 		{
 			base.GetType()
 		});
-		IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
 		IGameEntity iGameEntity;
-		if (service.TryGetValue(this.GUID, out iGameEntity))
+		if (gameEntityRepositoryService.TryGetValue(this.GUID, out iGameEntity))
 		{
 			this.IGameEntity = iGameEntity;
 		}

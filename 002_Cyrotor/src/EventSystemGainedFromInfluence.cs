@@ -91,9 +91,9 @@ public class EventSystemGainedFromInfluence : EventOnSystemInfluenceCapture, ISc
 	{
 		Empire empire = (Empire)this.Empire;
 		Empire opponent = this.otherEmpire;
-		IDiplomaticWarRepositoryService service = Services.GetService<IDiplomaticWarRepositoryService>();
+		IDiplomaticWarRepositoryService diplomaticWarRepositoryService = Services.GetService<IDiplomaticWarRepositoryService>();
 		WarInstance warInstance = null;
-		if (!service.TryGetWarInstanceOpposingEmpires(empire, opponent, out warInstance))
+		if (!diplomaticWarRepositoryService.TryGetWarInstanceOpposingEmpires(empire, opponent, out warInstance))
 		{
 			return false;
 		}
