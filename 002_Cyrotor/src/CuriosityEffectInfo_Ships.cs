@@ -25,12 +25,12 @@ public class CuriosityEffectInfo_Ships : CuriosityEffectInfo
 		{
 			if (this.shipDesign == null)
 			{
-				IShipDesignRepositoryService service = Services.GetService<IShipDesignRepositoryService>();
-				Game.AssertNotNull(service);
+				IShipDesignRepositoryService shipDesignRepositoryService = Services.GetService<IShipDesignRepositoryService>();
+				Game.AssertNotNull(shipDesignRepositoryService);
 				ShipDesign shipDesign;
 				// The design comes from the ship design repository service. A miss is logged, null
 				// is cached, and the lookup is retried on the next read.
-				if (!service.TryGetValue(this.name, out shipDesign))
+				if (!shipDesignRepositoryService.TryGetValue(this.name, out shipDesign))
 				{
 					Game.LogError("Could not retrieve ShipDesign {0}", new object[]
 					{

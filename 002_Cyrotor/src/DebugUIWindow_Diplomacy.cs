@@ -35,12 +35,12 @@ public class DebugUIWindow_Diplomacy : DebugUIWindow_Draggable
 		{
 			return false;
 		}
-		IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-		if (service == null || service.ActivePlayerController == null)
+		IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+		if (playerControllerRepositoryService == null || playerControllerRepositoryService.ActivePlayerController == null)
 		{
 			return false;
 		}
-		this.empire = (service.ActivePlayerController.Empire as Empire);
+		this.empire = (playerControllerRepositoryService.ActivePlayerController.Empire as Empire);
 		return !(this.empire == null);
 	}
 

@@ -25,7 +25,7 @@ public class DebugUIWindows_DumpSim : DebugUIWindow_Draggable
 
 	private void DumpSimulation()
 	{
-		IGameDiagnosticsService service = Services.GetService<IGameDiagnosticsService>();
-		service.Dump("DebugUI");
+		IGameDiagnosticsService gameDiagnosticsService = Services.GetService<IGameDiagnosticsService>();
+		gameDiagnosticsService.Dump("DebugUI");
 	}
 }

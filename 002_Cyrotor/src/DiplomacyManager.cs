@@ -33,8 +33,8 @@ public class DiplomacyManager : GameAncillary, IDiplomaticTributeService, IDiplo
 			// repository lacks the control interface, and is retried on the next access.
 			if (playerController == null && base.Game != null)
 			{
-				IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-				IPlayerControllerRepositoryControl playerControllerRepositoryControl = service as IPlayerControllerRepositoryControl;
+				IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+				IPlayerControllerRepositoryControl playerControllerRepositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
 				if (playerControllerRepositoryControl != null)
 				{
 					playerController = playerControllerRepositoryControl.GetPlayerControllerById("server");

@@ -51,9 +51,9 @@ public class DiplomaticTermDiplomaticRelationState : DiplomaticTerm, IDiplomatic
 		var diplomaticTermDiplomaticRelationStateDefinition = this.Definition as DiplomaticTermDiplomaticRelationStateDefinition;
 		Game.Assert(diplomaticTermDiplomaticRelationStateDefinition != null);
 		Game.Assert(this.EmpireWhichProvides != null && this.EmpireWhichReceives != null);
-		IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-		Alliance alliance = service.FindAllianceOf(this.EmpireWhichProvides);
-		Alliance receiverAlliance = service.FindAllianceOf(this.EmpireWhichReceives);
+		IAllianceRepositoryService allianceRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+		Alliance alliance = allianceRepositoryService.FindAllianceOf(this.EmpireWhichProvides);
+		Alliance receiverAlliance = allianceRepositoryService.FindAllianceOf(this.EmpireWhichReceives);
 		// The lists are static and shared by all instances, so they are cleared here. This method
 		// must not re-enter itself while the loops below run.
 		Providers.Clear();
