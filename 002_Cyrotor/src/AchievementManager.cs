@@ -127,11 +127,11 @@ public class AchievementManager : SteamAchievementManager
 						// Only fleets with at least 7 command points qualify.
 						if (fleet.CommandPoints >= 7.0)
 						{
-							IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-							Game.AssertNotNull(service);
+							IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+							Game.AssertNotNull(colonizedStarSystemRepositoryService);
 							// Every colonized system at the portal's goal position is checked. The
 							// first pirate lair in the Colony state is enough.
-							IEnumerable<ColonizedStarSystem> values = service.GetValues(usePortalFleetAction.Context_Movement.GoalPosition);
+							IEnumerable<ColonizedStarSystem> values = colonizedStarSystemRepositoryService.GetValues(usePortalFleetAction.Context_Movement.GoalPosition);
 							foreach (ColonizedStarSystem colonizedStarSystem in values)
 							{
 								if (colonizedStarSystem.State == StarSystemState.Colony)

@@ -123,9 +123,9 @@ public class BailiffReportNotificationLine : GuiBehaviour
 			break;
 		case global::AuctionInstruction.AuctionType.Ship:
 		{
-			IShipDesignRepositoryService service = Services.GetService<IShipDesignRepositoryService>();
+			IShipDesignRepositoryService shipDesignRepositoryService = Services.GetService<IShipDesignRepositoryService>();
 			ShipDesign design = null;
-			if (service.TryGetValue(this.AuctionInstruction.ElementName, out design))
+			if (shipDesignRepositoryService.TryGetValue(this.AuctionInstruction.ElementName, out design))
 			{
 				result = new GuiShipDesign(design);
 			}

@@ -156,13 +156,13 @@ public class ColonizeFleetAction : FleetActionWithFeedback
         {
             return false;
         }
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        Game.AssertNotNull(service);
+        IGameEntityRepositoryService entityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(entityRepositoryService);
         if (GrowthProviderGUID.IsValid)
         {
-            if (service.TryGetValue<ColonizedStarSystem>(ColonizedStarSystemGUID, out var colonizedStarSystem))
+            if (entityRepositoryService.TryGetValue<ColonizedStarSystem>(ColonizedStarSystemGUID, out var colonizedStarSystem))
             {
-                if (service.TryGetValue<ColonizedStarSystem>(GrowthProviderGUID, out var growthProvider))
+                if (entityRepositoryService.TryGetValue<ColonizedStarSystem>(GrowthProviderGUID, out var growthProvider))
                 {
                     colonizedStarSystem.SetColonyWhichProvidesGrowthViaMigration(growthProvider);
                 }

@@ -209,9 +209,9 @@ public class ContextualDiplomaticTermEffect_ApplyDiplomaticPressureEffect : Cont
         Game.AssertNotNull((object) empireWithChoiceForeignAffairs);
         DepartmentOfForeignAffairs otherEmpireForeignAffairs = otherEmpire.GetAgency<DepartmentOfForeignAffairs>();
         Game.AssertNotNull((object) otherEmpireForeignAffairs);
-        IGameService service = Services.GetService<IGameService>();
-        Game.AssertNotNull((object) service);
-        Game game = service.Game as Game;
+        IGameService gameService = Services.GetService<IGameService>();
+        Game.AssertNotNull((object) gameService);
+        Game game = gameService.Game as Game;
         Game.AssertNotNull((object) game);
         // Target decides which side's department applies the pressure and onto whom. CurrentEmpire
         // applies it from the chooser onto otherEmpire only.

@@ -48,9 +48,9 @@ public class CuriosityDroppableEnemyFleet : DroppableFleet
 		Game.AssertNotNull(gameNode);
 		Dictionary<StaticString, int> dictionary = new Dictionary<StaticString, int>();
 		this.BuildShipAmountsByName(dictionary);
-		IGameService service = Services.GetService<IGameService>();
-		Game.AssertNotNull(service);
-		global::Game game = service.Game as global::Game;
+		IGameService gameService = Services.GetService<IGameService>();
+		Game.AssertNotNull(gameService);
+		global::Game game = gameService.Game as global::Game;
 		Game.AssertNotNull(game);
 		// The fleet goes to the first pirate empire. With no pirate empire, it stays with the
 		// picking empire.
