@@ -58,13 +58,13 @@ namespace Cyrotor.Query
                     // Each item's own type is used to pick its filters; a null item throws.
                     sameObjectInputType = enumerator.Current.GetType();
                     bool remove = false;
-                    foreach (KeyValuePair<Type, ParametizedFilter<object, object>> current in parametizedFilters)
+                    foreach (KeyValuePair<Type, ParametizedFilter<object, object>> pair in parametizedFilters)
                     {
                         // Every registered input type that the item type can be assigned to
                         // applies; the item is dropped as soon as one returns false.
-                        if (current.Key.IsAssignableFrom(sameObjectInputType))
+                        if (pair.Key.IsAssignableFrom(sameObjectInputType))
                         {
-                            ParametizedFilter<object, object> parametizedFilter = current.Value;
+                            ParametizedFilter<object, object> parametizedFilter = pair.Value;
                             if (false == parametizedFilter(filter, enumerator.Current))
                             {
                                 remove = true;
