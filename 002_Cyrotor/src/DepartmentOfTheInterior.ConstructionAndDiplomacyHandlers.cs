@@ -82,9 +82,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		planetCuriosityExpeditionConstruction.IsAlreadyCompleted = true;
 		Curiosity curiosity = planetCuriosityExpeditionConstruction.PlanetCuriosityExpeditionContext.Curiosity;
 		Game.AssertNotNull(curiosity);
-		IGameService service = Services.GetService<IGameService>();
-		Game.Assert(service != null);
-		Game game = service.Game as Game;
+		IGameService currentGameService = Services.GetService<IGameService>();
+		Game.Assert(currentGameService != null);
+		Game game = currentGameService.Game as Game;
 		// Same galaxy seed and turn give the same value, e.g. seed 1000 on turn 12 gives 1012. The
 		// int sum wraps silently in C#'s default unchecked context.
 		int seedRandomizer = (int)game.Galaxy.Seed + game.Turn;
@@ -118,8 +118,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		}
 		planet.Terraform(planetTerraformationDefinition);
 		Game.Assert(this.eventService != null && this.eventService.IsAlive);
-		IEventService service = Services.GetService<IEventService>();
-		Game.AssertNotNull(service);
+		IEventService registeredEventService = Services.GetService<IEventService>();
+		Game.AssertNotNull(registeredEventService);
 		this.eventService.Target.Notify(new EventPlanetTerraformed(this.empire, planet));
 	}
 

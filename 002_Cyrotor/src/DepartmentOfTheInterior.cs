@@ -293,9 +293,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			allColonizedStarSystem.RefreshPopulationsRelationToEmpire();
 		}
 		ComputeAssimilationThreshold();
-		Cyrotor.Unity.Event.IEventService service = eventService.Target;
+		Cyrotor.Unity.Event.IEventService eventServiceTarget = eventService.Target;
 		EventPopulationAssimilated _gameEvent = new EventPopulationAssimilated(empire, assimilatedAffinity);
-		service.Notify(_gameEvent);
+		eventServiceTarget.Notify(_gameEvent);
 		if (this.PopulationAssimilated != null)
 		{
 			this.PopulationAssimilated();
