@@ -117,19 +117,19 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		var typeNames = new System.Collections.Generic.List<string>();
 		try
 		{
-			IUriService service = Services.GetService<IUriService>();
-			IEnumerable<object> objects = service.GetObjects(synchronizationTypeByGuidMessage.Segments);
-			foreach (object current in objects)
+			IUriService uriService = Services.GetService<IUriService>();
+			IEnumerable<object> objects = uriService.GetObjects(synchronizationTypeByGuidMessage.Segments);
+			foreach (object element in objects)
 			{
 				ulong id = 0uL;
-				var gameEntity = current as IGameEntity;
+				var gameEntity = element as IGameEntity;
 				if (gameEntity != null)
 				{
 					id = (ulong)gameEntity.GUID;
 				}
 				else
 				{
-					var tradable = current as Tradable;
+					var tradable = element as Tradable;
 					if (tradable != null)
 					{
 						id = tradable.UID;
@@ -139,13 +139,13 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 				{
 					Diagnostics.LogError(Diagnostics.Flags.All, "The element must be a game entity or a tradable. Type={0}", new object[]
 					{
-						current.GetType().Name
+						element.GetType().Name
 					});
 				}
 				else
 				{
 					guids.Add(id);
-					typeNames.Add(current.GetType().Name);
+					typeNames.Add(element.GetType().Name);
 				}
 			}
 		}
@@ -173,11 +173,11 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		var typeNames = new System.Collections.Generic.List<string>();
 		try
 		{
-			IUriService service = Services.GetService<IUriService>();
-			IEnumerable<object> objects = service.GetObjects(synchronizationDatatableElementsMessage.Segments);
-			foreach (object current in objects)
+			IUriService uriService = Services.GetService<IUriService>();
+			IEnumerable<object> objects = uriService.GetObjects(synchronizationDatatableElementsMessage.Segments);
+			foreach (object element in objects)
 			{
-				IDatatableElement datatableElement = current as IDatatableElement;
+				IDatatableElement datatableElement = element as IDatatableElement;
 				if (datatableElement == null)
 				{
 					Diagnostics.LogError(Diagnostics.Flags.All, "The element must be a datatable element.");
@@ -212,8 +212,8 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		try
 		{
 			var objects = new System.Collections.Generic.List<object>();
-			var service = Services.GetService<IUriService>();
-			IEnumerable<object> collection = service.GetObjects(restRequestMessage.Segments);
+			var uriService = Services.GetService<IUriService>();
+			IEnumerable<object> collection = uriService.GetObjects(restRequestMessage.Segments);
 			objects.AddRange(collection);
 			Helper.SerializeResponseToStream(this.JsonRepository.JsonSerializer, unusedStreamHolder.GetStreamWriter(), objects);
 		}
@@ -434,9 +434,9 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 	{
 		try
 		{
-			var service = Services.GetService<IGameEntityRepositoryService>();
+			var gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 			ICostResolutionContext costResolutionContext;
-			if (!service.TryGetValue((GameEntityGUID)syncPrerequisite.ContextGuid, out costResolutionContext))
+			if (!gameEntityRepositoryService.TryGetValue((GameEntityGUID)syncPrerequisite.ContextGuid, out costResolutionContext))
 			{
 				return;
 			}
@@ -481,9 +481,9 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 				}
 				departmentOfScience = scienceEmpire.GetAgency<DepartmentOfScience>();
 			}
-			foreach (object current in RestSegmentMethods.GetElements(syncPrerequisite.ElementType))
+			foreach (object element in RestSegmentMethods.GetElements(syncPrerequisite.ElementType))
 			{
-				var constructibleElement = current as IConstructible;
+				var constructibleElement = element as IConstructible;
 				string elementName = "unknown";
 				if (constructibleElement != null)
 				{
@@ -491,12 +491,12 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 				}
 				else
 				{
-					IDatatableElement datatableElement = current as IDatatableElement;
+					IDatatableElement datatableElement = element as IDatatableElement;
 					if (datatableElement == null)
 					{
 						Diagnostics.LogError("Not a constructible nor a datatable element... what can I do? ElemenType={0}", new object[]
 						{
-							current.GetType().Name
+							element.GetType().Name
 						});
 						continue;
 					}
@@ -506,7 +506,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 				// flagged prerequisites fail, are dropped entirely.
 				if (syncPrerequisite.Filters != null)
 				{
-					var iprerequisiteProvider = current as IPrerequisiteProvider;
+					var iprerequisiteProvider = element as IPrerequisiteProvider;
 					if (iprerequisiteProvider == null)
 					{
 						continue;
@@ -519,8 +519,8 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 				bool isBuildable = true;
 				if (syncPrerequisite.NeedPrerequisites)
 				{
-					var prerequisiteProvider = current as IPrerequisiteProvider;
-					var iMetaPrerequisiteProvider = current as IMetaPrerequisiteProvider;
+					var prerequisiteProvider = element as IPrerequisiteProvider;
+					var iMetaPrerequisiteProvider = element as IMetaPrerequisiteProvider;
 					// Elements with neither kind of prerequisite are dropped, not reported as
 					// buildable.
 					if (prerequisiteProvider == null && iMetaPrerequisiteProvider == null)
@@ -551,7 +551,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 				{
 					try
 					{
-						var icostProvider = current as ICostProvider;
+						var icostProvider = element as ICostProvider;
 						if (icostProvider == null)
 						{
 							// This continue leaves the element out of the results altogether, not
@@ -562,9 +562,9 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 						{
 							// Money buyout applies only to industry constructibles and ship
 							// designs. Star system improvements also need CanBeFastForwarded.
-							if (costResolutionContext.Empire.CanBuyout && (current is IndustryConstructibleElement || current is ShipDesign))
+							if (costResolutionContext.Empire.CanBuyout && (element is IndustryConstructibleElement || element is ShipDesign))
 							{
-								var starSystemImprovementDefinition = current as StarSystemImprovementDefinition;
+								var starSystemImprovementDefinition = element as StarSystemImprovementDefinition;
 								if (starSystemImprovementDefinition == null || starSystemImprovementDefinition.CanBeFastForwarded)
 								{
 									costsSnapshot.BuyoutCost = DepartmentOfTheTreasury.GetBuyoutCostWithBonus(costResolutionContext, icostProvider, DepartmentOfTheTreasury.Resources.EmpireMoney);
@@ -642,10 +642,10 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 	/// </summary>
 	private void ProcessSynchronizationMessage(SyncDiplomaticAction syncDiplomaticAction)
 	{
-		var service = Services.GetService<IGameEntityRepositoryService>();
+		var gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 
 		MajorEmpire majorEmpire;
-		if (!service.TryGetValue<MajorEmpire>((GameEntityGUID)syncDiplomaticAction.MajorEmpireGuid, out majorEmpire))
+		if (!gameEntityRepositoryService.TryGetValue<MajorEmpire>((GameEntityGUID)syncDiplomaticAction.MajorEmpireGuid, out majorEmpire))
 		{
 			return;
 		}
@@ -671,9 +671,9 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 				break;
 			}
 		}
-		foreach (var current in database)
+		foreach (var definition in database)
 		{
-			var pirateDiplomaticActionDefinition = current as PirateDiplomaticActionDefinition;
+			var pirateDiplomaticActionDefinition = definition as PirateDiplomaticActionDefinition;
 			if (pirateDiplomaticActionDefinition != null)
 			{
 				if (!pirateDiplomaticActionDefinition.CanBeExecuted(majorEmpire, null))
@@ -714,7 +714,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 			}
 			else
 			{
-				var empireDiplomaticActionDefinition = current as EmpireDiplomaticActionDefinition;
+				var empireDiplomaticActionDefinition = definition as EmpireDiplomaticActionDefinition;
 				if (empireDiplomaticActionDefinition == null)
 				{
 					continue;
@@ -807,9 +807,9 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 	/// </summary>
 	private void ProcessSynchronizationMessage(SyncFactionSpecific syncFactionSpecific)
 	{
-		var service = Services.GetService<IGameEntityRepositoryService>();
+		var gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		Empire empire;
-		if (!service.TryGetValue<Empire>((GameEntityGUID)syncFactionSpecific.MajorEmpireGuid, out empire))
+		if (!gameEntityRepositoryService.TryGetValue<Empire>((GameEntityGUID)syncFactionSpecific.MajorEmpireGuid, out empire))
 		{
 			return;
 		}
@@ -829,9 +829,9 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		if (empire.HasMotherships)
 		{
 			var database = Databases.GetDatabase<EntityActionDefinition>(false);
-			foreach (var current in database)
+			foreach (var actionDefinition in database)
 			{
-				var reclaimMothershipFleetActionDefinition = current as ReclaimMothershipFleetActionDefinition;
+				var reclaimMothershipFleetActionDefinition = actionDefinition as ReclaimMothershipFleetActionDefinition;
 				if (reclaimMothershipFleetActionDefinition == null)
 				{
 					continue;
@@ -864,9 +864,9 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		if (empire.HasSuperColonizer)
 		{
 			var database = Databases.GetDatabase<EntityActionDefinition>(false);
-			foreach (var current in database)
+			foreach (var actionDefinition in database)
 			{
-				var superColonizeFleetActionDefinition = current as SuperColonizeFleetActionDefinition;
+				var superColonizeFleetActionDefinition = actionDefinition as SuperColonizeFleetActionDefinition;
 				if (superColonizeFleetActionDefinition == null)
 				{
 					continue;
@@ -904,9 +904,9 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 	/// </summary>
 	private void ProcessSynchronizationMessage(SyncDiplomaticTerm message)
 	{
-		var service = Services.GetService<IGameEntityRepositoryService>();
+		var gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		Empire empire;
-		if (!service.TryGetValue<Empire>((GameEntityGUID)message.ReferenceGuid, out empire))
+		if (!gameEntityRepositoryService.TryGetValue<Empire>((GameEntityGUID)message.ReferenceGuid, out empire))
 		{
 			return;
 		}
@@ -920,9 +920,9 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 			{
 				if (otherEmpire is MajorEmpire)
 				{
-					foreach (var current in database)
+					foreach (var element in database)
 					{
-						var diplomaticTermDefinition = current as DiplomaticTermDefinition;
+						var diplomaticTermDefinition = element as DiplomaticTermDefinition;
 						if (diplomaticTermDefinition == null)
 						{
 							continue;
@@ -962,9 +962,9 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 
 	private void ProcessSynchronizationMessage(SyncRecipeCost message)
 	{
-		var service = Services.GetService<IGameEntityRepositoryService>();
+		var gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		Empire empire;
-		if (!service.TryGetValue<Empire>((GameEntityGUID)message.MajorEmpireGuid, out empire))
+		if (!gameEntityRepositoryService.TryGetValue<Empire>((GameEntityGUID)message.MajorEmpireGuid, out empire))
 		{
 			return;
 		}
@@ -973,7 +973,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		for (int i = 0; i < message.RecipeGuids.Count; i++)
 		{
 			Recipe recipe;
-			if (service.TryGetValue<Recipe>((GameEntityGUID)message.RecipeGuids[i], out recipe))
+			if (gameEntityRepositoryService.TryGetValue<Recipe>((GameEntityGUID)message.RecipeGuids[i], out recipe))
 			{
 				var costsSnapshot = new CostsSnapshot();
 				costsSnapshot.Costs = new CostSnapshot[recipe.Costs.Length];
@@ -995,8 +995,8 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 			return;
 		}
 		Quest quest;
-		var service = Services.GetService<IQuestRepositoryService>();
-		if (!service.TryGetValue((GameEntityGUID)message.QuestInstanceID, out quest))
+		var questRepositoryService = Services.GetService<IQuestRepositoryService>();
+		if (!questRepositoryService.TryGetValue((GameEntityGUID)message.QuestInstanceID, out quest))
 		{
 			return;
 		}
@@ -1104,9 +1104,9 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 		}
 		else
 		{
-			foreach (object current in RestSegmentMethods.GetElements(message.ElementType))
+			foreach (object element in RestSegmentMethods.GetElements(message.ElementType))
 			{
-				var datatableElement = current as IDatatableElement;
+				var datatableElement = element as IDatatableElement;
 				string nameToTest;
 				if (datatableElement != null)
 				{
@@ -1114,7 +1114,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 				}
 				else
 				{
-					var constructibleItem = current as IConstructible;
+					var constructibleItem = element as IConstructible;
 					if (constructibleItem != null)
 					{
 						nameToTest = constructibleItem.Name;
@@ -1123,14 +1123,14 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 					{
 						Diagnostics.LogError("Not a constructible nor a datatable element... what can I do? ElemenType={0}", new object[]
 						{
-							current.GetType().Name
+							element.GetType().Name
 						});
 						continue;
 					}
 				}
 				if (nameToTest == name)
 				{
-					definition = current;
+					definition = element;
 					break;
 				}
 			}
@@ -1143,16 +1143,16 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 			});
 			return;
 		}
-		var service = Services.GetService<IAIService>();
+		var aiService = Services.GetService<IAIService>();
 		// The current Gains are passed in, and the result replaces them.
-		message.Gains = service.ComputeGains(definition, message.Gains);
+		message.Gains = aiService.ComputeGains(definition, message.Gains);
 	}
 
 	private void ProcessSynchronizationMessage(SyncShipCosts message)
 	{
-		var service = Services.GetService<IGameEntityRepositoryService>();
+		var gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		Empire empire;
-		if (!service.TryGetValue<Empire>((GameEntityGUID)message.EmpireGuid, out empire))
+		if (!gameEntityRepositoryService.TryGetValue<Empire>((GameEntityGUID)message.EmpireGuid, out empire))
 		{
 			return;
 		}
@@ -1162,7 +1162,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 			return;
 		}
 		Ship ship;
-		if (!service.TryGetValue<Ship>((GameEntityGUID)message.ShipGuid, out ship))
+		if (!gameEntityRepositoryService.TryGetValue<Ship>((GameEntityGUID)message.ShipGuid, out ship))
 		{
 			return;
 		}
@@ -1210,9 +1210,9 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 
 	private void ProcessSynchronizationMessage(SyncWreckedMotherShipCosts message)
 	{
-		var service = Services.GetService<IGameEntityRepositoryService>();
+		var gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		Mothership mothership;
-		if (!service.TryGetValue<Mothership>((GameEntityGUID)message.ShipGuid, out mothership))
+		if (!gameEntityRepositoryService.TryGetValue<Mothership>((GameEntityGUID)message.ShipGuid, out mothership))
 		{
 			return;
 		}
@@ -1252,16 +1252,16 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 
 	private void ProcessSynchronizationMessage(SyncOutpostAction message)
 	{
-		var service = Services.GetService<IGameEntityRepositoryService>();
+		var gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		ColonizedStarSystem colonizedStarSystem;
-		if (!service.TryGetValue<ColonizedStarSystem>((GameEntityGUID)message.OutpostGuid, out colonizedStarSystem))
+		if (!gameEntityRepositoryService.TryGetValue<ColonizedStarSystem>((GameEntityGUID)message.OutpostGuid, out colonizedStarSystem))
 		{
 			return;
 		}
 		var database = Databases.GetDatabase<EntityActionDefinition>(false);
-		foreach (var current in database)
+		foreach (var actionDefinition in database)
 		{
-			var outpostActionDefinition = current as OutpostActionDefinition;
+			var outpostActionDefinition = actionDefinition as OutpostActionDefinition;
 			if (outpostActionDefinition == null)
 			{
 				continue;
@@ -1272,7 +1272,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 			}		
 			string outpostActionType;
 			// Actions with targets are reported as "Steal", and all others as "Boost".
-			if (current is OutpostActionWithTargetsDefinition)
+			if (actionDefinition is OutpostActionWithTargetsDefinition)
 			{
 				outpostActionType = "Steal";
 			}
@@ -1310,34 +1310,34 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 
 	private void ProcessSynchronizationMessage(SyncElectionAction message)
 	{
-		var service = Services.GetService<IGameEntityRepositoryService>();
+		var gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		MajorEmpire majorEmpire;
-		if (!service.TryGetValue<MajorEmpire>((GameEntityGUID)message.EmpireGuid, out majorEmpire))
+		if (!gameEntityRepositoryService.TryGetValue<MajorEmpire>((GameEntityGUID)message.EmpireGuid, out majorEmpire))
 		{
 			return;
 		}
 		var senat = majorEmpire.GetSenat();
 		var database = Databases.GetDatabase<ElectionActionDefinition>(false);
-		foreach (var current in database)
+		foreach (var electionActionDefinition in database)
 		{
 			// Election actions are filtered only by their Prerequisite-tagged prerequisites,
 			// evaluated against the senate.
-			if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(senat, current, new string[]
+			if (Cyrotor.Unity.Framework.PrerequisiteHelper.CheckPrerequisites(senat, electionActionDefinition, new string[]
 			{
 				ElectionActionDefinition.Tags.Prerequisite
 			}))
 			{
 				var costsSnapshot = new CostsSnapshot();
 				// Actions without costs still get a snapshot, with Costs left unset.
-				if (current.Costs != null)
+				if (electionActionDefinition.Costs != null)
 				{
 					try
 					{
-						costsSnapshot.Costs = new CostSnapshot[current.Costs.Length];
-						for (int i = 0; i < current.Costs.Length; i++)
+						costsSnapshot.Costs = new CostSnapshot[electionActionDefinition.Costs.Length];
+						for (int i = 0; i < electionActionDefinition.Costs.Length; i++)
 						{
-							ICost cost = current.Costs[i];
-							float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(senat, current, cost, null);
+							ICost cost = electionActionDefinition.Costs[i];
+							float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(senat, electionActionDefinition, cost, null);
 							costsSnapshot.Costs[i] = new CostSnapshot(cost.ResourceName, productionCostWithBonus, true, false);
 						}
 					}
@@ -1351,7 +1351,7 @@ public class SynchronizationJob : PoolableMessageJob<GameStateSyncMessage>
 				}
 				var electionActionDataSnapshot = new ElectionActionDataSnapshot
 				{
-					ElectionActionName = current.Name,
+					ElectionActionName = electionActionDefinition.Name,
 					CostsSnapshot = costsSnapshot
 				};
 				message.ElectionActionData.Add(electionActionDataSnapshot);
