@@ -22,8 +22,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
     /// </summary>
     private bool RevealEntitiesPreprocessor(OrderRevealEntities order)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        if (service == null)
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        if (gameEntityRepositoryService == null)
         {
             Diagnostics.LogError(PreprocessorLogFlags, "The game entity repository cannot be found");
             return false;
@@ -52,7 +52,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
                 return false;
             }
             IGameEntity entity = null;
-            if (!service.TryGetValue(entityGuid, out entity))
+            if (!gameEntityRepositoryService.TryGetValue(entityGuid, out entity))
             {
                 Diagnostics.LogError(PreprocessorLogFlags, "The entity #{0} could not be found in the repository", new object[] { entityGuid });
                 return false;
@@ -76,8 +76,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
     {
         // This looks up ServerEncounter through the server repository, while the other encounter
         // preprocessors use IEncounterRepositoryService and Encounter.
-        IServerEncounterRepositoryService service = Services.GetService<IServerEncounterRepositoryService>();
-        if (service == null)
+        IServerEncounterRepositoryService serverEncounterRepositoryService = Services.GetService<IServerEncounterRepositoryService>();
+        if (serverEncounterRepositoryService == null)
         {
             Diagnostics.LogWarning(PreprocessorLogFlags, "The server encounter repository cannot be found", new object[0]);
             return false;
@@ -88,7 +88,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             return false;
         }
         ServerEncounter encounter;
-        if (!service.TryGetValue(order.EncounterGUID, out encounter))
+        if (!serverEncounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter))
         {
             Diagnostics.LogWarning(PreprocessorLogFlags, "The server encounter with GUID {0} is not registered", new object[] { order.EncounterGUID });
             return false;
@@ -113,8 +113,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
     private bool SendEncounterPhaseReportPreprocessor(OrderSendEncounterPhaseReport order)
     {
-        IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
-        if (service == null)
+        IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+        if (encounterRepositoryService == null)
         {
             Diagnostics.LogError(PreprocessorLogFlags, "The game entity repository cannot be found");
             return false;
@@ -125,7 +125,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             return false;
         }
         Encounter encounter;
-        if (!service.TryGetValue(order.EncounterGUID, out encounter))
+        if (!encounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter))
         {
             Diagnostics.LogError(PreprocessorLogFlags, "The encounter with GUID {0} is not registered", new object[] { order.EncounterGUID });
             return false;
@@ -145,10 +145,10 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
     /// </summary>
     private bool SetEmpirePlanningEncounterPreprocessor(OrderSetEmpirePlanningEncounter order)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        global::Game.AssertNotNull(service);
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        global::Game.AssertNotNull(gameEntityRepositoryService);
         GameNode node;
-        if (!service.TryGetValue<GameNode>(order.NodeGUID, out node))
+        if (!gameEntityRepositoryService.TryGetValue<GameNode>(order.NodeGUID, out node))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[] { base.GetType(), order.GetType(), order.NodeGUID });
             return false;
@@ -165,8 +165,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
     private bool SetEncounterContendersModePreprocessor(OrderSetEncounterContendersMode order)
     {
-        IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
-        if (service == null)
+        IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+        if (encounterRepositoryService == null)
         {
             Diagnostics.LogError(PreprocessorLogFlags, "The game entity repository cannot be found");
             return false;
@@ -177,7 +177,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             return false;
         }
         Encounter encounter;
-        if (!service.TryGetValue(order.EncounterGUID, out encounter))
+        if (!encounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter))
         {
             Diagnostics.LogError(PreprocessorLogFlags, "The encounter with GUID {0} is not registered", new object[] { order.EncounterGUID });
             return false;
@@ -207,8 +207,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
     private bool SetEncounterContendersStatePreprocessor(OrderSetEncounterContendersState order)
     {
-        IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
-        if (service == null)
+        IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+        if (encounterRepositoryService == null)
         {
             Diagnostics.LogError(PreprocessorLogFlags, "The game entity repository cannot be found");
             return false;
@@ -219,7 +219,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             return false;
         }
         Encounter encounter;
-        if (!service.TryGetValue(order.EncounterGUID, out encounter))
+        if (!encounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter))
         {
             Diagnostics.LogError(PreprocessorLogFlags, "The encounter with GUID {0} is not registered", new object[] { order.EncounterGUID });
             return false;
@@ -247,8 +247,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
 
     private bool SetEncounterPhasesDurationPreprocessor(OrderSetEncounterPhasesDuration order)
     {
-        IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
-        if (service == null)
+        IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+        if (encounterRepositoryService == null)
         {
             Diagnostics.LogError(PreprocessorLogFlags, "The game entity repository cannot be found");
             return false;
@@ -259,7 +259,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             return false;
         }
         Encounter encounter;
-        if (!service.TryGetValue(order.EncounterGUID, out encounter))
+        if (!encounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter))
         {
             Diagnostics.LogError(PreprocessorLogFlags, "The encounter with GUID {0} is not registered", new object[] { order.EncounterGUID });
             return false;
@@ -279,8 +279,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
     /// </summary>
     private bool SetEncounterStatePreprocessor(OrderSetEncounterState order)
     {
-        IEncounterRepositoryService service = Services.GetService<IEncounterRepositoryService>();
-        if (service == null)
+        IEncounterRepositoryService encounterRepositoryService = Services.GetService<IEncounterRepositoryService>();
+        if (encounterRepositoryService == null)
         {
             Diagnostics.LogError(PreprocessorLogFlags, "The game entity repository cannot be found");
             return false;
@@ -291,7 +291,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             return false;
         }
         Encounter encounter;
-        if (!service.TryGetValue(order.EncounterGUID, out encounter))
+        if (!encounterRepositoryService.TryGetValue(order.EncounterGUID, out encounter))
         {
             Diagnostics.LogError(PreprocessorLogFlags, "The encounter with GUID {0} is not registered", new object[] { order.EncounterGUID });
             return false;
@@ -306,16 +306,16 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
     private bool SetFleetMinigameTeamPreprocessor(OrderSetFleetMinigameTeam order)
     {
         global::Game.AssertNotNull(order);
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        global::Game.AssertNotNull(service);
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        global::Game.AssertNotNull(gameEntityRepositoryService);
         Fleet fleet;
-        if (!service.TryGetValue<Fleet>(order.FleetGUID, out fleet))
+        if (!gameEntityRepositoryService.TryGetValue<Fleet>(order.FleetGUID, out fleet))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[] { base.GetType(), order.GetType(), order.FleetGUID });
             return false;
         }
         Minigame minigame;
-        if (!service.TryGetValue<Minigame>(order.MinigameGUID, out minigame))
+        if (!gameEntityRepositoryService.TryGetValue<Minigame>(order.MinigameGUID, out minigame))
         {
             Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve entity #{2}", new object[] { base.GetType(), order.GetType(), order.MinigameGUID });
             return false;
@@ -346,14 +346,14 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
             Diagnostics.LogWarning(PreprocessorLogFlags, "Order preprocessor failed because the status is invalid", new object[0]);
             return false;
         }
-        IServerGroundBattleRepositoryService service = Services.GetService<IServerGroundBattleRepositoryService>();
-        if (service == null)
+        IServerGroundBattleRepositoryService serverGroundBattleRepositoryService = Services.GetService<IServerGroundBattleRepositoryService>();
+        if (serverGroundBattleRepositoryService == null)
         {
             Diagnostics.LogWarning(PreprocessorLogFlags, "Order preprocessor failed because the ServerGroundBattleRepositoryService cannot be found", new object[0]);
             return false;
         }
         ServerGroundBattle battle;
-        if (!service.TryGetValue(order.GroundBattleGUID, out battle))
+        if (!serverGroundBattleRepositoryService.TryGetValue(order.GroundBattleGUID, out battle))
         {
             Diagnostics.LogWarning(PreprocessorLogFlags, "Order preprocessor failed because the ServerGroundBattle {0} cannot be found", new object[] { order.GroundBattleGUID });
             return false;
@@ -368,8 +368,8 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
     /// </summary>
     private bool SetInvisibilityPreprocessor(OrderSetInvisibility order)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        if (service == null)
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        if (gameEntityRepositoryService == null)
         {
             Diagnostics.LogError(PreprocessorLogFlags, "The game entity repository cannot be found");
             return false;
@@ -394,7 +394,7 @@ public partial class GameServer : GameInterface, IServerEncounterRepositoryServi
                 return false;
             }
             IGameEntity entity = null;
-            if (!service.TryGetValue(entityGuid, out entity))
+            if (!gameEntityRepositoryService.TryGetValue(entityGuid, out entity))
             {
                 Diagnostics.LogError(PreprocessorLogFlags, "The entity #{0} could not be found in the repository", new object[] { entityGuid });
                 return false;
