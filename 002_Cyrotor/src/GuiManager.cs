@@ -1070,20 +1070,20 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		CurrentGalaxyViewLevel = galaxyViewLevel;
 		forceDisableNotificationAutoPopup = false;
 		Dirty = true;
-		ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-		if (service == null)
+		ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+		if (tutorialManagementService == null)
 		{
 			return;
 		}
 		if (!string.IsNullOrEmpty(galaxyViewLevelTutorialKey))
 		{
-			service.RemoveKey(galaxyViewLevelTutorialKey);
+			tutorialManagementService.RemoveKey(galaxyViewLevelTutorialKey);
 			galaxyViewLevelTutorialKey = null;
 		}
 		if (CurrentGalaxyViewLevel != null && !IsAnyScreenVisible && !IsAnyModalVisible && !IsAnyNotificationVisible)
 		{
 			galaxyViewLevelTutorialKey = CurrentGalaxyViewLevel.GetType().ToString();
-			service.AddKey(galaxyViewLevelTutorialKey);
+			tutorialManagementService.AddKey(galaxyViewLevelTutorialKey);
 		}
 	}
 
@@ -1134,9 +1134,9 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		}
 		if (ViewService.Target.CurrentView is GalaxyView galaxyView)
 		{
-			IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
-			Gui.AssertNotNull(service);
-			GalaxyNode component = service[(ulong)nodeGUID].GetComponent<GalaxyNode>();
+			IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
+			Gui.AssertNotNull(galaxyEntityFactoryService);
+			GalaxyNode component = galaxyEntityFactoryService[(ulong)nodeGUID].GetComponent<GalaxyNode>();
 			Gui.AssertNotNull(component);
 			DepartmentOfTheInterior departmentOfTheInterior = Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>();
 			Gui.AssertNotNull(departmentOfTheInterior);
@@ -1148,12 +1148,12 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 				// focused node first, otherwise the focused planet's system.
 				if (FocusedGameNode != null)
 				{
-					GalaxyStarSystem startStarSystem = service[(ulong)FocusedGameNode.GUID].GetComponent<GalaxyStarSystem>();
+					GalaxyStarSystem startStarSystem = galaxyEntityFactoryService[(ulong)FocusedGameNode.GUID].GetComponent<GalaxyStarSystem>();
 					galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_SystemManagement), component, startStarSystem);
 				}
 				else if (FocusedPlanet != null)
 				{
-					GalaxyStarSystem startStarSystem = service[(ulong)FocusedPlanet.StarSystemNode.GUID].GetComponent<GalaxyStarSystem>();
+					GalaxyStarSystem startStarSystem = galaxyEntityFactoryService[(ulong)FocusedPlanet.StarSystemNode.GUID].GetComponent<GalaxyStarSystem>();
 					galaxyView.RequestGalaxyViewLevelChange(typeof(GalaxyViewLevel_SystemManagement), component, startStarSystem);
 				}
 				else
@@ -1222,9 +1222,9 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		// Entering scan view drops targeting cursors and returns to the plain galaxy cursor.
 		if (cursorType == typeof(ProbeLaunchingCursor) || cursorType == typeof(TimeBubbleCursor) || cursorType == typeof(CoordinationRequestCursor) || cursorType == typeof(PirateMarkCursor))
 		{
-			ICursorService service = Services.GetService<ICursorService>();
-			Gui.AssertNotNull(service);
-			service.ChangeCursor(typeof(GalaxyCursor));
+			ICursorService cursorService = Services.GetService<ICursorService>();
+			Gui.AssertNotNull(cursorService);
+			cursorService.ChangeCursor(typeof(GalaxyCursor));
 		}
 	}
 
@@ -1493,12 +1493,12 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		SetGameWindowVisibility<AnimatedLoadingIconWindow>(IsSaving);
 		bool visible = true;
 		SetGameWindowVisibility<InGameChatWindow>(visible);
-		if (Services.GetService<IGuiNotificationService>() is IGuiNotificationService service)
+		if (Services.GetService<IGuiNotificationService>() is IGuiNotificationService guiNotificationService)
 		{
 			// Notifications may pop only in Turn_Main or Turn_Finished, outside scan, discovery
 			// and destruction views. They are also held back while auto-popup is disabled until
 			// the next view level change.
-			service.CanShowNotifications = !IsInScanView && !IsInSystemDiscoveryView && !IsInPlanetDestructionView && !forceDisableNotificationAutoPopup && (CurrentGameClientStateType == typeof(GameClientState_Turn_Main) || CurrentGameClientStateType == typeof(GameClientState_Turn_Finished));
+			guiNotificationService.CanShowNotifications = !IsInScanView && !IsInSystemDiscoveryView && !IsInPlanetDestructionView && !forceDisableNotificationAutoPopup && (CurrentGameClientStateType == typeof(GameClientState_Turn_Main) || CurrentGameClientStateType == typeof(GameClientState_Turn_Finished));
 		}
 		bool canShowTutorial = !IsInIntroduction && !IsInLoadingWindow && !IsInSystemDiscoveryView && !GetWindow<GameMenuModalWindow>(true).Shown && !IsInPlanetDestructionView;
 		GetWindow<TutorialWindow>(true).UpdateVisibilityAccordingToOtherWindows(this, canShowTutorial);
@@ -1557,13 +1557,13 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	private void RemoveTutorialKeysIFN()
 	{
-		ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-		if (service != null)
+		ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+		if (tutorialManagementService != null)
 		{
-			service.RemoveKey("GalaxyView");
+			tutorialManagementService.RemoveKey("GalaxyView");
 			if (!string.IsNullOrEmpty(galaxyViewLevelTutorialKey))
 			{
-				service.RemoveKey(galaxyViewLevelTutorialKey);
+				tutorialManagementService.RemoveKey(galaxyViewLevelTutorialKey);
 				galaxyViewLevelTutorialKey = null;
 			}
 		}
@@ -1571,15 +1571,15 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	private void AddTutorialKeysIFN()
 	{
-		ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-		if (service != null && !IsAnyScreenVisible && !IsAnyModalVisible && !IsAnyNotificationVisible)
+		ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+		if (tutorialManagementService != null && !IsAnyScreenVisible && !IsAnyModalVisible && !IsAnyNotificationVisible)
 		{
-			service.AddKey("GalaxyView");
+			tutorialManagementService.AddKey("GalaxyView");
 			if (CurrentGalaxyViewLevel != null)
 			{
 				Game.Assert(string.IsNullOrEmpty(galaxyViewLevelTutorialKey), "GalaxyViewLevel tutorial key already registered.");
 				galaxyViewLevelTutorialKey = CurrentGalaxyViewLevel.GetType().ToString();
-				service.AddKey(galaxyViewLevelTutorialKey);
+				tutorialManagementService.AddKey(galaxyViewLevelTutorialKey);
 			}
 		}
 	}
@@ -1692,9 +1692,9 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		// Opening a screen returns any other cursor to the galaxy cursor.
 		if (IsAnyScreenVisible && CurrentCursor != null && CurrentCursor.GetType() != typeof(GalaxyCursor))
 		{
-			ICursorService service = Services.GetService<ICursorService>();
-			Gui.AssertNotNull(service);
-			service.ChangeCursor(typeof(GalaxyCursor));
+			ICursorService cursorService = Services.GetService<ICursorService>();
+			Gui.AssertNotNull(cursorService);
+			cursorService.ChangeCursor(typeof(GalaxyCursor));
 		}
 	}
 
@@ -2140,9 +2140,9 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 			return false;
 		}
 		Session session = null;
-		if (Services.GetService<ISessionService>() is ISessionService service)
+		if (Services.GetService<ISessionService>() is ISessionService sessionService)
 		{
-			session = (service.Session as Session);
+			session = (sessionService.Session as Session);
 		}
 		// Interface toggle and quick load are checked before the window handlers, so an open
 		// window cannot consume them.
@@ -2697,15 +2697,15 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		// accepted only once Time.time passes 14 s.
 		if (Gui.CanSave(out failureFlag) && Time.time - lastQuickSaveTime > DelayBetweenQuickSaves)
 		{
-			IGameSerializationService service = Services.GetService<IGameSerializationService>();
-			if (service != null)
+			IGameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>();
+			if (gameSerializationService != null)
 			{
 				Session session = Services.GetService<ISessionService>().Session as Session;
 				// The host writes the save itself; a client asks the server to produce it.
 				if (session.IsHosting)
 				{
-					string text = service.BuildSaveFilePath("QuickSave", true);
-					service.SaveGame("%QuickSaveFileName", text, GameSaveOptions.QuickSave, OnQuickSaveCompletion, OnQuickSaveException);
+					string text = gameSerializationService.BuildSaveFilePath("QuickSave", true);
+					gameSerializationService.SaveGame("%QuickSaveFileName", text, GameSaveOptions.QuickSave, OnQuickSaveCompletion, OnQuickSaveException);
 				}
 				else
 				{
@@ -2744,7 +2744,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 		// Quick load is refused while either load window is open.
 		if ((window != null && window.Visible) || (outGameLoadWindow != null && outGameLoadWindow.Visible))
 		{
-			if (Services.GetService<ISessionService>() is ISessionService service && service.Session != null)
+			if (Services.GetService<ISessionService>() is ISessionService sessionService && sessionService.Session != null)
 			{
 				Gui.GuiService.SendMessageToChat(Gui.Localize("%QuickLoadFailedTitle"));
 			}
@@ -2797,18 +2797,18 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	private void DoRevealWholeGalaxyAction()
 	{
-		if (Services.GetService<IPlayerControllerRepositoryService>() is IPlayerControllerRepositoryService service)
+		if (Services.GetService<IPlayerControllerRepositoryService>() is IPlayerControllerRepositoryService playerControllerRepositoryService)
 		{
-			Empire playerEmpire = service.ActivePlayerController.Empire as Empire;
+			Empire playerEmpire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
 			StartCoroutine(_DebugExploration.RevealAll(playerEmpire as MajorEmpire));
 		}
 	}
 
 	private void DoRevealHomeSystemsAction()
 	{
-		if (Services.GetService<IPlayerControllerRepositoryService>() is IPlayerControllerRepositoryService service)
+		if (Services.GetService<IPlayerControllerRepositoryService>() is IPlayerControllerRepositoryService playerControllerRepositoryService)
 		{
-			Empire playerEmpire = service.ActivePlayerController.Empire as Empire;
+			Empire playerEmpire = playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
 			StartCoroutine(_DebugExploration.RevealHomeSystems(playerEmpire as MajorEmpire));
 		}
 	}
@@ -2816,7 +2816,7 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 	private void DoToggleFullControl()
 	{
 		DebugFullControlEnabled = !DebugFullControlEnabled;
-		if (Services.GetService<ISessionService>() is ISessionService service && service.Session != null)
+		if (Services.GetService<ISessionService>() is ISessionService sessionService && sessionService.Session != null)
 		{
 			Gui.GuiService.SendMessageToChat("Full control is now " + (Gui.GuiService.DebugFullControlEnabled ? "ON" : "OFF"));
 		}
@@ -2855,9 +2855,9 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	private void DoRefreshCurrentEmpireAction()
 	{
-		if (Services.GetService<IPlayerControllerRepositoryService>() is IPlayerControllerRepositoryService service)
+		if (Services.GetService<IPlayerControllerRepositoryService>() is IPlayerControllerRepositoryService playerControllerRepositoryService)
 		{
-			Cyrotor.Unity.Game.Empire empire = service.ActivePlayerController.Empire;
+			Cyrotor.Unity.Game.Empire empire = playerControllerRepositoryService.ActivePlayerController.Empire;
 			empire.Refresh(false);
 			Gui.LogDebug("Refreshed {0}.", empire.Name);
 		}
@@ -2865,9 +2865,9 @@ public class GuiManager : Cyrotor.Unity.Gui.GuiManager, IChromaService, IGuiGame
 
 	private void DoSwitchToEmpireAction(int empireIndex)
 	{
-		IGameService service = Services.GetService<IGameService>();
-		Gui.Assert(service != null);
-		if (service.Game is Game game && game.Empires != null)
+		IGameService currentGameService = Services.GetService<IGameService>();
+		Gui.Assert(currentGameService != null);
+		if (currentGameService.Game is Game game && game.Empires != null)
 		{
 			MajorEmpire majorEmpire = (MajorEmpire)(object)Gui.PlayerEmpire;
 			// Looks up by Empire.Index, not by array position. The current empire becomes headless
