@@ -97,8 +97,8 @@ public class NewGameCompetitorSlotsPanel : GuiPanel, INewGameCustomPanel
 	protected override void OnBeginShow(bool instant)
 	{
 		base.OnBeginShow(instant);
-		ISessionService service = Services.GetService<ISessionService>();
-		this.Session = (service.Session as Session);
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		this.Session = (sessionService.Session as Session);
 		// Hides at once without subscribing to OnLockLobbyUI. The later -= in OnEndHide is still
 		// harmless because removing an absent handler does nothing.
 		if (this.Session == null)
@@ -115,9 +115,9 @@ public class NewGameCompetitorSlotsPanel : GuiPanel, INewGameCustomPanel
 	{
 		base.OnEndHide();
 		SessionState.OnLockLobbyUI -= new SessionState.LockLobbyGUIEventHandler(this.SessionState_OnLockLobbyUI);
-		foreach (CompetitorSlot current in this.OtherCompetitorSlotsTable.GetChildren<CompetitorSlot>(true))
+		foreach (CompetitorSlot competitorSlot in this.OtherCompetitorSlotsTable.GetChildren<CompetitorSlot>(true))
 		{
-			current.Unbind();
+			competitorSlot.Unbind();
 		}
 		this.Session = null;
 	}
@@ -134,9 +134,9 @@ public class NewGameCompetitorSlotsPanel : GuiPanel, INewGameCustomPanel
 			return;
 		}
 		// Unbind everything first so no widget stays bound to a slot that has left the list.
-		foreach (CompetitorSlot current in this.OtherCompetitorSlotsTable.GetChildren<CompetitorSlot>(true))
+		foreach (CompetitorSlot competitorSlot in this.OtherCompetitorSlotsTable.GetChildren<CompetitorSlot>(true))
 		{
-			current.Unbind();
+			competitorSlot.Unbind();
 		}
 		this.DiscriminatePlayerSlotFromTheOthers();
 		this.OtherCompetitorSlotsTable.ReserveChildren(this.otherLobbySlots.Count, this.CompetitorSlotPrefab, "CompetitorSlot");
@@ -146,16 +146,16 @@ public class NewGameCompetitorSlotsPanel : GuiPanel, INewGameCustomPanel
 	private void DiscriminatePlayerSlotFromTheOthers()
 	{
 		this.otherLobbySlots.Clear();
-		ISteamService service = Services.GetService<ISteamService>();
+		ISteamService steamService = Services.GetService<ISteamService>();
 		// With Steam, only the slot with the local Steam ID is left out, so other humans are
 		// listed. Without Steam, every human slot is left out and only AI slots are listed.
-		if (service != null && service.IsSteamRunning)
+		if (steamService != null && steamService.IsSteamRunning)
 		{
-			foreach (LobbySlot current in this.LobbySlotProvider)
+			foreach (LobbySlot lobbySlot in this.LobbySlotProvider)
 			{
-				if (current.SteamIDMember != this.Session.SteamIDUser)
+				if (lobbySlot.SteamIDMember != this.Session.SteamIDUser)
 				{
-					this.otherLobbySlots.Add(current);
+					this.otherLobbySlots.Add(lobbySlot);
 				}
 			}
 		}
@@ -205,8 +205,8 @@ public class NewGameCompetitorSlotsPanel : GuiPanel, INewGameCustomPanel
 
 	private void OnInviteCb()
 	{
-		ISteamService service = Services.GetService<ISteamService>();
-		Gui.AssertNotNull(service);
+		ISteamService steamService = Services.GetService<ISteamService>();
+		Gui.AssertNotNull(steamService);
 		// Both a null lobby ID and SteamID.Zero stop the overlay from opening.
 		if (this.Session.SteamIDLobby == null)
 		{
@@ -218,7 +218,7 @@ public class NewGameCompetitorSlotsPanel : GuiPanel, INewGameCustomPanel
 			Gui.LogWarning("Steam Lobby ID is invalid");
 			return;
 		}
-		service.SteamFriends.ActivateGameOverlayInviteDialog(this.Session.SteamIDLobby);
+		steamService.SteamFriends.ActivateGameOverlayInviteDialog(this.Session.SteamIDLobby);
 	}
 
 	private void SessionState_OnLockLobbyUI(bool locked)
@@ -255,11 +255,11 @@ public class NewGameCompetitorSlotsPanel : GuiPanel, INewGameCustomPanel
 			}
 			if (lobbySlot.SteamIDMember != this.Session.SteamIDUser)
 			{
-				foreach (CompetitorSlot current in this.OtherCompetitorSlotsTable.GetChildren<CompetitorSlot>(true))
+				foreach (CompetitorSlot competitorSlot in this.OtherCompetitorSlotsTable.GetChildren<CompetitorSlot>(true))
 				{
-					if (current.LobbySlot == lobbySlot)
+					if (competitorSlot.LobbySlot == lobbySlot)
 					{
-						current.Refresh();
+						competitorSlot.Refresh();
 					}
 				}
 			}
