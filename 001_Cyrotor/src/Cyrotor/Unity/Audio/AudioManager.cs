@@ -185,15 +185,15 @@ namespace Cyrotor.Unity.Audio
             int iterator = 0;
             for (; iterator < this.musicLayers.Count; iterator++)
             {
-                MusicLayer current = this.musicLayers[iterator];
+                MusicLayer layer = this.musicLayers[iterator];
 
-                if (current.Index == layerIndex)
+                if (layer.Index == layerIndex)
                 {
-                    musicLayer = current;
+                    musicLayer = layer;
                     break;
                 }
 
-                if (current.IsActive)
+                if (layer.IsActive)
                 {
                     layerPlaying = true;
                 }
@@ -216,11 +216,11 @@ namespace Cyrotor.Unity.Audio
                 iterator++;
                 for (; iterator < this.musicLayers.Count; iterator++)
                 {
-                    MusicLayer current = this.musicLayers[iterator];
+                    MusicLayer layer = this.musicLayers[iterator];
 
-                    if (current.IsActive)
+                    if (layer.IsActive)
                     {
-                        current.Pause();
+                        layer.Pause();
                     }
                 }
 
@@ -240,14 +240,14 @@ namespace Cyrotor.Unity.Audio
             int iterator = 0;
             for (; iterator < this.musicLayers.Count; iterator++)
             {
-                MusicLayer current = this.musicLayers[iterator];
-                if (current.Index == layerIndex)
+                MusicLayer layer = this.musicLayers[iterator];
+                if (layer.Index == layerIndex)
                 {
-                    musicLayer = current;
+                    musicLayer = layer;
                     break;
                 }
 
-                if (current.IsActive)
+                if (layer.IsActive)
                 {
                     layerPlaying = true;
                 }
@@ -266,10 +266,10 @@ namespace Cyrotor.Unity.Audio
                 iterator++;
                 for (; iterator < this.musicLayers.Count; iterator++)
                 {
-                    MusicLayer current = this.musicLayers[iterator];
-                    if (current.State != MusicLayerState.Stopped)
+                    MusicLayer layer = this.musicLayers[iterator];
+                    if (layer.State != MusicLayerState.Stopped)
                     {
-                        current.Play();
+                        layer.Play();
                         break;
                     }
                 }
@@ -284,8 +284,8 @@ namespace Cyrotor.Unity.Audio
         {
             for (int iterator = 0; iterator < this.musicLayers.Count; iterator++)
             {
-                Cyrotor.Unity.Audio.MusicLayer current = this.musicLayers[iterator];
-                current.Stop();
+                Cyrotor.Unity.Audio.MusicLayer layer = this.musicLayers[iterator];
+                layer.Stop();
             }
         }
 
@@ -301,15 +301,15 @@ namespace Cyrotor.Unity.Audio
             int iterator = 0;
             for (; iterator < this.musicLayers.Count; iterator++)
             {
-                MusicLayer current = this.musicLayers[iterator];
-                if (current.Index == layerIndex)
+                MusicLayer layer = this.musicLayers[iterator];
+                if (layer.Index == layerIndex)
                 {
-                    musicLayer = current;
+                    musicLayer = layer;
                     break;
                 } 
                 else 
                 {
-                    if (layerIndex > current.Index)
+                    if (layerIndex > layer.Index)
                     {
                         break;
                     }
@@ -334,20 +334,20 @@ namespace Cyrotor.Unity.Audio
         {
             for (int iterator = 0; iterator < this.musicLayers.Count; iterator++)
             {
-                MusicLayer current = this.musicLayers[iterator];
+                MusicLayer layer = this.musicLayers[iterator];
 
-                if (current.State == MusicLayerState.Stopped)
+                if (layer.State == MusicLayerState.Stopped)
                 {
                     continue;
                 }
 
-                if (current.IsActive)
+                if (layer.IsActive)
                 {
-                    current.Update();
+                    layer.Update();
                 } 
                 else
                 {
-                    current.Play();
+                    layer.Play();
                 }
 
                 // Leaving after the first non-stopped layer is what keeps lower-priority layers
