@@ -92,8 +92,8 @@ namespace Cyrotor.Unity.Gui
 		public static void LogDebug(string format, params object[] args)
 		{
 			// Logs nothing when no IGuiService is registered or its DebugMode is off.
-			IGuiService service = Services.GetService<IGuiService>();
-			if (service != null && service.DebugMode)
+			IGuiService guiService = Services.GetService<IGuiService>();
+			if (guiService != null && guiService.DebugMode)
 			{
 				StackTrace stackTrace = new StackTrace(1, true);
 				Diagnostics.LogInternal(LogType.Log, Diagnostics.Flags.GUI, "[Debug] " + string.Format(format, args), stackTrace.GetFrames(), false, null, 0);
@@ -102,8 +102,8 @@ namespace Cyrotor.Unity.Gui
 		[Conditional("ENABLE_DIAGNOSTICS"), Conditional("UNITY_EDITOR")]
 		public static void LogProfiling(string format, params object[] args)
 		{
-			IGuiService service = Services.GetService<IGuiService>();
-			if (service != null && service.DebugMode)
+			IGuiService guiService = Services.GetService<IGuiService>();
+			if (guiService != null && guiService.DebugMode)
 			{
 				StackTrace stackTrace = new StackTrace(1, true);
 				Diagnostics.LogInternal(LogType.Log, Diagnostics.Flags.GUI, "[Profiling] " + string.Format(format, args), stackTrace.GetFrames(), false, null, 0);
@@ -206,9 +206,9 @@ namespace Cyrotor.Unity.Gui
 		{
 			get
 			{
-				IGameService service = Services.GetService<IGameService>();
-				global::Cyrotor.Unity.Gui.Gui.Assert(service != null);
-				return service.Game as Cyrotor.Unity.Game.Game;
+				IGameService gameService = Services.GetService<IGameService>();
+				global::Cyrotor.Unity.Gui.Gui.Assert(gameService != null);
+				return gameService.Game as Cyrotor.Unity.Game.Game;
 			}
 		}
 		/// <summary>
