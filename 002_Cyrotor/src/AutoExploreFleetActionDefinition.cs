@@ -58,7 +58,7 @@ public class AutoExploreFleetActionDefinition : GoToFleetActionDefinition
 	/// </summary>
 	public override EntityActionContext BuildEntityActionContext(IEntityActionInitiator initiator, object[] parameters)
 	{
-		IPathfindingService service = Services.GetService<IPathfindingService>();
+		IPathfindingService pathfindingService = Services.GetService<IPathfindingService>();
 		Fleet fleet = initiator as Fleet;
 		Game.AssertNotNull(fleet);
 		int empireIndex = fleet.Empire.Index;
@@ -70,7 +70,7 @@ public class AutoExploreFleetActionDefinition : GoToFleetActionDefinition
 		this.positioningService = Services.GetService<IPositioningService>();
 		Game.AssertNotNull(this.positioningService);
 		this.departmentOfTransportation = fleet.Empire.GetAgency<DepartmentOfTransportation>();
-		service.Explore(pathfindingData, nextValidNodePosition, float.MaxValue, 0, this.pathFindingNodes, flags);
+		pathfindingService.Explore(pathfindingData, nextValidNodePosition, float.MaxValue, 0, this.pathFindingNodes, flags);
 		this.positioningService = null;
 		this.departmentOfTransportation = null;
 		if (this.pathFindingNodes.Count <= 0)
@@ -97,7 +97,7 @@ public class AutoExploreFleetActionDefinition : GoToFleetActionDefinition
 		{
 			return null;
 		}
-		GalaxyPath galaxyPath = service.FindPath(pathfindingData, nextValidNodePosition, targetPosition, flags);
+		GalaxyPath galaxyPath = pathfindingService.FindPath(pathfindingData, nextValidNodePosition, targetPosition, flags);
 		if (galaxyPath != null)
 		{
 			return new EntityActionContext_GalaxyPath(galaxyPath, true);
@@ -107,14 +107,14 @@ public class AutoExploreFleetActionDefinition : GoToFleetActionDefinition
 
 	public bool CanFindValidDestination(Fleet fleet)
 	{
-		IPathfindingService service = Services.GetService<IPathfindingService>();
+		IPathfindingService pathfindingService = Services.GetService<IPathfindingService>();
 		PathfindingData pathfindingData = fleet.GeneratePathfindingData();
 		NodePosition nextValidNodePosition = fleet.Position.NextValidNodePosition;
 		PathfindingRequestSettings flags = new PathfindingRequestSettings(fleet.GetPathfindingFlags(), null, new PathfindingAStar.ValidatePredicate(this.ValidateContextPredicate));
 		this.positioningService = Services.GetService<IPositioningService>();
 		Game.AssertNotNull(this.positioningService);
 		this.departmentOfTransportation = fleet.Empire.GetAgency<DepartmentOfTransportation>();
-		bool result = service.CanFindValidDestination(pathfindingData, nextValidNodePosition, float.MaxValue, flags);
+		bool result = pathfindingService.CanFindValidDestination(pathfindingData, nextValidNodePosition, float.MaxValue, flags);
 		this.positioningService = null;
 		this.departmentOfTransportation = null;
 		return result;
