@@ -1130,11 +1130,11 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
         int level = this.Level;
         if (level != previousLevel && !silent)
         {
-            IEventService service = Services.GetService<IEventService>();
-            Game.AssertNotNull(service);
-            if (service != null)
+            IEventService eventService = Services.GetService<IEventService>();
+            Game.AssertNotNull(eventService);
+            if (eventService != null)
             {
-                service.Notify(new EventColonizedStarSystemLevelChanged(this.Empire, this, this.Level));
+                eventService.Notify(new EventColonizedStarSystemLevelChanged(this.Empire, this, this.Level));
             }
         }
     }
@@ -1585,9 +1585,9 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
             // Eternal improvements are also unregistered from the eternal improvement service.
             if (starSystemImprovement.IsEternal)
             {
-                IEternalImprovementManagementService service = Cyrotor.Unity.Framework.Services.GetService<IEternalImprovementManagementService>();
-                Game.AssertNotNull(service);
-                service.UnregisterEternalImprovement(starSystemImprovement);
+                IEternalImprovementManagementService eternalImprovementManagementService = Cyrotor.Unity.Framework.Services.GetService<IEternalImprovementManagementService>();
+                Game.AssertNotNull(eternalImprovementManagementService);
+                eternalImprovementManagementService.UnregisterEternalImprovement(starSystemImprovement);
             }
             IGameEntityRepositoryService device = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
             Game.AssertNotNull(device);
@@ -1737,9 +1737,9 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
         {
             if (dispose)
             {
-                IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
-                Game.AssertNotNull(service);
-                service.Unregister(recipeImprovement);
+                IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+                Game.AssertNotNull(gameEntityRepositoryService);
+                gameEntityRepositoryService.Unregister(recipeImprovement);
                 recipeImprovement.Dispose();
             }
             this.cachedAllImprovements = null;
@@ -4210,8 +4210,8 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
         {
             if (!this.upcomingRebellionNotified)
             {
-                IEventService service = Services.GetService<IEventService>();
-                service.Notify(new EventRebellionImminent(this.empire, this.Node));
+                IEventService eventService = Services.GetService<IEventService>();
+                eventService.Notify(new EventRebellionImminent(this.empire, this.Node));
                 this.upcomingRebellionNotified = true;
             }
         }
@@ -4317,10 +4317,10 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
 
         if (orderCreateFleet != null)
         {
-            IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+            IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
             Fleet fleet = null;
 
-            if (service.TryGetValue<Fleet>(orderCreateFleet.FleetGUID, out fleet))
+            if (gameEntityRepositoryService.TryGetValue<Fleet>(orderCreateFleet.FleetGUID, out fleet))
             {
                 IEventService eventService = Services.GetService<IEventService>();
                 eventService.Notify(new EventRebellionRogueFleetCreated(this.empire, fleet.GetGameNode() as StarSystemNode, fleet));
@@ -5242,9 +5242,9 @@ public class ColonizedStarSystem : SimulationObjectWrapper, IHappinessProvider, 
                 Curiosity curiosity = planet.Curiosities[j];
                 if (curiosity.CuriosityDefinition.DiscoverOnColonization && curiosity.CanBeSearched(this.empire, null, null))
                 {
-                    IGameService service = Services.GetService<IGameService>();
-                    Game.Assert(service != null);
-                    Game game = service.Game as Game;
+                    IGameService gameService = Services.GetService<IGameService>();
+                    Game.Assert(gameService != null);
+                    Game game = gameService.Game as Game;
                     // The seed is the galaxy seed plus the turn, so the same turn always gives the
                     // same seed.
                     int seed = (int)game.Galaxy.Seed + game.Turn;
