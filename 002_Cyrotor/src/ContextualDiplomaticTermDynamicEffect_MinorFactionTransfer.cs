@@ -18,10 +18,10 @@ public class ContextualDiplomaticTermDynamicEffect_MinorFactionTransfer : Contex
 			return false;
 		}
 		GameEntityGUID entityGUID = (GameEntityGUID)parameter;
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Game.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.AssertNotNull(gameEntityRepositoryService);
 		MinorEmpire minorEmpire;
-		if (!service.TryGetValue<MinorEmpire>(entityGUID, out minorEmpire))
+		if (!gameEntityRepositoryService.TryGetValue<MinorEmpire>(entityGUID, out minorEmpire))
 		{
 			Game.LogError("Could not retrieve entity #{0}", new object[]
 			{
@@ -62,10 +62,10 @@ public class ContextualDiplomaticTermDynamicEffect_MinorFactionTransfer : Contex
 			return;
 		}
 		GameEntityGUID entityGUID = (GameEntityGUID)parameter;
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Game.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.AssertNotNull(gameEntityRepositoryService);
 		MinorEmpire minorEmpire;
-		if (!service.TryGetValue<MinorEmpire>(entityGUID, out minorEmpire))
+		if (!gameEntityRepositoryService.TryGetValue<MinorEmpire>(entityGUID, out minorEmpire))
 		{
 			Game.LogError("Could not retrieve entity #{0}", new object[]
 			{
@@ -91,10 +91,10 @@ public class ContextualDiplomaticTermDynamicEffect_MinorFactionTransfer : Contex
 			return string.Empty;
 		}
 		GameEntityGUID entityGUID = (GameEntityGUID)parameter;
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Game.AssertNotNull(service);
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.AssertNotNull(gameEntityRepositoryService);
 		MinorEmpire minorEmpire;
-		if (!service.TryGetValue<MinorEmpire>(entityGUID, out minorEmpire))
+		if (!gameEntityRepositoryService.TryGetValue<MinorEmpire>(entityGUID, out minorEmpire))
 		{
 			Game.LogError("Could not retrieve entity #{0}", new object[]
 			{
