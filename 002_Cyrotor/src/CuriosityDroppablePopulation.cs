@@ -153,15 +153,15 @@ public class CuriosityDroppablePopulation : Droppable, ICuriosityDroppable, IDro
 			Game.LogError("Parameter #0 must be GameNode");
 			return;
 		}
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Game.AssertNotNull(service);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Game.AssertNotNull(colonizedStarSystemRepositoryService);
 		DepartmentOfTheInterior departmentOfTheInterior = empire.GetAgency<DepartmentOfTheInterior>();
 		Game.AssertNotNull(departmentOfTheInterior);
 		ColonizedStarSystem colonizedStarSystem;
 		// A direct transfer needs a non-exploited Colony owned by the empire at the node with at
 		// least one free slot. Amount is not checked against the free room. This path runs before
 		// the server check, on any peer.
-		if (service.TryGetValue(empire, gameNode.NodePosition, out colonizedStarSystem) && !(colonizedStarSystem is ExploitedStarSystem) && colonizedStarSystem.State == global::StarSystemState.Colony && colonizedStarSystem.PopulationCount < colonizedStarSystem.MaximumPopulationCount)
+		if (colonizedStarSystemRepositoryService.TryGetValue(empire, gameNode.NodePosition, out colonizedStarSystem) && !(colonizedStarSystem is ExploitedStarSystem) && colonizedStarSystem.State == global::StarSystemState.Colony && colonizedStarSystem.PopulationCount < colonizedStarSystem.MaximumPopulationCount)
 		{
 			departmentOfTheInterior.TransferPopulationOnStarSystem(colonizedStarSystem, this.Affinity, this.Amount, null, false);
 			return;
@@ -220,10 +220,10 @@ public class CuriosityDroppablePopulation : Droppable, ICuriosityDroppable, IDro
 		{
 			return false;
 		}
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Game.AssertNotNull(service);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Game.AssertNotNull(colonizedStarSystemRepositoryService);
 		ColonizedStarSystem colonizedStarSystem;
-		if (service.TryGetValue(empire, gameNode.NodePosition, out colonizedStarSystem) && !(colonizedStarSystem is ExploitedStarSystem) && colonizedStarSystem.State == global::StarSystemState.Colony && colonizedStarSystem.PopulationCount < colonizedStarSystem.MaximumPopulationCount)
+		if (colonizedStarSystemRepositoryService.TryGetValue(empire, gameNode.NodePosition, out colonizedStarSystem) && !(colonizedStarSystem is ExploitedStarSystem) && colonizedStarSystem.State == global::StarSystemState.Colony && colonizedStarSystem.PopulationCount < colonizedStarSystem.MaximumPopulationCount)
 		{
 			return true;
 		}
