@@ -13,10 +13,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 {
 	private bool SetSpaceportDestinationPreprocessor(OrderSetSpaceportDestination order)
 	{
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 		if (order.SpaceportStarSystemGUID.IsValid)
 		{
-			if (!service.TryGetValue(order.SpaceportStarSystemGUID, out ColonizedStarSystem source))
+			if (!gameEntityRepositoryService.TryGetValue(order.SpaceportStarSystemGUID, out ColonizedStarSystem source))
 			{
 				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: SpaceportStarSystem '{2}' cannot be found", new object[]
 				{
@@ -38,7 +38,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			}
 			// A Zero destination GUID skips the lookup and is accepted. It means the spaceport has
 			// no destination.
-			if (order.DestinationStarSystemGUID != GameEntityGUID.Zero && !service.TryGetValue(order.DestinationStarSystemGUID, out ColonizedStarSystem destination))
+			if (order.DestinationStarSystemGUID != GameEntityGUID.Zero && !gameEntityRepositoryService.TryGetValue(order.DestinationStarSystemGUID, out ColonizedStarSystem destination))
 			{
 				Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: DestinationStarSystem '{2}' cannot be found", new object[]
 				{
@@ -233,9 +233,9 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 	private bool SpawnCuriosityPreprocessor(OrderSpawnCuriosity order)
 	{
 		Game.AssertNotNull(order);
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		Game.AssertNotNull(service);
-		if (!service.TryGetValue(order.ControllerGUID, out IGameEntity gameEntity))
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		Game.AssertNotNull(gameEntityRepositoryService);
+		if (!gameEntityRepositoryService.TryGetValue(order.ControllerGUID, out IGameEntity gameEntity))
 		{
 			Game.LogError("Preprocessor failed because no entity was found with GUID {0}", new object[]
 			{
@@ -255,7 +255,7 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 		// one, so it registers the curiosity under the GUID stored in the order.
 		if (!order.CuriosityGUID.IsValid)
 		{
-			GameEntityGUID gameEntityGUID = service.GenerateGUID();
+			GameEntityGUID gameEntityGUID = gameEntityRepositoryService.GenerateGUID();
 			if (!gameEntityGUID.IsValid)
 			{
 				Game.LogError("Preprocessor failed because curiosity GUID generation failed", new object[0]);
@@ -347,10 +347,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			});
 			return false;
 		}
-		IConstructibleRepositoryService service = Services.GetService<IConstructibleRepositoryService>();
-		Game.AssertNotNull(service);
+		IConstructibleRepositoryService constructibleRepositoryService = Services.GetService<IConstructibleRepositoryService>();
+		Game.AssertNotNull(constructibleRepositoryService);
 		IConstructible constructible = null;
-		if (!service.TryGetValue(order.ImprovementDefinitionName, out constructible))
+		if (!constructibleRepositoryService.TryGetValue(order.ImprovementDefinitionName, out constructible))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: Could not retrieve constructible '{2}'", new object[]
 			{
@@ -453,10 +453,10 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			});
 			yield break;
 		}
-		IConstructibleRepositoryService service = Services.GetService<IConstructibleRepositoryService>();
-		Game.AssertNotNull(service);
+		IConstructibleRepositoryService constructibleRepositoryService = Services.GetService<IConstructibleRepositoryService>();
+		Game.AssertNotNull(constructibleRepositoryService);
 		IConstructible constructible = null;
-		if (!service.TryGetValue(order.ImprovementDefinitionName, out constructible))
+		if (!constructibleRepositoryService.TryGetValue(order.ImprovementDefinitionName, out constructible))
 		{
 			Diagnostics.LogError(Order.LogFlags, "[{0}] {1} processor failed: Could not retrieve constructible '{2}'", new object[]
 			{
@@ -505,8 +505,8 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
 			});
 			return false;
 		}
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-		if (!service.TryGetValue<ColonizedStarSystem>(order.ColonizedStarSystemGUID, out ColonizedStarSystem colonizedStarSystem))
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+		if (!gameEntityRepositoryService.TryGetValue<ColonizedStarSystem>(order.ColonizedStarSystemGUID, out ColonizedStarSystem colonizedStarSystem))
 		{
 			Diagnostics.LogWarning(Order.LogFlags, "[{0}] {1} preprocessor failed: failed to retrieve planet with GUID {2}", new object[]
 			{
