@@ -177,8 +177,8 @@ public class ElectionModalWindow : GuiModalWindow, IInputHandler
         }
         // InspectedEmpire must already be set when the window is shown.
         this.DepartmentOfDomesticAffairs = this.InspectedEmpire.GetAgency<DepartmentOfDomesticAffairs>();
-        IAudioModulesService service = Services.GetService<IAudioModulesService>();
-        service.SendEventToAudioModules(Audio.ModuleEvents.ElectionStart);
+        IAudioModulesService audioModulesService = Services.GetService<IAudioModulesService>();
+        audioModulesService.SendEventToAudioModules(Audio.ModuleEvents.ElectionStart);
         // The flag is static, so ElectionStop is sent only once even if several hides happen.
         ElectionModalWindow.ElectionMusicPlaying = true;
         GuiGovernment guiGovernment = Gui.GuiWrapperProviderService.GetGuiGovernment(this.DepartmentOfDomesticAffairs.Senate.Government.Definition.Name);
@@ -207,8 +207,8 @@ public class ElectionModalWindow : GuiModalWindow, IInputHandler
         base.OnEndHide();
         if (ElectionModalWindow.ElectionMusicPlaying)
         {
-            IAudioModulesService service = Services.GetService<IAudioModulesService>();
-            service.SendEventToAudioModules(Audio.ModuleEvents.ElectionStop);
+            IAudioModulesService audioModulesService = Services.GetService<IAudioModulesService>();
+            audioModulesService.SendEventToAudioModules(Audio.ModuleEvents.ElectionStop);
             ElectionModalWindow.ElectionMusicPlaying = false;
         }
         for (int i = 0; i < this.ElectionPanels.Length; i++)
