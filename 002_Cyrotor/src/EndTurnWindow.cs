@@ -534,13 +534,13 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 		{
 			if (Gui.GuiGameWindowService.CanEndTurnByShortcut && !this.EndTurnDisabler.IsTargetDisabled() && this.EndTurnService != null && this.EndTurnService.Target != null && this.EndTurnService.Target.CanEndTurn())
 			{
-				Cyrotor.Unity.View.ICursorService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>();
-				Gui.AssertNotNull(service);
+				Cyrotor.Unity.View.ICursorService cursorService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>();
+				Gui.AssertNotNull(cursorService);
 				// The galaxy cursor is restored before ending the turn. The same is done for the
 				// button in OnEndTurnCb.
-				if (service != null && service.CurrentCursor != null && service.CurrentCursor.GetType() != typeof(GalaxyCursor))
+				if (cursorService != null && cursorService.CurrentCursor != null && cursorService.CurrentCursor.GetType() != typeof(GalaxyCursor))
 				{
-					service.ChangeCursor(typeof(GalaxyCursor), new object[0]);
+					cursorService.ChangeCursor(typeof(GalaxyCursor), new object[0]);
 				}
 				this.EndTurnService.Target.TryToEndTurn();
 				return true;
@@ -1230,11 +1230,11 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 
 	private void OnEndTurnCb()
 	{
-		Cyrotor.Unity.View.ICursorService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>();
-		Gui.AssertNotNull(service);
-		if (service != null && service.CurrentCursor != null && service.CurrentCursor.GetType() != typeof(GalaxyCursor))
+		Cyrotor.Unity.View.ICursorService cursorService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.View.ICursorService>();
+		Gui.AssertNotNull(cursorService);
+		if (cursorService != null && cursorService.CurrentCursor != null && cursorService.CurrentCursor.GetType() != typeof(GalaxyCursor))
 		{
-			service.ChangeCursor(typeof(GalaxyCursor), new object[0]);
+			cursorService.ChangeCursor(typeof(GalaxyCursor), new object[0]);
 		}
 		if (this.EndTurnService != null && this.EndTurnService.Target != null)
 		{
@@ -1317,9 +1317,9 @@ public class EndTurnWindow : GuiWindow, IInputHandler
 	{
 		if (nextIdleFleet != null)
 		{
-			IVisibleDockingSlotRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IVisibleDockingSlotRepositoryService>();
-			Gui.AssertNotNull(service);
-			DockingSlotCursorTarget dockingSlotWithFleet = service.GetDockingSlotWithFleet(nextIdleFleet);
+			IVisibleDockingSlotRepositoryService visibleDockingSlotRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IVisibleDockingSlotRepositoryService>();
+			Gui.AssertNotNull(visibleDockingSlotRepositoryService);
+			DockingSlotCursorTarget dockingSlotWithFleet = visibleDockingSlotRepositoryService.GetDockingSlotWithFleet(nextIdleFleet);
 			if (dockingSlotWithFleet != null)
 			{
 				// The view is moved to the fleet first. If the fleets screen already lists the
