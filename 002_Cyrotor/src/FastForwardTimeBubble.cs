@@ -24,8 +24,8 @@ public class FastForwardTimeBubble : TimeBubble
     public override void OnBubbleCreated()
     {
         base.OnBubbleCreated();
-        var service = Services.GetService<IColonizedStarSystemRepositoryService>();
-        foreach (ColonizedStarSystem fastForwardedImprovement in service.GetValues(NodePosition))
+        var colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+        foreach (ColonizedStarSystem fastForwardedImprovement in colonizedStarSystemRepositoryService.GetValues(NodePosition))
         {
             UpdateFastForwardedImprovement(fastForwardedImprovement);
             if (fastForwardedImprovement.AssignedHero != null)
@@ -50,8 +50,8 @@ public class FastForwardTimeBubble : TimeBubble
     public override void OnBubbleDestroyed()
     {
         base.OnBubbleDestroyed();
-        var service = Services.GetService<IColonizedStarSystemRepositoryService>();
-        using (var enumerator = service.GetValues(NodePosition).GetEnumerator())
+        var colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+        using (var enumerator = colonizedStarSystemRepositoryService.GetValues(NodePosition).GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
@@ -68,8 +68,8 @@ public class FastForwardTimeBubble : TimeBubble
     public override void Load(Empire empire)
     {
         base.Load(empire);
-        var service = Services.GetService<IColonizedStarSystemRepositoryService>();
-        using (var enumerator = service.GetValues(NodePosition).GetEnumerator())
+        var colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+        using (var enumerator = colonizedStarSystemRepositoryService.GetValues(NodePosition).GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
@@ -82,8 +82,8 @@ public class FastForwardTimeBubble : TimeBubble
     public override void Release()
     {
         base.Release();
-        var service = Services.GetService<IColonizedStarSystemRepositoryService>();
-        using (var enumerator = service.GetValues(NodePosition).GetEnumerator())
+        var colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+        using (var enumerator = colonizedStarSystemRepositoryService.GetValues(NodePosition).GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
