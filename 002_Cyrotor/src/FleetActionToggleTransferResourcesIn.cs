@@ -39,19 +39,19 @@ public class FleetActionToggleTransferResourcesIn : FleetActionToggle
 
 		GameNode gameNode = Gui.Game.Galaxy.GameNodes[this.Fleet.Position.NodePosition.NodeIndex];
 		Game.AssertNotNull(gameNode);
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Game.AssertNotNull(service);
-		IEnumerable<ColonizedStarSystem> values = service.GetValues(gameNode.NodePosition);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Game.AssertNotNull(colonizedStarSystemRepositoryService);
+		IEnumerable<ColonizedStarSystem> values = colonizedStarSystemRepositoryService.GetValues(gameNode.NodePosition);
 		if (values == null)
 		{
 			return null;
 		}
 
-		foreach (ColonizedStarSystem current in values)
+		foreach (ColonizedStarSystem colonizedStarSystem in values)
 		{
-			if (current.State != StarSystemState.Lost)
+			if (colonizedStarSystem.State != StarSystemState.Lost)
 			{
-				return new EntityActionContext_ColonizedStarSystem(current);
+				return new EntityActionContext_ColonizedStarSystem(colonizedStarSystem);
 			}
 		}
 
