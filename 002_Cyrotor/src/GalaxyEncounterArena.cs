@@ -50,12 +50,12 @@ public class GalaxyEncounterArena : GalaxyEncounterEntity
         this.encounterArena = encounterArena;
         if (ArenaCameras != null && ArenaCameras.Length > 0)
         {
-            ICameraService service = Services.GetService<ICameraService>();
+            ICameraService cameraService = Services.GetService<ICameraService>();
             // The main camera is switched off only when the camera service exists. Release
             // restores it under the same test, so both checks must stay in step.
-            if (service != null)
+            if (cameraService != null)
             {
-                Camera camera = service.Camera;
+                Camera camera = cameraService.Camera;
                 camera.enabled = false;
                 for (int i = 0; i < ArenaCameras.Length; i++)
                 {
@@ -152,10 +152,10 @@ public class GalaxyEncounterArena : GalaxyEncounterEntity
         encounterArena = null;
         if (ArenaCameras != null && ArenaCameras.Length > 0)
         {
-            ICameraService service = Services.GetService<ICameraService>();
-            if (service != null)
+            ICameraService cameraService = Services.GetService<ICameraService>();
+            if (cameraService != null)
             {
-                Camera camera = service.Camera;
+                Camera camera = cameraService.Camera;
                 for (int i = 0; i < ArenaCameras.Length; i++)
                 {
                     ArenaCameras[i].enabled = false;
