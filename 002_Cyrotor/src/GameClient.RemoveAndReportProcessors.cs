@@ -155,14 +155,14 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				encounterContender.SetState(EncounterContenderState.ReportAknowledged);
 			}
 		}
-		IEventService service = Services.GetService<IEventService>();
-		global::Game.AssertNotNull(service);
+		IEventService eventService = Services.GetService<IEventService>();
+		global::Game.AssertNotNull(eventService);
 		foreach (EncounterContender reportedContender in contenders)
 		{
 			Empire empire = reportedContender.Empire;
 			Empire opponentEmpire = reportedContender.Group.GetOpponentLeader().Empire;
 			EventBattleReport gameEvent = new EventBattleReport(reportedContender.Empire, encounter);
-			service.Notify(gameEvent);
+			eventService.Notify(gameEvent);
 		}
 		yield break;
 	}
@@ -222,8 +222,8 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				}
 			}
 		}
-		IEventService service = Services.GetService<IEventService>();
-		global::Game.AssertNotNull(service);
+		IEventService eventService = Services.GetService<IEventService>();
+		global::Game.AssertNotNull(eventService);
 		for (int l = 0; l < encounter.Groups.Length; l++) {
 			EncounterGroup currentGroup = encounter.Groups[l];
 			DepartmentOfDefense leaderDefense = currentGroup.Leader.Empire.GetAgency<DepartmentOfDefense>();
@@ -297,7 +297,7 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 				}
 			}
 			if (anyShipCaptured) {
-				service.Notify(new EventShipsCaptured(enemyGroup.Leader.Empire, currentGroup.Leader.Empire));
+				eventService.Notify(new EventShipsCaptured(enemyGroup.Leader.Empire, currentGroup.Leader.Empire));
 			}
 			// A garrison's count drops once per destroyed ship, so only its last destroyed ship
 			// reaches zero and gets false as the final argument. For example, three destroyed
@@ -352,16 +352,16 @@ public partial class GameClient : GameInterface, IGameClient, IGameInterface, ID
 			// gets an ended event.
 			int victoryLevel = resultContender.Group.VictoryLevel;
 			if (victoryLevel > 0) {
-				service.Notify(new EventBattleWon(resultContender.Empire, encounter));
+				eventService.Notify(new EventBattleWon(resultContender.Empire, encounter));
 			} else if (victoryLevel < 0) {
-				service.Notify(new EventBattleLost(resultContender.Empire, encounter));
+				eventService.Notify(new EventBattleLost(resultContender.Empire, encounter));
 			}
 		}
 		foreach (EncounterContender endedContender in contenders) {
 			Empire empire = endedContender.Empire;
 			Empire opponentEmpire = endedContender.Group.GetOpponentLeader().Empire;
 			EventBattleEnded gameEvent = new EventBattleEnded(endedContender.Empire, encounter);
-			service.Notify(gameEvent);
+			eventService.Notify(gameEvent);
 		}
 		if (warInstance != null) {
 			warPointsTrendDifference += warInstance.GetWarPointsTrend(WarGroup.Role.Attacker);
