@@ -593,10 +593,10 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
     /// <param name="wreckedMothership">The wrecked mothership.</param>
     public void AddWreckedMothership(WreckedMothership wreckedMothership)
     {
-        IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+        IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
         // Wrecks are registered in the entity repository before joining the list and before
         // listeners are told, so handlers can look them up.
-        service.Register(wreckedMothership);
+        gameEntityRepositoryService.Register(wreckedMothership);
         this.wreckedMotherships.Add(wreckedMothership);
         OnWreckedMothershipsCollectionChanged(wreckedMothership, CollectionChangeAction.Add);
     }
@@ -607,9 +607,9 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
     /// <param name="wreckedMothership">The wrecked mothership.</param>
     public void RemoveWreckedMothership(WreckedMothership wreckedMothership)
     {
-        IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+        IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
         // Unregisters even when the wreck is not in this node's list.
-        service.Unregister(wreckedMothership);
+        gameEntityRepositoryService.Unregister(wreckedMothership);
         this.wreckedMotherships.Remove(wreckedMothership);
         OnWreckedMothershipsCollectionChanged(wreckedMothership, CollectionChangeAction.Remove);
     }
@@ -1179,12 +1179,12 @@ public abstract class GameNode : IEncounterEntityProvider, IEncounterGlobalEffec
         // serialized it stays null and no fleets are restored.
         if (this.serializeFleetsGuids != null)
         {
-            IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+            IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
             for (int i = 0; i < this.serializeFleetsGuids.Count; i++)
             {
                 GameEntityGUID gameEntityGUID = this.serializeFleetsGuids[i];
                 IGameEntity gameEntity;
-                if (!service.TryGetValue(gameEntityGUID, out gameEntity))
+                if (!gameEntityRepositoryService.TryGetValue(gameEntityGUID, out gameEntity))
                 {
                     Game.LogWarning("Can't retrieve game entity #{0}.", gameEntityGUID);
                     continue;
