@@ -22,7 +22,7 @@ public class GameServerState_Transition : GameServerState
 	public override void Begin(params object[] parameters)
 	{
 		base.Begin(parameters);
-		IChatClientService service = Services.GetService<IChatClientService>();
+		IChatClientService chatClientService = Services.GetService<IChatClientService>();
 		bool anyClientJoining = false;
 		foreach (KeyValuePair<ulong, GameClientConnection> keyValuePair in this.GameServer.GameClientConnections)
 		{
@@ -39,7 +39,7 @@ public class GameServerState_Transition : GameServerState
 				{
 					arg
 				});
-				service.PostMessage(new ChatMessage(mValue, ChatMessageOption.TypeSystem));
+				chatClientService.PostMessage(new ChatMessage(mValue, ChatMessageOption.TypeSystem));
 				anyClientJoining = true;
 			}
 		}
@@ -107,7 +107,7 @@ public class GameServerState_Transition : GameServerState
 
 	private void ProcessPendingConnection(GameClientConnection gameClientConnection)
 	{
-		IPlayerRepositoryService service = Services.GetService<IPlayerRepositoryService>();
+		IPlayerRepositoryService playerRepositoryService = Services.GetService<IPlayerRepositoryService>();
 		IChatClientService chatClientService = Services.GetService<IChatClientService>();
 		LobbySlot bySteamID = this.GameServer.Session.GetBySteamID(gameClientConnection.SteamIDRemote);
 		// When the slot is gone the flag is left set and nothing is sent.
