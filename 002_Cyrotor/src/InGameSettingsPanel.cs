@@ -88,13 +88,13 @@ public class InGameSettingsPanel : GuiPanel, ISettingObserver
 
 	public bool CanModifyAnySetting()
 	{
-		IGameSettingService service = Services.GetService<IGameSettingService>();
+		IGameSettingService gameSettingService = Services.GetService<IGameSettingService>();
 		for (int i = 0; i < this.settingItems.Length; i++)
 		{
 			GameSettingDefinition gameSettingDefinition = this.settingItems[i].SettingDefinition;
 			// One item that is both host-editable and enabled by the service is enough. With no
 			// items the result is false.
-			if (this.CanModifyGameSettings(gameSettingDefinition) && service.IsSettingEnabled(gameSettingDefinition))
+			if (this.CanModifyGameSettings(gameSettingDefinition) && gameSettingService.IsSettingEnabled(gameSettingDefinition))
 			{
 				return true;
 			}
@@ -174,11 +174,11 @@ public class InGameSettingsPanel : GuiPanel, ISettingObserver
 	protected override void OnBeginShow(bool instant)
 	{
 		base.OnBeginShow(instant);
-		ISessionService service = Services.GetService<ISessionService>();
-		Gui.AssertNotNull(service);
+		ISessionService sessionService = Services.GetService<ISessionService>();
+		Gui.AssertNotNull(sessionService);
 		// The session is held only between show and hide, so changes made while hidden are
 		// rejected.
-		this.session = (service.Session as Session);
+		this.session = (sessionService.Session as Session);
 		this.RefreshNow();
 	}
 
