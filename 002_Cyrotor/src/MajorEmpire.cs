@@ -208,9 +208,9 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         {
             this.OnHappinessStatusChanged(this, new HappinessStatusChangedEventArgs(this));
         }
-        IEventService service = Services.GetService<IEventService>();
-        global::Game.AssertNotNull(service);
-        service.Notify(new EventHappinessStatusChanged(this, this, newStatus));
+        IEventService eventService = Services.GetService<IEventService>();
+        global::Game.AssertNotNull(eventService);
+        eventService.Notify(new EventHappinessStatusChanged(this, this, newStatus));
     }
 
     public override void SerializeAttributes(IAttributesSerializer serializer, IVersionProvider versionProvider)
@@ -304,10 +304,10 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
             global::Game.AssertNotNull(departmentOfTheInterior);
             if (departmentOfTheInterior != null)
             {
-                IPopulationsManagementService service = Services.GetService<IPopulationsManagementService>();
-                if (service != null)
+                IPopulationsManagementService populationsManagementService = Services.GetService<IPopulationsManagementService>();
+                if (populationsManagementService != null)
                 {
-                    foreach (StaticString item in service.FindPopulationFromLuxury(luxuryName))
+                    foreach (StaticString item in populationsManagementService.FindPopulationFromLuxury(luxuryName))
                     {
                         if (departmentOfTheInterior.GetPopulationByAffinity(item) is PopulationEmpire { CanBeBoosted: not false })
                         {
@@ -398,9 +398,9 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         {
             departmentOfIndustry.ResourceSpentOnConstruction += DepartmentOfIndustry_ResourceSpentOnConstruction;
         }
-        IGameService service = Services.GetService<IGameService>();
-        global::Game.AssertNotNull(service);
-        global::Game game = (global::Game)service.Game;
+        IGameService gameService = Services.GetService<IGameService>();
+        global::Game.AssertNotNull(gameService);
+        global::Game game = (global::Game)gameService.Game;
         global::Game.AssertNotNull(game);
         galaxy = game.Galaxy;
         global::Game.AssertNotNull(galaxy);
@@ -732,8 +732,8 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
                 IsControlledByAI = false;
                 break;
         }
-        IPlayerRepositoryService service = Services.GetService<IPlayerRepositoryService>();
-        service.Register(player);
+        IPlayerRepositoryService playerRepositoryService = Services.GetService<IPlayerRepositoryService>();
+        playerRepositoryService.Register(player);
         if (this.OnPlayerBond != null)
         {
             this.OnPlayerBond(this, player);
@@ -754,8 +754,8 @@ public class MajorEmpire : Empire, IHappinessProvider, IGameEntity
         // The player being unbound is expected to be the one currently bound. Player is cleared
         // only after unregistering.
         global::Game.Assert(Player == player);
-        IPlayerRepositoryService service = Services.GetService<IPlayerRepositoryService>();
-        service.Unregister(player);
+        IPlayerRepositoryService playerRepositoryService = Services.GetService<IPlayerRepositoryService>();
+        playerRepositoryService.Unregister(player);
         Player = null;
     }
 }
