@@ -131,9 +131,9 @@ public class MarketplaceTaxesPanel : MarketplaceBasePanel
         OwnedTaxRateTooltip.Content = taxRateDescription;
         if (TradingManagementService.Target.Location.IsValid)
         {
-            IPositioningService service = Cyrotor.Unity.Framework.Services.GetService<IPositioningService>();
-            Gui.AssertNotNull(service);
-            GameNode gameNode = service.GetGameNode(TradingManagementService.Target.Location);
+            IPositioningService positioningService = Cyrotor.Unity.Framework.Services.GetService<IPositioningService>();
+            Gui.AssertNotNull(positioningService);
+            GameNode gameNode = positioningService.GetGameNode(TradingManagementService.Target.Location);
             Gui.AssertNotNull(gameNode);
             // The location name and the jump button are offered only when the player's exploration
             // value for the node is at least 2.
@@ -289,9 +289,9 @@ public class MarketplaceTaxesPanel : MarketplaceBasePanel
 
     private void OnShowLocationButtonClickCb()
     {
-        IPositioningService service = Cyrotor.Unity.Framework.Services.GetService<IPositioningService>();
-        Gui.AssertNotNull(service);
-        GameNode gameNode = service.GetGameNode(TradingManagementService.Target.Location);
+        IPositioningService positioningService = Cyrotor.Unity.Framework.Services.GetService<IPositioningService>();
+        Gui.AssertNotNull(positioningService);
+        GameNode gameNode = positioningService.GetGameNode(TradingManagementService.Target.Location);
         Gui.AssertNotNull(gameNode);
         Gui.GuiGameWindowService.RequestGalaxyOverviewViewLevel(gameNode.GalaxyPosition);
     }
