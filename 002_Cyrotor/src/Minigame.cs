@@ -153,9 +153,9 @@ public class Minigame : ISerializable, IGameEntity
                 return;
             }
         }
-        IMinigamesManagementService service = Services.GetService<IMinigamesManagementService>();
-        Game.AssertNotNull(service);
-        service.OnMinigameFinished(this);
+        IMinigamesManagementService minigamesManagementService = Services.GetService<IMinigamesManagementService>();
+        Game.AssertNotNull(minigamesManagementService);
+        minigamesManagementService.OnMinigameFinished(this);
     }
 
     public virtual void ClientBeginTurn()
@@ -169,8 +169,8 @@ public class Minigame : ISerializable, IGameEntity
     /// </summary>
     public virtual void ServerEndTurn(PlayerController serverPlayerController)
     {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        Game.AssertNotNull(service);
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(gameEntityRepositoryService);
         IFleetMissionManagementService fleetMissionService = Services.GetService<IFleetMissionManagementService>();
         Game.AssertNotNull(fleetMissionService);
         for (int i = 0; i < this.Teams.Length; i++)
@@ -193,7 +193,7 @@ public class Minigame : ISerializable, IGameEntity
                 for (int j = balancingFleetGUIDs.Count - 1; j >= 0; j--)
                 {
                     Fleet fleet;
-                    if (!service.TryGetValue<Fleet>(balancingFleetGUIDs[j], out fleet))
+                    if (!gameEntityRepositoryService.TryGetValue<Fleet>(balancingFleetGUIDs[j], out fleet))
                     {
                         balancingFleetGUIDs.RemoveAt(j);
                     }
@@ -253,9 +253,9 @@ public class Minigame : ISerializable, IGameEntity
             this.GetTeamDefinition(team),
             this.GUID,
             ref dictionary);
-        foreach (KeyValuePair<GameEntityGUID, GalaxyPosition> current in dictionary)
+        foreach (KeyValuePair<GameEntityGUID, GalaxyPosition> fleetPosition in dictionary)
         {
-            MinigameObjective closestObjectiveToPosition = this.GetClosestObjectiveToPosition(current.Value);
+            MinigameObjective closestObjectiveToPosition = this.GetClosestObjectiveToPosition(fleetPosition.Value);
             if (closestObjectiveToPosition == null)
             {
                 continue;
@@ -264,7 +264,7 @@ public class Minigame : ISerializable, IGameEntity
             {
                     closestObjectiveToPosition.GameNode.GUID
             };
-            OrderCreateFleetMission order = new OrderCreateFleetMission(this.MinigameDefinition.FleetMissionName, current.Key, enemyEmpires, targetGUIDs);
+            OrderCreateFleetMission order = new OrderCreateFleetMission(this.MinigameDefinition.FleetMissionName, fleetPosition.Key, enemyEmpires, targetGUIDs);
             serverPlayerController.PostOrder(order);
         }
     }
