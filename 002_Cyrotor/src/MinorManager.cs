@@ -221,9 +221,9 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                 return;
             }
         }
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        Game.AssertNotNull(service);
-        GameEntityGUID gameEntityGUID = service.GenerateGUID();
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(gameEntityRepositoryService);
+        GameEntityGUID gameEntityGUID = gameEntityRepositoryService.GenerateGUID();
         Game.Assert(gameEntityGUID.IsValid);
         // Counts per design name. Example: [A, A, B] becomes {A: 2, B: 1}.
         Dictionary<StaticString, int> dictionary = new Dictionary<StaticString, int>();
@@ -709,8 +709,8 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
 
     void IMinorManagementService.NotifyBattleFinished(GameNode gameNode)
     {
-        IFleetMissionManagementService service = Services.GetService<IFleetMissionManagementService>();
-        Game.AssertNotNull(service);
+        IFleetMissionManagementService fleetMissionManagementService = Services.GetService<IFleetMissionManagementService>();
+        Game.AssertNotNull(fleetMissionManagementService);
         // Reverse loop because entries are removed while iterating. Only transfers at this battle
         // node are resolved; the others stay pending.
         for (int i = this.fleetsPendingTransfer.Count - 1; i >= 0; i--)
@@ -734,7 +734,7 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
                     DepartmentOfDefense destinationDepartmentOfDefense = fleetPendingTransfer.DestinationEmpire.GetAgency<DepartmentOfDefense>();
                     Game.AssertNotNull(destinationDepartmentOfDefense);
                     destinationDepartmentOfDefense.AddFleet(fleet);
-                    service.UnassignFleet(fleet.GUID);
+                    fleetMissionManagementService.UnassignFleet(fleet.GUID);
                     fleet.RefreshInfluence();
                 }
                 this.fleetsPendingTransfer.RemoveAt(i);
@@ -796,14 +796,14 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
         Game.AssertNotNull(minorData);
         DepartmentOfDefense departmentOfDefense = minorEmpire.GetAgency<DepartmentOfDefense>();
         Game.AssertNotNull(departmentOfDefense);
-        IFleetMissionManagementService service = Services.GetService<IFleetMissionManagementService>();
-        Game.AssertNotNull(service);
+        IFleetMissionManagementService fleetMissionManagementService = Services.GetService<IFleetMissionManagementService>();
+        Game.AssertNotNull(fleetMissionManagementService);
         for (int i = 0; i < departmentOfDefense.Fleets.Count; i++)
         {
             Fleet fleet = departmentOfDefense.Fleets[i];
             if (!this.fleetsPendingMissionAssignment.Contains(fleet.GUID))
             {
-                FleetMission fleetMission = service.GetFleetMission(fleet.GUID);
+                FleetMission fleetMission = fleetMissionManagementService.GetFleetMission(fleet.GUID);
                 if (fleetMission == null)
                 {
                     StaticString staticString = null;
@@ -898,10 +898,10 @@ public class MinorManager : GameAncillary, IMinorManagementService, IService
     {
         FleetMission fleetMission = e.Element as FleetMission;
         Game.AssertNotNull(fleetMission);
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-        Game.AssertNotNull(service);
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+        Game.AssertNotNull(gameEntityRepositoryService);
         IGameEntity gameEntity;
-        if (service.TryGetValue(fleetMission.OwnerEmpireGUID, out gameEntity))
+        if (gameEntityRepositoryService.TryGetValue(fleetMission.OwnerEmpireGUID, out gameEntity))
         {
             MinorEmpire minorEmpire = gameEntity as MinorEmpire;
             if (minorEmpire != null)
