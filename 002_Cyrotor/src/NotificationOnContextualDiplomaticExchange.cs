@@ -54,11 +54,11 @@ public class NotificationOnContextualDiplomaticExchange : GuiNotification
 			// it is retried on the next access.
 			if (this.exchangeGUID.IsValid && this.exchange == null)
 			{
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 
-				Game.AssertNotNull(service);
+				Game.AssertNotNull(gameEntityRepositoryService);
 
-				if (!service.TryGetValue<ContextualDiplomaticExchange>(this.exchangeGUID, out this.exchange))
+				if (!gameEntityRepositoryService.TryGetValue<ContextualDiplomaticExchange>(this.exchangeGUID, out this.exchange))
 				{
 					Game.LogError("Could not retrieve entity #{0}", new object[]
 					{
@@ -221,12 +221,12 @@ public class NotificationOnContextualDiplomaticExchange : GuiNotification
 
 	private void ContextualDiplomaticExchange_Released(object sender, EventArgs e)
 	{
-		IGuiNotificationService service = Services.GetService<IGuiNotificationService>();
+		IGuiNotificationService guiNotificationService = Services.GetService<IGuiNotificationService>();
 		// Does nothing outside a game, or when the window or the notification service is missing.
-		if (this.NotificationWindow != null && Gui.IsInGame && service != null)
+		if (this.NotificationWindow != null && Gui.IsInGame && guiNotificationService != null)
 		{
 			this.NotificationWindow.Dirty = false;
-			service.DismissGuiNotification(this, true);
+			guiNotificationService.DismissGuiNotification(this, true);
 		}
 	}
 }
