@@ -131,8 +131,8 @@ public class PlanetCuriosityItem : GuiIconAndTitle
 			else
 			{
 				Gui.AssertNotNull(this.EntityActionDefinition);
-				IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-				ColonizedStarSystem colonizedStarSystem = service.GetValue(fleet.Empire, fleet.NodePosition);
+				IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+				ColonizedStarSystem colonizedStarSystem = colonizedStarSystemRepositoryService.GetValue(fleet.Empire, fleet.NodePosition);
 				// A search of this curiosity already queued in the fleet empire's system at the
 				// fleet's position also blocks the fleet action.
 				if (colonizedStarSystem != null && this.IsCuriosityQueued(colonizedStarSystem))
@@ -274,9 +274,9 @@ public class PlanetCuriosityItem : GuiIconAndTitle
 		this.Tooltip.ReleaseData();
 		if (!string.IsNullOrEmpty(this.tutorialKey))
 		{
-			ITutorialManagementService service = Services.GetService<ITutorialManagementService>();
-			Gui.AssertNotNull(service);
-			service.RemoveKey(this.tutorialKey);
+			ITutorialManagementService tutorialManagementService = Services.GetService<ITutorialManagementService>();
+			Gui.AssertNotNull(tutorialManagementService);
+			tutorialManagementService.RemoveKey(this.tutorialKey);
 			this.tutorialKey = null;
 		}
 		base.Unbind();
