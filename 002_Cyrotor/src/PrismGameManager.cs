@@ -61,14 +61,14 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
     {
         get
         {
-            IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-            Game.AssertNotNull(service);
-            if (service.ActivePlayerController == null)
+            IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+            Game.AssertNotNull(playerControllerRepositoryService);
+            if (playerControllerRepositoryService.ActivePlayerController == null)
             {
                 return null;
             }
-            Game.AssertNotNull(service.ActivePlayerController.Empire);
-            return service.ActivePlayerController.Empire as Empire;
+            Game.AssertNotNull(playerControllerRepositoryService.ActivePlayerController.Empire);
+            return playerControllerRepositoryService.ActivePlayerController.Empire as Empire;
         }
     }
 
@@ -93,9 +93,9 @@ public sealed class PrismGameManager : PrismManager, IPrismGameService, IPrismSe
         {
             if (this.session == null)
             {
-                ISessionService service = Services.GetService<ISessionService>();
-                Game.AssertNotNull(service);
-                this.session = (service.Session as Session);
+                ISessionService sessionService = Services.GetService<ISessionService>();
+                Game.AssertNotNull(sessionService);
+                this.session = (sessionService.Session as Session);
             }
             return this.session;
         }
