@@ -66,9 +66,9 @@ public class ProbeLaunchingCursor : GalaxyCursor
 		// fleet, or one with no visible slot, falls back to the galaxy cursor.
 		if (ProbeOriginFleet != null && !ProbeOriginFleet.Destroyed)
 		{
-			IVisibleDockingSlotRepositoryService service = Services.GetService<IVisibleDockingSlotRepositoryService>();
-			Gui.AssertNotNull(service);
-			DockingSlotCursorTarget dockingSlotWithFleet = service.GetDockingSlotWithFleet(ProbeOriginFleet);
+			IVisibleDockingSlotRepositoryService visibleDockingSlotRepositoryService = Services.GetService<IVisibleDockingSlotRepositoryService>();
+			Gui.AssertNotNull(visibleDockingSlotRepositoryService);
+			DockingSlotCursorTarget dockingSlotWithFleet = visibleDockingSlotRepositoryService.GetDockingSlotWithFleet(ProbeOriginFleet);
 			if (dockingSlotWithFleet != null)
 			{
 				ICursorService selectionCursorService = Services.GetService<ICursorService>();
@@ -101,7 +101,7 @@ public class ProbeLaunchingCursor : GalaxyCursor
 			}
 			probeLaunchingRenderer = Services.GetServiceWeakRef<ProbeLaunchingRenderer>();
 			Gui.Assert(probeLaunchingRenderer.Target != null && probeLaunchingRenderer.IsAlive);
-			IGalaxyEntityFactoryService service = Services.GetService<IGalaxyEntityFactoryService>();
+			IGalaxyEntityFactoryService galaxyEntityFactoryService = Services.GetService<IGalaxyEntityFactoryService>();
 			// Probes launch only from orbit; without one, no preview is made.
 			if (!ProbeOriginFleet.Position.IsInOrbit)
 			{
@@ -110,7 +110,7 @@ public class ProbeLaunchingCursor : GalaxyCursor
 			}
 			GameObject value;
 			GameNode orbit = ProbeOriginFleet.Position.GetOrbit();
-			if (!service.TryGetValue(orbit.GUID, out value))
+			if (!galaxyEntityFactoryService.TryGetValue(orbit.GUID, out value))
 			{
 				Gui.LogError("GalaxyEntity(Star system) #{0} Not Found.", orbit.GUID);
 				return;
@@ -159,9 +159,9 @@ public class ProbeLaunchingCursor : GalaxyCursor
 			EntityActionContext entityActionContext = entityActionDefinition.BuildEntityActionContext(ProbeOriginFleet, new object[1] { normalized });
 			if (entityActionContext != null && entityActionDefinition.CanBeExecuted(ProbeOriginFleet, entityActionContext))
 			{
-				IAudioService service = Services.GetService<IAudioService>();
-				View.AssertNotNull(service);
-				service.Post2DEvent(1988358484u);
+				IAudioService audioService = Services.GetService<IAudioService>();
+				View.AssertNotNull(audioService);
+				audioService.Post2DEvent(1988358484u);
 				IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
 				View.AssertNotNull(playerControllerRepositoryService);
 				Order order = new OrderEntityAction(ProbeOriginFleet.Empire.Index, entityActionDefinition, ProbeOriginFleet, entityActionContext);
