@@ -32,10 +32,10 @@ public class ScanViewBattleRendererActivator : MonoBehaviour
 		if (this.scanViewSwitchedEventRegistered)
 		{
 			this.scanViewSwitchedEventRegistered = false;
-			IViewService service = Services.GetService<IViewService>();
-			if (service != null)
+			IViewService viewService = Services.GetService<IViewService>();
+			if (viewService != null)
 			{
-				service.ScanViewSwitched -= this.ViewService_ScanViewSwitched;
+				viewService.ScanViewSwitched -= this.ViewService_ScanViewSwitched;
 			}
 		}
 	}
@@ -43,10 +43,10 @@ public class ScanViewBattleRendererActivator : MonoBehaviour
 	private void ViewService_ScanViewSwitched(object sender, ScanViewSwitchedEventArgs e)
 	{
 		// Looked up on each switch. If no renderer is registered, the switch is ignored.
-		ScanViewBattleRenderer service = Cyrotor.Unity.Graphics.Services.GetService<ScanViewBattleRenderer>(1);
-		if (service != null)
+		ScanViewBattleRenderer scanViewBattleRenderer = Cyrotor.Unity.Graphics.Services.GetService<ScanViewBattleRenderer>(1);
+		if (scanViewBattleRenderer != null)
 		{
-			service.Show(e.InScanViewMode);
+			scanViewBattleRenderer.Show(e.InScanViewMode);
 		}
 	}
 
