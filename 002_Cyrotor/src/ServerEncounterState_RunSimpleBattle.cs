@@ -113,9 +113,9 @@ using UnityEngine;
 		/// </summary>
 		private EncounterGroup CheckForRetreatingGroup(Encounter encounter, EncounterGroup attacker, EncounterGroup defender, List<Ship> attackerShips, List<Ship> defenderShips)
 		{
-			IPlayerRepositoryService service = Services.GetService<IPlayerRepositoryService>();
+			IPlayerRepositoryService playerRepositoryService = Services.GetService<IPlayerRepositoryService>();
 
-			if (service == null)
+			if (playerRepositoryService == null)
 			{
 				this.ServerEncounter.RaiseError();
 				return null;
@@ -127,7 +127,7 @@ using UnityEngine;
 			// Each side's fleet comes from its first ship, so both lists need at least one ship.
 			Fleet attackerFleet = attackerShips[0].Garrison as Fleet;
 			Fleet defenderFleet = defenderShips[0].Garrison as Fleet;
-			Player defenderPlayer = service.GetPlayerByEmpireIndex(defender.Leader.Empire.Index);
+			Player defenderPlayer = playerRepositoryService.GetPlayerByEmpireIndex(defender.Leader.Empire.Index);
 
 			if (defenderPlayer == null || defenderPlayer.Type == PlayerType.Headless || Cyrotor.Unity.Framework.Application.Preferences.ForceSimpleEncounter)
 			{
@@ -140,7 +140,7 @@ using UnityEngine;
 			}
 
 			// then check if attackers should automatically retreat
-			Player attackerPlayer = service.GetPlayerByEmpireIndex(attacker.Leader.Empire.Index);
+			Player attackerPlayer = playerRepositoryService.GetPlayerByEmpireIndex(attacker.Leader.Empire.Index);
 
 			if (attackerPlayer == null || attackerPlayer.Type == PlayerType.Headless || Cyrotor.Unity.Framework.Application.Preferences.ForceSimpleEncounter)
 			{
