@@ -300,10 +300,10 @@ public class TechnologyScreen : GuiScreen, ITechnologyQuadrantClient, ITechnolog
 			// The toggle is disabled right after the order is posted, so this item cannot post
 			// another order while it stays disabled.
 			technologyItem.Toggle.Enable = false;
-			IEventService service = Services.GetService<IEventService>();
-			if (service != null && this.InspectedEmpire != null)
+			IEventService eventService = Services.GetService<IEventService>();
+			if (eventService != null && this.InspectedEmpire != null)
 			{
-				service.Notify(new EventTutorial_TechnologySelected(this.InspectedEmpire, technologyItem.GuiTechnology.TechnologyDefinition.Name));
+				eventService.Notify(new EventTutorial_TechnologySelected(this.InspectedEmpire, technologyItem.GuiTechnology.TechnologyDefinition.Name));
 			}
 		}
 		else
