@@ -65,9 +65,9 @@ public class TemporaryEffect : ISerializable
     {
       if (this.contextGuid.IsValid)
       {
-        IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+        IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
         IGameEntity gameEntity;
-        if (service.TryGetValue(this.contextGuid, out gameEntity))
+        if (gameEntityRepositoryService.TryGetValue(this.contextGuid, out gameEntity))
         {
           this.Context = gameEntity as SimulationObjectWrapper;
           Game.Assert(this.Context != null, "Context is not of type SimulationObjectWrapper.");
