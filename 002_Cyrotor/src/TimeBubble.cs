@@ -26,8 +26,8 @@ public class TimeBubble : SimulationObjectWrapper, IGameEntityWithVision, IVisib
         // turns.
         this.TurnRemaining = Mathf.CeilToInt(definition.Duration * empire.GetPropertyValue(SimulationProperties.Empire.GameSpeedMultiplier));
         SetVisionActive(true, true);
-        var service = Services.GetService<IGameService>();
-        Game game = service.Game as Game;
+        var gameService = Services.GetService<IGameService>();
+        Game game = gameService.Game as Game;
         Visibility = new EntityVisibility(game.EmpiresCount);
         // Needs Definition set first, because the descriptors are looked up by class name.
         BuildSimulationObject();
@@ -167,8 +167,8 @@ public class TimeBubble : SimulationObjectWrapper, IGameEntityWithVision, IVisib
     /// </summary>
     public List<SimulationObject> GetTimeBubbleDescriptorTargets()
     {
-        var service = Services.GetService<IColonizedStarSystemRepositoryService>();
-        var values = service.GetValues(NodePosition);
+        var colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+        var values = colonizedStarSystemRepositoryService.GetValues(NodePosition);
         var list = new List<SimulationObject>();
         if (StarSystemNode != null)
         {
@@ -196,9 +196,9 @@ public class TimeBubble : SimulationObjectWrapper, IGameEntityWithVision, IVisib
         Empire = empire;
         empire.AddChild(this);
         empire.Refresh(false);
-        IPositioningService service = Services.GetService<IPositioningService>();
-        Game.AssertNotNull(service);
-        GameNode = service.GetGameNode(NodePosition);
+        IPositioningService positioningService = Services.GetService<IPositioningService>();
+        Game.AssertNotNull(positioningService);
+        GameNode = positioningService.GetGameNode(NodePosition);
         GameNode.OnDockedEntitiesCollectionChanged += Node_OnDockedEntitiesCollectionChanged;
         IColonizedStarSystemRepositoryService starSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
         Game.AssertNotNull(starSystemRepositoryService);
@@ -237,10 +237,10 @@ public class TimeBubble : SimulationObjectWrapper, IGameEntityWithVision, IVisib
 
     public virtual void Release()
     {
-        var service = Services.GetService<IColonizedStarSystemRepositoryService>();
-        if (service != null)
+        var colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+        if (colonizedStarSystemRepositoryService != null)
         {
-            service.OnColonizedStarSystemCollectionChanged -= ColonizedStarSystemRepositoryService_OnColonizedStarSystemCollectionChanged;
+            colonizedStarSystemRepositoryService.OnColonizedStarSystemCollectionChanged -= ColonizedStarSystemRepositoryService_OnColonizedStarSystemCollectionChanged;
         }
         if (GameNode != null)
         {
