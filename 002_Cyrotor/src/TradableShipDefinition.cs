@@ -27,12 +27,12 @@ public class TradableShipDefinition : TradableDefinition
 
 	private float GetShipBaseValue(Ship ship)
 	{
-		ITradingManagementService service = Services.GetService<ITradingManagementService>();
-		Game.AssertNotNull(service);
+		ITradingManagementService tradingManagementService = Services.GetService<ITradingManagementService>();
+		Game.AssertNotNull(tradingManagementService);
 		TradableDefinition tradableDefinition = TradableShipDefinition.GetTradableDefinition(ship.ShipDesign.Role);
 		Game.AssertNotNull(tradableDefinition);
 		TradableSubCategory subCategory;
-		if (!service.TryGetTradableSubCategory(tradableDefinition.SubCategory.Name, out subCategory))
+		if (!tradingManagementService.TryGetTradableSubCategory(tradableDefinition.SubCategory.Name, out subCategory))
 		{
 			// A missing subcategory prices the ship at 0.
 			return 0f;
@@ -44,7 +44,7 @@ public class TradableShipDefinition : TradableDefinition
 		lock (interpreterContext)
 		{
 			TradableDefinition.InterpreterContext.Clear();
-			TradableDefinition.InterpreterContext.Register("Marketplace", service.SimulationObject);
+			TradableDefinition.InterpreterContext.Register("Marketplace", tradingManagementService.SimulationObject);
 			TradableDefinition.InterpreterContext.Register("SubCategory", subCategory.SimulationObject);
 			TradableDefinition.InterpreterContext.Register("Ship", ship.SimulationObject);
 			try
