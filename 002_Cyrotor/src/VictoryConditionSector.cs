@@ -148,8 +148,8 @@ public class VictoryConditionSector : GuiBehaviour
 			// above show only the circle.
 			this.RankCircle.Visible = victoryCondition.Rank == 0 || victoryCondition.Rank > 1;
 			this.RankRibbon.Visible = victoryCondition.Rank == 0 || victoryCondition.Rank == 1;
-			IVictoryManagementService service = Services.GetService<IVictoryManagementService>();
-			Gui.AssertNotNull(service);
+			IVictoryManagementService victoryManagementService = Services.GetService<IVictoryManagementService>();
+			Gui.AssertNotNull(victoryManagementService);
 			IGameService gameService = Services.GetService<IGameService>();
 			Gui.AssertNotNull(gameService);
 			Game game = gameService.Game as Game;
@@ -157,7 +157,7 @@ public class VictoryConditionSector : GuiBehaviour
 			string localizedDescription = Gui.GetLocalizedDescription(this.victoryConditionDefinition.Name);
 			// Turn placeholders are shown one-based, so turn 9 displays as 10.
 			localizedDescription = localizedDescription.Replace("$(Turn)", (game.Turn + 1).ToString());
-			localizedDescription = localizedDescription.Replace("$(LastTurn)", (service.GetPropertyValue("LastTurn") + 1f).ToString(0, false, false));
+			localizedDescription = localizedDescription.Replace("$(LastTurn)", (victoryManagementService.GetPropertyValue("LastTurn") + 1f).ToString(0, false, false));
 			localizedDescription = localizedDescription.Replace("$(Progress)", progress.ToString(0, true, false));
 			localizedDescription = localizedDescription.Replace("$(Score)", victoryCondition.Score.ToString(0, false, false));
 			localizedDescription = localizedDescription.Replace("$(Rank)", victoryCondition.Rank.ToString());
