@@ -13,11 +13,11 @@ public static class _DebugConstructibles
     /// </summary>
     public static void ListConstructibles()
     {
-        IConstructibleRepositoryService service = Services.GetService<IConstructibleRepositoryService>();
+        IConstructibleRepositoryService constructibleRepositoryService = Services.GetService<IConstructibleRepositoryService>();
         StringBuilder stringBuilder = new StringBuilder();
-        foreach (IConstructible current in service.GetValues())
+        foreach (IConstructible constructible in constructibleRepositoryService.GetValues())
         {
-            stringBuilder.AppendFormat("[{0}] {1}\n", current.GetType(), current.Name);
+            stringBuilder.AppendFormat("[{0}] {1}\n", constructible.GetType(), constructible.Name);
         }
         Game.Log("[Debug] CONSTRUCTIBLES\n{0}", new object[]
 		{
