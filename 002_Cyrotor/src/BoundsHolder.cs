@@ -6,9 +6,9 @@ public class BoundsHolder : MonoBehaviour
 
 	public void OnDrawGizmosSelected()
 	{
-		Camera current = Camera.current;
+		Camera renderingCamera = Camera.current;
 		// Draws only for the scene view camera, in this transform's local space.
-		if (current.name != "SceneCamera")
+		if (renderingCamera.name != "SceneCamera")
 		{
 			return;
 		}
