@@ -104,11 +104,11 @@ public class ConstructionLine : GuiBehaviour
 		this.departmentOfTheTreasury = this.colonizedStarSystem.Empire.GetAgency<DepartmentOfTheTreasury>( );
 		this.client = client;
 
-		IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>( );
+		IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>( );
 
 		// If no entity matches the GUID, constructionTarget stays null and the title falls through
 		// to the non-planet branches in Refresh.
-		service.TryGetValue(this.Construction.ConstructionContext.GUID, out this.constructionTarget);
+		gameEntityRepositoryService.TryGetValue(this.Construction.ConstructionContext.GUID, out this.constructionTarget);
 
 		this.AgeTransform.Visible = true;
 
