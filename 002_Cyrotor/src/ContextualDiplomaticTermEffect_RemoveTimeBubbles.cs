@@ -17,15 +17,15 @@ public class ContextualDiplomaticTermEffect_RemoveTimeBubbles : ContextualDiplom
 	{
 		DepartmentOfTheInterior departmentOfTheInterior = empireWithChoice.GetAgency<DepartmentOfTheInterior>();
 		Game.AssertNotNull(departmentOfTheInterior);
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Game.AssertNotNull(service);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Game.AssertNotNull(colonizedStarSystemRepositoryService);
 		// Backwards so the indices stay valid if DestroyTimeBubble removes the bubble from
 		// TimeBubbles.
 		for (var i = departmentOfTheInterior.TimeBubbles.Count - 1; 0 <= i; i--)
 		{
 			TimeBubble timeBubble = departmentOfTheInterior.TimeBubbles[i];
 			ColonizedStarSystem colonizedStarSystem;
-			if (!service.TryGetValue(otherEmpire, timeBubble.NodePosition, out colonizedStarSystem))
+			if (!colonizedStarSystemRepositoryService.TryGetValue(otherEmpire, timeBubble.NodePosition, out colonizedStarSystem))
 			{
 				continue;
 			}
