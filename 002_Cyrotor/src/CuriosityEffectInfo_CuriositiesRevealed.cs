@@ -33,9 +33,9 @@ public class CuriosityEffectInfo_CuriositiesRevealed : CuriosityEffectInfo
 			// result is looked up again on the next access.
 			if (this.gameNode == null)
 			{
-				IPositioningService service = Services.GetService<IPositioningService>();
-				Gui.AssertNotNull(service);
-				this.gameNode = service.GetGameNode(this.nodePosition);
+				IPositioningService positioningService = Services.GetService<IPositioningService>();
+				Gui.AssertNotNull(positioningService);
+				this.gameNode = positioningService.GetGameNode(this.nodePosition);
 			}
 			return this.gameNode;
 		}
