@@ -167,10 +167,10 @@ namespace Cyrotor.Unity.Quests
 				}
 				// The GUID is resolved to a node through the entity repository. A GUID with no
 				// matching entity is logged and treated as no match.
-				IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-				Game.AssertNotNull(service);
+				IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+				Game.AssertNotNull(gameEntityRepositoryService);
 				StarSystemNode guidSystemNode;
-				if (!service.TryGetValue<StarSystemNode>(guid, out guidSystemNode))
+				if (!gameEntityRepositoryService.TryGetValue<StarSystemNode>(guid, out guidSystemNode))
 				{
 					Quest.LogError("[Quests] in quest {0}, a {1} node has an invalid input system guid !", new object[]
 					{
