@@ -26,12 +26,12 @@ public class DebugUIWindow_MinorFactions : DebugUIWindow_Draggable
 		{
 			return false;
 		}
-		Cyrotor.Unity.Game.IGameService service = Services.GetService<Cyrotor.Unity.Game.IGameService>();
-		if (service == null)
+		Cyrotor.Unity.Game.IGameService gameService = Services.GetService<Cyrotor.Unity.Game.IGameService>();
+		if (gameService == null)
 		{
 			return false;
 		}
-		this.game = (service.Game as Game);
+		this.game = (gameService.Game as Game);
 		// The context also fails when the current game is not a Game instance.
 		return !(this.game == null);
 	}
