@@ -499,14 +499,14 @@ public partial class DepartmentOfTheInterior : Agency, IPopulationOwner<Populati
         // such descriptor exists, planets keep their current descriptors.
         if (descriptorsDatabase.TryGetValue(string.Format("PlanetGameSpeed{0}", ((Game)game).GameSpeed), out simulationDescriptor))
         {
-            foreach (ColonizedStarSystem current in this.AllColonizedStarSystems)
+            foreach (ColonizedStarSystem colonizedStarSystem in this.AllColonizedStarSystems)
             {
-                for (int i = 0; i < current.PlanetsColonized.Count; i++)
+                for (int i = 0; i < colonizedStarSystem.PlanetsColonized.Count; i++)
                 {
-                    current.PlanetsColonized[i].SwapDescriptor(simulationDescriptor);
+                    colonizedStarSystem.PlanetsColonized[i].SwapDescriptor(simulationDescriptor);
                 }
                 // Refresh once per system after all its planets are swapped, not once per planet.
-                current.Refresh(false);
+                colonizedStarSystem.Refresh(false);
             }
         }
         yield break;
