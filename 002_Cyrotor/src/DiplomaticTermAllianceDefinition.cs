@@ -56,9 +56,9 @@ public class DiplomaticTermAllianceDefinition : DiplomaticTermDefinition
     /// </summary>
     public override DiplomaticTerm InstantiateTerm(Empire empireWhichProposes, Empire empireWhichProvides, Empire empireWhichReceives, bool strict = true)
     {
-        IAllianceRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
-        Alliance providerAlliance = service.FindAllianceOf(empireWhichProvides);
-        Alliance receiverAlliance = service.FindAllianceOf(empireWhichReceives);
+        IAllianceRepositoryService allianceRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IAllianceRepositoryService>();
+        Alliance providerAlliance = allianceRepositoryService.FindAllianceOf(empireWhichProvides);
+        Alliance receiverAlliance = allianceRepositoryService.FindAllianceOf(empireWhichReceives);
         if (strict)
         {
             if (providerAlliance == null && receiverAlliance == null)
