@@ -38,12 +38,12 @@ public class DiplomaticTermStarSystemOutpostExchange : DiplomaticTermStarSystemE
 			FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
 			return false;
 		}
-		IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-		Game.AssertNotNull(service);
+		IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+		Game.AssertNotNull(colonizedStarSystemRepositoryService);
 		Game.AssertNotNull(this.EmpireWhichReceives);
 		ColonizedStarSystem receiverStarSystem;
 		// Refused when the receiver already holds a system at the same node position.
-		if (service.TryGetValue(this.EmpireWhichReceives, colonizedStarSystem.NodePosition, out receiverStarSystem))
+		if (colonizedStarSystemRepositoryService.TryGetValue(this.EmpireWhichReceives, colonizedStarSystem.NodePosition, out receiverStarSystem))
 		{
 			FailureInfo.Add(ConstructionFlags.Discard, failureInfos);
 			return false;
