@@ -155,10 +155,10 @@ public class DroppableBlueprint : DroppableReferenceTechnology
         // use.
         if (this.Constructible != null)
         {
-            IGuiConstructible service = Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(this.Constructible);
-            tooltip.Class = service.TooltipClass;
+            IGuiConstructible guiConstructible = Gui.GuiWrapperProviderService.InstantiateIGuiConstructible(this.Constructible);
+            tooltip.Class = guiConstructible.TooltipClass;
             tooltip.Content = string.Empty;
-            tooltip.Target = service;
+            tooltip.Target = guiConstructible;
             tooltip.Context = empire;
         }
         else
