@@ -547,8 +547,8 @@ public class ElectionResult : IDisposable, ICloneable
 		this.RepresentativeVotes = new Dictionary<Representative, PoliticsDefinition>();
 		if (entryCount > 0)
 		{
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-			Game.AssertNotNull(service);
+			IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+			Game.AssertNotNull(gameEntityRepositoryService);
 			for (int k = 0; k < entryCount; k++)
 			{
 				StaticString affinity = reader.ReadString();
@@ -558,7 +558,7 @@ public class ElectionResult : IDisposable, ICloneable
 				PoliticsDefinition def = database.GetValue(politicsName);
 				PoliticsDefinition politics = (votedPoliticsName == "null") ? null : database.GetValue(votedPoliticsName);
 				IGameEntity gameEntity;
-				service.TryGetValue(ownerGUID, out gameEntity);
+				gameEntityRepositoryService.TryGetValue(ownerGUID, out gameEntity);
 				ICouncilOwner owner = gameEntity as ICouncilOwner;
 				// Owners are looked up by GUID, so the owning entities must already be in the
 				// repository when Unpack runs.
