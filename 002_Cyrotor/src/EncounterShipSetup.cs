@@ -43,9 +43,9 @@ public class EncounterShipSetup : IEncounterShipRequestedData, IDisposable
         this.InvolvedInEncounter = involvedInEncounter;
         this.Locked = locked;
         this.IsCamouflaged = this.Ship.IsCamouflaged;
-        IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
-        Game.AssertNotNull(service);
-        ShipDesign camouflagedDesign = service.GetCamouflagedDesign(this.Ship);
+        IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+        Game.AssertNotNull(piratesManagementService);
+        ShipDesign camouflagedDesign = piratesManagementService.GetCamouflagedDesign(this.Ship);
         if (camouflagedDesign != null)
         {
             this.CamouflagedShipDesignGUID = camouflagedDesign.GUID;
