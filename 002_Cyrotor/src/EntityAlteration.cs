@@ -71,9 +71,9 @@ public class EntityAlteration : ISerializable
 	{
 		if (this.serializeGUID != GameEntityGUID.Zero)
 		{
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
+			IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
 			IGameEntity gameEntity;
-			if (service.TryGetValue(this.serializeGUID, out gameEntity))
+			if (gameEntityRepositoryService.TryGetValue(this.serializeGUID, out gameEntity))
 			{
 				this.GameEntity = gameEntity;
 			}
