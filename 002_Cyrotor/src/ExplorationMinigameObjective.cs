@@ -73,9 +73,9 @@ public class ExplorationMinigameObjective : MinigameObjective
 		}
 		minigameTeam.Score++;
 		this.Winner = minigameTeam.Name;
-		IEventService service = Services.GetService<IEventService>();
-		Game.AssertNotNull(service);
-		service.Notify(new EventMinigameObjectiveSecured(empire, this));
+		IEventService eventService = Services.GetService<IEventService>();
+		Game.AssertNotNull(eventService);
+		eventService.Notify(new EventMinigameObjectiveSecured(empire, this));
 		// The point is added before the game checks for an end, so the check sees the new score.
 		this.ExplorationMinigame.NotifyObjectiveSecured();
 	}
