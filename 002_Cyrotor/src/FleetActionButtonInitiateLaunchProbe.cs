@@ -27,8 +27,8 @@ public class FleetActionButtonInitiateLaunchProbe : FleetActionButton
 	protected override void OnClickCb(global::UnityEngine.GameObject obj = null)
 	{
 		base.OnClickCb(obj);
-		ICursorService service = Services.GetService<ICursorService>();
-		service.ChangeCursor(typeof(ProbeLaunchingCursor), new object[]
+		ICursorService cursorService = Services.GetService<ICursorService>();
+		cursorService.ChangeCursor(typeof(ProbeLaunchingCursor), new object[]
 		{
 			this.Fleet
 		});
