@@ -155,8 +155,8 @@ public class GalaxyEncounterArenaBackgroundController_StarSystem : GalaxyEncount
             return;
         }
 
-        IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-        foreach (ColonizedStarSystem item in service.GetValues(starSystemNode.NodePosition))
+        IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+        foreach (ColonizedStarSystem item in colonizedStarSystemRepositoryService.GetValues(starSystemNode.NodePosition))
         {
             // Only the first pirate lair at this node is shown.
             if (item is PirateLair)
