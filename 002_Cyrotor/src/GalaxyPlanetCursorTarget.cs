@@ -56,10 +56,10 @@ public class GalaxyPlanetCursorTarget : GalaxyEntityCursorTarget<AbstractGalaxyP
                 return;
             }
         }
-        IViewService service = Services.GetService<IViewService>();
-        if (service != null && service.CurrentView != null)
+        IViewService viewService = Services.GetService<IViewService>();
+        if (viewService != null && viewService.CurrentView != null)
         {
-            GalaxyView galaxyView = service.CurrentView as GalaxyView;
+            GalaxyView galaxyView = viewService.CurrentView as GalaxyView;
             // An exact type comparison, so a level derived from the system management level does
             // not qualify.
             if (galaxyView != null && mouseButton == MouseButton.Left && galaxyView.GalaxyViewLevelCurrent.GetType() == typeof(GalaxyViewLevel_SystemManagement))
