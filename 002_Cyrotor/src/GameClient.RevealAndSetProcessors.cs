@@ -373,8 +373,8 @@ public partial class GameClient : GameInterface, IGameClient
             Diagnostics.LogError(Diagnostics.Flags.Orders, "The game entity repository cannot be found");
             yield break;
         }
-        IGameService service = Services.GetService<IGameService>();
-        Game game = service.Game as Game;
+        IGameService gameService = Services.GetService<IGameService>();
+        Game game = gameService.Game as Game;
         // All empire indexes are checked before any target is touched, so one bad index aborts the
         // whole order with no changes.
         for (int empireIndexIterator = 0; empireIndexIterator < order.EmpireIndexes.Length; empireIndexIterator++)
