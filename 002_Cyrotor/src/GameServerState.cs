@@ -37,22 +37,22 @@ public class GameServerState : GameState
 
     protected void RespondToDownloadGameRequests()
     {
-        IGameSerializationService service = Services.GetService<IGameSerializationService>();
-        if (service == null)
+        IGameSerializationService gameSerializationService = Services.GetService<IGameSerializationService>();
+        if (gameSerializationService == null)
         {
             return;
         }
-        if (service.GameSaveDescriptor == null)
+        if (gameSerializationService.GameSaveDescriptor == null)
         {
             return;
         }
-        if (!File.Exists(service.GameSaveDescriptor.SourceFileName))
+        if (!File.Exists(gameSerializationService.GameSaveDescriptor.SourceFileName))
         {
             return;
         }
         IJobSchedulerService jobSchedulerService = Services.GetService<IJobSchedulerService>();
         GameServer.AssertNotNull(jobSchedulerService);
-        bool archiveInProgress = jobSchedulerService.JobStatus.Exists((JobStatus match) => match.Job is ArchiveJob && match.CurrentJobState == JobScheduler.JobState.InProgress && ((ArchiveJob)match.Job).FilePath == service.GameSaveDescriptor.SourceFileName);
+        bool archiveInProgress = jobSchedulerService.JobStatus.Exists((JobStatus match) => match.Job is ArchiveJob && match.CurrentJobState == JobScheduler.JobState.InProgress && ((ArchiveJob)match.Job).FilePath == gameSerializationService.GameSaveDescriptor.SourceFileName);
         if (archiveInProgress)
         {
             return;
@@ -67,7 +67,7 @@ public class GameServerState : GameState
             if ((gameClientConnection.GameClientConnectionFlags & GameClientConnectionFlags.DownloadGameRequestReceived) != GameClientConnectionFlags.None && (gameClientConnection.GameClientConnectionFlags & GameClientConnectionFlags.DownloadGameRequestResponded) == GameClientConnectionFlags.None)
             {
                 gameClientConnection.GameClientConnectionFlags |= GameClientConnectionFlags.DownloadGameRequestResponded;
-                Message message = new GameServerDownloadGameResponseMessage(service.GameSaveDescriptor, GameClientDownloadGameMessage.SaveType.InitialGameState, string.Empty);
+                Message message = new GameServerDownloadGameResponseMessage(gameSerializationService.GameSaveDescriptor, GameClientDownloadGameMessage.SaveType.InitialGameState, string.Empty);
                 this.GameServer.SendMessage(ref message, new SteamID[]
                 {
                     gameClientConnection.SteamIDRemote
