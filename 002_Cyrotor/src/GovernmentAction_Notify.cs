@@ -22,7 +22,7 @@ public class GovernmentAction_Notify : GovernmentAction
 
 	public override void Execute(Senate senate, ActiveGovernment activeGovernment)
 	{
-		IEventService service = Services.GetService<IEventService>();
+		IEventService eventService = Services.GetService<IEventService>();
 		// An empty class name makes this action do nothing, and nothing is logged.
 		if (string.IsNullOrEmpty(EventClass))
 		{
@@ -54,6 +54,6 @@ public class GovernmentAction_Notify : GovernmentAction
 			Game.LogError("Cannot instantiate event '{0}'", EventClass);
 			return;
 		}
-		service.Notify(empireEvent);
+		eventService.Notify(empireEvent);
 	}
 }
