@@ -67,9 +67,9 @@ public class GuiShip : GuiWrapper, IShipInfoProvider, IShipResourceTransferInfoP
 			// are not picked up here.
 			if (camouflagedDesign == null)
 			{
-				IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
-				Game.AssertNotNull(service);
-				camouflagedDesign = service.GetCamouflagedDesign(Ship);
+				IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+				Game.AssertNotNull(piratesManagementService);
+				camouflagedDesign = piratesManagementService.GetCamouflagedDesign(Ship);
 			}
 			return camouflagedDesign;
 		}
