@@ -167,9 +167,9 @@ public class HeroUnlockClassGauge : Cyrotor.Serialization.ISerializable, IDescri
     /// </summary>
     public void AddOrderPoints(Cyrotor.StaticString eventName, float points)
     {
-        Cyrotor.Unity.Game.IGameService service = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
-        Game.AssertNotNull(service);
-        Game game = service.Game as Game;
+        Cyrotor.Unity.Game.IGameService gameService = Cyrotor.Unity.Framework.Services.GetService<Cyrotor.Unity.Game.IGameService>();
+        Game.AssertNotNull(gameService);
+        Game game = gameService.Game as Game;
         Game.AssertNotNull(game);
         AddPoints(eventName, points);
     }
