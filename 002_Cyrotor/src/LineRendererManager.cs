@@ -92,11 +92,11 @@ public class LineRendererManager : GalaxyViewTechniqueAncillary, ILineRendererSe
 	public override IEnumerator Load()
 	{
 		yield return base.Load();
-		CameraPreRenderHookHandler service = Cyrotor.Unity.Graphics.Services.GetService<CameraPreRenderHookHandler>((int)rendererContextIndex);
-		if (service != null)
+		CameraPreRenderHookHandler cameraPreRenderHookHandler = Cyrotor.Unity.Graphics.Services.GetService<CameraPreRenderHookHandler>((int)rendererContextIndex);
+		if (cameraPreRenderHookHandler != null)
 		{
-			service.OnPreCullHook += OnPreCullHook;
-			cameraPreRenderHookHandlerWhereHookIsRegistered = service;
+			cameraPreRenderHookHandler.OnPreCullHook += OnPreCullHook;
+			cameraPreRenderHookHandlerWhereHookIsRegistered = cameraPreRenderHookHandler;
 		}
 		// The property IDs are static and shared by all instances; the width ID still being -1
 		// means none has been fetched yet.
