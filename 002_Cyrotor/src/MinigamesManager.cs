@@ -184,9 +184,9 @@ public class MinigamesManager : GameAncillary, IMinigamesManagementService, ISer
 		// Sorts by descending score, so scores 3, 7, 5 give 7, 5, 3. List.Sort is not stable, so
 		// teams with equal scores may come in any order.
 		list.Sort((MinigameTeam a, MinigameTeam b) => a.Score.CompareTo(b.Score) * -1);
-		IEventService service = Services.GetService<IEventService>();
-		global::Game.AssertNotNull(service);
-		service.Notify(new EventMinigameFinished(minigame, list));
+		IEventService eventService = Services.GetService<IEventService>();
+		global::Game.AssertNotNull(eventService);
+		eventService.Notify(new EventMinigameFinished(minigame, list));
 		// The minigame is removed before the update event, so listeners see it gone. It is
 		// unregistered and released only after all notifications.
 		this.activeMinigames.Remove(minigame);
