@@ -160,13 +160,13 @@ public class NegotiationEmpireInfoPanel : GuiPanel
 		{
 			while (enumerator.MoveNext())
 			{
-				Empire current = enumerator.Current;
+				Empire empire = enumerator.Current;
 				// The watching and inspected empires are never listed as their own third parties.
-				if (current.Index == WatchingGuiEmpire.Index || current.Index == InspectedGuiEmpire.Index)
+				if (empire.Index == WatchingGuiEmpire.Index || empire.Index == InspectedGuiEmpire.Index)
 				{
 					continue;
 				}
-				GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(current);
+				GuiEmpire guiEmpire = Gui.GuiWrapperProviderService.GetGuiEmpire(empire);
 				// The filter uses the local player's relation, not the watching empire's. Empires
 				// the player has no state with, or only Unknown, are left out, but the row shows
 				// the inspected empire's relation.
