@@ -101,9 +101,9 @@ public class NotificationFactionSwitched : GuiNotification
     private GuiPopulation GetMajorGuiPopulation()
     {
         DepartmentOfTheInterior departmentOfTheInterior = Gui.PlayerEmpire.GetAgency<DepartmentOfTheInterior>();
-        foreach (System.Collections.Generic.KeyValuePair<StaticString, Population> current in departmentOfTheInterior.PopulationsByAffinity)
+        foreach (System.Collections.Generic.KeyValuePair<StaticString, Population> affinityPopulation in departmentOfTheInterior.PopulationsByAffinity)
         {
-            PopulationEmpire populationEmpire = current.Value as PopulationEmpire;
+            PopulationEmpire populationEmpire = affinityPopulation.Value as PopulationEmpire;
             if (populationEmpire.IsMajorPopulation)
             {
                 return new GuiPopulation(populationEmpire, populationEmpire, Gui.PlayerEmpire);
