@@ -35,9 +35,9 @@ public abstract class NotificationOnGameNode : GuiNotification
 			// logs and leaves the cache null, and GetTitle and GetDescription need it to resolve.
 			if (this.privateGameNode == null)
 			{
-				IGameEntityRepositoryService service = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
+				IGameEntityRepositoryService gameEntityRepositoryService = Cyrotor.Unity.Framework.Services.GetService<IGameEntityRepositoryService>();
 				IGameEntity gameEntity;
-				if (!service.TryGetValue(this.gameNodeGuid, out gameEntity))
+				if (!gameEntityRepositoryService.TryGetValue(this.gameNodeGuid, out gameEntity))
 				{
 					Diagnostics.LogError("Could not retrieve entity '{0}'", new object[]
 					{
