@@ -16,8 +16,8 @@ public class PanelFeatureBoostablePopulation : GuiPanelFeature
 			base.AgeTransform.Visible = false;
 			return;
 		}
-		IPopulationsManagementService service = Services.GetService<IPopulationsManagementService>();
-		if (service == null)
+		IPopulationsManagementService populationsManagementService = Services.GetService<IPopulationsManagementService>();
+		if (populationsManagementService == null)
 		{
 			base.AgeTransform.Visible = false;
 			return;
@@ -33,7 +33,7 @@ public class PanelFeatureBoostablePopulation : GuiPanelFeature
 			base.AgeTransform.Visible = false;
 			return;
 		}
-		StaticString[] populationAffinities = service.FindPopulationFromLuxury(boosterProvider.BoosterName).ToArray();
+		StaticString[] populationAffinities = populationsManagementService.FindPopulationFromLuxury(boosterProvider.BoosterName).ToArray();
 		for (int i = 0; i < populationAffinities.Length; i++)
 		{
 			StaticString populationAffinity = populationAffinities[i];
