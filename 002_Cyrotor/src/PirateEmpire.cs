@@ -19,8 +19,8 @@ public class PirateEmpire : BasicEmpire
 	{
 		get
 		{
-			IPiratesManagementService service = Services.GetService<IPiratesManagementService>();
-			return service.PowerLevel.PowerLevel;
+			IPiratesManagementService piratesManagementService = Services.GetService<IPiratesManagementService>();
+			return piratesManagementService.PowerLevel.PowerLevel;
 		}
 	}
 
