@@ -135,11 +135,11 @@ public class PlanetLabel_SystemDiscovery : GuiPanel
 		// node, the last one enumerated is kept.
 		if (this.colonizedStarSystemService != null && this.colonizedStarSystem == null)
 		{
-			foreach (ColonizedStarSystem current in this.colonizedStarSystemService.GetValues(this.Planet.StarSystemNode.NodePosition))
+			foreach (ColonizedStarSystem systemAtNode in this.colonizedStarSystemService.GetValues(this.Planet.StarSystemNode.NodePosition))
 			{
-				if (current is PirateLair && this.colonizedStarSystem != current)
+				if (systemAtNode is PirateLair && this.colonizedStarSystem != systemAtNode)
 				{
-					this.colonizedStarSystem = current;
+					this.colonizedStarSystem = systemAtNode;
 				}
 			}
 		}
