@@ -11,8 +11,8 @@ public class PlayersListPanel : GuiPanel
 {
 	public void OnGameCreated()
 	{
-		IPlayerRepositoryService service = Services.GetService<IPlayerRepositoryService>();
-		this.players = service.AsReadOnlyList();
+		IPlayerRepositoryService playerRepositoryService = Services.GetService<IPlayerRepositoryService>();
+		this.players = playerRepositoryService.AsReadOnlyList();
 		// Rows are reserved and bound only here. Refresh just refreshes the lines that are already
 		// bound.
 		this.PlayersTable.ReserveChildren(this.players.Count, this.PlayerStatusLinePrefab, "PlayerStatus");
