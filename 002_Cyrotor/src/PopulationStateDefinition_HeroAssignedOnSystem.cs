@@ -7,8 +7,8 @@ public class PopulationStateDefinition_HeroAssignedOnSystem : PopulationStateDef
 	public override void TryRaisePopulationEvent(Empire empire, IGameEntity context, Population population)
 	{
 		global::Cyrotor.Unity.Framework.IDatabase<PopulationEventDefinition> database = global::Cyrotor.Unity.Framework.Databases.GetDatabase<PopulationEventDefinition>(false);
-		global::Cyrotor.Unity.Event.IEventService service = global::Cyrotor.Unity.Framework.Services.GetService<global::Cyrotor.Unity.Event.IEventService>();
-		Game.Assert(service != null);
+		global::Cyrotor.Unity.Event.IEventService eventService = global::Cyrotor.Unity.Framework.Services.GetService<global::Cyrotor.Unity.Event.IEventService>();
+		Game.Assert(eventService != null);
 		ColonizedStarSystem colonizedStarSystem = context as ColonizedStarSystem;
 		if (colonizedStarSystem == null)
 		{
@@ -27,7 +27,7 @@ public class PopulationStateDefinition_HeroAssignedOnSystem : PopulationStateDef
 		});
 		if (database.TryGetValue(text, out populationEventDefinition))
 		{
-			service.Notify(new EventPopulationStateCatchup(empire, colonizedStarSystem, population, populationEventDefinition));
+			eventService.Notify(new EventPopulationStateCatchup(empire, colonizedStarSystem, population, populationEventDefinition));
 			return;
 		}
 		// A missing definition only logs a warning, and no event is raised.
