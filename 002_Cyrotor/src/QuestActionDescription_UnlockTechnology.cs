@@ -47,10 +47,10 @@ public class QuestActionDescription_UnlockTechnology : QuestActionDescription
 		// Falls back to the empire title only when the base class produced no context text.
 		if (string.IsNullOrEmpty(text))
 		{
-			IGameService service = Services.GetService<IGameService>();
-			Game.AssertNotNull(service);
-			Game game = service.Game as Game;
-			Game.AssertNotNull(service);
+			IGameService gameService = Services.GetService<IGameService>();
+			Game.AssertNotNull(gameService);
+			Game game = gameService.Game as Game;
+			Game.AssertNotNull(gameService);
 			// An out-of-range index, negative included, is logged and the base text is returned
 			// unchanged.
 			if (this.EmpireIndex >= 0 && this.EmpireIndex < game.Empires.Length)
