@@ -123,8 +123,8 @@ public class QuestExecutionTreeAction_BuildMinigameTeam : QuestExecutionTreeActi
             (StaticString)teamName);
         // The order goes through the player controller registered as "server", not through any
         // empire's own controller.
-        IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-        IPlayerControllerRepositoryControl control = service as IPlayerControllerRepositoryControl;
+        IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+        IPlayerControllerRepositoryControl control = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
         Game.AssertNotNull(control);
 
         PlayerController pc = control.GetPlayerControllerById((StaticString)"server");
