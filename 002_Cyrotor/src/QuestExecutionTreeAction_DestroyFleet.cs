@@ -93,13 +93,13 @@ public class QuestExecutionTreeAction_DestroyFleet : QuestExecutionTreeAction
 				});
 				return QuestExecutionState.Failure;
 			}
-			IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-			Game.AssertNotNull(service);
+			IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+			Game.AssertNotNull(gameEntityRepositoryService);
 			List<Fleet> foundFleets = new List<Fleet>();
 			foreach (ulong fleetGuid in fleetGuids)
 			{
 				IGameEntity item;
-				if (!service.TryGetValue((GameEntityGUID)fleetGuid, out item))
+				if (!gameEntityRepositoryService.TryGetValue((GameEntityGUID)fleetGuid, out item))
 				{
 					global::Quest.LogError("[Quests] in quest {0}, {1} node : Entity #{2} could not be found", new object[]
 					{
