@@ -133,8 +133,8 @@ public class QuestExecutionTreeAction_RegisterLesserName : QuestExecutionTreeAct
 		{
 			GameEntityGUID[] entitiesGUID = list.ToArray();
 			OrderRegisterLesserName order = new OrderRegisterLesserName(entitiesGUID, text);
-			IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-			IPlayerControllerRepositoryControl playerControllerRepositoryControl = service as IPlayerControllerRepositoryControl;
+			IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+			IPlayerControllerRepositoryControl playerControllerRepositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
 			Game.AssertNotNull(playerControllerRepositoryControl);
 			PlayerController playerControllerById = playerControllerRepositoryControl.GetPlayerControllerById("server");
 			Game.AssertNotNull(playerControllerById);
