@@ -89,8 +89,8 @@ public class QuestExecutionTreeAction_RevealEntities : QuestExecutionTreeAction
             int[] empiresToReveal = empires.Select(empire => empire.Index).ToArray();
             Cyrotor.Unity.Game.Orders.Order order = new OrderRevealEntities(empiresToReveal, this.NewExplorationState, targets);
 
-            IPlayerControllerRepositoryService service = Services.GetService<IPlayerControllerRepositoryService>();
-            IPlayerControllerRepositoryControl repositoryControl = service as IPlayerControllerRepositoryControl;
+            IPlayerControllerRepositoryService playerControllerRepositoryService = Services.GetService<IPlayerControllerRepositoryService>();
+            IPlayerControllerRepositoryControl repositoryControl = playerControllerRepositoryService as IPlayerControllerRepositoryControl;
             Game.AssertNotNull(repositoryControl);
             PlayerController playerControllerById = repositoryControl.GetPlayerControllerById((StaticString)"server");
             Game.AssertNotNull(playerControllerById);
