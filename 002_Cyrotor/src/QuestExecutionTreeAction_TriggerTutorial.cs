@@ -44,8 +44,8 @@ public class QuestExecutionTreeAction_TriggerTutorial : QuestExecutionTreeAction
         });
                 return QuestExecutionState.Failure;
             }
-            IQuestManagementService service = Services.GetService<IQuestManagementService>();
-            Game.AssertNotNull(service);
+            IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
+            Game.AssertNotNull(questManagementService);
             // The tutorial is looked up by the name read from the quest variable, cast to
             // StaticString as the database key.
             IDatabase<TutorialDefinition> tutorialDatabase = Databases.GetDatabase<TutorialDefinition>(false);
@@ -57,7 +57,7 @@ public class QuestExecutionTreeAction_TriggerTutorial : QuestExecutionTreeAction
             }
             // Only Participants[0] receives the tutorial, so the quest needs at least one
             // participant; the service result alone decides Success or Failure.
-            if (service.TryTriggerTutorial(tutorial, null, null, context.Participants[0], true))
+            if (questManagementService.TryTriggerTutorial(tutorial, null, null, context.Participants[0], true))
             {
                 return QuestExecutionState.Success;
             }
