@@ -117,14 +117,14 @@ public class QuestExecutionTreeDecorator_BattleEnded : QuestExecutionTreeDecorat
 				// disposed. Otherwise the encounter's own ship status is used.
 				if (encounter.IsSimpleEncounter)
 				{
-					IGameEntityRepositoryService service = Services.GetService<IGameEntityRepositoryService>();
-					Game.AssertNotNull(service);
+					IGameEntityRepositoryService gameEntityRepositoryService = Services.GetService<IGameEntityRepositoryService>();
+					Game.AssertNotNull(gameEntityRepositoryService);
 					List<EncounterShipSetup> initialSetupShipSetups = group.GetInitialSetupShipSetups();
 					for (int i = 0; i < initialSetupShipSetups.Count; i++)
 					{
 						EncounterShipSetup encounterShipSetup = initialSetupShipSetups[i];
 						Ship ship;
-						if (service.TryGetValue<Ship>(encounterShipSetup.ShipGUID, out ship) && !ship.Disposed)
+						if (gameEntityRepositoryService.TryGetValue<Ship>(encounterShipSetup.ShipGUID, out ship) && !ship.Disposed)
 						{
 							anyShipSurvived = true;
 							break;
