@@ -204,9 +204,9 @@ public class QuestExecutionTreeDecorator_ShipConstructed : QuestExecutionTreeDec
 		{
 			// The colony is looked up by the garrison's node position. If there is no service or
 			// no colony there, the output keeps whatever value it held before.
-			IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
+			IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
 			ColonizedStarSystem owner;
-			if (service != null && service.TryGetColony(ship.Garrison.NodePosition, out owner))
+			if (colonizedStarSystemRepositoryService != null && colonizedStarSystemRepositoryService.TryGetColony(ship.Garrison.NodePosition, out owner))
 			{
 				this.OutputColonizedStarSystem.OutputVariable.Object = owner;
 			}
