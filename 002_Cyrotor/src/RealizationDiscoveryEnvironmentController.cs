@@ -228,10 +228,10 @@ public class RealizationDiscoveryEnvironmentController : HxFxBehaviour
 		this.sunTransform = null;
 		this.selectedSequenceShipObjects = null;
 		this.selectedSequenceShipSelectorIndexes = null;
-		IHxFxSystem service = Cyrotor.Unity.Graphics.Services.GetService<IHxFxSystem>(1);
-		if (service != null)
+		IHxFxSystem hxFxSystem = Cyrotor.Unity.Graphics.Services.GetService<IHxFxSystem>(1);
+		if (hxFxSystem != null)
 		{
-			service.KillAllParticle();
+			hxFxSystem.KillAllParticle();
 		}
 	}
 
