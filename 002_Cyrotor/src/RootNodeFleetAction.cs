@@ -180,13 +180,13 @@ public class RootNodeFleetAction : FleetAction
     private void CancelIfNotRootFriend()
     {
         // Cancel the rooting if the star system is colonized by an empire that is not a root friend.
-        IColonizedStarSystemRepositoryService service = Services.GetService<IColonizedStarSystemRepositoryService>();
-        Game.AssertNotNull(service);
+        IColonizedStarSystemRepositoryService colonizedStarSystemRepositoryService = Services.GetService<IColonizedStarSystemRepositoryService>();
+        Game.AssertNotNull(colonizedStarSystemRepositoryService);
 
         ColonizedStarSystem colonizedStarSystem;
         // Uncolonized nodes never cancel here. Only a colony of an empire that is not a root
         // friend does.
-        if (service.TryGetColony(this.gameNode.NodePosition, out colonizedStarSystem))
+        if (colonizedStarSystemRepositoryService.TryGetColony(this.gameNode.NodePosition, out colonizedStarSystem))
         {
             if (!this.gameNode.Roots.IsRootFriendWith(colonizedStarSystem.Empire))
             {
