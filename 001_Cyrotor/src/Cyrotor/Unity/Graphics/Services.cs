@@ -35,12 +35,12 @@ namespace Cyrotor.Unity.Graphics
                 return null;
             }
 
-            IGraphicsService service;
-            if (serviceDico.TryGetValue(typeof(T), out service))
+            IGraphicsService graphicsService;
+            if (serviceDico.TryGetValue(typeof(T), out graphicsService))
             {
                 // The stored instance is returned only if it is actually a T. Otherwise the result
                 // is null.
-                return service as T;
+                return graphicsService as T;
             }
 
             return null;
