@@ -575,7 +575,7 @@ public static class Gui
         }
         DepartmentOfTheTreasury agency = costResolutionContext.Empire.GetAgency<DepartmentOfTheTreasury>();
         Assert(agency != null);
-        string text = string.Empty;
+        string formattedCosts = string.Empty;
         for (int i = 0; i < costs.Length; i++)
         {
             ICost cost = costs[i];
@@ -584,9 +584,9 @@ public static class Gui
             // Zero costs produce no text, so neither the value nor the separator is added.
             if (Math.Abs(productionCostWithBonus) >= float.Epsilon)
             {
-                if (!string.IsNullOrEmpty(text))
+                if (!string.IsNullOrEmpty(formattedCosts))
                 {
-                    text += "  ";
+                    formattedCosts += "  ";
                 }
                 string costText = string.Empty;
                 if (float.IsPositiveInfinity(productionCostWithBonus) || float.IsNegativeInfinity(productionCostWithBonus))
@@ -609,10 +609,10 @@ public static class Gui
                         costText = ColorizeText(costText, GetColor("UnaffordableCost"));
                     }
                 }
-                text += costText;
+                formattedCosts += costText;
             }
         }
-        return text;
+        return formattedCosts;
     }
 
     /// <summary>
@@ -666,12 +666,12 @@ public static class Gui
         // below reads.
         MergeCosts(costProvider, costResolutionContext, interpreterVariables);
         DepartmentOfTheTreasury agency = costResolutionContext.Empire.GetAgency<DepartmentOfTheTreasury>();
-        string text = string.Empty;
+        string formattedCosts = string.Empty;
         foreach (KeyValuePair<CostProperties, float> pair in MergeCostDictionnary)
         {
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(formattedCosts))
             {
-                text += "  ";
+                formattedCosts += "  ";
             }
 
             CostProperties costProperties = pair.Key;
@@ -689,9 +689,9 @@ public static class Gui
                     costText = ColorizeText(costText, GetColor("UnaffordableCost"));
                 }
             }
-            text += costText;
+            formattedCosts += costText;
         }
-        return text;
+        return formattedCosts;
     }
 
     public static string FormatCosts(ICost[] costs, ICostResolutionContext costResolutionContext, InterpreterContext interpreterContext = null)
@@ -704,16 +704,16 @@ public static class Gui
         {
             return ColorizeText("(missing context)", Color.magenta);
         }
-        string text = string.Empty;
+        string formattedCosts = string.Empty;
         for (int i = 0; i < costs.Length; i++)
         {
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(formattedCosts))
             {
-                text += "  ";
+                formattedCosts += "  ";
             }
-            text += FormatCost(costs[i], costResolutionContext, interpreterContext, true);
+            formattedCosts += FormatCost(costs[i], costResolutionContext, interpreterContext, true);
         }
-        return text;
+        return formattedCosts;
     }
     public static string FormatCosts(List<ICost> costs, ICostResolutionContext costResolutionContext, InterpreterContext interpreterContext = null)
     {
@@ -725,16 +725,16 @@ public static class Gui
         {
             return ColorizeText("(missing context)", Color.magenta);
         }
-        string text = string.Empty;
+        string formattedCosts = string.Empty;
         for (int i = 0; i < costs.Count; i++)
         {
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(formattedCosts))
             {
-                text += "  ";
+                formattedCosts += "  ";
             }
-            text += FormatCost(costs[i], costResolutionContext, interpreterContext, true);
+            formattedCosts += FormatCost(costs[i], costResolutionContext, interpreterContext, true);
         }
-        return text;
+        return formattedCosts;
     }
 
     /// <summary>
@@ -1125,26 +1125,26 @@ public static class Gui
         }
         DepartmentOfTheTreasury agency = costResolutionContext.Empire.GetAgency<DepartmentOfTheTreasury>();
         Assert(agency != null);
-        string text = string.Empty;
+        string formattedCosts = string.Empty;
         for (int i = 0; i < costProvider.Costs.Length; i++)
         {
             ICost cost = costProvider.Costs[i];
             float productionCostWithBonus = DepartmentOfTheTreasury.GetProductionCostWithBonus(costResolutionContext, costProvider, cost, interpreterVariables);
             float transferAmount = -productionCostWithBonus;
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(formattedCosts))
             {
-                text += "  ";
+                formattedCosts += "  ";
             }
             if ((cost.Instant || cost.InstantOnCompletion) && !agency.IsTransferOfResourcePossible(costResolutionContext.StockLocationSimulationObject, cost.ResourceName, ref transferAmount))
             {
-                text += ColorizeText_UnityGUI(productionCostWithBonus.ToString(0, false, false), GetColor("UnaffordableCost"));
+                formattedCosts += ColorizeText_UnityGUI(productionCostWithBonus.ToString(0, false, false), GetColor("UnaffordableCost"));
             }
             else
             {
-                text += ColorizeText_UnityGUI(productionCostWithBonus.ToString(0, false, false), GetColor(cost.ResourceName));
+                formattedCosts += ColorizeText_UnityGUI(productionCostWithBonus.ToString(0, false, false), GetColor(cost.ResourceName));
             }
         }
-        return text;
+        return formattedCosts;
     }
 
     /// <summary>
@@ -1162,25 +1162,25 @@ public static class Gui
         {
             interpreterVariables = new KeyValuePair<StaticString, object>[0];
         }
-        string text = string.Empty;
+        string formattedCosts = string.Empty;
         for (int i = 0; i < costProvider.Costs.Length; i++)
         {
             ICost cost = costProvider.Costs[i];
-            if (!string.IsNullOrEmpty(text))
+            if (!string.IsNullOrEmpty(formattedCosts))
             {
-                text += " ";
+                formattedCosts += " ";
             }
             float value = cost.GetValue(null);
             if (float.IsPositiveInfinity(value) || float.IsNegativeInfinity(value))
             {
-                text = text + Localize(InfiniteString) + GetSymbolString(cost.ResourceName, true);
+                formattedCosts = formattedCosts + Localize(InfiniteString) + GetSymbolString(cost.ResourceName, true);
             }
             else
             {
-                text = text + value + GetSymbolString(cost.ResourceName, true);
+                formattedCosts = formattedCosts + value + GetSymbolString(cost.ResourceName, true);
             }
         }
-        return text;
+        return formattedCosts;
     }
 
     /// <summary>
