@@ -229,16 +229,16 @@ public class ModdingScreen : GuiWindow, IInputHandler
 		{
 			failure = FailureFlags.NoChangesMods;
 		}
-		string text = "- ";
+		string activatedModTitles = "- ";
 		for (int i = 0; i < ActivatedGuiMods.Count; i++)
 		{
-			text += ActivatedGuiMods[i].Title;
+			activatedModTitles += ActivatedGuiMods[i].Title;
 			if (i < ActivatedGuiMods.Count - 1)
 			{
-				text += "\n- ";
+				activatedModTitles += "\n- ";
 			}
 		}
-		string validateDescription = Gui.Localize("%ModdingScreenValidateButtonDescription", text);
+		string validateDescription = Gui.Localize("%ModdingScreenValidateButtonDescription", activatedModTitles);
 		if (!StaticString.IsNullOrEmpty(failure))
 		{
 			ValidateButton.Enable = false;
@@ -403,8 +403,8 @@ public class ModdingScreen : GuiWindow, IInputHandler
 		{
 			for (int l = 0; l < AvailableModsPanel.CustomConfiguration.Length; l++)
 			{
-				string text = AvailableModsPanel.CustomConfiguration[l];
-				if (text == RuntimeService.VanillaModuleName)
+				string moduleName = AvailableModsPanel.CustomConfiguration[l];
+				if (moduleName == RuntimeService.VanillaModuleName)
 				{
 					ActivatedGuiMods.Add(Gui.GuiWrapperProviderService.GetGuiMod(RuntimeService.VanillaModuleName));
 					continue;
@@ -412,7 +412,7 @@ public class ModdingScreen : GuiWindow, IInputHandler
 				for (int m = 0; m < AvailableModsPanel.AvailableGuiModSlots.Count; m++)
 				{
 					GuiModSlot availableSlot = AvailableModsPanel.AvailableGuiModSlots[m];
-					if (availableSlot.GuiMod != null && availableSlot.GuiMod.Name == text)
+					if (availableSlot.GuiMod != null && availableSlot.GuiMod.Name == moduleName)
 					{
 						ActivatedGuiMods.Add(availableSlot.GuiMod);
 					}
@@ -498,22 +498,22 @@ public class ModdingScreen : GuiWindow, IInputHandler
 
 	private void OnSteamWorkshopCb(GameObject obj = null)
 	{
-		string text = "http://steamcommunity.com/app/" + Cyrotor.Unity.Framework.Application.SteamAppID + "/workshop/";
+		string workshopUrl = "http://steamcommunity.com/app/" + Cyrotor.Unity.Framework.Application.SteamAppID + "/workshop/";
 		if (SteamUGCService.IsSteamUGCRunning)
 		{
 			SteamFriends steamFriends = SteamAPI.SteamFriends;
-			steamFriends.ActivateGameOverlayToWebPage(text);
+			steamFriends.ActivateGameOverlayToWebPage(workshopUrl);
 		}
 		else
 		{
-			Process.Start(text);
+			Process.Start(workshopUrl);
 		}
 	}
 
 	private void OnManualCb(GameObject obj = null)
 	{
-		string text = "https://forums.example/modding/threads/manual-for-modding";
-		Process.Start(text);
+		string manualUrl = "https://forums.example/modding/threads/manual-for-modding";
+		Process.Start(manualUrl);
 	}
 
 	private void OnValidateCb(GameObject obj = null)
@@ -539,15 +539,15 @@ public class ModdingScreen : GuiWindow, IInputHandler
 		// The registry value is written before the reload, so the chosen set can be restored
 		// later. Both windows are hidden immediately so that neither stays on screen during
 		// ReloadRuntime.
-		RuntimeModuleConfiguration[] array = new RuntimeModuleConfiguration[ActivatedGuiMods.Count];
-		for (int i = 0; i < array.Length; i++)
+		RuntimeModuleConfiguration[] moduleConfigurations = new RuntimeModuleConfiguration[ActivatedGuiMods.Count];
+		for (int i = 0; i < moduleConfigurations.Length; i++)
 		{
-			array[i] = new RuntimeModuleConfiguration(ActivatedGuiMods[i].Name);
+			moduleConfigurations[i] = new RuntimeModuleConfiguration(ActivatedGuiMods[i].Name);
 		}
-		Cyrotor.Unity.Framework.Application.Registry.SetValue(EndlessSpace2Application.Registers.LastModConfigurationUrl, RuntimeService.GetModConfigurationUrl(array));
+		Cyrotor.Unity.Framework.Application.Registry.SetValue(EndlessSpace2Application.Registers.LastModConfigurationUrl, RuntimeService.GetModConfigurationUrl(moduleConfigurations));
 		Gui.GuiService.HideWindow<MessageBoxWindow>(true);
 		Gui.GuiService.HideWindow(this, true);
-		RuntimeService.ReloadRuntime(array);
+		RuntimeService.ReloadRuntime(moduleConfigurations);
 	}
 
 	private void OnBackCb(GameObject obj = null)
