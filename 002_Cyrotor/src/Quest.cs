@@ -164,13 +164,13 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
         {
             if (this.readOnlySteps == null)
             {
-                List<QuestStep> list = new List<QuestStep>();
-                foreach (KeyValuePair<StaticString, QuestStep> keyValuePair in this.steps)
+                List<QuestStep> orderedSteps = new List<QuestStep>();
+                foreach (KeyValuePair<StaticString, QuestStep> stepEntry in this.steps)
                 {
-                    list.Add(keyValuePair.Value);
+                    orderedSteps.Add(stepEntry.Value);
                 }
 
-                this.readOnlySteps = list.AsReadOnly();
+                this.readOnlySteps = orderedSteps.AsReadOnly();
             }
 
             return this.readOnlySteps;
@@ -288,8 +288,8 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
             IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
             if (questManagementService != null)
             {
-                List<Quest> list = questManagementService.GetQuestsByInstanceId(this.QuestInstanceID);
-                return list.ToArray();
+                List<Quest> participantQuests = questManagementService.GetQuestsByInstanceId(this.QuestInstanceID);
+                return participantQuests.ToArray();
             }
         }
 
@@ -319,20 +319,20 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
                         IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
                         if (questManagementService != null)
                         {
-                            List<Quest> list = questManagementService.GetQuestsByInstanceId(this.QuestInstanceID);
+                            List<Quest> teamMateQuests = questManagementService.GetQuestsByInstanceId(this.QuestInstanceID);
                             // Walks backwards so RemoveAt does not shift entries that are still to
                             // be checked.
-                            for (int i = list.Count - 1; i >= 0; i--)
+                            for (int i = teamMateQuests.Count - 1; i >= 0; i--)
                             {
-                                Quest quest = list[i];
+                                Quest quest = teamMateQuests[i];
                                 QuestObjectiveSet participantObjectiveSet = quest.GetCurrentStep().GetOwnObjectiveSet();
                                 if (participantObjectiveSet == null || ownObjectiveSet.Index != participantObjectiveSet.Index)
                                 {
-                                    list.RemoveAt(i);
+                                    teamMateQuests.RemoveAt(i);
                                 }
                             }
 
-                            return list.ToArray();
+                            return teamMateQuests.ToArray();
                         }
                     }
 
@@ -601,17 +601,17 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
     /// </summary>
     public List<QuestMarker> GetMarkers(QuestStep step)
     {
-        List<QuestMarker> list = new List<QuestMarker>();
+        List<QuestMarker> stepMarkers = new List<QuestMarker>();
         IQuestManagementService questManagementService = Services.GetService<IQuestManagementService>();
         foreach (QuestMarker questMarker in questManagementService.GetMarkers(this.QuestInstanceID, this.EmpireIndex))
         {
             if (questMarker.StepName.Equals(step.Name))
             {
-                list.Add(questMarker);
+                stepMarkers.Add(questMarker);
             }
         }
 
-        return list;
+        return stepMarkers;
     }
 
     /// <summary>
@@ -724,9 +724,9 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
             }
 
             Dictionary<string, string> dictionary = new Dictionary<string, string>();
-            foreach (KeyValuePair<string, string> keyValuePair in this.StringVariables)
+            foreach (KeyValuePair<string, string> stringVariable in this.StringVariables)
             {
-                dictionary.Add(keyValuePair.Key, Gui.Localize(keyValuePair.Value));
+                dictionary.Add(stringVariable.Key, Gui.Localize(stringVariable.Value));
             }
 
             string str;
@@ -757,9 +757,9 @@ public class Quest : ISerializable, IGameEntity, ICategoryProvider
             }
 
             Dictionary<string, string> dictionary = new Dictionary<string, string>();
-            foreach (KeyValuePair<string, string> keyValuePair in this.StringVariables)
+            foreach (KeyValuePair<string, string> stringVariable in this.StringVariables)
             {
-                dictionary.Add(keyValuePair.Key, Gui.ColorizeText(Gui.Localize(keyValuePair.Value), color));
+                dictionary.Add(stringVariable.Key, Gui.ColorizeText(Gui.Localize(stringVariable.Value), color));
             }
 
             string str;
