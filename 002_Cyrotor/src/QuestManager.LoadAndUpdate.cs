@@ -23,10 +23,10 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 	{
 		yield return base.Load(archive);
 		// Iterates over a copy because entries are removed from this.quests inside the loop.
-		List<Quest> list = new List<Quest>(this.quests.Values);
-		for (int i = 0; i < list.Count; i++)
+		List<Quest> questsSnapshot = new List<Quest>(this.quests.Values);
+		for (int i = 0; i < questsSnapshot.Count; i++)
 		{
-			Quest quest = list[i];
+			Quest quest = questsSnapshot[i];
 			if (quest.QuestDefinition != null)
 			{
                 this.gameEntityRepositoryService.Target.Register(quest);
@@ -43,19 +43,19 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 	public override IEnumerator LoadGame(Game game)
 	{
 		yield return base.LoadGame(game);
-		foreach (List<QuestMarker> list in this.questMarkersByTarget.Values)
+		foreach (List<QuestMarker> targetMarkers in this.questMarkersByTarget.Values)
 		{
 			// Walks backwards so that RemoveAt does not shift the markers still to be visited.
-			for (int k = list.Count - 1; k >= 0; k--)
+			for (int k = targetMarkers.Count - 1; k >= 0; k--)
 			{
-				QuestMarker questMarker = list[k];
+				QuestMarker questMarker = targetMarkers[k];
 				if (questMarker.Load())
 				{
                     this.gameEntityRepositoryService.Target.Register(questMarker);
 				}
 				else
 				{
-					list.RemoveAt(k);
+					targetMarkers.RemoveAt(k);
 				}
 			}
 		}
@@ -394,18 +394,18 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 		// handled by the next pass of this loop. IDs with no executable left are dropped.
 		while (this.questsPendingExecution.Count > 0)
 		{
-			List<QuestExecutable> list = new List<QuestExecutable>();
+			List<QuestExecutable> executablesToRun = new List<QuestExecutable>();
 			for (int i = 0; i < this.questsPendingExecution.Count; i++)
 			{
 				ulong key = this.questsPendingExecution[i];
 				QuestExecutable item;
 				if (this.questExecutables.TryGetValue(key, out item))
 				{
-					list.Add(item);
+					executablesToRun.Add(item);
 				}
 			}
 			this.questsPendingExecution.Clear();
-			this.ExecuteQuests(list, null);
+			this.ExecuteQuests(executablesToRun, null);
 		}
 	}
 	#endregion
@@ -418,10 +418,10 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 	private void UpdateTriggeringProbabilities()
 	{
 		MajorEmpire[] empires = this.Game.EnumerableMajorEmpires.ToArray<MajorEmpire>();
-		foreach (KeyValuePair<StaticString, float[]> keyValuePair in subCategoryTriggeringProbabilities)
+		foreach (KeyValuePair<StaticString, float[]> subCategoryProbabilities in subCategoryTriggeringProbabilities)
 		{
 			QuestTriggeringProbabilityDefinition questTriggeringProbabilityDefinition;
-			if (QuestTriggeringProbabilityDefinitions.TryGetValue(keyValuePair.Key, out questTriggeringProbabilityDefinition))
+			if (QuestTriggeringProbabilityDefinitions.TryGetValue(subCategoryProbabilities.Key, out questTriggeringProbabilityDefinition))
 			{
 				for (int i = 0; i < empires.Length; i++)
 				{
@@ -431,8 +431,8 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 					float probabilityIncreasePerTurn = questTriggeringProbabilityDefinition.GetRefillPerTurn(this.interpreterContext);
 					float probability = questTriggeringProbabilityDefinition.GetBaseProbability(interpreterContext, majorEmpire);
 					// The running value lives in the array and is updated in place.
-					float result = Math.Min(keyValuePair.Value[majorEmpire.Index] + probabilityIncreasePerTurn, probability);
-					keyValuePair.Value[majorEmpire.Index] = result;
+					float result = Math.Min(subCategoryProbabilities.Value[majorEmpire.Index] + probabilityIncreasePerTurn, probability);
+					subCategoryProbabilities.Value[majorEmpire.Index] = result;
 				}
 			}
 		}
@@ -552,9 +552,9 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 
 	private void UpdateTutorialsVisibility()
 	{
-		foreach (KeyValuePair<ulong, Quest> keyValuePair in this.quests)
+		foreach (KeyValuePair<ulong, Quest> questEntry in this.quests)
 		{
-			Quest value = keyValuePair.Value;
+			Quest value = questEntry.Value;
 			if (value.State != QuestState.InProgress)
 			{
 				continue;
@@ -599,7 +599,7 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 	/// </summary>
 	private void ExecuteQuests(List<QuestExecutable> questsToExecute, GameEvent e)
 	{
-		List<QuestExecutable> list = new List<QuestExecutable>();
+		List<QuestExecutable> terminatingExecutables = new List<QuestExecutable>();
 		for (int i = 0; i < questsToExecute.Count; i++)
 		{
 			QuestExecutable questExecutable = questsToExecute[i];
@@ -610,16 +610,16 @@ public partial class QuestManager : GameAncillary, IQuestDebugInfoProvider, IQue
 			this.PostOrders(questExecutable);
 			if (terminating)
 			{
-				list.Add(questExecutable);
+				terminatingExecutables.Add(questExecutable);
 			}
 			else
 			{
 				this.questManagementService.Target.ActivateTriggers(questExecutable);
 			}
 		}
-		for (int j = 0; j < list.Count; j++)
+		for (int j = 0; j < terminatingExecutables.Count; j++)
 		{
-			QuestExecutable terminatingExecutable = list[j];
+			QuestExecutable terminatingExecutable = terminatingExecutables[j];
 			// Without a player controller no completion order is posted, but triggers are still
 			// activated and the executable is still unregistered.
 			if (this.PlayerController != null)
