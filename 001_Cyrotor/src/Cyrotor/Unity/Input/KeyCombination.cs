@@ -58,29 +58,29 @@ namespace Cyrotor.Unity.Input
 		public static KeyCombination FromString(string keyCombinationString, string separator)
 		{
 			KeyCombination keyCombination = new KeyCombination();
-			string[] array = keyCombinationString.Split(new string[1]
+			string[] keyNames = keyCombinationString.Split(new string[1]
 			{
 				separator
 			}, StringSplitOptions.None);
-			if (array == null)
+			if (keyNames == null)
 			{
 				return KeyCombination.None;
 			}
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < keyNames.Length; i++)
 			{
-				if (array[i] == "Ctrl")
+				if (keyNames[i] == "Ctrl")
 				{
 					keyCombination.Modifiers |= Input.KeyModifier.Ctrl;
 				}
-				else if (array[i] == "Shift")
+				else if (keyNames[i] == "Shift")
 				{
 					keyCombination.Modifiers |= Input.KeyModifier.Shift;
 				}
-				else if (array[i] == "Alt")
+				else if (keyNames[i] == "Alt")
 				{
 					keyCombination.Modifiers |= Input.KeyModifier.Alt;
 				}
-				else if (array[i] == "WindowsOrApple")
+				else if (keyNames[i] == "WindowsOrApple")
 				{
 					keyCombination.Modifiers |= Input.KeyModifier.WindowsOrApple;
 				}
@@ -88,7 +88,7 @@ namespace Cyrotor.Unity.Input
 				{
 					try
 					{
-						keyCombination.KeyCodes.Add((KeyCode)Enum.Parse(typeof(KeyCode), array[i]));
+						keyCombination.KeyCodes.Add((KeyCode)Enum.Parse(typeof(KeyCode), keyNames[i]));
 					}
 					catch
 					{
