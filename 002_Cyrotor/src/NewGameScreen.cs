@@ -585,17 +585,17 @@ public class NewGameScreen : GuiWindow, Cyrotor.Unity.Input.IInputHandler, ISett
 	{
 		if (e.Message.StartsWith("k:/"))
 		{
-			string[] array = e.Message.Substring(3).Split(Cyrotor.String.ExtendedSeparators);
-			Gui.Assert(array.Length == 2);
-			if (string.CompareOrdinal(this.Session.SteamIDUser.ToString(), array[0]) == 0)
+			string[] messageParts = e.Message.Substring(3).Split(Cyrotor.String.ExtendedSeparators);
+			Gui.Assert(messageParts.Length == 2);
+			if (string.CompareOrdinal(this.Session.SteamIDUser.ToString(), messageParts[0]) == 0)
 			{
-				string text;
-				if (!Gui.TryLocalize(array[1], out text))
+				string kickDescription;
+				if (!Gui.TryLocalize(messageParts[1], out kickDescription))
 				{
-					text = "%KickedFromLobbyDescription";
+					kickDescription = "%KickedFromLobbyDescription";
 				}
 				
-				Gui.GuiService.ShowMessage(text, MessageBoxType.INFORMATIVE, null, "%KickedFromLobbyTitle", "%MessageBoxOkTitle", string.Empty);
+				Gui.GuiService.ShowMessage(kickDescription, MessageBoxType.INFORMATIVE, null, "%KickedFromLobbyTitle", "%MessageBoxOkTitle", string.Empty);
 				IRuntimeService runtimeService = Services.GetService<IRuntimeService>();
 				Gui.AssertNotNull(runtimeService);
 				runtimeService.Runtime.FiniteStateMachine.PostStateChange(typeof(RuntimeState_OutGame));
