@@ -565,9 +565,9 @@ public class GroundBattleSpawnReport : ISerializable {
 		int bestCount = 0;
 		if (this.OpponentAdditionalInitCounts != null)
 		{
-			foreach (KeyValuePair<StaticString, int[]> keyValuePair in this.OpponentAdditionalInitCounts[opponentIndex].AdditionalUnitsByStrategies)
+			foreach (KeyValuePair<StaticString, int[]> strategyUnits in this.OpponentAdditionalInitCounts[opponentIndex].AdditionalUnitsByStrategies)
 			{
-				int count = keyValuePair.Value[troopIndex];
+				int count = strategyUnits.Value[troopIndex];
 				if (count > bestCount)
 				{
 					bestCount = count;
@@ -639,10 +639,10 @@ public class GroundBattleSpawnReportAdditionalManPower : ISerializable {
 	public void Pack(BinaryWriter writer)
 	{
 		writer.Write(this.AdditionalManpowerByStrategies.Count);
-		foreach (KeyValuePair<StaticString, float> keyValuePair in this.AdditionalManpowerByStrategies)
+		foreach (KeyValuePair<StaticString, float> strategyManpower in this.AdditionalManpowerByStrategies)
 		{
-			writer.Write((string)keyValuePair.Key);
-			writer.Write(keyValuePair.Value);
+			writer.Write((string)strategyManpower.Key);
+			writer.Write(strategyManpower.Value);
 		}
 	}
 
@@ -675,14 +675,14 @@ public class GroundBattleSpawnReportAdditionalUnitCount : ISerializable {
 	public void Pack(BinaryWriter writer)
 	{
 		writer.Write(this.AdditionalUnitsByStrategies.Count);
-		foreach (KeyValuePair<StaticString, int[]> keyValuePair in this.AdditionalUnitsByStrategies)
+		foreach (KeyValuePair<StaticString, int[]> strategyUnits in this.AdditionalUnitsByStrategies)
 		{
-			writer.Write((string)keyValuePair.Key);
+			writer.Write((string)strategyUnits.Key);
 			// Exactly TroopTypeCount values are written for each entry, so every array must be at
 			// least that long.
 			for (int i = 0; i < GroundBattle.TroopTypeCount; i++)
 			{
-				writer.Write(keyValuePair.Value[i]);
+				writer.Write(strategyUnits.Value[i]);
 			}
 		}
 	}
