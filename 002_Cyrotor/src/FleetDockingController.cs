@@ -416,25 +416,25 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 
 		private DockingSlotCursorTarget CreateDockingSlotForEmpire (Empire _empire)
 		{
-			string text = "DockingSlotWithHangar";
+			string dockingSlotName = "DockingSlotWithHangar";
 			GameNode gameNode = this.Dock as GameNode;
 			if (gameNode != null)
 			{
 				// The empire index keeps names distinct between empires on the same node.
-				text = "DockingSlotWithHangar_" + gameNode.LocalizedName + "_" + _empire.Index;
+				dockingSlotName = "DockingSlotWithHangar_" + gameNode.LocalizedName + "_" + _empire.Index;
 			}
-			return this.CreateDockingSlotForEmpire (_empire, FleetDockingController.DockingSlotPrefab, text);
+			return this.CreateDockingSlotForEmpire (_empire, FleetDockingController.DockingSlotPrefab, dockingSlotName);
 		}
 
 		private void CreateMothershipDockingSlot ()
 		{
-			string text = "DockingSlot";
+			string dockingSlotName = "DockingSlot";
 			GameNode gameNode = this.Dock as GameNode;
 			if (gameNode != null)
 			{
-				text = "DockingSlot_" + gameNode.LocalizedName + "_mothership";
+				dockingSlotName = "DockingSlot_" + gameNode.LocalizedName + "_mothership";
 			}
-			this.mothershipDockingSlot = this.CreateDockingSlotForEmpire(this.MothershipGalaxyFleet.Fleet.DisplayedEmpire, MothershipDockingSlotPrefab, text);
+			this.mothershipDockingSlot = this.CreateDockingSlotForEmpire(this.MothershipGalaxyFleet.Fleet.DisplayedEmpire, MothershipDockingSlotPrefab, dockingSlotName);
 			// The angle comes from the runtime registry and falls back to 30°. That places the
 			// mothership between ring slots 0 and 1 at the same 4-unit distance.
 			this.mothershipDockingSlot.transform.eulerAngles = new Vector3(0f, Cyrotor.Unity.Runtime.Runtime.Registry.GetValue<float>("View/Galaxy/GalaxyMothership/MothershipAngle", 30f), 0f);
@@ -444,13 +444,13 @@ public class FleetDockingController : DockingController<Fleet, GalaxyFleet>, IFl
 
 		private DockingSlotCursorTarget CreateAutomatedDockingSlotForEmpire (Empire _empire)
 		{
-			string text = "AutomatedDockingSlot";
+			string dockingSlotName = "AutomatedDockingSlot";
 			GameNode gameNode = this.Dock as GameNode;
 			if (gameNode != null)
 			{
-				text = "AutomatedDockingSlot_" + gameNode.LocalizedName + "_" + _empire.Index;
+				dockingSlotName = "AutomatedDockingSlot_" + gameNode.LocalizedName + "_" + _empire.Index;
 			}
-			return this.CreateDockingSlotForEmpire (_empire, FleetDockingController.AutomatedDockingSlotPrefab, text);
+			return this.CreateDockingSlotForEmpire (_empire, FleetDockingController.AutomatedDockingSlotPrefab, dockingSlotName);
 		}
 
 		private DockingSlotCursorTarget CreateDockingSlotForEmpire (Empire _empire, UnityEngine.Object _prefab, string _name)
